@@ -1,0 +1,58 @@
+using System.Reflection;
+
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Shared;
+
+namespace SymeLor.GeoMarketing.Reporting
+{
+	public class ReportManager
+	{
+		#region Properties
+
+		private RegioApplication _Application;
+		internal RegioApplication RegioApplication { get { return _Application; } }
+
+		private static StringTable _StringTable = new StringTable("SymeLor.GeoMarketing.Reporting.ReportStrings", System.Reflection.Assembly.GetExecutingAssembly());
+		internal static StringTable StringTable { get { return _StringTable; } }
+
+		#endregion
+
+		#region Instantiation
+
+		private static ReportManager _Instance = null;
+
+		/// <summary>
+		/// Instance of the singleton.
+		/// </summary>
+		/// <returns></returns>
+		public static ReportManager Instance
+		{
+			get
+			{
+				if (_Instance == null)
+				{
+					_Instance = new ReportManager();
+				}
+				return _Instance;
+			}
+		}
+
+		private ReportManager()
+		{
+		}
+
+		#endregion
+
+		public ReportContainer CreateReport(RegioApplication application)
+		{
+			// Table layout reads this later through Instance.RegioApplication, so CreateReport
+			// must run before any DataTable table is added. Each call replaces the application for
+			// every container.
+			_Application = application;
+			
+			ReportFormat.Initialize();
+			ReportContainer result = new ReportContainer();
+			return result;
+		}
+	}
+}

@@ -1,0 +1,6 @@
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Api;
+
+namespace SymeLor.GeoMarketing.EditorApi
+{
+}

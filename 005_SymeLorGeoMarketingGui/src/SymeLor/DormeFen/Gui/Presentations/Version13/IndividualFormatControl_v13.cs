@@ -1,0 +1,845 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using PointF=System.Drawing.PointF;
+using SizeF=System.Drawing.SizeF;
+using SymeLor.DormeFen.Gui.Api;
+using SymeLor.DormeFen.Gui.Exceptions;
+using SymeLor.DormeFen.Gui.Palettes;
+using SymeLor.DormeFen.Gui.Properties;
+using Infragistics.Win;
+using Infragistics.Win.UltraWinTabControl;
+using Infragistics.Win.UltraWinToolbars;
+using Api = SymeLor.DormeFen.Api;
+using InteropIFormatControlAx = SymeLor.DormeFen.Gui.Interop.IFormatControlAx;
+
+namespace SymeLor.DormeFen.Gui.Presentations.Version13
+{
+  /// <summary>
+  /// Summary description for IndividualFormatControl.
+  /// </summary>
+  internal class IndividualFormatControl_v13 : PresentationBaseControl_v13
+  {
+    public const string FILL = "FILL";
+    public const string PEN = "PEN";
+    public const string SYMBOL = "SYMBOL";
+    public const string FONT = "FONT";
+    public const string SHADOW = "SHADOW";
+    public const string NONE = "NONE";
+    private EventHandler PropertySetEvent;
+    public event EventHandler PropertySet
+    {
+      add
+      {
+        EventHandler eventHandler;
+        EventHandler eventHandler2 = PropertySetEvent;
+        // The add accessor is a lock-free update. It combines the delegate and swaps it in only if
+        // the field still holds the value read; if another thread changed it meanwhile, the loop
+        // retries with the newer value.
+        do
+        {
+          eventHandler = eventHandler2;
+          EventHandler value2 = (EventHandler)System.Delegate.Combine(eventHandler, value);
+          eventHandler2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref PropertySetEvent, value2, eventHandler);
+        } while (eventHandler2 != eventHandler);
+      }
+      remove
+      {
+        EventHandler eventHandler;
+        EventHandler eventHandler2 = PropertySetEvent;
+        // The remove accessor uses the same compare-and-swap retry as add, so concurrent subscribe
+        // and unsubscribe calls never lose each other's changes.
+        do
+        {
+          eventHandler = eventHandler2;
+          EventHandler value2 = (EventHandler)System.Delegate.Remove(eventHandler, value);
+          eventHandler2 = System.Threading.Interlocked.CompareExchange<EventHandler>(ref PropertySetEvent, value2, eventHandler);
+        } while (eventHandler2 != eventHandler);
+      }
+    }
+
+    #region Variablen
+
+    private System.ComponentModel.IContainer components;
+    private UltraTabControl utcProperties;
+    private UltraTabSharedControlsPage ultraTabSharedControlsPage1;
+    private UltraTabPageControl utpFill;
+    private UltraTabPageControl utpPen;
+    private PenControl penControl1;
+    private UltraTabPageControl utpSymbol;
+    private SymbolControl symbolControl1;
+    private UltraTabPageControl utpFont;
+    private FontControl fontControl1;
+    private UltraTabPageControl utpShadow;
+    private FillControl fillControl1;
+    private ShadowControl shadowControl1;
+
+    #endregion
+    #region Konstruktoren
+
+    public IndividualFormatControl_v13()
+    {
+
+      // This call is required by the Windows.Forms Designer.
+      InitializeComponent();
+
+      // The fill control is built here instead of in InitializeComponent. It must be created and
+      // added before Init runs, because Init calls into fillControl1.
+      this.fillControl1 = new FillControl();
+      this.fillControl1.Dock = DockStyle.Fill;
+      this.fillControl1.Location = new System.Drawing.Point(-2, 0);
+      this.fillControl1.Name = "fillControl1";
+      this.fillControl1.Size = new System.Drawing.Size(204, 196);
+      this.utpFill.Controls.Add(fillControl1);
+
+      
+      // Palette scaling is switched on after InitializeComponent, which sets
+      // symbolControl1.ScalePalette to false. Setting it here overrides that designer value.
+      fillControl1.ScalePalettes(true);
+      this.symbolControl1.ScalePalette = true;
+      
+      // _standardSize is set before Init, so it is in place for the base control.
+      _standardSize = new Size(240, 240);
+      Init();
+    }
+
+    #endregion
+    #region Tab aktivieren
+
+    public void ActivateFill()
+    {
+      // ActiveTab, Active and Selected are all set together. SelectedType and ActivatedFormatType
+      // read SelectedTab, so Selected must be set for them to report this tab. The key "Fill" must
+      // match the Key given in InitializeComponent, and the same holds for the other tab keys.
+      this.utcProperties.ActiveTab = utcProperties.Tabs["Fill"];
+      this.utcProperties.Tabs["Fill"].Active = true;
+      this.utcProperties.Tabs["Fill"].Selected = true;
+    }
+
+    public void ActivatePen()
+    {
+      this.utcProperties.ActiveTab = utcProperties.Tabs["Pen"];
+      this.utcProperties.Tabs["Pen"].Active = true;
+      this.utcProperties.Tabs["Pen"].Selected = true;
+    }
+
+    public void ActivateSymbol()
+    {
+      this.utcProperties.ActiveTab = utcProperties.Tabs["Symbol"];
+      this.utcProperties.Tabs["Symbol"].Active = true;
+      this.utcProperties.Tabs["Symbol"].Selected = true;
+    }
+
+    public void ActivateFont()
+    {
+      this.utcProperties.ActiveTab = utcProperties.Tabs["Font"];
+      this.utcProperties.Tabs["Font"].Active = true;
+      this.utcProperties.Tabs["Font"].Selected = true;
+    }
+
+    public void ActivateShadow()
+    {
+      this.utcProperties.ActiveTab = utcProperties.Tabs["Shadow"];
+      this.utcProperties.Tabs["Shadow"].Active = true;
+      this.utcProperties.Tabs["Shadow"].Selected = true;
+    }
+    /// <summary>
+    /// This reflects the font control's option to apply the label font to every selected label
+    /// column.
+    /// </summary>
+    public bool ApplyLabelFontToAllLabelColumnsSelected
+    {
+      get
+      {
+        return this.fontControl1.ApplyLabelFontToAllLabelColumnsSelected;
+      }
+    }
+
+    /// <summary>
+    /// This returns one of the string constants above. It returns NONE when no tab is selected or
+    /// when the selected page is none of the five.
+    /// </summary>
+    public string SelectedType
+    {
+      get
+      {
+        if (this.utcProperties.SelectedTab == null)
+          return NONE;
+
+        if (this.utcProperties.SelectedTab.TabPage == this.utpFill)
+          return FILL;
+        if (this.utcProperties.SelectedTab.TabPage == this.utpFont)
+          return FONT;
+        if (this.utcProperties.SelectedTab.TabPage == this.utpPen)
+          return PEN;
+        if (this.utcProperties.SelectedTab.TabPage == this.utpSymbol)
+          return SYMBOL;
+        if (this.utcProperties.SelectedTab.TabPage == this.utpShadow)
+          return SHADOW;
+
+        return NONE;
+      }
+    }
+    /// <summary>
+    /// The Fill tab maps to PolygonBrush. The setter ignores None and any value not listed, leaving
+    /// the current tab unchanged.
+    /// </summary>
+    public Api.FormatType ActivatedFormatType
+    {
+      get
+      {
+        if (this.utcProperties.SelectedTab == null)
+          return Api.FormatType.None;
+
+        if (this.utcProperties.SelectedTab.TabPage == this.utpFill)
+          return Api.FormatType.PolygonBrush;
+        if (this.utcProperties.SelectedTab.TabPage == this.utpFont)
+          return Api.FormatType.Font;
+        if (this.utcProperties.SelectedTab.TabPage == this.utpPen)
+          return Api.FormatType.Pen;
+        if (this.utcProperties.SelectedTab.TabPage == this.utpSymbol)
+          return Api.FormatType.Symbol;
+        if (this.utcProperties.SelectedTab.TabPage == this.utpShadow)
+          return Api.FormatType.Shadow;
+
+        return Api.FormatType.None;
+      }
+      set
+      {
+        switch (value)
+        {
+          case Api.FormatType.PolygonBrush:
+            ActivateFill();
+            break;
+          case Api.FormatType.Pen:
+            ActivatePen();
+            break;
+          case Api.FormatType.Symbol:
+            ActivateSymbol();
+            break;
+          case Api.FormatType.Font:
+            ActivateFont();
+            break;
+          case Api.FormatType.Shadow:
+            ActivateShadow();
+            break;
+        }
+      }
+    }
+
+    /// <summary>
+    /// This opens the help topic for the selected tab. When ActivatedFormatType is None, no help is
+    /// shown.
+    /// </summary>
+    public void ShowHelp()
+    {
+      switch (this.ActivatedFormatType)
+      {
+        case Api.FormatType.PolygonBrush:
+          Help.ShowHelp(null, Api.RegioApplication.HelpFile, HelpNavigator.Topic, "fuellung_formatieren.htm");
+          break;
+        case Api.FormatType.Pen:
+          Help.ShowHelp(null, Api.RegioApplication.HelpFile, HelpNavigator.Topic, "linie_formatieren.htm");
+          break;
+        case Api.FormatType.Symbol:
+          Help.ShowHelp(null, Api.RegioApplication.HelpFile, HelpNavigator.Topic, "symbol_formatieren.htm");
+          break;
+        case Api.FormatType.Font:
+          Help.ShowHelp(null, Api.RegioApplication.HelpFile, HelpNavigator.Topic, "Schrift_formatieren.htm#Spalten");
+          break;
+        case Api.FormatType.Shadow:
+          Help.ShowHelp(null, Api.RegioApplication.HelpFile, HelpNavigator.Topic, "schatten_formatieren.htm");
+          break;
+      }
+    }
+    #endregion
+
+    #region Properties
+
+    [System.ComponentModel.DesignerSerializationVisibility(System.ComponentModel.DesignerSerializationVisibility.Hidden), System.ComponentModel.Browsable(false)]
+    public Api.RgShadow SelectedShadow
+    {
+      get
+      {
+        return shadowControl1.SelectedShadow;
+      }
+      set
+      {
+        shadowControl1.SelectedShadow = value;
+      }
+    }
+
+    [System.ComponentModel.DesignerSerializationVisibility(System.ComponentModel.DesignerSerializationVisibility.Hidden), System.ComponentModel.Browsable(false)]
+    public Api.RgBrush SelectedBrush
+    {
+      get
+      {
+        return fillControl1.SelectedBrush;
+      }
+      set
+      {
+        fillControl1.SelectedBrush = value;
+      }
+    }
+    [System.ComponentModel.DesignerSerializationVisibility(System.ComponentModel.DesignerSerializationVisibility.Hidden), System.ComponentModel.Browsable(false)]
+    public Api.RgPen SelectedPen
+    {
+      get
+      {
+        return penControl1.SelectedPen;
+      }
+      set
+      {
+        penControl1.SelectedPen = value;
+      }
+    }
+    [System.ComponentModel.DesignerSerializationVisibility(System.ComponentModel.DesignerSerializationVisibility.Hidden), System.ComponentModel.Browsable(false)]
+    public Api.RgSymbol SelectedSymbol
+    {
+      get
+      {
+        return symbolControl1.SelectedSymbol;
+      }
+      set
+      {
+        symbolControl1.SelectedSymbol = value;
+      }
+    }
+
+    [System.ComponentModel.DesignerSerializationVisibility(System.ComponentModel.DesignerSerializationVisibility.Hidden), System.ComponentModel.Browsable(false)]
+    public Api.RgFont SelectedFont
+    {
+      get
+      {
+        return fontControl1.SelectedFont;
+      }
+      set
+      {
+        fontControl1.SelectedFont = value;
+      }
+    }
+
+    /// <summary>
+    /// Label fonts are taken directly from the font control. InitLayerColumnSelection fills in the
+    /// per-column choices it holds.
+    /// </summary>
+    public Api.RgFont[] LabelFonts
+    {
+      get
+      {
+        return this.fontControl1.LabelFonts;
+      }
+    }
+
+    #endregion
+
+    #region SetState
+
+    /// <summary>
+    /// Until SetState is first called, the state is AllActive.
+    /// </summary>
+    private Api.MenuToolState _MenuToolState = Api.MenuToolState.AllActive;
+
+    private bool _setToolStateEnabled = true;
+    public bool SetToolStateEnabled
+    {
+      get { return this._setToolStateEnabled; }
+      set { this._setToolStateEnabled = value; }
+    }
+
+    /// <summary>
+    /// Format types without a tab, such as None, are ignored.
+    /// </summary>
+    public void SetTabVisible(Api.FormatType formatType, bool visible)
+    {
+      switch (formatType)
+      {
+        case Api.FormatType.PolygonBrush:
+          this.utcProperties.Tabs["Fill"].Visible = visible;
+          break;
+        case Api.FormatType.Pen:
+          this.utcProperties.Tabs["Pen"].Visible = visible;
+          break;
+        case Api.FormatType.Symbol:
+          this.utcProperties.Tabs["Symbol"].Visible = visible;
+          break;
+        case Api.FormatType.Font:
+          this.utcProperties.Tabs["Font"].Visible = visible;
+          break;
+        case Api.FormatType.Shadow:
+          this.utcProperties.Tabs["Shadow"].Visible = visible;
+          break;
+      }
+    }
+    /// <summary>
+    /// Any format type without a tab reports false.
+    /// </summary>
+    public override bool IsFormatTypeVisible(Api.FormatType formatType)
+    {
+      switch (formatType)
+      {
+        case Api.FormatType.PolygonBrush:
+          return this.utcProperties.Tabs["Fill"].Visible;
+        case Api.FormatType.Pen:
+          return this.utcProperties.Tabs["Pen"].Visible;
+        case Api.FormatType.Symbol:
+          return this.utcProperties.Tabs["Symbol"].Visible;
+        case Api.FormatType.Font:
+          return this.utcProperties.Tabs["Font"].Visible;
+        case Api.FormatType.Shadow:
+          return this.utcProperties.Tabs["Shadow"].Visible;
+        default:
+          return false;
+      }
+
+    }
+    /// <summary>
+    /// Tabs[0] is the Fill tab, given the order of the AddRange call in InitializeComponent. It is
+    /// selected even when it is hidden. With no tabs at all, nothing happens.
+    /// </summary>
+    public override void ActivateDefaultTab()
+    {
+      if (this.utcProperties.Tabs.Count>0)
+      {
+        this.utcProperties.Tabs[0].Active = true;
+        this.utcProperties.Tabs[0].Selected = true;
+      }
+    }
+    public override void ActivateFormatControl()
+    {
+    }
+    public void SetState(Api.MenuToolState toolState, bool activeMapLayerIsTransparent)
+    {
+      // When disabled, SetState leaves the stored tool state and every tab's visibility exactly as
+      // they were.
+      if (!_setToolStateEnabled) return;
+
+      this._MenuToolState = toolState;
+      // A transparent active map layer always hides the Fill tab, whatever flags the tool state
+      // carries.
+      if (activeMapLayerIsTransparent)
+      {
+        this.utcProperties.Tabs["Fill"].Visible = false;
+      }
+      else
+        if ((_MenuToolState &
+              (Api.MenuToolState.OObjektFill |
+              Api.MenuToolState.OObjektText |
+              Api.MenuToolState.OObjektOStruct ))!=0)
+      {
+        this.utcProperties.Tabs["Fill"].Visible = true;
+      }
+      else
+      {
+        this.utcProperties.Tabs["Fill"].Visible = false;
+      }
+      // The Pen tab is shown for fill, text, pen-pattern and structure objects, so it covers
+      // everything Fill covers plus pen patterns.
+      if ((_MenuToolState &
+              (Api.MenuToolState.OObjektFill |
+              Api.MenuToolState.OObjektText |
+              Api.MenuToolState.OObjektPenPattern |
+              Api.MenuToolState.OObjektOStruct ))!=0)
+      {
+        this.utcProperties.Tabs["Pen"].Visible = true;
+      }
+      else
+      {
+        this.utcProperties.Tabs["Pen"].Visible = false;
+      }
+      // Only the symbol flag shows the Symbol tab; no other object kind offers it.
+      if ((_MenuToolState & Api.MenuToolState.OObjektSymbol)!=0)
+      {
+        this.utcProperties.Tabs["Symbol"].Visible = true;
+      }
+      else
+      {
+        this.utcProperties.Tabs["Symbol"].Visible = false;
+      }
+
+      // Shadow follows only the fill and structure flags, so text objects get no Shadow tab.
+      if ((_MenuToolState &
+              (Api.MenuToolState.OObjektFill |
+              Api.MenuToolState.OObjektOStruct ))!=0)
+      {
+        this.utcProperties.Tabs["Shadow"].Visible = true;
+      }
+      else
+      {
+        this.utcProperties.Tabs["Shadow"].Visible = false;
+      }
+
+      // The Font tab is shown for the widest set of flags. It stays hidden only when none of these
+      // bits is set.
+      if ((_MenuToolState &
+              (Api.MenuToolState.OObjektFill |
+              Api.MenuToolState.OObjektText |
+              Api.MenuToolState.OObjektPenPattern |
+              Api.MenuToolState.OObjektSymbol |
+              Api.MenuToolState.OObjektOStruct |
+              Api.MenuToolState.OObjektFs |
+              Api.MenuToolState.OObjektFv |
+              Api.MenuToolState.OObjektTmPlus |
+              Api.MenuToolState.OObjektTmMinus ))!=0)
+      {
+        this.utcProperties.Tabs["Font"].Visible = true;
+      }
+      else
+      {
+        this.utcProperties.Tabs["Font"].Visible = false;
+      }
+      // This picks a fallback tab in the fixed order Fill, Pen, Symbol, Font, Shadow, taking the
+      // first one whose Enabled flag is set. The test reads Enabled, not the Visible flags set
+      // above, so a tab hidden here can still be chosen.
+      if (this.utcProperties.SelectedTab ==  null || (this.utcProperties.SelectedTab.Enabled==false))
+      {
+        if (this.utcProperties.Tabs["Fill"].Enabled)
+        {
+          this.utcProperties.ActiveTab =  this.utcProperties.Tabs["Fill"];
+          this.utcProperties.Tabs["Fill"].Active = true;
+          this.utcProperties.Tabs["Fill"].Selected = true;
+        }
+        else
+          if (this.utcProperties.Tabs["Pen"].Enabled)
+        {
+          this.utcProperties.ActiveTab =  this.utcProperties.Tabs["Pen"];
+          this.utcProperties.Tabs["Pen"].Active = true;
+          this.utcProperties.Tabs["Pen"].Selected = true;
+        }
+        else
+          if (this.utcProperties.Tabs["Symbol"].Enabled)
+        {
+          this.utcProperties.ActiveTab =  this.utcProperties.Tabs["Symbol"];
+          this.utcProperties.Tabs["Symbol"].Active = true;
+          this.utcProperties.Tabs["Symbol"].Selected = true;
+        }
+        else
+          if (this.utcProperties.Tabs["Font"].Enabled)
+        {
+          this.utcProperties.ActiveTab =  this.utcProperties.Tabs["Font"];
+          this.utcProperties.Tabs["Font"].Active = true;
+          this.utcProperties.Tabs["Font"].Selected = true;
+        }
+        else
+          if (this.utcProperties.Tabs["Shadow"].Enabled)
+        {
+          this.utcProperties.ActiveTab =  this.utcProperties.Tabs["Shadow"];
+          this.utcProperties.Tabs["Shadow"].Active = true;
+          this.utcProperties.Tabs["Shadow"].Selected = true;
+        }
+      }
+
+
+
+
+    }
+    #endregion
+
+    #region Palette
+
+    public void InitLayerColumnSelection(Api.MapLayer mapLayer)
+    {
+      this.fontControl1.InitLayerColumnSelection(mapLayer);
+    }
+
+    /// <summary>
+    /// This resets every child control. The fill control is also given a freshly constructed
+    /// RgBrush, so any previous brush selection is replaced.
+    /// </summary>
+    public  void Init()
+    {
+
+
+      fillControl1.init();
+        fillControl1.Init(new Api.RgBrush());
+      shadowControl1.init();
+      penControl1.init();
+      symbolControl1.init();
+      fontControl1.init();
+    }
+
+    /// <summary>
+    /// Each child control receives the style of its own kind.
+    /// </summary>
+    public void Init(Api.RgBrush brush, Api.RgPen pen,Api.RgSymbol symbol,Api.RgFont font,Api.RgShadow shadow)
+    {
+      fillControl1.Init(brush);
+      penControl1.Init(pen);
+      shadowControl1.Init(shadow);
+      symbolControl1.Init(symbol);
+      penControl1.Init(pen);
+      fontControl1.Init(font);
+    }
+
+    /// <summary>
+    /// Only the pen, symbol and font controls are asked whether a text box has focus.
+    /// </summary>
+    public override bool HasAnyTextboxFocus()
+    {
+      if (penControl1.HasAnyTextboxFocus())
+        return true;
+      if (symbolControl1.HasAnyTextboxFocus())
+          return true;
+      if (fontControl1.HasAnyTextboxFocus())
+          return true;
+
+      return false;
+    }
+
+    /// <summary>
+    /// A palette change re-runs Init, so the current selections in all tabs are reset to their
+    /// defaults before the repaint.
+    /// </summary>
+    public void PaletteChanged()
+    {
+      Init();
+      this.Refresh();
+    }
+
+    /// <summary>
+    /// This returns the mouse position, pulled back so a control of c's size stays on the screen
+    /// that holds this control. It keeps a 50 px margin horizontally and a 75 px margin vertically.
+    /// For example, on a 1920 px wide screen with a 300 px wide control and the mouse at X 1700,
+    /// 1700 + 300 exceeds 1920, so X becomes 1920 - 350 = 1570.
+    /// </summary>
+    private Point getLocation(Control c)
+    {
+      Point p = Control.MousePosition;
+      if (p.X + c.Width > Screen.FromControl(this).Bounds.Width)
+      {
+        Rectangle bounds = Screen.FromControl(this).Bounds;
+        p.X = (bounds.Width - (c.Width + 50));
+      }
+      if (p.Y + c.Height > Screen.FromControl(this).Bounds.Height)
+      {
+        p.Y = (Screen.FromControl(this).Bounds.Height - (c.Height + 75));
+      }
+      return p;
+    }
+
+    #endregion
+
+    #region dispose
+
+    protected override void Dispose(bool disposing)
+    {
+      if (disposing)
+        if (components != null)
+          components.Dispose();
+
+      base.Dispose(disposing);
+    }
+
+    #endregion
+
+    #region EventHandler
+
+    /// <summary>
+    /// Any exception thrown by a PropertySet subscriber is passed to
+    /// GuiTools.HandleUnexpectedException instead of escaping the click handler.
+    /// </summary>
+    private void ultraButton2_Click(object sender, EventArgs e)
+    {
+      try
+      {
+        if (PropertySetEvent != null)
+        {
+          PropertySetEvent(this, new EventArgs());
+        }
+      }
+      catch (Exception ex)
+      {
+        GuiTools.HandleUnexpectedException(this, ex);
+      }
+    }
+
+    #endregion
+
+    #region Component Designer generated code
+    /// <summary>
+    /// Required method for Designer support - do not modify
+    /// the contents of this method with the code editor.
+    /// </summary>
+    private void InitializeComponent()
+    {
+      Infragistics.Win.UltraWinTabControl.UltraTab ultraTab7 = new Infragistics.Win.UltraWinTabControl.UltraTab();
+      Infragistics.Win.Appearance appearance10 = new Infragistics.Win.Appearance();
+      System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(IndividualFormatControl_v13));
+      Infragistics.Win.UltraWinTabControl.UltraTab ultraTab2 = new Infragistics.Win.UltraWinTabControl.UltraTab();
+      Infragistics.Win.Appearance appearance15 = new Infragistics.Win.Appearance();
+      Infragistics.Win.UltraWinTabControl.UltraTab ultraTab4 = new Infragistics.Win.UltraWinTabControl.UltraTab();
+      Infragistics.Win.Appearance appearance13 = new Infragistics.Win.Appearance();
+      Infragistics.Win.UltraWinTabControl.UltraTab ultraTab3 = new Infragistics.Win.UltraWinTabControl.UltraTab();
+      Infragistics.Win.Appearance appearance18 = new Infragistics.Win.Appearance();
+      Infragistics.Win.UltraWinTabControl.UltraTab ultraTab5 = new Infragistics.Win.UltraWinTabControl.UltraTab();
+      Infragistics.Win.Appearance appearance17 = new Infragistics.Win.Appearance();
+      this.utpFill = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
+      this.utpPen = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
+      this.penControl1 = new SymeLor.DormeFen.Gui.Properties.PenControl();
+      this.utpSymbol = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
+      this.symbolControl1 = new SymeLor.DormeFen.Gui.Properties.SymbolControl();
+      this.utpFont = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
+      this.fontControl1 = new SymeLor.DormeFen.Gui.Properties.FontControl();
+      this.utpShadow = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
+      this.shadowControl1 = new SymeLor.DormeFen.Gui.Properties.ShadowControl();
+      this.utcProperties = new Infragistics.Win.UltraWinTabControl.UltraTabControl();
+      this.ultraTabSharedControlsPage1 = new Infragistics.Win.UltraWinTabControl.UltraTabSharedControlsPage();
+      this.utpPen.SuspendLayout();
+      this.utpSymbol.SuspendLayout();
+      this.utpFont.SuspendLayout();
+      this.utpShadow.SuspendLayout();
+      ((System.ComponentModel.ISupportInitialize)(this.utcProperties)).BeginInit();
+      this.utcProperties.SuspendLayout();
+      this.SuspendLayout();
+      // 
+      // utpFill
+      // 
+      this.utpFill.Location = new System.Drawing.Point(-10000, -10000);
+      this.utpFill.Name = "utpFill";
+      this.utpFill.Size = new System.Drawing.Size(239, 217);
+      // 
+      // utpPen
+      // 
+      this.utpPen.Controls.Add(this.penControl1);
+      this.utpPen.Location = new System.Drawing.Point(-10000, -10000);
+      this.utpPen.Name = "utpPen";
+      this.utpPen.Size = new System.Drawing.Size(239, 217);
+      // 
+      // penControl1
+      // 
+      this.penControl1.Cursor = System.Windows.Forms.Cursors.Hand;
+      this.penControl1.Dock = System.Windows.Forms.DockStyle.Fill;
+      this.penControl1.Location = new System.Drawing.Point(0, 0);
+      this.penControl1.MinimumSize = new System.Drawing.Size(200, 100);
+      this.penControl1.Name = "penControl1";
+      this.penControl1.ShowSelected = true;
+      this.penControl1.Size = new System.Drawing.Size(239, 217);
+      this.penControl1.TabIndex = 4;
+      // 
+      // utpSymbol
+      // 
+      this.utpSymbol.Controls.Add(this.symbolControl1);
+      this.utpSymbol.Location = new System.Drawing.Point(-10000, -10000);
+      this.utpSymbol.Name = "utpSymbol";
+      this.utpSymbol.Size = new System.Drawing.Size(239, 217);
+      // 
+      // symbolControl1
+      // 
+      this.symbolControl1.Dock = System.Windows.Forms.DockStyle.Fill;
+      this.symbolControl1.Location = new System.Drawing.Point(0, 0);
+      this.symbolControl1.MinimumSize = new System.Drawing.Size(166, 93);
+      this.symbolControl1.Name = "symbolControl1";
+      this.symbolControl1.ScalePalette = false;
+      this.symbolControl1.ShowSelected = false;
+      this.symbolControl1.ShowSize = true;
+      this.symbolControl1.Size = new System.Drawing.Size(239, 217);
+      this.symbolControl1.TabIndex = 0;
+      // 
+      // utpFont
+      // 
+      this.utpFont.Controls.Add(this.fontControl1);
+      this.utpFont.Location = new System.Drawing.Point(1, 1);
+      this.utpFont.Name = "utpFont";
+      this.utpFont.Size = new System.Drawing.Size(239, 217);
+      // 
+      // fontControl1
+      // 
+      this.fontControl1.ChooseSize = true;
+      this.fontControl1.Dock = System.Windows.Forms.DockStyle.Fill;
+      this.fontControl1.EnableEffect = true;
+      this.fontControl1.Location = new System.Drawing.Point(0, 0);
+      this.fontControl1.MinimumSize = new System.Drawing.Size(130, 169);
+      this.fontControl1.Name = "fontControl1";
+      this.fontControl1.Size = new System.Drawing.Size(239, 217);
+      this.fontControl1.TabIndex = 0;
+      // 
+      // utpShadow
+      // 
+      this.utpShadow.Controls.Add(this.shadowControl1);
+      this.utpShadow.Location = new System.Drawing.Point(-10000, -10000);
+      this.utpShadow.Name = "utpShadow";
+      this.utpShadow.Size = new System.Drawing.Size(239, 217);
+      // 
+      // shadowControl1
+      // 
+      this.shadowControl1.Dock = System.Windows.Forms.DockStyle.Fill;
+      this.shadowControl1.Location = new System.Drawing.Point(0, 0);
+      this.shadowControl1.MinimumSize = new System.Drawing.Size(150, 150);
+      this.shadowControl1.Name = "shadowControl1";
+      this.shadowControl1.Size = new System.Drawing.Size(239, 217);
+      this.shadowControl1.TabIndex = 0;
+      // 
+      // utcProperties
+      // 
+      this.utcProperties.Controls.Add(this.ultraTabSharedControlsPage1);
+      this.utcProperties.Controls.Add(this.utpFill);
+      this.utcProperties.Controls.Add(this.utpPen);
+      this.utcProperties.Controls.Add(this.utpSymbol);
+      this.utcProperties.Controls.Add(this.utpFont);
+      this.utcProperties.Controls.Add(this.utpShadow);
+      this.utcProperties.Dock = System.Windows.Forms.DockStyle.Fill;
+      this.utcProperties.Location = new System.Drawing.Point(0, 0);
+      this.utcProperties.Name = "utcProperties";
+      this.utcProperties.SharedControlsPage = this.ultraTabSharedControlsPage1;
+      this.utcProperties.ShowButtonSeparators = true;
+      this.utcProperties.Size = new System.Drawing.Size(241, 238);
+      this.utcProperties.Style = Infragistics.Win.UltraWinTabControl.UltraTabControlStyle.Office2003;
+      this.utcProperties.TabButtonStyle = Infragistics.Win.UIElementButtonStyle.SoftEdge;
+      this.utcProperties.TabIndex = 2;
+      this.utcProperties.TabOrientation = Infragistics.Win.UltraWinTabs.TabOrientation.BottomLeft;
+      appearance10.Image = ((object)(resources.GetObject("appearance1.Image")));
+      appearance10.ImageHAlign = Infragistics.Win.HAlign.Left;
+      ultraTab7.Appearance = appearance10;
+      ultraTab7.Key = "Fill";
+      ultraTab7.TabPage = this.utpFill;
+      appearance15.Image = ((object)(resources.GetObject("appearance2.Image")));
+      appearance15.ImageHAlign = Infragistics.Win.HAlign.Left;
+      ultraTab2.Appearance = appearance15;
+      ultraTab2.Key = "Pen";
+      ultraTab2.TabPage = this.utpPen;
+      appearance13.Image = ((object)(resources.GetObject("appearance3.Image")));
+      appearance13.ImageHAlign = Infragistics.Win.HAlign.Left;
+      ultraTab4.Appearance = appearance13;
+      ultraTab4.Key = "Symbol";
+      ultraTab4.TabPage = this.utpSymbol;
+      appearance18.Image = ((object)(resources.GetObject("appearance4.Image")));
+      appearance18.ImageHAlign = Infragistics.Win.HAlign.Left;
+      ultraTab3.Appearance = appearance18;
+      ultraTab3.Key = "Font";
+      ultraTab3.TabPage = this.utpFont;
+      appearance17.Image = ((object)(resources.GetObject("appearance5.Image")));
+      appearance17.ImageHAlign = Infragistics.Win.HAlign.Left;
+      ultraTab5.Appearance = appearance17;
+      ultraTab5.Key = "Shadow";
+      ultraTab5.TabPage = this.utpShadow;
+      this.utcProperties.Tabs.AddRange(new Infragistics.Win.UltraWinTabControl.UltraTab[] {
+            ultraTab7,
+            ultraTab2,
+            ultraTab4,
+            ultraTab3,
+            ultraTab5});
+      // 
+      // ultraTabSharedControlsPage1
+      // 
+      this.ultraTabSharedControlsPage1.Location = new System.Drawing.Point(-10000, -10000);
+      this.ultraTabSharedControlsPage1.Name = "ultraTabSharedControlsPage1";
+      this.ultraTabSharedControlsPage1.Size = new System.Drawing.Size(239, 217);
+      // 
+      // IndividualFormatControl
+      // 
+      this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Inherit;
+      this.Controls.Add(this.utcProperties);
+      this.Name = "IndividualFormatControl";
+      this.Size = new System.Drawing.Size(241, 238);
+      this.utpPen.ResumeLayout(false);
+      this.utpSymbol.ResumeLayout(false);
+      this.utpFont.ResumeLayout(false);
+      this.utpShadow.ResumeLayout(false);
+      ((System.ComponentModel.ISupportInitialize)(this.utcProperties)).EndInit();
+      this.utcProperties.ResumeLayout(false);
+      this.ResumeLayout(false);
+
+    }
+    #endregion
+  }
+}

@@ -1,0 +1,12 @@
+namespace SymeLor.DormeFen.Gui.Wizard
+{
+    /// <summary>
+    /// Has no members; it only exists as a type.
+    /// </summary>
+    class ResourceClassLoader
+    {
+        public ResourceClassLoader()
+        {
+        }
+    }
+}

@@ -1,0 +1,926 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Windows.Forms;
+using System.IO;
+
+using SymeLor.GeoMarketing.Shared;
+
+namespace SymeLor.GeoMarketing.Api
+{
+    /// <summary>
+    /// Serialized values are stored by number, so existing members must keep their numbers. Add new
+    /// members with new numbers.
+    /// </summary>
+    [Serializable]
+    public enum RegioBrushType {
+        Solid = 0,
+		Gradient = 1,
+		Pattern = 2,
+		Texture = 3
+	}
+    
+    [Serializable]
+    public enum RegioBrushGradientType {
+        Linear = 0,
+		LinearOut = 1,
+		CircleOut = 2,
+		RectangleOut = 3,  
+		BevelLinearFromUpperLeft = 4,
+		BevelLinearFromUpperRight = 5,
+		BevelLinearFromLowerLeft = 6,
+		BevelLinearFromLowerRight = 7,
+		BevelOut = 8
+	}
+    
+    [Serializable]
+    public enum RegioFontEffect {
+        None = 0, 
+		Halo = 1,
+		Rectangle = 2
+	}
+
+
+
+    /// <summary>
+    /// Describes one saved window of a workspace. The plug-in fields carry add-in state that is
+    /// handed back through IRegioPlugin2.RestoreWorkspaceItem.
+    /// </summary>
+    public struct WorkspaceItem{
+			public Form Form;
+			public string ResourceKey;
+			public FormWindowState WindowState;
+			public Point WindowLocation;
+			public Size WindowSize;
+			public float LayoutZoom;
+			/// <summary>
+			/// A plain int rather than the LayoutZoomType enum, so any stored number passes through
+			/// unchecked.
+			/// </summary>
+			public int LayoutZoomType;
+			public Point LayoutPosition;
+			public int LayerTableTopRow;
+			public bool IsActive;
+			public int ActiveMapKey;
+			public bool IsMapMaximized;
+			public int ActivePageKey;
+			/// <summary>
+			/// Identifies the plug-in that owns PluginData, so the item can be routed back to that
+			/// plug-in on restore.
+			/// </summary>
+			public Guid PluginGuid;
+			/// <summary>
+			/// Per the RestoreWorkspaceItem contract, this may be null when no extra data was
+			/// saved.
+			/// </summary>
+			public MemoryStream PluginData;
+	}
+
+
+
+    /// <summary>
+    /// Menu customization for add-ins. The Guid passed to each method ties the menus and tools it
+    /// creates to the calling plug-in.
+    /// </summary>
+    public interface IMenu {
+        /// <summary>
+        /// Creates a new custom menu with the items of the original application toolbar
+        /// </summary>
+        /// <param name="guid">Plugin GUID</param>
+        ICustomMenu CreateCustomMenu(Guid guid);
+        /// <summary>
+        /// Creates a new custom menu from the toolbar layout stored in the given memory stream
+        /// </summary>
+        /// <param name="guid">Plugin GUID</param>
+        /// <param name="ms">Memory stream, expected as data part of a IRegioPlugin2 workspace item</param>
+        ICustomMenu CreateCustomMenu(Guid guid, MemoryStream ms);
+        /// <summary>
+        /// Returns the custom menu with the given GUID and Main Toolbar Key. Returns Null if there is no matching menu
+        /// </summary>
+        /// <param name="guid">Plugin GUID of the custom toolbar</param>
+        /// <param name="MainToolbarKey">Main Toolbar key</param>
+        ICustomMenu GetCustomMenu(Guid guid, String MainToolbarKey);
+        /// <summary>
+        /// Adds the given (new) custom menu
+        /// </summary>
+        /// <param name="cm">Custom menu</param>
+        void AddCustomMenu(ICustomMenu cm);
+        /// <summary>
+        /// Removes the given custom menu and replaces it transparently with its parent menu 
+        /// </summary>
+        /// <param name="cm">Custom menu</param>
+        void RemoveCustomMenu(ICustomMenu cm);
+        /// <summary>
+        /// Replaces the active menu with the given custom menu
+        /// </summary>
+        /// <param name="cm">Custom menu</param>
+        void ReplaceWithCustomMenu(ICustomMenu cm);
+        /// <summary>
+        /// Replaces the active (custom) menu with the original menu 
+        /// </summary>
+        void RestoreOriginalMenu();
+        
+        /// <summary>
+        /// Creates a tool on the active custom menu
+        /// </summary>
+        /// <param name="guid">Plugin GUID</param>
+        /// <param name="ToolKey">Tool key, must be unique on the menu</param>
+        /// <param name="mts">Menu state flags determining the visibility on the menu</param>
+        ICustomTool CreateAddInTool(Guid guid, String ToolKey, MenuToolState mts);
+        /// <summary>
+        /// Removes the given custom tool from its parent tool bar
+        /// </summary>
+        void RemoveAddInTool(ICustomTool ct);
+        
+        /// <summary>
+        /// Sets the inner visibility and enabled state of add-in custom menu elements and of the add-in botton bar group to true.  
+        /// </summary>
+        void SetAddInToolbarAutoVisible();
+        /// <summary>
+        /// Returns all main custom menu keys currently registered 
+        /// </summary>
+        String[] GetMainMenuKeys();
+    }
+
+
+    /// <summary>
+    /// This is the basic RegioGraph plugin interface used for all RegioGraph-interaction with plug-ins
+    /// </summary>
+    public interface IRegioPlugin {
+        /// <summary>
+        /// This method is called by the application when RegioGraph has been fully initialized
+        /// </summary>
+        void SetApplication(RegioApplication app);
+        /// <summary>
+        /// This method is called by the application when the application is closed
+        /// </summary>
+        void Dispose();
+        /// <summary>
+        /// This method is called by the application to determine the unique identifier of the plugin
+        /// </summary>
+        Guid GetGuid();
+        /// <summary>
+        /// This method is called by the application to determine the human readable name of the plugin 
+        /// </summary>
+        string GetName();
+        /// <summary>
+        /// This method is called by the application after all other plugins are initialized, and the program is ready to go.
+        /// </summary>
+        void GuiInitialized();
+        /// <summary>
+        /// This method is called by the application to query the plugin if it has to
+        /// restore a specific workspace on startup
+        /// </summary>
+        void SetDefaultWorkspace();
+        /// <summary>
+        /// This method is called by the application when dockable controls 
+        /// from this plugin must be restored at program startup.
+        /// </summary>
+        /// <returns>A new Dockable contol for the specified
+        /// key, or null if the key is not recognized by the plugin</returns>
+        IDockableControl CreateDockableControl(string key);
+        /// <summary>
+        /// This method is called by the application when the user has closed a dockable control from this plugin.
+        /// </summary>
+        /// <param name="key">Key of the control, has been returned in CreateDockableControl by the plugin</param>
+        void DockableControlClosed(string key);
+
+    }
+
+
+    /// <summary>
+    /// Adds session and workspace persistence and shutdown notifications. A plug-in is only asked
+    /// for these when it implements this interface rather than the base IRegioPlugin.
+    /// </summary>
+    public interface IRegioPlugin2 : IRegioPlugin {
+        /// <summary>
+        /// This method is called by the application to determine if plugin does have additional session data 
+        /// </summary>
+        /// <returns>True if there a data, False otherwise</returns>
+        bool HasSessionData();
+        /// <summary>
+        /// This method is called by the application. The xml element &lt;plugin name="GUID"&gt; has already be created by the application. 
+        /// The plugin can creator its own xml-data to the current xmlwriter.
+        /// </summary>
+        void SaveSessionData(System.Xml.XmlWriter writer);
+        /// <summary>
+        ///  This method is called by the application. 
+        ///  The plugin can read its own xml-data from the xmlReader. When the method is called the xmlReader is positioned on the 
+        ///  current element which in the normal case is &lt;plugin name="GUID"&gt; element.
+        ///  After this method is executed the plugin MUST leaf the xmlReader positooned to the starting element &lt;plugin name="GUID"&gt;
+        /// </summary>
+        void LoadSessionData(System.Xml.XmlReader reader);
+        /// <summary>
+        /// This method is called by the application to query the plugin if it has to restore a passed workspace. 
+        /// </summary>
+        /// <param name="windowState">Window state of the workspace item</param>
+        /// <param name="windowLocation">Location of the workspace item</param>
+        /// <param name="windowSize">Size of the workspace item</param>
+        /// <param name="ms">MemoryStream containing workspace data, is NULL id no additional data is saved with the workspace item </param>
+        void RestoreWorkspaceItem(FormWindowState windowState, Point windowLocation, Size windowSize, MemoryStream ms);
+        /// <summary>
+        /// This method is called by the application before the project is closed
+        /// </summary>
+        void ProjectClosing();
+        /// <summary>
+        /// This method is called by the application before the main window is closed
+        /// </summary>
+        void MainWindowIsClosing();
+        /// <summary>
+        /// This method is called by the application before the app is closed
+        /// </summary>
+        void ApplicationQuitting();
+    }
+
+
+    /// <summary>
+    /// Hooks for project member recovery. Open files are closed and then reopened, and
+    /// CloseAllResources is only the follow-up when reopening fails.
+    /// </summary>
+    public interface IRegioPlugin3 : IRegioPlugin2 {
+        /// <summary>
+        /// This method is called by the application when open files are about to be closed for project member recovery
+        /// </summary>
+        bool BeforeCloseAllResources();
+        /// <summary>
+        /// This method is called by the application when after project member recovery reopening of files failed.
+        /// </summary>
+        void CloseAllResources();
+    }
+
+
+
+    public enum InfoBrowserDisplayMode
+    {
+        /// <summary>
+        /// The infobrowser shows INFOs for objects inside layers showing as 'visible' in the control
+        /// </summary>
+        SelectedLayers,
+        /// <summary>
+        /// The infobrowser shows INFOs for objects inside layers that are not invisible in the legendcontrol
+        /// </summary>
+        AllLayers
+    }
+
+    /// <summary>
+    /// Numbered column by column: Left is 1 to 3, Center is 4 to 6, Right is 7 to 9, with Top,
+    /// Middle, Bottom inside each column. Value = column * 3 + row + 1, so BottomCenter = 1 * 3 + 2
+    /// + 1 = 6. Zero means no alignment is set.
+    /// </summary>
+    public enum LabelAlignment
+    {
+        Undefined = 0,
+        TopLeft = 1,
+        MiddleLeft = 2,
+        BottomLeft = 3,
+        TopCenter = 4,
+        MiddleCenter = 5,
+        BottomCenter = 6,
+        TopRight = 7,
+        MiddleRight = 8,
+        BottomRight = 9
+    }
+
+    public enum LabelAlignmentType
+    {
+        Undefined,
+        /// <summary>
+        /// Relative to the origin of the labelled object
+        /// </summary>
+        ObjectAligned,
+        /// <summary>
+        /// The label center can be freely positioned to any point on the display / Printing page 
+        /// </summary>
+        Free,
+        /// <summary>
+        /// The label center can be freely positioned to any point on the display / Printing page,
+        /// the label anchor point is connected to the origin of the Databall or Pie by a connection line.
+        /// </summary>
+        FreeWithLine,
+        /// <summary>
+        /// The Label can be moved on a path through the databall or pie origin
+        /// </summary>
+        OnLine
+    }
+
+    public enum LabelColumnAlignment
+    {
+        Undefined = 0,
+        Left = 1,
+        Center = 2,
+        Right = 3
+    }
+
+    /// <summary>
+    /// Angle is anti-clockwise in degrees, kept in the 0 to 359 range.
+    /// </summary>
+    public struct LabelDescription
+    {
+        /// <summary>
+        /// If true display anchor point on maps and layouts.
+        /// </summary>
+        public bool DisplayAtLabelPoint;
+        /// <summary>
+        /// If true display the label connection line on maps and layouts (if it exists; only for LabelAlign type FreeWithLine).
+        /// </summary>
+        public bool DrawConnectionLine;
+        /// <summary>
+        /// Pen for connection line.
+        /// </summary>
+        public RgPen ConnectionLinePen;
+        /// <summary>
+        /// Label anchor point position outside/inside of label.
+        /// </summary>
+        public ContentAlignment OuterAlignment;
+        /// <summary>
+        /// Alignment of the single lines of a multiline label content.
+        /// </summary>
+        public HorizontalAlignment InnerAlignment;
+        /// <summary>
+        /// Anti-clockwise label rotation angle (0 - 359 degrees).
+        /// </summary>
+        public float Angle;
+    }
+
+    public enum LabelVisibilityMode
+    {
+        Invisible,
+        Visible,
+        OverlapControl,
+        Undefined
+    }
+
+
+    /// <summary>
+    /// The value 2 is not assigned. Keep FloatingPoint at 3 so stored numbers still match.
+    /// </summary>
+    public enum LayerColumnType {
+        String = 0,
+        Integer = 1,
+        FloatingPoint = 3
+    }
+
+    /// <summary>
+    /// Flags, so one event can report several kinds of change at once, for example ObjectCount |
+    /// TableStructure = 5.
+    /// </summary>
+    [Flags]
+    public enum LayerContentChangeEventInfo {
+        ObjectCount = 1,
+        ObjectSortOrder = 2,
+        TableStructure = 4
+    }
+    public delegate void LayerContentChangedHandler(Layer layer, LayerContentChangeEventInfo ChangeInfo);
+    public delegate void LayerDataChangedHandler(Layer layer, int startRow, int endRow);
+    public delegate void LayerDistrictingLockChangedHandler(Layer layer, int[] Indices);
+
+    /// <summary>
+    /// Same order and values (0 to 3) as the obsolete Import.MatchType, so the two convert by a
+    /// plain numeric cast.
+    /// </summary>
+    public enum LayerImportMatching
+    {
+        Exact,
+        ChooseNext,
+        ChoosePrev,
+        ChooseNearest
+    }
+
+
+    public enum LayerImportResultType
+    {
+        Ok,
+        NotFound,
+        FormatError,
+        // indicates that the import result is not valid must be updated
+        UpdateOnGecode
+    }
+
+    /// <summary>
+    /// Starts at 1 with Undefined at -1, so zero matches no member. A default-initialized field
+    /// therefore does not read as Individual.
+    /// </summary>
+    public enum LayerPresentationType {
+        Undefined = -1,
+        Individual = 1,
+        Simple = 2,
+		Prism = 3,
+		Charts = 4,
+		Grid = 5,
+		Portfolio = 6,
+		Characteristics = 7,
+		Symbol = 8,
+		SymbolPortfolio = 9,
+		DotDensity = 10,
+		Abc = 11,
+		AbcLimited = 12,
+		DistanceToNextLocation = 13,
+		DistanceToMatchedLocation = 14,
+		Radial = 15,
+		MatchedRadial = 16,
+		StarDistances = 17,
+		StarCharacteristics = 18,
+		RubiniDistances = 19,
+		RubiniCharacteristics = 20,
+		Pictogram = 21,
+		Symbol3DPortfolio = 22,
+		Delaunay = 23,
+		Stream = 24
+	}
+
+    public delegate void LayerProjectionChangedHandler(Layer layer);
+    public delegate void LayerSegmentationChangedHandler(Layer layer);
+    public delegate void LayerSelectionChangedHandler(Layer layer, int[] Indices);
+
+    /// <summary>
+    /// Unknown is -1 so that Polygon can keep the value 0.
+    /// </summary>
+    public enum LayerType {
+        Unknown = -1,
+        Polygon = 0,
+        Line = 1,
+        Point = 2,
+        Object = 3
+    }
+
+    public enum LayoutClickType {
+        /// <summary>
+        /// Select layout element(s) into a new list or adds element(s) to an existing list of selected elements
+        /// </summary>
+        Select,
+        /// <summary>
+        /// Select layout element by radius into a new list or adds resulting elements to an existing list of selected elements
+        /// </summary>
+        SelectByRadius,
+        /// <summary>
+        /// Select layout element by polygon into a new list or adds resulting elements to an existing list of selected elements
+        /// </summary>
+        SelectByPolygon,
+        /// <summary>
+        /// Select layout element by drive distance into a new list or adds resulting elements to an existing list of selected elements
+        /// </summary>
+        SelectByDriveDistance,
+        /// <summary>
+        /// Select layout element by drive time into a new list or adds resulting elements to an existing list of selected elements
+        /// </summary>
+        SelectByDriveTime,
+        /// <summary>
+        /// Drag rectangle and zoom into it
+        /// </summary>
+        Zoom,
+        /// <summary>
+        /// Move content of visible area
+        /// </summary>
+        Pan,
+        InsertRect,
+        InsertCircle,
+        InsertRoundRect,
+        InsertPolyline,
+        /// <summary>
+        /// Insert polygon element
+        /// </summary>
+        InsertPolygon,
+        /// <summary>
+        /// Create fix point with or without drive time or drive distance isochrone
+        /// </summary>
+        InsertPoint,
+        /// <summary>
+        /// Insert text element
+        /// </summary>
+        InsertText,
+        /// <summary>
+        /// Insert OLE element
+        /// </summary>
+        InsertOle,
+        /// <summary>
+        /// Insert map element
+        /// </summary>
+        InsertMap,
+        /// <summary>
+        /// Insert table element
+        /// </summary>
+        InsertTable,
+        /// <summary>
+        /// Insert chart element
+        /// </summary>
+        InsertChart,
+        /// <summary>
+        /// Insert table of contents element
+        /// </summary>
+        InsertTOC,
+        InsertImageFromFile,
+        InsertImageFromPalette,
+        /// <summary>
+        /// Obsolete: This click type is no longer used
+        /// </summary>
+        [Obsolete("This click type is no longer used")]
+        PickFormat,
+        /// <summary>
+        /// Adds analysis region to active map, used internally after ReArrange
+        /// </summary>
+        AddToOwner,
+        /// <summary>
+        /// Re-arrange template contents when zoom-ratio changes
+        /// </summary>
+        ReArrange,
+        /// <summary>
+        /// Obsolete: This click type is no longer used
+        /// </summary>
+        [Obsolete("This click type is no longer used")]
+        GetInfo,
+        /// <summary>
+        /// Obsolete: This click type is no longer used
+        /// </summary>
+        [Obsolete("This click type is no longer used")]
+        GetInfoByCircle,
+        /// <summary>
+        /// Obsolete: This click type is no longer used
+        /// </summary>
+        [Obsolete("This click type is no longer used")]
+        GetInfoByPolygon,
+        /// <summary>
+        /// Obsolete: This click type is no longer used
+        /// </summary>
+        [Obsolete("This click type is no longer used")]
+        GetInfoInsideRegion,
+        /// <summary>
+        /// Obsolete: This click type is no longer used
+        /// </summary>
+        [Obsolete("This click type is no longer used")]
+        GetInfoInsidePerimeter,
+        /// <summary>
+        /// Obsolete: This click type is no longer used
+        /// </summary>
+        [Obsolete("This click type is no longer used")]
+        GetInfoInsideBuffer,
+        ShowDistance,
+        PasteFormat,
+        InsertLegend,
+        InsertMapScale,
+        InsertNorthArrow,
+        None
+    }
+
+	public delegate void LayoutContentChangedHandler(Layout layout);
+	public delegate void LayoutElementChangedHandler(ProjectResource resource, int elementKey);
+	public enum LayoutElementContainerType {
+		Unknown = 0, 
+		ObjectLayer = 1, 
+		Layout = 2
+	}
+    public enum LayoutElementStretchType {
+        Unknown = -1,
+        UpperLeft = 0,
+        Upper = 1,
+        UpperRight = 2,
+        Right = 3,
+        BottomRight = 4,
+        Bottom = 5,
+        BottomLeft = 6,
+        Left = 7
+	}
+
+    public delegate void LayoutElementsDeletingHandler(Layout layout, int[] keys);
+    /// <summary>
+    /// Values start at 16. Keep the existing numbers, because callers may store or compare them as
+    /// integers.
+    /// </summary>
+    public enum LayoutLengthUnit {
+        Centimeter = 16,
+        Millimeter = 17,
+        Inch = 18
+	}
+
+    public delegate void LayoutPagesChangedHandler(Layout layout, object[] pageKeys);
+    [Obsolete]
+    public delegate void LayoutRefreshRequiredHandler(Layout layout, RECTANGLE[] InvalidRects);
+    [Obsolete]
+    public delegate void LayoutSizeChangedHandler(Layout layout);
+
+    /// <summary>
+    /// All members are negative.
+    /// </summary>
+    public enum LayoutZoomType {
+        Width = -1,
+        Height = -2,
+        Page = -3,
+        Custom = -4
+    }
+	public delegate void LoadPluginFailedHandler(string PluginName, string MethodName, string Description);
+	public delegate void MapBookmarksChangedHandler(Map map);
+	public delegate void MapContentChangedHandler(Map map);
+
+	public struct MapGridDescription {
+		public bool Visible;
+			public RgPen Pen;
+			public int Spacing;
+			public bool LabelsVisible;
+			public RgFont LabelFont;
+			public MapGridLabelStyle LabelStyle;
+	}
+
+	public enum MapGridLabelStyle{
+			DecimalDegree,
+			DegreeMinuteSecond
+	}
+
+	public enum MapLayerGroupVisibility {
+		Visible, NotVisible, Undefined
+	}
+
+	/// <summary>
+	/// All = -1 sets every bit, so it also covers flags that are added later. None = 0 selects
+	/// nothing.
+	/// </summary>
+	[Flags]
+	public enum MapLayerSettingsSaveLoadFlags {
+		Brushes = 0x1, 
+		Pens = 0x2, 
+		Symbols = 0x4,
+		Fonts = 0x8, 
+		LabelVisibility = 0x10, 
+		LabelPosition = 0x20, 
+		AttributeBehaviour = 0x40,
+		VisibilityRanges = 0x80, 
+		Projection = 0x100, 
+		SymbolPoints = 0x200, 
+		Quickinfo = 0x400, 
+		Shadow = 0x800,
+		ObjectVisibility = 0x1000, 
+		None = 0, 
+		All = -1
+	}
+	public delegate void MapLayerStateChangedHandler(MapLayer.StateChangeStyle changestyle, MapLayer maplayer, MapLayer OldWorkLayer);
+	public delegate void MapLayersStateChangeHandler(Map map);
+    [Obsolete("This handler is no longer used. It is replaced by NorthArrowElementChangedHandler")]
+	public delegate void MapNorthArrowChangedHandler(Map map);
+    [Obsolete("This handler is no longer used. It is replaced by MapScaleElementChangedHandler")]
+	public delegate void MapScaleChangedHandler(Map map);
+    public delegate void MapScaleElementChangedHandler(MapScaleElement mapScaleElement);
+	public enum MapScaleType{
+		TextColon, 
+		TextTilde,
+		Distance, 
+		DistanceDivided, 
+		DistanceBlackWhite, 
+		DistanceSnake
+	}
+
+    public delegate void MapViewChangedHandler(Map map);
+
+    /// <summary>
+    /// Flags. MapLayer = 0xF0 is the four map layer states (0x10 to 0x80), Table = 0xF00 is the
+    /// four table states (0x100 to 0x800), and All = 0xFFF is every state from NoProject to
+    /// ObjectTable.
+    /// </summary>
+    [Flags]
+    public enum MenuToolState {
+        /// <summary>
+        /// -1 has every bit set, so a flag test such as (state &amp; Map) != 0 is also true for
+        /// Undefined. Compare for equality first.
+        /// </summary>
+        Undefined = -1,
+        /// <summary>
+        /// Zero means no state, so a tool with Never matches no state.
+        /// </summary>
+        Never = 0,
+        NoProject = 0x1,
+        Project = 0x2,
+		Layout = 0x4, 
+		Map = 0x8, 
+		PointMapLayer = 0x10,
+		PolygonMapLayer = 0x20, 
+		LineMapLayer = 0x40, 
+		ObjectMapLayer = 0x80, 
+		PointTable = 0x100, 
+		PolygonTable = 0x200, 
+		LineTable = 0x400, 
+		ObjectTable = 0x800,
+		MapLayer = 0xf0, 
+		Table = 0xf00, 
+		All = 0xfff
+	}
+
+	public enum NewProjectAction{
+		EmptyProject, 
+		EmptyWorksheet, 
+		DefaultMap, 
+		Nothing
+	}
+
+	public delegate void NorthArrowElementChangedHandler(NorthArrowElement northArrowElement);
+
+	public enum NorthArrowType
+	{
+        Triangle,
+        NArrow,
+        CompassRoseBlackCircle,
+        CompassRoseBlackWhite
+    }
+
+    public delegate void PageContentChangedHandler(Page page);
+    public delegate void PageRefreshRequiredHandler(Page page, RECTANGLE[] InvalidRects);
+    public delegate void PageSizeChangedHandler(Page page);
+
+    [Serializable]
+    public enum PenDashStyle {
+		Solid = 0, 
+		Dash = 1, 
+		Dot = 2, 
+		DashDot = 3, 
+		DashDotDot = 4, 
+		WideDash = 5, 
+		LongDash = 6,
+		WideDashDot = 7,
+		LongDashDotDot = 8, 
+		DashDotDotDot = 9,
+		LongDenseDash = 10, 
+		ShortWideDash = 11,
+		WideDot = 12 
+	}
+
+	public delegate void PluginCallCausesExceptionHandler(string PluginName, string MethodName, string Description);
+
+    [Serializable]
+    public enum PolygonPenStyle
+    {
+        InsidePolygon = 0,
+        OnPolygon = 1
+    }
+
+    public enum PreviewBackground {
+        ControlColor = 0,
+        White = 1,
+        LightBlue = 2,
+        Rhombus = 3,
+        CheckerBoard = 4,
+        Circle = 5,
+        Weave = 6,
+        None = 7
+	}
+
+	public delegate void PreviewRefreshRequiredHandler(Layout layout, int[] pageKeys);
+	public delegate void ProjectContentChangedHandler(string[] NewResourceKeys, string[] DeletedResourceKeys);
+	public delegate void ProjectMembersRecoveredHandler(string[] ResourceKeys);
+	public enum ProjectResourceType{
+		Unknown = -1, 
+		Layout = 0, 
+		Layer = 1
+	}
+
+	/// <summary>
+	/// Name and integer range for one projection parameter. DefaultValue is expected to lie within
+	/// MinValue to MaxValue.
+	/// </summary>
+	public struct ProjectionParameterDescription{
+			public string Name;
+			public int MinValue;
+			public int MaxValue;
+			public int DefaultValue;
+	}
+
+	public enum ProjectionType{
+		CylindricalEquidistant = 0, 
+		CylindricalEqualArea = 1, 
+		Mercator = 2, 
+		TransverseMercator = 3,
+		ConicEquidistant = 4, 
+		AlbersConicEqualArea = 5, 
+		LambertConicConformal = 6,
+		AzimuthalEquidistant = 7, 
+		AzimuthalEqualArea = 8, 
+		Stereographic = 9, 
+		Orthographic = 10, 
+		Gnomonic = 11, 
+		EckertIII = 12, 
+		EckertIV = 13, 
+		EckertV = 14, 
+		EckertVI = 15, 
+		Mollweide = 16, 
+		Sinusoidal = 17,
+		Unknown = -1
+	}
+
+    /// <summary>
+    /// Returning true means the handler filled in the description through the ref argument.
+    /// </summary>
+    public delegate bool QueryUnknownTransactionDescriptionHandler(string descriptionKey, ref string description);
+
+    public enum QuickInfoMode
+    {
+        /// <summary>
+        /// Show quickinfo for all layers
+        /// </summary>
+        ShowForAllLayers = 0,
+        /// <summary>
+        /// Show quickinfo only if layer is hit by mouse pointer and selected in
+        /// </summary>
+        ShowForSelectedLayers = 1
+    }
+
+    /// <summary>
+    /// The low four bits are combinable switches. The named modes are preset combinations of them:
+    /// GreaterA = 6 (IncludeUpper | ShowLower), SmallerA = 9 (IncludeLower | ShowUpper),
+    /// GreaterEqualA = 5 (IncludeLower | ShowLower), SmallerEqualA = 10 (IncludeUpper | ShowUpper).
+    /// </summary>
+    [Flags]
+    public enum RangeBoundsMode {
+        IncludeLower = 0x1, 
+        IncludeUpper = 0x2, 
+        ShowLower = 0x4, 
+        ShowUpper = 0x8, 
+        GreaterA = 6, 
+        SmallerA = 9, 
+        GreaterEqualA = 5, 
+        SmallerEqualA = 10, 
+        /// <summary>
+        /// 13 = IncludeLower | ShowLower | ShowUpper.
+        /// </summary>
+        GreaterEqualA_SmallerB = 13,
+		/// <summary>
+		/// 14 = IncludeUpper | ShowLower | ShowUpper.
+		/// </summary>
+		GreaterA_SmallerEqualB = 14
+	}
+
+	public enum RangeCalcMode{
+		EqualDistance, 
+		EqualNumber, 
+		Natural, 
+		Logarithmic, 
+		Statistical
+	}
+
+
+
+	public enum RelationType{
+		AggregationHierarchy = 0, 
+		GeoPosition = 1, 
+		ColumnValues = 2, 
+		Custom = 3, 
+		Inferred = 4, 
+		NearestPoint = 5
+	}
+
+	public delegate void ResourceClosingHandler(ProjectResource r);
+	public delegate void ResourceFolderChangedHandler(string ResourceKey, ProjectFolder NewFolder);
+	public delegate void ResourceRenamedHandler(string ResourceKey, string NewName);
+	public delegate void ResourceRevertedHandler(ProjectResource resource);
+	public enum RgLayoutElementType
+	{
+		Rectangle = 0, 
+		RoundRectangle = 1, 
+		Ellipse = 2, 
+		Polyline = 3, 
+		Polygon = 4, 
+		Text = 5,
+		Map = 6, 
+		Image = 7, 
+		Ole = 8, 
+		Group = 9, 
+		Legend = 10, 
+		MapLegend = 11, 
+		Table = 12, 
+		Chart = 13,
+		TOC = 14, 
+        /// <summary>
+        /// MapScale and NorthArrow share the value 15, so a switch or a numeric comparison cannot
+        /// tell them apart.
+        /// </summary>
+        MapScale = 15,
+        NorthArrow = 15
+    }
+
+    public enum RgMapLegendItemType
+    {
+        MapItem = 0,
+        FreeText = 1
+    }
+
+    /// <summary>
+    /// Headings start at 0, so the heading level is value + 1 (Heading3 = 2 gives level 3).
+    /// Standard and Unknown are negative so they stay outside that range.
+    /// </summary>
+    public enum TextElementCategory {
+        Unknown = -2,
+        Standard = -1,
+        Heading1 = 0,
+        Heading2 = 1,
+        Heading3 = 2,
+        Heading4 = 3,
+        Heading5 = 4
+    }
+
+    public delegate void SettingChangedHandler(Settings.SettingType st, object OldValue, object NewValue);
+
+    public enum SettingValidity
+    {
+        NoObjectsTested,
+        ValidForAll,
+        Invalid
+    }
+
+    public delegate void UndoRedoHandler(ProjectResource resource, string UndoRedoCode);
+    public delegate void UndoStackChangedHandler(ProjectResource resource);
+    public delegate void ZoomRectChangedHandler(Map map);
+}

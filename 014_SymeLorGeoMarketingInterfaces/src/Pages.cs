@@ -1,0 +1,50 @@
+using System;
+
+namespace SymeLor.GeoMarketing.Interfaces
+{
+	/// <summary>
+	/// specifies what changed on a parented change
+	/// </summary>
+	[Flags]
+	public enum ProjectChangeTypes
+	{
+		/// <summary>
+		/// object will change in every way (unused)
+		/// </summary>
+		Unspecified				= -1,
+		/// <summary>
+		/// no changes at all
+		/// </summary>
+		Unchanged				= 0,
+
+		/// <summary>
+		/// children folders or project objects have changed (i.e. a zoom has been added or removed)
+		/// </summary>
+		ChildrenChanged			= 1,
+	}
+
+	/// <summary>
+	/// specifies what changed on a project folder
+	/// </summary>
+	[Flags]
+	public enum ProjectFolderChangeTypes
+	{
+		/// <summary>
+		/// object will change in every way (unused)
+		/// </summary>
+		Unspecified			= -1,
+		/// <summary>
+		/// no changes at all
+		/// </summary>
+		Unchanged			= 0,
+		
+		/// <summary>
+		/// parent folder has changed
+		/// </summary>
+		ParentChanged		= 1,
+		/// <summary>
+		/// folder has been renamed
+		/// </summary>
+		NameChanged			= 2,
+	}
+}

@@ -1,0 +1,326 @@
+using System;
+using System.Drawing;
+using System.Drawing.Text;
+using System.Web;
+using System.Linq;
+
+using SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.BackendCache;
+using SymeLor.GeoMarketing.Exceptions;
+
+namespace SymeLor.GeoMarketing.Backend {
+    internal partial class ChartDrawHelper {
+        /// <summary>
+        /// Draws every configured chart at one layout point. All array parameters are parallel to
+        /// _descriptions: entry i holds the data, ranges and columns for description i, so they
+        /// must have the same length and order.
+        /// </summary>
+        public void DrawChart(PointF layoutPoint, decimal[][,] values, decimal[][] minima, decimal[][] maxima, decimal[] maxSums, decimal[] maxSpans, decimal[] maxPosNeg, Column[][] columns, string[][] objectNames) {
+            for (int index = 0; index < this._descriptions.Length; ++index) {
+                PointF clipBoxPixelFloat = this._drawManager.LDC.FromLayoutToClipBoxPixel_Float(layoutPoint);
+                // Cancellation is checked before each chart, so a cancelled draw can leave the
+                // first charts of an object drawn and the rest missing.
+                if (this._drawManager.Cancelled) {
+                    return;
+                }
+                switch (this._descriptions[index].Type) {
+                    case ChartType.TYP_LINECHART:
+                    case ChartType.TYP_SMOOTHLINECHART:
+                    this.DrawLineChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxSpans[index], (PointF[]) this._chartHelpers[index].AdditionalCache, columns[index], this._pixelSizes[index], this._scaleFactors[index], objectNames[index]);
+                        continue;
+                    case ChartType.TYP_BARCHART2D:
+                    case ChartType.TYP_BARCHART3D:
+                    case ChartType.TYP_STRUCTURBAR2D:
+                    this.DrawBarChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], (decimal[,]) this._chartHelpers[index].AdditionalCache, minima[index], maxima[index], maxSpans[index], columns[index], this._pixelSizes[index], this._scaleFactors[index], objectNames[index]);
+                        continue;
+                    case ChartType.TYP_GENESTCHART:
+                    case ChartType.TYP_LINSTACKCHART:
+                        this.DrawStackChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxSums[index], maxPosNeg[index], columns[index], this._pixelSizes[index], this._scaleFactors[index], objectNames[index]);
+                        continue;
+                    case ChartType.TYP_CIRCLECHART:
+                    case ChartType.TYP_PIECHART:
+                    case ChartType.TYP_BUBBLECHART:
+                    this.DrawPieChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], (float[]) this._chartHelpers[index].AdditionalCache, maxSums[index], columns[index], this._pixelSizes[index], objectNames[index]);
+                        continue;
+                    case ChartType.TYP_SEGMENTCHART:
+                    case ChartType.TYP_VARIABLESEGMENTCHART:
+                    case ChartType.TYP_DIVIDEDVARSEGMENTCHART:
+                    this.DrawSegmentChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxima[index], ((float[][]) this._chartHelpers[index].AdditionalCache)[0], ((float[][]) this._chartHelpers[index].AdditionalCache)[1], columns[index], this._pixelSizes[index], objectNames[index]);
+                        continue;
+                    case ChartType.TYP_STARCHART:
+                    case ChartType.TYP_EQUALSTARCHART:
+                    this.DrawStarChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxima[index], (ChartDrawHelper.StarChartHelper) this._chartHelpers[index].AdditionalCache, columns[index], this._pixelSizes[index], objectNames[index]);
+                        continue;
+                    case ChartType.TYP_ITEMPICTOGRAM:
+                    case ChartType.TYP_CUBEPICTOGRAM:
+                    case ChartType.TYP_PANELPICTOGRAM:
+                    case ChartType.TYP_COLUMNPICTOGRAM:
+                    case ChartType.TYP_DIVSTRUCTCOLUMNPICTOGRAM:
+                    case ChartType.TYP_DIVSTRUCTCUBEPICTOGRAM:
+                    // Plain pictograms count a single series. Divided-structure pictograms count
+                    // one per value series, as reported by GetLength.
+                    int length = 1;
+                        int num1 = 0;
+                        switch (this._descriptions[index].Type) {
+                            case ChartType.TYP_COLUMNPICTOGRAM:
+                            case ChartType.TYP_PANELPICTOGRAM:
+                            case ChartType.TYP_CUBEPICTOGRAM:
+                            length = 1;
+                                break;
+                            case ChartType.TYP_DIVSTRUCTCOLUMNPICTOGRAM:
+                            case ChartType.TYP_DIVSTRUCTCUBEPICTOGRAM:
+                            length = ChartDrawHelper.GetLength(values[index], this._descriptions[index].SingleObjects);
+                                break;
+                        }
+                        float unitsPerCube = this._descriptions[index].UnitsPerCube;
+                        // A zero UnitsPerCube would divide by zero below, so it is treated as one
+                        // unit per cube.
+                        if ((double) unitsPerCube == 0.0)
+                            unitsPerCube = 1f;
+                        if (this._descriptions[index].SingleObjects) {
+                        // For single objects, the cube count is the number of objects times the
+                        // larger of the maximum and the negated minimum, divided by units per
+                        // cube. For example, 5 objects with maximum 120, minimum -30 and 50 units
+                        // per cube give round(5 * 120 / 50) = 12.
+                        num1 = (int) Math.Round((double) (values[index].GetLength(1) * (float) Math.Max(maxima[index][0], -minima[index][0]) / unitsPerCube));
+                        } else {
+                        // Otherwise each of the first length series is rounded on its own and the
+                        // results are summed. For example, maxima 120 and 80 with 50 units per
+                        // cube give round(2.4) + round(1.6) = 2 + 2 = 4, not round(4.0) = 4 by
+                        // chance. Ranges of 130 and 130 give 3 + 3 = 6.
+                        for (int index1 = 0; index1 < length; ++index1) {
+                            num1 += (int) Math.Round((double) ((float) Math.Max(maxima[index][index1], -minima[index][index1]) / unitsPerCube));
+                        }
+                    }
+                        this.DrawCountChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], num1, columns[index], this._pixelSizes[index], objectNames[index]);
+                        // This break only leaves the inner switch, so the loop goes on with the
+                        // next description just as the continue statements do.
+                        break;
+                    case ChartType.TYP_AREACHART:
+                    case ChartType.TYP_STOCKAREACHART:
+                    case ChartType.TYP_STRUCTURAREACHART:
+                    case ChartType.TYP_LINKSTRUCTAREACHART:
+                    this.DrawAreaChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxSums[index], (PointF[]) this._chartHelpers[index].AdditionalCache, columns[index], this._pixelSizes[index], objectNames[index]);
+                        continue;
+                    case ChartType.TYP_KLAIBERCHART:
+                    case ChartType.TYP_KLAIBERCUBECHART:
+                    this.DrawKlaiberChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxima[index], columns[index], this._pixelSizes[index], objectNames[index]);
+                        continue;
+                    case ChartType.TYP_OBJECTSCALEDCHART:
+                    case ChartType.TYP_OBJECTSCALEDCUBECHART:
+                    case ChartType.TYP_OBJECTSCALEDINSELCHART:
+                    this.DrawScaledObjectChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxima[index][0], columns[index], this._pixelSizes[index], objectNames[index]);
+                        continue;
+                    default:
+                        continue;
+                }
+            }
+        }
+
+        public static void DrawPreview(Graphics g, MapLayer mapLayer, ChartDescription[] cds, int highlightedPart, SizeF pixelSize, PointF anchor, bool drawAlignmentLines, System.Drawing.Size bitmapSize) {
+            ChartDrawHelper.DrawPreview(g, mapLayer, mapLayer.Layer as Layer, cds, highlightedPart, pixelSize, anchor, drawAlignmentLines, bitmapSize);
+        }
+
+        public static void DrawPreview(Graphics g, Layer layer, ChartDescription[] cds, int highlightedPart, SizeF pixelSize, PointF anchor, bool drawAlignmentLines, System.Drawing.Size bitmapSize) {
+            ChartDrawHelper.DrawPreview(g, null, layer, cds, highlightedPart, pixelSize, anchor, drawAlignmentLines, bitmapSize);
+        }
+
+        /// <summary>
+        /// Renders sample charts into a bitmap for the settings dialog. It uses made-up values
+        /// instead of map data, so every chart type can be previewed without a map.
+        /// </summary>
+        private static void DrawPreview(Graphics g, MapLayer mapLayer, Layer layer, ChartDescription[] cds, int highlightedPart, SizeF pixelSize, PointF anchor, bool drawAlignmentLines, System.Drawing.Size bitmapSize) {
+            // The per-chart changes below, such as label font size and UnitsPerCube, are made
+            // through this copied array rather than the caller's.
+            cds = (ChartDescription[]) cds.Clone();
+            LayoutDisplayContext layoutContext = new LayoutDisplayContext();
+            // A fixed 100 by 100 layout with scale 1 keeps layout and pixel coordinates aligned
+            // for the preview.
+            layoutContext.Init(new RECTANGLE(0, 0, 100, 100), new System.Drawing.Size(100, 100), 1f);
+            using (DrawManager drawManager = new DrawManager(g, layoutContext, (CacheManager) null)) {
+                drawManager.ClearCanvas(Color.White);
+                drawManager.SetMainPixelClip(new RECTANGLE(0, 0, bitmapSize.Width, bitmapSize.Height));
+                // The guides split the bitmap into thirds both ways and mark the centre with a 6
+                // pixel circle, so the anchor position can be judged.
+                if (drawAlignmentLines) {
+                    PenDescription desc = PenDescription.CreateDefault();
+                    desc.Parts[0].Foreground = Color.Silver;
+                    desc.Parts[0].DashStyle = RegioDashStyle.Dot;
+                    drawManager.InitPens(1);
+                    drawManager.SetupPen(0, desc);
+                    drawManager.DrawPixelLine(new PointF((float) bitmapSize.Width / 3f, 0.0f), new PointF((float) bitmapSize.Width / 3f, (float) bitmapSize.Height), 0);
+                    drawManager.DrawPixelLine(new PointF((float) bitmapSize.Width / 3f * 2f, 0.0f), new PointF((float) bitmapSize.Width / 3f * 2f, (float) bitmapSize.Height), 0);
+                    drawManager.DrawPixelLine(new PointF(0.0f, (float) bitmapSize.Height / 3f), new PointF((float) bitmapSize.Width, (float) bitmapSize.Height / 3f), 0);
+                    drawManager.DrawPixelLine(new PointF(0.0f, (float) bitmapSize.Height / 3f * 2f), new PointF((float) bitmapSize.Width, (float) bitmapSize.Height / 3f * 2f), 0);
+                    drawManager.DrawPixelEllipse(new PointF((float) bitmapSize.Width / 2f, (float) bitmapSize.Height / 2f), 6f, 6f, -1, 0);
+                }
+                // num1 is the largest MaximumChartSize. Each chart is scaled against it, so the
+                // biggest chart fills pixelSize and the others keep their relative size. For
+                // example, sizes 40 and 20 give 100% and 50% of pixelSize.
+                float num1 = 0.0f;
+                for (int index = 0; index < cds.Length; ++index)
+                    num1 = Math.Max(cds[index].MaximumChartSize, num1);
+                SizeF[] sizeFArray = new SizeF[cds.Length];
+                decimal[][,] numArray = new decimal[cds.Length][,];
+                decimal[][] numArray2 = new decimal[cds.Length][];
+                decimal[][] numArray3 = new decimal[cds.Length][];
+                Column[][] columnArray1 = new Column[cds.Length][];
+                string[][] strArray1 = new string[cds.Length][];
+                decimal num2 = new decimal(1000);
+                for (int index1 = 0; index1 < cds.Length; ++index1) {
+                    if (cds[index1].ColumnIDs != null && cds[index1].ColumnIDs.Length != 0) {
+                        sizeFArray[index1] = new SizeF(pixelSize.Width * cds[index1].MaximumChartSize / num1, pixelSize.Height * cds[index1].MaximumChartSize / num1);
+                        // The label font grows by the same factor that maps the configured size
+                        // onto the preview height. WithFixDpi then keeps it from being scaled
+                        // again.
+                        float num3 = pixelSize.Height / cds[index1].MaximumChartSize;
+                        ref var labelFont = ref cds[index1].LabelFont;
+                        labelFont.Size *= num3;
+                        cds[index1].LabelFont.Fixation = SizeFixationType.WithFixDpi;
+                        // Single-object charts show at most 5 sample objects, fewer if the layer
+                        // has fewer. Other charts show one.
+                        PairOf<int> valueCount = ChartDrawHelper.GetValueCount(cds[index1].Type, cds[index1].ColumnIDs.Length, cds[index1].SingleObjects ? Math.Min(5, layer.ObjectCount) : 1, cds[index1].SingleObjects);
+                        numArray[index1] = new decimal[valueCount[0], valueCount[1]];
+                        numArray2[index1] = new decimal[valueCount[0]];
+                        numArray3[index1] = new decimal[valueCount[0]];
+                        for (int index2 = 0; index2 < numArray[index1].GetLength(0); ++index2) {
+                            for (int index3 = 0; index3 < numArray[index1].GetLength(1); ++index3)
+                                numArray[index1][index2, index3] = new decimal(1000) * (decimal) Math.Abs(Math.Cos((double) index2 + 0.5 * (double) index3));
+                            // Matching the sample values, every row gets a minimum of 0 and a
+                            // maximum of 1000.
+                            numArray2[index1][index2] = new decimal(0);
+                            numArray3[index1][index2] = new decimal(1000);
+                        }
+                        columnArray1[index1] = new Column[cds[index1].ColumnIDs.Length];
+                        for (int index2 = 0; index2 < columnArray1[index1].Length; ++index2)
+                            columnArray1[index1][index2] = (Column) layer.GetColumnByID(cds[index1].ColumnIDs[index2]);
+                        strArray1[index1] = new string[valueCount[1]];
+                        Column columnById = layer.GetColumnByID(cds[index1].ObjectNameColumnID) as Column;
+                        for (int index2 = 0; index2 < valueCount[1]; ++index2)
+                            strArray1[index1][index2] = columnById == null ? (index2 + 1).ToString("n") : columnById.GetFormattedValue(layer.SortedIndexToUnsortedIndex_Impl(index2));
+                    } else {
+                        // Charts without columns get empty arrays and a zero size, and the drawing
+                        // loop below skips them.
+                        numArray[index1] = new decimal[0, 0];
+                        numArray2[index1] = new decimal[0];
+                        numArray3[index1] = new decimal[0];
+                    }
+                }
+
+                // The project comes from the map's owner when a map layer is given, and from the
+                // layer itself otherwise.
+                Project project = mapLayer == null ? layer.Project as Project : (((ILayoutElement) mapLayer.Map).Owner.Project as Project);
+                // The helper needs the object count (the second dimension) of each chart to set up
+                // its per-chart caches.
+                int[] cols = new int[cds.Length];
+                for (int i = 0; i < cds.Length; i++)
+                    cols[i] = numArray[i].GetLength(1);
+
+                var drawHelper = new ChartDrawHelper(drawManager, project, cds, sizeFArray, cols);
+                for (int index = 0; index < cds.Length; ++index) {
+                    if (cds[index].ColumnIDs != null && cds[index].ColumnIDs.Length != 0) {
+                        // With a highlighted part, every other chart is drawn diffuse. A negative
+                        // value leaves all charts drawn normally.
+                        if (highlightedPart >= 0)
+                            drawManager.SetDiffuseActive(highlightedPart != index);
+
+                        switch (cds[index].Type) {
+                            case ChartType.TYP_LINECHART:
+                                case ChartType.TYP_SMOOTHLINECHART:
+                                // The line chart point buffer holds one point per column plus two
+                                // extra points.
+                                PointF[] additionalCache1 = new PointF[cds[index].ColumnIDs.Length + 2];
+                                drawHelper.DrawLineChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], num2, additionalCache1, columnArray1[index], sizeFArray[index], 1f, strArray1[index]);
+                                break;
+                            case ChartType.TYP_BARCHART2D:
+                                case ChartType.TYP_BARCHART3D:
+                                case ChartType.TYP_STRUCTURBAR2D:
+                                decimal[,] maxSpans = new decimal[numArray[index].GetLength(0), numArray[index].GetLength(1)];
+                                drawHelper.DrawBarChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], maxSpans, numArray2[index], numArray3[index], num2, columnArray1[index], sizeFArray[index], 1f, strArray1[index]);
+                                break;
+                            case ChartType.TYP_GENESTCHART:
+                                case ChartType.TYP_LINSTACKCHART:
+                                // The stack maximum assumes each of the rows may reach the sample
+                                // maximum of 1000.
+                                drawHelper.DrawStackChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], (decimal) (1000 * numArray[index].GetLength(0)), (decimal) (1000 * numArray[index].GetLength(0)), columnArray1[index], sizeFArray[index], 1f, strArray1[index]);
+                                break;
+                            case ChartType.TYP_CIRCLECHART:
+                                case ChartType.TYP_PIECHART:
+                                case ChartType.TYP_BUBBLECHART:
+                                float[] additionalCache2 = new float[ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects) + 1];
+                                // The pie total is 1000 per series, the largest possible sum of
+                                // the sample values. The angle cache holds one more entry than
+                                // there are series.
+                                drawHelper.DrawPieChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], additionalCache2, (decimal) (1000 * ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects)), columnArray1[index], sizeFArray[index], strArray1[index]);
+                                break;
+                            case ChartType.TYP_SEGMENTCHART:
+                                case ChartType.TYP_VARIABLESEGMENTCHART:
+                                case ChartType.TYP_DIVIDEDVARSEGMENTCHART:
+                                float[] additionalCache3 = new float[ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects)];
+                                float[] additionalCache4 = new float[ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects)];
+                                drawHelper.DrawSegmentChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], numArray3[index], additionalCache3, additionalCache4, columnArray1[index], sizeFArray[index], strArray1[index]);
+                                break;
+                            case ChartType.TYP_STARCHART:
+                                case ChartType.TYP_EQUALSTARCHART:
+                                ChartDrawHelper.StarChartHelper starChartHelper = new ChartDrawHelper.StarChartHelper();
+                            starChartHelper.ScaledValueCache = new float[ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects)];
+                            starChartHelper.PointBuffer = new PointF[4];
+                            var matrix = starChartHelper.Matrix = new System.Drawing.Drawing2D.Matrix();
+                            // The matrix is only needed during this one star chart draw and is
+                            // disposed right after it.
+                            using (matrix) {
+                                drawHelper.DrawStarChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], numArray3[index], starChartHelper, columnArray1[index], sizeFArray[index], strArray1[index]);
+                                break;
+                            }
+                            case ChartType.TYP_ITEMPICTOGRAM:
+                                case ChartType.TYP_CUBEPICTOGRAM:
+                                case ChartType.TYP_PANELPICTOGRAM:
+                                case ChartType.TYP_COLUMNPICTOGRAM:
+                                // With 50 units per cube and sample values up to 1000, a pictogram
+                                // needs at most 1000 / 50 = 20 cubes, which is the count passed
+                                // here.
+                                cds[index].UnitsPerCube = 50f;
+                            drawHelper.DrawCountChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], 20, columnArray1[index], sizeFArray[index], strArray1[index]);
+                                break;
+                            case ChartType.TYP_DIVSTRUCTCOLUMNPICTOGRAM:
+                                case ChartType.TYP_DIVSTRUCTCUBEPICTOGRAM:
+                                cds[index].UnitsPerCube = 50f;
+                            // Divided-structure pictograms stack one block of up to 20 cubes per
+                            // series, so the count is 20 times the series count.
+                            drawHelper.DrawCountChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], 20 * ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects), columnArray1[index], sizeFArray[index], strArray1[index]);
+                                break;
+                            case ChartType.TYP_AREACHART:
+                                case ChartType.TYP_LINKSTRUCTAREACHART:
+                                PointF[] additionalCache5 = new PointF[5];
+                                drawHelper.DrawAreaChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], (decimal) (1000 * ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects)), additionalCache5, columnArray1[index], sizeFArray[index], strArray1[index]);
+                                break;
+                            case ChartType.TYP_STOCKAREACHART:
+                                PointF[] additionalCache6 = new PointF[5];
+                                // Stock and structure area charts are previewed with fixed totals
+                                // of 3000 and 4000 instead of one derived from the series count.
+                                drawHelper.DrawAreaChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], new decimal(3000), additionalCache6, columnArray1[index], sizeFArray[index], strArray1[index]);
+                                break;
+                            case ChartType.TYP_STRUCTURAREACHART:
+                                PointF[] additionalCache7 = new PointF[5];
+                                drawHelper.DrawAreaChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], new decimal(4000), additionalCache7, columnArray1[index], sizeFArray[index], strArray1[index]);
+                                break;
+                            case ChartType.TYP_KLAIBERCHART:
+                                case ChartType.TYP_KLAIBERCUBECHART:
+                                drawHelper.DrawKlaiberChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], numArray3[index], columnArray1[index], sizeFArray[index], strArray1[index]);
+                                break;
+                            case ChartType.TYP_OBJECTSCALEDCHART:
+                                case ChartType.TYP_OBJECTSCALEDCUBECHART:
+                                case ChartType.TYP_OBJECTSCALEDINSELCHART:
+                                drawHelper.DrawScaledObjectChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], numArray3[index][0], columnArray1[index], sizeFArray[index], strArray1[index]);
+                                break;
+                            default:
+                                break;
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

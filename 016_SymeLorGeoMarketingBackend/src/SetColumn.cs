@@ -1,0 +1,7 @@
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.LowLevelBackend;
+
+namespace SymeLor.GeoMarketing.Backend
+{
+}

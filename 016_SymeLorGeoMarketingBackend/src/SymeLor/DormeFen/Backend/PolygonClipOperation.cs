@@ -1,0 +1,18 @@
+using SymeLor.DormeFen.Interfaces;
+
+namespace SymeLor.DormeFen.Backend
+{
+    /// <summary>
+    /// Set operations applied when clipping one polygon against another.
+    /// </summary>
+    public enum PolygonClipOperation
+    {
+        Intersect,
+        Union,
+        Xor,
+        /// <summary>
+        /// Order matters: the subject polygon minus the clip polygon.
+        /// </summary>
+        Difference
+    }
+}

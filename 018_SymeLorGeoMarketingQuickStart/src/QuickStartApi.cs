@@ -1,0 +1,25 @@
+using System.IO;
+using System.Windows.Forms;
+
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+
+using SymeLor.GeoMarketing.Shared;
+using Stream = System.IO.Stream;
+
+namespace SymeLor.GeoMarketing.QuickStart {
+    public class QuickStartApi {
+        public QuickStartApi(RegioApplication app) {
+            // Creates the manager the static calls below work through, before any of them can run.
+            QuickStartManager.CreateInstance(app);					
+        }
+
+        public void CreateDefaultMap() {
+            QuickStartManager.ExecTask_CreateDefaultMap();
+        }
+
+        public void CloseReports(QS_CloseReportsParams crParams) {
+            QuickStartManager.CloseReports(crParams);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+namespace SymeLor.GeoMarketing.Shared
+{
+	/// <summary>
+	/// Implicit values from 0. New members belong at the end to keep the existing numbers.
+	/// </summary>
+	public enum ChartDataSourceMode
+	{
+		All,
+		Selection,
+		Formula,
+		Visibility,
+		Objects
+	}
+}

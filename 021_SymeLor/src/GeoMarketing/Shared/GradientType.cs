@@ -1,0 +1,21 @@
+using System;
+
+namespace SymeLor.GeoMarketing.Shared
+{
+    /// <summary>
+    /// Serializable, so reordering members changes stored values.
+    /// </summary>
+    [Serializable]
+    public enum GradientType
+    {
+        Linear,
+        LinearOut,
+        CircleOut,
+        RectangleOut,
+        BevelLinearFromUpperLeft,
+        BevelLinearFromUpperRight,
+        BevelLinearFromLowerLeft,
+        BevelLinearFromLowerRight,
+        BevelOut
+    }
+}

@@ -1,0 +1,12 @@
+namespace SymeLor.GeoMarketing.Shared
+{
+    /// <summary>
+    /// NearestCenter is 0, the default.
+    /// </summary>
+    public enum IsochronOverlapMode
+    {
+        NearestCenter,
+        AsOverlap,
+        AsObjects,
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+
+namespace SymeLor.GeoMarketing.Shared
+{
+    /// <summary>
+    /// Layer type
+    /// </summary>
+    public enum LayerType
+    {
+        /// <summary>Unknown: uninitialized</summary>
+        Unknown = -1,
+
+        /// <summary>Default: PolyLine (oriented) layer</summary>
+        Polygon = 0,
+        /// <summary>Line layer with unoriented LineSections of always straight lines.</summary>
+        Line = 1,
+
+        /// <summary>Point layer</summary>
+        Point = 2,
+        /// <summary>Object layer</summary>
+        Object,
+        
+    }
+}
