@@ -722,7 +722,7 @@ namespace SymeLor.GeoMarketing.Reporting
 							// and the loop ends when IndexOf returns -1. For "Total sales value",
 							// both "Total / sales value" and "Total sales / value" are measured,
 							// and the narrower of their wider halves is kept.
-							space = headtext.IndexOf(' ', space+1);
+							space = space + 1 < headtext.Length ? headtext.IndexOf(' ', space+1) : -1;
 							if (space > 0)
 							{
 								string firsthalf = "";

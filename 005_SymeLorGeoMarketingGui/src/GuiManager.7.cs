@@ -14,7 +14,6 @@ using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Reporting;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinToolbars;
-using MindFusion.Diagramming.WinForms;
 
 namespace SymeLor.GeoMarketing.Gui
 {

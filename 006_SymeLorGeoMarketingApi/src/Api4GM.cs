@@ -698,7 +698,14 @@ namespace SymeLor.GeoMarketing.Api
 		ObjectTable = 0x800,
 		MapLayer = 0xf0, 
 		Table = 0xf00, 
-		All = 0xfff
+		All = 0xfff,
+		// Names another version gave to these states. Editions are not told apart here, so
+		// Premium and Standard add no condition.
+		DocumentOpen = Layout,
+		EditorWindowOpen = Map,
+		LayerOpen = MapLayer,
+		Premium = Never,
+		Standard = Never
 	}
 
 	public enum NewProjectAction{

@@ -572,7 +572,11 @@ namespace SymeLor.GeoMarketing.Api
         ImportTemplateFailed,
         ImportTemplateFailed_NoGeoCoordinates,  // coordinates missing in template file
         BackendException,
-        ActionNotAllowed
+        ActionNotAllowed,
+        // Reasons the other parts name; they follow the existing ones so those keep their values.
+        ARGUMENT_NULL_OR_EMPTY, AddObjectsOnlyAllowedForBaseLayers, AlreadyInUse, BadFormatError, BeyondLimits, CannotDeleteResource_ReferencesIndicated, CannotDeleteResource_ResourceIsOpen, CannotDeleteResource_ResourceIsOpenElsewhere, CategoriesOutOfRange, CategoryCountOutOfBounds, ColumnInUnexistent, ColumnKeyDoesNotExist, ColumnKeyUndefined, ColumnNotFound, ColumnNotInLayer, CouldNotFindDockableControl, CustomMenuAlreadyExists, DockableControlAlreadyExists, EntityNotFound, ErrorArgumentOutOfRange, FormulaParsingError, IS_BASE_LAYER_ONLY, InternalError, InvalidColumnID, InvalidRangeRange, InvalidTemplateFile, KeyDoesNotExist, LayerDoesntContainGeoPositions, LayerKeyDoesNotExist, LayerKeyNotFound, LayerKeyUndefined, LayerNotExists, LayerNotInProject, LayerOperationFailed, ListIndexOutOfBounds, MapLayerWithKeyNotExists, ModuleLICRead, NoColumnWithKey, NoLayerWithKey, NoSuchColumn1, NoSuchDatabaseColumn, NotFoundInCollection, NumberOfParameterOutOfRange2, ObjectKeyNotRegistered, ObjectNotFound, Out_of_range, ParameterNullOrEmpty, ParameterObjectNotFound, ParameterValueOutsideRange, ProjectMissing, RangeOutsideLimits, UnknownColumn, ValueMustBeInRange,
+        // Names another version gave to states this version already has.
+        CantOpenSharing = ReorgFailed_ProjectNotExclusiveOpen, ResourceOpen = ReorgFailed_ResourceIsOpen, IdNotUnique = DuplicateIdValues
     }
 
     /// <summary>

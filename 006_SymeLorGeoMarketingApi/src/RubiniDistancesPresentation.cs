@@ -50,14 +50,14 @@ namespace SymeLor.GeoMarketing.Api
 				{
 					if (!MapLayer.Map.Project.Layers.Exist(description.LocationLayerKey))
 					{
-						throw new RegioApplicationException((RegioApplicationException.ExceptionReason.LayerKeyUndefined), new object[] { description.LocationLayerKey });
+						throw new RegioApplicationException((ExceptionReason.LayerKeyUndefined), new object[] { description.LocationLayerKey });
 					}
 
 					// Location layers have to be point layers. Any other layer type is rejected
 					// before any renderer data is built.
-					if (MapLayer.Map.Project.Layers[description.LocationLayerKey].Type != SymeLor.GeoMarketing.Api.RegioApplication.LayerType.Point)
+					if (MapLayer.Map.Project.Layers[description.LocationLayerKey].Type != LayerType.Point)
 					{
-						throw new RegioApplicationException(RegioApplicationException.ExceptionReason.OperationNotValidOnLayerType);
+						throw new RegioApplicationException(ExceptionReason.OperationNotValidOnLayerType);
 					}
 				}
 
@@ -65,7 +65,7 @@ namespace SymeLor.GeoMarketing.Api
 				Column groupColumn = MapLayer.Layer.Columns[description.GroupColumnKey];
 				if (groupColumn == null)
 				{
-					throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ColumnKeyUndefined), new object[] { description.GroupColumnKey });
+					throw new RegioApplicationException((ExceptionReason.ColumnKeyUndefined), new object[] { description.GroupColumnKey });
 				}
 
 				// check localtion group column if nec.
@@ -75,7 +75,7 @@ namespace SymeLor.GeoMarketing.Api
 					locLayerGroupColumn = MapLayer.Map.Project.Layers[description.LocationLayerKey].Columns[description.LocationGroupColumnKey];
 					if (locLayerGroupColumn == null)
 					{
-						throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ColumnKeyUndefined), new object[] { description.LocationGroupColumnKey });
+						throw new RegioApplicationException((ExceptionReason.ColumnKeyUndefined), new object[] { description.LocationGroupColumnKey });
 					}
 				}
 
@@ -83,7 +83,7 @@ namespace SymeLor.GeoMarketing.Api
 				// range error as 101 ranges, reporting the bounds 1 and 100.
 				if ((description.Ranges == null) || (description.Ranges.Length == 0) || (description.Ranges.Length > 100))
 				{
-					throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ValueMustBeInRange),
+					throw new RegioApplicationException((ExceptionReason.ValueMustBeInRange),
 						new object[] { 1, 100 });
 				}
 
@@ -190,12 +190,12 @@ namespace SymeLor.GeoMarketing.Api
 				{
 					if (!MapLayer.Map.Project.Layers.Exist(description.LocationLayerKey))
 					{
-						throw new RegioApplicationException((RegioApplicationException.ExceptionReason.LayerKeyUndefined), new object[] { description.LocationLayerKey });
+						throw new RegioApplicationException((ExceptionReason.LayerKeyUndefined), new object[] { description.LocationLayerKey });
 					}
 
-					if (MapLayer.Map.Project.Layers[description.LocationLayerKey].Type != SymeLor.GeoMarketing.Api.RegioApplication.LayerType.Point)
+					if (MapLayer.Map.Project.Layers[description.LocationLayerKey].Type != LayerType.Point)
 					{
-						throw new RegioApplicationException(RegioApplicationException.ExceptionReason.OperationNotValidOnLayerType);
+						throw new RegioApplicationException(ExceptionReason.OperationNotValidOnLayerType);
 					}
 				}
 
@@ -203,7 +203,7 @@ namespace SymeLor.GeoMarketing.Api
 				Column groupColumn = MapLayer.Layer.Columns[description.GroupColumnKey];
 				if (groupColumn == null)
 				{
-					throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ColumnKeyUndefined), new object[] { description.GroupColumnKey });
+					throw new RegioApplicationException((ExceptionReason.ColumnKeyUndefined), new object[] { description.GroupColumnKey });
 				}
 
 				// check localtion group column if nec.
@@ -213,13 +213,13 @@ namespace SymeLor.GeoMarketing.Api
 					locLayerGroupColumn = MapLayer.Map.Project.Layers[description.LocationLayerKey].Columns[description.LocationGroupColumnKey];
 					if (locLayerGroupColumn == null)
 					{
-						throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ColumnKeyUndefined), new object[] { description.LocationGroupColumnKey });
+						throw new RegioApplicationException((ExceptionReason.ColumnKeyUndefined), new object[] { description.LocationGroupColumnKey });
 					}
 				}
 
 				if ((description.Ranges == null) || (description.Ranges.Length == 0) || (description.Ranges.Length > 100))
 				{
-					throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ValueMustBeInRange),
+					throw new RegioApplicationException((ExceptionReason.ValueMustBeInRange),
 						new object[] { 1, 100 });
 				}
 
@@ -442,12 +442,12 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				if (!MapLayer.Map.Project.Layers.Exist(description.LocationLayerKey))
 				{
-					throw new RegioApplicationException((RegioApplicationException.ExceptionReason.LayerKeyUndefined), new object[] { description.LocationLayerKey });
+					throw new RegioApplicationException((ExceptionReason.LayerKeyUndefined), new object[] { description.LocationLayerKey });
 				}
 
-				if (MapLayer.Map.Project.Layers[description.LocationLayerKey].Type != SymeLor.GeoMarketing.Api.RegioApplication.LayerType.Point)
+				if (MapLayer.Map.Project.Layers[description.LocationLayerKey].Type != LayerType.Point)
 				{
-					throw new RegioApplicationException(RegioApplicationException.ExceptionReason.OperationNotValidOnLayerType);
+					throw new RegioApplicationException(ExceptionReason.OperationNotValidOnLayerType);
 				}
 			}
 
@@ -455,7 +455,7 @@ namespace SymeLor.GeoMarketing.Api
 			Column groupColumn = MapLayer.Layer.Columns[description.GroupColumnKey];
 			if (groupColumn == null)
 			{
-				throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ColumnKeyUndefined), new object[] { description.GroupColumnKey });
+				throw new RegioApplicationException((ExceptionReason.ColumnKeyUndefined), new object[] { description.GroupColumnKey });
 			}
 
 			// check localtion group column if nec.
@@ -465,13 +465,13 @@ namespace SymeLor.GeoMarketing.Api
 				locLayerGroupColumn = MapLayer.Map.Project.Layers[description.LocationLayerKey].Columns[description.LocationGroupColumnKey];
 				if (locLayerGroupColumn == null)
 				{
-					throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ColumnKeyUndefined), new object[] { description.LocationGroupColumnKey });
+					throw new RegioApplicationException((ExceptionReason.ColumnKeyUndefined), new object[] { description.LocationGroupColumnKey });
 				}
 			}
 
 			if ((description.Ranges == null) || (description.Ranges.Length == 0) || (description.Ranges.Length > 100))
 			{
-				throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ValueMustBeInRange),
+				throw new RegioApplicationException((ExceptionReason.ValueMustBeInRange),
 					new object[] { 1, 100 });
 			}
 
@@ -541,12 +541,12 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				if (!MapLayer.Map.Project.Layers.Exist(LocationLayerKey))
 				{
-					throw new RegioApplicationException((RegioApplicationException.ExceptionReason.LayerKeyUndefined), new object[] { LocationLayerKey });
+					throw new RegioApplicationException((ExceptionReason.LayerKeyUndefined), new object[] { LocationLayerKey });
 				}
 
-				if (MapLayer.Map.Project.Layers[LocationLayerKey].Type != SymeLor.GeoMarketing.Api.RegioApplication.LayerType.Point)
+				if (MapLayer.Map.Project.Layers[LocationLayerKey].Type != LayerType.Point)
 				{
-					throw new RegioApplicationException(RegioApplicationException.ExceptionReason.OperationNotValidOnLayerType);
+					throw new RegioApplicationException(ExceptionReason.OperationNotValidOnLayerType);
 				}
 			}
 
@@ -554,7 +554,7 @@ namespace SymeLor.GeoMarketing.Api
 			Column groupColumn = MapLayer.Layer.Columns[GroupColumnKey];
 			if (groupColumn == null)
 			{
-				throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ColumnKeyUndefined), new object[] { GroupColumnKey });
+				throw new RegioApplicationException((ExceptionReason.ColumnKeyUndefined), new object[] { GroupColumnKey });
 			}
 
 			// check localtion group column if nec.
@@ -564,7 +564,7 @@ namespace SymeLor.GeoMarketing.Api
 				locLayerGroupColumn = MapLayer.Map.Project.Layers[LocationLayerKey].Columns[LocationGroupColumnKey];
 				if (locLayerGroupColumn == null)
 				{
-					throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ColumnKeyUndefined), new object[] { LocationGroupColumnKey });
+					throw new RegioApplicationException((ExceptionReason.ColumnKeyUndefined), new object[] { LocationGroupColumnKey });
 				}
 			}
 
@@ -621,12 +621,12 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				if (!MapLayer.Map.Project.Layers.Exist(LocationLayerKey))
 				{
-					throw new RegioApplicationException((RegioApplicationException.ExceptionReason.LayerKeyUndefined), new object[] { LocationLayerKey });
+					throw new RegioApplicationException((ExceptionReason.LayerKeyUndefined), new object[] { LocationLayerKey });
 				}
 
-				if (MapLayer.Map.Project.Layers[LocationLayerKey].Type != SymeLor.GeoMarketing.Api.RegioApplication.LayerType.Point)
+				if (MapLayer.Map.Project.Layers[LocationLayerKey].Type != LayerType.Point)
 				{
-					throw new RegioApplicationException(RegioApplicationException.ExceptionReason.OperationNotValidOnLayerType);
+					throw new RegioApplicationException(ExceptionReason.OperationNotValidOnLayerType);
 				}
 			}
 
@@ -634,7 +634,7 @@ namespace SymeLor.GeoMarketing.Api
 			Column groupColumn = MapLayer.Layer.Columns[GroupColumnKey];
 			if (groupColumn == null)
 			{
-				throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ColumnKeyUndefined), new object[] { GroupColumnKey });
+				throw new RegioApplicationException((ExceptionReason.ColumnKeyUndefined), new object[] { GroupColumnKey });
 			}
 
 			// check localtion group column if nec.
@@ -644,13 +644,13 @@ namespace SymeLor.GeoMarketing.Api
 				locLayerGroupColumn = MapLayer.Map.Project.Layers[LocationLayerKey].Columns[LocationGroupColumnKey];
 				if (locLayerGroupColumn == null)
 				{
-					throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ColumnKeyUndefined), new object[] { LocationGroupColumnKey });
+					throw new RegioApplicationException((ExceptionReason.ColumnKeyUndefined), new object[] { LocationGroupColumnKey });
 				}
 			}
 
 			if ((ranges == null) || (ranges.Length == 0) || (ranges.Length > 100))
 			{
-				throw new RegioApplicationException((RegioApplicationException.ExceptionReason.ValueMustBeInRange),
+				throw new RegioApplicationException((ExceptionReason.ValueMustBeInRange),
 					new object[] { 1, 100 });
 			}
 
@@ -700,7 +700,7 @@ namespace SymeLor.GeoMarketing.Api
 
 			if (analysisColumn == null)
 			{
-				throw new RegioApplicationException(RegioApplicationException.ExceptionReason.ColumnKeyUndefined, new object[] { MatchColumnKey });
+				throw new RegioApplicationException(ExceptionReason.ColumnKeyUndefined, new object[] { MatchColumnKey });
 			}
 
 			if (locationLayer != null)
@@ -710,7 +710,7 @@ namespace SymeLor.GeoMarketing.Api
 				analysisColumn = locationLayer.Columns[LocationColumnKey];
 				if (analysisColumn == null)
 				{
-					throw new RegioApplicationException(RegioApplicationException.ExceptionReason.ColumnKeyUndefined, new object[] { LocationColumnKey });
+					throw new RegioApplicationException(ExceptionReason.ColumnKeyUndefined, new object[] { LocationColumnKey });
 				}
 			}
 
@@ -743,23 +743,23 @@ namespace SymeLor.GeoMarketing.Api
 			// for coloring, whatever the layer type.
 			switch (MapLayer.Layer.Type)
 			{
-				case RegioApplication.LayerType.Unknown:
+				case LayerType.Unknown:
 					{
 						return false;
 					}
-				case RegioApplication.LayerType.Polygon:
+				case LayerType.Polygon:
 					{
 						return false;
 					}
-				case RegioApplication.LayerType.Line:
+				case LayerType.Line:
 					{
 						return false;
 					}
-				case RegioApplication.LayerType.Point:
+				case LayerType.Point:
 					{
 						return false;
 					}
-				case RegioApplication.LayerType.Object:
+				case LayerType.Object:
 					{
 						return false;
 					}
@@ -779,13 +779,13 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			switch (MapLayer.Layer.Type)
 			{
-				case RegioApplication.LayerType.Unknown:
+				case LayerType.Unknown:
 					{
 						return false;
 					}
 				// Polygon layers allow fill, font and pen as individual attributes. Point layers
 				// allow font and symbol. All other layer types allow none.
-				case RegioApplication.LayerType.Polygon:
+				case LayerType.Polygon:
 					{
 						switch (formatType)
 						{
@@ -801,11 +801,11 @@ namespace SymeLor.GeoMarketing.Api
 								}
 						}
 					}
-				case RegioApplication.LayerType.Line:
+				case LayerType.Line:
 					{
 						return false;
 					}
-				case RegioApplication.LayerType.Point:
+				case LayerType.Point:
 					{
 						switch (formatType)
 						{
@@ -817,7 +817,7 @@ namespace SymeLor.GeoMarketing.Api
 								return false;
 						}
 					}
-				case RegioApplication.LayerType.Object:
+				case LayerType.Object:
 					{
 						return false;
 					}

@@ -638,11 +638,14 @@ namespace SymeLor.GeoMarketing.CACopyData
                         // allow read & write acces for all 
                         System.IO.FileInfo newFi = new System.IO.FileInfo(targetPath + fi.Name);
                         newFi.Attributes = newFi.Attributes & ~FileAttributes.ReadOnly;
+                        if (Environment.OSVersion.Platform == PlatformID.Win32NT) // file access rules exist on Windows only
+                        {
                         System.Security.AccessControl.FileSecurity fSecurity = newFi.GetAccessControl();
                         SecurityIdentifier allUsers = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                         NTAccount allAccount = (NTAccount)allUsers.Translate(typeof(NTAccount));
                         fSecurity.AddAccessRule(new FileSystemAccessRule(allAccount, FileSystemRights.FullControl, AccessControlType.Allow));
                         newFi.SetAccessControl(fSecurity);
+                        }
                         
                         copiedFiles.Add(targetPath + fi.Name);
                         Context.LogMessage("      done.");
@@ -691,11 +694,14 @@ namespace SymeLor.GeoMarketing.CACopyData
                         // allow read & write access for all 
                         System.IO.FileInfo newFi = new System.IO.FileInfo(pluginTargetPath + fi.Name);
                         newFi.Attributes = newFi.Attributes & ~FileAttributes.ReadOnly;
+                        if (Environment.OSVersion.Platform == PlatformID.Win32NT) // file access rules exist on Windows only
+                        {
                         System.Security.AccessControl.FileSecurity fSecurity = newFi.GetAccessControl();
                         SecurityIdentifier allUsers = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                         NTAccount allAccount = (NTAccount)allUsers.Translate(typeof(NTAccount));
                         fSecurity.AddAccessRule(new FileSystemAccessRule(allAccount, FileSystemRights.FullControl, AccessControlType.Allow));
                         newFi.SetAccessControl(fSecurity);
+                        }
                         
                         copiedFiles.Add(pluginTargetPath + fi.Name);
                         Context.LogMessage("      done.");
@@ -757,11 +763,14 @@ namespace SymeLor.GeoMarketing.CACopyData
                         // allow read & write acces for all 
                         System.IO.FileInfo newFi = new System.IO.FileInfo(targetPath + fi.Name);
                         newFi.Attributes = newFi.Attributes & ~FileAttributes.ReadOnly;
+                        if (Environment.OSVersion.Platform == PlatformID.Win32NT) // file access rules exist on Windows only
+                        {
                         System.Security.AccessControl.FileSecurity fSecurity = newFi.GetAccessControl();
                         SecurityIdentifier allUsers = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                         NTAccount allAccount = (NTAccount)allUsers.Translate(typeof(NTAccount));
                         fSecurity.AddAccessRule(new FileSystemAccessRule(allAccount, FileSystemRights.FullControl, AccessControlType.Allow));
                         newFi.SetAccessControl(fSecurity);
+                        }
                         
                         copiedFiles.Add(targetPath + fi.Name);
                         Context.LogMessage("      done.");
@@ -933,10 +942,13 @@ namespace SymeLor.GeoMarketing.CACopyData
                         // remove the read-only attribute
                         System.IO.FileInfo newFi = new System.IO.FileInfo(ttarget + fi.Name);
                         newFi.Attributes = newFi.Attributes & ~FileAttributes.ReadOnly;
+                        if (Environment.OSVersion.Platform == PlatformID.Win32NT) // file access rules exist on Windows only
+                        {
                         System.Security.AccessControl.FileSecurity fSecurity = newFi.GetAccessControl();
                         SecurityIdentifier allUsers = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                         NTAccount allAccount = (NTAccount)allUsers.Translate(typeof(NTAccount));
                         fSecurity.AddAccessRule(new FileSystemAccessRule(allAccount, FileSystemRights.FullControl, AccessControlType.Allow));
+                        }
 
                         copiedFiles.Add(ttarget + fi.Name);
                         Context.LogMessage("      done.");

@@ -418,7 +418,7 @@ namespace SymeLor.GeoMarketing.Interfaces
             SymbolDescription sd = new SymbolDescription();
             // Rebuilds the key from the stored number. Only the reference is persisted, not the
             // image, so RawImage starts out empty.
-            sd.SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Symbol, SymbolRef);
+            sd.SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Resource, SymbolRef);
             sd.RawImage = null;
             // Any non-zero byte reads as true, not only the value 1.
             sd.UsesOriginalColor = (UsesOriginalColor != 0);

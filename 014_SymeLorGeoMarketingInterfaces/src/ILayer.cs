@@ -139,7 +139,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// <param name="activateImmediately"></param>
 		/// <returns></returns>
 		int AddOleObject(RectF mapRect, IProjection proj,
-			WinTypes.OLEUIINSERTOBJECT oleData, byte[] filenameBuffer, out bool activateImmediately);
+			Shared.WinTypes.OLEUIINSERTOBJECT oleData, byte[] filenameBuffer, out bool activateImmediately);
 
 		/// <summary>
 		/// Creates an OLE object from IEmbeddedResource

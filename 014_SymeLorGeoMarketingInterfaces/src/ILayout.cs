@@ -9,17 +9,6 @@ using System.Drawing.Imaging;
 
 namespace SymeLor.GeoMarketing.Interfaces
 {
-	#region Public Delegates
-
-	/// <summary>
-	/// provides information about the number of pages drawn up to certain moments.
-	/// </summary>
-	/// <param name="estimatedPagesTotal"></param>
-	/// <param name="drawnPagesTotal"></param>
-	/// <param name="drawnPagesThisObject"></param>
-	public delegate void DrawFeedbackDelegate(int estimatedPagesTotal, int drawnPagesTotal, int drawnPagesThisObject);
-	#endregion
-
 	/// <summary>
 	/// Represents a layout of cartographic elements. The ILayout provides control over drawing and manipulation of various elements often defined by geometric objects.
 	/// </summary>    
@@ -95,7 +84,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 		[Obsolete]
 		IOleElement AddOleObject(Point center, IDataObject iDataObject);
 		[Obsolete]
-		IOleElement AddOleObject(RECTANGLE r, WinTypes.OLEUIINSERTOBJECT oleData, byte[] filenameBuffer, out bool activateImmediately);
+		IOleElement AddOleObject(RECTANGLE r, Shared.WinTypes.OLEUIINSERTOBJECT oleData, byte[] filenameBuffer, out bool activateImmediately);
 		[Obsolete]
 		IOleElement AddOleObject(RECTANGLE r, IEmbeddedResource resource, bool displayAsIcon);
 		#endregion

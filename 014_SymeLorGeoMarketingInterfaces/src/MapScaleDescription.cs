@@ -46,10 +46,11 @@ namespace SymeLor.GeoMarketing.Interfaces
 		{}
 		
 		/// <summary>
-		/// The map unit defaults to nautical miles and the layout unit to millimeters.
+		/// The map unit defaults to kilometers (as in the Api twin of this struct) and the layout unit
+		/// to millimeters.
 		/// </summary>
 		public MapScaleDescription(MapScaleType type, RectF rect, bool active)
-			: this ( type,  GeoLengthUnit.NautMile, LayoutLengthUnit.Millimeter, rect, active)
+			: this ( type,  GeoLengthUnit.Kilometer, LayoutLengthUnit.Millimeter, rect, active)
 		{}
 	}
 }

@@ -423,7 +423,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 			// Charts default to a pie of at most 500 in fixed screen size, where one unit per cube
 			// maps each data unit to one cube.
 			PartialCharts[0].MaximumChartSize = 500f;
-			PartialCharts[0].SizeFixation = Shared.SizeFixationType.FixedScreenSize;
+			PartialCharts[0].SizeFixation = Shared.SizeFixationType.Pixel;
 			PartialCharts[0].CompareType = ChartCompareType.InRow;
 			PartialCharts[0].UnitsPerCube = 1f;
 			PartialCharts[0].Alignment = System.Drawing.ContentAlignment.MiddleCenter;
@@ -806,7 +806,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 			DotColor = System.Drawing.Color.Red;
 			// A dot size of 0 selects sizes based on density rather than one fixed size.
 			DotSize = 0.0f;
-			DotSizeFixation = GeoMarketing.Shared.SizeFixationType.FixedScreenSize;
+			DotSizeFixation = GeoMarketing.Shared.SizeFixationType.Pixel;
 			// One data unit per dot. For example, a value of 250 yields 250 dots, and a value of
 			// 10 would yield 25 dots.
 			UnitsPerDot = 1f;
@@ -1149,7 +1149,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 			LegendTitle = "";
 			// Distances default to meters, so the category limits are read in meters unless
 			// LengthUnit is changed together with them.
-			LengthUnit = Shared.GeoLengthUnit.Meters;
+			LengthUnit = Shared.GeoLengthUnit.Meter;
 			Pens = new SymeLor.GeoMarketing.Shared.PenDescription[0];
 			ShowLegendObjectCounts = false;
 			Symbols = new SymeLor.GeoMarketing.Shared.SymbolDescription[0];
@@ -1547,7 +1547,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 			// -1 gives every symbol the same size.
 			LocalGroupColumnID = -1;
 			LocationGroupColumnID = -1;
-			LengthUnit = Shared.GeoLengthUnit.Meters;
+			LengthUnit = Shared.GeoLengthUnit.Meter;
 			FormatByValue = false;
 			Values = new object[0];
 			// A height of 0 or less makes the renderer fall back to its default prism height.

@@ -101,8 +101,8 @@ namespace SymeLor.GeoMarketing.Interfaces
 			this.Shapes = new SymbolDescription[] { SymbolDescription.CreateDefault() };
 			this.Colors = new Color[] { System.Drawing.Color.Red };
 			this.Sizes = new float[] { 200f };
-			// Size fixation starts as CartogramSizes.
-			this.Fixation = SizeFixationType.CartogramSizes;
+			// Size fixation starts as Geo: symbol sizes follow the map scale.
+			this.Fixation = SizeFixationType.Geo;
 			this.LegendHeader_Shape = "";
 			this.LegendHeader_Color = "";
 			this.LegendHeader_Size = "";

@@ -46,13 +46,13 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// </summary>
 		public void Repair( LayerType type ) {
 			switch( type ) {
-				case LayerType.polygon:
+				case LayerType.Polygon:
 					RepairPolygon();
 					break;
-				case LayerType.line:
+				case LayerType.Line:
 					RepairLine();
 					break;
-				case LayerType.point:
+				case LayerType.Point:
 					RepairPoint();
 					break;
 			}
@@ -65,11 +65,11 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// </summary>
 		private int MinPartSize( LayerType type ) {
 			switch( type ) {
-				case LayerType.polygon:
+				case LayerType.Polygon:
 					return 3;
-				case LayerType.line:
+				case LayerType.Line:
 					return 2;
-				case LayerType.point:
+				case LayerType.Point:
 					return 1;
 			}
 			return 0;
@@ -170,13 +170,13 @@ namespace SymeLor.GeoMarketing.Interfaces
 
 		public void CalcCentroid( LayerType layerType ) {
 			switch( layerType ) {
-				case LayerType.polygon:
+				case LayerType.Polygon:
 					_centroid=CalcPolygonCentroid( this );
 					break;
-				case LayerType.line:
+				case LayerType.Line:
 					_centroid=CalcLineCentroid( this );
 					break;
-				case LayerType.point:
+				case LayerType.Point:
 					_centroid=CalcPointCentroid( this );
 					break;
 			}
@@ -185,11 +185,11 @@ namespace SymeLor.GeoMarketing.Interfaces
 
 		public static Point CalcCentroid( LayerType layerType,IGeoObject go ) {
 			switch( layerType ) {
-				case LayerType.polygon:
+				case LayerType.Polygon:
 					return CalcPolygonCentroid( go );
-				case LayerType.line:
+				case LayerType.Line:
 					return CalcLineCentroid( go );
-				case LayerType.point:
+				case LayerType.Point:
 					return CalcPointCentroid( go );
 			}
 			return Point.Empty;

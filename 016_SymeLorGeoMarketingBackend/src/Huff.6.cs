@@ -8,8 +8,6 @@ using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Shared.Huff;
-using LHWGSystem.RoutingPlugins;
-using LHWGSystem.RoutingPlugins.Compatibility;
 using Transaction = SymeLor.GeoMarketing.LowLevelBackend.Transaction;
 
 

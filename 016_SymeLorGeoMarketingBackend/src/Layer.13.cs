@@ -6,7 +6,6 @@ using System.Reflection;
 
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.OpenGL;
 
 
 namespace SymeLor.GeoMarketing.Backend

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 
 using SymeLor.GeoMarketing;
 using SymeLor.GeoMarketing.Utils;
-using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Compatibility;
 using SymeLor.GeoMarketing.Filters;
 using SymeLor.GeoMarketing.Shared;

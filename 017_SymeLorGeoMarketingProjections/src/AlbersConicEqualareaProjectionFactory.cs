@@ -21,7 +21,7 @@ namespace SymeLor.GeoMarketing.Projections
     private static string[] _paramNames = new string[] { "ProjectionParam_CentralMeridian", "ProjectionParam_StandardParallel1", "ProjectionParam_StandardParallel2" };
     public ProjectionClass ProjectionClass
     {
-      get { return ProjectionClass.EqualareaConic; }
+      get { return ProjectionClass.Conic; }
     }
 
     public int ParamCount

@@ -36,7 +36,7 @@ namespace SymeLor.GeoMarketing.Projections
 
             fixed (byte* projCode = _projCode)
             {
-                *(short*)(projCode + 0) = (short)ProjectionType.AzimuthalEquidistant;
+                *(short*)(projCode + 0) = (short)ProjectionEnum.AZIMUTHAL_EQUIDISTANT;
                 *(int*)(projCode + 2) = _longitude;
                 *(int*)(projCode + 6) = _latitude;
             }

@@ -25,7 +25,7 @@ namespace SymeLor.GeoMarketing.Projections
 
         public ProjectionClass ProjectionClass
         {
-            get { return ProjectionClass.CONICAL; }
+            get { return ProjectionClass.Conic; }
         }
 
         public int ParamCount

@@ -37,7 +37,7 @@ namespace SymeLor.GeoMarketing.Projections
             _centralMeridian = centralMeridian;
             fixed (byte* pProjCode = _projCode)
             {
-                *(short*)pProjCode = (short)ProjectionCodes.EckertIII;
+                *(short*)pProjCode = (short)ProjectionEnum.ECKERT_III;
                 *(int*)(pProjCode + 2) = _centralMeridian;
             }
             // The cut meridian lies 180 degrees from the centre and stays inside -180..180 for any

@@ -21,7 +21,7 @@ namespace SymeLor.GeoMarketing.Projections
 
         public ProjectionClass ProjectionClass
         {
-            get { return ProjectionClass.CYLINDRIC; }
+            get { return ProjectionClass.Cylindrical; }
         }
 
         public int ParamCount

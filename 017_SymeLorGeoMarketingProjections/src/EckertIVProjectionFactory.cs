@@ -63,7 +63,9 @@ namespace SymeLor.GeoMarketing.Projections
 
         public UInt16 ProjectionType
         {
-            get { return (UInt16)ProjectionFamilies.Pseudocylindrical | (UInt16)ProjectionClasses.EqualArea; }
+            // Running number 1 within the equal-area pseudocylindricals (0x620 is Mollweide): the
+            // tag must equal the 0x621 that EckertIVProjection writes into its code.
+            get { return (UInt16)ProjectionFamilies.Pseudocylindrical | (UInt16)ProjectionClasses.EqualArea | 1; }
         }
 
         public Boolean IsSpherical

@@ -21,7 +21,7 @@ namespace SymeLor.GeoMarketing.Projections
         public ProjectionClass ProjectionClass => ProjectionClass.Azimuthal;
 
         /// <inheritdoc />
-        public ushort ProjectionType => (ushort)SymeLor.GeoMarketing.Interfaces.ProjectionType.Gnomonic;
+        public ushort ProjectionType => (ushort)ProjectionEnum.GNOMONIC;
 
         /// <inheritdoc />
         public bool IsSpherical => true;

@@ -15,7 +15,7 @@ namespace SymeLor.GeoMarketing.Projections
 
         public ProjectionClass ProjectionClass
         {
-            get { return ProjectionClass.Others; }
+            get { return ProjectionClass.Miscellaneous; }
         }
 
         public int ParamCount

@@ -26,7 +26,7 @@ namespace SymeLor.GeoMarketing.Projections
             _latitude = latitude;
             fixed (byte* pProjCode = _projCode)
             {
-                *(short*)pProjCode = (short)ProjectionCodes.Orthographic;
+                *(short*)pProjCode = (short)ProjectionEnum.ORTHOGRAPHIC;
                 *(int*)(pProjCode + 2) = _longitude;
                 *(int*)(pProjCode + 6) = _latitude;
             }

@@ -21,7 +21,7 @@ namespace SymeLor.GeoMarketing.Projections
         public ProjectionClass ProjectionClass => ProjectionClass.Azimuthal;
 
         /// <inheritdoc />
-        public ushort ProjectionType => (ushort)SymeLor.GeoMarketing.Interfaces.ProjectionType.Orthographic;
+        public ushort ProjectionType => (ushort)ProjectionEnum.ORTHOGRAPHIC;
 
         /// <inheritdoc />
         public bool IsSpherical => true;

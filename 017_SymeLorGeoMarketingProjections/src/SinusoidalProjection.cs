@@ -49,7 +49,7 @@ namespace SymeLor.GeoMarketing.Projections
             // int at byte 2; the factory reads the same offsets back.
             fixed (byte* projCode = _projCode)
             {
-                *(short*)(projCode + 0) = (short)ProjectionType.Sinusoidal;
+                *(short*)(projCode + 0) = (short)ProjectionEnum.SINUSOIDAL;
                 *(int*)(projCode + 2) = _centralMeridian;
             }
 

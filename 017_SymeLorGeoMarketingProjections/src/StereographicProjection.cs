@@ -39,7 +39,7 @@ namespace SymeLor.GeoMarketing.Projections
 
             fixed (byte* projCode = _projCode)
             {
-                *(short*)(projCode + 0) = (short)ProjectionType.Stereographic;
+                *(short*)(projCode + 0) = (short)ProjectionEnum.STEREOGRAPHIC;
                 *(int*)(projCode + 2) = _longitude;
                 *(int*)(projCode + 6) = _latitude;
             }

@@ -23,7 +23,7 @@ namespace SymeLor.GeoMarketing.Projections
 
         public ProjectionClass ProjectionClass
         {
-            get { return ProjectionClass.AZIMUTHAL; }
+            get { return ProjectionClass.Azimuthal; }
         }
 
         public int ParamCount

@@ -16,9 +16,6 @@ using SymeLor.GeoMarketing.Api.Geocoding;
 using SymeLor.GeoMarketing.Api.Geometry;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui.Dialogs;
-using ADODB;
-using Dao;
-using DaoError = Dao.Error;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {

@@ -12,7 +12,6 @@ using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Reporting;
 using SymeLor.GeoMarketing.Reporting.Layout;
 using System.Drawing;
-using G4D.GUI.Win;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {

@@ -17,8 +17,6 @@ using FarPoint.Win.Spread;
 using SymeLor.GeoMarketing.Gui.Dialogs;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Gui.Reporting;
-using MindFusion.Diagramming;
-using MindFusion.Diagramming.WinForms;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {

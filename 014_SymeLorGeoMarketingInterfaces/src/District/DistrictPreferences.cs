@@ -1,7 +1,5 @@
 using System.Drawing;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Shared.District;
-using SymeLor.GeoMarketing.Shared.UI;
 
 namespace SymeLor.GeoMarketing.Interfaces.District
 {

@@ -1,4 +1,4 @@
-namespace SymeLor.DormeFen.RegioControls
+namespace SymeLor.GeoMarketing.RegioControls
 {
     /// <summary>
     /// Describes the returncode of LayoutControl.CanGroup

@@ -1,9 +1,9 @@
 using System.Drawing;
 
-using SymeLor.DormeFen.Shared;
-using SymeLor.DormeFen.Api;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Api;
 
-namespace SymeLor.DormeFen.RegioControls
+namespace SymeLor.GeoMarketing.RegioControls
 {
 	/// <summary>
 	/// Maps between source and viewport coordinates belonging to a map instance.

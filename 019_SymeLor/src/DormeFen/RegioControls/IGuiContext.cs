@@ -3,10 +3,10 @@ using System.Collections.ObjectModel;
 using System.Windows.Forms;
 using System.ComponentModel;
 
-using SymeLor.DormeFen.Shared;
-using SymeLor.DormeFen.Api;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Api;
 
-namespace SymeLor.DormeFen.RegioControls
+namespace SymeLor.GeoMarketing.RegioControls
 {
     /// <summary>
     /// Provides events like retrieving applicatiuon specific strings for the LayoutControl.

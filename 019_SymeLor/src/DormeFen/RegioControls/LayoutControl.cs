@@ -8,13 +8,13 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Resources;
 using System.Windows.Forms;
-using SymeLor.DormeFen.Api;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Shared;
 using System.Collections.ObjectModel;
 
 #endregion Using Directives
 
-namespace SymeLor.DormeFen.RegioControls
+namespace SymeLor.GeoMarketing.RegioControls
 {
     public partial class LayoutControl : System.Windows.Forms.UserControl
     {
@@ -403,7 +403,7 @@ namespace SymeLor.DormeFen.RegioControls
                                     {
                                         allresources.Add(allcannotbeimportedlayers[i]);
                                         importedlayerkeys.Add(
-                                            ((SymeLor.DormeFen.Api.Layer)allcannotbeimportedlayers[i]).Key);
+                                            ((SymeLor.GeoMarketing.Api.Layer)allcannotbeimportedlayers[i]).Key);
                                     }
                                 }
                             }
@@ -450,8 +450,8 @@ namespace SymeLor.DormeFen.RegioControls
                                     if (allresources != null && allresources.Count > 1 && rootname != null)
                                     {
                                         _Application.Project.GroupIntoNewFolder(
-                                            (SymeLor.DormeFen.Api.Layer[])allresources.ToArray(
-                                                typeof(SymeLor.DormeFen.Api.Layer)), rootname, rootkey);
+                                            (SymeLor.GeoMarketing.Api.Layer[])allresources.ToArray(
+                                                typeof(SymeLor.GeoMarketing.Api.Layer)), rootname, rootkey);
                                     }
                                 }
                                 catch (RegioApplicationException ex)
@@ -469,7 +469,7 @@ namespace SymeLor.DormeFen.RegioControls
                                     {
                                         allresources.Add(allcannotbeimportedlayers[i]);
                                         importedlayerkeys.Add(
-                                            ((SymeLor.DormeFen.Api.Layer)allcannotbeimportedlayers[i]).Key);
+                                            ((SymeLor.GeoMarketing.Api.Layer)allcannotbeimportedlayers[i]).Key);
                                     }
                                 }
                             }
@@ -495,9 +495,9 @@ namespace SymeLor.DormeFen.RegioControls
                                     && CanAddLayoutElementAt(pictLayout.PointToClient(new Point(e.X, e.Y))))
                                 {
                                     Point p = _DisplayContext.ToLayout(pictLayout.PointToClient(new Point(e.X, e.Y)));
-                                    SymeLor.DormeFen.Shared.RECTANGLE rect =
-                                        new SymeLor.DormeFen.Shared.RECTANGLE(p.X, p.Y, p.X + 4000, p.Y - 4000);
-                                    SymeLor.DormeFen.Shared.RectF newrect = ActiveMap.LayoutToProjected(rect);
+                                    SymeLor.GeoMarketing.Shared.RECTANGLE rect =
+                                        new SymeLor.GeoMarketing.Shared.RECTANGLE(p.X, p.Y, p.X + 4000, p.Y - 4000);
+                                    SymeLor.GeoMarketing.Shared.RectF newrect = ActiveMap.LayoutToProjected(rect);
                                     ActiveMap.WorkLayer.Layer.AddOleObject(newrect, (System.Runtime.InteropServices.ComTypes.IDataObject)e.Data, ActiveMap.Projection);
                                 }
                             }
@@ -524,7 +524,7 @@ namespace SymeLor.DormeFen.RegioControls
                     // loop all dropped templates
                     for (int i = 0; i < allresources.Count; i++)
                     {
-                        keys[i] = ((SymeLor.DormeFen.Api.Layer)allresources[i]).Key;
+                        keys[i] = ((SymeLor.GeoMarketing.Api.Layer)allresources[i]).Key;
                     }
 
                     _Layout.StartTransaction(transactioncode);
@@ -694,7 +694,7 @@ namespace SymeLor.DormeFen.RegioControls
             }
         }
 
-        protected virtual void Handle_Application_PageRefreshRequired(SymeLor.DormeFen.Api.Page page, RECTANGLE[] InvalidRects)
+        protected virtual void Handle_Application_PageRefreshRequired(SymeLor.GeoMarketing.Api.Page page, RECTANGLE[] InvalidRects)
         {
             // Only refreshes of the working page count. When master page editing is on, that is
             // the section's master page, not the active page.
@@ -741,7 +741,7 @@ namespace SymeLor.DormeFen.RegioControls
         }
 
         protected virtual void Handle_Application_MapLayerStateChanged(MapLayer.StateChangeStyle changestyle,
-            SymeLor.DormeFen.Api.MapLayer maplayer, MapLayer OldWorkLayer)
+            SymeLor.GeoMarketing.Api.MapLayer maplayer, MapLayer OldWorkLayer)
         {
             if (IsDisposed || !((LayoutElement)maplayer.Map).Layout.Equals(ApiLayout))
             {
@@ -806,7 +806,7 @@ namespace SymeLor.DormeFen.RegioControls
             }
         }
 
-        protected virtual void Handle_Application_PageSizeChanged(SymeLor.DormeFen.Api.Page page)
+        protected virtual void Handle_Application_PageSizeChanged(SymeLor.GeoMarketing.Api.Page page)
         {
             // _sizeChangedHandlerEnabled lets page size changes made from inside this control skip
             // the rearrange pass.
@@ -817,7 +817,7 @@ namespace SymeLor.DormeFen.RegioControls
             OnDimensionChanged();
         }
 
-        protected virtual void Handle_Application_PageContentChanged(SymeLor.DormeFen.Api.Page page)
+        protected virtual void Handle_Application_PageContentChanged(SymeLor.GeoMarketing.Api.Page page)
         {
             if (IsDisposed || !page.Equals(WorkingPage))
             {
@@ -860,7 +860,7 @@ namespace SymeLor.DormeFen.RegioControls
 
                     if (section != null)
                     {
-                        SymeLor.DormeFen.Api.Page[] pages = _ActivePage.Section.GetPages();
+                        SymeLor.GeoMarketing.Api.Page[] pages = _ActivePage.Section.GetPages();
 
                         // if all pages of a section were deleted, activate the first page in the last available section 
                         if (pages.Length == 0)
@@ -868,7 +868,7 @@ namespace SymeLor.DormeFen.RegioControls
                             // When the active page's whole section is gone, the last page of the
                             // last section is activated. If that section has no pages, the first
                             // page of the layout is activated instead.
-                            SymeLor.DormeFen.Api.Page[] pagesnew =
+                            SymeLor.GeoMarketing.Api.Page[] pagesnew =
                                 _Layout.GetSections()[_Layout.SectionCount - 1].GetPages();
 
                             // set _ActivePage variable
@@ -971,7 +971,7 @@ namespace SymeLor.DormeFen.RegioControls
         }
 
 
-        private void Handle_Application_ProgressStart(SymeLor.DormeFen.Shared.Progress p)
+        private void Handle_Application_ProgressStart(SymeLor.GeoMarketing.Shared.Progress p)
         {
             // Progress runs can nest. Tooltips are turned off only by the first start, and the
             // state saved then is restored by the last reset. For example, start, start, reset,
@@ -985,7 +985,7 @@ namespace SymeLor.DormeFen.RegioControls
             _StartedProgressCount++;
         }
 
-        private void Handle_Application_ProgressReset(SymeLor.DormeFen.Shared.Progress p)
+        private void Handle_Application_ProgressReset(SymeLor.GeoMarketing.Shared.Progress p)
         {
             _StartedProgressCount--;
 
@@ -1187,7 +1187,7 @@ namespace SymeLor.DormeFen.RegioControls
         /// normally it's identical to ActivePage
         /// However when Editing MasterPageElements, a linked MasterPage is the working page
         /// </summary>
-        public SymeLor.DormeFen.Api.Page WorkingPage
+        public SymeLor.GeoMarketing.Api.Page WorkingPage
         {
             get
             {
@@ -1204,7 +1204,7 @@ namespace SymeLor.DormeFen.RegioControls
             }
         }
 
-        private void Initialize(SymeLor.DormeFen.Api.Layout layout)
+        private void Initialize(SymeLor.GeoMarketing.Api.Layout layout)
         {
             _Layout = layout;
             // The layout must have at least one section with at least one page. Otherwise the
@@ -1262,7 +1262,7 @@ namespace SymeLor.DormeFen.RegioControls
         /// Opens the control on a single map. The page is the map's own page, and no initial zoom
         /// is applied.
         /// </summary>
-        private void Initialize(SymeLor.DormeFen.Api.Map map)
+        private void Initialize(SymeLor.GeoMarketing.Api.Map map)
         {
             _Layout = map.Layout;
             _ActivePage = map.Page;

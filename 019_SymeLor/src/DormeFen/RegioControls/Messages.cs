@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-namespace SymeLor.DormeFen.RegioControls
+namespace SymeLor.GeoMarketing.RegioControls
 {
 	/// <summary>
 	/// Displays error and warning message boxes

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Forms;
 
-namespace SymeLor.DormeFen.RegioControls
+namespace SymeLor.GeoMarketing.RegioControls
 {
     /// <summary>
     /// Internal class

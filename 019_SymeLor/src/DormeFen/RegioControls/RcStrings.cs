@@ -1,4 +1,4 @@
-namespace SymeLor.DormeFen.RegioControls {
+namespace SymeLor.GeoMarketing.RegioControls {
     [System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     internal class RcStrings {
@@ -15,7 +15,7 @@ namespace SymeLor.DormeFen.RegioControls {
         internal static System.Resources.ResourceManager ResourceManager {
             get {
                 if ((object.ReferenceEquals(resourceMan, null))) {
-                    System.Resources.ResourceManager temp = new System.Resources.ResourceManager("SymeLor.DormeFen.RegioControls.RcStrings", typeof(RcStrings).Assembly);
+                    System.Resources.ResourceManager temp = new System.Resources.ResourceManager("SymeLor.GeoMarketing.RegioControls.RcStrings", typeof(RcStrings).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

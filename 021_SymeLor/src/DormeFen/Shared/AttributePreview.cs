@@ -4,7 +4,7 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using Font=System.Drawing.Font;
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
     /// <summary>
     /// Static helper that paints style previews into whatever area a Graphics object is currently

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
 	/// <summary>
 	/// What TextureStyle holds depends on use. It can be a 64-bit pattern (BitPattern), a gradient

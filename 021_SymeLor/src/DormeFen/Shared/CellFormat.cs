@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Design;
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
     /// <summary>
     /// Mutable reference type with public fields; everyone holding the same instance sees changes

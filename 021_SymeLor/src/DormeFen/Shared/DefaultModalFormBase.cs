@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
     public class DefaultModalFormBase : System.Windows.Forms.Form
     {

@@ -1,4 +1,4 @@
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
     using System;
     using System.Collections;

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
 	/// <summary>
 	/// Value type whose fields are all values or an immutable string, so a copy never shares state

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Collections.Generic;
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
     // A tool tip that shows an image
     [ProvideProperty("ToolTipImage", typeof(Control))]

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
     public class ModuleLoader
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
 	/// <summary>
 	/// One layer of a multi-part pen. Its width is a percentage of the owning pen's Size.

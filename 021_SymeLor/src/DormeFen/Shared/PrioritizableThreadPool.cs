@@ -4,7 +4,7 @@ using System.Threading;
 using System.Diagnostics;
 using System.Text;
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
     public static class PrioritizableThreadPool
     {

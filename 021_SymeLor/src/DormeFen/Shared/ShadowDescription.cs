@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
     /// <summary>
     /// Value type for a symbol's drop shadow. Its methods fill unassigned locals field by field, so

@@ -4,7 +4,7 @@ using System.Resources;
 using System.Threading;
 using System.Globalization;
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
     public class StringTable
     {

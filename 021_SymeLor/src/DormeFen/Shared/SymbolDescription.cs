@@ -5,7 +5,7 @@ using System.Drawing.Imaging;
 using System.Reflection;
 
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {	
     /// <summary>
     /// Value type describing how a map symbol is drawn: either bound to a database symbol by
@@ -50,7 +50,7 @@ namespace SymeLor.DormeFen.Shared
             Assembly assembly = Assembly.GetExecutingAssembly();
             // The resource name must be the assembly's default namespace plus the file name; if it
             // is not found the stream is null and the next line throws.
-            using (Stream stream = assembly.GetManifestResourceStream("SymeLor.DormeFen.Shared.DefaultSymbol.emf"))
+            using (Stream stream = assembly.GetManifestResourceStream("SymeLor.GeoMarketing.Shared.DefaultSymbol.emf"))
             {
                 syd.RawImage = new byte[(int)stream.Length];
                 // Read may return fewer bytes than asked for, so it loops; Position advances with
@@ -481,4 +481,4 @@ namespace SymeLor.DormeFen.Shared
 
 
     }
-}	//namespace SymeLor.DormeFen.Shared
+}	//namespace SymeLor.GeoMarketing.Shared

@@ -1,4 +1,4 @@
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
     /// <summary>
     /// The constructor takes columns first, then rows, unlike the field order; swapped arguments

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
     // Multi-threaded programming is made a little easier with this routine.  The problem is that when
     // you have to suspend populating the UI (main thread) with data, calling lock() can cause a deadlock.

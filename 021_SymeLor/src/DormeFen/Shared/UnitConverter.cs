@@ -1,6 +1,6 @@
 using System;
 
-namespace SymeLor.DormeFen.Shared
+namespace SymeLor.GeoMarketing.Shared
 {
     public class UnitConverter
     {

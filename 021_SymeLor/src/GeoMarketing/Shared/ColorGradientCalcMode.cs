@@ -11,6 +11,10 @@ namespace SymeLor.GeoMarketing.Shared
 		/// The explicit values fix the numbers independently of member order.
 		/// </summary>
 		Rgb=0,				//!< RGB-Modus: bessere Performance
-		Hls=1				//!< HLS-Modus: kontrollierterer Farbverlauf
+		Hls=1,				//!< HLS-Modus: kontrollierterer Farbverlauf
+		/// <summary>
+		/// Hue, lightness and saturation each run linearly, as in Hls.
+		/// </summary>
+		LinearHSVLight=2
 	}
 }

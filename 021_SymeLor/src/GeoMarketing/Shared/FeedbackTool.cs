@@ -1732,7 +1732,7 @@ namespace SymeLor.GeoMarketing.Shared
 
         /// <summary>
         /// Lets the user change the corner radius of an existing rounded rectangle by moving the
-        /// mouse horizontally. Returns the new factor from Tools.GetRoundRectFactor, or -1 when the
+        /// mouse horizontally. Returns the new factor from Tools.CalcRoundingFactor, or -1 when the
         /// click is outside the limit or Escape is pressed.
         /// </summary>
         public float ModifyRoundRect(
@@ -1741,7 +1741,7 @@ namespace SymeLor.GeoMarketing.Shared
             GetRoundRectPolygonDelegate getRoundRectPolygon,
             RectF RoundRect, float OldRoundFactor)
         {
-            float oldRoundRadius = Tools.GetRoundRectRadius(RoundRect, OldRoundFactor);
+            float oldRoundRadius = Tools.CalcRoundingRadius(RoundRect, OldRoundFactor);
             // The radius is always the starting radius plus a shift. The shift is bounded below by
             // -oldRadius, so the result is never below 0.
             float minRoundRadius = oldRoundRadius;
@@ -1749,7 +1749,7 @@ namespace SymeLor.GeoMarketing.Shared
             // Upper shift bound: the radius for factor 1 minus the starting radius, so the result
             // never exceeds the factor-1 radius.
             float maxRoundRadius =
-                Tools.GetRoundRectRadius(RoundRect, 1) - oldRoundRadius;
+                Tools.CalcRoundingRadius(RoundRect, 1) - oldRoundRadius;
             float minFactor = oldRoundRadius * -1;
             float shift = 0;
 
@@ -1830,7 +1830,7 @@ namespace SymeLor.GeoMarketing.Shared
                             Win.ReleaseCapture();
                             // The rectangle itself is not changed; only the factor for the final
                             // radius is returned.
-                            return Tools.GetRoundRectFactor(RoundRect, oldRoundRadius);
+                            return Tools.CalcRoundingFactor(RoundRect, oldRoundRadius);
 
                         case (uint)Win.WM_KEYDOWN:
                             if ((short)((int)Msg.wParam) == (short)Win.VK_ESCAPE)

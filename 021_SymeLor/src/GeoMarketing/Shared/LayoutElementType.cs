@@ -32,6 +32,22 @@ namespace SymeLor.GeoMarketing.Shared
         /// <summary>see <see cref="SymeLor.GeoMarketing.Shared.TableData"/></summary>
         Table=12,
         /// <summary>see <see cref="SymeLor.GeoMarketing.Shared.ChartData"/></summary>
-        Chart=13
+        Chart=13,
+        Square=14,
+        TOC=15,
+        MapScale=16,
+        NorthArrow=17,
+        UNDEFINED=-1,
+        RoundRect=RoundRectangle,
+        RoundedRectangle=RoundRectangle,
+        EllipseElement=Ellipse,
+        TEXT=Text,
+        ActiveX=Ole,
+        LE_OLE=Ole,
+        ElementGroup=Group,
+        leGroup=Group,
+        LEGEND_ELEMENT=Legend,
+        ActiveXTable=Table,
+        TableOfContents=TOC
     }
 }

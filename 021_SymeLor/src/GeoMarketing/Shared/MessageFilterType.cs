@@ -11,5 +11,7 @@ namespace SymeLor.GeoMarketing.Shared
         MouseMessages = 1,
         KeyMessages = 2,
         CloseWindow = 4,
+        /// <summary>Key messages and mouse button up messages.</summary>
+        KeyMouseUp = 8,
     }
 }

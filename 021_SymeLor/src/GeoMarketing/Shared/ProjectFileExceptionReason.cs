@@ -12,7 +12,13 @@ namespace SymeLor.GeoMarketing.Shared
         VersionTooLow,
         ReadOnly,
         InsufficientAccessRights,
-        SharingViolation
+        SharingViolation,
+        ProjectNotBNT3D,
+        ProjectFileError,
+        FileWriteLocked,
+        FileDiskForamtInvalid,
+        ProjectFileAlreadyLocked,
+        ProjectFileCannotLock
     }
 
    

@@ -23,6 +23,16 @@ namespace SymeLor.GeoMarketing.Shared
         /// <summary>
         /// Alias of the highest low value; move it when adding past Relation.
         /// </summary>
-        MaxValue = Relation
+        MaxValue = Relation,
+        /// <summary>
+        /// Symbols and other embedded resources are resources.
+        /// </summary>
+        EmbeddedResource = Resource,
+        EMBEDDEDRESOURCE = Resource,
+        Symbol = Resource,
+        /// <summary>
+        /// The layers of a layer (recorded in autosave files) are layers.
+        /// </summary>
+        MapSetSurface = Layer
     }
 }

@@ -34,6 +34,35 @@ namespace SymeLor.GeoMarketing.Shared
 		/// <summary>Short wide dash line</summary>
 		ShortWideDash	= 11,
 		/// <summary>Wide Dot dashed line.</summary>
-		WideDot			= 12
+		WideDot			= 12,
+		/// <summary>The last style that GDI+ draws by itself, under the same number; the styles
+		/// after it are drawn with their own dash pattern.</summary>
+		CustomDash		= DashDotDot,
+		/// <summary>No line: the part is not drawn.</summary>
+		Blank			= 13,
+		NoLine			= Blank,
+		ShortDash		= 14,
+		DenseDash		= 15,
+		SparseDash		= 16,
+		LongDashDot		= 17,
+		ShortDashDotDot	= 18,
+		DenseDot		= 19,
+		Dash4_1			= 20,
+		Dash6_1			= 21,
+		Dash12_1		= 22,
+		Dash12_2		= 23,
+		DashLargeGap	= 24,
+		DashDotSmall	= 25,
+		DashDotDotSmall	= 26,
+		DashDotDotMedium = 27,
+		Fine			= 28,
+		Small			= 29,
+		Medium			= 30,
+		Large			= 31,
+		Beeline			= 32,
+		Small_Fine_Placeholder = 33,
+		Medium_Fine_Placeholder = 34,
+		DashDot_Fine_Placeholder = 35,
+		Beeline_Fine_Placeholder = 36
 	}
 }

@@ -13,6 +13,14 @@ namespace SymeLor.GeoMarketing.Shared
         BottomRight = 4,
         Bottom = 5,
         BottomLeft = 6,
-        Left = 7
+        Left = 7,
+        TopLeft = UpperLeft,
+        Top = Upper,
+        TopRight = UpperRight,
+        /// <summary>
+        /// No handle: the element itself, which is moved rather than stretched.
+        /// </summary>
+        None = Unknown,
+        Undefined = Unknown
     }
 }

@@ -7,15 +7,15 @@ using System.Collections.ObjectModel;
 
 using Infragistics.Win.UltraWinToolbars;
 
-using SymeLor.DormeFen.RegioControls;
-using SymeLor.DormeFen.Shared;
-using SymeLor.DormeFen.Api;
-using SymeLor.DormeFen.Api.Pens;
-using SymeLor.DormeFen.Api.Symbols;
-using SymeLor.DormeFen.Api.Meta;
-using SymeLor.DormeFen.Interfaces;
+using SymeLor.GeoMarketing.RegioControls;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Api.Pens;
+using SymeLor.GeoMarketing.Api.Symbols;
+using SymeLor.GeoMarketing.Api.Meta;
+using SymeLor.GeoMarketing.Interfaces;
 
-namespace SymeLor.DormeFen.Gui
+namespace SymeLor.GeoMarketing.Gui
 {
 	internal partial class GuiManager : IGuiManager , IGuiContext
 	{

@@ -1,4 +1,4 @@
-namespace SymeLor.DormeFen.Gui {
+namespace SymeLor.GeoMarketing.Gui {
     using System;
     
     
@@ -29,7 +29,7 @@ namespace SymeLor.DormeFen.Gui {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SymeLor.DormeFen.Gui.GuiStrings", typeof(GuiStrings).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SymeLor.GeoMarketing.Gui.GuiStrings", typeof(GuiStrings).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

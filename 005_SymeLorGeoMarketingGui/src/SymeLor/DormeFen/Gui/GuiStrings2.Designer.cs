@@ -1,4 +1,4 @@
-namespace SymeLor.DormeFen.Gui
+namespace SymeLor.GeoMarketing.Gui
 {
     using System;
 

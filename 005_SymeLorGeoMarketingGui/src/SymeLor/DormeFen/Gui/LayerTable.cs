@@ -1,6 +1,6 @@
 using FarPoint.Win.Spread.CellType;
-using SymeLor.DormeFen.Api;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Shared;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,7 +8,7 @@ using System.Drawing;
 using System.Drawing.Printing;
 using System.Windows.Forms;
 
-namespace SymeLor.DormeFen.Gui
+namespace SymeLor.GeoMarketing.Gui
 {
     /// <summary>
     /// Cell type for Int and Float columns. It checks typed text against the column's numeric kind
@@ -100,7 +100,7 @@ namespace SymeLor.DormeFen.Gui
     /// </summary>
     internal class LayerTablePrintDocument : PrintDocument
     {
-        private SymeLor.DormeFen.Api.Layer _Layer;
+        private SymeLor.GeoMarketing.Api.Layer _Layer;
         private FarPoint.Win.Spread.FpSpread _Grid;
         private string[] _ColumnLetters;
 

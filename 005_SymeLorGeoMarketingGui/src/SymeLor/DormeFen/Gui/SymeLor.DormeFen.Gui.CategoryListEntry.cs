@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-namespace SymeLor.DormeFen.Gui
+namespace SymeLor.GeoMarketing.Gui
 {
     /// <summary>
     /// List entry pairing a category name with its panel; list controls show ToString, so the name

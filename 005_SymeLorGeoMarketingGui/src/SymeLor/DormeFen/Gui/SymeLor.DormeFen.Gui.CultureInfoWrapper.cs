@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace SymeLor.DormeFen.Gui
+namespace SymeLor.GeoMarketing.Gui
 {
     class CultureInfoWrapper
     {

@@ -1,9 +1,9 @@
 using System;
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
 using System.Drawing;
 
-namespace SymeLor.DormeFen.Api
+namespace SymeLor.GeoMarketing.Api
 {
     /// <summary>
     /// Layout element of chart type.

@@ -1,8 +1,8 @@
 using System.Drawing;
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
 
-namespace SymeLor.DormeFen.Api
+namespace SymeLor.GeoMarketing.Api
 {
     /// <summary>
     /// Layout element of image type.

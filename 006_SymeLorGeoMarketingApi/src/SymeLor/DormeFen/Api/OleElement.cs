@@ -1,7 +1,7 @@
 using System;
-using SymeLor.DormeFen.Interfaces;
+using SymeLor.GeoMarketing.Interfaces;
 
-namespace SymeLor.DormeFen.Api
+namespace SymeLor.GeoMarketing.Api
 {
     /// <summary>
     ///Ole element.

@@ -1,8 +1,8 @@
 using System;
-using SymeLor.DormeFen.Shared;
-using SymeLor.DormeFen.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Interfaces;
 
-namespace SymeLor.DormeFen.Api
+namespace SymeLor.GeoMarketing.Api
 {
     /// <summary>
     /// Presentation that shows each from a range of values with a different formatting.

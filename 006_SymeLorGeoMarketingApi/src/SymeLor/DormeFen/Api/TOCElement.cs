@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
 
-namespace SymeLor.DormeFen.Api
+namespace SymeLor.GeoMarketing.Api
 {
     /// <summary>
     /// TOC layout element

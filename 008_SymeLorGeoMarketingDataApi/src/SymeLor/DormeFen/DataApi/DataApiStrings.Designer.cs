@@ -1,4 +1,4 @@
-namespace SymeLor.DormeFen.DataApi {
+namespace SymeLor.GeoMarketing.DataApi {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
@@ -26,7 +26,7 @@ namespace SymeLor.DormeFen.DataApi {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SymeLor.DormeFen.DataApi.DataApiStrings", typeof(DataApiStrings).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SymeLor.GeoMarketing.DataApi.DataApiStrings", typeof(DataApiStrings).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

@@ -1,12 +1,12 @@
 using System;
 using System.Drawing;
 using System.Collections.Generic;
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.Interfaces.District;
-using SymeLor.DormeFen.Backend;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Interfaces.District;
+using SymeLor.GeoMarketing.Backend;
+using SymeLor.GeoMarketing.Shared;
 
-namespace SymeLor.DormeFen.District
+namespace SymeLor.GeoMarketing.District
 {
     partial class DistrictLayer : IDistrictLayer
     {

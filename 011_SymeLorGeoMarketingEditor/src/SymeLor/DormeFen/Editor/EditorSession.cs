@@ -1,12 +1,12 @@
 using System;
-using SymeLor.DormeFen.Backend;
+using SymeLor.GeoMarketing.Backend;
 using System.Drawing;
-using SymeLor.DormeFen.LowLevelBackend;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Shared;
 using System.Collections.Generic;
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.Interfaces.Editor;
-namespace SymeLor.DormeFen.Editor
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Interfaces.Editor;
+namespace SymeLor.GeoMarketing.Editor
 {
   /// <summary>
   /// Represents an editor session (i.e. the state of the editor concerning the currently open tabs).
@@ -87,7 +87,7 @@ namespace SymeLor.DormeFen.Editor
     #endregion
 
     /// <summary>
-    /// Initializes a new instance of the <see cref="T:SymeLor.DormeFen.Editor.EditorSession"/> class for layouts.
+    /// Initializes a new instance of the <see cref="T:SymeLor.GeoMarketing.Editor.EditorSession"/> class for layouts.
     /// </summary>
     /// <param name="project">The project.</param>
     /// <param name="facade">The facade this editor session belongs to.</param>
@@ -122,7 +122,7 @@ namespace SymeLor.DormeFen.Editor
     /// Walks group elements recursively and draws the rubbersheeting anchors of images that request
     /// them. The labels are numbered from 1.
     /// </summary>
-    private void DrawAnchors(SymeLor.DormeFen.Backend.LayoutElement le, SymeLor.DormeFen.LowLevelBackend.DrawManager dm)
+    private void DrawAnchors(SymeLor.GeoMarketing.Backend.LayoutElement le, SymeLor.GeoMarketing.LowLevelBackend.DrawManager dm)
     {
       if (le is GroupElement)
       {

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using SymeLor.DormeFen.Backend.Geocoder;
+using SymeLor.GeoMarketing.Backend.Geocoder;
 using System.Text.RegularExpressions;
 
-namespace SymeLor.DormeFen.Geocoder.Countries
+namespace SymeLor.GeoMarketing.Geocoder.Countries
 {
   /// <summary>
   /// Australian address rules layered on GenericCountryPlugin; all word tables and the character
@@ -307,7 +307,7 @@ true
       // equal.
       specialCharacterDictionary[(char)0x27] = "";
      
-      _specialCharFilter = new SymeLor.DormeFen.Backend.Geocoder.SpecialCharacterFilter(specialCharacterDictionary);
+      _specialCharFilter = new SymeLor.GeoMarketing.Backend.Geocoder.SpecialCharacterFilter(specialCharacterDictionary);
     }
 
     public override string Normalize(string s)

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
-using SymeLor.DormeFen.Backend.Geocoder;
+using SymeLor.GeoMarketing.Backend.Geocoder;
 
-namespace SymeLor.DormeFen.Geocoder.Countries
+namespace SymeLor.GeoMarketing.Geocoder.Countries
 {
 	public class FinlandCountryPlugin : GenericCountryPlugin
 	{

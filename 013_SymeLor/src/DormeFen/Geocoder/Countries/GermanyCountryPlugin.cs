@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using SymeLor.DormeFen.Backend.Geocoder;
+using SymeLor.GeoMarketing.Backend.Geocoder;
 using System.Text.RegularExpressions;
-using SymeLor.DormeFen.Backend.Geocoder.CoordinateManagement;
+using SymeLor.GeoMarketing.Backend.Geocoder.CoordinateManagement;
 
-namespace SymeLor.DormeFen.Geocoder.Countries
+namespace SymeLor.GeoMarketing.Geocoder.Countries
 {
 	/// <summary>
 	/// Location geocoder for Germany.
@@ -159,7 +159,7 @@ namespace SymeLor.DormeFen.Geocoder.Countries
 			// it is above the Latin-1 range.
 			specialCharacterDictionary[(char)0x178] = "y";
 			
-			_specialCharFilter = new SymeLor.DormeFen.Backend.Geocoder.SpecialCharacterFilter(specialCharacterDictionary);
+			_specialCharFilter = new SymeLor.GeoMarketing.Backend.Geocoder.SpecialCharacterFilter(specialCharacterDictionary);
 		}
 
 		/// <summary>

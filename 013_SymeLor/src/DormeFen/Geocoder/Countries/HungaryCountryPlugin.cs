@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
-using SymeLor.DormeFen.Backend.Geocoder;
+using SymeLor.GeoMarketing.Backend.Geocoder;
 
 using System;
 
-namespace SymeLor.DormeFen.Geocoder.Countries
+namespace SymeLor.GeoMarketing.Geocoder.Countries
 {
     /// <summary>
     /// Country plugin for Hungary: folds accented letters to plain ones, strips topographical lot

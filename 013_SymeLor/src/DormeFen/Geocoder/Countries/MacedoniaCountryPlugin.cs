@@ -2,10 +2,10 @@ using System;
 using System.Text.RegularExpressions;
 using System.Collections.Generic;
 using System.Text;
-using SymeLor.DormeFen.Backend.Geocoder;
-using SymeLor.DormeFen.Backend;
+using SymeLor.GeoMarketing.Backend.Geocoder;
+using SymeLor.GeoMarketing.Backend;
 
-namespace SymeLor.DormeFen.Geocoder.Countries
+namespace SymeLor.GeoMarketing.Geocoder.Countries
 {
 
     /// <summary>

@@ -3,11 +3,11 @@ using System.Text;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using SymeLor.DormeFen.Backend.Geocoder;
+using SymeLor.GeoMarketing.Backend.Geocoder;
 using System.Data.SqlClient;
 
 
-namespace SymeLor.DormeFen.Geocoder.Countries
+namespace SymeLor.GeoMarketing.Geocoder.Countries
 {
     /// <summary>
     /// Turkish address rules: folds Turkish letters to ASCII, abbreviates street words, accepts

@@ -1,4 +1,4 @@
-namespace SymeLor.DormeFen.LowLevelBackend
+namespace SymeLor.GeoMarketing.LowLevelBackend
 {
     using System;
     using System.Collections;
@@ -11,6 +11,9 @@ namespace SymeLor.DormeFen.LowLevelBackend
     internal sealed partial class CachedListEnumerator<T> : IEnumerator<T> 
         where T : struct
     {
+        private CachedList<T> _list;
+        private int _index;
+
         /// <summary>
         /// Initializes a new instance of the <see cref="CachedListEnumerator&lt;T&gt;"/> class.
         /// </summary>

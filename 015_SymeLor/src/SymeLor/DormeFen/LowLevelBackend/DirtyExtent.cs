@@ -1,4 +1,4 @@
-namespace SymeLor.DormeFen.LowLevelBackend {
+namespace SymeLor.GeoMarketing.LowLevelBackend {
 	/// <summary>
 	/// A pair of bounds; nothing here orders Start against End.
 	/// </summary>

@@ -1,4 +1,3 @@
-using SymeLor.GeoMarketing.Backend;
 using System;
 using System.Collections;
 using System.Collections.Generic;

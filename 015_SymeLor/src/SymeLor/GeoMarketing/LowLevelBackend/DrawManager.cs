@@ -125,7 +125,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         {
             // Puts back the original clip region, replacing any layout clip; a GDI+ error is
             // recorded on the graphics object, not thrown.
-            var lastStatus = C_API.GdipSetClipHrgn(_graphics->Pointer, _originalClipRegion, Gdiplus.CombineMode.Replace);
+            var lastStatus = Module1.GdipSetClipHrgn(_graphics->Pointer, _originalClipRegion, Gdiplus.CombineMode.Replace);
             if (lastStatus != 0)
                 _graphics->Status = (Gdiplus.Status)lastStatus;
             _clippingActive = false;
@@ -200,14 +200,14 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                 // The previous region is deleted and freed before it is replaced, so repeated sets
                 // do not leak; a zero pointer leaves no check region.
                 if (_checkRegion != null) {
-                    C_API.GdipDeleteRegion(_checkRegion->Pointer);
-                    C_API.GdipFree(_checkRegion);
+                    Module1.GdipDeleteRegion(_checkRegion->Pointer);
+                    Module1.GdipFree(_checkRegion);
                 }
                 if (value.ToPointer() == null) {
                     _checkRegion = null;
                 } else {
                     HRGN__* original = (HRGN__*)value.ToPointer();
-                    _checkRegion = C_API.CloneRegionHandle(original);
+                    _checkRegion = Module1.CloneRegionHandle(original);
                 }
             }
         }
@@ -236,7 +236,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         {
             // GDI+ takes the colour as one 32-bit ARGB value; bytes B,G,R,A read little-endian
             // give 0xAARRGGBB, e.g. A=255,R=16,G=32,B=48 gives 0xFF102030.
-            var lastStatus = C_API.GdipGraphicsClear(_graphics->Pointer, BitConverter.ToUInt32(
+            var lastStatus = Module1.GdipGraphicsClear(_graphics->Pointer, BitConverter.ToUInt32(
                 new byte[] { color.B, color.G, color.R, color.A }, 0));
             if(lastStatus != 0)
                 this._graphics->Status = (Gdiplus.Status)lastStatus;
@@ -246,7 +246,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         {
             // The edge map is emptied first; a snapshot is then shown only if the feedback timer
             // has flagged one.
-            C_API.ClearNodeTree((NodeTreeHeader*)buffer._edgeMap);
+            Module1.ClearNodeTree((NodeTreeHeader*)buffer._edgeMap);
             // For better performance, but might lead to flicker for different layouts in the interactive viewer
             if (_timeForFeedback)
             {
@@ -399,7 +399,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                     InternalPen* lastPen = &_pens[penIndex*6+i];
                     if (lastPen->penIsOpaque == 0)
                         break;
-                    C_API.DrawLines(_graphics, lastPen->penObject, points, pointCount);
+                    Module1.DrawLines(_graphics, lastPen->penObject, points, pointCount);
                 }
             }
             finally
@@ -429,8 +429,8 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                 if (brushIndex >= 0)
                 {
                     // A gradient brush is refitted to this polygon before filling.
-                    if (this._brushes[brushIndex].brushIsGradient != 0) CreateFittingGradientBrush(brushIndex, (int)points, pointCount);
-                    C_API.FillPolygon(_graphics, _brushes[brushIndex].brushObject, points, pointCount);
+                    if (this._brushes[brushIndex].brushIsGradient != 0) CreateFittingGradientBrush(brushIndex, points, pointCount);
+                    Module1.FillPolygon(_graphics, _brushes[brushIndex].brushObject, points, pointCount);
                 }
                 if (penIndex >= 0)
                 {
@@ -439,7 +439,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                         lastPen = &_pens[penIndex*6+i];
                         if (lastPen->penIsOpaque == 0)
                             break;
-                        C_API.DrawPolygon(_graphics, lastPen->penObject, points, pointCount);
+                        Module1.DrawPolygon(_graphics, lastPen->penObject, points, pointCount);
                     }
                 }
             }
@@ -468,8 +468,8 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                 InternalPen* lastPen;
                 if (brushIndex >= 0)
                 {
-                    if (this._brushes[brushIndex].brushIsGradient != 0) CreateFittingGradientBrush(brushIndex, (int)points, pointCount);
-                    C_API.FillPolygon(_graphics, _brushes[brushIndex].brushObject, points, pointCount);
+                    if (this._brushes[brushIndex].brushIsGradient != 0) CreateFittingGradientBrush(brushIndex, points, pointCount);
+                    Module1.FillPolygon(_graphics, _brushes[brushIndex].brushObject, points, pointCount);
                 }
                 if (penIndex >= 0)
                 {
@@ -478,7 +478,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                         lastPen = &_pens[penIndex*6+i];
                         if (lastPen->penIsOpaque == 0)
                             break;
-                        C_API.DrawPolygon(_graphics, lastPen->penObject, points, pointCount);
+                        Module1.DrawPolygon(_graphics, lastPen->penObject, points, pointCount);
                     }
                 }
             }
@@ -584,9 +584,9 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                 // The HDC stays taken until ReleaseHdc, so the temporary graphics, the heap block
                 // and the clip HRGN are all released first.
                 IntPtr hdcpointer = _originalGraphics.GetHdc();
-                Gdiplus.Graphics* drawContext = C_API.GraphicsFromHdc((HDC__*)hdcpointer.ToPointer());
+                Gdiplus.Graphics* drawContext = Module1.GraphicsFromHdc((HDC__*)hdcpointer.ToPointer());
 
-                var lastStatus = C_API.GdipSetClipHrgn(drawContext->Pointer, clip, Gdiplus.CombineMode.Replace);
+                var lastStatus = Module1.GdipSetClipHrgn(drawContext->Pointer, clip, Gdiplus.CombineMode.Replace);
                 if(lastStatus != 0)
                     drawContext->Status = (Gdiplus.Status)lastStatus;
 
@@ -594,13 +594,13 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                 Int32 dy = _topEdge;
                 Int32 dx = _leftEdge;
                 Gdiplus.Image* img= (Gdiplus.Image*)_drawCanvas;
-                lastStatus = C_API.GdipDrawImageI(drawContext->Pointer, img != null ?img->Pointer : default, dx, dy);
+                lastStatus = Module1.GdipDrawImageI(drawContext->Pointer, img != null ?img->Pointer : default, dx, dy);
                 if(lastStatus != 0)
                     drawContext->Status = (Gdiplus.Status)lastStatus;
 
-                C_API.GdipDeleteGraphics(drawContext->Pointer);
-                C_API.GdipFree(drawContext);
-                C_API.DeleteObject(clip);
+                Module1.GdipDeleteGraphics(drawContext->Pointer);
+                Module1.GdipFree(drawContext);
+                Module1.DeleteObject(clip);
 
                 _originalGraphics.ReleaseHdc(hdcpointer);
 

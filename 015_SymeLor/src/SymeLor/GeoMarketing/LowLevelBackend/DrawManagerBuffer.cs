@@ -31,8 +31,8 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
 
                     // The first int of the block is passed to GdipDeletePath as the path handle,
                     // so the path must be deleted before GdipFree frees the memory that holds it.
-                    NativeMethods.GdipDeletePath(*(int*)path);
-                    NativeMethods.GdipFree((void*) path);
+                    Module1.GdipDeletePath(path->Pointer);
+                    Module1.GdipFree((void*) path);
                     this._graphicsPath = null;
                 }
                 if (this._edgeMap != null)
@@ -40,20 +40,20 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                     EdgeMap* edgeMap = this._edgeMap;
 
                     // The tree is destroyed before the memory of its header is deleted.
-                    NativeMethods.DestroyTree((NodeTreeHeader*) edgeMap);
-                    NativeMethods.delete((void*) edgeMap);
+                    Module1.DestroyTree((NodeTreeHeader*) edgeMap);
+                    Module1.delete((void*) edgeMap);
                     this._edgeMap = null;
                 }
                 if (this._lastPoint != null)
                 {
-                    NativeMethods.delete((void*) this._lastPoint);
+                    Module1.delete((void*) this._lastPoint);
                     this._lastPoint = null;
                 }
                 if (this._pointBuffer != null)
                 {
                     // The point buffer is freed with the array form of delete, while _lastPoint
                     // uses the single-object form.
-                    NativeMethods.DeleteArray((void*) this._pointBuffer);
+                    Module1.DeleteArray((void*) this._pointBuffer);
                     this._pointBuffer = null;
                 }
                 this._disposed = true;

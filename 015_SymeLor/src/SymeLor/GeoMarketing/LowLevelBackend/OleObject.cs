@@ -2,9 +2,13 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Shared.WinTypes;
 
 namespace SymeLor.GeoMarketing.LowLevelBackend
 {
+    public delegate void OleRedrawDelegate();
+
     public partial class OleObject : IDisposable
     {
         private Stream _embeddedStream;
@@ -39,6 +43,48 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             {
                 return this._displayAsIcon;
             }
+        }
+
+        // OLE embedding has no host here (no ole32): an object keeps its stored data in the
+        // embedded stream, draws nothing and cannot be activated; new ones cannot be created.
+        private OleObject(Stream embeddedStream, bool displayAsIcon)
+        {
+            _embeddedStream = embeddedStream;
+            _displayAsIcon = displayAsIcon;
+        }
+
+        public static OleObject LoadEmbeddedObject(Stream embeddedStream, [MarshalAs(UnmanagedType.U1)] bool displayAsIcon)
+        {
+            return new OleObject(embeddedStream, displayAsIcon);
+        }
+
+        public static OleObject CreateEmbeddedObject(Stream embeddedStream, string filename) { throw NoOleHost(); }
+        public static OleObject CreateEmbeddedObject(Stream embeddedStream, System.Runtime.InteropServices.ComTypes.IDataObject data) { throw NoOleHost(); }
+        public static OleObject CreateLinkedObject(Stream embeddedStream, string filename) { throw NoOleHost(); }
+        public static OleObject CreateFromDialog(Stream embeddedStream, OLEUIINSERTOBJECT dialogData, byte[] filenameBuffer, Size pageSize, out bool activateImmediately) { throw NoOleHost(); }
+
+        private static NotSupportedException NoOleHost()
+        {
+            return new NotSupportedException("OLE embedding is not available on this system.");
+        }
+
+        public Size PreferredSize
+        {
+            get { return _prevDrawSize; }
+        }
+
+        public void Activate(IntPtr hwnd, RECTANGLE pixelRectangle, string containerApplication, string containerObject)
+        {
+        }
+
+        public void Save()
+        {
+            _embeddedStream.Flush();
+        }
+
+        private void ReleaseNativeResources()
+        {
+            _disposed = true;
         }
 
         /// <summary>

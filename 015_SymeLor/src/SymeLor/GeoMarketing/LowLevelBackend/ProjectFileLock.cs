@@ -163,6 +163,56 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             }
         }
 
+        private void InitReadOnly()
+        {
+            // Readers write no lock file; only a writer's lock keeps others out.
+            _isReadOnly = true;
+            _lockFileExists = true;
+        }
+
+        /// <summary>
+        /// Removes a lock file that its owner stopped touching (the owner touches it every half
+        /// second), and tells whether the lock is gone.
+        /// </summary>
+        private Boolean TryRemove()
+        {
+            try
+            {
+                if (DateTime.UtcNow - File.GetLastWriteTimeUtc(_lockFilename) < TimeSpan.FromSeconds(10))
+                    return false;
+                File.Delete(_lockFilename);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Timer callback: touches the lock file; a lock file that vanished makes the lock unsafe.
+        /// </summary>
+        private void Refresh(Object state)
+        {
+            ThreadSync.Enter(this);
+            try
+            {
+                if (!_disposed && !_isReadOnly)
+                {
+                    _lockFileExists = File.Exists(_lockFilename);
+                    if (_lockFileExists)
+                        File.SetLastWriteTimeUtc(_lockFilename, DateTime.UtcNow);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                ThreadSync.Exit(this);
+            }
+        }
+
         #endregion
 
         #region IDispose implementation

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using SymeLor.DormeFen.Shared;
-using SymeLor.DormeFen.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Interfaces;
 using Backup;
 using Projections;
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
     public unsafe partial class Column : IUndoSubject, Interfaces.IColumn
     {

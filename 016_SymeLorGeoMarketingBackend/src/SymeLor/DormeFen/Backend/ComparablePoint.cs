@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
 	public struct ComparablePoint : IEquatable<ComparablePoint>, IComparable<ComparablePoint> 
 	{

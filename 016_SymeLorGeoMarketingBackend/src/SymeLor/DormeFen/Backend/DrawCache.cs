@@ -6,11 +6,11 @@ using System.IO; // for MemoryStream and BinaryWriter
 using System.Threading; // for WaitCallback
 using System.Xml; // for XmlElement and XmlText
 
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.LowLevelBackend;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Shared;
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
 	public partial class DrawCache
 	{

@@ -7,17 +7,17 @@ using System.Xml;
 
 using System.Drawing;
 
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.LowLevelBackend;
-using SymeLor.DormeFen.Shared;
-using SymeLor.DormeFen.Backend;
-using SymeLor.DormeFen.Backend.Renderers;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Backend;
+using SymeLor.GeoMarketing.Backend.Renderers;
 
 using Infragistics.Documents.Reports.Graphics;
 using Infragistics.Documents.Reports.Utils;
 
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
 	/// <summary>
 	/// Base for layout elements that carry an outline pen, a shadow and a hyperlink. Every public

@@ -6,16 +6,16 @@ using System.Xml;
 
 using System.Drawing;
 
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.LowLevelBackend;
-using SymeLor.DormeFen.Shared;
-using SymeLor.DormeFen.Backend.Renderers;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Backend.Renderers;
 
 using Infragistics.Documents.Reports.Graphics;
 using Infragistics.Documents.Reports.Utils;
 
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
 	/// <summary>
 	/// Adds a fill brush on top of the outline. It also handles selection inversion and the PDF

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using
-	SymeLor.DormeFen.Interfaces;
+	SymeLor.GeoMarketing.Interfaces;
 using
-	SymeLor.DormeFen.LowLevelBackend;
-using SymeLor.DormeFen.Shared;
+	SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Shared;
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
 	public partial class Layer : ProjectMember, ILayer
 	{

@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Text;
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.LowLevelBackend;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Shared;
 using System.Reflection;
-using SymeLor.DormeFen.Backend.Renderers;
+using SymeLor.GeoMarketing.Backend.Renderers;
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
   /// <summary>
   /// Marketing layer (Marktlayer) that contains table and point data.

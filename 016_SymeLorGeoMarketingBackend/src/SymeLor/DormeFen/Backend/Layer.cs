@@ -4,11 +4,11 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.Shared;
-using SymeLor.DormeFen.LowLevelBackend;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.LowLevelBackend;
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
 	partial class Layer
 	{

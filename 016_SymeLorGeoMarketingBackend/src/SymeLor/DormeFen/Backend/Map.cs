@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.Shared;
 using System.IO;
 using System.Drawing;
 using System.Xml;
@@ -9,9 +9,9 @@ using System.Reflection;
 using System;
 using System.Text;
 using System.Text.RegularExpressions;
-using SymeLor.DormeFen.Interfaces;
+using SymeLor.GeoMarketing.Interfaces;
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
 	/// <summary>
 	/// Represents a map that consists of map layers.

@@ -1,8 +1,8 @@
 using System;
-using SymeLor.DormeFen.LowLevelBackend;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Shared;
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
     #region PixelQuadTree
 

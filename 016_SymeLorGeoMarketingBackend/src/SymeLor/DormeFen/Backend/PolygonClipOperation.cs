@@ -1,6 +1,6 @@
-using SymeLor.DormeFen.Interfaces;
+using SymeLor.GeoMarketing.Interfaces;
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
     /// <summary>
     /// Set operations applied when clipping one polygon against another.

@@ -2,10 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
 
-namespace SymeLor.DormeFen.Backend 
+namespace SymeLor.GeoMarketing.Backend 
 {
     /// <summary>
     /// An enumerable collection of project member objects.

@@ -3,16 +3,16 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using System.Drawing;
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.Shared;
-using SymeLor.DormeFen.LowLevelBackend;
-using SymeLor.DormeFen.Backend.Renderers;
-using SymeLor.DormeFen.Compatibility;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Backend.Renderers;
+using SymeLor.GeoMarketing.Compatibility;
 using Infragistics.Documents.Reports.Text;
 using Infragistics.Documents.Reports.Utils;
 using Graphics = Infragistics.Documents.Reports.Graphics;
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
 	/// <summary>
 	/// Plain or rounded rectangle layout element. _roundRadius is kept in layout units and is

@@ -1,13 +1,13 @@
-using SymeLor.DormeFen.LowLevelBackend;
-using SymeLor.DormeFen.Shared;
-using SymeLor.DormeFen.Interfaces;
+using SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Drawing;
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
   /// <summary>
   /// Records are keyed by the Hilbert code of their start point. Several records can share one

@@ -1,10 +1,10 @@
 using System.IO;
 using System.Drawing;
 using System.Collections.Generic;
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
 
-namespace SymeLor.DormeFen.Backend {
+namespace SymeLor.GeoMarketing.Backend {
     /// <summary>
     /// Template file.
     /// </summary>

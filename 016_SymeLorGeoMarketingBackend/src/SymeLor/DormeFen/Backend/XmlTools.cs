@@ -5,11 +5,11 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Text;
 
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.Shared;
-using SymeLor.DormeFen.Compatibility;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Compatibility;
 
-namespace SymeLor.DormeFen.Backend {
+namespace SymeLor.GeoMarketing.Backend {
 
     /// <summary>
     /// Represents generic XML helper methods.
@@ -22,7 +22,7 @@ namespace SymeLor.DormeFen.Backend {
         /// </summary>
         /// <param name="byteCode">Projection code (binary).</param>
         /// <returns>Projection code (ASCII).</returns>
-        /// <remarks>For storing SymeLor.DormeFen projection codes in an XML document.</remarks>
+        /// <remarks>For storing SymeLor.GeoMarketing projection codes in an XML document.</remarks>
         public static string ConvertProjectionCode(byte[] byteCode) {
             // Only trailing zero bytes are dropped, and interior zeros are kept.
             // ConvertProjectionCode(string) pads back to 64 bytes with zeros, so the dropped bytes
@@ -52,7 +52,7 @@ namespace SymeLor.DormeFen.Backend {
         /// </summary>
         /// <param name="stringCode">Projection code (ASCII).</param>
         /// <returns>Projection code (binary).</returns>
-        /// <remarks>For reading SymeLor.DormeFen projection codes in an XML document.</remarks>
+        /// <remarks>For reading SymeLor.GeoMarketing projection codes in an XML document.</remarks>
         public static byte[] ConvertProjectionCode(string stringCode) {
             // The result is always 64 bytes whatever the input length. Bytes not covered by the
             // string stay zero.

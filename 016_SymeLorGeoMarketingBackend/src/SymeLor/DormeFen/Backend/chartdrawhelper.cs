@@ -1,10 +1,10 @@
 using System;
 using System.Drawing;
-using SymeLor.DormeFen.Interfaces;
-using SymeLor.DormeFen.Shared;
-using SymeLor.DormeFen.LowLevelBackend;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.LowLevelBackend;
 
-namespace SymeLor.DormeFen.Backend
+namespace SymeLor.GeoMarketing.Backend
 {
   internal partial class ChartDrawHelper
   {

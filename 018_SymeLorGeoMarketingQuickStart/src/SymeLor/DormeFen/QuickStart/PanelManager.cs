@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace SymeLor.DormeFen.QuickStart
+namespace SymeLor.GeoMarketing.QuickStart
 {
     /// <summary>
     /// Owns the wizard panels that are created on demand. All of them share the size and location

@@ -5,10 +5,10 @@ using System.Text;
 using System.Xml;
 using System.Windows.Forms;
 
-using SymeLor.DormeFen.Api;
-using SymeLor.DormeFen.Gui.Wizard;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Wizard;
 
-namespace SymeLor.DormeFen.QuickStart
+namespace SymeLor.GeoMarketing.QuickStart
 {
 	/// <summary>
 	/// Reads the data saved in the recorded import metadata of a layer.

@@ -1,4 +1,4 @@
-namespace SymeLor.DormeFen.Gui.Controls
+namespace SymeLor.GeoMarketing.Gui.Controls
 {
     partial class RecentsControl
     {

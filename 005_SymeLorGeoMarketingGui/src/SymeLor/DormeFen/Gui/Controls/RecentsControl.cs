@@ -4,9 +4,9 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
-using SymeLor.DormeFen.Api;
+using SymeLor.GeoMarketing.Api;
 
-namespace SymeLor.DormeFen.Gui.Controls
+namespace SymeLor.GeoMarketing.Gui.Controls
 {
     internal partial class RecentsControl : UserControl
     {

@@ -1,5 +1,5 @@
-using SymeLor.DormeFen.Api;
-using SymeLor.DormeFen.Gui.Presentations.CommonControls;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using Infragistics.Win;
 using System;
 using System.Collections.Generic;
@@ -7,7 +7,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace SymeLor.DormeFen.Gui.Presentations
+namespace SymeLor.GeoMarketing.Gui.Presentations
 {
     class DelaunayPresentationControl_v13 : PresentationBaseControl_v13
     {

@@ -1,13 +1,13 @@
-namespace SymeLor.DormeFen.Gui.Presentations
+namespace SymeLor.GeoMarketing.Gui.Presentations
 {
 	using System;
 	using System.Collections.Generic;
 	using System.Windows.Forms;
 	using System.Drawing;
-	using SymeLor.DormeFen.Api;
-	using SymeLor.DormeFen.Gui.Presentations.CommonControls;
-	using SymeLor.DormeFen.Shared;
-	using SymeLor.DormeFen.Gui.Map;
+	using SymeLor.GeoMarketing.Api;
+	using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
+	using SymeLor.GeoMarketing.Shared;
+	using SymeLor.GeoMarketing.Gui.Map;
 
 	internal class RadialRegionalPresentationControl_v13 : Presentations.PresentationBaseControl_v13
 	{
@@ -360,12 +360,12 @@ namespace SymeLor.DormeFen.Gui.Presentations
 		/// </summary>
 		private void InitializeComponent()
 		{
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SymeLor.DormeFen.Gui.Presentations.RadialRegionalPresentationControl_v13));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SymeLor.GeoMarketing.Gui.Presentations.RadialRegionalPresentationControl_v13));
 			Infragistics.Win.Appearance appearance10 = new Infragistics.Win.Appearance();
 			Infragistics.Win.Appearance appearance12 = new Infragistics.Win.Appearance();
 			Infragistics.Win.UltraWinTabControl.UltraTab ultraTab2 = new Infragistics.Win.UltraWinTabControl.UltraTab();
 			this.ultraTabPageControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-			this.regRadialControl1 = new SymeLor.DormeFen.Gui.Presentations.RegRadialControl();
+			this.regRadialControl1 = new SymeLor.GeoMarketing.Gui.Presentations.RegRadialControl();
 			this.ultraTabControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabControl();
 			this.ultraTabSharedControlsPage1 = new Infragistics.Win.UltraWinTabControl.UltraTabSharedControlsPage();
 			this.ultraTabPageControl1.SuspendLayout();

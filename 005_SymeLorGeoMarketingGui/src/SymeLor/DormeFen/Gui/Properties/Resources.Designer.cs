@@ -1,4 +1,4 @@
-namespace SymeLor.DormeFen.Gui.Properties {
+namespace SymeLor.GeoMarketing.Gui.Properties {
     using System;
     
     
@@ -29,7 +29,7 @@ namespace SymeLor.DormeFen.Gui.Properties {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SymeLor.DormeFen.Gui.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SymeLor.GeoMarketing.Gui.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;

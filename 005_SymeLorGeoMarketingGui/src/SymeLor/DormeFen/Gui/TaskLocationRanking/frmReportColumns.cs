@@ -4,10 +4,10 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
 
-using SymeLor.DormeFen.Api;
-using SymeLor.DormeFen.Shared;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Shared;
 
-namespace SymeLor.DormeFen.Gui.TaskLocationRanking
+namespace SymeLor.GeoMarketing.Gui.TaskLocationRanking
 {
     internal class frmReportColumns : DefaultModalFormBase
     {

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace SymeLor.DormeFen.Gui.Wizard
+namespace SymeLor.GeoMarketing.Gui.Wizard
 {
 	/// <summary>
 	/// Summary description for BulletList.

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace SymeLor.DormeFen.Gui.Wizard
+namespace SymeLor.GeoMarketing.Gui.Wizard
 {
 	/// <summary>
 	/// Summary description for EtchedLine.

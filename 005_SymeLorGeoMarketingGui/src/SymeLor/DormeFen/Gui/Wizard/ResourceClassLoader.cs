@@ -1,4 +1,4 @@
-namespace SymeLor.DormeFen.Gui.Wizard
+namespace SymeLor.GeoMarketing.Gui.Wizard
 {
     /// <summary>
     /// Has no members; it only exists as a type.

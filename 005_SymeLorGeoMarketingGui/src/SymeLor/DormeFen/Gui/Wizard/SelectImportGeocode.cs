@@ -4,7 +4,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.ComponentModel;
 
-namespace SymeLor.DormeFen.Gui.Wizard
+namespace SymeLor.GeoMarketing.Gui.Wizard
 {
     internal class SelectImportGeocode : BaseExteriorStep
     {
@@ -183,7 +183,7 @@ namespace SymeLor.DormeFen.Gui.Wizard
             this.NextStep = "SelectDataSource";
             this.StepDescription = "Willkommen im Import-Assistenten!";
             this.StepTitle = "Schritt 1";
-            this.ShowStep += new SymeLor.DormeFen.Gui.Wizard.ShowStepEventHandler(this.SelectImportGeocode_ShowStep);
+            this.ShowStep += new SymeLor.GeoMarketing.Gui.Wizard.ShowStepEventHandler(this.SelectImportGeocode_ShowStep);
             this.ValidateStep += new System.ComponentModel.CancelEventHandler(this.SelectImportGeocode_ValidateStep);
             this.Controls.SetChildIndex(this.label3, 0);
             this.Controls.SetChildIndex(this.rbRecordedImport, 0);

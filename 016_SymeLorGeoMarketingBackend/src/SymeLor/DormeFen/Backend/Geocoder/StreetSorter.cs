@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace SymeLor.DormeFen.Backend.Geocoder
+namespace SymeLor.GeoMarketing.Backend.Geocoder
 {
     /// <summary>
     ///     Class used for sorting the street names against a target street name.

@@ -1,9 +1,9 @@
-namespace SymeLor.DormeFen.Backend.Renderers
+namespace SymeLor.GeoMarketing.Backend.Renderers
 {
     using System;
 
-    using SymeLor.DormeFen.Interfaces;
-    using SymeLor.DormeFen.Shared;
+    using SymeLor.GeoMarketing.Interfaces;
+    using SymeLor.GeoMarketing.Shared;
 
     using Infragistics.Documents.Reports.Graphics;
 

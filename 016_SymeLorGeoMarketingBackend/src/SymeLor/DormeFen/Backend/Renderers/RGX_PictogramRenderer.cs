@@ -1,9 +1,9 @@
-using SymeLor.DormeFen.Interfaces;
+using SymeLor.GeoMarketing.Interfaces;
 using System.IO;
 using System.Drawing.Text;
 using System.Runtime.InteropServices;
 
-namespace SymeLor.DormeFen.Backend.Renderers
+namespace SymeLor.GeoMarketing.Backend.Renderers
 {
     /// <summary>
     /// Explicit offsets with Pack 1 fix the byte layout the engine reads; each font block spans 87

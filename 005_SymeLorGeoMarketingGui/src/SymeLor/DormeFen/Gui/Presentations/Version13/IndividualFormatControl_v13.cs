@@ -3,17 +3,17 @@ using System.Drawing;
 using System.Windows.Forms;
 using PointF=System.Drawing.PointF;
 using SizeF=System.Drawing.SizeF;
-using SymeLor.DormeFen.Gui.Api;
-using SymeLor.DormeFen.Gui.Exceptions;
-using SymeLor.DormeFen.Gui.Palettes;
-using SymeLor.DormeFen.Gui.Properties;
+using SymeLor.GeoMarketing.Gui.Api;
+using SymeLor.GeoMarketing.Gui.Exceptions;
+using SymeLor.GeoMarketing.Gui.Palettes;
+using SymeLor.GeoMarketing.Gui.Properties;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinTabControl;
 using Infragistics.Win.UltraWinToolbars;
-using Api = SymeLor.DormeFen.Api;
-using InteropIFormatControlAx = SymeLor.DormeFen.Gui.Interop.IFormatControlAx;
+using Api = SymeLor.GeoMarketing.Api;
+using InteropIFormatControlAx = SymeLor.GeoMarketing.Gui.Interop.IFormatControlAx;
 
-namespace SymeLor.DormeFen.Gui.Presentations.Version13
+namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 {
   /// <summary>
   /// Summary description for IndividualFormatControl.
@@ -675,13 +675,13 @@ namespace SymeLor.DormeFen.Gui.Presentations.Version13
       Infragistics.Win.Appearance appearance17 = new Infragistics.Win.Appearance();
       this.utpFill = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
       this.utpPen = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-      this.penControl1 = new SymeLor.DormeFen.Gui.Properties.PenControl();
+      this.penControl1 = new SymeLor.GeoMarketing.Gui.Properties.PenControl();
       this.utpSymbol = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-      this.symbolControl1 = new SymeLor.DormeFen.Gui.Properties.SymbolControl();
+      this.symbolControl1 = new SymeLor.GeoMarketing.Gui.Properties.SymbolControl();
       this.utpFont = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-      this.fontControl1 = new SymeLor.DormeFen.Gui.Properties.FontControl();
+      this.fontControl1 = new SymeLor.GeoMarketing.Gui.Properties.FontControl();
       this.utpShadow = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-      this.shadowControl1 = new SymeLor.DormeFen.Gui.Properties.ShadowControl();
+      this.shadowControl1 = new SymeLor.GeoMarketing.Gui.Properties.ShadowControl();
       this.utcProperties = new Infragistics.Win.UltraWinTabControl.UltraTabControl();
       this.ultraTabSharedControlsPage1 = new Infragistics.Win.UltraWinTabControl.UltraTabSharedControlsPage();
       this.utpPen.SuspendLayout();

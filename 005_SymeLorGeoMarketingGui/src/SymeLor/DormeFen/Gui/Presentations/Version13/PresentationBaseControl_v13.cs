@@ -3,10 +3,10 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 
 
-using SymeLor.DormeFen.Api;
+using SymeLor.GeoMarketing.Api;
 
 
-namespace SymeLor.DormeFen.Gui.Presentations.Version13
+namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 {
   internal class PresentationBaseControl_v13 : UserControl
   {

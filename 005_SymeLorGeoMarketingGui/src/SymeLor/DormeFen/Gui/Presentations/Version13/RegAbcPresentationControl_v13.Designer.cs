@@ -1,4 +1,4 @@
-namespace SymeLor.DormeFen.Gui.Presentations.Version13
+namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 {
     partial class RegAbcPresentationControl_v13
     {
@@ -36,11 +36,11 @@ namespace SymeLor.DormeFen.Gui.Presentations.Version13
             Infragistics.Win.UltraWinTabControl.UltraTab ultraTab3 = new Infragistics.Win.UltraWinTabControl.UltraTab();
             Infragistics.Win.UltraWinTabControl.UltraTab ultraTab4 = new Infragistics.Win.UltraWinTabControl.UltraTab();
             this.ultraTabPageControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-            this.regABCPresentationControl1 = new SymeLor.DormeFen.Gui.Presentations.Version13.RegABCPresentationControl();
+            this.regABCPresentationControl1 = new SymeLor.GeoMarketing.Gui.Presentations.Version13.RegABCPresentationControl();
             this.ultraTabPageControl3 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-            this.histogramControl1 = new SymeLor.DormeFen.Gui.Presentations.Version13.HistogramControl();
+            this.histogramControl1 = new SymeLor.GeoMarketing.Gui.Presentations.Version13.HistogramControl();
             this.ultraTabPageControl2 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-            this.legendControl1 = new SymeLor.DormeFen.Gui.Presentations.Version13.LegendControl();
+            this.legendControl1 = new SymeLor.GeoMarketing.Gui.Presentations.Version13.LegendControl();
             this.ultraTabPageControl4 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
             this.ultraTabControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabControl();
             this.ultraTabSharedControlsPage1 = new Infragistics.Win.UltraWinTabControl.UltraTabSharedControlsPage();
@@ -76,7 +76,7 @@ namespace SymeLor.DormeFen.Gui.Presentations.Version13
             this.histogramControl1.ColumnKey = "-2147483648";
             this.histogramControl1.DecimalPlaces = 0;
             resources.ApplyResources(this.histogramControl1, "histogramControl1");
-            this.histogramControl1.DrawLayerType = SymeLor.DormeFen.Api.LayerType.Choropleth;
+            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Choropleth;
             this.histogramControl1.Heights = null;
             this.histogramControl1.MapLayer = null;
             this.histogramControl1.Maximum = new decimal(new int[] {
@@ -90,7 +90,7 @@ namespace SymeLor.DormeFen.Gui.Presentations.Version13
             0,
             0});
             this.histogramControl1.Name = "histogramControl1";
-            this.histogramControl1.RangeBoundsMode = SymeLor.DormeFen.Api.RangeBoundsMode.WithNoLimit;
+            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.WithNoLimit;
             this.histogramControl1.Ranges = null;
             // 
             // ultraTabPageControl2

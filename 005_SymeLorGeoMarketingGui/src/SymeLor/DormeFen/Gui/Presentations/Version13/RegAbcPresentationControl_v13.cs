@@ -1,9 +1,9 @@
 using System;
 using System.Windows.Forms;
 
-using SymeLor.DormeFen.Api;
+using SymeLor.GeoMarketing.Api;
 
-namespace SymeLor.DormeFen.Gui.Presentations.Version13
+namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 {
     /// <summary>
     /// Description of RegAbcPresentationControl.
@@ -46,7 +46,7 @@ namespace SymeLor.DormeFen.Gui.Presentations.Version13
 
         #region Public-Methoden
 
-        public override bool Init(SymeLor.DormeFen.Api.MapLayer mapLayer, bool showErrorMessage)
+        public override bool Init(SymeLor.GeoMarketing.Api.MapLayer mapLayer, bool showErrorMessage)
         {
             regABCPresentationControl1.MapLayer = mapLayer;
 
@@ -157,7 +157,7 @@ namespace SymeLor.DormeFen.Gui.Presentations.Version13
         /// Dann muss dieses Dialog-Control aktualisiert werden.
         /// </summary>
         /// <returns>true, wenn das Control aktualisiert werden konnte.</returns>
-        public override bool UpdateAfterColumnsChanged(SymeLor.DormeFen.Api.Layer layer, SymeLor.DormeFen.Api.Column column, SymeLor.DormeFen.Api.ColumnChangeEventInfo[] changes)
+        public override bool UpdateAfterColumnsChanged(SymeLor.GeoMarketing.Api.Layer layer, SymeLor.GeoMarketing.Api.Column column, SymeLor.GeoMarketing.Api.ColumnChangeEventInfo[] changes)
         {
             return regABCPresentationControl1.UpdateAfterColumnsChanged(layer);
         }

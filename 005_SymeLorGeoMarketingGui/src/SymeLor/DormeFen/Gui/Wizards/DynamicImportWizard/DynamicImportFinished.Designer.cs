@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-namespace SymeLor.DormeFen.Gui.Wizards.DynamicImportWizard
+namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 {
 	partial class DynamicImportFinished
 	{
@@ -100,7 +100,7 @@ namespace SymeLor.DormeFen.Gui.Wizards.DynamicImportWizard
 			this.StepDescription = "Die Zuordnung ist vollständig. Wenn Sie \"Fertigstellen\" wählen, werden Ihre Ände" +
     "rungen ins Projekt übernommen.";
 			this.StepTitle = "Ihre Daten wurden importiert.";
-			this.ShowStep += new SymeLor.DormeFen.Gui.DynamicWizard.ShowStepEventHandler(this.ImportFinished_ShowStep);
+			this.ShowStep += new SymeLor.GeoMarketing.Gui.DynamicWizard.ShowStepEventHandler(this.ImportFinished_ShowStep);
 			this.ValidateStep += new System.ComponentModel.CancelEventHandler(this.ImportFinished_ValidateStep);
 			this.ResumeLayout(false);
 			this.PerformLayout();

@@ -2,10 +2,10 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml;
-using SymeLor.DormeFen.Api.Import;
-using SymeLor.DormeFen.Gui.DynamicWizard;
+using SymeLor.GeoMarketing.Api.Import;
+using SymeLor.GeoMarketing.Gui.DynamicWizard;
 
-namespace SymeLor.DormeFen.Gui.Wizards.DynamicImportWizard
+namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 {
 	internal partial class DynamicImportFinished : BaseExteriorStep
 	{

@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-namespace SymeLor.DormeFen.Gui.Wizards.DynamicImportWizard
+namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 {
     partial class MatchColumn
 	{
@@ -133,7 +133,7 @@ namespace SymeLor.DormeFen.Gui.Wizards.DynamicImportWizard
 			this.PreviousStep = "Step2";
 			this.StepDescription = resources.GetString("$this.StepDescription");
 			this.StepTitle = "Spaltenabgleich";
-			this.ShowStep += new SymeLor.DormeFen.Gui.DynamicWizard.ShowStepEventHandler(this.MatchColumn_ShowStep);
+			this.ShowStep += new SymeLor.GeoMarketing.Gui.DynamicWizard.ShowStepEventHandler(this.MatchColumn_ShowStep);
 			this.ValidateStep += new System.ComponentModel.CancelEventHandler(this.MatchColumn_ValidateStep);
 			((System.ComponentModel.ISupportInitialize)(this.nudCutDigits)).EndInit();
 			this.ResumeLayout(false);

@@ -1,10 +1,10 @@
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
-using SymeLor.DormeFen.Api.Import;
-using SymeLor.DormeFen.Gui.DynamicWizard;
+using SymeLor.GeoMarketing.Api.Import;
+using SymeLor.GeoMarketing.Gui.DynamicWizard;
 
-namespace SymeLor.DormeFen.Gui.Wizards.DynamicImportWizard
+namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 {
 	internal partial class MatchColumn : BaseExteriorStep
 	{

@@ -2,9 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using SymeLor.DormeFen.Gui.DynamicWizard;
+using SymeLor.GeoMarketing.Gui.DynamicWizard;
 
-namespace SymeLor.DormeFen.Gui.Wizards.DynamicImportWizard
+namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 {
 	internal partial class ResultWorker : BaseWorker
 	{

@@ -1,0 +1,16 @@
+namespace SymeLor.GeoMarketing.Interfaces.Editor
+{
+    /// <summary>
+    /// Set operations applied when clipping one polygon against another.
+    /// </summary>
+    public enum PolygonClipOperation
+    {
+        Intersect,
+        Union,
+        Xor,
+        /// <summary>
+        /// Order matters: the subject polygon minus the clip polygon.
+        /// </summary>
+        Difference
+    }
+}

@@ -1,0 +1,596 @@
+// Stand-in for the Infragistics.Documents report library (not served by any registry), written
+// from the program's calls. This file: the elements of namespace Infragistics.Documents.Report
+// and their layout on pages (text wrapped to the width, grids split over pages with a repeated
+// header, groups kept on one page, flows in columns, images scaled to fit, page breaks, headers,
+// footers and page numbers); the pages are drawn with PDFsharp.
+using System;
+using System.Collections.Generic;
+using Infragistics.Documents.Graphics;
+using Infragistics.Documents.Report.Flow;
+using Infragistics.Documents.Report.Grid;
+using Infragistics.Documents.Report.Section;
+using Infragistics.Documents.Report.Text;
+using PdfSharp.Drawing;
+using PdfSharp.Pdf;
+
+namespace Infragistics.Documents.Report
+{
+	internal sealed class LayoutPage
+	{
+		public float Width, Height;
+		public SectionElement Section;
+		public int IndexInSection;
+		public readonly List<Action<XGraphics>> Ops = new List<Action<XGraphics>>();
+	}
+
+	/// <summary>The cursor of a layout: the band (X, Width), the position Y and the page bottom.</summary>
+	internal sealed class Layouter
+	{
+		private readonly List<LayoutPage> _pages;
+		private readonly SectionElement _section;
+		public int PageIndex;
+		public float X, Width, Y, Top, Bottom;
+		public bool Measuring;
+		public ContentAlignment Align;
+
+		public Layouter(List<LayoutPage> pages, SectionElement section) { _pages = pages; _section = section; }
+
+		public static Layouter ForMeasure(float width)
+		{
+			return new Layouter(null, null) { Measuring = true, Width = width, Bottom = float.MaxValue };
+		}
+
+		/// <summary>A cursor on the same page that never breaks (cell contents, headers).</summary>
+		public Layouter Sub(float x, float y, float width)
+		{
+			return new Layouter(_pages, _section) { PageIndex = PageIndex, Measuring = Measuring, X = x, Y = y, Width = width, Top = y, Bottom = float.MaxValue, Align = Align };
+		}
+
+		public void Draw(Action<XGraphics> op) { if (!Measuring) _pages[PageIndex].Ops.Add(op); }
+
+		public void NewPage()
+		{
+			if (Measuring) return;
+			PageIndex++;
+			if (PageIndex == _pages.Count) _pages.Add(_section.CreatePage(_pages.Count));
+			Y = Top;
+		}
+
+		public float PageHeight { get { return Bottom - Top; } }
+
+		/// <summary>Starts a new page when h does not fit below Y (unless Y is already at the top).</summary>
+		public void Ensure(float h)
+		{
+			if (Y + h > Bottom + 0.01f && Y > Top + 0.01f) NewPage();
+		}
+
+		public float AlignX(float width)
+		{
+			if (Align == ContentAlignment.Center) return X + (Width - width) / 2;
+			if (Align == ContentAlignment.Right) return X + Width - width;
+			return X;
+		}
+	}
+
+	internal abstract class Element
+	{
+		internal abstract void Layout(Layouter l);
+
+		internal float Measure(float width)
+		{
+			Layouter l = Layouter.ForMeasure(width);
+			Layout(l);
+			return l.Y;
+		}
+	}
+
+	internal sealed class GapElement : Element, IGap
+	{
+		public Height Height { get; set; }
+
+		internal override void Layout(Layouter l)
+		{
+			float h = Height is FixedHeight ? ((FixedHeight)Height).Value : 0f;
+			if (l.Y + h > l.Bottom) l.NewPage();
+			else l.Y += h;
+		}
+	}
+
+	internal sealed class PageBreakElement : Element
+	{
+		internal override void Layout(Layouter l) { l.NewPage(); }
+	}
+
+	internal sealed class TextElement : Element, IText
+	{
+		private readonly List<string> _content = new List<string>();
+		public Style Style { get; set; }
+		public TextAlignment Alignment { get; set; }
+		public Width Width { get; set; }
+		public Height Height { get; set; }
+		public Paddings Paddings { get; set; }
+
+		public TextElement()
+		{
+			Width = AutoWidth.Instance;
+			Height = AutoHeight.Instance;
+			Alignment = new TextAlignment(Infragistics.Documents.Report.Alignment.Left, Infragistics.Documents.Report.Alignment.Top);
+		}
+
+		public void AddContent(string text) { _content.Add(text); }
+
+		internal string Content { get { return string.Concat(_content.ToArray()); } }
+
+		internal static Style DefaultStyle()
+		{
+			return new Style(new Font("Arial", 10, FontStyle.Normal), new SolidColorBrush(new Graphics.Color(System.Drawing.Color.Black)));
+		}
+
+		internal override void Layout(Layouter l)
+		{
+			Style style = Style ?? DefaultStyle();
+			XFont font = (style.Font ?? DefaultStyle().Font).ToXFont();
+			XBrush brush = style.Brush != null ? style.Brush.ToXBrush() : XBrushes.Black;
+			Paddings p = Paddings ?? new Paddings();
+			float boxWidth = Math.Min((Width ?? AutoWidth.Instance).Resolve(l.Width), l.Width);
+			float inner = boxWidth - p.Left - p.Right;
+			List<string> lines = PdfSupport.Wrap(Content, font, inner);
+			float lineHeight = (float)font.GetHeight();
+			float x0 = l.X;
+
+			FixedHeight fixedHeight = Height as FixedHeight;
+			if (fixedHeight != null)
+			{
+				l.Ensure(fixedHeight.Value);
+				float contentHeight = lines.Count * lineHeight;
+				float y = l.Y + p.Top;
+				if (Alignment.Vertical == Infragistics.Documents.Report.Alignment.Middle) y = l.Y + (fixedHeight.Value - contentHeight) / 2;
+				else if (Alignment.Vertical == Infragistics.Documents.Report.Alignment.Bottom) y = l.Y + fixedHeight.Value - p.Bottom - contentHeight;
+				foreach (string line in lines)
+				{
+					DrawLine(l, line, font, brush, x0 + p.Left, inner, y);
+					y += lineHeight;
+				}
+				l.Y += fixedHeight.Value;
+				return;
+			}
+
+			l.Y += p.Top;
+			foreach (string line in lines)
+			{
+				l.Ensure(lineHeight);
+				DrawLine(l, line, font, brush, x0 + p.Left, inner, l.Y);
+				l.Y += lineHeight;
+			}
+			l.Y += p.Bottom;
+		}
+
+		private void DrawLine(Layouter l, string line, XFont font, XBrush brush, float left, float width, float y)
+		{
+			if (l.Measuring || line.Length == 0) return;
+			float w = (float)PdfSupport.MeasureWidth(line, font);
+			float x = left;
+			if (Alignment.Horizontal == Infragistics.Documents.Report.Alignment.Center) x = left + (width - w) / 2;
+			else if (Alignment.Horizontal == Infragistics.Documents.Report.Alignment.Right) x = left + width - w;
+			l.Draw(g => g.DrawString(line, font, brush, x, y, XStringFormats.TopLeft));
+		}
+	}
+
+	internal sealed class ImageElement : Element, IImage
+	{
+		private readonly Image _image;
+		public bool KeepRatio { get; set; }
+		public Width Width { get; set; }
+		public Height Height { get; set; }
+
+		public ImageElement(Image image) { _image = image; }
+
+		internal override void Layout(Layouter l)
+		{
+			float pw = Math.Max(1, _image.PixelWidth), ph = Math.Max(1, _image.PixelHeight);
+			float w = Width != null && !(Width is AutoWidth) ? Width.Resolve(l.Width) : pw * 0.75f;
+			float h = Height is FixedHeight ? ((FixedHeight)Height).Value : w * ph / pw;
+			if (KeepRatio)
+			{
+				float scale = Math.Min(w / pw, h / ph);
+				w = pw * scale;
+				h = ph * scale;
+			}
+			if (w > l.Width) { h *= l.Width / w; w = l.Width; }
+			if (!l.Measuring && h > l.PageHeight) { w *= l.PageHeight / h; h = l.PageHeight; }
+			l.Ensure(h);
+			float x = l.AlignX(w), y = l.Y;
+			byte[] png = _image.Png;
+			l.Draw(g => g.DrawImage(PdfSupport.ToXImage(png), x, y, w, h));
+			l.Y += h;
+		}
+	}
+
+	internal sealed class CanvasElement : Element, ICanvas
+	{
+		public Font Font { get; set; }
+		public float GetStringWidth(string text) { return (float)PdfSupport.MeasureWidth(text, (Font ?? TextElement.DefaultStyle().Font).ToXFont()); }
+		internal override void Layout(Layouter l) { }
+	}
+
+	/// <summary>Holds the children of a section, group or flow column.</summary>
+	internal class ContainerElement : Element
+	{
+		internal readonly List<Element> Children = new List<Element>();
+
+		internal T Add<T>(T element) where T : Element { Children.Add(element); return element; }
+
+		public IGap AddGap() { return Add(new GapElement()); }
+		public IText AddText() { return Add(new TextElement()); }
+		public IImage AddImage(Image image) { return Add(new ImageElement(image)); }
+		public IGroup AddGroup() { return Add(new GroupElement()); }
+		public IGrid AddGrid() { return Add(new GridElement()); }
+		public IFlow AddFlow() { return Add(new FlowElement()); }
+
+		internal override void Layout(Layouter l)
+		{
+			foreach (Element child in Children) child.Layout(l);
+		}
+	}
+
+	internal sealed class GroupElement : ContainerElement, IGroup
+	{
+		public ContentAlignment Alignment { get; set; }
+		public bool KeepSolid { get; set; }
+
+		internal override void Layout(Layouter l)
+		{
+			if (KeepSolid && !l.Measuring)
+			{
+				float h = Measure(l.Width);
+				if (h <= l.PageHeight) l.Ensure(h);
+			}
+			ContentAlignment saved = l.Align;
+			l.Align = Alignment;
+			base.Layout(l);
+			l.Align = saved;
+		}
+	}
+
+	internal sealed class ColumnBreakElement : Element
+	{
+		internal override void Layout(Layouter l) { }
+	}
+
+	internal sealed class FlowColumn : IFlowColumn
+	{
+		public Width Width { get; set; }
+		public Margins Margins { get; private set; }
+		public FlowColumn() { Width = AutoWidth.Instance; Margins = new Margins(); }
+	}
+
+	/// <summary>Content in side-by-side columns; a column break moves on to the next column.</summary>
+	internal sealed class FlowElement : ContainerElement, IFlow
+	{
+		private readonly List<FlowColumn> _columns = new List<FlowColumn>();
+
+		public IFlowColumn AddColumn() { FlowColumn c = new FlowColumn(); _columns.Add(c); return c; }
+		public void AddColumnBreak() { Add(new ColumnBreakElement()); }
+
+		internal override void Layout(Layouter l)
+		{
+			List<List<Element>> parts = new List<List<Element>> { new List<Element>() };
+			foreach (Element child in Children)
+			{
+				if (child is ColumnBreakElement && parts.Count < Math.Max(1, _columns.Count)) parts.Add(new List<Element>());
+				else if (!(child is ColumnBreakElement)) parts[parts.Count - 1].Add(child);
+			}
+
+			float x0 = l.X, width = l.Width, startY = l.Y, endY = l.Y;
+			int startPage = l.PageIndex, endPage = l.PageIndex;
+			float x = x0;
+			for (int i = 0; i < parts.Count; i++)
+			{
+				FlowColumn column = i < _columns.Count ? _columns[i] : new FlowColumn();
+				float columnWidth = _columns.Count == 0 ? width : column.Width.Resolve(width);
+				l.PageIndex = startPage;
+				l.Y = startY;
+				l.X = x + column.Margins.Left;
+				l.Width = columnWidth - column.Margins.Left - column.Margins.Right;
+				foreach (Element child in parts[i]) child.Layout(l);
+				if (l.PageIndex > endPage || (l.PageIndex == endPage && l.Y > endY)) { endPage = l.PageIndex; endY = l.Y; }
+				x += columnWidth;
+			}
+			l.X = x0;
+			l.Width = width;
+			l.PageIndex = endPage;
+			l.Y = endY;
+		}
+	}
+
+	internal sealed class GridColumn : IGridColumn
+	{
+		public Width Width { get; set; }
+		public GridColumn() { Width = AutoWidth.Instance; }
+	}
+
+	internal sealed class GridCell : ContainerElement, IGridCell
+	{
+		public Paddings Paddings { get; set; }
+		public Borders Borders { get; set; }
+		public Background Background { get; set; }
+		public ContentAlignment Alignment { get; set; }
+		public Height Height { get; set; }
+		public int ColSpan { get; set; }
+
+		public GridCell() { ColSpan = 1; }
+
+		internal float MeasureCell(float width)
+		{
+			Paddings p = Paddings ?? new Paddings();
+			float h = Measure(Math.Max(1, width - p.Left - p.Right)) + p.Top + p.Bottom;
+			if (Height is FixedHeight) h = Math.Max(h, ((FixedHeight)Height).Value);
+			return h;
+		}
+
+		internal void Draw(Layouter l, float x, float y, float w, float h)
+		{
+			if (Background != null)
+			{
+				XBrush brush = Background.Brush.ToXBrush();
+				l.Draw(g => g.DrawRectangle(brush, x, y, w, h));
+			}
+			Paddings p = Paddings ?? new Paddings();
+			Layouter inner = l.Sub(x + p.Left, y + p.Top, Math.Max(1, w - p.Left - p.Right));
+			inner.Align = Alignment;
+			base.Layout(inner);
+			if (Borders != null) DrawBorders(l, Borders, x, y, w, h);
+		}
+
+		internal static void DrawBorders(Layouter l, Borders b, float x, float y, float w, float h)
+		{
+			DrawSide(l, b.Top, x, y, x + w, y);
+			DrawSide(l, b.Bottom, x, y + h, x + w, y + h);
+			DrawSide(l, b.Left, x, y, x, y + h);
+			DrawSide(l, b.Right, x + w, y, x + w, y + h);
+		}
+
+		private static void DrawSide(Layouter l, Border border, float x1, float y1, float x2, float y2)
+		{
+			if (border == null || border.Pen == null) return;
+			XPen pen = border.Pen.ToXPen();
+			l.Draw(g => g.DrawLine(pen, x1, y1, x2, y2));
+		}
+	}
+
+	internal sealed class GridRow : IGridRow, IGridHeader
+	{
+		internal readonly List<GridCell> Cells = new List<GridCell>();
+		public VerticalMargins Margins { get; set; }
+		public bool Repeat { get; set; }
+		public IGridCell AddCell() { GridCell c = new GridCell(); Cells.Add(c); return c; }
+	}
+
+	/// <summary>A table: rows of cells over columns; rows that do not fit go to the next page, below the header again when it repeats.</summary>
+	internal sealed class GridElement : Element, IGrid
+	{
+		private readonly List<GridColumn> _columns = new List<GridColumn>();
+		private readonly List<GridRow> _rows = new List<GridRow>();
+		private readonly GridRow _header = new GridRow();
+		public Width Width { get; set; }
+		public Borders Borders { get; set; }
+		public bool KeepSolid { get; set; }
+		public bool Stretch { get; set; }
+		public IGridHeader Header { get { return _header; } }
+
+		public GridElement() { Width = AutoWidth.Instance; }
+
+		public IGridColumn AddColumn() { GridColumn c = new GridColumn(); _columns.Add(c); return c; }
+		public IGridRow AddRow() { GridRow r = new GridRow(); _rows.Add(r); return r; }
+
+		private float[] ColumnWidths(float gridWidth)
+		{
+			int count = _columns.Count;
+			if (count == 0)
+				foreach (GridRow r in _rows) count = Math.Max(count, r.Cells.Count);
+			float[] widths = new float[count];
+			float used = 0;
+			int auto = 0;
+			for (int i = 0; i < count; i++)
+			{
+				Width w = i < _columns.Count ? _columns[i].Width : AutoWidth.Instance;
+				if (w is AutoWidth) { auto++; continue; }
+				widths[i] = w.Resolve(gridWidth);
+				used += widths[i];
+			}
+			if (used > gridWidth && used > 0)
+			{
+				for (int i = 0; i < count; i++) widths[i] *= gridWidth / used;
+				used = gridWidth;
+			}
+			for (int i = 0; i < count; i++)
+				if ((i < _columns.Count ? _columns[i].Width : AutoWidth.Instance) is AutoWidth)
+					widths[i] = Math.Max(0, gridWidth - used) / auto;
+			return widths;
+		}
+
+		private static float RowHeight(GridRow row, float[] widths)
+		{
+			float h = 0;
+			int column = 0;
+			foreach (GridCell cell in row.Cells)
+			{
+				float w = 0;
+				for (int i = 0; i < Math.Max(1, cell.ColSpan) && column < widths.Length; i++) w += widths[column++];
+				h = Math.Max(h, cell.MeasureCell(w));
+			}
+			return h;
+		}
+
+		private static void DrawRow(Layouter l, GridRow row, float[] widths, float x, float h)
+		{
+			int column = 0;
+			foreach (GridCell cell in row.Cells)
+			{
+				float w = 0;
+				for (int i = 0; i < Math.Max(1, cell.ColSpan) && column < widths.Length; i++) w += widths[column++];
+				cell.Draw(l, x, l.Y, w, h);
+				x += w;
+			}
+		}
+
+		internal override void Layout(Layouter l)
+		{
+			if (KeepSolid && !l.Measuring)
+			{
+				float total = Measure(l.Width);
+				if (total <= l.PageHeight) l.Ensure(total);
+			}
+			float gridWidth = Math.Min((Width ?? AutoWidth.Instance).Resolve(l.Width), l.Width);
+			float[] widths = ColumnWidths(gridWidth);
+			float x = l.AlignX(gridWidth);
+			float headerHeight = _header.Cells.Count > 0 ? RowHeight(_header, widths) : 0;
+
+			if (headerHeight > 0) l.Ensure(headerHeight);
+			float segmentTop = l.Y;
+			if (headerHeight > 0) { DrawRow(l, _header, widths, x, headerHeight); l.Y += headerHeight; }
+
+			foreach (GridRow row in _rows)
+			{
+				VerticalMargins m = row.Margins ?? new VerticalMargins(0, 0);
+				float h = RowHeight(row, widths);
+				if (l.Y + m.Top + h > l.Bottom + 0.01f && l.Y > l.Top + 0.01f)
+				{
+					DrawOuterBorder(l, x, segmentTop, gridWidth);
+					l.NewPage();
+					segmentTop = l.Y;
+					if (_header.Repeat && headerHeight > 0) { DrawRow(l, _header, widths, x, headerHeight); l.Y += headerHeight; }
+				}
+				l.Y += m.Top;
+				DrawRow(l, row, widths, x, h);
+				l.Y += h + m.Bottom;
+			}
+			DrawOuterBorder(l, x, segmentTop, gridWidth);
+		}
+
+		private void DrawOuterBorder(Layouter l, float x, float top, float width)
+		{
+			if (Borders != null && l.Y > top) GridCell.DrawBorders(l, Borders, x, top, width, l.Y - top);
+		}
+	}
+
+	internal sealed class BandElement : ISectionHeader, ISectionFooter
+	{
+		internal readonly List<KeyValuePair<System.Drawing.PointF, TextElement>> Texts = new List<KeyValuePair<System.Drawing.PointF, TextElement>>();
+		public float Height { get; set; }
+		public bool Repeat { get; set; }
+
+		public IText AddText(float x, float y)
+		{
+			TextElement text = new TextElement();
+			Texts.Add(new KeyValuePair<System.Drawing.PointF, TextElement>(new System.Drawing.PointF(x, y), text));
+			return text;
+		}
+
+		internal void Draw(Layouter l, float left, float top, float width)
+		{
+			foreach (KeyValuePair<System.Drawing.PointF, TextElement> t in Texts)
+				t.Value.Layout(l.Sub(left + t.Key.X, top + t.Key.Y, Math.Max(1, width - t.Key.X)));
+		}
+	}
+
+	internal sealed class SectionElement : ContainerElement, ISection
+	{
+		private BandElement _header, _footer;
+		public PageSize PageSize { get; set; }
+		public Margins PageMargins { get; set; }
+		public Paddings PagePaddings { get; set; }
+		public PageNumbering PageNumbering { get; set; }
+
+		public SectionElement()
+		{
+			PageSize = new PageSize(595.28f, 841.89f);
+			PageMargins = new Margins();
+			PagePaddings = new Paddings();
+		}
+
+		public ISectionHeader AddHeader() { return _header = new BandElement(); }
+		public ISectionFooter AddFooter() { return _footer = new BandElement(); }
+		public ICanvas AddCanvas() { return Add(new CanvasElement()); }
+		public void AddPageBreak() { Add(new PageBreakElement()); }
+
+		internal LayoutPage CreatePage(int index)
+		{
+			return new LayoutPage { Width = PageSize.Width, Height = PageSize.Height, Section = this, IndexInSection = index };
+		}
+
+		/// <summary>Lays out the content on as many pages as it needs, with header and footer on each.</summary>
+		internal List<LayoutPage> LayoutPages()
+		{
+			Margins m = PageMargins ?? new Margins();
+			Paddings p = PagePaddings ?? new Paddings();
+			float left = m.Left + p.Left, width = PageSize.Width - left - m.Right - p.Right;
+			float bandTop = m.Top + p.Top, bandBottom = PageSize.Height - m.Bottom - p.Bottom;
+			float top = bandTop + (_header != null ? _header.Height : 0);
+			float bottom = bandBottom - (_footer != null ? _footer.Height : 0);
+
+			List<LayoutPage> pages = new List<LayoutPage> { CreatePage(0) };
+			Layouter l = new Layouter(pages, this) { X = left, Width = width, Y = top, Top = top, Bottom = bottom };
+			Layout(l);
+
+			for (int i = 0; i < pages.Count; i++)
+			{
+				Layouter band = new Layouter(pages, this) { PageIndex = i };
+				if (_header != null && (_header.Repeat || i == 0)) _header.Draw(band, left, bandTop, width);
+				if (_footer != null && (_footer.Repeat || i == pages.Count - 1)) _footer.Draw(band, left, bottom, width);
+			}
+			return pages;
+		}
+	}
+
+	internal static class ReportLayout
+	{
+		internal static PdfDocument Render(Report report)
+		{
+			PdfSupport.EnsureFonts();
+			List<LayoutPage> pages = new List<LayoutPage>();
+			foreach (SectionElement section in report.Sections) pages.AddRange(section.LayoutPages());
+
+			PdfDocument document = new PdfDocument();
+			int sectionStart = 0;
+			for (int i = 0; i < pages.Count; i++)
+			{
+				LayoutPage page = pages[i];
+				if (page.IndexInSection == 0) sectionStart = i;
+				PdfPage pdfPage = document.AddPage();
+				pdfPage.Width = XUnit.FromPoint(page.Width);
+				pdfPage.Height = XUnit.FromPoint(page.Height);
+				using (XGraphics g = XGraphics.FromPdfPage(pdfPage))
+				{
+					foreach (Action<XGraphics> op in page.Ops) op(g);
+					DrawPageNumber(g, page, i - sectionStart, i, SectionPageCount(pages, sectionStart), pages.Count);
+				}
+			}
+			return document;
+		}
+
+		private static int SectionPageCount(List<LayoutPage> pages, int start)
+		{
+			int n = 1;
+			while (start + n < pages.Count && pages[start + n].IndexInSection != 0) n++;
+			return n;
+		}
+
+		private static void DrawPageNumber(XGraphics g, LayoutPage page, int inSection, int inDocument, int sectionPages, int documentPages)
+		{
+			PageNumbering numbering = page.Section.PageNumbering;
+			if (numbering == null || string.IsNullOrEmpty(numbering.Template) || (numbering.SkipFirst && inSection == 0)) return;
+			int number = numbering.Continue ? inDocument + 1 : inSection + 1;
+			int total = numbering.Continue ? documentPages : sectionPages;
+			string text = numbering.Template.Replace("%PAGENUMBER%", number.ToString()).Replace("%TOTALPAGES%", total.ToString());
+			Style style = numbering.Style ?? TextElement.DefaultStyle();
+			XFont font = style.Font.ToXFont();
+			XBrush brush = style.Brush != null ? style.Brush.ToXBrush() : XBrushes.Black;
+			double w = PdfSupport.MeasureWidth(text, font);
+			double x = numbering.Alignment == PageNumberAlignment.Right ? page.Width + numbering.OffsetX - w
+				: numbering.Alignment == PageNumberAlignment.Center ? (page.Width - w) / 2 + numbering.OffsetX : numbering.OffsetX;
+			double y = page.Height + numbering.OffsetY - font.GetHeight();
+			g.DrawString(text, font, brush, x, y, XStringFormats.TopLeft);
+		}
+	}
+}

@@ -1,0 +1,1699 @@
+// Stand-in for the Infragistics WinForms library (namespace Infragistics.Win.UltraWinToolbars: the
+// toolbars manager with its ribbon, toolbars, menus and tools), written from the program's calls on
+// plain Windows Forms. The manager shows its ribbon tabs as menus (a tab's groups are sections of its
+// menu), each toolbar as a tool strip in the dock area of its side, popup menus as context menus, and
+// raises ToolClick with the clicked tool.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Infragistics.Shared;
+
+namespace Infragistics.Win.UltraWinToolbars
+{
+    public enum DockedPosition { Top, Bottom, Left, Right, Floating }
+    public enum DropDownArrowStyle { Default, None, DoubleArrow, Segmented, SpecifiedOnToolOnly, Standard }
+    public enum FormDisplayStyle { Default, Standard, ToolCaption, RoundedSizable }
+    public enum GrabHandleStyle { Default, Hidden, None, Standard }
+    public enum RibbonToolSize { Default, ImageOnly, Normal, Large }
+    public enum RuntimeCustomizationOptions { Default, None, All }
+    public enum StateButtonMenuDisplayStyle { Default, DisplayCheckmark, DisplayToolImage }
+    public enum ToolDisplayStyle { Default, ImageAndText, ImageOnlyOnToolbars, TextOnlyAlways, TextOnlyInMenus, DefaultForToolType }
+    public enum ToolbarStyle { Default, Office2000, Office2003, Office2007, Office2010, Office2013, OfficeXP, VisualStudio2005 }
+    public enum ToolbarChangeType { VisibleChanged, HorizontalDockingChanged, ToolbarDragBegin, ToolbarDragEnd, ToolAdded, ToolRemoved }
+    public enum RibbonGroupLayoutAlignment { Default, Left, Center, Far }
+    public enum RibbonGroupToolLayoutDirection { Default, LeftToRight, TopToBottom }
+
+    // ---------------------------------------------------------------- events
+    public class ToolEventArgs : EventArgs
+    {
+        public ToolEventArgs(ToolBase tool) { Tool = tool; }
+        public ToolBase Tool { get; private set; }
+    }
+    public class ToolClickEventArgs : ToolEventArgs
+    {
+        public ToolClickEventArgs(ToolBase tool, ListToolItem listToolItem) : base(tool) { ListToolItem = listToolItem; }
+        public ListToolItem ListToolItem { get; private set; }
+    }
+    public class CancelableToolEventArgs : ToolEventArgs
+    {
+        public CancelableToolEventArgs(ToolBase tool) : base(tool) { }
+        public bool Cancel { get; set; }
+    }
+    public class BeforeToolDropdownEventArgs : CancelableToolEventArgs
+    {
+        public BeforeToolDropdownEventArgs(ToolBase tool) : base(tool) { }
+    }
+    public class ToolDropdownEventArgs : ToolEventArgs
+    {
+        public ToolDropdownEventArgs(ToolBase tool) : base(tool) { }
+    }
+    public class ToolKeyEventArgs : KeyEventArgs
+    {
+        public ToolKeyEventArgs(ToolBase tool, Keys keyData) : base(keyData) { Tool = tool; }
+        public ToolBase Tool { get; private set; }
+    }
+    public class ToolbarModifiedEventArgs : EventArgs
+    {
+        public ToolbarModifiedEventArgs(UltraToolbar toolbar, ToolbarChangeType changeType) { Toolbar = toolbar; ToolbarChangeType = changeType; }
+        public UltraToolbar Toolbar { get; private set; }
+        public ToolbarChangeType ToolbarChangeType { get; private set; }
+    }
+    public class TearawayToolbarCreatedEventArgs : EventArgs
+    {
+        public TearawayToolbarCreatedEventArgs(UltraToolbar toolbar) { Toolbar = toolbar; }
+        public UltraToolbar Toolbar { get; private set; }
+        public bool DestroyOnClose { get; set; }
+    }
+    public class QuickAccessToolbarModifiedEventArgs : EventArgs
+    {
+        public QuickAccessToolbarModifiedEventArgs(ToolBase tool) { Tool = tool; }
+        public ToolBase Tool { get; private set; }
+    }
+    public class BeforeShortcutKeyProcessedEventArgs : CancelEventArgs
+    {
+        public BeforeShortcutKeyProcessedEventArgs(ToolBase tool) { Tool = tool; }
+        public ToolBase Tool { get; private set; }
+    }
+    public class BeforeRibbonTabSelectedEventArgs : CancelEventArgs
+    {
+        public BeforeRibbonTabSelectedEventArgs(RibbonTab tab) { Tab = tab; }
+        public RibbonTab Tab { get; private set; }
+    }
+    public class BeforeApplicationMenu2010DisplayedEventArgs : CancelEventArgs { }
+    public class BeforeApplicationMenu2010ClosedEventArgs : CancelEventArgs { }
+    public class BeforeDisplayCustomizeDialogEventArgs : CancelEventArgs { }
+
+    public delegate void ToolClickEventHandler(object sender, ToolClickEventArgs e);
+    public delegate void ToolEventHandler(object sender, ToolEventArgs e);
+    public delegate void CancelableToolEventHandler(object sender, CancelableToolEventArgs e);
+    public delegate void BeforeToolDropdownEventHandler(object sender, BeforeToolDropdownEventArgs e);
+    public delegate void ToolDropdownEventHandler(object sender, ToolDropdownEventArgs e);
+    public delegate void ToolKeyEventHandler(object sender, ToolKeyEventArgs e);
+    public delegate void ToolbarModifiedEventHandler(object sender, ToolbarModifiedEventArgs e);
+    public delegate void TearawayToolbarCreatedEventHandler(object sender, TearawayToolbarCreatedEventArgs e);
+    public delegate void QuickAccessToolbarModifiedEventHandler(object sender, QuickAccessToolbarModifiedEventArgs e);
+    public delegate void BeforeShortcutKeyProcessedEventHandler(object sender, BeforeShortcutKeyProcessedEventArgs e);
+    public delegate void BeforeRibbonTabSelectedEventHandler(object sender, BeforeRibbonTabSelectedEventArgs e);
+    public delegate void BeforeApplicationMenu2010DisplayedEventHandler(object sender, BeforeApplicationMenu2010DisplayedEventArgs e);
+    public delegate void BeforeApplicationMenu2010ClosedEventHandler(object sender, BeforeApplicationMenu2010ClosedEventArgs e);
+    public delegate void BeforeDisplayCustomizeDialogEventHandler(object sender, BeforeDisplayCustomizeDialogEventArgs e);
+
+    // ---------------------------------------------------------------- tool properties
+    /// <summary>The appearance of a tool in one size.</summary>
+    public class AppearancesHolder
+    {
+        readonly Action _changed;
+        Appearance _appearance;
+        internal AppearancesHolder(Action changed) { _changed = changed; }
+        public Appearance Appearance
+        {
+            get { if (_appearance == null) _appearance = new Appearance(); return _appearance; }
+            set { _appearance = value; _changed(); }
+        }
+        internal Image Image { get { return _appearance == null ? null : _appearance.GetImage(); } }
+    }
+
+    /// <summary>Properties that every instance of a tool shares with the tool of the manager's Tools.</summary>
+    /// <summary>Properties common to the shared and the instance properties of a tool.</summary>
+    public abstract class ToolPropsBase : SubObjectBase
+    {
+        protected string CaptionValue;
+        public virtual string Caption { get { return CaptionValue; } set { CaptionValue = value; OnChanged(); } }
+        public AppearancesHolder AppearancesSmall { get; protected set; }
+        public AppearancesHolder AppearancesLarge { get; protected set; }
+        public int Width { get; set; }
+        protected abstract void OnChanged();
+    }
+
+    public class SharedProps : ToolPropsBase
+    {
+        readonly ToolBase _tool;
+        string _toolTipText;
+        bool _visible = true, _enabled = true;
+        Shortcut _shortcut;
+        ToolDisplayStyle _displayStyle;
+        internal SharedProps(ToolBase tool)
+        {
+            _tool = tool;
+            AppearancesSmall = new AppearancesHolder(Changed);
+            AppearancesLarge = new AppearancesHolder(Changed);
+            ShowInCustomizer = true;
+            AllowMultipleInstances = true;
+        }
+        void Changed() { _tool.SharedChanged(); }
+        protected override void OnChanged() { Changed(); }
+        public override string Caption { get { return CaptionValue ?? ""; } set { CaptionValue = value; Changed(); } }
+        public bool Visible { get { return _visible; } set { if (_visible != value) { _visible = value; Changed(); } } }
+        public bool Enabled { get { return _enabled; } set { if (_enabled != value) { _enabled = value; Changed(); } } }
+        public string ToolTipText { get { return _toolTipText ?? ""; } set { _toolTipText = value; Changed(); } }
+        public string ToolTipTitle { get; set; }
+        public ToolDisplayStyle DisplayStyle { get { return _displayStyle; } set { _displayStyle = value; Changed(); } }
+        public string Category { get; set; }
+        public bool ShowInCustomizer { get; set; }
+        public Shortcut Shortcut { get { return _shortcut; } set { _shortcut = value; Changed(); } }
+        public string CustomizerCaption { get; set; }
+        public bool AllowMultipleInstances { get; set; }
+        public void ResetCaption() { Caption = null; }
+        public void ResetToolTipText() { ToolTipText = null; }
+    }
+
+    /// <summary>Properties of one instance of a tool (on one toolbar, menu or ribbon group).</summary>
+    public class InstanceProps : ToolPropsBase
+    {
+        readonly ToolBase _tool;
+        bool _isFirstInGroup;
+        internal InstanceProps(ToolBase tool)
+        {
+            _tool = tool;
+            AppearancesSmall = new AppearancesHolder(Changed);
+            AppearancesLarge = new AppearancesHolder(Changed);
+            Visible = DefaultableBoolean.Default;
+        }
+        void Changed() { _tool.SharedChanged(); }
+        protected override void OnChanged() { Changed(); }
+        public bool IsFirstInGroup { get { return _isFirstInGroup; } set { _isFirstInGroup = value; _tool.StructureChanged(); } }
+        public RibbonToolSize PreferredSizeOnRibbon { get; set; }
+        public RibbonToolSize MinimumSizeOnRibbon { get; set; }
+        public RibbonToolSize MaximumSizeOnRibbon { get; set; }
+        public ToolDisplayStyle DisplayStyle { get; set; }
+        public DefaultableBoolean Visible { get; set; }
+    }
+
+    /// <summary>Something that holds tool instances: a toolbar, a popup menu, a ribbon group.</summary>
+    public interface IToolsOwner
+    {
+        UltraToolbarsManager ToolbarsManager { get; }
+    }
+
+    // ---------------------------------------------------------------- tools
+    /// <summary>A tool: the one in the manager's Tools holds the shared properties, the ones on
+    /// toolbars, menus and ribbon groups are instances found by the same key.</summary>
+    public abstract class ToolBase : KeyedSubObjectBase
+    {
+        readonly SharedProps _sharedProps;
+        readonly InstanceProps _instanceProps;
+        internal UltraToolbarsManager RootManager;   // set when in the manager's Tools
+        internal ToolsCollection OwnerCollection;     // the collection the instance is in
+        internal readonly List<ToolStripItem> Items = new List<ToolStripItem>();
+
+        protected ToolBase(string key)
+        {
+            Key = key;
+            _sharedProps = new SharedProps(this);
+            _instanceProps = new InstanceProps(this);
+        }
+
+        public event ToolClickEventHandler ToolClick;
+
+        /// <summary>The manager this tool belongs to.</summary>
+        public UltraToolbarsManager ToolbarsManager
+        {
+            get
+            {
+                if (RootManager != null) return RootManager;
+                return OwnerCollection == null || OwnerCollection.Owner == null ? null : OwnerCollection.Owner.ToolbarsManager;
+            }
+        }
+
+        /// <summary>The tool of the manager's Tools with this key (this tool if there is none).</summary>
+        internal ToolBase Root
+        {
+            get
+            {
+                if (RootManager != null) return this;
+                UltraToolbarsManager m = ToolbarsManager;
+                if (m != null && Key != null && m.Tools.Exists(Key)) return m.Tools[Key];
+                return this;
+            }
+        }
+
+        public SharedProps SharedProps { get { ToolBase r = Root; return r == this ? _sharedProps : r.SharedProps; } }
+        public SharedProps SharedPropsInternal { get { return _sharedProps; } }
+        public InstanceProps InstanceProps { get { return _instanceProps; } }
+        public virtual Control Control { get { return null; } set { } }
+        public bool IsControlContainer { get { return this is ControlContainerTool || this is PopupControlContainerTool; } }
+        public object Owner { get { return OwnerCollection == null ? (object)RootManager : OwnerCollection.Owner; } }
+        public bool OwnerIsMenu { get { return Owner is PopupMenuTool; } }
+        public bool OwnerIsToolbar { get { return Owner is UltraToolbar; } }
+        public PopupMenuTool OwningMenu { get { return Owner as PopupMenuTool; } }
+        public UltraToolbar OwningToolbar { get { return Owner as UltraToolbar; } }
+        public ToolsCollection ParentCollection { get { return OwnerCollection; } }
+        public bool EnabledResolved { get { return SharedProps.Enabled; } }
+        public bool VisibleResolved
+        {
+            get
+            {
+                if (!SharedProps.Visible || InstanceProps.Visible == DefaultableBoolean.False) return false;
+                foreach (ToolStripItem i in Items) if (i.Visible) return true;
+                return Items.Count == 0 && Owner != null;
+            }
+        }
+        public string CaptionResolved { get { return InstanceProps.Caption ?? SharedProps.Caption; } }
+        public bool IsFirstInGroupResolved { get { return InstanceProps.IsFirstInGroup; } }
+
+        internal Image SmallImage
+        {
+            get { return InstanceProps.AppearancesSmall.Image ?? SharedProps.AppearancesSmall.Image ?? InstanceProps.AppearancesLarge.Image ?? SharedProps.AppearancesLarge.Image; }
+        }
+
+        internal void SharedChanged()
+        {
+            ToolBase root = Root;
+            UltraToolbarsManager m = ToolbarsManager;
+            if (m != null) m.UpdateToolItems(root.Key);
+            else UpdateItems();
+        }
+
+        internal void StructureChanged() { UltraToolbarsManager m = ToolbarsManager; if (m != null) m.Invalidate(); }
+
+        /// <summary>Brings the shown items of this instance up to date.</summary>
+        internal virtual void UpdateItems()
+        {
+            foreach (ToolStripItem item in Items) UpdateItem(item);
+        }
+
+        internal virtual void UpdateItem(ToolStripItem item)
+        {
+            SharedProps sp = SharedProps;
+            bool inMenu = item.Owner is ToolStripDropDown;
+            string caption = CaptionResolved;
+            ToolDisplayStyle ds = InstanceProps.DisplayStyle != ToolDisplayStyle.Default ? InstanceProps.DisplayStyle : sp.DisplayStyle;
+            Image img = SmallImage;
+            item.Text = caption;
+            item.Image = ds == ToolDisplayStyle.TextOnlyAlways ? null : img;
+            item.DisplayStyle = !inMenu && ds == ToolDisplayStyle.ImageOnlyOnToolbars && img != null ? ToolStripItemDisplayStyle.Image
+                : (img != null && ds != ToolDisplayStyle.TextOnlyAlways ? ToolStripItemDisplayStyle.ImageAndText : ToolStripItemDisplayStyle.Text);
+            item.ToolTipText = string.IsNullOrEmpty(sp.ToolTipText) ? caption.Replace("&", "") : sp.ToolTipText;
+            item.Enabled = sp.Enabled;
+            item.Visible = sp.Visible && InstanceProps.Visible != DefaultableBoolean.False;
+            ToolStripMenuItem mi = item as ToolStripMenuItem;
+            if (mi != null && sp.Shortcut != Shortcut.None)
+            {
+                try { mi.ShortcutKeys = (Keys)sp.Shortcut; } catch (InvalidEnumArgumentException) { }
+            }
+        }
+
+        /// <summary>Makes the item that shows this instance on a strip or in a menu.</summary>
+        internal virtual ToolStripItem CreateItem(bool inMenu)
+        {
+            ToolStripItem item = inMenu ? (ToolStripItem)new ToolStripMenuItem() : new ToolStripButton();
+            item.Click += delegate { PerformClick(); };
+            return item;
+        }
+
+        internal ToolStripItem MakeItem(bool inMenu)
+        {
+            ToolStripItem item = CreateItem(inMenu);
+            item.Tag = this;
+            Items.Add(item);
+            item.Disposed += delegate { Items.Remove(item); };
+            UpdateItem(item);
+            return item;
+        }
+
+        /// <summary>Clicks the tool: raises the tool's and the manager's ToolClick.</summary>
+        internal virtual void PerformClick()
+        {
+            ToolClickEventArgs e = new ToolClickEventArgs(this, null);
+            ToolBase root = Root;
+            if (root.ToolClick != null) root.ToolClick(root, e);
+            if (root != this && ToolClick != null) ToolClick(this, e);
+            UltraToolbarsManager m = ToolbarsManager;
+            if (m != null) m.OnToolClick(e);
+        }
+
+        /// <summary>A new tool of the same kind with this tool's key (an instance).</summary>
+        internal ToolBase CreateInstance()
+        {
+            ToolBase t = (ToolBase)Activator.CreateInstance(GetType(), Key);
+            t.Tag = Tag;
+            return t;
+        }
+
+        public override string ToString() { return Key; }
+    }
+
+    public class ButtonTool : ToolBase
+    {
+        public ButtonTool(string key) : base(key) { }
+    }
+
+    public class StateButtonTool : ToolBase
+    {
+        bool _checked;
+        public StateButtonTool(string key) : base(key) { }
+        public StateButtonMenuDisplayStyle MenuDisplayStyle { get; set; }
+        public string OptionSetKey { get; set; }
+        public bool Checked
+        {
+            get { StateButtonTool r = Root as StateButtonTool; return r == null || r == this ? _checked : r.Checked; }
+            set
+            {
+                StateButtonTool r = Root as StateButtonTool;
+                if (r != null && r != this) { r.Checked = value; return; }
+                if (_checked == value) return;
+                _checked = value;
+                SharedChanged();
+            }
+        }
+        /// <summary>Sets Checked without raising ToolClick.</summary>
+        public void InitializeChecked(bool value) { Checked = value; }
+        internal override void UpdateItem(ToolStripItem item)
+        {
+            base.UpdateItem(item);
+            ToolStripButton b = item as ToolStripButton;
+            if (b != null) b.Checked = Checked;
+            ToolStripMenuItem mi = item as ToolStripMenuItem;
+            if (mi != null)
+            {
+                mi.Checked = Checked;
+                if (MenuDisplayStyle == StateButtonMenuDisplayStyle.DisplayCheckmark) mi.Image = null;
+            }
+        }
+        internal override void PerformClick()
+        {
+            Checked = !Checked;
+            base.PerformClick();
+        }
+    }
+
+    public class LabelTool : ToolBase
+    {
+        public LabelTool(string key) : base(key) { }
+        internal override ToolStripItem CreateItem(bool inMenu) { return new ToolStripLabel(); }
+    }
+
+    /// <summary>A tool that shows a control of the form on a toolbar.</summary>
+    public class ControlContainerTool : ToolBase
+    {
+        Control _control;
+        public ControlContainerTool(string key) : base(key) { }
+        public string ControlName { get; set; }
+        public override Control Control
+        {
+            get
+            {
+                ControlContainerTool r = Root as ControlContainerTool;
+                if (r != null && r != this && _control == null) return r.Control;
+                if (_control == null && !string.IsNullOrEmpty(ControlName))
+                {
+                    UltraToolbarsManager m = ToolbarsManager;
+                    if (m != null) _control = m.FindControl(ControlName);
+                }
+                return _control;
+            }
+            set { _control = value; StructureChanged(); }
+        }
+        internal override ToolStripItem CreateItem(bool inMenu)
+        {
+            Control c = Control;
+            if (c == null) return new ToolStripLabel();
+            ToolStripControlHost host = new ToolStripControlHost(c);
+            host.AutoSize = false;
+            host.Size = c.Size;
+            return host;
+        }
+        internal override void UpdateItem(ToolStripItem item)
+        {
+            item.Enabled = SharedProps.Enabled;
+            item.Visible = SharedProps.Visible;
+            if (item is ToolStripLabel) item.Text = CaptionResolved;
+        }
+    }
+
+    /// <summary>A drop-down button that shows a control as its popup.</summary>
+    public class PopupControlContainerTool : ToolBase
+    {
+        Control _control;
+        public PopupControlContainerTool(string key) : base(key) { }
+        public string ControlName { get; set; }
+        public bool AllowTearaway { get; set; }
+        public DropDownArrowStyle DropDownArrowStyle { get; set; }
+        public override Control Control
+        {
+            get
+            {
+                PopupControlContainerTool r = Root as PopupControlContainerTool;
+                if (r != null && r != this && _control == null) return r.Control;
+                if (_control == null && !string.IsNullOrEmpty(ControlName))
+                {
+                    UltraToolbarsManager m = ToolbarsManager;
+                    if (m != null) _control = m.FindControl(ControlName);
+                }
+                return _control;
+            }
+            set { _control = value; }
+        }
+        internal override ToolStripItem CreateItem(bool inMenu)
+        {
+            ToolStripDropDownItem item = inMenu ? (ToolStripDropDownItem)new ToolStripMenuItem() : new ToolStripDropDownButton();
+            ToolStripDropDown dd = new ToolStripDropDown();
+            item.DropDown = dd;
+            item.DropDownOpening += delegate
+            {
+                dd.Items.Clear();
+                UltraToolbarsManager m = ToolbarsManager;
+                if (m != null && !m.OnBeforeToolDropdown(this)) return;
+                Control c = Control;
+                if (c != null) { c.Visible = true; dd.Items.Add(new ToolStripControlHost(c) { AutoSize = false, Size = c.Size }); }
+            };
+            item.DropDownOpened += delegate { UltraToolbarsManager m = ToolbarsManager; if (m != null) m.OnAfterToolDropdown(this); };
+            item.DropDownClosed += delegate { UltraToolbarsManager m = ToolbarsManager; if (m != null) m.OnAfterToolCloseup(this); };
+            return item;
+        }
+    }
+
+    public abstract class PopupToolBase : ToolBase
+    {
+        protected PopupToolBase(string key) : base(key) { }
+        public abstract void ShowPopup();
+    }
+
+    /// <summary>The settings of a popup menu.</summary>
+    public class PopupMenuSettings
+    {
+        public DefaultableBoolean IsSideStripVisible { get; set; }
+        public Appearance Appearance { get; set; }
+    }
+
+    /// <summary>A menu of tools: a sub-menu in a menu, a drop-down button on a toolbar, or a context menu.</summary>
+    public class PopupMenuTool : PopupToolBase, IToolsOwner
+    {
+        ToolsCollection _tools;
+        ContextMenuStrip _popup;
+        public PopupMenuTool(string key) : base(key) { Settings = new PopupMenuSettings(); }
+        public event BeforeToolDropdownEventHandler BeforeToolDropdown;
+        public event ToolDropdownEventHandler AfterToolCloseup;
+        public event ToolDropdownEventHandler AfterToolDropdown;
+        public bool AllowTearaway { get; set; }
+        public DropDownArrowStyle DropDownArrowStyle { get; set; }
+        public PopupMenuSettings Settings { get; private set; }
+
+        /// <summary>The tools of the menu (shared by every instance of the menu).</summary>
+        public ToolsCollection Tools
+        {
+            get
+            {
+                PopupMenuTool r = Root as PopupMenuTool;
+                if (r != null && r != this) return r.Tools;
+                if (_tools == null) _tools = new ToolsCollection(this);
+                return _tools;
+            }
+        }
+
+        UltraToolbarsManager IToolsOwner.ToolbarsManager { get { return ToolbarsManager; } }
+
+        internal bool RaiseBeforeDropdown()
+        {
+            BeforeToolDropdownEventArgs e = new BeforeToolDropdownEventArgs(this);
+            PopupMenuTool r = (Root as PopupMenuTool) ?? this;
+            if (r.BeforeToolDropdown != null) r.BeforeToolDropdown(r, e);
+            if (r != this && BeforeToolDropdown != null) BeforeToolDropdown(this, e);
+            UltraToolbarsManager m = ToolbarsManager;
+            if (!e.Cancel && m != null) e.Cancel = !m.OnBeforeToolDropdown(this);
+            return !e.Cancel;
+        }
+
+        internal void RaiseAfterDropdown()
+        {
+            PopupMenuTool r = (Root as PopupMenuTool) ?? this;
+            if (r.AfterToolDropdown != null) r.AfterToolDropdown(r, new ToolDropdownEventArgs(this));
+            UltraToolbarsManager m = ToolbarsManager;
+            if (m != null) m.OnAfterToolDropdown(this);
+        }
+
+        internal void RaiseAfterCloseup()
+        {
+            PopupMenuTool r = (Root as PopupMenuTool) ?? this;
+            if (r.AfterToolCloseup != null) r.AfterToolCloseup(r, new ToolDropdownEventArgs(this));
+            UltraToolbarsManager m = ToolbarsManager;
+            if (m != null) m.OnAfterToolCloseup(this);
+        }
+
+        /// <summary>Fills a drop-down with the items of the menu's tools.</summary>
+        internal void FillDropDown(ToolStripItemCollection items)
+        {
+            foreach (ToolStripItem old in items.Cast<ToolStripItem>().ToArray()) old.Dispose();
+            items.Clear();
+            UltraToolbarsManager.AddToolItems(items, Tools, true);
+        }
+
+        internal override ToolStripItem CreateItem(bool inMenu)
+        {
+            ToolStripDropDownItem item = inMenu ? (ToolStripDropDownItem)new ToolStripMenuItem() : new ToolStripDropDownButton();
+            item.DropDownItems.Add(new ToolStripMenuItem(" "));    // so the arrow shows before the first opening
+            item.DropDownOpening += delegate
+            {
+                if (!RaiseBeforeDropdown()) { item.DropDownItems.Clear(); return; }
+                FillDropDown(item.DropDownItems);
+            };
+            item.DropDownOpened += delegate { RaiseAfterDropdown(); };
+            item.DropDownClosed += delegate { RaiseAfterCloseup(); };
+            return item;
+        }
+
+        internal override void PerformClick() { }
+
+        /// <summary>Shows the menu at the mouse position.</summary>
+        public override void ShowPopup() { ShowPopup(Cursor.Position, null); }
+        public void ShowPopup(Point screenLocation) { ShowPopup(screenLocation, null); }
+
+        /// <summary>Shows the menu as a context menu at a screen position.</summary>
+        public void ShowPopup(Point screenLocation, Control owner)
+        {
+            if (!RaiseBeforeDropdown()) return;
+            if (_popup == null)
+            {
+                _popup = new ContextMenuStrip();
+                _popup.Opened += delegate { RaiseAfterDropdown(); };
+                _popup.Closed += delegate { RaiseAfterCloseup(); };
+            }
+            FillDropDown(_popup.Items);
+            if (_popup.Items.Count == 0) return;
+            _popup.Show(screenLocation);
+        }
+
+        /// <summary>Opens the menu: the first shown item of it drops down, else it shows at the mouse.</summary>
+        public void DropDown()
+        {
+            foreach (ToolStripItem i in Items)
+            {
+                ToolStripDropDownItem d = i as ToolStripDropDownItem;
+                if (d != null && d.Visible && d.Owner != null && d.Owner.Visible) { d.ShowDropDown(); return; }
+            }
+            ShowPopup();
+        }
+
+        public void ClosePopup() { if (_popup != null) _popup.Close(); }
+    }
+
+    /// <summary>A menu item of a ListTool.</summary>
+    public class ListToolItem
+    {
+        public string Key { get; set; }
+        public string Text { get; set; }
+    }
+
+    /// <summary>A combo box on a toolbar, filled from its value list.</summary>
+    public class ComboBoxTool : TextBoxTool
+    {
+        ValueList _valueList;
+        int _selectedIndex = -1;
+        string _text;
+        bool _syncing;
+        public ComboBoxTool(string key) : base(key) { }
+        public DropDownStyle DropDownStyle { get; set; }
+        public Appearance EditAppearance { get; set; }
+        public bool AutoComplete { get; set; }
+
+        ComboBoxTool R { get { return (Root as ComboBoxTool) ?? this; } }
+
+        public ValueList ValueList
+        {
+            get
+            {
+                if (R != this) return R.ValueList;
+                if (_valueList == null) { _valueList = new ValueList(); _valueList.ValueListItems.Changed += delegate { ListChanged(); }; }
+                return _valueList;
+            }
+            set
+            {
+                if (R != this) { R.ValueList = value; return; }
+                _valueList = value;
+                if (_valueList != null) _valueList.ValueListItems.Changed += delegate { ListChanged(); };
+                ListChanged();
+            }
+        }
+
+        void ListChanged()
+        {
+            if (_selectedIndex >= ValueList.ValueListItems.Count) _selectedIndex = -1;
+            UltraToolbarsManager m = ToolbarsManager;
+            if (m != null) m.UpdateToolItems(Key); else UpdateItems();
+        }
+
+        public int SelectedIndex
+        {
+            get { return R != this ? R.SelectedIndex : _selectedIndex; }
+            set
+            {
+                if (R != this) { R.SelectedIndex = value; return; }
+                if (value < -1 || value >= ValueList.ValueListItems.Count) throw new ArgumentOutOfRangeException("value");
+                if (_selectedIndex == value) return;
+                _selectedIndex = value;
+                _text = null;
+                SharedChanged();
+                RaiseValueChanged();
+            }
+        }
+
+        public ValueListItem SelectedItem
+        {
+            get { int i = SelectedIndex; return i < 0 ? null : ValueList.ValueListItems[i]; }
+        }
+
+        /// <summary>The data value of the selected item, or the typed text.</summary>
+        public object Value
+        {
+            get { ValueListItem i = SelectedItem; return i != null ? i.DataValue : (object)R._text; }
+            set
+            {
+                if (R != this) { R.Value = value; return; }
+                for (int i = 0; i < ValueList.ValueListItems.Count; i++)
+                    if (Equals(ValueList.ValueListItems[i].DataValue, value)) { SelectedIndex = i; return; }
+                _selectedIndex = -1;
+                _text = value == null ? null : value.ToString();
+                SharedChanged();
+                RaiseValueChanged();
+            }
+        }
+
+        public override string Text
+        {
+            get { ValueListItem i = SelectedItem; return i != null ? i.DisplayText : (R._text ?? ""); }
+            set
+            {
+                if (R != this) { R.Text = value; return; }
+                for (int i = 0; i < ValueList.ValueListItems.Count; i++)
+                    if (ValueList.ValueListItems[i].DisplayText == value) { SelectedIndex = i; return; }
+                _selectedIndex = -1;
+                _text = value;
+                SharedChanged();
+                RaiseValueChanged();
+            }
+        }
+
+        public event ToolEventHandler ToolValueChanged;
+
+        void RaiseValueChanged()
+        {
+            if (ToolValueChanged != null) ToolValueChanged(this, new ToolEventArgs(this));
+            UltraToolbarsManager m = ToolbarsManager;
+            if (m != null) m.OnToolValueChanged(this);
+        }
+
+        internal override ToolStripItem CreateItem(bool inMenu)
+        {
+            ToolStripComboBox cb = new ToolStripComboBox();
+            cb.DropDownStyle = DropDownStyle == DropDownStyle.DropDown ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
+            int width = InstanceProps.Width > 0 ? InstanceProps.Width : SharedProps.Width;
+            if (width > 0) { cb.AutoSize = false; cb.Width = width; }
+            cb.SelectedIndexChanged += delegate { if (!_syncing && cb.SelectedIndex >= 0) SelectedIndex = cb.SelectedIndex; };
+            cb.TextUpdate += delegate { if (!_syncing && cb.DropDownStyle == ComboBoxStyle.DropDown) { R._text = cb.Text; R._selectedIndex = -1; RaiseValueChanged(); } };
+            UltraToolbarsManager.HookKeys(cb.Control, this);
+            return cb;
+        }
+
+        internal override void UpdateItem(ToolStripItem item)
+        {
+            ToolStripComboBox cb = item as ToolStripComboBox;
+            if (cb == null) { base.UpdateItem(item); return; }
+            _syncing = true;
+            try
+            {
+                cb.Enabled = SharedProps.Enabled;
+                cb.Visible = SharedProps.Visible;
+                cb.ToolTipText = SharedProps.ToolTipText;
+                cb.Items.Clear();
+                foreach (ValueListItem v in ValueList.ValueListItems) cb.Items.Add(v.DisplayText);
+                int i = SelectedIndex;
+                cb.SelectedIndex = i < cb.Items.Count ? i : -1;
+                if (i < 0 && cb.DropDownStyle == ComboBoxStyle.DropDown) cb.Text = R._text ?? "";
+            }
+            finally { _syncing = false; }
+        }
+    }
+
+    /// <summary>A text box on a toolbar.</summary>
+    public class TextBoxTool : ToolBase
+    {
+        string _text;
+        bool _syncing;
+        public TextBoxTool(string key) : base(key) { }
+        TextBoxTool R { get { return (Root as TextBoxTool) ?? this; } }
+        internal Control EditControl;
+        /// <summary>Whether the tool's box has the focus.</summary>
+        public bool IsInEditMode { get { foreach (ToolStripItem i in Items) { ToolStripControlHost h = i as ToolStripControlHost; if (h != null && h.Control.Focused) return true; } return false; } }
+        public virtual string Text
+        {
+            get { return R != this ? R.Text : (_text ?? ""); }
+            set
+            {
+                if (R != this) { R.Text = value; return; }
+                if (_text == value) return;
+                _text = value;
+                SharedChanged();
+                UltraToolbarsManager m = ToolbarsManager;
+                if (m != null) m.OnToolValueChanged(this);
+            }
+        }
+        internal override ToolStripItem CreateItem(bool inMenu)
+        {
+            ToolStripTextBox tb = new ToolStripTextBox();
+            int width = InstanceProps.Width > 0 ? InstanceProps.Width : SharedProps.Width;
+            if (width > 0) { tb.AutoSize = false; tb.Width = width; }
+            tb.TextChanged += delegate { if (!_syncing) Text = tb.Text; };
+            UltraToolbarsManager.HookKeys(tb.Control, this);
+            return tb;
+        }
+        internal override void UpdateItem(ToolStripItem item)
+        {
+            ToolStripTextBox tb = item as ToolStripTextBox;
+            if (tb == null) { base.UpdateItem(item); return; }
+            _syncing = true;
+            try
+            {
+                tb.Enabled = SharedProps.Enabled;
+                tb.Visible = SharedProps.Visible;
+                tb.ToolTipText = SharedProps.ToolTipText;
+                if (tb.Text != Text) tb.Text = Text;
+            }
+            finally { _syncing = false; }
+        }
+    }
+
+    /// <summary>Walks the tools of a collection.</summary>
+    public class ToolEnumerator : IEnumerator
+    {
+        readonly ToolBase[] _tools;
+        int _index = -1;
+        internal ToolEnumerator(ToolBase[] tools) { _tools = tools; }
+        public ToolBase Current { get { return _tools[_index]; } }
+        object IEnumerator.Current { get { return Current; } }
+        public bool MoveNext() { return ++_index < _tools.Length; }
+        public void Reset() { _index = -1; }
+    }
+
+    /// <summary>A list of tools, found by index or key.</summary>
+    public class ToolsCollectionBase : IEnumerable
+    {
+        protected readonly List<ToolBase> List = new List<ToolBase>();
+        public int Count { get { return List.Count; } }
+        public ToolBase this[int index] { get { return List[index]; } }
+        public ToolBase this[string key]
+        {
+            get
+            {
+                int i = IndexOf(key);
+                if (i < 0) throw new ArgumentException("Key not found: " + key, "key");
+                return List[i];
+            }
+        }
+        public int IndexOf(string key)
+        {
+            for (int i = 0; i < List.Count; i++) if (string.Equals(List[i].Key, key, StringComparison.OrdinalIgnoreCase)) return i;
+            return -1;
+        }
+        public int IndexOf(ToolBase tool) { return List.IndexOf(tool); }
+        public bool Exists(string key) { return IndexOf(key) >= 0; }
+        public bool Contains(ToolBase tool) { return List.Contains(tool); }
+        public ToolBase[] All { get { return List.ToArray(); } }
+        public ToolEnumerator GetEnumerator() { return new ToolEnumerator(List.ToArray()); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
+    }
+
+    /// <summary>The tools of a toolbar, menu or ribbon group (instances), or of the manager (the tools themselves).</summary>
+    public class ToolsCollection : ToolsCollectionBase
+    {
+        internal readonly IToolsOwner Owner;
+        readonly UltraToolbarsManager _root;
+        internal ToolsCollection(IToolsOwner owner) { Owner = owner; }
+        internal ToolsCollection(UltraToolbarsManager root) { _root = root; }
+
+        void Changed() { UltraToolbarsManager m = _root ?? (Owner == null ? null : Owner.ToolbarsManager); if (m != null) m.Invalidate(); }
+
+        void Attach(ToolBase tool)
+        {
+            if (_root != null) tool.RootManager = _root;
+            else tool.OwnerCollection = this;
+        }
+
+        public int Add(ToolBase tool) { Attach(tool); List.Add(tool); Changed(); return List.Count - 1; }
+        public void AddRange(ToolBase[] tools) { foreach (ToolBase t in tools) { Attach(t); List.Add(t); } Changed(); }
+        public void Insert(int index, ToolBase tool) { Attach(tool); List.Insert(index, tool); Changed(); }
+        public void Remove(ToolBase tool)
+        {
+            if (!List.Remove(tool)) return;
+            if (_root != null) { tool.RootManager = null; _root.RemoveInstances(tool.Key); }
+            Changed();
+        }
+        public void Remove(string key) { int i = IndexOf(key); if (i >= 0) Remove(List[i]); }
+        public void RemoveAt(int index) { Remove(List[index]); }
+        public void Clear() { foreach (ToolBase t in List.ToArray()) Remove(t); }
+
+        ToolBase Template(string key)
+        {
+            UltraToolbarsManager m = _root ?? (Owner == null ? null : Owner.ToolbarsManager);
+            if (m == null || !m.Tools.Exists(key)) throw new ArgumentException("No tool with the key " + key + " in the manager's Tools.", "key");
+            return m.Tools[key];
+        }
+
+        /// <summary>Adds an instance of the manager's tool with this key.</summary>
+        public ToolBase AddTool(string key) { ToolBase t = Template(key).CreateInstance(); Add(t); return t; }
+        public ToolBase InsertTool(int index, string key) { ToolBase t = Template(key).CreateInstance(); Insert(Math.Min(Math.Max(index, 0), List.Count), t); return t; }
+        public void AddToolRange(string[] keys) { foreach (string k in keys) AddTool(k); }
+
+        internal void RemoveAllWithKey(string key)
+        {
+            bool changed = false;
+            foreach (ToolBase t in List.ToArray())
+            {
+                if (string.Equals(t.Key, key, StringComparison.OrdinalIgnoreCase)) { List.Remove(t); changed = true; }
+            }
+            if (changed) Changed();
+        }
+    }
+
+    // ---------------------------------------------------------------- toolbars
+    public class ToolbarSettings
+    {
+        public DefaultableBoolean AllowCustomize { get; set; }
+        public DefaultableBoolean AllowFloating { get; set; }
+        public DefaultableBoolean AllowHiding { get; set; }
+        public DefaultableBoolean AllowDockTop { get; set; }
+        public DefaultableBoolean AllowDockBottom { get; set; }
+        public DefaultableBoolean AllowDockLeft { get; set; }
+        public DefaultableBoolean AllowDockRight { get; set; }
+        public DefaultableBoolean FillEntireRow { get; set; }
+        public DefaultableBoolean ShowCaption { get; set; }
+        public GrabHandleStyle GrabHandleStyle { get; set; }
+        public UIElementBorderStyle BorderStyleDocked { get; set; }
+        public int PaddingTop { get; set; }
+        public int PaddingBottom { get; set; }
+        public int PaddingLeft { get; set; }
+        public int PaddingRight { get; set; }
+        public int ToolSpacing { get; set; }
+        public Appearance Appearance { get; set; }
+    }
+
+    public class UltraToolbarBase : KeyedSubObjectBase, IToolsOwner
+    {
+        internal UltraToolbarsManager Manager;
+        ToolsCollection _tools;
+        public UltraToolbarBase() { }
+        public ToolsCollection Tools { get { if (_tools == null) _tools = new ToolsCollection(this); return _tools; } }
+        public UltraToolbarsManager ToolbarsManager { get { return Manager; } }
+    }
+
+    /// <summary>A toolbar: a tool strip in the dock area of its side (the main menu bar as a menu strip).</summary>
+    public class UltraToolbar : UltraToolbarBase
+    {
+        bool _visible = true;
+        DockedPosition _dockedPosition = DockedPosition.Top;
+        internal ToolStrip Strip;
+        public UltraToolbar() { Settings = new ToolbarSettings(); ShowInToolbarList = true; }
+        public UltraToolbar(string key) : this() { Key = key; }
+        public int DockedColumn { get; set; }
+        public int DockedRow { get; set; }
+        public DockedPosition DockedPosition
+        {
+            get { return _dockedPosition; }
+            set { if (_dockedPosition == value) return; _dockedPosition = value; if (Manager != null) { Manager.Invalidate(); Manager.OnToolbarModified(this, ToolbarChangeType.HorizontalDockingChanged); } }
+        }
+        public Point FloatingLocation { get; set; }
+        public Size FloatingSize { get; set; }
+        public bool IsMainMenuBar { get; set; }
+        /// <summary>The tools of the toolbar (the designer adds them here).</summary>
+        public ToolsCollection NonInheritedTools { get { return Tools; } }
+        public ToolbarSettings Settings { get; private set; }
+        public bool ShowInToolbarList { get; set; }
+        public PopupMenuTool TearawayToolOwner { get; internal set; }
+        public string Text { get; set; }
+        public int Height { get { return Strip != null && Strip.Visible ? Strip.Height : 0; } }
+        public bool Visible
+        {
+            get { return _visible; }
+            set { if (_visible == value) return; _visible = value; if (Manager != null) { Manager.Invalidate(); Manager.OnToolbarModified(this, ToolbarChangeType.VisibleChanged); } }
+        }
+    }
+
+    public class ToolbarsCollection : KeyedSubObjectsCollectionBase
+    {
+        readonly UltraToolbarsManager _manager;
+        internal ToolbarsCollection(UltraToolbarsManager manager) { _manager = manager; }
+        public UltraToolbar this[int index] { get { return (UltraToolbar)List[index]; } }
+        public UltraToolbar this[string key] { get { return (UltraToolbar)GetItem(key); } }
+        public UltraToolbar Add(UltraToolbar toolbar) { toolbar.Manager = _manager; List.Add(toolbar); _manager.Invalidate(); return toolbar; }
+        public UltraToolbar AddToolbar(string key) { return Add(new UltraToolbar(key)); }
+        public void AddRange(UltraToolbar[] toolbars) { foreach (UltraToolbar t in toolbars) { t.Manager = _manager; List.Add(t); } _manager.Invalidate(); }
+        public void Remove(UltraToolbar toolbar) { if (List.Remove(toolbar)) { toolbar.Manager = null; if (toolbar.Strip != null) { toolbar.Strip.Dispose(); toolbar.Strip = null; } _manager.Invalidate(); } }
+        public void Remove(string key) { int i = IndexOf(key); if (i >= 0) Remove(this[i]); }
+        public void RemoveAt(int index) { Remove(this[index]); }
+        public void Clear() { foreach (UltraToolbar t in List.ToArray()) Remove(t); }
+    }
+
+    // ---------------------------------------------------------------- ribbon
+    /// <summary>A group of tools of a ribbon tab: a section of the tab's menu.</summary>
+    public class RibbonGroup : KeyedSubObjectBase, IToolsOwner
+    {
+        internal RibbonTab Tab;
+        ToolsCollection _tools;
+        string _caption;
+        public RibbonGroup() { Visible = true; }
+        public RibbonGroup(string key) : this() { Key = key; }
+        public RibbonGroup(string key, string caption) : this(key) { _caption = caption; }
+        public string Caption { get { return _caption ?? ""; } set { _caption = value; Invalidate(); } }
+        public RibbonGroupLayoutAlignment LayoutAlignment { get; set; }
+        public RibbonGroupToolLayoutDirection LayoutDirection { get; set; }
+        public bool Visible { get; set; }
+        public ToolsCollection Tools { get { if (_tools == null) _tools = new ToolsCollection(this); return _tools; } }
+        public RibbonTab Ribbontab { get { return Tab; } }
+        public UltraToolbarsManager ToolbarsManager { get { return Tab == null || Tab.Ribbon == null ? null : Tab.Ribbon.Manager; } }
+        void Invalidate() { UltraToolbarsManager m = ToolbarsManager; if (m != null) m.Invalidate(); }
+    }
+
+    public class RibbonGroupCollection : KeyedSubObjectsCollectionBase
+    {
+        readonly RibbonTab _tab;
+        internal RibbonGroupCollection(RibbonTab tab) { _tab = tab; }
+        void Changed() { UltraToolbarsManager m = _tab.Ribbon == null ? null : _tab.Ribbon.Manager; if (m != null) m.Invalidate(); }
+        public RibbonGroup this[int index] { get { return (RibbonGroup)List[index]; } }
+        public RibbonGroup this[string key] { get { return (RibbonGroup)GetItem(key); } }
+        public RibbonGroup Add(RibbonGroup group) { group.Tab = _tab; List.Add(group); Changed(); return group; }
+        public RibbonGroup Add(string key) { return Add(new RibbonGroup(key)); }
+        public RibbonGroup Add(string key, string caption) { return Add(new RibbonGroup(key, caption)); }
+        public void AddRange(RibbonGroup[] groups) { foreach (RibbonGroup g in groups) { g.Tab = _tab; List.Add(g); } Changed(); }
+        public RibbonGroup Insert(int index, string key) { RibbonGroup g = new RibbonGroup(key) { Tab = _tab }; List.Insert(Math.Min(Math.Max(index, 0), List.Count), g); Changed(); return g; }
+        public void Remove(RibbonGroup group) { if (List.Remove(group)) { group.Tab = null; Changed(); } }
+        public void Remove(string key) { int i = IndexOf(key); if (i >= 0) Remove(this[i]); }
+        public void RemoveAt(int index) { Remove(this[index]); }
+        public void Clear() { foreach (RibbonGroup g in List.ToArray()) Remove(g); }
+    }
+
+    /// <summary>A tab of the ribbon: shown as a menu of the menu strip.</summary>
+    public class RibbonTab : KeyedSubObjectBase
+    {
+        internal Ribbon Ribbon;
+        string _caption;
+        bool _visible = true;
+        public RibbonTab() { Groups = new RibbonGroupCollection(this); }
+        public RibbonTab(string key) : this() { Key = key; }
+        public RibbonTab(string key, string caption) : this(key) { _caption = caption; }
+        public string Caption { get { return _caption ?? ""; } set { _caption = value; if (Ribbon != null) Ribbon.Invalidate(); } }
+        public RibbonGroupCollection Groups { get; private set; }
+        public bool Visible { get { return _visible; } set { _visible = value; if (Ribbon != null) Ribbon.Invalidate(); } }
+        public ContextualTabGroup ContextualTabGroup { get; set; }
+        public int Index { get { return Ribbon == null ? -1 : Ribbon.Tabs.IndexOf(this); } }
+        internal bool VisibleResolved { get { return _visible && (ContextualTabGroup == null || ContextualTabGroup.Visible); } }
+    }
+
+    public class RibbonTabCollection : KeyedSubObjectsCollectionBase
+    {
+        readonly Ribbon _ribbon;
+        internal RibbonTabCollection(Ribbon ribbon) { _ribbon = ribbon; }
+        public RibbonTab this[int index] { get { return (RibbonTab)List[index]; } }
+        public RibbonTab this[string key] { get { return (RibbonTab)GetItem(key); } }
+        public RibbonTab Add(RibbonTab tab) { tab.Ribbon = _ribbon; List.Add(tab); _ribbon.Invalidate(); return tab; }
+        public RibbonTab Add(string key) { return Add(new RibbonTab(key)); }
+        public RibbonTab Add(string key, string caption) { return Add(new RibbonTab(key, caption)); }
+        public void AddRange(RibbonTab[] tabs) { foreach (RibbonTab t in tabs) { t.Ribbon = _ribbon; List.Add(t); } _ribbon.Invalidate(); }
+        public RibbonTab Insert(int index, string key) { RibbonTab t = new RibbonTab(key) { Ribbon = _ribbon }; List.Insert(Math.Min(Math.Max(index, 0), List.Count), t); _ribbon.Invalidate(); return t; }
+        public void Remove(RibbonTab tab) { if (List.Remove(tab)) { tab.Ribbon = null; _ribbon.Invalidate(); } }
+        public void Remove(string key) { int i = IndexOf(key); if (i >= 0) Remove(this[i]); }
+        public void RemoveAt(int index) { Remove(this[index]); }
+        public void Clear() { foreach (RibbonTab t in List.ToArray()) Remove(t); }
+    }
+
+    /// <summary>Tabs of the ribbon that show only while their group is visible.</summary>
+    public class ContextualTabGroup : KeyedSubObjectBase
+    {
+        internal Ribbon Ribbon;
+        bool _visible;
+        public ContextualTabGroup() { Tabs = new List<RibbonTab>(); }
+        public ContextualTabGroup(string key) : this() { Key = key; }
+        public ContextualTabGroup(string key, string caption) : this(key) { Caption = caption; }
+        public string Caption { get; set; }
+        public Color BaseColor { get; set; }
+        public List<RibbonTab> Tabs { get; private set; }
+        public bool Visible { get { return _visible; } set { if (_visible == value) return; _visible = value; if (Ribbon != null) Ribbon.Invalidate(); } }
+    }
+
+    public class ContextualTabGroupCollection : KeyedSubObjectsCollectionBase
+    {
+        readonly Ribbon _ribbon;
+        internal ContextualTabGroupCollection(Ribbon ribbon) { _ribbon = ribbon; }
+        public ContextualTabGroup this[int index] { get { return (ContextualTabGroup)List[index]; } }
+        public ContextualTabGroup this[string key] { get { return (ContextualTabGroup)GetItem(key); } }
+        public ContextualTabGroup Add(ContextualTabGroup g) { g.Ribbon = _ribbon; List.Add(g); _ribbon.Invalidate(); return g; }
+        public ContextualTabGroup Add(string key) { return Add(new ContextualTabGroup(key)); }
+        public ContextualTabGroup Add(string key, string caption) { return Add(new ContextualTabGroup(key, caption)); }
+        public void AddRange(ContextualTabGroup[] groups) { foreach (ContextualTabGroup g in groups) Add(g); }
+    }
+
+    /// <summary>The items of the application menu.</summary>
+    public class NavigationMenu : UltraToolbarBase
+    {
+        public ToolBase ActiveContentTool { get; set; }
+    }
+
+    /// <summary>The application (File) menu of the ribbon: the first menu of the menu strip.</summary>
+    public class ApplicationMenu2010
+    {
+        readonly Ribbon _ribbon;
+        internal ToolStripMenuItem Item;
+        internal ApplicationMenu2010(Ribbon ribbon) { _ribbon = ribbon; NavigationMenu = new NavigationMenu(); }
+        public NavigationMenu NavigationMenu { get; private set; }
+        public string Caption { get; set; }
+        public void DropDown() { if (Item != null && Item.Owner != null && Item.Owner.Visible) Item.ShowDropDown(); }
+        public void CloseUp() { if (Item != null) Item.HideDropDown(); }
+    }
+
+    /// <summary>The quick access toolbar: its tools are shown at the start of the ribbon's menu strip.</summary>
+    public class QuickAccessToolbar : UltraToolbarBase
+    {
+        public Point Location { get; set; }
+    }
+
+    /// <summary>The ribbon: tabs of groups of tools, an application menu and a quick access toolbar.</summary>
+    public class Ribbon
+    {
+        internal readonly UltraToolbarsManager Manager;
+        bool _visible;
+        RibbonTab _selectedTab;
+        internal Ribbon(UltraToolbarsManager manager)
+        {
+            Manager = manager;
+            Tabs = new RibbonTabCollection(this);
+            ContextualTabGroups = new ContextualTabGroupCollection(this);
+            ApplicationMenu2010 = new ApplicationMenu2010(this);
+            ApplicationMenu2010.NavigationMenu.Manager = manager;
+            QuickAccessToolbar = new QuickAccessToolbar { Manager = manager };
+        }
+        internal void Invalidate() { Manager.Invalidate(); }
+        public RibbonTabCollection Tabs { get; private set; }
+        public ContextualTabGroupCollection ContextualTabGroups { get; private set; }
+        public ApplicationMenu2010 ApplicationMenu2010 { get; private set; }
+        public QuickAccessToolbar QuickAccessToolbar { get; private set; }
+        public string Caption { get; set; }
+        public bool Visible { get { return _visible; } set { _visible = value; Invalidate(); } }
+
+        /// <summary>The selected tab; selecting one opens its menu when the ribbon is shown.</summary>
+        public RibbonTab SelectedTab
+        {
+            get
+            {
+                if (_selectedTab != null && _selectedTab.Ribbon == this && _selectedTab.VisibleResolved) return _selectedTab;
+                foreach (RibbonTab t in Tabs) if (t.VisibleResolved) return t;
+                return null;
+            }
+            set
+            {
+                if (value == _selectedTab) return;
+                BeforeRibbonTabSelectedEventArgs e = new BeforeRibbonTabSelectedEventArgs(value);
+                Manager.OnBeforeRibbonTabSelected(e);
+                if (e.Cancel) return;
+                _selectedTab = value;
+                Manager.ShowSelectedTab();
+            }
+        }
+    }
+
+    // ---------------------------------------------------------------- the dock area
+    /// <summary>The band of a form's side that shows the toolbars of a manager docked there.</summary>
+    public class UltraToolbarsDockArea : Panel
+    {
+        UltraToolbarsManager _manager;
+        DockedPosition _position = DockedPosition.Top;
+        public UltraToolbarsDockArea() { }
+        public UltraToolbarsDockArea(UltraToolbarsManager manager, DockedPosition position) { DockedPosition = position; ToolbarsManager = manager; }
+
+        public DockedPosition DockedPosition
+        {
+            get { return _position; }
+            set
+            {
+                _position = value;
+                switch (value)
+                {
+                    case DockedPosition.Top: Dock = DockStyle.Top; break;
+                    case DockedPosition.Bottom: Dock = DockStyle.Bottom; break;
+                    case DockedPosition.Left: Dock = DockStyle.Left; break;
+                    case DockedPosition.Right: Dock = DockStyle.Right; break;
+                }
+                if (_manager != null) _manager.Invalidate();
+            }
+        }
+
+        public UltraToolbarsManager ToolbarsManager
+        {
+            get { return _manager; }
+            set
+            {
+                if (_manager == value) return;
+                if (_manager != null) _manager.DockAreas.Remove(this);
+                _manager = value;
+                if (_manager != null) { _manager.DockAreas.Add(this); _manager.Invalidate(); }
+            }
+        }
+
+        bool Horizontal { get { return _position == DockedPosition.Top || _position == DockedPosition.Bottom; } }
+
+        /// <summary>Shows the given strips, first on top (or left), and sizes the area to them.</summary>
+        internal void Show(IList<ToolStrip> strips)
+        {
+            SuspendLayout();
+            foreach (Control c in Controls.Cast<Control>().ToArray())
+                if (!strips.Contains(c as ToolStrip)) Controls.Remove(c);
+            for (int i = strips.Count - 1; i >= 0; i--)
+            {
+                ToolStrip s = strips[i];
+                s.Dock = Horizontal ? DockStyle.Top : DockStyle.Left;
+                if (!Horizontal) s.LayoutStyle = ToolStripLayoutStyle.VerticalStackWithOverflow;
+                if (s.Parent != this) Controls.Add(s);
+                s.BringToFront();
+            }
+            ResumeLayout(true);
+            FitSize();
+        }
+
+        internal void FitSize()
+        {
+            int extent = 0;
+            foreach (Control c in Controls)
+                if (c.Visible) extent += Horizontal ? c.Height : c.Width;
+            if (Horizontal) Height = extent; else Width = extent;
+        }
+
+        protected override void OnLayout(LayoutEventArgs levent) { base.OnLayout(levent); }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _manager != null) _manager.DockAreas.Remove(this);
+            base.Dispose(disposing);
+        }
+    }
+
+    // ---------------------------------------------------------------- the manager
+    /// <summary>Holds the tools, toolbars and ribbon of a form and shows them in its dock areas.</summary>
+    public class ToolbarsManagerBase : Component
+    {
+        public ToolsCollection Tools { get; protected set; }
+        public ToolbarsCollection Toolbars { get; protected set; }
+        public ToolbarStyle Style { get; set; }
+    }
+
+    public class UltraToolbarsManager : ToolbarsManagerBase, ISupportInitialize, IToolsOwner
+    {
+        internal readonly List<UltraToolbarsDockArea> DockAreas = new List<UltraToolbarsDockArea>();
+        int _updateLevel;
+        bool _dirty, _pending;
+        Control _container;
+        MenuStrip _ribbonStrip;
+        bool _visible = true;
+
+        public UltraToolbarsManager() { Init(); }
+        public UltraToolbarsManager(IContainer container) { Init(); if (container != null) container.Add(this); }
+        void Init()
+        {
+            Tools = new ToolsCollection(this);
+            Toolbars = new ToolbarsCollection(this);
+            Ribbon = new Ribbon(this);
+            ToolbarSettings = new ToolbarSettings();
+            Appearance = new Appearance();
+            ShowFullMenusDelay = 500;
+        }
+
+        public Ribbon Ribbon { get; private set; }
+        public ToolbarSettings ToolbarSettings { get; private set; }
+        public Appearance Appearance { get; set; }
+        UltraToolbarsManager IToolsOwner.ToolbarsManager { get { return this; } }
+
+        public DefaultableBoolean AlwaysShowMenusExpanded { get; set; }
+        public IUIElementCreationFilter CreationFilter { get; set; }
+        public Cursor Cursor { get; set; }
+        public int DesignerFlags { get; set; }
+        public Type DockWithinContainerBaseType { get; set; }
+        public FormDisplayStyle FormDisplayStyle { get; set; }
+        public ImageList ImageListSmall { get; set; }
+        public ImageList ImageListLarge { get; set; }
+        public Color ImageTransparentColor { get; set; }
+        public bool LockToolbars { get; set; }
+        public RuntimeCustomizationOptions RuntimeCustomizationOptions { get; set; }
+        public int ShowFullMenusDelay { get; set; }
+        public bool ShowQuickCustomizeButton { get; set; }
+        public bool ShowShortcutsInToolTips { get; set; }
+        public DefaultableBoolean UseFlatMode { get; set; }
+        public DefaultableBoolean UseOsThemes { get; set; }
+
+        /// <summary>Shows or hides all dock areas of the manager.</summary>
+        public bool Visible
+        {
+            get { return _visible; }
+            set { _visible = value; foreach (UltraToolbarsDockArea a in DockAreas) a.Visible = value; }
+        }
+
+        /// <summary>The form or control whose sides the toolbars dock to.</summary>
+        public Control DockWithinContainer
+        {
+            get { return _container; }
+            set { _container = value; Invalidate(); }
+        }
+
+        public event ToolClickEventHandler ToolClick;
+        public event ToolEventHandler ToolValueChanged;
+        public event ToolEventHandler AfterToolDeactivate;
+        public event CancelableToolEventHandler BeforeToolActivate;
+        public event BeforeToolDropdownEventHandler BeforeToolDropdown;
+        public event ToolDropdownEventHandler AfterToolDropdown;
+        public event ToolDropdownEventHandler AfterToolCloseup;
+        public event ToolKeyEventHandler ToolKeyDown;
+        public event ToolKeyEventHandler ToolKeyUp;
+        public event ToolbarModifiedEventHandler ToolbarModified;
+        public event TearawayToolbarCreatedEventHandler TearawayToolbarCreated;
+        public event QuickAccessToolbarModifiedEventHandler QuickAccessToolbarModified;
+        public event BeforeShortcutKeyProcessedEventHandler BeforeShortcutKeyProcessed;
+        public event BeforeRibbonTabSelectedEventHandler BeforeRibbonTabSelected;
+        public event BeforeApplicationMenu2010DisplayedEventHandler BeforeApplicationMenu2010Displayed;
+        public event BeforeApplicationMenu2010ClosedEventHandler BeforeApplicationMenu2010Closed;
+        public event EventHandler AfterApplicationMenu2010Closed;
+        public event BeforeDisplayCustomizeDialogEventHandler BeforeDisplayCustomizeDialog;
+
+        internal void OnToolClick(ToolClickEventArgs e) { if (ToolClick != null) ToolClick(this, e); }
+        internal void OnToolValueChanged(ToolBase tool) { if (ToolValueChanged != null) ToolValueChanged(this, new ToolEventArgs(tool)); }
+        internal bool OnBeforeToolDropdown(ToolBase tool)
+        {
+            BeforeToolDropdownEventArgs e = new BeforeToolDropdownEventArgs(tool);
+            if (BeforeToolDropdown != null) BeforeToolDropdown(this, e);
+            return !e.Cancel;
+        }
+        internal void OnAfterToolDropdown(ToolBase tool) { if (AfterToolDropdown != null) AfterToolDropdown(this, new ToolDropdownEventArgs(tool)); }
+        internal void OnAfterToolCloseup(ToolBase tool) { if (AfterToolCloseup != null) AfterToolCloseup(this, new ToolDropdownEventArgs(tool)); }
+        internal void OnToolbarModified(UltraToolbar toolbar, ToolbarChangeType type) { if (ToolbarModified != null) ToolbarModified(this, new ToolbarModifiedEventArgs(toolbar, type)); }
+        internal void OnBeforeRibbonTabSelected(BeforeRibbonTabSelectedEventArgs e) { if (BeforeRibbonTabSelected != null) BeforeRibbonTabSelected(this, e); }
+
+        internal static void HookKeys(Control c, ToolBase tool)
+        {
+            c.KeyDown += delegate (object s, KeyEventArgs k)
+            {
+                UltraToolbarsManager m = tool.ToolbarsManager;
+                if (m == null || m.ToolKeyDown == null) return;
+                ToolKeyEventArgs e = new ToolKeyEventArgs(tool, k.KeyData);
+                m.ToolKeyDown(m, e);
+                if (e.Handled) { k.Handled = true; k.SuppressKeyPress = true; }
+            };
+            c.KeyUp += delegate (object s, KeyEventArgs k)
+            {
+                UltraToolbarsManager m = tool.ToolbarsManager;
+                if (m == null || m.ToolKeyUp == null) return;
+                ToolKeyEventArgs e = new ToolKeyEventArgs(tool, k.KeyData);
+                m.ToolKeyUp(m, e);
+                if (e.Handled) k.Handled = true;
+            };
+            c.Enter += delegate
+            {
+                UltraToolbarsManager m = tool.ToolbarsManager;
+                if (m != null && m.BeforeToolActivate != null) m.BeforeToolActivate(m, new CancelableToolEventArgs(tool));
+            };
+            c.Leave += delegate
+            {
+                UltraToolbarsManager m = tool.ToolbarsManager;
+                if (m != null && m.AfterToolDeactivate != null) m.AfterToolDeactivate(m, new ToolEventArgs(tool));
+            };
+        }
+
+        public void BeginInit() { _updateLevel++; }
+        public void EndInit() { EndUpdate(); }
+        public void BeginUpdate() { _updateLevel++; }
+        public void EndUpdate()
+        {
+            if (_updateLevel > 0) _updateLevel--;
+            if (_updateLevel == 0 && _dirty) Invalidate();
+        }
+
+        /// <summary>Asks for the shown strips to be built anew (once, after the current message).</summary>
+        internal void Invalidate()
+        {
+            _dirty = true;
+            if (_updateLevel > 0 || _pending) return;
+            Control host = DockAreas.FirstOrDefault(a => a.IsHandleCreated) ?? (_container != null && _container.IsHandleCreated ? _container : null);
+            if (host != null)
+            {
+                _pending = true;
+                host.BeginInvoke((MethodInvoker)delegate { _pending = false; if (_dirty && _updateLevel == 0) Rebuild(); });
+            }
+            else Rebuild();
+        }
+
+        internal Control FindControl(string name)
+        {
+            Control root = _container;
+            if (root == null && DockAreas.Count > 0) root = DockAreas[0].Parent;
+            if (root == null) return null;
+            Control[] found = root.Controls.Find(name, true);
+            return found.Length > 0 ? found[0] : null;
+        }
+
+        /// <summary>Updates the items of every instance of the tool with this key.</summary>
+        internal void UpdateToolItems(string key)
+        {
+            foreach (ToolBase t in AllInstances())
+                if (string.Equals(t.Key, key, StringComparison.OrdinalIgnoreCase)) t.UpdateItems();
+        }
+
+        internal void RemoveInstances(string key)
+        {
+            foreach (UltraToolbar tb in Toolbars) tb.Tools.RemoveAllWithKey(key);
+            foreach (RibbonTab tab in Ribbon.Tabs) foreach (RibbonGroup g in tab.Groups) g.Tools.RemoveAllWithKey(key);
+            foreach (ToolBase t in Tools) { PopupMenuTool p = t as PopupMenuTool; if (p != null) p.Tools.RemoveAllWithKey(key); }
+            Ribbon.QuickAccessToolbar.Tools.RemoveAllWithKey(key);
+            Ribbon.ApplicationMenu2010.NavigationMenu.Tools.RemoveAllWithKey(key);
+        }
+
+        IEnumerable<ToolBase> AllInstances()
+        {
+            foreach (ToolBase t in Tools)
+            {
+                yield return t;
+                PopupMenuTool p = t as PopupMenuTool;
+                if (p != null) foreach (ToolBase c in p.Tools) yield return c;
+            }
+            foreach (UltraToolbar tb in Toolbars) foreach (ToolBase t in tb.Tools) yield return t;
+            foreach (RibbonTab tab in Ribbon.Tabs) foreach (RibbonGroup g in tab.Groups) foreach (ToolBase t in g.Tools) yield return t;
+            foreach (ToolBase t in Ribbon.QuickAccessToolbar.Tools) yield return t;
+            foreach (ToolBase t in Ribbon.ApplicationMenu2010.NavigationMenu.Tools) yield return t;
+        }
+
+        /// <summary>Adds the items of tools to a strip or menu; a tool that begins a group gets a separator.</summary>
+        internal static void AddToolItems(ToolStripItemCollection items, ToolsCollection tools, bool inMenu)
+        {
+            foreach (ToolBase t in tools)
+            {
+                if (t.InstanceProps.IsFirstInGroup && items.Count > 0) items.Add(new ToolStripSeparator());
+                items.Add(t.MakeItem(inMenu));
+            }
+        }
+
+        void EnsureDockArea()
+        {
+            if (DockAreas.Count > 0 || _container == null) return;
+            UltraToolbarsDockArea top = new UltraToolbarsDockArea();
+            top.Name = "_" + (_container.Name ?? "") + "_Toolbars_Dock_Area_Top";
+            top.DockedPosition = DockedPosition.Top;
+            _container.Controls.Add(top);
+            top.ToolbarsManager = this;
+        }
+
+        /// <summary>Builds the ribbon's menu strip and a tool strip per toolbar and puts them in the dock areas.</summary>
+        internal void Rebuild()
+        {
+            _dirty = false;
+            EnsureDockArea();
+            if (DockAreas.Count == 0) return;
+            Dictionary<DockedPosition, List<ToolStrip>> strips = new Dictionary<DockedPosition, List<ToolStrip>>();
+            foreach (DockedPosition p in Enum.GetValues(typeof(DockedPosition))) strips[p] = new List<ToolStrip>();
+
+            if (Ribbon.Visible || Ribbon.Tabs.Count > 0 || Ribbon.ApplicationMenu2010.NavigationMenu.Tools.Count > 0)
+            {
+                BuildRibbonStrip();
+                strips[DockedPosition.Top].Add(_ribbonStrip);
+            }
+            else if (_ribbonStrip != null) { _ribbonStrip.Dispose(); _ribbonStrip = null; }
+
+            foreach (UltraToolbar tb in Toolbars.Cast<UltraToolbar>().OrderBy(t => t.DockedRow).ThenBy(t => t.DockedColumn))
+            {
+                if (tb.Strip == null) tb.Strip = tb.IsMainMenuBar ? new MenuStrip() : new ToolStrip();
+                ToolStrip s = tb.Strip;
+                s.SuspendLayout();
+                ClearItems(s.Items);
+                s.Text = tb.Text;
+                s.GripStyle = LockToolbars || tb.Settings.GrabHandleStyle == GrabHandleStyle.None || tb.Settings.GrabHandleStyle == GrabHandleStyle.Hidden ? ToolStripGripStyle.Hidden : ToolStripGripStyle.Visible;
+                AddToolItems(s.Items, tb.Tools, false);
+                s.Visible = tb.Visible;
+                s.ResumeLayout();
+                strips[tb.DockedPosition == DockedPosition.Floating ? DockedPosition.Top : tb.DockedPosition].Add(s);
+            }
+
+            foreach (UltraToolbarsDockArea a in DockAreas.ToArray())
+            {
+                UltraToolbarsDockArea first = DockAreas.FirstOrDefault(d => d.DockedPosition == a.DockedPosition);
+                a.Show(first == a ? strips[a.DockedPosition] : new List<ToolStrip>());
+            }
+            // strips of a side without a dock area go to the first area
+            foreach (DockedPosition p in strips.Keys.ToArray())
+            {
+                if (strips[p].Count == 0 || DockAreas.Any(d => d.DockedPosition == p)) continue;
+                UltraToolbarsDockArea a = DockAreas.FirstOrDefault(d => d.DockedPosition == DockedPosition.Top) ?? DockAreas[0];
+                List<ToolStrip> all = a.Controls.OfType<ToolStrip>().Reverse().ToList();
+                all.AddRange(strips[p]);
+                a.Show(all);
+            }
+        }
+
+        static void ClearItems(ToolStripItemCollection items)
+        {
+            ToolStripItem[] old = items.Cast<ToolStripItem>().ToArray();
+            items.Clear();
+            foreach (ToolStripItem i in old) { if (i is ToolStripControlHost) ((ToolStripControlHost)i).Control.Parent = null; i.Dispose(); }
+        }
+
+        void BuildRibbonStrip()
+        {
+            if (_ribbonStrip == null) { _ribbonStrip = new MenuStrip(); _ribbonStrip.Name = "RibbonMenuStrip"; }
+            MenuStrip s = _ribbonStrip;
+            s.SuspendLayout();
+            ClearItems(s.Items);
+            ApplicationMenu2010 app = Ribbon.ApplicationMenu2010;
+            if (app.NavigationMenu.Tools.Count > 0)
+            {
+                ToolStripMenuItem appItem = new ToolStripMenuItem(string.IsNullOrEmpty(app.Caption) ? "File" : app.Caption);
+                appItem.DropDownItems.Add(new ToolStripMenuItem(" "));
+                appItem.DropDownOpening += delegate
+                {
+                    BeforeApplicationMenu2010DisplayedEventArgs e = new BeforeApplicationMenu2010DisplayedEventArgs();
+                    if (BeforeApplicationMenu2010Displayed != null) BeforeApplicationMenu2010Displayed(this, e);
+                    ClearItems(appItem.DropDownItems);
+                    if (!e.Cancel) AddToolItems(appItem.DropDownItems, app.NavigationMenu.Tools, true);
+                };
+                appItem.DropDownClosed += delegate
+                {
+                    if (BeforeApplicationMenu2010Closed != null) BeforeApplicationMenu2010Closed(this, new BeforeApplicationMenu2010ClosedEventArgs());
+                    if (AfterApplicationMenu2010Closed != null) AfterApplicationMenu2010Closed(this, EventArgs.Empty);
+                };
+                app.Item = appItem;
+                s.Items.Add(appItem);
+            }
+            foreach (RibbonTab tab in Ribbon.Tabs)
+            {
+                if (!tab.VisibleResolved) continue;
+                RibbonTab theTab = tab;
+                ToolStripMenuItem tabItem = new ToolStripMenuItem(tab.Caption) { Tag = tab };
+                tabItem.DropDownItems.Add(new ToolStripMenuItem(" "));
+                tabItem.DropDownOpening += delegate
+                {
+                    if (Ribbon.SelectedTab != theTab)
+                    {
+                        BeforeRibbonTabSelectedEventArgs e = new BeforeRibbonTabSelectedEventArgs(theTab);
+                        OnBeforeRibbonTabSelected(e);
+                    }
+                    ClearItems(tabItem.DropDownItems);
+                    foreach (RibbonGroup g in theTab.Groups)
+                    {
+                        if (!g.Visible || g.Tools.Count == 0) continue;
+                        if (tabItem.DropDownItems.Count > 0) tabItem.DropDownItems.Add(new ToolStripSeparator());
+                        if (!string.IsNullOrEmpty(g.Caption))
+                            tabItem.DropDownItems.Add(new ToolStripLabel(g.Caption) { Font = new Font(s.Font, FontStyle.Bold), ForeColor = SystemColors.GrayText });
+                        AddToolItems(tabItem.DropDownItems, g.Tools, true);
+                    }
+                };
+                s.Items.Add(tabItem);
+            }
+            if (Ribbon.QuickAccessToolbar.Tools.Count > 0)
+            {
+                s.Items.Add(new ToolStripSeparator());
+                foreach (ToolBase t in Ribbon.QuickAccessToolbar.Tools)
+                {
+                    ToolStripItem item = t.MakeItem(false);
+                    item.DisplayStyle = t.SmallImage != null ? ToolStripItemDisplayStyle.Image : ToolStripItemDisplayStyle.Text;
+                    s.Items.Add(item);
+                }
+            }
+            s.ResumeLayout();
+        }
+
+        /// <summary>Opens the menu of the selected ribbon tab.</summary>
+        internal void ShowSelectedTab()
+        {
+            if (_ribbonStrip == null || !_ribbonStrip.Visible) return;
+            foreach (ToolStripItem i in _ribbonStrip.Items)
+            {
+                if (i.Tag == Ribbon.SelectedTab) { i.Select(); break; }
+            }
+        }
+
+        /// <summary>The height (or width) of the dock area of a side.</summary>
+        public int GetDockHeight(DockedPosition position)
+        {
+            if (_dirty && _updateLevel == 0) Rebuild();
+            UltraToolbarsDockArea a = DockAreas.FirstOrDefault(d => d.DockedPosition == position);
+            if (a == null) return 0;
+            a.FitSize();
+            return position == DockedPosition.Left || position == DockedPosition.Right ? a.Width : a.Height;
+        }
+
+        /// <summary>Shows a dialog that shows or hides the toolbars.</summary>
+        public void Customize()
+        {
+            BeforeDisplayCustomizeDialogEventArgs e = new BeforeDisplayCustomizeDialogEventArgs();
+            if (BeforeDisplayCustomizeDialog != null) BeforeDisplayCustomizeDialog(this, e);
+            if (e.Cancel) return;
+            using (Form f = new Form())
+            {
+                f.Text = "Customize";
+                f.FormBorderStyle = FormBorderStyle.FixedDialog;
+                f.StartPosition = FormStartPosition.CenterParent;
+                f.ClientSize = new Size(260, 260);
+                f.MinimizeBox = f.MaximizeBox = false;
+                CheckedListBox list = new CheckedListBox { Dock = DockStyle.Fill, CheckOnClick = true };
+                List<UltraToolbar> shown = Toolbars.Cast<UltraToolbar>().Where(t => t.ShowInToolbarList).ToList();
+                foreach (UltraToolbar t in shown) list.Items.Add(string.IsNullOrEmpty(t.Text) ? t.Key : t.Text, t.Visible);
+                Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
+                f.Controls.Add(list);
+                f.Controls.Add(ok);
+                f.AcceptButton = ok;
+                if (f.ShowDialog(_container == null ? null : _container.FindForm()) != DialogResult.OK) return;
+                for (int i = 0; i < shown.Count; i++) shown[i].Visible = list.GetItemChecked(i);
+            }
+        }
+
+        const int LayoutVersion = 1;
+
+        /// <summary>Writes the layout: toolbars (visible, place, tools), ribbon tabs and groups with their tools, quick access tools.</summary>
+        public void SaveAsBinary(Stream stream) { SaveAsBinary(stream, true); }
+        public void SaveAsBinary(Stream stream, bool saveUserCustomizations)
+        {
+            BinaryWriter w = new BinaryWriter(stream);
+            w.Write(LayoutVersion);
+            w.Write(Toolbars.Count);
+            foreach (UltraToolbar tb in Toolbars)
+            {
+                w.Write(tb.Key ?? ""); w.Write(tb.Text ?? ""); w.Write(tb.Visible); w.Write((int)tb.DockedPosition);
+                w.Write(tb.DockedRow); w.Write(tb.DockedColumn); w.Write(tb.IsMainMenuBar);
+                WriteTools(w, tb.Tools);
+            }
+            w.Write(Ribbon.Tabs.Count);
+            foreach (RibbonTab tab in Ribbon.Tabs)
+            {
+                w.Write(tab.Key ?? ""); w.Write(tab.Caption); w.Write(tab.Visible);
+                w.Write(tab.Groups.Count);
+                foreach (RibbonGroup g in tab.Groups) { w.Write(g.Key ?? ""); w.Write(g.Caption); WriteTools(w, g.Tools); }
+            }
+            WriteTools(w, Ribbon.QuickAccessToolbar.Tools);
+            w.Flush();
+        }
+
+        static void WriteTools(BinaryWriter w, ToolsCollection tools)
+        {
+            w.Write(tools.Count);
+            foreach (ToolBase t in tools) { w.Write(t.Key ?? ""); w.Write(t.InstanceProps.IsFirstInGroup); }
+        }
+
+        List<KeyValuePair<string, bool>> ReadTools(BinaryReader r)
+        {
+            int n = r.ReadInt32();
+            List<KeyValuePair<string, bool>> l = new List<KeyValuePair<string, bool>>();
+            for (int i = 0; i < n; i++) l.Add(new KeyValuePair<string, bool>(r.ReadString(), r.ReadBoolean()));
+            return l;
+        }
+
+        void SetTools(ToolsCollection tools, List<KeyValuePair<string, bool>> keys)
+        {
+            tools.Clear();
+            foreach (KeyValuePair<string, bool> k in keys)
+            {
+                if (!Tools.Exists(k.Key)) continue;
+                tools.AddTool(k.Key).InstanceProps.IsFirstInGroup = k.Value;
+            }
+        }
+
+        /// <summary>Restores a layout written by SaveAsBinary (tools missing from Tools are left out).</summary>
+        public void LoadFromBinary(Stream stream)
+        {
+            BinaryReader r = new BinaryReader(stream);
+            if (r.ReadInt32() != LayoutVersion) throw new InvalidDataException("Unknown toolbar layout.");
+            BeginUpdate();
+            try
+            {
+                int n = r.ReadInt32();
+                HashSet<string> seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                for (int i = 0; i < n; i++)
+                {
+                    string key = r.ReadString();
+                    UltraToolbar tb = Toolbars.Exists(key) ? Toolbars[key] : Toolbars.AddToolbar(key);
+                    seen.Add(key);
+                    tb.Text = r.ReadString(); tb.Visible = r.ReadBoolean(); tb.DockedPosition = (DockedPosition)r.ReadInt32();
+                    tb.DockedRow = r.ReadInt32(); tb.DockedColumn = r.ReadInt32(); tb.IsMainMenuBar = r.ReadBoolean();
+                    SetTools(tb.Tools, ReadTools(r));
+                }
+                foreach (UltraToolbar tb in Toolbars.Cast<UltraToolbar>().ToArray()) if (!seen.Contains(tb.Key)) Toolbars.Remove(tb);
+                n = r.ReadInt32();
+                seen.Clear();
+                for (int i = 0; i < n; i++)
+                {
+                    string key = r.ReadString();
+                    RibbonTab tab = Ribbon.Tabs.Exists(key) ? Ribbon.Tabs[key] : Ribbon.Tabs.Add(key);
+                    seen.Add(key);
+                    tab.Caption = r.ReadString(); tab.Visible = r.ReadBoolean();
+                    int gn = r.ReadInt32();
+                    HashSet<string> groups = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                    for (int j = 0; j < gn; j++)
+                    {
+                        string gkey = r.ReadString();
+                        RibbonGroup g = tab.Groups.Exists(gkey) ? tab.Groups[gkey] : tab.Groups.Add(gkey);
+                        groups.Add(gkey);
+                        g.Caption = r.ReadString();
+                        SetTools(g.Tools, ReadTools(r));
+                    }
+                    foreach (RibbonGroup g in tab.Groups.Cast<RibbonGroup>().ToArray()) if (!groups.Contains(g.Key)) tab.Groups.Remove(g);
+                }
+                foreach (RibbonTab tab in Ribbon.Tabs.Cast<RibbonTab>().ToArray()) if (!seen.Contains(tab.Key)) Ribbon.Tabs.Remove(tab);
+                SetTools(Ribbon.QuickAccessToolbar.Tools, ReadTools(r));
+            }
+            finally { EndUpdate(); }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && _ribbonStrip != null) { _ribbonStrip.Dispose(); _ribbonStrip = null; }
+            base.Dispose(disposing);
+        }
+    }
+
+    /// <summary>The keyboard page of the customize dialog: lists the tools and their shortcut keys.</summary>
+    public class CustomizeDialogKeyboard : Form
+    {
+        internal CustomizeDialogKeyboard(UltraToolbarsManager manager, bool modal)
+        {
+            Text = "Keyboard";
+            StartPosition = FormStartPosition.CenterParent;
+            ClientSize = new Size(420, 360);
+            ListView list = new ListView { Dock = DockStyle.Fill, View = View.Details, FullRowSelect = true };
+            list.Columns.Add("Command", 260);
+            list.Columns.Add("Shortcut", 140);
+            if (manager != null)
+                foreach (ToolBase t in manager.Tools)
+                    if (t.SharedProps.ShowInCustomizer)
+                        list.Items.Add(new ListViewItem(new[] { t.SharedProps.Caption.Replace("&", ""), t.SharedProps.Shortcut == Shortcut.None ? "" : t.SharedProps.Shortcut.ToString() }));
+            Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
+            Controls.Add(list);
+            Controls.Add(ok);
+            AcceptButton = ok;
+        }
+    }
+
+    /// <summary>The UI element of the application menu's content area.</summary>
+    public class BackStageContentAreaUIElement : UIElement
+    {
+        public BackStageContentAreaUIElement(UIElement parent) : base(parent) { }
+    }
+
+    /// <summary>Texts of the toolbars' dialogs and menus.</summary>
+    public static class Resources
+    {
+        public static readonly ResourceCustomizer Customizer = new ResourceCustomizer();
+    }
+}
