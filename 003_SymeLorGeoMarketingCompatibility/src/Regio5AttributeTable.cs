@@ -174,10 +174,10 @@ namespace SymeLor.GeoMarketing.Compatibility
             if (!fix)
             {
                 pen.Size = (float)proj.ConvertToMapUnits ((int)pen.Size);
-                pen.Fixation = SizeFixationType.Movable;
+                pen.Fixation = SizeFixationType.Geo;
             }
             else
-                pen.Fixation = SizeFixationType.Fixed;
+                pen.Fixation = SizeFixationType.Layout;
             return (pen);
         }
 
@@ -194,12 +194,12 @@ namespace SymeLor.GeoMarketing.Compatibility
             if (!fix)
             {
                 font.Size = (float)proj.ConvertToMapUnits ((int)font.Size);
-                font.Fixation = SizeFixationType.Movable;
+                font.Fixation = SizeFixationType.Geo;
             }
             else
             {
                 font.Size = (float)UnitConverter.PointToLayoutUnits (font.Size);
-                font.Fixation = SizeFixationType.Fixed;
+                font.Fixation = SizeFixationType.Layout;
             }
             return (font);
         }
@@ -233,10 +233,10 @@ namespace SymeLor.GeoMarketing.Compatibility
             if (!fix)
             {
                 symbol.Size = (float)proj.ConvertToMapUnits ((int)symbol.Size);
-                symbol.Fixation = SizeFixationType.Movable;
+                symbol.Fixation = SizeFixationType.Geo;
             }
             else
-                symbol.Fixation = SizeFixationType.Fixed;
+                symbol.Fixation = SizeFixationType.Layout;
             return (symbol);
         }
 
@@ -321,54 +321,54 @@ namespace SymeLor.GeoMarketing.Compatibility
                     switch (infot[0])
                     {
                         case 0:
-                            brush.GradientType = GradientType.Horizontal;
+                            brush.GradientType = GradientType.Linear;
                             brush.GradientAngle = 0;
                             break;
                         case 1:
-                            brush.GradientType = GradientType.Vertical;
+                            brush.GradientType = GradientType.LinearOut;
                             brush.GradientAngle = 0;
                             break;
                         case 2:
-                            brush.GradientType = GradientType.Horizontal;
+                            brush.GradientType = GradientType.Linear;
                             brush.GradientAngle = 90;
                             break;
                         case 3:
-                            brush.GradientType = GradientType.Vertical;
+                            brush.GradientType = GradientType.LinearOut;
                             brush.GradientAngle = 90;
                             break;
                         case 4:
-                            brush.GradientType = GradientType.Horizontal;
+                            brush.GradientType = GradientType.Linear;
                             brush.GradientAngle = 45;
                             break;
                         case 5:
-                            brush.GradientType = GradientType.Vertical;
+                            brush.GradientType = GradientType.LinearOut;
                             brush.GradientAngle = 45;
                             break;
                         case 6:
-                            brush.GradientType = GradientType.Horizontal;
+                            brush.GradientType = GradientType.Linear;
                             brush.GradientAngle = -45;
                             break;
                         case 7:
-                            brush.GradientType = GradientType.Vertical;
+                            brush.GradientType = GradientType.LinearOut;
                             brush.GradientAngle = -45;
                             break;
                         case 8:
-                            brush.GradientType = GradientType.Ellpitic;
+                            brush.GradientType = GradientType.CircleOut;
                             break;
                         case 9:
-                            brush.GradientType = GradientType.Umbrella;
+                            brush.GradientType = GradientType.RectangleOut;
                             break;
                         case 10:
-                            brush.GradientType = GradientType.Cone;
+                            brush.GradientType = GradientType.CircleOut;
                             break;
                         case 11:
-                            brush.GradientType = GradientType.Pyramid;
+                            brush.GradientType = GradientType.BevelOut;
                             break;
                         case 12:
-                            brush.GradientType = GradientType.Burst;
+                            brush.GradientType = GradientType.CircleOut;
                             break;
                         case 13:
-                            brush.GradientType = GradientType.IceBlock;
+                            brush.GradientType = GradientType.RectangleOut;
                             brush.Foreground = ConvertColorRef (color2);
                             brush.Background = ConvertColorRef (color1);
                             break;
@@ -376,7 +376,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                     break;
 
                 case 5:
-                    brush.Type = BrushType.InternalTexture;
+                    brush.Type = BrushType.Texture;
                     brush.InternalTextureID = infot[0];
                     break;
             }
@@ -386,7 +386,7 @@ namespace SymeLor.GeoMarketing.Compatibility
         {
             int numItems = br.ReadInt16 ();
             br.ReadInt16 ();
-            pen.Fixation = SizeFixationType.Fixed;
+            pen.Fixation = SizeFixationType.Layout;
             for (int index = 0 ; index < numItems ; ++index)
             {
                 ReadPenPartDescription (br, ref pen.Parts[index]);
@@ -422,13 +422,13 @@ namespace SymeLor.GeoMarketing.Compatibility
             int tStyle = br.ReadInt32 ();
             switch (tStyle)
             {
-                case 0: pen.StartArrow.Style = ArrowStyle.NoStyle; break;
-                case 1: pen.StartArrow.Style = ArrowStyle.Open; break;
-                case 2: pen.StartArrow.Style = ArrowStyle.OpenBack; break;
-                case 3: pen.StartArrow.Style = ArrowStyle.Filled; break;
-                case 4: pen.StartArrow.Style = ArrowStyle.SaddleBack; break;
-                case 5: pen.StartArrow.Style = ArrowStyle.Concave; break;
-                case 6: pen.StartArrow.Style = ArrowStyle.Round; break;
+                case 0: pen.StartArrow.Style = ArrowStyle.None; break;
+                case 1: pen.StartArrow.Style = ArrowStyle.VArrow; break;
+                case 2: pen.StartArrow.Style = ArrowStyle.FancyArrow; break;
+                case 3: pen.StartArrow.Style = ArrowStyle.TriangleArrow; break;
+                case 4: pen.StartArrow.Style = ArrowStyle.FancyArrow; break;
+                case 5: pen.StartArrow.Style = ArrowStyle.FancyArrow; break;
+                case 6: pen.StartArrow.Style = ArrowStyle.Circle; break;
                 case 7: pen.StartArrow.Style = ArrowStyle.Diamond; break;
             }
             pen.StartArrow.Width = br.ReadInt32 ();
@@ -439,13 +439,13 @@ namespace SymeLor.GeoMarketing.Compatibility
             tStyle = br.ReadInt32 ();
             switch (tStyle)
             {
-                case 0: pen.EndArrow.Style = ArrowStyle.NoStyle; break;
-                case 1: pen.EndArrow.Style = ArrowStyle.Open; break;
-                case 2: pen.EndArrow.Style = ArrowStyle.Filled; break;
-                case 3: pen.EndArrow.Style = ArrowStyle.Open; break;
-                case 4: pen.EndArrow.Style = ArrowStyle.SaddleBack; break;
-                case 5: pen.EndArrow.Style = ArrowStyle.Concave; break;
-                case 6: pen.EndArrow.Style = ArrowStyle.Round; break;
+                case 0: pen.EndArrow.Style = ArrowStyle.None; break;
+                case 1: pen.EndArrow.Style = ArrowStyle.VArrow; break;
+                case 2: pen.EndArrow.Style = ArrowStyle.TriangleArrow; break;
+                case 3: pen.EndArrow.Style = ArrowStyle.VArrow; break;
+                case 4: pen.EndArrow.Style = ArrowStyle.FancyArrow; break;
+                case 5: pen.EndArrow.Style = ArrowStyle.FancyArrow; break;
+                case 6: pen.EndArrow.Style = ArrowStyle.Circle; break;
                 case 7: pen.EndArrow.Style = ArrowStyle.Diamond; break;
             }
             pen.EndArrow.Width = br.ReadInt32 ();
@@ -491,7 +491,7 @@ namespace SymeLor.GeoMarketing.Compatibility
             }
             else
                 symbol.UsesOriginalColor = false;
-            symbol.Fixation = SizeFixationType.Fixed;
+            symbol.Fixation = SizeFixationType.Layout;
             symbol.Size = br.ReadInt32 ();
             br.ReadInt32 ();
         }
@@ -502,7 +502,7 @@ namespace SymeLor.GeoMarketing.Compatibility
             shadow.Offset.Y = -br.ReadInt32 ();
             shadow.ShadowColor = ConvertColorRef (br.ReadUInt32 ());
             br.ReadInt64 ();
-            shadow.Fixation = SizeFixationType.Fixed;
+            shadow.Fixation = SizeFixationType.Layout;
         }
 
         public static Encoding CharSetToEncoding (byte charSet)
@@ -650,8 +650,8 @@ namespace SymeLor.GeoMarketing.Compatibility
                 font.Effect = FontEffect.None;
             }
             else
-                font.Effect = FontEffect.Haloing;
-            font.Fixation = SizeFixationType.Fixed;
+                font.Effect = FontEffect.Halo;
+            font.Fixation = SizeFixationType.Layout;
             font.Size = height;
             br.ReadInt32 (); // some unknown member
             font.MinSize = 0;
@@ -671,12 +671,12 @@ namespace SymeLor.GeoMarketing.Compatibility
             if (fix)
             {
                 font.Size = (float)UnitConverter.PointToLayoutUnits (font.Size);
-                font.Fixation = SizeFixationType.Fixed;
+                font.Fixation = SizeFixationType.Layout;
             }
             else
             {
                 font.Size = (float)originalProjection.ConvertToMapUnits ((int)font.Size);
-                font.Fixation = SizeFixationType.Movable;
+                font.Fixation = SizeFixationType.Geo;
             }
         }
 
@@ -698,7 +698,7 @@ namespace SymeLor.GeoMarketing.Compatibility
         {
             FontDescription newFont = FontDescription.CreateDefault ();
 
-            newFont.FontFamily = new string ((sbyte*)(&oldFont._lfFaceName), 0, 32, System.Text.Encoding.Default);
+            newFont.FontFamily = new string ((sbyte*)oldFont._lfFaceName, 0, 32, System.Text.Encoding.Default);
             int i = newFont.FontFamily.IndexOf ('\0');
             if (i >= 0)
                 newFont.FontFamily = newFont.FontFamily.Substring (0, i);
@@ -726,15 +726,15 @@ namespace SymeLor.GeoMarketing.Compatibility
                 newFont.Effect = FontEffect.None;
             }
             else
-                newFont.Effect = FontEffect.Haloing;
+                newFont.Effect = FontEffect.Halo;
             if (fix)
             {
-                newFont.Fixation = SizeFixationType.Fixed;
+                newFont.Fixation = SizeFixationType.Layout;
                 newFont.Size = (float)UnitConverter.PointToLayoutUnits (height);
             }
             else
             {
-                newFont.Fixation = SizeFixationType.Movable;
+                newFont.Fixation = SizeFixationType.Geo;
                 newFont.Size = (float)oldProjection.ConvertToMapUnits (height);
             }
             newFont.MinSize = 0;
@@ -749,7 +749,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                 (float)oldShadow.szOffset.Width,
                 (float)oldShadow.szOffset.Height);
             shadow.ShadowColor = ConvertColorRef ((uint)oldShadow.Color);
-            shadow.Fixation = SizeFixationType.Fixed;
+            shadow.Fixation = SizeFixationType.Layout;
             shadow.MinOffset = 0;
             shadow.MaxOffset = float.PositiveInfinity;
             return (shadow);
@@ -799,54 +799,54 @@ namespace SymeLor.GeoMarketing.Compatibility
                         switch (mode)
                         {
                             case 0:
-                                brush.GradientType = GradientType.Horizontal;
+                                brush.GradientType = GradientType.Linear;
                                 brush.GradientAngle = 0;
                                 break;
                             case 1:
-                                brush.GradientType = GradientType.Vertical;
+                                brush.GradientType = GradientType.LinearOut;
                                 brush.GradientAngle = 0;
                                 break;
                             case 2:
-                                brush.GradientType = GradientType.Horizontal;
+                                brush.GradientType = GradientType.Linear;
                                 brush.GradientAngle = 90;
                                 break;
                             case 3:
-                                brush.GradientType = GradientType.Vertical;
+                                brush.GradientType = GradientType.LinearOut;
                                 brush.GradientAngle = 90;
                                 break;
                             case 4:
-                                brush.GradientType = GradientType.Horizontal;
+                                brush.GradientType = GradientType.Linear;
                                 brush.GradientAngle = 45;
                                 break;
                             case 5:
-                                brush.GradientType = GradientType.Vertical;
+                                brush.GradientType = GradientType.LinearOut;
                                 brush.GradientAngle = 45;
                                 break;
                             case 6:
-                                brush.GradientType = GradientType.Horizontal;
+                                brush.GradientType = GradientType.Linear;
                                 brush.GradientAngle = -45;
                                 break;
                             case 7:
-                                brush.GradientType = GradientType.Vertical;
+                                brush.GradientType = GradientType.LinearOut;
                                 brush.GradientAngle = -45;
                                 break;
                             case 8:
-                                brush.GradientType = GradientType.Ellpitic;
+                                brush.GradientType = GradientType.CircleOut;
                                 break;
                             case 9:
-                                brush.GradientType = GradientType.Umbrella;
+                                brush.GradientType = GradientType.RectangleOut;
                                 break;
                             case 10:
-                                brush.GradientType = GradientType.Cone;
+                                brush.GradientType = GradientType.CircleOut;
                                 break;
                             case 11:
-                                brush.GradientType = GradientType.Pyramid;
+                                brush.GradientType = GradientType.BevelOut;
                                 break;
                             case 12:
-                                brush.GradientType = GradientType.Burst;
+                                brush.GradientType = GradientType.CircleOut;
                                 break;
                             case 13:
-                                brush.GradientType = GradientType.IceBlock;
+                                brush.GradientType = GradientType.RectangleOut;
                                 brush.Foreground = ConvertColorRef ((uint)oldBrush.Color2);
                                 brush.Background = ConvertColorRef ((uint)oldBrush.Color1);
                                 break;
@@ -855,7 +855,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                     break;
 
                 case 5:     // TEXTUB
-                    brush.Type = BrushType.InternalTexture;
+                    brush.Type = BrushType.Texture;
                     brush.InternalTextureID = (int)(oldBrush.Info1 & 0x000F);
                     break;
 
@@ -868,7 +868,7 @@ namespace SymeLor.GeoMarketing.Compatibility
             PenDescription pen = PenDescription.CreateInvisible ();
             pen.MinSize = 0;
             pen.MaxSize = float.PositiveInfinity;
-            pen.Fixation = (fix ? SizeFixationType.Fixed : SizeFixationType.Movable);
+            pen.Fixation = (fix ? SizeFixationType.Layout : SizeFixationType.Geo);
             if (oldPen.NumItems > 0)
             {
                 if (oldPen.Item1.Style == 5)
@@ -880,7 +880,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                 else
                 {
                     pen.Parts[0].DashStyle = (RegioDashStyle)oldPen.Item1.Style;
-                    if (pen.Fixation == SizeFixationType.Fixed)
+                    if (pen.Fixation == SizeFixationType.Layout)
                         pen.Parts[0].PercentWidth = oldPen.Item1.Width;
                     else
                         pen.Parts[0].PercentWidth = (float)oldProjection.ConvertToMapUnits ((int)oldPen.Item1.Width);
@@ -904,7 +904,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                 else
                 {
                     pen.Parts[1].DashStyle = (RegioDashStyle)oldPen.Item2.Style;
-                    if (pen.Fixation == SizeFixationType.Fixed)
+                    if (pen.Fixation == SizeFixationType.Layout)
                         pen.Parts[1].PercentWidth = oldPen.Item2.Width;
                     else
                         pen.Parts[1].PercentWidth = (float)oldProjection.ConvertToMapUnits ((int)oldPen.Item2.Width);
@@ -928,7 +928,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                 else
                 {
                     pen.Parts[2].DashStyle = (RegioDashStyle)oldPen.Item3.Style;
-                    if (pen.Fixation == SizeFixationType.Fixed)
+                    if (pen.Fixation == SizeFixationType.Layout)
                         pen.Parts[2].PercentWidth = oldPen.Item3.Width;
                     else
                         pen.Parts[2].PercentWidth = (float)oldProjection.ConvertToMapUnits ((int)oldPen.Item3.Width);
@@ -989,12 +989,12 @@ namespace SymeLor.GeoMarketing.Compatibility
             int size = oldSymbol.lSize;
             if (fix)
             {
-                symbol.Fixation = SizeFixationType.Fixed;
+                symbol.Fixation = SizeFixationType.Layout;
                 symbol.Size = size;
             }
             else
             {
-                symbol.Fixation = SizeFixationType.Movable;
+                symbol.Fixation = SizeFixationType.Geo;
                 symbol.Size = (float)oldProjection.ConvertToMapUnits (size);
             }
             return (symbol);

@@ -43,14 +43,14 @@ namespace SymeLor.GeoMarketing.Compatibility
             {
                 case Regio5LayerType.Region:
                 case Regio5LayerType.Area:
-                    return LayerType.Region;
+                    return LayerType.Polygon;
                     
                 case Regio5LayerType.Line:
                     return LayerType.Line;
                 case Regio5LayerType.Point:
                     return LayerType.Point;
                 case Regio5LayerType.Object:
-                    return LayerType.Individual;
+                    return LayerType.Object;
                 default:
                     return unchecked((LayerType)(-1));
             }
@@ -301,7 +301,7 @@ namespace SymeLor.GeoMarketing.Compatibility
             br.ReadInt64();
             br.ReadBytes(100);
 
-            ILayer rgpLayer = target.CreateEmptyLayer(layerName, LayerType.Individual, target.GetProjectFolderTree(ProjectResourceType.Layer).Folder, false);
+            ILayer rgpLayer = target.CreateEmptyLayer(layerName, LayerType.Object, target.GetProjectFolderTree(ProjectResourceType.Layer).Folder, false);
             rgpLayer.StartTransaction("");
             try
             {
@@ -666,7 +666,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                         {
                             if (cols[j].ColumnPosition == i)
                             {
-                                if (cols[j].AggregationMode == ColumnAggregationMode.ID)
+                                if (cols[j].AggregationMode == ColumnAggregationMode.IDColumn)
                                 {
                                     cols[j].TargetObject = rgpLayer.IDColumn;
                                     layerData.ColumnOrder[j] = cols[j].TargetObject.ColumnID;
@@ -678,7 +678,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                                     idOrigIndex = j;
                                     idTargIndex = i;
                                 }
-                                else if (cols[j].AggregationMode == ColumnAggregationMode.Owner)
+                                else if (cols[j].AggregationMode == ColumnAggregationMode.OwnerColumn)
                                 {
                                     cols[j].TargetObject = rgpLayer.OwnerColumn;
                                     layerData.ColumnOrder[j] = cols[j].TargetObject.ColumnID;
@@ -809,7 +809,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                         int unsorted = rgpLayer.SortedIndexToUnsortedIndex_Impl(aggIndex);
                         for (int j = 0; j < attrBytes.Length; j++)
                         {
-                            if (cols[j].AggregationMode == ColumnAggregationMode.Regular && cols[j].TargetObject != null)
+                            if (cols[j].AggregationMode == ColumnAggregationMode.NoAggregation && cols[j].TargetObject != null)
                             {
                                 cols[j].TargetObject[unsorted] = attrBytes[j];
                             }
@@ -1873,7 +1873,7 @@ namespace SymeLor.GeoMarketing.Compatibility
             {
                 case 0x08:
                     lp.OuterAlignment = ContentAlignment.MiddleCenter;
-                    lp.PositionType = LabelPositionType.Centroid;
+                    lp.PositionType = LabelPositionType.Aligned;
                     break;
                 case 0x10:
                     lp.OuterAlignment = ContentAlignment.MiddleLeft;
@@ -1908,12 +1908,12 @@ namespace SymeLor.GeoMarketing.Compatibility
             if ((objStatus & 0x04) == 0)
             {
                 // Deaktiviert
-                lp.Visibility = LabelVisibility.AlwaysHide;
+                lp.Visibility = LabelVisibility.Invisible;
             }
             else
             {
                 // Aktiviert
-                lp.Visibility = LabelVisibility.Always;
+                lp.Visibility = LabelVisibility.AlwaysVisible;
             }
         }
 
@@ -1962,7 +1962,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                     try
                     {
                         // Layout im Zielprojekt anlegen und füllen
-                        ILayout layout = target.CreateLayout(name, size, target.GetProjectFolderTree(ProjectResourceType.Layout).Folder);
+                        ILayout layout = target.CreateLayout(name, size, target.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
 
                         Regio5LayerID newID = new Regio5LayerID(id, 0);
 
@@ -2077,14 +2077,14 @@ namespace SymeLor.GeoMarketing.Compatibility
                 case Regio5BoundType.rltGT:
                     return BoundInclusionMode.GreaterThan;
                 default:
-                case Regio5BoundType.rltInvalid:
-                    return BoundInclusionMode.Invalid;
+                case Regio5BoundType.rltLTEQ:
+                    return BoundInclusionMode.LessEqThan;
                 case Regio5BoundType.rltGTEQ:
-                    return BoundInclusionMode.GreaterThanEqual;
+                    return BoundInclusionMode.GreaterEqThan;
                 case Regio5BoundType.rltGT_LTEQ:
-                    return BoundInclusionMode.GreaterThan_LessThanEqual;
+                    return BoundInclusionMode.GreaterAndLessEqThan;
                 case Regio5BoundType.rltGTEQ_LT:
-                    return BoundInclusionMode.GreaterThanEqual_LessThan;
+                    return BoundInclusionMode.GreaterEqAndLessThan;
             }
         }
 
@@ -2235,11 +2235,11 @@ namespace SymeLor.GeoMarketing.Compatibility
                         cols[i].ByteLength = 4;
                         break;
                     case 2:
-                        cols[i].Type = ColumnType.Double;
+                        cols[i].Type = ColumnType.FloatingPoint;
                         cols[i].ByteLength = 8;
                         break;
                     case 3:
-                        cols[i].Type = ColumnType.Blob;
+                        cols[i].Type = ColumnType.String;
                         cols[i].ByteLength = per_prec;
                         break;
                 }
@@ -2297,31 +2297,31 @@ namespace SymeLor.GeoMarketing.Compatibility
                 switch (per_stat)   // 0=none, 1=sum, 2=avg, 3=temp, 4=static
                 {
                     case 0:
-                        cols[i].AggregationMode = ColumnAggregationMode.Regular;
+                        cols[i].AggregationMode = ColumnAggregationMode.NoAggregation;
                         break;
                     case 1:
                         cols[i].AggregationMode = ColumnAggregationMode.Sum;
                         break;
                     case 2:
-                        cols[i].AggregationMode = ColumnAggregationMode.Avg;
+                        cols[i].AggregationMode = ColumnAggregationMode.Average;
                         break;
                     case 3:
                         // Bei Regio_5 "Temporär"
-                        cols[i].AggregationMode = ColumnAggregationMode.Temporary;
+                        cols[i].AggregationMode = ColumnAggregationMode.NoAggregation;
                         break;
                     case 4:
                         // Bei Regio_5 "Statisch"
-                        cols[i].AggregationMode = ColumnAggregationMode.Static;
+                        cols[i].AggregationMode = ColumnAggregationMode.NoAggregation;
                         break;
                 }
 
                 if (br.ReadInt16() != 0)          // ID-Spalte?
                 {
-                    cols[i].AggregationMode = ColumnAggregationMode.ID;
+                    cols[i].AggregationMode = ColumnAggregationMode.IDColumn;
                 }
                 if (br.ReadInt16() != 0)          // Eigentümerspalte?
                 {
-                    cols[i].AggregationMode = ColumnAggregationMode.Owner;
+                    cols[i].AggregationMode = ColumnAggregationMode.OwnerColumn;
                 }
 
                 /* mKeepHyphenation */
@@ -2335,19 +2335,19 @@ namespace SymeLor.GeoMarketing.Compatibility
                     switch (per_style)
                     {
                         case 0:
-                            cols[i].DisplayMode = ColumnDisplayMode.Unchanged;
+                            cols[i].DisplayMode = ColumnDisplayMode.NumAbsolute;
                             break;
                         case 1:
-                            cols[i].DisplayMode = ColumnDisplayMode.NotZero;
+                            cols[i].DisplayMode = ColumnDisplayMode.NumAbsolute;
                             break;
                         case 2:
-                            cols[i].DisplayMode = ColumnDisplayMode.Minimum;
+                            cols[i].DisplayMode = ColumnDisplayMode.NumAbsolute;
                             break;
                         case 4:
-                            cols[i].DisplayMode = ColumnDisplayMode.Medium;
+                            cols[i].DisplayMode = ColumnDisplayMode.NumAbsolute;
                             break;
                         case 8:
-                            cols[i].DisplayMode = ColumnDisplayMode.UnchangedOrReading;
+                            cols[i].DisplayMode = ColumnDisplayMode.NumAbsolute;
                             break;
                     }
                 }
@@ -2397,7 +2397,7 @@ namespace SymeLor.GeoMarketing.Compatibility
             for (int i = 0; i < cols.Length; i++)
             {
                 byteCount += cols[i].ByteLength;
-                if (cols[i].AggregationMode == ColumnAggregationMode.Owner)
+                if (cols[i].AggregationMode == ColumnAggregationMode.OwnerColumn)
                 {
                     // Eigentümerspalten: Bytes nicht auswerten, NULL schreiben
                     cols[i].TargetWriter.Write((int)-1); // NULL
@@ -2414,11 +2414,11 @@ namespace SymeLor.GeoMarketing.Compatibility
                             int iVal = br.ReadInt32();
                             cols[i].TargetWriter.Write(iVal);
                             break;
-                        case ColumnType.Double:
+                        case ColumnType.FloatingPoint:
                             double dVal = br.ReadDouble();
                             cols[i].TargetWriter.Write(dVal);
                             break;
-                        case ColumnType.Blob:
+                        case ColumnType.String:
                             if (cols[i].ByteLength == 0)
                             {
                                 cols[i].TargetWriter.Write('\0');
@@ -2458,7 +2458,7 @@ namespace SymeLor.GeoMarketing.Compatibility
             for (int i = 0; i < cols.Length; i++)
             {
                 byteCount += cols[i].ByteLength;
-                if (cols[i].AggregationMode == ColumnAggregationMode.Owner)
+                if (cols[i].AggregationMode == ColumnAggregationMode.OwnerColumn)
                 {
                     // Eigentümerspalten: Bytes nicht auswerten, NULL schreiben
                     if (cols[i].ByteLength > 0)
@@ -2475,11 +2475,11 @@ namespace SymeLor.GeoMarketing.Compatibility
                             int iVal = br.ReadInt32();
                             fields[i] = iVal;
                             break;
-                        case ColumnType.Double:
+                        case ColumnType.FloatingPoint:
                             double dVal = br.ReadDouble();
                             fields[i] = dVal;
                             break;
-                        case ColumnType.Blob:
+                        case ColumnType.String:
                             if (cols[i].ByteLength == 0)
                             {
                                 fields[i] = string.Empty;

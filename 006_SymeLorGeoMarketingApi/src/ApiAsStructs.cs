@@ -188,7 +188,7 @@ namespace SymeLor.GeoMarketing.Api
     {
       // Sets a static background on AttributePreview that stays in effect for later previews.
       SymeLorSha.AttributePreview.Background = bt;
-      SymeLorSha.AttributePreview.RenderNorthArrow(Type, Color, SecondColor, g);
+      SymeLorSha.AttributePreview.RenderNorthArrow(ApiTools.ToShared(Type), Color, SecondColor, g);
 
     }
     /// <summary>
@@ -278,7 +278,7 @@ namespace SymeLor.GeoMarketing.Api
     public void DrawTo(Graphics g, SymeLorSha.BackgroundType bt)
     {
       SymeLorSha.AttributePreview.Background = bt;
-      SymeLorSha.AttributePreview.RenderMapScale(Type, Color, SecondColor, Font.InternalFont, ApiTools.ToShared(LayoutUnit), ApiTools.ToShared(MapUnit), g);
+      SymeLorSha.AttributePreview.RenderMapScale(ApiTools.ToShared(Type), Color, SecondColor, Font.InternalFont, ApiTools.ToShared(LayoutUnit), ApiTools.ToShared(MapUnit), g);
     }
     public MapScaleDescription DeepClone()
     {

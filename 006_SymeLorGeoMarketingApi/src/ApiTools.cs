@@ -8,7 +8,7 @@ using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.Api.Geocode;
+using SymeLor.GeoMarketing.Api.Geocoding;
 using SymeLor.GeoMarketing.Api.Routing;
 
 namespace SymeLor.GeoMarketing.Api
@@ -981,7 +981,7 @@ namespace SymeLor.GeoMarketing.Api
 			md.ApproximateSpacing = apiMd.Spacing;
 			md.LabelActive = apiMd.LabelsVisible;
 			md.Font = apiMd.LabelFont.InternalFont;
-			md.LabelStyle = apiMd.LabelStyle;
+			md.LabelStyle = (SymeLor.GeoMarketing.Shared.GridLabelStyle)apiMd.LabelStyle;
 			return md;
 		}
 		
@@ -997,7 +997,7 @@ namespace SymeLor.GeoMarketing.Api
 			apiMd.Spacing = md.ApproximateSpacing;
 			apiMd.LabelsVisible = md.LabelActive;
 			apiMd.LabelFont = new RgFont(md.Font);
-			apiMd.LabelStyle = md.LabelStyle;
+			apiMd.LabelStyle = (MapGridLabelStyle)md.LabelStyle;
 			return apiMd;
 		}
 

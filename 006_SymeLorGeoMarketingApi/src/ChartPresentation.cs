@@ -1,5 +1,6 @@
 using System;
 using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Api
 {
@@ -14,6 +15,68 @@ namespace SymeLor.GeoMarketing.Api
         internal ChartPresentation(MapLayer ml, ILayerRenderer ilr, Presentations presentations)
             : base(ml, ilr, LayerPresentationType.Charts, presentations)
         {
+        }
+
+        /// <summary>
+        /// Sets up the presentation from a description.
+        /// </summary>
+        public void Initialize(ChartPresentationDescription description)
+        {
+            MapLayer.Map.Layout.BackendMember.StartTransaction("TA_MapLayer_SetPresentation");
+            try
+            {
+                ChartRendererData data = new ChartRendererData();
+                SizeFixationType fixation = MapLayer.HasConstantSymbols ? SizeFixationType.Layout : SizeFixationType.Geo;
+                data.PartialCharts = new SymeLor.GeoMarketing.Interfaces.ChartDescription[description.ChartDescriptions.Length];
+                for (int i = 0; i < description.ChartDescriptions.Length; i++)
+                    data.PartialCharts[i] = ApiTools.ToInterfaces(description.ChartDescriptions[i], fixation);
+                data.DrawObjects = description.DrawObjectOutlines;
+                data.DrawTransparent = description.DrawTransparent;
+                data.LegendTitle = description.LegendTitle;
+                data.LegendSubtitle = description.LegendSubtitle;
+                data.AdjustLegendAutomatically = description.UseDefaultLegendItemStrings;
+                Renderer.SetParameter("DATA", new object[] { data });
+            }
+            catch (RegioApplicationException ex)
+            {
+                MapLayer.Map.Layout.BackendMember.RollbackTransaction();
+                throw ex;
+            }
+            catch (Exception ex)
+            {
+                MapLayer.Map.Layout.BackendMember.RollbackTransaction();
+                RegioApplication.HandleBackendException(ex);
+            }
+            finally
+            {
+                MapLayer.Map.Layout.BackendMember.CommitTransaction();
+            }
+        }
+
+        /// <summary>
+        /// Returns what was set with Initialize as a description.
+        /// </summary>
+        public ChartPresentationDescription GetDescription()
+        {
+            try
+            {
+                ChartPresentationDescription description = ChartPresentationDescription.CreateDefault();
+                ChartRendererData data = (ChartRendererData)Renderer.GetParameter("DATA", new object[0]);
+                description.ChartDescriptions = new ChartDescription[data.PartialCharts.Length];
+                for (int i = 0; i < data.PartialCharts.Length; i++)
+                    description.ChartDescriptions[i] = ApiTools.ToApi(data.PartialCharts[i], MapLayer.Map.Project);
+                description.DrawObjectOutlines = data.DrawObjects;
+                description.DrawTransparent = data.DrawTransparent;
+                description.LegendTitle = data.LegendTitle;
+                description.LegendSubtitle = data.LegendSubtitle;
+                description.UseDefaultLegendItemStrings = data.AdjustLegendAutomatically;
+                return description;
+            }
+            catch (Exception ex)
+            {
+                RegioApplication.HandleBackendException(ex);
+                return ChartPresentationDescription.CreateDefault();
+            }
         }
 
         /// <summary>

@@ -9,6 +9,11 @@ namespace SymeLor.GeoMarketing.Api
     public class DistanceToMatchedLocationPresentation : Presentation
     {
         /// <summary>
+        /// Most ranges a description may have, as for the other range presentations.
+        /// </summary>
+        private const int MAXRANGES = 100;
+
+        /// <summary>
         /// Instances are created only inside the assembly, bound to one map layer and its renderer.
         /// </summary>
         internal DistanceToMatchedLocationPresentation(MapLayer ml, SymeLor.GeoMarketing.Interfaces.ILayerRenderer ilr, Presentations presentations)

@@ -7,7 +7,6 @@ using SymeLor.GeoMarketing.Interfaces;
 using ShareDescription = SymeLor.GeoMarketing.Shared.SymbolDescription;
 using ShPenDescription = SymeLor.GeoMarketing.Shared.PenDescription;
 using ShBrushDescription = SymeLor.GeoMarketing.Shared.BrushDescription;
-using SymeLor.GeoMarketing.Interfaces.LegendCreation;
 
 using IDistanceToNextLocationRenderer = SymeLor.GeoMarketing.Interfaces.LocationDistanceRendererData;
 

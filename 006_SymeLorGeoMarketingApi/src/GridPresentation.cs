@@ -16,5 +16,95 @@ namespace SymeLor.GeoMarketing.Api
         {
         }
 
+        /// <summary>
+        /// Sets up the presentation from a description.
+        /// </summary>
+        public void Initialize(GridPresentationDescription description)
+        {
+            MapLayer.Map.Layout.BackendMember.StartTransaction("TA_MapLayer_SetPresentation");
+            try
+            {
+                Column column = MapLayer.Layer.Columns[description.ColumnKey];
+                if (column == null)
+                    throw new RegioApplicationException(ExceptionReason.NoSuchColumn1, description.ColumnKey);
+                if (description.Ranges == null || description.Ranges.Length == 0 || description.Ranges.Length > 100)
+                    throw new RegioApplicationException(ExceptionReason.NumberOfParameterOutOfRange2, 1, (short)100);
+                GridRendererData data = new GridRendererData();
+                data.ColumnID = column.BackendColumn.ColumnID;
+                data.BoundInclusionMode = ApiTools.ToInterfaces(description.RangeBoundsMode);
+                data.Categories = Layer.ToCategories(description.Ranges, description.RangeBoundsMode);
+                data.Brushes = new SymeLor.GeoMarketing.Shared.BrushDescription[description.Ranges.Length];
+                for (int i = 0; i < description.Ranges.Length; i++)
+                {
+                    if (description.Ranges[i].Brush != null)
+                        data.Brushes[i] = description.Ranges[i].Brush.InternalBrush;
+                }
+                data.GridSize = description.GridSize;
+                data.GridProjectionMode = ApiTools.ToInterfaces(description.CalcMode);
+                data.DrawOutlines = description.DrawOutlines;
+                data.DrawEmptyCells = description.DrawEmptyCells;
+                data.Height = description.Height;
+                data.SmoothRadius = description.Smoothing;
+                data.LegendTitle = description.LegendTitle;
+                data.LegendSubtitle = description.LegendSubtitle;
+                data.AdjustLegendAutomatically = description.UseDefaultLegendText;
+                data.LegendColumns = description.LegendColumns;
+                Renderer.SetParameter("DATA", new object[] { data });
+            }
+            catch (RegioApplicationException ex)
+            {
+                MapLayer.Map.Layout.BackendMember.RollbackTransaction();
+                throw ex;
+            }
+            catch (Exception ex)
+            {
+                MapLayer.Map.Layout.BackendMember.RollbackTransaction();
+                RegioApplication.HandleBackendException(ex);
+            }
+            finally
+            {
+                MapLayer.Map.Layout.BackendMember.CommitTransaction();
+            }
+        }
+
+        /// <summary>
+        /// Returns what was set with Initialize as a description.
+        /// </summary>
+        public GridPresentationDescription GetDescription()
+        {
+            try
+            {
+                GridPresentationDescription description = GridPresentationDescription.CreateDefault();
+                GridRendererData data = (GridRendererData)Renderer.GetParameter("DATA", new object[0]);
+                description.ColumnKey = data.ColumnID >= 0 ? data.ColumnID.ToString() : "-2147483648";
+                description.RangeBoundsMode = ApiTools.ToApi(data.BoundInclusionMode);
+                description.Ranges = new Range[data.Categories.Length];
+                for (int i = 0; i < data.Categories.Length; i++)
+                {
+                    description.Ranges[i] = new Range();
+                    description.Ranges[i].LowValue = data.Categories[i].LowerBound;
+                    description.Ranges[i].HighValue = data.Categories[i].UpperBound;
+                    if (data.Brushes != null && i < data.Brushes.Length)
+                        description.Ranges[i].Brush = new RgBrush(data.Brushes[i]);
+                }
+                description.GridSize = data.GridSize;
+                description.CalcMode = ApiTools.ToApi(data.GridProjectionMode);
+                description.DrawOutlines = data.DrawOutlines;
+                description.DrawEmptyCells = data.DrawEmptyCells;
+                description.Height = data.Height;
+                description.Smoothing = data.SmoothRadius;
+                description.LegendTitle = data.LegendTitle;
+                description.LegendSubtitle = data.LegendSubtitle;
+                description.UseDefaultLegendText = data.AdjustLegendAutomatically;
+                description.LegendColumns = data.LegendColumns;
+                return description;
+            }
+            catch (Exception ex)
+            {
+                RegioApplication.HandleBackendException(ex);
+                return GridPresentationDescription.CreateDefault();
+            }
+        }
+
     }
 }

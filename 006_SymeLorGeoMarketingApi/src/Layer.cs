@@ -162,6 +162,15 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
+		/// Marks the layer as part of a background project: its backend changes then raise no
+		/// events of the application, which only reports on the open project.
+		/// </summary>
+		internal void DefineAsBackgroundLayer()
+		{
+			DetachListeners();
+		}
+
+		/// <summary>
 		/// Called once for a base layer after layers derived from it appeared in the project.
 		/// </summary>
 		internal void DerivedLayerCreated()
@@ -305,11 +314,11 @@ namespace SymeLor.GeoMarketing.Api
 		public Layer OwnerLayer { get { return Wrap(_backendLayer.OwnerLayer); } }
 
 		/// <summary>Gets the other layers that can aggregate the objects of this layer.</summary>
-		public Layer[] AlternativeOwnerLayers
+		public System.Collections.ObjectModel.Collection<Layer> AlternativeOwnerLayers
 		{
 			get
 			{
-				List<Layer> result = new List<Layer>();
+				System.Collections.ObjectModel.Collection<Layer> result = new System.Collections.ObjectModel.Collection<Layer>();
 				IProjectMemberCollection owners = _backendLayer.AlternativeOwnerLayers;
 				if (owners != null)
 				{
@@ -320,7 +329,7 @@ namespace SymeLor.GeoMarketing.Api
 							result.Add(layer);
 					}
 				}
-				return result.ToArray();
+				return result;
 			}
 		}
 

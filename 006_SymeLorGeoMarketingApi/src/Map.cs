@@ -2233,7 +2233,7 @@ namespace SymeLor.GeoMarketing.Api
             // Column keys are converted to the backend's integer form for the call and back to
             // strings for the caller.
             int lastMatchColKeyInt = ApiTools.ToBackendColumnKey(lastMatchColKey);
-            string result = InternalMap.FindInBackgroundProject(findvalue, findType, ref lastMatchLayer, ref lastMatchIndex, ref lastMatchColKeyInt);
+            string result = InternalMap.FindInBackgroundProject(findvalue, (SymeLor.GeoMarketing.Shared.FindFlags)findType, ref lastMatchLayer, ref lastMatchIndex, ref lastMatchColKeyInt);
             lastMatchColKey = ApiTools.ToApiColumnKey(lastMatchColKeyInt);
             // An event is raised only when the background search reports a layer, meaning a match
             // was found.

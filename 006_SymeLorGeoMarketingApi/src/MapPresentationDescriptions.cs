@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Shared.Gui;
 
 namespace SymeLor.GeoMarketing.Api
 {

@@ -1400,7 +1400,7 @@ namespace SymeLor.GeoMarketing.Api
 				}
 
 				Vector minV, maxV;
-				Tools.GetStretchLimits(bb, clippingRect, st, Proportional, out minV, out maxV);
+				Tools.GetStretchLimits(bb, clippingRect, ApiTools.ToShared(st), Proportional, out minV, out maxV);
 				// Clamps each component into [minV, maxV]. For example, with x = 500, minV.x =
 				// -100 and maxV.x = 300, the result is 300.
 				normalizedVect.x = Math.Max(normalizedVect.x, minV.x);

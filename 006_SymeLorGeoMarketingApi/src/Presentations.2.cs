@@ -1305,7 +1305,7 @@ namespace SymeLor.GeoMarketing.Api
         /// <summary>
         /// BackendMapLayer.Changed EventHandler (NOT Presentation!)
         /// </summary>
-        private void Handle_BackendMapLayer_Changed(object sender, int changes, bool causedByYou, object[] data)
+        private void Handle_BackendMapLayer_Changed(object sender, int changes, bool causedByYou, object[] changeData)
         {
             MapLayerChangeTypes change = (MapLayerChangeTypes)changes;
 

@@ -1,5 +1,3 @@
-using SymeLor.GeoMarketing.Shared.TransactionInterfaces;
-using SymeLor.GeoMarketing.Shared.TransactionProxies;
 using System;
 using System.Collections.Generic;
 using System.Collections;

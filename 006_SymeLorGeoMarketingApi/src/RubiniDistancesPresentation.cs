@@ -5,7 +5,7 @@ using System.Drawing;
 using System.IO.Compression;
 
 
-using FormatType = SymeLor.GeoMarketing.Shared.FormatType;
+using FormatType = SymeLor.GeoMarketing.Api.FormatType;
 
 
 namespace SymeLor.GeoMarketing.Api
@@ -695,8 +695,8 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			// CreateHistogram does not check whether LocationLayerKey is empty. When no such layer
 			// exists, the lookup result is null and only the match column is checked.
-			RegioApplication.Layer locationLayer = MapLayer.Layer.Project.Layers[LocationLayerKey];
-			RegioApplication.Column analysisColumn = MapLayer.Layer.Columns[MatchColumnKey];
+			Layer locationLayer = MapLayer.Layer.Project.Layers[LocationLayerKey];
+			Column analysisColumn = MapLayer.Layer.Columns[MatchColumnKey];
 
 			if (analysisColumn == null)
 			{
@@ -789,9 +789,9 @@ namespace SymeLor.GeoMarketing.Api
 					{
 						switch (formatType)
 						{
-							case SymeLor.GeoMarketing.Shared.FormatType.Fill:
-							case SymeLor.GeoMarketing.Shared.FormatType.Font:
-							case SymeLor.GeoMarketing.Shared.FormatType.Pen:
+							case FormatType.Fill:
+							case FormatType.Font:
+							case FormatType.Pen:
 								{
 									return true;
 								}
@@ -809,8 +809,8 @@ namespace SymeLor.GeoMarketing.Api
 					{
 						switch (formatType)
 						{
-							case SymeLor.GeoMarketing.Shared.FormatType.Font:
-							case SymeLor.GeoMarketing.Shared.FormatType.Symbol:
+							case FormatType.Font:
+							case FormatType.Symbol:
 
 								return true;
 							default:

@@ -1757,33 +1757,33 @@ namespace SymeLor.GeoMarketing.Filters
 				pointLayer.DefaultLabelRenderer = project.CreateLayerRenderer(LABEL_RENDERER_TYPE, pointLayer);
 				pointLayer.DefaultLabelRenderer.SetParameter(Parameters.COLUMNS, cols);
 				IColumn elevation = pointLayer.AddColumn(pointLayer.ColumnCount, "Elevation",
-				                                         ColumnType.Float32, -1);
+				                                         ColumnType.FloatingPoint, -1);
 				IColumn timeCol = pointLayer.AddColumn(pointLayer.ColumnCount, "Time",
-				                                   ColumnType.Text, wptTimeLength);
+				                                   ColumnType.String, wptTimeLength);
 				IColumn commentCol = pointLayer.AddColumn(pointLayer.ColumnCount, "Comment",
-				                                   ColumnType.Text, wptCommentLength);
+				                                   ColumnType.String, wptCommentLength);
 				IColumn descriptionCol = pointLayer.AddColumn(pointLayer.ColumnCount, "Description",
-				                                   ColumnType.Text, wptDescriptionLength);
+				                                   ColumnType.String, wptDescriptionLength);
 				IColumn symbolCol = pointLayer.AddColumn(pointLayer.ColumnCount, "Symbol",
-				                                   ColumnType.Text, wptSymbolLength);
+				                                   ColumnType.String, wptSymbolLength);
 				IColumn typeCol = pointLayer.AddColumn(pointLayer.ColumnCount, "Type",
-				                                   ColumnType.Text, wptTypeLength);
+				                                   ColumnType.String, wptTypeLength);
 				IColumn satNumber = pointLayer.AddColumn(pointLayer.ColumnCount, "Number of Satellites",
-				                                   ColumnType.Int32, -1);
+				                                   ColumnType.Integer, -1);
 				IColumn hdop = pointLayer.AddColumn(pointLayer.ColumnCount, "HDOP",
-				                                   ColumnType.Float32, -1);
+				                                   ColumnType.FloatingPoint, -1);
 				IColumn vdop = pointLayer.AddColumn(pointLayer.ColumnCount, "VDOP",
-				                                   ColumnType.Float32, -1);
+				                                   ColumnType.FloatingPoint, -1);
 				IColumn pdop = pointLayer.AddColumn(pointLayer.ColumnCount, "PDOP",
-				                                   ColumnType.Float32, -1);
+				                                   ColumnType.FloatingPoint, -1);
 				IColumn ageOfData = pointLayer.AddColumn(pointLayer.ColumnCount, "Age of DGPS Data",
-				                                   ColumnType.Float32, -1);
+				                                   ColumnType.FloatingPoint, -1);
 				IColumn dgpsID = pointLayer.AddColumn(pointLayer.ColumnCount, "DGPS ID",
-				                                   ColumnType.Int32, -1);
+				                                   ColumnType.Integer, -1);
 				IColumn linkCol = pointLayer.AddColumn(pointLayer.ColumnCount, "Link",
-				                                   ColumnType.Text, wptLinkLength);
+				                                   ColumnType.String, wptLinkLength);
 				IColumn geoHeightCol = pointLayer.AddColumn(pointLayer.ColumnCount, "GEOID_HEIGHT",
-				                                   ColumnType.Float32, -1);
+				                                   ColumnType.FloatingPoint, -1);
 
 				// The hint receives the object count, column count and the precomputed geo block
 				// size. It has to come after all columns are added, because ColumnCount is read
@@ -2072,17 +2072,17 @@ namespace SymeLor.GeoMarketing.Filters
 				lineLayer.DefaultLabelRenderer = project.CreateLayerRenderer(LABEL_RENDERER_TYPE, lineLayer);
 				lineLayer.DefaultLabelRenderer.SetParameter(Parameters.COLUMNS, cols);
 
-				IColumn commCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Comment", ColumnType.Text, rteCommentLength);
+				IColumn commCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Comment", ColumnType.String, rteCommentLength);
 
-				IColumn descrCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Description", ColumnType.Text, rteDescriptionLength);
+				IColumn descrCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Description", ColumnType.String, rteDescriptionLength);
 
-				IColumn numberCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Route number", ColumnType.Int32, -1);
+				IColumn numberCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Route number", ColumnType.Integer, -1);
 
-				IColumn sourceCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Source", ColumnType.Text, rteSourceLength);
+				IColumn sourceCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Source", ColumnType.String, rteSourceLength);
 
-				IColumn typeCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Type", ColumnType.Text, rteTypeLength);
+				IColumn typeCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Type", ColumnType.String, rteTypeLength);
 
-				IColumn linkCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Link", ColumnType.Text, rteLinkLength);
+				IColumn linkCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Link", ColumnType.String, rteLinkLength);
 
 				lineLayer.AllocationHint(lineHilbertCodes.Count, lineLayer.ColumnCount, geoBlockSize, 0);
 
@@ -2295,12 +2295,12 @@ namespace SymeLor.GeoMarketing.Filters
 				lineLayer.DefaultLabelRenderer = project.CreateLayerRenderer(LABEL_RENDERER_TYPE, lineLayer);
 				lineLayer.DefaultLabelRenderer.SetParameter(Parameters.COLUMNS, cols);
 
-				IColumn commCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Comment", ColumnType.Text, trkCommentLength);
-				IColumn descrCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Description", ColumnType.Text, trkDescriptionLength);
-				IColumn numberCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Track number", ColumnType.Int32, -1);
-				IColumn sourceCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Source", ColumnType.Text, trkSourceLength);
-				IColumn typeCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Type", ColumnType.Text, trkTypeLength);
-				IColumn linkCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Link", ColumnType.Text, trkLinkLength);
+				IColumn commCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Comment", ColumnType.String, trkCommentLength);
+				IColumn descrCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Description", ColumnType.String, trkDescriptionLength);
+				IColumn numberCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Track number", ColumnType.Integer, -1);
+				IColumn sourceCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Source", ColumnType.String, trkSourceLength);
+				IColumn typeCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Type", ColumnType.String, trkTypeLength);
+				IColumn linkCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Link", ColumnType.String, trkLinkLength);
 
 				lineLayer.AllocationHint(lineHilbertCodes.Count, lineLayer.ColumnCount, geoBlockSize, 0);
 

@@ -35,7 +35,7 @@ namespace SymeLor.GeoMarketing.Filters
 			if (!FeatureManager.SupportsFeature("KMLExport"))
 				return false;
 
-			if (mapLayer.Layer.Type == LayerType.Raster)
+			if (mapLayer.Layer.Type == LayerType.Object)
 				return false;
 
 			// Actually, all layers which
@@ -52,7 +52,7 @@ namespace SymeLor.GeoMarketing.Filters
 
             // No renderer check here, because this path always falls back to the layer's default
             // renderer.
-            return layer.Type != LayerType.Raster;
+            return layer.Type != LayerType.Object;
         }
 
 		public bool SupportsHierarchies
@@ -146,7 +146,7 @@ namespace SymeLor.GeoMarketing.Filters
 
 					switch (layer.Type)
 					{
-						case LayerType.Area:
+						case LayerType.Polygon:
 							Dictionary<BrushDescription,int> areaBrushStylesToIndices = new Dictionary<BrushDescription,int>();
 							Dictionary<PenDescription,int> areaPenStylesToIndices = new Dictionary<PenDescription,int>();
 							Dictionary<PairOf<int>,KeyValuePair<BrushDescription,PenDescription>> areaStyleKeysToStyles = new Dictionary<PairOf<int>,KeyValuePair<BrushDescription,PenDescription>>();

@@ -124,7 +124,7 @@ namespace SymeLor.GeoMarketing.Filters {
             if (isLineString && !isPoint && !isPolygon)
                 return LayerType.Line;
             if (isPolygon && !isPoint && !isLineString)
-                return LayerType.Region;
+                return LayerType.Polygon;
 
             return (LayerType)(-1);
         }
@@ -479,8 +479,8 @@ namespace SymeLor.GeoMarketing.Filters {
             BoundingBox objectBBox;
             BoundingBox[] partBoxes;
             UnboundGeoObject kmlRegion = GetPolygon(multiPolygon, out objectBBox, out partBoxes);
-            kmlRegion.Repair(LayerType.Region);
-            kmlRegion.CalcCentroid(LayerType.Region);
+            kmlRegion.Repair(LayerType.Polygon);
+            kmlRegion.CalcCentroid(LayerType.Polygon);
 
             // write RGX header
             RGX_GeoObjectHeader regionInfo = new RGX_GeoObjectHeader();
@@ -1910,7 +1910,7 @@ namespace SymeLor.GeoMarketing.Filters {
         }
         #endregion
         private ILayer CreatePolygonLayer(List<ImportObjectDescription> polygonHilbertCodes, string objectTemp, string styleTemp, List<long> polygonFilePositions, long geoBlockSize, IProject project, IProjectFolder targetFolder, string layerName, ILayer polygonLayer, EventProgressParam pp, ref int currentObjectNumber, int maxPolygonNameLength) {
-            polygonLayer = project.CreateLayer(StringManager.GetString("Layername_KML_Areas", layerName), LayerType.Region, targetFolder);
+            polygonLayer = project.CreateLayer(StringManager.GetString("Layername_KML_Areas", layerName), LayerType.Polygon, targetFolder);
             polygonLayer.StartTransaction("");
             FileStream fs = null;
             BinaryReader br = null;
@@ -2024,7 +2024,7 @@ namespace SymeLor.GeoMarketing.Filters {
                         else
                             rdF.Foreground = Color.Transparent;
                         PenDescription rdP = PenDescription.CreateDefault();
-                        rdP.Fixation = SizeFixationType.Zoom;
+                        rdP.Fixation = SizeFixationType.Layout;
 
                         rdP.Size = (float) UnitConverter.PointToLayoutUnits(kmlPolygon.Style.LineStyle.Width);
                         if (kmlPolygon.Style.PolyStyle.Outline)
@@ -2183,7 +2183,7 @@ namespace SymeLor.GeoMarketing.Filters {
                             idColumn[i] = kmlLine.Name;
 
                         PenDescription rdP = PenDescription.CreateDefault();
-                        rdP.Fixation = SizeFixationType.Zoom;
+                        rdP.Fixation = SizeFixationType.Layout;
                         rdP.Size = (float) UnitConverter.PointToLayoutUnits(kmlLine.Style.LineStyle.Width);
                         rdP.Parts[0].Foreground = kmlLine.Style.LineStyle.Color;
                         FontDescription fd = FontDescription.CreateDefault();

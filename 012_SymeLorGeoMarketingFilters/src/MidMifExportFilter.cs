@@ -28,7 +28,7 @@ namespace SymeLor.GeoMarketing.Filters
         {
             if (!FeatureManager.SupportsFeature("MidMifExport"))
                 return false;
-            if (mapLayer.Layer.Type == LayerType.Table)
+            if (mapLayer.Layer.Type == LayerType.Object)
                 return false;
 
             ILayerRenderer R = mapLayer.ActiveRenderer;
@@ -40,7 +40,7 @@ namespace SymeLor.GeoMarketing.Filters
         {
             if (!FeatureManager.SupportsFeature("MidMifExport"))
                 return false;
-            if (layer.Type == LayerType.Table)
+            if (layer.Type == LayerType.Object)
                 return false;
             return true;
         }
@@ -189,13 +189,13 @@ namespace SymeLor.GeoMarketing.Filters
                         sw.Write(name + " ");
                         switch (col.Type)
                         {
-                            case ColumnType.Text:
+                            case ColumnType.String:
                                 sw.WriteLine("char (" + CodePageFinder.GetColLength(col.Length, encoding) + ")");
                                 break;
-                            case ColumnType.Long:
+                            case ColumnType.LongInteger:
                                 sw.WriteLine("integer");
                                 break;
-                            case ColumnType.Double:
+                            case ColumnType.FloatingPoint:
                             case ColumnType.Decimal:
                                 // Double and Decimal both map to a fixed width of 40 with the
                                 // column's own decimal places.
@@ -223,7 +223,7 @@ namespace SymeLor.GeoMarketing.Filters
                         IGeoObject go = layer.GetGeoObject( i );                        
                         switch (layer.Type)
                         {
-                            case LayerType.Symbols:
+                            case LayerType.Point:
                                 {
                                     sw.WriteLine("POINT " + ToMifCoords(go.GetCoords(0, 0)));
 
@@ -234,7 +234,7 @@ namespace SymeLor.GeoMarketing.Filters
                                     // Dynamic sizes are in map units and must be turned into
                                     // layout units. Without a map, a fixed scale is used instead:
                                     // for example 21 units gives 21 * 100000000 / 210000 = 10000.
-                                    if (sym.Fixation == SizeFixationType.Dynamic)
+                                    if (sym.Fixation == SizeFixationType.Geo)
                                     {
                                         if (map != null)
                                             size = (float)map.GeoToLayout(size);
@@ -256,7 +256,7 @@ namespace SymeLor.GeoMarketing.Filters
                                         sw.WriteLine("SYMBOL (" + mif_symbol + ", " + ToMifColor(sym.Color) + ", " + ToMifSymbolSize(size) + ")");
                                 }
                                 break;
-                            case LayerType.Lines:
+                            case LayerType.Line:
                                 {
                                     if (go.PartCount == 0)
                                     {
@@ -276,7 +276,7 @@ namespace SymeLor.GeoMarketing.Filters
                                         {
                                             PenDescription pen = (PenDescription)renderer.GetParameter("Q_PEN", layer.SortedIndexToUnsortedIndex_Impl(i));
                                             float size = pen.Size;
-                                            if (pen.Fixation == SizeFixationType.Dynamic)
+                                            if (pen.Fixation == SizeFixationType.Geo)
                                             {
                                                 if (map != null)
                                                     size = (float)map.GeoToLayout(size);
@@ -293,7 +293,7 @@ namespace SymeLor.GeoMarketing.Filters
                                     }
                                 }
                                 break;
-                            case LayerType.Areas:
+                            case LayerType.Polygon:
                                 {
                                     if (go.PartCount == 0)
                                     {
@@ -320,7 +320,7 @@ namespace SymeLor.GeoMarketing.Filters
                                         {
                                             PenDescription pen = (PenDescription)renderer.GetParameter("Q_PEN", layer.SortedIndexToUnsortedIndex_Impl(i));
                                             float size = pen.Size;
-                                            if (pen.Fixation == SizeFixationType.Dynamic)
+                                            if (pen.Fixation == SizeFixationType.Geo)
                                             {
                                                 if (map != null)
                                                     size = (float)map.GeoToLayout(size);
@@ -341,7 +341,7 @@ namespace SymeLor.GeoMarketing.Filters
                                             // colour is then irrelevant and written as 0.
                                             if (brush.Foreground.A == 0)
                                                 sw.WriteLine("BRUSH (1, 0)");
-                                            else if (brush.Type == BrushType.Hatched)
+                                            else if (brush.Type == BrushType.Pattern)
                                                 sw.WriteLine("BRUSH (18, " + ToMifColor(brush.Foreground) + ")");
                                             else
                                                 sw.WriteLine("BRUSH (2, " + ToMifColor(brush.Foreground) + ")");
@@ -374,18 +374,18 @@ namespace SymeLor.GeoMarketing.Filters
                             }
                             switch (col.Type)
                             {
-                                case ColumnType.Text:
+                                case ColumnType.String:
                                     // Line breaks become spaces so each record stays on one line,
                                     // and embedded quotes are doubled to escape them.
                                     sw2.Write("\"" + ((string)value).Replace("\n", " ").Replace("\"", "\"\"") + "\"");
                                     break;
-                                case ColumnType.Long:
+                                case ColumnType.LongInteger:
                                     // Values are formatted with the invariant culture so the
                                     // decimal separator is always '.', whatever the machine's
                                     // locale.
                                     sw2.Write(((int)value).ToString(CultureInfo.InvariantCulture));
                                     break;
-                                case ColumnType.Double:
+                                case ColumnType.FloatingPoint:
                                     sw2.Write(((double)value).ToString(CultureInfo.InvariantCulture));
                                     break;
                                 case ColumnType.Decimal:

@@ -237,7 +237,7 @@ namespace SymeLor.GeoMarketing.Filters
                 {
                     case "POINT":
                     case "MULTIPOINT":
-                        lt = LayerType.Symbol;
+                        lt = LayerType.Point;
                         break;
                     case "LINE":
                     case "PLINE":
@@ -245,7 +245,7 @@ namespace SymeLor.GeoMarketing.Filters
                         break;
                     case "REGION":
                     case "RECT":
-                        lt = LayerType.Region;
+                        lt = LayerType.Polygon;
                         break;
                     default:
                         lt = (LayerType)(-1);
@@ -588,16 +588,16 @@ namespace SymeLor.GeoMarketing.Filters
                                         {
                                             int length = int.Parse(parts[1]);
                                             if (length < 10)
-                                                cols[i].type = ColumnType.integer;
+                                                cols[i].type = ColumnType.Integer;
                                             else
                                             {
-                                                cols[i].type = ColumnType.floatingPoint;
+                                                cols[i].type = ColumnType.FloatingPoint;
                                                 cols[i].decimals = 0;
                                             }
                                         }
                                         else
                                         {
-                                            cols[i].type = ColumnType.floatingPoint;
+                                            cols[i].type = ColumnType.FloatingPoint;
                                             cols[i].decimals = decimals;
                                         }
                                     }
@@ -605,25 +605,25 @@ namespace SymeLor.GeoMarketing.Filters
                                     {
                                         // Any other parenthesised type is treated as text with the
                                         // given length, e.g. CHAR(20) gives length 20.
-                                        cols[i].type = ColumnType.text;
+                                        cols[i].type = ColumnType.String;
                                         cols[i].length = int.Parse(parts[1]);
                                     }
                                     break;
                                 case "SMALLINT":
                                 case "INTEGER":
                                     // it is an long value with fixed length
-                                    cols[i].type = ColumnType.integer;
+                                    cols[i].type = ColumnType.Integer;
                                     break;
                                 case "FLOAT":
-                                    cols[i].type = ColumnType.floatingPoint;
+                                    cols[i].type = ColumnType.FloatingPoint;
                                     break;
                                 case "DATE":
-                                    cols[i].type = ColumnType.text;
+                                    cols[i].type = ColumnType.String;
                                     // strings are always longer than time
                                     cols[i].length = 32;
                                     break;
                                 case "LOGICAL":
-                                    cols[i].type = ColumnType.text;
+                                    cols[i].type = ColumnType.String;
                                     // strings are always longer than logical values
                                     // write "TRUE" instead of true
                                     cols[i].length = 5;
@@ -902,10 +902,10 @@ namespace SymeLor.GeoMarketing.Filters
                 transform);
             currentObject.BoundingBox = new BoundingBox(p);
             LayerDescription ld;
-            if (!layerTable.ContainsKey(LayerType.Symbol))
-                ld = AddLayerToTable(layerTable, LayerType.Symbol);
+            if (!layerTable.ContainsKey(LayerType.Point))
+                ld = AddLayerToTable(layerTable, LayerType.Point);
             else
-                ld = layerTable[LayerType.Symbol];
+                ld = layerTable[LayerType.Point];
             // Keys are handed out per layer in file order, starting at 0, so NextKey ends up as
             // the layer's object count.
             currentObject.ObjectIndex = ld.NextKey++;
@@ -1005,10 +1005,10 @@ namespace SymeLor.GeoMarketing.Filters
         {
             int partCnt = ReadCount(mifReader);
             LayerDescription ld;
-            if (!layerTable.ContainsKey(LayerType.Region))
-                ld = AddLayerToTable(layerTable, LayerType.Region);
+            if (!layerTable.ContainsKey(LayerType.Polygon))
+                ld = AddLayerToTable(layerTable, LayerType.Polygon);
             else
-                ld = layerTable[LayerType.Region];
+                ld = layerTable[LayerType.Polygon];
             // REGION n lists n polygons, each with its own point count; every part adds a part
             // header and 8 bytes per point.
             ld.GeoDataSize += sizeof(RGX_GeoObjectHeader) + partCnt * sizeof(RGX_ObjectPartHeader);
@@ -1045,10 +1045,10 @@ namespace SymeLor.GeoMarketing.Filters
             BinaryReader mifReader, ImportObjectDescription currentObject, long currentMidOffset, double[] transform)
         {
             LayerDescription ld;
-            if (!layerTable.ContainsKey(LayerType.Region))
-                ld = AddLayerToTable(layerTable, LayerType.Region);
+            if (!layerTable.ContainsKey(LayerType.Polygon))
+                ld = AddLayerToTable(layerTable, LayerType.Polygon);
             else
-                ld = layerTable[LayerType.Region];
+                ld = layerTable[LayerType.Polygon];
             // Two corners are read but four are stored (see ImportRectangle), hence 32 bytes of
             // points.
             ld.GeoDataSize += sizeof(RGX_GeoObjectHeader) + sizeof(RGX_ObjectPartHeader) + 32;
@@ -1096,10 +1096,10 @@ namespace SymeLor.GeoMarketing.Filters
                 if (i == 0) boundingRect.Add(p);
             }
             LayerDescription ld;
-            if (!layerTable.ContainsKey(LayerType.Symbol))
-                ld = AddLayerToTable(layerTable, LayerType.Symbol);
+            if (!layerTable.ContainsKey(LayerType.Point))
+                ld = AddLayerToTable(layerTable, LayerType.Point);
             else
-                ld = layerTable[LayerType.Symbol];
+                ld = layerTable[LayerType.Point];
             currentObject.ObjectIndex = ld.NextKey++;
             currentObject.BoundingBox = boundingRect;
             currentObject.HilbertCode = GeometryTools.CalcHilbertCode(boundingRect.Center);
@@ -1146,16 +1146,16 @@ namespace SymeLor.GeoMarketing.Filters
                 if (tok.StartsWith("\"")) tok = tok.Substring(1, tok.Length - 2);
                 switch (cols[i].type)
                 {
-                    case ColumnType.text:
+                    case ColumnType.String:
                         char[] cBuffer = new char[cols[i].length + 1];
                         tok.CopyTo(0, cBuffer, 0, Math.Min(tok.Length, cBuffer.Length));
                         ld.ColumnWriters[i].Write(cBuffer);
                         break;
-                    case ColumnType.integer:
+                    case ColumnType.Integer:
                         try { ld.ColumnWriters[i].Write(int.Parse(tok.Trim(), CultureInfo.InvariantCulture)); }
                         catch (FormatException) { ld.ColumnWriters[i].Write(int.MinValue); }
                         break;
-                    case ColumnType.floatingPoint:
+                    case ColumnType.FloatingPoint:
                         try { ld.ColumnWriters[i].Write(double.Parse(tok.Trim(), CultureInfo.InvariantCulture)); }
                         catch (FormatException) { ld.ColumnWriters[i].Write(double.NaN); }
                         break;
@@ -1364,17 +1364,17 @@ namespace SymeLor.GeoMarketing.Filters
             // width
             if (width <= 1) // hairline and single width fixed
             {
-                pen.Fixation = SizeFixationType.SizeFixed;
+                pen.Fixation = SizeFixationType.Layout;
                 pen.Size = 0;
             }
             else if (width < 10) // scalable and width 2..9
             {
-                pen.Fixation = SizeFixationType.Scale;
+                pen.Fixation = SizeFixationType.Geo;
                 pen.Size = width;
             }
             else
             { // fixed and width 10 and more
-                pen.Fixation = SizeFixationType.SizeFixed;
+                pen.Fixation = SizeFixationType.Layout;
                 pen.Size = (float)UnitConverter.PointToLayoutUnits(((double)width - 10) / 10);
             }
 
@@ -1492,22 +1492,22 @@ namespace SymeLor.GeoMarketing.Filters
                     break;
                 case 59: // dsPat24_3_MM_DOT_SEPARATOR: "Arrow Line PenPat3"
                     pen.Parts[0].Foreground = penColor;
-                    pen.EndArrow.Style = ArrowStyle.Pointy;
+                    pen.EndArrow.Style = ArrowStyle.TriangleArrow;
                     pen.EndArrow.Length = 4;
                     pen.EndArrow.Width = 7;
                     break;
                 case 60: // dsPat24_4_MM_DOT_SEPARATOR: "Rev Arrow Line PenPat4"
                     pen.Parts[0].Foreground = penColor;
-                    pen.StartArrow.Style = ArrowStyle.Pointy;
+                    pen.StartArrow.Style = ArrowStyle.TriangleArrow;
                     pen.StartArrow.Length = 4;
                     pen.StartArrow.Width = 7;
                     break;
                 case 61: // dsPat24_5_MM_DOT_SEPARATOR: "2Ended Arrow Line PenPat5"
                     pen.Parts[0].Foreground = penColor;
-                    pen.StartArrow.Style = ArrowStyle.Pointy;
+                    pen.StartArrow.Style = ArrowStyle.TriangleArrow;
                     pen.StartArrow.Length = 4;
                     pen.StartArrow.Width = 7;
-                    pen.EndArrow.Style = ArrowStyle.Pointy;
+                    pen.EndArrow.Style = ArrowStyle.TriangleArrow;
                     pen.EndArrow.Length = 4;
                     pen.EndArrow.Width = 7;
                     break;
@@ -1577,22 +1577,22 @@ namespace SymeLor.GeoMarketing.Filters
                     break;
                 case 78: // dsPat24_22_MM_DOT_SEPARATOR: "Classic Arrowhead"
                     pen.Parts[0].Foreground = penColor;
-                    pen.EndArrow.Style = ArrowStyle.Sharp;
+                    pen.EndArrow.Style = ArrowStyle.FancyArrow;
                     pen.EndArrow.Length = 7;
                     pen.EndArrow.Width = 7;
                     break;
                 case 79: // dsPat24_23_MM_DOT_SEPARATOR: "Rev Classic Arrowhead"
                     pen.Parts[0].Foreground = penColor;
-                    pen.StartArrow.Style = ArrowStyle.Sharp;
+                    pen.StartArrow.Style = ArrowStyle.FancyArrow;
                     pen.StartArrow.Length = 7;
                     pen.StartArrow.Width = 7;
                     break;
                 case 80: // dsPat24_24_MM_DOT_SEPARATOR: "2Endd Class Arrowhead"
                     pen.Parts[0].Foreground = penColor;
-                    pen.StartArrow.Style = ArrowStyle.Sharp;
+                    pen.StartArrow.Style = ArrowStyle.FancyArrow;
                     pen.StartArrow.Length = 7;
                     pen.StartArrow.Width = 7;
-                    pen.EndArrow.Style = ArrowStyle.Sharp;
+                    pen.EndArrow.Style = ArrowStyle.FancyArrow;
                     pen.EndArrow.Length = 7;
                     pen.EndArrow.Width = 7;
                     break;
@@ -1637,43 +1637,43 @@ namespace SymeLor.GeoMarketing.Filters
                     break;
                 case 94: // dsPat24_38_MM_DOT_SEPARATOR: "Pipeline - Black regular"
                     pen.Parts[0].Foreground = penColor;
-                    pen.EndArrow.Style = ArrowStyle.Leaf;
+                    pen.EndArrow.Style = ArrowStyle.VArrow;
                     pen.EndArrow.Length = 4;
                     pen.EndArrow.Width = 7;
                     break;
                 case 95: // dsPat24_39_MM_DOT_SEPARATOR: "Rev Pipeline - Black reg"
                     pen.Parts[0].Foreground = penColor;
-                    pen.StartArrow.Style = ArrowStyle.Leaf;
+                    pen.StartArrow.Style = ArrowStyle.VArrow;
                     pen.StartArrow.Length = 4;
                     pen.StartArrow.Width = 7;
                     break;
                 case 96: // dsPat24_40_MM_DOT_SEPARATOR: "2Ended Pipeline - Black"
                     pen.Parts[0].Foreground = penColor;
-                    pen.StartArrow.Style = ArrowStyle.Leaf;
+                    pen.StartArrow.Style = ArrowStyle.VArrow;
                     pen.StartArrow.Length = 4;
                     pen.StartArrow.Width = 7;
-                    pen.EndArrow.Style = ArrowStyle.Leaf;
+                    pen.EndArrow.Style = ArrowStyle.VArrow;
                     pen.EndArrow.Length = 4;
                     pen.EndArrow.Width = 7;
                     break;
                 case 102: // dsPat24_46_MM_DOT_SEPARATOR: "Pipeline - Blk bold reg"
                     pen.Parts[0].Foreground = penColor;
-                    pen.EndArrow.Style = ArrowStyle.Wedge;
+                    pen.EndArrow.Style = ArrowStyle.TriangleArrow;
                     pen.EndArrow.Length = 7;
                     pen.EndArrow.Width = 7;
                     break;
                 case 103: // dsPat24_47_MM_DOT_SEPARATOR: "Rev Pipeline - Blk bold"
                     pen.Parts[0].Foreground = penColor;
-                    pen.StartArrow.Style = ArrowStyle.Wedge;
+                    pen.StartArrow.Style = ArrowStyle.TriangleArrow;
                     pen.StartArrow.Length = 7;
                     pen.StartArrow.Width = 7;
                     break;
                 case 104: // dsPat24_48_MM_DOT_SEPARATOR: "2Ended Pipeline - Blk bold"
                     pen.Parts[0].Foreground = penColor;
-                    pen.StartArrow.Style = ArrowStyle.Wedge;
+                    pen.StartArrow.Style = ArrowStyle.TriangleArrow;
                     pen.StartArrow.Length = 7;
                     pen.StartArrow.Width = 7;
-                    pen.EndArrow.Style = ArrowStyle.Wedge;
+                    pen.EndArrow.Style = ArrowStyle.TriangleArrow;
                     pen.EndArrow.Length = 7;
                     pen.EndArrow.Width = 7;
                     break;
@@ -2165,8 +2165,8 @@ namespace SymeLor.GeoMarketing.Filters
             }
             ld.AddBBox(objDescr.BoundingBox, projRect);
             UnboundGeoObject obj = new UnboundGeoObject(points, Point.Empty);
-            obj.Repair(LayerType.Region);
-            obj.CalcCentroid(LayerType.Region);
+            obj.Repair(LayerType.Polygon);
+            obj.CalcCentroid(LayerType.Polygon);
             string tok = ReadToken(mifSR, true);
             for (; tok.StartsWith("PEN") || tok.StartsWith("BRUSH") || tok.Equals("CENTER"); tok = ReadToken(mifSR, true))
             {
@@ -2291,8 +2291,8 @@ namespace SymeLor.GeoMarketing.Filters
             foreach (Point p in points) projRect = projRect.AddL(ld.Projection.Project(p));
             ld.AddBBox(objDescr.BoundingBox, projRect);
             UnboundGeoObject obj = new UnboundGeoObject(new Point[][] { points }, Point.Empty);
-            obj.Repair(LayerType.Region); // fake for the ring computasion dll
-            obj.CalcCentroid(LayerType.Region);
+            obj.Repair(LayerType.Polygon); // fake for the ring computasion dll
+            obj.CalcCentroid(LayerType.Polygon);
             string tok = ReadToken(mifSR, true);
             for (; tok.StartsWith("PEN") || tok.StartsWith("BRUSH") || tok.Equals("CENTER"); tok = ReadToken(mifSR, true))
             {
@@ -2416,8 +2416,8 @@ namespace SymeLor.GeoMarketing.Filters
             }
             ld.AddBBox(objDescr.BoundingBox, projRect);
             UnboundGeoObject obj = new UnboundGeoObject(points, Point.Empty);
-            obj.Repair(LayerType.Symbol);
-            obj.CalcCentroid(LayerType.Symbol);
+            obj.Repair(LayerType.Point);
+            obj.CalcCentroid(LayerType.Point);
             RGX_GeoObjectHeader head = new RGX_GeoObjectHeader();
             head.BoundingBox = new RGX_BoundingBox(objDescr.BoundingBox);
             head.Centroid = obj.Centroid;
@@ -2612,12 +2612,12 @@ namespace SymeLor.GeoMarketing.Filters
                             cols[i].length);
                         // The first text column becomes the ID column. Once there is one, the
                         // layer's column 0 is removed.
-                        if (cols[i].type == ColumnType.text && !hasIDColumn)
+                        if (cols[i].type == ColumnType.String && !hasIDColumn)
                         {
                             hasIDColumn = true;
                             Layer.IDColumn = column;
                         }
-                        if (cols[i].type == ColumnType.floatingPoint)
+                        if (cols[i].type == ColumnType.FloatingPoint)
                         {
                             column.DecimalPlaces = cols[i].decimals;
                             column.ShowThousandSeparator = true;

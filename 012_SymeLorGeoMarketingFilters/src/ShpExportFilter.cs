@@ -27,11 +27,11 @@ namespace SymeLor.GeoMarketing.Filters
 
 		public bool CanExport(IMapLayer mapLayer) =>
 			FeatureManager.SupportsFeature("ShpExport") &&
-			mapLayer.Layer.Type != LayerType.Text;
+			mapLayer.Layer.Type != LayerType.Object;
 
 		public bool CanExport(ILayer layer) =>
 			FeatureManager.SupportsFeature("ShpExport") &&
-			layer.Type != LayerType.Text;
+			layer.Type != LayerType.Object;
 
 		public bool SupportsHierarchies => false;
 
@@ -261,10 +261,10 @@ namespace SymeLor.GeoMarketing.Filters
 									// byte.
 									collen[i] = Math.Min(GetEncodedLength(layer, column, gisEnc), 255);
 									break;
-								case ColumnType.Int:
+								case ColumnType.Integer:
 									collen[i] = 11;
 									break;
-								case ColumnType.Double:
+								case ColumnType.FloatingPoint:
 								case ColumnType.Decimal:
 									collen[i] = 40;
 									break;
@@ -306,13 +306,13 @@ namespace SymeLor.GeoMarketing.Filters
 									dbf.Write((byte)collen[i]);
 									dbf.Write((byte)0);
 									break;
-								case ColumnType.Int:
+								case ColumnType.Integer:
 									dbf.Write((byte)'N');
 									dbf.Write(0);
 									dbf.Write((byte)11);
 									dbf.Write((byte)0);
 									break;
-								case ColumnType.Double:
+								case ColumnType.FloatingPoint:
 								case ColumnType.Decimal:
 									dbf.Write((byte)'N');
 									dbf.Write(0);
@@ -500,12 +500,12 @@ namespace SymeLor.GeoMarketing.Filters
 										case ColumnType.String:
 											sValue = (string)data;
 											break;
-										case ColumnType.Int:
+										case ColumnType.Integer:
 											// Invariant culture keeps '.' as the decimal separator
 											// whatever the user's locale.
 											sValue = ((int)data).ToString(CultureInfo.InvariantCulture);
 											break;
-										case ColumnType.Double:
+										case ColumnType.FloatingPoint:
 											sValue = ((double)data).ToString("f" + column.DecimalPlaces,
 												CultureInfo.InvariantCulture);
 											break;
@@ -772,11 +772,11 @@ namespace SymeLor.GeoMarketing.Filters
 						// those elements.
 						AddAttrElement(detailed, "String", column.Length, -1, -1, null, null, null, column.Name);
 						break;
-					case ColumnType.Int:
+					case ColumnType.Integer:
 						AddAttrElement(detailed, "Integer", 11, 11, 0, null,
 							null, null, column.Name);
 						break;
-					case ColumnType.Double:
+					case ColumnType.FloatingPoint:
 						AddAttrElement(detailed, "Double", 20, 20, column.DecimalPlaces, null, null,
 							null, column.Name);
 						break;

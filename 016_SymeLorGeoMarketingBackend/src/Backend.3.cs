@@ -9,7 +9,6 @@ using X = System.Xml;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Projections;
 using SymeLor.GeoMarketing.LowLevelBackend;
-using SymeLor.GeoMarketing.Backend.Properties;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Filters;
 using System.Linq.Expressions;

@@ -5,7 +5,6 @@ using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using System.Drawing;
 using System.IO;
-using Compatibility;
 
 namespace SymeLor.GeoMarketing.Backend
 {

@@ -264,19 +264,6 @@ namespace SymeLor.GeoMarketing.Backend
 			set { _cacheManager.PrefetchEnabled = value; }
 		}
 
-		struct GeneralizationChange
-		{
-			public int ObjectIndex;
-
-			public GM.BoundingBox BoundingBox;
-
-			public GeneralizationChange(int objIdx, GM.BoundingBox bbox)
-			{
-				ObjectIndex = objIdx;
-				BoundingBox = bbox;
-			}
-		}
-
 		/// <summary>
 		/// Explicit layout: the start point number takes bytes 0-3 and the routing vertex begins at
 		/// byte 4.

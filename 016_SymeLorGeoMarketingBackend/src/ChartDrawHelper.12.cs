@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using SymeLor.GeoMarketing.Backend.SymelorDotnetService;
 using SymeLor.GeoMarketing.Compatibility;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.LowLevelBackend;

@@ -7,8 +7,6 @@ using System.Linq;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.BackendCache;
-using SymeLor.GeoMarketing.Exceptions;
 
 namespace SymeLor.GeoMarketing.Backend {
     internal partial class ChartDrawHelper {

@@ -9,22 +9,8 @@ using Infragistics.Documents.Report.Report.Table;
 using Infragistics.Documents.Report.Text;
 using Infragistics.Documents.Report.Document;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.Backend.ReportGeneratorHelper;
-using Infragistics.Documents.Report.Document.GeneratedImage;
 using SymeLor.GeoMarketing.Compatibility;
-using SymeLor.GeoMarketing.Backend.Reports;
-using SymeLor.GeoMarketing.Backend.Reports.SymelorReportWrapper;
-using SymeLor.GeoMarketing.Backend.ImageGeneratorHelper;
-using SymeLor.GeoMarketing.Interfaces.MapViewControl;
-using SymeLor.GeoMarketing.Backend.API_LL_Mapping;
-using IGDType = SymeLor.GeoMarketing.Interfaces.IGradientDefinition;
-using CGDType = SymeLor.GeoMarketing.Backend.ColorDefinitions.ColorGradientDefinition;
-using ICGType = System.Collections.Generic.IComparer<SymeLor.GeoMarketing.Interfaces.IGradientDefinition>;
-using CGCType = System.Collections.Generic.Comparer<SymeLor.GeoMarketing.Backend.ColorDefinitions.ColorGradientDefinition>;
 using Infragistics.Documents.Report;
-using Infragistics.Documents.Report.Graphics;
-using SymeLor.GeoMarketing.Backend.Charts;
-using SymeLor.GeoMarketing.Backend.ReportMetaData.Pages.Sections;
 
 namespace SymeLor.GeoMarketing.Backend {
     internal partial class ChartDrawHelper {

@@ -5,8 +5,6 @@ using System.Text;
 using System.Reflection;
 using System.Drawing;
 
-using RCInterop = SymeLor.GeoMarketing.Shared.RCInterop;
-using PointerArithmetic = SymeLor.GeoMarketing.Shared.PointerArithmetic;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
 
@@ -159,7 +157,7 @@ namespace SymeLor.GeoMarketing.Backend
 				long size = project.GetBlockSize(_dataOffset);
 				// The block size includes its header. Subtracting it leaves only the record bytes
 				// to overwrite.
-				size -= RCInterop.SizeOf<RGX_BlockHeader>();
+				size -= System.Runtime.InteropServices.Marshal.SizeOf(typeof(RGX_BlockHeader));
 
 				// Collects the keys of live objects. Deleted and grouped slots are skipped.
 				var allIndices = new List<int>();
@@ -297,7 +295,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			// Saves the one record being overwritten, at header + index * RecordSize. For example,
 			// index 10 with 8-byte records starts 80 bytes past the header.
-			ta.SaveRawUndoData(this, 0, _dataOffset, RCInterop.SizeOf<RGX_BlockHeader>() + (long)index * RecordSize, RecordSize);
+			ta.SaveRawUndoData(this, 0, _dataOffset, System.Runtime.InteropServices.Marshal.SizeOf(typeof(RGX_BlockHeader)) + (long)index * RecordSize, RecordSize);
 
 			if (_nullable)
 			{

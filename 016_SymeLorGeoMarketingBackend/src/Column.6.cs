@@ -7,7 +7,6 @@ using System.Text;
 using System.Xml;
 
 using SymeLor.GeoMarketing.Compatibility;
-using SymeLor.GeoMarketing.Backend.Operation;
 using SymeLor.GeoMarketing.Projections;
 using SymeLor.GeoMarketing.Filters;
 using SymeLor.GeoMarketing.Interfaces;

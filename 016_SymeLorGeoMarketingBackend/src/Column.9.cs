@@ -65,28 +65,6 @@ namespace SymeLor.GeoMarketing.Backend
 				}
 			}
 		}
-		public IEnumerable<Column> ReferencedColumns
-		{
-			get
-			{
-				if (!(this.IsOwnerColumn || this.IsIDColumn || this.IsAlternativeOwnerColumn))
-				{
-					foreach (IColumn col in this._layer.Columns)
-					{
-						Column ACol = (Column)col;
-						Layer OtherLayer = ACol.OwnerLayer as Layer;
-						if (OtherLayer != null)
-						{
-							// The same key is looked up once per column with an owner layer, so
-							// one owning layer can yield its column more than once.
-							Column OtherOwnerColumn = OtherLayer.GetColumnByID(this._key) as Column;
-							if (OtherOwnerColumn != null)
-								yield return OtherOwnerColumn;
-						}
-					}
-				}
-			}
-		}
 		#endregion
 	}
 }

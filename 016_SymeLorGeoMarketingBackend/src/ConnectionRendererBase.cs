@@ -5,7 +5,6 @@ using System.Text;
 using System.Diagnostics.CodeAnalysis;
 using System.Xml;
 using SymeLor.GeoMarketing.Backend;
-using SymeLor.GeoMarketing.Backend.Xml;
 using SymeLor.GeoMarketing.Compatibility;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.LowLevelBackend;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml;
 
 using SymeLor.GeoMarketing;
-using SymeLor.GeoMarketing.Backend.Requests;
 
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;

@@ -9,8 +9,6 @@ using SymeLor.GeoMarketing.Shared;
 using Infragistics.Documents.Reports.Graphics;
 using Infragistics.Documents.Reports.Utils;
 
-using XmlAttributes = SymeLor.GeoMarketing.Shared.XmlAttributes;
-using XmlNames = SymeLor.GeoMarketing.Shared.XmlNames;
 using System.Drawing;
 using System.Xml;
 

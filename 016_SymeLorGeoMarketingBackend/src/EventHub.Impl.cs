@@ -2,10 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using SymeLor.GeoMarketing.Filters;
-using SymeLor.GeoMarketing.Filters.FilterOperators;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Backend;
-using IEventSource = SymeLor.GeoMarketing.Interfaces.IEventSource;
 using SymeLor.GeoMarketing.Interfaces;
 
 namespace SymeLor.GeoMarketing.Backend

@@ -8,7 +8,6 @@ using IRoutingIndex = SymeLor.GeoMarketing.Interfaces.IRoutingIndex;
 using IBackend = SymeLor.GeoMarketing.Interfaces.IBackend;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Shared;
-using Shortcode = SymeLor.GeoMarketing.Interfaces.Shortcode;
 using System.Web;
 
 namespace SymeLor.GeoMarketing.Backend

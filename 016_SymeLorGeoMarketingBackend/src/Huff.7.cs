@@ -5,11 +5,8 @@ using SymeLor.GeoMarketing.Interfaces;
 using System.Collections.Generic;
 using System;
 using System.Drawing;
-using SymeLor.GeoMarketing.Interfaces.Import;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Projections;
-using SymeLor.GeoMarketing.Interfaces.Filter.Filters;
-using SymeLor.GeoMarketing.Interfaces.Filter;
 using SymeLor.GeoMarketing.Shared.Huff;
 
 namespace SymeLor.GeoMarketing.Backend

@@ -12,7 +12,6 @@ using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Projections;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Shared.Specialized;
 using SymeLor.GeoMarketing.Compatibility;
 using SymeLor.GeoMarketing.Filters;
 

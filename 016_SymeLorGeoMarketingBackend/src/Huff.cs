@@ -4,7 +4,6 @@ using System.Linq;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Backend;
-using SymeLor.GeoMarketing.Shared.XmlImportExport;
 using System.Drawing;
 using SymeLor.GeoMarketing.Shared.Huff;
 using SymeLor.GeoMarketing.LowLevelBackend;

@@ -2,9 +2,7 @@ using System;
 #if !PLUGIN
 using SymeLor.GeoMarketing.Backend.Formulas;
 using SymeLor.GeoMarketing.Interfaces;
-using ProjGeo = SymeLor.GeoMarketing.Projections.Geographic;
 using SymeLor.GeoMarketing.LowLevelBackend;
-using ScopeType = SymeLor.GeoMarketing.Interfaces.ScopeType;
 #endif
 #if !COMPATIBILITY
 using SymeLor.GeoMarketing.Shared;

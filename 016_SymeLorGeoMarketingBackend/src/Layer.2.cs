@@ -12,7 +12,6 @@ using SymeLor.GeoMarketing;
 using SymeLor.GeoMarketing.Interfaces;
 using TransactionFailedException = SymeLor.GeoMarketing.Shared.TransactionFailedException;
 using ColumnType = SymeLor.GeoMarketing.Shared.ColumnType;
-using RenderMode = SymeLor.GeoMarketing.Shared.RenderMode;
 using LayerType = SymeLor.GeoMarketing.Shared.LayerType;
 using Tools = SymeLor.GeoMarketing.Shared.Tools;
 using ProjectResourceType = SymeLor.GeoMarketing.Shared.ProjectResourceType;

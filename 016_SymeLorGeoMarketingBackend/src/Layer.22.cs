@@ -8,7 +8,6 @@ namespace SymeLor.GeoMarketing.Backend
   using SymeLor.GeoMarketing.LowLevelBackend;
   using SymeLor.GeoMarketing.Shared;
 
-  using Error = SymeLor.GeoMarketing.Shared.Error;
 
   /// <summary>
   /// A backend layer.

@@ -13,10 +13,7 @@ using System.Drawing;
 using System.Reflection;
 using System.Xml.XPath;
 using Infragistics.Documents.Report;
-using Infragistics.Documents.Report.Table;
-using Infragistics.Documents.Report.Graphics;
 using Infragistics.Documents.Report.Text;
-using V35=SymeLor.GeoMarketing.Infragistics.V35.FileFormats;
 using System.Xml.Serialization;
 
 namespace SymeLor.GeoMarketing.Backend

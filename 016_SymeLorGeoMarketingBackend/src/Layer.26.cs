@@ -2,13 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using SymeLor.GeoMarketing.Backend.Reporting;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.LowLevelBackend;
-using SymeLor.GeoMarketing.LowLevelBackend.RgpReader;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Shared.ImportExport;
-using SymeLor.GeoMarketing.Shared.Serialization;
 using Vector3D = SymeLor.GeoMarketing.Shared.GeometryTools.Vector3D;
 
 namespace SymeLor.GeoMarketing.Backend {

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Collections.Generic;
 
 using SymeLor.GeoMarketing;
-using SymeLor.GeoMarketing.Utils;
 using SymeLor.GeoMarketing.Compatibility;
 using SymeLor.GeoMarketing.Filters;
 using SymeLor.GeoMarketing.Shared;

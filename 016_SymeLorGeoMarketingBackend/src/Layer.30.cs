@@ -10,7 +10,6 @@ using System.Security.Cryptography;
 using System.Security;
 using System.Security.AccessControl;
 using SymeLor.GeoMarketing.Compatibility;
-using RoutingIndex;
 using SymeLor.GeoMarketing.Filters;
 
 #pragma warning disable 168
@@ -241,35 +240,6 @@ namespace SymeLor.GeoMarketing.Backend
             }
         }
 
-        private struct IsochronesPointData
-        {
-            public IsochronesSnapPoint Point;
-            public Int32 LocationIndex;
-        }
-
-        private struct IsochronesNearestPointData
-        {
-            public Point Location;
-            public IsochronesSnapPoint NearestSnap;
-            public double Distance;
-            public BoundingBox HelpBox;
-            public Int32 SnapLayer;
-        }
-
-        private struct IsochronesResult
-        {
-            public double Distance;
-            public Decimal CumulatedValue;
-            public Int32 NearestLocation;
-        }
-
-        private struct IsochronesSegment
-        {
-            public Int32 LayerIndex;
-            public Int32 ObjectIndex;
-            public double Length;
-            public IsochronesSnapPoint EndPoint;
-        }
         #endregion
     }
 }

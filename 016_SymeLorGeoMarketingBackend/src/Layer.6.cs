@@ -9,7 +9,6 @@ namespace SymeLor.GeoMarketing.Backend
 	using SymeLor.GeoMarketing.Interfaces;
 	using SymeLor.GeoMarketing.LowLevelBackend;
 	using SymeLor.GeoMarketing.Shared;
-	using SymeLor.GeoMarketing.Shared.Utility;
 
 	/// <summary>
 	/// A <see cref="Layer"/> containing objects.

@@ -6,13 +6,9 @@ using System.Threading;
 using SymeLor.GeoMarketing.Shared;
 
 using SymeLor.GeoMarketing.Interfaces;
-using Infragistics.Documents.Report.Listing;
 using System.IO;
 using SymeLor.GeoMarketing.Projections;
-using SymeLor.GeoMarketing.Backend.Compressors;
 using SymeLor.GeoMarketing.Backend.Renderers;
-using SymeLor.GeoMarketing.Backend.Metadata;
-using SymeLor.GeoMarketing.Backend.Compatibility;
 using System.Xml;
 using System.Xml.XPath;
 

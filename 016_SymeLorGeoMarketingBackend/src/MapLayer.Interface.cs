@@ -5,7 +5,6 @@ using SymeLor.GeoMarketing.Shared;
 using System.Drawing;
 using System.Collections;
 using System.Reflection;
-using SymeLor.GeoMarketing.Backend.Rendering;
 
 namespace SymeLor.GeoMarketing.Backend
 {

@@ -12,7 +12,6 @@ using System.Reflection;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Backend.Renderers;
-using SymeLor.GeoMarketing.Backend.Text;
 
 #pragma warning disable 414, 169
 

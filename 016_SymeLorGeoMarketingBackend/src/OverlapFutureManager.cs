@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SymeLor.GeoMarketing.AlgLib;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Shared;

@@ -1,5 +1,4 @@
 using System;
-using SymeLor.GeoMarketing.Backend.Filter;
 using SymeLor.GeoMarketing.Backend.Renderers;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.LowLevelBackend;
@@ -8,8 +7,6 @@ using SymeLor.GeoMarketing.Shared;
 using Infragistics.Documents.Reports.Graphics;
 using Infragistics.Documents.Reports.Utils;
 
-using XmlAttributes = SymeLor.GeoMarketing.Shared.XmlAttributes;
-using XmlNames = SymeLor.GeoMarketing.Shared.XmlNames;
 using System.Drawing;
 
 

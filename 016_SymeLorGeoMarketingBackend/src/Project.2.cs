@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using SymeLor.GeoMarketing.Backend;
 using SymeLor.GeoMarketing.Backend.Geocoder;
-using SymeLor.GeoMarketing.Backend.Exceptions;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.LowLevelBackend;

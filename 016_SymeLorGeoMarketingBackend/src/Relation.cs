@@ -7,7 +7,6 @@ using System.Collections;
 using System.Reflection;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Backend.Collections;
 using SymeLor.GeoMarketing.Backend.Formulas;
 
 namespace SymeLor.GeoMarketing.Backend

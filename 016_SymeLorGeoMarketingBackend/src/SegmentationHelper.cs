@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dec = System.Decimal;
-using MathF = SymeLor.GeoMarketing.Compatibility.MathF;
 using System.Drawing;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;

@@ -5,7 +5,6 @@ using SymeLor.GeoMarketing.Interfaces;
 using System.Drawing;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Shared.Util;
 
 namespace SymeLor.GeoMarketing.Backend
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using SymeLor.GeoMarketing.Compatibility;
-using SymeLor.GeoMarketing.Filters.Advanced;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.LayoutBackend;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Projections;
 

@@ -9,7 +9,6 @@ using System.Reflection;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 
-using ITransaction = SymeLor.GeoMarketing.Interfaces.ITransaction;
 
 #endregion Using Directives
 

@@ -6,10 +6,8 @@ using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
 
 using BrushDescription = SymeLor.GeoMarketing.Shared.BrushDescription;
-using BrushStyle = SymeLor.GeoMarketing.Shared.BrushStyle;
 using FontDescription = SymeLor.GeoMarketing.Shared.FontDescription;
 using PenDescription = SymeLor.GeoMarketing.Shared.PenDescription;
-using PenStyle = SymeLor.GeoMarketing.Shared.PenStyle;
 
 namespace SymeLor.GeoMarketing.Backend
 {

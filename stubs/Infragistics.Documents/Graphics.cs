@@ -51,13 +51,22 @@ namespace Infragistics.Documents.Graphics
 		internal override XBrush ToXBrush() { return new XSolidBrush(Color.ToXColor()); }
 	}
 
+	public enum DashStyle { Solid, Dash, Dot, DashDot, DashDotDot }
+
 	public class Pen
 	{
 		public Color Color { get; set; }
 		public float Width { get; set; }
-		public Pen(Color color) { Color = color; Width = 1f; }
-		public Pen(Color color, float width) { Color = color; Width = width; }
-		internal XPen ToXPen() { return new XPen(Color.ToXColor(), Width); }
+		public DashStyle Style { get; set; }
+		public Pen(Color color) : this(color, 1f, DashStyle.Solid) { }
+		public Pen(Color color, float width, DashStyle style) { Color = color; Width = width; Style = style; }
+
+		internal XPen ToXPen()
+		{
+			XPen pen = new XPen(Color.ToXColor(), Width);
+			pen.DashStyle = (XDashStyle)(int)Style; // same order: Solid, Dash, Dot, DashDot, DashDotDot
+			return pen;
+		}
 	}
 
 	public enum ImageCompressors { Flate }

@@ -286,4 +286,9 @@ namespace Infragistics.Documents.Report.Section
 	}
 }
 
+// Namespaces the program names in using directives only.
 namespace Infragistics.Documents.Report.Document { internal static class NamespaceMarker { } }
+namespace Infragistics.Documents.Report.Table { internal static class NamespaceMarker { } }
+namespace Infragistics.Documents.Report.Header { internal static class NamespaceMarker { } }
+namespace Infragistics.Documents.Report.Footer { internal static class NamespaceMarker { } }
+namespace Infragistics.Documents.Report.Graphics { internal static class NamespaceMarker { } }

@@ -149,6 +149,7 @@ namespace Infragistics.Win.Misc
 
         public void Show() { Show(null, Cursor.Position); }
         public void Show(Point screenLocation) { Show(null, screenLocation); }
+        public void Show(PopupInfo info) { Show(info.Owner, info.PreferredLocation.IsEmpty ? Cursor.Position : info.PreferredLocation); }
         public void Show(Control owner) { Show(owner, owner == null ? Cursor.Position : owner.PointToScreen(new Point(0, owner.Height))); }
 
         /// <summary>Shows the popup control at a screen position, after Opening allowed it.</summary>

@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Infragistics.Shared
 {
@@ -41,6 +42,20 @@ namespace Infragistics.Shared
             return List[i];
         }
         public IEnumerator GetEnumerator() { return List.ToArray().GetEnumerator(); }
+        protected IEnumerable<T> Typed<T>() { return List.ToArray().Cast<T>(); }
+    }
+
+    /// <summary>Walks a snapshot of a collection, typed.</summary>
+    public class SubObjectEnumerator<T> : IEnumerator<T>
+    {
+        readonly T[] _items;
+        int _index = -1;
+        public SubObjectEnumerator(IEnumerable<T> items) { _items = items.ToArray(); }
+        public T Current { get { return _items[_index]; } }
+        object IEnumerator.Current { get { return Current; } }
+        public bool MoveNext() { return ++_index < _items.Length; }
+        public void Reset() { _index = -1; }
+        public void Dispose() { }
     }
 
     /// <summary>Replaces the texts a control of the suite shows (captions of its dialogs and menus).</summary>

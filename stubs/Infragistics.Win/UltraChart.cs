@@ -131,6 +131,7 @@ namespace Infragistics.UltraChart.Resources.Appearance
     {
         public PaintElement() { Fill = Color.Empty; Stroke = Color.Empty; FillOpacity = 255; StrokeWidth = 1; StrokeOpacity = 255; }
         public PaintElement(Color fill) : this() { Fill = fill; ElementType = PaintElementType.SolidFill; }
+        public PaintElement(Color fill, Color fillStopColor) : this(fill) { FillStopColor = fillStopColor; FillGradientStyle = GradientStyle.Vertical; }
         public PaintElement(Color fill, Color fillStopColor, GradientStyle style) : this(fill) { FillStopColor = fillStopColor; FillGradientStyle = style; }
         public PaintElementType ElementType { get; set; }
         public Color Fill { get; set; }

@@ -141,6 +141,7 @@ namespace Infragistics.Win.UltraWinDock
         public void Remove(string key) { int i = IndexOf(key); if (i >= 0) Remove(this[i]); }
         public void Clear() { foreach (DockablePaneBase p in List.ToArray()) Remove(p); }
         internal IEnumerable<DockablePaneBase> Items { get { return List.Cast<DockablePaneBase>(); } }
+        public new SubObjectEnumerator<DockablePaneBase> GetEnumerator() { return new SubObjectEnumerator<DockablePaneBase>(Items); }
     }
 
     static class PaneExtensions
@@ -333,6 +334,7 @@ namespace Infragistics.Win.UltraWinDock
         public void Remove(DockAreaPane area) { if (List.Remove(area)) { area.Manager = null; _manager.Invalidate(); } }
         public void Clear() { foreach (DockAreaPane a in List.ToArray()) Remove(a); }
         internal IEnumerable<DockAreaPane> Items { get { return List.Cast<DockAreaPane>(); } }
+        public new SubObjectEnumerator<DockAreaPane> GetEnumerator() { return new SubObjectEnumerator<DockAreaPane>(Items); }
     }
 
     /// <summary>All control panes of a manager, found by key or by control.</summary>
@@ -367,7 +369,8 @@ namespace Infragistics.Win.UltraWinDock
         }
         public void Remove(Control control) { Remove(this[control]); }
         public void Remove(string key) { if (Exists(key)) Remove(this[key]); }
-        public IEnumerator GetEnumerator() { return All.ToArray().GetEnumerator(); }
+        public SubObjectEnumerator<DockableControlPane> GetEnumerator() { return new SubObjectEnumerator<DockableControlPane>(All); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     // ---------------------------------------------------------------- shown windows

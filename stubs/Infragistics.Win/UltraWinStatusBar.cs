@@ -74,6 +74,7 @@ namespace Infragistics.Win.UltraWinStatusBar
         public void AddRange(UltraStatusPanel[] panels) { foreach (UltraStatusPanel p in panels) Add(p); }
         public void Remove(UltraStatusPanel panel) { if (List.Remove(panel)) { if (panel.Control != null) _bar.Controls.Remove(panel.Control); panel.Bar = null; _bar.PerformLayout(); } }
         public void Clear() { foreach (UltraStatusPanel p in List.Cast<UltraStatusPanel>().ToArray()) Remove(p); }
+        public new SubObjectEnumerator<UltraStatusPanel> GetEnumerator() { return new SubObjectEnumerator<UltraStatusPanel>(Typed<UltraStatusPanel>()); }
     }
 
     /// <summary>The status bar.</summary>

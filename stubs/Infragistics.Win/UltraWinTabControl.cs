@@ -63,6 +63,8 @@ namespace Infragistics.Win.UltraWinTabControl
 
         public UltraTab() { }
         public UltraTab(string key) { Key = key; }
+        /// <summary>A tab that gets a page of its own at once (true) or when it is added to a control.</summary>
+        public UltraTab(bool createTabPage) { if (createTabPage) _page = new UltraTabPageControl { Tab = this }; }
         public UltraTab(string key, string text) : this(key) { _text = text; }
 
         public string Text { get { return _text ?? ""; } set { _text = value; Changed(); } }
@@ -123,6 +125,8 @@ namespace Infragistics.Win.UltraWinTabControl
         public void Remove(string key) { int i = IndexOf(key); if (i >= 0) Remove(this[i]); }
         public void RemoveAt(int index) { Remove(this[index]); }
         public void Clear() { foreach (UltraTab t in List.Cast<UltraTab>().ToArray()) Remove(t); }
+        public class TabEnumerator : SubObjectEnumerator<UltraTab> { internal TabEnumerator(IEnumerable<UltraTab> items) : base(items) { } }
+        public new TabEnumerator GetEnumerator() { return new TabEnumerator(Typed<UltraTab>()); }
     }
 
     /// <summary>The page of one tab.</summary>

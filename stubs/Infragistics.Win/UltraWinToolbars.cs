@@ -347,6 +347,8 @@ namespace Infragistics.Win.UltraWinToolbars
     {
         bool _checked;
         public StateButtonTool(string key) : base(key) { }
+        /// <summary>A state button of an option set: checking it unchecks the others of the set.</summary>
+        public StateButtonTool(string key, string optionSetKey) : base(key) { OptionSetKey = optionSetKey; }
         public StateButtonMenuDisplayStyle MenuDisplayStyle { get; set; }
         public string OptionSetKey { get; set; }
         public bool Checked
@@ -359,6 +361,13 @@ namespace Infragistics.Win.UltraWinToolbars
                 if (_checked == value) return;
                 _checked = value;
                 SharedChanged();
+                UltraToolbarsManager m = ToolbarsManager;
+                if (value && !string.IsNullOrEmpty(OptionSetKey) && m != null)
+                    foreach (ToolBase t in m.Tools)
+                    {
+                        StateButtonTool other = t as StateButtonTool;
+                        if (other != null && other != this && other.OptionSetKey == OptionSetKey) other.Checked = false;
+                    }
             }
         }
         /// <summary>Sets Checked without raising ToolClick.</summary>
@@ -377,7 +386,8 @@ namespace Infragistics.Win.UltraWinToolbars
         }
         internal override void PerformClick()
         {
-            Checked = !Checked;
+            // in an option set a checked button stays checked when clicked again
+            if (!Checked || string.IsNullOrEmpty(OptionSetKey)) Checked = !Checked;
             base.PerformClick();
         }
     }
@@ -945,6 +955,8 @@ namespace Infragistics.Win.UltraWinToolbars
         public void Remove(string key) { int i = IndexOf(key); if (i >= 0) Remove(this[i]); }
         public void RemoveAt(int index) { Remove(this[index]); }
         public void Clear() { foreach (UltraToolbar t in List.ToArray()) Remove(t); }
+        public class ToolbarEnumerator : SubObjectEnumerator<UltraToolbar> { internal ToolbarEnumerator(IEnumerable<UltraToolbar> items) : base(items) { } }
+        public new ToolbarEnumerator GetEnumerator() { return new ToolbarEnumerator(Typed<UltraToolbar>()); }
     }
 
     // ---------------------------------------------------------------- ribbon
@@ -983,6 +995,7 @@ namespace Infragistics.Win.UltraWinToolbars
         public void Remove(string key) { int i = IndexOf(key); if (i >= 0) Remove(this[i]); }
         public void RemoveAt(int index) { Remove(this[index]); }
         public void Clear() { foreach (RibbonGroup g in List.ToArray()) Remove(g); }
+        public new SubObjectEnumerator<RibbonGroup> GetEnumerator() { return new SubObjectEnumerator<RibbonGroup>(Typed<RibbonGroup>()); }
     }
 
     /// <summary>A tab of the ribbon: shown as a menu of the menu strip.</summary>
@@ -1017,6 +1030,7 @@ namespace Infragistics.Win.UltraWinToolbars
         public void Remove(string key) { int i = IndexOf(key); if (i >= 0) Remove(this[i]); }
         public void RemoveAt(int index) { Remove(this[index]); }
         public void Clear() { foreach (RibbonTab t in List.ToArray()) Remove(t); }
+        public new SubObjectEnumerator<RibbonTab> GetEnumerator() { return new SubObjectEnumerator<RibbonTab>(Typed<RibbonTab>()); }
     }
 
     /// <summary>Tabs of the ribbon that show only while their group is visible.</summary>
@@ -1159,7 +1173,8 @@ namespace Infragistics.Win.UltraWinToolbars
             SuspendLayout();
             foreach (Control c in Controls.Cast<Control>().ToArray())
                 if (!strips.Contains(c as ToolStrip)) Controls.Remove(c);
-            for (int i = strips.Count - 1; i >= 0; i--)
+            // the first strip goes to the back of the z-order, so it docks first (outermost)
+            for (int i = 0; i < strips.Count; i++)
             {
                 ToolStrip s = strips[i];
                 s.Dock = Horizontal ? DockStyle.Top : DockStyle.Left;
@@ -1335,8 +1350,20 @@ namespace Infragistics.Win.UltraWinToolbars
             {
                 _pending = true;
                 host.BeginInvoke((MethodInvoker)delegate { _pending = false; if (_dirty && _updateLevel == 0) Rebuild(); });
+                return;
             }
-            else Rebuild();
+            // no window yet: build once when the first one gets its handle
+            Control later = (Control)DockAreas.FirstOrDefault() ?? _container;
+            if (later == null) return;
+            _pending = true;
+            EventHandler handler = null;
+            handler = delegate
+            {
+                later.HandleCreated -= handler;
+                _pending = false;
+                if (_dirty && _updateLevel == 0) Rebuild();
+            };
+            later.HandleCreated += handler;
         }
 
         internal Control FindControl(string name)

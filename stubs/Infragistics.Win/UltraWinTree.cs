@@ -127,6 +127,7 @@ namespace Infragistics.Win.UltraWinTree
         public void AddRange(UltraTreeNodeColumn[] columns) { List.AddRange(columns); }
         public void Remove(UltraTreeNodeColumn column) { List.Remove(column); }
         public void Clear() { List.Clear(); }
+        public new SubObjectEnumerator<UltraTreeNodeColumn> GetEnumerator() { return new SubObjectEnumerator<UltraTreeNodeColumn>(Typed<UltraTreeNodeColumn>()); }
     }
 
     /// <summary>The columns of the cells a node shows.</summary>
@@ -210,7 +211,6 @@ namespace Infragistics.Win.UltraWinTree
         internal NodeSelectableAreaUIElement(UIElement parent, Rectangle rect) : base(parent) { Rect = rect; }
     }
 
-    public class LabelEditNode { }
 
     // ---------------------------------------------------------------- nodes
     public class SelectedNodesCollection : IEnumerable
@@ -226,7 +226,8 @@ namespace Infragistics.Win.UltraWinTree
         /// <summary>Unselects all nodes.</summary>
         public void Clear() { if (Tree != null) Tree.ClearSelection(); else List.Clear(); }
         public void SortByPosition() { List.Sort((a, b) => a.VisibleOrder.CompareTo(b.VisibleOrder)); }
-        public IEnumerator GetEnumerator() { return List.ToArray().GetEnumerator(); }
+        public SubObjectEnumerator<UltraTreeNode> GetEnumerator() { return new SubObjectEnumerator<UltraTreeNode>(List); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     /// <summary>The child nodes of a node or the root nodes of a tree.</summary>
@@ -318,7 +319,8 @@ namespace Infragistics.Win.UltraWinTree
             try { foreach (UltraTreeNode n in _list.ToArray()) Detach(n); }
             finally { if (t != null) t.EndUpdate(); }
         }
-        public IEnumerator GetEnumerator() { return _list.ToArray().GetEnumerator(); }
+        public SubObjectEnumerator<UltraTreeNode> GetEnumerator() { return new SubObjectEnumerator<UltraTreeNode>(_list); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     /// <summary>A node of the tree.</summary>
@@ -513,6 +515,7 @@ namespace Infragistics.Win.UltraWinTree
         Appearance _appearance;
         bool _internalSelect;
         internal bool EditAllowedOnce;
+        const string BlankImage = "_blank";
 
         public UltraTree()
         {
@@ -520,6 +523,8 @@ namespace Infragistics.Win.UltraWinTree
             _selected.Tree = this;
             ColumnSettings = new UltraTreeColumnSettings();
             base.ImageList = _images;
+            _images.Images.Add(BlankImage, new Bitmap(16, 16));
+            ImageKey = SelectedImageKey = BlankImage;
             HideSelection = false;
         }
 
@@ -541,7 +546,25 @@ namespace Infragistics.Win.UltraWinTree
             get { return ShowLines ? NodeConnectorStyle.Dotted : NodeConnectorStyle.None; }
             set { ShowLines = value != NodeConnectorStyle.None; }
         }
-        public Size LeftImagesSize { get { return _images.ImageSize; } set { if (_images.Images.Count == 0) _images.ImageSize = value; } }
+        /// <summary>When the scroll bars show.</summary>
+        public new Scrollbar Scrollable
+        {
+            get { return base.Scrollable ? Scrollbar.ShowIfNeeded : Scrollbar.Hide; }
+            set { base.Scrollable = value != Scrollbar.Hide; }
+        }
+        public Size LeftImagesSize
+        {
+            get { return _images.ImageSize; }
+            set
+            {
+                if (value == _images.ImageSize || value.Width <= 0 || value.Height <= 0) return;
+                _images.ImageSize = value;      // this empties the list: fill it again
+                _images.Images.Clear();
+                _imageKeys.Clear();
+                _images.Images.Add(BlankImage, new Bitmap(value.Width, value.Height));
+                foreach (UltraTreeNode n in _byKey.Values.ToArray()) UpdateNode(n);
+            }
+        }
         public Size RightImagesSize { get { return _images.ImageSize; } }
 
         public new UIElementBorderStyle BorderStyle
@@ -574,17 +597,25 @@ namespace Infragistics.Win.UltraWinTree
         public void BeginInit() { BeginUpdate(); }
         public void EndInit() { EndUpdate(); ApplyOverride(); }
 
-        void ApplyOverride()
+        void ApplyFlags()
         {
             NodeStyle ns = _override.NodeStyle;
-            CheckBoxes = ns == NodeStyle.CheckBox || ns == NodeStyle.CheckBoxTriState;
-            base.LabelEdit = _override.LabelEdit == DefaultableBoolean.True;
+            bool check = ns == NodeStyle.CheckBox || ns == NodeStyle.CheckBoxTriState;
+            if (CheckBoxes != check) CheckBoxes = check;
+            bool edit = _override.LabelEdit == DefaultableBoolean.True;
+            if (base.LabelEdit != edit) base.LabelEdit = edit;
+        }
+
+        void ApplyOverride()
+        {
+            ApplyFlags();
             if (_override.Sort == SortType.Ascending) TreeViewNodeSorter = Comparer<TreeNode>.Create((a, b) => string.Compare(a.Text, b.Text, StringComparison.CurrentCultureIgnoreCase));
             foreach (UltraTreeNode n in _byKey.Values.ToArray()) UpdateNode(n);
         }
 
         internal void Attach(UltraTreeNode node)
         {
+            if (node.Parent == null) ApplyFlags();
             if (node.Key != null) _byKey[node.Key] = node;
             UpdateNode(node);
             foreach (UltraTreeNode c in node.Nodes) Attach(c);
@@ -603,7 +634,7 @@ namespace Infragistics.Win.UltraWinTree
             object img = node.ImageResolved;
             Image image = img as Image;
             if (image == null && img is int && ImageList != null && (int)img >= 0 && (int)img < ImageList.Images.Count) image = ImageList.Images[(int)img];
-            string key = "";
+            string key = BlankImage;
             if (image != null && !_imageKeys.TryGetValue(image, out key))
             {
                 key = "i" + _imageKeys.Count;

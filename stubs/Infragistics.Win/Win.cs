@@ -22,7 +22,6 @@ namespace Infragistics.Win
     public enum UIElementBorderStyle { Default, None, Solid }
     public enum UIElementButtonStyle { Default, Borderless, Button, Flat, FlatBorderless, FlatButton, Office2007RibbonButton, SoftEdge, SystemButtonNormal, VisualStudio2005Toolbar, WindowsVista, WindowsVistaButton }
     public enum ImageBackgroundStyle { Default, Centered, Stretched, Tiled }
-    public enum ScrollButton { Left, Right, Up, Down }
     [Flags] public enum AppearancePropFlags { None = 0, BackColor = 1, ForeColor = 2, Image = 4, ImageBackground = 8, All = 15 }
 
     /// <summary>Static colours of the Office 2003 look.</summary>
@@ -168,7 +167,8 @@ namespace Infragistics.Win
         public void Clear() { _items.Clear(); OnChanged(); }
         public int IndexOf(ValueListItem item) { return _items.IndexOf(item); }
         public bool Contains(ValueListItem item) { return _items.Contains(item); }
-        public IEnumerator GetEnumerator() { return _items.GetEnumerator(); }
+        public Infragistics.Shared.SubObjectEnumerator<ValueListItem> GetEnumerator() { return new Infragistics.Shared.SubObjectEnumerator<ValueListItem>(_items); }
+        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     /// <summary>The list of values a combo box tool offers.</summary>
@@ -186,6 +186,9 @@ namespace Infragistics.Win
     /// <summary>Where a popup is shown.</summary>
     public class PopupInfo
     {
+        public PopupInfo() { }
+        public PopupInfo(Control owner) { Owner = owner; }
+        public Control Owner { get; private set; }
         public Point PreferredLocation { get; set; }
     }
 

@@ -117,6 +117,18 @@ namespace SymeLor.GeoMarketing.Tests.Shared
         }
 
         [Fact]
+        public void LayoutDisplayContext_MapsLayoutRectanglesToPixelsAndBack()
+        {
+            // The example of LayoutDisplayContext.Init: layout 200x100 into pixels (0,0,400,400).
+            LayoutDisplayContext ldc = new LayoutDisplayContext();
+            ldc.Init(new RECTANGLE(0, 0, 400, 400), new Size(200, 100), 1f);
+            Assert.Equal(new Point(0, 300), ldc.ToPixel(new Point(0, 0)));
+            RECTANGLE pixel = ldc.ToPixel(new RECTANGLE(0, 100, 200, 0));
+            Assert.Equal(new RECTANGLE(0, 100, 400, 300), pixel);
+            Assert.Equal(new RECTANGLE(0, 100, 200, 0), ldc.ToLayout(pixel));
+        }
+
+        [Fact]
         public void DelaunayTriangulation_ReturnsTrianglesIndexingTheCallersPoints()
         {
             Point[] points = { new Point(0, 0), new Point(100, 0), new Point(100, 100), new Point(0, 100) };

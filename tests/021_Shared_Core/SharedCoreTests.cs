@@ -97,6 +97,21 @@ namespace SymeLor.GeoMarketing.Tests.SharedCore
         }
 
         [Fact]
+        public void DroppedFolder_StandsForItsFilesAndNamesTheProjectFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "drop-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "a.lay"), "a");
+            string folder;
+            string[] files = Tools.GetDroppedFiles(new System.Windows.Forms.DataObject(System.Windows.Forms.DataFormats.FileDrop, new[] { dir }), out folder);
+            Assert.Equal(new[] { Path.Combine(dir, "a.lay") }, files);
+            Assert.Equal(Path.GetFileName(dir), folder);
+            Assert.Empty(Tools.GetDroppedFiles(new System.Windows.Forms.DataObject(), out folder));
+            Assert.Null(folder);
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
         public void ColumnCodes_RunLikeSpreadsheetColumns()
         {
             Assert.Equal("A", Tools.ColumnIndexToCode(0));

@@ -185,7 +185,7 @@ namespace SymeLor.GeoMarketing.Api.Import
             // matching, 2 means the second.
             int matchMode = 1;
             if (secondPoint) matchMode = 2;
-            return _BackendDataImporter.FindBestMatch(compareValue, matchMode, matchType);
+            return _BackendDataImporter.FindBestMatch(compareValue, matchMode, (SymeLor.GeoMarketing.Interfaces.ImportMatchType)matchType);
         }
 
         /// <summary>
@@ -1096,7 +1096,7 @@ namespace SymeLor.GeoMarketing.Api.Import
                     LayerColumnName = "---";
                 }
             }
-            MatchType = matchColumnConfiguration.MatchType;
+            MatchType = (MatchType)matchColumnConfiguration.MatchType;
             SourceColumnIndex = matchColumnConfiguration.SourceColumnIndex;
             TrimmedCharacters = matchColumnConfiguration.TrimmedCharacters;
             UseAdditionalMatchings = matchColumnConfiguration.UseAdditionalMatchings;
@@ -1131,7 +1131,7 @@ namespace SymeLor.GeoMarketing.Api.Import
                 else
                   mcc.LayerColumn = null;
             }
-            mcc.MatchType = MatchType;
+            mcc.MatchType = (SymeLor.GeoMarketing.Interfaces.ImportMatchType)MatchType;
             mcc.SourceColumnIndex = SourceColumnIndex;
             mcc.TrimmedCharacters = TrimmedCharacters;
             mcc.UseAdditionalMatchings = UseAdditionalMatchings;

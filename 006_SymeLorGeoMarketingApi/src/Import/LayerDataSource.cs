@@ -149,7 +149,7 @@ namespace SymeLor.GeoMarketing.Api.Import
         }
         #region IImportGeoDataSource Members
 
-        public LayerType GeometryType
+        public SymeLor.GeoMarketing.Shared.LayerType GeometryType
         {
             get
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SymeLor.GeoMarketing.Backend.Formulas;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.Interfaces.Backend;
 
 namespace SymeLor.GeoMarketing.Backend.Formulas
 {

@@ -2,7 +2,6 @@ using System;
 
 using SymeLor.GeoMarketing.Backend.Formulas;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.Interfaces.Backend;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Backend.Formulas

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 
-using SymeLor.GeoMarketing.Backend.Util;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.Interfaces.Backend;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Backend.Formulas

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Backend;
-using SymeLor.GeoMarketing.Backend.LowLevel;
 
 namespace SymeLor.GeoMarketing.Backend.Formulas {
     /// <summary>

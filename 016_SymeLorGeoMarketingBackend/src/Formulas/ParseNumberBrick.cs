@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using SymeLor.GeoMarketing.Backend.Formulas;
-using SymeLor.GeoMarketing.Backend.Util;
-using SymeLor.GeoMarketing.Interfaces.Backend;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
 

@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 
 using SymeLor.GeoMarketing.Backend.Formulas;
-using SymeLor.GeoMarketing.Backend.Formulas.Aggregators;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.Interfaces.Backend;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Backend.Util;
 
 using System.Globalization;
 

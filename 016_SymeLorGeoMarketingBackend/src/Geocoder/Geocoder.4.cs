@@ -1,6 +1,5 @@
 namespace SymeLor.GeoMarketing.Backend.Geocoder
 {
-    using SymeLor.GeoMarketing.Backend.LowLevelBackend;
     using SymeLor.GeoMarketing.Interfaces;
     using SymeLor.GeoMarketing.Shared;
     using System;

@@ -6,11 +6,6 @@ using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Shared;
 using System.Drawing;
 using System.Text.RegularExpressions;
-using SymeLor.GeoMarketing.Shared.SerializableExpression;
-using SymeLor.GeoMarketing.Shared.Indexing;
-using SymeLor.GeoMarketing.Shared.Indexing.Limiting;
-using SymeLor.GeoMarketing.Backend.Helpers.VDB;
-using SymeLor.GeoMarketing.Shared.qt;
 
 namespace SymeLor.GeoMarketing.Backend.Geocoder
 {

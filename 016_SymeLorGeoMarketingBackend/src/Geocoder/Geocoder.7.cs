@@ -1,9 +1,6 @@
-using SymeLor.GeoMarketing.Backend.LowLevel;
-using SymeLor.GeoMarketing.Backend.StatisticsBase;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Compatibility;
-using SymeLor.GeoMarketing.IdCodecModule;
 
 namespace SymeLor.GeoMarketing.Backend.Geocoder
 {

@@ -1,12 +1,9 @@
 using System;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.Interfaces.Projects;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Backend.Projects;
 using System.Drawing;
 using System.Collections.Generic;
 using SymeLor.GeoMarketing.LowLevelBackend;
-using SymeLor.GeoMarketing.LowLevelBackend.Projects;
 
 namespace SymeLor.GeoMarketing.Backend.Renderers
 {

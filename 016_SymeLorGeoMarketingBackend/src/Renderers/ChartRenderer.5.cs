@@ -2,7 +2,6 @@
 using System;
 using System.Drawing;
 using SymeLor.GeoMarketing.LowLevelBackend;
-using SymeLor.GeoMarketing.Backend.ChartClasses;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
 

@@ -9,7 +9,6 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
     using SymeLor.GeoMarketing.Interfaces;
 	using SymeLor.GeoMarketing.Shared;
 	using SymeLor.GeoMarketing.LowLevelBackend;
-    using SymeLor.GeoMarketing.Backend.Filters;
 	
 
     /// <summary>

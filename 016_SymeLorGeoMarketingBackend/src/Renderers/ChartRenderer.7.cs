@@ -6,7 +6,6 @@ using SymeLor.GeoMarketing.Compatibility;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Filters;
-using SymeLor.GeoMarketing.Filters.AppRotation;
 
 using Infragistics.Documents.Reports.Report;
 using Infragistics.Documents.Reports.Graphics;

@@ -4,11 +4,8 @@ using System.IO;
 using System.Drawing;
 
 using SymeLor.GeoMarketing.Backend;
-using SymeLor.GeoMarketing.Backend.BackendConverter;
-using SymeLor.GeoMarketing.Lib.IO;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Lib.Xml;
 
 namespace SymeLor.GeoMarketing.Backend.Renderers
 {

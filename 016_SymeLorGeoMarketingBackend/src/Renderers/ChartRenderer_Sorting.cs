@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using SymeLor.GeoMarketing.Backend.Salamander;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Interfaces.Map;
 using SymeLor.GeoMarketing.Filters;
 
 namespace SymeLor.GeoMarketing.Backend.Renderers

@@ -3293,7 +3293,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				_data.SourceLayerKey = Tools.CreateResourceKey(ProjectResourceType.Layer, keyRewriteTable[Tools.GetIntKey(_data.SourceLayerKey)]);
 		}
 
-		public void ExportResources(Stream destination, Compatibility.ObjectOrderDictionary exportedKeyTable, out object exportHints, List<IProjectMember> exportedMembers)
+		public void ExportResources(Stream destination, ObjectOrderDictionary exportedKeyTable, out object exportHints, List<IProjectMember> exportedMembers)
 		{
 			//nothing
 			exportHints = null;

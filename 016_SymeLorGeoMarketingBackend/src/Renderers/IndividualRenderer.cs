@@ -10,7 +10,6 @@ using SymeLor.GeoMarketing;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Backend;
-using SymeLor.GeoMarketing.Backend.Exceptions;
 
 namespace SymeLor.GeoMarketing.Backend.Renderers
 {

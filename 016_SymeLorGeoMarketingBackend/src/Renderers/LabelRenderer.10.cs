@@ -8,7 +8,6 @@ using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Backend;
 using SymeLor.GeoMarketing.LowLevelBackend;
-using SymeLor.GeoMarketing.LowLevelBackend.DataAccess;
 
 namespace SymeLor.GeoMarketing.Backend.Renderers
 {

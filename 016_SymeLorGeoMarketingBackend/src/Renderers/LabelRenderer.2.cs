@@ -5,21 +5,15 @@ using System.Drawing;
 using System.Drawing.Design;
 using SymeLor.GeoMarketing.Shared;
 using Transaction = SymeLor.GeoMarketing.Backend.Transaction;
-using PersistenceEngineConstants = SymeLor.GeoMarketing.Backend.PersistenceEngineConstants;
-using LayerType = SymeLor.GeoMarketing.Interfaces.LayerType;
-using LayerGeneralInfo = SymeLor.GeoMarketing.Interfaces.LayerGeneralInfo;
 using ILayerRenderer = SymeLor.GeoMarketing.Interfaces.ILayerRenderer;
-using ILayerEditor = SymeLor.GeoMarketing.Interfaces.ILayerEditor;
 
 using ProjectMember = SymeLor.GeoMarketing.Backend.ProjectMember;
 using MapLayer = SymeLor.GeoMarketing.Backend.MapLayer;
-using ProjectDatabase = SymeLor.GeoMarketing.Backend.ProjectDatabase;
 using Layer = SymeLor.GeoMarketing.Backend.Layer;
 
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Compatibility;
 using System.Linq;
-using SymeLor.GeoMarketing.Backend.Database;
 
 namespace SymeLor.GeoMarketing.Backend.Renderers
 {

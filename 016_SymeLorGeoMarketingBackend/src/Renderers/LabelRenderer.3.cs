@@ -8,10 +8,7 @@ using System.Drawing;
 using System.Web.UI;
 using System.IO;
 using System.Web;
-using SymeLor.GeoMarketing.Backend.Renderers.Waiters;
-using SymeLor.GeoMarketing.Backend.Thunks;
 using SymeLor.GeoMarketing.LowLevelBackend;
-using ErrorEventArgs = SymeLor.GeoMarketing.Backend.Renderers.Waiters.ErrorEventArgs;
 
 
 namespace SymeLor.GeoMarketing.Backend.Renderers

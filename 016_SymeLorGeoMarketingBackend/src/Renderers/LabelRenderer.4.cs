@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Drawing;
-using SymeLor.GeoMarketing.Backend.Interfaces;
 using Interfaces = SymeLor.GeoMarketing.Interfaces;
 using Shared = SymeLor.GeoMarketing.Shared;
 using LowLevelBackend = SymeLor.GeoMarketing.LowLevelBackend;

@@ -8,9 +8,7 @@ using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using Math = System.Math;
 
-using SymeLor.GeoMarketing.Backend.Collections.Draw;
 using SymeLor.GeoMarketing.LowLevelBackend;
-using SymeLor.GeoMarketing.LowLevelBackend.DataStructures;
 #endregion using directives
 
 

@@ -7,7 +7,6 @@ using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Filters;
 using SymeLor.GeoMarketing.LowLevelBackend;
-using Infragistics.Documents.Report.Layout;
 using SymeLor.GeoMarketing.Projections;
 
 namespace SymeLor.GeoMarketing.Backend.Renderers

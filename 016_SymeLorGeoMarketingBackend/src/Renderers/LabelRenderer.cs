@@ -8,10 +8,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Xml;
 
-using LabelSearch = SymeLor.GeoMarketing.Shared.LayerSearch<SymeLor.GeoMarketing.Shared.RECTANGLE>;
 
-using LabelEntry = SymeLor.GeoMarketing.Shared.QuadTree<SymeLor.GeoMarketing.Shared.Vector2D, SymeLor.GeoMarketing.Backend.Renderers.LabelNode>.QuadTreeEntry;
-using LabelArray = SymeLor.GeoMarketing.Shared.QuadTree<SymeLor.GeoMarketing.Shared.Vector2D, SymeLor.GeoMarketing.Backend.Renderers.LabelNode>;
 
 namespace SymeLor.GeoMarketing.Backend.Renderers
 {

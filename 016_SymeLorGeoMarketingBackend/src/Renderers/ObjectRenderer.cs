@@ -13,10 +13,7 @@ using SymeLor.GeoMarketing.LowLevelBackend;                             // DrawM
 using SymeLor.GeoMarketing.Projections;
 using SymeLor.GeoMarketing.Shared;                                      // Geometrie-Datentypen
 using SymeLor.GeoMarketing.Backend;
-using SymeLor.GeoMarketing.Backend.Conversions;
-using SymeLor.GeoMarketing.Backend.MapEx;
 using SymeLor.GeoMarketing.Backend.Renderers;
-using SymeLor.GeoMarketing.Backend.XmlIo;
 using SymeLor.GeoMarketing.Interfaces;
 
 namespace SymeLor.GeoMarketing.Backend.Renderers

@@ -2,14 +2,9 @@ using SymeLor.GeoMarketing.Shared;
 using System.Data.OleDb;
 using Infragistics.Documents.Report.Report;
 using Infragistics.Documents.Report.Text;
-using Infragistics.Documents.Report.Graphics;
 using Color = System.Drawing.Color;
 using PointF = System.Drawing.PointF;
-using Infragistics.Documents.Excel;
 using Infragistics.Documents.Report;
-using Infragistics.Documents.Report.Layout;
-using SymeLor.GeoMarketing.Backend.Renderers.SingleData;
-using SymeLor.GeoMarketing.Backend.Renderers.IndividualData;
 
 namespace SymeLor.GeoMarketing.Backend.Renderers
 {

@@ -2,18 +2,9 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Xml.XPath;
-using SymeLor.GeoMarketing.Backend.Data;
-using SymeLor.GeoMarketing.Backend.Database;
-using SymeLor.GeoMarketing.Backend.Magic;
-using SymeLor.GeoMarketing.Backend.Utility;
-using SymeLor.GeoMarketing.DocumentService;
 using SymeLor.GeoMarketing.Filters;
-using SymeLor.GeoMarketing.Geometries;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Projections;
-using SymeLor.GeoMarketing.Projections.Concrete;
-using SymeLor.GeoMarketing.Shared.EnumTypes;
-using SymeLor.GeoMarketing.Shared.Settings.Device;
 
 namespace SymeLor.GeoMarketing.Backend.Renderers
 {

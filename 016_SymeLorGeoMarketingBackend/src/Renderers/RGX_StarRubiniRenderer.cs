@@ -1,6 +1,5 @@
 using System.Runtime.InteropServices;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.LowLevelBackend.Aggregates;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Backend.Renderers

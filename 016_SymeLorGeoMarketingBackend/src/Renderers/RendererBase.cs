@@ -6,7 +6,6 @@ using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
 using System.Linq;
-using InterfaceResources = SymeLor.GeoMarketing.Interfaces.Resources;
 using System.Xml;
 using System.Xml.XPath;
 using ThreadSync = SymeLor.GeoMarketing.Shared.ThreadSync;

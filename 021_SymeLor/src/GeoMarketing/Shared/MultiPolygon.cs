@@ -336,47 +336,18 @@ namespace SymeLor.GeoMarketing.Shared
 			foreach (PolygonF p in _polygons)
 				result.AddPolygon(new PolygonF(Rotate(p.Points, origin, cos, sin)));
 			foreach (RectF r in _ellipses)
-				result.AddPolygon(new PolygonF(Rotate(EllipseOutline(r), origin, cos, sin)));
+				result.AddPolygon(new PolygonF(Rotate(ToPointF(Tools.CalcEllipseArc(r, 0, 360, 361)), origin, cos, sin)));
 			foreach (RoundRectDescriptionF rr in _roundRects)
-				result.AddPolygon(new PolygonF(Rotate(RoundRectOutline(rr), origin, cos, sin)));
+				result.AddPolygon(new PolygonF(Rotate(ToPointF(Tools.CalcRoundRectPolygon(rr.Rectangle, rr.RoundRadius, true)), origin, cos, sin)));
 			result.UpdateBox();
 			return result;
 		}
 
-		/// <summary>
-		/// The ellipse inside r as a closed ring of 361 points.
-		/// </summary>
-		private static PointF[] EllipseOutline(RectF r)
+		private static PointF[] ToPointF(PointD[] points)
 		{
-			PointF[] result = new PointF[361];
-			double cx = (r.Left + r.Right) / 2.0, cy = (r.Top + r.Bottom) / 2.0;
-			double rx = (r.Right - r.Left) / 2.0, ry = (r.Top - r.Bottom) / 2.0;
-			for (int i = 0; i <= 360; i++)
-			{
-				double a = i * Math.PI / 180.0;
-				result[i] = new PointF((float)(cx + rx * Math.Cos(a)), (float)(cy + ry * Math.Sin(a)));
-			}
-			return result;
-		}
-
-		/// <summary>
-		/// The rounded rectangle as a ring: a quarter circle of RoundRadius (at most half the
-		/// shorter side) at each corner.
-		/// </summary>
-		private static PointF[] RoundRectOutline(RoundRectDescriptionF rr)
-		{
-			RectF r = Normalized(rr.Rectangle);
-			double radius = Math.Min(Math.Abs(rr.RoundRadius), Math.Min(r.AbsWidth, r.AbsHeight) / 2.0);
-			double[][] centres = {
-				new double[] { r.Right - radius, r.Top - radius }, new double[] { r.Left + radius, r.Top - radius },
-				new double[] { r.Left + radius, r.Bottom + radius }, new double[] { r.Right - radius, r.Bottom + radius } };
-			PointF[] result = new PointF[4 * 10];
-			for (int c = 0; c < 4; c++)
-				for (int i = 0; i < 10; i++)
-				{
-					double a = (c * 90 + i * 10) * Math.PI / 180.0;
-					result[c * 10 + i] = new PointF((float)(centres[c][0] + radius * Math.Cos(a)), (float)(centres[c][1] + radius * Math.Sin(a)));
-				}
+			PointF[] result = new PointF[points.Length];
+			for (int i = 0; i < points.Length; i++)
+				result[i] = points[i].ToPointF();
 			return result;
 		}
 

@@ -56,7 +56,7 @@ namespace SymeLor.GeoMarketing.Shared
 
         /// <summary>
         /// Creates the next level below this one; it replaces a previous child. The child can be
-        /// cancelled when this progress can.
+        /// cancelled when this progress can, and counts as cancelled while this one is.
         /// </summary>
         public Progress CreateChild(string id, int minimum, int maximum)
         {
@@ -67,7 +67,6 @@ namespace SymeLor.GeoMarketing.Shared
         {
             Progress child = new Progress(id, minimum, maximum, 0, canCancel);
             child._parent = this;
-            child._cancelled = _cancelled;
             _child = child;
             return child;
         }

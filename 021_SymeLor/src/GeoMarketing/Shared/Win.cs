@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -9,8 +10,9 @@ namespace SymeLor.GeoMarketing.Shared
     /// <summary>
     /// Win32 calls (user32, gdi32, odbc32) and their constants, with the Windows values. On
     /// Windows each call goes to its library. Elsewhere (Mono on Linux) user32 and gdi32 do not
-    /// exist: window calls act on the managed control of the handle, input is read from the
-    /// managed mouse and keyboard state, and the XOR rubber-band drawing calls draw nothing.
+    /// exist: window calls act on the managed control of the handle, input messages are taken
+    /// from the managed message loop, GetAsyncKeyState reads the managed mouse and modifier
+    /// state, and the XOR rubber-band drawing calls draw nothing.
     /// ODBC goes to the platform's ODBC library where one is installed, else it fails with
     /// SQL_ERROR.
     /// </summary>
@@ -70,52 +72,64 @@ namespace SymeLor.GeoMarketing.Shared
 
         #region user32: input and windows
 
-        // Managed replacement of the message queue where there is no user32: the capture window
-        // and the last mouse state seen, from which mouse messages are made.
+        // Without user32 the input messages are taken out of the managed message loop: while
+        // PeekMessage lets the pending window events run, a message filter keeps the mouse and
+        // key messages (they are not dispatched, as with PM_REMOVE) for PeekMessage to return.
+        private static readonly Queue<MSG> _messages = new Queue<MSG>();
+        private static readonly InputMessageFilter _inputFilter = new InputMessageFilter();
         private static Control _capture;
-        private static MouseButtons _lastButtons;
-        private static Point _lastPosition;
 
         /// <summary>
-        /// Without user32 the pending window events are processed and the change of the mouse
-        /// state since the last call is returned as one message (button up or down, or a move),
-        /// with lParam in client coordinates of hWnd or of the capture window.
+        /// Without user32 the pending window events are processed first and the next mouse or
+        /// key message among them is returned, or 0 when there is none.
         /// </summary>
         public static int PeekMessage(ref MSG msg, IntPtr hWnd, uint wMsgFilterMin, uint wMsgFilterMax, uint wRemoveMsg)
         {
             if (IsWindows) return NativeMethods.PeekMessage(ref msg, hWnd, wMsgFilterMin, wMsgFilterMax, wRemoveMsg);
 
-            Application.DoEvents();
-            MouseButtons buttons = Control.MouseButtons;
-            Point position = Control.MousePosition;
-            uint message;
-            if ((_lastButtons & MouseButtons.Left) != 0 && (buttons & MouseButtons.Left) == 0) message = WM_LBUTTONUP;
-            else if ((_lastButtons & MouseButtons.Left) == 0 && (buttons & MouseButtons.Left) != 0) message = WM_LBUTTONDOWN;
-            else if ((_lastButtons & MouseButtons.Middle) != 0 && (buttons & MouseButtons.Middle) == 0) message = WM_MBUTTONUP;
-            else if ((_lastButtons & MouseButtons.Middle) == 0 && (buttons & MouseButtons.Middle) != 0) message = WM_MBUTTONDOWN;
-            else if (position != _lastPosition) message = WM_MOUSEMOVE;
-            else return 0;
-            if (wMsgFilterMax != 0 && (message < wMsgFilterMin || message > wMsgFilterMax)) return 0;
-
-            if ((wRemoveMsg & PM_REMOVE) != 0)
+            if (_messages.Count == 0)
             {
-                _lastButtons = buttons;
-                _lastPosition = position;
+                Application.AddMessageFilter(_inputFilter);
+                try
+                {
+                    Application.DoEvents();
+                }
+                finally
+                {
+                    Application.RemoveMessageFilter(_inputFilter);
+                }
             }
-            Control target = hWnd != IntPtr.Zero ? Control.FromHandle(hWnd) : _capture;
-            Point client = target != null ? target.PointToClient(position) : position;
-            int keys = ((buttons & MouseButtons.Left) != 0 ? (int)KeyStateFlags.MK_LBUTTON : 0)
-                | ((buttons & MouseButtons.Middle) != 0 ? (int)KeyStateFlags.MK_MBUTTON : 0)
-                | ((Control.ModifierKeys & Keys.Shift) != 0 ? (int)KeyStateFlags.MK_SHIFT : 0)
-                | ((Control.ModifierKeys & Keys.Control) != 0 ? (int)KeyStateFlags.MK_CONTROL : 0);
-            msg.hwnd = target != null ? target.Handle : IntPtr.Zero;
-            msg.message = message;
-            msg.wParam = new IntPtr(keys);
-            msg.lParam = WinTools.PointToLParam(client);
-            msg.time = (uint)Environment.TickCount;
-            msg.pt.X = position.X;
-            msg.pt.Y = position.Y;
+            if (_messages.Count == 0)
+                return 0;
+            MSG next = _messages.Peek();
+            if ((wMsgFilterMax != 0 && (next.message < wMsgFilterMin || next.message > wMsgFilterMax))
+                || (hWnd != IntPtr.Zero && next.hwnd != hWnd))
+                return 0;
+            if ((wRemoveMsg & PM_REMOVE) != 0)
+                _messages.Dequeue();
+            msg = next;
             return 1;
+        }
+
+        private class InputMessageFilter : IMessageFilter
+        {
+            public bool PreFilterMessage(ref Message m)
+            {
+                bool key = m.Msg >= WM_KEYDOWN && m.Msg <= 0x0109;
+                bool mouse = m.Msg >= WM_MOUSEFIRST && m.Msg <= 0x020E;
+                if (!key && !mouse)
+                    return false;
+                MSG msg = new MSG();
+                msg.hwnd = m.HWnd;
+                msg.message = (uint)m.Msg;
+                msg.wParam = m.WParam;
+                msg.lParam = m.LParam;
+                msg.time = (uint)Environment.TickCount;
+                msg.pt.X = Control.MousePosition.X;
+                msg.pt.Y = Control.MousePosition.Y;
+                _messages.Enqueue(msg);
+                return true;
+            }
         }
 
         public static IntPtr SetCapture(IntPtr hWnd)
@@ -125,8 +139,6 @@ namespace SymeLor.GeoMarketing.Shared
             IntPtr previous = _capture != null ? _capture.Handle : IntPtr.Zero;
             _capture = Control.FromHandle(hWnd);
             if (_capture != null) _capture.Capture = true;
-            _lastButtons = Control.MouseButtons;
-            _lastPosition = Control.MousePosition;
             return previous;
         }
 
@@ -136,6 +148,7 @@ namespace SymeLor.GeoMarketing.Shared
 
             if (_capture != null) _capture.Capture = false;
             _capture = null;
+            _messages.Clear();
             return true;
         }
 
@@ -255,10 +268,13 @@ namespace SymeLor.GeoMarketing.Shared
             return 0;
         }
 
-        public static bool DeleteObject(IntPtr hObject)
+        /// <summary>
+        /// Nonzero when the object was deleted (the Win32 BOOL).
+        /// </summary>
+        public static int DeleteObject(IntPtr hObject)
         {
             if (IsWindows) return NativeMethods.DeleteObject(hObject);
-            return true;
+            return 1;
         }
 
         public static IntPtr SelectObject(IntPtr hdc, IntPtr hObject)
@@ -389,7 +405,7 @@ namespace SymeLor.GeoMarketing.Shared
             [DllImport("gdi32.dll")]
             public static extern int SelectClipRgn(IntPtr hdc, IntPtr hrgn);
             [DllImport("gdi32.dll")]
-            public static extern bool DeleteObject(IntPtr hObject);
+            public static extern int DeleteObject(IntPtr hObject);
             [DllImport("gdi32.dll")]
             public static extern IntPtr SelectObject(IntPtr hdc, IntPtr hObject);
             [DllImport("gdi32.dll")]

@@ -316,7 +316,7 @@ namespace SymeLor.GeoMarketing.Api
             borderPoints = null;
             int colIndex = -1;
             RECTANGLE validSpace = new RECTANGLE();
-            return oTable.GetTableSelectionMode(page.InternalPage, p, ref borderPoints, ref colIndex, ref validSpace);
+            return oTable.GetTableSelectionMode(page.InternalPage, p, out borderPoints, out colIndex, out validSpace);
         }
 
         /// <summary>
@@ -333,7 +333,7 @@ namespace SymeLor.GeoMarketing.Api
             borderPoints = null;
             colIndex = -1;
             validSpace = new RECTANGLE();
-            return oTable.GetTableSelectionMode(page.InternalPage, p, ref borderPoints, ref colIndex, ref validSpace);
+            return oTable.GetTableSelectionMode(page.InternalPage, p, out borderPoints, out colIndex, out validSpace);
 
         }
 

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
-using Backup;
-using Projections;
 
 namespace SymeLor.GeoMarketing.Backend
 {

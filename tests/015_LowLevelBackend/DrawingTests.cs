@@ -1,0 +1,53 @@
+using System.Drawing;
+using SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.LowLevelBackend
+{
+    /// <summary>
+    /// The DrawManager as the renderers use it: pens and brushes set up from descriptions, an
+    /// object collected in a buffer, then drawn into the pixel canvas.
+    /// </summary>
+    public class DrawingTests
+    {
+        [Fact]
+        public unsafe void DrawManager_FillsAPolygonAndStrokesItsOutline()
+        {
+            // layout 0..1000 (Y up) onto 100 x 100 pixels: 10 layout units per pixel
+            LayoutDisplayContext ldc = new LayoutDisplayContext();
+            ldc.Init(new RECTANGLE(0, 1000, 1000, 0), new RECTANGLE(0, 0, 100, 100), 1f);
+            using (CacheManager cm = new CacheManager())
+            using (DrawManager dm = new DrawManager(ldc, 100, 100, 96f, cm, false))
+            using (DrawManagerBuffer buffer = dm.CreateBuffer())
+            {
+                dm.LayerType = LayerType.Polygon;
+                BrushDescription brush = BrushDescription.CreateDefault();
+                brush.Type = BrushType.Solid;
+                brush.Foreground = Color.Red;
+                dm.InitBrushes(1);
+                dm.SetupBrush(0, brush);
+                PenDescription pen = PenDescription.CreateDefault();
+                pen.Parts[0].Foreground = Color.Blue;
+                pen.Size = 40; // 4 pixels
+                dm.InitPens(1);
+                dm.SetupPen(0, pen);
+
+                Point[] square = { new Point(200, 800), new Point(800, 800), new Point(800, 200), new Point(200, 200) };
+                dm.ClearObject(buffer);
+                fixed (Point* p = square)
+                    dm.AddLayoutPoints(p, square.Length, buffer);
+                dm.EndPart(buffer);
+                dm.DrawObject(0, -1, 0, buffer);
+
+                using (Bitmap result = dm.Result)
+                {
+                    Assert.Equal(Color.Red.ToArgb(), result.GetPixel(50, 50).ToArgb());
+                    Assert.Equal(Color.Blue.ToArgb(), result.GetPixel(20, 50).ToArgb());
+                    Assert.Equal(Color.Blue.ToArgb(), result.GetPixel(50, 79).ToArgb());
+                    Assert.Equal(Color.White.ToArgb(), result.GetPixel(5, 5).ToArgb());
+                }
+            }
+        }
+    }
+}
