@@ -440,7 +440,10 @@ namespace SymeLor.GeoMarketing.Api
         Polygon = 0,
         Line = 1,
         Point = 2,
-        Object = 3
+        Object = 3,
+        // Names another version gave to these layer types.
+        Region = Polygon,
+        Individual = Object
     }
 
     public enum LayoutClickType {
@@ -901,7 +904,9 @@ namespace SymeLor.GeoMarketing.Api
     public enum RgMapLegendItemType
     {
         MapItem = 0,
-        FreeText = 1
+        FreeText = 1,
+        // The name another version gave to map items.
+        Item = MapItem
     }
 
     /// <summary>

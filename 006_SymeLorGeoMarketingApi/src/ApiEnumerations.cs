@@ -376,7 +376,9 @@ namespace SymeLor.GeoMarketing.Api
         PercentOfMaximum,
         BarAbsolute,
         BarDistanceFromAverage,
-        BarLogarithmic
+        BarLogarithmic,
+        // The name another version gave to plain values.
+        Regular = Absolute
     };
 
     /// <summary>
@@ -483,7 +485,9 @@ namespace SymeLor.GeoMarketing.Api
         /// <summary>
         /// Counts the amount of matching linked values.
         /// </summary>
-        LinkCount
+        LinkCount,
+        // The name another version gave to plain values without calculation.
+        Values = None
     }
 
     /// <summary>
@@ -681,7 +685,12 @@ namespace SymeLor.GeoMarketing.Api
         /// <summary>
         /// Unknown type of information
         /// </summary>
-        Unknown
+        Unknown,
+
+        /// <summary>
+        /// The height of a 3D presentation (as other versions name it).
+        /// </summary>
+        Height
     };
 
     /// <summary>

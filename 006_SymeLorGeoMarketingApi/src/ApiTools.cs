@@ -1292,7 +1292,7 @@ namespace SymeLor.GeoMarketing.Api
 					return LabelVisibilityMode.Invisible;
 				case Shared.LabelVisibility.OverlapControl:
 					return LabelVisibilityMode.OverlapControl;
-				case Shared.LabelVisibility.Visible:
+				case Shared.LabelVisibility.AlwaysVisible:
 					return LabelVisibilityMode.Visible;
 				default:
 					return LabelVisibilityMode.Undefined;
@@ -1306,7 +1306,7 @@ namespace SymeLor.GeoMarketing.Api
 				case LabelVisibilityMode.Invisible:
 					return Shared.LabelVisibility.Invisible;
 				case LabelVisibilityMode.Visible:
-					return Shared.LabelVisibility.Visible;
+					return Shared.LabelVisibility.AlwaysVisible;
 				case LabelVisibilityMode.OverlapControl:
 					return Shared.LabelVisibility.OverlapControl;
 				// Undefined visibility is stored as Invisible.

@@ -294,7 +294,7 @@ namespace SymeLor.GeoMarketing.Filters
 		{
 			// Every public entry point first checks the feature flag. In Import, the return null
 			// for a bad file comes only after this check.
-			if(FeatureManager.SupportsFeature(Features.GPXImport) == false)
+			if(FeatureManager.SupportsFeature(FeatureNames.GPXImport) == false)
 				throw new NotSupportedException();
 
 			// CanImport reads the file, so this check also rejects files whose XML has no gpx
@@ -1173,7 +1173,7 @@ namespace SymeLor.GeoMarketing.Filters
 		///<returns>The type of the layer that will be created.</returns>
 		public LayerType PreviewType(string filename)
 		{
-			if(FeatureManager.SupportsFeature(Features.GPXImport) == false)
+			if(FeatureManager.SupportsFeature(FeatureNames.GPXImport) == false)
 				throw new NotSupportedException();
 
 			if (File.Exists(filename) == false || CanImport(filename) == false)
@@ -1275,7 +1275,7 @@ namespace SymeLor.GeoMarketing.Filters
 		///<returns>A dictionary containing the gpx metadata of the file.</returns>
 		public IDictionary<string, string> GetMetadataPreview(string filename)
 		{
-			if(FeatureManager.SupportsFeature(Features.GPXImport) == false)
+			if(FeatureManager.SupportsFeature(FeatureNames.GPXImport) == false)
 				throw new NotSupportedException();
 
 			if (File.Exists(filename) == false || CanImport(filename) == false)
@@ -1530,7 +1530,7 @@ namespace SymeLor.GeoMarketing.Filters
 		///  A <see cref="BoundingBox"/></returns>
 		public BoundingBox GetBoundingBox(string filename)
 		{
-			if(FeatureManager.SupportsFeature(Features.GPXImport) == false)
+			if(FeatureManager.SupportsFeature(FeatureNames.GPXImport) == false)
 				throw new NotSupportedException();
 			
 			if (File.Exists(filename) == false || CanImport(filename) == false)
@@ -1623,7 +1623,7 @@ namespace SymeLor.GeoMarketing.Filters
 		/// </returns>
 		public bool CanImport(string filename)
 		{
-			if (FeatureManager.SupportsFeature(Features.GPXImport) == false)
+			if (FeatureManager.SupportsFeature(FeatureNames.GPXImport) == false)
 				return false;
 
 			// The extension check is case-insensitive via invariant upper-casing, so ".Gpx" is
@@ -1737,7 +1737,7 @@ namespace SymeLor.GeoMarketing.Filters
 											 int wptSymbolLength, int wptTypeLength, int wptTimeLength, int wptLinkLength) // point layer
 		{
 			pointLayer = project.CreateLayer(
-				StringManager.GetString(Strings.Layername_GPX_Point, layerName),
+				StringManager.GetString(nameof(FilterStrings.Layername_GPX_Point), layerName),
 				LayerType.Point, targetFolder);
 
 			pointLayer.StartTransaction("");
@@ -2053,7 +2053,7 @@ namespace SymeLor.GeoMarketing.Filters
 		                                ref int currentObjectNumber, int rteNameLength, int rteCommentLength, int rteDescriptionLength,
 											 int rteSourceLength, int rteTypeLength, int rteLinkLength)
 		{
-			lineLayer = project.CreateLayer(StringManager.GetString(Strings.Layername_GPX_Route, layerName),
+			lineLayer = project.CreateLayer(StringManager.GetString(nameof(FilterStrings.Layername_GPX_Route), layerName),
 				                                LayerType.Line, targetFolder);
 			lineLayer.StartTransaction("");
 			try
@@ -2275,7 +2275,7 @@ namespace SymeLor.GeoMarketing.Filters
 		                                          ref int currentObjectNumber, int trkNameLength, int trkCommentLength, int trkDescriptionLength,
 												  int trkSourceLength, int trkTypeLength, int trkLinkLength)
 		{
-			lineLayer = project.CreateLayer(StringManager.GetString(Strings.Layername_GPX_Track, layerName),
+			lineLayer = project.CreateLayer(StringManager.GetString(nameof(FilterStrings.Layername_GPX_Track), layerName),
 			                                     LayerType.Line, targetFolder);
 
 			lineLayer.StartTransaction("");

@@ -10,6 +10,8 @@ namespace SymeLor.GeoMarketing.Filters {
     using SymeLor.GeoMarketing.Compatibility;
     using System.Collections.Generic;
     using Shared.Compression;
+    using Ionic.Zip;
+    using ExtractExistingFileAction = Ionic.Zip.ExtractExistingFileAction;
     #region KMLImportFilter Class
 
     public class KMLImportFilter : IImportFilter {
@@ -1929,7 +1931,7 @@ namespace SymeLor.GeoMarketing.Filters {
                 polygonLayer.DefaultRenderer = project.CreateLayerRenderer(1, polygonLayer);
                 polygonLayer.DefaultLabelRenderer = project.CreateLayerRenderer(2, polygonLayer);
                 polygonLayer.DefaultLabelRenderer.SetParameter("COLUMNS", columnIds);
-                polygonLayer.AllocationHint(polygonHilbertCodes.Count, polygonLayer.ColumnCount, geoBlockSize);
+                polygonLayer.AllocationHint(polygonHilbertCodes.Count, polygonLayer.ColumnCount, geoBlockSize, 0);
 
                 // important values
                 BoundingBox geoBBox = BoundingBox.CreateEmptyBoundingBox();
@@ -2094,7 +2096,7 @@ namespace SymeLor.GeoMarketing.Filters {
                 lineLayer.DefaultRenderer = project.CreateLayerRenderer(1, lineLayer);
                 lineLayer.DefaultLabelRenderer = project.CreateLayerRenderer(2, lineLayer);
                 lineLayer.DefaultLabelRenderer.SetParameter("COLUMNS", columnIds);
-                lineLayer.AllocationHint(lineHilbertCodes.Count, lineLayer.ColumnCount, geoBlockSize);
+                lineLayer.AllocationHint(lineHilbertCodes.Count, lineLayer.ColumnCount, geoBlockSize, 0);
 
                 // important values
                 BoundingBox geoBBox = BoundingBox.CreateEmptyBoundingBox();
@@ -2243,7 +2245,7 @@ namespace SymeLor.GeoMarketing.Filters {
                 pointLayer.DefaultRenderer = project.CreateLayerRenderer(1, pointLayer);
                 pointLayer.DefaultLabelRenderer = project.CreateLayerRenderer(2, pointLayer);
                 pointLayer.DefaultLabelRenderer.SetParameter("COLUMNS", columnIds);
-                pointLayer.AllocationHint(pointHilbertCodes.Count, pointLayer.ColumnCount, geoBlockSize);
+                pointLayer.AllocationHint(pointHilbertCodes.Count, pointLayer.ColumnCount, geoBlockSize, 0);
 
                 // important values
                 BoundingBox geoBBox = BoundingBox.CreateEmptyBoundingBox();

@@ -524,9 +524,10 @@ namespace SymeLor.GeoMarketing.Filters
                 // TransformPoint. The default is the identity.
                 double[] transform = { 1, 1, 0, 0 };
                 ColumnDescription[] cols = new ColumnDescription[] { };
+                string tok;
                 do
                 {
-                    string tok = ReadToken(sr, true);
+                    tok = ReadToken(sr, true);
                     if (tok.Equals("COORDSYS"))
                     {
                         tok = ReadToken(sr, true);

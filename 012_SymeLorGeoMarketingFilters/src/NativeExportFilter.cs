@@ -156,7 +156,7 @@ namespace SymeLor.GeoMarketing.Filters {
                 // The 12 bytes are reserved for the metadata block pointer written at the end of
                 // the header. Non-empty layer metadata adds its 4-byte magic plus its state size.
                 var metaSize = 12;
-                IMetadataDictionary metadata = layer.Metadata;
+                IMetadataDictionary metadata = (IMetadataDictionary)layer.Metadata;
                 if (!metadata.Empty) {
                     metaSize += 4 + metadata.GetStateSize();
                 }
@@ -289,7 +289,7 @@ namespace SymeLor.GeoMarketing.Filters {
                 // Unlike the stream export for plain layers, no 12-byte pointer is reserved here,
                 // so the offset is 160 with empty metadata and no item metadata block is written.
                 var metaSize = 0;
-                IMetadataDictionary metadata = layer.Metadata;
+                IMetadataDictionary metadata = (IMetadataDictionary)layer.Metadata;
                 if (!metadata.Empty) {
                     metaSize = 4 + metadata.GetStateSize();
                 }

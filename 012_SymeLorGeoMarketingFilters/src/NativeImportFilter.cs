@@ -375,7 +375,7 @@ namespace SymeLor.GeoMarketing.Filters
 
 			try
 			{
-				using (FileProgressUpdater fileProgressUpdater = new FileProgressUpdater(fs, progressParam))
+				FileProgressUpdater fileProgressUpdater = new FileProgressUpdater(fs, progressParam);
 				{
 					List<ILayer> layers = new List<ILayer>();
 					IDictionary<string, IProjectMember> members = null;

@@ -77,6 +77,11 @@ namespace SymeLor.GeoMarketing.Interfaces
         ColumnAggregationMode AggregationMode { get; set; }
 
         /// <summary>
+        /// Whether the column's statistics are kept up to date on each change; switched off during bulk imports.
+        /// </summary>
+        bool StatCalculationActive { get; set; }
+
+        /// <summary>
         /// Gets or sets a column value. The object type corresponds to the column
         /// type:
         /// <br/>for layer columns: 

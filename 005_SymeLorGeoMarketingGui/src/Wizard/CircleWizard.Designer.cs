@@ -41,11 +41,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.FirstStepName = "CirclesStart";
-            this.Logo = global::SymeLor.GeoMarketing.Gui.Properties.IconResources.circles_64;
+            this.Logo = global::SymeLor.GeoMarketing.Gui.IconResources.circles_64;
             this.Name = "CircleWizard";
             this.ShowInTaskbar = false;
-            this.SideBarImage = global::SymeLor.GeoMarketing.Gui.Properties.WizardResources.wizard;
-            this.SideBarLogo = global::SymeLor.GeoMarketing.Gui.Properties.IconResources.circles_64;
+            this.SideBarImage = global::SymeLor.GeoMarketing.Gui.WizardResources.wizard;
+            this.SideBarLogo = global::SymeLor.GeoMarketing.Gui.IconResources.circles_64;
             this.LoadSteps += new System.EventHandler(this.ZonesWizard_LoadSteps);
             this.ResumeLayout(false);
 

@@ -10,12 +10,7 @@ using System.Windows.Forms;
 
 #region GeoMarketing
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Common;
-using SymeLor.GeoMarketing.Api.Exceptions;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Api.MappingTools;
-using SymeLor.GeoMarketing.Api.GPLAdapterInterface;
-using SymeLor.GeoMarketing.Api.Runtime.ClusterEngine;
 #endregion
 
 namespace SymeLor.GeoMarketing.RegioControls

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
-using Cursors = MyResources.Cursors;
 
 namespace SymeLor.GeoMarketing.RegioControls
 {
@@ -17,7 +16,7 @@ namespace SymeLor.GeoMarketing.RegioControls
         {
             OnlyClicked = false;
             if (_Layout == null) return;
-            pictLayout.Cursor = Cursors.Move;
+            pictLayout.Cursor = MyResources.Cursors.Move;
             // The projection is read before tracking starts and is passed to the layer, which
             // converts the projected shift vector back into its own coordinates.
             Projection tmpProjection = objectLayer.Map.Projection;
@@ -30,7 +29,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             coordFeedTool.SetRectangleChangeDelegates(FbtDel_TrackRectangleChanging, FbtDel_TrackRectangleChanged);
             coordFeedTool.UseLimitRectangle = false;
             coordFeedTool.SetCheckMousePositionAndBoxDelegate(FbtDel_CheckMousePositionAndBox_SetCursor
-                , Cursors.Move);
+                , MyResources.Cursors.Move);
             _LayoutTrackType = LayoutTrackType.Shift;
             // Calculate using normal Feedback
             MultiPolygonF multiPolys = GetPolygonsOfSelectedObjects(objectLayer);
@@ -40,7 +39,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             if (shiftVector.x != 0 || shiftVector.y != 0)
                 objectLayer.Layer.ShiftObjectLayerElements(objectLayer.Layer.SelectedKeys,
                     shiftVector, tmpProjection);
-            pictLayout.Cursor = Cursors.CanMove;
+            pictLayout.Cursor = MyResources.Cursors.CanMove;
             // OnlyClicked is true only for a press with no movement that was not cancelled, so the
             // caller can treat it as a plain click (for example, to change the selection) instead
             // of a drag.
@@ -424,7 +423,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 FeedbackTool coordFeedTool = new FeedbackTool(maplayer.Map.Rectangle, _DisplayContext);
                 coordFeedTool.UseLimitRectangle = false;
                 coordFeedTool.SetCheckMousePositionAndBoxDelegate(FbtDel_CheckMousePositionAndBox_SetCursor,
-                    Cursors.CanMove);
+                    MyResources.Cursors.CanMove);
                 Vector ResultVector = coordFeedTool.Shift(ClickPointL, pictLayout, multiPoly3Dfull);
                 if (ResultVector.x != 0 || ResultVector.y != 0)
                 {
@@ -563,7 +562,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 FeedbackTool coordFeedTool = new FeedbackTool(maplayer.Map.Rectangle, _DisplayContext);
                 coordFeedTool.UseLimitRectangle = false;
                 coordFeedTool.SetCheckMousePositionDelegate(FbtDel_CheckMousePosition_SetCursor,
-                    Cursors.ShiftPointInPoly);
+                    MyResources.Cursors.ShiftPointInPoly);
                 Vector shiftVector = coordFeedTool.ShiftPolyPoint(movePoint, trackBorder, pictLayout);
                 if (shiftVector.x != 0 || shiftVector.y != 0)
                 {

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
+using LayoutDisplayContext = SymeLor.GeoMarketing.Api.LayoutDisplayContext;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 
