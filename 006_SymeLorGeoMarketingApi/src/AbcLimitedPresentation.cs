@@ -132,5 +132,73 @@ namespace SymeLor.GeoMarketing.Api
             }
         }
 
-    }
+    
+        /// <summary>
+        /// True if the value and limit columns of the presentation exist in the layer.
+        /// </summary>
+        public bool ColumnsValid()
+        {
+            AbcLimitedPresentationDescription description = GetDescription();
+            return MapLayer.Layer.Columns[description.ColumnKey] != null && MapLayer.Layer.Columns[description.LimitColumnKey] != null;
+        }
+
+        /// <summary>
+        /// Returns for each range how many objects fall into it, the ABC classes being formed
+        /// within the limit column's groups.
+        /// </summary>
+        public int[] CountObjectsInAbcRanges(string columnKey, string limitColumnKey, Range[] ranges, RangeBoundsMode boundsMode)
+        {
+            Column column = MapLayer.Layer.Columns[columnKey];
+            if (column == null)
+                throw new RegioApplicationException(ExceptionReason.NoSuchColumn1, columnKey);
+            Column limitColumn = MapLayer.Layer.Columns[limitColumnKey];
+            if (limitColumn == null)
+                throw new RegioApplicationException(ExceptionReason.NoSuchColumn1, limitColumnKey);
+            if (ranges.Length <= 0 || ranges.Length > 100)
+                throw new RegioApplicationException(ExceptionReason.NumberOfParameterOutOfRange2, 1, (short)100);
+            return (int[])Renderer.GetParameter("PARTITION_COUNT", new object[] { column.BackendColumn.ColumnID, limitColumn.BackendColumn.ColumnID, Layer.ToCategories(ranges, boundsMode) });
+        }
+
+        /// <summary>
+        /// Creates histogram data for the values of a column within the limit column's groups.
+        /// </summary>
+        public void CreateHistogram(string columnKey, string limitColumnKey, uint[] heights, out decimal minimum, out decimal maximum)
+        {
+            Column column = MapLayer.Layer.Columns[columnKey];
+            if (column == null)
+                throw new RegioApplicationException(ExceptionReason.NoSuchColumn1, columnKey);
+            Column limitColumn = MapLayer.Layer.Columns[limitColumnKey];
+            if (limitColumn == null)
+                throw new RegioApplicationException(ExceptionReason.NoSuchColumn1, limitColumnKey);
+            HistogramReply hist = (HistogramReply)Renderer.GetParameter("HISTOGRAM", new object[] { column.BackendColumn.ColumnID, limitColumn.BackendColumn.ColumnID, heights.Length });
+            hist.Heights.CopyTo(heights, 0);
+            minimum = hist.Minimum;
+            maximum = hist.Maximum;
+        }
+
+        /// <summary>
+        /// Fills the default legend title, subtitle and range texts into the description.
+        /// </summary>
+        public AbcLimitedPresentationDescription GetDefaultLegendTexts(AbcLimitedPresentationDescription description)
+        {
+            Column column = MapLayer.Layer.Columns[description.ColumnKey];
+            if (column == null)
+                throw new RegioApplicationException(ExceptionReason.NoSuchColumn1, description.ColumnKey);
+            Column limitColumn = MapLayer.Layer.Columns[description.LimitColumnKey];
+            if (limitColumn == null)
+                throw new RegioApplicationException(ExceptionReason.NoSuchColumn1, description.LimitColumnKey);
+            if (description.Ranges == null || description.Ranges.Length == 0 || description.Ranges.Length > 100)
+                throw new RegioApplicationException(ExceptionReason.NumberOfParameterOutOfRange2, 1, (short)100);
+            AbcRendererData data = new AbcRendererData();
+            data.ColumnID = column.BackendColumn.ColumnID;
+            data.GroupByColumnID = limitColumn.BackendColumn.ColumnID;
+            data.BoundInclusionMode = ApiTools.ToInterfaces(description.RangeBoundsMode);
+            data.Categories = Layer.ToCategories(description.Ranges, description.RangeBoundsMode);
+            AbcRendererData reply = (AbcRendererData)Renderer.GetParameter("LEGEND_DEFAULT_TEXTS", new object[] { data });
+            description.LegendTitle = reply.LegendTitle;
+            description.LegendSubtitle = reply.LegendSubtitle;
+            description.LegendRangeStrings = reply.CategoryCaptions;
+            return description;
+        }
+}
 }

@@ -315,7 +315,7 @@ namespace SymeLor.GeoMarketing.Api
 
         internal static ColumnCalculationMode ToApiColumnCalculationMode(ColumnAggregationMode am, bool linked)
         {
-            // For linked columns the Link variants are used, and LinkCount and LinkFirstValue are
+            // For linked columns the Link variants are used, and Count and FirstValue are
             // valid.
             if (linked)
             {
@@ -329,17 +329,14 @@ namespace SymeLor.GeoMarketing.Api
                         return ColumnCalculationMode.LinkMinimum;
                     case ColumnAggregationMode.Sum:
                         return ColumnCalculationMode.LinkSum;
-                    case ColumnAggregationMode.LinkCount:
+                    case ColumnAggregationMode.Count:
                         return ColumnCalculationMode.LinkCount;
-                    case ColumnAggregationMode.LinkFirstValue:
+                    case ColumnAggregationMode.FirstValue:
                         return ColumnCalculationMode.LinkFirstValue;
                     case ColumnAggregationMode.Formula:
                         return ColumnCalculationMode.Formula;
-                    // The modes AutoCalc, Logarithm, Sqare and NoAggregation have no API
-                    // counterpart, so they collapse to None.
-                    case ColumnAggregationMode.AutoCalc:
-                    case ColumnAggregationMode.Logarithm:
-                    case ColumnAggregationMode.Sqare:
+                    // NoAggregation and the other modes have no API counterpart, so they
+                    // collapse to None.
                     case ColumnAggregationMode.NoAggregation:
                     default:
                         return ColumnCalculationMode.None;
@@ -357,16 +354,13 @@ namespace SymeLor.GeoMarketing.Api
                         return ColumnCalculationMode.AggregationMinimum;
                     case ColumnAggregationMode.Sum:
                         return ColumnCalculationMode.AggregationSum;
-                    case ColumnAggregationMode.LinkCount:
-                    case ColumnAggregationMode.LinkFirstValue:
-                        // LinkCount and LinkFirstValue only exist for linked columns. An unlinked
+                    case ColumnAggregationMode.Count:
+                    case ColumnAggregationMode.FirstValue:
+                        // Count and FirstValue only exist for linked columns. An unlinked
                         // column with one of these modes is rejected.
                         throw new ArgumentException("Value not legal for unlinked columns");
                     case ColumnAggregationMode.Formula:
                         return ColumnCalculationMode.Formula;
-                    case ColumnAggregationMode.AutoCalc:
-                    case ColumnAggregationMode.Logarithm:
-                    case ColumnAggregationMode.Sqare:
                     case ColumnAggregationMode.NoAggregation:
                     default:
                         return ColumnCalculationMode.None;
@@ -399,9 +393,9 @@ namespace SymeLor.GeoMarketing.Api
                 case ColumnCalculationMode.Formula:
                     return ColumnAggregationMode.Formula;
                 case ColumnCalculationMode.LinkCount:
-                    return ColumnAggregationMode.LinkCount;
+                    return ColumnAggregationMode.Count;
                 case ColumnCalculationMode.LinkFirstValue:
-                    return ColumnAggregationMode.LinkFirstValue;
+                    return ColumnAggregationMode.FirstValue;
                 case ColumnCalculationMode.None:
                 default:
                     return ColumnAggregationMode.NoAggregation;
@@ -415,7 +409,7 @@ namespace SymeLor.GeoMarketing.Api
 				case AttributeUpdateType.All:
 					return PenDescription.UpdateFlags.All;
 				case AttributeUpdateType.OnlySize:
-					return PenDescription.UpdateFlags.Size;
+					return PenDescription.UpdateFlags.TotalSize;
 				case AttributeUpdateType.OnlyType:
 					// The value is cast directly to the flags type. It is not built from named
 					// members.
@@ -475,15 +469,15 @@ namespace SymeLor.GeoMarketing.Api
             switch (style)
             {
                 case ColumnDisplayStyle.Absolute:
-                    return ColumnDisplayMode.Absolute;
+                    return ColumnDisplayMode.NumAbsolute;
                 case ColumnDisplayStyle.DistanceFromAverageAbsolute:
-                    return ColumnDisplayMode.DistanceFromAverageAbsolute;
+                    return ColumnDisplayMode.NumDistanceFromAverage;
                 case ColumnDisplayStyle.DistanceFromAveragePercent:
-                    return ColumnDisplayMode.DistanceFromAveragePercent;
+                    return ColumnDisplayMode.NumPercentFromAverage;
                 case ColumnDisplayStyle.PercentOfMaximum:
-                    return ColumnDisplayMode.PercentOfMax;
+                    return ColumnDisplayMode.NumPercentOfMaxValue;
                 case ColumnDisplayStyle.PercentOfSum:
-                    return ColumnDisplayMode.PercentOfSum;
+                    return ColumnDisplayMode.NumPercentOfSum;
                 case ColumnDisplayStyle.BarAbsolute:
                     return ColumnDisplayMode.BarAbsolute;
                 case ColumnDisplayStyle.BarDistanceFromAverage:
@@ -491,7 +485,7 @@ namespace SymeLor.GeoMarketing.Api
                 case ColumnDisplayStyle.BarLogarithmic:
                     return ColumnDisplayMode.BarLogarithmic;
                 default:
-                    return ColumnDisplayMode.Absolute;
+                    return ColumnDisplayMode.NumAbsolute;
             }
         }
 
@@ -499,15 +493,15 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			switch (mode)
 			{
-				case ColumnDisplayMode.Absolute:
+				case ColumnDisplayMode.NumAbsolute:
 					return ColumnDisplayStyle.Absolute;
-				case ColumnDisplayMode.DistanceFromAverageAbsolute:
+				case ColumnDisplayMode.NumDistanceFromAverage:
 					return ColumnDisplayStyle.DistanceFromAverageAbsolute;
-				case ColumnDisplayMode.DistanceFromAveragePercent:
+				case ColumnDisplayMode.NumPercentFromAverage:
 					return ColumnDisplayStyle.DistanceFromAveragePercent;
-				case ColumnDisplayMode.PercentOfMax:
+				case ColumnDisplayMode.NumPercentOfMaxValue:
 					return ColumnDisplayStyle.PercentOfMaximum;
-				case ColumnDisplayMode.PercentOfSum:
+				case ColumnDisplayMode.NumPercentOfSum:
 					return ColumnDisplayStyle.PercentOfSum;
 				case ColumnDisplayMode.BarAbsolute:
 					return ColumnDisplayStyle.BarAbsolute;
@@ -608,7 +602,7 @@ namespace SymeLor.GeoMarketing.Api
 			mapLegendItem.Text = rgMapLegendItem.Text;
 			mapLegendItem.MapItemKey = ToBackendMapLayerKey(rgMapLegendItem.MapItemKey);
 			mapLegendItem.TextStyle = rgMapLegendItem.HeadingLevel;
-			if(mapLegendItem.TextStyle == SymeLor.GeoMarketing.Interfaces.MapLegendStyle.Individual)
+			if(mapLegendItem.TextStyle == SymeLor.GeoMarketing.Shared.LegendTextStyle.Individual)
 			{	
 				// Scale to layout units
 				FontDescription individualFont = rgMapLegendItem.Font.InternalFont;
@@ -635,7 +629,7 @@ namespace SymeLor.GeoMarketing.Api
 			regionalMapLegendItem.Text = mapLegendItem.Text;
 			regionalMapLegendItem.MapItemKey = ToApiMapLayerKey(mapLegendItem.MapItemKey);
 			regionalMapLegendItem.HeadingLevel = mapLegendItem.TextStyle;
-			if(mapLegendItem.TextStyle == SymeLor.GeoMarketing.Interfaces.MapLegendStyle.Individual)
+			if(mapLegendItem.TextStyle == SymeLor.GeoMarketing.Shared.LegendTextStyle.Individual)
 			{
 				// Scale size from layout units to points
 				RgFont individualFont = new RgFont(mapLegendItem.IndividualFont);
@@ -1101,11 +1095,24 @@ namespace SymeLor.GeoMarketing.Api
 			return (Shared.ImportAction)cia;
 		}
 
+		/// <summary>
+		/// The import format of a column is a format provider in the API. Where the shared
+		/// configuration keeps it as a culture name, these convert between the two.
+		/// </summary>
+		static IFormatProvider ToFormatProvider(IFormatProvider format) { return format; }
+		static IFormatProvider ToFormatProvider(string cultureName) { return String.IsNullOrEmpty(cultureName) ? null : System.Globalization.CultureInfo.GetCultureInfo(cultureName); }
+		static void SetFormat(out IFormatProvider target, IFormatProvider format) { target = format; }
+		static void SetFormat(out string target, IFormatProvider format)
+		{
+			System.Globalization.CultureInfo culture = format as System.Globalization.CultureInfo;
+			target = culture == null ? null : culture.Name;
+		}
+
 		internal static ImportColumnMatching ToApi(ImportColumnConfig icc)
 		{
 			ImportColumnMatching icm = new ImportColumnMatching();
 			icm.TargetColumnName = icc.TargetColName;
-			icm.Format = icc.Format;
+			icm.Format = ToFormatProvider(icc.Format);
 			icm.TargetColumnKey = ToApiColumnKey(icc.TargetColKey);
 			icm.SourceColumnName = icc.SourceColName;
 			icm.SourceColumnIndex = icc.SourceColIndex;
@@ -1118,7 +1125,7 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			ImportColumnConfig icc = new ImportColumnConfig();
 			icc.TargetColName = icm.TargetColumnName;
-			icc.Format = icm.Format;
+			SetFormat(out icc.Format, icm.Format);
 			icc.TargetColKey = ToBackendColumnKey(icm.TargetColumnKey);
 			icc.SourceColName = icm.SourceColumnName;
 			icc.SourceColIndex = icm.SourceColumnIndex;
@@ -1220,11 +1227,11 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			switch(lpType)
 			{
-				case Shared.LabelPositionType.ObjectAligned:
+				case Shared.LabelPositionType.Aligned:
 					return LabelAlignmentType.ObjectAligned;
 				case Shared.LabelPositionType.Free:
 					return LabelAlignmentType.Free;
-				case Shared.LabelPositionType.FreeWithLine:
+				case Shared.LabelPositionType.FreeWithAnchor:
 					return LabelAlignmentType.FreeWithLine;
 				case Shared.LabelPositionType.OnLine:
 					return LabelAlignmentType.OnLine;
@@ -1242,11 +1249,11 @@ namespace SymeLor.GeoMarketing.Api
 				case LabelAlignmentType.Undefined:
 					return Shared.LabelPositionType.Free;
 				case LabelAlignmentType.ObjectAligned:
-					return Shared.LabelPositionType.ObjectAligned;
+					return Shared.LabelPositionType.Aligned;
 				case LabelAlignmentType.Free:
 					return Shared.LabelPositionType.Free;
 				case LabelAlignmentType.FreeWithLine:
-					return Shared.LabelPositionType.FreeWithLine;
+					return Shared.LabelPositionType.FreeWithAnchor;
 				case LabelAlignmentType.OnLine:
 					return Shared.LabelPositionType.OnLine;
 				default: 
@@ -1502,13 +1509,13 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			switch(staggerType)
 			{
-				case SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Equal:
+				case SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Staggered:
 					return AttributeSizingMode.Equal;
-				case SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Scaled:
+				case SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Constant:
 					return AttributeSizingMode.Scaled;
-				case SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Range:
+				case SymeLor.GeoMarketing.Interfaces.SizeStaggerType.None:
 					return AttributeSizingMode.RangeDefined;
-				case SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Attribute:
+				case SymeLor.GeoMarketing.Interfaces.SizeStaggerType.UseIndividual:
 					return AttributeSizingMode.LayerDefined;
 				default:
 					return AttributeSizingMode.Undefined;
@@ -1520,19 +1527,19 @@ namespace SymeLor.GeoMarketing.Api
 			switch(mode)
 			{
 				case AttributeSizingMode.Undefined:
-					return SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Undefined;
-				// The mapping is by name, not by value: Range corresponds to RangeDefined and
-				// Attribute to LayerDefined.
+					return SymeLor.GeoMarketing.Interfaces.SizeStaggerType.None;
+				// Range defined sizes come from the ranges themselves, so the backend changes no
+				// size (None); layer defined sizes come from the layer's values (UseIndividual).
 				case AttributeSizingMode.Equal:
-					return SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Equal;
+					return SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Staggered;
 				case AttributeSizingMode.Scaled:
-					return SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Scaled;
+					return SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Constant;
 				case AttributeSizingMode.RangeDefined:
-					return SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Range;
+					return SymeLor.GeoMarketing.Interfaces.SizeStaggerType.None;
 				case AttributeSizingMode.LayerDefined:
-					return SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Attribute;
+					return SymeLor.GeoMarketing.Interfaces.SizeStaggerType.UseIndividual;
 				default:
-					return SymeLor.GeoMarketing.Interfaces.SizeStaggerType.Undefined;
+					return SymeLor.GeoMarketing.Interfaces.SizeStaggerType.None;
 			}
 		}
 

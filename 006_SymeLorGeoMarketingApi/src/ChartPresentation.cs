@@ -98,5 +98,63 @@ namespace SymeLor.GeoMarketing.Api
                     return 0;
             }
         }
-    }
+    
+        /// <summary>
+        /// Number of columns the chart type needs, 0 when it takes any number.
+        /// </summary>
+        public int GetRequiredColumnCount(ChartType type)
+        {
+            return GetRequiredColumnCountStatic(type, false);
+        }
+
+        /// <summary>
+        /// True if every column the charts show exists in the layer.
+        /// </summary>
+        public bool ColumnsValid()
+        {
+            foreach (ChartDescription chart in GetDescription().ChartDescriptions)
+            {
+                foreach (string key in chart.ColumnKeys)
+                {
+                    if (key != int.MinValue.ToString() && MapLayer.Layer.Columns[key] == null)
+                        return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Returns the key of the object whose chart is at a layout point, -1 if none.
+        /// </summary>
+        public int GetObjectKeyAt(System.Drawing.Point layoutPoint)
+        {
+            return (int)Renderer.GetParameter("KEYAT", layoutPoint, MapLayer.InternalMixin);
+        }
+
+        /// <summary>
+        /// Returns the rectangle of the chart of an object.
+        /// </summary>
+        public RECTANGLE GetChartRectangle(int objectKey)
+        {
+            RectF rect = (RectF)Renderer.GetParameter("RECTANGLE", new object[] { objectKey, MapLayer.InternalMixin });
+            return new RECTANGLE(rect);
+        }
+
+        /// <summary>
+        /// Fills the default legend title and subtitle into the description.
+        /// </summary>
+        public ChartPresentationDescription GetDefaultLegendTexts(ChartPresentationDescription description)
+        {
+            ChartRendererData data = new ChartRendererData();
+            SizeFixationType fixation = MapLayer.HasConstantSymbols ? SizeFixationType.Layout : SizeFixationType.Geo;
+            data.PartialCharts = new SymeLor.GeoMarketing.Interfaces.ChartDescription[description.ChartDescriptions.Length];
+            for (int i = 0; i < description.ChartDescriptions.Length; i++)
+                data.PartialCharts[i] = ApiTools.ToInterfaces(description.ChartDescriptions[i], fixation);
+            data.AdjustLegendAutomatically = description.UseDefaultLegendItemStrings;
+            ChartRendererData reply = (ChartRendererData)Renderer.GetParameter("LEGEND_DEFAULT_TEXTS", new object[] { data });
+            description.LegendTitle = reply.LegendTitle;
+            description.LegendSubtitle = reply.LegendSubtitle;
+            return description;
+        }
+}
 }

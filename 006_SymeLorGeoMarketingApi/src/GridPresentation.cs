@@ -106,5 +106,39 @@ namespace SymeLor.GeoMarketing.Api
             }
         }
 
-    }
+    
+        /// <summary>
+        /// True if the column of the presentation exists in the layer.
+        /// </summary>
+        public bool IsColumnValid()
+        {
+            return MapLayer.Layer.Columns[GetDescription().ColumnKey] != null;
+        }
+
+        /// <summary>
+        /// Returns the width and height of a grid cell in kilometres.
+        /// </summary>
+        public System.Drawing.SizeF GetGridSizeKm()
+        {
+            return (System.Drawing.SizeF)Renderer.GetParameter("GRIDSIZE_KM");
+        }
+
+        /// <summary>
+        /// Fills the default legend title and subtitle into the description.
+        /// </summary>
+        public GridPresentationDescription GetDefaultLegendTexts(GridPresentationDescription description)
+        {
+            Column column = MapLayer.Layer.Columns[description.ColumnKey];
+            if (column == null)
+                throw new RegioApplicationException(ExceptionReason.NoSuchColumn1, description.ColumnKey);
+            GridRendererData data = new GridRendererData();
+            data.ColumnID = column.BackendColumn.ColumnID;
+            data.BoundInclusionMode = ApiTools.ToInterfaces(description.RangeBoundsMode);
+            data.Categories = Layer.ToCategories(description.Ranges, description.RangeBoundsMode);
+            GridRendererData reply = (GridRendererData)Renderer.GetParameter("LEGEND_DEFAULT_TEXTS", new object[] { data });
+            description.LegendTitle = reply.LegendTitle;
+            description.LegendSubtitle = reply.LegendSubtitle;
+            return description;
+        }
+}
 }

@@ -490,6 +490,35 @@ namespace SymeLor.GeoMarketing.Api
 			return geoObject == null ? new Point[0][] : geoObject.GetCoords();
 		}
 
+		/// <summary>Gets the length of a line object.</summary>
+		public double GetGeoLength(int index) { return _backendLayer.GetGeoLength(index); }
+
+		/// <summary>Gets the summed length of line objects.</summary>
+		public double GetGeoLength(int[] indices)
+		{
+			double length = 0;
+			foreach (int index in indices)
+				length += _backendLayer.GetGeoLength(index);
+			return length;
+		}
+
+		/// <summary>Gets the key of the object at an index; an invalid index (such as the constant keys) is returned as it is.</summary>
+		public int GetObjectKey_AllowInvalidIndex(int index)
+		{
+			return IsObjectIndexValid(index) ? GetObjectKey(index) : index;
+		}
+
+		/// <summary>True if an object has the key.</summary>
+		public bool ObjectKeyExists(int key) { return GetObjectIndex(key) >= 0; }
+
+		/// <summary>Replaces the geometry of an object.</summary>
+		public void SetGeoObjectCoordinates(int index, Point[][] parts)
+		{
+			UnboundGeoObject geoObject = new UnboundGeoObject(parts, Centroid(parts));
+			geoObject.Repair(_backendLayer.Type);
+			_backendLayer.SetGeoObject(index, geoObject);
+		}
+
 		/// <summary>Gets the key of the polygon at a geo point, -1 if there is none.</summary>
 		public int GetPolygonKeyAt(Point geoPoint) { return _backendLayer.GetPolygonKeyAt(geoPoint); }
 
@@ -576,6 +605,62 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			int index = _backendLayer.AddPolyline(projection.InternalProjection.Unproject(polyline, new Point[polyline.Length]));
 			return GetObjectLayerElement(index);
+		}
+
+		/// <summary>Adds a rectangle element, given in map coordinates of the projection.</summary>
+		public LayoutElement AddRectangle(RectF mapRect, Projection projection)
+		{
+			return GetObjectLayerElement(_backendLayer.AddRectangle(mapRect, projection.InternalProjection));
+		}
+
+		/// <summary>Adds a rectangle element with round corners.</summary>
+		public LayoutElement AddRoundRectangle(RectF mapRect, float roundRadius, Projection projection)
+		{
+			return GetObjectLayerElement(_backendLayer.AddRoundedRectangle(mapRect, roundRadius, projection.InternalProjection));
+		}
+
+		/// <summary>Adds an ellipse element.</summary>
+		public LayoutElement AddEllipse(RectF mapRect, Projection projection)
+		{
+			return GetObjectLayerElement(_backendLayer.AddEllipse(mapRect, projection.InternalProjection));
+		}
+
+		/// <summary>Adds a text element.</summary>
+		public TextElement AddText(RectF mapRect, Projection projection, string text, RgFont font)
+		{
+			return (TextElement)GetObjectLayerElement(_backendLayer.AddText(mapRect, projection.InternalProjection, text, font.InternalFont,
+				ApiTools.ToBackendTextElementCategory(TextElementCategory.Standard)));
+		}
+
+		/// <summary>Adds an image element from image data.</summary>
+		public ImageElement AddImage(RectF mapRect, Projection projection, byte[] imageData)
+		{
+			return (ImageElement)GetObjectLayerElement(_backendLayer.AddImage(mapRect, projection.InternalProjection, imageData));
+		}
+
+		/// <summary>Adds an image element from an image file.</summary>
+		public ImageElement AddImage(RectF mapRect, Projection projection, string filename)
+		{
+			return (ImageElement)GetObjectLayerElement(_backendLayer.AddImage(mapRect, projection.InternalProjection, filename));
+		}
+
+		/// <summary>Adds an OLE element from a data object (drag and drop, clipboard).</summary>
+		public OleElement AddOleObject(RectF mapRect, System.Runtime.InteropServices.ComTypes.IDataObject dataObject, Projection projection)
+		{
+			return (OleElement)GetObjectLayerElement(_backendLayer.AddOleObject(mapRect, projection.InternalProjection, dataObject));
+		}
+
+		/// <summary>Adds an OLE element from the insert object dialog.</summary>
+		public OleElement AddOleObject(RectF mapRect, SymeLor.GeoMarketing.Shared.WinTypes.OLEUIINSERTOBJECT oleData, byte[] filenameBuffer, Projection projection, out bool activateImmediately)
+		{
+			return (OleElement)GetObjectLayerElement(_backendLayer.AddOleObject(mapRect, projection.InternalProjection, oleData, filenameBuffer, out activateImmediately));
+		}
+
+		/// <summary>Groups elements of an object layer.</summary>
+		public GroupElement GroupElements(int[] keys)
+		{
+			int key = _backendLayer.Group(keys);
+			return (GroupElement)SearchObjectLayerElement(key);
 		}
 
 		/// <summary>Gets the element of an object layer at an object index.</summary>

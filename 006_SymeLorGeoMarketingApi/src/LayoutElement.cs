@@ -434,7 +434,7 @@ namespace SymeLor.GeoMarketing.Api
 					// replaced by FixedLayoutUnits.
 					pd.Size = (float)SymeLor.GeoMarketing.Shared.UnitConverter.MmToLayoutUnits(pd.Size);
 					if (pd.Fixation == 0)
-						pd.Fixation = SymeLor.GeoMarketing.Shared.SizeFixationType.FixedLayoutUnits;
+						pd.Fixation = SymeLor.GeoMarketing.Shared.SizeFixationType.Layout;
 					((IDrawnLayoutElement)_backendElement).Pen = pd;
 					// Records the last used pen on the layout. An object layer element returns
 					// earlier, before Layout is used.
@@ -742,10 +742,10 @@ namespace SymeLor.GeoMarketing.Api
 
 			// Only attribute, content, position and size changes are forwarded. Other change bits
 			// raise no event.
-			if ((x & LayoutElementChangeTypes.ChangedAttributes) > 0 ||
-				(x & LayoutElementChangeTypes.ChangedContent) > 0 ||
-				(x & LayoutElementChangeTypes.ChangedPosition) > 0 ||
-				(x & LayoutElementChangeTypes.ChangedSize) > 0)
+			if ((x & (LayoutElementChangeTypes.PenChanged | LayoutElementChangeTypes.BrushChanged | LayoutElementChangeTypes.ShadowChanged | LayoutElementChangeTypes.FontChanged | LayoutElementChangeTypes.AlignmentChanged | LayoutElementChangeTypes.RoundnessChanged | LayoutElementChangeTypes.TransparencyChanged)) > 0 ||
+				(x & LayoutElementChangeTypes.DataChanged) > 0 ||
+				(x & LayoutElementChangeTypes.SizeOrPositionChanged) > 0 ||
+				(x & LayoutElementChangeTypes.SizeOrPositionChanged) > 0)
 			{
 				// The event names the container that holds the element, either the layer or the
 				// layout.

@@ -349,9 +349,9 @@ namespace SymeLor.GeoMarketing.Api
             IL.LayoutElementChangeTypes types = (IL.LayoutElementChangeTypes)changes;
             base.BackendElementChanged(sender, changes, causedByYou, data);
 
-            if ((types & IL.LayoutElementChangeTypes.RemovedMapLayer) != 0
-                || (types & IL.LayoutElementChangeTypes.Map_UnRegistered) != 0
-                || (types & IL.LayoutElementChangeTypes.Map_Removed) != 0
+            if ((types & IL.LayoutElementChangeTypes.MapLayersChanged) != 0
+                || (types & IL.LayoutElementChangeTypes.LinkChanged) != 0
+                || (types & IL.LayoutElementChangeTypes.LinkChanged) != 0
                 )
             {
                 ProjectResource parent;
@@ -404,7 +404,7 @@ namespace SymeLor.GeoMarketing.Api
 				{
 					// Only items with an individual style without properties carry their own font,
 					// so only these fonts are scaled.
-					if (items[i].TextStyle == IL.MapLegendItemTextStyle.IndividualStyleWithoutProperties)
+					if (items[i].TextStyle == SymeLor.GeoMarketing.Shared.LegendTextStyle.Individual)
 					{
 						items[i].IndividualFont.Size = (float)Math.Round(items[i].IndividualFont.Size * dScale);
 					}

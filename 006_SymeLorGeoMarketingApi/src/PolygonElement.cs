@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.Api
             if (IsObjectLayerElement)
             {
                 Point[] present = (InternalLayoutElement as IPolygonElement).Points;
-                PointF[] proj = projection.Project(present);
+                PointF[] proj = projection.Project(present, null);
                 return proj;
             }
             else
@@ -92,12 +92,12 @@ namespace SymeLor.GeoMarketing.Api
                     points.CopyTo(floatpoints, 0);
                     floatpoints[floatpoints.Length - 1] = floatpoints[0];	// close polygon with first point
 
-                    Point[] intpoints = projection.Unproject(floatpoints);
+                    Point[] intpoints = projection.Unproject(floatpoints, null);
                     (InternalLayoutElement as IPolygonElement).Points = intpoints;
                     return;
                 }
 
-                Point[] newPoints = projection.Unproject(points);
+                Point[] newPoints = projection.Unproject(points, null);
                 (InternalLayoutElement as IPolygonElement).Points = newPoints;
             }
         }

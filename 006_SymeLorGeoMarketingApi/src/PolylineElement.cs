@@ -31,7 +31,7 @@ namespace SymeLor.GeoMarketing.Api
             if (IsObjectLayerElement)
             {
                 Point[] present = (InternalLayoutElement as IPolylineElement).Points;
-                PointF[] proj = projection.Project(present);
+                PointF[] proj = projection.Project(present, null);
                 return proj;
             }
             else
@@ -68,7 +68,7 @@ namespace SymeLor.GeoMarketing.Api
                     return;
                 }
 
-                Point[] newPoints = projection.Unproject(points);
+                Point[] newPoints = projection.Unproject(points, null);
                 (InternalLayoutElement as IPolylineElement).Points = newPoints;
             }
         }

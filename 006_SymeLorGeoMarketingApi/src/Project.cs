@@ -4726,13 +4726,9 @@ namespace SymeLor.GeoMarketing.Api
 						}
 						switch (table.DataSourceMode)
 						{
-							// -3 is passed as the single object key, just as in the chart branch
-							// below.
-							case TableDataSourceMode.SingleObject:
-								table.SetObjectsMode(newLayer, colKeysCopy, table.RelativeColumnWidths, new int[1]{-3}, (table.StatisticKeys != null) && (table.StatisticKeys.Length > 0), table.ShowTitles);
-								break;
-							case TableDataSourceMode.ObjectList:
-							case TableDataSourceMode.Hyperlink:
+							// This version has one objects mode (other versions also had single
+							// object and hyperlink modes).
+							case TableDataSourceMode.Objects:
 								// Object keys are translated through the ID value: old key to ID
 								// string, then ID string to new key. Objects whose ID is gone are
 								// dropped.
@@ -4761,7 +4757,7 @@ namespace SymeLor.GeoMarketing.Api
 								}
 								table.SetObjectsMode(newLayer, colKeysCopy, table.RelativeColumnWidths, objectKeyList.ToArray(), (table.StatisticKeys != null) && (table.StatisticKeys.Length > 0), table.ShowTitles);
 								break;
-							case TableDataSourceMode.VisibilityGroup:
+							case TableDataSourceMode.Visibility:
 								MapLayer mapLayer = null;
 								if (elementToMapLayerKey.ContainsKey(table.Key))
 								{
@@ -4833,12 +4829,7 @@ namespace SymeLor.GeoMarketing.Api
 							newDescs[k].ColumnKeys = colKeys;
 							switch (chart.SourceModes[k])
 							{
-								case ChartDataSourceMode.SingleObject:
-									objectKeys[k] = new int[1]{-3};
-									filters[k] = null;
-									break;
-								case ChartDataSourceMode.ObjectList:
-								case ChartDataSourceMode.Hyperlink:
+								case ChartDataSourceMode.Objects:
 									List<int> oKeyList = new List<int>();
 									Array.Copy(chart.ObjectKeys[k], objectKeys[k], chart.ObjectKeys[k].Length);
 									for (int z = 0; z < objectKeys[k].Length; ++z)
@@ -4855,7 +4846,7 @@ namespace SymeLor.GeoMarketing.Api
 									objectKeys[k] = oKeyList.ToArray();
 									filters[k] = null;
 									break;
-								case ChartDataSourceMode.VisibilityGroup:
+								case ChartDataSourceMode.Visibility:
 									filters[k] = null;
 									break;
 								case ChartDataSourceMode.Formula:
@@ -4914,7 +4905,7 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			ProjectChangeTypes pctChanges = (ProjectChangeTypes)changes;
 			
-			if ((pctChanges & ProjectChangeTypes.ResourceForkedOrForkedRecursive) != 0)
+			if ((pctChanges & ProjectChangeTypes.ChildrenChanged) != 0)
 			{
 				RefreshAfterContentChange(data);
 			}

@@ -239,9 +239,9 @@ namespace SymeLor.GeoMarketing.Api
       // Converts the stored point size to device pixels for this Graphics, e.g. 12 pt at 96 dpi is
       // about 4.23 mm and then about 16 px.
       f.Size = (float)SymeLor.GeoMarketing.Shared.UnitConverter.MmToPixel(SymeLor.GeoMarketing.Shared.UnitConverter.PointToMm(f.Size), g.DpiY);
-      // Canvas fixation makes the renderer take the size as pixels already, so it is not scaled a
+      // Pixel fixation makes the renderer take the size as pixels already, so it is not scaled a
       // second time.
-      f.Fixation = SymeLor.GeoMarketing.Shared.SizeFixationType.Canvas;
+      f.Fixation = SymeLor.GeoMarketing.Shared.SizeFixationType.Pixel;
 
       // The preview background is a static setting on AttributePreview, so it must be set before
       // every render call.
@@ -261,7 +261,7 @@ namespace SymeLor.GeoMarketing.Api
       // Same conversion as the overload above; keep both in step when one changes.
       SymeLor.GeoMarketing.Shared.FontDescription f = _InternalFont;
       f.Size = (float)SymeLor.GeoMarketing.Shared.UnitConverter.MmToPixel(SymeLor.GeoMarketing.Shared.UnitConverter.PointToMm(f.Size), g.DpiY);
-      f.Fixation = SymeLor.GeoMarketing.Shared.SizeFixationType.Canvas;
+      f.Fixation = SymeLor.GeoMarketing.Shared.SizeFixationType.Pixel;
 
       SymeLor.GeoMarketing.Shared.AttributePreview.Background = ApiTools.ToShared(pb);
       SymeLor.GeoMarketing.Shared.AttributePreview.RenderFont(f, previewText, g, alignment);

@@ -239,7 +239,7 @@ namespace SymeLor.GeoMarketing.Api
 			// The preview size is converted from millimetres to pixels at the vertical resolution
 			// of g.
 			pen.Size = (float) UnitConverter.MmToPixel(pen.Size, g.DpiY);
-			pen.Fixation = SizeFixationType.Millimeters;
+			pen.Fixation = SizeFixationType.Pixel;
 			AttributePreview.Background = ApiTools.ToShared(pb);
 			AttributePreview.RenderPen(pen, g, points);
 		}
@@ -249,7 +249,7 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			PenDescription pen = _InternalPen;
 			pen.Size = (float) UnitConverter.MmToPixel(pen.Size, g.DpiY);
-			pen.Fixation = SizeFixationType.Millimeters;
+			pen.Fixation = SizeFixationType.Pixel;
 			AttributePreview.Background = ApiTools.ToShared(pb);
 			AttributePreview.RenderPen(pen, g);
 		}

@@ -204,7 +204,7 @@ namespace SymeLor.GeoMarketing.Api
 				// column is used, so the renderer always knows whether sizes are constant or
 				// relative. The same HasConstantSymbols flag is passed to every ToInternalSize
 				// call below, so stored sizes and this mode always agree.
-				data.Fixation = MapLayer.HasConstantSymbols ? SizeFixationType.Constant : SizeFixationType.Relative;
+				data.Fixation = MapLayer.HasConstantSymbols ? SizeFixationType.Layout : SizeFixationType.Geo;
 				if (description.ColumnKey_Size != "-2147483648")
 				{
 					if (!MapLayer.Layer.Columns.Exist(description.ColumnKey_Size))
@@ -500,7 +500,7 @@ namespace SymeLor.GeoMarketing.Api
 				// Size part ...
 				//
 				data.ColumnID_Size = ApiTools.ToBackendColumnKey(description.ColumnKey_Size);
-				data.Fixation = MapLayer.HasConstantSymbols ? SizeFixationType.Constant : SizeFixationType.Relative;
+				data.Fixation = MapLayer.HasConstantSymbols ? SizeFixationType.Layout : SizeFixationType.Geo;
 				if (description.ColumnKey_Size != "-2147483648")
 				{
 					if (!MapLayer.Layer.Columns.Exist(description.ColumnKey_Size))

@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.Api
             // each is tested on its own.
             LayoutElementChangeTypes flag = (LayoutElementChangeTypes)changes;
             base.BackendElementChanged(sender, changes, causedByYou, data);
-            if ((flag & LayoutElementChangeTypes.Properties_Layer) != 0)
+            if ((flag & LayoutElementChangeTypes.LinkChanged) != 0)
             {
                 // Object-layer elements report their layer as the resource and other elements
                 // report their layout. UpdateLayerRefs runs after the event so the cached layer
@@ -47,7 +47,7 @@ namespace SymeLor.GeoMarketing.Api
                 UpdateLayerRefs();
             }
 
-            if ((flag & LayoutElementChangeTypes.Properties_Content) != 0)
+            if ((flag & LayoutElementChangeTypes.LayoutChartOrTableContentChanged) != 0)
             {
                 Application.Raise_LayoutElementContentSettingsChanged(_IsObjectLayerElement ? (ProjectResource)this.Layer : (ProjectResource)this.Layout, Key);
             }
@@ -395,7 +395,7 @@ namespace SymeLor.GeoMarketing.Api
             // Array.Copy needs borders to hold at least four pens. Fewer would throw here.
             Array.Copy(borders, 0, newBorders, 2, 4);
 
-            RgCellFormat f = new RgCellFormat(cl, newBorders, new bool[] { true, true, true, true, true, true }, CellFormat.UpdateFlags.FONT_UPDATE_ALL | CellFormat.UpdateFlags.BRUSH_UPDATE_ALL | CellFormat.UpdateFlags.ALIGN_UPDATE_ALL);
+            RgCellFormat f = new RgCellFormat(cl, newBorders, new bool[] { true, true, true, true, true, true }, CellFormat.UpdateFlags.Font | CellFormat.UpdateFlags.Brush | CellFormat.UpdateFlags.Alignment);
 
             return f;
         }
@@ -591,7 +591,7 @@ namespace SymeLor.GeoMarketing.Api
                 // The header is formatted as row 0, except in transposed tables whose data does
                 // not come from CurrentHoldsData. There the header runs down column 0.
                 if (tf.ColumnHeaderVisible)
-                    if (this.DataSourceMode == TableDataSourceMode.CurrentHoldsData || !this.Transposed)
+                    if (this.DataSourceMode == TableDataSourceMode.HoldsData || !this.Transposed)
                         ApplyRowCellFormat(tf.ColumnHeaderFormat, 0, 0);
                     else
                         ApplyColumnCellFormat(tf.ColumnHeaderFormat, 0, 0);
@@ -640,16 +640,16 @@ namespace SymeLor.GeoMarketing.Api
                     area,
                     new CellFormat(fd, cellFormat.Background.InternalBrush, cellFormat.Alignment),
                     cellFormat.FormatValid,
-                    FontDescription.UpdateFlags.FONT_UPDATE_ALL,
-                    BrushDescription.UpdateFlags.BRUSH_UPDATE_ALL,
+                    FontDescription.UpdateFlags.All,
+                    BrushDescription.UpdateFlags.All,
                     borders,
                     new PenDescription.UpdateFlags[] { 
-                        cellFormat.PensSet[0] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE,
-                        cellFormat.PensSet[1] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE,
-                        cellFormat.PensSet[2] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE,
-                        cellFormat.PensSet[3] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE,
-                        cellFormat.PensSet[4] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE,
-                        cellFormat.PensSet[5] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE
+                        cellFormat.PensSet[0] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None,
+                        cellFormat.PensSet[1] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None,
+                        cellFormat.PensSet[2] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None,
+                        cellFormat.PensSet[3] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None,
+                        cellFormat.PensSet[4] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None,
+                        cellFormat.PensSet[5] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None
                     });
             }
             catch
@@ -682,8 +682,8 @@ namespace SymeLor.GeoMarketing.Api
 
                     new CellFormat(fd, cellFormat.Background.InternalBrush, cellFormat.Alignment),
                     cellFormat.FormatValid,
-                    FontDescription.UpdateFlags.FONT_UPDATE_ALL,
-                    BrushDescription.UpdateFlags.BRUSH_UPDATE_ALL
+                    FontDescription.UpdateFlags.All,
+                    BrushDescription.UpdateFlags.All
                 );
                 int rc = GetRowCount();
                 // When all three horizontal pens are set, the whole grid is set in one call and
@@ -695,11 +695,11 @@ namespace SymeLor.GeoMarketing.Api
                     cellFormat.PensSet[(int)BorderLines.Bottom]
                     )
                 {
-                    te.SetHorizontalTableLineFormat(ChangeToInternalSize(cellFormat.RowBorder.InternalPen), PenDescription.UpdateFlags.UPDATE_ALL);
+                    te.SetHorizontalTableLineFormat(ChangeToInternalSize(cellFormat.RowBorder.InternalPen), PenDescription.UpdateFlags.All);
                     if (!cellFormat.TopBorder.Equals(cellFormat.RowBorder))
-                        te.SetHorizontalLineFormat(0, ChangeToInternalSize(cellFormat.TopBorder.InternalPen), PenDescription.UpdateFlags.UPDATE_ALL);
+                        te.SetHorizontalLineFormat(0, ChangeToInternalSize(cellFormat.TopBorder.InternalPen), PenDescription.UpdateFlags.All);
                     if (!cellFormat.BottomBorder.Equals(cellFormat.RowBorder))
-                        te.SetHorizontalLineFormat(rc, ChangeToInternalSize(cellFormat.BottomBorder.InternalPen), PenDescription.UpdateFlags.UPDATE_ALL);
+                        te.SetHorizontalLineFormat(rc, ChangeToInternalSize(cellFormat.BottomBorder.InternalPen), PenDescription.UpdateFlags.All);
                 }
                 else
                 {
@@ -707,28 +707,28 @@ namespace SymeLor.GeoMarketing.Api
                     // afterwards, so it must stay after this loop or the row pen would win on the
                     // bottom edge.
                     for (int i = 1; i <= rc; i++)
-                        te.SetHorizontalLineFormat(i, ChangeToInternalSize(cellFormat.RowBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Row] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
-                    te.SetHorizontalLineFormat(0, ChangeToInternalSize(cellFormat.TopBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Top] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
-                    te.SetHorizontalLineFormat(rc, ChangeToInternalSize(cellFormat.BottomBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Bottom] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                        te.SetHorizontalLineFormat(i, ChangeToInternalSize(cellFormat.RowBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Row] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
+                    te.SetHorizontalLineFormat(0, ChangeToInternalSize(cellFormat.TopBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Top] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
+                    te.SetHorizontalLineFormat(rc, ChangeToInternalSize(cellFormat.BottomBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Bottom] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
                 }
                 // This is the same scheme as the horizontal lines, with vertical lines indexed 0
                 // to ColumnCount.
                 if (cellFormat.PensSet[(int)BorderLines.Column] && cellFormat.PensSet[(int)BorderLines.Left] && cellFormat.PensSet[(int)BorderLines.Right])
                 {
-                    te.SetVerticalTableLineFormat(ChangeToInternalSize(cellFormat.ColumnBorder.InternalPen), PenDescription.UpdateFlags.UPDATE_ALL);
+                    te.SetVerticalTableLineFormat(ChangeToInternalSize(cellFormat.ColumnBorder.InternalPen), PenDescription.UpdateFlags.All);
                     if (!cellFormat.LeftBorder.Equals(cellFormat.ColumnBorder))
-                        te.SetVerticalLineFormat(0, ChangeToInternalSize(cellFormat.LeftBorder.InternalPen), PenDescription.UpdateFlags.UPDATE_ALL);
+                        te.SetVerticalLineFormat(0, ChangeToInternalSize(cellFormat.LeftBorder.InternalPen), PenDescription.UpdateFlags.All);
                     if (!cellFormat.RightBorder.Equals(cellFormat.ColumnBorder))
-                        te.SetVerticalLineFormat(this.ColumnCount, ChangeToInternalSize(cellFormat.RightBorder.InternalPen), PenDescription.UpdateFlags.UPDATE_ALL);
+                        te.SetVerticalLineFormat(this.ColumnCount, ChangeToInternalSize(cellFormat.RightBorder.InternalPen), PenDescription.UpdateFlags.All);
                 }
                 else
                 {
                     // The right pen is written to line ColumnCount after this loop, so it
                     // overrides the column pen on the right edge.
                     for (int i = 1; i <= this.ColumnCount; i++)
-                        te.SetVerticalLineFormat(i, ChangeToInternalSize(cellFormat.ColumnBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Column] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
-                    te.SetVerticalLineFormat(0, ChangeToInternalSize(cellFormat.LeftBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Left] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
-                    te.SetVerticalLineFormat(this.ColumnCount, ChangeToInternalSize(cellFormat.RightBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Right] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                        te.SetVerticalLineFormat(i, ChangeToInternalSize(cellFormat.ColumnBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Column] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
+                    te.SetVerticalLineFormat(0, ChangeToInternalSize(cellFormat.LeftBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Left] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
+                    te.SetVerticalLineFormat(this.ColumnCount, ChangeToInternalSize(cellFormat.RightBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Right] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
                 }
             }
             catch
@@ -773,17 +773,17 @@ namespace SymeLor.GeoMarketing.Api
                     // sets the closing line and nothing else.
                     if (i <= row2)
                     {
-                        te.SetRowCellFormat(i, new CellFormat(fd, cellFormat.Background.InternalBrush, cellFormat.Alignment), cellFormat.FormatValid, FontDescription.UpdateFlags.FONT_UPDATE_ALL, BrushDescription.UpdateFlags.BRUSH_UPDATE_ALL);
+                        te.SetRowCellFormat(i, new CellFormat(fd, cellFormat.Background.InternalBrush, cellFormat.Alignment), cellFormat.FormatValid, FontDescription.UpdateFlags.All, BrushDescription.UpdateFlags.All);
                     }
                     // The first line of the block takes the top pen, the one past the end takes
                     // the bottom pen, and every line in between takes the inner row pen. When row1
                     // == row2, the single row gets a top and a bottom line and no inner line.
                     if (i == row1)
-                        te.SetHorizontalLineFormat(i, ChangeToInternalSize(cellFormat.TopBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Top] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                        te.SetHorizontalLineFormat(i, ChangeToInternalSize(cellFormat.TopBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Top] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
                     else if (i == row2 + 1)
-                        te.SetHorizontalLineFormat(i, ChangeToInternalSize(cellFormat.BottomBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Bottom] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                        te.SetHorizontalLineFormat(i, ChangeToInternalSize(cellFormat.BottomBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Bottom] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
                     else
-                        te.SetHorizontalLineFormat(i, ChangeToInternalSize(cellFormat.RowBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Row] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                        te.SetHorizontalLineFormat(i, ChangeToInternalSize(cellFormat.RowBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Row] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
                     if (i <= row2)
                     {
                         // A row of n cells has n + 1 vertical segments, indexed 0 to ColumnCount.
@@ -792,12 +792,12 @@ namespace SymeLor.GeoMarketing.Api
                         for (int j = 0; j <= this.ColumnCount; j++)
                         {
                             if (j == 0)
-                                te.SetSingleVerticalLineFormat(i, j, ChangeToInternalSize(cellFormat.LeftBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Left] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                                te.SetSingleVerticalLineFormat(i, j, ChangeToInternalSize(cellFormat.LeftBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Left] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
                             else
                                 if (j == this.ColumnCount)
-                                    te.SetSingleVerticalLineFormat(i, j, ChangeToInternalSize(cellFormat.RightBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Right] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                                    te.SetSingleVerticalLineFormat(i, j, ChangeToInternalSize(cellFormat.RightBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Right] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
                                 else
-                                    te.SetSingleVerticalLineFormat(i, j, ChangeToInternalSize(cellFormat.ColumnBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Column] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                                    te.SetSingleVerticalLineFormat(i, j, ChangeToInternalSize(cellFormat.ColumnBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Column] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
                         }
                     }
                 }
@@ -844,15 +844,15 @@ namespace SymeLor.GeoMarketing.Api
                     // right line.
                     if (i <= column2)
                     {
-                        te.SetColumnCellFormat(i, new CellFormat(fd, cellFormat.Background.InternalBrush, cellFormat.Alignment), cellFormat.FormatValid, FontDescription.UpdateFlags.FONT_UPDATE_ALL, BrushDescription.UpdateFlags.BRUSH_UPDATE_ALL);
+                        te.SetColumnCellFormat(i, new CellFormat(fd, cellFormat.Background.InternalBrush, cellFormat.Alignment), cellFormat.FormatValid, FontDescription.UpdateFlags.All, BrushDescription.UpdateFlags.All);
                     }
 
                     if (i == column1)
-                        te.SetVerticalLineFormat(i, ChangeToInternalSize(cellFormat.LeftBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Left] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                        te.SetVerticalLineFormat(i, ChangeToInternalSize(cellFormat.LeftBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Left] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
                     else if (i == column2 + 1)
-                        te.SetVerticalLineFormat(i, ChangeToInternalSize(cellFormat.RightBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Right] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                        te.SetVerticalLineFormat(i, ChangeToInternalSize(cellFormat.RightBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Right] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
                     else
-                        te.SetVerticalLineFormat(i, ChangeToInternalSize(cellFormat.ColumnBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Column] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                        te.SetVerticalLineFormat(i, ChangeToInternalSize(cellFormat.ColumnBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Column] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
 
                     if (i <= column2)
                     {
@@ -862,12 +862,12 @@ namespace SymeLor.GeoMarketing.Api
                         for (int j = 0; j <= rc; j++)
                         {
                             if (j == 0)
-                                te.SetSingleHorizontalLineFormat(j, i, ChangeToInternalSize(cellFormat.TopBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Top] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                                te.SetSingleHorizontalLineFormat(j, i, ChangeToInternalSize(cellFormat.TopBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Top] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
                             else
                                 if (j == rc)
-                                    te.SetSingleHorizontalLineFormat(j, i, ChangeToInternalSize(cellFormat.BottomBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Bottom] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                                    te.SetSingleHorizontalLineFormat(j, i, ChangeToInternalSize(cellFormat.BottomBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Bottom] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
                                 else
-                                    te.SetSingleHorizontalLineFormat(j, i, ChangeToInternalSize(cellFormat.RowBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Row] ? PenDescription.UpdateFlags.UPDATE_ALL : PenDescription.UpdateFlags.UPDATE_NONE);
+                                    te.SetSingleHorizontalLineFormat(j, i, ChangeToInternalSize(cellFormat.RowBorder.InternalPen), cellFormat.PensSet[(int)BorderLines.Row] ? PenDescription.UpdateFlags.All : PenDescription.UpdateFlags.None);
                         }
                     }                    
                 }
@@ -1054,7 +1054,7 @@ namespace SymeLor.GeoMarketing.Api
                 Array.Copy(borders, 0, cb, 2, 4);
                 cb[0] = PenDescription.CreateInvisible();
                 cb[1] = PenDescription.CreateInvisible();
-                cellFormat = new RgCellFormat(cf, cb, new bool[] { true, true, true, true, true, true }, CellFormat.UpdateFlags.FONT_UPDATE_ALL | CellFormat.UpdateFlags.BRUSH_UPDATE_ALL | CellFormat.UpdateFlags.ALIGN_UPDATE_ALL);
+                cellFormat = new RgCellFormat(cf, cb, new bool[] { true, true, true, true, true, true }, CellFormat.UpdateFlags.Font | CellFormat.UpdateFlags.Brush | CellFormat.UpdateFlags.Alignment);
                 return true;
             }
             else

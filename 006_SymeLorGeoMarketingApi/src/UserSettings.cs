@@ -124,7 +124,7 @@ namespace SymeLor.GeoMarketing.Api
             _PortraitLayoutTemplate = "";
             _UseDefaultTemplates = false;
 
-            _CoordinateDisplayStyle = CoordinateDisplayStyle.DMSFMS;
+            _CoordinateDisplayStyle = CoordinateDisplayStyle.DegreesMinutesSeconds;
 
             _DefaultLayoutSize = new Size(21000, 29700);
             _IsDefaultLayoutSizeDynamic = true;
@@ -1344,8 +1344,8 @@ namespace SymeLor.GeoMarketing.Api
                 values.Add(segment, speed);
             }
             var p = new SpeedProfile(name, values);
-            // Every profile read from the settings file is typed as Car, whatever its name.
-            p.Type = SpeedProfileType.Car;
+            // Every profile read from the settings file is typed as a custom profile, whatever its name.
+            p.Type = SpeedProfileType.Custom;
             return p;
         }
 

@@ -36,14 +36,14 @@ namespace SymeLor.GeoMarketing.Filters {
 		/// </summary>
 		public bool CanExport(IMapLayer mapLayer) {
 			if(!FeatureManager.SupportsFeature("Rx5Export")) return false;
-			if(mapLayer.Layer.Type == LayerType.Bitmap) return false;
+			if(mapLayer.Layer.Type == LayerType.Object) return false;
 			ILayerRenderer objectRenderer = mapLayer.ActiveRenderer;
 			return objectRenderer.SupportsAttributeQuery;
 		}
 
 		public bool CanExport(ILayer layer) {
 			if(!FeatureManager.SupportsFeature("Rx5Export")) return false;
-			if(layer.Type == LayerType.Bitmap) return false;
+			if(layer.Type == LayerType.Object) return false;
 			return true;
 		}
 
@@ -113,7 +113,7 @@ namespace SymeLor.GeoMarketing.Filters {
 					// 2 a point. Other layer types fall through as 0.
 					int objType = 0;
 					switch(layer.Type) {
-					case LayerType.Area:
+					case LayerType.Polygon:
 						if(layer.Segmented) objType = 0;
 						else objType = 4;
 						break;
@@ -133,7 +133,7 @@ namespace SymeLor.GeoMarketing.Filters {
 						long lLength = 50;
 						uint* lpLong = (uint*)chpHead;
 						unchecked {
-							for(int i = 0; i < 6; ++i) *lpLong++ ^= 0xDEADBEAF;
+							for(int i = 0; i < 6; ++i) *lpLong++ ^= 0xDEADBEEF;
 							// Bytes 0 to 19 are XORed with name bytes 24 to 43.
 							for(int i = 0; i < 20; ++i) chpHead[i] ^= chpHead[24 + i];
 							ushort* usGen = (ushort*)(chpHead + 20);
@@ -164,12 +164,12 @@ namespace SymeLor.GeoMarketing.Filters {
 					for(int c = 0; c < layer.ColumnCount; c++) {
 						IColumn col = layer.GetColumn(c);
 						switch(col.Type) {
-						case ColumnType.Byte:
-						case ColumnType.Int16:
+						case ColumnType.Integer:
 							dataSize += 4;
 							break;
-						case ColumnType.Int32:
-						case ColumnType.Double:
+						case ColumnType.LongInteger:
+						case ColumnType.FloatingPoint:
+						case ColumnType.Decimal:
 							dataSize += 8;
 							break;
 						case ColumnType.String:
@@ -366,20 +366,19 @@ namespace SymeLor.GeoMarketing.Filters {
 							encoding.GetBytes(col.Name, 0, Math.Min(32, col.Name.Length), ansiColName, 0);
 							writer.Write(ansiColName);	// Sz
 							switch(col.Type) {
-							case ColumnType.Byte:
-							case ColumnType.Int16:
+							case ColumnType.Integer:
 								writer.Write((short)1);	// iDataType = short
 								colTypes[c] = 1; // Int
 								writer.Write((short)0);	// iDecPlaces
 								break;
-							case ColumnType.Int32:
-							case ColumnType.Double:
+							case ColumnType.LongInteger:
+							case ColumnType.FloatingPoint:
+							case ColumnType.Decimal:
 								writer.Write((short)2);	// iDataType = double
 								colTypes[c] = 2; // Double
 								writer.Write((short)col.DecimalPlaces);	// iDecPlaces
 								break;
 							case ColumnType.String:
-							case ColumnType.Lookup:
 								writer.Write((short)3);	// iDataType = String
 								if(col.IsOwnerColumn) {
 									colTypes[c] = 0; // Owner
@@ -521,7 +520,7 @@ namespace SymeLor.GeoMarketing.Filters {
 								LabelPosition labelPos = (LabelPosition)labelRenderer.GetParameter("POSITION", objKey);
 								anchor = labelPos.LabelAnchor;
 								labelAngle = labelPos.Angle;
-								if(labelPos.PositionType == LabelPositionType.Outer) {
+								if(labelPos.PositionType == LabelPositionType.Free) {
 									switch(labelPos.OuterAlignment) {
 									case ContentAlignment.TopLeft: flags |= 56; break;
 									case ContentAlignment.TopCenter: flags |= 32; break;
@@ -534,7 +533,7 @@ namespace SymeLor.GeoMarketing.Filters {
 									case ContentAlignment.BottomRight: flags |= 72; break;
 									}
 								} else flags |= 8;
-								if(labelPos.Visibility != LabelVisibility.Never) flags |= 4; // Wertung: Legendeneintrag anzeigen
+								if(labelPos.Visibility != LabelVisibility.Invisible) flags |= 4; // Wertung: Legendeneintrag anzeigen
 							}
 
 							Point geoAnchor = obj.Centroid;
@@ -796,7 +795,7 @@ namespace SymeLor.GeoMarketing.Filters {
 			for(int i = 0; i < layer.ObjectCount; ++i) {
 				int objIndex = layer.SortedIndexToUnsortedIndex_Impl(i);
 				// Build brush/pen/symbol table
-				if(layer.Type == LayerType.Area) {
+				if(layer.Type == LayerType.Polygon) {
 					BrushDescription brushD = (BrushDescription)objRenderer.GetParameter("Q_BRUSH", objIndex);
 					if(!result.BrushMapping.ContainsKey(brushD)) {
 						TpBrush step2 = ConvertBrush(brushD);
@@ -895,7 +894,7 @@ namespace SymeLor.GeoMarketing.Filters {
 			item.ResourceID = 1;
 			// Map-unit sizes are converted through the projection and stored with bFix 0. Other
 			// sizes are rounded as they are and stored with bFix 1.
-			if(sd.Fixation == SizeFixationType.ByMapUnit) {
+			if(sd.Fixation == SizeFixationType.Geo) {
 				item.bFix = 0; item.lSize = (int)Math.Round(oldProj.ConvertFromMapUnits(sd.Size));
 			} else {
 				item.bFix = 1; item.lSize = (int)Math.Round(sd.Size);
@@ -927,7 +926,7 @@ namespace SymeLor.GeoMarketing.Filters {
 
 			switch(bd.Type) {
 			case BrushType.Solid: item.Type = 1; break;
-			case BrushType.Hatch: item.Type = 3;
+			case BrushType.Pattern: item.Type = 3;
 				byte[] bitPattern = bd.BitPattern;
 				// Wandle 8byte-BitPattern in 16byte-BitPattern
 				byte[] bitmapData = new byte[16];
@@ -938,7 +937,7 @@ namespace SymeLor.GeoMarketing.Filters {
 				item.Info1 = BitConverter.ToUInt64(bitmapData, 0);
 				item.Info2 = BitConverter.ToUInt64(bitmapData, 8);
 				break;
-			case BrushType.Linear:
+			case BrushType.Gradient:
 				item.Type = 4;
 				switch(bd.GradientType) {
 				case GradientType.Linear:
@@ -963,7 +962,7 @@ namespace SymeLor.GeoMarketing.Filters {
 						item.Info1 = 6;
 					}
 					break;
-				case GradientType.FromCenter:
+				case GradientType.LinearOut:
 					while(bd.GradientAngle < 0) bd.GradientAngle += 180; // Define order also for edge cases at 0°
 					while(bd.GradientAngle >= 180) bd.GradientAngle -= 180;
 					if(bd.GradientAngle < 22.5 || bd.GradientAngle >= 157.5) item.Info1 = 1;
@@ -971,12 +970,9 @@ namespace SymeLor.GeoMarketing.Filters {
 					else if(bd.GradientAngle >= 67.5 && bd.GradientAngle < 112.5) item.Info1 = 3;
 					else if(bd.GradientAngle >= 112.5 && bd.GradientAngle <= 157.5) item.Info1 = 7;
 					break;
-				case GradientType.Simple: item.Info1 = 8; break;
-				case GradientType.Tub: item.Info1 = 9; break;
-				case GradientType.Funnel: item.Info1 = 10; break;
-				case GradientType.Balloon: item.Info1 = 11; break;
-				case GradientType.Flying: case GradientType.Flying2: item.Info1 = 12; break;
-				case GradientType.Tub2: item.Info1 = 13; int cx = item.Color1; item.Color1 = item.Color2; item.Color2 = cx; break;
+				case GradientType.CircleOut: item.Info1 = 8; break;
+				case GradientType.RectangleOut: item.Info1 = 9; break;
+				case GradientType.BevelOut: item.Info1 = 11; break;
 				}
 				break;
 			case BrushType.Texture: item.Type = 5; item.Info1 = (uint)bd.InternalTextureID; break;
@@ -1005,7 +1001,7 @@ namespace SymeLor.GeoMarketing.Filters {
 					}
 				}
 			}
-			if(pd.Fixation == SizeFixationType.ByMapUnit) {
+			if(pd.Fixation == SizeFixationType.Geo) {
 				pen.bFix = 0;
 			} else {
 				pen.bFix = 1;
@@ -1014,23 +1010,19 @@ namespace SymeLor.GeoMarketing.Filters {
 			pen.NumItems = (short)numParts;
 			switch(pd.StartArrow.Style) {
 			case ArrowStyle.None: arrow.StartStyle = 0; break;
-			case ArrowStyle.Open45Simple: arrow.StartStyle = 1; break;
-			case ArrowStyle.OpenSimple: arrow.StartStyle = 2; break;
-			case ArrowStyle.Open45Named: arrow.StartStyle = 3; break;
-			case ArrowStyle.Open30Simple: case ArrowStyle.Open30Named: arrow.StartStyle = 4; break;
-			case ArrowStyle.Open90Simple: arrow.StartStyle = 5; break;
-			case ArrowStyle.Open90Named: arrow.StartStyle = 6; break;
-			case ArrowStyle.Circle: arrow.StartStyle = 7; break;
+			case ArrowStyle.VArrow: arrow.StartStyle = 1; break;
+			case ArrowStyle.TriangleArrow: arrow.StartStyle = 3; break;
+			case ArrowStyle.FancyArrow: arrow.StartStyle = 2; break;
+			case ArrowStyle.Circle: arrow.StartStyle = 6; break;
+			case ArrowStyle.Diamond: arrow.StartStyle = 7; break;
 			}
 			switch(pd.EndArrow.Style) {
 			case ArrowStyle.None: arrow.EndStyle = 0; break;
-			case ArrowStyle.Open45Simple: arrow.EndStyle = 1; break;
-			case ArrowStyle.OpenSimple: arrow.EndStyle = 2; break;
-			case ArrowStyle.Open45Named: arrow.EndStyle = 3; break;
-			case ArrowStyle.Open30Simple: case ArrowStyle.Open30Named: arrow.EndStyle = 4; break;
-			case ArrowStyle.Open90Simple: arrow.EndStyle = 5; break;
-			case ArrowStyle.Open90Named: arrow.EndStyle = 6; break;
-			case ArrowStyle.Circle: arrow.EndStyle = 7; break;
+			case ArrowStyle.VArrow: arrow.EndStyle = 1; break;
+			case ArrowStyle.TriangleArrow: arrow.EndStyle = 2; break;
+			case ArrowStyle.FancyArrow: arrow.EndStyle = 4; break;
+			case ArrowStyle.Circle: arrow.EndStyle = 6; break;
+			case ArrowStyle.Diamond: arrow.EndStyle = 7; break;
 			}
 
 			arrow.StartWidth = (int)Math.Round(pd.StartArrow.Width);
@@ -1047,7 +1039,7 @@ namespace SymeLor.GeoMarketing.Filters {
 				penItem.BkMode = 1;
 				penItem.Color2 = 0xFFFFFF;
 			}
-			if(fixation == SizeFixationType.ByMapUnit) {
+			if(fixation == SizeFixationType.Geo) {
 				// A part's width is its share of the total size: size 4 at 50 % gives 2.
 				penItem.Width = (int)Math.Round(oldProj.ConvertFromMapUnits(outerSize * part.PercentWidth / 100f));
 			} else {
@@ -1082,7 +1074,7 @@ namespace SymeLor.GeoMarketing.Filters {
 			item.BackgroundColor = (int)Regio5AttributeTable.ConvertToColorRef(fd.Background);
 			// A background only applies to outline text. Any other effect becomes transparent,
 			// background mode 1.
-			if(fd.Effect != FontEffect.Outline) item.BackgroundColor = -1; // Hintergrund nur für Outline-Text
+			if(fd.Effect != FontEffect.Halo) item.BackgroundColor = -1; // Hintergrund nur für Outline-Text
 			// Setup background mode
 			if(item.BackgroundColor == -1) {
 				item.BkMode = 1;
@@ -1093,7 +1085,7 @@ namespace SymeLor.GeoMarketing.Filters {
 			byte[] ansiFontName = Encoding.Default.GetBytes(fd.FontFamily);
 			for(int i = 0; i < ansiFontName.Length; ++i) item._lfFaceName[i] = ansiFontName[i];
 
-			item.bFix = fd.Fixation == SizeFixationType.ByMapUnit ? (short)0 : (short)1;
+			item.bFix = fd.Fixation == SizeFixationType.Geo ? (short)0 : (short)1;
 			item.lfCharSet = charset;
 			item.lfClipPrecision = 0;
 			// Escapement is in tenths of a degree and reversed in direction, so 30° becomes -300.

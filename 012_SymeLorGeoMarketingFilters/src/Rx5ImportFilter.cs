@@ -5,6 +5,7 @@ using System.IO;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Drawing;
+using System.Text;
 
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Compatibility;
@@ -25,10 +26,11 @@ namespace SymeLor.GeoMarketing.Filters
 		{
 		}
 
-		private static bool IsRX5Template(string path, out int type, out string LogicalName)
+		private static bool IsRX5Template(string path, out int type, out string LogicalName, out bool encrypted)
 		{
 			type = -1;
 			LogicalName = null;
+			encrypted = false;
 			FileStream fs;
 			BinaryReader br = null;
 			byte[] buffer = null;
@@ -105,6 +107,7 @@ namespace SymeLor.GeoMarketing.Filters
 
 			// read type
 			type = BitConverter.ToInt32(buffer, 20);
+			encrypted = BitConverter.ToInt32(buffer, 16) != 0;
 
 			return true;
 		}
@@ -159,7 +162,7 @@ namespace SymeLor.GeoMarketing.Filters
 
 			int legacyType;
 			string logicalName;
-			return IsRX5Template(filename, out legacyType, out logicalName);
+			return IsRX5Template(filename, out legacyType, out logicalName, out _);
 		}
 
         /// <summary>
@@ -180,6 +183,270 @@ namespace SymeLor.GeoMarketing.Filters
 		public bool CanImport(Stream stream)
 		{
 			throw new System.NotSupportedException();
+		}
+
+		/// <summary>
+		/// Imports a file into the current project. After the 140-byte header the file holds the
+		/// layer head (object count, column count, record length, point pool size, projection,
+		/// offset of the style tables, default styles, fixation flags, scale bounds), the point
+		/// pool of a segmented layer, the table structure, the objects and, at the stored offset,
+		/// the style tables.
+		/// </summary>
+		/// <param name="backend">The backend of the project</param>
+		/// <param name="project">The target project.</param>
+		/// <param name="filename">The file to import.</param>
+		/// <param name="outerProgress">The outer progress.</param>
+		/// <param name="targetFolder">The target folder.</param>
+		/// <returns>The imported layer.</returns>
+		public ILayer[] Import(IBackend backend, IProject project, string filename, Progress outerProgress, IProjectFolder targetFolder)
+		{
+			if (!FeatureManager.SupportsFeature("Rx5Import"))
+				throw new NotSupportedException();
+
+			int legacyType;
+			string logicalName;
+			bool encrypted;
+			if (!IsRX5Template(filename, out legacyType, out logicalName, out encrypted))
+				throw new FormatException("Err_TemplateFormat");
+			LayerType type = PreviewType(filename);
+
+			// The objects are read twice and in another order, so the whole file is held in
+			// memory; an encrypted file is decrypted behind its header.
+			MemoryStream data = new MemoryStream();
+			using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
+			{
+				byte[] header = new byte[140];
+				fs.Read(header, 0, 140);
+				data.Write(header, 0, 140);
+				(encrypted ? new MixupStream(fs) : (Stream)fs).CopyTo(data);
+			}
+			data.Position = 140;
+
+			Progress p = outerProgress == null
+				? new Progress("Progress_AnalyzeTemplate", 0, 1, 0, false)
+				: outerProgress.CreateChild("Progress_AnalyzeTemplate", 0, 1, false);
+			p.SetFormatArgs(logicalName);
+			p.IsLast = false;
+			EventProgressParam pp = backend.CreateProgress(p);
+			pp.FireStart();
+
+			using (BinaryReader br = new BinaryReader(data))
+			{
+				int objCount = br.ReadInt32();
+				br.ReadInt16(); // iColumns
+				br.ReadInt16(); // bCompressed
+				int recordLength = br.ReadInt32();
+				br.ReadInt32(); // lFreeSpace
+				int segPoints = br.ReadInt32();
+				Regio5Projection originalProjection = new Regio5Projection(br);
+				int attribTableOffset = br.ReadInt32();
+				br.ReadInt32(); // size of the style tables
+				br.ReadInt32(); // label column count
+				br.ReadBytes(16);
+
+				// default styles; the default font gives the encoding of the texts
+				SymbolDescription symbol = SymbolDescription.CreateEmpty();
+				Regio5AttributeTable.ReadSymbolDescription(br, ref symbol);
+				BrushDescription brush = BrushDescription.CreateDefault();
+				Regio5AttributeTable.ReadBrushDescription(br, ref brush);
+				PenDescription pen = PenDescription.CreateDefault();
+				Regio5AttributeTable.ReadPenDescription(br, ref pen);
+				FontDescription font = FontDescription.CreateDefault();
+				float angle = 0;
+				Encoding encoding = null;
+				Regio5AttributeTable.ReadFontDescription(br, ref font, ref angle, ref encoding);
+				Regio5AttributeTable.ReadArrowDescription(br, ref pen);
+				ShadowDescription shadow = ShadowDescription.CreateDefault();
+				Regio5AttributeTable.ReadShadowDescription(br, ref shadow);
+				FontDescription tableFont = FontDescription.CreateDefault();
+				Encoding tableEncoding = null;
+				Regio5AttributeTable.ReadFontDescription(br, ref tableFont, ref angle, ref tableEncoding);
+				if (encoding == null)
+					encoding = Encoding.Default;
+
+				bool symbolsFix = br.ReadInt16() != 0;
+				bool pensFix = br.ReadInt16() != 0;
+				bool fontsFix = br.ReadInt16() != 0;
+				br.ReadInt16();
+
+				VisibilityScaleBounds bounds = new VisibilityScaleBounds();
+				double minObjectScale = br.ReadDouble();
+				double maxObjectScale = br.ReadDouble();
+				double minLabelScale = br.ReadDouble();
+				double maxLabelScale = br.ReadDouble();
+				if (minObjectScale > 0) bounds.MinimumObjectScale = (float)(minObjectScale * 3367.0);
+				if (maxObjectScale < 50000) bounds.MaximumObjectScale = (float)(maxObjectScale * 3367.0);
+				if (minLabelScale > 0) bounds.MinimumLabelScale = (float)(minLabelScale * 3367.0);
+				if (maxLabelScale < 50000) bounds.MaximumLabelScale = (float)(maxLabelScale * 3367.0);
+
+				br.ReadInt32(); // iItems
+				br.ReadInt32(); // iVertices
+				br.ReadInt32(); // iSegments
+				br.ReadInt64(); // lFileEnd
+
+				ILayer layer = project.CreateEmptyLayer(logicalName, type, targetFolder, legacyType == 0);
+				layer.StartTransaction("");
+				try
+				{
+					layer.WriteLock();
+					project.DeactivateUndoForCurrentTransaction();
+					IProjection layerProjection = backend.CreateProjection(originalProjection.CreateProjectionCode());
+					layer.DefaultProjection = layerProjection;
+					layer.VisibilityScaleBounds = bounds;
+					layer.AdjustFixation(pensFix, symbolsFix, fontsFix);
+
+					// point pool of a segmented layer, kept for the analysis and written to the layer
+					MemoryStream segments = new MemoryStream();
+					ReadSegments(br, segPoints, new BinaryWriter(segments));
+					BinaryReader segmentReader = new BinaryReader(segments);
+
+					Regio5ColumnDescription[] cols = Regio5Project.ReadTableStructure(br, encoding, false);
+
+					BoundingBox layerBBox;
+					RectF projectedBBox;
+					List<ImportObjectDescription> objDescrs;
+					switch (legacyType)
+					{
+						case 0: objDescrs = AnalyzeRegionLayer(objCount, recordLength, br, pp, segmentReader, layerProjection, out layerBBox, out projectedBBox); break;
+						case 1: objDescrs = AnalyzeLineLayer(objCount, recordLength, br, pp, layerProjection, out layerBBox, out projectedBBox); break;
+						case 2: objDescrs = AnalyzePointLayer(objCount, recordLength, br, pp, layerProjection, out layerBBox, out projectedBBox); break;
+						default: objDescrs = AnalyzeAreaLayer(objCount, recordLength, br, pp, layerProjection, out layerBBox, out projectedBBox); break;
+					}
+					layer.SetBoundingBox(layerBBox, projectedBBox);
+
+					br.BaseStream.Position = attribTableOffset;
+					Regio5AttributeTable attribTable = new Regio5AttributeTable(br);
+
+					layer.AllocationHint(objCount, cols.Length, br.BaseStream.Length, segments.Length);
+					LayerStreamBundle bundle = layer.GetStreamBundle(false, false);
+					if (legacyType == 0)
+					{
+						segments.WriteTo(bundle.SegmentDataStream);
+						bundle.SegmentDataStream.Close();
+					}
+					BinaryWriter geoDataWriter = new BinaryWriter(bundle.GeoDataStream);
+					BinaryWriter geoPointerWriter = new BinaryWriter(bundle.GeoPointerStream);
+					BinaryWriter objectKeyWriter = new BinaryWriter(bundle.ObjectKeyStream);
+					BinaryWriter keyIndexWriter = new BinaryWriter(bundle.KeyIndexStream);
+					BinaryWriter sortOrderWriter = new BinaryWriter(bundle.SortOrderStream);
+					BinaryWriter sortIndexWriter = new BinaryWriter(bundle.SortIndexStream);
+					BinaryWriter mapAnchorsWriter = new BinaryWriter(bundle.MapAnchorsStream);
+					layer.MarkDataBlocksDirty();
+
+					// columns in their display order
+					for (int i = 0; i < cols.Length; i++)
+					{
+						for (int j = 0; j < cols.Length; j++)
+						{
+							if (cols[j].ColumnPosition != i)
+								continue;
+							IColumn col = layer.AddColumn(i, cols[j].Name, cols[j].Type, Math.Max(cols[j].ByteLength - 1, 0));
+							col.StatCalculationActive = false;
+							col.DecimalPlaces = cols[j].Decimals;
+							col.Alignment = cols[j].Alignment;
+							col.DisplayWidth = cols[j].DisplayWidth;
+							col.IsVisible = cols[j].Visible;
+							col.IsLocked = cols[j].Locked;
+							col.IsMultiline = cols[j].Multiline;
+							col.ShowThousandSeparator = cols[j].UseSeparator;
+							FontDescription fd = col.TableFont;
+							fd.Foreground = cols[j].ForeColor;
+							fd.Background = cols[j].BackColor;
+							col.TableFont = fd;
+							if (cols[j].AggregationMode == ColumnAggregationMode.IDColumn)
+								layer.IDColumn = col;
+							cols[j].TargetObject = col;
+							cols[j].TargetWriter = new BinaryWriter(col.GetDataStream(false), Encoding.Unicode);
+							break;
+						}
+					}
+
+					ILayerRenderer individualRenderer = project.CreateLayerRenderer(1, layer);
+					ILayerRenderer labelRenderer = project.CreateLayerRenderer(2, layer);
+					layer.DefaultRenderer = individualRenderer;
+					layer.DefaultLabelRenderer = labelRenderer;
+					individualRenderer.SetParameter("REFERENCE_FIXING_ACTIVE", false);
+					List<int> labelColumns = new List<int>();
+					for (int i = 0; i < cols.Length; i++)
+						for (int j = 0; j < cols.Length; j++)
+							if (cols[j].LabelOrder == i)
+								labelColumns.Add(cols[j].TargetObject.ColumnID);
+					labelRenderer.SetParameter("COLUMNS", new object[] { labelColumns.ToArray() });
+
+					// objects in the order of their Hilbert codes, keyed by their place in the file
+					List<int> hiddenObjects = new List<int>();
+					for (int index = 0; index < objDescrs.Count; index++)
+					{
+						pp.FireStep(index);
+						if (pp.Cancelled)
+							throw new TransactionCancelledException();
+						ImportObjectDescription objDescr = objDescrs[index];
+						objDescr.RgpOffset = geoDataWriter.BaseStream.Position;
+						objDescrs[index] = objDescr;
+						geoPointerWriter.Write(objDescr.RgpOffset);
+						objectKeyWriter.Write(objDescr.ObjectIndex);
+						keyIndexWriter.BaseStream.Position = 4 * objDescr.ObjectIndex;
+						keyIndexWriter.Write(index);
+						sortOrderWriter.BaseStream.Position = 4 * objDescr.ObjectIndex;
+						sortOrderWriter.Write(index);
+						sortIndexWriter.Write(objDescr.ObjectIndex);
+
+						br.BaseStream.Position = objDescr.TemplateOffset;
+						switch (legacyType)
+						{
+							case 0:
+								ImportRegionObject(objDescr, recordLength, br, cols, attribTable, individualRenderer, labelRenderer, geoDataWriter, segmentReader, index, pensFix, fontsFix, originalProjection, hiddenObjects);
+								mapAnchorsWriter.Write((long)0);
+								break;
+							case 1:
+								ImportLineObject(objDescr, recordLength, br, cols, attribTable, individualRenderer, labelRenderer, geoDataWriter, index, pensFix, fontsFix, originalProjection, hiddenObjects);
+								mapAnchorsWriter.Write((long)0);
+								break;
+							case 2:
+								ImportPointObject(objDescr, recordLength, br, cols, attribTable, individualRenderer, labelRenderer, geoDataWriter, index, symbolsFix, fontsFix, originalProjection, mapAnchorsWriter, hiddenObjects);
+								break;
+							default:
+								ImportAreaObject(objDescr, recordLength, br, cols, attribTable, individualRenderer, labelRenderer, geoDataWriter, index, pensFix, fontsFix, originalProjection, hiddenObjects);
+								mapAnchorsWriter.Write((long)0);
+								break;
+						}
+					}
+					individualRenderer.SetParameter("REFERENCE_FIXING_ACTIVE", true);
+
+					long geoDataLength = geoDataWriter.BaseStream.Position;
+					geoDataWriter.Close();
+					geoPointerWriter.Close();
+					objectKeyWriter.Close();
+					keyIndexWriter.Close();
+					sortOrderWriter.Close();
+					sortIndexWriter.Close();
+					mapAnchorsWriter.Close();
+					foreach (Regio5ColumnDescription col in cols)
+					{
+						col.TargetWriter.Close();
+						col.TargetObject.StatCalculationActive = true;
+					}
+
+					layer.ObjectCount = objDescrs.Count;
+					if (objDescrs.Count > 0)
+						layer.CreateGeoIndex(objDescrs, geoDataLength, objDescrs.Count);
+					hiddenObjects.Sort();
+					for (int i = hiddenObjects.Count - 1; i >= 0; i--)
+						layer.SetObjectDefaultHidden_Impl(hiddenObjects[i]);
+					layer.AutoFillMetadata();
+				}
+				catch
+				{
+					layer.RollbackTransaction();
+					throw;
+				}
+				finally
+				{
+					pp.FireReset();
+				}
+				layer.CommitTransaction();
+				return new ILayer[] { layer };
+			}
 		}
 
 		/// <summary>
@@ -210,20 +477,20 @@ namespace SymeLor.GeoMarketing.Filters
 
 			int legacyType;
 			string logicalName;
-			if (!IsRX5Template(filename, out legacyType, out logicalName))
+			if (!IsRX5Template(filename, out legacyType, out logicalName, out _))
 				return (LayerType)(-1);
 
+			// File types as Rx5ExportFilter writes them: 0 segmented area, 1 line, 2 point,
+			// 4 unsegmented area.
 			switch (legacyType)
 			{
 				case 0:
 				case 4:
-					return LayerType.PointLayer;
+					return LayerType.Polygon;
 				case 1:
-					return LayerType.LineLayer;
+					return LayerType.Line;
 				case 2:
-					return LayerType.AreaLayer;
-				case 3:
-					return LayerType.RegionLayer;
+					return LayerType.Point;
 				default:
 					return (LayerType)(-1);
 			}
@@ -239,7 +506,7 @@ namespace SymeLor.GeoMarketing.Filters
 
 			int legacyType;
 			string logicalName;
-			if(!IsRX5Template(filename, out legacyType, out logicalName))
+			if(!IsRX5Template(filename, out legacyType, out logicalName, out _))
 				return false;
 
 			switch (legacyType)
@@ -270,7 +537,7 @@ namespace SymeLor.GeoMarketing.Filters
 		{
 			int legacyType;
 			string logicalName;
-			if (!IsRX5Template(filename, out legacyType, out logicalName))
+			if (!IsRX5Template(filename, out legacyType, out logicalName, out _))
 				return null;
 			return logicalName;
 		}
@@ -550,7 +817,7 @@ namespace SymeLor.GeoMarketing.Filters
 
 			geoDataHeader.BoundingBox = new RGX_BoundingBox(objDescr.BoundingBox);
 			geoDataHeader.ChildCount = numChildren;
-			geoDataHeader.ObjectSize = (uint)(sizeof(RGX_GeoObjectHeader) + 8 * numChildren);
+			geoDataHeader.ObjectSize = (int)(sizeof(RGX_GeoObjectHeader) + 8 * numChildren);
 			if ((objStatus & 0x1000) != 0)
 				geoDataHeader.AggregationLocked = 1;
 			else
@@ -691,7 +958,7 @@ namespace SymeLor.GeoMarketing.Filters
 			}
 			geoDataHeader.BoundingBox = new RGX_BoundingBox(objDescr.BoundingBox);
 			geoDataHeader.ChildCount = numChildren;
-			geoDataHeader.ObjectSize = (uint)(sizeof(RGX_GeoObjectHeader) + numChildren * sizeof(RGX_ObjectPartHeader) + 8 * numPoints);
+			geoDataHeader.ObjectSize = (int)(sizeof(RGX_GeoObjectHeader) + numChildren * sizeof(RGX_ObjectPartHeader) + 8 * numPoints);
 			if ((objStatus & 0x1000) != 0)
 				geoDataHeader.AggregationLocked = 1;
 			else
@@ -702,7 +969,7 @@ namespace SymeLor.GeoMarketing.Filters
 				RGX_ObjectPartHeader partHeader = new RGX_ObjectPartHeader();
 				partHeader.BoundingBox = new RGX_BoundingBox(partsBBox[i]);
 				partHeader.ChildCount = lines[i].Length;
-				partHeader.ObjectSize = (uint)(sizeof(RGX_ObjectPartHeader) + 8 * lines[i].Length);
+				partHeader.ObjectSize = (int)(sizeof(RGX_ObjectPartHeader) + 8 * lines[i].Length);
 				partHeader.WriteTo(geoDataWriter);
 				for (int j = 0; j < lines[i].Length; ++j)
 				{
@@ -839,7 +1106,7 @@ namespace SymeLor.GeoMarketing.Filters
 			}
 			geoDataHeader.BoundingBox = new RGX_BoundingBox(objDescr.BoundingBox);
 			geoDataHeader.ChildCount = numChildren;
-			geoDataHeader.ObjectSize = (uint)(sizeof(RGX_GeoObjectHeader) + numChildren * sizeof(RGX_ObjectPartHeader) + 8 * numPoints);
+			geoDataHeader.ObjectSize = (int)(sizeof(RGX_GeoObjectHeader) + numChildren * sizeof(RGX_ObjectPartHeader) + 8 * numPoints);
 			if ((objStatus & 0x1000) != 0)
 				geoDataHeader.AggregationLocked = 1;
 			else
@@ -850,7 +1117,7 @@ namespace SymeLor.GeoMarketing.Filters
 				RGX_ObjectPartHeader partHeader = new RGX_ObjectPartHeader();
 				partHeader.BoundingBox = new RGX_BoundingBox(partsBBox[i]);
 				partHeader.ChildCount = lines[i].Length;
-				partHeader.ObjectSize = (uint)(sizeof(RGX_ObjectPartHeader) + 8 * lines[i].Length);
+				partHeader.ObjectSize = (int)(sizeof(RGX_ObjectPartHeader) + 8 * lines[i].Length);
 				partHeader.WriteTo(geoDataWriter);
 				for (int j = 0; j < lines[i].Length; ++j)
 				{
@@ -1032,7 +1299,7 @@ namespace SymeLor.GeoMarketing.Filters
 			numChildren = segments.Count;
 			geoDataHeader.BoundingBox = new RGX_BoundingBox(objDescr.BoundingBox);
 			geoDataHeader.ChildCount = numChildren;
-			geoDataHeader.ObjectSize = (uint)(sizeof(RGX_GeoObjectHeader) +
+			geoDataHeader.ObjectSize = (int)(sizeof(RGX_GeoObjectHeader) +
 				numChildren * sizeof(RGX_ObjectPartHeader) +
 				segmentCount * sizeof(RGX_SegmentReference));
 			if ((objStatus & 0x1000) != 0)
@@ -1045,7 +1312,7 @@ namespace SymeLor.GeoMarketing.Filters
 				RGX_ObjectPartHeader partHeader = new RGX_ObjectPartHeader();
 				partHeader.BoundingBox = new RGX_BoundingBox(partsBBox[i]);
 				partHeader.ChildCount = segments[i].Count;
-				partHeader.ObjectSize = (uint)(sizeof(RGX_ObjectPartHeader) +
+				partHeader.ObjectSize = (int)(sizeof(RGX_ObjectPartHeader) +
 					segments[i].Count * sizeof(RGX_SegmentReference));
 				partHeader.WriteTo(geoDataWriter);
 				for (int j = 0; j < segments[i].Count; ++j)
@@ -1074,14 +1341,14 @@ namespace SymeLor.GeoMarketing.Filters
 		private LabelPosition CreateLabelPosition(Point labelPoint, Point centroid, int objStatus, float angle)
 		{
 			LabelPosition labelPos = new LabelPosition();
-			labelPos.PositionType = LabelPositionType.MapUnits;
+			labelPos.PositionType = LabelPositionType.Free;
 			labelPos.LabelAnchor = labelPoint;
 			labelPos.Angle = angle;
 			switch (objStatus & 0x78)
 			{
 				case 0x8:
 					labelPos.OuterAlignment = ContentAlignment.MiddleCenter;
-					labelPos.PositionType = LabelPositionType.Centroid;
+					labelPos.PositionType = LabelPositionType.Aligned;
 					break;
 				case 0x10:
 					labelPos.OuterAlignment = ContentAlignment.MiddleLeft;
@@ -1115,9 +1382,9 @@ namespace SymeLor.GeoMarketing.Filters
 			}
 			labelPos.InnerAlignment = ContentAlignment.MiddleCenter;
 			if ((objStatus & 0x04) == 0)     // visible
-				labelPos.Visibility = LabelVisibility.Hidden;
+				labelPos.Visibility = LabelVisibility.Invisible;
 			else
-				labelPos.Visibility = LabelVisibility.Visible;
+				labelPos.Visibility = LabelVisibility.AlwaysVisible;
 			return labelPos;
 		}
 	}

@@ -954,6 +954,6 @@ namespace SymeLor.GeoMarketing.Backend
 		private Relation _linkRelation;
 		private string _linkFilterFormulaString;
 		private FormulaBrick _linkFilterFormula;
-		private bool _isDirty;
+		internal bool _isDirty;
 	}
 }

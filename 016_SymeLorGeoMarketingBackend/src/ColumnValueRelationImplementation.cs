@@ -210,7 +210,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 		public override RelationType Type
 		{
-			get { return RelationType.ColumnValue; }
+			get { return RelationType.ColumnValues; }
 		}
 
 		internal override bool CanCloneForNewLayers { get { return true; } }

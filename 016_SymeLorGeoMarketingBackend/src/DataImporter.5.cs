@@ -12,11 +12,6 @@ namespace SymeLor.GeoMarketing.Backend
 {
   internal partial class DataImporter : IDataImporter, IDisposable
   {
-    private DataImportMode _importMode;
-    private MatchConfiguration _firstMatchConfig;
-    private bool _allowMultiMatch;
-    private ImportResultCounts _counts;
-    private SourceColumnDescription[] _sourceSchema;
 
     /// <summary>
     /// One import thread for each logical processor.
@@ -58,12 +53,6 @@ namespace SymeLor.GeoMarketing.Backend
       }
     }
 
-    private IMatcher _firstMatcher;
-    private IMatcher _secondMatcher;
-
-    private double _firstIndexPerc = 0;
-    private object _matchTargetSync = new object();
-    private double _secondIndexPerc = Double.NaN;
 
     internal static IColumn RefreshColumn(IColumn oldColumn)
     {

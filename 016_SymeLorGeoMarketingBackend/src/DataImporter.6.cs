@@ -14,33 +14,6 @@ namespace SymeLor.GeoMarketing.Backend
 {
     internal partial class DataImporter : IDataImporter, IDisposable
     {
-        /// <summary>
-        /// Implementierung des <see cref="DataImporter.IMatcher"/>-Interfaces auf <i>Spalten-Basis</i>.
-        /// </summary>
-        public partial class ColumnMatcher : IMatcher
-        {
-            /// <summary>
-            /// Liefert alle Quellspaltenindizes.
-            /// </summary>
-            public IEnumerable<int> SourceColumnIndices
-            {
-                get
-                {
-                    // The array is read once into a local, so the sequence keeps walking the same
-                    // array even if _configs is reassigned during enumeration.
-                    MatchColumnConfiguration[] mtc;
-                    mtc = this._configs;
-
-                    for (int i = 0; i < mtc.Length; i++)
-                    {
-                        MatchColumnConfiguration mt;
-                        mt = mtc[i];
-
-                        yield return mt.SourceColumnIndex;
-                    }
-                }
-            }
-        }
 
         /// <summary>
         /// Komponente für zeichenweise strukturiertes Geocoding.
@@ -181,7 +154,7 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 // Only geo layers have polygons to test against; for any other layer type the row
                 // yields no target indices at all.
-                if (this._importer._targetLayer.Type != LayerType.GeoLayer)
+                if (this._importer._targetLayer.Type != LayerType.Polygon)
                     yield break;
                 GeocodeResult? gcr = null;
                 Geocoder.Geocoder gc = null;
@@ -376,7 +349,7 @@ namespace SymeLor.GeoMarketing.Backend
             /// </summary>
             public IEnumerable<KeyValuePair<int, bool>> GetTargetIndices(int rowIndex, object[] row, ImportMatchType? matchTypeOverride)
             {
-                if (this._importer._targetLayer.Type != LayerType.GeoLayer)
+                if (this._importer._targetLayer.Type != LayerType.Polygon)
                     yield break;
                 GeocodeResult? gcr = null;
                 Geocoder.Geocoder gc = null;
@@ -588,7 +561,7 @@ namespace SymeLor.GeoMarketing.Backend
             /// </summary>
             public IEnumerable<KeyValuePair<int, bool>> GetTargetIndices(int rowIndex, object[] row, ImportMatchType? matchTypeOverride)
             {
-                if (this._importer._targetLayer.Type != LayerType.GeoLayer)
+                if (this._importer._targetLayer.Type != LayerType.Polygon)
                     yield break;
                 GeocodeResult? gcr = null;
                 Geocoder.Geocoder gc = null;

@@ -13,40 +13,6 @@ namespace SymeLor.GeoMarketing.Backend
     /// </summary>
     internal partial class DataImporter : IDataImporter, IDisposable
     {
-        public partial class IPMatcher : IDisposable, IMatcher
-        {
-            public IEnumerable<KeyValuePair<int, bool>> GetTargetIndices(int rowIndex, object[] row, ImportMatchType? matchTypeOverride)
-            {
-                // Only geo (area) target layers are matched here. Other layer types yield nothing.
-                if (_importer._targetLayer.Type == LayerType.Geo)
-                {
-                    GeocodeResult? rowGcr = null;
-                    Geocoder.Geocoder rowGC = null;
-                    bool autoCorrected = false;
-
-                    // GetGeometry can set autoCorrected. That flag is passed on with every match
-                    // so callers can tell the row's location was corrected.
-                    Point? geometry = GetGeometry(row, ref rowGcr, ref rowGC, matchTypeOverride, ref autoCorrected);
-                    if (geometry.HasValue)
-                    {
-                        // A degenerate box on the point gives candidates from the spatial index.
-                        // The point-in-polygon test below then confirms real containment.
-                        int[] indices = _importer._targetLayer.GetOverlappingUnsortedIndices_Impl(new BoundingBox(geometry.Value.X, geometry.Value.Y, geometry.Value.X, geometry.Value.Y));
-
-                        for (int i = 0; i < indices.Length; i++)
-                        {
-                            IGeoObject geoObj = _importer._targetLayer.GetGeoObject_Unsorted_Impl(indices[i]);
-
-                            if (GeometryTools.PointInPolygon(geometry.Value, geoObj.GetCoords()))
-                            {
-                                yield return new KeyValuePair<int, bool>(_importer._targetLayer.UnsortedIndexToSortedIndex_Impl(indices[i]), autoCorrected);
-                            }
-                        }
-                    }
-                }
-            }
-        }
-
         private class HierarchyMatcher : IDisposable, IMatcher
         {
             private DataImporter _importer;

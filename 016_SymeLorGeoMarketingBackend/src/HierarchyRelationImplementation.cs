@@ -181,7 +181,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 		public override RelationType Type
 		{
-			get { return RelationType.Hierarchy; }
+			get { return RelationType.AggregationHierarchy; }
 		}
 
 		internal override bool CanCloneForNewLayers { get { return true; } }

@@ -8,7 +8,7 @@ using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Shared.Huff;
-using Transaction = SymeLor.GeoMarketing.LowLevelBackend.Transaction;
+using Transaction = SymeLor.GeoMarketing.Backend.Transaction;
 
 
 namespace SymeLor.GeoMarketing.Backend

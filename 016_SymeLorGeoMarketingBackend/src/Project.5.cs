@@ -271,7 +271,7 @@ namespace SymeLor.GeoMarketing.Backend
                         Relation r = (Relation)pm;
                         // Many-to-many relations are exported only when both of their layers are
                         // in the exported list as well; invalid relations are never exported.
-                        if (r.IsValid && ((r.Type != RelationType.MANY_TO_MANY) || (memberList.Contains(r.FromLayer) && memberList.Contains(r.ToLayer))))
+                        if (r.IsValid && ((r.Type != RelationType.Custom) || (memberList.Contains(r.FromLayer) && memberList.Contains(r.ToLayer))))
                         {
                             r.SaveToStream(writer);
                         }

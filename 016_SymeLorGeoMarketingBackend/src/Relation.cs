@@ -149,7 +149,7 @@ namespace SymeLor.GeoMarketing.Backend
                 return CreateHierarchyRelation(ownerProject, memberLayer, ownerLayer, name);
 
             //Create relation object
-            Relation result = new Relation(RelationType.Hierarchy, ownerProject, name, ownerLayer, memberLayer);
+            Relation result = new Relation(RelationType.AggregationHierarchy, ownerProject, name, ownerLayer, memberLayer);
             result._implementation = new HierarchyRelationImplementation(result);
             result.Save();
             return result;
@@ -176,7 +176,7 @@ namespace SymeLor.GeoMarketing.Backend
                 throw new ArgumentException();
 
             //Create relation object
-            Relation result = new Relation(RelationType.GeoCoordinate, ownerProject, name, containingLayer, containedLayer);
+            Relation result = new Relation(RelationType.GeoPosition, ownerProject, name, containingLayer, containedLayer);
             result._implementation = new GeoPositionRelationImplementation(result);
             result.Save();
             return result;
@@ -197,7 +197,7 @@ namespace SymeLor.GeoMarketing.Backend
 				throw new ArgumentException();
 
 			//Create relation object
-			Relation result = new Relation(RelationType.GeoCoordinate, ownerProject, name, fromLayer, toLayer);
+			Relation result = new Relation(RelationType.NearestPoint, ownerProject, name, fromLayer, toLayer);
 			result._implementation = new NearestPointRelationImplementation(result);
 			result.Save();
 			return result;
@@ -222,7 +222,7 @@ namespace SymeLor.GeoMarketing.Backend
                 throw new ArgumentException();
 
             //Create relation object
-            Relation result = new Relation(RelationType.Column, ownerProject, name, fromColumn.Layer, toColumn.Layer);
+            Relation result = new Relation(RelationType.ColumnValues, ownerProject, name, fromColumn.Layer, toColumn.Layer);
             result._implementation = new ColumnValueRelationImplementation(result, fromColumn.ColumnID, toColumn.ColumnID, prefixAllowed);
             result.Save();
             return result;
@@ -245,7 +245,7 @@ namespace SymeLor.GeoMarketing.Backend
                 throw new ArgumentException();
 
             //Create relation object
-            Relation result = new Relation(RelationType.CustomRelation, ownerProject, name, fromLayer, toLayer);
+            Relation result = new Relation(RelationType.Custom, ownerProject, name, fromLayer, toLayer);
             result._implementation = new CustomRelationImplementation(result);
             result.Save();
             return result;
@@ -423,15 +423,15 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 // Any exception thrown by an implementation constructor is turned into null, which
                 // makes the relation invalid; it does not propagate.
-                switch (XmlTools.ParseEnumAttribute<RelationType>(element, "type", RelationType.UNKNOWN))
+                switch (XmlTools.ParseEnumAttribute<RelationType>(element, "type", (RelationType)(-1)))
                 {
-                    case RelationType.GeoCoordinate:
+                    case RelationType.GeoPosition:
                         return new GeoPositionRelationImplementation(project, element, this);
-                    case RelationType.Hierarchy:
+                    case RelationType.AggregationHierarchy:
                         return new HierarchyRelationImplementation(project, element, this);
-                    case RelationType.Column:
+                    case RelationType.ColumnValues:
                         return new ColumnValueRelationImplementation(project, element, this);
-                    case RelationType.CustomRelation:
+                    case RelationType.Custom:
                         return new CustomRelationImplementation(project, element, this);
                     case RelationType.Inferred:
                         return new InferredRelationImplementation(project, element, this, keyRewriteTable);
@@ -1281,7 +1281,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// <param name="toKey">Destination index</param>
         public void AddCustomPair(int fromKey, int toKey)
         {
-            if (Type != RelationType.CustomRelation)
+            if (Type != RelationType.Custom)
                 throw new NotSupportedException();
             ((CustomRelationImplementation)_implementation).Add(fromKey, toKey);
         }

@@ -123,7 +123,7 @@ namespace Infragistics.Documents.Report
 
 		internal static Style DefaultStyle()
 		{
-			return new Style(new Font("Arial", 10, FontStyle.Normal), new SolidColorBrush(new Graphics.Color(System.Drawing.Color.Black)));
+			return new Style(new Font("Arial", 10, FontStyle.Normal), new SolidColorBrush(new Infragistics.Documents.Graphics.Color(System.Drawing.Color.Black)));
 		}
 
 		internal override void Layout(Layouter l)

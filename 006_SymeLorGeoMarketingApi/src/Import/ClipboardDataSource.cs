@@ -174,7 +174,7 @@ namespace SymeLor.GeoMarketing.Api.Import
 
                 // Number formats are applied only to columns whose type is known. This check uses
                 // the type as it stands after the stored type has been applied.
-                if (numberFormats.Count > i && (Schema[i].Type != ColumnType.Unknown))
+                if (numberFormats.Count > i && Enum.IsDefined(typeof(ColumnType), Schema[i].Type))
                     Schema[i].NumberFormat = numberFormats[i];
             }
             return true;

@@ -35,7 +35,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
                 throw new ParseException("Err_TooManyParameters", children[1].Position);
             // The argument is folded to a constant before the type check, where possible.
             _argument = children[0].CollapseConstants();
-            if (_argument.Type() != FormulaDataType.Number)
+            if (_argument.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _argument.Position);
 
             // Forward every event type, since decimals and separator come straight from the
@@ -74,7 +74,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
 
         public override FormulaDataType Type()
         {
-            return FormulaDataType.Number;
+            return FormulaDataType.Numeric;
         }
 
         #endregion  //  Public Methods

@@ -43,7 +43,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             if (this.Column.Type == ColumnType.String || this.Column.Type == ColumnType.CreationDates)
                 _type = FormulaDataType.String;
             else
-                _type = FormulaDataType.Number;
+                _type = FormulaDataType.Numeric;
 
             EventHub.Register(HandleEvent, _column);
         }
@@ -69,7 +69,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             if (this.Column.Type == ColumnType.String || this.Column.Type == ColumnType.CreationDates)
                 _type = FormulaDataType.String;
             else
-                _type = FormulaDataType.Number;
+                _type = FormulaDataType.Numeric;
             
             EventHub.Register(HandleEvent, _column);
         }
@@ -165,7 +165,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
 
         public override FormulaType FormulaType
         {
-            get { return FormulaType.ColumnRef; }
+            get { return FormulaType.ColumnReference; }
         }
 
         #endregion  //  Properties

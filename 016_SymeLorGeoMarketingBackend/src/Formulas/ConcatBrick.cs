@@ -29,7 +29,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             // sides to String. Any other type is rejected at parse time.
             switch (left.Type())
             {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     _left = new StringCastBrick(left).CollapseConstants();
                     break;
                 case FormulaDataType.String:
@@ -40,7 +40,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             }
             switch (right.Type())
             {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     _right = new StringCastBrick(right).CollapseConstants();
                     break;
                 case FormulaDataType.String:

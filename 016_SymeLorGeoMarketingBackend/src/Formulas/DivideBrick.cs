@@ -32,9 +32,9 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             // evaluation see the folded form.
             _left = left.CollapseConstants();
             _right = right.CollapseConstants();
-            if (_left.Type() != FormulaDataType.Number)
+            if (_left.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _left.Position);
-            if (_right.Type() != FormulaDataType.Number)
+            if (_right.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _right.Position);
 
             // Forward every event type from both operands, so that changes to data, decimals or
@@ -83,7 +83,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
 
         public override FormulaDataType Type()
         {
-            return FormulaDataType.Number;
+            return FormulaDataType.Numeric;
         }
 
         #endregion  //  Public Methods

@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
 
         public override FormulaDataType Type()
         {
-            return FormulaDataType.Number;
+            return FormulaDataType.Numeric;
         }
 
         #endregion  //  Public Methods

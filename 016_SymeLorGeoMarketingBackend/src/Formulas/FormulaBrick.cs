@@ -48,7 +48,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
             return formulaString.Substring(_position, _length);
         }
 
-        public virtual FormulaType FormulaType { get { return FormulaType.ftNonExecutable; } }
+        public virtual FormulaType FormulaType { get { return FormulaType.Expression; } }
 
         /// <summary>
         /// A constant subtree is replaced by a single literal node, and the replaced node is
@@ -80,7 +80,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
             obj = fb.Evaluate(-1);
             if (Convert.IsDBNull(obj) == false) {
                 switch (fb.Type()) {
-                    case FormulaDataType.fdString:
+                    case FormulaDataType.String:
                         if ((fb is StringBrick)) {
                             return fb;
                         }
@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
                         sb._separator = fb.Separator;
                         fb.Dispose();
                         return sb;
-                    case FormulaDataType.fdDouble:
+                    case FormulaDataType.Numeric:
                         if ((fb is NumberBrick)) {
                             return fb;
                         }
@@ -103,7 +103,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
                         nb._separator = fb.Separator;
                         fb.Dispose();
                         return nb;
-                    case FormulaDataType.fdBool:
+                    case FormulaDataType.Boolean:
                         if (fb is TrueBrick || fb is FalseBrick) return fb;
                         if ((bool)obj) {
                             TrueBrick tb = new TrueBrick(new List<FormulaBrick>(), fb.Position, fb.Length);

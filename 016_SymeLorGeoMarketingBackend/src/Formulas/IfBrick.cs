@@ -49,7 +49,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
                 else
                     _elseExpression = new StringCastBrick(_elseExpression).CollapseConstants();
 
-                _type = FormulaDataType.Text;
+                _type = FormulaDataType.String;
             }
 
             // Registered without an event type filter, unlike the comparison nodes, so every event

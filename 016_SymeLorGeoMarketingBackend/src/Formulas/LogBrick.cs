@@ -31,10 +31,10 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             if (children.Count > 2)
                 throw new ParseException("Err_TooManyParameters", children[2].Position);
             _argument = children[0].CollapseConstants();
-            if (_argument.Type() != FormulaDataType.Number)
+            if (_argument.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _argument.Position);
             _base = children[1].CollapseConstants();
-            if (_base.Type() != FormulaDataType.Number)
+            if (_base.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _base.Position);
 
             EventHub.Register(HandleEvent, _argument);
@@ -84,7 +84,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
 
         public override FormulaDataType Type()
         {
-            return FormulaDataType.Number;
+            return FormulaDataType.Numeric;
         }
 
         #endregion  //  Public Methods

@@ -23,9 +23,9 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             base(left.Position, right.Position + right.Length - left.Position) {
             _left = left.CollapseConstants();
             _right = right.CollapseConstants();
-            if (_left.Type() != FormulaDataType.fdDouble)
+            if (_left.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _left.Position);
-            if (_right.Type() != FormulaDataType.fdDouble)
+            if (_right.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _right.Position);
             // Events from either operand are re-fired with this brick as the sender, so whoever
             // listens to the parent sees changes below it.
@@ -58,7 +58,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
         }
 
         public override FormulaDataType Type() {
-            return FormulaDataType.fdDouble;
+            return FormulaDataType.Numeric;
         }
 
         public override int Decimals {
@@ -116,9 +116,9 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             base(left.Position, right.Position + right.Length - left.Position) {
             _left = left.CollapseConstants();
             _right = right.CollapseConstants();
-            if (_left.Type() != FormulaDataType.fdDouble)
+            if (_left.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _left.Position);
-            if (_right.Type() != FormulaDataType.fdDouble)
+            if (_right.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _right.Position);
             EventHub.Register(new EventHub.Listener(HandleEvent), _left);
             EventHub.Register(new EventHub.Listener(HandleEvent), _right);
@@ -147,7 +147,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
         }
 
         public override FormulaDataType Type() {
-            return FormulaDataType.fdDouble;
+            return FormulaDataType.Numeric;
         }
 
         public override int Decimals {
@@ -208,9 +208,9 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             base(left.Position, right.Position + right.Length - left.Position) {
             _left = left.CollapseConstants();
             _right = right.CollapseConstants();
-            if (_left.Type() != FormulaDataType.fdDouble)
+            if (_left.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _left.Position);
-            if (_right.Type() != FormulaDataType.fdDouble)
+            if (_right.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _right.Position);
             EventHub.Register(new EventHub.Listener(HandleEvent), _left);
             EventHub.Register(new EventHub.Listener(HandleEvent), _right);
@@ -239,7 +239,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
         }
 
         public override FormulaDataType Type() {
-            return FormulaDataType.fdDouble;
+            return FormulaDataType.Numeric;
         }
 
         public override int Decimals {

@@ -69,7 +69,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
 
         public override FormulaDataType Type()
         {
-            return FormulaDataType.Number;
+            return FormulaDataType.Numeric;
         }
 
         #endregion  //  Public Methods
@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
 
         public override FormulaType FormulaType
         {
-            get { return FormulaType.Constant; }
+            get { return FormulaType.Literal; }
         }
 
         #endregion  //  Properties

@@ -31,10 +31,10 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             if (children.Count > 2)
                 throw new ParseException("Err_TooManyParameters", children[2].Position);
             _base = children[0].CollapseConstants();
-            if (_base.Type() != FormulaDataType.Number)
+            if (_base.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _base.Position);
             _exp = children[1].CollapseConstants();
-            if (_exp.Type() != FormulaDataType.Number)
+            if (_exp.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _exp.Position);
 
             EventHub.Register(HandleEvent, _base);
@@ -84,7 +84,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
 
         public override FormulaDataType Type()
         {
-            return FormulaDataType.Number;
+            return FormulaDataType.Numeric;
         }
 
         #endregion  //  Public Methods

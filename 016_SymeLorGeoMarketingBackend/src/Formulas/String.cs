@@ -23,7 +23,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
 
             FormulaBrick child = children[0];
             switch (child.Type()) {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     // A numeric first argument is wrapped in a cast so the result is always text.
                     // Any other type is a parse error.
                     _origString = new StringCastBrick(child).CollapseConstants();
@@ -36,7 +36,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
             }
 
             _length = children[1].CollapseConstants();
-            if (_length.Type() != FormulaDataType.Number)
+            if (_length.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _length.Position);
 
             EventHub.Register(HandleEvent, _origString);
@@ -122,7 +122,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
 
             FormulaBrick child = children[0];
             switch (child.Type()) {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     _origString = new StringCastBrick(child).CollapseConstants();
                     break;
                 case FormulaDataType.String:
@@ -133,7 +133,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
             }
 
             _length = children[1].CollapseConstants();
-            if (_length.Type() != FormulaDataType.Number)
+            if (_length.Type() != FormulaDataType.Numeric)
                 throw new ParseException("Err_ExpressionMustBeNumeric", _length.Position);
 
             EventHub.Register(HandleEvent, _origString);
@@ -217,7 +217,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
 
             FormulaBrick child = children[0];
             switch (child.Type()) {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     _haystack = new StringCastBrick(child).CollapseConstants();
                     break;
                 case FormulaDataType.String:
@@ -229,7 +229,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
 
             child = children[1];
             switch (child.Type()) {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     _needle = new StringCastBrick(child).CollapseConstants();
                     break;
                 case FormulaDataType.String:
@@ -271,7 +271,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
         }
 
         public override FormulaDataType Type() {
-            return FormulaDataType.Number;
+            return FormulaDataType.Numeric;
         }
 
 
@@ -316,7 +316,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
 
             FormulaBrick child = children[0];
             switch (child.Type()) {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     _haystack = new StringCastBrick(child).CollapseConstants();
                     break;
                 case FormulaDataType.String:
@@ -328,7 +328,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
 
             child = children[1];
             switch (child.Type()) {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     _needle = new StringCastBrick(child).CollapseConstants();
                     break;
                 case FormulaDataType.String:
@@ -415,7 +415,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
 
             FormulaBrick child = children[0];
             switch (child.Type()) {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     _string = new StringCastBrick(child).CollapseConstants();
                     break;
                 case FormulaDataType.String:
@@ -427,7 +427,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
 
             child = children[1];
             switch (child.Type()) {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     _pattern = new StringCastBrick(child).CollapseConstants();
                     break;
                 case FormulaDataType.String:
@@ -539,7 +539,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
 
             FormulaBrick child = children[0];
             switch (child.Type()) {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     _origString = new StringCastBrick(child).CollapseConstants();
                     break;
                 case FormulaDataType.String:
@@ -613,7 +613,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
 
             FormulaBrick child = children[0];
             switch (child.Type()) {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     _origString = new StringCastBrick(child).CollapseConstants();
                     break;
                 case FormulaDataType.String:
@@ -686,7 +686,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
 
             FormulaBrick child = children[0];
             switch (child.Type()) {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     _origString = new StringCastBrick(child).CollapseConstants();
                     break;
                 case FormulaDataType.String:
@@ -808,7 +808,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
             // The switch is on the child's static type, so each branch can cast its result without
             // checking it.
             switch (_origString.Type()) {
-                case FormulaDataType.Number:
+                case FormulaDataType.Numeric:
                     return _origString.Evaluate(unsortedIndex);
                 case FormulaDataType.String: {
                         double d = 0.0;
@@ -841,7 +841,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas {
         }
 
         public override FormulaDataType Type() {
-            return FormulaDataType.Number;
+            return FormulaDataType.Numeric;
         }
 
         public override int Decimals {

@@ -79,7 +79,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
 
         public override FormulaType FormulaType
         {
-            get { return FormulaType.Constant; }
+            get { return FormulaType.Literal; }
         }
 
         /// <summary>

@@ -9,6 +9,9 @@ using System.Drawing.Imaging;
 using System.Resources;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using LayoutDisplayContext = SymeLor.GeoMarketing.Api.LayoutDisplayContext;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 using SymeLor.GeoMarketing.Shared;
 using System.Collections.ObjectModel;
 
@@ -491,7 +494,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                             }
                             else
                             {
-                                if (ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Vector
+                                if (ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Object
                                     && CanAddLayoutElementAt(pictLayout.PointToClient(new Point(e.X, e.Y))))
                                 {
                                     Point p = _DisplayContext.ToLayout(pictLayout.PointToClient(new Point(e.X, e.Y)));
@@ -1229,7 +1232,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             {
                 if (!_AutoSize)
                 {
-                    if (_InitialZoomType == LayoutZoomType.SetZoom)
+                    if (_InitialZoomType == LayoutZoomType.Custom)
                     {
                         Zoom = _InitialZoom;
                     }
@@ -1244,7 +1247,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     // --> offset the layout at init stage back to the starting point
                 else
                 {
-                    ZoomType = LayoutZoomType.MinZoomInHeight;
+                    ZoomType = LayoutZoomType.Height;
                 }
             }
 

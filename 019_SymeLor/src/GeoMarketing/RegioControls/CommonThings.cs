@@ -16,13 +16,13 @@ namespace SymeLor.GeoMarketing.RegioControls
                         case Api.GeoLengthUnit.Meter:
                               return Strings.Get("str_DistanceUnits_Meter");
 
-                        case Api.GeoLengthUnit.Miles:
+                        case Api.GeoLengthUnit.Mile:
                               return Strings.Get("str_DistanceUnits_Miles");
 
-                        case Api.GeoLengthUnit.Yards:
+                        case Api.GeoLengthUnit.Yard:
                               return Strings.Get("str_DistanceUnits_Yards");
 
-                        case Api.GeoLengthUnit.Feet:
+                        case Api.GeoLengthUnit.Foot:
                               return Strings.Get("str_DistanceUnits_Feet");
                   }
                   // An unlisted unit yields an empty label rather than an exception.

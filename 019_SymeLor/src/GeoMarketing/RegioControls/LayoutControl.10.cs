@@ -6,6 +6,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
 	using System.Windows.Forms;
 	using SymeLor.GeoMarketing.Shared;
 	using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 	using Shared = SymeLor.GeoMarketing.Shared;
 	using SymeLor.GeoMarketing.Shared.WinTypes;
 
@@ -133,7 +134,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
 				FeedbackTool ft = new FeedbackTool(ActiveMap!.Rectangle, _DisplayContext); 
 				ft.SetRectangleChangeDelegates(FbtDel_TrackRectangleChanging, FbtDel_TrackRectangleChanged);
 				ft.UseLimitRectangle = false;
-				_LayoutTrackType = LayoutTrackType.RectangleLayerSelect;
+				_LayoutTrackType = LayoutTrackType.RectangleLayerSelection;
 				RECTANGLE r = ft.GetRectangle(ClickPointL, this.pictLayout!, false);
 				if(r.IsNull())
 					return;
@@ -197,13 +198,13 @@ namespace SymeLor.GeoMarketing.RegioControls {
 				ft = new FeedbackTool(ActiveMap.Rectangle, _DisplayContext);
 				ft.SetRectangleChangeDelegates(FbtDel_TrackRectangleChanging, FbtDel_TrackRectangleChanged);
 				ft.UseLimitRectangle = false;
-				_LayoutTrackType = LayoutTrackType.EllipseLayerSelect;
+				_LayoutTrackType = LayoutTrackType.EllipseLayerSelection;
 			}
 			else if(st == LayerSelectionType.Polygon) {
 				ft = new FeedbackTool(ActiveMap.Rectangle, _DisplayContext);
 				ft.SetRectangleChangeDelegates(FbtDel_TrackRectangleChanging, FbtDel_TrackRectangleChanged);
 				ft.UseLimitRectangle = false;
-				_LayoutTrackType = LayoutTrackType.NoTracking;
+				_LayoutTrackType = LayoutTrackType.Unknown;
 			}
 			else
 				return;
@@ -240,7 +241,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
 			// The flag is set only while GetPolyline runs, so distance tooltips show only during
 			// measuring.
 			_DisplayingDistanceTooltip = true;
-			fbt.GetPolyline(ClickPointL, this.pictLayout!, FeedbackTool.PolylineOptions.None);
+			fbt.GetPolyline(ClickPointL, this.pictLayout!, 0);
 			_DisplayingDistanceTooltip = false;
 			if(IsTooltipVisible) {
 				HideTooltip();
@@ -270,12 +271,12 @@ namespace SymeLor.GeoMarketing.RegioControls {
 				if(OK == -1)
 					return;
 
-				if(this.ActiveMap.WorkLayer.Layer.Type == LayerType.Normal) {
+				if(this.ActiveMap.WorkLayer.Layer.Type == LayerType.Polygon) {
 					RgB = this.ActiveMap.WorkLayer.Presentations.Individual.GetBrush(OK);
 					RgP = this.ActiveMap.WorkLayer.Presentations.Individual.GetPen(OK);
 					RgF = this.ActiveMap.WorkLayer.GetLabelFont(OK);
 				}
-				else if(this.ActiveMap.WorkLayer.Layer.Type == LayerType.Symbol) {
+				else if(this.ActiveMap.WorkLayer.Layer.Type == LayerType.Point) {
 					RgS = this.ActiveMap.WorkLayer.Presentations.Individual.GetSymbol(OK);
 					RgF = this.ActiveMap.WorkLayer.GetLabelFont(OK);
 				}
@@ -283,7 +284,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
 					RgP = this.ActiveMap.WorkLayer.Presentations.Individual.GetPen(OK);
 					RgF = this.ActiveMap.WorkLayer.GetLabelFont(OK);
 				}
-				else if(this.ActiveMap.WorkLayer.Layer.Type == LayerType.Image) {
+				else if(this.ActiveMap.WorkLayer.Layer.Type == LayerType.Object) {
 					RgB = this.ActiveMap.WorkLayer.Presentations.Individual.GetBrush(OK);
 					RgP = this.ActiveMap.WorkLayer.Presentations.Individual.GetPen(OK);
 					RgF = this.ActiveMap.WorkLayer.Presentations.Individual.GetFont(OK);
@@ -294,11 +295,11 @@ namespace SymeLor.GeoMarketing.RegioControls {
 				}
 			}
 			// The pipette is a one-shot tool and returns to the default click mode after use.
-			this.ClickType = LayoutClickType.Default;
+			this.ClickType = LayoutClickType.Select;
 		}
 
 		private void AddToOwner(Point ClickPointL) {
-			if(ActiveMap == null || ActiveMap.WorkLayer == null || ActiveMap.WorkLayer.Layer.Type == LayerType.Image)
+			if(ActiveMap == null || ActiveMap.WorkLayer == null || ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
 				return;
 			if(ActiveMap.WorkLayer.Layer.OwnerLayer == null) {
 				return;
@@ -386,7 +387,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
 
 			if(Result == ReArrangeResult.ClickPointOutsideMap) {
 				UpdateActiveMap(ClickPointL);
-				this.ClickType = LayoutClickType.Default;
+				this.ClickType = LayoutClickType.Select;
 				return;
 			}
 			if(Result == ReArrangeResult.NoChange) {
@@ -439,7 +440,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
 			ReArrangeResult Result = ReArrangeResult.Cancel;
 			MSG Message = new MSG();
 			
-			Cursor oldCursor = pictLayout!.Cursor;
+			System.Windows.Forms.Cursor oldCursor = pictLayout!.Cursor;
 			RECTANGLE LayoutEleemntRectL = ActiveMap!.Rectangle;
 			Layer ActiveLayer = ActiveMap.WorkLayer!.Layer;
 			MapLayer OwnerMapLayer = ActiveMap.MapLayers[ActiveMap.FindFirstLayer(ActiveLayer.OwnerLayer!.Key)];

@@ -10,6 +10,7 @@ using System.Windows.Forms;
 
 #region GeoMarketing
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Shared;
 #endregion
 
@@ -46,7 +47,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
                 // Group elements are kept separately, one multipolygon each. Ellipses and round
                 // rectangles keep their true shape instead of being flattened to points.
-                if (el.Type == RgLayoutElementType.ObjectLayerGroup)
+                if (el.Type == RgLayoutElementType.Group)
                 {
                     arDummy.Add(new MultiPolygonF(((GroupElement)el).GetProjectedMultiPolygon(p)));
                 }
@@ -178,7 +179,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             // The key is cleared on every call, so a stale label key never survives a failed hit.
             _CurrentEditLabelObjectKey = -1;
 
-            if (ActiveMap == null || ActiveMap.WorkLayer == null || ActiveMap.WorkLayer.Layer.Type == LayerType.ObjectContent)
+            if (ActiveMap == null || ActiveMap.WorkLayer == null || ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
                 return false;
 
             if (!Tools.IsControlKeyDown())
@@ -207,18 +208,18 @@ namespace SymeLor.GeoMarketing.RegioControls
             _CurrentMovePresentationSymbolObjectKey = -1;
             _MovePointCoordinates = false;
 
-            if (ActiveMap == null || ActiveMap.WorkLayer == null || ActiveMap.WorkLayer.Layer.Type == LayerType.ObjectContent)
+            if (ActiveMap == null || ActiveMap.WorkLayer == null || ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
                 return false;
 
             LayerPresentationType presentation = ActiveMap.WorkLayer.Presentations.ActivePresentation.Type;
-            bool pointLayer = (ActiveMap.WorkLayer.Layer.Type == LayerType.Points);
+            bool pointLayer = (ActiveMap.WorkLayer.Layer.Type == LayerType.Point);
 
             if (!pointLayer &&
-                presentation != LayerPresentationType.STATISTIC &&
-                presentation != LayerPresentationType.SYMBOLPF &&
-                presentation != LayerPresentationType.SYMBOL3DPF &&
-                presentation != LayerPresentationType.PictogramPresentation &&
-                presentation != LayerPresentationType.SYMBOL)
+                presentation != LayerPresentationType.Charts &&
+                presentation != LayerPresentationType.SymbolPortfolio &&
+                presentation != LayerPresentationType.Symbol3DPortfolio &&
+                presentation != LayerPresentationType.Pictogram &&
+                presentation != LayerPresentationType.Symbol)
                 return false;
 
             if (!Tools.IsControlKeyDown())
@@ -228,7 +229,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
             switch (presentation)
             {
-                case LayerPresentationType.STATISTIC:
+                case LayerPresentationType.Charts:
                     nObjToMove = ActiveMap.WorkLayer.Presentations.Charts.GetObjectKeyAt(_DisplayContext.ToLayout(pxlPoint));
                     // For point layers, a miss on the chart or pictogram falls back to the point
                     // itself. Only then are the point's coordinates moved.
@@ -239,19 +240,19 @@ namespace SymeLor.GeoMarketing.RegioControls
                             _MovePointCoordinates = true;
                     }
                     break;
-                case LayerPresentationType.SYMBOL:
+                case LayerPresentationType.Symbol:
                     nObjToMove = ActiveMap.WorkLayer.Presentations.Symbol.GetObjectKeyAt(_DisplayContext.ToLayout(pxlPoint));
                     // On point layers, a symbol hit moves the point coordinates rather than just
                     // the symbol offset.
                     if (pointLayer && nObjToMove != -1)
                         _MovePointCoordinates = true;
                     break;
-                case LayerPresentationType.SYMBOLPF:
+                case LayerPresentationType.SymbolPortfolio:
                     nObjToMove = ActiveMap.WorkLayer.Presentations.SymbolPortfolio.GetObjectKeyAt(_DisplayContext.ToLayout(pxlPoint));
                     if (pointLayer && nObjToMove != -1)
                         _MovePointCoordinates = true;
                     break;
-                case LayerPresentationType.PictogramPresentation:
+                case LayerPresentationType.Pictogram:
                     nObjToMove = ActiveMap.WorkLayer.Presentations.Pictogram.GetObjectKeyAt(_DisplayContext.ToLayout(pxlPoint));
                     if (pointLayer && nObjToMove == -1)
                     {
@@ -260,7 +261,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                             _MovePointCoordinates = true;
                     }
                     break;
-                case LayerPresentationType.SYMBOL3DPF:
+                case LayerPresentationType.Symbol3DPortfolio:
                     nObjToMove = ActiveMap.WorkLayer.Presentations.Symbol3DPortfolio.GetObjectKeyAt(_DisplayContext.ToLayout(pxlPoint));
                     if (pointLayer && nObjToMove != -1)
                         _MovePointCoordinates = true;
@@ -298,7 +299,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             if (ActiveMap != null && SetEditNorthArrowOrMapScaleCursor(p))
                 return;
 
-            if (ActiveMap != null && ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.ObjectContent)
+            if (ActiveMap != null && ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
             {
                 SetEditCursor_ObjectLayer(p, ActiveMap.WorkLayer);
                 return;
@@ -313,7 +314,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 int iPolyIndex = 0;
                 LayoutElement el = null;
                 StretchType st = StretchType.None;
-                PolyEditType pet = PolyEditType.None;
+                PolyEditType pet = PolyEditType.Unknown;
 
                 System.Drawing.Point layoutPoint = _DisplayContext.ToLayout(p);
 
@@ -378,7 +379,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             int iElIndex = -1;
             int iPolyIndex = 0;
             int iLayerIndex = -1;
-            PolyEditType pet = PolyEditType.None;
+            PolyEditType pet = PolyEditType.Unknown;
             // The layer polygon edit modes depend on keys A, D and S or Ctrl being held. Segmented
             // layers and non-base layers are never editable here.
             bool bShiftLayerPoly = Win.GetAsyncKeyState((int)Keys.A) < 0;
@@ -415,7 +416,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                         return;
 
                     // Hitting a layer polygon without a vertex or edge action offers moving.
-                    case PolyEditType.None:
+                    case PolyEditType.Unknown:
                         this.pictLayout.Cursor = MyResources.Cursors.CanMove;
                         return;
 
@@ -434,7 +435,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             int iPolyIndex = 0;
             LayoutElement el = null;
             StretchType st = StretchType.None;
-            PolyEditType pet = PolyEditType.None;
+            PolyEditType pet = PolyEditType.Unknown;
 
             System.Drawing.Point layoutPoint = _DisplayContext.ToLayout(p);
 
@@ -554,7 +555,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             // Rotation needs an active map. Without one, the tool falls back to selection.
             if ((ActiveMap == null) && (ClickType == LayoutClickType.RotateElement))
             {
-                ClickType = LayoutClickType.SelectObject;
+                ClickType = LayoutClickType.Select;
                 return;
             }
 
@@ -564,15 +565,15 @@ namespace SymeLor.GeoMarketing.RegioControls
             // An empty map supports no map tools.
             if (ActiveMap.IsEmpty)
             {
-                ClickType = LayoutClickType.SelectObject;
+                ClickType = LayoutClickType.Select;
                 return;
             }
 
             // Object layer tools are allowed only while the object layer is the work layer.
-            if ((ActiveMap.WorkLayer != null) && (ActiveMap.WorkLayer.Layer.Type != LayerType.ObjectContent) &&
+            if ((ActiveMap.WorkLayer != null) && (ActiveMap.WorkLayer.Layer.Type != LayerType.Object) &&
                     IsObjectLayerClickType(ClickType))
             {
-                ClickType = LayoutClickType.SelectObject;
+                ClickType = LayoutClickType.Select;
             }
         }
 

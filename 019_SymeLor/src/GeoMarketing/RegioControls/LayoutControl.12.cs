@@ -7,6 +7,8 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
+using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
 
@@ -33,7 +35,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 			Int32[] indexes = null; 
 			Projection proj = objectLayer.Map.Projection;
 			index = -1;
-			et = PolyEditType.None;
+			et = PolyEditType.Unknown;
 
 			// GetAsyncKeyState reports a key as held down when the high bit is set, so the short
 			// comes back negative. Without one of these keys held, no node editing is attempted
@@ -80,14 +82,14 @@ namespace SymeLor.GeoMarketing.RegioControls
 							if(add && Tools.PointOnPolylineP(pp, pts, closed, out foundIndex))
 							{ 
 								index = foundIndex;
-                                et = PolyEditType.MoveNode;
+                                et = PolyEditType.Shift;
 								return el;
 							}
 							// am i on the node ?
 							else if(swap && Tools.PointOnPolyPointP(pp, pts, out foundIndex))
 							{ 
 								index = foundIndex;
-                                et = PolyEditType.Swap;
+                                et = PolyEditType.Shift;
 								return el;
 							}
 							// am i on the node ?
@@ -101,7 +103,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 									!closed && PointFsL.Length > 2)
 								{ 
 									index = foundIndex;
-                                    et = PolyEditType.DeleteAt;
+                                    et = PolyEditType.Delete;
 									return el;
 								}
 							}
@@ -339,7 +341,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                                 {
                                     // Text columns use the formatted value and all other columns
                                     // the display value.
-                                    if (quickInfoLayers[QiLayer].Layer.Columns[columnIndex].Type == LayerColumnType.Text)
+                                    if (quickInfoLayers[QiLayer].Layer.Columns[columnIndex].Type == LayerColumnType.String)
                                     {
                                         qiString += quickInfoLayers[QiLayer].Layer.GetFormattedValue(quickInfoObjectIndexes[QiLayer], columnIndex);
                                     }
@@ -356,7 +358,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                                 }
 
                                 //Aggregation
-                                if (columnIndex != -1 && quickInfoObjectIndexes[QiLayer] != -1 && quickInfoLayers[QiLayer].Layer.Columns[columnIndex].Type != LayerColumnType.Text
+                                if (columnIndex != -1 && quickInfoObjectIndexes[QiLayer] != -1 && quickInfoLayers[QiLayer].Layer.Columns[columnIndex].Type != LayerColumnType.String
                                     && quickInfoLayers[QiLayer] == _ActiveMap.WorkLayer && _ActiveMap.WorkLayer.Layer.IsSelected(quickInfoObjectIndexes[QiLayer])
                                     && _ActiveMap.WorkLayer.Layer.SelectedIndices.Length > 1
                                     )
@@ -670,7 +672,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 		{
 			// Only tables filled by hand can be edited in a cell; ClickPointL is not used, and the
 			// active cell comes from the table.
-			if(tableElement.DataSourceMode != TableDataSourceMode.Manual)
+			if(tableElement.DataSourceMode != TableDataSourceMode.HoldsData)
 				return;
             Page act_p = null;
             RECTANGLE act_rect;
@@ -844,7 +846,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 Layer layer = ActiveMap.WorkLayer.Layer;
                 // Graphic layers, layers with no owner layer, and layers not in the active map
                 // cannot be rearranged.
-                if (layer.Type == LayerType.Graphic || layer.OwnerLayer == null || !ActiveMap.ContainsLayer(layer.Key))
+                if (layer.Type == LayerType.Object || layer.OwnerLayer == null || !ActiveMap.ContainsLayer(layer.Key))
                     return false;
 
                 return true;

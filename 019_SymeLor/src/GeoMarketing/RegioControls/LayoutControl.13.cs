@@ -6,6 +6,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Shared;
 
 
@@ -70,7 +71,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 case Keys.Shift | Keys.Up:
                     stepVector.x = 0;
                     stepVector.y = STEP;
-                    WorkingPage.StretchElements(keys, stepVector, LayoutElementStretchType.Top, false);
+                    WorkingPage.StretchElements(keys, stepVector, LayoutElementStretchType.Upper, false);
                     return true;
                 case Keys.Control | Keys.Right:
                     stepVector.x = STEP;
@@ -90,7 +91,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 case Keys.Shift | Keys.Down:
                     stepVector.x = 0;
                     stepVector.y = STEP * -1;
-                    WorkingPage.StretchElements(keys, stepVector, LayoutElementStretchType.Top, false);
+                    WorkingPage.StretchElements(keys, stepVector, LayoutElementStretchType.Upper, false);
                     return true;
                 // This case is reached only when no table cell is being edited, because the text
                 // box check above returns first.
@@ -106,15 +107,15 @@ namespace SymeLor.GeoMarketing.RegioControls
                             switch (mapLayer.Layer.Type)
                             {
                                 case LayerType.Point:
-                                    this.ClickType = LayoutClickType.MapLayer;
+                                    this.ClickType = LayoutClickType.InsertPointObject;
                                     break;
-                                case LayerType.Polyline:
-                                    this.ClickType = LayoutClickType.PolylineLayer;
+                                case LayerType.Line:
+                                    this.ClickType = LayoutClickType.InsertPolylineObject;
                                     break;
                                 case LayerType.Polygon:
                                     // Segmented polygon layers leave ClickType unchanged.
                                     if (!mapLayer.Layer.IsSegmented)
-                                        this.ClickType = LayoutClickType.PolygonLayer;
+                                        this.ClickType = LayoutClickType.InsertPolygonObject;
                                     break;
                             }
                         }
@@ -159,7 +160,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             EditTableTextCookie cookie = (EditTableTextCookie)_TableTextBox.Tag;
             // Cell navigation only runs for tables whose data source mode is Enabled. Otherwise
             // Tab leaves the current cell edit unchanged.
-            if (cookie.Table.DataSourceMode != TableDataSourceMode.Enabled) return;
+            if (cookie.Table.DataSourceMode != TableDataSourceMode.HoldsData) return;
             int col = cookie.Column;
             int row = cookie.Row;
 
@@ -307,7 +308,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 {
                     // Text-layer objects are looked up by selection index, while other layer types
                     // are looked up by object key. Text layers never yield a symbol.
-                    if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Text)
+                    if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
                     {
                         LayoutElement layoutElement = _ActiveMap.WorkLayer.Layer.GetObjectLayerElement(processIndices[i]);
                         hasBrush = layoutElement.HasBrush;
@@ -331,7 +332,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                             brush = _ActiveMap.WorkLayer.Presentations.Individual.GetBrush(objectKey);
 
                         hasPen = (_ActiveMap.WorkLayer.Layer.Type == LayerType.Polygon ||
-                                (_ActiveMap.WorkLayer.Layer.Type == LayerType.Polyline));
+                                (_ActiveMap.WorkLayer.Layer.Type == LayerType.Line));
                         if (hasPen)
                             pen = _ActiveMap.WorkLayer.Presentations.Individual.GetPen(objectKey);
 
@@ -520,7 +521,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 // -1 means no object was found at the click point.
                 if (objectKey == -1) return;
                 _ActiveMap.Layout.StartTransaction("TA_FormatObject");
-                if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Text)
+                if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
                 {
                     // Text layers need the object index to reach the layout element, because the
                     // Has flags decide which attributes apply.
@@ -529,9 +530,9 @@ namespace SymeLor.GeoMarketing.RegioControls
                     if (layoutElement.HasBrush && brush != null)
                         _ActiveMap.WorkLayer.Presentations.Individual.SetBrush(objectKey, brush);
                     if (layoutElement.HasPen && pen != null)
-                        _ActiveMap.WorkLayer.Presentations.Individual.SetPen(objectKey, pen, AttributeUpdateType.Object2D2T);
+                        _ActiveMap.WorkLayer.Presentations.Individual.SetPen(objectKey, pen, AttributeUpdateType.All);
                     if (layoutElement.HasFont && font != null)
-                        _ActiveMap.WorkLayer.Presentations.Individual.SetFont(objectKey, font, AttributeUpdateType.Object2D2T);
+                        _ActiveMap.WorkLayer.Presentations.Individual.SetFont(objectKey, font, AttributeUpdateType.All);
                     if (layoutElement.HasShadow && shadow != null)
                         _ActiveMap.WorkLayer.Presentations.Individual.SetShadow(objectKey, shadow);
                 }
@@ -540,23 +541,23 @@ namespace SymeLor.GeoMarketing.RegioControls
                     if (brush != null)
                         _ActiveMap.WorkLayer.Presentations.Individual.SetBrush(objectKey, brush);
                     if (pen != null)
-                        _ActiveMap.WorkLayer.Presentations.Individual.SetPen(objectKey, pen, AttributeUpdateType.Object2D2T);
+                        _ActiveMap.WorkLayer.Presentations.Individual.SetPen(objectKey, pen, AttributeUpdateType.All);
                     if (font != null)
-                        _ActiveMap.WorkLayer.SetLabelFont(objectKey, font, AttributeUpdateType.Object2D2T);
+                        _ActiveMap.WorkLayer.SetLabelFont(objectKey, font, AttributeUpdateType.All);
                 }
-                else if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Polyline)
+                else if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Line)
                 {
                     if (pen != null)
-                        _ActiveMap.WorkLayer.Presentations.Individual.SetPen(objectKey, pen, AttributeUpdateType.Object2D2T);
+                        _ActiveMap.WorkLayer.Presentations.Individual.SetPen(objectKey, pen, AttributeUpdateType.All);
                     if (font != null)
-                        _ActiveMap.WorkLayer.SetLabelFont(objectKey, font, AttributeUpdateType.Object2D2T);
+                        _ActiveMap.WorkLayer.SetLabelFont(objectKey, font, AttributeUpdateType.All);
                 }
                 else if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Point)
                 {
                     if (font != null)
-                        _ActiveMap.WorkLayer.SetLabelFont(objectKey, font, AttributeUpdateType.Object2D2T);
+                        _ActiveMap.WorkLayer.SetLabelFont(objectKey, font, AttributeUpdateType.All);
                     if (symbol != null)
-                        _ActiveMap.WorkLayer.Presentations.Individual.SetSymbol(objectKey, symbol, AttributeUpdateType.Object2D2T);
+                        _ActiveMap.WorkLayer.Presentations.Individual.SetSymbol(objectKey, symbol, AttributeUpdateType.All);
                 }
                 _ActiveMap.Layout.CommitTransaction();
             }
@@ -678,7 +679,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
                 System.Drawing.Point MousePosGeoL = ActiveMap.LayoutToGeo(MousePosL, out IsInGeoMap);
 
-                if (args != null && args.Length > 0 && args[0] is Cursor)
+                if (args != null && args.Length > 0 && args[0] is System.Windows.Forms.Cursor)
                     if(IsInGeoMap)
                         this.pictLayout.Cursor = (System.Windows.Forms.Cursor)args[0];
                     else
@@ -724,7 +725,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     return false;
                 }
 
-                if (args != null && args.Length > 0 && args[0] is Cursor)
+                if (args != null && args.Length > 0 && args[0] is System.Windows.Forms.Cursor)
                     this.pictLayout.Cursor = (System.Windows.Forms.Cursor)args[0];
             
                 return true;

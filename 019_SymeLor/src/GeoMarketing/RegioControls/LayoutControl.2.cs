@@ -25,7 +25,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 			// An empty page section would divide by zero below, so 0 is returned as "no zoom".
 			if(s.Width == 0 || s.Height == 0)
 				return 0.0f;
-			if(lzt == LayoutZoomType.LZT_OPTIMAL)
+			if(lzt == LayoutZoomType.Page)
 			{
 				// Optimal picks the tighter axis: with client 800x600 and page 400x600, width
 				// ratio 2.0 > height ratio 1.0, so fitting to the height is chosen so the whole
@@ -33,11 +33,11 @@ namespace SymeLor.GeoMarketing.RegioControls
 				float fS1 = (float)vs.Width / (float)s.Width;
 				float fS2 = (float)vs.Height / (float)s.Height;
 				if(fS1 > fS2)
-					lzt = LayoutZoomType.LZT_HEIGHT;
+					lzt = LayoutZoomType.Height;
 				else
-					lzt = LayoutZoomType.LZT_WIDTH;
+					lzt = LayoutZoomType.Width;
 			}
-			if(lzt == LayoutZoomType.LZT_WIDTH)
+			if(lzt == LayoutZoomType.Width)
 			{
 				// The 6 pixels leave a margin around the page. Worked example: client 806 wide,
 				// page 400x600 px at 100%: fS = 800/400 = 2.0, height 1200; if that reaches the
@@ -50,7 +50,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 				else
 					return (float)(vs.Width - 6 - vScrollBar1.Width) / (float)s.Width;
 			}
-			else if(lzt == LayoutZoomType.LZT_HEIGHT)
+			else if(lzt == LayoutZoomType.Height)
 			{
 				float fS = (float)(vs.Height - 6) / (float)s.Height;
 				int grWidth = (int)Math.Round(fS * s.Width);
@@ -275,7 +275,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 				{
 					// Remembers the previous click type so it can be restored once the
 					// add-to-owner action ends.
-					if(value == LayoutClickType.LCT_ADD_TO_OWNER)
+					if(value == LayoutClickType.AddToOwner)
 						_ClickTypeBeforeAddToOwner = _ClickType;
 					_ClickType = value;
 					Signal_ClickTypeChanged();
@@ -475,7 +475,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 				MemoryStream sDIB = new MemoryStream();
 				MemoryStream ms = new MemoryStream();
 
-				Cursor oldCursor = this.Cursor;
+				System.Windows.Forms.Cursor oldCursor = this.Cursor;
 				this.Cursor = Cursors.WaitCursor;
 				try
 				{
@@ -526,7 +526,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 									// Cell texts are cleared only for manually filled tables; for
 									// other data source modes the cut only copies the text to the
 									// clipboard.
-									if(te.DataSourceMode == TableDataSourceMode.Manual)
+									if(te.DataSourceMode == TableDataSourceMode.HoldsData)
 									{
 										el.Layout.StartTransaction("TA_ChangeElementText");
 										try
@@ -622,7 +622,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 				if((ActiveMap.WorkLayer != null) && (ActiveMap.WorkLayer.Layer.SelectedKeys.Length > 0))
 				{
 					MemoryStream ms = new MemoryStream();
-					Cursor oldCursor = Cursor;
+					System.Windows.Forms.Cursor oldCursor = Cursor;
 					Cursor = Cursors.WaitCursor;
 					try
 					{
@@ -660,7 +660,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 				MemoryStream dib = new MemoryStream();
 				MemoryStream sDIB = new MemoryStream();
 
-				Cursor oldCursor = this.Cursor;
+				System.Windows.Forms.Cursor oldCursor = this.Cursor;
 				this.Cursor = Cursors.WaitCursor;
 				try
 				{
@@ -769,7 +769,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 				if((ActiveMap.WorkLayer != null) && (ActiveMap.WorkLayer.Layer.SelectedKeys.Length > 0))
 				{
 					MemoryStream ms = new MemoryStream();
-					Cursor oldCursor = Cursor;
+					System.Windows.Forms.Cursor oldCursor = Cursor;
 					Cursor = Cursors.WaitCursor;
 					try
 					{

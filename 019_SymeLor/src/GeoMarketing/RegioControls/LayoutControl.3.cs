@@ -12,6 +12,7 @@ using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Interfaces;
 
 namespace SymeLor.GeoMarketing.RegioControls
@@ -39,11 +40,11 @@ namespace SymeLor.GeoMarketing.RegioControls
                 // The clipboard lookup is keyed by this layer's type, so data copied from a
                 // different kind of layer does not match here and falls through to the other
                 // formats.
-                if (ClipboardHelper.GetDataFromClipboard(Handle, false, _ActiveMap.WorkLayer.Layer.Type.ToShared()) is byte[] serializedObjects)
+                if (ClipboardHelper.GetDataFromClipboard(Handle, false, CommonThings.ToShared(_ActiveMap.WorkLayer.Layer.Type)) is byte[] serializedObjects)
                 {
                     MemoryStream stream = new MemoryStream(serializedObjects);
 
-                    Cursor oldCursor = Cursor;
+                    System.Windows.Forms.Cursor oldCursor = Cursor;
                     Cursor = Cursors.WaitCursor;
 
                     try
@@ -66,7 +67,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                         Cursor = oldCursor;
                     }
                 }
-                else if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Layout)
+                else if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
                     // Einfügen von OLE-Objekten auf Layout-Ebene unterstützen
                 {
                     // OLE formats are used only when no device-independent bitmap is offered as
@@ -74,7 +75,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     if ((formats.Contains("SymbolicLink") || formats.Contains("Embed Source") || formats.Contains("FileDrop"))
                         && !(formats.Contains("DeviceIndependentBitmap")))
                     {
-                        Cursor oldCursor = Cursor;
+                        System.Windows.Forms.Cursor oldCursor = Cursor;
                         Cursor = Cursors.WaitCursor;
 
                         try
@@ -112,7 +113,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                         Metafile mf = ClipboardHelper.GetMetaFileFromClipboard(Handle);
                         MemoryStream stream = new MemoryStream();
 
-                        Cursor oldCursor = Cursor;
+                        System.Windows.Forms.Cursor oldCursor = Cursor;
                         Cursor = Cursors.WaitCursor;
 
                         // This function must always be returned with owndraw=true, i.e. the Cursor
@@ -185,7 +186,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                         // format.
                         Image gdiImage = Clipboard.GetImage();
                         MemoryStream stream = new MemoryStream();
-                        Cursor oldCursor = Cursor;
+                        System.Windows.Forms.Cursor oldCursor = Cursor;
                         Cursor = Cursors.WaitCursor;
 
                         try
@@ -211,7 +212,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     }
                     else if (Clipboard.ContainsText())
                     {
-                        Cursor oldCursor = Cursor;
+                        System.Windows.Forms.Cursor oldCursor = Cursor;
                         Cursor = Cursors.WaitCursor;
                         try
                         {
@@ -234,7 +235,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     {
                         Bitmap bMap = ClipboardHelper.GetClipboardDibAsBitmap();
                         MemoryStream stream = new MemoryStream();
-                        Cursor oldCursor = Cursor;
+                        System.Windows.Forms.Cursor oldCursor = Cursor;
                         Cursor = Cursors.WaitCursor;
                         try
                         {
@@ -332,7 +333,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
         private void ClipboardPasteText()
         {
-            Cursor oldCursor = this.Cursor;
+            System.Windows.Forms.Cursor oldCursor = this.Cursor;
             Cursor = Cursors.WaitCursor;
             try
             {
@@ -367,7 +368,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
         private void ClipboardPasteLayerTable()
         {
-            Cursor oldCursor = Cursor;
+            System.Windows.Forms.Cursor oldCursor = Cursor;
             Cursor = Cursors.WaitCursor;
 
             try
@@ -410,7 +411,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             Bitmap bMap = ClipboardHelper.GetClipboardDibAsBitmap();
 
             MemoryStream stream = new MemoryStream();
-            Cursor oldCursor = Cursor;
+            System.Windows.Forms.Cursor oldCursor = Cursor;
             Cursor = Cursors.WaitCursor;
             try
             {
@@ -441,7 +442,7 @@ namespace SymeLor.GeoMarketing.RegioControls
         {
             Image gdiImage = Clipboard.GetImage();
             MemoryStream stream = new MemoryStream();
-            Cursor oldCursor = Cursor;
+            System.Windows.Forms.Cursor oldCursor = Cursor;
             Cursor = Cursors.WaitCursor;
             try
             {
@@ -468,7 +469,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
         private void ClipboardPasteMaplayerTable()
         {
-            Cursor oldCursor = Cursor;
+            System.Windows.Forms.Cursor oldCursor = Cursor;
             Cursor = Cursors.WaitCursor;
 
             try
@@ -493,7 +494,7 @@ namespace SymeLor.GeoMarketing.RegioControls
         {
             Metafile mf = ClipboardHelper.GetMetaFileFromClipboard(Handle);
             MemoryStream stream = new MemoryStream();
-            Cursor oldCursor = Cursor;
+            System.Windows.Forms.Cursor oldCursor = Cursor;
             Cursor = Cursors.WaitCursor;
 
             // This function must always be returned with owndraw=true, i.e. the Cursor
@@ -552,7 +553,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
         private void ClipboardPasteOleObject()
         {
-            Cursor oldCursor = Cursor;
+            System.Windows.Forms.Cursor oldCursor = Cursor;
             Cursor = Cursors.WaitCursor;
             try
             {
@@ -578,7 +579,7 @@ namespace SymeLor.GeoMarketing.RegioControls
         private void ClipboardPasteLayoutElements(byte[] bytes)
         {
             MemoryStream stream = new MemoryStream(bytes);
-            Cursor oldCursor = Cursor;
+            System.Windows.Forms.Cursor oldCursor = Cursor;
             Cursor = Cursors.WaitCursor;
 
             try
@@ -778,7 +779,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             {
                 // ActiveMap.WorkLayer is read without a null check here, unlike in
                 // GroupSelectedObjects.
-                if (ActiveMap.WorkLayer.Layer.Type == LayerType.Layout)
+                if (ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
                 {
                     Layer layoutLayer = ActiveMap.WorkLayer.Layer;
                     int[] layoutKeys = layoutLayer.SelectedKeys;
@@ -832,7 +833,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
             if (ActiveMap != null)
             {
-                if (ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Layout)
+                if (ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
                 {
                     Layer layoutLayer = ActiveMap.WorkLayer.Layer;
                     int[] layoutKeys = layoutLayer.SelectedKeys;
@@ -902,7 +903,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             ArrayList elementsToBeEmptied = new ArrayList();
             if (ActiveMap != null)
             {
-                if (ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Layout)
+                if (ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
                 {
                     Layer layoutLayer = ActiveMap.WorkLayer.Layer;
                     layoutLayer.StartTransaction("TA_UnGroupElements");

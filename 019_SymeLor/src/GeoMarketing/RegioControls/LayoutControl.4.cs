@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
 using System.Collections.Generic;
@@ -551,7 +552,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 			// A handler of the MouseMove signal can consume the event and stop the cursor update.
 			if (!Signal_MouseMove(e)) return;
 			if (_TextBox.Visible) return;
-			if (ClickType == LayoutClickType.Recording) return;
+			if (ClickType == LayoutClickType.None) return;
 			else
 			{
 				// Mapping tools work only over the active map. Elsewhere an arrow cursor is shown.
@@ -566,21 +567,21 @@ namespace SymeLor.GeoMarketing.RegioControls
 					// The add-geometry tool follows the work layer's type. For example, choosing
 					// AddLayerLine while a point layer is the work layer turns it into
 					// AddLayerPoint.
-					if (ClickType == LayoutClickType.AddLayerPoint
-						 || ClickType == LayoutClickType.AddLayerLine
-						 || ClickType == LayoutClickType.AddLayerPolygon)
+					if (ClickType == LayoutClickType.InsertPointObject
+						 || ClickType == LayoutClickType.InsertPolylineObject
+						 || ClickType == LayoutClickType.InsertPolygonObject)
 					{
 						if (ActiveMap.WorkLayer.Layer.Type == LayerType.Point)
-							ClickType = LayoutClickType.AddLayerPoint;
+							ClickType = LayoutClickType.InsertPointObject;
 						else if (ActiveMap.WorkLayer.Layer.Type == LayerType.Line)
-							ClickType = LayoutClickType.AddLayerLine;
+							ClickType = LayoutClickType.InsertPolylineObject;
 						else if (ActiveMap.WorkLayer.Layer.Type == LayerType.Polygon)
-							ClickType = LayoutClickType.AddLayerPolygon;
+							ClickType = LayoutClickType.InsertPolygonObject;
 					}
 				}
 				switch (ClickType)
 				{
-					case LayoutClickType.Edit:
+					case LayoutClickType.Select:
 						if (SetTableCursor(p)) return;
 						if (SetLabelEditCursor(p)) return;
 						if (SetMovePresentationSymbolCursor(p)) return;
@@ -598,40 +599,40 @@ namespace SymeLor.GeoMarketing.RegioControls
 					case LayoutClickType.AddToMapScope:
 						pictLayout.Cursor = MyResources.Cursors.AddRectangle;
 						return;
-					case LayoutClickType.AddMap:
+					case LayoutClickType.InsertMap:
 						pictLayout.Cursor = MyResources.Cursors.AddMap;
 						return;
-					case LayoutClickType.AddLegend:
+					case LayoutClickType.InsertLegend:
 						pictLayout.Cursor = MyResources.Cursors.AddRectangle;
 						return;
-					case LayoutClickType.AddScale:
+					case LayoutClickType.InsertMapScale:
 						pictLayout.Cursor = MyResources.Cursors.AddRectangle;
 						return;
-					case LayoutClickType.AddLayerPolygon:
+					case LayoutClickType.InsertPolygonObject:
 						pictLayout.Cursor = CanAddPolygonElementAt(p) ? MyResources.Cursors.AddPolygon : MyResources.Cursors.No;
 						return;
-					case LayoutClickType.AddLayerLine:
+					case LayoutClickType.InsertPolylineObject:
 						pictLayout.Cursor = CanAddPolylineElementAt(p) ? MyResources.Cursors.AddPolyline : MyResources.Cursors.No;
 						return;
-					case LayoutClickType.AddLayerPoint:
+					case LayoutClickType.InsertPointObject:
 						pictLayout.Cursor = CanAddPointAt(p) ? MyResources.Cursors.AddGeoPoint : MyResources.Cursors.No;
 						return;
-					case LayoutClickType.AddText:
+					case LayoutClickType.InsertText:
 						pictLayout.Cursor = CanAddLayoutElementAt(p) ? MyResources.Cursors.AddText : MyResources.Cursors.No;
 						return;
-					case LayoutClickType.AddMetafile:
+					case LayoutClickType.InsertImageFromFile:
 						pictLayout.Cursor = CanAddLayoutElementAt(p) ? MyResources.Cursors.AddImage : MyResources.Cursors.No;
 						return;
-					case LayoutClickType.AddBitmap:
+					case LayoutClickType.InsertImageFromPalette:
 						pictLayout.Cursor = CanAddLayoutElementAt(p) ? MyResources.Cursors.AddImage : MyResources.Cursors.No;
 						return;
-					case LayoutClickType.AddEllipse:
+					case LayoutClickType.InsertCircle:
 						pictLayout.Cursor = CanAddLayoutElementAt(p) ? MyResources.Cursors.AddEllipse : MyResources.Cursors.No;
 						return;
-					case LayoutClickType.AddRoundRect:
+					case LayoutClickType.InsertRoundRect:
 						pictLayout.Cursor = CanAddLayoutElementAt(p) ? MyResources.Cursors.AddRoundRect : MyResources.Cursors.No;
 						return;
-					case LayoutClickType.AddChart:
+					case LayoutClickType.InsertChart:
 						pictLayout.Cursor = MyResources.Cursors.AddRectangle;
 						return;
 					case LayoutClickType.Zoom:
@@ -640,10 +641,10 @@ namespace SymeLor.GeoMarketing.RegioControls
 					case LayoutClickType.Pan:
 						pictLayout.Cursor = MyResources.Cursors.Pan;
 						return;
-					case LayoutClickType.Pipette:
+					case LayoutClickType.PickFormat:
 						pictLayout.Cursor = MyResources.Cursors.Pipette;
 						return;
-					case LayoutClickType.PutInFrame:
+					case LayoutClickType.AddToOwner:
 						pictLayout.Cursor = MyResources.Cursors.AddToOwner;
 						return;
 					case LayoutClickType.ReArrange:
@@ -656,10 +657,10 @@ namespace SymeLor.GeoMarketing.RegioControls
 						{
 							// The ReArrange tool falls back to Edit when rearranging is not
 							// possible. The cursor takes effect on the next mouse move.
-							ClickType = LayoutClickType.Edit;
+							ClickType = LayoutClickType.Select;
 							return;
 						}
-					case LayoutClickType.AddSwordt:
+					case LayoutClickType.PasteFormat:
 						pictLayout.Cursor = MyResources.Cursors.PasteFormat;
 						return;
 					case LayoutClickType.ShowDistance:

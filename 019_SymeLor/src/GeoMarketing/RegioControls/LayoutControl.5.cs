@@ -7,6 +7,8 @@ using System.Drawing.Printing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 using SymeLor.GeoMarketing.Api.Routing;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
@@ -96,7 +98,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             // Mapping and legend tools keep the current active map and any open text boxes. Every
             // other tool first re-targets the active map from the click point and closes the
             // in-place editors.
-            if (!this.IsMappingClickType(ClickType) && ClickType != LayoutClickType.Legend)
+            if (!this.IsMappingClickType(ClickType) && ClickType != LayoutClickType.InsertLegend)
             {
                 this.UpdateActiveMap(ClickPointL);
 
@@ -157,71 +159,71 @@ namespace SymeLor.GeoMarketing.RegioControls
                 case LayoutClickType.Select:
                     this.DoSelection(ClickPointL, UseActiveMap, e.Button);
                     break;
-                case LayoutClickType.SelectDriveDistance:
+                case LayoutClickType.SelectByDriveDistance:
                     this.DoSelectionByDriveDistance(ClickPointL, UseActiveMap, e.Button);
                     break;
-                case LayoutClickType.SelectDriveTime:
+                case LayoutClickType.SelectByDriveTime:
                     this.DoSelectionByDriveTime(ClickPointL, UseActiveMap, e.Button);
                     break;
-                case LayoutClickType.AddRect:
+                case LayoutClickType.InsertRect:
                     if (e.Button == MouseButtons.Left)
                         this.AddRectangle(ClickPointL);
                     break;
-                case LayoutClickType.AddMap:
+                case LayoutClickType.InsertMap:
                     if (e.Button == MouseButtons.Left)
                         this.AddMap(ClickPointL);
                     break;
-                case LayoutClickType.AddTable:
+                case LayoutClickType.InsertTable:
                     if (e.Button == MouseButtons.Left)
                         this.AddTable(ClickPointL, true);
                     break;
-                case LayoutClickType.AddChart:
+                case LayoutClickType.InsertChart:
                     if (e.Button == MouseButtons.Left)
                         this.AddChart(ClickPointL);
                     break;
-                case LayoutClickType.AddPolygon:
+                case LayoutClickType.InsertPolygon:
                     if (e.Button == MouseButtons.Left)
                         this.AddPolygon(ClickPointL);
                     break;
-                case LayoutClickType.AddLine:
+                case LayoutClickType.InsertPolyline:
                     if (e.Button == MouseButtons.Left)
                         this.AddPolyline(ClickPointL);
                     break;
-                case LayoutClickType.AddPoint:
+                case LayoutClickType.InsertPoint:
                     if (e.Button == MouseButtons.Left)
                         this.AddPoint(ClickPointL);
                     break;
-                case LayoutClickType.AddText:
+                case LayoutClickType.InsertText:
                     if (e.Button == MouseButtons.Left)
                         this.AddText(ClickPointL);
                     break;
-                case LayoutClickType.AddImage:
+                case LayoutClickType.InsertImageFromFile:
                     if (e.Button == MouseButtons.Left)
                         this.AddImage(ClickPointL, true);
                     break;
-                case LayoutClickType.AddImageNative:
+                case LayoutClickType.InsertImageFromPalette:
                     if (e.Button == MouseButtons.Left)
                         this.AddImage(ClickPointL, false);
                     break;
-                case LayoutClickType.AddEllipse:
+                case LayoutClickType.InsertCircle:
                     if (e.Button == MouseButtons.Left)
                         this.AddEllipse(ClickPointL);
                     break;
-                case LayoutClickType.AddRoundRect:
+                case LayoutClickType.InsertRoundRect:
                     if (e.Button == MouseButtons.Left)
                         this.AddRoundRect(ClickPointL);
                     break;
-                case LayoutClickType.AddOle:
+                case LayoutClickType.InsertOle:
                     if (e.Button == MouseButtons.Left)
                         this.AddOleObject(ClickPointL);
                     break;
-                case LayoutClickType.Legend:
+                case LayoutClickType.InsertLegend:
                     // A legend needs a map to describe, so the click is ignored when there is no
                     // active map.
                     if (e.Button == MouseButtons.Left && _ActiveMap != null)
                         this.AddLegend(ClickPointL, ActiveMap);
                     break;
-                case LayoutClickType.ZoomRect:
+                case LayoutClickType.Zoom:
                     if (e.Button == MouseButtons.Left)
                         this.DoRectangleZoom(ClickPointL);
                     break;
@@ -237,15 +239,15 @@ namespace SymeLor.GeoMarketing.RegioControls
                     if (e.Button == MouseButtons.Left)
                         this.AddToOwner(ClickPointL);
                     break;
-                case LayoutClickType.ReArrangeLayers:
+                case LayoutClickType.ReArrange:
                     if (e.Button == MouseButtons.Left && this.CanReArrange)
                         this.ReArrangeLayerStructure(ClickPointL);
                     break;
-                case LayoutClickType.SelectLayerPolygon:
+                case LayoutClickType.SelectByPolygon:
                     if (e.Button == MouseButtons.Left)
                         this.DoLayerSelection(ClickPointL, LayerSelectionType.Polygon);
                     break;
-                case LayoutClickType.SelectLayerEllipse:
+                case LayoutClickType.SelectByRadius:
                     if (e.Button == MouseButtons.Left)
                         this.DoLayerSelection(ClickPointL, LayerSelectionType.Ellipse);
                     break;
@@ -289,7 +291,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             MapLayer WorkLayer = ActiveMap.WorkLayer;
 
             IRoutingProvider[] Providers = _Layout.Application.RouterApi.GetProviders();
-            int[] KeysInDriveTime = _Layout.Application.RouterApi.GetObjectKeysInDriveTime(WorkLayer, Providers, ClickPointGeo, DriveTime, _Layout.Application.RouterApi.DefaultSpeedProfile, IsochronDirection.OutOfPoint, false);
+            int[] KeysInDriveTime = _Layout.Application.RouterApi.GetObjectKeysInDriveTime(WorkLayer, Providers, ClickPointGeo, DriveTime, _Layout.Application.RouterApi.DefaultSpeedProfile, IsochronDirection.FromCenter, false);
 
             // Begin and EndSelection bracket the clear and all per-key selects, so the change
             // reaches listeners as one selection change. With no keys returned and Shift not held,
@@ -329,7 +331,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             MapLayer WorkLayer = ActiveMap.WorkLayer;
 
             IRoutingProvider[] Providers = _Layout.Application.RouterApi.GetProviders();
-            int[] KeysInDriveDistance = _Layout.Application.RouterApi.GetObjectKeysInDriveDistance(WorkLayer, Providers, ClickPointGeo, DriveDistance, IsochronDirection.OutOfPoint, false);
+            int[] KeysInDriveDistance = _Layout.Application.RouterApi.GetObjectKeysInDriveDistance(WorkLayer, Providers, ClickPointGeo, DriveDistance, IsochronDirection.FromCenter, false);
 
             WorkLayer.BeginSelection();
             if (!AddToSelection)
@@ -421,7 +423,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 if (ActiveMap.WorkLayer != null)
                 {
                     //Check if we hit an info object by its text - if so, do the TableCellEditing like in other cases
-                    if (ActiveMap.WorkLayer.Layer.Type == LayerType.InfoObject)
+                    if (ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
                     {
                         // Retrieve the layout element depending on where the user clicked
                         int ObjectKey = ActiveMap.WorkLayer.GetObjectKeyAt(ClickPointL, _DisplayContext, true);
@@ -523,9 +525,9 @@ namespace SymeLor.GeoMarketing.RegioControls
                             // Other handles do nothing.
                             switch (StType)
                             {
-                                case StretchType.StretchBottomRight:
-                                case StretchType.StretchBottomLeft:
-                                case StretchType.StretchBottom:
+                                case StretchType.BottomRight:
+                                case StretchType.BottomLeft:
+                                case StretchType.Bottom:
                                     table.FitOnOnePage();
                                     break;
                             }
@@ -545,16 +547,16 @@ namespace SymeLor.GeoMarketing.RegioControls
             ContentAlignment ca = ContentAlignment.TopLeft;
             switch (st)
             {
-                case StretchType.StretchTopLeft:
+                case StretchType.TopLeft:
                     ca = ContentAlignment.TopLeft;
                     break;
-                case StretchType.StretchTopRight:
+                case StretchType.TopRight:
                     ca = ContentAlignment.TopRight;
                     break;
-                case StretchType.StretchBottomRight:
+                case StretchType.BottomRight:
                     ca = ContentAlignment.BottomRight;
                     break;
-                case StretchType.StretchBottomLeft:
+                case StretchType.BottomLeft:
                     ca = ContentAlignment.BottomLeft;
                     break;
                 default:
@@ -640,7 +642,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             {
                 var dragObject = (ProjectExplorerDragObject) e.Data.GetData(typeof (ProjectExplorerDragObject));
 
-                if (dragObject.ResourceType == ProjectResourceType.Map)
+                if (dragObject.ResourceType == ProjectResourceType.Layer)
                 {
                     e.Effect = DragDropEffects.Copy;
                     return;

@@ -152,29 +152,29 @@ namespace SymeLor.GeoMarketing.RegioControls
         private void Signal_ActiveMapChanged()
         {
             if (_GuiContext != null) _GuiContext.ActiveMapChanged();
-            if (c != null) c(this, new EventArgs());
+            if (ActiveMapChanged != null) ActiveMapChanged(this, new EventArgs());
         }
         private void Signal_MapMaximizedChanged()
         {
             if (_GuiContext != null) _GuiContext.MapMaximizedChanged();
-            if (this.d != null) this.d(this, new EventArgs());
+            if (this.MapMaximizedChanged != null) this.MapMaximizedChanged(this, new EventArgs());
         }
         private void Signal_ViewChanged()
         {
             // This raises the same callbacks as Signal_MapMaximizedChanged, so a view change
             // reaches the host as a map-maximized change.
             if (_GuiContext != null) _GuiContext.MapMaximizedChanged();
-            if (this.d != null) this.d(this, new EventArgs());
+            if (this.MapMaximizedChanged != null) this.MapMaximizedChanged(this, new EventArgs());
         }
         private void Signal_ClickTypeChanged()
         {
             if (_GuiContext != null) _GuiContext.ClickTypeChanged(this);
-            if (i != null) i(this, new EventArgs());
+            if (ClickTypeChanged != null) ClickTypeChanged(this, new EventArgs());
         }
         private void Signal_DisplayContextChanged()
         {
             if (_GuiContext != null) _GuiContext.DisplayContextChanged(this);
-            if (this.b != null) b(this, new System.EventArgs());
+            if (this.DisplayContextChanged != null) DisplayContextChanged(this, new System.EventArgs());
         }
         /// <summary>
         /// Mouse signals ask the GUI context first and then each subscriber of the event one at a
@@ -189,11 +189,11 @@ namespace SymeLor.GeoMarketing.RegioControls
                 _GuiContext.MouseDown(this, e, ref Cancel);
                 if (Cancel == true) return false;
             }
-            if (k != null)
+            if (MouseDown != null)
             {
                 // Going through GetInvocationList lets Cancel be checked after every handler. A
                 // plain multicast call would only show the last handler's value.
-                foreach (MouseHandler d in k.GetInvocationList())
+                foreach (MouseHandler d in MouseDown.GetInvocationList())
                 {
                     d(this, e, ref Cancel);
                 if (Cancel == true) return false;
@@ -209,9 +209,9 @@ namespace SymeLor.GeoMarketing.RegioControls
                 _GuiContext.MouseMove(this, e, ref Cancel);
                 if (Cancel == true) return false;
             }
-            if (j != null)
+            if (MouseMove != null)
             {
-                foreach (MouseHandler d in j.GetInvocationList())
+                foreach (MouseHandler d in MouseMove.GetInvocationList())
                 {
                     d(this, e, ref Cancel);
                     if (Cancel == true) return false;
@@ -227,9 +227,9 @@ namespace SymeLor.GeoMarketing.RegioControls
                 _GuiContext.MouseUp(this, e, ref Cancel);
                 if (Cancel == true) return false;
             }
-            if (l != null)
+            if (MouseUp != null)
             {
-                foreach (MouseHandler d in l.GetInvocationList())
+                foreach (MouseHandler d in MouseUp.GetInvocationList())
                 {
                     d(this, e, ref Cancel);
                     if (Cancel == true) return false;
@@ -246,9 +246,9 @@ namespace SymeLor.GeoMarketing.RegioControls
                 _GuiContext.MouseWheel(this, e, ref Cancel);
                 if (Cancel == true) return false;
             }
-            if (m != null)
+            if (MouseWheel != null)
             {
-                foreach (MouseHandler d in m.GetInvocationList())
+                foreach (MouseHandler d in MouseWheel.GetInvocationList())
                 {
                     d(this, e, ref Cancel);
                     if (Cancel == true) return false;
@@ -265,9 +265,9 @@ namespace SymeLor.GeoMarketing.RegioControls
                 _GuiContext.MouseDoubleClick(this, e, ref Cancel);
                 if (Cancel == true) return false;
             }
-            if (n != null)
+            if (MouseDoubleClick != null)
             {
-                foreach (MouseHandler d in n.GetInvocationList())
+                foreach (MouseHandler d in MouseDoubleClick.GetInvocationList())
                 {
                     d(this, e, ref Cancel);
                     if (Cancel == true) return false;
@@ -281,7 +281,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             {
                 _GuiContext.MouseEnter(this);
             }
-            if (o != null) o(this, new EventArgs());
+            if (MouseEnter != null) MouseEnter(this, new EventArgs());
 
         }
         private void Signal_MouseLeave()
@@ -290,7 +290,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             {
                 _GuiContext.MouseLeave(this);
             }
-            if (q != null) q(this, new EventArgs());
+            if (MouseLeave != null) MouseLeave(this, new EventArgs());
         }
         private bool Signal_KeyPressed(System.Windows.Forms.Keys keyData)
         {
@@ -300,9 +300,9 @@ namespace SymeLor.GeoMarketing.RegioControls
                 _GuiContext.KeyPressed(this, keyData, ref Cancel);
                 if (Cancel == true) return false;
             }
-            if (t != null)
+            if (KeyPressed != null)
             {
-                foreach (KeyHandler d in t.GetInvocationList())
+                foreach (KeyHandler d in KeyPressed.GetInvocationList())
                 {
                     d(this, keyData, ref Cancel);
                     if (Cancel == true) return false;
@@ -320,18 +320,18 @@ namespace SymeLor.GeoMarketing.RegioControls
                 if (this._LayoutSelectionChangedEventEnabled == true)
                 {
                     if (_GuiContext != null) _GuiContext.LayoutSelectionChanged(this);
-                    if (u != null) u(this, new EventArgs());
+                    if (LayoutSelectionChanged != null) LayoutSelectionChanged(this, new EventArgs());
             }
         }
         private void Signal_AfterPaint(System.Windows.Forms.PaintEventArgs e)
         {
             if (_GuiContext != null) _GuiContext.AfterPaint(this, e);
-            if (w != null) w(this, e);
+            if (AfterPaint != null) AfterPaint(this, e);
         }
         private void Signal_AfterImageRefresh()
         {
             if (_GuiContext != null) _GuiContext.AfterImageRefresh(this);
-            if (z != null) z(this, new EventArgs());
+            if (AfterImageRefresh != null) AfterImageRefresh(this, new EventArgs());
         }
 
         /// <summary>
@@ -348,9 +348,9 @@ namespace SymeLor.GeoMarketing.RegioControls
                 if (Cancel == true) return false;
             }
 
-            if (aa != null)
+            if (UnexpectedExceptionOccured != null)
             {
-                foreach (UnexpectedExceptionOccuredHandler d in aa.GetInvocationList())
+                foreach (UnexpectedExceptionOccuredHandler d in UnexpectedExceptionOccured.GetInvocationList())
                 {
                     d(this, e, ref Cancel); if (Cancel == true) return false;
                 }
@@ -1036,7 +1036,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             FeedbackTool tool = new FeedbackTool(_DisplayContext.LayoutRectangle, _DisplayContext.LayoutRectangle, _DisplayContext);
             tool.SetRectangleChangeDelegates(new FeedbackTool.RectangleChangeDelegate(FbtDel_TrackRectangleChanging), new FeedbackTool.RectangleChangeDelegate(FbtDel_TrackRectangleChanged));
 
-            _LayoutTrackType = LayoutTrackType.Shift;
+            _LayoutTrackType = LayoutTrackType.ShiftObjects;
 
             MultiPolygon polygons = GetPolygonsOfSelectedObjects();
             // Runs its own mouse tracking until the button is released. The outlines of the

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.RegioControls
@@ -30,7 +31,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             coordFeedTool.UseLimitRectangle = false;
             coordFeedTool.SetCheckMousePositionAndBoxDelegate(FbtDel_CheckMousePositionAndBox_SetCursor
                 , MyResources.Cursors.Move);
-            _LayoutTrackType = LayoutTrackType.Shift;
+            _LayoutTrackType = LayoutTrackType.ShiftObjects;
             // Calculate using normal Feedback
             MultiPolygonF multiPolys = GetPolygonsOfSelectedObjects(objectLayer);
             VectorF shiftVector = coordFeedTool.Shift(clickPointP, pictLayout, multiPolys);
@@ -59,10 +60,10 @@ namespace SymeLor.GeoMarketing.RegioControls
             FeedbackTool coordFeedTool = new FeedbackTool(_DisplayContext.LayoutRectangle,
                 _DisplayContext.LayoutRectangle, _DisplayContext);
             coordFeedTool.SetRectangleChangeDelegates(FbtDel_TrackRectangleChanging, FbtDel_TrackRectangleChanged);
-            _LayoutTrackType   = LayoutTrackType.Stretch;
+            _LayoutTrackType   = LayoutTrackType.StretchObjects;
             // Calculate using normal Feedback
             GetPolygonsOfSelectedObjects(out multipolyLayout, out polysLayout3D);
-            Vector stretchVector = coordFeedTool.Stretch(ClickPoint, pictLayout, st, Proportional, multipolyLayout, polysLayout3D);
+            Vector stretchVector = coordFeedTool.Stretch(ClickPoint, pictLayout, st, Proportional, multipolyLayout, polysLayout3D, 0);
             var Keys = GetKeysOfSelectedObjects();
             var stretchVectorCheck = stretchVector;
             Vector MinExpansionPossible;
@@ -87,14 +88,14 @@ namespace SymeLor.GeoMarketing.RegioControls
                 _Layout.StartTransaction("TA_Layout_ChangeElementRectangle");
                 try
                 {
-                    _LayoutTrackType = LayoutTrackType.Shift; // HACK: otherwise paint of BBox flickers because of (multiple) painting
+                    _LayoutTrackType = LayoutTrackType.ShiftObjects; // HACK: otherwise paint of BBox flickers because of (multiple) painting
                     // Fonts are scaled before StretchElements runs because StretchElementFonts
                     // derives its factor from each element's current Rectangle. After the stretch
                     // that rectangle would already hold the new size, and the factor would be
                     // wrong.
                     if (Tools.IsControlKeyDown())
                         StretchElementFonts(Keys, st, stretchVectorCheck, Proportional);
-                    WorkingPage.StretchElements(Keys, stretchVectorCheck, st, Proportional);
+                    WorkingPage.StretchElements(Keys, stretchVectorCheck, (LayoutElementStretchType)st, Proportional);
                 }
                 catch
                 {
@@ -124,7 +125,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             FeedbackTool coordFeedTool = new FeedbackTool(boundingBoxMap, GetDisplayMap(objectLayer.Map));
             coordFeedTool.SetRectangleChangeDelegates(FbtDel_TrackRectangleChanging, FbtDel_TrackRectangleChanged);
             coordFeedTool.UseLimitRectangle = false;
-            _LayoutTrackType = LayoutTrackType.Stretch;
+            _LayoutTrackType = LayoutTrackType.StretchObjects;
             // Calculate using normal Feedback
             GetPolygonsOfSelectedObjects(objectLayer, out multipolyLayout, out polysLayout3D);
             VectorF stretchVector = coordFeedTool.Stretch(pointInMap, pictLayout, st, Proportional, multipolyLayout, polysLayout3D, 0.001f);
@@ -134,7 +135,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             // UseLimitRectangle is off.
             if ((stretchVectorCheck.x != 0) || (stretchVectorCheck.y != 0))
                 objectLayer.Layer.StretchObjectLayerElements(Keys,
-                    stretchVector, st, Proportional, tmpProjection);
+                    stretchVector, (LayoutElementStretchType)st, Proportional, tmpProjection);
         } // StretchSelectedObjects
 
         private void StretchElementFonts(int[] ElementKeys, StretchType st, Vector v,
@@ -155,15 +156,15 @@ namespace SymeLor.GeoMarketing.RegioControls
         {
             // A group passes its own rectangle down to its children, so every nested text or
             // legend scales by the group's height ratio rather than its own.
-            if (element.Type == RgLayoutElementType.GROUP)
+            if (element.Type == RgLayoutElementType.Group)
             {
                 GroupElement groupElement = (GroupElement)element;
                 for (int j = 0; j < groupElement.ElementCount; j++)
                     StretchElementFonts(groupElement.Element(j), st, v, Proportional, stretchRectangle);
             }
-            if (element.Type == RgLayoutElementType.LEGEND ||
-                element.Type == RgLayoutElementType.TEXT ||
-                element.Type == RgLayoutElementType.MAP_LEGEND)
+            if (element.Type == RgLayoutElementType.Legend ||
+                element.Type == RgLayoutElementType.Text ||
+                element.Type == RgLayoutElementType.MapLegend)
             {
                 Point[] Poly = new Point[5];
                 Tools.RectangleToPolygon(stretchRectangle, Poly);
@@ -175,7 +176,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 float Faktor = ((float)(newRectangle.Top - newRectangle.Bottom)) /
                                ((float)(stretchRectangle.Top - stretchRectangle.Bottom));
 
-                if (element.Type == RgLayoutElementType.LEGEND)
+                if (element.Type == RgLayoutElementType.Legend)
                 {
                     LegendElement legendElement = (LegendElement)element;
                     RgFont[] arrayFont = legendElement.Fonts;
@@ -186,7 +187,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     legendElement.Fonts = arrayFont;
                 }
 
-                if (element.Type == RgLayoutElementType.TEXT)
+                if (element.Type == RgLayoutElementType.Text)
                 {
                     TextElement textElement = (TextElement)element;
                     RgFont font = textElement.Font;
@@ -195,7 +196,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     textElement.Font = font;
                 }
 
-                if (element.Type == RgLayoutElementType.MAP_LEGEND)
+                if (element.Type == RgLayoutElementType.MapLegend)
                 {
                     RgFont font = null;
 
@@ -232,9 +233,9 @@ namespace SymeLor.GeoMarketing.RegioControls
         {
             Point[] p = null;
             bool isFreeHand = false;
-            if (el.Type != RgLayoutElementType.POLY && el.Type != RgLayoutElementType.POLYLINE)
+            if (el.Type != RgLayoutElementType.Polygon && el.Type != RgLayoutElementType.Polyline)
                 return;
-            bool isPolyLine = el.Type == RgLayoutElementType.POLYLINE;
+            bool isPolyLine = el.Type == RgLayoutElementType.Polyline;
             if (et == PolyEditType.Add)
             {
                 // The new point is inserted directly after index. For example, A,B,C with index 1
@@ -247,7 +248,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     p[i + 1] = el.Points[i];
                 el.SetPoints(p);
             }
-            if (et == PolyEditType.Remove)
+            if (et == PolyEditType.Delete)
             {
                 Point[] ep = el.Points;
                 p = new Point[ep.Length - 1];
@@ -289,7 +290,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     // inner borders for tracking
                     FeedbackTool fbt = new FeedbackTool(_DisplayContext.LayoutRectangle,
                         _DisplayContext.LayoutRectangle, _DisplayContext);
-                    if (el.Type == RgLayoutElementType.POLY)
+                    if (el.Type == RgLayoutElementType.Polygon)
                     {
                         // For POLY, an end vertex has a single neighbour, which is the only point
                         // the rubber band is drawn to.
@@ -367,7 +368,7 @@ namespace SymeLor.GeoMarketing.RegioControls
         private bool EditLayerPoly(Point ClickPointL, MapLayer maplayer)
         {
             // returns false if no polygon was found at the location of the layoutpoint ClickPointL
-            PolyEditType et = PolyEditType.Found;
+            PolyEditType et = PolyEditType.Unknown;
             int SelectedId = -1;
             int AddRemIndex = -1;
             bool geoFound;
@@ -393,7 +394,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
             // Found drags the whole object. Every ring is converted to layout points, shifted as
             // one multipolygon, and converted back to geo.
-            if (et == PolyEditType.Found)
+            if (et == PolyEditType.Unknown)
             {
                 // check middle
                 MultiPolygon multiPoly3Dfull = new MultiPolygon();
@@ -404,7 +405,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     // for each polypoint
                     Point[] polyPoints3Dfull = new Point[polyPointsArray[i].Length];
                     // convert to layoutpoints
-                    _Layout.StartTransaction();
+                    _Layout.StartTransaction(null);
                     try
                     {
                         for (int j = 0; j < polyPoints3Dfull.Length; j++)
@@ -433,7 +434,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     for (int i = 0; i < multiPoly3Dfull.PolygonCount; i++)
                     { // convert to geopoints
                         p = multiPoly3Dfull.GetPolygon(i).Points;
-                        _Layout.StartTransaction();
+                        _Layout.StartTransaction(null);
                         try
                         {
                             for (int j = 0; j < p.Length; j++)
@@ -466,7 +467,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 polyPointsArray[SelectedId] = p;
                 maplayer.Layer.SetGeoObjectCoordinates(index, polyPointsArray);
             }
-            if (et == PolyEditType.Remove)
+            if (et == PolyEditType.Delete)
             {
                 Point[] ep = pGeo;
                 p = new Point[ep.Length - 1];
@@ -502,7 +503,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             {
                 Point[] trackBorder = null;
                 // A polyline vertex at either end has one neighbour. An inner vertex has two.
-                if (maplayer.Layer.Type == LayerType.Polyline)
+                if (maplayer.Layer.Type == LayerType.Line)
                 {
                     if (AddRemIndex == 0)
                     {

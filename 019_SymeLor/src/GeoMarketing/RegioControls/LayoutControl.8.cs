@@ -37,15 +37,15 @@ namespace SymeLor.GeoMarketing.RegioControls
             // Only polyline and polygon layer elements can be edited here; any other element type
             // is left unchanged.
             if (
-                (el.Type != Gk.RgLayoutElementType.PolylineLayer) &&
-                (el.Type != Gk.RgLayoutElementType.PolygonLayer)
+                (el.Type != Gk.RgLayoutElementType.Polyline) &&
+                (el.Type != Gk.RgLayoutElementType.Polygon)
                 ) return;
-            bool IsPolygon = (el.Type == Gk.RgLayoutElementType.PolygonLayer);
+            bool IsPolygon = (el.Type == Gk.RgLayoutElementType.Polygon);
 
             PointF[] OldPolyF = el.GetProjectedPoints(P);
 
 
-            if (et == Gs.PolyEditType.AppendPoint)
+            if (et == Gs.PolyEditType.Add)
             {
 
 
@@ -59,7 +59,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             }
 
 
-            if (et == Gs.PolyEditType.DeletePoint)
+            if (et == Gs.PolyEditType.Delete)
             {
                 PointF[] p = OldPolyF;
                 // The new array is one shorter than the old one. In the polygon end case two
@@ -120,10 +120,10 @@ namespace SymeLor.GeoMarketing.RegioControls
             }
 
 
-            if (et == Gs.PolyEditType.ShiftPoint)
+            if (et == Gs.PolyEditType.Shift)
             {
                 Point[] Vectors = null;
-                if (el.Type == Gk.RgLayoutElementType.PolylineLayer)
+                if (el.Type == Gk.RgLayoutElementType.Polyline)
                 {
                     // A polyline end has only one neighbour, so the rubber band drawn while
                     // dragging has a single segment there.
@@ -479,7 +479,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
                 // Set before the drag so the mouse-position callback knows to draw the label
                 // connector line.
-                _LayoutTrackType = Gs.LayoutTrackType.LabelMove;
+                _LayoutTrackType = Gs.LayoutTrackType.ShiftLayerLabel;
 
                 Gs.Vector v = ft.Shift(ClickPointL, this.pictLayout, ClickPointGeom);
                 if ((v.x != 0) || (v.y != 0))
@@ -543,7 +543,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                         symbolRect = ActiveMap.WorkLayer.Presentations.Charts.GetChartRectangle(_CurrentMovePresentationSymbolObjectKey);
                     }
                     break;
-                case Gk.LayerPresentationType.Symbols:
+                case Gk.LayerPresentationType.Symbol:
                 {
                     if (_MovePointCoordinates)
                     {
@@ -557,7 +557,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     }
                     break;
                 }
-                case Gk.LayerPresentationType.SymbolPortfolios:
+                case Gk.LayerPresentationType.SymbolPortfolio:
                 {
                     if (_MovePointCoordinates)
                     {
@@ -571,7 +571,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     }
                     break;
                 }
-                case Gk.LayerPresentationType.Pictograms:
+                case Gk.LayerPresentationType.Pictogram:
                 {
                     if (_MovePointCoordinates)
                     {
@@ -585,7 +585,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     }
                     break;
                 }
-                case Gk.LayerPresentationType.Symbol3DPortfolios:
+                case Gk.LayerPresentationType.Symbol3DPortfolio:
                 {
                     
                     if (_MovePointCoordinates)
@@ -615,7 +615,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
                 }
 
-                case Gk.LayerPresentationType.ClassABC:
+                case Gk.LayerPresentationType.Abc:
                 {
                     if (_MovePointCoordinates)
                     {
@@ -624,7 +624,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     }
                     break;
                 }
-                case Gk.LayerPresentationType.ClassABCPortfolios:
+                case Gk.LayerPresentationType.AbcLimited:
                 {
                     if (_MovePointCoordinates)
                     {
@@ -654,7 +654,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     break;
                 }
 
-                case Gk.LayerPresentationType.RadialSearch:
+                case Gk.LayerPresentationType.Radial:
                 {
                     if (_MovePointCoordinates)
                     {
@@ -663,7 +663,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     }
                     break;
                 }
-                case Gk.LayerPresentationType.MatchedRadialSearch:
+                case Gk.LayerPresentationType.MatchedRadial:
                 {
                     if (_MovePointCoordinates)
                     {
@@ -697,7 +697,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             ft.SetCheckMousePositionDelegate(FbtDel_CheckMousePosition_SetCursor, MyResources.Cursors.Move);
             ft.UseLimitRectangle = false;
             ft.SetCurrentMousePositionChangedDelegate(FbtDel_CurrentMousePositionChanged);
-            _LayoutTrackType = Gs.LayoutTrackType.PresentationSymbolMove;
+            _LayoutTrackType = Gs.LayoutTrackType.ShiftChart;
 
             Gs.Vector v = ft.Shift(ClickPointL, this.pictLayout, ClickPointGeom);
             if ((v.x != 0) || (v.y != 0))

@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Shared.WinTypes;
 
@@ -17,7 +18,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
 
                 // The track type is set before GetRectangle runs, because the rectangle-change
                 // delegates called during the drag may depend on it.
-                _LayoutTrackType = LayoutTrackType.Normal;
+                _LayoutTrackType = LayoutTrackType.AddObject;
 
                 // Modifier keys are read once, before the drag starts. Holding Shift at mouse-down
                 // fixes the aspect ratio for the whole drag.
@@ -126,7 +127,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
                 FeedbackTool fbt = new FeedbackTool(_DisplayContext.LayoutRectangle, _DisplayContext.LayoutRectangle, _DisplayContext);
                 fbt.SetRectangleChangeDelegates(this.FbtDel_TrackRectangleChanging, this.FbtDel_TrackRectangleChanged);
 
-                _LayoutTrackType = LayoutTrackType.Normal;
+                _LayoutTrackType = LayoutTrackType.AddObject;
 
                 bool UseFixedAspectRatio = Tools.IsShiftKeyDown();
                 // Control at mouse-down makes the ellipse grow from the click point as its center
@@ -230,7 +231,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
                 FeedbackTool fbt = new FeedbackTool(_DisplayContext.LayoutRectangle, _DisplayContext.LayoutRectangle, _DisplayContext);
                 fbt.SetRectangleChangeDelegates(this.FbtDel_TrackRectangleChanging, this.FbtDel_TrackRectangleChanged);
 
-                _LayoutTrackType = LayoutTrackType.Normal;
+                _LayoutTrackType = LayoutTrackType.AddObject;
 
                 bool UseFixedAspectRatio = Tools.IsShiftKeyDown();
                 bool UseFromCenter = Tools.IsControlKeyDown();
@@ -325,7 +326,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
                 FeedbackTool fbt = new FeedbackTool(_DisplayContext.LayoutRectangle, _DisplayContext.LayoutRectangle, _DisplayContext);
                 fbt.SetRectangleChangeDelegates(this.FbtDel_TrackRectangleChanging, this.FbtDel_TrackRectangleChanged);
 
-                _LayoutTrackType = LayoutTrackType.Normal;
+                _LayoutTrackType = LayoutTrackType.AddObject;
 
                 int roundness;
 
@@ -376,7 +377,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
                 FeedbackTool fbt = new FeedbackTool(_DisplayContext.LayoutRectangle, _DisplayContext.LayoutRectangle, _DisplayContext);
                 fbt.SetRectangleChangeDelegates(this.FbtDel_TrackRectangleChanging, this.FbtDel_TrackRectangleChanged);
 
-                _LayoutTrackType = LayoutTrackType.Normal;
+                _LayoutTrackType = LayoutTrackType.AddObject;
 
                 bool UseFixedAspectRatio = Tools.IsShiftKeyDown();
                 RECTANGLE rect = fbt.GetRectangle(ClickPoint, this.pictLayout, UseFixedAspectRatio);
@@ -481,7 +482,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
 
             // Zoom tracking is flagged before the drag so the change delegates can tell it apart
             // from drawing a new element.
-            _LayoutTrackType = LayoutTrackType.Zoom;
+            _LayoutTrackType = LayoutTrackType.MapZoom;
 
             RECTANGLE rect = fbt.GetRectangle(ClickPoint, this.pictLayout, false);
             if (rect.IsValidLAndLargerThanZero())
@@ -503,7 +504,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
             LayoutElement layout_element = null;
             StretchType st = StretchType.None;
 
-            PolyEditType polytype = PolyEditType.None;
+            PolyEditType polytype = PolyEditType.Unknown;
 
             // selection test on active map elements
             if (UseActiveMap) {
@@ -521,7 +522,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
                     return;
                 // Map-table layers hold layout-like elements with handles, so they get the
                 // stretch, round and shift workflow instead of label or symbol editing.
-                if (ActiveMap.WorkLayer.Layer.Type != LayerType.MapTable) {
+                if (ActiveMap.WorkLayer.Layer.Type != LayerType.Object) {
                     if (EditLabel(ClickPointL))
                         return; // editing started
                     if (MovePresentationSymbol(ClickPointL))

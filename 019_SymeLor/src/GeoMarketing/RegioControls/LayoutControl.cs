@@ -114,7 +114,7 @@ namespace SymeLor.GeoMarketing.RegioControls
         private string _LastTooltipText = "";
         private bool _DoFilteredEventsWhileDrawFeedback = true;
         private float _InitialZoom = 100.0f;
-        private LayoutZoomType _InitialZoomType = LayoutZoomType.CurrentSection;
+        private LayoutZoomType _InitialZoomType = LayoutZoomType.Page;
         private Point _InitialLayoutPosition = new Point(0, 0);
         private bool _AutoSize = true;
         private bool _DrawControlBorderAndShadow = true;
@@ -166,7 +166,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             _ActiveMap = null;
             _ActivePage = null;
             _Zoom = 100.0f;
-            _ZoomType = LayoutZoomType.CurrentSection;
+            _ZoomType = LayoutZoomType.Page;
             _ClickType = LayoutClickType.Select;
             _ClickTypeBeforeAddToOwner = LayoutClickType.Select;
 
@@ -466,7 +466,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 _ZoomType = value;
                 // Fit-in types get their percentage from the fit factor. For example, a factor of
                 // 0.75 gives a zoom of 75.
-                if ((int)value != (int)LayoutZoomType.Absolut)
+                if ((int)value != (int)LayoutZoomType.Custom)
                 {
                     _Zoom = GetFitInZoom(value) * 100.0f;
                 }
@@ -489,7 +489,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
                 // Changes of less than one percent are ignored only when the zoom is already
                 // absolute. From a fit-in zoom type, any value in range switches to absolute.
-                if (Math.Abs(_Zoom - value) < 1.0f && (int)_ZoomType == (int)LayoutZoomType.Absolut)
+                if (Math.Abs(_Zoom - value) < 1.0f && (int)_ZoomType == (int)LayoutZoomType.Custom)
                 {
                     return;
                 }
@@ -499,7 +499,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 if (value >= 5.0f && value <= 500.0f)
                 {
                     _Zoom = value;
-                    _ZoomType = LayoutZoomType.Absolut;
+                    _ZoomType = LayoutZoomType.Custom;
                     OnZoomChanged();
                 }
             }
@@ -597,7 +597,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             Graphics graphics = pictLayout.CreateGraphics();
             // Uses the same rule as the ZoomType setter, so the size follows the fit-in factor
             // even if _Zoom has not been recomputed yet.
-            float zoom = ((int)this.ZoomType == (int)LayoutZoomType.Absolut) ? Zoom : GetFitInZoom(ZoomType) * 100.0f;
+            float zoom = ((int)this.ZoomType == (int)LayoutZoomType.Custom) ? Zoom : GetFitInZoom(ZoomType) * 100.0f;
             size = Tools.LayoutUnitsToPixel(graphics, _ActivePage.Section.Size, zoom);
             graphics.Dispose();
 

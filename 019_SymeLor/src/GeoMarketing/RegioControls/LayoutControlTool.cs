@@ -1,5 +1,6 @@
 using System;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using System.Windows.Forms;
 using System.Drawing;
 using SymeLor.GeoMarketing.Shared;
@@ -23,11 +24,11 @@ namespace SymeLor.GeoMarketing.RegioControls
             if (el != null)
             {
                 g = CreateGraphicsObject();
-                if (el.Type == RgLayoutElementType.Line && el.Points.Length == 2)
+                if (el.Type == RgLayoutElementType.Polyline && el.Points.Length == 2)
                 {
                     Tools.DrawSelectionRectangles(g, _DisplayContext.ToPixel(el.Points));
                 }
-                else if (el.Type == RgLayoutElementType.Line || el.Type == RgLayoutElementType.Polygon)
+                else if (el.Type == RgLayoutElementType.Polyline || el.Type == RgLayoutElementType.Polygon)
                 {
                     Tools.DrawPolyPoints(g, _DisplayContext.ToPixel(el.Points));
                 }
@@ -73,11 +74,11 @@ namespace SymeLor.GeoMarketing.RegioControls
                 LayoutElement el = WorkingPage.SearchElement(_SelectedObjectKeys[i]);
                 if (el != null)
                 {
-                    if (el.Type == RgLayoutElementType.Line && el.Points.Length == 2)
+                    if (el.Type == RgLayoutElementType.Polyline && el.Points.Length == 2)
                     {
                         Tools.DrawSelectionRectangles(g, _DisplayContext.ToPixel(el.Points));
                     }
-                    else if (el.Type == RgLayoutElementType.Line || el.Type == RgLayoutElementType.Polygon)
+                    else if (el.Type == RgLayoutElementType.Polyline || el.Type == RgLayoutElementType.Polygon)
                     {
                         Tools.DrawPolyPoints(g, _DisplayContext.ToPixel(el.Points));
                     }
@@ -117,7 +118,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
             // Object layer handles are clipped to the map element's pixel rectangle, so handles of
             // objects outside the map frame are not drawn.
-            if (ActiveMap != null && ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.ObjectLayer)
+            if (ActiveMap != null && ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
             {
                 Layer objectLayer = ActiveMap.WorkLayer.Layer;
                 Projection proj = ActiveMap.Projection;
@@ -138,13 +139,13 @@ namespace SymeLor.GeoMarketing.RegioControls
                         pv = Tools.CastPoint(ActiveDisplayMap.ToViewport(p));
                         RECTANGLE rLayer = new RECTANGLE(ActiveDisplayMap.ToViewport(r));
 
-                        if (el.Type == RgLayoutElementType.Line && p.Length == 2)
+                        if (el.Type == RgLayoutElementType.Polyline && p.Length == 2)
                         {
                             Tools.DrawSelectionRectangles(g, pv, mapRectD);
                         }
                         else
                         {
-                            if (el.Type == RgLayoutElementType.Line || el.Type == RgLayoutElementType.Polygon)
+                            if (el.Type == RgLayoutElementType.Polyline || el.Type == RgLayoutElementType.Polygon)
                             {
                                 Tools.DrawPolyPoints(g, pv, mapRectD);
                             }
@@ -409,7 +410,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     {
                         // A two-point line has handles only at its ends. a becomes the grabbed end
                         // and b the fixed end, and their relative position picks the StretchType.
-                        if (el.Type == RgLayoutElementType.Line && el.Points.Length == 2)
+                        if (el.Type == RgLayoutElementType.Polyline && el.Points.Length == 2)
                         {
                             RECTANGLE r = Tools.GetSelectionRectangle(_DisplayContext.ToPixel(el.Points[0]));
                             int a, b;
@@ -570,7 +571,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     {
                         PointF[] p2 = el.GetProjectedPoints(proj);
 
-                        if (el.Type == RgLayoutElementType.Line && p2.Length == 2)
+                        if (el.Type == RgLayoutElementType.Polyline && p2.Length == 2)
                         {
                             PointF pp = GetDisplayMap(((MapElement)objectLayer).Map).ToViewport(p2[0]);
                             // The viewport point is truncated to whole pixels to build the handle
@@ -736,14 +737,14 @@ namespace SymeLor.GeoMarketing.RegioControls
         /// <summary>
         /// Point editing of page lines and polygons is active only while a key is held down. A
         /// inserts on a segment, S displaces a vertex, and D removes a vertex. With none held this
-        /// returns null at once, and PolyEditType.NoEdit is reported.
+        /// returns null at once, and PolyEditType.Unknown is reported.
         /// </summary>
         private LayoutElement GetSelectedPolyAt(Point p, out PolyEditType et, out int index)
         {
             int tmp;
             int index1 = -1;
             index = -1;
-            et = PolyEditType.NoEdit;
+            et = PolyEditType.Unknown;
 
             // GetAsyncKeyState returns a negative value when the key is currently down, so this
             // reads the live keyboard rather than the state at the time of the mouse message.
@@ -775,24 +776,24 @@ namespace SymeLor.GeoMarketing.RegioControls
                 {
                     if (el != null)
                     {
-                        if (el.Type == RgLayoutElementType.Line || el.Type == RgLayoutElementType.Polygon)
+                        if (el.Type == RgLayoutElementType.Polyline || el.Type == RgLayoutElementType.Polygon)
                         {
                             // Polygons are passed as closed to the segment test, so the edge from
                             // the last point back to the first can also take an inserted point.
-                            bool isPolygon = el.Type == RgLayoutElementType.Line ? false : true;
+                            bool isPolygon = el.Type == RgLayoutElementType.Polyline ? false : true;
                             Point[] pl = _DisplayContext.ToPixel(el.Points);
                             // Insert is tested first, then displace, then remove. If several keys
                             // are held, the first matching mode wins for each element.
                             if (insEl && Tools.PointOnPolylineP(pt, pl, isPolygon, out tmp))
                             {
                                 index = tmp;
-                                et = PolyEditType.InsertPoint;
+                                et = PolyEditType.Add;
                                 return el;
                             }
                             else if (disEl && Tools.PointOnPolyPointP(pt, pl, out tmp))
                             {
                                 index = tmp;
-                                et = PolyEditType.DisplacePoint;
+                                et = PolyEditType.Shift;
                                 return el;
                             }
                             else if (rmEl && Tools.PointOnPolyPointP(pt, pl, out tmp))
@@ -804,7 +805,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                                 if ((isPolygon && el.Points.Length > 4) || (!isPolygon && el.Points.Length > 2))
                                 {
                                     index = tmp;
-                                    et = PolyEditType.RemovePoint;
+                                    et = PolyEditType.Delete;
                                     return el;
                                 }
                             }
@@ -824,16 +825,16 @@ namespace SymeLor.GeoMarketing.RegioControls
         {
             int key = -1;
             int index1 = -1;
-            et = PolyEditType.NoEdit;
+            et = PolyEditType.Unknown;
             partindex = -1;
             pointindex = -1;
 
-            if (maplayer.Layer.Type != LayerType.LineLayer && maplayer.Layer.Type != LayerType.PolygonLayer)
+            if (maplayer.Layer.Type != LayerType.Line && maplayer.Layer.Type != LayerType.Polygon)
             {
                 return -1;
             }
 
-            et = PolyEditType.NoEdit;
+            et = PolyEditType.Unknown;
             bool insEl = Win.GetAsyncKeyState((int)System.Windows.Forms.Keys.A) < 0;
             bool rmEl = Win.GetAsyncKeyState((int)System.Windows.Forms.Keys.D) < 0;
             bool disEl = Win.GetAsyncKeyState((int)System.Windows.Forms.Keys.S) < 0;
@@ -876,7 +877,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             Point pt = _DisplayContext.ToPixel(pL);
             Point[][] pl = maplayer.Layer.GetGeoObjectCoordinates(index1);
             bool clipped = false;
-            bool isLine = maplayer.Layer.Type == LayerType.LineLayer;
+            bool isLine = maplayer.Layer.Type == LayerType.Line;
             int tmpidx;
 
             // Each part is converted from geo coordinates to layout and then pixel coordinates
@@ -895,14 +896,14 @@ namespace SymeLor.GeoMarketing.RegioControls
                 {
                     partindex = i;
                     pointindex = tmpidx;
-                    et = PolyEditType.InsertPoint;
+                    et = PolyEditType.Add;
                     return index1;
                 }
                 else if (disEl && Tools.PointOnPolyPointP(pt, pa, out tmpidx))
                 {
                     partindex = i;
                     pointindex = tmpidx;
-                    et = PolyEditType.DisplacePoint;
+                    et = PolyEditType.Shift;
                     return index1;
                 }
                 else if (rmEl && Tools.PointOnPolyPointP(pt, pa, out tmpidx))
@@ -911,7 +912,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     {
                         partindex = i;
                         pointindex = tmpidx;
-                        et = PolyEditType.RemovePoint;
+                        et = PolyEditType.Delete;
                         return index1;
                     }
                 }

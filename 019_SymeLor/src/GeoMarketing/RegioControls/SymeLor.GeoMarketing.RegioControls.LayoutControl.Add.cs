@@ -9,6 +9,7 @@ using System.Resources;
 using Microsoft.Win32;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 using Application = System.Windows.Forms.Application;
 using GeoMarketing = SymeLor.GeoMarketing;
@@ -31,7 +32,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             // if no OverlayLayer is active (why ever...)
             // or the double click occured not over an overlay-layer element
             //  -> don't create new layout element
-            if (this.ActiveMap.WorkLayer == null || this.ActiveMap.WorkLayer.Layer.Type != LayerType.Vector)
+            if (this.ActiveMap.WorkLayer == null || this.ActiveMap.WorkLayer.Layer.Type != LayerType.Object)
             {
                 // On a map, layout elements can only be added to a vector work layer.
                 return false;
@@ -67,7 +68,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             }//if
             // Polygons may go into polygon base layers or vector layers; all other layer types are
             // refused.
-            if (this.ActiveMap.WorkLayer.Layer.Type != LayerType.Polygon && this.ActiveMap.WorkLayer.Layer.Type != LayerType.Vector)
+            if (this.ActiveMap.WorkLayer.Layer.Type != LayerType.Polygon && this.ActiveMap.WorkLayer.Layer.Type != LayerType.Object)
             {
                 return false;
             }//if
@@ -107,7 +108,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 return false;
             }//if
             // Polylines may go into line layers or vector layers only.
-            if (this.ActiveMap.WorkLayer.Layer.Type != LayerType.Line && this.ActiveMap.WorkLayer.Layer.Type != LayerType.Vector)
+            if (this.ActiveMap.WorkLayer.Layer.Type != LayerType.Line && this.ActiveMap.WorkLayer.Layer.Type != LayerType.Object)
             {
                 return false;
             }//if
@@ -176,7 +177,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
                 // The track mode is set before GetRectangle runs the interactive drag, so the
                 // rectangle-change delegates track with this mode.
-                this._LayoutTrackType = LayoutTrackType.TrackRectangleDifferentSide;
+                this._LayoutTrackType = LayoutTrackType.AddObject;
 
                 // get Rectangle
                 RECTANGLE rectangle;
@@ -203,7 +204,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     this.EndLayoutSelection();
                     // Here the click type is reset only when an element was made, so after an
                     // empty drag the tool stays active.
-                    this.ClickType = LayoutClickType.Undefined;
+                    this.ClickType = LayoutClickType.Select;
                 }//if
             }
             else if (this.CanAddLayoutElementAt(this._DisplayContext.ToPixel(ClickPoint)))
@@ -240,7 +241,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     // page.
                     this.ActiveMap.WorkLayer.Layer.SelectObject(_NewRectElem.IndexOnPage, true);
                     this.ActiveMap.WorkLayer.Layer.EndSelection();
-                    this.ClickType = LayoutClickType.Undefined;
+                    this.ClickType = LayoutClickType.Select;
                 }//if
             }//if
         }//meth
@@ -265,7 +266,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             FeedbackTool fbtTool = new FeedbackTool(this._DisplayContext.LayoutRectangle, this._DisplayContext.LayoutRectangle, this._DisplayContext);
             fbtTool.SetRectangleChangeDelegates(this.FbtDel_TrackRectangleChanging, this.FbtDel_TrackRectangleChanged);
 
-            this._LayoutTrackType = LayoutTrackType.TrackRectangleDifferentSide;
+            this._LayoutTrackType = LayoutTrackType.AddObject;
 
 
             // get Rectangle
@@ -284,7 +285,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 MapLegendElement NewLayoutElement = map.CreateLegend(rectangle);
                 // The GUI context is told about the new legend so it can react to it.
                 _GuiContext.LegendInserted(NewLayoutElement);
-                this.ClickType = LayoutClickType.Undefined;
+                this.ClickType = LayoutClickType.Select;
             }//if
         }//meth
 
@@ -302,7 +303,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             FeedbackTool fbtTool = new FeedbackTool(this._DisplayContext.LayoutRectangle, this._DisplayContext.LayoutRectangle, this._DisplayContext);
             fbtTool.SetRectangleChangeDelegates(this.FbtDel_TrackRectangleChanging, this.FbtDel_TrackRectangleChanged);
 
-            this._LayoutTrackType = LayoutTrackType.TrackRectangleDifferentSide;
+            this._LayoutTrackType = LayoutTrackType.AddObject;
 
             // get Rectangle
             RECTANGLE rectangle;
@@ -322,7 +323,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             }//if
 
             // The click type is reset even when no chart was made.
-            this.ClickType = LayoutClickType.Undefined;
+            this.ClickType = LayoutClickType.Select;
         }//meth
 
 
@@ -349,7 +350,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 FeedbackTool fbtTool = new FeedbackTool(this._DisplayContext.LayoutRectangle, this._DisplayContext.LayoutRectangle, this._DisplayContext);
                 fbtTool.SetRectangleChangeDelegates(this.FbtDel_TrackRectangleChanging, this.FbtDel_TrackRectangleChanged);
 
-                this._LayoutTrackType = LayoutTrackType.TrackRectangleDifferentSide;
+                this._LayoutTrackType = LayoutTrackType.AddObject;
 
                 // get Rectangle
                 RECTANGLE rectangle;
@@ -444,7 +445,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     }//if
                     // On a map layer the pen is set as an individual presentation keyed by the
                     // element, not on the element itself as on the page.
-                    this.ActiveMap.WorkLayer.Presentations.Individual.SetPen(_ModifyingElem.Key, _Pen, AttributeUpdateType.Overwrite );
+                    this.ActiveMap.WorkLayer.Presentations.Individual.SetPen(_ModifyingElem.Key, _Pen, AttributeUpdateType.All );
                     this.ActiveMap.WorkLayer.Layer.SelectAll(false);
                     // Passing the work layer lets the text editor work on the map-level element
                     // instead of a page element.
@@ -453,7 +454,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 }//if
             }//if
 
-            this.ClickType = LayoutClickType.Undefined;
+            this.ClickType = LayoutClickType.Select;
         }//meth
 
 
@@ -470,7 +471,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             FeedbackTool fbtTool = new FeedbackTool(this._DisplayContext.LayoutRectangle, this._DisplayContext.LayoutRectangle, this._DisplayContext);
             fbtTool.SetRectangleChangeDelegates(this.FbtDel_TrackRectangleChanging, this.FbtDel_TrackRectangleChanged);
 
-            this._LayoutTrackType = LayoutTrackType.TrackRectangleDifferentSide;
+            this._LayoutTrackType = LayoutTrackType.AddObject;
 
             // get Rectangle
             RECTANGLE rectangle;
@@ -492,7 +493,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 this.ActiveMap = _NewMap;
             }//if
 
-            this.ClickType = LayoutClickType.Undefined;
+            this.ClickType = LayoutClickType.Select;
         }//meth
 
 
@@ -534,7 +535,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 {
                     Layer _Layer = this.ActiveMap.WorkLayer.Layer;
 
-                    if (_Layer.Type == LayerType.Vector)
+                    if (_Layer.Type == LayerType.Object)
                     {
                         RectF llPage = this.ActiveMap.LayoutToProjected(this.ActiveMap.Rectangle);
                         PointF llLayerPt = this.ActiveMap.LayoutToProjected(ClickPointL);
@@ -574,7 +575,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
                         if (feedbackPolygon != null)
                         {
-                            newID = QueryIdForNewObject(Strings.Get("DlgGetId_NewAreaLabel"), _Layer, CheckIdType.NewGeoObject);
+                            newID = QueryIdForNewObject(Strings.Get("DlgGetId_NewAreaLabel"), _Layer, CheckIdType.MustNotExist);
                             // An empty ID means the dialog was cancelled, so no object is created.
                             if (newID != "")
                             {
@@ -626,7 +627,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 CommonThings.HandleUnexpectedException(this, e);
             }//try
 
-            this.ClickType = LayoutClickType.Undefined;
+            this.ClickType = LayoutClickType.Select;
         }//meth
 
 
@@ -664,7 +665,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 // wurde in eine Vector Layer Karte geklickt -> neues Element im Vector Layer auf den Karten-Level
                 {
                     Layer _Layer = this.ActiveMap.WorkLayer.Layer;
-                    if (_Layer.Type == LayerType.Vector)
+                    if (_Layer.Type == LayerType.Object)
                     {
                         RectF llPage = this.ActiveMap.LayoutToProjected(this.ActiveMap.Rectangle);
                         PointF llLayerPt = this.ActiveMap.LayoutToProjected(ClickPointL);
@@ -704,7 +705,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                         if (feedbackLine != null)
                         {
                             // An empty answer from the ID dialog cancels the new line.
-                            newID = QueryIdForNewObject(Strings.Get("DlgGetId_NewLineLabel"), _Layer, CheckIdType.NewGeoObject);
+                            newID = QueryIdForNewObject(Strings.Get("DlgGetId_NewLineLabel"), _Layer, CheckIdType.MustNotExist);
                             if (newID != "")
                             {
                                 // The line is stored as one part of unprojected geo points.
@@ -751,7 +752,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 CommonThings.HandleUnexpectedException(this, e);
             }//try
 
-            this.ClickType = LayoutClickType.Undefined;
+            this.ClickType = LayoutClickType.Select;
         }//meth
 
 
@@ -781,7 +782,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 if (inOverlay)
                 {
                     // Without an ID entered, no point object is added.
-                    newID = QueryIdForNewObject(Strings.Get("DlgGetId_NewPointLabel"), _Layer, CheckIdType.NewGeoObject);
+                    newID = QueryIdForNewObject(Strings.Get("DlgGetId_NewPointLabel"), _Layer, CheckIdType.MustNotExist);
                     if (newID != "")
                     {
                         newPoints = new Point[1][];

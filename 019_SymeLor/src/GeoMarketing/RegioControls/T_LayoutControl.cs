@@ -190,15 +190,15 @@ namespace SymeLor.GeoMarketing.RegioControls
         /// </summary>
         private void Signal_ActivePageChanged()
         {
-            // The GUI context is told first, then the delegate stored in h.
+            // The GUI context is told first, then the ActivePageChanged handlers.
             if (_GuiContext != null)
             {
                 _GuiContext.ActivePageChanged(this);
             }
 
-            if (h != null)
+            if (ActivePageChanged != null)
             {
-                this.h(this, this.ActivePageIndex);
+                this.ActivePageChanged(this, this.ActivePageIndex);
             }
         }
 
@@ -212,10 +212,10 @@ namespace SymeLor.GeoMarketing.RegioControls
                 _GuiContext.MasterPageDisplayChanged(this);
             }
 
-            if (f != null)
+            if (MasterPageDisplayChanged != null)
             {
                 // The master page handler gets null as its second argument.
-                this.f(this, null);
+                this.MasterPageDisplayChanged(this, null);
             }
         }
 
@@ -451,7 +451,7 @@ namespace SymeLor.GeoMarketing.RegioControls
     [Serializable]
     internal class LayerObjectsClipboardObject
     {
-        private Api.LayerType _LayerType = Api.LayerType._INVALID_;
+        private Api.LayerType _LayerType = Api.LayerType.Unknown;
         public Api.LayerType LayerType
         {
             get

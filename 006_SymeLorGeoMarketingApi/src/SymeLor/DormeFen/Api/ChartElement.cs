@@ -55,7 +55,7 @@ namespace SymeLor.GeoMarketing.Api
                 {
                     // The setter reverses the getter: label font sizes go from points back to
                     // layout units.
-                    iChartDescriptions[i] = ApiTools.ToInterfaces(value[i], SizeFixationType.Absolute);
+                    iChartDescriptions[i] = ApiTools.ToInterfaces(value[i], SizeFixationType.Layout);
                     
                     //convert font size
                     iChartDescriptions[i].LabelFont.Size = (float)UnitConverter.PointToLayoutUnits(value[i].LabelFont.Size);
@@ -177,13 +177,13 @@ namespace SymeLor.GeoMarketing.Api
 
             for (int i = 0; i < chartDescriptions.Length; i++)
             {
-                iChartDescriptions[i] = ApiTools.ToInterfaces(chartDescriptions[i], SizeFixationType.Absolute);
+                iChartDescriptions[i] = ApiTools.ToInterfaces(chartDescriptions[i], SizeFixationType.Layout);
                 
                 //convert font size
                 iChartDescriptions[i].LabelFont.Size = (float)UnitConverter.PointToLayoutUnits(chartDescriptions[i].LabelFont.Size);
 
                 {
-                    iChartDescriptions[i].LabelFont.Fixation = SizeFixationType.Absolute;
+                    iChartDescriptions[i].LabelFont.Fixation = SizeFixationType.Layout;
                 }
             }
 
@@ -240,7 +240,7 @@ namespace SymeLor.GeoMarketing.Api
             LayoutElementChangeTypes types = (LayoutElementChangeTypes)changes;
             base.BackendElementChanged(sender, changes, causedByYou, data);
 
-            if ((types & LayoutElementChangeTypes.LayerSettings) != 0)
+            if ((types & LayoutElementChangeTypes.LinkChanged) != 0)
             {
                 // Object layer charts report against their layer; all others report against the
                 // layout.
@@ -248,7 +248,7 @@ namespace SymeLor.GeoMarketing.Api
                     _IsObjectLayerElement ? (ProjectResource)Layer : Layout, Key);
                 UpdateLayerRefs();
             }
-            if ((types & LayoutElementChangeTypes.AreaOfInterest) != 0)
+            if ((types & LayoutElementChangeTypes.LayoutChartOrTableContentChanged) != 0)
             {
                 Application.Raise_LayoutElementContentSettingsChanged(
                     _IsObjectLayerElement ? (ProjectResource)Layer : Layout, Key);

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+
+namespace SymeLor.GeoMarketing.Backend.Geocoder
+{
+    /// <summary>
+    /// Unique index from a string (postcode) to an int, the strings stored with a fixed byte length.
+    /// </summary>
+    internal unsafe class StringToIntIndex : ProjectBTree
+    {
+        private int _stringLength;
+
+        public StringToIntIndex(ProjectMember owner, Int64 offset, int blockCode, int stringLength)
+            : base(owner, owner, offset, stringLength, sizeof(int), blockCode)
+        {
+            _stringLength = stringLength;
+        }
+
+        public int StringLength
+        {
+            get { return _stringLength; }
+        }
+
+        protected override int CompareKeys(void* a, void* b)
+        {
+            return FixedKey.Compare((byte*)a, (byte*)b, _stringLength);
+        }
+
+        public bool ContainsKey(string key)
+        {
+            byte* buffer = stackalloc byte[_stringLength];
+            FixedKey.Write(key, buffer, _stringLength);
+            return ContainsKey(buffer);
+        }
+
+        /// <summary>
+        /// The value of the key; -1 when the key is not in the index.
+        /// </summary>
+        public int GetValue(string key)
+        {
+            byte* buffer = stackalloc byte[_stringLength];
+            FixedKey.Write(key, buffer, _stringLength);
+            int value = -1;
+            if (!GetValue(buffer, &value))
+                return -1;
+            return value;
+        }
+
+        public IEnumerable<string> GetKeys()
+        {
+            List<string> keys = new List<string>();
+            foreach (KeyValuePair<string, int> kvp in GetPrefixValues(""))
+                keys.Add(kvp.Key);
+            return keys;
+        }
+
+        /// <summary>
+        /// All entries whose key begins with prefix, in key order.
+        /// </summary>
+        public IEnumerable<KeyValuePair<string, int>> GetPrefixValues(string prefix)
+        {
+            List<KeyValuePair<string, int>> result = new List<KeyValuePair<string, int>>();
+            if (DataOffset < 0 || Count() == 0)
+                return result;
+            byte* prefixKey = stackalloc byte[_stringLength];
+            byte* key = stackalloc byte[_stringLength];
+            FixedKey.Write(prefix, prefixKey, _stringLength);
+            int prefixLength = FixedKey.ByteLength(prefix, _stringLength);
+            bool found;
+            TreeEntryID teid = GetPosition(prefixKey, out found);
+            while (IsValid(teid))
+            {
+                int value = 0;
+                GetValue(teid, key, &value);
+                if (!FixedKey.StartsWith(key, prefixKey, prefixLength))
+                    break;
+                result.Add(new KeyValuePair<string, int>(FixedKey.Read(key, _stringLength), value));
+                teid = Next(teid);
+            }
+            return result;
+        }
+    }
+}
