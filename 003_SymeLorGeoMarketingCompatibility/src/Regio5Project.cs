@@ -2088,6 +2088,127 @@ namespace SymeLor.GeoMarketing.Compatibility
             }
         }
 
+        /// <summary>
+        /// Converts one element of an object layer into an object of the target layer. The files
+        /// define the element header, its attribute indices and its value record, but the layout
+        /// of no element kind an object layer holds, so every element throws here and the layer
+        /// is left unconverted.
+        /// </summary>
+        void ConvertElement_ObjLayer(ILayer layer, TpLayoutElementHeader[] elemHeaders, int index, Regio5AttributeTable attrTable, byte[] tableData, EventProgressParam param, Regio5Projection originalProjection, IProjection projection, bool pensFix, bool fontsFix, Dictionary<int, int> keyTable, byte[][] symbolicAttr, Regio5ColumnDescription[] cols, Regio5LayerID layerID)
+        {
+            throw new NotSupportedException("Regio5 object layer element type " + elemHeaders[index].Type);
+        }
+
+        /// <summary>
+        /// Converts one layout element. A map (type 4) keeps its rectangle, its layers in their
+        /// order with their visibility, work layer and zoom ranges, and its map section; it is
+        /// remembered under its ID for the legend elements. Element types whose data the files do
+        /// not define throw.
+        /// </summary>
+        unsafe void ConvertElement(ILayout layout, TpLayoutElementHeader[] elemHeaders, int index, Regio5AttributeTable attrTable, Dictionary<Regio5LayerID, Regio5LayerData> resources, byte[] dynamicData, EventProgressParam param, Dictionary<int, object> cachedMaps, TpHeaderLAR[] larHeaders, byte[][] lars, int[] larStart, int layoutID)
+        {
+            param.FireStep(index);
+            if (param.Cancelled)
+            {
+                throw new TransactionCancelledException();
+            }
+
+            TpLayoutElementHeader header = elemHeaders[index];
+            if (header.Type != 4)
+            {
+                throw new NotSupportedException("Regio5 layout element type " + header.Type);
+            }
+
+            TpMap map;
+            TpMapLayerInfo[] layerInfos;
+            if (header.ulPosition < 0 || header.ulPosition + sizeof(TpMap) > dynamicData.Length)
+            {
+                throw new InvalidDataException();
+            }
+            fixed (byte* d = dynamicData)
+            {
+                map = *(TpMap*)(d + header.ulPosition);
+                if (header.ulPosition + sizeof(TpMap) + map.NumLayers * sizeof(TpMapLayerInfo) > dynamicData.Length)
+                {
+                    throw new InvalidDataException();
+                }
+                layerInfos = new TpMapLayerInfo[map.NumLayers];
+                TpMapLayerInfo* pInfo = (TpMapLayerInfo*)(d + header.ulPosition + sizeof(TpMap));
+                for (int i = 0; i < layerInfos.Length; i++)
+                {
+                    layerInfos[i] = pInfo[i];
+                }
+            }
+
+            // Layers that were not converted are left out of the map
+            List<ILayer> layers = new List<ILayer>();
+            List<TpMapLayerInfo> infos = new List<TpMapLayerInfo>();
+            Regio5Projection mapProjection = null;
+            for (int i = 0; i < layerInfos.Length; i++)
+            {
+                Regio5LayerID id = new Regio5LayerID(layerInfos[i].ContainerID, layerInfos[i].LayerID);
+                if (!resources.ContainsKey(id))
+                {
+                    continue;
+                }
+                ILayer layer = layout.Project.GetLayer(resources[id].LayerKey);
+                if (layer == null)
+                {
+                    continue;
+                }
+                layers.Add(layer);
+                infos.Add(layerInfos[i]);
+                if (mapProjection == null)
+                {
+                    mapProjection = resources[id].Projection;
+                }
+            }
+
+            IMap rgpMap = layout.AddMap(new RECTANGLE(header.left, header.top, header.right, header.bottom), layers.ToArray());
+            cachedMaps[header.ID] = rgpMap;
+
+            for (int i = 0; i < infos.Count && i < rgpMap.MapLayers.Count; i++)
+            {
+                IMapLayer mapLayer = (IMapLayer)rgpMap.MapLayers[i];
+                mapLayer.Visible = infos[i].bIsVisible != 0;
+                VisibilityScaleBounds bounds = new VisibilityScaleBounds();
+                if (infos[i].dObjectZoomRangeMin > 0)
+                {
+                    bounds.MinimumObjectScale = (float)(infos[i].dObjectZoomRangeMin * 3367.0);
+                }
+                if (infos[i].dObjectZoomRangeMax < 40000)
+                {
+                    bounds.MaximumObjectScale = (float)(infos[i].dObjectZoomRangeMax * 3367.0);
+                }
+                if (infos[i].dLabelZoomRangeMin > 0)
+                {
+                    bounds.MinimumLabelScale = (float)(infos[i].dLabelZoomRangeMin * 3367.0);
+                }
+                if (infos[i].dLabelZoomRangeMax < 40000)
+                {
+                    bounds.MaximumLabelScale = (float)(infos[i].dLabelZoomRangeMax * 3367.0);
+                }
+                mapLayer.VisibilityScaleBounds = bounds;
+                if (infos[i].bIsWorkLayer != 0)
+                {
+                    rgpMap.WorkLayer = mapLayer;
+                }
+            }
+
+            // Kartenausschnitt: in der Projektion der ersten Ebene gespeichert
+            if (mapProjection != null)
+            {
+                rgpMap.Projection = layout.Project.Backend.CreateProjection(mapProjection.CreateProjectionCode());
+                RECTANGLE section = map.rcMapSection;
+                BoundingBox box = BoundingBox.CreateEmptyBoundingBox();
+                box.Extend(mapProjection.Unproject(new Point(section.Left, section.Top)));
+                box.Extend(mapProjection.Unproject(new Point(section.Right, section.Top)));
+                box.Extend(mapProjection.Unproject(new Point(section.Right, section.Bottom)));
+                box.Extend(mapProjection.Unproject(new Point(section.Left, section.Bottom)));
+                rgpMap.SetZoomRectangle(rgpMap.GeoToLayout(box));
+            }
+        }
+
         unsafe void GetLARsNeeded(TpLayoutElementHeader[] elementHeaders, byte[] dynamicData, int[] larStart)
         {
             int currentLAR = 0;

@@ -628,7 +628,9 @@ namespace SymeLor.GeoMarketing.Api
 	}
 
 	public enum MapLayerGroupVisibility {
-		Visible, NotVisible, Undefined
+		Visible, NotVisible, Undefined,
+		// The name another version gave to NotVisible.
+		Invisible = NotVisible
 	}
 
 	/// <summary>

@@ -406,7 +406,11 @@ namespace SymeLor.GeoMarketing.Api
         /// </summary>
         Up,
         Down,
-        SelectedToTop
+        SelectedToTop,
+        // Names another version gave to these modes.
+        Ascending = Up,
+        Descending = Down,
+        SelectedChangeType = SelectedToTop
     };
 
     /// <summary>
@@ -644,7 +648,10 @@ namespace SymeLor.GeoMarketing.Api
         OpenApplicationStartProject,
         ShowStartDialog,
         CreateUnsavedProject,
-        Nothing
+        Nothing,
+        // Names another version gave to these actions.
+        OpenProject = OpenApplicationStartProject,
+        NewUnsavedProjekt = CreateUnsavedProject
     };
 
     /// <summary>

@@ -1056,6 +1056,42 @@ namespace SymeLor.GeoMarketing.Api
 		public int[] FilterKeys(string formula, int[] keys) { return _backendLayer.FilterKeys(formula, keys); }
 		#endregion
 
+		/// <summary>
+		/// Adds for each column a new integer column (with the given name) that holds, for every
+		/// object, how many objects have the same value in that column; 1 means the value is
+		/// unique.
+		/// </summary>
+		public void FindDuplicates(Column[] columns, string[] newColumnNames)
+		{
+			StartTransaction("TA_FindDuplicates");
+			try
+			{
+				for (int c = 0; c < columns.Length; c++)
+				{
+					int sourceIndex = columns[c].Index;
+					Dictionary<string, int> counts = new Dictionary<string, int>();
+					string[] values = new string[ObjectCount];
+					for (int i = 0; i < values.Length; i++)
+					{
+						values[i] = Convert.ToString(GetValue(i, sourceIndex), System.Globalization.CultureInfo.InvariantCulture);
+						int n;
+						counts.TryGetValue(values[i], out n);
+						counts[values[i]] = n + 1;
+					}
+					Column result = InsertColumn(newColumnNames[c], LayerColumnType.Integer, -1);
+					int resultIndex = result.Index;
+					for (int i = 0; i < values.Length; i++)
+						SetValue(i, resultIndex, counts[values[i]]);
+				}
+			}
+			catch
+			{
+				RollbackTransaction();
+				throw;
+			}
+			CommitTransaction();
+		}
+
 		#region sorting and finding
 		/// <summary>
 		/// Sorts the table by columns. Descending columns are passed to the backend as the

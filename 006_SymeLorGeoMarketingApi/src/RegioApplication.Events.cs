@@ -218,8 +218,14 @@ namespace SymeLor.GeoMarketing.Api
             if (BeforeSettingChanged != null)
                 BeforeSettingChanged(st, OldValue, NewValue);
         }
+        /// <summary>
+        /// The bookmarks of the project are kept in the project file (an embedded resource), so
+        /// they are stored there before the handlers hear of the change.
+        /// </summary>
         internal void Raise_ProjectBookmarksChanged()
         {
+            if (_Project != null)
+                _Project.SaveBookmarksToProject();
             if (ProjectBookmarksChanged != null)
                 ProjectBookmarksChanged();
         }

@@ -77,8 +77,8 @@ namespace SymeLor.GeoMarketing.Api
             _InternalApplication.ProgressStep += new ProgressHandler(Raise_ProgressStep);
             _InternalApplication.ProgressReset += new ProgressHandler(Raise_ProgressReset);
 
-            _GeocoderApi = (IGeocoderApi)LoadByName("SymeLor.GeoMarketing.GeocoderApi", "SymeLor.GeoMarketing.GeocoderApi.GeocoderApi", this);
-            _RouterApi = (IRouterApi)LoadByName("SymeLor.GeoMarketing.RouterApi", "SymeLor.GeoMarketing.RouterApi.RouterApi", this);
+            _GeocoderApi = (IGeocoderApi)LoadOptional("SymeLor.GeoMarketing.GeocoderApi", "SymeLor.GeoMarketing.GeocoderApi.GeocoderApi");
+            _RouterApi = (IRouterApi)LoadOptional("SymeLor.GeoMarketing.RouterApi", "SymeLor.GeoMarketing.RouterApi.RouterApi");
             _BackgroundProjectTree = new BackgroundProjectTree(this);
             _PrintDocument = new PrintDocument();
             _IsRunning = true;
@@ -96,6 +96,32 @@ namespace SymeLor.GeoMarketing.Api
             _PluginManager.SetApplication();
             _BackgroundProjectTree.Refresh();
             _Gui.Show();
+            RunStartAction();
+        }
+
+        /// <summary>
+        /// Does what the settings ask for when the application has started: open the last used
+        /// or the start project, show the start dialog, or create an unsaved project.
+        /// </summary>
+        void RunStartAction()
+        {
+            switch (_Settings.ApplicationStartAction)
+            {
+                case ApplicationStartAction.OpenLastUsedProject:
+                    if (_Settings.RecentProjects.Count > 0 && File.Exists((string)_Settings.RecentProjects[0]))
+                        OpenProject((string)_Settings.RecentProjects[0]);
+                    break;
+                case ApplicationStartAction.OpenApplicationStartProject:
+                    if (!String.IsNullOrEmpty(_Settings.ApplicationStartProject) && File.Exists(_Settings.ApplicationStartProject))
+                        OpenProject(_Settings.ApplicationStartProject);
+                    break;
+                case ApplicationStartAction.ShowStartDialog:
+                    _Gui.ShowAppStartDialog();
+                    break;
+                case ApplicationStartAction.CreateUnsavedProject:
+                    _Gui.CreateEmptyProject(null);
+                    break;
+            }
         }
 
         /// <summary>
@@ -108,6 +134,23 @@ namespace SymeLor.GeoMarketing.Api
                 Directory.CreateDirectory(templateDir);
             return (IBackend)LoadByName("SymeLor.GeoMarketing.Backend", "SymeLor.GeoMarketing.Backend.Backend",
                 templateDir, new MarshalToMainThreadDelegate(MarshalToMainThread), shiftElementsUnderTable);
+        }
+
+        /// <summary>
+        /// Loads an optional module of the application (geocoder or router API); without it the
+        /// application runs on and the property stays null.
+        /// </summary>
+        object LoadOptional(string assemblyName, string typeName)
+        {
+            try
+            {
+                return LoadByName(assemblyName, typeName, this);
+            }
+            catch (Exception e)
+            {
+                StartupLog("Could not load " + assemblyName + ":", e);
+                return null;
+            }
         }
 
         /// <summary>
@@ -578,6 +621,7 @@ namespace SymeLor.GeoMarketing.Api
         {
             _Project = new Project(this, filename, backendProject);
             _Project.Refresh();
+            _Project.LoadBookmarksFromProject();
             if (ProjectLoaded != null)
                 ProjectLoaded();
             return _Project;

@@ -1049,12 +1049,12 @@ namespace SymeLor.GeoMarketing.Backend
                         recordPosition += _cacheManager.ReadInt(_resultDataProjectId, recordPosition) + 4;
                         break;
                     case ColumnType.Integer:
-                        if (_targetColumns[i].Action == ImportAction.Sum || _targetColumns[i].Action == ImportAction.Average)
+                        if (_targetColumns[i].Action == ImportAction.AddUp || _targetColumns[i].Action == ImportAction.Average)
                             recordPosition += 8;
                         else
                             recordPosition += 4;
                         break;
-                    case ColumnType.Double:
+                    case ColumnType.FloatingPoint:
                         recordPosition += 8;
                         break;
                 }

@@ -165,10 +165,10 @@ namespace SymeLor.GeoMarketing.Backend
                     // fractional sums and means are not truncated.
                     if (targetType != ColumnType.String)
                     {
-                        if ((_targetColumns[i].Action == ImportAction.Sum)
-                            || (_targetColumns[i].Action == ImportAction.WeightedMean))
+                        if ((_targetColumns[i].Action == ImportAction.AddUp)
+                            || (_targetColumns[i].Action == ImportAction.Average))
                         {
-                            targetType = ColumnType.Float;
+                            targetType = ColumnType.FloatingPoint;
                         }
                     }
                     bool typeChanged = false;
@@ -704,9 +704,9 @@ namespace SymeLor.GeoMarketing.Backend
                                         ((string)record[i]).Length);
                                 }
                                 break;
-                            case ColumnType.Int:
-                                if ((_targetColumns[i].Action == ImportAction.Sum)
-                                    || (_targetColumns[i].Action == ImportAction.WeightedMean))
+                            case ColumnType.Integer:
+                                if ((_targetColumns[i].Action == ImportAction.AddUp)
+                                    || (_targetColumns[i].Action == ImportAction.Average))
                                 {
                                     if ((record[i] == null) || Convert.IsDBNull(record[i]))
                                     {
@@ -729,7 +729,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     }
                                 }
                                 break;
-                            case ColumnType.Float:
+                            case ColumnType.FloatingPoint:
                                 if ((record[i] == null) || Convert.IsDBNull(record[i]))
                                 {
                                     writer.Write(Double.NaN);
@@ -877,9 +877,9 @@ namespace SymeLor.GeoMarketing.Backend
                     case ColumnType.String:
                         record[i] = ReadStringFromCache(_resultDataProjectId, ref position);
                         break;
-                    case ColumnType.Int:
-                        if ((_targetColumns[i].Action == ImportAction.Sum)
-                            || (_targetColumns[i].Action == ImportAction.WeightedMean))
+                    case ColumnType.Integer:
+                        if ((_targetColumns[i].Action == ImportAction.AddUp)
+                            || (_targetColumns[i].Action == ImportAction.Average))
                         {
                             var number = _cacheManager.ReadDouble(_resultDataProjectId, position);
                             position += Column.DOUBLE_SIZE;
@@ -907,7 +907,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
 
                         break;
-                    case ColumnType.Float:
+                    case ColumnType.FloatingPoint:
                         var value = _cacheManager.ReadDouble(_resultDataProjectId, position);
                         position += Column.DOUBLE_SIZE;
                         if (Double.IsNaN(value))
@@ -947,9 +947,9 @@ namespace SymeLor.GeoMarketing.Backend
                     case ColumnType.String:
                         record[i] = ReadStringFromCache(_resultDataProjectId, ref position);
                         break;
-                    case ColumnType.Int:
-                        if ((_targetColumns[i].Action == ImportAction.Sum)
-                            || (_targetColumns[i].Action == ImportAction.WeightedMean))
+                    case ColumnType.Integer:
+                        if ((_targetColumns[i].Action == ImportAction.AddUp)
+                            || (_targetColumns[i].Action == ImportAction.Average))
                         {
                             var number = _cacheManager.ReadDouble(_resultDataProjectId, position);
                             position += Column.DOUBLE_SIZE;
@@ -977,7 +977,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
 
                         break;
-                    case ColumnType.Float:
+                    case ColumnType.FloatingPoint:
                         var value = _cacheManager.ReadDouble(_resultDataProjectId, position);
                         position += Column.DOUBLE_SIZE;
                         if (Double.IsNaN(value))
@@ -1072,7 +1072,7 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                 }
                 else if ((_targetSchema[i].Type != ColumnType.String)
-                    && (_targetColumns[i].Action == ImportAction.Sum))
+                    && (_targetColumns[i].Action == ImportAction.AddUp))
                 {
                     if ((record[i] == null) || (Convert.IsDBNull(record[i])))
                     {
@@ -1090,7 +1090,7 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                 }
                 else if ((_targetSchema[i].Type != ColumnType.String)
-                    && (_targetColumns[i].Action == ImportAction.WeightedMean))
+                    && (_targetColumns[i].Action == ImportAction.Average))
                 {
                     if ((record[i] == null) || (Convert.IsDBNull(record[i])))
                     {
@@ -1112,7 +1112,7 @@ namespace SymeLor.GeoMarketing.Backend
                         weightSums[i] = total;
                     }
                 }
-                else if (_targetColumns[i].Action == ImportAction.Max)
+                else if (_targetColumns[i].Action == ImportAction.Maximum)
                 {
                     if ((record[i] == null) || (Convert.IsDBNull(record[i])))
                     {
@@ -1136,7 +1136,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                     }
                 }
-                else if (_targetColumns[i].Action == ImportAction.Min)
+                else if (_targetColumns[i].Action == ImportAction.Minimum)
                 {
                     if ((record[i] == null) || (Convert.IsDBNull(record[i])))
                     {
@@ -1158,7 +1158,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                     }
                 }
-                else if (_targetColumns[i].Action == ImportAction.MaxTargetValue)
+                else if (_targetColumns[i].Action == ImportAction.BiggestArea)
                 {
                     // Keeps the value from the row with the largest transfer value seen so far.
                     // That value is held in weightSums for this column, so the slot is reused here
@@ -1202,13 +1202,13 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 if ((_targetColumns[i].TargetColumn != null)
                     && !_targetColumns[i].ClearBeforeImport 
-                    && (_targetColumns[i].Action != ImportAction.WeightedMean))
+                    && (_targetColumns[i].Action != ImportAction.Average))
                 {
                     object value = _targetColumns[i].TargetColumn[unsortedIndex];
-                    if ((_targetColumns[i].Action == ImportAction.Sum)
-                        || (_targetColumns[i].Action == ImportAction.WeightedMean))
+                    if ((_targetColumns[i].Action == ImportAction.AddUp)
+                        || (_targetColumns[i].Action == ImportAction.Average))
                     {
-                        if (_targetSchema[i].Type == ColumnType.Int)
+                        if (_targetSchema[i].Type == ColumnType.Integer)
                         {
                             // Int columns that are summed or averaged are carried as double. The
                             // cache writes them as Double, and CombineTarget casts them to double.

@@ -109,7 +109,7 @@ namespace SymeLor.GeoMarketing.Backend
                             // Address columns are compared as text with a full match, unlike the
                             // numeric comparison the LatLongMatcher uses.
                             mcfg.CompareAsText = true;
-                            mcfg.MatchType = ImportMatchType.Full;
+                            mcfg.MatchType = ImportMatchType.Exact;
                             mcfg.SourceColumnIndex = columnIndex;
                             mcfg.TrimmedCharacters = 0;
                             mcfg.UseAdditionalMatchings = false;
@@ -306,7 +306,7 @@ namespace SymeLor.GeoMarketing.Backend
                             mcfg.LayerColumn = tc;
                             // Latitude and longitude are compared numerically, not as text.
                             mcfg.CompareAsText = false;
-                            mcfg.MatchType = ImportMatchType.Full;
+                            mcfg.MatchType = ImportMatchType.Exact;
                             mcfg.SourceColumnIndex = columnIndex;
                             mcfg.TrimmedCharacters = 0;
                             mcfg.UseAdditionalMatchings = false;
@@ -387,14 +387,14 @@ namespace SymeLor.GeoMarketing.Backend
                 gc = null;
 
                 object latO, longO;
-                latO = Column.ConvertToColumnType_TypeSafe(row[this._latitudeIndex], ColumnType.Double, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, true);
+                latO = Column.ConvertToColumnType_TypeSafe(row[this._latitudeIndex], ColumnType.FloatingPoint, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, true);
                 // Cells that cannot be converted to double, or are empty, make the row unplaceable
                 // instead of throwing.
                 if ((latO == null) || Convert.IsDBNull(latO))
                     return null;
 
                 // Longitude is converted with the latitude column's number format.
-                longO = Column.ConvertToColumnType_TypeSafe(row[this._longitudeIndex], ColumnType.Double, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, true);
+                longO = Column.ConvertToColumnType_TypeSafe(row[this._longitudeIndex], ColumnType.FloatingPoint, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, true);
                 if ((longO == null) || Convert.IsDBNull(longO))
                     return null;
 
@@ -430,7 +430,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // The validation from GetGeometry is repeated here so that each failing coordinate
                 // gets its own error. If both coordinates are bad, two errors are stored; if both
                 // are valid, none are.
-                latO = Column.ConvertToColumnType_TypeSafe(row[this._latitudeIndex], ColumnType.Double, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, true);
+                latO = Column.ConvertToColumnType_TypeSafe(row[this._latitudeIndex], ColumnType.FloatingPoint, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, true);
                 if ((latO == null) || Convert.IsDBNull(latO))
                 {
                     this._importer.StoreError(ErrorDescription.ErrorType.MatchErrorLatitude, index, this._latitudeIndex, corr_o);
@@ -445,7 +445,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 // Here the final argument is false, while GetGeometry passes true for the same
                 // conversion, so the two may treat this cell differently.
-                longO = Column.ConvertToColumnType_TypeSafe(row[this._longitudeIndex], ColumnType.Double, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, false);
+                longO = Column.ConvertToColumnType_TypeSafe(row[this._longitudeIndex], ColumnType.FloatingPoint, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, false);
                 if ((longO == null) || Convert.IsDBNull(longO))
                 {
                     this._importer.StoreError(ErrorDescription.ErrorType.MatchErrorLongitude, index, this._longitudeIndex, corr_o);
@@ -519,7 +519,7 @@ namespace SymeLor.GeoMarketing.Backend
                             mcfg = new MatchColumnConfiguration();
                             mcfg.LayerColumn = tc;
                             mcfg.CompareAsText = true;
-                            mcfg.MatchType = ImportMatchType.Full;
+                            mcfg.MatchType = ImportMatchType.Exact;
                             mcfg.SourceColumnIndex = columnIndex;
                             mcfg.TrimmedCharacters = 0;
                             mcfg.UseAdditionalMatchings = false;

@@ -168,7 +168,7 @@ namespace SymeLor.GeoMarketing.Backend
                     // For street targets, a street belongs to the source when its centroid lies
                     // inside the source polygon. The merged bounds of all parts pre-filter the
                     // candidates.
-                    if (_importer._targetLayer.Type == LayerType.Street)
+                    if (_importer._targetLayer.Type == LayerType.Line)
                     {
                         BoundingBox bounds = BoundingBox.CreateEmptyBoundingBox();
 
@@ -192,7 +192,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                         }
                     }
-                    else if (_importer._targetLayer.Type == LayerType.Geo && geometry[0].Length > 0)
+                    else if (_importer._targetLayer.Type == LayerType.Polygon && geometry[0].Length > 0)
                     {
                         // geometry is a single point
                         BoundingBox bounds = new BoundingBox(geometry[0][0]);

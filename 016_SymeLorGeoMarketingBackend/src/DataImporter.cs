@@ -527,7 +527,7 @@ namespace SymeLor.GeoMarketing.Backend
 								// imported values, so that single source is switched off to make
 								// the column hold plain data.
 								if (existing.IsAggregatedFromBelow)
-									existing.AggregationMode = ColumnAggregationMode.None;
+									existing.AggregationMode = ColumnAggregationMode.NoAggregation;
 								else if (existing.UseFormula)
 									existing.UseFormula = false;
 								else if (existing.IsLinkedIn)
@@ -548,7 +548,7 @@ namespace SymeLor.GeoMarketing.Backend
 								// Decimals of -1 on a Double column means "decide after import";
 								// those columns are set in the loop at the end from the imported
 								// values.
-								if (_targetSchema[i].Decimals != -1 || added.Type != ColumnType.Double)
+								if (_targetSchema[i].Decimals != -1 || added.Type != ColumnType.FloatingPoint)
 									added.DecimalPlaces = Math.Max(_targetSchema[i].Decimals, 0);
 								// A negative source index marks a special import column; it is
 								// stored in metadata so it can be recognised later.
@@ -663,7 +663,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 						for (int col = 0; col < context.ResultColumns.Length; col++)
 						{
-							if (_targetSchema[col].Decimals != -1 || context.ResultColumns[col].Type != ColumnType.Double)
+							if (_targetSchema[col].Decimals != -1 || context.ResultColumns[col].Type != ColumnType.FloatingPoint)
 								continue;
 
 							if (!context.HasDecimals[col])

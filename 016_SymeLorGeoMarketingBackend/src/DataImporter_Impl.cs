@@ -343,7 +343,7 @@ namespace SymeLor.GeoMarketing.Backend
 			int i;
 			// Full match with a start index returns the smallest matching object index that is at
 			// least startIndex, so repeated calls can walk all rows that share one value.
-			if (matchType == ImportMatchType.Full && startIndex > 0)
+			if (matchType == ImportMatchType.Exact && startIndex > 0)
 			{
 				int[] indices = FindMatchingIndices(value);
 				Array.Sort(indices);
@@ -366,7 +366,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// A null or DBNull value can only be matched exactly, so near-matches are turned off.
 			if (columnValue == null || Convert.IsDBNull(columnValue))
 			{
-				matchType = ImportMatchType.Full;
+				matchType = ImportMatchType.Exact;
 			}
 
 			bool exactMatch = true;
@@ -374,26 +374,26 @@ namespace SymeLor.GeoMarketing.Backend
 
 			switch (_column.Type)
 			{
-				case ColumnType.STRING:
+				case ColumnType.String:
 					currentEntry = FindMatch((string)columnValue, CompareExternal_String, out exactMatch);
 					break;
-				case ColumnType.INTEGER:
+				case ColumnType.Integer:
 					int intValue = (int)columnValue;
 					currentEntry = FindMatch(&intValue, CompareExternal, out exactMatch);
 					break;
-				case ColumnType.FLOATINGPOINT:
+				case ColumnType.FloatingPoint:
 					double doubleValue = (double)columnValue;
 					currentEntry = FindMatch(&doubleValue, CompareExternal, out exactMatch);
 					break;
-				case ColumnType.LONGINTEGER:
+				case ColumnType.LongInteger:
 					long int64Value = (long)columnValue;
 					currentEntry = FindMatch(&int64Value, CompareExternal, out exactMatch);
 					break;
-				case ColumnType.DECIMAL:
+				case ColumnType.Decimal:
 					decimal decimalValue = (decimal)columnValue;
 					currentEntry = FindMatch(&decimalValue, CompareExternal, out exactMatch);
 					break;
-				case ColumnType.DATETIME:
+				case ColumnType.DateTime:
 					DateTime dateTimeValue = (DateTime)columnValue;
 					currentEntry = FindMatch(&dateTimeValue, CompareExternal, out exactMatch);
 					break;
@@ -417,9 +417,9 @@ namespace SymeLor.GeoMarketing.Backend
 				decimal decValue1, decValue2;
 				switch (matchType)
 				{
-					case ImportMatchType.Full:
+					case ImportMatchType.Exact:
 						return -1;
-					case ImportMatchType.Prev:
+					case ImportMatchType.ChoosePrev:
 						if (IsValid(currentEntry))
 						{
 							// return previous object
@@ -429,7 +429,7 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						else
 							return -1;
-					case ImportMatchType.Next:
+					case ImportMatchType.ChooseNext:
 						currentEntry = Previous(currentEntry);
 						if (IsValid(currentEntry))
 						{
@@ -440,8 +440,8 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						else
 							return -1;
-					case ImportMatchType.Nearest:
-						if (_column.Type == ColumnType.STRING)
+					case ImportMatchType.ChooseNearest:
+						if (_column.Type == ColumnType.String)
 						{
 							throw new ArgumentException("Err_CantFindNearestOnStringColumn");
 						}
@@ -458,7 +458,7 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								int lastIndex = 0;
 								GetValue(lastEntry, &lastIndex, null);
-								decValue1 = (decimal)Column.ConvertToColumnType(value, ColumnType.DECIMAL, null);
+								decValue1 = (decimal)Column.ConvertToColumnType(value, ColumnType.Decimal, null);
 								decValue2 = _column.GetValueAsDecimal(lastIndex);
 								decimal diffNext = _column.GetValueAsDecimal(resultIndex) - decValue1;
 								decimal diffLast = decValue1 - decValue2;
@@ -503,26 +503,26 @@ namespace SymeLor.GeoMarketing.Backend
 
 			switch (_column.Type)
 			{
-				case ColumnType.STRING:
+				case ColumnType.String:
 					CollectMatches((string)_column.ConvertToColumnType(value), matches, CompareExternal_String);
 					break;
-				case ColumnType.INTEGER:
+				case ColumnType.Integer:
 					int intKey = (int)_column.ConvertToColumnType(value);
 					CollectMatches(&intKey, matches, CompareExternal);
 					break;
-				case ColumnType.FLOATINGPOINT:
+				case ColumnType.FloatingPoint:
 					double doubleKey = (double)_column.ConvertToColumnType(value);
 					CollectMatches(&doubleKey, matches, CompareExternal);
 					break;
-				case ColumnType.LONGINTEGER:
+				case ColumnType.LongInteger:
 					long longKey = (long)_column.ConvertToColumnType(value);
 					CollectMatches(&longKey, matches, CompareExternal);
 					break;
-				case ColumnType.DECIMAL:
+				case ColumnType.Decimal:
 					decimal decimalKey = (decimal)_column.ConvertToColumnType(value);
 					CollectMatches(&decimalKey, matches, CompareExternal);
 					break;
-				case ColumnType.DATETIME:
+				case ColumnType.DateTime:
 					DateTime dateTimeKey = (DateTime)_column.ConvertToColumnType(value);
 					CollectMatches(&dateTimeKey, matches, CompareExternal);
 					break;
@@ -585,27 +585,27 @@ namespace SymeLor.GeoMarketing.Backend
 			else
 				switch (_column.Type)
 				{
-					case ColumnType.INTEGER:
+					case ColumnType.Integer:
 						result = _column.GetInteger(aInt32Value).CompareTo(_column.GetInteger(bInt32Value));
 						break;
 
-					case ColumnType.FLOATINGPOINT:
+					case ColumnType.FloatingPoint:
 						result = _column.GetFloatingPoint(aInt32Value).CompareTo(_column.GetFloatingPoint(bInt32Value));
 						break;
 
-					case ColumnType.STRING:
+					case ColumnType.String:
 						result = _column.GetString(aInt32Value).CompareTo(_column.GetString(bInt32Value));
 						break;
 
-					case ColumnType.LONGINTEGER:
+					case ColumnType.LongInteger:
 						result = _column.GetLongInteger(aInt32Value).CompareTo(_column.GetLongInteger(bInt32Value));
 						break;
 
-					case ColumnType.DECIMAL:
+					case ColumnType.Decimal:
 						result = _column.GetDecimal(aInt32Value).CompareTo(_column.GetDecimal(bInt32Value));
 						break;
 
-					case ColumnType.DATETIME:
+					case ColumnType.DateTime:
 						result = _column.GetDateTime(aInt32Value).CompareTo(_column.GetDateTime(bInt32Value));
 						break;
 

@@ -103,13 +103,13 @@ namespace SymeLor.GeoMarketing.Backend
             if (_locationAttractivityColumn != null)
             {
                 ColumnType type = _locationAttractivityColumn.Type;
-                if (type != ColumnType.Int && type != ColumnType.Single && type != ColumnType.Double)
+                if (type != ColumnType.Integer && type != ColumnType.Single && type != ColumnType.FloatingPoint)
                 {
                     return false;
                 }
             }
 
-            if (_potentialColumn.Type != ColumnType.Int && _potentialColumn.Type != ColumnType.Single && _potentialColumn.Type != ColumnType.Double)
+            if (_potentialColumn.Type != ColumnType.Integer && _potentialColumn.Type != ColumnType.Single && _potentialColumn.Type != ColumnType.FloatingPoint)
             {
                 return false;
             }

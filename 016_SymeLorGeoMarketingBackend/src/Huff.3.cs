@@ -143,11 +143,11 @@ namespace SymeLor.GeoMarketing.Backend
                     // layer for every kept edge. The source layer's size is added once per edge,
                     // not once per layer.
                     createdLayer.AllocationHint(relevantResult.Count, -1, sizeof(RGX_BlockHeader) + geoSize, -1);
-                    Column covColumn = (Column)createdLayer.AddColumn(createdLayer.ColumnCount, coverageColumnName, ColumnType.Double, 0);
+                    Column covColumn = (Column)createdLayer.AddColumn(createdLayer.ColumnCount, coverageColumnName, ColumnType.FloatingPoint, 0);
                     var potCols = new Column[_allPotentialColumns.Length];
                     for (int i = 0; i < _allPotentialColumns.Length; i++)
                     {
-                        if (_allPotentialColumns[i] != null) potCols[i] = (Column)createdLayer.AddColumn(createdLayer.ColumnCount, _allPotentialColumns[i].Name, ColumnType.Double, -1);
+                        if (_allPotentialColumns[i] != null) potCols[i] = (Column)createdLayer.AddColumn(createdLayer.ColumnCount, _allPotentialColumns[i].Name, ColumnType.FloatingPoint, -1);
                     }
                     coverageColumn = covColumn;
                     int internalOffset = sizeof(RGX_BlockHeader);

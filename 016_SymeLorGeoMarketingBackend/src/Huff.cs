@@ -283,10 +283,10 @@ namespace SymeLor.GeoMarketing.Backend {
             // Attractivity is optional. When it is present, it must be numeric, the same as the
             // potential column.
             if(_locationAttractivityColumn != null)
-                if(_locationAttractivityColumn.Type != ColumnType.Double &&
+                if(_locationAttractivityColumn.Type != ColumnType.FloatingPoint &&
                     _locationAttractivityColumn.Type != ColumnType.Byte &&
                     _locationAttractivityColumn.Type != ColumnType.Long) return false;
-            if(_potentialColumn.Type != ColumnType.Double &&
+            if(_potentialColumn.Type != ColumnType.FloatingPoint &&
                     _potentialColumn.Type != ColumnType.Byte &&
                     _potentialColumn.Type != ColumnType.Long) return false;
             if(_locationNameColumn.Type != ColumnType.String) return false;

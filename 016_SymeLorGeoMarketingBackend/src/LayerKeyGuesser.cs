@@ -277,7 +277,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 case LayerDomain.LandUse:
                                     subtype = ((DomainSubtype_LandUse)int.Parse(parts[3])).ToString();
                                     break;
-                                case LayerDomain.Misc:
+                                case LayerDomain.MiscRegion:
                                     subtype = ((DomainSubtype_MiscRegion)int.Parse(parts[3])).ToString();
                                     break;
                                 case LayerDomain.Point:

@@ -215,6 +215,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// </summary>
         protected static unsafe void DrawLayoutParts(DrawManager drawManager, DrawManagerBuffer buffer, BrushDescription brush, PenDescription pen, IList<Point[]> parts)
         {
+            drawManager.LayerType = Shared.LayerType.Polygon;
             drawManager.InitBrushes(1);
             drawManager.SetupBrush(0, brush);
             drawManager.InitPens(1);
@@ -291,6 +292,7 @@ namespace SymeLor.GeoMarketing.Backend
         public override void Draw(MapLegendElement legend, DrawManager drawManager, DrawManagerBuffer buffer)
         {
             RECTANGLE r = SampleRectangle(legend);
+            drawManager.LayerType = Shared.LayerType.Polygon;
             drawManager.InitBrushes(1);
             drawManager.SetupBrush(0, _brush);
             drawManager.InitPens(1);
@@ -347,6 +349,7 @@ namespace SymeLor.GeoMarketing.Backend
         public override void Draw(MapLegendElement legend, DrawManager drawManager, DrawManagerBuffer buffer)
         {
             RECTANGLE r = SampleRectangle(legend);
+            drawManager.LayerType = Shared.LayerType.Polygon;
             drawManager.InitBrushes(_brushes.Length);
             for (int i = 0; i < _brushes.Length; i++)
             {
@@ -407,6 +410,7 @@ namespace SymeLor.GeoMarketing.Backend
         public override unsafe void Draw(MapLegendElement legend, DrawManager drawManager, DrawManagerBuffer buffer)
         {
             Point[] line = Line(legend);
+            drawManager.LayerType = Shared.LayerType.Line;
             drawManager.InitPens(1);
             drawManager.SetupPen(0, _pen);
             drawManager.ClearObject(buffer);
@@ -628,6 +632,7 @@ namespace SymeLor.GeoMarketing.Backend
         public override void Draw(MapLegendElement legend, DrawManager drawManager, DrawManagerBuffer buffer)
         {
             RECTANGLE r = SampleRectangle(legend);
+            drawManager.LayerType = Shared.LayerType.Polygon;
             drawManager.InitBrushes(1);
             drawManager.SetupBrush(0, _brush);
             drawManager.InitPens(1);

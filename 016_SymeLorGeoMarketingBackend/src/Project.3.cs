@@ -815,7 +815,9 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			byte[] length = new byte[8];
 			Backend.ReadComplete(source, length, 0, 8);
-			long size = BitConverter.ToInt64(length, 0);
+			// As in ImportBlock, the stored length counts the block header, which is not in the
+			// stream.
+			long size = BitConverter.ToInt64(length, 0) - System.Runtime.InteropServices.Marshal.SizeOf(typeof(RGX_BlockHeader));
 
 			byte[] temp = new byte[65536];
 			while (size > 0)

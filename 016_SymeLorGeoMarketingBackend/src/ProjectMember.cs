@@ -786,6 +786,14 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
+		/// Starts a transaction without a description (not undoable).
+		/// </summary>
+		public Transaction StartAndGetTransaction()
+		{
+			return StartAndGetTransaction(null);
+		}
+
+		/// <summary>
 		/// Starts transaction from the project.
 		/// </summary>
 		/// <param name="description">Description.</param>

@@ -226,7 +226,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
                         if (Convert.IsDBNull(baseValue))
                             return baseValue;
                         // The base value is converted to double here only to test it for zero.
-                        double bv = (double)Column.ConvertToColumnType_TypeSafe(baseValue, ColumnType.Double);
+                        double bv = (double)Column.ConvertToColumnType_TypeSafe(baseValue, ColumnType.FloatingPoint, null, true);
                         if (bv == 0)
                             return DBNull.Value;
                         double eq = (double)Column.ColumnSum;

@@ -34,13 +34,13 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             int colIndex = Tools.ColumnCodeToIndex(columnCode.ToUpper(CultureInfo.InvariantCulture));
             if (colIndex < 0 || colIndex >= l.ColumnCount)
                 throw new ParseException("Err_InvalidColumnID", position);
-            _column = l.GetColumn(colIndex);
+            _column = (Column)l.GetColumn(colIndex);
             _columnLayer = l;
             // The stable column ID is kept so the column can be found again after it is
             // reallocated.
             _columnID = _column.ColumnID;
 
-            if (this.Column.Type == ColumnType.String || this.Column.Type == ColumnType.CreationDates)
+            if (this.Column.Type == ColumnType.String || this.Column.Type == ColumnType.DateTime)
                 _type = FormulaDataType.String;
             else
                 _type = FormulaDataType.Numeric;
@@ -58,7 +58,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             _columnLayer = l;
             // Serialised formulas may point at a column that has since been deleted. The deleted
             // column is used as a fallback so the formula still loads.
-            _column = _columnLayer.GetColumnByID(_columnID);
+            _column = (Column)_columnLayer.GetColumnByID(_columnID);
             if (_column == null)
             {
                 _column = _columnLayer.GetDeletedColumn(_columnID);
@@ -66,7 +66,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
                     throw new ParseException("Err_InvalidColumnID", position);
             }
 
-            if (this.Column.Type == ColumnType.String || this.Column.Type == ColumnType.CreationDates)
+            if (this.Column.Type == ColumnType.String || this.Column.Type == ColumnType.DateTime)
                 _type = FormulaDataType.String;
             else
                 _type = FormulaDataType.Numeric;
@@ -89,7 +89,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
         {
             // this is necessary because the column may have been reallocated, so we need to reregister, and update our references
             EventHub.DeregisterAllForListener(this);
-            _column = _columnLayer.GetColumnByID(_columnID);
+            _column = (Column)_columnLayer.GetColumnByID(_columnID);
             if (_column == null)
             {
                 _column = _columnLayer.GetDeletedColumn(_columnID);
@@ -152,7 +152,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             {
                 // Numeric columns of any kind are converted to a double, so that operators can
                 // cast the result directly.
-                return Column.ConvertToColumnType_TypeSafe(this.Column[unsortedIndex], ColumnType.Decimals, null, true);
+                return Column.ConvertToColumnType_TypeSafe(this.Column[unsortedIndex], ColumnType.FloatingPoint, null, true);
             }
         }
 

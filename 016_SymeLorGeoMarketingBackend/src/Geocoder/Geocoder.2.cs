@@ -263,7 +263,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder {
 			if(_disposed) {
 				throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
 			}
-			Transaction transaction = StartAndGetTransaction();
+			Transaction transaction = StartAndGetTransaction(null);
 			try {
 				ReadLock(transaction);
 

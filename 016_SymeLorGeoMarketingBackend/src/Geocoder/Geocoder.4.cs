@@ -318,7 +318,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                 {
                     throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
                 }
-                Transaction localTransaction = StartAndGetTransaction();
+                Transaction localTransaction = StartAndGetTransaction(null);
                 try
                 {
                     ReadLock(localTransaction);
@@ -370,7 +370,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
             {
                 return null;
             }
-            layer.StartAndGetTransaction();
+            layer.StartAndGetTransaction(null);
             try
             {
                 return layer.GetGeoObject_Unsorted_Impl(geoObjectId);

@@ -116,7 +116,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
 							BLOCKCODE_IPV4INDEX
 							);
 						newGeocoder._ipV4Index.BuildNew(
-							new CacheCollection<uint, long>(t),
+							new Geocoder.CacheCollection<uint, long>(t),
 							tDebug
 							);
 					}
@@ -178,7 +178,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
 							BLOCKCODE_IPV6INDEX
 							);
 						newGeocoder._ipV6Index.BuildNew(
-							new CacheCollection<IPv6, long>(t),
+							new Geocoder.CacheCollection<IPv6, long>(t),
 							tDebug
 							);
 					}

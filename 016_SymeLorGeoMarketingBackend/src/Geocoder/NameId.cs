@@ -17,6 +17,14 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
         public Byte AlternativeNameIndex;
 
         /// <summary>
+        /// The primary name (alternative name index 0) of an object part.
+        /// </summary>
+        public NameId(Int32 objIdx, Int32 partIdx)
+            : this(objIdx, partIdx, 0)
+        {
+        }
+
+        /// <summary>
         /// altIdx is cast to Byte, so values outside 0 to 255 wrap; 256 becomes 0 and can collide
         /// with the primary name.
         /// </summary>

@@ -28,16 +28,31 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
 
         public bool ContainsKey(string key)
         {
+            if (DataOffset < 0)
+                return false;
             byte* buffer = stackalloc byte[_stringLength];
             FixedKey.Write(key, buffer, _stringLength);
             return ContainsKey(buffer);
         }
 
         /// <summary>
-        /// The value of the key; -1 when the key is not in the index.
+        /// The value of the key; throws when the key is not in the index.
         /// </summary>
         public int GetValue(string key)
         {
+            int value = GetValue_NoExc(key);
+            if (value == -1 && !ContainsKey(key))
+                throw new KeyNotFoundException(key);
+            return value;
+        }
+
+        /// <summary>
+        /// The value of the key; -1 when the key is not in the index.
+        /// </summary>
+        public int GetValue_NoExc(string key)
+        {
+            if (DataOffset < 0)
+                return -1;
             byte* buffer = stackalloc byte[_stringLength];
             FixedKey.Write(key, buffer, _stringLength);
             int value = -1;

@@ -19,6 +19,8 @@ namespace SymeLor.GeoMarketing.Shared
         Point = 2,
         /// <summary>Object layer</summary>
         Object,
-        
+
+        /// <summary>Table layer: objects with values and no geometry</summary>
+        Table = 4
     }
 }

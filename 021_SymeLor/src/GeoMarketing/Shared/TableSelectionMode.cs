@@ -12,6 +12,17 @@ namespace SymeLor.GeoMarketing.Shared
         Column = 3,
 
         Table = 4,
-        ColumnWidth = 5
+        ColumnWidth = 5,
+
+        // Hit modes of the layout's table element and of its resize handles.
+        ColumnHeader = 6,
+        RowHeader = 7,
+        Error = 8,
+        Forbidden = 9,
+        South = 10,
+        SouthRow = 11,
+        East = 12,
+        SouthEast = 13,
+        Free = 14
     }
 }

@@ -1,0 +1,798 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinToolbars;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.RegioControls;
+
+namespace SymeLor.GeoMarketing.Gui
+{
+	internal partial class GuiManager
+	{
+		#region Listeners
+
+		/// <summary>
+		/// Attaches the GUI manager to the toolbar it created and to the application it serves.
+		/// Runs once from Initialize, after the main form, toolbar, status bar and dock manager
+		/// exist.
+		/// </summary>
+		private void InitListeners()
+		{
+			// Every built-in tool click of the ribbon, the menus and the status bar navigation
+			// arrives here (plug-ins had their chance in the toolbar already).
+			_Toolbar.Click += new Toolbar.ToolbarClickHandler(Handle_Toolbar_Click);
+			_Toolbar.QueryActiveDoc += new Toolbar.QueryActiveDocHandler(Handle_Toolbar_QueryActiveDoc);
+
+			// Tool states follow the project: nothing but the project-less tools without one.
+			_Application.ProjectLoaded += new DefaultHandler(Handle_Application_ProjectChanged);
+			_Application.ProjectClosed += new DefaultHandler(Handle_Application_ProjectChanged);
+			_Application.UndoStackChanged += new UndoStackChangedHandler(Handle_Application_UndoStackChanged);
+		}
+
+		private void Handle_Application_ProjectChanged()
+		{
+			CurrentStateChanged();
+			UpdateUndoRedoButton();
+		}
+
+		private void Handle_Application_UndoStackChanged(ProjectResource resource)
+		{
+			UpdateUndoRedoButton();
+		}
+
+		/// <summary>
+		/// Tells the toolbar the key and name of the document in the active window; both stay
+		/// unchanged while no document window is active.
+		/// </summary>
+		private void Handle_Toolbar_QueryActiveDoc(ref string ActiveDocKey, ref string ActiveDocName)
+		{
+			ProjectResource resource = GetActiveResource();
+			if (resource != null)
+			{
+				ActiveDocKey = resource.Key;
+				ActiveDocName = resource.Name;
+			}
+		}
+
+		#endregion
+
+		#region Toolbar click
+
+		/// <summary>
+		/// Carries out a built-in tool: the API's RegioToolClick is raised first and may cancel
+		/// the click; otherwise the key is dispatched to its mc* method. Tools that pass a value
+		/// (combo boxes, the go-to box, the window list) hand it over in args.
+		/// </summary>
+		private void Handle_Toolbar_Click(string ToolKey, params object[] args)
+		{
+			CancelEventArgs e = new CancelEventArgs(false);
+			Raise_RegioToolClick(ToolKey, e);
+			if (e.Cancel)
+				return;
+
+			if (ToolKey.StartsWith("MapInfos") && ToolKey != "MapInfos")
+			{
+				mcMapInfo(ToolKey);
+				return;
+			}
+			if (ToolKey.StartsWith("InsertAutoText") && ToolKey != "InsertAutoText")
+			{
+				// The key names the placeholder that layout texts replace, e.g. [Date].
+				mcInsertAutoText("[" + ToolKey.Substring("InsertAutoText".Length) + "]");
+				return;
+			}
+
+			switch (ToolKey)
+			{
+				case "FastFormatFontFamily":
+					mcFastFormatFontFamily((string)args[0]);
+					break;
+				case "FastFormatFontSize":
+					mcFastFormatFontSize((float)args[0]);
+					break;
+				case "FastFormatParagraphStyle":
+					mcFastFormatParagraphStyle((TextElementCategory)args[0]);
+					break;
+				case "FastFormatPen":
+					mcFastFormatPen((RgPen)args[0]);
+					break;
+				case "FastFormatSymbol":
+					mcFastFormatSymbol((RgSymbol)args[0]);
+					break;
+				case "ViewZoom":
+					mcViewZoom((int)args[0]);
+					break;
+				case "LayoutNavigationPage":
+					mcLayoutNavigatePage((int)args[0]);
+					break;
+				case "LayoutNavigationMasterPage":
+					mcLayoutNavigationMasterPage(((StateButtonTool)_Toolbar.UltraToolbarsManager.Tools[ToolKey]).Checked);
+					break;
+				case "LayoutNavigationInsertPage":
+					mcLayoutNavigationInsertPage(GetActivePageIndex());
+					break;
+				case "LayoutNavigationDeletePage":
+					mcLayoutNavigationDeletePage(GetActivePageIndex());
+					break;
+				case "LayoutNavigationDuplicatePage":
+					mcLayoutNavigationDuplicatePage(GetActivePageIndex());
+					break;
+				case "LayoutNavigationDuplicateSection":
+					mcLayoutNavigationDuplicateSection(GetActivePageIndex());
+					break;
+				case "LayoutNavigationNewSection":
+					mcLayoutNavigationNewSection(GetActivePageIndex());
+					break;
+				case "MapGotoBookmark":
+					mcMapGotoBookmark((MapBookmark)args[0]);
+					break;
+				case "WindowList":
+					mcWindowList((string)args[0]);
+					break;
+				case "WindowAlignHorizontal":
+				case "WindowAlignVertical":
+				case "WindowCascade":
+					mcWindowAlign(ToolKey);
+					break;
+				case "GoToBox":
+					_Toolbar.SetGoToTooltip(mcGoTo((string)args[0]));
+					break;
+				case "MapSectionFitAll":
+					mcMapSectionFit(MapFitType.All);
+					break;
+				case "MapSectionFitSelected":
+					mcMapSectionFit(MapFitType.SelectedObjects);
+					break;
+				case "MapSectionFitSelectedMapElements":
+					mcMapSectionFit(MapFitType.SelectedMapElements);
+					break;
+				case "MapExportLayer":
+				case "ExportLayer":
+					foreach (MapLayer maplayer in SelectedMapLayers)
+						mcMapExportLayer(maplayer);
+					break;
+				case "CalculateTableValues":
+					mcCalculateTableValues();
+					break;
+				case "CalculateLocationAllocation":
+					mcCalculateLocationAllocation();
+					break;
+				case "ShadingWizard":
+				case "ShowPresentationWizard":
+					ShowPresentationWizard();
+					break;
+				case "FileSaveAs":
+					mcFileSaveAs();
+					break;
+				case "InsertRect":
+					mcSetClickType(LayoutClickType.Rect);
+					break;
+				case "InsertCircle":
+					mcSetClickType(LayoutClickType.Circle);
+					break;
+				case "InsertRoundRect":
+					mcSetClickType(LayoutClickType.RoundRect);
+					break;
+				case "InsertPolyline":
+					mcSetClickType(LayoutClickType.Polyline);
+					break;
+				case "InsertPolygon":
+					mcSetClickType(LayoutClickType.Polygon);
+					break;
+				case "InsertPoint":
+					mcSetClickType(LayoutClickType.Point);
+					break;
+				case "InsertText":
+					mcSetClickType(LayoutClickType.Text);
+					break;
+				case "InsertOle":
+					mcSetClickType(LayoutClickType.Ole);
+					break;
+				case "InsertMap":
+					mcSetClickType(LayoutClickType.Map);
+					break;
+				case "InsertTable":
+					mcSetClickType(LayoutClickType.Table);
+					break;
+				case "InsertChart":
+					mcSetClickType(LayoutClickType.Chart);
+					break;
+				case "InsertGrid":
+					mcSetClickType(LayoutClickType.Grid);
+					break;
+				case "InsertTOC":
+					mcSetClickType(LayoutClickType.TableOfContent);
+					break;
+				case "InsertSymbolFromFile":
+					mcSetClickType(LayoutClickType.SymbolFromFile);
+					break;
+				case "InsertSymbolFromPalette":
+					mcSetClickType(LayoutClickType.SymbolFromPalette);
+					break;
+				case "InsertLegend":
+					mcSetClickType(LayoutClickType.Legend);
+					break;
+				case "InsertMapScale":
+					mcSetClickType(LayoutClickType.MapScale);
+					break;
+				case "InsertNorthArrow":
+					mcSetClickType(LayoutClickType.NorthArrow);
+					break;
+				case "CalculateCircles":
+					mcCalculateCircles();
+					break;
+				case "CalculateHuff":
+					mcCalculateHuff();
+					break;
+				case "CalculateIndex":
+					mcCalculateIndex();
+					break;
+				case "CalculateLocalPotential":
+					mcCalculateLocalPotential();
+					break;
+				case "CalculateRoutedDistances":
+					mcCalculateRoutedDistances();
+					break;
+				case "CalculateScore":
+					mcCalculateScore();
+					break;
+				case "CalculateVoronoi":
+					mcCalculateVoronoi();
+					break;
+				case "CalculateZones":
+					mcCalculateZones();
+					break;
+				case "DataSortAsc":
+					mcDataSortAsc();
+					break;
+				case "DataSortDel":
+					mcDataSortDel();
+					break;
+				case "DataSortDesc":
+					mcDataSortDesc();
+					break;
+				case "DataSortMulti":
+					mcDataSortMulti();
+					break;
+				case "DataTableDesign":
+					mcDataTableDesign();
+					break;
+				case "EditCopy":
+					mcEditCopy();
+					break;
+				case "EditCut":
+					mcEditCut();
+					break;
+				case "EditDelete":
+					mcEditDelete();
+					break;
+				case "EditFind":
+					mcEditFind();
+					break;
+				case "EditGroup":
+					mcEditGroup();
+					break;
+				case "EditPaste":
+					mcEditPaste();
+					break;
+				case "EditPasteFormat":
+					mcEditPasteFormat();
+					break;
+				case "EditRedo":
+					mcEditRedo();
+					break;
+				case "EditSelectAll":
+					mcEditSelectAll();
+					break;
+				case "EditSelectDownToLast":
+					mcEditSelectDownToLast();
+					break;
+				case "EditSelectReset":
+					mcEditSelectReset();
+					break;
+				case "EditSelectReverse":
+					mcEditSelectReverse();
+					break;
+				case "EditSelectUpToFirst":
+					mcEditSelectUpToFirst();
+					break;
+				case "EditSelectedToTop":
+					mcEditSelectedToTop();
+					break;
+				case "EditUndo":
+					mcEditUndo();
+					break;
+				case "EditUngroup":
+					mcEditUngroup();
+					break;
+				case "ExtrasReportConfig":
+					mcExtrasReportConfig();
+					break;
+				case "FastFormatFontBigger":
+					mcFastFormatFontBigger();
+					break;
+				case "FastFormatFontBold":
+					mcFastFormatFontBold();
+					break;
+				case "FastFormatFontHalo":
+					mcFastFormatFontHalo();
+					break;
+				case "FastFormatFontItalic":
+					mcFastFormatFontItalic();
+					break;
+				case "FastFormatFontRectangle":
+					mcFastFormatFontRectangle();
+					break;
+				case "FastFormatFontSmaller":
+					mcFastFormatFontSmaller();
+					break;
+				case "FastFormatPenBigger":
+					mcFastFormatPenBigger();
+					break;
+				case "FastFormatPenSmaller":
+					mcFastFormatPenSmaller();
+					break;
+				case "FastFormatSymbolBigger":
+					mcFastFormatSymbolBigger();
+					break;
+				case "FastFormatSymbolSmaller":
+					mcFastFormatSymbolSmaller();
+					break;
+				case "FileCloseProject":
+					mcFileCloseProject();
+					break;
+				case "FileDuplicateLayout":
+					mcFileDuplicateLayout();
+					break;
+				case "FileExit":
+					mcFileExit();
+					break;
+				case "FileNewProject":
+					mcFileNewProject();
+					break;
+				case "FileOpenProject":
+					mcFileOpenProject();
+					break;
+				case "FileProjectProperties":
+					mcFileProjectProperties();
+					break;
+				case "FileReorg":
+					mcFileReorg();
+					break;
+				case "FileSave":
+					mcFileSave();
+					break;
+				case "FileSaveAll":
+					mcFileSaveAll();
+					break;
+				case "FileSaveAs":
+					mcFileSaveAs();
+					break;
+				case "FileSendMapAsMail":
+					mcFileSendMapAsMail();
+					break;
+				case "FileSlideshow":
+					mcFileSlideshow();
+					break;
+				case "FileTransferLayerData":
+					mcFileTransferLayerData();
+					break;
+				case "FormatAlignBottom":
+					mcFormatAlignBottom();
+					break;
+				case "FormatAlignHorizontal":
+					mcFormatAlignHorizontal();
+					break;
+				case "FormatAlignLeft":
+					mcFormatAlignLeft();
+					break;
+				case "FormatAlignRight":
+					mcFormatAlignRight();
+					break;
+				case "FormatAlignTop":
+					mcFormatAlignTop();
+					break;
+				case "FormatAlignVertical":
+					mcFormatAlignVertical();
+					break;
+				case "FormatArrangeHorizontal":
+					mcFormatArrangeHorizontal();
+					break;
+				case "FormatArrangeVertical":
+					mcFormatArrangeVertical();
+					break;
+				case "FormatCenterHorizontal":
+					mcFormatCenterHorizontal();
+					break;
+				case "FormatCenterVertical":
+					mcFormatCenterVertical();
+					break;
+				case "FormatFill":
+					mcFormatFill();
+					break;
+				case "FormatFillSpread":
+					mcFormatFillSpread();
+					break;
+				case "FormatFont":
+					mcFormatFont();
+					break;
+				case "FormatLine":
+					mcFormatLine();
+					break;
+				case "FormatOrderOneDown":
+					mcFormatOrderOneDown();
+					break;
+				case "FormatOrderOneUp":
+					mcFormatOrderOneUp();
+					break;
+				case "FormatOrderToBack":
+					mcFormatOrderToBack();
+					break;
+				case "FormatOrderToFront":
+					mcFormatOrderToFront();
+					break;
+				case "FormatProperty":
+					mcFormatProperty();
+					break;
+				case "FormatShadow":
+					mcFormatShadow();
+					break;
+				case "FormatSizeBoth":
+					mcFormatSizeBoth();
+					break;
+				case "FormatSizeHeight":
+					mcFormatSizeHeight();
+					break;
+				case "FormatSizeWidth":
+					mcFormatSizeWidth();
+					break;
+				case "FormatSymbol":
+					mcFormatSymbol();
+					break;
+				case "FormatTable":
+					mcFormatTable();
+					break;
+				case "HelpContent":
+					mcHelpContent();
+					break;
+				case "HelpHotline":
+					mcHelpHotline();
+					break;
+				case "InsertAddress":
+					mcInsertAddress();
+					break;
+				case "LayoutNavigationFirst":
+					mcLayoutNavigationFirst();
+					break;
+				case "LayoutNavigationLast":
+					mcLayoutNavigationLast();
+					break;
+				case "LayoutNavigationNext":
+					mcLayoutNavigationNext();
+					break;
+				case "LayoutNavigationPrevious":
+					mcLayoutNavigationPrevious();
+					break;
+				case "MapAddToOwner":
+					mcMapAddToOwner();
+					break;
+				case "MapAggregateSelectedObjects":
+					mcMapAggregateSelectedObjects();
+					break;
+				case "MapBookmarkExport":
+					mcMapBookmarkExport();
+					break;
+				case "MapBookmarkImport":
+					mcMapBookmarkImport();
+					break;
+				case "MapBookmarkNext":
+					mcMapBookmarkNext();
+					break;
+				case "MapBookmarkPrevious":
+					mcMapBookmarkPrevious();
+					break;
+				case "MapCaptionArrange":
+					mcMapCaptionArrange();
+					break;
+				case "MapCaptionAuto":
+					mcMapCaptionAuto();
+					break;
+				case "MapCaptionConfig":
+					mcMapCaptionConfig();
+					break;
+				case "MapCaptionOff":
+					mcMapCaptionOff();
+					break;
+				case "MapCaptionOn":
+					mcMapCaptionOn();
+					break;
+				case "MapCopyRegion":
+					mcMapCopyRegion();
+					break;
+				case "MapCutLayers":
+					mcMapCutLayers();
+					break;
+				case "MapFilterEdit":
+					mcMapFilterEdit();
+					break;
+				case "MapFilterOnOff":
+					mcMapFilterOnOff();
+					break;
+				case "MapFilterRemove":
+					mcMapFilterRemove();
+					break;
+				case "MapGrid":
+					mcMapGrid();
+					break;
+				case "MapHideAllObjectsExceptSelected":
+					mcMapHideAllObjectsExceptSelected();
+					break;
+				case "MapHideObjects":
+					mcMapHideObjects();
+					break;
+				case "MapLayoutGenerator":
+					mcMapLayoutGenerator();
+					break;
+				case "MapLoadLayerDefaultSettings":
+					mcMapLoadLayerDefaultSettings();
+					break;
+				case "MapManageBookmarks":
+					mcMapManageBookmarks();
+					break;
+				case "MapNewBookmark":
+					mcMapNewBookmark();
+					break;
+				case "MapOptimizeLayerOrder":
+					mcMapOptimizeLayerOrder();
+					break;
+				case "MapPasteLayerFromClipboard":
+					mcMapPasteLayerFromClipboard();
+					break;
+				case "MapPasteRegion":
+					mcMapPasteRegion();
+					break;
+				case "MapProjection":
+					mcMapProjection();
+					break;
+				case "MapRemoveDuplicatePoints":
+					mcMapRemoveDuplicatePoints();
+					break;
+				case "MapRemoveFromOwner":
+					mcMapRemoveFromOwner();
+					break;
+				case "MapSaveLayerDefaultSettings":
+					mcMapSaveLayerDefaultSettings();
+					break;
+				case "MapSectionZoomBack":
+					mcMapSectionZoomBack();
+					break;
+				case "MapShowAllObjects":
+					mcMapShowAllObjects();
+					break;
+				case "MapShowObjects":
+					mcMapShowObjects();
+					break;
+				case "MapToggleQuickInfo":
+					mcMapToggleQuickInfo();
+					break;
+				case "PaletteColorRamp":
+					mcPaletteColorRamp();
+					break;
+				case "PaletteDefault":
+					mcPaletteDefault();
+					break;
+				case "PaletteLoad":
+					mcPaletteLoad();
+					break;
+				case "PaletteSave":
+					mcPaletteSave();
+					break;
+				case "ShadingIndividual":
+					mcShadingIndividual();
+					break;
+				case "ShadingThematic":
+					mcShadingThematic();
+					break;
+				case "ShadingTransparent":
+					mcShadingTransparent();
+					break;
+				case "TableColumnProperties":
+					mcTableColumnProperties();
+					break;
+				case "TableDesignAddColumn":
+					mcTableDesignAddColumn();
+					break;
+				case "TableDesignAddLayer":
+					mcTableDesignAddLayer();
+					break;
+				case "TableDesignAddPendingLinks":
+					mcTableDesignAddPendingLinks();
+					break;
+				case "TableDesignRemoveColumn":
+					mcTableDesignRemoveColumn();
+					break;
+				case "TableNewColumn":
+					mcTableNewColumn();
+					break;
+				case "TableShowHideColumns":
+					mcTableShowHideColumns();
+					break;
+				case "TableSort":
+					mcTableSort();
+					break;
+				case "TableStructure":
+					mcTableStructure();
+					break;
+				case "ToggleSnapOnElement":
+					mcToggleSnapOnElement();
+					break;
+				case "ToggleSnapOnGrid":
+					mcToggleSnapOnGrid();
+					break;
+				case "ViewFormatAndAnalysisToggle":
+					mcViewFormatAndAnalysisToggle();
+					break;
+				case "ViewFullScreen":
+					mcViewFullScreen();
+					break;
+				case "ViewInfoBrowser":
+					mcViewInfoBrowser();
+					break;
+				case "ViewLayercontrol":
+					mcViewLayercontrol();
+					break;
+				case "ViewLayout":
+					mcViewLayout();
+					break;
+				case "ViewMapOverview":
+					mcViewMapOverview();
+					break;
+				case "ViewMappingOnly":
+					mcViewMappingOnly();
+					break;
+				case "ViewNumericLayerValues":
+					mcViewNumericLayerValues();
+					break;
+				case "ViewProjectExplorer":
+					mcViewProjectExplorer();
+					break;
+				case "ViewRefresh":
+					mcViewRefresh();
+					break;
+				case "ViewSetDefault":
+					mcViewSetDefault();
+					break;
+				case "ViewTemplates":
+					mcViewTemplates();
+					break;
+				case "WindowCloseAll":
+					mcWindowCloseAll();
+					break;
+				case "CalculateRoutedDistance":
+					mcCalculateRoutedDistances();
+					break;
+				case "EditGroupGroup":
+					mcEditGroup();
+					break;
+				case "EditGroupUngroup":
+					mcEditUngroup();
+					break;
+				case "FastFormatCaptionBoxed":
+					mcFastFormatFontRectangle();
+					break;
+				case "FastFormatCaptionHalo":
+					mcFastFormatFontHalo();
+					break;
+				case "FilterOnOff":
+					mcMapFilterOnOff();
+					break;
+				case "FormatPaletteColorRamp":
+					mcPaletteColorRamp();
+					break;
+				case "FormatPaletteDefault":
+					mcPaletteDefault();
+					break;
+				case "FormatPaletteLoad":
+					mcPaletteLoad();
+					break;
+				case "FormatPaletteSave":
+					mcPaletteSave();
+					break;
+				case "MapAggregateObjects":
+					mcMapAggregateSelectedObjects();
+					break;
+				case "MapCopyArea":
+					mcMapCopyRegion();
+					break;
+				case "MapPasteArea":
+					mcMapPasteRegion();
+					break;
+				case "MapShowQuickInfo":
+					mcMapToggleQuickInfo();
+					break;
+				case "SnapToElements":
+					mcToggleSnapOnElement();
+					break;
+				case "SnapToGrid":
+					mcToggleSnapOnGrid();
+					break;
+			}
+		}
+
+		/// <summary>
+		/// Index of the page shown in the active layout, the page the layout navigation tools
+		/// work on; -1 without an active layout.
+		/// </summary>
+		private int GetActivePageIndex()
+		{
+			LayoutControl lc = GetActiveLayoutControl();
+			if (lc == null)
+				return -1;
+			return lc.ActivePageIndex;
+		}
+
+		#endregion
+
+		#region File commands
+
+		/// <summary>
+		/// Creates a new, unnamed project; the settings decide whether it gets a first layout
+		/// and whether that layout shows the default map.
+		/// </summary>
+		internal void mcFileNewProject()
+		{
+			createEmptyProject(null, (uint)_Application.Settings.NewProjectAction != 0, _Application.Settings.NewProjectAction == NewProjectAction.OPENCHANGED);
+		}
+
+		internal void mcFileOpenProject()
+		{
+			OpenFileDialog dlg = new OpenFileDialog();
+			dlg.Filter = StringTable.Get("DlgFilter_NewRegioProjects", RegioApplication.Name);
+			dlg.Title = StringTable.Get("DlgCaption_OpenProject");
+			dlg.CheckFileExists = true;
+			dlg.InitialDirectory = RegioApplication.Settings.ProjectPath;
+			if (dlg.ShowDialog(_mainForm) == DialogResult.OK)
+			{
+				if (RegioApplication.Settings.LRUProject)
+					RegioApplication.Settings.ProjectPath = System.IO.Path.GetDirectoryName(dlg.FileName);
+				OpenProject(dlg.FileName);
+			}
+		}
+
+		/// <summary>
+		/// Saves the active document; a project that has no file yet is saved under a name the
+		/// user chooses.
+		/// </summary>
+		internal void mcFileSave()
+		{
+			ProjectResource resource = GetActiveResource();
+			if (resource != null)
+				resource.Save();
+			else if (_Application.Project != null)
+				mcFileSaveAll();
+		}
+
+		internal void mcFileSaveAll()
+		{
+			if (_Application.Project == null)
+				return;
+			if (_Application.Project.FileName == null)
+				mcFileSaveAs();
+			else
+				_Application.Project.Save();
+		}
+
+		internal void mcFileCloseProject()
+		{
+			if (CloseAllResources(true) && ContinueClosingProjectIfUnsaved())
+				_Application.CloseProject();
+		}
+
+		internal void mcFileExit()
+		{
+			_mainForm.Close();
+		}
+
+		#endregion
+	}
+}

@@ -1,0 +1,36 @@
+using System;
+
+namespace SymeLor.GeoMarketing.Backend
+{
+	public partial class Layer
+	{
+		/// <summary>
+		/// The blocks of a layer, as block codes of raw undo data; GetBaseOffset gives the
+		/// current offset of each.
+		/// </summary>
+		internal enum Change
+		{
+			GeoData = 0,
+			GeoIndex = 1,
+			SegmentData = 2,
+			SortOrder = 3,
+			SortIndex = 4,
+			GeoPointerList = 5,
+			ObjectKey = 6,
+			ObjectKeyIndex = 7,
+			MapAnchor = 8
+		}
+
+		/// <summary>
+		/// The blocks that segmentation rewrites, as block codes of raw undo data (the same codes
+		/// as Change: the list offsets are the geo pointer list, the tile descriptions the geo index).
+		/// </summary>
+		internal enum SaveDataDDXType
+		{
+			GeoData = 0,
+			TileDescriptions = 1,
+			SegmentData = 2,
+			ListOffsets = 5
+		}
+	}
+}
