@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Api.Geocoding;
+using SymeLor.GeoMarketing.Api.Import;
 using SymeLor.GeoMarketing.Shared;
 using System.Drawing;
 using System.Reflection;
@@ -46,6 +49,44 @@ namespace SymeLor.GeoMarketing.GeocoderApi
     }
 
     /// <summary>
+    /// Asks every given locator for its best postcode/city combinations. Each combination is marked
+    /// with the country code of the locator that found it, so the caller can pick that locator
+    /// for GetBestStreets; the best ones come first. Null when no locator finds any.
+    /// </summary>
+    public PlzCityCombi[] GetBestPlzCityCombinations(IAddressLocator[] geocoders, string postcode, string city)
+    {
+      List<PlzCityCombi> result = new List<PlzCityCombi>();
+      foreach (IAddressLocator locator in geocoders)
+      {
+        PlzCityCombi[] combis = locator.GetBestPlzCityCombinations(postcode, city);
+        if (combis == null) continue;
+        foreach (PlzCityCombi combi in combis)
+        {
+          combi.Country = locator.CountryCode;
+          result.Add(combi);
+        }
+      }
+      if (result.Count == 0) return null;
+      return result.OrderByDescending(combi => combi.Quality).ToArray();
+    }
+
+    public IIPLocator[] GetAvailableIPGeocoders()
+    {
+      if (_InternalApplication == null)
+        throw new ArgumentException("GeocoderApi not initialized");
+
+      Interfaces.IIPGeocoder[] backendGeocoders = _InternalApplication.BackgroundIPGeocoders;
+
+      // One public wrapper per internal IP geocoder, in the same order.
+      IPGeocoder[] resultGeocoders = new IPGeocoder[backendGeocoders.Length];
+
+      for (int i = 0; i < backendGeocoders.Length; i++)
+        resultGeocoders[i] = new IPGeocoder(backendGeocoders[i]);
+
+      return resultGeocoders;
+    }
+
+    /// <summary>
     /// Copies only result type, row and column, which identify the cell the result refers to.
     /// </summary>
     internal static SymeLor.GeoMarketing.Api.LayerImportResult ToApi(ImportResult ir)
@@ -67,6 +108,23 @@ namespace SymeLor.GeoMarketing.GeocoderApi
     {
       AddressGeocodeResult n = new AddressGeocodeResult(result.City, result.CityQuality, result.GeoPosition,
         result.HouseNumber, result.Postcode, result.Street, result.District, result.StreetQuality);
+      n.Country = result.Country;
+      return n;
+    }
+
+    internal static Interfaces.GeocodeResult ToBackend(AddressGeocodeResult result)
+    {
+      Interfaces.GeocodeResult n = Interfaces.GeocodeResult.CreateEmpty();
+      n.Country = result.Country;
+      n.Street = result.Street;
+      n.HouseNumber = result.HouseNumber;
+      n.Postcode = result.PostCode;
+      n.City = result.City;
+      n.District = result.District;
+      n.GeoPosition = ExtractPosition(result);
+      n.CityQuality = result.CityQuality;
+      n.StreetQuality = result.StreetQuality;
+      n.AddressQuality = result.AddressQuality;
       return n;
     }
 
@@ -130,6 +188,16 @@ namespace SymeLor.GeoMarketing.GeocoderApi
       return _BackendGeocoder.FormatStreetAddress(street, houseNumber);
     }
 
+    public string FormatAddress(AddressGeocodeResult result)
+    {
+      return _BackendGeocoder.FormatAddress(GeocoderApi.ToBackend(result));
+    }
+
+    public string FormatCityAddress(string postcode, string city, string district)
+    {
+      return _BackendGeocoder.FormatCityAddress(postcode, city, district);
+    }
+
     public override string ToString()
     {
       return _BackendGeocoder.Name;
@@ -144,7 +212,7 @@ namespace SymeLor.GeoMarketing.GeocoderApi
     {
       get
       {
-        return _BackendGeocoder.GetPostcodeColumnTerms();
+        return ImportTools.GetColumnTerms(ColumnContentType.PostCode);
       }
     }
 
@@ -152,7 +220,7 @@ namespace SymeLor.GeoMarketing.GeocoderApi
     {
       get
       {
-        return _BackendGeocoder.GetStreetColumnTerms();
+        return ImportTools.GetColumnTerms(ColumnContentType.Street);
       }
     }
 
@@ -160,7 +228,7 @@ namespace SymeLor.GeoMarketing.GeocoderApi
     {
       get
       {
-        return _BackendGeocoder.GetCityColumnTerms();
+        return ImportTools.GetColumnTerms(ColumnContentType.City);
       }
     }
 
@@ -168,7 +236,7 @@ namespace SymeLor.GeoMarketing.GeocoderApi
     {
       get
       {
-        return _BackendGeocoder.GetLongitudeColumnTerms();
+        return ImportTools.GetColumnTerms(ColumnContentType.Longtitude);
       }
     }
 
@@ -176,7 +244,7 @@ namespace SymeLor.GeoMarketing.GeocoderApi
     {
       get
       {
-        return _BackendGeocoder.GetLatitudeColumnTerms();
+        return ImportTools.GetColumnTerms(ColumnContentType.Latitude);
       }
     }
 
@@ -185,8 +253,28 @@ namespace SymeLor.GeoMarketing.GeocoderApi
       get
       {
         // Backs the customer ID column terms.
-        return _BackendGeocoder.GetCostumerNumColumnTerms();
+        return ImportTools.GetColumnTerms(ColumnContentType.Id);
       }
+    }
+  }
+
+  /// <summary>
+  /// Public locator wrapping one internal IP geocoder; all members delegate to it.
+  /// </summary>
+  public class IPGeocoder : IIPLocator
+  {
+    private Interfaces.IIPGeocoder _BackendIPGeocoder;
+
+    internal IPGeocoder(Interfaces.IIPGeocoder backendIPGeocoder)
+    {
+      _BackendIPGeocoder = backendIPGeocoder;
+    }
+
+    public Interfaces.IIPGeocoder InternalIPGeocoder { get { return _BackendIPGeocoder; } }
+
+    public Point Geocode(string ipAddress, out bool found)
+    {
+      return _BackendIPGeocoder.Geocode(ipAddress, out found);
     }
   }
 }

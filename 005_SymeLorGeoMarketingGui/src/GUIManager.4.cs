@@ -11,7 +11,6 @@ using SymeLor.GeoMarketing.Gui.Controls;
 using SymeLor.GeoMarketing.Gui;
 using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.Gui.Wizards.ProjectSections;
 
 namespace SymeLor.GeoMarketing.Gui
 {

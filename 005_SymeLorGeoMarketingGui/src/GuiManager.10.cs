@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Properties;
-using SymeLor.GeoMarketing.Gui.SetID;
-using SymeLor.GeoMarketing.Gui.Legends;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui.Presentations;
 

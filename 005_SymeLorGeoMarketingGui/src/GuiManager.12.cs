@@ -14,7 +14,6 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui.Controls;
-using SymeLor.GeoMarketing.Gui.Controls.CellDrawers.Formulate.Description;
 
 namespace SymeLor.GeoMarketing.Gui
 {

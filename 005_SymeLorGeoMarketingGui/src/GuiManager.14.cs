@@ -5,18 +5,11 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.AddIns;
-using SymeLor.GeoMarketing.Gui.Cockpit;
-using SymeLor.GeoMarketing.Gui.Primaerdaten;
-using SymeLor.GeoMarketing.Gui.ChartNetwork;
-using SymeLor.GeoMarketing.Gui.Primaerdaten.DataEditingTools;
-using SymeLor.GeoMarketing.Gui.Reporting;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Reporting;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui.Forms;
-using SymeLor.GeoMarketing.RegioControls.LayoutPageControl;
 using SymeLor.GeoMarketing.Gui.Wizards;
 
 namespace SymeLor.GeoMarketing.Gui {

@@ -18,7 +18,6 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Wizard;
 using SymeLor.GeoMarketing.Gui.Forms.Kruscht;
 
-using SymeLor.GeoMarketing.Gui.dia;
 using SymeLor.GeoMarketing.RegioControls;
 
 

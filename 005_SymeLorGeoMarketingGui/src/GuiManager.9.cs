@@ -2,13 +2,10 @@ using System;
 using System.Text;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.RegioControls.Controls;
 using System.IO;
 using Infragistics.Win.UltraWinDock;
 using SymeLor.GeoMarketing.RegioControls;
 using System.Windows.Forms;
-using SymeLor.GeoMarketing.RegioControls.GeomObjControls;
-using SymeLor.GeoMarketing.RegioControls.DockWindows;
 
 namespace SymeLor.GeoMarketing.Gui
 {

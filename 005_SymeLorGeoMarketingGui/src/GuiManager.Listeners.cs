@@ -27,6 +27,27 @@ namespace SymeLor.GeoMarketing.Gui
 			_Application.ProjectLoaded += new DefaultHandler(Handle_Application_ProjectChanged);
 			_Application.ProjectClosed += new DefaultHandler(Handle_Application_ProjectChanged);
 			_Application.UndoStackChanged += new UndoStackChangedHandler(Handle_Application_UndoStackChanged);
+
+			// The colour pickers of the fast format popups apply the picked colour to the
+			// selection.
+			_mainForm.SolidColorControl.ColorSelected += new EventHandler(Handle_SolidColorControl_ColorSelected);
+			_mainForm.TextColorControl.ColorSelected += new EventHandler(Handle_TextColorControl_ColorSelected);
+			_mainForm.PenColorControl.ColorSelected += new EventHandler(Handle_PenColorControl_ColorSelected);
+		}
+
+		private void Handle_SolidColorControl_ColorSelected(object sender, EventArgs e)
+		{
+			ApplySolidColor(_mainForm.SolidColorControl.SelectedColor);
+		}
+
+		private void Handle_TextColorControl_ColorSelected(object sender, EventArgs e)
+		{
+			ApplyTextColor(_mainForm.TextColorControl.SelectedColor);
+		}
+
+		private void Handle_PenColorControl_ColorSelected(object sender, EventArgs e)
+		{
+			ApplyPenColor(_mainForm.PenColorControl.SelectedColor);
 		}
 
 		private void Handle_Application_ProjectChanged()
@@ -41,11 +62,12 @@ namespace SymeLor.GeoMarketing.Gui
 		}
 
 		/// <summary>
-		/// Tells the toolbar the key and name of the document in the active window; both stay
-		/// unchanged while no document window is active.
+		/// Tells the toolbar the key and name of the document in the active window; the key stays
+		/// unchanged and the name is empty while no document window is active.
 		/// </summary>
-		private void Handle_Toolbar_QueryActiveDoc(ref string ActiveDocKey, ref string ActiveDocName)
+		private void Handle_Toolbar_QueryActiveDoc(ref string ActiveDocKey, out string ActiveDocName)
 		{
+			ActiveDocName = "";
 			ProjectResource resource = GetActiveResource();
 			if (resource != null)
 			{
@@ -365,9 +387,6 @@ namespace SymeLor.GeoMarketing.Gui
 				case "FileSaveAll":
 					mcFileSaveAll();
 					break;
-				case "FileSaveAs":
-					mcFileSaveAs();
-					break;
 				case "FileSendMapAsMail":
 					mcFileSendMapAsMail();
 					break;
@@ -628,6 +647,9 @@ namespace SymeLor.GeoMarketing.Gui
 					break;
 				case "ToggleSnapOnGrid":
 					mcToggleSnapOnGrid();
+					break;
+				case "ViewFormatAndAnalysis":
+					mcViewFormatAndAnalysis();
 					break;
 				case "ViewFormatAndAnalysisToggle":
 					mcViewFormatAndAnalysisToggle();

@@ -17,7 +17,6 @@ using Infragistics.Win.UltraWinChart;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Reporting;
 using System.Resources;
-using SymeLor.GeoMarketing.Api.Miscellaneous;
 
 namespace SymeLor.GeoMarketing.Gui
 {

@@ -13,7 +13,6 @@ using System.Windows.Forms.Design;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
 using System.Resources;
-using SymeLor.Shared;
 using SymeLor.GeoMarketing.Reporting;
 using System.Linq;
 using System.Globalization;

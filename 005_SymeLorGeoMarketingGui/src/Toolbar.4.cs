@@ -16,7 +16,6 @@ using Infragistics.Win.Misc;
 
 using SymeLor.GeoMarketing.Gui.Controls;
 
-using MFD = MindFusion.Diagramming;
 
 namespace SymeLor.GeoMarketing.Gui
 {

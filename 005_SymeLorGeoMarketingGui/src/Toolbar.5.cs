@@ -12,7 +12,6 @@ using SymeLor.GeoMarketing.Interfaces;
 using Infragistics.Shared;
 using Infragistics.Win.UltraWinToolbars;
 using Infragistics.Win;
-using SymeLor.GeoMarketing.Gui.Analysis;
 
 using ConditionBackgroundColor = System.Drawing.Color;
 using ConditionFontColor = System.Drawing.Color;

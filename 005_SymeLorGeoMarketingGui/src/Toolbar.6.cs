@@ -18,44 +18,10 @@ using Infragistics.Win.UltraWinToolbars;
 using O2S.Components.PDFView4NET.Exceptions;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Constants;
-using SymeLor.GeoMarketing.Api.Exceptions;
-using SymeLor.GeoMarketing.Api.Helpers;
-using SymeLor.GeoMarketing.Api.IO;
-using SymeLor.GeoMarketing.Api.Options2;
-using SymeLor.GeoMarketing.Api.Options2.Management;
-using SymeLor.GeoMarketing.Api.Setup;
-using SymeLor.GeoMarketing.Gui.Atlas;
-using SymeLor.GeoMarketing.Gui.Atlas.Data;
 using SymeLor.GeoMarketing.Gui.Controls;
-using SymeLor.GeoMarketing.Gui.Controls.ContentDescriptors;
-using SymeLor.GeoMarketing.Gui.Controls.Diagram;
-using SymeLor.GeoMarketing.Gui.Controls.Diagram.Behaviors;
-using SymeLor.GeoMarketing.Gui.Controls.Diagram.Widgets.Legend;
-using SymeLor.GeoMarketing.Gui.Controls.Diagram.Widgets.Legend.Item;
-using SymeLor.GeoMarketing.Gui.Controls.Diagram.Widgets.Legend.Symbol;
-using SymeLor.GeoMarketing.Gui.Controls.Diagram.Widgets.Legend.Text;
-using SymeLor.GeoMarketing.Gui.Controls.Diagram.Widgets.Legend.Theme;
-using SymeLor.GeoMarketing.Gui.Documents;
-using SymeLor.GeoMarketing.Gui.Fastformat;
 using SymeLor.GeoMarketing.Gui.Forms;
-using SymeLor.GeoMarketing.Gui.Framework;
-using SymeLor.GeoMarketing.Gui.Framework.HotStorage;
-using SymeLor.GeoMarketing.Gui.Framework.Preferences;
-using SymeLor.GeoMarketing.Gui.Framework.Widgets.AttributedPieChart;
-using SymeLor.GeoMarketing.Gui.Framework.Widgets.CrosshatchPie;
-using SymeLor.GeoMarketing.Gui.Framework.Widgets.PictogramPie;
-using SymeLor.GeoMarketing.Gui.Framework.Widgets.SimplePie;
-using SymeLor.GeoMarketing.Gui.MapStyle;
-using SymeLor.GeoMarketing.Gui.Mirror;
-using SymeLor.GeoMarketing.Gui.Options;
-using SymeLor.GeoMarketing.Gui.UndoRedo;
-using SymeLor.GeoMarketing.Interfaces.Gui;
-using SymeLor.GeoMarketing.Reporting.Word;
 using SymeLor.GeoMarketing.Shared;
 
-using MapStylingMapView = SymeLor.GeoMarketing.Gui.MapStyle.MapStylingMapView;
-using SymeLor.GeoMarketing.Gui.Controls.Diagram.Widgets.Legend.Item.BasedOnLegendEntriesProperties;
 #endregion
 
 namespace SymeLor.GeoMarketing.Gui
@@ -69,14 +35,14 @@ namespace SymeLor.GeoMarketing.Gui
         /// Lets a handler veto processing of a toolbar shortcut key by setting Cancel to true
         /// before the key is handled.
         /// </summary>
-        public delegate void BeforeToolbarShortcutKeyProcessedHandler(string ToolKey, ref bool Cancel);
+        public delegate void BeforeToolbarShortcutKeyProcessedHandler(string ToolKey, out bool Cancel);
 
         /// <summary>
         /// Receives the key of the clicked tool plus optional arguments, such as the zoom
         /// percentage for "ViewZoom" or the parsed font size for "FastFormatFontSize".
         /// </summary>
         public delegate void ToolbarClickHandler(string ToolKey, params object[] args);
-        public delegate void QueryActiveDocHandler(ref string ActiveDocKey, ref string ActiveDocName);
+        public delegate void QueryActiveDocHandler(ref string ActiveDocKey, out string ActiveDocName);
         public delegate void QueryMapDetailHandler(ref float Detail);
         public delegate void QueryMapPerspectiveHandler(ref float Rotation, ref float Tilt, ref float TiltAxis);
         #endregion

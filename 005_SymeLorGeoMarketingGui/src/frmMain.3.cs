@@ -12,16 +12,11 @@ using Infragistics.Win.UltraWinStatusBar;
 using Infragistics.Win.UltraWinTabControl;
 using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Backups;
 using SymeLor.GeoMarketing.Gui.Presentations;
 using SymeLor.GeoMarketing.Gui.MapControl;
-using SymeLor.GeoMarketing.Gui.Dialogs;
 using SymeLor.GeoMarketing.Gui.Properties;
-using SymeLor.GeoMarketing.Gui.Views;
 using RM = SymeLor.GeoMarketing.Gui.Properties.Resources;
-using SymeLor.GeoMarketing.Gui.Concepts.Navigation;
 
-using SymeLor.RA.RegioPlugin;
 
 namespace SymeLor.GeoMarketing.Gui
 {

@@ -1678,7 +1678,7 @@ namespace SymeLor.GeoMarketing.Gui
 			contextualTabGroup_DesignContextualTabGroup.Tabs.Add(ribbonTab_TableDesignTab);
 			ribbonTab_TableDesignTab.ContextualTabGroup = contextualTabGroup_DesignContextualTabGroup;
 			this.Toolbar.Ribbon.ContextualTabGroups.AddRange(new Infragistics.Win.UltraWinToolbars.ContextualTabGroup[] {contextualTabGroup_ctgLocation, contextualTabGroup_ctgMap, contextualTabGroup_ctgMy, contextualTabGroup_ctgTerritory, contextualTabGroup_DesignContextualTabGroup});
-			this.Toolbar.Ribbon.ApplicationMenu2010.Caption = resources.GetString("ApplicationMenu2010.Caption");
+			this.Toolbar.Ribbon.ApplicationMenu2010.Caption = resources.GetString("File.Caption");
 			this.Toolbar.Ribbon.ApplicationMenu2010.NavigationMenu.Tools.AddToolRange(new string[] {"FileNewProject", "FileOpenProject", "FileRecentProjects", "FileSave", "FileSaveAs", "FileSaveAll", "FileCloseProject", "FileImport", "FileExport", "FilePrint", "FileProjectProperties", "FileReorg", "ExtrasOptions", "ExtrasReportConfig", "HelpAbout", "FileExit"});
 			this.Toolbar.Ribbon.QuickAccessToolbar.Tools.AddToolRange(new string[] {"FileSave", "EditUndo", "EditRedo"});
 			this.Toolbar.Ribbon.Visible = true;

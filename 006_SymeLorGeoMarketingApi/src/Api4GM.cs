@@ -561,7 +561,41 @@ namespace SymeLor.GeoMarketing.Api
         InsertLegend,
         InsertMapScale,
         InsertNorthArrow,
-        None
+        None,
+        /// <summary>
+        /// Insert a point, polyline or polygon geo object into the work layer (editor tools)
+        /// </summary>
+        InsertPointObject,
+        InsertPolylineObject,
+        InsertPolygonObject,
+        /// <summary>
+        /// Map tools that work only over the active map
+        /// </summary>
+        MapSelect,
+        MapCenter,
+        MapZoomOut,
+        /// <summary>
+        /// Tools that edit elements of the object layer; allowed only while the object layer is the work layer
+        /// </summary>
+        NewPointNoSymbol,
+        NewPoint,
+        NewCircle,
+        NewLine,
+        NewPolygon,
+        ShiftObject,
+        ShiftPoint,
+        /// <summary>
+        /// Rotate an element; needs an active map
+        /// </summary>
+        RotateElement,
+        /// <summary>
+        /// Info is taken from a table; clicks into the layout are ignored
+        /// </summary>
+        InfoFromTable,
+        AddLayerPolyline,
+        AddLayerElement,
+        AddMapFrame,
+        AddToMapScope
     }
 
 	public delegate void LayoutContentChangedHandler(Layout layout);
@@ -900,7 +934,11 @@ namespace SymeLor.GeoMarketing.Api
         /// tell them apart.
         /// </summary>
         MapScale = 15,
-        NorthArrow = 15
+        NorthArrow = 15,
+        /// <summary>
+        /// Page background; no backend element type maps to this value.
+        /// </summary>
+        BACKGROUND = -2
     }
 
     public enum RgMapLegendItemType

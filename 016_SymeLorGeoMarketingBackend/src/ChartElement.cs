@@ -1200,7 +1200,7 @@ namespace SymeLor.GeoMarketing.Backend
             // Drawing order is fill and shadow first, then the clipped chart, then the border pen
             // last, so the border sits on top of the chart.
             drawManager.ClearObject(dmBuffer);
-            drawManager.LayerType = LayerType.LayoutElement;
+            drawManager.LayerType = LayerType.Polygon;
 
             drawManager.InitShadows(1);
             drawManager.SetupShadow(0, _shadow);

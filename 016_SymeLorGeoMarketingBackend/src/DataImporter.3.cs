@@ -196,14 +196,14 @@ namespace SymeLor.GeoMarketing.Backend
                     {
                         allOk = false;
                         StoreError(ErrorDescription.ErrorType.TypeConversionError,
-                            index, _targetColumns[i].SourceColumnIndex);
+                            index, _targetColumns[i].SourceColumnIndex, 0);
                     }
                 }
                 catch
                 {
                     allOk = false;
                     StoreError(ErrorDescription.ErrorType.TypeConversionError,
-                        index, _targetColumns[i].SourceColumnIndex);
+                        index, _targetColumns[i].SourceColumnIndex, 0);
                 }
             }
 
@@ -882,7 +882,7 @@ namespace SymeLor.GeoMarketing.Backend
                             || (_targetColumns[i].Action == ImportAction.Average))
                         {
                             var number = _cacheManager.ReadDouble(_resultDataProjectId, position);
-                            position += Column.DOUBLE_SIZE;
+                            position += sizeof(double);
                             if (Double.IsNaN(number))
                             {
                                 record[i] = null;
@@ -895,7 +895,7 @@ namespace SymeLor.GeoMarketing.Backend
                         else
                         {
                             var numberInt = _cacheManager.ReadInt(_resultDataProjectId, position);
-                            position += Column.INT_SIZE;
+                            position += sizeof(int);
                             if (numberInt == Int32.MinValue)
                             {
                                 record[i] = null;
@@ -909,7 +909,7 @@ namespace SymeLor.GeoMarketing.Backend
                         break;
                     case ColumnType.FloatingPoint:
                         var value = _cacheManager.ReadDouble(_resultDataProjectId, position);
-                        position += Column.DOUBLE_SIZE;
+                        position += sizeof(double);
                         if (Double.IsNaN(value))
                         {
                             record[i] = null;
@@ -926,7 +926,7 @@ namespace SymeLor.GeoMarketing.Backend
                 for (int i = 0; i < weightSums.Length; i++)
                 {
                     weightSums[i] = _cacheManager.ReadDouble(_resultDataProjectId, position);
-                    position += Column.DOUBLE_SIZE;
+                    position += sizeof(double);
                 }
             }
             return record;
@@ -952,7 +952,7 @@ namespace SymeLor.GeoMarketing.Backend
                             || (_targetColumns[i].Action == ImportAction.Average))
                         {
                             var number = _cacheManager.ReadDouble(_resultDataProjectId, position);
-                            position += Column.DOUBLE_SIZE;
+                            position += sizeof(double);
                             if (Double.IsNaN(number))
                             {
                                 record[i] = null;
@@ -965,7 +965,7 @@ namespace SymeLor.GeoMarketing.Backend
                         else
                         {
                             var numberInt = _cacheManager.ReadInt(_resultDataProjectId, position);
-                            position += Column.INT_SIZE;
+                            position += sizeof(int);
                             if (numberInt == Int32.MinValue)
                             {
                                 record[i] = null;
@@ -979,7 +979,7 @@ namespace SymeLor.GeoMarketing.Backend
                         break;
                     case ColumnType.FloatingPoint:
                         var value = _cacheManager.ReadDouble(_resultDataProjectId, position);
-                        position += Column.DOUBLE_SIZE;
+                        position += sizeof(double);
                         if (Double.IsNaN(value))
                         {
                             record[i] = null;

@@ -452,8 +452,8 @@ namespace SymeLor.GeoMarketing.Backend
             #region IProportionateMatcher Members
 
             /// <summary>
-            /// Builds the merged source bounds and a point index over every line part, with each
-            /// part tagged by its position. It yields no matches.
+            /// Builds the merged source bounds and a point index over every line part, then yields
+            /// the matches YieldMatchesForPolyline finds for the line.
             /// </summary>
             public IEnumerable<ProportionateMatch> GetTargetIndices(int srcIndex, Point[][] geometry)
             {
@@ -469,10 +469,15 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     sourceBounds.Merge(new BoundingBox(part));
 
-                    ShapeFileObject.InsertIndexEntries(part, lineIndex, pointsIndex);
+                    foreach (Point p in part)
+                        pointsIndex.Add(p);
 
                     lineIndex++;
                 }
+                pointsIndex.Dispose();
+
+                foreach (ProportionateMatch match in YieldMatchesForPolyline(geometry))
+                    yield return match;
             }
 
             #endregion

@@ -73,7 +73,7 @@ namespace SymeLor.GeoMarketing.Backend
 											  Page activePage)
 		{
 			drawManager.ClearObject(dmBuffer);
-			drawManager.LayerType = LayerType.Layout;
+			drawManager.LayerType = LayerType.Polygon;
 
 			drawManager.InitBrushes(1);
 			drawManager.SetupBrush(0, _brush);
@@ -166,7 +166,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			if (drawShadow)
 			{
-				drawManager.LayerType = LayerType.Layout;
+				drawManager.LayerType = LayerType.Polygon;
 				drawManager.ClearObject(dmBuffer);
 
 				BrushDescription brush = BrushDescription.CreateDefault();
@@ -192,7 +192,7 @@ namespace SymeLor.GeoMarketing.Backend
 				return;
 			}
 
-			drawManager.LayerType = LayerType.Layout;
+			drawManager.LayerType = LayerType.Polygon;
 			ObjectRenderer r = (ObjectRenderer) ml.ActiveRenderer;
 			r.InitAttributes(drawManager, _unsortedIndex, this);
 
@@ -231,7 +231,7 @@ namespace SymeLor.GeoMarketing.Backend
 		protected internal override void ObjLayer_DrawIndex(DrawManager drawManager, DrawManagerBuffer dmBuffer,
 															LayoutDisplayContext dc, MapLayer ml, int id)
 		{
-			drawManager.LayerType = LayerType.Layout;
+			drawManager.LayerType = LayerType.Polygon;
 			ObjectRenderer r = (ObjectRenderer) ml.ActiveRenderer;
 			r.InitAttributes(drawManager, _unsortedIndex, this);
 

@@ -292,7 +292,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             // An empty group produces no layout element instead of an empty group element.
             if (lElements.Count == 0) return null;
-            return new GroupElement(legend.Owner, legend.ManagedPage, null, -1, lElements.ToArray(), -1);
+            return new GroupElement((ProjectMember)legend.Owner, legend.ManagedPage, null, -1, lElements.ToArray(), -1);
         }
 
         internal override SymeLor.GeoMarketing.Interfaces.MapLegendTextEditInfo GetTextEditInfo(Drawing.Point layoutPos, SymeLor.GeoMarketing.Backend.MapLegendElement mapLegendElement)

@@ -103,13 +103,13 @@ namespace SymeLor.GeoMarketing.Backend
             if (_locationAttractivityColumn != null)
             {
                 ColumnType type = _locationAttractivityColumn.Type;
-                if (type != ColumnType.Integer && type != ColumnType.Single && type != ColumnType.FloatingPoint)
+                if (type != ColumnType.Integer && type != ColumnType.FloatingPoint && type != ColumnType.FloatingPoint)
                 {
                     return false;
                 }
             }
 
-            if (_potentialColumn.Type != ColumnType.Integer && _potentialColumn.Type != ColumnType.Single && _potentialColumn.Type != ColumnType.FloatingPoint)
+            if (_potentialColumn.Type != ColumnType.Integer && _potentialColumn.Type != ColumnType.FloatingPoint && _potentialColumn.Type != ColumnType.FloatingPoint)
             {
                 return false;
             }
@@ -580,7 +580,7 @@ namespace SymeLor.GeoMarketing.Backend
                 }
                 else
                 {
-                    columnNamePrefixTemplate = _potentialColumn.Name + ": " + UnitConverter.Convert(GeoLengthUnit.KiloMeters, _distanceUnit, (double)_maximumDistance).ToString("N2") + " " + _distanceUnitText + " ";
+                    columnNamePrefixTemplate = _potentialColumn.Name + ": " + UnitConverter.Convert(GeoLengthUnit.Kilometer, _distanceUnit, (double)_maximumDistance).ToString("N2") + " " + _distanceUnitText + " ";
                 }
 
                 Column maximumColumn = (Column)_locationLayer.AddColumn(
@@ -602,7 +602,7 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                     else
                     {
-                        columnNamePrefixTemplate = _potentialColumn.Name + ": " + UnitConverter.Convert(GeoLengthUnit.KiloMeters, _distanceUnit, (double)t * _maximumDistance / 3).ToString("N2") + "-" + UnitConverter.Convert(GeoLengthUnit.KiloMeters, _distanceUnit, (double)(t + 1) * _maximumDistance / 3).ToString("N2") + " " + _distanceUnitText + " ";
+                        columnNamePrefixTemplate = _potentialColumn.Name + ": " + UnitConverter.Convert(GeoLengthUnit.Kilometer, _distanceUnit, (double)t * _maximumDistance / 3).ToString("N2") + "-" + UnitConverter.Convert(GeoLengthUnit.Kilometer, _distanceUnit, (double)(t + 1) * _maximumDistance / 3).ToString("N2") + " " + _distanceUnitText + " ";
                     }
 
                     Column theColumn = (Column)_locationLayer.AddColumn(
@@ -677,7 +677,7 @@ namespace SymeLor.GeoMarketing.Backend
                 tr.DisableRollback();
 
                 // The layer gets a unique name, while the legend keeps the requested one.
-                result = (Layer)_locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Points, _layerTargetFolder);
+                result = (Layer)_locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Point, _layerTargetFolder);
 
                 if (result.Metadata != null)
                 {
@@ -741,7 +741,7 @@ namespace SymeLor.GeoMarketing.Backend
                 }
                 else
                 {
-                    columnNamePrefixTemplate = _potentialColumn.Name + ": " + UnitConverter.Convert(GeoLengthUnit.KiloMeters, _distanceUnit, (double)_maximumDistance).ToString("N2") + " " + _distanceUnitText + " ";
+                    columnNamePrefixTemplate = _potentialColumn.Name + ": " + UnitConverter.Convert(GeoLengthUnit.Kilometer, _distanceUnit, (double)_maximumDistance).ToString("N2") + " " + _distanceUnitText + " ";
                 }
 
                 Column maximumColumn = (Column)result.AddColumn(
@@ -763,13 +763,13 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                     else
                     {
-                        columnNamePrefixTemplate = _potentialColumn.Name + ": " + UnitConverter.Convert(GeoLengthUnit.KiloMeters, _distanceUnit, (double)t * _maximumDistance / 3).ToString("N2") + "-" + UnitConverter.Convert(GeoLengthUnit.KiloMeters, _distanceUnit, (double)(t + 1) * _maximumDistance / 3).ToString("N2") + " " + _distanceUnitText + " ";
+                        columnNamePrefixTemplate = _potentialColumn.Name + ": " + UnitConverter.Convert(GeoLengthUnit.Kilometer, _distanceUnit, (double)t * _maximumDistance / 3).ToString("N2") + "-" + UnitConverter.Convert(GeoLengthUnit.Kilometer, _distanceUnit, (double)(t + 1) * _maximumDistance / 3).ToString("N2") + " " + _distanceUnitText + " ";
                     }
 
                     Column theColumn = (Column)result.AddColumn(
                             result.ColumnCount,
                             columnNamePrefixTemplate + "Zone",
-                            ColumnType.Single,
+                            ColumnType.FloatingPoint,
                             0);
                     newColumns.Add(theColumn);
 
@@ -787,7 +787,7 @@ namespace SymeLor.GeoMarketing.Backend
                             Column theColumn = (Column)result.AddColumn(
                                     result.ColumnCount,
                                     _allPotentialColumns[i].Name,
-                                    ColumnType.Single,
+                                    ColumnType.FloatingPoint,
                                     0);
                             newColumns.Add(theColumn);
 

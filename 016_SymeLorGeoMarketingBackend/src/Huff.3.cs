@@ -32,10 +32,10 @@ namespace SymeLor.GeoMarketing.Backend
                 
                 // CreateUniqueName is used so the new layer does not collide with an existing
                 // member name.
-                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Normal, _layerTargetFolder);
+                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Polygon, _layerTargetFolder);
                 createdLayer.DefaultProjection = projection;
-                ((IProjectMember)createdLayer).Metadata["LayerDomain"] = LayerDomain.Count.ToString();
-                ((IProjectMember)createdLayer).Metadata["LayerSubtype"] = DomainSubtype_User.UP.ToString();
+                ((IProjectMember)createdLayer).Metadata["LayerDomain"] = LayerDomain.User.ToString();
+                ((IProjectMember)createdLayer).Metadata["LayerSubtype"] = DomainSubtype_User.Other.ToString();
 
                 // When FocusedUnsortedIndices is null, every location is routed; otherwise only
                 // the focused ones are. Each scenario and scope has its own completion flag, so
@@ -230,7 +230,7 @@ namespace SymeLor.GeoMarketing.Backend
                 _locationLayer.ReadLock(ta);
                 ta.DisableRollback();
 
-                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Normal, _layerTargetFolder);
+                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Polygon, _layerTargetFolder);
                 createdLayer.DefaultProjection = projection;
 
                 if (FocusedUnsortedIndices == null)
@@ -430,7 +430,7 @@ namespace SymeLor.GeoMarketing.Backend
                 _locationLayer.ReadLock(ta);
                 ta.DisableRollback();
 
-                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Normal, _layerTargetFolder);
+                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Polygon, _layerTargetFolder);
                 createdLayer.DefaultProjection = projection;
 
                 if (FocusedUnsortedIndices == null)

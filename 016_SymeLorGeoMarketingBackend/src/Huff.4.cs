@@ -121,7 +121,7 @@ namespace SymeLor.GeoMarketing.Backend {
                     // Space is reserved up front for one block header plus one geo object header
                     // and 8 bytes per point, so the inserts below do not have to grow the storage
                     // one by one.
-                    createdLayer.AllocationHint(centroids.Count, createdLayer.ColumnCount, sizeof(Interfaces.RGX_BlockHeader) + centroids.Count * (sizeof(Interfaces.RGX_GeoObjectHeader) + 8L));
+                    createdLayer.AllocationHint(centroids.Count, createdLayer.ColumnCount, sizeof(Interfaces.RGX_BlockHeader) + centroids.Count * (sizeof(Interfaces.RGX_GeoObjectHeader) + 8L), -1);
                     for (Int32 i = 0; i < centroids.Count; i++) {
 
                         cpp.FireStep(progIdx++);

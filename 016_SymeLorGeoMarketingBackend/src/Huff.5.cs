@@ -454,7 +454,7 @@ namespace SymeLor.GeoMarketing.Backend
                         Array.IndexOf(_routingIndices, rci.RoutingIndex) >= 0)
                     {
                         _rci = rci;
-                        _rciLayerKey = _potentialLayer.Key.GetIntKey();
+                        _rciLayerKey = Tools.GetIntKey(_potentialLayer.Key);
                         break;
                     }
                 }
@@ -1188,7 +1188,7 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 descriptor.Parts[0].Foreground = _colors[zone];
             }
-            descriptor.Fixation = SizeFixationType.FixedSizeInSheetUnits;
+            descriptor.Fixation = SizeFixationType.Layout;
             // A fixed 3 mm marker size in sheet units keeps the pen the same size at every map
             // scale.
             descriptor.Size = (float)UnitConverter.MmToLayoutUnits(3);

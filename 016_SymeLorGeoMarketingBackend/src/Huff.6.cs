@@ -392,7 +392,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 					// Pre-sizes the storage for one block header plus one point object per value.
 					// The 8 bytes per object hold a single point.
-					createdLayer.AllocationHint(points.Count, createdLayer.ColumnCount, sizeof(RGX_BlockHeader) + points.Count * (sizeof(RGX_GeoObjectHeader) + 8L));
+					createdLayer.AllocationHint(points.Count, createdLayer.ColumnCount, sizeof(RGX_BlockHeader) + points.Count * (sizeof(RGX_GeoObjectHeader) + 8L), -1);
 					for (int i = 0; i < points.Count; i++)
 					{
 						progressParam.FireStep(currentSortedIndex++);

@@ -262,7 +262,7 @@ namespace SymeLor.GeoMarketing.Backend {
             PotentialLayer = ((Column)parameters.PotentialColumn).Layer;
             PotentialColumn = parameters.PotentialColumn;
             _potentialLayer.LoadNow();
-            ProjectResourceType pot_prt = _potentialLayer.Type;
+            LayerType pot_prt = _potentialLayer.Type;
             AllPotentialColumns = parameters.AbsoluteColumns;
             Function = parameters.FunctionType;
             FunctionLambda = parameters.Lambda;
@@ -284,11 +284,11 @@ namespace SymeLor.GeoMarketing.Backend {
             // potential column.
             if(_locationAttractivityColumn != null)
                 if(_locationAttractivityColumn.Type != ColumnType.FloatingPoint &&
-                    _locationAttractivityColumn.Type != ColumnType.Byte &&
-                    _locationAttractivityColumn.Type != ColumnType.Long) return false;
+                    _locationAttractivityColumn.Type != ColumnType.Integer &&
+                    _locationAttractivityColumn.Type != ColumnType.LongInteger) return false;
             if(_potentialColumn.Type != ColumnType.FloatingPoint &&
-                    _potentialColumn.Type != ColumnType.Byte &&
-                    _potentialColumn.Type != ColumnType.Long) return false;
+                    _potentialColumn.Type != ColumnType.Integer &&
+                    _potentialColumn.Type != ColumnType.LongInteger) return false;
             if(_locationNameColumn.Type != ColumnType.String) return false;
             // At least one location is required. An empty location layer ends the run with false
             // before any folder is created.

@@ -42,7 +42,7 @@ namespace SymeLor.GeoMarketing.Backend
 		ImportColumnConfig[] _importColumns = new ImportColumnConfig[0];
 
 		ImportColumnConfig _compareColumn =
-			new ImportColumnConfig(null, int.MinValue, null, ColumnType.Text, ImportAction.Change, int.MinValue, false, null);
+			new ImportColumnConfig(null, int.MinValue, null, ColumnType.String, ImportAction.Overwrite, int.MinValue, false, null);
 
 		int _columnReallocIndex = -1;
 
@@ -76,7 +76,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 		CachedBTree<double, int> _extendedGcCompareIndex;
 		ImportColumnConfig _extendedGcCompareColumn = new Shared.ImportColumnConfig(null, int.MinValue,
-			null, ColumnType.Text, ImportAction.Change, int.MinValue, false, null);
+			null, ColumnType.String, ImportAction.Overwrite, int.MinValue, false, null);
 		Column _updateTimestampColumnObject = null,
 			_createTimestampColumnObject = null,
 			_extendedGcCompareColumnObject = null;
@@ -110,13 +110,13 @@ namespace SymeLor.GeoMarketing.Backend
 			this._aggregationHelperSet = null;
 
 			this._compareAsText = true;
-			this._compareColumn = new ImportColumnConfig(null, int.MinValue, null, ColumnType.Text, ImportAction.Change, int.MinValue, false, null);
+			this._compareColumn = new ImportColumnConfig(null, int.MinValue, null, ColumnType.String, ImportAction.Overwrite, int.MinValue, false, null);
 
 			this._countColumnID = -1;
 			this._addressColumnIDs = new int[0];
 			this._qualityColumnIDs = new int[0];
 
-			this._matchType = ImportMatchType.DoesNotMatch;
+			this._matchType = ImportMatchType.Exact;
 
 			this._isImporting = false;
 			this._isGeocoding_XY = false;
@@ -551,7 +551,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			switch (this._matchLayer.Type)
 			{
-				case LayerType.Sample :
+				case LayerType.Point :
 					{
 						Point sampleCoordinates = this._matchLayer.GetGeoObjectCentroid_Unsorted_Impl(matchIndex);
 						return position.Equals(sampleCoordinates);
@@ -568,7 +568,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						return false;
 					}
-				case LayerType.Area :
+				case LayerType.Polygon :
 					{
 						IGeoObject polygonObject =
 							this._matchLayer.GetGeoObject_Unsorted_Impl(matchIndex);
@@ -766,7 +766,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			// Configures every target column for direct writes: formulas are switched off and
 			// linked columns unlinked, and values aggregated from below are switched to
-			// UseSpecial. Undo state is stored before any clear happens.
+			// NoAggregation. Undo state is stored before any clear happens.
 			this._columnObjects =
 				new Column[this._importColumns.Length];
 			for (int ii = 0; ii < this._importColumns.Length; ++ii)
@@ -777,20 +777,20 @@ namespace SymeLor.GeoMarketing.Backend
 				if (this._columnObjects[ii].IsIDColumn && this._targetLayer.MemberColumn != null)
 					throw new ArgumentException("Err_CantImportIntoIDColumn");
 				if (this._columnObjects[ii].IsAggregatedFromBelow)
-					this._columnObjects[ii].AggregationMode = ColumnAggregationMode.UseSpecial;
+					this._columnObjects[ii].AggregationMode = ColumnAggregationMode.NoAggregation;
 				if (this._columnObjects[ii].UseFormula)
 					this._columnObjects[ii].UseFormula = false;
 				if (this._columnObjects[ii].IsLinkedIn)
 					this._columnObjects[ii].Unlink();
 				// Text, DateTime and owner columns cannot be summed, so any action other than
-				// Append is forced to Change.
-				if ((this._columnObjects[ii].Type == ColumnType.Text) ||
+				// AddUp (appending text) is forced to Overwrite.
+				if ((this._columnObjects[ii].Type == ColumnType.String) ||
 					(this._columnObjects[ii].Type == ColumnType.DateTime) ||
 					(this._columnObjects[ii].IsOwnerColumn) ||
 					(this._columnObjects[ii].IsAlternativeOwnerColumn))
 				{
-					if (this._importColumns[ii].Action != ImportAction.Append)
-						this._importColumns[ii].Action = ImportAction.Change;
+					if (this._importColumns[ii].Action != ImportAction.AddUp)
+						this._importColumns[ii].Action = ImportAction.Overwrite;
 				}
 
 				this._columnObjects[ii].StoreAllForUndo(this._transaction);
@@ -834,7 +834,7 @@ namespace SymeLor.GeoMarketing.Backend
 					this._addressColumnObjects[ii].UseFormula = false;
 					this._addressColumnObjects[ii].Unlink();
 					if (this._addressColumnObjects[ii].IsAggregatedFromBelow)
-						this._addressColumnObjects[ii].AggregationMode = ColumnAggregationMode.UseSpecial;
+						this._addressColumnObjects[ii].AggregationMode = ColumnAggregationMode.NoAggregation;
 					if (performClear)
 						this._addressColumnObjects[ii].Clear();
 				}
@@ -851,7 +851,7 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				// Count and quality columns must be numeric. Text and DateTime columns are ignored
 				// by returning null.
-				if ((col.Type == ColumnType.Text) ||
+				if ((col.Type == ColumnType.String) ||
 					(col.Type == ColumnType.DateTime))
 				{
 					col = null;
@@ -859,7 +859,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else
 				{
 					if (col.IsAggregatedFromBelow)
-						col.AggregationMode = ColumnAggregationMode.UseSpecial;
+						col.AggregationMode = ColumnAggregationMode.NoAggregation;
 					if (col.UseFormula)
 						col.UseFormula = false;
 					if (col.IsLinkedIn)
@@ -877,7 +877,7 @@ namespace SymeLor.GeoMarketing.Backend
 			Column col = (Column)this._targetLayer.GetColumnByID(columnID);
 			if (col != null)
 			{
-				if (col.Type != ColumnType.Text)
+				if (col.Type != ColumnType.String)
 				{
 					col = null;
 				}
@@ -906,7 +906,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			if (!this._isGeocoding_XY)
 				throw new InvalidOperationException("Err_NotImporting");
-			if (this._targetLayer.Type != LayerType.Sample)
+			if (this._targetLayer.Type != LayerType.Point)
 				throw new InvalidOperationException("Err_WrongTargetLayerType");
 			return this.GeocodePoint(position, data, 2, null, null, null, 0, 0);
 		}
@@ -925,7 +925,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			if (!this._isGeocoding_Address)
 				throw new InvalidOperationException("Err_NotImporting");
-			if (this._targetLayer.Type != LayerType.Sample)
+			if (this._targetLayer.Type != LayerType.Point)
 				throw new InvalidOperationException("Err_WrongTargetLayerType");
 			int importIndex;
 			// With RepositionUpdatedObjects set, the existing-object check is left to
@@ -980,7 +980,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			if (!this._isGeocoding_Address)
 				throw new InvalidOperationException("Err_NotImporting");
-			if (this._targetLayer.Type != LayerType.Sample)
+			if (this._targetLayer.Type != LayerType.Point)
 				throw new InvalidOperationException("Err_WrongTargetLayerType");
 			if (this._extendedGeocode && !this._repositionUpdatedObjects)
 			{
@@ -1181,7 +1181,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						}
 						this._columnObjects[ii].AggregateObject(newLogicalIndex,
-							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.Text, null, false),
+							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.String, null, false),
 							this._aggregationHelperSet);
 					}
 					else
@@ -1574,7 +1574,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						}
 						this._columnObjects[ii].AggregateObject(newLogicalIndex,
-							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.Text, null, false),
+							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.String, null, false),
 							this._aggregationHelperSet);
 					}
 					else
@@ -1636,7 +1636,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			if (!this._isGeocoding_Match)
 				throw new InvalidOperationException("Err_NotImporting");
-			if (this._targetLayer.Type != LayerType.Sample)
+			if (this._targetLayer.Type != LayerType.Point)
 				throw new InvalidOperationException("Err_WrongTargetLayerType");
 
 			// Starts at -1 so that a FormatException thrown before the data loop reports column 0,
@@ -1753,7 +1753,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						}
 						this._columnObjects[ii].AggregateObject(newLogicalIndex,
-							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.Text, null, false),
+							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.String, null, false),
 							this._aggregationHelperSet);
 					}
 					else
@@ -1932,7 +1932,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						}
 						this._columnObjects[ii].AggregateObject(newLogicalIndex,
-							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.Text, null, false),
+							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.String, null, false),
 							this._aggregationHelperSet);
 					}
 					else
@@ -2029,8 +2029,8 @@ namespace SymeLor.GeoMarketing.Backend
 
 					// Sum values are converted to double whatever the column type is, because the
 					// later branches add them with a (double) cast.
-					if (this._importColumns[ii].Action == ImportAction.Sum)
-						convertedData[ii] = Column.ConvertToColumnType(data[ii], ColumnType.DoubleByte,
+					if (this._importColumns[ii].Action == ImportAction.AddUp)
+						convertedData[ii] = Column.ConvertToColumnType(data[ii], ColumnType.FloatingPoint,
 							this._importColumns[ii].Format, true);
 					else
 						convertedData[ii] = (this._columnObjects[ii].ConvertToColumnType(data[ii],
@@ -2052,10 +2052,10 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						}
 						this._columnObjects[ii].AggregateObject(this._targetLayer.UnsortedIndexToSortedIndex_Impl(importIndex),
-							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.Text, null, false),
+							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.String, null, false),
 							this._aggregationHelperSet);
 					}
-					else if (this._importColumns[ii].Action == ImportAction.Sum)
+					else if (this._importColumns[ii].Action == ImportAction.AddUp)
 					{
 						// for sum columns, this will actually add the values, not simply perform a change of a value...
 						if (convertedData[ii] != null && !Convert.IsDBNull(convertedData[ii]))
@@ -2146,7 +2146,7 @@ namespace SymeLor.GeoMarketing.Backend
 				if (this._compareAsText)
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.Text,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.String,
 						this._compareColumn.Format, true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return -1;
@@ -2168,7 +2168,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.DoubleByte,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.FloatingPoint,
 						this._compareColumn.Format, true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return -1;
@@ -2213,7 +2213,7 @@ namespace SymeLor.GeoMarketing.Backend
 				if (this._compareAsText)
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.Text,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.String,
 						this._compareColumn.Format, true);
 					if (convertedCompareValue == null || convertedCompareValue is DBNull)
 						return -1;
@@ -2230,7 +2230,7 @@ namespace SymeLor.GeoMarketing.Backend
 					try
 					{
 						object convertedCompareValue;
-						convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.DoubleByte,
+						convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.FloatingPoint,
 							this._compareColumn.Format, true);
 						if (convertedCompareValue == null || convertedCompareValue is DBNull)
 							return -1;
@@ -2260,10 +2260,10 @@ namespace SymeLor.GeoMarketing.Backend
 			int foundIndex = -1;
 			if (this._extendedGcCompareIndex != null)
 			{
-				if (this._extendedGcCompareColumnObject.Type == ColumnType.Text)
+				if (this._extendedGcCompareColumnObject.Type == ColumnType.String)
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.Text,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.String,
 						this._extendedGcCompareColumn.Format, true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return -1;
@@ -2277,7 +2277,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.DoubleByte,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.FloatingPoint,
 						this._extendedGcCompareColumn.Format, true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return -1;
@@ -2298,10 +2298,10 @@ namespace SymeLor.GeoMarketing.Backend
 
 			if (this._extendedGcCompareIndex != null)
 			{
-				if (this._extendedGcCompareColumnObject.Type == ColumnType.Text)
+				if (this._extendedGcCompareColumnObject.Type == ColumnType.String)
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.Text,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.String,
 						this._extendedGcCompareColumn.Format, true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return;
@@ -2311,7 +2311,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.DoubleByte,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.FloatingPoint,
 						this._extendedGcCompareColumn.Format, true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return;
@@ -2350,11 +2350,11 @@ namespace SymeLor.GeoMarketing.Backend
 
 			if (checkMatchColumn)
 			{
-				if (this._matchType == ImportMatchType.NearestValueWithinLimit)
+				if (this._matchType == ImportMatchType.ChooseNearest)
 				{
 					// Nearest-value matching needs numeric distances, so it cannot be used on a
 					// text compare column with text comparison.
-					if (this._compareColumnObject.Type == ColumnType.Text && this._compareAsText)
+					if (this._compareColumnObject.Type == ColumnType.String && this._compareAsText)
 						throw new ArgumentException("Err_CantFindNearestOnStringColumn");
 				}
 				if (this._compareAsText)
@@ -2383,7 +2383,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// Returns null when the column's own index can serve the search; Find then falls back
 			// to Column.FindValue. forceCreation bypasses this, and the extended geocode index
 			// uses it because that index needs Insert during the run.
-			if ((!forceCreation) && column.Indexed && column.Type != ColumnType.Text &&
+			if ((!forceCreation) && column.Indexed && column.Type != ColumnType.String &&
 				(additionalMatches == null))
 				return null;
 
@@ -2408,7 +2408,7 @@ namespace SymeLor.GeoMarketing.Backend
 					{
 						// Values that cannot be converted to double are skipped, so those rows can
 						// never be matched numerically.
-						double val = (double)Column.ConvertToColumnType(column[ii], ColumnType.DoubleByte, format, false);
+						double val = (double)Column.ConvertToColumnType(column[ii], ColumnType.FloatingPoint, format, false);
 						compareIndex.Insert(val, ii);
 					}
 					catch (Exception)
@@ -2424,8 +2424,8 @@ namespace SymeLor.GeoMarketing.Backend
 						double destKey;
 						try
 						{
-							srcKey = (double)Column.ConvertToColumnType(entry.Key, ColumnType.DoubleByte, format, false);
-							destKey = (double)Column.ConvertToColumnType(entry.Value, ColumnType.DoubleByte, format, false);
+							srcKey = (double)Column.ConvertToColumnType(entry.Key, ColumnType.FloatingPoint, format, false);
+							destKey = (double)Column.ConvertToColumnType(entry.Value, ColumnType.FloatingPoint, format, false);
 						}
 						catch
 						{
@@ -2468,7 +2468,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			// Same shortcut as the numeric index, for text columns that already have an index and
 			// no additional matchings.
-			if ((!forceCreation) && column.Indexed && column.Type == ColumnType.Text &&
+			if ((!forceCreation) && column.Indexed && column.Type == ColumnType.String &&
 				(additionalMatches == null))
 				return null;
 
@@ -2477,11 +2477,11 @@ namespace SymeLor.GeoMarketing.Backend
 			int margin = 0;
 			switch (column.Type)
 			{
-				case ColumnType.Text:
+				case ColumnType.String:
 					margin = column.Length;
 					break;
 				case ColumnType.Integer:
-				case ColumnType.DoubleByte:
+				case ColumnType.FloatingPoint:
 					margin = 32;
 					break;
 			}
@@ -2549,7 +2549,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this._additionalMatchCount = 0;
 			this._transaction = this._targetLayer.StartAndGetTransaction("TA_Geocode");
 			this._targetLayer.WriteLock(this._transaction);
-			if (this._targetLayer.Type == LayerType.Sample)
+			if (this._targetLayer.Type == LayerType.Point)
 			{
 				if (this._objectCountHint < 0)
 					this._objectCountHint = 0;
@@ -2616,7 +2616,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this.SetImportTimestamp();
 			if (this._extendedGeocode)
 			{
-				if (this._extendedGcCompareColumnObject.Type == ColumnType.Text)
+				if (this._extendedGcCompareColumnObject.Type == ColumnType.String)
 					this._extendedGcCompareIndex = this.CreateStringIndex(this._extendedGcCompareColumn.Format,
 						this._extendedGcCompareColumnObject, null, true);
 				else
@@ -2651,7 +2651,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this._minStreetQuality = minStreetQuality;
 			this._transaction = this._targetLayer.StartAndGetTransaction("TA_Geocode");
 			this._targetLayer.WriteLock(this._transaction);
-			if (this._targetLayer.Type == LayerType.Sample)
+			if (this._targetLayer.Type == LayerType.Point)
 			{
 				if (this._objectCountHint < 0)
 					this._objectCountHint = 0;
@@ -2706,7 +2706,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this.SetImportTimestamp();
 			if (this._extendedGeocode)
 			{
-				if (this._extendedGcCompareColumnObject.Type == ColumnType.Text)
+				if (this._extendedGcCompareColumnObject.Type == ColumnType.String)
 					this._extendedGcCompareIndex = this.CreateStringIndex(this._extendedGcCompareColumn.Format,
 						this._extendedGcCompareColumnObject, null, true);
 				else
@@ -2764,16 +2764,16 @@ namespace SymeLor.GeoMarketing.Backend
 
 			if (this.NeedsMatchColumn)
 			{
-				if (this._matchType == ImportMatchType.NearestValueWithinLimit)
+				if (this._matchType == ImportMatchType.ChooseNearest)
 				{
-					if (this._compareColumnObject.Type == ColumnType.Text && this._compareAsText)
+					if (this._compareColumnObject.Type == ColumnType.String && this._compareAsText)
 					{
 						this._targetLayer.RollbackTransaction();
 						throw new ArgumentException("Err_CantFindNearestOnStringColumn");
 					}
 				}
 			}
-			if (this._targetLayer.Type == LayerType.Sample)
+			if (this._targetLayer.Type == LayerType.Point)
 			{
 				if (this._objectCountHint < 0)
 					this._objectCountHint = 0;
@@ -2837,7 +2837,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this.SetImportTimestamp();
 			if (this._extendedGeocode)
 			{
-				if (this._extendedGcCompareColumnObject.Type == ColumnType.Text)
+				if (this._extendedGcCompareColumnObject.Type == ColumnType.String)
 					this._extendedGcCompareIndex = this.CreateStringIndex(this._extendedGcCompareColumn.Format,
 						this._extendedGcCompareColumnObject, null, true);
 				else

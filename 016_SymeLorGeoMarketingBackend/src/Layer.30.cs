@@ -59,7 +59,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             public Int32 UnsortedIndex;
             public Point Centroid;
-            public RoadSnap Snap;
+            public RoutingIndex.RoadSnap Snap;
         }
 
         /// <summary>

@@ -126,7 +126,7 @@ namespace SymeLor.GeoMarketing.Backend
                     cols[i].ID = col.ColumnID;
                     cols[i].Name = col.Name;
                     // Numbers are described with the current UI culture of the calling thread.
-                    cols[i].NumberFormat = System.Threading.Thread.CurrentThread.CurrentUICulture;
+                    cols[i].NumberFormat = System.Threading.Thread.CurrentThread.CurrentUICulture.NumberFormat;
                     cols[i].Type = col.Type;
                     
                     // schlauer als einfach den namen zu raten, wenn es keinen schlüssel gibt, nur die aggregate level > 0 layer

@@ -283,7 +283,7 @@ namespace SymeLor.GeoMarketing.Backend
 					// from the table throws KeyNotFoundException, which aborts the import of this
 					// element.
 					int resKey = keyRewriteTable[Tools.GetIntKey(key)];
-					imgElement.ResourceKey = Tools.CreateResourceKey(ProjectResourceType.Bitmap, resKey);
+					imgElement.ResourceKey = Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, resKey);
 					return imgElement;
 				case "map":
 					return new Map(elemElement, owner, page, group, additionalBlockStream, keyRewriteTable, progressCallback, pathQueue);
@@ -336,7 +336,7 @@ namespace SymeLor.GeoMarketing.Backend
 					ImageElement imgElement = new ImageElement(owner, page, group, br, offset);
 					string key = imgElement.ResourceKey;
 					int resKey = keyRewriteTable[Tools.GetIntKey(key)];
-					imgElement.ResourceKey = Tools.CreateResourceKey(ProjectResourceType.Bitmap, resKey);
+					imgElement.ResourceKey = Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, resKey);
 					return imgElement;
 				case LayoutElementType.Map:
 					return new Map(owner, page, group, br, offset - br.BaseStream.Position + 1 + 4, additionalBlockStream, keyRewriteTable, progressCallback);

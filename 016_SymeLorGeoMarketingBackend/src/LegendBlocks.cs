@@ -36,11 +36,24 @@ namespace SymeLor.GeoMarketing.Backend
         }
 
         /// <summary>
+        /// A free legend text; with the Individual style it is drawn in its own font and
+        /// alignment instead of those of the legend.
+        /// </summary>
+        public TextLegendBlock(string text, LegendTextStyle style, StringAlignment alignment, MapLegendTextEditInfo.UpdateTextDelegate update,
+                               StringAlignment individualAlignment, FontDescription individualFont)
+            : this(text, style, style == LegendTextStyle.Individual ? individualAlignment : alignment, update)
+        {
+            _individualFont = individualFont;
+        }
+
+        private FontDescription? _individualFont;
+
+        /// <summary>
         /// The style's font with its size in layout units, so measuring and drawing agree.
         /// </summary>
         private FontDescription LayoutFont(MapLegendElement legend)
         {
-            FontDescription fd = legend.GetFont(_style);
+            FontDescription fd = _style == LegendTextStyle.Individual && _individualFont.HasValue ? _individualFont.Value : legend.GetFont(_style);
             fd.Size = legend.LayoutSize(fd.Size, fd.Fixation);
             fd.Fixation = SizeFixationType.Layout;
             return fd;

@@ -214,7 +214,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             float[] distances = new float[lineSegment.Length];
             for (int i = 1; i < lineSegment.Length; i++)
-                distances[i] = distances[i - 1] + lineSegment[i - 1].GeoDistance(lineSegment[i]);
+                distances[i] = distances[i - 1] + GeometryTools.GeoDistance(lineSegment[i - 1], lineSegment[i]);
             // Rescales the running length so the first point gets startDistance and the last gets
             // endDistance. For example, lengths 3 and 1 with start 10 and end 18 give 0, 3, 4,
             // then factor 2, then 10, 16, 18. If all points coincide, the total length is 0 and

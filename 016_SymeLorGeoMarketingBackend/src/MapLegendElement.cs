@@ -52,7 +52,7 @@ namespace SymeLor.GeoMarketing.Backend
 
         /// insert constructor
         public MapLegendElement(Map refMap, Page page, RECTANGLE rect, int key)
-            : base(refMap.Owner, page, null, LayoutElementType.MapLegend, rect, key, -1)
+            : base((ProjectMember)refMap.Owner, page, null, LayoutElementType.MapLegend, rect, key, -1)
         {
             _items = new List<MapLegendItem>();
             refMap.Connect(this);
@@ -335,7 +335,7 @@ namespace SymeLor.GeoMarketing.Backend
                 return;
             }
             drawManager.ClearObject(dmBuffer);
-            drawManager.LayerType = LayerType.Default;
+            drawManager.LayerType = LayerType.Polygon;
             drawManager.InitBrushes(1);
             drawManager.SetupBrush(0, Brush);
             drawManager.InitPens(1);
@@ -392,7 +392,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
 
             drawManager.ClearObject(dmBuffer);
-            drawManager.LayerType = LayerType.Default;
+            drawManager.LayerType = LayerType.Polygon;
             drawManager.InitPens(1);
             drawManager.SetupPen(0, pen);
             drawManager.AddLayoutBox(outerRect, dmBuffer);
@@ -1008,7 +1008,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// </summary>
         internal float LayoutSize(float size, SizeFixationType fixation)
         {
-            if (fixation == SizeFixationType.FixedSize)
+            if (fixation == SizeFixationType.Layout)
             {
                 return size;
             }
@@ -1149,19 +1149,19 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     switch (categories[i].InclusionMode)
                     {
-                        case BoundInclusionMode.Less:
+                        case BoundInclusionMode.LessThan:
                             texts[i] = "< # " + (float)categories[i].UpperBound;
                             break;
-                        case BoundInclusionMode.Greater:
+                        case BoundInclusionMode.GreaterThan:
                             texts[i] = "> # " + (float)categories[i].LowerBound;
                             break;
-                        case BoundInclusionMode.LessEq:
+                        case BoundInclusionMode.LessEqThan:
                             texts[i] = "≤ # " + (float)categories[i].UpperBound;
                             break;
-                        case BoundInclusionMode.Between:
+                        case BoundInclusionMode.GreaterEqAndLessThan:
                             texts[i] = "≥ # " + (float)categories[i].LowerBound + " # - # < # " + (float)categories[i].UpperBound;
                             break;
-                        case BoundInclusionMode.BetweenLessEq:
+                        case BoundInclusionMode.GreaterAndLessEqThan:
                             // The order of the bounds matches the Between case, with the inclusion
                             // swapped.
                             texts[i] = "> # " + (float)categories[i].LowerBound + " # - # ≤ # " + (float)categories[i].UpperBound;
@@ -1181,19 +1181,19 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     switch (categories[i].InclusionMode)
                     {
-                        case BoundInclusionMode.Less:
+                        case BoundInclusionMode.LessThan:
                             texts[i] = "< # " + systemColumn.Prefix + systemColumn.Format(categories[i].UpperBound) + systemColumn.Suffix;
                             break;
-                        case BoundInclusionMode.Greater:
+                        case BoundInclusionMode.GreaterThan:
                             texts[i] = "> # " + systemColumn.Prefix + systemColumn.Format(categories[i].LowerBound) + systemColumn.Suffix;
                             break;
-                        case BoundInclusionMode.LessEq:
+                        case BoundInclusionMode.LessEqThan:
                             texts[i] = "≤ # " + systemColumn.Prefix + systemColumn.Format(categories[i].UpperBound) + systemColumn.Suffix;
                             break;
-                        case BoundInclusionMode.Between:
+                        case BoundInclusionMode.GreaterEqAndLessThan:
                             texts[i] = "≥ # " + systemColumn.Prefix + systemColumn.Format(categories[i].LowerBound) + systemColumn.Suffix + " # - # < # " + systemColumn.Prefix + systemColumn.Format(categories[i].UpperBound) + systemColumn.Suffix;
                             break;
-                        case BoundInclusionMode.BetweenLessEq:
+                        case BoundInclusionMode.GreaterAndLessEqThan:
                             texts[i] = "> # " + systemColumn.Prefix + systemColumn.Format(categories[i].LowerBound) + systemColumn.Suffix + " # - # ≤ # " + systemColumn.Prefix + systemColumn.Format(categories[i].UpperBound) + systemColumn.Suffix;
                             break;
                         default:
@@ -1212,7 +1212,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// </summary>
         internal bool Shows(MapLayer ml)
         {
-            if (ml.Layer.Type == LayerType.TextLayer)
+            if (ml.Layer.Type == LayerType.Object)
             {
                 return false;
             }
@@ -2188,6 +2188,22 @@ namespace SymeLor.GeoMarketing.Backend
             }
         }
         
+        /// <summary>
+        /// A legend belongs to a page and is never an object of an object layer.
+        /// </summary>
+        protected internal override void ObjLayer_Draw(DrawManager drawManager, DrawManagerBuffer dmBuffer, LayoutDisplayContext dc, MapLayer ml)
+        {
+        }
+
+        protected internal override void ObjLayer_DrawIndex(DrawManager drawManager, DrawManagerBuffer dmBuffer, LayoutDisplayContext dc, MapLayer ml, int id)
+        {
+        }
+
+        protected internal override bool ObjLayer_IsInsideRegion(DrawManager drawManager, DrawManagerBuffer dmBuffer, LayoutDisplayContext dc, MapLayer ml)
+        {
+            return false;
+        }
+
         internal override void RememberMapsAndAccessories(List<Map> maps, List<MapLegendElement> legends, List<MapScaleElement> mapScales, List<NorthArrowElement> northArrows)
         {
             // The legend registers itself so callers can reconnect it after copying.

@@ -144,7 +144,7 @@ namespace SymeLor.GeoMarketing.Backend
             // The background and shadow are drawn first, then the object, then the outline as its
             // own pass, so the border stays on top of the object.
             drawManager.ClearObject(dmBuffer);
-            drawManager.LayerType = LayerType.Background;
+            drawManager.LayerType = LayerType.Polygon;
 
             drawManager.InitBrushes(1);
             drawManager.SetupBrush(0, _brush);
@@ -332,7 +332,7 @@ namespace SymeLor.GeoMarketing.Backend
                 return;
             }
 
-            drawManager.LayerType = LayerType.Background;
+            drawManager.LayerType = LayerType.Polygon;
 
             ObjectRenderer rp = (ObjectRenderer)ml.ActiveRenderer;
 
@@ -359,7 +359,7 @@ namespace SymeLor.GeoMarketing.Backend
 
         protected internal override void ObjLayer_DrawIndex(DrawManager drawManager, DrawManagerBuffer dmBuffer, LayoutDisplayContext dc, MapLayer ml, int id)
         {
-            drawManager.LayerType = LayerType.Background;
+            drawManager.LayerType = LayerType.Polygon;
 
             ObjectRenderer rp = (ObjectRenderer)ml.ActiveRenderer;
 

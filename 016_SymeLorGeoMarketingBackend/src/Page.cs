@@ -199,7 +199,7 @@ namespace SymeLor.GeoMarketing.Backend
                         PageUserData pageData = new PageUserData();
 
                         //Determine bounding box of all selected objects of frommapitem
-                        if ((from != null) && (from.Layer.Type != LayerType.Vector))
+                        if ((from != null) && (from.Layer.Type != LayerType.Object))
                         {
                             UserLayerView _curUserViewFrom = fromLayer.CurrentUserView as UserLayerView;
                             for (int i = 0; i < fromLayer.PhysicalObjectCount_Impl; i++)
@@ -217,7 +217,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
 
                         //Determine bounding box of all selected objects of tomapitem
-                        if ((to != null) && (to.Layer.Type != LayerType.Vector))
+                        if ((to != null) && (to.Layer.Type != LayerType.Object))
                         {
                             UserLayerView _curUserViewTo = toLayer.CurrentUserView as UserLayerView;
                             for (int i = 0; i < toLayer.PhysicalObjectCount_Impl; i++)
@@ -439,7 +439,7 @@ namespace SymeLor.GeoMarketing.Backend
 						//for all layers: find bounding box of all selected objects
 						foreach (Layer layer in layers)
 						{
-                            if (layer.Type != LayerType.Vector)
+                            if (layer.Type != LayerType.Object)
                             {
                                 UserLayerView _curUserView = layer.CurrentUserView as UserLayerView;
                                 // Above 1000 changed selections the per-object test is skipped and
@@ -641,7 +641,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 
                 LayoutDisplayContext ldc = new LayoutDisplayContext();
-                Size paperSize = new Size((int)(UnitConverter.Convert(InternalLengthUnit.InternalUnit,LayoutLengthUnit.Inch, Section.Size.Width)*dpi), (int)(UnitConverter.Convert(InternalLengthUnit.InternalUnit,LayoutLengthUnit.Inch,Section.Size.Height)*dpi));
+                Size paperSize = new Size((int)(UnitConverter.Convert(InternalLengthUnit.LayoutUnit,LayoutLengthUnit.Inch, Section.Size.Width)*dpi), (int)(UnitConverter.Convert(InternalLengthUnit.LayoutUnit,LayoutLengthUnit.Inch,Section.Size.Height)*dpi));
                 RECTANGLE area = new RECTANGLE(0, 0, paperSize.Width, paperSize.Height);
                 ldc.Init(area, Section.Size, 1.0f);
 
@@ -789,7 +789,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // The value is in inches, not millimetres, despite the name. Example: a longer
                 // edge of 2 inches at 300 dpi gives 600 pixels; with maxEdgePixel 400 the dpi
                 // drops to 200.
-                double longerEdgeMM = UnitConverter.Convert(InternalLengthUnit.InternalUnit,LayoutLengthUnit.Inch, longerEdge);
+                double longerEdgeMM = UnitConverter.Convert(InternalLengthUnit.LayoutUnit,LayoutLengthUnit.Inch, longerEdge);
 
                 //check if max pixel dimensions are violated
                 if(longerEdgeMM * dpi > maxEdgePixel)
@@ -799,7 +799,7 @@ namespace SymeLor.GeoMarketing.Backend
                 }
 
                 LayoutDisplayContext ldc = new LayoutDisplayContext();
-                Size paperSize = new Size((int)(UnitConverter.Convert(InternalLengthUnit.InternalUnit,LayoutLengthUnit.Inch, Section.Size.Width)*dpi), (int)(UnitConverter.Convert(InternalLengthUnit.InternalUnit,LayoutLengthUnit.Inch,Section.Size.Height)*dpi));
+                Size paperSize = new Size((int)(UnitConverter.Convert(InternalLengthUnit.LayoutUnit,LayoutLengthUnit.Inch, Section.Size.Width)*dpi), (int)(UnitConverter.Convert(InternalLengthUnit.LayoutUnit,LayoutLengthUnit.Inch,Section.Size.Height)*dpi));
                 RECTANGLE area = new RECTANGLE(0, 0, paperSize.Width, paperSize.Height);
                 ldc.Init(area, Section.Size, 1.0f);
 
@@ -1220,7 +1220,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 		public ITableElement AddTable(String[][] content, RECTANGLE r, float[] widths, String[] statisticStrings, bool repeatTitle, bool supportMultiLineText)
 		{
-			return this.AddTable(r, widths, TableDataSourceMode.DataStoredInTable, content, null, null, false, null, null, null, null, statisticStrings, repeatTitle, supportMultiLineText, null);
+			return this.AddTable(r, widths, TableDataSourceMode.HoldsData, content, null, null, false, null, null, null, null, statisticStrings, repeatTitle, supportMultiLineText, null);
 		}
 
         public ITOCElement AddTOC(RECTANGLE r, bool supportMultiLineText, TOCFormat tocFormat)
@@ -1239,26 +1239,26 @@ namespace SymeLor.GeoMarketing.Backend
 			// other array is taken as the list of object keys.
 			if(objectKeys.Length == 1 && objectKeys[0] == -3)
 			{
-				return this.AddTable(r, widths, TableDataSourceMode.Fields, null, layer, columnIDs, showColumnTitles, null, null, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
+				return this.AddTable(r, widths, TableDataSourceMode.All, null, layer, columnIDs, showColumnTitles, null, null, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
 			}
 			else if(objectKeys.Length == 1 && objectKeys[0] == -2)
 			{
-				return this.AddTable(r, widths, TableDataSourceMode.FieldValues, null, layer, columnIDs, showColumnTitles, null, null, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
+				return this.AddTable(r, widths, TableDataSourceMode.Selection, null, layer, columnIDs, showColumnTitles, null, null, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
 			}
 			else // normal handling for selected or all objects
 			{
-				return this.AddTable(r, widths, TableDataSourceMode.AttributesForLayer, null, layer, columnIDs, showColumnTitles, objectKeys, null, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
+				return this.AddTable(r, widths, TableDataSourceMode.Objects, null, layer, columnIDs, showColumnTitles, objectKeys, null, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
 			}
 		}
 
 		public ITableElement AddTable(IMapLayer mapLayer, int[] columnIDs, RECTANGLE r, float[] widths, int[] statisticKeys, string[] statisticStrings, bool showColumnTitles, bool repeatTitle, bool supportMultiLineText)
 		{
-			return this.AddTable(r, widths, TableDataSourceMode.AttributesInView, null, null, columnIDs, showColumnTitles, null, null, mapLayer, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
+			return this.AddTable(r, widths, TableDataSourceMode.Visibility, null, null, columnIDs, showColumnTitles, null, null, mapLayer, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
 		}
 
 		public ITableElement AddTable(ILayer layer, int[] columnIDs, string formula, RECTANGLE r, float[] widths, int[] statisticKeys, string[] statisticStrings, bool showColumnTitles, bool repeatTitle, bool supportMultiLineText)
 		{
-			return this.AddTable(r, widths, TableDataSourceMode.FieldsFilteredByFormula, null, layer, columnIDs, showColumnTitles, null, formula, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
+			return this.AddTable(r, widths, TableDataSourceMode.Formula, null, layer, columnIDs, showColumnTitles, null, formula, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
 		}
 
         public IEllipseElement AddEllipse(RECTANGLE r)
@@ -3889,7 +3889,7 @@ namespace SymeLor.GeoMarketing.Backend
 				TableElement te = null;
 				switch (dataSourceMode)
 				{
-					case TableDataSourceMode.DataStoredInTable:
+					case TableDataSourceMode.HoldsData:
 						te = new TableElement(_layout, this, r, key, content, widths, statisticStrings, cellFormat, linePen, invisiblePen, -1, true, repeatTitle, supportMultiLineText, true, false);
 						break;
 
@@ -3897,16 +3897,16 @@ namespace SymeLor.GeoMarketing.Backend
 						te = new TableElement(_layout, this, r, key, statisticStrings, cellFormat, tocFormat, -1, supportMultiLineText);
 						break;
 
-					case TableDataSourceMode.Fields:
-					case TableDataSourceMode.FieldValues:
+					case TableDataSourceMode.All:
+					case TableDataSourceMode.Selection:
 						te = new TableElement(_layout, this, key, r, widths, showColumnTitles, cellFormat, linePen, invisiblePen, layer, dataSourceMode, columnIDs, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, true);
 						break;
 
-					case TableDataSourceMode.FieldsFilteredByFormula:
+					case TableDataSourceMode.Formula:
 						te = new TableElement(_layout, this, key, r, layer, columnIDs, widths, formula, cellFormat, linePen, invisiblePen, statisticKeys, statisticStrings, showColumnTitles, repeatTitle, supportMultiLineText, true);
 						break;
 
-					case TableDataSourceMode.AttributesForLayer:
+					case TableDataSourceMode.Objects:
 						List<int> rowKeys = new List<int>(objectKeys);
 						if (statisticKeys != null)
 						{
@@ -3918,7 +3918,7 @@ namespace SymeLor.GeoMarketing.Backend
 						te = new TableElement(_layout, this, key, r, layer, rowKeys.ToArray(), columnIDs, widths, cellFormat, linePen, invisiblePen, statisticStrings, showColumnTitles, repeatTitle, supportMultiLineText, true);
 						break;
 
-					case TableDataSourceMode.AttributesInView:
+					case TableDataSourceMode.Visibility:
 						te = new TableElement(_layout, this, key, r, columnIDs, widths, cellFormat, linePen, invisiblePen, mapLayer, statisticKeys, statisticStrings, showColumnTitles, repeatTitle, supportMultiLineText, true);
 						break;
 

@@ -482,8 +482,8 @@ namespace SymeLor.GeoMarketing.Backend
         {
             return new System.Drawing.Size
             {
-                Width = (int)Math.Round(UnitConverter.Convert(InternalLengthUnit.Meter, LayoutLengthUnit.Inch, rect.AbsWidth) * dpi),
-                Height = (int)Math.Round(UnitConverter.Convert(InternalLengthUnit.Meter, LayoutLengthUnit.Inch, rect.AbsHeight) * dpi)
+                Width = (int)Math.Round(UnitConverter.Convert(InternalLengthUnit.LayoutUnit, LayoutLengthUnit.Inch, rect.AbsWidth) * dpi),
+                Height = (int)Math.Round(UnitConverter.Convert(InternalLengthUnit.LayoutUnit, LayoutLengthUnit.Inch, rect.AbsHeight) * dpi)
             };
         }
 
@@ -491,8 +491,8 @@ namespace SymeLor.GeoMarketing.Backend
         {
             return new System.Drawing.Size
             {
-                Width = (int)Math.Round(UnitConverter.Convert(InternalLengthUnit.Meter, LayoutLengthUnit.Inch, rect.AbsWidth) * dpi),
-                Height = (int)Math.Round(UnitConverter.Convert(InternalLengthUnit.Meter, LayoutLengthUnit.Inch, rect.AbsHeight) * dpi)
+                Width = (int)Math.Round(UnitConverter.Convert(InternalLengthUnit.LayoutUnit, LayoutLengthUnit.Inch, rect.AbsWidth) * dpi),
+                Height = (int)Math.Round(UnitConverter.Convert(InternalLengthUnit.LayoutUnit, LayoutLengthUnit.Inch, rect.AbsHeight) * dpi)
             };
         }
 

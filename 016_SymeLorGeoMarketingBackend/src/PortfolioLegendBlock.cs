@@ -281,7 +281,7 @@ namespace SymeLor.GeoMarketing.Backend
 			drawManager.InitPens(1);
 			drawManager.SetupPen(0, PenDescription.CreateDefault());
 			drawManager.ClearObject(buffer);
-			drawManager.LayerType = LayerType.Layout;
+			drawManager.LayerType = LayerType.Polygon;
 
 			for (int i = 0; i < _innerChildren.GetLength(0); i++)
 				for (int j = 0; j < _innerChildren.GetLength(1); j++)
@@ -356,7 +356,7 @@ namespace SymeLor.GeoMarketing.Backend
 				for (int j = 0; j < _innerChildren.GetLength(1); j++)
 				{
 					RECTANGLE rect = new RECTANGLE(_gridTopLeft.X + i * _cellSize.Width, _gridTopLeft.Y - j * _cellSize.Height, _gridTopLeft.X + (i + 1) * _cellSize.Width, _gridTopLeft.Y - (j + 1) * _cellSize.Height);
-					RectangleElement bg = new RectangleElement(legend.Owner, legend.ManagedPage, null, -1, rect, -1);
+					RectangleElement bg = new RectangleElement((ProjectMember)legend.Owner, legend.ManagedPage, null, -1, rect, -1);
 					bg.Brush = BrushDescription.CreateDefault();
 					bg.Pen = PenDescription.CreateDefault();
 					bg.Shadow = ShadowDescription.CreateDefault();
@@ -381,7 +381,7 @@ namespace SymeLor.GeoMarketing.Backend
 					if (_innerChildren[i, j] != null)
 						block.Add(_innerChildren[i, j].ConvertToLayoutElement(legend));
 
-			return new GroupElement(legend.Owner, legend.ManagedPage, null, -1, block.ToArray(), -1);
+			return new GroupElement((ProjectMember)legend.Owner, legend.ManagedPage, null, -1, block.ToArray(), -1);
 		}
 
 		/// <summary>

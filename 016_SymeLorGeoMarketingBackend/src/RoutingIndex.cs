@@ -427,9 +427,10 @@ namespace SymeLor.GeoMarketing.Backend
 
         /// <summary>
         /// Snaps onto the nearest segment of any of the indices within maxStreetSnapDistance;
-        /// failing that, onto the nearest vertex within maxSnapDistance (RoutingIndexId -1).
+        /// failing that, onto the nearest vertex within maxSnapDistance (RoutingIndexId -1), by
+        /// default 10 km as the other callers give it.
         /// </summary>
-        public static RoadSnap? SnapOnRoad(IRoutingIndex[] routingIndices, Point geoPos, float maxStreetSnapDistance, float maxSnapDistance)
+        public static RoadSnap? SnapOnRoad(IRoutingIndex[] routingIndices, Point geoPos, float maxStreetSnapDistance, float maxSnapDistance = 10f)
         {
             RoadSnap? best = null;
             float distance = maxStreetSnapDistance;

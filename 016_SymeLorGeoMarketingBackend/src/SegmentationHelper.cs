@@ -33,7 +33,7 @@ namespace SymeLor.GeoMarketing.Backend
                 int firstRelevantPos;
                 ComparablePoint lastPt;
 
-                if (layerType == LayerType.SMP_POLYGON)
+                if (layerType == LayerType.Polygon)
                 {
                     if (!ContainsAnchor(currPart[0])) AddAnchor(currPart[0]);
                     if (!ContainsAnchor(currPart[currPart.Length - 1])) AddAnchor(currPart[currPart.Length - 1]);
@@ -320,11 +320,11 @@ namespace SymeLor.GeoMarketing.Backend
                 long partIdx2 = hi | (uint)partIdx;
                 if (!deletedParts.ContainsKey(partIdx2))
                 {
-                    if (layerType == LayerType.SMP_POLYGON)
+                    if (layerType == LayerType.Polygon)
                     {
                         GeneralizeObjectPart(maxError, maxVertexDistance, generalizedSegment, coords[partIdx], ref addMe, ref changeBox);
                     }
-                    else if (layerType == LayerType.SMP_LINE)
+                    else if (layerType == LayerType.Line)
                     {
                         // polylines need special handling, we can't change the closed line property
                         Point[] wrappedSegment = new Point[coords[partIdx].Length + 1];

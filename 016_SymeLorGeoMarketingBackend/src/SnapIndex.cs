@@ -121,7 +121,7 @@ namespace SymeLor.GeoMarketing.Backend
                     sortedStartPointList.Add(startpoint);
 
                 //write start points:
-                si._pointOffset = proj.AllocateBlock(key.GetIntKey(), sizeof(RGX_BlockHeader) + 8 * (long)sortedStartPointList.Count);
+                si._pointOffset = proj.AllocateBlock(Tools.GetIntKey(key), sizeof(RGX_BlockHeader) + 8 * (long)sortedStartPointList.Count);
                 for (int i = 0; i < sortedStartPointList.Count; i++)
                 {
                     var ps = sortedStartPointList[i].Value ;
@@ -135,7 +135,7 @@ namespace SymeLor.GeoMarketing.Backend
                 var tiles = CreateTiles(sortedStartPointList);
                 // Layout is header, a 4-byte tile count, then fixed-size tile descriptions;
                 // FindClosest reads with the same offsets.
-                si._tileOffset = proj.AllocateBlock(key.GetIntKey(), sizeof(RGX_BlockHeader) + 4 + (long)sizeof(RGX_TileDescription) * tiles.Count);
+                si._tileOffset = proj.AllocateBlock(Tools.GetIntKey(key), sizeof(RGX_BlockHeader) + 4 + (long)sizeof(RGX_TileDescription) * tiles.Count);
                 using(var cbs = new CacheBlockStream(proj, si._tileOffset,key,false))
                 using (var bw = new BinaryWriter(cbs))
                 {
@@ -236,7 +236,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // improvement.
                 if (clipBox.Contains(p))
                 {
-                    var dist = p.GeoDistance(geoPos);
+                    var dist = GeometryTools.GeoDistance(p, geoPos);
                     if (dist < bestDist)
                     {
                         bestPoint = p;

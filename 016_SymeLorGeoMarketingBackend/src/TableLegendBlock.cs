@@ -324,7 +324,7 @@ namespace SymeLor.GeoMarketing.Backend
                 }
             }
             if (lElements.Count == 0) return null;
-            return new GroupElement(legend.Owner, legend.ManagedPage, null, -1, lElements.ToArray(), -1);
+            return new GroupElement((ProjectMember)legend.Owner, legend.ManagedPage, null, -1, lElements.ToArray(), -1);
         }
 
         internal override SymeLor.GeoMarketing.Interfaces.MapLegendTextEditInfo GetTextEditInfo(Drawing.Point layoutPos, SymeLor.GeoMarketing.Backend.MapLegendElement mapLegendElement)

@@ -560,7 +560,7 @@ namespace SymeLor.GeoMarketing.Backend
       // Drawing runs in two passes. First shadow and fill are drawn, then the text, then the
       // outline is drawn on top, so the frame is never hidden by the text.
       drawManager.ClearObject(dmBuffer);
-      drawManager.LayerType = LayerType.LAYOUT;
+      drawManager.LayerType = LayerType.Polygon;
 
       drawManager.InitShadows(1);
       drawManager.SetupShadow(0, _shadow);
@@ -741,7 +741,7 @@ namespace SymeLor.GeoMarketing.Backend
       {
         return;
       }
-      drawManager.LayerType = LayerType.LAYOUT;
+      drawManager.LayerType = LayerType.Polygon;
 
       // ensure drawing style
       ObjectRenderer r = (ObjectRenderer)ml.ActiveRenderer;
@@ -894,7 +894,7 @@ namespace SymeLor.GeoMarketing.Backend
     /// </summary>
     protected internal override void ObjLayer_DrawIndex(DrawManager drawManager, DrawManagerBuffer dmBuffer, LayoutDisplayContext dc, MapLayer ml, int id)
     {
-      drawManager.LayerType = LayerType.LAYOUT;
+      drawManager.LayerType = LayerType.Polygon;
 
       // ensure drawing style
       ObjectRenderer r = (ObjectRenderer)ml.ActiveRenderer;

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 
-using FarPoint.Win.Spread;
 
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;

@@ -4,12 +4,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.Gui.Reporting;
-using SymeLor.GeoMarketing.Api.Reporting;
-using SymeLor.GeoMarketing.Api.Reporting.Extensions;
 using Infragistics.Win.UltraWinToolbars;
-using FarPoint.Win.Spread.CellType;
-using SymeLor.GeoMarketing.Api.Extensions;
 using System.Drawing.Text;
 
 namespace SymeLor.GeoMarketing.QuickStart

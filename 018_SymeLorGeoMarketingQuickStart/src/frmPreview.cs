@@ -10,7 +10,6 @@ using SymeLor.GeoMarketing.Gui;
 using FarPoint.Win.Spread.CellType;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Reporting;
 
 namespace SymeLor.GeoMarketing.QuickStart
 {

@@ -16,7 +16,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 		private PanelManager _panelManager;			//verwaltet die Dialogelemente im unteren Breich des Dialoges
 		private bool _disposed = false;
 		//Daten für die Zuordnung der bestehenden Kartenebenen zu den auf sie anwendbaren Aktualisierungsvorlagen.
-		private LayerUpdateTemplates[] _updateTemplates;
+		private Project.LayerUpdateTemplates[] _updateTemplates;
 		/// <summary>
 		/// One entry per combo layer, in the same sorted order.
 		/// </summary>
@@ -448,7 +448,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 		/// <param name="result">An array of TemplateFile-Arrays. The length of the array is layers.Length. If a layer has no
 		/// update template an array of length 0 is assigned to it. The templates are sorted descending to their version.</param>
 		private static void findTemplatesForUpdate( Layer[] layers, IDictionary<string,string>[] additionalMetaData,
-			TemplateFolder folder, out LayerUpdateTemplates[] result ) {
+			TemplateFolder folder, out Project.LayerUpdateTemplates[] result ) {
 			// Parallel arrays, one slot per layer. Layers without a complete key, language and
 			// version keep null entries and never match a template.
 			List<TemplateFile>[] templatesList = new List<TemplateFile>[layers.Length];
@@ -502,7 +502,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 				}
 			}
 
-			result = new LayerUpdateTemplates[layers.Length];
+			result = new Project.LayerUpdateTemplates[layers.Length];
 			for ( int i3 = 0; i3 < layers.Length; i3++ ) {
 				// Arrays sortieren und absteigend sortieren
 				TemplateFile[] templates = templatesList[i3].ToArray();
@@ -513,7 +513,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 				// den Templates nach absteigender Version sortieren
 				Array.Reverse( templates );
 				// A layer with no matching template gets an empty array, never null.
-				result[i3] = new LayerUpdateTemplates( layers[i3], templates );
+				result[i3] = new Project.LayerUpdateTemplates( layers[i3], templates );
 			}
 		}
 

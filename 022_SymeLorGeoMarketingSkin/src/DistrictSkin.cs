@@ -18,7 +18,7 @@ namespace SymeLor.GeoMarketing.Skin
 	public class DistrictSkin : ISkin
 	{
 		// currently we do not use geomarketing specific strings, that is why we can use an assembly StringTable here
-		public static StringTable StringTable = new StringTable("SymeLor.GeoMarketing.Skin.DistrictSkinStrings", Assembly.GetExecutingAssembly());
+		public static StringTable StringTable = new StringTable("SymeLor.GeoMarketing.Skin.SkinStrings", Assembly.GetExecutingAssembly());
 
 		private DistrictSkinToolbar _RegioSkinToolbar = new DistrictSkinToolbar();
 
@@ -26,7 +26,7 @@ namespace SymeLor.GeoMarketing.Skin
 		static Form _SplashScreen = new frmSplashScreen();
 
 		// called to show the splash screen
-		public void ShowSplashScreen()
+		public void ShowSplashScreen(SplashScreenOptions sso, string culture)
 		{
 			if (_SplashScreen != null)
 			{
@@ -73,7 +73,7 @@ namespace SymeLor.GeoMarketing.Skin
 
 		public System.Drawing.Icon GetApplicationIcon()
 		{
-			return DistrictSkinStrings.ApplicationIcon;
+			return SkinStrings.ApplicationIcon;
 		}
 
 		// if this skin is used on this product this method should be called because only the skin knows which functions are 
@@ -97,6 +97,21 @@ namespace SymeLor.GeoMarketing.Skin
 		public string GetVersionName()
 		{
 			return StringTable.Get("VersionName");
+		}
+
+		public string ApplicationName
+		{
+			get { return AppConfig.ApplicationName; }
+		}
+
+		public string ApplicationAndVersionName
+		{
+			get { return AppConfig.ApplicationAndVersionName; }
+		}
+
+		public string LongApplicationName
+		{
+			get { return AppConfig.LongApplicationName; }
 		}
 	}
 

@@ -68,16 +68,16 @@ namespace SymeLor.GeoMarketing.Skin
 
                 //Help menu
 
-                ICustomTool toolHelp = _HelpMenu.AddTool("SkinHelp", CustomToolType.SubMenu, MenuToolState.All);
+                ICustomTool toolHelp = _HelpMenu.AddTool("SkinHelp", CustomToolType.PopupTool, MenuToolState.All);
                 this.InitTool(toolHelp);
 
-                ICustomTool toolHelpContent = _HelpMenu.AddTool("SkinHelpContent", CustomToolType.Button, MenuToolState.All);
+                ICustomTool toolHelpContent = _HelpMenu.AddTool("SkinHelpContent", CustomToolType.ButtonTool, MenuToolState.All);
                 this.InitTool(toolHelpContent);
 
-                ICustomTool toolHelpAbout = _HelpMenu.AddTool("SkinHelpAbout", CustomToolType.Button, MenuToolState.All);
+                ICustomTool toolHelpAbout = _HelpMenu.AddTool("SkinHelpAbout", CustomToolType.ButtonTool, MenuToolState.All);
                 this.InitTool(toolHelpAbout);
 
-                ICustomTool toolHelpRegister = _HelpMenu.AddTool("SkinHelpRegister", CustomToolType.Button, MenuToolState.All);
+                ICustomTool toolHelpRegister = _HelpMenu.AddTool("SkinHelpRegister", CustomToolType.ButtonTool, MenuToolState.All);
                 this.InitTool(toolHelpRegister);
 
                 // Order in the submenu is content, register, about. This differs from the order
@@ -102,7 +102,7 @@ namespace SymeLor.GeoMarketing.Skin
                 _HelpMenu.EndUpdate();
 
                 // hide the intrinsic help menu
-                IntrinsicMenuController intrinsicHlpController = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.MainMenu);
+                IntrinsicMenuController intrinsicHlpController = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Main);
                 intrinsicHlpController.BeginUpdate();
 
                 // The built-in help entries are hidden from both the menu and the customizer, so
@@ -195,7 +195,7 @@ namespace SymeLor.GeoMarketing.Skin
 
             case "SkinHelpRegister":
                 tool.Text = DistrictSkin.StringTable.Get("tbHelpRegister_Caption");
-                tool.TooltipText = DistrictSkin.StringTable.Get("tbHelpRegister_Tooltip");
+                tool.TooltipText = DistrictSkin.StringTable.Get("tbHelpRegister_ToolTip");
                 tool.Category = DistrictSkin.StringTable.Get("ToolCategory_Help");
                 tool.ToolState = MenuToolState.All;
                 break;

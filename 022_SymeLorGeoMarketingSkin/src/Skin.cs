@@ -22,7 +22,7 @@ namespace SymeLor.GeoMarketing.Skin
             get { return _SkinToolbar.GUID; }
         }
 
-        public void ShowSplashScreen(SplashScreenOptions sso)
+        public void ShowSplashScreen(SplashScreenOptions sso, string culture)
         {
             // A splash screen supplied by the caller replaces the default; null options keep the
             // current one.
@@ -70,6 +70,26 @@ namespace SymeLor.GeoMarketing.Skin
         public void InitializeHelpMenu()
         {
             _SkinToolbar.CreateHelpMenu();
+        }
+
+        public string ApplicationName
+        {
+            get { return AppConfig.ApplicationName; }
+        }
+
+        public string ApplicationAndVersionName
+        {
+            get { return AppConfig.ApplicationAndVersionName; }
+        }
+
+        public string LongApplicationName
+        {
+            get { return AppConfig.LongApplicationName; }
+        }
+
+        public string GetVersionName()
+        {
+            return StringTable.Get("VersionName");
         }
 
         /// <summary>

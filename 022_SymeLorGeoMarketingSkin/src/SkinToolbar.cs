@@ -40,13 +40,13 @@ namespace SymeLor.GeoMarketing.Skin
 
                 // Tools are created once and then placed into the popup, so the same key
                 // identifies a tool both in the menu and in click events.
-                ICustomTool skinHelpTool = _HelpMenu.AddTool("SkinHelp", CustomToolType.Popup, MenuToolState.All);
+                ICustomTool skinHelpTool = _HelpMenu.AddTool("SkinHelp", CustomToolType.PopupTool, MenuToolState.All);
                 InitTool(skinHelpTool);
-                ICustomTool skinHelpContentTool = _HelpMenu.AddTool("SkinHelpContent", CustomToolType.Button, MenuToolState.All);
+                ICustomTool skinHelpContentTool = _HelpMenu.AddTool("SkinHelpContent", CustomToolType.ButtonTool, MenuToolState.All);
                 InitTool(skinHelpContentTool);
-                ICustomTool skinHelpAboutTool = _HelpMenu.AddTool("SkinHelpAbout", CustomToolType.Button, MenuToolState.All);
+                ICustomTool skinHelpAboutTool = _HelpMenu.AddTool("SkinHelpAbout", CustomToolType.ButtonTool, MenuToolState.All);
                 InitTool(skinHelpAboutTool);
-                ICustomTool skinHelpRegisterTool = _HelpMenu.AddTool("SkinHelpRegister", CustomToolType.Button, MenuToolState.All);
+                ICustomTool skinHelpRegisterTool = _HelpMenu.AddTool("SkinHelpRegister", CustomToolType.ButtonTool, MenuToolState.All);
                 InitTool(skinHelpRegisterTool);
 
                 skinHelpTool.AddTool(skinHelpContentTool);
@@ -70,7 +70,7 @@ namespace SymeLor.GeoMarketing.Skin
 
                 // The built-in help tools are hidden both in the menu and in the customizer, so
                 // users cannot restore them alongside the skin's entries.
-                IntrinsicMenuController regioAnimatorMenu = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.MainMenu);
+                IntrinsicMenuController regioAnimatorMenu = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Main);
                 regioAnimatorMenu.BeginUpdate();
 
                 regioAnimatorMenu.SetToolVisible("Help", false);
@@ -143,7 +143,7 @@ namespace SymeLor.GeoMarketing.Skin
                     break;
                 case "SkinHelpRegister":
                     tool.Text = Skin.StringTable.Get("tbHelpRegister_Caption");
-                    tool.TooltipText = Skin.StringTable.Get("tbHelpRegister_Tooltip");
+                    tool.TooltipText = Skin.StringTable.Get("tbHelpRegister_ToolTip");
                     tool.Category = Skin.StringTable.Get("ToolCategory_Help");
                     tool.ToolState = MenuToolState.All;
                     break;

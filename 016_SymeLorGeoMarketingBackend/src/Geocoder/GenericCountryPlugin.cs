@@ -342,7 +342,28 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
 			AfterWord, //just after a word char
 			AfterSpace, //just after a space
 			AfterDash, //just after a dash
-			AfterSlash //just after a slash
+			AfterSlash, //just after a slash
+
+			// Names the character filters of the country plug-ins use for the same states.
+			Init = Start,
+			Initial = Start,
+			NonWord = Start,
+			Space = Start,
+			InWord = AfterWord,
+			Word = AfterWord,
+			WordPart = AfterWord,
+			Char = AfterWord,
+			InBeginWord = AfterSpace,
+			Blank = AfterSpace,
+			Whitespace = AfterSpace,
+			Char2 = AfterSpace,
+			InSuperSeparatedWord = AfterDash,
+			Dash = AfterDash,
+			WhitespaceDash = AfterDash,
+			CharMinus = AfterDash,
+			Slash = AfterSlash,
+			Postbox = AfterSlash,
+			Space2 = AfterSlash
 		}
 
 		public virtual int GetNonFuzzyLength()

@@ -50,10 +50,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             FontDescription fd = legend.GetFont(LegendTextStyle.Single);
             // PDF output has no geo scale of its own, so a geo-fixed font size is converted to
             // layout units before drawing.
-            if (fd.Fixation == SizeFixationType.ToGeo)
+            if (fd.Fixation == SizeFixationType.Geo)
             {
                 fd.Size = (float)map.GeoToLayout(fd.Size);
-                fd.Fixation = SizeFixationType.ToLayout;
+                fd.Fixation = SizeFixationType.Layout;
             }
 
             _renderer.DrawLegendSizeIllustration(legend, map, igraphics, fileBuffer,

@@ -96,7 +96,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             _data.MaxDistanceInKm = XmlTools.ParseFloatAttribute(element, "cutDistance", 1);
             _data.ColumnID = XmlTools.ParseIntAttribute(element, "columnId", -1);
-            _data.BoundInclusionMode = XmlTools.ParseEnumAttribute<BoundInclusionMode>(element, "boundType", BoundInclusionMode.LowerBoundInclusive);
+            _data.BoundInclusionMode = XmlTools.ParseEnumAttribute<BoundInclusionMode>(element, "boundType", BoundInclusionMode.IncludeLower);
 
             List<CategoryRange> ranges = new List<CategoryRange>();
             List<string> descriptions = new List<string>();
@@ -140,7 +140,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             foreach (ILayerRenderer ilr in _mapLayer.Renderers)
             {
                 IBackendRenderer br = (IBackendRenderer)ilr;
-                if (br.Type == (int)TypeCode.INDIVIDUAL)
+                if (br.Type == (int)BuiltinLayerRendererType.IndividualRenderer)
                 {
                     _objectRenderer = (IndividualRenderer)br;
                     break;
@@ -176,7 +176,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 foreach (ILayerRenderer ilr in _mapLayer.Renderers)
                 {
                     IBackendRenderer br = (IBackendRenderer)ilr;
-                    if (br.Type == (int)TypeCode.INDIVIDUAL)
+                    if (br.Type == (int)BuiltinLayerRendererType.IndividualRenderer)
                     {
                         _objectRenderer = (IndividualRenderer)br;
                         break;
@@ -199,7 +199,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             double cutDistanceInM = (double)_data.MaxDistanceInKm;
             cutDistanceInM = Math.Min(20000.0, cutDistanceInM); 
 
-            drawManager.LayerType = LayerType.AREA;
+            drawManager.LayerType = LayerType.Polygon;
             // From here on, drawing goes to the area layer. LayerType is switched back to ACTUAL
             // before the object symbols are drawn on top.
             int[] actualIndices = _layer.GetOverlappingUnsortedIndices_Impl(geoBox);
@@ -411,7 +411,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
 
 
-            drawManager.LayerType = LayerType.ACTUAL;
+            drawManager.LayerType = LayerType.Polygon;
             // Object symbols are drawn last, over the surface, and only when an individual
             // renderer exists.
             if (_data.DrawObjects && _objectRenderer != null)
@@ -702,10 +702,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 // against the bounds depends on the inclusion mode.
                 switch (_data.BoundInclusionMode)
                 {
-                    case BoundInclusionMode.InclusiveInclusive:
-                    case BoundInclusionMode.LowerBoundInclusive:
-                    case BoundInclusionMode.UpperBoundInclusive:
-                    case BoundInclusionMode.ExclusiveExclusive:
+                    case BoundInclusionMode.IncludeLower | BoundInclusionMode.IncludeUpper:
+                    case BoundInclusionMode.IncludeLower:
+                    case BoundInclusionMode.IncludeUpper:
+                    case (BoundInclusionMode)0:
                         if ((decimal)val1 >= upperBound) continue;
                         if ((decimal)val2 < lowerBound && (decimal)val3 < lowerBound) continue;
                         break;
@@ -2305,7 +2305,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
          DrawManagerBuffer dmBuffer, int safeGeoDistance,
          bool toggle)
         {
-            if (_layer.Type != LayerType.ACTUAL) return;
+            if (_layer.Type != LayerType.Polygon) return;
             // The clip box is widened by the draw offset, so markers near the view edge are still
             // checked.
             RectF layoutBox = drawManager.Transformation.ApplyForward(drawManager.Projection.Project(geoBox), true);
@@ -2348,7 +2348,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
              List<int> mapping, bool visible)
         {
             if (!_data.DrawObjects) return;
-            if (_layer.Type != LayerType.ACTUAL) return;
+            if (_layer.Type != LayerType.Polygon) return;
             RectF layoutBox = drawManager.Transformation.ApplyForward(
                                 drawManager.Projection.Project(geoBox), true);
             RECTANGLE offset = GetMaxDrawOffset(drawManager.SkinItem,
@@ -2401,7 +2401,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         bool testInvisibleObjects)
         {
             if (!_data.DrawObjects) return;
-            if (_layer.Type != LayerType.ACTUAL) return;
+            if (_layer.Type != LayerType.Polygon) return;
 
             for (int i = 0; i < _layer.PhysicalObjectCount_Impl; ++i)
             {
@@ -2974,7 +2974,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     foreach (ILayerRenderer ilr in _mapLayer.Renderers)
                     {
                         IBackendRenderer br = (IBackendRenderer)ilr;
-                        if (br.Type == (int)TypeCode.INDIVIDUAL)
+                        if (br.Type == (int)BuiltinLayerRendererType.IndividualRenderer)
                         {
                             _objectRenderer = (IndividualRenderer)br;
                             break;
@@ -2995,7 +2995,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 foreach (ILayerRenderer ilr in _mapLayer.Renderers)
                 {
                     IBackendRenderer br = (IBackendRenderer)ilr;
-                    if (br.Type == (int)TypeCode.INDIVIDUAL)
+                    if (br.Type == (int)BuiltinLayerRendererType.IndividualRenderer)
                     {
                         _objectRenderer = (IndividualRenderer)br;
                         break;
@@ -3090,7 +3090,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
         public ushort Type
         {
-            get { return (int)TypeCode.DELAUNAY; }
+            get { return (int)BuiltinLayerRendererType.DelaunayRenderer; }
         }
         public object GetParameter(string paramKey, params object[] keys)
         {
@@ -3374,7 +3374,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         {
             get
             {
-                if (_data.DrawObjects && _layer.Type == LayerType.ACTUAL)
+                if (_data.DrawObjects && _layer.Type == LayerType.Polygon)
                 {
                     return true;
                 }

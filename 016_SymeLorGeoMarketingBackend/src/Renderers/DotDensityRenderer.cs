@@ -175,7 +175,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			// renderer, and it stays null if there is none.
 			foreach (ILayerRenderer ilr in _mapLayer.Renderers) {
 				irr = (IBackendRenderer) ilr;
-				if (irr.Type == (ushort) BackgroundRendererType.Individual) {
+				if (irr.Type == (ushort) BuiltinLayerRendererType.IndividualRenderer) {
 					_objectRenderer = (IndividualRenderer)irr;
 					break;
 				}
@@ -297,14 +297,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		{
 			//First we're drawing the surrounding (minus holes) of all regarded objects
 			if (_data.DrawObjects && _objectRenderer != null) {
-				if (_layer.Type == LayerType.Geometric && !_data.DrawTransparent)
+				if (_layer.Type == LayerType.Polygon && !_data.DrawTransparent)
 					_objectRenderer.Draw(geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices);
 				else
 					_objectRenderer.DrawTransparent(geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices);
 			}
 
 			//Now we can render the dots
-			if (_layer.Type != LayerType.Geometric)
+			if (_layer.Type != LayerType.Polygon)
 				return;
 
 			//Generate the renderBuffer
@@ -331,7 +331,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			BrushDescription bd = BrushDescription.CreateDefault();
 			bd.Foreground = _data.DotColor;
 			drawManager.SetupBrush(0, bd);
-			drawManager.LayerType = LayerType.Geometric;
+			drawManager.LayerType = LayerType.Polygon;
 
 			//Iterate over all objects (both tile and normal storage)
 			int numTiles = 0;
@@ -893,7 +893,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		/// </summary>
 		public ushort Type
 		{
-			get { return (ushort) BackgroundRendererType.DotDensity; }
+			get { return (ushort) BuiltinLayerRendererType.DotDensityRenderer; }
 		}
 
 		/// <summary>
@@ -1532,7 +1532,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			{
 				// Outlines use pens on every layer type except labels, but only when object
 				// drawing is on.
-				if (_layer.Type != LayerType.Labels && _data.DrawObjects)
+				if (_layer.Type != LayerType.Point && _data.DrawObjects)
 					return true;
 				return false;
 			}
@@ -1547,7 +1547,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			{
 				// Brushes matter only for the filled outline draw, which is the same condition
 				// Draw uses to call the non-transparent path.
-				if (_layer.Type == LayerType.Geometric && _data.DrawObjects && !_data.DrawTransparent)
+				if (_layer.Type == LayerType.Polygon && _data.DrawObjects && !_data.DrawTransparent)
 					return true;
 				return false;
 			}

@@ -3,6 +3,7 @@ using Infragistics.Documents.Reports.Graphics;
 using Infragistics.Documents.Reports.Utils;
 using System;
 using System.Drawing;
+using Color = System.Drawing.Color;
 
 namespace SymeLor.GeoMarketing.Backend.Renderers
 {
@@ -56,7 +57,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			// layout paths all use this same placement.
 			SymeLor.GeoMarketing.Shared.RECTANGLE rect = this.GetFinalPosition(legend, StringAlignment.Center, StringAlignment.Near);
 
-			drawManager.LayerType = SymeLor.GeoMarketing.Shared.LayerType.Background;
+			drawManager.LayerType = SymeLor.GeoMarketing.Shared.LayerType.Polygon;
 			// One brush slot is enough: DrawObject below picks brush 0 and passes -1 for the other
 			// indexes.
 			drawManager.InitBrushes(1);
@@ -93,7 +94,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		public override LayoutElement ConvertToLayoutElement(MapLegendElement legend)
 		{
             SymeLor.GeoMarketing.Shared.RECTANGLE rect = this.GetFinalPosition(legend, StringAlignment.Center, StringAlignment.Near);
-			var el = new EllipseElement(legend.Owner, legend.ManagedPage, null, -1, rect, -1);
+			var el = new EllipseElement((ProjectMember)legend.Owner, legend.ManagedPage, null, -1, rect, -1);
 
 			var descBrush = SymeLor.GeoMarketing.Shared.BrushDescription.CreateDefault();
 			descBrush.Foreground = _color;

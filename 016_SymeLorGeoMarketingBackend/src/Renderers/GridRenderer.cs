@@ -118,7 +118,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			_data.Height = XmlTools.ParseFloatAttribute(element, "height", 0.0f);
 			_data.DrawEmptyCells = XmlTools.ParseBooleanAttribute(element, "drawEmptyCells", false);
 			_data.DrawOutlines = XmlTools.ParseBooleanAttribute(element, "drawGridLines", true);
-			_data.BoundInclusionMode = XmlTools.ParseEnumAttribute<BoundInclusionMode>(element, "boundType", BoundInclusionMode.LessEqual);
+			_data.BoundInclusionMode = XmlTools.ParseEnumAttribute<BoundInclusionMode>(element, "boundType", BoundInclusionMode.LessEqThan);
 			
 			List<CategoryRange> range = new List<CategoryRange>();
 			List<string> captions = new List<string>();
@@ -610,7 +610,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		{			
 			if (x < 0)
 			{
-				if (_data.GridProjectionMode == GridProjectionMode.TPS)
+				if (_data.GridProjectionMode == GridProjectionMode.ThinPlateSpline)
 					return GridAt(0, y);
 				else
 					return 0.0f;
@@ -618,7 +618,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 			if (y < 0)
 			{
-				if (_data.GridProjectionMode == GridProjectionMode.TPS)
+				if (_data.GridProjectionMode == GridProjectionMode.ThinPlateSpline)
 					return GridAt(x, 0);
 				else
 					return 0.0f;
@@ -626,7 +626,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 			if (x >= _cachedGrid.GetLength(0))
 			{
-				if (_data.GridProjectionMode == GridProjectionMode.TPS)
+				if (_data.GridProjectionMode == GridProjectionMode.ThinPlateSpline)
 					return GridAt(_cachedGrid.GetLength(0) - 1, y);
 				else
 					return 0.0f;
@@ -634,7 +634,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 			if (y >= _cachedGrid.GetLength(1))
 			{
-				if (_data.GridProjectionMode == GridProjectionMode.TPS)
+				if (_data.GridProjectionMode == GridProjectionMode.ThinPlateSpline)
 					return GridAt(x, _cachedGrid.GetLength(1) - 1);
 				else
 					return 0.0f;
@@ -906,15 +906,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             prefix = column.Prefix;
                             suffix = column.Suffix;
 							switch (column.Type) {
-								case ColumnType.TT_Real:
-								case ColumnType.TT_Integer:
+								case ColumnType.FloatingPoint:
+								case ColumnType.Integer:
 									if (column.ShowThousandSeparator)
 										captionFormat = "{0:n4}";
 									else
 										captionFormat = "{0:f4}";
 									break;
-								case ColumnType.TT_Decimal:
-								case ColumnType.TT_Money:
+								case ColumnType.Decimal:
 									if (column.ShowThousandSeparator)
 										captionFormat = "{0:n" + (column.DecimalPlaces + 2) + "}";
 									else
@@ -943,20 +942,20 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						{
 							switch (data.Categories[i].InclusionMode)
 							{
-								case BoundInclusionMode.Less:
+								case BoundInclusionMode.LessThan:
 									data.CategoryCaptions[i] = "< # " + prefix + string.Format(captionFormat, (float)data.Categories[i].UpperBound) + suffix;
 									break;
-								case BoundInclusionMode.Greater_Less:
+								case BoundInclusionMode.GreaterThan:
 									data.CategoryCaptions[i] = "> # " + prefix + string.Format(captionFormat, (float)data.Categories[i].LowerBound) + suffix;
 									break;
-								case BoundInclusionMode.LessEqual:
+								case BoundInclusionMode.LessEqThan:
 									data.CategoryCaptions[i] = "≤ # " + prefix + string.Format(captionFormat, (float)data.Categories[i].UpperBound) + suffix;
 									break;
-								case BoundInclusionMode.GreaterEqual_Less_Greater:
+								case BoundInclusionMode.GreaterEqAndLessThan:
 									data.CategoryCaptions[i] = "≥ # " + prefix + string.Format(captionFormat, (float)data.Categories[i].LowerBound) + suffix +
 										" # - # < # " + prefix + string.Format(captionFormat, (float)data.Categories[i].UpperBound) + suffix;
 									break;
-								case BoundInclusionMode.Greater_LessEqual_Greater:
+								case BoundInclusionMode.GreaterAndLessEqThan:
 									data.CategoryCaptions[i] = "> # " + prefix + string.Format(captionFormat, (float)data.Categories[i].LowerBound) + suffix +
 										" # - # ≤ # " + prefix + string.Format(captionFormat, (float)data.Categories[i].UpperBound) + suffix;
 									break;
@@ -1067,10 +1066,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				case PartitionType.EqualDistance:
 					CreateEqualDistancePartition(reply.Categories, gridStatus);
 					break;
-				case PartitionType.EqualCount:
+				case PartitionType.EqualNumber:
 					CreateEqualCountPartition(reply.Categories, gridStatus);
 					break;
-				case PartitionType.Jenks:
+				case PartitionType.NaturalBreaks:
 					CreateNaturalBreaksPartition(reply.Categories, gridStatus);
 					break;
 				case PartitionType.Logarithmic:
@@ -2139,7 +2138,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				case GridProjectionMode.CircleBuffer:
 					FillGrid_CircleBuffer(_mapLayer.Map.Projection, changeRect, borderSize, gridStatus);
 					break;
-				case GridProjectionMode.TPS:
+				case GridProjectionMode.ThinPlateSpline:
 					FillGrid_ThinPlateSpline(_mapLayer.Map.Projection, changeRect, gridStatus);
 					break;
 			}
@@ -2351,7 +2350,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case GridProjectionMode.CircleBuffer:
 						FillGrid_CircleBuffer(_mapLayer.Map.Projection, changeRect, borderSize, gridStatus);
 						break;
-					case GridProjectionMode.TPS:
+					case GridProjectionMode.ThinPlateSpline:
 						FillGrid_ThinPlateSpline(_mapLayer.Map.Projection, changeRect, gridStatus);
 						break;
 				}
@@ -2506,7 +2505,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				objBox = new RectF(float.PositiveInfinity, float.NegativeInfinity, float.NegativeInfinity, float.PositiveInfinity);
 				for (int j = 0; j < obj.PartCount; j++)
 				{
-					polys[j] = projection.Project(obj.GetCoords(j));
+					polys[j] = projection.Project(obj.GetCoords(j), (PointF[])null);
 	                objectBoxes[j] = new RectF(float.PositiveInfinity, float.NegativeInfinity, float.NegativeInfinity, float.PositiveInfinity);
 					for (int k = 0; k < polys[j].Length; k++)
 						objectBoxes[j] = objectBoxes[j].AddL(polys[j][k]);
@@ -2681,7 +2680,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				objBox = new RectF(float.PositiveInfinity, float.NegativeInfinity, float.NegativeInfinity, float.PositiveInfinity);
 				for (int j = 0; j < obj.PartCount; j++)
 				{
-					polys[j] = projection.Project(obj.GetCoords(j));
+					polys[j] = projection.Project(obj.GetCoords(j), (PointF[])null);
 					for (int k = 0; k < polys[j].Length; k++)
 						objBox = objBox.AddL(polys[j][k]);
 				}
@@ -2806,7 +2805,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		
 		private unsafe void FillGrid_AddUpOverlapping(IProjection projection, RECTANGLE changeRect, GridStatus gridStatus)
 		{
-			if (_layer.Type != LayerType.Line && _layer.Type != LayerType.Text)
+			if (_layer.Type != LayerType.Line && _layer.Type != LayerType.Point)
 				return;
 
 			RectF root = new RectF(
@@ -2844,7 +2843,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							sizeof(RGX_BlockHeader) + rgx_tileDesc.Offset, 
 							rgx_tileDesc.ObjectCount);
 					break;
-						case LayerType.Text:
+						case LayerType.Point:
 						FillGrid_AddUpOverlappingPoints(
 							projection, 
 							changeRect, 
@@ -2864,7 +2863,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case LayerType.Line:
 						FillGrid_AddUpOverlappingLines(projection, changeRect, gridStatus, _layer.GeodataBlockOffset, sizeof(RGX_BlockHeader), _layer.LogicalObjectCount_Impl);
 						break;
-					case LayerType.Text:
+					case LayerType.Point:
 						FillGrid_AddUpOverlappingPoints(projection, changeRect, gridStatus, _layer.GeodataBlockOffset, sizeof(RGX_BlockHeader), _layer.LogicalObjectCount_Impl);
 						break;
 				}
@@ -2890,7 +2889,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				gridStatus.Origin.Y + changeRect.Top * gridStatus.StepSize.Height,
 				gridStatus.Origin.X + changeRect.Right * gridStatus.StepSize.Width,
 				gridStatus.Origin.Y + changeRect.Bottom * gridStatus.StepSize.Height);
-			ClippedAreaHelper helper = new ClippedAreaHelper(true);
+			ClippedAreaHelper helper = new ClippedAreaHelper(true, null);
 			double cellCorrection = gridStatus.StepSize.Width * gridStatus.StepSize.Height;
 			for (int l = 0; l < count; l++)
 			{
@@ -2920,7 +2919,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				RectF objBox = new RectF(float.PositiveInfinity, float.NegativeInfinity, float.NegativeInfinity, float.PositiveInfinity);
 				for (int j = 0; j < obj.PartCount; j++)
 				{
-					polys[j] = projection.Project(obj.GetCoords(j));
+					polys[j] = projection.Project(obj.GetCoords(j), (PointF[])null);
 	                objectBoxes[j] = new RectF(float.PositiveInfinity, float.NegativeInfinity, float.NegativeInfinity, float.PositiveInfinity);
 					for (int k = 0; k < polys[j].Length; k++)
 						objectBoxes[j] = objectBoxes[j].AddL(polys[j][k]);
@@ -3020,7 +3019,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				gridStatus.Origin.Y + changeRect.Top * gridStatus.StepSize.Height,
 				gridStatus.Origin.X + changeRect.Right * gridStatus.StepSize.Width,
 				gridStatus.Origin.Y + changeRect.Bottom * gridStatus.StepSize.Height);
-			ClippedAreaHelper helper = new ClippedAreaHelper(false);
+			ClippedAreaHelper helper = new ClippedAreaHelper(false, null);
 			for (int l = 0; l < count; l++)
 			{
 				proj.ReadTo(blockAddress, offset, &rgx_geoHeader, sizeof(RGX_GeoObjectHeader), _layer.Key);
@@ -3050,7 +3049,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				float lineLength = 0;
 				for (int j = 0; j < obj.PartCount; j++)
 				{
-					polys[j] = projection.Project(obj.GetCoords(j));
+					polys[j] = projection.Project(obj.GetCoords(j), (PointF[])null);
 	                objectBoxes[j] = new RectF(float.PositiveInfinity, float.NegativeInfinity, float.NegativeInfinity, float.PositiveInfinity);
 					for (int k = 0; k < polys[j].Length; k++)
 					{
@@ -3197,7 +3196,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		
 		private unsafe void FillGrid_ProportionalSum(IProjection projection, RECTANGLE changeRect, GridStatus gridStatus)
 		{
-			if (_layer.Type != LayerType.Polygon && _layer.Type != LayerType.Line && _layer.Type != LayerType.Text)
+			if (_layer.Type != LayerType.Polygon && _layer.Type != LayerType.Line && _layer.Type != LayerType.Point)
 				return;
 			
 			RectF root = new RectF(gridStatus.Origin.X + changeRect.Left * gridStatus.StepSize.Width,
@@ -3243,7 +3242,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							sizeof(RGX_BlockHeader) + rgx_tileDesc.Offset, 
 							rgx_tileDesc.ObjectCount);
 					break;
-						case LayerType.Text:
+						case LayerType.Point:
 						FillGrid_ProportionalSumPoints(
 							projection, 
 							changeRect, 
@@ -3266,7 +3265,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case LayerType.Line:
 						FillGrid_ProportionalSumLines(projection, changeRect, gridStatus, _layer.GeodataBlockOffset, sizeof(RGX_BlockHeader), _layer.LogicalObjectCount_Impl);
 						break;
-					case LayerType.Text:
+					case LayerType.Point:
 						FillGrid_ProportionalSumPoints(projection, changeRect, gridStatus, _layer.GeodataBlockOffset, sizeof(RGX_BlockHeader), _layer.LogicalObjectCount_Impl);
 						break;
 				}
@@ -3373,7 +3372,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		/// <param name="gridStatus">A reference to an object containing all the necessary data about the grid.</param>
 		private unsafe void FillGrid_CircleBuffer(IProjection projection, RECTANGLE changeRect, int borderSize, GridStatus gridStatus)
 		{
-			if (_layer.Type != LayerType.Text)
+			if (_layer.Type != LayerType.Point)
 				return;
 				
 			RectF root = new RectF(gridStatus.Origin.X + (changeRect.Left - borderSize) * gridStatus.StepSize.Width,
@@ -3421,7 +3420,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		/// </summary>
 		private void FillGrid_ThinPlateSpline(IProjection projection, RECTANGLE changeRect, GridStatus gridStatus)
 		{
-			if (_layer.Type != LayerType.Text)
+			if (_layer.Type != LayerType.Point)
 				return;
 				
 			Column column = (Column)_layer.GetColumnByID(gridStatus.ColumnID);
@@ -3589,7 +3588,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case GridProjectionMode.CircleBuffer:
 						FillGrid_CircleBuffer(_mapLayer.Map.Projection, changeRect, borderSize, gridStatus);
 						break;
-					case GridProjectionMode.TPS:
+					case GridProjectionMode.ThinPlateSpline:
 						FillGrid_ThinPlateSpline(_mapLayer.Map.Projection, changeRect, gridStatus);
 						break;
 				}
@@ -3805,15 +3804,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 prefix = column.Prefix;
                 suffix = column.Suffix;
 				switch (column.Type) {
-					case ColumnType.TT_Real:
-					case ColumnType.TT_Integer:
+					case ColumnType.FloatingPoint:
+					case ColumnType.Integer:
 						if (column.ShowThousandSeparator)
 							captionFormat = "{0:n4}";
 						else
 							captionFormat = "{0:f4}";
 						break;
-					case ColumnType.TT_Decimal:
-					case ColumnType.TT_Money:
+					case ColumnType.Decimal:
 						if (column.ShowThousandSeparator)
 							captionFormat = "{0:n" + (column.DecimalPlaces + 2) + "}";
 						else
@@ -3835,20 +3833,20 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			{
 				switch (_data.Categories[i].InclusionMode)
 				{
-					case BoundInclusionMode.Less:
+					case BoundInclusionMode.LessThan:
 						_data.CategoryCaptions[i] = "< # " + prefix + string.Format(captionFormat, (float)_data.Categories[i].UpperBound) + suffix;
 						break;
-					case BoundInclusionMode.Greater_Less:
+					case BoundInclusionMode.GreaterThan:
 						_data.CategoryCaptions[i] = "> # " + prefix + string.Format(captionFormat, (float)_data.Categories[i].LowerBound) + suffix;
 						break;
-					case BoundInclusionMode.LessEqual:
+					case BoundInclusionMode.LessEqThan:
 						_data.CategoryCaptions[i] = "≤ # " + prefix + string.Format(captionFormat, (float)_data.Categories[i].UpperBound) + suffix;
 						break;
-					case BoundInclusionMode.GreaterEqual_Less_Greater:
+					case BoundInclusionMode.GreaterEqAndLessThan:
 						_data.CategoryCaptions[i] = "≥ # " + prefix + string.Format(captionFormat, (float)_data.Categories[i].LowerBound) + suffix + " # - # < # " +
 							prefix + string.Format(captionFormat, (float)_data.Categories[i].UpperBound) + suffix;
 						break;
-					case BoundInclusionMode.Greater_LessEqual_Greater:
+					case BoundInclusionMode.GreaterAndLessEqThan:
 						_data.CategoryCaptions[i] = "> # " + prefix + string.Format(captionFormat, (float)_data.Categories[i].LowerBound) + suffix + " # - # ≤ # " +
 							prefix + string.Format(captionFormat, (float)_data.Categories[i].UpperBound) + suffix;
 						break;
@@ -4235,7 +4233,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		public virtual ushort GetMinimumVersion(bool keepLow)
 		{
 			// TPS grids need a newer minimum file format than the other modes.
-			if (_data.GridProjectionMode == GridProjectionMode.TPS)
+			if (_data.GridProjectionMode == GridProjectionMode.ThinPlateSpline)
 				return 2816;
 			return 256;
 		}

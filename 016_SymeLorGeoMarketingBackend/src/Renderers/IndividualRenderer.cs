@@ -227,7 +227,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 switch (_layer.Type)
                 {
                     // Polygons use a fill and an outline, so both brush and pen blocks exist.
-                    case LayerType.ltPolygonLayer:
+                    case LayerType.Polygon:
                         _brushRefOffset = _owner.Project.AllocateBlock(Tools.GetIntKey(_owner.Key), initialOffsetSize);
                         _penRefOffset = _owner.Project.AllocateBlock(Tools.GetIntKey(_owner.Key), initialOffsetSize);
                         _symbolRefOffset = -1;
@@ -248,7 +248,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         break;
 
                     // Lines need only pens.
-                    case LayerType.ltLineLayer:
+                    case LayerType.Line:
                         _penRefOffset = _owner.Project.AllocateBlock(Tools.GetIntKey(_owner.Key), initialOffsetSize);
                         _brushRefOffset = _symbolRefOffset = -1;
                         for (int i = 0; i < _layer.ObjectCountHint; ++i)
@@ -262,7 +262,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         break;
 
                     // Points need only symbols.
-                    case LayerType.ltPointLayer:
+                    case LayerType.Point:
                         _symbolRefOffset = _owner.Project.AllocateBlock(Tools.GetIntKey(_owner.Key), initialOffsetSize);
                         _brushRefOffset = _penRefOffset = -1;
                         for (int i = 0; i < _layer.ObjectCountHint; ++i)
@@ -1137,7 +1137,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     // that scale with the map. A geo-scaled pen without a map layer keeps width 0.
                     if( pd.Size == 0f && scale > 1f )
                     {
-                        if( pd.Fixation == SizeFixationType.Fixed )
+                        if( pd.Fixation == SizeFixationType.Layout )
                             pd.Size = (float)UnitConverter.PointToLayoutUnits( 1.0 );
                         else if( _mapLayer != null )
                             pd.Size = (float)_mapLayer.Map.LayoutToGeo( UnitConverter.PointToLayoutUnits( 1.0 ) );
@@ -1175,7 +1175,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         PenDescription pd = GetPenDescription( oldVal ); // struct copy
                         if( pd.Size == 0f && scale > 1f )
                         {
-                            if( pd.Fixation == SizeFixationType.Fixed )
+                            if( pd.Fixation == SizeFixationType.Layout )
                                 pd.Size = (float)UnitConverter.PointToLayoutUnits( 1.0 );
                             else if( _mapLayer != null )
                                 pd.Size = (float)_mapLayer.Map.LayoutToGeo( UnitConverter.PointToLayoutUnits( 1.0 ) );
@@ -1204,7 +1204,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 PenDescription pd = GetPenDescription( oldVal ); // struct copy
                 if( pd.Size == 0f && scale > 1f )
                 {
-                    if( pd.Fixation == SizeFixationType.Fixed )
+                    if( pd.Fixation == SizeFixationType.Layout )
                         pd.Size = (float)UnitConverter.PointToLayoutUnits( 1.0 );
                     else if( _mapLayer != null )
                         pd.Size = (float)_mapLayer.Map.LayoutToGeo( UnitConverter.PointToLayoutUnits( 1.0 ) );
@@ -1638,7 +1638,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         /// </summary>
         unsafe void SetMultibrush( BrushDescription[] brushes, bool allObjects, Transaction ta )
         {
-            if( _layer.Type != LayerType.ltPolygonLayer )
+            if( _layer.Type != LayerType.Polygon )
                 return;
             if( brushes.Length == 0 )
                 return;
@@ -2256,7 +2256,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             newSD.Color = color;
             // Size 1 with proportional fixation gives every silhouette symbol the same size.
             newSD.Size = 1;
-            newSD.Fixation = SizeFixationType.Proportional;
+            newSD.Fixation = SizeFixationType.Pixel;
             for( int i = 0; i < sds.Count; ++i )
                 dm.SetupSymbol( i, newSD, _owner.Project );
         }
@@ -2273,7 +2273,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         {
             // Transparent polygons still draw their outlines through DrawTransparent. Other layer
             // types ignore the flag here.
-            if( _transparent && _layer.Type == LayerType.ltPolygonLayer )
+            if( _transparent && _layer.Type == LayerType.Polygon )
             {
                 DrawTransparent( geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices );
                 return;
@@ -2283,7 +2283,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
         public void DrawTransparent( BoundingBox geoBox, DrawManager drawManager, DrawManagerBuffer dmBuffer, int safeGeoDistance, int[] sortedIndices )
         {
-            if( _layer.Type != LayerType.ltPolygonLayer )
+            if( _layer.Type != LayerType.Polygon )
             {
                 Draw( geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices );
                 return;
@@ -2308,7 +2308,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             BoundingBox geoBox = BoundingBox.CreateWholeEarth();
             switch( _layer.Type )
             {
-                case LayerType.ltPolygonLayer:
+                case LayerType.Polygon:
                     InitBrushes_Silhouette( drawManager, color );
                     InitPens_Silhouette( drawManager, lineColor );
                     if( _layer.Segmented )
@@ -2316,11 +2316,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     else
                         DrawPolygons( _layer.GeodataBlockOffset, _layer.GeoIndexBlockOffset, geoBox, drawManager, dmBuffer, safeGeoDistance, true, 1, null );
                     break;
-                case LayerType.ltLineLayer:
+                case LayerType.Line:
                     InitPens_Silhouette( drawManager, lineColor );
                     DrawLines( _layer.GeodataBlockOffset, _layer.GeoIndexBlockOffset, geoBox, drawManager, dmBuffer, safeGeoDistance, 1, null );
                     break;
-                case LayerType.ltPointLayer:
+                case LayerType.Point:
                     InitSymbols_Silhouette( drawManager, color );
                     DrawPoints( _layer.GeodataBlockOffset, _layer.GeoIndexBlockOffset, geoBox, drawManager, safeGeoDistance, true, null );
                     break;
@@ -2486,7 +2486,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             if( hint != null )
             {
-                if( _layer.Type == LayerType.ltPolygonLayer )
+                if( _layer.Type == LayerType.Polygon )
                 {
                     // Renumbers the last-used index the same way export compacts the style list:
                     // each unused index at or below it lowers it by one. Example: last brush 3
@@ -2497,7 +2497,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             data.LastBrushUsed--;
                     }
                 }
-                if( _layer.Type != LayerType.ltPointLayer )
+                if( _layer.Type != LayerType.Point )
                 {
                     for( int i = _lastPenUsed; i >= 0; --i )
                     {
@@ -2706,7 +2706,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             ExportHints hint = new ExportHints();
             switch( _layer.Type )
             {
-                case LayerType.ltPolygonLayer:
+                case LayerType.Polygon:
                     // The last-used style is always kept so it survives the renumbering.
                     if( _lastBrushUsed >= 0 && _lastBrushUsed < _brushes.Count )
                         hint.usedBrushes[_lastBrushUsed] = true;
@@ -2724,7 +2724,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             hint.usedPens[pid] = true;
                     }
                     break;
-                case LayerType.ltLineLayer:
+                case LayerType.Line:
                     if( _lastPenUsed >= 0 && _lastPenUsed < _pens.Count )
                         hint.usedPens[_lastPenUsed] = true;
                     for( int i = 0; i < _layer.PhysicalObjectCount_Impl; ++i )
@@ -2736,7 +2736,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             hint.usedPens[pid] = true;
                     }
                     break;
-                case LayerType.ltPointLayer:
+                case LayerType.Point:
                     if( _lastSymbolUsed >= 0 && _lastSymbolUsed < _symbols.Count )
                         hint.usedSymbols[_lastSymbolUsed] = true;
                     for( int i = 0; i < _layer.PhysicalObjectCount_Impl; ++i )
@@ -2751,7 +2751,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
             exportHints = hint;
             // Only point layers have resources to export.
-            if( _layer.Type != LayerType.ltPointLayer )
+            if( _layer.Type != LayerType.Point )
                 return; // that's all
             if( destination == null )
                 return;
@@ -3112,7 +3112,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         public override void GetUsedResources( Dictionary<string, bool> usedResourceKeys )
         {
             // Only point layers reference external resources.
-            if( _layer.Type != LayerType.ltPointLayer )
+            if( _layer.Type != LayerType.Point )
                 return;
 
             // find all used symbols
@@ -3423,7 +3423,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             switch( _layer.Type )
             {
-                case LayerType.ltPolygonLayer:
+                case LayerType.Polygon:
 
                     // Transparent or invisible fills make the legend show the outline pen. When
                     // the outline is invisible too, there is no entry.
@@ -3444,7 +3444,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case LayerType.ltLineLayer:
+                case LayerType.Line:
 
                     if( _pens.Count > 0 && !OnlyInvisiblePens( skinItem, effectiveScale ) )
                         block1 = new PenLegendBlock( GetPens( skinItem, effectiveScale )[0] );
@@ -3452,7 +3452,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         return null;
                     break;
 
-                case LayerType.ltPointLayer:
+                case LayerType.Point:
 
                     if( _symbols.Count > 0 )
                         block1 = new SymbolLegendBlock( GetSymbols( skinItem, effectiveScale )[0], _owner.Project, true );

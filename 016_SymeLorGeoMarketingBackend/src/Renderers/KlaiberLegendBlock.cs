@@ -10,6 +10,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 	using Infragistics.Documents.Reports.Graphics;
 	using Infragistics.Documents.Reports.Utils;
+	using Color = System.Drawing.Color;
 
 	/// <summary>
 	/// Legend entry for a two- or three-axis color scheme: one text per axis plus a color sample,
@@ -108,11 +109,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		/// </summary>
 		unsafe void DrawArrows(MapLegendElement legend, DrawManager drawManager, DrawManagerBuffer buffer)
 		{
-			drawManager.LayerType = LayerType.Foreground;
+			drawManager.LayerType = LayerType.Line;
 			drawManager.InitPens(1);
 
 			PenDescription pen = PenDescription.CreateDefault();
-			pen.EndArrow.Style = ArrowStyle.FilledArrow45;
+			pen.EndArrow.Style = ArrowStyle.TriangleArrow;
 			pen.EndArrow.Width = 3;
 			pen.EndArrow.Length = 3;
 			drawManager.SetupPen(0, pen);
@@ -197,7 +198,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 			PolylineElement polyline;
 			PenDescription pen = PenDescription.CreateDefault();
-			pen.EndArrow.Style = ArrowStyle.FilledArrow45;
+			pen.EndArrow.Style = ArrowStyle.TriangleArrow;
 			pen.EndArrow.Width = 3;
 			pen.EndArrow.Length = 3;
 

@@ -101,7 +101,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 for (int j = 0; j < nf.Length; j++)
                 {
                     int sz = (int)Math.Ceiling(nf[j].Size);
-                    if (nf[j].Fixation == SizeFixationType.Fix) // font fixed implies "mercator fixed"
+                    if (nf[j].Fixation == SizeFixationType.Geo) // font fixed implies "mercator fixed"
                     {
                         // A Fix font's size is scaled by the larger of the two axis scale factors
                         // and then treated like a layout size, so it grows and shrinks with the
@@ -110,7 +110,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         sz = (int)Math.Ceiling(Math.Max(transf.XScaleFactor, transf.YScaleFactor) * sz);
                     }
                     if (nf[j].Fixation == SizeFixationType.Layout 
-                        || nf[j].Fixation == SizeFixationType.Fix)
+                        || nf[j].Fixation == SizeFixationType.Geo)
                     {
                         // convert to clip box pixel
                         Size rc = new Size(sz, sz);
@@ -209,8 +209,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // Labels placed by SkinRender, labels without the Visible flag, and labels
                         // the host renderer refuses are all left out of this pass.
                         if (record.LabelPositionType !=
-                           (byte)LabelPositionType.SkinRender &&
-                            (record.Visibility & LabelVisibility.Visible) != 0 &&
+                           (byte)LabelPositionType.OnLine &&
+                            (record.Visibility & LabelVisibility.OverlapControl) != 0 &&
                             hostRenderer.AllowLabel(idx))
                         {
                             Point position =
@@ -223,13 +223,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             ContentAlignment outerAlignment;
 
                             if (record.LabelPositionType ==
-                                (byte)LabelPositionType.CenterBased)
+                                (byte)LabelPositionType.Aligned)
                             {
                                 outerAlignment =
                                     Tools.FromByteCode(record.OuterAlignment);
 
                                 drawPosition = hostRenderer.GetAnchorPoint(
-                                    idx, LabelPositionType.CenterBased, position,
+                                    idx, LabelPositionType.Aligned, position,
                                     ref outerAlignment, drawManager.SkinItem, geoBox,
                                     transf, drawManager.ReferencePoint);
 
@@ -243,13 +243,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                                 }
                             }
                             else if (record.LabelPositionType ==
-                                (byte)LabelPositionType.AnchorPointBased)
+                                (byte)LabelPositionType.Free)
                             {
                                 outerAlignment =
                                     ContentAlignment.MiddleCenter;
 
                                 drawPosition = hostRenderer.GetAnchorPoint(
-                                    idx, LabelPositionType.AnchorPointBased,
+                                    idx, LabelPositionType.Free,
                                     AddPoint(record.LabelAnchorPoint, position),
                                     ref outerAlignment, drawManager.SkinItem,
                                     geoBox, transf, drawManager.ReferencePoint);
@@ -268,7 +268,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                                     ContentAlignment.MiddleCenter;
 
                                 drawPosition = hostRenderer.GetAnchorPoint(
-                                    idx, LabelPositionType.AnchorPointBased,
+                                    idx, LabelPositionType.Free,
                                     AddPoint(record.LabelAnchorPoint, position),
                                     ref outerAlignment, drawManager.SkinItem,
                                     geoBox, transf, drawManager.ReferencePoint);
@@ -280,7 +280,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                                 drawPosition = ldc.FromLayoutToClipBoxPixel(drawPosition);
 
                                 midPosition = ldc.FromLayoutToClipBoxPixel(hostRenderer.GetAnchorPoint(
-                                    idx, LabelPositionType.AnchorPointBased,
+                                    idx, LabelPositionType.Free,
                                     position, ref outerAlignment, drawManager.SkinItem,
                                     geoBox, transf, drawManager.ReferencePoint));
 
@@ -370,7 +370,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // Street labels are only assumed for polygon layers whose metadata LayerDomain equals
             // STRS, and only when automatic overlap is not switched off.
             return _layer.Metadata["LayerDomain"].Equals(
-                LayerDomain.STRS.ToString());
+                LayerDomain.Transport.ToString());
         }
 
 
@@ -660,7 +660,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 // only symbol renderer redraw is interesting if positioning type
                 // is center based
                 if (eventType == EventHub.EventType.SymbolRedrawn 
-                    && record.LabelPositionType != (byte)LabelPositionType.CenterBased)
+                    && record.LabelPositionType != (byte)LabelPositionType.Aligned)
                 {
                     continue;
                 }
@@ -670,7 +670,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     // dependent redraw rectangle -> handle event
                     // like all columns changed
                     // since this case is very rare, we just redraw the whole layer
-                    if (record.LabelPositionType == (byte)LabelPositionType.SkinRender)
+                    if (record.LabelPositionType == (byte)LabelPositionType.OnLine)
                     {
                         ta.HandleLabelRedraw(this,
                             new RectF(float.NegativeInfinity, float.PositiveInfinity, float.PositiveInfinity, float.NegativeInfinity));
@@ -696,7 +696,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     // external altenation of label position mode and the relatively
                     // large change in the label anchor points on external changes
                     if (record.LabelPositionType == (byte)
-                        LabelPositionType.AnchorPointWithLine)
+                        LabelPositionType.FreeWithAnchor)
                     {
                         // The redraw area is widened to include the geo anchor point, so that the
                         // line from the label to the anchor is also repainted.
@@ -770,7 +770,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     // String columns use their declared length and all other columns use 20
                     // characters. Prefix and suffix are added, and 'W' stands for the widest
                     // letter. Example: a 10-character column with prefix "$" gives 11 Ws.
-                    if (column.Type == ColumnType.CString)
+                    if (column.Type == ColumnType.String)
                         length = column.Length;
                     else
                         length = 20; // sufficiently large for all double values reasonable for visualization
@@ -802,7 +802,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 for (int j = 0; j < fonts[i].Length; j++)
                 {
                     nf[j] = fonts[i][j];
-                    if (nf[j].Fixation == SizeFixationType.Fix)
+                    if (nf[j].Fixation == SizeFixationType.Geo)
                     {
                         // projection fixed commands are handled as if
                         // layout fixed for label width calculation

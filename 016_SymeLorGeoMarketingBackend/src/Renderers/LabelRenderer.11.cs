@@ -391,15 +391,15 @@ namespace SymeLor.GeoMarketing.Backend.Renderers {
             record.LinePenIndex = (short)_lastPenUsed;
 
             record.LabelAnchorPoint = record.SplineAnchor0 = record.SplineAnchor2 = record.SplineAnchor3 = Point.Empty;
-            if (_layer.Type == LayerType.Graphic) {
+            if (_layer.Type == LayerType.Object) {
                 // On graphic layers, the not-yet-allocated markers -2 and -3 decide the default
                 // position type: Free or Online. Other offsets leave the stored type unchanged.
                 if (_dataOffset == -2) record.LabelPositionType = (byte)LabelPositionType.Free;
                 else if (_dataOffset == -3) {
-                    record.LabelPositionType = (byte)LabelPositionType.Online;
+                    record.LabelPositionType = (byte)LabelPositionType.OnLine;
                     record.LabelAnchorPoint = Point.Empty;
                 }
-            } else record.LabelPositionType = (byte)LabelPositionType.Normal;
+            } else record.LabelPositionType = (byte)LabelPositionType.Aligned;
             record.Angle = 0;
 
             record.OuterAlignment = Tools.ToByteCode(ContentAlignment.TopCenter);
@@ -416,14 +416,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers {
                 record.ObjectKey = key;
                 record.Visibility = (byte)_lastVisibility;
                 // Giving a record "Always" visibility clears _noAutoOverlap.
-                if (_lastVisibility == LabelVisibility.Always) _noAutoOverlap = false;
+                if (_lastVisibility == LabelVisibility.AlwaysVisible) _noAutoOverlap = false;
                 record.FontIndex = _lastFontUsed;
                 record.LinePenIndex = (short)_lastPenUsed;
             }
 
             // general default values
 
-            record.LabelPositionType = (byte)LabelPositionType.Normal;
+            record.LabelPositionType = (byte)LabelPositionType.Aligned;
             record.LabelAnchorPoint = record.SplineAnchor0 = record.SplineAnchor2 = record.SplineAnchor3 = Point.Empty;
             record.Angle = 0;
 
@@ -476,7 +476,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers {
                 if (_dataOffset <= -2 && _dataOffset >= -3) {
                     switch ((int)(_dataOffset + 3)) {
                         case 1: positionType = (byte)LabelPositionType.Free; break;
-                        case 0: positionType = (byte)LabelPositionType.Online; break;
+                        case 0: positionType = (byte)LabelPositionType.OnLine; break;
                     }
                 }
 

@@ -61,7 +61,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             result.Position.Angle = 0;
             result.Position.InnerAlignment = System.Drawing.ContentAlignment.MiddleCenter;
             result.Position.OuterAlignment = System.Drawing.ContentAlignment.MiddleCenter;
-            result.Position.PositionType = LabelPositionType.InnerAquisition;
+            result.Position.PositionType = LabelPositionType.Aligned;
 
             // Each font line and pen index is merged once, however many objects share it. Objects
             // reusing an index already seen add nothing more to the font or pen part.
@@ -125,39 +125,39 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         result.EntireFont_Valid[iCol] =
                             result.FontBackColor_Valid[iCol] = result.FontForeColor_Valid[iCol] =
                                 result.FontFamily_Valid[iCol] = result.FontSize_Valid[iCol] = result.FontStyle_Valid[iCol] =
-                                    result.FontEffect_Valid[iCol] = SettingValidity.Valid;
+                                    result.FontEffect_Valid[iCol] = SettingValidity.ValidForAll;
                     }
                     else
                     {
                         // A difference in any single part also marks the entire font Invalid.
                         // Parts that still agree stay Valid and can be applied on their own.
-                        if (result.FontFamily_Valid[iCol] == SettingValidity.Valid &&
+                        if (result.FontFamily_Valid[iCol] == SettingValidity.ValidForAll &&
                             !result.Fonts[iCol].FontFamily.Equals(elementFont[iCol].FontFamily))
                         {
                             result.FontFamily_Valid[iCol] = SettingValidity.Invalid;
                             result.EntireFont_Valid[iCol] = SettingValidity.Invalid;
                         }
-                        if (result.FontSize_Valid[iCol] == SettingValidity.Valid && result.Fonts[iCol].Size != elementFont[iCol].Size)
+                        if (result.FontSize_Valid[iCol] == SettingValidity.ValidForAll && result.Fonts[iCol].Size != elementFont[iCol].Size)
                         {
                             result.FontSize_Valid[iCol] = SettingValidity.Invalid;
                             result.EntireFont_Valid[iCol] = SettingValidity.Invalid;
                         }
-                        if (result.FontStyle_Valid[iCol] == SettingValidity.Valid && result.Fonts[iCol].Style != elementFont[iCol].Style)
+                        if (result.FontStyle_Valid[iCol] == SettingValidity.ValidForAll && result.Fonts[iCol].Style != elementFont[iCol].Style)
                         {
                             result.FontStyle_Valid[iCol] = SettingValidity.Invalid;
                             result.EntireFont_Valid[iCol] = SettingValidity.Invalid;
                         }
-                        if (result.FontEffect_Valid[iCol] == SettingValidity.Valid && result.Fonts[iCol].Effect != elementFont[iCol].Effect)
+                        if (result.FontEffect_Valid[iCol] == SettingValidity.ValidForAll && result.Fonts[iCol].Effect != elementFont[iCol].Effect)
                         {
                             result.FontEffect_Valid[iCol] = SettingValidity.Invalid;
                             result.EntireFont_Valid[iCol] = SettingValidity.Invalid;
                         }
-                        if (result.FontForeColor_Valid[iCol] == SettingValidity.Valid && result.Fonts[iCol].Foreground != elementFont[iCol].Foreground)
+                        if (result.FontForeColor_Valid[iCol] == SettingValidity.ValidForAll && result.Fonts[iCol].Foreground != elementFont[iCol].Foreground)
                         {
                             result.FontForeColor_Valid[iCol] = SettingValidity.Invalid;
                             result.EntireFont_Valid[iCol] = SettingValidity.Invalid;
                         }
-                        if (result.FontBackColor_Valid[iCol] == SettingValidity.Valid && result.Fonts[iCol].Background != elementFont[iCol].Background)
+                        if (result.FontBackColor_Valid[iCol] == SettingValidity.ValidForAll && result.Fonts[iCol].Background != elementFont[iCol].Background)
                         {
                             result.FontBackColor_Valid[iCol] = SettingValidity.Invalid;
                             result.EntireFont_Valid[iCol] = SettingValidity.Invalid;
@@ -168,14 +168,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             // Only labels placed by OuterAquisition contribute a pen. Other position types leave
             // the pen untouched, even if they store a pen index.
-            if (record.LabelPositionType == (int)LabelPositionType.OuterAquisition &&
+            if (record.LabelPositionType == (int)LabelPositionType.FreeWithAnchor &&
                 record.LinePenIndex >= 0 && record.LinePenIndex < seenPens.Length && !seenPens[record.LinePenIndex])
             {
                 seenPens[record.LinePenIndex] = true;
                 if (result.Pen_Valid == 0)
                 {
                     result.Pen = this.GetPenDescription(record.LinePenIndex).Clone();
-                    result.Pen_Valid = SettingValidity.Valid;
+                    result.Pen_Valid = SettingValidity.ValidForAll;
                 }
                 else
                 {
@@ -188,7 +188,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             if (result.Visibility_Valid == 0)
             {
                 result.Position.Visibility = (LabelVisibility)record.Visibility;
-                result.Visibility_Valid = SettingValidity.Valid;
+                result.Visibility_Valid = SettingValidity.ValidForAll;
             }
             else if ((int)result.Position.Visibility != record.Visibility)
             {
@@ -199,7 +199,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             if (result.PositionType_Valid == 0)
             {
                 result.Position.PositionType = (LabelPositionType)record.LabelPositionType;
-                result.PositionType_Valid = SettingValidity.Valid;
+                result.PositionType_Valid = SettingValidity.ValidForAll;
             }
             else if ((int)result.Position.PositionType != record.LabelPositionType)
             {
@@ -207,13 +207,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
             // StaticLink labels do not contribute alignment or angle, so mixing them with other
             // labels does not invalidate these fields.
-            if (record.LabelPositionType != (int)LabelPositionType.StaticLink)
+            if (record.LabelPositionType != (int)LabelPositionType.OnLine)
             {
                 // outer alignment
                 if (result.OuterAlignment_Valid == 0)
                 {
                     result.Position.OuterAlignment = Tools.FromByteCode(record.OuterAlignment);
-                    result.OuterAlignment_Valid = SettingValidity.Valid;
+                    result.OuterAlignment_Valid = SettingValidity.ValidForAll;
                 }
                 else if (result.Position.OuterAlignment != Tools.FromByteCode(record.OuterAlignment))
                 {
@@ -223,7 +223,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 if (result.InnerAlignment_Valid == 0)
                 {
                     result.Position.InnerAlignment = Tools.FromByteCode(record.InnerAlignment);
-                    result.InnerAlignment_Valid = SettingValidity.Valid;
+                    result.InnerAlignment_Valid = SettingValidity.ValidForAll;
                 }
                 else if (result.Position.InnerAlignment != Tools.FromByteCode(record.InnerAlignment))
                 {
@@ -234,7 +234,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 if (result.Angle_Valid == 0)
                 {
                     result.Position.Angle = record.Angle;
-                    result.Angle_Valid = SettingValidity.Valid;
+                    result.Angle_Valid = SettingValidity.ValidForAll;
                 }
                 else if (result.Position.Angle != record.Angle)
                 {
@@ -254,35 +254,35 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             FontDescription.UpdateFlags[] fontFlags = new FontDescription.UpdateFlags[format.Fonts.Length];
             for (int iFont = 0; iFont < fontFlags.Length; ++iFont)
             {
-                fontFlags[iFont] = FontDescription.UpdateFlags.Everything;
+                fontFlags[iFont] = FontDescription.UpdateFlags.All;
                 // When the entire font is Valid every part is written. Otherwise each part that is
                 // not Valid is masked out of the update.
-                if (format.EntireFont_Valid[iFont] != SettingValidity.Valid)
+                if (format.EntireFont_Valid[iFont] != SettingValidity.ValidForAll)
                 {
-                    if (format.FontFamily_Valid[iFont] != SettingValidity.Valid) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontFamily;
-                    if (format.FontSize_Valid[iFont] != SettingValidity.Valid) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontSize;
-                    if (format.FontStyle_Valid[iFont] != SettingValidity.Valid) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontStyle;
-                    if (format.FontBackColor_Valid[iFont] != SettingValidity.Valid) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontBackColor;
-                    if (format.FontForeColor_Valid[iFont] != SettingValidity.Valid) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontForeColor;
-                    if (format.FontEffect_Valid[iFont] != SettingValidity.Valid) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontEffect;
+                    if (format.FontFamily_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontFamily;
+                    if (format.FontSize_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontSize;
+                    if (format.FontStyle_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontStyle;
+                    if (format.FontBackColor_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontBackColor;
+                    if (format.FontForeColor_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontForeColor;
+                    if (format.FontEffect_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontEffect;
                 }
             }
             SetFont(objectIndex, format.Fonts, fontFlags, ta);
 
-            LabelPosition.UpdateFlags positionFlags = LabelPosition.UpdateFlags.Everything;
-            if (format.EntirePosition_Valid != SettingValidity.Valid)
+            LabelPosition.UpdateFlags positionFlags = LabelPosition.UpdateFlags.All;
+            if (format.EntirePosition_Valid != SettingValidity.ValidForAll)
             {
-                if (format.PositionType_Valid != SettingValidity.Valid) positionFlags &= ~LabelPosition.UpdateFlags.PositionType;
-                if (format.Angle_Valid != SettingValidity.Valid) positionFlags &= ~LabelPosition.UpdateFlags.Angle;
-                if (format.InnerAlignment_Valid != SettingValidity.Valid) positionFlags &= ~LabelPosition.UpdateFlags.InnerAlignment;
-                if (format.OuterAlignment_Valid != SettingValidity.Valid) positionFlags &= ~LabelPosition.UpdateFlags.OuterAlignment;
-                if (format.Visibility_Valid != SettingValidity.Valid) positionFlags &= ~LabelPosition.UpdateFlags.Visibility;
+                if (format.PositionType_Valid != SettingValidity.ValidForAll) positionFlags &= ~LabelPosition.UpdateFlags.PositionType;
+                if (format.Angle_Valid != SettingValidity.ValidForAll) positionFlags &= ~LabelPosition.UpdateFlags.Angle;
+                if (format.InnerAlignment_Valid != SettingValidity.ValidForAll) positionFlags &= ~LabelPosition.UpdateFlags.InnerAlignment;
+                if (format.OuterAlignment_Valid != SettingValidity.ValidForAll) positionFlags &= ~LabelPosition.UpdateFlags.OuterAlignment;
+                if (format.Visibility_Valid != SettingValidity.ValidForAll) positionFlags &= ~LabelPosition.UpdateFlags.Visibility;
             }
             SetPosition(objectIndex, format.Position, positionFlags, ta);
 
             // The pen is written only when Valid. A 0 flag, where no OuterAquisition label was
             // merged, also skips it.
-            if (format.Pen_Valid == SettingValidity.Valid) SetPen(objectIndex, format.Pen, PenDescription.UpdateFlags.Everything, ta);
+            if (format.Pen_Valid == SettingValidity.ValidForAll) SetPen(objectIndex, format.Pen, PenDescription.UpdateFlags.Everything, ta);
         }
     
         /// <summary>
@@ -506,10 +506,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 // PointCoupling anchors at the centroid with the stored outer alignment. Every
                 // other type is measured as InnerAquisition, centred on the centroid shifted by
                 // the stored anchor offset.
-                if (lrr.LabelPositionType == (int)LabelPositionType.PointCoupling)
+                if (lrr.LabelPositionType == (int)LabelPositionType.Aligned)
                 {
                     outerAlignment = Tools.FromByteCode(lrr.OuterAlignment);
-                    anchor = renderer.GetAnchorPoint(objIdx, LabelPositionType.PointCoupling, centroid,
+                    anchor = renderer.GetAnchorPoint(objIdx, LabelPositionType.Aligned, centroid,
                                                       ref outerAlignment, skinItem,
                                                       gm.Projection, gm.Transformation, gm.CentralPoint);
                     anchor = ldc.FromLayoutToClipBoxPixel(anchor);
@@ -517,7 +517,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 else
                 {
                     outerAlignment = System.Drawing.ContentAlignment.MiddleCenter;
-                    anchor = renderer.GetAnchorPoint(objIdx, SymeLor.GeoMarketing.Shared.LabelPositionType.InnerAquisition,
+                    anchor = renderer.GetAnchorPoint(objIdx, SymeLor.GeoMarketing.Shared.LabelPositionType.Aligned,
                                                       AddPoint(lrr.LabelAnchorPoint, centroid), ref outerAlignment, skinItem,
                                                       gm.Projection, gm.Transformation, gm.CentralPoint);
                     anchor = ldc.FromLayoutToClipBoxPixel(anchor);
@@ -538,12 +538,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         {
                             switch (col.DisplayMode)
                             {
-                                case ColumnDisplayMode.Plain:
+                                case ColumnDisplayMode.NumAbsolute:
                                     strs.Add(col.Prefix + col.Format(col.GetDisplayedValue(objIdx).Value) + col.Suffix);
                                     break;
-                                case ColumnDisplayMode.Percent:
-                                case ColumnDisplayMode.PercentMinusUnity:
-                                case ColumnDisplayMode.PercentMinusHundred:
+                                case ColumnDisplayMode.NumPercentOfSum:
+                                case ColumnDisplayMode.NumPercentOfMaxValue:
+                                case ColumnDisplayMode.NumPercentFromAverage:
                                     strs.Add(col.Prefix + col.Format(col.GetDisplayedValue(objIdx).Value) + "%" + col.Suffix);
                                     break;
                                 default:
@@ -653,7 +653,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 // A local copy is used because GetAnchorPoint may adjust the alignment by ref, and
                 // the adjusted value is what gets measured.
                 ContentAlignment outerAlignmentLocal = outerAlignment;
-                anchor = renderer.GetAnchorPoint(objIdx, LabelPositionType.PointCoupling, centroid,
+                anchor = renderer.GetAnchorPoint(objIdx, LabelPositionType.Aligned, centroid,
                                                     ref outerAlignmentLocal, skinItem,
                                                     gm.Projection, gm.Transformation, gm.CentralPoint);
                 anchor = ldc.FromLayoutToClipBoxPixel(anchor);
@@ -672,12 +672,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         {
                             switch (col.DisplayMode)
                             {
-                                case ColumnDisplayMode.Plain:
+                                case ColumnDisplayMode.NumAbsolute:
                                     strs.Add(col.Prefix + col.Format(col.GetDisplayedValue(objIdx).Value) + col.Suffix);
                                     break;
-                                case ColumnDisplayMode.Percent:
-                                case ColumnDisplayMode.PercentMinusUnity:
-                                case ColumnDisplayMode.PercentMinusHundred:
+                                case ColumnDisplayMode.NumPercentOfSum:
+                                case ColumnDisplayMode.NumPercentOfMaxValue:
+                                case ColumnDisplayMode.NumPercentFromAverage:
                                     strs.Add(col.Prefix + col.Format(col.GetDisplayedValue(objIdx).Value) + "%" + col.Suffix);
                                     break;
                                 default:

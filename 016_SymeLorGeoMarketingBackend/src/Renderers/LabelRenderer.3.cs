@@ -18,28 +18,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
     /// </summary>
     public partial class LabelRenderer : IBackendRenderer, ILayerRenderer, IUndoSubject, IDisposable, IEventSource
     {
-        #region internal fields
-
-        ProjectMember _owner;
-        MapLayer _mapLayer;
-        Layer _layer;								// just for convenience
-
-        List<int> _columns;                         // IDs of the columns which contain the labeling
-        List<FontDescription[]> _fonts;			    // a multiple font list
-        List<PenDescription> _pens;                 // a multiple pen list
-
-        long _dataOffset;							// offset to indexed block of LabelRendererRecords
-
-        int _lastFontUsed;							// last font used when drawing the label with the bigest font index
-        int _lastPenUsed;							// last pen used when drawing the label with the bigest pen index
-        LabelVisibility _lastVisibility;            // Visibility type of label
-
-        bool _overlapControl;						// flag for using the overlap control
-        int _minimumLabelDistance;					// minimum distance between labels with the same contents
-        bool _noAutoOverlap;						// flag for suppressing automatic labels
-
-        private RECTANGLE _maximumLabelOffset;                         // The maximum label offset
-        #endregion
+        // The fields of the class are declared in LabelRenderer.cs.
 
         #region private methods
 
@@ -66,7 +45,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // own.
             if (_layer.IsDeletedOrGrouped_Impl(objIdx)) return new RectF(float.MaxValue, float.MinValue, float.MinValue, float.MaxValue);
             lrr = ReadLRR(objIdx, false);
-            if ((lrr.Visibility & (byte)LabelVisibility.Visible) == (byte)0) return new RectF(float.MaxValue, float.MinValue, float.MinValue, float.MaxValue);
+            if ((lrr.Visibility & (byte)LabelVisibility.OverlapControl) == (byte)0) return new RectF(float.MaxValue, float.MinValue, float.MinValue, float.MaxValue);
             IBackendRenderer activeRenderer = _mapLayer.ActiveRenderer;
             // The active renderer may forbid a label for this object even when the record marks it
             // visible.
@@ -76,10 +55,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             Point anchor;
             ContentAlignment align;
 
-            if (lrr.LabelPositionType == (byte)LabelPositionType.Normal)
+            if (lrr.LabelPositionType == (byte)LabelPositionType.Aligned)
             {
                 align = SymeLor.GeoMarketing.Shared.Tools.FromByteCode(lrr.OuterAlignment);
-                anchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.Normal, center, ref align, skinItem, projection, transformation, centralPoint);
+                anchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.Aligned, center, ref align, skinItem, projection, transformation, centralPoint);
             }
             else
             {
@@ -90,7 +69,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                 // For free positions, LabelAnchorPoint is stored relative to the object's
                 // centroid, so the centroid is added to get the absolute point.
-                anchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.NormalFree, AddPoint(lrr.LabelAnchorPoint, center), ref align, skinItem, projection, transformation, centralPoint);
+                anchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.Free, AddPoint(lrr.LabelAnchorPoint, center), ref align, skinItem, projection, transformation, centralPoint);
             }
 
             float scale = Map.CalcScale(projection, transformation, centralPoint, skinItem, _mapLayer);
@@ -104,10 +83,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 // Absolute sizes are in geo units. They are converted to layout units once and
                 // marked Relative, so the text measurement reads them as layout sizes.
-                if (fonts_desc[i].Fixation == SizeFixationType.Absolute)
+                if (fonts_desc[i].Fixation == SizeFixationType.Geo)
                 {
                     fonts_desc[i].Size = (float)Map.GeoToLayout(transformation, fonts_desc[i].Size);
-                    fonts_desc[i].Fixation = SizeFixationType.Relative;
+                    fonts_desc[i].Fixation = SizeFixationType.Layout;
                 }
             }
 
@@ -137,7 +116,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 return new RectF(float.MaxValue, float.MinValue, float.MinValue, float.MaxValue);
 
             lrr = ReadLRR(objIdx, true);
-            if ((lrr.Visibility & (byte)LabelVisibility.Visible) == (byte)0) 
+            if ((lrr.Visibility & (byte)LabelVisibility.OverlapControl) == (byte)0) 
                 return new RectF(float.MaxValue, float.MinValue, float.MinValue, float.MaxValue);
 
             Point anchor;
@@ -145,7 +124,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             IBackendRenderer activeRenderer = _mapLayer.ActiveRenderer;
             Point center = _layer.GetGeoObjectCentroid_Unsorted_Impl(objIdx);
-            anchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.Normal, center, ref align, skinItem, map.Projection, map.Transformation, map.CentralPoint);
+            anchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.Aligned, center, ref align, skinItem, map.Projection, map.Transformation, map.CentralPoint);
 
             // Use "intuitive" scale, so use (BackgroundScaleFactor*backgroundScale) as scale for RenderArea
             float scale = skinItem.Map.Scale;
@@ -160,10 +139,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             FontDescription[] fonts_desc = fonts[lrr.FontIndex];
             for (int i = 0; i < fonts_desc.Length; i++)
             {
-                if (fonts_desc[i].Fixation == SizeFixationType.Absolute)
+                if (fonts_desc[i].Fixation == SizeFixationType.Geo)
                 {
                     fonts_desc[i].Size = (float)map.GeoToLayout(fonts_desc[i].Size);
-                    fonts_desc[i].Fixation = SizeFixationType.Relative;
+                    fonts_desc[i].Fixation = SizeFixationType.Layout;
                 }
             }
 
@@ -199,7 +178,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             
             RGX_LabelRendererRecord lrr = ReadLRR(unsortedIndex, false);
             // Only Special positions carry a line pen. For every other type, -1 is returned.
-            if (lrr.LabelPositionType != (byte)LabelPositionType.Special) return -1;
+            if (lrr.LabelPositionType != (byte)LabelPositionType.FreeWithAnchor) return -1;
             return lrr.LinePenIndex;
         }
 
@@ -289,7 +268,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             lrend.Flags = 0;
             if (_lastVisibility != default(LabelVisibility))
                 lrend.Flags |= (byte)LabelRendererFlags.LastVisDifferent;
-            if (_lastVisibility == LabelVisibility.Inverted)
+            if (_lastVisibility == LabelVisibility.AlwaysVisible)
                 lrend.Flags |= (byte)LabelRendererFlags.LastVisInverted;
             if (_overlapControl) lrend.Flags |= (byte)LabelRendererFlags.OverlapControl;
             if (_minimumLabelDistance > 0) lrend.Flags |= (byte)LabelRendererFlags.MinLabelDist;
@@ -414,7 +393,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 return res;
 
             // If no street mappings, we are ready.
-            if (_layer.Type != LayerType.Street)
+            if (_layer.Type != LayerType.Line)
                 return res;
 
             // If NoAutoOverlap is set, we are ready.
@@ -515,10 +494,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 for (int i = 0; i < fonts_transl[j].Length; i++)
                 {
                     int size = (int)Math.Ceiling(fonts_transl[j][i].Size);
-                    if (fonts_transl[j][i].Fixation == SizeFixationType.Absolute)
+                    if (fonts_transl[j][i].Fixation == SizeFixationType.Geo)
                         size = (int)Math.Ceiling(Math.Max(transformation.XScaleFactor, transformation.YScaleFactor) * fonts_transl[j][i].Size);
                     fonts_transl[j][i].Size = size;
-                    fonts_transl[j][i].Fixation = SizeFixationType.Relative;
+                    fonts_transl[j][i].Fixation = SizeFixationType.Layout;
                     fonts_transl[j][i] = fonts_transl[j][i];
                     _maxFontsizeInLayout = Math.Max(_maxFontsizeInLayout, size);
                 }
@@ -527,7 +506,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             for (int i = 0; i < lastfont.Length; i++)
                 lastfont[i] = FontDescription.CreateDefault();
 
-            drawManager.LayerType = LayerType.Street;
+            drawManager.LayerType = LayerType.Line;
 
 
             RGX_LabelRendererRecord lrr = new RGX_LabelRendererRecord();
@@ -601,7 +580,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 lrr = ReadLRR(objIdx, false);
 
                 // Skip if visibility is forced off
-                if ((lrr.Visibility & (byte)LabelVisibility.Visible) == 0) continue;
+                if ((lrr.Visibility & (byte)LabelVisibility.OverlapControl) == 0) continue;
 
                 // Skip geo object if it is forbidden to show it
                 if (!activeRenderer.AllowLabel(objIdx)) continue;
@@ -611,30 +590,30 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 Point innerAnchor;
 
                 // SpecialFree labels are not placed by this overlap pass.
-                if (lrr.LabelPositionType == (byte)LabelPositionType.SpecialFree) continue;
+                if (lrr.LabelPositionType == (byte)LabelPositionType.OnLine) continue;
 
-                if (lrr.LabelPositionType == (byte)LabelPositionType.Normal)
+                if (lrr.LabelPositionType == (byte)LabelPositionType.Aligned)
                 {
                     ContentAlignment align = Tools.FromByteCode(lrr.OuterAlignment);
-                    innerAnchor = anchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.Normal, center, ref align, skinItem, projection, transformation, drawManager.ReferencePoint);
+                    innerAnchor = anchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.Aligned, center, ref align, skinItem, projection, transformation, drawManager.ReferencePoint);
                     // Only labels whose anchor lies in the widened layout box are considered.
                     if (!layoutBox.IsPointInsideL(innerAnchor)) continue;
                 }
-                else if (lrr.LabelPositionType == (byte)LabelPositionType.NormalFree)
+                else if (lrr.LabelPositionType == (byte)LabelPositionType.Free)
                 {
                     ContentAlignment align = ContentAlignment.MiddleCenter;
 
-                    innerAnchor = anchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.NormalFree, AddPoint(lrr.LabelAnchorPoint, center), ref align, skinItem, projection, transformation, drawManager.ReferencePoint);
+                    innerAnchor = anchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.Free, AddPoint(lrr.LabelAnchorPoint, center), ref align, skinItem, projection, transformation, drawManager.ReferencePoint);
                     if (!layoutBox.IsPointInsideL(innerAnchor)) continue;
                 }
                 else	// i.e. LABPOSTYP_StreetsOnly, LABPOSTYP_Special
                 {
                     ContentAlignment align = ContentAlignment.MiddleCenter;
 
-                    innerAnchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.NormalFree, AddPoint(lrr.LabelAnchorPoint, center), ref align, skinItem, projection, transformation, drawManager.ReferencePoint);
+                    innerAnchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.Free, AddPoint(lrr.LabelAnchorPoint, center), ref align, skinItem, projection, transformation, drawManager.ReferencePoint);
 
                     // Calculate outer label position id great circle arc is inside waiter...
-                    anchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.NormalFree, center, ref align, skinItem, projection, transformation, drawManager.ReferencePoint);
+                    anchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.Free, center, ref align, skinItem, projection, transformation, drawManager.ReferencePoint);
 
                     // For Special and street-only labels, the box spans both the free anchor and
                     // the centroid anchor. The label is kept if any part of that span reaches the

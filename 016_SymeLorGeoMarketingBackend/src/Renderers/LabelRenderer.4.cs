@@ -79,7 +79,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     // the overlap boxes never come out too small.
                     int actualSize = (int)Math.Ceiling((double)calculatedFonts[fontProfileIndex][fontIndex].Size);
 
-                    if (calculatedFonts[fontProfileIndex][fontIndex].Fixation == Shared.SizeFixationType.Map)
+                    if (calculatedFonts[fontProfileIndex][fontIndex].Fixation == Shared.SizeFixationType.Geo)
                     {
                         // Map-fixed fonts grow with the larger of the two axis scale factors. For
                         // example, size 8 with scale factors 1.5 and 2.0 gives Ceiling(2.0 * 8) =
@@ -89,7 +89,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     calculatedFonts[fontProfileIndex][fontIndex].Size = actualSize;
                     // Once the size is in pixels, the font is marked as screen-pixel fixed so the
                     // text measurer does not scale it again.
-                    calculatedFonts[fontProfileIndex][fontIndex].Fixation = Shared.SizeFixationType.ScreenPixel;
+                    calculatedFonts[fontProfileIndex][fontIndex].Fixation = Shared.SizeFixationType.Pixel;
                     // maxFontSize is the largest pixel size across every profile. It sizes the
                     // rough pre-check box below, which must cover any font a label might use.
                     maxFontSize = Math.Max(maxFontSize, actualSize);
@@ -205,13 +205,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     ContentAlignment alignment;
                     // Snapping-fractured labels are street labels. This method does not handle
                     // them; CreateStreetLabelData does.
-                    if (lrr.LabelPositionType != (byte)Shared.LabelPositionType.SnappingFractured)
+                    if (lrr.LabelPositionType != (byte)Shared.LabelPositionType.OnLine)
                     {
                         ///anchor point from Code LabelPositionCode
-                        if (lrr.LabelPositionType == (byte)Shared.LabelPositionType.Outside)
+                        if (lrr.LabelPositionType == (byte)Shared.LabelPositionType.Aligned)
                         {
                             alignment = (ContentAlignment)Shared.Tools.FromByteCode(lrr.OuterAlignment);
-                            pt = reference = activeRenderer.GetAnchorPoint(geoObjIdx, Shared.LabelPositionType.Outside, gCentroid, ref alignment, skinItem, projection, transformation, drawManager.ReferencePoint);
+                            pt = reference = activeRenderer.GetAnchorPoint(geoObjIdx, Shared.LabelPositionType.Aligned, gCentroid, ref alignment, skinItem, projection, transformation, drawManager.ReferencePoint);
                             // Outside labels use a fixed anchor, so only that single point is
                             // tested against the mask.
                             if (!pixelMaskRect.IsPointInsideL(pt))
@@ -219,10 +219,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         }
 
                         // central anchor point
-                        else if (lrr.LabelPositionType == (byte)Shared.LabelPositionType.CenteredOffset)
+                        else if (lrr.LabelPositionType == (byte)Shared.LabelPositionType.Free)
                         {
                             alignment = ContentAlignment.MiddleCenter;
-                            pt = reference = activeRenderer.GetAnchorPoint(geoObjIdx, Shared.LabelPositionType.CenteredOffset, AddPoint(lrr.LabelAnchorPoint, gCentroid), ref alignment, skinItem, projection, transformation, drawManager.ReferencePoint);
+                            pt = reference = activeRenderer.GetAnchorPoint(geoObjIdx, Shared.LabelPositionType.Free, AddPoint(lrr.LabelAnchorPoint, gCentroid), ref alignment, skinItem, projection, transformation, drawManager.ReferencePoint);
 
                             if (!pixelMaskRect.IsPointInsideL(pt))
                                 continue;
@@ -233,8 +233,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             // offset point and the plain centroid. Both points span the box that
                             // is tested against the mask.
                             alignment = ContentAlignment.MiddleCenter;
-                            pt = activeRenderer.GetAnchorPoint(geoObjIdx, Shared.LabelPositionType.CenteredOffset, AddPoint(lrr.LabelAnchorPoint, gCentroid), ref alignment, skinItem, projection, transformation, drawManager.ReferencePoint);
-                            reference = activeRenderer.GetAnchorPoint(geoObjIdx, Shared.LabelPositionType.CenteredOffset, gCentroid, ref alignment, skinItem, projection, transformation, drawManager.ReferencePoint);
+                            pt = activeRenderer.GetAnchorPoint(geoObjIdx, Shared.LabelPositionType.Free, AddPoint(lrr.LabelAnchorPoint, gCentroid), ref alignment, skinItem, projection, transformation, drawManager.ReferencePoint);
+                            reference = activeRenderer.GetAnchorPoint(geoObjIdx, Shared.LabelPositionType.Free, gCentroid, ref alignment, skinItem, projection, transformation, drawManager.ReferencePoint);
                             RECTANGLE possibleMaskRect = new RECTANGLE(pt.X, pt.Y, pt.X, pt.Y);
                             possibleMaskRect = possibleMaskRect.AddL(reference);
                             if (!pixelMaskRect.OverlapsL(possibleMaskRect))
@@ -265,7 +265,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         boundingRect.Bottom = pt.Y - maxFontSize * borderSize;
 
                         bool add = true;
-                        if (lrr.LabelPositionType == (byte)Shared.LabelPositionType.AutoPosition)
+                        if (lrr.LabelPositionType == (byte)Shared.LabelPositionType.FreeWithAnchor)
                         {
                             // For auto-positioned labels the box is stretched to include the
                             // reference point, since the final spot may lie toward the centroid.
@@ -422,7 +422,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     {
                         Shared.FontDescription font = fonts[fontSetIndex][0];
                         float width = font.Size;
-                        if (font.Fixation == Shared.SizeFixationType.Map)
+                        if (font.Fixation == Shared.SizeFixationType.Geo)
                         {
                             width = (float)(width * drawManager.Transformation.XScaleFactor);
                         }
@@ -475,7 +475,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                     lrr = ReadLRR(geoObjIdx, false);
                     //no filters, layer is visible and objectvisible in default mode
-                    if ((lrr.Visibility & 0x01) == 0 || lrr.LabelPositionType != (byte)Shared.LabelPositionType.SnappingFractured)
+                    if ((lrr.Visibility & 0x01) == 0 || lrr.LabelPositionType != (byte)Shared.LabelPositionType.OnLine)
                     {
                         continue;
                     }

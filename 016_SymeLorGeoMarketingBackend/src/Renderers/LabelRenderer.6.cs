@@ -16,11 +16,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		private unsafe SymeLor.GeoMarketing.Backend.MapLayerOverlapData.FreeLabel[] CreateRiverLabels(BoundingBox geoBox, RECTANGLE layoutClipRect, DrawManager drawManager, IMapItem skinItem, int[] sortedIndices, Generic2DIndex<bool> overlapData, StreetLabelData sld, List<Column> usedColumns, bool forced, FutureCancelCallback cancelled)
 		{
 			// Hack: tell DrawManager backend works on global layer coordinates
-			drawManager.LayerType = LayerType.Standard;
+			drawManager.LayerType = LayerType.Polygon;
 
 			List<MapLayerOverlapData.FreeLabel> result = new List<SymeLor.GeoMarketing.Backend.MapLayerOverlapData.FreeLabel>();
 			
-			if (_layer.Type != LayerType.Labels)
+			if (_layer.Type != LayerType.Line)
 				return result.ToArray();
 
 			
@@ -49,7 +49,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					if (layoutFonts[i].Length >= 1)
 					{
 						double d = layoutFonts[i][0].Size;
-						if (layoutFonts[i][0].Fixation == SizeFixationType.CompoundedToGeoMetric)
+						if (layoutFonts[i][0].Fixation == SizeFixationType.Geo)
 							d = _mapLayer.Map.GeoToLayout(d);
 						maxFontSize = Math.Max(maxFontSize, d);
 					}
@@ -122,10 +122,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						continue;
 
 					lrr = ReadLRR(objIdx, false);
-					if ((lrr.Visibility & RGX_Visibility.BY_STATE) == 0)
+					if ((lrr.Visibility & (byte)LabelVisibility.OverlapControl) == 0)
 						continue;
 
-					if (lrr.LabelPositionType != LabelPositionType.Line)
+					if (lrr.LabelPositionType != LabelPositionType.OnLine)
 						continue;
 
 					bool inForcedSet = lrr.Visibility.HasFlag(RGX_Visibility.BY_FORCED_COLLECTION);
@@ -275,10 +275,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					for (int fIdx = 0; fIdx < layoutFonts[index].Length; fIdx++)
 						layoutFonts1[index][fIdx] = layoutFonts[index][fIdx];
 					for (int fIdx = 0; fIdx < layoutFonts[index].Length; fIdx++)
-						if (layoutFonts1[index][fIdx].Fixation == SizeFixationType.CompoundedToGeoMetric)
+						if (layoutFonts1[index][fIdx].Fixation == SizeFixationType.Geo)
 						{
 							layoutFonts1[index][fIdx].Size = (float)Map.GeoToLayout(transformation, layoutFonts1[index][fIdx].Size);
-							layoutFonts1[index][fIdx].Fixation = SizeFixationType.CompoundedToLayout;
+							layoutFonts1[index][fIdx].Fixation = SizeFixationType.Layout;
 						}
 				}
 
@@ -385,14 +385,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		{
 			List<MapLayerOverlapData.FreeLabel> result = new List<SymeLor.GeoMarketing.Backend.MapLayerOverlapData.FreeLabel>();
 			
-			if (_layer.Type != LayerType.Labels)
+			if (_layer.Type != LayerType.Line)
 				return result.ToArray();
 
 			if (labelData == null || labelData.OptionalStreetSegmentGroups.Count == 0)
 				return result.ToArray();
 
 			// Hack: tell DrawManager backend works on global layer coordinates
-			drawManager.LayerType = LayerType.Standard;
+			drawManager.LayerType = LayerType.Polygon;
 
 			Transformation transformation = drawManager.Transformation;
 
@@ -413,10 +413,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				for (int fIdx = 0; fIdx < layoutFonts[index].Length; fIdx++)
 					layoutFonts1[index][fIdx] = layoutFonts[index][fIdx];
 				for (int fIdx = 0; fIdx < layoutFonts[index].Length; fIdx++)
-					if (layoutFonts1[index][fIdx].Fixation == SizeFixationType.CompoundedToGeoMetric)
+					if (layoutFonts1[index][fIdx].Fixation == SizeFixationType.Geo)
 					{
 						layoutFonts1[index][fIdx].Size = (float)Map.GeoToLayout(transformation, layoutFonts1[index][fIdx].Size);
-						layoutFonts1[index][fIdx].Fixation = SizeFixationType.CompoundedToLayout;
+						layoutFonts1[index][fIdx].Fixation = SizeFixationType.Layout;
 					}
 			}
 
@@ -433,11 +433,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		{
 			List<MapLayerOverlapData.FreeLabel> result = new List<SymeLor.GeoMarketing.Backend.MapLayerOverlapData.FreeLabel>();
 			
-			if (_layer.Type != LayerType.Labels)
+			if (_layer.Type != LayerType.Line)
 				return result.ToArray();
 
 			// Hack: tell DrawManager backend works on global layer coordinates
-			drawManager.LayerType = LayerType.Standard;
+			drawManager.LayerType = LayerType.Polygon;
 
 			Project project = (Project)_layer.Project;
 			long layerGeoOffset = _layer.GeodataBlockOffset;
@@ -461,10 +461,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				for (int fIdx = 0; fIdx < layoutFonts[index].Length; fIdx++)
 					layoutFonts1[index][fIdx] = layoutFonts[index][fIdx];
 				for (int fIdx = 0; fIdx < layoutFonts[index].Length; fIdx++)
-					if (layoutFonts1[index][fIdx].Fixation == SizeFixationType.CompoundedToGeoMetric)
+					if (layoutFonts1[index][fIdx].Fixation == SizeFixationType.Geo)
 					{
 						layoutFonts1[index][fIdx].Size = (float)Map.GeoToLayout(transformation, layoutFonts1[index][fIdx].Size);
-						layoutFonts1[index][fIdx].Fixation = SizeFixationType.CompoundedToLayout;
+						layoutFonts1[index][fIdx].Fixation = SizeFixationType.Layout;
 					}
 			}
 
@@ -619,7 +619,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			PenDescription pen = objRenderer.GetPenDescription(peni);
 
 			float sz = pen.Size;
-			if (pen.Fixation == SizeFixationType.CompoundedToGeoMetric)
+			if (pen.Fixation == SizeFixationType.Geo)
 			{
 				// Geo-metric pen sizes are scaled into layout units. Other sizes are taken as
 				// already being in layout units.

@@ -512,7 +512,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     int fontSize = (int)Math.Ceiling(fontAttachments[i].Size);
 
                     // scale only this fonts, with fixed layout size
-                    if (fontAttachments[i].Fixation == SizeFixationType.FixedLayoutSize)
+                    if (fontAttachments[i].Fixation == SizeFixationType.Geo)
                     {
                         // Fixed layout fonts are scaled by the larger axis factor so that
                         // stretched maps do not shrink the text on one axis.
@@ -521,8 +521,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                     // the actual font size, if its fixed in layout size entity
                     // or it was scaled as layout size entity, but with 0 value
-                    if (fontAttachments[i].Fixation == SizeFixationType.FixedLayoutSize ||
-                        fontAttachments[i].Fixation == SizeFixationType.ScalableLayoutSize)
+                    if (fontAttachments[i].Fixation == SizeFixationType.Geo ||
+                        fontAttachments[i].Fixation == SizeFixationType.Layout)
                     {
                         Size clipSize = new Size(fontSize, fontSize);
                         clipSize = ldc.FromLayoutToClipBoxPixel(clipSize);
@@ -537,7 +537,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 }
             }
 
-            drawManager.LayerType = LayerType.ThematicLayer;
+            drawManager.LayerType = LayerType.Polygon;
 
             // Without given overlap data it is built from all visible tiles, with no index filter.
             if (mlod == null)
@@ -615,11 +615,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     rgx = ReadLRR(idx, false);
 
                     // no need to continue if the LabelPositionType is manual
-                    if (rgx.LabelPositionType == (int)LabelPositionType.Manual) continue;
+                    if (rgx.LabelPositionType == (int)LabelPositionType.OnLine) continue;
 
                     // Objects without the visible bit in the label record are skipped even though
                     // they were placed in the overlap data.
-                    if ((rgx.Visibility & (int)LabelVisibility.Visible) == 0) continue;
+                    if ((rgx.Visibility & (int)LabelVisibility.OverlapControl) == 0) continue;
 
                     if (!bRenderer.AllowLabel(idx)) continue;
 
@@ -628,12 +628,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     ContentAlignment alignment;
 
                     var p = _layer.GetGeoObjectCentroid_Unsorted_Impl(idx);
-                    if (rgx.LabelPositionType == (int)LabelPositionType.Inner)
+                    if (rgx.LabelPositionType == (int)LabelPositionType.Aligned)
                     {
                         // determine anchor
                         alignment = Tools.FromByteCode(rgx.OuterAlignment);
                         anchorPoint = bRenderer.GetAnchorPoint(idx,
-                            LabelPositionType.Inner,
+                            LabelPositionType.Aligned,
                             p,
                             ref alignment,
                             drawManager.SkinItem,
@@ -646,11 +646,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // inner labels are in the top most layer (not "inside" symbols)
                         if (!mapBoundingBox.IsPointInsideP(anchorPoint)) continue;
                     }
-                    else if (rgx.LabelPositionType == (int)LabelPositionType.Custom)
+                    else if (rgx.LabelPositionType == (int)LabelPositionType.Free)
                     {
                         alignment = ContentAlignment.MiddleCenter;
                         anchorPoint = bRenderer.GetAnchorPoint(idx,
-                            LabelPositionType.Custom,
+                            LabelPositionType.Free,
                             AddPoint(rgx.LabelAnchorPoint, p),
                             ref alignment,
                             drawManager.SkinItem,
@@ -670,7 +670,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // For mixed labels the text sits at the offset anchor, and the centroid is
                         // kept apart so that a line can be drawn from it to the text.
                         anchorPoint = ldc.FromLayoutToClipBoxPixel(bRenderer.GetAnchorPoint(idx,
-                            LabelPositionType.Custom,
+                            LabelPositionType.Free,
                             AddPoint(rgx.LabelAnchorPoint, p),
                             ref alignment,
                             drawManager.SkinItem,
@@ -679,7 +679,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             drawManager.ReferencePoint));
 
                         centroidPoint = ldc.FromLayoutToClipBoxPixel(bRenderer.GetAnchorPoint(idx,
-                            LabelPositionType.Custom,
+                            LabelPositionType.Free,
                             p,
                             ref alignment,
                             drawManager.SkinItem,
@@ -716,7 +716,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     actualFontExtent.Top = anchorPoint.Y - maxAdditionalFontSize * maxFontCharCount;
                     actualFontExtent.Bottom = anchorPoint.Y + maxAdditionalFontSize * maxFontCharCount;
 
-                    if (rgx.LabelPositionType == (int)LabelPositionType.Mixed)
+                    if (rgx.LabelPositionType == (int)LabelPositionType.FreeWithAnchor)
                     {
                         // Mixed labels include the centroid so that the connecting line is drawn
                         // even when only it reaches into the clip.

@@ -449,7 +449,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                 _lastFontUsed = 0;
                 _lastPenUsed = 0;
-                _lastVisibility = LabelVisibility.Always;
+                _lastVisibility = LabelVisibility.AlwaysVisible;
                 _overlapControl = false;
                 _minimumLabelDistance = 0;
                 _maximumLabelOffset = new RECTANGLE(0, 0, 0, 0);
@@ -479,8 +479,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         // Ignore any invisible and automatically placed labels
                         if (rec.Visibility == LabelVisibility.Invisible
-                            || rec.LabelPositionType == (int)LabelPositionType.Area
-                            || rec.LabelPositionType == (int)LabelPositionType.Auto)
+                            || rec.LabelPositionType == (int)LabelPositionType.Aligned
+                            || rec.LabelPositionType == (int)LabelPositionType.OnLine)
                             continue;
                         this._maximumLabelOffset.Left = Math.Min(this._maximumLabelOffset.Left, rec.LabelAnchorPoint.X);
                         this._maximumLabelOffset.Right = Math.Max(this._maximumLabelOffset.Right, rec.LabelAnchorPoint.X);
@@ -834,7 +834,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                             IBackendRenderer mbr = (IBackendRenderer)_mapLayer.ActiveRenderer;
                             ContentAlignment ca = ContentAlignment.MiddleCenter;
-                            lpos.LabelAnchor = mbr.GetAnchorPoint(unsortedIndex, LabelPositionType.ReferenceTopLeft, lpos.LabelAnchor, ref ca, _mapLayer, _mapLayer.Map.Projection, _mapLayer.Map.Transformation, _mapLayer.Map.CentralPoint);
+                            lpos.LabelAnchor = mbr.GetAnchorPoint(unsortedIndex, LabelPositionType.Free, lpos.LabelAnchor, ref ca, _mapLayer, _mapLayer.Map.Projection, _mapLayer.Map.Transformation, _mapLayer.Map.CentralPoint);
 
                             return lpos;
                         }

@@ -352,7 +352,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			if (sender is IndividualRenderer)
 			{
 				// In this case it is important whether our object renderer draws or not
-				if (!_data.DrawObjects && _data.SizeStagger.Type != SizeStaggerType.IRSymbol)
+				if (!_data.DrawObjects && _data.SizeStagger.Type != SizeStaggerType.UseIndividual)
 				{
 					return;
 				}
@@ -361,7 +361,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				if (_data.DrawObjects)
 					((IndividualRenderer)_mapLayer.GetIndividualRenderer()).RedrawOnEvent(ta, postEvent, args);
 				// Draw the pictograms as in the PictogramRenderer
-				if (_data.SizeStagger.Type == SizeStaggerType.IRSymbol)
+				if (_data.SizeStagger.Type == SizeStaggerType.UseIndividual)
 					RedrawOnEvent(args);
 				return;
 			}
@@ -537,7 +537,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 								if (_layer.IsDeletedOrGrouped_Impl(j) || (col.IsNullable_Impl && col.IsNull_Impl(j)) || !_mapLayer.IsObjectVisible_Impl(j))
 									continue;
 
-								if (col.Type == ColumnType.Text && !col[j].Equals(""))
+								if (col.Type == ColumnType.String && !col[j].Equals(""))
 									objCounts[i]++;
 								else if (col.GetValueAsDecimal(j) != 0)
 									objCounts[i]++;
@@ -737,7 +737,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			SizeF[]				pictogramSizes = new SizeF[_data.Pictograms.Length];
 			// Only point layers can take the individual renderer's symbol sizes; for other layers
 			// pictogramSizes keeps one entry per pictogram.
-			if ((_layer.Type == LayerType.MultiPoint) && (_data.SizeStagger.Type == SizeStaggerType.IRSymbol))
+			if ((_layer.Type == LayerType.Point) && (_data.SizeStagger.Type == SizeStaggerType.UseIndividual))
 			{
 				foreach (ILayerRenderer l in _mapLayer.Renderers)
 				{
@@ -770,8 +770,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				// Aligned pictograms on point layers are placed next to the object's symbol using
 				// the individual renderer's anchor, which may also change the alignment. Every
 				// other case uses the plain anchor point and a centred grid.
-				if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
-					pos					= iRenderer.GetAnchorPoint(i, LabelPositionType.Optimize, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, drawManager.SkinItem, drawManager.Projection, drawManager.Transformation, drawManager.ReferencePoint);
+				if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+					pos					= iRenderer.GetAnchorPoint(i, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, drawManager.SkinItem, drawManager.Projection, drawManager.Transformation, drawManager.ReferencePoint);
 				else
 				{
 					PointF	orgPos		= tf.ApplyForward(proj.Project(_mapLayer.GetGeoAnchorPoint_Impl(i)));
@@ -801,7 +801,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						visState[j]	= false;
 						// Text columns that are empty fall through to GetValueAsDecimal, so the
 						// decimal test decides for them as well.
-						if (columns[j].Type == ColumnType.Text && !columns[j][i].Equals(""))
+						if (columns[j].Type == ColumnType.String && !columns[j][i].Equals(""))
 							visState[j]	= true;
 						else if (columns[j].GetValueAsDecimal(i) != 0)
 							visState[j]	= true;
@@ -819,7 +819,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						}
 						// since the pictograms may have different sizes we have to determine the maximal size of the visible pictograms
 						// also this has to be done on the pixel level since this is the initial stage
-						if ((_layer.Type == LayerType.MultiPoint) && (_data.SizeStagger.Type == SizeStaggerType.IRSymbol) && (irSymbols != null))
+						if ((_layer.Type == LayerType.Point) && (_data.SizeStagger.Type == SizeStaggerType.UseIndividual) && (irSymbols != null))
 						{
 							int symbolIndex = irRenderer.GetSymbolIndex(i);
 							maxPictSize.Width = Math.Max(maxPictSize.Width,	pictogramSizes[j * irRenderer.SymbolCount + symbolIndex].Width);
@@ -907,7 +907,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						curRow++;
 					}
 					// Finally draw the symbol
-					if ((_layer.Type == LayerType.MultiPoint) && (_data.SizeStagger.Type == SizeStaggerType.IRSymbol) && (irRenderer != null))
+					if ((_layer.Type == LayerType.Point) && (_data.SizeStagger.Type == SizeStaggerType.UseIndividual) && (irRenderer != null))
 					{
 						int symbolIndex = irRenderer.GetSymbolIndex(i);
 						drawManager.DrawPixelSymbol(graphP, j * irSymbols.Count + symbolIndex);
@@ -929,10 +929,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			switch (_data.SizeStagger.Type)
 			{
 				// Now apply the size stagger to the pictograms
-				case SizeStaggerType.SizeFixed:
+				case SizeStaggerType.Constant:
 					sd.Size		= _data.SizeStagger.FirstSize;
 					break;
-				case SizeStaggerType.SizeValueRange:
+				case SizeStaggerType.Staggered:
 					// The single-pictogram check also prevents a division by zero in the formula
 					// below.
 					if (_data.SizeStagger.FirstSize == _data.SizeStagger.LastSize || _data.Pictograms.Length == 1)
@@ -949,7 +949,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					break;
 				case SizeStaggerType.None:
 					break;
-				case SizeStaggerType.IRSymbol:
+				case SizeStaggerType.UseIndividual:
 					break;
 			}
 			return sd;
@@ -994,7 +994,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			IList<SymbolDescription> irSymbols = null;
 			IndividualRenderer	irRenderer	= null;
 			SizeF[]				pictogramSizes = new SizeF[_data.Pictograms.Length];
-			if ((_layer.Type == LayerType.MultiPoint) && (_data.SizeStagger.Type == SizeStaggerType.IRSymbol))
+			if ((_layer.Type == LayerType.Point) && (_data.SizeStagger.Type == SizeStaggerType.UseIndividual))
 			{
 				foreach (ILayerRenderer l in _mapLayer.Renderers)
 				{
@@ -1029,8 +1029,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				ContentAlignment	alignment	= _data.PictogramAlignment;
 				// Convert the point into layout coordinates - in case of area and line layer draw symbols at the centroid
 				Point	pos;
-				if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
-					pos					= iRenderer.GetAnchorPoint(i, LabelPositionType.Optimize, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, drawManager.SkinItem, drawManager.Projection, drawManager.Transformation, drawManager.ReferencePoint);
+				if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+					pos					= iRenderer.GetAnchorPoint(i, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, drawManager.SkinItem, drawManager.Projection, drawManager.Transformation, drawManager.ReferencePoint);
 				else
 				{
 					PointF	orgPos		= tf.ApplyForward(proj.Project(_mapLayer.GetGeoAnchorPoint_Impl(i)));
@@ -1054,7 +1054,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					else
 					{
 						visState[j]	= false;
-						if (columns[j].Type == ColumnType.Text && !columns[j][i].Equals(""))
+						if (columns[j].Type == ColumnType.String && !columns[j][i].Equals(""))
 							visState[j]	= true;
 						else if (columns[j].GetValueAsDecimal(i) != 0)
 							visState[j]	= true;
@@ -1069,7 +1069,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						}
 						// since the pictograms may have different sizes we have to determine the maximal size of the visible pictograms
 						// also this has to be done on the pixel level since this is the initial stage
-						if ((_layer.Type == LayerType.MultiPoint) && (_data.SizeStagger.Type == SizeStaggerType.IRSymbol) && (irSymbols != null))
+						if ((_layer.Type == LayerType.Point) && (_data.SizeStagger.Type == SizeStaggerType.UseIndividual) && (irSymbols != null))
 						{
 							int symbolIndex = irRenderer.GetSymbolIndex(i);
 							maxPictSize.Width = Math.Max(maxPictSize.Width,	pictogramSizes[j * irRenderer.SymbolCount + symbolIndex].Width);
@@ -1151,7 +1151,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						curRow++;
 					}
 					// Finally draw the symbol
-					if ((_layer.Type == LayerType.MultiPoint) && (_data.SizeStagger.Type == SizeStaggerType.IRSymbol) && (irSymbols != null))
+					if ((_layer.Type == LayerType.Point) && (_data.SizeStagger.Type == SizeStaggerType.UseIndividual) && (irSymbols != null))
 					{
 						int symbolIndex = irRenderer.GetSymbolIndex(i);
 						// Box of the real symbol size centred on the cell, without the 10%
@@ -1207,7 +1207,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			IList<SymbolDescription> irSymbols = null;
 			IndividualRenderer	irRenderer	= null;
 			SizeF[]				pictogramSizes = new SizeF[_data.Pictograms.Length];
-			if ((_layer.Type == LayerType.MultiPoint) && (_data.SizeStagger.Type == SizeStaggerType.IRSymbol))
+			if ((_layer.Type == LayerType.Point) && (_data.SizeStagger.Type == SizeStaggerType.UseIndividual))
 			{
 				foreach (ILayerRenderer l in _mapLayer.Renderers)
 				{
@@ -1238,8 +1238,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 				// Convert the point into layout coordinates - in case of area and line layer draw symbols at the centroid
 				Point	pos;
-				if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
-					pos					= iRenderer.GetAnchorPoint(i, LabelPositionType.Optimize, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, drawManager.SkinItem, drawManager.Projection, drawManager.Transformation, drawManager.ReferencePoint);
+				if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+					pos					= iRenderer.GetAnchorPoint(i, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, drawManager.SkinItem, drawManager.Projection, drawManager.Transformation, drawManager.ReferencePoint);
 				else
 				{
 					PointF	orgPos		= tf.ApplyForward(proj.Project(_mapLayer.GetGeoAnchorPoint_Impl(i)));
@@ -1262,7 +1262,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					else
 					{
 						visState[j]	= false;
-						if (columns[j].Type == ColumnType.Text && !columns[j][i].Equals(""))
+						if (columns[j].Type == ColumnType.String && !columns[j][i].Equals(""))
 							visState[j]	= true;
 						else if (columns[j].GetValueAsDecimal(i) != 0)
 							visState[j]	= true;
@@ -1277,7 +1277,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						}
 						// since the pictograms may have different sizes we have to determine the maximal size of the visible pictograms
 						// also this has to be done on the pixel level since this is the initial stage
-						if ((_layer.Type == LayerType.MultiPoint) && (_data.SizeStagger.Type == SizeStaggerType.IRSymbol) && (irSymbols != null))
+						if ((_layer.Type == LayerType.Point) && (_data.SizeStagger.Type == SizeStaggerType.UseIndividual) && (irSymbols != null))
 						{
 							int symbolIndex = irRenderer.GetSymbolIndex(i);
 							maxPictSize.Width = Math.Max(maxPictSize.Width,	pictogramSizes[j * irRenderer.SymbolCount + symbolIndex].Width);
@@ -1360,7 +1360,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						curRow++;
 					}
 					// Finally draw the symbol
-					if ((_layer.Type == LayerType.MultiPoint) && (_data.SizeStagger.Type == SizeStaggerType.IRSymbol) && (irRenderer != null))
+					if ((_layer.Type == LayerType.Point) && (_data.SizeStagger.Type == SizeStaggerType.UseIndividual) && (irRenderer != null))
 					{
 						int symbolIndex = irRenderer.GetSymbolIndex(i);
 						drawManager.AddPixelBox(new RectF(graphP.X - pictogramSizes[j * irRenderer.SymbolCount + symbolIndex].Width / 2.0f,
@@ -1394,7 +1394,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		private void InitSymbols(DrawManager drawManager, IList<SymbolDescription> irSymbols, SizeF[] pictogramSizes)
 		{
 			// Based on the symbols available for the i renderer and 
-			if ((_layer.Type == LayerType.MultiPoint) && (_data.SizeStagger.Type == SizeStaggerType.IRSymbol) && (irSymbols != null))
+			if ((_layer.Type == LayerType.Point) && (_data.SizeStagger.Type == SizeStaggerType.UseIndividual) && (irSymbols != null))
 			{
 				// IR symbol mode creates one slot per combination: pictogram i with IR symbol j
 				// goes to slot i * Count + j. Example: 3 pictograms and 4 IR symbols need 12
@@ -1470,7 +1470,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			IList<SymbolDescription> irSymbols = null;
 			IndividualRenderer	irRenderer	= null;
 			SizeF[]				pictogramSizes = new SizeF[_data.Pictograms.Length];
-			if ((_layer.Type == LayerType.MultiPoint) && (_data.SizeStagger.Type == SizeStaggerType.IRSymbol))
+			if ((_layer.Type == LayerType.Point) && (_data.SizeStagger.Type == SizeStaggerType.UseIndividual))
 			{
 				foreach (ILayerRenderer l in _mapLayer.Renderers)
 				{
@@ -1501,8 +1501,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 				// Convert the point into layout coordinates - in case of area and line layer draw symbols at the centroid
 				Point	pos;
-				if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
-					pos					= iRenderer.GetAnchorPoint(i, LabelPositionType.Optimize, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, drawManager.SkinItem, drawManager.Projection, drawManager.Transformation, drawManager.ReferencePoint);
+				if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+					pos					= iRenderer.GetAnchorPoint(i, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, drawManager.SkinItem, drawManager.Projection, drawManager.Transformation, drawManager.ReferencePoint);
 				else
 				{
 					PointF	orgPos		= tf.ApplyForward(proj.Project(_mapLayer.GetGeoAnchorPoint_Impl(i)));
@@ -1525,7 +1525,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					else
 					{
 						visState[j]	= false;
-						if (columns[j].Type == ColumnType.Text && !columns[j][i].Equals(""))
+						if (columns[j].Type == ColumnType.String && !columns[j][i].Equals(""))
 							visState[j]	= true;
 						else if (columns[j].GetValueAsDecimal(i) != 0)
 							visState[j]	= true;
@@ -1540,7 +1540,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						}
 						// since the pictograms may have different sizes we have to determine the maximal size of the visible pictograms
 						// also this has to be done on the pixel level since this is the initial stage
-						if ((_layer.Type == LayerType.MultiPoint) && (_data.SizeStagger.Type == SizeStaggerType.IRSymbol) && (irSymbols != null))
+						if ((_layer.Type == LayerType.Point) && (_data.SizeStagger.Type == SizeStaggerType.UseIndividual) && (irSymbols != null))
 						{
 							int symbolIndex = irRenderer.GetSymbolIndex(i);
 							maxPictSize.Width = Math.Max(maxPictSize.Width,	pictogramSizes[j * irRenderer.SymbolCount + symbolIndex].Width);
@@ -1676,8 +1676,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 				// Convert the point into layout coordinates - in case of area and line layer draw symbols at the centroid
 				Point				pos;
-				if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
-					pos						= iRenderer.GetAnchorPoint(i, LabelPositionType.Optimize, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, skinItem, proj, tf, refPoint);
+				if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+					pos						= iRenderer.GetAnchorPoint(i, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, skinItem, proj, tf, refPoint);
 				else
 				{
 					PointF	orgPos			= tf.ApplyForward(proj.Project(_mapLayer.GetGeoAnchorPoint_Impl(i)));
@@ -1698,7 +1698,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					else
 					{
 						visState[j]	= false;
-						if (columns[j].Type == ColumnType.Text && !columns[j][i].Equals(""))
+						if (columns[j].Type == ColumnType.String && !columns[j][i].Equals(""))
 							visState[j]	= true;
 						else if (columns[j].GetValueAsDecimal(i) != 0)
 							visState[j]	= true;
@@ -1809,7 +1809,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			float	drawSize	= symbol.Size;
 			// Zoom-fixed symbols scale with the map. Example: scale factors 2 and 8 give sqrt(16)
 			// = 4, so size 5 becomes 20 before it is clamped to MinSize..MaxSize.
-			if (symbol.Fixation == SizeFixationType.Zoom)
+			if (symbol.Fixation == SizeFixationType.Geo)
 			{
 				drawSize		*= (float)Math.Sqrt(Math.Abs(transf.XScaleFactor * transf.YScaleFactor));
 				if(drawSize < symbol.MinSize)
@@ -1884,7 +1884,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			}
 			
 			// Check whether to use scale change with ir
-			if (_layer.Type == LayerType.MultiPoint && _data.SizeStagger.Type == SizeStaggerType.IRSymbol && ir != null)
+			if (_layer.Type == LayerType.Point && _data.SizeStagger.Type == SizeStaggerType.UseIndividual && ir != null)
 			{
 				// Use the size of the individual renderer to get the maximal diameter of the individual symbol
 				float				cScale		= Map.CalcScale(proj, transf, refPoint, skinItem, _mapLayer);
@@ -2089,14 +2089,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		public Point GetAnchorPoint(int unsortedObjectIndex, LabelPositionType lpt, Point labelPoint, ref ContentAlignment alignment, IMapItem skinItem, IProjection proj, Transformation tf, Point centralPoint)
 		{
 			IndividualRenderer	iRenderer	= GetObjectRenderer();
-			if (alignment == ContentAlignment.MiddleCenter || lpt != LabelPositionType.Optimize)
+			if (alignment == ContentAlignment.MiddleCenter || lpt != LabelPositionType.Aligned)
 			{
 				return iRenderer.GetAnchorPoint(unsortedObjectIndex, lpt, labelPoint, ref alignment, skinItem, proj, tf, centralPoint);
 			}
 
 
 			// Check whether the pictogram is visible - in this case adjust the alignment
-			if (_layer.Type == LayerType.MultiPoint && _data.AlignPictograms && _data.DrawObjects)
+			if (_layer.Type == LayerType.Point && _data.AlignPictograms && _data.DrawObjects)
 			{
 				switch (_data.PictogramAlignment)
 				{
@@ -2162,7 +2162,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				}
 			}
 			Size[]			pictogramSizes	= pictogramSizes = new Size[_data.Pictograms.Length];
-			if (_layer.Type == LayerType.MultiPoint && _data.SizeStagger.Type == SizeStaggerType.IRSymbol && irRenderer != null)
+			if (_layer.Type == LayerType.Point && _data.SizeStagger.Type == SizeStaggerType.UseIndividual && irRenderer != null)
 			{
 				pictogramSizes				= new Size[_data.Pictograms.Length * irRenderer.SymbolCount];
 			}
@@ -2171,8 +2171,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			// Convert the point of a point layer into layout coordinates
 			Point	pos;
 			ContentAlignment	pictAlignment	= _data.PictogramAlignment;
-			if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
-				pos					= iRenderer.GetAnchorPoint(unsortedObjectIndex, LabelPositionType.Optimize, _layer.GetGeoObjectCentroid_Unsorted_Impl(unsortedObjectIndex), ref pictAlignment, skinItem, proj, tf, centralPoint);
+			if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+				pos					= iRenderer.GetAnchorPoint(unsortedObjectIndex, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(unsortedObjectIndex), ref pictAlignment, skinItem, proj, tf, centralPoint);
 			else
 			{
 				PointF	orgPos				= tf.ApplyForward(proj.Project(_mapLayer.GetGeoAnchorPoint_Impl(unsortedObjectIndex)));
@@ -2194,7 +2194,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				else
 				{
 					visState[j]	= false;
-					if (columns[j].Type == ColumnType.Text && !columns[j][unsortedObjectIndex].Equals(""))
+					if (columns[j].Type == ColumnType.String && !columns[j][unsortedObjectIndex].Equals(""))
 						visState[j]	= true;
 					else if (columns[j].GetValueAsDecimal(unsortedObjectIndex) != 0)
 						visState[j]	= true;
@@ -2207,7 +2207,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					if (!symbolsInited)
 					{
 						// Retrieve the size of the symbols
-						if (_layer.Type == LayerType.MultiPoint && _data.SizeStagger.Type == SizeStaggerType.IRSymbol && irRenderer != null)
+						if (_layer.Type == LayerType.Point && _data.SizeStagger.Type == SizeStaggerType.UseIndividual && irRenderer != null)
 						{
 							int		symbolIndex		= irRenderer.GetSymbolIndex(unsortedObjectIndex);
 							float	effectiveScale	= Map.CalcScale(proj, tf, centralPoint, skinItem, _mapLayer);
@@ -2229,7 +2229,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 					// since the pictograms may have different sizes we have to determine the maximal size of the visible pictograms
 					// also this has to be done on the pixel level since this is the initial stage
-					if (_layer.Type == LayerType.MultiPoint && _data.SizeStagger.Type == SizeStaggerType.IRSymbol && irRenderer != null)
+					if (_layer.Type == LayerType.Point && _data.SizeStagger.Type == SizeStaggerType.UseIndividual && irRenderer != null)
 					{
 						int symbolIndex 			= irRenderer.GetSymbolIndex(unsortedObjectIndex);
 						maxPictSize.Width = Math.Max(maxPictSize.Width, pictogramSizes[j * irRenderer.SymbolCount + symbolIndex].Width);
@@ -2330,17 +2330,17 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				SymbolDescription sd = _data.Pictograms[i];
 				if (symbolsAreLayout)
 				{
-					if (sd.Fixation != SizeFixationType.Absolute)
+					if (sd.Fixation != SizeFixationType.Layout)
 					{
 						ta.SaveObjectMemento(this);
 						sd.Size = (float)_mapLayer.Map.GeoToLayout(sd.Size);
-						sd.Fixation = SizeFixationType.Absolute;
+						sd.Fixation = SizeFixationType.Layout;
 						_data.Pictograms[i] = sd;
 					}
 				}
 				else
 				{
-					if (sd.Fixation != SizeFixationType.Zoom)
+					if (sd.Fixation != SizeFixationType.Geo)
 					{
 						ta.SaveObjectMemento(this);
 						// MinSize and MaxSize are widened so the current size lies inside the
@@ -2348,7 +2348,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						sd.MinSize = Math.Min(sd.MinSize, sd.Size);
 						sd.MaxSize = Math.Max(sd.MaxSize, sd.Size);
 						sd.Size = (float)_mapLayer.Map.LayoutToGeo(sd.Size);
-						sd.Fixation = SizeFixationType.Zoom;
+						sd.Fixation = SizeFixationType.Geo;
 						_data.Pictograms[i] = sd;
 					}				
 				}
@@ -2830,7 +2830,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							if(_layer.IsDeletedOrGrouped_Impl(i) || (col.IsNullable_Impl && col.IsNull_Impl(i)) || !_mapLayer.IsObjectVisible_Impl(i))
 								continue;
 
-							if (col.Type == ColumnType.Text && !col[i].Equals(""))
+							if (col.Type == ColumnType.String && !col[i].Equals(""))
 								sum++;
 							else if (col.GetValueAsDecimal(i) != 0)
 								sum++;
@@ -2897,8 +2897,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			Transformation	tf				= map.Transformation;
 			Point			centralPoint	= map.CentralPoint;
 			// Convert the point into layout coordinates - in case of area and line layer draw symbols at the centroid
-			if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
-				pos							= iRenderer.GetAnchorPoint(objectIndex, LabelPositionType.Optimize, _layer.GetGeoObjectCentroid_Unsorted_Impl(objectIndex), ref alignment, skinItem, proj, tf, centralPoint);
+			if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+				pos							= iRenderer.GetAnchorPoint(objectIndex, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(objectIndex), ref alignment, skinItem, proj, tf, centralPoint);
 			else
 			{
 				PointF	orgPos				= tf.ApplyForward(proj.Project(_mapLayer.GetGeoAnchorPoint_Impl(objectIndex)));
@@ -2920,7 +2920,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				else
 				{
 					visState[j]	= false;
-					if (columns[j].Type == ColumnType.Text && !columns[j][objectIndex].Equals(""))
+					if (columns[j].Type == ColumnType.String && !columns[j][objectIndex].Equals(""))
 						visState[j]	= true;
 					else if (columns[j].GetValueAsDecimal(objectIndex) != 0)
 						visState[j]	= true;
@@ -3017,12 +3017,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		// As we are using view-based renderers for the dot rendereder, i'm used to assume that the renderer
 		// "UsesIndividualPens" property is required if we use the individual renderer's symbols since that usage
 		// is not dependent on the user view while the usage according to the *status* is.
-		public bool UsesIndividualPens { get { return _data.DrawObjects && _layer.Type != LayerType.MultiPoint; } }
+		public bool UsesIndividualPens { get { return _data.DrawObjects && _layer.Type != LayerType.Point; } }
 		/// <summary>
 		/// Brushes matter only for polygons drawn opaque, matching the branch in Draw.
 		/// </summary>
 		public bool UsesIndividualBrushes{ get { return _layer.Type == LayerType.Polygon && _data.DrawObjects && !_data.DrawTransparent; }}
-        public bool UsesIndividualSymbols { get{ return _data.DrawObjects && _layer.Type == LayerType.MultiPoint; }}
+        public bool UsesIndividualSymbols { get{ return _data.DrawObjects && _layer.Type == LayerType.Point; }}
 
 		// legend editor support
 		public Point UnprojectLabelPoint(int unsortedIndex, Point labelPoint, IProjection projection, Transformation transformation)

@@ -2872,7 +2872,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // geometric mean of the axis scales, which does not depend on rotation. Example:
             // scales 0.5 and 2 give a factor of 1. The result is then clamped into [MinSize,
             // MaxSize].
-            if (symbol.Fixation == SizeFixationType.Map)
+            if (symbol.Fixation == SizeFixationType.Geo)
             {
                 // the graphic device is rotated, thus we need to take the actual transformation (in this case it is independend from rotation)
                 symSize *= (float)Math.Sqrt(Math.Abs(transf.XScaleFactor * transf.YScaleFactor));
@@ -2930,7 +2930,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 SymbolDescription symbol = symbols[i];
                 float symSize = symbol.Size;
-                if (symbol.Fixation == SizeFixationType.Map)
+                if (symbol.Fixation == SizeFixationType.Geo)
                 {
                     // the graphic device is rotated, thus we need to take the actual transformation (in this case it is independend from rotation)
                     symSize *= (float)Math.Sqrt(Math.Abs(transf.XScaleFactor * transf.YScaleFactor));
@@ -3007,7 +3007,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         {
             SymbolDescription symDesc = GetSymbols(skinItem, effectiveScale)[symIdx];
             float symSize = symDesc.Size;
-            if (symDesc.Fixation == SizeFixationType.Map)
+            if (symDesc.Fixation == SizeFixationType.Geo)
             {
                 // the graphic device is rotated, thus we need to take the actual transformation (in this case it is independend from rotation)
                 symSize *= (float)Math.Sqrt(Math.Abs(transf.XScaleFactor * transf.YScaleFactor));
@@ -3067,7 +3067,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 PenDescription toTestPen = pen.Clone();
                 toTestPen.NormalizeSize();
                 float penWidth = toTestPen.Size;
-                if (toTestPen.Fixation == SizeFixationType.Map)
+                if (toTestPen.Fixation == SizeFixationType.Geo)
                 {
                     penWidth *= (float)Math.Sqrt(Math.Abs(transf.XScaleFactor * transf.YScaleFactor));
                     if (penWidth < toTestPen.MinSize)
@@ -3122,7 +3122,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // description.
             pen.NormalizeSize();
             float penWidth = pen.Size;
-            if (pen.Fixation == SizeFixationType.Map)
+            if (pen.Fixation == SizeFixationType.Geo)
             {
                 penWidth *= (float)Math.Sqrt(Math.Abs(transf.XScaleFactor * transf.YScaleFactor));
                 if (penWidth < pen.MinSize)
@@ -3341,7 +3341,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             PointF result;
             // Only point labels are placed against the symbol. All other labels use labelPoint
             // unchanged and force the alignment to MiddleCenter.
-            if (_layer.Type == LayerType.Point && lpt == LabelPositionType.Point)
+            if (_layer.Type == LayerType.Point && lpt == LabelPositionType.Aligned)
             {
                 Point loc = _layer.GetGeoObjectCentroid_Unsorted_Impl(unsortedObjectIndex);
                 int symIdx = GetSymbolIndex(unsortedObjectIndex);
@@ -3425,7 +3425,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     else
                     {
-                        if (pen.Fixation != SizeFixationType.Map)
+                        if (pen.Fixation != SizeFixationType.Geo)
                         {
                             ta.SaveObjectMemento(this);
                             // Before switching to map fixation, the limits are widened to include
@@ -3434,7 +3434,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             pen.MinSize = Math.Min(pen.MinSize, pen.Size);
                             pen.MaxSize = Math.Max(pen.MaxSize, pen.Size);
                             pen.Size = (float)_mapLayer.Map.LayoutToGeo(pen.Size);
-                            pen.Fixation = SizeFixationType.Map;
+                            pen.Fixation = SizeFixationType.Geo;
                             _pens[i] = pen;
                         }
                     }
@@ -3456,7 +3456,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     else
                     {
-                        if (sym.Fixation != SizeFixationType.Map)
+                        if (sym.Fixation != SizeFixationType.Geo)
                         {
                             ta.SaveObjectMemento(this);
                             // The same widening as for pens keeps the current symbol size inside
@@ -3464,7 +3464,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             sym.MinSize = Math.Min(sym.MinSize, sym.Size);
                             sym.MaxSize = Math.Max(sym.MaxSize, sym.Size);
                             sym.Size = (float)_mapLayer.Map.LayoutToGeo(sym.Size);
-                            sym.Fixation = SizeFixationType.Map;
+                            sym.Fixation = SizeFixationType.Geo;
                             _symbols[i]= sym;
                         }
                     }

@@ -90,7 +90,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             XmlElement shapeElement = (XmlElement)element.SelectSingleNode("shapes");
             _data.ColumnID_Shape = XmlTools.ParseIntAttribute(shapeElement, "columnId", -1);
             _data.UsesValues_Shape = XmlTools.ParseBooleanAttribute(shapeElement, "useValues", false);
-            _data.BoundInclusionMode_Shape = XmlTools.ParseEnumAttribute<BoundInclusionMode>(shapeElement, "boundType", BoundInclusionMode.Default);
+            _data.BoundInclusionMode_Shape = XmlTools.ParseEnumAttribute<BoundInclusionMode>(shapeElement, "boundType", BoundInclusionMode.GreaterEqAndLessThan);
             _data.LegendHeader_Shape = XmlTools.GetStringAttribute(shapeElement, "description", "");
 
             List<SymbolDescription> symbols = new List<SymbolDescription>();
@@ -104,10 +104,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     switch (columnType)
                     {
-                        case ColumnType.Int:
+                        case ColumnType.Integer:
                             values.Add(XmlTools.ParseIntAttribute(valueElement, "value", 0));
                             break;
-                        case ColumnType.Double:
+                        case ColumnType.FloatingPoint:
                             values.Add(XmlTools.ParseDoubleAttribute(valueElement, "value", 0));
                             break;
                         case ColumnType.String:
@@ -148,7 +148,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 XmlElement colorElement = (XmlElement)element.SelectSingleNode("colors");
                 _data.ColumnID_Color = XmlTools.ParseIntAttribute(colorElement, "columnId", -1);
                 _data.UsesValues_Color = XmlTools.ParseBooleanAttribute(colorElement, "useValues", false);
-                _data.BoundInclusionMode_Color = XmlTools.ParseEnumAttribute<BoundInclusionMode>(colorElement, "boundType", BoundInclusionMode.Default);
+                _data.BoundInclusionMode_Color = XmlTools.ParseEnumAttribute<BoundInclusionMode>(colorElement, "boundType", BoundInclusionMode.GreaterEqAndLessThan);
                 _data.LegendHeader_Color = XmlTools.GetStringAttribute(colorElement, "description", "");
 
                 List<Color> colors = new List<Color>();
@@ -160,10 +160,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     {
                         switch (columnType)
                         {
-                            case ColumnType.Int:
+                            case ColumnType.Integer:
                                 values.Add(XmlTools.ParseIntAttribute(valueElement, "value", 0));
                                 break;
-                            case ColumnType.Double:
+                            case ColumnType.FloatingPoint:
                                 values.Add(XmlTools.ParseDoubleAttribute(valueElement, "value", 0));
                                 break;
                             case ColumnType.String:
@@ -200,7 +200,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     XmlElement sizeElement = (XmlElement)element.SelectSingleNode("sizes");
                     _data.ColumnID_Size = XmlTools.ParseIntAttribute(sizeElement, "columnId", -1);
                     _data.UsesValues_Size = XmlTools.ParseBooleanAttribute(sizeElement, "useValues", false);
-                    _data.BoundInclusionMode_Size = XmlTools.ParseEnumAttribute<BoundInclusionMode>(sizeElement, "boundType", BoundInclusionMode.Default);
+                    _data.BoundInclusionMode_Size = XmlTools.ParseEnumAttribute<BoundInclusionMode>(sizeElement, "boundType", BoundInclusionMode.GreaterEqAndLessThan);
                     _data.LegendHeader_Size = XmlTools.GetStringAttribute(sizeElement, "description", "");
                     _data.Fixation = XmlTools.ParseEnumAttribute<SizeFixationType>(sizeElement, "fixation", SizeFixationType.Layout);
                     // The stagger settings are attributes of the renderer element, not of the
@@ -219,10 +219,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         {
                             switch (columnType)
                             {
-                                case ColumnType.Int:
+                                case ColumnType.Integer:
                                     values.Add(XmlTools.ParseIntAttribute(valueElement, "value", 0));
                                     break;
-                                case ColumnType.Double:
+                                case ColumnType.FloatingPoint:
                                     values.Add(XmlTools.ParseDoubleAttribute(valueElement, "value", 0));
                                     break;
                                 case ColumnType.String:
@@ -508,13 +508,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     int length = br.ReadInt32();
                     return Encoding.UTF8.GetString(br.ReadBytes(CheckedCount(br, length)));
 
-                case ColumnType.Int:
+                case ColumnType.Integer:
                     return br.ReadInt32();
                 case ColumnType.Decimal:
                     return br.ReadDecimal();
-                case ColumnType.Long:
+                case ColumnType.LongInteger:
                     return br.ReadInt64();
-                case ColumnType.Double:
+                case ColumnType.FloatingPoint:
                     return br.ReadDouble();
                 case ColumnType.DateTime:
                     // DateTime is stored as ticks. The Kind is not kept and comes back as
@@ -608,15 +608,15 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
             if (value is int)
             {
-                return ColumnType.Int;
+                return ColumnType.Integer;
             }
             if (value is long)
             {
-                return ColumnType.Long;
+                return ColumnType.LongInteger;
             }
             if (value is double)
             {
-                return ColumnType.Double;
+                return ColumnType.FloatingPoint;
             }
             if (value is decimal)
             {
@@ -765,9 +765,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // redraws as well.
             if (sender is IndividualRenderer)
             {
-                if (!UsesIndividualPens && !UsesIndividualBrushes && _data.SizeStagger.Type != SizeStaggerType.OverrideIndividualRenderer) { return; }
+                if (!UsesIndividualPens && !UsesIndividualBrushes && _data.SizeStagger.Type != SizeStaggerType.UseIndividual) { return; }
                 ((IndividualRenderer)_mapLayer.GetIndividualRenderer()).RedrawOnEvent(ta, postEvent, args);
-                if (_data.SizeStagger.Type == SizeStaggerType.OverrideIndividualRenderer)
+                if (_data.SizeStagger.Type == SizeStaggerType.UseIndividual)
                 {
                     RedrawOnEvent(ta, postEvent, args);
                 }
@@ -823,20 +823,20 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         protected override void InitSymbol(DrawManager dm, ref bool[] initialized, int index)
         {
             if(initialized != null) {
-                if (_symbolRenderer == null || _data.SizeStagger.Type != SizeStaggerType.OverrideIndividualRenderer) {
+                if (_symbolRenderer == null || _data.SizeStagger.Type != SizeStaggerType.UseIndividual) {
                     if (initialized[index]) {
                         return;
                     }
                 }
-                if (_data.SizeStagger.Type == SizeStaggerType.OverrideIndividualRenderer &&
+                if (_data.SizeStagger.Type == SizeStaggerType.UseIndividual &&
                     _symbolRenderer != null && initialized[index / _symbolRenderer.SymbolCount])
                 {
                     return;
                 }
             }
-            if (_layer.Type == LayerType.Dot3DLayer)
+            if (_layer.Type == LayerType.Point)
             {
-                if (_data.SizeStagger.Type == SizeStaggerType.OverrideIndividualRenderer)
+                if (_data.SizeStagger.Type == SizeStaggerType.UseIndividual)
                 {
                     // The first IndividualRenderer on the map layer supplies the sizes. Without
                     // one, the symbol is initialised normally.
@@ -979,7 +979,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             int max3;
             // In Override stagger mode, the size slot is taken from the individual renderer's own
             // symbol index instead of a size column.
-            if (_data.SizeStagger.Type == SizeStaggerType.OverrideIndividualRenderer && _symbolRenderer != null)
+            if (_data.SizeStagger.Type == SizeStaggerType.UseIndividual && _symbolRenderer != null)
             {
                 index3 = _symbolRenderer.GetSymbolIndex(objectIndex);
                 if (index3 < 0)
@@ -2113,10 +2113,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         case SizeStaggerType.None:
                             desc.Size = _data.Sizes[i];
                             break;
-                        case SizeStaggerType.First:
+                        case SizeStaggerType.Constant:
                             desc.Size = _data.SizeStagger.FirstSize;
                             break;
-                        case SizeStaggerType.Interpolate:
+                        case SizeStaggerType.Staggered:
                             if (_data.Sizes.Length == 1)
                             {
                                 desc.Size = _data.SizeStagger.FirstSize;
@@ -2238,7 +2238,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 for (int j = 0; j < _data.Colors.Length; j++)
                 {
                     desc.Color = _data.Colors[j];
-                    if (_layer.Type == LayerType.Dot3DLayer && _data.SizeStagger.Type == SizeStaggerType.OverrideIndividualRenderer)
+                    if (_layer.Type == LayerType.Point && _data.SizeStagger.Type == SizeStaggerType.UseIndividual)
                     {
                         _symbols.Add(desc);
                     }
@@ -2249,13 +2249,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             switch (_data.SizeStagger.Type)
                             {
                                 case SizeStaggerType.None:
-                                case SizeStaggerType.OverrideIndividualRenderer:
+                                case SizeStaggerType.UseIndividual:
                                     desc.Size = _data.Sizes[k];
                                     break;
-                                case SizeStaggerType.First:
+                                case SizeStaggerType.Constant:
                                     desc.Size = _data.SizeStagger.FirstSize;
                                     break;
-                                case SizeStaggerType.Interpolate:
+                                case SizeStaggerType.Staggered:
                                     // Equal first and last sizes, or a single size, would
                                     // otherwise give a constant size or divide by zero. Both use
                                     // FirstSize.
@@ -2285,7 +2285,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         protected override void UpdateChildAttributes()
         {
             int step = _data.Colors.Length;
-            if (_layer.Type != LayerType.Dot3DLayer || _data.SizeStagger.Type != SizeStaggerType.OverrideIndividualRenderer)
+            if (_layer.Type != LayerType.Point || _data.SizeStagger.Type != SizeStaggerType.UseIndividual)
             {
                 step *= _data.Sizes.Length;
             }
@@ -2391,11 +2391,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     if(_data.Values_Shape[0] is Int32)
                     {
-                        columnType = ColumnType.Int;
+                        columnType = ColumnType.Integer;
                     }
                     else if (_data.Values_Shape[0] is Double)
                     {
-                        columnType = ColumnType.Double;
+                        columnType = ColumnType.FloatingPoint;
                     }
                 }
                 shapeElement.SetAttribute("colType", columnType.ToString());
@@ -2466,11 +2466,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     if (_data.Values_Color[0] is Int32)
                     {
-                        columnType = ColumnType.Int;
+                        columnType = ColumnType.Integer;
                     }
                     else if (_data.Values_Color[0] is Double)
                     {
-                        columnType = ColumnType.Double;
+                        columnType = ColumnType.FloatingPoint;
                     }
                 }
                 colorElement.SetAttribute("colType", columnType.ToString());
@@ -2542,11 +2542,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     if (_data.Values_Size[0] is Int32)
                     {
-                        columnType = ColumnType.Int;
+                        columnType = ColumnType.Integer;
                     }
                     else if (_data.Values_Size[0] is Double)
                     {
-                        columnType = ColumnType.Double;
+                        columnType = ColumnType.FloatingPoint;
                     }
                 }
                 sizeElement.SetAttribute("colType", columnType.ToString());

@@ -315,7 +315,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // offsets; right and top are positive.
             SymbolDescription symDesc = _symbols[symIdx];
             float pointSize = symDesc.Size;
-            if (symDesc.Fixation == SizeFixationType.Dependent)
+            if (symDesc.Fixation == SizeFixationType.Geo)
             {
                 // Scale-dependent symbols grow with the geometric mean of both axis scales, then
                 // are clamped to MinSize..MaxSize. For example, scales 2 and 8 give a factor of 4,
@@ -495,7 +495,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     // Area layers are drawn filled only when transparency is off; every other case
                     // draws transparently. The symbols are then drawn on top.
-                    if (_layer.Type == LayerType.Area && _drawTransparent == false)
+                    if (_layer.Type == LayerType.Polygon && _drawTransparent == false)
                     {
                         objRenderer.Draw(geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices);
 
@@ -856,7 +856,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             _owner.ReadLock();
             RECTANGLE rect = new RECTANGLE(0, 0, 0, 0);
             float pointSize = symbol.Size;
-            if (symbol.Fixation == SizeFixationType.Dependent)
+            if (symbol.Fixation == SizeFixationType.Geo)
             {
                 pointSize *= (float)Math.Sqrt(Math.Abs(transf.XScaleFactor * transf.YScaleFactor));
                 if (pointSize < symbol.MinSize)
@@ -910,7 +910,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 SymbolDescription symDesc = _symbols[i];
                 float pointSize = symDesc.Size;
-                if (symDesc.Fixation == SizeFixationType.Dependent)
+                if (symDesc.Fixation == SizeFixationType.Geo)
                 {
                     pointSize *= (float)Math.Sqrt(Math.Abs(transf.XScaleFactor * transf.YScaleFactor));
                     if (pointSize < symDesc.MinSize)
@@ -1124,7 +1124,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
         public Point GetAnchorPoint(int unsortedObjectIndex, LabelPositionType lpt, Point labelPoint, ref ContentAlignment alignment, IMapItem skinItem, IProjection proj, Transformation tf, Point centralPoint)
         {
-            if (lpt != LabelPositionType.FollowObject)
+            if (lpt != LabelPositionType.Aligned)
             {
                 alignment = ContentAlignment.MiddleCenter;
                 Point p = new Point();
@@ -1202,7 +1202,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     SymbolDescription sym = _symbols[i];
                     if (symbolsAreLayout)
                     {
-                        if (sym.Fixation != SizeFixationType.StaticLayout)
+                        if (sym.Fixation != SizeFixationType.Layout)
                         {
                             // The memento is saved before each change so that undo can restore the
                             // old size and fixation. Saving it again for later symbols in the same
@@ -1211,13 +1211,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             // When switching to layout units the size is converted once, so the
                             // symbol keeps the same extent on the map.
                             sym.Size = (float)_mapLayer.Map.GeoToLayout(sym.Size);
-                            sym.Fixation = SizeFixationType.StaticLayout;
+                            sym.Fixation = SizeFixationType.Layout;
                             _symbols[i] = sym;
                         }
                     }
                     else
                     {
-                        if (sym.Fixation != SizeFixationType.Dependent)
+                        if (sym.Fixation != SizeFixationType.Geo)
                         {
                             ta.SaveObjectMemento(this);
                             // The clamp range is widened to include the current size, so switching
@@ -1225,7 +1225,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             sym.MinSize = Math.Min(sym.MinSize, sym.Size);
                             sym.MaxSize = Math.Max(sym.MaxSize, sym.Size);
                             sym.Size = (float)_mapLayer.Map.LayoutToGeo(sym.Size);
-                            sym.Fixation = SizeFixationType.Dependent;
+                            sym.Fixation = SizeFixationType.Geo;
                             _symbols[i] = sym;
                         }
                     }
@@ -1441,7 +1441,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 // Brushes are needed only when area objects are drawn filled, matching the opaque
                 // branch in Draw.
-                if (_layer.Type == LayerType.Area && _drawObjects && _drawTransparent == false)
+                if (_layer.Type == LayerType.Polygon && _drawObjects && _drawTransparent == false)
                     return true;
 
                 return false;

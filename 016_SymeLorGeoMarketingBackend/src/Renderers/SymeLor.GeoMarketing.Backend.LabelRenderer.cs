@@ -259,8 +259,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					{
 						((Project)_owner.Project).ReadTo(_dataOffset, offset, &r, sizeof(RGX_LabelRendererRecord), _owner.Key);
 						r.LabelPositionType = 0;
-						r.InnerAlignment = innerAlignment.ToByteCode();
-						r.OuterAlignment = outerAlignment.ToByteCode();
+						r.InnerAlignment = Tools.ToByteCode(innerAlignment);
+						r.OuterAlignment = Tools.ToByteCode(outerAlignment);
 						((Project)_owner.Project).WriteFrom(_dataOffset, offset, &r, sizeof(RGX_LabelRendererRecord), _owner.Key);
 					}
 
@@ -281,8 +281,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					((Project)_owner.Project).ReadTo(_dataOffset, sizeof(RGX_BlockHeader) + (long)i * sizeof(RGX_LabelRendererRecord), &r, sizeof(RGX_LabelRendererRecord), _owner.Key);
 					ta.SaveRawUndoData(this, 0, _dataOffset, sizeof(RGX_BlockHeader) + (long)i * sizeof(RGX_LabelRendererRecord), sizeof(RGX_LabelRendererRecord));
 					r.LabelPositionType = 0;
-					r.InnerAlignment = innerAlignment.ToByteCode();
-					r.OuterAlignment = outerAlignment.ToByteCode();
+					r.InnerAlignment = Tools.ToByteCode(innerAlignment);
+					r.OuterAlignment = Tools.ToByteCode(outerAlignment);
 					((Project)_owner.Project).WriteFrom(_dataOffset, sizeof(RGX_BlockHeader) + (long)i * sizeof(RGX_LabelRendererRecord), &r, sizeof(RGX_LabelRendererRecord), _owner.Key);
 				}
 			}
@@ -294,8 +294,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 if (layerIndex != r.ObjectKey)
                     UpdateWithDefault(ref r, unsortedIndex, r.ObjectKey);
 				r.LabelPositionType = 0;
-				r.InnerAlignment = innerAlignment.ToByteCode();
-				r.OuterAlignment = outerAlignment.ToByteCode();
+				r.InnerAlignment = Tools.ToByteCode(innerAlignment);
+				r.OuterAlignment = Tools.ToByteCode(outerAlignment);
 				((Project)_owner.Project).WriteFrom(_dataOffset, sizeof(RGX_BlockHeader) + (long)sizeof(RGX_LabelRendererRecord) * unsortedIndex, &r, sizeof(RGX_LabelRendererRecord), _owner.Key);
 			}
 
@@ -363,7 +363,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					{
 						((Project)_owner.Project).ReadTo(_dataOffset, offset, &r, sizeof(RGX_LabelRendererRecord), _owner.Key);
 						r.LabelPositionType = (byte)(withAnchorLine ? 2 : 1);
-						r.InnerAlignment = innerAlignment.ToByteCode();
+						r.InnerAlignment = Tools.ToByteCode(innerAlignment);
 						// The anchor offset is unchanged, but it becomes active again, so the
 						// bounds must include it.
 						ExtendMaxLabelOffset(r.LabelAnchorPoint);
@@ -387,7 +387,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					((Project)_owner.Project).ReadTo(_dataOffset, sizeof(RGX_BlockHeader) + (long)i * sizeof(RGX_LabelRendererRecord), &r, sizeof(RGX_LabelRendererRecord), _owner.Key);
 					ta.SaveRawUndoData(this, 0, _dataOffset, sizeof(RGX_BlockHeader) + (long)i * sizeof(RGX_LabelRendererRecord), sizeof(RGX_LabelRendererRecord));
 					r.LabelPositionType = (byte)(withAnchorLine ? 2 : 1);
-					r.InnerAlignment = innerAlignment.ToByteCode();
+					r.InnerAlignment = Tools.ToByteCode(innerAlignment);
 					ExtendMaxLabelOffset(r.LabelAnchorPoint);
 					((Project)_owner.Project).WriteFrom(_dataOffset, sizeof(RGX_BlockHeader) + (long)i * sizeof(RGX_LabelRendererRecord), &r, sizeof(RGX_LabelRendererRecord), _owner.Key);
 				}
@@ -400,7 +400,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 if (r.ObjectKey != layerIndex)
                     UpdateWithDefault(ref r, unsortedIndex, layerIndex);
 				r.LabelPositionType = (byte)(withAnchorLine ? 2 : 1);
-				r.InnerAlignment = innerAlignment.ToByteCode();
+				r.InnerAlignment = Tools.ToByteCode(innerAlignment);
 				ExtendMaxLabelOffset(r.LabelAnchorPoint);
 				((Project)_owner.Project).WriteFrom(_dataOffset, sizeof(RGX_BlockHeader) + (long)sizeof(RGX_LabelRendererRecord) * unsortedIndex, &r, sizeof(RGX_LabelRendererRecord), _owner.Key);
 			}

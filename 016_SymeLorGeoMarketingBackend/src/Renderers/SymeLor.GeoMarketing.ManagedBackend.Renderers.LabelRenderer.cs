@@ -414,7 +414,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers {
             if (lrr.ObjectKey != key) UpdateWithDefault(ref lrr, unsortedIndex, key);
             // No auto overlap when making an object visible again
             if (position.Visibility == LabelVisibility.AlwaysVisible ||
-                position.PositionType == LabelPositionType.Fixed)
+                position.PositionType == LabelPositionType.Free)
                 _noAutoOverlap = false;
 
             Point pt = _layer.GetGeoObjectCentroid_Unsorted_Impl(unsortedIndex);
@@ -431,8 +431,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers {
             // Keeps the tracked maximum label offset at least as large as this new offset.
             ExtendMaxLabelOffset(lrr.LabelAnchorPoint);
             lrr.Angle = position.Angle;
-            lrr.OuterAlignment = position.OuterAlignment.ToByteCode();
-            lrr.InnerAlignment = position.InnerAlignment.ToByteCode();
+            lrr.OuterAlignment = Tools.ToByteCode(position.OuterAlignment);
+            lrr.InnerAlignment = Tools.ToByteCode(position.InnerAlignment);
 
             // The undo copy is taken after the record was changed in memory but before it is
             // written, so the stored bytes saved here are still the old ones.

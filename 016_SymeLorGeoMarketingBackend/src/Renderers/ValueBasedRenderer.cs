@@ -91,7 +91,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 			List<object> values = new List<object>();
 			List<BrushDescription> brushes = null;
-			if (_layer.Type == Shared.LayerType.Area)
+			if (_layer.Type == Shared.LayerType.Polygon)
 				brushes = new List<BrushDescription>();
 			List<PenDescription> pens = null;
 			if (_layer.Type == Shared.LayerType.Line)
@@ -113,7 +113,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case ColumnType.Integer:
 						values.Add(XmlTools.ParseIntAttribute(e1, "value", 0));
 						break;
-					case ColumnType.Double:
+					case ColumnType.FloatingPoint:
 						values.Add(XmlTools.ParseDoubleAttribute(e1, "value", 0));
 						break;
 				}
@@ -262,10 +262,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						case Shared.ColumnType.Integer:
 							_data.Values[i] = br.ReadInt32();
 							break;
-						case Shared.ColumnType.Long:
+						case Shared.ColumnType.LongInteger:
 							_data.Values[i] = br.ReadInt64();
 							break;
-						case Shared.ColumnType.Double:
+						case Shared.ColumnType.FloatingPoint:
 							_data.Values[i] = br.ReadDouble();
 							break;
 						case Shared.ColumnType.Decimal:
@@ -278,7 +278,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 					switch (_layer.Type)
 					{
-						case Shared.LayerType.Area:
+						case Shared.LayerType.Polygon:
 							_brushes.Add(RGX_BrushDescription.ReadFrom(br).ToBrushDescription());
 							break;
 						case Shared.LayerType.Line:
@@ -347,7 +347,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						// the last. For example, FirstSize 4, LastSize 10 and 4 values give 4, 6,
 						// 8 and 10. A single value gets FirstSize, which also avoids dividing by
 						// zero.
-						case SizeStaggerType.Linear:
+						case SizeStaggerType.Staggered:
 							if (_data.SizeStagger.FirstSize == _data.SizeStagger.LastSize || _data.Values.Length == 1)
 							{
 								sym.Size = _data.SizeStagger.FirstSize;
@@ -378,7 +378,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						case SizeStaggerType.Constant:
 							pen.Size = _data.SizeStagger.FirstSize;
 							break;
-						case SizeStaggerType.Linear:
+						case SizeStaggerType.Staggered:
 							// Only the single-value case is special here. Equal first and last
 							// sizes give a constant width anyway.
 							if (_data.Values.Length == 1)
@@ -543,7 +543,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			{
 				// sent by IndividualRenderer when individual pens have changed.
 				if (!this.UsesIndividualPens && !_data.UseIndividualLineWidths && 
-					_data.SizeStagger.Type != SizeStaggerType.TwoDimensional)
+					_data.SizeStagger.Type != SizeStaggerType.UseIndividual)
 					return;
 
 				((IndividualRenderer)_mapLayer.GetIndividualRenderer()).RedrawOnEvent(ta, postEvent, args);
@@ -622,7 +622,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				int idx = GetCategoryIndex(o);
 				if (idx < 0)
 					return -1;
-				if (!_data.UseIndividualLineWidths && _data.SizeStagger.Type != SizeStaggerType.TwoDimensional)
+				if (!_data.UseIndividualLineWidths && _data.SizeStagger.Type != SizeStaggerType.UseIndividual)
 					return idx;
 
 				if (_penRenderer != null)
@@ -662,7 +662,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				return -1;
 			object o = _column[objectIndex];
 			int idx = GetCategoryIndex(o);
-			if (_symbolRenderer == null || _data.SizeStagger.Type != SizeStaggerType.TwoDimensional)
+			if (_symbolRenderer == null || _data.SizeStagger.Type != SizeStaggerType.UseIndividual)
 				return idx;
 			int symbolIndex = _symbolRenderer.GetSymbolIndex(objectIndex);
 			return idx * _symbolRenderer.SymbolCount + symbolIndex;
@@ -674,7 +674,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		/// </summary>
 		protected override void InitSymbols(DrawManager dm)
 		{
-			if (_data.SizeStagger.Type == SizeStaggerType.TwoDimensional && _layer.Type == LayerType.Point)
+			if (_data.SizeStagger.Type == SizeStaggerType.UseIndividual && _layer.Type == LayerType.Point)
 			{
 				foreach (ILayerRenderer renderer in _mapLayer.Renderers)
 				{
@@ -700,7 +700,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		public override int InitPens(SymeLor.GeoMarketing.LowLevelBackend.DrawManager dm)
 		{
 			if (_layer.Type == LayerType.Line && !_data.UseIndividualLineWidths &&
-				_data.SizeStagger.Type != SizeStaggerType.TwoDimensional)
+				_data.SizeStagger.Type != SizeStaggerType.UseIndividual)
 			{
 				return base.InitPens(dm);
 			}
@@ -847,7 +847,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							_data = ((ValueBasedRendererData)parameters[0]).DeepClone();
 							switch (_layer.Type)
 							{
-								case LayerType.Area:
+								case LayerType.Polygon:
 									// Pads the style array with defaults, or cuts it, to exactly
 									// one entry per value. The lookups and the save code index the
 									// two arrays in parallel.
@@ -906,7 +906,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							{
 								switch (_layer.Type)
 								{
-									case LayerType.Area: Array.Sort(_data.Values, _data.Brushes, _stringComparer); break;
+									case LayerType.Polygon: Array.Sort(_data.Values, _data.Brushes, _stringComparer); break;
 									case LayerType.Line: Array.Sort(_data.Values, _data.Pens, _stringComparer); break;
 									case LayerType.Point: Array.Sort(_data.Values, _data.Symbols, _stringComparer); break;
 								}
@@ -915,7 +915,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							{
 								switch (_layer.Type)
 								{
-									case LayerType.Area: Array.Sort(_data.Values, _data.Brushes); break;
+									case LayerType.Polygon: Array.Sort(_data.Values, _data.Brushes); break;
 									case LayerType.Line: Array.Sort(_data.Values, _data.Pens); break;
 									case LayerType.Point: Array.Sort(_data.Values, _data.Symbols); break;
 								}
@@ -973,8 +973,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case Shared.ColumnType.String:
 						valueSize = 4;
 						break;
-					case Shared.ColumnType.Long:
-					case Shared.ColumnType.Double:
+					case Shared.ColumnType.LongInteger:
+					case Shared.ColumnType.FloatingPoint:
 					case Shared.ColumnType.DateTime:
 						valueSize = 8;
 						break;
@@ -986,7 +986,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				int size2 = 0;
 				switch (_layer.Type)
 				{
-					case Shared.LayerType.Area:
+					case Shared.LayerType.Polygon:
 						size2 = _data.Values.Length * (valueSize + sizeof(RGX_BrushDescription));
 						break;
 					case Shared.LayerType.Line:
@@ -1070,10 +1070,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case ColumnType.Integer:
 						bw.Write(Convert.ToInt32(_data.Values[i]));
 						break;
-					case ColumnType.Long:
+					case ColumnType.LongInteger:
 						bw.Write(Convert.ToInt64(_data.Values[i]));
 						break;
-					case ColumnType.Double:
+					case ColumnType.FloatingPoint:
 						bw.Write(Convert.ToDouble(_data.Values[i]));
 						break;
 					case ColumnType.Decimal:
@@ -1086,7 +1086,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 				switch (_layer.Type)
 				{
-					case LayerType.Area:
+					case LayerType.Polygon:
 						new RGX_BrushDescription(_brushes[i]).WriteTo(bw);
 						break;
 
@@ -1437,7 +1437,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			{
 				switch (_layer.Type)
 				{
-					case LayerType.Area:
+					case LayerType.Polygon:
 						tableBlock.SetChild(i, 0, new BrushLegendBlock(_data.Brushes[i]));
 						break;
 					case LayerType.Line:
@@ -1498,23 +1498,23 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					PenDescription pen = _data.Pens[i];
 					if (pensAreLayout)
 					{
-						if (pen.Fixation != SizeFixationType.GeodeticSize)
+						if (pen.Fixation != SizeFixationType.Layout)
 						{
 							ta.SaveObjectMemento(this);
 							pen.Size = (float)_mapLayer.Map.GeoToLayout(pen.Size);
-							pen.Fixation = SizeFixationType.GeodeticSize;
+							pen.Fixation = SizeFixationType.Layout;
 							_data.Pens[i] = pen;
 						}
 					}
 					else
 					{
-						if (pen.Fixation != SizeFixationType.LayoutSize)
+						if (pen.Fixation != SizeFixationType.Geo)
 						{
 							ta.SaveObjectMemento(this);
 							pen.MinSize = Math.Min(pen.MinSize, pen.Size);
 							pen.MaxSize = Math.Max(pen.MaxSize, pen.Size);
 							pen.Size = (float)_mapLayer.Map.LayoutToGeo(pen.Size);
-							pen.Fixation = SizeFixationType.LayoutSize;
+							pen.Fixation = SizeFixationType.Geo;
 							_data.Pens[i] = pen;
 						}
 					}
@@ -1528,23 +1528,23 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					SymbolDescription sym = _data.Symbols[i];
 					if (symbolsAreLayout)
 					{
-						if (sym.Fixation != SizeFixationType.GeodeticSize)
+						if (sym.Fixation != SizeFixationType.Layout)
 						{
 							ta.SaveObjectMemento(this);
 							sym.Size = (float)_mapLayer.Map.GeoToLayout(sym.Size);
-							sym.Fixation = SizeFixationType.GeodeticSize;
+							sym.Fixation = SizeFixationType.Layout;
 							_data.Symbols[i] = sym;
 						}
 					}
 					else
 					{
-						if (sym.Fixation != SizeFixationType.LayoutSize)
+						if (sym.Fixation != SizeFixationType.Geo)
 						{
 							ta.SaveObjectMemento(this);
 							sym.MinSize = Math.Min(sym.MinSize, sym.Size);
 							sym.MaxSize = Math.Max(sym.MaxSize, sym.Size);
 							sym.Size = (float)_mapLayer.Map.LayoutToGeo(sym.Size);
-							sym.Fixation = SizeFixationType.LayoutSize;
+							sym.Fixation = SizeFixationType.Geo;
 							_data.Symbols[i] = sym;
 						}
 					}
@@ -1583,7 +1583,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			if (_data.Values.Length > 0)
 			{
 				if (_data.Values[0] is Int32) columnType = ColumnType.Integer;
-				else if (_data.Values[0] is double) columnType = ColumnType.Double;
+				else if (_data.Values[0] is double) columnType = ColumnType.FloatingPoint;
 			}
 			e.SetAttribute("colType", columnType.ToString());
 
@@ -1606,7 +1606,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 				switch (_layer.Type)
 				{
-					case Shared.LayerType.Area:
+					case Shared.LayerType.Polygon:
 						e1.AppendChild(XmlTools.CreateBrushElement(xmlDoc, "brush", _data.Brushes[i]));
 						break;
 					case Shared.LayerType.Line:

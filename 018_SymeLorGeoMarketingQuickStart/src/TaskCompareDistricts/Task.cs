@@ -22,7 +22,6 @@ using Infragistics.UltraChart.Shared.Styles;
 using Infragistics.UltraChart.Shared.Settings;
 using Infragistics.UltraChart.Resources.Presenters;
 using Infragistics.UltraChart.Shared.GraphicsCore;
-using SymeLor.GeoMarketing.RegioControls.UserControls.ToolControls;
 
 namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
     internal partial class Task : IReportCreator {

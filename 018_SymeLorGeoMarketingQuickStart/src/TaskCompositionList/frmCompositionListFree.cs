@@ -7,9 +7,6 @@ using System.Windows.Forms;
 using Infragistics.Win.Misc;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Extensions;
-using SymeLor.GeoMarketing.Interfaces.Api;
-using SymeLor.GeoMarketing.Reporting.Api;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList

@@ -10,6 +10,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Api.Routing;
 using System;
 using SymeLor.GeoMarketing.Interfaces;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 
 
@@ -37,7 +38,7 @@ namespace SymeLor.GeoMarketing.RouterApi
 		/// </summary>
 		private SpeedProfile _DefaultSpeedProfile = new SpeedProfile(
 			RouterApi.StringTable.Get("sp_medium"), 
-			SpeedProfileType.TRAVEL_SPEED_PROFILE_ESTIMATED);
+			SpeedProfileType.MediumCar);
 
         public RouterApi(RegioApplication app) {
             this._RegioApplication = app;
@@ -100,7 +101,7 @@ namespace SymeLor.GeoMarketing.RouterApi
 
             // A center layer is optional, but when given it has to be a point layer.
             if (createZoneParams.CenterLayer != null && 
-                createZoneParams.CenterLayer.Type != LayerType.POINT_LAYER)
+                createZoneParams.CenterLayer.Type != LayerType.Point)
             {
                 throw new RegioApplicationException(ExceptionReason.ARGUMENT_NULL_OR_EMPTY);
             }
@@ -221,7 +222,8 @@ namespace SymeLor.GeoMarketing.RouterApi
 				ToBackendColumnKey(createZoneParams.LocationColumnKey),
 				isochronBounds,
 				centerLayer,
-				createZoneParams.CenterKeys 
+				createZoneParams.CenterKeys,
+				createZoneParams.DistanceFactors
             );
 
         }
@@ -260,7 +262,7 @@ namespace SymeLor.GeoMarketing.RouterApi
             }
 
             if (createZoneParams.CenterLayer != null &&
-                createZoneParams.CenterLayer.Type != LayerType.POINT_LAYER)
+                createZoneParams.CenterLayer.Type != LayerType.Point)
             {
                 throw new RegioApplicationException(ExceptionReason.ARGUMENT_NULL_OR_EMPTY);
             }
@@ -364,7 +366,8 @@ namespace SymeLor.GeoMarketing.RouterApi
                 ToBackendColumnKey(createZoneParams.LocationColumnKey),
                 isochronBounds,
                 centerLayer,
-                createZoneParams.CenterKeys
+                createZoneParams.CenterKeys,
+                createZoneParams.DistanceFactors
                 );
             // Whatever the backend returns, including null, is passed to the caller unchanged.
             return zoneKeys;
@@ -706,23 +709,23 @@ namespace SymeLor.GeoMarketing.RouterApi
 		{
 			_speedProfiles.Add(new SpeedProfile(
 				StringTable.Get("sp_slow"), 
-				SpeedProfileType.TRAVEL_SPEED_PROFILE_WALKING));
+				SpeedProfileType.SlowCar));
 
 			_speedProfiles.Add(new SpeedProfile(
 				StringTable.Get("sp_medium"), 
-				SpeedProfileType.TRAVEL_SPEED_PROFILE_ESTIMATED));
+				SpeedProfileType.MediumCar));
 
 			_speedProfiles.Add(new SpeedProfile(
 				StringTable.Get("sp_fast"), 
-				SpeedProfileType.TRAVEL_SPEED_PROFILE_RAIL));
+				SpeedProfileType.FastCar));
 
 			_speedProfiles.Add(new SpeedProfile(
 				StringTable.Get("sp_truck"), 
-				SpeedProfileType.TRAVEL_SPEED_PROFILE_MOTORBIKE));
+				SpeedProfileType.Truck));
 
 			_speedProfiles.Add(new SpeedProfile(
 				StringTable.Get("sp_pedestrian"), 
-				SpeedProfileType.TRAVEL_SPEED_PROFILE_ECONOMIC));
+				SpeedProfileType.Pedestrian));
 		}
 
 		/// <summary>
@@ -731,7 +734,7 @@ namespace SymeLor.GeoMarketing.RouterApi
 		/// </summary>
 		public void AddSpeedProfile(SpeedProfile profile)
 		{
-			profile.Type = SpeedProfileType.TRAVEL_SPEED_PROFILE_CUSTOM;
+			profile.Type = SpeedProfileType.Custom;
 
 			// No duplicate check is made, so adding the same profile twice lists it twice.
 			_speedProfiles.Add(profile);

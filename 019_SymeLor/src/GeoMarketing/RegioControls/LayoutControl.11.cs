@@ -530,11 +530,11 @@ namespace SymeLor.GeoMarketing.RegioControls
         private bool IsMappingClickType(LayoutClickType ct)
         {
             return (((ct == LayoutClickType.MapSelect) ||
-                     (ct == LayoutClickType.MapZoomIn) ||
+                     (ct == LayoutClickType.Zoom) ||
                      (ct == LayoutClickType.MapCenter) ||
-                     (ct == LayoutClickType.MapPan) ||
+                     (ct == LayoutClickType.Pan) ||
                      (ct == LayoutClickType.MapZoomOut) ||
-                     (ct == LayoutClickType.SelectPoly)));
+                     (ct == LayoutClickType.SelectByPolygon)));
         }
 
         // returns true if clicktype is editing an element in the object layer

@@ -10,9 +10,6 @@ using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Pens;
-using SymeLor.GeoMarketing.Api.Symbols;
-using SymeLor.GeoMarketing.Api.Meta;
 using SymeLor.GeoMarketing.Interfaces;
 
 namespace SymeLor.GeoMarketing.Gui

@@ -1,6 +1,8 @@
 using System;
 using System.Windows.Forms;
 
+using SymeLor.GeoMarketing.Gui;
+
 namespace SymeLor.GeoMarketing.QuickStart
 {
     /// <summary>
