@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using SymeLor.GeoMarketing.Api.Settings;
+using static SymeLor.GeoMarketing.Api.Settings;
 
 namespace SymeLor.GeoMarketing.Gui
 {

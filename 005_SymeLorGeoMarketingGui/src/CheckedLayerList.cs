@@ -14,14 +14,14 @@ namespace SymeLor.GeoMarketing.Gui
 	{
 		#region Private Fields
 
-		private GeoMarketing.Map _Map;
-		private Collection<GeoMarketing.Layer> _CheckedLayers;
+		private Api.Map _Map;
+		private Collection<Api.Layer> _CheckedLayers;
 
 		#endregion Private Fields
 
 		#region Constructor
 
-		public CheckedLayerListEntry(GeoMarketing.Map map, Collection<GeoMarketing.Layer> checkedLayers)
+		public CheckedLayerListEntry(Api.Map map, Collection<Api.Layer> checkedLayers)
 		{
 			_Map = map;
 			_CheckedLayers = checkedLayers;
@@ -31,13 +31,13 @@ namespace SymeLor.GeoMarketing.Gui
 
 		#region Properties
 
-		public GeoMarketing.Map Map
+		public Api.Map Map
 		{
 			get { return _Map; }
 			set { _Map = value; }
 		}
 
-		public Collection<GeoMarketing.Layer> CheckedLayers
+		public Collection<Api.Layer> CheckedLayers
 		{
 			get { return _CheckedLayers; }
 			set { _CheckedLayers = value; }
@@ -65,7 +65,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 		#region Custom Methods
 
-		internal bool MapExists(GeoMarketing.Map map)
+		internal bool MapExists(Api.Map map)
 		{
 			for (int i = 0; i < _CheckedLayerList.Count; i++)
 			{
@@ -77,7 +77,7 @@ namespace SymeLor.GeoMarketing.Gui
 			return false;
 		}
 
-		internal void AddMap(GeoMarketing.Map map, Collection<GeoMarketing.Layer> chkLayers)
+		internal void AddMap(Api.Map map, Collection<Api.Layer> chkLayers)
 		{
 			// Maps are matched by Key. A second call for a known map is ignored and does not
 			// replace its layers.
@@ -87,7 +87,7 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 
-		internal void AddCheckedLayer(GeoMarketing.Map map, GeoMarketing.Layer layer)
+		internal void AddCheckedLayer(Api.Map map, Api.Layer layer)
 		{
 			int listIndex = FindMap(map);
 			// Nothing is recorded for a map that was not first added with AddMap.
@@ -102,7 +102,7 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 
-		internal void RemoveCheckedLayer(GeoMarketing.Map map, GeoMarketing.Layer layer)
+		internal void RemoveCheckedLayer(Api.Map map, Api.Layer layer)
 		{
 			int listIndex = FindMap(map);
 			if (listIndex != -1)
@@ -115,7 +115,7 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 
-		internal void SetCheckedLayers(GeoMarketing.Map map, Collection<GeoMarketing.Layer> checkedLayers)
+		internal void SetCheckedLayers(Api.Map map, Collection<Api.Layer> checkedLayers)
 		{
 			int listIndex = FindMap(map);
 			if (listIndex != -1)
@@ -129,7 +129,7 @@ namespace SymeLor.GeoMarketing.Gui
 		/// <summary>
 		/// Layers are matched by Key, not by reference. An unknown map reads as Unchecked.
 		/// </summary>
-		internal CheckState GetCheckState(GeoMarketing.Map map, GeoMarketing.Layer layer)
+		internal CheckState GetCheckState(Api.Map map, Api.Layer layer)
 		{
 			int listIndex = FindMap(map);
 			if (listIndex != -1)
@@ -157,7 +157,7 @@ namespace SymeLor.GeoMarketing.Gui
 		/// <summary>
 		/// Returns -1 for an out-of-range entry index as well as for a layer that is not listed.
 		/// </summary>
-		private int FindCheckedLayer(int entryIndex, GeoMarketing.Layer layer)
+		private int FindCheckedLayer(int entryIndex, Api.Layer layer)
 		{
 			if ((entryIndex >= 0) && (entryIndex < _CheckedLayerList.Count))
 			{
@@ -172,7 +172,7 @@ namespace SymeLor.GeoMarketing.Gui
 			return -1;
 		}
 
-		private int FindMap(GeoMarketing.Map map)
+		private int FindMap(Api.Map map)
 		{
 			for (int i = 0; i < _CheckedLayerList.Count; i++)
 			{
@@ -226,7 +226,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 			#region Custom Methods
 
-			public bool ColumnExists(GeoMarketing.Column column)
+			public bool ColumnExists(Api.Column column)
 			{
 				return _ColumnKeys.Contains(column.Key);
 			}
@@ -331,7 +331,7 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 
-		public void AddLayer(GeoMarketing.Layer layer)
+		public void AddLayer(Api.Layer layer)
 		{
 			if (!LayerExists(layer))
 			{
@@ -344,9 +344,9 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 
-		public Collection<GeoMarketing.Column> GetColumns(GeoMarketing.Layer layer)
+		public Collection<Api.Column> GetColumns(Api.Layer layer)
 		{
-			Collection<GeoMarketing.Column> columns = new Collection<GeoMarketing.Column>();
+			Collection<Api.Column> columns = new Collection<Api.Column>();
 			ListEntry listEntry = FindListEntry(layer);
 			if (listEntry != null)
 			{
@@ -364,7 +364,7 @@ namespace SymeLor.GeoMarketing.Gui
 			return columns;
 		}
 
-		public void AddColumn(GeoMarketing.Column column)
+		public void AddColumn(Api.Column column)
 		{
 			// A column whose layer has no entry is ignored. AddLayer must come first.
 			ListEntry listEntry = FindListEntry(column.Layer);
@@ -374,7 +374,7 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 
-		public void RemoveColumn(GeoMarketing.Column column)
+		public void RemoveColumn(Api.Column column)
 		{
 			ListEntry listEntry = FindListEntry(column.Layer);
 			if (listEntry != null)
@@ -383,13 +383,13 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 
-		public bool ColumnExists(GeoMarketing.Column column)
+		public bool ColumnExists(Api.Column column)
 		{
 			ListEntry listEntry = FindListEntry(column.Layer);
 			return ((listEntry != null) && (listEntry.ColumnExists(column)));
 		}
 
-		public bool LayerExists(GeoMarketing.Layer layer)
+		public bool LayerExists(Api.Layer layer)
 		{
 			return FindListEntry(layer) != null;
 		}
@@ -398,7 +398,7 @@ namespace SymeLor.GeoMarketing.Gui
 		/// Drops stored column keys that the layer no longer has. A layer with no entry is left
 		/// untouched.
 		/// </summary>
-		public void SyncWith(GeoMarketing.Layer layer)
+		public void SyncWith(Api.Layer layer)
 		{
 			ListEntry listEntry = FindListEntry(layer);
 			if (listEntry == null)
@@ -452,7 +452,7 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 
-		private ListEntry FindListEntry(GeoMarketing.Layer layer)
+		private ListEntry FindListEntry(Api.Layer layer)
 		{
 			foreach (ListEntry listEntry in _List)
 			{
@@ -464,7 +464,7 @@ namespace SymeLor.GeoMarketing.Gui
 			return null;
 		}
 
-		private void AddColumn(GeoMarketing.Column column, ListEntry listEntry)
+		private void AddColumn(Api.Column column, ListEntry listEntry)
 		{
 			if (!listEntry.ColumnExists(column))
 			{
@@ -472,7 +472,7 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 
-		private void RemoveColumn(GeoMarketing.Column column, ListEntry listEntry)
+		private void RemoveColumn(Api.Column column, ListEntry listEntry)
 		{
 			if (listEntry.ColumnExists(column))
 			{

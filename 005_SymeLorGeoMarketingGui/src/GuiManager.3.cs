@@ -11,7 +11,7 @@ using Infragistics.Win;
 using Infragistics.Win.UltraWinTree;
 using Infragistics.Win.UltraWinDock;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Gui;
+using static SymeLor.GeoMarketing.Api.Gui;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Reporting;

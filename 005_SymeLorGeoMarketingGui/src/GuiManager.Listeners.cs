@@ -186,6 +186,18 @@ namespace SymeLor.GeoMarketing.Gui
 				case "FileSaveAs":
 					mcFileSaveAs();
 					break;
+				case "FileNewDefaultMap":
+					CreateDefaultMap();
+					break;
+				case "FileNewLayout":
+					mcFileNewLayout();
+					break;
+				case "MyLocation":
+				case "MyMap":
+				case "MyPersonal":
+				case "MyTerritory":
+					_Toolbar.ShowTabGroup(ToolKey);
+					break;
 				case "InsertRect":
 					mcSetClickType(LayoutClickType.Rect);
 					break;
@@ -764,6 +776,15 @@ namespace SymeLor.GeoMarketing.Gui
 		internal void mcFileNewProject()
 		{
 			createEmptyProject(null, (uint)_Application.Settings.NewProjectAction != 0, _Application.Settings.NewProjectAction == NewProjectAction.OPENCHANGED);
+		}
+
+		/// <summary>
+		/// Adds a layout of the default size to the project and shows it.
+		/// </summary>
+		internal void mcFileNewLayout()
+		{
+			Layout newLayout = _Application.Project.NewLayout(CreateNameForNewLayout(), null, RegioApplication.Settings.DefaultLayoutSize, RegioApplication.Settings.UseDefaultTemplates);
+			SetResourceVisible(newLayout, true);
 		}
 
 		internal void mcFileOpenProject()

@@ -2,7 +2,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Settings;
+using static SymeLor.GeoMarketing.Api.Settings;
 using SymeLor.GeoMarketing.Api.Data;
 
 namespace SymeLor.GeoMarketing.Gui

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using SymeLor.GeoMarketing.Api.Settings;
+using static SymeLor.GeoMarketing.Api.Settings;
 using SymeLor.GeoMarketing.Api;
 
 namespace SymeLor.GeoMarketing.Gui

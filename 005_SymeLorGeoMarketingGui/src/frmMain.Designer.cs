@@ -337,7 +337,7 @@ namespace SymeLor.GeoMarketing.Gui
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_PaletteLoad = new Infragistics.Win.UltraWinToolbars.ButtonTool("PaletteLoad");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_PaletteSave = new Infragistics.Win.UltraWinToolbars.ButtonTool("PaletteSave");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_ShadingIndividual = new Infragistics.Win.UltraWinToolbars.ButtonTool("ShadingIndividual");
-			Infragistics.Win.UltraWinToolbars.PopupMenuTool tool_ShadingThematic = new Infragistics.Win.UltraWinToolbars.PopupMenuTool("ShadingThematic");
+			Infragistics.Win.UltraWinToolbars.ButtonTool tool_ShadingThematic = new Infragistics.Win.UltraWinToolbars.ButtonTool("ShadingThematic");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_ShadingTransparent = new Infragistics.Win.UltraWinToolbars.ButtonTool("ShadingTransparent");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_TableColumnProperties = new Infragistics.Win.UltraWinToolbars.ButtonTool("TableColumnProperties");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_TableDesignAddColumn = new Infragistics.Win.UltraWinToolbars.ButtonTool("TableDesignAddColumn");
@@ -357,6 +357,10 @@ namespace SymeLor.GeoMarketing.Gui
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_ViewRefresh = new Infragistics.Win.UltraWinToolbars.ButtonTool("ViewRefresh");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_ViewSetDefault = new Infragistics.Win.UltraWinToolbars.ButtonTool("ViewSetDefault");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_WindowCloseAll = new Infragistics.Win.UltraWinToolbars.ButtonTool("WindowCloseAll");
+			Infragistics.Win.UltraWinToolbars.ButtonTool tool_MapSectionFitAll = new Infragistics.Win.UltraWinToolbars.ButtonTool("MapSectionFitAll");
+			Infragistics.Win.UltraWinToolbars.PopupMenuTool tool_MapSectionFit = new Infragistics.Win.UltraWinToolbars.PopupMenuTool("MapSectionFit");
+			Infragistics.Win.UltraWinToolbars.PopupMenuTool tool_MapShowHideObjects = new Infragistics.Win.UltraWinToolbars.PopupMenuTool("MapShowHideObjects");
+			Infragistics.Win.UltraWinToolbars.PopupMenuTool tool_Shading = new Infragistics.Win.UltraWinToolbars.PopupMenuTool("Shading");
 			Infragistics.Win.UltraWinToolbars.RibbonTab ribbonTab_Start = new Infragistics.Win.UltraWinToolbars.RibbonTab("Start");
 			Infragistics.Win.UltraWinToolbars.RibbonGroup ribbonGroup_Start_StartDataSource = new Infragistics.Win.UltraWinToolbars.RibbonGroup("StartDataSource");
 			Infragistics.Win.UltraWinToolbars.RibbonGroup ribbonGroup_Start_StartClipboard = new Infragistics.Win.UltraWinToolbars.RibbonGroup("StartClipboard");
@@ -623,7 +627,7 @@ namespace SymeLor.GeoMarketing.Gui
 			tool_FileImport.SharedPropsInternal.Caption = resources.GetString("FileImport.Caption");
 			tool_FileImport.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_FileNewDefaultMap.SharedPropsInternal.Caption = resources.GetString("FileNewDefaultMap.Caption");
-			tool_FileNewDefaultMap.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsAll);
+			tool_FileNewDefaultMap.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_FileNewLayout.SharedPropsInternal.Caption = resources.GetString("FileNewLayout.Caption");
 			tool_FileNewLayout.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_FileNewLayoutLandscape.SharedPropsInternal.Caption = resources.GetString("FileNewLayoutLandscape.Caption");
@@ -1172,6 +1176,14 @@ namespace SymeLor.GeoMarketing.Gui
 			tool_ViewSetDefault.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsAll);
 			tool_WindowCloseAll.SharedPropsInternal.Caption = resources.GetString("WindowCloseAll.Caption");
 			tool_WindowCloseAll.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
+			tool_MapSectionFitAll.SharedPropsInternal.Caption = resources.GetString("MapSectionFitAll.Caption");
+			tool_MapSectionFitAll.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
+			tool_MapSectionFit.SharedPropsInternal.Caption = resources.GetString("MapSectionFit.Caption");
+			tool_MapSectionFit.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
+			tool_MapShowHideObjects.SharedPropsInternal.Caption = resources.GetString("MapShowHideObjects.Caption");
+			tool_MapShowHideObjects.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
+			tool_Shading.SharedPropsInternal.Caption = resources.GetString("Shading.Caption");
+			tool_Shading.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			this.Toolbar.Tools.AddRange(new Infragistics.Win.UltraWinToolbars.ToolBase[] {
 				tool_CalculateCircles,
 				tool_CalculateHuff,
@@ -1518,7 +1530,11 @@ namespace SymeLor.GeoMarketing.Gui
 				tool_ViewNumericLayerValues,
 				tool_ViewRefresh,
 				tool_ViewSetDefault,
-				tool_WindowCloseAll});
+				tool_WindowCloseAll,
+				tool_MapSectionFitAll,
+				tool_MapSectionFit,
+				tool_MapShowHideObjects,
+				tool_Shading});
 			tool_File.Tools.AddToolRange(new string[] {"FileNewProject", "FileOpenProject", "FileSave", "FileSaveAs", "FileSaveAll", "FileCloseProject"});
 			tool_View.Tools.AddToolRange(new string[] {"ViewMapOverview", "ViewLayercontrol", "ViewProjectExplorer", "ViewTemplates", "ViewInfoBrowser", "ViewFormatAndAnalysisToggle"});
 			tool_SwitchMenu.Tools.AddToolRange(new string[] {"MyLocation", "MyMap", "MyPersonal", "MyTerritory"});
@@ -1536,7 +1552,9 @@ namespace SymeLor.GeoMarketing.Gui
 			tool_FormatOrder.Tools.AddToolRange(new string[] {"FormatOrderToFront", "FormatOrderToBack", "FormatOrderOneUp", "FormatOrderOneDown"});
 			tool_FormatPalette.Tools.AddToolRange(new string[] {"PaletteLoad", "PaletteSave", "PaletteDefault", "PaletteColorRamp"});
 			tool_MapAggregate.Tools.AddToolRange(new string[] {"MapAggregateObjects", "MapAggregateSelectedObjects"});
-			tool_ShadingThematic.Tools.AddToolRange(new string[] {"ShadingABC", "ShadingRegABC", "ShadingCategory", "ShadingChart", "ShadingDelaunay", "ShadingDist2AssLoc", "ShadingDist2Loc", "ShadingDotDensity", "ShadingGrid", "ShadingPictogram", "ShadingPortfolio", "ShadingSymbolPortfolio", "ShadingPrism", "ShadingRadial", "ShadingRegRadial", "ShadingRubini", "ShadingRubiniChar", "ShadingRubiniDist", "ShadingSimple", "ShadingStar", "ShadingStarChar", "ShadingStarDist", "ShadingStream", "ShadingSymbol", "ShadingSymbol3DPortfolio"});
+			tool_MapSectionFit.Tools.AddToolRange(new string[] {"MapSectionFitAll", "MapSectionFitSelected", "MapSectionFitSelectedMapElements"});
+			tool_MapShowHideObjects.Tools.AddToolRange(new string[] {"MapShowObjects", "MapHideObjects", "MapShowAllObjects", "MapHideAllObjectsExceptSelected"});
+			tool_Shading.Tools.AddToolRange(new string[] {"ShadingABC", "ShadingRegABC", "ShadingCategory", "ShadingChart", "ShadingDelaunay", "ShadingDist2AssLoc", "ShadingDist2Loc", "ShadingDotDensity", "ShadingGrid", "ShadingPictogram", "ShadingPortfolio", "ShadingSymbolPortfolio", "ShadingPrism", "ShadingRadial", "ShadingRegRadial", "ShadingRubini", "ShadingRubiniChar", "ShadingRubiniDist", "ShadingSimple", "ShadingStar", "ShadingStarChar", "ShadingStarDist", "ShadingStream", "ShadingSymbol", "ShadingSymbol3DPortfolio", "ShadingIndividual", "ShadingThematic", "ShadingTransparent"});
 			this.Toolbar.Ribbon.Tabs.AddRange(new Infragistics.Win.UltraWinToolbars.RibbonTab[] {ribbonTab_Start, ribbonTab_Insert, ribbonTab_Document, ribbonTab_Map, ribbonTab_Data, ribbonTab_Reports, ribbonTab_View, ribbonTab_District, ribbonTab_Addins, ribbonTab_TableDesignTab, ribbonTab_MyLocation, ribbonTab_MyMaps, ribbonTab_MyPersonal, ribbonTab_MyTerritory});
 			ribbonTab_Start.Caption = resources.GetString("ribbonTab_Start.Caption");
 			ribbonTab_Start.Groups.AddRange(new Infragistics.Win.UltraWinToolbars.RibbonGroup[] {ribbonGroup_Start_StartDataSource, ribbonGroup_Start_StartClipboard, ribbonGroup_Start_StartFormat, ribbonGroup_Start_StartLabels, ribbonGroup_Start_StartBookmarks, ribbonGroup_Start_StartAnalyse, ribbonGroup_Start_StartDefault, ribbonGroup_Start_StartDefaultMore});
@@ -1551,7 +1569,7 @@ namespace SymeLor.GeoMarketing.Gui
 			ribbonGroup_Start_StartBookmarks.Caption = resources.GetString("ribbonGroup_StartBookmarks.Caption");
 			ribbonGroup_Start_StartBookmarks.Tools.AddToolRange(new string[] {"MapNewBookmark", "MapGotoBookmark", "MapManageBookmarks", "MapBookmarkNext", "MapBookmarkPrevious", "MapBookmarkImport", "MapBookmarkExport"});
 			ribbonGroup_Start_StartAnalyse.Caption = resources.GetString("ribbonGroup_StartAnalyse.Caption");
-			ribbonGroup_Start_StartAnalyse.Tools.AddToolRange(new string[] {"MapInfos", "ShadingThematic", "ShadingIndividual", "ShadingTransparent"});
+			ribbonGroup_Start_StartAnalyse.Tools.AddToolRange(new string[] {"MapInfos", "Shading"});
 			ribbonGroup_Start_StartDefault.Caption = resources.GetString("ribbonGroup_StartDefault.Caption");
 			ribbonGroup_Start_StartDefault.Tools.AddToolRange(new string[] {"GoToBox", "GoToSearch", "EditFind"});
 			ribbonGroup_Start_StartDefaultMore.Caption = resources.GetString("ribbonGroup_StartDefaultMore.Caption");
@@ -1575,14 +1593,14 @@ namespace SymeLor.GeoMarketing.Gui
 			ribbonTab_Map.Caption = resources.GetString("ribbonTab_Map.Caption");
 			ribbonTab_Map.Groups.AddRange(new Infragistics.Win.UltraWinToolbars.RibbonGroup[] {ribbonGroup_Map_MapFilter, ribbonGroup_Map_MapLabels, ribbonGroup_Map_MapTools, ribbonGroup_Map_MapLayerObjects, ribbonGroup_Map_MapView});
 			ribbonGroup_Map_MapFilter.Caption = resources.GetString("ribbonGroup_MapFilter.Caption");
-			ribbonGroup_Map_MapFilter.Tools.AddToolRange(new string[] {"MapFilterEdit", "MapFilterOnOff", "MapFilterRemove", "MapHideAllObjectsExceptSelected", "MapHideObjects", "FilterOnOff", "MapShowQuickInfo", "MapShowAllObjects", "MapShowObjects"});
+			ribbonGroup_Map_MapFilter.Tools.AddToolRange(new string[] {"MapFilterEdit", "MapFilterOnOff", "MapFilterRemove", "FilterOnOff", "MapShowHideObjects", "MapShowQuickInfo"});
 			ribbonGroup_Map_MapLabels.Caption = resources.GetString("ribbonGroup_MapLabels.Caption");
 			ribbonGroup_Map_MapTools.Caption = resources.GetString("ribbonGroup_MapTools.Caption");
 			ribbonGroup_Map_MapTools.Tools.AddToolRange(new string[] {"MapProjection", "MapGrid", "MapLayoutGenerator", "MapCopyArea", "MapPasteArea", "MapCopyRegion", "MapPasteRegion", "MapCutLayers", "MapPasteLayerFromClipboard", "MapOptimizeLayerOrder", "MapLoadLayerDefaultSettings", "MapSaveLayerDefaultSettings", "MapRemoveDuplicatePoints", "MapCreateCircles", "MapManageSections", "MapRearrangeObjects", "MapToggleQuickInfo"});
 			ribbonGroup_Map_MapLayerObjects.Caption = resources.GetString("ribbonGroup_MapLayerObjects.Caption");
 			ribbonGroup_Map_MapLayerObjects.Tools.AddToolRange(new string[] {"MapAggregate", "MapAddToOwner", "MapRemoveFromOwner", "EditSelect"});
 			ribbonGroup_Map_MapView.Caption = resources.GetString("ribbonGroup_MapView.Caption");
-			ribbonGroup_Map_MapView.Tools.AddToolRange(new string[] {"MapBackgroundScale", "MapPerspective", "ViewZoom", "MapSectionFitSelected", "MapSectionFitSelectedMapElements", "MapSectionZoomBack"});
+			ribbonGroup_Map_MapView.Tools.AddToolRange(new string[] {"MapSectionFit", "MapBackgroundScale", "MapPerspective", "ViewZoom", "MapSectionZoomBack", "MapSectionFit"});
 			ribbonTab_Data.Caption = resources.GetString("ribbonTab_Data.Caption");
 			ribbonTab_Data.Groups.AddRange(new Infragistics.Win.UltraWinToolbars.RibbonGroup[] {ribbonGroup_Data_DataStart, ribbonGroup_Data_DataSort, ribbonGroup_Data_DataSelection, ribbonGroup_Data_DataCalculate, ribbonGroup_Data_DataDisplay});
 			ribbonGroup_Data_DataStart.Caption = resources.GetString("ribbonGroup_DataStart.Caption");

@@ -76,7 +76,7 @@ namespace SymeLor.GeoMarketing.District
                 int maxLength = 1;
                 // A name already present in the owner layer is replaced by a newly generated one
                 // before the owner is created.
-                if(ownerLayer.IDColumn.FindValue(name) >= 0)
+                if(((Column)ownerLayer.IDColumn).FindValue(name) >= 0)
                 // No district with this name may exist
                 name = CreateNewOwnerName(exclude, true, ref maxLength);
 

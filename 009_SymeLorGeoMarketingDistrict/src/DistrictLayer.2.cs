@@ -387,7 +387,7 @@ namespace SymeLor.GeoMarketing.District
 						// The target is the first maximum expressed as a weighted share of that
 						// column's total. For example, a maximum of 200, a column sum of 1000 and
 						// a weight of 1 give 0.2.
-						optData.OwnerTarget[i] = maxValues[0] / _objectiveColumns[0].Column.ColumnSum * _objectiveColumns[0].Weight;
+						optData.OwnerTarget[i] = maxValues[0] / (double)_objectiveColumns[0].Column.ColumnSum * _objectiveColumns[0].Weight;
 						optData.OwnerLowerTarget[i] = 0;
 						optData.OwnerUpperTarget[i] = optData.OwnerTarget[i];
 					}

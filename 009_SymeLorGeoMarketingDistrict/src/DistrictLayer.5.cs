@@ -662,7 +662,7 @@ namespace SymeLor.GeoMarketing.District
             }
             finally
             {
-                q?.Invoke();
+                _optimizeComplete?.Invoke();
             }
         }
 

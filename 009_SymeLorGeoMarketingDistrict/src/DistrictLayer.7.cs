@@ -941,7 +941,7 @@ namespace SymeLor.GeoMarketing.District
         private void FireFeedback(OptimizationData optimizationData, bool[,] ownerNextTo, int markOwner = -1, bool updateValues = true)
         {
             // Without a listener nothing is computed.
-            if (o != null)
+            if (_optimizeFeedback != null)
             {
                 if (updateValues)
                 {
@@ -1041,11 +1041,11 @@ namespace SymeLor.GeoMarketing.District
                             res.Add(newObj);
                         }
                     }
-                    o(res.ToArray(), selectedIndex);
+                    _optimizeFeedback(res.ToArray(), selectedIndex);
                 }
                 else
                 {
-                    o(null, -1);
+                    _optimizeFeedback(null, -1);
                 }
             }
 

@@ -589,8 +589,8 @@ namespace SymeLor.GeoMarketing.District
         {
             // A lock-free add: it retries until no other thread has changed the handler in
             // between.
-            add { DistrictOptimizeFeedback t; do { t = o; } while (System.Threading.Interlocked.CompareExchange<DistrictOptimizeFeedback>(ref o, (DistrictOptimizeFeedback)Delegate.Combine(t, value), t) != t); }
-            remove { DistrictOptimizeFeedback t; do { t = o; } while (System.Threading.Interlocked.CompareExchange<DistrictOptimizeFeedback>(ref o, (DistrictOptimizeFeedback)Delegate.Remove(t, value), t) != t); }
+            add { DistrictOptimizeFeedback t; do { t = _optimizeFeedback; } while (System.Threading.Interlocked.CompareExchange<DistrictOptimizeFeedback>(ref _optimizeFeedback, (DistrictOptimizeFeedback)Delegate.Combine(t, value), t) != t); }
+            remove { DistrictOptimizeFeedback t; do { t = _optimizeFeedback; } while (System.Threading.Interlocked.CompareExchange<DistrictOptimizeFeedback>(ref _optimizeFeedback, (DistrictOptimizeFeedback)Delegate.Remove(t, value), t) != t); }
         }
 
         #endregion OnOptimizeFeedback 
@@ -598,8 +598,8 @@ namespace SymeLor.GeoMarketing.District
 
         public event DistrictOptimizeComplete OptimizeComplete
         {
-            add { DistrictOptimizeComplete t; do { t = q; } while (System.Threading.Interlocked.CompareExchange<DistrictOptimizeComplete>(ref q, (DistrictOptimizeComplete)Delegate.Combine(t, value), t) != t); }
-            remove { DistrictOptimizeComplete t; do { t = q; } while (System.Threading.Interlocked.CompareExchange<DistrictOptimizeComplete>(ref q, (DistrictOptimizeComplete)Delegate.Remove(t, value), t) != t); }
+            add { DistrictOptimizeComplete t; do { t = _optimizeComplete; } while (System.Threading.Interlocked.CompareExchange<DistrictOptimizeComplete>(ref _optimizeComplete, (DistrictOptimizeComplete)Delegate.Combine(t, value), t) != t); }
+            remove { DistrictOptimizeComplete t; do { t = _optimizeComplete; } while (System.Threading.Interlocked.CompareExchange<DistrictOptimizeComplete>(ref _optimizeComplete, (DistrictOptimizeComplete)Delegate.Remove(t, value), t) != t); }
         }
         #endregion OnOptimizeComplete 
 

@@ -35,7 +35,7 @@ namespace SymeLor.GeoMarketing.District
         { }
 
         public DistrictLayer(Column memberColumn)
-            : this(memberColumn, new DistanceGraph(memberColumn.Layer, DistanceGraphCreate.InWeights))
+            : this(memberColumn, new DistanceGraph(memberColumn.Layer, DistanceGraphCreate.Auto))
         { }
 
         public DistrictLayer(DistanceGraph dg)
@@ -132,7 +132,7 @@ namespace SymeLor.GeoMarketing.District
                 // Area comes back in square meters, so the linear meter factor is squared to
                 // convert area. Example: for kilometers the factor is 0.001, squared 0.000001, so
                 // 2,500,000 m² becomes 2.5 km².
-                double fUnitConv = UnitConverter.Convert(GeoLengthUnit.Meters, lengthUnit, 1d);
+                double fUnitConv = UnitConverter.Convert(GeoLengthUnit.Meter, lengthUnit, 1d);
                 fUnitConv *= fUnitConv;
 
                 evtPrg.FireStart();

@@ -76,7 +76,7 @@ namespace SymeLor.GeoMarketing.District
         public IDistanceGraph CreateEmptyDistanceGraph( ILayer layer, GeoLengthUnit lengthUnit, bool isDriveTime )
         {
             Backend.Layer locationLayer = (Backend.Layer)layer;
-            Backend.DistanceGraph result = new Backend.DistanceGraph( locationLayer, Backend.DistanceGraphCreate.MemoryOnly );
+            Backend.DistanceGraph result = new Backend.DistanceGraph( locationLayer, Backend.DistanceGraphCreate.Empty );
             result.SetUnits( isDriveTime, lengthUnit );
             return result;
         }
@@ -84,7 +84,7 @@ namespace SymeLor.GeoMarketing.District
         public IDistanceGraph LoadDistanceGraph( ILayer layer )
         {
             Backend.Layer locationLayer = (Backend.Layer)layer;
-            return new Backend.DistanceGraph( locationLayer, Backend.DistanceGraphCreate.CreateFromLayerData );
+            return new Backend.DistanceGraph( locationLayer, Backend.DistanceGraphCreate.Load );
         }
 
         public void DeleteStoredDistanceGraph( ILayer layer )
@@ -114,7 +114,7 @@ namespace SymeLor.GeoMarketing.District
         /// </summary>
         public IDistanceGraph CreateBasicDistanceGraph( ILayer layer )
         {
-            return new Backend.DistanceGraph( (Backend.Layer)layer, Backend.DistanceGraphCreate.OnlyDistanceMatrix );
+            return new Backend.DistanceGraph( (Backend.Layer)layer, Backend.DistanceGraphCreate.Basic );
         }
         #endregion
 
@@ -176,7 +176,7 @@ namespace SymeLor.GeoMarketing.District
             ILayer[] settlementAreas, string fileNamePrefix )
         {
             Backend.DistanceGraph distanceGraph = new Backend.DistanceGraph( (Backend.Layer)baseLayer,
-                Backend.DistanceGraphCreate.MemoryOnly );
+                Backend.DistanceGraphCreate.Empty );
             Backend.Layer[] locationLayers2 = new Backend.Layer[locationLayers.Length];
             // Copies the interface array into a backend-typed array; every element must be a
             // Backend.Layer or the copy throws.
@@ -221,12 +221,12 @@ namespace SymeLor.GeoMarketing.District
         {
             // create the distance graph instance
             Backend.DistanceGraph distanceGraph = new Backend.DistanceGraph( (Backend.Layer)baseLayer,
-                Backend.DistanceGraphCreate.MemoryOnly );
+                Backend.DistanceGraphCreate.Empty );
             // Only area and point base layers are computed; for any other type the empty
             // memory-only graph is returned.
             switch (baseLayer.Type)
             {
-                case LayerType.Area:
+                case LayerType.Polygon:
                     Backend.Layer[] locationLayers2 = new Backend.Layer[locationLayers.Length];
                     Array.Copy( locationLayers, locationLayers2, locationLayers2.Length );
 
@@ -305,7 +305,7 @@ namespace SymeLor.GeoMarketing.District
                     // Provede se redukce počtu zamčených objektů (které se kontrolují proti zadané geoBox).
                     // Redukce se provede ve dvou krocích:
                     // 1) ověří se, zda se prohlíží vrstva poloh nebo polygonů.
-                    if (mapLayer.Layer.Type == LayerType.Area || mapLayer.Layer.Type == LayerType.Point)
+                    if (mapLayer.Layer.Type == LayerType.Polygon || mapLayer.Layer.Type == LayerType.Point)
                     {
                         // 2) ověří se měřítkové omezení.
                         VisibilityScaleBounds scaleBounds = mapLayer.VisibilityScaleBounds;

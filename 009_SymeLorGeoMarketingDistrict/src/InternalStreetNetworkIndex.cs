@@ -22,7 +22,7 @@ namespace SymeLor.GeoMarketing.District
         /// stores the subtype as a string.
         /// </summary>
         private static readonly string SUBTYPE_HIGHWAY = DomainSubtype_Transport.Highway.ToString();
-        private static readonly string SUBTYPE_MAJOR = DomainSubtype_Transport.NetworkClass3.ToString();
+        private static readonly string SUBTYPE_MAJOR = DomainSubtype_Transport.MajorRoad.ToString();
         private static readonly string SUBTYPE_FERRY = DomainSubtype_Transport.Ferry.ToString();
 
         /// <summary>
@@ -332,7 +332,7 @@ namespace SymeLor.GeoMarketing.District
                 reList.Clear();
                 // The list is cleared per network, so idxIdx stays paired with the edges it came
                 // from when MultiRouterEdge keys are built.
-                index.GetTouchingEdges_Impl(vertex, reList);
+                index.GetTouchingEdges_Impl(vertex, reList, null);
 
                 foreach (RoutingEdge re in reList)
                 {
@@ -363,7 +363,7 @@ namespace SymeLor.GeoMarketing.District
                 RoutingIndex index = _indices[idxIdx];
                 long idxKey = (long) idxIdx << 32;
                 reList.Clear();
-                index.GetTouchingEdges_Impl(vertex, reList);
+                index.GetTouchingEdges_Impl(vertex, reList, null);
     
                 foreach (RoutingEdge re in reList)
                 {
@@ -390,7 +390,7 @@ namespace SymeLor.GeoMarketing.District
             {
                 RoutingIndex index = _indices[idxIdx];
                 reList.Clear();
-                index.GetTouchingEdges_Impl(vertex, reList);
+                index.GetTouchingEdges_Impl(vertex, reList, null);
                 foreach (RoutingEdge re in reList)
                 {
                     // A forbidden edge is identified by its network position plus its full
@@ -417,7 +417,7 @@ namespace SymeLor.GeoMarketing.District
             {
                 RoutingIndex index = _indices[idxIdx];
                 reList.Clear();
-                index.GetTouchingEdges_Impl(vertex, reList);
+                index.GetTouchingEdges_Impl(vertex, reList, null);
                 foreach (RoutingEdge re in reList)
                 {
                     if (!re.IsExpress && !forbiddenEdges.ContainsKey(new StreetNetworkGraphRouter.MultiRouterEdge(idxIdx, re.ExtendedObjectIndex)))

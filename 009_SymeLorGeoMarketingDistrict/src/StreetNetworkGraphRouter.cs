@@ -235,7 +235,7 @@ namespace SymeLor.GeoMarketing.District
                                 foreach (Point[] currentStreet in coords)
                                 {
                                     isochronSegment.Length = GeometryTools.TotalLength(currentStreet, false);
-                                    isochronSegment.Length = (float) UnitConverter.Convert(GeoLengthUnit.Degrees,
+                                    isochronSegment.Length = (float) UnitConverter.Convert(GeoLengthUnit.Meter,
                                         lengthUnit,
                                         isochronSegment.Length);
                                     if (useSpeed)
@@ -426,7 +426,7 @@ namespace SymeLor.GeoMarketing.District
                     InternalStreetNetworkIndex idx = new InternalStreetNetworkIndex(localCopyOfRoutingIndices,
                         speedProfile);
 
-                    distanceGraph.SetUnits(true, GeoLengthUnit.Degrees);
+                    distanceGraph.SetUnits(true, GeoLengthUnit.Meter);
 
                     Dictionary<CrossEdge, bool> crossEdges = new Dictionary<CrossEdge, bool>();
 
@@ -497,7 +497,7 @@ namespace SymeLor.GeoMarketing.District
                     // Distances are calculated in degree.
                     RoutingIndex[] localCopyOfRoutingIndices = new RoutingIndex[routingIndices.Length];
                     Array.Copy(routingIndices, localCopyOfRoutingIndices, routingIndices.Length);
-                    distanceGraph.SetUnits(true, GeoLengthUnit.Degrees);
+                    distanceGraph.SetUnits(true, GeoLengthUnit.Meter);
 
                     // Collects involved edges for connecting to the distance table.
                     Dictionary<MultiRouterEdge, bool> snappedEdges =
@@ -568,7 +568,7 @@ namespace SymeLor.GeoMarketing.District
                     foreach (RoutingIndex ri in ris)
                     {
                         pool.Clear();
-                        ri.GetEdges_Impl(current, pool, IsochronDirection.Forward, ta);
+                        ri.GetEdges_Impl(current, pool, IsochronDirection.FromCenter, ta);
                         foreach (RoutingEdge re in pool)
                         {
                             // The upper 32 bits of the extended index hold the layer id that the
@@ -836,7 +836,7 @@ namespace SymeLor.GeoMarketing.District
                     for (int ilayer = 0; ilayer < settlementAreas.Length; ilayer++)
                     {
                         Layer layer = settlementAreas[ilayer];
-                        if (layer == null || layer.Type != LayerType.Areas)
+                        if (layer == null || layer.Type != LayerType.Polygon)
                             continue;
                         for (int i = 0; i < layer.LogicalObjectCount_Impl; i++)
                         {
@@ -1723,7 +1723,7 @@ namespace SymeLor.GeoMarketing.District
                 }
                 else
                 {
-                    lengthUnit = (float) UnitConverter.Convert(GeoLengthUnit.Degrees,
+                    lengthUnit = (float) UnitConverter.Convert(GeoLengthUnit.Meter,
                         distanceGraph.LengthUnit,
                         lengthUnit);
                 }

@@ -33,8 +33,8 @@ namespace SymeLor.GeoMarketing.District
 		{
 			_layer = dl;
 			Layer baseLayer = (Layer)dl.BaseColumn.OwnerLayer;
-			EventHub.Register(ManualAggregationUpdate, baseLayer, EventHub.EventType.ObjectAggregated);
-			EventHub.Register(ManualAggregationUpdate, baseLayer, EventHub.EventType.ObjectDeaggregated);
+			EventHub.Register(ManualAggregationUpdate, baseLayer, EventHub.EventType.MemberObjectsChanged);
+			EventHub.Register(ManualAggregationUpdate, baseLayer, EventHub.EventType.MemberObjectsChanged);
 			_map = null;
 			_suggestionList = new List<Suggestion>();
 			_suggestionLookup = new Dictionary<int, bool>();
@@ -112,7 +112,7 @@ namespace SymeLor.GeoMarketing.District
 			bd.Foreground = Color.FromArgb((int)dpr.SuggestionFadeGrade, Color.White);
 			drawManager.InitBrushes(1);
 			drawManager.SetupBrush(0, bd);
-			drawManager.LayerType = LayerType.Polygons;
+			drawManager.LayerType = LayerType.Polygon;
 			drawManager.ClearObject(dmBuffer);
 			drawManager.AddLayoutBox(map.EffectiveRectangle, dmBuffer);
 			drawManager.DrawObject(-1, -1, 0, dmBuffer);
@@ -120,7 +120,7 @@ namespace SymeLor.GeoMarketing.District
 			GeoMarketing.District.Facade.DrawLocks(map, geoBox, drawManager, dmBuffer, safeGeoDistance);
 			PenDescription pd = PenDescription.CreateDefault();
 			pd.Size = 50;
-			pd.Fixation = SizeFixationType.Kmode;
+			pd.Fixation = SizeFixationType.Layout;
 			DrawOwners(drawManager, dmBuffer, pd);
 			DrawArrows(geoBox, drawManager);
 		}
@@ -131,12 +131,12 @@ namespace SymeLor.GeoMarketing.District
 			const float gamma = 0.5f;
 			PenDescription pd = PenDescription.CreateDefault();
 			pd.Size = 50;
-			pd.Fixation = SizeFixationType.Kmode;
+			pd.Fixation = SizeFixationType.Layout;
 			pd.Parts[0].Foreground = Color.FromArgb(192, Color.Black);
-			pd.EndArrow.Style = ArrowStyle.OutlineSolid;
+			pd.EndArrow.Style = ArrowStyle.TriangleArrow;
 			pd.EndArrow.Width = 5;
 			pd.EndArrow.Length = 5;
-			drawManager.LayerType = LayerType.Lines;
+			drawManager.LayerType = LayerType.Line;
 			drawManager.InitPens(1);
 			drawManager.SetupPen(0, pd);
 			Layer baseLayer = (Layer)_layer.BaseLayer;
@@ -203,7 +203,7 @@ namespace SymeLor.GeoMarketing.District
 		{
 			Layer baseLayer = (Layer)_layer.BaseColumn.OwnerLayer;
 			// Only polygon territories can be hit by a click.
-			if (baseLayer.Type != LayerType.Polygons)
+			if (baseLayer.Type != LayerType.Polygon)
 			{
 				return -1;
 			}

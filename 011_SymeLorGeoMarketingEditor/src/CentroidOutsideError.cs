@@ -14,7 +14,7 @@ namespace SymeLor.GeoMarketing.Editor
 	class CentroidOutsideError: EditorError
 	{
 		public CentroidOutsideError(ErrorTracker tracker, int id, int objectIndex):
-			base(tracker, id, ErrorTypes.CentroidOutside, new PairOf<int>[] { new PairOf<int>(Tools.GetIntKey(((IProjectMember)tracker.TrackedLayer).Key), objectIndex) })
+			base(tracker, id, ErrorTypes.CentroidOutsidePolygon, new PairOf<int>[] { new PairOf<int>(Tools.GetIntKey(((IProjectMember)tracker.TrackedLayer).Key), objectIndex) })
 		{
 		}
 

@@ -19,7 +19,7 @@ namespace SymeLor.GeoMarketing.Editor {
 		private PairOf<Point> _joint;
 
 		public ConnectedPartsError(ErrorTracker tracker, int id, int objectIndex,
-				int part1, int part2, PairOf<Point> joint) : base(tracker, id, ErrorTypes.ConnectedParts, new PairOf<int>[] {
+				int part1, int part2, PairOf<Point> joint) : base(tracker, id, ErrorTypes.ConnectedObjectParts, new PairOf<int>[] {
 					new PairOf<int>(Tools.GetIntKey(tracker.TrackedLayer.Key), objectIndex) }) {
 			// Store the part indices in ascending order so IsIdentical matches the same pair
 			// whatever order the caller passed.
@@ -150,7 +150,7 @@ namespace SymeLor.GeoMarketing.Editor {
 					return;
 				// SetGeoObject takes the sorted index while the stored index is unsorted.
 				int sorted = l.UnsortedIndexToSortedIndex_Impl(index);
-				if (l.Type == LayerType.Polygons) {
+				if (l.Type == LayerType.Polygon) {
 					if (l.Segmented) {
 						AggregationHelper aggregationHelper = new AggregationHelper();
 						SegmentedGeoObject geo = (SegmentedGeoObject) l.GetGeoObject_Unsorted_Impl(index);
@@ -211,7 +211,7 @@ namespace SymeLor.GeoMarketing.Editor {
 				Point[][] polys = geo.GetCoords();
 				// For lines the joint is an end point: each of the two parts must have exactly one
 				// end on it, and no other part may end there.
-				if (l.Type == LayerType.Lines) {
+				if (l.Type == LayerType.Line) {
 					for (int i = 0; i < polys.Length; i++) {
 						if (i == _part1 || i == _part2) {
 							if (polys[i][0].Equals(_joint[0]) ^ 

@@ -46,7 +46,7 @@ namespace SymeLor.GeoMarketing.Editor
         /// <param name="id">the errorId in this tracker instance that will uniquely identify this error in the tracker instance</param>
         /// <param name="type">the type of the error</param>
         /// <param name="involvedObjects">a description of the affected objects</param>
-        public EditorError(ErrorTracker tracker, int id, ErrorTypes type, PairOf<int>[] involvedObjects)
+        public EditorError(ErrorTracker tracker, int id, ErrorTypes type, params PairOf<int>[] involvedObjects)
         {
             _tracker = tracker;
             _id = id;
@@ -556,13 +556,13 @@ namespace SymeLor.GeoMarketing.Editor
                 // ellipse.
                 if (partCoords.Length == 1)
                 {
-                    dm.LayerType = LayerType.PolygonLayer;
+                    dm.LayerType = LayerType.Polygon;
                     PointF p = dm.LDC.FromLayoutToClipBoxPixel_Float(dm.Transformation.ApplyForward(dm.Projection.Project(partCoords[0])));
                     dm.DrawPixelEllipse(p, 10, 10, -1, 0);
                 }
                 else
                 {
-                    dm.LayerType = LayerType.LineLayer;
+                    dm.LayerType = LayerType.Line;
                     unsafe
                     {
                         fixed (Point* p = partCoords)
@@ -658,7 +658,7 @@ namespace SymeLor.GeoMarketing.Editor
                 int sortedIndex = l.UnsortedIndexToSortedIndex_Impl(unsortedObjIndex);
                 // Segmented polygon layers keep segment descriptions, so the part is removed from
                 // those to keep the segmented form.
-                if (l.Type == LayerType.PolygonLayer && l.Segmented)
+                if (l.Type == LayerType.Polygon && l.Segmented)
                 {
                     SegmentedGeoObject go = l.GetGeoObject_Unsorted_Impl(unsortedObjIndex) as SegmentedGeoObject;
                     if (go.PartCount <= _partIndex)
@@ -683,7 +683,7 @@ namespace SymeLor.GeoMarketing.Editor
                     UnboundGeoObject newGo = new UnboundGeoObject(parts.ToArray(), go.Centroid);
                     // the extra part might be the pearl chain neck which is geometrically identical
                     // with the last pearl; thus we repair it here.
-                    newGo.Repair(LayerType.PolygonLayer);
+                    newGo.Repair(LayerType.Polygon);
                     l.SetGeoObject(sortedIndex, newGo);
                 }
             }
@@ -724,13 +724,13 @@ namespace SymeLor.GeoMarketing.Editor
                     return false;
                 }
                 Point[] part = go.GetCoords(_partIndex);
-                if (l.Type == LayerType.PolygonLayer)
+                if (l.Type == LayerType.Polygon)
                 {
                     // A polygon part needs at least three vertices and a line part at least two.
                     // Other layer types never report this error.
                     return part.Length < 3;
                 }
-                if (l.Type == LayerType.LineLayer)
+                if (l.Type == LayerType.Line)
                 {
                     return part.Length < 2;
                 }
@@ -818,7 +818,7 @@ namespace SymeLor.GeoMarketing.Editor
             l.StartAndGetTransaction();
             try
             {
-                dm.LayerType = LayerType.PolygonLayer;
+                dm.LayerType = LayerType.Polygon;
                 PointF p = dm.LDC.FromLayoutToClipBoxPixel_Float(dm.Transformation.ApplyForward(dm.Projection.Project(_vertex)));
                 dm.DrawPixelEllipse(p, 10, 10, -1, 0);
             }
@@ -879,7 +879,7 @@ namespace SymeLor.GeoMarketing.Editor
                     List<Point> newPart = new List<Point>();
                     int startIndex;
                     Point prev;
-                    if (l.Type == LayerType.PolygonLayer)
+                    if (l.Type == LayerType.Polygon)
                     {
                         startIndex = 0;
                         // Polygon parts are closed rings, so the last vertex is the predecessor of
@@ -949,7 +949,7 @@ namespace SymeLor.GeoMarketing.Editor
                 {
                     int startIndex;
                     Point prev;
-                    if (l.Type == LayerType.PolygonLayer)
+                    if (l.Type == LayerType.Polygon)
                     {
                         startIndex = 0;
                         prev = parts[j][parts[j].Length - 1];

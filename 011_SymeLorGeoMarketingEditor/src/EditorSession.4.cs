@@ -44,7 +44,7 @@ namespace SymeLor.GeoMarketing.Editor
             }
 
             // should only work for polygon and text layers.
-            if (layer.Type != LayerType.RegionLayer && layer.Type != LayerType.TextLayer)
+            if (layer.Type != LayerType.Polygon && layer.Type != LayerType.Line)
             {
                 return new int[] { };
             }
@@ -66,7 +66,7 @@ namespace SymeLor.GeoMarketing.Editor
                 if (layer.HasDistanceGraph)
                 {
                     // Create distance graph from database:
-                    graph = new DistanceGraph(layer, DistanceGraphCreate.Guest);
+                    graph = new DistanceGraph(layer, DistanceGraphCreate.Load);
                     // Remove additional, "dirty" distances
                     graph.Cleanup();
                 }
@@ -192,7 +192,7 @@ namespace SymeLor.GeoMarketing.Editor
                     foreach (List<SGO_SegmentDescription[]> holedPartCoord in parts.Values)
                     {
                         SegmentedGeoObject geo = new SegmentedGeoObject(layer, holedPartCoord.ToArray(), new Point(0, 0));
-                        geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.RegionLayer, geo);
+                        geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.Polygon, geo);
                         // Replace the original object with its first part. After that, 
                         // add all the other parts to the layer as new objects.
                         if (first)
@@ -213,7 +213,7 @@ namespace SymeLor.GeoMarketing.Editor
                             {
                                 Column col = (Column)layer.GetColumn(i);
                                 // Do not copy values for calculated columns.
-                                if (col.AggregationMode != ColumnAggregationMode.Direct)
+                                if (col.AggregationMode != ColumnAggregationMode.Formula)
                                 {
                                     continue;
                                 }
@@ -310,7 +310,7 @@ namespace SymeLor.GeoMarketing.Editor
                     int[] polygonHoles;
                     // For text layers every part is treated as a main part, so each part becomes
                     // its own object.
-                    if (layer.Type == LayerType.RegionLayer)
+                    if (layer.Type == LayerType.Polygon)
                     {
                         polygonHoles = UnboundGeoObject.CalcHoles_Detailed(originalObject.GetCoords());
                     }
@@ -394,7 +394,7 @@ namespace SymeLor.GeoMarketing.Editor
                             {
                                 Column col = (Column)layer.GetColumn(i);
                                 // Do not copy column values for aggregated columns (values are calculated later).
-                                if (col.AggregationMode != ColumnAggregationMode.Direct)
+                                if (col.AggregationMode != ColumnAggregationMode.Formula)
                                 {
                                     continue;
                                 }
@@ -483,7 +483,7 @@ namespace SymeLor.GeoMarketing.Editor
             var layer = mapLayer.Layer as Layer;
 
             // should only work for polygon and text layers.
-            if (layer.Type != LayerType.RegionLayer && layer.Type != LayerType.TextLayer)
+            if (layer.Type != LayerType.Polygon && layer.Type != LayerType.Line)
             {
                 return -1;
             }
@@ -539,7 +539,7 @@ namespace SymeLor.GeoMarketing.Editor
             Dictionary<int, float> neighbors = null;
             if (layer.HasDistanceGraph)
             {
-                graph = new DistanceGraph(layer, DistanceGraphCreate.Guest);
+                graph = new DistanceGraph(layer, DistanceGraphCreate.Load);
 
                 // The centroid of the selected objects is used to sort the edges of the 
                 // graph according to the distance. 
@@ -674,7 +674,7 @@ namespace SymeLor.GeoMarketing.Editor
             try
             {
                 // if polygon, we can use sophisticated merge operations
-                if (layer.Type == LayerType.RegionLayer)
+                if (layer.Type == LayerType.Polygon)
                 {
                     if (layer.Segmented)
                     {
@@ -696,9 +696,9 @@ namespace SymeLor.GeoMarketing.Editor
                         }
                         // The source objects are deleted only after all geometry has been read and
                         // combined, and before the result is inserted.
-                        layer.DeleteGeoObjects_Unsorted_Impl(indices, ta);
+                        layer.DeleteGeoObjects_Unsorted_Impl(indices, ta, false);
                         SegmentedGeoObject geo = new SegmentedGeoObject(layer, aggHelper.GetResult(), new Point(0, 0));
-                        geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.RegionLayer, geo);
+                        geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.Polygon, geo);
                         resultIndex = layer.InsertGeoObject(geo);
                     }
                     else
@@ -718,9 +718,9 @@ namespace SymeLor.GeoMarketing.Editor
                             bool[] holes = UnboundGeoObject.CalcHoles(side);
                             clipper.Union(side, holes);
                         }
-                        layer.DeleteGeoObjects_Unsorted_Impl(indices, ta);
+                        layer.DeleteGeoObjects_Unsorted_Impl(indices, ta, false);
                         UnboundGeoObject geo = new UnboundGeoObject(clipper.GetResult(), new Point(0, 0));
-                        geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.RegionLayer, geo);
+                        geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.Polygon, geo);
                         resultIndex = layer.InsertGeoObject(geo);
                     }
                 }
@@ -775,9 +775,9 @@ namespace SymeLor.GeoMarketing.Editor
                         }
                         polygons.Add(resultPoints.ToArray());
                     }
-                    layer.DeleteGeoObjects_Unsorted_Impl(indices, ta);
+                    layer.DeleteGeoObjects_Unsorted_Impl(indices, ta, false);
                     UnboundGeoObject geo = new UnboundGeoObject(polygons.ToArray(), new Point(0, 0));
-                    geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.TextLayer, geo);
+                    geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.Line, geo);
                     resultIndex = layer.InsertGeoObject(geo);
                 }
             }
@@ -803,7 +803,7 @@ namespace SymeLor.GeoMarketing.Editor
                     }
                     Column col = (Column)layer.GetColumn(i);
                     // Do not copy column values for aggregated columns.
-                    if (col.AggregationMode != ColumnAggregationMode.Direct)
+                    if (col.AggregationMode != ColumnAggregationMode.Formula)
                     {
                         continue;
                     }
@@ -1029,7 +1029,7 @@ namespace SymeLor.GeoMarketing.Editor
 
                             // mergeActions is indexed by column, so it needs at least ColumnCount
                             // entries.
-                            tableValues[j] = col.CalcStatForIndices(mergeActions[j], minSortedIndices, transaction);
+                            tableValues[j] = col.CalcStatForIndices(mergeActions[j], minSortedIndices);
 
                             // A null statistic is replaced by a zero-like default for text, int
                             // and double columns; other column types keep the null.
@@ -1037,9 +1037,9 @@ namespace SymeLor.GeoMarketing.Editor
                             {
                                 switch (col.Type)
                                 {
-                                    case ColumnType.Text: tableValues[j] = String.Empty; break;
-                                    case ColumnType.INT: tableValues[j] = 0; break;
-                                    case ColumnType.DOUBLE: tableValues[j] = 0.0; break;
+                                    case ColumnType.String: tableValues[j] = String.Empty; break;
+                                    case ColumnType.Integer: tableValues[j] = 0; break;
+                                    case ColumnType.FloatingPoint: tableValues[j] = 0.0; break;
                                 }
                             }
                         }
@@ -1086,7 +1086,7 @@ namespace SymeLor.GeoMarketing.Editor
 
             var layer = mapLayer.Layer as Layer;
 
-            if (layer.Type != LayerType.RegionLayer)
+            if (layer.Type != LayerType.Polygon)
             {
                 throw new InvalidOperationException("Err_WrongLayerType");
             }

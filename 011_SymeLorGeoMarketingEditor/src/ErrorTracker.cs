@@ -132,7 +132,7 @@ namespace SymeLor.GeoMarketing.Editor
 
 				// Image layers are left untouched; the finally block below still commits the read
 				// transaction.
-				if (_layer.Type == Shared.LayerType.ImageLayer)
+				if (_layer.Type == Shared.LayerType.Table)
 					return;
 
                 _errorList.Clear();
@@ -172,13 +172,13 @@ namespace SymeLor.GeoMarketing.Editor
                 int minVertexCount = 0;
                 switch (_layer.Type)
                 {
-                    case Shared.LayerType.LineLayer:
+                    case Shared.LayerType.Line:
                         minVertexCount = 2;
                         break;
-                    case Shared.LayerType.AreaLayer:
+                    case Shared.LayerType.Polygon:
                         minVertexCount = 3;
                         break;
-                    case Shared.LayerType.PointLayer:
+                    case Shared.LayerType.Point:
                         minVertexCount = 1;
                         break;
                 }
@@ -197,8 +197,8 @@ namespace SymeLor.GeoMarketing.Editor
 
                 ErrorGeoIndex gapOverlapIndex = null;
 
-                if (_layer.Type == Shared.LayerType.AreaLayer && (_session.Facade.Preferences.TestedErrorTypes &
-                     (ErrorTypes.Gap | ErrorTypes.Overlap | ErrorTypes.AbsoluteGap)) != 0)
+                if (_layer.Type == Shared.LayerType.Polygon && (_session.Facade.Preferences.TestedErrorTypes &
+                     ErrorTypes.GapOrOverlap) != 0)
                 {
                     gapOverlapIndex = new ErrorGeoIndex();
                 }
@@ -214,14 +214,14 @@ namespace SymeLor.GeoMarketing.Editor
                 // now read all points from work layer and all line reference layers into the line gap index
                 ErrorGeoIndex lineGapIndex = new ErrorGeoIndex();
                 List <Drawing.Point> singlePoints = new List<Drawing.Point>();
-                if (_layer.Type == Shared.LayerType.LineLayer)
+                if (_layer.Type == Shared.LayerType.Line)
                 {
                     List<ErrorGeoIndexElement> possibleSinglePoints = new List<ErrorGeoIndexElement>();
                     Dictionary<Drawing.Point, int> pointCounter = new Dictionary<Drawing.Point, int>();
                     foreach (RefLayerData rlData in _refLayers.Values)
                     {
                         Backend.Layer rl = rlData.Layer;
-                        if (rl.Type == Shared.LayerType.LineLayer)
+                        if (rl.Type == Shared.LayerType.Line)
                             AddPoints (rl, bbox, lineGapIndex, pointCounter, true);
                     }
 
@@ -281,7 +281,7 @@ namespace SymeLor.GeoMarketing.Editor
 							rotated[rotPrt] = false;
 						// Only areas are reoriented; the rotated flags let each check report
 						// vertex indices in the stored order.
-						if (_layer.Type == Shared.LayerType.AreaLayer)
+						if (_layer.Type == Shared.LayerType.Polygon)
 							RotateParts (coords, null, ref rotated);
 
 						duplicateCandidates.Clear();
@@ -301,8 +301,8 @@ namespace SymeLor.GeoMarketing.Editor
 								break;
 
                             // Required for the other tests on the part
-                            if (_layer.Type == Shared.LayerType.LineLayer
-                            	|| _layer.Type == Shared.LayerType.AreaLayer)
+                            if (_layer.Type == Shared.LayerType.Line
+                            	|| _layer.Type == Shared.LayerType.Polygon)
                             {
 								// DUPLICATE VERTEX
 								// ---------------
@@ -346,7 +346,7 @@ namespace SymeLor.GeoMarketing.Editor
 
 						// CENTROID OUTSIDE OBJECT
 						// -----------------------
-						if (_layer.Type == Shared.LayerType.AreaLayer)
+						if (_layer.Type == Shared.LayerType.Polygon)
 						{
 							CheckCentroidOutside (coords, go.Centroid, fwdObjIndex, false, testedErrors);
 
@@ -379,8 +379,8 @@ namespace SymeLor.GeoMarketing.Editor
                 // check gaps between areas and reference areas
                 if (_refLayers.Count > 0)
 				{
-					if ((testedErrors & ErrorTypes.AbsoluteGap) != 0 ||
-						(testedErrors & ErrorTypes.AbsolutePop) != 0)
+					if ((testedErrors & ErrorTypes.GapOrOverlap) != 0 ||
+						(testedErrors & ErrorTypes.Hierarchy) != 0)
 					{
 						// First we add all objects from this layers to a bool[]
 						Dictionary<int, bool> origOverlappingObjects = new Dictionary<int, bool>();
@@ -394,7 +394,7 @@ namespace SymeLor.GeoMarketing.Editor
 						List<Backend.Layer> refLayer = new List<Backend.Layer>();
 
 						foreach (RefLayerData rlData in _refLayers.Values)
-							if (rlData.Layer.Type == Shared.LayerType.AreaLayer)
+							if (rlData.Layer.Type == Shared.LayerType.Polygon)
 								refLayer.Add(rlData.Layer);
 
 						if (refLayer.Count > 0)
@@ -491,7 +491,7 @@ namespace SymeLor.GeoMarketing.Editor
                             // single point, because a line does not connect its ends.
                             int fwdPrev = coords[partIdx].Length - 1;   // index of previous vertex
                             int loopEnd;    // first vertex to be compared (skipped for lines)
-                            if (l.Type == Shared.LayerType.LineLayer)
+                            if (l.Type == Shared.LayerType.Line)
                                 loopEnd = 1;
                             else
                                 loopEnd = 0;
@@ -508,8 +508,8 @@ namespace SymeLor.GeoMarketing.Editor
 						        //nun Index-Element anlegen
 
 								if (fwdVerIdx < loopEnd ||
-									lType == Shared.LayerType.PointLayer ||
-									layerType == Shared.LayerType.PointLayer)
+									lType == Shared.LayerType.Point ||
+									layerType == Shared.LayerType.Point)
 								{
 									ErrorGeoIndexElement idxElem
 										= new ErrorGeoIndexElement (
@@ -741,7 +741,7 @@ namespace SymeLor.GeoMarketing.Editor
             Drawing.Point prev;
             // Areas compare the last vertex with the first as well, because the ring wraps; lines
             // only compare neighbours inside the sequence.
-            if (_layer.Type == Shared.LayerType.AreaLayer)
+            if (_layer.Type == Shared.LayerType.Polygon)
             {
                 vertIdx = 0;
 				prev = coords [coords.Length - 1];
@@ -777,7 +777,7 @@ namespace SymeLor.GeoMarketing.Editor
             Shared.GeometryTools.Vector3D vect1, vect2;
             double refDistance;      // Entfernung last-curr in rad
             int indexWithoutClosureVertex;
-            if (_layer.Type == Shared.LayerType.AreaLayer)
+            if (_layer.Type == Shared.LayerType.Polygon)
             {
             	prev = coords [coords.Length - 2];
             	vect1 = Shared.GeometryTools.ToPoint3D (prev);
@@ -850,12 +850,12 @@ namespace SymeLor.GeoMarketing.Editor
 			int partIdx, bool fireAdded, ErrorTypes testedTypes,
 			bool isRotated)
         {
-			if ((int)(testedTypes & ErrorTypes.MaximumDistance) == 0)
+			if ((int)(testedTypes & ErrorTypes.VerticesTooWide) == 0)
 				return;
 
             Drawing.Point lastVert;
             int relFirstVert;
-            if (_layer.Type == Shared.LayerType.AreaLayer)
+            if (_layer.Type == Shared.LayerType.Polygon)
             {
                 lastVert = coords [coords.Length - 1];
                 relFirstVert = 0;
@@ -900,7 +900,7 @@ namespace SymeLor.GeoMarketing.Editor
 			Drawing.Point[][] coords, int objIdx,
 			bool fireAdded, ErrorTypes testedTypes)
         {
-            if ((int)(testedTypes & ErrorTypes.ConnectedLinePart) == 0)
+            if ((int)(testedTypes & ErrorTypes.ConnectedObjectParts) == 0)
                 return;
 
 			if (coords.Length < 2)	// ganz alleine in seinem Objekt?
@@ -996,10 +996,10 @@ namespace SymeLor.GeoMarketing.Editor
 				bool extendExamBox = false;
 				switch (layerType)
 				{
-					case Shared.LayerType.AreaLayer:
+					case Shared.LayerType.Polygon:
 						extendExamBox = true;
 						break;
-					case Shared.LayerType.LineLayer:
+					case Shared.LayerType.Line:
 						// no vertex-vertex comparison from beginning of the line
 						if (fwdVerIdx != 0)
 							extendExamBox = true;
@@ -1068,13 +1068,13 @@ namespace SymeLor.GeoMarketing.Editor
 						}
 					}
 
-					if (layerType == Shared.LayerType.PointLayer)
+					if (layerType == Shared.LayerType.Point)
 					{
 						if (fwdPrevCoord.Equals (examIndExt.P) &&
 							examIndExt.LayerKey == layerKey && examIndExt.ObjectIndex != objIdx)
 							duplicateCandidates [examIndExt.ObjectIndex] = true;
 					}
-					else if (layerType == Shared.LayerType.AreaLayer)
+					else if (layerType == Shared.LayerType.Polygon)
 					{
 						// connected parts
 						if (examIndExt.LayerKey == layerKey && examIndExt.ObjectIndex == objIdx
@@ -1218,7 +1218,7 @@ namespace SymeLor.GeoMarketing.Editor
 
 				// Zero-length edges (repeated vertices) are not put into the gap/overlap index,
 				// because they would form no usable direction.
-				if (gapOverlapIndex != null && layerType == Shared.LayerType.AreaLayer
+				if (gapOverlapIndex != null && layerType == Shared.LayerType.Polygon
 					&& !fwdPrevCoord.Equals (fwdCurrCoord))
 				{
 					// create bbox for lines
@@ -1283,7 +1283,7 @@ namespace SymeLor.GeoMarketing.Editor
 			Drawing.Point[][] coords, Drawing.Point centroid, int objIdx,
 			bool fireAdded, ErrorTypes testedTypes)
         {
-			if ((int)(testedTypes & ErrorTypes.Centroid) == 0)
+			if ((int)(testedTypes & ErrorTypes.CentroidOutsidePolygon) == 0)
 				return;
 
 			// needed for holes, because they count as inside an area, so there are two more polygon edges that are intersected by the X line
@@ -1306,7 +1306,7 @@ namespace SymeLor.GeoMarketing.Editor
 			Dictionary <int, bool> duplicateCandidates,
 			bool fireAdded, ErrorTypes testedTypes)
 		{
-            if ((int)(testedTypes & ErrorTypes.Duplicate) == 0)
+            if ((int)(testedTypes & ErrorTypes.DuplicateObject) == 0)
                 return;
 
             // Candidates come only from CheckPartAgainstIndex for the current object; the
@@ -1342,9 +1342,9 @@ namespace SymeLor.GeoMarketing.Editor
         private void CheckGapsOverlaps(ErrorGeoIndex gapOverlapIndex, BoundingBox bbox, bool testLayerInternal,
 			bool fireAdded, ErrorTypes testedTypes, bool showProgress)
 		{
-            if ((int)(testedTypes & ErrorTypes.AbsoluteGap) == 0 &&
-				(int)(testedTypes & ErrorTypes.Gap) == 0 &&
-                (int)(testedTypes & ErrorTypes.Overlap) == 0)
+            if ((int)(testedTypes & ErrorTypes.GapOrOverlap) == 0 &&
+				(int)(testedTypes & ErrorTypes.GapOrOverlap) == 0 &&
+                (int)(testedTypes & ErrorTypes.GapOrOverlap) == 0)
                 // if there are no gap or overlap backend errors there is nothing to do
                 return;
 
@@ -1602,9 +1602,9 @@ namespace SymeLor.GeoMarketing.Editor
 					    // emptyHole should have a bigger area than the original polygon
 					    // else it is only a "hole" of an area
 					    float originalArea =
-						    Math.Abs (Shared.GeometryTools.PolygonArea (goGeom));
+						    (float)Math.Abs (Shared.GeometryTools.PolygonArea (goGeom));
 					    float emptyHoleArea =
-						    Math.Abs (Shared.GeometryTools.PolygonArea (emptyHole));
+						    (float)Math.Abs (Shared.GeometryTools.PolygonArea (emptyHole));
 					    if (originalArea > emptyHoleArea)
 						    return;
 
@@ -1644,7 +1644,7 @@ namespace SymeLor.GeoMarketing.Editor
 					// is an empty hole
 					if (objIndices.Count == 1)
 					{
-					float areaSmall = Math.Abs (Shared.GeometryTools.PolygonArea (goGeom));
+					float areaSmall = (float)Math.Abs (Shared.GeometryTools.PolygonArea (goGeom));
 
 						Interfaces.IGeoObject io =
 							_layer.GetGeoObject_Unsorted_Impl (edgeList[startIndex].ObjectIndex);
@@ -1735,7 +1735,7 @@ namespace SymeLor.GeoMarketing.Editor
 			EditorError dbl = FindInList (err);
             if (dbl == null)
             {
-                if (err.Type == ErrorTypes.IntersectionError || err.Type == ErrorTypes.MetaInterSec)
+                if (err.Type == ErrorTypes.Intersection || err.Type == ErrorTypes.Intersection)
                 {
                     bool addIt = true;
 
@@ -1936,13 +1936,13 @@ namespace SymeLor.GeoMarketing.Editor
             int minVertexCount = 0;
             switch (_layer.Type)
             {
-                case Shared.LayerType.PointLayer:
+                case Shared.LayerType.Point:
                     minVertexCount = 1;
                     break;
-                case Shared.LayerType.LineLayer:
+                case Shared.LayerType.Line:
                     minVertexCount = 2;
                     break;
-                case Shared.LayerType.AreaLayer:
+                case Shared.LayerType.Polygon:
                     minVertexCount = 3;
                     break;
             }
@@ -1972,8 +1972,8 @@ namespace SymeLor.GeoMarketing.Editor
                     if (CheckDegeneratedPart (coords [partIdx], minVertexCount, objIdx, partIdx, true, testedErrors))
                         continue;
 
-                    if (_layer.Type == Shared.LayerType.LineLayer
-                        || _layer.Type == Shared.LayerType.AreaLayer)
+                    if (_layer.Type == Shared.LayerType.Line
+                        || _layer.Type == Shared.LayerType.Polygon)
                     {
                         CheckDuplicateVertices (coords [partIdx], objIdx, true, testedErrors);
                         CheckAcuteAngles (coords [partIdx], minSinAngle, objIdx, partIdx, true, testedErrors, rotated [partIdx]);
@@ -1981,7 +1981,7 @@ namespace SymeLor.GeoMarketing.Editor
                     }
                 }
 
-                if (_layer.Type == Shared.LayerType.AreaLayer)
+                if (_layer.Type == Shared.LayerType.Polygon)
                     CheckCentroidOutside (coords, go.Centroid, objIdx, true, testedErrors);
             }
 
@@ -2062,8 +2062,8 @@ namespace SymeLor.GeoMarketing.Editor
 
             ErrorGeoIndex gapOverlapIndex = null;
             // Gaps and overlaps are rebuilt only when the work layer itself changed.
-            if (_layer.Type == Shared.LayerType.AreaLayer && callingLayer == _layer &&
-                (testedErrors & (ErrorTypes.Gap | ErrorTypes.Overlap | ErrorTypes.AbsoluteGap)) != 0)
+            if (_layer.Type == Shared.LayerType.Polygon && callingLayer == _layer &&
+                (testedErrors & ErrorTypes.GapOrOverlap) != 0)
             {
                 gapOverlapIndex = new ErrorGeoIndex();
             }
@@ -2074,7 +2074,7 @@ namespace SymeLor.GeoMarketing.Editor
                 AddOverlappingObjects (rl, bbox, geoIndex, false);
             }
 
-            if (_layer.Type == Shared.LayerType.LineLayer)
+            if (_layer.Type == Shared.LayerType.Line)
             {
                 ErrorGeoIndex lineGapIndex = new ErrorGeoIndex();
                 Dictionary<Drawing.Point, int> pointCounter = new Dictionary<Drawing.Point, int>();
@@ -2082,7 +2082,7 @@ namespace SymeLor.GeoMarketing.Editor
                 foreach (RefLayerData rlData in _refLayers.Values)
                 {
                     Backend.Layer rl = rlData.Layer;
-                    if (rl.Type == Shared.LayerType.LineLayer)
+                    if (rl.Type == Shared.LayerType.Line)
                         AddPoints (rl, bbox, lineGapIndex, pointCounter, false);
                 }
 
@@ -2132,18 +2132,18 @@ namespace SymeLor.GeoMarketing.Editor
             if (gapOverlapIndex != null)
                 CheckGapsOverlaps (gapOverlapIndex, bbox, true, true, testedErrors, false);
 
-            if (_layer.Type == Shared.LayerType.AreaLayer &&
-                ((testedErrors & ErrorTypes.AbsoluteGap) != 0 || (testedErrors & ErrorTypes.AbsolutePop) != 0))
+            if (_layer.Type == Shared.LayerType.Polygon &&
+                ((testedErrors & ErrorTypes.GapOrOverlap) != 0 || (testedErrors & ErrorTypes.Hierarchy) != 0))
             {
                 if (callingLayer == _layer)
                 {
                     List<Backend.Layer> refLayer = new List<Backend.Layer>();
                     foreach (RefLayerData rlData in _refLayers.Values)
-                        if (rlData.Layer.Type == Shared.LayerType.AreaLayer)
+                        if (rlData.Layer.Type == Shared.LayerType.Polygon)
                             refLayer.Add (rlData.Layer);
                     CheckInterlayerGaps (refLayer.ToArray(), overlappingObjects, bbox, true, testedErrors);
                 }
-                else if (callingLayer.Type == Shared.LayerType.AreaLayer)
+                else if (callingLayer.Type == Shared.LayerType.Polygon)
                 {
                     CheckInterlayerGaps (new Backend.Layer[] { callingLayer }, overlappingObjects, bbox, true, testedErrors);
                 }
@@ -2270,7 +2270,7 @@ namespace SymeLor.GeoMarketing.Editor
             Backend.Layer[] refLayers, Dictionary<int, bool> origOverlappingObjects,
             BoundingBox bbox, bool fireAdded, ErrorTypes testedTypes)
         {
-            if ((int)(testedTypes & ErrorTypes.AbsoluteGap) != 0)
+            if ((int)(testedTypes & ErrorTypes.GapOrOverlap) != 0)
             {
                 Shared.Progress progress = new Shared.Progress (
                     "Progress_CheckInterlayerGaps", 0, 1 + refLayers.Length, 0, true);
@@ -2288,7 +2288,7 @@ namespace SymeLor.GeoMarketing.Editor
                 }
             }
 
-            if ((int)(testedTypes & ErrorTypes.AbsolutePop) != 0)
+            if ((int)(testedTypes & ErrorTypes.Hierarchy) != 0)
             {
                 Shared.Progress progress = new Shared.Progress (
                     "Progress_CheckInterlayerGaps", 0, 1 + refLayers.Length, 0, true);
@@ -2311,7 +2311,7 @@ namespace SymeLor.GeoMarketing.Editor
             Backend.Layer[] refLayers, Dictionary<int, bool> origOverlappingObjects,
             BoundingBox bbox, bool fireAdded, Interfaces.EventProgressParam progress, ErrorTypes testedTypes)
         {
-            if ((int)(testedTypes & ErrorTypes.AbsolutePop) == 0)
+            if ((int)(testedTypes & ErrorTypes.Hierarchy) == 0)
                 return;
 
             int progressValue = 0;
@@ -2419,7 +2419,7 @@ namespace SymeLor.GeoMarketing.Editor
                     {
                         EditorError err = new HierarchyError (
                             this, _nextId, new Shared.PairOf<int> (outerKey, objIdx), coords);
-                        AddIfNew (err, fireAdded, ErrorTypes.AbsolutePop);
+                        AddIfNew (err, fireAdded, ErrorTypes.Hierarchy);
                     }
                 }
             }
@@ -2429,7 +2429,7 @@ namespace SymeLor.GeoMarketing.Editor
             Backend.Layer[] refLayers, Dictionary<int, bool> origOverlappingObjects,
             BoundingBox bbox, bool fireAdded, Interfaces.EventProgressParam progress, ErrorTypes testedTypes)
         {
-            if ((int)(testedTypes & ErrorTypes.AbsoluteGap) == 0)
+            if ((int)(testedTypes & ErrorTypes.GapOrOverlap) == 0)
                 return;
 
             int layerKey = Convert.ToInt32 (_layer.Key.Substring (2));
@@ -2659,7 +2659,7 @@ namespace SymeLor.GeoMarketing.Editor
 
                     EditorError err = new GapOverlapError (
                         this, _nextId, new Shared.PairOf<int> [0], polygonCoords [i]);
-                    AddIfNew (err, fireAdded, ErrorTypes.AbsoluteGap);
+                    AddIfNew (err, fireAdded, ErrorTypes.GapOrOverlap);
                 }
             }
         } // CheckHorizontalInterlayerGaps

@@ -20,7 +20,7 @@ namespace SymeLor.GeoMarketing.Editor
 
         public EmptyHoleError(ErrorTracker tracker, int id,
                               int objectIndex, int partIndex)
-            : base(tracker, id, ErrorTypes.emptyHole,
+            : base(tracker, id, ErrorTypes.EmptyHole,
                    new PairOf<int>[] {new PairOf<int>(
                     Tools.GetIntKey(tracker.TrackedLayer.Key),objectIndex)})
         {
@@ -91,7 +91,7 @@ namespace SymeLor.GeoMarketing.Editor
                 }
 
                 // Only the hole part is drawn, as a map-type outline, not the whole object.
-                dm.LayerType = LayerType.eMap;
+                dm.LayerType = LayerType.Line;
                 dm.ClearObject(dmBuffer);
 
                 Point[] geoPoints = go.GetCoords(_partIndex);
@@ -249,7 +249,7 @@ namespace SymeLor.GeoMarketing.Editor
         public InvalidEnclaveError(ErrorTracker tracker, int id,
                                    int objectIndex, int partIndex,
                                    int containingObjectIndex, int containingPartIndex)
-            : base(tracker, id, ErrorTypes.invalidEnclave,
+            : base(tracker, id, ErrorTypes.InvalidEnclave,
                    new PairOf<int>[] {
                       new PairOf<int>(Tools.GetIntKey(tracker.TrackedLayer.Key),
                                       objectIndex),
@@ -323,7 +323,7 @@ namespace SymeLor.GeoMarketing.Editor
                     return;
                 }
 
-                dm.LayerType = LayerType.eMap;
+                dm.LayerType = LayerType.Line;
                 dm.ClearObject(dmBuffer);
 
                 Point[] geoPoints = go.GetCoords(_partIndex);
@@ -485,7 +485,7 @@ namespace SymeLor.GeoMarketing.Editor
     {
         public DuplicateObjectError(ErrorTracker tracker, int id,
                                     PairOf<int> objectIndices)
-            : base(tracker, id, ErrorTypes.duplicateObject,
+            : base(tracker, id, ErrorTypes.DuplicateObject,
                    new PairOf<int>[2])
         {
             // Both entries belong to the same layer, so they share one layer key.

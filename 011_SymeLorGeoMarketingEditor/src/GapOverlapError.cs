@@ -16,7 +16,7 @@ namespace SymeLor.GeoMarketing.Editor {
 		private Point[] _outline;
 
 		public GapOverlapError(ErrorTracker tracker, int id, PairOf<int>[] involvedObjects, Point[] outline) :
-			base(tracker, id, ErrorTypes.GapOverlap, involvedObjects) {
+			base(tracker, id, ErrorTypes.GapOrOverlap, involvedObjects) {
 			_outline = outline;
 		}
 
@@ -39,7 +39,7 @@ namespace SymeLor.GeoMarketing.Editor {
 			Layer layer = _tracker.TrackedLayer as Layer;
 			Transaction t = layer.StartAndGetTransaction(null);
 			try {
-				dm.LayerType = LayerType.Polygons;
+				dm.LayerType = LayerType.Polygon;
 				dm.ClearObject(dmBuffer);
 				fixed (Point* ol = _outline) {
 					dm.AddGeoPoints(ol, _outline.Length, dmBuffer);

@@ -31,7 +31,7 @@ namespace SymeLor.GeoMarketing.Editor {
 
 		public IntersectionError(ErrorTracker tracker, int id, int objectIndex, int partIndex, int vertexIndex,
 		PairOf<int> overlappingObject, int overlappingPartIndex, int overlappingVertexIndex,
-		Point[] overlappingEdges) : base(tracker, id, ErrorTypes.Intersecting, new PairOf<int>[] {
+		Point[] overlappingEdges) : base(tracker, id, ErrorTypes.Intersection, new PairOf<int>[] {
 					new PairOf<int>(Tools.GetIntKey(tracker.TrackedLayer.Key), objectIndex), overlappingObject }) {
 			// Within one layer the object with the higher index is kept first, so both argument
 			// orders yield the same stored error. Part, vertex and edge indices are swapped with
@@ -87,7 +87,7 @@ namespace SymeLor.GeoMarketing.Editor {
 			Layer layer = _tracker.TrackedLayer as Layer;
 			Transaction t = layer.StartAndGetTransaction(null);
 			try {
-				dm.LayerType = LayerType.Lines;
+				dm.LayerType = LayerType.Line;
 				dm.ClearObject(dmBuffer);
 				fixed (Point* ol = _overlappingEdges) {
 					dm.AddGeoPoints(ol, 2, dmBuffer);

@@ -100,7 +100,7 @@ namespace SymeLor.GeoMarketing.Editor
             layer.StartAndGetTransaction();
             try
             {
-                dm.LayerType = LayerType.Presentation;
+                dm.LayerType = LayerType.Point;
                 dm.ClearObject(dmBuffer);
                 Point[] pts = new Point[] { this._vertex };
                 fixed (Point* ptsPtr = pts)

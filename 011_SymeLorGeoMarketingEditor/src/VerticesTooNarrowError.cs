@@ -35,7 +35,7 @@ namespace SymeLor.GeoMarketing.Editor
                 Point collidingVertex,
                 float distance
                 ) 
-            :  base(tracker, id, Interfaces.Editor.ErrorTypes.VertexTooNarrow,
+            :  base(tracker, id, Interfaces.Editor.ErrorTypes.VerticesTooNarrow,
                     new PairOf<int>(Tools.GetIntKey(tracker.TrackedLayer.Key), objectIndex),
                     collidingObjectIndex 
                     )
@@ -109,7 +109,7 @@ namespace SymeLor.GeoMarketing.Editor
             layer.StartAndGetTransaction();
             try
             {
-                dm.LayerType = LayerType.Presentation;
+                dm.LayerType = LayerType.Point;
                 dm.ClearObject(dmBuffer);
                 Point[] pts = new Point[] { this._vertex };
                 // AddGeoPoints takes a raw pointer, so each array is pinned for the duration of

@@ -23,7 +23,7 @@ namespace SymeLor.GeoMarketing.Editor
 		Point _nextVertex;
 
 		public VerticesTooWideError(ErrorTracker tracker, int id, int objectIndex, int partIndex, int vertexIndex, Point vertex, Point nextVertex):
-			base(tracker, id, ErrorTypes.TooWide, new PairOf<int>[] { new PairOf<int>(Tools.GetIntKey(((IProjectMember)tracker.TrackedLayer).Key), objectIndex) })
+			base(tracker, id, ErrorTypes.VerticesTooWide, new PairOf<int>[] { new PairOf<int>(Tools.GetIntKey(((IProjectMember)tracker.TrackedLayer).Key), objectIndex) })
 		{
 			_partIndex=partIndex;
 			_vertexIndex=vertexIndex;
@@ -100,7 +100,7 @@ namespace SymeLor.GeoMarketing.Editor
 				if(co.Length<=_vertexIndex)
 					return;
 
-				dm.LayerType=LayerType.Polyline;
+				dm.LayerType=LayerType.Line;
 				dm.ClearObject(dmBuffer);
 				fixed(Point* pp=co)
 				{

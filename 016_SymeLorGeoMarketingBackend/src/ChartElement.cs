@@ -7,6 +7,8 @@ namespace SymeLor.GeoMarketing.Backend
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using Infragistics.Documents.Reports.Graphics;
+    using Point = System.Drawing.Point;
+    using Color = System.Drawing.Color;
     using Infragistics.Documents.Reports.Utils;
 
     using SymeLor.GeoMarketing.Shared;

@@ -99,8 +99,8 @@ namespace SymeLor.GeoMarketing.Backend
 
                 _targetLayer = (Layer)value;
 
-                if (TargetLayerChanged != null)
-                    TargetLayerChanged(this, EventArgs.Empty);
+                if (TargetPreviewChanged != null)
+                    TargetPreviewChanged(this, EventArgs.Empty);
             }
         }
 
@@ -201,10 +201,10 @@ namespace SymeLor.GeoMarketing.Backend
                     if (_importErrors != null)
                         _importErrors.RebuildDataSet();
 
-                    if (ErrorListChanged != null)
+                    if (ErrorSetChanged != null)
                     {
                         if (_matchDone || _matchRunning)
-                            ErrorListChanged(this, EventArgs.Empty);
+                            ErrorSetChanged(this, EventArgs.Empty);
                     }
                 }
             }

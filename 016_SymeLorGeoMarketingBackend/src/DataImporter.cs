@@ -774,7 +774,7 @@ namespace SymeLor.GeoMarketing.Backend
 			public Column[] ResultColumns;
 			public bool[] ColumnIsOwner;
 			public EventProgressParam ProgressParam;
-			public MultiAggregationStatus AggregationStatus;
+			public object AggregationStatus;
 			public long NewGeoSize;
 			public double[] MaxImportedValues;
 			public bool[] HasDecimals;

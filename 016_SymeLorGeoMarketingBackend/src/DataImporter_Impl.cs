@@ -458,7 +458,7 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								int lastIndex = 0;
 								GetValue(lastEntry, &lastIndex, null);
-								decValue1 = (decimal)Column.ConvertToColumnType(value, ColumnType.Decimal, null);
+								decValue1 = (decimal)Column.ConvertToColumnType(value, ColumnType.Decimal, null, false);
 								decValue2 = _column.GetValueAsDecimal(lastIndex);
 								decimal diffNext = _column.GetValueAsDecimal(resultIndex) - decValue1;
 								decimal diffLast = decValue1 - decValue2;

@@ -7,6 +7,9 @@ using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Shared;
 
 using Infragistics.Documents.Reports.Graphics;
+using Point = System.Drawing.Point;
+using Color = System.Drawing.Color;
+using Pen = Infragistics.Documents.Reports.Graphics.Pen;
 using Infragistics.Documents.Reports.Utils;
 
 using System.Drawing;
@@ -153,7 +156,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					break;
 				case BrushType.Pattern:
-				case BrushType.Hatch:
+				case BrushType.Texture:
 					if (_brush.Foreground.A + _brush.Background.A > 255)
 					{
 						drawShadow = true;

@@ -119,18 +119,11 @@ namespace SymeLor.GeoMarketing.Backend
                             // looked up for them.
                             if (value > 0)
                             {
-                                relevantResult.Set(key, value);
-                                var edge = ta._GetUnresolved(key) as Edge;
-                                System.Diagnostics.Debug.Assert(edge != null);
-                                Layer tmpLayer;
-                                // Source layers are cached by the (MultiRouter, Router) index
-                                // pair, so GetMember runs once for each distinct pair.
-                                if (!layers.TryGetValue(new PairOf<int>(edge.MultiRouter.Index_Impl, edge.Router.Index_Impl), out tmpLayer))
-                                {
-                                    tmpLayer = _locationLayer.Project.GetMember(key.EdgeLocationKey);
-                                    layers[new PairOf<int>(edge.MultiRouter.Index_Impl, edge.Router.Index_Impl)] = tmpLayer;
-                                }
-                                geoSize += tmpLayer.GeoSize;
+                                relevantResult.Replace(key, value);
+                                // The street of the edge, from the routing index that holds it.
+                                IGeoObject edgeGeo = ((RoutingIndex)_routingIndices[key.RouterIndex]).GetGeoObject(key.ExtendedObjectIndex);
+                                for (int part = 0; part < edgeGeo.PartCount; part++)
+                                    geoSize += sizeof(RGX_GeoObjectHeader) + 8L * edgeGeo.GetCoords(part).Length;
                             }
                         });
                     }
@@ -162,12 +155,15 @@ namespace SymeLor.GeoMarketing.Backend
                         relevantResult.ForEach((key, value) =>
                         {
                             epp.FireStep(prgIdx++);
-                            var edge = ta._GetUnresolved(key) as Edge;
-                            System.Diagnostics.Debug.Assert(edge != null);
-                            // The source layer for each key must already be in the dictionary,
-                            // because the first pass only adds entries for keys with a positive
-                            // value, the same keys copied into relevantResult.
-                            resultLayer.CreateGeoBlob(layers[new PairOf<int>(edge.MultiRouter.Index_Impl, edge.Router.Index_Impl)], key.EdgeLocationKey, ref internalOffset, edge, edge.Position, 100);
+                            // Each covered street becomes an object carrying its coverage and the
+                            // potentials on it.
+                            IGeoObject edgeGeo = ((RoutingIndex)_routingIndices[key.RouterIndex]).GetGeoObject(key.ExtendedObjectIndex);
+                            int row = resultLayer.SortedIndexToUnsortedIndex_Impl(resultLayer.InsertGeoObject(edgeGeo));
+                            covColumn.SetValue(row, value, ta);
+                            double[] potentials = new double[_allPotentialColumns.Length];
+                            GetPotentialsOnEdge(key, potentials);
+                            for (int i = 0; i < potCols.Length; i++)
+                                if (potCols[i] != null) potCols[i].SetValue(row, potentials[i], ta);
                         });
 
                         // Rescales coverage so the largest value becomes 10; each value is divided

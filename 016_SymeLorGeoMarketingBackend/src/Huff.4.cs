@@ -249,8 +249,8 @@ namespace SymeLor.GeoMarketing.Backend {
                             if (locationMapping.ContainsKey(key.LocationId)) {
 
                                 Int32 idx = locationMapping[key.LocationId];
-                                Double distance = GetDistance(key.EdgeId);
-                                Double potential = GetPotentialOnEdge(key.EdgeId);
+                                Double distance = GetDistance(key.EdgeId, key.LocationId);
+                                Double potential = GetMainPotentialOnEdge(key.EdgeId);
                                 Int32 dc = 0;
                                 // An edge falls into the first zone whose upper bound is not below
                                 // its distance, so a distance equal to a bound counts in the lower
@@ -345,8 +345,8 @@ namespace SymeLor.GeoMarketing.Backend {
                         if (locationMapping.ContainsKey(key.LocationId)) {
 
                             Int32 idx = locationMapping[key.LocationId];
-                            Double distance = GetDistance(key.EdgeId);
-                            Double potential = GetPotentialOnEdge(key.EdgeId);
+                            Double distance = GetDistance(key.EdgeId, key.LocationId);
+                            Double potential = GetMainPotentialOnEdge(key.EdgeId);
                             Int32 dc = 0;
                             while (dc < zoneCount && distance > upperDistances[dc]) { dc++; }
                             if (dc < zoneCount) {
@@ -432,8 +432,8 @@ namespace SymeLor.GeoMarketing.Backend {
                         if (locationMapping.ContainsKey(key.LocationId)) {
 
                             Int32 idx = locationMapping[key.LocationId];
-                            Double distance = GetDistance(key.EdgeId);
-                            Double potential = GetPotentialOnEdge(key.EdgeId);
+                            Double distance = GetDistance(key.EdgeId, key.LocationId);
+                            Double potential = GetMainPotentialOnEdge(key.EdgeId);
                             // i advances once per non-null column so that it indexes
                             // _polygonStreetCount in step with the columns that actually have
                             // values.

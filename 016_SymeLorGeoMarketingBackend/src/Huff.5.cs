@@ -546,15 +546,12 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (_rci != null)
             {
-                // The coupling index is keyed by edge plus layer key, so only objects of the
-                // potential layer are returned.
-                using (BTreeIterator<RouteCouplingIndex.LayerIndexPair, int> coveredUnsortedIndices =
-                    _rci.FindAll(new RouteCouplingIndex.LayerIndexPair(multiRouterEdgeId, _rciLayerKey))) 
+                // The coupling index binds objects of several layers to the edge (layer key in the
+                // high half of the object id), so only objects of the potential layer are returned.
+                foreach (ObjectEdgeBinding binding in _rci.GetEdgeBindings(multiRouterEdgeId.ExtendedObjectIndex))
                 {
-                    while (coveredUnsortedIndices.FindNext())
-                    {
-                        yield return coveredUnsortedIndices.Current.Value;
-                    }
+                    if ((int)(binding.ObjectId >> 32) == _rciLayerKey)
+                        yield return (int)(binding.ObjectId & 0xFFFFFFFF);
                 }
             }
             else // Use _tempRCI

@@ -14,6 +14,14 @@ namespace SymeLor.GeoMarketing.Backend
 	internal class ImportAdapter : IImportAdapter
 	{
 
+		/// <summary>
+		/// The format of an import column is kept as a culture name; null or empty means none.
+		/// </summary>
+		static IFormatProvider FormatProvider(string cultureName)
+		{
+			return string.IsNullOrEmpty(cultureName) ? null : CultureInfo.GetCultureInfo(cultureName);
+		}
+
 		#region BBox Update status constants... don't change these unless you know all the possible implications!!!
     private const int UNPROJECTED_NORTH_INVALID = 1;
     private const int UNPROJECTED_SOUTH_INVALID = 2;
@@ -755,7 +763,7 @@ namespace SymeLor.GeoMarketing.Backend
 				if (this._compareColumn.Format == null)
 				{
 					CultureInfo fmt = CultureInfo.CurrentCulture;
-					this._compareColumn.Format = fmt;
+					this._compareColumn.Format = fmt.Name;
 				}
 			}
 
@@ -800,7 +808,7 @@ namespace SymeLor.GeoMarketing.Backend
 						this._columnObjects[ii].Clear();
 				}
 				if (this._importColumns[ii].Format == null)
-					this._importColumns[ii].Format = System.Globalization.CultureInfo.CurrentCulture;
+					this._importColumns[ii].Format = System.Globalization.CultureInfo.CurrentCulture.Name;
 			}
 
 			this._countColumnObject = this.InitSpecialColumn(this._countColumnID, performClear);
@@ -821,7 +829,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else if (this._extendedGcCompareColumn.Format == null)
 				{
 					CultureInfo fmt = CultureInfo.CurrentCulture;
-					this._extendedGcCompareColumn.Format = fmt;
+					this._extendedGcCompareColumn.Format = fmt.Name;
 				}
 			}
 			this._addressColumnObjects =
@@ -1060,7 +1068,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// returns before an object has been half created.
 				for (ii = 0; ii < Math.Min(data.Length, this._importColumns.Length); ii++)
 					convertedData[ii] = (this._columnObjects[ii].ConvertToColumnType(data[ii],
-						this._importColumns[ii].Format));
+						FormatProvider(this._importColumns[ii].Format)));
 
 
 				// Key, physical index and logical index are advanced together, and each object
@@ -1149,15 +1157,15 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								string formatOnString;
 								if (data[ii] is double)
-									formatOnString = ((double)data[ii]).ToString("f0", this._importColumns[ii].Format);
+									formatOnString = ((double)data[ii]).ToString("f0", FormatProvider(this._importColumns[ii].Format));
 								else
 									if (data[ii] is decimal)
-										formatOnString = ((decimal)data[ii]).ToString("f0", this._importColumns[ii].Format);
+										formatOnString = ((decimal)data[ii]).ToString("f0", FormatProvider(this._importColumns[ii].Format));
 									else
 										formatOnString = data[ii].ToString();
 								int throwAwayParsedValue;
 								if (!int.TryParse(formatOnString, NumberStyles.Number,
-									this._importColumns[ii].Format,
+									FormatProvider(this._importColumns[ii].Format),
 									out throwAwayParsedValue))
 								{
 									throw new FormatException();
@@ -1187,7 +1195,7 @@ namespace SymeLor.GeoMarketing.Backend
 					else
 						this._columnObjects[ii].SetValue(newPhysicalIndex,
 							this._columnObjects[ii].ConvertToColumnType(convertedData[ii],
-							this._importColumns[ii].Format), this._transaction);
+							FormatProvider(this._importColumns[ii].Format)), this._transaction);
 				}
 				if (this._countColumnObject != null)
 					this._countColumnObject.SetValue(newPhysicalIndex, 1, this._transaction);
@@ -1453,7 +1461,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 				for (ii = 0; ii < Math.Min(data.Length, this._importColumns.Length); ii++)
 					convertedData[ii] = (this._columnObjects[ii].ConvertToColumnType(data[ii],
-						this._importColumns[ii].Format));
+						FormatProvider(this._importColumns[ii].Format)));
 
 
 				int newKey = this._nextObjectKey++;
@@ -1546,15 +1554,15 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								string formatOnString;
 								if (data[ii] is double)
-									formatOnString = ((double)data[ii]).ToString("f0", this._importColumns[ii].Format);
+									formatOnString = ((double)data[ii]).ToString("f0", FormatProvider(this._importColumns[ii].Format));
 								else
 									if (data[ii] is decimal)
-										formatOnString = ((decimal)data[ii]).ToString("f0", this._importColumns[ii].Format);
+										formatOnString = ((decimal)data[ii]).ToString("f0", FormatProvider(this._importColumns[ii].Format));
 									else
 										formatOnString = data[ii].ToString();
 								int throwAwayParsedValue;
 								if (!int.TryParse(formatOnString, NumberStyles.Number,
-									this._importColumns[ii].Format,
+									FormatProvider(this._importColumns[ii].Format),
 									out throwAwayParsedValue))
 								{
 									throw new FormatException();
@@ -1580,7 +1588,7 @@ namespace SymeLor.GeoMarketing.Backend
 					else
 						this._columnObjects[ii].SetValue(newPhysicalIndex,
 							this._columnObjects[ii].ConvertToColumnType(convertedData[ii],
-							this._importColumns[ii].Format), this._transaction);
+							FormatProvider(this._importColumns[ii].Format)), this._transaction);
 				}
 				if (this._countColumnObject != null)
 					this._countColumnObject.SetValue(newPhysicalIndex, 1, this._transaction);
@@ -1681,7 +1689,7 @@ namespace SymeLor.GeoMarketing.Backend
 				object[] convertedData = new object[data.Length];
 				for (ii = 0; ii < Math.Min(data.Length, this._importColumns.Length); ii++)
 					convertedData[ii] = (this._columnObjects[ii].ConvertToColumnType(data[ii],
-						this._importColumns[ii].Format));
+						FormatProvider(this._importColumns[ii].Format)));
 
 
 				int newKey = this._nextObjectKey++;
@@ -1759,7 +1767,7 @@ namespace SymeLor.GeoMarketing.Backend
 					else
 						this._columnObjects[ii].SetValue(newPhysicalIndex,
 							this._columnObjects[ii].ConvertToColumnType(convertedData[ii],
-							this._importColumns[ii].Format), this._transaction);
+							FormatProvider(this._importColumns[ii].Format)), this._transaction);
 				}
 				if (this._countColumnObject != null)
 					this._countColumnObject.SetValue(newPhysicalIndex, 1, this._transaction);
@@ -1847,7 +1855,7 @@ namespace SymeLor.GeoMarketing.Backend
 				object[] convertedData = new object[data.Length];
 				for (ii = 0; ii < Math.Min(data.Length, this._importColumns.Length); ii++)
 					convertedData[ii] = (this._columnObjects[ii].ConvertToColumnType(data[ii],
-						this._importColumns[ii].Format));
+						FormatProvider(this._importColumns[ii].Format)));
 
 				// Lines take the centroids of the matched objects. Points use a random point on
 				// the matched object.
@@ -1938,7 +1946,7 @@ namespace SymeLor.GeoMarketing.Backend
 					else
 						this._columnObjects[ii].SetValue(newPhysicalIndex,
 							this._columnObjects[ii].ConvertToColumnType(convertedData[ii],
-							this._importColumns[ii].Format), this._transaction);
+							FormatProvider(this._importColumns[ii].Format)), this._transaction);
 				}
 				if (this._countColumnObject != null)
 					this._countColumnObject.SetValue(newPhysicalIndex, 1, this._transaction);
@@ -2010,15 +2018,15 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								string formatOnString;
 								if (data[ii] is double)
-									formatOnString = ((double)data[ii]).ToString("f0", this._importColumns[ii].Format);
+									formatOnString = ((double)data[ii]).ToString("f0", FormatProvider(this._importColumns[ii].Format));
 								else
 									if (data[ii] is decimal)
-										formatOnString = ((decimal)data[ii]).ToString("f0", this._importColumns[ii].Format);
+										formatOnString = ((decimal)data[ii]).ToString("f0", FormatProvider(this._importColumns[ii].Format));
 									else
 										formatOnString = data[ii].ToString();
 								int throwAwayParsedValue;
 								if (!int.TryParse(formatOnString, NumberStyles.Number,
-									this._importColumns[ii].Format,
+									FormatProvider(this._importColumns[ii].Format),
 									out throwAwayParsedValue))
 								{
 									throw new FormatException();
@@ -2031,10 +2039,10 @@ namespace SymeLor.GeoMarketing.Backend
 					// later branches add them with a (double) cast.
 					if (this._importColumns[ii].Action == ImportAction.AddUp)
 						convertedData[ii] = Column.ConvertToColumnType(data[ii], ColumnType.FloatingPoint,
-							this._importColumns[ii].Format, true);
+							FormatProvider(this._importColumns[ii].Format), true);
 					else
 						convertedData[ii] = (this._columnObjects[ii].ConvertToColumnType(data[ii],
-							this._importColumns[ii].Format));
+							FormatProvider(this._importColumns[ii].Format)));
 				}
 
 				for (ii = 0; ii < Math.Min(data.Length, this._importColumns.Length); ii++)
@@ -2093,14 +2101,14 @@ namespace SymeLor.GeoMarketing.Backend
 								if (this._columnObjects[ii].IsNullable_Impl && this._columnObjects[ii].IsNull_Impl(importIndex))
 									this._columnObjects[ii].SetValue(importIndex,
 										this._columnObjects[ii].ConvertToColumnType(convertedData[ii],
-										this._importColumns[ii].Format), this._transaction);
+										FormatProvider(this._importColumns[ii].Format)), this._transaction);
 								else
 								{
 									double value = this._columnObjects[ii].GetValueAsDouble(importIndex);
 									value += (double)convertedData[ii];
 									this._columnObjects[ii].SetValue(importIndex,
 										this._columnObjects[ii].ConvertToColumnType(value,
-										this._importColumns[ii].Format), this._transaction);
+										FormatProvider(this._importColumns[ii].Format)), this._transaction);
 								}
 							}
 						}
@@ -2108,7 +2116,7 @@ namespace SymeLor.GeoMarketing.Backend
 					else
 						this._columnObjects[ii].SetValue(importIndex,
 							this._columnObjects[ii].ConvertToColumnType(convertedData[ii],
-							this._importColumns[ii].Format), this._transaction);
+							FormatProvider(this._importColumns[ii].Format)), this._transaction);
 				}
 				// The count column is incremented for each row matched to the object. New objects
 				// get a count of 1 when they are created.
@@ -2136,7 +2144,7 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				object convertedCompareValue;
 				convertedCompareValue = this._compareColumnObject.ConvertToColumnType(compareValue,
-					this._compareColumn.Format);
+					FormatProvider(this._compareColumn.Format));
 				if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 					return -1;
 				foundIndex = this._compareColumnObject.FindValue(convertedCompareValue, this._matchType, 0);
@@ -2147,7 +2155,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					object convertedCompareValue;
 					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.String,
-						this._compareColumn.Format, true);
+						FormatProvider(this._compareColumn.Format), true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return -1;
 
@@ -2169,7 +2177,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					object convertedCompareValue;
 					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.FloatingPoint,
-						this._compareColumn.Format, true);
+						FormatProvider(this._compareColumn.Format), true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return -1;
 					bool wasFound = false;
@@ -2205,7 +2213,7 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				object convertedCompareValue;
 				convertedCompareValue = this._compareColumnObject.ConvertToColumnType(compareValue,
-					this._compareColumn.Format);
+					FormatProvider(this._compareColumn.Format));
 				foundIndex = this._compareColumnObject.FindValue(convertedCompareValue, matchType, 0);
 			}
 			else
@@ -2214,7 +2222,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					object convertedCompareValue;
 					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.String,
-						this._compareColumn.Format, true);
+						FormatProvider(this._compareColumn.Format), true);
 					if (convertedCompareValue == null || convertedCompareValue is DBNull)
 						return -1;
 
@@ -2231,7 +2239,7 @@ namespace SymeLor.GeoMarketing.Backend
 					{
 						object convertedCompareValue;
 						convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.FloatingPoint,
-							this._compareColumn.Format, true);
+							FormatProvider(this._compareColumn.Format), true);
 						if (convertedCompareValue == null || convertedCompareValue is DBNull)
 							return -1;
 						bool wasFound = false;
@@ -2264,7 +2272,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					object convertedCompareValue;
 					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.String,
-						this._extendedGcCompareColumn.Format, true);
+						FormatProvider(this._extendedGcCompareColumn.Format), true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return -1;
 
@@ -2278,7 +2286,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					object convertedCompareValue;
 					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.FloatingPoint,
-						this._extendedGcCompareColumn.Format, true);
+						FormatProvider(this._extendedGcCompareColumn.Format), true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return -1;
 					bool wasFound = false;
@@ -2302,7 +2310,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					object convertedCompareValue;
 					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.String,
-						this._extendedGcCompareColumn.Format, true);
+						FormatProvider(this._extendedGcCompareColumn.Format), true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return;
 
@@ -2312,7 +2320,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					object convertedCompareValue;
 					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.FloatingPoint,
-						this._extendedGcCompareColumn.Format, true);
+						FormatProvider(this._extendedGcCompareColumn.Format), true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return;
 					this._extendedGcCompareIndex.Insert((double)convertedCompareValue, index);
@@ -2358,10 +2366,10 @@ namespace SymeLor.GeoMarketing.Backend
 						throw new ArgumentException("Err_CantFindNearestOnStringColumn");
 				}
 				if (this._compareAsText)
-					this._compareIndex = this.CreateStringIndex(this._compareColumn.Format, this._compareColumnObject,
+					this._compareIndex = this.CreateStringIndex(FormatProvider(this._compareColumn.Format), this._compareColumnObject,
 						this._additionalMatchings, false);
 				else
-					this._compareIndex = this.CreateNumericIndex(this._compareColumn.Format, this._compareColumnObject,
+					this._compareIndex = this.CreateNumericIndex(FormatProvider(this._compareColumn.Format), this._compareColumnObject,
 						this._additionalMatchings, false);
 			}
 			else
@@ -2617,10 +2625,10 @@ namespace SymeLor.GeoMarketing.Backend
 			if (this._extendedGeocode)
 			{
 				if (this._extendedGcCompareColumnObject.Type == ColumnType.String)
-					this._extendedGcCompareIndex = this.CreateStringIndex(this._extendedGcCompareColumn.Format,
+					this._extendedGcCompareIndex = this.CreateStringIndex(FormatProvider(this._extendedGcCompareColumn.Format),
 						this._extendedGcCompareColumnObject, null, true);
 				else
-					this._extendedGcCompareIndex = this.CreateNumericIndex(this._extendedGcCompareColumn.Format,
+					this._extendedGcCompareIndex = this.CreateNumericIndex(FormatProvider(this._extendedGcCompareColumn.Format),
 						this._extendedGcCompareColumnObject, null, true);
 				if (this._removeUnupdatedObjects)
 				{
@@ -2707,10 +2715,10 @@ namespace SymeLor.GeoMarketing.Backend
 			if (this._extendedGeocode)
 			{
 				if (this._extendedGcCompareColumnObject.Type == ColumnType.String)
-					this._extendedGcCompareIndex = this.CreateStringIndex(this._extendedGcCompareColumn.Format,
+					this._extendedGcCompareIndex = this.CreateStringIndex(FormatProvider(this._extendedGcCompareColumn.Format),
 						this._extendedGcCompareColumnObject, null, true);
 				else
-					this._extendedGcCompareIndex = this.CreateNumericIndex(this._extendedGcCompareColumn.Format,
+					this._extendedGcCompareIndex = this.CreateNumericIndex(FormatProvider(this._extendedGcCompareColumn.Format),
 						this._extendedGcCompareColumnObject, null, true);
 				if (this._removeUnupdatedObjects)
 				{
@@ -2826,10 +2834,10 @@ namespace SymeLor.GeoMarketing.Backend
 			if (this.NeedsMatchColumn)
 			{
 				if (this._compareAsText)
-					this._compareIndex = this.CreateStringIndex(this._compareColumn.Format,
+					this._compareIndex = this.CreateStringIndex(FormatProvider(this._compareColumn.Format),
 						this._compareColumnObject, this._additionalMatchings, false);
 				else
-					this._compareIndex = this.CreateNumericIndex(this._compareColumn.Format,
+					this._compareIndex = this.CreateNumericIndex(FormatProvider(this._compareColumn.Format),
 						this._compareColumnObject, this._additionalMatchings, false);
 			}
 
@@ -2838,10 +2846,10 @@ namespace SymeLor.GeoMarketing.Backend
 			if (this._extendedGeocode)
 			{
 				if (this._extendedGcCompareColumnObject.Type == ColumnType.String)
-					this._extendedGcCompareIndex = this.CreateStringIndex(this._extendedGcCompareColumn.Format,
+					this._extendedGcCompareIndex = this.CreateStringIndex(FormatProvider(this._extendedGcCompareColumn.Format),
 						this._extendedGcCompareColumnObject, null, true);
 				else
-					this._extendedGcCompareIndex = this.CreateNumericIndex(this._extendedGcCompareColumn.Format,
+					this._extendedGcCompareIndex = this.CreateNumericIndex(FormatProvider(this._extendedGcCompareColumn.Format),
 						this._extendedGcCompareColumnObject, null, true);
 				if (this._removeUnupdatedObjects)
 				{

@@ -256,7 +256,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// <returns>null if the formula is valid, or a corresponding parse exception</returns>
         public ParseException TestSelectionFormula(string formula)
         {
-            return TestFormula(formula, FormulaDataType.BOOLEAN);
+            return TestFormula(formula, FormulaDataType.Boolean);
         }
 
         public ParseException TestFormula(string formula, FormulaDataType requiredType)
@@ -284,14 +284,14 @@ namespace SymeLor.GeoMarketing.Backend
 
             switch (requiredType)
             {
-                case FormulaDataType.DOUBLE:
-                    if (pa.Result.Type() != FormulaDataType.DOUBLE)
+                case FormulaDataType.Numeric:
+                    if (pa.Result.Type() != FormulaDataType.Numeric)
                     {
                         return new ParseException("Err_ExpressionMustBeNumeric", pa.Result.Position);
                     }
                     break;
-                case FormulaDataType.BOOLEAN:
-                    if (pa.Result.Type() != FormulaDataType.BOOLEAN)
+                case FormulaDataType.Boolean:
+                    if (pa.Result.Type() != FormulaDataType.Boolean)
                     {
                         return new ParseException("Err_ExpressionMustBeBoolean", pa.Result.Position);
                     }
@@ -452,7 +452,7 @@ namespace SymeLor.GeoMarketing.Backend
             pa.Parse();
 
             FormulaBrick fb = pa.Result.CollapseConstants();
-            if (fb.Type() != FormulaDataType.BOOLEAN)
+            if (fb.Type() != FormulaDataType.Boolean)
             {
                 fb.Dispose();
                 throw new ParseException("Err_ExpressionMustBeBoolean", fb.Position);
@@ -484,15 +484,15 @@ namespace SymeLor.GeoMarketing.Backend
                 if (result is NumberBrick ||
                     result is StringBrick)
                 {
-                    formulaType = FormulaType.CONSTANT;
+                    formulaType = FormulaType.Literal;
                 }
                 else if (result is ColumnBrick)
                 {
-                    formulaType = FormulaType.COLUMN;
+                    formulaType = FormulaType.ColumnReference;
                 }
                 else
                 {
-                    formulaType = FormulaType.OPERATION;
+                    formulaType = FormulaType.Expression;
                 }
 
                 name = result.Name;

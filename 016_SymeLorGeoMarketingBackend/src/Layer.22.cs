@@ -145,7 +145,7 @@ namespace SymeLor.GeoMarketing.Backend
           + 1;
         bool transferArea = false;
         if (areaLayer != null
-          && areaLayer.Type == LayerType.AreaLayer
+          && areaLayer.Type == LayerType.Polygon
           && zones != null
           && zones.Length > 0)
         {
@@ -236,7 +236,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // Layers that are missing or not line layers are skipped, but their index still
                 // occupies a slot in the result keys.
                 if (lineLayer != null
-                  && lineLayer.Type == LayerType.LineLayer)
+                  && lineLayer.Type == LayerType.Line)
                 {
                   lineLayer.ReadLock(transaction);
                   if (!lineLayer._extendedDataCached)
@@ -355,7 +355,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                         // Bring the length to the wanted length unit.
                         tempSegment.Length = UnitConverter.Convert(
-                          GeoLengthUnit.Kilometers,
+                          GeoLengthUnit.Kilometer,
                           lengthUnit,
                           tempSegment.Length);
                         // Converts the length into minutes: length / speed gives hours, times 60.
@@ -499,14 +499,14 @@ namespace SymeLor.GeoMarketing.Backend
                   if (useSpeed)
                   {
                     distance = UnitConverter.Convert(
-                        GeoLengthUnit.Kilometers,
+                        GeoLengthUnit.Kilometer,
                         lengthUnit,
                         distance) / lineLayers[locationData[locationIndex].SnapLayer].DefaultSpeed * 60;
                   }
                   else
                   {
                     distance = UnitConverter.Convert(
-                        GeoLengthUnit.Kilometers,
+                        GeoLengthUnit.Kilometer,
                         lengthUnit,
                         distance);
                   }
@@ -739,7 +739,7 @@ namespace SymeLor.GeoMarketing.Backend
                   aggregate |= zoneColumn.IsOwnerColumn || zoneColumn.IsAlternativeOwnerColumn;
                 }
 
-                AggregationHelperSet helpers = aggregate ? layer.StartMultiAggregation() : null;
+                AggregationHelperSet helpers = aggregate ? (AggregationHelperSet)layer.StartMultiAggregation() : null;
                 var fi = _project.Backend.CreateProgress(innerProgress);
                 fi.FireStart();
                 try
@@ -1133,7 +1133,7 @@ namespace SymeLor.GeoMarketing.Backend
                   if (points.Length > 0)
                   {
                     var geoObject = new UnboundGeoObject(points, default(Point));
-                    geoObject.CalcCentroid(LayerType.AreaLayer);
+                    geoObject.CalcCentroid(LayerType.Polygon);
 
                     int newSortedIndex = areaLayer.InsertGeoObject(geoObject);
                     int newUnsortedIndex = ((Layer)areaLayer).SortedIndexToUnsortedIndex_Impl(

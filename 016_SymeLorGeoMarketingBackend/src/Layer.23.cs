@@ -757,7 +757,7 @@ namespace SymeLor.GeoMarketing.Backend {
                                 distance = GeometryTools.GeoDistance(GetGeoObjectCentroid_Unsorted_Impl(i), locations[index]);
                             }
 							
-                            targetColumn.SetValue(i, UnitConverter.Convert(GeoLengthUnit.Meter, lengthUnit, distance), transaction);
+                            targetColumn.SetValue(i, UnitConverter.Convert(GeoLengthUnit.Kilometer, lengthUnit, distance), transaction);
                         }
 									
                     }
@@ -847,7 +847,7 @@ namespace SymeLor.GeoMarketing.Backend {
                             double distance;
                             int newIndex = FindBestLocation_Impl(locations, i, out distance);
 
-                            targetColumn.SetValue(i, UnitConverter.Convert(GeoLengthUnit.Meter, lengthUnit, distance), transaction);
+                            targetColumn.SetValue(i, UnitConverter.Convert(GeoLengthUnit.Kilometer, lengthUnit, distance), transaction);
 
                             // write the location ID to a local column
                             if (locValuesColumn != null && targetLocationRef != null)
@@ -870,7 +870,7 @@ namespace SymeLor.GeoMarketing.Backend {
                                 }
                             }
 
-                            targetColumn.SetValue(i, UnitConverter.Convert(GeoLengthUnit.Meter, lengthUnit, distance), transaction);
+                            targetColumn.SetValue(i, UnitConverter.Convert(GeoLengthUnit.Kilometer, lengthUnit, distance), transaction);
                             // write the location ID to a local column
                             if (locValuesColumn != null && targetLocationRef != null)
                                 targetLocationRef.SetValue(i, valuesList[newIndex], transaction);

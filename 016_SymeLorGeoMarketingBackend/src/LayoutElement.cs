@@ -10,6 +10,7 @@ using SymeLor.GeoMarketing.Shared;
 using LayoutElementType = SymeLor.GeoMarketing.Shared.LayoutElementType;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using Infragistics.Documents.Reports.Graphics;
+using Point = System.Drawing.Point;
 using Infragistics.Documents.Reports.Utils;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Backend.Renderers;

@@ -8,6 +8,8 @@ namespace SymeLor.GeoMarketing.Backend
     using System.Xml;
 
     using Infragistics.Documents.Reports.Graphics;
+    using Point = System.Drawing.Point;
+    using Color = System.Drawing.Color;
     using Infragistics.Documents.Reports.Utils;
 
     using SymeLor.GeoMarketing.Backend.Renderers;

@@ -21,6 +21,7 @@ using SymeLor.GeoMarketing.Projections;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using Infragistics.Documents.Reports.PDF;
 using Infragistics.Documents.Reports.Graphics;
+using Point = System.Drawing.Point;
 using Infragistics.Documents.Reports.Utils;
 
 namespace SymeLor.GeoMarketing.Backend

@@ -27,12 +27,12 @@ namespace SymeLor.GeoMarketing.Backend
                 case BrushType.Gradient:
                     switch (bd.GradientType)
                     {
-                        case GradientType.LinearBackForeBack:
-                        case GradientType.LinearForeBack: return true;
+                        case GradientType.LinearOut:
+                        case GradientType.Linear: return true;
                         default: return false;
                     }
-                case BrushType.InternalTexture: return true;
-                case BrushType.UserTexture: return true;
+                case BrushType.Pattern: return true;
+                case BrushType.Texture: return true;
             }
             return false;
         }
@@ -50,9 +50,9 @@ namespace SymeLor.GeoMarketing.Backend
                 case BrushType.Gradient:
                     switch (bd.GradientType)
                     {
-                        case GradientType.LinearForeBack:
+                        case GradientType.Linear:
                             return new LinearGradientBrush(new Infragistics.Documents.Reports.Graphics.Color(bd.Foreground), new Infragistics.Documents.Reports.Graphics.Color(bd.Background), bd.GradientAngle);
-                        case GradientType.LinearBackForeBack:
+                        case GradientType.LinearOut:
                             var cb = new ColorBlend();
                             cb.Add(new Infragistics.Documents.Reports.Graphics.Color(bd.Background), 0.0f);
                             cb.Add(new Infragistics.Documents.Reports.Graphics.Color(bd.Foreground), 0.5f);
@@ -63,13 +63,17 @@ namespace SymeLor.GeoMarketing.Backend
                         default:
                             return new SolidColorBrush(new Infragistics.Documents.Reports.Graphics.Color(bd.Foreground));
                     }
-                case BrushType.InternalTexture:
+                case BrushType.Pattern:
                     // The internal texture is rendered as an 8x8 tile and embedded
                     // flate-compressed. The tile must be sealed before it is wrapped in a brush.
                     using (sd_img img = new sd_bmp(8, 8))
                     {
                         ulong style = bd.TextureStyle;
-                        AttributePreview.DrawPattern(style, (sd_bmp)img, bd.Foreground, bd.Background);
+                        // One byte of the pattern per row, lowest byte first; a set bit is drawn
+                        // in the foreground colour.
+                        for (int y = 0; y < 8; y++)
+                            for (int x = 0; x < 8; x++)
+                                ((sd_bmp)img).SetPixel(x, y, ((style >> (8 * y + x)) & 1UL) != 0 ? bd.Foreground : bd.Background);
                         Infragistics.Documents.Reports.Graphics.Image pdfImg = new Infragistics.Documents.Reports.Graphics.Image(img, true);
                         pdfImg.Attach(fileBuffer);
                         pdfImg.Preferences.Compressor = new FlateCompressor();
@@ -78,7 +82,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                         return new Infragistics.Documents.Reports.Graphics.TextureBrush(pdfImg);
                     }
-                case BrushType.UserTexture:
+                case BrushType.Texture:
                     {
                         Infragistics.Documents.Reports.Graphics.Image img = new Infragistics.Documents.Reports.Graphics.Image(Tools.GetResourceTexture(bd.InternalTextureID), false);
                         img.Attach(fileBuffer);
@@ -108,11 +112,11 @@ namespace SymeLor.GeoMarketing.Backend
                 case BrushType.Solid:
                     break;
                 case BrushType.Gradient:
-                case BrushType.InternalTexture:
+                case BrushType.Pattern:
                     if (bd.Foreground.A == 0 && bd.Background.A == 0)
                         return null;
                     return new SolidColorBrush(new Infragistics.Documents.Reports.Graphics.Color(sd.ShadowColor));
-                case BrushType.UserTexture:
+                case BrushType.Texture:
                     return new SolidColorBrush(new Infragistics.Documents.Reports.Graphics.Color(sd.ShadowColor));
             }
 
@@ -142,8 +146,8 @@ namespace SymeLor.GeoMarketing.Backend
             if (pd.IsInvisible)
                 return true;
 
-            if (pd.StartArrow.Style != ArrowStyle.Normal ||
-                pd.EndArrow.Style != ArrowStyle.Normal)
+            if (pd.StartArrow.Style != ArrowStyle.None ||
+                pd.EndArrow.Style != ArrowStyle.None)
                 return false;
 
             for (int i = 0; i < 3; i++)
@@ -351,7 +355,7 @@ namespace SymeLor.GeoMarketing.Backend
             float size = (float)sd.Size;
             // Geo-fixed symbols are converted from map measure to layout units first, so their
             // printed size follows the map scale.
-            if (sd.Fixation == SizeFixationType.GeoMeasure)
+            if (sd.Fixation == SizeFixationType.Geo)
                 size = (float)map.GeoToLayout(size);
             size = (float)UnitConverter.LayoutUnitsToPoint(size);
             if (ret.Width > ret.Height)

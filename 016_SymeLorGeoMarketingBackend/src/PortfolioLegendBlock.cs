@@ -5,6 +5,7 @@ using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Shared;
 using Infragistics.Documents.Reports.Graphics;
+using Point = System.Drawing.Point;
 using Infragistics.Documents.Reports.Utils;
 using IGPen = Infragistics.Documents.Reports.Graphics.Pen;
 

@@ -10,6 +10,7 @@ using System.Xml;
 using System.Diagnostics;
 using System.Data;
 using Infragistics.Documents.Reports.Graphics;
+using Color = System.Drawing.Color;
 using Infragistics.Documents.Reports.Utils;
 using System.Globalization;
 using System.Reflection;
@@ -786,7 +787,7 @@ namespace SymeLor.GeoMarketing.Backend
       float fontSize = fontDescription.Size;
       // A font fixed to the layout is converted into map units so it scales with the map; other
       // fixation types use the size as given.
-      if (fontDescription.Fixation == SizeFixationType.FixLayout)
+      if (fontDescription.Fixation == SizeFixationType.Layout)
       {
         fontSize = (float)Map.LayoutToGeo(trafo, fontSize);
       }

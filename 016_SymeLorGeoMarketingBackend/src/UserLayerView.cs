@@ -590,7 +590,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// The brick is disposed when the block exits, including when an evaluation throws.
 				using (FormulaBrick applyBrick = parser.Result.CollapseConstants())
 				{
-					if (applyBrick.Type() != FormulaDataType.Bool)
+					if (applyBrick.Type() != FormulaDataType.Boolean)
 						throw new ParseException("Err_ExpressionMustBeBoolean", applyBrick.Position);
 
 					bool selectionChanged = false;
@@ -721,7 +721,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 				using (FormulaBrick applyBrick = parser.Result.CollapseConstants())
 				{
-					if (applyBrick.Type() != FormulaDataType.Bool)
+					if (applyBrick.Type() != FormulaDataType.Boolean)
 						throw new ParseException("Err_ExpressionMustBeBoolean", applyBrick.Position);
 
 					bool selectionChanged = false;

@@ -40,7 +40,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
             Bitmap bitmap = new Bitmap(width, height);
             using (Graphics g = Graphics.FromImage(bitmap)) {
                 g.SetClip(new Rectangle(0, 0, width, height));
-                LayoutDisplayContext ldc = new LayoutDisplayContext();
+                SymeLor.GeoMarketing.Shared.LayoutDisplayContext ldc = new SymeLor.GeoMarketing.Shared.LayoutDisplayContext();
                 ldc.Init(new RECTANGLE(0, 0, width - 1, height - 1), layout.GetFirstPage().Section.Size, 1.0f);
                 layout.InternalLayout.ExtendedMapRectangle = ldc.FromClipBoxPixelToLayout(new RECTANGLE(0, 0, width - 1, height - 1));
                 layout.InternalLayout.Draw(g, new RECTANGLE[1] { new RECTANGLE(0, 0, width - 1, height - 1) }, ldc, TimeSpan.Zero, null, new IMapLayer[0], true, bitmap);

@@ -2,27 +2,28 @@ namespace SymeLor.GeoMarketing.QuickStart
 {
     using Shared;
     using Api;
+    using Gui;
 
     /// <summary>
     /// Remembers the last choices of the location ranking task; each property reads and writes one
-    /// QuickStartSettings field, with no checks on the value.
+    /// TaskSettings field, with no checks on the value.
     /// </summary>
     internal class TaskLocationRankingSettings
     {
         public static string LastUsedLocationLayer
         {
-            get { return QuickStartSettings._taskLocationRanking_LastUsedLocationLayer; }
-            set { QuickStartSettings._taskLocationRanking_LastUsedLocationLayer = value; }
+            get { return TaskSettings._taskLocationRanking_LastUsedLocationLayer; }
+            set { TaskSettings._taskLocationRanking_LastUsedLocationLayer = value; }
         }
         public static string LastUsedDataLayer
         {
-            get { return QuickStartSettings._taskLocationRanking_LastUsedDataLayer; }
-            set { QuickStartSettings._taskLocationRanking_LastUsedDataLayer = value; }
+            get { return TaskSettings._taskLocationRanking_LastUsedDataLayer; }
+            set { TaskSettings._taskLocationRanking_LastUsedDataLayer = value; }
         }
         public static string LastUsedDataLayerColumn
         {
-            get { return QuickStartSettings._taskLocationRanking_LastUsedDataLayerColumn; }
-            set { QuickStartSettings._taskLocationRanking_LastUsedDataLayerColumn = value; }
+            get { return TaskSettings._taskLocationRanking_LastUsedDataLayerColumn; }
+            set { TaskSettings._taskLocationRanking_LastUsedDataLayerColumn = value; }
         }
         /// <summary>
         /// Together with ZoneCalcMode, DistanceOrTime sets the zone size; the int is stored
@@ -30,18 +31,18 @@ namespace SymeLor.GeoMarketing.QuickStart
         /// </summary>
         public static IsochronCalcMode ZoneCalcMode
         {
-            get { return QuickStartSettings._taskLocationRanking_ZoneCalcMode; }
-            set { QuickStartSettings._taskLocationRanking_ZoneCalcMode = value; }
+            get { return TaskSettings._taskLocationRanking_ZoneCalcMode; }
+            set { TaskSettings._taskLocationRanking_ZoneCalcMode = value; }
         }
         public static int DistanceOrTime
         {
-            get { return QuickStartSettings._taskLocationRanking_DistanceOrTime; }
-            set { QuickStartSettings._taskLocationRanking_DistanceOrTime = value; }
+            get { return TaskSettings._taskLocationRanking_DistanceOrTime; }
+            set { TaskSettings._taskLocationRanking_DistanceOrTime = value; }
         }
         public static SpeedProfileType SpeedProfileType
         {
-            get { return QuickStartSettings._taskLocationRanking_SpeedProfileType; }
-            set { QuickStartSettings._taskLocationRanking_SpeedProfileType = value; }
+            get { return TaskSettings._taskLocationRanking_SpeedProfileType; }
+            set { TaskSettings._taskLocationRanking_SpeedProfileType = value; }
         }
         /// <summary>
         /// Stored separately from SpeedProfileType; setting one never updates the other, so callers
@@ -49,40 +50,40 @@ namespace SymeLor.GeoMarketing.QuickStart
         /// </summary>
         public static string SpeedProfileName
         {
-            get { return QuickStartSettings._taskLocationRanking_SpeedProfileName; }
-            set { QuickStartSettings._taskLocationRanking_SpeedProfileName = value; }
+            get { return TaskSettings._taskLocationRanking_SpeedProfileName; }
+            set { TaskSettings._taskLocationRanking_SpeedProfileName = value; }
         }
         public static IsochronOverlapMode ZoneType
         {
-            get { return QuickStartSettings._taskLocationRanking_ZoneType; }
-            set { QuickStartSettings._taskLocationRanking_ZoneType = value; }
+            get { return TaskSettings._taskLocationRanking_ZoneType; }
+            set { TaskSettings._taskLocationRanking_ZoneType = value; }
         }
         /// <summary>
-        /// The array reference is shared with QuickStartSettings; editing its entries in place
+        /// The array reference is shared with TaskSettings; editing its entries in place
         /// alters the saved list too.
         /// </summary>
         public static string[] RoutingProviderNames
         {
-            get { return QuickStartSettings._taskLocationRanking_RoutingProviderNames;}
-            set { QuickStartSettings._taskLocationRanking_RoutingProviderNames = value; }
+            get { return TaskSettings._taskLocationRanking_RoutingProviderNames;}
+            set { TaskSettings._taskLocationRanking_RoutingProviderNames = value; }
         }
         public static int ZoneSmoothingFactor
         {
-            get { return QuickStartSettings._taskLocationRanking_ZoneSmoothingFactor; }
-            set { QuickStartSettings._taskLocationRanking_ZoneSmoothingFactor = value; }
+            get { return TaskSettings._taskLocationRanking_ZoneSmoothingFactor; }
+            set { TaskSettings._taskLocationRanking_ZoneSmoothingFactor = value; }
         }
         public static bool MakeZonesCompact
         {
-            get { return QuickStartSettings._taskLocationRanking_MakeZonesCompact; }
-            set { QuickStartSettings._taskLocationRanking_MakeZonesCompact = value; }
+            get { return TaskSettings._taskLocationRanking_MakeZonesCompact; }
+            set { TaskSettings._taskLocationRanking_MakeZonesCompact = value; }
         }
         /// <summary>
         /// The brush object itself is stored, so later changes to it are also what gets remembered.
         /// </summary>
         public static RgBrush ZoneBrush
         {
-            get { return QuickStartSettings._taskLocationRanking_ZoneBrush; }
-            set { QuickStartSettings._taskLocationRanking_ZoneBrush = value; }
+            get { return TaskSettings._taskLocationRanking_ZoneBrush; }
+            set { TaskSettings._taskLocationRanking_ZoneBrush = value; }
         }
     }
 }

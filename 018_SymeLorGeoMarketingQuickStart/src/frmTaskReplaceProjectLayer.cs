@@ -9,6 +9,8 @@ using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Reporting;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ChartDescription = SymeLor.GeoMarketing.Api.ChartDescription;
 
 namespace SymeLor.GeoMarketing.QuickStart {
 	internal partial class frmTaskReplaceProjectLayer : DefaultModalFormBase {
@@ -479,7 +481,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 
 			// A template matches when key and language are equal and its version is greater than
 			// the layer's. Versions compare as plain strings, character by character.
-			foreach ( TemplateFile t in folder.GetTemplatesRecursive() ) {
+			foreach ( TemplateFile t in folder.GetTemplatesRecursive( null, true ) ) {
 				if ( t.GetMetaData().ContainsKey( "LayerKey" )
 					&& t.GetMetaData().ContainsKey( "LayerLanguage" )
 					&& t.GetMetaData().ContainsKey( "LayerVersion" ) ) {
@@ -771,7 +773,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 				GetFlatElements( page.Element( i ), flatElements );
 				foreach ( LayoutElement le in flatElements ) {
 					if ( !elementToMapLayerKey.ContainsKey( le.Key ) ) {
-						if ( le.Type == RgLayoutElementType.TableElement ) {
+						if ( le.Type == RgLayoutElementType.Table ) {
 							TableElement table = ( TableElement ) le;
 							string sourceLayerKey;
 							int mapKey;
@@ -779,7 +781,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 							if ( !string.IsNullOrEmpty( mapLayerKey ) ) {
 								elementToMapLayerKey.Add( table.Key, new MapAndMapLayerKey( mapKey, mapLayerKey ) );
 							}
-						} else if ( le.Type == RgLayoutElementType.ChartElement ) {
+						} else if ( le.Type == RgLayoutElementType.Chart ) {
 							ChartElement chart = ( ChartElement ) le;
 							string sourceLayerKey;
 							int mapKey;
@@ -815,7 +817,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 				List<LayoutElement> flatElements = new List<LayoutElement>();
 				GetFlatElements( page.Element( n ), flatElements );
 				foreach ( LayoutElement le in flatElements ) {
-					if ( le.Type == RgLayoutElementType.TableElement ) {
+					if ( le.Type == RgLayoutElementType.Table ) {
 						if ( duplicates.ContainsKey( le.Key ) ) {
 							continue;
 						}
@@ -837,8 +839,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 									table.SetObjectsMode( newLayer, colKeys, table.RelativeColumnWidths
 										, new int[] { -3 }, table.StatisticKeys != null && table.StatisticKeys.Length > 0, table.ShowTitles );
 									break;
-								case TableDataSourceMode.VisibleObjects:
-								case TableDataSourceMode.AllSelected:
+								case TableDataSourceMode.Selection:
 									// Object keys are translated through the ID column: old key to
 									// ID, then ID to new key. Objects whose ID is missing in the
 									// new layer are dropped. If a new ID repeats, the last new
@@ -899,7 +900,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 							}
 						}
 
-					} else if ( le.Type == RgLayoutElementType.ChartElement ) {
+					} else if ( le.Type == RgLayoutElementType.Chart ) {
 						ChartElement chart = ( ChartElement ) le;
 						//update is done with change mode, no of the old modes required
 						if ( chart.SourceLayer != null && chart.SourceLayer == oldLayer ) {
@@ -933,9 +934,9 @@ namespace SymeLor.GeoMarketing.QuickStart {
 										}
 									}
 
-									// The description is cloned so that changing the column keys
-									// does not touch the chart's current description.
-									newDesc[j] = chart.ChartDescriptions[j].Clone();
+									// The description is a struct, so the assignment copies it;
+									// the copy then gets the translated column keys.
+									newDesc[j] = chart.ChartDescriptions[j];
 									objectKeys[j] = new int[chart.ObjectKeys[j].Length];
 									newDesc[j].ColumnKeys = columnKeys;
 									switch ( chart.SourceModes[j] ) {
@@ -943,7 +944,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 											objectKeys[j] = new int[] { -3 };
 											filters[j] = null;
 											break;
-										case ChartDataSourceMode.VisibleObjects:
+										case ChartDataSourceMode.Selection:
 										case ChartDataSourceMode.Visibility:
 											List<int> keys = new List<int>();
 											// The old keys are copied first, then translated
@@ -961,7 +962,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 											objectKeys[j] = keys.ToArray();
 											filters[j] = null;
 											break;
-										case ChartDataSourceMode.FilledVisibleObjects:
+										case ChartDataSourceMode.All:
 											filters[j] = null;
 											break;
 										case ChartDataSourceMode.Formula: //if filter has been applied
@@ -1128,7 +1129,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 						}
 						foreach ( KeyValuePair<RgFont[],List<int>> pair in labelFontGroups ) {
 							Select( newMapLayer.Layer, pair.Value );
-							newMapLayer.SetLabelFonts( -2, pair.Key, AttributeUpdateType.UpdateAll );
+							newMapLayer.SetLabelFonts( -2, pair.Key, AttributeUpdateType.All );
 							newMapLayer.Layer.SelectAll( false );
 						}
 						foreach ( KeyValuePair<bool,List<int>> pair in objectVisibilityGroups ) {
@@ -1144,7 +1145,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 						//Einzelwerte der Qualitativen Karten:
 						switch ( mapLayer.Presentations.ActivePresentation.Type ) {
 							case LayerPresentationType.Abc:
-								AbcPresentationDescription abcDescription = mapLayer.Presentations.Abc.GetDescription() as AbcPresentationDescription;
+								AbcPresentationDescription abcDescription = mapLayer.Presentations.Abc.GetDescription();
 								if ( columnKeys.ContainsKey( abcDescription.ColumnKey ) ) {
 									abcDescription.ColumnKey = columnKeys[abcDescription.ColumnKey];
 									newMapLayer.Presentations.Abc.Initialize( abcDescription );
@@ -1152,7 +1153,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.AbcLimited:
-								AbcLimitedPresentationDescription abcLimitedDesc = mapLayer.Presentations.AbcLimited.GetDescription() as AbcLimitedPresentationDescription;
+								AbcLimitedPresentationDescription abcLimitedDesc = mapLayer.Presentations.AbcLimited.GetDescription();
 								if ( columnKeys.ContainsKey( abcLimitedDesc.ColumnKey ) && columnKeys.ContainsKey( abcLimitedDesc.LimitColumnKey ) ) {
 									abcLimitedDesc.ColumnKey = columnKeys[abcLimitedDesc.ColumnKey];
 									abcLimitedDesc.LimitColumnKey = columnKeys[abcLimitedDesc.LimitColumnKey];
@@ -1161,7 +1162,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.Characteristics:
-								CharacteristicsPresentationDescription chDesc = mapLayer.Presentations.Characteristics.GetDescription() as CharacteristicsPresentationDescription;
+								CharacteristicsPresentationDescription chDesc = mapLayer.Presentations.Characteristics.GetDescription();
 								if ( columnKeys.ContainsKey( chDesc.ColumnKey ) ) {
 									chDesc.ColumnKey = columnKeys[chDesc.ColumnKey];
 									newMapLayer.Presentations.Characteristics.Initialize( chDesc );
@@ -1179,12 +1180,12 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								foreach ( KeyValuePair<RgPen,List<int>> pair in individualPenGroups ) {
 									Select( newMapLayer.Layer, pair.Value );
-									newMapLayer.Presentations.Individual.SetPen( -2, pair.Key, AttributeUpdateType.UpdateAll );
+									newMapLayer.Presentations.Individual.SetPen( -2, pair.Key, AttributeUpdateType.All );
 									newMapLayer.Layer.SelectAll( false );
 								}
 								foreach ( KeyValuePair<RgFont,List<int>> pair in individualFontGroups ) {
 									Select( newMapLayer.Layer, pair.Value );
-									newMapLayer.Presentations.Individual.SetFont( -2, pair.Key, AttributeUpdateType.UpdateAll );
+									newMapLayer.Presentations.Individual.SetFont( -2, pair.Key, AttributeUpdateType.All );
 									newMapLayer.Layer.SelectAll( false );
 								}
 								foreach ( KeyValuePair<RgShadow,List<int>> pair in individualShadowGroups ) {
@@ -1194,14 +1195,14 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								foreach ( KeyValuePair<RgSymbol,List<int>> pair in individualSymbolGroups ) {
 									Select( newMapLayer.Layer, pair.Value );
-									newMapLayer.Presentations.Individual.SetSymbol( -2, pair.Key, AttributeUpdateType.UpdateAll );
+									newMapLayer.Presentations.Individual.SetSymbol( -2, pair.Key, AttributeUpdateType.All );
 									newMapLayer.Layer.SelectAll( false );
 								}
 								newMapLayer.Presentations.Individual.Transparent = mapLayer.Presentations.Individual.Transparent;
 								newMapLayer.Presentations.Individual.Activate();
 								break;
 							case LayerPresentationType.Delaunay:
-								DelaunayPresentationDescription delaunayDesc = mapLayer.Presentations.Delaunay.GetDescription() as DelaunayPresentationDescription;
+								DelaunayPresentationDescription delaunayDesc = mapLayer.Presentations.Delaunay.GetDescription();
 								if ( columnKeys.ContainsKey( delaunayDesc.ColumnKey ) ) {
 									delaunayDesc.ColumnKey = columnKeys[delaunayDesc.ColumnKey];
 									newMapLayer.Presentations.Delaunay.Initialize( delaunayDesc );
@@ -1209,7 +1210,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.DistanceToMatchedLocation:
-								DistanceToMatchedLocationPresentationDescription distMatchedDesc = mapLayer.Presentations.DistanceToMatchedLocation.GetDescription() as DistanceToMatchedLocationPresentationDescription;
+								DistanceToMatchedLocationPresentationDescription distMatchedDesc = mapLayer.Presentations.DistanceToMatchedLocation.GetDescription();
 								if ( columnKeys.ContainsKey( distMatchedDesc.MatchColumnKey ) ) {
 									distMatchedDesc.MatchColumnKey = columnKeys[distMatchedDesc.MatchColumnKey];
 									newMapLayer.Presentations.DistanceToMatchedLocation.Initialize( distMatchedDesc );
@@ -1217,13 +1218,13 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.DistanceToNextLocation:
-								DistanceToNextLocationPresentationDescription distNLDesc = mapLayer.Presentations.DistanceToNextLocation.GetDescription() as DistanceToNextLocationPresentationDescription;
+								DistanceToNextLocationPresentationDescription distNLDesc = mapLayer.Presentations.DistanceToNextLocation.GetDescription();
 								//kein Spaltennamen, aber columnswitch will trotzdem durchgeführt werden:
 								newMapLayer.Presentations.DistanceToNextLocation.Initialize( distNLDesc );
 								newMapLayer.Presentations.DistanceToNextLocation.Activate();
 								break;
 							case LayerPresentationType.DotDensity:
-								DotDensityPresentationDescription dotDesc = mapLayer.Presentations.DotDensity.GetDescription() as DotDensityPresentationDescription;
+								DotDensityPresentationDescription dotDesc = mapLayer.Presentations.DotDensity.GetDescription();
 								if ( columnKeys.ContainsKey( dotDesc.ColumnKey ) ) {
 									dotDesc.ColumnKey = columnKeys[dotDesc.ColumnKey];
 									newMapLayer.Presentations.DotDensity.Initialize( dotDesc );
@@ -1231,7 +1232,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.Grid:
-								GridPresentationDescription gridDesc = mapLayer.Presentations.Grid.GetDescription() as GridPresentationDescription;
+								GridPresentationDescription gridDesc = mapLayer.Presentations.Grid.GetDescription();
 								if ( columnKeys.ContainsKey( gridDesc.ColumnKey ) ) {
 									gridDesc.ColumnKey = columnKeys[gridDesc.ColumnKey];
 									newMapLayer.Presentations.Grid.Initialize( gridDesc );
@@ -1239,7 +1240,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.MatchedRadial:
-								MatchedRadialPresentationDescription matchRadialDesc = mapLayer.Presentations.MatchedRadial.GetDescription() as MatchedRadialPresentationDescription;
+								MatchedRadialPresentationDescription matchRadialDesc = mapLayer.Presentations.MatchedRadial.GetDescription();
 								if ( columnKeys.ContainsKey( matchRadialDesc.ColumnKey ) ) {
 									matchRadialDesc.ColumnKey = columnKeys[matchRadialDesc.ColumnKey];
 									// Only ColumnKey is checked before the lookup. MatchColumnKey
@@ -1250,7 +1251,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.Pictogram:
-								PictogramPresentationDescription pictoDesc = mapLayer.Presentations.Pictogram.GetDescription() as PictogramPresentationDescription;
+								PictogramPresentationDescription pictoDesc = mapLayer.Presentations.Pictogram.GetDescription();
 								// Pictogram columns without a counterpart are dropped. The
 								// presentation is copied only if at least one column remains.
 								List<string> newPictoColKeys = new List<string>();
@@ -1266,7 +1267,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.Portfolio:
-								PortfolioPresentationDescription portDesc = mapLayer.Presentations.Portfolio.GetDescription() as PortfolioPresentationDescription;
+								PortfolioPresentationDescription portDesc = mapLayer.Presentations.Portfolio.GetDescription();
 								if ( columnKeys.ContainsKey( portDesc.xColumnKey ) && columnKeys.ContainsKey( portDesc.yColumnKey ) ) {
 									portDesc.xColumnKey = columnKeys[portDesc.xColumnKey];
 									portDesc.yColumnKey = columnKeys[portDesc.yColumnKey];
@@ -1275,7 +1276,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.Prism:
-								PrismPresentationDescription prismDesc = mapLayer.Presentations.Prism.GetDescription() as PrismPresentationDescription;
+								PrismPresentationDescription prismDesc = mapLayer.Presentations.Prism.GetDescription();
 								if ( columnKeys.ContainsKey( prismDesc.ColumnKey ) ) {
 									prismDesc.ColumnKey = columnKeys[prismDesc.ColumnKey];
 									newMapLayer.Presentations.Prism.Initialize( prismDesc );
@@ -1283,7 +1284,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.Radial:
-								RadialPresentationDescription radialDesc = mapLayer.Presentations.Radial.GetDescription() as RadialPresentationDescription;
+								RadialPresentationDescription radialDesc = mapLayer.Presentations.Radial.GetDescription();
 								if ( columnKeys.ContainsKey( radialDesc.ColumnKey ) ) {
 									radialDesc.ColumnKey = columnKeys[radialDesc.ColumnKey];
 									newMapLayer.Presentations.Radial.Initialize( radialDesc );
@@ -1291,7 +1292,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.RubiniCharacteristics:
-								RubiniCharacteristicsPresentationDescription rubiChDesc = mapLayer.Presentations.RubiniCharacteristics.GetDescription() as RubiniCharacteristicsPresentationDescription;
+								RubiniCharacteristicsPresentationDescription rubiChDesc = mapLayer.Presentations.RubiniCharacteristics.GetDescription();
 								if ( columnKeys.ContainsKey( rubiChDesc.GroupColumnKey ) ) {
 									rubiChDesc.GroupColumnKey = columnKeys[rubiChDesc.GroupColumnKey];
 									newMapLayer.Presentations.RubiniCharacteristics.Initialize( rubiChDesc );
@@ -1299,7 +1300,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.RubiniDistances:
-								RubiniDistancesPresentationDescription rubiDisDesc = mapLayer.Presentations.RubiniDistances.GetDescription() as RubiniDistancesPresentationDescription;
+								RubiniDistancesPresentationDescription rubiDisDesc = mapLayer.Presentations.RubiniDistances.GetDescription();
 								if ( columnKeys.ContainsKey( rubiDisDesc.GroupColumnKey ) ) {
 									rubiDisDesc.GroupColumnKey = columnKeys[rubiDisDesc.GroupColumnKey];
 									newMapLayer.Presentations.RubiniDistances.Initialize( rubiDisDesc );
@@ -1307,7 +1308,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.Simple:
-								SimplePresentationDescription simpleDesc = mapLayer.Presentations.Simple.GetDescription() as SimplePresentationDescription;
+								SimplePresentationDescription simpleDesc = mapLayer.Presentations.Simple.GetDescription();
 								if ( columnKeys.ContainsKey( simpleDesc.ColumnKey ) ) {
 									simpleDesc.ColumnKey = columnKeys[simpleDesc.ColumnKey];
 									newMapLayer.Presentations.Simple.Initialize( simpleDesc );
@@ -1315,7 +1316,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.StarCharacteristics:
-								StarCharacteristicsPresentationDescription starChDesc = mapLayer.Presentations.StarCharacteristics.GetDescription() as StarCharacteristicsPresentationDescription;
+								StarCharacteristicsPresentationDescription starChDesc = mapLayer.Presentations.StarCharacteristics.GetDescription();
 								if ( columnKeys.ContainsKey( starChDesc.GroupColumnKey ) ) {
 									starChDesc.GroupColumnKey = columnKeys[starChDesc.GroupColumnKey];
 									newMapLayer.Presentations.StarCharacteristics.Initialize( starChDesc );
@@ -1323,7 +1324,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.StarDistances:
-								StarDistancesPresentationDescription starDisDesc = mapLayer.Presentations.StarDistances.GetDescription() as StarDistancesPresentationDescription;
+								StarDistancesPresentationDescription starDisDesc = mapLayer.Presentations.StarDistances.GetDescription();
 								if ( columnKeys.ContainsKey( starDisDesc.GroupColumnKey ) ) {
 									starDisDesc.GroupColumnKey = columnKeys[starDisDesc.GroupColumnKey];
 									newMapLayer.Presentations.StarDistances.Initialize( starDisDesc );
@@ -1331,7 +1332,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.Stream:
-								FlowPresentationDescription streamDesc = mapLayer.Presentations.Stream.GetDescription() as FlowPresentationDescription;
+								FlowPresentationDescription streamDesc = mapLayer.Presentations.Stream.GetDescription();
 								if ( columnKeys.ContainsKey( streamDesc.LocationColumnKey ) && columnKeys.ContainsKey( streamDesc.StreamColumnKey ) ) {
 									streamDesc.LocationColumnKey = columnKeys[streamDesc.LocationColumnKey];
 									streamDesc.StreamColumnKey = columnKeys[streamDesc.StreamColumnKey];
@@ -1340,7 +1341,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.Symbol:
-								SimplePresentationDescription symbolDesc = mapLayer.Presentations.Symbol.GetDescription() as SimplePresentationDescription;
+								SimplePresentationDescription symbolDesc = mapLayer.Presentations.Symbol.GetDescription();
 								if ( columnKeys.ContainsKey( symbolDesc.ColumnKey ) ) {
 									symbolDesc.ColumnKey = columnKeys[symbolDesc.ColumnKey];
 									newMapLayer.Presentations.Symbol.Initialize( symbolDesc );
@@ -1348,7 +1349,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.Symbol3DPortfolio:
-								Symbol3DPortfolioPresentationDescription sym3DDesc = mapLayer.Presentations.Symbol3DPortfolio.GetDescription() as Symbol3DPortfolioPresentationDescription;
+								Symbol3DPortfolioPresentationDescription sym3DDesc = mapLayer.Presentations.Symbol3DPortfolio.GetDescription();
 								if ( columnKeys.ContainsKey( sym3DDesc.ColumnKey_Color ) && columnKeys.ContainsKey( sym3DDesc.ColumnKey_Size ) && columnKeys.ContainsKey( sym3DDesc.ColumnKey_Symbol ) ) {
 									sym3DDesc.ColumnKey_Color = columnKeys[sym3DDesc.ColumnKey_Color];
 									sym3DDesc.ColumnKey_Size = columnKeys[sym3DDesc.ColumnKey_Size];
@@ -1358,7 +1359,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 								}
 								break;
 							case LayerPresentationType.SymbolPortfolio:
-								PortfolioPresentationDescription symbPortDesc = mapLayer.Presentations.SymbolPortfolio.GetDescription() as PortfolioPresentationDescription;
+								PortfolioPresentationDescription symbPortDesc = mapLayer.Presentations.SymbolPortfolio.GetDescription();
 								if ( columnKeys.ContainsKey( symbPortDesc.xColumnKey ) && columnKeys.ContainsKey( symbPortDesc.yColumnKey ) ) {
 									symbPortDesc.xColumnKey = columnKeys[symbPortDesc.xColumnKey];
 									symbPortDesc.yColumnKey = columnKeys[symbPortDesc.yColumnKey];
@@ -1517,7 +1518,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 
 			// The template is imported into the old layer's folder, and the new layer gets its
 			// data from it.
-			Layer newLayer = QuickStartManager.RegioApplication.Project.ImportTemplate( templateFile, Folder );
+			Layer newLayer = QuickStartManager.RegioApplication.Project.ImportTemplate( templateFile, Folder, null );
 			if ( newLayer == null )
 				throw new TransactionCancelledException();
 			if ( !QuickStartManager.RegioApplication.Project.LoadResource( newLayer ) ) {
@@ -1666,9 +1667,9 @@ namespace SymeLor.GeoMarketing.QuickStart {
 				}
 				//Wiederherstellen der gelöschten verrechneten Spalten:
 				for ( int j = 0; j < colKeysForFormulaArr.Length; ++j ) {
-					string formula = oldLayer.Columns[colKeysForFormulaArr[j]].InternalColumn.TransferFormula( columnIDs, newLayer.InternalLayer );
+					string formula = oldLayer.Columns[colKeysForFormulaArr[j]].InternalColumn.TransferFormula( columnKeys, newLayer.InternalLayer );
 					newLayer.Columns[columnKeys[colKeysForFormulaArr[j]]].FormulaString = formula;
-					newLayer.Columns[columnKeys[colKeysForFormulaArr[j]]].CalculationMode = ColumnCalculationMode.Formula_Unstored;
+					newLayer.Columns[columnKeys[colKeysForFormulaArr[j]]].CalculationMode = ColumnCalculationMode.Formula;
 				}
 
 				// Werte in Owner Columns kopieren und neuberechnen:
@@ -1970,9 +1971,9 @@ namespace SymeLor.GeoMarketing.QuickStart {
 									columnIDsCurLayer.Add( layerOld.Columns[i].InternalColumn.ColumnID, layerNew.Columns[index].InternalColumn.ColumnID );
 
 									transferColumnProperties( layerNew, index, layerOld, i );
-									if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.Formula_Unstored ) {
+									if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.Formula ) {
 										formulaColsCurLayerList.Add( layerOld.Columns[i].Key );
-									} else if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.Storage ) {
+									} else if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.None ) {
 										copyColKeysCurLayerList.Add( layerOld.Columns[i].Key );
 									}
 								} else {
@@ -1983,10 +1984,10 @@ namespace SymeLor.GeoMarketing.QuickStart {
 									columnIDsCurLayer.Add( layerOld.Columns[i].InternalColumn.ColumnID, layerNew.Columns[layerNew.Columns.Count - 1].InternalColumn.ColumnID );
 
 									transferColumnProperties( layerNew, layerNew.Columns.Count - 1, layerOld, i );
-									if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.Formula_Unstored ) {
+									if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.Formula ) {
 										formulaColsCurLayerList.Add( layerOld.Columns[i].Key );
 									}
-									if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.Storage ) {
+									if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.None ) {
 										copyColKeysCurLayerList.Add( layerOld.Columns[i].Key );
 									}
 								}
@@ -2030,9 +2031,9 @@ namespace SymeLor.GeoMarketing.QuickStart {
 						}
 						progress.Value += 1;
 						for ( int j = 0; j < formulaColsCurLayerList.Count; ++j ) {
-							string formula = layerOld.Columns[formulaColsCurLayerList[j]].InternalColumn.TransferFormula( columnIDsCurLayer, layerNew.InternalLayer );
+							string formula = layerOld.Columns[formulaColsCurLayerList[j]].InternalColumn.TransferFormula( colKeyDictionaryCurLayer, layerNew.InternalLayer );
 							layerNew.Columns[colKeyDictionaryCurLayer[formulaColsCurLayerList[j]]].FormulaString = formula;
-							layerNew.Columns[colKeyDictionaryCurLayer[formulaColsCurLayerList[j]]].CalculationMode = ColumnCalculationMode.Formula_Unstored;
+							layerNew.Columns[colKeyDictionaryCurLayer[formulaColsCurLayerList[j]]].CalculationMode = ColumnCalculationMode.Formula;
 						}
 						QuickStartManager.RegioApplication.Raise_ProgressStep( progress );
 						if ( progress.Cancelled ) {
@@ -2417,9 +2418,9 @@ namespace SymeLor.GeoMarketing.QuickStart {
 					newLayer.Columns.Update();
 					transferColumnProperties( newLayer, newLayer.Columns.Count - 1, oldLayer, i );
 
-					if ( column.CalculationMode == ColumnCalculationMode.Formula_Unstored ) {
+					if ( column.CalculationMode == ColumnCalculationMode.Formula ) {
 						formulaKeysList.Add( column.Key );
-					} else if ( column.CalculationMode == ColumnCalculationMode.Storage ) {
+					} else if ( column.CalculationMode == ColumnCalculationMode.None ) {
 						copiedKeys.Add( column.Key );
 					}
 					columnKeys.Add( column.Key, newLayer.Columns[newLayer.Columns.Count - 1].Key );

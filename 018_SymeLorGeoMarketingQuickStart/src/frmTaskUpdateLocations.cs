@@ -206,8 +206,8 @@ namespace SymeLor.GeoMarketing.QuickStart
             // The handler gets the quality settings before the selector is initialised with it;
             // the selector and the target combo both expect it.
             this._dataHandler = new DataHandler(QuickStartManager.RegioApplication.Project, (Control)this);
-            this._dataHandler.CityQuality = QuickStartSettings.GeocodeCityQuality;
-            this._dataHandler.StreetQuality = QuickStartSettings.GeocodeStreetQuality;
+            this._dataHandler.CityQuality = TaskSettings.GeocodeCityQuality;
+            this._dataHandler.StreetQuality = TaskSettings.GeocodeStreetQuality;
             this._frmPositionParameters = new frmPositionParameters();
             this._frmIdMatching = new frmIdMatching();
             this.dataSourceSelector1.Initialize(this._dataHandler, DataTransferMode.Geocode);

@@ -397,8 +397,8 @@ namespace SymeLor.GeoMarketing.QuickStart
 
             //create project-based objects
             _dataHandler = new DataHandler(QuickStartManager.RegioApplication.Project, this);
-            _dataHandler.CityQuality = QuickStartSettings.GeocodeCityQuality;
-            _dataHandler.StreetQuality = QuickStartSettings.GeocodeStreetQuality;
+            _dataHandler.CityQuality = TaskSettings.GeocodeCityQuality;
+            _dataHandler.StreetQuality = TaskSettings.GeocodeStreetQuality;
 
             _frmPositionParameters = new frmPositionParameters();
             _frmIdMatching = new frmIdMatching();

@@ -31,7 +31,7 @@ namespace Infragistics.Documents.Report
 		public int PageIndex;
 		public float X, Width, Y, Top, Bottom;
 		public bool Measuring;
-		public ContentAlignment Align;
+		public ContentAlignment Align = ContentAlignment.Left;
 
 		public Layouter(List<LayoutPage> pages, SectionElement section) { _pages = pages; _section = section; }
 
@@ -66,15 +66,49 @@ namespace Infragistics.Documents.Report
 
 		public float AlignX(float width)
 		{
-			if (Align == ContentAlignment.Center) return X + (Width - width) / 2;
-			if (Align == ContentAlignment.Right) return X + Width - width;
+			if (Align != null && Align.Horizontal == Alignment.Center) return X + (Width - width) / 2;
+			if (Align != null && Align.Horizontal == Alignment.Right) return X + Width - width;
 			return X;
 		}
 	}
 
 	internal abstract class Element
 	{
-		internal abstract void Layout(Layouter l);
+		public Margins Margins { get; set; }
+		public Background Background { get; set; }
+		public Borders Borders { get; set; }
+
+		internal abstract void LayoutContent(Layouter l);
+
+		/// <summary>Lays out the element inside its margins, with background and borders when it fits on one page.</summary>
+		internal void Layout(Layouter l)
+		{
+			if (Margins == null && Background == null && Borders == null) { LayoutContent(l); return; }
+			Margins m = Margins ?? new Margins();
+			float x = l.X, width = l.Width;
+			l.Y += m.Top;
+			l.X += m.Left;
+			l.Width = Math.Max(1, width - m.Left - m.Right);
+			if ((Background != null || Borders != null) && !l.Measuring)
+			{
+				float h = MeasureContent(l.Width);
+				if (h <= l.PageHeight) l.Ensure(h);
+				float top = l.Y, left = l.X, w = l.Width;
+				int page = l.PageIndex;
+				if (Background != null)
+				{
+					XBrush brush = Background.Brush.ToXBrush();
+					if (h <= l.PageHeight) l.Draw(g => g.DrawRectangle(brush, left, top, w, h));
+				}
+				LayoutContent(l);
+				if (Borders != null && l.PageIndex == page) GridCell.DrawBorders(l, Borders, left, top, w, l.Y - top);
+			}
+			else
+				LayoutContent(l);
+			l.X = x;
+			l.Width = width;
+			l.Y += m.Bottom;
+		}
 
 		internal float Measure(float width)
 		{
@@ -82,15 +116,30 @@ namespace Infragistics.Documents.Report
 			Layout(l);
 			return l.Y;
 		}
+
+		private float MeasureContent(float width)
+		{
+			Layouter l = Layouter.ForMeasure(width);
+			LayoutContent(l);
+			return l.Y;
+		}
+
+		/// <summary>Height in points of a fixed or relative height, or -1 for automatic.</summary>
+		internal static float Resolve(Height height, Layouter l)
+		{
+			if (height is FixedHeight) return ((FixedHeight)height).Value;
+			if (height is RelativeHeight) return (l.Measuring ? 0 : l.PageHeight) * ((RelativeHeight)height).Value / 100f;
+			return -1;
+		}
 	}
 
 	internal sealed class GapElement : Element, IGap
 	{
 		public Height Height { get; set; }
 
-		internal override void Layout(Layouter l)
+		internal override void LayoutContent(Layouter l)
 		{
-			float h = Height is FixedHeight ? ((FixedHeight)Height).Value : 0f;
+			float h = Math.Max(0, Resolve(Height, l));
 			if (l.Y + h > l.Bottom) l.NewPage();
 			else l.Y += h;
 		}
@@ -98,7 +147,7 @@ namespace Infragistics.Documents.Report
 
 	internal sealed class PageBreakElement : Element
 	{
-		internal override void Layout(Layouter l) { l.NewPage(); }
+		internal override void LayoutContent(Layouter l) { l.NewPage(); }
 	}
 
 	internal sealed class TextElement : Element, IText
@@ -118,6 +167,7 @@ namespace Infragistics.Documents.Report
 		}
 
 		public void AddContent(string text) { _content.Add(text); }
+		public void AddLineBreak() { _content.Add("\n"); }
 
 		internal string Content { get { return string.Concat(_content.ToArray()); } }
 
@@ -126,7 +176,7 @@ namespace Infragistics.Documents.Report
 			return new Style(new Font("Arial", 10, FontStyle.Normal), new SolidColorBrush(new Infragistics.Documents.Graphics.Color(System.Drawing.Color.Black)));
 		}
 
-		internal override void Layout(Layouter l)
+		internal override void LayoutContent(Layouter l)
 		{
 			Style style = Style ?? DefaultStyle();
 			XFont font = (style.Font ?? DefaultStyle().Font).ToXFont();
@@ -138,20 +188,20 @@ namespace Infragistics.Documents.Report
 			float lineHeight = (float)font.GetHeight();
 			float x0 = l.X;
 
-			FixedHeight fixedHeight = Height as FixedHeight;
-			if (fixedHeight != null)
+			float fixedHeight = Resolve(Height, l);
+			if (fixedHeight >= 0)
 			{
-				l.Ensure(fixedHeight.Value);
+				l.Ensure(fixedHeight);
 				float contentHeight = lines.Count * lineHeight;
 				float y = l.Y + p.Top;
-				if (Alignment.Vertical == Infragistics.Documents.Report.Alignment.Middle) y = l.Y + (fixedHeight.Value - contentHeight) / 2;
-				else if (Alignment.Vertical == Infragistics.Documents.Report.Alignment.Bottom) y = l.Y + fixedHeight.Value - p.Bottom - contentHeight;
+				if (Alignment.Vertical == Infragistics.Documents.Report.Alignment.Middle) y = l.Y + (fixedHeight - contentHeight) / 2;
+				else if (Alignment.Vertical == Infragistics.Documents.Report.Alignment.Bottom) y = l.Y + fixedHeight - p.Bottom - contentHeight;
 				foreach (string line in lines)
 				{
 					DrawLine(l, line, font, brush, x0 + p.Left, inner, y);
 					y += lineHeight;
 				}
-				l.Y += fixedHeight.Value;
+				l.Y += fixedHeight;
 				return;
 			}
 
@@ -182,14 +232,39 @@ namespace Infragistics.Documents.Report
 		public bool KeepRatio { get; set; }
 		public Width Width { get; set; }
 		public Height Height { get; set; }
+		public Paddings Paddings { get; set; }
+		public float Alpha { get; set; }
+		public Infragistics.Documents.Graphics.Color TransparentColor { get; set; }
 
-		public ImageElement(Image image) { _image = image; }
+		public ImageElement(Image image) { _image = image; Alpha = 1f; }
 
-		internal override void Layout(Layouter l)
+		/// <summary>The PNG to draw: with the transparent colour cleared and the alpha applied.</summary>
+		private byte[] Png()
+		{
+			bool transparent = TransparentColor != null && TransparentColor.Value.A != 0;
+			if (!transparent && (Alpha <= 0 || Alpha >= 1)) return _image.Png;
+			using (System.Drawing.Bitmap source = new System.Drawing.Bitmap(new System.IO.MemoryStream(_image.Png)))
+			using (System.Drawing.Bitmap result = new System.Drawing.Bitmap(source.Width, source.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+			{
+				if (transparent) source.MakeTransparent(TransparentColor.Value);
+				using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(result))
+				using (System.Drawing.Imaging.ImageAttributes attributes = new System.Drawing.Imaging.ImageAttributes())
+				{
+					if (Alpha > 0 && Alpha < 1)
+						attributes.SetColorMatrix(new System.Drawing.Imaging.ColorMatrix { Matrix33 = Alpha });
+					g.DrawImage(source, new System.Drawing.Rectangle(0, 0, source.Width, source.Height), 0, 0, source.Width, source.Height, System.Drawing.GraphicsUnit.Pixel, attributes);
+				}
+				return PdfSupport.ToPng(result);
+			}
+		}
+
+		internal override void LayoutContent(Layouter l)
 		{
 			float pw = Math.Max(1, _image.PixelWidth), ph = Math.Max(1, _image.PixelHeight);
+			Paddings p = Paddings ?? new Paddings();
 			float w = Width != null && !(Width is AutoWidth) ? Width.Resolve(l.Width) : pw * 0.75f;
-			float h = Height is FixedHeight ? ((FixedHeight)Height).Value : w * ph / pw;
+			float h = Resolve(Height, l);
+			if (h < 0) h = w * ph / pw;
 			if (KeepRatio)
 			{
 				float scale = Math.Min(w / pw, h / ph);
@@ -198,11 +273,14 @@ namespace Infragistics.Documents.Report
 			}
 			if (w > l.Width) { h *= l.Width / w; w = l.Width; }
 			if (!l.Measuring && h > l.PageHeight) { w *= l.PageHeight / h; h = l.PageHeight; }
-			l.Ensure(h);
-			float x = l.AlignX(w), y = l.Y;
-			byte[] png = _image.Png;
-			l.Draw(g => g.DrawImage(PdfSupport.ToXImage(png), x, y, w, h));
-			l.Y += h;
+			l.Ensure(h + p.Top + p.Bottom);
+			float x = l.AlignX(w + p.Left + p.Right) + p.Left, y = l.Y + p.Top;
+			if (!l.Measuring)
+			{
+				byte[] png = Png();
+				l.Draw(g => g.DrawImage(PdfSupport.ToXImage(png), x, y, w, h));
+			}
+			l.Y += h + p.Top + p.Bottom;
 		}
 	}
 
@@ -210,7 +288,7 @@ namespace Infragistics.Documents.Report
 	{
 		public Font Font { get; set; }
 		public float GetStringWidth(string text) { return (float)PdfSupport.MeasureWidth(text, (Font ?? TextElement.DefaultStyle().Font).ToXFont()); }
-		internal override void Layout(Layouter l) { }
+		internal override void LayoutContent(Layouter l) { }
 	}
 
 	/// <summary>Holds the children of a section, group or flow column.</summary>
@@ -227,7 +305,7 @@ namespace Infragistics.Documents.Report
 		public IGrid AddGrid() { return Add(new GridElement()); }
 		public IFlow AddFlow() { return Add(new FlowElement()); }
 
-		internal override void Layout(Layouter l)
+		internal override void LayoutContent(Layouter l)
 		{
 			foreach (Element child in Children) child.Layout(l);
 		}
@@ -237,24 +315,57 @@ namespace Infragistics.Documents.Report
 	{
 		public ContentAlignment Alignment { get; set; }
 		public bool KeepSolid { get; set; }
+		public Layout Layout { get; set; }
+		public Width Width { get; set; }
+		public Height Height { get; set; }
+		public Paddings Paddings { get; set; }
 
-		internal override void Layout(Layouter l)
+		public GroupElement() { Alignment = ContentAlignment.Left; Width = AutoWidth.Instance; Height = AutoHeight.Instance; }
+
+		internal override void LayoutContent(Layouter l)
 		{
 			if (KeepSolid && !l.Measuring)
 			{
 				float h = Measure(l.Width);
 				if (h <= l.PageHeight) l.Ensure(h);
 			}
+			Paddings p = Paddings ?? new Paddings();
+			float x = l.X, width = l.Width, top = l.Y, minHeight = Resolve(Height, l);
+			int page = l.PageIndex;
+			float own = Math.Min(Width.Resolve(width), width);
+			l.X = l.AlignX(own) + p.Left;
+			l.Width = Math.Max(1, own - p.Left - p.Right);
+			l.Y += p.Top;
 			ContentAlignment saved = l.Align;
 			l.Align = Alignment;
-			base.Layout(l);
+			if (Layout == Infragistics.Documents.Report.Layout.Horizontal && Children.Count > 0)
+			{
+				// side by side, in equal shares of the width
+				float share = l.Width / Children.Count, left = l.X, startY = l.Y, endY = l.Y;
+				l.Width = share;
+				for (int i = 0; i < Children.Count; i++)
+				{
+					l.PageIndex = page;
+					l.X = left + i * share;
+					l.Y = startY;
+					Children[i].Layout(l);
+					endY = Math.Max(endY, l.Y);
+				}
+				l.Y = endY;
+			}
+			else
+				base.LayoutContent(l);
 			l.Align = saved;
+			l.Y += p.Bottom;
+			if (minHeight > 0 && l.PageIndex == page && l.Y < top + minHeight) l.Y = top + minHeight;
+			l.X = x;
+			l.Width = width;
 		}
 	}
 
 	internal sealed class ColumnBreakElement : Element
 	{
-		internal override void Layout(Layouter l) { }
+		internal override void LayoutContent(Layouter l) { }
 	}
 
 	internal sealed class FlowColumn : IFlowColumn
@@ -272,7 +383,7 @@ namespace Infragistics.Documents.Report
 		public IFlowColumn AddColumn() { FlowColumn c = new FlowColumn(); _columns.Add(c); return c; }
 		public void AddColumnBreak() { Add(new ColumnBreakElement()); }
 
-		internal override void Layout(Layouter l)
+		internal override void LayoutContent(Layouter l)
 		{
 			List<List<Element>> parts = new List<List<Element>> { new List<Element>() };
 			foreach (Element child in Children)
@@ -312,13 +423,11 @@ namespace Infragistics.Documents.Report
 	internal sealed class GridCell : ContainerElement, IGridCell
 	{
 		public Paddings Paddings { get; set; }
-		public Borders Borders { get; set; }
-		public Background Background { get; set; }
 		public ContentAlignment Alignment { get; set; }
 		public Height Height { get; set; }
 		public int ColSpan { get; set; }
 
-		public GridCell() { ColSpan = 1; }
+		public GridCell() { ColSpan = 1; Alignment = ContentAlignment.Left; }
 
 		internal float MeasureCell(float width)
 		{
@@ -338,7 +447,7 @@ namespace Infragistics.Documents.Report
 			Paddings p = Paddings ?? new Paddings();
 			Layouter inner = l.Sub(x + p.Left, y + p.Top, Math.Max(1, w - p.Left - p.Right));
 			inner.Align = Alignment;
-			base.Layout(inner);
+			base.LayoutContent(inner);
 			if (Borders != null) DrawBorders(l, Borders, x, y, w, h);
 		}
 
@@ -361,8 +470,11 @@ namespace Infragistics.Documents.Report
 	internal sealed class GridRow : IGridRow, IGridHeader
 	{
 		internal readonly List<GridCell> Cells = new List<GridCell>();
-		public VerticalMargins Margins { get; set; }
+		public new VerticalMargins Margins { get; set; }
 		public bool Repeat { get; set; }
+		public bool KeepSolid { get; set; }
+		public bool KeepWithNext { get; set; }
+		public Height Height { get; set; }
 		public IGridCell AddCell() { GridCell c = new GridCell(); Cells.Add(c); return c; }
 	}
 
@@ -373,7 +485,8 @@ namespace Infragistics.Documents.Report
 		private readonly List<GridRow> _rows = new List<GridRow>();
 		private readonly GridRow _header = new GridRow();
 		public Width Width { get; set; }
-		public Borders Borders { get; set; }
+		public Height Height { get; set; }
+		public Paddings Paddings { get; set; }
 		public bool KeepSolid { get; set; }
 		public bool Stretch { get; set; }
 		public IGridHeader Header { get { return _header; } }
@@ -411,7 +524,7 @@ namespace Infragistics.Documents.Report
 
 		private static float RowHeight(GridRow row, float[] widths)
 		{
-			float h = 0;
+			float h = row.Height is FixedHeight ? ((FixedHeight)row.Height).Value : 0;
 			int column = 0;
 			foreach (GridCell cell in row.Cells)
 			{
@@ -434,27 +547,34 @@ namespace Infragistics.Documents.Report
 			}
 		}
 
-		internal override void Layout(Layouter l)
+		internal override void LayoutContent(Layouter l)
 		{
 			if (KeepSolid && !l.Measuring)
 			{
 				float total = Measure(l.Width);
 				if (total <= l.PageHeight) l.Ensure(total);
 			}
-			float gridWidth = Math.Min((Width ?? AutoWidth.Instance).Resolve(l.Width), l.Width);
+			Paddings p = Paddings ?? new Paddings();
+			l.Y += p.Top;
+			float gridWidth = Math.Max(1, Math.Min((Width ?? AutoWidth.Instance).Resolve(l.Width), l.Width) - p.Left - p.Right);
 			float[] widths = ColumnWidths(gridWidth);
-			float x = l.AlignX(gridWidth);
+			float x = l.AlignX(gridWidth + p.Left + p.Right) + p.Left;
 			float headerHeight = _header.Cells.Count > 0 ? RowHeight(_header, widths) : 0;
 
 			if (headerHeight > 0) l.Ensure(headerHeight);
 			float segmentTop = l.Y;
 			if (headerHeight > 0) { DrawRow(l, _header, widths, x, headerHeight); l.Y += headerHeight; }
 
-			foreach (GridRow row in _rows)
+			float[] heights = new float[_rows.Count];
+			for (int i = 0; i < _rows.Count; i++) heights[i] = RowHeight(_rows[i], widths);
+			for (int i = 0; i < _rows.Count; i++)
 			{
+				GridRow row = _rows[i];
 				VerticalMargins m = row.Margins ?? new VerticalMargins(0, 0);
-				float h = RowHeight(row, widths);
-				if (l.Y + m.Top + h > l.Bottom + 0.01f && l.Y > l.Top + 0.01f)
+				float h = heights[i], together = h;
+				// a row kept with the next one moves to the next page with it
+				for (int j = i; j + 1 < _rows.Count && _rows[j].KeepWithNext && together + heights[j + 1] <= l.PageHeight; j++) together += heights[j + 1];
+				if (l.Y + m.Top + together > l.Bottom + 0.01f && l.Y > l.Top + 0.01f)
 				{
 					DrawOuterBorder(l, x, segmentTop, gridWidth);
 					l.NewPage();
@@ -466,6 +586,9 @@ namespace Infragistics.Documents.Report
 				l.Y += h + m.Bottom;
 			}
 			DrawOuterBorder(l, x, segmentTop, gridWidth);
+			float minHeight = Resolve(Height, l);
+			if (minHeight > 0 && l.Y < segmentTop + minHeight) l.Y = segmentTop + minHeight;
+			l.Y += p.Bottom;
 		}
 
 		private void DrawOuterBorder(Layouter l, float x, float top, float width)
@@ -474,22 +597,26 @@ namespace Infragistics.Documents.Report
 		}
 	}
 
+	/// <summary>Header or footer: elements at positions inside the band.</summary>
 	internal sealed class BandElement : ISectionHeader, ISectionFooter
 	{
-		internal readonly List<KeyValuePair<System.Drawing.PointF, TextElement>> Texts = new List<KeyValuePair<System.Drawing.PointF, TextElement>>();
+		private readonly List<KeyValuePair<System.Drawing.PointF, Element>> _items = new List<KeyValuePair<System.Drawing.PointF, Element>>();
 		public float Height { get; set; }
 		public bool Repeat { get; set; }
 
-		public IText AddText(float x, float y)
+		private T Add<T>(T element, float x, float y) where T : Element
 		{
-			TextElement text = new TextElement();
-			Texts.Add(new KeyValuePair<System.Drawing.PointF, TextElement>(new System.Drawing.PointF(x, y), text));
-			return text;
+			_items.Add(new KeyValuePair<System.Drawing.PointF, Element>(new System.Drawing.PointF(x, y), element));
+			return element;
 		}
+
+		public IText AddText(float x, float y) { return Add(new TextElement(), x, y); }
+		public IImage AddImage(Image image, float x, float y) { return Add(new ImageElement(image), x, y); }
+		public IGroup AddGroup(float x, float y) { return Add(new GroupElement(), x, y); }
 
 		internal void Draw(Layouter l, float left, float top, float width)
 		{
-			foreach (KeyValuePair<System.Drawing.PointF, TextElement> t in Texts)
+			foreach (KeyValuePair<System.Drawing.PointF, Element> t in _items)
 				t.Value.Layout(l.Sub(left + t.Key.X, top + t.Key.Y, Math.Max(1, width - t.Key.X)));
 		}
 	}
@@ -501,6 +628,9 @@ namespace Infragistics.Documents.Report
 		public Margins PageMargins { get; set; }
 		public Paddings PagePaddings { get; set; }
 		public PageNumbering PageNumbering { get; set; }
+		public PageOrientation PageOrientation { get; set; }
+		public ContentAlignment PageAlignment { get; set; }
+		public bool Flip { get; set; }
 
 		public SectionElement()
 		{
@@ -516,16 +646,20 @@ namespace Infragistics.Documents.Report
 
 		internal LayoutPage CreatePage(int index)
 		{
-			return new LayoutPage { Width = PageSize.Width, Height = PageSize.Height, Section = this, IndexInSection = index };
+			return new LayoutPage { Width = PageWidth, Height = PageHeight, Section = this, IndexInSection = index };
 		}
+
+		// Landscape turns the page so that its longer side is the width.
+		private float PageWidth { get { return PageOrientation == PageOrientation.Landscape ? Math.Max(PageSize.Width, PageSize.Height) : PageSize.Width; } }
+		private float PageHeight { get { return PageOrientation == PageOrientation.Landscape ? Math.Min(PageSize.Width, PageSize.Height) : PageSize.Height; } }
 
 		/// <summary>Lays out the content on as many pages as it needs, with header and footer on each.</summary>
 		internal List<LayoutPage> LayoutPages()
 		{
 			Margins m = PageMargins ?? new Margins();
 			Paddings p = PagePaddings ?? new Paddings();
-			float left = m.Left + p.Left, width = PageSize.Width - left - m.Right - p.Right;
-			float bandTop = m.Top + p.Top, bandBottom = PageSize.Height - m.Bottom - p.Bottom;
+			float left = m.Left + p.Left, width = PageWidth - left - m.Right - p.Right;
+			float bandTop = m.Top + p.Top, bandBottom = PageHeight - m.Bottom - p.Bottom;
 			float top = bandTop + (_header != null ? _header.Height : 0);
 			float bottom = bandBottom - (_footer != null ? _footer.Height : 0);
 
@@ -552,6 +686,14 @@ namespace Infragistics.Documents.Report
 			foreach (SectionElement section in report.Sections) pages.AddRange(section.LayoutPages());
 
 			PdfDocument document = new PdfDocument();
+			ReportInfo info = report.Info;
+			document.Info.Author = info.Author ?? "";
+			document.Info.Title = info.Title ?? "";
+			document.Info.Subject = info.Subject ?? "";
+			document.Info.Keywords = info.Keywords ?? "";
+			document.Info.Creator = info.Creator ?? "";
+			if (info.Created != DateTime.MinValue) document.Info.CreationDate = info.Created;
+			if (info.Modified != DateTime.MinValue) document.Info.ModificationDate = info.Modified;
 			int sectionStart = 0;
 			for (int i = 0; i < pages.Count; i++)
 			{

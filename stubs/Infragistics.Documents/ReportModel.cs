@@ -14,8 +14,20 @@ using Infragistics.Documents.Report.Text;
 namespace Infragistics.Documents.Report
 {
 	public enum FileFormat { PDF }
-	public enum Alignment { Left, Center, Right, Justify, Top, Middle, Bottom }
-	public enum ContentAlignment { Left, Center, Right }
+	public enum Alignment { Left, Center, Right, Justify, Top, Middle, Bottom, Justified = Justify }
+	public enum Layout { Vertical, Horizontal }
+	public enum PageOrientation { Portrait, Landscape }
+
+	public class ContentAlignment
+	{
+		public static readonly ContentAlignment Left = new ContentAlignment(Alignment.Left, Alignment.Top);
+		public static readonly ContentAlignment Center = new ContentAlignment(Alignment.Center, Alignment.Top);
+		public static readonly ContentAlignment Right = new ContentAlignment(Alignment.Right, Alignment.Top);
+		public Alignment Horizontal { get; set; }
+		public Alignment Vertical { get; set; }
+		public ContentAlignment() { Horizontal = Alignment.Left; Vertical = Alignment.Top; }
+		public ContentAlignment(Alignment horizontal, Alignment vertical) { Horizontal = horizontal; Vertical = vertical; }
+	}
 
 	public struct TextAlignment
 	{
@@ -38,13 +50,13 @@ namespace Infragistics.Documents.Report
 	public sealed class RelativeWidth : Width
 	{
 		public float Value { get; private set; }
-		public RelativeWidth(float percent) { Value = percent; }
+		public RelativeWidth(double percent) { Value = (float)percent; }
 		internal override float Resolve(float available) { return available * Value / 100f; }
 	}
 	public sealed class FixedWidth : Width
 	{
 		public float Value { get; private set; }
-		public FixedWidth(float points) { Value = points; }
+		public FixedWidth(double points) { Value = (float)points; }
 		internal override float Resolve(float available) { return Value; }
 	}
 
@@ -57,7 +69,13 @@ namespace Infragistics.Documents.Report
 	public sealed class FixedHeight : Height
 	{
 		public float Value { get; private set; }
-		public FixedHeight(float points) { Value = points; }
+		public FixedHeight(double points) { Value = (float)points; }
+	}
+	/// <summary>A height in percent of the page's content height.</summary>
+	public sealed class RelativeHeight : Height
+	{
+		public float Value { get; private set; }
+		public RelativeHeight(double percent) { Value = (float)percent; }
 	}
 
 	public class PageSize
@@ -71,14 +89,14 @@ namespace Infragistics.Documents.Report
 	{
 		public float Left, Right, Top, Bottom;
 		public Margins() { }
-		public Margins(float left, float right, float top, float bottom) { Left = left; Right = right; Top = top; Bottom = bottom; }
+		public Margins(double left, double right, double top, double bottom) { Left = (float)left; Right = (float)right; Top = (float)top; Bottom = (float)bottom; }
 	}
 
 	public class Paddings
 	{
 		public float Left, Right, Top, Bottom;
 		public Paddings() { }
-		public Paddings(float left, float right, float top, float bottom) { Left = left; Right = right; Top = top; Bottom = bottom; }
+		public Paddings(double left, double right, double top, double bottom) { Left = (float)left; Right = (float)right; Top = (float)top; Bottom = (float)bottom; }
 	}
 
 	public class VerticalMargins
@@ -113,6 +131,19 @@ namespace Infragistics.Documents.Report
 		bool KeepRatio { get; set; }
 		Width Width { get; set; }
 		Height Height { get; set; }
+		Paddings Paddings { get; set; }
+		Margins Margins { get; set; }
+		Background Background { get; set; }
+		Borders Borders { get; set; }
+		float Alpha { get; set; }
+		Color TransparentColor { get; set; }
+	}
+
+	/// <summary>Document properties written to the PDF.</summary>
+	public class ReportInfo
+	{
+		public string Author, Category, Comments, Company, Copyright, Creator, Keywords, Manager, Subject, Title;
+		public DateTime Created, Modified;
 	}
 
 	public interface ICanvas
@@ -125,6 +156,13 @@ namespace Infragistics.Documents.Report
 	{
 		ContentAlignment Alignment { get; set; }
 		bool KeepSolid { get; set; }
+		Layout Layout { get; set; }
+		Width Width { get; set; }
+		Height Height { get; set; }
+		Paddings Paddings { get; set; }
+		Margins Margins { get; set; }
+		Background Background { get; set; }
+		Borders Borders { get; set; }
 		IGap AddGap();
 		IText AddText();
 		IImage AddImage(Image image);
@@ -137,6 +175,9 @@ namespace Infragistics.Documents.Report
 	public class Report
 	{
 		internal readonly List<SectionElement> Sections = new List<SectionElement>();
+		public ReportInfo Info { get; private set; }
+
+		public Report() { Info = new ReportInfo(); }
 
 		public ISection AddSection()
 		{
@@ -175,7 +216,10 @@ namespace Infragistics.Documents.Report.Text
 		Width Width { get; set; }
 		Height Height { get; set; }
 		Paddings Paddings { get; set; }
+		Margins Margins { get; set; }
+		Borders Borders { get; set; }
 		void AddContent(string text);
+		void AddLineBreak();
 	}
 }
 
@@ -216,19 +260,25 @@ namespace Infragistics.Documents.Report.Grid
 	public interface IGridRow
 	{
 		VerticalMargins Margins { get; set; }
+		bool KeepSolid { get; set; }
+		bool KeepWithNext { get; set; }
 		IGridCell AddCell();
 	}
 
 	public interface IGridHeader
 	{
 		bool Repeat { get; set; }
+		Height Height { get; set; }
 		IGridCell AddCell();
 	}
 
 	public interface IGrid
 	{
 		Width Width { get; set; }
+		Height Height { get; set; }
 		Borders Borders { get; set; }
+		Margins Margins { get; set; }
+		Paddings Paddings { get; set; }
 		bool KeepSolid { get; set; }
 		bool Stretch { get; set; }
 		IGridHeader Header { get; }
@@ -258,6 +308,8 @@ namespace Infragistics.Documents.Report.Section
 		float Height { get; set; }
 		bool Repeat { get; set; }
 		IText AddText(float x, float y);
+		IImage AddImage(Image image, float x, float y);
+		IGroup AddGroup(float x, float y);
 	}
 
 	public interface ISectionFooter
@@ -265,6 +317,8 @@ namespace Infragistics.Documents.Report.Section
 		float Height { get; set; }
 		bool Repeat { get; set; }
 		IText AddText(float x, float y);
+		IImage AddImage(Image image, float x, float y);
+		IGroup AddGroup(float x, float y);
 	}
 
 	public interface ISection
@@ -273,6 +327,9 @@ namespace Infragistics.Documents.Report.Section
 		Margins PageMargins { get; set; }
 		Paddings PagePaddings { get; set; }
 		PageNumbering PageNumbering { get; set; }
+		PageOrientation PageOrientation { get; set; }
+		ContentAlignment PageAlignment { get; set; }
+		bool Flip { get; set; }
 		ISectionHeader AddHeader();
 		ISectionFooter AddFooter();
 		IGap AddGap();

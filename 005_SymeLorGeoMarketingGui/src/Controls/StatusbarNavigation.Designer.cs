@@ -7,7 +7,7 @@ using SymeLor.GeoMarketing.Gui.Display;
 using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.RegioControls.Diagrams;
 using SymeLor.GeoMarketing.Shared.Themes;
-using SymeLor.GeoMarketing.Gui.Dialogs;
+using static SymeLor.GeoMarketing.Gui.Dialogs;
 using SymeLor.GeoMarketing.Gui.Controls;
 using SymeLor.GeoMarketing.Gui.UserLicenseReferenceService;
 using System.Xml.Serialization;

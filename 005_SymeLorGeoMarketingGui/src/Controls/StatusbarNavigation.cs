@@ -8,7 +8,7 @@ using Infragistics.Win.UltraWinToolbars;
 using System.Collections.Generic;
 using SymeLor.GeoMarketing.RegioControls.Diagrams;
 using SymeLor.GeoMarketing.Shared.Themes;
-using SymeLor.GeoMarketing.Gui.Dialogs;
+using static SymeLor.GeoMarketing.Gui.Dialogs;
 using SymeLor.GeoMarketing.Gui.Controls;
 using SymeLor.GeoMarketing.Gui.UserLicenseReferenceService;
 using System.Xml.Serialization;

@@ -9,6 +9,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 	using SymeLor.GeoMarketing.Shared;
 
 	using Infragistics.Documents.Reports.Graphics;
+	using Point = System.Drawing.Point;
 	using Infragistics.Documents.Reports.Utils;
 	using Color = System.Drawing.Color;
 

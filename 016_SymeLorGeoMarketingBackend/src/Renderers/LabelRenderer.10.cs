@@ -210,7 +210,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // the host renderer refuses are all left out of this pass.
                         if (record.LabelPositionType !=
                            (byte)LabelPositionType.OnLine &&
-                            (record.Visibility & LabelVisibility.OverlapControl) != 0 &&
+                            (record.Visibility & (byte)LabelVisibility.OverlapControl) != 0 &&
                             hostRenderer.AllowLabel(idx))
                         {
                             Point position =
@@ -230,7 +230,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                                 drawPosition = hostRenderer.GetAnchorPoint(
                                     idx, LabelPositionType.Aligned, position,
-                                    ref outerAlignment, drawManager.SkinItem, geoBox,
+                                    ref outerAlignment, drawManager.SkinItem, proj,
                                     transf, drawManager.ReferencePoint);
 
                                 // For centre-based labels the draw point and the middle point are
@@ -252,7 +252,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                                     idx, LabelPositionType.Free,
                                     AddPoint(record.LabelAnchorPoint, position),
                                     ref outerAlignment, drawManager.SkinItem,
-                                    geoBox, transf, drawManager.ReferencePoint);
+                                    proj, transf, drawManager.ReferencePoint);
 
                                 drawPosition = midPosition = ldc.FromLayoutToClipBoxPixel(drawPosition);
 
@@ -271,7 +271,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                                     idx, LabelPositionType.Free,
                                     AddPoint(record.LabelAnchorPoint, position),
                                     ref outerAlignment, drawManager.SkinItem,
-                                    geoBox, transf, drawManager.ReferencePoint);
+                                    proj, transf, drawManager.ReferencePoint);
 
                                 // With an anchor line the label can lie away from its object, so
                                 // the test box spans both the label point and the object's own
@@ -282,7 +282,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                                 midPosition = ldc.FromLayoutToClipBoxPixel(hostRenderer.GetAnchorPoint(
                                     idx, LabelPositionType.Free,
                                     position, ref outerAlignment, drawManager.SkinItem,
-                                    geoBox, transf, drawManager.ReferencePoint));
+                                    proj, transf, drawManager.ReferencePoint));
 
                                 RECTANGLE testrc = new RECTANGLE(
                                     drawPosition.X,
@@ -664,7 +664,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     continue;
                 }
-                if (record.Visibility != LabelVisibility.Invisible)
+                if (record.Visibility != (byte)LabelVisibility.Invisible)
                 {
                     // catch column events producing letter count
                     // dependent redraw rectangle -> handle event
@@ -886,7 +886,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 long oldSize = _owner.Project.GetBlockSize(_dataOffset);
                 lr._dataOffset = lr._owner.Project.AllocateBlock(
-                    lr._owner.Key.GetIntKey(),
+                    Tools.GetIntKey(lr._owner.Key),
                     oldSize);
 
                 _owner.Project.CopyBlockTo(
@@ -949,7 +949,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 long oldSize = _owner.Project.GetBlockSize(_dataOffset);
                 lr._dataOffset = lr._owner.Project.AllocateBlock(
-                    lr._owner.Key.GetIntKey(), oldSize);
+                    Tools.GetIntKey(lr._owner.Key), oldSize);
 
                 _owner.Project.CopyBlockTo(
                     _dataOffset,

@@ -359,7 +359,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers {
             TestRealloc(false);
 
             RGX_LabelRendererRecord record = new RGX_LabelRendererRecord();
-            CacheManager cache = Backend.CacheManager;
+            SymeLor.GeoMarketing.LowLevelBackend.CacheManager cache = Backend.CacheManager;
             int projID = ((Project)_owner.Project).ID;
 
             for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++) {

@@ -260,11 +260,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 if (format.EntireFont_Valid[iFont] != SettingValidity.ValidForAll)
                 {
                     if (format.FontFamily_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontFamily;
-                    if (format.FontSize_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontSize;
+                    if (format.FontSize_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.Size;
                     if (format.FontStyle_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontStyle;
-                    if (format.FontBackColor_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontBackColor;
-                    if (format.FontForeColor_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontForeColor;
-                    if (format.FontEffect_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontEffect;
+                    if (format.FontBackColor_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.BackColor;
+                    if (format.FontForeColor_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.ForeColor;
+                    if (format.FontEffect_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.Effect;
                 }
             }
             SetFont(objectIndex, format.Fonts, fontFlags, ta);
@@ -282,7 +282,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             // The pen is written only when Valid. A 0 flag, where no OuterAquisition label was
             // merged, also skips it.
-            if (format.Pen_Valid == SettingValidity.ValidForAll) SetPen(objectIndex, format.Pen, PenDescription.UpdateFlags.Everything, ta);
+            if (format.Pen_Valid == SettingValidity.ValidForAll) SetPen(objectIndex, format.Pen, PenDescription.UpdateFlags.All, ta);
         }
     
         /// <summary>

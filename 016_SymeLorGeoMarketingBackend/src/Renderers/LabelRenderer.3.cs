@@ -217,7 +217,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
         public ushort Type
         {
-            get { return (ushort)GeoMarketing.Interfaces.LayerRendererType.Label; }
+            get { return (ushort)BuiltinLayerRendererType.LabelRenderer; }
         }
 
         public void SaveTo(System.IO.BinaryWriter bw, bool saveBlocks, object exportHints)
@@ -510,7 +510,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 
             RGX_LabelRendererRecord lrr = new RGX_LabelRendererRecord();
-            MapCacheManager cache = Backend.CacheManager;
+            SymeLor.GeoMarketing.LowLevelBackend.CacheManager cache = Backend.CacheManager;
 
             IBackendRenderer activeRenderer = _mapLayer.ActiveRenderer;
             // Objects outside the map can still place their label inside it through the label

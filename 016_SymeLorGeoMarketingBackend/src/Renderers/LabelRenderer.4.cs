@@ -106,7 +106,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             drawManager.LayerType = Shared.LayerType.Line;
             RGX_LabelRendererRecord lrr;
 
-            BackendCacheManager cacheManager = Backend.CacheManager;
+            SymeLor.GeoMarketing.LowLevelBackend.CacheManager cacheManager = Backend.CacheManager;
 
             IBackendRenderer activeRenderer = (IBackendRenderer)_mapLayer.ActiveRenderer;
 

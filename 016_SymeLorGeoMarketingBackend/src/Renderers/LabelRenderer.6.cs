@@ -125,10 +125,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					if ((lrr.Visibility & (byte)LabelVisibility.OverlapControl) == 0)
 						continue;
 
-					if (lrr.LabelPositionType != LabelPositionType.OnLine)
+					if (lrr.LabelPositionType != (byte)LabelPositionType.OnLine)
 						continue;
 
-					bool inForcedSet = lrr.Visibility.HasFlag(RGX_Visibility.BY_FORCED_COLLECTION);
+					bool inForcedSet = ((LabelVisibility)lrr.Visibility).HasFlag(LabelVisibility.AlwaysVisible);
 					// Forced and unforced labels are made in separate passes. Each call keeps only
 					// the objects whose forced flag matches the forced argument.
 					if(inForcedSet != forced)

@@ -478,7 +478,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         rec = ReadLRR(i, false);
 
                         // Ignore any invisible and automatically placed labels
-                        if (rec.Visibility == LabelVisibility.Invisible
+                        if (rec.Visibility == (byte)LabelVisibility.Invisible
                             || rec.LabelPositionType == (int)LabelPositionType.Aligned
                             || rec.LabelPositionType == (int)LabelPositionType.OnLine)
                             continue;

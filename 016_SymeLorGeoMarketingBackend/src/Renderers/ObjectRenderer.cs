@@ -700,7 +700,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             foreach (ShadowDescription sd in _shadows) {
                 PointF offs = sd.Offset;                            // deviation in layout measures
-                if (sd.Fixation == SizeFixationType.NonFixed) {  // adjustable measures
+                if (sd.Fixation == SizeFixationType.Geo) {  // adjustable measures
                     // For example, scale factors 4 and 1 give sqrt(4) = 2, so an offset of (3, 4)
                     // becomes (6, 8) with length 10.
                     offs.X *= (float)Math.Sqrt(Math.Abs(transf.XScaleFactor * transf.YScaleFactor));
@@ -746,7 +746,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 PenDescription pen = pd.Clone();
                 pen.NormalizeSize();
                 float sz = pen.Size;                    // size measure in layout/fixed
-                if (pen.Fixation == SizeFixationType.NonFixed) {  // adjustable measures
+                if (pen.Fixation == SizeFixationType.Geo) {  // adjustable measures
                     sz *= (float)Math.Sqrt(Math.Abs(transf.XScaleFactor * transf.YScaleFactor));
                     if (sz < pen.MinSize) {       // size < limit
                         sz = pen.MinSize;   // size = limit
@@ -870,14 +870,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 for (int i = 0; i < _pens.Count; i++) {
                     PenDescription p = _pens[i];
                     if (pensAreLayout) {
-                        if (p.Fixation != SizeFixationType.Fixed) {            // fixed to physical layout size -> adjust
+                        if (p.Fixation != SizeFixationType.Layout) {            // fixed to physical layout size -> adjust
                             ta.SaveObjectMemento(this);
                             p.Size = (float)_mapLayer.Map.GeoToLayout(p.Size);
-                            p.Fixation = SizeFixationType.Fixed;
+                            p.Fixation = SizeFixationType.Layout;
                             _pens[i] = p;
                         }
                     } else {                                                // we need an adjustable description
-                        if (p.Fixation != SizeFixationType.NonFixed) {
+                        if (p.Fixation != SizeFixationType.Geo) {
                             ta.SaveObjectMemento(this);
                             // The min and max sizes are widened to include the current size, so
                             // the later clamp in GetMaxDrawOffset_Pens cannot shrink the converted
@@ -885,7 +885,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             p.MinSize = Math.Min(p.MinSize, p.Size);
                             p.MaxSize = Math.Max(p.MaxSize, p.Size);
                             p.Size = (float)_mapLayer.Map.LayoutToGeo(p.Size) ;
-                            p.Fixation = SizeFixationType.NonFixed;
+                            p.Fixation = SizeFixationType.Geo;
                             _pens[i] = p;
                         }
                     }
@@ -898,17 +898,17 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     ShadowDescription s = _shadows[i];
                     // Shadows follow the symbol flag, not a flag of their own.
                     if (symbolsAreLayout) {
-                        if (s.Fixation != SizeFixationType.Fixed) {            // fixed to physical layout size -> adjust
+                        if (s.Fixation != SizeFixationType.Layout) {            // fixed to physical layout size -> adjust
                             ta.SaveObjectMemento(this);
                             s.Offset = new PointF((float)_mapLayer.Map.GeoToLayout(s.Offset.X), (float)_mapLayer.Map.GeoToLayout(s.Offset.Y));
-                            s.Fixation = SizeFixationType.Fixed;
+                            s.Fixation = SizeFixationType.Layout;
                             _shadows[i] = s;
                         }
                     } else {                                                // we need an adjustable description
-                        if (s.Fixation != SizeFixationType.NonFixed) {
+                        if (s.Fixation != SizeFixationType.Geo) {
                             ta.SaveObjectMemento(this);
                             s.Offset = new PointF((float)_mapLayer.Map.LayoutToGeo(s.Offset.X), (float)_mapLayer.Map.LayoutToGeo(s.Offset.Y));
-                            s.Fixation = SizeFixationType.NonFixed;
+                            s.Fixation = SizeFixationType.Geo;
                             _shadows[i] = s;
                         }
                     }
@@ -920,19 +920,19 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 for (int i = 0; i < _fonts.Count; i++) {
                     FontDescription f = _fonts[i];
                     if (fontsAreLayout) {
-                        if (f.Fixation != SizeFixationType.Fixed) {            // fixed to physical layout size -> adjust
+                        if (f.Fixation != SizeFixationType.Layout) {            // fixed to physical layout size -> adjust
                             ta.SaveObjectMemento(this);
                             f.Size = (float)_mapLayer.Map.GeoToLayout(f.Size);
-                            f.Fixation = SizeFixationType.Fixed;
+                            f.Fixation = SizeFixationType.Layout;
                             _fonts[i] = f;
                         }
                     } else {                                                // we need an adjustable description
-                        if (f.Fixation != SizeFixationType.NonFixed) {
+                        if (f.Fixation != SizeFixationType.Geo) {
                             ta.SaveObjectMemento(this);
                             f.MinSize = Math.Min(f.MinSize, f.Size);
                             f.MaxSize = Math.Max(f.MaxSize, f.Size);
                             f.Size = (float)_mapLayer.Map.LayoutToGeo(f.Size);
-                            f.Fixation = SizeFixationType.NonFixed;
+                            f.Fixation = SizeFixationType.Geo;
                             _fonts[i] = f;
                         }
                     }
@@ -1213,7 +1213,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // centered hot spot of (50, 50), whatever the caller passed. The
                         // SymbolDescription is changed in place as passed.
                         sym.Size = sym.MinSize = sym.MaxSize = 0;
-                        sym.Fixation = SizeFixationType.SymbolFixed;
+                        sym.Fixation = SizeFixationType.Geo;
                         sym.HotSpot = new PointF(50, 50);
                         if (parameters.Length > 2) {
                             SetSymbol(uidx, sym, (SymbolDescription.UpdateFlags)parameters[2], ta);
@@ -1226,7 +1226,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // einzelnes Objekt formatieren? (Index "< 0"?)
                         var symi = (SymbolDescription)parameters[1];
                         symi.Size = symi.MinSize = symi.MaxSize = 0;
-                        symi.Fixation = SizeFixationType.SymbolFixed;
+                        symi.Fixation = SizeFixationType.Geo;
                         symi.HotSpot = new PointF(50, 50);
                         if (parameters.Length > 2) {
                             SetSymbol((int)parameters[0], symi, (SymbolDescription.UpdateFlags)parameters[2], ta);
@@ -1623,7 +1623,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         /// Recurses down to leaf elements and formats each by its unsorted index.
         /// </summary>
         private void SetBrush_Group(GroupElement ge, BrushDescription brush, BrushDescription.UpdateFlags flags, Transaction ta) {
-            foreach (var le in ge.Elements) {
+            foreach (LayoutElement le in ge.Elements) {
                 if (le is GroupElement) {
                     SetBrush_Group((GroupElement)le, brush, flags, ta);     // recursion
                 } else {
@@ -1633,7 +1633,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         }
 
         private void SetPen_Group(GroupElement ge, PenDescription pen, PenDescription.UpdateFlags flags, Transaction ta) {
-            foreach (var le in ge.Elements) {
+            foreach (LayoutElement le in ge.Elements) {
                 if (le is GroupElement) {
                     SetPen_Group((GroupElement)le, pen, flags, ta);     // recursion
                 } else {
@@ -1643,7 +1643,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         }
 
         private void SetShadow_Group(GroupElement ge, ShadowDescription shadow, ShadowDescription.UpdateFlags flags, Transaction ta) {
-            foreach (var le in ge.Elements) {
+            foreach (LayoutElement le in ge.Elements) {
                 if (le is GroupElement) {
                     SetShadow_Group((GroupElement)le, shadow, flags, ta);     // recursion
                 } else {
@@ -1653,7 +1653,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         }
 
         private void SetFont_Group(GroupElement ge, FontDescription font, FontDescription.UpdateFlags flags, Transaction ta) {
-            foreach (var le in ge.Elements) {
+            foreach (LayoutElement le in ge.Elements) {
                 if (le is GroupElement) {
                     SetFont_Group((GroupElement)le, font, flags, ta);     // recursion
                 } else {
@@ -1663,7 +1663,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         }
 
         private void SetSymbol_Group(GroupElement ge, SymbolDescription symbol, SymbolDescription.UpdateFlags flags, Transaction ta) {
-            foreach (var le in ge.Elements) {
+            foreach (LayoutElement le in ge.Elements) {
                 if (le is GroupElement) {
                     SetSymbol_Group((GroupElement)le, symbol, flags, ta);     // recursion
                 } else {
@@ -2243,7 +2243,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     return new SymbolDescription() {
                         Alpha = imel.Alpha,
                         Color = imel.TargetColor,
-                        Fixation = SizeFixationType.SymbolFixed,
+                        Fixation = SizeFixationType.Geo,
                         HotSpot = new PointF(50, 50),
                         Size = 0,
                         MinSize = 0,
@@ -3098,19 +3098,19 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     continue;
                 }
                 var le = _layer.GetElement_Unsorted_Impl(i);
-                if (((int)what & (int)DefaultSaveLoadFlags.AllShadowDefaults) != 0 && le is DrawnLayoutElement) {
+                if (((int)what & (int)DefaultSaveLoadFlags.Shadow) != 0 && le is DrawnLayoutElement) {
                     ((DrawnLayoutElement)le).Shadow = (ShadowDescription)GetParameter("SHADOW_I", i);
                 }
-                if (((int)what & (int)DefaultSaveLoadFlags.AllBrushDefaults) != 0 && le is FilledLayoutElement) {
+                if (((int)what & (int)DefaultSaveLoadFlags.Brushes) != 0 && le is FilledLayoutElement) {
                     ((FilledLayoutElement)le).Brush = (BrushDescription)GetParameter("BRUSH_I", i);
                 }
-                if (((int)what & (int)DefaultSaveLoadFlags.AllPenDefaults) != 0 && le is DrawnLayoutElement) {
+                if (((int)what & (int)DefaultSaveLoadFlags.Pens) != 0 && le is DrawnLayoutElement) {
                     ((DrawnLayoutElement)le).Pen = (PenDescription)GetParameter("PEN_I", i);
                 }
-                if (((int)what & (int)DefaultSaveLoadFlags.AllImageDefaults) != 0 && le is ImageElement) {
+                if (((int)what & (int)DefaultSaveLoadFlags.Symbols) != 0 && le is ImageElement) {
                     ((ImageElement)le).SettingsAsSymbol = (SymbolDescription)GetParameter("IMAGE_I", i);
                 }
-                if (((int)what & (int)DefaultSaveLoadFlags.AllTextDefaults) != 0 && le is TextElement) {
+                if (((int)what & (int)DefaultSaveLoadFlags.Fonts) != 0 && le is TextElement) {
                     ((TextElement)le).Font = (FontDescription)GetParameter("FONT_I", i);
                 }
             }
@@ -3126,19 +3126,19 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     continue;
                 }
                 var le = _layer.GetElement_Unsorted_Impl(i);
-                if (((int)what & (int)DefaultSaveLoadFlags.AllShadowDefaults) != 0 && le is DrawnLayoutElement) {
+                if (((int)what & (int)DefaultSaveLoadFlags.Shadow) != 0 && le is DrawnLayoutElement) {
                     SetParameter("SHADOW_I", i, ((DrawnLayoutElement)le).Shadow);
                 }
-                if (((int)what & (int)DefaultSaveLoadFlags.AllBrushDefaults) != 0 && le is FilledLayoutElement) {
+                if (((int)what & (int)DefaultSaveLoadFlags.Brushes) != 0 && le is FilledLayoutElement) {
                     SetParameter("BRUSH_I", i, ((FilledLayoutElement)le).Brush);
                 }
-                if (((int)what & (int)DefaultSaveLoadFlags.AllPenDefaults) != 0 && le is DrawnLayoutElement) {
+                if (((int)what & (int)DefaultSaveLoadFlags.Pens) != 0 && le is DrawnLayoutElement) {
                     SetParameter("PEN_I", i, ((DrawnLayoutElement)le).Pen);
                 }
-                if (((int)what & (int)DefaultSaveLoadFlags.AllImageDefaults) != 0 && le is ImageElement) {
+                if (((int)what & (int)DefaultSaveLoadFlags.Symbols) != 0 && le is ImageElement) {
                     SetParameter("IMAGE_I", i, ((ImageElement)le).SettingsAsSymbol);
                 }
-                if (((int)what & (int)DefaultSaveLoadFlags.AllTextDefaults) != 0 && le is TextElement) {
+                if (((int)what & (int)DefaultSaveLoadFlags.Fonts) != 0 && le is TextElement) {
                     SetParameter("FONT_I", i, ((TextElement)le).Font);
                 }
             }

@@ -23,6 +23,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 case BuiltinLayerRendererType.IndividualRenderer: return new IndividualRenderer(owner, (BinaryReader)null, -1);
                 case BuiltinLayerRendererType.LabelRenderer: return new LabelRenderer(owner, (BinaryReader)null, -1);
+                case BuiltinLayerRendererType.CategoryRenderer: return new CategoryRenderer(owner, (BinaryReader)null, -1);
                 case BuiltinLayerRendererType.ValueBasedRenderer: return new ValueBasedRenderer(owner, (BinaryReader)null, -1);
                 case BuiltinLayerRendererType.DotDensityRenderer: return new DotDensityRenderer(owner, (BinaryReader)null, -1);
                 case BuiltinLayerRendererType.GridRenderer: return new GridRenderer(owner, (BinaryReader)null, -1);
@@ -43,6 +44,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 case BuiltinLayerRendererType.IndividualRenderer: return new IndividualRenderer(owner, (BinaryReader)null, -1);
                 case BuiltinLayerRendererType.LabelRenderer: return new LabelRenderer(owner, (BinaryReader)null, -1);
+                case BuiltinLayerRendererType.CategoryRenderer: return new CategoryRenderer(owner, (BinaryReader)null, -1, null);
                 case BuiltinLayerRendererType.ValueBasedRenderer: return new ValueBasedRenderer(owner, (BinaryReader)null, -1, null);
                 case BuiltinLayerRendererType.DotDensityRenderer: return new DotDensityRenderer(owner, (BinaryReader)null, -1, null);
                 case BuiltinLayerRendererType.GridRenderer: return new GridRenderer(owner, (BinaryReader)null, -1, null);
@@ -70,6 +72,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 case BuiltinLayerRendererType.NoRenderer: return Skip(br, size);
                 case BuiltinLayerRendererType.IndividualRenderer: return new IndividualRenderer(owner, br, offset);
                 case BuiltinLayerRendererType.LabelRenderer: return new LabelRenderer(owner, br, offset);
+                case BuiltinLayerRendererType.CategoryRenderer: return new CategoryRenderer(owner, br, offset);
                 case BuiltinLayerRendererType.ValueBasedRenderer: return new ValueBasedRenderer(owner, br, offset);
                 case BuiltinLayerRendererType.DotDensityRenderer: return new DotDensityRenderer(owner, br, offset);
                 case BuiltinLayerRendererType.GridRenderer: return new GridRenderer(owner, br, offset);
@@ -100,6 +103,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 case BuiltinLayerRendererType.NoRenderer: return Skip(br, size);
                 case BuiltinLayerRendererType.IndividualRenderer: return new IndividualRenderer(owner, br, offset);
                 case BuiltinLayerRendererType.LabelRenderer: return new LabelRenderer(owner, br, offset);
+                case BuiltinLayerRendererType.CategoryRenderer: return new CategoryRenderer(owner, br, offset, legendSettings);
                 case BuiltinLayerRendererType.ValueBasedRenderer: return new ValueBasedRenderer(owner, br, offset, legendSettings);
                 case BuiltinLayerRendererType.DotDensityRenderer: return new DotDensityRenderer(owner, br, offset, legendSettings);
                 case BuiltinLayerRendererType.GridRenderer: return new GridRenderer(owner, br, offset, legendSettings);
@@ -131,6 +135,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 case "individualRenderer": return new IndividualRenderer(owner, element);
                 case "labelRenderer": return new LabelRenderer(owner, element);
+                case "categoryRenderer": return new CategoryRenderer(owner, element);
                 case "valueBasedRenderer": return new ValueBasedRenderer(owner, element);
                 case "dotDensityRenderer": return new DotDensityRenderer(owner, element);
                 case "gridRenderer": return new GridRenderer(owner, element);
@@ -151,6 +156,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 case "individualRenderer": return new IndividualRenderer(owner, element);
                 case "labelRenderer": return new LabelRenderer(owner, element);
+                case "categoryRenderer": return new CategoryRenderer(owner, element);
                 case "valueBasedRenderer": return new ValueBasedRenderer(owner, element);
                 case "dotDensityRenderer": return new DotDensityRenderer(owner, element);
                 case "gridRenderer": return new GridRenderer(owner, element);

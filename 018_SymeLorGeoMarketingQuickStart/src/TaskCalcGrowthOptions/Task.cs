@@ -10,6 +10,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
     using System.Drawing;
     using System.IO;
     using System.Windows.Forms;
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
     internal class Task : IReportCreator
     {

@@ -13,6 +13,7 @@ using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui.ReportPresenter;
 using SymeLor.GeoMarketing.RegioControls;
+using MapBookmark = SymeLor.GeoMarketing.Api.MapBookmark;
 using Infragistics.Win.UltraWinChart;
 using Infragistics.UltraChart.Core.Layers;
 using Infragistics.UltraChart.Core.Primitives;
@@ -22,6 +23,9 @@ using Infragistics.UltraChart.Shared.Styles;
 using Infragistics.UltraChart.Shared.Settings;
 using Infragistics.UltraChart.Resources.Presenters;
 using Infragistics.UltraChart.Shared.GraphicsCore;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using LayoutDisplayContext = SymeLor.GeoMarketing.Shared.LayoutDisplayContext;
+using ChartType = Infragistics.UltraChart.Shared.Styles.ChartType;
 
 namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
     internal partial class Task : IReportCreator {

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Api.Geocoding;
-using FarPoint.Win.Spread;
 using Infragistics.Win.Misc;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui;

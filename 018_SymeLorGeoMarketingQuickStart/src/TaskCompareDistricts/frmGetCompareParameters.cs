@@ -2,10 +2,10 @@ using System;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Api.Geocoding;
-using FarPoint.Win.Spread;
 using Infragistics.Win.Misc;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 
 

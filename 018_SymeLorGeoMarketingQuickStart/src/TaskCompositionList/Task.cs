@@ -11,6 +11,8 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Gui.ReportPresenter;
 using SymeLor.GeoMarketing.Reporting;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using LayoutDisplayContext = SymeLor.GeoMarketing.Shared.LayoutDisplayContext;
 
 namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
 {
@@ -389,8 +391,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                                     {
                                         switch (baseLayerColumns[column].Type)
                                         {
-                                            case LayerColumnType.Numeric:
-                                            case LayerColumnType.DrillDown:
+                                            case LayerColumnType.Integer:
+                                            case LayerColumnType.FloatingPoint:
                                                 object val = baseLayer.GetValue(objectIndex, baseLayerColumnIndices[column]);
                                                 // DBNull values are skipped, so they add nothing to
                                                 // the sum but are still counted in the object total
@@ -405,8 +407,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                                 {
                                     switch (baseLayerColumns[column].Type)
                                     {
-                                        case LayerColumnType.Numeric:
-                                        case LayerColumnType.DrillDown:
+                                        case LayerColumnType.Integer:
+                                        case LayerColumnType.FloatingPoint:
                                             if (baseLayerColumns[column].ShowSeparator)
                                                 sumLine[column] = String.Format("{0:n" + baseLayerColumns[column].DecimalPlaces + "}", sums[column]);
                                             else
@@ -460,6 +462,64 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
         /// Adds one group to the PDF container: the zone caption, a bitmap of the zone and its base
         /// objects, and one or more tables of the base objects.
         /// </summary>
+        /// <summary>
+        /// Renders the PDF into _pdfReportStream: the overview map of all zones first, then, after a
+        /// page break, one group per zone with its map and its table of base objects.
+        /// </summary>
+        private void createPdfReport(Layer baseLayer, Layer zonesLayer, int[][] zoneToBases)
+        {
+            int resolution = QuickStartManager.RegioApplication.Settings.GetReportSettings().BitmapsResolution;
+            Progress progress = new Progress(PROGRESS_ID_CREATE_REPORT, 0, zoneToBases.Length, 0, true);
+            progress.UseText = true;
+            progress.Text = QuickStartTools.GetLocalString("Task_CompositionList_Progress_CreateReport");
+            progress.Value = 0;
+            QuickStartManager.RegioApplication.Raise_ProgressStart(progress);
+
+            try
+            {
+                using (ReportContainer container = ReportManager.Instance.CreateReport(QuickStartManager.RegioApplication))
+                {
+                    container.CreateNewSection(210f, 297f);
+                    container.AddSymeLorHeader("", null);
+                    container.AddFooter();
+                    container.AddHeading2(QuickStartTools.GetLocalString("Task_CompositionList_CompositionList"));
+                    container.AddGap(5f);
+                    container.AddHeading3(QuickStartTools.GetLocalString("Task_CompositionList_OverviewMap"));
+                    formatLayoutForBookmarks(0, true);
+                    drawMap(_reportLayout, resolution, container, container.GetSectionWidth(), String.Empty);
+
+                    // The map holds the base layer and the zones layer; the zone pages address
+                    // them by their positions on the map.
+                    int zonesLayerIndex = -1, baseLayerIndex = -1;
+                    foreach (MapLayer mapLayer in _reportLayout.AllMaps[0].MapLayers)
+                    {
+                        if (mapLayer.Layer.Key.Equals(zonesLayer.Key))
+                            zonesLayerIndex = mapLayer.Index;
+                        else if (mapLayer.Layer.Key.Equals(baseLayer.Key))
+                            baseLayerIndex = mapLayer.Index;
+                    }
+
+                    container.AddPageBreak();
+                    container.AddHeading2(QuickStartTools.GetLocalString("Task_CompositionList_SingleZone"));
+                    for (int zone = 0; zone < zoneToBases.Length; zone++)
+                    {
+                        if (progress.Cancelled)
+                            throw new TransactionCancelledException();
+                        formatLayoutForBookmarks(zone + 1, false);
+                        createZoneMapAndTable(baseLayer, zonesLayer, zoneToBases, container, resolution, zonesLayerIndex, baseLayerIndex, zone);
+                        progress.Value++;
+                        QuickStartManager.RegioApplication.Raise_ProgressStep(progress);
+                    }
+
+                    container.RenderReport(_pdfReportStream);
+                }
+            }
+            finally
+            {
+                QuickStartManager.RegioApplication.Raise_ProgressReset(progress);
+            }
+        }
+
         private void createZoneMapAndTable(Layer baseLayer, Layer zonesLayer, int[][] zoneToBases, ReportContainer container, int resolution, int zonesLayerIndex, int baseLayerIndex, int zone)
         {
             string caption = zonesLayer.GetFormattedValue(_zoneIndices[zone], zonesLayer.IdColumn.Index);
@@ -496,11 +556,11 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                 f.Size = 14f;
                 f.FontFamily = "Arial";
                 f.Style = FontStyle.Bold;
-                f.Effect = RegioFontEffect.Outline;
+                f.Effect = RegioFontEffect.Halo;
                 f.ForeColor = Color.Black;
                 f.BackColor = Color.White;
 
-                selectedObjectLayer.SetLabelFont(objectKeyArray[0][0], f, AttributeUpdateType.LayerPermanent);
+                selectedObjectLayer.SetLabelFont(objectKeyArray[0][0], f, AttributeUpdateType.All);
                 selectedObjectLayer.SetLabelsVisible(objectKeyArray[0][0], true);
                 selectedObjectLayer.LabelVisibilityRange = new VisibilityRange(0f, float.MaxValue);
 
@@ -510,7 +570,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                 selectedObjectLayer.Presentations.Individual.SetBrush(objectKeyArray[0][0], new RgBrush(Color.FromArgb(150, reportSettings.ChartColor1)));
                 RgPen pen = new RgPen(Color.FromArgb(128, 0, 0, 0));
                 pen.Size = 0.5f;
-                selectedObjectLayer.Presentations.Individual.SetPen(objectKeyArray[0][0], pen, AttributeUpdateType.LayerPermanent);
+                selectedObjectLayer.Presentations.Individual.SetPen(objectKeyArray[0][0], pen, AttributeUpdateType.All);
 
                 baseMapLayer.LabelVisibilityRange = new VisibilityRange(0f, 0f);
                 RgFont f1 = new RgFont();
@@ -527,7 +587,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                     baseLayer.SelectObjectByKey(objectKeyArray[1][i], true);
                 }
 
-                baseMapLayer.SetLabelFont(-2, f1, AttributeUpdateType.LayerPermanent);
+                baseMapLayer.SetLabelFont(-2, f1, AttributeUpdateType.All);
                 baseMapLayer.SetLabelVisibility(-2, LabelVisibility.OnlySelectedObjects);
 
                 if (baseLayer.Type == LayerType.Polygon)
@@ -536,7 +596,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                     pen1.Size = 0.1f;
                     RgBrush brush = new RgBrush(Color.FromArgb(255, 240, 240, 240));
                     baseMapLayer.Presentations.Individual.SetBrush(-2, brush);
-                    baseMapLayer.Presentations.Individual.SetPen(-2, pen1, AttributeUpdateType.LayerPermanent);
+                    baseMapLayer.Presentations.Individual.SetPen(-2, pen1, AttributeUpdateType.All);
                 }
                 else
                 {
@@ -544,7 +604,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                     symbol.Size = 1f;
                     symbol.Color = Color.FromArgb(255, 240, 240, 240);
 
-                    baseMapLayer.Presentations.Individual.SetSymbol(-2, symbol, AttributeUpdateType.LayerPermanent);
+                    baseMapLayer.Presentations.Individual.SetSymbol(-2, symbol, AttributeUpdateType.All);
                 }
 
                 // The map is rendered while the styling is still in effect. Everything is reverted
@@ -639,8 +699,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                             cells[column] = baseLayer.GetFormattedValue(objectIndex, colIndices[column]);
                             switch (baseLayer.Columns[colIndices[column]].Type)
                             {
-                                case LayerColumnType.Numeric:
-                                case LayerColumnType.DrillDown:
+                                case LayerColumnType.Integer:
+                                case LayerColumnType.FloatingPoint:
                                     object val = baseLayer.GetValue(objectIndex, colIndices[column]);
                                     if (val != DBNull.Value) sums[column] += Convert.ToDecimal(val);
                                     break;
@@ -657,8 +717,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                         {
                             switch (baseLayer.Columns[colIndices[column]].Type)
                             {
-                                case LayerColumnType.Numeric:
-                                case LayerColumnType.DrillDown:
+                                case LayerColumnType.Integer:
+                                case LayerColumnType.FloatingPoint:
                                     if (baseLayer.Columns[colIndices[column]].ShowSeparator)
                                         cells[column] = String.Format("{0:n" + baseLayer.Columns[colIndices[column]].DecimalPlaces + "}", sums[column]);
                                     else
@@ -756,7 +816,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                     {
                         RgPen pen = new RgPen(Color.FromArgb(255, 146, 133, 128));
                         pen.Size = 0.1f;
-                        baseMapLayer.Presentations.Individual.SetPen(-3, pen, AttributeUpdateType.LayerPermanent);
+                        baseMapLayer.Presentations.Individual.SetPen(-3, pen, AttributeUpdateType.All);
                         baseMapLayer.Presentations.Individual.SetBrush(-3, new RgBrush(Color.Transparent));
                         baseMapLayer.HasConstantPens = true;
                         baseMapLayer.SetLabelVisibility(-3, LabelVisibility.OnlySelectedObjects);
@@ -766,7 +826,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                         RgSymbol symbol = RgSymbol.CreateDefault();
                         symbol.Size = 0.5f;
                         symbol.Color = Color.FromArgb(255, 146, 133, 128);
-                        baseMapLayer.Presentations.Individual.SetSymbol(-3, symbol, AttributeUpdateType.LayerPermanent);
+                        baseMapLayer.Presentations.Individual.SetSymbol(-3, symbol, AttributeUpdateType.All);
                         baseMapLayer.HasConstantSymbols = true;
                         baseMapLayer.SetLabelVisibility(-3, LabelVisibility.DynamicFirstPointsOrAllSelected);
                     }
@@ -774,7 +834,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                     RgPen zonePen = new RgPen(Color.FromArgb(128, 0, 0, 0));
                     zonePen[0].DashStyle = PenDashStyle.Dash;
                     zonePen.Size = 0.1f;
-                    zonesMapLayer.Presentations.Individual.SetPen(-3, zonePen, AttributeUpdateType.LayerPermanent);
+                    zonesMapLayer.Presentations.Individual.SetPen(-3, zonePen, AttributeUpdateType.All);
                     ReportSettings reportSettings = GuiComponentAccessor.Instance.RegioApplication.Settings.GetReportSettings();
                     RgBrush brush = new RgBrush(Color.FromArgb(50, reportSettings.ChartColor1));
                     // Only the chosen zones get the tinted fill, at alpha 50. All other zones are
@@ -1170,7 +1230,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                             {
                                 // Unboxing with (double) requires the stored value to be a double.
                                 // Any other boxed type throws InvalidCastException.
-                                case LayerColumnType.DrillDown:
+                                case LayerColumnType.FloatingPoint:
                                     object value = baseLayer.GetValue(baseLayer.GetObjectIndex(zoneToBases[zone][i]), baseLayerColumns[column].Index);
                                     // A DBNull value writes a cell with no Data element, so the
                                     // row still keeps one cell per column.
@@ -1187,7 +1247,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                                     break;
                                 // Unboxing with (int) requires the stored value to be an int. Any
                                 // other boxed type throws InvalidCastException.
-                                case LayerColumnType.Numeric:
+                                case LayerColumnType.Integer:
                                     object valueStr = baseLayer.GetValue(baseLayer.GetObjectIndex(zoneToBases[zone][i]), baseLayerColumns[column].Index);
                                     if (valueStr != DBNull.Value)
                                     {
@@ -1228,8 +1288,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                         {
                             switch (baseLayerColumns[column].Type)
                             {
-                                case LayerColumnType.DrillDown:
-                                case LayerColumnType.Numeric:
+                                case LayerColumnType.FloatingPoint:
+                                case LayerColumnType.Integer:
                                     // The sum is rounded to the column's decimal places. For
                                     // example, 12.345 with 2 places becomes 12.34 or 12.35,
                                     // following Math.Round's default midpoint rule.

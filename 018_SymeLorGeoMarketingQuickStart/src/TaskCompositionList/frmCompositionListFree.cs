@@ -8,6 +8,7 @@ using Infragistics.Win.Misc;
 
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
 {
@@ -101,9 +102,9 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
 
             for (int i = 0; i < project.Layers.Count; i++)
             {
-                if (project.Layers[i].Type == LayerType.PolygonData || project.Layers[i].Type == LayerType.PointData)
+                if (project.Layers[i].Type == LayerType.Polygon || project.Layers[i].Type == LayerType.Point)
                 {
-                    if (project.Layers[i].Type == LayerType.PolygonData)
+                    if (project.Layers[i].Type == LayerType.Polygon)
                     {
                         cmbZones.Items.Add(project.Layers[i]);
                     }

@@ -11,6 +11,8 @@ using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Gui.ReportPresenter;
 using SymeLor.GeoMarketing.Reporting;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
     /// <summary>

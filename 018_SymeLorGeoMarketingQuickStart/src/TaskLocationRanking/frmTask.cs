@@ -8,6 +8,8 @@ using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Api.Routing;
 using SymeLor.GeoMarketing.Gui;
+using SymeLor.GeoMarketing.Gui.TaskLocationRanking;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 
 namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking

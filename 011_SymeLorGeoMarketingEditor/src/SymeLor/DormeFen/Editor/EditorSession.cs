@@ -39,7 +39,7 @@ namespace SymeLor.GeoMarketing.Editor
         t.ClearOwner(); //Enables it to call map-functions without throwing a NotOwnerOfLockException
         Map m = (Map) map;
         //Create virtual layout for editing; the map in the editor stands for the map in the layout
-        this._virtualLayout = (Layout) ((Project)map.Layout.Project).CreateVirtualLayout(map.Rectangle.SizeL);
+        this._virtualLayout = (Layout) ((Project)map.Layout.Project).CreateVirtualLayout(map.Rectangle.SizeL, 0, 0);
         // The editor map covers the whole virtual layout, whose size comes from the source map's
         // rectangle. Top is the layout height and bottom is 0.
         this._editorMap = (Map) this._virtualLayout.AddMap(new RECTANGLE(0, this._virtualLayout.Size.Height, this._virtualLayout.Size.Width, 0));
@@ -99,7 +99,7 @@ namespace SymeLor.GeoMarketing.Editor
       // layout is used.
       Size size = new Size(10000, 10000);
 
-      this._virtualLayout = (Layout)((Project)project).CreateVirtualLayout(size);
+      this._virtualLayout = (Layout)((Project)project).CreateVirtualLayout(size, 0, 0);
       this._editorMap = (Map)this._virtualLayout.AddMap(new RECTANGLE(0, size.Height, size.Width, 0));
 
       //Don't draw the layout frame (=> else the children would have different size and possible complications with transformations)
@@ -144,7 +144,7 @@ namespace SymeLor.GeoMarketing.Editor
               RubbersheetingAnchor ra = anchors[i];
               // Anchors are in geographic coordinates: they are projected, transformed into layout
               // space and then converted to clip box pixels, in that order.
-              Point p = dm.Projection.Project(ra.GeoAnchor);
+              PointF p = dm.Projection.Project(ra.GeoAnchor);
               p = dm.Transformation.ApplyForward(p);
               Point anchorpos = dm.LDC.FromLayoutToClipBoxPixel(p);
 
@@ -174,7 +174,7 @@ namespace SymeLor.GeoMarketing.Editor
       LayoutElementChangeTypes types = (LayoutElementChangeTypes)changes;
       // Trackers are only pruned when the layer composition changed; other change types leave them
       // untouched.
-      if ((types & LayoutElementChangeTypes.NewComposition) != 0)
+      if ((types & LayoutElementChangeTypes.MapLayersChanged) != 0)
       {
 
         // Used as a set of the layer keys still present in the editor map; the bool value carries
@@ -306,7 +306,7 @@ namespace SymeLor.GeoMarketing.Editor
       Layer wl = this.WorkLayer;
       if (wl == null) return;
       // Vertex selection only applies to line and polygon layers; any other type is ignored.
-      if (wl.Type != LayerType.LINE && wl.Type != LayerType.POLYGON) return;
+      if (wl.Type != LayerType.Line && wl.Type != LayerType.Polygon) return;
       
       // The bounding box only narrows the candidates. A vertex matches an object only on exact
       // Point equality with one of its coordinates.
@@ -330,7 +330,7 @@ namespace SymeLor.GeoMarketing.Editor
       UserLayerView ulv = wl.CurrentUserView as UserLayerView;
       switch (autoSelectionMode)
       {
-        case ObjectAutoSelectionMode.SelectObjectsContainingVertexIfAlreadySelected:
+        case ObjectAutoSelectionMode.DontChange:
           #region code
           foreach (Point p in vertices)
           {
@@ -366,7 +366,7 @@ namespace SymeLor.GeoMarketing.Editor
         theend_1:
           break;
         #endregion
-        case ObjectAutoSelectionMode.SelectObjectsContainingVertexIfNothingIsSelected:
+        case ObjectAutoSelectionMode.AllIfNone:
           #region code
           foreach (Point p in vertices)
           {
@@ -431,7 +431,7 @@ namespace SymeLor.GeoMarketing.Editor
 
           break;
         #endregion
-        case ObjectAutoSelectionMode.SelectObjectsContainingVertex:
+        case ObjectAutoSelectionMode.SelectAll:
           #region code
           foreach (Point p in vertices)
           {
@@ -478,7 +478,7 @@ namespace SymeLor.GeoMarketing.Editor
     {
       Layer wl = this.WorkLayer;
       if (wl == null) return;
-      if (wl.Type != LayerType.LINE && wl.Type != LayerType.POLYGON) return;
+      if (wl.Type != LayerType.Line && wl.Type != LayerType.Polygon) return;
 
       Transformation t = this._editorMap.Transformation;
       IProjection p = this._editorMap.Projection;
@@ -506,7 +506,7 @@ namespace SymeLor.GeoMarketing.Editor
       UserLayerView ulv = wl.CurrentUserView as UserLayerView;
       switch (autoSelectionMode)
       {
-        case ObjectAutoSelectionMode.SelectObjectsContainingVertexIfAlreadySelected:
+        case ObjectAutoSelectionMode.DontChange:
           #region code
           foreach (int ii in indicesInLayer)
           {
@@ -536,7 +536,7 @@ namespace SymeLor.GeoMarketing.Editor
           }
           break;
         #endregion
-        case ObjectAutoSelectionMode.SelectObjectsContainingVertexIfNothingIsSelected:
+        case ObjectAutoSelectionMode.AllIfNone:
           #region code
           // Collects vertices of unselected objects. They are only added if no selected object had
           // a vertex inside the rectangle.
@@ -592,7 +592,7 @@ namespace SymeLor.GeoMarketing.Editor
           }
           break;
         #endregion
-        case ObjectAutoSelectionMode.SelectObjectsContainingVertex:
+        case ObjectAutoSelectionMode.SelectAll:
           #region code
           foreach (int ii in indicesInLayer)
           {
@@ -629,7 +629,7 @@ namespace SymeLor.GeoMarketing.Editor
     {
       Layer wl = this.WorkLayer;
       if (wl == null) return;
-      if (wl.Type != LayerType.LINE && wl.Type != LayerType.POLYGON) return;
+      if (wl.Type != LayerType.Line && wl.Type != LayerType.Polygon) return;
       // If no vertex of the work layer was ever selected, there is nothing to remove.
       if (!this._selectedVertices.ContainsKey(wl.Key)) return;
       this._selectedVertices[wl.Key].Remove(vertex);
@@ -777,7 +777,7 @@ namespace SymeLor.GeoMarketing.Editor
         RECTANGLE pixelRect;
         //Here it doesn't matter, but this is only to achive generic functionality of this method
         //(e.g. because we need that it only snaps to vertices and not in-between)
-        if (layer.Type == LayerType.POLYGON)
+        if (layer.Type == LayerType.Polygon)
         {
           // Polygons are hit-tested with a zero-size rectangle at the click. Lines widen it by the
           // snap distance: a click at (100,50) with distance 5 gives (95,45)-(105,55).
@@ -808,12 +808,12 @@ namespace SymeLor.GeoMarketing.Editor
         switch (layer.Type)
         {
           //"is smaller" means below in the data tables; the higher the number the "higher" is the object.
-          case LayerType.POLYGON:
+          case LayerType.Polygon:
             // A null MapLayer disables the visibility check, so all objects of the layer are
             // searched.
             result = this.GetPolygonObjectAt(geoClickPosition, snapBoundingBox, layer, onlyVisibleObjects ? ml : null, ulv);
             break;
-          case LayerType.LINE:
+          case LayerType.Line:
             result = this.GetLineObjectAt(new PointF((float)pixelClickPosition.X, (float)pixelClickPosition.Y), snapBoundingBox,
               new RectF(pixelRect), ldc, t1, p, layer, onlyVisibleObjects ? ml : null, ulv, maxPixelSnapDistance);            
             break;

@@ -200,7 +200,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					break;
 				case BrushType.Gradient:
-				case BrushType.Hatch:
+				case BrushType.Pattern:
 					// Two-color brushes count as covering when the summed alphas exceed 255, for
 					// example 200 + 100.
 					if (descr.Foreground.A + descr.Background.A > 255)
@@ -208,7 +208,7 @@ namespace SymeLor.GeoMarketing.Backend
 						useInversePen = true; 
 					}
 					break;
-				case BrushType.Picture:
+				case BrushType.Texture:
 					// A picture is always treated as covering the box.
 					useInversePen = true; 
 					break;

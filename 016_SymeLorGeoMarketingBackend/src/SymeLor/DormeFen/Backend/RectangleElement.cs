@@ -401,19 +401,19 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			bool drawFrame = false;
 			// A selection frame is drawn only for fills opaque enough to hide the usual marker.
-			// Solid needs foreground alpha above 127. Cross-hatch and horizontal gradient need the
-			// two alphas to sum past 255, for example 128 + 128. Hatch always draws one, and other
+			// Solid needs foreground alpha above 127. Pattern and texture need the
+			// two alphas to sum past 255, for example 128 + 128. Gradient always draws one, and other
 			// brush types never do.
 			switch (_brush.Type)
 			{
 				case BrushType.Solid:
 					if (_brush.Foreground.A > 127) drawFrame = true;
 					break;
-				case BrushType.CrossHatch:
-				case BrushType.GradientHorizontal:
+				case BrushType.Pattern:
+				case BrushType.Texture:
 					if (_brush.Foreground.A + _brush.Background.A > 255) drawFrame = true;
 					break;
-				case BrushType.Hatch:
+				case BrushType.Gradient:
 					drawFrame = true;
 					break;
 			}
