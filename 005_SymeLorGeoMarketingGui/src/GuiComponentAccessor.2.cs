@@ -16,6 +16,7 @@ using SymeLor.GeoMarketing.Reporting;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui.MapControl;
+using LayoutDisplayContext = SymeLor.GeoMarketing.Api.LayoutDisplayContext;
 
 namespace SymeLor.GeoMarketing.Gui
 {

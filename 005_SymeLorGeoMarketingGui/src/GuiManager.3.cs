@@ -15,6 +15,7 @@ using static SymeLor.GeoMarketing.Api.Gui;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Reporting;
+using LayoutDisplayContext = SymeLor.GeoMarketing.Api.LayoutDisplayContext;
 
 namespace SymeLor.GeoMarketing.Gui
 {

@@ -480,6 +480,10 @@ namespace SymeLor.GeoMarketing.Gui
         {
             return _DockManager.ControlPanes.Exists(CreateCombinedKey(ownerGuid, key));
         }
+        public bool DockableControlExists(IDockableControl DockControl)
+        {
+            return _DockManager.ControlPanes.Exists(((DockableControl)DockControl).InternalKey);
+        }
         //---------zum Schutz vor mehrmaligem Plugin laden end-----------
 
         #region SetDockAreaPaneSize

@@ -21,5 +21,23 @@ namespace SymeLor.GeoMarketing.QuickStart {
         public void CloseReports(QS_CloseReportsParams crParams) {
             QuickStartManager.CloseReports(crParams);
         }
+
+        // The ribbon tools FileReplaceLayer, ReportCompositionList, ReportLocationRanking and
+        // ReportGrowthOptions hand on to these, as CreateDefaultMap does.
+        public void ExecTask_ReplaceProjectLayer() {
+            QuickStartManager.ExecTask_ReplaceProjectLayer();
+        }
+
+        public void ExecTask_CompositionList() {
+            QuickStartManager.ExecTask_CompositionList();
+        }
+
+        public void ExecTask_LocationRanking() {
+            QuickStartManager.ExecTask_LocationRanking();
+        }
+
+        public void ExecTask_CalcGrowthOptions() {
+            QuickStartManager.ExecTask_CalcGrowthOptions();
+        }
     }
 }

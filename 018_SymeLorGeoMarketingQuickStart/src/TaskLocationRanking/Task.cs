@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
         private List<Column> _zoneReportDataColumns = null;	// zone texts for report columns
         private MapBookmark[] _zoneBookmarks = null;		// one bookmark per zone
 
-        private TaskParams _taskParams = null;
+        private TaskParams _taskParams;
 
         #endregion
 
@@ -166,15 +166,15 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
             string zoneBoundsColumnSuffix_Min = QuickStartTools.GetLocalString("Task_LocationRanking_ZoneBoundsColumnSuffix_Min");
             string zoneBoundsColumnSuffix_Km = QuickStartTools.GetLocalString("Task_LocationRanking_ZoneBoundsColumnSuffix_Km");
 
-            _zoneBoundsColumn = _zoneLayer.InsertColumn(zoneColumnName, LayerColumnType.Real, -1, 0);
-            if(_taskParams.ZoneCalcMode == IsochronCalcMode.Duration)
+            _zoneBoundsColumn = _zoneLayer.InsertColumn(zoneColumnName, LayerColumnType.FloatingPoint, -1, 0);
+            if(_taskParams.ZoneCalcMode == IsochronCalcMode.Minutes)
                 _zoneBoundsColumn.Suffix = zoneBoundsColumnSuffix_Min;
-            else if(_taskParams.ZoneCalcMode == IsochronCalcMode.Length)
+            else if(_taskParams.ZoneCalcMode == IsochronCalcMode.Kilometers)
                 _zoneBoundsColumn.Suffix = zoneBoundsColumnSuffix_Km;
 
             // A text column of width 20 holds the formatted location id. It is the only link from
             // a zone back to its location, used in filtering, labels and report rows.
-            _zoneLocationColumn = _zoneLayer.InsertColumn(zoneMarketDataColumnName, LayerColumnType.Text, -1, 20);
+            _zoneLocationColumn = _zoneLayer.InsertColumn(zoneMarketDataColumnName, LayerColumnType.String, -1, 20);
 
             int locationIdColIdx = _taskParams.LocationLayer.IdColumn.Index;
             RgBrush zoneBrush = TaskLocationRankingSettings.ZoneBrush;
@@ -186,7 +186,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
             zCP.RoutingProviders = _taskParams.RoutingProviders;						// routing provider(s) to calculate zones
             zCP.IsochronCalcMode = _taskParams.ZoneCalcMode;							// calculate zone using geo or time distances, determined by user input
             zCP.IsochronOverlapMode = _taskParams.ZoneOverlapMode;						// calculate zone using various overlapping modes, depends on user input
-            zCP.IsochronDirection = IsochronDirection.Out;
+            zCP.IsochronDirection = IsochronDirection.FromCenter;
             zCP.SpeedProfile = _taskParams.SpeedProfile;								// varying speed profiles for acessibility values
             zCP.MakeCompact = _taskParams.MakeZonesCompact;								// zone smoothing is used (takes time, but results in better visualizations)
             zCP.Smoothing = _taskParams.ZoneSmoothingFactor;							// strength of zone smoothing
@@ -244,7 +244,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
             // types get neither.
             if(_taskParams.MarketDataColumn.Layer.Type == LayerType.Point) {
                 _zoneMarketDataColumn = _zoneLayer.InsertColumn(_taskParams.MarketDataColumn.Name, _taskParams.MarketDataColumn.Type, -1, 0);
-                if(_zoneMarketDataColumn.Type == LayerColumnType.Real) // following params depend on column type
+                if(_zoneMarketDataColumn.Type == LayerColumnType.FloatingPoint) // following params depend on column type
                     _zoneMarketDataColumn.DecimalPlaces = _taskParams.MarketDataColumn.DecimalPlaces;
                 _zoneMarketDataColumn.Prefix = _taskParams.MarketDataColumn.Prefix;
                 _zoneMarketDataColumn.Suffix = _taskParams.MarketDataColumn.Suffix;
@@ -261,7 +261,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
             foreach(Column columnForReport in _taskParams.LinkedColumnsInReport) {
                 if(columnForReport.Layer.Type == LayerType.Point) {
                     Column copiedColumn = _zoneLayer.InsertColumn(columnForReport.Name, columnForReport.Type, -1, 0);
-                    if(copiedColumn.Type == LayerColumnType.Real) // following params depend on column type
+                    if(copiedColumn.Type == LayerColumnType.FloatingPoint) // following params depend on column type
                         copiedColumn.DecimalPlaces = columnForReport.DecimalPlaces;
                     copiedColumn.LinkToSourceColumn(columnForReport);
                     _zoneReportDataColumns.Add(copiedColumn);
@@ -300,7 +300,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
             // fill column with market data values from polygon layer
             if(marketDataSourceColumn != null) {
                 _zoneMarketDataColumn = _zoneLayer.InsertColumn(marketDataSourceColumn.Name, marketDataSourceColumn.Type, -1, 0);
-                if(_zoneMarketDataColumn.Type == LayerColumnType.Real) // following params depend on column type
+                if(_zoneMarketDataColumn.Type == LayerColumnType.FloatingPoint) // following params depend on column type
                     _zoneMarketDataColumn.DecimalPlaces = marketDataSourceColumn.DecimalPlaces;
                 _zoneMarketDataColumn.Prefix = marketDataSourceColumn.Prefix;
                 _zoneMarketDataColumn.Suffix = marketDataSourceColumn.Suffix;
@@ -352,7 +352,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                 ImportColumnMatching[] matchings = new ImportColumnMatching[sourceColumnsOfCurrentLayer.Count];
                 for(j = 0; j < sourceColumnsOfCurrentLayer.Count; j++) {
                     Column copiedColumn = _zoneLayer.InsertColumn(sourceColumnsOfCurrentLayer[j].Name, sourceColumnsOfCurrentLayer[j].Type, -1, 0);
-                    if(copiedColumn.Type == LayerColumnType.Real) // following params depend on column type
+                    if(copiedColumn.Type == LayerColumnType.FloatingPoint) // following params depend on column type
                         copiedColumn.DecimalPlaces = sourceColumnsOfCurrentLayer[j].DecimalPlaces;
                     // Copied region columns are appended after the point-layer copies. This order
                     // can differ from LinkedColumnsInReport, which getLocationDisplayData indexes
@@ -418,7 +418,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                 highlightLabelFont.Size = 10;
                 highlightLabelFont.ForeColor = Color.White;
                 highlightLabelFont.BackColor = Color.Black;
-                highlightLabelFont.Effect = RegioFontEffect.Background;
+                highlightLabelFont.Effect = RegioFontEffect.Rectangle;
                 // -3 applies the setting to all objects, as the trailing comment says. The same
                 // font object is reused for the zone labels after its colours and effect are
                 // changed.
@@ -718,7 +718,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
 
         private string getZoneDescription() {
             string unit = "";
-            if(_taskParams.ZoneCalcMode == IsochronCalcMode.Length)
+            if(_taskParams.ZoneCalcMode == IsochronCalcMode.Kilometers)
                 unit = QuickStartTools.GetLocalString("KM");
             else
                 unit = QuickStartTools.GetLocalString("MIN");

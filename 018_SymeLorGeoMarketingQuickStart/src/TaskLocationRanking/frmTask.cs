@@ -172,9 +172,9 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
             get
             {
                 if (rbDistance.Checked)
-                    return IsochronCalcMode.Distance;
+                    return IsochronCalcMode.Kilometers;
                 else
-                    return IsochronCalcMode.Duration;
+                    return IsochronCalcMode.Minutes;
             }
         }
 
@@ -229,11 +229,11 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
 
             // If the stored mode is neither value, no radio button is checked and ZoneCalcMode
             // reports Duration.
-            if (TaskLocationRankingSettings.ZoneCalcMode == IsochronCalcMode.Distance)
+            if (TaskLocationRankingSettings.ZoneCalcMode == IsochronCalcMode.Kilometers)
             {
                  rbDistance.Checked = true;
             }
-            else if (TaskLocationRankingSettings.ZoneCalcMode == IsochronCalcMode.Duration)
+            else if (TaskLocationRankingSettings.ZoneCalcMode == IsochronCalcMode.Minutes)
             {
                 rbTime.Checked = true;
             }
@@ -251,7 +251,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
                 {
                     // Built-in profile types are unique, so the type alone is enough. User-defined
                     // profiles share one type and must also match by name.
-                    if (prf.Type != SpeedProfileType.UserDefined ||
+                    if (prf.Type != SpeedProfileType.Custom ||
                         prf.Name.Equals(TaskLocationRankingSettings.SpeedProfileName))
                         _extendedZoneParams.SpeedProfile = prf;
                 }

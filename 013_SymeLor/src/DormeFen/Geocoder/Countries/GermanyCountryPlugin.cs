@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using SymeLor.GeoMarketing.Backend.Geocoder;
 using System.Text.RegularExpressions;
-using SymeLor.GeoMarketing.Backend.Geocoder.CoordinateManagement;
 
 namespace SymeLor.GeoMarketing.Geocoder.Countries
 {

@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
         {
             // This is an iterator, so a null string throws only when enumeration starts, not when
             // the method is called.
-            State state = State.Init;
+            State state = State.Start;
 
             foreach (char c in s)
             {
@@ -47,45 +47,45 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                 {
                     // A pending separator is written only here, when a word follows it. For
                     // example, "Ул.  Мира " gives "ул мира".
-                    if (state == State.InBeginWord)
+                    if (state == State.AfterSpace)
                     {
                         yield return ' ';
                     }
-                    else if (state == State.InSuperSeparatedWord)
+                    else if (state == State.AfterDash)
                     {
                         yield return '-';
                     }
 
                     yield return c;
 
-                    state = State.InWord;
+                    state = State.AfterWord;
                 }
 
                 // 2. Convert Latin uppers characters to lowers
                 else if (c >= 'A' && c <= 'Z')
                 {
-                    if (state == State.InBeginWord)
+                    if (state == State.AfterSpace)
                     {
                         yield return ' ';
                     }
-                    else if (state == State.InSuperSeparatedWord)
+                    else if (state == State.AfterDash)
                     {
                         yield return '-';
                     }
 
                     yield return (char)((c - 'A') + 'a');
 
-                    state = State.InWord;
+                    state = State.AfterWord;
                 }
 
                 // 3. Convert Cyrillic uppers characters to lowers
                 else if (c >= 'А' && c <= 'Я')
                 {
-                    if (state == State.InBeginWord)
+                    if (state == State.AfterSpace)
                     {
                         yield return ' ';
                     }
-                    else if (state == State.InSuperSeparatedWord)
+                    else if (state == State.AfterDash)
                     {
                         yield return '-';
                     }
@@ -94,25 +94,25 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                     // outside them, such as Ё/ё, go to the mapping or are dropped.
                     yield return (char)((c - 'А') + 'а');
 
-                    state = State.InWord;
+                    state = State.AfterWord;
                 }
 
                 // manage hyphen separations
                 else if (c == '-')
                 {
                     // if at the beginning we ignore it
-                    if(state == State.Init)
+                    if(state == State.Start)
                     {
                         continue;
                     }
 
                     // A hyphen overrides a pending space, and later separators are ignored. For
                     // example, "a - b" gives "a-b".
-                    state = State.InSuperSeparatedWord;
+                    state = State.AfterDash;
                 }
                 else if (_keepSlashes && c == '/')
                 {
-                    if (state == State.InSuperSeparatedWord)
+                    if (state == State.AfterDash)
                     {
                         yield return '-';
                     }
@@ -127,11 +127,11 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                 // 4. Replace special characters using the mapping
                 else if (_characters.ContainsKey(c))
                 {
-                    if (state == State.InBeginWord)
+                    if (state == State.AfterSpace)
                     {
                         yield return ' ';
                     }
-                    else if (state == State.InSuperSeparatedWord)
+                    else if (state == State.AfterDash)
                     {
                         yield return '-';
                     }
@@ -142,7 +142,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                         yield return m;
                     }
 
-                    state = State.InWord;
+                    state = State.AfterWord;
                 }
                 else
                 {
@@ -152,16 +152,16 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                     {
                         switch (state)
                         {
-                            case State.Init:
+                            case State.Start:
                                 continue;
                                 
-                            case State.InWord:
+                            case State.AfterWord:
                                 break;
                                 
-                            case State.InBeginWord:
+                            case State.AfterSpace:
                                 continue;
                                 
-                            case State.InSuperSeparatedWord:
+                            case State.AfterDash:
                                 continue;
 
                             case State.AfterSlash:
@@ -173,7 +173,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                         }
                         // Only the first separator after a word is recorded. The rest of the run
                         // is skipped by the cases above.
-                        state = State.InBeginWord;
+                        state = State.AfterSpace;
                     }
                 }
             }

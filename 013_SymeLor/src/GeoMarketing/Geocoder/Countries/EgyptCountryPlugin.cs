@@ -11,7 +11,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
     /// </summary>
     public class EgyptCountryPlugin : GenericCountryPlugin
     {
-        private static GenericCountryPlugin.SpecialCharacterFilter _specialCharFilter;
+        private static SpecialCharacterFilter _specialCharFilter;
         private static Dictionary<string, bool> _UnspecificWords = null;
         private static Dictionary<string, bool> _StopWords = null;
         private static string[] _UnspecificWordsList = new string[] { "al" };
@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
             Dictionary<char, string> specialChars = new Dictionary<char, string>();
             // Apostrophes are removed, so "Qasr'" and "Qasr" compare equal.
             specialChars['\''] = "";
-            _specialCharFilter = new GenericCountryPlugin.SpecialCharacterFilter(specialChars);
+            _specialCharFilter = new SpecialCharacterFilter(specialChars);
         }
 
         public override string Normalize(string s)

@@ -43,8 +43,8 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 		/// counterpart.</returns>
         public IEnumerable<char> ApplyTo(string s)
         {
-            // Starting in NonWord means leading separators never produce a blank or dash.
-            GenericCountryPlugin.State state = GenericCountryPlugin.State.NonWord;
+            // Starting in Start means leading separators never produce a blank or dash.
+            GenericCountryPlugin.State state = GenericCountryPlugin.State.Start;
             string str = s;
             for (int i = 0; i < str.Length; ++i)
             {
@@ -57,11 +57,11 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                     // A pending separator is written only when the next word character arrives, so
                     // trailing separators are dropped and a run of them becomes a single
                     // character.
-                    if (state == GenericCountryPlugin.State.Blank)
+                    if (state == GenericCountryPlugin.State.AfterSpace)
                     {
                         yield return ' ';
                     }
-                    else if (state == GenericCountryPlugin.State.Dash)
+                    else if (state == GenericCountryPlugin.State.AfterDash)
                     {
                         yield return '-';
                     }
@@ -72,30 +72,30 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                     else
                         yield return c;
 
-                    state = GenericCountryPlugin.State.Word;
+                    state = GenericCountryPlugin.State.AfterWord;
                     continue;
                 }
                 else if (c >= 'A' && c <= 'Z') // Latin
                 {
-                    if (state == GenericCountryPlugin.State.Blank)
+                    if (state == GenericCountryPlugin.State.AfterSpace)
                     {
                         yield return ' ';
                     }
-                    else if (state == GenericCountryPlugin.State.Dash)
+                    else if (state == GenericCountryPlugin.State.AfterDash)
                     {
                         yield return '-';
                     }
                     yield return (char)(c - 'A' + 'a');
-                    state = GenericCountryPlugin.State.Word;
+                    state = GenericCountryPlugin.State.AfterWord;
                     continue;
                 }
                 else if (c >= '\u0391' && c <= '\u03a9') // Greek capital
                 {
-                    if (state == GenericCountryPlugin.State.Blank)
+                    if (state == GenericCountryPlugin.State.AfterSpace)
                     {
                         yield return ' ';
                     }
-                    else if (state == GenericCountryPlugin.State.Dash)
+                    else if (state == GenericCountryPlugin.State.AfterDash)
                     {
                         yield return '-';
                     }
@@ -103,35 +103,35 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                     // Shifts from Greek capitals to small letters. U+03A2 has no capital, so its
                     // small form, final sigma, is never produced from this branch.
                     yield return (char)(c - '\u0391' + '\u03b1');
-                    state = GenericCountryPlugin.State.Word;
+                    state = GenericCountryPlugin.State.AfterWord;
                     continue;
                 }
                 else if (c == '-') // Dash
                 {
                     // A dash after a blank replaces the pending blank. A dash before any word
                     // character is ignored.
-                    if (state != GenericCountryPlugin.State.NonWord)
-                        state = GenericCountryPlugin.State.Dash;
+                    if (state != GenericCountryPlugin.State.Start)
+                        state = GenericCountryPlugin.State.AfterDash;
                     continue;
                 }
                 else if (_keepSlashes && c == '/') // Slash
                 {
                     // A pending dash is written out before the slash; a pending blank is dropped.
-                    if (state == GenericCountryPlugin.State.Dash)
+                    if (state == GenericCountryPlugin.State.AfterDash)
                     {
                         yield return '-';
                     }
                     yield return '/';
-                    state = GenericCountryPlugin.State.Slash;
+                    state = GenericCountryPlugin.State.AfterSlash;
                     continue;
                 }
 				else if (_characters.ContainsKey(c)) // Special character
                 {
-                    if (state == GenericCountryPlugin.State.Blank)
+                    if (state == GenericCountryPlugin.State.AfterSpace)
                     {
                         yield return ' ';
                     }
-                    else if (state == GenericCountryPlugin.State.Dash)
+                    else if (state == GenericCountryPlugin.State.AfterDash)
                     {
                         yield return '-';
                     }
@@ -139,7 +139,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 					{
 						yield return converted;
 					}
-					state = GenericCountryPlugin.State.Word;
+					state = GenericCountryPlugin.State.AfterWord;
 					continue;
 				}
 				else if (!char.IsLetterOrDigit(c))
@@ -147,8 +147,8 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 					// Only a word ends on punctuation. After a dash or slash the pending state
 					// stays as it is.
 					switch (state) {
-						case GenericCountryPlugin.State.Word:
-							state = GenericCountryPlugin.State.Blank;
+						case GenericCountryPlugin.State.AfterWord:
+							state = GenericCountryPlugin.State.AfterSpace;
 							break;
 						default:
 							break;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using SymeLor.GeoMarketing.Backend.Geocoder;
-using SymeLor.GeoMarketing.Diagnostics;
 
 namespace SymeLor.GeoMarketing.Geocoder.Countries {
   public class SerbiaCountryPlugin : GenericCountryPlugin {

@@ -24,7 +24,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 
         public IEnumerable<char> ApplyTo(string s)
         {
-            GenericCountryPlugin.State state = GenericCountryPlugin.State.Space;
+            GenericCountryPlugin.State state = GenericCountryPlugin.State.Start;
 
             foreach (char c in s)
             {
@@ -37,58 +37,58 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                     // A run of separators is emitted lazily as one space or hyphen, and only when
                     // another kept character follows. Leading and trailing separators therefore
                     // never appear. For example, " Ta-An,  Rd. " becomes "ta-an rd".
-                    if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.Char2)
+                    if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.AfterSpace)
                     {
                         yield return ' ';
                     }
-                    else if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.CharMinus)
+                    else if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.AfterDash)
                     {
                         yield return '-';
                     }
                     yield return c;
-                    state = GenericCountryPlugin.State.Char;
+                    state = GenericCountryPlugin.State.AfterWord;
                 }
                 else if (c >= 'A' && c <= 'Z')
                 {
-                    if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.Char2)
+                    if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.AfterSpace)
                     {
                         yield return ' ';
                     }
-                    else if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.CharMinus)
+                    else if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.AfterDash)
                     {
                         yield return '-';
                     }
                     yield return (char)(c - 'A' + 'a');
-                    state = GenericCountryPlugin.State.Char;
+                    state = GenericCountryPlugin.State.AfterWord;
                 }
                 else if (c == '-')
                 {
                     // A hyphen at the start or right after a slash is ignored. After a character
                     // or pending space it becomes a single pending hyphen, which takes the place
                     // of that pending space.
-                    if (state != SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.Space)
+                    if (state != SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.Start)
                     {
-                        state = SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.CharMinus;
+                        state = SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.AfterDash;
                     }
                 }
                 else if (this._keepSlashes && c == '/')
                 {
-                    if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.CharMinus)
+                    if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.AfterDash)
                     {
                         yield return '-';
                     }
                     yield return '/';
-                    // Space2 stops the separators that follow the slash from adding a space, so "a
+                    // AfterSlash stops the separators that follow the slash from adding a space, so "a
                     // / b" becomes "a/b".
-                    state = GenericCountryPlugin.State.Space2;
+                    state = GenericCountryPlugin.State.AfterSlash;
                 }
                 else if (this._characters.ContainsKey(c))
                 {
-                    if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.Char2)
+                    if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.AfterSpace)
                     {
                         yield return ' ';
                     }
-                    else if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.CharMinus)
+                    else if (state == SymeLor.GeoMarketing.Backend.Geocoder.GenericCountryPlugin.State.AfterDash)
                     {
                         yield return '-';
                     }
@@ -99,19 +99,19 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                     {
                         yield return c2;
                     }
-                    state = GenericCountryPlugin.State.Char;
+                    state = GenericCountryPlugin.State.AfterWord;
                 }
                 else if (!char.IsLetterOrDigit(c))
                 {
                     switch (state)
                     {
-                        case GenericCountryPlugin.State.Space:
-                        case GenericCountryPlugin.State.Space2:
-                        case GenericCountryPlugin.State.CharMinus:
-                        case GenericCountryPlugin.State.Char2:
+                        case GenericCountryPlugin.State.Start:
+                        case GenericCountryPlugin.State.AfterSlash:
+                        case GenericCountryPlugin.State.AfterDash:
+                        case GenericCountryPlugin.State.AfterSpace:
                             break;
                         default:
-                            state = GenericCountryPlugin.State.Char2;
+                            state = GenericCountryPlugin.State.AfterSpace;
                             break;
                     }
                 }

@@ -30,7 +30,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
         /// </summary>
         public IEnumerable<Char> ApplyTo(string s)
         {
-            GenericCountryPlugin.State st = GenericCountryPlugin.State.Initial;
+            GenericCountryPlugin.State st = GenericCountryPlugin.State.Start;
             for (int i = 0; i < s.Length; i++)
             {
                 char c = s[i];
@@ -47,52 +47,52 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                 {
                     // A pending separator is written only when another kept character follows, so
                     // "a  b" gives "a b" and "a - b" gives "a-b".
-                    if (st == GenericCountryPlugin.State.Whitespace)
+                    if (st == GenericCountryPlugin.State.AfterSpace)
                     {
                         yield return ' ';
                     }
-                    else if (st == GenericCountryPlugin.State.WhitespaceDash)
+                    else if (st == GenericCountryPlugin.State.AfterDash)
                     {
                         yield return '-';
                     }
                     yield return c;
-                    st = GenericCountryPlugin.State.WordPart;
+                    st = GenericCountryPlugin.State.AfterWord;
 
                 }
                 else if (c >= ('A') && c <= 'Z')
                 {
-                    if (st == GenericCountryPlugin.State.Whitespace)
+                    if (st == GenericCountryPlugin.State.AfterSpace)
                     {
                         yield return ' ';
                     }
-                    else if (st == GenericCountryPlugin.State.WhitespaceDash)
+                    else if (st == GenericCountryPlugin.State.AfterDash)
                     {
                         yield return '-';
                     }
                     // Only ASCII A-Z is lowercased here. Other uppercase letters fall through to
                     // the separator branch and are dropped.
                     yield return (char)(c - ('A') + ('a'));
-                    st = GenericCountryPlugin.State.WordPart;
+                    st = GenericCountryPlugin.State.AfterWord;
                 }
                 else if (c == '-')
                 {
                     // A dash at the start is discarded. Any later dash makes the pending separator
                     // a dash, even after spaces, so "a -b" gives "a-b".
-                    if (st != GenericCountryPlugin.State.Initial)
+                    if (st != GenericCountryPlugin.State.Start)
                     {
-                        st = GenericCountryPlugin.State.WhitespaceDash;
+                        st = GenericCountryPlugin.State.AfterDash;
                     }
                 }
                 else if (_keepSlashes && (c == '/'))
                 {
                     // A slash is emitted at once and ends any pending space: "12 /3" gives "12/3",
                     // but "12-/3" keeps the dash.
-                    if (st == GenericCountryPlugin.State.WhitespaceDash)
+                    if (st == GenericCountryPlugin.State.AfterDash)
                     {
                         yield return '-';
                     }
                     yield return '/';
-                    st = GenericCountryPlugin.State.Postbox;
+                    st = GenericCountryPlugin.State.AfterSlash;
                 }
                 else // space, or special character
                 {
@@ -100,11 +100,11 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                     // still flush the pending separator and count as word content.
                     if (_characters.ContainsKey(c))
                     {
-                        if (st == GenericCountryPlugin.State.Whitespace)
+                        if (st == GenericCountryPlugin.State.AfterSpace)
                         {
                             yield return ' ';
                         }
-                        else if (st == GenericCountryPlugin.State.WhitespaceDash)
+                        else if (st == GenericCountryPlugin.State.AfterDash)
                         {
                             yield return '-';
                         }
@@ -113,7 +113,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                         {
                             yield return sc;
                         }
-                        st = GenericCountryPlugin.State.WordPart;
+                        st = GenericCountryPlugin.State.AfterWord;
                         continue;
                     }
 
@@ -125,16 +125,16 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                         // e.g. hypen is no Letter and original content must be kept
                         switch (st)
                         {
-                            case GenericCountryPlugin.State.Initial:
+                            case GenericCountryPlugin.State.Start:
                                 break;
-                            case GenericCountryPlugin.State.WordPart:
-                                st = GenericCountryPlugin.State.Whitespace;
+                            case GenericCountryPlugin.State.AfterWord:
+                                st = GenericCountryPlugin.State.AfterSpace;
                                 break;
-                            case GenericCountryPlugin.State.Whitespace:
+                            case GenericCountryPlugin.State.AfterSpace:
                                 break;
-                            case GenericCountryPlugin.State.WhitespaceDash:
+                            case GenericCountryPlugin.State.AfterDash:
                                 break;
-                            case GenericCountryPlugin.State.Postbox:
+                            case GenericCountryPlugin.State.AfterSlash:
                                 break;
                             default:
                                 break;

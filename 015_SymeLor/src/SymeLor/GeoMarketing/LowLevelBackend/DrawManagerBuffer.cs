@@ -19,6 +19,19 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         internal bool _currentFigureFlushed;
         internal Point[] _copyCache;
 
+        /// <summary> The points collected for the current object: those in its path and those not yet flushed to it. </summary>
+        public unsafe int CurrentObjectPointCount
+        {
+            get
+            {
+                if (this._graphicsPath == null)
+                    return 0;
+                int count = 0;
+                Module1.GdipGetPointCount(this._graphicsPath->Pointer, &count);
+                return count + this._nextBufferIndex;
+            }
+        }
+
         private unsafe void ReleaseNativeResources()
         {
             // The _disposed flag makes the release run once, and each pointer is nulled after it

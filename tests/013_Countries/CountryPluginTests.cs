@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using SymeLor.GeoMarketing.Backend.Geocoder;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.Countries
+{
+    /// <summary>
+    /// J61 (geocode an address) and geocoding during J8. Geocoding is licensed
+    /// (SupportsFeature("Geocoder")), so these begin behind the check: at the country plug-ins the
+    /// Backend loads by name and its geocoder calls.
+    /// </summary>
+    public class CountryPluginTests
+    {
+        /// <summary>As Backend.LoadGeocoderCountryModules: the assembly by full name with the Backend's
+        /// version and key token, one instance of every exported ICountryPlugin class.</summary>
+        static List<ICountryPlugin> Load()
+        {
+            AssemblyName backend = typeof(GenericCountryPlugin).Assembly.GetName();
+            StringBuilder sb = new StringBuilder();
+            foreach (byte b in backend.GetPublicKeyToken())
+                sb.Append(String.Format("{0:x2}", b));
+            Assembly countries = Assembly.Load("SymeLor.GeoMarketing.Geocoder.Countries, Version=" + backend.Version
+                + ", Culture=neutral, PublicKeyToken=" + sb);
+            List<ICountryPlugin> plugins = new List<ICountryPlugin>();
+            foreach (Type t in countries.GetExportedTypes())
+                if (t.IsClass && typeof(ICountryPlugin).IsAssignableFrom(t))
+                    plugins.Add((ICountryPlugin)t.GetConstructor(new Type[] { }).Invoke(new object[] { }));
+            return plugins;
+        }
+
+        /// <summary>As Backend.GetCountryPlugin: the first loaded plug-in whose code matches.</summary>
+        static ICountryPlugin Plugin(string code)
+        {
+            return Load().First(p => p.CountryCode.ToLowerInvariant().Equals(code.ToLowerInvariant()));
+        }
+
+        /// <summary>The address as the geocoder splits it (GeocodeStreet): postcode, city main words of
+        /// the normalised city, and the normalised street cut at the first house number that
+        /// ParsePossibleHouseNumbers finds, with that house number formatted.</summary>
+        static string[] Parse(ICountryPlugin plugin, string postcode, string city, string street)
+        {
+            street = plugin.NormalizeInputStreetName(street);
+            List<int> numbers; List<char> letters; int[] starts, ends;
+            plugin.ParsePossibleHouseNumbers(street, out numbers, out letters, out starts, out ends);
+            return new[] { plugin.NormalizePostcode(postcode),
+                string.Join("|", plugin.GetCityMainWords(plugin.NormalizeInputCityName(city))),
+                street.Substring(0, starts[0]).Trim(), plugin.GetFormattedHouse(numbers[0], letters[0]) };
+        }
+
+        [Fact]
+        public void Backend_LoadsEveryCountryPlugin_OnePerCountryCode()
+        {
+            // One failing constructor stops the Backend's loading, so every plug-in must come up.
+            List<ICountryPlugin> plugins = Load();
+
+            Assert.True(plugins.Count >= 48);
+            Assert.Equal(plugins.Count, plugins.Select(p => p.CountryCode.ToLowerInvariant()).Distinct().Count());
+            Assert.Equal("GermanyCountryPlugin", Plugin("de").GetType().Name);
+        }
+
+        [Fact]
+        public void GermanAddress_IsSplitIntoItsParts()
+        {
+            // Four-digit postcode padded, "am" ends the city, umlaut and "strasse" folded, "Nr." dropped.
+            Assert.Equal(new[] { "01067", "frankfurt", "hauptstr", "12a" },
+                Parse(Plugin("DE"), "1067", "Frankfurt am Main", "Hauptstraße Nr. 12a"));
+        }
+
+        [Fact]
+        public void DutchAddress_IsSplitIntoItsParts()
+        {
+            // Postcode letters dropped, "op" left out of the city, "straat" folded, "bis" kept.
+            Assert.Equal(new[] { "1234", "bergen|zoom", "kerkstr", "12bis" },
+                Parse(Plugin("NL"), "1234 AB", "Bergen op Zoom", "Kerkstraat 12bis"));
+        }
+
+        [Theory]
+        [InlineData("GR", "  ΟΔΟΣ  Ερμού - Αθηνάς, ", "οδοσ ερμου-αθηνασ")]
+        [InlineData("UA", "  ВУЛ  Шевченка - Одеса, ", "вул шевченка-одеса")]
+        [InlineData("TH", "  Thanon  สีลม - บางรัก, ", "thanon สีลม-บางรัก")]
+        [InlineData("TW", "  Da'an  台北 - Rd, ", "daan 台北-rd")]
+        public void NonLatinCityNames_AreFoldedByTheirScriptFilter(string country, string city, string expected)
+        {
+            // Leading and trailing separators go, a run becomes one blank, a dash wins over the blank.
+            Assert.Equal(expected, Plugin(country).NormalizeInputCityName(city));
+        }
+    }
+}
