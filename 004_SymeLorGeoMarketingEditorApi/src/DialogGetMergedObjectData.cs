@@ -11,6 +11,7 @@ using SymeLor.GeoMarketing.Shared;
 using FarPoint.Win.Spread;
 using FarPoint.Win.Spread.CellType;
 using FarPoint.Win.Spread.Model;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.EditorApi
 {

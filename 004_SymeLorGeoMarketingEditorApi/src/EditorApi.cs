@@ -2,6 +2,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui;
 using System.Drawing;
+using LayoutDisplayContext = SymeLor.GeoMarketing.Api.LayoutDisplayContext;
 
 namespace SymeLor.GeoMarketing.EditorApi
 {

@@ -14,6 +14,8 @@ using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Interfaces.Editor;
 
 using PairOfInt = SymeLor.GeoMarketing.Shared.PairOf<int>;
+using LayoutDisplayContext = SymeLor.GeoMarketing.Api.LayoutDisplayContext;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.EditorApi
 {
@@ -349,7 +351,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 				// one for one.
 				ImportAction[] ac = new ImportAction[mergeActions.Length];
 				for (int i = 0; i < ac.Length; ++i)
-					ac[i] = mergeActions[i];
+					ac[i] = (ImportAction)mergeActions[i];
 				IMapLayer mapLayerBackup = this.Map.InternalMap.WorkLayer;
 				this.Map.InternalMap.WorkLayer = mapLayer.InternalMapLayer;
 				this._EditorSession.MergeByValue(mergeColumnIndex, charactersToKeep, ac);
@@ -698,41 +700,41 @@ namespace SymeLor.GeoMarketing.EditorApi
 		/// </summary>
 		/// <param name="errorType"></param>
 		/// <returns></returns>
-		public static string GetErrorDescription(ErrorType errorType)
+		public static string GetErrorDescription(ErrorTypes errorType)
 		{
 			switch (errorType)
 			{
-				case ErrorType.AcuteAngle:
+				case ErrorTypes.AcuteAngle:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_AcuteAngle");
-				case ErrorType.CentroidOutsidePolygon:
+				case ErrorTypes.CentroidOutsidePolygon:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_CentroidOutsidePolygon");
-				case ErrorType.ConnectedObjectParts:
+				case ErrorTypes.ConnectedObjectParts:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_ConnectedObjectParts");
-				case ErrorType.DegeneratedObject:
+				case ErrorTypes.DegeneratedObject:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_DegeneratedObject");
-				case ErrorType.DuplicateVertex:
+				case ErrorTypes.DuplicateVertex:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_DuplicateVertex");
-				case ErrorType.DuplicateObject:
+				case ErrorTypes.DuplicateObject:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_DuplicateObject");
-				case ErrorType.EmptyHole:
+				case ErrorTypes.EmptyHole:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_EmptyHole");
-				case ErrorType.EmptyObject:
+				case ErrorTypes.EmptyObject:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_EmptyObject");
-				case ErrorType.GapOrOverlap:
+				case ErrorTypes.GapOrOverlap:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_GapOrOverlap");
-				case ErrorType.Intersection:
+				case ErrorTypes.Intersection:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_Intersection");
-				case ErrorType.InvalidEnclave:
+				case ErrorTypes.InvalidEnclave:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_InvalidEnclave");
-				case ErrorType.VerticesTooNarrow:
+				case ErrorTypes.VerticesTooNarrow:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_VerticesTooNarrow");
-				case ErrorType.VerticesTooWide:
+				case ErrorTypes.VerticesTooWide:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_VerticesTooWide");
-				case ErrorType.ObjectsTooNarrow:
+				case ErrorTypes.ObjectsTooNarrow:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_ObjectsTooNarrow");
-				case ErrorType.LineGap:
+				case ErrorTypes.LineGap:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_LineGap");
-				case ErrorType.Hierarchy:
+				case ErrorTypes.Hierarchy:
 					return StringTable.Get("ErrorCheckerControl_ErrorText_Hierarchy");
 				default:
 					return "";
@@ -744,41 +746,41 @@ namespace SymeLor.GeoMarketing.EditorApi
 		/// </summary>
 		/// <param name="errorType"></param>
 		/// <returns></returns>
-		public static string GetErrorTypeDescription(ErrorType errorType)
+		public static string GetErrorTypeDescription(ErrorTypes errorType)
 		{
 			switch (errorType)
 			{
-				case ErrorType.AcuteAngle:
+				case ErrorTypes.AcuteAngle:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_AcuteAngle");
-				case ErrorType.CentroidOutsidePolygon:
+				case ErrorTypes.CentroidOutsidePolygon:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_CentroidOutsidePolygon");
-				case ErrorType.ConnectedObjectParts:
+				case ErrorTypes.ConnectedObjectParts:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_ConnectedObjectParts");
-				case ErrorType.DegeneratedObject:
+				case ErrorTypes.DegeneratedObject:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_DegeneratedObject");
-				case ErrorType.DuplicateVertex:
+				case ErrorTypes.DuplicateVertex:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_DuplicateVertex");
-				case ErrorType.DuplicateObject:
+				case ErrorTypes.DuplicateObject:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_DuplicateObject");
-				case ErrorType.EmptyHole:
+				case ErrorTypes.EmptyHole:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_EmptyHole");
-				case ErrorType.EmptyObject:
+				case ErrorTypes.EmptyObject:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_EmptyObject");
-				case ErrorType.GapOrOverlap:
+				case ErrorTypes.GapOrOverlap:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_GapOrOverlap");
-				case ErrorType.Intersection:
+				case ErrorTypes.Intersection:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_Intersection");
-				case ErrorType.InvalidEnclave:
+				case ErrorTypes.InvalidEnclave:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_InvalidEnclave");
-				case ErrorType.VerticesTooNarrow:
+				case ErrorTypes.VerticesTooNarrow:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_VerticesTooNarrow");
-				case ErrorType.VerticesTooWide:
+				case ErrorTypes.VerticesTooWide:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_VerticesTooWide");
-				case ErrorType.ObjectsTooNarrow:
+				case ErrorTypes.ObjectsTooNarrow:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_ObjectsTooNarrow");
-				case ErrorType.LineGap:
+				case ErrorTypes.LineGap:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_LineGap");
-				case ErrorType.Hierarchy:
+				case ErrorTypes.Hierarchy:
 					return StringTable.Get("ErrorCheckerControl_ErrorTypeText_Hierarchy");
 				default:
 					return "";

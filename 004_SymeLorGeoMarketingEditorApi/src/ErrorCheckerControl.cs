@@ -9,6 +9,7 @@ using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Interfaces.Editor;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.EditorApi
 {
@@ -360,7 +361,7 @@ namespace SymeLor.GeoMarketing.EditorApi
             if (_Map.WorkLayer != null)
             {
                 // Resource layers can neither be checked nor given reference layers.
-                ultraToolbarsManager1.Tools[TOOLKEY_START_ERRORCHECK].SharedProps.Enabled = _Map.WorkLayer.Layer.Type != LayerType.Resource;
+                ultraToolbarsManager1.Tools[TOOLKEY_START_ERRORCHECK].SharedProps.Enabled = _Map.WorkLayer.Layer.Type != LayerType.Unknown;
                 if (lvErrors.SelectedItems.Count > 0)
                 {
                     ultraToolbarsManager1.Tools[TOOLKEY_SHOW_ERROR].SharedProps.Enabled = true;
@@ -372,7 +373,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                     ultraToolbarsManager1.Tools[TOOLKEY_AUTO_CORRECT].SharedProps.Enabled = false;
                 }
                 ultraToolbarsManager1.Tools[TOOLKEY_AUTO_CORRECTALL].SharedProps.Enabled = (lvErrors.Items.Count > 0);
-                ultraToolbarsManager1.Tools[TOOLKEY_REFERENCE_LAYERS].SharedProps.Enabled = _Map.WorkLayer.Layer.Type != LayerType.Resource;
+                ultraToolbarsManager1.Tools[TOOLKEY_REFERENCE_LAYERS].SharedProps.Enabled = _Map.WorkLayer.Layer.Type != LayerType.Unknown;
             }
             else
             {
@@ -470,7 +471,7 @@ namespace SymeLor.GeoMarketing.EditorApi
         {
             try
             {
-                GuiComponentAccessor.Instance.SetProgressHint(ProgressHint.WaitCursor);
+                GuiComponentAccessor.Instance.SetProgressHint(1);
                 StartErrorCheck();
             }
             catch (TransactionCancelledException)

@@ -7,6 +7,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui.MapControl;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.EditorApi
 {
@@ -168,43 +169,43 @@ namespace SymeLor.GeoMarketing.EditorApi
 				_EditorMenu.SaveWithDefaultMenu = true;
 
 				// add tools
-				ICustomTool startEditorTool = _EditorMenu.AddTool("StartEditor", CustomToolType.Button, MenuToolState.VisibleAndEnabled & ~MenuToolState.DisabledDataLayout);
+				ICustomTool startEditorTool = _EditorMenu.AddTool("StartEditor", CustomToolType.ButtonTool, MenuToolState.All & ~MenuToolState.Never);
 				InitTool(startEditorTool);
 
-				ICustomTool deleteObjectPartTool = _EditorMenu.AddTool("DeleteObjectPart", CustomToolType.AutoCheck, MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive | MenuToolState.SelectionPresent);
+				ICustomTool deleteObjectPartTool = _EditorMenu.AddTool("DeleteObjectPart", CustomToolType.StateButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
 				InitTool(deleteObjectPartTool);
 
-				ICustomTool separateObjectPartTool = _EditorMenu.AddTool("SeparateObjectPart", CustomToolType.AutoCheck, MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive | MenuToolState.SelectionPresent);
+				ICustomTool separateObjectPartTool = _EditorMenu.AddTool("SeparateObjectPart", CustomToolType.StateButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
 				InitTool(separateObjectPartTool);
 
-				ICustomTool separateObjectToPartsTool = _EditorMenu.AddTool("SeparateObjectToParts", CustomToolType.Button, MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive | MenuToolState.SelectionPresent);
+				ICustomTool separateObjectToPartsTool = _EditorMenu.AddTool("SeparateObjectToParts", CustomToolType.ButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
 				InitTool(separateObjectToPartsTool);
 
-				ICustomTool mergeObjects = _EditorMenu.AddTool("MergeObjects", CustomToolType.Button, MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive | MenuToolState.SelectionPresent);
+				ICustomTool mergeObjects = _EditorMenu.AddTool("MergeObjects", CustomToolType.ButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
 				InitTool(mergeObjects);
 
-				ICustomTool mergeByValue = _EditorMenu.AddTool("MergeByValue", CustomToolType.Button, MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive | MenuToolState.SelectionPresent);
+				ICustomTool mergeByValue = _EditorMenu.AddTool("MergeByValue", CustomToolType.ButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
 				InitTool(mergeByValue);
 
-				ICustomTool splitObjectTool = _EditorMenu.AddTool("SplitObject", CustomToolType.AutoCheck, MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive | MenuToolState.SelectionAreaPresent);
+				ICustomTool splitObjectTool = _EditorMenu.AddTool("SplitObject", CustomToolType.StateButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.PolygonMapLayer);
 				InitTool(splitObjectTool);
 
-				ICustomTool errorCheckerTool = _EditorMenu.AddTool("ErrorCheck", CustomToolType.AutoCheck, MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive | MenuToolState.SelectionAreaPresent);
+				ICustomTool errorCheckerTool = _EditorMenu.AddTool("ErrorCheck", CustomToolType.StateButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.PolygonMapLayer);
 				InitTool(errorCheckerTool);
 
-				ICustomTool editorTool = _EditorMenu.AddTool("Editor", CustomToolType.Menu, MenuToolState.VisibleAndEnabled);
+				ICustomTool editorTool = _EditorMenu.AddTool("Editor", CustomToolType.PopupTool, MenuToolState.All);
 				InitTool(editorTool);
 
-				ICustomTool generalizeTool = _EditorMenu.AddTool("Generalize", CustomToolType.Button, MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive | MenuToolState.SelectionPresent);
+				ICustomTool generalizeTool = _EditorMenu.AddTool("Generalize", CustomToolType.ButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
 				InitTool(generalizeTool);
 
-				ICustomTool copyObjectsTool = _EditorMenu.AddTool("CopyObjectsTo", CustomToolType.Menu, MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive | MenuToolState.SelectionPresent);
+				ICustomTool copyObjectsTool = _EditorMenu.AddTool("CopyObjectsTo", CustomToolType.PopupTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
 				InitTool(copyObjectsTool);
 
-				ICustomTool adjustImageButton = _EditorMenu.AddTool("AdjustImage", CustomToolType.Button, MenuToolState.LayoutWindowActive);
+				ICustomTool adjustImageButton = _EditorMenu.AddTool("AdjustImage", CustomToolType.ButtonTool, MenuToolState.Layout);
 				InitTool(adjustImageButton);
 
-				ICustomTool changeSegmentation = _EditorMenu.AddTool("ChangeSegmentation", CustomToolType.Button, MenuToolState.LayoutWindowActive & ~MenuToolState.DisabledDataLayout);
+				ICustomTool changeSegmentation = _EditorMenu.AddTool("ChangeSegmentation", CustomToolType.ButtonTool, MenuToolState.Layout & ~MenuToolState.Never);
 				InitTool(changeSegmentation);
 
 				mainToolbar = _EditorMenu.AddToolbar(EDITOR_TOOLBAR_KEY);
@@ -406,7 +407,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbEditor_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_StartEditor;
-						ct.ToolState = MenuToolState.VisibleAndEnabled;
+						ct.ToolState = MenuToolState.All;
 						break;
 
 
@@ -415,7 +416,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbStartEditor_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_StartEditor;
-						ct.ToolState = MenuToolState.VisibleAndEnabled & ~MenuToolState.DisabledDataLayout;
+						ct.ToolState = MenuToolState.All & ~MenuToolState.Never;
 						ct.Shortcut = Shortcut.F8;
 						break;
 
@@ -424,7 +425,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbDeleteObjectPart_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_DeleteObjectPart;
-						ct.ToolState = MenuToolState.MainWindowOpen | MenuToolState.NoSelectionPresent;
+						ct.ToolState = MenuToolState.Project | MenuToolState.Never;
 						break;
 
 					case "SeparateObjectPart":
@@ -432,7 +433,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbSeparateObjectPart_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_SeparateObjectPart;
-						ct.ToolState = MenuToolState.MainWindowOpen | MenuToolState.NoSelectionPresent;
+						ct.ToolState = MenuToolState.Project | MenuToolState.Never;
 						break;
 
 					case "SeparateObjectToParts":
@@ -440,7 +441,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbSeparateObjectToParts_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_SeparateObjectToParts;
-						ct.ToolState = MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive & ~MenuToolState.DisabledSelectionMapLayerControlWorkLayerIsRoot;
+						ct.ToolState = MenuToolState.Project | MenuToolState.Layout & ~MenuToolState.Never;
 						ct.Shortcut = Shortcut.CtrlShiftP;
 						break;
 
@@ -449,7 +450,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbMergeObjects_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_MergeObjects;
-						ct.ToolState = MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive & ~MenuToolState.DisabledSelectionMapLayerControlWorkLayerIsRoot;
+						ct.ToolState = MenuToolState.Project | MenuToolState.Layout & ~MenuToolState.Never;
 						ct.Shortcut = Shortcut.CtrlShiftV;
 						break;
 
@@ -458,7 +459,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbMergeByValue_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_MergeByValue;
-						ct.ToolState = MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive & ~MenuToolState.DisabledSelectionMapLayerControlWorkLayerIsRoot;
+						ct.ToolState = MenuToolState.Project | MenuToolState.Layout & ~MenuToolState.Never;
 						break;
 
 					case "SplitObject":
@@ -466,7 +467,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbSplitObject_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_SplitObject;
-						ct.ToolState = MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive & ~MenuToolState.DisabledNoSelectionArea;
+						ct.ToolState = MenuToolState.Project | MenuToolState.Layout & ~MenuToolState.Never;
 						ct.Shortcut = Shortcut.CtrlShiftT;
 						break;
 
@@ -475,7 +476,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbErrorCheck_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_ErrorChecker;
-						ct.ToolState = MenuToolState.MainWindowOpen | MenuToolState.NoSelectionPresent;
+						ct.ToolState = MenuToolState.Project | MenuToolState.Never;
 						ct.Shortcut = Shortcut.F7;
 						break;
 
@@ -484,7 +485,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbGeneralize_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_Generalize;
-						ct.ToolState = MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive & ~MenuToolState.DisabledSelectionMapLayerControlWorkLayerIsRoot;
+						ct.ToolState = MenuToolState.Project | MenuToolState.Layout & ~MenuToolState.Never;
 						break;
 
 					case "CopyObjectsTo":
@@ -492,7 +493,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbCopyObjectsTo_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_CopyTo;
-						ct.ToolState = MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive | MenuToolState.SelectionPresent;
+						ct.ToolState = MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer;
 						break;
 
 					case "AdjustImage":
@@ -500,7 +501,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbAdjustImage_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_AdjustImage;
-						ct.ToolState = MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive | MenuToolState.SelectionPresent;
+						ct.ToolState = MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer;
 						break;
 
 					case "ChangeSegmentation":
@@ -508,7 +509,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbChangeSegmentation_Undefined_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_ChangeSegmentation;
-						ct.ToolState = MenuToolState.MainWindowOpen & ~MenuToolState.DisabledLayoutWindow;
+						ct.ToolState = MenuToolState.Project & ~MenuToolState.Never;
 						break;
 				}
 			}
@@ -537,7 +538,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 				_EditorMenu.GetTool("ChangeSegmentation").Enabled = active;
 				_EditorMenu.EndUpdate();
 
-				IntrinsicMenuController controller = _GuiComponentAccessor.GetIntrinsicMenuController(MenuContainerType.MapLayerControlContextMenu);
+				IntrinsicMenuController controller = _GuiComponentAccessor.GetIntrinsicMenuController(MenuContainerType.MapControl);
 				controller.SetToolVisible("LayoutMode", !active);
 
 				// The flag keeps the map-layer image handler subscribed at most once and
@@ -564,7 +565,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 				}
 
 				UpdateInsertObjectButtons();
-				IntrinsicMenuController mainWindowMenu = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.MainWindow);
+				IntrinsicMenuController mainWindowMenu = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Main);
 				// Page setup, printing, layout and some view and table commands are disabled while
 				// the editor is active and are given back their normal state when it is
 				// deactivated.
@@ -648,7 +649,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 	
 			MapLayer activatedWorkLayer = GuiComponentAccessor.ActivatedWorkLayer;
 
-			IntrinsicMenuController mainWindowMenu = GuiComponentAccessor.GetIntrinsicMenuController(MenuContainerType.MainWindow);
+			IntrinsicMenuController mainWindowMenu = GuiComponentAccessor.GetIntrinsicMenuController(MenuContainerType.Main);
 			mainWindowMenu.BeginUpdate();
 			mainWindowMenu.ResetToolEnabledState("InsertPolygon");
 			// InsertPolygon is enabled only for an activated polygon work layer on the editor's
@@ -771,7 +772,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 				if (!_EditorSessionCreated || !mapLayer.Map.Layout.Equals(EditorManager.Instance.Layout))
 					return;
 
-				if (mapLayer.Layer.Type == LayerType.ValueLayer)
+				if ((int)mapLayer.Layer.Type == (int)SymeLor.GeoMarketing.Shared.LayerType.Table)
 					return;
 
 				// Exactly one snap image and one vertex image are added per layer; the On or Off
@@ -900,11 +901,11 @@ namespace SymeLor.GeoMarketing.EditorApi
 								!layers.Contains(map.MapLayers[i].Layer) &&
 								(map.WorkLayer.Layer.Type == map.MapLayers[i].Layer.Type ||
 								map.WorkLayer.Layer.Type == LayerType.Polygon &&
-								map.MapLayers[i].Layer.Type == LayerType.LineSegments ||
-								map.WorkLayer.Layer.Type == LayerType.LineSegments &&
+								map.MapLayers[i].Layer.Type == LayerType.Line ||
+								map.WorkLayer.Layer.Type == LayerType.Line &&
 								map.MapLayers[i].Layer.Type == LayerType.Polygon))
 							{
-								ICustomTool allLayersTool = copyObjectsToTool.AddTool("CopyObjectsTo" + map.MapLayers[i].Layer.Key, CustomToolType.Button, MenuToolState.MainWindowOpen | MenuToolState.LayoutWindowActive | MenuToolState.SelectionPresent);
+								ICustomTool allLayersTool = copyObjectsToTool.AddTool("CopyObjectsTo" + map.MapLayers[i].Layer.Key, CustomToolType.ButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
 								allLayersTool.Text = map.MapLayers[i].Layer.Name;
 							}
 						}

@@ -3,6 +3,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using LayoutDisplayContext = SymeLor.GeoMarketing.Api.LayoutDisplayContext;
 
 namespace SymeLor.GeoMarketing.EditorApi
 {

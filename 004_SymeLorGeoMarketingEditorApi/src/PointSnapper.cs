@@ -4,7 +4,6 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Shared.WinTypes;
 using SymeLor.GeoMarketing.Interfaces.Editor;
-using SymeLor.GeoMarketing.Shared.Diagnostics;
 
 namespace SymeLor.GeoMarketing.EditorApi
 {

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Interfaces.Editor;
 using SymeLor.GeoMarketing.Shared;
+using WinTypes = SymeLor.GeoMarketing.Shared.WinTypes;
 
 namespace SymeLor.GeoMarketing.EditorApi
 {
@@ -933,7 +934,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                   FeedbackTool.DrawRubberLine(DigitizeHDC, snapper.SnappedPoint.Value.PixelCoordinates, polyPixel[polyPixel.Count - 1], 0, DigitizePolyPenWidth, DigitizePolyPenColor);
                 }
               }
-              else if (snapper.SnapChangeType == SnapChangeType.None)
+              else if (snapper.SnapChangeType == SnapChangeType.NoChange)
               {
                 if (!snapper.IsPointSnapped)
                 {
@@ -1384,7 +1385,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                   FeedbackTool.DrawRubberLine(DigitizeHDC, snapper.SnappedPoint.Value.PixelCoordinates, polyPixel[polyPixel.Count - 1], 0, DigitizePolyPenWidth, DigitizePolyPenColor);
                 }
               }
-              else if (snapper.SnapChangeType == SnapChangeType.None)
+              else if (snapper.SnapChangeType == SnapChangeType.NoChange)
               {
                 if (!snapper.IsPointSnapped)
                 {
@@ -2100,7 +2101,7 @@ namespace SymeLor.GeoMarketing.EditorApi
       Point edgePoint = new Point(p.Value.X - radius, p.Value.Y);
 
       int oldRop2 = Win.SetROP2(hdc, Win.R2_NOTXORPEN);
-      IntPtr hOldBrush = Win.GetStockObject(WinGdi.NULL_BRUSH);
+      IntPtr hOldBrush = Win.GetStockObject(Win.NULL_BRUSH);
       IntPtr hOldPen, hPen;
 
       hPen = Win.CreatePen(penStyle, penWidth, WinTools.GetRGB(color));

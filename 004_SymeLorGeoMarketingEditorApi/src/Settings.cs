@@ -121,7 +121,7 @@ namespace SymeLor.GeoMarketing.EditorApi
             }
         }
 
-        public static ErrorType ErrorTypesToCheck
+        public static ErrorTypes ErrorTypesToCheck
         {
             get { return _ErrorTypesToCheck; }
             set
@@ -268,7 +268,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                 break;
 
                             case "ErrorTypesToCheck":
-                                _ErrorTypesToCheck = (ErrorType)Enum.Parse(typeof(ErrorType), reader.GetAttribute("value"));
+                                _ErrorTypesToCheck = (ErrorTypes)Enum.Parse(typeof(ErrorTypes), reader.GetAttribute("value"));
                                 break;
 
                             case "MaximumErrorCount":
@@ -501,7 +501,7 @@ namespace SymeLor.GeoMarketing.EditorApi
         private static double _ErrorCheckerMinimumLineDistance = 0.01;  // ~1km
         private static double _ErrorCheckerMaximumDistance = 10.0;
         private static LongSegmentCorrectionMode _ErrorCheckerLongSegmentCorrectionMode = LongSegmentCorrectionMode.Orthodrome;
-        private static ErrorType _ErrorTypesToCheck = ErrorType.All;
+        private static ErrorTypes _ErrorTypesToCheck = ErrorTypes.All;
         private static int _MaximumErrorCount = 500;
         private static bool _ErrorCheckerOnTheFly = true;
 

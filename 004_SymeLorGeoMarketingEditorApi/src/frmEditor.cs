@@ -11,6 +11,7 @@ using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Shared.WinTypes;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Interfaces;
@@ -193,13 +194,13 @@ namespace SymeLor.GeoMarketing.EditorApi
             this.layoutControl1.ActiveMap = null;
             this.layoutControl1.AutoCalcSize = true;
             this.layoutControl1.BackColor = System.Drawing.SystemColors.AppWorkspace;
-            this.layoutControl1.ClickType = SymeLor.GeoMarketing.Api.LayoutClickType.Default;
+            this.layoutControl1.ClickType = SymeLor.GeoMarketing.Api.LayoutClickType.Select;
             this.layoutControl1.CollectRefreshRects = false;
             this.layoutControl1.ContextMenuLocked = false;
             this.layoutControl1.DrawControlBorderAndShadow = true;
             this.layoutControl1.InitialLayoutPosition = new System.Drawing.Point(0, 0);
             this.layoutControl1.InitialZoom = 100F;
-            this.layoutControl1.InitialZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.FitToWindow;
+            this.layoutControl1.InitialZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.Page;
             this.layoutControl1.LayoutPosition = new System.Drawing.Point(40, 40);
             this.layoutControl1.Location = new System.Drawing.Point(0, 0);
             this.layoutControl1.Name = "layoutControl1";
@@ -208,7 +209,7 @@ namespace SymeLor.GeoMarketing.EditorApi
             this.layoutControl1.TabIndex = 0;
             this.layoutControl1.TooltipsEnabled = true;
             this.layoutControl1.Zoom = 100F;
-            this.layoutControl1.ZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.FitToWindow;
+            this.layoutControl1.ZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.Page;
             // 
             // frmEditor_Fill_Panel
             // 
@@ -369,6 +370,11 @@ namespace SymeLor.GeoMarketing.EditorApi
         }
 
 
+        public override bool HasNavigationState()
+        {
+            return true;
+        }
+
         public override MemoryStream GetWorkspaceItemData()
         {
             return EditorManager.Instance.CreateWorkspaceData();
@@ -426,7 +432,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 if (layoutControl1.ClickType == SymeLor.GeoMarketing.Api.LayoutClickType.Pan && value == EditorClickType.Default)
                 {
                     bool oldHandlerEnablement = EnableLayoutControlClickTypeChangedHandler(false);
-                    layoutControl1.ClickType = SymeLor.GeoMarketing.Api.LayoutClickType.Default;
+                    layoutControl1.ClickType = SymeLor.GeoMarketing.Api.LayoutClickType.Select;
                     EnableLayoutControlClickTypeChangedHandler(oldHandlerEnablement);
                 }
 
@@ -668,14 +674,14 @@ namespace SymeLor.GeoMarketing.EditorApi
                 if (this.layoutControl1.ActiveMap.WorkLayer != null)
                 {
                     if ((this.layoutControl1.ActiveMap.WorkLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Polygon) ||
-                        this.layoutControl1.ActiveMap.WorkLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Polyline)
+                        this.layoutControl1.ActiveMap.WorkLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Line)
                     {
                         // GetGeoObjectCoordinates returns one point array per part of the object.
                         System.Drawing.Point[][] objParts = this.layoutControl1.ActiveMap.WorkLayer.Layer.GetGeoObjectCoordinates(objectIndex);
 
                         if (partIndex >= 0 && partIndex < objParts.Length)
                         {
-                            if (this.layoutControl1.ActiveMap.WorkLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Polyline)
+                            if (this.layoutControl1.ActiveMap.WorkLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Line)
                             {
                                 return (objParts[partIndex].Length > 2);
                             }
@@ -706,7 +712,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 
             // Any missing map, non-image work layer or missing selection means "no".
             if (map == null || map.WorkLayer == null ||
-                map.WorkLayer.Layer.Type != Api.LayerType.Image ||
+                map.WorkLayer.Layer.Type != Api.LayerType.Object ||
                 map.WorkLayer.Layer.SelectedIndices == null)
             {
                 return false;
@@ -720,7 +726,7 @@ namespace SymeLor.GeoMarketing.EditorApi
             // SelectedIndices is read through GetValue, so it works on any array type.
             Api.LayoutElement objElem = map.WorkLayer.Layer.GetObjectLayerElement((int)map.WorkLayer.Layer.SelectedIndices.GetValue(0));
 
-            if (objElem == null || ((int)objElem.Type) != ((int)(RgLayoutElementType.Graphic)))
+            if (objElem == null || ((int)objElem.Type) != ((int)(RgLayoutElementType.Image)))
             {
                 return false;
             }
@@ -744,7 +750,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 
             // find out, whether we need a new image layer
             bool createImageLayer = false;
-            if (map.WorkLayer == null || map.WorkLayer.Layer.Type != Api.LayerType.Image)
+            if (map.WorkLayer == null || map.WorkLayer.Layer.Type != Api.LayerType.Object)
                 createImageLayer = true;
 
             // Find out if we need to add a new ImageElement
@@ -763,7 +769,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                     if (createImageLayer)
                     {
                         // Create a new layer
-                        Api.Layer newImgLayer = map.Project.NewLayer(this.CreateNameForNewObjectLayer(map.Application), Api.LayerType.Image, null);
+                        Api.Layer newImgLayer = map.Project.NewLayer(this.CreateNameForNewObjectLayer(map.Application), Api.LayerType.Object, null);
                         newImgLayer.DefaultProjection = map.Projection;
 
                         // Add that new layer to the map
@@ -799,7 +805,7 @@ namespace SymeLor.GeoMarketing.EditorApi
             // Relies on the new element having been selected above, so SelectedIndices has exactly
             // one entry.
             Api.LayoutElement objElem = map.WorkLayer.Layer.GetObjectLayerElement((int)map.WorkLayer.Layer.SelectedIndices.GetValue(0));
-            if (((int)objElem.Type) == ((int)(RgLayoutElementType.Graphic)))
+            if (((int)objElem.Type) == ((int)(RgLayoutElementType.Image)))
             {
                 return (Api.ImageElement)objElem;
             }
@@ -910,7 +916,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 if (_DialogAdjustImage.Visible)
                 {
                     // Dialog ist geoeffnet
-                    if (this.Map.WorkLayer == null || this.Map.WorkLayer.Layer.Type != Api.LayerType.Image)
+                    if (this.Map.WorkLayer == null || this.Map.WorkLayer.Layer.Type != Api.LayerType.Object)
                     {
                         // Worklayer existiert nicht: Close
                         this.CloseDialog_AdjustImage();
@@ -1115,7 +1121,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 
                         _MouseDownActionParams = new MouseDownActionParams(MouseDownAction.InsertObject, null);
                     }
-                    else if (this.layoutControl1.ClickType == Api.LayoutClickType.Default)
+                    else if (this.layoutControl1.ClickType == Api.LayoutClickType.Select)
                     {
                         // Check if one or more objects are selected and if the user is holding the associated key
                         if (SymeLor.GeoMarketing.Shared.Tools.IsKeyDown((short)VIRTUAL_KEYS.VK_CONTROL))
@@ -1321,7 +1327,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 // Check for mouse action
                 if (_MouseDownActionParams.Value.Action == MouseDownAction.MovePoint)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
                         return;
 
                     // Shift+click on a second vertex selects the boundary section between it and
@@ -1390,7 +1396,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                 {
                                     Point[] part = this.layoutControl1.ActiveMap.WorkLayer.Layer.GetGeoObjectCoordinates(commonObjectIDs[i])[partIndices[i]];
 
-                                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Polyline)
+                                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Line)
                                     {
                                         int min;
                                         int max;
@@ -1501,7 +1507,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                                 refreshBoundingBox.Extend(selectedVertices[pointIndex]);
 
                                             EditorManager.Instance.EditorSession.UnselectAllVertices();
-                                            EditorManager.Instance.EditorSession.SelectVertices(splittedSections[index], ObjectAutoSelectionMode.All);
+                                            EditorManager.Instance.EditorSession.SelectVertices(splittedSections[index], ObjectAutoSelectionMode.SelectAll);
 
                                             for (int pointIndex = 0; pointIndex < splittedSections[index].Length; pointIndex++)
                                                 refreshBoundingBox.Extend(splittedSections[index][pointIndex]);
@@ -1528,7 +1534,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                                                 Api.Layer refLayer = this.layoutControl1.ActiveMap.Project.Layers["LY" + System.Convert.ToString(commonRefObjects[refObjectIndex][0])];
                                                                 Point[] part = refLayer.GetGeoObjectCoordinates(commonRefObjects[refObjectIndex][1])[commonPartIndices[refObjectIndex]];
 
-                                                                if (refLayer.Type == Api.LayerType.Polyline)
+                                                                if (refLayer.Type == Api.LayerType.Line)
                                                                 {
                                                                     int min;
                                                                     int max;
@@ -1703,7 +1709,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                                             // The selection is reselected after the redraw of
                                                             // the cleared state, so ReplaceSection works on the
                                                             // current selection. It is cleared again afterwards.
-                                                            EditorManager.Instance.EditorSession.SelectVertices(newSelectedVertices, ObjectAutoSelectionMode.All);
+                                                            EditorManager.Instance.EditorSession.SelectVertices(newSelectedVertices, ObjectAutoSelectionMode.SelectAll);
                                                             EditorManager.Instance.EditorSession.ReplaceSection(splittedSections[index], allPossibleOuterSections[numberOfOuterSection]);
                                                             EditorManager.Instance.EditorSession.UnselectAllVertices();
                                                         }
@@ -1761,7 +1767,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                                         Point[] lastSelectedVertices = EditorManager.Instance.EditorSession.SelectedVertices;
                                                         EditorManager.Instance.EditorSession.UnselectAllVertices();
                                                         this.layoutControl1.ActiveMap.InternalMap.RedrawFromEditor(refreshBoundingBox);
-                                                        EditorManager.Instance.EditorSession.SelectVertices(lastSelectedVertices, ObjectAutoSelectionMode.All);
+                                                        EditorManager.Instance.EditorSession.SelectVertices(lastSelectedVertices, ObjectAutoSelectionMode.SelectAll);
                                                         EditorManager.Instance.EditorSession.DeleteSelectedVertices();
                                                         EditorManager.Instance.EditorSession.UnselectAllVertices();
                                                         finite = true;
@@ -1831,7 +1837,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                                         Point[] newSelectedVertices = EditorManager.Instance.EditorSession.SelectedVertices;
                                                         EditorManager.Instance.EditorSession.UnselectAllVertices();
                                                         this.layoutControl1.ActiveMap.InternalMap.RedrawFromEditor(refreshBoundingBox);
-                                                        EditorManager.Instance.EditorSession.SelectVertices(newSelectedVertices, ObjectAutoSelectionMode.All);
+                                                        EditorManager.Instance.EditorSession.SelectVertices(newSelectedVertices, ObjectAutoSelectionMode.SelectAll);
                                                         EditorManager.Instance.EditorSession.DeleteSelectedVertices();
                                                         EditorManager.Instance.EditorSession.UnselectAllVertices();
                                                         finite = true;
@@ -1892,7 +1898,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                 EditorManager.Instance.EditorSession.UnselectAllVertices();
                                 Point[] point = new Point[1];
                                 point[0] = clickedVertex;
-                                EditorManager.Instance.EditorSession.SelectVertices(point, ObjectAutoSelectionMode.All);
+                                EditorManager.Instance.EditorSession.SelectVertices(point, ObjectAutoSelectionMode.SelectAll);
                                 refreshBoundingBox.Extend(point[0]);
                                 this.layoutControl1.ActiveMap.InternalMap.RedrawFromEditor(refreshBoundingBox);
                             }
@@ -1910,10 +1916,10 @@ namespace SymeLor.GeoMarketing.EditorApi
                     else if (Tools.IsKeyDown((short)VIRTUAL_KEYS.VK_CONTROL))
                     {
                         // ID #4127; Teilselektion von Images 
-                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
+                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
                             return;
 
-                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Polygon || layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Polyline)
+                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Polygon || layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Line)
                         {
                             // MovePolys edits these coordinate arrays in place. They are written
                             // back only when it reports that the move was accepted.
@@ -1986,7 +1992,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 }
                 else if (_MouseDownActionParams.Value.Action == MouseDownAction.InsertPoint)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
                         return;
 
                     // Set WaitCursor
@@ -2000,7 +2006,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 }
                 else if (_MouseDownActionParams.Value.Action == MouseDownAction.DeletePoint)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
                         return;
 
                     // Set WaitCursor
@@ -2012,7 +2018,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 }
                 else if (_MouseDownActionParams.Value.Action == MouseDownAction.MoveObject)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
                         return;
 
                     if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Polygon)
@@ -2057,7 +2063,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 }
                 else if (_MouseDownActionParams.Value.Action == MouseDownAction.SeparateObjectPart)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
                         return;
 
                     // ClickOk runs its own check of the click and returns false when the click is
@@ -2078,7 +2084,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 }
                 else if (_MouseDownActionParams.Value.Action == MouseDownAction.DeleteObjectPart)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
                         return;
 
                     // The highlight is removed before the part disappears, so it does not point at
@@ -2101,7 +2107,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 }
                 else if (_MouseDownActionParams.Value.Action == MouseDownAction.InsertObject)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
                         return;
 
                     // Dirty hack, #4172
@@ -2119,19 +2125,19 @@ namespace SymeLor.GeoMarketing.EditorApi
                         Point remarkablePoint = (spd == null) ? geoPoint : spd.Value.PointCoordinates;
 
                         // 12.01.2012; Bug-ID #3611 - Doppelte Objekt-Ids sind im Editor nur erlaubt, wenn das neue Projekt-Flag #20 zu neuer
-                        // Params-Eigenschaft "Plugins.Editor.AllowDuplicateIDs = true" gesetzt ist, dann mit CheckIdType.DoNotCheckForDuplicates
+                        // Params-Eigenschaft "Plugins.Editor.AllowDuplicateIDs = true" gesetzt ist, dann mit CheckIdType.None
                         // aufrufen. Wenn der neue Parameter nicht gesetzt ist, oder der Wert nicht auf 'true' gesetzt ist, dann wird mit
-                        // CheckIdType.ForbidDuplicates aufgerufen, Doppelte Objekt-IDs also im Editor nicht zugelassen. 
+                        // CheckIdType.MustNotExist aufgerufen, Doppelte Objekt-IDs also im Editor nicht zugelassen. 
                         string newObjId = String.Empty;
                         if (EditorManager.Instance.AreDuplicateObjectsAllowed())
                         {
                             newObjId = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ShowDialog_RequestNewObjectId(
-                                this, EditorManager.StringTable.Get("DialogGetNewObjectID_Label"), this.layoutControl1.ActiveMap.WorkLayer.Layer, CheckIdType.DoNotCheckForDuplicates);
+                                this, EditorManager.StringTable.Get("DialogGetNewObjectID_Label"), this.layoutControl1.ActiveMap.WorkLayer.Layer, CheckIdType.None);
                         }
                         else
                         {
                             newObjId = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ShowDialog_RequestNewObjectId(
-                                this, EditorManager.StringTable.Get("DialogGetNewObjectID_Label"), this.layoutControl1.ActiveMap.WorkLayer.Layer, CheckIdType.ForbidDuplicates);
+                                this, EditorManager.StringTable.Get("DialogGetNewObjectID_Label"), this.layoutControl1.ActiveMap.WorkLayer.Layer, CheckIdType.MustNotExist);
                         }
 
                         if (newObjId != "")
@@ -2161,7 +2167,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 
                     if (this.layoutControl1.ClickType == Api.LayoutClickType.InsertPolygonObject)
                     {
-                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
+                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
                             return;
 
                         // The flag is true for polygons, so DigitizePolyline closes the ring. It
@@ -2173,19 +2179,19 @@ namespace SymeLor.GeoMarketing.EditorApi
                             if (result.Count > 0)
                             {
                                 // 12.01.2012; Bug-ID #3611 - Doppelte Objekt-Ids sind im Editor nur erlaubt, wenn das neue Projekt-Flag #20 zu neuer
-                                // Params-Eigenschaft "Plugins.Editor.AllowDuplicateIDs = true" gesetzt ist, dann mit CheckIdType.DoNotCheckForDuplicates
+                                // Params-Eigenschaft "Plugins.Editor.AllowDuplicateIDs = true" gesetzt ist, dann mit CheckIdType.None
                                 // aufrufen. Wenn der neue Parameter nicht gesetzt ist, oder der Wert nicht auf 'true' gesetzt ist, dann wird mit
-                                // CheckIdType.ForbidDuplicates aufgerufen, Doppelte Objekt-IDs also im Editor nicht zugelassen. 
+                                // CheckIdType.MustNotExist aufgerufen, Doppelte Objekt-IDs also im Editor nicht zugelassen. 
                                 string newObjId = String.Empty;
                                 if (EditorManager.Instance.AreDuplicateObjectsAllowed())
                                 {
                                     newObjId = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ShowDialog_RequestNewObjectId(
-                                        this, EditorManager.StringTable.Get("DialogGetNewObjectID_Label"), this.layoutControl1.ActiveMap.WorkLayer.Layer, CheckIdType.DoNotCheckForDuplicates);
+                                        this, EditorManager.StringTable.Get("DialogGetNewObjectID_Label"), this.layoutControl1.ActiveMap.WorkLayer.Layer, CheckIdType.None);
                                 }
                                 else
                                 {
                                     newObjId = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ShowDialog_RequestNewObjectId(
-                                        this, EditorManager.StringTable.Get("DialogGetNewObjectID_Label"), this.layoutControl1.ActiveMap.WorkLayer.Layer, CheckIdType.ForbidDuplicates);
+                                        this, EditorManager.StringTable.Get("DialogGetNewObjectID_Label"), this.layoutControl1.ActiveMap.WorkLayer.Layer, CheckIdType.MustNotExist);
                                 }
 
                                 if (newObjId != "")
@@ -2217,7 +2223,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                     }
                     else if (this.layoutControl1.ClickType == Api.LayoutClickType.InsertPolylineObject)
                     {
-                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
+                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
                             return;
 
                         Collection<Point> result = RubberBandTools.DigitizePolyline(geoPoint, false, this, this._InsertObjectPointSnapper);
@@ -2227,19 +2233,19 @@ namespace SymeLor.GeoMarketing.EditorApi
                             if (result.Count > 0)
                             {
                                 // 12.01.2012; Bug-ID #3611 - Doppelte Objekt-Ids sind im Editor nur erlaubt, wenn das neue Projekt-Flag #20 zu neuer
-                                // Params-Eigenschaft "Plugins.Editor.AllowDuplicateIDs = true" gesetzt ist, dann mit CheckIdType.DoNotCheckForDuplicates
+                                // Params-Eigenschaft "Plugins.Editor.AllowDuplicateIDs = true" gesetzt ist, dann mit CheckIdType.None
                                 // aufrufen. Wenn der neue Parameter nicht gesetzt ist, oder der Wert nicht auf 'true' gesetzt ist, dann wird mit
-                                // CheckIdType.ForbidDuplicates aufgerufen, Doppelte Objekt-IDs also im Editor nicht zugelassen. 
+                                // CheckIdType.MustNotExist aufgerufen, Doppelte Objekt-IDs also im Editor nicht zugelassen. 
                                 string newObjId = String.Empty;
                                 if (EditorManager.Instance.AreDuplicateObjectsAllowed())
                                 {
                                     newObjId = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ShowDialog_RequestNewObjectId(
-                                        this, EditorManager.StringTable.Get("DialogGetNewObjectID_Label"), this.layoutControl1.ActiveMap.WorkLayer.Layer, CheckIdType.DoNotCheckForDuplicates);
+                                        this, EditorManager.StringTable.Get("DialogGetNewObjectID_Label"), this.layoutControl1.ActiveMap.WorkLayer.Layer, CheckIdType.None);
                                 }
                                 else
                                 {
                                     newObjId = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ShowDialog_RequestNewObjectId(
-                                        this, EditorManager.StringTable.Get("DialogGetNewObjectID_Label"), this.layoutControl1.ActiveMap.WorkLayer.Layer, CheckIdType.ForbidDuplicates);
+                                        this, EditorManager.StringTable.Get("DialogGetNewObjectID_Label"), this.layoutControl1.ActiveMap.WorkLayer.Layer, CheckIdType.MustNotExist);
                                 }
 
                                 if (newObjId != "")
@@ -2277,7 +2283,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                     // only on object must be selected
                     if (_MouseDownActionParams.Value.SnapPoint != null)
                     {
-                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
+                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
                             return;
 
                         // Splitting works on exactly one selected object. Any other selection
@@ -2318,7 +2324,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                             // split starts without a first point.
                             this._SplitPolygonPointSnapper.Reset();
                         }
-                        else if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Polyline)
+                        else if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Line)
                         {
                             // A polyline is split at the single snapped point, with no line to
                             // digitize.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Components;
 using Infragistics.Win.UltraWinToolbars;
 using System.Windows.Forms;
 using System.Drawing;

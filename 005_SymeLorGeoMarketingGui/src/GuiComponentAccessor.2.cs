@@ -20,6 +20,7 @@ using LayoutDisplayContext = SymeLor.GeoMarketing.Api.LayoutDisplayContext;
 
 namespace SymeLor.GeoMarketing.Gui
 {
+    using LayoutDisplayContext = SymeLor.GeoMarketing.Api.LayoutDisplayContext;
     public class GuiComponentAccessor
     {
         #region member variables ----------------------------------------------

@@ -16,6 +16,8 @@ using System.Collections.ObjectModel;
 #endregion
 namespace SymeLor.GeoMarketing.Gui
 {
+    using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
     public class GuiTools
     {
         #region SetDropDownWidth

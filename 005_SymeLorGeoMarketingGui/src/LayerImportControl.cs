@@ -7,7 +7,6 @@ using System.Collections;
 using System.Globalization;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Client;
 
 
 using FarPoint.Win.Spread;

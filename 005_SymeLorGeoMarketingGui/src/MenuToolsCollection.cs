@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Tools;
 
 namespace SymeLor.GeoMarketing.Gui
 {

@@ -2,12 +2,10 @@ using System.Collections.ObjectModel;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Options;
 using SymeLor.GeoMarketing.Shared;
 using FarPoint.Win.Spread.CellType;
 using FarPoint.Win.Spread;
 using SymeLor.GeoMarketing.Gui;
-using SymeLor.GeoMarketing.RegioControls.Wizard;
 
 
 namespace SymeLor.GeoMarketing.Gui

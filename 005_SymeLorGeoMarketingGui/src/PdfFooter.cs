@@ -7,10 +7,6 @@ using System.IO;
 using DI = System.Drawing.Imaging; 
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Plugin;
-using SymeLor.GeoMarketing.Api.BLL;
-using SymeLor.GeoMarketing.Api.DAL;
-using SymeLor.GeoMarketing.Api.Ex;
 
 using Infragistics.Documents.Graphics;
 using Infragistics.Documents.Report;

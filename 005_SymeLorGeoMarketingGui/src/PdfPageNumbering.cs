@@ -5,10 +5,6 @@ using System.Drawing.Printing;
 using System.Windows.Forms;  
 using System.Xml;
 
-using SymeLor.GeoMarketing.Api.Plugin;   
-using SymeLor.GeoMarketing.Api.BLL;
-using SymeLor.GeoMarketing.Api.DAL; 
-using SymeLor.GeoMarketing.Api.Ex;
 using SymeLor.GeoMarketing.Interfaces;
 using Infragistics.Documents.Report;
 using Infragistics.Documents.Report.Document;
@@ -25,6 +21,7 @@ using Infragistics.Documents.Graphics;
 
 namespace SymeLor.GeoMarketing.Gui
 {
+    using ISection = Infragistics.Documents.Report.Section.ISection;
 	/// <summary>
 	/// Pdf page numbering class
 	/// </summary>

@@ -15,6 +15,7 @@ using System.Xml;
 
 namespace SymeLor.GeoMarketing.Gui
 {
+    using DistanceMatrixSettings = SymeLor.GeoMarketing.Api.DistanceMatrixSettings;
     /// <summary>
     /// Exports layer tables, layouts and distance matrices. Progress for layer reports goes through
     /// ProgressStep; matrix exports use backend progress objects that also carry cancellation.

@@ -11,6 +11,7 @@ using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui
 {
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
     /// <summary>
     /// A user control showing a portfolio grid for setting the appearance of e.g. a bubble layer.
     /// </summary>

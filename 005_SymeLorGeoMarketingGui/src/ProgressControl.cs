@@ -4,12 +4,9 @@ using System.Diagnostics;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using SymeLor.GeoMarketing.GmBase;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.CommonControls;
-using SymeLor.GeoMarketing.Shared.Settings;
-using SymeLor.GeoMarketing.Shared.Interfaces;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Reporting;
 using SymeLor.GeoMarketing.Reporting.Interfaces;

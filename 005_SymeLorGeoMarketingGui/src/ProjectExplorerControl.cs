@@ -14,6 +14,7 @@ using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.Gui
 {
+    using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 	/// <summary>
 	/// 'ProjectExplorer' entspricht der ehemaligen 'Administration'
 	/// plus umbenanntem TreeView plus umrandet als gesonderte EKZ

@@ -7,6 +7,7 @@ using SymeLor.GeoMarketing.RegioControls;
 
 namespace SymeLor.GeoMarketing.Gui
 {
+    using FindFlags = SymeLor.GeoMarketing.Api.FindFlags;
 	/// <summary>
 	/// Managed die Such-Einstellungen von StringRplacer und Layer
 	/// </summary>

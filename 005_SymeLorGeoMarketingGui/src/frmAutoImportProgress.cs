@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using System.Resources;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Columns;
-using SymeLor.GeoMarketing.Api.Descriptors;
 using SymeLor.GeoMarketing.Gui.Wizard;
 
 namespace SymeLor.GeoMarketing.Gui

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
 using static SymeLor.GeoMarketing.Api.Settings;
-using SymeLor.GeoMarketing.Api.Data;
 
 namespace SymeLor.GeoMarketing.Gui
 {

@@ -8,7 +8,6 @@ using System.Globalization;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
 
-using SymeLor.GeoMarketing.Shared.DialogControlsProvider;
 
 
 

@@ -11,6 +11,7 @@ using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui
 {
+    using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
    /// <summary>
    /// Modal options dialog. It edits a private copy of the settings, which the caller reads back
    /// through GetSettings once the dialog returns OK.

@@ -266,7 +266,7 @@ namespace SymeLor.GeoMarketing.DataApi
             foreach (Layer layer in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
             {
                 // Table layers and the current layer are left out of the list.
-                if (layer.Type == LayerType.Table) continue;
+                if (layer.Type == SymeLor.GeoMarketing.Api.LayerType.Table) continue;
                 if (layer != currentLayer) layers.Add(layer);
             }
 

@@ -1461,7 +1461,7 @@ namespace SymeLor.GeoMarketing.DataApi
 				chart.ColorModel.AlphaLevel = byte.MaxValue;
 				chart.DataSource = dataSource;
 				chart.DataBind();
-				chart.ChartType = ChartType.ColumnChart;
+				chart.ChartType = Infragistics.UltraChart.Shared.Styles.ChartType.ColumnChart;
 				chart.Legend.Visible = false;
 				chart.TitleTop.Text = (DataManager.StringTable.Get("DataBrowserDiagramAbsolute", group.GroupUnit));
 				chart.Axis.X.Labels.SeriesLabels.Orientation = TextOrientation.VerticalLeftFacing;
@@ -1512,13 +1512,13 @@ namespace SymeLor.GeoMarketing.DataApi
 				// column, concentric doughnut rings are shown instead.
 				if (dataSource.Columns.Count == 2)
 				{
-					chart.ChartType = ChartType.PieChart;
+					chart.ChartType = Infragistics.UltraChart.Shared.Styles.ChartType.PieChart;
 					chart.PieChart.OthersCategoryText = DataManager.StringTable.Get("DataBrowserPieOthersText");
 					chart.PieChart.StartAngle = 270;
 				}
 				else
 				{
-					chart.ChartType = ChartType.DoughnutChart;
+					chart.ChartType = Infragistics.UltraChart.Shared.Styles.ChartType.DoughnutChart;
 					chart.DoughnutChart.OthersCategoryText = DataManager.StringTable.Get("DataBrowserPieOthersText");
 					chart.DoughnutChart.Concentric = true;
 					chart.DoughnutChart.StartAngle = 270;
@@ -1594,7 +1594,7 @@ namespace SymeLor.GeoMarketing.DataApi
 				chart.ColorModel.AlphaLevel = byte.MaxValue;
 				chart.DataSource = dataSource;
 				chart.DataBind();
-				chart.ChartType = ChartType.BoxChart;
+				chart.ChartType = Infragistics.UltraChart.Shared.Styles.ChartType.BoxChart;
 				chart.BoxChart.BoxWidthFactor = 0.8;
 				chart.Legend.Visible = true;
 				chart.Axis.X.Labels.SeriesLabels.Orientation = TextOrientation.VerticalLeftFacing;
@@ -1642,7 +1642,7 @@ namespace SymeLor.GeoMarketing.DataApi
 				chart.ColorModel.AlphaLevel = byte.MaxValue;
 				chart.DataSource = dataSource;
 				chart.DataBind();
-				chart.ChartType = ChartType.ColumnChart;
+				chart.ChartType = Infragistics.UltraChart.Shared.Styles.ChartType.ColumnChart;
 				chart.Legend.Visible = false;
 				chart.TitleTop.Text = (DataManager.StringTable.Get("DataBrowserDiagramDistribution", group.ObjectNames[1]));
 				// With more than 20 bars, labels are angled at 335 degrees, and the axis extent
@@ -1703,7 +1703,7 @@ namespace SymeLor.GeoMarketing.DataApi
 				chart.ColorModel.CustomPalette = GetChartPalette(false, dataSource.Rows.Count);
 				chart.DataSource = dataSource;
 				chart.DataBind();
-				chart.ChartType = ChartType.ColumnChart;
+				chart.ChartType = Infragistics.UltraChart.Shared.Styles.ChartType.ColumnChart;
 				chart.Legend.Visible = false;
 				chart.TitleTop.Text = (DataManager.StringTable.Get("DataBrowserDiagramRanges", group.ObjectNames[1]));
 				if (dataSource.Rows.Count > 20)

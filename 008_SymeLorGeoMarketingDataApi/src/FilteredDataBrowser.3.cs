@@ -17,10 +17,6 @@ using Infragistics.UltraChart.Data;
 using O2S.Components.PDFView4NET;
 using O2S.Components.PDFView4NET.Printing;
 using SymeLor.GeoMarketing.Reporting;
-using DReport = SymeLor.GeoMarketing.Reporting.Report;
-using DTextElement = SymeLor.GeoMarketing.Reporting.TextElement;
-using DChartElement = SymeLor.GeoMarketing.Reporting.ChartElement;
-using DLayoutElement = SymeLor.GeoMarketing.Reporting.LayoutElement;
 using FarPoint.Win.Spread;
 using FarPoint.Win.Spread.CellType;
 using O2S.Components.PDFView4NET.Annotations;
@@ -133,9 +129,9 @@ namespace SymeLor.GeoMarketing.DataApi
                 return SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.RegioApplication.Project.CreateHierarchyRelation(SymeLor.GeoMarketing.Api.Relation.GetDefaultRelationName(target.Name, source.Name, "", RelationType.Hierarchy), target, source);
             }
 
-            if (source.Type != LayerType.Value && target.Type != LayerType.Value)
+            if (source.Type != SymeLor.GeoMarketing.Api.LayerType.Value && target.Type != SymeLor.GeoMarketing.Api.LayerType.Value)
             {
-                if (source.Type == LayerType.Buffer)
+                if (source.Type == SymeLor.GeoMarketing.Api.LayerType.Buffer)
                 {
                     SymeLor.GeoMarketing.Api.Relation[] relations = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.RegioApplication.Project.GetLayerRelations(source);
                     for (int i = 0; i < relations.Length; i++)
@@ -143,7 +139,7 @@ namespace SymeLor.GeoMarketing.DataApi
                         // Only the first buffer-to-object relation that ends on an object layer is
                         // used. A buffer without one falls through to the column and position
                         // cases below.
-                        if (relations[i].Type == RelationType.BufferToObject && relations[i].ToLayer.Type == LayerType.Object)
+                        if (relations[i].Type == RelationType.BufferToObject && relations[i].ToLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Object)
                         {
                             // There exists an object layer from which the buffer is generated, so transfer from the buffer (X) to the
                             // source layer (A), then from the object layer (B) to the target layer (Y), like A--X | B--Y
@@ -157,7 +153,7 @@ namespace SymeLor.GeoMarketing.DataApi
                 }
                 // When neither layer is an object layer, two non-value layers outside a hierarchy
                 // get no relation.
-                if (source.Type == LayerType.Object || target.Type == LayerType.Object)
+                if (source.Type == SymeLor.GeoMarketing.Api.LayerType.Object || target.Type == SymeLor.GeoMarketing.Api.LayerType.Object)
                 {
                     SymeLor.GeoMarketing.Api.Relation columnRelation = GetColumnRelation(source, target);
                     if (columnRelation != null)

@@ -321,7 +321,7 @@ namespace SymeLor.GeoMarketing.DataApi
 			string prefix = DataManager.StringTable.Get("TransferLayerName", this._TargetLayer.Name);
 			// Makes the name unique among the project's layers so the new layer does not clash
 			// with an existing one.
-			prefix = project.GetUniqueResourceName(prefix, ProjectResourceType.Layer);
+			prefix = project.GetUniqueResourceName(prefix, SymeLor.GeoMarketing.Api.ProjectResourceType.Layer);
 
 			Layer newLayer = null;
 
@@ -340,7 +340,7 @@ namespace SymeLor.GeoMarketing.DataApi
 
 				// Segmentation is matched to the source only for polygon layers, and before the
 				// objects are copied.
-				if (newLayer.Type == LayerType.Polygon)
+				if (newLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Polygon)
 				{
 					if (newLayer.IsSegmented != this._TargetLayer.IsSegmented)
 					{

@@ -17,7 +17,7 @@ using Infragistics.UltraChart.Shared.Styles;
 using Infragistics.UltraChart.Data.Series;
 using Infragistics.Win.UltraWinChart;
 using SymeLor.GeoMarketing.Gui.Controls;
-using SymeLor.GeoMarketing.Api.Settings;
+using static SymeLor.GeoMarketing.Api.Settings;
 using SymeLor.GeoMarketing.Reporting;
 using SymeLor.GeoMarketing.Shared;
 
@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.DataApi
                 ultraChart1.DataSource = table;
                 ultraChart1.DataBind();
 
-                ultraChart1.ChartType = ChartType.ColumnChart;
+                ultraChart1.ChartType = Infragistics.UltraChart.Shared.Styles.ChartType.ColumnChart;
                 ultraChart1.Legend.Visible = false;
                 ultraChart1.TitleTop.Text = DataManager.StringTable.Get("DataBrowserDiagramAbsolute", columnGroupProperties.GroupUnit);
 
@@ -141,13 +141,13 @@ namespace SymeLor.GeoMarketing.DataApi
                 // column.
                 if (table.Columns.Count == 2)
                 {
-                    ultraChart1.ChartType = ChartType.PieChart;
+                    ultraChart1.ChartType = Infragistics.UltraChart.Shared.Styles.ChartType.PieChart;
                     ultraChart1.PieChart.OthersCategoryText = DataManager.StringTable.Get("DataBrowserPieOthersText");
                     ultraChart1.PieChart.StartAngle = 270;
                 }
                 else
                 {
-                    ultraChart1.ChartType = ChartType.DoughnutChart;
+                    ultraChart1.ChartType = Infragistics.UltraChart.Shared.Styles.ChartType.DoughnutChart;
                     ultraChart1.DoughnutChart.OthersCategoryText = DataManager.StringTable.Get("DataBrowserPieOthersText");
                     ultraChart1.DoughnutChart.Concentric = true;
                     ultraChart1.DoughnutChart.StartAngle = 270;
@@ -257,7 +257,7 @@ namespace SymeLor.GeoMarketing.DataApi
                 ultraChart1.DataSource = table;
                 ultraChart1.DataBind();
 
-                ultraChart1.ChartType = ChartType.BoxChart;
+                ultraChart1.ChartType = Infragistics.UltraChart.Shared.Styles.ChartType.BoxChart;
 
                 ultraChart1.Axis.Y.Labels.ItemFormatString = "<DATA_VALUE:###,###,##0.##>";
 
@@ -317,7 +317,7 @@ namespace SymeLor.GeoMarketing.DataApi
                 ultraChart1.DataSource = table;
                 ultraChart1.DataBind();
 
-                ultraChart1.ChartType = ChartType.ColumnChart;
+                ultraChart1.ChartType = Infragistics.UltraChart.Shared.Styles.ChartType.ColumnChart;
                 ultraChart1.Legend.Visible = false;
                 ultraChart1.TitleTop.Text = DataManager.StringTable.Get("DataBrowserDiagramDistribution", columnGroupProperties.ObjectNames[1]);
 
@@ -389,7 +389,7 @@ namespace SymeLor.GeoMarketing.DataApi
                 ultraChart1.DataSource = table;
                 ultraChart1.DataBind();
 
-                ultraChart1.ChartType = ChartType.ColumnChart;
+                ultraChart1.ChartType = Infragistics.UltraChart.Shared.Styles.ChartType.ColumnChart;
                 ultraChart1.Legend.Visible = false;
                 ultraChart1.TitleTop.Text = DataManager.StringTable.Get("DataBrowserDiagramRanges", columnGroupProperties.ObjectNames[1]);
 

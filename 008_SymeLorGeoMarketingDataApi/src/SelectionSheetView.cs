@@ -9,7 +9,6 @@ using SymeLor.GeoMarketing;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
-using RegioGraph4.StringResources;
 using SymeLor.GeoMarketing.DataApi;
 
 using FarPoint.Excel;

@@ -750,12 +750,12 @@ int[] sourceObjectKeys, int[] targetObjectKeys, int[] compareObjectKeys, Relatio
         private double ConvertToUIUnit(double density)
         {
             // Densities come in per square meter, so meters need no conversion.
-            if (GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits == GeoLengthUnit.Meters)
+            if (GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits == SymeLor.GeoMarketing.Api.GeoLengthUnit.Meter)
             {
                 return density;
             }
             //density is per square distance unit - we need to convert to square user settings
-            double factorOne = ApiTools.ConvertDistanceUnits(1, GeoLengthUnit.Meters, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);//1m=x[useSettings]
+            double factorOne = ApiTools.ConvertDistanceUnits(1, SymeLor.GeoMarketing.Api.GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);//1m=x[useSettings]
             // Density is per area, so the linear factor is squared. Example: kilometers give 0.001
             // per meter, squared 0.000001. Then 5 per square meter becomes 5,000,000 per square
             // kilometer.

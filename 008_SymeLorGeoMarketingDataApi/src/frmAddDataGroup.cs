@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui;
-using RegioGraph4.StringResources;
 using SymeLor.GeoMarketing.DataApi;
 
 namespace SymeLor.GeoMarketing.DataApi {

@@ -10,7 +10,7 @@ using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.DataApi.Properties;
-using SymeLor.GeoMarketing.Api.Settings;
+using static SymeLor.GeoMarketing.Api.Settings;
 using SymeLor.GeoMarketing.Api;
 
 namespace SymeLor.GeoMarketing.DataApi

@@ -235,7 +235,7 @@ namespace SymeLor.GeoMarketing.District
                                 foreach (Point[] currentStreet in coords)
                                 {
                                     isochronSegment.Length = GeometryTools.TotalLength(currentStreet, false);
-                                    isochronSegment.Length = (float) UnitConverter.Convert(GeoLengthUnit.Meter,
+                                    isochronSegment.Length = (float) UnitConverter.Convert(GeoLengthUnit.Kilometer,
                                         lengthUnit,
                                         isochronSegment.Length);
                                     if (useSpeed)
@@ -426,7 +426,7 @@ namespace SymeLor.GeoMarketing.District
                     InternalStreetNetworkIndex idx = new InternalStreetNetworkIndex(localCopyOfRoutingIndices,
                         speedProfile);
 
-                    distanceGraph.SetUnits(true, GeoLengthUnit.Meter);
+                    distanceGraph.SetUnits(true, GeoLengthUnit.Kilometer);
 
                     Dictionary<CrossEdge, bool> crossEdges = new Dictionary<CrossEdge, bool>();
 
@@ -494,10 +494,10 @@ namespace SymeLor.GeoMarketing.District
                 epp.FireStart();
                 try
                 {
-                    // Distances are calculated in degree.
+                    // Distances are calculated in kilometers.
                     RoutingIndex[] localCopyOfRoutingIndices = new RoutingIndex[routingIndices.Length];
                     Array.Copy(routingIndices, localCopyOfRoutingIndices, routingIndices.Length);
-                    distanceGraph.SetUnits(true, GeoLengthUnit.Meter);
+                    distanceGraph.SetUnits(true, GeoLengthUnit.Kilometer);
 
                     // Collects involved edges for connecting to the distance table.
                     Dictionary<MultiRouterEdge, bool> snappedEdges =
@@ -1723,7 +1723,7 @@ namespace SymeLor.GeoMarketing.District
                 }
                 else
                 {
-                    lengthUnit = (float) UnitConverter.Convert(GeoLengthUnit.Meter,
+                    lengthUnit = (float) UnitConverter.Convert(GeoLengthUnit.Kilometer,
                         distanceGraph.LengthUnit,
                         lengthUnit);
                 }

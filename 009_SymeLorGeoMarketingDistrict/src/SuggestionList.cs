@@ -34,7 +34,6 @@ namespace SymeLor.GeoMarketing.District
 			_layer = dl;
 			Layer baseLayer = (Layer)dl.BaseColumn.OwnerLayer;
 			EventHub.Register(ManualAggregationUpdate, baseLayer, EventHub.EventType.MemberObjectsChanged);
-			EventHub.Register(ManualAggregationUpdate, baseLayer, EventHub.EventType.MemberObjectsChanged);
 			_map = null;
 			_suggestionList = new List<Suggestion>();
 			_suggestionLookup = new Dictionary<int, bool>();

@@ -489,7 +489,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 
             // The areas and layers added below are only used when the chart type is Composite.
             // Keep this set if either collection is populated.
-            ultraChart1.ChartType = ChartType.Composite;
+            ultraChart1.ChartType = ChartType.CompositeChart;
             ultraChart1.CompositeChart.ChartAreas.AddRange(new ChartArea[] {
             chartArea1,chartArea2});
 

@@ -45,14 +45,8 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 case SymeLor.GeoMarketing.Api.GeoLengthUnit.Meter:
                     return DistrictManager.StringTable.Get("str_DistanceUnits_Meter");
 
-                case SymeLor.GeoMarketing.Api.GeoLengthUnit.Miles:
+                case SymeLor.GeoMarketing.Api.GeoLengthUnit.Mile:
                     return DistrictManager.StringTable.Get("str_DistanceUnits_Miles");
-
-                case SymeLor.GeoMarketing.Api.GeoLengthUnit.Yards:
-                    return DistrictManager.StringTable.Get("str_DistanceUnits_Yards");
-
-                case SymeLor.GeoMarketing.Api.GeoLengthUnit.Feet:
-                    return DistrictManager.StringTable.Get("str_DistanceUnits_Feet");
 
                 default:
                     // Units without a localized name show as an empty string rather than throwing.

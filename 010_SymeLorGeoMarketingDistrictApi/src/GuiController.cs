@@ -124,45 +124,45 @@ namespace SymeLor.GeoMarketing.DistrictApi
 
       // The tool states given here are replaced by InitTool right away. The ToolState set in
       // InitTool is the one that takes effect, and it adds the edition flags.
-      ICustomTool ctGenerate = _DistrictMenu.AddTool("DistrictGenerate", CustomToolType.Button, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
+      ICustomTool ctGenerate = _DistrictMenu.AddTool("DistrictGenerate", CustomToolType.ButtonTool, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
       InitTool(ctGenerate);
-      ICustomTool ctGenerateMaxValue = _DistrictMenu.AddTool("DistrictGenerateMaxValue", CustomToolType.Button, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
+      ICustomTool ctGenerateMaxValue = _DistrictMenu.AddTool("DistrictGenerateMaxValue", CustomToolType.ButtonTool, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
       InitTool(ctGenerateMaxValue);
-      ICustomTool ctInsertOwnerLayer = _DistrictMenu.AddTool("DistrictInsertOwnerLayer", CustomToolType.Button, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
+      ICustomTool ctInsertOwnerLayer = _DistrictMenu.AddTool("DistrictInsertOwnerLayer", CustomToolType.ButtonTool, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
       InitTool(ctInsertOwnerLayer);
-      ICustomTool ctGenerateWithLocations = _DistrictMenu.AddTool("DistrictGenerateWithLocations", CustomToolType.Button, MenuToolState.LayerOpen);
+      ICustomTool ctGenerateWithLocations = _DistrictMenu.AddTool("DistrictGenerateWithLocations", CustomToolType.ButtonTool, MenuToolState.LayerOpen);
       InitTool(ctGenerateWithLocations);
-      ICustomTool ctGenerateRadius = _DistrictMenu.AddTool("DistrictGenerateRadius", CustomToolType.Button, MenuToolState.LayerOpen);
+      ICustomTool ctGenerateRadius = _DistrictMenu.AddTool("DistrictGenerateRadius", CustomToolType.ButtonTool, MenuToolState.LayerOpen);
       InitTool(ctGenerateRadius);
-      ICustomTool ctOptimize = _DistrictMenu.AddTool("DistrictOptimize", CustomToolType.Button, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
+      ICustomTool ctOptimize = _DistrictMenu.AddTool("DistrictOptimize", CustomToolType.ButtonTool, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
       InitTool(ctOptimize);
-      ICustomTool ctSuggestions = _DistrictMenu.AddTool("DistrictSuggestions", CustomToolType.Button, MenuToolState.LayerOpen);
+      ICustomTool ctSuggestions = _DistrictMenu.AddTool("DistrictSuggestions", CustomToolType.ButtonTool, MenuToolState.LayerOpen);
       InitTool(ctSuggestions);
-      ICustomTool ctEdit = _DistrictMenu.AddTool("DistrictSplitMerge", CustomToolType.Button, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
+      ICustomTool ctEdit = _DistrictMenu.AddTool("DistrictSplitMerge", CustomToolType.ButtonTool, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
       InitTool(ctEdit);
-      ICustomTool ctBestLocations = _DistrictMenu.AddTool("DistrictBestLocations", CustomToolType.Button, MenuToolState.LayerOpen);
+      ICustomTool ctBestLocations = _DistrictMenu.AddTool("DistrictBestLocations", CustomToolType.ButtonTool, MenuToolState.LayerOpen);
       InitTool(ctBestLocations);
-      ICustomTool ctSetOwnerNames = _DistrictMenu.AddTool("DistrictSetOwnerNames", CustomToolType.Button, MenuToolState.LayerOpen);
+      ICustomTool ctSetOwnerNames = _DistrictMenu.AddTool("DistrictSetOwnerNames", CustomToolType.ButtonTool, MenuToolState.LayerOpen);
       InitTool(ctSetOwnerNames);
-      ICustomTool ctRegionReport = _DistrictMenu.AddTool("DistrictRegionReport", CustomToolType.Button, MenuToolState.LayerOpen);
+      ICustomTool ctRegionReport = _DistrictMenu.AddTool("DistrictRegionReport", CustomToolType.ButtonTool, MenuToolState.LayerOpen);
       InitTool(ctRegionReport);
-			ICustomTool ctGenerateWizard = _DistrictMenu.AddTool("DistrictGenerateWizard", CustomToolType.Button, MenuToolState.LayerOpen);
+			ICustomTool ctGenerateWizard = _DistrictMenu.AddTool("DistrictGenerateWizard", CustomToolType.ButtonTool, MenuToolState.LayerOpen);
 			InitTool(ctGenerateWizard);
-      ICustomTool ctStatisticReport = _DistrictMenu.AddTool("DistrictStatisticReport", CustomToolType.Button, MenuToolState.All & ~MenuToolState.NoProject);
+      ICustomTool ctStatisticReport = _DistrictMenu.AddTool("DistrictStatisticReport", CustomToolType.ButtonTool, MenuToolState.All & ~MenuToolState.NoProject);
 			InitTool(ctStatisticReport);
-			ICustomTool ctSubstitutes = _DistrictMenu.AddTool("DistrictSubstitutes", CustomToolType.Button, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
+			ICustomTool ctSubstitutes = _DistrictMenu.AddTool("DistrictSubstitutes", CustomToolType.ButtonTool, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
 			InitTool(ctSubstitutes);
-			ICustomTool ctRecalcInfrastructure = _DistrictMenu.AddTool("DistrictRecalcInfrastructure", CustomToolType.Button, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
+			ICustomTool ctRecalcInfrastructure = _DistrictMenu.AddTool("DistrictRecalcInfrastructure", CustomToolType.ButtonTool, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
 			InitTool(ctRecalcInfrastructure);
-			ICustomTool ctLockMenu = _DistrictMenu.AddTool("DistrictLockMenu", CustomToolType.Label, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
+			ICustomTool ctLockMenu = _DistrictMenu.AddTool("DistrictLockMenu", CustomToolType.PopupTool, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
       InitTool(ctLockMenu);
-      ICustomTool ctLock = _DistrictMenu.AddTool("DistrictLock", CustomToolType.Button, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
+      ICustomTool ctLock = _DistrictMenu.AddTool("DistrictLock", CustomToolType.ButtonTool, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
       InitTool(ctLock);
-      ICustomTool ctUnlock = _DistrictMenu.AddTool("DistrictUnlock", CustomToolType.Button, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
+      ICustomTool ctUnlock = _DistrictMenu.AddTool("DistrictUnlock", CustomToolType.ButtonTool, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
       InitTool(ctUnlock);
-      ICustomTool ctUnlockAll = _DistrictMenu.AddTool("DistrictUnlockAll", CustomToolType.Button, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
+      ICustomTool ctUnlockAll = _DistrictMenu.AddTool("DistrictUnlockAll", CustomToolType.ButtonTool, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
       InitTool(ctUnlockAll);
-      ICustomTool ctMenu = _DistrictMenu.AddTool("District", CustomToolType.Label, MenuToolState.All);
+      ICustomTool ctMenu = _DistrictMenu.AddTool("District", CustomToolType.PopupTool, MenuToolState.All);
       InitTool(ctMenu);
       
       // The sub-items are attached to the lock label before the label is added to the main menu,
@@ -196,22 +196,22 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			ctMenu.ShowSeparatorBeforeTool(13, true);
 
       // the order here defines the button positions in the toolbar.
-      ICustomToolbar ctDistrict = _DistrictMenu.AddToolbar("DistrictToolbar");
+      ICustomToolbar ctDistrictToolbar = _DistrictMenu.AddToolbar("DistrictToolbar");
 
-      ctDistrict.Text = DistrictManager.StringTable.Get("ToolbarText_District");
+      ctDistrictToolbar.Text = DistrictManager.StringTable.Get("ToolbarText_District");
       
-      ctDistrict.AddTool(ctGenerate);
-    	ctDistrict.AddTool(ctGenerateWithLocations);
-			ctDistrict.AddTool(ctGenerateMaxValue);
-			ctDistrict.AddTool(ctOptimize);
-      ctDistrict.AddTool(ctSuggestions);
-      ctDistrict.AddTool(ctEdit);
-      ctDistrict.AddTool(ctBestLocations);
-			ctDistrict.AddTool(ctSubstitutes);
-      ctDistrict.AddTool(ctRegionReport);
-			ctDistrict.AddTool(ctStatisticReport);
-      ctDistrict.AddTool(ctInsertOwnerLayer);
-      ctDistrict.AddTool(ctLockMenu);
+      ctDistrictToolbar.AddTool(ctGenerate);
+    	ctDistrictToolbar.AddTool(ctGenerateWithLocations);
+			ctDistrictToolbar.AddTool(ctGenerateMaxValue);
+			ctDistrictToolbar.AddTool(ctOptimize);
+      ctDistrictToolbar.AddTool(ctSuggestions);
+      ctDistrictToolbar.AddTool(ctEdit);
+      ctDistrictToolbar.AddTool(ctBestLocations);
+			ctDistrictToolbar.AddTool(ctSubstitutes);
+      ctDistrictToolbar.AddTool(ctRegionReport);
+			ctDistrictToolbar.AddTool(ctStatisticReport);
+      ctDistrictToolbar.AddTool(ctInsertOwnerLayer);
+      ctDistrictToolbar.AddTool(ctLockMenu);
 
       // add main toolbar
       ICustomToolbar mainToolbar = _DistrictMenu.AddToolbar(MAIN_TOOLBAR_KEY);
@@ -243,7 +243,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
       // ResetSuggestionListMenu allows changes again.
       imc.ChangesAllowed = false;
 
-      imc = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Map);
+      imc = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.ProjectExplorer);
       imc.BeginUpdate();
       imc.SetToolVisible("OpenLayout", false);
       imc.SetToolVisible("NewLayout", false);
@@ -253,7 +253,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
       imc.EndUpdate();
       imc.ChangesAllowed = false;
 
-      imc = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Resource);
+      imc = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Main);
       imc.BeginUpdate();
       
       imc.DisableTool("FileCloseProject");
@@ -471,7 +471,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
         imc.SetToolVisible("OpenTable", true);
         imc.EndUpdate();
         
-        imc = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Map);
+        imc = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.ProjectExplorer);
         imc.ChangesAllowed = true;
         imc.BeginUpdate();
         imc.SetToolVisible("OpenLayout", true);
@@ -481,7 +481,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
         imc.SetToolVisible("DeleteLayer", true);
         imc.EndUpdate();
 
-        imc = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Resource);
+        imc = GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Main);
         imc.ChangesAllowed = true;
         imc.BeginUpdate();
 

@@ -7,6 +7,7 @@ using System.Text;
 using System.Web;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.DistrictApi
 {
@@ -600,7 +601,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			// An empty range array is passed, so no class ranges are drawn over the bars.
 			HistogramRenderer.RenderHistogram(heights, minimumX, maximumX,
 				new Range[0], RangeBoundsMode.MiddleOfStep, g,
-				new Rectangle(0, 0, width, height), LayerType.Undefined);
+				new Rectangle(0, 0, width, height), LayerType.Unknown);
 
 			g.Dispose();
 

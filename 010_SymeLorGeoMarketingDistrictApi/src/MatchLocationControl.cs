@@ -95,7 +95,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 for (int i = ((MapElement)this._MapLayer).Map.MapLayers.Count - 1; i >= 0; i--)
                 {
                     layer = ((MapElement)this._MapLayer).Map.MapLayers[i];
-                    if ((layer.Layer.Type == LayerType.District) && (((MapElement)layer).Key != ((MapElement)this._MapLayer).Key))
+                    if ((layer.Layer.IsBaseLayer == false) && (((MapElement)layer).Key != ((MapElement)this._MapLayer).Key))
                     {
                         this.cbLocationLayer.Items.Add(((ProjectResource)layer.Layer).Name);
                         this._LayerKeys.Add(((ProjectResource)layer.Layer).Key);

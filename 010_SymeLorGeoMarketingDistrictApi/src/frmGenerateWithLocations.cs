@@ -57,7 +57,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			// are stored, so CustomerLayer can cast SelectedItem back.
 			for (int i=_CurrentMap.MapLayers.Count-1;i>=0;i--)
 			{
-				if (_CurrentMap.MapLayers[i].Layer.Type==LayerType.District)
+				if (_CurrentMap.MapLayers[i].Layer.IsBaseLayer == false)
 				{
 					cbCustomerLayer.Items.Add(_CurrentMap.MapLayers[i]);
 				}
@@ -106,7 +106,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 cbSubsidiaries.Items.Clear();
                 for (int i = _CurrentMap.MapLayers.Count - 1; i >= 0; i--)
                 {
-                    if (_CurrentMap.MapLayers[i].Layer.Type == LayerType.District)
+                    if (_CurrentMap.MapLayers[i].Layer.IsBaseLayer == false)
                     {
                         // The chosen customer layer is left out, compared by Layer.Key, so
                         // customer and branch layers always differ.

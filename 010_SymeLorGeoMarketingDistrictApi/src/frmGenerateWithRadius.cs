@@ -9,6 +9,7 @@ using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
 using FarPoint.Win.Spread;
 using FarPoint.Win.Spread.CellType;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.DistrictApi
 {
@@ -27,7 +28,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
             ckbUseInfrastructure.Checked = hasGraph;
             // Only enabled when a graph exists and the member layer is not itself a location
             // layer; a checked box can still be locked, since Checked is set from hasGraph alone.
-            ckbUseInfrastructure.Enabled = hasGraph && memberLayer.Layer.Type != LayerType.LocationResource;
+            ckbUseInfrastructure.Enabled = hasGraph && memberLayer.Layer.Type != LayerType.Point;
 
             _MemberLayer = memberLayer;
 
@@ -73,7 +74,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
             cbLayer.Items.Clear();
             foreach (Layer location in ((ProjectResource)_MemberLayer.Layer).Project.Layers)
             {
-                if (location.Type == LayerType.LocationResource)
+                if (location.Type == LayerType.Point)
                 {
                     cbLayer.Items.Add(location);
                 }
@@ -97,7 +98,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 for (int i = 0; i < _MemberLayer.Layer.Columns.Count; i++)
                 {
                     // Every column that is not Text counts as numeric and gets a row.
-                    if (_MemberLayer.Layer.Columns[i].Type != LayerColumnType.Text)
+                    if (_MemberLayer.Layer.Columns[i].Type != LayerColumnType.String)
                     {
                         _NumericColumns.Add(_MemberLayer.Layer.Columns[i]);
 

@@ -10,6 +10,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Shared;
 using Microsoft.Win32;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.DistrictApi
 {
@@ -63,7 +64,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
       ckbUseInfrastructure.Checked = hasGraph;
       // Road-network data can only be chosen when a graph exists and the member layer is not
       // itself the infrastructure layer.
-      ckbUseInfrastructure.Enabled = hasGraph && memberLayer.Type != LayerType.Infrastructure;
+      ckbUseInfrastructure.Enabled = hasGraph && memberLayer.Type != LayerType.Line;
       _Map = map;
       _MemberLayer = memberLayer;
       HelpTopic = "OptimizeDialog.htm";

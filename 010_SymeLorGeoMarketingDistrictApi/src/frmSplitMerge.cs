@@ -7,6 +7,7 @@ using SymeLor.GeoMarketing.Reporting;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Shared;
 using FarPoint.Win;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.DistrictApi
 {
@@ -26,7 +27,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
             // Infrastructure can only be chosen when a graph exists, and never for a
             // SymeLorTransparentCommunity layer; the checkbox is preset to hasGraph before this
             // check.
-            ckbUseInfrastructure.Enabled = hasGraph && (memberLayer.Type != LayerType.SymeLorTransparentCommunity);
+            ckbUseInfrastructure.Enabled = hasGraph && (memberLayer.Type != LayerType.Point);
             _MemberLayer = memberLayer;
             HelpTopic= "SplitMergeDialog.htm";
             InitStrings();
@@ -92,7 +93,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 {
                     // Every column whose type is not Normal gets a row, unchecked and weighted 3
                     // by default.
-                    if (_MemberLayer.Columns[i].Type != LayerColumnType.Normal)
+                    if (_MemberLayer.Columns[i].Type != LayerColumnType.String)
                     {
                         _NumericColumns.Add(_MemberLayer.Columns[i]);
                         fpSpread1_Sheet1.RowCount += 1;
@@ -140,7 +141,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 
             catch (Exception ex)
             {
-                this.HandleUnexpectedException(ex);
+                GuiComponentAccessor.HandleUnexpectedException(this, ex);
             }
 
         }
@@ -163,7 +164,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
             }
             catch (Exception ex)
             {
-                this.HandleUnexpectedException(ex);
+                GuiComponentAccessor.HandleUnexpectedException(this, ex);
             }
         }
 
@@ -185,7 +186,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
             }
             catch (Exception ex)
             {
-                this.HandleUnexpectedException(ex);
+                GuiComponentAccessor.HandleUnexpectedException(this, ex);
             }
         }
         ///<summary>Handles the "Ok" button click event. Shows a warning message if no data values are selected.</summary>
@@ -208,7 +209,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 
             catch (Exception ex)
             {
-                this.HandleUnexpectedException(ex);
+                GuiComponentAccessor.HandleUnexpectedException(this, ex);
             }
 
         }
@@ -226,7 +227,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 
             catch (Exception ex)
             {
-                this.HandleUnexpectedException(ex);
+                GuiComponentAccessor.HandleUnexpectedException(this, ex);
             }
         }
 
@@ -353,7 +354,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
             }
             catch (Exception ex)
             {
-                this.HandleUnexpectedException(ex);
+                GuiComponentAccessor.HandleUnexpectedException(this, ex);
             }
         }
 

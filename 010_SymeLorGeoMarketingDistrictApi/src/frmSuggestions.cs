@@ -324,13 +324,13 @@ namespace SymeLor.GeoMarketing.DistrictApi
             this.layoutControl1.GuiContext = null;
             this.layoutControl1.InitialLayoutPosition = new System.Drawing.Point(0, 0);
             this.layoutControl1.InitialZoom = 100F;
-            this.layoutControl1.InitialZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.FitToWindow;
+            this.layoutControl1.InitialZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.Page;
             this.layoutControl1.LayoutPosition = new System.Drawing.Point(40, 40);
             this.layoutControl1.Name = "layoutControl1";
             this.layoutControl1.RefreshEnabled = true;
             this.layoutControl1.TooltipsEnabled = true;
             this.layoutControl1.Zoom = 100F;
-            this.layoutControl1.ZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.FitToWindow;
+            this.layoutControl1.ZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.Page;
             // 
             // pnlChart
             // 

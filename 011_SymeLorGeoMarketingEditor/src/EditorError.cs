@@ -214,7 +214,7 @@ namespace SymeLor.GeoMarketing.Editor
                 // also on the early return for an empty rectangle.
                 l.CommitTransaction();
             }
-            ((Layout)_tracker.Session.VirtualLayout).FireRedrawNeeded(((EditorSession)_tracker.Session).EditorMap.EffectiveRectangle);
+            ((LayoutElement)((EditorSession)_tracker.Session).EditorMap).ManagedPage.FireRedrawNeeded(((EditorSession)_tracker.Session).EditorMap.EffectiveRectangle, true);
         }
 
         #endregion

@@ -85,7 +85,7 @@ namespace SymeLor.GeoMarketing.Editor
         /// Replaces each subject object by the result of the operation between it and the union of
         /// the clip objects. An object whose result is empty is left unchanged.
         /// </summary>
-        public void Clip(ILayer subjectLayer, int[] subjectKeys, ILayer clipLayer, int[] clipKeys, PolygonClipOperation clipOperation)
+        public void Clip(ILayer subjectLayer, int[] subjectKeys, ILayer clipLayer, int[] clipKeys, Interfaces.Editor.PolygonClipOperation clipOperation)
         {
             Layer subject = (Layer)subjectLayer;
             Layer clip = (Layer)clipLayer;
@@ -109,10 +109,10 @@ namespace SymeLor.GeoMarketing.Editor
                     pc.Union(go.GetCoords());
                     switch (clipOperation)
                     {
-                        case PolygonClipOperation.Intersect: pc.Intersect(clipCoords); break;
-                        case PolygonClipOperation.Union: pc.Union(clipCoords); break;
-                        case PolygonClipOperation.Xor: pc.Xor(clipCoords); break;
-                        case PolygonClipOperation.Difference: pc.Difference(clipCoords); break;
+                        case Interfaces.Editor.PolygonClipOperation.Intersect: pc.Intersect(clipCoords); break;
+                        case Interfaces.Editor.PolygonClipOperation.Union: pc.Union(clipCoords); break;
+                        case Interfaces.Editor.PolygonClipOperation.Xor: pc.Xor(clipCoords); break;
+                        case Interfaces.Editor.PolygonClipOperation.Difference: pc.Difference(clipCoords); break;
                     }
                     Point[][] result = pc.GetResult();
                     if (result == null || result.Length == 0)
@@ -190,7 +190,7 @@ namespace SymeLor.GeoMarketing.Editor
 
         /// <summary>
         /// Disposes the error trackers, detaches the editor map handlers and removes the virtual
-        /// layout from the project.
+        /// layout from the project (Revert drops a virtual layout).
         /// </summary>
         public void Dispose()
         {
@@ -200,7 +200,7 @@ namespace SymeLor.GeoMarketing.Editor
             DestroyErrorTrackers();
             _editorMap.AdditionalDraw -= DrawEditorPane;
             _editorMap.Changed -= EditorMapChanged;
-            ((Project)_virtualLayout.Project).RemoveVirtualLayout(_virtualLayout);
+            _virtualLayout.Revert();
         }
 
         /// <summary>

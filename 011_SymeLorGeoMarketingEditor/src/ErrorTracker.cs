@@ -2994,7 +2994,7 @@ namespace SymeLor.GeoMarketing.Editor
 
             // The redraw is requested after the transaction has ended, using the rectangle the map
             // ends up with.
-            _session.VirtualLayout.FireRedrawNeeded (_session.EditorMap.EffectiveRectangle);
+            ((Backend.LayoutElement)_session.EditorMap).ManagedPage.FireRedrawNeeded (_session.EditorMap.EffectiveRectangle, true);
 
         } // FitInEnabledErrors
     }

@@ -233,7 +233,7 @@ namespace SymeLor.GeoMarketing.Backend
 				ReadLock(ta);
 				LoadNow();
 				FileBuffer fileBuffer = new FileBuffer();
-				PdfDocument pdfDoc = new PdfDocument(fileBuffer);
+				PdfDocument pdfDoc = new PdfDocument();
 				Progress progress = new Progress("Progress_ExportPDF", 0, PageCount, 0, true);
 				foreach (Section section in _sections)
 				{
@@ -243,7 +243,7 @@ namespace SymeLor.GeoMarketing.Backend
 							return false;
 					}
 				}
-				pdfDoc.Save(targetStream);
+				pdfDoc.Publish(targetStream);
 				return true;
 			}
 			catch

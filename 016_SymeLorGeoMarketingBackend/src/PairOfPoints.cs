@@ -4,8 +4,6 @@ using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Shared;
 
-using Infragistics.Documents.Reports.Graphics;
-using Infragistics.Documents.Reports.Utils;
 
 using System.Drawing;
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.LowLevelBackend;
 using Xunit;
 
@@ -215,6 +217,45 @@ namespace SymeLor.GeoMarketing.Tests.LowLevelBackend
                 List<int> range = new List<int>();
                 tree.CollectValues(2, 3, range);
                 Assert.Equal(858, range.Count);
+            }
+        }
+
+        [Fact]
+        public void CachedBTree_MatchIndexFindsExactKeyElseTheNeighbourTheMatchTypeChooses()
+        {
+            // The text index of an import (J8): keys compare ignoring case; a key that is not there
+            // takes the next or previous key, flagged as not exact.
+            using (CachedBTree<double, int> text = new CachedBTree<double, int>(_cm, true, 6))
+            {
+                for (int i = 0; i < 2000; i++)
+                    text.Insert("K" + (i * 2).ToString("D5"), i);
+                text.Insert("k00010", ~9);
+                bool found;
+                Assert.Equal(5, text.Search("k00010", ImportMatchType.Exact, out found));
+                Assert.True(found);
+                Assert.Equal(new[] { 5, ~9 }, text.SearchAll("K00010", ImportMatchType.Exact).Select(kvp => kvp.Key));
+                Assert.False(text.SearchAll("K00010", ImportMatchType.ChooseNext).First().Value);
+                text.Search("K00011", out found);
+                Assert.False(found);
+                Assert.Equal(new KeyValuePair<int, bool>(6, true), text.SearchAll("K00011", ImportMatchType.ChooseNext).Single());
+                Assert.Equal(new[] { 5, ~9 }, text.SearchAll("K00011", ImportMatchType.ChoosePrev).Select(kvp => kvp.Key));
+                Assert.Empty(text.SearchAll("K99999", ImportMatchType.ChooseNext));
+                Assert.Throws<ArgumentException>(() => text.Search("K00011", ImportMatchType.ChooseNearest, out found));
+            }
+            // The numeric index: the nearest key, the previous one only when it is strictly closer.
+            using (CachedBTree<double, int> numbers = new CachedBTree<double, int>(_cm, true))
+            {
+                numbers.Insert(4, 40);
+                numbers.Insert(6, 60);
+                numbers.Insert(10, 100);
+                numbers.PreviousKeyIsCloser = (key, previous, next) => Math.Abs(key - previous) < Math.Abs(next - key);
+                bool found;
+                Assert.Equal(60, numbers.Search(5, ImportMatchType.ChooseNearest, out found));
+                Assert.Equal(60, numbers.Search(7.5, ImportMatchType.ChooseNearest, out found));
+                Assert.Equal(40, numbers.Search(3, ImportMatchType.ChooseNearest, out found));
+                Assert.Equal(100, numbers.Search(11, ImportMatchType.ChooseNearest, out found));
+                numbers.Search(3, ImportMatchType.ChoosePrev, out found);
+                Assert.False(found);
             }
         }
     }

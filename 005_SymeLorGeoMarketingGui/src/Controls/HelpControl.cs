@@ -5,7 +5,6 @@ using System.Diagnostics;
 using System.Text;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Gui.DataManagement;
 
 namespace SymeLor.GeoMarketing.Gui.Controls
 {

@@ -9,6 +9,7 @@ using SymeLor.GeoMarketing.Api;
 
 namespace SymeLor.GeoMarketing.Gui.Controls
 {
+    using LayoutDisplayContext = SymeLor.GeoMarketing.Api.LayoutDisplayContext;
     #region inner classes
     class MapPreviewPanel : Panel
     {

@@ -9,7 +9,6 @@ namespace SymeLor.GeoMarketing.Gui.Controls
     using SymeLor.GeoMarketing.Api;
     using FarPoint.Win.Spread;
     using FarPoint.Win.Spread.CellType;
-    using SymeLor.GeoMarketing.Gui.Commands;
 	using Infragistics.Win.UltraWinToolbars;
     using System.Reflection;
 

@@ -5,8 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.ColorCombinations;
-using SymeLor.GeoMarketing.Gui.Reporting;
-using SymeLor.GeoMarketing.Interfaces.Reporting;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Controls

@@ -3,13 +3,9 @@ using SymeLor.GeoMarketing.Gui.Properties;
 using System;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Display;
 using Infragistics.Win.UltraWinToolbars;
-using SymeLor.GeoMarketing.RegioControls.Diagrams;
-using SymeLor.GeoMarketing.Shared.Themes;
 using static SymeLor.GeoMarketing.Gui.Dialogs;
 using SymeLor.GeoMarketing.Gui.Controls;
-using SymeLor.GeoMarketing.Gui.UserLicenseReferenceService;
 using System.Xml.Serialization;
 using System.Drawing;
 namespace SymeLor.GeoMarketing.Gui.Controls

@@ -7,10 +7,6 @@ using System.ComponentModel;
 using System.Globalization;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Tasks.Map;
-using SymeLor.GeoMarketing.Api.DataSource;
-using SymeLor.GeoMarketing.Api.StyleSheetTranslator;
-using SymeLor.GeoMarketing.Api.Layout;
 using SymeLor.GeoMarketing.Gui.ColorCombinations;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations {

@@ -11,13 +11,9 @@ using Infragistics.Win.UltraWinToolbars;
 using Infragistics.Win.Misc;
 using Infragistics.Win.UltraWinEditors;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Internationalization;
-using SymeLor.GeoMarketing.Gui.DockControls;
 using SymeLor.GeoMarketing.Gui.ColorCombinations;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
-using SymeLor.GeoMarketing.Gui.Helper;
 using System.Collections.Generic;
-using SymeLor.GeoMarketing.Gui.DialogHelper;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {

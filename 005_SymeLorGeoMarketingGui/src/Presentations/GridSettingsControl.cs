@@ -9,6 +9,7 @@ using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
     /// <summary>
     /// Edits a GridPresentationDescription. Init fills the controls from it, and
     /// GetParametersToDescription writes the user's choices back into it.

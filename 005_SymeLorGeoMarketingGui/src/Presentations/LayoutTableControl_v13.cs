@@ -6,9 +6,6 @@ using Infragistics.Win.UltraWinTabControl;
 using Infragistics.Win;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Utility;
-using LanguageSupport;
-using SymeLor.GeoMarketing.Gui.Shared;
 using System.Windows.Forms;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations

@@ -2,13 +2,14 @@ using System;
 using System.Collections.Generic;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Settings;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {
+    using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
+    using LayoutLengthUnit = SymeLor.GeoMarketing.Api.LayoutLengthUnit;
 	/// <summary>
 	/// Summary description for MapScaleContentControl.
 	/// </summary>

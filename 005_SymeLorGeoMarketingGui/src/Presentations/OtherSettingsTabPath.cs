@@ -1,6 +1,5 @@
 using System; 
 using SymeLor.GeoMarketing.Gui; 
-using RegioControls.Other; 
  
 namespace SymeLor.GeoMarketing.Gui.Presentations 
 { 

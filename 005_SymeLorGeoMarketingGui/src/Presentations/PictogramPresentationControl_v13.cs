@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
-using SymeLor.GeoMarketing.Gui.Presentations.Pictogram;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinTabControl;
 

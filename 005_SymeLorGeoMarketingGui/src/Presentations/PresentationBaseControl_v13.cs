@@ -6,9 +6,7 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using Infragistics.Win.UltraWinTabControl;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings;
-using SymeLor.GeoMarketing.Gui.Presentations.CommonControls.AutoscalingScaleSelection;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Gui.Presentations.CommonControls.PresentationTable;
 using SymeLor.GeoMarketing.RegioControls;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Dialogs;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations

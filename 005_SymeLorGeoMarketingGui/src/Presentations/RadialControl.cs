@@ -8,7 +8,6 @@ using System.IO;
 
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.ApiExtensions;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using SymeLor.GeoMarketing.Gui.ColorCombinations;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19;
@@ -16,6 +15,7 @@ using SymeLor.GeoMarketing.Gui.Properties;
 
 
 namespace SymeLor.GeoMarketing.Gui.Presentations {
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 	internal class RadialControl : UserControl {
 		public string InitializationErrorMessage {
 			get { return _initializationErrorMessage; }

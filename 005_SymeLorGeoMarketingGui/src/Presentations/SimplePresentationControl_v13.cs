@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
-using SymeLor.GeoMarketing.Gui.Presentations.Simple;
 using Infragistics.Win.UltraWinTabControl;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations

@@ -4,10 +4,7 @@ using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
-using SymeLor.GeoMarketing.Gui.Presentations.StarCharacteristics;
-using SymeLor.GeoMarketing.Gui.Presentations.Symbols;
 using Infragistics.Win.UltraWinTabControl;
-using SymeLor.GeoMarketing.Gui.GuiClasses_v12;
 
 
 namespace SymeLor.GeoMarketing.Gui.Presentations

@@ -9,7 +9,6 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.ColorCombinations;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
-using SymeLor.GeoMarketing.Gui.RegioControls;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {

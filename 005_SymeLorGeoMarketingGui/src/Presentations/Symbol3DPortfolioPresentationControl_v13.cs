@@ -9,6 +9,7 @@ using Infragistics.Win.UltraWinTabControl;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {
+    using ToolTip = System.Windows.Forms.ToolTip;
 	/// <summary>
 	/// This control allows the user to initialize a Multidimensional Symbols presentation presentation for a <see cref="MapLayer"/> object. 
 	/// It is shown as a child control on the presentations tab of the <see cref="MapLayerForm"/> form.

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SymeLor.GeoMarketing.Api;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Gui.Tools;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Shared.Schema;
 using SymeLor.GeoMarketing.Shared;
 
 

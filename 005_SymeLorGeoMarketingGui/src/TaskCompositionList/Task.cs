@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Commands;
-using SymeLor.GeoMarketing.Gui.Components;
 using SymeLor.GeoMarketing.Reporting;
 using SymeLor.GeoMarketing.Reporting.Layout;
 using SymeLor.GeoMarketing.Shared;

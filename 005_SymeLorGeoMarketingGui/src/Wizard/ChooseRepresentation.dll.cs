@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Shared.Huff;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Api.Geocoding;
-using SymeLor.GeoMarketing.Gui.RegioControls.GeoStatisticPages;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Map;
 
 
 namespace SymeLor.GeoMarketing.Gui.Wizard

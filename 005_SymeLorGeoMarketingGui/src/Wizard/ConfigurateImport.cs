@@ -10,7 +10,6 @@ using System.IO;
 using System.Security;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Shared.MapProject;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {

@@ -13,9 +13,7 @@ using System.Globalization;
 using Infragistics.Win.UltraWinGrid;
 using System.Diagnostics;
 using SymeLor.GeoMarketing.Api.Geocoding;
-using SymeLor.GeoMarketing.Api.Geometry;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Gui.Dialogs;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {

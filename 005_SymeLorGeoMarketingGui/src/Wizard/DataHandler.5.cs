@@ -6,17 +6,16 @@ using SymeLor.GeoMarketing.Api.Geocoding;
 using SymeLor.GeoMarketing.Shared;
 using System.Windows.Forms;
 using System.IO;
-using SymeLor.GeoMarketing.Data;
 using System.Drawing;
 using System.Data.Odbc;
 using System.Data.OleDb;
 using Infragistics.Win.UltraWinGrid;
 using Infragistics.Win.UltraWinTree;
 using Infragistics.Win;
-using GeoMarketing.Wizard;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
     public partial class DataHandler
     {
         /// <summary>

@@ -5,12 +5,8 @@ using System.Data;
 using System.Drawing;
 using System.Globalization;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.DataContainer;
 using SymeLor.GeoMarketing.Api.Geocoding;
-using SymeLor.GeoMarketing.Api.MapProvider;
 
-using SymeLor.GeoMarketing.Gui.Shared;
-using SymeLor.GeoMarketing.Gui.Spread;
 
 
 namespace SymeLor.GeoMarketing.Gui.Wizard

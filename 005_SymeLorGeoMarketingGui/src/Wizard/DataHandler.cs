@@ -16,7 +16,6 @@ using SymeLor.GeoMarketing.Gui.Properties;
 using SymeLor.GeoMarketing.Api.Geocoding;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.RegioControls.EditableGrid;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard {
     public partial class DataHandler {

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Xpertview;
 
 using Infragistics.UltraChart.Core.Layers;
 using Infragistics.UltraChart.Core.Primitives;

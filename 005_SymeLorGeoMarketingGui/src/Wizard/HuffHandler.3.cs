@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Wizard;
-using SymeLor.GeoMarketing.Gui.WizardHandler.Dialogs;
 using SymeLor.GeoMarketing.Shared;
 using Infragistics.Win.UltraWinGrid;
 using Infragistics.Win.UltraWinTabControl;

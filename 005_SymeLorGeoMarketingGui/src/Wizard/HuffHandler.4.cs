@@ -12,9 +12,7 @@ using SymeLor.GeoMarketing.Interfaces;
 
 using System.Globalization;
 using SymeLor.GeoMarketing.Gui.Wizards;
-using SymeLor.GeoMarketing.Infrastructure;
 using System.Windows;
-using SymeLor.GeoMarketing.Gui.Reporting;
 using System.Windows.Forms;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard

@@ -4,9 +4,6 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.CM;
-using SymeLor.GeoMarketing.Gui.SubForms;
-using SymeLor.GeoMarketing.Interfaces.GUI;
 using SymeLor.GeoMarketing.Reporting;
 using SymeLor.GeoMarketing.Reporting.Layout;
 using SymeLor.GeoMarketing.Shared;

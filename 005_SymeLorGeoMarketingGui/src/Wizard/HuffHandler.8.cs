@@ -4,7 +4,6 @@ using System.Data;
 using System.Drawing;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Dialogs;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Reporting;

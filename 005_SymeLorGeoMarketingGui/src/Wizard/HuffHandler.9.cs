@@ -5,8 +5,6 @@ using System.Drawing;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Reporting.Layout;
 
-using SymeLor.Geomarketing.Wizards;
-using SymeLor.GeoMarketing.Gui.Wizard.ControlFlowObjects;
 
 using Shared = SymeLor.GeoMarketing.Shared;
 

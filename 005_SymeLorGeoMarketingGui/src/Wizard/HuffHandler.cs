@@ -3,20 +3,11 @@ using System.Collections.Generic;
 using SymeLor.GeoMarketing.Gui.Controls;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Functions;
-using SymeLor.GeoMarketing.Api.Visualization.Tools;
-using SymeLor.GeoMarketing.Api.Util;
-using SymeLor.GeoMarketing.Api.Functions.Include;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.Api.Visualization;
-using SymeLor.GeoMarketing.Api.Exceptions;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Shared.Huff;
-using SymeLor.GeoMarketing.Api.DataAccess;
 using FarPoint.Win.Spread;
-using SymeLor.GeoMarketing.Gui.Dialogs;
 using SymeLor.GeoMarketing.Gui;
-using SymeLor.GeoMarketing.Gui.Reporting;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Xpertview;
 
 using Infragistics.Win;
 using Infragistics.Win.UltraWinGrid;
@@ -22,7 +21,6 @@ using Infragistics.UltraChart.Core.Layers;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Reporting.Layout;
 using SymeLor.GeoMarketing.Reporting.Report;
-using SymeLor.GeoMarketing.Api.Statistics;
 using Infragistics.UltraChart.Data.Series;
 
 #endregion

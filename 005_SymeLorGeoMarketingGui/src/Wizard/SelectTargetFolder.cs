@@ -10,6 +10,7 @@ using Infragistics.Win;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {
+    using ToolTip = System.Windows.Forms.ToolTip;
 	class SelectTargetFolder : BaseInteriorStep
 	{
         #region Properties

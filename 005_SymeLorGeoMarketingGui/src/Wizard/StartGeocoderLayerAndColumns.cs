@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Api.Geocoding;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.RegioControls.Core;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {

@@ -7,7 +7,6 @@ using System.Data;
 using System.Globalization;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.RegioControls.Wizard;
 using System.Text; 
 using FarPoint.Win.Spread;
 

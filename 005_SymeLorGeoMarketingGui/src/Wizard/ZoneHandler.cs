@@ -4,7 +4,6 @@ using SymeLor.GeoMarketing.Api.Routing;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
 using System.Drawing;
-using SymeLor.GeoMarketing.Api.CommandServer;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.DistrictApi.Wizard;
+using SymeLor.GeoMarketing.Gui.Wizard;
 
 namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
 {

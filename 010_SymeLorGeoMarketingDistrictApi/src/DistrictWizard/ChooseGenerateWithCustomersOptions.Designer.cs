@@ -108,7 +108,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             this.Controls.Add(this.label1);
             this.Controls.Add(this.lblSubsidiaries);
             this.Name = "ChooseGenerateWithCustomersOptions";
-            this.ShowStep += new SymeLor.GeoMarketing.DistrictApi.Wizard.ShowStepEventHandler(this.ChooseGenerateWithCustomersOptions_ShowStep);
+            this.ShowStep += new SymeLor.GeoMarketing.Gui.Wizard.ShowStepEventHandler(this.ChooseGenerateWithCustomersOptions_ShowStep);
             this.ValidateStep += new System.ComponentModel.CancelEventHandler(this.ChooseGenerateWithCustomersOptions_ValidateStep);
             this.Controls.SetChildIndex(this.Description, 0);
             this.Controls.SetChildIndex(this.lblSubsidiaries, 0);

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.DistrictApi.Wizard;
+using SymeLor.GeoMarketing.Gui.Wizard;
 using SymeLor.GeoMarketing.Gui;
-using SymeLor.GeoMarketing.Interfaces.Gui;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard

@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             this.Controls.Add(this.label1);
             this.Controls.Add(this.lbWeight);
             this.Name = "ChooseGenerateWithLocationsOptions";
-            this.ShowStep += new SymeLor.GeoMarketing.DistrictApi.Wizard.ShowStepEventHandler(this.ChooseGenerateWithLocationsOptions_ShowStep);
+            this.ShowStep += new SymeLor.GeoMarketing.Gui.Wizard.ShowStepEventHandler(this.ChooseGenerateWithLocationsOptions_ShowStep);
             this.ValidateStep += new System.ComponentModel.CancelEventHandler(this.ChooseGenerateWithLocationsOptions_ValidateStep);
             this.Controls.SetChildIndex(this.lbWeight, 0);
             this.Controls.SetChildIndex(this.label1, 0);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
-using SymeLor.GeoMarketing.DistrictApi.Wizard;
+using SymeLor.GeoMarketing.Gui.Wizard;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 
@@ -25,7 +25,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             StepDescription = DistrictManager.StringTable.Get("ChooseGenerateWithLocationsOptionsStepDescription");
         }
 
-        private void ChooseGenerateWithLocationsOptions_ShowStep(object sender, Wizard.ShowStepEventArgs e)
+        private void ChooseGenerateWithLocationsOptions_ShowStep(object sender, Gui.Wizard.ShowStepEventArgs e)
         {
             try
             {

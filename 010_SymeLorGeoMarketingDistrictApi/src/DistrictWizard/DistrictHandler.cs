@@ -5,6 +5,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Interfaces.District;
 using SymeLor.GeoMarketing.Shared;
 using System.Linq;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
 {
@@ -238,7 +239,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             for (int i = _CurrentMapLayer.Map.MapLayers.Count - 1; i >= 0; --i)
             {
                 Layer layer = _CurrentMapLayer.Map.MapLayers[i].Layer;
-                if (layer.Type == LayerType.PointLayer)
+                if (layer.Type == LayerType.Point)
                 {
                     if ((!pointLayerList.Contains(layer)))
                     {
@@ -263,7 +264,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             List<Column> retVal = new List<Column>();
             for (int i = 0; i < layer.Columns.Count; ++i)
             {
-                if (layer.Columns[i].Type != LayerColumnType.Text)
+                if (layer.Columns[i].Type != LayerColumnType.String)
                 {
                     retVal.Add(layer.Columns[i]);
                 }
@@ -300,7 +301,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             for (int i = _CurrentMapLayer.Map.MapLayers.Count - 1; i >= 0; --i)
             {
                 Layer layer = _CurrentMapLayer.Map.MapLayers[i].Layer;
-                if ((layer.Type == LayerType.BaseLayer && layer.IsSegmented) || layer.Type == LayerType.PointLayer)
+                if ((layer.Type == LayerType.Line && layer.IsSegmented) || layer.Type == LayerType.Point)
                 {
                     if (!baseLayerList.Contains(layer))
                     {
@@ -325,7 +326,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             List<Column> retVal = new List<Column>();
             for (int i = 0; i < _BaseLayer.Columns.Count; ++i)
             {
-                if (_BaseLayer.Columns[i].Type != LayerColumnType.Text)
+                if (_BaseLayer.Columns[i].Type != LayerColumnType.String)
                 {
                     retVal.Add(_BaseLayer.Columns[i]);
                 }

@@ -3,13 +3,14 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Interfaces.District;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
 {
-    internal partial class DistrictWizard : Wizard.BaseWizard
+    internal partial class DistrictWizard : Gui.Wizard.BaseWizard
     {
         private SymeLor.GeoMarketing.Api.MapLayer _MapLayer;
-        private SymeLor.GeoMarketing.DistrictApi.DistrictHandler _DistrictHandler;
+        private SymeLor.GeoMarketing.DistrictApi.DistrictWizard.DistrictHandler _DistrictHandler;
         private IDistrictFacade _DistrictBackend;
         private Layout _createdLayout;
 
@@ -144,7 +145,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             {
                 // Thematic layers are left out of the new map; all other project layers are
                 // inserted in sorted order.
-                if (layer.Type != LayerType.Thematic)
+                if (layer.Type != LayerType.Unknown)
                 {
                     map.InsertSorted(layer);
                 }

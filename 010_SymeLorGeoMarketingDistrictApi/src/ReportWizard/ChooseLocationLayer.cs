@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.DistrictApi.Wizard;
+using SymeLor.GeoMarketing.Gui.Wizard;
 using SymeLor.GeoMarketing.Gui;
 
 
@@ -75,7 +75,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
             this.Controls.Add(this.ckbShowLocation);
             this.Controls.Add(this.matchLocationControl1);
             this.Name = "ChooseLocationLayer";
-            this.ShowStep += new SymeLor.GeoMarketing.DistrictApi.Wizard.ShowStepEventHandler(this.ChooseLocationLayer_ShowStep);
+            this.ShowStep += new SymeLor.GeoMarketing.Gui.Wizard.ShowStepEventHandler(this.ChooseLocationLayer_ShowStep);
             this.ValidateStep += new System.ComponentModel.CancelEventHandler(this.ChooseLocationLayer_ValidateStep);
             this.Controls.SetChildIndex(this.matchLocationControl1, 0);
             this.Controls.SetChildIndex(this.ckbShowLocation, 0);
@@ -175,7 +175,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
                 bool hasLocationLayers = false;
                 for (int i = (map.MapLayers.Count - 1); i >= 0; i--)
                 {
-                    if (map.MapLayers[i].Layer.Type == LayerType.Location)
+                    if (map.MapLayers[i].Layer.Type == LayerType.Point)
                     {
                         hasLocationLayers = true;
                         break;

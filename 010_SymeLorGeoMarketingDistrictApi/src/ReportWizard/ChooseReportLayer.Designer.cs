@@ -111,7 +111,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
             this.Controls.Add(this.label6);
             this.Controls.Add(this.label3);
             this.Name = "ChooseReportLayer";
-            this.ShowStep += new SymeLor.GeoMarketing.DistrictApi.Wizard.ShowStepEventHandler(this.ChooseReportLayer_ShowStep);
+            this.ShowStep += new SymeLor.GeoMarketing.Gui.Wizard.ShowStepEventHandler(this.ChooseReportLayer_ShowStep);
             this.ValidateStep += new System.ComponentModel.CancelEventHandler(this.ChooseReportLayer_ValidateStep);
             this.Controls.SetChildIndex(this.Description, 0);
             this.Controls.SetChildIndex(this.label3, 0);

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
-using SymeLor.GeoMarketing.DistrictApi.Wizard;
+using SymeLor.GeoMarketing.Gui.Wizard;
 
 namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
 {
-    internal partial class ChooseReportLayer : SymeLor.GeoMarketing.DistrictApi.Wizard.BaseExteriorStep
+    internal partial class ChooseReportLayer : SymeLor.GeoMarketing.Gui.Wizard.BaseExteriorStep
     {
         private ReportManager _ReportManager;
 
@@ -34,7 +34,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
         /// Refills the controls from the report manager each time the step is shown, so coming back
         /// to it restores the earlier choices.
         /// </summary>
-        private void ChooseReportLayer_ShowStep(object sender, SymeLor.GeoMarketing.DistrictApi.Wizard.ShowStepEventArgs e)
+        private void ChooseReportLayer_ShowStep(object sender, SymeLor.GeoMarketing.Gui.Wizard.ShowStepEventArgs e)
         {
             try
             {

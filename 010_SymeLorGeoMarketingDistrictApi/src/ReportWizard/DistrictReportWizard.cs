@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using SymeLor.GeoMarketing.DistrictApi.Wizard;
+using SymeLor.GeoMarketing.Gui.Wizard;
 using SymeLor.GeoMarketing.Gui;
 
 namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard

@@ -13,6 +13,10 @@ using System.Text.RegularExpressions;
 using System.Web;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.DistrictApi;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
+using LayoutDisplayContext = SymeLor.GeoMarketing.Api.LayoutDisplayContext;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard {
     /// <summary>
@@ -827,7 +831,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard {
         /// rotation and tilt from the owner map, so each owner image is drawn like the overview.
         /// </summary>
         private Layout GetNewLayout(int objectKey, ProjectFolder pf) {
-            string name = ((ProjectResource)_OwnerMapLayer.Layer).Project.GetUniqueResourceName(objectKey.ToString());
+            string name = ((ProjectResource)_OwnerMapLayer.Layer).Project.GetUniqueResourceName(objectKey.ToString(), ProjectResourceType.Layout);
             Layout l = ((ProjectResource)_OwnerMapLayer.Layer).Project.NewLayout(name, pf);
             ((ProjectResource)_OwnerMapLayer.Layer).Project.LoadResource(l);
             l.Size = _StartLayout.Size;
@@ -1526,7 +1530,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard {
                     _DistrictStats.OwnerCount)).Replace(@"€", @"&euro;"));
                 writer.WriteLine(@"      </p>");
 
-                if (_OwnerMapLayer.Layer.MemberLayer.Type == LayerType.Polygons) {
+                if (_OwnerMapLayer.Layer.MemberLayer.Type == LayerType.Polygon) {
                     writer.WriteLine(@"      <p>");
                     writer.WriteLine(HttpUtility.HtmlEncode("        " + DistrictManager.StringTable.Get("ReportBaseLayerArea", ((ProjectResource)_OwnerMapLayer.Layer.MemberLayer).Name, _DistrictStats.TotalArea.ToString("N2") + " " + DistrictTools.GetDistanceUnitString(_StartLayout.Application.Settings.DistanceDisplayUnits) + "²")).Replace(@"€", @"&euro;"));
                     writer.WriteLine(@"      </p>");

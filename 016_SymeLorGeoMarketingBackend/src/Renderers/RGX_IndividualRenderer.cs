@@ -1,6 +1,5 @@
 using SymeLor.GeoMarketing.Shared;
 using System.Data.OleDb;
-using Infragistics.Documents.Report.Report;
 using Infragistics.Documents.Report.Text;
 using Color = System.Drawing.Color;
 using PointF = System.Drawing.PointF;

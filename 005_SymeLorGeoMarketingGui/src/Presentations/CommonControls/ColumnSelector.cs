@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
 using System.Drawing;
-using SymeLor.GeoMarketing.Shared.SessionHandling;
 using Infragistics.Win.AppStyling;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls

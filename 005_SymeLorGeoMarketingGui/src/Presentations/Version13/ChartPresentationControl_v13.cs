@@ -12,7 +12,6 @@ using Infragistics.Win.UltraWinTabs;
 
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Api;
 using SymeLor.GeoMarketing.RegioControls;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.Version13

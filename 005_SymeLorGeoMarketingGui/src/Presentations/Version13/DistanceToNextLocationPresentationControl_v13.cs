@@ -1,6 +1,5 @@
 using System;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.MapLayouting.Version13;
 
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.Version13

@@ -9,7 +9,6 @@ using Infragistics.Win.UltraWinGrid;
 using Infragistics.Win.UltraWinChart;
 using System.Drawing.Drawing2D;
 using SymeLor.GeoMarketing.Reporting;
-using SymeLor.GeoMarketing.Gui.Reporting;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 {

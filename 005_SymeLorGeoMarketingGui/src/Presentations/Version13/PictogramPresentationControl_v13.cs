@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinTabControl;
-using SymeLor.GeoMarketing.Gui.Presentations.Pictogram;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 {

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Utility;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 {

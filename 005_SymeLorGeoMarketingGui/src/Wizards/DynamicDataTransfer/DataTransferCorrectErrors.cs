@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Gui.DynamicWizard;
-using SymeLor.GeoMarketing.Gui.TransferWizard;
 using SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;

@@ -6,7 +6,6 @@ using SymeLor.GeoMarketing.Gui.DynamicWizard;
 using SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.Gui.TransferWizard;
 
 namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 {

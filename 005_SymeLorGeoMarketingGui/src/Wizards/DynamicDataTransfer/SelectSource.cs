@@ -6,7 +6,6 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
 using Infragistics.Win.UltraWinGrid;
 using System.Data.OleDb;
-using SymeLor.GeoMarketing.Api.Analysis;
 using SymeLor.GeoMarketing.Gui.DynamicWizard;
 
 namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer

@@ -17,6 +17,7 @@ using FarPoint.Win.Spread.CellType;
 
 namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 {
+    using TargetColumnConfiguration = SymeLor.GeoMarketing.Api.Import.TargetColumnConfiguration;
     /// <summary>
     /// Control for setting the columns that are to be imported to data import.
     /// </summary>

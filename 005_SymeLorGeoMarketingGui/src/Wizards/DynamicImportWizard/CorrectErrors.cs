@@ -7,7 +7,6 @@ using SymeLor.GeoMarketing.Gui.DynamicWizard;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Interfaces;
 
-using SymeLor.GeoMarketing.Api.Components.Struct;
 
 namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 {

@@ -12,7 +12,6 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
     using SymeLor.GeoMarketing.Gui.DynamicWizard;
 	using SymeLor.GeoMarketing.Api;
 	using System.Globalization;
-	using SymeLor.GeoMarketing.Api.SearchIndex; 
 
 	#endregion
 
@@ -175,7 +174,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 					if (activatedLayer == null && GuiComponentAccessor.Instance.ActivatedWorkLayer != null)
 						activatedLayer = GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer;
 					this._DataHandler.ResetTargetLayer();
-					((IInitializableDataSource)this._DataHandler.Source).Initialize(this._DataHandler.DataImporter, activatedLayer, this._DataHandler.ImportUserAction);
+					((IInitializableDataSource)this._DataHandler.Source).Initialize(this._DataHandler.DataImporter, activatedLayer);
 					MatchConfiguration config = this._DataHandler.FirstPointConfiguration;
 					config.MinimumCityQuality = TaskSettings.GeocodeCityQuality;
 					config.MinimumStreetQuality = TaskSettings.GeocodeStreetQuality;

@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using System.Xml;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Api.Import;
+using SymeLor.GeoMarketing.Gui.Import;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api.Geocoding;
@@ -15,6 +16,7 @@ using IGeocoderApi = SymeLor.GeoMarketing.Api.Geocoding.IGeocoderApi;
 
 namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 {
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
     internal class DynamicImportHandler : IDisposable, IImportHandler
     {
         List<ImportSettingsWrapper> _ImportSettings = new List<ImportSettingsWrapper>();

@@ -1,4 +1,5 @@
 using SymeLor.GeoMarketing.Api.Import;
+using SymeLor.GeoMarketing.Gui.Import;
 using SymeLor.GeoMarketing.Gui.DynamicWizard;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;

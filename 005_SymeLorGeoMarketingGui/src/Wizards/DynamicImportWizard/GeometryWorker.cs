@@ -5,9 +5,7 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Gui.DynamicWizard;
 using SymeLor.GeoMarketing.Api.Import;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Location;
 using SymeLor.GeoMarketing.RegioControls;
-using SymeLor.GeoMarketing.Api.Styling;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard

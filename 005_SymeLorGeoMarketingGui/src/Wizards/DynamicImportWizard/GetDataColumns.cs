@@ -6,9 +6,7 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Api.Import;
 using SymeLor.GeoMarketing.Gui.DynamicWizard;
-using SymeLor.GeoMarketing.Api.Geocoder;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Api.Query;
 
 namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 {

@@ -2,7 +2,6 @@ using System;
  
 using SymeLor.GeoMarketing.Api; 
 using SymeLor.GeoMarketing.Api.Import; 
-using SymeLor.GeoMarketing.Gui.Shared; 
  
 using Shared=SymeLor.GeoMarketing.Shared;
 

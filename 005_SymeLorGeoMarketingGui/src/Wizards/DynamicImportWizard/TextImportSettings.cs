@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Text;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api.Import;
-using SymeLor.GeoMarketing.Api.UserData;
 using symelor = SymeLor.GeoMarketing;
 using SymeLor.GeoMarketing.Shared;
 

@@ -2,11 +2,9 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using SymeLor.GeoMarketing.Gui.Map;
 using SymeLor.GeoMarketing.Gui.Wizard;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Api.Maps;
 
 namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 {

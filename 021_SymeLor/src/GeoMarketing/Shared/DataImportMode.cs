@@ -1,8 +1,10 @@
 namespace SymeLor.GeoMarketing.Shared
 {
     /// <summary>
-    /// What an import or data transfer does with the source rows. Saved import settings hold the
-    /// name, so a value may be appended but not renamed.
+    /// What an import or data transfer does with the source rows. The Gui and the Backend name the
+    /// same modes differently: an import of values only (AttributesData, DataImport), of one
+    /// position per row (PointPosition, Geocoding, Geometry) and of two positions per row, a line
+    /// (LinePosition, MatchMatrix, Line, Both).
     /// </summary>
     public enum DataImportMode
     {
@@ -15,14 +17,9 @@ namespace SymeLor.GeoMarketing.Shared
         UpdateDataByPostCode,
         AppendNewObjects,
         ReplaceExistingData,
-        Both,
-        DataImport,
         AttributesData,
         ExportData,
-        Geocoding,
         GeocodingOnly,
-        Geometry,
-        Line,
         LinePosition,
         PointList,
         PointLocations,
@@ -30,9 +27,14 @@ namespace SymeLor.GeoMarketing.Shared
         Match,
         MatchAreaLocations,
         MatchPointLocations,
-        MatchMatrix,
         SourceToTarget,
         StreetMap,
-        TargetLayer
+        TargetLayer,
+        Both = LinePosition,
+        DataImport = AttributesData,
+        Geocoding = PointPosition,
+        Geometry = PointPosition,
+        Line = LinePosition,
+        MatchMatrix = LinePosition
     }
 }

@@ -13,6 +13,8 @@ using Trace = System.Diagnostics.Trace;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 {
+    using ChartCompareType = SymeLor.GeoMarketing.Api.ChartCompareType;
+    using ChartLabelType = SymeLor.GeoMarketing.Api.ChartLabelType;
     internal class ChartParamsControl : UserControl
     {
         #region members

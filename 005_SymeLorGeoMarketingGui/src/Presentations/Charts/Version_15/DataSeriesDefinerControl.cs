@@ -12,6 +12,7 @@ using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 {
+    using ToolTip = System.Windows.Forms.ToolTip;
     #region DataSeriesDefinerControl class
 
     /// <summary>

@@ -7,7 +7,6 @@ using SymeLor.GeoMarketing.Shared;
 using System.ComponentModel;
 using FarPoint.Win.Spread;
 using FarPoint.Win.Spread.CellType;
-using SymeLor.GeoMarketing.Gui.Foundation.Configuration;
 
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings

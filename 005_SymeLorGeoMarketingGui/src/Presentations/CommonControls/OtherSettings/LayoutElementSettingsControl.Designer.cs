@@ -1,4 +1,3 @@
-using SymeLor.GeoMarketing.Gui.Presentations.CommonControls.Images;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
 {

@@ -4,10 +4,7 @@ using System.Drawing;
 using System.Drawing.Text;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Presentations.CommonControls.Images;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Gui.Tools.StringTableControl;
-using SymeLor.GeoMarketing.Gui.Common;
 using DocBuilder=SymeLor.GeoMarketing.Gui.Tools.DocumentBuilder;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings

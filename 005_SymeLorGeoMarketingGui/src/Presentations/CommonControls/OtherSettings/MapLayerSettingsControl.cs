@@ -5,8 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Gui.Controls.Dialogs;
-using SymeLor.GeoMarketing.RegioControls.CommonControls;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
+using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.LowLevelBackend
@@ -46,6 +47,9 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
     /// allowDuplicates a key may be inserted many times, otherwise Insert replaces its value.
     /// Node 0 holds the tree header, so CompressTo can write the whole store as a compressed
     /// project file that the filename constructor opens again.
+    /// The constructor with maxStringLength makes a string-keyed tree (the matching index of an
+    /// import): its keys are texts, compared like the text index of a column (invariant culture,
+    /// ignoring case), and stored with up to maxStringLength characters.
     /// </summary>
     public sealed unsafe class CachedBTree<K, V> : IDisposable where K : struct where V : struct
     {
@@ -53,6 +57,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         private const uint CompressedMagic = 442124114;
         private const int HeaderSize = 16;
         private const int MetadataOffset = 40;
+        private const int MinStringLength = 32;
 
         private CacheManager _cacheManager;
         private int _projectID;
@@ -67,11 +72,39 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         private long _count;
         private byte[] _additionalMetadata = new byte[0];
         private IComparer<K> _comparer = Comparer<K>.Default;
+        private int _maxStringLength = -1;
+        private Func<K, K, K, bool> _previousKeyIsCloser;
+
+        /// <summary>
+        /// A key to look for or to insert: a K, or in a string-keyed tree its text, cut to the
+        /// stored length, and its full length.
+        /// </summary>
+        private struct Probe
+        {
+            public K Key;
+            public string Text;
+            public int Length;
+        }
+
+        public CachedBTree(CacheManager cm)
+            : this(cm, false)
+        {
+        }
 
         public CachedBTree(CacheManager cm, [MarshalAs(UnmanagedType.U1)] bool allowDuplicates)
+            : this(cm, allowDuplicates, -1)
+        {
+        }
+
+        /// <summary>
+        /// A string-keyed tree when maxStringLength is not negative; a text column's own length,
+        /// or none for columns of other types, keeps at least MinStringLength characters.
+        /// </summary>
+        public CachedBTree(CacheManager cm, [MarshalAs(UnmanagedType.U1)] bool allowDuplicates, int maxStringLength)
         {
             _cacheManager = cm;
             _allowDuplicates = allowDuplicates;
+            _maxStringLength = maxStringLength < 0 ? -1 : Math.Max(maxStringLength, MinStringLength);
             SetSizes();
             _projectID = cm.CreateTempProject();
             cm.SetLogName(_projectID, "Temp B-tree");
@@ -108,6 +141,34 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             get { return (int)_count; }
         }
 
+        /// <summary> The number of different keys. </summary>
+        public int UniqueCount
+        {
+            get
+            {
+                int unique = 0;
+                Probe last = default(Probe);
+                for (PairOf<int> pos = First(); pos[0] >= 0; pos = Next(pos))
+                    if (unique == 0 || CompareAt(pos, last) != 0)
+                    {
+                        unique++;
+                        last = ProbeAt(pos);
+                    }
+                return unique;
+            }
+        }
+
+        /// <summary>
+        /// Decides ChooseNearest between the keys before and after a key that is not in the tree:
+        /// called with (key, previous key, next key), true picks the previous one. Without it the
+        /// next key is taken.
+        /// </summary>
+        public Func<K, K, K, bool> PreviousKeyIsCloser
+        {
+            get { return _previousKeyIsCloser; }
+            set { _previousKeyIsCloser = value; }
+        }
+
         /// <summary> Bytes stored with the tree by CompressTo. </summary>
         public byte[] AdditionalMetadata
         {
@@ -126,22 +187,98 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
 
         public V Search(K key, [MarshalAs(UnmanagedType.U1)] out bool found)
         {
-            PairOf<int> pos = PositionOrNext(key);
-            found = pos[0] >= 0 && _comparer.Compare(Get(pos).Key, key) == 0;
+            return Search(KeyProbe(key), ImportMatchType.Exact, out found);
+        }
+
+        public V Search(string key, [MarshalAs(UnmanagedType.U1)] out bool found)
+        {
+            return Search(TextProbe(key), ImportMatchType.Exact, out found);
+        }
+
+        /// <summary>
+        /// The value of the first entry with key; without one, matchType chooses the entry: the
+        /// next greater key, the previous smaller key, or the nearer of both (not for texts).
+        /// </summary>
+        public V Search(K key, ImportMatchType matchType, [MarshalAs(UnmanagedType.U1)] out bool found)
+        {
+            return Search(KeyProbe(key), matchType, out found);
+        }
+
+        public V Search(string key, ImportMatchType matchType, [MarshalAs(UnmanagedType.U1)] out bool found)
+        {
+            return Search(TextProbe(key), matchType, out found);
+        }
+
+        private V Search(Probe key, ImportMatchType matchType, out bool found)
+        {
+            bool exact;
+            PairOf<int> pos = Match(key, matchType, out exact);
+            found = pos[0] >= 0;
             return found ? Get(pos).Value : default(V);
         }
 
         public List<V> SearchAll(K key)
         {
             List<V> result = new List<V>();
-            for (PairOf<int> pos = PositionOrNext(key); pos[0] >= 0; pos = Next(pos))
-            {
-                KeyValuePair<K, V> kvp = Get(pos);
-                if (_comparer.Compare(kvp.Key, key) != 0)
-                    break;
-                result.Add(kvp.Value);
-            }
+            foreach (KeyValuePair<V, bool> kvp in SearchAll(KeyProbe(key), ImportMatchType.Exact))
+                result.Add(kvp.Key);
             return result;
+        }
+
+        /// <summary>
+        /// The values of all entries of the key that matchType chooses (see Search), each with
+        /// true when that key is not the one looked for.
+        /// </summary>
+        public IEnumerable<KeyValuePair<V, bool>> SearchAll(K key, ImportMatchType matchType)
+        {
+            return SearchAll(KeyProbe(key), matchType);
+        }
+
+        public IEnumerable<KeyValuePair<V, bool>> SearchAll(string key, ImportMatchType matchType)
+        {
+            return SearchAll(TextProbe(key), matchType);
+        }
+
+        private List<KeyValuePair<V, bool>> SearchAll(Probe key, ImportMatchType matchType)
+        {
+            List<KeyValuePair<V, bool>> result = new List<KeyValuePair<V, bool>>();
+            bool exact;
+            PairOf<int> pos = Match(key, matchType, out exact);
+            if (pos[0] < 0)
+                return result;
+            Probe found = ProbeAt(pos);
+            for (; pos[0] >= 0 && CompareAt(pos, found) == 0; pos = Next(pos))
+                result.Add(new KeyValuePair<V, bool>(Get(pos).Value, !exact));
+            return result;
+        }
+
+        /// <summary> The first entry of the key chosen by matchType for key, or (-1, -1). </summary>
+        private PairOf<int> Match(Probe key, ImportMatchType matchType, out bool exact)
+        {
+            PairOf<int> next = PositionOrNext(key);
+            exact = next[0] >= 0 && CompareAt(next, key) == 0;
+            if (exact || matchType == ImportMatchType.Exact)
+                return exact ? next : End;
+            if (matchType == ImportMatchType.ChooseNext)
+                return next;
+            PairOf<int> previous = next[0] >= 0 ? Previous(next) : Last();
+            if (previous[0] >= 0)
+                previous = PositionOrNext(ProbeAt(previous));
+            if (matchType == ImportMatchType.ChoosePrev)
+                return previous;
+            if (_maxStringLength >= 0)
+                throw new ArgumentException("Err_CantFindNearestOnStringColumn");
+            if (previous[0] < 0 || next[0] < 0)
+                return previous[0] < 0 ? next : previous;
+            bool previousIsCloser = _previousKeyIsCloser != null && _previousKeyIsCloser(key.Key, Get(previous).Key, Get(next).Key);
+            return previousIsCloser ? previous : next;
+        }
+
+        /// <summary> Address of the first entry with key, or (-1, -1) when there is none. </summary>
+        public PairOf<int> Position(K key)
+        {
+            bool exact;
+            return Match(KeyProbe(key), ImportMatchType.Exact, out exact);
         }
 
         /// <summary> Adds the keys from first to last (both included), in order. </summary>
@@ -187,6 +324,11 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         /// <summary> Address of the first entry whose key is not less than key. </summary>
         public PairOf<int> PositionOrNext(K key)
         {
+            return PositionOrNext(KeyProbe(key));
+        }
+
+        private PairOf<int> PositionOrNext(Probe key)
+        {
             byte[] node = new byte[_nodeSize];
             int index = _root;
             ReadNode(index, node);
@@ -194,7 +336,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             {
                 int child = 0;
                 for (int i = EntryCount(node) - 1; i >= 1; i--)
-                    if (_comparer.Compare(KeyAt(node, i), key) < 0)
+                    if (CompareAt(node, i, key) < 0)
                     {
                         child = i;
                         break;
@@ -203,7 +345,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                 ReadNode(index, node);
             }
             int slot = 0;
-            while (slot < EntryCount(node) && _comparer.Compare(KeyAt(node, slot), key) < 0)
+            while (slot < EntryCount(node) && CompareAt(node, slot, key) < 0)
                 slot++;
             if (slot < EntryCount(node))
                 return new PairOf<int>(index, slot);
@@ -223,6 +365,19 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                 ReadNode(index, node);
             }
             return EntryCount(node) > 0 ? new PairOf<int>(index, 0) : End;
+        }
+
+        public PairOf<int> Last()
+        {
+            byte[] node = new byte[_nodeSize];
+            int index = _root;
+            ReadNode(index, node);
+            while (!IsLeaf(node))
+            {
+                index = ChildAt(node, EntryCount(node) - 1);
+                ReadNode(index, node);
+            }
+            return EntryCount(node) > 0 ? new PairOf<int>(index, EntryCount(node) - 1) : End;
         }
 
         public PairOf<int> Next(PairOf<int> position)
@@ -271,6 +426,14 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                 action(Get(pos));
         }
 
+        /// <summary> Calls action for the entries in key order while it returns true. </summary>
+        public void ForEach(Func<KeyValuePair<K, V>, bool> action)
+        {
+            for (PairOf<int> pos = First(); pos[0] >= 0; pos = Next(pos))
+                if (!action(Get(pos)))
+                    break;
+        }
+
         private static PairOf<int> End
         {
             get { return new PairOf<int>(-1, -1); }
@@ -291,7 +454,25 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         #region changing
         public void Insert(K key, V value)
         {
-            K splitKey;
+            Insert(KeyProbe(key), value);
+        }
+
+        public void Insert(string key, V value)
+        {
+            Insert(TextProbe(key), value);
+        }
+
+        /// <summary> Removes all entries. </summary>
+        public void Clear()
+        {
+            _count = 0;
+            _nodeCount = 1;
+            _root = NewNode(true);
+        }
+
+        private void Insert(Probe key, V value)
+        {
+            byte[] splitKey;
             int newNode = InsertInto(_root, key, value, out splitKey);
             if (newNode > 0)
             {
@@ -302,7 +483,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                 SetCount(root, 2);
                 SetChildAt(root, 0, oldRoot);
                 SetChildAt(root, 1, newNode);
-                SetKeyAt(root, 1, splitKey);
+                SetRawKeyAt(root, 1, splitKey);
                 WriteNode(_root, root);
             }
         }
@@ -310,34 +491,38 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         /// <summary> Sets the value of the first entry with key, or inserts it. </summary>
         public void Replace(K key, V value)
         {
-            PairOf<int> pos = PositionOrNext(key);
-            if (pos[0] >= 0 && _comparer.Compare(Get(pos).Key, key) == 0)
-            {
-                byte[] node = new byte[_nodeSize];
-                ReadNode(pos[0], node);
-                SetValueAt(node, pos[1], value);
-                WriteNode(pos[0], node);
-            }
+            PairOf<int> pos = Position(key);
+            if (pos[0] >= 0)
+                ReplaceAt(pos, value);
             else
                 Insert(key, value);
+        }
+
+        /// <summary> Sets the value of the entry at position. </summary>
+        public void ReplaceAt(PairOf<int> position, V value)
+        {
+            byte[] node = new byte[_nodeSize];
+            ReadNode(position[0], node);
+            SetValueAt(node, position[1], value);
+            WriteNode(position[0], node);
         }
 
         /// <summary>
         /// Inserts below node index; returns the node split off from it (0 if none) and its first
         /// key.
         /// </summary>
-        private int InsertInto(int index, K key, V value, out K splitKey)
+        private int InsertInto(int index, Probe key, V value, out byte[] splitKey)
         {
-            splitKey = default(K);
+            splitKey = null;
             byte[] node = new byte[_nodeSize];
             ReadNode(index, node);
             int count = EntryCount(node);
             if (IsLeaf(node))
             {
                 int pos = 0;
-                while (pos < count && _comparer.Compare(KeyAt(node, pos), key) < (_allowDuplicates ? 1 : 0))
+                while (pos < count && CompareAt(node, pos, key) < (_allowDuplicates ? 1 : 0))
                     pos++;
-                if (!_allowDuplicates && pos < count && _comparer.Compare(KeyAt(node, pos), key) == 0)
+                if (!_allowDuplicates && pos < count && CompareAt(node, pos, key) == 0)
                 {
                     SetValueAt(node, pos, value);
                     WriteNode(index, node);
@@ -362,12 +547,12 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             }
             int child = 0;
             for (int i = count - 1; i >= 1; i--)
-                if (_comparer.Compare(KeyAt(node, i), key) <= 0)
+                if (CompareAt(node, i, key) <= 0)
                 {
                     child = i;
                     break;
                 }
-            K childSplitKey;
+            byte[] childSplitKey;
             int childSplit = InsertInto(ChildAt(node, child), key, value, out childSplitKey);
             if (childSplit == 0)
                 return 0;
@@ -382,12 +567,12 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                 ReadNode(newNode, right);
                 for (int i = half; i < count; i++)
                 {
-                    SetKeyAt(right, i - half, KeyAt(node, i));
+                    SetRawKeyAt(right, i - half, RawKeyAt(node, i));
                     SetChildAt(right, i - half, ChildAt(node, i));
                 }
                 SetCount(right, count - half);
                 SetCount(node, half);
-                splitKey = KeyAt(node, half);
+                splitKey = RawKeyAt(node, half);
                 if (at > half)
                 {
                     InsertChild(right, at - half, childSplitKey, childSplit);
@@ -402,7 +587,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             return newNode;
         }
 
-        private int SplitLeaf(int index, byte[] node, out K splitKey)
+        private int SplitLeaf(int index, byte[] node, out byte[] splitKey)
         {
             int count = EntryCount(node);
             int half = count / 2;
@@ -411,7 +596,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             ReadNode(newNode, right);
             for (int i = half; i < count; i++)
             {
-                SetKeyAt(right, i - half, KeyAt(node, i));
+                SetRawKeyAt(right, i - half, RawKeyAt(node, i));
                 SetValueAt(right, i - half, ValueAt(node, i));
             }
             SetCount(right, count - half);
@@ -428,34 +613,109 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                 WriteNode(next, following);
             }
             WriteNode(newNode, right);
-            splitKey = KeyAt(right, 0);
+            splitKey = RawKeyAt(right, 0);
             return newNode;
         }
 
-        private void InsertEntry(byte[] node, int pos, K key, V value)
+        private void InsertEntry(byte[] node, int pos, Probe key, V value)
         {
             int count = EntryCount(node);
             for (int i = count; i > pos; i--)
             {
-                SetKeyAt(node, i, KeyAt(node, i - 1));
+                SetRawKeyAt(node, i, RawKeyAt(node, i - 1));
                 SetValueAt(node, i, ValueAt(node, i - 1));
             }
-            SetKeyAt(node, pos, key);
+            SetProbeAt(node, pos, key);
             SetValueAt(node, pos, value);
             SetCount(node, count + 1);
         }
 
-        private void InsertChild(byte[] node, int pos, K key, int child)
+        private void InsertChild(byte[] node, int pos, byte[] key, int child)
         {
             int count = EntryCount(node);
             for (int i = count; i > pos; i--)
             {
-                SetKeyAt(node, i, KeyAt(node, i - 1));
+                SetRawKeyAt(node, i, RawKeyAt(node, i - 1));
                 SetChildAt(node, i, ChildAt(node, i - 1));
             }
-            SetKeyAt(node, pos, key);
+            SetRawKeyAt(node, pos, key);
             SetChildAt(node, pos, child);
             SetCount(node, count + 1);
+        }
+        #endregion
+
+        #region keys
+        private Probe KeyProbe(K key)
+        {
+            if (_maxStringLength >= 0)
+                throw new InvalidOperationException("string-keyed tree");
+            return new Probe { Key = key };
+        }
+
+        private Probe TextProbe(string key)
+        {
+            if (_maxStringLength < 0)
+                throw new InvalidOperationException("tree without string keys");
+            key = key ?? string.Empty;
+            return new Probe { Text = key.Length > _maxStringLength ? key.Substring(0, _maxStringLength) : key, Length = key.Length };
+        }
+
+        /// <summary> The stored key: a K, or the text's full length and its first characters. </summary>
+        private Probe ProbeAt(byte[] node, int i)
+        {
+            if (_maxStringLength < 0)
+                return new Probe { Key = KeyAt(node, i) };
+            fixed (byte* n = node)
+            {
+                byte* k = n + HeaderSize + i * _keySize;
+                int length = *(int*)k;
+                return new Probe { Text = new string((char*)(k + 4), 0, Math.Min(length, _maxStringLength)), Length = length };
+            }
+        }
+
+        private Probe ProbeAt(PairOf<int> position)
+        {
+            byte[] node = new byte[_nodeSize];
+            ReadNode(position[0], node);
+            return ProbeAt(node, position[1]);
+        }
+
+        private void SetProbeAt(byte[] node, int i, Probe key)
+        {
+            if (_maxStringLength < 0)
+            {
+                SetKeyAt(node, i, key.Key);
+                return;
+            }
+            fixed (byte* n = node)
+            {
+                byte* k = n + HeaderSize + i * _keySize;
+                *(int*)k = key.Length;
+                for (int c = 0; c < _maxStringLength; c++)
+                    ((char*)(k + 4))[c] = c < key.Text.Length ? key.Text[c] : '\0';
+            }
+        }
+
+        /// <summary>
+        /// Texts compare like a column's text index; two texts longer than the stored part that
+        /// agree in it are told apart by their lengths.
+        /// </summary>
+        private int CompareAt(byte[] node, int i, Probe key)
+        {
+            if (_maxStringLength < 0)
+                return _comparer.Compare(KeyAt(node, i), key.Key);
+            Probe stored = ProbeAt(node, i);
+            int result = string.Compare(stored.Text, key.Text, StringComparison.InvariantCultureIgnoreCase);
+            if (result == 0 && (stored.Length > _maxStringLength || key.Length > _maxStringLength))
+                result = stored.Length.CompareTo(key.Length);
+            return result;
+        }
+
+        private int CompareAt(PairOf<int> position, Probe key)
+        {
+            byte[] node = new byte[_nodeSize];
+            ReadNode(position[0], node);
+            return CompareAt(node, position[1], key);
         }
         #endregion
 
@@ -515,7 +775,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
 
         private void SetSizes()
         {
-            _keySize = sizeof(K);
+            _keySize = _maxStringLength < 0 ? sizeof(K) : 4 + 2 * _maxStringLength;
             _valueSize = sizeof(V);
             int blockSize = _cacheManager.BlockSize;
             int minimum = HeaderSize + 8 * (_keySize + Math.Max(_valueSize, 4));
@@ -551,7 +811,9 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         private static bool IsLeaf(byte[] node) { fixed (byte* n = node) return *(int*)(n + 4) != 0; }
         private static int Link(byte[] node, int at) { fixed (byte* n = node) return *(int*)(n + at); }
         private static void SetLink(byte[] node, int at, int value) { fixed (byte* n = node) *(int*)(n + at) = value; }
-        private K KeyAt(byte[] node, int i) { fixed (byte* n = node) return *(K*)(n + HeaderSize + i * _keySize); }
+        private K KeyAt(byte[] node, int i) { if (_maxStringLength >= 0) return default(K); fixed (byte* n = node) return *(K*)(n + HeaderSize + i * _keySize); }
+        private byte[] RawKeyAt(byte[] node, int i) { byte[] key = new byte[_keySize]; Buffer.BlockCopy(node, HeaderSize + i * _keySize, key, 0, _keySize); return key; }
+        private void SetRawKeyAt(byte[] node, int i, byte[] key) { Buffer.BlockCopy(key, 0, node, HeaderSize + i * _keySize, _keySize); }
         private void SetKeyAt(byte[] node, int i, K key) { fixed (byte* n = node) *(K*)(n + HeaderSize + i * _keySize) = key; }
         private V ValueAt(byte[] node, int i) { fixed (byte* n = node) return *(V*)(n + HeaderSize + _leafCapacity * _keySize + i * _valueSize); }
         private void SetValueAt(byte[] node, int i, V value) { fixed (byte* n = node) *(V*)(n + HeaderSize + _leafCapacity * _keySize + i * _valueSize) = value; }

@@ -38,7 +38,21 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             }
         }
 
+        /// <summary> Stores the object of the current user; an IDisposable object it replaces is disposed. </summary>
         public static void SetUserObject(int projectID, string key, object value)
+        {
+            IDisposable replaced;
+            lock (_objects)
+            {
+                replaced = GetUserObject(projectID, key) as IDisposable;
+                SetUserObject_NoDispose(projectID, key, value);
+            }
+            if (replaced != null && !ReferenceEquals(replaced, value))
+                replaced.Dispose();
+        }
+
+        /// <summary> Stores the object of the current user and leaves the one it replaces as it is. </summary>
+        public static void SetUserObject_NoDispose(int projectID, string key, object value)
         {
             lock (_objects)
                 Users(projectID, key, true)[GetCurrentUser()] = value;

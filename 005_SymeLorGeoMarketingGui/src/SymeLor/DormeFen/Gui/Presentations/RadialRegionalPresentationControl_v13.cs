@@ -7,7 +7,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 	using SymeLor.GeoMarketing.Api;
 	using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 	using SymeLor.GeoMarketing.Shared;
-	using SymeLor.GeoMarketing.Gui.Map;
 
 	internal class RadialRegionalPresentationControl_v13 : Presentations.PresentationBaseControl_v13
 	{
