@@ -253,51 +253,70 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			return map.WorkLayer;
 		}
 
+		private bool HasGraph(Layer baseLayer)
+		{
+			return DistrictFacade.HasDistanceGraph(baseLayer.InternalLayer);
+		}
+
 		private void mcGenerate()
 		{
 			MapLayer workLayer = GetWorkLayer();
 			if (workLayer == null)
 				return;
-			Layer memberLayer = GetMemberLayer(workLayer);
-			bool hasGraph = DistrictFacade.HasDistanceGraph(memberLayer.InternalLayer);
-			frmGenerate dlg = new frmGenerate(memberLayer, workLayer.Map, hasGraph);
+			Layer baseLayer = GetMemberLayer(workLayer);
+			bool hasGraph = HasGraph(baseLayer);
+			frmGenerate dlg = new frmGenerate(baseLayer, workLayer.Map, hasGraph);
 			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
 				return;
-
-			Point[] locations = null;
-			double[] weights = null;
-			string[] names = null;
 			if (dlg.UseLocationLayer && dlg.LocationLayer != null)
-				GetLocations(dlg.LocationLayer.Layer, dlg.WeightColumnKey, out locations, out weights, out names);
-
-			Generate(memberLayer, hasGraph && dlg.UseInfrastructureData, dlg.RegionCount, dlg.ColumnKeys, dlg.ColumnWeights,
-				dlg.Tolerance, dlg.BorderLayer, dlg.BorderWeight, dlg.Pattern, dlg.KeepNextLayer, locations, weights, names);
+				Generate(baseLayer, dlg.BorderLayer, dlg.BorderWeight, dlg.LocationLayer.Layer, dlg.WeightColumnKey, dlg.ColumnKeys, dlg.ColumnWeights,
+					dlg.Tolerance, dlg.RegionCount, dlg.Pattern, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
+			else
+				Generate(baseLayer, dlg.BorderLayer, dlg.BorderWeight, dlg.RegionCount, dlg.ColumnKeys, dlg.ColumnWeights,
+					dlg.Tolerance, dlg.Pattern, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
 		}
 
 		/// <summary>
-		/// Assigns the objects of the member layer to regionCount new territories (owners), balanced
-		/// on the given columns. With locations, one territory grows around each location instead.
+		/// Builds a district layer on the base layer (on its distance graph with infrastructure
+		/// data), balanced on the columns with their weights, with an optional border layer.
 		/// </summary>
-		internal void Generate(Layer memberLayer, bool useGraph, int regionCount, string[] columnKeys, double[] columnWeights,
-			double tolerance, Layer borderLayer, double borderWeight, string pattern, bool keepNextLayer,
-			Point[] locations, double[] weights, string[] names)
+		private IDistrictLayer CreateDistrictLayer(Layer baseLayer, Layer borderLayer, double borderWeight, string[] columnKeys, double[] columnWeights,
+			double tolerance, bool useInfrastructure)
 		{
-			IDistrictLayer districtLayer = CreateDistrictLayer(memberLayer, useGraph, columnKeys, columnWeights, tolerance);
-			districtLayer.OwnerNamePattern = pattern;
+			IDistrictLayer districtLayer = useInfrastructure
+				? DistrictFacade.CreateDistrictLayer(DistrictFacade.LoadDistanceGraph(baseLayer.InternalLayer))
+				: DistrictFacade.CreateDistrictLayer(baseLayer.InternalLayer);
+			districtLayer.Tolerance = tolerance;
+			for (int i = 0; i < columnKeys.Length; i++)
+				districtLayer.AddObjectiveColumn(DistrictTools.ToBackendColumnKey(columnKeys[i]), columnWeights[i]);
 			if (borderLayer != null)
 				districtLayer.SetStructuringRegionObjectiveWeight(borderLayer.InternalLayer, borderWeight);
-
-			if (locations != null)
-				districtLayer.Generate(locations.Length, locations, weights, names, keepNextLayer);
-			else
-				districtLayer.Generate(regionCount, keepNextLayer);
+			return districtLayer;
 		}
 
 		/// <summary>
-		/// The centroids, weights (1 without a weight column) and IDs of the objects of a location
-		/// layer.
+		/// Assigns the objects of the base layer to RegionCount new owners (territories) named by
+		/// the pattern (# is the number), balanced on the columns (IDistrictApi.Generate).
 		/// </summary>
-		private static void GetLocations(Layer locationLayer, string weightColumnKey, out Point[] locations, out double[] weights, out string[] names)
+		public void Generate(Layer baseLayer, Layer borderLayer, double borderWeight, int RegionCount,
+			string[] ColumnKeys, double[] ColumnWeight, double tolerance,
+			String ownerNamePattern, bool useInfrastructure, bool keepNextLevel)
+		{
+			IDistrictLayer districtLayer = CreateDistrictLayer(baseLayer, borderLayer, borderWeight, ColumnKeys, ColumnWeight, tolerance, useInfrastructure);
+			districtLayer.OwnerNamePattern = ownerNamePattern;
+			districtLayer.Generate(RegionCount, keepNextLevel);
+		}
+
+		/// <summary>
+		/// Grows one owner around each object of the location layer, weighted by the weight
+		/// column (IDistrictApi.Generate with a location layer); the locations set the number of
+		/// owners, so regionCount is not used.
+		/// </summary>
+		public void Generate(Layer BaseLayer, Layer borderLayer, double borderWeight,
+			Layer locationLayer, string weightColumnKey,
+			string[] ColumnKeys, double[] ColumnWeight,
+			double tolerance, int regionCount,
+			String ownerNamePattern, bool useInfrastructure, bool keepNextLevel)
 		{
 			int count = locationLayer.ObjectCount;
 			int weightColumn = -1;
@@ -306,30 +325,18 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				if (locationLayer.Columns[i].Key == weightColumnKey)
 					weightColumn = i;
 			}
-			locations = new Point[count];
-			weights = new double[count];
-			names = new string[count];
+			Point[] locations = new Point[count];
+			double[] weights = new double[count];
+			string[] names = new string[count];
 			for (int i = 0; i < count; i++)
 			{
 				locations[i] = locationLayer.GetObjectCentroid(i);
 				weights[i] = weightColumn < 0 ? 1.0 : Convert.ToDouble(locationLayer.GetValue(i, weightColumn));
 				names[i] = locationLayer.GetFormattedValue(i, locationLayer.IdColumn.Index);
 			}
-		}
-
-		/// <summary>
-		/// Builds a district layer on the member layer with the objective columns and their
-		/// weights.
-		/// </summary>
-		private IDistrictLayer CreateDistrictLayer(Layer memberLayer, bool useGraph, string[] columnKeys, double[] columnWeights, double tolerance)
-		{
-			IDistrictLayer districtLayer = useGraph
-				? DistrictFacade.CreateDistrictLayer(DistrictFacade.LoadDistanceGraph(memberLayer.InternalLayer))
-				: DistrictFacade.CreateDistrictLayer(memberLayer.InternalLayer);
-			districtLayer.Tolerance = tolerance;
-			for (int i = 0; i < columnKeys.Length; i++)
-				districtLayer.AddObjectiveColumn(DistrictTools.ToBackendColumnKey(columnKeys[i]), columnWeights[i]);
-			return districtLayer;
+			IDistrictLayer districtLayer = CreateDistrictLayer(BaseLayer, borderLayer, borderWeight, ColumnKeys, ColumnWeight, tolerance, useInfrastructure);
+			districtLayer.OwnerNamePattern = ownerNamePattern;
+			districtLayer.Generate(count, locations, weights, names, keepNextLevel);
 		}
 
 		private void mcOptimize()
@@ -337,21 +344,47 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			MapLayer workLayer = GetWorkLayer();
 			if (workLayer == null)
 				return;
-			Layer memberLayer = GetMemberLayer(workLayer);
-			bool hasGraph = DistrictFacade.HasDistanceGraph(memberLayer.InternalLayer);
-			frmOptimize dlg = new frmOptimize(memberLayer, workLayer.Map, hasGraph);
+			Layer baseLayer = GetMemberLayer(workLayer);
+			bool hasGraph = HasGraph(baseLayer);
+			frmOptimize dlg = new frmOptimize(baseLayer, workLayer.Map, hasGraph);
 			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
 				return;
-			IDistrictLayer districtLayer = CreateDistrictLayer(memberLayer, hasGraph && dlg.UseInfrastructureData, dlg.ColumnKeys, dlg.ColumnWeights, dlg.Tolerance);
-			if (dlg.BorderLayer != null)
-				districtLayer.SetStructuringRegionObjectiveWeight(dlg.BorderLayer.InternalLayer, dlg.BorderWeight);
-			// Only the selected owners are optimized when the work layer is the owner layer and
-			// owners are selected.
-			bool useOwnerSelection = !workLayer.Layer.IsBaseLayer && workLayer.Layer.SelectedKeys.Length > 0;
+			// Only the selected owners are optimized when owners of the owner layer are selected.
+			bool useSelection = !workLayer.Layer.IsBaseLayer && workLayer.Layer.SelectedKeys.Length > 0;
 			if (dlg.UseCustomerDisruption)
-				districtLayer.Optimize(useOwnerSelection, DistrictTools.ToBackendColumnKey(dlg.DisruptionColumnKey), dlg.MaxDisruptionValue, dlg.KeepNextLayer);
+				Optimize(baseLayer, dlg.BorderLayer, dlg.BorderWeight, dlg.WeightColumnKey, dlg.ColumnKeys, dlg.ColumnWeights, dlg.Tolerance,
+					useSelection, hasGraph && dlg.UseInfrastructureData, dlg.DisruptionColumnKey, dlg.MaxDisruptionValue, dlg.KeepNextLayer);
 			else
-				districtLayer.Optimize(useOwnerSelection, dlg.KeepNextLayer);
+				Optimize(baseLayer, dlg.BorderLayer, dlg.BorderWeight, dlg.WeightColumnKey, dlg.ColumnKeys, dlg.ColumnWeights, dlg.Tolerance,
+					useSelection, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
+		}
+
+		/// <summary>
+		/// Moves objects between owners until the owners' column values are as equal as the
+		/// tolerance asks (IDistrictApi.Optimize). The weight column sets the owners' target
+		/// weights.
+		/// </summary>
+		public void Optimize(Layer BaseLayer, Layer borderLayer, double borderWeight, string weightColKey,
+			string[] ColumnKeys, double[] ColumnWeight, double tolerance, bool useSelection, bool useInfrastructure,
+			bool keepNextLevel)
+		{
+			IDistrictLayer districtLayer = CreateDistrictLayer(BaseLayer, borderLayer, borderWeight, ColumnKeys, ColumnWeight, tolerance, useInfrastructure);
+			if (DistrictTools.ToBackendColumnKey(weightColKey) != int.MinValue)
+				districtLayer.AdjustOwnerWeightsFromColumn(DistrictTools.ToBackendColumnKey(weightColKey));
+			districtLayer.Optimize(useSelection, keepNextLevel);
+		}
+
+		/// <summary>
+		/// Optimize that moves no object whose disruption cost (in the column) exceeds the limit.
+		/// </summary>
+		public void Optimize(Layer BaseLayer, Layer borderLayer, double borderWeight, string weightColKey,
+			string[] ColumnKeys, double[] ColumnWeight, double tolerance, bool useSelection, bool useInfrastructure,
+			string disruptionCostColumnKey, double maxLocalDisruptionCost, bool keepNextlevel)
+		{
+			IDistrictLayer districtLayer = CreateDistrictLayer(BaseLayer, borderLayer, borderWeight, ColumnKeys, ColumnWeight, tolerance, useInfrastructure);
+			if (DistrictTools.ToBackendColumnKey(weightColKey) != int.MinValue)
+				districtLayer.AdjustOwnerWeightsFromColumn(DistrictTools.ToBackendColumnKey(weightColKey));
+			districtLayer.Optimize(useSelection, DistrictTools.ToBackendColumnKey(disruptionCostColumnKey), maxLocalDisruptionCost, keepNextlevel);
 		}
 
 		private void mcSplitMerge()
@@ -359,17 +392,17 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			MapLayer workLayer = GetWorkLayer();
 			if (workLayer == null)
 				return;
-			Layer memberLayer = GetMemberLayer(workLayer);
 			if (workLayer.Layer.IsBaseLayer || workLayer.Layer.SelectedKeys.Length == 0)
 			{
 				MessageBox.Show(StringTable.Get("Msg_SelectOwners"), StringTable.Get("MsgTitle_Hint"), MessageBoxButtons.OK, MessageBoxIcon.Information);
 				return;
 			}
-			bool hasGraph = DistrictFacade.HasDistanceGraph(memberLayer.InternalLayer);
-			frmSplitMerge dlg = new frmSplitMerge(memberLayer, hasGraph);
+			Layer baseLayer = GetMemberLayer(workLayer);
+			bool hasGraph = HasGraph(baseLayer);
+			frmSplitMerge dlg = new frmSplitMerge(baseLayer, hasGraph);
 			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
 				return;
-			IDistrictLayer districtLayer = CreateDistrictLayer(memberLayer, hasGraph && dlg.UseInfrastructureData, dlg.ColumnKeys, dlg.ColumnWeights, dlg.Tolerance);
+			IDistrictLayer districtLayer = CreateDistrictLayer(baseLayer, null, 0, dlg.ColumnKeys, dlg.ColumnWeights, dlg.Tolerance, hasGraph && dlg.UseInfrastructureData);
 			districtLayer.OwnerNamePattern = dlg.Pattern;
 			districtLayer.SplitMerge(workLayer.Layer.SelectedKeys, dlg.RegionCount, dlg.KeepNextLayer);
 		}
@@ -379,17 +412,28 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			MapLayer workLayer = GetWorkLayer();
 			if (workLayer == null)
 				return;
-			Layer memberLayer = GetMemberLayer(workLayer);
-			bool hasGraph = DistrictFacade.HasDistanceGraph(memberLayer.InternalLayer);
+			Layer baseLayer = GetMemberLayer(workLayer);
+			bool hasGraph = HasGraph(baseLayer);
 			frmGenerateWithRadius dlg = new frmGenerateWithRadius(workLayer, hasGraph);
 			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
 				return;
-			double[] weights = new double[dlg.ColumnKeys.Length];
+			GenerateFromDistance(baseLayer, _RegioApp.Project.Layers[dlg.LocationLayerKey], dlg.LocationNameColumnKey, dlg.MaxDistance,
+				dlg.ColumnKeys, dlg.ColumnMaxValues, hasGraph && dlg.UseInfrastructureData);
+		}
+
+		/// <summary>
+		/// One owner per location: the objects within maxDistance of a location are assigned to
+		/// it while the constraint columns stay below their maximum values
+		/// (IDistrictApi.GenerateFromDistance).
+		/// </summary>
+		public void GenerateFromDistance(Layer baseLayer, Layer locationLayer, string locationColumnKey, float maxDistance,
+			string[] constraintColumnKeys, double[] maxValues, bool useInfrastructure)
+		{
+			double[] weights = new double[constraintColumnKeys.Length];
 			for (int i = 0; i < weights.Length; i++)
 				weights[i] = 1;
-			IDistrictLayer districtLayer = CreateDistrictLayer(memberLayer, hasGraph && dlg.UseInfrastructureData, dlg.ColumnKeys, weights, 0);
-			Layer locationLayer = _RegioApp.Project.Layers[dlg.LocationLayerKey];
-			districtLayer.GenerateFromDistance(locationLayer.InternalLayer, DistrictTools.ToBackendColumnKey(dlg.LocationNameColumnKey), dlg.MaxDistance, dlg.ColumnMaxValues);
+			IDistrictLayer districtLayer = CreateDistrictLayer(baseLayer, null, 0, constraintColumnKeys, weights, 0, useInfrastructure);
+			districtLayer.GenerateFromDistance(locationLayer.InternalLayer, DistrictTools.ToBackendColumnKey(locationColumnKey), maxDistance, maxValues);
 		}
 
 		private void mcSetOwnerNames()
@@ -397,8 +441,8 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			MapLayer workLayer = GetWorkLayer();
 			if (workLayer == null)
 				return;
-			Layer memberLayer = GetMemberLayer(workLayer);
-			if (memberLayer.OwnerLayer == null)
+			Layer baseLayer = GetMemberLayer(workLayer);
+			if (baseLayer.OwnerLayer == null)
 			{
 				MessageBox.Show(StringTable.Get("Msg_NoOwnerLayer"), StringTable.Get("MsgTitle_Hint"), MessageBoxButtons.OK, MessageBoxIcon.Information);
 				return;
@@ -409,17 +453,26 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				if (ml.Layer.Type == LayerType.Point && !pointLayers.Contains(ml.Layer))
 					pointLayers.Add(ml.Layer);
 			}
-			frmSetOwnerNames dlg = new frmSetOwnerNames(memberLayer.OwnerLayer, pointLayers);
+			frmSetOwnerNames dlg = new frmSetOwnerNames(baseLayer.OwnerLayer, pointLayers);
 			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
 				return;
-			IDistrictLayer districtLayer = DistrictFacade.CreateDistrictLayer(GetMemberLayer(dlg.TargetLayer).InternalLayer);
-			districtLayer.OwnerNamePattern = dlg.RegionPattern;
-			Interfaces.ILayer[] nameLayers = new Interfaces.ILayer[dlg.PointLayers.Length];
-			int[] nameColumns = new int[dlg.ColumnKeys.Length];
+			SetOwnerLayerNames(dlg.TargetLayer, dlg.PointLayers, dlg.ColumnKeys, dlg.RegionPattern);
+		}
+
+		/// <summary>
+		/// Names the owners of the owner layer after the points (their columns) that lie in them;
+		/// owners without a point get the pattern (IDistrictApi.SetOwnerLayerNames).
+		/// </summary>
+		public void SetOwnerLayerNames(Layer targetLayer, Layer[] pointLayers, string[] columnKeys, string regionPattern)
+		{
+			IDistrictLayer districtLayer = DistrictFacade.CreateDistrictLayer(GetMemberLayer(targetLayer).InternalLayer);
+			districtLayer.OwnerNamePattern = regionPattern;
+			Interfaces.ILayer[] nameLayers = new Interfaces.ILayer[pointLayers.Length];
+			int[] nameColumns = new int[columnKeys.Length];
 			for (int i = 0; i < nameLayers.Length; i++)
-				nameLayers[i] = dlg.PointLayers[i].InternalLayer;
+				nameLayers[i] = pointLayers[i].InternalLayer;
 			for (int i = 0; i < nameColumns.Length; i++)
-				nameColumns[i] = DistrictTools.ToBackendColumnKey(dlg.ColumnKeys[i]);
+				nameColumns[i] = DistrictTools.ToBackendColumnKey(columnKeys[i]);
 			districtLayer.AutoNameOwners(nameLayers, nameColumns);
 		}
 

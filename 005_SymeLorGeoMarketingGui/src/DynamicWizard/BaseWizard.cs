@@ -136,6 +136,7 @@ namespace SymeLor.GeoMarketing.Gui.DynamicWizard
         public void AddWorker(string name, BaseWorker worker)
         {
             _Workers.Add(name, worker);
+            worker.Wizard = this;
         }
 
         public BaseWorker GetWorker(string name)

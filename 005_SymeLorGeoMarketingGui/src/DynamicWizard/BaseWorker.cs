@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 
 namespace SymeLor.GeoMarketing.Gui.DynamicWizard
@@ -8,8 +9,25 @@ namespace SymeLor.GeoMarketing.Gui.DynamicWizard
     /// </summary>
     internal class BaseWorker : UserControl
     {
+        public event EventHandler WorkerShown;
+
+        private BaseWizard _Wizard;
+
+        /// <summary>
+        /// The wizard the worker was added to (null before AddWorker).
+        /// </summary>
+        public BaseWizard Wizard
+        {
+            get { return _Wizard; }
+            set { _Wizard = value; }
+        }
+
         public virtual void OnWorkerShown()
         {
+            if (WorkerShown != null)
+            {
+                WorkerShown(this, EventArgs.Empty);
+            }
         }
 
         public virtual void OnWorkerHidden()

@@ -120,6 +120,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
         #region Steps
 
+        public void AddStep(string name, BaseStep step)
+        {
+            _Steps.Add(name, step);
+        }
+
         public BaseStep GetStep(string name)
         {
             BaseStep step;

@@ -11,6 +11,7 @@ using SymeLor.GeoMarketing.Gui.Properties;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
     internal partial class CirclesImportData : BaseInteriorStep
     {
         private ProgressControl _ProgressControl = null;

@@ -9,6 +9,8 @@ using System.Windows.Forms;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+    using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
     class CreateCircleHandler
     {
         bool _InsertRadius = true;

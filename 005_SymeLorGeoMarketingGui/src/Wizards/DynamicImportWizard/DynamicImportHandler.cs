@@ -16,6 +16,7 @@ using IGeocoderApi = SymeLor.GeoMarketing.Api.Geocoding.IGeocoderApi;
 
 namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 {
+    using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
     using LayerType = SymeLor.GeoMarketing.Api.LayerType;
     internal class DynamicImportHandler : IDisposable, IImportHandler
     {

@@ -1,5 +1,6 @@
 namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 {
+    using MatchConfiguration = SymeLor.GeoMarketing.Api.Import.MatchConfiguration;
 	using System;
 	using System.Collections.Generic;
 	using System.Data;
@@ -190,7 +191,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 		internal void MatchToNext()
 		{
 			this.dataGridView1.SuspendLayout();
-			this.ImportAgain(LayerImportMatching.Next);
+			this.ImportAgain(LayerImportMatching.ChooseNext);
 			this.dataGridView1.ResumeLayout();
 			this._BindingSource.ResetBindings(true);
 		}
@@ -198,7 +199,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 		internal void MatchToPrevious()
 		{
 			this.dataGridView1.SuspendLayout();
-			this.ImportAgain(LayerImportMatching.Previous);
+			this.ImportAgain(LayerImportMatching.ChoosePrev);
 			this.dataGridView1.ResumeLayout();
 			this._BindingSource.ResetBindings(true);
 		}
@@ -206,7 +207,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 		internal void MatchToNearest()
 		{
 			this.dataGridView1.SuspendLayout();
-			this.ImportAgain(LayerImportMatching.Nearest);
+			this.ImportAgain(LayerImportMatching.ChooseNearest);
 			this.dataGridView1.ResumeLayout();
 			this._BindingSource.ResetBindings(true);
 		}

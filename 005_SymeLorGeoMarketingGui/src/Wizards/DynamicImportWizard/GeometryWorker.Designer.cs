@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
             this.layoutControl1.GuiContext = null;
             this.layoutControl1.InitialLayoutPosition = new System.Drawing.Point(0, 0);
             this.layoutControl1.InitialZoom = 100F;
-            this.layoutControl1.InitialZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.WholePage;
+            this.layoutControl1.InitialZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.Page;
             this.layoutControl1.LayoutPosition = new System.Drawing.Point(27, 16);
             this.layoutControl1.Name = "layoutControl1";
             this.layoutControl1.RefreshEnabled = true;
@@ -48,7 +48,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
             this.layoutControl1.TooltipsEnabled = true;
             this.layoutControl1.VisibleContextMenuToolKeys = null;
             this.layoutControl1.Zoom = 100F;
-            this.layoutControl1.ZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.WholePage;
+            this.layoutControl1.ZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.Page;
             // 
             // label1
             // 

@@ -20,6 +20,8 @@ using Layer = SymeLor.GeoMarketing.Api.Layer;
 
 namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 {
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+    using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
     internal partial class ImportAction : BaseExteriorStep
     {
         #region Private Fields

@@ -460,14 +460,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 tbColName.Text = scd.Name;
                 switch(scd.Type)
                 {
-                    case(ColumnType.Varchar):
+                    case(ColumnType.String):
                     default:
                         cbColType.SelectedIndex = 0;
                         break;
-                    case(ColumnType.Int):
+                    case(ColumnType.Integer):
                         cbColType.SelectedIndex = 1;
                         break;
-                    case (ColumnType.Double):
+                    case (ColumnType.FloatingPoint):
                         cbColType.SelectedIndex = 2;
                         break;
                 }
@@ -578,16 +578,16 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 switch (cbColType.SelectedIndex)
                 {
                     case(0):
-                        if(scd.Type != ColumnType.Varchar)
+                        if(scd.Type != ColumnType.String)
                         {
                             cbDecimal.Enabled = false;
                             cbGroup.Enabled = false;
-                            scd.Type = ColumnType.Varchar;
+                            scd.Type = ColumnType.String;
                             changed = true;
                         }
                         break;
                     case(1):
-                        if(scd.Type != ColumnType.Int)
+                        if(scd.Type != ColumnType.Integer)
                         {
                             cbDecimal.Enabled = true;
                             cbGroup.Enabled = true;
@@ -602,7 +602,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                             {
                                 cbGroup.SelectedIndex = 0;
                             }
-                            scd.Type = ColumnType.Int;
+                            scd.Type = ColumnType.Integer;
                             string gs = cbGroup.Text;
                             // An empty or plain-space group separator is stored as U+00A0, the
                             // form the space entry is read back from.
@@ -626,7 +626,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                         }
                         break;
                     case(2):
-                        if(scd.Type != ColumnType.Double)
+                        if(scd.Type != ColumnType.FloatingPoint)
                         {
                             cbDecimal.Enabled = true;
                             cbGroup.Enabled = true;
@@ -638,7 +638,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                             {
                                 cbGroup.SelectedIndex = 0;
                             }
-                            scd.Type = ColumnType.Double;
+                            scd.Type = ColumnType.FloatingPoint;
                             string gs = cbGroup.Text;
                             if (gs == "" || gs == " ")
                             {

@@ -116,15 +116,15 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     RemoveClickLayer();
 
                     _ClickMapLayer = _VirtualMap.ElementRoot.InsertLayer(column.Layer, -1);
-                    _ClickMapLayer.Presentations.Individual.SetPen(-3, new RgPen(Color.DarkBlue), AttributeUpdateType.FromScratch);
+                    _ClickMapLayer.Presentations.Individual.SetPen(-3, new RgPen(Color.DarkBlue), AttributeUpdateType.All);
 
                     _ClickMapLayer.LabelColumns = new string[] { column.Key };
                     RgFont font = new RgFont(new Font("Arial Unicode MS", 8), Color.DarkBlue, Color.White);
-                    font.Effect = RegioFontEffect.Background;
+                    font.Effect = RegioFontEffect.Rectangle;
                     _ClickMapLayer.SetLabelFont(-3, font, AttributeUpdateType.All);
 
                     _ClickMapLayer.HasConstantFonts = true;
-                    _ClickMapLayer.SetLabelVisibility(-3, LabelVisibility.Allways);
+                    _ClickMapLayer.SetLabelVisibility(-3, LabelVisibility.AlwaysVisible);
                 }
 
                 // An objectKey of -1 means no preselected object: the view fits the whole click
@@ -313,7 +313,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     if (_SelectedMatchObjectKey >= 0)
                     {
                         _SelectedMatchObjectIndex = _ClickMapLayer.Layer.GetObjectIndex(_SelectedMatchObjectKey);
-                        if (_ClickColumn.Type == LayerColumnType.Attribute)
+                        if (_ClickColumn.Type == LayerColumnType.String)
                             textBox1.Text = (string)_ClickColumn.Layer.GetValue(_ClickColumn.Layer.GetObjectIndex(_SelectedMatchObjectKey), _ClickColumn.Index);
                         else
                             textBox1.Text = _ClickColumn.Layer.GetFormattedDisplayValue(_ClickColumn.Layer.GetObjectIndex(_SelectedMatchObjectKey), _ClickColumn.Index);

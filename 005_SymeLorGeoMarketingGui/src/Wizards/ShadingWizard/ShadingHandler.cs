@@ -7,6 +7,7 @@ using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 {
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
     /// <summary>
     /// Implements the logic for shadings.
     /// </summary>

@@ -8,6 +8,7 @@ using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 {
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
     /// <summary>
     /// This class represents the wizard used to spread shadings.
     /// </summary>

@@ -10,6 +10,8 @@ namespace SymeLor.GeoMarketing.Shared
         Formula=2,
         HoldsData=3,
         Visibility=4,
-        Objects=5
+        Objects=5,
+        // Table of contents of the layout.
+        TableOfContents=6
     }
 }
