@@ -91,9 +91,9 @@ namespace SymeLor.GeoMarketing.Api
             _Gui = new Gui(this);
             if (!_Gui.LoadFromGuiAssembly())
                 throw new RegioApplicationException(ExceptionReason.InternalError, "SymeLor.GeoMarketing.Gui");
+            _PluginManager.SetApplication();
             _Gui.Initialize(this, new TemplateFolder(_InternalApplication.TemplateRoot));
             _InternalApplication.AsyncMarshalDelegate = new MarshalToMainThreadDelegate(MarshalToMainThread);
-            _PluginManager.SetApplication();
             _BackgroundProjectTree.Refresh();
             _Gui.Show();
             RunStartAction();

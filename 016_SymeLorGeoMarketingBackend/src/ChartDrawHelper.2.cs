@@ -19,7 +19,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// minus the label overhang, and returns the layout-space top-left point of the chart group
         /// from the last pass.
         /// </summary>
-        private System.Drawing.PointF LayoutInRectangle(RECTANGLE layoutRect, ContentAlignment alignment, decimal[][,] values, LowLevelBackend.Column[][] columns, decimal[][] maxima, string[][] objectNames)
+        private System.Drawing.PointF LayoutInRectangle(RECTANGLE layoutRect, ContentAlignment alignment, decimal[][,] values, Column[][] columns, decimal[][] maxima, string[][] objectNames)
         {
             //adapt the chartdescriptions to the view
             float maxExtent = 0;

@@ -72,7 +72,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             // Square box from the left edge with side length equal to the height,
                             // converted to pixels. The box is drawn from its bottom-left corner.
                             RectF realrect = dm.LDC.FromLayoutToClipBoxPixel(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight, rect.Bottom));
-                            dm.DrawPixelBox(new PointF(realrect.Left, realrect.Bottom), 0.6f * realrect.AbsWidth, 0.6f * realrect.AbsHeight, 0.5f * realrect.AbsWidth);
+                            dm.DrawPixelBox(new PointF(realrect.Left, realrect.Bottom), 0.6f * realrect.AbsWidth, 0.6f * realrect.AbsHeight, 0.5f * realrect.AbsWidth, 0);
                         }
                         break;
                     case ChartType.Cake:

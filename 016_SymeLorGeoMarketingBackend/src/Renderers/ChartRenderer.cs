@@ -91,28 +91,28 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         private void LoadData(System.Xml.XmlElement element)
         {
             _data = new ChartRendererData();
-            _data.DrawObjects = Lib.Xml.XmlTools.ParseBooleanAttribute(element, "drawObjects", true);
-            _data.DrawTransparent = Lib.Xml.XmlTools.ParseBooleanAttribute(element, "drawTransparent", true);
+            _data.DrawObjects = XmlTools.ParseBooleanAttribute(element, "drawObjects", true);
+            _data.DrawTransparent = XmlTools.ParseBooleanAttribute(element, "drawTransparent", true);
             List<ChartDescription> parts = new List<ChartDescription>();
             foreach (System.Xml.XmlElement item in element.SelectNodes("chart"))
             {
                 // getting partial chart params
                 ChartDescription partialChart = new ChartDescription();
-                partialChart.Type = Lib.Xml.XmlTools.ParseEnumAttribute<ChartType>(item, "type", ChartType.Bar);
-                partialChart.CompareType = Lib.Xml.XmlTools.ParseEnumAttribute<ChartCompareType>(item, "compareType", ChartCompareType.PercentageOfFirst);
-                partialChart.SizeFixation = Lib.Xml.XmlTools.ParseEnumAttribute<SizeFixationType>(item, "fixation", SizeFixationType.LayoutUnits);
-                partialChart.MaximumChartSize = Lib.Xml.XmlTools.ParseFloatAttribute(item, "size", 0);
-                partialChart.UnitsPerCube = Lib.Xml.XmlTools.ParseFloatAttribute(item, "unitsPerCube", 1.0f);
-                partialChart.Alignment = Lib.Xml.XmlTools.ParseEnumAttribute<ContentAlignment>(item, "alignment", ContentAlignment.MiddleCenter);
-                partialChart.FaceDirection = Lib.Xml.XmlTools.ParseEnumAttribute<ChartFaceDirection>(item, "orientation", ChartFaceDirection.Front);
-                partialChart.LabelType = Lib.Xml.XmlTools.ParseEnumAttribute<ChartLabelType>(item, "labelType", ChartLabelType.None);
-                partialChart.LabelPosition = Lib.Xml.XmlTools.ParseEnumAttribute<ChartLabelPosition>(item, "labelPosition", ChartLabelPosition.Top);
-                partialChart.XAxisLabelType = Lib.Xml.XmlTools.ParseEnumAttribute<ChartLabelType>(item, "xAxisLabelType", ChartLabelType.None);
+                partialChart.Type = XmlTools.ParseEnumAttribute<ChartType>(item, "type", ChartType.Bar);
+                partialChart.CompareType = XmlTools.ParseEnumAttribute<ChartCompareType>(item, "compareType", ChartCompareType.PercentageOfFirst);
+                partialChart.SizeFixation = XmlTools.ParseEnumAttribute<SizeFixationType>(item, "fixation", SizeFixationType.LayoutUnits);
+                partialChart.MaximumChartSize = XmlTools.ParseFloatAttribute(item, "size", 0);
+                partialChart.UnitsPerCube = XmlTools.ParseFloatAttribute(item, "unitsPerCube", 1.0f);
+                partialChart.Alignment = XmlTools.ParseEnumAttribute<ContentAlignment>(item, "alignment", ContentAlignment.MiddleCenter);
+                partialChart.FaceDirection = XmlTools.ParseEnumAttribute<ChartFaceDirection>(item, "orientation", ChartFaceDirection.Front);
+                partialChart.LabelType = XmlTools.ParseEnumAttribute<ChartLabelType>(item, "labelType", ChartLabelType.None);
+                partialChart.LabelPosition = XmlTools.ParseEnumAttribute<ChartLabelPosition>(item, "labelPosition", ChartLabelPosition.Top);
+                partialChart.XAxisLabelType = XmlTools.ParseEnumAttribute<ChartLabelType>(item, "xAxisLabelType", ChartLabelType.None);
                 partialChart.ScaleFontWithChart = false; // not used anymore
-                partialChart.DrawBase = Lib.Xml.XmlTools.ParseBooleanAttribute(item, "drawBase", false);
-                partialChart.ExplosionFactor = Lib.Xml.XmlTools.ParseFloatAttribute(item, "explosionFactor", 0.0f);
-                partialChart.DrawYAxis = Lib.Xml.XmlTools.ParseBooleanAttribute(item, "drawYAxis", false);
-                partialChart.LabelFont = Lib.Xml.XmlTools.ParseFontElement((System.Xml.XmlElement)item.SelectSingleNode("font"));
+                partialChart.DrawBase = XmlTools.ParseBooleanAttribute(item, "drawBase", false);
+                partialChart.ExplosionFactor = XmlTools.ParseFloatAttribute(item, "explosionFactor", 0.0f);
+                partialChart.DrawYAxis = XmlTools.ParseBooleanAttribute(item, "drawYAxis", false);
+                partialChart.LabelFont = XmlTools.ParseFontElement((System.Xml.XmlElement)item.SelectSingleNode("font"));
                 // columns
                 List<int> columnIDs = new List<int>();
                 List<string> columnCaptions = new List<string>();
@@ -122,10 +122,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     // A columnRef without a columnId yields -1. The four per-column lists stay
                     // index-aligned because each columnRef adds exactly one entry to each.
-                    columnIDs.Add(Lib.Xml.XmlTools.ParseIntAttribute(c, "columnId", -1));
-                    columnCaptions.Add(Lib.Xml.XmlTools.GetStringAttribute(c, "description", ""));
-                    brushes.Add(Lib.Xml.XmlTools.ParseBrushElement((System.Xml.XmlElement)c.SelectSingleNode("brush")));
-                    symbols.Add(Lib.Xml.XmlTools.ParseSymbolElement((System.Xml.XmlElement)c.SelectSingleNode("symbol")));
+                    columnIDs.Add(XmlTools.ParseIntAttribute(c, "columnId", -1));
+                    columnCaptions.Add(XmlTools.GetStringAttribute(c, "description", ""));
+                    brushes.Add(XmlTools.ParseBrushElement((System.Xml.XmlElement)c.SelectSingleNode("brush")));
+                    symbols.Add(XmlTools.ParseSymbolElement((System.Xml.XmlElement)c.SelectSingleNode("symbol")));
                 }
                 partialChart.ColumnIDs = columnIDs.ToArray();
                 partialChart.ColumnCaptions = columnCaptions.ToArray();
@@ -141,7 +141,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // of ChartRendererData and no auto texts are computed.
             if (lg != null)
             {
-                _data.AdjustLegendAutomatically = Lib.Xml.XmlTools.ParseBooleanAttribute(lg, "autoText", true);
+                _data.AdjustLegendAutomatically = XmlTools.ParseBooleanAttribute(lg, "autoText", true);
                 _data.LegendTitle = XmlTools.GetStringAttribute(lg, "title", "");
                 _data.LegendSubtitle = XmlTools.GetStringAttribute(lg, "subtitle", "");
                 if (_data.AdjustLegendAutomatically) 
@@ -262,7 +262,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         /// </summary>
         public void SaveTo(BinaryWriter bw, bool saveBlocks, object exportHints)
         {
-            bw.Write((UInt16)RendererType.Chart);
+            bw.Write((UInt16)BuiltinLayerRendererType.ChartRenderer);
             bw.Write(GetDataSize(exportHints));
             RGX_ChartRenderer hd = new RGX_ChartRenderer();
             hd.AdjustLegendAutomatically = (byte)(_data.AdjustLegendAutomatically ? 1 : 0);
@@ -377,7 +377,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             foreach (ILayerRenderer parentRenderer in _mapLayer.Renderers)
             {
                 IBackendRenderer bParentRenderer = (IBackendRenderer)parentRenderer;
-                if (bParentRenderer.Type == (ushort)RendererType.Individual)
+                if (bParentRenderer.Type == (ushort)BuiltinLayerRendererType.IndividualRenderer)
                 {
                     _objectRenderer = (IndividualRenderer)bParentRenderer;
                     break;
