@@ -1292,22 +1292,22 @@ namespace SymeLor.GeoMarketing.Gui {
     }
 
     /// <summary>
-    /// A tool without instance properties reports TextOnly; the mapping is the reverse of
+    /// A tool without instance properties reports unspecified; the mapping is the reverse of
     /// utmToolProps_SetToolView.
     /// </summary>
     internal ToolViewOnRibbon utmToolProps_GetToolView(string toolKey) {
       if (_ultraToolbarsManager.Tools[toolKey].InstanceProps == null) {
-        return ToolViewOnRibbon.TextOnly;
+        return ToolViewOnRibbon.unspecified;
       }
       switch (_ultraToolbarsManager.Tools[toolKey].InstanceProps.PreferredSizeOnRibbon) {
         case RibbonToolSize.ImageOnly:
-          return ToolViewOnRibbon.Small;
+          return ToolViewOnRibbon.smallWithTextGroupingText;
         case RibbonToolSize.Large:
-          return ToolViewOnRibbon.Large;
+          return ToolViewOnRibbon.large;
         case RibbonToolSize.Normal:
-          return ToolViewOnRibbon.SmallText;
+          return ToolViewOnRibbon.smallWithText;
         default:
-          return ToolViewOnRibbon.TextOnly;
+          return ToolViewOnRibbon.unspecified;
       }
     }
 
@@ -1319,16 +1319,16 @@ namespace SymeLor.GeoMarketing.Gui {
         return;
       }
       switch (value) {
-        case ToolViewOnRibbon.SmallText:
+        case ToolViewOnRibbon.smallWithText:
           _ultraToolbarsManager.Tools[toolKey].InstanceProps.PreferredSizeOnRibbon = RibbonToolSize.Normal;
           break;
-        case ToolViewOnRibbon.Small:
+        case ToolViewOnRibbon.smallWithTextGroupingText:
           _ultraToolbarsManager.Tools[toolKey].InstanceProps.PreferredSizeOnRibbon = RibbonToolSize.ImageOnly;
           break;
-        case ToolViewOnRibbon.Large:
+        case ToolViewOnRibbon.large:
           _ultraToolbarsManager.Tools[toolKey].InstanceProps.PreferredSizeOnRibbon = RibbonToolSize.Large;
           break;
-        case ToolViewOnRibbon.TextOnly:
+        case ToolViewOnRibbon.unspecified:
           _ultraToolbarsManager.Tools[toolKey].InstanceProps.PreferredSizeOnRibbon = RibbonToolSize.Default;
           break;
       }

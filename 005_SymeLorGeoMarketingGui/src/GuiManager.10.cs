@@ -5,6 +5,7 @@ using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Properties;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Gui.Presentations;
 
 namespace SymeLor.GeoMarketing.Gui

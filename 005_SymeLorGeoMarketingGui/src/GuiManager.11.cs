@@ -14,6 +14,7 @@ using Infragistics.Win.SupportDialogs;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.Gui
 {

@@ -13,6 +13,8 @@ using Infragistics.Win.UltraWinTree;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Gui.Controls;
 
 namespace SymeLor.GeoMarketing.Gui

@@ -8,6 +8,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.RegioControls;
 
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.Gui
 {

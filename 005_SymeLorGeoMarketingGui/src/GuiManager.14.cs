@@ -6,9 +6,12 @@ using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Interfaces;
+using NorthArrowDescription = SymeLor.GeoMarketing.Api.NorthArrowDescription;
+using MapScaleDescription = SymeLor.GeoMarketing.Api.MapScaleDescription;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Reporting;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Gui.Forms;
 using SymeLor.GeoMarketing.Gui.Wizards;
 

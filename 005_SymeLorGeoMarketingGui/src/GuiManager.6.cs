@@ -13,6 +13,8 @@ using System.Drawing.Imaging;
 
 
 using SymeLor.GeoMarketing.Shared;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Wizard;

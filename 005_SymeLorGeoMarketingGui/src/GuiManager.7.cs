@@ -6,6 +6,7 @@ using Infragistics.Win.UltraWinExplorerBar;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Api.Geocoding;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using O2S.Components.PDFView4NET;
 using System.Windows.Forms;
 using System.Drawing;

@@ -6,10 +6,13 @@ using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinToolbars;
+using Infragistics.Shared;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Api.Routing;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
 using SG = SymeLor.GeoMarketing.Shared.Tools;
 namespace SymeLor.GeoMarketing.Gui;
 

@@ -15,6 +15,7 @@ using FarPoint.Win.Spread.CellType;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 using Column = SymeLor.GeoMarketing.Api.Column;
 

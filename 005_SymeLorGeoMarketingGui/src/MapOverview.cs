@@ -12,6 +12,7 @@ using Microsoft.Win32;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using LayoutDisplayContext = SymeLor.GeoMarketing.Api.LayoutDisplayContext;
 using SymeLor.GeoMarketing.Interfaces;
 
 namespace SymeLor.GeoMarketing.Gui

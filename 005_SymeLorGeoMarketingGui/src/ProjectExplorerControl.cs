@@ -10,6 +10,7 @@ using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Api;
 using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.Gui

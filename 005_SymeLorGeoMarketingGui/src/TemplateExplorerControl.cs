@@ -8,6 +8,7 @@ using Infragistics.Win.UltraWinToolbars;
 using Infragistics.Win.UltraWinTree;
 using Debug = System.Diagnostics.Debug;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.Gui
 {

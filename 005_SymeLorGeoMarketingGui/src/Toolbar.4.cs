@@ -8,6 +8,7 @@ using System.IO;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
 using SymeLor.GeoMarketing.RegioControls;
 
 using Infragistics.Win.UltraWinToolbars;

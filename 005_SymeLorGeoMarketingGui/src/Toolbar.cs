@@ -6,6 +6,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Interfaces;
+using MapBookmark = SymeLor.GeoMarketing.Api.MapBookmark;
 using SymeLor.GeoMarketing.Gui.Controls;
 
 

@@ -228,7 +228,7 @@ namespace SymeLor.GeoMarketing.Gui
 			this._layoutControl1.GuiContext = null;
 			this._layoutControl1.InitialLayoutPosition = new System.Drawing.Point(0, 0);
 			this._layoutControl1.InitialZoom = 100F;
-			this._layoutControl1.InitialZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.None;
+			this._layoutControl1.InitialZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.Custom;
 			this._layoutControl1.LayoutPosition = new System.Drawing.Point(27, 16);
 			this._layoutControl1.Location = new System.Drawing.Point(12, 9);
 			this._layoutControl1.Name = "_layoutControl1";
@@ -241,7 +241,7 @@ namespace SymeLor.GeoMarketing.Gui
 			this._layoutControl1.TooltipsEnabled = true;
 			this._layoutControl1.VisibleContextMenuToolKeys = null;
 			this._layoutControl1.Zoom = 100F;
-			this._layoutControl1.ZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.None;
+			this._layoutControl1.ZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.Custom;
 			// 
 			// frmLayout
 			// 

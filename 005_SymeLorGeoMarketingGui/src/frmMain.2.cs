@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 using Infragistics.Shared;
 using Infragistics.Win;
 using Infragistics.Win.AppStyling;

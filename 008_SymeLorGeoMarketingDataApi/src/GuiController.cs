@@ -183,19 +183,19 @@ namespace SymeLor.GeoMarketing.DataApi
 			if (visible)
 			{
 				// no editing of table and index-data form, if currently data browser is shown
-				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.LeftDockArea).SetToolVisible("LayoutMode", false);
-				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.LeftDockArea).SetToolVisible("ShowTable", false);
-				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.LeftDockArea).SetToolVisible("CopyMapLayer", false);
-				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Project).SetToolVisible("OpenTable", false);
+				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Layout).SetToolVisible("LayoutMode", false);
+				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Layout).SetToolVisible("ShowTable", false);
+				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Layout).SetToolVisible("CopyMapLayer", false);
+				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.MapControl).SetToolVisible("OpenTable", false);
 			}
 			else
 			{
 				// Visibility is set back to true, not to whatever it was before the browser
 				// opened.
-				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.LeftDockArea).SetToolVisible("LayoutMode", true);
-				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.LeftDockArea).SetToolVisible("ShowTable", true);
-				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.LeftDockArea).SetToolVisible("CopyMapLayer", true);
-				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Project).SetToolVisible("OpenTable", true);
+				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Layout).SetToolVisible("LayoutMode", true);
+				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Layout).SetToolVisible("ShowTable", true);
+				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.Layout).SetToolVisible("CopyMapLayer", true);
+				GuiComponentAccessor.Instance.GetIntrinsicMenuController(MenuContainerType.MapControl).SetToolVisible("OpenTable", true);
 			}
 
 			// Reset "ConfigureDataGroups" when the browser is hidden

@@ -454,6 +454,8 @@ namespace SymeLor.GeoMarketing.Backend {
 
             protected abstract void CalcCategoryCounts(int[] counts);
 
+            protected abstract string[] CreateLegendItems();        // one '#'-separated text per pen
+
             /// <summary>
             /// Creates an XML element containing the information needed to store this renderer.
             /// Typically this elements gets attached to the XML element created by the /IMapLayer so clients
@@ -598,7 +600,7 @@ namespace SymeLor.GeoMarketing.Backend {
                     if (bb.IntersectsL(mapRect)) {
                         // Draw
                         // Origin, offset point, target, drawmanager
-                        dm.AddLayoutSpline(oLay, center, tLay, dmBuffer);
+                        dm.AddLayoutSpline(Point.Round(oLay), Point.Round(center), Point.Round(tLay), dmBuffer);
                         dm.EndPart(dmBuffer);
                     }
                 }
@@ -837,6 +839,11 @@ namespace SymeLor.GeoMarketing.Backend {
             }
 
             public void GetUndoReferenceCountChanges(IMemento memento, Dictionary<string, int> changes) { }
+
+            // The renderer keeps no blocks of raw undo data.
+            public virtual long GetBaseOffset(int blockCode) {
+                throw new NotSupportedException();
+            }
 
             /// <summary>
             /// Swaps in the memento data. The location layer and map layer are looked up again only

@@ -107,7 +107,7 @@ namespace SymeLor.GeoMarketing.Gui.Forms
             this.virtualMapControl.GuiContext = null;
             this.virtualMapControl.InitialLayoutPosition = new System.Drawing.Point(0, 0);
             this.virtualMapControl.InitialZoom = 100F;
-            this.virtualMapControl.InitialZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.FitToWindow;
+            this.virtualMapControl.InitialZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.Page;
             this.virtualMapControl.LayoutPosition = new System.Drawing.Point(27, 16);
             this.virtualMapControl.Name = "virtualMapControl";
             this.virtualMapControl.RefreshEnabled = true;
@@ -117,7 +117,7 @@ namespace SymeLor.GeoMarketing.Gui.Forms
             this.virtualMapControl.TooltipsEnabled = true;
             this.virtualMapControl.VisibleContextMenuToolKeys = null;
             this.virtualMapControl.Zoom = 100F;
-            this.virtualMapControl.ZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.FitToWindow;
+            this.virtualMapControl.ZoomType = SymeLor.GeoMarketing.Api.LayoutZoomType.Page;
             resources.ApplyResources(this.lInitializeMap, "lInitializeMap");
             this.lInitializeMap.Name = "lInitializeMap";
             this.cbCountries.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;

@@ -11,8 +11,11 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 	using SymeLor.GeoMarketing.Api;
 	using SymeLor.GeoMarketing.Gui.Properties;
 	using SymeLor.GeoMarketing.Shared;
+	using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
+	using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 	using Infragistics.Win;
 	using Infragistics.Win.UltraWinToolbars;
+	using Resources = SymeLor.GeoMarketing.Gui.Properties.Resources;
 	using Infragistics.Win.UltraWinTree;
 
 	/// <summary> Widget for displaying map contents.</summary>

@@ -5,6 +5,7 @@ using System.Drawing.Design;
 
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.Gui.MapControl
 {

@@ -1,6 +1,7 @@
 using System;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using System.Drawing.Design;
 using System.Windows.Forms;
 using System.Drawing;

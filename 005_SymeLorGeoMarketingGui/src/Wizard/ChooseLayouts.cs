@@ -9,6 +9,7 @@ using Infragistics.Win.UltraWinTree;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {
+    using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 	/// <summary>
 	/// Wizard step that lists the project's layouts under their folder tree and returns the ticked
 	/// ones through Layouts; the step cannot be left while none is ticked.

@@ -1041,6 +1041,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         {
             //nothing
         }
+
+        // The renderer keeps no blocks of raw undo data.
+        public virtual long GetBaseOffset(int blockCode)
+        {
+            throw new NotSupportedException();
+        }
         #endregion
 
         /// <summary>

@@ -125,6 +125,7 @@ namespace SymeLor.GeoMarketing.Shared
 		
 		private static string _AccessCheckStrategy = "Fast";
 		private static int _LockedProjectTimeout = 5;
+		private static bool _ShowNotifications = false;
 
 		//*** public properties
 
@@ -265,6 +266,11 @@ namespace SymeLor.GeoMarketing.Shared
 			get {return _LockedProjectTimeout;}
 		}
 
+		public static bool ShowNotifications
+		{
+			get {return _ShowNotifications;}
+		}
+
 		//*** load property values from configuration file
 
 		public static bool Load(string FileName)
@@ -388,6 +394,9 @@ namespace SymeLor.GeoMarketing.Shared
 										break;
 									case "AccessCheckStrategy" :
 										_AccessCheckStrategy = reader.GetAttribute("value");
+										break;
+									case "ShowNotifications" :
+										_ShowNotifications = String.Equals(reader.GetAttribute("value"), "true", StringComparison.OrdinalIgnoreCase);
 										break;
 									default :
 										break;

@@ -9,6 +9,7 @@ using Infragistics.Win.UltraWinToolbars;
 
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Interfaces;
 

@@ -96,7 +96,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 			this.Controls.Add(this.label2);
 			this.IsFinished = true;
 			this.Name = "DynamicImportFinished";
-			this.NextStep = this.FinishStep;
+			this.NextStep = FinishStep;
 			this.StepDescription = "Die Zuordnung ist vollständig. Wenn Sie \"Fertigstellen\" wählen, werden Ihre Ände" +
     "rungen ins Projekt übernommen.";
 			this.StepTitle = "Ihre Daten wurden importiert.";
