@@ -18,6 +18,7 @@ namespace SymeLor.GeoMarketing.Gui
 {
     using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
     using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+    using Column = SymeLor.GeoMarketing.Api.Column;
     public class GuiTools
     {
         #region SetDropDownWidth

@@ -4,7 +4,7 @@ namespace SymeLor.GeoMarketing.Gui
     /// A control that handles cut, copy and paste itself; the Edit tools go to the focused one
     /// (GuiTools.GetFocusedClipboardHandler).
     /// </summary>
-    internal interface IClipboardHandler
+    public interface IClipboardHandler
     {
         void ClipboardCut();
         void ClipboardCopy();

@@ -14,6 +14,7 @@ namespace SymeLor.GeoMarketing.Gui
         string ApplicationName { get; }
         string ApplicationAndVersionName { get; }
         string LongApplicationName { get; }
+        string GetVersionName();
         void ShowSplashScreen(SplashScreenOptions sso, string culture);
         void HideSplashScreen();
         void ShowAboutDialog();

@@ -220,6 +220,11 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 
+        public string GetVersionName()
+        {
+            return _Skin.GetVersionName();
+        }
+
         public string LongApplicationName
         {
             get

@@ -340,6 +340,68 @@ namespace SymeLor.GeoMarketing.Api
 			return null;
 		}
 
+		/// <summary>
+		/// Gets the structure of the layout: its sections, each with its master page (marked as
+		/// such) and its pages, each with the elements on it. With includeGroupMembers the
+		/// members of a group are listed below the group; otherwise a group is one entry.
+		/// </summary>
+		public ApiDocumentStructureElement GetLayoutStructure(bool includeGroupMembers)
+		{
+			ApiDocumentStructureElement root = new ApiDocumentStructureElement();
+			root.Type = DocumentStructureElementType.Layout;
+			root.Name = Name;
+			root.KeyPath = Key;
+			foreach (Section section in GetSections())
+			{
+				ApiDocumentStructureElement sectionElement = root.AddChild(DocumentStructureElementType.Section, GetSectionIndex(section), 0, DocumentStructureElementType.Section.ToString());
+				if (section.MasterPage != null)
+					AddPageStructure(sectionElement, DocumentStructureElementType.MarkedAsMasterPage, section.MasterPage, includeGroupMembers);
+				foreach (Page page in section.GetPages())
+					AddPageStructure(sectionElement, DocumentStructureElementType.Page, page, includeGroupMembers);
+			}
+			return root;
+		}
+
+		private static void AddPageStructure(ApiDocumentStructureElement parent, DocumentStructureElementType type, Page page, bool includeGroupMembers)
+		{
+			ApiDocumentStructureElement pageElement = parent.AddChild(type, page.Key, page.Key, type.ToString());
+			for (int i = 0; i < page.ElementCount; i++)
+				AddElementStructure(pageElement, page.Element(i), page.Key, includeGroupMembers);
+		}
+
+		private static void AddElementStructure(ApiDocumentStructureElement parent, LayoutElement element, int pageKey, bool includeGroupMembers)
+		{
+			DocumentStructureElementType type;
+			// MapScale and NorthArrow share one RgLayoutElementType value, so they are told apart
+			// by their classes.
+			if (element is NorthArrowElement)
+				type = DocumentStructureElementType.NorthArrow;
+			else if (element is MapScaleElement)
+				type = DocumentStructureElementType.Scale;
+			else
+			{
+				switch (element.Type)
+				{
+					case RgLayoutElementType.Map: type = DocumentStructureElementType.Map; break;
+					case RgLayoutElementType.Legend:
+					case RgLayoutElementType.MapLegend: type = DocumentStructureElementType.DataLegend; break;
+					case RgLayoutElementType.Table: type = DocumentStructureElementType.Table; break;
+					case RgLayoutElementType.Chart: type = DocumentStructureElementType.Chart; break;
+					case RgLayoutElementType.Text: type = DocumentStructureElementType.Text; break;
+					case RgLayoutElementType.TOC: type = DocumentStructureElementType.TableOfContents; break;
+					case RgLayoutElementType.Group: type = DocumentStructureElementType.Group; break;
+					default: type = DocumentStructureElementType.Other; break;
+				}
+			}
+			ApiDocumentStructureElement entry = parent.AddChild(type, element.Key, pageKey, type.ToString());
+			GroupElement group = element as GroupElement;
+			if (includeGroupMembers && group != null)
+			{
+				for (int i = 0; i < group.ElementCount; i++)
+					AddElementStructure(entry, group.Element(i), pageKey, includeGroupMembers);
+			}
+		}
+
 		/// <summary>Adds a map to the first page.</summary>
 		public Map AddMap(RECTANGLE rect) { return AddMap(rect, null); }
 

@@ -68,23 +68,23 @@ namespace SymeLor.GeoMarketing.Backend
                     // that half-sized box.
                     switch (description.FaceDirection) // bei Balken gibt's eine Umkehrung der Richtung
                     {
-                        case ChartFaceDirection.North:
+                        case ChartFaceDirection.Up:
                             anchor.Y += 0.25f*scale*pixelSize.Height;
                             anchor = AlignAnchor(anchor, description.Alignment,
                                 new SizeF(scale*pixelSize.Width, 0.5f*scale*pixelSize.Height));
                             break;
-                        case ChartFaceDirection.East:
+                        case ChartFaceDirection.Right:
                             anchor.X += 0.25f*scale*pixelSize.Width;
                             anchor = AlignAnchor(anchor, description.Alignment,
                                 new SizeF(0.5f*scale*pixelSize.Width, scale*pixelSize.Height));
                             clockwise = false;
                             break;
-                        case ChartFaceDirection.West:
+                        case ChartFaceDirection.Left:
                             anchor.X -= 0.25f*scale*pixelSize.Width;
                             anchor = AlignAnchor(anchor, description.Alignment,
                                 new SizeF(0.5f*scale*pixelSize.Width, scale*pixelSize.Height));
                             break;
-                        case ChartFaceDirection.South:
+                        case ChartFaceDirection.Down:
                             anchor.Y -= 0.25f*scale*pixelSize.Height;
                             anchor = AlignAnchor(anchor, description.Alignment,
                                 new SizeF(scale*pixelSize.Width, 0.5f*scale*pixelSize.Height));
@@ -98,25 +98,25 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     switch (description.FaceDirection) // bei Balken gibt's eine Umkehrung der Richtung
                         {
-                        case ChartFaceDirection.North:
+                        case ChartFaceDirection.Up:
                             // 3D bars are also flattened, so the shift and the aligned height are
                             // halved again: 0.125 and 0.25 instead of 0.25 and 0.5.
                             anchor.Y += 0.125f * scale * pixelSize.Height;
                             anchor = AlignAnchor(anchor, description.Alignment,
                                 new SizeF(scale * pixelSize.Width, 0.25f * scale * pixelSize.Height));
                             break;
-                        case ChartFaceDirection.East:
+                        case ChartFaceDirection.Right:
                             anchor.X += 0.25f * scale * pixelSize.Width;
                             anchor = AlignAnchor(anchor, description.Alignment,
                                 new SizeF(0.5f * scale * pixelSize.Width, 0.5f * scale * pixelSize.Height));
                             clockwise = false;
                             break;
-                        case ChartFaceDirection.West:
+                        case ChartFaceDirection.Left:
                             anchor.X -= 0.25f * scale * pixelSize.Width;
                             anchor = AlignAnchor(anchor, description.Alignment,
                                 new SizeF(0.5f * scale * pixelSize.Width, 0.5f * scale * pixelSize.Height));
                             break;
-                        case ChartFaceDirection.South:
+                        case ChartFaceDirection.Down:
                             anchor.Y -= 0.125f * scale * pixelSize.Height;
                             anchor = AlignAnchor(anchor, description.Alignment,
                                 new SizeF(scale * pixelSize.Width, 0.25f * scale * pixelSize.Height));
@@ -144,8 +144,8 @@ namespace SymeLor.GeoMarketing.Backend
                     case ChartType.Cylinder2DRaster2D:
                         switch (description.FaceDirection)
                         {
-                            case ChartFaceDirection.North:
-                            case ChartFaceDirection.South:
+                            case ChartFaceDirection.Up:
+                            case ChartFaceDirection.Down:
                                 // The flat base line sticks out 10 % of the diagram size past each
                                 // end.
                                 _drawManager.DrawPixelLine(
@@ -153,8 +153,8 @@ namespace SymeLor.GeoMarketing.Backend
                                     new PointF(anchor.X + 0.5f*width + 0.1f*width, anchor.Y),
                                     chartHelper.PenOffset);
                                 break;
-                            case ChartFaceDirection.East:
-                            case ChartFaceDirection.West:
+                            case ChartFaceDirection.Right:
+                            case ChartFaceDirection.Left:
                                 _drawManager.DrawPixelLine(
                                     new PointF(anchor.X, anchor.Y - 0.5f*height - 0.1f*height),
                                     new PointF(anchor.X, anchor.Y + 0.5f*height + 0.1f*height),
@@ -166,7 +166,7 @@ namespace SymeLor.GeoMarketing.Backend
                     case ChartType.Cylinder2DRasterPersp45:
                         switch (description.FaceDirection)
                         {
-                            case ChartFaceDirection.North:
+                            case ChartFaceDirection.Up:
                                 // Only North and West perspective bases are drawn here, before the
                                 // slices, so the slices paint over them. South and East bases are
                                 // drawn after the slices further down. Their brush index comes
@@ -176,7 +176,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     width + baseheight, 0, 2*baseheight,
                                     chartHelper.BrushOffset + GetLength(values, description.SingleObjects));
                                 break;
-                            case ChartFaceDirection.West:
+                            case ChartFaceDirection.Left:
                                 _drawManager.DrawPixelBox(new PointF(anchor.X - 0.5f*baseheight, anchor.Y + 0.5f*height + baseheight),
                                     0, height + baseheight, 2*baseheight,
                                     chartHelper.BrushOffset + GetLength(values, description.SingleObjects));
@@ -221,12 +221,12 @@ namespace SymeLor.GeoMarketing.Backend
                 case ChartType.Cylinder2DRasterPersp45:
                     switch (description.FaceDirection)
                     {
-                        case ChartFaceDirection.East:
-                        case ChartFaceDirection.West:
+                        case ChartFaceDirection.Right:
+                        case ChartFaceDirection.Left:
                             angles[0] = 270;
                             break;
-                        case ChartFaceDirection.North:
-                        case ChartFaceDirection.South:
+                        case ChartFaceDirection.Up:
+                        case ChartFaceDirection.Down:
                             angles[0] = 180;
                             break;
                     }
@@ -564,11 +564,11 @@ namespace SymeLor.GeoMarketing.Backend
                 var baseheight = 0.2f * pixelSize.Width * scalef;
                 switch (description.FaceDirection)
                 {
-                    case ChartFaceDirection.South:
+                    case ChartFaceDirection.Down:
                         _drawManager.DrawPixelBox(new PointF(anchor.X - 0.5f * width - baseheight, anchor.Y + 0.5f * baseheight),
                             width + baseheight, 0, 2 * baseheight, chartHelper.BrushOffset + GetLength(values, description.SingleObjects));
                         break;
-                    case ChartFaceDirection.East:
+                    case ChartFaceDirection.Right:
                         _drawManager.DrawPixelBox(new PointF(anchor.X - 0.5f * baseheight, anchor.Y + 0.5f * height + baseheight),
                             0, height + baseheight, 2 * baseheight, chartHelper.BrushOffset + GetLength(values, description.SingleObjects));
                         break;
@@ -615,13 +615,13 @@ namespace SymeLor.GeoMarketing.Backend
                     case ChartType.Cylinder2DRaster2D:
                         switch (description.FaceDirection)
                         {
-                            case ChartFaceDirection.North:
+                            case ChartFaceDirection.Up:
                                 labelBasePosition = new RectangleF(anchor.X - ((description.DrawBase) ? 0.6f : 0.5f) * pixelSize.Width * scalef,
                                                                    anchor.Y - 0.5f * pixelSize.Height * scalef,
                                                                    ((description.DrawBase) ? 1.2f : 1.0f) * pixelSize.Width * scalef,
                                                                    0.5f * pixelSize.Height * scalef);
                                 break;
-                            case ChartFaceDirection.South:
+                            case ChartFaceDirection.Down:
                                 // A South half disc lies below the anchor, so its box starts at
                                 // the anchor. A North half disc lies above, so its box ends at the
                                 // anchor.
@@ -630,13 +630,13 @@ namespace SymeLor.GeoMarketing.Backend
                                                                    ((description.DrawBase) ? 1.2f : 1.0f) * pixelSize.Width * scalef,
                                                                    0.5f * pixelSize.Height * scalef);
                                 break;
-                            case ChartFaceDirection.East:
+                            case ChartFaceDirection.Right:
                                 labelBasePosition = new RectangleF(anchor.X -0.5f * pixelSize.Width * scalef,
                                                                    anchor.Y - ((description.DrawBase) ? 0.6f : 0.5f) * pixelSize.Height * scalef,
                                                                    0.5f * pixelSize.Width * scalef,
                                                                    ((description.DrawBase) ? 1.2f : 1.0f) * pixelSize.Height * scalef);
                                 break;
-                            case ChartFaceDirection.West:
+                            case ChartFaceDirection.Left:
                                 labelBasePosition = new RectangleF(anchor.X,
                                                                    anchor.Y - ((description.DrawBase) ? 0.6f : 0.5f) * pixelSize.Height * scalef,
                                                                    0.5f * pixelSize.Width * scalef,
@@ -648,25 +648,25 @@ namespace SymeLor.GeoMarketing.Backend
                     case ChartType.Cylinder2DRasterPersp45:
                         switch (description.FaceDirection)
                         {
-                            case ChartFaceDirection.North:
+                            case ChartFaceDirection.Up:
                                 labelBasePosition = new RectangleF(anchor.X - ((description.DrawBase) ? 0.7f : 0.6f) * pixelSize.Width * scalef,
                                                                    anchor.Y - 0.6f * pixelSize.Height * scalef,
                                                                    ((description.DrawBase) ? 1.4f : 1.2f) * pixelSize.Width * scalef,
                                                                    ((description.DrawBase) ? 0.75f : 0.7f) * pixelSize.Height * scalef);
                                 break;
-                            case ChartFaceDirection.South:
+                            case ChartFaceDirection.Down:
                                 labelBasePosition = new RectangleF(anchor.X - ((description.DrawBase) ? 0.7f : 0.6f) * pixelSize.Width * scalef,
                                                                    anchor.Y - ((description.DrawBase) ? 0.15f : 0.1f) * pixelSize.Height * scalef,
                                                                    ((description.DrawBase) ? 1.4f : 1.2f) * pixelSize.Width * scalef,
                                                                    ((description.DrawBase) ? 0.75f : 0.7f) * pixelSize.Height * scalef);
                                 break;
-                            case ChartFaceDirection.East:
+                            case ChartFaceDirection.Right:
                                 labelBasePosition = new RectangleF(anchor.X - 0.6f * pixelSize.Width * scalef,
                                                                    anchor.Y - ((description.DrawBase) ? 0.7f : 0.6f) * pixelSize.Height * scalef,
                                                                    ((description.DrawBase) ? 0.75f : 0.7f) * pixelSize.Width * scalef,
                                                                    ((description.DrawBase) ? 1.4f : 1.2f) * pixelSize.Height * scalef);
                                 break;
-                            case ChartFaceDirection.West:
+                            case ChartFaceDirection.Left:
                                 labelBasePosition = new RectangleF(anchor.X - ((description.DrawBase) ? 0.15f : 0.1f) * pixelSize.Width * scalef,
                                                                    anchor.Y - ((description.DrawBase) ? 0.7f : 0.6f ) * pixelSize.Height * scalef,
                                                                    ((description.DrawBase) ? 0.75f : 0.7f) * pixelSize.Width * scalef,
@@ -678,22 +678,22 @@ namespace SymeLor.GeoMarketing.Backend
                     case ChartType.Cylinder3DRaster2D:
                         switch (description.FaceDirection)
                         {
-                            case ChartFaceDirection.North:
+                            case ChartFaceDirection.Up:
                                 labelBasePosition = new RectangleF(anchor.X - 0.5f * pixelSize.Width * scalef,
                                                                    anchor.Y - 0.35f * pixelSize.Height * scalef,
                                                                    pixelSize.Width * scalef, 0.45f * pixelSize.Height * scalef);
                                 break;
-                            case ChartFaceDirection.South:
+                            case ChartFaceDirection.Down:
                                 labelBasePosition = new RectangleF(anchor.X - 0.5f * pixelSize.Width * scalef,
                                                                    anchor.Y - 0.05f * pixelSize.Height * scalef,
                                                                    pixelSize.Width * scalef, 0.45f * pixelSize.Height * scalef);
                                 break;
-                            case ChartFaceDirection.East:
+                            case ChartFaceDirection.Right:
                                 labelBasePosition = new RectangleF(anchor.X - 0.5f * pixelSize.Width * scalef,
                                                                    anchor.Y - 0.35f * pixelSize.Height * scalef,
                                                                    0.5f * pixelSize.Width * scalef, 0.7f * pixelSize.Height * scalef);
                                 break;
-                            case ChartFaceDirection.West:
+                            case ChartFaceDirection.Left:
                                 labelBasePosition = new RectangleF(anchor.X,
                                                                    anchor.Y - 0.35f * pixelSize.Height * scalef,
                                                                    0.5f * pixelSize.Width * scalef, 0.7f * pixelSize.Height * scalef);

@@ -84,13 +84,13 @@ namespace SymeLor.GeoMarketing.Backend {
 
                     //clockwise?
                     switch (description.FaceDirection) {
-                        case ChartFaceDirection.West:
+                        case ChartFaceDirection.Left:
                             baseAngle = 270;
                             // With 4 entries top is 3 and positiveCutoff is 1.
                             top = GetLength(values, description.SingleObjects) - 1;
                             positiveCutoff = GetLength(values, description.SingleObjects) / 4;
                             break;
-                        case ChartFaceDirection.South:
+                        case ChartFaceDirection.Down:
                             baseAngle = 180;
                             // With 4 entries top is 1 and positiveCutoff is 0, so the two
                             // orderings below differ.
@@ -98,7 +98,7 @@ namespace SymeLor.GeoMarketing.Backend {
                             positiveCutoff = 0;
                             clockwise = false;
                             break;
-                        case ChartFaceDirection.East:
+                        case ChartFaceDirection.Right:
                             baseAngle = 270;
                             top = GetLength(values, description.SingleObjects) * 3 / 4;
                             // With n equal to 1, top is 0 and positiveCutoff is 0. A single entry
@@ -106,7 +106,7 @@ namespace SymeLor.GeoMarketing.Backend {
                             positiveCutoff = GetLength(values, description.SingleObjects) - 1;
                             clockwise = false;
                             break;
-                        case ChartFaceDirection.North:
+                        case ChartFaceDirection.Up:
                             baseAngle = 180;
                             top = 0;
                             positiveCutoff = GetLength(values, description.SingleObjects) * 3 / 4;
@@ -123,25 +123,25 @@ namespace SymeLor.GeoMarketing.Backend {
 
                     //clockwise?
                     switch (description.FaceDirection) {
-                        case ChartFaceDirection.West:
+                        case ChartFaceDirection.Left:
                             baseAngle = 270;
                             top = 0;
                             // West and East both draw from 0 up to n-1, then from n-1 down to n-1.
                             positiveCutoff = GetLength(values, description.SingleObjects) - 1;
                             break;
-                        case ChartFaceDirection.South:
+                        case ChartFaceDirection.Down:
                             baseAngle = 180;
                             top = GetLength(values, description.SingleObjects) - 1;
                             positiveCutoff = GetLength(values, description.SingleObjects) / 2;
                             clockwise = false;
                             break;
-                        case ChartFaceDirection.East:
+                        case ChartFaceDirection.Right:
                             baseAngle = 270;
                             top = 0;
                             positiveCutoff = GetLength(values, description.SingleObjects) - 1;
                             clockwise = false;
                             break;
-                        case ChartFaceDirection.North:
+                        case ChartFaceDirection.Up:
                             baseAngle = 180;
                             // With 4 entries top is 2 and positiveCutoff is 3.
                             top = GetLength(values, description.SingleObjects) / 2;
@@ -206,19 +206,19 @@ namespace SymeLor.GeoMarketing.Backend {
                 case ChartType.Stacked_Column:
                 case ChartType.Stacked_Bar:
                     switch (description.FaceDirection) {
-                        case ChartFaceDirection.North:
+                        case ChartFaceDirection.Up:
                             anchor.Y += 0.25f * pixelSize.Height * maximumScaleFactor;
                             anchor = AlignAnchor(anchor, description.Alignment, new SizeF(pixelSize.Width * maximumScaleFactor, 0.5f * pixelSize.Height * maximumScaleFactor));
                             break;
-                        case ChartFaceDirection.East:
+                        case ChartFaceDirection.Right:
                             anchor.X += 0.25f * pixelSize.Width * maximumScaleFactor;
                             anchor = AlignAnchor(anchor, description.Alignment, new SizeF(0.5f * pixelSize.Width * maximumScaleFactor, pixelSize.Height * maximumScaleFactor));
                             break;
-                        case ChartFaceDirection.West:
+                        case ChartFaceDirection.Left:
                             anchor.X -= 0.25f * pixelSize.Width * maximumScaleFactor;
                             anchor = AlignAnchor(anchor, description.Alignment, new SizeF(0.5f * pixelSize.Width * maximumScaleFactor, pixelSize.Height * maximumScaleFactor));
                             break;
-                        case ChartFaceDirection.South:
+                        case ChartFaceDirection.Down:
                             anchor.Y -= 0.25f * pixelSize.Height * maximumScaleFactor;
                             anchor = AlignAnchor(anchor, description.Alignment, new SizeF(pixelSize.Width * maximumScaleFactor, 0.5f * pixelSize.Height * maximumScaleFactor));
                             break;
@@ -226,21 +226,21 @@ namespace SymeLor.GeoMarketing.Backend {
                     break;
                 case ChartType.Stacked_ClusteredColumn:
                     switch (description.FaceDirection) {
-                        case ChartFaceDirection.North:
+                        case ChartFaceDirection.Up:
                             // Clustered columns use a quarter height for North and South, so the
                             // shift is an eighth.
                             anchor.Y += 0.125f * pixelSize.Height * maximumScaleFactor;
                             anchor = AlignAnchor(anchor, description.Alignment, new SizeF(pixelSize.Width * maximumScaleFactor, 0.25f * pixelSize.Height * maximumScaleFactor));
                             break;
-                        case ChartFaceDirection.East:
+                        case ChartFaceDirection.Right:
                             anchor.X += 0.25f * pixelSize.Width * maximumScaleFactor;
                             anchor = AlignAnchor(anchor, description.Alignment, new SizeF(0.5f * pixelSize.Width * maximumScaleFactor, 0.5f * pixelSize.Height * maximumScaleFactor));
                             break;
-                        case ChartFaceDirection.West:
+                        case ChartFaceDirection.Left:
                             anchor.X -= 0.25f * pixelSize.Width * maximumScaleFactor;
                             anchor = AlignAnchor(anchor, description.Alignment, new SizeF(0.5f * pixelSize.Width * maximumScaleFactor, 0.5f * pixelSize.Height * maximumScaleFactor));
                             break;
-                        case ChartFaceDirection.South:
+                        case ChartFaceDirection.Down:
                             anchor.Y -= 0.125f * pixelSize.Height * maximumScaleFactor;
                             anchor = AlignAnchor(anchor, description.Alignment, new SizeF(pixelSize.Width * maximumScaleFactor, 0.25f * pixelSize.Height * maximumScaleFactor));
                             break;
@@ -253,27 +253,27 @@ namespace SymeLor.GeoMarketing.Backend {
                 switch (description.Type) {
                     case ChartType.Stacked_Column:
                         switch (description.FaceDirection) {
-                            case ChartFaceDirection.North:
-                            case ChartFaceDirection.South:
+                            case ChartFaceDirection.Up:
+                            case ChartFaceDirection.Down:
                                 // The line spans the chart width plus 0.1 * Width of overhang on
                                 // each side.
                                 _drawManager.DrawPixelLine(new PointF(anchor.X - pixelSize.Width / 2f * maximumScaleFactor - 0.1f * pixelSize.Width, anchor.Y), new PointF(anchor.X + pixelSize.Width / 2f * maximumScaleFactor + 0.1f * pixelSize.Width, anchor.Y), chartHelper.PenOffset);
                                 break;
-                            case ChartFaceDirection.East:
-                            case ChartFaceDirection.West:
+                            case ChartFaceDirection.Right:
+                            case ChartFaceDirection.Left:
                                 _drawManager.DrawPixelLine(new PointF(anchor.X, anchor.Y - pixelSize.Height / 2f * maximumScaleFactor - 0.1f * pixelSize.Height), new PointF(anchor.X, anchor.Y + pixelSize.Height / 2f * maximumScaleFactor + 0.1f * pixelSize.Height), chartHelper.PenOffset);
                                 break;
                         }
                         break;
                     case ChartType.Stacked_Bar:
                         switch (description.FaceDirection) {
-                            case ChartFaceDirection.North:
+                            case ChartFaceDirection.Up:
                                 // The brush index goes one past the last segment brush, at
                                 // BrushOffset + n, so the bracket's fill differs from every
                                 // segment.
                                 _drawManager.DrawPixelBox(new PointF(anchor.X - pixelSize.Width / 2f * maximumScaleFactor - defaultWidth, anchor.Y + defaultWidth / 2f), pixelSize.Width * maximumScaleFactor + defaultWidth, 0, 2 * defaultWidth, chartHelper.BrushOffset + GetLength(values, description.SingleObjects));
                                 break;
-                            case ChartFaceDirection.West:
+                            case ChartFaceDirection.Left:
                                 _drawManager.DrawPixelBox(new PointF(anchor.X - defaultWidth / 2, anchor.Y + pixelSize.Height / 2f * maximumScaleFactor + defaultWidth), 0, pixelSize.Height * maximumScaleFactor + defaultWidth, 2 * defaultWidth, chartHelper.BrushOffset + GetLength(values, description.SingleObjects));
                                 break;
                         }
@@ -338,10 +338,10 @@ namespace SymeLor.GeoMarketing.Backend {
             //draw bracket for bar charts (bracket at positive end of the chart)
             if (description.DrawBase && description.Type == ChartType.Stacked_Bar) {
                 switch (description.FaceDirection) {
-                    case ChartFaceDirection.South:
+                    case ChartFaceDirection.Down:
                         _drawManager.DrawPixelBox(new PointF(anchor.X - pixelSize.Width / 2f * maximumScaleFactor - defaultWidth, anchor.Y + defaultWidth / 2f), pixelSize.Width * maximumScaleFactor + defaultWidth, 0, 2 * defaultWidth, chartHelper.BrushOffset + GetLength(values, description.SingleObjects));
                         break;
-                    case ChartFaceDirection.East:
+                    case ChartFaceDirection.Right:
                         _drawManager.DrawPixelBox(new PointF(anchor.X - defaultWidth / 2, anchor.Y + pixelSize.Height / 2f * maximumScaleFactor + defaultWidth), 0, pixelSize.Height * maximumScaleFactor + defaultWidth, 2 * defaultWidth, chartHelper.BrushOffset + GetLength(values, description.SingleObjects));
                         break;
                 }
@@ -369,25 +369,25 @@ namespace SymeLor.GeoMarketing.Backend {
                         break;
                     case ChartType.Stacked_Column:
                         switch (description.FaceDirection) {
-                            case ChartFaceDirection.North:
+                            case ChartFaceDirection.Up:
                                 // The 0.1 widening on each side matches the overhang of the base
                                 // line drawn above.
                                 chartRectangle = new RectangleF(anchor.X - ((description.DrawBase ? 0.1f : 0) + 0.5f * maximumScaleFactor) * pixelSize.Width, anchor.Y - 0.5f * maximumScaleFactor * pixelSize.Height, ((description.DrawBase ? 0.2f : 0) + maximumScaleFactor) * pixelSize.Width, 0.5f * maximumScaleFactor * pixelSize.Height);
                                 break;
-                            case ChartFaceDirection.South:
+                            case ChartFaceDirection.Down:
                                 chartRectangle = new RectangleF(anchor.X - ((description.DrawBase ? 0.1f : 0) + 0.5f * maximumScaleFactor) * pixelSize.Width, anchor.Y, ((description.DrawBase ? 0.2f : 0) + maximumScaleFactor) * pixelSize.Width, 0.5f * maximumScaleFactor * pixelSize.Height);
                                 break;
-                            case ChartFaceDirection.East:
+                            case ChartFaceDirection.Right:
                                 chartRectangle = new RectangleF(anchor.X - 0.5f * maximumScaleFactor * pixelSize.Width, anchor.Y - ((description.DrawBase ? 0.1f : 0) + 0.5f * maximumScaleFactor) * pixelSize.Height, 0.5f * maximumScaleFactor * pixelSize.Width, ((description.DrawBase ? 0.2f : 0) + maximumScaleFactor) * pixelSize.Height);
                                 break;
-                            case ChartFaceDirection.West:
+                            case ChartFaceDirection.Left:
                                 chartRectangle = new RectangleF(anchor.X, anchor.Y - ((description.DrawBase ? 0.1f : 0) + 0.5f * maximumScaleFactor) * pixelSize.Height, 0.5f * maximumScaleFactor * pixelSize.Width, ((description.DrawBase ? 0.2f : 0) + maximumScaleFactor) * pixelSize.Height);
                                 break;
                         }
                         break;
                     case ChartType.Stacked_Bar:
                         switch (description.FaceDirection) {
-                            case ChartFaceDirection.North:
+                            case ChartFaceDirection.Up:
                                 chartRectangle = new RectangleF(anchor.X - 0.5f * pixelSize.Width * maximumScaleFactor, anchor.Y - 0.5f * pixelSize.Height * maximumScaleFactor, pixelSize.Width * maximumScaleFactor, 0.5f * pixelSize.Height * maximumScaleFactor);
                                 if (description.DrawBase) {
                                     chartRectangle.X -= defaultWidth; chartRectangle.Width += 2 * defaultWidth;
@@ -397,7 +397,7 @@ namespace SymeLor.GeoMarketing.Backend {
                                     chartRectangle.Y -= defaultWidth / 4; chartRectangle.Height += defaultWidth / 2;
                                 }
                                 break;
-                            case ChartFaceDirection.South:
+                            case ChartFaceDirection.Down:
                                 chartRectangle = new RectangleF(anchor.X - 0.5f * pixelSize.Width * maximumScaleFactor, anchor.Y, pixelSize.Width * maximumScaleFactor, 0.5f * pixelSize.Height * maximumScaleFactor);
                                 if (description.DrawBase) {
                                     chartRectangle.X -= defaultWidth; chartRectangle.Width += 2 * defaultWidth;
@@ -407,7 +407,7 @@ namespace SymeLor.GeoMarketing.Backend {
                                     chartRectangle.Y -= defaultWidth / 4; chartRectangle.Height += defaultWidth / 2;
                                 }
                                 break;
-                            case ChartFaceDirection.East:
+                            case ChartFaceDirection.Right:
                                 chartRectangle = new RectangleF(anchor.X - 0.5f * pixelSize.Width * maximumScaleFactor, anchor.Y - 0.5f * pixelSize.Height * maximumScaleFactor, 0.5f * pixelSize.Width * maximumScaleFactor, pixelSize.Height * maximumScaleFactor);
                                 if (description.DrawBase) {
                                     chartRectangle.X -= defaultWidth / 4; chartRectangle.Width += 0.75f * defaultWidth;
@@ -417,7 +417,7 @@ namespace SymeLor.GeoMarketing.Backend {
                                     chartRectangle.Y -= defaultWidth / 4; chartRectangle.Height += defaultWidth / 2;
                                 }
                                 break;
-                            case ChartFaceDirection.West:
+                            case ChartFaceDirection.Left:
                                 chartRectangle = new RectangleF(anchor.X, anchor.Y - 0.5f * pixelSize.Height * maximumScaleFactor, 0.5f * pixelSize.Width * maximumScaleFactor, pixelSize.Height * maximumScaleFactor);
                                 if (description.DrawBase) {
                                     chartRectangle.X -= 0.5f * defaultWidth; chartRectangle.Width += 0.75f * defaultWidth;
@@ -431,16 +431,16 @@ namespace SymeLor.GeoMarketing.Backend {
                         break;
                     case ChartType.Stacked_ClusteredColumn:
                         switch (description.FaceDirection) {
-                            case ChartFaceDirection.North:
+                            case ChartFaceDirection.Up:
                                 chartRectangle = new RectangleF(anchor.X - 0.5f * pixelSize.Width * maximumScaleFactor, anchor.Y - 0.25f * pixelSize.Height * maximumScaleFactor, pixelSize.Width * maximumScaleFactor, 0.25f * pixelSize.Height * maximumScaleFactor);
                                 break;
-                            case ChartFaceDirection.South:
+                            case ChartFaceDirection.Down:
                                 chartRectangle = new RectangleF(anchor.X - 0.5f * pixelSize.Width * maximumScaleFactor, anchor.Y, pixelSize.Width * maximumScaleFactor, 0.25f * pixelSize.Height * maximumScaleFactor);
                                 break;
-                            case ChartFaceDirection.East:
+                            case ChartFaceDirection.Right:
                                 chartRectangle = new RectangleF(anchor.X - 0.5f * pixelSize.Width * maximumScaleFactor, anchor.Y - 0.25f * pixelSize.Height * maximumScaleFactor, 0.5f * pixelSize.Width * maximumScaleFactor, 0.5f * pixelSize.Height * maximumScaleFactor);
                                 break;
-                            case ChartFaceDirection.West:
+                            case ChartFaceDirection.Left:
                                 chartRectangle = new RectangleF(anchor.X, anchor.Y - 0.25f * pixelSize.Height * maximumScaleFactor, 0.5f * pixelSize.Width * maximumScaleFactor, 0.5f * pixelSize.Height * maximumScaleFactor);
                                 break;
                         }

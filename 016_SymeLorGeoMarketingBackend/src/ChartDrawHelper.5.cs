@@ -40,12 +40,12 @@ namespace SymeLor.GeoMarketing.Backend
 				case ChartType.StackedSequentialColumnChart:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
-						case ChartFaceDirection.South:
-						case ChartFaceDirection.North:
+						case ChartFaceDirection.Down:
+						case ChartFaceDirection.Up:
 							chartsize.Width = Math.Max(chartsize.Width, size.Width * _scaleFactors[chartIndex]);
 							break;
-						case ChartFaceDirection.West:
-						case ChartFaceDirection.East:
+						case ChartFaceDirection.Left:
+						case ChartFaceDirection.Right:
 							// Height is divided, not multiplied, by the scale factor, so a factor
 							// below 1 is what enlarges sideways-facing charts; with Math.Max the
 							// size never drops below the base size.
@@ -71,16 +71,16 @@ namespace SymeLor.GeoMarketing.Backend
 				case ChartType.LocAnaBarChartThreeDimensional:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
-						case ChartFaceDirection.South:
-						case ChartFaceDirection.North:
+						case ChartFaceDirection.Down:
+						case ChartFaceDirection.Up:
 							// Both the scaled size and the base are halved along the facing axis,
 							// so the placement box and the margins derived from chartsize shrink
 							// together.
 							chartsize.Height *= 0.5f;
 							chartbase.Height *= 0.5f;
 							break;
-						case ChartFaceDirection.West:
-						case ChartFaceDirection.East:
+						case ChartFaceDirection.Left:
+						case ChartFaceDirection.Right:
 							chartsize.Width *= 0.5f;
 							chartbase.Width *= 0.5f;
 							break;
@@ -95,8 +95,8 @@ namespace SymeLor.GeoMarketing.Backend
 				case ChartType.SequentialColumnChart:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
-						case ChartFaceDirection.South:
-						case ChartFaceDirection.North:
+						case ChartFaceDirection.Down:
+						case ChartFaceDirection.Up:
 							// A single object is halved across the axis; several objects instead
 							// take the scaled width, as the simple bar kinds do.
 							if (singleObjectCount == 1)
@@ -107,8 +107,8 @@ namespace SymeLor.GeoMarketing.Backend
 							else
 								chartsize.Width = Math.Max(chartsize.Width, size.Width * _scaleFactors[chartIndex]);
 							break;
-						case ChartFaceDirection.West:
-						case ChartFaceDirection.East:
+						case ChartFaceDirection.Left:
+						case ChartFaceDirection.Right:
 							if (singleObjectCount == 1)
 							{
 								chartsize.Height *= 0.5f;
@@ -141,15 +141,15 @@ namespace SymeLor.GeoMarketing.Backend
 				case ChartType.StackedSequentialColumnChart:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
-						case ChartFaceDirection.South:
-						case ChartFaceDirection.North:
+						case ChartFaceDirection.Down:
+						case ChartFaceDirection.Up:
 							// Column kinds widen only across the facing axis, so the side the
 							// columns stand on is left to the base step below.
 							rect.Top -= 0.25f * chartsize.Width / columnCount;
 							rect.Bottom += 0.25f * chartsize.Width / columnCount;
 							break;
-						case ChartFaceDirection.West:
-						case ChartFaceDirection.East:
+						case ChartFaceDirection.Left:
+						case ChartFaceDirection.Right:
 							rect.Left -= 0.25f * chartsize.Height / columnCount;
 							rect.Right += 0.25f * chartsize.Height / columnCount;
 							break;
@@ -162,15 +162,15 @@ namespace SymeLor.GeoMarketing.Backend
 				case ChartType.SequentialBarChart:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
-						case ChartFaceDirection.South:
-						case ChartFaceDirection.North:
+						case ChartFaceDirection.Down:
+						case ChartFaceDirection.Up:
 							rect.Top -= 0.25f * chartsize.Width / base3Count;
 							rect.Bottom += 0.25f * chartsize.Width / base3Count;
 							rect.Left -= 0.25f * chartsize.Width / base3Count;
 							rect.Right += 0.25f * chartsize.Width / base3Count;
 							break;
-						case ChartFaceDirection.West:
-						case ChartFaceDirection.East:
+						case ChartFaceDirection.Left:
+						case ChartFaceDirection.Right:
 							rect.Top -= 0.25f * chartsize.Height / base3Count;
 							rect.Bottom += 0.25f * chartsize.Height / base3Count;
 							rect.Left -= 0.25f * chartsize.Height / base3Count;
@@ -183,13 +183,13 @@ namespace SymeLor.GeoMarketing.Backend
 				case ChartType.SequentialColumnChart:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
-						case ChartFaceDirection.South:
-						case ChartFaceDirection.North:
+						case ChartFaceDirection.Down:
+						case ChartFaceDirection.Up:
 							rect.Top -= 0.25f * chartsize.Width / base3Count;
 							rect.Bottom += 0.25f * chartsize.Width / base3Count;
 							break;
-						case ChartFaceDirection.West:
-						case ChartFaceDirection.East:
+						case ChartFaceDirection.Left:
+						case ChartFaceDirection.Right:
 							rect.Left -= 0.25f * chartsize.Height / base3Count;
 							rect.Right += 0.25f * chartsize.Height / base3Count;
 							break;
@@ -267,13 +267,13 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.Simple2DColumnChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Down:
+							case ChartFaceDirection.Up:
 								rect.Left -= 0.5f * chartsize.Width / columnCount;
 								rect.Right += 0.5f * chartsize.Width / columnCount;
 								break;
-							case ChartFaceDirection.West:
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Left:
+							case ChartFaceDirection.Right:
 								rect.Top -= 0.5f * chartsize.Height / columnCount;
 								rect.Bottom += 0.5f * chartsize.Height / columnCount;
 								break;
@@ -285,15 +285,15 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.StackedSequentialBarChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Down:
+							case ChartFaceDirection.Up:
 								rect.Top -= 0.25f * chartsize.Width / columnCount;
 								rect.Bottom += 0.25f * chartsize.Width / columnCount;
 								rect.Left -= 0.75f * chartsize.Width / columnCount;
 								rect.Right += 0.75f * chartsize.Width / columnCount;
 								break;
-							case ChartFaceDirection.West:
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Left:
+							case ChartFaceDirection.Right:
 								rect.Left -= 0.25f * chartsize.Height / columnCount;
 								rect.Right += 0.25f * chartsize.Height / columnCount;
 								rect.Top -= 0.75f * chartsize.Height / columnCount;
@@ -307,15 +307,15 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.StackedSequentialColumnChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Down:
+							case ChartFaceDirection.Up:
 								rect.Top -= 0.25f * chartsize.Width / columnCount;
 								rect.Bottom += 0.25f * chartsize.Width / columnCount;
 								rect.Left -= chartsize.Width / columnCount;
 								rect.Right += chartsize.Width / columnCount;
 								break;
-							case ChartFaceDirection.West:
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Left:
+							case ChartFaceDirection.Right:
 								rect.Left -= 0.25f * chartsize.Height / columnCount;
 								rect.Right += 0.25f * chartsize.Height / columnCount;
 								rect.Top -= chartsize.Height / columnCount;
@@ -327,13 +327,13 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.GroupedSimple2DBarChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Down:
+							case ChartFaceDirection.Up:
 								rect.Left -= 0.5f * chartsize.Width / base3Count;
 								rect.Right += 0.5f * chartsize.Width / base3Count;
 								break;
-							case ChartFaceDirection.West:
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Left:
+							case ChartFaceDirection.Right:
 								rect.Top -= 0.5f * chartsize.Height / base3Count;
 								rect.Bottom += 0.5f * chartsize.Height / base3Count;
 								break;
@@ -345,15 +345,15 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.SequentialBarChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Down:
+							case ChartFaceDirection.Up:
 								rect.Top -= 0.25f * chartsize.Width / base3Count;
 								rect.Bottom += 0.25f * chartsize.Width / base3Count;
 								rect.Left -= 0.75f * chartsize.Width / base3Count;
 								rect.Right += 0.75f * chartsize.Width / base3Count;
 								break;
-							case ChartFaceDirection.West:
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Left:
+							case ChartFaceDirection.Right:
 								rect.Left -= 0.25f * chartsize.Height / base3Count;
 								rect.Right += 0.25f * chartsize.Height / base3Count;
 								rect.Top -= 0.75f * chartsize.Height / base3Count;
@@ -367,15 +367,15 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.SequentialColumnChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Down:
+							case ChartFaceDirection.Up:
 								rect.Top -= 0.25f * chartsize.Width / base3Count;
 								rect.Bottom += 0.25f * chartsize.Width / base3Count;
 								rect.Left -= chartsize.Width / base3Count;
 								rect.Right += chartsize.Width / base3Count;
 								break;
-							case ChartFaceDirection.West:
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Left:
+							case ChartFaceDirection.Right:
 								rect.Left -= 0.25f * chartsize.Height / base3Count;
 								rect.Right += 0.25f * chartsize.Height / base3Count;
 								rect.Top -= chartsize.Height / base3Count;
@@ -394,13 +394,13 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.Simple2DColumnChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Down:
+							case ChartFaceDirection.Up:
 								rect.Left -= 0.5f * chartsize.Width / columnCount;
 								rect.Right += 0.5f * chartsize.Width / columnCount;
 								break;
-							case ChartFaceDirection.West:
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Left:
+							case ChartFaceDirection.Right:
 								rect.Top -= 0.5f * chartsize.Height / columnCount;
 								rect.Bottom += 0.5f * chartsize.Height / columnCount;
 								break;
@@ -411,24 +411,24 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.StackedSequentialBarChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
+							case ChartFaceDirection.Down:
 								// Facing south extends only the bottom by a quarter column, while
 								// both sides get three quarters of a column.
 								rect.Bottom += 0.25f * chartsize.Width / columnCount;
 								rect.Left -= 0.75f * chartsize.Width / columnCount;
 								rect.Right += 0.75f * chartsize.Width / columnCount;
 								break;
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Up:
 								rect.Top -= 0.25f * chartsize.Width / columnCount;
 								rect.Left -= 0.75f * chartsize.Width / columnCount;
 								rect.Right += 0.75f * chartsize.Width / columnCount;
 								break;
-							case ChartFaceDirection.West:
+							case ChartFaceDirection.Left:
 								rect.Right += 0.25f * chartsize.Height / columnCount;
 								rect.Top -= 0.75f * chartsize.Height / columnCount;
 								rect.Bottom += 0.75f * chartsize.Height / columnCount;
 								break;
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Right:
 								rect.Left -= 0.25f * chartsize.Height / columnCount;
 								rect.Top -= 0.75f * chartsize.Height / columnCount;
 								rect.Bottom += 0.75f * chartsize.Height / columnCount;
@@ -440,22 +440,22 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.StackedSequentialColumnChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
+							case ChartFaceDirection.Down:
 								rect.Bottom += 0.25f * chartsize.Width / columnCount;
 								rect.Left -= chartsize.Width / columnCount;
 								rect.Right += chartsize.Width / columnCount;
 								break;
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Up:
 								rect.Top -= 0.25f * chartsize.Width / columnCount;
 								rect.Left -= chartsize.Width / columnCount;
 								rect.Right += chartsize.Width / columnCount;
 								break;
-							case ChartFaceDirection.West:
+							case ChartFaceDirection.Left:
 								rect.Right += 0.25f * chartsize.Height / columnCount;
 								rect.Top -= chartsize.Height / columnCount;
 								rect.Bottom += chartsize.Height / columnCount;
 								break;
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Right:
 								rect.Left -= 0.25f * chartsize.Height / columnCount;
 								rect.Top -= chartsize.Height / columnCount;
 								rect.Bottom += chartsize.Height / columnCount;
@@ -465,13 +465,13 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.GroupedSimple2DBarChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Down:
+							case ChartFaceDirection.Up:
 								rect.Left -= 0.5f * chartsize.Width / base3Count;
 								rect.Right += 0.5f * chartsize.Width / base3Count;
 								break;
-							case ChartFaceDirection.West:
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Left:
+							case ChartFaceDirection.Right:
 								rect.Top -= 0.5f * chartsize.Height / base3Count;
 								rect.Bottom += 0.5f * chartsize.Height / base3Count;
 								break;
@@ -482,22 +482,22 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.SequentialBarChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
+							case ChartFaceDirection.Down:
 								rect.Bottom += 0.25f * chartsize.Width / base3Count;
 								rect.Left -= 0.75f * chartsize.Width / base3Count;
 								rect.Right += 0.75f * chartsize.Width / base3Count;
 								break;
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Up:
 								rect.Top -= 0.25f * chartsize.Width / base3Count;
 								rect.Left -= 0.75f * chartsize.Width / base3Count;
 								rect.Right += 0.75f * chartsize.Width / base3Count;
 								break;
-							case ChartFaceDirection.West:
+							case ChartFaceDirection.Left:
 								rect.Right += 0.25f * chartsize.Height / base3Count;
 								rect.Top -= 0.75f * chartsize.Height / base3Count;
 								rect.Bottom += 0.75f * chartsize.Height / base3Count;
 								break;
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Right:
 								rect.Left -= 0.25f * chartsize.Height / base3Count;
 								rect.Top -= 0.75f * chartsize.Height / base3Count;
 								rect.Bottom += 0.75f * chartsize.Height / base3Count;
@@ -509,22 +509,22 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.SequentialColumnChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
+							case ChartFaceDirection.Down:
 								rect.Bottom += 0.25f * chartsize.Width / base3Count;
 								rect.Left -= chartsize.Width / base3Count;
 								rect.Right += chartsize.Width / base3Count;
 								break;
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Up:
 								rect.Top -= 0.25f * chartsize.Width / base3Count;
 								rect.Left -= chartsize.Width / base3Count;
 								rect.Right += chartsize.Width / base3Count;
 								break;
-							case ChartFaceDirection.West:
+							case ChartFaceDirection.Left:
 								rect.Right += 0.25f * chartsize.Height / base3Count;
 								rect.Top -= chartsize.Height / base3Count;
 								rect.Bottom += chartsize.Height / base3Count;
 								break;
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Right:
 								rect.Left -= 0.25f * chartsize.Height / base3Count;
 								rect.Top -= chartsize.Height / base3Count;
 								rect.Bottom += chartsize.Height / base3Count;
@@ -536,13 +536,13 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.LocAnaBarChartOneDimensional:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Down:
+							case ChartFaceDirection.Up:
 								rect.Left -= 0.1f * size.Width;
 								rect.Right += 0.1f * size.Width;
 								break;
-							case ChartFaceDirection.West:
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Left:
+							case ChartFaceDirection.Right:
 								rect.Top -= 0.1f * size.Height;
 								rect.Bottom += 0.1f * size.Height;
 								break;
@@ -553,22 +553,22 @@ namespace SymeLor.GeoMarketing.Backend
 					case ChartType.LocAnaBarChartTwoDimensional:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
-							case ChartFaceDirection.South:
+							case ChartFaceDirection.Down:
 								rect.Bottom += 0.05f * size.Height;
 								rect.Left -= 0.15f * size.Width;
 								rect.Right += 0.15f * size.Width;
 								break;
-							case ChartFaceDirection.North:
+							case ChartFaceDirection.Up:
 								rect.Top -= 0.05f * size.Height;
 								rect.Left -= 0.15f * size.Width;
 								rect.Right += 0.15f * size.Width;
 								break;
-							case ChartFaceDirection.West:
+							case ChartFaceDirection.Left:
 								rect.Right += 0.05f * size.Width;
 								rect.Top -= 0.15f * size.Height;
 								rect.Bottom += 0.15f * size.Height;
 								break;
-							case ChartFaceDirection.East:
+							case ChartFaceDirection.Right:
 								rect.Left -= 0.05f * size.Width;
 								rect.Top -= 0.15f * size.Height;
 								rect.Bottom += 0.15f * size.Height;

@@ -506,7 +506,7 @@ namespace SymeLor.GeoMarketing.Backend
 				root.SetAttribute("multiPage", XmlTools.Format(true));
 				foreach (Section section in _sections)
 					root.AppendChild(section.CreateXml(doc, false, LayoutExportCoverage.Complete, keys, rendererHints));
-				Project.WriteXmlBlock(doc, bw);
+				SymeLor.GeoMarketing.Backend.Project.WriteXmlBlock(doc, bw);
 				bw.Flush();
 
 				foreach (LayoutElement le in elements)
@@ -620,7 +620,7 @@ namespace SymeLor.GeoMarketing.Backend
 					byte[] nameBytes = Encoding.UTF8.GetBytes(name ?? "");
 					bw.Write(nameBytes.Length);
 					bw.Write(nameBytes);
-					Project.WriteXmlBlock(CreateXml(false, coverage, null, rendererHints), bw);
+					SymeLor.GeoMarketing.Backend.Project.WriteXmlBlock(CreateXml(false, coverage, null, rendererHints), bw);
 					bw.Flush();
 				}
 				foreach (ILayoutElement ile in elements)
@@ -645,7 +645,7 @@ namespace SymeLor.GeoMarketing.Backend
 				if (nameLength < 0 || (stream.CanSeek && nameLength > stream.Length - stream.Position))
 					throw new InvalidDataException();
 				name = Encoding.UTF8.GetString(br.ReadBytes(nameLength));
-				doc = Project.ReadXmlBlock(br);
+				doc = SymeLor.GeoMarketing.Backend.Project.ReadXmlBlock(br);
 			}
 
 			int newKey = project.CreateMemberKey();

@@ -51,7 +51,7 @@ namespace SymeLor.GeoMarketing.Backend
 						long point = (long)columnNumber;
 						tables[i].SelectCell_Impl(point, ta);
 
-						ExtendRedrawDictionary(redrawDictionary, tables[i].Page, tables[i].GetCellRectangle_Impl(0, columnNumber, out tmpFormat));
+						ExtendRedrawDictionary(redrawDictionary, (Page)tables[i].Page, tables[i].GetCellRectangle_Impl(0, columnNumber, out tmpFormat));
 					}
 				}
 				else
@@ -113,7 +113,7 @@ namespace SymeLor.GeoMarketing.Backend
 								tables[i].DeselectCell_Impl(point, ta);
 							}
 
-							ExtendRedrawDictionary(redrawDictionary, tables[i].Page, tables[i]._rect);
+							ExtendRedrawDictionary(redrawDictionary, (Page)tables[i].Page, tables[i]._rect);
 						}
 					}
 					else
@@ -127,7 +127,7 @@ namespace SymeLor.GeoMarketing.Backend
 								tables[i].SelectCell_Impl(point, ta);
 							}
 
-							ExtendRedrawDictionary(redrawDictionary, tables[i].Page, tables[i]._rect);
+							ExtendRedrawDictionary(redrawDictionary, (Page)tables[i].Page, tables[i]._rect);
 						}
 					}
 				}
@@ -227,7 +227,7 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 					}
 
-					ExtendRedrawDictionary(redrawDictionary, tables[k].Page, tables[k]._rect);
+					ExtendRedrawDictionary(redrawDictionary, (Page)tables[k].Page, tables[k]._rect);
 				}
 
 				this.FireRedraw(redrawDictionary);
@@ -291,7 +291,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 						// Each continuation may sit on another page, so each table asks its own
 						// page for a redraw.
-						tables[k].Page.FireRedrawNeeded(tables[k]._rect, false);
+						((Page)tables[k].Page).FireRedrawNeeded(tables[k]._rect, false);
 					}
 				}
 			}
@@ -587,9 +587,9 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				case -10002: // SUM_OFFSET
 					{
-						// Statistic rows stay blank in boolean columns and in all string columns
+						// Statistic rows stay blank in date columns and in all string columns
 						// except the first, which shows the row's label.
-						if (column == null || column.Type == ColumnType.Boolean || (column.Type == ColumnType.String && isFirstStringColumn == false))
+						if (column == null || column.Type == ColumnType.DateTime || (column.Type == ColumnType.String && isFirstStringColumn == false))
 						{
 							return string.Empty;
 						}
@@ -613,10 +613,10 @@ namespace SymeLor.GeoMarketing.Backend
 								// column are skipped.
 								if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 								{
-									// Formatted-string columns add their raw decimal value; other
+									// Absolute-number columns add their raw decimal value; other
 									// columns add the displayed value and skip it when that is
 									// null.
-									if (column.DisplayMode == ColumnDisplayMode.FormattedString)
+									if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
 									{
 										sum += column.GetValueAsDecimal(unsortedIndex);
 									}
@@ -640,7 +640,7 @@ namespace SymeLor.GeoMarketing.Backend
 									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k]._objectKeys[i]);
 									if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 									{
-										if (column.DisplayMode == ColumnDisplayMode.FormattedString)
+										if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
 										{
 											sum += column.GetValueAsDecimal(unsortedIndex);
 										}
@@ -675,7 +675,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 				case -10005: // AVERAGE_OFFSET
 					{
-						if (column == null || column.Type == ColumnType.Boolean || (column.Type == ColumnType.String && isFirstStringColumn == false))
+						if (column == null || column.Type == ColumnType.DateTime || (column.Type == ColumnType.String && isFirstStringColumn == false))
 						{
 							return string.Empty;
 						}
@@ -697,7 +697,7 @@ namespace SymeLor.GeoMarketing.Backend
 								int unsortedIndex = _layer.GetUnsortedObjectIndex(_objectKeys[i]);
 								if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 								{
-									if (column.DisplayMode == ColumnDisplayMode.FormattedString)
+									if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
 									{
 										sum += column.GetValueAsDecimal(unsortedIndex);
 										count++;
@@ -721,7 +721,7 @@ namespace SymeLor.GeoMarketing.Backend
 									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k]._objectKeys[i]);
 									if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 									{
-										if (column.DisplayMode == ColumnDisplayMode.FormattedString)
+										if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
 										{
 											sum += column.GetValueAsDecimal(unsortedIndex);
 											count++;
@@ -754,7 +754,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 				case -10004: // MAXIMUM_OFFSET
 					{
-						if (column == null || column.Type == ColumnType.Boolean || (column.Type == ColumnType.String && isFirstStringColumn == false))
+						if (column == null || column.Type == ColumnType.DateTime || (column.Type == ColumnType.String && isFirstStringColumn == false))
 						{
 							return string.Empty;
 						}
@@ -775,7 +775,7 @@ namespace SymeLor.GeoMarketing.Backend
 								int unsortedIndex = _layer.GetUnsortedObjectIndex(_objectKeys[i]);
 								if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 								{
-									if (column.DisplayMode == ColumnDisplayMode.FormattedString)
+									if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
 									{
 										max = Math.Max(max, column.GetValueAsDecimal(unsortedIndex));
 										empty = false;
@@ -799,7 +799,7 @@ namespace SymeLor.GeoMarketing.Backend
 									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k]._objectKeys[i]);
 									if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 									{
-										if (column.DisplayMode == ColumnDisplayMode.FormattedString)
+										if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
 										{
 											max = Math.Max(max, column.GetValueAsDecimal(unsortedIndex));
 											empty = false;
@@ -830,7 +830,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 				case -10003: // MINIMUM_OFFSET
 					{
-						if (column == null || column.Type == ColumnType.Boolean || (column.Type == ColumnType.String && isFirstStringColumn == false))
+						if (column == null || column.Type == ColumnType.DateTime || (column.Type == ColumnType.String && isFirstStringColumn == false))
 						{
 							return string.Empty;
 						}
@@ -851,7 +851,7 @@ namespace SymeLor.GeoMarketing.Backend
 								int unsortedIndex = _layer.GetUnsortedObjectIndex(_objectKeys[i]);
 								if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 								{
-									if (column.DisplayMode == ColumnDisplayMode.FormattedString)
+									if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
 									{
 										min = Math.Min(min, column.GetValueAsDecimal(unsortedIndex));
 										empty = false;
@@ -875,7 +875,7 @@ namespace SymeLor.GeoMarketing.Backend
 									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k]._objectKeys[i]);
 									if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 									{
-										if (column.DisplayMode == ColumnDisplayMode.FormattedString)
+										if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
 										{
 											min = Math.Min(min, column.GetValueAsDecimal(unsortedIndex));
 											empty = false;
@@ -909,7 +909,7 @@ namespace SymeLor.GeoMarketing.Backend
 						int index = _layer.GetUnsortedObjectIndex(_objectKeys[objIndex]);
 						// In selected-objects mode, objects not visible in the linked map layer,
 						// or when no such layer is found, show blank cells.
-						if (_dataSourceMode == TableDataSourceMode.SelectedObjects)
+						if (_dataSourceMode == TableDataSourceMode.Selection)
 						{
 							if (this.MapLayer == null || index < 0 || this.MapLayer.IsObjectVisible_Impl(index) == false)
 							{
@@ -930,9 +930,9 @@ namespace SymeLor.GeoMarketing.Backend
 							return string.Empty;
 						}
 
-						// String and formatted-string columns supply their own text; other columns
+						// String and absolute-number columns supply their own text; other columns
 						// format the displayed value.
-						if (column.Type == ColumnType.String || column.DisplayMode == ColumnDisplayMode.FormattedString)
+						if (column.Type == ColumnType.String || column.DisplayMode == ColumnDisplayMode.NumAbsolute)
 						{
 							return column.GetFormattedValue(index);
 						}
@@ -960,7 +960,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             try
             {
-                if (_layer.TestFormula(_formulaString, FormulaDataType.BoolFormula) != null)
+                if (_layer.TestFormula(_formulaString, FormulaDataType.Boolean) != null)
                     return false;
                 if (_layer.FilterKeys(_formulaString, new int[] { _objectKeys[objIndex] }).Length == 0)
                     return false;

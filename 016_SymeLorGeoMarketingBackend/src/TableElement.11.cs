@@ -17,9 +17,9 @@ namespace SymeLor.GeoMarketing.Backend
             RECTANGLE clipBox, LayoutDisplayContext dc, bool directDraw, bool drawInteractiveExtras, Page activePage)
         {
             drawManager.ClearObject(dmBuffer);
-            drawManager.LayerType = LayerType.General;
+            drawManager.LayerType = LayerType.Table;
 
-            if (_dataSourceMode == TableDataSourceMode.BasedOnMapGrid)
+            if (_dataSourceMode == TableDataSourceMode.Visibility)
             {
                 // The map layer is looked up again when it is missing or disposed before the
                 // validity check below uses it.
@@ -29,10 +29,10 @@ namespace SymeLor.GeoMarketing.Backend
 
             // Only layer-based modes need a live _layer; manual and TOC text needs no layer.
             // Map-grid mode also needs a live map layer.
-            if ((_dataSourceMode != TableDataSourceMode.Manual &&
-                 _dataSourceMode != TableDataSourceMode.TOC &&
+            if ((_dataSourceMode != TableDataSourceMode.HoldsData &&
+                 _dataSourceMode != TableDataSourceMode.TableOfContents &&
                  (_layer == null || _layer.Disposed))
-                || (_dataSourceMode == TableDataSourceMode.BasedOnMapGrid &&
+                || (_dataSourceMode == TableDataSourceMode.Visibility &&
                     (_mapLayer == null || _mapLayer.Disposed)))
             {
                 DrawErrorSymbol(drawManager, dc, directDraw, drawInteractiveExtras);
@@ -43,7 +43,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 List<int> entryInfoKeys = new List<int>();
                 List<EntryInfo> dummyEntryInfos;
-                if (_dataSourceMode == TableDataSourceMode.TOC)
+                if (_dataSourceMode == TableDataSourceMode.TableOfContents)
                 {
                     dummyEntryInfos = null;
                     // Heading rows are looked up by entry key, so each row finds its text even
@@ -144,8 +144,8 @@ namespace SymeLor.GeoMarketing.Backend
                         float[] afterEmDescents = new float[_cellFormatTypes.Count];
                         // Find the column that holds the row titles:
                         int titleStringColIndex = -1;
-                        if (_dataSourceMode != TableDataSourceMode.Manual &&
-                            _dataSourceMode != TableDataSourceMode.TOC &&
+                        if (_dataSourceMode != TableDataSourceMode.HoldsData &&
+                            _dataSourceMode != TableDataSourceMode.TableOfContents &&
                             _layer != null && !_layer.Disposed)
                             for (int colIdx = 0; colIdx < _layerColumnIDs.Length; colIdx++)
                             {
@@ -205,11 +205,11 @@ namespace SymeLor.GeoMarketing.Backend
                                     drawManager.DrawObject(-1, -1, cfNubmer, dmBuffer);
 
                                 Point textViewablePoint = new Point(0, 0);
-                                if (_dataSourceMode == TableDataSourceMode.Manual)
+                                if (_dataSourceMode == TableDataSourceMode.HoldsData)
                                 {
                                     textLine = _textMatrix[i][j];
                                 }
-                                else if (_dataSourceMode == TableDataSourceMode.TOC)
+                                else if (_dataSourceMode == TableDataSourceMode.TableOfContents)
                                 {
                                     int textMatrixRow = entryInfoKeys.IndexOf(_tocEntryInfos[i].Key);
                                     // A single entry with key -1 takes the first heading row
@@ -225,10 +225,10 @@ namespace SymeLor.GeoMarketing.Backend
                                 {
                                     // This repeats the lookup for each cell, since the map layer
                                     // may still be null here.
-                                    if (_dataSourceMode == TableDataSourceMode.BasedOnMapGrid && _mapLayer == null)
+                                    if (_dataSourceMode == TableDataSourceMode.Visibility && _mapLayer == null)
                                         _mapLayer = GetMapLayer();
 
-                                    if (_layer == null || _layer.Disposed || (_dataSourceMode == TableDataSourceMode.BasedOnMapGrid &&
+                                    if (_layer == null || _layer.Disposed || (_dataSourceMode == TableDataSourceMode.Visibility &&
                                         (_mapLayer == null || _mapLayer.Disposed)))
                                         textLine = string.Empty;
                                     else
@@ -367,7 +367,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
 
                         // and now the lines!:
-                        drawManager.LayerType = Shared.LayerType.MapOverlay;
+                        drawManager.LayerType = Shared.LayerType.Line;
 
                         float[] lineWidths = new float[_lineFormatTypes.Count];
                         bool[] lineIsDont = new bool[_lineFormatTypes.Count];
@@ -384,10 +384,10 @@ namespace SymeLor.GeoMarketing.Backend
                             // Arrow heads are removed, since table lines are plain segments.
                             penDescription.StartArrow.Length = 0;
                             penDescription.StartArrow.Width = 0;
-                            penDescription.StartArrow.Style = ArrowStyle.Empty;
+                            penDescription.StartArrow.Style = ArrowStyle.None;
                             penDescription.EndArrow.Length = 0;
                             penDescription.EndArrow.Width = 0;
-                            penDescription.EndArrow.Style = ArrowStyle.Empty;
+                            penDescription.EndArrow.Style = ArrowStyle.None;
                             drawManager.SetupPen(i, penDescription);
                         }
                         // special line specification for the cell padding

@@ -37,9 +37,9 @@ namespace SymeLor.GeoMarketing.Backend
 
 			igraphics.SaveState ();
 
-			// In MapColumns mode a missing or disposed map layer is fetched again before the
+			// In Visibility mode a missing or disposed map layer is fetched again before the
 			// checks below. If it still cannot be had, nothing is drawn.
-			if (_dataSourceMode == TableDataSourceMode.MapColumns)
+			if (_dataSourceMode == TableDataSourceMode.Visibility)
 			{
 				if (_mapLayer == null || _mapLayer.Disposed)
 				{
@@ -49,11 +49,11 @@ namespace SymeLor.GeoMarketing.Backend
 
 			// Fixed text and automatic legend keys need no data layer. Every other mode needs a
 			// live _layer.
-			if (_dataSourceMode == TableDataSourceMode.UneditableText ||
-			    _dataSourceMode == TableDataSourceMode.AutomaticLayerKey ||
+			if (_dataSourceMode == TableDataSourceMode.HoldsData ||
+			    _dataSourceMode == TableDataSourceMode.TableOfContents ||
 			    (_layer != null && !_layer.Disposed))
 			{
-				if (_dataSourceMode != TableDataSourceMode.MapColumns ||
+				if (_dataSourceMode != TableDataSourceMode.Visibility ||
 				    (_mapLayer != null && !_mapLayer.Disposed))
 				{
 					List<string[]> headings = null;
@@ -61,7 +61,7 @@ namespace SymeLor.GeoMarketing.Backend
 					List<int> tocCategoryKeys = new List<int>();
 					// The legend entry keys are collected in heading order, so a row's key can
 					// later be mapped to its heading row with IndexOf.
-					if (_dataSourceMode == TableDataSourceMode.AutomaticLayerKey)
+					if (_dataSourceMode == TableDataSourceMode.TableOfContents)
 					{
 						List<EntryInfo> dummy = null;
 						headings = GetHeadings(out dummy, true);
@@ -150,8 +150,8 @@ namespace SymeLor.GeoMarketing.Backend
 						// -1 when no such column exists, or in modes without a layer.
 						int 	layerIdColumn = -1;
 
-						if (_dataSourceMode != TableDataSourceMode.UneditableText &&
-						    _dataSourceMode != TableDataSourceMode.AutomaticLayerKey)
+						if (_dataSourceMode != TableDataSourceMode.HoldsData &&
+						    _dataSourceMode != TableDataSourceMode.TableOfContents)
 						{
 							if (_layer != null && !_layer.Disposed)
 							{
@@ -160,7 +160,7 @@ namespace SymeLor.GeoMarketing.Backend
 									IColumn col = _layer.GetColumnByID(_layerColumnIDs[j]);
 									if (col != null)
 									{
-										if (col.Type == shpColumnType.Char &&
+										if (col.Type == ColumnType.String &&
 										    !col.IsOwnerColumn &&
 										    !col.IsAlternativeOwnerColumn)
 										{
@@ -237,11 +237,11 @@ namespace SymeLor.GeoMarketing.Backend
 
 								Point textPosition = new Point (0, 0);
 
-								if (_dataSourceMode == TableDataSourceMode.UneditableText)
+								if (_dataSourceMode == TableDataSourceMode.HoldsData)
 								{
 									currentText = _textMatrix[k][l];
 								}
-								else if (_dataSourceMode == TableDataSourceMode.AutomaticLayerKey)
+								else if (_dataSourceMode == TableDataSourceMode.TableOfContents)
 								{
 									int tocEntryIndex = tocCategoryKeys.IndexOf (_tocEntryInfos[k].Key);
 									// A single legend entry with key -1 always takes the first
@@ -262,13 +262,13 @@ namespace SymeLor.GeoMarketing.Backend
 								}
 								else
 								{
-									if (_dataSourceMode == TableDataSourceMode.MapColumns && _mapLayer == null)
+									if (_dataSourceMode == TableDataSourceMode.Visibility && _mapLayer == null)
 									{
 										// PDF export needs a MapLayer object for extraction of format info
 										_mapLayer = GetMapLayer();
 									}
 									if (_layer == null || _layer.Disposed ||
-									    (_dataSourceMode == TableDataSourceMode.MapColumns &&
+									    (_dataSourceMode == TableDataSourceMode.Visibility &&
 									     (_mapLayer == null || _mapLayer.Disposed)))
 									{
 										currentText = string.Empty;

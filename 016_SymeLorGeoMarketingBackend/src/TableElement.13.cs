@@ -17,9 +17,9 @@ namespace SymeLor.GeoMarketing.Backend
 		  bool isMainElement, bool isTransposed, TOCFormat tocFormat, bool autoWrap)
 		  : base(owner, page, null, LayoutElementType.Table, rect, key, unsortedIndex)
 	   {
-		  // The customer modes cannot be created here and must be reached later through
+		  // The HoldsData and TableOfContents modes cannot be created here and must be reached later through
 		  // ChangeTableSourceMode.
-		  if (mode == TableDataSourceMode.CustomerText || mode == TableDataSourceMode.CustomerImage)
+		  if (mode == TableDataSourceMode.HoldsData || mode == TableDataSourceMode.TableOfContents)
 		  {
 			 //These source modes require arguments which are not yet supported by AddTable.
 			 throw new ArgumentOutOfRangeException();
@@ -37,19 +37,19 @@ namespace SymeLor.GeoMarketing.Backend
 				throw new ArgumentException("Err_FormulaRequired");
 			 }
 		  }
-		  if (mode == TableDataSourceMode.MapLayer)
+		  if (mode == TableDataSourceMode.Visibility)
 		  {
 			 if (mapLayer == null)
 			 {
 				throw new ArgumentException("Err_MapLayerRequired");
 			 }
 		  }
-		  // A layer is required in every mode, including MapLayer mode.
+		  // A layer is required in every mode, including Visibility mode.
 		  if (layer == null)
 		  {
 			 throw new ArgumentException("Err_LayerRequired");
 		  }
-		  if (mode == TableDataSourceMode.ObjectList)
+		  if (mode == TableDataSourceMode.Objects)
 		  {
 			 if (objectKeys == null || objectKeys.Length == 0)
 			 {
@@ -178,17 +178,17 @@ namespace SymeLor.GeoMarketing.Backend
 		  {
 			 if (_layer != null)
 			 {
-				ParseException pe = _layer.TestFormula(formula, FormulaDataType.Double);
+				ParseException pe = _layer.TestFormula(formula, FormulaDataType.Boolean);
 				if (pe != null) throw pe;
 				_formulaString = _layer.NormalizeFormula(formula);
 			 }
 		  }
-		  else if (_dataSourceMode == TableDataSourceMode.MapLayer)
+		  else if (_dataSourceMode == TableDataSourceMode.Visibility)
 		  {
 			 _mapLayerKey = mapLayer.Key;
 			 _mapKey = ((IMapItem)mapLayer).Map.Key;
 		  }
-		  else if (_dataSourceMode == TableDataSourceMode.Select)
+		  else if (_dataSourceMode == TableDataSourceMode.Selection)
 		  {
 			 _updateSelection = true;
 		  }
@@ -277,7 +277,7 @@ namespace SymeLor.GeoMarketing.Backend
 			 float[] widths;
 			 switch (cd.SourceMode)
 			 {
-			    case TableDataSourceMode.Layer:
+			    case TableDataSourceMode.All:
 				   if (cd.Layer == null || cd.ColumnIDs == null || cd.ColumnIDs.Length == 0)
 				   {
 					  throw new ArgumentException();
@@ -288,10 +288,10 @@ namespace SymeLor.GeoMarketing.Backend
 				   DeregisterEvents();
 				   if (_isTransposed)
 				   {
-					  // The customer modes have no _layerColumnIDs, since they are set to null
+					  // The HoldsData and TableOfContents modes have no _layerColumnIDs, since they are set to null
 					  // when switching to text. In those modes the row count stands in for the old
 					  // column count of a transposed table.
-					  if (_dataSourceMode == TableDataSourceMode.CustomerText || _dataSourceMode == TableDataSourceMode.CustomerImage)
+					  if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
 					  {
 						 AdaptLayerColumnNumber(_rowCellFormats.Length, cd.ColumnIDs.Length);
 					  }
@@ -304,7 +304,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   {
 					  AdaptLayerColumnNumber(_columnWidths.Length, widths.Length);
 				   }
-				   _dataSourceMode = TableDataSourceMode.Layer;
+				   _dataSourceMode = TableDataSourceMode.All;
 				   // set updated management information...
 				   if (_layer != cd.Layer)
 				   {
@@ -334,11 +334,11 @@ namespace SymeLor.GeoMarketing.Backend
 				   // The formula is tested against the new layer before anything is adapted. A
 				   // failing formula throws after the events have been deregistered, but before
 				   // any mode or reference is changed.
-				   ParseException pe = cd.Layer.TestFormula(cd.Formula, FormulaDataType.Double);
+				   ParseException pe = cd.Layer.TestFormula(cd.Formula, FormulaDataType.Boolean);
 				   if (pe != null) throw pe;
 				   if (_isTransposed)
 				   {
-					  if (_dataSourceMode == TableDataSourceMode.CustomerText || _dataSourceMode == TableDataSourceMode.CustomerImage)
+					  if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
 					  {
 						 AdaptLayerColumnNumber(_rowCellFormats.Length, cd.ColumnIDs.Length);
 					  }
@@ -371,7 +371,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   ChangeStatisticKeys(cd.StatisticKeys);
 				   RegisterEvents();
 				   break;
-			    case TableDataSourceMode.Select:
+			    case TableDataSourceMode.Selection:
 				   if (cd.Layer == null || cd.ColumnIDs == null || cd.ColumnIDs.Length == 0)
 				   {
 					  throw new ArgumentException();
@@ -380,7 +380,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   DeregisterEvents();
 				   if (_isTransposed)
 				   {
-					  if (_dataSourceMode == TableDataSourceMode.CustomerText || _dataSourceMode == TableDataSourceMode.CustomerImage)
+					  if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
 					  {
 						 AdaptLayerColumnNumber(_rowCellFormats.Length, cd.ColumnIDs.Length);
 					  }
@@ -393,7 +393,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   {
 					  AdaptLayerColumnNumber(_columnWidths.Length, widths.Length);
 				   }
-				   _dataSourceMode = TableDataSourceMode.Select;
+				   _dataSourceMode = TableDataSourceMode.Selection;
 				   _updateSelection = true;
 				   // set updated management information...
 				   if (_layer != cd.Layer)
@@ -414,7 +414,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   ChangeStatisticKeys(cd.StatisticKeys);
 				   RegisterEvents();
 				   break;
-			    case TableDataSourceMode.MapLayer:
+			    case TableDataSourceMode.Visibility:
 				   if (cd.MapLayer == null || cd.ColumnIDs == null || cd.ColumnIDs.Length == 0)
 				   {
 					  throw new ArgumentException();
@@ -423,7 +423,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   DeregisterEvents();
 				   if (_isTransposed)
 				   {
-					  if (_dataSourceMode == TableDataSourceMode.CustomerText || _dataSourceMode == TableDataSourceMode.CustomerImage)
+					  if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
 					  {
 						 AdaptLayerColumnNumber(_rowCellFormats.Length, cd.ColumnIDs.Length);
 					  }
@@ -436,11 +436,11 @@ namespace SymeLor.GeoMarketing.Backend
 				   {
 					  AdaptLayerColumnNumber(_columnWidths.Length, widths.Length);
 				   }
-				   _dataSourceMode = TableDataSourceMode.MapLayer;
+				   _dataSourceMode = TableDataSourceMode.Visibility;
 				   // set updated management information...
 				   if (_layer != cd.MapLayer.Layer)
 				   {
-					  // In MapLayer mode, the data layer is taken from the map layer itself and
+					  // In Visibility mode, the data layer is taken from the map layer itself and
 					  // not from cd.Layer.
 					  UpdateRefsOnLayerChange((Layer)cd.MapLayer.Layer);
 					  _layer = (Layer)cd.MapLayer.Layer;
@@ -458,7 +458,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   ChangeStatisticKeys(cd.StatisticKeys);
 				   RegisterEvents();
 				   break;
-			    case TableDataSourceMode.ObjectList:
+			    case TableDataSourceMode.Objects:
 				   if (cd.Layer == null || cd.ObjectKeys == null || cd.ObjectKeys.Length == 0 || cd.ColumnIDs == null || cd.ColumnIDs.Length == 0)
 				   {
 					  throw new ArgumentException();
@@ -470,30 +470,30 @@ namespace SymeLor.GeoMarketing.Backend
 					  _layer = cd.Layer;
 				   }
 				   // The previous mode is saved because _dataSourceMode is overwritten before the
-				   // columns are adapted, and the customer-mode check must still see the old mode.
+				   // columns are adapted, and the HoldsData/TableOfContents check must still see the old mode.
 				   TableDataSourceMode oldMode = _dataSourceMode;
 				   // The object-key lists [-3] and [-2] do not set up an object list. Instead,
-				   // [-3] switches the table to Layer mode and [-2] switches it to Select mode,
+				   // [-3] switches the table to All mode and [-2] switches it to Selection mode,
 				   // and in both cases the old _objectKeys are kept.
 				   if (cd.ObjectKeys.Length == 1 && cd.ObjectKeys[0] == -3)
 				   {
-					  _dataSourceMode = TableDataSourceMode.Layer;
+					  _dataSourceMode = TableDataSourceMode.All;
 				   }
 				   else if (cd.ObjectKeys.Length == 1 && cd.ObjectKeys[0] == -2)
 				   {
-					  _dataSourceMode = TableDataSourceMode.Select;
+					  _dataSourceMode = TableDataSourceMode.Selection;
 					  _updateSelection = true;
 				   }
 				   else
 				   {
-					  _dataSourceMode = TableDataSourceMode.ObjectList;
+					  _dataSourceMode = TableDataSourceMode.Objects;
 					  _objectKeys = new List<int>(cd.ObjectKeys);
 				   }
 				   widths = CorrectInputColumnWidths(cd);
 				   ChangeStatisticKeys(cd.StatisticKeys);
 				   if (_isTransposed)
 				   {
-					  if (oldMode == TableDataSourceMode.CustomerText || oldMode == TableDataSourceMode.CustomerImage)
+					  if (oldMode == TableDataSourceMode.HoldsData || oldMode == TableDataSourceMode.TableOfContents)
 					  {
 						 AdaptLayerColumnNumber(_rowCellFormats.Length, cd.ColumnIDs.Length);
 					  }
@@ -518,19 +518,19 @@ namespace SymeLor.GeoMarketing.Backend
 				   _tocEntryInfos = new EntryInfo[0];
 				   RegisterEvents();
 				   break;
-			    case TableDataSourceMode.CustomerText:
-				   // Switching to CustomerText when the table is already in that mode does nothing
+			    case TableDataSourceMode.HoldsData:
+				   // Switching to HoldsData when the table is already in that mode does nothing
 				   // at all, and cd.ShowTitles is then ignored.
-				   if (_dataSourceMode != TableDataSourceMode.CustomerText)
+				   if (_dataSourceMode != TableDataSourceMode.HoldsData)
 				   {
 					  DeregisterEvents();
-					  if (_dataSourceMode == TableDataSourceMode.CustomerImage)
+					  if (_dataSourceMode == TableDataSourceMode.TableOfContents)
 					  {
-						 _dataSourceMode = TableDataSourceMode.CustomerText;
+						 _dataSourceMode = TableDataSourceMode.HoldsData;
 					  }
 					  else
 					  {
-						 _dataSourceMode = TableDataSourceMode.CustomerText;
+						 _dataSourceMode = TableDataSourceMode.HoldsData;
 						 // compute an array of strings from the old column content...
 						 int idKeyColumnIndex = -1;
 						 if (_layer != null && !_layer.Disposed)
@@ -538,7 +538,7 @@ namespace SymeLor.GeoMarketing.Backend
 							for (int j = 0; j < _layerColumnIDs.Length; j++)
 							{
 							    IColumn co = _layer.GetColumnByID(_layerColumnIDs[j]);
-							    if (co.Type == ColumnType.FeatureId && !co.IsOwnerColumn && !co.IsAlternativeOwnerColumn)
+							    if (co.Type == ColumnType.String && !co.IsOwnerColumn && !co.IsAlternativeOwnerColumn)
 								 {
 								    idKeyColumnIndex = j;
 								    break;
@@ -675,7 +675,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 	   internal void RemoveRemovedColumns(Transaction ta)
 	   {
-		  if (_dataSourceMode == TableDataSourceMode.CustomerText || _dataSourceMode == TableDataSourceMode.CustomerImage)
+		  if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
 		  {
 			 throw new InvalidOperationException("Err_TableBoundToLayer");
 		  }
@@ -770,7 +770,7 @@ namespace SymeLor.GeoMarketing.Backend
 		  }
 		  // The base layer is exported only once per export, using the key table to skip layers
 		  // already written.
-		  if (exportedKeyTable != null && coverage == LayoutExportCoverage.Completely && _layer != null && !_layer.Disposed)
+		  if (exportedKeyTable != null && coverage == LayoutExportCoverage.Complete && _layer != null && !_layer.Disposed)
 		  {
 			 Layer dportLayer = _layer.BaseLayer;
 			 if (!exportedKeyTable.ContainsKey(dportLayer.Key))

@@ -567,7 +567,7 @@ namespace SymeLor.GeoMarketing.Backend
                     {
                         // Both pen arguments carry UpdateFlags.None, so grid lines around the
                         // selection are left as they are.
-                        FormatSelected(f, CellFormat.UpdateFlags.BrushUpdateFlag,
+                        FormatSelected(f, CellFormat.UpdateFlags.Brush,
                                              FontDescription.UpdateFlags.None,
                                              BrushDescription.UpdateFlags.All,
                                              PenDescription.CreateDefault(),
@@ -579,7 +579,7 @@ namespace SymeLor.GeoMarketing.Backend
                     {
                         // This call opens its own nested transaction and fires the table format
                         // events itself.
-                        SetTableCellFormat(f, CellFormat.UpdateFlags.BrushUpdateFlag,
+                        SetTableCellFormat(f, CellFormat.UpdateFlags.Brush,
                                               FontDescription.UpdateFlags.None,
                                               BrushDescription.UpdateFlags.All);
                     }
@@ -737,7 +737,7 @@ namespace SymeLor.GeoMarketing.Backend
                     CellFormat f = new CellFormat(value, BrushDescription.CreateDefault(), ContentAlignment.MiddleCenter);
                     if (done)
                     {
-                        FormatSelected(f, CellFormat.UpdateFlags.FontUpdateFlag,
+                        FormatSelected(f, CellFormat.UpdateFlags.Font,
                                              FontDescription.UpdateFlags.All,
                                              BrushDescription.UpdateFlags.None,
                                              PenDescription.CreateDefault(),
@@ -747,7 +747,7 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                     else
                     {
-                        SetTableCellFormat(f, CellFormat.UpdateFlags.FontUpdateFlag,
+                        SetTableCellFormat(f, CellFormat.UpdateFlags.Font,
                                               FontDescription.UpdateFlags.All,
                                               BrushDescription.UpdateFlags.None);
                     }
@@ -823,7 +823,7 @@ namespace SymeLor.GeoMarketing.Backend
                     CellFormat f = new CellFormat(FontDescription.CreateDefault(), BrushDescription.CreateDefault(), value);
                     if (done)
                     {
-                        FormatSelected(f, CellFormat.UpdateFlags.AlignmentUpdateFlag,
+                        FormatSelected(f, CellFormat.UpdateFlags.Alignment,
                                              FontDescription.UpdateFlags.None,
                                              BrushDescription.UpdateFlags.None,
                                              PenDescription.CreateDefault(),
@@ -833,7 +833,7 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                     else
                     {
-                        SetTableCellFormat(f, CellFormat.UpdateFlags.AlignmentUpdateFlag,
+                        SetTableCellFormat(f, CellFormat.UpdateFlags.Alignment,
                                               FontDescription.UpdateFlags.None,
                                               BrushDescription.UpdateFlags.None);
                     }

@@ -469,9 +469,9 @@ namespace SymeLor.GeoMarketing.Backend
 				try
 				{
 					_owner.WriteLock(transaction);
-                    // A BuildYourOwnTable cannot be transposed. Turning transposition off is still
+                    // A HoldsData table cannot be transposed. Turning transposition off is still
                     // allowed.
-                    if (_dataSourceMode == TableDataSourceMode.BuildYourOwnTable)
+                    if (_dataSourceMode == TableDataSourceMode.HoldsData)
 					{
 						if (value)
 						{
@@ -531,7 +531,7 @@ namespace SymeLor.GeoMarketing.Backend
 		public override UInt16 GetMinimumVersion(Boolean branchIntoLayers, Boolean branchIntoMapLayers, Boolean forExport)
 		{
 			// 3584 = 0x0e00
-			if (_isTransposed || _autoWrap || _dataSourceMode == TableDataSourceMode.BuildYourOwnTable)
+			if (_isTransposed || _autoWrap || _dataSourceMode == TableDataSourceMode.HoldsData)
 				return 3584;
 			return 3328;
 		}

@@ -84,7 +84,7 @@ namespace SymeLor.GeoMarketing.Backend
                                             long cellKey = i;
 
                                             tables[map].SelectCell_Impl(cellKey, t);
-                                            ExtendRedrawDictionary(redrawRecs, tables[map].Page, tables[map]._rect);
+                                            ExtendRedrawDictionary(redrawRecs, (Page)tables[map].Page, tables[map]._rect);
                                         }
                                     }
                                 }
@@ -92,7 +92,7 @@ namespace SymeLor.GeoMarketing.Backend
                             r++;
                         }
                         if (selectionExists)
-                            ExtendRedrawDictionary(redrawRecs, tables[0].Page, tables[0]._rect);
+                            ExtendRedrawDictionary(redrawRecs, (Page)tables[0].Page, tables[0]._rect);
                     }
                     else
                     {
@@ -120,7 +120,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                         }
                         if (selectionExists)
-                            ExtendRedrawDictionary(redrawRecs, tables[j].Page, tables[j]._rect);
+                            ExtendRedrawDictionary(redrawRecs, (Page)tables[j].Page, tables[j]._rect);
                     }
                 }
 
@@ -242,7 +242,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             // Single-row and single-cell edits are only allowed when the table is fed from an area
             // source. In any other mode the content comes from a layer and would be overwritten.
-            if (_dataSourceMode != TableDataSourceMode.AREA_SIMPLE && _dataSourceMode != TableDataSourceMode.AREA_THEME)
+            if (_dataSourceMode != TableDataSourceMode.HoldsData && _dataSourceMode != TableDataSourceMode.TableOfContents)
                 throw new InvalidOperationException("Err_TableBoundToLayer");
 
             Transaction t = _owner.StartAndGetTransaction("TA_ReplaceCellText");
@@ -346,7 +346,7 @@ namespace SymeLor.GeoMarketing.Backend
             if (_disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
 
-            if (_dataSourceMode != TableDataSourceMode.AREA_SIMPLE && _dataSourceMode != TableDataSourceMode.AREA_THEME)
+            if (_dataSourceMode != TableDataSourceMode.HoldsData && _dataSourceMode != TableDataSourceMode.TableOfContents)
                 throw new InvalidOperationException("Err_TableBoundToLayer");
 
             Transaction t = _owner.StartAndGetTransaction("TA_ReplaceCellText");

@@ -431,7 +431,7 @@ namespace SymeLor.GeoMarketing.Backend
                     float maxPadding1 = (float)_rect.AbsWidth / (2 * (_columnWidths.Length + 1));
                     {
                         // Compute maximum padding for cells.
-                        Section section = Section;
+                        Section section = (Section)Section;
                         // position of first line on page and position of line after last line on page
                         int headerMargin = section.HeaderMargin;
                         int footerMargin = section.FooterMargin;
@@ -1023,7 +1023,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             switch (tableDataSourceMode)
             {
-                case TableDataSourceMode.ObjectListDescriptions:
+                case TableDataSourceMode.HoldsData:
                     // Only return the columns that would be converted to objects in a cartogram object table
                     if (_textMatrix == null || _textMatrix.Count == 0 || _textMatrix[0] == null)
                     {
@@ -1036,7 +1036,7 @@ namespace SymeLor.GeoMarketing.Backend
                         // Only the length matters here. The IDs in the array are all zero.
                         return new int[_textMatrix[0].Length];
                     }
-                case TableDataSourceMode.Collection:
+                case TableDataSourceMode.TableOfContents:
                     // Just a collection of charts will be used. The actual number of charts in a collection is
                     // 2, which is single criteria collection. There can only be up to 2 charts in a collection.
                     return new int[2];
@@ -1075,7 +1075,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 layer.ReadLock(ta);
                                 switch (tableDataSourceMode)
                                 {
-                                    case TableDataSourceMode.AllObjects:
+                                    case TableDataSourceMode.All:
                                         foreach (int objectKey in layer.GetAllObjectKeys())
                                         {
                                             result.Add(objectKey);
@@ -1097,11 +1097,11 @@ namespace SymeLor.GeoMarketing.Backend
                                             }
                                         }
                                         break;
-                                    case TableDataSourceMode.AllObjectsFilteredWithFormula:
+                                    case TableDataSourceMode.Formula:
                                         // An invalid formula is thrown as its ParseException. It
                                         // goes through the catch, so the layer transaction is
                                         // rolled back.
-                                        ParseException err = layer.TestFormula(formula, FormulaDataType.Condition);
+                                        ParseException err = layer.TestFormula(formula, FormulaDataType.Boolean);
                                         if (err != null) // formula is not currently valid
                                         {
                                             throw err; // give back error message
@@ -1124,7 +1124,7 @@ namespace SymeLor.GeoMarketing.Backend
                                             }
                                         }
                                         break;
-                                    case TableDataSourceMode.ObjectListKeys:
+                                    case TableDataSourceMode.Objects:
                                         List<int> transposeColumnIds2 = new List<int>();
                                         List<int> sortIndex2 = new List<int>();
                                         if (objectKeys != null)
@@ -1168,7 +1168,7 @@ namespace SymeLor.GeoMarketing.Backend
                                             result.Add(objectKey);
                                         }
                                         break;
-                                    case TableDataSourceMode.CurrentSelection:
+                                    case TableDataSourceMode.Selection:
                                         UserLayerView view = (UserLayerView)(layer.CurrentUserView);
                                         // Going through sorted indexes gives the selected objects
                                         // in the layer's sort order and not in storage order.
@@ -1194,7 +1194,7 @@ namespace SymeLor.GeoMarketing.Backend
                                             }
                                         }
                                         break;
-                                    case TableDataSourceMode.CurrentMapSelection:
+                                    case TableDataSourceMode.Visibility:
                                         // A missing map layer is an error only in this mode.
                                         if (iMapLayer == null)
                                         {

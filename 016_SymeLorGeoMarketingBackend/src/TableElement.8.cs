@@ -43,8 +43,8 @@ namespace SymeLor.GeoMarketing.Backend
 
                 // Only tables not filled from a layer accept inserted rows; layer-bound tables get
                 // their rows from UpdateDataFromLayer.
-                if (_dataSourceMode != TableDataSourceMode.PreviousStatisticResult &&
-                    _dataSourceMode != TableDataSourceMode.TOC)
+                if (_dataSourceMode != TableDataSourceMode.HoldsData &&
+                    _dataSourceMode != TableDataSourceMode.TableOfContents)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }
@@ -431,8 +431,8 @@ namespace SymeLor.GeoMarketing.Backend
 
             if (ta != null)
             {
-                if (_dataSourceMode == TableDataSourceMode.PreviousStatisticResult || 
-                    _dataSourceMode == TableDataSourceMode.TOC)
+                if (_dataSourceMode == TableDataSourceMode.HoldsData || 
+                    _dataSourceMode == TableDataSourceMode.TableOfContents)
                 {
                     // nothing to do here
                     return;
@@ -449,7 +449,7 @@ namespace SymeLor.GeoMarketing.Backend
                     _layer.ReadLock(ta);
                     switch (_dataSourceMode)
                     {
-                        case TableDataSourceMode.AllObjectsInLayerDataView:
+                        case TableDataSourceMode.All:
                             // All objects of the layer come first, followed by the statistic keys
                             // the table already held, in their old order.
                             List<int> keyList = new List<int>(_layer.GetAllObjectKeys());
@@ -465,7 +465,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             newObjectKeys = keyList.ToArray();
                             break;
-                        case TableDataSourceMode.AllObjectsInLayer:
+                        case TableDataSourceMode.Objects:
                             List<int> anObjects = new List<int>();
                             List<int> anSorted = new List<int>();
                             // Only keys still present in the layer (sorted index > -1) are kept,
@@ -496,8 +496,8 @@ namespace SymeLor.GeoMarketing.Backend
                             int[] newIndices = anSorted.ToArray();
                             Array.Sort<int, int>(newIndices, newObjectKeys);
                             break;
-                        case TableDataSourceMode.LayerDataViewFilteredByFormula:
-                            ParseException exception = _layer.TestFormula(_formulaString, FormulaDataType.Logical);
+                        case TableDataSourceMode.Formula:
+                            ParseException exception = _layer.TestFormula(_formulaString, FormulaDataType.Boolean);
                             List<int> filteredKeys = null;
                             // An invalid formula lets no object through, so only statistic keys
                             // remain.
@@ -522,7 +522,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             newObjectKeys = filteredKeys.ToArray();
                             break;
-                        case TableDataSourceMode.SelectedObjectsInLayerDataView:
+                        case TableDataSourceMode.Selection:
                             List<int> selectedKeys = new List<int>();
                             List<int> selectedIndices = new List<int>();
                             // Without a pending selection update, the previous key set is kept,
@@ -580,7 +580,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             newObjectKeys = selectedKeys.ToArray();
                             break;
-                        case TableDataSourceMode.VisibleObjectsInMap:
+                        case TableDataSourceMode.Visibility:
                             List<int> visibleKeys = new List<int>();
                             MapLayer mapLayer = GetMapLayer();
                             if (mapLayer != null)
@@ -609,7 +609,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             newObjectKeys = visibleKeys.ToArray();
                             break;
-                        case TableDataSourceMode.PreviousStatisticResult:
+                        case TableDataSourceMode.HoldsData:
                             // nothing to do here
                             return;
                         default:
@@ -862,7 +862,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             if (ta != null)
             {
-                if (_dataSourceMode != TableDataSourceMode.TOC)
+                if (_dataSourceMode != TableDataSourceMode.TableOfContents)
                 {
                     // nothing to do here
                     return;

@@ -45,8 +45,8 @@ namespace SymeLor.GeoMarketing.Backend
         {
             // Plain text rows can only be added when the table is filled from typed text or in
             // multilayer mode. Key-based rows use the other overload.
-            if (_dataSourceMode != TableDataSourceMode.TextMatrix &&
-                _dataSourceMode != TableDataSourceMode.Multilayer)
+            if (_dataSourceMode != TableDataSourceMode.HoldsData &&
+                _dataSourceMode != TableDataSourceMode.TableOfContents)
                 throw new InvalidOperationException("Err_TableBoundToLayer");
 
             if (ta != null)
@@ -72,8 +72,8 @@ namespace SymeLor.GeoMarketing.Backend
         {
             // Object keys can only be added when the table is bound to data. For a transposed
             // table, a new row is a layer column id rather than an object key.
-            if (_dataSourceMode == TableDataSourceMode.TextMatrix ||
-               _dataSourceMode == TableDataSourceMode.Multilayer)
+            if (_dataSourceMode == TableDataSourceMode.HoldsData ||
+               _dataSourceMode == TableDataSourceMode.TableOfContents)
                 throw new InvalidOperationException("Err_TableBoundToLayer");
 
             if (ta != null)
@@ -107,8 +107,8 @@ namespace SymeLor.GeoMarketing.Backend
         {
             // Object keys become columns only in a transposed, data-bound table.
             if (!_isTransposed ||
-                  _dataSourceMode == TableDataSourceMode.TextMatrix ||
-               _dataSourceMode == TableDataSourceMode.Multilayer)
+                  _dataSourceMode == TableDataSourceMode.HoldsData ||
+               _dataSourceMode == TableDataSourceMode.TableOfContents)
                 throw new InvalidOperationException("Err_TableBoundToLayer");
 
             if (ta != null)
@@ -146,8 +146,8 @@ namespace SymeLor.GeoMarketing.Backend
         internal void AddColumns_Impl(int startIndex, int number, Transaction ta)
         {
             if (!_isTransposed ||
-                 _dataSourceMode == TableDataSourceMode.TextMatrix ||
-               _dataSourceMode == TableDataSourceMode.Multilayer)
+                 _dataSourceMode == TableDataSourceMode.HoldsData ||
+               _dataSourceMode == TableDataSourceMode.TableOfContents)
                 throw new InvalidOperationException("Err_TableBoundToLayer");
 
             if (number <= 0)
@@ -261,7 +261,7 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 ta.SaveObjectMemento(this);
 
-                if (_dataSourceMode == TableDataSourceMode.TextMatrix)
+                if (_dataSourceMode == TableDataSourceMode.HoldsData)
                     throw new InvalidOperationException();
 
                 long oldKey;
@@ -387,8 +387,8 @@ namespace SymeLor.GeoMarketing.Backend
                                     BrushDescription.UpdateFlags cellBrushFlags,
                                     Transaction ta)
         {
-            // Default flags mean there is nothing to change, so nothing is validated or recorded.
-            if (cellUpdateFlags == CellFormat.UpdateFlags.Default)
+            // None means there is nothing to change, so nothing is validated or recorded.
+            if (cellUpdateFlags == CellFormat.UpdateFlags.None)
                 return;
 
             if (ta != null)
@@ -591,7 +591,7 @@ namespace SymeLor.GeoMarketing.Backend
                                   BrushDescription.UpdateFlags brushFlags,
                                   Transaction ta)
         {
-            if (cellUpdateFlags == CellFormat.UpdateFlags.Default)
+            if (cellUpdateFlags == CellFormat.UpdateFlags.None)
                 return;
 
             if (ta != null)
@@ -678,8 +678,8 @@ namespace SymeLor.GeoMarketing.Backend
         internal void SetLocalVerticalLineFormat_Impl(int columnNumber, PenDescription newPen,
                                                 PenDescription.UpdateFlags updateFlags, Transaction ta)
         {
-            // Default does nothing. All replaces the pen outright through the other overload.
-            if (updateFlags == PenDescription.UpdateFlags.Default)
+            // None does nothing. All replaces the pen outright through the other overload.
+            if (updateFlags == PenDescription.UpdateFlags.None)
                 return;
 
             if (updateFlags == PenDescription.UpdateFlags.All)
@@ -697,7 +697,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 // Partial flags are merged into the column's current pen, or into the table pen
                 // when the column has none.
-                PenDescription oldPen = null;
+                PenDescription oldPen;
                 //Test if some pen is already defined and update the flags
                 if (_verticalLineFormats[columnNumber] > -1)
                     oldPen = GetLineFormat_Impl(_verticalLineFormats[columnNumber]);
@@ -752,7 +752,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (ta != null)
             {
-                if (cellUpdateFlags == CellFormat.UpdateFlags.Default)
+                if (cellUpdateFlags == CellFormat.UpdateFlags.None)
                     return;
 
                 if (columnNumber < 0 || columnNumber >= _columnWidths.Length)
@@ -834,7 +834,7 @@ namespace SymeLor.GeoMarketing.Backend
         internal void SetLocalHorizontalLineFormat_Impl(int rowNumber, PenDescription newPen,
                     PenDescription.UpdateFlags updateFlags, Transaction ta)
         {
-            if (updateFlags == PenDescription.UpdateFlags.Default)
+            if (updateFlags == PenDescription.UpdateFlags.None)
                 return;
 
             // All flags delegate to a full replacement. Partial flags merge into the current row
@@ -852,7 +852,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 ta.SaveObjectMemento(this);
 
-                PenDescription oldPen = null;
+                PenDescription oldPen;
                 if (_horizontalLineFormats[rowNumber] > -1)
                     oldPen = GetLineFormat_Impl(_horizontalLineFormats[rowNumber]);
                 else

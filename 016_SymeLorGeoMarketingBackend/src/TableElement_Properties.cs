@@ -363,7 +363,7 @@ namespace SymeLor.GeoMarketing.Backend
                     FormatSelected
                         (
                             tableFormat,
-                            CellFormat.UpdateFlags.BackgroundColor,
+                            CellFormat.UpdateFlags.Brush,
                             0,
                             flags,
                             PenDescription.CreateDefault(),
@@ -375,7 +375,7 @@ namespace SymeLor.GeoMarketing.Backend
                 else
                 {
                     // With nothing selected, the background applies to all cells of the table.
-                    SetTableCellFormat(tableFormat, CellFormat.UpdateFlags.BackgroundColor, 0, flags);
+                    SetTableCellFormat(tableFormat, CellFormat.UpdateFlags.Brush, 0, flags);
                 }
             }
             catch
@@ -860,8 +860,8 @@ namespace SymeLor.GeoMarketing.Backend
             // rows, so the same indices are handed to RemoveRows. That call opens its own
             // transaction.
             if (_isTransposed &&
-                _dataSourceMode != TableDataSourceMode.DynamicByLayer &&
-                _dataSourceMode != TableDataSourceMode.LayerAndSelection)
+                _dataSourceMode != TableDataSourceMode.All &&
+                _dataSourceMode != TableDataSourceMode.Selection)
             {
                 RemoveRows(columnIndices);
                 return;
@@ -978,12 +978,12 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 _owner.WriteLock(t);
 
-                // Rows can be removed from a non-transposed table only in the DynamicByLayer and
-                // LayerAndSelection modes. A transposed table reaches this point through
+                // Rows can be removed from a non-transposed table only in the All and
+                // Selection modes. A transposed table reaches this point through
                 // RemoveColumns.
                 if (_isTransposed == false &&
-                    _dataSourceMode != TableDataSourceMode.DynamicByLayer &&
-                    _dataSourceMode != TableDataSourceMode.LayerAndSelection)
+                    _dataSourceMode != TableDataSourceMode.All &&
+                    _dataSourceMode != TableDataSourceMode.Selection)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }
@@ -1139,8 +1139,8 @@ namespace SymeLor.GeoMarketing.Backend
                 _owner.WriteLock(t);
 
                 // Rows can be inserted only in the two layer-driven modes.
-                if (_dataSourceMode != TableDataSourceMode.DynamicByLayer &&
-                    _dataSourceMode != TableDataSourceMode.LayerAndSelection)
+                if (_dataSourceMode != TableDataSourceMode.All &&
+                    _dataSourceMode != TableDataSourceMode.Selection)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }
@@ -1259,8 +1259,8 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 _owner.WriteLock(t);
 
-                if (_dataSourceMode != TableDataSourceMode.DynamicByLayer &&
-                    _dataSourceMode != TableDataSourceMode.LayerAndSelection)
+                if (_dataSourceMode != TableDataSourceMode.All &&
+                    _dataSourceMode != TableDataSourceMode.Selection)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }

@@ -202,6 +202,64 @@ namespace FarPoint.Win.Spread
         internal RootWorkbook(FpSpread owner) : base(owner) { }
     }
 
+    /// <summary>The grid cell of a sheet cell: it is edited in a GeneralEditor.</summary>
+    internal class SpreadTextCell : DataGridViewCell
+    {
+        public override Type EditType => typeof(SpreadEditingControl);
+        public override Type ValueType => typeof(object);
+        public override Type FormattedValueType => typeof(string);
+    }
+
+    /// <summary>The GeneralEditor as the grid's editing control.</summary>
+    internal class SpreadEditingControl : GeneralEditor, IDataGridViewEditingControl
+    {
+        public SpreadEditingControl()
+        {
+            BorderStyle = BorderStyle.None;
+        }
+
+        public DataGridView EditingControlDataGridView { get; set; }
+        public object EditingControlFormattedValue { get { return Text; } set { Text = Convert.ToString(value, CultureInfo.CurrentCulture); } }
+        public int EditingControlRowIndex { get; set; }
+        public bool EditingControlValueChanged { get; set; }
+        public Cursor EditingPanelCursor => Cursors.IBeam;
+        public bool RepositionEditingControlOnValueChange => false;
+
+        public void ApplyCellStyleToEditingControl(DataGridViewCellStyle style)
+        {
+            Font = style.Font;
+            ForeColor = style.ForeColor;
+            BackColor = style.BackColor;
+        }
+
+        public bool EditingControlWantsInputKey(Keys keyData, bool dataGridViewWantsInputKey)
+        {
+            switch (keyData & Keys.KeyCode)
+            {
+                case Keys.Left: case Keys.Right: case Keys.Home: case Keys.End: case Keys.Delete:
+                    return true;
+                case Keys.Enter:
+                    return Multiline && (keyData & Keys.Shift) != 0;
+                default:
+                    return !dataGridViewWantsInputKey;
+            }
+        }
+
+        public object GetEditingControlFormattedValue(DataGridViewDataErrorContexts context) => Text;
+
+        public void PrepareEditingControlForEdit(bool selectAll)
+        {
+            if (selectAll) SelectAll(); else SelectionStart = TextLength;
+        }
+
+        protected override void OnTextChanged(EventArgs e)
+        {
+            base.OnTextChanged(e);
+            EditingControlValueChanged = true;
+            EditingControlDataGridView?.NotifyCurrentCellDirty(true);
+        }
+    }
+
     /// <summary>The spreadsheet control.</summary>
     public class FpSpread : DataGridView
     {
@@ -211,7 +269,6 @@ namespace FarPoint.Win.Spread
         private readonly ToolTip _Tip = new ToolTip();
         private int _Syncing, _LastLeft, _LastTop;
         private string _LastTip;
-        private Cursor _DataCursor;
 
         public FpSpread()
         {
@@ -271,7 +328,6 @@ namespace FarPoint.Win.Spread
         public bool AutoClipboard { get; set; } = true;
         public bool AllowDragDrop { get; set; }
         public bool AllowDragFill { get; set; }
-        public bool AllowColumnMove { get { return AllowUserToOrderColumns; } set { AllowUserToOrderColumns = value; } }
         public ButtonDrawModes ButtonDrawMode { get; set; }
         public bool CellNoteIndicatorVisible { get; set; }
         public SplitBoxPolicy ColumnSplitBoxPolicy { get; set; }
@@ -343,7 +399,6 @@ namespace FarPoint.Win.Spread
 
         public void SetCursor(CursorType type, Cursor cursor)
         {
-            if (type == CursorType.Normal || type == CursorType.DataArea) _DataCursor = cursor;
             Cursor = cursor;
         }
 
@@ -432,9 +487,7 @@ namespace FarPoint.Win.Spread
             {
                 for (int c = r == startRow ? Math.Max(0, startColumn) : 0; c <= Math.Min(endColumn, s.ColumnCount - 1); c++)
                 {
-                    bool found = Matches(s.DataArea.TextAt(r, c), searchString, matchWord, regex, comparison)
-                        || (searchNotes && Matches(s.DataArea.Get(r, c, false)?.Note as string ?? "", searchString, matchWord, regex, comparison));
-                    if (found)
+                    if (Matches(s.DataArea.TextAt(r, c), searchString, matchWord, regex, comparison))
                     {
                         rowFound = r; columnFound = c;
                         return SearchFoundFlags.RowCellFound;
@@ -534,7 +587,7 @@ namespace FarPoint.Win.Spread
                         var cell = new Rectangle((int)x, (int)y, (int)s.ColumnList[c].Size, (int)h);
                         var a = s.ColumnHeader.AppearanceAt(hr, c, s.ColumnHeader.DefaultStyle);
                         BaseCellType.DrawText(g, cell, a, s.ColumnHeader.Caption(hr, c));
-                        if (s.PrintInfo.ShowGrid) g.DrawRectangle(Pens.Gray, cell);
+                        g.DrawRectangle(Pens.Gray, cell);
                         x += s.ColumnList[c].Size;
                     }
                     y += h;
@@ -557,7 +610,7 @@ namespace FarPoint.Win.Spread
                     a.BackColor = Color.White;
                     var renderer = s.DataArea.RendererAt(r, c) ?? new GeneralCellType();
                     renderer.PaintCell(g, cell, a, s.DataArea.ValueAt(r, c), false, false, 1f);
-                    if (s.PrintInfo.ShowGrid) g.DrawRectangle(Pens.LightGray, cell);
+                    g.DrawRectangle(Pens.LightGray, cell);
                     x += s.ColumnList[c].Size;
                 }
                 y += h;
@@ -581,6 +634,10 @@ namespace FarPoint.Win.Spread
                 if (info.PaperSize != null) doc.DefaultPageSettings.PaperSize = info.PaperSize;
                 if (info.PaperSource != null) doc.DefaultPageSettings.PaperSource = info.PaperSource;
                 if (info.Orientation != PrintOrientation.Auto) doc.DefaultPageSettings.Landscape = info.Orientation == PrintOrientation.Landscape;
+                if (info.JobName != null) doc.DocumentName = info.JobName;
+                doc.DefaultPageSettings.Color = info.ShowColor;
+                if (info.Margin != null && (info.Margin.Left | info.Margin.Top | info.Margin.Right | info.Margin.Bottom) != 0)
+                    doc.DefaultPageSettings.Margins = new Margins(info.Margin.Left, info.Margin.Right, info.Margin.Top, info.Margin.Bottom);
                 int page = 1;
                 doc.PrintPage += (s, e) =>
                 {
@@ -642,11 +699,9 @@ namespace FarPoint.Win.Spread
                 if (IsCurrentCellInEditMode) CancelEdit();
                 int columns = s?.ColumnCount ?? 0, rows = s?.RowCount ?? 0;
                 if (rows == 0) RowCount = 0;
-                if (ColumnCount != columns)
-                {
-                    if (columns == 0) { RowCount = 0; Columns.Clear(); }
-                    else ColumnCount = columns;
-                }
+                if (columns == 0 && ColumnCount > 0) { RowCount = 0; Columns.Clear(); }
+                while (ColumnCount > columns) Columns.RemoveAt(ColumnCount - 1);
+                while (ColumnCount < columns) Columns.Add(new DataGridViewColumn(new SpreadTextCell()));
                 if (s == null) return;
                 float zoom = s.ZoomFactor;
                 RowTemplate.Height = Math.Max(2, (int)((s.DataArea.RowTemplate?.Size ?? s.DataArea.DefaultRowHeight) * zoom));
@@ -734,6 +789,8 @@ namespace FarPoint.Win.Spread
             if (r >= 0 && c >= 0)
             {
                 if (r >= s.RowCount || c >= s.ColumnCount) return;
+                // A cell under a span shows its part of the spanning cell.
+                var span = SpanBounds(s.DataArea, r, c, e.CellBounds, out c);
                 var a = s.DataArea.AppearanceAt(r, c, s.DefaultStyle);
                 if (s.AlternatingRows || s.ActiveSkin != null)
                 {
@@ -746,9 +803,9 @@ namespace FarPoint.Win.Spread
                 bool locked = s.DataArea.LockedAt(r, c, s.DefaultStyle.Locked);
                 var renderer = s.DataArea.RendererAt(r, c) ?? new GeneralCellType();
                 e.Graphics.SetClip(e.CellBounds);
-                renderer.PaintCell(e.Graphics, e.CellBounds, a, s.DataArea.ValueAt(r, c), selected, locked, s.ZoomFactor);
+                renderer.PaintCell(e.Graphics, span, a, s.DataArea.ValueAt(r, c), selected, locked, s.ZoomFactor);
+                PaintGridLines(e.Graphics, span, s.HorizontalGridLine, s.VerticalGridLine);
                 e.Graphics.ResetClip();
-                PaintGridLines(e.Graphics, e.CellBounds, s.HorizontalGridLine, s.VerticalGridLine);
                 e.Handled = true;
             }
             else if (r < 0 && c >= 0 && c < s.ColumnCount)
@@ -787,16 +844,12 @@ namespace FarPoint.Win.Spread
         private void PaintColumnHeader(Graphics g, Rectangle bounds, SheetView s, int column)
         {
             var header = s.ColumnHeader;
-            int y = bounds.Y;
+            int y = bounds.Y, shownColumn = column;
+            g.SetClip(bounds);
             for (int hr = 0; hr < header.RowCount; hr++)
             {
                 int h = (int)(header.RowList[hr].Size * s.ZoomFactor);
-                var data = header.Get(hr, column, false);
-                int span = data?.ColumnSpan ?? 1;
-                int width = bounds.Width;
-                for (int k = 1; k < span && column + k < s.ColumnCount; k++) if (s.ColumnList[column + k].Visible) width += (int)(s.ColumnList[column + k].Size * s.ZoomFactor);
-                if (IsCoveredBySpan(header, hr, column)) { y += h; continue; }
-                var cell = new Rectangle(bounds.X, y, width, h);
+                var cell = SpanBounds(header, hr, shownColumn, new Rectangle(bounds.X, y, bounds.Width, h), out column);
                 var a = header.AppearanceAt(hr, column, header.DefaultStyle);
                 a.Font = ZoomedFont(a.Font, s.ZoomFactor);
                 if (a.HorizontalAlignment == CellHorizontalAlignment.General) a.HorizontalAlignment = CellHorizontalAlignment.Center;
@@ -813,16 +866,24 @@ namespace FarPoint.Win.Spread
                 PaintGridLines(g, cell, header.HorizontalGridLine, header.VerticalGridLine);
                 y += h;
             }
+            g.ResetClip();
         }
 
-        private static bool IsCoveredBySpan(CellGrid grid, int row, int column)
+        /// <summary>The bounds of the (spanning) cell that covers a grid cell, and its column.</summary>
+        private Rectangle SpanBounds(CellGrid grid, int row, int column, Rectangle cellBounds, out int origin)
         {
-            for (int c = 0; c < column; c++)
+            origin = column;
+            for (int k = column - 1; k >= 0; k--)
             {
-                var d = grid.Get(row, c, false);
-                if (d != null && d.ColumnSpan > 1 && c + d.ColumnSpan > column) return true;
+                var d = grid.Get(row, k, false);
+                if (d != null && d.ColumnSpan > 1 && k + d.ColumnSpan > column) { origin = k; break; }
             }
-            return false;
+            int span = grid.Get(row, origin, false)?.ColumnSpan ?? 1;
+            if (span <= 1) return cellBounds;
+            int x = cellBounds.X, width = 0;
+            for (int k = origin; k < column; k++) if (Columns[k].Visible) x -= Columns[k].Width;
+            for (int k = origin; k < origin + span && k < ColumnCount; k++) if (Columns[k].Visible) width += Columns[k].Width;
+            return new Rectangle(x, cellBounds.Y, width, cellBounds.Height);
         }
 
         private static void PaintGridLines(Graphics g, Rectangle r, GridLine horizontal, GridLine vertical)
@@ -858,9 +919,7 @@ namespace FarPoint.Win.Spread
             {
                 e.Cancel = true;
                 ShowDropEditor(e.RowIndex, e.ColumnIndex, type);
-                return;
             }
-            EditModeOn?.Invoke(this, EventArgs.Empty);
         }
 
         private Control _EditingControlWired;
@@ -871,7 +930,7 @@ namespace FarPoint.Win.Spread
             var type = s.DataArea.CellTypeAt(r, c) ?? new GeneralCellType();
             if (e.Control is TextBox box)
             {
-                box.Text = EditModeReplace && _ReplaceStart ? box.Text : type.EditorText(s.DataArea.ValueAt(r, c));
+                box.Text = type.EditorText(s.DataArea.ValueAt(r, c));
                 if (type is TextCellType t) { box.MaxLength = t.MaxLength > 0 ? t.MaxLength : 32767; box.Multiline = t.Multiline; }
                 if (_EditingControlWired != box)
                 {
@@ -880,8 +939,8 @@ namespace FarPoint.Win.Spread
                     box.TextChanged += Handle_EditorTextChanged;
                 }
             }
+            EditModeOn?.Invoke(this, EventArgs.Empty);
         }
-        private bool _ReplaceStart;
 
         public new Control EditingControl => _DropEditor ?? base.EditingControl;
 
@@ -1053,13 +1112,6 @@ namespace FarPoint.Win.Spread
                 return true;
             }
             return base.ProcessCmdKey(ref msg, keyData);
-        }
-
-        protected override void OnKeyPress(KeyPressEventArgs e)
-        {
-            _ReplaceStart = true;
-            base.OnKeyPress(e);
-            _ReplaceStart = false;
         }
 
         protected override void OnMouseWheel(MouseEventArgs e)

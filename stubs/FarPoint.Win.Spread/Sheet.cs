@@ -121,11 +121,6 @@ namespace FarPoint.Win.Spread
         public System.Drawing.Printing.PaperSource PaperSource { get; set; }
         public string Printer { get; set; }
         public bool ShowBorder { get; set; } = true;
-        public bool ShowGrid { get; set; } = true;
-        public bool ShowColumnHeader { get; set; } = true;
-        public bool ShowRowHeader { get; set; } = true;
-        public string Header { get; set; }
-        public string Footer { get; set; }
         public bool ShowColor { get; set; } = true;
         public string JobName { get; set; }
         public bool BestFitRows { get; set; }
@@ -188,7 +183,7 @@ namespace FarPoint.Win.Spread
     /// <summary>What one cell holds.</summary>
     internal class CellData
     {
-        public object Value, Note, Tag;
+        public object Value;
         public BaseCellType CellType;
         public IRenderer Renderer;
         public bool? Locked;
@@ -196,7 +191,7 @@ namespace FarPoint.Win.Spread
         public Font Font;
         public CellHorizontalAlignment? HorizontalAlignment;
         public CellVerticalAlignment? VerticalAlignment;
-        public int ColumnSpan = 1, RowSpan = 1;
+        public int ColumnSpan = 1;
         public object Border;
         public NumberFormatInfo ParseFormatInfo;
         public string ParseFormatString;
@@ -456,10 +451,7 @@ namespace FarPoint.Win.Spread
         public CellHorizontalAlignment HorizontalAlignment { get { return First?.HorizontalAlignment ?? CellHorizontalAlignment.General; } set { Set(d => d.HorizontalAlignment = value); } }
         public CellVerticalAlignment VerticalAlignment { get { return First?.VerticalAlignment ?? CellVerticalAlignment.General; } set { Set(d => d.VerticalAlignment = value); } }
         public object Border { get { return First?.Border; } set { Set(d => d.Border = value); } }
-        public string Note { get { return First?.Note as string; } set { Set(d => d.Note = value); } }
-        public object Tag { get { return First?.Tag; } set { Set(d => d.Tag = value); } }
         public int ColumnSpan { get { return First?.ColumnSpan ?? 1; } set { Set(d => d.ColumnSpan = Math.Max(1, value), true); } }
-        public int RowSpan { get { return First?.RowSpan ?? 1; } set { Set(d => d.RowSpan = Math.Max(1, value), true); } }
         /// <summary>The number format the cell's text is read with.</summary>
         public object ParseFormatInfo
         {
@@ -515,7 +507,6 @@ namespace FarPoint.Win.Spread
         public bool Resizable { get { return First.Resizable; } set { Set(d => d.Resizable = value, false); } }
         public bool Locked { get { return First.Locked ?? false; } set { Set(d => d.Locked = value, false); } }
         public string Label { get { return First.Label; } set { Set(d => d.Label = value); } }
-        public object Tag { get { return First.Tag; } set { Set(d => d.Tag = value, false); } }
         public BaseCellType CellType { get { return First.CellType; } set { Set(d => d.CellType = value, false); } }
         public IRenderer Renderer { get { return First.Renderer; } set { Set(d => d.Renderer = value, false); } }
         public Color BackColor { get { return First.BackColor; } set { Set(d => d.BackColor = value, false); } }
@@ -694,8 +685,6 @@ namespace FarPoint.Win.Spread
             ColumnCount = 0;
         }
 
-        public SheetView(string name) : this() { _SheetName = name; }
-
         public event SheetViewPropertyChangeEventHandler PropertyChanged;
         /// <summary>Raised after the program or the user wrote a value in a cell.</summary>
         public event SheetViewEventHandler CellChanged;
@@ -863,7 +852,6 @@ namespace FarPoint.Win.Spread
         public void AddSpanCell(int row, int column, int rowCount, int columnCount)
         {
             var d = DataArea.Get(row, column, true);
-            d.RowSpan = Math.Max(1, rowCount);
             d.ColumnSpan = Math.Max(1, columnCount);
             Touch(false);
         }

@@ -206,7 +206,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             {
                 // Text columns are never offered for import; SourceColumnIndex keeps the position
                 // in the full column list, so indices skip over text columns.
-                if (_SourceLayer.Columns[i].Type != LayerColumnType.Text)
+                if (_SourceLayer.Columns[i].Type != LayerColumnType.String)
                 {
                     ImportColumnMatching m = new ImportColumnMatching();
 

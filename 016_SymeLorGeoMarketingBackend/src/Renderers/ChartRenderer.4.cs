@@ -71,7 +71,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			PointF anchor = new PointF();
 			switch (cd.FaceDirection)
 			{
-				case ChartFaceDirection.South:
+				case ChartFaceDirection.Down:
 					anchor.X = chartRectangle.Left + 0.5f*step; // erster Wert in der Mitte des ersten Balkens
 					anchor.Y = chartRectangle.Bottom - 0.1f*chartRectangle.AbsHeight; // Rand des Diagramms
 					// South and North spread labels along the width, East and West along the
@@ -79,17 +79,17 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					// on the anchor.
 					fraction = chartRectangle.AbsWidth/valueCount;
 					break;
-				case ChartFaceDirection.North:
+				case ChartFaceDirection.Up:
 					anchor.X = chartRectangle.Left - 0.5f*step; // erster Wert in der Mitte des ersten Balkens
 					anchor.Y = chartRectangle.Top + 0.1f*chartRectangle.AbsHeight; // Rand des Diagramms
 					fraction = chartRectangle.AbsWidth/valueCount;
 					break;
-				case ChartFaceDirection.East:
+				case ChartFaceDirection.Right:
 					anchor.X = chartRectangle.Right + 0.1f*chartRectangle.AbsWidth; // Rand des Diagramms
 					anchor.Y = chartRectangle.Top; // erster Wert am oberen Rand des ersten Balkens
 					fraction = chartRectangle.AbsHeight/valueCount;
 					break;
-				case ChartFaceDirection.West:
+				case ChartFaceDirection.Left:
 					anchor.X = chartRectangle.Left - 0.1f*chartRectangle.AbsWidth; // Rand des Diagramms
 					anchor.Y = chartRectangle.Top; // erster Wert am oberen Rand des ersten Balkens
 					fraction = chartRectangle.AbsHeight/valueCount;
@@ -128,12 +128,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				PointF caption = anchor;
 				switch (cd.FaceDirection)
 				{
-					case ChartFaceDirection.South:
-					case ChartFaceDirection.North:
+					case ChartFaceDirection.Down:
+					case ChartFaceDirection.Up:
 						caption.X += (value+0.5f)*fraction;
 						break;
-					case ChartFaceDirection.West:
-					case ChartFaceDirection.East:
+					case ChartFaceDirection.Left:
+					case ChartFaceDirection.Right:
 						// Y is subtracted, so side labels run against the layout Y direction from
 						// the top edge.
 						caption.Y -= (value+0.5f)*fraction;
@@ -143,7 +143,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				Point pt = new Point((int)Math.Round(caption.X), (int)Math.Round(caption.Y));
 				switch (cd.FaceDirection)
 				{
-					case ChartFaceDirection.South:
+					case ChartFaceDirection.Down:
 					{
 						// Text is measured at the origin and rotated by 315 degrees, then moved so
 						// that its top-right corner (for South) sits on the slot point. Rounding
@@ -164,7 +164,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						break;
 					}
 
-					case ChartFaceDirection.North:
+					case ChartFaceDirection.Up:
 					{
 						RectF textbounds = LowLevelBackend.DrawManager.GetLayoutTextBoundingRect(
 							new PointF(0, 0), 315, textDisplayed, ContentAlignment.MiddleCenter, cd.LabelFont);
@@ -184,7 +184,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						break;
 					}
 
-					case ChartFaceDirection.West:
+					case ChartFaceDirection.Left:
 					{
 						// Side labels are measured straight at the slot point. West is
 						// left-aligned and East right-aligned.
@@ -194,7 +194,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						break;
 					}
 
-					case ChartFaceDirection.East:
+					case ChartFaceDirection.Right:
 					{
 						RectF textbounds = LowLevelBackend.DrawManager.GetLayoutTextBoundingRect(pt, 0,
 							textDisplayed, ContentAlignment.MiddleRight, cd.LabelFont);

@@ -136,8 +136,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 case ChartType.TwinPole3D:
                 case ChartType.TwinPole_Balks3D:
                     {
-                        if (cd.FaceDirection == ChartFaceDirection.West ||
-                            cd.FaceDirection == ChartFaceDirection.East)
+                        if (cd.FaceDirection == ChartFaceDirection.Left ||
+                            cd.FaceDirection == ChartFaceDirection.Right)
                         {
                             chartSize.Height *= 0.5f;
                         }
@@ -227,13 +227,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     {
                         switch (cd.FaceDirection)
                         {
-                            case ChartFaceDirection.West:
-                            case ChartFaceDirection.East:
+                            case ChartFaceDirection.Left:
+                            case ChartFaceDirection.Right:
                                 r.Left -= 0.1f * size;
                                 r.Right += 0.1f * size;
                                 break;
-                            case ChartFaceDirection.South:
-                            case ChartFaceDirection.North:
+                            case ChartFaceDirection.Down:
+                            case ChartFaceDirection.Up:
                                 r.Bottom -= 0.1f * size;
                                 r.Top += 0.1f * size;
                                 break;
@@ -244,13 +244,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     {
                         switch (cd.FaceDirection)
                         {
-                            case ChartFaceDirection.West:
-                            case ChartFaceDirection.East:
+                            case ChartFaceDirection.Left:
+                            case ChartFaceDirection.Right:
                                 r.Left -= 0.5f * additional;
                                 r.Right += 0.5f * additional;
                                 break;
-                            case ChartFaceDirection.South:
-                            case ChartFaceDirection.North:
+                            case ChartFaceDirection.Down:
+                            case ChartFaceDirection.Up:
                                 r.Bottom -= 0.5f * additional;
                                 r.Top += 0.5f * additional;
                                 break;
@@ -262,22 +262,22 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     {
                         switch (cd.FaceDirection)
                         {
-                            case ChartFaceDirection.West:
+                            case ChartFaceDirection.Left:
                                 r.Left -= 0.15f * size;
                                 r.Right += 0.15f * size;
                                 r.Bottom -= 0.05f * size;
                                 break;
-                            case ChartFaceDirection.East:
+                            case ChartFaceDirection.Right:
                                 r.Left -= 0.15f * size;
                                 r.Right += 0.15f * size;
                                 r.Top += 0.05f * size;
                                 break;
-                            case ChartFaceDirection.North:
+                            case ChartFaceDirection.Up:
                                 r.Bottom -= 0.15f * size;
                                 r.Top += 0.15f * size;
                                 r.Left -= 0.05f * size;
                                 break;
-                            case ChartFaceDirection.South:
+                            case ChartFaceDirection.Down:
                                 r.Bottom -= 0.15f * size;
                                 r.Top += 0.15f * size;
                                 r.Right += 0.05f * size;
@@ -289,22 +289,22 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     {
                         switch (cd.FaceDirection)
                         {
-                            case ChartFaceDirection.West:
+                            case ChartFaceDirection.Left:
                                 r.Left -= 0.75f * additional;
                                 r.Right += 0.75f * additional;
                                 r.Bottom -= 0.25f*additional;
                                 break;
-                            case ChartFaceDirection.East:
+                            case ChartFaceDirection.Right:
                                 r.Left -= 0.75f * additional;
                                 r.Right += 0.75f * additional;
                                 r.Top += 0.25f*additional;
                                 break;
-                            case ChartFaceDirection.North:
+                            case ChartFaceDirection.Up:
                                 r.Bottom -= 0.75f * additional;
                                 r.Top += 0.75f * additional;
                                 r.Left -= 0.25f*additional;
                                 break;
-                            case ChartFaceDirection.South:
+                            case ChartFaceDirection.Down:
                             {
                                 r.Bottom -= 0.75f * additional;
                                 r.Top += 0.75f * additional;

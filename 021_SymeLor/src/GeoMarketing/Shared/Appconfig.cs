@@ -126,6 +126,7 @@ namespace SymeLor.GeoMarketing.Shared
 		private static string _AccessCheckStrategy = "Fast";
 		private static int _LockedProjectTimeout = 5;
 		private static bool _ShowNotifications = false;
+		private static string _NotificationFeedUrl = "";
 
 		//*** public properties
 
@@ -271,6 +272,11 @@ namespace SymeLor.GeoMarketing.Shared
 			get {return _ShowNotifications;}
 		}
 
+		public static string NotificationFeedUrl
+		{
+			get {return _NotificationFeedUrl;}
+		}
+
 		//*** load property values from configuration file
 
 		public static bool Load(string FileName)
@@ -397,6 +403,9 @@ namespace SymeLor.GeoMarketing.Shared
 										break;
 									case "ShowNotifications" :
 										_ShowNotifications = String.Equals(reader.GetAttribute("value"), "true", StringComparison.OrdinalIgnoreCase);
+										break;
+									case "NotificationFeedUrl" :
+										_NotificationFeedUrl = reader.GetAttribute("value");
 										break;
 									default :
 										break;
