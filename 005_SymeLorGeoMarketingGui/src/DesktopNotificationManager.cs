@@ -85,7 +85,7 @@ namespace SymeLor.GeoMarketing.Gui
             catch (Exception ex)
             {
                 // News are optional: a feed that cannot be read leaves the list empty.
-                AppLog.WriteLine("Notification feed not read: " + ex.Message);
+                AppLog.WriteLine("Notification feed not read: {0}", ex.Message);
             }
         }
 
