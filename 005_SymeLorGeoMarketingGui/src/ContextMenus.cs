@@ -895,15 +895,15 @@ namespace SymeLor.GeoMarketing.Gui
 
         private void Handle_CtxLayout_BeforePopup(object sender, BeforeToolDropdownEventArgs e)
         {
-            bool hasTextbox = _LayoutElementAtClickPoint != null && _LayoutElementAtClickPoint.Type == RgLayoutElementType.TextBox;
+            bool hasTextbox = _LayoutElementAtClickPoint != null && _LayoutElementAtClickPoint.Type == RgLayoutElementType.Text;
             // Drives the check mark of the auto-wrap entry. It is only true when the clicked
             // element is a text box with wrapping on.
-            bool isTextbox = _LayoutElementAtClickPoint != null && _LayoutElementAtClickPoint.Type == RgLayoutElementType.TextBox && ((TextElement)_LayoutElementAtClickPoint).AutoWrap;
+            bool isTextbox = _LayoutElementAtClickPoint != null && _LayoutElementAtClickPoint.Type == RgLayoutElementType.Text && ((TextElement)_LayoutElementAtClickPoint).AutoWrap;
             bool hasMap = _LayoutElementAtClickPoint != null && _LayoutElementAtClickPoint.Type == RgLayoutElementType.Map;
             bool hasHyperLink = _LayoutElementAtClickPoint != null && _LayoutElementAtClickPoint.Hyperlink != null && _LayoutElementAtClickPoint.Hyperlink != "";
             // True when the only selected element is a group. "Properties" is disabled in that
             // case, because groups have no single element's settings to show.
-            bool oneButtonOnly = _LayoutElementAtClickPoint != null && _LayoutControl.SelectedObjectKeys.Count == 1 && _LayoutElementAtClickPoint.Type == RgLayoutElementType.GroupedElements;
+            bool oneButtonOnly = _LayoutElementAtClickPoint != null && _LayoutControl.SelectedObjectKeys.Count == 1 && _LayoutElementAtClickPoint.Type == RgLayoutElementType.Group;
 
             if (IsToolEnabledStateDefinedByPlugin(_CtxLayoutControl_Layout, "Cut") == false)
                 _CtxLayoutControl_Layout.Tools["Cut"].SharedProps.Enabled = _LayoutControl.SelectedObjectKeys.Count > 0;
@@ -930,7 +930,7 @@ namespace SymeLor.GeoMarketing.Gui
                 _CtxLayoutControl_Layout.Tools["Group"].SharedProps.Enabled = _LayoutControl.SelectedObjectKeys.Count > 1;
 
             if (IsToolEnabledStateDefinedByPlugin(_CtxLayoutControl_Layout, "Ungroup") == false)
-                _CtxLayoutControl_Layout.Tools["Ungroup"].SharedProps.Enabled = OnlyEqualElementTypesSelected(RgLayoutElementType.GroupedElements);
+                _CtxLayoutControl_Layout.Tools["Ungroup"].SharedProps.Enabled = OnlyEqualElementTypesSelected(RgLayoutElementType.Group);
 
             if (IsToolEnabledStateDefinedByPlugin(_CtxLayoutControl_Layout, "SortAsc") == false)
                 _CtxLayoutControl_Layout.Tools["SortAsc"].SharedProps.Enabled = this.LayoutTableSelected();
@@ -956,7 +956,7 @@ namespace SymeLor.GeoMarketing.Gui
                 _CtxLayoutControl_Layout.Tools["TableSettings"].SharedProps.Visible = OnlyEqualElementTypesSelected(RgLayoutElementType.Table);
 
             if (IsToolEnabledStateDefinedByPlugin(_CtxLayoutControl_Layout, "TextBoxAutoWrap") == false)
-                _CtxLayoutControl_Layout.Tools["TextBoxAutoWrap"].SharedProps.Visible = OnlyEqualElementTypesSelected(RgLayoutElementType.TextBox);
+                _CtxLayoutControl_Layout.Tools["TextBoxAutoWrap"].SharedProps.Visible = OnlyEqualElementTypesSelected(RgLayoutElementType.Text);
 
             // Table editing entries appear only for exactly one selected table with static data.
             // Delete variants also need at least two rows or columns, so deleting can never remove

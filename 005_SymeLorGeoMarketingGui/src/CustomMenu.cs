@@ -699,7 +699,7 @@ namespace SymeLor.GeoMarketing.Gui {
         type = CustomToolType.StateButtonTool;
       }
       else if (tb is PopupMenuTool) {
-        type = CustomToolType.PopupMenuTool;
+        type = CustomToolType.PopupTool;
       }
       else if (tb is ButtonTool) {
         type = CustomToolType.ButtonTool;
@@ -895,7 +895,7 @@ namespace SymeLor.GeoMarketing.Gui {
           ((Infragistics.Win.UltraWinToolbars.StateButtonTool)tb2).MenuDisplayStyle = Infragistics.Win.UltraWinToolbars.StateButtonMenuDisplayStyle.DisplayCheckmark;
           ((Infragistics.Win.UltraWinToolbars.StateButtonTool)tb3).MenuDisplayStyle = Infragistics.Win.UltraWinToolbars.StateButtonMenuDisplayStyle.DisplayCheckmark;
           break;
-        case SymeLor.GeoMarketing.Api.CustomToolType.PopupMenuTool:
+        case SymeLor.GeoMarketing.Api.CustomToolType.PopupTool:
           tb = new Infragistics.Win.UltraWinToolbars.PopupMenuTool(key);
           tb2 = new Infragistics.Win.UltraWinToolbars.PopupMenuTool(key);
           tb3 = new Infragistics.Win.UltraWinToolbars.PopupMenuTool(key);

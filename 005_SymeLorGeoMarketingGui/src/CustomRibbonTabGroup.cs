@@ -130,7 +130,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 			CustomTool ct = this._Tools[index];
 			// Child tools of a menu are released first, always from index 0, until none remain.
-			if( ct.ToolType == CustomToolType.Menu )
+			if( ct.ToolType == CustomToolType.PopupTool )
 			{
 				while( ct.ToolCount > 0 )
 					ct.RemoveTool( 0 );

@@ -58,13 +58,13 @@ namespace SymeLor.GeoMarketing.Gui
         {
             get
             {
-                if (_ToolType == CustomToolType.ComboBox)
+                if (_ToolType == CustomToolType.ComboBoxTool)
                     return _CustomMenu.utmGetSelectedIndex(CustomKey);
                 return -1;
             }
             set
             {
-                if (_ToolType == CustomToolType.ComboBox)
+                if (_ToolType == CustomToolType.ComboBoxTool)
                     _CustomMenu.utmSetSelectedIndex(CustomKey, value);
             }
         }
@@ -75,7 +75,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         public ICustomTool AddTool(string key, CustomToolType tooltype, MenuToolState ts)
         {
-            if (_ToolType != CustomToolType.PopupMenu)
+            if (_ToolType != CustomToolType.PopupTool)
                 return null;
 
             string parentKey = _CustomMenu.CreateCustomKey(_Key);
@@ -94,7 +94,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         public ICustomTool InsertTool(string key, CustomToolType tooltype, MenuToolState ts, int position)
         {
-            if (_ToolType != CustomToolType.PopupMenu)
+            if (_ToolType != CustomToolType.PopupTool)
                 return null;
 
             string parentKey = _CustomMenu.CreateCustomKey(_Key);
@@ -126,7 +126,7 @@ namespace SymeLor.GeoMarketing.Gui
                 return;
 
             CustomTool tool = _Tools[index];
-            if (tool.ToolType == CustomToolType.PopupMenu)
+            if (tool.ToolType == CustomToolType.PopupTool)
             {
                 while (tool.ToolCount > 0)
                     tool.RemoveTool(0);
@@ -161,7 +161,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             get
             {
-                if (ToolType == CustomToolType.ComboBox)
+                if (ToolType == CustomToolType.ComboBoxTool)
                     return _CustomMenu.utmGetValueCount(CustomKey);
                 return -1;
             }
@@ -171,7 +171,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             get
             {
-                if (_ToolType == CustomToolType.ComboBox)
+                if (_ToolType == CustomToolType.ComboBoxTool)
                     return _CustomMenu.utmGetValue(CustomKey);
                 return null;
             }
@@ -181,13 +181,13 @@ namespace SymeLor.GeoMarketing.Gui
         {
             get
             {
-                if (_ToolType == CustomToolType.ComboBox)
+                if (_ToolType == CustomToolType.ComboBoxTool)
                     return _CustomMenu.utmGetDataValues(CustomKey);
                 return null;
             }
             set
             {
-                if (_ToolType == CustomToolType.ComboBox)
+                if (_ToolType == CustomToolType.ComboBoxTool)
                     _CustomMenu.utmSetDataValues(CustomKey, value);
             }
         }
@@ -276,13 +276,13 @@ namespace SymeLor.GeoMarketing.Gui
         {
             get
             {
-                if (ToolType == CustomToolType.ComboBox)
+                if (ToolType == CustomToolType.ComboBoxTool)
                     return _CustomMenu.utmToolProps_GetWidth(CustomKey);
                 return -1;
             }
             set
             {
-                if (ToolType == CustomToolType.ComboBox)
+                if (ToolType == CustomToolType.ComboBoxTool)
                     _CustomMenu.utmToolProps_SetWidth(CustomKey, value);
             }
         }
@@ -311,7 +311,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         public bool IsSeparatorVisibleBeforeTool(int index)
         {
-            if (_ToolType != CustomToolType.PopupMenu)
+            if (_ToolType != CustomToolType.PopupTool)
                 return false;
             if (index < 0 || index >= _ToolInstances.Count)
                 return false;
@@ -328,7 +328,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         public void ShowSeparatorBeforeTool(int index, bool show)
         {
-            if (_ToolType != CustomToolType.PopupMenu)
+            if (_ToolType != CustomToolType.PopupTool)
                 return;
             if (index < 0 || index >= _ToolInstances.Count)
                 return;
@@ -342,7 +342,7 @@ namespace SymeLor.GeoMarketing.Gui
 
         public void ClearValueList()
         {
-            if (_ToolType == CustomToolType.ComboBox)
+            if (_ToolType == CustomToolType.ComboBoxTool)
                 _CustomMenu.utmClearValueList(CustomKey);
         }
     }

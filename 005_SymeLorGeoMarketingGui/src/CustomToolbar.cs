@@ -139,7 +139,7 @@ namespace SymeLor.GeoMarketing.Gui
 			CustomTool ct = this._Tools[index];
 			// A menu tool is emptied first, always removing index 0 until no child tools remain,
 			// so nested tools are released before their parent.
-			if( ct.ToolType == CustomToolType.Menu )
+			if( ct.ToolType == CustomToolType.PopupTool )
 			{
 				while( ct.ToolCount > 0 )
 					ct.RemoveTool( 0 );

@@ -263,7 +263,7 @@ namespace SymeLor.GeoMarketing.Gui
           else
           {
             _mainForm.PresentationsControl.IndividualFormatControl.InitExtraControls(new FontControl.AlignmentParams(false, FontControl.AlignmentType.ContentAlignment), false);
-            updateParagraphStyle(TextElementCategory.NoFormat);
+            updateParagraphStyle(TextElementCategory.Unknown);
           }
           // The table format tool is on only when the last selected element is a table.
           _Toolbar.UpdateFormatTableTool(element is TableElement);
@@ -271,7 +271,7 @@ namespace SymeLor.GeoMarketing.Gui
         }
         else
         {
-          updateParagraphStyle(TextElementCategory.NoFormat);
+          updateParagraphStyle(TextElementCategory.Unknown);
           _mainForm.PresentationsControl.IndividualFormatControl.InitExtraControls(new FontControl.AlignmentParams(false, FontControl.AlignmentType.ContentAlignment), false);
         }
         // With an active layout no further source is looked at, even when nothing is selected.
@@ -352,9 +352,9 @@ namespace SymeLor.GeoMarketing.Gui
 
     private void updateParagraphStyle(TextElementCategory level)
     {
-      // NoFormat disables the paragraph style tool; any other level enables it and selects that
+      // Unknown disables the paragraph style tool; any other level enables it and selects that
       // level.
-      if (level == TextElementCategory.NoFormat)
+      if (level == TextElementCategory.Unknown)
       {
         _Toolbar.EnableParagraphStyle(false);
         return;

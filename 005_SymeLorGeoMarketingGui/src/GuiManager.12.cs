@@ -1022,7 +1022,7 @@ namespace SymeLor.GeoMarketing.Gui
 							// Each heading level maps to its font in the report settings. A
 							// category not listed here keeps its current font.
 							ReportSettings rs = _Application.Settings.GetReportSettings();
-							if (headingLevel == TextElementCategory.UserDefined)
+							if (headingLevel == TextElementCategory.Standard)
 								elem.Font = rs.Default;
 							else if (headingLevel == TextElementCategory.Heading1)
 								elem.Font = rs.Heading1;

@@ -611,9 +611,9 @@ namespace SymeLor.GeoMarketing.Gui {
 		{
 			LayoutControl layoutControl = this.GetActiveLayoutControl();
 			if(layoutControl == null) return;
-			// NotSet means that no heading level was chosen. The method returns before a
+			// Unknown means that no heading level was chosen. The method returns before a
 			// transaction starts, so existing levels stay unchanged.
-			if(headingLevel == TextElementCategory.NotSet) return;
+			if(headingLevel == TextElementCategory.Unknown) return;
 			layoutControl.ApiLayout.StartTransaction("TA_ChangeLayoutobjectProperties");
 			try {
 				ReportSettings reportSettings = RegioApplication.Settings.GetReportSettings();

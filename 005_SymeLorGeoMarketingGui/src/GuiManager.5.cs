@@ -332,14 +332,14 @@ namespace SymeLor.GeoMarketing.Gui
                     LayoutElement layoutElement = page.Element(iElement);
                     // Only table and table-of-contents elements are updated, and only when marked
                     // dirty, so clean elements cost nothing.
-                    if (layoutElement.Type == RgLayoutElementType.rgLayoutElementTable)
+                    if (layoutElement.Type == RgLayoutElementType.Table)
                     {
                         if (((TableElement)layoutElement).IsDirty)
                         {
                             ((TableElement)layoutElement).Update();
                         }
                     }
-                    else if (layoutElement.Type == RgLayoutElementType.rgLayoutElementToc)
+                    else if (layoutElement.Type == RgLayoutElementType.TOC)
                     {
                         if (((TOCElement)layoutElement).IsDirty)
                         {

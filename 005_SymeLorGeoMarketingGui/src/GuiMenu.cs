@@ -161,7 +161,7 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			CustomMenu menu = new CustomMenu(this, guid, _ultraToolbarsManager);
 			_CustomMenuesForAddInTools.Add(menu);
-			CustomTool tool = menu.AddTool(CustomToolType.Button, ToolKey, ts);
+			CustomTool tool = menu.AddTool(CustomToolType.ButtonTool, ToolKey, ts);
 			menu.utmAddToolToAddInToolbar(menu.CreateCustomKey(ToolKey));
 			_GuiManager.UpdateToolbarState();
 			return tool;

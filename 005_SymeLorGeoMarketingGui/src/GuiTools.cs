@@ -387,11 +387,11 @@ namespace SymeLor.GeoMarketing.Gui
                     return GuiManager.StringTable.Get("str_DistanceUnits_Kilometer");
                 case GeoLengthUnit.Meter:
                     return GuiManager.StringTable.Get("str_DistanceUnits_Meter");
-                case GeoLengthUnit.Miles:
+                case GeoLengthUnit.Mile:
                     return GuiManager.StringTable.Get("str_DistanceUnits_Miles");
-                case GeoLengthUnit.Yards:
+                case GeoLengthUnit.Yard:
                     return GuiManager.StringTable.Get("str_DistanceUnits_Yards");
-                case GeoLengthUnit.Feet:
+                case GeoLengthUnit.Foot:
                     return GuiManager.StringTable.Get("str_DistanceUnits_Feet");
                 default:
                     // Units that are not listed here give an empty string.
@@ -413,11 +413,11 @@ namespace SymeLor.GeoMarketing.Gui
                     return GuiManager.StringTable.Get("str_DistanceUnits_Kilometer_Long");
                 case GeoLengthUnit.Meter:
                     return GuiManager.StringTable.Get("str_DistanceUnits_Meter_Long");
-                case GeoLengthUnit.Miles:
+                case GeoLengthUnit.Mile:
                     return GuiManager.StringTable.Get("str_DistanceUnits_Miles_Long");
-                case GeoLengthUnit.Yards:
+                case GeoLengthUnit.Yard:
                     return GuiManager.StringTable.Get("str_DistanceUnits_Yards_Long");
-                case GeoLengthUnit.Feet:
+                case GeoLengthUnit.Foot:
                     return GuiManager.StringTable.Get("str_DistanceUnits_Feet_Long");
                 default:
                     return "";
@@ -494,7 +494,7 @@ namespace SymeLor.GeoMarketing.Gui
 					return GuiStrings.PresentationText_DistanceToMatchedLocation;
 				case LayerPresentationType.Radial:
 					return GuiStrings.PresentationText_Radial;
-				case LayerPresentationType.RadialMatched:
+				case LayerPresentationType.MatchedRadial:
                     return GuiStrings.PresentationText_RadialMatched;
                 case LayerPresentationType.Prism:
 					return GuiStrings.PresentationText_Prism;
@@ -504,13 +504,13 @@ namespace SymeLor.GeoMarketing.Gui
                     return GuiStrings.PresentationText_Delaunay;
                 case LayerPresentationType.RubiniDistances:
                     return GuiStrings.PresentationText_RubiniDistances;
-                case LayerPresentationType.RubiniCategories:
+                case LayerPresentationType.RubiniCharacteristics:
                     return GuiStrings.PresentationText_RubiniCategories;
                 case LayerPresentationType.StarDistances:
                     return GuiStrings.PresentationText_StarDistances;
-                case LayerPresentationType.StarCategories:
+                case LayerPresentationType.StarCharacteristics:
                     return GuiStrings.PresentationText_StarCategories;
-                case LayerPresentationType.Flow:
+                case LayerPresentationType.Stream:
                     return GuiStrings.PresentationText_Flow;
                 case LayerPresentationType.Cluster:
                     return GuiStrings.PresentationText_Cluster;
@@ -577,7 +577,7 @@ namespace SymeLor.GeoMarketing.Gui
 					return GuiStrings.PresentationDescription_DistanceToMatchedLocation;
 				case LayerPresentationType.Radial:
 					return GuiStrings.PresentationDescription_Radial;
-				case LayerPresentationType.RadialMatched:
+				case LayerPresentationType.MatchedRadial:
                     return GuiStrings.PresentationDescription_RadialMatched;
                 case LayerPresentationType.Prism:
 					return GuiStrings.PresentationDescription_Prism;
@@ -587,13 +587,13 @@ namespace SymeLor.GeoMarketing.Gui
                     return GuiStrings.PresentationDescription_Delaunay;
                 case LayerPresentationType.RubiniDistances:
                     return GuiStrings.PresentationDescription_RubiniDistances;
-                case LayerPresentationType.RubiniCategories:
+                case LayerPresentationType.RubiniCharacteristics:
                     return GuiStrings.PresentationDescription_RubiniCategories;
                 case LayerPresentationType.StarDistances:
                     return GuiStrings.PresentationDescription_StarDistances;
-                case LayerPresentationType.StarCategories:
+                case LayerPresentationType.StarCharacteristics:
                     return GuiStrings.PresentationDescription_StarCategories;
-                case LayerPresentationType.Flow:
+                case LayerPresentationType.Stream:
                     return GuiStrings.PresentationDescription_Flow;
                 case LayerPresentationType.Cluster:
                     return GuiStrings.PresentationDescription_Cluster;
@@ -715,7 +715,7 @@ namespace SymeLor.GeoMarketing.Gui
                         return Resources.PresentationRadialLargePoint;
                     }
                     return Resources.PresentationRadialLarge;
-                case LayerPresentationType.RadialMatched:
+                case LayerPresentationType.MatchedRadial:
                     if (type == LayerType.Point)
                     {
                         return Resources.PresentationRadialRegionalLargePoint;
@@ -729,13 +729,13 @@ namespace SymeLor.GeoMarketing.Gui
                     return Resources.PresentationDelaunayLarge;
                 case LayerPresentationType.RubiniDistances:
                     return Resources.PresentationRubiniDistancesLarge;
-                case LayerPresentationType.RubiniCategories:
+                case LayerPresentationType.RubiniCharacteristics:
                     return Resources.PresentationRubiniCharacteristicsLarge;
                 case LayerPresentationType.StarDistances:
                     return Resources.PresentationStarDistancesLarge;
-                case LayerPresentationType.StarCategories:
+                case LayerPresentationType.StarCharacteristics:
                     return Resources.PresentationStarCharacteristicsLarge;
-                case LayerPresentationType.Flow:
+                case LayerPresentationType.Stream:
                     return Resources.PresentationFlowLarge;
                 case LayerPresentationType.Cluster:
                     return Resources.PresentationClusterLarge;
@@ -803,7 +803,7 @@ namespace SymeLor.GeoMarketing.Gui
                     return Resources.PresentationDist2MatchedLoc;
                 case LayerPresentationType.Radial:
                     return Resources.PresentationRadial;
-                case LayerPresentationType.RadialMatched:
+                case LayerPresentationType.MatchedRadial:
                     return Resources.PresentationRadialRegional;
                 case LayerPresentationType.Prism:
                     return Resources.PresentationPrism;
@@ -813,13 +813,13 @@ namespace SymeLor.GeoMarketing.Gui
                     return Resources.PresentationDelaunay;
                 case LayerPresentationType.RubiniDistances:
                     return Resources.PresentationRubiniDistances;
-                case LayerPresentationType.RubiniCategories:
+                case LayerPresentationType.RubiniCharacteristics:
                     return Resources.PresentationRubiniCharacteristics;
                 case LayerPresentationType.StarDistances:
                     return Resources.PresentationStarDistances;
-                case LayerPresentationType.StarCategories:
+                case LayerPresentationType.StarCharacteristics:
                     return Resources.PresentationStarCharacteristics;
-                case LayerPresentationType.Flow:
+                case LayerPresentationType.Stream:
                     return Resources.PresentationFlow;
                 case LayerPresentationType.Cluster:
                     return Resources.PresentationCluster;
@@ -866,13 +866,13 @@ namespace SymeLor.GeoMarketing.Gui
         {
             switch (leType)
             {
-                case RgLayoutElementType.Box:
+                case RgLayoutElementType.Rectangle:
                     return GuiStrings.Rectangle;
-                case RgLayoutElementType.RoundedRectangle:
+                case RgLayoutElementType.RoundRectangle:
                     return GuiStrings.RoundedRectangle;
                 case RgLayoutElementType.Ellipse:
                     return GuiStrings.Ellipse;
-                case RgLayoutElementType.PolyLine:
+                case RgLayoutElementType.Polyline:
                     return GuiStrings.PolyLine;
                 case RgLayoutElementType.Polygon:
                     return GuiStrings.Polygon;
@@ -882,13 +882,13 @@ namespace SymeLor.GeoMarketing.Gui
                     return GuiStrings.Map;
                 case RgLayoutElementType.Image:
                     return GuiStrings.Image;
-                case RgLayoutElementType.OLE:
+                case RgLayoutElementType.Ole:
                     return GuiStrings.OLE_Element;
                 case RgLayoutElementType.Group:
                     return GuiStrings.GroupElement;
                 case RgLayoutElementType.Legend:
                     return GuiStrings.Legend;
-                case RgLayoutElementType.MapLegendElement:
+                case RgLayoutElementType.MapLegend:
                     return GuiStrings.MapLegendElement;
                 case RgLayoutElementType.Table:
                     return GuiStrings.TableElement;

@@ -62,8 +62,8 @@ namespace SymeLor.GeoMarketing.Gui
         public const SymeLor.GeoMarketing.Api.RangeBoundsMode SmallerA = SymeLor.GeoMarketing.Api.RangeBoundsMode.SmallerA;
         public const SymeLor.GeoMarketing.Api.RangeBoundsMode GreaterEqualA = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA;
         public const SymeLor.GeoMarketing.Api.RangeBoundsMode SmallerEqualA = SymeLor.GeoMarketing.Api.RangeBoundsMode.SmallerEqualA;
-        public const SymeLor.GeoMarketing.Api.RangeBoundsMode IncAExcB = SymeLor.GeoMarketing.Api.RangeBoundsMode.IncAExcB;
-        public const SymeLor.GeoMarketing.Api.RangeBoundsMode ExcAIncB = SymeLor.GeoMarketing.Api.RangeBoundsMode.ExcAIncB;
+        public const SymeLor.GeoMarketing.Api.RangeBoundsMode IncAExcB = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+        public const SymeLor.GeoMarketing.Api.RangeBoundsMode ExcAIncB = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
 
         public const string BRUSH = "RgBrush";
         public const string PEN = "RgPen";

@@ -439,13 +439,13 @@ namespace SymeLor.GeoMarketing.Gui
             // example, a radius of 1500 metres with kilometres as display unit becomes 1.5 before
             // formatting with 2 as the digits argument.
             float mapInfoRadius 
-                = (float)ApiTools.ConvertDistanceUnits(GuiManager.RegioApplication.Settings.InfoToolRadius, GeoLengthUnit.Metres, displayUnit);
+                = (float)ApiTools.ConvertDistanceUnits(GuiManager.RegioApplication.Settings.InfoToolRadius, GeoLengthUnit.Meter, displayUnit);
 
             float mapInfoBufferInWidth 
-                = (float)ApiTools.ConvertDistanceUnits(GuiManager.RegioApplication.Settings.InfoToolBufferWidth, GeoLengthUnit.Metres, displayUnit);
+                = (float)ApiTools.ConvertDistanceUnits(GuiManager.RegioApplication.Settings.InfoToolBufferWidth, GeoLengthUnit.Meter, displayUnit);
 
             float mapInfoDrivingDistance 
-                = (float)ApiTools.ConvertDistanceUnits(GuiManager.RegioApplication.Settings.InfoToolDriveDistance, GeoLengthUnit.Metres, displayUnit);
+                = (float)ApiTools.ConvertDistanceUnits(GuiManager.RegioApplication.Settings.InfoToolDriveDistance, GeoLengthUnit.Meter, displayUnit);
 
             // The drive time is not converted. It is used as stored and labelled with the short
             // minutes string.

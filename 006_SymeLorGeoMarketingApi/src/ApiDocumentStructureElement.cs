@@ -9,7 +9,12 @@ namespace SymeLor.GeoMarketing.Api
     {
         Layout,
         Section,
+        /// <summary>
+        /// The master page of a section; GetLayoutStructure gives it as MarkedAsMasterPage, and
+        /// callers treat both alike.
+        /// </summary>
         MarkedAsMasterPage,
+        MasterPage,
         Page,
         Map,
         DataLegend,

@@ -788,6 +788,10 @@ namespace SymeLor.GeoMarketing.Api
         /// </summary>
         ButtonTool,
         StateButtonTool,
-        PopupTool
+        PopupTool,
+        /// <summary>
+        /// A ComboBoxTool lets the user pick one of its items.
+        /// </summary>
+        ComboBoxTool
     }
 }

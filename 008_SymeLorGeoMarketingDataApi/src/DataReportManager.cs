@@ -363,7 +363,7 @@ namespace SymeLor.GeoMarketing.DataApi
 
 			DrawLayoutToBitmap(bitmap, rect);
 
-			container.AddBitmap(bitmap, resolution);
+			container.AddBitmap(bitmap, resolution, null);
 		}
 
 		/// <summary>
@@ -569,7 +569,7 @@ namespace SymeLor.GeoMarketing.DataApi
 					{
 						row[1] = "";
 					}
-					container.AddTableRow(row, null);
+					container.AddTableRow(row, null, false);
 				}
 			}
 			container.CloseTable();
@@ -638,7 +638,7 @@ namespace SymeLor.GeoMarketing.DataApi
 			{
 				if ((group.ReportType == ColumnGroupReportType.Statistics) && (group.ShowInStatistics))
 				{
-					container.AddTableRow(new string[] { group.GroupName, "", "", "", "" }, highlight);
+					container.AddTableRow(new string[] { group.GroupName, "", "", "", "" }, highlight, false);
 
 					InsertGroupIntoGrid(container, group, settings.GridCellBackground);
 				}
@@ -697,7 +697,7 @@ namespace SymeLor.GeoMarketing.DataApi
 			{
 				if ((group.ReportType == ColumnGroupReportType.Distribution) && (group.ShowInStatistics))
 				{
-					container.AddTableRow(new string[] { group.GroupName, "", "" }, highlight);
+					container.AddTableRow(new string[] { group.GroupName, "", "" }, highlight, false);
 					InsertGroupIntoGrid(container, group, settings.GridCellBackground);
 				}
 			}
@@ -757,7 +757,7 @@ namespace SymeLor.GeoMarketing.DataApi
 			{
 				if ((group.ReportType == ColumnGroupReportType.Ranges) && (group.ShowInStatistics))
 				{
-					container.AddTableRow(new string[] { group.GroupName, "", "", "" }, highlight);
+					container.AddTableRow(new string[] { group.GroupName, "", "", "" }, highlight, false);
 					InsertGroupIntoGrid(container, group, settings.GridCellBackground);
 				}
 			}
@@ -783,7 +783,7 @@ namespace SymeLor.GeoMarketing.DataApi
 					sub[2] = GetValueString(group, i, _Calculations[1]);
 					sub[3] = GetValueString(group, i, _Calculations[2]);
 					sub[4] = GetValueString(group, i, _Calculations[3]);
-					container.AddTableRow(sub, colors);
+					container.AddTableRow(sub, colors, false);
 				}
 
 				// The comparison rows follow the group's own rows under a "compare with" caption
@@ -791,7 +791,7 @@ namespace SymeLor.GeoMarketing.DataApi
 				ColumnGroupProperties compareGroup = FindGroupInCompare(group);
 				if (compareGroup != null)
 				{
-					container.AddTableRow(new string[] { DataManager.StringTable.Get("CompareWith", _CompareLayer.Name), "", "", "", "" }, null);
+					container.AddTableRow(new string[] { DataManager.StringTable.Get("CompareWith", _CompareLayer.Name), "", "", "", "" }, null, false);
 					for (int i = 0; i < compareGroup.ColumnNames.Length; i++)
 					{
 						sub[0] = compareGroup.ColumnNames[i];
@@ -799,7 +799,7 @@ namespace SymeLor.GeoMarketing.DataApi
 						sub[2] = GetValueString(compareGroup, i, _Calculations[1]);
 						sub[3] = GetValueString(compareGroup, i, _Calculations[2]);
 						sub[4] = GetValueString(compareGroup, i, _Calculations[3]);
-						container.AddTableRow(sub, colors);
+						container.AddTableRow(sub, colors, false);
 					}
 				}
 			}
@@ -821,7 +821,7 @@ namespace SymeLor.GeoMarketing.DataApi
 						sub[0] = group.Distributions[columnIndex][entryIndex].Key;
 						sub[1] = group.Distributions[columnIndex][entryIndex].Value.ToString("n0");
 						sub[2] = (100.0 * group.Distributions[columnIndex][entryIndex].Value / sum).ToString("n2");
-						container.AddTableRow(sub, colors);
+						container.AddTableRow(sub, colors, false);
 					}
 				}
 			}
@@ -848,7 +848,7 @@ namespace SymeLor.GeoMarketing.DataApi
 						sub[1] = group.Ranges[columnIndex][entryIndex].Key.HighValue.ToString("n" + group.Decimals[columnIndex]);
 						sub[2] = group.Ranges[columnIndex][entryIndex].Value.ToString();
 						sub[3] = (100.0 * group.Ranges[columnIndex][entryIndex].Value / sum).ToString("n2");
-						container.AddTableRow(sub, colors);
+						container.AddTableRow(sub, colors, false);
 					}
 				}
 			}
@@ -956,7 +956,7 @@ namespace SymeLor.GeoMarketing.DataApi
 					// the bitmap resolution. Example: 300 dpi gives 3.125, so a 10 pt label is
 					// drawn at 31.25.
 					Bitmap diagram = GetChart(group, comparegp, chartWidth, chartHeight, reportSettings.BitmapsResolution / 96F);
-					container.AddBitmap(diagram, reportSettings.BitmapsResolution);
+					container.AddBitmap(diagram, reportSettings.BitmapsResolution, null);
 					container.AddGap(5f);
 
 					if ((group.GroupDescription != null) && (group.GroupDescription.Length > 0))

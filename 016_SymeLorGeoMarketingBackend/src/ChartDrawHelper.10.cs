@@ -36,15 +36,15 @@ namespace SymeLor.GeoMarketing.Backend
             var finalMaxSum = (decimal)0;
             float unscaledSizeFactor = 1;
             List<float> yMarkers = new List<float>();
-            SymeLor.GeoMarketing.Interfaces.ChartCompareType compareType = SymeLor.GeoMarketing.Interfaces.ChartCompareType.Absolut;
+            SymeLor.GeoMarketing.Interfaces.ChartCompareType compareType = SymeLor.GeoMarketing.Interfaces.ChartCompareType.InColumn;
             // This is the value of one marker unit. It stays 1 for absolute charts, so marker
             // values are data values; in the percentage path it becomes one percent of a total.
             decimal markerSum = 1;
             // CompareType is forced to Absolut here, and the change is written back through the
             // ref parameter. The Strecke branch below is therefore not taken for this description.
-            description.CompareType = SymeLor.GeoMarketing.Interfaces.ChartCompareType.Absolut;
+            description.CompareType = SymeLor.GeoMarketing.Interfaces.ChartCompareType.InColumn;
 
-            if (description.CompareType == SymeLor.GeoMarketing.Interfaces.ChartCompareType.Strecke)
+            if (description.CompareType == SymeLor.GeoMarketing.Interfaces.ChartCompareType.InRow)
             {
                 for (int j = 0; j < values.GetLength(1); j++)
                 {
@@ -84,7 +84,7 @@ namespace SymeLor.GeoMarketing.Backend
                     // first column's larger side. Marker positions are later converted back with
                     // this value and column 0's scale.
                     markerSum = (Math.Max(scaleSumPositives[0], scaleSumNegatives[0]) / 100);
-                    compareType = SymeLor.GeoMarketing.Interfaces.ChartCompareType.Prozent;
+                    compareType = SymeLor.GeoMarketing.Interfaces.ChartCompareType.InRow;
                 }
                 else
                 {
@@ -142,8 +142,8 @@ namespace SymeLor.GeoMarketing.Backend
 
             // Sideways charts stretch the height and upright ones stretch the width. Math.Max
             // keeps the stretched side from ever becoming smaller than before.
-            if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Back
-                || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.LeftBack)
+            if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Right
+                || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Left)
                 pixelSize.Height = Math.Max(pixelSize.Height, pixelSize.Height / scaleFactor);
             else
                 pixelSize.Width = Math.Max(pixelSize.Width, pixelSize.Width * scaleFactor);
@@ -151,8 +151,8 @@ namespace SymeLor.GeoMarketing.Backend
             RectangleF boundingBox = new RectangleF();
 
             float baseW;
-            if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Bottom
-                || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Front)
+            if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Down
+                || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Up)
             {
                 if (values.GetLength(1) == 1)
                 {
@@ -214,7 +214,7 @@ namespace SymeLor.GeoMarketing.Backend
                 case SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3D:
                 case SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D:
                 case SymeLor.GeoMarketing.Interfaces.ChartType.StackVertical3D:
-                    if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Back || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.LeftBack)
+                    if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Right || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Left)
                     {
                         boundingBox.X -= 0.25f * baseW;
                         boundingBox.Y -= 0.25f * baseW;
@@ -234,7 +234,7 @@ namespace SymeLor.GeoMarketing.Backend
                 case SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3DPlain:
                 case SymeLor.GeoMarketing.Interfaces.ChartType.StackVertical3DPlain:
                 case SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D:
-                    if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Back || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.LeftBack)
+                    if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Right || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Left)
                     {
                         boundingBox.X -= 0.25f * baseW;
                         boundingBox.Width += 0.5f * baseW;
@@ -282,7 +282,7 @@ namespace SymeLor.GeoMarketing.Backend
             string maxYMarker = "";
             switch (description.FaceDirection)
             {
-                case SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Front:
+                case SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Up:
                     // baseX is the gap given to each segment when exploded. It is a share
                     // explosion/(1+explosion) of the used height, spread over all cells; it is 0
                     // when explosionScale is 0.
@@ -505,7 +505,7 @@ namespace SymeLor.GeoMarketing.Backend
                     break;
                 // Bottom faces down. Positives come first, lengths are passed negated so bars grow
                 // downward, and markers are measured from the top edge.
-                case SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Bottom:
+                case SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Down:
                     float baseXb = explosionScale / (1 + explosionScale) * pixelSize.Height * unscaledSizeFactor / values.Length;
                     float scaleYb = 1 / (1 + explosionScale) * pixelSize.Height;
 
@@ -681,7 +681,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                     }
                     break;
-                case SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Back:
+                case SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Right:
                     // Back lays the stacks along X. Lengths and gaps use the width, and slots run
                     // upwards from the anchor.
                     float baseXp = explosionScale / (1 + explosionScale) * pixelSize.Width * unscaledSizeFactor / values.Length;
@@ -881,7 +881,7 @@ namespace SymeLor.GeoMarketing.Backend
                     break;
                 // LeftBack mirrors Back. Positives come first, and markers are measured back from
                 // the right edge by pixelSize.Width minus the marker width.
-                case SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.LeftBack:
+                case SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Left:
                     float basePp = explosionScale / (1 + explosionScale) * pixelSize.Width * unscaledSizeFactor / values.Length;
                     float scaleYPp = 1 / (1 + explosionScale) * pixelSize.Width;
 
@@ -1089,12 +1089,12 @@ namespace SymeLor.GeoMarketing.Backend
                 PairOf<int> labeledPixels = new PairOf<int>(values.GetLength(0), values.GetLength(1));
                 switch (description.LabelPosition)
                 {
-                    case SymeLor.GeoMarketing.Interfaces.ChartLabelPosition.Default:
+                    case SymeLor.GeoMarketing.Interfaces.ChartLabelPosition.Top:
                         // A legend in the default position sits at the top. With Bottom facing,
                         // the axis labels are above the chart, so the box is first extended up to
                         // their top.
                         if (description.XAxisLabelType != SymeLor.GeoMarketing.Interfaces.ChartLabelType.None
-                            && description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Bottom)
+                            && description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Down)
                         {
                             float top = GetChartAxisLabelRect(new RectF(boundingBox.Left, boundingBox.Top, boundingBox.Right, boundingBox.Bottom),
                                 values, columns, ref description, description.FaceDirection, origPixelSize, objectNames).Top;
@@ -1109,9 +1109,9 @@ namespace SymeLor.GeoMarketing.Backend
                         break;
                     // A Down legend goes below the box. The box is first extended over the Front
                     // axis labels and, for sideways charts, over the rotated Y-marker labels.
-                    case SymeLor.GeoMarketing.Interfaces.ChartLabelPosition.Down:
+                    case SymeLor.GeoMarketing.Interfaces.ChartLabelPosition.Bottom:
                         if (description.XAxisLabelType != SymeLor.GeoMarketing.Interfaces.ChartLabelType.None
-                            && description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Front)
+                            && description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Up)
                         {
                             float bottom = GetChartAxisLabelRect(new RectF(boundingBox.Left, boundingBox.Top, boundingBox.Right, boundingBox.Bottom),
                                 values, columns, ref description, description.FaceDirection, origPixelSize, objectNames).Bottom;
@@ -1120,8 +1120,8 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                         if (description.DrawYAxis)
                         {
-                            if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Back
-                                || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.LeftBack)
+                            if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Right
+                                || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Left)
                             {
                                 // The longest marker text sizes the rectangle taken by the Y-axis
                                 // labels.
@@ -1140,7 +1140,7 @@ namespace SymeLor.GeoMarketing.Backend
                     // left over any axis or marker labels on that side.
                     case SymeLor.GeoMarketing.Interfaces.ChartLabelPosition.Left:
                         if (description.XAxisLabelType != SymeLor.GeoMarketing.Interfaces.ChartLabelType.None
-                            && description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Back)
+                            && description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Right)
                         {
                             float left = GetChartAxisLabelRect(new RectF(boundingBox.Left, boundingBox.Top, boundingBox.Right, boundingBox.Bottom),
                                 values, columns, ref description, description.FaceDirection, origPixelSize, objectNames).Left;
@@ -1150,8 +1150,8 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                         if (description.DrawYAxis)
                         {
-                            if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Bottom
-                                || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Front)
+                            if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Down
+                                || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Up)
                             {
                                 float left = GetYAxisLabelRect(new RectF(boundingBox.Left, boundingBox.Top, boundingBox.Right, boundingBox.Bottom),
                                     origPixelSize, maxYMarker, description).Left;
@@ -1170,7 +1170,7 @@ namespace SymeLor.GeoMarketing.Backend
                     // axis labels lie to the right, so the box grows to cover them first.
                     case SymeLor.GeoMarketing.Interfaces.ChartLabelPosition.Right:
                         if (description.XAxisLabelType != SymeLor.GeoMarketing.Interfaces.ChartLabelType.None
-                            && description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.LeftBack)
+                            && description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Left)
                         {
                             float right = GetChartAxisLabelRect(new RectF(boundingBox.Left, boundingBox.Top, boundingBox.Right, boundingBox.Bottom),
                                 values, columns, ref description, description.FaceDirection, origPixelSize, objectNames).Right;

@@ -36,7 +36,7 @@ namespace SymeLor.GeoMarketing.Backend
             // square root. For example, a total of 25 against maxSum 100 gives sqrt(0.25) = 0.5:
             // half the width and a quarter of the area. The largest diagram always gets scale 1.
             // In any other mode every diagram is drawn at full size.
-            float scale = description.CompareType == ChartCompareType.Volume
+            float scale = description.CompareType == ChartCompareType.InRow
                 ? (float)Math.Sqrt((double)(valuesSum / maxSum))
                 : 1;
 
@@ -710,19 +710,19 @@ namespace SymeLor.GeoMarketing.Backend
                 // even when LabelType is set. The label always receives the unscaled pixelSize.
                 switch (description.LabelPosition)
                 {
-                    case ChartLabelPosition.NorthWest:
+                    case ChartLabelPosition.Top:
                         DrawChartLabel(chartHelper, values, columns, sizes, ref description,
                                        new PointF(labelBasePosition.Left, labelBasePosition.Top), pixelsize, ChartLabelPrefix.Brushes, objectNames);
                         break;
-                    case ChartLabelPosition.SouthWest:
+                    case ChartLabelPosition.Bottom:
                         DrawChartLabel(chartHelper, values, columns, sizes, ref description,
                                        new PointF(labelBasePosition.Left, labelBasePosition.Bottom), pixelsize, ChartLabelPrefix.Brushes, objectNames);
                         break;
-                    case ChartLabelPosition.West:
+                    case ChartLabelPosition.Left:
                         DrawChartLabel(chartHelper, values, columns, sizes, ref description,
                                        new PointF(labelBasePosition.Left, labelBasePosition.Top + 0.5f * labelBasePosition.Height), pixelsize, ChartLabelPrefix.Brushes, objectNames);
                         break;
-                    case ChartLabelPosition.East:
+                    case ChartLabelPosition.Right:
                         DrawChartLabel(chartHelper, values, columns, sizes, ref description,
                                        new PointF(labelBasePosition.Right, labelBasePosition.Top + 0.5f * labelBasePosition.Height), pixelsize, ChartLabelPrefix.Brushes, objectNames);
                         break;

@@ -28,12 +28,12 @@ namespace SymeLor.GeoMarketing.Backend {
             float defaultWidth = pixelSize.Height * 0.2f;
             // With a comparison type, every object or column scales against one shared maximum.
             // Without one, each entry scales against its own maxima[i] in the loop below.
-            if (description.CompareType != ChartCompareType.NoComparison) {
+            if (description.CompareType != ChartCompareType.InColumn) {
                 for (int i = 0; i < GetLength(values, description.SingleObjects); i++) {
                     // ObjectPlus compares the precomputed maxima. The other comparison types
                     // compare the absolute values themselves, so negative values count by
                     // magnitude.
-                    if (description.CompareType == ChartCompareType.ObjectPlus)
+                    if (description.CompareType == ChartCompareType.Global)
                         //maximum for this object
                         scale = Math.Max(scale, maxima[i]);
                     else
@@ -159,7 +159,7 @@ namespace SymeLor.GeoMarketing.Backend {
             // GetLength entries. maximumScaleFactor stays the unexploded maximum, so the layout
             // size does not shrink when segments explode.
             for (int i = 0; i < GetLength(values, description.SingleObjects); i++) {
-                if (description.CompareType != ChartCompareType.NoComparison) {
+                if (description.CompareType != ChartCompareType.InColumn) {
                     //scale relative to the absolute maximum. Additional sqrt to ensure area is
                     //proportional to the values, not the bar height
                     scaleBuffer[i] = (float)Math.Sqrt((double)(Math.Abs(GetValue(values, i, description.SingleObjects)) / scale));
@@ -453,10 +453,10 @@ namespace SymeLor.GeoMarketing.Backend {
                 var objectCount = description.SingleObjects ? new PairOf<int>(1, values.GetLength(1)) : new PairOf<int>(values.GetLength(0), 1);
                 // LabelPosition values not listed here draw no label.
                 switch (description.LabelPosition) {
-                    case ChartLabelPosition.BottomLeft:
+                    case ChartLabelPosition.Top:
                         DrawChartLabel(chartHelper, values, columns, objectCount, ref description, new PointF(chartRectangle.Left, chartRectangle.Top), pixelSizeTemp, ChartLabelPrefix.Brushes, objectNames);
                         break;
-                    case ChartLabelPosition.BottomRight:
+                    case ChartLabelPosition.Bottom:
                         DrawChartLabel(chartHelper, values, columns, objectCount, ref description, new PointF(chartRectangle.Left, chartRectangle.Bottom), pixelSizeTemp, ChartLabelPrefix.Brushes, objectNames);
                         break;
                     case ChartLabelPosition.Left:

@@ -25,14 +25,14 @@ namespace SymeLor.GeoMarketing.Backend
 
             decimal maximum = 0;
 
-            if (description.CompareType == ChartCompareType.ObjectsToEverything)
+            if (description.CompareType == ChartCompareType.Global)
             {
                 for (int j = 0; j < maxima.Length; ++j)
                 {
                     maximum = Math.Max(maximum, maxima[j]);
                 }
             }
-            else if (description.CompareType == ChartCompareType.ObjectsToAllEquals)
+            else if (description.CompareType == ChartCompareType.InRow)
             {
                 maximum = scaleFactor;
             }
@@ -90,13 +90,13 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 switch (description.CompareType)
                 {
-                    case ChartCompareType.ObjectsToEverything:
-                    case ChartCompareType.ObjectsToAllEquals:
+                    case ChartCompareType.Global:
+                    case ChartCompareType.InRow:
                         // Each ray length is mapped linearly from rMin (a value of zero) up to
                         // half the pixel height (the maximum).
                         helper.ScaledValueCache[i] = (float)(float)(Math.Abs(GetValue(values, i, description.SingleObjects)) / maximum) * (pixelSize.Height * .5f - rMin) + rMin;
                         break;
-                    case ChartCompareType.ObjectsSeparate:
+                    case ChartCompareType.InColumn:
                         if (maxima[i] != 0)
                         {
                             // When a maximum is zero, the cache keeps whatever it held from an
@@ -181,7 +181,7 @@ namespace SymeLor.GeoMarketing.Backend
                 }
             }
 
-            if (description.LabelType != ChartLabelType.Nothing)
+            if (description.LabelType != ChartLabelType.None)
             {
                 // Labels are placed against the longest drawn ray, not against pixelSize.
                 float maxScale = 0;
@@ -195,13 +195,13 @@ namespace SymeLor.GeoMarketing.Backend
 
                 switch (description.LabelPosition)
                 {
-                    case ChartLabelPosition.TopLeft:
+                    case ChartLabelPosition.Top:
                         DrawChartLabel(chartHelper, values, columns, labelSize, ref description, new PointF(anchor.X - maxScale, anchor.Y - (maxScale + rMin)), pixelSize, ChartLabelPrefix.Brushes, objectNames);
                         break;
-                    case ChartLabelPosition.BottomLeft:
+                    case ChartLabelPosition.Bottom:
                         DrawChartLabel(chartHelper, values, columns, labelSize, ref description, new PointF(anchor.X - (maxScale + rMin), anchor.Y + (maxScale + rMin)), pixelSize, ChartLabelPrefix.Brushes, objectNames);
                         break;
-                    case ChartLabelPosition.XCenterYLeft:
+                    case ChartLabelPosition.Left:
                         DrawChartLabel(chartHelper, values, columns, labelSize, ref description, new PointF(anchor.X - (maxScale + rMin), anchor.Y), pixelSize, ChartLabelPrefix.Brushes, objectNames);
                         break;
                     case ChartLabelPosition.Right:
@@ -378,7 +378,7 @@ namespace SymeLor.GeoMarketing.Backend
                 }
             }
 
-            if (description.LabelType != ChartLabelType.Nothing)
+            if (description.LabelType != ChartLabelType.None)
             {
                 // The label rectangle covers the cube area plus the depth and base overhang, so
                 // labels clear the drawing.
@@ -417,13 +417,13 @@ namespace SymeLor.GeoMarketing.Backend
 
                 switch (description.LabelPosition)
                 {
-                    case ChartLabelPosition.TopLeft:
+                    case ChartLabelPosition.Top:
                         DrawChartLabel(chartHelper, values, columns, labelSize, ref description, new PointF(r.Left, r.Top), pixelSize, ChartLabelPrefix.Brushes, objectNames);
                         break;
-                    case ChartLabelPosition.BottomLeft:
+                    case ChartLabelPosition.Bottom:
                         DrawChartLabel(chartHelper, values, columns, labelSize, ref description, new PointF(r.Left, r.Bottom), pixelSize, ChartLabelPrefix.Brushes, objectNames);
                         break;
-                    case ChartLabelPosition.XCenterYLeft:
+                    case ChartLabelPosition.Left:
                         DrawChartLabel(chartHelper, values, columns, labelSize, ref description, new PointF(r.Left, r.Top + .5f * r.Height), pixelSize, ChartLabelPrefix.Brushes, objectNames);
                         break;
                     case ChartLabelPosition.Right:
@@ -464,9 +464,9 @@ namespace SymeLor.GeoMarketing.Backend
             arrowPen.Parts[0].PercentWidth = 100;
             arrowPen.Size = 0.2f * font.Size;
             arrowPen.Fixation = font.Fixation;
-            arrowPen.StartArrow.Style = ArrowStyle.Filled_Triangle;
+            arrowPen.StartArrow.Style = ArrowStyle.TriangleArrow;
             arrowPen.StartArrow.Width = (arrowPen.StartArrow.Length) = 2;
-            arrowPen.EndArrow.Style = ArrowStyle.Filled_Triangle;
+            arrowPen.EndArrow.Style = ArrowStyle.TriangleArrow;
             arrowPen.EndArrow.Width = (arrowPen.EndArrow.Length) = 2;
             _drawManager.SetupPen(chartHelper.PenOffset + 1, arrowPen);
         }
@@ -484,7 +484,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             // x and y, plus z for XYZ, share one scale so the edges can be compared directly. This
             // requires values to have at least two rows, indexed [row, 0].
-            if (description.CompareType == ChartCompareType.ObjectsToEverything)
+            if (description.CompareType == ChartCompareType.Global)
             {
                 decimal maximum = Math.Max(maxima[0], maxima[1]);
                 if (maxima.Length > 2 && description.Type == ChartType.KlaiberChartXYZ)
@@ -502,7 +502,7 @@ namespace SymeLor.GeoMarketing.Backend
                     zDistance = (float)(float)(Math.Abs(values[2, 0]) / maximum) * pixelSize.Width;
                 }
             }
-            else if (description.CompareType == ChartCompareType.ObjectsToAllEquals)
+            else if (description.CompareType == ChartCompareType.InRow)
             {
                 decimal maximum = Math.Max(Math.Abs(values[0, 0]), Math.Abs(values[1, 0]));
                 if (values.GetLength(0) > 2 && description.Type == ChartType.KlaiberChartXYZ)
@@ -546,7 +546,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             _drawManager.DrawPixelBox(anchor, xDistance, yDistance, zDistance, chartHelper.BrushOffset);
 
-            if (description.LabelType != ChartLabelType.Nothing)
+            if (description.LabelType != ChartLabelType.None)
             {
                 SizeF textSize = pixelSize;
                 PairOf<int> labelSize = description.Type == ChartType.KlaiberChartXYZ
@@ -554,13 +554,13 @@ namespace SymeLor.GeoMarketing.Backend
                                             : new PairOf<int>(2, 1);
                 switch (description.LabelPosition)
                 {
-                    case ChartLabelPosition.TopLeft:
+                    case ChartLabelPosition.Top:
                         DrawChartLabel(chartHelper, values, columns, labelSize, ref description, new PointF(anchor.X, anchor.Y - yDistance - .5f * zDistance), textSize, ChartLabelPrefix.XYZ, objectNames);
                         break;
-                    case ChartLabelPosition.XCenterYLeft:
+                    case ChartLabelPosition.Left:
                         DrawChartLabel(chartHelper, values, columns, labelSize, ref description, new PointF(anchor.X, anchor.Y - .5f * yDistance - .25f * zDistance), textSize, ChartLabelPrefix.XYZ, objectNames);
                         break;
-                    case ChartLabelPosition.BottomLeft:
+                    case ChartLabelPosition.Bottom:
                         DrawChartLabel(chartHelper, values, columns, labelSize, ref description, anchor, textSize, ChartLabelPrefix.XYZ, objectNames);
                         break;
                     case ChartLabelPosition.Right:
@@ -682,17 +682,17 @@ namespace SymeLor.GeoMarketing.Backend
                     break;
             }
 
-            if (description.LabelType != ChartLabelType.Nothing)
+            if (description.LabelType != ChartLabelType.None)
             {
                 switch (description.LabelPosition)
                 {
-                    case ChartLabelPosition.TopLeft:
+                    case ChartLabelPosition.Top:
                         DrawChartLabel(chartHelper, values, column, new PairOf<int>(1, 1), ref description, new PointF(textRect.Left, textRect.Top), pixelSize, ChartLabelPrefix.None, objectNames);
                         break;
-                    case ChartLabelPosition.BottomLeft:
+                    case ChartLabelPosition.Bottom:
                         DrawChartLabel(chartHelper, values, column, new PairOf<int>(1, 1), ref description, new PointF(textRect.Left, textRect.Bottom), pixelSize, ChartLabelPrefix.None, objectNames);
                         break;
-                    case ChartLabelPosition.XCenterYLeft:
+                    case ChartLabelPosition.Left:
                         DrawChartLabel(chartHelper, values, column, new PairOf<int>(1, 1), ref description, new PointF(textRect.Left, textRect.Top + .5f * textRect.Height), pixelSize, ChartLabelPrefix.None, objectNames);
                         break;
                     case ChartLabelPosition.Right:

@@ -52,13 +52,13 @@ namespace SymeLor.GeoMarketing.Backend
 			FontDescription labelFont = cd.LabelFont;
 			// Geographical sizes go to points first, then points go to pixels. The second check
 			// must see the result of the first, so keep this order.
-			if (labelFont.Fixation == SizeFixationType.Geographical) {
+			if (labelFont.Fixation == SizeFixationType.Geo) {
 				labelFont.Size = (float) Map.GeoToLayout(_drawManager.Transformation, labelFont.Size);
-				labelFont.Fixation = SizeFixationType.PointSize;
+				labelFont.Fixation = SizeFixationType.Layout;
 			}
-			if (labelFont.Fixation == SizeFixationType.PointSize) {
+			if (labelFont.Fixation == SizeFixationType.Layout) {
 				labelFont.Size = _drawManager.LDC.FromLayoutToClipBoxPixel(new SizeF(labelFont.Size, labelFont.Size)).Height;
-				labelFont.Fixation = SizeFixationType.PixelSize;
+				labelFont.Fixation = SizeFixationType.Pixel;
 			}
 			// Each label row is the font size divided by 0.9, so the text fills 90% of its row.
 			// For example, a 9 px font gives 10 px rows.
@@ -68,11 +68,11 @@ namespace SymeLor.GeoMarketing.Backend
 			
 			int valueCount;
 			switch (cd.LabelType) {
-				case ChartLabelType.XYZ:
+				case ChartLabelType.Values:
 					// XYZ gives one label per value: column count times row count.
 					valueCount = valueCounts[0] * valueCounts[1];
 					break;
-				case ChartLabelType.Row:
+				case ChartLabelType.Objects:
 					valueCount = valueCounts[1];
 					break;
 				default:
@@ -126,7 +126,7 @@ namespace SymeLor.GeoMarketing.Backend
 			for (int i = 0; i < valueCount; i++) {
 				string label;
 				switch (cd.LabelType) {
-					case ChartLabelType.XYZ: {
+					case ChartLabelType.Values: {
 						// The index is split row-major into column ca and row ce. With counts
 						// (3,2), i = 5 gives ca = 2, ce = 1.
 						int ca = i / valueCounts[1];
@@ -139,7 +139,7 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						break;
 					}
-					case ChartLabelType.Row:
+					case ChartLabelType.Objects:
 						// A non-null objectNames must hold at least valueCounts[1] entries, or
 						// this indexing throws.
 						label = (objectNames == null || objectNames[i] == null) ? (i + 1).ToString() : objectNames[i];
@@ -216,13 +216,13 @@ namespace SymeLor.GeoMarketing.Backend
 			// below uses the adjusted bounds.
 			AdjustRectangleForBase_Pixel(ref chartRect, effDir, cd, stepCount);
 			FontDescription labelFont = cd.LabelFont;
-			if (labelFont.Fixation == SizeFixationType.Geographical) {
+			if (labelFont.Fixation == SizeFixationType.Geo) {
 				labelFont.Size = (float) Map.GeoToLayout(_drawManager.Transformation, labelFont.Size);
-				labelFont.Fixation = SizeFixationType.PointSize;
+				labelFont.Fixation = SizeFixationType.Layout;
 			}
-			if (labelFont.Fixation == SizeFixationType.PointSize) {
+			if (labelFont.Fixation == SizeFixationType.Layout) {
 				labelFont.Size = _drawManager.LDC.FromLayoutToClipBoxPixel(new SizeF(labelFont.Size, labelFont.Size)).Height;
-				labelFont.Fixation = SizeFixationType.PixelSize;
+				labelFont.Fixation = SizeFixationType.Pixel;
 			}
 			float labelWidth = labelFont.Size / 0.9f;
 			
@@ -269,7 +269,7 @@ namespace SymeLor.GeoMarketing.Backend
 				case ChartType.CylinderRegular_Edge: {
 					for (int i = 0; i < valueCounts[0]; i++) {
 						switch (cd.XAxisLabelType) {
-							case ChartLabelType.Column: {
+							case ChartLabelType.Captions: {
 								if (cd.ColumnCaptions != null && cd.ColumnCaptions.Length > i && cd.ColumnCaptions[i] != null) {
 									labels.Add(cd.ColumnCaptions[i]);
 								}
@@ -281,7 +281,7 @@ namespace SymeLor.GeoMarketing.Backend
 								}
 								break;
 							}
-							case ChartLabelType.XYZ: {
+							case ChartLabelType.Values: {
 								if (columns != null && columns.Length > i && columns[i] != null) {
 									labels.Add(columns[i].Prefix + columns[i].Format(values[i, 0]) + columns[i].Suffix);
 								}
@@ -290,7 +290,7 @@ namespace SymeLor.GeoMarketing.Backend
 								}
 								break;
 							}
-							case ChartLabelType.Row: {
+							case ChartLabelType.Objects: {
 								labels.Add("");
 								break;
 							}
@@ -312,7 +312,7 @@ namespace SymeLor.GeoMarketing.Backend
 					for (int i = 0; i < valueCounts[1]; i++) {
 						for (int j = 0; j < valueCounts[0]; j++) {
 							switch (cd.XAxisLabelType) {
-								case ChartLabelType.Column: {
+								case ChartLabelType.Captions: {
 									if (cd.ColumnCaptions != null && cd.ColumnCaptions.Length > j && cd.ColumnCaptions[j] != null) {
 										labels.Add(cd.ColumnCaptions[j]);
 									}
@@ -328,7 +328,7 @@ namespace SymeLor.GeoMarketing.Backend
 									absolutePositions.Add(startX + (endX - startX) * (i * (groupSize + 1) + j + 0.5f) / stepCount);
 									break;
 								}
-								case ChartLabelType.XYZ: {
+								case ChartLabelType.Values: {
 									if (columns != null && columns.Length > j && columns[j] != null) {
 										labels.Add(columns[j].Prefix + columns[j].Format(values[j, i]) + columns[j].Suffix);
 									}
@@ -338,7 +338,7 @@ namespace SymeLor.GeoMarketing.Backend
 									absolutePositions.Add(startX + (endX - startX) * (i * (groupSize + 1) + j + 0.5f) / stepCount);
 									break;
 								}
-								case ChartLabelType.Row: {
+								case ChartLabelType.Objects: {
 									if (j == 0) {
 										if (objectNames != null && objectNames[i] != null) {
 											labels.Add(objectNames[i]);
@@ -366,11 +366,11 @@ namespace SymeLor.GeoMarketing.Backend
 				case ChartType.CubeScaledTilted_Hard: {
 					for (int i = 0; i < valueCounts[1]; i++) {
 						switch (cd.XAxisLabelType) {
-							case ChartLabelType.Column: {
+							case ChartLabelType.Captions: {
 								labels.Add("");
 								break;
 							}
-							case ChartLabelType.XYZ: {
+							case ChartLabelType.Values: {
 								decimal sum = 0;
 								for (int j = 0; j < valueCounts[0]; j++) {
 									sum += values[j, i];
@@ -378,7 +378,7 @@ namespace SymeLor.GeoMarketing.Backend
 								labels.Add(sum.ToString());
 								break;
 							}
-							case ChartLabelType.Row: {
+							case ChartLabelType.Objects: {
 								if (objectNames != null && objectNames[i] != null) {
 									labels.Add(objectNames[i]);
 								}
@@ -417,9 +417,9 @@ namespace SymeLor.GeoMarketing.Backend
 				// Only geographical sizes are converted here. The bounding rectangle is measured
 				// in layout units, so the size must not be turned into pixels.
 				FontDescription fd = cd.LabelFont;
-				if (fd.Fixation == SizeFixationType.Geographical) {
+				if (fd.Fixation == SizeFixationType.Geo) {
 					fd.Size = (float) Map.GeoToLayout(_drawManager.Transformation, fd.Size);
-					fd.Fixation = SizeFixationType.PointSize;
+					fd.Fixation = SizeFixationType.Layout;
 				}
 				switch (effDir) {
 					case ChartFaceDirection.Up: {

@@ -89,7 +89,7 @@ namespace SymeLor.GeoMarketing.Backend
                     // Pies and rings have no orientation of their own; they are laid out as
                     // horizontal.
                     if ((_descriptions[chartIndex].Type == ChartType.Pie) || (_descriptions[chartIndex].Type == ChartType.Ring))
-                        dir = ChartFaceDirection.Horizontal;
+                        dir = ChartFaceDirection.Up;
 
                     chartsBoundingRect = chartsBoundingRect.CombineP(chartRect);
 
@@ -97,7 +97,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                     RectF axisLabelRect;
 
-                    if (_descriptions[chartIndex].XAxisLabelType != ChartLabelType.Dont)
+                    if (_descriptions[chartIndex].XAxisLabelType != ChartLabelType.None)
                     {
                         axisLabelRect = GetChartAxisLabelRect(chartRect, values[chartIndex], columns[chartIndex],
                                                                    ref _descriptions[chartIndex], dir,
@@ -110,7 +110,7 @@ namespace SymeLor.GeoMarketing.Backend
                         axisLabelRect = new RectF(float.MaxValue, float.MaxValue, float.MinValue, float.MinValue);
                     }
 
-                    if (_descriptions[chartIndex].LabelType == ChartLabelType.Dont)
+                    if (_descriptions[chartIndex].LabelType == ChartLabelType.None)
                     {
                         chartLabelRect = new RectF(float.MaxValue, float.MaxValue, float.MinValue, float.MinValue);
                     }
@@ -121,23 +121,23 @@ namespace SymeLor.GeoMarketing.Backend
                         // same side.
                         RectF newRect = chartRect;
 
-                        if (_descriptions[chartIndex].XAxisLabelType != ChartLabelType.Dont)
+                        if (_descriptions[chartIndex].XAxisLabelType != ChartLabelType.None)
                         switch (_descriptions[chartIndex].LabelPosition)
                         {
                             case ChartLabelPosition.Top:
-                                if (_descriptions[chartIndex].FaceDirection == ChartFaceDirection.HorizontalInverse)
+                                if (_descriptions[chartIndex].FaceDirection == ChartFaceDirection.Down)
                                     newRect.Top = Math.Min(chartRect.Top, axisLabelRect.Top);
                                 break;
                             case ChartLabelPosition.Bottom:
-                                if (_descriptions[chartIndex].FaceDirection == ChartFaceDirection.Horizontal)
+                                if (_descriptions[chartIndex].FaceDirection == ChartFaceDirection.Up)
                                     newRect.Bottom = Math.Max(chartRect.Bottom, axisLabelRect.Bottom);
                                 break;
                             case ChartLabelPosition.Left:
-                                if (_descriptions[chartIndex].FaceDirection == ChartFaceDirection.VerticalInverse)
+                                if (_descriptions[chartIndex].FaceDirection == ChartFaceDirection.Right)
                                     newRect.Left = Math.Min(chartRect.Left, axisLabelRect.Left);
                                 break;
                             case ChartLabelPosition.Right:
-                                if (_descriptions[chartIndex].FaceDirection == ChartFaceDirection.Vertical)
+                                if (_descriptions[chartIndex].FaceDirection == ChartFaceDirection.Left)
                                     newRect.Right = Math.Max(chartRect.Right, axisLabelRect.Right);
                                 break;
                         }
@@ -147,11 +147,11 @@ namespace SymeLor.GeoMarketing.Backend
                             switch (_descriptions[chartIndex].LabelPosition)
                             {
                                 case ChartLabelPosition.Bottom:
-                                    if (_descriptions[chartIndex].FaceDirection == ChartFaceDirection.VerticalInverse || _descriptions[chartIndex].FaceDirection == ChartFaceDirection.Vertical)
+                                    if (_descriptions[chartIndex].FaceDirection == ChartFaceDirection.Right || _descriptions[chartIndex].FaceDirection == ChartFaceDirection.Left)
                                         newRect.Bottom = Math.Max(newRect.Bottom, yAxisLabelRect.Bottom);
                                     break;
                                 case ChartLabelPosition.Left:
-                                    if (_descriptions[chartIndex].FaceDirection == ChartFaceDirection.Horizontal || _descriptions[chartIndex].FaceDirection == ChartFaceDirection.HorizontalInverse)
+                                    if (_descriptions[chartIndex].FaceDirection == ChartFaceDirection.Up || _descriptions[chartIndex].FaceDirection == ChartFaceDirection.Down)
                                         newRect.Left = Math.Min(newRect.Left, yAxisLabelRect.Left);
                                     break;
                             }
@@ -461,8 +461,8 @@ namespace SymeLor.GeoMarketing.Backend
                 case ChartType.Thermometer:
                     // Horizontal charts carry their value scale along the left side; other
                     // directions put it below, rotated by -45 degrees.
-                    if(chartDescription.FaceDirection == ChartFaceDirection.Horizontal 
-                        || chartDescription.FaceDirection == ChartFaceDirection.HorizontalInverse)
+                    if(chartDescription.FaceDirection == ChartFaceDirection.Up 
+                        || chartDescription.FaceDirection == ChartFaceDirection.Down)
                     {
                         System.Drawing.PointF barChartLabelPosition= new PointF(chartRect.Left, (chartRect.Top + chartRect.Bottom) / 2);
                         barChartLabelPosition.X -= 0.05f*maxSize.Width;

@@ -15,14 +15,14 @@ namespace SymeLor.GeoMarketing.Backend
             SizeF size = GetChartLabelSize(values, columns, objectNames, chartIndex);
             switch (_descriptions[chartIndex].LabelPosition)
             {
-                case Interfaces.ChartLabelPosition.Below:
+                case Interfaces.ChartLabelPosition.Bottom:
                     // The label sits below the chart with a gap of one tenth of the chart's pixel
                     // height.
                     return new Shared.RectF(chartRect.Left,
                                            chartRect.Bottom + 0.1f * _pixelSizes[chartIndex].Height,
                                            chartRect.Left + size.Width,
                                            chartRect.Bottom + size.Height + 0.1f * _pixelSizes[chartIndex].Height);
-                case Interfaces.ChartLabelPosition.Above:
+                case Interfaces.ChartLabelPosition.Top:
                     return new Shared.RectF(chartRect.Left,
                                            chartRect.Top - size.Height - 0.1f * _pixelSizes[chartIndex].Height,
                                            chartRect.Left + size.Width,
@@ -57,12 +57,12 @@ namespace SymeLor.GeoMarketing.Backend
             switch (_descriptions[chartIndex].LabelType)
             {
                     //if the LabelType == ColumnName: then no more than 1 entry for each x-column
-                case Interfaces.ChartLabelType.ColumnName:
+                case Interfaces.ChartLabelType.Captions:
                     // Column-name labels need at most one entry per column, not one per value.
                     valueCount[1] = Math.Min(valueCount[1], 1);
                     break;
                     //if the LabelType == ObjectName: then no more than 1 entry for each object
-                case Interfaces.ChartLabelType.ObjectName:
+                case Interfaces.ChartLabelType.Objects:
                     // Object-name labels need at most one entry per object.
                     valueCount[0] = Math.Min(valueCount[0], 1);
                     break;
@@ -70,7 +70,7 @@ namespace SymeLor.GeoMarketing.Backend
             SizeF labelSize = new SizeF(0, 0);
             Shared.FontDescription font = _descriptions[chartIndex].LabelFont;
             // layout
-            if (font.Fixation == Shared.SizeFixationType.Map)
+            if (font.Fixation == Shared.SizeFixationType.Geo)
             {
                 font.Size = (float)Map.GeoToLayout(_drawManager.Transformation, font.Size);
                 font.Fixation = Shared.SizeFixationType.Layout;
@@ -95,7 +95,7 @@ namespace SymeLor.GeoMarketing.Backend
                     string labelString;
                 switch (_descriptions[chartIndex].LabelType)
                 {
-                    case Interfaces.ChartLabelType.ColumnName :
+                    case Interfaces.ChartLabelType.Captions :
                             // The caption takes priority over the column name, and the column name
                             // over the 1-based index. Each fallback applies when the array is
                             // missing, too short, or holds null at that index.
@@ -112,7 +112,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 labelString = (column + 1).ToString();
                             }
                         break;
-                    case Interfaces.ChartLabelType.ObjectName :
+                    case Interfaces.ChartLabelType.Objects :
                             // The 1-based object index is used when no name is available for the
                             // object.
                             if (objectNames != null && objectNames.Length > obj && objectNames[obj] != null)
@@ -124,7 +124,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 labelString = (obj + 1).ToString();
                             }
                         break;
-                    case Interfaces.ChartLabelType.Number:
+                    case Interfaces.ChartLabelType.Values:
                     default :
                             // Without a column definition the raw decimal is shown in its default
                             // string form.
@@ -173,7 +173,7 @@ namespace SymeLor.GeoMarketing.Backend
                         // neighbouring objects. For example, 3 columns and 2 objects give 3*2 + 2
                         // - 1 = 7 slots.
                         largerDimension = valueCount[0] * valueCount[1] + valueCount[1] - 1;
-                        if (cd.XAxisLabelType == Interfaces.ChartLabelType.ObjectName)
+                        if (cd.XAxisLabelType == Interfaces.ChartLabelType.Objects)
                         {
                             // When object names label the x-axis, only one label is placed per
                             // object, so the column loop runs once. The label is centred across
@@ -217,7 +217,7 @@ namespace SymeLor.GeoMarketing.Backend
                 AdjustRectangleForBase_Pixel(ref chartRect, faceDirection, cd, largerDimension);
                 Shared.FontDescription font = cd.LabelFont;
                 // layout
-                if (font.Fixation == Shared.SizeFixationType.Map)
+                if (font.Fixation == Shared.SizeFixationType.Geo)
                 {
                     font.Size = (float)Map.GeoToLayout(_drawManager.Transformation, font.Size);
                     font.Fixation = Shared.SizeFixationType.Layout;
@@ -243,7 +243,7 @@ namespace SymeLor.GeoMarketing.Backend
                 switch (faceDirection)
                 {
                     // top / front
-                    case Interfaces.ChartFaceDirection.Front:
+                    case Interfaces.ChartFaceDirection.Up:
                         // The front-face labels start half a line in from the left edge and sit
                         // just below the chart, by 5 percent of the pixel height.
                         labelBasePoint.X = chartRect.Left + 0.5f * heightUnit;
@@ -253,7 +253,7 @@ namespace SymeLor.GeoMarketing.Backend
                         labelPosition = chartRect.AbsWidth / largerDimension;
                         break;
                     // (down / back) implies BackToFront order
-                    case Interfaces.ChartFaceDirection.Back:
+                    case Interfaces.ChartFaceDirection.Down:
                         // The back face mirrors the front: half a line left of the edge and just
                         // above the chart top.
                         labelBasePoint.X = chartRect.Left - 0.5f * heightUnit;
@@ -280,7 +280,7 @@ namespace SymeLor.GeoMarketing.Backend
                     {
                         // label position is handed over to DrawManager in map coordinates
                         string columnLabel;
-                        if (cd.XAxisLabelType == Interfaces.ChartLabelType.ColumnName)
+                        if (cd.XAxisLabelType == Interfaces.ChartLabelType.Captions)
                         {
                             if (cd.ColumnCaptions != null && cd.ColumnCaptions.Length > column && cd.ColumnCaptions[column] != null)
                             {
@@ -295,7 +295,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 columnLabel = (column + 1).ToString();
                             }
                         }
-                        else if (cd.XAxisLabelType == Interfaces.ChartLabelType.ObjectName)
+                        else if (cd.XAxisLabelType == Interfaces.ChartLabelType.Objects)
                         {
                             if (objectNames != null && objectNames.Length > obj && objectNames[obj] != null)
                             {
@@ -326,11 +326,11 @@ namespace SymeLor.GeoMarketing.Backend
                         switch (faceDirection)
                         {
                             // top / front
-                            case Interfaces.ChartFaceDirection.Front:
+                            case Interfaces.ChartFaceDirection.Up:
                                 labelPoint.X += labelPositionOffset * labelPosition;
                                 break;
                             // down / back
-                            case Interfaces.ChartFaceDirection.Back:
+                            case Interfaces.ChartFaceDirection.Down:
                                 labelPoint.X += labelPositionOffset * labelPosition;
                                 break;
                             case Interfaces.ChartFaceDirection.Right:
@@ -347,7 +347,7 @@ namespace SymeLor.GeoMarketing.Backend
                         // fixates font size using the current map coordinates
                         font = cd.LabelFont;
                         // layout
-                        if (font.Fixation == Shared.SizeFixationType.Map)
+                        if (font.Fixation == Shared.SizeFixationType.Geo)
                         {
                             font.Size = (float)Map.GeoToLayout(_drawManager.Transformation, font.Size);
                             font.Fixation = Shared.SizeFixationType.Layout;
@@ -355,7 +355,7 @@ namespace SymeLor.GeoMarketing.Backend
                         switch (faceDirection)
                         {
                             // top / front
-                            case Interfaces.ChartFaceDirection.Front:
+                            case Interfaces.ChartFaceDirection.Up:
                                 {
                                     // upper left corner rotated
                                     Shared.RectF labelRect = GLowLevel.DrawManager.GetLayoutTextBoundingRect(new PointF(0, 0), 315, columnLabel, ContentAlignment.MiddleCenter, font);
@@ -379,7 +379,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     break;
                                 }
                             // down / back
-                            case Interfaces.ChartFaceDirection.Back:
+                            case Interfaces.ChartFaceDirection.Down:
                                 {
                                     // lower right corner rotated
                                     Shared.RectF labelRect = GLowLevel.DrawManager.GetLayoutTextBoundingRect(new PointF(0, 0), 315, columnLabel, ContentAlignment.MiddleCenter, font);
@@ -450,8 +450,8 @@ namespace SymeLor.GeoMarketing.Backend
                         switch (faceDirection)
                         {
                             // down / back - str
-                            case Interfaces.ChartFaceDirection.Front:
-                            case Interfaces.ChartFaceDirection.Back:
+                            case Interfaces.ChartFaceDirection.Up:
+                            case Interfaces.ChartFaceDirection.Down:
                                 {
                                     // The bars get one padding share split over both ends. For
                                     // example, a width of 100 with 4 bars gives a padding of 20,
@@ -480,7 +480,7 @@ namespace SymeLor.GeoMarketing.Backend
                         switch (faceDirection)
                         {
                             // down / back - starts at left margin
-                            case Interfaces.ChartFaceDirection.Front:
+                            case Interfaces.ChartFaceDirection.Up:
                                 {
                                     // Back-to-front lines reserve two padding shares, split 1.25 /
                                     // 0.75. With a width of 120 and 4 values, the padding is 20,
@@ -491,7 +491,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     break;
                                 }
                             // up / front - starts at right margin
-                            case Interfaces.ChartFaceDirection.Back:
+                            case Interfaces.ChartFaceDirection.Down:
                                 {
                                     float padding = chartRect.AbsWidth / (barCount + 2);
                                     chartRect.Right -= padding * 0.75f;
@@ -523,8 +523,8 @@ namespace SymeLor.GeoMarketing.Backend
                         switch (faceDirection)
                         {
                             // down / back
-                            case Interfaces.ChartFaceDirection.Front:
-                            case Interfaces.ChartFaceDirection.Back:
+                            case Interfaces.ChartFaceDirection.Up:
+                            case Interfaces.ChartFaceDirection.Down:
                                 {
                                     // Front-to-back lines trim one full padding share, width /
                                     // (barCount + 2), on each end.
@@ -558,14 +558,14 @@ namespace SymeLor.GeoMarketing.Backend
                     switch (faceDirection)
                     {
                         // top / front
-                        case Interfaces.ChartFaceDirection.Front:
+                        case Interfaces.ChartFaceDirection.Up:
                             {
                                 float padding = chartRect.AbsWidth / (barCount + 0.5f);
                                 chartRect.Right -= padding / 2;
                                 break;
                             }
                         // down / back
-                        case Interfaces.ChartFaceDirection.Back:
+                        case Interfaces.ChartFaceDirection.Down:
                             {
                                 float padding = chartRect.AbsWidth / (barCount + 0.5f);
                                 chartRect.Left += padding / 2;
@@ -606,8 +606,8 @@ namespace SymeLor.GeoMarketing.Backend
                         switch (faceDirection)
                         {
                             // down / back - str
-                            case Interfaces.ChartFaceDirection.Front:
-                            case Interfaces.ChartFaceDirection.Back:
+                            case Interfaces.ChartFaceDirection.Up:
+                            case Interfaces.ChartFaceDirection.Down:
                                 {
                                     // The bars get one padding share split over both ends, as in
                                     // the pixel variant.
@@ -632,7 +632,7 @@ namespace SymeLor.GeoMarketing.Backend
                         switch (faceDirection)
                         {
                             // down / back - starts at left margin
-                            case Interfaces.ChartFaceDirection.Front:
+                            case Interfaces.ChartFaceDirection.Up:
                                 {
                                     // The padding is split 1.25 / 0.75 over two shares, depending
                                     // on which end the lines start at.
@@ -642,7 +642,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     break;
                                 }
                             // up / front - starts at right margin
-                            case Interfaces.ChartFaceDirection.Back:
+                            case Interfaces.ChartFaceDirection.Down:
                                 {
                                     float padding = chartRect.AbsWidth / (valueCount + 2);
                                     chartRect.Right -= padding * 0.75f;
@@ -671,8 +671,8 @@ namespace SymeLor.GeoMarketing.Backend
                         switch (faceDirection)
                         {
                             // down / back
-                            case Interfaces.ChartFaceDirection.Front:
-                            case Interfaces.ChartFaceDirection.Back:
+                            case Interfaces.ChartFaceDirection.Up:
+                            case Interfaces.ChartFaceDirection.Down:
                                 {
                                     // One full share is trimmed on each end.
                                     float padding = chartRect.AbsWidth / (valueCount + 2);
@@ -701,14 +701,14 @@ namespace SymeLor.GeoMarketing.Backend
                     switch (faceDirection)
                     {
                         // top / front
-                        case Interfaces.ChartFaceDirection.Front:
+                        case Interfaces.ChartFaceDirection.Up:
                             {
                                 float padding = chartRect.AbsWidth / (valueCount + 0.5f);
                                 chartRect.Right -= padding / 2;
                                 break;
                             }
                         // down / back
-                        case Interfaces.ChartFaceDirection.Back:
+                        case Interfaces.ChartFaceDirection.Down:
                             {
                                 float padding = chartRect.AbsWidth / (valueCount + 0.5f);
                                 chartRect.Left += padding / 2;

@@ -6,7 +6,7 @@ namespace SymeLor.GeoMarketing.Backend {
 	/// <summary>
 	/// Helperclass ChartDrawHelper.
 	/// </summary>
-	internal class ChartDrawHelper {
+	internal partial class ChartDrawHelper {
 
 		/// <summary>
 		/// Calculates the value count used in stacked and normalized stacked charts.

@@ -176,7 +176,7 @@ namespace SymeLor.GeoMarketing.Backend {
                         float num3 = pixelSize.Height / cds[index1].MaximumChartSize;
                         ref var labelFont = ref cds[index1].LabelFont;
                         labelFont.Size *= num3;
-                        cds[index1].LabelFont.Fixation = SizeFixationType.WithFixDpi;
+                        cds[index1].LabelFont.Fixation = SizeFixationType.Pixel;
                         // Single-object charts show at most 5 sample objects, fewer if the layer
                         // has fewer. Other charts show one.
                         PairOf<int> valueCount = ChartDrawHelper.GetValueCount(cds[index1].Type, cds[index1].ColumnIDs.Length, cds[index1].SingleObjects ? Math.Min(5, layer.ObjectCount) : 1, cds[index1].SingleObjects);

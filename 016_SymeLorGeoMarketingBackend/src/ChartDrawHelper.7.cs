@@ -43,7 +43,7 @@ namespace SymeLor.GeoMarketing.Backend
             _drawManager.SetupBrush(cd.ColumnIDs.Length + chartHelper.BrushOffset, bd);
 
             var pdArrow = PenDescription.CreateDefault();
-            pdArrow.EndArrow.Style = ArrowStyle.Arrow;
+            pdArrow.EndArrow.Style = ArrowStyle.TriangleArrow;
             // The arrow head scales with the chart height but is at least 1 pixel.
             pdArrow.EndArrow.Width = pdArrow.EndArrow.Length = Math.Max(1,
                 0.05f * pixelSize.Height);
@@ -98,7 +98,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             // Frame comparison scales to this chart's own data range. Both bounds start at 0, so
             // the range always includes zero.
-            if (description.CompareType == ChartCompareType.CompareFrames)
+            if (description.CompareType == ChartCompareType.InRow)
             {
                 for (int i = 0; i < values.GetLength(0); ++i)
                 {
@@ -162,7 +162,7 @@ namespace SymeLor.GeoMarketing.Backend
                         (int)(anchor.Y - kvp.Value));
                     // Markers are always formatted as in column comparison, whatever
                     // description.CompareType is.
-                    string markerString = FormatYMarker(kvp.Key, columns, ChartCompareType.CompareColumns);
+                    string markerString = FormatYMarker(kvp.Key, columns, ChartCompareType.InColumn);
 
                     // Keeps the longest marker text so that a left legend can be pushed past the Y
                     // axis labels.
@@ -193,7 +193,7 @@ namespace SymeLor.GeoMarketing.Backend
             float xFactor = pixelSize.Width / values.GetLength(0);
             for (int j = 0; j < values.GetLength(1); ++j)
             {
-                if (description.CompareType == ChartCompareType.CompareFrames)
+                if (description.CompareType == ChartCompareType.InRow)
                 {
                     for (int i = 0; i < values.GetLength(0); ++i)
                     {
@@ -247,7 +247,7 @@ namespace SymeLor.GeoMarketing.Backend
             // and areas, and so stays on top of them.
             for (int j = 0; j < values.GetLength(1); ++j)
             {
-                if (description.CompareType == ChartCompareType.CompareFrames)
+                if (description.CompareType == ChartCompareType.InRow)
                 {
                     for (int i = 0; i < values.GetLength(0); ++i)
                     {
@@ -277,7 +277,7 @@ namespace SymeLor.GeoMarketing.Backend
                 }
             }
             // if needed draw x Axis label
-            if (description.XAxisLabelType != ChartLabelType.NoLabel)
+            if (description.XAxisLabelType != ChartLabelType.None)
             {
                 PairOf<int> dimensions = new PairOf<int>(values.GetLength(0), values.GetLength(1));
                 DrawChartAxisLabel(chartHelper, correctedPixelSize, values, columns,
@@ -285,16 +285,16 @@ namespace SymeLor.GeoMarketing.Backend
                     new RectF(anchor.X, anchor.Y - pixelSize.Height, anchor.X + pixelSize.Width, anchor.Y),
                     objectNames);
             }
-            if (description.LabelType != ChartLabelType.NoLabel)
+            if (description.LabelType != ChartLabelType.None)
             {
                 PairOf<int> dimensions = new PairOf<int>(values.GetLength(0), values.GetLength(1));
                 switch (description.LabelPosition)
                 {
-                    case ChartLabelPosition.Footer:
-                        if (description.XAxisLabelType != ChartLabelType.NoLabel)
+                    case ChartLabelPosition.Bottom:
+                        if (description.XAxisLabelType != ChartLabelType.None)
                         {
                             RectF labelRect = GetChartAxisLabelRect(new RectF(anchor.X, anchor.Y - pixelSize.Height,
-                               anchor.X + pixelSize.Width, anchor.Y), values, columns, ref description, ChartFaceDirection.Horizontal, correctedPixelSize, objectNames);
+                               anchor.X + pixelSize.Width, anchor.Y), values, columns, ref description, ChartFaceDirection.Up, correctedPixelSize, objectNames);
                             // With a footer legend below an X axis label, the legend starts under
                             // the label rectangle instead of overlapping it.
                             anchor.Y = labelRect.Bottom;
@@ -302,7 +302,7 @@ namespace SymeLor.GeoMarketing.Backend
                         DrawChartLabel(chartHelper, values, columns, dimensions, ref description,
                             anchor, correctedPixelSize, ChartLabelPrefix.Brushes, objectNames);
                         break;
-                    case ChartLabelPosition.Header:
+                    case ChartLabelPosition.Top:
                         DrawChartLabel(chartHelper, values, columns, dimensions, ref description,
                             new PointF(anchor.X, anchor.Y - pixelSize.Height), correctedPixelSize, ChartLabelPrefix.Brushes, objectNames);
                         break;

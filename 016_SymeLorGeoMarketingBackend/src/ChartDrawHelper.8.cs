@@ -99,7 +99,7 @@ namespace SymeLor.GeoMarketing.Backend
 				}
 
 			}
-			else if (description.CompareType == ChartCompareType.Local)
+			else if (description.CompareType == ChartCompareType.InColumn)
 			{
 				// Local mode always fills the full height, because it scales by this chart's own
 				// range.
@@ -224,13 +224,13 @@ namespace SymeLor.GeoMarketing.Backend
 
 			// In the horizontal directions the value axis runs along the width. The value extent
 			// therefore moves into xFactor, and the slot axis keeps the full height.
-			if (description.FaceDirection == ChartFaceDirection.Top_Bottom || description.FaceDirection == ChartFaceDirection.Left_Right)
+			if (description.FaceDirection == ChartFaceDirection.Right || description.FaceDirection == ChartFaceDirection.Left)
 			{
 				xFactor = yBase;
 				yBase = 1f;
 			}
 
-			if (description.FaceDirection == ChartFaceDirection.Top_Bottom || description.FaceDirection == ChartFaceDirection.Left_Right)
+			if (description.FaceDirection == ChartFaceDirection.Right || description.FaceDirection == ChartFaceDirection.Left)
 			{
 				// scaleFactor stretches only the slot axis, and Math.Max keeps it from ever
 				// shrinking below the given size. Horizontal charts divide the height by the
@@ -264,7 +264,7 @@ namespace SymeLor.GeoMarketing.Backend
 				case ChartType._3DBar_Mountain:
 				case ChartType._3DBar_Area:
 				case ChartType._3DBar_Block:
-					if (description.FaceDirection == ChartFaceDirection.Top_Bottom || description.FaceDirection == ChartFaceDirection.Left_Right)
+					if (description.FaceDirection == ChartFaceDirection.Right || description.FaceDirection == ChartFaceDirection.Left)
 					{
 						chartBounds.X -= 0.25f * pixelSize.Height / objectCount;
 						chartBounds.Y -= 0.25f * pixelSize.Height / objectCount;
@@ -282,7 +282,7 @@ namespace SymeLor.GeoMarketing.Backend
 				case ChartType._3DBar:
 				case ChartType._3DBar_Cylinder:
 				case ChartType._3DBar_Pyramid:
-					if (description.FaceDirection == ChartFaceDirection.Top_Bottom || description.FaceDirection == ChartFaceDirection.Left_Right)
+					if (description.FaceDirection == ChartFaceDirection.Right || description.FaceDirection == ChartFaceDirection.Left)
 					{
 						chartBounds.X -= 0.25f * pixelSize.Height / objectCount;
 						chartBounds.Width += 0.5f * pixelSize.Height / objectCount;
@@ -302,7 +302,7 @@ namespace SymeLor.GeoMarketing.Backend
 			string maximumYLabel = "";
 			switch (description.FaceDirection)
 			{
-				case ChartFaceDirection.Back_Front:
+				case ChartFaceDirection.Up:
 
 
 					// Each slot is barWidth wide. The drawn bar is narrowed by the explosion
@@ -479,7 +479,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// Front_Back mirrors Back_Front vertically. Values grow downward from the zero
 				// line measured off the top edge, so the heights are negated and positive bars are
 				// drawn first.
-				case ChartFaceDirection.Front_Back:
+				case ChartFaceDirection.Down:
 					barWidth = pixelSize.Width / objectCount;
 					explodedWidth = barWidth / (1f + description.ExplosionFactor);
 					yOffsetPixels *= pixelSize.Height;
@@ -632,7 +632,7 @@ namespace SymeLor.GeoMarketing.Backend
 					break;
 				// Horizontal layout: slots run down the height and values run along the width. The
 				// marker labels are rotated by -45 degrees below the chart.
-				case ChartFaceDirection.Top_Bottom:
+				case ChartFaceDirection.Right:
 					barWidth = pixelSize.Height / objectCount;
 					 explodedWidth = barWidth / (1f + description.ExplosionFactor);
 					yOffsetPixels *= pixelSize.Width;
@@ -785,7 +785,7 @@ namespace SymeLor.GeoMarketing.Backend
 					break;
 				// Left_Right mirrors Top_Bottom. The zero line is measured from the right edge, so
 				// value lengths are negated and the positive bars are drawn before the base.
-				case ChartFaceDirection.Left_Right:
+				case ChartFaceDirection.Left:
 					barWidth = pixelSize.Height / objectCount;
 					explodedWidth = barWidth / (1f + description.ExplosionFactor);
 					yOffsetPixels *= pixelSize.Width;
@@ -962,7 +962,7 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				// The caption uses the scalingFactor prefix only for line charts, and the map
 				// prefix for every other type.
-				ChartLabelPrefix prefix = description.Type == ChartType._3DBar_Line ? ChartLabelPrefix.scalingFactor : ChartLabelPrefix.map;
+				ChartLabelPrefix prefix = description.Type == ChartType._3DBar_Line ? ChartLabelPrefix.Symbols : ChartLabelPrefix.Brushes;
 				PairOf<int> chartPairSize = new PairOf<int>(values.GetLength(0), values.GetLength(1));
 
 				switch (description.LabelPosition)
@@ -971,7 +971,7 @@ namespace SymeLor.GeoMarketing.Backend
 						// Before placing the caption, chartBounds is widened on the caption's side
 						// to cover the axis labels. Labels only sit on that side for the matching
 						// face direction, for example above the chart in Front_Back.
-						if (description.XAxisLabelType != ChartLabelType.None && description.FaceDirection == ChartFaceDirection.Front_Back)
+						if (description.XAxisLabelType != ChartLabelType.None && description.FaceDirection == ChartFaceDirection.Down)
 						{
 							float top = GetChartAxisLabelRect(new RectF(chartBounds.Left, chartBounds.Top, chartBounds.Right, chartBounds.Bottom), values, columns,
 								ref description, description.FaceDirection, originalPixelSize, objectNames).Top;
@@ -984,7 +984,7 @@ namespace SymeLor.GeoMarketing.Backend
 							originalPixelSize, prefix, objectNames);
 						break;
 					case ChartLabelPosition.Bottom:
-						if (description.XAxisLabelType != ChartLabelType.None && description.FaceDirection == ChartFaceDirection.Back_Front)
+						if (description.XAxisLabelType != ChartLabelType.None && description.FaceDirection == ChartFaceDirection.Up)
 						{
 							float bottom = GetChartAxisLabelRect(new RectF(chartBounds.Left, chartBounds.Top, chartBounds.Right, chartBounds.Bottom), values, columns,
 								ref description, description.FaceDirection, originalPixelSize, objectNames).Bottom;
@@ -995,7 +995,7 @@ namespace SymeLor.GeoMarketing.Backend
 						// below them as well.
 						if (description.DrawYAxis)
 						{
-							if (description.FaceDirection == ChartFaceDirection.Top_Bottom || description.FaceDirection == ChartFaceDirection.Left_Right)
+							if (description.FaceDirection == ChartFaceDirection.Right || description.FaceDirection == ChartFaceDirection.Left)
 							{
 								// The longest marker text is the one measured, because it sets how
 								// far the rotated labels reach.
@@ -1011,7 +1011,7 @@ namespace SymeLor.GeoMarketing.Backend
 							originalPixelSize, prefix, objectNames);
 						break;
 					case ChartLabelPosition.Left:
-						if (description.XAxisLabelType != ChartLabelType.None && description.FaceDirection == ChartFaceDirection.Top_Bottom)
+						if (description.XAxisLabelType != ChartLabelType.None && description.FaceDirection == ChartFaceDirection.Right)
 						{
 							float left = GetChartAxisLabelRect(new RectF(chartBounds.Left, chartBounds.Top, chartBounds.Right, chartBounds.Bottom), values, columns,
 								ref description, description.FaceDirection, originalPixelSize, objectNames).Left;
@@ -1023,7 +1023,7 @@ namespace SymeLor.GeoMarketing.Backend
 						{
 							// In the vertical directions the Y labels are to the left, so a
 							// left-side caption must clear them.
-							if (description.FaceDirection == ChartFaceDirection.Back_Front || description.FaceDirection == ChartFaceDirection.Front_Back)
+							if (description.FaceDirection == ChartFaceDirection.Up || description.FaceDirection == ChartFaceDirection.Down)
 							{
 								float left = GetYAxisLabelRect(
 									new RectF(chartBounds.Left, chartBounds.Top, chartBounds.Right, chartBounds.Bottom),
@@ -1038,7 +1038,7 @@ namespace SymeLor.GeoMarketing.Backend
 							originalPixelSize, prefix, objectNames);
 						break;
 					case ChartLabelPosition.Right:
-						if (description.XAxisLabelType != ChartLabelType.None && description.FaceDirection == ChartFaceDirection.Left_Right)
+						if (description.XAxisLabelType != ChartLabelType.None && description.FaceDirection == ChartFaceDirection.Left)
 						{
 							float right = GetChartAxisLabelRect(new RectF(chartBounds.Left, chartBounds.Top, chartBounds.Right, chartBounds.Bottom), values, columns,
 								ref description, description.FaceDirection, originalPixelSize, objectNames).Right;

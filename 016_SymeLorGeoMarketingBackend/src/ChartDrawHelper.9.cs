@@ -2,10 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
-using Infragistics.Documents.Report.Report;
-using Infragistics.Documents.Report.Report.Text;
-using Infragistics.Documents.Report.Report.Section;
-using Infragistics.Documents.Report.Report.Table;
 using Infragistics.Documents.Report.Text;
 using Infragistics.Documents.Report.Document;
 using SymeLor.GeoMarketing.Interfaces;
@@ -25,7 +21,7 @@ namespace SymeLor.GeoMarketing.Backend {
             // In Separator compare mode the value is shown as a percentage, ignoring any column
             // format. The number is appended as is, not scaled, so 12.5 becomes "12.5 %" with the
             // current culture's decimal separator.
-            if (chartCompareType == ChartCompareType.Separator) {
+            if (chartCompareType == ChartCompareType.InRow) {
                 return number + " %";
             }
             // Only the first column's format is used for the whole axis, so all plotted columns

@@ -55,7 +55,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 				// Fixed sizes are given in geo units and are converted to layout units first.
 				// Other sizes are already layout values.
-				if (_descriptions[i].SizeFixation == SizeFixationType.Fixed) {
+				if (_descriptions[i].SizeFixation == SizeFixationType.Geo) {
 					chartSizeFromDB = (float)Map.GeoToLayout(_drawManager.Transformation, (double)_descriptions[i].MaximumChartSize);
 				}
 

@@ -65,7 +65,7 @@ namespace SymeLor.GeoMarketing.Backend
                     if (formula[i] == null || formula[i] == string.Empty)
                         throw new ArgumentException("Err_FormulaRequired");
                 }
-                if (dataSourceMode[i] == ChartDataSourceMode.MapSelection)
+                if (dataSourceMode[i] == ChartDataSourceMode.Visibility)
                 {
                     if (mapLayer == null)
                         throw new ArgumentException("Err_MapLayerRequired");
@@ -76,7 +76,7 @@ namespace SymeLor.GeoMarketing.Backend
                     if (mapLayer.Layer.Key != layer.Key)
                         throw new ArgumentException("Err_WrongLayer");
 
-                if (dataSourceMode[i] == ChartDataSourceMode.ObjectKeys)
+                if (dataSourceMode[i] == ChartDataSourceMode.Objects)
                 {
                     if (objectKeys == null || objectKeys[i] == null || objectKeys[i].Length == 0)
                         throw new ArgumentNullException("Err_ObjectKeysRequired");
@@ -107,20 +107,20 @@ namespace SymeLor.GeoMarketing.Backend
                 _objectKeys[i] = new int[0];
                 switch (dataSourceMode[i])
                 {
-                    case ChartDataSourceMode.AllObjects:
+                    case ChartDataSourceMode.All:
                         break;
-                    case ChartDataSourceMode.ObjectKeys:
+                    case ChartDataSourceMode.Objects:
                         _objectKeys[i] = (int[])objectKeys[i].Clone();
                         break;
                     case ChartDataSourceMode.Formula:
                         // The formula must parse as a Float formula. The normalized form is
                         // stored, and the Formulas getter turns it back into column names.
-                        ParseException test = _layer.TestFormula(formula[i], FormulaDataType.Float);
+                        ParseException test = _layer.TestFormula(formula[i], FormulaDataType.Numeric);
                         if (test != null)
                             throw test;
                         _formulaStrings[i] = _layer.NormalizeFormula(formula[i]);
                         break;
-                    case ChartDataSourceMode.UserSelection:
+                    case ChartDataSourceMode.Selection:
                         _updateSelection[i] = true;
                         break;
                 }
@@ -145,14 +145,14 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 ChartDescription description = new ChartDescription();
                 description.Type = (ChartType)XmlTools.ParseEnumAttribute(subChartElement, "type", ChartType.Bar);
-                description.CompareType = (ChartCompareType)XmlTools.ParseEnumAttribute(subChartElement, "compareType", ChartCompareType.Local);
-                description.SizeFixation = (SizeFixationType)XmlTools.ParseEnumAttribute(subChartElement, "fixation", SizeFixationType.Minimum);
+                description.CompareType = (ChartCompareType)XmlTools.ParseEnumAttribute(subChartElement, "compareType", ChartCompareType.InColumn);
+                description.SizeFixation = (SizeFixationType)XmlTools.ParseEnumAttribute(subChartElement, "fixation", SizeFixationType.Layout);
                 description.MaximumChartSize = XmlTools.ParseFloatAttribute(subChartElement, "size", 0);
                 description.UnitsPerCube = XmlTools.ParseFloatAttribute(subChartElement, "unitsPerCube", 1);
                 description.Alignment = (ContentAlignment)XmlTools.ParseEnumAttribute(subChartElement, "alignment", ContentAlignment.MiddleCenter);
-                description.FaceDirection = (ChartFaceDirection)XmlTools.ParseEnumAttribute(subChartElement, "orientation", ChartFaceDirection.SouthWest);
+                description.FaceDirection = (ChartFaceDirection)XmlTools.ParseEnumAttribute(subChartElement, "orientation", ChartFaceDirection.Up);
                 description.LabelType = (ChartLabelType)XmlTools.ParseEnumAttribute(subChartElement, "labelType", ChartLabelType.None);
-                description.LabelPosition = (ChartLabelPosition)XmlTools.ParseEnumAttribute(subChartElement, "labelPosition", ChartLabelPosition.Outer);
+                description.LabelPosition = (ChartLabelPosition)XmlTools.ParseEnumAttribute(subChartElement, "labelPosition", ChartLabelPosition.Top);
                 description.XAxisLabelType = (ChartLabelType)XmlTools.ParseEnumAttribute(subChartElement, "xAxisLabelType", ChartLabelType.None);
                 description.DrawBase = XmlTools.ParseBooleanAttribute(subChartElement, "drawBase", false);
                 description.ExplosionFactor = XmlTools.ParseFloatAttribute(subChartElement, "explosionFactor", 0);
@@ -176,7 +176,7 @@ namespace SymeLor.GeoMarketing.Backend
                 description.SingleObjects = XmlTools.ParseBooleanAttribute(subChartElement, "singleObjects", false);
                 description.ObjectNameColumnID = XmlTools.ParseIntAttribute(subChartElement, "objectNameColumnId", -1);
                 partialCharts.Add(description);
-                dataSourceModes.Add((ChartDataSourceMode)XmlTools.ParseEnumAttribute(subChartElement, "dataSourceMode", ChartDataSourceMode.AllObjects));
+                dataSourceModes.Add((ChartDataSourceMode)XmlTools.ParseEnumAttribute(subChartElement, "dataSourceMode", ChartDataSourceMode.All));
                 formulaStrings.Add(subChartElement.GetAttribute("formula"));
                 List<int> objKeyList = new List<int>();
                 foreach (XmlElement objElement in subChartElement.SelectNodes("object"))
@@ -230,7 +230,7 @@ namespace SymeLor.GeoMarketing.Backend
                     bool foundUserSelection = false;
                     for (int i = 0; i < _partialCharts.Length; i++)
                     {
-                        if (_dataSourceMode[i] == ChartDataSourceMode.UserSelection)
+                        if (_dataSourceMode[i] == ChartDataSourceMode.Selection)
                         {
                             _updateSelection[i] = true;
                             foundUserSelection = true;
@@ -311,7 +311,7 @@ namespace SymeLor.GeoMarketing.Backend
                         {
                             ChartDataSourceMode[] newModes = new ChartDataSourceMode[_partialCharts.Length];
                             for (int i = _dataSourceMode.Length; i < _partialCharts.Length; i++)
-                                newModes[i] = ChartDataSourceMode.AllObjects;
+                                newModes[i] = ChartDataSourceMode.All;
                             Array.Copy(_dataSourceMode, newModes, _dataSourceMode.Length);
                             _dataSourceMode = newModes;
                         }
@@ -422,7 +422,7 @@ namespace SymeLor.GeoMarketing.Backend
                         {
                             if (newFormulae[i] != null)
                             {
-                                ParseException test = _layer.TestFormula(newFormulae[i], FormulaDataType.Float);
+                                ParseException test = _layer.TestFormula(newFormulae[i], FormulaDataType.Numeric);
                                 if (test != null)
                                     throw test;
                                 _formulaStrings[i] = _layer.NormalizeFormula(newFormulae[i]);
@@ -534,7 +534,7 @@ namespace SymeLor.GeoMarketing.Backend
                         // Switching a slot to UserSelection marks it for a fresh selection read in
                         // UpdateDataFromLayer.
                         for (int i = 0; i < Math.Min(newModes.Length, _dataSourceMode.Length); i++)
-                            if (_dataSourceMode[i] == ChartDataSourceMode.UserSelection)
+                            if (_dataSourceMode[i] == ChartDataSourceMode.Selection)
                                 _updateSelection[i] = true;
                         UpdateDataFromLayer(ta);
 
@@ -578,7 +578,7 @@ namespace SymeLor.GeoMarketing.Backend
                             if (formulas[i] == null || formulas[i] == string.Empty)
                                 throw new ArgumentException("Err_FormulaRequired");
                         }
-                        if (sourceModes[i] == ChartDataSourceMode.MapSelection)
+                        if (sourceModes[i] == ChartDataSourceMode.Visibility)
                         {
                             if (mapLayer == null)
                                 throw new ArgumentException("Err_MapLayerRequired");
@@ -589,7 +589,7 @@ namespace SymeLor.GeoMarketing.Backend
                             if (mapLayer.Layer.Key != layer.Key)
                                 throw new ArgumentException("Err_WrongLayer");
 
-                        if (sourceModes[i] == ChartDataSourceMode.ObjectKeys)
+                        if (sourceModes[i] == ChartDataSourceMode.Objects)
                         {
                             if (objectKeys == null || objectKeys[i] == null || objectKeys[i].Length == 0)
                                 throw new ArgumentNullException("Err_ObjectKeysRequired");
@@ -682,7 +682,7 @@ namespace SymeLor.GeoMarketing.Backend
                     this._updateSelection = new bool[newModes.Length];
                     for (int i = 0; i < this._dataSourceMode.Length; i++)
                     {
-                        if (this._dataSourceMode[i] == ChartDataSourceMode.UserSelection)
+                        if (this._dataSourceMode[i] == ChartDataSourceMode.Selection)
                             this._updateSelection[i] = true;
                         else
                             this._updateSelection[i] = false;
@@ -699,7 +699,7 @@ namespace SymeLor.GeoMarketing.Backend
                         // skips it.
                         if (formulas[i] != null && formulas[i].Trim() != "")
                         {
-                            ParseException test = this._layer.TestFormula(formulas[i], FormulaDataType.Float);
+                            ParseException test = this._layer.TestFormula(formulas[i], FormulaDataType.Numeric);
                             if (test != null)
                                 throw test;
                             this._formulaStrings[i] = this._layer.NormalizeFormula(formulas[i]);
@@ -1155,7 +1155,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             if (exportedKeyTable != null)
             {
-                if (coverage == LayoutExportCoverage.All && _layer != null && !_layer.Disposed)
+                if (coverage == LayoutExportCoverage.Complete && _layer != null && !_layer.Disposed)
                 {
                     // Only the base layer is exported, and only once per key table.
                     Layer baselayer = _layer.BaseLayer;
@@ -1409,23 +1409,23 @@ namespace SymeLor.GeoMarketing.Backend
                     int[] objectKeys = new int[0];
                     switch (_dataSourceMode[partialChartIndex])
                     {
-                        case ChartDataSourceMode.AllObjects:
+                        case ChartDataSourceMode.All:
                             objectKeys = _layer.GetAllObjectKeys();
                             break;
                         // Fixed keys are kept as they are. Deleted objects are filtered out later,
                         // in CacheValues.
-                        case ChartDataSourceMode.ObjectKeys:
+                        case ChartDataSourceMode.Objects:
                             // do not do anything
                             continue;
                         case ChartDataSourceMode.Formula:
                             // The formula is checked again here because the layer's columns may
                             // have changed since it was stored.
-                            ParseException test = _layer.TestFormula(_formulaStrings[partialChartIndex], FormulaDataType.Float);
+                            ParseException test = _layer.TestFormula(_formulaStrings[partialChartIndex], FormulaDataType.Numeric);
                             if (test != null)
                                 throw test;
                             objectKeys = _layer.FilterKeys(_formulaStrings[partialChartIndex], _layer.GetAllObjectKeys());
                             break;
-                        case ChartDataSourceMode.UserSelection:
+                        case ChartDataSourceMode.Selection:
                             // The selection is taken only when the flag is set, that is, at
                             // creation, on a mode change, or on an explicit UpdateSelection call.
                             // Later selection changes do not move the chart on their own.
@@ -1435,7 +1435,7 @@ namespace SymeLor.GeoMarketing.Backend
                             UserLayerView view = (UserLayerView)_layer.CurrentUserView;
                             objectKeys = view.SelectedKeys;
                             break;
-                        case ChartDataSourceMode.MapSelection:
+                        case ChartDataSourceMode.Visibility:
                             MapLayer ml = MapLayer;
                             List<int> keys = new List<int>();
                             if (ml != null)
@@ -1784,17 +1784,17 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     switch (_dataSourceMode[part])
                     {
-                        case ChartDataSourceMode.AllObjects:
+                        case ChartDataSourceMode.All:
                             _cachedKeys[part] = _layer.GetAllObjectKeys();
                             break;
                         case ChartDataSourceMode.Formula:
-                            ParseException test = _layer.TestFormula(_formulaStrings[part], FormulaDataType.Float);
+                            ParseException test = _layer.TestFormula(_formulaStrings[part], FormulaDataType.Numeric);
                             if (test != null)
                                 throw test;
                             _cachedKeys[part] = _layer.FilterKeys(_formulaStrings[part], _layer.GetAllObjectKeys());
                             break;
-                        case ChartDataSourceMode.UserSelection:
-                        case ChartDataSourceMode.ObjectKeys:
+                        case ChartDataSourceMode.Selection:
+                        case ChartDataSourceMode.Objects:
                             List<int> keys = new List<int>();
                             if (_objectKeys != null && _objectKeys[part] != null)
                                 for (int i = 0; i < _objectKeys[part].Length; i++)
@@ -1808,7 +1808,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 }
                             _cachedKeys[part] = keys.ToArray();
                             break;
-                        case ChartDataSourceMode.MapSelection:
+                        case ChartDataSourceMode.Visibility:
                             keys = new List<int>();
                             if (_mapLayer != null)
                                 for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)

@@ -1040,13 +1040,13 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                     Result = GeoLengthUnit.Meter;
                     break;
                 case 2:
-                    Result = GeoLengthUnit.Miles;
+                    Result = GeoLengthUnit.Mile;
                     break;
                 case 3:
-                    Result = GeoLengthUnit.Yards;
+                    Result = GeoLengthUnit.Yard;
                     break;
                 case 4:
-                    Result = GeoLengthUnit.Feet;
+                    Result = GeoLengthUnit.Foot;
                     break;
             }
             return Result;
@@ -1062,13 +1062,13 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 case (GeoLengthUnit.Meter):
                     this.cmbDistanceDisplayUnits.SelectedIndex = 1;
                     break;
-                case (GeoLengthUnit.Miles):
+                case (GeoLengthUnit.Mile):
                     this.cmbDistanceDisplayUnits.SelectedIndex = 2;
                     break;
-                case (GeoLengthUnit.Yards):
+                case (GeoLengthUnit.Yard):
                     this.cmbDistanceDisplayUnits.SelectedIndex = 3;
                     break;
-                case (GeoLengthUnit.Feet):
+                case (GeoLengthUnit.Foot):
                     this.cmbDistanceDisplayUnits.SelectedIndex = 4;
                     break;
             }

@@ -2118,9 +2118,9 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 					return Resources.PresentationAbc;
 				case LayerPresentationType.RegionRating:
 					return Resources.PresentationAbcRegional;
-				case LayerPresentationType.Distances2NextLocations:
+				case LayerPresentationType.DistanceToNextLocation:
 					return Resources.PresentationDist2NextLoc;
-				case LayerPresentationType.Distances2MatchedLocations:
+				case LayerPresentationType.DistanceToMatchedLocation:
 					return Resources.PresentationDist2MatchedLoc;
 				case LayerPresentationType.Radial:
 					return Resources.PresentationRadial;

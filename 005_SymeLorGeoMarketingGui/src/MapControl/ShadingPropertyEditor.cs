@@ -629,7 +629,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.StarCharacteristics, false);
                             break;
                         case 23:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Flow, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Stream, false);
                             // A position not covered by these cases raises no request, and the
                             // layer keeps its presentation.
                             break;
@@ -748,7 +748,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.StarCharacteristics, false);
                             break;
                         case 17:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Flow, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Stream, false);
                             break;
                         case 18:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Grid, false);

@@ -120,7 +120,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             CacheExtrema();
 
             float size = cd.MaximumChartSize;
-            if (cd.SizeFixation == SizeFixationType.Solid)
+            if (cd.SizeFixation == SizeFixationType.Geo)
                 size = (float)Map.GeoToLayout(transformation, size);
 
             float scaleX = 1;
@@ -130,7 +130,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // The per-chart span cached by CacheExtrema; a zero span is replaced by 1 below so the
             // divisions cannot fail, and bars then scale against one unit.
             decimal span = _maxSpan[chartIndex];
-            if (cd.CompareType == ChartCompareType.ScaleToValuesMinimumAndMaximum)
+            if (cd.CompareType == ChartCompareType.InColumn)
             {
                 if (span == 0)
                     span = 1;
@@ -156,7 +156,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 else
                     scaleY = epsY = 0;
             }
-            else if (cd.CompareType == ChartCompareType.ScaleMinimumToZero)
+            else if (cd.CompareType == ChartCompareType.InRow)
             {
                 scaleY = 1;
 
@@ -480,7 +480,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             CacheExtrema();
 
             float size = cd.MaximumChartSize;
-            if (cd.SizeFixation == SizeFixationType.Solid)
+            if (cd.SizeFixation == SizeFixationType.Geo)
                 size = (float)Map.GeoToLayout(transformation, size);
 
             float scaleX = 0;
@@ -489,7 +489,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             int slicesWithNegatives = 0;
 
             // PHASE ONE: get compare scale
-            if (cd.CompareType == ChartCompareType.ScaleMinimumToZero)
+            if (cd.CompareType == ChartCompareType.InRow)
             {
                 for (int i = 0; i < _columns[chartIndex].Length; i++)
                 {

@@ -102,7 +102,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					// With ccHighestValue the area scales with this object's column sum over the
 					// largest sum, so an object whose sum is half of _maxSum gets half of Width *
 					// Height (e.g. 20 x 20 px and ratio 0.5 gives 200).
-					if (_data.PartialCharts[chartIndex].CompareType == ChartCompareType.ccHighestValue)
+					if (_data.PartialCharts[chartIndex].CompareType == ChartCompareType.InRow)
 					{
                         // A zero maximum sum would divide by zero below, so this partial chart
                         // adds nothing; continue moves on to the next chartIndex.
@@ -146,7 +146,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				case ChartType.ctThickProportionalBarVert:
 					// Bar types scale by the span between the lowest and highest column value; min
 					// and max both start at 0, so the span always includes zero.
-					if (_data.PartialCharts[chartIndex].CompareType == ChartCompareType.ccHighestValue)
+					if (_data.PartialCharts[chartIndex].CompareType == ChartCompareType.InRow)
 					{
 						// A zero maximum span would divide by zero below, so this partial chart is
 						// skipped.
@@ -197,7 +197,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     {
                         for (int i = 0; i < 3; ++i) values[chartIndex][i, 0] = GetColumnValue(_columns[chartIndex][i], objIndex);
                     }
-					if (_data.PartialCharts[chartIndex].CompareType == ChartCompareType.ccHighestValue)
+					if (_data.PartialCharts[chartIndex].CompareType == ChartCompareType.InRow)
 					{
 						// One shared maximum over all axes keeps the axes in proportion with each
 						// other; the third maximum counts only for ctThreefoldCoordinate.
@@ -218,7 +218,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 								0.5f * (thisWidth * thisDepth + thisHeight * thisDepth);
 						}
 					}
-					else if (_data.PartialCharts[chartIndex].CompareType == ChartCompareType.ccOwnMax)
+					else if (_data.PartialCharts[chartIndex].CompareType == ChartCompareType.InColumn)
 					{
 						decimal maximum = Math.Max(Math.Abs(values[chartIndex][0, 0]), Math.Abs(values[chartIndex][1, 0]));
 						if ((values[chartIndex].Length > 2) && (_data.PartialCharts[chartIndex].Type == ChartType.ctThreefoldCoordinate))
@@ -308,7 +308,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                 // Floating-point layers anchor charts at the object centroid; other layer types
                 // use the map layer's anchor point.
-                Point geoCenter = (_layer.Type == LayerType.ltFloatingPoint) ?
+                Point geoCenter = (_layer.Type == LayerType.Polygon) ?
                     _layer.GetGeoObjectCentroid_Unsorted_Impl(index) : _mapLayer.GetGeoAnchorPoint_Impl(index);
                 PointF anchor = drawManager.Transformation.ApplyForward(
                     drawManager.Projection.Project(geoCenter));
@@ -358,7 +358,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 // Only objects whose visibility matches the requested value are drawn.
                 if (visible != _mapLayer.IsObjectVisible_Impl(index)) continue;
 
-                Point geoCenter = (_layer.Type == LayerType.ltFloatingPoint) ?
+                Point geoCenter = (_layer.Type == LayerType.Polygon) ?
                     _layer.GetGeoObjectCentroid_Unsorted_Impl(index) : _mapLayer.GetGeoAnchorPoint_Impl(index);
                 PointF anchor = drawManager.Transformation.ApplyForward(
                     drawManager.Projection.Project(geoCenter));
@@ -445,7 +445,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         {
             // For positions other than lptNormal the label sits centered on the given label point,
             // converted to screen coordinates; the chart is ignored.
-            if (lpt != LabelPositionType.lptNormal)
+            if (lpt != LabelPositionType.Aligned)
             {
                 alignment = ContentAlignment.MiddleCenter;
                 PointF pt = tf.ApplyForward(proj.Project(labelPoint));
@@ -564,7 +564,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 float size = _data.PartialCharts[partialIndex].MaximumChartSize;
                 // With a fixed size the size is scaled by the geometric mean of the two scale
                 // factors, so the offset follows the zoom. Example: factors 4 and 1 scale it by 2.
-                if (_data.PartialCharts[partialIndex].SizeFixation == SizeFixationType.sfYes)
+                if (_data.PartialCharts[partialIndex].SizeFixation == SizeFixationType.Geo)
                     size *= (float)System.Math.Sqrt(Math.Abs(transf.XScaleFactor * transf.YScaleFactor));
 
                 // The base box is centered and size wide; the alignment below widens it further.
@@ -620,44 +620,44 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                 // Labels can reach up to one more chart size, or two sizes on one side, so room is
                 // kept for them.
-                if (_data.PartialCharts[partialIndex].LabelType != ChartLabelType.cltNone)
+                if (_data.PartialCharts[partialIndex].LabelType != ChartLabelType.None)
                 {
                     switch (_data.PartialCharts[partialIndex].LabelPosition)
                     {
-                        case ChartLabelPosition.lpTopRight:
+                        case ChartLabelPosition.Top:
                             partialMaxBounds.Top += size;
                             partialMaxBounds.Right += size;
                             break;
-                        case ChartLabelPosition.lpBottomRight:
+                        case ChartLabelPosition.Bottom:
                             partialMaxBounds.Bottom -= size;
                             partialMaxBounds.Right += size;
                             break;
-                        case ChartLabelPosition.lpTopLeft:
+                        case ChartLabelPosition.Left:
                             partialMaxBounds.Left -= 2 * size;
                             break;
-                        case ChartLabelPosition.lpBottomLeft:
+                        case ChartLabelPosition.Right:
                             partialMaxBounds.Right += 2 * size;
                             break;
                     }
                 }
 
                 // Axis labels widen the box the same way, by face direction.
-                if (_data.PartialCharts[partialIndex].XAxisLabelType != ChartLabelType.cltNone)
+                if (_data.PartialCharts[partialIndex].XAxisLabelType != ChartLabelType.None)
                 {
                     switch (_data.PartialCharts[partialIndex].FaceDirection)
                     {
-                        case ChartFaceDirection.cfEast:
+                        case ChartFaceDirection.Right:
                             partialMaxBounds.Top += size;
                             partialMaxBounds.Right += size;
                             break;
-                        case ChartFaceDirection.cfWest:
+                        case ChartFaceDirection.Left:
                             partialMaxBounds.Bottom -= size;
                             partialMaxBounds.Right += size;
                             break;
-                        case ChartFaceDirection.cfNord:
+                        case ChartFaceDirection.Up:
                             partialMaxBounds.Left -= 2 * size;
                             break;
-                        case ChartFaceDirection.cfSouth:
+                        case ChartFaceDirection.Down:
                             partialMaxBounds.Right += 2 * size;
                             break;
                     }

@@ -328,7 +328,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     float extraSize = 0;
                     foreach (ChartDescription cd in _data.PartialCharts) {
                         FontDescription fd = cd.LabelFont;
-                        if (fd.Fixation == SizeFixationType.GeoSpace) {
+                        if (fd.Fixation == SizeFixationType.Geo) {
                             extraSize = Math.Max((float)_mapLayer.Map.GeoToLayout(fd.Size), extraSize);
                         } else {
                             extraSize = Math.Max(fd.Size, extraSize);
@@ -633,34 +633,34 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     // converted with the current map scale whenever the fixation changes, so the
                     // chart keeps its visible size. A memento is saved before each change, but
                     // only when a transaction is given.
-                    if (_data.PartialCharts[i].SizeFixation != SizeFixationType.Screen) {
+                    if (_data.PartialCharts[i].SizeFixation != SizeFixationType.Pixel) {
                         if (ta != null)
                             ta.SaveObjectMemento(this);
                         _data.PartialCharts[i].MaximumChartSize = (float)_mapLayer.Map.GeoToLayout(_data.PartialCharts[i].MaximumChartSize);
-                        _data.PartialCharts[i].SizeFixation = SizeFixationType.Screen;
+                        _data.PartialCharts[i].SizeFixation = SizeFixationType.Pixel;
                     }
                 } else {
-                    if (_data.PartialCharts[i].SizeFixation != SizeFixationType.GeoSpace) {
+                    if (_data.PartialCharts[i].SizeFixation != SizeFixationType.Geo) {
                         if (ta != null)
                             ta.SaveObjectMemento(this);
                         _data.PartialCharts[i].MaximumChartSize = (float)_mapLayer.Map.LayoutToGeo(_data.PartialCharts[i].MaximumChartSize);
-                        _data.PartialCharts[i].SizeFixation = SizeFixationType.GeoSpace;
+                        _data.PartialCharts[i].SizeFixation = SizeFixationType.Geo;
                     }
                 }
                 // Label fonts are converted the same way as the chart size.
                 if (fontsAreLayout) {
-                    if (_data.PartialCharts[i].LabelFont.Fixation != SizeFixationType.Screen) {
+                    if (_data.PartialCharts[i].LabelFont.Fixation != SizeFixationType.Pixel) {
                         if (ta != null)
                             ta.SaveObjectMemento(this);
                         _data.PartialCharts[i].LabelFont.Size = (float)_mapLayer.Map.GeoToLayout(_data.PartialCharts[i].LabelFont.Size);
-                        _data.PartialCharts[i].LabelFont.Fixation = SizeFixationType.Screen;
+                        _data.PartialCharts[i].LabelFont.Fixation = SizeFixationType.Pixel;
                     }
                 } else {
-                    if (_data.PartialCharts[i].LabelFont.Fixation != SizeFixationType.GeoSpace) {
+                    if (_data.PartialCharts[i].LabelFont.Fixation != SizeFixationType.Geo) {
                         if (ta != null)
                             ta.SaveObjectMemento(this);
                         _data.PartialCharts[i].LabelFont.Size = (float)_mapLayer.Map.LayoutToGeo(_data.PartialCharts[i].LabelFont.Size);
-                        _data.PartialCharts[i].LabelFont.Fixation = SizeFixationType.GeoSpace;
+                        _data.PartialCharts[i].LabelFont.Fixation = SizeFixationType.Geo;
                     }
                 }
             }
@@ -745,12 +745,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // their labels rotated by 315 degrees at the bottom left corner. Other charts draw
             // them to the left of the chart.
             switch (cd.FaceDirection) {
-                case ChartFaceDirection.NorthEast:
-                case ChartFaceDirection.SouthEast:
+                case ChartFaceDirection.Right:
                     return DrawManager.GetLayoutTextBoundingRect(new PointF(chartRectangle.Left, chartRectangle.Bottom - 0.05f * chartSize), 315, "123.456.789",
                                                                  ContentAlignment.BottomLeft, fd);
-                case ChartFaceDirection.SouthWest:
-                case ChartFaceDirection.NorthWest:
+                case ChartFaceDirection.Left:
                 default:
                     return DrawManager.GetLayoutTextBoundingRect(new PointF(chartRectangle.Left - 0.05f * chartSize, chartRectangle.Bottom), 0, "123.456.789",
                                                                  ContentAlignment.MiddleLeft, fd);
@@ -778,9 +776,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             FontDescription fd = cd.LabelFont;
             // A copy of the label font is turned into layout units with the given transformation,
             // so every later size is in layout units.
-            if (fd.Fixation == SizeFixationType.GeoSpace) {
+            if (fd.Fixation == SizeFixationType.Geo) {
                 fd.Size = (float)Map.GeoToLayout(transformation, fd.Size);
-                fd.Fixation = SizeFixationType.Screen;
+                fd.Fixation = SizeFixationType.Pixel;
             }
 
             // A line step of size / 0.9. For example, a 9 point font gives a 10 unit line, and 4
@@ -793,22 +791,22 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             if (cd.LabelType != ChartLabelType.None) {
                 PointF p = PointF.Empty;
                 switch (cd.LabelPosition) {
-                    case ChartLabelPosition.WithinChart:
+                    case ChartLabelPosition.Bottom:
                         // Label anchors sit at 10 % of the chart size from the edge. East and West
                         // labels are centred vertically on the rectangle gathered so far.
                         p.X = result.Left;
                         p.Y = result.Bottom - 0.1f * chartSize;
                         break;
-                    case ChartLabelPosition.East:
+                    case ChartLabelPosition.Right:
                         p.X = result.Right + 0.1f * chartSize;
                         p.Y = 0.5f * (result.Top + result.Bottom);
                         p.Y += 0.5f * totalSize;
                         break;
-                    case ChartLabelPosition.North:
+                    case ChartLabelPosition.Top:
                         p.X = result.Left;
                         p.Y = result.Top + 0.1f * chartSize + totalSize;
                         break;
-                    case ChartLabelPosition.West:
+                    case ChartLabelPosition.Left:
                         p.X = result.Left - 0.1f * chartSize;
                         p.Y = 0.5f * (result.Top + result.Bottom);
                         p.Y += 0.5f * totalSize;
@@ -820,7 +818,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 // text then starts a tenth of a line past it, on the side away from the box.
                 if (withPrefix) {
                     result = result.CombineL(new RectF(p.X, p.Y, p.X + size, p.Y - totalSize));
-                    if (cd.LabelPosition == ChartLabelPosition.West)
+                    if (cd.LabelPosition == ChartLabelPosition.Left)
                         p.X -= 0.1f * size;
                     else
                         p.X += 1.1f * size;
@@ -829,7 +827,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     string text;
                     // Captions fall back from the stored caption to the column name, and then to
                     // the value index. Value labels become "" when no column is given.
-                    if (cd.LabelType == ChartLabelType.ColumnCaptions) {
+                    if (cd.LabelType == ChartLabelType.Captions) {
                         if (cd.ColumnCaptions != null && cd.ColumnCaptions.Length > i && cd.ColumnCaptions[i] != null) {
                             text = cd.ColumnCaptions[i];
                         } else if (columns != null && columns.Length > i && columns[i] != null) {
@@ -849,7 +847,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     Point pp = new Point((int)Math.Round(p.X), (int)Math.Round(p.Y - (i + 0.5f) * size));
                     // West labels are anchored with MiddleLeft and all other labels with
                     // MiddleRight.
-                    if (cd.LabelPosition == ChartLabelPosition.West)
+                    if (cd.LabelPosition == ChartLabelPosition.Left)
                         result = result.CombineL(DrawManager.GetLayoutTextBoundingRect(pp, 0, text, ContentAlignment.MiddleLeft, fd));
                     else
                         result = result.CombineL(DrawManager.GetLayoutTextBoundingRect(pp, 0, text, ContentAlignment.MiddleRight, fd));

@@ -33,10 +33,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			// A geographic font size is changed to layout units on this copy, because cd is passed
 			// by ref and LabelFont is read as a value here. Later measuring uses cd.LabelFont, not
 			// this copy.
-			if (font.Fixation == SizeFixationType.Geographic)
+			if (font.Fixation == SizeFixationType.Geo)
 			{
 				font.Size = (float)Map.GeoToLayout(transformation, font.Size);
-				font.Fixation = SizeFixationType.Normalized;
+				font.Fixation = SizeFixationType.Layout;
 			}
 
 			// The label step is font size / 0.9. Example: size 9 gives step 10, so the South
@@ -334,7 +334,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			int chartIndex, int objIndex, Transformation transformation, bool withLabels)
 		{
 			float size = cd.MaximumChartSize;
-			if (cd.SizeFixation == SizeFixationType.Geographic)
+			if (cd.SizeFixation == SizeFixationType.Geo)
 				size = (float)Map.GeoToLayout(transformation, cd.MaximumChartSize);
 
 			layoutAnchor = ChartDrawHelper.AlignLayoutAnchor(layoutAnchor, cd.Alignment,

@@ -20,7 +20,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 // Hot spot 50, 50 anchors the pie symbol at its middle, so it is drawn centred in
                 // rect at 90% of the height.
                 symbol.Size = 0.9f * rect.AbsHeight;
-                symbol.Fixation = SizeFixationType.MaxHeight;
+                symbol.Fixation = SizeFixationType.Layout;
                 symbol.HotSpot = new PointF(50, 50);
                 dm.InitSymbols(1);
                 dm.SetupSymbol(0, symbol, _owner.Project);

@@ -39,7 +39,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			float maxChartSize = _data.PartialCharts[chartIndex].MaximumChartSize;
 			// With vertical fixation the maximum size is stored in geo units and is converted to
 			// layout units here. Other fixations are used as they are.
-			if (_data.PartialCharts[chartIndex].SizeFixation == SizeFixationType.Vertical)
+			if (_data.PartialCharts[chartIndex].SizeFixation == SizeFixationType.Geo)
 			{
 				// convert size to pixels...
 				maxChartSize = (float)_mapLayer.Map.GeoToLayout(_data.PartialCharts[chartIndex].MaximumChartSize);

@@ -35,7 +35,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             float maxSize = _data.PartialCharts[chartIndex].MaximumChartSize;
             // Scalable charts store their maximum size in geo units and are converted to layout
             // units here. Fixed-size charts already use layout units and are left as they are.
-            if (_data.PartialCharts[chartIndex].SizeFixation == SizeFixationType.Scalable)
+            if (_data.PartialCharts[chartIndex].SizeFixation == SizeFixationType.Geo)
                 maxSize = (float)_mapLayer.Map.GeoToLayout(_data.PartialCharts[chartIndex].MaximumChartSize);
 
             // The pen, font and brush are set once for the whole legend. Each branch reads

@@ -34,7 +34,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // For constant sizes the stored value is in geographic units, so it is converted to
             // layout units through the map. Without this the legend symbol would not match the
             // size drawn on the map.
-            if (_data.PartialCharts[chartIndex].SizeFixation == SizeFixationType.UseConstantSizes)
+            if (_data.PartialCharts[chartIndex].SizeFixation == SizeFixationType.Geo)
             {
                 maximumChartSize = (float)_mapLayer.Map.GeoToLayout(_data.PartialCharts[chartIndex].MaximumChartSize);
             }

@@ -31,7 +31,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 case ChartType.TriangleSqrt:
                     // For these types a size sample is offered only in Difference compare mode;
                     // any other mode returns the no-sample marker.
-                    if (cd.CompareType != ChartCompareType.Difference)
+                    if (cd.CompareType != ChartCompareType.InColumn)
                         return new Size(-1, -1);
                     // The 5/SIN_PI_3 factor widens the box from a triangle's side to its height
                     // ratio, so a triangle five font units high fits.
@@ -46,7 +46,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 case ChartType.RingSqrt:
                 case ChartType.Stacked3D:
                 case ChartType.StackedSqrt3D:
-                    if (cd.CompareType != ChartCompareType.Difference)
+                    if (cd.CompareType != ChartCompareType.InColumn)
                         return new Size(-1, -1);
                     return new Size((int)(6 * legendItemFont.Size + width), (int)(5 * legendItemFont.Size));
                 case ChartType.Klaiber:
@@ -55,19 +55,19 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 case ChartType.AnnularSqrt:
                 case ChartType.Klaiber3D:
                 case ChartType.KlaiberSqrt3D:
-                    if (cd.CompareType != ChartCompareType.Difference)
+                    if (cd.CompareType != ChartCompareType.InColumn)
                         return new Size(-1, -1);
                     return new Size((int)(3.5 * legendItemFont.Size + width), (int)(5 * legendItemFont.Size));
                 case ChartType.StackedResult:
                 case ChartType.RingResult:
                 case ChartType.StackedResult3D:
-                    if (cd.CompareType != ChartCompareType.Difference)
+                    if (cd.CompareType != ChartCompareType.InColumn)
                         return new Size(-1, -1);
                     return new Size((int)(7 * legendItemFont.Size + width), (int)(3 * legendItemFont.Size));
                 case ChartType.KlaiberResult:
                 case ChartType.AnnularResult:
                 case ChartType.KlaiberResult3D:
-                    if (cd.CompareType != ChartCompareType.Difference)
+                    if (cd.CompareType != ChartCompareType.InColumn)
                         return new Size(-1, -1);
                     return new Size((int)(4 * legendItemFont.Size + width), (int)(3 * legendItemFont.Size));
                 case ChartType.GridColored:
@@ -89,7 +89,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 case ChartType.PillarGrid:
                 case ChartType.PillarSqrtGrid:
                 case ChartType.TriangleGrid:
-                    if (cd.CompareType != ChartCompareType.Difference)
+                    if (cd.CompareType != ChartCompareType.InColumn)
                         return new Size(-1, -1);
                     return new Size((int)(2.25f * legendItemFont.Size + width), (int)(5 * legendItemFont.Size));
             }
@@ -471,7 +471,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         {
             get
             {
-                return _layer.Type == LayerType.Standard && _data.DrawObjects && !_data.DrawTransparent;
+                return _layer.Type == LayerType.Polygon && _data.DrawObjects && !_data.DrawTransparent;
             }
         }
         public bool UsesIndividualSymbols

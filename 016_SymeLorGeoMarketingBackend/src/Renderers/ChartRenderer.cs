@@ -99,12 +99,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 // getting partial chart params
                 ChartDescription partialChart = new ChartDescription();
                 partialChart.Type = XmlTools.ParseEnumAttribute<ChartType>(item, "type", ChartType.Bar);
-                partialChart.CompareType = XmlTools.ParseEnumAttribute<ChartCompareType>(item, "compareType", ChartCompareType.PercentageOfFirst);
-                partialChart.SizeFixation = XmlTools.ParseEnumAttribute<SizeFixationType>(item, "fixation", SizeFixationType.LayoutUnits);
+                partialChart.CompareType = XmlTools.ParseEnumAttribute<ChartCompareType>(item, "compareType", ChartCompareType.InColumn);
+                partialChart.SizeFixation = XmlTools.ParseEnumAttribute<SizeFixationType>(item, "fixation", SizeFixationType.Layout);
                 partialChart.MaximumChartSize = XmlTools.ParseFloatAttribute(item, "size", 0);
                 partialChart.UnitsPerCube = XmlTools.ParseFloatAttribute(item, "unitsPerCube", 1.0f);
                 partialChart.Alignment = XmlTools.ParseEnumAttribute<ContentAlignment>(item, "alignment", ContentAlignment.MiddleCenter);
-                partialChart.FaceDirection = XmlTools.ParseEnumAttribute<ChartFaceDirection>(item, "orientation", ChartFaceDirection.Front);
+                partialChart.FaceDirection = XmlTools.ParseEnumAttribute<ChartFaceDirection>(item, "orientation", ChartFaceDirection.Up);
                 partialChart.LabelType = XmlTools.ParseEnumAttribute<ChartLabelType>(item, "labelType", ChartLabelType.None);
                 partialChart.LabelPosition = XmlTools.ParseEnumAttribute<ChartLabelPosition>(item, "labelPosition", ChartLabelPosition.Top);
                 partialChart.XAxisLabelType = XmlTools.ParseEnumAttribute<ChartLabelType>(item, "xAxisLabelType", ChartLabelType.None);
@@ -222,14 +222,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     // before the geographic conversion below, which takes the layout size as its
                     // input.
                     _data.PartialCharts[i].LabelFont.Size = (float)UnitConverter.PointToLayoutUnits(6);
-                    _data.PartialCharts[i].LabelFont.Fixation = SizeFixationType.LayoutUnits;
+                    _data.PartialCharts[i].LabelFont.Fixation = SizeFixationType.Layout;
                     _data.PartialCharts[i].DrawBase = (pch.DrawBase != 0);
                     _data.PartialCharts[i].ExplosionFactor = pch.ExplosionFactor;
                     // adjust the sizes of characters
                     if (_mapLayer != null && !_mapLayer.FontsAreLayoutFixed)
                     {
                         _data.PartialCharts[i].LabelFont.Size = (float)_mapLayer.Map.LayoutToGeo(_data.PartialCharts[i].LabelFont.Size);
-                        _data.PartialCharts[i].LabelFont.Fixation = SizeFixationType.Geographical;
+                        _data.PartialCharts[i].LabelFont.Fixation = SizeFixationType.Geo;
                     }
                 }
             }

@@ -35,7 +35,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			// draw map
 			if ((_data.DrawObjects) && (_objectRenderer!=null))
 			{
-				if ((_layer.Type == LayerType.regular) && (!_data.DrawTransparent))
+				if ((_layer.Type == LayerType.Polygon) && (!_data.DrawTransparent))
 					_objectRenderer.Draw(geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices);
 				else
 					_objectRenderer.DrawTransparent(geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices);
@@ -53,7 +53,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			{
 				// calc size in layout or device units
 				float maxSize = _data.PartialCharts[p].MaximumChartSize;
-				if (_data.PartialCharts[p].SizeFixation == SizeFixationType.geoUnits)
+				if (_data.PartialCharts[p].SizeFixation == SizeFixationType.Geo)
 				{
 					// With geo-unit fixation the maximum size is converted to layout units, so the
 					// chart scales with the zoom; otherwise it keeps its fixed layout size.

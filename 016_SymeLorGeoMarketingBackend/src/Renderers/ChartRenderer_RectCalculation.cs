@@ -48,7 +48,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             float sizeFactor = 1.0f;
 
             // evtl. Größenfaktor ermitteln.
-            if (cd.CompareType == ChartCompareType.Absolute)
+            if (cd.CompareType == ChartCompareType.Global)
             {
                 switch (cd.Type)
                 {
@@ -111,7 +111,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
 
             float size = cd.MaximumChartSize;
-            if (cd.SizeFixation == SizeFixationType.Geografical)
+            if (cd.SizeFixation == SizeFixationType.Geo)
             {
                 size = (float)Map.GeoToLayout(transformation, size);
             }
@@ -369,7 +369,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
 
             decimal sum = 0.0m;
-            if (cd.CompareType == ChartCompareType.RelativeGroup)
+            if (cd.CompareType == ChartCompareType.InRow)
             {
                 // In group-relative mode every nonzero object gets the full size, because sum over
                 // _maxSum equals 1.
@@ -400,7 +400,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 groesse = 0.0f;
             }
 
-            if (cd.SizeFixation == SizeFixationType.Geografical)
+            if (cd.SizeFixation == SizeFixationType.Geo)
             {
                 groesse = (float)Map.GeoToLayout(transformation, groesse);
             }
@@ -453,7 +453,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             CacheExtrema();
 
             float size = cd.MaximumChartSize;
-            if (cd.SizeFixation == SizeFixationType.Geografical)
+            if (cd.SizeFixation == SizeFixationType.Geo)
             {
                 size = (float)Map.GeoToLayout(transformation, size);
             }
@@ -598,7 +598,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             CacheExtrema();
 
             float size = cd.MaximumChartSize;
-            if (cd.SizeFixation == SizeFixationType.Geografical)
+            if (cd.SizeFixation == SizeFixationType.Geo)
             {
                 size = (float)Map.GeoToLayout(transformation, size);
             }
@@ -618,7 +618,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
 
             decimal maximum = 0;
-            if (cd.CompareType == ChartCompareType.Absolute)
+            if (cd.CompareType == ChartCompareType.Global)
             {
                 for (int i = 0; i < _maxima[chartIndex].Length; i++)
                 {
@@ -626,7 +626,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     maximum = Math.Max(maximum, -_minima[chartIndex][i]);
                 }
             }
-            else if (cd.CompareType == ChartCompareType.RelativeGroup)
+            else if (cd.CompareType == ChartCompareType.InRow)
             {
                 maximum = maxAssets;
             }
@@ -712,7 +712,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             CacheExtrema();
 
             float size = cd.MaximumChartSize;
-            if (cd.SizeFixation == SizeFixationType.Geografical)
+            if (cd.SizeFixation == SizeFixationType.Geo)
             {
                 size = (float)Map.GeoToLayout(transformation, size);
             }
@@ -731,7 +731,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             float breadth = 0;
             float depth = 0;
 
-            if (cd.CompareType == ChartCompareType.Absolute)
+            if (cd.CompareType == ChartCompareType.Global)
             {
                 // in diesem fall wird das maximum ueber beide spalten ermittelt:
                 decimal max2 = Math.Max(_maxima[chartIndex][0], _maxima[chartIndex][1]);
@@ -767,7 +767,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 }
 
             }
-            else if (cd.CompareType == ChartCompareType.RelativeGroup)
+            else if (cd.CompareType == ChartCompareType.InRow)
             {
                 // in diesem fall wird das maximum ueber das zu zeichnende objekt ermittelt:
                 decimal value0 = GetColumnValue(_columns[chartIndex][0], objIndex);
@@ -871,7 +871,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             decimal value = GetColumnValue(_columns[chartIndex][0], objectIndex);
 
             float size = cd.MaximumChartSize;
-            if (cd.SizeFixation == SizeFixationType.Geografical)
+            if (cd.SizeFixation == SizeFixationType.Geo)
             {
                 size = (float)Map.GeoToLayout(transformation, size);
             }

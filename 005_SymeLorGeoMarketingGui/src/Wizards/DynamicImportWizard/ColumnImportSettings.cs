@@ -18,6 +18,7 @@ using FarPoint.Win.Spread.CellType;
 namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 {
     using TargetColumnConfiguration = SymeLor.GeoMarketing.Api.Import.TargetColumnConfiguration;
+    using MatchColumnConfiguration = SymeLor.GeoMarketing.Api.Import.MatchColumnConfiguration;
     /// <summary>
     /// Control for setting the columns that are to be imported to data import.
     /// </summary>
@@ -165,7 +166,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                         // every other type uses image 2.
                         fpSpread1_Sheet1.Cells[i, 1].Value = this.ilTypes.Images[0];
                         break;
-                    case ColumnType.Date:
+                    case ColumnType.DateTime:
                     case ColumnType.DateTime:
                         fpSpread1_Sheet1.Cells[i, 1].Value = this.ilTypes.Images[1];
                         break;
@@ -291,10 +292,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                         // The action cell holds the localized label, so these string-table keys
                         // must match the ones given to cbctNumber and cbctText. An action with no
                         // case here keeps the default from SetActionCellTypes.
-                        // ColumnImportAction.Add is shown as "Sum".
+                        // ColumnImportAction.AddUp is shown as "Sum".
                         switch (tcc.Action)
                         {
-                            case ColumnImportAction.Add:
+                            case ColumnImportAction.AddUp:
                                 fpSpread1_Sheet1.Cells[i, 5].Value = GuiManager.StringTable.Get("Sum");
                                 break;
                             case ColumnImportAction.Average:
@@ -303,10 +304,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                             case ColumnImportAction.BiggestArea:
                                 fpSpread1_Sheet1.Cells[i, 5].Value = GuiManager.StringTable.Get("BiggestArea");
                                 break;
-                            case ColumnImportAction.Max:
+                            case ColumnImportAction.Maximum:
                                 fpSpread1_Sheet1.Cells[i, 5].Value = GuiManager.StringTable.Get("Max");
                                 break;
-                            case ColumnImportAction.Min:
+                            case ColumnImportAction.Minimum:
                                 fpSpread1_Sheet1.Cells[i, 5].Value = GuiManager.StringTable.Get("Min");
                                 break;
                             case ColumnImportAction.Overwrite:
@@ -318,7 +319,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     {
                         // The add-up checkbox can only show Add or not Add. Every other action
                         // reads back as unchecked.
-                        if (tcc.Action == ColumnImportAction.Add)
+                        if (tcc.Action == ColumnImportAction.AddUp)
                         {
                             fpSpread1_Sheet1.Cells[i, 5].Value = true;
                         }
@@ -342,7 +343,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     fpSpread1_Sheet1.Cells[fpSpread1_Sheet1.RowCount - 1, 0].Value = true;
                     fpSpread1_Sheet1.Cells[fpSpread1_Sheet1.RowCount - 1, 4].Value = tccC.ClearBeforeImport;
 
-                    if (tccC.Action == ColumnImportAction.Add)
+                    if (tccC.Action == ColumnImportAction.AddUp)
                     {
                         fpSpread1_Sheet1.Cells[fpSpread1_Sheet1.RowCount - 1, 5].Value = true;
                     }
@@ -407,7 +408,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                         fpSpread1_Sheet1.Cells[fpSpread1_Sheet1.RowCount - 2, 0].Value = true;
                         fpSpread1_Sheet1.Cells[fpSpread1_Sheet1.RowCount - 2, 4].Value = tccQa.ClearBeforeImport;
 
-                        if (tccQa.Action == ColumnImportAction.Add)
+                        if (tccQa.Action == ColumnImportAction.AddUp)
                         {
                             fpSpread1_Sheet1.Cells[fpSpread1_Sheet1.RowCount - 2, 5].Value = true;
                         }
@@ -426,7 +427,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                         fpSpread1_Sheet1.Cells[fpSpread1_Sheet1.RowCount - 1, 0].Value = true;
                         fpSpread1_Sheet1.Cells[fpSpread1_Sheet1.RowCount - 1, 4].Value = tccCa.ClearBeforeImport;
 
-                        if (tccCa.Action == ColumnImportAction.Add)
+                        if (tccCa.Action == ColumnImportAction.AddUp)
                         {
                             fpSpread1_Sheet1.Cells[fpSpread1_Sheet1.RowCount - 1, 5].Value = true;
                         }

@@ -77,7 +77,7 @@ namespace SymeLor.GeoMarketing.Gui
 							if (elements[i].Type == RgLayoutElementType.Table && ((TableElement)elements[i]).PageCount > 1)
 								continue;
 							else
-								if (elements[i].Type == RgLayoutElementType.TableOfContents && ((TOCElement)elements[i]).PageCount > 1)
+								if (elements[i].Type == RgLayoutElementType.TOC && ((TOCElement)elements[i]).PageCount > 1)
 									continue;
 							LayoutElement element = elements[i];
 							RECTANGLE elementRect = new RECTANGLE(element.Rectangle);
@@ -168,7 +168,7 @@ namespace SymeLor.GeoMarketing.Gui
 							// vertical spacing.
 							if (element.Type != RgLayoutElementType.Table || ((ITableElement)element.InternalLayoutElement).GetPages().Length <= 1)
 							{
-								if (element.Type != RgLayoutElementType.TableOfContents || ((ITOCElement)element.InternalLayoutElement).GetPages().Length <= 1)
+								if (element.Type != RgLayoutElementType.TOC || ((ITOCElement)element.InternalLayoutElement).GetPages().Length <= 1)
 								{
 									RECTANGLE elementRect = new RECTANGLE(element.Rectangle);
 									elementRect.Bottom = lh - element.Rectangle.AbsHeight / 2;
@@ -372,7 +372,7 @@ namespace SymeLor.GeoMarketing.Gui
 					// the active page, not from the element rectangle.
 					if (firstSelectedElement.Type == RgLayoutElementType.Table)
 						h = ((TableElement)firstSelectedElement).GetRectangle(layout_control.ActivePage).AbsHeight;
-					else if (firstSelectedElement.Type == RgLayoutElementType.TableOfContents)
+					else if (firstSelectedElement.Type == RgLayoutElementType.TOC)
 						h = ((TOCElement)firstSelectedElement).GetRectangle(layout_control.ActivePage).AbsHeight;
                     
 					try
@@ -385,7 +385,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 							// Tables and tables of contents take only the width; their height is
 							// left as it is.
-							if (element.Type != RgLayoutElementType.Table && element.Type != RgLayoutElementType.TableOfContents)
+							if (element.Type != RgLayoutElementType.Table && element.Type != RgLayoutElementType.TOC)
 							{
 								//Oben anpassen
 								elementRect.Top = elementRect.Bottom + h;
@@ -435,7 +435,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 					if (firstSelected.Type == RgLayoutElementType.Table)
 						h = ((TableElement)firstSelected).GetRectangle(layout_control.ActivePage).AbsHeight;
-					else if (firstSelected.Type == RgLayoutElementType.TableOfContents)
+					else if (firstSelected.Type == RgLayoutElementType.TOC)
 						h = ((TOCElement)firstSelected).GetRectangle(layout_control.ActivePage).AbsHeight;
                     
 					try
@@ -445,7 +445,7 @@ namespace SymeLor.GeoMarketing.Gui
 						{
 							LayoutElement element = page.Element(page.GetElementIndex(key));
 
-							if (element.Type != RgLayoutElementType.Table && element.Type != RgLayoutElementType.TableOfContents)
+							if (element.Type != RgLayoutElementType.Table && element.Type != RgLayoutElementType.TOC)
 							{
 								RECTANGLE elementRect = new RECTANGLE(element.Rectangle);
 								//Oben anpassen
