@@ -152,8 +152,8 @@ namespace SymeLor.GeoMarketing.Gui
 				cbOperator.Items.Clear();
 				switch (_Columns[cbColumn.SelectedIndex].Type)
 				{
-					case LayerColumnType.Boolean :
-					case LayerColumnType.Numeric :
+					case LayerColumnType.Integer :
+					case LayerColumnType.FloatingPoint :
 						cbOperator.Items.Add(EQUAL);
 						cbOperator.Items.Add(NOTEQUAL);
 						cbOperator.Items.Add(GREATER);
@@ -164,7 +164,7 @@ namespace SymeLor.GeoMarketing.Gui
 						cbOperator.Items.Add(ISNOTEMPTY);
 						break;
 
-					case LayerColumnType.Characteristic :
+					case LayerColumnType.String :
 						cbOperator.Items.Add(EQUAL);
 						cbOperator.Items.Add(NOTEQUAL);
 						cbOperator.Items.Add(GREATER);
@@ -200,7 +200,7 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			bool valuesTruncated = false;
 			cbValue.AutoCompleteCustomSource.Clear();
-			if (selectedColumn.Type == LayerColumnType.Characteristic)
+			if (selectedColumn.Type == LayerColumnType.String)
 			{
 				object[] values = null;
                 if (_SelectedObjectKeys == null)
@@ -238,49 +238,49 @@ namespace SymeLor.GeoMarketing.Gui
 			string toCompare = "";
 			// Numeric and Boolean columns compare _NumericValue, not the text, so unparsable text
 			// compares as 0.
-			if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Numeric || _Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Boolean)
+			if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.FloatingPoint || _Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Integer)
 				toCompare = _NumericValue.ToString(System.Globalization.NumberFormatInfo.InvariantInfo);
 			else
 				toCompare = cbValue.Text.Replace("\"","\"\"");
 
 			if (cbOperator.Text == EQUAL)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
 					return "MATCHES(TOUPPER(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + "), TOUPPER(\"" + toCompare + "\"))";
 				else
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " = " + toCompare;
 			}
 			else if (cbOperator.Text == NOTEQUAL)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
 					return "NOT(MATCHES(TOUPPER(" +Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + "), TOUPPER(\"" + toCompare + "\")))";
 				else
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " <> " + toCompare;
 			}
 			else if (cbOperator.Text == GREATER)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
 					return "TOUPPER(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + ") > TOUPPER(\"" + toCompare+ "\")";
 				else
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " > " + toCompare;
 			}
 			else if (cbOperator.Text == SMALLER)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
 					return "TOUPPER(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + ") < TOUPPER(\"" + toCompare + "\")";
 				else
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " < " + toCompare;
 			}
 			else if (cbOperator.Text == GREATEREQUAL)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
 					return "TOUPPER(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + ") >= TOUPPER(\"" + toCompare + "\")";
 				else
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " >= " + toCompare;
 			}
 			else if (cbOperator.Text == SMALLEREQUAL)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
 					return "TOUPPER(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + ") <= TOUPPER(\"" + toCompare + "\")";
 				else
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " <= " + toCompare;
@@ -317,14 +317,14 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				// Text columns count the empty string as empty, while numeric and boolean columns
 				// test ISNULL.
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " = \"\"";
 				else
 					return "ISNULL(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + ")";
 			}
 			else if (cbOperator.Text == ISNOTEMPTY)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " <> \"\"";
 				else
 					return "NOT(ISNULL(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + "))";
@@ -377,7 +377,7 @@ namespace SymeLor.GeoMarketing.Gui
 			cw.ColumnName = _Columns[cbColumn.SelectedIndex].Name;
 			cw.ColumnType = _Columns[cbColumn.SelectedIndex].Type;
 			cw.OperatorIndex = cbOperator.SelectedIndex;
-			if ((_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Numeric || _Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Boolean) && cbValue.Text.Trim() == "-")
+			if ((_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.FloatingPoint || _Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Integer) && cbValue.Text.Trim() == "-")
 				cw.Condition = "-1";
 			else
 				cw.Condition = cbValue.Text;
@@ -440,7 +440,7 @@ namespace SymeLor.GeoMarketing.Gui
 		/// </summary>
 		private int GetOperatorIndex(Shared.SelectionOperator selectionOperator)
 		{
-			if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
+			if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
 			{
 				switch (selectionOperator)
 				{
@@ -510,7 +510,7 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			try
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Numeric || _Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Boolean)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.FloatingPoint || _Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Integer)
 				{
 					// A lone "-" is kept and no change event is raised; GetConditionWrapper saves
 					// it as "-1".
@@ -578,14 +578,14 @@ namespace SymeLor.GeoMarketing.Gui
 					break;
 
 				case 6:
-					if (ColumnType == LayerColumnType.Characteristic)
+					if (ColumnType == LayerColumnType.String)
 						desc =  ConditionControl.STARTSWITH;
 					else
 						desc =  ConditionControl.ISEMPTY;
 					break;
 
 				case 7:
-					if (ColumnType == LayerColumnType.Characteristic)
+					if (ColumnType == LayerColumnType.String)
 						desc =  ConditionControl.STARTSNOTWITH;
 					else
 						desc =  ConditionControl.ISNOTEMPTY;
@@ -616,7 +616,7 @@ namespace SymeLor.GeoMarketing.Gui
 					break;
 			}
 			string name = ColumnName.Substring(0, Math.Min(ColumnName.Length, 15)) + "... ";
-			if (ColumnType == LayerColumnType.Characteristic)
+			if (ColumnType == LayerColumnType.String)
 			{
 				switch (OperatorIndex)
 				{

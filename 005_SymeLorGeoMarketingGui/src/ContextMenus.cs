@@ -705,7 +705,7 @@ namespace SymeLor.GeoMarketing.Gui
                     _GuiManager.StartHyperlink(_LayoutElementAtClickPoint.Hyperlink);
                 }
             }
-            else if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type == LayerType.GrButtonLayer && _LayerObjectKeyAtClickPoint != -1)
+            else if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type == LayerType.Object && _LayerObjectKeyAtClickPoint != -1)
             {
                 int objnr = _LayoutControl.ActiveMap.WorkLayer.Layer.GetObjectIndex(_LayerObjectKeyAtClickPoint);
                 LayoutElement le = _LayoutControl.ActiveMap.WorkLayer.Layer.GetObjectLayerElement(objnr);
@@ -1029,7 +1029,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             // Any work layer other than a button layer counts here, which decides whether
             // "Presentation" is enabled.
-            if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.GrButtonLayer)
+            if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.Object)
             {
                 isOLEMapLayer = true;
             }
@@ -1037,7 +1037,7 @@ namespace SymeLor.GeoMarketing.Gui
             // For button layers, the hyperlink comes from the layout element behind the clicked
             // object. Only a non-empty string counts; the link itself is read again in
             // StartHyperlink.
-            if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type == LayerType.GrButtonLayer && _LayerObjectKeyAtClickPoint != -1)
+            if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type == LayerType.Object && _LayerObjectKeyAtClickPoint != -1)
             {
                 int objnr = _LayoutControl.ActiveMap.WorkLayer.Layer.GetObjectIndex(_LayerObjectKeyAtClickPoint);
                 LayoutElement le = _LayoutControl.ActiveMap.WorkLayer.Layer.GetObjectLayerElement(objnr);
@@ -1049,7 +1049,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             // For other layers, the hyperlink is the formatted value of the layer's hyperlink
             // column in the clicked row. A value of only whitespace does not count as a link.
-            if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.GrButtonLayer && _LayerObjectKeyAtClickPoint != -1 && _LayoutControl.ActiveMap.WorkLayer.Layer.HyperLinkColumn != null)
+            if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.Object && _LayerObjectKeyAtClickPoint != -1 && _LayoutControl.ActiveMap.WorkLayer.Layer.HyperLinkColumn != null)
             {
                 string tmp = _LayoutControl.ActiveMap.WorkLayer.Layer.GetFormattedValue(_LayoutControl.ActiveMap.WorkLayer.Layer.GetObjectIndex(_LayerObjectKeyAtClickPoint), _LayoutControl.ActiveMap.WorkLayer.Layer.HyperLinkColumn.Index);
                 if (tmp.Trim() != "")
@@ -1432,7 +1432,7 @@ namespace SymeLor.GeoMarketing.Gui
                 bool canFillUpAny = false;
                 foreach (Column c in _LayerTableControl.GetColumnsInSelection())
                 {
-                    if (!c.IsLocked && !c.IsLinkedIn && c.CalculationMode != ColumnCalculationMode.FillDown && !c.IsAggregatedFromBelow)
+                    if (!c.IsLocked && !c.IsLinkedIn && c.CalculationMode != ColumnCalculationMode.Formula && !c.IsAggregatedFromBelow)
                     {
                         if (!c.IsIdColumn || c.Layer.MemberLayer == null)
                         {
@@ -1497,7 +1497,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                 // Depends on the right-clicked column rather than the selection, and never applies
                 // to button layers.
-                if (_LayerTableControl.Layer.Type != LayerType.GrButtonLayer && _LayerTableCtxDestColumnIndex >= 0)
+                if (_LayerTableControl.Layer.Type != LayerType.Object && _LayerTableCtxDestColumnIndex >= 0)
                 {
                     SymeLor.GeoMarketing.Api.Column col = _LayerTableControl.Layer.Columns[_LayerTableCtxDestColumnIndex];
                     if (col.IsAlternativeOwnerColumn)

@@ -229,9 +229,9 @@ namespace SymeLor.GeoMarketing.Gui
 		public bool Activate()
 		{
 			DockableControlPane pane = SearchMeInUltraDockManager();
-			// Returns false while the pane is not in UltraDockManager, otherwise whatever
-			// pane.Activate() reports.
-			bool retVal = (null != pane && (pane.Activate()));
+			// Returns false while the pane is not in UltraDockManager, otherwise true.
+			bool retVal = (null != pane);
+			if (retVal) pane.Activate();
 			return retVal;
 		}
 		#endregion

@@ -112,7 +112,7 @@ namespace SymeLor.GeoMarketing.Gui
             // Build containers
             _layoutControl = new LayoutControl();
             _layoutControl.Dock = DockStyle.Fill;
-            _layoutControl.ClickType = Api.LayoutClickType.MapElement;
+            _layoutControl.ClickType = Api.LayoutClickType.MapSelect;
             _layoutControl.DoubleClickMaximizeMapAllowed = false;
             _layoutControl.SetMaximizedMap(map, false);
 

@@ -211,7 +211,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// a transfer.
 			foreach (Layer layer in _Application.Project.Layers)
 			{
-				if (layer.Type != LayerType.Router)
+				if (layer.Type != LayerType.Unknown)
 				{
 					++layerCount;
 

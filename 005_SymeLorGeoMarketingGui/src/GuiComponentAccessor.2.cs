@@ -151,7 +151,7 @@ defskin.ShowRowHeader && sheetView.RowHeaderVisible);
             switch (dc)
             {
                 case DockableComponent.InfoBrowser: return GetGuiManager().IsDockableComponentVisible(DockableComponent.InfoBrowser);
-                case DockableComponent.Palette: return GetGuiManager().IsDockableComponentVisible(DockableComponent.Palette);
+                case DockableComponent.Presentation: return GetGuiManager().IsDockableComponentVisible(DockableComponent.Presentation);
                 default: return false;
             }
         }
@@ -165,7 +165,7 @@ defskin.ShowRowHeader && sheetView.RowHeaderVisible);
             switch (dc)
             {
                 case DockableComponent.InfoBrowser: GetGuiManager().IsInfoBrowserVisible = visible; break;
-                case DockableComponent.Palette: GetGuiManager().SetDockableComponentVisible(DockableComponent.Palette, visible); break;
+                case DockableComponent.Presentation: GetGuiManager().SetDockableComponentVisible(DockableComponent.Presentation, visible); break;
             }
         }
 
@@ -177,7 +177,7 @@ defskin.ShowRowHeader && sheetView.RowHeaderVisible);
             switch (dc)
             {
                 case DockableComponent.InfoBrowser:
-                case DockableComponent.Palette:
+                case DockableComponent.Presentation:
                     GetGuiManager().ActivateDockableComponent(dc);
                     break;
                 default:

@@ -25,7 +25,7 @@ namespace SymeLor.GeoMarketing.Gui
       MapLayer ml = GetActiveWorkLayer();
       if (ml == null) return false;
       if (ml.Layer.Type != LayerType.Polygon) return false;
-      if (ml.Presentations.ActivePresentation.Type != LayerPresentationType.Continuous) return false;
+      if (ml.Presentations.ActivePresentation.Type != LayerPresentationType.Individual) return false;
       return ml.Presentations.Individual.Transparent;
     }
 
@@ -75,22 +75,22 @@ namespace SymeLor.GeoMarketing.Gui
             }
           }
         }
-        else if (lc.ClickType == LayoutClickType.LayoutDetectRouteDistance ||
-                 lc.ClickType == LayoutClickType.LayoutDetectRouteTime)
+        else if (lc.ClickType == LayoutClickType.SelectByDriveDistance ||
+                 lc.ClickType == LayoutClickType.SelectByDriveTime)
         {
           if (_DistanceOrTimeForm == null)
           {
-            _DistanceOrTimeForm = new frmDistanceOrTime(lc.ClickType == LayoutClickType.LayoutDetectRouteDistance);
+            _DistanceOrTimeForm = new frmDistanceOrTime(lc.ClickType == LayoutClickType.SelectByDriveDistance);
             _DistanceOrTimeForm.Show(_mainForm);
           }
           else
           {
-            if (_DistanceOrTimeForm.IsDistance != (lc.ClickType == LayoutClickType.LayoutDetectRouteDistance))
+            if (_DistanceOrTimeForm.IsDistance != (lc.ClickType == LayoutClickType.SelectByDriveDistance))
             {
               _DistanceOrTimeForm.Close();
               _DistanceOrTimeForm.Dispose();
               _DistanceOrTimeForm = null;
-              _DistanceOrTimeForm = new frmDistanceOrTime(lc.ClickType == LayoutClickType.LayoutDetectRouteDistance);
+              _DistanceOrTimeForm = new frmDistanceOrTime(lc.ClickType == LayoutClickType.SelectByDriveDistance);
               _DistanceOrTimeForm.Show(_mainForm);
             }
           }
@@ -221,7 +221,7 @@ namespace SymeLor.GeoMarketing.Gui
         _Toolbar.UpdateFormatTableTool(false);
         // For label layers, the alignment shown is that of the first selected label's text
         // element.
-        if (workLayer.Layer.Type == LayerType.Label)
+        if (workLayer.Layer.Type == LayerType.Object)
         {
           int[] keys = workLayer.Layer.SelectedKeys;
           if (keys != null && keys.Length > 0)
@@ -336,7 +336,7 @@ namespace SymeLor.GeoMarketing.Gui
     private void UpdateFastFormatFontSize()
     {
       MapLayer wl = GetActiveWorkLayer();
-      if (wl == null || wl.Layer.Type == LayerType.Label) return;
+      if (wl == null || wl.Layer.Type == LayerType.Object) return;
       RgFont font = null;
       int[] keys = wl.Layer.SelectedKeys;
       if (keys != null && keys.Length > 0)
@@ -386,11 +386,11 @@ namespace SymeLor.GeoMarketing.Gui
         {
           case LayerType.Polygon:
             return 512;
-          case LayerType.Polyline:
+          case LayerType.Line:
             return 1024;
           case LayerType.Point:
             return 256;
-          case LayerType.Label:
+          case LayerType.Object:
             return 2048;
         }
         return 2;
@@ -434,11 +434,11 @@ namespace SymeLor.GeoMarketing.Gui
           {
             case LayerType.Polygon:
               return 32;
-            case LayerType.Polyline:
+            case LayerType.Line:
               return 64;
             case LayerType.Point:
               return 16;
-            case LayerType.Label:
+            case LayerType.Object:
               return 128;
           }
           return res;
@@ -451,13 +451,13 @@ namespace SymeLor.GeoMarketing.Gui
             case LayerType.Polygon:
               res |= 32;
               break;
-            case LayerType.Polyline:
+            case LayerType.Line:
               res |= 64;
               break;
             case LayerType.Point:
               res |= 16;
               break;
-            case LayerType.Label:
+            case LayerType.Object:
               res |= 128;
               break;
           }
@@ -479,7 +479,7 @@ namespace SymeLor.GeoMarketing.Gui
       {
         // On a map, polygons go only into a polygon or label work layer that is an unsegmented
         // base layer.
-        if (map.WorkLayer == null || (map.WorkLayer.Layer.Type != LayerType.Polygon && map.WorkLayer.Layer.Type != LayerType.Label)) return false;
+        if (map.WorkLayer == null || (map.WorkLayer.Layer.Type != LayerType.Polygon && map.WorkLayer.Layer.Type != LayerType.Object)) return false;
         return !map.WorkLayer.Layer.IsSegmented && map.WorkLayer.Layer.IsBaseLayer;
       }
     }
@@ -495,7 +495,7 @@ namespace SymeLor.GeoMarketing.Gui
       else
       {
         // Polylines go into a polyline or label work layer, with no further condition.
-        if (map.WorkLayer == null || (map.WorkLayer.Layer.Type != LayerType.Polyline && map.WorkLayer.Layer.Type != LayerType.Label)) return false;
+        if (map.WorkLayer == null || (map.WorkLayer.Layer.Type != LayerType.Line && map.WorkLayer.Layer.Type != LayerType.Object)) return false;
         return true;
 
       }

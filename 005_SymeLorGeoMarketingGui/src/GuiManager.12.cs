@@ -659,7 +659,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// For a theme set, only formats that already drive its coloring are edited directly.
 			// Other formats need a switch to the individual presentation, which is offered only
 			// when the individual one is transparent and the format could be assigned to it.
-			if (activePresentation.Type == LayerPresentationType.ThemeSet)
+			if (activePresentation.Type == LayerPresentationType.Characteristics)
 			{
 				if (activePresentation.IsFormatTypeUsedForColoring(formatType))
 				{
@@ -794,7 +794,7 @@ namespace SymeLor.GeoMarketing.Gui
 			//If there are any selections, only the selected objects are handled!
 			int assignIndex = (GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer.IsAnySelected()) ? -2 : -3;
 
-			GuiComponentAccessor.Instance.ActivatedWorkLayer.SetLabelFonts(assignIndex, labelFonts, AttributeUpdateType.AsTemporaryOperation);
+			GuiComponentAccessor.Instance.ActivatedWorkLayer.SetLabelFonts(assignIndex, labelFonts, AttributeUpdateType.All);
 		}
 
 		internal void ApplyFont(RgFont newfont)
@@ -831,9 +831,9 @@ namespace SymeLor.GeoMarketing.Gui
 						// Table layers take the font through the individual presentation; all
 						// other layer types take it as a label font.
 						if (layers[i].Layer.Type != LayerType.Table)
-							layers[i].SetLabelFont(assignIndex, newfont, AttributeUpdateType.AsTemporaryOperation);
+							layers[i].SetLabelFont(assignIndex, newfont, AttributeUpdateType.All);
 						else
-							layers[i].Presentations.Individual.SetFont(assignIndex, newfont, AttributeUpdateType.AsTemporaryOperation);
+							layers[i].Presentations.Individual.SetFont(assignIndex, newfont, AttributeUpdateType.All);
 					}
 				}
 				catch

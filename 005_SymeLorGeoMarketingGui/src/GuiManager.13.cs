@@ -61,13 +61,13 @@ namespace SymeLor.GeoMarketing.Gui
 
                         // Layers of type Punkt get the font through their individual presentation.
                         // All other layer types get it as their label font.
-                        if (selectedLayer[index].Layer.Type != LayerType.Punkt)
+                        if (selectedLayer[index].Layer.Type != LayerType.Point)
                         {
-                            selectedLayer[index].SetLabelFont(assignIndex, font, AttributeUpdateType.FontFamily);
+                            selectedLayer[index].SetLabelFont(assignIndex, font, AttributeUpdateType.OnlyType);
                         }
                         else
                         {
-                            selectedLayer[index].Presentations.Individual.SetFont(assignIndex, font, AttributeUpdateType.FontFamily);
+                            selectedLayer[index].Presentations.Individual.SetFont(assignIndex, font, AttributeUpdateType.OnlyType);
                         }
 
                     }
@@ -180,13 +180,13 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         int assignIndex = this.GetAssignIndex(selectedLayer[index].Layer);
 
-                        if (selectedLayer[index].Layer.Type != LayerType.Punkt)
+                        if (selectedLayer[index].Layer.Type != LayerType.Point)
                         {
-                            selectedLayer[index].SetLabelFont(assignIndex, font, AttributeUpdateType.FontSize);
+                            selectedLayer[index].SetLabelFont(assignIndex, font, AttributeUpdateType.OnlySize);
                         }
                         else
                         {
-                            selectedLayer[index].Presentations.Individual.SetFont(assignIndex, font, AttributeUpdateType.FontSize);
+                            selectedLayer[index].Presentations.Individual.SetFont(assignIndex, font, AttributeUpdateType.OnlySize);
                         }
                     }
                 }
@@ -287,7 +287,7 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         int assignIndex = this.GetAssignIndex(selectedLayer[index].Layer);
 
-                        if (selectedLayer[index].Layer.Type != LayerType.Punkt)
+                        if (selectedLayer[index].Layer.Type != LayerType.Point)
                         {
                             // Bold is checked before Italic. If both flags are passed at once,
                             // only the bold update reaches map layers. A style that is neither
@@ -454,7 +454,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                         // Only layers that are not of type Punkt take the effect, because it goes
                         // to the label font. Punkt layers are left unchanged.
-                        if (selectedLayer[index].Layer.Type != LayerType.Punkt)
+                        if (selectedLayer[index].Layer.Type != LayerType.Point)
                         {
                             selectedLayer[index].SetLabelFont(assignIndex, font, FontUpdateType12.Effect);
                         }
@@ -528,9 +528,9 @@ namespace SymeLor.GeoMarketing.Gui
                     Presentation preses = selectedLayer[index].Presentations.ActivePresentation;
 
                     // set given symbol
-                    if (selectedLayer[index].Layer.Type == LayerType.Linie)
+                    if (selectedLayer[index].Layer.Type == LayerType.Line)
                     {
-                        selectedLayer[index].Presentations.Individual.SetSymbol(assignIndex, symbol, AttributeUpdateType.Symbol);
+                        selectedLayer[index].Presentations.Individual.SetSymbol(assignIndex, symbol, AttributeUpdateType.All);
                         if (!preses.IndividualSymbolsVisible)
                         {
                             customOptionLayers.Add(selectedLayer[index]);
@@ -601,9 +601,9 @@ namespace SymeLor.GeoMarketing.Gui
                         Presentation preses = selectedLayer[index].Presentations.ActivePresentation;
 
                         // set given symbol
-                        if (selectedLayer[index].Layer.Type == LayerType.Linie)
+                        if (selectedLayer[index].Layer.Type == LayerType.Line)
                         {
-                            selectedLayer[index].Presentations.Individual.SetSymbol(assignIndex, symbol, AttributeUpdateType.SymbolType);
+                            selectedLayer[index].Presentations.Individual.SetSymbol(assignIndex, symbol, AttributeUpdateType.OnlyType);
                             // The visibility check is made after SetSymbol, on the presentation
                             // that is active at that moment.
                             if (!selectedLayer[index].Presentations.ActivePresentation.IndividualSymbolsVisible)
@@ -670,9 +670,9 @@ namespace SymeLor.GeoMarketing.Gui
                         Presentation preses = selectedLayer[index].Presentations.ActivePresentation;
 
                         // set given symbol
-                        if (selectedLayer[index].Layer.Type == LayerType.Linie)
+                        if (selectedLayer[index].Layer.Type == LayerType.Line)
                         {
-                            selectedLayer[index].Presentations.Individual.SetSymbol(assignIndex, symbol, AttributeUpdateType.SymbolSize);
+                            selectedLayer[index].Presentations.Individual.SetSymbol(assignIndex, symbol, AttributeUpdateType.OnlySize);
                             if (!selectedLayer[index].Presentations.ActivePresentation.IndividualSymbolsVisible)
                             {
                                 customOptionLayers.Add(selectedLayer[index]);
@@ -752,9 +752,9 @@ namespace SymeLor.GeoMarketing.Gui
                         Presentation preses = selectedLayer[index].Presentations.ActivePresentation;
 
                         // set given pen
-                        if (selectedLayer[index].Layer.Type != LayerType.Linie)
+                        if (selectedLayer[index].Layer.Type != LayerType.Line)
                         {
-                            selectedLayer[index].Presentations.Individual.SetPen(assignIndex, pen, AttributeUpdateType.Pen);
+                            selectedLayer[index].Presentations.Individual.SetPen(assignIndex, pen, AttributeUpdateType.All);
 
                             // Layers whose active presentation does not show individual pens are
                             // collected, so the user can switch them and see the new pen.
@@ -864,11 +864,11 @@ namespace SymeLor.GeoMarketing.Gui
                         Presentation preses = selectedLayer[index].Presentations.ActivePresentation;
 
                         // set given pen
-                        if (selectedLayer[index].Layer.Type != LayerType.Linie)
+                        if (selectedLayer[index].Layer.Type != LayerType.Line)
                         {
                             // The PenType update type makes the layers take only the style of this
                             // pen.
-                            selectedLayer[index].Presentations.Individual.SetPen(assignIndex, pen, AttributeUpdateType.PenType);
+                            selectedLayer[index].Presentations.Individual.SetPen(assignIndex, pen, AttributeUpdateType.OnlyType);
 
                             if (!selectedLayer[index].Presentations.ActivePresentation.IndividualPensVisible)
                             {
@@ -977,9 +977,9 @@ namespace SymeLor.GeoMarketing.Gui
                         Presentation preses = selectedLayer[index].Presentations.ActivePresentation;
 
                         // set given size
-                        if (selectedLayer[index].Layer.Type != LayerType.Linie)
+                        if (selectedLayer[index].Layer.Type != LayerType.Line)
                         {
-                            selectedLayer[index].Presentations.Individual.SetPen(assignIndex, pen, AttributeUpdateType.PenSize);
+                            selectedLayer[index].Presentations.Individual.SetPen(assignIndex, pen, AttributeUpdateType.OnlySize);
 
                             if (!selectedLayer[index].Presentations.ActivePresentation.IndividualPensVisible)
                             {

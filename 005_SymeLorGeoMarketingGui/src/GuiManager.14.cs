@@ -50,7 +50,7 @@ namespace SymeLor.GeoMarketing.Gui {
 						int assignIndex = this.GetAssignIndex(mapLayers[i].Layer);
 						// Only text layers get the shadow. Other layer types in the selection are
 						// skipped without a message.
-						if(mapLayers[i].Layer.Type == LayerType.Text) {
+						if(mapLayers[i].Layer.Type == LayerType.Object) {
 							mapLayers[i].Presentations.Individual.SetShadow(assignIndex, shadow);
 						}
 					}
@@ -125,7 +125,7 @@ namespace SymeLor.GeoMarketing.Gui {
 
 						// Request Individual-presentation from Thematics-layer (RG 1.9.0 SP)
 						if(mapLayers[i].Layer.Type == LayerType.Polygon ||
-							mapLayers[i].Layer.Type == LayerType.Text) {
+							mapLayers[i].Layer.Type == LayerType.Object) {
 							// Polygon and text layers are the only types that take a brush here.
 							// Other types keep their formatting.
 							mapLayers[i].Presentations.Individual.SetBrush(assignIndex, brush);
@@ -318,7 +318,7 @@ namespace SymeLor.GeoMarketing.Gui {
 							}
 						}
                         else if (mapLayers[i].Layer.Type == LayerType.Line) {
-                            mapLayers[i].Presentations.Individual.SetPen(assignIndex, new RgPen(color), AttributeUpdateType.DoNotModifyOthers);
+                            mapLayers[i].Presentations.Individual.SetPen(assignIndex, new RgPen(color), AttributeUpdateType.OnlyColor);
 							if(!mapLayers[i].Presentations.ActivePresentation.IndividualPensVisible) {
 								individualsToActivate.Add(mapLayers[i]);
 							}
@@ -328,12 +328,12 @@ namespace SymeLor.GeoMarketing.Gui {
 							// colour.
 							symbol.UsesOriginalColor = false;
 							symbol.Color = color;
-                            mapLayers[i].Presentations.Individual.SetSymbol(assignIndex, symbol, AttributeUpdateType.DoNotModifyOthers);
+                            mapLayers[i].Presentations.Individual.SetSymbol(assignIndex, symbol, AttributeUpdateType.OnlyColor);
 							if(!mapLayers[i].Presentations.ActivePresentation.IndividualSymbolsVisible) {
 								individualsToActivate.Add(mapLayers[i]);
 							}
 						}	// Text layers get the color as background brush
-						else if(mapLayers[i].Layer.Type == LayerType.Text) {
+						else if(mapLayers[i].Layer.Type == LayerType.Object) {
 							// Text layers are never queued for activation, so a text-only
 							// selection never shows the prompt.
 							mapLayers[i].Presentations.Individual.SetBrush(assignIndex, new RgBrush(color));
@@ -409,7 +409,7 @@ namespace SymeLor.GeoMarketing.Gui {
 				MapLayer[] mapLayers = getMapLayersToApplyAttributes();
 				if(mapLayers == null)
 					return;
-				// Only ForeColor is set on the font. It is passed with DoNotModifyOthers, the same
+				// Only ForeColor is set on the font. It is passed with OnlyColor, the same
 				// as the other partial updates in this file.
 				RgFont font = new RgFont();
 				font.ForeColor = color;
@@ -420,10 +420,10 @@ namespace SymeLor.GeoMarketing.Gui {
 						int assignIndex = this.GetAssignIndex(mapLayers[i].Layer);
 						// Non-text layers receive the colour as their label font. Text layers
 						// receive it through their individual presentation font.
-						if(mapLayers[i].Layer.Type != LayerType.Text) {
-							mapLayers[i].SetLabelFont(assignIndex, font, AttributeUpdateType.DoNotModifyOthers);
+						if(mapLayers[i].Layer.Type != LayerType.Object) {
+							mapLayers[i].SetLabelFont(assignIndex, font, AttributeUpdateType.OnlyColor);
 						} else {
-                            mapLayers[i].Presentations.Individual.SetFont(assignIndex, font, AttributeUpdateType.DoNotModifyOthers);
+                            mapLayers[i].Presentations.Individual.SetFont(assignIndex, font, AttributeUpdateType.OnlyColor);
 						}
 					}
 				} catch {
@@ -495,7 +495,7 @@ namespace SymeLor.GeoMarketing.Gui {
 						// Every layer type except point gets the pen, including polygon and text
 						// layers.
 						if(mapLayers[i].Layer.Type != LayerType.Point) {
-							mapLayers[i].Presentations.Individual.SetPen(assignIndex, new RgPen(color), AttributeUpdateType.DoNotModifyOthers);
+							mapLayers[i].Presentations.Individual.SetPen(assignIndex, new RgPen(color), AttributeUpdateType.OnlyColor);
 							if(!mapLayers[i].Presentations.ActivePresentation.IndividualPensVisible)
 								individualsToActivate.Add(mapLayers[i]);
 						}
@@ -558,7 +558,7 @@ namespace SymeLor.GeoMarketing.Gui {
 			// and the layout is not considered.
 			MapLayer workLayer = this.GetActiveWorkLayer();
 			if(workLayer != null) {
-				if(workLayer.Layer.Type == LayerType.Text) {
+				if(workLayer.Layer.Type == LayerType.Object) {
 					workLayer.Layer.StartTransaction("TA_TextElement_ChangeAlignment");
 					try {
 						// Only the selected objects of the text layer are changed. Objects that
@@ -658,8 +658,8 @@ namespace SymeLor.GeoMarketing.Gui {
 				layoutControl.SelectElement(element.Key, true);
 				// The second line (using the event) is a fix. The event is fired after all elements are selected and keeps the path in
 				// the presenationscontrol, otherwise, the wrond TabPath is set some when within the method (the ObjectGP is activated).
-				SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
-				ActivateDockableComponent(DockableComponent.TAM_Presentations);
+				SetDockableComponentVisible(DockableComponent.Presentation, true);
+				ActivateDockableComponent(DockableComponent.Presentation);
 				// The tab path is set last, after the panel has been activated.
 				_mainForm.PresentationsControl.SetActivePath(Gui.Presentations.TabPath.ChartData);
 
@@ -680,8 +680,8 @@ namespace SymeLor.GeoMarketing.Gui {
 				layoutControl.SelectElement(element.Key, true);
 				// The second line (using the event) is a fix. The event is fired after all elements are selected and keeps the path in
 				// the presenationscontrol, otherwise, the wrond TabPath is set some when within the method (the ObjectGP is activated).
-				SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
-				ActivateDockableComponent(DockableComponent.TAM_Presentations);
+				SetDockableComponentVisible(DockableComponent.Presentation, true);
+				ActivateDockableComponent(DockableComponent.Presentation);
 				// Opens the table settings tab for the new table.
 				_mainForm.PresentationsControl.SetActivePath(Gui.Presentations.TabPath.LayoutTableSettings);
 			}
@@ -711,8 +711,8 @@ namespace SymeLor.GeoMarketing.Gui {
 				layoutControl.SelectElement(element.Key, true);
 				// The second line (using the event) is a fix. The event is fired after all elements are selected and keeps the path in
 				// the presenationscontrol, otherwise, the wrond TabPath is set some when within the method (the ObjectGP is activated).
-				SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
-				ActivateDockableComponent(DockableComponent.TAM_Presentations);
+				SetDockableComponentVisible(DockableComponent.Presentation, true);
+				ActivateDockableComponent(DockableComponent.Presentation);
 				_mainForm.PresentationsControl.SetActivePath(Gui.Presentations.TabPath.LayoutLegendSettings);
 			}
 		}
@@ -735,8 +735,8 @@ namespace SymeLor.GeoMarketing.Gui {
 				layoutControl.SelectElement(element.Key, true);
 				// The second line (using the event) is a fix. The event is fired after all elements are selected and keeps the path in
 				// the presenationscontrol, otherwise, the wrond TabPath is set some when within the method (the ObjectGP is activated).
-				SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
-				ActivateDockableComponent(DockableComponent.TAM_Presentations);
+				SetDockableComponentVisible(DockableComponent.Presentation, true);
+				ActivateDockableComponent(DockableComponent.Presentation);
 			}
 		}
 
@@ -765,8 +765,8 @@ namespace SymeLor.GeoMarketing.Gui {
 				layoutControl.SelectElement(element.Key, true);
 				// The second line (using the event) is a fix. The event is fired after all elements are selected and keeps the path in
 				// the presenationscontrol, otherwise, the wrond TabPath is set some when within the method (the ObjectGP is activated).
-				SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
-				ActivateDockableComponent(DockableComponent.TAM_Presentations);
+				SetDockableComponentVisible(DockableComponent.Presentation, true);
+				ActivateDockableComponent(DockableComponent.Presentation);
 				_mainForm.PresentationsControl.SetActivePath(Gui.Presentations.TabPath.LayoutMapScaleSettings);
 			}
 		}
@@ -796,8 +796,8 @@ namespace SymeLor.GeoMarketing.Gui {
 				layoutControl.SelectElement(element.Key, true);
 				// The second line (using the event) is a fix. The event is fired after all elements are selected and keeps the path in
 				// the presenationscontrol, otherwise, the wrond TabPath is set some when within the method (the ObjectGP is activated).
-				SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
-				ActivateDockableComponent(DockableComponent.TAM_Presentations);
+				SetDockableComponentVisible(DockableComponent.Presentation, true);
+				ActivateDockableComponent(DockableComponent.Presentation);
 				_mainForm.PresentationsControl.SetActivePath(Gui.Presentations.TabPath.LayoutNorthArrowSettings);
 			}
 		}

@@ -59,7 +59,7 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			Layer srcLayer = GuiComponentAccessor.Instance.RegioApplication.Project.Layers[resourceKey];
 
-			if (srcLayer.Type == LayerType.Layout)
+			if (srcLayer.Type == LayerType.Object)
 				return; // resource is a layout layer => cannot create centroid layer
 
 			Layer dstLayer = RegioApplication.Project.NewLayer(StringTable.Get("CentroidLayer", new Object[] { srcLayer.Name }), LayerType.Point, srcLayer.Folder);
@@ -190,7 +190,7 @@ namespace SymeLor.GeoMarketing.Gui
                     // Layout layers with no selection leave every tool null.
                     if (objects != null && objects.Length > 0)
                     {    
-                        if (layer.Layer.Type == LayerType.Layout)
+                        if (layer.Layer.Type == LayerType.Object)
                         {
                             LayoutElement leLayer = layer.Layer.SearchObjectLayerElement(objects[0]);
                             if (leLayer.HasFont)
@@ -211,7 +211,7 @@ namespace SymeLor.GeoMarketing.Gui
                     }
                     else
                     {
-                        if (layer.Layer.Type != LayerType.Layout)
+                        if (layer.Layer.Type != LayerType.Object)
                         {
                             key = layer.LastUsedLabelFont;
                             if ((layer.Layer.Type == LayerType.Point) && (layer.Presentations.ActivePresentation.Type == LayerPresentationType.Symbol))
@@ -335,55 +335,38 @@ namespace SymeLor.GeoMarketing.Gui
 				
 				case LayerType.Point:
 				
-				// Point layers are movable in every listed presentation except Labels.
+				// Point layers are movable in every listed presentation.
 				switch (ml.Presentations.ActivePresentation.Type)
 				{
-					case LayerPresentationType.Labels:
-						return false;
-				
-					case LayerPresentationType.Round:
-					case LayerPresentationType.Square:
-					case LayerPresentationType.Pen:
+					case LayerPresentationType.Individual:
 					case LayerPresentationType.Symbol:
-					case LayerPresentationType.Image:
-					case LayerPresentationType.Statistics:
-					case LayerPresentationType.Histogram:
-                    case LayerPresentationType.SolidDiagram:
-					case LayerPresentationType.PieChart:
-					case LayerPresentationType.BarChart:
-					case LayerPresentationType.Profile:
-					case LayerPresentationType.Percent:
-					case LayerPresentationType.Remark:
-					case LayerPresentationType.Disaggregation:
-                    case LayerPresentationType.LineDiagram:
-					case LayerPresentationType.Density:
-					case LayerPresentationType.SymeLorSegmentation:
+					case LayerPresentationType.Pictogram:
+					case LayerPresentationType.Charts:
+					case LayerPresentationType.DotDensity:
 						return true;
 				}
 					
 					return false;
 
-				case LayerType.Area:
+				case LayerType.Polygon:
 				case LayerType.Line:
 
-					// Area and line layers are movable only with Pen, PieChart, BarChart, Density
-					// or SymeLorSegmentation presentations.
+					// Area and line layers are movable only with Individual, Charts or DotDensity
+					// presentations.
 					switch (ml.Presentations.ActivePresentation.Type)
 					{
-						case LayerPresentationType.Pen:
+						case LayerPresentationType.Individual:
 
-						case LayerPresentationType.PieChart:
-						case LayerPresentationType.BarChart:
+						case LayerPresentationType.Charts:
 
-						case LayerPresentationType.Density:
-						case LayerPresentationType.SymeLorSegmentation:
+						case LayerPresentationType.DotDensity:
 							return true;
 					}
 
 					return false;
 
 
-				case LayerType.Layout:
+				case LayerType.Object:
 					return false;
 			}
 

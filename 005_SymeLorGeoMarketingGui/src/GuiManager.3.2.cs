@@ -18,7 +18,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             // Distance and travel time modes need a router; without one the current mode stays
             // unchanged.
-            if (ct == LayoutClickType.DistanceQuery || ct == LayoutClickType.TravelTimeQuery)
+            if (ct == LayoutClickType.SelectByDriveDistance || ct == LayoutClickType.SelectByDriveTime)
             {
                 if (!_Application.IsRouterPresent)
                 {
@@ -31,14 +31,14 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 // Setting a position needs the normal layout view, so a maximized map is restored
                 // first.
-                if (activeLayout.MaximizedMap != null && ct == LayoutClickType.SetPosition)
+                if (activeLayout.MaximizedMap != null && ct == LayoutClickType.ReArrange)
                 {
                     activeLayout.MaximizeActiveMap(false);                    
                 }
             }
 
             // Marking region sections needs a single, non-multi layer that has an owner layer.
-            if (ct == LayoutClickType.MarkRegionSection)
+            if (ct == LayoutClickType.AddToOwner)
             {
                 // RGE-1083 check if there is a layer selected and if it has an owner layer
                 // otherwise show a message that marking will not be possible
@@ -48,7 +48,7 @@ namespace SymeLor.GeoMarketing.Gui
                     MapLayer mapLayer = GetActiveWorkLayer();
                     // Without a layer table, a multi layer or missing work layer ends the command
                     // without any message.
-                    if (mapLayer != null && mapLayer.Layer.Type != LayerType.MultiLayer)
+                    if (mapLayer != null && mapLayer.Layer.Type != LayerType.Object)
                     {
                         lyr = mapLayer.Layer;
                     }
@@ -71,7 +71,7 @@ namespace SymeLor.GeoMarketing.Gui
                 activeLayout.ClickType = ct;
 
 
-                if (ct == LayoutClickType.DistanceQuery || ct == LayoutClickType.TravelTimeQuery)
+                if (ct == LayoutClickType.SelectByDriveDistance || ct == LayoutClickType.SelectByDriveTime)
                 {
                     // Any open distance or time window is closed first so at most one exists,
                     // matching the chosen query type.
@@ -81,7 +81,7 @@ namespace SymeLor.GeoMarketing.Gui
                         _DistanceOrTimeForm.Dispose();
                         _DistanceOrTimeForm = null;
                     }
-                    _DistanceOrTimeForm = new frmDistanceOrTime(ct == LayoutClickType.TravelTimeQuery);
+                    _DistanceOrTimeForm = new frmDistanceOrTime(ct == LayoutClickType.SelectByDriveTime);
                     _DistanceOrTimeForm.Show((System.Windows.Forms.IWin32Window)GuiComponentAccessor.Instance.MdiParent);
                 }
                 else
@@ -156,7 +156,7 @@ namespace SymeLor.GeoMarketing.Gui
                         int labelIndex = GetAssignIndex(mapLayers[iMapLayer].Layer);
 
                         // Multi layers are skipped; their labels are not set here.
-                        if (mapLayers[iMapLayer].Layer.Type != LayerType.MultiLayer)
+                        if (mapLayers[iMapLayer].Layer.Type != LayerType.Object)
                         {
                             mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.OnAuto);
                         }
@@ -192,7 +192,7 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         int labelIndex = GetAssignIndex(mapLayers[iMapLayer].Layer);
 
-                        if (mapLayers[iMapLayer].Layer.Type != LayerType.MultiLayer)
+                        if (mapLayers[iMapLayer].Layer.Type != LayerType.Object)
                         {
                             mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.Off);
                         }
@@ -227,7 +227,7 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         int labelIndex = GetAssignIndex(mapLayers[iMapLayer].Layer);
 
-                        if (mapLayers[iMapLayer].Layer.Type != LayerType.MultiLayer)
+                        if (mapLayers[iMapLayer].Layer.Type != LayerType.Object)
                         {
                             mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.Automatic);
                         }
@@ -268,7 +268,7 @@ namespace SymeLor.GeoMarketing.Gui
             foreach (MapLayer mapLayer in mapLayers)
             {
                 // Hiding unmarked points is offered only when a point layer is present.
-                hasPoints = (hasPoints || mapLayer.Layer.Type == LayerType.Points);
+                hasPoints = (hasPoints || mapLayer.Layer.Type == LayerType.Point);
                 if (hasPoints) break;
             }
             form.HidePointsEnabled = hasPoints;
@@ -389,7 +389,7 @@ namespace SymeLor.GeoMarketing.Gui
                 Layer activeTable = GetActiveLayerTable();
                 // The layer table takes precedence; a multi layer table falls through to the map
                 // path.
-                if (activeTable != null && activeTable.Type != LayerType.MultiLayer)
+                if (activeTable != null && activeTable.Type != LayerType.Object)
                 {
                     if (!activeTable.IsAnySelected())
                     {
@@ -429,7 +429,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                     LayoutControl layoutctrl = GetActiveLayoutControl();
                     MapLayer mapLayer = GetActiveWorkLayer();
-                    if (layoutctrl != null && mapLayer != null && mapLayer.Layer.Type != LayerType.MultiLayer)
+                    if (layoutctrl != null && mapLayer != null && mapLayer.Layer.Type != LayerType.Object)
                     {
                         if (!mapLayer.Layer.IsAnySelected())
                         {

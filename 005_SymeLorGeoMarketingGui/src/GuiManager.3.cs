@@ -253,9 +253,9 @@ namespace SymeLor.GeoMarketing.Gui
             LayoutControl l = this.GetLayoutControl(layout);
             if (l != null)
                 return l.ZoomType;
-            // An unknown or closed layout returns ZOOM_INVALID; the other getters here likewise
+            // An unknown or closed layout returns 0, which matches no zoom type; the other getters here likewise
             // fall back to 0, NORMAL or null instead of throwing.
-            return LayoutZoomType.ZOOM_INVALID;
+            return (LayoutZoomType)0;
         }
 
         public void SetLayoutZoom(Layout layout, float zoom)
@@ -291,7 +291,7 @@ namespace SymeLor.GeoMarketing.Gui
             LayoutControl l = this.GetLayoutControl(layout);
             if (l != null)
                 return l.ClickType;
-            return LayoutClickType.NORMAL;
+            return LayoutClickType.Select;
         }
 
         public void RefreshLayout(Layout layout, RECTANGLE[] rects)
@@ -828,7 +828,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             // Through the API only the info browser and color manager are reported; every other
             // component counts as not visible.
-            if (dc == DockableComponent.INFOBROWSER || dc == DockableComponent.COLOR_MANAGER)
+            if (dc == DockableComponent.InfoBrowser || dc == DockableComponent.Presentation)
             {
                 return this.IsDockableComponentVisible(dc);
             }
@@ -839,12 +839,12 @@ namespace SymeLor.GeoMarketing.Gui
         {
             // The color manager goes through the general dock routine, while the info browser uses
             // its own property; other components are ignored.
-            if (dc == DockableComponent.COLOR_MANAGER)
+            if (dc == DockableComponent.Presentation)
             {
                 this.SetDockableComponentVisible(dc, visible);
                 return;
             }
-            if (dc == DockableComponent.INFOBROWSER)
+            if (dc == DockableComponent.InfoBrowser)
             {
                 this.IsInfoBrowserVisible = visible;
             }
@@ -852,7 +852,7 @@ namespace SymeLor.GeoMarketing.Gui
 
         public void igmActivateDockableComponent(DockableComponent dc)
         {
-            if ((dc == DockableComponent.INFOBROWSER || dc == DockableComponent.COLOR_MANAGER))
+            if ((dc == DockableComponent.InfoBrowser || dc == DockableComponent.Presentation))
                 this.ActivateDockableComponent(dc);
         }
 

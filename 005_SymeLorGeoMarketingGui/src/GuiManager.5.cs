@@ -228,16 +228,16 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         internal void mcViewFormatAndAnalysis()
         {
-            bool bIsVisible = _mainForm.IsDockableComponentVisible(DockableComponent.FormatAndAnalyze);
-            _mainForm.SetDockableComponentVisible(DockableComponent.FormatAndAnalyze, !bIsVisible);
+            bool bIsVisible = _mainForm.IsDockableComponentVisible(DockableComponent.Presentation);
+            _mainForm.SetDockableComponentVisible(DockableComponent.Presentation, !bIsVisible);
         }
 
         private void mcViewFormatAndAnalysisToggle()
         {
             // Inverts the current visibility of the format and analysis panel, the same as
             // mcViewFormatAndAnalysis.
-            bool bNewState = !_mainForm.IsDockableComponentVisible(DockableComponent.FormatAndAnalyze);
-            _mainForm.SetDockableComponentVisible(DockableComponent.FormatAndAnalyze, bNewState);
+            bool bNewState = !_mainForm.IsDockableComponentVisible(DockableComponent.Presentation);
+            _mainForm.SetDockableComponentVisible(DockableComponent.Presentation, bNewState);
         }
 
 
@@ -414,7 +414,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 // Any non-text column counts as numeric; the statistics form is opened only when
                 // at least one exists.
-                if (lyr.Columns[i].Type != LayerColumnType.Text)
+                if (lyr.Columns[i].Type != LayerColumnType.String)
                 {
                     hasNumericColumns = true;
                     break;
@@ -452,7 +452,7 @@ namespace SymeLor.GeoMarketing.Gui
                 }
                 else
                 {
-                    activeLayout.ClickType = LayoutClickType.AutoText;
+                    activeLayout.ClickType = LayoutClickType.InsertText;
                     activeLayout.AutoText = autoText;
                 }
             }

@@ -45,7 +45,7 @@ namespace SymeLor.GeoMarketing.Gui
             string newObjectsId = "";
             Layer layer = GetActiveLayerTable();
             // Raster layers have no objects to aggregate, so they fall through to the map branch.
-            if (layer != null && layer.Type != LayerType.Raster)
+            if (layer != null && layer.Type != LayerType.Unknown)
             {
                 if (layer.OwnerLayer == null)
                 {
@@ -98,7 +98,7 @@ namespace SymeLor.GeoMarketing.Gui
             // This branch is reached only when no non-raster layer table is active.
             LayoutControl layoutControl = GetActiveLayoutControl();
 
-            if ((layoutControl != null) && (layoutControl.ActiveMap != null) && (layoutControl.ActiveMap.WorkLayer != null) && (layoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.Raster))
+            if ((layoutControl != null) && (layoutControl.ActiveMap != null) && (layoutControl.ActiveMap.WorkLayer != null) && (layoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.Unknown))
             {
                 if (layoutControl.ActiveMap.WorkLayer.Layer.OwnerLayer == null)
                 {
@@ -114,7 +114,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                 // Nothing is assigned yet. The layout control performs the assignment when the
                 // user clicks an owner geometry.
-                layoutControl.ClickType = LayoutClickType.AddGeometryToOwnerSelection;
+                layoutControl.ClickType = LayoutClickType.AddToOwner;
             }        
         }
 
@@ -130,7 +130,7 @@ namespace SymeLor.GeoMarketing.Gui
                 MapLayer mapLayer = GetActiveWorkLayer();
                 // The raster check applies only to the work layer fallback, not to a layer taken
                 // from the table view.
-                if ((mapLayer != null) && (mapLayer.Layer.Type != LayerType.Raster))
+                if ((mapLayer != null) && (mapLayer.Layer.Type != LayerType.Unknown))
                     layer = mapLayer.Layer;
                 else
                     return;
@@ -384,7 +384,7 @@ namespace SymeLor.GeoMarketing.Gui
                 // iAnz ends as 0 or 1, because the loop stops at the first match.
                 for (int i = 0; i < map.MapLayers.Count; i++)
                 {
-                    if (map.MapLayers[i].Layer.Type == LayerType.Thematic || map.MapLayers[i].Layer.Type == LayerType.Point)
+                    if (map.MapLayers[i].Layer.Type == LayerType.Polygon || map.MapLayers[i].Layer.Type == LayerType.Point)
                     {
                         iAnz++;
                         break;
@@ -538,8 +538,8 @@ namespace SymeLor.GeoMarketing.Gui
             for (int i = 0; i < _Application.Project.Layers.Count; i++)
             {
                 if ((_Application.Project.Layers[i].Type == LayerType.Point)
-                    || (_Application.Project.Layers[i].Type == LayerType.StreetSegment)
-                    || (_Application.Project.Layers[i].Type == LayerType.Thematic))
+                    || (_Application.Project.Layers[i].Type == LayerType.Line)
+                    || (_Application.Project.Layers[i].Type == LayerType.Polygon))
                 {
                     anyLayerFound = true;
                     break;
@@ -627,7 +627,7 @@ namespace SymeLor.GeoMarketing.Gui
                 bool found = false;
                 foreach (Api.Layer layer in _Application.Project.Layers)
                 {
-                    if ((layer.Type == LayerType.Thematic) && (layer.IsSegmented))
+                    if ((layer.Type == LayerType.Polygon) && (layer.IsSegmented))
                     {
                         found = true;
                         break;
@@ -703,7 +703,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 symbol.Size = 3.0F;
                                 // OnlyNewAttribute is passed, so only attributes added later are
                                 // affected.
-                                flagLayer.Presentations.Individual.SetSymbol(-3, symbol, AttributeUpdateType.OnlyNewAttribute);
+                                flagLayer.Presentations.Individual.SetSymbol(-3, symbol, AttributeUpdateType.All);
 
                                 flagLayer.LabelOverlappingControlActive = true;
                                 flagLayer.LabelColumns = new string[] { flagLayer.Layer.IdColumn.Key };
@@ -711,7 +711,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 flagLayer.HasConstantSymbols = true;
                                 flagLayer.HasConstantFonts = true;
                                 flagLayer.SetLabelDescription(-3, new LabelDescription11(ApiLabelPositionType.RelativePosition, null, ContentAlignment.TopCenter, HorizontalAlignment.Center, 0));
-                                flagLayer.SetLabelFont(-3, new RgFont(new Font("Arial Unicode MS", 8.25F, FontStyle.Regular), Color.Black, Color.Transparent), AttributeUpdateType.OnlyNewAttribute);
+                                flagLayer.SetLabelFont(-3, new RgFont(new Font("Arial Unicode MS", 8.25F, FontStyle.Regular), Color.Black, Color.Transparent), AttributeUpdateType.All);
                             }
 
                         }
@@ -770,7 +770,7 @@ namespace SymeLor.GeoMarketing.Gui
             bool relevantLayerFound = false;
             foreach (Layer layer in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
             {
-                if (layer.Type == LayerType.Thematic || layer.Type == LayerType.Point)
+                if (layer.Type == LayerType.Polygon || layer.Type == LayerType.Point)
                 {
                     bool wasLocallyClosed = false;
                     try
@@ -792,7 +792,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                         foreach (Column column in layer.Columns)
                         {
-                            if (column.Type != LayerColumnType.Id)
+                            if (!column.IsIdColumn)
                             {
                                 relevantLayerFound = true;
                                 break;
@@ -836,7 +836,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                         foreach (Column column in layerToLocalOperateOn.Columns)
                         {
-                            if (column.Type != LayerColumnType.Id)
+                            if (!column.IsIdColumn)
                             {
                                 columns.Add(column);
                             }
@@ -881,7 +881,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     // For thematic sources every copied column becomes numeric.
                                     // Point sources keep their column types. A length of -1 is
                                     // passed as the third argument.
-                                    Column newColumn = newLayer.InsertColumn(column.Name, layerToLocalOperateOn.Type == LayerType.Thematic ? LayerColumnType.Numeric : column.Type, -1, column.Length);
+                                    Column newColumn = newLayer.InsertColumn(column.Name, layerToLocalOperateOn.Type == LayerType.Polygon ? LayerColumnType.FloatingPoint : column.Type, -1, column.Length);
                                     foreach (string metadataKey in column.Metadata.Keys)
                                     {
                                         // Column metadata is copied key by key. Add throws if a

@@ -256,8 +256,8 @@ namespace SymeLor.GeoMarketing.Gui
 				return;
 			layoutControl.SelectAllElements(false);
 			layoutControl.SelectElement(mle.Key, true);
-			SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
-			ActivateDockableComponent(DockableComponent.TAM_Presentations);
+			SetDockableComponentVisible(DockableComponent.Presentation, true);
+			ActivateDockableComponent(DockableComponent.Presentation);
 			_mainForm.PresentationsControl.SetActivePath(Gui.Presentations.TabPath.LayoutLegendSettings);
 		}
 
@@ -276,8 +276,8 @@ namespace SymeLor.GeoMarketing.Gui
 				return;
 			layoutControl.SelectAllElements(false);
 			layoutControl.SelectElement(te.Key, true);
-			SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
-			ActivateDockableComponent(DockableComponent.TAM_Presentations);
+			SetDockableComponentVisible(DockableComponent.Presentation, true);
+			ActivateDockableComponent(DockableComponent.Presentation);
 			_mainForm.PresentationsControl.SetActivePath(Gui.Presentations.TabPath.LayoutTableSettings);
 		}
 

@@ -199,58 +199,58 @@ namespace SymeLor.GeoMarketing.Gui
 					_Toolbar.ShowTabGroup(ToolKey);
 					break;
 				case "InsertRect":
-					mcSetClickType(LayoutClickType.Rect);
+					mcSetClickType(LayoutClickType.InsertRect);
 					break;
 				case "InsertCircle":
-					mcSetClickType(LayoutClickType.Circle);
+					mcSetClickType(LayoutClickType.InsertCircle);
 					break;
 				case "InsertRoundRect":
-					mcSetClickType(LayoutClickType.RoundRect);
+					mcSetClickType(LayoutClickType.InsertRoundRect);
 					break;
 				case "InsertPolyline":
-					mcSetClickType(LayoutClickType.Polyline);
+					mcSetClickType(LayoutClickType.InsertPolyline);
 					break;
 				case "InsertPolygon":
-					mcSetClickType(LayoutClickType.Polygon);
+					mcSetClickType(LayoutClickType.InsertPolygon);
 					break;
 				case "InsertPoint":
-					mcSetClickType(LayoutClickType.Point);
+					mcSetClickType(LayoutClickType.InsertPoint);
 					break;
 				case "InsertText":
-					mcSetClickType(LayoutClickType.Text);
+					mcSetClickType(LayoutClickType.InsertText);
 					break;
 				case "InsertOle":
-					mcSetClickType(LayoutClickType.Ole);
+					mcSetClickType(LayoutClickType.InsertOle);
 					break;
 				case "InsertMap":
-					mcSetClickType(LayoutClickType.Map);
+					mcSetClickType(LayoutClickType.InsertMap);
 					break;
 				case "InsertTable":
-					mcSetClickType(LayoutClickType.Table);
+					mcSetClickType(LayoutClickType.InsertTable);
 					break;
 				case "InsertChart":
-					mcSetClickType(LayoutClickType.Chart);
+					mcSetClickType(LayoutClickType.InsertChart);
 					break;
 				case "InsertGrid":
-					mcSetClickType(LayoutClickType.Grid);
+					mcSetClickType(LayoutClickType.InsertGrid);
 					break;
 				case "InsertTOC":
-					mcSetClickType(LayoutClickType.TableOfContent);
+					mcSetClickType(LayoutClickType.InsertTOC);
 					break;
 				case "InsertSymbolFromFile":
-					mcSetClickType(LayoutClickType.SymbolFromFile);
+					mcSetClickType(LayoutClickType.InsertImageFromFile);
 					break;
 				case "InsertSymbolFromPalette":
-					mcSetClickType(LayoutClickType.SymbolFromPalette);
+					mcSetClickType(LayoutClickType.InsertImageFromPalette);
 					break;
 				case "InsertLegend":
-					mcSetClickType(LayoutClickType.Legend);
+					mcSetClickType(LayoutClickType.InsertLegend);
 					break;
 				case "InsertMapScale":
-					mcSetClickType(LayoutClickType.MapScale);
+					mcSetClickType(LayoutClickType.InsertMapScale);
 					break;
 				case "InsertNorthArrow":
-					mcSetClickType(LayoutClickType.NorthArrow);
+					mcSetClickType(LayoutClickType.InsertNorthArrow);
 					break;
 				case "CalculateCircles":
 					mcCalculateCircles();

@@ -853,7 +853,9 @@ namespace SymeLor.GeoMarketing.Gui
         /// <returns>The label of the layout element.</returns>
         public static string GetLabelOf(LayoutElement le)
         {
-            // The label depends only on the element's type, not on its content or name.
+            // The label depends only on the element's type; the north arrow, which shares the map
+            // scale's type value, is told by its class.
+            if (le is NorthArrowElement) return GuiStrings.NorthArrowElement;
             return GetLabelOf(le.Type);
         }
 
@@ -896,10 +898,9 @@ namespace SymeLor.GeoMarketing.Gui
                     return GuiStrings.ChartElement;
                 case RgLayoutElementType.TOC:
                     return GuiStrings.TOCElement;
+                // The Api gives the north arrow the type value of MapScale (15).
                 case RgLayoutElementType.MapScale:
                     return GuiStrings.MapScaleElement;
-                case RgLayoutElementType.NorthArrow:
-                    return GuiStrings.NorthArrowElement;
                 // Types without a label of their own give an empty string.
                 default:
                     return "";

@@ -13,6 +13,8 @@ using SymeLor.GeoMarketing.Api.Import;
 
 namespace SymeLor.GeoMarketing.Gui
 {
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
     #region ImportSettingsWrapper
 
     internal struct ImportSettingsWrapper
@@ -323,7 +325,7 @@ namespace SymeLor.GeoMarketing.Gui
             ArrayList columnMatchings = new ArrayList();
             // Starts with the sentinel target key "-2147483648", the same string used throughout
             // for a column with no key.
-            ImportColumnMatching colMatching = new ImportColumnMatching("", "-2147483648", "", "", LayerColumnType.Standard, ColumnImportAction.NoOperation, -1, true, new NumberFormatInfo());
+            ImportColumnMatching colMatching = new ImportColumnMatching("", "-2147483648", "", LayerColumnType.Standard, ColumnImportAction.NoOperation, -1, true, new NumberFormatInfo());
 
             //Geocoding settings
             int cutDigits = 0;
@@ -629,7 +631,6 @@ namespace SymeLor.GeoMarketing.Gui
                                 reader.GetAttribute("targetname"),
                                 tempTargetColumnKey,
                                 reader.GetAttribute("targetname"),
-                                reader.GetAttribute("targetname"),
                                 (LayerColumnType)Enum.Parse(typeof(LayerColumnType), reader.GetAttribute("coltype"), true),
                                 (ColumnImportAction)Enum.Parse(typeof(ColumnImportAction), reader.GetAttribute("action"), true),
                                 int.Parse(reader.GetAttribute("sourceindex")),
@@ -691,7 +692,6 @@ namespace SymeLor.GeoMarketing.Gui
                                 reader.GetAttribute("targetname"),
                                 "-2147483648",
                                 reader.GetAttribute("targetname"),
-                                reader.GetAttribute("targetname"),
                                 (LayerColumnType)Enum.Parse(typeof(LayerColumnType), reader.GetAttribute("coltype"), true),
                                 (ColumnImportAction)Enum.Parse(typeof(ColumnImportAction), reader.GetAttribute("action"), true),
                                 int.Parse(reader.GetAttribute("sourceindex")),
@@ -749,7 +749,7 @@ namespace SymeLor.GeoMarketing.Gui
                 FirstMatch.MatchColumns[0].CompareAsText = compareAsText;
                 FirstMatch.MatchColumns[0].Layer = targetLayer;
                 FirstMatch.MatchColumns[0].LayerColumnKey = "-2147483648";
-                FirstMatch.MatchColumns[0].MatchType = matchType;
+                FirstMatch.MatchColumns[0].MatchType = (MatchType)matchType;
                 FirstMatch.MatchColumns[0].TrimmedCharacters = cutDigits;
                 FirstMatch.MatchColumns[0].UseAdditionalMatchings = useMatchLayer;
 
@@ -804,7 +804,7 @@ namespace SymeLor.GeoMarketing.Gui
                         FirstMatch.MatchColumns[0].CompareAsText = compareAsText;
                         FirstMatch.MatchColumns[0].Layer = matchLayer;
                         FirstMatch.MatchColumns[0].LayerColumnKey = "-2147483648";
-                        FirstMatch.MatchColumns[0].MatchType = matchType;
+                        FirstMatch.MatchColumns[0].MatchType = (MatchType)matchType;
                         FirstMatch.MatchColumns[0].TrimmedCharacters = cutDigits;
                         FirstMatch.MatchColumns[0].UseAdditionalMatchings = useMatchLayer;
 
@@ -855,7 +855,7 @@ namespace SymeLor.GeoMarketing.Gui
                         second.MatchColumns[0].CompareAsText = compareAsText;
                         second.MatchColumns[0].Layer = matchLayer;
                         second.MatchColumns[0].LayerColumnKey = "-2147483648";
-                        second.MatchColumns[0].MatchType = matchType;
+                        second.MatchColumns[0].MatchType = (MatchType)matchType;
                         second.MatchColumns[0].TrimmedCharacters = cutDigits;
                         second.MatchColumns[0].UseAdditionalMatchings = useMatchLayer;
 

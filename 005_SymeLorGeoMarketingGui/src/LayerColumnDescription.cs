@@ -54,8 +54,8 @@ namespace SymeLor.GeoMarketing.Gui
             lcd.IsLocked = false;
             lcd.IsNumeric = true;
             lcd.ShowSeparator = true;
-            lcd.DisplayStyle = ColumnDisplayStyle.Normal;
-            lcd.CalculationMode = ColumnCalculationMode.Mathematical;
+            lcd.DisplayStyle = ColumnDisplayStyle.Absolute;
+            lcd.CalculationMode = ColumnCalculationMode.Formula;
             lcd.Formula = "";
             lcd.DecimalPlaces = 2;
             lcd.Length = 0;

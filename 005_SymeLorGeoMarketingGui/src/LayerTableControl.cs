@@ -638,7 +638,7 @@ namespace SymeLor.GeoMarketing.Gui
             frmGetNewColumn GetNewColumn = new frmGetNewColumn();
             GetNewColumn.SetParams(
                 GuiManager.StringTable.Get("str_DefNewColumnTitle"),
-                LayerColumnType.Numeric,
+                LayerColumnType.FloatingPoint,
                 true,
                 2,
                 20);
@@ -658,11 +658,11 @@ namespace SymeLor.GeoMarketing.Gui
                         // DisplayWidth is in hundredths of a millimetre.
                         c.DisplayWidth = 2500; // 25 mm
 
-                        if (GetNewColumn.ColumnType != LayerColumnType.Text)
+                        if (GetNewColumn.ColumnType != LayerColumnType.String)
                         {
                             c.ShowSeparator = GetNewColumn.FormatValues;
 
-                            if (GetNewColumn.ColumnType == LayerColumnType.Numeric)
+                            if (GetNewColumn.ColumnType == LayerColumnType.FloatingPoint)
                             {
                                 c.DecimalPlaces = GetNewColumn.DecCount;
                             }
@@ -719,11 +719,11 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         c.DisplayWidth = 2500; // 25 mm
 
-                        if (res.ColumnType != LayerColumnType.Text)
+                        if (res.ColumnType != LayerColumnType.String)
                         {
                             c.ShowSeparator = res.ShowSeparator;
 
-                            if (res.ColumnType == LayerColumnType.Numeric)
+                            if (res.ColumnType == LayerColumnType.FloatingPoint)
                             {
                                 c.DecimalPlaces = res.DecimalPlaces;
                             }
@@ -744,7 +744,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                         // The formula is set before the calculation mode, so the mode switch finds
                         // it already in place.
-                        if (res.CalculationMode == ColumnCalculationMode.User)
+                        if (res.CalculationMode == ColumnCalculationMode.Formula)
                         {
                             c.FormulaString = res.Formula;
                         }
@@ -756,7 +756,7 @@ namespace SymeLor.GeoMarketing.Gui
                         c.Indexed = res.Indexed;
                         c.IsLocked = res.IsLocked;
 
-                        if (res.LinkColumnCalculationMode != ColumnCalculationMode.Standard)
+                        if (res.LinkColumnCalculationMode != ColumnCalculationMode.None)
                         {
                             Layer linkSourceLayer = res.LinkSourceLayer;
                             // A link source that is not open is loaded only for linking and closed
@@ -770,7 +770,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                             Column linkSource = linkSourceLayer.Columns[res.LinkSourceColumnKey];
                             if (linkSource == null
-                                && res.LinkColumnCalculationMode == ColumnCalculationMode.CumulativeUpwards)
+                                && res.LinkColumnCalculationMode == ColumnCalculationMode.LinkCount)
                             {
                                 // special case: ObjectId is used in "CumulativeUpwards", so don't expect any columnKey!
                                 linkSource = linkSourceLayer.Columns[0];
@@ -993,7 +993,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             string[] lockedColumnKeys = null;
 
-            if (_layer.Type != LayerType.MemberLayer)
+            if (_layer.IsBaseLayer)
             {
                 lockedColumnKeys = new string[2];
                 lockedColumnKeys[0] = _layer.IdColumn.Key;
@@ -1047,7 +1047,7 @@ namespace SymeLor.GeoMarketing.Gui
                         {
                             column.Name = result[i].Name;
 
-                            if (column.Type == LayerColumnType.Text)
+                            if (column.Type == LayerColumnType.String)
                             {
                                 column.MultiLine = result[i].MultiLine;
                             }
@@ -1057,7 +1057,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 column.ShowSeparator = result[i].ShowSeparator;
                                 column.DisplayStyle = result[i].DisplayStyle;
 
-                                if (column.Type == LayerColumnType.Numeric)
+                                if (column.Type == LayerColumnType.FloatingPoint)
                                 {
                                     column.DecimalPlaces = result[i].DecimalPlaces;
                                 }
@@ -1986,7 +1986,7 @@ namespace SymeLor.GeoMarketing.Gui
                 LayerColumnType ColType = _layer.Columns[index].Type;
                 switch (ColType)
                 {
-                    case LayerColumnType.Text:
+                    case LayerColumnType.String:
                         TextCellType StrType = new TextCellType();
                         _grid1.ActiveSheet.Columns[index].CellType = StrType;
                         _grid1.ActiveSheet.Columns[index].HorizontalAlignment = CellHorizontalAlignment.Left;
@@ -2003,7 +2003,7 @@ namespace SymeLor.GeoMarketing.Gui
                         _grid1.ActiveSheet.Columns[index].HorizontalAlignment = CellHorizontalAlignment.Right;
                         break;
 
-                    case LayerColumnType.Numeric:
+                    case LayerColumnType.FloatingPoint:
                         MyNumericCellType DblType = new MyNumericCellType(
                             _layer, index, true, _layer.Columns[index].DisplayStyleShowsText);
 
@@ -2039,8 +2039,8 @@ namespace SymeLor.GeoMarketing.Gui
 
             // Only plain text display of a standard column can be edited. Bars and calculated
             // columns are always locked in the grid, whatever the column's own lock says.
-            if ((_layer.Columns[index].DisplayStyle == ColumnDisplayStyle.Text &&
-                _layer.Columns[index].CalculationMode == ColumnCalculationMode.Standard))
+            if ((_layer.Columns[index].DisplayStyle == ColumnDisplayStyle.Absolute &&
+                _layer.Columns[index].CalculationMode == ColumnCalculationMode.None))
             {
                 _grid1.ActiveSheet.Columns[index].Locked = _layer.Columns[index].IsLocked;
             }
@@ -2178,9 +2178,9 @@ namespace SymeLor.GeoMarketing.Gui
 
         private bool IsBarColumnDisplayStyle(ColumnDisplayStyle cds)
         {
-            return (cds == ColumnDisplayStyle.Bar ||
-                cds == ColumnDisplayStyle.BarLeft ||
-                cds == ColumnDisplayStyle.BarRight);
+            return (cds == ColumnDisplayStyle.BarAbsolute ||
+                cds == ColumnDisplayStyle.BarDistanceFromAverage ||
+                cds == ColumnDisplayStyle.BarLogarithmic);
         }
 
         /// <summary>
@@ -2447,7 +2447,7 @@ namespace SymeLor.GeoMarketing.Gui
                     // Text columns and the absolute-values mode show raw formatted values; bar
                     // columns get BarColumnData for their renderer; other columns show the display
                     // value, for example a computed or aggregated form.
-                    if (column.Type == LayerColumnType.Text || this._DisplayAbsoluteValues)
+                    if (column.Type == LayerColumnType.String || this._DisplayAbsoluteValues)
                     {
                         for (int i = _firstVirtualRowInGrid; i < _firstVirtualRowInGrid + _GridRowCount; i++)
                         {
@@ -2564,7 +2564,7 @@ namespace SymeLor.GeoMarketing.Gui
 
         private void LayerColumnToGrid(int columnIndex)
         {
-            if (_layer.Columns[columnIndex].Type == LayerColumnType.Text)
+            if (_layer.Columns[columnIndex].Type == LayerColumnType.String)
             {
                 for (int i = _firstVirtualRowInGrid; i < _firstVirtualRowInGrid + _GridRowCount; i++)
                 {
@@ -2599,7 +2599,7 @@ namespace SymeLor.GeoMarketing.Gui
         private void LayerValueToGrid(int layerrow, int columnIndex)
         {
             object result = null;
-            if (_layer.Columns[columnIndex].Type == LayerColumnType.Text)
+            if (_layer.Columns[columnIndex].Type == LayerColumnType.String)
             {
                 _grid1.ActiveSheet.SetValue(GridRowFromVirtualRow(layerrow), columnIndex, _layer.GetFormattedValue(layerrow, columnIndex));
                 return;
@@ -3625,8 +3625,8 @@ namespace SymeLor.GeoMarketing.Gui
 
         protected void RefreshColumnLock(Column column)
         {
-            if ((column.DisplayStyle == ColumnDisplayStyle.Text &&
-                column.CalculationMode == ColumnCalculationMode.Standard))
+            if ((column.DisplayStyle == ColumnDisplayStyle.Absolute &&
+                column.CalculationMode == ColumnCalculationMode.None))
             {
                 _grid1.ActiveSheet.Columns[column.Index].Locked = column.IsLocked;
             }
@@ -3698,8 +3698,8 @@ namespace SymeLor.GeoMarketing.Gui
         protected void RefreshColumnCalculationMode(Column column)
         {
             LayerColumnToGrid(column.Index);
-            if ((column.DisplayStyle == ColumnDisplayStyle.Text &&
-                column.CalculationMode == ColumnCalculationMode.Standard))
+            if ((column.DisplayStyle == ColumnDisplayStyle.Absolute &&
+                column.CalculationMode == ColumnCalculationMode.None))
             {
                 _grid1.ActiveSheet.Columns[column.Index].Locked = column.IsLocked;
             }
@@ -3719,7 +3719,7 @@ namespace SymeLor.GeoMarketing.Gui
 
         protected void RefreshColumnAdditionChanged(Column column)
         {
-            if (column.DisplayStyle != ColumnDisplayStyle.Text)
+            if (column.DisplayStyle != ColumnDisplayStyle.Absolute)
             {
                 LayerColumnToGrid(column.Index);
             }
@@ -3727,7 +3727,7 @@ namespace SymeLor.GeoMarketing.Gui
 
         protected void RefreshColumnAverageChanged(Column column)
         {
-            if (column.DisplayStyle != ColumnDisplayStyle.Text)
+            if (column.DisplayStyle != ColumnDisplayStyle.Absolute)
             {
                 LayerColumnToGrid(column.Index);
             }
@@ -3735,7 +3735,7 @@ namespace SymeLor.GeoMarketing.Gui
 
         protected void RefreshColumnExtremaChanged(Column column)
         {
-            if (column.DisplayStyle != ColumnDisplayStyle.Text)
+            if (column.DisplayStyle != ColumnDisplayStyle.Absolute)
             {
                 LayerColumnToGrid(column.Index);
             }
@@ -3774,7 +3774,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                 for (int i = 0; i < columns.Length; i++)
                 {
-                    if (columns[i].Type == LayerColumnType.Text)
+                    if (columns[i].Type == LayerColumnType.String)
                     {
                         if (FmtRes.MultiLineTouched)
                         {
@@ -3805,7 +3805,7 @@ namespace SymeLor.GeoMarketing.Gui
                     if (FmtRes.CalculationModeTouched)
                     {
                         // unlinking and formula must be set before changing the calculation mode
-                        if (FmtRes.CalculationMode == ColumnCalculationMode.User)
+                        if (FmtRes.CalculationMode == ColumnCalculationMode.Formula)
                         {
                             if (columns[i].IsLinkedIn)
                             {
@@ -3816,10 +3816,10 @@ namespace SymeLor.GeoMarketing.Gui
                                 columns[i].FormulaString = FmtRes.Formula;
                             }
                         } else
-                        if (FmtRes.CalculationMode == ColumnCalculationMode.Addition
-                            || FmtRes.CalculationMode == ColumnCalculationMode.CumulativeUpwards
+                        if (FmtRes.CalculationMode == ColumnCalculationMode.AggregationSum
+                            || FmtRes.CalculationMode == ColumnCalculationMode.LinkCount
                             || FmtRes.CalculationMode == ColumnCalculationMode.Average
-                            || FmtRes.CalculationMode == ColumnCalculationMode.Extrema)
+                            || FmtRes.CalculationMode == ColumnCalculationMode.AggregationMaximum)
                         {
                             if (columns[i].IsLinkedIn)
                             {
@@ -3882,7 +3882,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                 if (FmtRes.LinkTouched)
                 {
-                    if (FmtRes.LinkColumnCalculationMode == ColumnCalculationMode.Standard)
+                    if (FmtRes.LinkColumnCalculationMode == ColumnCalculationMode.None)
                     {
                         if (columns[0].IsLinkedIn)
                         {
@@ -3901,7 +3901,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                         Column linkSource = linkSourceLayer.Columns[FmtRes.LinkSourceColumnKey];
                         if (linkSource == null
-                            && FmtRes.LinkColumnCalculationMode == ColumnCalculationMode.CumulativeUpwards)
+                            && FmtRes.LinkColumnCalculationMode == ColumnCalculationMode.LinkCount)
                         {
                             // special case: ObjectId is used in "CumulativeUpwards", so don't expect any columnKey!
                             linkSource = linkSourceLayer.Columns[0];
@@ -4397,7 +4397,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             Column col = _layer.Columns[selectedCol];
 
-            if (col.IsLocked || col.IsLinkedIn || col.CalculationMode == ColumnCalculationMode.User || col.IsAggregatedFromBelow)
+            if (col.IsLocked || col.IsLinkedIn || col.CalculationMode == ColumnCalculationMode.Formula || col.IsAggregatedFromBelow)
             {
                 _grid1.EditMode = false;
                 return;

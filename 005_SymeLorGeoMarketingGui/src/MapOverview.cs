@@ -105,7 +105,7 @@ namespace SymeLor.GeoMarketing.Gui
                 _layoutControl.DoubleClickMaximizeMapAllowed = false;
                 pnlMap.Controls.Add( _layoutControl );
                 _layoutControl.Dock = DockStyle.Fill;
-                _layoutControl.ClickType = LayoutClickType.AllowObjectEditing | LayoutClickType.AllowMapDragging | LayoutClickType.AllowElementSelecting | LayoutClickType.AllowHandleEditing;
+                _layoutControl.ClickType = LayoutClickType.Select;
                 _layoutControl.VisibleChanged += new EventHandler( handle__layoutControl_VisibleChanged );
                 _layoutControl.AfterPaint += new LayoutControl.AfterPaintHandler( handle_layoutControl_AfterPaint );
                 _layoutControl.MouseWheel += new LayoutControl.MouseHandler( Handle_layoutControl_MouseWheel );

@@ -663,7 +663,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 RgColorRamp cr = new RgColorRamp();
                 cr.Colors = new Color[] { Color.Red, Color.Green };
-                cr.ColorRampType = ColorRampType.HSV_R;
+                cr.ColorRampType = ColorRampType.CalcHls;
                 defaultBrushes = cr.GetBrushes(brushes.Length);
             }
             else
@@ -705,7 +705,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 RgColorRamp cr = new RgColorRamp();
                 cr.Colors = new Color[] { Color.Red, Color.Green };
-                cr.ColorRampType = ColorRampType.HSV_R;
+                cr.ColorRampType = ColorRampType.CalcHls;
                 Pens = cr.GetPens(pens.Length);
             }
             else

@@ -136,7 +136,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     // row's pass, and in the first row they stay null.
                                     if( num == 0 )
                                         data[i] = " ";
-                                    else if( col.Type == LayerColumnType.Double )
+                                    else if( col.Type == LayerColumnType.FloatingPoint )
                                         data[i] = max.ToString( "N" + col.DecimalPlaces );
                                     else if( col.Type == LayerColumnType.Integer )
                                         data[i] = max.ToString( "N0" );
@@ -153,7 +153,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     int num = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
                                     if( num == 0 )
                                         data[i] = " ";
-                                    else if( col.Type == LayerColumnType.Double )
+                                    else if( col.Type == LayerColumnType.FloatingPoint )
                                         data[i] = min.ToString( "N" + col.DecimalPlaces );
                                     else if( col.Type == LayerColumnType.Integer )
                                         data[i] = min.ToString( "N0" );
@@ -170,7 +170,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     int num = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
                                     if( num == 0 )
                                         data[i] = " ";
-                                    else if( col.Type == LayerColumnType.Double )
+                                    else if( col.Type == LayerColumnType.FloatingPoint )
                                         data[i] = ( sum / num ).ToString( "N" + col.DecimalPlaces );
                                     else if( col.Type == LayerColumnType.Integer )
                                         data[i] = ( sum / num ).ToString( "N0" );
@@ -187,7 +187,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     int num = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
                                     if( num == 0 )
                                         data[i] = " ";
-                                    else if( col.Type == LayerColumnType.Double )
+                                    else if( col.Type == LayerColumnType.FloatingPoint )
                                         data[i] = sum.ToString( "N" + col.DecimalPlaces );
                                     else if( col.Type == LayerColumnType.Integer )
                                         data[i] = ( sum ).ToString( "N0" );

@@ -866,7 +866,7 @@ namespace SymeLor.GeoMarketing.Gui
         {            
             int column = _grid1.ActiveSheet.ActiveCell.Column.Index;
             Column c = _layer.Columns[column];
-            if (c.IsLocked || c.IsLinkedIn || c.CalculationMode == ColumnCalculationMode.Calculated || c.IsAggregatedFromBelow)
+            if (c.IsLocked || c.IsLinkedIn || c.CalculationMode == ColumnCalculationMode.Formula || c.IsAggregatedFromBelow)
                 _grid1.EditMode = false;
         }
 
@@ -1905,7 +1905,7 @@ namespace SymeLor.GeoMarketing.Gui
                 LayerColumnType colType = _layer.Columns[index].Type;
                 switch (colType)
                 {
-                    case LayerColumnType.Text:
+                    case LayerColumnType.String:
                         {
                             TextCellType textcell1 = new TextCellType();
                             _grid1.ActiveSheet.Columns[index].CellType = textcell1;
@@ -1921,7 +1921,7 @@ namespace SymeLor.GeoMarketing.Gui
                             _grid1.ActiveSheet.Columns[index].HorizontalAlignment = CellHorizontalAlignment.Right;
                             break;
                         }
-                    case LayerColumnType.Real:
+                    case LayerColumnType.FloatingPoint:
                         {
                             MyNumericCellType numbercell1 = new MyNumericCellType(_layer, index, true, _layer.Columns[index].DisplayStyleShowsText);
                             _grid1.ActiveSheet.Columns[index].CellType = numbercell1;

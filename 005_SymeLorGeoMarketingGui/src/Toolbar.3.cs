@@ -248,7 +248,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 bool bCustomerLayerFound = false;
                                 foreach (Layer layer in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
                                 {
-                                    if (layer.Type == LayerType.CustomerTable)
+                                    if (layer.Type == LayerType.Table)
                                     {
                                         bCustomerLayerFound = true;
                                         break;
@@ -326,58 +326,58 @@ namespace SymeLor.GeoMarketing.Gui
 
                 switch (ct)
                 {
-                    case LayoutClickType.Rect:
+                    case LayoutClickType.InsertRect:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertRect"]).Checked = true;
                         break;
-                    case LayoutClickType.Circle:
+                    case LayoutClickType.InsertCircle:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertCircle"]).Checked = true;
                         break;
-                    case LayoutClickType.RoundRect:
+                    case LayoutClickType.InsertRoundRect:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertRoundRect"]).Checked = true;
                         break;
-                    case LayoutClickType.Polyline:
+                    case LayoutClickType.InsertPolyline:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertPolyline"]).Checked = true;
                         break;
-                    case LayoutClickType.Polygon:
+                    case LayoutClickType.InsertPolygon:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertPolygon"]).Checked = true;
                         break;
-                    case LayoutClickType.Point:
+                    case LayoutClickType.InsertPoint:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertPoint"]).Checked = true;
                         break;
-                    case LayoutClickType.Text:
+                    case LayoutClickType.InsertText:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertText"]).Checked = true;
                         break;
-                    case LayoutClickType.Ole:
+                    case LayoutClickType.InsertOle:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertOle"]).Checked = true;
                         break;
-                    case LayoutClickType.Map:
+                    case LayoutClickType.InsertMap:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertMap"]).Checked = true;
                         break;
-                    case LayoutClickType.Table:
+                    case LayoutClickType.InsertTable:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertTable"]).Checked = true;
                         break;
-                    case LayoutClickType.Chart:
+                    case LayoutClickType.InsertChart:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertChart"]).Checked = true;
                         break;
-                    case LayoutClickType.Grid:
+                    case LayoutClickType.InsertGrid:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertGrid"]).Checked = true;
                         break;
-                    case LayoutClickType.TableOfContent:
+                    case LayoutClickType.InsertTOC:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertTOC"]).Checked = true;
                         break;
-                    case LayoutClickType.SymbolFromPalette:
+                    case LayoutClickType.InsertImageFromPalette:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertSymbolFromPalette"]).Checked = true;
                         break;
-                    case LayoutClickType.SymbolFromFile:
+                    case LayoutClickType.InsertImageFromFile:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertSymbolFromFile"]).Checked = true;
                         break;
-                    case LayoutClickType.Legend:
+                    case LayoutClickType.InsertLegend:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertLegend"]).Checked = true;
                         break;
-                    case LayoutClickType.MapScale:
+                    case LayoutClickType.InsertMapScale:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertMapScale"]).Checked = true;
                         break;
-                    case LayoutClickType.NorthArrow:
+                    case LayoutClickType.InsertNorthArrow:
                         ((StateButtonTool)_ToolbarsMngr.Tools["InsertNorthArrow"]).Checked = true;
                         break;
                     // Click types without an insert tool leave every insert tool unchecked.

@@ -370,14 +370,14 @@ namespace SymeLor.GeoMarketing.Gui
                         }
                         break;
                     case "InsertSymbolFromFile":     // SymbolFile
-                        if (lc.ClickType == LayoutClickType.InsertSymbolFromFile)
+                        if (lc.ClickType == LayoutClickType.InsertImageFromFile)
                         {
                             ((StateButtonTool)_ToolbarsMngr.Tools["InsertSymbolFromFile"]).Checked = true;
                             passed = true;
                         }
                         break;
                     case "InsertSymbolFromPalette":     // SymbolPalette
-                        if (lc.ClickType == LayoutClickType.InsertSymbolFromPalette)
+                        if (lc.ClickType == LayoutClickType.InsertImageFromPalette)
                         {
                             ((StateButtonTool)_ToolbarsMngr.Tools["InsertSymbolFromPalette"]).Checked = true;
                             passed = true;

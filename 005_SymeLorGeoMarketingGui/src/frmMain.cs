@@ -310,8 +310,8 @@ namespace SymeLor.GeoMarketing.Gui
 			if (e.KeyCode == Keys.Escape && GuiComponentAccessor.Instance.ActivatedLayoutControl != null)
 			{
 				// If a modular "LayoutObject" is to be placed, abort that:
-				if (((SymeLor.GeoMarketing.RegioControls.LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl).ClickType != LayoutClickType.Default)
-					((SymeLor.GeoMarketing.RegioControls.LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl).ClickType = LayoutClickType.Default;
+				if (((SymeLor.GeoMarketing.RegioControls.LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl).ClickType != LayoutClickType.Select)
+					((SymeLor.GeoMarketing.RegioControls.LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl).ClickType = LayoutClickType.Select;
 			}
 		}
 
@@ -462,7 +462,7 @@ namespace SymeLor.GeoMarketing.Gui
 				Api.DockableComponent cmp = GetDockableComponent((string)e.Pane.Key);
 				// The presentation control is told about its visibility change before the
 				// after-close event fires, so listeners see its updated state.
-				if (cmp==DockableComponent.PresentationControl)
+				if (cmp==DockableComponent.Presentation)
 				{
 					PresentationsControl.VisibilityChanged();
 				}
@@ -714,7 +714,7 @@ namespace SymeLor.GeoMarketing.Gui
 					//       type is selected, zoom value is updated in Layout by the eventhandler
 					//       of Toolbar. At this point all we need to do is to consider this new 
 					//       zoom value whcih was not updated to Layout yet.
-					if (Layout.ZoomType == LayoutZoomType.ZoomByPresentation) 
+					if (Layout.ZoomType == LayoutZoomType.Custom) 
 					{
 						// NOTE: "(int)" is necessary as Layout.Zoom is a float!
 						_GuiManager.Toolbar.SelectZoom((int)Math.Round(Layout.Zoom));
@@ -830,7 +830,7 @@ namespace SymeLor.GeoMarketing.Gui
 		public void EnableGui(bool enable)
 		{
 			// Enable/disable presentation control:
-			this.EnableDockableComponent(DockableComponent.PresentationControl, enable);
+			this.EnableDockableComponent(DockableComponent.Presentation, enable);
 
 			// Enable/disable Overview:
 			this.overViewControl.Enabled = enable;
@@ -1214,7 +1214,7 @@ namespace SymeLor.GeoMarketing.Gui
 			
 			// The presentation control must learn of every visibility change, whether it comes
 			// from here or from the pane close button.
-			if (cmp==DockableComponent.PresentationControl)
+			if (cmp==DockableComponent.Presentation)
 			{
 				PresentationsControl.VisibilityChanged();
 			}

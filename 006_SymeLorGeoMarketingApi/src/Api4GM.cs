@@ -357,7 +357,9 @@ namespace SymeLor.GeoMarketing.Api
     public enum LayerColumnType {
         String = 0,
         Integer = 1,
-        FloatingPoint = 3
+        FloatingPoint = 3,
+        // The name another version gave to text columns.
+        Standard = String
     }
 
     /// <summary>
@@ -441,9 +443,12 @@ namespace SymeLor.GeoMarketing.Api
         Line = 1,
         Point = 2,
         Object = 3,
+        // Objects with values and no geometry (Shared.LayerType.Table)
+        Table = 4,
         // Names another version gave to these layer types.
         Region = Polygon,
-        Individual = Object
+        Individual = Object,
+        Map = Polygon
     }
 
     public enum LayoutClickType {
@@ -595,7 +600,11 @@ namespace SymeLor.GeoMarketing.Api
         AddLayerPolyline,
         AddLayerElement,
         AddMapFrame,
-        AddToMapScope
+        AddToMapScope,
+        /// <summary>
+        /// Insert a text grid; the Gui keeps its own tool apart from InsertTable
+        /// </summary>
+        InsertGrid
     }
 
 	public delegate void LayoutContentChangedHandler(Layout layout);

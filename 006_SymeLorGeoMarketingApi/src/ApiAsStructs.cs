@@ -409,8 +409,16 @@ namespace SymeLor.GeoMarketing.Api
     public int SourceColumnIndex;
     public ColumnImportAction Action;
     public bool Initialize;
+    /// <summary>The source column's name as shown to the user.</summary>
+    public string SourceColumnDisplayName;
+    public ImportColumnMatching(string targetColName, string targetColKey, string sourceColName, string sourceColDisplayName, LayerColumnType targetColType, ColumnImportAction action, int sourceColIndex, bool initialize, IFormatProvider format)
+      : this(targetColName, targetColKey, sourceColName, targetColType, action, sourceColIndex, initialize, format)
+    {
+      SourceColumnDisplayName = sourceColDisplayName;
+    }
     public ImportColumnMatching(string targetColName, string targetColKey, string sourceColName, LayerColumnType targetColType, ColumnImportAction action, int sourceColIndex, bool initialize, IFormatProvider format)
     {
+      SourceColumnDisplayName = sourceColName;
       TargetColumnName = targetColName;
       TargetColumnKey = targetColKey;
       SourceColumnName = sourceColName;

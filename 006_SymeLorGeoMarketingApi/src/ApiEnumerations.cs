@@ -392,7 +392,14 @@ namespace SymeLor.GeoMarketing.Api
         Average,
         Minimum,
         Maximum,
-        BiggestArea
+        BiggestArea,
+        /// <summary>The column is left as it is: the data importer passes no action for it.</summary>
+        NoOperation,
+        // Names another version gave to these actions.
+        Import = Overwrite,
+        Static = Overwrite,
+        SetValues = Overwrite,
+        Nothing = NoOperation
     };
 
     /// <summary>

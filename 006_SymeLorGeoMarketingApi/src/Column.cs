@@ -13,6 +13,10 @@ namespace SymeLor.GeoMarketing.Api
     public class Column
     {
         /// <summary>
+        /// Key that names no column: a matching or setting with this key has no column yet.
+        /// </summary>
+        public const string InvalidColumnKey = "-1";
+        /// <summary>
         /// The API layer that owns this wrapper; OwnerLayer, LinkRelation and LinkSourceLayer are
         /// resolved through its project.
         /// </summary>

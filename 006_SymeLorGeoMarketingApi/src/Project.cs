@@ -84,6 +84,31 @@ namespace SymeLor.GeoMarketing.Api
 			get { return _app; }
 		}
 
+		/// <summary>
+		/// Cuts the zones of each location to the objects of clipLayer whose clipColumn value equals
+		/// the location's locationColumn value. The zones of a location are the zoneLayer objects that
+		/// overlap it. Needs the editor.
+		/// </summary>
+		public void ClipZones(Layer zoneLayer, Layer clipLayer, Layer locationLayer, Column clipColumn, Column locationColumn, int[] usedLocationKeys)
+		{
+			int[] clipObjectKeys = clipLayer.GetAllObjectKeys();
+			using (SymeLor.GeoMarketing.Interfaces.Editor.IEditorSession session = _app.InternalApplication.EditorFacade.CreateEditorSession(_backendProject))
+			{
+				foreach (int locationKey in usedLocationKeys)
+				{
+					string value = locationLayer.GetFormattedValue(locationLayer.GetObjectIndex(locationKey), locationColumn.Index);
+					List<int> clipKeys = new List<int>();
+					foreach (int clipKey in clipObjectKeys)
+					{
+						if (clipLayer.GetFormattedValue(clipLayer.GetObjectIndex(clipKey), clipColumn.Index) == value) clipKeys.Add(clipKey);
+					}
+					int[] zoneKeys = zoneLayer.GetOverlappedObjectKeys(locationLayer, new int[] { locationKey }, false);
+					if (clipKeys.Count == 0 || zoneKeys == null || zoneKeys.Length == 0) continue;
+					session.Clip(zoneLayer.BackendLayer, zoneKeys, clipLayer.BackendLayer, clipKeys.ToArray(), SymeLor.GeoMarketing.Interfaces.Editor.PolygonClipOperation.Intersect);
+				}
+			}
+		}
+
 		/// <summary>Refreshes the project.</summary>
 		public void Refresh()
 		{

@@ -115,6 +115,9 @@ namespace SymeLor.GeoMarketing.Api
             AutoSaveMinutes,
             AutoSave,
             AdjustNavigation,
+            LRUProject,
+            LRUImport,
+            LRUExport,
             ShiftObjectsUnderTable,
             FullScreenMapping,
             Report,
@@ -977,6 +980,72 @@ namespace SymeLor.GeoMarketing.Api
         }
 
 
+        /// <summary>
+        /// Gets or sets if the folder last used is kept as the default folder (project).
+        /// </summary>
+        public bool LRUProject
+        {
+            set
+            {
+                bool oldValue = this._userSettings.LRUProject;
+
+                this.Raise_BeforeSettingChanged(SettingType.LRUProject, oldValue, value);
+
+                this._userSettings.LRUProject = value;
+
+                this.Raise_SettingChanged(SettingType.LRUProject, oldValue, value);
+            }
+
+            get
+            {
+                return this._userSettings.LRUProject;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets if the folder last used is kept as the default folder (import).
+        /// </summary>
+        public bool LRUImport
+        {
+            set
+            {
+                bool oldValue = this._userSettings.LRUImport;
+
+                this.Raise_BeforeSettingChanged(SettingType.LRUImport, oldValue, value);
+
+                this._userSettings.LRUImport = value;
+
+                this.Raise_SettingChanged(SettingType.LRUImport, oldValue, value);
+            }
+
+            get
+            {
+                return this._userSettings.LRUImport;
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets if the folder last used is kept as the default folder (export).
+        /// </summary>
+        public bool LRUExport
+        {
+            set
+            {
+                bool oldValue = this._userSettings.LRUExport;
+
+                this.Raise_BeforeSettingChanged(SettingType.LRUExport, oldValue, value);
+
+                this._userSettings.LRUExport = value;
+
+                this.Raise_SettingChanged(SettingType.LRUExport, oldValue, value);
+            }
+
+            get
+            {
+                return this._userSettings.LRUExport;
+            }
+        }
+
         public bool AdjustNavigation
         {
 
@@ -1221,6 +1290,9 @@ namespace SymeLor.GeoMarketing.Api
             dest.InfoToolRadius = this.InfoToolRadius;
 
             dest.AdjustNavigation = this.AdjustNavigation;
+            dest.LRUProject = this.LRUProject;
+            dest.LRUImport = this.LRUImport;
+            dest.LRUExport = this.LRUExport;
             dest.ShiftElementsUnderTable = this.ShiftElementsUnderTable;
             dest.FullScreenMapping = this.FullScreenMapping;
             dest.RestoreWorkspace = this.RestoreWorkspace;

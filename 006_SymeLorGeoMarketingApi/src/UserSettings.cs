@@ -57,6 +57,9 @@ namespace SymeLor.GeoMarketing.Api
         private bool _AutoSave;
 
         private bool _AdjustNavigation;
+        private bool _LRUProject;
+        private bool _LRUImport;
+        private bool _LRUExport;
 
         private bool _ShiftElementsUnderTable;
 
@@ -654,6 +657,42 @@ namespace SymeLor.GeoMarketing.Api
             }
         }
 
+        public bool LRUProject
+        {
+            get
+            {
+                return _LRUProject;
+            }
+            set
+            {
+                _LRUProject = value;
+            }
+        }
+
+        public bool LRUImport
+        {
+            get
+            {
+                return _LRUImport;
+            }
+            set
+            {
+                _LRUImport = value;
+            }
+        }
+
+        public bool LRUExport
+        {
+            get
+            {
+                return _LRUExport;
+            }
+            set
+            {
+                _LRUExport = value;
+            }
+        }
+
         public bool ShiftElementsUnderTable
         {
             get
@@ -1236,6 +1275,15 @@ namespace SymeLor.GeoMarketing.Api
                             case "AdjustNavigation":
                                 _AdjustNavigation = bool.Parse(xmlrdr.GetAttribute("value"));
                                 break;
+                            case "LRUProject":
+                                _LRUProject = bool.Parse(xmlrdr.GetAttribute("value"));
+                                break;
+                            case "LRUImport":
+                                _LRUImport = bool.Parse(xmlrdr.GetAttribute("value"));
+                                break;
+                            case "LRUExport":
+                                _LRUExport = bool.Parse(xmlrdr.GetAttribute("value"));
+                                break;
                             case "ShiftObjectsUnderTable":
                                 _ShiftElementsUnderTable = bool.Parse(xmlrdr.GetAttribute("value"));
                                 break;
@@ -1620,6 +1668,21 @@ namespace SymeLor.GeoMarketing.Api
                 xmlwr.WriteStartElement("Setting");
                 xmlwr.WriteAttributeString("key", "AdjustNavigation");
                 xmlwr.WriteAttributeString("value", _AdjustNavigation.ToString());
+                xmlwr.WriteEndElement();
+
+                xmlwr.WriteStartElement("Setting");
+                xmlwr.WriteAttributeString("key", "LRUProject");
+                xmlwr.WriteAttributeString("value", _LRUProject.ToString());
+                xmlwr.WriteEndElement();
+
+                xmlwr.WriteStartElement("Setting");
+                xmlwr.WriteAttributeString("key", "LRUImport");
+                xmlwr.WriteAttributeString("value", _LRUImport.ToString());
+                xmlwr.WriteEndElement();
+
+                xmlwr.WriteStartElement("Setting");
+                xmlwr.WriteAttributeString("key", "LRUExport");
+                xmlwr.WriteAttributeString("value", _LRUExport.ToString());
                 xmlwr.WriteEndElement();
 
                 xmlwr.WriteStartElement("Setting");

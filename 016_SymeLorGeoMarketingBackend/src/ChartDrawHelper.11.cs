@@ -17,27 +17,27 @@ namespace SymeLor.GeoMarketing.Backend
         {
             switch(cd.Type)
             {
-                case ChartType.Bar:
-                case ChartType.Bar3d:
+                case ChartType.Bars2D:
+                case ChartType.Stack2D:
                     // Height is passed negated so the rectangle extends upward from the base line,
                     // since screen Y grows downward.
                     dm.DrawPixelRectangle(new PointF(baseCenter.X - 0.5F * barWidth, baseCenter.Y), barWidth, -height, brushIndex);
                     break;
-                case ChartType.BoxElement:
-                case ChartType.BoxElement3d:
+                case ChartType.BarsBox:
+                case ChartType.StackBox:
                     // Box and pyramid anchors sit 0.75 of the width left and 0.25 down, while
                     // cylinder and cone use 0.5 left; e.g. width 20 at centre (100, 50) gives (85,
                     // 55) for a box and (90, 55) for a cylinder.
                     dm.DrawPixelBox(new PointF(baseCenter.X - 0.75F * barWidth, baseCenter.Y + 0.25F * barWidth), barWidth, height, barWidth, brushIndex);
                     break;
-                case ChartType.Cylinder:
-                case ChartType.Cylinder3d:
+                case ChartType.BarsCylinder:
+                case ChartType.StackCylinder:
                     dm.DrawPixelStandingCylinder(new PointF(baseCenter.X - 0.5F * barWidth, baseCenter.Y + 0.25F * barWidth), barWidth, height, barWidth, brushIndex);
                     break;
-                case ChartType.Pyramid:
-                case ChartType.TruncPyramid:
-                case ChartType.Pyramid3d:
-                case ChartType.TruncPyramid3d:
+                case ChartType.BarsPyramid:
+                case ChartType.BarsPyramidFrustum:
+                case ChartType.StackPyramid:
+                case ChartType.StackPyramidFrustum:
                     // Truncated drawing needs maxHeight as the full shape height, with height as
                     // the part actually drawn. The chart type alone never selects the frustum;
                     // only cutIt does.
@@ -50,10 +50,10 @@ namespace SymeLor.GeoMarketing.Backend
                         dm.DrawPixelStandingPyramid(new PointF(baseCenter.X - 0.75F * barWidth, baseCenter.Y + 0.25F * barWidth), barWidth, height, barWidth, brushIndex);
                     }
                     break;
-                case ChartType.Cone:
-                case ChartType.TruncCone:
-                case ChartType.Cone3d:
-                case ChartType.TruncCone3d:
+                case ChartType.BarsCone:
+                case ChartType.BarsConeFrustum:
+                case ChartType.StackCone:
+                case ChartType.StackConeFrustum:
                     if (cutIt)
                     {
                         dm.DrawPixelStandingConeFrustum(new PointF(baseCenter.X - 0.5F * barWidth, baseCenter.Y + 0.25F * barWidth), barWidth, maxHeight, height, barWidth, brushIndex);
@@ -63,7 +63,7 @@ namespace SymeLor.GeoMarketing.Backend
                         dm.DrawPixelStandingCone(new PointF(baseCenter.X - 0.5F * barWidth, baseCenter.Y + 0.25F * barWidth), barWidth, height, barWidth, brushIndex);
                     }
                     break;
-                case ChartType.RectangleSymbol:
+                case ChartType.BarsSymbol:
                     // FaceDirection is passed as its integer value; height is negated as for the
                     // flat bar.
                     dm.DrawPixelSymbolRectangle(new PointF(baseCenter.X - 0.5F * barWidth, baseCenter.Y), (int)cd.FaceDirection, barWidth, -height, brushIndex);
@@ -81,27 +81,27 @@ namespace SymeLor.GeoMarketing.Backend
         {
             switch (cd.Type)
             {
-                case ChartType.Bar:
-                case ChartType.Bar3d:
+                case ChartType.Bars2D:
+                case ChartType.Stack2D:
                     // Length stays positive here because the bar grows along +X, unlike the
                     // negated height of the standing bar.
                     dm.DrawPixelRectangle(new PointF(baseCenter.X, baseCenter.Y - 0.5F * barWidth), height, barWidth, brushIndex);
                     break;
-                case ChartType.BoxElement:
-                case ChartType.BoxElement3d:
+                case ChartType.BarsBox:
+                case ChartType.StackBox:
                     // Box and pyramid anchors are offset 0.75 of the width down, while cylinder
                     // and cone are offset 0.5 down; e.g. width 20 at (100, 50) gives (95, 65) for
                     // a box and (95, 60) for a cylinder.
                     dm.DrawPixelBox(new PointF(baseCenter.X - 0.25F * barWidth, baseCenter.Y + 0.75F * barWidth), height, barWidth, barWidth, brushIndex);
                     break;
-                case ChartType.Cylinder:
-                case ChartType.Cylinder3d:
+                case ChartType.BarsCylinder:
+                case ChartType.StackCylinder:
                     dm.DrawPixelLyingCylinder(new PointF(baseCenter.X - 0.25F * barWidth, baseCenter.Y + 0.5F * barWidth), height, barWidth, barWidth, brushIndex);
                     break;
-                case ChartType.Pyramid:
-                case ChartType.TruncPyramid:
-                case ChartType.Pyramid3d:
-                case ChartType.TruncPyramid3d:
+                case ChartType.BarsPyramid:
+                case ChartType.BarsPyramidFrustum:
+                case ChartType.StackPyramid:
+                case ChartType.StackPyramidFrustum:
                     if (cutIt)
                     {
                         // Lying frustums take maxHeight before height, in the length position,
@@ -113,10 +113,10 @@ namespace SymeLor.GeoMarketing.Backend
                         dm.DrawPixelLyingPyramid(new PointF(baseCenter.X - 0.25F * barWidth, baseCenter.Y + 0.75F * barWidth), height, barWidth, barWidth, brushIndex);
                     }
                     break;
-                case ChartType.Cone:
-                case ChartType.TruncCone:
-                case ChartType.Cone3d:
-                case ChartType.TruncCone3d:
+                case ChartType.BarsCone:
+                case ChartType.BarsConeFrustum:
+                case ChartType.StackCone:
+                case ChartType.StackConeFrustum:
                     if (cutIt)
                     {
                         dm.DrawPixelLyingConeFrustum(new PointF(baseCenter.X - 0.25F * barWidth, baseCenter.Y + 0.5F * barWidth), maxHeight, height, barWidth, barWidth, brushIndex);
@@ -126,7 +126,7 @@ namespace SymeLor.GeoMarketing.Backend
                         dm.DrawPixelLyingCone(new PointF(baseCenter.X - 0.25F * barWidth, baseCenter.Y + 0.5F * barWidth), height, barWidth, barWidth, brushIndex);
                     }
                     break;
-                case ChartType.RectangleSymbol:
+                case ChartType.BarsSymbol:
                     dm.DrawPixelSymbolRectangle(new PointF(baseCenter.X, baseCenter.Y - 0.5F * barWidth), (int)cd.FaceDirection, height, barWidth, brushIndex);
                     break;
                 default:

@@ -88,7 +88,7 @@ namespace SymeLor.GeoMarketing.Backend
                     ChartFaceDirection dir = _descriptions[chartIndex].FaceDirection;
                     // Pies and rings have no orientation of their own; they are laid out as
                     // horizontal.
-                    if ((_descriptions[chartIndex].Type == ChartType.Pie) || (_descriptions[chartIndex].Type == ChartType.Ring))
+                    if ((_descriptions[chartIndex].Type == ChartType.Pie2D) || (_descriptions[chartIndex].Type == ChartType.Ring2D))
                         dir = ChartFaceDirection.Up;
 
                     chartsBoundingRect = chartsBoundingRect.CombineP(chartRect);
@@ -249,29 +249,29 @@ namespace SymeLor.GeoMarketing.Backend
 
                     switch (_descriptions[chartIndex].Type)
                     {
-                        case Interfaces.ChartType.Bar:
-                        case Interfaces.ChartType.Pie:
-                        case Interfaces.ChartType.Thermometer:
-                        case Interfaces.ChartType.Ring:
+                        case Interfaces.ChartType.Bars2D:
+                        case Interfaces.ChartType.Pie2D:
+                        case Interfaces.ChartType.BarsSymbol:
+                        case Interfaces.ChartType.Ring2D:
                             scaleThisChart = true;
                             break;
-                        case Interfaces.ChartType.StackedBar:
-                        case Interfaces.ChartType.NormalizedStackedBar:
+                        case Interfaces.ChartType.Stack2D:
+                        case Interfaces.ChartType.StackBox:
                         case Interfaces.ChartType.Star:
-                        case Interfaces.ChartType.SemicircleInverted:
-                        case Interfaces.ChartType.SemicircleInvertedProportional:
-                        case Interfaces.ChartType.Semicircle:
-                        case Interfaces.ChartType.SemicircleProportional:
+                        case Interfaces.ChartType.HalfPieStanding:
+                        case Interfaces.ChartType.HalfRingStanding:
+                        case Interfaces.ChartType.HalfPie2D:
+                        case Interfaces.ChartType.HalfRing2D:
                             // Multi-part charts count as scalable only when they have more than
                             // one column; a single element is not stretched.
                             scaleThisChart = numberOfChartColumns[chartIndex] > 1;
                             break;
-                        case Interfaces.ChartType.Plus:
-                        case Interfaces.ChartType.PlusInverted:
-                        case Interfaces.ChartType.PlusProportional:
-                        case Interfaces.ChartType.PlusInvertedProportional:
-                        case Interfaces.ChartType.PlusNormalized:
-                        case Interfaces.ChartType.PlusInvertedNormalized:
+                        case Interfaces.ChartType.Segments2D:
+                        case Interfaces.ChartType.SegmentsStanding:
+                        case Interfaces.ChartType.SegmentsLying:
+                        case Interfaces.ChartType.HalfSegments2D:
+                        case Interfaces.ChartType.HalfSegmentsStanding:
+                        case Interfaces.ChartType.HalfSegmentsLying:
                             scaleThisChart = numberOfElementsPerRow[chartIndex] > 1;
                             break;
                     }
@@ -437,28 +437,28 @@ namespace SymeLor.GeoMarketing.Backend
 
             switch (chartDescription.Type)
             {
-                case Interfaces.ChartType.Pie:
-                case Interfaces.ChartType.Ring:
+                case Interfaces.ChartType.Pie2D:
+                case Interfaces.ChartType.Ring2D:
                     System.Drawing.PointF pieLabelPosition= new PointF(chartRect.Left, (chartRect.Top + chartRect.Bottom) / 2);
                     // The label sits to the left of the chart's vertical middle with a gap of 5 %
                     // of the chart width, e.g. 10 pixels for a width of 200.
                     pieLabelPosition.X -= 0.05f * maxSize.Width;
                     return _drawManager.LDC.FromLayoutToClipBoxPixel(DrawManager.GetLayoutTextBoundingRect(_drawManager.LDC.FromClipBoxPixelToLayout(pieLabelPosition), 0.0f, maxValue, ContentAlignment.MiddleLeft, chartDescription.LabelFont));
-                case Interfaces.ChartType.Bar:
-                case Interfaces.ChartType.StackedBar:
-                case Interfaces.ChartType.NormalizedStackedBar:
-                case Interfaces.ChartType.SemicircleInverted:
-                case Interfaces.ChartType.Semicircle:
-                case Interfaces.ChartType.SemicircleInvertedProportional:
-                case Interfaces.ChartType.SemicircleProportional:
-                case Interfaces.ChartType.PlusInverted:
-                case Interfaces.ChartType.PlusInvertedNormalized:
-                case Interfaces.ChartType.PlusInvertedProportional:
-                case Interfaces.ChartType.Plus:
-                case Interfaces.ChartType.PlusNormalized:
-                case Interfaces.ChartType.PlusProportional:
+                case Interfaces.ChartType.Bars2D:
+                case Interfaces.ChartType.Stack2D:
+                case Interfaces.ChartType.StackBox:
+                case Interfaces.ChartType.HalfPieStanding:
+                case Interfaces.ChartType.HalfPie2D:
+                case Interfaces.ChartType.HalfRingStanding:
+                case Interfaces.ChartType.HalfRing2D:
+                case Interfaces.ChartType.SegmentsStanding:
+                case Interfaces.ChartType.HalfSegmentsLying:
+                case Interfaces.ChartType.HalfSegments2D:
+                case Interfaces.ChartType.Segments2D:
+                case Interfaces.ChartType.HalfSegmentsStanding:
+                case Interfaces.ChartType.SegmentsLying:
                 case Interfaces.ChartType.Star:
-                case ChartType.Thermometer:
+                case ChartType.BarsSymbol:
                     // Horizontal charts carry their value scale along the left side; other
                     // directions put it below, rotated by -45 degrees.
                     if(chartDescription.FaceDirection == ChartFaceDirection.Up 

@@ -25,19 +25,19 @@ namespace SymeLor.GeoMarketing.Backend
 			int base3Count = (singleObjectCount - 1) * 2 + 1; // dimension 1, 3, 5
 			switch (_descriptions[chartIndex].Type)
 			{
-				case ChartType.BarChart:
-				case ChartType.PieChart:
+				case ChartType.Line:
+				case ChartType.LineWithArea:
 					// Only grows the size: a scale factor of 1 or less leaves the width unchanged.
 					chartsize.Width = Math.Max(chartsize.Width, size.Width * _scaleFactors[chartIndex]);
 					break;
-				case ChartType.Simple2DBarChart:
-				case ChartType.Simple2DColumnChart:
-				case ChartType.Stacked2DBarChart:
-				case ChartType.Stacked2DColumnChart:
-				case ChartType.StackedParallelBarChart:
-				case ChartType.StackedParallelColumnChart:
-				case ChartType.StackedSequentialBarChart:
-				case ChartType.StackedSequentialColumnChart:
+				case ChartType.Bars2D:
+				case ChartType.BarsSymbol:
+				case ChartType.BarsBox:
+				case ChartType.BarsCylinder:
+				case ChartType.BarsPyramid:
+				case ChartType.BarsCone:
+				case ChartType.BarsPyramidFrustum:
+				case ChartType.BarsConeFrustum:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
 						case ChartFaceDirection.Down:
@@ -60,15 +60,15 @@ namespace SymeLor.GeoMarketing.Backend
 			// additional things that may overstretch the limits
 			switch (_descriptions[chartIndex].Type)
 			{
-				case ChartType.MarketP4Sales:
-				case ChartType.MarketP4Distribution:
-				case ChartType.MarketP4SalesAndDistribution:
-				case ChartType.LocAnaPieChartOneDimensional:
-				case ChartType.LocAnaPieChartTwoDimensional:
-				case ChartType.LocAnaPieChartThreeDimensional:
-				case ChartType.LocAnaBarChartOneDimensional:
-				case ChartType.LocAnaBarChartTwoDimensional:
-				case ChartType.LocAnaBarChartThreeDimensional:
+				case ChartType.HalfPie2D:
+				case ChartType.HalfPieStanding:
+				case ChartType.HalfPieLying:
+				case ChartType.HalfRing2D:
+				case ChartType.HalfRingStanding:
+				case ChartType.HalfRingLying:
+				case ChartType.HalfSegments2D:
+				case ChartType.HalfSegmentsStanding:
+				case ChartType.HalfSegmentsLying:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
 						case ChartFaceDirection.Down:
@@ -86,13 +86,13 @@ namespace SymeLor.GeoMarketing.Backend
 							break;
 					}
 					break;
-				case ChartType.GroupedSimple2DBarChart:
-				case ChartType.Grouped2DBarChart:
-				case ChartType.Grouped2DColumnChart:
-				case ChartType.ParallelBarChart:
-				case ChartType.ParallelColumnChart:
-				case ChartType.SequentialBarChart:
-				case ChartType.SequentialColumnChart:
+				case ChartType.Stack2D:
+				case ChartType.StackBox:
+				case ChartType.StackCylinder:
+				case ChartType.StackPyramid:
+				case ChartType.StackCone:
+				case ChartType.StackPyramidFrustum:
+				case ChartType.StackConeFrustum:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
 						case ChartFaceDirection.Down:
@@ -126,9 +126,9 @@ namespace SymeLor.GeoMarketing.Backend
 			// allow a certain amount of overstretching the limits
 			switch (_descriptions[chartIndex].Type)
 			{
-				case ChartType.Stacked2DBarChart:
-				case ChartType.StackedParallelBarChart:
-				case ChartType.StackedSequentialBarChart:
+				case ChartType.BarsBox:
+				case ChartType.BarsPyramid:
+				case ChartType.BarsPyramidFrustum:
 					// Bar kinds get the same margin on all four sides, based on the larger of
 					// width and height, e.g. width 56 and 14 columns give 1 pixel per side.
 					rect.Top -= 0.25f * Math.Max(chartsize.Width, chartsize.Height) / columnCount;
@@ -136,9 +136,9 @@ namespace SymeLor.GeoMarketing.Backend
 					rect.Left -= 0.25f * Math.Max(chartsize.Width, chartsize.Height) / columnCount;
 					rect.Right += 0.25f * Math.Max(chartsize.Width, chartsize.Height) / columnCount;
 					break;
-				case ChartType.Stacked2DColumnChart:
-				case ChartType.StackedParallelColumnChart:
-				case ChartType.StackedSequentialColumnChart:
+				case ChartType.BarsCylinder:
+				case ChartType.BarsCone:
+				case ChartType.BarsConeFrustum:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
 						case ChartFaceDirection.Down:
@@ -157,9 +157,9 @@ namespace SymeLor.GeoMarketing.Backend
 							break;
 					}
 					break;
-				case ChartType.Grouped2DBarChart:
-				case ChartType.ParallelBarChart:
-				case ChartType.SequentialBarChart:
+				case ChartType.StackBox:
+				case ChartType.StackPyramid:
+				case ChartType.StackPyramidFrustum:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
 						case ChartFaceDirection.Down:
@@ -178,9 +178,9 @@ namespace SymeLor.GeoMarketing.Backend
 							break;
 					}
 					break;
-				case ChartType.Grouped2DColumnChart:
-				case ChartType.ParallelColumnChart:
-				case ChartType.SequentialColumnChart:
+				case ChartType.StackCylinder:
+				case ChartType.StackCone:
+				case ChartType.StackConeFrustum:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
 						case ChartFaceDirection.Down:
@@ -195,24 +195,18 @@ namespace SymeLor.GeoMarketing.Backend
 							break;
 					}
 					break;
-				case ChartType.MarketP4DistributionSingle:
-				case ChartType.MarketP4Distribution:
-				case ChartType.LocAnaPieChartTwoDimensionalSingle:
-				case ChartType.LocAnaPieChartTwoDimensional:
-				case ChartType.LocAnaBarChartTwoDimensionalSingle:
-				case ChartType.LocAnaBarChartTwoDimensional:
+				case ChartType.HalfPieStanding:
+				case ChartType.HalfRingStanding:
+				case ChartType.HalfSegmentsStanding:
 					// These margins use the unscaled size, so they do not follow the scale factor.
 					rect.Top -= 0.05f * size.Height;
 					rect.Bottom += 0.05f * size.Height;
 					rect.Left -= 0.05f * size.Width;
 					rect.Right += 0.05f * size.Width;
 					break;
-				case ChartType.MarketP4SalesAndDistributionSingle:
-				case ChartType.MarketP4SalesAndDistribution:
-				case ChartType.LocAnaPieChartThreeDimensionalSingle:
-				case ChartType.LocAnaPieChartThreeDimensional:
-				case ChartType.LocAnaBarChartThreeDimensionalSingle:
-				case ChartType.LocAnaBarChartThreeDimensional:
+				case ChartType.HalfPieLying:
+				case ChartType.HalfRingLying:
+				case ChartType.HalfSegmentsLying:
 					// Halving here comes after any halving in the block above, so
 					// three-dimensional kinds facing south or north end at a quarter of the
 					// height.
@@ -221,8 +215,8 @@ namespace SymeLor.GeoMarketing.Backend
 					rect.Top -= 0.1f * size.Height;
 					rect.Bottom += 0.1f * size.Height;
 					break;
-				case ChartType.BarMarketPotentialPercentage:
-				case ChartType.BarMarketPotentialPercentageSingle:
+				case ChartType.Count25D:
+				case ChartType.MultiCount25D:
 					float cubePerObject = _descriptions[chartIndex].UnitsPerCube;
 					// A zero UnitsPerCube is treated as one unit per cube so the division below
 					// stays finite.
@@ -246,7 +240,7 @@ namespace SymeLor.GeoMarketing.Backend
 					rect.Left -= 0.25f * size.Width / cubesPerSide;
 					rect.Right += 0.25f * size.Width / cubesPerSide;
 					break;
-				case ChartType.SymbolChart:
+				case ChartType.ScaledSymbol:
 					rect.Top -= 0.25f * size.Height;
 					rect.Bottom += 0.25f * size.Height;
 					rect.Left -= 0.25f * size.Width;
@@ -263,8 +257,8 @@ namespace SymeLor.GeoMarketing.Backend
 			if (_descriptions[chartIndex].DrawYAxis)
 				switch (_descriptions[chartIndex].Type)
 				{
-					case ChartType.Simple2DBarChart:
-					case ChartType.Simple2DColumnChart:
+					case ChartType.Bars2D:
+					case ChartType.BarsSymbol:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -280,9 +274,9 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						yaxis = true;
 						break;
-					case ChartType.Stacked2DBarChart:
-					case ChartType.StackedParallelBarChart:
-					case ChartType.StackedSequentialBarChart:
+					case ChartType.BarsBox:
+					case ChartType.BarsPyramid:
+					case ChartType.BarsPyramidFrustum:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -302,9 +296,9 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						yaxis = true;
 						break;
-					case ChartType.Stacked2DColumnChart:
-					case ChartType.StackedParallelColumnChart:
-					case ChartType.StackedSequentialColumnChart:
+					case ChartType.BarsCylinder:
+					case ChartType.BarsCone:
+					case ChartType.BarsConeFrustum:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -324,7 +318,7 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						yaxis = true;
 						break;
-					case ChartType.GroupedSimple2DBarChart:
+					case ChartType.Stack2D:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -340,9 +334,9 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						yaxis = true;
 						break;
-					case ChartType.Grouped2DBarChart:
-					case ChartType.ParallelBarChart:
-					case ChartType.SequentialBarChart:
+					case ChartType.StackBox:
+					case ChartType.StackPyramid:
+					case ChartType.StackPyramidFrustum:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -362,9 +356,9 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						yaxis = true;
 						break;
-					case ChartType.Grouped2DColumnChart:
-					case ChartType.ParallelColumnChart:
-					case ChartType.SequentialColumnChart:
+					case ChartType.StackCylinder:
+					case ChartType.StackCone:
+					case ChartType.StackConeFrustum:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -390,8 +384,8 @@ namespace SymeLor.GeoMarketing.Backend
 			if (_descriptions[chartIndex].DrawBase && ! yaxis)
 				switch (_descriptions[chartIndex].Type)
 				{
-					case ChartType.Simple2DBarChart:
-					case ChartType.Simple2DColumnChart:
+					case ChartType.Bars2D:
+					case ChartType.BarsSymbol:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -406,9 +400,9 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.Stacked2DBarChart:
-					case ChartType.StackedParallelBarChart:
-					case ChartType.StackedSequentialBarChart:
+					case ChartType.BarsBox:
+					case ChartType.BarsPyramid:
+					case ChartType.BarsPyramidFrustum:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -435,9 +429,9 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.Stacked2DColumnChart:
-					case ChartType.StackedParallelColumnChart:
-					case ChartType.StackedSequentialColumnChart:
+					case ChartType.BarsCylinder:
+					case ChartType.BarsCone:
+					case ChartType.BarsConeFrustum:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -462,7 +456,7 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.GroupedSimple2DBarChart:
+					case ChartType.Stack2D:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -477,9 +471,9 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.Grouped2DBarChart:
-					case ChartType.ParallelBarChart:
-					case ChartType.SequentialBarChart:
+					case ChartType.StackBox:
+					case ChartType.StackPyramid:
+					case ChartType.StackPyramidFrustum:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -504,9 +498,9 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.Grouped2DColumnChart:
-					case ChartType.ParallelColumnChart:
-					case ChartType.SequentialColumnChart:
+					case ChartType.StackCylinder:
+					case ChartType.StackCone:
+					case ChartType.StackConeFrustum:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -531,9 +525,9 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.MarketP4Sales:
-					case ChartType.LocAnaPieChartOneDimensional:
-					case ChartType.LocAnaBarChartOneDimensional:
+					case ChartType.HalfPie2D:
+					case ChartType.HalfRing2D:
+					case ChartType.HalfSegments2D:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -548,9 +542,9 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.MarketP4Distribution:
-					case ChartType.LocAnaPieChartTwoDimensional:
-					case ChartType.LocAnaBarChartTwoDimensional:
+					case ChartType.HalfPieStanding:
+					case ChartType.HalfRingStanding:
+					case ChartType.HalfSegmentsStanding:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -575,8 +569,8 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.BarMarketPotentialAbsolute:
-					case ChartType.BarMarketPotentialAbsoluteSingle:
+					case ChartType.Count2D:
+					case ChartType.MultiCount:
 						// These locals are declared in this case and reused by the following
 						// cases, which share the switch scope; the later cases assign without
 						// redeclaring.
@@ -594,8 +588,8 @@ namespace SymeLor.GeoMarketing.Backend
 						rect.Left -= 0.5f * size.Width / cubesPerSide;
 						rect.Right += 0.5f * size.Width / cubesPerSide;
 						break;
-					case ChartType.BarMarketPotentialPercentage:
-					case ChartType.BarMarketPotentialPercentageSingle:
+					case ChartType.Count25D:
+					case ChartType.MultiCount25D:
 						cubePerObject = _descriptions[chartIndex].UnitsPerCube;
 						if (cubePerObject == 0)
 							cubePerObject = 1;
@@ -611,7 +605,7 @@ namespace SymeLor.GeoMarketing.Backend
 						rect.Left -= 0.75f * size.Width / cubesPerSide;
 						rect.Right += 0.75f * size.Width / cubesPerSide;
 						break;
-					case ChartType.BarMarketPotentialPercentage200:
+					case ChartType.Count3D:
 						cubePerObject = _descriptions[chartIndex].UnitsPerCube;
 						if (cubePerObject == 0)
 							cubePerObject = 1;

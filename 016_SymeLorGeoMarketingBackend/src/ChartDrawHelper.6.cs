@@ -85,11 +85,11 @@ namespace SymeLor.GeoMarketing.Backend {
                     int length = 1;
                         int num1 = 0;
                         switch (this._descriptions[index].Type) {
-                            case ChartType.MultiCount:
                             case ChartType.Count25D:
                             case ChartType.Count3D:
                             length = 1;
                                 break;
+                            case ChartType.MultiCount:
                             case ChartType.MultiCount25D:
                             length = ChartDrawHelper.GetLength(values[index], this._descriptions[index].SingleObjects);
                                 break;
@@ -321,13 +321,13 @@ namespace SymeLor.GeoMarketing.Backend {
                             case ChartType.Count2D:
                                 case ChartType.Count3D:
                                 case ChartType.Count25D:
-                                case ChartType.MultiCount:
                                 // With 50 units per cube and sample values up to 1000, a pictogram
                                 // needs at most 1000 / 50 = 20 cubes, which is the count passed
                                 // here.
                                 cds[index].UnitsPerCube = 50f;
                             drawHelper.DrawCountChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], 20, columnArray1[index], sizeFArray[index], strArray1[index]);
                                 break;
+                            case ChartType.MultiCount:
                             case ChartType.MultiCount25D:
                                 cds[index].UnitsPerCube = 50f;
                             // Divided-structure pictograms stack one block of up to 20 cubes per

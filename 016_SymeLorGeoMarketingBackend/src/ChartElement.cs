@@ -144,7 +144,7 @@ namespace SymeLor.GeoMarketing.Backend
             foreach (XmlElement subChartElement in element.SelectNodes("subChart"))
             {
                 ChartDescription description = new ChartDescription();
-                description.Type = (ChartType)XmlTools.ParseEnumAttribute(subChartElement, "type", ChartType.Bar);
+                description.Type = (ChartType)XmlTools.ParseEnumAttribute(subChartElement, "type", ChartType.Bars2D);
                 description.CompareType = (ChartCompareType)XmlTools.ParseEnumAttribute(subChartElement, "compareType", ChartCompareType.InColumn);
                 description.SizeFixation = (SizeFixationType)XmlTools.ParseEnumAttribute(subChartElement, "fixation", SizeFixationType.Layout);
                 description.MaximumChartSize = XmlTools.ParseFloatAttribute(subChartElement, "size", 0);

@@ -22,6 +22,21 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
+		/// The blocks written when an object is added or removed, as block codes of raw undo data
+		/// (the codes of Change).
+		/// </summary>
+		internal enum UpdateCookie
+		{
+			W_GeoData = 0,
+			W_SortOrder = 3,
+			W_SortIndex = 4,
+			W_GeoPointerList = 5,
+			W_ObjectKey = 6,
+			W_ObjectKeyIndex = 7,
+			W_MapAnchors = 8
+		}
+
+		/// <summary>
 		/// The blocks that segmentation rewrites, as block codes of raw undo data (the same codes
 		/// as Change: the list offsets are the geo pointer list, the tile descriptions the geo index).
 		/// </summary>

@@ -629,43 +629,62 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
-		/// Reads a layout record (after its head byte) into the project: a new key, the data
-		/// blocks imported, added to the TOC or kept as a virtual layout.
+		/// Reads a layout record (after its head byte) into the project: the XML block is copied
+		/// into a new block, and the project adds the layout, which then imports the data blocks
+		/// that follow (see FinishImport).
 		/// </summary>
-		internal static Layout LoadFromStream(Stream stream, ProgressUpdateCallback progressCallback, IProjectFolder targetFolder,
+		internal static unsafe Layout LoadFromStream(Stream stream, ProgressUpdateCallback progressCallback, IProjectFolder targetFolder,
 			Project project, Dictionary<int, int> keyRewriteTable, bool addToToc, bool addingToExistingLayout)
 		{
-			XmlDocument doc;
-			int oldKey;
-			string name;
-			using (BinaryReader br = new BinaryReader(new StreamCloseBlocker(stream)))
-			{
-				oldKey = br.ReadInt32();
-				int nameLength = br.ReadInt32();
-				if (nameLength < 0 || (stream.CanSeek && nameLength > stream.Length - stream.Position))
-					throw new InvalidDataException();
-				name = Encoding.UTF8.GetString(br.ReadBytes(nameLength));
-				doc = SymeLor.GeoMarketing.Backend.Project.ReadXmlBlock(br);
-			}
+			byte[] intBuf = new byte[4];
+			Backend.ReadComplete(stream, intBuf, 0, 4);
+			int oldKey = BitConverter.ToInt32(intBuf, 0);
+			Backend.ReadComplete(stream, intBuf, 0, 4);
+			int nameLength = BitConverter.ToInt32(intBuf, 0);
+			if (nameLength < 0 || (stream.CanSeek && nameLength > stream.Length - stream.Position))
+				throw new InvalidDataException();
+			byte[] nameBytes = new byte[nameLength];
+			Backend.ReadComplete(stream, nameBytes, 0, nameLength);
+			string name = Encoding.UTF8.GetString(nameBytes);
+
+			// The XML block: its length counts a block header, as WriteXmlBlock writes it.
+			byte[] longBuf = new byte[8];
+			Backend.ReadComplete(stream, longBuf, 0, 8);
+			long blockSize = BitConverter.ToInt64(longBuf, 0);
+			if (blockSize < sizeof(RGX_BlockHeader) || (stream.CanSeek && blockSize - sizeof(RGX_BlockHeader) > stream.Length - stream.Position))
+				throw new InvalidDataException();
 
 			int newKey = project.CreateMemberKey();
 			keyRewriteTable[oldKey] = newKey;
-			Layout layout = new Layout(project, newKey, name, targetFolder as ProjectFolder, -1, true);
-			layout._extendedDataCached = true;
-			layout._blockReferencesValid = false;
-			layout.InitFromXml(doc, stream, keyRewriteTable, progressCallback, XmlTools.GetDataOffsetReferences(doc));
-			layout._blockReferencesValid = true;
+			string key = Tools.CreateResourceKey(ProjectResourceType.Layout, newKey);
+			long blockOffset = project.AllocateBlock(newKey, blockSize);
+			project.BlockImport(stream, blockOffset, blockSize - sizeof(RGX_BlockHeader), key, true);
 
 			// A layout added to an existing one is not a member of its own.
-			if (addToToc && !addingToExistingLayout)
+			return project.AddLayout(name, newKey, blockOffset, targetFolder, stream, keyRewriteTable, progressCallback,
+				addToToc && !addingToExistingLayout, true);
+		}
+
+		/// <summary>
+		/// Completes a layout whose XML block was copied from a data stream: builds it, imports
+		/// the data blocks of its elements from the stream (they follow the XML block, in the
+		/// order of their references) and stores the XML again with the new block offsets.
+		/// </summary>
+		internal void FinishImport(Stream stream, Dictionary<int, int> keyRewriteTable, ProgressUpdateCallback progressCallback)
+		{
+			XmlDocument doc = _project.LoadXmlBlock(_dataOffset, _key);
+			_extendedDataCached = true;
+			_blockReferencesValid = false;
+			try
 			{
-				project.AddMember(layout);
-				layout._dirty = true;
-				layout.Save();
+				InitFromXml(doc, stream, keyRewriteTable, progressCallback, XmlTools.GetDataOffsetReferences(doc));
 			}
-			else
-				project.VirtualLayouts.Add(layout);
-			return layout;
+			finally
+			{
+				_blockReferencesValid = true;
+			}
+			_dataOffset = _project.SaveXmlBlock(CreateXml(true, LayoutExportCoverage.Complete, null, null), _dataOffset, _key);
+			_dirty = true;
 		}
 
 		/// <summary>

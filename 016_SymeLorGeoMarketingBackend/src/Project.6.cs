@@ -514,14 +514,14 @@ namespace SymeLor.GeoMarketing.Backend
 
 			try
 			{
-				if (!Directory.Exists(tempDir))
+				if (!System.IO.Directory.Exists(tempDir))
 				{
-					Directory.CreateDirectory(tempDir);
+					System.IO.Directory.CreateDirectory(tempDir);
 				}
 
 				// Touching every cached file for this project refreshes its write time. Errors are
 				// ignored, because the cache is optional.
-				foreach (string fileName in Directory.GetFiles(tempDir, projectGuid + "_*.dat"))
+				foreach (string fileName in System.IO.Directory.GetFiles(tempDir, projectGuid + "_*.dat"))
 				{
 					File.SetLastWriteTime(fileName, DateTime.Now);
 				}
@@ -633,9 +633,9 @@ namespace SymeLor.GeoMarketing.Backend
 
 			try
 			{
-				if (!Directory.Exists(tempDir))
+				if (!System.IO.Directory.Exists(tempDir))
 				{
-					Directory.CreateDirectory(tempDir);
+					System.IO.Directory.CreateDirectory(tempDir);
 				}
 			}
 			catch

@@ -55,6 +55,30 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
+		/// Drops the pending entry of a column that is removed.
+		/// </summary>
+		public void RemoveColumn(Column column)
+		{
+			lock (_pending)
+			{
+				_pending.Remove(column);
+				_order.Remove(column);
+			}
+		}
+
+		/// <summary>
+		/// Drops all pending entries (the transaction is rolled back).
+		/// </summary>
+		public void Clear()
+		{
+			lock (_pending)
+			{
+				_pending.Clear();
+				_order.Clear();
+			}
+		}
+
+		/// <summary>
 		/// Recalculates the column now, if it is pending.
 		/// </summary>
 		public void Resolve(Column column, Transaction ta)

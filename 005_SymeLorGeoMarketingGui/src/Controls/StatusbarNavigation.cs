@@ -355,93 +355,93 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             // Value holds the enum value, not a percentage.
             ZoomStep step = new ZoomStep();
             step.Text = GuiManager.StringTable.Get("str_ZoomPage");
-            step.Type = LayoutZoomType.ZoomPage;
-            step.Value = (int)LayoutZoomType.ZoomPage;
+            step.Type = LayoutZoomType.Page;
+            step.Value = (int)LayoutZoomType.Page;
             cbPageZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = GuiManager.StringTable.Get("str_ZoomHeight");
-            step.Type = LayoutZoomType.ZoomHeight;
-            step.Value = (int)LayoutZoomType.ZoomHeight;
+            step.Type = LayoutZoomType.Height;
+            step.Value = (int)LayoutZoomType.Height;
             cbPageZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = GuiManager.StringTable.Get("str_ZoomWidth");
-            step.Type = LayoutZoomType.ZoomWidth;
-            step.Value = (int)LayoutZoomType.ZoomWidth;
+            step.Type = LayoutZoomType.Width;
+            step.Value = (int)LayoutZoomType.Width;
             cbPageZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = "5%";
             step.Value = 5;
-            step.Type = LayoutZoomType.Zoom;
+            step.Type = LayoutZoomType.Custom;
             cbPageZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = "10%";
             step.Value = 10;
-            step.Type = LayoutZoomType.Zoom;
+            step.Type = LayoutZoomType.Custom;
             cbPageZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = "25%";
             step.Value = 25;
-            step.Type = LayoutZoomType.Zoom;
+            step.Type = LayoutZoomType.Custom;
             cbPageZoom.Items.Add(step);
             cbTableZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = "50%";
             step.Value = 50;
-            step.Type = LayoutZoomType.Zoom;
+            step.Type = LayoutZoomType.Custom;
             cbPageZoom.Items.Add(step);
             cbTableZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = "75%";
             step.Value = 75;
-            step.Type = LayoutZoomType.Zoom;
+            step.Type = LayoutZoomType.Custom;
             cbPageZoom.Items.Add(step);
             cbTableZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = "100%";
             step.Value = 100;
-            step.Type = LayoutZoomType.Zoom;
+            step.Type = LayoutZoomType.Custom;
             cbPageZoom.Items.Add(step);
             cbTableZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = "125%";
             step.Value = 125;
-            step.Type = LayoutZoomType.Zoom;
+            step.Type = LayoutZoomType.Custom;
             cbPageZoom.Items.Add(step);
             cbTableZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = "150%";
             step.Value = 150;
-            step.Type = LayoutZoomType.Zoom;
+            step.Type = LayoutZoomType.Custom;
             cbPageZoom.Items.Add(step);
             cbTableZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = "175%";
             step.Value = 175;
-            step.Type = LayoutZoomType.Zoom;
+            step.Type = LayoutZoomType.Custom;
             cbPageZoom.Items.Add(step);
             cbTableZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = "200%";
             step.Value = 200;
-            step.Type = LayoutZoomType.Zoom;
+            step.Type = LayoutZoomType.Custom;
             cbPageZoom.Items.Add(step);
             cbTableZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = "250%";
             step.Value = 250;
-            step.Type = LayoutZoomType.Zoom;
+            step.Type = LayoutZoomType.Custom;
             cbPageZoom.Items.Add(step);
             cbTableZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = "300%";
             step.Value = 300;
-            step.Type = LayoutZoomType.Zoom;
+            step.Type = LayoutZoomType.Custom;
             cbPageZoom.Items.Add(step);
             cbTableZoom.Items.Add(step);
             step = new ZoomStep();
             step.Text = "500%";
             step.Value = 500;
-            step.Type = LayoutZoomType.Zoom;
+            step.Type = LayoutZoomType.Custom;
             cbPageZoom.Items.Add(step);
             cbPageZoom.SelectedIndex = -1;
             cbTableZoom.SelectedIndex = -1;
@@ -629,7 +629,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 object[] param = new object[1];
                 // A percentage step sends its percentage, e.g. 125; a fit step sends its
                 // LayoutZoomType as an int.
-                if (((ZoomStep)cbPageZoom.SelectedItem).Type == LayoutZoomType.Zoom)
+                if (((ZoomStep)cbPageZoom.SelectedItem).Type == LayoutZoomType.Custom)
                 {
                     param[0] = ((ZoomStep)cbPageZoom.SelectedItem).Value;
                 }
@@ -651,7 +651,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 return;
             if (cbTableZoom.SelectedItem is ZoomStep)
             {
-                if (((ZoomStep)cbTableZoom.SelectedItem).Type == LayoutZoomType.Zoom)
+                if (((ZoomStep)cbTableZoom.SelectedItem).Type == LayoutZoomType.Custom)
                 {
                     // The combo holds percentages and TableZoom holds a factor, e.g. 150 gives
                     // 1.5f.

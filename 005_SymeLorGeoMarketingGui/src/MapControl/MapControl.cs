@@ -2091,18 +2091,18 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 
 		internal Image GetImage(LayerPresentationType type, bool Transparent) {
 			switch (type) {
-				case LayerPresentationType.Custom:
+				case LayerPresentationType.Individual:
 					if (!Transparent) {
 						return Resources.PresentationIndividual;
 					}
 					return Resources.PresentationTransparent;
-				case LayerPresentationType.FlatPresentation:
+				case LayerPresentationType.Simple:
 					return Resources.PresentationSimple;
-				case LayerPresentationType.HeightPresentation:
+				case LayerPresentationType.Prism:
 					return Resources.PresentationPrism;
-				case LayerPresentationType.GraphPresentation:
+				case LayerPresentationType.Charts:
 					return Resources.PresentationChart;
-				case LayerPresentationType.GridPresentation:
+				case LayerPresentationType.Grid:
 					return Resources.PresentationGrid;
 				case LayerPresentationType.Portfolio:
 					return Resources.PresentationPortfolio;
@@ -2114,9 +2114,9 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 					return Resources.PresentationSymbolPortfolio;
 				case LayerPresentationType.DotDensity:
 					return Resources.PresentationDotDensity;
-				case LayerPresentationType.Rating:
+				case LayerPresentationType.Abc:
 					return Resources.PresentationAbc;
-				case LayerPresentationType.RegionRating:
+				case LayerPresentationType.AbcLimited:
 					return Resources.PresentationAbcRegional;
 				case LayerPresentationType.DistanceToNextLocation:
 					return Resources.PresentationDist2NextLoc;
@@ -2124,23 +2124,23 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 					return Resources.PresentationDist2MatchedLoc;
 				case LayerPresentationType.Radial:
 					return Resources.PresentationRadial;
-				case LayerPresentationType.RadialNonRegionally:
+				case LayerPresentationType.MatchedRadial:
 					return Resources.PresentationRadialRegional;
-				case LayerPresentationType.StarDiagrams:
+				case LayerPresentationType.StarDistances:
 					return Resources.PresentationStarDistances;
-				case LayerPresentationType.StarDiagramsWithCharacteristics:
+				case LayerPresentationType.StarCharacteristics:
 					return Resources.PresentationStarCharacteristics;
-				case LayerPresentationType.RubiniDiagrams:
+				case LayerPresentationType.RubiniDistances:
 					return Resources.PresentationRubiniDistances;
-				case LayerPresentationType.RubiniDiagramsWithCharacteristics:
+				case LayerPresentationType.RubiniCharacteristics:
 					return Resources.PresentationRubiniCharacteristics;
 				case LayerPresentationType.Pictogram:
 					return Resources.PresentationPictogram;
-				case LayerPresentationType.SymbolPortfolio3D:
+				case LayerPresentationType.Symbol3DPortfolio:
 					return Resources.PresentationSymbol3DPortfolio;
-				case LayerPresentationType.FlowMap:
+				case LayerPresentationType.Stream:
 					return Resources.PresentationFlow;
-				case LayerPresentationType.Voronoi:
+				case LayerPresentationType.Delaunay:
 					return Resources.PresentationDelaunay;
 				case LayerPresentationType.Cluster:
 					return Resources.PresentationCluster;

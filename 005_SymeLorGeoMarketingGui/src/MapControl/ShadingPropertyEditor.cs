@@ -358,7 +358,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                     break;
                 
                 // Path layers have no Transparent entry, so Individual is at position 0.
-                case LayerType.Path:
+                case LayerType.Line:
                     _listView.Items.Add(GuiManager.StringTable.Get("str_Presentation_Individual"), 1);
                     if (FeatureManager.SupportsFeature("ValueBasedRenderer"))
                     {
@@ -533,7 +533,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
 
                     break;
                 // Reference layers offer Individual as their only style.
-                case LayerType.Reference:
+                case LayerType.Object:
                     _listView.Items.Add(GuiManager.StringTable.Get("str_Presentation_Individual"), 1);
                     break;
 
@@ -566,19 +566,19 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Individual,false);
                             break;
                         case 2:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Value, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Characteristics, false);
                             break;
                         case 3:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Pictogram, false);
                             break;
                         case 4:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.SimplePresentation, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Simple, false);
                             break;
                         case 5:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Symbol, false);
                             break;
                         case 6:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.ValuePortfolio, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Portfolio, false);
                             break;
                         case 7:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.SymbolPortfolio, false);
@@ -599,10 +599,10 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Charts, false);
                             break;
                         case 13:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.LocationDistance, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.DistanceToNextLocation, false);
                             break;
                         case 14:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.MatchedLocationDistance, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.DistanceToMatchedLocation, false);
                             break;
                         case 15:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Radial, false);
@@ -636,26 +636,26 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
 
                     }
                     break;
-                case LayerType.Path :
+                case LayerType.Line :
                      switch (index)
                     {
                         case 0:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Individual, false);
                             break;
                          case 1 :
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Value, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Characteristics, false);
                             break;
                         case 2:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Pictogram, false);
                             break;
                         case 3:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.SimplePresentation, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Simple, false);
                             break;
                         case 4:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Symbol, false);
                             break;
                         case 5:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.ValuePortfolio, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Portfolio, false);
                             break;
                         case 6:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.SymbolPortfolio, false);
@@ -699,7 +699,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Individual, false);
                             break;
                          case 1 :
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Value, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Characteristics, false);
                             break;
                         case 2:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Pictogram, false);
@@ -724,10 +724,10 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Charts, false);
                             break;
                         case 9 : 
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.LocationDistance, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.DistanceToNextLocation, false);
                             break;
                         case 10 :
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.MatchedLocationDistance, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.DistanceToMatchedLocation, false);
                             break;
                         case 11:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Radial, false);
@@ -764,7 +764,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                     }
                     break;
                 
-                    case LayerType.Reference:
+                    case LayerType.Object:
                        
                        
                        // A reference layer has one entry, so any position requests the individual

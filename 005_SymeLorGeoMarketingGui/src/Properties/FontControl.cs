@@ -646,7 +646,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 		{
 			mapLayer = null;
 
-			if (mapLayer == null || mapLayer.Layer.Type == LayerType.Text)
+			if (mapLayer == null || mapLayer.Layer.Type == LayerType.Object)
 			{
 				lblLayerColumns.Visible = false;
 				cbLayerLabelColumns.Visible = false;

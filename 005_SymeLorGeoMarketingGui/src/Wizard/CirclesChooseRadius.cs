@@ -261,10 +261,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         if (c != null) dragCheckedListBox1.Items.Add(c, true);
                     }
                 }
-                // The remaining non-polygon columns are appended unchecked, skipping any already
+                // The remaining non-text columns are appended unchecked, skipping any already
                 // listed as saved keys.
                 foreach (Column col in _CreateCircleHandler.LocationLayer.Columns)
-                    if (col.Type != SymeLor.GeoMarketing.Api.LayerColumnType.LayerItemGeometryType_Polygon)
+                    if (col.Type != SymeLor.GeoMarketing.Api.LayerColumnType.String)
                     {
                         if (_CreateCircleHandler.ZoneBoundsColumnKeys == null || Array.IndexOf(_CreateCircleHandler.ZoneBoundsColumnKeys, col.Key) < 0)
                             dragCheckedListBox1.Items.Add(col, false);
@@ -380,7 +380,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             List<Layer> layerListe = new List<Layer>();
             foreach (MapLayer mapLayer in GuiComponentAccessor.Instance.ActivatedMap.MapLayers)
             {
-                if (!layerListe.Contains(mapLayer.Layer) && mapLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.GeoObjects)
+                if (!layerListe.Contains(mapLayer.Layer) && mapLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Polygon)
                 {
                     layerListe.Add(mapLayer.Layer);
                 }

@@ -468,7 +468,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 }
             }
 
-            ret.AddRange(GuiComponentAccessor.Instance.RegioApplication.GetExternalDataLayers());
+            ret.AddRange(GuiComponentAccessor.Instance.RegioApplication.GetExternalDataLayers(new LayerType[] { LayerType.Point, LayerType.Polygon }));
             return ret.ToArray();
         }
         public Layer TargetLayer
@@ -742,12 +742,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 int cnt = 0;
                 if (ExportZones)
                 {
-                    ics[cnt] = new ImportColumnMatching(_NewCircleBoundsColumnName, "-2147483648", _NewCircleBoundsColumnName, _NewCircleBoundsColumnName, LayerColumnType.String, ColumnImportAction.OverwriteNamesakes, _TargetDataColumnIndex, true, null);
+                    ics[cnt] = new ImportColumnMatching(_NewCircleBoundsColumnName, "-2147483648", _NewCircleBoundsColumnName, _NewCircleBoundsColumnName, LayerColumnType.String, ColumnImportAction.Overwrite, _TargetDataColumnIndex, true, null);
                     cnt++;
                 }
                 if (ExportLocations)
                 {
-                    ics[cnt] = new ImportColumnMatching(_NewCircleLocationColumnName, "-2147483648", _NewCircleLocationColumnName, _NewCircleLocationColumnName, LayerColumnType.String, ColumnImportAction.OverwriteNamesakes, _TargetRadiusColumnIndex, true, null);
+                    ics[cnt] = new ImportColumnMatching(_NewCircleLocationColumnName, "-2147483648", _NewCircleLocationColumnName, _NewCircleLocationColumnName, LayerColumnType.String, ColumnImportAction.Overwrite, _TargetRadiusColumnIndex, true, null);
                     cnt++;
                 }
 
@@ -832,14 +832,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                     Column source = _ImportSourceLayer.Columns[0];
 
-                    target.LinkToSourceColumn(source, ColumnCalculationMode.Link, null);
+                    target.LinkToSourceColumn(source, ColumnCalculationMode.LinkCount, null);
                 }
                 else
                 {
                     Column target = _TargetLayer.Columns[_ImportColumnMatching[i].TargetColumnKey];
 
                     Column source = _ImportSourceLayer.Columns[_ImportColumnMatching[i].SourceColumnIndex];
-                    target.LinkToSourceColumn(source, ColumnCalculationMode.SummaryByMapping, null);
+                    target.LinkToSourceColumn(source, ColumnCalculationMode.LinkSum, null);
                 }
 
             }

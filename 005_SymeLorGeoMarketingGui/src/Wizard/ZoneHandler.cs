@@ -9,6 +9,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Text;
 using System.Globalization;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {
@@ -37,7 +39,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 		private int _LocationColIndex = -1;
 		private string _ExecutionMessage = "";
 		private bool _CreateTimeZones = true;
-		private IsochronOverlapMode _OverlapMode = IsochronOverlapMode.Disjunct;
+		private IsochronOverlapMode _OverlapMode = IsochronOverlapMode.NearestCenter;
 		private bool _MakeCompact = true;
 		private ProgressControl _ProgressControl;
 		private IRoutingProvider[] _RoutingProviders;
@@ -311,7 +313,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				List<Layer> lls = new List<Layer>();
 				for (int i = 0; i < _Project.Layers.Count; i++)
 				{
-					if (_Project.Layers[i].Type == LayerType.Location)
+					if (_Project.Layers[i].Type == LayerType.Point)
 					{
 						lls.Add(_Project.Layers[i]);
 					}
@@ -334,7 +336,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				List<Layer> lays = new List<Layer>();
 				for (int i = 0; i < _Project.Layers.Count; i++)
 				{
-					if (_Project.Layers[i].Type == LayerType.Poi && !_Project.Layers[i].IsSegmented && _Project.Layers[i].MemberLayer == null)
+					if (_Project.Layers[i].Type == LayerType.Polygon && !_Project.Layers[i].IsSegmented && _Project.Layers[i].MemberLayer == null)
 					{
 						lays.Add(_Project.Layers[i]);
 					}
@@ -360,11 +362,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			}
 			if (l != null)
 			{
-				if (l.Type == LayerType.Location)
+				if (l.Type == LayerType.Point)
 				{
 					LocationLayer = l;
 				}
-				else if (l.Type == LayerType.Poi && !l.IsSegmented)
+				else if (l.Type == LayerType.Polygon && !l.IsSegmented)
 				{
 					TargetLayer = l;
 				}
@@ -392,12 +394,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             {
                 if (l == _TargetLayer) continue;
                 if (l == _LocationLayer) continue;
-                if (l.Type == LayerType.Location || l.Type == LayerType.Poi)
+                if (l.Type == LayerType.Point || l.Type == LayerType.Polygon)
                 {
                     res.Add(l);
                 }
             }
-            res.AddRange(GuiComponentAccessor.Instance.RegioApplication.GetExternalDataLayers());
+            res.AddRange(GuiComponentAccessor.Instance.RegioApplication.GetExternalDataLayers(new LayerType[] { LayerType.Point, LayerType.Polygon }));
             return res.ToArray();
 
         }
@@ -410,7 +412,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 		{
 			if (_TargetLayer == null)
 			{
-				_TargetLayer = _Project.NewLayer(_Project.GetUniqueResourceName(_NewZoneLayerName, ProjectResourceType.Layer), LayerType.Poi, null);
+				_TargetLayer = _Project.NewLayer(_Project.GetUniqueResourceName(_NewZoneLayerName, ProjectResourceType.Layer), LayerType.Polygon, null);
 				if (!_TargetLayer.IsLocalOpen)
 				{
 					_Project.LoadResource(_TargetLayer);
@@ -517,7 +519,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			// so that Rollback deletes it again on failure.
 			if (_TargetLayer == null)
 			{
-				_TargetLayer = _Project.NewLayer(_Project.GetUniqueResourceName(_NewZoneLayerName, ProjectResourceType.Layer), LayerType.Poi, null);
+				_TargetLayer = _Project.NewLayer(_Project.GetUniqueResourceName(_NewZoneLayerName, ProjectResourceType.Layer), LayerType.Polygon, null);
 				_Project.LoadResource(_TargetLayer);
 				_TargetLayer.DefaultProjection = _LocationLayer.DefaultProjection.Clone();
 				_CloseTargetLayer = true;
@@ -627,12 +629,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 int i = 0;
                 if (_ExportZones)
                 {
-                    icms[i] = new ImportColumnMatching(_NewZoneBoundsColumnName, Column.InvalidColumnKey, _NewZoneBoundsColumnName, _NewZoneBoundsColumnName, LayerColumnType.String, ColumnImportAction.ImportExisting, _ZoneColIndex, true, null);
+                    icms[i] = new ImportColumnMatching(_NewZoneBoundsColumnName, Column.InvalidColumnKey, _NewZoneBoundsColumnName, _NewZoneBoundsColumnName, LayerColumnType.String, ColumnImportAction.Overwrite, _ZoneColIndex, true, null);
                     i++;
                 }
                 if (_ExportLocations)
                 {
-                    icms[i] = new ImportColumnMatching(_NewZoneLocationColumnName, Column.InvalidColumnKey, _NewZoneLocationColumnName, _NewZoneLocationColumnName, LayerColumnType.String, ColumnImportAction.ImportExisting, _LocationColIndex, true, null);
+                    icms[i] = new ImportColumnMatching(_NewZoneLocationColumnName, Column.InvalidColumnKey, _NewZoneLocationColumnName, _NewZoneLocationColumnName, LayerColumnType.String, ColumnImportAction.Overwrite, _LocationColIndex, true, null);
                     i++;
                 }
                 ImportAdapter ia = _ExportTargetLayer.CreateImportAdapter();
@@ -641,7 +643,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     throw new ArgumentException("Column config wrong");
                 }
                 ia.ImportColumnMatchings = icms;
-                if (_ExportTargetLayer.Type == LayerType.Poi)
+                if (_ExportTargetLayer.Type == LayerType.Polygon)
                 {
                     LayerImportResult[] res = _TargetLayer.PushData_Clipped(ia);
                     if (res == null)
@@ -705,13 +707,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     Column targetCol = _TargetLayer.Columns[_ImportColumnMatching[i].TargetColumnKey];
                     Column sourceCol = _ImportSourceLayer.Columns[0];//always the Row Number or the ID column.
-                    targetCol.LinkToSourceColumn(sourceCol, ColumnCalculationMode.RECORDNUMMERING, null);
+                    targetCol.LinkToSourceColumn(sourceCol, ColumnCalculationMode.LinkCount, null);
                 }
                 else
                 {
                     Column targetCol = _TargetLayer.Columns[_ImportColumnMatching[i].TargetColumnKey];
                     Column sourceCol = _ImportSourceLayer.Columns[_ImportColumnMatching[i].SourceColumnIndex];
-                    targetCol.LinkToSourceColumn(sourceCol, ColumnCalculationMode.SHAREOFVALUE, null);
+                    targetCol.LinkToSourceColumn(sourceCol, ColumnCalculationMode.LinkSum, null);
                 }
             }
         }
@@ -728,7 +730,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // when that option is set. A non-POI source is pushed by containing object. A null
             // result means the push was cancelled, so the import is ended with cancel and
             // TransactionCancelledException is thrown to roll back.
-            if (_ImportSourceLayer.Type == LayerType.Poi)
+            if (_ImportSourceLayer.Type == LayerType.Polygon)
             {
                 LayerImportResult[] res = null;
                 if (_UseInfrastructure)
@@ -817,7 +819,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 						Column c = _TargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, index, 50);
 						if (c != null)
 						{
-							if (c.Type == LayerColumnType.Double)
+							if (c.Type == LayerColumnType.FloatingPoint)
 							{
 								c.DecimalPlaces = _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].DecimalPlaces;
 							}
@@ -838,7 +840,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 							Column c = _TargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, -1, 50);
 							if (c != null)
 							{
-								if (c.Type == LayerColumnType.Double)
+								if (c.Type == LayerColumnType.FloatingPoint)
 								{
 									c.DecimalPlaces = _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].DecimalPlaces;
 								}
@@ -862,7 +864,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			}
 			// For POI sources, a mapping from string to a non-string column asks the user whether
 			// to go on. The prompt text says values that fail to convert become zero.
-			if (_ImportSourceLayer.Type == LayerType.Poi)
+			if (_ImportSourceLayer.Type == LayerType.Polygon)
 			{
 				List<ImportColumnMatching> icl = new List<ImportColumnMatching>();
 				for (int i = 0; i < ics.Length; i++)
@@ -895,7 +897,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 						Column c = _ExportTargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, index, 50);
 						if (c != null)
 						{
-							if (c.Type == LayerColumnType.Double)
+							if (c.Type == LayerColumnType.FloatingPoint)
 							{
 								c.DecimalPlaces = _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].DecimalPlaces;
 							}
@@ -916,7 +918,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 							Column c = _TargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, -1, 50);
 							if (c != null)
 							{
-								if (c.Type == LayerColumnType.Double)
+								if (c.Type == LayerColumnType.FloatingPoint)
 								{
 									c.DecimalPlaces = _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].DecimalPlaces;
 								}
@@ -953,9 +955,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			CreateZoneParams czp = new CreateZoneParams();
 			czp.ZoneLayer = _TargetLayer;
 			czp.RoutingProviders = _RoutingProviders;
-			czp.IsochronCalcMode = _CreateTimeZones ? IsochronCalcMode.Time : IsochronCalcMode.Distance;
+			czp.IsochronCalcMode = _CreateTimeZones ? IsochronCalcMode.Minutes : IsochronCalcMode.Kilometers;
 			czp.IsochronOverlapMode = _OverlapMode;
-			czp.IsochronDirection = IsochronDirection.Outgoing;
+			czp.IsochronDirection = IsochronDirection.FromCenter;
 			czp.SpeedProfile = _SpeedProfile;
 			czp.MakeCompact = _MakeCompact;
 			czp.Smoothing = _SmoothingFactor;
@@ -1103,7 +1105,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			c = _TargetLayer.Columns.GetFirstColumnWithName(_NewZoneBoundsColumnName);
 			if (c == null)
 			{
-				c = _TargetLayer.InsertColumn(_NewZoneBoundsColumnName, LayerColumnType.Double, -1, 50);
+				c = _TargetLayer.InsertColumn(_NewZoneBoundsColumnName, LayerColumnType.FloatingPoint, -1, 50);
 				c.DecimalPlaces = 1;
 			}
 			_ZoneColumnKey = c.Key;

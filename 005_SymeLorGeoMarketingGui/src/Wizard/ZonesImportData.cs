@@ -139,7 +139,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         ckbLinked.Visible = true;
       }
 
-      if (((Api.Layer)cbImportSourceLayer.SelectedItem).Type == Api.LayerType.Geo)
+      if (((Api.Layer)cbImportSourceLayer.SelectedItem).Type == Api.LayerType.Polygon)
       {
         if (SymeLor.GeoMarketing.Shared.FeatureManager.SupportsFeature("DataDistribution_Infrastructure"))
         {
@@ -208,9 +208,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         // target layer already has a column of the same name.
         icm.TargetColumnKey = "-2147483648";
         icm.TargetColumnName = icm.SourceColumnName;
-        icm.Action = Api.ColumnImportAction.Add;
+        icm.Action = Api.ColumnImportAction.AddUp;
         icm.Format = null;
-        icm.TargetColumnType = Api.LayerColumnType.Numeric;
+        icm.TargetColumnType = Api.LayerColumnType.Integer;
 
         l_colmatch.Add(icm);
       }
@@ -218,7 +218,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       for (int i = 0; i < _SourceLayer.Columns.Count; i++)
       {
         // Key columns are never offered for copying.
-        if (_SourceLayer.Columns[i].Type != Api.LayerColumnType.Key)
+        if (i != _SourceLayer.IdColumnIndex)
         {
           Api.ImportColumnMatching icm = new Api.ImportColumnMatching();
           icm.SourceColumnName = _SourceLayer.Columns[i].Name;
@@ -226,7 +226,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
           icm.SourceColumnIndex = i;
           icm.TargetColumnKey = "-2147483648";
           icm.TargetColumnName = icm.SourceColumnName;
-          icm.Action = Api.ColumnImportAction.Add;
+          icm.Action = Api.ColumnImportAction.AddUp;
           icm.Format = null;
           icm.TargetColumnType = _SourceLayer.Columns[i].Type;
 

@@ -9,6 +9,7 @@ using Infragistics.Win.UltraWinTabControl;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui.ColorCombinations;
+using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {
@@ -317,11 +318,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         label4.Text = GuiManager.StringTable.Get("ZonesSizesInUnit", GuiTools.GetLongDistanceUnitString(GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits));
       }
 
-      if (_ZoneHandler.OverlapMode == IsochronOverlapMode.Inread)
+      if (_ZoneHandler.OverlapMode == IsochronOverlapMode.AsOverlap)
       {
         comboBox4.SelectedIndex = 0;
       }
-      else if (_ZoneHandler.OverlapMode == IsochronOverlapMode.Outread)
+      else if (_ZoneHandler.OverlapMode == IsochronOverlapMode.AsObjects)
       {
         comboBox4.SelectedIndex = 1;
       }
@@ -365,7 +366,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       }
       foreach (Column c in _ZoneHandler.LocationLayer.Columns)
       {
-        if (c.Type != LayerColumnType.Picture)
+        if (c.Type != LayerColumnType.String)
         {
           // Skips columns already added above, so no column appears twice.
           if (_ZoneHandler.ZoneBoundsColumnKeys == null || Array.IndexOf(_ZoneHandler.ZoneBoundsColumnKeys, c.Key) < 0)
@@ -442,18 +443,18 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       #region get User selection
 
       // The index mapping must match the one in ShowStep; any index other than 0 or 1 means
-      // Combined.
+      // NearestCenter.
       if (comboBox4.SelectedIndex == 0)
       {
-        _ZoneHandler.OverlapMode = IsochronOverlapMode.Inread;
+        _ZoneHandler.OverlapMode = IsochronOverlapMode.AsOverlap;
       }
       else if (comboBox4.SelectedIndex == 1)
       {
-        _ZoneHandler.OverlapMode = IsochronOverlapMode.Outread;
+        _ZoneHandler.OverlapMode = IsochronOverlapMode.AsObjects;
       }
       else
       {
-        _ZoneHandler.OverlapMode = IsochronOverlapMode.Combined;
+        _ZoneHandler.OverlapMode = IsochronOverlapMode.NearestCenter;
       }
 
       _ZoneHandler.MakeCompact = checkBox1.Checked;
@@ -505,7 +506,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       // Bounds are always read from the grid, even in column mode. Time values stay in minutes;
       // distances are converted from the display unit to meters.
       GeoLengthUnit displayUnits = GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits;
-      GeoLengthUnit inputUnits = GeoLengthUnit.Meters;
+      GeoLengthUnit inputUnits = GeoLengthUnit.Meter;
       double[] bounds = new double[fpSpread1_Sheet1.RowCount];
 
       for (int i = 0; i < bounds.Length; i++)

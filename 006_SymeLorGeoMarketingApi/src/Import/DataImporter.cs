@@ -343,8 +343,42 @@ namespace SymeLor.GeoMarketing.Api.Import
         /// <exception cref="System.ArgumentOutOfRangeException">Row is not in Errors or the interfaces doesn't exist in Geocoders</exception>
         public void Correct(int[] sourceRowIndices, SymeLor.GeoMarketing.Shared.Progress progress)
         {
-            _BackendDataImporter.Correct(sourceRowIndices, progress);
+            if (!OverrideAddressQuality)
+            {
+                _BackendDataImporter.Correct(sourceRowIndices, progress);
+                return;
+            }
+            // With OverrideAddressQuality the rows are corrected accepting any address quality:
+            // the minimum qualities are set to 0 for the correction and restored afterwards.
+            MatchConfiguration first = FirstPointConfiguration;
+            MatchConfiguration? second = SecondPointConfiguration;
+            try
+            {
+                MatchConfiguration anyFirst = first;
+                anyFirst.MinimumCityQuality = 0;
+                anyFirst.MinimumStreetQuality = 0;
+                FirstPointConfiguration = anyFirst;
+                if (second.HasValue)
+                {
+                    MatchConfiguration anySecond = second.Value;
+                    anySecond.MinimumCityQuality = 0;
+                    anySecond.MinimumStreetQuality = 0;
+                    SecondPointConfiguration = anySecond;
+                }
+                _BackendDataImporter.Correct(sourceRowIndices, progress);
+            }
+            finally
+            {
+                FirstPointConfiguration = first;
+                SecondPointConfiguration = second;
+            }
         }
+
+        /// <summary>
+        /// Gets or sets if Correct accepts results of any address quality, ignoring the minimum
+        /// city and street qualities of the match configurations.
+        /// </summary>
+        public bool OverrideAddressQuality { get; set; }
 
         /// <summary>
         /// Corrects one error occured while data import.
@@ -650,13 +684,16 @@ namespace SymeLor.GeoMarketing.Api.Import
             {
                 // Each entry resolves its column against the backend's current target layer. The
                 // target layer should therefore be set before the target columns.
-                SymelorI.TargetColumnConfiguration[] newCfgs = new SymelorI.TargetColumnConfiguration[tccs.Length];
-                for (int index = 0; index < newCfgs.Length; index++)
+                // Columns marked NoOperation are left out: the backend knows no such action.
+                List<SymelorI.TargetColumnConfiguration> newCfgs = new List<SymelorI.TargetColumnConfiguration>();
+                for (int index = 0; index < tccs.Length; index++)
                 {
-                    newCfgs[index] = tccs[index].GetBackendTargetColumnConfig(_Application, 
-                        _BackendDataImporter.TargetLayer);
+                    if (tccs[index].Action == ColumnImportAction.NoOperation)
+                        continue;
+                    newCfgs.Add(tccs[index].GetBackendTargetColumnConfig(_Application, 
+                        _BackendDataImporter.TargetLayer));
                 }
-                _BackendDataImporter.TargetColumns = newCfgs;
+                _BackendDataImporter.TargetColumns = newCfgs.ToArray();
             }
         }
 

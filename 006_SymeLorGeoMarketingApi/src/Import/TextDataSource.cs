@@ -104,6 +104,7 @@ namespace SymeLor.GeoMarketing.Api.Import
         public SourceColumnDescription[] Schema
         {
             get { return _Schema; }
+            set { _Schema = value; }
         }
 
         public bool SupportsRawDataPreview

@@ -26,6 +26,9 @@ namespace SymeLor.GeoMarketing.Api.Routing
 
         private string _LimitColumnKey;
         private string _LocationColumnKey;
+        private string _TypeColumnKey;
+        private string _ProfileColumnKey;
+        private string[] _ZoneColumnKeys;
         /// <summary>
         /// ZoneParams has one entry per zone limit, and each limit is paired with its own fill
         /// brush.
@@ -112,6 +115,15 @@ namespace SymeLor.GeoMarketing.Api.Routing
         /// The name of the column on the zone location layer that contains the name of the zone location layer.
         /// </summary>
         public string LocationColumnKey { get { return _LocationColumnKey; } set { _LocationColumnKey = value; } }
+
+        /// <summary>Column of the zone layer that receives the zone type.</summary>
+        public string TypeColumnKey { get { return _TypeColumnKey; } set { _TypeColumnKey = value; } }
+
+        /// <summary>Column of the zone layer that receives the speed profile's name.</summary>
+        public string ProfileColumnKey { get { return _ProfileColumnKey; } set { _ProfileColumnKey = value; } }
+
+        /// <summary>Columns of the center layer holding each location's own zone limits; null for fixed limits.</summary>
+        public string[] ZoneColumnKeys { get { return _ZoneColumnKeys; } set { _ZoneColumnKeys = value; } }
 
         /// <summary>
         /// The column names that should be additionally added to the zone region.

@@ -15,7 +15,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         /// </summary>
         private void DrawLegendIcon(DrawManager dm, DrawManagerBuffer dmBuffer, ref ChartDescription cd, BrushDescription brush, SymbolDescription symbol, RectF rect)
         {
-            if (cd.Type == ChartType.Pie || cd.Type == ChartType.CakePie)
+            if (cd.Type == ChartType.ScaledSymbol || cd.Type == ChartType.BarsSymbol)
             {
                 // Hot spot 50, 50 anchors the pie symbol at its middle, so it is drawn centred in
                 // rect at 90% of the height.
@@ -32,19 +32,19 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 dm.SetupBrush(0, brush);
                 switch (cd.Type)
                 {
-                    case ChartType.Point:
-                    case ChartType.PointBlend:
-                    case ChartType.Triangle:
-                    case ChartType.TriangleBlend:
-                    case ChartType.InvTriangle:
-                    case ChartType.InvTriangleBlend:
+                    case ChartType.Pie2D:
+                    case ChartType.PieStanding:
+                    case ChartType.PieLying:
+                    case ChartType.HalfPie2D:
+                    case ChartType.HalfPieStanding:
+                    case ChartType.HalfPieLying:
 
                     case ChartType.Star:
-                    case ChartType.StarBlend:
-                    case ChartType.WindRose:
-                    case ChartType.WindRoseBlend:
-                    case ChartType.Diamond:
-                    case ChartType.DiamondBlend:
+                    case ChartType.StarBars:
+                    case ChartType.Segments2D:
+                    case ChartType.SegmentsStanding:
+                    case ChartType.SegmentsLying:
+                    case ChartType.HalfSegments2D:
                         {
                             // Both axes come from the width so the segment stays circular. It is
                             // anchored at the left edge, mid-height, with an arc from 345 of 30
@@ -53,21 +53,21 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             dm.DrawPixelStandingSegment((PointF)dm.LDC.FromLayoutToClipBoxPixel(new PointF(rect.Left, (rect.Top + rect.Bottom) / 2)), 1.6f * targetsize.Width, 1.6f * targetsize.Height, 0, 345.0f, 30.0f);
                         }
                         break;
-                    case ChartType.Sphere:
-                    case ChartType.SphereBlend:
-                    case ChartType.Pin:
-                    case ChartType.PinBlend:
-                    case ChartType.Ring:
-                    case ChartType.RingBlend:
+                    case ChartType.RingLying:
+                    case ChartType.HalfRing2D:
+                    case ChartType.HalfRingStanding:
+                    case ChartType.HalfRingLying:
+                    case ChartType.Ring2D:
+                    case ChartType.RingStanding:
                         {
                             SizeF targetsize = dm.LDC.FromLayoutToClipBoxPixel(new SizeF(rect.AbsWidth, rect.AbsWidth));
                             dm.DrawPixelStandingRingSegment((PointF)dm.LDC.FromLayoutToClipBoxPixel(new PointF(rect.Left, (rect.Top + rect.Bottom) / 2)), 0.8f * targetsize.Width, 0.5f * targetsize.Width, 0, 345, 30);
                         }
                         break;
-                    case ChartType.Box:
-                    case ChartType.BoxBlend:
-                    case ChartType.Needle:
-                    case ChartType.NeedleBlend:
+                    case ChartType.BarsBox:
+                    case ChartType.StackBox:
+                    case ChartType.Count3D:
+                    case ChartType.ScaledCube:
                         {
                             // Square box from the left edge with side length equal to the height,
                             // converted to pixels. The box is drawn from its bottom-left corner.
@@ -75,13 +75,6 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             dm.DrawPixelBox(new PointF(realrect.Left, realrect.Bottom), 0.6f * realrect.AbsWidth, 0.6f * realrect.AbsHeight, 0.5f * realrect.AbsWidth, 0);
                         }
                         break;
-                    case ChartType.Cake:
-                    case ChartType.Barchart:
-                    case ChartType.Glass:
-                    case ChartType.GlassV:
-                    case ChartType.Mountain3D:
-                    case ChartType.Mountain2D:
-                    case ChartType.MountainV:
                     // Unlisted types fall through to the plain box icon.
                     default:
                         {
@@ -93,8 +86,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             dm.DrawObject(0, -1, 0, dmBuffer);
                         }
                         break;
-                    case ChartType.Ellipse:
-                    case ChartType.EllipseBlend:
+                    case ChartType.AreaConcentricCircles:
                         {
                             dm.ClearObject(dmBuffer);
                             rect.Right = rect.Left + rect.AbsHeight;
@@ -102,7 +94,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             dm.DrawObject(-1, -1, 0, dmBuffer);
                         }
                         break;
-                    case ChartType.CakeSphere:
+                    case ChartType.ScaledSphere:
                         {
                             RectF realrect = dm.LDC.FromLayoutToClipBoxPixel(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight, rect.Bottom));
                             // The radius and centre come from the square built from the height.
@@ -112,8 +104,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                        }
                         break;
                     // Strip charts get no icon.
-                    case ChartType.Strip:
-                    case ChartType.StripBlend:
+                    case ChartType.Line:
+                    case ChartType.LineWithArea:
                         break;
                 }
             }

@@ -48,12 +48,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			// Chart types not listed here draw nothing.
 			switch (_data.PartialCharts[chartIndex].Type)
 			{
-				case ChartType.Pie:
-				case ChartType.Pie3D:
-				case ChartType.PieDonut:
-				case ChartType.PieDonut3D:
-				case ChartType.PieDonutMulti:
-				case ChartType.PieDonutMulti3D:
+				case ChartType.Pie2D:
+				case ChartType.PieLying:
+				case ChartType.Ring2D:
+				case ChartType.RingLying:
+				case ChartType.Segments2D:
+				case ChartType.SegmentsLying:
 				{
 					decimal maximum = _maxSum[chartIndex];
 					// The size is divided by (1 + ExplosionFactor) so the legend outline matches
@@ -104,12 +104,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.Rose:
-				case ChartType.Rose3D:
-				case ChartType.RoseDonut:
-				case ChartType.RoseDonut3D:
-				case ChartType.RoseDonutMulti:
-				case ChartType.RoseDonutMulti3D:
+				case ChartType.HalfPie2D:
+				case ChartType.HalfPieLying:
+				case ChartType.HalfRing2D:
+				case ChartType.HalfRingLying:
+				case ChartType.HalfSegments2D:
+				case ChartType.HalfSegmentsLying:
 				{
 					decimal maximum = _maxSum[chartIndex];
 					maxChartSize /= (1.0f + _data.PartialCharts[chartIndex].ExplosionFactor);
@@ -141,9 +141,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight / 2.0f + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.Dial:
-				case ChartType.Dial3D:
-				case ChartType.DialMulti:
+				case ChartType.PieStanding:
+				case ChartType.RingStanding:
+				case ChartType.SegmentsStanding:
 				{
 					decimal maximum = _maxSum[chartIndex];
 					maxChartSize /= (1.0f + _data.PartialCharts[chartIndex].ExplosionFactor);
@@ -180,9 +180,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + 2.0f * rect.AbsHeight + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.Pyramid:
-				case ChartType.Pyramid3D:
-				case ChartType.PyramidMulti:
+				case ChartType.HalfPieStanding:
+				case ChartType.HalfRingStanding:
+				case ChartType.HalfSegmentsStanding:
 				{
 					decimal maximum = _maxSum[chartIndex];
 					maxChartSize /= (1.0f + _data.PartialCharts[chartIndex].ExplosionFactor);
@@ -216,14 +216,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.Bar:
-				case ChartType.Bar3D:
-				case ChartType.StackedBar:
-				case ChartType.StackedBar3D:
-				case ChartType.StackedBar100:
-				case ChartType.StackedBar3D100:
-				case ChartType.Histogram:
-				case ChartType.Histogram3D:
+				case ChartType.Bars2D:
+				case ChartType.BarsBox:
+				case ChartType.BarsPyramid:
+				case ChartType.BarsPyramidFrustum:
+				case ChartType.BarsCone:
+				case ChartType.BarsConeFrustum:
+				case ChartType.BarsSymbol:
+				case ChartType.BarsCylinder:
 				{
 					// Bars are sized by the value span from _maxSpan, not by the sum. No explosion
 					// factor is applied.
@@ -257,13 +257,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight / 4.0f + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.Column:
-				case ChartType.Column3D:
-				case ChartType.Cylinder:
-				case ChartType.Cylinder3D:
-				case ChartType.Cone:
-				case ChartType.Cone3D:
-				case ChartType.Spike:
+				case ChartType.Stack2D:
+				case ChartType.StackBox:
+				case ChartType.StackCylinder:
+				case ChartType.StackPyramid:
+				case ChartType.StackCone:
+				case ChartType.StackPyramidFrustum:
+				case ChartType.StackConeFrustum:
 				{
 					decimal maximum = _maxSum[chartIndex];
 					maxChartSize /= (1.0f + _data.PartialCharts[chartIndex].ExplosionFactor);
@@ -294,8 +294,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight / 4.0f + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.StackedColumn3D:
-				case ChartType.StackedColumn100:
+				case ChartType.Klaiber3D:
+				case ChartType.Klaiber2D:
 				{
 					// The maximum starts at zero, so an empty _maxima entry or only negative
 					// values give 0.
@@ -307,7 +307,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 					// Stacked and grouped 3D charts are scaled on half the maximum chart size.
 					maxChartSize /= 2.0f;
-					if (_data.PartialCharts[chartIndex].Type == ChartType.StackedColumn3D)
+					if (_data.PartialCharts[chartIndex].Type == ChartType.Klaiber3D)
 					{
 						// The 3D stacked column is drawn with a slanted top, so its depth is taken
 						// off the usable height. Thickness is min(0.1, 1/n) times the full width 2
@@ -344,8 +344,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight / 4.0f + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.GroupedBar3D:
-				case ChartType.GroupedColumn3D:
+				case ChartType.Line:
+				case ChartType.LineWithArea:
 				{
 					decimal maximum = new decimal(0);
 					for (int j = 0; j < _maxima[chartIndex].Length; j++)
@@ -380,7 +380,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight / 4.0f + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.SymbolSquare:
+				case ChartType.ScaledCube:
 				{
 					// Symbol kinds read only the first maximum, so _maxima[chartIndex] must hold
 					// at least one entry.
@@ -409,7 +409,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.SymbolDiamond:
+				case ChartType.ScaledSymbol:
 				{
 					decimal maximum = _maxima[chartIndex][0];
 					// The size is divided by sqrt(2), which turns the diagonal into a side length.
@@ -445,7 +445,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + 1.5f * rect.AbsHeight + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.SymbolCircle:
+				case ChartType.ScaledSphere:
 				{
 					decimal maximum = _maxima[chartIndex][0];
 					int decimals = this.ScaleLegendSizeNice(ref maximum, ref maxChartSize, rect.AbsHeight, 3);
@@ -473,7 +473,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					break;
 				}
 				#region LipCharts
-				case ChartType.LipCircle:
+				case ChartType.AreaConcentricCircles:
 				{
 					// Lip charts are sized by the sum, like pies, but take no explosion factor.
 					decimal maximum = _maxSum[chartIndex];
@@ -501,7 +501,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.LipSquare:
+				case ChartType.AreaPartitionedSquare:
 				{
 					decimal maximum = _maxSum[chartIndex];
 					int decimals = this.ScaleLegendSizeNice(ref maximum, ref maxChartSize, rect.AbsHeight, 2);
@@ -528,8 +528,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.LipTriangleUp:
-				case ChartType.LipTriangleDown:
+				case ChartType.AreaStripedTriangle:
+				case ChartType.AreaPartitionedTriangle:
 				{
 					// Up and down triangles share this code and are both drawn with the apex at
 					// the top.

@@ -44,7 +44,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // the value that ScaleLegendSizeNice paired with that size.
             switch (_data.PartialCharts[chartIndex].Type)
             {
-                case ChartType.RectanglePillar:
+                case ChartType.ScaledSymbol:
                     {
                         decimal max = _maxima[chartIndex][0];
                         // Removes the explosion share so the sample shows the bare symbol size.
@@ -69,7 +69,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         // The largest sample is square, with side rect.AbsHeight, which after the
                         // shift equals the fitted size.
-                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight, rect.Bottom))));
+                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight, rect.Bottom)), -1));
 
                         // The label uses the standard "n" format with the returned number of
                         // decimals, so group separators follow the current culture.
@@ -79,7 +79,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         TextElement te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Top), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         // The bounding box is measured with BottomRight, but the element's own
                         // alignment is reset to TopLeft. Keep both calls as they are, since the
@@ -95,12 +95,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // The smaller samples are centred horizontally on the largest one and
                         // share its bottom edge, so the symbols nest on one baseline.
                         elements.Add(new RectangleElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -110,12 +110,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // the first.
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize / 2.0f, 2);
                         elements.Add(new RectangleElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -123,7 +123,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.RectanglePie:
+                case ChartType.AreaPartitionedSquare:
                     {
                         // Pie-style and stacked charts are labelled with the largest sum per
                         // symbol, not the largest single value.
@@ -135,13 +135,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         rect.Top -= baselineOffset;
                         rect.Bottom += baselineOffset;
 
-                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight, rect.Bottom))));
+                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight, rect.Bottom)), -1));
 
                         string s = string.Format("{0:n" + precision + "}", max);
                         TextElement te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Top), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -149,12 +149,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize * 2 / 3.0f, 2);
                         elements.Add(new RectangleElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -162,12 +162,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize / 2.0f, 2);
                         elements.Add(new RectangleElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -175,18 +175,17 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.CircleStackedPillar:
-                case ChartType.CircleStackedColumn:
-                case ChartType.CircleStackedPercentPillar:
-                case ChartType.CircleStackedPercentColumn:
-                case ChartType.CircleStackedExplosionPillar:
-                case ChartType.CircleStackedExplosionColumn:
-                case ChartType.CirclePie:
+                case ChartType.PieLying:
+                case ChartType.Ring2D:
+                case ChartType.RingLying:
+                case ChartType.Segments2D:
+                case ChartType.SegmentsLying:
+                case ChartType.Pie2D:
                     {
                         decimal max = _maxSum[chartIndex];
                         // CirclePie keeps its full size here. The other circle types in this group
                         // remove the explosion share.
-                        if (_data.PartialCharts[chartIndex].Type != ChartType.CirclePie)
+                        if (_data.PartialCharts[chartIndex].Type != ChartType.Pie2D)
                         {
                             maximumChartSize /= (1 + _data.PartialCharts[chartIndex].ExplosionFactor);
                         }
@@ -196,13 +195,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         rect.Top -= baselineOffset;
                         rect.Bottom += baselineOffset;
 
-                        elements.Add(new EllipseElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight, rect.Bottom))));
+                        elements.Add(new EllipseElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight, rect.Bottom)), -1));
 
                         string s = string.Format("{0:n" + precision + "}", max);
                         TextElement te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Top), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -210,12 +209,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize * 2 / 3.0f, 2);
                         elements.Add(new EllipseElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -223,12 +222,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize / 2.0f, 2);
                         elements.Add(new EllipseElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -236,7 +235,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.TrianglePillar:
+                case ChartType.ScaledCube:
                     {
                         // Pillar types use only the first entry of _maxima for the label value.
                         decimal max = _maxima[chartIndex][0];
@@ -256,7 +255,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         // The front face is a square of the fitted size standing on the baseline.
                         elements.Add(new RectangleElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + maximumChartSize, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + maximumChartSize, rect.Bottom)), -1));
 
                         // This is the upper face: a parallelogram offset by half the size to the
                         // right and half the size upward from the square's top edge.
@@ -283,7 +282,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         TextElement te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + 1.5f * rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0, 
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -293,12 +292,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // The two smaller samples are drawn only as flat rectangles, without the
                         // offset faces of the first one.
                         elements.Add(new RectangleElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + 1.5f * rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -306,12 +305,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize / 2.0f, 3);
                         elements.Add(new RectangleElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + 1.5f * rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -319,7 +318,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.CirclePillar:
+                case ChartType.ScaledSphere:
                     {
                         decimal max = _maxima[chartIndex][0];
                         maximumChartSize /= (1 + _data.PartialCharts[chartIndex].ExplosionFactor);
@@ -329,13 +328,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         rect.Top -= baselineOffset;
                         rect.Bottom += baselineOffset;
 
-                        elements.Add(new EllipseElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight, rect.Bottom))));
+                        elements.Add(new EllipseElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight, rect.Bottom)), -1));
 
                         string s = string.Format("{0:n" + precision + "}", max);
                         TextElement te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Top), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -343,12 +342,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize * 2 / 3.0f, 3);
                         elements.Add(new EllipseElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -356,12 +355,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize / 2.0f, 3);
                         elements.Add(new EllipseElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight / 2.0f - maximumChartSize / 2.0f, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 2.0f + maximumChartSize / 2.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -369,8 +368,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.TrianglePie:
-                case ChartType.TriangleExplosionPie:
+                case ChartType.AreaStripedTriangle:
+                case ChartType.AreaPartitionedTriangle:
                     {
                         decimal max = _maxSum[chartIndex];
                         // Triangle pies use the fitted size as the triangle height. The sample is
@@ -403,7 +402,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         TextElement te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight / SIN_PI_3 + font.Size, rect.Top), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -421,7 +420,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight / SIN_PI_3 + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -438,7 +437,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight / SIN_PI_3 + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -446,12 +445,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.SemicircleStackedPillar:
-                case ChartType.SemicircleStackedColumn:
-                case ChartType.SemicircleStackedPercentPillar:
-                case ChartType.SemicircleStackedPercentColumn:
-                case ChartType.SemicircleStackedExplosionPillar:
-                case ChartType.SemicircleStackedExplosionColumn:
+                case ChartType.HalfPie2D:
+                case ChartType.HalfPieLying:
+                case ChartType.HalfRing2D:
+                case ChartType.HalfRingLying:
+                case ChartType.HalfSegments2D:
+                case ChartType.HalfSegmentsLying:
                     {
                         // The GraphicsPath is created only to trace the arc and is disposed in the
                         // finally block, even when something in between throws.
@@ -482,7 +481,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             TextElement te = new TextElement(_owner, page, null, -1,
                                 TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                                 new PointF(rect.Left + rect.AbsHeight / 2.0f + font.Size, rect.Top), 0,
-                                s, ContentAlignment.BottomRight, font)), font), s, font);
+                                s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                             te.Brush = BrushDescription.CreateDefault();
                             te.Alignment = ContentAlignment.TopLeft;
                             te.Pen = PenDescription.CreateInvisible();
@@ -502,7 +501,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             te = new TextElement(_owner, page, null, -1,
                                 TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                                 new PointF(rect.Left + rect.AbsHeight / 2.0f + font.Size, rect.Bottom + maximumChartSize), 0,
-                                s, ContentAlignment.BottomRight, font)), font), s, font);
+                                s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                             te.Brush = BrushDescription.CreateDefault();
                             te.Alignment = ContentAlignment.TopLeft;
                             te.Pen = PenDescription.CreateInvisible();
@@ -519,7 +518,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                                 new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                                 new PointF(rect.Left + rect.AbsHeight / 2.0f + font.Size, rect.Bottom + maximumChartSize), 0,
                                 s, ContentAlignment.BottomRight, font)), font)
-                                , s, font);
+                                , s, font, -1, -1);
                             te.Brush = BrushDescription.CreateDefault();
                             te.Alignment = ContentAlignment.TopLeft;
                             te.Pen = PenDescription.CreateInvisible();
@@ -532,9 +531,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.CircleStackedPart:
-                case ChartType.CircleStackedPercentPart:
-                case ChartType.CircleStackedExplosionPart:
+                case ChartType.PieStanding:
+                case ChartType.RingStanding:
+                case ChartType.SegmentsStanding:
                     {
                         decimal max = _maxSum[chartIndex];
                         //based on assumption that it's the same for both the first and the second half
@@ -551,13 +550,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         // The ellipse spans 2 * rect.AbsHeight across and rect.AbsHeight high.
                         elements.Add(new EllipseElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + 2 * rect.AbsHeight, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + 2 * rect.AbsHeight, rect.Bottom)), -1));
 
                         string s = string.Format("{0:n" + precision + "}", max);
                         TextElement te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + 2 * rect.AbsHeight + font.Size, rect.Top), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -567,12 +566,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // The smaller ellipses use the fitted size as the half-width and are
                         // centred on the largest ellipse's midpoint at rect.Left + rect.AbsHeight.
                         elements.Add(new EllipseElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight - maximumChartSize, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight + maximumChartSize, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight - maximumChartSize, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight + maximumChartSize, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + 2 * rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -580,13 +579,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize / 2.0f, 2);
                         elements.Add(new EllipseElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight - maximumChartSize, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight + maximumChartSize, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left + rect.AbsHeight - maximumChartSize, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight + maximumChartSize, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1, TextElement.TextBoxToElementBox(
                             new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + 2 * rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
                             s, ContentAlignment.BottomRight, font)), font),
-                            s, font);
+                            s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -594,9 +593,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.SemicircleStackedPart:
-                case ChartType.SemicircleStackedPercentPart:
-                case ChartType.SemicircleStackedExplosionPart:
+                case ChartType.HalfPieStanding:
+                case ChartType.HalfRingStanding:
+                case ChartType.HalfSegmentsStanding:
                     {
                         GraphicsPath path = new GraphicsPath();
                         try
@@ -623,7 +622,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             TextElement te = new TextElement(_owner, page, null, -1,
                                 TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                                 new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Top), 0,
-                                s, ContentAlignment.BottomRight, font)), font), s, font);
+                                s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                             te.Brush = BrushDescription.CreateDefault();
                             te.Alignment = ContentAlignment.TopLeft;
                             te.Pen = PenDescription.CreateInvisible();
@@ -641,7 +640,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             te = new TextElement(_owner, page, null, -1,
                                 TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                                 new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
-                                s, ContentAlignment.BottomRight, font)), font), s, font);
+                                s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                             te.Brush = BrushDescription.CreateDefault();
                             te.Alignment = ContentAlignment.TopLeft;
                             te.Pen = PenDescription.CreateInvisible();
@@ -657,7 +656,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             te = new TextElement(_owner, page, null, -1,
                                 TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                                 new PointF(rect.Left + rect.AbsHeight + font.Size, rect.Bottom + maximumChartSize), 0,
-                                s, ContentAlignment.BottomRight, font)), font), s, font);
+                                s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                             te.Brush = BrushDescription.CreateDefault();
                             te.Alignment = ContentAlignment.TopLeft;
                             te.Pen = PenDescription.CreateInvisible();
@@ -670,14 +669,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.RectanglePropPillar:
-                case ChartType.RectanglePropColumn:
-                case ChartType.CirclePropPillar:
-                case ChartType.CirclePropColumn:
-                case ChartType.TrianglePropPillar:
-                case ChartType.TrianglePropColumn:
-                case ChartType.SemicirclePropPillar:
-                case ChartType.SemicirclePropColumn:
+                case ChartType.Bars2D:
+                case ChartType.BarsSymbol:
+                case ChartType.BarsBox:
+                case ChartType.BarsCylinder:
+                case ChartType.BarsPyramid:
+                case ChartType.BarsCone:
+                case ChartType.BarsPyramidFrustum:
+                case ChartType.BarsConeFrustum:
                     {
                         // Proportional types are labelled with the value span from _maxSpan.
                         decimal max = _maxSpan[chartIndex];
@@ -690,12 +689,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         // Proportional and bar samples are narrow bars a quarter of the box height
                         // wide, all aligned on the left edge.
-                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom))));
+                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom)), -1));
                         string s = string.Format("{0:n" + precision + "}", max);
                         TextElement te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight / 4.0f + font.Size, rect.Top), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -704,25 +703,25 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // Here the second and third samples each halve the size, whereas other
                         // types use two thirds for the second sample.
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize / 2.0f, 1);
-                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom))));
+                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight / 4.0f + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
                         elements.Add(te);
 
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize / 2.0f, 1);
-                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom))));
+                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1, TextElement.TextBoxToElementBox(
                             new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight / 4.0f + font.Size, rect.Bottom + maximumChartSize), 0,
                             s, ContentAlignment.BottomRight, font)), font),
-                            s, font);
+                            s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -730,13 +729,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.RectangleStackedPropPillar:
-                case ChartType.CircleStackedPropPillar:
-                case ChartType.CircleStackedPropColumn:
-                case ChartType.TriangleStackedPropPillar:
-                case ChartType.TriangleStackedPropColumn:
-                case ChartType.SemicircleStackedPropPillar:
-                case ChartType.SemicircleStackedPropColumn:
+                case ChartType.Stack2D:
+                case ChartType.StackBox:
+                case ChartType.StackCylinder:
+                case ChartType.StackPyramid:
+                case ChartType.StackCone:
+                case ChartType.StackPyramidFrustum:
+                case ChartType.StackConeFrustum:
                     {
                         decimal max = _maxSum[chartIndex];
                         //based on assumption that it's the same for both the first and the second half
@@ -748,37 +747,37 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         rect.Bottom += baselineOffset;
 
 
-                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom))));
+                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom)), -1));
                         string s = string.Format("{0:n" + precision + "}", max);
                         TextElement te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight / 4.0f + font.Size, rect.Top), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
                         elements.Add(te);
 
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize / 2.0f, 1);
-                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom))));
+                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight / 4.0f + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
                         elements.Add(te);
 
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize / 2.0f, 1);
-                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom))));
+                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1, TextElement.TextBoxToElementBox(
                             new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight / 4.0f + font.Size, rect.Bottom + maximumChartSize), 0,
                             s, ContentAlignment.BottomRight, font)), font),
-                            s, font);
+                            s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -786,10 +785,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.BarPillar:
-                case ChartType.BarColumn:
-                case ChartType.BarStackedPillar:
-                case ChartType.BarStackedColumn:
+                case ChartType.Line:
+                case ChartType.Klaiber3D:
+                case ChartType.LineWithArea:
+                case ChartType.Klaiber2D:
                     {
                         // Bars are labelled with the largest value across all entries of _maxima.
                         // Starting from 0 means negative maxima give a label of 0.
@@ -803,7 +802,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // the chart size.
                         maximumChartSize /= 2;
 
-                        if (_data.PartialCharts[chartIndex].Type == ChartType.BarColumn)
+                        if (_data.PartialCharts[chartIndex].Type == ChartType.Klaiber3D)
                         {
                             // For BarColumn the gap is the smaller of 0.1 and 1/n, times twice the
                             // half size. With n = 4 and a half size of 40, the gap is 8.
@@ -820,12 +819,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         rect.Bottom += baselineOffset;
 
 
-                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom))));
+                        elements.Add(new RectangleElement(_owner, page, null, -1, new RECTANGLE(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom)), -1));
                         string s = string.Format("{0:n" + precision + "}", max);
                         TextElement te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight / 4.0f + font.Size, rect.Top), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -833,12 +832,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize / 2.0f, 1);
                         elements.Add(new RectangleElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight / 4.0f + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -846,12 +845,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         precision = ScaleLegendSizeNice(ref max, ref maximumChartSize, maximumChartSize / 2.0f, 1);
                         elements.Add(new RectangleElement(_owner, page, null, -1,
-                            new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom))));
+                            new RECTANGLE(new RectF(rect.Left, rect.Bottom + maximumChartSize, rect.Left + rect.AbsHeight / 4.0f, rect.Bottom)), -1));
                         s = string.Format("{0:n" + precision + "}", max);
                         te = new TextElement(_owner, page, null, -1,
                             TextElement.TextBoxToElementBox(new RECTANGLE(DrawManager.GetLayoutTextBoundingRect(
                             new PointF(rect.Left + rect.AbsHeight / 4.0f + font.Size, rect.Bottom + maximumChartSize), 0,
-                            s, ContentAlignment.BottomRight, font)), font), s, font);
+                            s, ContentAlignment.BottomRight, font)), font), s, font, -1, -1);
                         te.Brush = BrushDescription.CreateDefault();
                         te.Alignment = ContentAlignment.TopLeft;
                         te.Pen = PenDescription.CreateInvisible();
@@ -861,7 +860,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
 
             // Chart types with no case leave the list empty, and an empty group is returned.
-            return new GroupElement(_owner, page, null, -1, elements.ToArray());
+            return new GroupElement(_owner, page, null, -1, elements.ToArray(), -1);
         }
     }
 }

@@ -98,7 +98,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 // getting partial chart params
                 ChartDescription partialChart = new ChartDescription();
-                partialChart.Type = XmlTools.ParseEnumAttribute<ChartType>(item, "type", ChartType.Bar);
+                partialChart.Type = XmlTools.ParseEnumAttribute<ChartType>(item, "type", ChartType.Bars2D);
                 partialChart.CompareType = XmlTools.ParseEnumAttribute<ChartCompareType>(item, "compareType", ChartCompareType.InColumn);
                 partialChart.SizeFixation = XmlTools.ParseEnumAttribute<SizeFixationType>(item, "fixation", SizeFixationType.Layout);
                 partialChart.MaximumChartSize = XmlTools.ParseFloatAttribute(item, "size", 0);

@@ -64,39 +64,67 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 				switch (_data.PartialCharts[p].Type)
 				{
-					case ChartType.barDiagram:
-					case ChartType.barCylinder:
-					case ChartType.barCylinder3D:
-					case ChartType.barHeart:
-					case ChartType.barPyramid:
-					case ChartType.barRectangle3D:
-					case ChartType.barVase:
-					case ChartType.piDiagram:
-					case ChartType.piPyramid:
-					case ChartType.piCone:
-					case ChartType.barGlass:
-					case ChartType.bubbleColor:
-					case ChartType.bubbleColorSize:
-					case ChartType.symbolColorSize:
-					case ChartType.symbolColor:
-					case ChartType.cubeGroup:
-					case ChartType.cubeGroup3D:
+					case ChartType.Line:
+					case ChartType.LineWithArea:
+					case ChartType.Bars2D:
+					case ChartType.BarsSymbol:
+					case ChartType.BarsBox:
+					case ChartType.BarsCylinder:
+					case ChartType.BarsPyramid:
+					case ChartType.BarsCone:
+					case ChartType.BarsPyramidFrustum:
+					case ChartType.BarsConeFrustum:
+					case ChartType.Stack2D:
+					case ChartType.StackBox:
+					case ChartType.StackCylinder:
+					case ChartType.StackPyramid:
+					case ChartType.StackCone:
+					case ChartType.StackPyramidFrustum:
+					case ChartType.StackConeFrustum:
+					case ChartType.Pie2D:
+					case ChartType.PieStanding:
+					case ChartType.PieLying:
+					case ChartType.HalfPie2D:
+					case ChartType.HalfPieStanding:
+					case ChartType.HalfPieLying:
+					case ChartType.Ring2D:
+					case ChartType.RingStanding:
+					case ChartType.RingLying:
+					case ChartType.HalfRing2D:
+					case ChartType.HalfRingStanding:
+					case ChartType.HalfRingLying:
+					case ChartType.Segments2D:
+					case ChartType.SegmentsStanding:
+					case ChartType.SegmentsLying:
+					case ChartType.HalfSegments2D:
+					case ChartType.HalfSegmentsStanding:
+					case ChartType.HalfSegmentsLying:
+					case ChartType.MultiCount:
+					case ChartType.MultiCount25D:
+					case ChartType.Star:
+					case ChartType.StarBars:
+					case ChartType.StarTies:
+					case ChartType.StarAreas:
+					case ChartType.AreaStripedTriangle:
+					case ChartType.AreaPartitionedTriangle:
+					case ChartType.AreaPartitionedSquare:
+					case ChartType.AreaConcentricCircles:
 						values[p] = new decimal[_columns[p].Length, 1];
 						break;
 
-					case ChartType.barDiagram3D:
-					case ChartType.barCylinderSize3D:
+					case ChartType.Klaiber3D:
+					case ChartType.Klaiber2D:
 						// These 3D types use at most three columns, so only the first three column
 						// values are read.
 						values[p] = new decimal[3, 1];
 						break;
 
-					case ChartType.pLine:
-					case ChartType.pLine2D:
-					case ChartType.pLine3D:
-					case ChartType.cubeStack:
-					case ChartType.cubeStack2D:
-					case ChartType.cubeStack3D:
+					case ChartType.Count2D:
+					case ChartType.Count25D:
+					case ChartType.Count3D:
+					case ChartType.ScaledSymbol:
+					case ChartType.ScaledCube:
+					case ChartType.ScaledSphere:
 						// These types read only the first column.
 						values[p] = new decimal[1, 1];
 						break;
@@ -198,23 +226,51 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					}
 					switch (_data.PartialCharts[p].Type)
 					{
-						case ChartType.barDiagram:
-						case ChartType.barCylinder:
-						case ChartType.barCylinder3D:
-						case ChartType.barHeart:
-						case ChartType.barPyramid:
-						case ChartType.barRectangle3D:
-						case ChartType.barVase:
-						case ChartType.piDiagram:
-						case ChartType.piPyramid:
-						case ChartType.piCone:
-						case ChartType.barGlass:
-						case ChartType.bubbleColor:
-						case ChartType.bubbleColorSize:
-						case ChartType.symbolColorSize:
-						case ChartType.symbolColor:
-						case ChartType.cubeGroup:
-						case ChartType.cubeGroup3D:
+						case ChartType.Line:
+						case ChartType.LineWithArea:
+						case ChartType.Bars2D:
+						case ChartType.BarsSymbol:
+						case ChartType.BarsBox:
+						case ChartType.BarsCylinder:
+						case ChartType.BarsPyramid:
+						case ChartType.BarsCone:
+						case ChartType.BarsPyramidFrustum:
+						case ChartType.BarsConeFrustum:
+						case ChartType.Stack2D:
+						case ChartType.StackBox:
+						case ChartType.StackCylinder:
+						case ChartType.StackPyramid:
+						case ChartType.StackCone:
+						case ChartType.StackPyramidFrustum:
+						case ChartType.StackConeFrustum:
+						case ChartType.Pie2D:
+						case ChartType.PieStanding:
+						case ChartType.PieLying:
+						case ChartType.HalfPie2D:
+						case ChartType.HalfPieStanding:
+						case ChartType.HalfPieLying:
+						case ChartType.Ring2D:
+						case ChartType.RingStanding:
+						case ChartType.RingLying:
+						case ChartType.HalfRing2D:
+						case ChartType.HalfRingStanding:
+						case ChartType.HalfRingLying:
+						case ChartType.Segments2D:
+						case ChartType.SegmentsStanding:
+						case ChartType.SegmentsLying:
+						case ChartType.HalfSegments2D:
+						case ChartType.HalfSegmentsStanding:
+						case ChartType.HalfSegmentsLying:
+						case ChartType.MultiCount:
+						case ChartType.MultiCount25D:
+						case ChartType.Star:
+						case ChartType.StarBars:
+						case ChartType.StarTies:
+						case ChartType.StarAreas:
+						case ChartType.AreaStripedTriangle:
+						case ChartType.AreaPartitionedTriangle:
+						case ChartType.AreaPartitionedSquare:
+						case ChartType.AreaConcentricCircles:
 
 							for (int i = 0; i < _columns[p].Length; i++)
 							{
@@ -225,8 +281,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							}
 							break;
 
-						case ChartType.barDiagram3D:
-						case ChartType.barCylinderSize3D:
+						case ChartType.Klaiber3D:
+						case ChartType.Klaiber2D:
 
 							for (int i = 0; i < Math.Min(3, _columns[p].Length); i++)
 							{
@@ -235,12 +291,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							}
 							break;
 
-						case ChartType.pLine2D:
-						case ChartType.pLine3D:
-						case ChartType.pLine:
-						case ChartType.cubeStack:
-						case ChartType.cubeStack2D:
-						case ChartType.cubeStack3D:
+						case ChartType.Count25D:
+						case ChartType.Count3D:
+						case ChartType.Count2D:
+						case ChartType.ScaledSymbol:
+						case ChartType.ScaledCube:
+						case ChartType.ScaledSphere:
 							
 							// Reads _columns[p][0], so these types need at least one resolved
 							// column.

@@ -160,13 +160,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 this.fpSpread1_Sheet1.Cells[i, 0].Value = false;
                 switch (_SourceColumns[i].Type)
                 {
-                    case ColumnType.Discrete:
-                    case ColumnType.Continuous:
-                        // Discrete and Continuous use image 0, Date and DateTime use image 1, and
-                        // every other type uses image 2.
+                    case ColumnType.Integer:
+                    case ColumnType.LongInteger:
+                    case ColumnType.FloatingPoint:
+                    case ColumnType.Decimal:
+                        // Numbers use image 0, DateTime uses image 1, and every other type uses
+                        // image 2.
                         fpSpread1_Sheet1.Cells[i, 1].Value = this.ilTypes.Images[0];
                         break;
-                    case ColumnType.DateTime:
                     case ColumnType.DateTime:
                         fpSpread1_Sheet1.Cells[i, 1].Value = this.ilTypes.Images[1];
                         break;
@@ -452,6 +453,83 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
             FireSettingsChanged();
         }
 
+        /// <summary>
+        /// Gets the target column configurations of the checked rows: one per checked source
+        /// column, then the checked extra rows (object count, timestamps, quality values,
+        /// corrected addresses) with the special source index they were restored from.
+        /// </summary>
+        public TargetColumnConfiguration[] GetTargetColumns()
+        {
+            List<TargetColumnConfiguration> result = new List<TargetColumnConfiguration>();
+            for (int i = 0; i < fpSpread1_Sheet1.RowCount; i++)
+            {
+                if (!(fpSpread1_Sheet1.Cells[i, 0].Value is bool) || !(bool)fpSpread1_Sheet1.Cells[i, 0].Value)
+                    continue;
+
+                TargetColumnConfiguration tcc = new TargetColumnConfiguration();
+                tcc.TargetLayerKey = _TargetLayer.Key;
+                tcc.ClearBeforeImport = fpSpread1_Sheet1.Cells[i, 4].Value is bool && (bool)fpSpread1_Sheet1.Cells[i, 4].Value;
+                tcc.Action = GetRowAction(i);
+                if (i < _SourceColumns.Length)
+                {
+                    tcc.SourceColumnIndex = _SourceColumns[i].Index;
+                    tcc.TargetColumnKey = Convert.ToString(fpSpread1_Sheet1.Cells[i, 3].Value);
+                    // A new column ("AddColumn") takes the name of its source column.
+                    tcc.TargetColumnName = tcc.TargetColumnKey == "-2147483648"
+                        ? _SourceColumns[i].Name
+                        : _TargetLayer.Columns[tcc.TargetColumnKey].Name;
+                }
+                else
+                {
+                    tcc.SourceColumnIndex = GetSpecialSourceIndex(i);
+                    tcc.TargetColumnName = Convert.ToString(fpSpread1_Sheet1.Cells[i, 3].Value);
+                    tcc.TargetColumnKey = GetSpecialColumnKey(tcc.SourceColumnIndex);
+                }
+                result.Add(tcc);
+            }
+            return result.ToArray();
+        }
+
+        /// <summary>
+        /// The action of a row: the chosen label in transfer mode, else AddUp when the add-up box
+        /// is checked and Overwrite otherwise.
+        /// </summary>
+        private ColumnImportAction GetRowAction(int row)
+        {
+            object value = fpSpread1_Sheet1.Cells[row, 5].Value;
+            if (!_TransferMode)
+                return (value is bool && (bool)value) ? ColumnImportAction.AddUp : ColumnImportAction.Overwrite;
+
+            string label = Convert.ToString(value);
+            if (label == GuiManager.StringTable.Get("Sum")) return ColumnImportAction.AddUp;
+            if (label == GuiManager.StringTable.Get("Average")) return ColumnImportAction.Average;
+            if (label == GuiManager.StringTable.Get("Min")) return ColumnImportAction.Minimum;
+            if (label == GuiManager.StringTable.Get("Max")) return ColumnImportAction.Maximum;
+            if (label == GuiManager.StringTable.Get("BiggestArea")) return ColumnImportAction.BiggestArea;
+            return ColumnImportAction.Overwrite;
+        }
+
+        /// <summary>
+        /// The special source index of an extra row, in the order Initialize adds the rows; a
+        /// stored configuration keeps its own index.
+        /// </summary>
+        private int GetSpecialSourceIndex(int row)
+        {
+            TargetColumnConfiguration stored;
+            if (_DataHandler.ImportMode == DataImportMode.PointLocations)
+                return FindCountInTargets(out stored) ? stored.SourceColumnIndex : -1;
+
+            int fromEnd = fpSpread1_Sheet1.RowCount - row;
+            if (_DataHandler.FirstPointConfiguration.MatchMode == ImportPositionMode.PointToBestArea)
+            {
+                if (fromEnd == 2)
+                    return FindQualityInTargets(out stored) ? stored.SourceColumnIndex : -16;
+                if (fromEnd == 1)
+                    return FindCorrectedAddressInTargets(out stored) ? stored.SourceColumnIndex : -20;
+            }
+            return FindTimeStampInTargets(out stored) ? stored.SourceColumnIndex : -2;
+        }
+
         private bool FindCorrectedAddressInTargets(out TargetColumnConfiguration tcc)
         {
             tcc = new TargetColumnConfiguration();
@@ -573,7 +651,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 
             try
             {
-                foreach (var col in _TargetLayer.Columns)
+                foreach (Api.Column col in _TargetLayer.Columns)
                 {
                     // The metadata value is compared with the invariant-culture text of the
                     // number, so the match does not depend on the user's locale.
@@ -612,7 +690,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
             dataList.Add("-2147483648");
 
             // Committed in finally, so the transaction is closed even if reading a column throws.
-            _TargetLayer.StartTransaction();
+            _TargetLayer.StartTransaction(null);
 
             try
             {

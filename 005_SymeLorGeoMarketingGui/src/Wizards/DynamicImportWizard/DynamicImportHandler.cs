@@ -467,7 +467,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 return GuiManager.StringTable.Get("UpdateSettingsName", this.TargetLayer.Name, this.Source.Name);
         }
 
-        public void Correct(int[] sourceRows, Progress progress)
+        public void Correct(int[] sourceRows, Progress progress = null)
         {
             _DataImporter.Correct(sourceRows, progress);
         }
@@ -758,7 +758,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     TargetColumnConfiguration tcc = new TargetColumnConfiguration();
                     if (_DataImporter.ImportMode == DataImportMode.Import)
                     {
-                        tcc.Action = (schema[i].Type != ColumnType.Spherical) ? ColumnImportAction.Static : ColumnImportAction.Nothing;
+                        tcc.Action = ColumnImportAction.Static;
                         tcc.ClearBeforeImport = true;
                     }
                     else
@@ -1081,13 +1081,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     // conversion below is skipped.
                     useExistingFilter = false;
                     if (src is IImportGeoDataSource)
-                        this.SetTargetLayer(GetNewLayer(((IImportGeoDataSource)src).GeometryType, isw.TargetLayerName), true);
+                        this.SetTargetLayer(GetNewLayer((LayerType)((IImportGeoDataSource)src).GeometryType, isw.TargetLayerName), true);
                     else
                     { // address data
                         // In address mode, only UpdateMapAndTable and UpdateTable create a layer;
                         // in other modes, the target may stay null.
                         if (this.ImportMode == DataImportMode.UpdateMapAndTable)
-                            this.SetTargetLayer(GetNewLayer(LayerType.StaticPoint, isw.TargetLayerName), true);
+                            this.SetTargetLayer(GetNewLayer(LayerType.Point, isw.TargetLayerName), true);
                         else if (this.ImportMode == DataImportMode.UpdateTable)
                             this.SetTargetLayer(GetNewLayer(LayerType.Table, isw.TargetLayerName), true);
                     }

@@ -343,7 +343,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 
 		/// <summary>
 		/// The list holds the project's layers, sorted and excluding the import target and
-		/// rectangle layers. For each background project that has default layers, it then adds a
+		/// layers of unknown type. For each background project that has default layers, it then adds a
 		/// caption string followed by its wrapped postcode layer, for example [A, B, "caption",
 		/// wrapper].
 		/// </summary>
@@ -355,7 +355,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
             for (int i = 0; i < GuiComponentAccessor.Instance.RegioApplication.Project.Layers.Count; i++)
             {
                 if (GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i] != _DataHandler.TargetLayer
-                    && GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i].Type != LayerType.RectangleLayer)
+                    && GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i].Type != LayerType.Unknown)
                 {
                     layerList.Add(GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i]);
                 }

@@ -188,7 +188,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     this._DataHandler.SetTargetLayer(_DataHandler.GetNewLayer(LayerType.Line, this.tbLineLayerName.Text), true);
                 else if (rbNewSourceGeometryLayer.Checked)
                 {
-                    this._DataHandler.SetTargetLayer(_DataHandler.GetNewLayer(((IImportGeoDataSource)this._DataHandler.Source).GeometryType, this.tbSoureGeometryLayerName.Text),true);
+                    this._DataHandler.SetTargetLayer(_DataHandler.GetNewLayer((LayerType)((IImportGeoDataSource)this._DataHandler.Source).GeometryType, this.tbSoureGeometryLayerName.Text),true);
                     // Storing with the source geometry uses a fresh default match configuration
                     // whose mode is SourceGeometry. ShowStep reads that mode later to check
                     // rbNewSourceGeometryLayer or rbUpdateSourceGeometry again.

@@ -560,7 +560,7 @@ namespace SymeLor.GeoMarketing.Gui
                     for (int i = 0; i < maplayers.Length; i++)
                     {
                         int index = GetAssignIndex(maplayers[i].Layer);
-                        if (maplayers[i].Layer.Type != LayerType.Background)
+                        if (maplayers[i].Layer.Type != LayerType.Unknown)
                             maplayers[i].ScaleLabelFont(index, 0.9f);
                     }
 				}
@@ -628,7 +628,7 @@ namespace SymeLor.GeoMarketing.Gui
                     for (int i = 0; i < maplayers.Length; i++)
 				    {
 				        int index = GetAssignIndex(maplayers[i].Layer);
-                        if (maplayers[i].Layer.Type != LayerType.Background)
+                        if (maplayers[i].Layer.Type != LayerType.Unknown)
                             maplayers[i].ScaleLabelFont(index, 1.111111111f);
 				    }
 				}
@@ -674,13 +674,13 @@ namespace SymeLor.GeoMarketing.Gui
                         int index = GetAssignIndex(maplayers[i].Layer);
                         Presentation prearr = maplayers[i].Presentations.ActivePresentation;
 						// Only standard point layers have their symbols scaled.
-						if (maplayers[i].Layer.Type == LayerType.StandardPoint)
+						if (maplayers[i].Layer.Type == LayerType.Point)
 						{
 							maplayers[i].ScaleSymbols(index, 0.9f);
 							// Layers whose active presentation is not Bordered are gathered here
 							// so the user can be asked whether to switch them to the individual
 							// presentation.
-							if (prearr.Type != LayerPresentationType.Bordered)
+							if (prearr.Type != LayerPresentationType.Individual)
 								coll.Add(maplayers[i]);
 						}
 					}
@@ -719,10 +719,10 @@ namespace SymeLor.GeoMarketing.Gui
 					{
                         int index = GetAssignIndex(maplayers[i].Layer);
                         Presentation prearr = maplayers[i].Presentations.ActivePresentation;
-						if (maplayers[i].Layer.Type == LayerType.StandardPoint)
+						if (maplayers[i].Layer.Type == LayerType.Point)
 						{
 							maplayers[i].ScaleSymbols(index, 1.11111111f);
-							if (prearr.Type != LayerPresentationType.Bordered)
+							if (prearr.Type != LayerPresentationType.Individual)
 								coll.Add(maplayers[i]);
 						}
 					}
@@ -760,7 +760,7 @@ namespace SymeLor.GeoMarketing.Gui
 						int index = GetAssignIndex(maplayers[i].Layer);
                         Presentation prearr = maplayers[i].Presentations.ActivePresentation;
 						// Pen widths are scaled only on line and area layers.
-						if(maplayers[i].Layer.Type == LayerType.Line || maplayers[i].Layer.Type == LayerType.Area)
+						if(maplayers[i].Layer.Type == LayerType.Line || maplayers[i].Layer.Type == LayerType.Polygon)
 							maplayers[i].ScalePens(index, 0.9f);
 					}
 				}
@@ -786,7 +786,7 @@ namespace SymeLor.GeoMarketing.Gui
 					{
 						int index = GetAssignIndex(maplayers[i].Layer);
                         Presentation prearr = maplayers[i].Presentations.ActivePresentation;
-						if(maplayers[i].Layer.Type == LayerType.Line || maplayers[i].Layer.Type == LayerType.Area)
+						if(maplayers[i].Layer.Type == LayerType.Line || maplayers[i].Layer.Type == LayerType.Polygon)
 							maplayers[i].ScalePens(index, 1.11111111f);
 					}
 				}

@@ -275,7 +275,7 @@ namespace SymeLor.GeoMarketing.Gui
                 LayerColumnType ct = _Layer.Columns[index].Type;
                 switch (ct)
                 {
-                    case LayerColumnType.Text:
+                    case LayerColumnType.String:
                         {
                             TextCellType ctt = new TextCellType();
                             _Grid.ActiveSheet.Columns[index].CellType = ctt;
@@ -284,14 +284,14 @@ namespace SymeLor.GeoMarketing.Gui
                             ctt.MaxLength = _Layer.Columns[index].Length;
                             break;
                         }
-                    case LayerColumnType.Int:
+                    case LayerColumnType.Integer:
                         {
                             MyNumericCellType ctn = new MyNumericCellType(_Layer, index, false, _Layer.Columns[index].DisplayStyleShowsText);
                             _Grid.ActiveSheet.Columns[index].CellType = ctn;
                             _Grid.ActiveSheet.Columns[index].HorizontalAlignment = FarPoint.Win.Spread.CellHorizontalAlignment.Right;
                             break;
                         }
-                    case LayerColumnType.Float:
+                    case LayerColumnType.FloatingPoint:
                         {
                             MyNumericCellType ctn = new MyNumericCellType(_Layer, index, true, _Layer.Columns[index].DisplayStyleShowsText);
                             _Grid.ActiveSheet.Columns[index].CellType = ctn;
@@ -324,7 +324,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             // Styled or calculated columns are always locked. Only plain columns follow the
             // column's own lock flag.
-            if ((_Layer.Columns[index].DisplayStyle == ColumnDisplayStyle.None) && (_Layer.Columns[index].CalculationMode == ColumnCalculationMode.None))
+            if ((_Layer.Columns[index].DisplayStyle == ColumnDisplayStyle.Absolute) && (_Layer.Columns[index].CalculationMode == ColumnCalculationMode.None))
             {
                 _Grid.ActiveSheet.Columns[index].Locked = _Layer.Columns[index].IsLocked;
             }
@@ -345,7 +345,7 @@ namespace SymeLor.GeoMarketing.Gui
 
         private bool IsBarColumnDisplayStyle(ColumnDisplayStyle cds)
         {
-            return ((cds == ColumnDisplayStyle.BarVertical) || (cds == ColumnDisplayStyle.BarHorizontalLeft) || (cds == ColumnDisplayStyle.BarHorizontalAxi));
+            return ((cds == ColumnDisplayStyle.BarAbsolute) || (cds == ColumnDisplayStyle.BarDistanceFromAverage) || (cds == ColumnDisplayStyle.BarLogarithmic));
         }
 
         /// <summary>
@@ -399,7 +399,7 @@ namespace SymeLor.GeoMarketing.Gui
                     Column currentColumn = _Layer.Columns[col];
                     // Text columns use the formatted value, bar columns use value-with-range data,
                     // and the rest use the formatted display value.
-                    if (currentColumn.Type == LayerColumnType.Text)
+                    if (currentColumn.Type == LayerColumnType.String)
                     {
                         for (int row = 0; row < _Layer.ObjectCount; row++)
                         {

@@ -1,0 +1,72 @@
+using System;
+using SymeLor.GeoMarketing.Api;
+
+namespace SymeLor.GeoMarketing.Gui
+{
+	/// <summary>
+	/// Members the context menus, the component accessor and the project commands call on the
+	/// GuiManager: the object key that format commands pass, hyperlinks, the open project
+	/// errors, and calls handed on to the toolbar and the status bar.
+	/// </summary>
+	internal partial class GuiManager
+	{
+		/// <summary>
+		/// Format commands go to the selected objects of a layer (key -2) and, when nothing is
+		/// selected, to all of its objects (key -3).
+		/// </summary>
+		internal int GetAssignIndex(Layer layer)
+		{
+			int[] keys = layer.SelectedKeys;
+			return (keys != null && keys.Length > 0) ? -2 : -3;
+		}
+
+		internal void StartHyperlink(string hyperlink)
+		{
+			if (string.IsNullOrEmpty(hyperlink))
+				return;
+			System.Diagnostics.Process.Start(hyperlink);
+		}
+
+		internal void mcFileRecentProject(string projectPath)
+		{
+			OpenProject(projectPath);
+		}
+
+		internal void CloseApplicationMenu()
+		{
+			_Toolbar.CloseApplicationMenu();
+		}
+
+		internal void UpdatePendingLinks(int count)
+		{
+			_Toolbar.UpdatePendingLinks(count);
+		}
+
+		internal void ShowStatus(string text)
+		{
+			_StatusBar.ShowStatus(text);
+		}
+
+		/// <summary>
+		/// Reasons that have a message of their own (Msg_ and the reason's name) show it; any
+		/// other reason shows that the project cannot be opened.
+		/// </summary>
+		private void HandleOpenProjectException(string projectFileName, RegioApplicationException e)
+		{
+			switch (e.Reason)
+			{
+				case ExceptionReason.BadProjectFileFormat:
+				case ExceptionReason.ProjectFileVersionTooHigh:
+				case ExceptionReason.ProjectFileVersionTooLow:
+				case ExceptionReason.ProjectFileReadOnly:
+				case ExceptionReason.ProjectFileInsufficientAccessRights:
+				case ExceptionReason.ProjectFileSharingViolation:
+					GuiMessages.ShowError(StringTable.Get("Msg_" + e.Reason, projectFileName), RegioApplication.Name);
+					break;
+				default:
+					GuiMessages.ShowError(StringTable.Get("Msg_CannotOpenProject", projectFileName), RegioApplication.Name);
+					break;
+			}
+		}
+	}
+}

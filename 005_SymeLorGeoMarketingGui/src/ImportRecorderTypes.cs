@@ -1,0 +1,34 @@
+namespace SymeLor.GeoMarketing.Gui
+{
+    /// <summary>
+    /// How a recorded import (root ImportRecorderFile) positions its rows; read by name from the
+    /// geocodeType attribute.
+    /// </summary>
+    internal enum GeocodeType
+    {
+        Match,
+        Coordinates,
+        Address
+    }
+
+    /// <summary>
+    /// The kind of source of a recorded import; read by name from the sourcetype attribute.
+    /// </summary>
+    internal enum DataSourceType
+    {
+        Undefined,
+        File,
+        ODBC,
+        Clipboard
+    }
+
+    /// <summary>
+    /// The kind of file of a recorded file import; read by name from the filetype attribute.
+    /// </summary>
+    internal enum FileType
+    {
+        Undefined,
+        Text,
+        OleDb
+    }
+}
