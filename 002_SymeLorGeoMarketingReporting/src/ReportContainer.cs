@@ -18,13 +18,14 @@ using Infragistics.Documents.Report.Section;
 
 namespace SymeLor.GeoMarketing.Reporting
 {
-	public class ReportContainer
+	public class ReportContainer : IDisposable
 	{
 		#region Members
 
 		private Report _Report;
 
 		private ISection _CurrentSection;
+		private ISectionHeader _CurrentHeader;
 		private IFlow _CurrentFlow;
 		private bool _HeaderAdded;
 		private IGroup _CurrentGroup;
@@ -91,7 +92,7 @@ namespace SymeLor.GeoMarketing.Reporting
 		{
 			if (_HeaderAdded) { return; } // header already set for this page
 
-			ISectionHeader header = _CurrentSection.AddHeader();
+			ISectionHeader header = _CurrentHeader = _CurrentSection.AddHeader();
 			header.Height = (float)UnitConverter.MmToPoint(20);
 			header.Repeat = true;
 
@@ -103,6 +104,30 @@ namespace SymeLor.GeoMarketing.Reporting
 			grosshandel.AddContent(headerText);
 
 			_HeaderAdded = true;
+		}
+
+		/// <summary>
+		/// Add the program's header to current section: the header text of AddHeader, with the
+		/// logo, when given, 10 mm high at the right end of the header.
+		/// </summary>
+		/// <param name="headerText"></param>
+		/// <param name="logo">Logo image or null for none.</param>
+		public void AddSymeLorHeader(string headerText, System.Drawing.Image logo)
+		{
+			if (_HeaderAdded) { return; } // header already set for this page
+
+			AddHeader(headerText);
+			if (logo != null)
+			{
+				Infragistics.Documents.Graphics.Image infraImage = new Infragistics.Documents.Graphics.Image(logo);
+				infraImage.Preferences.Compressor = ImageCompressors.Flate;
+				float logoHeight = (float)UnitConverter.MmToPoint(10);
+				float logoWidth = logoHeight * logo.Width / logo.Height;
+				IImage headerImage = _CurrentHeader.AddImage(infraImage, (float)UnitConverter.MmToPoint(GetSectionWidth()) - logoWidth, 0);
+				headerImage.KeepRatio = true;
+				headerImage.Height = new FixedHeight(logoHeight);
+				headerImage.Width = new FixedWidth(logoWidth);
+			}
 		}
 
 		/// <summary>
@@ -934,6 +959,20 @@ namespace SymeLor.GeoMarketing.Reporting
 			_Report.Publish(fileName, FileFormat.PDF);
 		}
 		#endregion
+
+		/// <summary>
+		/// Releases the report and the elements still open on it; the container is not used
+		/// afterwards.
+		/// </summary>
+		public void Dispose()
+		{
+			CloseTable();
+			CloseFlow();
+			CloseGroup();
+			_CurrentHeader = null;
+			_CurrentSection = null;
+			_Report = null;
+		}
 
 		private void InsertColumns(string[] columns, float[] columnWidths)
 		{

@@ -8,7 +8,6 @@ using Infragistics.Win;
 
 using FarPoint.Win.Spread;
 using FarPoint.Win.Spread.CellType;
-using FarPoint.Win.Spread.DrawingSpace;
 
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Interfaces;

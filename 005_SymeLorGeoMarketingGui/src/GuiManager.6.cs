@@ -710,7 +710,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 flagLayer.SetLabelsVisible(-3, false);
                                 flagLayer.HasConstantSymbols = true;
                                 flagLayer.HasConstantFonts = true;
-                                flagLayer.SetLabelDescription(-3, new LabelDescription11(ApiLabelPositionType.RelativePosition, null, ContentAlignment.TopCenter, HorizontalAlignment.Center, 0));
+                                flagLayer.SetLabelDescription(-3, new LabelDescription11(ApiLabelPositionType.FreeWithAnchor, null, ContentAlignment.TopCenter, HorizontalAlignment.Center, 0));
                                 flagLayer.SetLabelFont(-3, new RgFont(new Font("Arial Unicode MS", 8.25F, FontStyle.Regular), Color.Black, Color.Transparent), AttributeUpdateType.All);
                             }
 

@@ -494,22 +494,22 @@ namespace SymeLor.GeoMarketing.Gui
 
         internal void mcFormatFill()
         {
-            formatClicked(FormatType.Color, false);
+            formatClicked(FormatType.Fill, false);
         }
 
         internal void mcFormatFillSpread()
         {
-            formatClicked(FormatType.Color, true);
+            formatClicked(FormatType.Fill, true);
         }
 
         internal void mcFormatLine()
         {
-            formatClicked(FormatType.Line, false);
+            formatClicked(FormatType.Pen, false);
         }
 
         internal void mcFormatSymbol()
         {
-            formatClicked(FormatType.Icon, false);
+            formatClicked(FormatType.Symbol, false);
         }
 
         internal void mcFormatFont()
@@ -525,7 +525,7 @@ namespace SymeLor.GeoMarketing.Gui
         private void mcFormatTable()
         {
             // Table formatting always opens the line format.
-            formatClicked(FormatType.Line, false); //immer Rahmen bei regiographie
+            formatClicked(FormatType.Pen, false); //immer Rahmen bei regiographie
         }           
         #endregion
 

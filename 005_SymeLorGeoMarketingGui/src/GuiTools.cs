@@ -1517,16 +1517,16 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     switch (labelPositionType)
                     {
-                        case ApiLabelPositionType.Default:
-                            return LabelAlignmentType.Left;
-                        case ApiLabelPositionType.Left:
-                            return LabelAlignmentType.Right;
-                        case ApiLabelPositionType.Middle:
-                            return LabelAlignmentType.Center;
-                        case ApiLabelPositionType.Right:
-                            return LabelAlignmentType.Justified;
+                        case ApiLabelPositionType.Aligned:
+                            return LabelAlignmentType.ObjectAligned;
+                        case ApiLabelPositionType.Free:
+                            return LabelAlignmentType.Free;
+                        case ApiLabelPositionType.FreeWithAnchor:
+                            return LabelAlignmentType.FreeWithLine;
+                        case ApiLabelPositionType.OnLine:
+                            return LabelAlignmentType.OnLine;
                         default:
-                            return LabelAlignmentType.Default;
+                            return LabelAlignmentType.Undefined;
                     }
                 }
 
@@ -1534,18 +1534,18 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     switch (labelAlignment)
                     {
-                        case LabelAlignmentType.Default:
-                            return ApiLabelPositionType.Left;
-                        case LabelAlignmentType.Left:
-                            return ApiLabelPositionType.Default;
-                        case LabelAlignmentType.Right:
-                            return ApiLabelPositionType.Left;
-                        case LabelAlignmentType.Center:
-                            return ApiLabelPositionType.Middle;
-                        case LabelAlignmentType.Justified:
-                            return ApiLabelPositionType.Right;
+                        case LabelAlignmentType.Undefined:
+                            return ApiLabelPositionType.Free;
+                        case LabelAlignmentType.ObjectAligned:
+                            return ApiLabelPositionType.Aligned;
+                        case LabelAlignmentType.Free:
+                            return ApiLabelPositionType.Free;
+                        case LabelAlignmentType.FreeWithLine:
+                            return ApiLabelPositionType.FreeWithAnchor;
+                        case LabelAlignmentType.OnLine:
+                            return ApiLabelPositionType.OnLine;
                         default:
-                            return ApiLabelPositionType.Left;
+                            return ApiLabelPositionType.Free;
                     }
                 }
 

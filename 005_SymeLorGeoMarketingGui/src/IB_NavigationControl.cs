@@ -1268,7 +1268,7 @@ internal class IB_NavigationControl : System.Windows.Forms.UserControl
 
 			// Column nodes are rebuilt only when the change includes the Clear flag; other content
 			// changes leave the tree as it is.
-			if ((ChangeInfo & LayerContentChangeEventInfo.Clear) != 0)
+			if ((ChangeInfo & LayerContentChangeEventInfo.ObjectCount) != 0)
 			{
 				this.SyncLayerColumns(layer);
 			}

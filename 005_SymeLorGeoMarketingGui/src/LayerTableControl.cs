@@ -1850,7 +1850,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                 // Sort state is refreshed only for row sorts. New columns get a None entry, and
                 // existing entries keep their last direction.
-                if ((ChangeInfo & LayerContentChangeEventInfo.SortedByRows) != 0)
+                if ((ChangeInfo & LayerContentChangeEventInfo.ObjectSortOrder) != 0)
                 {
                     UpdateColumnSortInfo();
                 }

@@ -1159,15 +1159,15 @@ namespace SymeLor.GeoMarketing.Gui
 
                     // use tools.stretch to mirror according to the corner
                     // (stretchtype represents the corner that has been magnetised when starting the stretch operation)
-                    SymeLor.GeoMarketing.Shared.StretchType st = SymeLor.GeoMarketing.Shared.StretchType.NW;
+                    SymeLor.GeoMarketing.Shared.StretchType st = SymeLor.GeoMarketing.Shared.StretchType.UpperLeft;
                     // The control's own StretchType is mapped onto the shared one. None never
                     // reaches this point because that case returns above.
                     switch ( _stretchType )
                     {
-                        case StretchType.NW: st = SymeLor.GeoMarketing.Shared.StretchType.NW; break;
-                        case StretchType.NE: st = SymeLor.GeoMarketing.Shared.StretchType.NE; break;
-                        case StretchType.SE: st = SymeLor.GeoMarketing.Shared.StretchType.SE; break;
-                        case StretchType.SW: st = SymeLor.GeoMarketing.Shared.StretchType.SW; break;
+                        case StretchType.NW: st = SymeLor.GeoMarketing.Shared.StretchType.UpperLeft; break;
+                        case StretchType.NE: st = SymeLor.GeoMarketing.Shared.StretchType.UpperRight; break;
+                        case StretchType.SE: st = SymeLor.GeoMarketing.Shared.StretchType.BottomRight; break;
+                        case StretchType.SW: st = SymeLor.GeoMarketing.Shared.StretchType.BottomLeft; break;
                     }
                     RectF boxer = Tools.CalcBoxL( polyStretch );
 
@@ -1233,7 +1233,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                 // use tools.stretch to mirror according to the corner
                 // (stretchtype represents the corner that has been magnetised when starting the stretch operation)
-                SymeLor.GeoMarketing.Shared.StretchType st = SymeLor.GeoMarketing.Shared.StretchType.SE;
+                SymeLor.GeoMarketing.Shared.StretchType st = SymeLor.GeoMarketing.Shared.StretchType.BottomRight;
 
                 // note: create handler and last param must be the same (indices of point array - see stretch polygon)
                 RectF boxer = Tools.CalcBoxL( polyStretch );

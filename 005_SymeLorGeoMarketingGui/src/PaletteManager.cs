@@ -785,7 +785,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             switch (b.Type)
             {
-                case RegioBrushType.Color:
+                case RegioBrushType.Solid:
                     writeColorToXml(x, b.ForeColor);
                     break;
                 case RegioBrushType.Gradient:
@@ -1311,7 +1311,7 @@ namespace SymeLor.GeoMarketing.Gui
                     g = int.Parse(x.GetAttribute("g"), CultureInfo.InvariantCulture);
                     b = int.Parse(x.GetAttribute("b"), CultureInfo.InvariantCulture);
                     Color col = Color.FromArgb(a, r, g, b);
-                    res.Type = RegioBrushType.Color;
+                    res.Type = RegioBrushType.Solid;
                     res.ForeColor = col;
                     return res;
                 case "GRADIENT":
@@ -1319,7 +1319,7 @@ namespace SymeLor.GeoMarketing.Gui
                     res.GradientType = (RegioBrushGradientType)Enum.Parse(typeof(RegioBrushGradientType), x.GetAttribute("style"));
                     // The angle is present only for Linear and CenterToCorner gradients, the same
                     // condition under which writeGradientToXml writes it.
-                    if ((res.GradientType == RegioBrushGradientType.Linear) || (res.GradientType == RegioBrushGradientType.CenterToCorner))
+                    if ((res.GradientType == RegioBrushGradientType.Linear) || (res.GradientType == RegioBrushGradientType.RectangleOut))
                         res.GradientAngle = float.Parse(x.GetAttribute("linearangle"), CultureInfo.InvariantCulture);
                     x.Read();
                     while (!(x.Name.ToUpper(CultureInfo.InvariantCulture) == "GRADIENT"))
@@ -2099,7 +2099,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 gradient = new RgBrush();
                                 gradient.Type = RegioBrushType.Gradient;
                                 gradient.GradientType = (RegioBrushGradientType)Enum.Parse(typeof(RegioBrushGradientType), paletteReader.GetAttribute("style"));
-                                if ((gradient.GradientType == RegioBrushGradientType.Linear) || (gradient.GradientType == RegioBrushGradientType.CenterToCorner))
+                                if ((gradient.GradientType == RegioBrushGradientType.Linear) || (gradient.GradientType == RegioBrushGradientType.RectangleOut))
                                     gradient.GradientAngle = float.Parse(paletteReader.GetAttribute("linearangle"), CultureInfo.InvariantCulture);
                             }
                             else
@@ -2264,7 +2264,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             x.WriteStartElement("Gradient");
             x.WriteAttributeString("style", b.GradientType.ToString());
-            if ((b.GradientType == RegioBrushGradientType.Linear) || (b.GradientType == RegioBrushGradientType.CenterToCorner))
+            if ((b.GradientType == RegioBrushGradientType.Linear) || (b.GradientType == RegioBrushGradientType.RectangleOut))
                 x.WriteAttributeString("linearangle", b.GradientAngle.ToString(CultureInfo.InvariantCulture));
             x.WriteStartElement("StartColor");
             x.WriteAttributeString("alpha", b.ForeColor.A.ToString(CultureInfo.InvariantCulture));

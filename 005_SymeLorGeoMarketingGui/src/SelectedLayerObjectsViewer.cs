@@ -1766,7 +1766,7 @@ namespace SymeLor.GeoMarketing.Gui
 			
                 if (layer.Key == this._layer.Key)
                 {
-                    if ((ChangeInfo & LayerContentChangeEventInfo.Objects) != 0) 
+                    if ((ChangeInfo & LayerContentChangeEventInfo.ObjectCount) != 0) 
                     {
                         // There should only be objects deleted, because there the only change
                         // we are interested is if the object is deleted or not.

@@ -72,7 +72,7 @@ namespace SymeLor.GeoMarketing.Gui
             _tool.Checked              = (regioFontEffect == RegioFontEffect.Halo) ;
 
             _tool = (StateButtonTool)_ToolbarsMngr.Tools["FastFormatCaptionBoxed"];
-            _tool.Checked              = (regioFontEffect == RegioFontEffect.Transparent) ;
+            _tool.Checked              = (regioFontEffect == RegioFontEffect.None) ;
 
             // enable click-event handler
             this._ClickEnabled = true;

@@ -40,8 +40,8 @@ namespace SymeLor.GeoMarketing.Backend
             // This is the value of one marker unit. It stays 1 for absolute charts, so marker
             // values are data values; in the percentage path it becomes one percent of a total.
             decimal markerSum = 1;
-            // CompareType is forced to Absolut here, and the change is written back through the
-            // ref parameter. The Strecke branch below is therefore not taken for this description.
+            // CompareType is forced to InColumn here, and the change is written back through the
+            // ref parameter. The InRow branch below is therefore not taken for this description.
             description.CompareType = SymeLor.GeoMarketing.Interfaces.ChartCompareType.InColumn;
 
             if (description.CompareType == SymeLor.GeoMarketing.Interfaces.ChartCompareType.InRow)

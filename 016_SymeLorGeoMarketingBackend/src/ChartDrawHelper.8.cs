@@ -101,7 +101,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 			else if (description.CompareType == ChartCompareType.InColumn)
 			{
-				// Local mode always fills the full height, because it scales by this chart's own
+				// InColumn mode always fills the full height, because it scales by this chart's own
 				// range.
 				yBase = 1f;
 

@@ -18,7 +18,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// <param name="chartCompareType">Type of the chart compare.</param>
         /// <returns></returns>
         private string FormatYMarker(float number, Column[] columns, ChartCompareType chartCompareType) {
-            // In Separator compare mode the value is shown as a percentage, ignoring any column
+            // In InRow compare mode the value is shown as a percentage, ignoring any column
             // format. The number is appended as is, not scaled, so 12.5 becomes "12.5 %" with the
             // current culture's decimal separator.
             if (chartCompareType == ChartCompareType.InRow) {

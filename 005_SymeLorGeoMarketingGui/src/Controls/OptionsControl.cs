@@ -870,7 +870,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
         {
             // The indexes in these switches must follow the order of the items added in
             // InitCoordinateDisplayStyleCombo.
-            SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle Result = SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.DecimalDegrees;
+            SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle Result = SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.Decimal;
             switch(this.cmbCoordinateDisplayStyle.SelectedIndex)
             {
                 case 0:
@@ -883,7 +883,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                     Result = SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.DegreesMinutesSeconds;
                     break;
                 case 3:
-                    Result = SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.DecimalDegrees;
+                    Result = SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.Decimal;
                     break;
             }
             return Result;
@@ -905,7 +905,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 case (SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.DegreesMinutesSeconds):
                     this.cmbCoordinateDisplayStyle.SelectedIndex = 2;
                     break;
-                case (SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.DecimalDegrees):
+                case (SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.Decimal):
                     this.cmbCoordinateDisplayStyle.SelectedIndex = 3;
                     break;
                 default:
@@ -946,14 +946,14 @@ namespace SymeLor.GeoMarketing.Gui.Controls
         /// </summary>
         private QuickInfoMode QuickInfoModeFromCombo()
         {
-			QuickInfoMode Result = QuickInfoMode.SelectedLayers;
+			QuickInfoMode Result = QuickInfoMode.ShowForSelectedLayers;
             switch (this.cmbQuickInfoMode.SelectedIndex) 
             {
                 case 0:
-                    Result = QuickInfoMode.AllLayers;
+                    Result = QuickInfoMode.ShowForAllLayers;
                     break;
                 case 1:
-                    Result = QuickInfoMode.SelectedLayers;
+                    Result = QuickInfoMode.ShowForSelectedLayers;
                     break;
             }
             return Result;
@@ -984,10 +984,10 @@ namespace SymeLor.GeoMarketing.Gui.Controls
         {
             switch (qim) 
             {
-                case QuickInfoMode.AllLayers:
+                case QuickInfoMode.ShowForAllLayers:
                     this.cmbQuickInfoMode.SelectedIndex = 0;
                     break;
-                case QuickInfoMode.SelectedLayers:
+                case QuickInfoMode.ShowForSelectedLayers:
                     this.cmbQuickInfoMode.SelectedIndex = 1;
                     break;
                 default:

@@ -379,11 +379,11 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 					cbFontFace.Text = FONTSTYLEREGULAR;
 				}
 
-				if (font.Effect == RegioFontEffect.Square)
+				if (font.Effect == RegioFontEffect.Rectangle)
 				{                   
 					cbFontEffect.SelectedIndex = 2;
 				}
-				else if (font.Effect == RegioFontEffect.Consotur)
+				else if (font.Effect == RegioFontEffect.Halo)
 				{
 					cbFontEffect.SelectedIndex=1;
 				}
@@ -598,11 +598,11 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 				ckbUnderline.Checked = false;
 			}
 
-			if (_SelectedFont.Effect == RegioFontEffect.Square)
+			if (_SelectedFont.Effect == RegioFontEffect.Rectangle)
 			{                   
 				cbFontEffect.SelectedIndex = 2;
 			}
-			else if (_SelectedFont.Effect == RegioFontEffect.Consotur)
+			else if (_SelectedFont.Effect == RegioFontEffect.Halo)
 			{
 				cbFontEffect.SelectedIndex=1;
 			}
@@ -1833,11 +1833,11 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 
 				if (cbFontEffect.SelectedIndex == 2)
 				{
-					_SelectedFont.Effect = RegioFontEffect.Square;
+					_SelectedFont.Effect = RegioFontEffect.Rectangle;
 				}
 				else if (cbFontEffect.SelectedIndex == 1)
 				{
-					_SelectedFont.Effect = RegioFontEffect.Consotur;
+					_SelectedFont.Effect = RegioFontEffect.Halo;
 				}
 				else //kein Text-Effekt
 				{

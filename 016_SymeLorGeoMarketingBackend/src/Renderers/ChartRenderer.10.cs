@@ -78,7 +78,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                     if (cd.Symbols != null && cd.Symbols.Length > i)
                         colRefEl.AppendChild(
-                            XmlTools.CreateSymbolElement(xmlDoc, "symbol", ref cd.Symbols[i], _owner.Project)
+                            XmlTools.CreateSymbolElement(xmlDoc, "symbol", ref cd.Symbols[i], (Project)_owner.Project)
                         );
                 }
             }

@@ -77,7 +77,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				case ChartType.AreaPartitionedTriangle:
 				case ChartType.AreaPartitionedSquare:
 				case ChartType.AreaConcentricCircles:
-					// With ccHighestValue the area scales with this object's column sum over the
+					// With InRow the area scales with this object's column sum over the
 					// largest sum, so an object whose sum is half of _maxSum gets half of Width *
 					// Height (e.g. 20 x 20 px and ratio 0.5 gives 200).
 					if (_data.PartialCharts[chartIndex].CompareType == ChartCompareType.InRow)

@@ -532,6 +532,34 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             _data = ((Memento)memento).Data;
             UncacheExtrema();
         }
+
+        /// <summary>
+        /// The renderer keeps no raw undo blocks in the project file, so no block code has a base
+        /// offset.
+        /// </summary>
+        public long GetBaseOffset(int blockCode)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
+        /// Undo snapshot of the renderer data.
+        /// </summary>
+        private class Memento : IMemento
+        {
+            public ChartRendererData Data;
+
+            public int MemorySize
+            {
+                get
+                {
+                    int size = 256;
+                    if (Data.PartialCharts != null)
+                        size += Data.PartialCharts.Length * 256;
+                    return size;
+                }
+            }
+        }
         #endregion undo/redo
 
         #region io

@@ -29,7 +29,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     return new Size((int)(6 * legendItemFont.Size + width), (int)(5 * legendItemFont.Size));
                 case ChartType.AreaStripedTriangle:
                 case ChartType.AreaPartitionedTriangle:
-                    // For these types a size sample is offered only in Difference compare mode;
+                    // For these types a size sample is offered only in InColumn compare mode;
                     // any other mode returns the no-sample marker.
                     if (cd.CompareType != ChartCompareType.InColumn)
                         return new Size(-1, -1);
