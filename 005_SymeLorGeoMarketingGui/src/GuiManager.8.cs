@@ -803,8 +803,8 @@ namespace SymeLor.GeoMarketing.Gui{
 			// closes.
 			if (_mainForm != null)
 			{
-				this.RemoveCustomMenus();
-				this.RemoveCustomDockableControls();
+				_GuiMenu.RemoveAllCustomMenus();
+				_DockManager.RemovePluginControls();
 
 				_mainForm.MapControl.PropertiesVisible = false;
 

@@ -48,6 +48,46 @@ namespace SymeLor.GeoMarketing.Gui
 		}
 
 		/// <summary>
+		/// The status panel shows the statistics of the selected numeric cells of the active layer
+		/// table or, without such cells, how many of the layer's objects are selected; without an
+		/// active layer table it is cleared.
+		/// </summary>
+		internal void ShowLayerStatusInStatusbar()
+		{
+			LayerTableControl ltc = GetActiveLayerTableControl();
+			if (ltc == null)
+			{
+				_StatusBar.ShowStatus("");
+				return;
+			}
+			string text = ltc.GetStatusbarText_Statistics();
+			if (text == "")
+			{
+				int[] keys = ltc.Layer.SelectedKeys;
+				text = StringTable.Get("Statusbar_X_Of_Y_ObjectsSelected", keys == null ? 0 : keys.Length, ltc.Layer.ObjectCount);
+			}
+			_StatusBar.ShowStatus(text);
+		}
+
+		private void Handle_restoreWorkspaceTimer_Tick(object sender, EventArgs e)
+		{
+			_restoreWorkspaceTimer.Stop();
+			_restoreWorkspaceTimer.Dispose();
+			_restoreWorkspaceTimer = null;
+
+			WorkspaceItem[] workspace = _workspaceToRestore;
+			WorkspaceRestoredAfterMdiChildClosedDelegate wsRestoredDelegate = _wsRestoredDelegate;
+			_closingMdiChildForm = null;
+			_workspaceToRestore = null;
+			_wsRestoredDelegate = null;
+
+			if (workspace != null)
+				this.Workspace = workspace;
+			if (wsRestoredDelegate != null)
+				wsRestoredDelegate();
+		}
+
+		/// <summary>
 		/// Reasons that have a message of their own (Msg_ and the reason's name) show it; any
 		/// other reason shows that the project cannot be opened.
 		/// </summary>

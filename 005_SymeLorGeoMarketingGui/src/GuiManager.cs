@@ -679,26 +679,26 @@ namespace SymeLor.GeoMarketing.Gui
         {
             switch (style)
             {
-                case DockableGroupChildPaneStyle.HorizontalButtons:
+                case DockableGroupChildPaneStyle.HorizontalSplit:
                     {
-                        return ChildPaneStyle.HorizontalButtons;
+                        return ChildPaneStyle.HorizontalSplit;
                     }
                 case DockableGroupChildPaneStyle.TabGroup:
                     {
                         return ChildPaneStyle.TabGroup;
                     }
-                case DockableGroupChildPaneStyle.Tabs:
+                case DockableGroupChildPaneStyle.SlidingGroup:
                     {
-                        return ChildPaneStyle.Tabs;
+                        return ChildPaneStyle.SlidingGroup;
                     }
-                case DockableGroupChildPaneStyle.VerticalButtons:
+                case DockableGroupChildPaneStyle.VerticalSplit:
                     {
-                        return ChildPaneStyle.VerticalButtons;
+                        return ChildPaneStyle.VerticalSplit;
                     }
-                // Unknown styles fall back to HorizontalButtons, the same in both directions.
+                // Unknown styles fall back to HorizontalSplit, the same in both directions.
                 default:
                     {
-                        return ChildPaneStyle.HorizontalButtons;
+                        return ChildPaneStyle.HorizontalSplit;
                     }
             }
 
@@ -708,25 +708,25 @@ namespace SymeLor.GeoMarketing.Gui
         {
             switch (style)
             {
-                case ChildPaneStyle.HorizontalButtons:
+                case ChildPaneStyle.HorizontalSplit:
                     {
-                        return DockableGroupChildPaneStyle.HorizontalButtons;
+                        return DockableGroupChildPaneStyle.HorizontalSplit;
                     }
                 case ChildPaneStyle.TabGroup:
                     {
                         return DockableGroupChildPaneStyle.TabGroup;
                     }
-                case ChildPaneStyle.Tabs:
+                case ChildPaneStyle.SlidingGroup:
                     {
-                        return DockableGroupChildPaneStyle.Tabs;
+                        return DockableGroupChildPaneStyle.SlidingGroup;
                     }
-                case ChildPaneStyle.VerticalButtons:
+                case ChildPaneStyle.VerticalSplit:
                     {
-                        return DockableGroupChildPaneStyle.VerticalButtons;
+                        return DockableGroupChildPaneStyle.VerticalSplit;
                     }
                 default:
                     {
-                        return DockableGroupChildPaneStyle.HorizontalButtons;
+                        return DockableGroupChildPaneStyle.HorizontalSplit;
                     }
             }
         }

@@ -36,7 +36,7 @@ namespace SymeLor.GeoMarketing.Gui
         }
 
         /// <summary>
-        /// While false, the visibility of tools, tabs and tab groups is not changed.
+        /// While false, the visibility of tools, toolbars, tabs and tab groups is not changed.
         /// </summary>
         public bool ChangesAllowed
         {
@@ -132,6 +132,24 @@ namespace SymeLor.GeoMarketing.Gui
             if (tool != null)
                 tool.SharedProps.ShowInCustomizer = visible;
             _ExtendedMenuToolController.SetToolVisibleInCustomizer(toolKey, visible);
+        }
+
+        public void SetToolbarVisible(string toolbarKey, bool visible)
+        {
+            if (!_ChangesAllowed)
+                return;
+            if (_ToolbarsManager.Toolbars.Exists(toolbarKey))
+                _ToolbarsManager.Toolbars[toolbarKey].Visible = visible;
+            _ExtendedMenuToolController.SetToolbarVisible(toolbarKey, visible);
+        }
+
+        public void SetToolbarVisibleInCustomizer(string toolbarKey, bool visible)
+        {
+            if (!_ChangesAllowed)
+                return;
+            if (_ToolbarsManager.Toolbars.Exists(toolbarKey))
+                _ToolbarsManager.Toolbars[toolbarKey].ShowInToolbarList = visible;
+            _ExtendedMenuToolController.SetToolbarVisibleInCustomizer(toolbarKey, visible);
         }
 
         public void SetTabVisible(string tabKey, bool visible)

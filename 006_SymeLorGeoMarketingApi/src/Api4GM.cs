@@ -359,7 +359,9 @@ namespace SymeLor.GeoMarketing.Api
         Integer = 1,
         FloatingPoint = 3,
         // The name another version gave to text columns.
-        Standard = String
+        Standard = String,
+        // Another name of text columns: they are listed, where number columns get statistics.
+        User = String
     }
 
     /// <summary>
@@ -370,7 +372,9 @@ namespace SymeLor.GeoMarketing.Api
     public enum LayerContentChangeEventInfo {
         ObjectCount = 1,
         ObjectSortOrder = 2,
-        TableStructure = 4
+        TableStructure = 4,
+        // Editing of the layer's objects has ended; the objects themselves are unchanged.
+        FinishedEditing = 8
     }
     public delegate void LayerContentChangedHandler(Layer layer, LayerContentChangeEventInfo ChangeInfo);
     public delegate void LayerDataChangedHandler(Layer layer, int startRow, int endRow);
@@ -445,10 +449,13 @@ namespace SymeLor.GeoMarketing.Api
         Object = 3,
         // Objects with values and no geometry (Shared.LayerType.Table)
         Table = 4,
+        // Buffer zones generated around the objects of another layer.
+        Buffer = 5,
         // Names another version gave to these layer types.
         Region = Polygon,
         Individual = Object,
-        Map = Polygon
+        Map = Polygon,
+        Value = Table
     }
 
     public enum LayoutClickType {
@@ -914,7 +921,9 @@ namespace SymeLor.GeoMarketing.Api
 		ColumnValues = 2, 
 		Custom = 3, 
 		Inferred = 4, 
-		NearestPoint = 5
+		NearestPoint = 5,
+		// From a buffer layer to the object layer its buffers were generated from.
+		BufferToObject = 6
 	}
 
 	public delegate void ResourceClosingHandler(ProjectResource r);

@@ -90,6 +90,13 @@ namespace SymeLor.GeoMarketing.Api
             _backendMember.StartTransaction(descriptionKey);
             _StartedTransactions++;
         }
+        /// <summary>
+        /// Starts a transaction without a description (not undoable).
+        /// </summary>
+        public void StartTransaction()
+        {
+            StartTransaction(null);
+        }
         public void CommitTransaction() 
         {
             _backendMember.CommitTransaction();

@@ -127,6 +127,9 @@ namespace SymeLor.GeoMarketing.Api
             LimitOfCategories,
             LimitOfCategories_3DSymbols,
             Routing,
+            DataBrowserUseZoomRect,
+            // The name another version gave to the background projects in use.
+            LoadBgProject = DefaultBackgroundProjects,
         }
 
         #region Constructor

@@ -739,10 +739,11 @@ namespace FarPoint.Win.Spread
                     var line = s.RowList[r];
                     int h = Math.Max(2, (int)(line.Size * zoom));
                     var row = Rows.SharedRow(r);
-                    if (row.Index < 0 && h == RowTemplate.Height && line.Visible) continue;
+                    if (row.Index < 0 && h == RowTemplate.Height && line.Visible && r >= s.FrozenRowCount) continue;
                     row = Rows[r];
                     row.Height = h;
                     row.Visible = line.Visible;
+                    row.Frozen = r < s.FrozenRowCount;
                 }
                 ApplyScrollBars();
                 Invalidate();

@@ -25,7 +25,8 @@ namespace FarPoint.Win.Spread
     public enum SpreadActions { None, StartEditing }
     [Flags]
     public enum SelectionBlockOptions { None = 0, Cells = 1, Rows = 2, Columns = 4, Sheet = 8, Remove = 16 }
-    public enum HeaderAutoText { Default, Blank, Numbers, Letters }
+    /// <summary>Never: the header writes no text of its own, as Blank.</summary>
+    public enum HeaderAutoText { Default, Blank, Numbers, Letters, Never = Blank }
     public enum CursorType { Normal, DataArea, ColumnHeader, RowHeader, SplitBar, PointingDevice }
     public enum PrintOrientation { Auto, Portrait, Landscape }
     public enum PrintPageOrder { Auto, DownThenOver, OverThenDown }
@@ -761,6 +762,9 @@ namespace FarPoint.Win.Spread
         private SelectionUnit _SelectionUnit;
         public ReferenceStyle ReferenceStyle { get { return _ReferenceStyle; } set { _ReferenceStyle = value; Touch(true); } }
         private ReferenceStyle _ReferenceStyle;
+        /// <summary>The first rows that stay in view while the other rows scroll.</summary>
+        public int FrozenRowCount { get { return _FrozenRowCount; } set { _FrozenRowCount = Math.Max(0, value); Touch(true); } }
+        private int _FrozenRowCount;
         public bool RestrictRows { get; set; }
         public bool RestrictColumns { get; set; }
         public float ZoomFactor

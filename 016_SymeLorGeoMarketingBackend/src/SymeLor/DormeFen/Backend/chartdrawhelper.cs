@@ -54,12 +54,12 @@ namespace SymeLor.GeoMarketing.Backend
 
         switch (cd.Type)
         {
-          case ChartType.PieChart3DFlat:
-          case ChartType.RingChart3DFlat:
-          case ChartType.DonutChart3DFlat:
-          case ChartType.DonutDisplacedChart3DFlat:
-          case ChartType.PieDisplacedChart3DFlat:
-          case ChartType.RingDisplacedChart3DFlat:
+          case ChartType.PieLying:
+          case ChartType.SegmentsLying:
+          case ChartType.RingLying:
+          case ChartType.HalfRingLying:
+          case ChartType.HalfPieLying:
+          case ChartType.HalfSegmentsLying:
             // Flat 3D charts lie on an ellipse of half height, so the vertical pull-out is halved
             // to keep the exploded segment moving along its own radius.
             newAnchor.X += (float)(Math.Cos(averageAngle * Math.PI / 180) * explosionOffset);
@@ -79,45 +79,45 @@ namespace SymeLor.GeoMarketing.Backend
       {
         switch (cd.Type)
         {
-          case ChartType.PieChart:
-          case ChartType.RingChart:
-          case ChartType.PieDisplacedChart:
-          case ChartType.RingDisplacedChart:
+          case ChartType.Pie2D:
+          case ChartType.Segments2D:
+          case ChartType.HalfPie2D:
+          case ChartType.HalfSegments2D:
             dm.DrawPixelStandingSegment(newAnchor, pixelSize.Width * scaleFactor, pixelSize.Height * scaleFactor, 0, startAngle, endAngle - startAngle + 360, brushIndex);
             break;
-          case ChartType.PieChart3D:
-          case ChartType.RingChart3D:
-          case ChartType.PieDisplacedChart3D:
-          case ChartType.RingDisplacedChart3D:
+          case ChartType.PieStanding:
+          case ChartType.SegmentsStanding:
+          case ChartType.HalfPieStanding:
+          case ChartType.HalfSegmentsStanding:
             // Standing 3D shapes are shifted left and down by a quarter of the depth each, so the
             // front face plus its extrusion stays centred on the anchor.
             newAnchor.X -= 0.25f * depth;
             newAnchor.Y += 0.25f * depth;
             dm.DrawPixelStandingSegment(newAnchor, pixelSize.Width * scaleFactor, pixelSize.Height * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
             break;
-          case ChartType.PieChart3DFlat:
-          case ChartType.RingChart3DFlat:
-          case ChartType.PieDisplacedChart3DFlat:
-          case ChartType.RingDisplacedChart3DFlat:
+          case ChartType.PieLying:
+          case ChartType.SegmentsLying:
+          case ChartType.HalfPieLying:
+          case ChartType.HalfSegmentsLying:
             // Lying shapes are shifted down by half the depth so the disc and its side wall
             // together centre on the anchor.
             newAnchor.Y += 0.5f * depth;
             dm.DrawPixelLyingSegment(newAnchor, pixelSize.Width * scaleFactor, depth, pixelSize.Height * scaleFactor, startAngle, endAngle - startAngle + 360, brushIndex);
             break;
-          case ChartType.DonutChart:
-          case ChartType.DonutDisplacedChart:
+          case ChartType.Ring2D:
+          case ChartType.HalfRing2D:
             // Ring charts use half the width as outer radius and 0.35 of the width as inner
             // radius, so the hole is 70 % of the outer diameter; the height is not used.
             dm.DrawPixelStandingRingSegment(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, 0, startAngle, endAngle - startAngle + 360, brushIndex);
             break;
-          case ChartType.DonutChart3D:
-          case ChartType.DonutDisplacedChart3D:
+          case ChartType.RingStanding:
+          case ChartType.HalfRingStanding:
             newAnchor.X -= 0.25f * depth;
             newAnchor.Y += 0.25f * depth;
             dm.DrawPixelStandingRingSegment(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
             break;
-          case ChartType.DonutChart3DFlat:
-          case ChartType.DonutDisplacedChart3DFlat:
+          case ChartType.RingLying:
+          case ChartType.HalfRingLying:
             newAnchor.Y += 0.5f * depth;
             dm.DrawPixelLyingRingSegment(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
             break;
@@ -127,39 +127,39 @@ namespace SymeLor.GeoMarketing.Backend
       {
         switch (cd.Type)
         {
-          case ChartType.PieChart:
-          case ChartType.RingChart:
-          case ChartType.PieDisplacedChart:
-          case ChartType.RingDisplacedChart:
+          case ChartType.Pie2D:
+          case ChartType.Segments2D:
+          case ChartType.HalfPie2D:
+          case ChartType.HalfSegments2D:
             dm.DrawPixelStandingSegment(newAnchor, pixelSize.Width * scaleFactor, pixelSize.Height * scaleFactor, 0, startAngle, endAngle - startAngle, brushIndex);
             break;
-          case ChartType.PieChart3D:
-          case ChartType.RingChart3D:
-          case ChartType.PieDisplacedChart3D:
-          case ChartType.RingDisplacedChart3D:
+          case ChartType.PieStanding:
+          case ChartType.SegmentsStanding:
+          case ChartType.HalfPieStanding:
+          case ChartType.HalfSegmentsStanding:
             newAnchor.X -= 0.25f * depth;
             newAnchor.Y += 0.25f * depth;
             dm.DrawPixelStandingSegment(newAnchor, pixelSize.Width * scaleFactor, pixelSize.Height * scaleFactor, depth, startAngle, endAngle - startAngle, brushIndex);
             break;
-          case ChartType.PieChart3DFlat:
-          case ChartType.RingChart3DFlat:
-          case ChartType.PieDisplacedChart3DFlat:
-          case ChartType.RingDisplacedChart3DFlat:
+          case ChartType.PieLying:
+          case ChartType.SegmentsLying:
+          case ChartType.HalfPieLying:
+          case ChartType.HalfSegmentsLying:
             newAnchor.Y += 0.5f * depth;
             dm.DrawPixelLyingSegment(newAnchor, pixelSize.Width * scaleFactor, depth, pixelSize.Height * scaleFactor, startAngle, endAngle - startAngle, brushIndex);
             break;
-          case ChartType.DonutChart:
-          case ChartType.DonutDisplacedChart:
+          case ChartType.Ring2D:
+          case ChartType.HalfRing2D:
             dm.DrawPixelStandingRingSegment(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, 0, startAngle, endAngle - startAngle, brushIndex);
             break;
-          case ChartType.DonutChart3D:
-          case ChartType.DonutDisplacedChart3D:
+          case ChartType.RingStanding:
+          case ChartType.HalfRingStanding:
             newAnchor.X -= 0.25f * depth;
             newAnchor.Y += 0.25f * depth;
             dm.DrawPixelStandingRingSegment(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, depth, startAngle, endAngle - startAngle, brushIndex);
             break;
-          case ChartType.DonutChart3DFlat:
-          case ChartType.DonutDisplacedChart3DFlat:
+          case ChartType.RingLying:
+          case ChartType.HalfRingLying:
             newAnchor.Y += 0.5f * depth;
             dm.DrawPixelLyingRingSegment(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, depth, startAngle, endAngle - startAngle, brushIndex);
             break;
@@ -169,7 +169,7 @@ namespace SymeLor.GeoMarketing.Backend
 
     /// <summary>
     /// Draws the south-west part of a 3D segment that wraps past 0/360. The sweep always gets 360
-    /// added, so the caller must pass endAngle below startAngle. Only PieChart3D takes the solid
+    /// added, so the caller must pass endAngle below startAngle. Only PieStanding takes the solid
     /// branch; every other type is drawn as a ring.
     /// </summary>
     private void DrawSegment_SW(
@@ -197,7 +197,7 @@ namespace SymeLor.GeoMarketing.Backend
       newAnchor.X -= 0.25f * depth;
       newAnchor.Y += 0.25f * depth;
 
-      if (cd.Type == ChartType.PieChart3D)
+      if (cd.Type == ChartType.PieStanding)
         dm.DrawPixelStandingSegment_SW(newAnchor, pixelSize.Width * scaleFactor, pixelSize.Height * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
       else
         dm.DrawPixelStandingRingSegment_SW(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
@@ -232,7 +232,7 @@ namespace SymeLor.GeoMarketing.Backend
       newAnchor.X -= 0.25f * depth;
       newAnchor.Y += 0.25f * depth;
 
-      if (cd.Type == ChartType.PieChart3D)
+      if (cd.Type == ChartType.PieStanding)
         dm.DrawPixelStandingSegment_NE(newAnchor, pixelSize.Width * scaleFactor, pixelSize.Height * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
       else
         dm.DrawPixelStandingRingSegment_NE(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
@@ -258,7 +258,7 @@ namespace SymeLor.GeoMarketing.Backend
 
     /// <summary>
     /// Draws an area chart whose area grows with the value total, split into shares per value, then
-    /// places the label against the bounding rect. Relative compare divides by the sum of absolute
+    /// places the label against the bounding rect. InRow compare divides by the sum of absolute
     /// values, absolute compare by maxSum; a zero divisor draws nothing.
     /// </summary>
     private void DrawAreaChart(ref ChartDescription description, PointF anchor, ChartHelper chartHelper, decimal[,] values, decimal maxSum, PointF[] pointBuffer, Column[] columns, SizeF pixelSize, string[] objectNames)
@@ -272,11 +272,11 @@ namespace SymeLor.GeoMarketing.Backend
         int length = GetLength(values, description.SingleObjects);
         // Triangle and square charts use only their first 3 or 4 values. The length capped here is
         // also the label dimension used further down.
-        if (description.Type == ChartType.CubeDiagramArea3)
+        if (description.Type == ChartType.AreaPartitionedTriangle)
           length = Math.Min(length, 3);
-        else if (description.Type == ChartType.CubeDiagramArea4)
+        else if (description.Type == ChartType.AreaPartitionedSquare)
           length = Math.Min(length, 4);
-        if (description.CompareType == ChartCompareType.Relative)
+        if (description.CompareType == ChartCompareType.InRow)
         {
           for (int i = 0; i < length; i++)
             div += Math.Abs(GetValue(values, i, description.SingleObjects));
@@ -289,7 +289,7 @@ namespace SymeLor.GeoMarketing.Backend
         RectangleF rect = new RectangleF();
         switch (description.Type)
         {
-          case ChartType.CubeDiagramAreaSquareRoot:
+          case ChartType.AreaStripedTriangle:
             {
               decimal total = 0;
               // Side lengths scale with the square root of the total, so the area is proportional
@@ -335,7 +335,7 @@ namespace SymeLor.GeoMarketing.Backend
               }
             }
             break;
-          case ChartType.CubeDiagramArea3:
+          case ChartType.AreaPartitionedTriangle:
             {
               decimal x1 = Math.Abs(GetValue(values, 0, description.SingleObjects));
               decimal x2 = GetLength(values, description.SingleObjects) > 1 ? Math.Abs(GetValue(values, 1, description.SingleObjects)) : 0;
@@ -381,7 +381,7 @@ namespace SymeLor.GeoMarketing.Backend
               }
               break;
             }
-          case ChartType.CubeDiagramArea4:
+          case ChartType.AreaPartitionedSquare:
             {
               decimal x1 = Math.Abs(GetValue(values, 0, description.SingleObjects));
               decimal x2 = GetLength(values, description.SingleObjects) > 1 ? Math.Abs(GetValue(values, 1, description.SingleObjects)) : 0;
@@ -455,7 +455,7 @@ namespace SymeLor.GeoMarketing.Backend
               }
               break;
             }
-          case ChartType.CubeDiagramAreaHorizon:
+          case ChartType.AreaConcentricCircles:
             {
               // Circle radii also follow the square root of the running total, so each ring area
               // matches its value.
@@ -499,16 +499,16 @@ namespace SymeLor.GeoMarketing.Backend
           {
             // The labels align to the chart's own bounding rect, so rect must be set by every
             // chart type above; any other type leaves it empty at the origin.
-            case ChartLabelPosition.SW_OutsideTopAlign:
+            case ChartLabelPosition.Top:
               DrawChartLabel(chartHelper, values, columns, dim, ref description, new PointF(rect.Left, rect.Top), fixedSize, ChartLabelPrefix.Brushes, objectNames);
               break;
-            case ChartLabelPosition.SW_OutsideBottomAlign:
+            case ChartLabelPosition.Bottom:
               DrawChartLabel(chartHelper, values, columns, dim, ref description, new PointF(rect.Left, rect.Bottom), fixedSize, ChartLabelPrefix.Brushes, objectNames);
               break;
-            case ChartLabelPosition.SW_OutsideLeftCenter:
+            case ChartLabelPosition.Left:
               DrawChartLabel(chartHelper, values, columns, dim, ref description, new PointF(rect.Left, rect.Top + 0.5f * rect.Height), fixedSize, ChartLabelPrefix.Brushes, objectNames);
               break;
-            case ChartLabelPosition.SW_OutsideRightCenter:
+            case ChartLabelPosition.Right:
               DrawChartLabel(chartHelper, values, columns, dim, ref description, new PointF(rect.Right, rect.Top + 0.5f * rect.Height), fixedSize, ChartLabelPrefix.Brushes, objectNames);
               break;
           }
