@@ -240,7 +240,7 @@ defskin.ShowRowHeader && sheetView.RowHeaderVisible);
             set { GetGuiManager().ActivatedWorkLayer = value; }
         }
 
-        public Control ActivatedLayoutControl
+        public LayoutControl ActivatedLayoutControl
         {
             get { return GetGuiManager().GetActiveLayoutControl(); }
         }

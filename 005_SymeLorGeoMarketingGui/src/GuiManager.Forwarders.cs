@@ -27,6 +27,36 @@ namespace SymeLor.GeoMarketing.Gui
 			System.Diagnostics.Process.Start(hyperlink);
 		}
 
+		internal string CreateNameForNewLayout()
+		{
+			return _Application.Project.GetUniqueResourceName(GuiStrings.DefaultLayoutName, ProjectResourceType.Layout);
+		}
+
+		/// <summary>
+		/// A new layer is named after its type (a segmented polygon layer as a region layer),
+		/// made unique among the project's layers.
+		/// </summary>
+		internal static string CreateNameForNewLayer(LayerType layerType, bool isSegmented)
+		{
+			string name;
+			switch (layerType)
+			{
+				case LayerType.Polygon:
+					name = isSegmented ? GuiStrings.DefaultNewLayerName_Region : GuiStrings.DefaultNewLayerName_Area;
+					break;
+				case LayerType.Line:
+					name = GuiStrings.DefaultNewLayerName_Line;
+					break;
+				case LayerType.Point:
+					name = GuiStrings.DefaultNewLayerName_Point;
+					break;
+				default:
+					name = GuiStrings.DefaultNewLayerName_Object;
+					break;
+			}
+			return RegioApplication.Project.GetUniqueResourceName(name, ProjectResourceType.Layer);
+		}
+
 		internal void mcFileRecentProject(string projectPath)
 		{
 			OpenProject(projectPath);

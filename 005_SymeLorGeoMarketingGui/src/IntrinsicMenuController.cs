@@ -124,6 +124,12 @@ namespace SymeLor.GeoMarketing.Gui
             _ExtendedMenuToolController.SetToolVisible(toolKey, visible);
         }
 
+        public bool IsToolVisible(string toolKey)
+        {
+            ToolBase tool = GetTool(toolKey);
+            return tool != null && tool.SharedProps.Visible;
+        }
+
         public void SetToolVisibleInCustomizer(string toolKey, bool visible)
         {
             if (!_ChangesAllowed)

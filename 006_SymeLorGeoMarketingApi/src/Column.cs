@@ -528,6 +528,26 @@ namespace SymeLor.GeoMarketing.Api
             }
         }
         /// <summary>
+        /// True when the display style shows a text computed from the raw value (distance from
+        /// average, percentages) rather than the value itself or a bar.
+        /// </summary>
+        public bool DisplayStyleShowsText
+        {
+            get
+            {
+                switch (DisplayStyle)
+                {
+                    case ColumnDisplayStyle.DistanceFromAverageAbsolute:
+                    case ColumnDisplayStyle.DistanceFromAveragePercent:
+                    case ColumnDisplayStyle.PercentOfSum:
+                    case ColumnDisplayStyle.PercentOfMaximum:
+                        return true;
+                    default:
+                        return false;
+                }
+            }
+        }
+        /// <summary>
         /// Reflects the calculation mode used to fill this column with values. Linked columns must have
         /// their own calculation modes. Also a formula based column needs this property to be set to
         /// Formula. Checking the formula is a time consuming task (database objects need to be created

@@ -68,6 +68,41 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// Computes class bounds from the grid cell values (after aggregation and smoothing) of the
+        /// given column, without changing the presentation.
+        /// </summary>
+        public CreateRangesResult CreateRanges(System.Drawing.Size gridSize, string columnKey, GridCalcMode calcMode, int smoothing, RangeCalcMode rcMode, RangeBoundsMode rbMode, int rangeCount)
+        {
+            Column column = MapLayer.Layer.Columns[columnKey];
+            if (column == null)
+                throw new RegioApplicationException(ExceptionReason.NoSuchColumn1, columnKey);
+            object[] p = new object[7];
+            p[0] = gridSize;
+            p[1] = column.BackendColumn.ColumnID;
+            p[2] = ApiTools.ToInterfaces(calcMode);
+            p[3] = smoothing;
+            p[4] = rcMode.ToPartitionType();
+            p[5] = rbMode.ToInterfaces();
+            p[6] = rangeCount;
+            PartitionReply pr = (PartitionReply)Renderer.GetParameter("PARTITION", p);
+            CreateRangesResult result = new CreateRangesResult();
+            if (pr == null)
+                return result;
+            result.LowValues = new decimal[pr.Categories.Length];
+            result.HighValues = new decimal[pr.Categories.Length];
+            result.MinValue = pr.Minimum;
+            result.MaxValue = pr.Maximum;
+            for (int i = 0; i < pr.Categories.Length; ++i)
+            {
+                result.LowValues[i] = pr.Categories[i].LowerBound;
+                result.HighValues[i] = pr.Categories[i].UpperBound;
+            }
+            if (pr.Counts != null && pr.Counts.Length > 0)
+                result.Counts = pr.Counts;
+            return result;
+        }
+
+        /// <summary>
         /// Returns what was set with Initialize as a description.
         /// </summary>
         public GridPresentationDescription GetDescription()

@@ -144,7 +144,7 @@ namespace SymeLor.GeoMarketing.Backend
             ++data.DistancesCount;
 
             // write to matrix
-            float convertedDistance = (float)UnitConverter.Convert(GeoLengthUnit.Meters, settings.ExportLengthUnit, dmp.Distance);
+            float convertedDistance = (float)UnitConverter.Convert(GeoLengthUnit.Meter, settings.ExportLengthUnit, dmp.Distance);
             if (settings.UseAirLineDistance)
             {
                 // Each cell is a 4-byte float. For example, sortedIndexB = 2 lands at byte 8 of

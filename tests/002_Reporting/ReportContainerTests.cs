@@ -66,6 +66,7 @@ namespace SymeLor.GeoMarketing.Tests.Reporting
         public void AReportWithHeadingTableAndImage_IsPublishedAsOnePdfPage()
         {
             ReportContainer report = NewReport();
+            report.AddSymeLorHeader("Regional report", null);
             report.AddFooter();
             report.AddHeading1("Sales by region");
             report.AddTable(new[] { "Region", "Sales" }, new[] { false, true }, null, 80);
@@ -79,7 +80,7 @@ namespace SymeLor.GeoMarketing.Tests.Reporting
             List<string> pages = Publish(report);
 
             string page = Assert.Single(pages);
-            foreach (string expected in new[] { "Sales by region|", "Region|", "Sales|", "North|", "1200|", "South|", "800|", "West|", "Map of the regions|", "Report page 1 of 1|" })
+            foreach (string expected in new[] { "Regional report|", "Sales by region|", "Region|", "Sales|", "North|", "1200|", "South|", "800|", "West|", "Map of the regions|", "Report page 1 of 1|" })
                 Assert.Contains(expected, page);
         }
 

@@ -573,7 +573,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             for (int i = 0; i < _data.PartialCharts.Length; i++) {
                 for (int j = 0; j < _data.PartialCharts[i].Symbols.Length; j++) {
                     if (_data.PartialCharts[i].Symbols[j].IsBound) {
-                        _data.PartialCharts[i].Symbols[j].SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Symbol, keyRewriteTable[Tools.GetIntKey(_data.PartialCharts[i].Symbols[j].SymbolKey)]);
+                        _data.PartialCharts[i].Symbols[j].SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Resource, keyRewriteTable[Tools.GetIntKey(_data.PartialCharts[i].Symbols[j].SymbolKey)]);
                     }
                 }
             }

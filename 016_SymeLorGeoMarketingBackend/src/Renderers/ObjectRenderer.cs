@@ -2555,7 +2555,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             for (int i = 0; i < _images.Count; ++i) {
                 var sd = _images[i];
                 if (sd.IsBound) {
-                    sd.SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Symbol, keyRewriteTable[Tools.GetIntKey(sd.SymbolKey)]);
+                    sd.SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Resource, keyRewriteTable[Tools.GetIntKey(sd.SymbolKey)]);
                     _images[i] = sd;
                 }
             }
@@ -3298,7 +3298,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             for (int i = 0; i < _images.Count; ++i) {
                 var sd = _images[i];
                 if (sd.IsBound) {
-                    sd.SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Symbol, keyRewriteTable[Tools.GetIntKey(sd.SymbolKey)]);
+                    sd.SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Resource, keyRewriteTable[Tools.GetIntKey(sd.SymbolKey)]);
                     _images[i] = sd;
                 }
             }

@@ -2020,7 +2020,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			for (int i = 0; i < _data.Pictograms.Length; i++)
 			{
 				if(_data.Pictograms[i].IsBound)
-					_data.Pictograms[i].SymbolKey		= Tools.CreateResourceKey(ProjectResourceType.Symbol, keyRewriteTable[Tools.GetIntKey(_data.Pictograms[i].SymbolKey)]);
+					_data.Pictograms[i].SymbolKey		= Tools.CreateResourceKey(ProjectResourceType.Resource, keyRewriteTable[Tools.GetIntKey(_data.Pictograms[i].SymbolKey)]);
 			}
 		}
 

@@ -3242,7 +3242,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 // Only bound symbols carry a resource key. The old integer key is looked up in the
                 // rewrite table. A key missing from the table throws KeyNotFoundException.
                 int iKey = Tools.GetIntKey(sd.SymbolKey);
-                sd.SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Symbol, keyRewriteTable[iKey]);
+                sd.SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Resource, keyRewriteTable[iKey]);
                 _symbols[i] = sd;
             }
 

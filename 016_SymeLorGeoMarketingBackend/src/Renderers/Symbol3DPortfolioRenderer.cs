@@ -2308,7 +2308,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 if (_data.Shapes[i].IsBound)
                 {
-                    _data.Shapes[i].SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Symbol, keyRewriteTable[Tools.GetIntKey(_data.Shapes[i].SymbolKey)]);
+                    _data.Shapes[i].SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Resource, keyRewriteTable[Tools.GetIntKey(_data.Shapes[i].SymbolKey)]);
                 }
             }
             UpdateParentAttributes();

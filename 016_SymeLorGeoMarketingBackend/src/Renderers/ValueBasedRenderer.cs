@@ -1474,7 +1474,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			for (int i = 0; i < _data.Symbols.Length; i++)
 			{
 				if (_data.Symbols[i].IsBound) // heed renumbering
-					_data.Symbols[i].SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Symbol,
+					_data.Symbols[i].SymbolKey = Tools.CreateResourceKey(ProjectResourceType.Resource,
 						keyRewriteTable[Tools.GetIntKey(_data.Symbols[i].SymbolKey)]);
 			}
 			UpdateParentAttributes();

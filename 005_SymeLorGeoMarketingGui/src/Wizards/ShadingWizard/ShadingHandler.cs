@@ -2281,15 +2281,15 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                             _MapLayer.Layer.Columns[_SelectedColumns[0].Key] :
                             null;
 
-            CharacteristicsPresentationDescription16 desc =
-                DialogManager.Instance.GetCharacteristicsPresentationDescription16(column);
+            CharacteristicsPresentationDescription desc =
+                DialogManager.Instance.GetCharacteristicsPresentationDescription(column);
 
             //Only set category ranges if they're not contained in the returned description
             if (desc.ColumnKey == Int32.MinValue.ToString())
             {
                 bool valuesChanged = false;
                 // One brush, pen and symbol per distinct value up to the category limit.
-                desc.SetValues(
+                desc.Values = (
                     _MapLayer.GetCharacteristicValues(_SelectedColumns[0].Key, GuiManager.RegioApplication.Settings.LimitOfCategories, false, out valuesChanged));
 
                 RgBrush[] brushes = new RgBrush[desc.Values.Length];
@@ -2326,7 +2326,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 
             }
 
-            _MapLayer.Presentations.Characteristics.Initialize16(desc);
+            _MapLayer.Presentations.Characteristics.Initialize(desc);
             _MapLayer.Presentations.Characteristics.Activate();
 
             _Map.TiltAngle = 0;
@@ -2598,36 +2598,35 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
         {
             // Chart descriptions are always created fresh here; no stored settings are read for
             // charts.
-            ChartPresentationDescription15 desc = new ChartPresentationDescription15(false);
+            ChartPresentationDescription desc = ChartPresentationDescription.CreateDefault();
 
             #region chartdefaults
 
-            desc.DataSeries = new ChartDataSeries[1];
-            desc.DataSeries[0] = desc.CreateDataSeries(false);
+            desc.ChartDescriptions = new ChartDescription[1];
+            desc.ChartDescriptions[0] = ChartDescription.CreateDefault();
 
-            desc.GlobalType = GlobalChartType.PieBars;
-            desc.DataSeries[0].Type = ChartType.DoughnutDynamic;
+            desc.ChartDescriptions[0].Type = ChartType.Ring2D;
             // One doughnut segment per selected column, each with its own ramp colour.
-            desc.DataSeries[0].ColumnKeys = new string[_SelectedColumns.Length];
+            desc.ChartDescriptions[0].ColumnKeys = new string[_SelectedColumns.Length];
             for (int i = 0; i < _SelectedColumns.Length; i++)
             {
-                desc.DataSeries[0].ColumnKeys[i] = _SelectedColumns[i].Key;
+                desc.ChartDescriptions[0].ColumnKeys[i] = _SelectedColumns[i].Key;
             }
-            desc.DataSeries[0].Brushes = new RgBrush[_SelectedColumns.Length];
+            desc.ChartDescriptions[0].Brushes = new RgBrush[_SelectedColumns.Length];
 
             Color[] doughnutColors = ColorCombinationPalette.GetDefaultColorRampColors(_SelectedColumns.Length, ColorRampType.CalcRgb);
 
 
             for (int i = 0; i < _SelectedColumns.Length; i++)
             {
-                desc.DataSeries[0].Brushes[i] = new RgBrush(doughnutColors[i]);
+                desc.ChartDescriptions[0].Brushes[i] = new RgBrush(doughnutColors[i]);
             }
 
-            desc.CompareType = ChartCompareType.Maximum;
-            desc.DrawBase = true;
-            desc.DrawPrimaryYAxis = false;
-            desc.MaximumChartSize = 8;
-            desc.DrawObjects = true;
+            desc.ChartDescriptions[0].CompareType = ChartCompareType.Global;
+            desc.ChartDescriptions[0].DrawBase = true;
+            desc.ChartDescriptions[0].DrawYAxis = false;
+            desc.ChartDescriptions[0].MaximumChartSize = 8;
+            desc.DrawObjectOutlines = true;
             desc.UseDefaultLegendItemStrings = true;
 
             #endregion
@@ -2644,25 +2643,24 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
         }
         private void SetDiagramRelative(bool preview)
         {
-            ChartPresentationDescription15 desc = new ChartPresentationDescription15(false);
+            ChartPresentationDescription desc = ChartPresentationDescription.CreateDefault();
 
             #region chartdefaults
 
-            desc.DataSeries = new ChartDataSeries[1];
-            desc.DataSeries[0] = desc.CreateDataSeries(false);
+            desc.ChartDescriptions = new ChartDescription[1];
+            desc.ChartDescriptions[0] = ChartDescription.CreateDefault();
 
-            desc.GlobalType = GlobalChartType.ColumnStackedPercentage;
-            desc.DataSeries[0].Type = ChartType.ColumnStackedPercentage;
-            desc.DataSeries[0].ColumnKeys = new string[] { _SelectedColumns[0].Key };
-            desc.DataSeries[0].Brushes = new RgBrush[] { new RgBrush(Color.Green) };
-            desc.DataSeries[0].Symbols = new RgSymbol[] { RgSymbol.CreateDefault() };
+            desc.ChartDescriptions[0].Type = ChartType.Stack2D;
+            desc.ChartDescriptions[0].ColumnKeys = new string[] { _SelectedColumns[0].Key };
+            desc.ChartDescriptions[0].Brushes = new RgBrush[] { new RgBrush(Color.Green) };
+            desc.ChartDescriptions[0].Symbols = new RgSymbol[] { RgSymbol.CreateDefault() };
 
-            desc.CompareType = ChartCompareType.Maximum;
-            desc.DrawBase = true;
-            desc.DrawObjects = true;
-            desc.DrawPrimaryYAxis = false;
+            desc.ChartDescriptions[0].CompareType = ChartCompareType.Global;
+            desc.ChartDescriptions[0].DrawBase = true;
+            desc.DrawObjectOutlines = true;
+            desc.ChartDescriptions[0].DrawYAxis = false;
             desc.UseDefaultLegendItemStrings = true;
-            desc.MaximumChartSize = 8;
+            desc.ChartDescriptions[0].MaximumChartSize = 8;
 
             #endregion
 
@@ -2678,41 +2676,39 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
         }
         private void SetDiagramAbsolute(bool preview)
         {
-            ChartPresentationDescription15 desc = new ChartPresentationDescription15(false);
+            ChartPresentationDescription desc = ChartPresentationDescription.CreateDefault();
 
             #region chartdefaults
 
-            desc.DataSeries = new ChartDataSeries[1];
-            desc.DataSeries[0] = desc.CreateDataSeries(false);
+            desc.ChartDescriptions = new ChartDescription[1];
+            desc.ChartDescriptions[0] = ChartDescription.CreateDefault();
 
 
 
-            // Columns that span more than three orders of magnitude use a logarithmic pie so small
+            // Columns that span more than three orders of magnitude use a pie so small
             // values stay visible: a minimum of 0 with a maximum above 1000, or a max/min ratio
             // above 1000. For example 2 to 3000 gives 1500 and is logarithmic; 10 to 5000 gives
             // 500 and uses plain columns.
             if ((_SelectedColumns[0].Minimum == 0 && _SelectedColumns[0].Maximum > 1000) ||
                 (_SelectedColumns[0].Minimum != 0 && Math.Abs(_SelectedColumns[0].Maximum / _SelectedColumns[0].Minimum) > 1000))
             {
-                desc.GlobalType = GlobalChartType.ColumnStackedPercentage;
-                desc.DataSeries[0].Type = ChartType.PieDynamicLogarithmic;
+                desc.ChartDescriptions[0].Type = ChartType.Pie2D;
             }
             else
             {
-                desc.GlobalType = GlobalChartType.ColumnSingle;
-                desc.DataSeries[0].Type = ChartType.ColumnSingle;
+                desc.ChartDescriptions[0].Type = ChartType.Bars2D;
             }
 
 
-            desc.DataSeries[0].ColumnKeys = new string[] { _SelectedColumns[0].Key };
-            desc.DataSeries[0].Brushes = new RgBrush[] { new RgBrush(Color.Green) };
+            desc.ChartDescriptions[0].ColumnKeys = new string[] { _SelectedColumns[0].Key };
+            desc.ChartDescriptions[0].Brushes = new RgBrush[] { new RgBrush(Color.Green) };
 
-            desc.CompareType = ChartCompareType.Maximum;
-            desc.DrawBase = false;
-            desc.DrawObjects = true;
-            desc.DrawPrimaryYAxis = false;
+            desc.ChartDescriptions[0].CompareType = ChartCompareType.Global;
+            desc.ChartDescriptions[0].DrawBase = false;
+            desc.DrawObjectOutlines = true;
+            desc.ChartDescriptions[0].DrawYAxis = false;
             desc.UseDefaultLegendItemStrings = true;
-            desc.MaximumChartSize = 8;
+            desc.ChartDescriptions[0].MaximumChartSize = 8;
 
             #endregion
 
