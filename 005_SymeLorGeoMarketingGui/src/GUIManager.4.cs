@@ -425,8 +425,8 @@ namespace SymeLor.GeoMarketing.Gui
 				// Size in pixels is the section size in points times 150, matching the 150 dpi
 				// passed to SaveToPng. For example, a section that converts to 595 points gives
 				// 595 * 150 = 89250. The cast truncates the point value before the multiplication.
-				int PixelWidth = (int)UnitConverter.Convert(InternalLengthUnit.Meters, LayoutLengthUnit.Point, Page.Section.Width) * 150;
-				int PixelHeight = (int)UnitConverter.Convert(InternalLengthUnit.Meters, LayoutLengthUnit.Point, Page.Section.Height) * 150;
+				int PixelWidth = (int)UnitConverter.LayoutUnitsToPoint(Page.Section.Width) * 150;
+				int PixelHeight = (int)UnitConverter.LayoutUnitsToPoint(Page.Section.Height) * 150;
 				IMap tmpMapOnlyMap = Page.Section.Layout.InternalLayout.MapOnlyMap;
 
 				if (tmpMapOnlyMap != null)

@@ -617,7 +617,7 @@ namespace SymeLor.GeoMarketing.Gui
 					if (prco == null)
 						return false;
 
-					return (prco.ResourceType == ProjectResourceType.LayerTemplate);
+					return (prco.ResourceType == ProjectResourceType.Layer);
 				}
 				return false;
 			}

@@ -804,11 +804,11 @@ namespace SymeLor.GeoMarketing.Gui
         {
             get
             {
-                return this.SplashScreen;
+                return GuiManager.SplashScreen;
             }
             set
             {
-                this.SplashScreen = value;
+                GuiManager.SplashScreen = value;
             }
         }
 
@@ -816,11 +816,11 @@ namespace SymeLor.GeoMarketing.Gui
         {
             get
             {
-                return this.ApplicationIcon;
+                return GuiManager.ApplicationIcon;
             }
             set
             {
-                this.ApplicationIcon = value;
+                GuiManager.ApplicationIcon = value;
             }
         }
 
@@ -1000,9 +1000,9 @@ namespace SymeLor.GeoMarketing.Gui
 
         public bool igmCreateEmptyProject(String fileName)
         {
-            // A NewProjectAction with value zero turns the second flag off. The OPENCHANGED
+            // A NewProjectAction with value zero turns the second flag off. The DefaultMap
             // setting alone also turns on the third flag.
-            return this.createEmptyProject(fileName, (uint)_Application.Settings.NewProjectAction != 0, _Application.Settings.NewProjectAction == NewProjectAction.OPENCHANGED );
+            return this.createEmptyProject(fileName, (uint)_Application.Settings.NewProjectAction != 0, _Application.Settings.NewProjectAction == NewProjectAction.DefaultMap );
         }
 
         public LayoutDisplayContext igmGetLayoutDisplayContext(Layout layout)

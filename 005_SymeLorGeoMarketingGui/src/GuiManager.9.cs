@@ -31,13 +31,13 @@ namespace SymeLor.GeoMarketing.Gui
 
             if (fiUser.Exists)
             {
-                RegioApplication.StartupLog("Loading workspace file " + GuiTools.GetUserWorkspaceFile(), null);
+                RegioApplication.StartupLog("Loading workspace file " + GuiTools.GetUserWorkspaceFile(), (Exception)null);
                 if ( !LoadWorkspace(GuiTools.GetUserWorkspaceFile()) )
                 {
-                    RegioApplication.StartupLog("Error: Loading default workspace file " + GuiTools.GetUserWorkspaceFile(), null);
+                    RegioApplication.StartupLog("Error: Loading default workspace file " + GuiTools.GetUserWorkspaceFile(), (Exception)null);
                     if ( !LoadWorkspace(GuiTools.GetDefaultWorkspaceFile()) )
                     {
-                        RegioApplication.StartupLog("Error: default initialization of toolbar.", null);
+                        RegioApplication.StartupLog("Error: default initialization of toolbar.", (Exception)null);
                         _Toolbar.Initialize();
                     }
                     _mainForm.ShowFormatControlAtDefaultLocation = true;
@@ -45,17 +45,17 @@ namespace SymeLor.GeoMarketing.Gui
             }
             else if (fiDefault.Exists)
             {
-                RegioApplication.StartupLog("Loading default workspace file " + GuiTools.GetUserWorkspaceFile(), null);
+                RegioApplication.StartupLog("Loading default workspace file " + GuiTools.GetUserWorkspaceFile(), (Exception)null);
                 if (!LoadWorkspace(GuiTools.GetDefaultWorkspaceFile()))
                 {
-                    RegioApplication.StartupLog("Error: default initialization of toolbar.", null);
+                    RegioApplication.StartupLog("Error: default initialization of toolbar.", (Exception)null);
                     _Toolbar.Initialize();
                 }
                 _mainForm.ShowFormatControlAtDefaultLocation = true;
             }
             else
             {
-                RegioApplication.StartupLog("Default initialization of toolbar.", null);
+                RegioApplication.StartupLog("Default initialization of toolbar.", (Exception)null);
                 _Toolbar.Initialize();
                 _mainForm.ShowFormatControlAtDefaultLocation = true;
             }
@@ -65,13 +65,13 @@ namespace SymeLor.GeoMarketing.Gui
             _mainForm.SetDockManagerDefaults();
 
             // toggle available features
-            RegioApplication.StartupLog("Setting available features.", null);
+            RegioApplication.StartupLog("Setting available features.", (Exception)null);
             // Must follow the load, because the stored toolbar data would otherwise bring back
             // tools the license does not allow.
             SetAvailableFeatures();
 
             // update quick access toolbar images, note: the available tools are loaded via _Toolbar.LoadFrom
-            RegioApplication.StartupLog("Updating quick access toolbar.", null);
+            RegioApplication.StartupLog("Updating quick access toolbar.", (Exception)null);
             _mainForm.UpdateQuickAccessToolbarImages();
         }
 
@@ -186,7 +186,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             if ( !fi.Exists )
             {
-                RegioApplication.StartupLog("File does not exist: " + filename, null);
+                RegioApplication.StartupLog("File does not exist: " + filename, (Exception)null);
                 return false;
             }
 
@@ -196,7 +196,7 @@ namespace SymeLor.GeoMarketing.Gui
                 fs.Seek(0, SeekOrigin.Begin);
 
                 // file header 
-                RegioApplication.StartupLog("Checking file header.", null);
+                RegioApplication.StartupLog("Checking file header.", (Exception)null);
                 if ( !ReadWorkspaceFileHeader(fs) )
                 {
                     fs.Close();
@@ -204,14 +204,14 @@ namespace SymeLor.GeoMarketing.Gui
                 }
 
                 // toolbar
-                RegioApplication.StartupLog("Reading toolbar data.", null);
+                RegioApplication.StartupLog("Reading toolbar data.", (Exception)null);
                 buffer = new byte[4];
                 fs.Read(buffer, 0, 4);
                 nSize = System.BitConverter.ToInt32(buffer, 0);
                 byte[] bytes = new byte[nSize];
                 fs.Read(bytes, 0, nSize);
                 ms = new MemoryStream(bytes, false);
-                RegioApplication.StartupLog("Loading toolbar data.", null);
+                RegioApplication.StartupLog("Loading toolbar data.", (Exception)null);
                 // A false result from LoadFrom rejects the whole file before the dock and
                 // navigation blocks are touched.
                 if ( !_Toolbar.LoadFrom(ms) )
@@ -225,32 +225,32 @@ namespace SymeLor.GeoMarketing.Gui
                 ms = null;
 
                 // docking windows
-                RegioApplication.StartupLog("Reading docking window data.", null);
+                RegioApplication.StartupLog("Reading docking window data.", (Exception)null);
                 fs.Read( buffer, 0, 4 );
                 nSize = System.BitConverter.ToInt32( buffer, 0 );
                 bytes = new byte[nSize];
                 fs.Read( bytes, 0, nSize );
                 ms = new MemoryStream( bytes, false );
-                RegioApplication.StartupLog("Applying docking window data.", null);
+                RegioApplication.StartupLog("Applying docking window data.", (Exception)null);
                 _mainForm.UltraDockManager.LoadFromBinary( ms );
                 ms.Close();
                 ms = null;
                 _mainForm.InitDockControlStrings();
 
                 // navigation
-                RegioApplication.StartupLog("Reading navigation data.", null);
+                RegioApplication.StartupLog("Reading navigation data.", (Exception)null);
                 fs.Read( buffer, 0, 4 );
                 nSize = System.BitConverter.ToInt32( buffer, 0 );
                 bytes = new byte[nSize];
                 fs.Read( bytes, 0, nSize );
                 ms = new MemoryStream( bytes, false );
-                RegioApplication.StartupLog("Applying navigation data.", null);
+                RegioApplication.StartupLog("Applying navigation data.", (Exception)null);
                 _mainForm.Navigation.LoadSettings( ms );
                 ms.Close();
                 ms = null;
 
                 // statusbar
-                RegioApplication.StartupLog("Loading status bar data.", null);
+                RegioApplication.StartupLog("Loading status bar data.", (Exception)null);
                 // The status bar reads straight from the file stream with no length prefix. It
                 // must consume exactly what _StatusBar.Save wrote, or every later field is read at
                 // the wrong offset.
@@ -263,7 +263,7 @@ namespace SymeLor.GeoMarketing.Gui
                 _mainForm.OpenDocTabsVisible = (bytes[0] == 1);
 
                 // dialog manager
-                RegioApplication.StartupLog("Loading dialog manager data.", null);
+                RegioApplication.StartupLog("Loading dialog manager data.", (Exception)null);
                 DialogManager dm = DialogManager.Instance;
                 fs.Read( buffer, 0, 4 );
                 nSize = System.BitConverter.ToInt32( buffer, 0 );
@@ -275,7 +275,7 @@ namespace SymeLor.GeoMarketing.Gui
                 ms = null;
 
                 // full screen toolbar
-                RegioApplication.StartupLog("Loading full screen toolbar data.", null);
+                RegioApplication.StartupLog("Loading full screen toolbar data.", (Exception)null);
                 fs.Read(buffer, 0, 4);
                 nSize = System.BitConverter.ToInt32(buffer, 0);
                 // A length of zero means no full-screen toolbar data was saved. In that case
@@ -284,7 +284,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     bytes = new byte[nSize];
                     fs.Read( bytes, 0, nSize );
-                    RegioApplication.StartupLog("Applying full screen toolbar data.", null);
+                    RegioApplication.StartupLog("Applying full screen toolbar data.", (Exception)null);
                     FullScreenManager.SetToolbarData( bytes );
                 }
 
@@ -826,9 +826,9 @@ namespace SymeLor.GeoMarketing.Gui
 
             if (lc != null)
             {
-                // With Factor, the percentage is rounded, so 99.6 selects 100. For other zoom
+                // With Custom, the percentage is rounded, so 99.6 selects 100. For other zoom
                 // types, the enum value itself is passed to SelectZoom.
-                if (lc.ZoomType == ZoomType.Factor)
+                if (lc.ZoomType == LayoutZoomType.Custom)
                 {
                     _Toolbar.SelectZoom((int)Math.Round(lc.Zoom));
                 }

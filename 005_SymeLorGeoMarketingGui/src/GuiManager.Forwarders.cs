@@ -1,5 +1,9 @@
 using System;
+using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.Gui
 {
@@ -55,6 +59,28 @@ namespace SymeLor.GeoMarketing.Gui
 					break;
 			}
 			return RegioApplication.Project.GetUniqueResourceName(name, ProjectResourceType.Layer);
+		}
+
+		/// <summary>
+		/// A progress shows its own text when it asks for it, otherwise the string table text
+		/// under its ID, formatted with its arguments.
+		/// </summary>
+		internal static string CreateProgressText(Progress prg)
+		{
+			if (prg.UseText)
+				return prg.Text;
+			object[] args = prg.FormatArgs as object[];
+			return args == null ? StringTable.Get(prg.ID) : StringTable.Get(prg.ID, args);
+		}
+
+		/// <summary>
+		/// Progresses with several levels are shown in a progress window of their own, which
+		/// follows the progress events until the progress is reset.
+		/// </summary>
+		private void ShowProgressDialog(Form owner, Progress prg)
+		{
+			frmProgress dlg = new frmProgress(this, prg);
+			dlg.Show(owner);
 		}
 
 		internal void mcFileRecentProject(string projectPath)

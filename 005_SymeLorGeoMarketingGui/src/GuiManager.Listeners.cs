@@ -775,7 +775,7 @@ namespace SymeLor.GeoMarketing.Gui
 		/// </summary>
 		internal void mcFileNewProject()
 		{
-			createEmptyProject(null, (uint)_Application.Settings.NewProjectAction != 0, _Application.Settings.NewProjectAction == NewProjectAction.OPENCHANGED);
+			createEmptyProject(null, (uint)_Application.Settings.NewProjectAction != 0, _Application.Settings.NewProjectAction == NewProjectAction.DefaultMap);
 		}
 
 		/// <summary>

@@ -587,6 +587,20 @@ namespace SymeLor.GeoMarketing.Gui
         }
 
         /// <summary>
+        /// Prepares the toolbars once their layout is in place (loaded, or the designer's default):
+        /// the ribbon and customize dialog texts, the controls of the popup containers and the
+        /// font size list.
+        /// </summary>
+        internal bool Initialize()
+        {
+            this.SetRibbonResources();
+            this.SetCustomizeDialogResources();
+            this.AddControlsToPopupControlContainers();
+            this.InitFontSizeCombo();
+            return true;
+        }
+
+        /// <summary>
         /// this sub saves all Toolbars into an particular MemoryStream.
         /// This means this class is not able to save the current toolbar configuration into an specific file on hard-disk.
         /// </summary>

@@ -1599,7 +1599,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 				// Clips to the panel so that a large preview font cannot paint past the panel's
 				// edge.
 				e.Graphics.SetClip(new Rectangle(0,0,pnlFontPreview.Width, pnlFontPreview.Height));
-				_SelectedFont.DrawTo(e.Graphics, PREVIEWTEXT, PreviewBackground.Paper);
+				_SelectedFont.DrawTo(e.Graphics, PREVIEWTEXT, PreviewBackground.White);
 				e.Graphics.ResetClip();
 			}
 			catch (System.Exception ex)
