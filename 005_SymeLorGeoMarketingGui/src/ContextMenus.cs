@@ -681,7 +681,7 @@ namespace SymeLor.GeoMarketing.Gui
                 _LayoutControl.ActivePage.SearchElement(_LayoutControl.SelectedObjectKeys[0]).Type == RgLayoutElementType.Table)
             {
                 LayoutElement le = _LayoutControl.ActivePage.SearchElement(_LayoutControl.SelectedObjectKeys[0]);
-                if (((TableElement)le).DataSourceMode == TableDataSourceMode.StaticData)
+                if (((TableElement)le).DataSourceMode == TableDataSourceMode.HoldsData)
                 {
                     if (rowDeleteWanted == true && ((TableElement)le).GetRowCount() <= 1)
                         return false;
@@ -1241,12 +1241,12 @@ namespace SymeLor.GeoMarketing.Gui
                         // hint is shown and nothing is grouped. With partial capability, a hint is
                         // shown and grouping still proceeds with the objects that can be grouped.
                         CanGroupResult res = _LayoutControl.CanGroupSelectedObjects();
-                        if (res == CanGroupResult.NoObjectCanBeGrouped)
+                        if (res == CanGroupResult.TableSkipped)
                         {
                             GuiMessages.ShowHint(GuiManager.StringTable.Get("CannotGroupTableSkipped"));
                             break;
                         }
-                        else if (res == CanGroupResult.PartialGroupCapability)
+                        else if (res == CanGroupResult.OkButTableSkipped)
                         {
                             GuiMessages.ShowHint(GuiManager.StringTable.Get("CanGroupButTableSkipped"));
                         }

@@ -1376,7 +1376,7 @@ namespace SymeLor.GeoMarketing.Gui {
         return (MenuToolState)ttag.ToolState;
       }
       else {
-        return MenuToolState.None;
+        return MenuToolState.Never;
       }
     }
 

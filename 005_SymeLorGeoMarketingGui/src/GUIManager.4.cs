@@ -828,12 +828,12 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				CanGroupResult canGroupResult = LayoutControl.CanGroupSelectedObjects();
 
-				if (canGroupResult == CanGroupResult.CanNotGroupTables)
+				if (canGroupResult == CanGroupResult.TableSkipped)
 				{
 					GuiMessages.ShowHint(StringTable.Get("CannotGroupTableSkipped"));
 					return;
 				}
-				else if (canGroupResult == CanGroupResult.CanGroupButTableSkipped)
+				else if (canGroupResult == CanGroupResult.OkButTableSkipped)
 				{
 					GuiMessages.ShowHint(StringTable.Get("CanGroupButTableSkipped"));
 				}

@@ -852,7 +852,7 @@ namespace SymeLor.GeoMarketing.Gui
 								// Used only when the layout template produced no map. The map is
 								// inset by 500 units from each page edge, with the height
 								// coordinate measured from the top.
-								map = newLayout.GetFirstPage().AddMap( new RECTANGLE(500,newLayout.GetFirstPage().Section.Height-500,newLayout.GetFirstPage().Section.Width-500,500));
+								map = newLayout.GetFirstPage().AddMap( new RECTANGLE(500,newLayout.GetFirstPage().Section.Height-500,newLayout.GetFirstPage().Section.Width-500,500), null);
 							}
 							FillWithBackgroundMaps( map, _Application.BackgroundProjectTree.Root, onlyDefault );
 							GuiComponentAccessor.Instance.ActivatedMap = map;
@@ -902,7 +902,7 @@ namespace SymeLor.GeoMarketing.Gui
 				}
 				else
 				{
-					map = newLayout.GetFirstPage().AddMap( new RECTANGLE(500,newLayout.GetFirstPage().Section.Height-500,newLayout.GetFirstPage().Section.Width-500,500));
+					map = newLayout.GetFirstPage().AddMap( new RECTANGLE(500,newLayout.GetFirstPage().Section.Height-500,newLayout.GetFirstPage().Section.Width-500,500), null);
 				}
 
 				map.InitDefault();

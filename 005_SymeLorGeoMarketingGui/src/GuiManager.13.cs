@@ -295,22 +295,22 @@ namespace SymeLor.GeoMarketing.Gui
                             // layers.
                             if ((fontStyle & FontStyle.Bold) != 0)
                             {
-                                selectedLayer[index].SetLabelFont(assignIndex, font, FontUpdateType12.BoldStyle);
+                                selectedLayer[index].SetLabelFont(assignIndex, font, FontUpdateType12.Bold);
                             }
                             else if ((fontStyle & FontStyle.Italic) != 0)
                             {
-                                selectedLayer[index].SetLabelFont(assignIndex, font, FontUpdateType12.ItalicStyle);
+                                selectedLayer[index].SetLabelFont(assignIndex, font, FontUpdateType12.Italic);
                             }
                         }
                         else
                         {
                             if ((fontStyle & FontStyle.Bold) != 0)
                             {
-                                selectedLayer[index].Presentations.Individual.SetFont(assignIndex, font, FontUpdateType12.BoldStyle);
+                                selectedLayer[index].Presentations.Individual.SetFont(assignIndex, font, FontUpdateType12.Bold);
                             }
                             else if ((fontStyle & FontStyle.Italic) != 0)
                             {
-                                selectedLayer[index].Presentations.Individual.SetFont(assignIndex, font, FontUpdateType12.ItalicStyle);
+                                selectedLayer[index].Presentations.Individual.SetFont(assignIndex, font, FontUpdateType12.Italic);
                             }
                         }
                     }

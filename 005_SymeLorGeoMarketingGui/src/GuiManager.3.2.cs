@@ -158,7 +158,7 @@ namespace SymeLor.GeoMarketing.Gui
                         // Multi layers are skipped; their labels are not set here.
                         if (mapLayers[iMapLayer].Layer.Type != LayerType.Object)
                         {
-                            mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.OnAuto);
+                            mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.AlwaysVisible);
                         }
                     }
                 }
@@ -194,7 +194,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                         if (mapLayers[iMapLayer].Layer.Type != LayerType.Object)
                         {
-                            mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.Off);
+                            mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.Invisible);
                         }
                     }
                 }
@@ -229,7 +229,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                         if (mapLayers[iMapLayer].Layer.Type != LayerType.Object)
                         {
-                            mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.Automatic);
+                            mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.OverlapControl);
                         }
                     }
                 }
@@ -400,7 +400,7 @@ namespace SymeLor.GeoMarketing.Gui
                     // The new id is checked against the owner layer, where the merged region is
                     // created.
                     newId = GuiMessages.RequestNewObjectId(_mainForm, StringTable.Get("DlgGetId_NewRegionLabel"),
-                                                                                   activeTable.OwnerLayer, CheckIdType.Aggregation);
+                                                                                   activeTable.OwnerLayer, CheckIdType.MustNotExist);
 
                     // An empty id means the dialog was cancelled, and nothing is merged.
                     if (newId != "")
@@ -439,7 +439,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 
                         newId = GuiMessages.RequestNewObjectId(_mainForm, StringTable.Get("DlgGetId_NewRegionLabel"),
-                                                                                       mapLayer.Layer.OwnerLayer, CheckIdType.Aggregation);
+                                                                                       mapLayer.Layer.OwnerLayer, CheckIdType.MustNotExist);
 
                         if (newId != "")
                         {

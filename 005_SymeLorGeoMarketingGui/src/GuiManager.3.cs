@@ -435,12 +435,12 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     // Only layout windows take the LAYOUT lock and only layer-table windows take
                     // the LAYERTABLE lock; other menu kinds are just stored.
-                    if (_mainForm.MdiChildren[i] is frmLayout && cm == ApplicationContextMenu.LAYOUT)
+                    if (_mainForm.MdiChildren[i] is frmLayout && cm == ApplicationContextMenu.Layout)
                     {
                         LayoutControl lc = ((frmLayout)_mainForm.MdiChildren[i]).LayoutControl;
                         lc.ContextMenuLocked = Lock;
                     }
-                    else if (_mainForm.MdiChildren[i] is frmLayer && cm == ApplicationContextMenu.LAYERTABLE)
+                    else if (_mainForm.MdiChildren[i] is frmLayer && cm == ApplicationContextMenu.LayerTable)
                     {
                         LayerTableControl tc = ((frmLayer)_mainForm.MdiChildren[i]).LayerTableControl;
                         tc.ContextMenuLocked = Lock;
@@ -460,11 +460,11 @@ namespace SymeLor.GeoMarketing.Gui
             // listed here gets null.
             switch (menuContainerType)
             {
-                case SymeLor.GeoMarketing.Api.Gui.MenuContainerType.MainMenu:
+                case SymeLor.GeoMarketing.Api.Gui.MenuContainerType.Main:
                     return GuiComponentAccessor.Instance.GetIntrinsicMenuController(SymeLor.GeoMarketing.Gui.MenuContainerType.Main).ExtendedMenuToolController;
-                case SymeLor.GeoMarketing.Api.Gui.MenuContainerType.Documents:
+                case SymeLor.GeoMarketing.Api.Gui.MenuContainerType.ProjectExplorer:
                     return GuiComponentAccessor.Instance.GetIntrinsicMenuController(SymeLor.GeoMarketing.Gui.MenuContainerType.ProjectExplorer).ExtendedMenuToolController;
-                case SymeLor.GeoMarketing.Api.Gui.MenuContainerType.Templates:
+                case SymeLor.GeoMarketing.Api.Gui.MenuContainerType.TemplateExplorer:
                     return GuiComponentAccessor.Instance.GetIntrinsicMenuController(SymeLor.GeoMarketing.Gui.MenuContainerType.TemplateExplorer).ExtendedMenuToolController;
                 case SymeLor.GeoMarketing.Api.Gui.MenuContainerType.MapControl:
                     return GuiComponentAccessor.Instance.GetIntrinsicMenuController(SymeLor.GeoMarketing.Gui.MenuContainerType.MapControl).ExtendedMenuToolController;

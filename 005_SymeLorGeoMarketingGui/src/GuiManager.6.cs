@@ -61,7 +61,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                 // The user names the owner object. An empty id means the dialog was cancelled, and
                 // nothing changes.
-                newObjectsId = GuiMessages.RequestNewObjectId(_mainForm, StringTable.Get("DlgGetId_AddToOwnerLabel"), layer.OwnerLayer, CheckIdType.Simple);
+                newObjectsId = GuiMessages.RequestNewObjectId(_mainForm, StringTable.Get("DlgGetId_AddToOwnerLabel"), layer.OwnerLayer, CheckIdType.None);
                 if (newObjectsId != "")
                 {
                     // The assignment and the deselect run inside one transaction so they can be
@@ -853,7 +853,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                             try
                             {
-                                newLayer = layerToLocalOperateOn.Project.NewLayer(layerName, LayerType.Point);
+                                newLayer = layerToLocalOperateOn.Project.NewLayer(layerName, LayerType.Point, null);
                                 newLayer.DefaultProjection = layerToLocalOperateOn.DefaultProjection;
 
                                 // The result layer is marked as providing background data. The

@@ -15,13 +15,13 @@ namespace SymeLor.GeoMarketing.Gui
 	internal partial class GuiManager
 	{
 		/// <summary>
-		/// Format commands go to the selected objects of a layer (key -2) and, when nothing is
-		/// selected, to all of its objects (key -3).
+		/// Format commands go to the selected objects of a layer (key -2); when nothing is
+		/// selected the user is asked whether they go to all objects (-3) or nowhere (-1).
 		/// </summary>
 		internal int GetAssignIndex(Layer layer)
 		{
 			int[] keys = layer.SelectedKeys;
-			return (keys != null && keys.Length > 0) ? -2 : -3;
+			return GuiMessages.RequestAssignKey(keys != null && keys.Length > 0);
 		}
 
 		internal void StartHyperlink(string hyperlink)
@@ -83,6 +83,36 @@ namespace SymeLor.GeoMarketing.Gui
 			dlg.Show(owner);
 		}
 
+		/// <summary>
+		/// Copies a layout through a layout stream without its layers, so the copy shows the same
+		/// layers; the import gives the copy a name of its own. The copy is opened.
+		/// </summary>
+		private void DuplicateLayout(string layoutKey)
+		{
+			Layout layout = (Layout)_Application.Project.GetResource(layoutKey);
+			using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
+			{
+				if (!_Application.Project.ExportLayout(layout, ms, false, false, layout.Name))
+					return;
+				ms.Position = 0;
+				Layout copy = _Application.Project.ImportLayout(ms, null);
+				SetResourceVisible(copy, true);
+			}
+		}
+
+		/// <summary>
+		/// Closes the active document (a layout or layer table); other windows are closed as
+		/// forms.
+		/// </summary>
+		internal void mcFileCloseDocument()
+		{
+			ProjectResource resource = GetActiveResource();
+			if (resource != null)
+				CloseResource(resource);
+			else if (_mainForm.ActiveMdiChild != null)
+				_mainForm.ActiveMdiChild.Close();
+		}
+
 		internal void mcFileRecentProject(string projectPath)
 		{
 			OpenProject(projectPath);
@@ -123,6 +153,37 @@ namespace SymeLor.GeoMarketing.Gui
 				text = StringTable.Get("Statusbar_X_Of_Y_ObjectsSelected", keys == null ? 0 : keys.Length, ltc.Layer.ObjectCount);
 			}
 			_StatusBar.ShowStatus(text);
+		}
+
+		/// <summary>
+		/// Shows a geo position (microdegrees) in the mouse position panel, in the coordinate
+		/// style of the settings, each axis with its hemisphere.
+		/// </summary>
+		internal void ShowGeoPositionInStatusbar(System.Drawing.Point geoPoint)
+		{
+			CoordinateDisplayStyle style = RegioApplication.Settings.CoordinateDisplayStyle;
+			string lon = FormatGeoCoordinate(geoPoint.X / 1000000.0, style) + " " + (geoPoint.X < 0 ? GuiStrings.StatusBar_GeoPos_West : GuiStrings.StatusBar_GeoPos_East);
+			string lat = FormatGeoCoordinate(geoPoint.Y / 1000000.0, style) + " " + (geoPoint.Y < 0 ? GuiStrings.StatusBar_GeoPos_South : GuiStrings.StatusBar_GeoPos_North);
+			_StatusBar.ShowMousePosition(lon + "  " + lat);
+		}
+
+		private static string FormatGeoCoordinate(double degrees, CoordinateDisplayStyle style)
+		{
+			double value = Math.Abs(degrees);
+			int deg = (int)value;
+			double minutes = (value - deg) * 60.0;
+			switch (style)
+			{
+				case CoordinateDisplayStyle.DegreesMinutes:
+					return deg + "\u00b0 " + minutes.ToString("00.000") + "'";
+				case CoordinateDisplayStyle.DegreesMinutesSeconds:
+					int min = (int)minutes;
+					return deg + "\u00b0 " + min.ToString("00") + "' " + ((minutes - min) * 60.0).ToString("00.0") + "\"";
+				case CoordinateDisplayStyle.Decimal:
+					return value.ToString("0.000000");
+				default:
+					return value.ToString("0.00000") + "\u00b0";
+			}
 		}
 
 		private void Handle_restoreWorkspaceTimer_Tick(object sender, EventArgs e)

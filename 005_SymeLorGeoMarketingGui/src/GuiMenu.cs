@@ -235,7 +235,7 @@ namespace SymeLor.GeoMarketing.Gui
 			return _ReplaceCustomMenu != null;
 		}
 
-		internal bool IsCustomTool( string ToolKey, ref string OriginalKey )
+		internal bool IsCustomTool( string ToolKey, out string OriginalKey )
 		{
 			OriginalKey = "";
 			foreach (CustomMenu menu in _CustomMenus)

@@ -1063,6 +1063,24 @@ namespace SymeLor.GeoMarketing.Gui {
             }
         }
         
+        internal static string ProjectStructureDescription {
+            get {
+                return ResourceManager.GetString("ProjectStructureDescription", resourceCulture);
+            }
+        }
+        
+        internal static string Rectangle {
+            get {
+                return ResourceManager.GetString("Rectangle", resourceCulture);
+            }
+        }
+        
+        internal static string RoundedRectangle {
+            get {
+                return ResourceManager.GetString("RoundedRectangle", resourceCulture);
+            }
+        }
+        
         internal static string EmfDescription {
             get {
                 return ResourceManager.GetString("EmfDescription", resourceCulture);

@@ -1560,7 +1560,7 @@ namespace SymeLor.GeoMarketing.Gui
                         case HorizontalAlignment.Right:
                             return LabelColumnAlignment.Right;
                         default:
-                            return LabelColumnAlignment.Default;
+                            return LabelColumnAlignment.Undefined;
                     }
                 }
 
@@ -1569,9 +1569,9 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     switch (lcAlignment)
                     {
-                        // Default and Left both become Left, so converting back does not restore
-                        // Default.
-                        case LabelColumnAlignment.Default:
+                        // Undefined and Left both become Left, so converting back does not restore
+                        // Undefined.
+                        case LabelColumnAlignment.Undefined:
                             return HorizontalAlignment.Left;
                         case LabelColumnAlignment.Left:
                             return HorizontalAlignment.Left;

@@ -797,7 +797,7 @@ internal class InfoBrowserControl : UserControl
 				IRoutingProvider[] providers = GuiManager.RegioApplication.RouterApi.GetProviders();
 				if (providers != null && providers.Length != 0)
 				{
-					int[][] objectKeysInDriveDistance = GuiManager.RegioApplication.RouterApi.GetObjectKeysInDriveDistance(array, providers, val, infoToolDriveDistance, IsochronDirection.Both, false);
+					int[][] objectKeysInDriveDistance = GuiManager.RegioApplication.RouterApi.GetObjectKeysInDriveDistance(array, providers, val, infoToolDriveDistance, IsochronDirection.IgnoreOneWay, false);
 					showInBrowser(objectKeysInDriveDistance, shiftKeyDown);
 					_CurrentLayoutControl.DisplayControl.Focus();
 					// The drive query can take a while. Mouse capture is released afterwards so
@@ -841,7 +841,7 @@ internal class InfoBrowserControl : UserControl
 					IRoutingProvider[] providers = GuiManager.RegioApplication.RouterApi.GetProviders();
 					if (providers != null && providers.Length != 0)
 					{
-						int[][] objectKeysInDriveTime = GuiManager.RegioApplication.RouterApi.GetObjectKeysInDriveTime(array, providers, val, infoToolDriveTime, GuiManager.RegioApplication.RouterApi.DefaultSpeedProfile, IsochronDirection.Both, false);
+						int[][] objectKeysInDriveTime = GuiManager.RegioApplication.RouterApi.GetObjectKeysInDriveTime(array, providers, val, infoToolDriveTime, GuiManager.RegioApplication.RouterApi.DefaultSpeedProfile, IsochronDirection.IgnoreOneWay, false);
 						showInBrowser(objectKeysInDriveTime, shiftKeyDown);
 						_CurrentLayoutControl.DisplayControl.Focus();
 						_CurrentLayoutControl.DisplayControl.Capture = false;

@@ -47,7 +47,7 @@ namespace SymeLor.GeoMarketing.Gui
             // The column title comes from the localized string table, so it depends on the current
             // UI language.
             lcd.Name = GuiManager.StringTable.Get("str_DefNewColumnTitle");
-            lcd.Type = LayerColumnType.Values;
+            lcd.Type = LayerColumnType.FloatingPoint;
             lcd.IsIdColumn = false;
             lcd.IsOwnerColumn = false;
             lcd.MultiLine = false;

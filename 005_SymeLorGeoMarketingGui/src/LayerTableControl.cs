@@ -1750,7 +1750,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 UpdateSelection(null);
                                 break;
 
-                            case ColumnChangeEventInfo.PositiveBarColor:
+                            case ColumnChangeEventInfo.BarColor:
                                 RefreshColumnBarColor(column);
                                 break;
 
@@ -1762,15 +1762,13 @@ namespace SymeLor.GeoMarketing.Gui
                                 RefreshColumnCalculationMode(column);
                                 break;
 
-                            case ColumnChangeEventInfo.AdditionChanged:
+                            // The average follows the sum, so both are refreshed together.
+                            case ColumnChangeEventInfo.Addition:
                                 RefreshColumnAdditionChanged(column);
-                                break;
-
-                            case ColumnChangeEventInfo.AverageChanged:
                                 RefreshColumnAverageChanged(column);
                                 break;
 
-                            case ColumnChangeEventInfo.ExtremaChanged:
+                            case ColumnChangeEventInfo.Extrema:
                                 RefreshColumnExtremaChanged(column);
                                 break;
 

@@ -1667,23 +1667,21 @@ namespace SymeLor.GeoMarketing.Gui
                          {
                              switch (changes[j])
                              {
-                                 case ColumnChangeEventInfo.Columntype:
+                                 case ColumnChangeEventInfo.Type:
                                      break;
-                                 case ColumnChangeEventInfo.Calcmode:
+                                 case ColumnChangeEventInfo.CalculationMode:
                                      break;             
-                                 case ColumnChangeEventInfo.Kind:
+                                 case ColumnChangeEventInfo.OwnerStatusChanged:
                                      break;
-                                 case ColumnChangeEventInfo.IdColumn:
-                                     break;
-                                 case ColumnChangeEventInfo.IsDisabled:
+                                 case ColumnChangeEventInfo.Locked:
                                      break;
                                  case ColumnChangeEventInfo.Name:
                                      RefreshColumnName(column);
                                      break;
-                                 case ColumnChangeEventInfo.Multiline:
+                                 case ColumnChangeEventInfo.MultiLine:
                                      RefreshColumnMultiLine(column);
                                      break;
-                                 case ColumnChangeEventInfo.Decimals:
+                                 case ColumnChangeEventInfo.DecimalPlaces:
                                      RefreshColumnDecCount(column);
                                      break;
                                 case ColumnChangeEventInfo.ShowSeparator:

@@ -350,7 +350,7 @@ namespace SymeLor.GeoMarketing.Gui
             string Keyname = "";
             // Keyname only receives an output from IsCustomTool and is dropped. With no menu,
             // every key counts as not custom.
-            if (_GuiManager.Menu != null && ((GuiMenu)_GuiManager.Menu).IsCustomTool(Key, ref Keyname))
+            if (_GuiManager.Menu != null && ((GuiMenu)_GuiManager.Menu).IsCustomTool(Key, out Keyname))
                 return true;
             return false;
         }
@@ -366,7 +366,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// <param name="key">key to check</param>
         /// <param name="rcKey">original key (output)</param>
         /// <returns>true if is a WindowList key, false else</returns>
-        internal static bool IsWindowListKey(string key, ref string rcKey)
+        internal static bool IsWindowListKey(string key, out string rcKey)
         {
             rcKey = "";
             // A key must hold the prefix plus at least the separator. "WindowList" alone (10
@@ -477,7 +477,7 @@ namespace SymeLor.GeoMarketing.Gui
             for (int i = 0; i < popup.Tools.Count; i++)
             {
                 string toolKey = popup.Tools[i].Key;
-                if (IsWindowListKey(toolKey, ref embeddedKey) == true)
+                if (IsWindowListKey(toolKey, out embeddedKey) == true)
                 {
                     tool = popup.Tools[toolKey];
                     popup.Tools.Remove(tool);
@@ -529,7 +529,7 @@ namespace SymeLor.GeoMarketing.Gui
             // the others have it cleared in case they held it before.
             for (int i = 0; i < popup.Tools.Count; i++)
             {
-                if (IsWindowListKey(popup.Tools[i].Key, ref embeddedKey) == true)
+                if (IsWindowListKey(popup.Tools[i].Key, out embeddedKey) == true)
                 {
                     if (first)
                     {

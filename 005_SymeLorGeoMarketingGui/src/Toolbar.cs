@@ -243,7 +243,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// argument, and the application only sees it if no plugin handled it.
 			if (IsWindowListKey(e.Tool.Key, out goToSearchType))
 			{
-			    var wasHandled = RaiseClickForPlugins("WindowList", goToSearchType);
+			    var wasHandled = RaiseClickForPlugins("WindowList", new object[] { goToSearchType });
                 if (!wasHandled)
                 {
                    Raise_Click("WindowList", goToSearchType);
@@ -396,7 +396,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 			if ((QueryActiveDoc != null))
 			{
-				QueryActiveDoc(out docKey, out docNameAndState);
+				QueryActiveDoc(ref docKey, out docNameAndState);
 
 				// An empty key means no active document, so the generic "current document" text is
 				// used in the caption.

@@ -314,6 +314,17 @@ namespace SymeLor.GeoMarketing.Api
     };
 
     /// <summary>
+    /// How an unexpected error is reported: in a dialog, in a dialog and the error log, or not
+    /// at all.
+    /// </summary>
+    public enum ExceptionBehaviour
+    {
+        ShowDialog,
+        ShowDialogAndLog,
+        SuppressBehaviour
+    }
+
+    /// <summary>
     /// Specifies which property of a column has changed.
     /// </summary>
     public enum ColumnChangeEventInfo

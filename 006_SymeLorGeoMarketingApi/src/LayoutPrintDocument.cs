@@ -369,6 +369,12 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>
 		/// Gibt die Anzahl an Domumenten zurueck, welche gedruckt werden sollen
 		/// </summary>
+		/// <summary>The layout this document prints.</summary>
+		public Layout ApiLayout
+		{
+			get { return _Layout; }
+		}
+
 		public Int32 PageCount
 		{
 			get

@@ -128,6 +128,11 @@ namespace SymeLor.GeoMarketing.Api
             LimitOfCategories_3DSymbols,
             Routing,
             DataBrowserUseZoomRect,
+            SnapOnGrid,
+            SnapOnLayoutElements,
+            LayoutSnapSize,
+            ExceptionBehaviour,
+            TerritoryNames,
             // The name another version gave to the background projects in use.
             LoadBgProject = DefaultBackgroundProjects,
         }
@@ -1089,6 +1094,187 @@ namespace SymeLor.GeoMarketing.Api
             {
                 return this._userSettings.ShiftElementsUnderTable;
             }
+        }
+
+        public bool SnapOnGrid
+        {
+            set
+            {
+                bool oldValue = this._userSettings.SnapOnGrid;
+
+                this.Raise_BeforeSettingChanged(SettingType.SnapOnGrid, oldValue, value);
+
+                this._userSettings.SnapOnGrid = value;
+
+                this.Raise_SettingChanged(SettingType.SnapOnGrid, oldValue, value);
+            }
+
+            get
+            {
+                return this._userSettings.SnapOnGrid;
+            }
+        }
+
+        public bool SnapOnLayoutElements
+        {
+            set
+            {
+                bool oldValue = this._userSettings.SnapOnLayoutElements;
+
+                this.Raise_BeforeSettingChanged(SettingType.SnapOnLayoutElements, oldValue, value);
+
+                this._userSettings.SnapOnLayoutElements = value;
+
+                this.Raise_SettingChanged(SettingType.SnapOnLayoutElements, oldValue, value);
+            }
+
+            get
+            {
+                return this._userSettings.SnapOnLayoutElements;
+            }
+        }
+
+        public int LayoutSnapSize
+        {
+            set
+            {
+                int oldValue = this._userSettings.LayoutSnapSize;
+
+                this.Raise_BeforeSettingChanged(SettingType.LayoutSnapSize, oldValue, value);
+
+                this._userSettings.LayoutSnapSize = value;
+
+                this.Raise_SettingChanged(SettingType.LayoutSnapSize, oldValue, value);
+            }
+
+            get
+            {
+                return this._userSettings.LayoutSnapSize;
+            }
+        }
+
+        public ExceptionBehaviour ExceptionBehaviour
+        {
+            set
+            {
+                ExceptionBehaviour oldValue = this._userSettings.ExceptionBehaviour;
+
+                this.Raise_BeforeSettingChanged(SettingType.ExceptionBehaviour, oldValue, value);
+
+                this._userSettings.ExceptionBehaviour = value;
+
+                this.Raise_SettingChanged(SettingType.ExceptionBehaviour, oldValue, value);
+            }
+
+            get
+            {
+                return this._userSettings.ExceptionBehaviour;
+            }
+        }
+
+        public string[] TerritoryLayerNames_de
+        {
+            set
+            {
+                string[] oldValue = this._userSettings.TerritoryLayerNames_de;
+
+                this.Raise_BeforeSettingChanged(SettingType.TerritoryNames, oldValue, value);
+
+                this._userSettings.TerritoryLayerNames_de = value;
+
+                this.Raise_SettingChanged(SettingType.TerritoryNames, oldValue, value);
+            }
+
+            get
+            {
+                return this._userSettings.TerritoryLayerNames_de;
+            }
+        }
+
+        public string[] TerritoryLayerNames_en
+        {
+            set
+            {
+                string[] oldValue = this._userSettings.TerritoryLayerNames_en;
+
+                this.Raise_BeforeSettingChanged(SettingType.TerritoryNames, oldValue, value);
+
+                this._userSettings.TerritoryLayerNames_en = value;
+
+                this.Raise_SettingChanged(SettingType.TerritoryNames, oldValue, value);
+            }
+
+            get
+            {
+                return this._userSettings.TerritoryLayerNames_en;
+            }
+        }
+
+        public string[] TerritoryObjectPattern_de
+        {
+            set
+            {
+                string[] oldValue = this._userSettings.TerritoryObjectPattern_de;
+
+                this.Raise_BeforeSettingChanged(SettingType.TerritoryNames, oldValue, value);
+
+                this._userSettings.TerritoryObjectPattern_de = value;
+
+                this.Raise_SettingChanged(SettingType.TerritoryNames, oldValue, value);
+            }
+
+            get
+            {
+                return this._userSettings.TerritoryObjectPattern_de;
+            }
+        }
+
+        public string[] TerritoryObjectPattern_en
+        {
+            set
+            {
+                string[] oldValue = this._userSettings.TerritoryObjectPattern_en;
+
+                this.Raise_BeforeSettingChanged(SettingType.TerritoryNames, oldValue, value);
+
+                this._userSettings.TerritoryObjectPattern_en = value;
+
+                this.Raise_SettingChanged(SettingType.TerritoryNames, oldValue, value);
+            }
+
+            get
+            {
+                return this._userSettings.TerritoryObjectPattern_en;
+            }
+        }
+
+        /// <summary>
+        /// Copies every setting that differs into dest through dest's own properties, so dest
+        /// raises its change events for exactly the settings that change.
+        /// </summary>
+        public void CopyWithCheck(Settings dest)
+        {
+            foreach (System.Reflection.PropertyInfo pi in typeof(Settings).GetProperties())
+            {
+                if (!pi.CanRead || !pi.CanWrite || pi.GetIndexParameters().Length > 0)
+                    continue;
+                object value = pi.GetValue(this, null);
+                object old = pi.GetValue(dest, null);
+                if (!Equals(value, old) && !(value is Array && old is Array && SameItems((Array)value, (Array)old)))
+                    pi.SetValue(dest, value, null);
+            }
+            dest.SetReportSettings(GetReportSettings());
+            dest.SetRoutingSettings(GetRoutingSettings());
+        }
+
+        private static bool SameItems(Array a, Array b)
+        {
+            if (a.Length != b.Length)
+                return false;
+            for (int i = 0; i < a.Length; i++)
+                if (!Equals(a.GetValue(i), b.GetValue(i)))
+                    return false;
+            return true;
         }
 
         public bool FullScreenMapping

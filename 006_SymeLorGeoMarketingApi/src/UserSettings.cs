@@ -62,6 +62,14 @@ namespace SymeLor.GeoMarketing.Api
         private bool _LRUExport;
 
         private bool _ShiftElementsUnderTable;
+        private bool _SnapOnGrid;
+        private bool _SnapOnLayoutElements;
+        private int _LayoutSnapSize;
+        private ExceptionBehaviour _ExceptionBehaviour;
+        private string[] _TerritoryLayerNames_de;
+        private string[] _TerritoryLayerNames_en;
+        private string[] _TerritoryObjectPattern_de;
+        private string[] _TerritoryObjectPattern_en;
 
         private bool _FullScreenMapping;
 
@@ -172,6 +180,15 @@ namespace SymeLor.GeoMarketing.Api
             _AdjustNavigation = true;
 
             _ShiftElementsUnderTable = true;
+
+            _SnapOnGrid = false;
+            _SnapOnLayoutElements = false;
+            _LayoutSnapSize = 500;
+            _ExceptionBehaviour = ExceptionBehaviour.ShowDialog;
+            _TerritoryLayerNames_de = new string[0];
+            _TerritoryLayerNames_en = new string[0];
+            _TerritoryObjectPattern_de = new string[0];
+            _TerritoryObjectPattern_en = new string[0];
 
             _FullScreenMapping = true;
 
@@ -655,6 +672,111 @@ namespace SymeLor.GeoMarketing.Api
             {
                 _AdjustNavigation = value;
             }
+        }
+
+        public bool SnapOnGrid
+        {
+            get
+            {
+                return _SnapOnGrid;
+            }
+            set
+            {
+                _SnapOnGrid = value;
+            }
+        }
+
+        public bool SnapOnLayoutElements
+        {
+            get
+            {
+                return _SnapOnLayoutElements;
+            }
+            set
+            {
+                _SnapOnLayoutElements = value;
+            }
+        }
+
+        public int LayoutSnapSize
+        {
+            get
+            {
+                return _LayoutSnapSize;
+            }
+            set
+            {
+                _LayoutSnapSize = value;
+            }
+        }
+
+        public ExceptionBehaviour ExceptionBehaviour
+        {
+            get
+            {
+                return _ExceptionBehaviour;
+            }
+            set
+            {
+                _ExceptionBehaviour = value;
+            }
+        }
+
+        public string[] TerritoryLayerNames_de
+        {
+            get
+            {
+                return _TerritoryLayerNames_de;
+            }
+            set
+            {
+                _TerritoryLayerNames_de = value;
+            }
+        }
+
+        public string[] TerritoryLayerNames_en
+        {
+            get
+            {
+                return _TerritoryLayerNames_en;
+            }
+            set
+            {
+                _TerritoryLayerNames_en = value;
+            }
+        }
+
+        public string[] TerritoryObjectPattern_de
+        {
+            get
+            {
+                return _TerritoryObjectPattern_de;
+            }
+            set
+            {
+                _TerritoryObjectPattern_de = value;
+            }
+        }
+
+        public string[] TerritoryObjectPattern_en
+        {
+            get
+            {
+                return _TerritoryObjectPattern_en;
+            }
+            set
+            {
+                _TerritoryObjectPattern_en = value;
+            }
+        }
+
+        /// <summary>
+        /// Lists are stored as one value, the entries separated by '|'; an empty value is an empty
+        /// list.
+        /// </summary>
+        private static string[] SplitList(string value)
+        {
+            return value.Length == 0 ? new string[0] : value.Split('|');
         }
 
         public bool LRUProject
@@ -1290,6 +1412,54 @@ namespace SymeLor.GeoMarketing.Api
                             case "FullScreenMapping":
                                 _FullScreenMapping = bool.Parse(xmlrdr.GetAttribute("value"));
                                 break;
+                            case "SnapOnGrid":
+                                {
+                                    string v = xmlrdr.GetAttribute("value");
+                                    _SnapOnGrid = bool.Parse(v);
+                                }
+                                break;
+                            case "SnapOnLayoutElements":
+                                {
+                                    string v = xmlrdr.GetAttribute("value");
+                                    _SnapOnLayoutElements = bool.Parse(v);
+                                }
+                                break;
+                            case "LayoutSnapSize":
+                                {
+                                    string v = xmlrdr.GetAttribute("value");
+                                    _LayoutSnapSize = int.Parse(v);
+                                }
+                                break;
+                            case "ExceptionBehaviour":
+                                {
+                                    string v = xmlrdr.GetAttribute("value");
+                                    _ExceptionBehaviour = (ExceptionBehaviour)Enum.Parse(typeof(ExceptionBehaviour), v);
+                                }
+                                break;
+                            case "TerritoryLayerNames_de":
+                                {
+                                    string v = xmlrdr.GetAttribute("value");
+                                    _TerritoryLayerNames_de = SplitList(v);
+                                }
+                                break;
+                            case "TerritoryLayerNames_en":
+                                {
+                                    string v = xmlrdr.GetAttribute("value");
+                                    _TerritoryLayerNames_en = SplitList(v);
+                                }
+                                break;
+                            case "TerritoryObjectPattern_de":
+                                {
+                                    string v = xmlrdr.GetAttribute("value");
+                                    _TerritoryObjectPattern_de = SplitList(v);
+                                }
+                                break;
+                            case "TerritoryObjectPattern_en":
+                                {
+                                    string v = xmlrdr.GetAttribute("value");
+                                    _TerritoryObjectPattern_en = SplitList(v);
+                                }
+                                break;
                             case "RestoreWorkspace":
                                 _RestoreWorkspace = bool.Parse(xmlrdr.GetAttribute("value"));
                                 break;
@@ -1695,6 +1865,46 @@ namespace SymeLor.GeoMarketing.Api
                 xmlwr.WriteStartElement("Setting");
                 xmlwr.WriteAttributeString("key", "FullScreenMapping");
                 xmlwr.WriteAttributeString("value", _FullScreenMapping.ToString());
+                xmlwr.WriteEndElement();
+
+                xmlwr.WriteStartElement("Setting");
+                xmlwr.WriteAttributeString("key", "SnapOnGrid");
+                xmlwr.WriteAttributeString("value", _SnapOnGrid.ToString());
+                xmlwr.WriteEndElement();
+
+                xmlwr.WriteStartElement("Setting");
+                xmlwr.WriteAttributeString("key", "SnapOnLayoutElements");
+                xmlwr.WriteAttributeString("value", _SnapOnLayoutElements.ToString());
+                xmlwr.WriteEndElement();
+
+                xmlwr.WriteStartElement("Setting");
+                xmlwr.WriteAttributeString("key", "LayoutSnapSize");
+                xmlwr.WriteAttributeString("value", _LayoutSnapSize.ToString());
+                xmlwr.WriteEndElement();
+
+                xmlwr.WriteStartElement("Setting");
+                xmlwr.WriteAttributeString("key", "ExceptionBehaviour");
+                xmlwr.WriteAttributeString("value", _ExceptionBehaviour.ToString());
+                xmlwr.WriteEndElement();
+
+                xmlwr.WriteStartElement("Setting");
+                xmlwr.WriteAttributeString("key", "TerritoryLayerNames_de");
+                xmlwr.WriteAttributeString("value", string.Join("|", _TerritoryLayerNames_de));
+                xmlwr.WriteEndElement();
+
+                xmlwr.WriteStartElement("Setting");
+                xmlwr.WriteAttributeString("key", "TerritoryLayerNames_en");
+                xmlwr.WriteAttributeString("value", string.Join("|", _TerritoryLayerNames_en));
+                xmlwr.WriteEndElement();
+
+                xmlwr.WriteStartElement("Setting");
+                xmlwr.WriteAttributeString("key", "TerritoryObjectPattern_de");
+                xmlwr.WriteAttributeString("value", string.Join("|", _TerritoryObjectPattern_de));
+                xmlwr.WriteEndElement();
+
+                xmlwr.WriteStartElement("Setting");
+                xmlwr.WriteAttributeString("key", "TerritoryObjectPattern_en");
+                xmlwr.WriteAttributeString("value", string.Join("|", _TerritoryObjectPattern_en));
                 xmlwr.WriteEndElement();
 
                 xmlwr.WriteStartElement("Setting");

@@ -34,6 +34,13 @@ namespace SymeLor.GeoMarketing.Interfaces
 	  ObjectVisibilityChanged = 16384, 
 	  MetadataChanged = 32768,
 	  OwnerStatusChanged = 65536,
+	  /// <summary>
+	  /// Changes of a user's own view of the layer, handed on to the user layer views.
+	  /// </summary>
+	  FullSizeChanged = 131072,
+	  DefaultVisibilityChanged = 262144,
+	  SelectedQuickinfoColumns = 524288,
+	  SelectedLabelColumns = 1048576,
 
 	  /// <summary>
 	  /// Equal to -1, which means that every kind of change has to be assumed.

@@ -390,7 +390,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					break;
 
-				case ColumnType.Float:
+				case ColumnType.FloatingPoint:
 					if (_nullable)
 					{
 						SetFloatingPoint(index, Double.NaN, ta, fireEvent);
@@ -411,7 +411,7 @@ namespace SymeLor.GeoMarketing.Backend
 					SetDecimal(index, new decimal(0), ta);
 					break;
 
-				case ColumnType.Date:
+				case ColumnType.DateTime:
 					SetDateTime(index, DateTime.Today, ta);
 					break;
 			}
@@ -644,7 +644,7 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						return bestIndex;
 					}
-					case ColumnType.Float:
+					case ColumnType.FloatingPoint:
 					{
 						double value_float = (double)value;
 						double best_float = 0.0;
@@ -764,7 +764,7 @@ namespace SymeLor.GeoMarketing.Backend
 						return bestIndex;
 					}
 
-					case ColumnType.Date:
+					case ColumnType.DateTime:
 					{
 						long value_date_time = ((DateTime)value).Ticks;
 						long best_date_time = 0;
@@ -1219,7 +1219,7 @@ namespace SymeLor.GeoMarketing.Backend
 					return value.ToString();
 				case ColumnType.Integer:
 				case ColumnType.LongInteger:
-				case ColumnType.Float:
+				case ColumnType.FloatingPoint:
 				case ColumnType.Decimal:
 					if (separator)
 					{
@@ -1229,7 +1229,7 @@ namespace SymeLor.GeoMarketing.Backend
 						return String.Format("{0:n" + decimals + "}", value);
 					}
 					return String.Format("{0:f" + decimals + "}", value);
-				case ColumnType.Date:
+				case ColumnType.DateTime:
 					// DateTime.MinValue is shown as empty.
 					if (value.Equals(DateTime.MinValue))
 					{

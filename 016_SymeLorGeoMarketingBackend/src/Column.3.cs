@@ -75,7 +75,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
 					// Text length becomes the longest formatted value of any live object, and
 					// never less than the current length, so no converted value is truncated.
-					if(value == ColumnType.Text) {
+					if(value == ColumnType.String) {
 						int maxLen = _length;
 						for(int i = 0; i < _layer.PhysicalObjectCount_Impl; i++) {
 							if(! _layer.IsDeleted_Impl(i)) {
@@ -91,10 +91,10 @@ namespace SymeLor.GeoMarketing.Backend {
 						case ColumnType.Integer:
 							byteLen = 4;
 							break;
-						case ColumnType.Float:
+						case ColumnType.FloatingPoint:
 							byteLen = 8;
 							break;
-						case ColumnType.Text:
+						case ColumnType.String:
 							// Text stores two bytes per character plus one terminating character,
 							// so a length of 10 needs 22 bytes.
 							byteLen = 2 * (_length + 1);
@@ -124,7 +124,7 @@ namespace SymeLor.GeoMarketing.Backend {
 					progress.FireStart();
 					try {
 						switch(value) {
-							case ColumnType.Text:
+							case ColumnType.String:
 								// Enhance the length first if neccessary, then convert those objects that are not deleted
 								if(RecordSize < (2 * (_length + 1))) {
 									for(int i = _layer.PhysicalObjectCount_Impl - 1; i >= 0; i--) {
@@ -171,7 +171,7 @@ namespace SymeLor.GeoMarketing.Backend {
 								// Float to Integer needs no record growth (8 bytes to 4), so
 								// ascending order works. NaN, and values that fail the cast,
 								// become int.MinValue, which this column then treats as null.
-								if(oldType == ColumnType.Float) {
+								if(oldType == ColumnType.FloatingPoint) {
 									for(int i = 0; i < _layer.PhysicalObjectCount_Impl; i++) {
 										progress.FireStep(i);
 										if(progress.Cancelled) {
@@ -261,7 +261,7 @@ namespace SymeLor.GeoMarketing.Backend {
 									}
 								}
 								break;
-							case ColumnType.Float:
+							case ColumnType.FloatingPoint:
 								// Integer to Float widens 4 to 8 bytes, so rows go from last to
 								// first. A null integer (int.MinValue on a nullable column)
 								// becomes NaN.
@@ -355,7 +355,7 @@ namespace SymeLor.GeoMarketing.Backend {
 					// Leaving Text makes this column aggregatable. It is re-added to each owner
 					// layer after the nearest non-text column that precedes it, or at -1 if there
 					// is none.
-					if(oldType == ColumnType.Text) {
+					if(oldType == ColumnType.String) {
 						// If a string column is converted into another type, we need also
 						// to update the columns that get aggregated in upward direction.
 						bool seen = false;
@@ -365,7 +365,7 @@ namespace SymeLor.GeoMarketing.Backend {
 							if(col == this) {
 								seen = true;
 							}
-							else if(seen && col.Type != ColumnType.Text) {
+							else if(seen && col.Type != ColumnType.String) {
 								prevCol = col.ColumnID;
 								break;
 							}
@@ -377,7 +377,7 @@ namespace SymeLor.GeoMarketing.Backend {
 							}
 						}
 					}
-					else if(value == ColumnType.Text) {
+					else if(value == ColumnType.String) {
 						// Convert those columns to text columns that refer to this column.
 						foreach(Column C in _layer.Columns) {
 							// Formulas that refer to this column stop being formulas once it
@@ -434,7 +434,7 @@ namespace SymeLor.GeoMarketing.Backend {
 					_layer.ReadLock(t);
 					// Aggregation from below applies only when a lower column exists, the mode is
 					// a real aggregation, and the column is not linked in through a relation.
-					return _thisColumnBelow != null && _aggregationMode != ColumnAggregationMode.None && _aggregationMode != ColumnAggregationMode.Key && _aggregationMode != ColumnAggregationMode.Owner && _aggregationMode != ColumnAggregationMode.Formula && _aggregationMode != ColumnAggregationMode.AlternativeOwner && _linkRelation == null;
+					return _thisColumnBelow != null && _aggregationMode != ColumnAggregationMode.NoAggregation && _aggregationMode != ColumnAggregationMode.IDColumn && _aggregationMode != ColumnAggregationMode.OwnerColumn && _aggregationMode != ColumnAggregationMode.Formula && _aggregationMode != ColumnAggregationMode.AlternativeOwnerColumn && _linkRelation == null;
 				}
 				catch {
 					_layer.RollbackTransaction();
@@ -573,20 +573,20 @@ namespace SymeLor.GeoMarketing.Backend {
 				try {
 					_layer.ReadLock(t);
 					if(IsIDColumn || IsOwnerColumn || IsAlternativeOwnerColumn) {
-						return ColumnAggregationMode.None;
+						return ColumnAggregationMode.NoAggregation;
 					}
 
 					// A link key that is set but no longer valid disables aggregation instead of
 					// reporting a stale mode.
 					if(_linkRelationKey != null && !_linkRelationKey.Equals("") && !LinkIsValid) {
-						return ColumnAggregationMode.None;
+						return ColumnAggregationMode.NoAggregation;
 					}
 
 					// The filter modes only make sense with a link relation, so without one they
 					// read as None.
 					if((_aggregationMode == ColumnAggregationMode.MostRestrictiveFilter ||
 						_aggregationMode == ColumnAggregationMode.AllFilters) && _linkRelationKey == null) {
-						return ColumnAggregationMode.None;
+						return ColumnAggregationMode.NoAggregation;
 					}
 
 					return _aggregationMode;
@@ -612,10 +612,10 @@ namespace SymeLor.GeoMarketing.Backend {
 					}
 
 					switch(value) {
-						case ColumnAggregationMode.None:
-						case ColumnAggregationMode.Key:
-						case ColumnAggregationMode.Owner:
-						case ColumnAggregationMode.AlternativeOwner:
+						case ColumnAggregationMode.NoAggregation:
+						case ColumnAggregationMode.IDColumn:
+						case ColumnAggregationMode.OwnerColumn:
+						case ColumnAggregationMode.AlternativeOwnerColumn:
 							break;
 
 						default:
@@ -664,7 +664,7 @@ namespace SymeLor.GeoMarketing.Backend {
 					}
 
 					// Save update cookie for incremental update
-					if(value != ColumnAggregationMode.None) {
+					if(value != ColumnAggregationMode.NoAggregation) {
 						t.UpdateCookie.MarkForUpdate(this, -1);
 					}
 
@@ -679,7 +679,7 @@ namespace SymeLor.GeoMarketing.Backend {
 							// ... if this column is not anymore aggregated upwards,
 							// these columns must no longer be formulas when formula
 							// would be the only resulting aggregation mode ...
-							case ColumnAggregationMode.None:
+							case ColumnAggregationMode.NoAggregation:
 								// With no aggregation below, a Formula copy above falls back to
 								// Sum.
 								if(c.AggregationMode == ColumnAggregationMode.Formula) {
@@ -726,7 +726,7 @@ namespace SymeLor.GeoMarketing.Backend {
 					throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
 				}
 
-				return _aggregationMode == ColumnAggregationMode.Key;
+				return _aggregationMode == ColumnAggregationMode.IDColumn;
 			}
 		}
 
@@ -736,11 +736,11 @@ namespace SymeLor.GeoMarketing.Backend {
 			}
 
 			if(value) {
-				_aggregationMode = ColumnAggregationMode.Key;
+				_aggregationMode = ColumnAggregationMode.IDColumn;
 			}
 			else {
-				if(_aggregationMode == ColumnAggregationMode.Key) {
-					_aggregationMode = ColumnAggregationMode.None;
+				if(_aggregationMode == ColumnAggregationMode.IDColumn) {
+					_aggregationMode = ColumnAggregationMode.NoAggregation;
 				}
 			}
 		}
@@ -755,7 +755,7 @@ namespace SymeLor.GeoMarketing.Backend {
 			}
 
 			// This test does not depend on the lock, so it runs before the transaction starts.
-			if(Type != ColumnType.Text) {
+			if(Type != ColumnType.String) {
 				return false;
 			}
 
@@ -803,7 +803,7 @@ namespace SymeLor.GeoMarketing.Backend {
 				Transaction t = _layer.StartAndGetTransaction(null);
 				try {
 					_layer.ReadLock(t);
-					return _aggregationMode == ColumnAggregationMode.Owner;
+					return _aggregationMode == ColumnAggregationMode.OwnerColumn;
 				}
 				catch {
 					_layer.RollbackTransaction();
@@ -820,13 +820,13 @@ namespace SymeLor.GeoMarketing.Backend {
 				// After disposal this returns the cached mode instead of throwing, unlike the
 				// other properties.
 				if(_disposed) {
-					return _aggregationMode == ColumnAggregationMode.AlternativeOwner;
+					return _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn;
 				}
 
 				Transaction t = _layer.StartAndGetTransaction(null);
 				try {
 					_layer.ReadLock(t);
-					return _aggregationMode == ColumnAggregationMode.AlternativeOwner;
+					return _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn;
 				}
 				catch {
 					_layer.RollbackTransaction();
@@ -996,7 +996,7 @@ namespace SymeLor.GeoMarketing.Backend {
 											// Text values sort with a natural comparer, so "2"
 											// comes before "10". Other types use their default
 											// ordering.
-											if(_type == ColumnType.Text) {
+											if(_type == ColumnType.String) {
 												Array.Sort(_result, new NaturalStringComparer());
 											}
 											else {
@@ -1014,7 +1014,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
 				object[] result = new object[htUsed.Count];
 				htUsed.Keys.CopyTo(result, 0);
-				if(_type == ColumnType.Text) {
+				if(_type == ColumnType.String) {
 					Array.Sort(result, new NaturalStringComparer());
 				}
 				else {

@@ -91,7 +91,7 @@ namespace SymeLor.GeoMarketing.Backend
                         object[] valArray = new object[hashtable.Count];
                         hashtable.Keys.CopyTo(valArray, 0);
 
-                        if (_type == ColumnType._STRING)
+                        if (_type == ColumnType.String)
                         {
                             Array.Sort(valArray, new NaturalStringComparer());
                         }
@@ -107,7 +107,7 @@ namespace SymeLor.GeoMarketing.Backend
                 object[] rc = new object[hashtable.Count];
                 hashtable.Keys.CopyTo(rc, 0);
 
-                if (_type == ColumnType._STRING)
+                if (_type == ColumnType.String)
                 {
                     Array.Sort(rc, new NaturalStringComparer());
                 }
@@ -191,7 +191,7 @@ namespace SymeLor.GeoMarketing.Backend
                 object[] rc = new object[hashtable.Count];
                 hashtable.Keys.CopyTo(rc, 0);
 
-                if (_type == ColumnType._STRING)
+                if (_type == ColumnType.String)
                 {
                     Array.Sort(rc, new NaturalStringComparer());
                 }

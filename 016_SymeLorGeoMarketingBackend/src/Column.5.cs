@@ -300,7 +300,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			switch (type)
 			{
-			case ColumnType.Int:
+			case ColumnType.Integer:
 				if (obj == null)
 					return (nullable ? DBNull.Value : (object)0);
 				else if (obj is int)
@@ -351,7 +351,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else
 					return Convert.ChangeType(obj, typeof(int), format);
 
-			case ColumnType.Long:
+			case ColumnType.LongInteger:
 				if (obj == null)
 					return (nullable ? DBNull.Value : (object)0L);
 				else if (obj is long)
@@ -401,7 +401,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else
 					return Convert.ChangeType(obj, typeof(long), format);
 
-			case ColumnType.Double:
+			case ColumnType.FloatingPoint:
 				if (obj == null)
 					return (nullable ? DBNull.Value : (object)0.0);
 				else if (obj is double)
@@ -529,7 +529,7 @@ namespace SymeLor.GeoMarketing.Backend
 			error = false;
 			switch (type)
 			{
-			case ColumnType.Int:
+			case ColumnType.Integer:
 				{
 					if (obj == null)
 						return (nullable ? DBNull.Value : (object)0);
@@ -627,7 +627,7 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 				}
 
-			case ColumnType.Long:
+			case ColumnType.LongInteger:
 				{
 					if (obj == null)
 						return (nullable ? DBNull.Value : (object)0L);
@@ -717,7 +717,7 @@ namespace SymeLor.GeoMarketing.Backend
 							return nullable ? DBNull.Value : (object)(long.MinValue);
 						}
 				}
-			case ColumnType.Double:
+			case ColumnType.FloatingPoint:
 				{
 					if (obj == null)
 						return (nullable ? DBNull.Value : (object)0.0);

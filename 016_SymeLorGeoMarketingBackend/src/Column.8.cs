@@ -149,7 +149,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 					if (!IsOwnerColumn && !IsIDColumn && !IsAlternativeOwnerColumn)
 					{
-						AggregationMode = ColumnAggregationMode.None;
+						AggregationMode = ColumnAggregationMode.NoAggregation;
 					}
 
 					Progress progress = new Progress(
@@ -1015,7 +1015,7 @@ namespace SymeLor.GeoMarketing.Backend
 									UpdateStatsOnUpdate(null, 0, ta);
 									break;
 
-								case ColumnType.Float:
+								case ColumnType.FloatingPoint:
 									SetFloatingPoint(i, 0.0, ta, true);
 									UpdateStatsOnUpdate(null, 0, ta);
 									break;
@@ -1131,7 +1131,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// Integer nulls are stored as int.MinValue, so that value cannot be held as real
 				// data in a nullable column.
 				return (GetInteger(unsortedIndex) == int.MinValue);
-			case ColumnType.Float:
+			case ColumnType.FloatingPoint:
 				return Double.IsNaN(GetFloatingPoint(unsortedIndex));
 			case ColumnType.String:
 				Project p = (Project)_layer.Project;

@@ -127,7 +127,7 @@ namespace SymeLor.GeoMarketing.Backend
 					_nullObjectCount = 0;
 					break;
 
-				case ColumnType.NumberInt:
+				case ColumnType.Integer:
 				case ColumnType.NumberBoolean:
 					_length = 0;
 					_decimals = 0;
@@ -369,7 +369,7 @@ namespace SymeLor.GeoMarketing.Backend
 				_nullable = true;
 			}
 
-			if (_type == ColumnType.NumberInt && _minimum == int.MinValue)
+			if (_type == ColumnType.Integer && _minimum == int.MinValue)
 			{
 				_nullObjectCount = 0;
 			}

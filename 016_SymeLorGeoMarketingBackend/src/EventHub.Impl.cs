@@ -443,18 +443,18 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					case EventType.NameChanged:
 						if (sender is Column)
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Metadata] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.MetadataChanged] = null;
 						else if (sender is MapItemGroup)
 							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.Children] = null;
 						break;
 						
 					case EventType.MetadataChanged:
 						if (sender is Layer)
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Metadata] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.MetadataChanged] = null;
 						else if (sender is Layout)
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutChangeTypes.Metadata] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutChangeTypes.MetadataChanged] = null;
 						else if (sender is Column)
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Attributes] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.MetadataChanged] = null;
 						break;
 					
 					case EventType.ObjectsChanged:
@@ -463,56 +463,56 @@ namespace SymeLor.GeoMarketing.Backend
 							var range = (ObjectRange)pair.Value;
 							// The range is recorded by key here, whereas the other range cases
 							// record sorted indices.
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Objects] = new object[] { range.FromKey, range.ToKey };
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.RowsChanged] = new object[] { range.FromKey, range.ToKey };
 						}
 						break;
 
 					case EventType.ColumnsChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Columns] = pair.Value;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.ColumnsChanged] = pair.Value;
 						}
 						break;
 
 					case EventType.ColumnOrderChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.ColumnOrder] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.ColumnOrderChanged] = null;
 						}
 						break;
 
 					case EventType.SegmentationChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Segmentation] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.SegmentationChanged] = null;
 						}
 						break;
 
 					case EventType.SortOrderChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Sorting] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.SortOrderChanged] = null;
 						}
 						break;
 
 					case EventType.IdColumnChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Ids] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.IDColumnChanged] = null;
 						}
 						break;
 
 					case EventType.CentroidChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Geometry] = ((ObjectRange)(pair.Value)).SortedRange;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.GeoObjectsChanged] = ((ObjectRange)(pair.Value)).SortedRange;
 						}
 						break;
 
 					case EventType.GeometryChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Geometry] = ((ObjectRange)(pair.Value)).SortedRange;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.GeoObjectsChanged] = ((ObjectRange)(pair.Value)).SortedRange;
 						}
 						else if (sender is LayoutElement)
 						{
@@ -523,7 +523,7 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.DistrictLocksChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.DistrictLocks] = ((ObjectRange)(pair.Value)).SortedRange;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.DistrictLocksChanged] = ((ObjectRange)(pair.Value)).SortedRange;
 						}
 						break;
 						
@@ -535,17 +535,17 @@ namespace SymeLor.GeoMarketing.Backend
 							// column and its layer. Every other column only reports changed data.
 							if (col.IsOwnerColumn || col.IsAlternativeOwnerColumn)
 							{
-								GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.OwnerColumnIsAggregate] = null;
+								GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.OwnerStatusChanged] = null;
 
 								var layer = col.OwnerLayer as Layer;
 								if (layer != null)
 								{
-									GetChangeTable(globalTable, layer.ChangePath)[LayerChangeTypes.OwnerColumnIsAggregate] = null;
+									GetChangeTable(globalTable, layer.ChangePath)[LayerChangeTypes.OwnerStatusChanged] = null;
 								}
 							}
 							else
 							{
-								GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Data] = null;
+								GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Unspecified] = null;
 							}
 						}
 						break;
@@ -553,70 +553,70 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.DecimalsChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.DecimalPlaces] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.DecimalsChanged] = null;
 						}
 						break;
 
 					case EventType.SeparatorChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.ThousandsSeparator] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.SeparatorChanged] = null;
 						}
 						break;
 
 					case EventType.PositiveBarColorChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.PositiveBarColor] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.PositiveBarColorChanged] = null;
 						}
 						break;
 
 					case EventType.NegativeBarColorChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.NegativeBarColor] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.NegativeBarColorChanged] = null;
 						}
 						break;
 
 					case EventType.DisplayModeChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.DisplayMode] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.DisplayModeChanged] = null;
 						}
 						break;
 
 					case EventType.WidthChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Width] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.DisplayWidthChanged] = null;
 						}
 						break;
 
 					case EventType.LengthChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Length] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.LengthChanged] = null;
 						}
 						break;
 
 					case EventType.LockedChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Locked] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.LockedChanged] = null;
 						}
 						break;
 
 					case EventType.MultilineChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Multiline] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.MultilineChanged] = null;
 						}
 						break;
 
 					case EventType.AlignmentChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Alignment] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.AlignmentChanged] = null;
 						}
 						else if (sender is LayoutElement)
 						{
@@ -635,35 +635,35 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.PrefixChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Prefix] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.PrefixChanged] = null;
 						}
 						break;
 
 					case EventType.SuffixChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Suffix] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.SuffixChanged] = null;
 						}
 						break;
 
 					case EventType.NullableChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Nullable] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.NullableChanged] = null;
 						}
 						break;
 
 					case EventType.IndexedChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Indexed] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.IndexedChanged] = null;
 						}
 						break;
 
 					case EventType.TypeChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Type] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.TypeChanged] = null;
 						}
 						break;
 
@@ -681,12 +681,12 @@ namespace SymeLor.GeoMarketing.Backend
 							// Merges with a range already recorded for this layer: for example,
 							// rows 5..9 followed by rows 2..6 leave 2..9. The stored entry must be
 							// an object[] of two boxed ints, as built below.
-							if (table.ContainsKey(LayerChangeTypes.Column))
+							if (table.ContainsKey(LayerChangeTypes.DataChanged))
 							{
-								range[0] = Math.Min(pairData.FromSorted, (int)((object[])(table[LayerChangeTypes.Column]))[0]);
-								range[1] = Math.Max(pairData.ToSorted, (int)((object[])(table[LayerChangeTypes.Column]))[1]);
+								range[0] = Math.Min(pairData.FromSorted, (int)((object[])(table[LayerChangeTypes.DataChanged]))[0]);
+								range[1] = Math.Max(pairData.ToSorted, (int)((object[])(table[LayerChangeTypes.DataChanged]))[1]);
 							}
-							table[LayerChangeTypes.Column] = range;
+							table[LayerChangeTypes.DataChanged] = range;
 						}
 						break;
 
@@ -694,21 +694,21 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.MaximumChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.MinMax] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.ExtremaChanged] = null;
 						}
 						break;
 
 					case EventType.ColumnSumChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Sums] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.ColumnSumChanged] = null;
 						}
 						break;
 
 					case EventType.FormulaChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Formula] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.FormulaChanged] = null;
 						}
 						break;
 
@@ -748,7 +748,7 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.ZOrderChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, ((Layout)(sender as LayoutElement).Layout).ChangePath)[LayoutChangeTypes.ZOrder] = null;
+							GetChangeTable(globalTable, ((Layout)(sender as LayoutElement).Layout).ChangePath)[LayoutChangeTypes.ChildrenOrderChanged] = null;
 						}
 						break;
 
@@ -811,9 +811,9 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.FontChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Font] = null;
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.BoldFlag] = null;
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.ItalicFlag] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.FontChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.FontChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.FontChanged] = null;
 						}
 						else if (sender is LayoutElement)
 						{
@@ -903,7 +903,7 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.ProjectionChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Projection] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.DefaultProjectionChanged] = null;
 						}
 						else if (sender is Map)
 						{
@@ -963,7 +963,7 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.VisibilityChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Visibility] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.VisibilityChanged] = null;
 						}
 						else if (sender is MapLayer)
 						{
@@ -978,7 +978,7 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.ObjectVisibilityChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.ObjectVisibility] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.ObjectVisibilityChanged] = null;
 						}
 						else if (sender is MapLayer)
 						{
@@ -989,7 +989,7 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.RenderersChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Renderers] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.DefaultRenderersChanged] = null;
 						}
 						else if (sender is MapLayer)
 						{
@@ -1014,7 +1014,7 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.VisibilityBoundsChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.VisibilityBounds] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.VisibilityBoundsChanged] = null;
 						}
 						else if (sender is MapLayer)
 						{
@@ -1081,14 +1081,14 @@ namespace SymeLor.GeoMarketing.Backend
 						if (sender is Layout)
 						{
 							var pages = pair.Value;
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutChangeTypes.Pages] = pages;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutChangeTypes.PagesChanged] = pages;
 						}
 						break;
 						
 					case EventType.SectionsChanged:
 						if (sender is Layout)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutChangeTypes.Sections] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutChangeTypes.SectionsChanged] = null;
 						}
 						break;
 

@@ -70,7 +70,7 @@ namespace SymeLor.GeoMarketing.Backend
 							// column can no longer be aggregated straight from the level below, so
 							// its mode is reset to None.
 							if (upper.IsAggregatedFromBelow && upper.AggregationMode != col.AggregationMode)
-								upper.AggregationMode = ColumnAggregationMode.None;
+								upper.AggregationMode = ColumnAggregationMode.NoAggregation;
 						}
 					}
 
@@ -259,7 +259,7 @@ namespace SymeLor.GeoMarketing.Backend
 				if (rOwnerLabels == null)
 				{
 					upperUpDup.DefaultLabelRenderer = rOwnerLabels = this._project.CreateLayerRenderer((ushort)2, upperUpDup);
-					rOwnerLabels.SetParameter("VISIBILITY", new object[] { (int)RenderState.Default, LabelVisibility.BackendDecide });
+					rOwnerLabels.SetParameter("VISIBILITY", new object[] { (int)RenderState.Default, LabelVisibility.OverlapControl });
 					Column colIdUp = upper.IDColumn as Column;
 					rOwnerLabels.SetParameter("COLUMNS", new object[] { (new int[] { colIdUp.ColumnID }) });
 				}
@@ -905,7 +905,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			if (views.Count > 0)
 			{
-				LayerChangeTypes coll = LayerChangeTypes.None;
+				LayerChangeTypes coll = LayerChangeTypes.Unchanged;
 				currentView = (UserLayerView)MultiUserManager.GetUserObject(this._project.ID, this._key);
 
 
@@ -977,7 +977,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 				}
 
-				if (coll != LayerChangeTypes.None)
+				if (coll != LayerChangeTypes.Unchanged)
 				{
 					foreach (UserLayerView view in views.Values)
 					{

@@ -495,7 +495,7 @@ namespace SymeLor.GeoMarketing.Backend
 			Array.Copy(unsortedRows, 0, newSortOrder, 0, unsortedRows.Length);
 			// Map-position layers keep an element list in display order, and it must follow the
 			// new sort order.
-			if (Type == LayerType.MapPositions)
+			if (Type == LayerType.Layout)
 				SyncElementList(newSortOrder, ta);
 			
 			// Both blocks are saved for undo before any write. The sort index is sized by the
@@ -615,7 +615,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			// Only geo-object layers have area. Segments and other layer types return 0, as does a
 			// negative index.
-			if (_layerType != LayerType.GeoObjects) return 0;
+			if (_layerType != LayerType.Polygon) return 0;
 			if (unsortedIndex < 0) return 0;
 
 			IGeoObject g = GetGeoObject_Unsorted_Impl(unsortedIndex);
@@ -672,7 +672,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			switch(Type)
 			{
-				case LayerType.Segments:
+				case LayerType.Line:
 				{
 					// The pointer list holds one 8-byte offset per unsorted object. A negative
 					// offset means the object has no geometry, and its length is 0.
@@ -704,7 +704,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					return result;
 				}
-				case LayerType.GeoObjects:
+				case LayerType.Polygon:
 				{
 					if (Segmented)
 					{

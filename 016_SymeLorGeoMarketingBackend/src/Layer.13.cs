@@ -288,7 +288,7 @@ namespace SymeLor.GeoMarketing.Backend
                     return;
                 if (column.UseFormula)
                     return;
-                if (column.AggregationMode != ColumnAggregationMode.None)
+                if (column.AggregationMode != ColumnAggregationMode.NoAggregation)
                     return;
 
                 string seek = value;
@@ -395,7 +395,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // before the scan.
                 for (int i = columns.Count - 1; i >= 0; i--)
                 {
-                    if (columns[i].IsLocked || columns[i].UseFormula || columns[i].AggregationMode != ColumnAggregationMode.None)
+                    if (columns[i].IsLocked || columns[i].UseFormula || columns[i].AggregationMode != ColumnAggregationMode.NoAggregation)
                         columns.RemoveAt(i);
                 }
                 if (columns.Count == 0)

@@ -74,11 +74,11 @@ namespace SymeLor.GeoMarketing.Backend
       }
 
 			Layer target2 = (Layer)target;
-			if (target2.Type != LayerType.Street)
+			if (target2.Type != LayerType.Line)
 			{
 				throw new InvalidOperationException("Err_WrongTargetLayerType");
 			}
-			if ((Type != LayerType.Info) && (Type != LayerType.Street))
+			if ((Type != LayerType.Polygon) && (Type != LayerType.Line))
 			{
 				throw new InvalidOperationException("Err_WrongSourceLayerType");
 			}
@@ -119,7 +119,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					// Info sources produce fractional shares, so every target column must be
 					// decimal.
-					if (Type == LayerType.Info && targetColumns2[iTargetColumn].Type != ColumnType.Decimal)
+					if (Type == LayerType.Polygon && targetColumns2[iTargetColumn].Type != ColumnType.Decimal)
 					{
 						throw new ArgumentException("Err_WrongTargetColumnType");
 					}
@@ -179,7 +179,7 @@ namespace SymeLor.GeoMarketing.Backend
                   continue;
                 }
 
-                if (Type == LayerType.Street)
+                if (Type == LayerType.Line)
                 {
                   Point centroid = GetGeoObjectCentroid_Unsorted_Impl(unsortedIndex);
                   // The snap radius starts small and grows tenfold while no road is found (0.02,
@@ -219,7 +219,7 @@ namespace SymeLor.GeoMarketing.Backend
                     sortedElements.Add(pe);
                   }
                 }
-                else if (Type == LayerType.Info)
+                else if (Type == LayerType.Polygon)
                 {
                   int[] keys = new int[1];
                   keys[0] = UnsortedIndexToKey_Impl(unsortedIndex);
@@ -603,7 +603,7 @@ namespace SymeLor.GeoMarketing.Backend
 				double dist = GeometryTools.GeoDistance(centroid, locations[i]);
 				// Containment is only tested for info layers; for other layer types only centroid
 				// distance counts.
-				if (_layerType == LayerType.Info && objectBox.Contains(locations[i]))
+				if (_layerType == LayerType.Polygon && objectBox.Contains(locations[i]))
 				{
 					IProjection currentProjection = this.DefaultProjection;
 					// The object's coordinates are projected lazily once and reused for all later

@@ -745,7 +745,7 @@ namespace SymeLor.GeoMarketing.Backend
 				throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
 			}
 
-			if (_layerType != LayerType.Undefined)
+			if (_layerType != LayerType.Unknown)
 			{
 				// error
 				throw new InvalidOperationException("Err_WrongTargetLayerType");

@@ -515,8 +515,8 @@ namespace SymeLor.GeoMarketing.Backend
 																	switch (column.Type)
 																	{
 																		case ColumnType.Integer   : writer.Write((int) column[i]); break;
-																		case ColumnType.Bigint    : writer.Write((long) column[i]); break;
-																		case ColumnType.Float     : writer.Write((double) column[i]); break;
+																		case ColumnType.LongInteger    : writer.Write((long) column[i]); break;
+																		case ColumnType.FloatingPoint     : writer.Write((double) column[i]); break;
 																		case ColumnType.Decimal   : writer.Write((decimal) column[i]); break;
 																		// DateTime is stored as its tick count, an Int64.
 																		// Column types that are not listed write nothing.
@@ -530,8 +530,8 @@ namespace SymeLor.GeoMarketing.Backend
 																switch (column.Type)
 																{
 																	case ColumnType.Integer   : writer.Write((int) column[i]); break;
-																	case ColumnType.Bigint    : writer.Write((long) column[i]); break;
-																	case ColumnType.Float     : writer.Write((double) column[i]); break;
+																	case ColumnType.LongInteger    : writer.Write((long) column[i]); break;
+																	case ColumnType.FloatingPoint     : writer.Write((double) column[i]); break;
 																	case ColumnType.Decimal   : writer.Write((decimal) column[i]); break;
 																	case ColumnType.DateTime  : writer.Write(((DateTime) column[i]).Ticks); break;
 																	case ColumnType.String    : writer.Write((string) column[i]); break;
@@ -647,8 +647,8 @@ namespace SymeLor.GeoMarketing.Backend
 															switch (column.Type)
 															{
 																case ColumnType.Integer		: writer.Write((int) column[i]); break;
-																case ColumnType.Bigint		: writer.Write((long) column[i]); break;
-																case ColumnType.Float		: writer.Write((double) column[i]); break;
+																case ColumnType.LongInteger		: writer.Write((long) column[i]); break;
+																case ColumnType.FloatingPoint		: writer.Write((double) column[i]); break;
 																case ColumnType.Decimal		: writer.Write((decimal) column[i]); break;
 																case ColumnType.DateTime	: writer.Write(((DateTime) column[i]).Ticks); break;
 																case ColumnType.String		: writer.Write((string) column[i]); break;
@@ -660,8 +660,8 @@ namespace SymeLor.GeoMarketing.Backend
 														switch (column.Type)
 														{
 															case ColumnType.Integer		: writer.Write((int) column[i]); break;
-															case ColumnType.Bigint		: writer.Write((long) column[i]); break;
-															case ColumnType.Float		: writer.Write((double) column[i]); break;
+															case ColumnType.LongInteger		: writer.Write((long) column[i]); break;
+															case ColumnType.FloatingPoint		: writer.Write((double) column[i]); break;
 															case ColumnType.Decimal		: writer.Write((decimal) column[i]); break;
 															case ColumnType.DateTime	: writer.Write(((DateTime) column[i]).Ticks); break;
 															case ColumnType.String		: writer.Write((string) column[i]); break;
@@ -754,8 +754,8 @@ namespace SymeLor.GeoMarketing.Backend
 														switch (column.Type)
 														{
 															case ColumnType.Integer		: writer.Write((int) column[i]); break;
-															case ColumnType.Bigint		: writer.Write((long) column[i]); break;
-															case ColumnType.Float		: writer.Write((double) column[i]); break;
+															case ColumnType.LongInteger		: writer.Write((long) column[i]); break;
+															case ColumnType.FloatingPoint		: writer.Write((double) column[i]); break;
 															case ColumnType.Decimal		: writer.Write((decimal) column[i]); break;
 															case ColumnType.DateTime	: writer.Write(((DateTime) column[i]).Ticks); break;
 															case ColumnType.String		: writer.Write((string) column[i]); break;
@@ -767,8 +767,8 @@ namespace SymeLor.GeoMarketing.Backend
 													switch (column.Type)
 													{
 														case ColumnType.Integer		: writer.Write((int) column[i]); break;
-														case ColumnType.Bigint		: writer.Write((long) column[i]); break;
-														case ColumnType.Float		: writer.Write((double) column[i]); break;
+														case ColumnType.LongInteger		: writer.Write((long) column[i]); break;
+														case ColumnType.FloatingPoint		: writer.Write((double) column[i]); break;
 														case ColumnType.Decimal		: writer.Write((decimal) column[i]); break;
 														case ColumnType.DateTime	: writer.Write(((DateTime) column[i]).Ticks); break;
 														case ColumnType.String		: writer.Write((string) column[i]); break;
@@ -859,8 +859,8 @@ namespace SymeLor.GeoMarketing.Backend
 														switch (column.Type)
 														{
 															case ColumnType.Integer		: writer.Write((int) column[i]); break;
-															case ColumnType.Bigint		: writer.Write((long) column[i]); break;
-															case ColumnType.Float		: writer.Write((double) column[i]); break;
+															case ColumnType.LongInteger		: writer.Write((long) column[i]); break;
+															case ColumnType.FloatingPoint		: writer.Write((double) column[i]); break;
 															case ColumnType.Decimal		: writer.Write((decimal) column[i]); break;
 															case ColumnType.DateTime	: writer.Write(((DateTime) column[i]).Ticks); break;
 															case ColumnType.String		: writer.Write((string) column[i]); break;
@@ -872,8 +872,8 @@ namespace SymeLor.GeoMarketing.Backend
 													switch (column.Type)
 													{
 														case ColumnType.Integer		: writer.Write((int) column[i]); break;
-														case ColumnType.Bigint		: writer.Write((long) column[i]); break;
-														case ColumnType.Float		: writer.Write((double) column[i]); break;
+														case ColumnType.LongInteger		: writer.Write((long) column[i]); break;
+														case ColumnType.FloatingPoint		: writer.Write((double) column[i]); break;
 														case ColumnType.Decimal		: writer.Write((decimal) column[i]); break;
 														case ColumnType.DateTime	: writer.Write(((DateTime) column[i]).Ticks); break;
 														case ColumnType.String		: writer.Write((string) column[i]); break;

@@ -121,7 +121,7 @@ namespace SymeLor.GeoMarketing.Backend
 				Column oc = (Column)OwnerColumn;
 				// Only one owner column sums its members; the previous owner column stops
 				// aggregating and the new one takes over with SumPP.
-				oc.AggregationMode = ColumnAggregationMode.None;
+				oc.AggregationMode = ColumnAggregationMode.NoAggregation;
 				Column c = new Column(oc, Backend.GetString("ColumnName_Owner"), k, false);
 				c.AggregationMode = ColumnAggregationMode.SumPP;
 
@@ -318,7 +318,7 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				lr = _project.CreateLayerRenderer(2, newLayer);
 				newLayer.DefaultLabelRenderer = lr;
-				lr.SetParameter("VISIBILITY", -3, LabelVisibility.ShowAll);
+				lr.SetParameter("VISIBILITY", -3, LabelVisibility.AlwaysVisible);
 				Column c = (Column)newLayer.IDColumn;
 				lr.SetParameter("COLUMNS", new int[] { c.ColumnID });
 			}
@@ -588,7 +588,7 @@ namespace SymeLor.GeoMarketing.Backend
 					if (!nc.IsAlternativeOwnerColumn)
 						throw new InvalidOperationException("Err_InvalidOwnerColumn");
 					nc.AggregationMode = ColumnAggregationMode.SumPP;
-					oc.AggregationMode = ColumnAggregationMode.None;
+					oc.AggregationMode = ColumnAggregationMode.NoAggregation;
 
 					// An old owner column with no owner layer cannot be used as an alternative
 					// owner, so it is deleted instead of kept.

@@ -833,7 +833,7 @@ namespace SymeLor.GeoMarketing.Backend
 				ILayerRenderer defLabelRenderer = _project.CreateLayerRenderer(
 					(ushort) 2, newLayer
 				);
-				defLabelRenderer.SetParameter("VISIBILITY", -3, LabelVisibility.Visible);
+				defLabelRenderer.SetParameter("VISIBILITY", -3, LabelVisibility.AlwaysVisible);
 				Column idColumn = (newLayer.IDColumn as Column);
 				defLabelRenderer.SetParameter("COLUMNS", new int[]{idColumn.ColumnID});
 
@@ -1058,7 +1058,7 @@ namespace SymeLor.GeoMarketing.Backend
 					// below with a different mode and the column's own mode is not None.
 					if (
 						ownerAggrColumn.IsAggregatedFromBelow &&
-						curColumn.AggregationMode != ColumnAggregationMode.None &&
+						curColumn.AggregationMode != ColumnAggregationMode.NoAggregation &&
 						ownerAggrColumn.AggregationMode != curColumn.AggregationMode
 					) {
 						result.Add(curColumn.ColumnID);

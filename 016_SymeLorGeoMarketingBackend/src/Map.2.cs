@@ -236,7 +236,7 @@ namespace SymeLor.GeoMarketing.Backend
 													   continue;
 												   
 												   // skip if user does not allow hidden labels to be enabled
-												   if(labelPos.Visibility == LabelVisibility.DONT_DRAW && !allowEnable) 
+												   if(labelPos.Visibility == LabelVisibility.Invisible && !allowEnable) 
 													   continue;
 
 												   // get label layout rectangle
@@ -254,7 +254,7 @@ namespace SymeLor.GeoMarketing.Backend
 													   {
 														   // A label with no visible text is always hidden,
 														   // whatever the other flags say.
-														   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.DONT_DRAW); // always set for empty labels
+														   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.Invisible); // always set for empty labels
 														   continue;
 													   }
 
@@ -293,7 +293,7 @@ namespace SymeLor.GeoMarketing.Backend
 					
 														   if(overlap)
 														   {
-															   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.DONT_DRAW);
+															   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.Invisible);
 															   continue; // skip this label
 														   }
 													   }
@@ -363,7 +363,7 @@ namespace SymeLor.GeoMarketing.Backend
 												   {
 													   idCol.GetFormattedValue(sortedContainerIndex);
 
-													   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.FORCE_VISIBLE);
+													   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.AlwaysVisible);
 													   AddToDict(positionLableDict, positionLabelText, layoutLabelRect, sortedContainerIndex, sqMinDist);
 													   bestFitRect=layoutLabelRect;
 													   
@@ -397,12 +397,12 @@ namespace SymeLor.GeoMarketing.Backend
 																	   labelPos.OuterAlignment = alignment;
 																	   // With hard settings a shifted label is forced
 																	   // visible. Otherwise a hidden label only returns to
-																	   // DEFAULT, so the renderer still decides.
+																	   // OverlapControl, so the renderer still decides.
 																	   labelPos.PositionType = LabelPositionType.SHIFTED;
 																	   if(hardSettings)
-																		   labelPos.Visibility = LabelVisibility.FORCE_VISIBLE;
-																	   else if(labelPos.Visibility == LabelVisibility.DONT_DRAW)
-																		   labelPos.Visibility = LabelVisibility.DEFAULT;
+																		   labelPos.Visibility = LabelVisibility.AlwaysVisible;
+																	   else if(labelPos.Visibility == LabelVisibility.Invisible)
+																		   labelPos.Visibility = LabelVisibility.OverlapControl;
 																	   lblRend.SetParameter("POSITION_I", sortedContainerIndex, labelPos);
 
 																	   AddToDict(positionLableDict, positionLabelText, layoutLabelRect, sortedContainerIndex, sqMinDist);																	   
@@ -434,13 +434,13 @@ namespace SymeLor.GeoMarketing.Backend
 													   }
 												   }
 
-												   // Hard settings turn every DEFAULT visibility into
-												   // FORCE_VISIBLE before it is written back.
-												   if(hardSettings && labelPos.Visibility == LabelVisibility.DEFAULT)
-													   labelPos.Visibility = LabelVisibility.FORCE_VISIBLE;
+												   // Hard settings turn every OverlapControl visibility into
+												   // AlwaysVisible before it is written back.
+												   if(hardSettings && labelPos.Visibility == LabelVisibility.OverlapControl)
+													   labelPos.Visibility = LabelVisibility.AlwaysVisible;
 
 												   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, labelPos.Visibility);
-												   if(labelPos.Visibility == LabelVisibility.DONT_DRAW)
+												   if(labelPos.Visibility == LabelVisibility.Invisible)
                                                    {
 													   // A hidden label must not keep its position in the
 													   // dictionary. Otherwise it would suppress a
@@ -472,7 +472,7 @@ namespace SymeLor.GeoMarketing.Backend
 														   else
 														   {
 		 													   // bot: disables drawing of the label
-															   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.DONT_DRAW);
+															   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.Invisible);
                                                                
 													           if(positionLableDict != null && positionLabelText != null && positionLableDict.ContainsKey(positionLabelText))
 													               positionLableDict[positionLabelText].Remove(RectCenter(layoutLabelRect));
@@ -510,13 +510,13 @@ namespace SymeLor.GeoMarketing.Backend
 														   labelPos.PositionType = LabelPositionType.SHIFTED;
 														   
 														   if(hardSettings)
-															   labelPos.Visibility = LabelVisibility.FORCE_VISIBLE;
-														   else if(labelPos.Visibility == LabelVisibility.DONT_DRAW)
-															   labelPos.Visibility = LabelVisibility.DEFAULT;
+															   labelPos.Visibility = LabelVisibility.AlwaysVisible;
+														   else if(labelPos.Visibility == LabelVisibility.Invisible)
+															   labelPos.Visibility = LabelVisibility.OverlapControl;
 														   
 														   lblRend.SetParameter("POSITION_I", sortedContainerIndex, labelPos);
 														   
-	     	 											   if(labelPos.Visibility == LabelVisibility.DONT_DRAW)
+	     	 											   if(labelPos.Visibility == LabelVisibility.Invisible)
 		                                                   {
 															   if(positionLableDict != null && positionLabelText != null && positionLableDict.ContainsKey(positionLabelText))
 			                                                   {
@@ -530,11 +530,11 @@ namespace SymeLor.GeoMarketing.Backend
 													   }
 													   else if(hardSettings)
 													   {
-														   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.FORCE_VISIBLE);
+														   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.AlwaysVisible);
 														   AddToDict(positionLableDict, positionLabelText, layoutLabelRect, sortedContainerIndex, sqMinDist);
 													   }
-													   else if(labelPos.Visibility == LabelVisibility.DONT_DRAW)
-														   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.DEFAULT);
+													   else if(labelPos.Visibility == LabelVisibility.Invisible)
+														   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.OverlapControl);
 													       
 													   label2dIndex.Add(bestFitRect, unchecked((ulong)(-1))); // add finally chosen layout rect
 													   if(supportsRect)

@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (_disposed)
                 throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
-            if (_layer.Type != LayerType.Region)
+            if (_layer.Type != LayerType.Polygon)
                 throw new InvalidOperationException("Err_CookieCuttingBoundsMustBePolygons");
             Transaction ta = ((Layout)_map.Layout).StartAndGetTransaction();
             try
@@ -184,7 +184,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (_disposed)
                 throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
-            if (_layer.Type != LayerType.Region)
+            if (_layer.Type != LayerType.Polygon)
                 throw new InvalidOperationException("Err_CookieCuttingBoundsMustBePolygons");
             Transaction ta = _map.ManagedPage.Layout.StartAndGetTransaction();
             try
@@ -394,7 +394,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (_disposed)
                 throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
-            if (_layer.Type != LayerType.Region)
+            if (_layer.Type != LayerType.Polygon)
                 throw new InvalidOperationException("Err_CookieCuttingBoundsMustBePolygons");
             Dictionary<int, int> map = new Dictionary<int, int>();
 

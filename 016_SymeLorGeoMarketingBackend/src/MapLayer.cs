@@ -270,18 +270,18 @@ namespace SymeLor.GeoMarketing.Backend
 
 					switch (_layer.Type)
 					{
-						case LayerType.Polygonal:
+						case LayerType.Polygon:
 							// -3 is passed as the index for every default style parameter that is
 							// set here.
 							rend.SetParameter("BRUSH", -3, BrushDescription.CreateDefault());
 							rend.SetParameter("PEN", -3, PenDescription.CreateDefault());
 							break;
 
-						case LayerType.Polyline:
+						case LayerType.Line:
 							rend.SetParameter("PEN", -3, PenDescription.CreateDefault());
 							break;
 
-						case LayerType.Symbol:
+						case LayerType.Point:
 							rend.SetParameter("SYMBOL", -3, SymbolDescription.CreateDefault());
 							break;
 					}
@@ -587,7 +587,7 @@ namespace SymeLor.GeoMarketing.Backend
 			Point cp = skinMap1.CentralPoint;
 
 			RECTANGLE maxDrawOffset = new RECTANGLE();
-			if (layer.Type == LayerType.Symbol)
+			if (layer.Type == LayerType.Point)
 			{
 				// very lame: for symbol layers, assemble the render info so that we can get away a best-effort estimate
 				maxDrawOffset = ((IBackendRenderer)ActiveRenderer).GetMaxDrawOffset(skinItem, trans1, proj1, cp);

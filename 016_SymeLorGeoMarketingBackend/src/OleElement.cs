@@ -35,7 +35,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             // Field order must match StoreTo: icon flag first, then resource number.
             bool asIcon = br.ReadBoolean();
-            _resourceKey = Tools.CreateResourceKey(ProjectResourceType.Ole, br.ReadInt32());
+            _resourceKey = Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, br.ReadInt32());
 
             // Loads the embedded object from the project resource; the resource must already exist
             // in the project.
@@ -61,7 +61,7 @@ namespace SymeLor.GeoMarketing.Backend
                 resKey = keyRewriteTable[resKey];
             }
 
-            _resourceKey = Tools.CreateResourceKey(ProjectResourceType.Ole, resKey);
+            _resourceKey = Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, resKey);
 
             IEmbeddedResource resource = _owner.Project.GetResource(_resourceKey);
             _oleObject = OleObject.LoadEmbeddedObject(resource.ResourceStream, asIcon);
@@ -105,7 +105,7 @@ namespace SymeLor.GeoMarketing.Backend
             if ((keyRewriteTable != null) && keyRewriteTable.ContainsKey(resKey))
             {
                 resKey = keyRewriteTable[resKey];
-                _resourceKey = Tools.CreateResourceKey(ProjectResourceType.Ole, resKey);
+                _resourceKey = Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, resKey);
             }
 
             IEmbeddedResource resource = _owner.Project.GetResource(_resourceKey);

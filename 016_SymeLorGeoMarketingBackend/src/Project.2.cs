@@ -686,7 +686,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, er.Key);
             SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-            FireChanged(ProjectChangeTypes.MembersChanged, false, er.Key);
+            FireChanged(ProjectChangeTypes.ChildrenChanged, false, er.Key);
             SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
             return er;
         }
@@ -711,7 +711,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, er.Key);
             SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-            FireChanged(ProjectChangeTypes.MembersChanged, false, er.Key);
+            FireChanged(ProjectChangeTypes.ChildrenChanged, false, er.Key);
             SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
             return er;
         }
@@ -772,7 +772,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, er.Key);
             SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-            FireChanged(ProjectChangeTypes.MembersChanged, false, er.Key);
+            FireChanged(ProjectChangeTypes.ChildrenChanged, false, er.Key);
             SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
             return er;
         }

@@ -139,7 +139,7 @@ namespace SymeLor.GeoMarketing.Backend
 						objectsByKey[Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, oldId)] = res;
 						break;
 					}
-					case ProjectResourceType.XmlBlock:
+					case ProjectResourceType.ColumnLinkReminder:
 					{
 						// StreamCloseBlocker keeps reader.Close from closing the caller's stream,
 						// which the loop still reads from.
@@ -255,7 +255,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// FireChanged, then the keys of everything imported in this call.
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, keys);
 			Backend.FireGenericCommitEvent(false);
-			FireChanged(ProjectChangeTypes.Add, false, keys);
+			FireChanged(ProjectChangeTypes.ChildrenChanged, false, keys);
 			Backend.FireGenericCommitEvent(true);
 			return objectsByKey;
 		}
@@ -648,7 +648,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					ProjectResourceType resType = Tools.GetResourceTypeOfKey(mem.Key);
 
-					writer.Write((byte)ProjectResourceType.KeyValuePairBlock);
+					writer.Write((byte)ProjectResourceType.Metadata);
 					writer.Write((byte)resType);
 					writer.Write(Tools.GetIntKey(mem.Key));
 					mem.WriteMetadata(writer, false);
@@ -661,7 +661,7 @@ namespace SymeLor.GeoMarketing.Backend
 			using (BinaryReader reader = new BinaryReader(new StreamCloseBlocker(s)))
 			{
 				byte headByte = reader.ReadByte(); // Meta-Info-Start Byte
-				while (headByte == (byte)ProjectResourceType.KeyValuePairBlock)
+				while (headByte == (byte)ProjectResourceType.Metadata)
 				{
 					ProjectResourceType resType = (ProjectResourceType)reader.ReadByte();
 					int key = reader.ReadInt32();

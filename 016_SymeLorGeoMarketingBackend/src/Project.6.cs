@@ -184,7 +184,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// FireChanged is bracketed by generic commit events, false before it and true after
 			// it. The other Create*Relation methods keep the same order.
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-			this.FireChanged(ProjectChangeTypes.Metadata, false, res.Key);
+			this.FireChanged(ProjectChangeTypes.ChildrenChanged, false, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
 			return res;
 		}
@@ -213,7 +213,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-			this.FireChanged(ProjectChangeTypes.Metadata, false, res.Key);
+			this.FireChanged(ProjectChangeTypes.ChildrenChanged, false, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
 			return res;
 		}
@@ -242,7 +242,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-			this.FireChanged(ProjectChangeTypes.Metadata, false, res.Key);
+			this.FireChanged(ProjectChangeTypes.ChildrenChanged, false, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
 			return res;
 		}
@@ -271,7 +271,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-			this.FireChanged(ProjectChangeTypes.Metadata, false, res.Key);
+			this.FireChanged(ProjectChangeTypes.ChildrenChanged, false, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
 			return res;
 		}
@@ -301,7 +301,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-			this.FireChanged(ProjectChangeTypes.Metadata, false, res.Key);
+			this.FireChanged(ProjectChangeTypes.ChildrenChanged, false, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
 			return res;
 		}
@@ -330,7 +330,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-			this.FireChanged(ProjectChangeTypes.Metadata, false, res.Key);
+			this.FireChanged(ProjectChangeTypes.ChildrenChanged, false, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
 			return res;
 		}
@@ -684,15 +684,15 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
-		/// Checks one access before it reaches the cache. Never skips all checks. QuickMode checks
-		/// only the header and the sign of the length. QuickModeWrite makes the full checks only
+		/// Checks one access before it reaches the cache. DontCheck skips all checks. Fast checks
+		/// only the header and the sign of the length. CompleteOnWrite makes the full checks only
 		/// for writes.
 		/// </summary>
 		internal unsafe void TestAccess(long blockAddress, long offset, long length, string ownerKey, bool forWriting)
 		{
 			AccessCheckStrategy ps = this._backend.AccessCheckStrategy;
 
-			if (ps == AccessCheckStrategy.Never)
+			if (ps == AccessCheckStrategy.DontCheck)
 			{
 				return;
 			}
@@ -722,12 +722,12 @@ namespace SymeLor.GeoMarketing.Backend
 					blockAddress, offset, length, ownerKey, forWriting);
 			}
 
-			if (ps == AccessCheckStrategy.QuickMode)
+			if (ps == AccessCheckStrategy.Fast)
 			{
 				return;
 			}
 
-			if (ps == AccessCheckStrategy.QuickModeWrite && !forWriting)
+			if (ps == AccessCheckStrategy.CompleteOnWrite && !forWriting)
 			{
 				return;
 			}

@@ -251,7 +251,7 @@ namespace SymeLor.GeoMarketing.Backend
 						
 						// Line_2P layers stop after the columns; the entry table and format
 						// records that follow are read only for all other layer types.
-						if (lay.Type != LayerType.Line_2P)
+						if (lay.Type != LayerType.Line)
 						{
 							int tableEntries = cacheManager.ReadInt(_projectID, colOffset);
 							colOffset += 4;

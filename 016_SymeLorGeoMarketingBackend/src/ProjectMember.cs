@@ -519,12 +519,12 @@ namespace SymeLor.GeoMarketing.Backend
 				Hashtable changes = new Hashtable();
 				if(this is Layer)
 				{
-					changes[LayerChangeTypes.FolderChanged] = null;
+					changes[LayerChangeTypes.ParentChanged] = null;
 					((Layer)this).FireChangeEvents(changes, false);
 				}
 				else if(this is Layout)
 				{
-					changes[LayoutChangeTypes.FolderChanged] = null;
+					changes[LayoutChangeTypes.ParentChanged] = null;
 					((Layout)this).FireChangeEvents(changes, false);
 				}
 				Backend.FireGenericCommitEvent(true);

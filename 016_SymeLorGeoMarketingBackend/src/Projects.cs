@@ -556,7 +556,7 @@ namespace SymeLor.GeoMarketing.Backend
 					keys.Add(m.Key);
 				// One TOC change notice covers all recovered members, sent to every user, not only
 				// the active one.
-				FireChanged(ProjectChangeTypes.TOC, false, keys.ToArray());
+				FireChanged(ProjectChangeTypes.ChildrenChanged, false, keys.ToArray());
 			}
 
 			return result.ToArray();

@@ -1354,7 +1354,7 @@ namespace SymeLor.GeoMarketing.Backend
                 Backend.FireGenericCommitEvent(false);
 
                 //Fire enqueued events
-                _project.FireChanged(ProjectChangeTypes.Membership, false, newRelation.Key);
+                _project.FireChanged(ProjectChangeTypes.ChildrenChanged, false, newRelation.Key);
                 Backend.FireGenericCommitEvent(true);
 
                 //Return preliminary clone

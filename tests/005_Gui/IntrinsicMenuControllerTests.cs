@@ -51,6 +51,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
             imc.SetToolVisible("ReportDistrict", false);
             imc.SetToolVisible("ReportLayerStatistics", false);
+            Assert.False(imc.IsToolVisible("ReportDistrict"));
+            Assert.True(imc.IsToolVisible("FileNewProject"));
             Assert.True(imc.IsTabGroupEmpty("District", RibbonGroupKeys.DistrictReports));
             imc.SetTabGroupVisible("District", RibbonGroupKeys.DistrictReports, false);
             Assert.False(manager.Ribbon.Tabs["District"].Groups[RibbonGroupKeys.DistrictReports].Visible);

@@ -1155,7 +1155,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 				case (ApplicationStartAction.OpenProject):
 					this.cmbApplicationStartAction.SelectedIndex = 1;
 					break;
-				case (ApplicationStartAction.ShowOpenFileDialog):
+				case (ApplicationStartAction.ShowStartDialog):
 					this.cmbApplicationStartAction.SelectedIndex = 2;
 					break;
                 case (ApplicationStartAction.Nothing):

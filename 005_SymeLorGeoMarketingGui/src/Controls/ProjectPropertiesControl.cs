@@ -10,6 +10,8 @@ using SymeLor.GeoMarketing.Shared;
 using Infragistics.Win.UltraWinTree;
 using SymeLor.GeoMarketing.Interfaces;
 using Infragistics.Win.UltraWinDock;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.Gui.Controls {
 	#region ProjectPropertiesControl.
@@ -66,7 +68,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls {
 			// Only a metadata change triggers a rebuild; other column changes are ignored.
 			for (int i = 0; i < changes.Length; ++i) {
 				//Label is changed
-				if (changes[i] == ColumnChangeEventInfo.ColumnMetaData) {
+				if (changes[i] == ColumnChangeEventInfo.Name) {
 					Initialize();
 					break;
 				}
@@ -422,7 +424,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls {
 						return IconResources.LayerTypeArea_16;
 
 					return IconResources.LayerTypeRegion_16;
-				case LayerType.Networkline:
+				case LayerType.Object:
 					return IconResources.LayerTypeObject_16;
 			}
 			// Layer types not listed get no icon.

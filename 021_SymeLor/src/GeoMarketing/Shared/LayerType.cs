@@ -21,6 +21,10 @@ namespace SymeLor.GeoMarketing.Shared
         Object,
 
         /// <summary>Table layer: objects with values and no geometry</summary>
-        Table = 4
+        Table = 4,
+
+        /// <summary>Layout layer: holds layout elements (text, images, OLE objects) instead of
+        /// geometry; the project file names it by this name.</summary>
+        Layout = 5
     }
 }

@@ -25,6 +25,20 @@ namespace SymeLor.GeoMarketing.Shared
         /// </summary>
         MaxValue = Relation,
         /// <summary>
+        /// IP geocoders have their own member collection, the last of the project's twelve.
+        /// </summary>
+        IPGeocoder = 11,
+        /// <summary>
+        /// The referenced type of the project's own metadata entry in the table of contents
+        /// (key XX0); None is the same entry.
+        /// </summary>
+        Project = 12,
+        None = Project,
+        /// <summary>
+        /// Head byte that ends a list of metadata records in a stream.
+        /// </summary>
+        Terminator = 0xff,
+        /// <summary>
         /// Symbols and other embedded resources are resources.
         /// </summary>
         EmbeddedResource = Resource,

@@ -45,6 +45,7 @@ namespace SymeLor.GeoMarketing.Shared
                 case ProjectResourceType.GoToIndex: return "N";
                 case ProjectResourceType.RouteCouplingIndex: return "C";
                 case ProjectResourceType.Relation: return "E";
+                case ProjectResourceType.IPGeocoder: return "P";
                 default: return "";
             }
         }

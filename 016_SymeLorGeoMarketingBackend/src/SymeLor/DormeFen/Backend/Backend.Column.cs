@@ -40,7 +40,7 @@ namespace SymeLor.GeoMarketing.Backend
 				case ColumnType.Integer:
 				case ColumnType.LongInteger:
 				case ColumnType.FloatingPoint:
-				case ColumnType.DoubleFloatingPoint:
+				case ColumnType.Decimal:
 					// "n" adds group separators, "f" does not; both round to decimals places, e.g.
 					// 1234.5 with 1 decimal gives "1,234.5" against "1234.5" under an
 					// invariant-style provider.
@@ -193,7 +193,7 @@ namespace SymeLor.GeoMarketing.Backend
 				case ColumnType.Integer: return GetInteger(index);
 				case ColumnType.FloatingPoint: return Tools.SafeDecimalCast(GetFloatingPoint(index));
 				case ColumnType.LongInteger: return GetLongInteger(index);
-				case ColumnType.DoubleFloatingPoint: return GetDecimal(index);
+				case ColumnType.Decimal: return GetDecimal(index);
 				default: return 0;
 			}
 		}
@@ -213,7 +213,7 @@ namespace SymeLor.GeoMarketing.Backend
 				case ColumnType.Integer: return GetInteger(index);
 				case ColumnType.FloatingPoint: return GetFloatingPoint(index);
 				case ColumnType.LongInteger: return GetLongInteger(index);
-				case ColumnType.DoubleFloatingPoint: return (double)GetDecimal(index);
+				case ColumnType.Decimal: return (double)GetDecimal(index);
 				default: return 0;
 			}
 		}
@@ -343,7 +343,7 @@ namespace SymeLor.GeoMarketing.Backend
 						case ColumnType.Integer: return GetInteger(index);
 						case ColumnType.FloatingPoint: return GetFloatingPoint(index);
 						case ColumnType.LongInteger: return GetLongInteger(index);
-						case ColumnType.DoubleFloatingPoint: return GetDecimal(index);
+						case ColumnType.Decimal: return GetDecimal(index);
 						case ColumnType.DateTime: return GetDateTime(index);
 						default: return null;
 					}
@@ -482,7 +482,7 @@ namespace SymeLor.GeoMarketing.Backend
 					case ColumnType.Integer: SetInteger(index, (int)conv, ta, true); break;
 					case ColumnType.FloatingPoint: SetFloatingPoint(index, (double)conv, ta, true); break;
 					case ColumnType.LongInteger: SetLongInteger(index, (long)conv, ta); break;
-					case ColumnType.DoubleFloatingPoint: SetDecimal(index, (decimal)conv, ta); break;
+					case ColumnType.Decimal: SetDecimal(index, (decimal)conv, ta); break;
 					case ColumnType.DateTime: SetDateTime(index, (DateTime)conv, ta); break;
 				}
 
@@ -549,7 +549,7 @@ namespace SymeLor.GeoMarketing.Backend
 				case ColumnType.FloatingPoint: SetFloatingPoint(objectIndex, double.NaN, ta, true); break; //#SyncTag: CheckNull<>AssignNull
 				// Decimal NULL is stored as 0, so a NULL check cannot rely on the stored value
 				// alone for this type.
-				case ColumnType.DoubleFloatingPoint: SetDecimal(objectIndex, 0, ta); break;
+				case ColumnType.Decimal: SetDecimal(objectIndex, 0, ta); break;
 				// DateTime has no sentinel here; today's date is only a filler and the cell counts
 				// as NULL through other means, so never read it as a real date.
 				case ColumnType.DateTime: SetDateTime(objectIndex, DateTime.Today, ta); break; // use todays date as non-null value
