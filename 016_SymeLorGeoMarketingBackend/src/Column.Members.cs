@@ -399,7 +399,7 @@ namespace SymeLor.GeoMarketing.Backend
 				_linkSourceColumnId = -1;
 				_linkSourceLayer = null;
 				_linkFilterFormulaString = null;
-				_aggregationMode = ColumnAggregationMode.None;
+				_aggregationMode = ColumnAggregationMode.NoAggregation;
 				RefreshLinkSources();
 			}
 			catch

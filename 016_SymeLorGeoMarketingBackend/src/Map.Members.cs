@@ -652,11 +652,6 @@ namespace SymeLor.GeoMarketing.Backend
             ( (IMapItem)MapLayers[ index ] ).Remove();
         }
 
-        public IMapItemGroup CreateGroup( string name, int startPosition, int count )
-        {
-            return _rootGroup.CreateGroup( name, startPosition, count );
-        }
-
         public IMapLegendElement[] GetLegends()
         {
             return _connectedLegends.ToArray();
