@@ -43,6 +43,11 @@ namespace SymeLor.GeoMarketing.Api
 
         public string KeyPath { get; set; }
 
+        /// <summary>
+        /// The key of the layout this entry belongs to.
+        /// </summary>
+        public string LayoutKey { get; set; }
+
         public string Name { get; set; }
 
         /// <summary>
@@ -58,6 +63,7 @@ namespace SymeLor.GeoMarketing.Api
             child.PageKey = pageKey;
             child.Name = name;
             child.KeyPath = KeyPath + "/" + type + key;
+            child.LayoutKey = LayoutKey;
             if (Children == null)
                 Children = new List<ApiDocumentStructureElement>();
             Children.Add(child);

@@ -351,6 +351,7 @@ namespace SymeLor.GeoMarketing.Api
 			root.Type = DocumentStructureElementType.Layout;
 			root.Name = Name;
 			root.KeyPath = Key;
+			root.LayoutKey = Key;
 			foreach (Section section in GetSections())
 			{
 				ApiDocumentStructureElement sectionElement = root.AddChild(DocumentStructureElementType.Section, GetSectionIndex(section), 0, DocumentStructureElementType.Section.ToString());

@@ -1558,6 +1558,18 @@ namespace SymeLor.GeoMarketing.Api
             return BackendMap.GetObjectKeysAt(ldc.FromLayoutToClipBoxPixel(LayoutPoint), ldc.InternalDisplayContext, IncludeAllObjects, includeLayers);
         }
 
+        /// <summary>
+        /// Liefert die Keys der Objekte unter einem Layout-Punkt, je MapLayer ein Array
+        /// (oberer Index: Layer-Index, unterer Index: Treffer)
+        /// </summary>
+        public Int32[][] GetObjectKeysAtLayoutPoint(Point LayoutPoint, LayoutDisplayContext ldc, Boolean IncludeAllObjects, MapLayer[] MapLayersToCheck)
+        {
+            Boolean[] includeLayers = GetIncludeLayers(MapLayersToCheck);
+            // The point is tested as the one clip-box pixel it falls on.
+            Point pixelPoint = ldc.FromLayoutToClipBoxPixel(LayoutPoint);
+            return BackendMap.GetObjectKeysInsideRectangle(new RECTANGLE(pixelPoint.X, pixelPoint.Y, pixelPoint.X + 1, pixelPoint.Y + 1), ldc.InternalDisplayContext, IncludeAllObjects, includeLayers);
+        }
+
 
         /// <summary>
         /// Liefert die Keys aller Objekte, die innerhalb eines bestimmten Rechtecks liegen

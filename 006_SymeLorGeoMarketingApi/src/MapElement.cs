@@ -168,6 +168,23 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// Gets or sets whether the map element is drawn.
+        /// </summary>
+        public virtual bool IsVisible
+        {
+            get
+            {
+                CheckValidMapElement();
+                return _InternalElement.Visible;
+            }
+            set
+            {
+                CheckValidMapElement();
+                _InternalElement.Visible = value;
+            }
+        }
+
+        /// <summary>
         /// Background project?
         /// </summary>
         public bool IsBackgroundMapElement

@@ -102,7 +102,7 @@ namespace SymeLor.GeoMarketing.Api
 		public int Position { get { return Index; } }
 
 		/// <summary>Gets or sets whether the layer is shown.</summary>
-		public bool IsVisible
+		public override bool IsVisible
 		{
 			get { return _backendMapLayer.Visible; }
 			set { _backendMapLayer.Visible = value; }

@@ -276,6 +276,22 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// Retrieves the indices of the columns touched by the selected cell areas, each once, in
+        /// the order the areas were selected.
+        /// </summary>
+        public int[] GetSelectedColumns()
+        {
+            List<int> columns = new List<int>();
+            foreach (TableArea area in GetSelectedTableAreas())
+            {
+                for (int column = Math.Min(area.ColumnIndex1, area.ColumnIndex2); column <= Math.Max(area.ColumnIndex1, area.ColumnIndex2); column++)
+                    if (!columns.Contains(column))
+                        columns.Add(column);
+            }
+            return columns.ToArray();
+        }
+
+        /// <summary>
         /// Gets the next table cell from the passed coordinates.
         /// </summary>
         /// <remarks>The passed page, row and column indices are modified to reflect the found values.

@@ -578,6 +578,28 @@ namespace SymeLor.GeoMarketing.Backend
                 _removedLayers.Remove( (MapLayer)ml );
         }
 
+        /// <summary>
+        /// Die Kartenebenen, die die Legende zeigt (activeItems null: alle).
+        /// </summary>
+        internal IEnumerable<MapLayer> GetLegendMapLayerList( List<int> activeItems )
+        {
+            if( _rootGroup == null )
+                return new List<MapLayer>();
+            return _rootGroup.GetLegendMapLayerList( activeItems );
+        }
+
+        /// <summary>
+        /// Fügt die Ebenen, die die Karte zeigt, der Liste hinzu (jede nur einmal).
+        /// </summary>
+        internal void AddReferencedLayers( List<ILayer> list )
+        {
+            foreach( MapLayer ml in MapLayers )
+            {
+                if( !list.Contains( ml.Layer ) )
+                    list.Add( ml.Layer );
+            }
+        }
+
         internal void ReadLockLayers( Transaction ta, MapLayer[] mapLayerList, FutureCancelCallback cancelled )
         {
             if( _rootGroup != null )

@@ -127,6 +127,9 @@ namespace SymeLor.GeoMarketing.Shared
 		private static int _LockedProjectTimeout = 5;
 		private static bool _ShowNotifications = false;
 		private static string _NotificationFeedUrl = "";
+		private static bool _PrinterReadAsynchronous = false;
+		private static bool _PrinterReReadAsynchronous = false;
+		private static string[] _AvailableCultures = new String[] {"de", "en"};
 
 		//*** public properties
 
@@ -277,6 +280,21 @@ namespace SymeLor.GeoMarketing.Shared
 			get {return _NotificationFeedUrl;}
 		}
 
+		public static bool PrinterReadAsynchronous
+		{
+			get {return _PrinterReadAsynchronous;}
+		}
+
+		public static bool PrinterReReadAsynchronous
+		{
+			get {return _PrinterReReadAsynchronous;}
+		}
+
+		public static string[] AvailableCultures
+		{
+			get {return _AvailableCultures;}
+		}
+
 		//*** load property values from configuration file
 
 		public static bool Load(string FileName)
@@ -406,6 +424,17 @@ namespace SymeLor.GeoMarketing.Shared
 										break;
 									case "NotificationFeedUrl" :
 										_NotificationFeedUrl = reader.GetAttribute("value");
+										break;
+									case "PrinterReadAsynchronous" :
+										_PrinterReadAsynchronous = String.Equals(reader.GetAttribute("value"), "true", StringComparison.OrdinalIgnoreCase);
+										break;
+									case "PrinterReReadAsynchronous" :
+										_PrinterReReadAsynchronous = String.Equals(reader.GetAttribute("value"), "true", StringComparison.OrdinalIgnoreCase);
+										break;
+									case "AvailableCultures" :
+										string cultures = reader.GetAttribute("value");
+										if (cultures != null && cultures.Length > 0)
+											_AvailableCultures = cultures.Split(';');
 										break;
 									default :
 										break;
