@@ -313,7 +313,7 @@ namespace SymeLor.GeoMarketing.Gui
             if (!string.IsNullOrWhiteSpace(tbFilterString.Text))
             {
                 SelectionCondition[] predConditions=null;bool simplifyable=true;
-                SelectedLocationLayer.AnalysePredicate(tbFilterString.Text, ref predConditions, ref simplifyable);
+                SelectedLocationLayer.AnalysePredicate(tbFilterString.Text, out predConditions, out simplifyable);
                 if (predConditions!=null)
                 {//we are able to parse the predicate
                     Dlg.InitializeDialog(predConditions, simplifyable);

@@ -930,6 +930,7 @@ namespace SymeLor.GeoMarketing.Api
 	public delegate void ResourceFolderChangedHandler(string ResourceKey, ProjectFolder NewFolder);
 	public delegate void ResourceRenamedHandler(string ResourceKey, string NewName);
 	public delegate void ResourceRevertedHandler(ProjectResource resource);
+	public delegate void ResourceMetaDataChangedHandler(ProjectResource resource);
 	public enum RgLayoutElementType
 	{
 		Rectangle = 0, 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Text;
+using System.Text.RegularExpressions;
 
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
@@ -83,6 +84,8 @@ namespace SymeLor.GeoMarketing.Api
 				Application.Raise_ResourceRenamed(Key, Name);
 			if ((types & LayerChangeTypes.ParentChanged) != 0)
 				Application.Raise_ResourceFolderChanged(Key, Folder);
+			if ((types & LayerChangeTypes.MetadataChanged) != 0)
+				Application.Raise_ProjectResourceMetaDataChanged(this);
 		}
 
 		void Handle_backendLayer_ColumnsFiring(bool complete)
@@ -1227,6 +1230,128 @@ namespace SymeLor.GeoMarketing.Api
 				column.InsertOwnerLayer(name);
 			Project.Refresh();
 			return Wrap(column.OwnerLayer);
+		}
+
+		/// <summary>
+		/// Splits a selection predicate, as the selection dialog writes it, into its simple
+		/// conditions: one condition, or AND(...)/OR(...) of conditions. andConjunction is false
+		/// only for OR. conditions is null when the predicate has another form or names a column
+		/// the layer does not have.
+		/// </summary>
+		public void AnalysePredicate(string predicate, out SelectionCondition[] conditions, out bool andConjunction)
+		{
+			conditions = null;
+			andConjunction = true;
+			if (predicate == null || predicate.Trim() == "")
+				return;
+			string text = predicate.Trim();
+			List<string> parts = new List<string>();
+			Match conjunction = Regex.Match(text, @"^(AND|OR)\s*\((.*)\)$", RegexOptions.Singleline);
+			if (conjunction.Success)
+			{
+				andConjunction = conjunction.Groups[1].Value == "AND";
+				if (!SplitPredicateArguments(conjunction.Groups[2].Value, parts))
+					return;
+			}
+			else
+				parts.Add(text);
+			SelectionCondition[] result = new SelectionCondition[parts.Count];
+			for (int i = 0; i < parts.Count; i++)
+			{
+				result[i] = AnalyseCondition(parts[i].Trim(), false);
+				if (result[i] == null || result[i].ColumnIndex >= Columns.Count)
+					return;
+			}
+			conditions = result;
+		}
+
+		/// <summary>
+		/// Splits the arguments of AND(...)/OR(...) at the commas outside quotes and brackets;
+		/// false when the brackets do not match.
+		/// </summary>
+		private static bool SplitPredicateArguments(string arguments, List<string> parts)
+		{
+			int depth = 0, start = 0;
+			bool quoted = false;
+			for (int i = 0; i < arguments.Length; i++)
+			{
+				char c = arguments[i];
+				if (c == '"')
+					quoted = !quoted;
+				else if (quoted)
+					continue;
+				else if (c == '(')
+					depth++;
+				else if (c == ')' && --depth < 0)
+					return false;
+				else if (c == ',' && depth == 0)
+				{
+					parts.Add(arguments.Substring(start, i - start));
+					start = i + 1;
+				}
+			}
+			parts.Add(arguments.Substring(start));
+			return depth == 0 && !quoted;
+		}
+
+		private const string PredicateText = "\"((?:[^\"]|\"\")*)\"";
+
+		/// <summary>
+		/// One condition in one of the forms the selection dialog writes; null for any other.
+		/// </summary>
+		private static SelectionCondition AnalyseCondition(string text, bool negated)
+		{
+			Match m = Regex.Match(text, @"^NOT\s*\((.*)\)$", RegexOptions.Singleline);
+			if (m.Success && !negated)
+				return AnalyseCondition(m.Groups[1].Value.Trim(), true);
+			m = Regex.Match(text, @"^MATCHES\s*\(\s*TOUPPER\s*\(\s*([A-Z]+)\s*\)\s*,\s*TOUPPER\s*\(\s*" + PredicateText + @"\s*\)\s*\)$", RegexOptions.Singleline);
+			if (m.Success)
+			{
+				// '*' marks the open end of a pattern: "ABC*" starts with, "*ABC" ends with,
+				// "*ABC*" contains, no '*' equals.
+				string pattern = m.Groups[2].Value.Replace("\"\"", "\"");
+				bool open1 = pattern.StartsWith("*"), open2 = pattern.Length > (open1 ? 1 : 0) && pattern.EndsWith("*");
+				string value = pattern.Substring(open1 ? 1 : 0, pattern.Length - (open1 ? 1 : 0) - (open2 ? 1 : 0));
+				SelectionOperator op;
+				if (open1 && open2)
+					op = negated ? SelectionOperator.ContainsNot : SelectionOperator.Contains;
+				else if (open2)
+					op = negated ? SelectionOperator.StartsNotWith : SelectionOperator.StartsWith;
+				else if (open1)
+					op = negated ? SelectionOperator.EndsNotWith : SelectionOperator.EndsWith;
+				else
+					op = negated ? SelectionOperator.NotEqual : SelectionOperator.Equal;
+				return new SelectionCondition(Tools.ColumnCodeToIndex(m.Groups[1].Value), op, value);
+			}
+			m = Regex.Match(text, @"^ISNULL\s*\(\s*([A-Z]+)\s*\)$");
+			if (m.Success)
+				return new SelectionCondition(Tools.ColumnCodeToIndex(m.Groups[1].Value), negated ? SelectionOperator.IsNotEmpty : SelectionOperator.IsEmpty, null);
+			if (negated)
+				return null;
+			m = Regex.Match(text, @"^([A-Z]+)\s*(=|<>)\s*""""$");
+			if (m.Success)
+				return new SelectionCondition(Tools.ColumnCodeToIndex(m.Groups[1].Value), m.Groups[2].Value == "=" ? SelectionOperator.IsEmpty : SelectionOperator.IsNotEmpty, null);
+			m = Regex.Match(text, @"^TOUPPER\s*\(\s*([A-Z]+)\s*\)\s*(>=|<=|>|<)\s*TOUPPER\s*\(\s*" + PredicateText + @"\s*\)$", RegexOptions.Singleline);
+			if (m.Success)
+				return new SelectionCondition(Tools.ColumnCodeToIndex(m.Groups[1].Value), ToSelectionOperator(m.Groups[2].Value), m.Groups[3].Value.Replace("\"\"", "\""));
+			m = Regex.Match(text, @"^([A-Z]+)\s*(>=|<=|<>|=|>|<)\s*(-?[0-9]+(?:\.[0-9]+)?(?:[eE][-+]?[0-9]+)?)$");
+			if (m.Success)
+				return new SelectionCondition(Tools.ColumnCodeToIndex(m.Groups[1].Value), ToSelectionOperator(m.Groups[2].Value),
+					double.Parse(m.Groups[3].Value, System.Globalization.NumberFormatInfo.InvariantInfo));
+			return null;
+		}
+
+		private static SelectionOperator ToSelectionOperator(string comparison)
+		{
+			switch (comparison)
+			{
+				case "<>": return SelectionOperator.NotEqual;
+				case ">": return SelectionOperator.Greater;
+				case "<": return SelectionOperator.Smaller;
+				case ">=": return SelectionOperator.GreaterEqual;
+				case "<=": return SelectionOperator.SmallerEqual;
+				default: return SelectionOperator.Equal;
+			}
 		}
 
 		/// <summary>Gets the default quick infos of the layer.</summary>

@@ -45,6 +45,8 @@ namespace SymeLor.GeoMarketing.Api
 				Application.Raise_ResourceRenamed(Key, Name);
 			if ((types & LayoutChangeTypes.ParentChanged) != 0)
 				Application.Raise_ResourceFolderChanged(Key, Folder);
+			if ((types & LayoutChangeTypes.MetadataChanged) != 0)
+				Application.Raise_ProjectResourceMetaDataChanged(this);
 		}
 
 		void Handle_backendLayout_UndoStackChanged(object sender)

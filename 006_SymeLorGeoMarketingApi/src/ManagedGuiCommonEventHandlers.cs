@@ -10,6 +10,7 @@ namespace SymeLor.GeoMarketing.Api {
     public delegate void GuiActiveMapChangedHandler(Layout layout);
     [Obsolete("Use the SymeLor.GeoMarketing.Gui.GuiComponentAccessor instead")]
     public delegate void GuiBeforeCustomToolDropDownHandler(string ToolKey);
+    public delegate void GuiToolbarStateHandler(MenuToolState state);
     [Obsolete("Use the SymeLor.GeoMarketing.Gui.GuiComponentAccessor instead")]
     public delegate void GuiBeforePasteValueHandler(Layer Layer, int ObjectIndex, int ColumnIndex, System.ComponentModel.CancelEventArgs e);
     [Obsolete("Use the SymeLor.GeoMarketing.Gui.GuiComponentAccessor instead")]

@@ -1087,6 +1087,22 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
+		/// Returns the column value relation between the two columns, found by its default name,
+		/// or creates it; created tells whether it was created here.
+		/// </summary>
+		public Relation GetOrCreateColumnRelation(Column fromColumn, Column toColumn, bool prefixAllowed, out bool created)
+		{
+			string name = Relation.GetDefaultRelationName(fromColumn.Layer.Name + "." + fromColumn.Name, toColumn.Layer.Name + "." + toColumn.Name, "", RelationType.ColumnValues);
+			Relation relation = SearchRelation(name);
+			created = relation == null || relation.Type != RelationType.ColumnValues;
+			if (created)
+			{
+				relation = CreateColumnValueRelation(name, fromColumn, toColumn, prefixAllowed);
+			}
+			return relation;
+		}
+
+		/// <summary>
 		/// Decision order: an aggregation hierarchy in either direction comes first. Then, for
 		/// non-object layers, a geoposition relation from a region source, or from a point source
 		/// to a region target. Any other pairing gets null.

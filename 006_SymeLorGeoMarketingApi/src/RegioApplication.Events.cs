@@ -61,6 +61,8 @@ namespace SymeLor.GeoMarketing.Api
         public event ResourceFolderChangedHandler ResourceFolderChanged;
         /// <summary>Raised on: resource reverted.</summary>
         public event ResourceRevertedHandler ResourceReverted;
+        /// <summary>Raised on: metadata of a project resource changed.</summary>
+        public event ResourceMetaDataChangedHandler ProjectResourceMetaDataChanged;
         /// <summary>Raised on: folder renamed.</summary>
         public event FolderRenamedHandler FolderRenamed;
         /// <summary>Raised on: folder parent changed.</summary>
@@ -193,6 +195,8 @@ namespace SymeLor.GeoMarketing.Api
         public event DefaultHandler guiToolbarStartDrag;
         /// <summary>Raised on: gui toolbar end drag.</summary>
         public event DefaultHandler guiToolbarEndDrag;
+        /// <summary>Raised on: gui toolbar state updated, after the built-in tools are set.</summary>
+        public event GuiToolbarStateHandler guiToolbarStateUpdated;
         /// <summary>Raised on: gui begin edit cell.</summary>
         public event GuiBeginEditCellHandler guiBeginEditCell;
         /// <summary>Raised on: gui before paste value.</summary>
@@ -288,6 +292,11 @@ namespace SymeLor.GeoMarketing.Api
         {
             if (ResourceReverted != null)
                 ResourceReverted(resource);
+        }
+        internal void Raise_ProjectResourceMetaDataChanged(ProjectResource resource)
+        {
+            if (ProjectResourceMetaDataChanged != null)
+                ProjectResourceMetaDataChanged(resource);
         }
         internal void Raise_FolderRenamed(ProjectFolder folder)
         {
@@ -578,6 +587,11 @@ namespace SymeLor.GeoMarketing.Api
         {
             if (guiToolbarEndDrag != null)
                 guiToolbarEndDrag();
+        }
+        internal void Raise_guiToolbarStateUpdated(MenuToolState state)
+        {
+            if (guiToolbarStateUpdated != null)
+                guiToolbarStateUpdated(state);
         }
         internal void Raise_guiBeginEditCell(Layer Layer, int ObjectIndex, int ColumnIndex, CancelEventArgs e)
         {

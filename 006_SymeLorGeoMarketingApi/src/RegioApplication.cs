@@ -798,6 +798,15 @@ namespace SymeLor.GeoMarketing.Api
                 _Gui.SetResourceVisible(resource, visible);
         }
 
+        /// <summary>
+        /// Hands the toolbar state the Gui has just applied to its own tools on to the plug-ins,
+        /// so they apply their own rules last.
+        /// </summary>
+        public void UpdatePluginToolbarState(MenuToolState state)
+        {
+            Raise_guiToolbarStateUpdated(state);
+        }
+
         public bool IsPluginLoaded(Guid guid)
         {
             return _PluginManager.IsLoaded(guid);

@@ -1376,7 +1376,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             Boolean allExpressionsValid = true;
             // The current text is parsed into conditions first, so the dialog can show them as
             // structured rows. If parsing yields none, the raw text is passed instead.
-            l.AnalysePredicate(tbFilter.Text, ref conditions, ref allExpressionsValid);
+            l.AnalysePredicate(tbFilter.Text, out conditions, out allExpressionsValid);
             if (conditions != null)
                 selectionDialog.InitializeDialog(conditions, allExpressionsValid);
             else

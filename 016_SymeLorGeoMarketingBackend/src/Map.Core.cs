@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Xml;
+
+using Infragistics.Documents.Reports.Utils;
+
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Projections;
+using SymeLor.GeoMarketing.Shared;
+
+namespace SymeLor.GeoMarketing.Backend
+{
+    public partial class Map : FilledLayoutElement, IMap
+    {
+        private class Memento : IMemento
+        {
+            public BrushDescription Brush;
+            public PenDescription Pen;
+            public ShadowDescription Shadow;
+
+            public RECTANGLE Position;
+            public GroupElement Group;
+            public string Hyperlink;
+
+            public IProjection Projection;
+            public Point CentralPoint;
+            public float Scale;
+            public float RotationAngle;
+            public float TiltAngle;
+            public float TiltAxisAngle;
+            public float BackgroundScaleFactor;
+            public bool AutoAdjustProjection;
+            public MapGridDescription Grid;
+            public MapLayer WorkLayer;
+
+            public int MemorySize
+            {
+                // Schätzung für die Undo-Verwaltung: feste Größe der Felder.
+                get { return 588 + 8 * sizeof(float) + 28; }
+            }
+        }
+
+        #region Konstruktoren
+        /// <summary>
+        /// Neue, leere Karte auf einer Seite.
+        /// </summary>
+        public Map( ProjectMember owner, Page page, GroupElement group, int key, RECTANGLE rect )
+            : base( owner, page, group, LayoutElementType.Map, rect, key, -1 )
+        {
+            _rootGroup = new MapItemGroup( -1, null, this, null );
+        }
+
+        /// <summary>
+        /// Lädt die Karte aus dem Binärformat; offset zeigt (über die Versionsnummer) auf die Kartendaten.
+        /// </summary>
+        public Map( ProjectMember owner, Page page, GroupElement group, BinaryReader br, long offset )
+            : base( owner, page, group, br, LayoutElementType.Map, offset )
+        {
+            br.ReadInt32();     // Versionsnummer der Karte
+            _rootGroup = new MapItemGroup( this, null, br, offset + br.BaseStream.Position );
+        }
+
+        public Map( ProjectMember owner, Page page, GroupElement group, BinaryReader br, long offset,
+            Stream additionalBlockStream, Dictionary<int, int> keyRewriteTable, ProgressUpdateCallback progressCallback )
+            : base( owner, page, group, br, LayoutElementType.Map, offset )
+        {
+            br.ReadInt32();     // Versionsnummer der Karte
+            _rootGroup = new MapItemGroup( this, null, br, offset + br.BaseStream.Position, additionalBlockStream, keyRewriteTable, progressCallback );
+        }
+
+        public Map( XmlElement element, ProjectMember owner, Page page, GroupElement group )
+            : this( element, owner, page, group, null, null, null, null )
+        {
+        }
+
+        public Map( XmlElement element, ProjectMember owner, Page page, GroupElement group,
+            Stream additionalBlockStream, Dictionary<int, int> keyRewriteTable, ProgressUpdateCallback progressCallback,
+            Queue<System.Xml.XPath.XPathNavigator> pathQueue )
+            : base( element, owner, page, group, LayoutElementType.Map )
+        {
+            foreach( XmlNode node in element.ChildNodes )
+            {
+                XmlElement el = node as XmlElement;
+                if( el != null && el.Name == "mapItemGroup" )
+                    _rootGroup = new MapItemGroup( el, this, null, additionalBlockStream, keyRewriteTable, progressCallback, pathQueue );
+            }
+            if( _rootGroup == null )
+                _rootGroup = new MapItemGroup( -1, null, this, null );
+        }
+        #endregion
+
+        #region Zeichnen
+        /// <summary>
+        /// Alle Renderer, die beim Maßstab scale gezeichnet werden, in Zeichenreihenfolge, jeweils
+        /// mit dem Mixin der Kartenebene (oder null). Beschriftungen mit LabelsOnTop folgen nach
+        /// allen Kartenebenen. Mit includeHidden zählen auch unsichtbare Kartenebenen.
+        /// </summary>
+        internal List<KeyValuePair<IBackendRenderer, MapMixin>> AllDrawnRenderers( float scale, bool includeHidden )
+        {
+            List<KeyValuePair<IBackendRenderer, MapMixin>> result = new List<KeyValuePair<IBackendRenderer, MapMixin>>();
+            List<KeyValuePair<IBackendRenderer, MapMixin>> topLabels = new List<KeyValuePair<IBackendRenderer, MapMixin>>();
+            foreach( KeyValuePair<MapLayer, MapMixin> kvp in AllMapLayers )
+            {
+                MapLayer ml = kvp.Key;
+                if( !includeHidden && !ml.CurrentlyVisible( scale ) )
+                    continue;
+                IBackendRenderer active = (IBackendRenderer)ml.ActiveRenderer;
+                if( active != null )
+                    result.Add( new KeyValuePair<IBackendRenderer, MapMixin>( active, kvp.Value ) );
+
+                IBackendRenderer label = (IBackendRenderer)ml.LabelRenderer;
+                if( label == null )
+                    continue;
+                // Eine Grenze 0 gilt nicht; Minimum einschließlich, Maximum ausschließlich.
+                VisibilityScaleBounds bounds = ml.VisibilityScaleBounds;
+                if( !includeHidden
+                    && ( ( bounds.MinimumLabelScale > 0f && bounds.MinimumLabelScale > scale )
+                      || ( bounds.MaximumLabelScale > 0f && bounds.MaximumLabelScale <= scale ) ) )
+                    continue;
+                if( ml.LabelsOnTop )
+                    topLabels.Add( new KeyValuePair<IBackendRenderer, MapMixin>( label, kvp.Value ) );
+                else
+                    result.Add( new KeyValuePair<IBackendRenderer, MapMixin>( label, kvp.Value ) );
+            }
+            result.AddRange( topLabels );
+            return result;
+        }
+
+        protected internal override void Draw( DrawManager drawManager, DrawManagerBuffer dmBuffer, RECTANGLE clipBox,
+            LayoutDisplayContext dc, bool directDraw, bool drawInteractiveExtras, Page activePage )
+        {
+            // Rahmen mit Schatten, dann der Karteninhalt im Kartenrechteck, zuletzt nochmals der
+            // Umriss, damit der Inhalt den Rand nicht überdeckt.
+            drawManager.ClearObject( dmBuffer );
+            drawManager.LayerType = LayerType.Polygon;
+            drawManager.InitBrushes( 1 );
+            drawManager.SetupBrush( 0, _brush );
+            drawManager.InitPens( 1 );
+            drawManager.SetupPen( 0, _pen );
+            drawManager.InitShadows( 1 );
+            drawManager.SetupShadow( 0, _shadow );
+            drawManager.AddLayoutBox( _rect, dmBuffer );
+            drawManager.EndPart( dmBuffer );
+            drawManager.DrawObjectShadow( 0, 0, 0, dmBuffer );
+            drawManager.DrawObject( -1, -1, 0, dmBuffer );
+
+            drawManager.SetInternalLayoutClip( _rect );
+            drawManager.Projection = Projection;
+            drawManager.Transformation = Transformation;
+            drawManager.ReferencePoint = CentralPoint;
+
+            RECTANGLE r = EffectiveRectangle;
+            RectF layoutBox = Transformation.ApplyBackward( new RectF( r.Left, r.Top, r.Right, r.Bottom ), true );
+            BoundingBox geoBox = Projection.Unproject( layoutBox );
+            int safeGeoDistance = SafeGeoDistance( dc );
+
+            Backend.DrawCache.Process( drawManager, dmBuffer, this, AllDrawnRenderers( _scale, false ).ToArray(),
+                geoBox, safeGeoDistance, directDraw, !directDraw );
+            ( (Backend)_owner.Project.Backend ).FireCosmeticDraw( this, geoBox, drawManager, dmBuffer, safeGeoDistance );
+            FireAdditionalDraw( geoBox, drawManager, dmBuffer, safeGeoDistance );
+            drawManager.ClearInternalLayoutClip();
+
+            drawManager.ClearObject( dmBuffer );
+            drawManager.LayerType = LayerType.Polygon;
+            drawManager.InitPens( 1 );
+            drawManager.SetupPen( 0, _pen );
+            drawManager.AddLayoutBox( _rect, dmBuffer );
+            drawManager.EndPart( dmBuffer );
+            drawManager.DrawObject( 0, -1, -1, dmBuffer );
+        }
+
+        /// <summary>
+        /// Im PDF steht dasselbe Bild wie am Bildschirm, in der Auflösung des PDF gerendert.
+        /// </summary>
+        protected internal override void DrawPdf( Infragistics.Documents.Reports.Graphics.IGraphics igraphics, Page activePage, int mapDpi, FileBuffer fileBuffer, EventProgressParam epp )
+        {
+            epp.FireStep();
+            if( epp.Cancelled ) { return; }
+            epp.Progress.Value += 1;
+            DrawPdfBitmap( igraphics, activePage, mapDpi, fileBuffer, epp );
+        }
+        #endregion
+
+        #region Memento
+        public override IMemento CreateMemento()
+        {
+            Memento mem = new Memento
+            {
+                Brush = this._brush,
+                Pen = this._pen.Clone(),
+                Shadow = this._shadow,
+                Position = this._rect,
+                Group = this._group,
+                Hyperlink = this._hyperlink,
+                Projection = _projection,
+                CentralPoint = _centralPoint,
+                Scale = _scale,
+                RotationAngle = _rotationAngle,
+                TiltAngle = _tiltAngle,
+                TiltAxisAngle = _tiltAxisAngle,
+                BackgroundScaleFactor = _backgroundScaleFactor,
+                AutoAdjustProjection = _autoAdjustProjection,
+                Grid = _grid,
+                WorkLayer = _workLayer
+            };
+            return mem;
+        }
+
+        public override void RestoreState( IMemento memento )
+        {
+            Memento mem = (Memento)memento;
+            _brush = mem.Brush;
+            _pen = mem.Pen;
+            _shadow = mem.Shadow;
+            _rect = mem.Position;
+            _group = mem.Group;
+            _hyperlink = mem.Hyperlink;
+            _projection = mem.Projection;
+            _centralPoint = mem.CentralPoint;
+            _scale = mem.Scale;
+            _rotationAngle = mem.RotationAngle;
+            _tiltAngle = mem.TiltAngle;
+            _tiltAxisAngle = mem.TiltAxisAngle;
+            _backgroundScaleFactor = mem.BackgroundScaleFactor;
+            _autoAdjustProjection = mem.AutoAdjustProjection;
+            _grid = mem.Grid;
+            _workLayer = mem.WorkLayer;
+        }
+        #endregion
+    }
+}
