@@ -186,6 +186,12 @@ namespace SymeLor.GeoMarketing.Gui
 				case "FileSaveAs":
 					mcFileSaveAs();
 					break;
+				case "FileImport":
+					mcFileImport();
+					break;
+				case "FileExport":
+					mcFileExport();
+					break;
 				case "FileNewDefaultMap":
 					CreateDefaultMap();
 					break;
