@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Backend.Renderers;
+
+namespace SymeLor.GeoMarketing.Backend
+{
+    public partial class Map
+    {
+        /// <summary>
+        /// The item whose skin a map layer is drawn with: its mixin when it comes from one,
+        /// else the map layer itself.
+        /// </summary>
+        internal static IMapItem SelectSkinItem( MapMixin mixin, MapLayer mapLayer )
+        {
+            if( mixin != null )
+                return mixin;
+            return mapLayer;
+        }
+
+        /// <summary>
+        /// All map layers in drawing order, each once for its objects (false) and once for its
+        /// labels (true). Labels with LabelsOnTop follow after all map layers, as in AllDrawnRenderers.
+        /// </summary>
+        internal List<KeyValuePair<MapItem, bool>> GetMapItemList()
+        {
+            List<KeyValuePair<MapItem, bool>> result = new List<KeyValuePair<MapItem, bool>>();
+            List<KeyValuePair<MapItem, bool>> topLabels = new List<KeyValuePair<MapItem, bool>>();
+            foreach( KeyValuePair<MapLayer, MapMixin> kvp in AllMapLayers )
+            {
+                MapLayer ml = kvp.Key;
+                result.Add( new KeyValuePair<MapItem, bool>( ml, false ) );
+                if( ml.LabelRenderer == null )
+                    continue;
+                if( ml.LabelsOnTop )
+                    topLabels.Add( new KeyValuePair<MapItem, bool>( ml, true ) );
+                else
+                    result.Add( new KeyValuePair<MapItem, bool>( ml, true ) );
+            }
+            result.AddRange( topLabels );
+            return result;
+        }
+
+        /// <summary>
+        /// Label overlap data of every label renderer drawn at scale, for the layout rectangle
+        /// and its geo box. With layersToCompute only those map layers are computed.
+        /// A cancelled run returns what was computed so far.
+        /// </summary>
+        internal Dictionary<IBackendRenderer, MapLayerOverlapData> CalculateOverlapData( DrawManager dm, DrawManagerBuffer dmBuffer, float scale,
+            BoundingBox geoBox, RECTANGLE rectangle, MapLayer[] layersToCompute, FutureCancelCallback cancelled )
+        {
+            Dictionary<IBackendRenderer, MapLayerOverlapData> result = new Dictionary<IBackendRenderer, MapLayerOverlapData>();
+            foreach( KeyValuePair<IBackendRenderer, MapMixin> kvp in AllDrawnRenderers( scale, false ) )
+            {
+                if( cancelled() )
+                    break;
+                LabelRenderer label = kvp.Key as LabelRenderer;
+                if( label == null )
+                    continue;
+                MapLayer ml = label.MapLayer as MapLayer;
+                if( layersToCompute != null && Array.IndexOf( layersToCompute, ml ) < 0 )
+                    continue;
+                dm.SkinItem = SelectSkinItem( kvp.Value, ml );
+                result[label] = label.GetLocalOverlapData( dm, (MapItem)dm.SkinItem, geoBox, rectangle, null );
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Label overlap data of the map layer's labels in the overlap tile worldTileRect, computed
+        /// for the whole map so labels of other layers are taken into account. The empty
+        /// rectangle 0,0,0,0 stands for no tile: then there is none (null).
+        /// </summary>
+        internal MapLayerOverlapData CalculateOverlapData( MapLayer mapLayer, MapItem skinItem, DrawManager dm, float scale,
+            BoundingBox geoBox, RECTANGLE worldTileRect, FutureCancelCallback cancelled )
+        {
+            IBackendRenderer label = (IBackendRenderer)mapLayer.LabelRenderer;
+            if( label == null || worldTileRect.Equals( new RECTANGLE( 0, 0, 0, 0 ) ) || cancelled() )
+                return null;
+            using( OverlapFutureManager overlapManager = new OverlapFutureManager( this, dm.LDC ) )
+            {
+                MapLayerOverlapData data;
+                overlapManager.GetMapOverlapData( worldTileRect ).TryGetValue( label, out data );
+                return data;
+            }
+        }
+
+        /// <summary>
+        /// Rounds a grid spacing to a readable step. Degree-minute-second grids step in
+        /// 1, 2, 5, 10, 15, 30 seconds or minutes below one degree; all others in 1, 2 or 5
+        /// times a power of ten.
+        /// </summary>
+        internal static void RoundSpacing( ref double spacing, GridLabelStyle style )
+        {
+            if( spacing <= 0 )
+                return;
+            if( style == GridLabelStyle.DegreeMinuteSecond && spacing < 1.0 )
+            {
+                double[] steps = { 1, 2, 5, 10, 15, 30, 60, 120, 300, 600, 900, 1800, 3600 };
+                foreach( double step in steps )
+                {
+                    if( step / 3600.0 >= spacing )
+                    {
+                        spacing = step / 3600.0;
+                        return;
+                    }
+                }
+            }
+            double power = Math.Pow( 10, Math.Floor( Math.Log10( spacing ) ) );
+            double mantissa = spacing / power;
+            if( mantissa < 1.5 )
+                mantissa = 1;
+            else if( mantissa < 3.5 )
+                mantissa = 2;
+            else if( mantissa < 7.5 )
+                mantissa = 5;
+            else
+                mantissa = 10;
+            spacing = mantissa * power;
+        }
+    }
+}
