@@ -733,7 +733,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 // Eigenschaften für Legende, Chart, Tabelle, Textbox, Map ...
                 _GuiManager.MainForm.SetDockableComponentVisible(DockableComponent.Presentation, true);
-                SymeLor.GeoMarketing.Gui.Presentations.PresentationsControl pc = (SymeLor.GeoMarketing.Gui.Presentations.PresentationsControl)_GuiManager.MainForm.PresentationsControl;
+                SymeLor.GeoMarketing.Gui.Presentations.PresentationsControl_v13 pc = (SymeLor.GeoMarketing.Gui.Presentations.PresentationsControl_v13)_GuiManager.MainForm.PresentationsControl;
                 pc.SetActiveSettingsPath(Gui.Presentations.OtherSettingsTabPath.Object);
             }
 
@@ -747,7 +747,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     // Eigenschaften für Werkebene
                     _GuiManager.MainForm.SetDockableComponentVisible(DockableComponent.Presentation, true);
-                    SymeLor.GeoMarketing.Gui.Presentations.PresentationsControl pc = (SymeLor.GeoMarketing.Gui.Presentations.PresentationsControl)_GuiManager.MainForm.PresentationsControl;
+                    SymeLor.GeoMarketing.Gui.Presentations.PresentationsControl_v13 pc = (SymeLor.GeoMarketing.Gui.Presentations.PresentationsControl_v13)_GuiManager.MainForm.PresentationsControl;
 
                     pc.SetActiveSettingsPath(Gui.Presentations.OtherSettingsTabPath.MapLayer);
                 }

@@ -246,7 +246,7 @@ namespace SymeLor.GeoMarketing.Gui {
 					cellSelection = new TableArea[1];
 					// For example, a table with 5 columns and 10 rows gives columns 0 to 4 and
 					// rows 0 to 9.
-					cellSelection[0] = new TableArea(visibleStartColumn: 0, visibleEndColumn: tableElement.ColumnCount - 1, startRow: 0, endRow: tableElement.GetRowCount() - 1);
+					cellSelection[0] = new TableArea(0, tableElement.ColumnCount - 1, 0, tableElement.GetRowCount() - 1);
 				}
 				foreach(TableArea currentCellSelection in cellSelection) {
 					// apply for each selection seperately to ease tracking

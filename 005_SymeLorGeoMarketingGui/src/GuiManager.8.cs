@@ -840,7 +840,7 @@ namespace SymeLor.GeoMarketing.Gui{
 		/// </summary>
 		private void ShowSplash()
 		{
-			SymeLor.GeoMarketing.Shared.SplashScreenEventArgs spArg = GuiComponentAccessor.Instance.Raise_BeforeShowSplashScreen();
+			SplashScreenOptions spArg = GuiComponentAccessor.Instance.Raise_BeforeShowSplashScreen();
 			Skin.Instance.ShowSplashScreen(spArg, _Application.Settings.Culture);
 		}
 

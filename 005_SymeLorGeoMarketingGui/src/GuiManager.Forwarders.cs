@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.RegioControls;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 
@@ -225,5 +226,208 @@ namespace SymeLor.GeoMarketing.Gui
 					break;
 			}
 		}
+
+		/// <summary>
+		/// Opens the resources (layers, layouts) with the given keys in their windows.
+		/// </summary>
+		internal void mcFileOpenResources(string[] resourceKeys)
+		{
+			foreach (string key in resourceKeys)
+			{
+				ProjectResource resource = _Application.Project.GetResource(key);
+				if (resource != null)
+					SetResourceVisible(resource, true);
+			}
+		}
+
+		private void HandleException_ExportLayerAsTemplate(Exception ex)
+		{
+			GuiMessages.ShowError(StringTable.Get("ErrMsg_ExportLayerAsTemplate", ex.Message));
+		}
+
+		/// <summary>
+		/// Shows position (left, top) and size of the selected layout elements in millimetres, or
+		/// nothing when no element is selected.
+		/// </summary>
+		private void ShowPosAndSizeOfSelectedInStatusBar(LayoutControl lc)
+		{
+			Page page = lc.ActivePage;
+			if (page == null || lc.SelectedObjectKeys == null || lc.SelectedObjectKeys.Count == 0)
+			{
+				_StatusBar.ShowExtent("", false);
+				return;
+			}
+			int left = int.MaxValue, top = int.MinValue, right = int.MinValue, bottom = int.MaxValue;
+			foreach (int key in lc.SelectedObjectKeys)
+			{
+				LayoutElement element = page.SearchElement(key);
+				if (element == null)
+					continue;
+				left = Math.Min(left, element.Rectangle.Left);
+				right = Math.Max(right, element.Rectangle.Left + element.Rectangle.AbsWidth);
+				top = Math.Max(top, element.Rectangle.Top);
+				bottom = Math.Min(bottom, element.Rectangle.Top - element.Rectangle.AbsHeight);
+			}
+			if (left == int.MaxValue)
+			{
+				_StatusBar.ShowExtent("", false);
+				return;
+			}
+			// Layout units are thousandths of a millimetre; the top is measured from the upper
+			// edge of the section.
+			_StatusBar.ShowExtent(Tools.NumberToString(left / 1000f, 2) + " / " + Tools.NumberToString((page.Section.Height - top) / 1000f, 2) + "  "
+				+ Tools.NumberToString((right - left) / 1000f, 2) + " x " + Tools.NumberToString((top - bottom) / 1000f, 2) + " mm", false);
+		}
+
+		/// <summary>
+		/// The help worker opens the help topic it is given (null: the contents).
+		/// </summary>
+		private void Handle_HelpBackgroundWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
+		{
+			SymeLor.GeoMarketing.Shared.HelpManager.Instance.ShowHelp(null, e.Argument as string);
+		}
+
+		/// <summary>
+		/// Lets the user choose the label columns of the active work layer.
+		/// </summary>
+		private void showLabelColumnsDefiner()
+		{
+			Map map = GetActiveMap();
+			if (map == null || map.WorkLayer == null)
+				return;
+			MapLayer mapLayer = map.WorkLayer;
+			Column[] columns = new Column[mapLayer.Layer.Columns.Count];
+			for (int i = 0; i < columns.Length; i++)
+				columns[i] = mapLayer.Layer.Columns[i];
+			using (frmLabelColumns dlg = new frmLabelColumns())
+			{
+				dlg.AvailableColumns = columns;
+				dlg.LabelColumnKeys = mapLayer.LabelColumns;
+				if (dlg.ShowDialog(_mainForm) != DialogResult.OK)
+					return;
+				map.Layout.StartTransaction("TA_MapLayer_LabelColumns");
+				try
+				{
+					mapLayer.LabelColumns = dlg.LabelColumnKeys;
+				}
+				finally
+				{
+					map.Layout.CommitTransaction();
+				}
+			}
+		}
+
+		#region Layout element settings and table cells (layout context menu)
+
+		private void ShowLayoutElementSettings(LayoutElement element, Gui.Presentations.TabPath path)
+		{
+			LayoutControl layoutControl = GetActiveLayoutControl();
+			if (layoutControl == null)
+				return;
+			layoutControl.SelectAllElements(false);
+			layoutControl.SelectElement(element.Key, true);
+			SetDockableComponentVisible(DockableComponent.Presentation, true);
+			ActivateDockableComponent(DockableComponent.Presentation);
+			_mainForm.PresentationsControl.SetActivePath(path);
+		}
+
+		internal void ShowLegendSettings(MapLegendElement element)
+		{
+			ShowLayoutElementSettings(element, Gui.Presentations.TabPath.LayoutLegendSettings);
+		}
+
+		internal void ShowTableSettings(TableElement element)
+		{
+			ShowLayoutElementSettings(element, Gui.Presentations.TabPath.LayoutTableSettings);
+		}
+
+		internal void ShowChartSettings(ChartElement element)
+		{
+			ShowLayoutElementSettings(element, Gui.Presentations.TabPath.LayoutChart);
+		}
+
+		/// <summary>
+		/// Runs a change of a layout table at the cell under a layout point (row and column of
+		/// that cell) as one transaction; a point outside the cells changes nothing.
+		/// </summary>
+		private void ChangeTableAtPoint(TableElement table, System.Drawing.Point layoutPoint, string transaction, Action<int, int> change)
+		{
+			LayoutControl layoutControl = GetActiveLayoutControl();
+			int row, column;
+			if (layoutControl == null || layoutControl.ActivePage == null || !table.GetCell(layoutControl.ActivePage, layoutPoint, out row, out column))
+				return;
+			layoutControl.ApiLayout.StartTransaction(transaction);
+			try
+			{
+				change(row, column);
+			}
+			finally
+			{
+				layoutControl.ApiLayout.CommitTransaction();
+			}
+		}
+
+		internal void DeleteTableRow(TableElement table, System.Drawing.Point layoutPoint)
+		{
+			ChangeTableAtPoint(table, layoutPoint, "TA_Table_DeleteRow", (row, column) => table.DeleteRow(row));
+		}
+
+		internal void DeleteTableColumn(TableElement table, System.Drawing.Point layoutPoint)
+		{
+			ChangeTableAtPoint(table, layoutPoint, "TA_Table_DeleteColumn", (row, column) => table.DeleteColumn(column));
+		}
+
+		internal void InsertTableRow(TableElement table, System.Drawing.Point layoutPoint, bool after)
+		{
+			ChangeTableAtPoint(table, layoutPoint, "TA_Table_InsertRow", (row, column) => table.InsertEmptyRow(after ? row + 1 : row));
+		}
+
+		internal void InsertTableColumn(TableElement table, System.Drawing.Point layoutPoint, bool after)
+		{
+			ChangeTableAtPoint(table, layoutPoint, "TA_Table_InsertColumn", (row, column) => table.InsertEmptyColumn(after ? column + 1 : column));
+		}
+
+		/// <summary>
+		/// Formats the selected cells of the selected layout table (all cells when none are
+		/// selected) with the cell format dialog.
+		/// </summary>
+		internal void FormatTableCells()
+		{
+			LayoutControl layoutControl = GetActiveLayoutControl();
+			if (layoutControl == null || layoutControl.ActivePage == null)
+				return;
+			TableElement table = null;
+			foreach (int key in layoutControl.SelectedObjectKeys)
+			{
+				table = layoutControl.ActivePage.SearchElement(key) as TableElement;
+				if (table != null)
+					break;
+			}
+			if (table == null)
+				return;
+			TableArea[] areas = table.GetSelectedTableAreas();
+			if (areas == null || areas.Length == 0)
+				areas = new TableArea[] { new TableArea(0, table.ColumnCount - 1, 0, table.GetRowCount() - 1) };
+			System.Drawing.Size size = table.GetMaxSelectedCellCount();
+			if (size.Width == 0)
+				size = new System.Drawing.Size(table.ColumnCount, table.GetRowCount());
+			using (frmCellFormat dlg = new frmCellFormat(table.GetFormatFromTableArea(areas[0]), size))
+			{
+				if (dlg.ShowDialog(_mainForm) != DialogResult.OK)
+					return;
+				layoutControl.ApiLayout.StartTransaction("TA_Table_FormatCells");
+				try
+				{
+					foreach (TableArea area in areas)
+						table.ApplyCellFormat(dlg.CellFormat, area);
+				}
+				finally
+				{
+					layoutControl.ApiLayout.CommitTransaction();
+				}
+			}
+		}
+
+		#endregion
 	}
 }

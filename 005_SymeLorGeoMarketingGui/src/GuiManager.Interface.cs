@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.RegioControls;
 
 namespace SymeLor.GeoMarketing.Gui
 {

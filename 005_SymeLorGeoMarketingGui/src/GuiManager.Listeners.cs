@@ -4,6 +4,8 @@ using System.Windows.Forms;
 using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.RegioControls;
+using SymeLor.GeoMarketing.Shared;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.Gui
 {
@@ -33,6 +35,218 @@ namespace SymeLor.GeoMarketing.Gui
 			_mainForm.SolidColorControl.ColorSelected += new EventHandler(Handle_SolidColorControl_ColorSelected);
 			_mainForm.TextColorControl.ColorSelected += new EventHandler(Handle_TextColorControl_ColorSelected);
 			_mainForm.PenColorControl.ColorSelected += new EventHandler(Handle_PenColorControl_ColorSelected);
+
+			// The cancel button of the status bar stops the running progress.
+			_StatusBar.Cancel += new EventHandler(Handle_StatusBar_Cancel);
+
+			// The project explorer's commands on resources and folders.
+			ProjectExplorerControl pe = _mainForm.ProjectExplorer;
+			pe.OpenResourcesClicked += delegate(object[] args) { mcFileOpenResources((string[])args[0]); };
+			pe.OpenResourcesInDesignClicked += new CommonEventHandler(Handle_ProjectExplorer_OpenResourcesInDesign);
+			pe.RemoveResourcesClicked += delegate(object[] args) { mcDeleteResources((string[])args[0]); };
+			pe.NewLayoutClicked += new CommonEventHandler(Handle_ProjectExplorer_NewLayout);
+			pe.NewFolderClicked += new CommonEventHandler(Handle_ProjectExplorer_NewFolder);
+			pe.DeleteFolderClicked += new CommonEventHandler(Handle_ProjectExplorer_DeleteFolder);
+			pe.FolderRenamed += delegate(object[] args) { _Application.Project.SearchFolder((string)args[0], (ProjectResourceType)args[2]).Name = (string)args[1]; };
+			pe.ResourceRenamed += delegate(object[] args) { _Application.Project.GetResource((string)args[0]).Name = (string)args[1]; };
+			pe.ResourcesMoved += new CommonEventHandler(Handle_ProjectExplorer_ResourcesMoved);
+			pe.FolderMoved += delegate(object[] args) { ((ProjectFolder)args[0]).Parent = (ProjectFolder)args[1]; };
+			pe.TemplateFilesDropped += delegate(object[] args) { _Application.Project.ImportTemplates((System.Collections.ArrayList)args[0], (string)args[1]); };
+			pe.ExportResourceClicked += new CommonEventHandler(Handle_ProjectExplorer_ExportResource);
+			pe.ExportDefaultLayoutTemplateClicked += delegate(object[] args) { mcFileExportDefaultLayoutTemplate((string)args[0]); };
+			pe.ImportLayoutClicked += new CommonEventHandler(Handle_ProjectExplorer_ImportLayout);
+			pe.CopyResourceToClipboardClicked += delegate(object[] args) { mcFileCopyResourceToClipboard((string)args[0]); };
+			pe.PasteResourceFromClipboardClicked += delegate(object[] args) { mcFilePasteResourceFromClipboard((string)args[0]); };
+			pe.DuplicateLayout += delegate(object[] args) { DuplicateLayout((string)args[0]); };
+			pe.CreateCentroidLayerClicked += delegate(object[] args) { CreateCentroidLayer((string)args[0]); };
+			pe.DuplicatePage += new PagePreview.PageClickedEventHandler(mcLayoutNavigationDuplicatePage);
+			pe.DuplicateSection += new PagePreview.PageClickedEventHandler(mcLayoutNavigationDuplicateSection);
+			pe.ElementActivated += new ElementActivatedHandler(Handle_ProjectExplorer_ElementActivated);
+
+			// A template or background map folder chosen in the template explorer becomes the
+			// setting.
+			_mainForm.TemplateExplorer.TemplatePathChanged += delegate(object[] args) { _Application.Settings.TemplatePath = (string)args[0]; };
+			_mainForm.TemplateExplorer.BackgroundMapsPathChanged += delegate(object[] args) { _Application.Settings.BackgroundMapsPath = (string)args[0]; };
+		}
+
+		private void Handle_StatusBar_Cancel(object sender, EventArgs e)
+		{
+			_Cancelled = true;
+		}
+
+		private void Handle_ProjectExplorer_OpenResourcesInDesign(object[] args)
+		{
+			mcFileOpenResources((string[])args[0]);
+			frmLayer layerForm = _mainForm.ActiveMdiChild as frmLayer;
+			if (layerForm != null)
+			{
+				layerForm.DesignViewEnabled = true;
+				_Toolbar.ShowDataTableDesign();
+			}
+		}
+
+		/// <summary>
+		/// A new layout in the folder the explorer names (the root when it is no layout folder).
+		/// </summary>
+		private void Handle_ProjectExplorer_NewLayout(object[] args)
+		{
+			ProjectFolder folder = _Application.Project.SearchFolder((string)args[0], ProjectResourceType.Layout);
+			Layout newLayout = _Application.Project.NewLayout(CreateNameForNewLayout(), folder, RegioApplication.Settings.DefaultLayoutSize, RegioApplication.Settings.UseDefaultTemplates);
+			SetResourceVisible(newLayout, true);
+		}
+
+		/// <summary>
+		/// A new folder below the named one (args: parent folder key, empty for the root, and the
+		/// resource type).
+		/// </summary>
+		private void Handle_ProjectExplorer_NewFolder(object[] args)
+		{
+			ProjectResourceType type = (ProjectResourceType)args[1];
+			ProjectFolder parent = (string)args[0] == "" ? null : _Application.Project.SearchFolder((string)args[0], type);
+			ProjectFolderCollection folders = parent != null ? parent.Folders : _Application.Project.ProjectFolderRoot(type).Folders;
+			string name = StringTable.Get("DefaultNewFolderName");
+			for (int i = 2; folders.Exist(name); i++)
+				name = StringTable.Get("DefaultNewFolderName") + " (" + i + ")";
+			folders.Add(name);
+		}
+
+		private void Handle_ProjectExplorer_DeleteFolder(object[] args)
+		{
+			ProjectFolder folder = _Application.Project.SearchFolder((string)args[0]);
+			if (folder == null)
+				return;
+			if (!_Application.Project.IsFolderEmpty(folder))
+			{
+				GuiMessages.ShowHint(StringTable.Get("FolderNotEmpty"));
+				return;
+			}
+			_Application.Project.ProjectFolderRoot(folder.ResourceType).DeleteFolder(folder);
+		}
+
+		/// <summary>
+		/// Moves the resources into the target folder; the target is a folder or, when a resource
+		/// was dropped on a resource, that resource's folder.
+		/// </summary>
+		private void Handle_ProjectExplorer_ResourcesMoved(object[] args)
+		{
+			string targetKey = (string)args[0];
+			ProjectFolder target = _Application.Project.SearchFolder(targetKey);
+			if (target == null)
+			{
+				ProjectResource targetResource = _Application.Project.GetResource(targetKey);
+				if (targetResource == null)
+					return;
+				target = targetResource.Folder;
+			}
+			foreach (string key in (string[])args[1])
+				_Application.Project.GetResource(key).Folder = target;
+		}
+
+		/// <summary>
+		/// A layout (args: key, as template) is saved as a layout file, a layer (args: key) as a
+		/// layer file.
+		/// </summary>
+		private void Handle_ProjectExplorer_ExportResource(object[] args)
+		{
+			ProjectResource resource = _Application.Project.GetResource((string)args[0]);
+			if (resource is Layer)
+			{
+				MapLayer mapLayer = null;
+				Map map = GetActiveMap();
+				if (map != null && map.MapLayers.Exists(resource.Key))
+					mapLayer = map.MapLayers[resource.Key];
+				if (mapLayer != null)
+					mcMapExportLayer(mapLayer);
+				else
+					ExportLayerAsTemplate((Layer)resource);
+			}
+			else if (resource is Layout)
+			{
+				ExportLayoutToFile((Layout)resource, (bool)args[1]);
+			}
+		}
+
+		private void ExportLayerAsTemplate(Layer layer)
+		{
+			LayerExportFormat[] formats = RegioApplication.GetAvailableLayerExportFormats();
+			if (formats == null || formats.Length == 0)
+				return;
+			using (frmExportLayerAsTemplate dlg = new frmExportLayerAsTemplate())
+			{
+				dlg.Init(layer.Name, formats, Tools.RemoveLastBackslashFromPath(_CurrentDirectory_ExportLayerAsTemplate));
+				if (dlg.ShowDialog(_mainForm) != DialogResult.OK || !GuiTools.CheckFileAccessRW(dlg.Filename))
+					return;
+				try
+				{
+					_Application.Project.ExportLayerAsTemplate(layer, dlg.Filename, dlg.LayerExportFormat, true, dlg.Layername);
+					_CurrentDirectory_ExportLayerAsTemplate = System.IO.Path.GetDirectoryName(dlg.Filename);
+					_mainForm.TemplateExplorer.RefreshExplorer();
+				}
+				catch (Exception ex)
+				{
+					HandleException_ExportLayerAsTemplate(ex);
+				}
+			}
+		}
+
+		private void ExportLayoutToFile(Layout layout, bool asTemplate)
+		{
+			using (frmExportLayout dlg = new frmExportLayout())
+			{
+				dlg.Init(layout.Name, asTemplate ? RegioApplication.Settings.TemplatePath : RegioApplication.Settings.ProjectPath, asTemplate);
+				if (dlg.ShowDialog(_mainForm) != DialogResult.OK || !GuiTools.CheckFileAccessRW(dlg.Filename))
+					return;
+				_Application.Project.LoadResource(layout);
+				try
+				{
+					using (System.IO.FileStream fs = System.IO.File.Create(dlg.Filename))
+						_Application.Project.ExportLayout(layout, fs, asTemplate, true, dlg.Layoutname);
+				}
+				finally
+				{
+					_Application.Project.CloseResource(layout);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Imports a layout file (args: as template, target folder key) into the project and
+		/// shows it.
+		/// </summary>
+		private void Handle_ProjectExplorer_ImportLayout(object[] args)
+		{
+			bool asTemplate = (bool)args[0];
+			OpenFileDialog dlg = new OpenFileDialog();
+			dlg.Title = StringTable.Get(asTemplate ? "DlgCaption_ImportLayoutTemplate" : "DlgCaption_ImportLayoutFromFile");
+			dlg.Filter = StringTable.Get(asTemplate ? "FileFilter_LayoutTemplates" : "FileFilter_LayoutFiles");
+			dlg.CheckFileExists = true;
+			if (dlg.ShowDialog(_mainForm) != DialogResult.OK)
+				return;
+			ProjectFolder folder = _Application.Project.SearchFolder((string)args[1], ProjectResourceType.Layout);
+			using (System.IO.FileStream fs = new System.IO.FileStream(dlg.FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+			{
+				Layout layout = _Application.Project.ImportLayout(fs, folder);
+				if (layout != null)
+					SetResourceVisible(layout, true);
+			}
+		}
+
+		/// <summary>
+		/// An element chosen in the document structure is shown: its layout opens on its page and
+		/// the element is selected.
+		/// </summary>
+		private void Handle_ProjectExplorer_ElementActivated(Layout layout, Section section, Page page, LayoutElement element)
+		{
+			SetResourceVisible(layout, true);
+			LayoutControl lc = GetLayoutControl(layout);
+			if (lc == null || page == null)
+				return;
+			lc.SetPage(layout.GetPageIndex(page));
+			if (element != null)
+			{
+				lc.SelectAllElements(false);
+				lc.SelectElement(element.Key, true);
+			}
 		}
 
 		private void Handle_SolidColorControl_ColorSelected(object sender, EventArgs e)

@@ -632,7 +632,7 @@ namespace SymeLor.GeoMarketing.Backend
               Layer layer = (Layer)l;
               foreach (Column c in layer.Columns)
               {
-                if (c.Type != SymeLor.GeoMarketing.Shared.ColType.String &&
+                if (c.Type != SymeLor.GeoMarketing.Shared.ColumnType.String &&
                   !names.Contains(c.Name))
                   names.Add(c.Name);
               }

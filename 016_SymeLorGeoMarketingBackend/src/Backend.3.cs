@@ -75,7 +75,7 @@ namespace SymeLor.GeoMarketing.Backend
                     float min = 0;
                     float max = 100;
                     if (0 > startDist)
-                        min = (0 - startDist) / (endDist - startDist);
+                        min = (0 - startDist) / (endDist - startDist) * 100;
                     if (maxRemoveDist < endDist)
                         max = (maxRemoveDist - startDist) / (endDist - startDist) * 100;
                     // The whole edge is covered, so the entry is dropped instead of storing an
@@ -167,6 +167,15 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Orders intervals by their start along the edge, then by their end.
+        /// </summary>
+        private static int CompareIntervals(PairOf<float> a, PairOf<float> b)
+        {
+            int result = a[0].CompareTo(b[0]);
+            return result != 0 ? result : a[1].CompareTo(b[1]);
         }
 
         /// <summary>
@@ -276,7 +285,7 @@ namespace SymeLor.GeoMarketing.Backend
                               else
                               {
                                   // dont forget the potential along the snapped edge itself
-                                  float totalDist = calcMode == IsochronCalcMode.TimeByRoutingProfile
+                                  float totalDist = calcMode == IsochronCalcMode.Minutes
                                       ? roadSnaps[i].Value.Edge.Minutes(profile)
                                       : roadSnaps[i].Value.Edge.Kilometers;
                                   // The edge length in minutes or kilometres is scaled by the
@@ -448,7 +457,7 @@ namespace SymeLor.GeoMarketing.Backend
                           }
                           else
                           {
-                              float totalDist = calcMode == IsochronCalcMode.TimeByRoutingProfile
+                              float totalDist = calcMode == IsochronCalcMode.Minutes
                                   ? roadSnaps[i].Value.Edge.Minutes(profile)
                                   : roadSnaps[i].Value.Edge.Kilometers;
                               // The scaling by the site's edge factor is applied here as well, so

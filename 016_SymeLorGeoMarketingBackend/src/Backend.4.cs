@@ -25,7 +25,7 @@ namespace SymeLor.GeoMarketing.Backend
             // ignored for them.
             if (profile != null && profile.Type == SpeedProfileType.Pedestrian)
             {
-                direction = IsochronDirection.Undirected;
+                direction = IsochronDirection.IgnoreOneWay;
             }
 
             // Visited vertices are kept in a cached B-tree instead of a plain set so that large
@@ -581,7 +581,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (profile != null && profile.Type == SpeedProfileType.Pedestrian)
             {
-                direction = IsochronDirection.Undirected;
+                direction = IsochronDirection.IgnoreOneWay;
             }
             List<RoutingEdge> edges = new List<RoutingEdge>();
             Progress progress = new Progress("Progress_CalcRoutes", 0, 100, 0);
@@ -755,7 +755,7 @@ namespace SymeLor.GeoMarketing.Backend
                     // For outgoing searches the stored edge led into endVertex, so it is found
                     // among the incoming edges. Incoming searches look among the outgoing edges
                     // instead.
-                    case IsochronDirection.Outgoing:
+                    case IsochronDirection.FromCenter:
                         {
                             foreach (RoutingEdge edge in routingIndices[ed.RouterIndex]
                                 .GetIncomingEdges(endVertex, pedestrian))
@@ -777,7 +777,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                             break;
                         }
-                    case IsochronDirection.Incoming:
+                    case IsochronDirection.ToCenter:
                         {
                             foreach (RoutingEdge edge in routingIndices[ed.RouterIndex]
                                 .GetOutgoingEdges(endVertex, pedestrian))
@@ -798,7 +798,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             break;
                         }
-                    case IsochronDirection.Undirected:
+                    case IsochronDirection.IgnoreOneWay:
                         {
                             // Undirected searches query incoming edges with the pedestrian flag
                             // forced on, so edges of both directions are candidates.

@@ -450,10 +450,10 @@ namespace SymeLor.GeoMarketing.Backend
                                                 // The route must be assembled now, while the
                                                 // predecessor chain for this target is complete and
                                                 // the search state is current.
-                                                vertices[a] = AssembleRoute(incomingEdges, startSnap, geoFrom, endSnaps[a].Value, geoTo[a], routingIndices, layerCache, exactRouteCoords, direction, profile.Type == SpeedProfileType.Walking);
+                                                vertices[a] = AssembleRoute(incomingEdges, startSnap, geoFrom, endSnaps[a].Value, geoTo[a], routingIndices, layerCache, exactRouteCoords, direction, profile.Type == SpeedProfileType.Pedestrian);
                                                 if (collectDistanceFactors)
                                                 {
-                                                    CollectDistanceFactors(distanceFactors, biasFactor, incomingEdges, startSnap, geoFrom, endSnaps[a].Value, geoTo[a], routingIndices, direction, profile.Type == SpeedProfileType.Walking);
+                                                    CollectDistanceFactors(distanceFactors, biasFactor, incomingEdges, startSnap, geoFrom, endSnaps[a].Value, geoTo[a], routingIndices, direction, profile.Type == SpeedProfileType.Pedestrian);
                                                 }
                                                 result[a] = pair.Key.RealDistance;
                                                 otherResult[a] = pair.Key.OtherDistance;
@@ -545,13 +545,13 @@ namespace SymeLor.GeoMarketing.Backend
                                     tempEdges.Clear();
                                     // Walking profiles and the Both direction ignore one-way rules
                                     // and take every edge touching the vertex.
-                                    if (profile.Type == SpeedProfileType.Walking || direction == IsochronDirection.Both)
+                                    if (profile.Type == SpeedProfileType.Pedestrian || direction == IsochronDirection.IgnoreOneWay)
                                     {
                                         index.GetTouchingEdges_Impl(pair.Value.Key, tempEdges, transaction);
                                     }
                                     else
                                     {
-                                        if (direction == IsochronDirection.TowardsTarget)
+                                        if (direction == IsochronDirection.FromCenter)
                                         {
                                             index.GetOutgoingEdges_Impl(pair.Value.Key, tempEdges, transaction);
                                         }

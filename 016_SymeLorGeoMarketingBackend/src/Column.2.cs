@@ -34,7 +34,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// leave the remaining slots untouched.
 			for (int i = 0; i < Math.Min(name.Length, 64); i++)
 			{
-				desc.ColumnName[i] = name[i];
+				(&desc._NameStart)[i] = name[i];
 			}
 			// String columns store a length and other types store a decimal count, so only one of
 			// the two fields is filled.
@@ -498,21 +498,21 @@ namespace SymeLor.GeoMarketing.Backend
 					{
 						case ImportMatchType.Exact:
 							break;
-						case ImportMatchType.GreaterThan:
+						case ImportMatchType.ChooseNext:
 							if (str.CompareTo(cmp) > 0 && (best == null || str.CompareTo(best) < 0))
 							{
 								best = str;
 								bestIndex = i;
 							}
 							break;
-						case ImportMatchType.LessThan:
+						case ImportMatchType.ChoosePrev:
 							if (str.CompareTo(cmp) < 0 && (best == null || str.CompareTo(best) > 0))
 							{
 								best = str;
 								bestIndex = i;
 							}
 							break;
-						case ImportMatchType.Nearest:
+						case ImportMatchType.ChooseNearest:
 							// Nearest is rejected only once a live, non-equal row is reached. An
 							// empty scan returns -1 instead of throwing.
 							throw new ArgumentException("Err_CantFindNearestOnStringColumn");
@@ -534,13 +534,13 @@ namespace SymeLor.GeoMarketing.Backend
 						// keeps the earlier row on a tie in distance.
 						switch (matchType)
 						{
-							case ImportMatchType.GreaterThan:
+							case ImportMatchType.ChooseNext:
 								best_int = Int32.MaxValue;
 								break;
-							case ImportMatchType.LessThan:
+							case ImportMatchType.ChoosePrev:
 								best_int = Int32.MinValue;
 								break;
-							case ImportMatchType.Nearest:
+							case ImportMatchType.ChooseNearest:
 								best_int = Int32.MaxValue;
 								break;
 						}
@@ -560,21 +560,21 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								case ImportMatchType.Exact:
 									break;
-								case ImportMatchType.GreaterThan:
+								case ImportMatchType.ChooseNext:
 									if (current > value_int && current < best_int)
 									{
 										best_int = current;
 										bestIndex = i;
 									}
 									break;
-								case ImportMatchType.LessThan:
+								case ImportMatchType.ChoosePrev:
 									if (current < value_int && current > best_int)
 									{
 										best_int = current;
 										bestIndex = i;
 									}
 									break;
-								case ImportMatchType.Nearest:
+								case ImportMatchType.ChooseNearest:
 									if (Math.Abs(current - value_int) < best_int)
 									{
 										best_int = Math.Abs(current - value_int);
@@ -593,13 +593,13 @@ namespace SymeLor.GeoMarketing.Backend
 						int bestIndex = -1;
 						switch (matchType)
 						{
-							case ImportMatchType.GreaterThan:
+							case ImportMatchType.ChooseNext:
 								best_long = Int64.MaxValue;
 								break;
-							case ImportMatchType.LessThan:
+							case ImportMatchType.ChoosePrev:
 								best_long = Int64.MinValue;
 								break;
-							case ImportMatchType.Nearest:
+							case ImportMatchType.ChooseNearest:
 								best_long = Int64.MaxValue;
 								break;
 						}
@@ -619,21 +619,21 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								case ImportMatchType.Exact:
 									break;
-								case ImportMatchType.GreaterThan:
+								case ImportMatchType.ChooseNext:
 									if (current > value_long && current < best_long)
 									{
 										best_long = current;
 										bestIndex = i;
 									}
 									break;
-								case ImportMatchType.LessThan:
+								case ImportMatchType.ChoosePrev:
 									if (current < value_long && current > best_long)
 									{
 										best_long = current;
 										bestIndex = i;
 									}
 									break;
-								case ImportMatchType.Nearest:
+								case ImportMatchType.ChooseNearest:
 									if (Math.Abs(current - value_long) < best_long)
 									{
 										best_long = Math.Abs(current - value_long);
@@ -651,13 +651,13 @@ namespace SymeLor.GeoMarketing.Backend
 						int bestIndex = -1;
 						switch (matchType)
 						{
-							case ImportMatchType.GreaterThan:
+							case ImportMatchType.ChooseNext:
 								best_float = Double.PositiveInfinity;
 								break;
-							case ImportMatchType.LessThan:
+							case ImportMatchType.ChoosePrev:
 								best_float = Double.NegativeInfinity;
 								break;
-							case ImportMatchType.Nearest:
+							case ImportMatchType.ChooseNearest:
 								best_float = Double.PositiveInfinity;
 								break;
 						}
@@ -677,21 +677,21 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								case ImportMatchType.Exact:
 									break;
-								case ImportMatchType.GreaterThan:
+								case ImportMatchType.ChooseNext:
 									if (current > value_float && current < best_float)
 									{
 										best_float = current;
 										bestIndex = i;
 									}
 									break;
-								case ImportMatchType.LessThan:
+								case ImportMatchType.ChoosePrev:
 									if (current < value_float && current > best_float)
 									{
 										best_float = current;
 										bestIndex = i;
 									}
 									break;
-								case ImportMatchType.Nearest:
+								case ImportMatchType.ChooseNearest:
 									if (Math.Abs(current - value_float) < best_float)
 									{
 										best_float = Math.Abs(current - value_float);
@@ -710,15 +710,15 @@ namespace SymeLor.GeoMarketing.Backend
 						int bestIndex = -1;
 						switch (matchType)
 						{
-							case ImportMatchType.GreaterThan:
+							case ImportMatchType.ChooseNext:
 								// These constructor arguments build decimal.MaxValue (false) and
 								// decimal.MinValue (true), the starting bounds.
 								best_dec = new decimal(-1, -1, -1, false, 0);
 								break;
-							case ImportMatchType.LessThan:
+							case ImportMatchType.ChoosePrev:
 								best_dec = new decimal(-1, -1, -1, true, 0);
 								break;
-							case ImportMatchType.Nearest:
+							case ImportMatchType.ChooseNearest:
 								best_dec = new decimal(-1, -1, -1, false, 0);
 								break;
 						}
@@ -738,21 +738,21 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								case ImportMatchType.Exact:
 									break;
-								case ImportMatchType.GreaterThan:
+								case ImportMatchType.ChooseNext:
 									if (current > value_dec && current < best_dec)
 									{
 										best_dec = current;
 										bestIndex = i;
 									}
 									break;
-								case ImportMatchType.LessThan:
+								case ImportMatchType.ChoosePrev:
 									if (current < value_dec && current > best_dec)
 									{
 										best_dec = current;
 										bestIndex = i;
 									}
 									break;
-								case ImportMatchType.Nearest:
+								case ImportMatchType.ChooseNearest:
 									if (Math.Abs(current - value_dec) < best_dec)
 									{
 										best_dec = Math.Abs(current - value_dec);
@@ -771,13 +771,13 @@ namespace SymeLor.GeoMarketing.Backend
 						int bestIndex = -1;
 						switch (matchType)
 						{
-							case ImportMatchType.GreaterThan:
+							case ImportMatchType.ChooseNext:
 								best_date_time = (long)DateTime.MaxValue.Ticks;
 								break;
-							case ImportMatchType.LessThan:
+							case ImportMatchType.ChoosePrev:
 								best_date_time = (long)DateTime.MinValue.Ticks;
 								break;
-							case ImportMatchType.Nearest:
+							case ImportMatchType.ChooseNearest:
 								best_date_time = (long)DateTime.MaxValue.Ticks;
 								break;
 						}
@@ -799,21 +799,21 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								case ImportMatchType.Exact:
 									break;
-								case ImportMatchType.GreaterThan:
+								case ImportMatchType.ChooseNext:
 									if (current > value_date_time && current < best_date_time)
 									{
 										best_date_time = current;
 										bestIndex = i;
 									}
 									break;
-								case ImportMatchType.LessThan:
+								case ImportMatchType.ChoosePrev:
 									if (current < value_date_time && current > best_date_time)
 									{
 										best_date_time = current;
 										bestIndex = i;
 									}
 									break;
-								case ImportMatchType.Nearest:
+								case ImportMatchType.ChooseNearest:
 									if (Math.Abs(current - value_date_time) < best_date_time)
 									{
 										best_date_time = Math.Abs(current - value_date_time);
@@ -845,21 +845,21 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								case ImportMatchType.Exact:
 									break;
-								case ImportMatchType.GreaterThan:
+								case ImportMatchType.ChooseNext:
 									if (str.CompareTo(value_str) > 0 && (best_str == null || str.CompareTo(best_str) < 0))
 									{
 										best_str = str;
 										bestIndex = i;
 									}
 									break;
-								case ImportMatchType.LessThan:
+								case ImportMatchType.ChoosePrev:
 									if (str.CompareTo(value_str) < 0 && (best_str == null || str.CompareTo(best_str) > 0))
 									{
 										best_str = str;
 										bestIndex = i;
 									}
 									break;
-								case ImportMatchType.Nearest:
+								case ImportMatchType.ChooseNearest:
 									throw new ArgumentException("Err_CantFindNearestOnStringColumn");
 							}
 						}
@@ -1072,13 +1072,13 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				case ImportMatchType.Exact:
 					return -1;
-				case ImportMatchType.GreaterThan:
+				case ImportMatchType.ChooseNext:
 					if (low == index.Length)
 					{
 						return -1;
 					}
 					return index[low];
-				case ImportMatchType.LessThan:
+				case ImportMatchType.ChoosePrev:
 					if (low == 0)
 					{
 						return -1;
@@ -1166,15 +1166,8 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			get
 			{
-				// Format indices start at -2. A missing family member is treated as a broken layer
-				// and throws.
-				for (int format = -2; format < _layer.FormatCount_Impl; format++)
-				{
-					var col = (Column)_layer.GetColumnFormat_Impl(Key, format);
-					if (col == null)
-						throw new ApplicationException(String.Format("sanity check failed: column family contains null child for colName={0} colKey={1} formatIdx={2}", Name, Key, format));
-					yield return col;
-				}
+				// The family is the columns with this column's key in the owner layers above.
+				return ThisColumnAbove;
 			}
 		}
 

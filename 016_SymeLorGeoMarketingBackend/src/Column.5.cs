@@ -1109,7 +1109,7 @@ namespace SymeLor.GeoMarketing.Backend
 					_layer.ReadLock(t);
 					// display mode only makes sense for doubles and ints
 					if (_type == ColumnType.String || _type == ColumnType.DateTime)
-						return ColumnDisplayMode.AsIs;
+						return ColumnDisplayMode.NumAbsolute;
 					return _displayMode;
 				}
 				catch

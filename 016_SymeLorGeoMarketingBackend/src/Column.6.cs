@@ -153,7 +153,7 @@ namespace SymeLor.GeoMarketing.Backend
         public void UpdateStatsOnInsert(Transaction ta)
         {
             // Statistics only valid for numeric values.
-            if (_type == ColumnType.String || _type == ColumnType.FormattedPoint)
+            if (_type == ColumnType.String || _type == ColumnType.DateTime)
                 return;
             // don't change the minimum or maximum value if NULL is inserted
             if (_nullable)
@@ -182,7 +182,7 @@ namespace SymeLor.GeoMarketing.Backend
         public void UpdateStatsOnDelete(decimal deletedValue, Transaction ta)
         {
             // Statistics only valid for numeric values.
-            if (this.Type == ColumnType.String || this.Type == ColumnType.FormattedPoint)
+            if (this.Type == ColumnType.String || this.Type == ColumnType.DateTime)
                 return;
             // Deleting the row that holds the current minimum or maximum cannot be corrected
             // locally, so the bound is set to the MinValue marker and a full recalculation is
@@ -232,7 +232,7 @@ namespace SymeLor.GeoMarketing.Backend
         public void UpdateStatsOnUpdate(decimal? oldValue, decimal? newValue, Transaction ta)
         {
             // Statistics only valid for numeric values.
-            if (this.Type == ColumnType.String || this.Type == ColumnType.FormattedPoint)
+            if (this.Type == ColumnType.String || this.Type == ColumnType.DateTime)
                 return;
             // no change if both values are NULL
             if (oldValue == null && newValue == null)
@@ -541,7 +541,7 @@ namespace SymeLor.GeoMarketing.Backend
 			xmlElement.SetAttribute("aggregation", _aggregationMode.ToString());
 			if (_formulaString != null && !_formulaString.Equals(""))
 				xmlElement.SetAttribute("formula", _formulaString);
-			if (_aggregationMode == ColumnAggregationMode.OwnerIndex || _aggregationMode == ColumnAggregationMode.MemberCount)
+			if (_aggregationMode == ColumnAggregationMode.OwnerColumn || _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
 				xmlElement.SetAttribute("hasOwnerLayer", XmlTools.Format(_ownerLayer != null));
 			xmlElement.SetAttribute("width", XmlTools.Format(_displayWidth));
 			xmlElement.SetAttribute("alignment", _alignment.ToString());
@@ -591,22 +591,22 @@ namespace SymeLor.GeoMarketing.Backend
         {
             get 
             {
-                // Owner-index and member-count aggregations store a 32-bit key per row whatever
+                // Owner and alternative owner columns store a 32-bit owner key per row whatever
                 // the column type.
-                if (_aggregationMode == ColumnAggregationMode.OwnerIndex || _aggregationMode == ColumnAggregationMode.MemberCount)
-                	return RGXConstants.SIZEOF_UINT32;
+                if (_aggregationMode == ColumnAggregationMode.OwnerColumn || _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
+                	return sizeof(uint);
                 
                 switch (_type)
                 {
-                case ColumnType.FormattedPoint:
-                	return 8;
                 case ColumnType.FloatingPoint:
+                	return 8;
+                case ColumnType.Decimal:
                 	return 16;
                 case ColumnType.DateTime:
                 	return 8;
                 case ColumnType.Integer:
-                	return RGXConstants.SIZEOF_UINT32;
-                case ColumnType.Boolean:
+                	return sizeof(uint);
+                case ColumnType.LongInteger:
                 	return 8;
                 case ColumnType.String:
                 	// Two bytes per character plus one extra character. Example: length 10 gives

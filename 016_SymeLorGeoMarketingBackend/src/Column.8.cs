@@ -1119,8 +1119,8 @@ namespace SymeLor.GeoMarketing.Backend
 
 		internal unsafe bool IsNull_Impl(int unsortedIndex)
 		{
-			if (_aggregationMode == ColumnAggregationMode.OwnerReference
-				|| _aggregationMode == ColumnAggregationMode.AlternativeOwnerReference)
+			if (_aggregationMode == ColumnAggregationMode.OwnerColumn
+				|| _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
 			{
 				// Owner references use a negative key as null, whatever the column type.
 				return (GetOwnerKey(unsortedIndex) < 0);
@@ -1204,11 +1204,11 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				minimumVersion = Math.Max(minimumVersion, _formula.MinimumVersion);
 			}
-			if (_layer.Type == LayerType.Slave && _ownerLayer != null && _ownerLayer.Segmented)
+			if (_layer.Type == LayerType.Point && _ownerLayer != null && _ownerLayer.Segmented)
 			{
 				minimumVersion = Math.Max(minimumVersion, (ushort)0xC00);
 			}
-			if (_aggregationMode == ColumnAggregationMode.AlternativeOwnerReference)
+			if (_aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
 			{
 				if (withOwners)
 				{

@@ -66,6 +66,41 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 		#endregion
 
+		#region Equal count partition
+		/// <summary>
+		/// Memo key of EqualCount_FindOptimalCut: the sub-range of sorted values (start and end
+		/// index) and the number of classes it is cut into.
+		/// </summary>
+		internal struct EqualCountMemoKey : IEquatable<EqualCountMemoKey>
+		{
+			private readonly int _from;
+			private readonly int _to;
+			private readonly int _classCount;
+
+			public EqualCountMemoKey(int from, int to, int classCount)
+			{
+				_from = from;
+				_to = to;
+				_classCount = classCount;
+			}
+
+			public bool Equals(EqualCountMemoKey other)
+			{
+				return _from == other._from && _to == other._to && _classCount == other._classCount;
+			}
+
+			public override bool Equals(object obj)
+			{
+				return obj is EqualCountMemoKey && Equals((EqualCountMemoKey)obj);
+			}
+
+			public override int GetHashCode()
+			{
+				return (_from * 397 ^ _to) * 397 ^ _classCount;
+			}
+		}
+		#endregion
+
 		#region Index
 		/// <summary>
 		/// Whether a lookup index is kept for this column. Switching it on builds the index from
@@ -179,7 +214,7 @@ namespace SymeLor.GeoMarketing.Backend
 				if (_disposed)
 					throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
 				_statsFixed = !value;
-				if (value && _type != ColumnType.String && _type != ColumnType.FormattedPoint)
+				if (value && _type != ColumnType.String && _type != ColumnType.DateTime)
 					RecalcStats();
 			}
 		}
@@ -207,7 +242,7 @@ namespace SymeLor.GeoMarketing.Backend
 					save = true;
 				}
 			}
-			if (_type != ColumnType.String && _type != ColumnType.FormattedPoint)
+			if (_type != ColumnType.String && _type != ColumnType.DateTime)
 			{
 				decimal sum = _columnSum, min = _minimum, max = _maximum;
 				RecalcStats();
@@ -273,6 +308,15 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
+		/// A new object starts with the empty value of the column, which moves the statistics.
+		/// </summary>
+		internal void HandleInsert(int unsortedIndex, Transaction ta)
+		{
+			ClearAt(unsortedIndex, true, ta);
+			UpdateStatsOnInsert(ta);
+		}
+
+		/// <summary>
 		/// Deleting an object changes the aggregated values above it.
 		/// </summary>
 		internal void HandleDelete(int unsortedIndex, Transaction ta)
@@ -282,7 +326,7 @@ namespace SymeLor.GeoMarketing.Backend
 				ta.SaveObjectMemento(this);
 				_nullObjectCount--;
 			}
-			else if (_type != ColumnType.String && _type != ColumnType.FormattedPoint)
+			else if (_type != ColumnType.String && _type != ColumnType.DateTime)
 			{
 				UpdateStatsOnDelete(GetDecimal(unsortedIndex), ta);
 			}

@@ -1034,13 +1034,13 @@ namespace SymeLor.GeoMarketing.Backend
 
         #region geometry sizes
 
-        // skips all target columns of a cached result record and reads the source index stored behind them
+        // skips all target columns and weight sums of a cached result record and reads the source index stored behind them
         private int GetSourceGeometryIndex(long recordPosition)
         {
-            // The cached result record holds the target columns in schema order, followed by the
-            // source row index. Strings are length-prefixed (4 bytes plus length). Integers take 8
-            // bytes for sum and average, since those accumulate wider, and 4 bytes otherwise.
-            // Doubles take 8 bytes.
+            // The cached result record holds the target columns in schema order, then one Double
+            // weight sum per schema column, followed by the source row index. Strings are
+            // length-prefixed (4 bytes plus length). Integers take 8 bytes for sum and average,
+            // since those accumulate wider, and 4 bytes otherwise. Doubles take 8 bytes.
             for (int i = 0; i < _targetSchema.Length; i++)
             {
                 switch (_targetSchema[i].Type)
@@ -1059,6 +1059,7 @@ namespace SymeLor.GeoMarketing.Backend
                         break;
                 }
             }
+            recordPosition += 8 * _targetSchema.Length;
             return _cacheManager.ReadInt(_resultDataProjectId, recordPosition);
         }
 

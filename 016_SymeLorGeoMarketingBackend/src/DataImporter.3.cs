@@ -750,7 +750,7 @@ namespace SymeLor.GeoMarketing.Backend
                     switch (_importMode)
                     {
                         case DataImportMode.Geocoding:
-                            if (_firstMatchConfig.MatchMode == ImportPositionMode.WKT_InternalTable)
+                            if (_firstMatchConfig.MatchMode == ImportPositionMode.SourceGeometry)
                             {
                                 writer.Write(sourceIndex);
                             }
@@ -997,7 +997,7 @@ namespace SymeLor.GeoMarketing.Backend
             switch (_importMode)
             {
                 case DataImportMode.Geocoding:
-                    if (_firstMatchConfig.MatchMode == ImportPositionMode.WKT_InternalTable)
+                    if (_firstMatchConfig.MatchMode == ImportPositionMode.SourceGeometry)
                     {
                         geometry = GetSourceGeometry(_cacheManager.ReadInt(_resultDataProjectId, position));
                     }

@@ -445,7 +445,7 @@ namespace SymeLor.GeoMarketing.Backend
 						if (sender is Column)
 							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.MetadataChanged] = null;
 						else if (sender is MapItemGroup)
-							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.Children] = null;
+							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.MapLayerGroupsChanged] = null;
 						break;
 						
 					case EventType.MetadataChanged:
@@ -516,7 +516,7 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						else if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Attributes] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.DataChanged] = null;
 						}
 						break;
 
@@ -620,14 +620,14 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						else if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Alignment] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.AlignmentChanged] = null;
 						}
 						else if (sender is IBackendRenderer)
 						{
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
 							}
 						}
 						break;
@@ -718,7 +718,7 @@ namespace SymeLor.GeoMarketing.Backend
 							var pages = (sender as Section).GetPages();
 							foreach (Page page in pages)
 							{
-								GetChangeTable(globalTable, page.ChangePath)[PageChangeTypes.Size] = null;
+								GetChangeTable(globalTable, page.ChangePath)[PageChangeTypes.SizeChanged] = null;
 							}
 						}
 						break;
@@ -726,22 +726,22 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.ChildrenChanged:
 						if (sender is Page)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[PageChangeTypes.Elements] = pair.Value;
+							GetChangeTable(globalTable, sender.ChangePath)[PageChangeTypes.ChildrenChanged] = pair.Value;
 						}
 						else if (sender is GroupElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Attributes] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.DataChanged] = null;
 						}
 						else if (sender is MapItemGroup)
 						{
-							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.Children] = null;
+							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.MapLayerGroupsChanged] = null;
 						}
 						break;
 
 					case EventType.SizeOrPositionChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Parent] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.SizeOrPositionChanged] = null;
 						}
 						break;
 
@@ -755,14 +755,14 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.PenChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Pen] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.PenChanged] = null;
 						}
 						else if (sender is IBackendRenderer)
 						{
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
 							}
 						}
 						break;
@@ -770,14 +770,14 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.BrushChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Brush] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.BrushChanged] = null;
 						}
 						else if (sender is IBackendRenderer)
 						{
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
 							}
 						}
 						break;
@@ -788,7 +788,7 @@ namespace SymeLor.GeoMarketing.Backend
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
 							}
 						}
 						break;
@@ -796,14 +796,14 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.ShadowChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Shadow] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.ShadowChanged] = null;
 						}
 						else if (sender is IBackendRenderer)
 						{
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
 							}
 						}
 						break;
@@ -817,14 +817,14 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						else if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Font] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.FontChanged] = null;
 						}
 						else if (sender is IBackendRenderer)
 						{
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
 							}
 						}
 						break;
@@ -832,71 +832,71 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.RoundnessChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Corners] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.RoundnessChanged] = null;
 						}
 						break;
 
 					case EventType.ImageChanged:
 						if (sender is ImageElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Attributes] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.DataChanged] = null;
 						}
 						break;
 
 					case EventType.ColorsChanged:
 						if (sender is ImageElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Colors] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.TransparencyChanged] = null;
 						}
 						break;
 
 					case EventType.TextChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Attributes] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.DataChanged] = null;
 						}
 						break;
 
 					case EventType.HeadingLevelChanged:
 						if (sender is TextElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Attributes] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.DataChanged] = null;
 						}
 						break;
 
 					case EventType.LinkChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.PageLinkColumn] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.LinkChanged] = null;
 						}
 						break;
 
 					case EventType.MapLayersChanged:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapLayers] = pair.Value;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapLayersChanged] = pair.Value;
 						}
 						else if (sender is MapItemGroup)
 						{
-							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.Children] = null;
+							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.MapLayerGroupsChanged] = null;
 						}
 						break;
 
 					case EventType.MapMixinsChanged:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapMixins] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapMixinsChanged] = null;
 						}
 						else if (sender is MapItemGroup)
 						{
-							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.Children] = null;
+							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.MapLayerGroupsChanged] = null;
 						}
 						break;
 						
 					case EventType.MapItemMoved:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapItem] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapLayerOrderChanged] = null;
 						}
 						break;
 
@@ -907,56 +907,56 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						else if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapProjection] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapViewChanged] = null;
 						}
 						break;
 
 					case EventType.PerspectiveChanged:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapProjection] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapViewChanged] = null;
 						}
 						break;
 
 					case EventType.BookmarksChanged:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Bookmarks] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapBookmarksChanged] = null;
 						}
 						break;
 
 					case EventType.NorthArrowChanged:
 						if (sender is NorthArrowElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.AdditionalAttributes] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.NorthArrowChanged] = null;
 						}
 						break;
 
 					case EventType.ScaleBarChanged:
 						if (sender is MapScaleElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.AdditionalAttributes2] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapScaleChanged] = null;
 						}
 						break;
 
 					case EventType.GridChanged:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Grid] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.GridChanged] = null;
 						}
 						break;
 
 					case EventType.ScaleFactorChanged:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.ScaleFactor] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapScaleFactorChanged] = null;
 						}
 						break;
 
 					case EventType.MapViewChanged:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapView] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapViewChanged] = null;
 						}
 						break;
 
@@ -967,11 +967,11 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						else if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.Visibility] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.VisibilityChanged] = null;
 						}
 						else if (sender is MapMixin)
 						{
-							GetChangeTable(globalTable, ((Map)(sender as MapMixin).Map).ChangePath)[LayoutElementChangeTypes.MapMixins] = null;
+							GetChangeTable(globalTable, ((Map)(sender as MapMixin).Map).ChangePath)[LayoutElementChangeTypes.MapMixinsChanged] = null;
 						}
 						break;
 
@@ -982,7 +982,7 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						else if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.ObjectVisibility] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.ObjectVisibilityChanged] = null;
 						}
 						break;
 
@@ -993,21 +993,21 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						else if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.AttachedRenderers] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
 						}
 						break;
 
 					case EventType.ActiveRendererChanged:
 						if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.ActiveRenderer] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.ActiveRendererChanged] = null;
 						}
 						break;
 
 					case EventType.LabelRendererChanged:
 						if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.AttachedRenderers] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
 						}
 						break;
 
@@ -1018,21 +1018,21 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						else if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.VisibilityBounds] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.VisibilityBoundsChanged] = null;
 						}
 						break;
 
 					case EventType.AnchorsChanged:
 						if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.Renderers] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
 						}
 						else if (sender is IBackendRenderer)
 						{
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
 							}
 						}
 						break;
@@ -1043,14 +1043,14 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.FontFixationChanged:
 						if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.Renderers] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
 						}
 						break;
 
 					case EventType.QuickinfoChanged:
 						if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.Quickinfo] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.QuickinfoChanged] = null;
 						}
 						break;
 
@@ -1065,7 +1065,7 @@ namespace SymeLor.GeoMarketing.Backend
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
 							}
 						}
 						break;
@@ -1073,7 +1073,7 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.SlidesChanged:
 						if (sender is SlideShow)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[SlideShowChangeTypes.Slides] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[SlideShowChangeTypes.SlidesChanged] = null;
 						}
 						break;
 						
@@ -1101,7 +1101,7 @@ namespace SymeLor.GeoMarketing.Backend
 							// nothing, and a value that is not an object[] throws.
 							if (range != null && ((object[])range).Length > 1)
 							{
-								GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Attributes] = null;
+								GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.DataChanged] = null;
 							}
 						}
 						break;
@@ -1109,17 +1109,17 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.ContentChanged:
 						if (sender is TableElement || sender is ChartElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.TableContent] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.LayoutChartOrTableContentChanged] = null;
 						}
 						break;
 						
 					case EventType.TableFormatChanged:
 						if (sender is TableElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Font] = null;
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Shadow] = null;
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Brush] = null;
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Pen] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.FontChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.ShadowChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.BrushChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.PenChanged] = null;
 						}
 						break;
 				}

@@ -410,7 +410,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     // destination is assigned the start point whose wave reached
                                     // it first.
                                     int startPointNumber = top.Value.Key.StartPointNumber;
-                                    vertices[b] = AssembleRoute(spt, startSnaps[startPointNumber].Value, geoFrom[startPointNumber], endSnaps[b].Value, geoTo[b], routingIndices, layers, exactRouteCoords, direction, (profile.Type == SpeedProfileType.automatic));
+                                    vertices[b] = AssembleRoute(spt, startSnaps[startPointNumber].Value, geoFrom[startPointNumber], endSnaps[b].Value, geoTo[b], routingIndices, layers, exactRouteCoords, direction, (profile.Type == SpeedProfileType.Pedestrian));
                                     result[b] = top.Key.RealDistance;
                                     otherResult[b] = top.Key.OtherDistance;
                                     startPointNumbers[b] = startPointNumber;
@@ -478,9 +478,9 @@ namespace SymeLor.GeoMarketing.Backend
                                 // An automatic profile, or the Route direction, uses edges in both
                                 // orientations. Exit follows outgoing edges, and any other
                                 // direction follows incoming ones.
-                                if(profile.Type == SpeedProfileType.automatic || direction == IsochronDirection.Route)
+                                if(profile.Type == SpeedProfileType.Pedestrian || direction == IsochronDirection.IgnoreOneWay)
                                     ri.GetTouchingEdges_Impl(top.Value.Key.RoutingVertex, edgesAtCurrentVertex, ta);
-                                else if(direction == IsochronDirection.Exit)
+                                else if(direction == IsochronDirection.FromCenter)
                                     ri.GetOutgoingEdges_Impl(top.Value.Key.RoutingVertex, edgesAtCurrentVertex, ta);
                                 else
                                     ri.GetIncomingEdges_Impl(top.Value.Key.RoutingVertex, edgesAtCurrentVertex, ta);

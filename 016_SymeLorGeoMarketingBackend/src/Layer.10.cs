@@ -250,16 +250,16 @@ namespace SymeLor.GeoMarketing.Backend
 
 				ILayerRenderer rOwner = upperUpDup.DefaultRenderer;
 				rOwner.SetParameter("TRANSPARENT", new object[] { /* transparent = */ false });
-				rOwner.SetParameter("BRUSH", new object[] { /* state = */ (int)RenderState.Default, BrushDescription.CreateDefault() });
+				rOwner.SetParameter("BRUSH", new object[] { /* state = */ -3, BrushDescription.CreateDefault() });
 				PenDescription pen = PenDescription.CreateDefault();
 				pen.Parts[0].Foreground = layerColor;
-				rOwner.SetParameter("PEN", new object[] { /* state = */ (int)RenderState.Default, pen });
+				rOwner.SetParameter("PEN", new object[] { /* state = */ -3, pen });
 
 				ILayerRenderer rOwnerLabels = upperUpDup.DefaultLabelRenderer;
 				if (rOwnerLabels == null)
 				{
 					upperUpDup.DefaultLabelRenderer = rOwnerLabels = this._project.CreateLayerRenderer((ushort)2, upperUpDup);
-					rOwnerLabels.SetParameter("VISIBILITY", new object[] { (int)RenderState.Default, LabelVisibility.OverlapControl });
+					rOwnerLabels.SetParameter("VISIBILITY", new object[] { -3, LabelVisibility.OverlapControl });
 					Column colIdUp = upper.IDColumn as Column;
 					rOwnerLabels.SetParameter("COLUMNS", new object[] { (new int[] { colIdUp.ColumnID }) });
 				}
@@ -270,7 +270,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// An alpha of 192 out of 255 draws the labels partly transparent in the layer
 				// colour.
 				fd.Foreground = Color.FromArgb(192, layerColor);
-				rOwnerLabels.SetParameter("FONT", new object[] { (int)RenderState.Default, fd });
+				rOwnerLabels.SetParameter("FONT", new object[] { -3, fd });
 
 				this._project.SaveTOC();
 			}
@@ -408,7 +408,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this.WriteLock();
 			AggregationHelperSet ahs = new AggregationHelperSet(this.BaseLayer, true);
 
-			if (this.BaseLayer.Type == SymeLor.GeoMarketing.Shared.LayerType.Cells)
+			if (this.BaseLayer.Type == SymeLor.GeoMarketing.Shared.LayerType.Point)
 			{
 				if (suspendCells)
 				{
@@ -445,7 +445,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 		public void FinishMultiAggregation(object aggregationStatus)
 		{
-			if (this.BaseLayer.Type == SymeLor.GeoMarketing.Shared.LayerType.Cells)
+			if (this.BaseLayer.Type == SymeLor.GeoMarketing.Shared.LayerType.Point)
 			{
 				// Clears the flag before the rebuild, so the rebuild runs with cells no longer
 				// suspended.
@@ -747,7 +747,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 		public void AddAggregatedColumn(Column columnBelow, Transaction ta, int rightOfID)
 		{
-			this.EventHub.FireEvent(ta, this, EventHub.EventType.ColumnsChanged, /*complete=*/ false, new object[] { columnBelow.ColumnID } );
+			EventHub.FireEvent(ta, this, EventHub.EventType.ColumnsChanged, /*complete=*/ false, new object[] { columnBelow.ColumnID } );
 			ta.SaveObjectMemento(this);
 
 			Column col = new Column(this, columnBelow);
@@ -772,7 +772,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 			this._columns.Insert(pos, col);	
 
-			this.EventHub.FireEvent(ta, this, EventHub.EventType.ColumnsChanged, /*complete=*/ true, new object[] { columnBelow.ColumnID } );
+			EventHub.FireEvent(ta, this, EventHub.EventType.ColumnsChanged, /*complete=*/ true, new object[] { columnBelow.ColumnID } );
 
 			foreach (Column column in this._columns)
 			{

@@ -501,8 +501,8 @@ namespace SymeLor.GeoMarketing.Backend
 			// Both blocks are saved for undo before any write. The sort index is sized by the
 			// physical object count and the sort order by the logical count, because the index
 			// maps every stored object while the order lists only visible rows.
-			ta.SaveRawUndoData(this, TransactionActionType.SortIndexChanged, _allocData.SortIndexOffset, sizeof(RGX_BlockHeader), PhysicalObjectCount_Impl * 4L);
-			ta.SaveRawUndoData(this, TransactionActionType.SortOrderChanged, _allocData.SortOrderOffset, sizeof(RGX_BlockHeader), LogicalObjectCount_Impl * 4L);
+			ta.SaveRawUndoData(this, (int)Change.SortIndex, _allocData.SortIndexOffset, sizeof(RGX_BlockHeader), PhysicalObjectCount_Impl * 4L);
+			ta.SaveRawUndoData(this, (int)Change.SortOrder, _allocData.SortOrderOffset, sizeof(RGX_BlockHeader), LogicalObjectCount_Impl * 4L);
 			_project.MarkDirty(_allocData.SortIndexOffset, sizeof(RGX_BlockHeader), PhysicalObjectCount_Impl * 4L, _key);
 			for (int k = 0; k < newSortOrder.Length; k++)
 			{

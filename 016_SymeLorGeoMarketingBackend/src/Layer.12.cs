@@ -586,7 +586,7 @@ namespace SymeLor.GeoMarketing.Backend
             BoundingBox totalBoundingBox = new BoundingBox(startingVertex.Value.GeoPosition);
             using (CachedBTree<RoutingVertex, bool> reachedList = new CachedBTree<RoutingVertex, bool>(Backend.CacheManager, false))
             {
-                backend.RouteOutward(routingIndices, startingVertex.Value, IsochronCalcMode.DISTANCE, kmDistance, new SpeedProfile(), direction, reachedList, ref totalBoundingBox, null, ta);
+                backend.RouteOutward(routingIndices, startingVertex.Value, IsochronCalcMode.Kilometers, kmDistance, new SpeedProfile(), direction, reachedList, ref totalBoundingBox, null, ta);
 
                 //make the bounding box a bit bigger to enhance matching speed
                 totalBoundingBox.ExtendBuffer(10f);
@@ -705,7 +705,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             using (CachedBTree<RoutingVertex, bool> reachedList = new CachedBTree<RoutingVertex, bool>(Backend.CacheManager, false))
             {
-                backend.RouteOutward(routingIndices, startingVertex.Value, IsochronCalcMode.TIME, minutes, profile, direction, reachedList, ref totalBoundingBox, null, ta);
+                backend.RouteOutward(routingIndices, startingVertex.Value, IsochronCalcMode.Minutes, minutes, profile, direction, reachedList, ref totalBoundingBox, null, ta);
 
                 //make the bounding box a bit bigger to enhance matching speed
                 totalBoundingBox.ExtendBuffer(10f);

@@ -20,12 +20,12 @@ namespace SymeLor.GeoMarketing.Backend
             if (!_extendedDataCached)
                 LoadExtendedData();
 
-            // A null or empty search value finds nothing in StartsWith or Arbitrary mode, because
+            // A null or empty search value finds nothing in StartOfField or PartOfField mode, because
             // every cell would match. In exact mode it is normalized to an empty string so that it
             // matches empty cells.
             if (value == null || value.Equals(""))
             {
-                if ((findType & FindFlags.Arbitrary) != 0 || (findType & FindFlags.StartsWith) != 0)
+                if ((findType & FindFlags.PartOfField) != 0 || (findType & FindFlags.StartOfField) != 0)
                 {
                     lastMatchIndex = lastMatchColumn = -1;
                     return;
@@ -47,15 +47,15 @@ namespace SymeLor.GeoMarketing.Backend
                 }
             }
 
-            if ((findType & FindFlags.MatchCase) == 0)
+            if ((findType & FindFlags.CaseSensitive) == 0)
                 value = value.ToLower();
 
             UserLayerView view = null;
-            if ((findType & FindFlags.VisibleInView) != 0)
+            if ((findType & FindFlags.OnlySelected) != 0)
                 view = (UserLayerView)CurrentUserView;
 
             //Do
-            if ((findType & FindFlags.ReverseSearch) == FindFlags.ReverseSearch) //go backwards
+            if ((findType & FindFlags.Backwards) == FindFlags.Backwards) //go backwards
             {
                 // A negative index means there is no previous match, so the reverse search starts
                 // from one past the last row. For example, with 10 rows the scan begins at row 9.
@@ -121,15 +121,15 @@ namespace SymeLor.GeoMarketing.Backend
                                 continue;
                             }
                             string cellValue = column.GetFormattedValue(unsortedIndex);
-                            if ((findType & FindFlags.MatchCase) == 0)
+                            if ((findType & FindFlags.CaseSensitive) == 0)
                                 cellValue = cellValue.ToLower();
 
-                            // Masking with Empty leaves only the match-mode bits. NoMatch is the
+                            // Masking with both mode bits leaves only the match mode. WholeField is the
                             // exact-equality mode, and no case here is taken for any other mix of
                             // bits.
-                            switch (findType & FindFlags.Empty)
+                            switch (findType & (FindFlags.StartOfField | FindFlags.PartOfField))
                             {
-                                case FindFlags.NoMatch:
+                                case FindFlags.WholeField:
                                     if (value.Equals(cellValue, StringComparison.Ordinal))
                                     {
                                         lastMatchColumn = column.ColumnID;
@@ -137,7 +137,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         return;
                                     }
                                     break;
-                                case FindFlags.StartsWith:
+                                case FindFlags.StartOfField:
                                     if (cellValue.StartsWith(value, StringComparison.Ordinal))
                                     {
                                         lastMatchColumn = column.ColumnID;
@@ -145,7 +145,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         return;
                                     }
                                     break;
-                                case FindFlags.Arbitrary:
+                                case FindFlags.PartOfField:
                                     if (cellValue.IndexOf(value, StringComparison.Ordinal) >= 0)
                                     {
                                         lastMatchColumn = column.ColumnID;
@@ -219,12 +219,12 @@ namespace SymeLor.GeoMarketing.Backend
                                 continue;
                             }
                             string cellValue = column.GetFormattedValue(unsortedIndex);
-                            if ((findType & FindFlags.MatchCase) == 0)
+                            if ((findType & FindFlags.CaseSensitive) == 0)
                                 cellValue = cellValue.ToLower();
 
-                            switch (findType & FindFlags.Empty)
+                            switch (findType & (FindFlags.StartOfField | FindFlags.PartOfField))
                             {
-                                case FindFlags.NoMatch:
+                                case FindFlags.WholeField:
                                     if (value.Equals(cellValue, StringComparison.Ordinal))
                                     {
                                         lastMatchColumn = column.ColumnID;
@@ -232,7 +232,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         return;
                                     }
                                     break;
-                                case FindFlags.StartsWith:
+                                case FindFlags.StartOfField:
                                     if (cellValue.StartsWith(value, StringComparison.Ordinal))
                                     {
                                         lastMatchColumn = column.ColumnID;
@@ -240,7 +240,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         return;
                                     }
                                     break;
-                                case FindFlags.Arbitrary:
+                                case FindFlags.PartOfField:
                                     if (cellValue.IndexOf(value, StringComparison.Ordinal) >= 0)
                                     {
                                         lastMatchColumn = column.ColumnID;
@@ -276,7 +276,7 @@ namespace SymeLor.GeoMarketing.Backend
                     LoadExtendedData();
                 if (value == null || value.Equals(""))
                 {
-                    if ((findType & FindFlags.StartsWith) != 0 || (findType & FindFlags.Arbitrary) != 0)
+                    if ((findType & FindFlags.StartOfField) != 0 || (findType & FindFlags.PartOfField) != 0)
                         return;
                     value = "";
                 }
@@ -292,7 +292,7 @@ namespace SymeLor.GeoMarketing.Backend
                     return;
 
                 string seek = value;
-                if ((findType & FindFlags.MatchCase) == 0)
+                if ((findType & FindFlags.CaseSensitive) == 0)
                     seek = value.ToLower();
 
                 int unsortedIndex = SortedIndexToUnsortedIndex_Impl(objectIndex);
@@ -301,21 +301,21 @@ namespace SymeLor.GeoMarketing.Backend
 
                 string cellValue = column.GetFormattedValue(unsortedIndex);
                 string cellValueLower = cellValue;
-                if ((findType & FindFlags.MatchCase) == 0)
+                if ((findType & FindFlags.CaseSensitive) == 0)
                     cellValueLower = cellValueLower.ToLower();
 
                 try {
-                    switch (findType & FindFlags.Empty)
+                    switch (findType & (FindFlags.StartOfField | FindFlags.PartOfField))
                     {
-                        case FindFlags.NoMatch:
+                        case FindFlags.WholeField:
                             if (seek.Equals(cellValueLower, StringComparison.Ordinal))
                                 column[unsortedIndex] = replacement;
                             break;
-                        case FindFlags.StartsWith:
+                        case FindFlags.StartOfField:
                             if (cellValueLower.StartsWith(seek, StringComparison.Ordinal))
                                 column[unsortedIndex] = replacement + cellValue.Substring(seek.Length);
                             break;
-                        case FindFlags.Arbitrary:
+                        case FindFlags.PartOfField:
                             int index = cellValueLower.IndexOf(seek, StringComparison.Ordinal);
                             if (index >= 0)
                             {
@@ -372,7 +372,7 @@ namespace SymeLor.GeoMarketing.Backend
                     LoadExtendedData();
                 if (value == null || value.Equals(""))
                 {
-                    if ((findType & FindFlags.StartsWith) != 0 || (findType & FindFlags.Arbitrary) != 0)
+                    if ((findType & FindFlags.StartOfField) != 0 || (findType & FindFlags.PartOfField) != 0)
                         return occurrences;
                     value = "";
                 }
@@ -402,11 +402,11 @@ namespace SymeLor.GeoMarketing.Backend
                     return occurrences;
 
                 string seek = value;
-                if ((findType & FindFlags.MatchCase) == 0)
+                if ((findType & FindFlags.CaseSensitive) == 0)
                     seek = value.ToLower();
 
                 UserLayerView view = null;
-                if ((findType & FindFlags.VisibleInView) != 0)
+                if ((findType & FindFlags.OnlySelected) != 0)
                     view = (UserLayerView)CurrentUserView;
 
                 Progress progress = new Progress(
@@ -448,20 +448,20 @@ namespace SymeLor.GeoMarketing.Backend
                                 continue;
                             string cellValue = column.GetFormattedValue(i);
                             string cellValueLower = cellValue;
-                            if ((findType & FindFlags.MatchCase) == 0)
+                            if ((findType & FindFlags.CaseSensitive) == 0)
                                 cellValueLower = cellValueLower.ToLower();
                             try
                             {
-                                switch (findType & FindFlags.Empty)
+                                switch (findType & (FindFlags.StartOfField | FindFlags.PartOfField))
                                 {
-                                    case FindFlags.NoMatch:
+                                    case FindFlags.WholeField:
                                         if (seek.Equals(cellValueLower, StringComparison.Ordinal))
                                         {
                                             column.SetValue(i, replacement, ta);
                                             occurrences++;
                                         }
                                         break;
-                                    case FindFlags.StartsWith:
+                                    case FindFlags.StartOfField:
                                         if (cellValueLower.StartsWith(seek, StringComparison.Ordinal))
                                         {
                                             // Here the prefix length is taken from value, not
@@ -471,7 +471,7 @@ namespace SymeLor.GeoMarketing.Backend
                                             occurrences++;
                                         }
                                         break;
-                                    case FindFlags.Arbitrary:
+                                    case FindFlags.PartOfField:
                                         int index = cellValueLower.IndexOf(seek, StringComparison.Ordinal);
                                         if (index >= 0)
                                         {
@@ -791,7 +791,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // together.
                 PointF[][] projectedParts = new PointF[geoObject.PartCount][];
                 for (int i = 0; i < geoObject.PartCount; i++)
-                    projectedParts[i] = defaultProjection.Project(geoObject.GetCoords(i));
+                    projectedParts[i] = defaultProjection.Project(geoObject.GetCoords(i), null);
 
                 foreach (int targetIndex in targetIndices)
                 {
@@ -959,7 +959,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                     PointF[][] projectedParts = new PointF[targetObject.PartCount][];
                     for (int i = 0; i < targetObject.PartCount; i++)
-                        projectedParts[i] = defaultProjection.Project(targetObject.GetCoords(i));
+                        projectedParts[i] = defaultProjection.Project(targetObject.GetCoords(i), null);
 
                     bool isPointInObject = GeometryTools.PointInPolygon(point, projectedParts);
 

@@ -56,7 +56,7 @@ namespace SymeLor.GeoMarketing.Backend
 
       foreach (ILayer backgroundLayer in backgroundProject.Layers)
       {
-        if (backgroundLayer.Type == LayerType.Potential && 
+        if (backgroundLayer.Type == LayerType.Line && 
           backgroundLayer.Metadata.ContainsKey("LayerProvidesDataDistribution") &&
           backgroundLayer.Metadata["LayerProvidesDataDistribution"].ToLower(CultureInfo.InvariantCulture).Equals("true"))
         {
@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.Backend
           potentialLayers2[iPotentialLayer] = (Layer)potentialLayers[iPotentialLayer];
           // Only potential layers whose metadata marks them as providing data distribution were
           // collected, and each one must really be a potential layer.
-          if (potentialLayers2[iPotentialLayer].Type != LayerType.Potential || potentialLayers2[iPotentialLayer] == null)
+          if (potentialLayers2[iPotentialLayer].Type != LayerType.Line || potentialLayers2[iPotentialLayer] == null)
           {
             throw new InvalidOperationException("Err_WrongTransferLayerType");
           }
@@ -185,18 +185,18 @@ namespace SymeLor.GeoMarketing.Backend
                   // The snap radius starts small and grows tenfold while no road is found (0.02,
                   // 0.2, 2, 20, 200), so the nearest road is preferred when one is close.
                   float radius = 2E-2F;
-                  RoutingIndex.RoadSnap? roadSnap = routingIndex.SnapOnRoad(centroid, ref radius);
+                  RoutingIndex.RoadSnap? roadSnap = routingIndex.SnapOnRoad_Impl(centroid, ref radius);
                   while (! roadSnap.HasValue && radius <= 2E+1f)
                   {
                     radius *= 10.0F;
-                    roadSnap = routingIndex.SnapOnRoad(centroid, ref radius);
+                    roadSnap = routingIndex.SnapOnRoad_Impl(centroid, ref radius);
                   }
                   if (! roadSnap.HasValue)
                   {
                     // As a last attempt the radius is unbounded; if even this finds no road, the
                     // street object is left out of the output and its value is not distributed.
                     radius = float.MaxValue;
-                    roadSnap = routingIndex.SnapOnRoad(centroid, ref radius);
+                    roadSnap = routingIndex.SnapOnRoad_Impl(centroid, ref radius);
                   }
                   if (roadSnap.HasValue)
                   {

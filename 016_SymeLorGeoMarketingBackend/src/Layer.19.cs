@@ -70,7 +70,7 @@ namespace SymeLor.GeoMarketing.Backend
 								// Image layers export layout elements and write no renderer
 								// resources. Their per-element resources are written by
 								// PrepareExport before the marker byte.
-								if (_layerType == LayerType.Image)
+								if (_layerType == LayerType.Layout)
 								{
 									using (ObjectOrderDictionary cacheMgr = new ObjectOrderDictionary(Backend.CacheManager))
 									{
@@ -187,7 +187,7 @@ namespace SymeLor.GeoMarketing.Backend
 										// each part becomes its own single-part object. An object
 										// with two segments of 5 and 3 points is written as 2
 										// objects holding 8 points in total.
-										if (targetLayerType == LayerType.Map && _layerType == LayerType.OutsideWorld) // write exploded to singlepart objects to map
+										if (targetLayerType == LayerType.Line && _layerType == LayerType.Polygon) // write exploded to singlepart objects to map
 										{
 											if (_segmented)
 											{
@@ -237,7 +237,7 @@ namespace SymeLor.GeoMarketing.Backend
 														{
 															Point[] coords = sgo.GetSegment(ssd.Offset, ssd.Length);
 															UnboundGeoObject ugo = new UnboundGeoObject(new [] { coords }, new Point());
-															ugo.CalcCentroid(LayerType.Map);
+															ugo.CalcCentroid(LayerType.Line);
 															writer.Write(ugo.Centroid.X);
 															writer.Write(ugo.Centroid.Y);
 															writer.Write(ugo.PartCount);
@@ -313,7 +313,7 @@ namespace SymeLor.GeoMarketing.Backend
 												}
 											}
 										}
-										else if (targetLayerType == LayerType.OutsideWorld && _layerType == LayerType.Map)
+										else if (targetLayerType == LayerType.Polygon && _layerType == LayerType.Line)
 										{
 											// Map rings that are closed by a repeated first point
 											// lose that last point. A 5-point ring whose first and
@@ -475,7 +475,7 @@ namespace SymeLor.GeoMarketing.Backend
 								#endregion
 
 								#region Write out user data
-								if (_layerType == LayerType.OutsideWorld && targetLayerType == LayerType.Map)
+								if (_layerType == LayerType.Polygon && targetLayerType == LayerType.Line)
 								{
 									#region Write out user data from outside layer to map layer
 									// For segmented sources, each object's row is repeated once
@@ -568,7 +568,7 @@ namespace SymeLor.GeoMarketing.Backend
 												{
 													Point[] coords = sgo.GetSegment(ssd.Offset, ssd.Length);
 													UnboundGeoObject ugo = new UnboundGeoObject(new [] { coords }, new Point());
-													ugo.CalcCentroid(LayerType.Map);
+													ugo.CalcCentroid(LayerType.Line);
 
 													//		sgo anchor
 													writer.Write(ugo.Centroid.X);
@@ -729,7 +729,7 @@ namespace SymeLor.GeoMarketing.Backend
 									}
 									#endregion
 								}
-								else if (targetLayerType == LayerType.OutsideWorld && _layerType == LayerType.Map) // to outside world layer
+								else if (targetLayerType == LayerType.Polygon && _layerType == LayerType.Line) // to outside world layer
 								{
 									#region Write out user data from map layer to outside layer
 									int index = exportedObjectsList.Count;
@@ -884,7 +884,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 									// Image layers get user data only. Their styles were already
 									// covered by the layout element export.
-									if(_layerType != LayerType.Image)
+									if(_layerType != LayerType.Layout)
 									{
 										int next = 2 * exportedObjectsList.Count;
 										foreach (int i in exportedObjectsList)
@@ -918,7 +918,7 @@ namespace SymeLor.GeoMarketing.Backend
 													break;
 												}
 
-												case LayerType.Map: // Map
+												case LayerType.Line: // Map
 												{
 													if (ir == null)
 														new RGX_PenDescription(PenDescription.CreateDefault()).WriteTo(writer);
@@ -927,7 +927,7 @@ namespace SymeLor.GeoMarketing.Backend
 													break;
 												}
 
-												case LayerType.OutsideWorld: // Outside world
+												case LayerType.Polygon: // Outside world
 												{
 													if (ir == null)
 													{

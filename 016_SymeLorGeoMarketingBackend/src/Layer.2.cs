@@ -25,6 +25,8 @@ using RGX_GeoObjectHeader = SymeLor.GeoMarketing.Interfaces.RGX_GeoObjectHeader;
 using ColumnAggregationMode = SymeLor.GeoMarketing.Shared.ColumnAggregationMode;
 
 using SymeLor.GeoMarketing.Backend.Renderers;
+using SymeLor.GeoMarketing.LowLevelBackend;
+using SymeLor.GeoMarketing.Shared;
 
 
 namespace SymeLor.GeoMarketing.Backend
@@ -204,13 +206,13 @@ namespace SymeLor.GeoMarketing.Backend
            // Create first 2 columns
            if (withDefaultColumns)
            {
-               col = CreateDefaultColumn(ColumnAggregationMode.OwnerDefinedID, idColWidth);
+               col = CreateDefaultColumn(ColumnAggregationMode.IDColumn, idColWidth);
                col.WriteTo(writer);
                // A subtitle length of zero means no subtitle text follows.
                writer.Write((int)0);  // No subtitle
                if (type != LayerType.Layout)
                {
-                   col = CreateDefaultColumn(ColumnAggregationMode.Member, 0);
+                   col = CreateDefaultColumn(ColumnAggregationMode.OwnerColumn, 0);
                    col.WriteTo(writer);
                    writer.Write((int)0);  // No subtitle
                }
@@ -298,8 +300,8 @@ namespace SymeLor.GeoMarketing.Backend
 
        public Point[] GetGeoSegment(long offset, int length)
        {
-           // Segment data exists only for boundary or segmented layers.
-           if (_layerType != LayerType.Boundaries && !_segmented)
+           // Segment data exists only for point layers (cells) or segmented layers.
+           if (_layerType != LayerType.Point && !_segmented)
                throw new InvalidOperationException();
            Point[] points = new Point[length];
            fixed (Point* p = points)
@@ -377,7 +379,7 @@ namespace SymeLor.GeoMarketing.Backend
                Column newCol = new Column(this, name, type, length, columnKey);
                // Columns are sized for the larger of the hint and the current physical count, so
                // rows that grow later need no early reallocation.
-               newCol.AllocationHint(Math.Max(_objectCountHint, this.PhysicalObjectCount_Impl));
+               newCol.AllocationHint(Math.Max(_objectCountHint, this.PhysicalObjectCount_Impl), null);
 
                // beforeIndex must lie between 0 and the column count; List.Insert throws
                // otherwise, and the transaction is rolled back.
@@ -388,9 +390,7 @@ namespace SymeLor.GeoMarketing.Backend
                foreach (Column col in _columns)
                {
                    Layer ownerLayer = col.OwnerLayer as Layer;
-                   // Theme analysis and unassigned columns are never propagated to an owner layer.
-                   if (ownerLayer != null && type != ColumnType.ThemeAnalysis
-                        && type != ColumnType.NotAssigned)
+                   if (ownerLayer != null)
                    {
                        int prevColumnKey = -1;
                        // Find the index above which the new column is to be placed in the
@@ -436,7 +436,7 @@ namespace SymeLor.GeoMarketing.Backend
            RGX_ColumnDescription col = new RGX_ColumnDescription();
            col.DataOffset = -1;
            string colName;
-           if (columnMode == ColumnAggregationMode.OwnerDefinedID)
+           if (columnMode == ColumnAggregationMode.IDColumn)
            {
                // Keys 1 and 2 are fixed for the default ID and owner columns. Random keys from
                // CreateColumnKey are used only for columns added later.
@@ -454,7 +454,7 @@ namespace SymeLor.GeoMarketing.Backend
            // without a terminator.
            for (int i = 0; i < 65; ++i)
                colNamePtr[i] = colName.Length > i ? colName[i] : '\0';
-           if (columnMode == ColumnAggregationMode.OwnerDefinedID)
+           if (columnMode == ColumnAggregationMode.IDColumn)
            {
                // Only the ID column honours a caller width; zero or negative falls back to 32,
                // like the owner column.

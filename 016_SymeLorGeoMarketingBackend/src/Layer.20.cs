@@ -596,11 +596,11 @@ namespace SymeLor.GeoMarketing.Backend
 
                                     if (_defaultRenderer == null)
                                     {
-                                        _defaultRenderer = (IBackendRenderer)_project.CreateLayerRenderer((ushort)RenderingTypeEnum.DefaultRendering, this);
+                                        _defaultRenderer = (IBackendRenderer)_project.CreateLayerRenderer((ushort)BuiltinLayerRendererType.IndividualRenderer, this);
                                     }
                                     if (_labelRenderer == null)
                                     {
-                                        _labelRenderer = (IBackendRenderer)_project.CreateLayerRenderer((ushort)RenderingTypeEnum.LabelRendering, this);
+                                        _labelRenderer = (IBackendRenderer)_project.CreateLayerRenderer((ushort)BuiltinLayerRendererType.LabelRenderer, this);
                                     }
                                     ta.SaveObjectMemento(_defaultRenderer);
                                     ((SymeLor.GeoMarketing.Backend.Renderers.IndividualRenderer)_defaultRenderer).FixReferences(ta);

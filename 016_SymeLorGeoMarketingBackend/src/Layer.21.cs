@@ -148,7 +148,7 @@ namespace SymeLor.GeoMarketing.Backend
     private List<int> Export_GetChildIndices(GroupElement group)
     {
       var r = new List<int>();
-      foreach (var child in group.Elements)
+      foreach (LayoutElement child in group.Elements)
       {
         r.Add(child.UnsortedIndex);
         if (child is GroupElement)

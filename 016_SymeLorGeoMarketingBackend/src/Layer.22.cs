@@ -659,7 +659,7 @@ namespace SymeLor.GeoMarketing.Backend
             // The grid cell size is 1/1000 of the largest box side, rounded to a metre step, and
             // is the same for every location.
             var spacing = gridWidth / 1000.0;
-            Map.RoundSpacing(ref spacing, GridLabelStyle.Meters);
+            Map.RoundSpacing(ref spacing, GridLabelStyle.DecimalDegree);
             for (int i = 0; i < locationData.Length; i++)
             {
               floodFills[i] = new LineGrid(

@@ -100,7 +100,7 @@ namespace SymeLor.GeoMarketing.Backend {
                         // GeoCoding layers address centroids by sorted index, so the unsorted
                         // index is mapped first. Other layer types take the unsorted index
                         // directly.
-                        if (locationLayer.Type == LayerType.GeoCoding_Impl) {
+                        if (locationLayer.Type == LayerType.Point) {
                             location = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(desc.LocationIndex));
                         } else {
                             location = locationLayer.GetGeoObjectCentroid_Unsorted_Impl(desc.LocationIndex);
@@ -108,7 +108,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                         Point[] ss = new Point[desc.TargetIndices.Length];
 							
-                        if (Type == LayerType.GeoCoding_Impl) {
+                        if (Type == LayerType.Point) {
                             for (int i = 0; i < ss.Length; i++) {
                                 ss[i] = GetObjectCentroid(UnsortedIndexToSortedIndex_Impl(desc.TargetIndices[i]));
                             }
@@ -231,7 +231,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 index = 0;
                 for (int i = 0; i < PhysicalObjectCount_Impl; i++) {
                     if (!IsDeletedOrGrouped_Impl(i)) {
-                        if (Type == LayerType.GeoCoding_Impl) {
+                        if (Type == LayerType.Point) {
                             sources[index] = GetObjectCentroid(UnsortedIndexToSortedIndex_Impl(i));
                         } else {
                             sources[index] = GetGeoObjectCentroid_Unsorted_Impl(i);
@@ -261,7 +261,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
                     if (!locationLayer.IsDeletedOrGrouped_Impl(i)) {
 
-                        if (locationLayer.Type == LayerType.GeoCoding_Impl) {
+                        if (locationLayer.Type == LayerType.Point) {
                             locs[index] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
                         } else {
                             locs[index] = locationLayer.GetGeoObjectCentroid_Unsorted_Impl(i);
@@ -287,17 +287,17 @@ namespace SymeLor.GeoMarketing.Backend {
                 // so the direction still reads from the object's point of view. Bidirectional
                 // stays as it is, and any other value becomes Outbound.
                 switch (direction) {
-                    case IsochronDirection.Inbound:
-                        direction = IsochronDirection.Outbound;
+                    case IsochronDirection.ToCenter:
+                        direction = IsochronDirection.FromCenter;
                         break;
-                    case IsochronDirection.Outbound:
-                        direction = IsochronDirection.Inbound;
+                    case IsochronDirection.FromCenter:
+                        direction = IsochronDirection.ToCenter;
                         break;
-                    case IsochronDirection.Bidirectional:
-                        direction = IsochronDirection.Bidirectional;
+                    case IsochronDirection.IgnoreOneWay:
+                        direction = IsochronDirection.IgnoreOneWay;
                         break;
                     default:
-                        direction = IsochronDirection.Outbound;
+                        direction = IsochronDirection.FromCenter;
                         break;
                 }
 
@@ -407,7 +407,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                         Point location = new Point();
 
-                        if (locationLayer.Type == LayerType.GeoCoding_Impl) {
+                        if (locationLayer.Type == LayerType.Point) {
                             location = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(desc.LocationIndex));
                         } else {
                             location = locationLayer.GetGeoObjectCentroid_Unsorted_Impl(desc.LocationIndex);
@@ -415,7 +415,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                         Point[] ss = new Point[desc.TargetIndices.Length];
 							
-                        if (Type == LayerType.GeoCoding_Impl) {
+                        if (Type == LayerType.Point) {
                             for (int i = 0; i < ss.Length; i++) {
                                 ss[i] = GetObjectCentroid(UnsortedIndexToSortedIndex_Impl(desc.TargetIndices[i]));
                             }
@@ -543,7 +543,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 index = 0;
                 for (int i = 0; i < PhysicalObjectCount_Impl; i++) {
                     if (!IsDeletedOrGrouped_Impl(i)) {
-                        if (Type == LayerType.GeoCoding_Impl) {
+                        if (Type == LayerType.Point) {
                             sources[index] = GetObjectCentroid(UnsortedIndexToSortedIndex_Impl(i));
                         } else {
                             sources[index] = GetGeoObjectCentroid_Unsorted_Impl(i);
@@ -569,7 +569,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
                     if (!locationLayer.IsDeletedOrGrouped_Impl(i)) {
 
-                        if (locationLayer.Type == LayerType.GeoCoding_Impl) {
+                        if (locationLayer.Type == LayerType.Point) {
                             locs[index] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
                         } else {
                             locs[index] = locationLayer.GetGeoObjectCentroid_Unsorted_Impl(i);
@@ -593,17 +593,17 @@ namespace SymeLor.GeoMarketing.Backend {
                 // The locations are the origins in this call, so Inbound and Outbound are swapped
                 // to keep the caller's meaning. Unknown values fall back to Outbound.
                 switch (direction) {
-                    case IsochronDirection.Inbound:
-                        direction = IsochronDirection.Outbound;
+                    case IsochronDirection.ToCenter:
+                        direction = IsochronDirection.FromCenter;
                         break;
-                    case IsochronDirection.Outbound:
-                        direction = IsochronDirection.Inbound;
+                    case IsochronDirection.FromCenter:
+                        direction = IsochronDirection.ToCenter;
                         break;
-                    case IsochronDirection.Bidirectional:
-                        direction = IsochronDirection.Bidirectional;
+                    case IsochronDirection.IgnoreOneWay:
+                        direction = IsochronDirection.IgnoreOneWay;
                         break;
                     default:
-                        direction = IsochronDirection.Outbound;
+                        direction = IsochronDirection.FromCenter;
                         break;
                 }
 
@@ -680,7 +680,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                     if (!locationLayer.IsDeletedOrGrouped_Impl(i)) {
 
-                        if (locationLayer.Type == LayerType.GeoCoding_Impl) {
+                        if (locationLayer.Type == LayerType.Point) {
                             locations[count++] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
                         } else {
                             locations[count++] = locationLayer.GetGeoObjectCentroid_Unsorted_Impl(i);					
@@ -751,7 +751,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                             // For administrative objects the distance is measured to the polygon
                             // itself rather than to its centroid.
-                            if (Type == LayerType.Administrative_Impl) {
+                            if (Type == LayerType.Polygon) {
                                 distance = DistanceToPolygon_Impl(locations[index], i);
                             } else {
                                 distance = GeometryTools.GeoDistance(GetGeoObjectCentroid_Unsorted_Impl(i), locations[index]);
@@ -813,7 +813,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                     if (!locationLayer.IsDeletedOrGrouped_Impl(i)) {
 
-                        if (locationLayer.Type == LayerType.GeoCoding_Impl) {
+                        if (locationLayer.Type == LayerType.Point) {
                             locations[count++] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
                         } else {
                             locations[count++] = locationLayer.GetGeoObjectCentroid_Unsorted_Impl(i);
@@ -842,7 +842,7 @@ namespace SymeLor.GeoMarketing.Backend {
                         // For administrative objects, FindBestLocation_Impl picks the location and
                         // returns the polygon distance. Other types use a linear scan over the
                         // centroids.
-                        if (Type == LayerType.Administrative_Impl) {
+                        if (Type == LayerType.Polygon) {
 
                             double distance;
                             int newIndex = FindBestLocation_Impl(locations, i, out distance);

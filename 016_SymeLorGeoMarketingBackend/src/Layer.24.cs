@@ -577,7 +577,7 @@ namespace SymeLor.GeoMarketing.Backend
 					// GIS view
 					if(resultLayer.DefaultRenderer == null)
 					{
-						resultLayer.DefaultRenderer = this.Project.CreateLayerRenderer(LayerRendererTypes.LineLayerLoader, resultLayer);
+						resultLayer.DefaultRenderer = this.Project.CreateLayerRenderer((ushort)Renderers.BuiltinLayerRendererType.IndividualRenderer, resultLayer);
 						PenDescription pd = PenDescription.CreateDefault();
 						// Parameter index -3 holds the full-scale style and -2 the style for
 						// selected objects. The same pattern is used for the label font and
@@ -586,13 +586,13 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					PenDescription hilightPen = PenDescription.CreateDefault();
 					hilightPen.Parts[0].Foreground = Color.FromArgb(78, 96, 166);
-					hilightPen.Fixation = SizeFixationType.LayoutunitDimensioned;
+					hilightPen.Fixation = SizeFixationType.Layout;
 					hilightPen.Size = (float)UnitConverter.MmToLayoutUnits(0.7d);
 					resultLayer.DefaultRenderer.SetParameter("PEN_I", new object[2] { -2, hilightPen } );
 					// GIS label
 					if(resultLayer.DefaultLabelRenderer == null)
 					{
-						resultLayer.DefaultLabelRenderer = this.Project.CreateLayerRenderer(LayerRendererTypes.LabelLayerLoader, resultLayer);
+						resultLayer.DefaultLabelRenderer = this.Project.CreateLayerRenderer((ushort)Renderers.BuiltinLayerRendererType.LabelRenderer, resultLayer);
 						FontDescription fullScaleFontLabel = FontDescription.CreateDefault();
 						resultLayer.DefaultLabelRenderer.SetParameter("FONT_I", new object[] { -3, fullScaleFontLabel });
 						resultLayer.DefaultLabelRenderer.SetParameter("COLUMNS", new object[] { new int[] { resultLayer.IDColumn.ColumnID } });

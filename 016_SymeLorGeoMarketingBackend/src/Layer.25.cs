@@ -72,7 +72,7 @@ namespace SymeLor.GeoMarketing.Backend
                     otherResult,
                     startPointNumbers,
                     settings.DrawRoutedLines,
-                    IsochronDirection.FromLocationToIsochronCenter,
+                    IsochronDirection.ToCenter,
                     useHierarchy,
                     Backend.CurrentTransaction,
                     useHierarchy ? GetHilbertCodes(startSnaps, endSnaps) : null,

@@ -242,9 +242,9 @@ namespace SymeLor.GeoMarketing.Backend
 						// The flag must agree with useReorderedSegments, because the reordered
 						// segment data is only contiguous in that case.
 						if (useReorderedSegments)
-							layerDescription.Flags |= (byte)RGX_LayerFlags.HasContinuousSegments;
+							layerDescription.Flags |= FLAG_USETILES;
 						else
-							layerDescription.Flags &= unchecked((byte)~RGX_LayerFlags.HasContinuousSegments);
+							layerDescription.Flags &= unchecked((byte)~FLAG_USETILES);
 						layerDescription.SegmentPointCount = segmentCount;
 						// Deleted and grouped objects were dropped, so the physical count becomes
 						// the logical count.

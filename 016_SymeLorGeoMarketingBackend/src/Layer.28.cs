@@ -45,7 +45,7 @@ namespace SymeLor.GeoMarketing.Backend
               {
                 // A coupling index qualifies when one of its layers has a non-region-key column
                 // whose name the bounds accept as a potential column.
-                if (col.Type != ColumnType.NamedRegionKey &&
+                if (col.Type != ColumnType.String &&
                   bounds.ContainsPotentialColumnName(col.Name) && !couplingIds.Contains(rci))
                 {
                   couplingIds.Add(rci);    
@@ -309,7 +309,7 @@ namespace SymeLor.GeoMarketing.Backend
       IProjection proj = map.Projection;
       Point centralPoint = map.CentralPoint;
 
-      if (Type == LayerType.Aggregation)
+      if (Type == LayerType.Layout)
       {
         // Sorted so that BinarySearch can test membership; this sorts the caller's array in place.
         if (keyList != null)
@@ -493,7 +493,7 @@ namespace SymeLor.GeoMarketing.Backend
 
         hull.Clear();
         hull.AddRange(projection.Project(
-          BoundingBox.CreateBuffer(unprojected, 1f).ToPolygon()
+          BoundingBox.CreateBuffer(unprojected, 1f).ToPolygon(), null
           ));
       }
       else if (hull.Count == 2)
@@ -503,7 +503,7 @@ namespace SymeLor.GeoMarketing.Backend
         bBox.Extend(projection.Unproject(hull[1]));
 
         hull.Clear();
-        hull.AddRange(projection.Project(bBox.ToPolygon()));
+        hull.AddRange(projection.Project(bBox.ToPolygon(), null));
       }
 
       PointF[] hullPt = hull.ToArray();

@@ -31,7 +31,7 @@ namespace SymeLor.GeoMarketing.Backend
 			var groupElement = element as GroupElement;	// delete the member of this group element first
 			if (groupElement != null)
 			{
-				foreach (var member in groupElement.Elements)
+				foreach (LayoutElement member in groupElement.Elements)
 					atBack |= MarkElementDeleted(member, ta);
 			}
 			int index = element.UnsortedIndex;
@@ -173,7 +173,7 @@ namespace SymeLor.GeoMarketing.Backend
 		void DeleteGeoObject(int index, Transaction ta)
 		{
 			CacheManager cacheManager = Backend.CacheManager;
-			string projectId = _project.ID;
+			int projectId = _project.ID;
 
 			if (index == (int)SpecialIndex.All)
 			{
@@ -257,7 +257,7 @@ namespace SymeLor.GeoMarketing.Backend
 				unsortedKeys[i] = UnsortedIndexToKey_Impl(unsortedIndices[i]);
 
 			CacheManager cacheManager = Backend.CacheManager;
-			string projectId = _project.ID;
+			int projectId = _project.ID;
 
 			// requires patched RenderTarget/wherever before data is destroyed to know what is affected by change
 			int[] sortedIndices = new int[unsortedIndices.Length];
@@ -423,7 +423,7 @@ namespace SymeLor.GeoMarketing.Backend
 				sortedIndex = UnsortedIndexToSortedIndex_Impl(unsortedIndex);
 
 			CacheManager cacheManager = Backend.CacheManager;
-			string projectId = _project.ID;
+			int projectId = _project.ID;
 
 			EventHub.FireEvent(ta, this, EventHub.EventType.ObjectsChanged, false, new EventHub.ObjectRange(unsortedIndex, sortedIndex, keys[0]));	// objects no longer exist; lazily loaded data, which is going to be updated anyway by invalidation of layer cache needs to be dropped
 
@@ -497,7 +497,7 @@ namespace SymeLor.GeoMarketing.Backend
 		unsafe void UpdateSortOrderAfterDelete(bool updateKeys, Transaction ta)
 		{
 			CacheManager cacheManager = Backend.CacheManager;
-			string projectId = _project.ID;
+			int projectId = _project.ID;
 
 			int logicalObjectCount = LogicalObjectCount_Impl;
 			int physicalObjectCount = PhysicalObjectCount_Impl;

@@ -94,8 +94,8 @@ namespace SymeLor.GeoMarketing.Backend
             // Index orders are narrowed to the objects that take part in some group; the returned
             // maps translate old sorted positions to the new ones, and the groups are rewritten
             // through them.
-            Dictionary<int, int> mapA = sources.RebuildIndexOrderA(usedA);
-            Dictionary<int, int> mapB = sources.RebuildIndexOrderB(usedB);
+            int[] mapA = sources.RebuildIndexOrderA(usedA);
+            int[] mapB = sources.RebuildIndexOrderB(usedB);
             foreach (GroupDescription group in groups.Values)
             {
                 group.LocationInputIndex = mapB[group.LocationInputIndex];
@@ -138,7 +138,7 @@ namespace SymeLor.GeoMarketing.Backend
                         // match value is expected to be a key here; a missing key would throw.
                         int[] targets = groups[matchValue].TargetInputIndices;
                         Point[] targetPoints = new Point[targets.Length];
-                        RoadSnap?[] targetSnaps = new RoadSnap?[targetPoints.Length];
+                        RoutingIndex.RoadSnap?[] targetSnaps = new RoutingIndex.RoadSnap?[targetPoints.Length];
                         for (int k = 0; k < targetPoints.Length; k++)
                         {
                             targetPoints[k] = customers[targets[k]].Centroid;
@@ -155,9 +155,9 @@ namespace SymeLor.GeoMarketing.Backend
 
                         _project.Backend.RoutedDistance(settings.RoutingIndices, new Point[] { locations[location].Centroid }, targetPoints,
                             settings.FastestRoutes, true, progress, routes, settings.SpeedProfile, settings.RoutingLimit,
-                            primaryValues, secondaryValues, reached, settings.DrawRoutedLines, IsochronDirection.Forward, useHilbertCodes,
+                            primaryValues, secondaryValues, reached, settings.DrawRoutedLines, IsochronDirection.FromCenter, useHilbertCodes,
                             Backend.CurrentTransaction, useHilbertCodes ? GetHilbertCodes(locations[location].Snap, targetSnaps) : null,
-                            new RoadSnap?[] { locations[location].Snap }, targetSnaps, settings.AddSnapDistance);
+                            new RoutingIndex.RoadSnap?[] { locations[location].Snap }, targetSnaps, settings.AddSnapDistance);
 
                         for (int r = 0; r < reached.Length; r++)
                         {

@@ -14,15 +14,15 @@ namespace SymeLor.GeoMarketing.Backend
 	public partial class Layer : ProjectMember, ILayer
 	{
 		/// <summary>
-		/// Returns one array of segment references per object part. A connection always yields
+		/// Returns one array of segment references per object part. A point layer always yields
 		/// exactly one part built from its aggregation cell; other layer types yield one array per
 		/// part listed in the geo object header.
 		/// </summary>
 		internal unsafe SGO_SegmentDescription[][] GetSegmentedObjectCoords(int unsortedIndex)
 		{
-			ProjectFile f = _project;
+			Project f = _project;
 			RGX_LayerAllocationData ad = _allocData;
-			if (_layerType == LayerType.Connection)
+			if (_layerType == LayerType.Point)
 			{
               // Create AggregationCells es gibt sie sonst noch nicht
               if (_allocData.SegmentDataOffset < 0 || _aggregationCellOffset < 0 || _aggregationCellRefOffset<0)
@@ -119,11 +119,11 @@ namespace SymeLor.GeoMarketing.Backend
 				t.SaveObjectMemento(this);
 
 				Column oc = (Column)OwnerColumn;
-				// Only one owner column sums its members; the previous owner column stops
-				// aggregating and the new one takes over with SumPP.
-				oc.AggregationMode = ColumnAggregationMode.NoAggregation;
+				// Only one owner column sums its members; the previous owner column becomes an
+				// alternative owner column and the new one takes over as owner column.
+				oc.AggregationMode = ColumnAggregationMode.AlternativeOwnerColumn;
 				Column c = new Column(oc, Backend.GetString("ColumnName_Owner"), k, false);
-				c.AggregationMode = ColumnAggregationMode.SumPP;
+				c.AggregationMode = ColumnAggregationMode.OwnerColumn;
 
 				// If no owner column is found, the new column is appended at the end.
 				int insertIndex = _columns.Count;
@@ -587,8 +587,8 @@ namespace SymeLor.GeoMarketing.Backend
 						throw new InvalidOperationException("Err_ColumnDoesNotBelongToLayer");
 					if (!nc.IsAlternativeOwnerColumn)
 						throw new InvalidOperationException("Err_InvalidOwnerColumn");
-					nc.AggregationMode = ColumnAggregationMode.SumPP;
-					oc.AggregationMode = ColumnAggregationMode.NoAggregation;
+					nc.AggregationMode = ColumnAggregationMode.OwnerColumn;
+					oc.AggregationMode = ColumnAggregationMode.AlternativeOwnerColumn;
 
 					// An old owner column with no owner layer cannot be used as an alternative
 					// owner, so it is deleted instead of kept.
@@ -828,9 +828,9 @@ namespace SymeLor.GeoMarketing.Backend
 			xe.AppendChild(XmlTools.CreateDataBlockElement(doc, "mapAnchors", allocData.MapAnchorsOffset));
 			xe.AppendChild(XmlTools.CreateDataBlockElement(doc, "distanceMatrix", allocData.DistanceMatrixOffset));
 			xe.AppendChild(XmlTools.CreateDataBlockElement(doc, "hiddenObjects", allocData.HiddenObjectsOffset));
-          // Aggregation cell blocks are written only for connection layers with segment data;
+          // Aggregation cell blocks are written only for point layers with segment data;
           // every other case writes -1 so readers see them as absent.
-          if (Type == GeoMarketing.Shared.LayerType.Connection && allocData.SegmentDataOffset >= 0)
+          if (Type == GeoMarketing.Shared.LayerType.Point && allocData.SegmentDataOffset >= 0)
             {
               xe.AppendChild(XmlTools.CreateDataBlockElement(doc, "aggregationCells", _aggregationCellOffset));
               xe.AppendChild(XmlTools.CreateDataBlockElement(doc, "aggregationCellRefs", _aggregationCellRefOffset));

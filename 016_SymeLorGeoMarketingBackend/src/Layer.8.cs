@@ -316,7 +316,7 @@ namespace SymeLor.GeoMarketing.Backend
                 }
 
 
-                EventHub.FireEvent(null, this, EventHub.EventType.Saved);
+                EventHub.FireEvent(null, this, EventHub.EventType.Saved, true);
             }
             catch {
                 RollbackTransaction();
@@ -442,7 +442,7 @@ namespace SymeLor.GeoMarketing.Backend
                                       + (long) columnCount*(long) sizeof (RGX_ColumnDescription);
 
                         if (needed > fullHeaderSize) {
-                            _dataOffset = _project.ReallocateBlock(_dataOffset, needed);
+                            _dataOffset = _project.ReallocateBlock(_dataOffset, needed, true);
                             _project.SaveTOC();
                             saveAllocData = true;
                         }
@@ -465,7 +465,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             else if (_project.GetBlockSize(_allocData.ObjectKeyOffset) < xpectedSize) {
                                 _allocData.ObjectKeyOffset = _project.ReallocateBlock(_allocData.ObjectKeyOffset,
-                                    xpectedSize + 1024);
+                                    xpectedSize + 1024, true);
 
                                 newPositions["/layer/dataBlock[@type=\"objectKeys\"]"] =
                                     _allocData.ObjectKeyOffset;
@@ -480,7 +480,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             else if (_project.GetBlockSize(_allocData.ObjectKeyIndexOffset) < xpectedSize) {
                                 _allocData.ObjectKeyIndexOffset = _project.ReallocateBlock(_allocData.ObjectKeyIndexOffset,
-                                    xpectedSize + 1024);
+                                    xpectedSize + 1024, true);
 
                                 newPositions["/layer/dataBlock[@type=\"objectKeyIndex\"]"] =
                                     _allocData.ObjectKeyIndexOffset;
@@ -495,7 +495,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             else if (_project.GetBlockSize(_allocData.SortOrderOffset) < xpectedSize) {
                                 _allocData.SortOrderOffset = _project.ReallocateBlock(_allocData.SortOrderOffset,
-                                    xpectedSize + 1024);
+                                    xpectedSize + 1024, true);
 
                                 newPositions["/layer/dataBlock[@type=\"sortOrder\"]"] =
                                     _allocData.SortOrderOffset;
@@ -510,7 +510,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             else if (_project.GetBlockSize(_allocData.SortIndexOffset) < xpectedSize) {
                                 _allocData.SortIndexOffset = _project.ReallocateBlock(_allocData.SortIndexOffset,
-                                    xpectedSize + 1024);
+                                    xpectedSize + 1024, true);
 
                                 newPositions["/layer/dataBlock[@type=\"sortIndex\"]"] =
                                     _allocData.SortIndexOffset;
@@ -525,7 +525,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             else if (_project.GetBlockSize(_allocData.MapAnchorsOffset) < rplSize) {
                                 _allocData.MapAnchorsOffset = _project.ReallocateBlock(_allocData.MapAnchorsOffset,
-                                    rplSize + 1024);
+                                    rplSize + 1024, true);
 
                                 newPositions["/layer/dataBlock[@type=\"mapAnchors\"]"] =
                                     _allocData.MapAnchorsOffset;
@@ -552,7 +552,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 long geoPtrSize = _project.GetBlockSize(_allocData.GeoPointerListOffset);
                                 if (geoPtrSize < geoPointerNeed) {
                                     _allocData.GeoPointerListOffset = _project.ReallocateBlock(_allocData.GeoPointerListOffset,
-                                        geoPointerNeed + 1024);
+                                        geoPointerNeed + 1024, true);
 
                                     newPositions["/layer/dataBlock[@type=\"geoPointers\"]"] =
                                         _allocData.GeoPointerListOffset;
@@ -573,7 +573,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 long giSz = _project.GetBlockSize(_allocData.GeoIndexOffset);
                                 if (giSz < geoIndexNeed) {
                                     _allocData.GeoIndexOffset = _project.ReallocateBlock(_allocData.GeoIndexOffset,
-                                        geoIndexNeed);
+                                        geoIndexNeed, true);
 
                                     newPositions["/layer/dataBlock[@type=\"geoIndex\"]"] =
                                         _allocData.GeoIndexOffset;
@@ -591,7 +591,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 long gdSz = _project.GetBlockSize(_allocData.GeoDataOffset);
                                 if (gdSz < geodataSizeHint) {
                                     _allocData.GeoDataOffset = _project.ReallocateBlock(_allocData.GeoDataOffset,
-                                        geodataSizeHint + 1024);
+                                        geodataSizeHint + 1024, true);
 
                                     newPositions["/layer/dataBlock[@type=\"geoData\"]"] =
                                         _allocData.GeoDataOffset;
@@ -613,7 +613,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 long sdSz = _project.GetBlockSize(_allocData.SegmentDataOffset);
                                 if (sdSz < segmentDataSizeHint) {
                                     _allocData.SegmentDataOffset = _project.ReallocateBlock(_allocData.SegmentDataOffset,
-                                        segmentDataSizeHint + 1024);
+                                        segmentDataSizeHint + 1024, true);
 
                                     newPositions["/layer/dataBlock[@type=\"segmentData\"]"] =
                                         _allocData.SegmentDataOffset;
@@ -692,7 +692,7 @@ namespace SymeLor.GeoMarketing.Backend
                     long sz = _project.GetBlockSize(_allocData.HiddenObjectsOffset);
                     if (sz < (sizeof (RGX_BlockHeader) + needed)) {
                         _allocData.HiddenObjectsOffset = _project.ReallocateBlock(_allocData.HiddenObjectsOffset,
-                            (long) (sizeof (RGX_BlockHeader) + needed));
+                            (long) (sizeof (RGX_BlockHeader) + needed), true);
 
                         // Only the grown tail gets zeroed. The existing payload (block size minus
                         // header) keeps the bits already set.

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.LowLevelBackend;
 
 namespace SymeLor.GeoMarketing.Backend
 {
@@ -588,7 +589,7 @@ namespace SymeLor.GeoMarketing.Backend
 				);
 			}
 			else if (
-				segmentsFromBase && _layerType == LayerType.Physical && Segmented &&
+				segmentsFromBase && _layerType == LayerType.Polygon && Segmented &&
 				AggregationLevel > 0
 			) {
 				Layer baseLayer = BaseLayer;
@@ -801,7 +802,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// true after it, around the change.
 				EventHub.FireEvent(ta, ownerColumn, EventHub.EventType.NameChanged, false);
 				Layer newLayer = CreateLayer(
-					_project, LayerType.Physical, ownerLayerName, (ProjectFolder) Folder, true,
+					_project, LayerType.Polygon, ownerLayerName, (ProjectFolder) Folder, true,
 					_project.CreateMemberKey(), segmented, OwnerColumn.Length
 				);
 				ownerColumn.SetOwnerLayer(newLayer, ta);
@@ -858,7 +859,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// own ones.
 				int lastColumnID = -1;
 				foreach (Column column in _columns) {
-					if ((int) column.Type != 0 && column.Type != ColumnType.ID) {
+					if (!column.IsOwnerColumn && !column.IsIDColumn) {
 						newLayer.AddAggregatedColumn(column, ta, lastColumnID);
 						lastColumnID = column.ColumnID;
 					}

@@ -420,7 +420,7 @@ namespace SymeLor.GeoMarketing.Backend
                         dmp.NameB = sources.IdColumnB[dmp.UnsortedIndexB].ToString();
                         Point ptB = GetGeoObjectCentroid_Unsorted_Impl(dmp.UnsortedIndexB);
 
-                        dmp.Distance = ptA.GeoDistance(ptB);
+                        dmp.Distance = GeometryTools.GeoDistance(ptA, ptB);
                         // Pairs beyond the limit are dropped entirely, so their matrix cells stay
                         // infinite.
                         if (dmp.Distance > distanceLimit)
@@ -495,7 +495,7 @@ namespace SymeLor.GeoMarketing.Backend
                         dmp.NameB = sources.IdColumnB[dmp.UnsortedIndexB].ToString();
                         Point ptB = sources.LayerB.GetGeoObjectCentroid_Unsorted_Impl(dmp.UnsortedIndexB);
 
-                        dmp.Distance = ptA.GeoDistance(ptB);
+                        dmp.Distance = GeometryTools.GeoDistance(ptA, ptB);
                         if (dmp.Distance > distanceLimit)
                             continue;
                         if (dmp.Distance == 0f)
@@ -569,7 +569,7 @@ namespace SymeLor.GeoMarketing.Backend
                             dmp.NameB = sources.IdColumnB[dmp.UnsortedIndexB].ToString();
                             Point ptB = sources.LayerB.GetGeoObjectCentroid_Unsorted_Impl(dmp.UnsortedIndexB);
 
-                            dmp.Distance = ptA.GeoDistance(ptB);
+                            dmp.Distance = GeometryTools.GeoDistance(ptA, ptB);
                             if (dmp.Distance > distanceLimit)
                                 continue;
                             if (dmp.Distance == 0f)
@@ -636,7 +636,7 @@ namespace SymeLor.GeoMarketing.Backend
                     for (int j = 0; j < sources.IndexOrderB.Length; ++j)
                     {
                         Point ptB = locPos[j];
-                        float distance = ptA.GeoDistance(ptB);
+                        float distance = GeometryTools.GeoDistance(ptA, ptB);
                         // The limit is exclusive here: a distance exactly equal to the limit is
                         // not taken. Elsewhere, equal distances pass.
                         if (distance < nearest[i].Distance && distance < distanceLimit)
@@ -671,7 +671,7 @@ namespace SymeLor.GeoMarketing.Backend
             sources.RebuildIndexOrderA(usedA);
             // This maps an original B index to its position after B objects without a customer
             // have been removed.
-            Dictionary<int, int> replacementB = sources.RebuildIndexOrderB(usedB);
+            int[] replacementB = sources.RebuildIndexOrderB(usedB);
 
             // route from each A to its nearest B
             List<DistanceMatrixPair> results = new List<DistanceMatrixPair>();
@@ -797,7 +797,7 @@ namespace SymeLor.GeoMarketing.Backend
                         bool calcFastestRoutes = settings.FastestRoutes && settings.SpeedProfile.MaximumSpeed > 10f;
                         _project.Backend.RoutedDistance(settings.RoutingIndices, new Point[] { locations[j].Centroid },
                             geoTo, settings.FastestRoutes, true, progress, vertices, settings.SpeedProfile, settings.RoutingLimit,
-                            result, otherResult, startPointNumbers, settings.DrawRoutedLines, IsochronDirection.FromPoint, calcFastestRoutes,
+                            result, otherResult, startPointNumbers, settings.DrawRoutedLines, IsochronDirection.FromCenter, calcFastestRoutes,
                             Backend.CurrentTransaction, calcFastestRoutes ? GetHilbertCodes(locations[j].Snap, endSnaps) : null,
                             new RoutingIndex.RoadSnap?[] { locations[j].Snap }, endSnaps, settings.AddSnapDistance);
 
@@ -883,15 +883,15 @@ namespace SymeLor.GeoMarketing.Backend
             List<SnappedVertex> locations = new List<SnappedVertex>();
             SnapCustomersAndLocations(settings, sources, customers, locations);
 
-            // Every direction case is empty. Routing below always runs with FromPoint.
+            // Every direction case is empty. Routing below always runs with FromCenter.
             switch (settings.IsochronDirection)
             {
                 // The direction is on the upper level here!
-                case IsochronDirection.ToPoint:
+                case IsochronDirection.ToCenter:
                     break;
-                case IsochronDirection.FromPoint:
+                case IsochronDirection.FromCenter:
                     break;
-                case IsochronDirection.FromAndToPoint:
+                case IsochronDirection.IgnoreOneWay:
                     break;
             }
 
@@ -931,7 +931,7 @@ namespace SymeLor.GeoMarketing.Backend
                         bool calcFastestRoutes = settings.FastestRoutes && settings.SpeedProfile.MaximumSpeed > 10f;
                         _project.Backend.RoutedDistance(settings.RoutingIndices, new Point[] { locations[j].Centroid },
                             geoTo, settings.FastestRoutes, true, progress, vertices, settings.SpeedProfile, settings.RoutingLimit,
-                            result, otherResult, startPointNumbers, settings.DrawRoutedLines, IsochronDirection.FromPoint, calcFastestRoutes,
+                            result, otherResult, startPointNumbers, settings.DrawRoutedLines, IsochronDirection.FromCenter, calcFastestRoutes,
                             Backend.CurrentTransaction, calcFastestRoutes ? GetHilbertCodes(locations[j].Snap, endSnaps) : null,
                             new RoutingIndex.RoadSnap?[] { locations[j].Snap }, endSnaps, settings.AddSnapDistance);
                         for (int i = 0; i < startPointNumbers.Length; ++i)
@@ -1009,8 +1009,8 @@ namespace SymeLor.GeoMarketing.Backend
 
                 // The rebuild runs after routing because results still hold pre-compaction
                 // indices, which are remapped below.
-                Dictionary<int, int> replacementA = sources.RebuildIndexOrderA(usedA);
-                Dictionary<int, int> replacementB = sources.RebuildIndexOrderB(usedB);
+                int[] replacementA = sources.RebuildIndexOrderA(usedA);
+                int[] replacementB = sources.RebuildIndexOrderB(usedB);
 
                 results.Sort(CompareASortedBSorted);
 
@@ -1049,11 +1049,11 @@ namespace SymeLor.GeoMarketing.Backend
             switch (settings.IsochronDirection)
             {
                 // The direction is on the upper level here!
-                case IsochronDirection.ToPoint:
+                case IsochronDirection.ToCenter:
                     break;
-                case IsochronDirection.FromPoint:
+                case IsochronDirection.FromCenter:
                     break;
-                case IsochronDirection.FromAndToPoint:
+                case IsochronDirection.IgnoreOneWay:
                     break;
             }
 
@@ -1123,7 +1123,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 bool calcFastestRoutes = settings.FastestRoutes && settings.SpeedProfile.MaximumSpeed > 10f;
                                 _project.Backend.RoutedDistance(settings.RoutingIndices, new Point[] { locations[j].Centroid }, targets,
                                     settings.FastestRoutes, true, progress, vertices, settings.SpeedProfile, settings.RoutingLimit,
-                                    time, dist, startPointNumbers, settings.DrawRoutedLines, IsochronDirection.FromPoint,
+                                    time, dist, startPointNumbers, settings.DrawRoutedLines, IsochronDirection.FromCenter,
                                     calcFastestRoutes, Backend.CurrentTransaction, calcFastestRoutes ? GetHilbertCodes(locations[j].Snap, endSnaps) : null,
                                     new RoutingIndex.RoadSnap?[] { locations[j].Snap }, endSnaps, settings.AddSnapDistance);
 
@@ -1205,8 +1205,8 @@ namespace SymeLor.GeoMarketing.Backend
 
                 // Removing unused customers and locations keeps the matrix free of rows and
                 // columns that would be entirely infinite.
-                Dictionary<int, int> replacementA = sources.RebuildIndexOrderA(usedA);
-                Dictionary<int, int> replacementB = sources.RebuildIndexOrderB(usedB);
+                int[] replacementA = sources.RebuildIndexOrderA(usedA);
+                int[] replacementB = sources.RebuildIndexOrderB(usedB);
 
                 // now we know both the number of results and the number of line vertices total
                 results.Sort(CompareASortedBSorted);

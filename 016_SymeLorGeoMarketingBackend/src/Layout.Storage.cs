@@ -634,7 +634,7 @@ namespace SymeLor.GeoMarketing.Backend
 		/// that follow (see FinishImport).
 		/// </summary>
 		internal static unsafe Layout LoadFromStream(Stream stream, ProgressUpdateCallback progressCallback, IProjectFolder targetFolder,
-			Project project, Dictionary<int, int> keyRewriteTable, bool addToToc, bool addingToExistingLayout)
+			Project project, Dictionary<int, int> keyRewriteTable, bool addToToc, bool addingToExistingLayout, bool keepKey = false)
 		{
 			byte[] intBuf = new byte[4];
 			Backend.ReadComplete(stream, intBuf, 0, 4);
@@ -654,7 +654,7 @@ namespace SymeLor.GeoMarketing.Backend
 			if (blockSize < sizeof(RGX_BlockHeader) || (stream.CanSeek && blockSize - sizeof(RGX_BlockHeader) > stream.Length - stream.Position))
 				throw new InvalidDataException();
 
-			int newKey = project.CreateMemberKey();
+			int newKey = keepKey ? oldKey : project.CreateMemberKey();
 			keyRewriteTable[oldKey] = newKey;
 			string key = Tools.CreateResourceKey(ProjectResourceType.Layout, newKey);
 			long blockOffset = project.AllocateBlock(newKey, blockSize);
@@ -756,6 +756,48 @@ namespace SymeLor.GeoMarketing.Backend
 				}
 				IProjectFolder folder = targetFolder ?? (addToToc ? (IProjectFolder)_parentFolder : null);
 				return LoadFromStream(stream, null, folder, _project, new Dictionary<int, int>(), addToToc, false);
+			}
+		}
+
+		/// <summary>
+		/// Copies the layout under its own key and name into the folder of the same key in
+		/// newProject. The layers and resources it refers to must have been copied there already
+		/// under their keys.
+		/// </summary>
+		internal void DuplicateTo(Project newProject)
+		{
+			if (_disposed)
+				throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
+			using (TempCacheStream stream = new TempCacheStream(Backend.CacheManager))
+			{
+				Transaction ta = StartAndGetTransaction(null);
+				try
+				{
+					ReadLock(ta);
+					LoadNow();
+					newProject.ForceMinimumVersion(GetMinimumVersion(false));
+					WriteRecord(stream, LayoutExportCoverage.WithoutLayers, _name);
+				}
+				catch
+				{
+					RollbackTransaction();
+					throw;
+				}
+				finally
+				{
+					CommitTransaction();
+				}
+				stream.Position = 0;
+				int head;
+				while ((head = stream.ReadByte()) != (int)ProjectResourceType.Layout)
+				{
+					if (head < 0)
+						throw new InvalidDataException();
+					SkipResourceRecord(stream, head);
+				}
+				IProjectFolder folder = (_parentFolder == null ? null : newProject.GetFolder(_parentFolder.Key))
+					?? newProject.GetFolder(Tools.CreateRootFolderKey(ProjectResourceType.Layout));
+				LoadFromStream(stream, null, folder, newProject, new Dictionary<int, int>(), true, false, true).Save();
 			}
 		}
 

@@ -1103,7 +1103,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// The height delta is old minus new because Top is above Bottom. Stretching is
 			// anchored at the lower right.
 			stretchVector = new Vector(newRect.AbsWidth - oldRect.AbsWidth, oldRect.AbsHeight - newRect.AbsHeight);
-			st = StretchType.Column_Lower_Right;
+			st = StretchType.BottomRight;
 		}
 
         internal virtual void ReArrange_PageSizeChanged(Size size, Point centerOld, Point centerNew, double dScale)

@@ -348,7 +348,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             else if (quadrants.Count == 4)
             {
-                if (el.Type == LayoutElementType.SCALE_ELEMENT)
+                if (el.Type == LayoutElementType.MapScale)
                 {
                     // Corners are moved so the old page centre is the origin, turned by 270
                     // degrees, then moved to the new page centre; the bounding box of the result

@@ -230,9 +230,9 @@ namespace SymeLor.GeoMarketing.Backend
 
 												   // skip if objekt is blocking label
 												   LabelPositionType pt = labelPos.PositionType;
-												   // Objects with a BLOCKING position keep their label
-												   // untouched and are not entered in the label index.
-												   if(pt == LabelPositionType.BLOCKING)
+												   // Labels placed on a line keep their position
+												   // and are not entered in the label index.
+												   if(pt == LabelPositionType.OnLine)
 													   continue;
 												   
 												   // skip if user does not allow hidden labels to be enabled
@@ -398,7 +398,7 @@ namespace SymeLor.GeoMarketing.Backend
 																	   // With hard settings a shifted label is forced
 																	   // visible. Otherwise a hidden label only returns to
 																	   // OverlapControl, so the renderer still decides.
-																	   labelPos.PositionType = LabelPositionType.SHIFTED;
+																	   labelPos.PositionType = LabelPositionType.Aligned;
 																	   if(hardSettings)
 																		   labelPos.Visibility = LabelVisibility.AlwaysVisible;
 																	   else if(labelPos.Visibility == LabelVisibility.Invisible)
@@ -507,7 +507,7 @@ namespace SymeLor.GeoMarketing.Backend
 														   // bot: but force the renderer to not draw things outside the viewport  
 														   // if no object and label intersect
 														   labelPos.OuterAlignment = labelAlignment;
-														   labelPos.PositionType = LabelPositionType.SHIFTED;
+														   labelPos.PositionType = LabelPositionType.Aligned;
 														   
 														   if(hardSettings)
 															   labelPos.Visibility = LabelVisibility.AlwaysVisible;

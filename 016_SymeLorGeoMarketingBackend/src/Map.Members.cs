@@ -653,11 +653,11 @@ namespace SymeLor.GeoMarketing.Backend
         }
 
         /// <summary>
-        /// Zeigt das logische (projizierte) Rechteck im Kartenrechteck, ohne den Zoomstapel zu ändern.
+        /// Zeigt das Layout-Rechteck (etwa aus GetFitRectangle) im Kartenrechteck, ohne den Zoomstapel zu ändern.
         /// </summary>
-        internal void SetZoomRectangleWhileFittingIn( RectF logicalRect )
+        internal void SetZoomRectangleWhileFittingIn( RectF layoutRect )
         {
-            FitToLogicalRectangle( logicalRect );
+            FitToLogicalRectangle( Transformation.ApplyBackward( layoutRect, true ) );
         }
         #endregion
 
@@ -713,6 +713,24 @@ namespace SymeLor.GeoMarketing.Backend
         public void ZoomOut()
         {
             ZoomOut( _centralPoint );
+        }
+
+        /// <summary>
+        /// Whether the map still holds a map scale or north arrow of the old file format that has
+        /// to become an element of its own. The loaders of this version skip the old map record's
+        /// version number and read no such parts into the map, so no map needs the upgrade.
+        /// </summary>
+        internal bool UpgradeNecessary
+        {
+            get { return false; }
+        }
+
+        /// <summary>
+        /// Turns the map's old-format map scale and north arrow into elements of their own; a map
+        /// of this version holds none (see UpgradeNecessary), so there is nothing to convert.
+        /// </summary>
+        internal void ConvertMapScaleAndNorthArrow()
+        {
         }
         #endregion
     }

@@ -220,7 +220,7 @@ namespace SymeLor.GeoMarketing.Backend
                 dm.SkinItem = (skinItem != null) ? skinItem : this;
 
                 dm.ClearCanvas(Color.White);
-                dm.LayerType = LayerType.Solid;
+                dm.LayerType = LayerType.Polygon;
                 Int32 objectStartIndex = 0;
 
                 renderer.DrawIndices(bb, dm, buf, objectStartIndex, ids, true);
@@ -360,7 +360,7 @@ namespace SymeLor.GeoMarketing.Backend
                 dm.SkinItem = (skinItem != null) ? skinItem : this;
 
                 dm.ClearCanvas(Color.White);
-                dm.LayerType = LayerType.Solid;
+                dm.LayerType = LayerType.Polygon;
                 Int32 objectStartIndex = 0;
                 MapLayerOverlapData data = null;
 
@@ -368,7 +368,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // determine the tile for the lower left corner of rectLayout
                 RECTANGLE worldTileRect = new RECTANGLE(0,0,0,0);  // 0,0,0,0 defines no tile (tile number 0,0 would be an empty -1,-1,-1,-1 rect)
                 {
-                  Int64 cacheManagerMapReadVersion = Backend.DrawCache.WouldCache(map, map.Scale);
+                  bool cacheManagerMapReadVersion = Backend.DrawCache.WouldCache(map, map.Scale);
                   {
 
                     IEnumerable<RECTANGLE> tiles = DrawCache.GetOverlapTiles(

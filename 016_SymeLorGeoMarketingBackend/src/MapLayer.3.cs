@@ -37,7 +37,7 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				_map.ManagedPage.Layout.ReadLock(t);
 				_layer.ReadLock(t);
-				if (layer.Type != LayerType.Base)
+				if (layer.Type != LayerType.Polygon)
 				{
 					// Only base layers can serve as the outer area; other layer types give an
 					// empty result, not an error.
@@ -295,7 +295,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 							// Step 4a: sometimes the projected geoCoords do not build a contained invariant point list, because they are reversed
 							// so check with basePoints, and eventually revert the point List
-							if (_layer.Type == LayerType.Base && objectBox.Contains(baseBox))
+							if (_layer.Type == LayerType.Polygon && objectBox.Contains(baseBox))
 							{
 								PointF[][] projectedLargeParts = new PointF[largeObject.PartCount][];
 								Dictionary<Point, bool> largePoints = new Dictionary<Point, bool>();
@@ -418,7 +418,7 @@ namespace SymeLor.GeoMarketing.Backend
 					{
 						// Only base layers have outlines worth testing. Other layers are judged by
 						// their centroid alone.
-						if (_layer.Type == LayerType.Base)
+						if (_layer.Type == LayerType.Polygon)
 						{
 							BoundingBox objectBox = _layer.GetGeoObjectBox_Unsorted_Impl(i);
 							// Widening the object box by the radius lets any object within the
@@ -1090,7 +1090,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			if (exportedKeyTable != null)
 			{
-				if (coverage == LayoutExportCoverage.WithDataManager)
+				if (coverage == LayoutExportCoverage.Complete)
 				{
 					Layer baseLayer = _layer.BaseLayer;
 					// The base layer is exported only once per export, which the key table tracks.

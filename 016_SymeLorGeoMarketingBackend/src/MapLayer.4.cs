@@ -608,22 +608,22 @@ namespace SymeLor.GeoMarketing.Backend
             // it is left unchanged.
             if(PensAreLayoutFixed)
             {
-                if(pd.Fixation == SizeFixationType.SizeFixed)
+                if(pd.Fixation == SizeFixationType.Layout)
                     return false;
                 // Switching to fixed converts the size from geo units to layout units.
                 pd.Size = (float)_map.GeoToLayout(pd.Size);
-                pd.Fixation = SizeFixationType.SizeFixed;
+                pd.Fixation = SizeFixationType.Layout;
             }
             else
             {
-                if(pd.Fixation == SizeFixationType.Variable)
+                if(pd.Fixation == SizeFixationType.Geo)
                     return false;
                 // Min and max are widened to include the current layout size before that size is
                 // converted to geo units.
                 pd.MinSize = Math.Min(pd.MinSize, pd.Size);
                 pd.MaxSize = Math.Max(pd.MaxSize, pd.Size);
                 pd.Size = (float)_map.LayoutToGeo(pd.Size);
-                pd.Fixation = SizeFixationType.Variable;
+                pd.Fixation = SizeFixationType.Geo;
             }
             return true;
         }
@@ -631,19 +631,19 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if(FontsAreLayoutFixed)
             {
-                if(fd.Fixation == SizeFixationType.SizeFixed)
+                if(fd.Fixation == SizeFixationType.Layout)
                     return false;
                 fd.Size = (float)_map.GeoToLayout(fd.Size);
-                fd.Fixation = SizeFixationType.SizeFixed;
+                fd.Fixation = SizeFixationType.Layout;
             }
             else
             {
-                if(fd.Fixation == SizeFixationType.Variable)
+                if(fd.Fixation == SizeFixationType.Geo)
                     return false;
                 fd.MinSize = Math.Min(fd.MinSize, fd.Size);
                 fd.MaxSize = Math.Max(fd.MaxSize, fd.Size);
                 fd.Size = (float)_map.LayoutToGeo(fd.Size);
-                fd.Fixation = SizeFixationType.Variable;
+                fd.Fixation = SizeFixationType.Geo;
             }
             return true;
         }
@@ -655,13 +655,13 @@ namespace SymeLor.GeoMarketing.Backend
                 // mode, nothing changes and the method returns false.
                 for(int i=0; i<fd.Length; ++i)
                 {
-                    if(fd[i].Fixation == SizeFixationType.SizeFixed)
+                    if(fd[i].Fixation == SizeFixationType.Layout)
                         return false;
                 }
                 for(int i=0; i<fd.Length; ++i)
                 {
                     fd[i].Size = (float)_map.GeoToLayout(fd[i].Size);
-                    fd[i].Fixation = SizeFixationType.SizeFixed;
+                    fd[i].Fixation = SizeFixationType.Layout;
                 }
             }
             else
@@ -669,7 +669,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // The same all-or-nothing rule applies when switching to variable sizes.
                 for(int i=0; i<fd.Length; ++i)
                 {
-                    if(fd[i].Fixation == SizeFixationType.Variable)
+                    if(fd[i].Fixation == SizeFixationType.Geo)
                         return false;
                 }
                 for(int i=0; i<fd.Length; ++i)
@@ -677,7 +677,7 @@ namespace SymeLor.GeoMarketing.Backend
                     fd[i].MinSize = Math.Min(fd[i].MinSize, fd[i].Size);
                     fd[i].MaxSize = Math.Max(fd[i].MaxSize, fd[i].Size);
                     fd[i].Size = (float)_map.LayoutToGeo(fd[i].Size);
-                    fd[i].Fixation = SizeFixationType.Variable;
+                    fd[i].Fixation = SizeFixationType.Geo;
                 }
             }
             return true;
@@ -686,19 +686,19 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if(SymbolsAreLayoutFixed)
             {
-                if(sd.Fixation == SizeFixationType.SizeFixed)
+                if(sd.Fixation == SizeFixationType.Layout)
                     return false;
                 sd.Size = (float)_map.GeoToLayout(sd.Size);
-                sd.Fixation = SizeFixationType.SizeFixed;
+                sd.Fixation = SizeFixationType.Layout;
             }
             else
             {
-                if(sd.Fixation == SizeFixationType.Variable)
+                if(sd.Fixation == SizeFixationType.Geo)
                     return false;
                 sd.MinSize = Math.Min(sd.MinSize, sd.Size);
                 sd.MaxSize = Math.Max(sd.MaxSize, sd.Size);
                 sd.Size = (float)_map.LayoutToGeo(sd.Size);
-                sd.Fixation = SizeFixationType.Variable;
+                sd.Fixation = SizeFixationType.Geo;
             }
             return true;
         }
@@ -789,7 +789,7 @@ namespace SymeLor.GeoMarketing.Backend
                 _layer.ReadLock();
                 RectF mapBox = new RectF(float.PositiveInfinity, float.NegativeInfinity, float.NegativeInfinity, float.PositiveInfinity);
                 // Text layers measure each element's map rectangle instead of its geometry.
-                if(_layer.Type == LayerType.Text)
+                if(_layer.Type == LayerType.Layout)
                 {
                     // With the layer's default projection, the cached projected bounding box is
                     // returned.

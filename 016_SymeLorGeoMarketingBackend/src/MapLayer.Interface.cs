@@ -648,7 +648,7 @@ namespace SymeLor.GeoMarketing.Backend
                     targetMap.RotationAngle = _map.RotationAngle;
                     targetMap.TiltAngle = _map.TiltAngle;
                     targetMap.TiltAxisAngle = _map.TiltAxisAngle;
-                    targetMap.FitIn(sourceOfInterest.Key);
+                    targetMap.FitIn(new int[] { sourceOfInterest.Key });
                     ((Map)targetMap).UserToDefault();
                 }
                 if (newLegend)

@@ -252,9 +252,9 @@ namespace SymeLor.GeoMarketing.Backend
 
 			// Bitmap layers always get exactly the built-in bitmap renderer and, further down, no
 			// label renderer.
-			if (_layer.Type == LayerType.Bitmap)
+			if (_layer.Type == LayerType.Object)
 			{
-                IBackendRenderer rend = ((Project)layer.Project).CreateLayerRenderer((ushort)BuiltinLayerRendererType.Bitmap, this);
+                IBackendRenderer rend = ((Project)layer.Project).CreateLayerRenderer((ushort)BuiltinLayerRendererType.ObjectRenderer, this);
 				_renderers.Add(rend);
 			}
 			else
@@ -266,7 +266,7 @@ namespace SymeLor.GeoMarketing.Backend
 				}
 				else
 				{
-                    IBackendRenderer rend = ((Project)layer.Project).CreateLayerRenderer((ushort)BuiltinLayerRendererType.Centroid, this);
+                    IBackendRenderer rend = ((Project)layer.Project).CreateLayerRenderer((ushort)BuiltinLayerRendererType.IndividualRenderer, this);
 
 					switch (_layer.Type)
 					{
@@ -291,7 +291,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 
 			_labelRenderer = null;
-			if (_layer.Type == LayerType.Bitmap) // no labels for bitmaps
+			if (_layer.Type == LayerType.Object) // no labels for bitmaps
 			{
 				_labelRenderer = null;
 			}
@@ -301,7 +301,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 			else
 			{
-                IBackendRenderer rend = ((Project)layer.Project).CreateLayerRenderer((ushort)BuiltinLayerRendererType.ObjectDescription, this);
+                IBackendRenderer rend = ((Project)layer.Project).CreateLayerRenderer((ushort)BuiltinLayerRendererType.LabelRenderer, this);
 				// With no default label renderer, objects are labelled by the layer's ID column.
 				rend.SetParameter("COLUMNS", new int[] { _layer.IDColumn.ColumnID });
 				_labelRenderer = rend;
@@ -422,7 +422,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             // The skin is set before the unlicensed renderers are removed and before the events
             // are registered.
-            SetSkin(XmlTools.GetStringAttribute(element, "skin"));
+            SetSkin(XmlTools.GetStringAttribute(element, "skin", null));
             RemoveUnlicensedRenderers();
 			RegisterEvents();
 		}		
@@ -518,7 +518,7 @@ namespace SymeLor.GeoMarketing.Backend
 			if (skinItem == null)
 				skinItem = this;
 
-			if (layer.Type == LayerType.Bitmap)
+			if (layer.Type == LayerType.Object)
 			{
 				// do the following and bring about the same result as below
 				// (we know it is a raster layer, so we do not have to instantiate

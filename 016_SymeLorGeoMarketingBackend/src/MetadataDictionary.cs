@@ -233,17 +233,25 @@ namespace SymeLor.GeoMarketing.Backend
 		/// </summary>
 		public void ReadState(BinaryReader src)
 		{
-			int count = src.ReadInt32();
-			if (count < 0)
-				throw new InvalidDataException();
 			lock (_items)
 			{
 				_items.Clear();
-				for (int i = 0; i < count; i++)
-				{
-					string key = src.ReadString();
-					_items[key] = src.ReadString();
-				}
+				ReadState(src, _items);
+			}
+		}
+
+		/// <summary>
+		/// Reads the count and the key/value pairs that WriteState wrote into items.
+		/// </summary>
+		public static void ReadState(BinaryReader src, IDictionary<string, string> items)
+		{
+			int count = src.ReadInt32();
+			if (count < 0)
+				throw new InvalidDataException();
+			for (int i = 0; i < count; i++)
+			{
+				string key = src.ReadString();
+				items[key] = src.ReadString();
 			}
 		}
 

@@ -1228,7 +1228,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             // A TOC uses four empty statistic strings.
             String[] statisticStrings = new String[4] { String.Empty, String.Empty, String.Empty, String.Empty };
-            return this.AddTable(r, null, TableDataSourceMode.DataStoredInTOC, null, null, null, false, null, null, null, null, statisticStrings, false, supportMultiLineText, tocFormat);
+            return this.AddTable(r, null, TableDataSourceMode.TableOfContents, null, null, null, false, null, null, null, null, statisticStrings, false, supportMultiLineText, tocFormat);
         }
 
 		public ITableElement AddTable(ILayer layer, int[] columnIDs, int[] objectKeys, RECTANGLE r, float[] widths, int[] statisticKeys, string[] statisticStrings, bool showColumnTitles, bool repeatTitle, bool supportMultiLineText)
@@ -3894,7 +3894,7 @@ namespace SymeLor.GeoMarketing.Backend
 						te = new TableElement(_layout, this, r, key, content, widths, statisticStrings, cellFormat, linePen, invisiblePen, -1, true, repeatTitle, supportMultiLineText, true, false);
 						break;
 
-					case TableDataSourceMode.DataStoredInTOC:
+					case TableDataSourceMode.TableOfContents:
 						te = new TableElement(_layout, this, r, key, statisticStrings, cellFormat, tocFormat, -1, supportMultiLineText);
 						break;
 

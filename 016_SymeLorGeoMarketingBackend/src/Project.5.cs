@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.Backend
 					{
 						try
 						{
-							Relation r = Relation.LoadFromStream(stream, progressCallback, this, oldToNewId);
+							Relation r = (Relation)Relation.LoadFromStream(stream, progressCallback, this, oldToNewId);
 							if (r != null)
 							{
 								int newId = Tools.GetIntKey(r.Key);
@@ -214,7 +214,7 @@ namespace SymeLor.GeoMarketing.Backend
 									{
 										int sourceColumnId = XmlTools.ParseIntAttribute(xpLinkReminder, "sourceColumn", -1);
 										Column linkedSourceColumn = linkedSourceLayer.GetColumnByID(sourceColumnId) as Column;
-										ColumnAggregationMode aggregationMode = XmlTools.ParseEnumAttribute<ColumnAggregationMode>(xpLinkReminder, "aggregationMode", ColumnAggregationMode.Exact);
+										ColumnAggregationMode aggregationMode = XmlTools.ParseEnumAttribute<ColumnAggregationMode>(xpLinkReminder, "aggregationMode", ColumnAggregationMode.NoAggregation);
 										// A failed relink is swallowed, so one bad column does not
 										// abort the import; the column keeps whatever state
 										// LinkToSourceColumn left it in.
@@ -436,6 +436,84 @@ namespace SymeLor.GeoMarketing.Backend
 				}
 				throw;
 			}
+		}
+
+		/// <summary>
+		/// Writes a copy of the project into the new file filename, member by member, so that the
+		/// copy holds no free blocks. Every folder and member keeps its key, so the members still
+		/// find each other there. reorganize tells that the copy is to replace this project's file
+		/// (Reorganize) rather than be saved under another name (SaveAs); both copy alike. A copy
+		/// that fails is closed and its file deleted.
+		/// </summary>
+		private void DuplicateTo(string filename, bool reorganize)
+		{
+			Project newProject = Create(_backend, filename);
+			try
+			{
+				newProject._metadata.RestoreState(_metadata.GetSnapshot());
+				foreach (ProjectFolder root in _rootFolders)
+					if (root != null)
+						foreach (ProjectFolder folder in root.Folders)
+							folder.DuplicateTo(newProject);
+				foreach (EmbeddedResource resource in Resources)
+					resource.DuplicateTo(newProject);
+
+				// A layer hierarchy is copied from its base layer, so the members' copies are
+				// made with it.
+				List<Layer> baseLayers = new List<Layer>();
+				foreach (Layer layer in Layers)
+					if (layer.MemberLayer == null)
+						baseLayers.Add(layer);
+				Progress progress = new Progress("Progress_ReorgLayer0", 0, baseLayers.Count, 1);
+				progress.SetFormatArgs(Name);
+				EventProgressParam epp = _backend.CreateProgress(progress);
+				epp.FireStart();
+				try
+				{
+					using (ObjectOrderDictionary objectOrders = new ObjectOrderDictionary(Backend.CacheManager))
+					{
+						for (int i = 0; i < baseLayers.Count; i++)
+						{
+							epp.FireStep(i);
+							baseLayers[i].DuplicateHierarchyTo(newProject, progress, objectOrders);
+						}
+					}
+				}
+				finally
+				{
+					epp.FireReset();
+				}
+
+				// Indices and relations refer to layers, slide shows to layouts.
+				foreach (RoutingIndex index in RoutingIndices)
+					index.DuplicateTo(newProject);
+				foreach (RouteCouplingIndex index in RouteCouplingIndices)
+					index.DuplicateTo(newProject);
+				foreach (Relation relation in Relations)
+					relation.DuplicateTo(newProject);
+				foreach (SymeLor.GeoMarketing.Backend.Geocoder.Geocoder geocoder in Geocoders)
+					geocoder.DuplicateTo(newProject);
+				foreach (SymeLor.GeoMarketing.Backend.Geocoder.IPGeocoder geocoder in IPGeocoders)
+					geocoder.DuplicateTo(newProject);
+				foreach (SymeLor.GeoMarketing.Backend.Geocoder.GoToIndex index in GoToIndices)
+					index.DuplicateTo(newProject);
+				foreach (Layout layout in Layouts)
+					if (!layout.IsTemporary)
+						layout.DuplicateTo(newProject);
+				foreach (SlideShow slideShow in SlideShows)
+					if (!slideShow.IsTemporary)
+						slideShow.DuplicateTo(newProject);
+
+				newProject.Save();
+				newProject.SaveTOC();
+			}
+			catch
+			{
+				newProject.Close();
+				File.Delete(filename);
+				throw;
+			}
+			newProject.Close();
 		}
 
 		public void SaveAs(string filename)

@@ -357,6 +357,15 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 		}
 
+		/// <summary>
+		/// The project's GUID as the shadow files of its translations are named by, read before
+		/// any language is applied.
+		/// </summary>
+		private Guid GetGuidPreview()
+		{
+			return this.Guid;
+		}
+
 		public void CreateGuid()
 		{
 			this.Metadata["Guid"] = Guid.NewGuid().ToString();

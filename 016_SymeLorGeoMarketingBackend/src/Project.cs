@@ -202,6 +202,14 @@ namespace SymeLor.GeoMarketing.Backend
 			// init collections
 			for (int i = 0; i < _memberCollections.Length; i++)
 				_memberCollections[i] = new ProjectMemberCollection(this, (ProjectResourceType)i);
+
+			// Every member type has a root folder, which the folder records of the table of
+			// contents refer to; an XML table of contents replaces them by its stored roots.
+			for (int i = 0; i < _rootFolders.Length; i++)
+			{
+				_rootFolders[i] = new ProjectFolder(this, null, Tools.CreateRootFolderKey((ProjectResourceType)i), "");
+				AddFolderToTable(_rootFolders[i]);
+			}
 			
 			// read header
 			CacheManager cm = Backend.CacheManager;

@@ -97,7 +97,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// <summary>
         /// Block size used for the B+tree representation. Will be the default cache manager page size unless we change the algorithm for partition/transposed files.
         /// </summary>
-        protected static int _blockSize = CacheManager.BlockSize;
+        protected static int _blockSize = Backend.CacheManager.BlockSize;
 
         /// <summary>
         /// The associated project.
@@ -233,7 +233,7 @@ namespace SymeLor.GeoMarketing.Backend
                 int tableOffset = sizeof(TreeHeader) + sizeof(RGX_BlockHeader); //offset of the B+tree actual data is the header + block lead-in
 
                 if (_offset < 0)
-                    _offset = _project.AllocateBlock(_owner.Key.GetIntKey(), tableOffset, _blockSize, tableOffset);
+                    _offset = _project.AllocateBlock(Tools.GetIntKey(_owner.Key), tableOffset, _blockSize, tableOffset);
 
                 SetFirstEmptyPage(-1, ta);
                 SetRootPage(-1, ta);
@@ -273,7 +273,7 @@ namespace SymeLor.GeoMarketing.Backend
             long tableSize = pageCount * (long)_blockSize + sizeof(TreeHeader) + sizeof(RGX_BlockHeader);
 
             if (_offset < 0)
-                _offset = _project.AllocateBlock(_owner.Key.GetIntKey(), tableSize, _blockSize, sizeof(TreeHeader) + sizeof(RGX_BlockHeader));
+                _offset = _project.AllocateBlock(Tools.GetIntKey(_owner.Key), tableSize, _blockSize, sizeof(TreeHeader) + sizeof(RGX_BlockHeader));
             else if (tableSize > _project.GetBlockSize(_offset))
             {
                 // Growing the block can move it, so _offset is taken from the result. The whole
@@ -845,7 +845,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // -1 for no root and -1 (~0) for page 0 as the first fresh page.
                 long tableSize = startPages * (long)_blockSize + sizeof(RGX_BlockHeader) + sizeof(TreeHeader);
 
-                _offset = _project.AllocateBlock(_owner.Key.GetIntKey(), tableSize, _blockSize, sizeof(RGX_BlockHeader) + sizeof(TreeHeader));
+                _offset = _project.AllocateBlock(Tools.GetIntKey(_owner.Key), tableSize, _blockSize, sizeof(RGX_BlockHeader) + sizeof(TreeHeader));
                 TreeHeader header = new TreeHeader();
 
                 header.FirstEmptyPage = -1;
@@ -1682,7 +1682,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             Project dest = newOwner.Project as Project;
 
-            int intKey = newOwner.Key.GetIntKey();
+            int intKey = Tools.GetIntKey(newOwner.Key);
             long oldSize = _project.GetBlockSize(_offset);
             long newOffset = dest.AllocateBlock(intKey, oldSize, _blockSize, sizeof(RGX_BlockHeader) + sizeof(TreeHeader));
 

@@ -289,10 +289,12 @@ namespace SymeLor.GeoMarketing.Backend
 		/// <summary>
 		/// Owner project.
 		/// </summary>
-		public IProject Project
+		public Project Project
 		{
 			get{ return _project; }
 		}
+
+		IProject IProjectMember.Project { get { return _project; } }
 
 		/// <summary>
 		/// Path identifier of the object.

@@ -475,7 +475,7 @@ namespace SymeLor.GeoMarketing.Backend
 										// only its column binding is refreshed.
 										if (oldLayer == null)
 										{
-											oldLayer = new Layer(this, Tools.GetIntKey(temporaryKey), name, column, pLayer.Folder as ProjectFolder, LayerType.MapSetSurface, offset, store, true);
+											oldLayer = new Layer(this, Tools.GetIntKey(temporaryKey), name, column, pLayer.Folder as ProjectFolder, LayerType.Polygon, offset, store, true);
 											AddMember(oldLayer);
 										}
 										// Assigned unconditionally, so the recovered layer wins

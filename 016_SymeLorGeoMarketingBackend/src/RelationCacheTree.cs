@@ -115,6 +115,19 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
+		/// Stores the block with no pairs, so a later load does not trust the pairs computed while
+		/// a layer of the relation was unsaved; the pairs in memory stay.
+		/// </summary>
+		public void SaveInvalid()
+		{
+			if (_dataOffset < 0)
+				return;
+			using (CacheBlockStream stream = new CacheBlockStream(Project, _dataOffset, _owner.Key, false, Realloc))
+			using (BinaryWriter bw = new BinaryWriter(stream))
+				bw.Write(0);
+		}
+
+		/// <summary>
 		/// Frees the block.
 		/// </summary>
 		public void Destroy()

@@ -16,7 +16,7 @@ namespace SymeLor.GeoMarketing.Backend
 		/// <summary>
 		/// The relation this implementation belongs to.
 		/// </summary>
-		protected Relation _relation;
+		protected internal Relation _relation;
 
 		protected RelationImplementation(Relation rel)
 		{

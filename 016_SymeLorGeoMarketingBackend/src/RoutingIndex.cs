@@ -245,6 +245,44 @@ namespace SymeLor.GeoMarketing.Backend
             return 3072;
         }
 
+        /// <summary>
+        /// Copies the index under the same key into newProject. The layers are matched by key
+        /// there, so they must have been duplicated first; the snap index is rebuilt from the
+        /// copied tree.
+        /// </summary>
+        internal void DuplicateTo(Project newProject)
+        {
+            Transaction ta = StartAndGetTransaction();
+            try
+            {
+                ReadLock(ta);
+                if (!_extendedDataCached) LoadExtendedData();
+                newProject.ForceMinimumVersion(GetMinimumVersion(false));
+
+                List<ILayer> layers = new List<ILayer>();
+                foreach (ILayer l in _refLayers)
+                    layers.Add(newProject.GetLayer(l.Key));
+
+                RoutingIndex index = new RoutingIndex(newProject, _key, _name);
+                index._expressSpeed = _expressSpeed;
+                index.SetLayers(layers);
+                index._tree = _tree.DuplicateTo(index);
+                index._snapIndex = SnapIndex.BuildFrom(index._tree, newProject, _key);
+                newProject.AddMember(index);
+                index._extendedDataCached = true;
+                index.Save();
+            }
+            catch
+            {
+                RollbackTransaction();
+                throw;
+            }
+            finally
+            {
+                CommitTransaction();
+            }
+        }
+
         #endregion
 
         #region Edges

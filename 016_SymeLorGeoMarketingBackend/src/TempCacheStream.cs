@@ -106,6 +106,16 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 		}
 
+		/// <summary>
+		/// Copies the whole content of the stream into a block store (for example a project) at
+		/// the given offset.
+		/// </summary>
+		public void BlockCopy(int targetProjectID, long targetOffset)
+		{
+			CheckOpen();
+			_cacheManager.BlockCopy(_storeID, 0, targetProjectID, targetOffset, _length, true);
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && _cacheManager != null)

@@ -42,7 +42,7 @@ namespace SymeLor.GeoMarketing.Skin
 
             pnlLinks = new FlowLayoutPanel();
             pnlLinks.Dock = DockStyle.Top;
-            pnlLinks.Height = 30;
+            pnlLinks.AutoSize = true;
             AddLink(SkinStrings.AppStartFirstSteps, SkinStrings.SymeLorGeoMarketingWebsiteFirstSteps);
             AddLink(SkinStrings.AppStartNewFunctions, SkinStrings.SymeLorGeoMarketingWebsiteNewFeatures);
             AddLink(SkinStrings.AppStartResources, SkinStrings.SymeLorGeoMarketingWebsiteResources);

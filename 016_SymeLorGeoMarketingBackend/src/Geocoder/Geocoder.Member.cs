@@ -82,6 +82,67 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
             return GetMinimumVersion(false);
         }
 
+        /// <summary>
+        /// Copies the geocoder under the same key into newProject, whose folders must already
+        /// exist. Every index and the two name tables get blocks of their own there.
+        /// </summary>
+        internal void DuplicateTo(Project newProject)
+        {
+            Transaction ta = StartAndGetTransaction(null);
+            try
+            {
+                ReadLock(ta);
+                if (!_extendedDataCached)
+                    LoadExtendedData();
+                newProject.ForceMinimumVersion(GetMinimumVersion());
+                ProjectFolder folder = _parentFolder == null ? null : newProject.GetFolder(_parentFolder.Key);
+                Geocoder copy = new Geocoder(newProject, SymeLor.GeoMarketing.Shared.Tools.GetIntKey(_key), _name, folder, -1, StoredInXml);
+                copy._countryCode = _countryCode;
+                copy._countryPlugin = _countryPlugin;
+                copy._postcodeToIndex = _postcodeToIndex.DuplicateTo(copy);
+                copy._cityMainWordToIndex = _cityMainWordToIndex.DuplicateTo(copy);
+                copy._cityTrigramToIndex = _cityTrigramToIndex.DuplicateTo(copy);
+                copy._citypartToPostcodeIndex = _citypartToPostcodeIndex.DuplicateTo(copy);
+                copy._streetIdToIndex = _streetIdToIndex.DuplicateTo(copy);
+                copy._localStreetIndexToSectionData = _localStreetIndexToSectionData.DuplicateTo(copy);
+                copy._pgToCentroid = _pgToCentroid.DuplicateTo(copy);
+                copy._pgToBBox = _pgToBBox.DuplicateTo(copy);
+                copy._cityNameIdToName = _cityNameIdToName.DuplicateTo(copy);
+                copy._postCodeLength = _postCodeLength;
+                copy._postCodeOffset = DuplicateRawBlock(_postCodeOffset, newProject, copy._key);
+                copy._streetNameLength = _streetNameLength;
+                copy._streetNameOffset = DuplicateRawBlock(_streetNameOffset, newProject, copy._key);
+                newProject.AddMember(copy);
+                copy._metadata.RestoreState(_metadata.GetSnapshot());
+                // Marked as loaded, so Save writes the new offsets instead of reading them.
+                copy._extendedDataCached = true;
+                copy.Save();
+            }
+            catch
+            {
+                RollbackTransaction();
+                throw;
+            }
+            finally
+            {
+                CommitTransaction();
+            }
+        }
+
+        /// <summary>
+        /// Copies the payload of a plain block (after its header) into a new block of newProject.
+        /// </summary>
+        private unsafe long DuplicateRawBlock(long offset, Project newProject, string newKey)
+        {
+            if (offset < 0)
+                return -1;
+            long size = _project.GetBlockSize(offset);
+            long newOffset = newProject.AllocateBlock(SymeLor.GeoMarketing.Shared.Tools.GetIntKey(newKey), size);
+            _project.CopyBlockTo(offset, sizeof(RGX_BlockHeader), newProject, newOffset, sizeof(RGX_BlockHeader),
+                size - sizeof(RGX_BlockHeader), true, _key, newKey);
+            return newOffset;
+        }
+
         private partial struct String30
         {
             /// <summary>

@@ -92,5 +92,13 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                     result.Add(key.Part.PartIndex);
             return result;
         }
+
+        public PartIdToIntIndex DuplicateTo(ProjectMember newOwner)
+        {
+            if (DataOffset < 0)
+                return new PartIdToIntIndex(newOwner, -1, _blockCode);
+            Int64 offset = DuplicateBlock(newOwner);
+            return new PartIdToIntIndex(newOwner, offset, _blockCode);
+        }
     }
 }

@@ -95,5 +95,13 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
         {
             return GetValuesPCP(postcodeIndex, cityIndex, partIndex).Count > 0;
         }
+
+        public StreetIdToIntUniqueIndex DuplicateTo(ProjectMember newOwner)
+        {
+            if (DataOffset < 0)
+                return new StreetIdToIntUniqueIndex(newOwner, -1, _blockCode);
+            Int64 offset = DuplicateBlock(newOwner);
+            return new StreetIdToIntUniqueIndex(newOwner, offset, _blockCode);
+        }
     }
 }

@@ -94,5 +94,13 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
             }
             return result;
         }
+
+        public StringToIntIndex DuplicateTo(ProjectMember newOwner)
+        {
+            if (DataOffset < 0)
+                return new StringToIntIndex(newOwner, -1, _blockCode, _stringLength);
+            Int64 offset = DuplicateBlock(newOwner);
+            return new StringToIntIndex(newOwner, offset, _blockCode, _stringLength);
+        }
     }
 }

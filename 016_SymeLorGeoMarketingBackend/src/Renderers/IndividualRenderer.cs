@@ -1969,7 +1969,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     long keyBlockSize = proj.GetBlockSize( _keyBlockOffset );
                     if( keyBlockSize < currentMemoryRequirements )
                     {
-                        _keyBlockOffset = proj.ReallocateBlock( _keyBlockOffset, futureMemoryRequirements, doSearch: true );
+                        _keyBlockOffset = proj.ReallocateBlock( _keyBlockOffset, futureMemoryRequirements, copyContents: true );
                         int oldEntryCount = (int)((keyBlockSize - sizeof( RGX_BlockHeader )) / 4);
                         int futureEntryCount = (int)((futureMemoryRequirements - sizeof( RGX_BlockHeader )) / 4);
                         _layer.ReadLock();
@@ -1998,7 +1998,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     long brushBlockSize = proj.GetBlockSize( _brushRefOffset );
                     if( brushBlockSize < currentMemoryRequirements )
                     {
-                        _brushRefOffset = proj.ReallocateBlock( _brushRefOffset, futureMemoryRequirements, doSearch: true );
+                        _brushRefOffset = proj.ReallocateBlock( _brushRefOffset, futureMemoryRequirements, copyContents: true );
                         int oldEntryCount = (int)((brushBlockSize - sizeof( RGX_BlockHeader )) / 4);
                         int futureEntryCount = (int)((futureMemoryRequirements - sizeof( RGX_BlockHeader )) / 4);
                         // New entries point at style 0.
@@ -2025,7 +2025,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     long penBlockSize = proj.GetBlockSize( _penRefOffset );
                     if( penBlockSize < currentMemoryRequirements )
                     {
-                        _penRefOffset = proj.ReallocateBlock( _penRefOffset, futureMemoryRequirements, doSearch: true );
+                        _penRefOffset = proj.ReallocateBlock( _penRefOffset, futureMemoryRequirements, copyContents: true );
                         int oldEntryCount = (int)((penBlockSize - sizeof( RGX_BlockHeader )) / 4);
                         int futureEntryCount = (int)((futureMemoryRequirements - sizeof( RGX_BlockHeader )) / 4);
                         for( int i = oldEntryCount; i < futureEntryCount; ++i )
@@ -2051,7 +2051,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     long symbolBlockSize = proj.GetBlockSize( _symbolRefOffset );
                     if( symbolBlockSize < currentMemoryRequirements )
                     {
-                        _symbolRefOffset = proj.ReallocateBlock( _symbolRefOffset, futureMemoryRequirements, doSearch: true );
+                        _symbolRefOffset = proj.ReallocateBlock( _symbolRefOffset, futureMemoryRequirements, copyContents: true );
                         int oldEntryCount = (int)((symbolBlockSize - sizeof( RGX_BlockHeader )) / 4);
                         int futureEntryCount = (int)((futureMemoryRequirements - sizeof( RGX_BlockHeader )) / 4);
                         for( int i = oldEntryCount; i < futureEntryCount; ++i )
@@ -2110,11 +2110,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // only ever overriding one (the single) brush
             bool transpFields = _transparent;
             // Fills count as transparent when the renderer is transparent or its only brush has no
-            // visible foreground and no brush type.
+            // visible foreground and is solid.
             if( !transpFields )
                 if( _brushes.Count == 1 )
                     if( _brushes[0].Foreground.A == 0 )
-                        transpFields = _brushes[0].Type == BrushType.None;
+                        transpFields = _brushes[0].Type == BrushType.Solid;
             bool transpBorders = _pens.Count == 1 ? _pens[0].IsInvisible : false;
 
             if( transpFields && transpBorders )
@@ -2182,7 +2182,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             if( !transpFields )
                 if( _brushes.Count == 1 )
                     if( _brushes[0].Foreground.A == 0 )
-                        transpFields = _brushes[0].Type == BrushType.None;
+                        transpFields = _brushes[0].Type == BrushType.Solid;
             bool transpBorders = _pens.Count == 1 ? _pens[0].IsInvisible : false;
 
             if( transpFields && transpBorders )
@@ -3377,7 +3377,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
         /// <summary>
         /// True when no brush draws anything visible. The background colour only counts for brushes
-        /// with a real brush type.
+        /// other than solid ones.
         /// </summary>
         bool OnlyTransparentBrushes( MapItem skinItem, float effectiveScale )
         {
@@ -3385,7 +3385,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 if( bd.Foreground.A > 0 )
                     return false;
-                if( bd.Type != BrushType.None ) //if no real brush, background is ignored
+                if( bd.Type != BrushType.Solid ) //a solid brush ignores its background
                     if( bd.Background.A > 0 )
                         return false;
             }

@@ -710,9 +710,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
         internal IEnumerable<RectF> GetOverlappingLabelRects(RectF labelRect)
         {
-            // The -2 is passed unchanged to the overlap lookup. Each candidate is checked again
-            // against its own full bounding box.
-            foreach (int currentIndex in _mapLayer.BsvGetOverlappingLabelIndices((float)labelRect.Top, (float)labelRect.Right, -2))
+            // Every object's label is a candidate. Each is checked against its own full bounding
+            // box.
+            for (int currentIndex = 0; currentIndex < _layer.PhysicalObjectCount_Impl; currentIndex++)
             {
                 RGX_LabelRendererRecord currentRecord = ReadLRR(currentIndex, false);
                 RectF currentRect = GetLayoutBoundingBox(currentIndex, _mapLayer,
@@ -875,7 +875,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 lr._pens[i] = (PenDescription)lr._pens[i].Clone();
             }
-            lr._projectID = forLayer.Project.ID;
+            lr._projectID = ((Project)forLayer.Project).ID;
 
             lr._writeBackInternalOffset = -1;
 

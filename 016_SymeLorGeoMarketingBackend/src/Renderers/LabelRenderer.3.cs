@@ -46,7 +46,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             if (_layer.IsDeletedOrGrouped_Impl(objIdx)) return new RectF(float.MaxValue, float.MinValue, float.MinValue, float.MaxValue);
             lrr = ReadLRR(objIdx, false);
             if ((lrr.Visibility & (byte)LabelVisibility.OverlapControl) == (byte)0) return new RectF(float.MaxValue, float.MinValue, float.MinValue, float.MaxValue);
-            IBackendRenderer activeRenderer = _mapLayer.ActiveRenderer;
+            IBackendRenderer activeRenderer = (IBackendRenderer)_mapLayer.ActiveRenderer;
             // The active renderer may forbid a label for this object even when the record marks it
             // visible.
             if (!activeRenderer.AllowLabel(objIdx)) return new RectF(float.MaxValue, float.MinValue, float.MinValue, float.MaxValue);
@@ -122,7 +122,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             Point anchor;
             ContentAlignment align = outerAlignment;
 
-            IBackendRenderer activeRenderer = _mapLayer.ActiveRenderer;
+            IBackendRenderer activeRenderer = (IBackendRenderer)_mapLayer.ActiveRenderer;
             Point center = _layer.GetGeoObjectCentroid_Unsorted_Impl(objIdx);
             anchor = activeRenderer.GetAnchorPoint(objIdx, LabelPositionType.Aligned, center, ref align, skinItem, map.Projection, map.Transformation, map.CentralPoint);
 
@@ -512,7 +512,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             RGX_LabelRendererRecord lrr = new RGX_LabelRendererRecord();
             SymeLor.GeoMarketing.LowLevelBackend.CacheManager cache = Backend.CacheManager;
 
-            IBackendRenderer activeRenderer = _mapLayer.ActiveRenderer;
+            IBackendRenderer activeRenderer = (IBackendRenderer)_mapLayer.ActiveRenderer;
             // Objects outside the map can still place their label inside it through the label
             // offset. The search area is therefore widened by the largest allowed offset.
             BoundingBox searchBox = ExtendBoundingBox(geoBox, _maximumLabelOffset);

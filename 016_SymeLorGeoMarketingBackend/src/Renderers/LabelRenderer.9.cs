@@ -767,15 +767,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     switch (col.DisplayMode)
                     {
-                        case ColumnDisplayMode.GeometricObject:
-                            {
-                                var val = col.GetDisplayedValue(objIdx);
-                                var formattedVal = col.Format(val.GeoObjects);
-                                var ls = col.Prefix + formattedVal + col.Suffix;
-                                labelStrings.Add(ls);
-                                break;
-                            }
-                        case ColumnDisplayMode.Normal:
+                        case ColumnDisplayMode.NumAbsolute:
                             {
                                 var val = col.GetDisplayedValue(objIdx);
                                 var formattedVal = col.Format((double)val.Value);
@@ -783,9 +775,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                                 labelStrings.Add(ls);
                                 break;
                             }
-                        case ColumnDisplayMode.SupplementaryValue1:
-                        case ColumnDisplayMode.SupplementaryValue2:
-                        case ColumnDisplayMode.SupplementaryValue3:
+                        case ColumnDisplayMode.NumPercentOfSum:
+                        case ColumnDisplayMode.NumPercentOfMaxValue:
+                        case ColumnDisplayMode.NumPercentFromAverage:
                             {
                                 var val = col.GetDisplayedValue(objIdx);
                                 var formattedVal = col.Format((double)val.Value);
@@ -834,7 +826,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         /// <summary>
         /// Same layout as the array version but written into one builder with '\n' between columns.
         /// count tracks where the current column begins in sb so its characters can be scanned for
-        /// embedded newlines. Supplementary values get a '%' after the value, and partLen counts
+        /// embedded newlines. Percentage values get a '%' after the value, and partLen counts
         /// it.
         /// </summary>
         static void GetLabelText(List<Column> usedColumns, StringBuilder sb, int objIdx, out int lineHeight, out int lineWidth, out bool isEmpty )
@@ -858,19 +850,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     switch (col.DisplayMode)
                     {
-                        case ColumnDisplayMode.GeometricObject:
-                            {
-                                var val = col.GetDisplayedValue(objIdx);
-                                var formattedVal = col.Format(val.GeoObjects);
-                                var prefix = col.Prefix;
-                                sb.Append(prefix);
-                                sb.Append(formattedVal);
-                                var suffix = col.Suffix;
-                                sb.Append(suffix);
-                                partLen = prefix.Length + formattedVal.Length + suffix.Length;
-                                break;
-                            }
-                        case ColumnDisplayMode.Normal:
+                        case ColumnDisplayMode.NumAbsolute:
                             {
                                 var val = col.GetDisplayedValue(objIdx);
                                 var formattedVal = col.Format((double)val.Value);
@@ -882,9 +862,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                                 partLen = prefix.Length + formattedVal.Length + suffix.Length;
                                 break;
                             }
-                        case ColumnDisplayMode.SupplementaryValue1:
-                        case ColumnDisplayMode.SupplementaryValue2:
-                        case ColumnDisplayMode.SupplementaryValue3:
+                        case ColumnDisplayMode.NumPercentOfSum:
+                        case ColumnDisplayMode.NumPercentOfMaxValue:
+                        case ColumnDisplayMode.NumPercentFromAverage:
                             {
                                 var val = col.GetDisplayedValue(objIdx);
                                 var formattedVal = col.Format((double)val.Value);

@@ -146,6 +146,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             _disposed = true;
         }
 
+        internal bool IsDisposed
+        {
+            get { return _disposed; }
+        }
+
         #region Undo
 
         private class Memento : IMemento

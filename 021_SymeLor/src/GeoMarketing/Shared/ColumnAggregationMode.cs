@@ -21,6 +21,16 @@ namespace SymeLor.GeoMarketing.Shared
 		IDColumn		= 32,
 		OwnerColumn		= 64,
         Formula			= 128,
-        AlternativeOwnerColumn = 256
+        AlternativeOwnerColumn = 256,
+		/// <summary>bitwise or of the values below (bitmap columns)</summary>
+		BitmapOr		= 512,
+		/// <summary>bitwise and of the values below (bitmap columns)</summary>
+		BitmapAnd		= 1024,
+		/// <summary>filter column: the most restrictive filter of the values below</summary>
+		MostRestrictiveFilter = 2048,
+		/// <summary>filter column: all filters of the values below</summary>
+		AllFilters		= 4096,
+		/// <summary>the column is not joined to a column below</summary>
+		DontJoin		= 8192
 	}
 }

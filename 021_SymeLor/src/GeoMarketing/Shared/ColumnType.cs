@@ -13,5 +13,7 @@ namespace SymeLor.GeoMarketing.Shared
 		FloatingPoint	= 3,
 		Decimal			= 4,
 		DateTime		= 5,
+		/// <summary>no valid type</summary>
+		Invalid			= -1,
 	}
 }

@@ -19,7 +19,9 @@ namespace SymeLor.GeoMarketing.Shared
         /// <summary>The maximum of all other values the entry has,</summary>
         Maximum = 4, 
         /// <summary>The value of the biggest area</summary>
-        BiggestArea = 5 
+        BiggestArea = 5,
+        /// <summary>the value is left as it is</summary>
+        NoAction = 6
     }
 
     /// <summary>

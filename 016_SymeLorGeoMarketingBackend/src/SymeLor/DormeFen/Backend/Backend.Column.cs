@@ -96,15 +96,15 @@ namespace SymeLor.GeoMarketing.Backend
 
 				switch (_displayMode)
 				{
-					case ColumnDisplayMode.Absolute:
-					case ColumnDisplayMode.LogAbsolute:
+					case ColumnDisplayMode.NumAbsolute:
+					case ColumnDisplayMode.BarAbsolute:
 						ret.Value = val;
 						// Bounds always include zero so bars drawn from zero fit; e.g. values
 						// 5..20 give bounds 0..20.
 						ret.Minimum = Math.Min(0, Minimum);
 						ret.Maximum = Math.Max(0, Maximum);
 						break;
-					case ColumnDisplayMode.Quota:
+					case ColumnDisplayMode.NumPercentOfSum:
 						if (ColumnSum == 0)
 							ret.Value = 0;
 						else
@@ -112,7 +112,7 @@ namespace SymeLor.GeoMarketing.Backend
 						ret.Minimum = 0;
 						ret.Maximum = 100;
 						break;
-					case ColumnDisplayMode.Index:
+					case ColumnDisplayMode.NumPercentOfMaxValue:
 						// Index scales against the maximum, so the maximum becomes 100; with no
 						// positive maximum all values show as 0.
 						if (Maximum <= 0)
@@ -122,7 +122,8 @@ namespace SymeLor.GeoMarketing.Backend
 						ret.Minimum = 0;
 						ret.Maximum = 100;
 						break;
-					case ColumnDisplayMode.RelDiff:
+					case ColumnDisplayMode.NumDistanceFromAverage:
+					case ColumnDisplayMode.BarDistanceFromAverage:
 						{
 							decimal avg = Average;
 							ret.Value = val - avg;
@@ -130,7 +131,7 @@ namespace SymeLor.GeoMarketing.Backend
 							ret.Maximum = Maximum - avg;
 						}
 						break;
-					case ColumnDisplayMode.PercRelDiff:
+					case ColumnDisplayMode.NumPercentFromAverage:
 						{
 							decimal avg = Average;
 							// With a zero average no percentage exists, so the value is 0 and the
@@ -151,7 +152,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						}
 						break;
-					case ColumnDisplayMode.SickleValue:
+					case ColumnDisplayMode.BarLogarithmic:
 						// The value is log base Maximum of val times 100, so val = Maximum gives
 						// 100; values up to 1 map to 0 because their logarithm would be zero or
 						// negative.
@@ -315,7 +316,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 					// Aggregated columns store no own value; the result is the owner's ID found
 					// through the owner key, or empty when any link in that chain is missing.
-					if (_aggregationMode == ColumnAggregationMode.AggregateOwner || _aggregationMode == ColumnAggregationMode.AggregateMemberOwner)
+					if (_aggregationMode == ColumnAggregationMode.OwnerColumn || _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
 					{
 						// try to get owner key
 						int ownerKey = GetOwnerKey(index);
@@ -404,7 +405,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 
 			// automatically aggregate instead of setting value if column is marked for aggregation
-			if (_aggregationMode == ColumnAggregationMode.AggregateOwner || _aggregationMode == ColumnAggregationMode.AggregateMemberOwner)
+			if (_aggregationMode == ColumnAggregationMode.OwnerColumn || _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
 			{
 				// In aggregation mode the cell leaves the NULL count first; line 399 adds it back
 				// if the joined value ends up empty.

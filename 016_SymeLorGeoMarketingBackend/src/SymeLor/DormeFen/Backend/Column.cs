@@ -133,7 +133,7 @@ namespace SymeLor.GeoMarketing.Backend
                 try
                 {
                     _layer.ReadLock(t);
-                    if (_type == ColumnType.String || _type == ColumnType.Recording)
+                    if (_type == ColumnType.String || _type == ColumnType.DateTime)
                     {
                         return 0;
                     }
@@ -177,7 +177,7 @@ namespace SymeLor.GeoMarketing.Backend
                 try
                 {
                     _layer.ReadLock(t);
-                    if (_type == ColumnType.String || _type == ColumnType.Recording)
+                    if (_type == ColumnType.String || _type == ColumnType.DateTime)
                     {
                         return 0;
                     }
@@ -220,7 +220,7 @@ namespace SymeLor.GeoMarketing.Backend
                 try
                 {
                     _layer.ReadLock(t);
-                    if (_type == ColumnType.String || _type == ColumnType.Recording)
+                    if (_type == ColumnType.String || _type == ColumnType.DateTime)
                     {
                         return 0;
                     }
@@ -268,7 +268,7 @@ namespace SymeLor.GeoMarketing.Backend
                 try
                 {
                     _layer.ReadLock(t);
-                    if (_type == ColumnType.String || _type == ColumnType.Recording)
+                    if (_type == ColumnType.String || _type == ColumnType.DateTime)
                     {
                         return 0;
                     }
@@ -313,7 +313,7 @@ namespace SymeLor.GeoMarketing.Backend
             switch (_type)
             {
                 case ColumnType.String:
-                    if (stat == ImportAction.Average || stat == ImportAction.Sum)
+                    if (stat == ImportAction.Average || stat == ImportAction.AddUp)
                     {
                         return null;
                     }
@@ -338,14 +338,14 @@ namespace SymeLor.GeoMarketing.Backend
                             string std = isowner ? GetOwnerString(k) : GetString(k);
                             // The first non-null value seeds the result. MaxGeo does not seed,
                             // because its value has to come from the object with the largest area.
-                            if (min == null && stat != ImportAction.MaxGeo)
+                            if (min == null && stat != ImportAction.BiggestArea)
                             {
                                 min = std;
                                 continue;
                             }
                             switch (stat)
                             {
-                                case ImportAction.MaxGeo:
+                                case ImportAction.BiggestArea:
                                     // MaxGeo picks the value of the object with the largest
                                     // geographic area. Objects with an area of 0 or less are never
                                     // chosen, and if none is larger than 0 the result stays null.
@@ -356,7 +356,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         min = std;
                                     }
                                     break;
-                                case ImportAction.MinMax:
+                                case ImportAction.Maximum:
                                     // This comparison is culture-sensitive through
                                     // string.CompareTo, not an ordinal comparison.
                                     if (std.CompareTo(min) > 0)
@@ -364,7 +364,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         min = std;
                                     }
                                     break;
-                                case ImportAction.MinMin:
+                                case ImportAction.Minimum:
                                     if (std.CompareTo(min) < 0)
                                     {
                                         min = std;
@@ -394,7 +394,7 @@ namespace SymeLor.GeoMarketing.Backend
                         int vv = GetInteger(k);
                         // The seeding value is counted, so the average includes it. For example,
                         // 2, 4 and 9 give a sum of 15 and a count of 3, so the average is 5.
-                        if (double.IsNaN(value) && stat != ImportAction.MaxGeo)
+                        if (double.IsNaN(value) && stat != ImportAction.BiggestArea)
                         {
                             value = vv;
                             ++vcount;
@@ -402,7 +402,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                         switch (stat)
                         {
-                            case ImportAction.MaxGeo:
+                            case ImportAction.BiggestArea:
                                 double g = _layer.GetGeoArea_Unsorted_Impl(k);
                                 if (g > vmaxgeo)
                                 {
@@ -410,19 +410,19 @@ namespace SymeLor.GeoMarketing.Backend
                                     value = vv;
                                 }
                                 break;
-                            case ImportAction.MinMax:
+                            case ImportAction.Maximum:
                                 if (vv > value)
                                 {
                                     value = vv;
                                 }
                                 break;
-                            case ImportAction.MinMin:
+                            case ImportAction.Minimum:
                                 if (vv < value)
                                 {
                                     value = vv;
                                 }
                                 break;
-                            case ImportAction.Sum:
+                            case ImportAction.AddUp:
                             case ImportAction.Average:
                                 value += vv;
                                 ++vcount;
@@ -460,7 +460,7 @@ namespace SymeLor.GeoMarketing.Backend
                             continue;
                         }
                         double fvv = GetFloatingPoint(k);
-                        if (double.IsNaN(fvalue) && stat != ImportAction.MaxGeo)
+                        if (double.IsNaN(fvalue) && stat != ImportAction.BiggestArea)
                         {
                             fvalue = fvv;
                             ++fvcount;
@@ -468,7 +468,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                         switch (stat)
                         {
-                            case ImportAction.MaxGeo:
+                            case ImportAction.BiggestArea:
                                 double g = _layer.GetGeoArea_Unsorted_Impl(k);
                                 if (g > fvmaxgeo)
                                 {
@@ -476,19 +476,19 @@ namespace SymeLor.GeoMarketing.Backend
                                     fvalue = fvv;
                                 }
                                 break;
-                            case ImportAction.MinMax:
+                            case ImportAction.Maximum:
                                 if (fvv > fvalue)
                                 {
                                     fvalue = fvv;
                                 }
                                 break;
-                            case ImportAction.MinMin:
+                            case ImportAction.Minimum:
                                 if (fvv < fvalue)
                                 {
                                     fvalue = fvv;
                                 }
                                 break;
-                            case ImportAction.Sum:
+                            case ImportAction.AddUp:
                             case ImportAction.Average:
                                 fvalue += fvv;
                                 ++fvcount;
@@ -531,7 +531,7 @@ namespace SymeLor.GeoMarketing.Backend
                 switch (_type)
                 {
                     case ColumnType.String:
-                        if (stat == ImportAction.Average || stat == ImportAction.Sum)
+                        if (stat == ImportAction.Average || stat == ImportAction.AddUp)
                         {
                             return null;
                         }
@@ -557,14 +557,14 @@ namespace SymeLor.GeoMarketing.Backend
                             string std = isowner ? GetOwnerString(k) : GetString(k);
                             // The first selected non-null value seeds the result, except under
                             // MaxGeo, which picks by largest area.
-                            if (min == null && stat != ImportAction.MaxGeo)
+                            if (min == null && stat != ImportAction.BiggestArea)
                             {
                                 min = std;
                                 continue;
                             }
                             switch (stat)
                             {
-                                case ImportAction.MaxGeo:
+                                case ImportAction.BiggestArea:
                                     double g = _layer.GetGeoArea_Unsorted_Impl(k);
                                     if (g > maxgeo)
                                     {
@@ -572,13 +572,13 @@ namespace SymeLor.GeoMarketing.Backend
                                         min = std;
                                     }
                                     break;
-                                case ImportAction.MinMax:
+                                case ImportAction.Maximum:
                                     if (std.CompareTo(min) > 0)
                                     {
                                         min = std;
                                     }
                                     break;
-                                case ImportAction.MinMin:
+                                case ImportAction.Minimum:
                                     if (std.CompareTo(min) < 0)
                                     {
                                         min = std;
@@ -608,7 +608,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             int vv = GetInteger(k);
                             // NaN marks "no value yet", the same as in CalcStatForIndices.
-                            if (double.IsNaN(value) && stat != ImportAction.MaxGeo)
+                            if (double.IsNaN(value) && stat != ImportAction.BiggestArea)
                             {
                                 value = vv;
                                 ++vcount;
@@ -616,7 +616,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             switch (stat)
                             {
-                                case ImportAction.MaxGeo:
+                                case ImportAction.BiggestArea:
                                     double g = _layer.GetGeoArea_Unsorted_Impl(k);
                                     if (g > vmaxgeo)
                                     {
@@ -624,19 +624,19 @@ namespace SymeLor.GeoMarketing.Backend
                                         value = vv;
                                     }
                                     break;
-                                case ImportAction.MinMax:
+                                case ImportAction.Maximum:
                                     if (vv > value)
                                     {
                                         value = vv;
                                     }
                                     break;
-                                case ImportAction.MinMin:
+                                case ImportAction.Minimum:
                                     if (vv < value)
                                     {
                                         value = vv;
                                     }
                                     break;
-                                case ImportAction.Sum:
+                                case ImportAction.AddUp:
                                 case ImportAction.Average:
                                     value += vv;
                                     ++vcount;
@@ -674,7 +674,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 continue;
                             }
                             double fvv = GetFloatingPoint(k);
-                            if (double.IsNaN(fvalue) && stat != ImportAction.MaxGeo)
+                            if (double.IsNaN(fvalue) && stat != ImportAction.BiggestArea)
                             {
                                 fvalue = fvv;
                                 ++fvcount;
@@ -682,7 +682,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             switch (stat)
                             {
-                                case ImportAction.MaxGeo:
+                                case ImportAction.BiggestArea:
                                     double g = _layer.GetGeoArea_Unsorted_Impl(k);
                                     if (g > fvmaxgeo)
                                     {
@@ -690,19 +690,19 @@ namespace SymeLor.GeoMarketing.Backend
                                         fvalue = fvv;
                                     }
                                     break;
-                                case ImportAction.MinMax:
+                                case ImportAction.Maximum:
                                     if (fvv > fvalue)
                                     {
                                         fvalue = fvv;
                                     }
                                     break;
-                                case ImportAction.MinMin:
+                                case ImportAction.Minimum:
                                     if (fvv < fvalue)
                                     {
                                         fvalue = fvv;
                                     }
                                     break;
-                                case ImportAction.Sum:
+                                case ImportAction.AddUp:
                                 case ImportAction.Average:
                                     fvalue += fvv;
                                     ++fvcount;
@@ -749,7 +749,7 @@ namespace SymeLor.GeoMarketing.Backend
                 _layer.ReadLock(t);
                 // For text or recording columns, or when every value is null, all outputs are 0
                 // and the count is 0.
-                if (_type == ColumnType.String || _type == ColumnType.Recording || _layer.LogicalObjectCount_Impl - _nullObjectCount == 0)
+                if (_type == ColumnType.String || _type == ColumnType.DateTime || _layer.LogicalObjectCount_Impl - _nullObjectCount == 0)
                 {
                     sum = 0;
                     minimum = 0;
@@ -1041,7 +1041,7 @@ namespace SymeLor.GeoMarketing.Backend
                 try
                 {
                     _layer.ReadLock(t);
-                    if (_type == ColumnType.String || _type == ColumnType.Recording)
+                    if (_type == ColumnType.String || _type == ColumnType.DateTime)
                     {
                         return 0;
                     }
@@ -1069,7 +1069,7 @@ namespace SymeLor.GeoMarketing.Backend
                     _layer.WriteLock(t);
                     // Setting decimal places on a text or recording column is ignored without any
                     // notice.
-                    if (_type == ColumnType.String || _type == ColumnType.Recording)
+                    if (_type == ColumnType.String || _type == ColumnType.DateTime)
                     {
                         return;
                     }

@@ -24,7 +24,7 @@ namespace SymeLor.GeoMarketing.Backend
 		private Dictionary<Map, MapCache> _mapCaches;
 		private ulong _nextAccessTimestamp;
 		private byte[] _paintingIcon = Tools.GetPaintingIcon();
-		private DrawCacheStrategy _strategy = DrawCacheStrategy.Default;
+		private DrawCacheStrategy _strategy = DrawCacheStrategy.OnlyWithBackground;
 
 		public DrawCache(long cacheSize)
 		{
@@ -436,6 +436,48 @@ namespace SymeLor.GeoMarketing.Backend
 				return buffer;
 			}
 			finally { ThreadSync.Exit(this); }
+		}
+
+		/// <summary>
+		/// Rebuilds the bitmap WriteToCache stored under the index, or returns null when the entry
+		/// was evicted meanwhile.
+		/// </summary>
+		private unsafe Bitmap ReadFromCache(ulong cacheIndex)
+		{
+			Size size;
+			int stride;
+			byte[] data;
+			ThreadSync.Enter(this);
+			try
+			{
+				if (!_cacheItems.ContainsKey(cacheIndex))
+					return null;
+				size = _cacheItems[cacheIndex].ImageSize;
+				stride = _cacheItems[cacheIndex].Stride;
+				data = ReadAndUncompress(cacheIndex);
+			}
+			finally { ThreadSync.Exit(this); }
+			if (data == null)
+				return null;
+			Bitmap bmp = new Bitmap(size.Width, size.Height, PixelFormat.Format32bppPArgb);
+			BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, size.Width, size.Height), ImageLockMode.WriteOnly, PixelFormat.Format32bppPArgb);
+			try
+			{
+				int rowLength = Math.Min(Math.Abs(stride), Math.Abs(bmpData.Stride));
+				fixed (byte* src = data)
+				{
+					for (int row = 0; row < size.Height; row++)
+					{
+						// The block starts at the lowest address, so with a negative stride the
+						// last image row comes first.
+						int srcRow = stride < 0 ? size.Height - 1 - row : row;
+						byte* dst = (byte*)bmpData.Scan0.ToPointer() + (long)row * bmpData.Stride;
+						Buffer.MemoryCopy(src + (long)srcRow * Math.Abs(stride), dst, rowLength, rowLength);
+					}
+				}
+			}
+			finally { bmp.UnlockBits(bmpData); }
+			return bmp;
 		}
 
 		/// <summary>
@@ -2878,16 +2920,16 @@ namespace SymeLor.GeoMarketing.Backend
 		/// </summary>
 		private bool ShouldDirectDraw(Map map, KeyValuePair<IBackendRenderer, MapMixin>[] renderers)
 		{
-			if (Strategy == DrawCacheStrategy.NeverDraw)
+			if (Strategy == DrawCacheStrategy.UseAlways)
 				return false;
-			if (Strategy == DrawCacheStrategy.AlwaysDraw)
+			if (Strategy == DrawCacheStrategy.DirectDraw)
 				return true;
 			foreach (var kvp in renderers)
 			{
 				if (kvp.Key != null && kvp.Value != null)
 				{
 					var layer = kvp.Key.MapLayer.Layer as Layer;
-					if (layer.Type != LayerType.Raster)
+					if (layer.Type != LayerType.Object)
 						return false;
 				}
 			}

@@ -145,7 +145,7 @@ namespace SymeLor.GeoMarketing.Backend
         // before LoadExtendedData and the block allocations below, so the catch handler can remove
         // it again on failure.
         result = new Layer(newProject, Tools.GetIntKey(key), _name, newProject.GetFolder(_parentFolder.Key),
-                   LayerType.Layer, entireBlockOffset, isMn);
+                   _layerType, entireBlockOffset, isMn);
         newProject.AddMember(result);
         result.LoadExtendedData();
         // now reserve space for blocks and copy them

@@ -218,8 +218,8 @@ namespace SymeLor.GeoMarketing.Backend
 		unsafe long GetGeoDataEnd()
 		{
 			long geodataEnd = 0;
-			ICacheManager cm = Backend.CacheManager;
-			Guid projID = _project.ID;
+			CacheManager cm = Backend.CacheManager;
+			int projID = _project.ID;
 
 			for (int i = 0; i < PhysicalObjectCount_Impl; i++)
 			{
@@ -385,7 +385,7 @@ namespace SymeLor.GeoMarketing.Backend
 			if (internalOffset >= 0)
 			{
 				offset = internalOffset;
-				AllocationHint(0, 0, internalOffset + geoDataLength);
+				AllocationHint(0, 0, internalOffset + geoDataLength, -1);
 			}
 			else
 			{
@@ -466,7 +466,7 @@ namespace SymeLor.GeoMarketing.Backend
 			if (internalOffset >= 0)
 			{
 				geodataStart = internalOffset;
-				AllocationHint(0, 0, internalOffset + geoDataLength);
+				AllocationHint(0, 0, internalOffset + geoDataLength, -1);
 			}
 			else
 			{
@@ -545,7 +545,7 @@ namespace SymeLor.GeoMarketing.Backend
 			if (internalOffset >= 0)
 			{
 				geoDataStart = internalOffset;
-				AllocationHint(0, 0, internalOffset + objSize);
+				AllocationHint(0, 0, internalOffset + objSize, -1);
 			}
 			else
 			{
@@ -792,7 +792,7 @@ namespace SymeLor.GeoMarketing.Backend
 					_columns.RemoveAt(i);
 					foreach (Column target in thisCol.GetLinkTargets())
 					{
-						thisCol.AutoUnlink(this, ta);
+						target.Unlink();
 					}
 
 					_removedObjects.Add(thisCol);
@@ -812,10 +812,8 @@ namespace SymeLor.GeoMarketing.Backend
 					ta.UpdateCookie.RemoveColumn(thisCol);
 					EventHub.FireEvent(ta, this, EventHub.EventType.ColumnsChanged, true, columnID);
 
-					// Query columns are not passed on to owner layers. Owner layers are called
-					// with removeInMember false so they do not pass the removal back down to this
-					// layer.
-					if (thisCol.Type != ColumnType.Query)
+					// Owner layers are called with removeInMember false so they do not pass the
+					// removal back down to this layer.
 					{
 						foreach (Column col in _columns)
 						{

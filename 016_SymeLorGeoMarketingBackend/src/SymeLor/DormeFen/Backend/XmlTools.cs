@@ -415,20 +415,20 @@ namespace SymeLor.GeoMarketing.Backend {
             // Only the attributes for the brush's type are written, and ParseBrushElement reads
             // back exactly the same per-type set.
             switch (brush.Type) {
-                case BrushType.GradientBrush:
+                case BrushType.Gradient:
                     brushElement.SetAttribute("gradientType", brush.GradientType.ToString());
                     brushElement.SetAttribute("gradientAngle", Format(brush.GradientAngle));
                     break;
-                case BrushType.TextureBrush:
+                case BrushType.Pattern:
                     // The ulong pattern is stored through a cast to long, which keeps all 64 bits.
                     // A pattern with the top bit set is written as, for example,
                     // "8000000000000000" and restored by the ulong cast in ParseBrushElement.
                     brushElement.SetAttribute("bitPattern", OffsetToHex((long)brush.TextureStyle));
                     break;
-                case BrushType.InternalTextureBrush:
+                case BrushType.Texture:
                     brushElement.SetAttribute("textureIndex", Format(brush.InternalTextureID));
                     break;
-                case BrushType.SolidBrush:
+                case BrushType.Solid:
                     break;
             }
             return brushElement;
@@ -443,25 +443,25 @@ namespace SymeLor.GeoMarketing.Backend {
             BrushDescription result = BrushDescription.CreateDefault();
             if (element == null)
                 return result;
-            // A missing or unknown type reads as SolidBrush, so no type-specific attribute is
+            // A missing or unknown type reads as Solid, so no type-specific attribute is
             // read.
-            result.Type = ParseEnumAttribute(element, "type", BrushType.SolidBrush);
+            result.Type = ParseEnumAttribute(element, "type", BrushType.Solid);
             result.Foreground = ConvertColor(element.GetAttribute("foreColor"));
             result.Background = ConvertColor(element.GetAttribute("backColor"));
             switch (result.Type) {
-                case BrushType.GradientBrush:
+                case BrushType.Gradient:
                     result.GradientType = ParseEnumAttribute(element, "gradientType", GradientType.Linear);
                     result.GradientAngle = ParseFloatAttribute(element, "gradientAngle", 0.0f);
                     break;
-                case BrushType.TextureBrush:
+                case BrushType.Pattern:
                     // This mirrors the writer: the hex text is read as a signed long and cast back
                     // to ulong without losing bits.
                     result.TextureStyle = (ulong)HexToOffset(element.GetAttribute("bitPattern"));
                     break;
-                case BrushType.InternalTextureBrush:
+                case BrushType.Texture:
                     result.InternalTextureID = ParseIntAttribute(element, "textureIndex", 0);
                     break;
-                case BrushType.SolidBrush:
+                case BrushType.Solid:
                     break;
             }
             return result;
@@ -489,14 +489,14 @@ namespace SymeLor.GeoMarketing.Backend {
             }
             // An arrow element is written only when it differs from length 1, width 1 and NoArrow.
             // When it is omitted, reading leaves the CreateDefault arrow in place.
-            if (pen.StartArrow.Length != 1.0f || pen.StartArrow.Width != 1.0f || pen.StartArrow.Style != ArrowStyle.NoArrow) {
+            if (pen.StartArrow.Length != 1.0f || pen.StartArrow.Width != 1.0f || pen.StartArrow.Style != ArrowStyle.None) {
                 XmlElement startArrowElement = xmlDoc.CreateElement("startArrow");
                 penElement.AppendChild(startArrowElement);
                 startArrowElement.SetAttribute("type", pen.StartArrow.Style.ToString());
                 startArrowElement.SetAttribute("length", Format(pen.StartArrow.Length));
                 startArrowElement.SetAttribute("width", Format(pen.StartArrow.Width));
             }
-            if (pen.EndArrow.Length != 1.0f || pen.EndArrow.Width != 1.0f || pen.EndArrow.Style != ArrowStyle.NoArrow) {
+            if (pen.EndArrow.Length != 1.0f || pen.EndArrow.Width != 1.0f || pen.EndArrow.Style != ArrowStyle.None) {
                 XmlElement endArrowElement = xmlDoc.CreateElement("endArrow");
                 penElement.AppendChild(endArrowElement);
                 endArrowElement.SetAttribute("type", pen.EndArrow.Style.ToString());
@@ -517,7 +517,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 return result;
             // A missing totalWidth reads as 0, not the default's size.
             result.Size = ParseFloatAttribute(element, "totalWidth", 0);
-            result.Fixation = ParseEnumAttribute(element, "fixation", SizeFixationType.FixSize);
+            result.Fixation = ParseEnumAttribute(element, "fixation", SizeFixationType.Layout);
             List<PenPartDescription> parts = new List<PenPartDescription>();
             // With no penPart children, Parts becomes an empty array, not null.
             foreach (XmlElement partElement in element.SelectNodes("penPart")) {
@@ -535,7 +535,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 // block below follows the same rule.
                 XmlElement arrowElement = (XmlElement)element.SelectSingleNode("startArrow");
                 if (arrowElement != null) {
-                    result.StartArrow.Style = ParseEnumAttribute(arrowElement, "type", ArrowStyle.NoArrow);
+                    result.StartArrow.Style = ParseEnumAttribute(arrowElement, "type", ArrowStyle.None);
                     result.StartArrow.Length = ParseFloatAttribute(arrowElement, "length", 0.0f);
                     result.StartArrow.Width = ParseFloatAttribute(arrowElement, "width", 0.0f);
                 }
@@ -543,7 +543,7 @@ namespace SymeLor.GeoMarketing.Backend {
             {
                 XmlElement arrowElement = (XmlElement)element.SelectSingleNode("endArrow");
                 if (arrowElement != null) {
-                    result.EndArrow.Style = ParseEnumAttribute(arrowElement, "type", ArrowStyle.NoArrow);
+                    result.EndArrow.Style = ParseEnumAttribute(arrowElement, "type", ArrowStyle.None);
                     result.EndArrow.Length = ParseFloatAttribute(arrowElement, "length", 0.0f);
                     result.EndArrow.Width = ParseFloatAttribute(arrowElement, "width", 0.0f);
                 }
@@ -611,7 +611,7 @@ namespace SymeLor.GeoMarketing.Backend {
             result.Color = ConvertColor(element.GetAttribute("color"));
             // A missing alpha means fully opaque, 255.
             result.Alpha = (byte)ParseIntAttribute(element, "alpha", 255);
-            result.Fixation = ParseEnumAttribute(element, "fixation", SizeFixationType.FixSize);
+            result.Fixation = ParseEnumAttribute(element, "fixation", SizeFixationType.Layout);
             result.Size = ParseFloatAttribute(element, "size", 0);
             // MinSize and MaxSize are not stored, so every parsed symbol gets the range 0 to
             // positive infinity.
@@ -652,7 +652,7 @@ namespace SymeLor.GeoMarketing.Backend {
             }
             ShadowDescription result = new ShadowDescription();
             result.ShadowColor = ConvertColor(element.GetAttribute("color"));
-            result.Fixation = ParseEnumAttribute(element, "fixation", SizeFixationType.FixSize);
+            result.Fixation = ParseEnumAttribute(element, "fixation", SizeFixationType.Layout);
             result.Offset = ConvertPointF(element.GetAttribute("position"));
             // MinOffset and MaxOffset are not stored, so every parsed shadow gets the range 0 to
             // positive infinity.
