@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Api.Routing;
 using SymeLor.GeoMarketing.Shared;
 
@@ -86,7 +88,7 @@ namespace SymeLor.GeoMarketing.Gui
                 Column resultColumn = null;
                 if (resultColumnControl1.SelectedColumn == null)
                 {
-                    resultColumn = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Double, -1, 0);
+                    resultColumn = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.FloatingPoint, -1, 0);
                     resultColumn.DecimalPlaces = 2;
                 }
                 else

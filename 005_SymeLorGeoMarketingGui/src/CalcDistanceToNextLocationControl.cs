@@ -5,6 +5,8 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api.Routing;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
+using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.Gui
 {
@@ -99,7 +101,7 @@ namespace SymeLor.GeoMarketing.Gui
 				// are always inserted as new columns.
 				if (resultColumnControl1.SelectedColumn == null)
 				{
-					distanceColumns[0] = layer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Decimal, -1, 0);
+					distanceColumns[0] = layer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.FloatingPoint, -1, 0);
 					distanceColumns[0].DecimalPlaces = 2;
 				}
 				else
@@ -110,7 +112,7 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					// ID columns take the width of the location layer's ID column so every ID
 					// fits.
-					locationIdColumns[0] = layer.InsertColumn(resultColumnControl2.NewColumnName, LayerColumnType.Text, -1, locationLayer.IdColumn.Length);
+					locationIdColumns[0] = layer.InsertColumn(resultColumnControl2.NewColumnName, LayerColumnType.String, -1, locationLayer.IdColumn.Length);
 				}
 				else
 					locationIdColumns[0] = resultColumnControl2.SelectedColumn;
@@ -122,9 +124,9 @@ namespace SymeLor.GeoMarketing.Gui
 					// inserts "Dist (2)" and "Dist (3)".
 					for (int i = 1; i < nudNextLocations.Value; i++)
 					{
-						distanceColumns[i] = layer.InsertColumn(resultColumnControl1.NewColumnName + " (" + (i + 1) + ")", LayerColumnType.Decimal, -1, 0);
+						distanceColumns[i] = layer.InsertColumn(resultColumnControl1.NewColumnName + " (" + (i + 1) + ")", LayerColumnType.FloatingPoint, -1, 0);
 						distanceColumns[i].DecimalPlaces = 2;
-						locationIdColumns[i] = layer.InsertColumn(resultColumnControl2.NewColumnName + " (" + (i + 1) + ")", LayerColumnType.Text, -1, locationLayer.IdColumn.Length);
+						locationIdColumns[i] = layer.InsertColumn(resultColumnControl2.NewColumnName + " (" + (i + 1) + ")", LayerColumnType.String, -1, locationLayer.IdColumn.Length);
 					}
 				}
 
@@ -245,7 +247,7 @@ namespace SymeLor.GeoMarketing.Gui
 			_Initializing = true;
 			try
 			{
-				resultColumnControl2.AllowedColumnTypes = new System.Collections.ObjectModel.Collection<LayerColumnType>() { LayerColumnType.Text };
+				resultColumnControl2.AllowedColumnTypes = new System.Collections.ObjectModel.Collection<LayerColumnType>() { LayerColumnType.String };
 
 				// Routing options are hidden when there is no router or no routing provider.
 				// Failures here are swallowed so the rest of the setup still runs.

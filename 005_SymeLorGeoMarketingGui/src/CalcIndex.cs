@@ -62,7 +62,7 @@ namespace SymeLor.GeoMarketing.Gui
                 // A null SelectedColumn means the user asked for a new column, which is always
                 // inserted as Numeric.
                 if (resultColumnControl1.SelectedColumn == null)
-                    resultCol = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Numeric, -1, 0);
+                    resultCol = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.FloatingPoint, -1, 0);
                 else
                     resultCol = resultColumnControl1.SelectedColumn;
 

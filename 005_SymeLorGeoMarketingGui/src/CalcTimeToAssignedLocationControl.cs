@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Api.Routing;
 using SymeLor.GeoMarketing.Shared;
 
@@ -294,7 +295,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     // A new result column is numeric (4 bytes) with 2 decimal places. An existing
                     // column chosen by the user is written as it is.
-                    newDestLayerColumn = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Numeric4Byte, -1, 0);
+                    newDestLayerColumn = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Integer, -1, 0);
                     newDestLayerColumn.DecimalPlaces = 2;
                 }
                 else

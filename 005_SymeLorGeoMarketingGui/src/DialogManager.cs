@@ -698,7 +698,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// <summary>
         /// New 16 characteristics
         /// </summary>
-        internal void AddCharacteristicsPresentationDescription16(Column column, CharacteristicsPresentationDescription16 cd)
+        internal void AddCharacteristicsPresentationDescription16(Column column, CharacteristicsPresentationDescription cd)
         {
             if (null == column)
                 return;
@@ -738,10 +738,10 @@ namespace SymeLor.GeoMarketing.Gui
             return CharacteristicsPresentationDescription.CreateDefault();
         }
 
-        internal CharacteristicsPresentationDescription16 GetCharacteristicsPresentationDescription16(Column column)
+        internal CharacteristicsPresentationDescription GetCharacteristicsPresentationDescription16(Column column)
         {
             if (null == column)
-                return CharacteristicsPresentationDescription16.CreateDefault();
+                return CharacteristicsPresentationDescription.CreateDefault();
 
             string key = column.Layer.Key + @"\" + column.Key + column.Type.ToString();
             
@@ -749,10 +749,10 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 if (mw.Key == key)
                 {
-                    return ((CharacteristicsPresentationDescription16)mw.Load).DeepClone();
+                    return ((CharacteristicsPresentationDescription)mw.Load).DeepClone();
                 }
             }
-            return CharacteristicsPresentationDescription16.CreateDefault();
+            return CharacteristicsPresentationDescription.CreateDefault();
         }
 
         internal void AddPrismPresentationDescription(string layerKey, string columnKey, PrismPresentationDescription pd)

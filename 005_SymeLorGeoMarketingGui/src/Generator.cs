@@ -12,6 +12,8 @@ using Infragistics.Win.Misc;
 
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 using SymeLor.GeoMarketing.RegioControls;
 
 namespace SymeLor.GeoMarketing.Gui
@@ -811,8 +813,8 @@ namespace SymeLor.GeoMarketing.Gui
             MapLayer cutMapLayer = _SourceMap.MapLayers[_CutMapLayerKey];
             // The link column leaves 12 characters beyond the longest name for the "./" +
             // "/index.htm" wrapper.
-            Column linkColumn = cutMapLayer.Layer.InsertColumn("LinkColumn", LayerColumnType.General, -1, maxLength + 12);
-            Column showColumn = cutMapLayer.Layer.InsertColumn("NameColumn", LayerColumnType.General, -1, maxLength);
+            Column linkColumn = cutMapLayer.Layer.InsertColumn("LinkColumn", LayerColumnType.String, -1, maxLength + 12);
+            Column showColumn = cutMapLayer.Layer.InsertColumn("NameColumn", LayerColumnType.String, -1, maxLength);
 
             try
             {

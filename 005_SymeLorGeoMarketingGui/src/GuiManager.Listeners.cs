@@ -51,7 +51,7 @@ namespace SymeLor.GeoMarketing.Gui
 			pe.ResourceRenamed += delegate(object[] args) { _Application.Project.GetResource((string)args[0]).Name = (string)args[1]; };
 			pe.ResourcesMoved += new CommonEventHandler(Handle_ProjectExplorer_ResourcesMoved);
 			pe.FolderMoved += delegate(object[] args) { ((ProjectFolder)args[0]).Parent = (ProjectFolder)args[1]; };
-			pe.TemplateFilesDropped += delegate(object[] args) { _Application.Project.ImportTemplates((System.Collections.ArrayList)args[0], (string)args[1]); };
+			pe.TemplateFilesDropped += new CommonEventHandler(Handle_ProjectExplorer_TemplateFilesDropped);
 			pe.ExportResourceClicked += new CommonEventHandler(Handle_ProjectExplorer_ExportResource);
 			pe.ExportDefaultLayoutTemplateClicked += delegate(object[] args) { mcFileExportDefaultLayoutTemplate((string)args[0]); };
 			pe.ImportLayoutClicked += new CommonEventHandler(Handle_ProjectExplorer_ImportLayout);
@@ -115,11 +115,9 @@ namespace SymeLor.GeoMarketing.Gui
 			ProjectFolder folder = _Application.Project.SearchFolder((string)args[0]);
 			if (folder == null)
 				return;
-			if (!_Application.Project.IsFolderEmpty(folder))
-			{
-				GuiMessages.ShowHint(StringTable.Get("FolderNotEmpty"));
+			// The folder goes with its resources, which are deleted (and confirmed) first.
+			if (!_Application.Project.IsFolderEmpty(folder) && !mcDeleteResources(_Application.Project.GetFolderResources(folder)))
 				return;
-			}
 			_Application.Project.ProjectFolderRoot(folder.ResourceType).DeleteFolder(folder);
 		}
 
@@ -140,6 +138,25 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 			foreach (string key in (string[])args[1])
 				_Application.Project.GetResource(key).Folder = target;
+		}
+
+		/// <summary>
+		/// Templates dropped on a folder (args: templates or file names, folder key) are imported
+		/// into it, after the user chose how to treat layers the project already has.
+		/// </summary>
+		private void Handle_ProjectExplorer_TemplateFilesDropped(object[] args)
+		{
+			System.Collections.ArrayList templates, projectLayers;
+			if (!ContinueImportingLayers((System.Collections.ArrayList)args[0], out templates, out projectLayers) || templates == null || templates.Count == 0)
+				return;
+			try
+			{
+				_Application.Project.ImportTemplates(templates, (string)args[1]);
+			}
+			catch (RegioApplicationException e)
+			{
+				GuiMessages.ShowError(e.Message);
+			}
 		}
 
 		/// <summary>

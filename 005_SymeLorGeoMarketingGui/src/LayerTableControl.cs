@@ -803,7 +803,7 @@ namespace SymeLor.GeoMarketing.Gui
         }
 
         /// <summary>
-        /// An N2MLocked link uses a relation between the chosen match columns of both layers. Every
+        /// A ColumnValues link uses a relation between the chosen match columns of both layers. Every
         /// other type uses a layer-to-layer relation of that type.
         /// </summary>
         void LinkColumn(ColumnPropertiesDialogResult result, Column targetColumn, Column sourceColumn)
@@ -811,7 +811,7 @@ namespace SymeLor.GeoMarketing.Gui
             Relation runningN2Mrelation = null;
 
             bool relationWasLoaded;
-            if (result.LinkRelationType == RelationType.N2MLocked)
+            if (result.LinkRelationType == RelationType.ColumnValues)
             {
                 // relation between the matching columns of both layers
                 Column linkBridgeLayerN2MTargetColumn = result.LinkSourceLayer.Columns[result.LinkMatchColFromKey];

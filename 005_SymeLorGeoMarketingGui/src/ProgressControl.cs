@@ -9,7 +9,6 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.CommonControls;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Reporting;
-using SymeLor.GeoMarketing.Reporting.Interfaces;
 using SymeLor.GeoMarketing.Gui;
 
 namespace SymeLor.GeoMarketing.Gui

@@ -1794,7 +1794,7 @@ namespace SymeLor.GeoMarketing.Gui
                 // Selected keys that are no longer on the active page, with a negative index or a
                 // null element, are skipped. If none are left, ActivateStructureNode falls back to
                 // selecting the page.
-                List<int> selectedObjectKeys = layoutControl.SelectedObjectKeys;
+                List<int> selectedObjectKeys = new List<int>(layoutControl.SelectedObjectKeys);
                 foreach (int key in selectedObjectKeys)
                 {
                     int index = layoutControl.ActivePage.GetElementIndex(key);

@@ -47,6 +47,40 @@ namespace SymeLor.GeoMarketing.Gui
             }
             return new RgColorCombination(brushes);
         }
+        /// <summary>
+        /// Reverses the count brushes as they are shown (repeated as in GetBrushes).
+        /// </summary>
+        public RgColorCombination CreateRevertedCopy(int count)
+        {
+            RgBrush[] brushes = GetBrushes(count);
+            System.Array.Reverse(brushes);
+            return new RgColorCombination(brushes);
+        }
+        /// <summary>
+        /// Copy whose brush colours all take the given alpha value.
+        /// </summary>
+        public RgColorCombination CreateTransparentCopy(int transparency)
+        {
+            RgColorCombination copy = this.CreateCopy();
+            foreach (RgBrush brush in copy._brushes)
+            {
+                brush.ForeColor = Color.FromArgb(transparency, brush.ForeColor);
+            }
+            return copy;
+        }
+        /// <summary>
+        /// Pen counterpart of GetBrushes: pens in the brush colours, repeated the same way.
+        /// </summary>
+        public RgPen[] GetPens(int count)
+        {
+            RgPen[] pens = new RgPen[count];
+            RgBrush[] brushes = GetBrushes(count);
+            for (int i = 0; i < count; i++)
+            {
+                pens[i] = brushes[i] == null ? null : new RgPen(brushes[i].ForeColor);
+            }
+            return pens;
+        }
         public void Reverse()
         {
             int totalAmount = _brushes.Length;

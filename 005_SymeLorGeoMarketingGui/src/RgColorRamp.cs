@@ -205,6 +205,55 @@ namespace SymeLor.GeoMarketing.Gui
             return brushes;
         }
 
+        /// <summary>
+        /// Pen counterpart of GetBrushes: one solid pen per colour.
+        /// </summary>
+        public RgPen[] GetPens(int count)
+        {
+            RgPen[] pens = new RgPen[count];
+            Color[] colors = GetColors(count, false);
+            for (int i = 0; i < count; i++)
+            {
+                pens[i] = new RgPen(colors[i]);
+            }
+            return pens;
+        }
+        /// <summary>
+        /// Copy whose colours all take the given alpha value.
+        /// </summary>
+        public RgColorRamp CreateTransparentCopy(int transparency)
+        {
+            RgColorRamp copy = this.CreateCopy();
+            copy._latestRequestedColors = null;
+            for (int i = 0; i < copy._colors.Length; i++)
+            {
+                copy._colors[i] = Color.FromArgb(transparency, copy._colors[i]);
+            }
+            return copy;
+        }
+        /// <summary>
+        /// Writes the ramp as the palette reader expects it: ColorRamp with its type, then
+        /// Colors with their count and one Color element per colour.
+        /// </summary>
+        public void WriteToXml(System.Xml.XmlWriter x)
+        {
+            x.WriteStartElement("ColorRamp");
+            x.WriteAttributeString("type", _colorRampType.ToString());
+            x.WriteStartElement("Colors");
+            x.WriteAttributeString("count", _colors.Length.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            foreach (Color c in _colors)
+            {
+                x.WriteStartElement("Color");
+                x.WriteAttributeString("r", c.R.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                x.WriteAttributeString("g", c.G.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                x.WriteAttributeString("b", c.B.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                x.WriteAttributeString("alpha", c.A.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                x.WriteEndElement();
+            }
+            x.WriteEndElement();
+            x.WriteEndElement();
+        }
+
         public static RgBrush[] CreateDefaultBrushRamp(Color start, Color end, int count, bool rgb)
         {
             Color[] cols = CalculateTwoColors(start, end, count, rgb);

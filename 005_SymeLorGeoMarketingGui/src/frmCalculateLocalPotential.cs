@@ -3,6 +3,7 @@ using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Api.Routing;
 
 namespace SymeLor.GeoMarketing.Gui

@@ -1,6 +1,7 @@
 namespace SymeLor.GeoMarketing.Gui
 {
     using SymeLor.GeoMarketing.Api;
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
     using SymeLor.GeoMarketing.RegioControls;
     using SymeLor.GeoMarketing.Shared;
     using System;
@@ -106,7 +107,7 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         // A new column is inserted inside the layer transaction, so a rejected
                         // formula rolls the insert back along with everything else.
-                        resultColumn = ((Layer)this.cbLayers.SelectedItem).InsertColumn(this.tbColName.Text, LayerColumnType.Numeric, -1, 0);
+                        resultColumn = ((Layer)this.cbLayers.SelectedItem).InsertColumn(this.tbColName.Text, LayerColumnType.FloatingPoint, -1, 0);
                     }
                     string formula = this.GetFormula();
                     string exceptionMessage = "";

@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 using SymeLor.GeoMarketing.Shared;
 
 #endregion
@@ -307,7 +309,7 @@ namespace SymeLor.GeoMarketing.Gui
 					{
 						// Alpha columns are left out because the weight must be numeric. Index 0
 						// stays "number of objects", matching the SelectedIndex == 0 checks.
-						if(c.Type != LayerColumnType.Alpha)
+						if(c.Type != LayerColumnType.String)
 						{
 							this.cbWeightCol.Items.Add(new ColumnWrapper(c));
 						}

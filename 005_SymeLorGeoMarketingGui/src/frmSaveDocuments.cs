@@ -3,6 +3,7 @@ using System.Collections;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Shared;
 
 using Infragistics.Win.UltraWinTree;

@@ -1,4 +1,5 @@
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
 using System;
@@ -265,7 +266,7 @@ namespace SymeLor.GeoMarketing.Gui
                     }
                     else
                     {
-                        targetColumn = ((Layer)cbLayers.SelectedItem).InsertColumn(tbColName.Text, LayerColumnType.Numeric, -1);
+                        targetColumn = ((Layer)cbLayers.SelectedItem).InsertColumn(tbColName.Text, LayerColumnType.FloatingPoint, -1);
                     }
 
                     CreateScoreColumns(targetColumn);
@@ -463,7 +464,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// If not, then create it
 			if (countColumn == null)
 			{
-				countColumn = layer.InsertColumn(GuiManager.StringTable.Get("ScoreCountValue"), LayerColumnType.Numeric, -1);
+				countColumn = layer.InsertColumn(GuiManager.StringTable.Get("ScoreCountValue"), LayerColumnType.FloatingPoint, -1);
 				countColumn.FormulaString = formula.ToString();
 				countColumn.CalculationMode = ColumnCalculationMode.Formula;
 				countColumn.Backcolor = Color.Gray;
@@ -491,7 +492,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// If not, then create it
 			if (deviationColumn == null)
 			{
-				deviationColumn = valueColumn.Layer.InsertColumn(GuiManager.StringTable.Get("ScoreDeviationValue", valueColumn.Name), LayerColumnType.Numeric, -1);
+				deviationColumn = valueColumn.Layer.InsertColumn(GuiManager.StringTable.Get("ScoreDeviationValue", valueColumn.Name), LayerColumnType.FloatingPoint, -1);
 				deviationColumn.FormulaString = formula;
 				deviationColumn.CalculationMode = ColumnCalculationMode.Formula;
                 deviationColumn.Backcolor = Color.Gray;
@@ -524,7 +525,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// If not, then create it
 			if (zTransColumn == null)
 			{
-				zTransColumn = valueColumn.Layer.InsertColumn(GuiManager.StringTable.Get("ZTransValue", valueColumn.Name), LayerColumnType.Numeric, -1);
+				zTransColumn = valueColumn.Layer.InsertColumn(GuiManager.StringTable.Get("ZTransValue", valueColumn.Name), LayerColumnType.FloatingPoint, -1);
 				zTransColumn.FormulaString = formula;
 				zTransColumn.CalculationMode = ColumnCalculationMode.Formula;
                 zTransColumn.Backcolor = Color.Gray;
@@ -557,7 +558,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// If not, then create it
 			if (zTransPosColumn == null)
 			{
-				zTransPosColumn = zTransColumn.Layer.InsertColumn(GuiManager.StringTable.Get("ZTransPosValue", valueColName), LayerColumnType.Numeric, -1);
+				zTransPosColumn = zTransColumn.Layer.InsertColumn(GuiManager.StringTable.Get("ZTransPosValue", valueColName), LayerColumnType.FloatingPoint, -1);
 				zTransPosColumn.FormulaString = formula;
 				zTransPosColumn.CalculationMode = ColumnCalculationMode.Formula;
                 zTransPosColumn.Backcolor = Color.Gray;
@@ -587,7 +588,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// If not, then create it
 			if (zTransNegColumn == null)
 			{
-                zTransNegColumn = zTransPosColumn.Layer.InsertColumn(GuiManager.StringTable.Get("ZTransNegValue", valueColName), LayerColumnType.Numeric, -1);
+                zTransNegColumn = zTransPosColumn.Layer.InsertColumn(GuiManager.StringTable.Get("ZTransNegValue", valueColName), LayerColumnType.FloatingPoint, -1);
                 zTransNegColumn.FormulaString = formula;
                 zTransNegColumn.CalculationMode = ColumnCalculationMode.Formula;
                 zTransNegColumn.Backcolor = Color.Gray;

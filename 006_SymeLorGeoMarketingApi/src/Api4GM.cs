@@ -249,6 +249,19 @@ namespace SymeLor.GeoMarketing.Api
     }
 
 
+    /// <summary>
+    /// Lets a plug-in refuse the closing of one of its dockable controls.
+    /// </summary>
+    public interface IRegioPlugin4 : IRegioPlugin3 {
+        /// <summary>
+        /// This method is called by the application before the user closes a dockable control from this plugin.
+        /// </summary>
+        /// <param name="key">Key of the control, has been returned in CreateDockableControl by the plugin</param>
+        /// <returns>False to keep the control open</returns>
+        bool BeforeCloseDockableControl(string key);
+    }
+
+
 
     public enum InfoBrowserDisplayMode
     {
@@ -431,7 +444,8 @@ namespace SymeLor.GeoMarketing.Api
 		Pictogram = 21,
 		Symbol3DPortfolio = 22,
 		Delaunay = 23,
-		Stream = 24
+		Stream = 24,
+		Cluster = 25
 	}
 
     public delegate void LayerProjectionChangedHandler(Layer layer);
@@ -877,7 +891,11 @@ namespace SymeLor.GeoMarketing.Api
         /// <summary>
         /// Show quickinfo only if layer is hit by mouse pointer and selected in
         /// </summary>
-        ShowForSelectedLayers = 1
+        ShowForSelectedLayers = 1,
+        /// <summary>
+        /// Show no quickinfo (full screen mode sets this for its duration)
+        /// </summary>
+        Off = 2
     }
 
     /// <summary>
@@ -923,7 +941,9 @@ namespace SymeLor.GeoMarketing.Api
 		Inferred = 4, 
 		NearestPoint = 5,
 		// From a buffer layer to the object layer its buffers were generated from.
-		BufferToObject = 6
+		BufferToObject = 6,
+		// Only a request to GetOrCreateRelation: any direct relation, else the default one.
+		Simple = 7
 	}
 
 	public delegate void ResourceClosingHandler(ProjectResource r);

@@ -11,6 +11,10 @@ namespace SymeLor.GeoMarketing.Api
     public interface IGuiPluginManager
     {
         IDockableControl CreateDockableControl(System.Guid PluginGuid, string key);
+        /// <summary>
+        /// False when the plugin refuses to close its dockable control.
+        /// </summary>
+        bool BeforeCloseDockableControl(System.Guid PluginGuid, string key);
         void DockableControlClosed(System.Guid PluginGuid, string key);
         void SetDefaultWorkspace();
         void GuiInitialized();

@@ -593,6 +593,17 @@ namespace SymeLor.GeoMarketing.Api
 			project.Refresh();
 			return (Layer)project.GetResource(copy.Key);
 		}
+
+		/// <summary>
+		/// Creates a polygon layer with the Voronoi cell of each point of this layer, clipped to
+		/// the polygons of the bounding layer. A null projection takes the bounding layer's.
+		/// </summary>
+		public Layer CreateVoronoiLayer(Layer boundingLayer, string name, Projection projection)
+		{
+			ILayer voronoi = _backendLayer.CreateVoronoiLayer(boundingLayer.InternalLayer, name, projection == null ? null : projection.InternalProjection, false);
+			Project.Refresh();
+			return (Layer)Project.GetResource(voronoi.Key);
+		}
 		#endregion
 
 		#region object layer elements
@@ -1093,6 +1104,130 @@ namespace SymeLor.GeoMarketing.Api
 				throw;
 			}
 			CommitTransaction();
+		}
+
+		/// <summary>
+		/// Resolves point objects that lie within distance (in metres) of each other: each such
+		/// group is spread on a circle of that radius around its centre, so every point stays
+		/// visible. With keepCenterPoint the first point of a group takes the centre itself.
+		/// Returns the number of points moved (0 if there are no duplicates), or -1 if this is
+		/// no point layer or the change failed.
+		/// </summary>
+		public int RemoveDuplicatePoints(double distance, bool keepCenterPoint)
+		{
+			if (Type != LayerType.Point)
+				return -1;
+			float km = (float)(distance / 1000.0);
+			int count = ObjectCount;
+			Point[] positions = new Point[count];
+			int[] order = new int[count];
+			for (int i = 0; i < count; i++)
+			{
+				Point[][] parts = GetGeoObjectCoordinates(i);
+				positions[i] = parts.Length > 0 && parts[0].Length > 0 ? parts[0][0] : GetObjectCentroid(i);
+				order[i] = i;
+			}
+			Array.Sort(order, delegate(int a, int b) { return positions[a].X.CompareTo(positions[b].X); });
+
+			int moved = 0;
+			bool[] grouped = new bool[count];
+			StartTransaction("TA_RemoveDuplicatePoints");
+			try
+			{
+				for (int o = 0; o < count; o++)
+				{
+					int first = order[o];
+					if (grouped[first])
+						continue;
+					Point p = positions[first];
+					// Only points whose longitude lies within the distance can be near enough.
+					long window = Math.Abs((long)GeometryTools.MoveEast(p, km).X - p.X);
+					List<int> group = new List<int>();
+					group.Add(first);
+					for (int n = o + 1; n < count && (long)positions[order[n]].X - p.X <= window; n++)
+					{
+						int other = order[n];
+						if (!grouped[other] && GeometryTools.GeoDistance(p, positions[other]) <= km)
+							group.Add(other);
+					}
+					if (group.Count < 2)
+						continue;
+
+					long x = 0, y = 0;
+					foreach (int index in group)
+					{
+						grouped[index] = true;
+						x += positions[index].X;
+						y += positions[index].Y;
+					}
+					Point center = new Point((int)(x / group.Count), (int)(y / group.Count));
+					int onCircle = keepCenterPoint ? group.Count - 1 : group.Count;
+					for (int g = 0; g < group.Count; g++)
+					{
+						Point target = center;
+						int slot = keepCenterPoint ? g - 1 : g;
+						if (slot >= 0)
+						{
+							double angle = 2 * Math.PI * slot / onCircle;
+							target = GeometryTools.MoveEast(GeometryTools.MoveNorth(center, (float)(km * Math.Cos(angle))), (float)(km * Math.Sin(angle)));
+						}
+						if (target != positions[group[g]])
+						{
+							SetGeoObjectCoordinates(group[g], new Point[][] { new Point[] { target } });
+							moved++;
+						}
+					}
+				}
+			}
+			catch
+			{
+				RollbackTransaction();
+				return -1;
+			}
+			CommitTransaction();
+			return moved;
+		}
+
+		/// <summary>
+		/// Cuts the target layers to the selected objects of this layer (all of them when none
+		/// is selected): objects of a target layer that overlap none of them are deleted.
+		/// </summary>
+		public void ReduceLayersToSelection(Layer[] targetLayers)
+		{
+			int[] cutKeys;
+			if (IsAnySelected())
+			{
+				int[] selected = SelectedIndices;
+				cutKeys = new int[selected.Length];
+				for (int i = 0; i < selected.Length; i++)
+					cutKeys[i] = GetObjectKey(selected[i]);
+			}
+			else
+				cutKeys = GetAllObjectKeys();
+
+			foreach (Layer target in targetLayers)
+			{
+				if (target == null || target == this)
+					continue;
+				Dictionary<int, bool> keep = new Dictionary<int, bool>();
+				foreach (int key in target.GetOverlappedObjectKeys(this, cutKeys, true))
+					keep[key] = true;
+				target.StartTransaction("TA_ReduceLayersToSelection");
+				try
+				{
+					for (int i = target.ObjectCount - 1; i >= 0; i--)
+					{
+						if (!keep.ContainsKey(target.GetObjectKey(i)))
+							target.DeleteObjects(i);
+					}
+				}
+				catch
+				{
+					target.RollbackTransaction();
+					throw;
+				}
+				target.CommitTransaction();
+			}
 		}
 
 		#region sorting and finding

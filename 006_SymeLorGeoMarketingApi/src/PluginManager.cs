@@ -149,6 +149,20 @@ namespace SymeLor.GeoMarketing.Api
             return null;
         }
 
+        /// <summary>
+        /// Only a plug-in of that guid that implements IRegioPlugin4 can refuse.
+        /// </summary>
+        public bool BeforeCloseDockableControl(Guid PluginGuid, string key)
+        {
+            bool result = true;
+            CallAll<IRegioPlugin4>("BeforeCloseDockableControl", p =>
+            {
+                if (p.GetGuid() == PluginGuid && !p.BeforeCloseDockableControl(key))
+                    result = false;
+            });
+            return result;
+        }
+
         public void DockableControlClosed(Guid PluginGuid, string key)
         {
             CallAll<IRegioPlugin>("DockableControlClosed", p =>

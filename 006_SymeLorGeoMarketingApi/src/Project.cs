@@ -1087,6 +1087,52 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
+		/// Returns a direct relation of the given type between the layers, or creates one of that
+		/// type; Simple takes any direct relation or the default one. created tells whether it was
+		/// created here.
+		/// </summary>
+		public Relation GetOrCreateRelation(Layer sourceLayer, Layer targetLayer, out bool created, RelationType type)
+		{
+			created = false;
+			if (type == RelationType.Simple)
+			{
+				Relation relation = GetRelation(sourceLayer, targetLayer);
+				if (relation == null)
+				{
+					relation = CreateDefaultRelation(sourceLayer, targetLayer);
+					created = relation != null;
+				}
+				return relation;
+			}
+			if (!sourceLayer.Project.HasGuid || !targetLayer.Project.HasGuid)
+			{
+				throw new ArgumentException("Relations won't work with Version 11 projects.");
+			}
+			IRelation[][] relationPaths = Application.InternalApplication.GetRelationPaths(sourceLayer.InternalLayer, targetLayer.InternalLayer);
+			for (int i = 0; i < relationPaths.Length; i++)
+			{
+				if (relationPaths[i].Length == 1 && ApiTools.ToApi(relationPaths[i][0].Type) == type)
+				{
+					return GetApiRelation(relationPaths[i][0]);
+				}
+			}
+			string name = Relation.GetDefaultRelationName(sourceLayer.Name, targetLayer.Name, "", type);
+			switch (type)
+			{
+				case RelationType.AggregationHierarchy:
+					created = true;
+					return CreateHierarchyRelation(name, sourceLayer, targetLayer);
+				case RelationType.GeoPosition:
+					created = true;
+					return CreateGeoPositionRelation(name, sourceLayer, targetLayer);
+				case RelationType.NearestPoint:
+					created = true;
+					return CreateNearestPointRelation(name, sourceLayer, targetLayer);
+			}
+			throw new ArgumentException("Relations of type " + type + " can't be created from two layers.");
+		}
+
+		/// <summary>
 		/// Returns the column value relation between the two columns, found by its default name,
 		/// or creates it; created tells whether it was created here.
 		/// </summary>
@@ -1322,6 +1368,15 @@ namespace SymeLor.GeoMarketing.Api
 		#endregion
 
 		#region Files
+
+		/// <summary>
+		/// True when the project is shared through the team server, that is when the backend
+		/// runs against a server; such a project is saved there, not in a local file.
+		/// </summary>
+		public bool IsTeamConnectProject
+		{
+			get { return _app.ClientServerMode; }
+		}
 
 		/// <summary>Gets the project filename</summary>
 		public string FileName

@@ -445,6 +445,14 @@ namespace SymeLor.GeoMarketing.Api
                 }
             }
         }
+        /// <summary>Registers the map skin in the given skin file with the backend.</summary>
+        public void AddMapSkin(string fileName)
+        {
+            System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+            document.XmlResolver = null;
+            document.Load(fileName);
+            _InternalApplication.AddSkin(document);
+        }
         /// <summary>Gets the projections the backend offers.</summary>
         public Projection[] Projections
         {

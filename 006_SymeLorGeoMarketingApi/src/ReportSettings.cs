@@ -20,7 +20,7 @@ namespace SymeLor.GeoMarketing.Api
 	/// it. Load, Save and Clone use the fields directly, so Huff values are read, written and
 	/// copied regardless of the licence.
 	/// </summary>
-	public class ReportSettings : ICloneable
+	public partial class ReportSettings : ICloneable
 	{
 		#region private variables
 		/// <summary>
@@ -864,6 +864,7 @@ namespace SymeLor.GeoMarketing.Api
 			_HuffSymbolNew.HotSpot  = new System.Drawing.PointF(50.0f,50.0f);
 			_HuffSymbolNew.Size = 10.0f;
 			#endregion
+			InitStyles();
 		}
 		#endregion
 
@@ -1266,6 +1267,9 @@ namespace SymeLor.GeoMarketing.Api
 							break;
 						}
 						#endregion
+						default:
+							LoadStyle(reader, reader.GetAttribute("key"), serializerRgFont, serializerRgSymbol);
+							break;
 					}
 				}
 				reader.Close();
@@ -1511,7 +1515,7 @@ namespace SymeLor.GeoMarketing.Api
                     writer.WriteAttributeString("value", _HuffSupplyRateColorRampReverse.ToString());
                     writer.WriteEndElement();
                     #endregion
-                    
+                    SaveStyles(writer, serializerRgFont, serializerRgSymbol);
                     writer.WriteEndElement();
                     writer.WriteEndDocument();
                 }
@@ -1633,6 +1637,7 @@ namespace SymeLor.GeoMarketing.Api
 			reportSettings._HuffSupplyRateColorRampType = _HuffSupplyRateColorRampType;
 			reportSettings._HuffSupplyRateColorCount = _HuffSupplyRateColorCount;
 			reportSettings._HuffSupplyRateColorRampReverse = _HuffSupplyRateColorRampReverse;
+			CloneStylesTo(reportSettings);
 
 			return reportSettings;
 

@@ -150,8 +150,9 @@ namespace SymeLor.GeoMarketing.Backend
 				version = Math.Max(version, _defaultRenderer.GetMinimumVersion(forExport));
 			if (_labelRenderer != null)
 				version = Math.Max(version, _labelRenderer.GetMinimumVersion(forExport));
-			foreach (LayoutElement element in _elements)
-				version = Math.Max(version, element.GetMinimumVersion(false, true, forExport));
+			if (_elements != null)
+				foreach (LayoutElement element in _elements)
+					version = Math.Max(version, element.GetMinimumVersion(false, true, forExport));
 			return version;
 		}
 		#endregion
@@ -274,6 +275,224 @@ namespace SymeLor.GeoMarketing.Backend
 				SaveObjectsToStream(stream, objectKeys, (MapLayer)formatFrom, false, target.Type);
 				stream.Position = 0;
 				target.InsertObjectsFromStream(stream);
+			}
+		}
+		#endregion
+
+		#region Metadata
+		/// <summary>
+		/// Fills in the metadata the layer name tells (key, language, country, domain, ...);
+		/// keys that are already set stay as they are.
+		/// </summary>
+		public void AutoFillMetadata()
+		{
+			if (_disposed)
+				throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
+			LayerKeyGuesser.FillMetadata(Name, Metadata);
+		}
+
+		/// <summary>
+		/// The metadata entry that holds the additional matchings of the layer: one pair
+		/// "value=ID" per line, where value is a further value that stands for the object with
+		/// that ID (e.g. a PO box postcode for the postcode area it lies in).
+		/// </summary>
+		private const string METADATA_ADDITIONALMATCHINGS = "LayerAdditionalMatchings";
+
+		/// <summary>
+		/// Tells whether the layer has additional matchings an import may use.
+		/// </summary>
+		public bool SupportsAdditionalMatchings
+		{
+			get
+			{
+				if (_disposed)
+					throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
+				return Metadata.ContainsKey(METADATA_ADDITIONALMATCHINGS);
+			}
+		}
+
+		/// <summary>
+		/// The additional matchings of the layer (further value to ID), or null when it has none.
+		/// </summary>
+		internal Dictionary<string, string> AdditionalMatchings
+		{
+			get
+			{
+				if (!SupportsAdditionalMatchings)
+					return null;
+				Dictionary<string, string> result = new Dictionary<string, string>();
+				foreach (string line in Metadata[METADATA_ADDITIONALMATCHINGS].Split('\n'))
+				{
+					int separator = line.IndexOf('=');
+					if (separator > 0)
+						result[line.Substring(0, separator).Trim()] = line.Substring(separator + 1).Trim();
+				}
+				return result;
+			}
+		}
+		#endregion
+
+		#region Exporting object layers
+		/// <summary>
+		/// Writes this object layer in the form Layer.LoadHierarchyFromStream and FinishImport read
+		/// back: the resources of the elements, the link reminders of linked-in columns, the head
+		/// byte with a count of one layer, the record (key, type, name, then the XML block or the
+		/// binary header with the elements), then the data blocks in the order the reader takes
+		/// them: object keys, key index, sort index, sort order, map anchors, hidden objects, the
+		/// column data and the blocks of the elements. Objects keep their unsorted indices, since
+		/// the elements refer to them; object layers export no geometry, segment, tile or
+		/// distance blocks.
+		/// </summary>
+		private unsafe void ExportObjectLayer_Impl(System.IO.Stream destination, ObjectOrderDictionary exportedKeys, MapLayer formatFrom, bool withOwners, string logicalName, List<IProjectMember> exportedMembers, Transaction ta)
+		{
+			SymeLor.GeoMarketing.Backend.Renderers.ObjectRenderer objRenderer = null;
+			if (formatFrom != null)
+			{
+				((Layout)((ILayoutElement)formatFrom.Map).Owner).ReadLock(ta);
+				objRenderer = (SymeLor.GeoMarketing.Backend.Renderers.ObjectRenderer)formatFrom.ActiveRenderer;
+			}
+			// The resources the elements use go out before the layer record.
+			Dictionary<IBackendRenderer, object> rendererHints = new Dictionary<IBackendRenderer, object>();
+			foreach (LayoutElement le in _elements)
+			{
+				bool projectDependent = false;
+				le.PrepareExport(destination, exportedKeys, LayoutExportCoverage.Complete, rendererHints, objRenderer, exportedMembers, ref projectDependent);
+			}
+			List<ImportObjectDescription> allObjects = new List<ImportObjectDescription>(PhysicalObjectCount_Impl);
+			for (int i = 0; i < PhysicalObjectCount_Impl; i++)
+			{
+				ImportObjectDescription io = new ImportObjectDescription();
+				io.ObjectIndex = i;
+				allObjects.Add(io);
+			}
+			exportedKeys[Key] = allObjects;
+			if (exportedMembers != null && !exportedMembers.Contains(this))
+				exportedMembers.Add(this);
+			RGX_LayerAllocationData outAllocData = _allocData;
+			outAllocData.GeoDataOffset = -1;
+			outAllocData.GeoIndexOffset = -1;
+			outAllocData.GeoPointerListOffset = -1;
+			outAllocData.SegmentDataOffset = -1;
+			outAllocData.DistanceMatrixOffset = -1;
+			outAllocData.ObjectKeyOffset = 0;
+			outAllocData.ObjectKeyIndexOffset = 0;
+			outAllocData.SortIndexOffset = 0;
+			outAllocData.SortOrderOffset = 0;
+			outAllocData.MapAnchorsOffset = 0;
+			if (formatFrom != null)
+				outAllocData.HiddenObjectsOffset = formatFrom.IsObjectVisible(-3) ? -1 : 1;
+			else if (outAllocData.HiddenObjectsOffset >= 0 && IsObjectDefaultVisible_Impl(-3))
+				outAllocData.HiddenObjectsOffset = -1;
+			string newLogicalName = logicalName ?? Name;
+			using (System.IO.BinaryWriter bw = new System.IO.BinaryWriter(new StreamCloseBlocker(destination)))
+			{
+				foreach (Column column in _columns)
+				{
+					if (column.IsLinkedIn)
+					{
+						bw.Write((byte)ProjectResourceType.ColumnLinkReminder);
+						System.Xml.XmlDocument linkReminder = column.GetLinkReminder();
+						if (linkReminder != null)
+						{
+							Project.WriteXmlBlock(linkReminder, bw);
+							if (exportedMembers != null)
+								((Relation)column.LinkRelation).PrepareExport(exportedMembers);
+						}
+					}
+				}
+				bw.Write((byte)ProjectResourceType.Layer);
+				bw.Write((byte)1);
+				bw.Write(Tools.GetIntKey(_key));
+				if (GetMinimumVersion(true, withOwners) > 2816 || newLogicalName.Length > 64)
+				{
+					// 0x80 on the type: a length-prefixed UTF-8 name and the XML block follow.
+					bw.Write((byte)((int)_layerType + 0x80));
+					byte[] nameBytes = System.Text.Encoding.UTF8.GetBytes(newLogicalName);
+					bw.Write(nameBytes.Length);
+					bw.Write(nameBytes);
+					Project.WriteXmlBlock(CreateXml(false, formatFrom, null, null, outAllocData, 0, false, withOwners), bw);
+				}
+				else
+				{
+					bw.Write((byte)_layerType);
+					byte[] nameBytes = System.Text.Encoding.Unicode.GetBytes(newLogicalName);
+					bw.Write(nameBytes);
+					for (int i = nameBytes.Length; i < 130; i++)
+						bw.Write((byte)0);
+					byte[] header;
+					using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
+					using (System.IO.BinaryWriter hw = new System.IO.BinaryWriter(ms))
+					{
+						RGX_LayerVariableDescription layerDescription = CreateLayerDescription();
+						// No tile tree is exported.
+						layerDescription.Flags &= unchecked((byte)~FLAG_USETILES);
+						foreach (Column column in _columns)
+						{
+							if (column.IsAlternativeOwnerColumn && !withOwners)
+								layerDescription.ColumnCount--;
+						}
+						outAllocData.WriteTo(hw);
+						layerDescription.WriteTo(hw);
+						foreach (Column column in _columns)
+						{
+							if (!(column.IsAlternativeOwnerColumn && !withOwners))
+								column.SaveTo(hw, false);
+						}
+						QuickinfoLine[] ql = (formatFrom == null) ? _defaultQuickinfo : formatFrom.Quickinfo;
+						hw.Write(ql.Length);
+						for (int i = 0; i < ql.Length; i++)
+						{
+							hw.Write(ql[i].ColumnID);
+							byte[] prefix = System.Text.Encoding.UTF8.GetBytes(ql[i].Prefix ?? "");
+							hw.Write(prefix.Length);
+							hw.Write(prefix);
+							byte[] suffix = System.Text.Encoding.UTF8.GetBytes(ql[i].Suffix ?? "");
+							hw.Write(suffix.Length);
+							hw.Write(suffix);
+						}
+						// One record per logical object, in sorted order, as FinishImport reads them.
+						foreach (LayoutElement le in _elements)
+							le.Export(hw, objRenderer);
+						hw.Flush();
+						header = ms.ToArray();
+					}
+					bw.Write(header.LongLength + sizeof(RGX_BlockHeader));
+					bw.Write(header);
+				}
+				bw.Flush();
+				_project.ExportBlock(bw.BaseStream, allObjects, 4, _allocData.ObjectKeyOffset, true, 255, _key);
+				_project.ExportBlock(bw.BaseStream, allObjects, 4, _allocData.ObjectKeyIndexOffset, true, 255, _key);
+				_project.ExportBlock(bw.BaseStream, allObjects, 4, _allocData.SortIndexOffset, true, 255, _key);
+				// The sort order holds one entry per logical object.
+				_project.ExportBlock(bw.BaseStream, allObjects.GetRange(0, LogicalObjectCount_Impl), 4, _allocData.SortOrderOffset, true, 255, _key);
+				_project.ExportBlock(bw.BaseStream, allObjects, 8, _allocData.MapAnchorsOffset, true, 0, _key);
+				if (outAllocData.HiddenObjectsOffset >= 0)
+				{
+					System.Collections.BitArray ba = new System.Collections.BitArray(allObjects.Count);
+					for (int i = 0; i < allObjects.Count; i++)
+						ba[i] = (formatFrom != null) ? !formatFrom.IsObjectVisible_Impl(i) : !IsObjectDefaultVisible_Impl(i);
+					byte[] data = new byte[Math.Max((allObjects.Count + 7) / 8, 8)];
+					ba.CopyTo(data, 0);
+					bw.Write(data.LongLength + sizeof(RGX_BlockHeader));
+					bw.Write(data);
+				}
+				CachedList<int> exportCache = null;
+				try
+				{
+					foreach (Column column in _columns)
+					{
+						if (!column.IsAlternativeOwnerColumn || withOwners)
+							column.ExportData(allObjects, ref exportCache, bw);
+					}
+				}
+				finally
+				{
+					if (exportCache != null)
+						exportCache.Dispose();
+				}
+				bw.Flush();
+				foreach (LayoutElement le in _elements)
+					le.ExportBlocks(destination, exportedKeys, rendererHints, LayoutExportCoverage.Complete);
 			}
 		}
 		#endregion

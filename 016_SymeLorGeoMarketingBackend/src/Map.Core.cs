@@ -35,6 +35,7 @@ namespace SymeLor.GeoMarketing.Backend
             public bool AutoAdjustProjection;
             public MapGridDescription Grid;
             public MapLayer WorkLayer;
+            public MapBookmark[] Bookmarks;
 
             public int MemorySize
             {
@@ -204,7 +205,8 @@ namespace SymeLor.GeoMarketing.Backend
                 BackgroundScaleFactor = _backgroundScaleFactor,
                 AutoAdjustProjection = _autoAdjustProjection,
                 Grid = _grid,
-                WorkLayer = _workLayer
+                WorkLayer = _workLayer,
+                Bookmarks = _bookmarks.ToArray()
             };
             return mem;
         }
@@ -228,6 +230,7 @@ namespace SymeLor.GeoMarketing.Backend
             _autoAdjustProjection = mem.AutoAdjustProjection;
             _grid = mem.Grid;
             _workLayer = mem.WorkLayer;
+            _bookmarks = new List<MapBookmark>( mem.Bookmarks );
         }
         #endregion
     }

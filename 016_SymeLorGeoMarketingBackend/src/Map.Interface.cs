@@ -116,8 +116,8 @@ namespace SymeLor.GeoMarketing.Backend
                 int position = group.Items.IndexOf( mixin );
                 for( int k = position - 1; k >= 0; k-- )
                 {
-                    MapItem item = (MapItem)group.Items[ k ];
-                    if( item is MapItemGroup || MapLayer.AutosortCompare( item.MedianLayer, medianLayer ) > 0 )
+                    MapLayer itemMedian = ( (MapItem)group.Items[ k ] ).MedianLayer;
+                    if( itemMedian != null && MapLayer.AutosortCompare( itemMedian, medianLayer ) > 0 )
                         position = k;
                     else
                         break;
@@ -355,11 +355,14 @@ namespace SymeLor.GeoMarketing.Backend
         {
             Point oldCenter = _centralPoint;
             float oldScale = _scale;
+            int oldZoomCount = _zoomStack.Count;
             FitInByKey( layer, keyList );
             centralPoint = _centralPoint;
             float scale = _scale;
             _centralPoint = oldCenter;
             _scale = oldScale;
+            while( _zoomStack.Count > oldZoomCount )
+                _zoomStack.Pop();
             return scale;
         }
 

@@ -43,7 +43,7 @@ namespace SymeLor.GeoMarketing.Backend
 					// empty result, not an error.
 					return new int[0];
 				}
-				if (_layer.Type == LayerType.Label)
+				if (_layer.Type == LayerType.Object)
 				{
 					return new int[0];
 				}
@@ -384,7 +384,7 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				_map.ManagedPage.Layout.ReadLock(t);
 				_layer.ReadLock(t);
-				if (_layer.Type == LayerType.Label)
+				if (_layer.Type == LayerType.Object)
 				{
 					return new int[0];
 				}
@@ -491,13 +491,13 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				_map.ManagedPage.Layout.ReadLock(t);
 				_layer.ReadLock(t);
-				// Buffers are only built around objects of a custom layer; any other source layer
+				// Buffers are only built around objects of a point layer; any other source layer
 				// gives an empty result.
-				if (layer.Type != LayerType.Custom)
+				if (layer.Type != LayerType.Point)
 				{
 					return new int[0];
 				}
-				if (_layer.Type == LayerType.Label)
+				if (_layer.Type == LayerType.Object)
 				{
 					return new int[0];
 				}

@@ -471,8 +471,8 @@ namespace SymeLor.GeoMarketing.Backend
                                     sourceOfInterest = targetLayer;
                                 }
 
-                                // Thematic layers are cloned without hiding anything.
-                                if (sourceLayer.Layer.Type != LayerType.Thematic)
+                                // Area layers are cloned without hiding anything.
+                                if (sourceLayer.Layer.Type != LayerType.Polygon)
                                 {
                                     int[] sourceKeys = null;
                                     if (objectKey < 0)
@@ -675,7 +675,7 @@ namespace SymeLor.GeoMarketing.Backend
                 throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
             // The memento is saved before any field changes so the transaction can restore them.
             ta.SaveObjectMemento(this);
-            if (_layer != null && _layer.Type != LayerType.Thematic)
+            if (_layer != null && _layer.Type != LayerType.Polygon)
             {
                 this.TestGeoAnchorRealloc();
                 // Anchor points are copied per physical index and skip deleted or grouped slots.

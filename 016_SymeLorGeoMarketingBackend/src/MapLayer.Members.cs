@@ -54,7 +54,6 @@ namespace SymeLor.GeoMarketing.Backend
 		private PenDescription     _legendPen;
 		private ShadowDescription  _legendShadow;
 		private bool               _legendVisible;
-		private LegendElement      _legend;
 		#endregion
 
 		/// <summary>
@@ -724,11 +723,6 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			get { return _legendVisible; }
 			set { _legendVisible = value; }
-		}
-
-		internal LegendElement GetLegend()
-		{
-			return _legend;
 		}
 		#endregion
 

@@ -564,6 +564,25 @@ namespace SymeLor.GeoMarketing.Backend
         /// block gets a spacer after any earlier block. Free text gets a spacer after any map block
         /// but not after other free text. The list is empty when nothing is visible.
         /// </summary>
+        /// <summary>
+        /// Draws the legend block of one map layer into rect with this legend's fonts. The map is
+        /// only set for drawing; the map does not list this legend.
+        /// </summary>
+        internal void DrawMapLayerBlock(MapLayer mapLayer, DrawManager drawManager, DrawManagerBuffer dmBuffer, RECTANGLE rect)
+        {
+            _map = (Map)mapLayer.Map;
+            MapLegendBlock block = ((IBackendRenderer)mapLayer.ActiveRenderer).GetLegendBlock(mapLayer, _map.Scale);
+            if (block == null) { return; }
+            block.CalcSignatureWidth(this, rect);
+            block.CalcSize(this, rect, block.SignatureWidth);
+            block.DoLayout(this, rect, block.SignatureWidth);
+            block.AlignSignatures(block.SignatureLeft, block.SignatureWidth);
+            drawManager.Projection = _map.Projection;
+            drawManager.Transformation = _map.Transformation;
+            drawManager.ReferencePoint = _map.CentralPoint;
+            block.Draw(this, drawManager, dmBuffer);
+        }
+
         private List<MapLegendBlock> GenerateBlocks()
         {
             List<MapLegendBlock> brs = new List<MapLegendBlock>();

@@ -747,8 +747,21 @@ namespace Infragistics.Win.UltraWinToolbars
         public TextBoxTool(string key) : base(key) { }
         TextBoxTool R { get { return (Root as TextBoxTool) ?? this; } }
         internal Control EditControl;
-        /// <summary>Whether the tool's box has the focus.</summary>
-        public bool IsInEditMode { get { foreach (ToolStripItem i in Items) { ToolStripControlHost h = i as ToolStripControlHost; if (h != null && h.Control.Focused) return true; } return false; } }
+        /// <summary>Whether the tool's box has the focus; setting it gives the focus to the box or takes it away.</summary>
+        public bool IsInEditMode
+        {
+            get { foreach (ToolStripItem i in Items) { ToolStripControlHost h = i as ToolStripControlHost; if (h != null && h.Control.Focused) return true; } return false; }
+            set
+            {
+                foreach (ToolStripItem i in Items)
+                {
+                    ToolStripControlHost h = i as ToolStripControlHost;
+                    if (h == null) continue;
+                    if (value) { if (h.Control.CanFocus) { h.Control.Focus(); return; } }
+                    else if (h.Control.Focused) { Form f = h.Control.FindForm(); if (f != null) f.ActiveControl = null; }
+                }
+            }
+        }
         public virtual string Text
         {
             get { return R != this ? R.Text : (_text ?? ""); }
@@ -1077,10 +1090,14 @@ namespace Infragistics.Win.UltraWinToolbars
         public void CloseUp() { if (Item != null) Item.HideDropDown(); }
     }
 
+    /// <summary>Where the quick access toolbar stands: over the ribbon (on the caption) or under it.</summary>
+    public enum QuickAccessToolbarLocation { AboveRibbon, BelowRibbon }
+
     /// <summary>The quick access toolbar: its tools are shown at the start of the ribbon's menu strip.</summary>
     public class QuickAccessToolbar : UltraToolbarBase
     {
-        public Point Location { get; set; }
+        /// <summary>Shown in the menu strip under the caption, so below the ribbon unless set otherwise.</summary>
+        public QuickAccessToolbarLocation Location { get; set; } = QuickAccessToolbarLocation.BelowRibbon;
     }
 
     /// <summary>The ribbon: tabs of groups of tools, an application menu and a quick access toolbar.</summary>

@@ -301,6 +301,32 @@ namespace Infragistics.Win.UltraWinTree
             return sort == SortType.Descending ? -c : c;
         }
 
+        /// <summary>Puts the nodes (and those below them) in the order of the resolved sort and comparer again.</summary>
+        internal void RefreshSort()
+        {
+            SortType sort = SortResolved;
+            if (sort == SortType.Ascending || sort == SortType.Descending)
+            {
+                UltraTree t = TreeResolved;
+                IComparer cmp = _override != null && _override.SortComparer != null ? _override.SortComparer : (t == null ? null : t.Override.SortComparer);
+                int[] order = Enumerable.Range(0, _list.Count).ToArray();
+                UltraTreeNode[] nodes = _list.ToArray();
+                Array.Sort(order, (x, y) =>
+                {
+                    int c = cmp != null ? cmp.Compare(nodes[x], nodes[y]) * (sort == SortType.Descending ? -1 : 1) : Compare(nodes[x], nodes[y], sort);
+                    return c != 0 ? c : x.CompareTo(y);
+                });
+                List<UltraTreeNode> sorted = order.Select(i => nodes[i]).ToList();
+                _list.Clear();
+                _list.AddRange(sorted);
+                TreeNodeCollection shown = Shown;
+                if (shown != null)
+                    for (int i = 0; i < _list.Count; i++)
+                        if (i >= shown.Count || shown[i] != _list[i].TN) { _list[i].TN.Remove(); shown.Insert(i, _list[i].TN); }
+            }
+            foreach (UltraTreeNode n in _list) n.Nodes.RefreshSort();
+        }
+
         internal void Detach(UltraTreeNode node)
         {
             if (!_list.Remove(node)) return;
@@ -593,6 +619,9 @@ namespace Infragistics.Win.UltraWinTree
         public event AfterCellExitEditModeEventHandler AfterCellExitEditMode;
         public event EventHandler SelectionDragStart;
         public event TreeScrollEventHandler Scroll;
+
+        /// <summary>Sorts all nodes again by their collections' sort settings and comparers.</summary>
+        public void RefreshSort() { BeginUpdate(); try { Nodes.RefreshSort(); } finally { EndUpdate(); } }
 
         public void BeginInit() { BeginUpdate(); }
         public void EndInit() { EndUpdate(); ApplyOverride(); }

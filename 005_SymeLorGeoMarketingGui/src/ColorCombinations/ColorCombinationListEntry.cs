@@ -2,7 +2,6 @@ using System.Drawing.Imaging;
 using SymeLor.GeoMarketing.Api;
 using System;
 using System.Drawing;
-using System.Windows;
 using System.Windows.Forms;
 
 namespace SymeLor.GeoMarketing.Gui.ColorCombinations

@@ -52,7 +52,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 
         /// <summary>
         /// sourceColumn must not be null; only its layer and key are kept. matchColFromKey and
-        /// matchColTo are used only when type is RelationType.ColumnMatch.
+        /// matchColTo are used only when type is RelationType.ColumnValues.
         /// </summary>
         public PendingLink(Column targetColumn, Column sourceColumn, ColumnCalculationMode mode, string filter, RelationType type, string matchColFromKey, Column matchColTo)
         {
@@ -85,9 +85,9 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 Column sourceColumn = _Source.Columns[_SourceColKey];
                 Project project = GuiComponentAccessor.Instance.RegioApplication.Project;
 
-                // ColumnMatch relates the layers through a pair of matching columns; every other
+                // ColumnValues relates the layers through a pair of matching columns; every other
                 // type relates the source layer to the target column's layer directly.
-                if (_RelationType == RelationType.ColumnMatch)
+                if (_RelationType == RelationType.ColumnValues)
                 {
                     Column matchColumnFrom = _Source.Columns[_MatchColumnFromKey];
                     relation = project.GetOrCreateColumnRelation(matchColumnFrom, _MatchColumnTo, false, out relationCreated);

@@ -425,7 +425,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
         {
             // The object starts new, so members not set below keep whatever this constructor gives
             // them. That includes the Huff and District values when those features are off.
-            ReportSettings rs = new ReportSettings(GuiComponentAccessor.Instance.RegioApplication);
+            ReportSettings rs = new ReportSettings();
 
             try
             {

@@ -200,6 +200,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 _IndividualFormatControl.Refresh();
         }
 
+        /// <summary>
+        /// Shows the settings of the current selection again, e.g. after the full screen view.
+        /// </summary>
+        public void UpdateSettings()
+        {
+            _IndividualFormatControl.Refresh();
+        }
+
         public void WorkspaceLoaded()
         {
             ActivateDefaultTab();

@@ -376,7 +376,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 			// clip is reset afterwards because the paint loop reuses the same Graphics.
 			graphics.SetClip(rect);
 
-			AttributePreview.Background = BackgroundType.WHITE;
+			AttributePreview.Background = BackgroundType.White;
 			AttributePreview.RenderColor(color, graphics);
 					
 			// draw a rectangle for selected entry?

@@ -191,7 +191,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
                     // The clip keeps each brush inside its own 20 px strip.
                     e.Graphics.SetClip(new Rectangle(0, _previewHeight * i, pnlPreview.Width, _previewHeight));
 
-                    b.DrawTo(e.Graphics, PreviewBackground.WhiteRectangle);
+                    b.DrawTo(e.Graphics, PreviewBackground.White);
 
                     Pen p = new Pen(SystemColors.Control, 1F);
                     // The separator sits on the last pixel row of each strip, e.g. y = 19 and 39.

@@ -2,6 +2,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 {
     using SymeLor.GeoMarketing;
     using SymeLor.GeoMarketing.Api;
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
     using SymeLor.GeoMarketing.Gui;
     using SymeLor.GeoMarketing.Shared;
     using SymeLor.GeoMarketing.Shared.Huff;
@@ -79,7 +80,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         Column col = columnArray[k];
                         ColumnWrapper wrapper = new ColumnWrapper(col);
-                        if (col.Type == LayerColumnType.Alphanumeric)
+                        if (col.Type == LayerColumnType.String)
                         {
                             // Only alphanumeric columns can mark competitors. A stored competition
                             // column always wins the preselection, because this branch overwrites
@@ -202,7 +203,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     Column column = columnArray[k];
                     ColumnWrapper wrapper = new ColumnWrapper(column);
                     // Only non-alphanumeric columns are offered for attraction or market share.
-                    if (column.Type != LayerColumnType.Alphanumeric)
+                    if (column.Type != LayerColumnType.String)
                     {
                         if (this._HuffHandler.AttractionColumnID == column.InternalColumn.ColumnID)
                         {

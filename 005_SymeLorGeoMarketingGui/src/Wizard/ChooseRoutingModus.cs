@@ -6,6 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
+using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard {
     /// <summary>

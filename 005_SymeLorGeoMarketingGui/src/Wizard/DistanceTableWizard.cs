@@ -6,6 +6,9 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 
@@ -158,17 +161,17 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
 
           if (useAirlineDist) {
             distanceColumn = GetColumnByName(result, distanceUnitName);
-            if (distanceColumn == null || distanceColumn.Type != LayerColumnType.Double) {
-              distanceColumn = result.InsertColumn(distanceUnitName, LayerColumnType.Double, -1, 0);
+            if (distanceColumn == null || distanceColumn.Type != LayerColumnType.FloatingPoint) {
+              distanceColumn = result.InsertColumn(distanceUnitName, LayerColumnType.FloatingPoint, -1, 0);
             }
           } else if (useTime) {
             timeColumn = GetColumnByName(result, timeUnitName);
-            if (timeColumn == null || timeColumn.Type != LayerColumnType.Double) {
-              timeColumn = result.InsertColumn(timeUnitName, LayerColumnType.Double, -1, 0);
+            if (timeColumn == null || timeColumn.Type != LayerColumnType.FloatingPoint) {
+              timeColumn = result.InsertColumn(timeUnitName, LayerColumnType.FloatingPoint, -1, 0);
             }
             distanceColumn = GetColumnByName(result, distanceUnitName);
-            if (distanceColumn == null || distanceColumn.Type != LayerColumnType.Double) {
-              distanceColumn = result.InsertColumn(distanceUnitName, LayerColumnType.Double, -1, 0);
+            if (distanceColumn == null || distanceColumn.Type != LayerColumnType.FloatingPoint) {
+              distanceColumn = result.InsertColumn(distanceUnitName, LayerColumnType.FloatingPoint, -1, 0);
             }
           } else if (useRoute) {
             // For a shortest-distance table the distance column fills the "time" slot and the time
@@ -176,12 +179,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
             // optimized column, so here the distance is the optimized value and drive time is the
             // dependent one.
             timeColumn = GetColumnByName(result, distanceUnitName);
-            if (timeColumn == null || timeColumn.Type != LayerColumnType.Double) {
-              timeColumn = result.InsertColumn(distanceUnitName, LayerColumnType.Double, -1, 0);
+            if (timeColumn == null || timeColumn.Type != LayerColumnType.FloatingPoint) {
+              timeColumn = result.InsertColumn(distanceUnitName, LayerColumnType.FloatingPoint, -1, 0);
             }
             distanceColumn = GetColumnByName(result, timeUnitName);
-            if (distanceColumn == null || distanceColumn.Type != LayerColumnType.Double) {
-              distanceColumn = result.InsertColumn(timeUnitName, LayerColumnType.Double, -1, 0);
+            if (distanceColumn == null || distanceColumn.Type != LayerColumnType.FloatingPoint) {
+              distanceColumn = result.InsertColumn(timeUnitName, LayerColumnType.FloatingPoint, -1, 0);
             }
           }
 

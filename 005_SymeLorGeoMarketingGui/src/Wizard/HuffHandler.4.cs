@@ -147,7 +147,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     indices.Add(i);
                     // The casts unbox, so the flow column must hold exactly double or int values.
                     // Any other stored type throws InvalidCastException.
-                    if (flowColumn.Type == LayerColumnType.Double)
+                    if (flowColumn.Type == LayerColumnType.FloatingPoint)
                     {
                         flows.Add((double)reallocationLayer.GetValue(i, flowColumn.Index));
                     }
@@ -193,8 +193,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     switch (columns[j].Type)
                     { 
                         case LayerColumnType.Key: text1[i + 1, j] = reallocationLayer.GetFormattedValue(sortedIndices[i], columns[j].Index); break;
-                        case LayerColumnType.IntNumber:
-                        case LayerColumnType.Double:
+                        case LayerColumnType.Integer:
+                        case LayerColumnType.FloatingPoint:
                             // Sums are kept in decimal. Convert.ToDecimal throws OverflowException
                             // for NaN, infinity, or values beyond the decimal range.
                             decimal value = Convert.ToDecimal(reallocationLayer.GetValue(sortedIndices[i], columns[j].Index));

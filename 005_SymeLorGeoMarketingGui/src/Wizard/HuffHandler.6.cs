@@ -559,11 +559,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					// gives "1,234.50" or "1234.50" in an English culture. Any other column type
 					// leaves the cell empty.
 					if (attractionColumnIndex == -1 ||
-						this._SourceLayer.Columns[attractionColumnIndex].Type == LayerColumnType.INTEGER)
+						this._SourceLayer.Columns[attractionColumnIndex].Type == LayerColumnType.Integer)
 					{
 						attractionValue = location.Attraction.ToString();
 					}
-					else if (this._SourceLayer.Columns[attractionColumnIndex].Type == LayerColumnType.FLOAT)
+					else if (this._SourceLayer.Columns[attractionColumnIndex].Type == LayerColumnType.FloatingPoint)
 					{
 						if (this._SourceLayer.Columns[attractionColumnIndex].ShowSeparator)
 						{

@@ -118,7 +118,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                 if (i >= pageSplit * rowsPerPage)
                                 {
                                     tableContent[targetRow + 1, currentTableColumn] = marketShareLayer.GetFormattedValue(rowIndex, column.Index);
-                                    if (column.Type == LayerColumnType.Double || column.Type == LayerColumnType.Int32)
+                                    if (column.Type == LayerColumnType.FloatingPoint || column.Type == LayerColumnType.Integer)
                                     {
                                         // Totals add raw values, not the formatted text, so
                                         // rounding in the cells does not change them. The first

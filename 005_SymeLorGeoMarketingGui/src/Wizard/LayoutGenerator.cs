@@ -6,7 +6,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
     /// <summary>
     /// Wizard form that wires the layout-generation steps to one shared Generator.
     /// </summary>
-    internal class LayoutGenerator : SymeLor.GeoMarketing.Gui.BaseWizard
+    internal class LayoutGenerator : SymeLor.GeoMarketing.Gui.Wizard.BaseWizard
     {
         /// <summary> 
         /// Required designer variable.

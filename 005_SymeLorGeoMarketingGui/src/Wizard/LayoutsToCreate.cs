@@ -3,6 +3,7 @@ using System.Data;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Shared;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;

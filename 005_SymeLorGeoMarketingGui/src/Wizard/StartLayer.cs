@@ -4,6 +4,7 @@ using System.Data;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {

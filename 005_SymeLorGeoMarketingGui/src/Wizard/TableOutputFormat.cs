@@ -5,6 +5,8 @@ using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 using SymeLor.GeoMarketing.Interfaces;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard

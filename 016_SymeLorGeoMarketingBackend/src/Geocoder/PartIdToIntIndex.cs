@@ -31,6 +31,31 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
         }
 
         /// <summary>
+        /// Takes the entries in any order; they are stored sorted by part id and value.
+        /// </summary>
+        public void BuildNew(ICollection<KeyValuePair<PartId, int>> data, Transaction ta)
+        {
+            List<KeyStruct> entries = new List<KeyStruct>(data.Count);
+            foreach (KeyValuePair<PartId, int> kvp in data)
+            {
+                KeyStruct key = new KeyStruct();
+                key.Part = kvp.Key;
+                key.Value = kvp.Value;
+                entries.Add(key);
+            }
+            entries.Sort(delegate(KeyStruct a, KeyStruct b) { return CompareKeys(&a, &b); });
+            int next = 0;
+            BuildNew(entries.Count, 1.0f, delegate(void* keyBuffer, void* valueBuffer)
+            {
+                if (next >= entries.Count)
+                    return false;
+                *(KeyStruct*)keyBuffer = entries[next];
+                next++;
+                return true;
+            }, ta);
+        }
+
+        /// <summary>
         /// Entries from the first one of the city (and of the part, when partIndex is given) on,
         /// as long as they belong to it.
         /// </summary>

@@ -20,6 +20,25 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
         }
 
         /// <summary>
+        /// Takes the entries in any order; they are stored sorted by street id.
+        /// </summary>
+        public void BuildNew(ICollection<KeyValuePair<StreetId, int>> data, Transaction ta)
+        {
+            List<KeyValuePair<StreetId, int>> entries = new List<KeyValuePair<StreetId, int>>(data);
+            entries.Sort(delegate(KeyValuePair<StreetId, int> a, KeyValuePair<StreetId, int> b) { return a.Key.CompareTo(b.Key); });
+            int next = 0;
+            BuildNew(entries.Count, 1.0f, delegate(void* keyBuffer, void* valueBuffer)
+            {
+                if (next >= entries.Count)
+                    return false;
+                *(StreetId*)keyBuffer = entries[next].Key;
+                *(int*)valueBuffer = entries[next].Value;
+                next++;
+                return true;
+            }, ta);
+        }
+
+        /// <summary>
         /// The value of the street id; -1 when it is not in the index.
         /// </summary>
         public int GetValue(StreetId key)

@@ -26,6 +26,41 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
             return FixedKey.Compare((byte*)a, (byte*)b, _stringLength);
         }
 
+        /// <summary>
+        /// Takes the entries in any order; they are stored sorted by the bytes of their key.
+        /// </summary>
+        public void BuildNew(ICollection<KeyValuePair<string, int>> data, Transaction ta)
+        {
+            List<KeyValuePair<byte[], int>> entries = new List<KeyValuePair<byte[], int>>(data.Count);
+            foreach (KeyValuePair<string, int> kvp in data)
+            {
+                byte[] key = new byte[_stringLength];
+                fixed (byte* k = key)
+                    FixedKey.Write(kvp.Key, k, _stringLength);
+                entries.Add(new KeyValuePair<byte[], int>(key, kvp.Value));
+            }
+            entries.Sort(CompareEntries);
+            int next = 0;
+            BuildNew(entries.Count, 1.0f, delegate(void* keyBuffer, void* valueBuffer)
+            {
+                if (next >= entries.Count)
+                    return false;
+                byte[] key = entries[next].Key;
+                for (int i = 0; i < _stringLength; i++)
+                    ((byte*)keyBuffer)[i] = key[i];
+                *(int*)valueBuffer = entries[next].Value;
+                next++;
+                return true;
+            }, ta);
+        }
+
+        private int CompareEntries(KeyValuePair<byte[], int> a, KeyValuePair<byte[], int> b)
+        {
+            fixed (byte* ka = a.Key)
+            fixed (byte* kb = b.Key)
+                return FixedKey.Compare(ka, kb, _stringLength);
+        }
+
         public bool ContainsKey(string key)
         {
             if (DataOffset < 0)

@@ -63,7 +63,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties.ColorProperty
 			cbNumberOfColors.TextChanged += new EventHandler(handle_cbNumberOfColors_TextChanged);
 			cbCombinations.AddToPaletteEntryAvailable = false;
 			cbCombinations.SelectedIndex = 0;
-			cbCombinations.DisplayColorCount = GuiManager.RegioApplication.Settings.DefaultNumberOfColorCombinationColors;
+			cbCombinations.DisplayColorCount = GuiManager.RegioApplication.Settings.DefNoOfColorCombinationColors;
 			// Called directly so the slider starts at the first combination's transparency,
 			// whether or not setting SelectedIndex raised the event.
 			cbCombinations_SelectedIndexChanged(this, EventArgs.Empty);
@@ -89,7 +89,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties.ColorProperty
 			string strNumberOfColors = cbNumberOfColors.Text;
 			int iNumberOfColors = 0;
 			if (strNumberOfColors == GuiStrings.Default)
-				cbCombinations.DisplayColorCount = GuiManager.RegioApplication.Settings.DefaultNumberOfColorCombinationColors;
+				cbCombinations.DisplayColorCount = GuiManager.RegioApplication.Settings.DefNoOfColorCombinationColors;
 			else if (Int32.TryParse(strNumberOfColors, out iNumberOfColors))
 			{
 				// A zero or negative count falls back to 0, the same as unparsable text and the
@@ -114,7 +114,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties.ColorProperty
 			// Index 0 is the Default entry and "1" to "10" follow in order, so the index equals
 			// the count, e.g. index 3 is "3".
 			if (cbNumberOfColors.SelectedIndex == 0)
-				cbCombinations.DisplayColorCount = GuiManager.RegioApplication.Settings.DefaultNumberOfColorCombinationColors;
+				cbCombinations.DisplayColorCount = GuiManager.RegioApplication.Settings.DefNoOfColorCombinationColors;
 			else
 				cbCombinations.DisplayColorCount = cbNumberOfColors.SelectedIndex;
 			cbCombinations.Refresh();

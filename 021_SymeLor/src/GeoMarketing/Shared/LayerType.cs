@@ -23,8 +23,8 @@ namespace SymeLor.GeoMarketing.Shared
         /// <summary>Table layer: objects with values and no geometry</summary>
         Table = 4,
 
-        /// <summary>Layout layer: holds layout elements (text, images, OLE objects) instead of
-        /// geometry; the project file names it by this name.</summary>
-        Layout = 5
+        /// <summary>Layout layer: the object layer under its other name; it holds layout elements
+        /// (text, images, OLE objects) instead of geometry.</summary>
+        Layout = Object
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui;
 using System.Globalization;
@@ -554,7 +555,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
                 {
                     _data.Data[columnIndex] = null;
                 }
-                else if (_mapLayer.Layer.Columns[columnIndex].Type == LayerColumnType.Real)
+                else if (_mapLayer.Layer.Columns[columnIndex].Type == LayerColumnType.FloatingPoint)
                 {
                     // This is an unboxing cast, so the viewer must pass a boxed double for Real
                     // columns or it throws.

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings

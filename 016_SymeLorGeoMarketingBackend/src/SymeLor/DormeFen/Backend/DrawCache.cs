@@ -2915,8 +2915,8 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
-		/// NeverDraw always caches, and AlwaysDraw always draws directly. Otherwise drawing is
-		/// direct only when every mixin-drawn layer is raster.
+		/// UseAlways always caches, and DirectDraw always draws directly. Otherwise drawing is
+		/// direct only when every mixin-drawn layer is an object (raster) layer.
 		/// </summary>
 		private bool ShouldDirectDraw(Map map, KeyValuePair<IBackendRenderer, MapMixin>[] renderers)
 		{

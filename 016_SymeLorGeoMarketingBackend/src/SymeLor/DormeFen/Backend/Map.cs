@@ -76,8 +76,8 @@ namespace SymeLor.GeoMarketing.Backend
 					// the SVG is resolution independend, so just calcualte the corresponding 
 					// physical size for the given DPI
 					SizeF pagesize = new SizeF(
-						(float)UnitConverter.Convert(InternalLengthUnit.mm, LayoutLengthUnit.inch, EffectiveRectangle.AbsWidth) * dpi,
-						(float)UnitConverter.Convert(InternalLengthUnit.mm, LayoutLengthUnit.inch, EffectiveRectangle.AbsHeight) * dpi
+						(float)UnitConverter.Convert(InternalLengthUnit.LayoutUnit, LayoutLengthUnit.Inch, EffectiveRectangle.AbsWidth) * dpi,
+						(float)UnitConverter.Convert(InternalLengthUnit.LayoutUnit, LayoutLengthUnit.Inch, EffectiveRectangle.AbsHeight) * dpi
 						);
 					RECTANGLE renderBounds = new RECTANGLE(
 						0,
@@ -286,8 +286,8 @@ namespace SymeLor.GeoMarketing.Backend
 							// zoomedMapRect has grown by this level, so the pixel bounds grow with
 							// it. At level 1, a 960-pixel-wide map becomes 1920 pixels.
 							pagesize = new SizeF(
-								(float)UnitConverter.Convert(InternalLengthUnit.mm, LayoutLengthUnit.inch, zoomedMapRect.AbsWidth) * dpi,
-								(float)UnitConverter.Convert(InternalLengthUnit.mm, LayoutLengthUnit.inch, zoomedMapRect.AbsHeight) * dpi
+								(float)UnitConverter.Convert(InternalLengthUnit.LayoutUnit, LayoutLengthUnit.Inch, zoomedMapRect.AbsWidth) * dpi,
+								(float)UnitConverter.Convert(InternalLengthUnit.LayoutUnit, LayoutLengthUnit.Inch, zoomedMapRect.AbsHeight) * dpi
 							);
 							renderBounds = new RECTANGLE(
 								0,
@@ -502,8 +502,8 @@ namespace SymeLor.GeoMarketing.Backend
 
 
 					pagesize = new SizeF(
-						(float)UnitConverter.Convert(InternalLengthUnit.mm, LayoutLengthUnit.inch, EffectiveRectangle.AbsWidth) * dpi,
-						(float)UnitConverter.Convert(InternalLengthUnit.mm, LayoutLengthUnit.inch, EffectiveRectangle.AbsHeight) * dpi
+						(float)UnitConverter.Convert(InternalLengthUnit.LayoutUnit, LayoutLengthUnit.Inch, EffectiveRectangle.AbsWidth) * dpi,
+						(float)UnitConverter.Convert(InternalLengthUnit.LayoutUnit, LayoutLengthUnit.Inch, EffectiveRectangle.AbsHeight) * dpi
 						);
 					renderBounds = new RECTANGLE(
 						0,

@@ -8,7 +8,6 @@ using Infragistics.Win;
 using Infragistics.Win.UltraWinTabControl;
 using Infragistics.Win.UltraWinToolbars;
 using Api = SymeLor.GeoMarketing.Api;
-using InteropIFormatControlAx = SymeLor.GeoMarketing.Gui.Interop.IFormatControlAx;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 {
@@ -68,7 +67,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     private UltraTabPageControl utpFont;
     private FontControl fontControl1;
     private UltraTabPageControl utpShadow;
-    private FillControl fillControl1;
+    private ExtendedFillControl fillControl1;
     private ShadowControl shadowControl1;
 
     #endregion
@@ -82,7 +81,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 
       // The fill control is built here instead of in InitializeComponent. It must be created and
       // added before Init runs, because Init calls into fillControl1.
-      this.fillControl1 = new FillControl();
+      this.fillControl1 = new ExtendedFillControl();
       this.fillControl1.Dock = DockStyle.Fill;
       this.fillControl1.Location = new System.Drawing.Point(-2, 0);
       this.fillControl1.Name = "fillControl1";
@@ -186,10 +185,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       get
       {
         if (this.utcProperties.SelectedTab == null)
-          return Api.FormatType.None;
+          return Api.FormatType.Unknown;
 
         if (this.utcProperties.SelectedTab.TabPage == this.utpFill)
-          return Api.FormatType.PolygonBrush;
+          return Api.FormatType.Fill;
         if (this.utcProperties.SelectedTab.TabPage == this.utpFont)
           return Api.FormatType.Font;
         if (this.utcProperties.SelectedTab.TabPage == this.utpPen)
@@ -199,13 +198,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
         if (this.utcProperties.SelectedTab.TabPage == this.utpShadow)
           return Api.FormatType.Shadow;
 
-        return Api.FormatType.None;
+        return Api.FormatType.Unknown;
       }
       set
       {
         switch (value)
         {
-          case Api.FormatType.PolygonBrush:
+          case Api.FormatType.Fill:
             ActivateFill();
             break;
           case Api.FormatType.Pen:
@@ -232,7 +231,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     {
       switch (this.ActivatedFormatType)
       {
-        case Api.FormatType.PolygonBrush:
+        case Api.FormatType.Fill:
           Help.ShowHelp(null, Api.RegioApplication.HelpFile, HelpNavigator.Topic, "fuellung_formatieren.htm");
           break;
         case Api.FormatType.Pen:
@@ -333,9 +332,23 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     #region SetState
 
     /// <summary>
-    /// Until SetState is first called, the state is AllActive.
+    /// Until SetState is first called, the state is All.
     /// </summary>
-    private Api.MenuToolState _MenuToolState = Api.MenuToolState.AllActive;
+    private Api.MenuToolState _MenuToolState = Api.MenuToolState.All;
+
+    // The object kinds the tabs were tied to, as the states the toolbar reports here (the
+    // active layout, map, map layer or table): filled objects are polygons and the elements of
+    // a layout, texts and drawn objects stand in object layers, the map element has its own
+    // frame, lines carry pens, points and objects carry symbols, tables carry fonts.
+    private const Api.MenuToolState OObjektFill = Api.MenuToolState.PolygonMapLayer | Api.MenuToolState.Layout;
+    private const Api.MenuToolState OObjektText = Api.MenuToolState.ObjectMapLayer;
+    private const Api.MenuToolState OObjektOStruct = Api.MenuToolState.Map;
+    private const Api.MenuToolState OObjektPenPattern = Api.MenuToolState.LineMapLayer;
+    private const Api.MenuToolState OObjektSymbol = Api.MenuToolState.PointMapLayer | Api.MenuToolState.ObjectMapLayer;
+    private const Api.MenuToolState OObjektFs = Api.MenuToolState.PointTable | Api.MenuToolState.PolygonTable;
+    private const Api.MenuToolState OObjektFv = Api.MenuToolState.LineTable;
+    private const Api.MenuToolState OObjektTmPlus = Api.MenuToolState.ObjectTable;
+    private const Api.MenuToolState OObjektTmMinus = Api.MenuToolState.Never;
 
     private bool _setToolStateEnabled = true;
     public bool SetToolStateEnabled
@@ -351,7 +364,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     {
       switch (formatType)
       {
-        case Api.FormatType.PolygonBrush:
+        case Api.FormatType.Fill:
           this.utcProperties.Tabs["Fill"].Visible = visible;
           break;
         case Api.FormatType.Pen:
@@ -375,7 +388,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     {
       switch (formatType)
       {
-        case Api.FormatType.PolygonBrush:
+        case Api.FormatType.Fill:
           return this.utcProperties.Tabs["Fill"].Visible;
         case Api.FormatType.Pen:
           return this.utcProperties.Tabs["Pen"].Visible;
@@ -420,9 +433,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       }
       else
         if ((_MenuToolState &
-              (Api.MenuToolState.OObjektFill |
-              Api.MenuToolState.OObjektText |
-              Api.MenuToolState.OObjektOStruct ))!=0)
+              (OObjektFill |
+              OObjektText |
+              OObjektOStruct ))!=0)
       {
         this.utcProperties.Tabs["Fill"].Visible = true;
       }
@@ -433,10 +446,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       // The Pen tab is shown for fill, text, pen-pattern and structure objects, so it covers
       // everything Fill covers plus pen patterns.
       if ((_MenuToolState &
-              (Api.MenuToolState.OObjektFill |
-              Api.MenuToolState.OObjektText |
-              Api.MenuToolState.OObjektPenPattern |
-              Api.MenuToolState.OObjektOStruct ))!=0)
+              (OObjektFill |
+              OObjektText |
+              OObjektPenPattern |
+              OObjektOStruct ))!=0)
       {
         this.utcProperties.Tabs["Pen"].Visible = true;
       }
@@ -445,7 +458,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
         this.utcProperties.Tabs["Pen"].Visible = false;
       }
       // Only the symbol flag shows the Symbol tab; no other object kind offers it.
-      if ((_MenuToolState & Api.MenuToolState.OObjektSymbol)!=0)
+      if ((_MenuToolState & OObjektSymbol)!=0)
       {
         this.utcProperties.Tabs["Symbol"].Visible = true;
       }
@@ -456,8 +469,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 
       // Shadow follows only the fill and structure flags, so text objects get no Shadow tab.
       if ((_MenuToolState &
-              (Api.MenuToolState.OObjektFill |
-              Api.MenuToolState.OObjektOStruct ))!=0)
+              (OObjektFill |
+              OObjektOStruct ))!=0)
       {
         this.utcProperties.Tabs["Shadow"].Visible = true;
       }
@@ -469,15 +482,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       // The Font tab is shown for the widest set of flags. It stays hidden only when none of these
       // bits is set.
       if ((_MenuToolState &
-              (Api.MenuToolState.OObjektFill |
-              Api.MenuToolState.OObjektText |
-              Api.MenuToolState.OObjektPenPattern |
-              Api.MenuToolState.OObjektSymbol |
-              Api.MenuToolState.OObjektOStruct |
-              Api.MenuToolState.OObjektFs |
-              Api.MenuToolState.OObjektFv |
-              Api.MenuToolState.OObjektTmPlus |
-              Api.MenuToolState.OObjektTmMinus ))!=0)
+              (OObjektFill |
+              OObjektText |
+              OObjektPenPattern |
+              OObjektSymbol |
+              OObjektOStruct |
+              OObjektFs |
+              OObjektFv |
+              OObjektTmPlus |
+              OObjektTmMinus ))!=0)
       {
         this.utcProperties.Tabs["Font"].Visible = true;
       }
@@ -540,6 +553,60 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     }
 
     /// <summary>
+    /// A map layer became the work layer: its objects can be given a distribution of brushes,
+    /// and the font tab shows its label font.
+    /// </summary>
+    public void MapLayerActivated(Api.MapLayer mapLayer)
+    {
+      fillControl1.SetFillDistributionVisible(mapLayer != null);
+      if (mapLayer != null)
+        fontControl1.InitFont(mapLayer);
+    }
+
+    /// <summary>
+    /// The selection of the work layer changed: the font tab offers its label columns.
+    /// </summary>
+    public void MapLayerSelectionChanged(Api.MapLayer mapLayer)
+    {
+      InitLayerColumnSelection(mapLayer);
+    }
+
+    /// <summary>
+    /// Opens the fill tab at the distribution of brushes (when that tab is offered).
+    /// </summary>
+    public void ActivateBrushDistribution()
+    {
+      ActivateFill();
+      fillControl1.SetActiveTab(TabPath.FormatFillDistribution);
+    }
+
+    /// <summary>
+    /// True while the fill tab shows the distribution of brushes.
+    /// </summary>
+    public bool IsBrushDistributionActive
+    {
+      get { return SelectedType == FILL && fillControl1.IsFillDistributionActive; }
+    }
+
+    public void InitExtraControls(FontControl.AlignmentParams alignmentParams, bool headingLevelVisible)
+    {
+      fontControl1.InitExtraControls(alignmentParams, headingLevelVisible);
+    }
+
+    /// <summary>
+    /// Shows the font of a text element together with its alignment and heading level.
+    /// </summary>
+    public void InitFont(Api.RgFont font, ContentAlignment alignment, Api.TextElementCategory headingLevel)
+    {
+      fontControl1.Init(font, alignment, headingLevel);
+    }
+
+    public void SetContentAlignment(ContentAlignment alignment)
+    {
+      fontControl1.SetContentAlignment(alignment);
+    }
+
+    /// <summary>
     /// This resets every child control. The fill control is also given a freshly constructed
     /// RgBrush, so any previous brush selection is replaced.
     /// </summary>
@@ -552,7 +619,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       shadowControl1.init();
       penControl1.init();
       symbolControl1.init();
-      fontControl1.init();
+      fontControl1.Init();
     }
 
     /// <summary>
@@ -741,7 +808,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       // 
       // fontControl1
       // 
-      this.fontControl1.ChooseSize = true;
+      this.fontControl1.SizeSelectionEnabled = true;
       this.fontControl1.Dock = System.Windows.Forms.DockStyle.Fill;
       this.fontControl1.EnableEffect = true;
       this.fontControl1.Location = new System.Drawing.Point(0, 0);

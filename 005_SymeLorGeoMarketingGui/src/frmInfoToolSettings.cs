@@ -1,0 +1,95 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+using SymeLor.GeoMarketing.Shared;
+
+namespace SymeLor.GeoMarketing.Gui
+{
+	/// <summary>
+	/// The settings of the info tool: the radius and the buffer width of the areas it reports
+	/// on, and the drive distance and drive time of its drive-time areas.
+	/// </summary>
+	internal class frmInfoToolSettings : DefaultModalFormBase
+	{
+		private NumericUpDown nudRadius;
+		private NumericUpDown nudBuffer;
+		private NumericUpDown nudDriveDistance;
+		private NumericUpDown nudDriveTime;
+		private Button btnOK;
+		private Button btnCancel;
+
+		public frmInfoToolSettings()
+		{
+			SuspendLayout();
+			nudRadius = addRow(0, "frmInfoToolSettings_Radius");
+			nudBuffer = addRow(1, "frmInfoToolSettings_Buffer");
+			nudDriveDistance = addRow(2, "frmInfoToolSettings_DriveDistance");
+			nudDriveTime = addRow(3, "frmInfoToolSettings_DriveTime");
+			btnOK = new Button();
+			btnCancel = new Button();
+			btnOK.DialogResult = DialogResult.OK;
+			btnOK.Location = new Point(104, 132);
+			btnOK.Text = GuiManager.StringTable.Get("ButtonText_OK");
+			btnCancel.DialogResult = DialogResult.Cancel;
+			btnCancel.Location = new Point(185, 132);
+			btnCancel.Text = GuiManager.StringTable.Get("ButtonText_Cancel");
+			Controls.Add(btnOK);
+			Controls.Add(btnCancel);
+			AcceptButton = btnOK;
+			CancelButton = btnCancel;
+			ClientSize = new Size(270, 164);
+			FormBorderStyle = FormBorderStyle.FixedDialog;
+			MaximizeBox = false;
+			MinimizeBox = false;
+			ShowInTaskbar = false;
+			Text = GuiManager.StringTable.Get("frmInfoToolSettings_Caption");
+			ResumeLayout(false);
+			PerformLayout();
+		}
+
+		private NumericUpDown addRow(int row, string textKey)
+		{
+			Label label = new Label();
+			label.AutoSize = true;
+			label.Location = new Point(10, 14 + row * 28);
+			label.Text = GuiManager.StringTable.Get(textKey);
+			NumericUpDown nud = new NumericUpDown();
+			nud.DecimalPlaces = 2;
+			nud.Maximum = 100000;
+			nud.Location = new Point(170, 12 + row * 28);
+			nud.Size = new Size(90, 20);
+			Controls.Add(label);
+			Controls.Add(nud);
+			return nud;
+		}
+
+		private static void set(NumericUpDown nud, float value)
+		{
+			nud.Value = System.Math.Max(nud.Minimum, System.Math.Min(nud.Maximum, (decimal)value));
+		}
+
+		public float Radius
+		{
+			get { return (float)nudRadius.Value; }
+			set { set(nudRadius, value); }
+		}
+
+		public float Buffer
+		{
+			get { return (float)nudBuffer.Value; }
+			set { set(nudBuffer, value); }
+		}
+
+		public float DriveDistance
+		{
+			get { return (float)nudDriveDistance.Value; }
+			set { set(nudDriveDistance, value); }
+		}
+
+		public float DriveTime
+		{
+			get { return (float)nudDriveTime.Value; }
+			set { set(nudDriveTime, value); }
+		}
+	}
+}

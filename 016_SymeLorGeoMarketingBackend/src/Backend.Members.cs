@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+
+namespace SymeLor.GeoMarketing.Backend
+{
+    public partial class Backend
+    {
+        /// <summary>
+        /// Off-road speed (km/h) with which an area spreads from the reached roads, as in the
+        /// isochrones of a line layer.
+        /// </summary>
+        private const float IsochronCrawlSpeed = 5;
+
+        /// <summary>
+        /// Computes the drive-time or distance zones around the centers as areas. The roads are
+        /// routed from every center (NearestCenter: all centers at once, a road belongs to the
+        /// center that reaches it first); the reached roads of each center are rasterized zone by
+        /// zone into a grid and spread off-road (LineGrid), and the outline of every zone becomes
+        /// an area. With AsOverlap the parts where zones of several centers overlap become areas
+        /// of their own that list all those zones; with AsObjects every zone stays one area.
+        /// </summary>
+        public List<IsochronAreaDescription> CreateIsochronAreas(IRoutingIndex[] routingIndices, Point[] geoCenters,
+            string[] centerNames, IsochronCalcMode calcMode, IsochronDirection direction, IsochronOverlapMode overlap,
+            SpeedProfile speedProfile, bool makeCompact, int smoothingFactor, RouteCouplingIndex[] couplingIndices,
+            IsochronBounds bounds, Dictionary<long, float>[] distanceFactors)
+        {
+            int centerCount = geoCenters.Length;
+            List<IsochronAreaDescription> areas = new List<IsochronAreaDescription>();
+            Progress progress = new Progress("Progress_CalcIsochrones", 0, centerCount + 2, 1);
+            EventProgressParam epp = CreateProgress(progress);
+            epp.FireStart();
+
+            TempCacheStream[] resultStreams = new TempCacheStream[centerCount];
+            int gridKey = -1;
+            try
+            {
+                RoutingIndex.RoadSnap?[] roadSnaps = new RoutingIndex.RoadSnap?[centerCount];
+                BoundingBox[] maximumBBox = new BoundingBox[centerCount];
+                for (int i = 0; i < centerCount; i++)
+                {
+                    roadSnaps[i] = RoutingIndex.SnapOnRoad(routingIndices, geoCenters[i], 0.02f, 10f);
+                    maximumBBox[i] = new BoundingBox(geoCenters[i]);
+                    resultStreams[i] = new TempCacheStream(CacheManager);
+                }
+                float[,] distanceBounds = new float[centerCount, bounds.ZoneCount];
+                double[,,] zonePotentials = new double[centerCount, bounds.ZoneCount, bounds.DimensionCount];
+
+                if (overlap == IsochronOverlapMode.NearestCenter)
+                    CalcRouting_WithoutOverlap_Impl(routingIndices, roadSnaps, calcMode, direction, bounds, speedProfile, resultStreams,
+                        maximumBBox, CurrentTransaction, progress, couplingIndices, distanceBounds, zonePotentials, distanceFactors);
+                else
+                    CalcRouting_WithOverlap_Impl(routingIndices, roadSnaps, calcMode, direction, bounds, speedProfile, resultStreams,
+                        maximumBBox, CurrentTransaction, progress, couplingIndices, distanceBounds, zonePotentials, distanceFactors);
+                epp.FireStep(1);
+
+                // All grids share one tile size, so that their tiles line up where they overlap.
+                int maxSide = 0;
+                for (int i = 0; i < centerCount; i++)
+                    maxSide = Math.Max(maxSide, Math.Max(maximumBBox[i].Width, maximumBBox[i].Height));
+                double spacing = maxSide / 1000.0;
+                Map.RoundSpacing(ref spacing, GridLabelStyle.DecimalDegree);
+                int tileSize = Math.Max(1, (int)Math.Round(spacing));
+
+                gridKey = CacheManager.CreateTempProject();
+                CacheManager.SetLogName(gridKey, "Temp grid data");
+                long gridData = 0;
+                LineGrid[] grids = new LineGrid[centerCount];
+                Dictionary<long, Layer> edgeLayers = new Dictionary<long, Layer>();
+                double[] potentials = new double[bounds.DimensionCount];
+                float maxDiag = 0;
+                for (int i = 0; i < centerCount; i++)
+                {
+                    float maxDist = 0;
+                    for (int z = 0; z < bounds.ZoneCount; z++)
+                        if (!float.IsInfinity(distanceBounds[i, z]))
+                            maxDist = Math.Max(maxDist, distanceBounds[i, z]);
+                    if (maxDist <= 0 || i >= ushort.MaxValue - 1)
+                    {
+                        epp.FireStep(i + 2);
+                        continue;
+                    }
+
+                    LineGrid grid = new LineGrid(maximumBBox[i], tileSize, IsochronCrawlSpeed, maxDist, gridKey, ref gridData);
+                    resultStreams[i].Position = 0;
+                    BinaryReader br = new BinaryReader(resultStreams[i]);
+                    while (resultStreams[i].Position < resultStreams[i].Length)
+                    {
+                        int idxIdx;
+                        long extObjIndex;
+                        Point endPos;
+                        float startDist, endDist;
+                        ReadEdge(br, out idxIdx, out extObjIndex, out endPos, out startDist, out endDist, potentials);
+                        // Point potentials (negative router index) have no geometry.
+                        if (idxIdx < 0)
+                            continue;
+                        List<Point> line = new List<Point>(GetRouteSegment(idxIdx, extObjIndex, 0, 100, endPos, routingIndices, edgeLayers));
+                        if (line.Count < 2)
+                            continue;
+                        Point[] segment = line.ToArray();
+                        for (int z = 0; z < bounds.ZoneCount; z++)
+                        {
+                            float zoneStart = z == 0 ? 0 : distanceBounds[i, z - 1];
+                            float zoneEnd = distanceBounds[i, z];
+                            if (float.IsInfinity(zoneEnd) || zoneEnd <= zoneStart)
+                                continue;
+                            grid.AddSegment(segment, (ushort)i, (ushort)z, startDist, endDist, zoneStart, zoneEnd);
+                        }
+                    }
+                    grid.FloodFill(this, progress, makeCompact, geoCenters[i], centerNames[i], smoothingFactor);
+                    grids[i] = grid;
+                    maxDiag = Math.Max(maxDiag, grid.DiagonalDistance);
+                    epp.FireStep(i + 2);
+                }
+
+                List<Point[][]> outlines = new List<Point[][]>();
+                for (int i = 0; i < centerCount; i++)
+                {
+                    if (grids[i] == null)
+                        continue;
+                    List<LineGrid> overlapGrids = new List<LineGrid>();
+                    if (overlap != IsochronOverlapMode.AsObjects)
+                        for (int j = 0; j < centerCount; j++)
+                            if (j != i && grids[j] != null && grids[i].Overlaps(grids[j]))
+                                overlapGrids.Add(grids[j]);
+                    for (int z = 0; z < bounds.ZoneCount; z++)
+                    {
+                        foreach (KeyValuePair<Point[][], List<PairOf<int>>> outline in grids[i].GetOutlines((ushort)i, (ushort)z, overlapGrids))
+                        {
+                            if (outline.Key.Length == 0)
+                                continue;
+                            IsochronAreaDescription area = new IsochronAreaDescription();
+                            area.OverlappingZones = outline.Value;
+                            area.MinimumDistanceBound = float.PositiveInfinity;
+                            foreach (PairOf<int> pair in outline.Value)
+                                area.MinimumDistanceBound = Math.Min(area.MinimumDistanceBound, distanceBounds[pair[0], pair[1]]);
+                            // The potentials are those of the zone the area is drawn for.
+                            area.Potentials = new double[bounds.DimensionCount];
+                            for (int d = 0; d < bounds.DimensionCount; d++)
+                                area.Potentials[d] = zonePotentials[i, z, d];
+                            areas.Add(area);
+                            outlines.Add(outline.Key);
+                        }
+                    }
+                }
+
+                // The stepped grid outlines are smoothed like the isochrones of a line layer.
+                if (outlines.Count > 0)
+                    GeneralizeAll(outlines, maxDiag, 20 * maxDiag, progress);
+                for (int a = 0; a < areas.Count; a++)
+                {
+                    IsochronAreaDescription area = areas[a];
+                    UnboundGeoObject geo = new UnboundGeoObject(outlines[a], new Point());
+                    geo.CalcCentroid(LayerType.Polygon);
+                    area.GeoData = geo;
+                    areas[a] = area;
+                }
+            }
+            finally
+            {
+                foreach (TempCacheStream stream in resultStreams)
+                    if (stream != null)
+                        stream.Dispose();
+                if (gridKey >= 0)
+                    CacheManager.CloseProject(gridKey);
+                epp.FireReset();
+            }
+            return areas;
+        }
+    }
+}
