@@ -1,0 +1,209 @@
+using System;
+using System.Drawing;
+using System.IO;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.Backend
+{
+    public class ProjectStorageTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "bc016-" + Guid.NewGuid().ToString("N"));
+        readonly IBackend _backend;
+
+        public ProjectStorageTests()
+        {
+            Directory.CreateDirectory(_dir);
+            // As the Api's RegioApplication.LoadBackend creates it.
+            _backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(_dir, "templates"),
+                new MarshalToMainThreadDelegate((method, parameters) => method.DynamicInvoke(parameters)), true);
+        }
+
+        public void Dispose()
+        {
+            // A project a failed test left open is finalized while its cache is still there.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            _backend.Dispose();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        string PathOf(string name) { return Path.Combine(_dir, name); }
+
+        // A project with a point layer "Shops", a column "Sales" and two objects (1000 and 2500).
+        ILayer CreateShops(IProject project, string name = "Shops")
+        {
+            ILayer layer = project.CreateLayer(name, LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            layer.OpenOnce();
+            layer.StartTransaction("TA_Test");
+            layer.AddColumn(layer.ColumnCount, "Sales", ColumnType.Integer, 0);
+            for (int i = 0; i < 2; i++)
+            {
+                UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { new Point(100 * i, 50) } }, new Point(100 * i, 50));
+                point.Repair(layer.Type);
+                int index = layer.InsertGeoObject(point);
+                layer[layer.ColumnCount - 1, index] = i == 0 ? 1000 : 2500;
+            }
+            layer.CommitTransaction();
+            return layer;
+        }
+
+        static int[] Sales(IProject project)
+        {
+            ILayer layer = (ILayer)project.MemberByName("Shops");
+            layer.OpenOnce();
+            int column = layer.ColumnCount - 1;
+            Assert.Equal("Sales", layer.GetColumn(column).Name);
+            int[] values = new int[layer.ObjectCount];
+            for (int i = 0; i < values.Length; i++)
+                values[i] = Convert.ToInt32(layer[column, i]);
+            layer.CloseOnce();
+            return values;
+        }
+
+        [Fact]
+        public void CreatedProjectReadsBackAfterSaveAndReopen()
+        {
+            IProject project = _backend.CreateProject(PathOf("a.rgx"));
+            CreateShops(project);
+            project.Save();
+            project.Close();
+
+            IProject reopened = _backend.OpenProject(PathOf("a.rgx"));
+            Assert.Equal(new[] { 1000, 2500 }, Sales(reopened));
+            reopened.Close();
+        }
+
+        [Fact]
+        public void CommittedChangeIsUndoneAndRedone()
+        {
+            IProject project = _backend.CreateProject(PathOf("u.rgx"));
+            ILayer layer = CreateShops(project);
+            int sales = layer.ColumnCount - 1;
+            layer.StartTransaction("TA_Test");
+            layer[sales, 0] = 7;
+            layer.CommitTransaction();
+
+            Assert.True(layer.CanUndo());
+            layer.Undo();
+            Assert.Equal(1000, Convert.ToInt32(layer[sales, 0]));
+            Assert.True(layer.CanRedo());
+            layer.Redo();
+            Assert.Equal(7, Convert.ToInt32(layer[sales, 0]));
+            project.Close();
+        }
+
+        [Fact]
+        public void RolledBackTransactionLeavesValuesAndObjects()
+        {
+            IProject project = _backend.CreateProject(PathOf("r.rgx"));
+            ILayer layer = CreateShops(project);
+            int sales = layer.ColumnCount - 1;
+            layer.StartTransaction("TA_Test");
+            layer[sales, 1] = 7;
+            layer.InsertGeoObject(new UnboundGeoObject(new[] { new[] { new Point(5, 5) } }, new Point(5, 5)));
+            layer.RollbackTransaction();
+
+            Assert.Equal(2, layer.ObjectCount);
+            Assert.Equal(2500, Convert.ToInt32(layer[sales, 1]));
+            project.Close();
+        }
+
+        [Fact]
+        public void SaveAsAndReorganizeKeepTheContent()
+        {
+            IProject project = _backend.CreateProject(PathOf("o.rgx"));
+            CreateShops(project);
+            project.SaveAs(PathOf("copy.rgx"));
+            project = project.Reorganize();
+            Assert.Equal(new[] { 1000, 2500 }, Sales(project));
+            project.Close();
+
+            IProject copy = _backend.OpenProject(PathOf("copy.rgx"));
+            Assert.Equal(new[] { 1000, 2500 }, Sales(copy));
+            copy.Close();
+        }
+
+        [Fact]
+        public void AutosavedChangeIsRecoveredAfterACrash()
+        {
+            IProject project = _backend.CreateProject(PathOf("c.rgx"));
+            ILayer layer = CreateShops(project);
+            project.Save();
+            layer.StartTransaction("TA_Test");
+            layer[layer.ColumnCount - 1, 0] = 7;
+            Assert.Throws<InvalidOperationException>(() => project.AutoSaveForRecovery());
+            layer.CommitTransaction();
+            project.AutoSaveForRecovery();
+            // A crash leaves the recovery file behind; closing deletes it, so keep a copy.
+            File.Copy(PathOf("c.rgx.asv"), PathOf("keep.asv"));
+            project.ThrowAway();
+            File.Move(PathOf("keep.asv"), PathOf("c.rgx.asv"));
+
+            Assert.True(_backend.CanRecoverProject(PathOf("c.rgx")));
+            IProject recovered = _backend.RecoverProject(PathOf("c.rgx")).Key;
+            Assert.Equal(new[] { 7, 2500 }, Sales(recovered));
+            recovered.Close();
+        }
+
+        [Fact]
+        public void DamagedFilesAreRefusedWithTheirReason()
+        {
+            File.WriteAllText(PathOf("text.rgx"), "not a project file at all");
+            File.WriteAllBytes(PathOf("short.rgx"), new byte[] { 1, 2 });
+            IProject project = _backend.CreateProject(PathOf("new.rgx"));
+            CreateShops(project);
+            project.Save();
+            project.Close();
+            byte[] bytes = File.ReadAllBytes(PathOf("new.rgx"));
+            BitConverter.GetBytes((ushort)9999).CopyTo(bytes, 4);
+            File.WriteAllBytes(PathOf("newer.rgx"), bytes);
+
+            Assert.Equal(ProjectFileExceptionReason.ProjectNotBNT3D, Assert.Throws<ProjectFileException>(() => _backend.OpenProject(PathOf("text.rgx"))).Reason);
+            Assert.Equal(ProjectFileExceptionReason.ProjectNotBNT3D, Assert.Throws<ProjectFileException>(() => _backend.OpenProject(PathOf("short.rgx"))).Reason);
+            Assert.Equal(ProjectFileExceptionReason.VersionTooHigh, Assert.Throws<ProjectFileException>(() => _backend.OpenProject(PathOf("newer.rgx"))).Reason);
+        }
+
+        [Fact]
+        public void ProjectOpenedTwiceIsSharedAndNotReorganized()
+        {
+            IProject project = _backend.CreateProject(PathOf("s.rgx"));
+            ILayer layer = CreateShops(project);
+            project.Save();
+            layer.StartTransaction("TA_Test");
+            layer[layer.ColumnCount - 1, 0] = 7;
+            layer.CommitTransaction();
+            project.Close();
+            project = _backend.OpenProject(PathOf("s.rgx"));
+            Assert.Same(project, _backend.OpenProject(PathOf("s.rgx"), true));
+            Assert.Equal("Err_NotExclusiveOpen", Assert.Throws<InvalidOperationException>(() => project.Reorganize()).Message);
+            project.Close();
+            // Still open for the first opener; closing without saving dropped the change.
+            Assert.Equal(new[] { 1000, 2500 }, Sales(project));
+            project.Close();
+        }
+
+        [Fact]
+        public void LayoutAndRelationReadBackAfterReopen()
+        {
+            IProject project = _backend.CreateProject(PathOf("l.rgx"));
+            ILayer shops = CreateShops(project);
+            project.CreateLayout("Page", new Size(2100, 2970), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            ILayer depots = CreateShops(project, "Depots");
+            int[] from = shops.GetAllObjectKeys(), to = depots.GetAllObjectKeys();
+            // Objects with the same sales: 1000 -> 1000, 2500 -> 2500.
+            project.CreateColumnValueRelation("Same", shops.GetColumn(shops.ColumnCount - 1), depots.GetColumn(depots.ColumnCount - 1), false);
+            project.Save();
+            project.Close();
+
+            project = _backend.OpenProject(PathOf("l.rgx"));
+            ILayout layout = (ILayout)project.MemberByName("Page");
+            layout.OpenOnce();
+            Assert.Equal(new Size(2100, 2970), layout.Size);
+            IRelation same = (IRelation)project.Relations.GetByName("Same");
+            Assert.Equal(new[] { to[1] }, same.ConvertObjectKeys_FromTo(new[] { from[1] }));
+            project.Close();
+        }
+    }
+}
