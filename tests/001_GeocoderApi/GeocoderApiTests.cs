@@ -8,13 +8,12 @@ using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using Xunit;
 using GeocoderApiClass = SymeLor.GeoMarketing.GeocoderApi.GeocoderApi;
-using Locator = SymeLor.GeoMarketing.GeocoderApi.Geocoder;
 
 namespace SymeLor.GeoMarketing.Tests.GeocoderApi
 {
     /// <summary>
-    /// J61 and geocoding during J8. Geocoding is licensed, so these begin behind the check; the
-    /// Backend's geocoders are recorded stand-ins until the Backend runs.
+    /// The GeocoderApi's own rules under J61 and geocoding during J8 (the path over the real Backend
+    /// is in GeocoderApiBackendTests). Geocoding is licensed, so these begin behind the check.
     /// </summary>
     public class GeocoderApiTests
     {
@@ -40,32 +39,6 @@ namespace SymeLor.GeoMarketing.Tests.GeocoderApi
         static PlzCityCombi Combi(string postcode, int quality)
         {
             return new PlzCityCombi(1, 0, 2, "Musterstadt", postcode) { Quality = quality };
-        }
-
-        [Fact]
-        public void AnAddress_IsGeocodedThroughRegioApplicationGeocoderApi_AsTheAddressDialogAsksIt()
-        {
-            Recorder<IGeocoder> geocoder = Geocoder("DE").Answer("Geocode", a => new GeocodeResult
-            {
-                Country = "DE", Postcode = "12345", City = "Musterstadt", District = "Nord", Street = "Hauptstr.",
-                HouseNumber = "5", GeoPosition = new Point(8000000, 50000000), CityQuality = 90, StreetQuality = 75
-            }).Answer("FormatAddress", a => "formatted");
-            Recorder<IBackend> backend = new Recorder<IBackend>().Answer("get_BackgroundGeocoders", a => new[] { geocoder.Object });
-
-            IAddressLocator[] locators = AppOver(backend.Object).GeocoderApi.GetAvailableGeocoders();
-            AddressGeocodeResult result = Assert.Single(locators).Geocode("Musterstadt", "12345", "Hauptstr. 5");
-
-            // The backend takes the postcode first.
-            Assert.Equal(new object[] { "12345", "Musterstadt", "Hauptstr. 5" }, geocoder.Last("Geocode").Args);
-            Assert.Equal("DE", result.Country);
-            Assert.Equal("Nord", result.District);
-            Assert.Equal(82, result.AddressQuality);
-
-            // The dialog shows the result as the locator formats it, from its hidden position too.
-            Assert.Equal("formatted", ((Locator)locators[0]).FormatAddress(result));
-            GeocodeResult handedOn = (GeocodeResult)geocoder.Last("FormatAddress").Args[0];
-            Assert.Equal(new Point(8000000, 50000000), handedOn.GeoPosition);
-            Assert.Equal("Hauptstr.", handedOn.Street);
         }
 
         [Fact]

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using System.Text;
+using System.IO;
 using SymeLor.GeoMarketing.Backend.Geocoder;
 using Xunit;
 
@@ -15,27 +14,14 @@ namespace SymeLor.GeoMarketing.Tests.Countries
     /// </summary>
     public class CountryPluginTests
     {
-        /// <summary>As Backend.LoadGeocoderCountryModules: the assembly by full name with the Backend's
-        /// version and key token, one instance of every exported ICountryPlugin class.</summary>
-        static List<ICountryPlugin> Load()
-        {
-            AssemblyName backend = typeof(GenericCountryPlugin).Assembly.GetName();
-            StringBuilder sb = new StringBuilder();
-            foreach (byte b in backend.GetPublicKeyToken())
-                sb.Append(String.Format("{0:x2}", b));
-            Assembly countries = Assembly.Load("SymeLor.GeoMarketing.Geocoder.Countries, Version=" + backend.Version
-                + ", Culture=neutral, PublicKeyToken=" + sb);
-            List<ICountryPlugin> plugins = new List<ICountryPlugin>();
-            foreach (Type t in countries.GetExportedTypes())
-                if (t.IsClass && typeof(ICountryPlugin).IsAssignableFrom(t))
-                    plugins.Add((ICountryPlugin)t.GetConstructor(new Type[] { }).Invoke(new object[] { }));
-            return plugins;
-        }
+        /// <summary>The Backend, which loads the plug-ins in its constructor (LoadGeocoderCountryModules): the
+        /// assembly by full name with its own version and key token.</summary>
+        static readonly Lazy<Backend.Backend> Backend = new Lazy<Backend.Backend>(() =>
+            new Backend.Backend(Path.Combine(Path.GetTempPath(), "countries-" + Guid.NewGuid().ToString("N"))));
 
-        /// <summary>As Backend.GetCountryPlugin: the first loaded plug-in whose code matches.</summary>
         static ICountryPlugin Plugin(string code)
         {
-            return Load().First(p => p.CountryCode.ToLowerInvariant().Equals(code.ToLowerInvariant()));
+            return Backend.Value.GetCountryPlugin(code);
         }
 
         /// <summary>The address as the geocoder splits it (GeocodeStreet): postcode, city main words of
@@ -55,11 +41,12 @@ namespace SymeLor.GeoMarketing.Tests.Countries
         public void Backend_LoadsEveryCountryPlugin_OnePerCountryCode()
         {
             // One failing constructor stops the Backend's loading, so every plug-in must come up.
-            List<ICountryPlugin> plugins = Load();
+            string[] codes = Backend.Value.GetGeocoderCountryCodes();
 
-            Assert.True(plugins.Count >= 48);
-            Assert.Equal(plugins.Count, plugins.Select(p => p.CountryCode.ToLowerInvariant()).Distinct().Count());
+            Assert.True(codes.Length >= 48);
+            Assert.Equal(codes.Length, codes.Select(c => c.ToLowerInvariant()).Distinct().Count());
             Assert.Equal("GermanyCountryPlugin", Plugin("de").GetType().Name);
+            Assert.Equal("NL", Plugin("nl").CountryCode.ToUpperInvariant());
         }
 
         [Fact]

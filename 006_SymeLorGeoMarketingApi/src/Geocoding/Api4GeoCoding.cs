@@ -42,6 +42,7 @@ namespace SymeLor.GeoMarketing.Api.Geocoding
         AddressGeocodeResult[] GetBestStreets(PlzCityCombi combi, string street);
         string FormatStreetAddress(string street, string houseNumber);
         string FormatCityAddress(string postcode, string city, string district);
+        string FormatAddress(AddressGeocodeResult result);
         bool HasPostcodeFormat(string postCode);
         string[] PostcodeColumnTerms { get; }
         string[] StreetColumnTerms { get; }
