@@ -107,7 +107,7 @@ namespace SymeLor.GeoMarketing.Gui
                         // The search limit is entered in the display distance unit and converted
                         // to meters. With display unit meters, the default of 50 stays 50.
                         float maxSearchDistance = (float) ApiTools.ConvertDistanceUnits((double)numericUpDown1.Value,
-                            GuiManager.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meters);
+                            GuiManager.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);
                         // The filter text is passed only while the filter box is checked;
                         // otherwise null is passed.
                         destLayer.CalculateRoutedDistanceToAssignedLocation(locationLayer, destLayerColumn.Key, locationLayerColumn.Key, resultColumn.Key, GuiManager.RegioApplication.Settings.DistanceDisplayUnits, providers, maxSearchDistance, ckbUseFilter.Checked ? tbFilterString.Text : null);

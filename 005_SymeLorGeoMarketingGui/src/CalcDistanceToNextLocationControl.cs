@@ -272,7 +272,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 
             // fill the location layer combobox with all 1:1 layers 
-			foreach(Layer layer in this.SortedProjectLayers)
+			foreach(Layer layer in SortedProjectLayers)
 			{
 				// InitControls only runs after ValidateProjectContent succeeded, so at least one
 				// 1:1 layer is added. Selecting index 0 below relies on this.
@@ -301,7 +301,7 @@ namespace SymeLor.GeoMarketing.Gui
 			_SelectedLocationLayer = (Layer)cmbLocationLayer.SelectedItem;
 			
 			// fill the destination layer combobox with all layers except distance layers 
-			foreach(Layer layer in this.SortedProjectLayers)
+			foreach(Layer layer in SortedProjectLayers)
 			{
 				if (layer.Type != LayerType.Distance) 
 				{

@@ -179,7 +179,7 @@ namespace SymeLor.GeoMarketing.Gui
 		private void InitControls()
 		{
 			// fill the destination layer combobox with all polygon layers (and line layers if no area is calculated)
-			foreach(Layer layer in this.SortedProjectLayers)
+			foreach(Layer layer in SortedProjectLayers)
 			{
 				// Mirrors the rule in ValidateProjectContent, so the combo box always gets at
 				// least one item here.

@@ -13,6 +13,7 @@ using Infragistics.Win.Misc;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using LayoutLengthUnit = SymeLor.GeoMarketing.Shared.LayoutLengthUnit;
 using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 using SymeLor.GeoMarketing.RegioControls;
 
@@ -161,7 +162,7 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         // The converted width is truncated to a whole number before it is
                         // multiplied by 96, so the value is always a multiple of 96.
-                        _HtmlPictureWidth = (int)UnitConverter.Convert(InternalLengthUnit.Unit, LayoutLengthUnit.Cm, _LayoutFormats[0].Width) * 96;
+                        _HtmlPictureWidth = (int)UnitConverter.Convert(InternalLengthUnit.LayoutUnit, LayoutLengthUnit.Centimeter, _LayoutFormats[0].Width) * 96;
                     }
                     else
                     {
@@ -181,7 +182,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     if (_LayoutFormats.Length > 0)
                     {
-                        _HtmlPictureHeight = (int)UnitConverter.Convert(InternalLengthUnit.Unit, LayoutLengthUnit.Cm, _LayoutFormats[0].Height) * 96;
+                        _HtmlPictureHeight = (int)UnitConverter.Convert(InternalLengthUnit.LayoutUnit, LayoutLengthUnit.Centimeter, _LayoutFormats[0].Height) * 96;
                     }
                     else
                     {
@@ -493,7 +494,7 @@ namespace SymeLor.GeoMarketing.Gui
                 Point point = new Point();
                 // 25000 is only the starting value; both branches below overwrite it.
                 float scale = 25000;
-                if (cutLayer.Layer.Type == LayerType.Geographic)
+                if (cutLayer.Layer.Type == LayerType.Polygon)
                 {
                     // For geographic layers the map works out the scale and centre that fit the
                     // region. Other layer types use the object centroid and the configured scale
@@ -611,7 +612,7 @@ namespace SymeLor.GeoMarketing.Gui
                         //map key translate
                         Dictionary<string, string> keysTranslate;
 
-                        if (CutLayer.Type == LayerType.StyledPoint)
+                        if (CutLayer.Type == LayerType.Point)
                         {
                             // Styled point layers copy the whole content and hide the points
                             // outside the object, using the configured scale. Other layers copy
@@ -1238,7 +1239,7 @@ namespace SymeLor.GeoMarketing.Gui
                 // layers are offered. The two arrays share indices.
                 for (int i = _SourceMap.MapLayers.Count - 1; i >= 0; i--)
                 {
-                    if (_SourceMap.MapLayers[i].Layer.Type == LayerType.Geographic || _SourceMap.MapLayers[i].Layer.Type == LayerType.StyledPoint)
+                    if (_SourceMap.MapLayers[i].Layer.Type == LayerType.Polygon || _SourceMap.MapLayers[i].Layer.Type == LayerType.Point)
                     {
                         names.Add(_SourceMap.MapLayers[i].Layer.Name);
                         mlkeys.Add(_SourceMap.MapLayers[i].Key);

@@ -635,7 +635,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 			if (lsc != null)
 			{
-				frmSelectColumn selectColumn = new frmSelectColumn(lsc.Layer);
+				frmGetColumn selectColumn = new frmGetColumn(lsc.Layer);
 
 				if (selectColumn.ShowDialog(this) == DialogResult.OK)
 				{
@@ -653,7 +653,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 			if (lsc != null)
 			{
-				frmSelectColumn selectColumn = new frmSelectColumn(lsc.Layer);
+				frmGetColumn selectColumn = new frmGetColumn(lsc.Layer);
 
 				if (selectColumn.ShowDialog(this) == DialogResult.OK)
 				{

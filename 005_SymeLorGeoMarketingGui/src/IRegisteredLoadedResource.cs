@@ -10,5 +10,9 @@ namespace SymeLor.GeoMarketing.Gui
     {
         ProjectResource Resource { get; }
         int LoadCount { get; }
+        /// <summary>Whether the GUI may delete the resource although the plug-in holds it.</summary>
+        bool MayGuiDelete { get; }
+        /// <summary>Called before the resource (or, for a layer, a layer of the same base layer) is deleted.</summary>
+        void BeforeDelete(ProjectResource resource);
     }
 }

@@ -12,6 +12,15 @@ namespace SymeLor.GeoMarketing.Gui
     {
         public event EventHandler FileSelected;
 
+        /// <summary>Whether the user is logged in to the team server.</summary>
+        public abstract bool IsLoggedIn { get; }
+
+        /// <summary>Asks the user to log in; false when the login failed or was cancelled.</summary>
+        public abstract bool Login();
+
+        /// <summary>Fills the control with the user's files; false when that failed.</summary>
+        public abstract bool Initialize();
+
         protected void OnFileSelected()
         {
             if (FileSelected != null)

@@ -76,12 +76,12 @@ namespace SymeLor.GeoMarketing.Gui
             _currentState = toolbarState;
             bool showMapOverview = false;
             // Any of these flags shows the map overview. Otherwise the page preview is shown.
-            if ((MenuToolState.MapSelected & toolbarState) != 0
+            if ((MenuToolState.Map & toolbarState) != 0
                 || (MenuToolState.DrawMode & toolbarState) != 0
                 || (MenuToolState.SelectRectMode & toolbarState) != 0
                 || (MenuToolState.EditTable & toolbarState) != 0
                 || (MenuToolState.PaintMode & toolbarState) != 0
-                || (MenuToolState.LegendSelected & toolbarState) != 0)
+                || (MenuToolState.MapLayer & toolbarState) != 0)
             {
                 showMapOverview = true;
             }

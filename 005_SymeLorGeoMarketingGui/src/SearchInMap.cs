@@ -339,17 +339,17 @@ namespace SymeLor.GeoMarketing.Gui
                     // and selection options are then OR-ed onto it.
                     FindFlags findFlags = new FindFlags();
                     if (cbCompareMode.SelectedIndex == 0)
-                        findFlags = FindFlags.MatchWholeField;
+                        findFlags = FindFlags.WholeField;
                     else if (cbCompareMode.SelectedIndex == 1)
-                        findFlags = FindFlags.MatchFieldBeginning;
+                        findFlags = FindFlags.StartOfField;
                     else if (cbCompareMode.SelectedIndex == 2)
-                        findFlags = FindFlags.MatchPartOfField;
+                        findFlags = FindFlags.PartOfField;
 
                     if (rbBackwards.Checked)
-                        findFlags |= FindFlags.FindBackwards;
+                        findFlags |= FindFlags.Backwards;
                     
                     if (ckbCaseSensitive.Checked)
-                        findFlags |= FindFlags.CaseSensitiv;
+                        findFlags |= FindFlags.CaseSensitive;
 
                     if (ckbOnlySelected.Checked)
                         findFlags |= FindFlags.OnlySelected;

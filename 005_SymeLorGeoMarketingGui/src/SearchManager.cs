@@ -448,7 +448,7 @@ namespace SymeLor.GeoMarketing.Gui
 				// Replace acts on the cell of the last hit, not on columnID; only manually
 				// entered, unlocked columns may change.
 				Column c = _layerTableControl.Layer.Columns[_LastColumnKey];
-				if (c == null || c.IsInputLocked || c.CalculationMode != CalculationMode.ManualInput)
+				if (c == null || c.IsInputLocked || c.CalculationMode != ColumnCalculationMode.None)
 				{
 					GuiMessages.ShowMessage(GuiManager.StringTable.Get("NoReplaceOnLockedColumn"));
 					return;

@@ -51,13 +51,13 @@ namespace SymeLor.GeoMarketing.Gui
 					// Insets the brush preview by 6 px on each side and 2 px at the top and
 					// bottom. A 100x20 cell draws into an 88x16 area.
 					g.SetClip(new Rectangle(r.X + 6, r.Y + 2, r.Width - 12, r.Height - 4));
-					((RgBrush)value).DrawTo(g, PreviewBackground.Default); // default background color is white
+					((RgBrush)value).DrawTo(g, PreviewBackground.White); // default background color is white
 				}
 				else if (value is RgExtBrush)
 				{
 					RgExtBrush tmpRgExtBrush = (RgExtBrush)value;
 					g.SetClip(new Rectangle(r.X + 6, r.Y + 2, r.Width - 12, r.Height - 4));
-					tmpRgExtBrush.DrawTo(g, PreviewBackground.Default); // default background color is white
+					tmpRgExtBrush.DrawTo(g, PreviewBackground.White); // default background color is white
 				}
 				else if (value is RgPen)
 				{
@@ -66,7 +66,7 @@ namespace SymeLor.GeoMarketing.Gui
 					// and a pure white cell gets white.
 					if (appearance.BackColor.R < 255)
 					{
-						((RgPen)value).DrawTo(g, PreviewBackground.Black);
+						((RgPen)value).DrawTo(g, PreviewBackground.Circle);
 					}
 					else
 					{
@@ -78,7 +78,7 @@ namespace SymeLor.GeoMarketing.Gui
 					RgExtPen tmpRgExtPen = (RgExtPen)value;
 					if (appearance.BackColor.R < 255)
 					{
-						tmpRgExtPen.DrawTo(g, PreviewBackground.Black);
+						tmpRgExtPen.DrawTo(g, PreviewBackground.Circle);
 					}
 					else
 					{
@@ -91,7 +91,7 @@ namespace SymeLor.GeoMarketing.Gui
 					g.SetClip(new Rectangle(r.X, r.Y + 1, r.Width, r.Height - 2));
 					if (appearance.BackColor.R < 255)
 					{
-						((RgSymbol)value).DrawTo(g, false, PreviewBackground.Black, true);
+						((RgSymbol)value).DrawTo(g, false, PreviewBackground.Circle, true);
 					}
 					else
 					{
@@ -105,7 +105,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 					if (appearance.BackColor.R < 255)
 					{
-						tmpRgExtSymbol.DrawTo(g, false, PreviewBackground.Black, true);
+						tmpRgExtSymbol.DrawTo(g, false, PreviewBackground.Circle, true);
 					}
 					else
 					{
@@ -121,7 +121,7 @@ namespace SymeLor.GeoMarketing.Gui
 					// drawing, so it does not use the appearance colour.
 					g.Clear(Color.White);
 					g.FillRectangle(new SolidBrush(tmpRgFont.BackColor), r);
-					tmpRgFont.DrawTo(g, tmpStrFontPreview, PreviewBackground.UserDefinedBackground, false);
+					tmpRgFont.DrawTo(g, tmpStrFontPreview, PreviewBackground.None);
 				}
 			}
 
@@ -511,15 +511,15 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				if (Find != null)
 				{
-					SymeLor.GeoMarketing.Api.FindFlags tmpFindFlag = FindFlags.None;
-					if (this.cbCompareMode.SelectedIndex == 0) { tmpFindFlag = FindFlags.MatchAll; }
-					else if (this.cbCompareMode.SelectedIndex == 1) { tmpFindFlag = FindFlags.MatchBeginning; }
-					else if (this.cbCompareMode.SelectedIndex == 2) { tmpFindFlag = FindFlags.MatchPart; }
+					SymeLor.GeoMarketing.Api.FindFlags tmpFindFlag = FindFlags.WholeField;
+					if (this.cbCompareMode.SelectedIndex == 0) { tmpFindFlag = FindFlags.WholeField; }
+					else if (this.cbCompareMode.SelectedIndex == 1) { tmpFindFlag = FindFlags.StartOfField; }
+					else if (this.cbCompareMode.SelectedIndex == 2) { tmpFindFlag = FindFlags.PartOfField; }
 					// Direction, case and selection flags are OR'd onto the match mode chosen
 					// above.
-					if (this.rbBackwards.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.SearchBackwards; }
-					if (this.ckbCaseSensitive.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.CaseSensitiveSearch; }
-					if (this.ckbOnlySelected.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.OnlySelectedRecords; }
+					if (this.rbBackwards.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.Backwards; }
+					if (this.ckbCaseSensitive.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.CaseSensitive; }
+					if (this.ckbOnlySelected.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.OnlySelected; }
 
 					// The cast assumes every _Columns entry is a string key at the same index as
 					// the combo entry.
@@ -538,13 +538,13 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				if (Replace != null)
 				{
-					SymeLor.GeoMarketing.Api.FindFlags tmpFindFlag = FindFlags.None;
-					if (this.cbCompareMode.SelectedIndex == 0) { tmpFindFlag = FindFlags.MatchAll; }
-					else if (this.cbCompareMode.SelectedIndex == 1) { tmpFindFlag = FindFlags.MatchBeginning; }
-					else if (this.cbCompareMode.SelectedIndex == 2) { tmpFindFlag = FindFlags.MatchPart; }
-					if (this.rbBackwards.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.SearchBackwards; }
-					if (this.ckbCaseSensitive.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.CaseSensitiveSearch; }
-					if (this.ckbOnlySelected.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.OnlySelectedRecords; }
+					SymeLor.GeoMarketing.Api.FindFlags tmpFindFlag = FindFlags.WholeField;
+					if (this.cbCompareMode.SelectedIndex == 0) { tmpFindFlag = FindFlags.WholeField; }
+					else if (this.cbCompareMode.SelectedIndex == 1) { tmpFindFlag = FindFlags.StartOfField; }
+					else if (this.cbCompareMode.SelectedIndex == 2) { tmpFindFlag = FindFlags.PartOfField; }
+					if (this.rbBackwards.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.Backwards; }
+					if (this.ckbCaseSensitive.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.CaseSensitive; }
+					if (this.ckbOnlySelected.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.OnlySelected; }
 
 					Replace(this.tbSearch.Text, this.tbReplace.Text, (string)_Columns[cbColumn.SelectedIndex], tmpFindFlag);
 				}
@@ -564,13 +564,13 @@ namespace SymeLor.GeoMarketing.Gui
 				_MayClose = false;
 				if (ReplaceGlobally != null)
 				{
-					SymeLor.GeoMarketing.Api.FindFlags tmpFindFlag = FindFlags.None;
-					if (this.cbCompareMode.SelectedIndex == 0) { tmpFindFlag = FindFlags.MatchAll; }
-					else if (this.cbCompareMode.SelectedIndex == 1) { tmpFindFlag = FindFlags.MatchBeginning; }
-					else if (this.cbCompareMode.SelectedIndex == 2) { tmpFindFlag = FindFlags.MatchPart; }
-					if (this.rbBackwards.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.SearchBackwards; }
-					if (this.ckbCaseSensitive.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.CaseSensitiveSearch; }
-					if (this.ckbOnlySelected.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.OnlySelectedRecords; }
+					SymeLor.GeoMarketing.Api.FindFlags tmpFindFlag = FindFlags.WholeField;
+					if (this.cbCompareMode.SelectedIndex == 0) { tmpFindFlag = FindFlags.WholeField; }
+					else if (this.cbCompareMode.SelectedIndex == 1) { tmpFindFlag = FindFlags.StartOfField; }
+					else if (this.cbCompareMode.SelectedIndex == 2) { tmpFindFlag = FindFlags.PartOfField; }
+					if (this.rbBackwards.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.Backwards; }
+					if (this.ckbCaseSensitive.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.CaseSensitive; }
+					if (this.ckbOnlySelected.Checked) { tmpFindFlag = tmpFindFlag | FindFlags.OnlySelected; }
 
 					ReplaceGlobally(this.tbSearch.Text, this.tbReplace.Text, (string)_Columns[cbColumn.SelectedIndex], tmpFindFlag);
 				}

@@ -105,7 +105,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 		public ReportSettings GetSettings()
 		{
-            ReportSettings rs = new ReportSettings(GuiComponentAccessor.Instance.RegioApplication);
+            ReportSettings rs = new ReportSettings();
 
 			// Any parse or cast failure is reported and the partly filled settings are still
 			// returned, so fields after the failing step keep whatever the ReportSettings
@@ -470,7 +470,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// characteristicsControl1
 			// 
 			this.characteristicsControl1.BackColor = System.Drawing.SystemColors.Control;
-			this.characteristicsControl1.ControlMode = CharacteristicsControlMode.Brushes;
+			this.characteristicsControl1.ControlMode = CharacteristicsControl.BRUSH;
 			resources.ApplyResources(this.characteristicsControl1, "characteristicsControl1");
 			this.characteristicsControl1.Name = "characteristicsControl1";
 			this.characteristicsControl1.Sizes = new float[0];
@@ -490,7 +490,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// characteristicsControl2
 			// 
 			this.characteristicsControl2.BackColor = System.Drawing.SystemColors.Control;
-			this.characteristicsControl2.ControlMode = CharacteristicsControlMode.Symbols;
+			this.characteristicsControl2.ControlMode = CharacteristicsControl.SYMBOL;
 			resources.ApplyResources(this.characteristicsControl2, "characteristicsControl2");
 			this.characteristicsControl2.Name = "characteristicsControl2";
 			this.characteristicsControl2.Sizes = new float[0];

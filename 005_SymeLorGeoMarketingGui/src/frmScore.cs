@@ -90,7 +90,7 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					// The same layer can appear under several map layers, so it is added only
 					// once.
-					if (mapLayer.Layer.Type != LayerType.ClusterLayer && mapLayer.Layer.Type != LayerType.Undefined && !cbLayers.Items.Contains(mapLayer.Layer))
+					if (mapLayer.Layer.Type != LayerType.ClusterLayer && mapLayer.Layer.Type != LayerType.Unknown && !cbLayers.Items.Contains(mapLayer.Layer))
 					{
 						cbLayers.Items.Add(mapLayer.Layer);
 					}

@@ -470,6 +470,53 @@ namespace SymeLor.GeoMarketing.Gui
             }
         }
 
+        private void btnCopySlideshow_Click(object sender, System.EventArgs e)
+        {
+            try
+            {
+                if (utSlideshows.SelectedNodes.Count == 0 || utSlideshows.SelectedNodes[0].Index == -1)
+                    return;
+
+                // The copy gets the layouts of the selected show and a name made unique like a new
+                // show's name.
+                SlideshowDescription source = (SlideshowDescription)_Slideshows[utSlideshows.SelectedNodes[0].Index];
+                string baseName = GuiManager.StringTable.Get("SlideshowCopyOf", source.Name);
+                string name = baseName;
+                int count = 1;
+                while (SlideshowExists(name))
+                {
+                    name = baseName + " (" + count + ")";
+                    count++;
+                }
+                SlideshowDescription d = new SlideshowDescription(name, source.LayoutKeys ?? new string[0]);
+                _Slideshows.Add(d);
+
+                UltraTreeNode ut = utSlideshows.Nodes.Add(this._SlideShowKey.ToString(), d.Name);
+                ut.Selected = true;
+                this._SlideShowKey++;
+
+                checkControlEnabled();
+                this.utSlideshows_AfterSelect(this, null);
+            }
+            catch (Exception ex)
+            {
+                GuiTools.HandleUnexpectedException(this, ex);
+            }
+        }
+
+        /// <summary>
+        /// Whether a slideshow of the list already has this name.
+        /// </summary>
+        private bool SlideshowExists(string name)
+        {
+            foreach (SlideshowDescription d in _Slideshows)
+            {
+                if (d.Name == name)
+                    return true;
+            }
+            return false;
+        }
+
         private void utSlideshows_AfterLabelEdit(object sender, NodeEventArgs e)
         {
             try

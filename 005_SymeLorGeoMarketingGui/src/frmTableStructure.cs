@@ -157,7 +157,7 @@ namespace SymeLor.GeoMarketing.Gui
 					description.MultiLine = false;
 					// Every type except Text counts as numeric.
 					description.IsNumeric = (description.Type != LayerColumnType.String);
-					description.DisplayStyle = ColumnDisplayStyle.Plain;
+					description.DisplayStyle = ColumnDisplayStyle.Absolute;
 					description.Textcolor = Color.Black;
 					description.Backcolor = Color.White;
 					description.TableFont = GuiConstants.DefaultTableFont;

@@ -774,7 +774,12 @@ namespace SymeLor.GeoMarketing.Api
 		EditorWindowOpen = Map,
 		LayerOpen = MapLayer,
 		Premium = Never,
-		Standard = Never
+		Standard = Never,
+		// Tool modes are not part of the toolbar state, so no state holds them.
+		DrawMode = Never,
+		SelectRectMode = Never,
+		EditTable = Never,
+		PaintMode = Never
 	}
 
 	public enum NewProjectAction{

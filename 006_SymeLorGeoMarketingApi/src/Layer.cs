@@ -1289,6 +1289,70 @@ namespace SymeLor.GeoMarketing.Api
 			matchColumnKey = matchIndex < 0 ? null : ApiTools.ToApiColumnKey(matchColumn);
 		}
 
+		/// <summary>
+		/// FindValue among the objects with the given keys only, matching as the backend does;
+		/// matchIndex is a position in objectKeys (-1 to start anew).
+		/// </summary>
+		public void FindValue(string value, string[] columnKeys, int[] objectKeys, FindFlags flags, ref int matchIndex, ref string matchColumnKey)
+		{
+			FindFlags mode = flags & (FindFlags.StartOfField | FindFlags.PartOfField);
+			if (string.IsNullOrEmpty(value))
+			{
+				if (mode != FindFlags.WholeField)
+				{
+					matchIndex = -1;
+					matchColumnKey = null;
+					return;
+				}
+				value = "";
+			}
+			bool caseSensitive = (flags & FindFlags.CaseSensitive) != 0;
+			if (!caseSensitive)
+				value = value.ToLower();
+			bool backwards = (flags & FindFlags.Backwards) != 0;
+			int step = backwards ? -1 : 1;
+
+			int lastColumn = matchIndex >= 0 && matchColumnKey != null ? Array.IndexOf(columnKeys, matchColumnKey) : -1;
+			int pos, c;
+			if (lastColumn >= 0)
+			{
+				// Goes on in the row of the last match, after its column.
+				pos = matchIndex;
+				c = lastColumn + step;
+			}
+			else
+			{
+				pos = matchIndex < 0 ? (backwards ? objectKeys.Length - 1 : 0) : matchIndex + step;
+				c = backwards ? columnKeys.Length - 1 : 0;
+			}
+			for (; pos >= 0 && pos < objectKeys.Length; pos += step, c = backwards ? columnKeys.Length - 1 : 0)
+			{
+				int index = GetObjectIndex(objectKeys[pos]);
+				if (index < 0 || ((flags & FindFlags.OnlySelected) != 0 && !IsSelected(index)))
+					continue;
+				for (; c >= 0 && c < columnKeys.Length; c += step)
+				{
+					Column column = Columns[columnKeys[c]];
+					if (column == null)
+						continue;
+					string cell = GetFormattedValue(index, column.Index) ?? "";
+					if (!caseSensitive)
+						cell = cell.ToLower();
+					bool hit = mode == FindFlags.WholeField ? cell.Equals(value, StringComparison.Ordinal)
+						: mode == FindFlags.StartOfField ? cell.StartsWith(value, StringComparison.Ordinal)
+						: mode == FindFlags.PartOfField && cell.IndexOf(value, StringComparison.Ordinal) >= 0;
+					if (hit)
+					{
+						matchIndex = pos;
+						matchColumnKey = columnKeys[c];
+						return;
+					}
+				}
+			}
+			matchIndex = -1;
+			matchColumnKey = null;
+		}
+
 		/// <summary>Replaces a text in one value.</summary>
 		public void Replace(string value, string replacement, string columnKey, int index, FindFlags flags)
 		{
@@ -1302,6 +1366,42 @@ namespace SymeLor.GeoMarketing.Api
 			for (int i = 0; i < ids.Length; i++)
 				ids[i] = ApiTools.ToBackendColumnKey(columnKeys[i]);
 			return _backendLayer.ReplaceGlobally(value, replacement, ids, (SymeLor.GeoMarketing.Shared.FindFlags)flags);
+		}
+
+		/// <summary>
+		/// ReplaceGlobally among the objects with the given keys only; returns the number of
+		/// values changed.
+		/// </summary>
+		public int ReplaceGlobally(string value, string replacement, string[] columnKeys, int[] objectKeys, FindFlags flags)
+		{
+			int count = 0;
+			StartTransaction("TA_FindAndReplace");
+			try
+			{
+				foreach (int key in objectKeys)
+				{
+					int index = GetObjectIndex(key);
+					if (index < 0)
+						continue;
+					foreach (string columnKey in columnKeys)
+					{
+						Column column = Columns[columnKey];
+						if (column == null)
+							continue;
+						object before = GetValue(index, column.Index);
+						Replace(value, replacement, columnKey, index, flags);
+						if (!Equals(before, GetValue(index, column.Index)))
+							count++;
+					}
+				}
+			}
+			catch
+			{
+				RollbackTransaction();
+				throw;
+			}
+			CommitTransaction();
+			return count;
 		}
 		#endregion
 

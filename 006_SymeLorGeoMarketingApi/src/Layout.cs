@@ -76,9 +76,10 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			if (OpenInstances == 1)
 				ClearSections();
-			_backendLayout.CloseOnce();
+			// Counted down first: a revert that the last close sets off finds this wrapper closed.
 			if (OpenInstances > 0)
 				OpenInstances = OpenInstances - 1;
+			_backendLayout.CloseOnce();
 		}
 
 		internal override void ThrowAway()

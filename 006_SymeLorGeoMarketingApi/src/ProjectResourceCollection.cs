@@ -167,11 +167,21 @@ namespace SymeLor.GeoMarketing.Api
 	/// <summary>
 	/// Collection of Layout objects.
 	/// </summary>
-	public class LayoutCollection : ProjectResourceCollection
+	public class LayoutCollection : ProjectResourceCollection, IEnumerable<Layout>
 	{
 		internal LayoutCollection(Project p)
 			: base(p)
 		{
+		}
+
+		/// <summary>
+		/// Enumerates the layouts typed, so a foreach over the collection gets Layout items.
+		/// </summary>
+		public new IEnumerator<Layout> GetEnumerator()
+		{
+			IEnumerator e = base.GetEnumerator();
+			while (e.MoveNext())
+				yield return (Layout)e.Current;
 		}
 
 		/// <summary>

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using SymeLor.GeoMarketing.Interfaces.District;
 using SymeLor.GeoMarketing.Backend;
-using SymeLor.GeoMarketing.ManagedBackend;
 using System.Drawing;
 using SymeLor.GeoMarketing.Interfaces;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SymeLor.GeoMarketing.Backend;
 using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.Interfaces.DBSetup;
 using SymeLor.GeoMarketing.Interfaces.District;
 using SymeLor.GeoMarketing.Shared;
 

@@ -2,11 +2,8 @@
 
 using System;
 using System.Collections.Generic;
-using SymeLor.GeoMarketing.Interfaces.GeoField;
-using SymeLor.GeoMarketing.Interfaces.GeoMap;
 using System.Drawing;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.ManagedBackend;
 
 #endregion
 

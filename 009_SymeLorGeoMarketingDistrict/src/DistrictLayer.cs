@@ -5,7 +5,6 @@ using SymeLor.GeoMarketing.Backend;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using System.Drawing;
-using SymeLor.GeoMarketing.Interfaces.Project;
 using SymeLor.GeoMarketing.Interfaces.District;
 
 namespace SymeLor.GeoMarketing.District

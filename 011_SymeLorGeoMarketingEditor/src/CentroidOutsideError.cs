@@ -4,7 +4,6 @@ using SymeLor.GeoMarketing.Interfaces.Editor;
 using SymeLor.GeoMarketing.Interfaces;
 using System.Drawing;
 using SymeLor.GeoMarketing.LowLevelBackend;
-using SymeLor.GeoMarketing.ManagedBackend;
 
 namespace SymeLor.GeoMarketing.Editor
 {

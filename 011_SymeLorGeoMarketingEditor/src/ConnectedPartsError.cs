@@ -6,7 +6,6 @@ using SymeLor.GeoMarketing.Shared;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using LogHelp = SymeLor.GeoMarketing.Backend.Log;
 
 namespace SymeLor.GeoMarketing.Editor {
 	/// <summary>

@@ -213,7 +213,7 @@ namespace SymeLor.GeoMarketing.Editor
                             {
                                 Column col = (Column)layer.GetColumn(i);
                                 // Do not copy values for calculated columns.
-                                if (col.AggregationMode != ColumnAggregationMode.Formula)
+                                if (col.AggregationMode == ColumnAggregationMode.Formula)
                                 {
                                     continue;
                                 }
@@ -394,7 +394,7 @@ namespace SymeLor.GeoMarketing.Editor
                             {
                                 Column col = (Column)layer.GetColumn(i);
                                 // Do not copy column values for aggregated columns (values are calculated later).
-                                if (col.AggregationMode != ColumnAggregationMode.Formula)
+                                if (col.AggregationMode == ColumnAggregationMode.Formula)
                                 {
                                     continue;
                                 }
@@ -803,7 +803,7 @@ namespace SymeLor.GeoMarketing.Editor
                     }
                     Column col = (Column)layer.GetColumn(i);
                     // Do not copy column values for aggregated columns.
-                    if (col.AggregationMode != ColumnAggregationMode.Formula)
+                    if (col.AggregationMode == ColumnAggregationMode.Formula)
                     {
                         continue;
                     }

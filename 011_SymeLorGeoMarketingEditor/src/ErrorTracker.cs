@@ -29,8 +29,7 @@ namespace SymeLor.GeoMarketing.Editor
 			_session = session;
             _layer = layer;
 
-            _layer.Changed_BoundingBox += new Backend.Layer.BoundingBoxChangeEvent(WorkLayerBBoxChanged);
-            _layer.Changed_ObjectIndex += new Backend.Layer.ObjectIndexChangeEvent(WorkLayerIndexChanged);
+            _layerListener = new LayerChangeListener(_layer, WorkLayerBBoxChanged, WorkLayerIndexChanged);
 
             _errorList = new List<IEditorError>();
         }
@@ -1813,10 +1812,9 @@ namespace SymeLor.GeoMarketing.Editor
         public void Dispose()
         {
             if (_disposed) return;
-            _layer.Changed_ObjectIndex -= new Backend.Layer.ObjectIndexChangeEvent(WorkLayerIndexChanged);
-            _layer.Changed_BoundingBox -= new Backend.Layer.BoundingBoxChangeEvent(WorkLayerBBoxChanged);
+            _layerListener.Detach();
             foreach (RefLayerData bl in _refLayers.Values)
-                bl.Layer.Changed_BoundingBox -= bl.Delegate;
+                bl.Delegate.Detach();
             // Also called from the finalizer, so an instance that was disposed explicitly skips
             // finalization.
             GC.SuppressFinalize(this);
@@ -1843,7 +1841,7 @@ namespace SymeLor.GeoMarketing.Editor
             {
                 // remove old handlers
 				foreach (RefLayerData rld in _refLayers.Values)
-					rld.Layer.Changed_BoundingBox -= rld.Delegate;
+					rld.Delegate.Detach();
 
                 _refLayers.Clear();
 
@@ -1861,12 +1859,11 @@ namespace SymeLor.GeoMarketing.Editor
 
                     // Each reference layer gets its own closure, which is stored so the same
                     // delegate can later be detached.
-                    Backend.Layer.BoundingBoxChangeEvent handler =
+                    LayerChangeListener handler = new LayerChangeListener(bl,
                         delegate(BoundingBox bbox)
                         {
                             RefLayerBBoxChanged (bbox, bl);
-                        };
-                    bl.Changed_BoundingBox += handler;
+                        }, null);
                     _refLayers[key] = new RefLayerData (bl, handler);
                 }
             }
@@ -1875,14 +1872,70 @@ namespace SymeLor.GeoMarketing.Editor
         private struct RefLayerData
         {
             public Backend.Layer Layer;
-            public Backend.Layer.BoundingBoxChangeEvent Delegate;
+            public LayerChangeListener Delegate;
 
-            public RefLayerData(Backend.Layer layer, Backend.Layer.BoundingBoxChangeEvent handler)
+            public RefLayerData(Backend.Layer layer, LayerChangeListener handler)
             {
                 this.Layer = layer;
                 this.Delegate = handler;
             }
         } // struct RefLayerData
+
+        /// <summary>
+        /// Hands on the changes a layer reports through the EventHub: the indices of the changed
+        /// objects, then the box they covered before and after the change.
+        /// </summary>
+        private class LayerChangeListener
+        {
+            private Backend.Layer _layer;
+            private Action<BoundingBox> _boxChanged;
+            private Action<int[]> _indicesChanged;
+            private BoundingBox _boxBefore = BoundingBox.CreateEmptyBoundingBox();
+
+            public LayerChangeListener(Backend.Layer layer, Action<BoundingBox> boxChanged, Action<int[]> indicesChanged)
+            {
+                _layer = layer;
+                _boxChanged = boxChanged;
+                _indicesChanged = indicesChanged;
+                Backend.EventHub.Register(Handle, layer, Backend.EventHub.EventType.GeometryChanged);
+                Backend.EventHub.Register(Handle, layer, Backend.EventHub.EventType.ObjectsChanged);
+            }
+
+            public void Detach()
+            {
+                Backend.EventHub.Deregister(Handle, _layer, Backend.EventHub.EventType.GeometryChanged);
+                Backend.EventHub.Deregister(Handle, _layer, Backend.EventHub.EventType.ObjectsChanged);
+            }
+
+            private void Handle(Backend.Transaction ta, Backend.IEventSource sender, Backend.EventHub.EventType type, bool postEvent, object[] args)
+            {
+                if (args.Length == 0 || !(args[0] is Backend.EventHub.ObjectRange))
+                    return;
+                Backend.EventHub.ObjectRange range = (Backend.EventHub.ObjectRange)args[0];
+                List<int> indices = new List<int>();
+                BoundingBox box = BoundingBox.CreateEmptyBoundingBox();
+                for (int i = Math.Max(0, range.FromUnsorted); i <= range.ToUnsorted && i < _layer.PhysicalObjectCount_Impl; i++)
+                {
+                    indices.Add(i);
+                    if (!_layer.IsDeletedOrGrouped_Impl(i))
+                        box.Merge(_layer.GetGeoObjectBox_Unsorted_Impl(i));
+                }
+                // The event before the change gives the old box; the one after reports both.
+                if (!postEvent)
+                {
+                    _boxBefore.Merge(box);
+                    return;
+                }
+                if (_indicesChanged != null)
+                    _indicesChanged(indices.ToArray());
+                box.Merge(_boxBefore);
+                _boxBefore = BoundingBox.CreateEmptyBoundingBox();
+                if (!box.IsEmpty())
+                    _boxChanged(box);
+            }
+        }
+
+        private LayerChangeListener _layerListener;
 
         #endregion // Reference Layers 
 
@@ -2847,7 +2900,7 @@ namespace SymeLor.GeoMarketing.Editor
                             redrawBBox.Merge(err.BoundingBox);
 
                     // do this before modifications because some errors might disappear during correction
-                    _layer.RedrawUpdate (redrawBBox, transaction);
+                    _session.EditorMap.FireRedraw (redrawBBox);
 
 					while (idx < _errorList.Count)
 					{

@@ -5,7 +5,6 @@ using SymeLor.GeoMarketing.LowLevelBackend;
 using SymeLor.GeoMarketing.Shared;
 using System;
 using System.Drawing;
-using LogHelp = SymeLor.GeoMarketing.Backend.Log;
 
 namespace SymeLor.GeoMarketing.Editor {
 

@@ -17,7 +17,7 @@ namespace SymeLor.GeoMarketing.Backend
         private List<MapLayer> _removedLayers = new List<MapLayer>();      // entfernte Kartenebenen (für Undo und Referenzzählung)
         private List<MapLegendElement> _connectedLegends = new List<MapLegendElement>();
         private MapGridDescription _grid;
-        private IProjection _projection;
+        private IProjection _projection = Backend.CreateDefaultProjection_Static();
         private Point _centralPoint;                                        // Mittelpunkt der Karte (geo)
         private float _scale = 100000f;                                     // Maßstab 1:_scale
         private float _rotationAngle;                                       // Winkel in Grad

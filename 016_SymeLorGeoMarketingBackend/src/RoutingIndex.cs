@@ -71,13 +71,27 @@ namespace SymeLor.GeoMarketing.Backend
                 Tools.CreateResourceKey(ProjectResourceType.RoutingIndex, project.CreateMemberKey()), name);
             index._expressSpeed = expressSpeed;
             index.SetLayers(layers);
-            index._tree = new RoutingTree(index, -1, BLOCKCODE_TREE);
-            BoundingBox bbox;
-            index._tree.BuildFromLayers(layers, expressSpeed, out bbox);
-            index._snapIndex = SnapIndex.BuildFrom(index._tree, project, index._key);
-            index._extendedDataCached = true;
-            index.Save();
-            return index;
+            // As the geocoder is built: one transaction around the build, whose commit saves the
+            // index once its tree and snap index are in memory.
+            index.StartAndGetTransaction("TA_BuildRoutingTree");
+            try
+            {
+                index._tree = new RoutingTree(index, -1, BLOCKCODE_TREE);
+                BoundingBox bbox;
+                index._tree.BuildFromLayers(layers, expressSpeed, out bbox);
+                index._snapIndex = SnapIndex.BuildFrom(index._tree, project, index._key);
+                index._extendedDataCached = true;
+                return index;
+            }
+            catch
+            {
+                index.RollbackTransaction();
+                throw;
+            }
+            finally
+            {
+                index.CommitTransaction();
+            }
         }
 
         private void SetLayers(IEnumerable<ILayer> layers)

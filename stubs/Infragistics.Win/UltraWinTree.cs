@@ -592,6 +592,8 @@ namespace Infragistics.Win.UltraWinTree
             }
         }
         public Size RightImagesSize { get { return _images.ImageSize; } }
+        /// <summary>Space between a node's image and its text; the tree view keeps its own fixed spacing.</summary>
+        public int ImagePadding { get; set; }
 
         public new UIElementBorderStyle BorderStyle
         {

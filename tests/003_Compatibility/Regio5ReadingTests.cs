@@ -1,52 +1,139 @@
+using System;
 using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 using OpenMcdf;
 using SymeLor.GeoMarketing.Compatibility;
+using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Storage;
 using Xunit;
 
 namespace SymeLor.GeoMarketing.Tests.Compatibility
 {
     /// <summary>
-    /// Reading of legacy Regio5 documents: a compound file whose container stream holds the
-    /// projection, and the style records that the RX5 export writes and the reader reads.
+    /// Reading of legacy Regio5 documents: a compound file converted into a project (J17), and
+    /// the style records that the RX5 export writes and the reader reads.
     /// </summary>
     public class Regio5ReadingTests
     {
         [Fact]
-        public void ContainerStream_ProjectionReadBackThroughStorage()
+        public void LegacyPointLayer_ConvertsIntoProjectWithValuesAndProjection()
         {
             byte[] code = new byte[14];
             code[0] = 64;   // strongly stretched cylindrical, central meridian 10 degrees
             System.BitConverter.GetBytes(10000000).CopyTo(code, 2);
-            Regio5Projection written = new Regio5Projection(code);
+            Regio5Projection projection = new Regio5Projection(code);
+            Point[] points = { new Point(1000000, 2000000), new Point(1500000, 2500000) };
+            int[] sales = { 1000, 2500 };
 
-            string file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            string legacy = Path.Combine(dir, "old.rg5");
+            WriteLegacyPointProject(legacy, projection, points, sales);
+
+            // As the Api's RegioApplication creates the Backend and converts (ConvertRg6Project).
+            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
+            IProject project = null;
+            try
+            {
+                backend.ConvertOldProject(legacy, Path.Combine(dir, "new.rgx")).Close();
+                project = backend.OpenProject(Path.Combine(dir, "new.rgx"));
+                ILayer layer = (ILayer)project.MemberByName("Shops");
+                layer.OpenOnce();
+                Assert.Equal(LayerType.Point, layer.Type);
+                Assert.Equal(2, layer.ObjectCount);
+                Assert.Equal(projection.CreateProjectionCode(), layer.DefaultProjection.ProjectionCode);
+                int column = layer.ColumnCount - 1;
+                Assert.Equal("Sales", layer.GetColumn(column).Name);
+                for (int i = 0; i < 2; i++)
+                {
+                    int original = layer.GetObjectKey(i);
+                    Assert.Equal(sales[original], System.Convert.ToInt32(layer[column, i]));
+                    Assert.Equal(projection.Unproject(points[original]), layer.GetObjectCentroid(i));
+                }
+                layer.CloseOnce();
+            }
+            finally
+            {
+                if (project != null)
+                    project.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                backend.Dispose();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
+
+        // A Regio5 document as Regio5Project reads it: the "Header" stream lists one layer
+        // container (stream "1") that holds one point layer "Shops" with an integer column "Sales".
+        static void WriteLegacyPointProject(string file, Regio5Projection projection, Point[] points, int[] values)
+        {
+            const int tableSize = 4;
             using (RootStorage root = RootStorage.Create(file))
             {
                 using (CfbStream s = root.CreateStream("Header"))
-                    s.Write(new byte[128], 0, 128);
+                using (BinaryWriter bw = new BinaryWriter(s))
+                {
+                    bw.Write(new byte[128]); bw.Write(5); bw.Write(1); bw.Write(0L);
+                    bw.Write((short)1); bw.Write((short)0); bw.Write(0); bw.Write(0);
+                    byte[] resource = new byte[124 + 264 + 2 + 106];   // resource record, container head, one layer entry
+                    System.BitConverter.GetBytes(1).CopyTo(resource, 0);
+                    System.BitConverter.GetBytes((short)1).CopyTo(resource, 104);   // layer container
+                    Encoding.Default.GetBytes("Shops").CopyTo(resource, 124 + 264 + 2 + 4);
+                    bw.Write(resource.Length); bw.Write(resource);
+                }
                 using (CfbStream s = root.CreateStream("1"))
                 using (BinaryWriter bw = new BinaryWriter(s))
-                    written.WriteTo(bw);
-            }
+                {
+                    bw.Write(new byte[128]); bw.Write(5); bw.Write(1); bw.Write(0L); bw.Write(new byte[260]);
+                    bw.Write((short)1); bw.Write((short)0);
+                    projection.WriteTo(bw);
+                    bw.Write(0); bw.Write(0L);   // no shared point block
 
-            Regio5Projection read;
-            using (SS_Storage storage = new SS_Storage(file))
-            {
-                Assert.Equal(128, storage.OpenStream("Header").Length);
-                using (BinaryReader br = new BinaryReader(storage.OpenStream("1")))
-                    read = new Regio5Projection(br);
-            }
-            File.Delete(file);
+                    bw.Write((short)2); bw.Write((short)0); bw.Write(0L); bw.Write(0L); bw.Write(new byte[100]);   // point layer
+                    bw.Write(points.Length); bw.Write((short)1); bw.Write((short)0);
+                    bw.Write(points.Length * (80 + tableSize)); bw.Write(0L); bw.Write(0); bw.Write(tableSize);
+                    TpSymbol symbol = new TpSymbol { ResourceID = 1, lSize = 10 };
+                    TpFont font = new TpFont { lfHeight = 10, BkMode = 1 };
+                    symbol.WriteTo(bw); new TpBrush().WriteTo(bw); new TpPen().WriteTo(bw);
+                    font.WriteTo(bw); new TpArrow().WriteTo(bw); new TpShadow().WriteTo(bw);
+                    bw.Write(1); bw.Write(0); bw.Write(0);
+                    bw.Write(0.0); bw.Write(40000.0); bw.Write(0.0); bw.Write(40000.0);
+                    font.WriteTo(bw); bw.Write(0L);
 
-            Assert.Equal(written.CreateProjectionCode(), read.CreateProjectionCode());
-            Assert.Equal(10000000, System.BitConverter.ToInt32(read.CreateProjectionCode(), 2));
-            Point p = new Point(1000000, 2000000);
-            Assert.Equal(written.Unproject(p), read.Unproject(p));
+                    bw.Write(new byte[12]); bw.Write(1);   // one column, original ID 3, integer, visible
+                    byte[] name = new byte[32];
+                    Encoding.Default.GetBytes("Sales").CopyTo(name, 0);
+                    bw.Write(3); bw.Write(name); bw.Write((short)1); bw.Write((short)0); bw.Write((short)1);
+                    bw.Write(new byte[200 - 42]);
+                    bw.Write(new byte[16]); bw.Write(3); bw.Write(0L); bw.Write(0); bw.Write(1); bw.Write(3);
+                    bw.Write(0); bw.Write(0);   // no labels of objects, no label table
+
+                    for (int i = 0; i < points.Length; i++)
+                    {
+                        bw.Write(80 + tableSize); bw.Write(100 + i); bw.Write((short)4); bw.Write((short)0);
+                        bw.Write(new byte[24]); bw.Write(0); bw.Write(0);
+                        bw.Write(values[i]);
+                        for (int k = 0; k < 3; k++)
+                        {
+                            bw.Write(points[i].X); bw.Write(points[i].Y);
+                        }
+                        bw.Write(i); bw.Write(0L);
+                    }
+                    bw.Write(points.Length);
+                    for (int i = 0; i < points.Length; i++)
+                        bw.Write(i);
+
+                    // Attribute table: one brush, pen, symbol and font, no arrows, no shadows.
+                    bw.Write(new byte[16]); bw.Write(1); new TpBrush().WriteTo(bw);
+                    bw.Write(new byte[12]); bw.Write(1); new TpPen().WriteTo(bw);
+                    bw.Write(new byte[12]); bw.Write(1); symbol.WriteTo(bw);
+                    bw.Write(new byte[12]); bw.Write(1); font.WriteTo(bw);
+                    bw.Write(new byte[12]); bw.Write(0);
+                    bw.Write(new byte[12]); bw.Write(0);
+                }
+            }
         }
 
         [Fact]

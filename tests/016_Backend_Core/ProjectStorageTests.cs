@@ -5,7 +5,7 @@ using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using Xunit;
 
-namespace SymeLor.GeoMarketing.Tests.Backend
+namespace SymeLor.GeoMarketing.Tests.BackendCore
 {
     public class ProjectStorageTests : IDisposable
     {

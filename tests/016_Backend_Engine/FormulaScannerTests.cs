@@ -3,7 +3,7 @@ using SymeLor.GeoMarketing.Backend.Formulas;
 using SymeLor.GeoMarketing.Shared;
 using Xunit;
 
-namespace SymeLor.GeoMarketing.Tests.Backend
+namespace SymeLor.GeoMarketing.Tests.BackendCore
 {
     public class FormulaScannerTests
     {

@@ -14,9 +14,9 @@ using LayerType = SymeLor.GeoMarketing.Shared.LayerType;
 namespace SymeLor.GeoMarketing.Tests.RouterApi
 {
     /// <summary>
-    /// J42 zones and J52 drive-time searches up to the Backend. Routing is licensed, so these
-    /// begin behind the check; the Backend's routing indices and layers are recorded stand-ins
-    /// until the Backend runs.
+    /// The RouterApi's own rules for J42 zones and J52 drive-time searches, up to the Backend.
+    /// Routing is licensed, so these begin behind the check; the Backend's routing indices and
+    /// layers are recorded, to see what the RouterApi hands on and what it refuses.
     /// </summary>
     public class RouterApiTests
     {

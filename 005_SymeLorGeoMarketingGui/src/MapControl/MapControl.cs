@@ -13,6 +13,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 	using SymeLor.GeoMarketing.Shared;
 	using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 	using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+	using WinTypes = SymeLor.GeoMarketing.Shared.WinTypes;
 	using Infragistics.Win;
 	using Infragistics.Win.UltraWinToolbars;
 	using Resources = SymeLor.GeoMarketing.Gui.Properties.Resources;
@@ -144,6 +145,9 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 
 		/// <summary> Raised when the business layer has to know, for which map layer are the label columns to change.</summary>
 		public event LabelColumnsChangeRequestHandler LabelColumnsChangeRequest;
+
+		/// <summary> Raised when the business layer has to know, for which map layer are the quick info columns to change.</summary>
+		public event QuickInfoColumnsChangeRequestHandler QuickInfoColumnsChangeRequest;
 
 		/// <summary> Raised when the user wants to open the table window to a map layer.</summary>
 		public event OpenTableHandler OpenTable;
@@ -3482,6 +3486,12 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 		internal void Raise_LabelColumnsChangeRequest(MapLayer ml) {
 			if (this.LabelColumnsChangeRequest != null) {
 				this.LabelColumnsChangeRequest(ml);
+			}
+		}
+
+		internal void Raise_QuickInfoColumnsChangeRequest(MapLayer ml) {
+			if (this.QuickInfoColumnsChangeRequest != null) {
+				this.QuickInfoColumnsChangeRequest(ml);
 			}
 		}
 

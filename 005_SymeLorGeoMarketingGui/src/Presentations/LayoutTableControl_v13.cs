@@ -5,6 +5,7 @@ using System.Drawing;
 using Infragistics.Win.UltraWinTabControl;
 using Infragistics.Win;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Shared;
 using System.Windows.Forms;
 

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using Infragistics.Win.UltraWinTabControl;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings;
 using SymeLor.GeoMarketing.Shared;
@@ -375,7 +376,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				{
                     // Merged mode has no single format tab, so the format control's activated
                     // format type decides.
-                    return AttachedFormatControl.ActivatedFormatType != FormatType.Undefined;
+                    return AttachedFormatControl.ActivatedFormatType != FormatType.Unknown;
 				}
 				else return false;
 			}

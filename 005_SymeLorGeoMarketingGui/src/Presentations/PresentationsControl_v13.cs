@@ -208,6 +208,24 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             _IndividualFormatControl.Refresh();
         }
 
+        /// <summary>
+        /// Marks the format tab while its settings differ from those applied.
+        /// </summary>
+        public void ShowDirtyState(bool dirty)
+        {
+            string caption = GuiManager.StringTable.Get("DefaultPresentationsControlCaption");
+            tpFormat.Text = dirty ? caption + " *" : caption;
+        }
+
+        /// <summary>
+        /// Opens the pane at the settings of the map, the work layer or the selected object;
+        /// here these are the format settings of the selection.
+        /// </summary>
+        public void SetActiveSettingsPath(OtherSettingsTabPath path)
+        {
+            tabControl.SelectedTab = tpFormat;
+        }
+
         public void WorkspaceLoaded()
         {
             ActivateDefaultTab();

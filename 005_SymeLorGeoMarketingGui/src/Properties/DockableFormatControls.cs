@@ -61,6 +61,8 @@ namespace SymeLor.GeoMarketing.Gui.Properties
                 using (Graphics bg = Graphics.FromImage(bmp))
                 {
                     bg.Clear(Color.White);
+                    // The previews fill the clip bounds, which an unclipped bitmap lacks.
+                    bg.SetClip(new Rectangle(0, 0, bounds.Width, bounds.Height));
                     draw(bg);
                 }
                 g.DrawImage(bmp, bounds.Location);

@@ -202,13 +202,13 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 			pnlEntries.Location = new Point(0, 0);
 			pnlEntries.Width = pnlContainer.ClientSize.Width;
 			PaletteDisplayParams pdp = getDisplayParams();
-			pnlEntries.Height = pdp.RowCount * pdp.ButtonSize + (pdp.RowCount + 1) * pdp.MinDistance;
+			pnlEntries.Height = Math.Max(0, pdp.RowCount * pdp.ButtonSize + (pdp.RowCount + 1) * pdp.MinDistance);
 			if (pnlContainer.VerticalScroll.Visible)
 			{
 				// The scroll bar takes width from the entries; the layout is computed again.
 				pnlEntries.Width = pnlContainer.ClientSize.Width;
 				pdp = getDisplayParams();
-				pnlEntries.Height = pdp.RowCount * pdp.ButtonSize + (pdp.RowCount + 1) * pdp.MinDistance;
+				pnlEntries.Height = Math.Max(0, pdp.RowCount * pdp.ButtonSize + (pdp.RowCount + 1) * pdp.MinDistance);
 				pnlEntries.Location = new Point(0, -pnlContainer.VerticalScroll.Value);
 			}
 			pnlEntries.Invalidate();
@@ -246,6 +246,8 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 						using (Graphics bg = Graphics.FromImage(bmp))
 						{
 							bg.Clear(Color.White);
+							// The previews fill the clip bounds, which an unclipped bitmap lacks.
+							bg.SetClip(new Rectangle(0, 0, rect.Width, rect.Height));
 							DrawEntry(bg, new Rectangle(0, 0, rect.Width, rect.Height), _palette[i]);
 						}
 						e.Graphics.DrawImage(bmp, rect.Location);
@@ -272,6 +274,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 				if (e.Button != MouseButtons.Left) return;
 
 				PaletteDisplayParams pdp = getDisplayParams();
+				if (pdp.ButtonSize <= 0) return;
 				PaletteEntryPosition position = PaletteTools.GetPaletteEntryPosition(e.Location, pdp);
 				if (position.Row < 0 || position.Column < 0 || position.Column >= pdp.ColumnCount) return;
 				int index = position.Row * pdp.ColumnCount + position.Column;

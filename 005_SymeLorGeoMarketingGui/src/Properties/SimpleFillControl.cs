@@ -83,7 +83,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
             // run against it.
             if ( brush != null )
             {
-                if (brush.Type == RegioBrushType.eGradient)
+                if (brush.Type == RegioBrushType.Gradient)
                 {
                     ultraTabControl2.Tabs["Gradient"].Active = true;
                     ultraTabControl2.Tabs["Gradient"].Selected = true;
@@ -92,26 +92,26 @@ namespace SymeLor.GeoMarketing.Gui.Properties
                     // Default cursor.
                     pnlBrushPreview.Cursor = Cursors.Default;
                 }
-                else if (brush.Type == RegioBrushType.ePattern)
+                else if (brush.Type == RegioBrushType.Pattern)
                 {
                     ultraTabControl2.Tabs["Pattern"].Active = true;
                     ultraTabControl2.Tabs["Pattern"].Selected = true;
                     pnlBrushPreview.Cursor = Cursors.Hand;
                 }
-                else if (brush.Type == RegioBrushType.eSolid)
+                else if (brush.Type == RegioBrushType.Solid)
                 {
                     ultraTabControl2.Tabs["Solid"].Active = true;
                     ultraTabControl2.Tabs["Solid"].Selected = true;
                     pnlBrushPreview.Cursor = Cursors.Hand;
                 }
-                else if (brush.Type == RegioBrushType.eTexture)
+                else if (brush.Type == RegioBrushType.Texture)
                 {
                     ultraTabControl2.Tabs["Texture"].Active = true;
                     ultraTabControl2.Tabs["Texture"].Selected = true;
                     pnlBrushPreview.Cursor = Cursors.Default;
                 }
 
-                if (brush.Type == RegioBrushType.eGradient || brush.Type == RegioBrushType.ePattern)
+                if (brush.Type == RegioBrushType.Gradient || brush.Type == RegioBrushType.Pattern)
                 {
                     // Gradient and pattern share one fore/back selector, and both palettes are
                     // tinted with the same colours.
@@ -139,7 +139,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
             }
 
             // Texture brushes have no transparency, so both transparency inputs are disabled.
-            if (_SelectedBrush.Type == RegioBrushType.eTexture)
+            if (_SelectedBrush.Type == RegioBrushType.Texture)
             {
                 this.scTransparence.Enabled = false;
                 this.tbTransparency.Enabled = false;
@@ -241,7 +241,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
             this.scTransparence.Name = "scTransparence";
             this.scTransparence.ShowToolTips = false;
             this.scTransparence.TickCount = 5;
-            this.scTransparence.ToolTipSuffix = global::SymeLor.GeoMarketing.Gui.Properties.FormulaResources.String1;
+            this.scTransparence.ToolTipSuffix = global::SymeLor.GeoMarketing.Gui.FormulaResources.String1;
             this.scTransparence.Value = 0;
             this.scTransparence.ValueChanged += new SymeLor.GeoMarketing.RegioControls.SliderControl.ValueChangedEventHandler(this.scTransparence_ValueChanged);
             // 
@@ -409,7 +409,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
                 this.label1.Enabled = true;
                 _SelectedBrush = new RgBrush();
                 _SelectedBrush.ForeColor = colorControl1.SelectedColor;
-                _SelectedBrush.Type = RegioBrushType.eSolid;
+                _SelectedBrush.Type = RegioBrushType.Solid;
                 fireBrushChanged();
                 pnlBrushPreview.Cursor = Cursors.Hand;
                 // Setting the slider to the value it already holds is not relied on to repaint, so
@@ -437,7 +437,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
                 {
                     // Clipping stops one pixel short of the right and bottom edges.
                     e.Graphics.SetClip(new Rectangle(0, 0, pnlBrushPreview.Width - 1, pnlBrushPreview.Height - 1));
-                    _SelectedBrush.DrawTo(e.Graphics, PreviewBackground.DEFAULT);
+                    _SelectedBrush.DrawTo(e.Graphics, PreviewBackground.ControlColor);
                     e.Graphics.ResetClip();
                 }
             }
@@ -460,14 +460,14 @@ namespace SymeLor.GeoMarketing.Gui.Properties
                     // Transparency is applied per brush type: a solid brush changes its fore
                     // colour, a gradient changes both colours, and a pattern changes only its back
                     // colour. Slider 64 gives alpha 191.
-                    if (_SelectedBrush.Type == RegioBrushType.eSolid)
+                    if (_SelectedBrush.Type == RegioBrushType.Solid)
                         _SelectedBrush.ForeColor = Color.FromArgb(255 - Value, _SelectedBrush.ForeColor);
-                    else if (_SelectedBrush.Type == RegioBrushType.eGradient)
+                    else if (_SelectedBrush.Type == RegioBrushType.Gradient)
                     {
                         _SelectedBrush.ForeColor = Color.FromArgb(255 - Value, _SelectedBrush.ForeColor);
                         _SelectedBrush.BackColor = Color.FromArgb(255 - Value, _SelectedBrush.BackColor);
                     }
-                    else if (_SelectedBrush.Type == RegioBrushType.ePattern)
+                    else if (_SelectedBrush.Type == RegioBrushType.Pattern)
                     {
                         // The pattern's fore colour keeps its own alpha here.
                         _SelectedBrush.BackColor = Color.FromArgb(255 - Value, _SelectedBrush.BackColor);
@@ -518,14 +518,14 @@ namespace SymeLor.GeoMarketing.Gui.Properties
                         // even, so 50 gives 127.5, which becomes 128, and 100 gives 255.
                         scTransparence.Value = (int)Math.Round((double)(val * 255f / 100f), 0);
 
-                        if (_SelectedBrush.Type == RegioBrushType.eSolid)
+                        if (_SelectedBrush.Type == RegioBrushType.Solid)
                             _SelectedBrush.ForeColor = Color.FromArgb(255 - scTransparence.Value, _SelectedBrush.ForeColor);
-                        else if (_SelectedBrush.Type == RegioBrushType.eGradient)
+                        else if (_SelectedBrush.Type == RegioBrushType.Gradient)
                         {
                             _SelectedBrush.ForeColor = Color.FromArgb(255 - scTransparence.Value, _SelectedBrush.ForeColor);
                             _SelectedBrush.BackColor = Color.FromArgb(255 - scTransparence.Value, _SelectedBrush.BackColor);
                         }
-                        else if (_SelectedBrush.Type == RegioBrushType.ePattern)
+                        else if (_SelectedBrush.Type == RegioBrushType.Pattern)
                             _SelectedBrush.BackColor = Color.FromArgb(255 - scTransparence.Value, _SelectedBrush.BackColor);
                         
                         pnlBrushPreview.Refresh();
@@ -620,7 +620,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
             {
                 if (_SelectedBrush != null)
                 {
-                    if (_SelectedBrush.Type == RegioBrushType.eSolid)
+                    if (_SelectedBrush.Type == RegioBrushType.Solid)
                     {   
                         ColorPicker picker = new ColorPicker();
                         picker.CurrentColor = _SelectedBrush.ForeColor;
@@ -636,7 +636,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
                             scTransparence.Value = 255 - _SelectedBrush.ForeColor.A;
                         }
                     }
-                    else if (_SelectedBrush.Type == RegioBrushType.ePattern)
+                    else if (_SelectedBrush.Type == RegioBrushType.Pattern)
                     {
                         PatternDefinerForm patternDefiner = new PatternDefinerForm();
                         // The dialog starts from the current brush. _SelectedBrush is replaced
@@ -680,7 +680,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
             {
                 // Both colours are taken from the selector whichever one changed. The palettes are
                 // re-tinted even when the current brush is solid or texture.
-                if (_SelectedBrush.Type == RegioBrushType.eGradient || _SelectedBrush.Type == RegioBrushType.ePattern)
+                if (_SelectedBrush.Type == RegioBrushType.Gradient || _SelectedBrush.Type == RegioBrushType.Pattern)
                 {
                     this._SelectedBrush.ForeColor = this.fbcsGradient.Foreground;
                     this._SelectedBrush.BackColor = this.fbcsGradient.Background; 
@@ -706,7 +706,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
             {
                 // Both colours are taken from the selector whichever one changed. The palettes are
                 // re-tinted even when the current brush is solid or texture.
-                if (_SelectedBrush.Type == RegioBrushType.eGradient || _SelectedBrush.Type == RegioBrushType.ePattern)
+                if (_SelectedBrush.Type == RegioBrushType.Gradient || _SelectedBrush.Type == RegioBrushType.Pattern)
                 {
                     this._SelectedBrush.ForeColor = this.fbcsGradient.Foreground;
                     this._SelectedBrush.BackColor = this.fbcsGradient.Background;

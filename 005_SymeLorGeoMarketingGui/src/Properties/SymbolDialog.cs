@@ -91,6 +91,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 					using (Graphics g = Graphics.FromImage(bmp))
 					{
 						g.Clear(Color.White);
+						g.SetClip(new Rectangle(0, 0, side, side));
 						symbolControl1.SelectedSymbol.DrawTo(g, false, PreviewBackground.White, true);
 					}
 					e.Graphics.DrawImage(bmp, r.Location);

@@ -191,14 +191,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
                     }
 
                     // RoutingLimit
-                    nudRoutingLimit.Maximum = (int)ApiTools.ConvertDistanceUnits(1000.0d, GeoLengthUnit.Kilometers, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+                    nudRoutingLimit.Maximum = (int)ApiTools.ConvertDistanceUnits(1000.0d, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
                     // Maximum is 1000 km in the display unit, cut to a whole number by the int
                     // cast. A stored limit that is not above zero, or is equal to or above
                     // Maximum, is replaced by 10 km in the display unit, also truncated.
                     if (this.HuffHandler.RoutingLimit > 0 && _HuffHandler.RoutingLimit < (float)nudRoutingLimit.Maximum) {
                         this.nudRoutingLimit.Value = (decimal)this.HuffHandler.RoutingLimit;
                     } else {
-                        this.nudRoutingLimit.Value = (int)ApiTools.ConvertDistanceUnits(10.0d, GeoLengthUnit.Kilometers, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+                        this.nudRoutingLimit.Value = (int)ApiTools.ConvertDistanceUnits(10.0d, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
                     }
                 }
             } catch (Exception ex) {

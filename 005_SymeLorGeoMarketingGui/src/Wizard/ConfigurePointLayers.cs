@@ -59,7 +59,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
     {
       // Text layers offer no filter, so the step skips itself in the direction the user was moving
       // and clears any filter left from an earlier pass.
-      if (this._Generator.CutLayer.Type == LayerType.Text)
+      if (this._Generator.CutLayer.Type == LayerType.Point)
       {
         //No Filter possible!
         //Automatically switch to next step
@@ -109,7 +109,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         // validation casts back to read its columns.
         foreach (MapLayer ml in this._Generator.SouceMap.ElementRoot.GetChildMapLayers())
         {
-          if (ml.Layer.Type == LayerType.Text)
+          if (ml.Layer.Type == LayerType.Point)
           {
             this.fpSpread1_Sheet1.RowCount++;
             this.fpSpread1_Sheet1.Cells[this.fpSpread1_Sheet1.RowCount - 1, 0].Value = ml.Layer;

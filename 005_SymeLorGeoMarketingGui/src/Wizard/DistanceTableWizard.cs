@@ -6,6 +6,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using DistanceMatrixSettings = SymeLor.GeoMarketing.Api.DistanceMatrixSettings;
 using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
@@ -44,7 +45,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
     public DistanceTableWizard() {
       InitializeComponent();
 
-      CancelWizardClicked += Wizard_CancelClicked;
+      CancelClicked += Wizard_CancelClicked;
 
       _HelpTopic = "entfernungstabelle.htm";
     }
@@ -142,8 +143,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
           result.StartTransaction("TA_Calculate_DistanceTable");
           //#9646 Initiale LayerDomaine definieren, da sonst die Kommitierung nach dem Export fehlschlaegt
           if (!result.Metadata.ContainsKey("LayerDomain") || result.Metadata["LayerDomain"].Equals("")) {
-            result.Metadata["LayerDomain"] = LayerDomain.Base.ToString();
-            result.Metadata["LayerSubtype"] = DomainSubtype_User.None.ToString();
+            result.Metadata["LayerDomain"] = LayerDomain.User.ToString();
+            result.Metadata["LayerSubtype"] = DomainSubtype_User.Distance.ToString();
           }
 
           // Exactly one of the three routing modes is expected. They are checked in the order

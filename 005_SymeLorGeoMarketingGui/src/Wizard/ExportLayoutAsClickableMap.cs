@@ -6,7 +6,7 @@ using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {
-    using LayoutLengthUnit = SymeLor.GeoMarketing.Api.LayoutLengthUnit;
+    using LayoutLengthUnit = SymeLor.GeoMarketing.Shared.LayoutLengthUnit;
     partial class ExportLayoutAsClickableMap : BaseInteriorStep
     {
         public string FileName

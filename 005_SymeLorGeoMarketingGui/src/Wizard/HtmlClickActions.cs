@@ -219,7 +219,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             this.StepDescription = "Wählen Sie den Layer, der die Daten enthält. Legen Sie fest, welche Daten als Quic" +
     "kinfo, Tabelle oder Link verwendet werden sollen.";
             this.StepTitle = "Welche Interaktionsmöglichkeiten soll es geben?";
-            this.ShowStep += new SymeLor.GeoMarketing.Gui.ShowStepEventHandler(this.HtmlClickActions_ShowStep);
+            this.ShowStep += new SymeLor.GeoMarketing.Gui.Wizard.ShowStepEventHandler(this.HtmlClickActions_ShowStep);
             this.ValidateStep += new System.ComponentModel.CancelEventHandler(this.HtmlClickActions_ValidateStep);
             this.Controls.SetChildIndex(this.cbLayer, 0);
             this.Controls.SetChildIndex(this.label6, 0);

@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
+using ChartType = Infragistics.UltraChart.Shared.Styles.ChartType;
 
 using Infragistics.UltraChart.Core.Layers;
 using Infragistics.UltraChart.Core.Primitives;

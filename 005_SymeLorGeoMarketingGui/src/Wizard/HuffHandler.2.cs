@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using SymeLor.GeoMarketing.Api;
+using HuffParameters = SymeLor.GeoMarketing.Api.HuffParameters;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;

@@ -5,6 +5,9 @@ using System.Drawing;
 
 using SymeLor.GeoMarketing.Reporting;
 using SymeLor.GeoMarketing.Api;
+using ChartLabelType = SymeLor.GeoMarketing.Api.ChartLabelType;
+using Point = System.Drawing.Point;
+using Size = System.Drawing.Size;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Reporting.Layout;
 

@@ -4,6 +4,8 @@ using System.Data;
 using System.Drawing;
 
 using SymeLor.GeoMarketing.Api;
+using ChartLabelType = SymeLor.GeoMarketing.Api.ChartLabelType;
+using ChartType = SymeLor.GeoMarketing.Api.ChartType;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Reporting;

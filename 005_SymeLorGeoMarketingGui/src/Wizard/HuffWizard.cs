@@ -177,11 +177,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.FirstStepName = "ChooseDistributionMode";
-            this.Logo = SymeLor.GeoMarketing.Gui.Xpertview.IconResources.huff_64;
+            this.Logo = SymeLor.GeoMarketing.Gui.IconResources.huff_64;
             this.Name = "HuffWizard";
             this.ShowInTaskbar = false;
-            this.SideBarImage = SymeLor.GeoMarketing.Gui.Xpertview.WizardResources.wizard;
-            this.SideBarLogo = SymeLor.GeoMarketing.Gui.Xpertview.IconResources.huff_64;
+            this.SideBarImage = SymeLor.GeoMarketing.Gui.WizardResources.wizard;
+            this.SideBarLogo = SymeLor.GeoMarketing.Gui.IconResources.huff_64;
             this.LoadSteps += new System.EventHandler(this.HuffWizard_LoadSteps);
             this.ResumeLayout(false);
         }

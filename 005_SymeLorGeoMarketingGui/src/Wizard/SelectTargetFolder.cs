@@ -332,7 +332,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SelectTargetFolder));
             Infragistics.Win.UltraWinTree.Override Override1 = new Infragistics.Win.UltraWinTree.Override();
-            this.tvLayouts = new SymeLor.GeoMarketing.Gui.Wizard.MyUltraTree();
+            this.tvLayouts = new SymeLor.GeoMarketing.Gui.MyUltraTree();
             this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
             this.button2 = new System.Windows.Forms.Button();
             this.button1 = new System.Windows.Forms.Button();

@@ -36,7 +36,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 		#region LayerPresentations
 
 		static AbcPresentationDescription _abcData;
-		static CharacteristicsPresentationDescription16 _characteristicsData;
+		static CharacteristicsPresentationDescription _characteristicsData;
 		[Obsolete("This is replaced by the _chartData15 member")]
 		static ChartPresentationDescription _chartData;
 		static ChartPresentationDescription15 _chartData15;
@@ -648,7 +648,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 		/// <summary>
 		/// Copies current data of the desription to temorary storage
 		/// </summary>
-		public static void SetInitialData(MapLayer mapLayer, CharacteristicsPresentationDescription16 characteristicsData)
+		public static void SetInitialData(MapLayer mapLayer, CharacteristicsPresentationDescription characteristicsData)
 		{
 			try
 			{
@@ -670,7 +670,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 		/// <summary>
 		/// Compares current data of the desription to temorary storage and outputs the result to GUI
 		/// </summary>
-		public static void DataChanged(MapLayer mapLayer, CharacteristicsPresentationDescription16 characteristicsData)
+		public static void DataChanged(MapLayer mapLayer, CharacteristicsPresentationDescription characteristicsData)
 		{
 			try
 			{
@@ -700,7 +700,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			        return;
 
 				_chartData = chartData.DeepClone();
-				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Chart);
+				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Charts);
 			}
 			catch
 			{
@@ -719,7 +719,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			    if (!_isActive)
 			        return;
 
-				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Chart) == false)
+				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Charts) == false)
 					GuiManager.Instance.MainForm.PresentationsControl.ShowDirtyState(_chartData != chartData);
 			}
 			catch
@@ -769,9 +769,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 					return;
 
 				_chartData15 = chartData15.DeepClone();
-				// Shares LayerPresentationType.Chart with the obsolete overload, but keeps its own
+				// Shares LayerPresentationType.Charts with the obsolete overload, but keeps its own
 				// snapshot in _chartData15.
-				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Chart);
+				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Charts);
 			}
 			catch
 			{
@@ -789,7 +789,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 				if (!_isActive)
 					return;
 
-				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Chart) == false)
+				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Charts) == false)
 					GuiManager.Instance.MainForm.PresentationsControl.ShowDirtyState(!_chartData15.MembersEqual(chartData15));
 			}
 			catch
@@ -1474,7 +1474,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			        return;
 
 				_flowData = flowData.DeepClone();
-				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Flow);
+				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Stream);
 			}
 			catch
 			{
@@ -1492,7 +1492,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			    if (!_isActive)
 			        return;
 
-				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Flow) == false)
+				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Stream) == false)
 					GuiManager.Instance.MainForm.PresentationsControl.ShowDirtyState(_flowData != flowData);
 			}
 			catch
@@ -1508,7 +1508,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 		public static void SetInitialData_Symbols(MapLayer mapLayer, SimplePresentationDescription simpleData, AttributeSizingInfo sizingInfo)
 		{
 			// Same description type as Simple, but stored in _symbolData and checked against
-			// LayerPresentationType.Symbols.
+			// LayerPresentationType.Symbol.
 			try
 			{
 			    if (!_isActive)
@@ -1516,7 +1516,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 
 				_symbolData = simpleData.DeepClone();
 				_sizingInfo = sizingInfo;
-				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Symbols);
+				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Symbol);
 			}
 			catch
 			{
@@ -1534,7 +1534,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			    if (!_isActive)
 			        return;
 
-				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Symbols) == false)
+				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Symbol) == false)
 					GuiManager.Instance.MainForm.PresentationsControl.ShowDirtyState(_symbolData != simpleData);
 			}
 			catch

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using System.ComponentModel;
 
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Api.Import;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui.DynamicWizard;

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Shared;
 using Infragistics.Win.UltraWinGrid;
 using System.Data.OleDb;
@@ -87,7 +88,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 
             foreach (Layer l in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
             {
-                if (l.Type == LayerType.Points)
+                if (l.Type == LayerType.Point)
                     continue;
 
                 if (this.cbSourceLayer.SelectedItem != null && 
@@ -127,7 +128,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 
                 foreach (Layer l in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
                 {
-                    if (l.Type == LayerType.Points)
+                    if (l.Type == LayerType.Point)
                         continue;
 
                     this.cbSourceLayer.Items.Add(l);

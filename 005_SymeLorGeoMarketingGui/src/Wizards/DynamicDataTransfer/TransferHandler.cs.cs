@@ -5,6 +5,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.IO;
 using SymeLor.GeoMarketing.Api;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using SymeLor.GeoMarketing.Api.Import;
 using SymeLor.GeoMarketing.Shared;
 using System.Data;

@@ -57,7 +57,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
         /// <summary>
         /// Fills the column settings from the import handler.
         /// </summary>
-        public void Initialize(DynamicImportHandler dataHandler)
+        public void Initialize(IImportHandler dataHandler)
         {
             columnImportSettings1.Initialize(dataHandler);
             ckbAutoId.Checked = dataHandler.CreateAutoIncrementKey;

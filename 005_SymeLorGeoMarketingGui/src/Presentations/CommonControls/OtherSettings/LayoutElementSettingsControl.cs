@@ -5,7 +5,6 @@ using System.Drawing.Text;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
-using DocBuilder=SymeLor.GeoMarketing.Gui.Tools.DocumentBuilder;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
 {

@@ -36,7 +36,7 @@ namespace SymeLor.GeoMarketing.Editor
       try
       {
         ((Layout)map.Layout).ReadLock(t);
-        t.ClearOwner(); //Enables it to call map-functions without throwing a NotOwnerOfLockException
+        t.DisableRollback(); //Enables it to call map-functions on the virtual layout in this reading transaction
         Map m = (Map) map;
         //Create virtual layout for editing; the map in the editor stands for the map in the layout
         this._virtualLayout = (Layout) ((Project)map.Layout.Project).CreateVirtualLayout(map.Rectangle.SizeL, 0, 0);
@@ -49,6 +49,8 @@ namespace SymeLor.GeoMarketing.Editor
 
         this._editorMap.Brush = BrushDescription.CreateDefault();
 
+        //The projection comes first: a map without one cannot fit in its first layer
+        this._editorMap.Projection = m.Projection;
         //Copy layer definition
         map.RootGroup.CloneContentsTo(this._editorMap.RootGroup);
 
@@ -58,7 +60,6 @@ namespace SymeLor.GeoMarketing.Editor
 
         //Change default properties of nodes, since the scale will not be the same
         this._editorMap.WorkLayerIndex = m.WorkLayerIndex;
-        this._editorMap.Projection = m.Projection;
         // Rotation and tilt are reset so the editor shows the copied map unrotated, whatever the
         // source map used.
         this._editorMap.RotationAngle = 0;

@@ -821,6 +821,12 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         private void SetChildAt(byte[] node, int i, int child) { fixed (byte* n = node) *(int*)(n + HeaderSize + _innerCapacity * _keySize + i * 4) = child; }
         #endregion
 
+        /// <summary>True once the tree is disposed (its cache project is closed).</summary>
+        public bool IsDisposed
+        {
+            get { return _projectID < 0; }
+        }
+
         public void Dispose()
         {
             if (_projectID >= 0)

@@ -312,7 +312,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                     GuiComponentAccessor.Instance.CloseApplicationMenu();
                     // The directory path, not the chosen file, is passed to plugins here, unlike
                     // the MouseClick and KeyDown handlers, which pass the dialog's FileName.
-                    if (GuiComponentAccessor.Instance.RaiseClickForPlugins("FileRecentProjects", lvDirectories.SelectedItems[0].SubItems[2].Text))
+                    if (GuiComponentAccessor.Instance.RaiseClickForPlugins("FileRecentProjects", new object[] { lvDirectories.SelectedItems[0].SubItems[2].Text }))
                     {
                         return;
                     }
@@ -340,7 +340,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 
             GuiComponentAccessor.Instance.CloseApplicationMenu();
             // A true result means a plugin handled the path and the project is not opened here.
-            if (GuiComponentAccessor.Instance.RaiseClickForPlugins("FileRecentProjects", lClickedItem.SubItems[2].Text))
+            if (GuiComponentAccessor.Instance.RaiseClickForPlugins("FileRecentProjects", new object[] { lClickedItem.SubItems[2].Text }))
             {
                 return;
             }
@@ -374,7 +374,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 if (lOpenDialogWithDirectory.ShowDialog() == DialogResult.OK)
                 {
                     GuiComponentAccessor.Instance.CloseApplicationMenu();
-                    if (GuiComponentAccessor.Instance.RaiseClickForPlugins("FileRecentProjects", lOpenDialogWithDirectory.FileName))
+                    if (GuiComponentAccessor.Instance.RaiseClickForPlugins("FileRecentProjects", new object[] { lOpenDialogWithDirectory.FileName }))
                     {
                         return;
                     }
@@ -401,7 +401,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 {
                     ListViewItem lClickedItem = lvFiles.SelectedItems[0];
                     GuiComponentAccessor.Instance.CloseApplicationMenu();
-                    if (GuiComponentAccessor.Instance.RaiseClickForPlugins("FileRecentProjects", lClickedItem.SubItems[2].Text))
+                    if (GuiComponentAccessor.Instance.RaiseClickForPlugins("FileRecentProjects", new object[] { lClickedItem.SubItems[2].Text }))
                     {
                         return;
                     }
@@ -440,7 +440,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                             if (lOpenDialogWithDirectory.ShowDialog() == DialogResult.OK)
                             {
                                 GuiComponentAccessor.Instance.CloseApplicationMenu();
-                                if (GuiComponentAccessor.Instance.RaiseClickForPlugins("FileRecentProjects", lOpenDialogWithDirectory.FileName))
+                                if (GuiComponentAccessor.Instance.RaiseClickForPlugins("FileRecentProjects", new object[] { lOpenDialogWithDirectory.FileName }))
                                 {
                                     return;
                                 }

@@ -70,6 +70,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     private ExtendedFillControl fillControl1;
     private ShadowControl shadowControl1;
 
+    /// <summary>
+    /// The five format tabs, in their order; they move while merged into a presentation's tabs.
+    /// </summary>
+    private UltraTab[] _formatTabs;
+    /// <summary>
+    /// The tab control the format tabs are merged into, or null.
+    /// </summary>
+    private UltraTabControl _mergedInto;
+
     #endregion
     #region Konstruktoren
 
@@ -78,6 +87,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 
       // This call is required by the Windows.Forms Designer.
       InitializeComponent();
+      _formatTabs = new UltraTab[] { utcProperties.Tabs["Fill"], utcProperties.Tabs["Pen"], utcProperties.Tabs["Symbol"], utcProperties.Tabs["Font"], utcProperties.Tabs["Shadow"] };
 
       // The fill control is built here instead of in InitializeComponent. It must be created and
       // added before Init runs, because Init calls into fillControl1.
@@ -247,6 +257,130 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
           Help.ShowHelp(null, Api.RegioApplication.HelpFile, HelpNavigator.Topic, "schatten_formatieren.htm");
           break;
       }
+    }
+
+    /// <summary>
+    /// The help topic of the selected tab; null when no format tab is selected.
+    /// </summary>
+    public string GetActiveHelpTopic()
+    {
+      switch (this.ActivatedFormatType)
+      {
+        case Api.FormatType.Fill:
+          return "fuellung_formatieren.htm";
+        case Api.FormatType.Pen:
+          return "linie_formatieren.htm";
+        case Api.FormatType.Symbol:
+          return "symbol_formatieren.htm";
+        case Api.FormatType.Font:
+          return "Schrift_formatieren.htm#Spalten";
+        case Api.FormatType.Shadow:
+          return "schatten_formatieren.htm";
+        default:
+          return null;
+      }
+    }
+
+    /// <summary>
+    /// The path of the selected tab; the fill tab tells which of its own tabs is selected.
+    /// </summary>
+    public TabPath GetActiveTab()
+    {
+      switch (this.ActivatedFormatType)
+      {
+        case Api.FormatType.Fill:
+          return fillControl1.GetActiveTab();
+        case Api.FormatType.Pen:
+          return TabPath.FormatPen;
+        case Api.FormatType.Symbol:
+          return TabPath.FormatSymbol;
+        case Api.FormatType.Font:
+          return TabPath.FormatFontFont;
+        case Api.FormatType.Shadow:
+          return TabPath.FormatShadow;
+        default:
+          return TabPath.Undefined;
+      }
+    }
+
+    /// <summary>
+    /// Selects the tab of the given path; paths of no format tab are ignored.
+    /// </summary>
+    public void SetActiveTab(TabPath tabPath)
+    {
+      switch (tabPath)
+      {
+        case TabPath.FormatFillSolid:
+        case TabPath.FormatFillGradient:
+        case TabPath.FormatFillPattern:
+        case TabPath.FormatFillTexture:
+        case TabPath.FormatFillDistribution:
+          ActivateFill();
+          fillControl1.SetActiveTab(tabPath);
+          break;
+        case TabPath.FormatPen:
+          ActivatePen();
+          break;
+        case TabPath.FormatSymbol:
+          ActivateSymbol();
+          break;
+        case TabPath.FormatFontFont:
+        case TabPath.FormatFontColumns:
+        case TabPath.FormatFontSettings:
+          ActivateFont();
+          break;
+        case TabPath.FormatShadow:
+          ActivateShadow();
+          break;
+      }
+    }
+
+    /// <summary>
+    /// Moves the format tabs with their pages into the tab control of a presentation, as the
+    /// settings tabs are merged; RestoreAfterMerge moves them back.
+    /// </summary>
+    public void MergeTo(UltraTabControl tabControl)
+    {
+      utcProperties.BeginUpdate();
+      foreach (UltraTab tab in _formatTabs)
+      {
+        UltraTabPageControl page = tab.TabPage;
+        utcProperties.Controls.Remove(page);
+        tabControl.Controls.Add(page);
+        tabControl.Tabs.Add(tab);
+      }
+      utcProperties.EndUpdate();
+      _mergedInto = tabControl;
+    }
+
+    /// <summary>
+    /// Takes the format tabs back from the tab control they were merged into.
+    /// </summary>
+    public void RestoreAfterMerge()
+    {
+      if (_mergedInto == null) return;
+      utcProperties.BeginUpdate();
+      foreach (UltraTab tab in _formatTabs)
+      {
+        UltraTabPageControl page = tab.TabPage;
+        _mergedInto.Tabs.Remove(tab);
+        if (utcProperties.Tabs.Exists(tab.Key))
+          utcProperties.Tabs.Remove(tab);
+        utcProperties.Tabs.Add(tab);
+        if (page.Parent != null)
+          page.Parent.Controls.Remove(page);
+        utcProperties.Controls.Add(page);
+      }
+      utcProperties.EndUpdate();
+      _mergedInto = null;
+    }
+
+    /// <summary>
+    /// The map's extent changed. Nothing on the format tabs depends on it; they are repainted.
+    /// </summary>
+    public void MapZoomRectChanged(Api.Map map)
+    {
+      this.Refresh();
     }
     #endregion
 

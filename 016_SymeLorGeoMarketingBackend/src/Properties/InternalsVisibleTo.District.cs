@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// District (009) uses the Backend's internal members (Map, Layer, RoutingIndex).
+[assembly: InternalsVisibleTo("SymeLor.GeoMarketing.District, PublicKey=00240000048000009400000006020000002400005253413100040000010001009dda61c9cb1bbecd3b148cc28c56cd4bcebed1066f7aebfe54998f62fea88b3d76daa8d3a86a5f2bebb752d374d15ee57955b1ce636c1e9734b2e943feb2d6710b0a9e79d8d4033ad866f93975f1643cda9458ee575a6e6b6f71245b515a09116a9fbcee58d33d2de2f3ce3d177ccd2b9985d4198e2ca9c585eaa74680e218c6")]

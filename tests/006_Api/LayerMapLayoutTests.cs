@@ -1,0 +1,117 @@
+using System;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
+namespace SymeLor.GeoMarketing.Tests.Api
+{
+    /// <summary>
+    /// Layers, map layers and layouts through the Api, as the Gui drives them (MapControl's new
+    /// layer, GuiManager's new project map, the table's values), on a project of the started
+    /// application.
+    /// </summary>
+    [Collection("Started application")]
+    public class LayerMapLayoutTests : IDisposable
+    {
+        readonly RegioApplication _app;
+        readonly Project _project;
+        readonly CultureInfo _culture = Thread.CurrentThread.CurrentCulture;
+
+        public LayerMapLayoutTests(StartedApplication started)
+        {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            _app = started.App;
+            _project = _app.NewProject(Path.Combine(started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
+        }
+
+        public void Dispose()
+        {
+            _app.CloseProject();
+            Thread.CurrentThread.CurrentCulture = _culture;
+        }
+
+        // A polygon layer "Shops" with a text and a numeric column and two squares.
+        Layer Shops()
+        {
+            Layer layer = _project.NewLayer("Shops", LayerType.Polygon, null);
+            _project.LoadResource(layer);
+            Column name = layer.InsertColumn("Name", LayerColumnType.String, -1, 20);
+            Column sales = layer.InsertColumn("Sales", LayerColumnType.FloatingPoint, -1, 0);
+            sales.DecimalPlaces = 2;
+            layer.BeginSetValues(new[] { name, sales });
+            for (int i = 0; i < 2; i++)
+            {
+                int x = 8000000 + 1000 * i, y = 50000000;
+                int index = layer.AddGeoObject(new[] { new Point(x, y), new Point(x + 500, y), new Point(x + 500, y + 500), new Point(x, y + 500), new Point(x, y) });
+                layer.SetValue(index, name.Index, "Shop " + i);
+                layer.SetValue(index, sales.Index, 1000.5m * (i + 1));
+            }
+            layer.EndSetValues();
+            return layer;
+        }
+
+        [Fact]
+        public void NewLayer_GetsColumnsAndObjects_AndShowsTheValuesFormatted()
+        {
+            Layer layer = Shops();
+            Assert.Same(layer, _project.SearchLayer("Shops"));
+            Assert.Equal(2, layer.ObjectCount);
+            Column sales = layer.Columns.GetFirstColumnWithName("Sales");
+            Assert.Equal("Shop 1", layer.GetValue(1, layer.Columns.GetFirstColumnWithName("Name").Index));
+            Assert.Equal(2001m, Convert.ToDecimal(layer.GetValue(1, sales.Index)));
+            Assert.Equal("2,001.00", layer.GetFormattedValue(1, sales.Index));
+            Assert.Equal("Sales (1)", layer.GetUniqueColumnName("Sales"));
+        }
+
+        [Fact]
+        public void Layout_GetsAPageWithAMap_ThatShowsTheLayerWithAPresentation()
+        {
+            Layer layer = Shops();
+            Layout layout = _project.NewLayout("Map", null, new Size(21000, 29700), false);
+            _project.LoadResource(layout);
+            Page page = layout.GetFirstPage().Section.InsertPage(1);
+            Assert.Equal(2, layout.PageCount);
+
+            layout.StartTransaction("TA_Map_AddLayer");
+            Map map = page.AddMap(new RECTANGLE(500, page.Section.Height - 500, page.Section.Width - 500, 500), null);
+            MapLayer mapLayer = map.ElementRoot.InsertLayer(layer, -1);
+            layout.CommitTransaction();
+            Assert.Same(layer, mapLayer.Layer);
+            Assert.Same(map, Assert.Single(page.Maps));
+
+            // A new map layer shows its objects one by one; the Gui's format control sets their fill.
+            IndividualPresentation individual = mapLayer.Presentations.Individual;
+            individual.Activate();
+            Assert.Same(individual, mapLayer.Presentations.ActivePresentation);
+            int key = layer.GetObjectKey(1);
+            individual.SetBrush(key, new RgBrush(Color.Red));
+            Assert.Equal(Color.Red.ToArgb(), individual.GetBrush(key).ForeColor.ToArgb());
+            Assert.Throws<RegioApplicationException>(() => individual.SetMultiBrush(new RgBrush[0], false));
+        }
+
+        [Fact]
+        public void Wrappers_RefuseBadColumnsPositionsAndUnloadedLayouts()
+        {
+            Layer layer = Shops();
+            Layout layout = _project.NewLayout("Map", null, new Size(21000, 29700), false);
+            RegioApplicationException e = Assert.Throws<RegioApplicationException>(() => layout.GetFirstPage().AddMap(new RECTANGLE(500, 20000, 20000, 500), null));
+            Assert.Equal(ExceptionReason.ResourceNotLoaded, e.Reason);
+
+            _project.LoadResource(layout);
+            Page page = layout.GetFirstPage();
+            e = Assert.Throws<RegioApplicationException>(() => page.AddMap(new RECTANGLE(500, 40000, 20000, 500), null));
+            Assert.Equal(ExceptionReason.InvalidLayoutObjectPosition, e.Reason);
+            Assert.Throws<IndexOutOfRangeException>(() => page.Section.InsertPage(5));
+
+            e = Assert.Throws<RegioApplicationException>(() => layer.CountObjectsWithValues("no column", new object[0], null));
+            Assert.Equal(ExceptionReason.InvalidColumnKey, e.Reason);
+            e = Assert.Throws<RegioApplicationException>(() => layer.SetValue(0, layer.Columns.GetFirstColumnWithName("Sales").Index, "many"));
+            Assert.Equal(ExceptionReason.BackendException, e.Reason);
+        }
+    }
+}

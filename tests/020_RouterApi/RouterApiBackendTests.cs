@@ -1,0 +1,122 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Api.Routing;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Shared.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Shared.ProjectResourceType;
+
+namespace SymeLor.GeoMarketing.Tests.RouterApi
+{
+    /// <summary>
+    /// J42/J52 over the real Backend, created as the Api creates it, with the RouterApi loaded by
+    /// name as RegioApplication loads it: shops 1, 2 and 4 km along a small made-up road network.
+    /// Routing is licensed: the tests begin behind the check, with the calls the Gui makes after it.
+    /// </summary>
+    public class RouterApiBackendTests : IDisposable
+    {
+        const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+        const int Km = 8993; // micro-degrees of latitude in one km
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "routerapi-" + Guid.NewGuid().ToString("N"));
+        readonly IRouterApi _api;
+        readonly IBackend _backend;
+        readonly IProject _project;
+        readonly Project _apiProject;
+        readonly IRoutingProvider[] _providers;
+        readonly MapLayer _shops;
+        readonly int[] _shopKeys = new int[3];
+
+        public RouterApiBackendTests()
+        {
+            Directory.CreateDirectory(_dir);
+            IBackend backend = _backend = new SymeLor.GeoMarketing.Backend.Backend(_dir, null, false);
+            RegioApplication app = (RegioApplication)FormatterServices.GetUninitializedObject(typeof(RegioApplication));
+            typeof(RegioApplication).GetField("_InternalApplication", Private).SetValue(app, backend);
+            _api = (IRouterApi)typeof(RegioApplication).GetMethod("LoadOptional", Private).Invoke(app,
+                new object[] { "SymeLor.GeoMarketing.RouterApi", "SymeLor.GeoMarketing.RouterApi.RouterApi" });
+
+            // The street network: a background project with a straight road of four 1 km segments
+            // at 60 km/h (one minute each) and its routing index, as the program builds one.
+            string netFile = Path.Combine(_dir, "net.rgx");
+            IProject net = backend.CreateProject(netFile);
+            ILayer roads = net.CreateLayer("Roads", LayerType.Line, net.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            IColumn speed = roads.AddColumn(0, "km/h", ColumnType.Integer, 0);
+            for (int i = 0; i < 4; i++)
+                speed[roads.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(i), At(i + 1) } }, At(i)))] = 60;
+            net.CreateRoutingIndex("Net", new[] { roads }, 100);
+            net.Close();
+            backend.AddReferenceProject(netFile);
+            _providers = _api.GetProviders();
+
+            _project = backend.CreateProject(Path.Combine(_dir, "work.rgx"));
+            _apiProject = (Project)Activator.CreateInstance(typeof(Project), Private, null, new object[] { app, "work.rgx", _project }, null);
+            ILayer shops = _project.CreateLayer("Shops", LayerType.Point, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            int[] at = { 1, 2, 4 };
+            for (int i = 0; i < 3; i++)
+                _shopKeys[i] = shops.GetObjectKey(shops.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(at[i]) } }, At(at[i]))));
+            IMap map = _project.CreateLayout("L", new Size(1000, 1000), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { shops });
+            _shops = (MapLayer)Activator.CreateInstance(typeof(MapLayer), Private, null, new object[] { null, null, (IMapLayer)map.MapLayers[0], null }, null);
+        }
+
+        static Point At(int km) { return new Point(8000000, 50000000 + km * Km); }
+
+        public void Dispose()
+        {
+            _project.Close();
+            ((IDisposable)_backend).Dispose();
+            Directory.Delete(_dir, true);
+        }
+
+        /// <summary>
+        /// J42 as the ZoneHandler asks for it: one drive-time zone around the center, in a zone
+        /// layer of its own; the keys of the shops inside it, or null when no zone was made.
+        /// </summary>
+        int[] ShopsInZoneAround(Point center, double minutes)
+        {
+            ILayer zones = _project.CreateLayer("Zones " + center, LayerType.Polygon, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            int[] unused = _api.CreateLocationZonesV12(new CreateZoneParams
+            {
+                ZoneLayer = (Layer)Activator.CreateInstance(typeof(Layer), Private, null, new object[] { _apiProject, zones, null }, null),
+                RoutingProviders = _providers, IsochronCalcMode = IsochronCalcMode.Minutes, IsochronDirection = IsochronDirection.FromCenter,
+                ZoneParams = new[] { new ZoneParams(minutes, new RgBrush(Color.Red)) },
+                ZoneLocationParams = new[] { new ZoneLocationParams(center, "Filiale") },
+            });
+            int[] keys = zones.GetAllObjectKeys();
+            Assert.Equal(keys.Length == 0 ? new[] { 0 } : new int[0], unused);
+            return keys.Length == 0 ? null : _shops.InternalMapLayer.GetObjectKeysInObject(zones, Assert.Single(keys), true, null);
+        }
+
+        [Fact]
+        public void TheZoneAroundAPoint_HoldsTheObjectsWithinTheDriveTime_AndNotThoseBeyond()
+        {
+            int[] within = { _shopKeys[0], _shopKeys[1] };
+            Assert.Equal(within, ShopsInZoneAround(At(0), 2.5));
+            // J52: the drive-time search of the info browser finds the same objects.
+            Assert.Equal(within, _api.GetObjectKeysInDriveTime(_shops, _providers, At(0), 2.5f, new SpeedProfile(), IsochronDirection.FromCenter, true));
+        }
+
+        [Fact]
+        public void TheObjectsInDistance_OfAMadeMapLayer_AreTheRightKeys()
+        {
+            Assert.Equal(new[] { _shopKeys[0] }, _api.GetObjectKeysInDriveDistance(_shops, _providers, At(0), 1.5f, IsochronDirection.FromCenter, true));
+            Assert.Equal(_shopKeys, _api.GetObjectKeysInDriveDistance(_shops, _providers, At(0), 4.5f, IsochronDirection.FromCenter, true));
+        }
+
+        [Fact]
+        public void APointOffTheNetwork_IsSnappedOntoIt_AsSnapOnRoadSays()
+        {
+            // 10 m beside the road at 0.3 km: onto the segment there (within 0.02 km), so 0.9
+            // minutes reach the shop at 1 km (from the vertex at 0 km they would not).
+            Assert.Equal(new[] { _shopKeys[0] }, ShopsInZoneAround(new Point(At(0).X + 140, At(0).Y + Km * 3 / 10), 0.9));
+            // 5 km beside the vertex at 2 km: onto that vertex (within 10 km).
+            Assert.Equal(new[] { _shopKeys[1] }, ShopsInZoneAround(new Point(At(2).X + 70000, At(2).Y), 0.5));
+            // 20 km away nothing is within 10 km: no zone.
+            Assert.Null(ShopsInZoneAround(new Point(At(0).X + 280000, At(0).Y), 2.5));
+        }
+    }
+}
