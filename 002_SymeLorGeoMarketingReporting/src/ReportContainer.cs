@@ -206,6 +206,7 @@ namespace SymeLor.GeoMarketing.Reporting
 				text = _CurrentSection.AddText();
 			}
 			ReportFormat.FormatHeading1(text);
+			text.TOCLevel = 1;
 			text.AddContent(headingtext);
 		}
 
@@ -229,6 +230,7 @@ namespace SymeLor.GeoMarketing.Reporting
 				text = _CurrentSection.AddText();
 			}
 			ReportFormat.FormatHeading2(text);
+			text.TOCLevel = 2;
 			text.AddContent(headingtext);
 		}
 
@@ -252,6 +254,7 @@ namespace SymeLor.GeoMarketing.Reporting
 				text = _CurrentSection.AddText();
 			}
 			ReportFormat.FormatHeading3(text);
+			text.TOCLevel = 3;
 			text.AddContent(headingtext);
 		}
 
@@ -275,6 +278,7 @@ namespace SymeLor.GeoMarketing.Reporting
 				text = _CurrentSection.AddText();
 			}
 			ReportFormat.FormatHeading4(text);
+			text.TOCLevel = 4;
 			text.AddContent(headingtext);
 		}
 
@@ -298,6 +302,7 @@ namespace SymeLor.GeoMarketing.Reporting
 				text = _CurrentSection.AddText();
 			}
 			ReportFormat.FormatHeading5(text);
+			text.TOCLevel = 5;
 			text.AddContent(headingtext);
 		}
 
@@ -345,6 +350,15 @@ namespace SymeLor.GeoMarketing.Reporting
 			}
 			ReportFormat.FormatCaption(text);
 			text.AddContent(defaulttext);
+		}
+
+		/// <summary>
+		/// Add a table of contents to current section: the headings (AddHeading1 to AddHeading5)
+		/// of the whole report with their page numbers.
+		/// </summary>
+		public void AddTOC()
+		{
+			_CurrentSection.AddTOC();
 		}
 
 		/// <summary>

@@ -54,5 +54,16 @@ namespace SymeLor.GeoMarketing.Reporting
 			ReportContainer result = new ReportContainer();
 			return result;
 		}
+
+		/// <summary>
+		/// Creates a report built as a new layout of the application's project, in the folder
+		/// (null: the top folder), named after the title. Size, margins and padding are in layout
+		/// units; titlePage starts the report with a cover page (title, author, date) and
+		/// tableOfContents with a page listing its headings.
+		/// </summary>
+		public Layout.LayoutReport CreateLayoutReport(RegioApplication application, ProjectFolder folder, string title, string author, System.Drawing.Size size, Layout.Margins margins, int padding, bool titlePage, bool tableOfContents)
+		{
+			return new Layout.LayoutReport(application, folder, title, author, size, margins, padding, titlePage, tableOfContents);
+		}
 	}
 }

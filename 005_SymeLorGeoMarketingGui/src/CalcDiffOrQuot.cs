@@ -11,7 +11,6 @@ using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Reporting;
 using SymeLor.GeoMarketing.Shared;
 
-using DataColumnTag = SymeLor.GeoMarketing.Api.DataColumnTag;
 
 namespace SymeLor.GeoMarketing.Gui
 {

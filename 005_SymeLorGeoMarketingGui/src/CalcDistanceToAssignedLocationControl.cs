@@ -154,7 +154,7 @@ namespace SymeLor.GeoMarketing.Gui
             Layer locationLayer = null;
             foreach (Layer l in CalcControlBase.SortedProjectLayers)
             {
-                if (l.Type == LayerType.Gis)
+                if (l.Type == LayerType.Point)
                 {
                     locationLayer = l;
                     break;
@@ -164,7 +164,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 foreach (Layer l in CalcControlBase.SortedProjectLayers)
                 {
-                    if (l.Type != LayerType.Label && !l.Equals(locationLayer))
+                    if (l.Type != LayerType.Object && !l.Equals(locationLayer))
                         return true;
                 }
             }
@@ -205,7 +205,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             foreach (Layer l in CalcControlBase.SortedProjectLayers)
             {
-                if (l.Type == LayerType.Gis)
+                if (l.Type == LayerType.Point)
                     cmbLocationLayer.Items.Add(l);
             }
             // ValidateProjectContent has already guaranteed one Gis layer, so index 0 exists.
@@ -217,7 +217,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 // The current location layer is kept out of the destination list, so a layer is
                 // never measured against itself.
-                if (l.Type != LayerType.Label && !l.Equals(SelectedLocationLayer))
+                if (l.Type != LayerType.Object && !l.Equals(SelectedLocationLayer))
                     cmbDestLayer.Items.Add(l);
             }
             Layer preferredLayer = InitializationLayer;

@@ -212,7 +212,7 @@ namespace SymeLor.GeoMarketing.Gui
 			Layer o2oLayer = null;
 			foreach(Layer layer in SortedProjectLayers)
 			{
-				if (layer.Type == LayerType.OneToOne) 
+				if (layer.Type == LayerType.Point) 
 				{
 					o2oLayer = layer;
 					break;			
@@ -228,7 +228,7 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					// Any layer other than a distance layer can take the results, including the
 					// 1:1 layer found above.
-					if (layer.Type != LayerType.Distance)
+					if (layer.Type != LayerType.Buffer)
 					{
 						return true;
 					}
@@ -276,7 +276,7 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				// InitControls only runs after ValidateProjectContent succeeded, so at least one
 				// 1:1 layer is added. Selecting index 0 below relies on this.
-				if (layer.Type == LayerType.OneToOne) 
+				if (layer.Type == LayerType.Point) 
 				{
 						this.cmbLocationLayer.Items.Add(layer);
 				}				
@@ -303,7 +303,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// fill the destination layer combobox with all layers except distance layers 
 			foreach(Layer layer in SortedProjectLayers)
 			{
-				if (layer.Type != LayerType.Distance) 
+				if (layer.Type != LayerType.Buffer) 
 				{
 					this.cmbDestLayer.Items.Add(layer);
 				}

@@ -366,7 +366,7 @@ namespace SymeLor.GeoMarketing.Gui
             //get container layer
             foreach (Layer layer in SortedProjectLayers)
             {
-                if (layer.Type == LayerType.Container)
+                if (layer.Type == LayerType.Point)
                 {
                     containerLayer = layer;
                     break;
@@ -378,7 +378,7 @@ namespace SymeLor.GeoMarketing.Gui
                 //get destination layer not container layer
                 foreach (Layer layer in SortedProjectLayers)
                 {
-                    if (layer.Type != LayerType.Aggregated && false == layer.Equals(containerLayer))
+                    if (layer.Type != LayerType.Table && false == layer.Equals(containerLayer))
                     {
                         return true; //Found a valid project
                     }
@@ -428,7 +428,7 @@ namespace SymeLor.GeoMarketing.Gui
             //Location layers
             foreach (Layer layer in SortedProjectLayers)
             {
-                if (layer.Type == LayerType.Container)
+                if (layer.Type == LayerType.Point)
                 {
                     cmbLocationLayer.Items.Add(layer);
                 }
@@ -443,7 +443,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 // Destinations are every non-aggregated layer except the current location layer,
                 // so one layer is never both source and target.
-                if (layer.Type != LayerType.Aggregated && false == layer.Equals(SelectedLocationLayer))
+                if (layer.Type != LayerType.Table && false == layer.Equals(SelectedLocationLayer))
                 {
                     cmbDestLayer.Items.Add(layer);
                 }

@@ -214,7 +214,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 foreach (Layer layer in SortedProjectLayers)
                 {
-                    if (layer.Type != LayerType.Holding)
+                    if (layer.Type != LayerType.Table)
                     {
                         return true;
                     }
@@ -287,7 +287,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             foreach (Layer layer in SortedProjectLayers)
             {
-                if (layer.Type != LayerType.Holding)
+                if (layer.Type != LayerType.Table)
                 {
                     cmbDestLayer.Items.Add(layer);
                 }

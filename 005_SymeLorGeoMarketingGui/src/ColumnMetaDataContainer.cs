@@ -347,7 +347,7 @@ namespace SymeLor.GeoMarketing.Gui
                 }
                 // Free texts are written only for data columns that are neither owner nor
                 // alternative owner columns.
-                if (FreeTexts != null && column.Type == LayerColumnType.Data && !column.IsOwnerColumn &&
+                if (FreeTexts != null && !column.IsIdColumn && !column.IsOwnerColumn &&
                         !column.IsAlternativeOwnerColumn)
                 {
                     // Write free texts to metadata

@@ -1207,7 +1207,7 @@ namespace SymeLor.GeoMarketing.Gui
                                                             for (int ser = 0; ser < chartDesc.DataSeries.Length; ser++)
                                                             {
                                                                 chartDesc.DataSeries[ser].ColumnKeys = cm.ColumnKeys[ser];
-                                                                chartDesc.DataSeries[ser].SourceMode = ChartDataSourceMode.MapLayer;
+                                                                chartDesc.DataSeries[ser].SourceMode = ChartDataSourceMode.All;
                                                             }                                                            
                                                             // The chart is rebound to the copied layer in the
                                                             // target map, so it shows this layout's region and

@@ -78,7 +78,7 @@ namespace SymeLor.GeoMarketing.Gui
 		/// Progresses with several levels are shown in a progress window of their own, which
 		/// follows the progress events until the progress is reset.
 		/// </summary>
-		private void ShowProgressDialog(Form owner, Progress prg)
+		internal void ShowProgressDialog(Form owner, Progress prg)
 		{
 			frmProgress dlg = new frmProgress(this, prg);
 			dlg.Show(owner);

@@ -28,6 +28,29 @@ namespace SymeLor.GeoMarketing.Gui
         }
 
         /// <summary>
+        /// Imports dropped data files one after the other, each through the import wizard with the
+        /// file preset. Cancelling one wizard skips the remaining files and sets cancelled.
+        /// </summary>
+        internal void TryImportDataFiles(System.Collections.ArrayList fileNames, Import.ImportUserAction importUserAction, out bool cancelled)
+        {
+            cancelled = false;
+            foreach (string fileName in fileNames)
+            {
+                using (Wizards.DynamicImportWizard.DynamicImportWizard dialog = new Wizards.DynamicImportWizard.DynamicImportWizard())
+                {
+                    dialog.PresetPath = fileName;
+                    dialog.ImportUserAction = importUserAction;
+                    dialog.StartPosition = FormStartPosition.CenterParent;
+                    if (dialog.ShowDialog(_mainForm) == DialogResult.Cancel)
+                    {
+                        cancelled = true;
+                        return;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// FileExport: exports the active layer table as text, or layouts as images or as a clickable map.
         /// </summary>
         internal void mcFileExport()

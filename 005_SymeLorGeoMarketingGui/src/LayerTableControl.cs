@@ -1318,7 +1318,7 @@ namespace SymeLor.GeoMarketing.Gui
                 ArrayList filenames = new ArrayList(fileNames);
 
                 bool cancelled = false;
-                ((IGuiContext)GuiManager.Instance).TryImportDataFiles(filenames, Import.ImportUserAction.VisibleImport, out cancelled);
+                GuiManager.Instance.TryImportDataFiles(filenames, Import.ImportUserAction.VisibleImport, out cancelled);
             }
         }
 

@@ -24,11 +24,11 @@ namespace SymeLor.GeoMarketing.Gui
         internal static string _taskLocationRanking_LastUsedLocationLayer = "";
         internal static string _taskLocationRanking_LastUsedDataLayer = "";
         internal static string _taskLocationRanking_LastUsedDataLayerColumn = "";
-        internal static GeoMarketing.Shared.IsochronCalcMode _taskLocationRanking_ZoneCalcMode = GeoMarketing.Shared.IsochronCalcMode.Distance;
+        internal static GeoMarketing.Shared.IsochronCalcMode _taskLocationRanking_ZoneCalcMode = GeoMarketing.Shared.IsochronCalcMode.Kilometers;
         internal static int _taskLocationRanking_DistanceOrTime = 10;
         internal static GeoMarketing.Shared.SpeedProfileType _taskLocationRanking_SpeedProfileType = GeoMarketing.Shared.SpeedProfileType.MediumCar;
         internal static string _taskLocationRanking_SpeedProfileName = null;
-        internal static GeoMarketing.Shared.IsochronOverlapMode _taskLocationRanking_ZoneType = GeoMarketing.Shared.IsochronOverlapMode.Ring;
+        internal static GeoMarketing.Shared.IsochronOverlapMode _taskLocationRanking_ZoneType = GeoMarketing.Shared.IsochronOverlapMode.AsOverlap;
         internal static string[] _taskLocationRanking_RoutingProviderNames = new string[] { };
         internal static int _taskLocationRanking_ZoneSmoothingFactor = 0;
         internal static bool _taskLocationRanking_MakeZonesCompact = true;
@@ -229,10 +229,10 @@ namespace SymeLor.GeoMarketing.Gui
                 _taskLocationRanking_LastUsedLocationLayer = "";
                 _taskLocationRanking_LastUsedDataLayer = "";
                 _taskLocationRanking_LastUsedDataLayerColumn = "";
-                _taskLocationRanking_ZoneCalcMode = GeoMarketing.Shared.IsochronCalcMode.Distance;
+                _taskLocationRanking_ZoneCalcMode = GeoMarketing.Shared.IsochronCalcMode.Kilometers;
                 _taskLocationRanking_DistanceOrTime = 10;
                 _taskLocationRanking_SpeedProfileType = GeoMarketing.Shared.SpeedProfileType.MediumCar;
-                _taskLocationRanking_ZoneType = GeoMarketing.Shared.IsochronOverlapMode.Ring;
+                _taskLocationRanking_ZoneType = GeoMarketing.Shared.IsochronOverlapMode.AsOverlap;
                 _taskLocationRanking_ZoneSmoothingFactor = 0;
                 _taskLocationRanking_MakeZonesCompact = true;
                 _taskLocationRanking_ZoneBrush = new GeoMarketing.Api.RgBrush(Color.Red);

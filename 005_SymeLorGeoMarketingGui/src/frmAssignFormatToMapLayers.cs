@@ -425,8 +425,9 @@ namespace SymeLor.GeoMarketing.Gui
             }
             else if (type == LayerPresentationType.Characteristics)
             {
-                CharacteristicsPresentationDescription16 desc = _sourceMapLayer.Presentations.Characteristics.GetData();
-                mapLayer.Presentations.Characteristics.Initialize16(desc);
+                AttributeSizingInfo sizingInfo;
+                CharacteristicsPresentationDescription desc = _sourceMapLayer.Presentations.Characteristics.GetDescription(out sizingInfo);
+                mapLayer.Presentations.Characteristics.Initialize(desc, sizingInfo);
                 mapLayer.Presentations.Characteristics.Activate();
             }
             else if (type == LayerPresentationType.Symbol)
@@ -548,9 +549,9 @@ namespace SymeLor.GeoMarketing.Gui
             }
             else if (type == LayerPresentationType.Pictogram)
             {
-                // The value must be initialized because GetDescription takes it by ref, not out.
+                // GetDescription fills the value through out.
                 AttributeSizingInfo sizingInfo = default(AttributeSizingInfo);
-                PictogramPresentationDescription desc = _sourceMapLayer.Presentations.Pictogram.GetDescription(ref sizingInfo);
+                PictogramPresentationDescription desc = _sourceMapLayer.Presentations.Pictogram.GetDescription(out sizingInfo);
                 mapLayer.Presentations.Pictogram.Initialize(desc, sizingInfo);
                 mapLayer.Presentations.Pictogram.Activate();
             }
@@ -609,44 +610,44 @@ namespace SymeLor.GeoMarketing.Gui
             MapLayerSettingsSaveLoadFlags flags = MapLayerSettingsSaveLoadFlags.All;
 
             // do not save/load thematic presentations
-            flags &= ~MapLayerSettingsSaveLoadFlags.Presentation;
-            flags &= ~MapLayerSettingsSaveLoadFlags.PresentationSimpleDescription;
-            flags &= ~MapLayerSettingsSaveLoadFlags.PresentationSimpleSizingInfo;
+            flags &= ~MapLayerSettingsSaveLoadFlags.None;
+            flags &= ~MapLayerSettingsSaveLoadFlags.None;
+            flags &= ~MapLayerSettingsSaveLoadFlags.None;
 
             // font
             if (!cklbParams.GetItemChecked(LBINX_FONT))
             {
-                flags &= ~MapLayerSettingsSaveLoadFlags.LabelFont;
-                flags &= ~MapLayerSettingsSaveLoadFlags.Texts;
+                flags &= ~MapLayerSettingsSaveLoadFlags.Fonts;
+                flags &= ~MapLayerSettingsSaveLoadFlags.Fonts;
             }
 
             // symbol
             if (!cklbParams.GetItemChecked(LBINX_SYMBOL))
             {
-                flags &= ~MapLayerSettingsSaveLoadFlags.LabelColor;
-                flags &= ~MapLayerSettingsSaveLoadFlags.SymbolName;
-                flags &= ~MapLayerSettingsSaveLoadFlags.Symbol3D;
+                flags &= ~MapLayerSettingsSaveLoadFlags.Symbols;
+                flags &= ~MapLayerSettingsSaveLoadFlags.Symbols;
+                flags &= ~MapLayerSettingsSaveLoadFlags.Symbols;
             }
 
             // pen - brush
             if (!cklbParams.GetItemChecked(LBINX_PEN))
             {
-                flags &= ~MapLayerSettingsSaveLoadFlags.PenColor;
+                flags &= ~MapLayerSettingsSaveLoadFlags.Pens;
                 // Symbol3D is cleared when either symbol or pen is unchecked, so 3D symbols are
                 // copied only when both are checked.
-                flags &= ~MapLayerSettingsSaveLoadFlags.Symbol3D;
+                flags &= ~MapLayerSettingsSaveLoadFlags.Symbols;
             }
             if (!cklbParams.GetItemChecked(LBINX_BRUSH))
             {
-                flags &= ~MapLayerSettingsSaveLoadFlags.BrushColor;
+                flags &= ~MapLayerSettingsSaveLoadFlags.Brushes;
             }
 
             // visibility
             if (!cklbParams.GetItemChecked(LBINX_VISIBILITY))
             {
                 flags &= ~MapLayerSettingsSaveLoadFlags.LabelVisibility;
-                flags &= ~MapLayerSettingsSaveLoadFlags.Visible;
-                flags &= ~MapLayerSettingsSaveLoadFlags.MapScaleDependency;
+                flags &= ~MapLayerSettingsSaveLoadFlags.ObjectVisibility;
+                flags &= ~MapLayerSettingsSaveLoadFlags.VisibilityRanges;
             }
 
             return (flags);

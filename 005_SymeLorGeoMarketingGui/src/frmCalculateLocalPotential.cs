@@ -77,8 +77,8 @@ namespace SymeLor.GeoMarketing.Gui
 			// layers of the two potential types are preselected.
 			if (GuiComponentAccessor.Instance.ActivatedLayerTable != null)
 			{
-				if (GuiComponentAccessor.Instance.ActivatedLayerTable.Type == LayerType.PixelPlus50urDeResCalcPot 
-						|| GuiComponentAccessor.Instance.ActivatedLayerTable.Type == LayerType.MultiPixelPlus50urDeResCalcPot)
+				if (GuiComponentAccessor.Instance.ActivatedLayerTable.Type == LayerType.Polygon 
+						|| GuiComponentAccessor.Instance.ActivatedLayerTable.Type == LayerType.Polygon)
 				{
 					preselectedLayer = GuiComponentAccessor.Instance.ActivatedLayerTable;
 				}
@@ -86,8 +86,8 @@ namespace SymeLor.GeoMarketing.Gui
 			
 			if (preselectedLayer == null && GuiComponentAccessor.Instance.ActivatedWorkLayer != null)
 			{
-				if (GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer.Type == LayerType.PixelPlus50urDeResCalcPot 
-						|| GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer.Type == LayerType.MultiPixelPlus50urDeResCalcPot)
+				if (GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer.Type == LayerType.Polygon 
+						|| GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer.Type == LayerType.Polygon)
 				{
 					preselectedLayer = GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer;
 				}
@@ -96,7 +96,7 @@ namespace SymeLor.GeoMarketing.Gui
 			//sonst normale Suche nach geeigneten Layern
 			foreach (SymeLor.GeoMarketing.Api.Layer layer in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
 			{
-				if (layer.Type == LayerType.PixelPlus50urDeResCalcPot || layer.Type == LayerType.MultiPixelPlus50urDeResCalcPot  )
+				if (layer.Type == LayerType.Polygon || layer.Type == LayerType.Polygon  )
 				{
 					bool closeAfterUse = false;
 					try
@@ -116,7 +116,7 @@ namespace SymeLor.GeoMarketing.Gui
 						{
 							// A layer qualifies if it has at least one column that is not a grid
 							// key. The break adds it only once.
-							if (column.Type != LayerColumnType.GridKey )
+							if (!column.IsIdColumn )
 							{
 								this.cbDataLayer.Items.Add(layer);
 								break;

@@ -140,7 +140,7 @@ namespace SymeLor.GeoMarketing.Gui
 				this.pnlAlign.Visible= false;
 			else this.pnlAlign.Visible= true;
 
-			if ((this._FormatValid & SymeLor.GeoMarketing.Shared.CellFormat.UpdateFlags.Background)==SymeLor.GeoMarketing.Shared.CellFormat.UpdateFlags.Background)
+			if ((this._FormatValid & SymeLor.GeoMarketing.Shared.CellFormat.UpdateFlags.Brush)==SymeLor.GeoMarketing.Shared.CellFormat.UpdateFlags.Brush)
 				this.pnlBrush.Visible= false;
 			else this.pnlBrush.Visible= true;
 
@@ -235,7 +235,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 		private void Handle_fillControl1_BrushChanged(object sender, EventArgs e)
 		{
-			this._FormatValid|= SymeLor.GeoMarketing.Shared.CellFormat.UpdateFlags.Background;
+			this._FormatValid|= SymeLor.GeoMarketing.Shared.CellFormat.UpdateFlags.Brush;
 			this.UpdateValidFlags();
 		}
 

@@ -46,7 +46,7 @@ namespace SymeLor.GeoMarketing.Gui
 
         void init()
         {
-            colorDropdownButton1.init();
+            colorDropdownButton1.Init();
 
             // Selects the item that matches the description's type; if none matches, the selection
             // from initCbItems stays.

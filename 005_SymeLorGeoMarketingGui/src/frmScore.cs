@@ -90,7 +90,7 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					// The same layer can appear under several map layers, so it is added only
 					// once.
-					if (mapLayer.Layer.Type != LayerType.ClusterLayer && mapLayer.Layer.Type != LayerType.Unknown && !cbLayers.Items.Contains(mapLayer.Layer))
+					if (mapLayer.Layer.Type != LayerType.Unknown && mapLayer.Layer.Type != LayerType.Unknown && !cbLayers.Items.Contains(mapLayer.Layer))
 					{
 						cbLayers.Items.Add(mapLayer.Layer);
 					}
@@ -108,7 +108,7 @@ namespace SymeLor.GeoMarketing.Gui
 				colorCombinationComboBox1.DisplayColorCount = 8;
 				colorCombinationComboBox1.SelectedIndex = 0;
 			}
-			else if (GuiComponentAccessor.Instance.ActivatedLayerTable != null && GuiComponentAccessor.Instance.ActivatedLayerTable.Type != LayerType.ClusterLayer)
+			else if (GuiComponentAccessor.Instance.ActivatedLayerTable != null && GuiComponentAccessor.Instance.ActivatedLayerTable.Type != LayerType.Unknown)
 			{
 				cbLayers.Items.Add(GuiComponentAccessor.Instance.ActivatedLayerTable);
 				cbLayers.SelectedIndex = 0;
@@ -135,7 +135,7 @@ namespace SymeLor.GeoMarketing.Gui
 				foreach (Column column in layer.Columns)
 				{
 					// Static columns are not offered as score inputs.
-					if (column.Type != LayerColumnType.Static)
+					if (!column.IsIdColumn)
 					{
 						columns.Add(column);
 					}
@@ -330,7 +330,7 @@ namespace SymeLor.GeoMarketing.Gui
                         {
                             brushes = ((RgColorCombination)cc).GetBrushes(8);
                         }
-                        targetColumn.Layer.CreateRanges(targetColumn.Key, GetRangeCalcMode(), RangeBoundsMode.DoNotOverlay, ranges);
+                        targetColumn.Layer.CreateRanges(targetColumn.Key, GetRangeCalcMode(), RangeBoundsMode.GreaterEqualA_SmallerB, ranges);
 
                         for (int i = 0; i < ranges.Length; i++)
                         {
@@ -343,18 +343,18 @@ namespace SymeLor.GeoMarketing.Gui
                         spd.Ranges = ranges;
                         spd.ColumnKey = targetColumn.Key;
                         spd.UseDefaultLegendText = true;
-                        spd.RangeBoundsMode = RangeBoundsMode.DoNotOverlay;
+                        spd.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
 
                         // Point lookup layers are shown through the symbol presentation, so each
                         // range also gets a symbol of the same colour.
-                        if (mapLayer.Layer.Type == LayerType.PointLookupTable)
+                        if (mapLayer.Layer.Type == LayerType.Point)
                         {
-                            mapLayer.Presentations.Symbol.Initialize(spd, new AttributeSizingInfo(AttributeSizingMode.FixedSize, 0, 0));
+                            mapLayer.Presentations.Symbol.Initialize(spd, new AttributeSizingInfo(AttributeSizingMode.Equal, 0, 0));
                             mapLayer.Presentations.Symbol.Activate();
                         }
                         else
                         {
-                            mapLayer.Presentations.Simple.Initialize(spd, new AttributeSizingInfo(AttributeSizingMode.FixedSize, 0, 0));
+                            mapLayer.Presentations.Simple.Initialize(spd, new AttributeSizingInfo(AttributeSizingMode.Equal, 0, 0));
                             mapLayer.Presentations.Simple.Activate();
                         }
 
@@ -685,17 +685,17 @@ namespace SymeLor.GeoMarketing.Gui
             switch (cbRangeType.SelectedIndex)
             {
                 case 0:
-                    return RangeCalcMode.ByUnits;
+                    return RangeCalcMode.EqualDistance;
                 case 1:
-                    return RangeCalcMode.Uniformly;
+                    return RangeCalcMode.EqualDistance;
                 case 2:
-                    return RangeCalcMode.Quantiles;
+                    return RangeCalcMode.EqualNumber;
                 case 3:
-                    return RangeCalcMode.NaturalBreaks;
+                    return RangeCalcMode.Natural;
                 case 4:
                     return RangeCalcMode.Logarithmic;
                 default:
-                    return RangeCalcMode.Uniformly;
+                    return RangeCalcMode.EqualDistance;
             }
         }
 

@@ -38,6 +38,20 @@ namespace SymeLor.GeoMarketing.Gui
 			Text = GuiManager.StringTable.Get(onlyInSubset ? "frmSearchInLayer_CaptionSubset" : "frmSearchInLayer_Caption");
 		}
 
+		/// <summary>
+		/// Closing the window goes the way of the control's close button, so the search manager
+		/// lets go of it; the close runs after the closing message is handled.
+		/// </summary>
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			if (e.CloseReason == CloseReason.UserClosing)
+			{
+				e.Cancel = true;
+				BeginInvoke(new MethodInvoker(searchInLayer1.FireClose));
+			}
+			base.OnFormClosing(e);
+		}
+
 		public void AttachProgress()
 		{
 			searchInLayer1.AttachProgress();

@@ -30,6 +30,20 @@ namespace SymeLor.GeoMarketing.Gui
 			get { return searchInMap1; }
 		}
 
+		/// <summary>
+		/// Closing the window goes the way of the control's close button, so the search manager
+		/// lets go of it; the close runs after the closing message is handled.
+		/// </summary>
+		protected override void OnFormClosing(FormClosingEventArgs e)
+		{
+			if (e.CloseReason == CloseReason.UserClosing)
+			{
+				e.Cancel = true;
+				BeginInvoke(new MethodInvoker(searchInMap1.FireClose));
+			}
+			base.OnFormClosing(e);
+		}
+
 		public void AttachProgress()
 		{
 			searchInMap1.AttachProgress();

@@ -22,6 +22,19 @@ namespace SymeLor.GeoMarketing.Api
         /// </summary>
         public void Initialize(AbcLimitedPresentationDescription description)
         {
+            Initialize(description, new AttributeSizingInfo(), false);
+        }
+
+        /// <summary>
+        /// Same as Initialize above, but also sets size grading from attributeSizeInfo.
+        /// </summary>
+        public void Initialize(AbcLimitedPresentationDescription description, AttributeSizingInfo attributeSizeInfo)
+        {
+            Initialize(description, attributeSizeInfo, true);
+        }
+
+        private void Initialize(AbcLimitedPresentationDescription description, AttributeSizingInfo attributeSizeInfo, bool setSizing)
+        {
             MapLayer.Map.Layout.BackendMember.StartTransaction("TA_MapLayer_SetPresentation");
             try
             {
@@ -67,6 +80,12 @@ namespace SymeLor.GeoMarketing.Api
                 data.AdjustLegendAutomatically = description.UseDefaultLegendText;
                 data.ShowLegendObjectCounts = description.ShowLegendObjectCounts;
                 data.LegendColumns = description.LegendColumns;
+                if (setSizing)
+                {
+                    data.SizeStagger.Type = ApiTools.ToInterfaces(attributeSizeInfo.Mode);
+                    data.SizeStagger.FirstSize = MapLayer.ToInternalSize(attributeSizeInfo.FromScale, MapLayer.HasConstantSymbols);
+                    data.SizeStagger.LastSize = MapLayer.ToInternalSize(attributeSizeInfo.ToScale, MapLayer.HasConstantSymbols);
+                }
                 Renderer.SetParameter("DATA", new object[] { data });
             }
             catch (RegioApplicationException ex)
@@ -83,6 +102,24 @@ namespace SymeLor.GeoMarketing.Api
             {
                 MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
+        }
+
+        /// <summary>
+        /// Returns what was set with Initialize as a description.
+        /// </summary>
+        public AbcLimitedPresentationDescription GetDescription(out AttributeSizingInfo sizingInfo)
+        {
+            sizingInfo = new AttributeSizingInfo();
+            try
+            {
+                AbcRendererData data = (AbcRendererData)Renderer.GetParameter("DATA", new object[0]);
+                sizingInfo = new AttributeSizingInfo(data.SizeStagger);
+            }
+            catch (Exception ex)
+            {
+                RegioApplication.HandleBackendException(ex);
+            }
+            return GetDescription();
         }
 
         /// <summary>

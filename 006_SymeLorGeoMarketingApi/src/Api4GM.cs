@@ -445,7 +445,9 @@ namespace SymeLor.GeoMarketing.Api
 		Symbol3DPortfolio = 22,
 		Delaunay = 23,
 		Stream = 24,
-		Cluster = 25
+		Cluster = 25,
+		// A layer shown without any presentation, as another version names it.
+		None = 26
 	}
 
     public delegate void LayerProjectionChangedHandler(Layer layer);

@@ -30,7 +30,7 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>
 		/// Gets the name of the background map used as caption
 		/// </summary>
-		public string Name
+		public new string Name
 		{
 			get
 			{

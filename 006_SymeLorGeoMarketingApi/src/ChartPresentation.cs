@@ -54,6 +54,35 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// Sets up the presentation from a version 15 description: each data series becomes
+        /// one chart.
+        /// </summary>
+        public void Initialize(ChartPresentationDescription15 description)
+        {
+            ChartPresentationDescription old = ChartPresentationDescription.CreateDefault();
+            old.ChartDescriptions = description.ToChartDescriptions();
+            old.DrawObjectOutlines = description.DrawObjects;
+            old.LegendTitle = description.LegendTitle;
+            old.LegendSubtitle = description.LegendSubtitle;
+            old.UseDefaultLegendItemStrings = description.UseDefaultLegendItemStrings;
+            Initialize(old);
+        }
+
+        /// <summary>
+        /// Returns what was set with Initialize as a version 15 description.
+        /// </summary>
+        public ChartPresentationDescription15 GetData()
+        {
+            ChartPresentationDescription old = GetDescription();
+            ChartPresentationDescription15 description = ChartPresentationDescription15.FromChartDescriptions(old.ChartDescriptions, null, false);
+            description.DrawObjects = old.DrawObjectOutlines;
+            description.LegendTitle = old.LegendTitle;
+            description.LegendSubtitle = old.LegendSubtitle;
+            description.UseDefaultLegendItemStrings = old.UseDefaultLegendItemStrings;
+            return description;
+        }
+
+        /// <summary>
         /// Returns what was set with Initialize as a description.
         /// </summary>
         public ChartPresentationDescription GetDescription()

@@ -752,6 +752,29 @@ namespace SymeLor.GeoMarketing.Api
             }
         }
         /// <summary>
+        /// Returns the median of the values of this column, 0 if this column is not numeric or
+        /// holds no values. Empty cells are left out.
+        /// </summary>
+        public double GetMedian()
+        {
+            if (!IsNumeric)
+                return 0;
+            List<double> values = new List<double>();
+            for (int i = 0; i < _Layer.ObjectCount; i++)
+            {
+                object value = _backendColumn[i];
+                if (value != null && value != DBNull.Value)
+                    values.Add(Convert.ToDouble(value));
+            }
+            if (values.Count == 0)
+                return 0;
+            values.Sort();
+            int middle = values.Count / 2;
+            if (values.Count % 2 == 1)
+                return values[middle];
+            return (values[middle - 1] + values[middle]) / 2;
+        }
+        /// <summary>
         /// Gets or sets the text color of the column
         /// </summary>
         public Color Textcolor

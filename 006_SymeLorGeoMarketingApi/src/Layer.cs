@@ -486,6 +486,24 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>Gets the area of an object.</summary>
 		public double GetGeoArea(int index) { return _backendLayer.GetGeoArea(index); }
 
+		/// <summary>Gets the bounding box of several objects: the boxes of all of them merged.</summary>
+		public GeoBox GetGeoObjectBox(int[] indices)
+		{
+			GeoBox box = GetGeoObjectBox(indices[0]);
+			for (int i = 1; i < indices.Length; i++)
+				box.Merge(GetGeoObjectBox(indices[i]));
+			return box;
+		}
+
+		/// <summary>Gets the area of several objects together.</summary>
+		public double GetGeoArea(int[] indices)
+		{
+			double area = 0;
+			foreach (int index in indices)
+				area += GetGeoArea(index);
+			return area;
+		}
+
 		/// <summary>Gets the parts of an object, each as a list of geo coordinates.</summary>
 		public Point[][] GetGeoObjectCoordinates(int index)
 		{
@@ -739,7 +757,7 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>Deletes columns.</summary>
-		public void DeleteColumns(Column[] columns)
+		public void DeleteColumns(params Column[] columns)
 		{
 			foreach (Column column in columns)
 				_backendLayer.RemoveColumn(column.BackendColumn.ColumnID);
@@ -1008,12 +1026,12 @@ namespace SymeLor.GeoMarketing.Api
 			RaiseSelectionChangedIfIdle();
 		}
 
-		/// <summary>Selects the objects for which the formula holds; returns their number.</summary>
-		public int DoSelection(string formula)
+		/// <summary>Selects the objects for which the formula holds; returns their keys.</summary>
+		public int[] DoSelection(string formula)
 		{
 			_backendLayer.CurrentUserView.SetSelectedByFormula(formula, true);
 			RaiseSelectionChangedIfIdle();
-			return SelectedObjectCount;
+			return SelectedKeys;
 		}
 
 		/// <summary>Checks a selection formula; gives the error and its position when it is wrong.</summary>

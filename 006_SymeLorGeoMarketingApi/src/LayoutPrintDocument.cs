@@ -43,6 +43,10 @@ namespace SymeLor.GeoMarketing.Api
         private bool _OutputToPreview;
         private bool _Landscape;
         private bool _Cancelled;
+        private PrintRange _RegioPrintRange = PrintRange.AllPages;
+        private int _RegioCurrentPreviewPage;
+        private string _RegioPrintSelection = "";
+        private List<int> _PrintSheets;
         #endregion
 
         #region Konstruktoren, Initialisierungsvorgaenge, Destruktoren und verwandte Methoden
@@ -375,6 +379,33 @@ namespace SymeLor.GeoMarketing.Api
 			get { return _Layout; }
 		}
 
+		/// <summary>
+		/// Which sheets Print sends: all, the current preview sheet or the typed selection.
+		/// </summary>
+		public PrintRange RegioPrintRange
+		{
+			get { return _RegioPrintRange; }
+			set { _RegioPrintRange = value; }
+		}
+
+		/// <summary>
+		/// The 1-based sheet printed with PrintRange.CurrentPage; 0 when the preview has only one sheet.
+		/// </summary>
+		public int RegioCurrentPreviewPage
+		{
+			get { return _RegioCurrentPreviewPage; }
+			set { _RegioCurrentPreviewPage = value; }
+		}
+
+		/// <summary>
+		/// The sheets printed with PrintRange.Selection, 1-based, as "1,3,5-7".
+		/// </summary>
+		public string RegioPrintSelection
+		{
+			get { return _RegioPrintSelection; }
+			set { _RegioPrintSelection = value; }
+		}
+
 		public Int32 PageCount
 		{
 			get
@@ -501,6 +532,12 @@ namespace SymeLor.GeoMarketing.Api
                 _CurrentPrintPage = this.PrinterSettings.FromPage;
                 _LastPrintPage = this.PrinterSettings.ToPage;
             }
+            // The current sheet or a typed selection is printed sheet by sheet from a list.
+            _PrintSheets = null;
+            if ( _RegioPrintRange == PrintRange.CurrentPage )
+                _PrintSheets = new List<int>( new int[] { Math.Max( 1 , _RegioCurrentPreviewPage ) } );
+            else if ( _RegioPrintRange == PrintRange.Selection )
+                _PrintSheets = GetSelectedSheets( _RegioPrintSelection );
             base.OnBeginPrint( e );
         }
 
@@ -531,7 +568,15 @@ namespace SymeLor.GeoMarketing.Api
         {
             e.Graphics.PageUnit = GraphicsUnit.Pixel;
 
-            if ( _CurrentPrintPage <= _LastPrintPage )
+            if ( _PrintSheets != null )
+            {
+                if ( _PrintSheets.Count > 0 && _PrintSheets[ 0 ] <= _Pages.Count )
+                    _Pages[ _PrintSheets[ 0 ] - 1 ].DrawTo( e.Graphics , _SourceRects[ _PrintSheets[ 0 ] - 1 ] , _DestinationRects[ _PrintSheets[ 0 ] - 1 ] , true );
+                if ( _PrintSheets.Count > 0 )
+                    _PrintSheets.RemoveAt( 0 );
+                e.HasMorePages = _PrintSheets.Count > 0;
+            }
+            else if ( _CurrentPrintPage <= _LastPrintPage )
             {
                 // Sheet numbers are 1-based, while the lists are 0-based.
                 _Pages[ _CurrentPrintPage - 1 ].DrawTo( e.Graphics , _SourceRects[ _CurrentPrintPage - 1 ] , _DestinationRects[ _CurrentPrintPage - 1 ] , true );
@@ -548,6 +593,29 @@ namespace SymeLor.GeoMarketing.Api
             }
 
             base.OnPrintPage( e );
+        }
+
+        /// <summary>
+        /// Sheet numbers of a selection like "1,3,5-7" in the order given; parts that are no
+        /// number or range are skipped.
+        /// </summary>
+        private static List<int> GetSelectedSheets( string selection )
+        {
+            List<int> sheets = new List<int>();
+            foreach ( string range in ( selection ?? "" ).Split( ',' ) )
+            {
+                string[] values = range.Split( '-' );
+                int start;
+                int end;
+                if ( values.Length == 1 && int.TryParse( values[ 0 ] , out start ) && start > 0 )
+                    sheets.Add( start );
+                else if ( values.Length == 2 && int.TryParse( values[ 0 ] , out start ) && int.TryParse( values[ 1 ] , out end ) && start > 0 )
+                {
+                    for ( int i = start; i <= end; i++ )
+                        sheets.Add( i );
+                }
+            }
+            return sheets;
         }
 
         protected override void OnQueryPageSettings( QueryPageSettingsEventArgs e )

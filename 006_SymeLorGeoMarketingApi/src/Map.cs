@@ -854,7 +854,7 @@ namespace SymeLor.GeoMarketing.Api
         /// Fit in all layers specified by a list of map layer keys
         /// </summary>
         /// <param name="MapLayerKeys">list of map layer keys</param>
-        public void FitInMapLayers(String[] MapLayerKeys)
+        public void FitInMapLayers(params String[] MapLayerKeys)
         {
             CancelEventArgs e = new CancelEventArgs();
             Layout.Application.Raise_BeforeChangeZoomRect(this, e);

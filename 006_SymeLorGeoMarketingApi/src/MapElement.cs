@@ -42,6 +42,18 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// Gets the name of the element as the map shows it.
+        /// </summary>
+        public string Name
+        {
+            get
+            {
+                CheckValidMapElement();
+                return _InternalElement.Name;
+            }
+        }
+
+        /// <summary>
         /// Returns the key of the map element.
         /// </summary>
         public string Key

@@ -56,7 +56,7 @@ namespace SymeLor.GeoMarketing.Api
         /// <summary>
         /// Gets or sets the name of the group.
         /// </summary>
-        public string Name
+        public new string Name
         {
             get { return _InternalGroup.Name; }
             set

@@ -636,6 +636,21 @@ namespace SymeLor.GeoMarketing.Api
 				return this.Maps[0];
 		}
 
+		/// <summary>
+		/// The position of a map among the maps of this page (as Maps lists them), -1 if it is not on
+		/// this page.
+		/// </summary>
+		public int GetMapIndex(Map map)
+		{
+			Map[] maps = this.Maps;
+			for (int i = 0; i < maps.Length; i++)
+			{
+				if (maps[i].Key == map.Key)
+					return i;
+			}
+			return -1;
+		}
+
 		public Map[] Maps
 		{
 			get

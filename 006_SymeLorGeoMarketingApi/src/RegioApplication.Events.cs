@@ -23,6 +23,11 @@ namespace SymeLor.GeoMarketing.Api
         public event ProjectContentChangedHandler ProjectContentChanged;
         /// <summary>Raised on: project closed.</summary>
         public event DefaultHandler ProjectClosed;
+
+        /// <summary>
+        /// Raised after a file was added to the recent projects.
+        /// </summary>
+        public event DefaultHandler RecentProjectFilesChanged;
         /// <summary>Raised on: start closing project.</summary>
         public event DefaultHandler StartClosingProject;
         /// <summary>Raised on: before close project.</summary>

@@ -667,6 +667,8 @@ namespace SymeLor.GeoMarketing.Api
         public void AddToRecentProjectFiles(string filename)
         {
             _Settings.AddToRecentProjects(filename);
+            if (RecentProjectFilesChanged != null)
+                RecentProjectFilesChanged();
         }
 
         /// <summary>

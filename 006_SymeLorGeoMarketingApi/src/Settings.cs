@@ -133,6 +133,10 @@ namespace SymeLor.GeoMarketing.Api
             LayoutSnapSize,
             ExceptionBehaviour,
             TerritoryNames,
+            // Settings another version raised changes for; this version keeps them in the
+            // program's configuration, so no change is raised for them.
+            OverviewMapPath,
+            DecimalPlacesColor,
             // The name another version gave to the background projects in use.
             LoadBgProject = DefaultBackgroundProjects,
         }

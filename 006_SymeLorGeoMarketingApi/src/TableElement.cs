@@ -530,6 +530,24 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// Gets a value indicating if the object rows are shown; <b>false</b> shows only the statistic rows.
+        /// </summary>
+        public bool ShowObjects
+        {
+            get { return ((ITableElement)BackendElement).ShowObjects; }
+        }
+
+        /// <summary>
+        /// Gets or sets the columns the rows are ordered by, first column first.
+        /// </summary>
+        /// <remarks><b>null</b> keeps the order of the source layer.</remarks>
+        public SortColumn[] SortColumns
+        {
+            get { return ((ITableElement)BackendElement).SortColumns; }
+            set { ((ITableElement)BackendElement).SortColumns = value; }
+        }
+
+        /// <summary>
         /// Gets a value indicating whether the table element referenced from the table needs data refresh.
         /// </summary>
         /// <remarks>This property can only return a value for tables that are in objects mode.</remarks>
@@ -1400,6 +1418,16 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// Changes this element's data content mode like the six-argument overload.
+        /// </summary>
+        /// <param name="showObjects">Show the object rows; <b>false</b> shows only the statistic rows.</param>
+        public void SetObjectsMode(Layer layer, string[] columnKeys, float[] columnWidths, int[] objectKeys, int[] statisticKeys, bool showObjects, bool showTitles)
+        {
+            SetObjectsMode(layer, columnKeys, columnWidths, objectKeys, statisticKeys, showTitles);
+            ((ITableElement)InternalLayoutElement).ShowObjects = showObjects;
+        }
+
+        /// <summary>
         /// Changes this element's data content mode from any mode to the given SourceLayer mode. 
         /// </summary>
         /// <param name="layer">The new data source to connect to.</param>
@@ -1434,6 +1462,16 @@ namespace SymeLor.GeoMarketing.Api
             // As in SetObjectsMode, the references follow the backend's source layer after the
             // switch.
             UpdateLayerRefs();
+        }
+
+        /// <summary>
+        /// Changes this element's data content mode like the six-argument overload.
+        /// </summary>
+        /// <param name="showObjects">Show the object rows; <b>false</b> shows only the statistic rows.</param>
+        public void SetFormulaMode(Layer layer, string[] columnKeys, float[] columnWidths, int[] statisticKeys, string filter, bool showTitles, bool showObjects)
+        {
+            SetFormulaMode(layer, columnKeys, columnWidths, statisticKeys, filter, showTitles);
+            ((ITableElement)InternalLayoutElement).ShowObjects = showObjects;
         }
 
         /// <summary>
@@ -1500,6 +1538,16 @@ namespace SymeLor.GeoMarketing.Api
             te.ChangeToVisibilityMode(maplayer.InternalMapLayer, newColumnKeys, columnWidths, statisticKeys, showTitles, shiftFollowingElements);
             // The references follow the new source layer after the switch.
             UpdateLayerRefs();
+        }
+
+        /// <summary>
+        /// Changes this element's data content mode like the six-argument overload.
+        /// </summary>
+        /// <param name="showObjects">Show the object rows; <b>false</b> shows only the statistic rows.</param>
+        public void SetVisibilityMode(MapLayer maplayer, string[] columnKeys, float[] columnWidths, int[] statisticKeys, bool showTitles, bool showObjects, bool shiftFollowingElements)
+        {
+            SetVisibilityMode(maplayer, columnKeys, columnWidths, statisticKeys, showTitles, shiftFollowingElements);
+            ((ITableElement)InternalLayoutElement).ShowObjects = showObjects;
         }
         #endregion
 

@@ -296,10 +296,15 @@ namespace SymeLor.GeoMarketing.Filters
 			// for a bad file comes only after this check.
 			if(FeatureManager.SupportsFeature(FeatureNames.GPXImport) == false)
 				throw new NotSupportedException();
+			return ImportLicensed(backend, project, filename, outerProgress, targetFolder);
+		}
+
+		private ILayer[] ImportLicensed(IBackend backend, IProject project, string filename, Progress outerProgress, IProjectFolder targetFolder)
+		{
 
 			// CanImport reads the file, so this check also rejects files whose XML has no gpx
 			// element.
-			if (string.IsNullOrEmpty(filename) || File.Exists(filename) == false || CanImport(filename) == false)
+			if (string.IsNullOrEmpty(filename) || File.Exists(filename) == false || CanImportLicensed(filename) == false)
 				return null;
 			
 			// Text values are cut to this many characters. Column widths are the longest value
@@ -1625,6 +1630,11 @@ namespace SymeLor.GeoMarketing.Filters
 		{
 			if (FeatureManager.SupportsFeature(FeatureNames.GPXImport) == false)
 				return false;
+			return CanImportLicensed(filename);
+		}
+
+		private bool CanImportLicensed(string filename)
+		{
 
 			// The extension check is case-insensitive via invariant upper-casing, so ".Gpx" is
 			// accepted.

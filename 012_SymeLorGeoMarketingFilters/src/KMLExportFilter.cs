@@ -97,6 +97,11 @@ namespace SymeLor.GeoMarketing.Filters
 			// Checked again here because every public overload reaches this method.
 			if (!FeatureManager.SupportsFeature("KMLExport"))
 				throw new NotSupportedException();
+			ExportLicensed(layer, mapLayer, filename, backend, project, outerProgress, withOwners, logicalName);
+		}
+
+		private void ExportLicensed(ILayer layer, IMapLayer mapLayer, string filename, IBackend backend, IProject project, Progress outerProgress, bool withOwners, string logicalName)
+		{
 			
 			// The whole read runs inside one layer transaction; the catch rolls back and rethrows.
 			layer.StartTransaction(null);

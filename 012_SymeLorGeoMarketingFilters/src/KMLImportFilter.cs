@@ -327,6 +327,10 @@ namespace SymeLor.GeoMarketing.Filters {
         public bool CanImport(string filename) {
             if (!FeatureManager.SupportsFeature("KMLImport"))
                 return false;
+            return CanImportLicensed(filename);
+        }
+
+        private bool CanImportLicensed(string filename) {
             if (!(filename.ToUpper(System.Globalization.CultureInfo.InvariantCulture).EndsWith(".KML")) &&
                 !(filename.ToUpper(System.Globalization.CultureInfo.InvariantCulture).EndsWith(".KMZ")))
                 return false;
@@ -549,7 +553,7 @@ namespace SymeLor.GeoMarketing.Filters {
         private void CollectStyleMaps(string fileName, string zipName, BinaryWriter styleBW, FileStream fs, string styleTemp) {
             if (_Styles == null)
                 return;
-            if (!File.Exists(fileName) || !CanImport(fileName))
+            if (!File.Exists(fileName) || !CanImportLicensed(fileName))
                 return;
 
             // Create an XML reader for this file.
@@ -649,7 +653,7 @@ namespace SymeLor.GeoMarketing.Filters {
         private void CollectStyles(string fileName, string zipName, BinaryWriter bw, FileStream fs, out int numberOfPlacemarks, Dictionary<string, bool> placemarkChilds) {
             _Styles = new Dictionary<string, long>();
             numberOfPlacemarks = 0;
-            if (!File.Exists(fileName) || !CanImport(fileName))
+            if (!File.Exists(fileName) || !CanImportLicensed(fileName))
                 return;
 
             // Create an XML reader for this file.
@@ -1077,7 +1081,11 @@ namespace SymeLor.GeoMarketing.Filters {
         public ILayer[] Import(IBackend backend, IProject project, string filename, Progress outerProgress, IProjectFolder targetFolder) {
             if (!FeatureManager.SupportsFeature("KMLImport"))
                 throw new NotSupportedException();
-            if (!File.Exists(filename) || !CanImport(filename))
+            return ImportLicensed(backend, project, filename, outerProgress, targetFolder);
+        }
+
+        private ILayer[] ImportLicensed(IBackend backend, IProject project, string filename, Progress outerProgress, IProjectFolder targetFolder) {
+            if (!File.Exists(filename) || !CanImportLicensed(filename))
                 return null;
 
             string zipName = string.Empty;
@@ -1667,7 +1675,7 @@ namespace SymeLor.GeoMarketing.Filters {
         #endregion
         #region HelperForProgress
         private void CollectPlacemarkChilds(string fileName, string zipname, Dictionary<string, bool> placemarkChilds) {
-            if (!File.Exists(fileName) || !CanImport(fileName))
+            if (!File.Exists(fileName) || !CanImportLicensed(fileName))
                 return;
             placemarkChilds.Add("Placemark", true);
 

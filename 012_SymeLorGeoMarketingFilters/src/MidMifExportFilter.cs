@@ -95,6 +95,11 @@ namespace SymeLor.GeoMarketing.Filters
         {
             if (!FeatureManager.SupportsFeature("MidMifExport"))
                 throw new NotSupportedException();
+            ExportLicensed(layer, mapLayer, renderer, filename, backend, project, outerProgress);
+        }
+
+        private void ExportLicensed(SymeLor.GeoMarketing.Interfaces.ILayer layer, IMapLayer mapLayer, SymeLor.GeoMarketing.Interfaces.ILayerRenderer renderer, string filename, SymeLor.GeoMarketing.Interfaces.IBackend backend, SymeLor.GeoMarketing.Interfaces.IProject project, Progress outerProgress)
+        {
 
             layer.StartTransaction(null);
             try
@@ -383,7 +388,7 @@ namespace SymeLor.GeoMarketing.Filters
                                     // Values are formatted with the invariant culture so the
                                     // decimal separator is always '.', whatever the machine's
                                     // locale.
-                                    sw2.Write(((int)value).ToString(CultureInfo.InvariantCulture));
+                                    sw2.Write(((long)value).ToString(CultureInfo.InvariantCulture));
                                     break;
                                 case ColumnType.FloatingPoint:
                                     sw2.Write(((double)value).ToString(CultureInfo.InvariantCulture));
@@ -392,7 +397,7 @@ namespace SymeLor.GeoMarketing.Filters
                                     sw2.Write(((decimal)value).ToString(CultureInfo.InvariantCulture));
                                     break;
                                 case ColumnType.Integer:
-                                    sw2.Write(((long)value).ToString(CultureInfo.InvariantCulture));
+                                    sw2.Write(((int)value).ToString(CultureInfo.InvariantCulture));
                                     break;
                                 case ColumnType.DateTime:
                                     sw2.Write("\"" + ((DateTime)value).ToString(CultureInfo.InvariantCulture) + "\"");

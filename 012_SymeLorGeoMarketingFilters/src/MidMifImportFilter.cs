@@ -499,6 +499,11 @@ namespace SymeLor.GeoMarketing.Filters
             Progress outerProgress, IProjectFolder targetFolder)
         {
             if (!FeatureManager.SupportsFeature("MidMifImport")) throw new NotSupportedException();
+            return ImportLicensed(backend, project, filename, outerProgress, targetFolder);
+        }
+
+        private ILayer[] ImportLicensed(IBackend backend, IProject project, string filename, Progress outerProgress, IProjectFolder targetFolder)
+        {
             string name = GetName(filename);
             Encoding encoding = GetStringEncoding(filename);
             BinaryReader sr = new BinaryReader(new FileStream(filename, FileMode.Open, FileAccess.Read), encoding);

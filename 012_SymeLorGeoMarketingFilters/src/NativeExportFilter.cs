@@ -124,6 +124,10 @@ namespace SymeLor.GeoMarketing.Filters {
 			if (!FeatureManager.SupportsFeature("LayExport")) {
                 throw new NotSupportedException();
             }
+			ExportLicensed(layer, stream, backend, project, outerProgress, withOwners, logicalName);
+        }
+
+        private void ExportLicensed(ILayer layer, Stream stream, IBackend backend, IProject project, Progress outerProgress, bool withOwners, string logicalName) {
 
             long offsetPos = 0;
 

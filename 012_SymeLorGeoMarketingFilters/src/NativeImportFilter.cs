@@ -248,6 +248,11 @@ namespace SymeLor.GeoMarketing.Filters
 		{
 			if (!FeatureManager.SupportsFeature("LayImport"))
 				return false;
+			return CanImportLicensed(stream);
+		}
+
+		private bool CanImportLicensed(Stream stream)
+		{
 			
 			// Six bytes cover the 4-byte magic number and the 2-byte version. Any older version
 			// passes this check.
@@ -293,11 +298,16 @@ namespace SymeLor.GeoMarketing.Filters
 		{
 			if (!FeatureManager.SupportsFeature("LayImport"))
 				throw new System.NotSupportedException();
+			return ImportLicensed(backend, project, fs, outerProgress, targetFolder);
+		}
+
+		private ILayer[] ImportLicensed(IBackend backend, IProject project, Stream fs, Progress outerProgress, IProjectFolder targetFolder)
+		{
 
 			long startPos = fs.Position;
 			// CanImport moves the stream forward, so the position is restored before the header is
 			// parsed.
-			if(!CanImport(fs))
+			if(!CanImportLicensed(fs))
 				return new ILayer[0];
 				
 			fs.Position = startPos;

@@ -81,6 +81,10 @@ namespace SymeLor.GeoMarketing.Filters {
 		/// </summary>
 		private unsafe void Export(string filename, ILayer layer, IMapLayer mapLayer, ILayerRenderer objectRenderer, ILayerRenderer labelRenderer, IProjection projection, IProject project, Progress outerProgress, string logicalName) {
 			if(!FeatureManager.SupportsFeature("Rx5Export")) throw new NotSupportedException();
+			ExportLicensed(filename, layer, mapLayer, objectRenderer, labelRenderer, projection, project, outerProgress, logicalName);
+		}
+
+		private unsafe void ExportLicensed(string filename, ILayer layer, IMapLayer mapLayer, ILayerRenderer objectRenderer, ILayerRenderer labelRenderer, IProjection projection, IProject project, Progress outerProgress, string logicalName) {
 
 			// Every read below runs inside one layer transaction. A failure rolls it back before
 			// the exception is rethrown.

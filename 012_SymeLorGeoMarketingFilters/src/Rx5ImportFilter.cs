@@ -202,13 +202,18 @@ namespace SymeLor.GeoMarketing.Filters
 		{
 			if (!FeatureManager.SupportsFeature("Rx5Import"))
 				throw new NotSupportedException();
+			return ImportLicensed(backend, project, filename, outerProgress, targetFolder);
+		}
+
+		private ILayer[] ImportLicensed(IBackend backend, IProject project, string filename, Progress outerProgress, IProjectFolder targetFolder)
+		{
 
 			int legacyType;
 			string logicalName;
 			bool encrypted;
 			if (!IsRX5Template(filename, out legacyType, out logicalName, out encrypted))
 				throw new FormatException("Err_TemplateFormat");
-			LayerType type = PreviewType(filename);
+			LayerType type = PreviewTypeLicensed(filename);
 
 			// The objects are read twice and in another order, so the whole file is held in
 			// memory; an encrypted file is decrypted behind its header.
@@ -474,6 +479,11 @@ namespace SymeLor.GeoMarketing.Filters
 		{
             if (!FeatureManager.SupportsFeature("Rx5Import"))
                 throw new NotSupportedException();
+            return PreviewTypeLicensed(filename);
+		}
+
+		private LayerType PreviewTypeLicensed(string filename)
+		{
 
 			int legacyType;
 			string logicalName;

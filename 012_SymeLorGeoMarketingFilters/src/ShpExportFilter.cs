@@ -72,6 +72,11 @@ namespace SymeLor.GeoMarketing.Filters
 			{
 				throw new NotSupportedException();
 			}
+			ExportLicensed(layer, mapLayer, filename, backend, project, outerProgress);
+		}
+
+		private void ExportLicensed(ILayer layer, IMapLayer mapLayer, string filename, IBackend backend, IProject project, Progress outerProgress)
+		{
 
 			layer.StartTransaction(null);
 			try

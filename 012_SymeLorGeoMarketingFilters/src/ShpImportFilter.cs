@@ -108,6 +108,11 @@ namespace SymeLor.GeoMarketing.Filters
 		{
 			if (!FeatureManager.SupportsFeature("ShpImport"))
 				throw new NotSupportedException();
+			return PreviewTypeLicensed(filename);
+		}
+
+		private LayerType PreviewTypeLicensed(string filename)
+		{
 			FileStream file = null;
 			BinaryReader reader = null;
 			try
@@ -345,7 +350,12 @@ namespace SymeLor.GeoMarketing.Filters
 		{
 			if (!FeatureManager.SupportsFeature("ShpImport"))
 				throw new NotSupportedException();
-			LayerType type = PreviewType(filename);
+			return ImportLicensed(backend, project, filename, outerProgress, targetFolder);
+		}
+
+		private ILayer[] ImportLicensed(IBackend backend, IProject project, string filename, Progress outerProgress, IProjectFolder targetFolder)
+		{
+			LayerType type = PreviewTypeLicensed(filename);
 			if (type == (LayerType) (-1))
 				throw new InvalidOperationException(StringManager.GetString("Err_UnknownShapeType", filename));
 			FileStream mainFile = new FileStream(filename, FileMode.Open, FileAccess.Read);

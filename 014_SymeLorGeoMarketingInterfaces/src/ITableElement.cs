@@ -166,6 +166,14 @@ namespace SymeLor.GeoMarketing.Interfaces
 		void ChangeColumnWidth(int index, int layoutPosition);
 		bool RepeatsTitle { get; set; }
 		bool ShowTitles { get; }
+		/// <summary>
+		/// The layer columns the rows are ordered by, first column first; null keeps the layer order.
+		/// </summary>
+		SortColumn[] SortColumns { get; set; }
+		/// <summary>
+		/// False shows only the statistic rows, without the object rows.
+		/// </summary>
+		bool ShowObjects { get; set; }
 		void RemoveRows(int[] rowIndices);
 		void RemoveColumns(int[] columnIndices);
 

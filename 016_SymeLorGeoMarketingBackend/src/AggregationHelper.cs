@@ -358,6 +358,13 @@ namespace SymeLor.GeoMarketing.Backend
             if (ownerUnsorted < 0)
                 return;
 
+            foreach (Column column in ownerLayer.Columns)
+                if (column.IsAggregatedFromBelow)
+                    column.UpdateAggregation((Column)memberLayer.OwnerColumn, new int[] { ownerUnsorted }, ta);
+            // Only segmented layers and point layers (their cells) have segments to join.
+            if (_baseLayer.Type != LayerType.Point && !_baseLayer.Segmented)
+                return;
+
             AggregationHelper geometry = new AggregationHelper();
             long x = 0, y = 0;
             foreach (int member in helper.Members)
@@ -372,10 +379,6 @@ namespace SymeLor.GeoMarketing.Backend
             long sizeHint = long.MaxValue;
             ownerLayer.SetGeoObject_Impl(helper.OwnerKey, sgo, ta,
                 ownerLayer.IsObjectAggregationLocked_Unsorted_Impl(ownerUnsorted), null, -1, ref sizeHint);
-
-            foreach (Column column in ownerLayer.Columns)
-                if (column.IsAggregatedFromBelow)
-                    column.UpdateAggregation((Column)memberLayer.OwnerColumn, new int[] { ownerUnsorted }, ta);
         }
     }
 }

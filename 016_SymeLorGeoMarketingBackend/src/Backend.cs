@@ -608,6 +608,11 @@ namespace SymeLor.GeoMarketing.Backend
                 this._overviewProject.Close();
             }
 
+            // Projects still open are closed (each Close removes it once its count is down) while
+            // the cache they use is still there.
+            while (this._openProjects.Count > 0)
+                this._openProjects[0].Close();
+
             _rawUndoDataStore.Dispose();
             _cacheManager.Dispose();
 

@@ -334,6 +334,14 @@ namespace SymeLor.GeoMarketing.Backend
 				SetInteger(index, -1, ta, fireEvent);
 				return;
 			}
+			// Owner columns hold a 4-byte owner key whatever their type; -1 means no owner.
+			if (_aggregationMode == ColumnAggregationMode.OwnerColumn || _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
+			{
+				SetOwnerKey(index, -1, ta, fireEvent);
+				if (_nullable && index < _layer.PhysicalObjectCount_Impl && !_layer.IsDeletedOrGrouped_Impl(index))
+					_nullObjectCount++;
+				return;
+			}
 
 
 			// SaveObjectMementoAndIndex is not necessary for the values assigned below since this method is either called during

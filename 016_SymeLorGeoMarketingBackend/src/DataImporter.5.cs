@@ -341,7 +341,7 @@ namespace SymeLor.GeoMarketing.Backend
               // Yields every index from just after the last one returned up to this
               // configuration's index, so gaps are filled in. Example: configured indices 2 and 5
               // yield 0, 1, 2, 3, 4, 5.
-              for (int idx = last + 1; idx <= cfg.SourceColumnIndex; idx++)
+              for (int idx = Math.Max(last + 1, 0); idx <= cfg.SourceColumnIndex; idx++)
                 yield return idx;
               last = cfg.SourceColumnIndex;
             }

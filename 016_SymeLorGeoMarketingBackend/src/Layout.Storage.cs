@@ -391,6 +391,8 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				if (key is LayoutChangeTypes)
 					types |= (LayoutChangeTypes)key;
+				else if (key is Page)
+					((Page)key).FireChangeEvents((Hashtable)changes[key], onlyActiveUser);
 			}
 			if (types != 0)
 				FireChanged(types, onlyActiveUser, null);

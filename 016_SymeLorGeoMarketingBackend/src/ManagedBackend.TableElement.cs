@@ -606,9 +606,9 @@ namespace SymeLor.GeoMarketing.Backend
 						// the value covers the whole table.
 						if (_isTransposed)
 						{
-							for (int i = 0; i < _objectKeys.Count; i++)
+							for (int i = 0; i < ObjectKeysForStatistics.Count; i++)
 							{
-								int unsortedIndex = _layer.GetUnsortedObjectIndex(_objectKeys[i]);
+								int unsortedIndex = _layer.GetUnsortedObjectIndex(ObjectKeysForStatistics[i]);
 								// Objects that are missing, deleted, grouped or null in this
 								// column are skipped.
 								if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
@@ -635,9 +635,9 @@ namespace SymeLor.GeoMarketing.Backend
 							TableElement[] tables = this.GetTables(mainKey);
 							for (int k = 0; k < tables.Length; k++)
 							{
-								for (int i = 0; i < tables[k]._objectKeys.Count; i++)
+								for (int i = 0; i < tables[k].ObjectKeysForStatistics.Count; i++)
 								{
-									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k]._objectKeys[i]);
+									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k].ObjectKeysForStatistics[i]);
 									if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 									{
 										if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
@@ -692,9 +692,9 @@ namespace SymeLor.GeoMarketing.Backend
 						int count = 0;
 						if (_isTransposed)
 						{
-							for (int i = 0; i < _objectKeys.Count; i++)
+							for (int i = 0; i < ObjectKeysForStatistics.Count; i++)
 							{
-								int unsortedIndex = _layer.GetUnsortedObjectIndex(_objectKeys[i]);
+								int unsortedIndex = _layer.GetUnsortedObjectIndex(ObjectKeysForStatistics[i]);
 								if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 								{
 									if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
@@ -716,9 +716,9 @@ namespace SymeLor.GeoMarketing.Backend
 							TableElement[] tables = this.GetTables(mainKey);
 							for (int k = 0; k < tables.Length; k++)
 							{
-								for (int i = 0; i < tables[k]._objectKeys.Count; i++)
+								for (int i = 0; i < tables[k].ObjectKeysForStatistics.Count; i++)
 								{
-									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k]._objectKeys[i]);
+									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k].ObjectKeysForStatistics[i]);
 									if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 									{
 										if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
@@ -770,9 +770,9 @@ namespace SymeLor.GeoMarketing.Backend
 						bool empty = true;
 						if (_isTransposed)
 						{
-							for (int i = 0; i < _objectKeys.Count; i++)
+							for (int i = 0; i < ObjectKeysForStatistics.Count; i++)
 							{
-								int unsortedIndex = _layer.GetUnsortedObjectIndex(_objectKeys[i]);
+								int unsortedIndex = _layer.GetUnsortedObjectIndex(ObjectKeysForStatistics[i]);
 								if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 								{
 									if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
@@ -794,9 +794,9 @@ namespace SymeLor.GeoMarketing.Backend
 							TableElement[] tables = this.GetTables(mainKey);
 							for (int k = 0; k < tables.Length; k++)
 							{
-								for (int i = 0; i < tables[k]._objectKeys.Count; i++)
+								for (int i = 0; i < tables[k].ObjectKeysForStatistics.Count; i++)
 								{
-									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k]._objectKeys[i]);
+									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k].ObjectKeysForStatistics[i]);
 									if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 									{
 										if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
@@ -846,9 +846,9 @@ namespace SymeLor.GeoMarketing.Backend
 						bool empty = true;
 						if (_isTransposed)
 						{
-							for (int i = 0; i < _objectKeys.Count; i++)
+							for (int i = 0; i < ObjectKeysForStatistics.Count; i++)
 							{
-								int unsortedIndex = _layer.GetUnsortedObjectIndex(_objectKeys[i]);
+								int unsortedIndex = _layer.GetUnsortedObjectIndex(ObjectKeysForStatistics[i]);
 								if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 								{
 									if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
@@ -870,9 +870,9 @@ namespace SymeLor.GeoMarketing.Backend
 							TableElement[] tables = this.GetTables(mainKey);
 							for (int k = 0; k < tables.Length; k++)
 							{
-								for (int i = 0; i < tables[k]._objectKeys.Count; i++)
+								for (int i = 0; i < tables[k].ObjectKeysForStatistics.Count; i++)
 								{
-									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k]._objectKeys[i]);
+									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k].ObjectKeysForStatistics[i]);
 									if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 									{
 										if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)

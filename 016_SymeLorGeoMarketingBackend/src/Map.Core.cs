@@ -82,6 +82,18 @@ namespace SymeLor.GeoMarketing.Backend
             Queue<System.Xml.XPath.XPathNavigator> pathQueue )
             : base( element, owner, page, group, LayoutElementType.Map )
         {
+            // Kartenzustand, wie CreateXml ihn schreibt; fehlende Attribute lassen die Vorgaben stehen.
+            string projection = XmlTools.GetStringAttribute( element, "projection", "" );
+            if( projection != "" )
+                _projection = Backend.CreateProjection_Static( XmlTools.ConvertProjectionCode( projection ) );
+            if( element.HasAttribute( "centralPoint" ) )
+                _centralPoint = XmlTools.ConvertPoint( element.GetAttribute( "centralPoint" ) );
+            _scale = XmlTools.ParseFloatAttribute( element, "scale", _scale );
+            _rotationAngle = XmlTools.ParseFloatAttribute( element, "rotationAngle", _rotationAngle );
+            _tiltAngle = XmlTools.ParseFloatAttribute( element, "tiltAngle", _tiltAngle );
+            _tiltAxisAngle = XmlTools.ParseFloatAttribute( element, "tiltAxisAngle", _tiltAxisAngle );
+            _backgroundScaleFactor = XmlTools.ParseFloatAttribute( element, "backgroundScaleFactor", _backgroundScaleFactor );
+            _autoAdjustProjection = XmlTools.ParseBooleanAttribute( element, "autoAdjustProjection", _autoAdjustProjection );
             foreach( XmlNode node in element.ChildNodes )
             {
                 XmlElement el = node as XmlElement;
@@ -90,6 +102,26 @@ namespace SymeLor.GeoMarketing.Backend
             }
             if( _rootGroup == null )
                 _rootGroup = new MapItemGroup( -1, null, this, null );
+        }
+        #endregion
+
+        #region Speichern
+        /// <summary>
+        /// Schreibt den Kartenzustand und die Kartenebenen, wie der Xml-Konstruktor sie liest.
+        /// </summary>
+        internal override XmlElement CreateXml( XmlDocument xmlDoc, bool saveBlocks, Renderers.ObjectRenderer objRenderer, LayoutExportCoverage coverage, Dictionary<IBackendRenderer, object> rendererHints )
+        {
+            XmlElement res = base.CreateXml( xmlDoc, saveBlocks, objRenderer, coverage, rendererHints );
+            res.SetAttribute( "projection", XmlTools.ConvertProjectionCode( _projection.ProjectionCode ) );
+            res.SetAttribute( "centralPoint", XmlTools.ConvertPoint( _centralPoint ) );
+            res.SetAttribute( "scale", XmlTools.Format( _scale ) );
+            res.SetAttribute( "rotationAngle", XmlTools.Format( _rotationAngle ) );
+            res.SetAttribute( "tiltAngle", XmlTools.Format( _tiltAngle ) );
+            res.SetAttribute( "tiltAxisAngle", XmlTools.Format( _tiltAxisAngle ) );
+            res.SetAttribute( "backgroundScaleFactor", XmlTools.Format( _backgroundScaleFactor ) );
+            res.SetAttribute( "autoAdjustProjection", XmlTools.Format( _autoAdjustProjection ) );
+            res.AppendChild( _rootGroup.CreateXml( xmlDoc, saveBlocks, rendererHints ) );
+            return res;
         }
         #endregion
 
@@ -149,6 +181,7 @@ namespace SymeLor.GeoMarketing.Backend
             drawManager.DrawObject( -1, -1, 0, dmBuffer );
 
             drawManager.SetInternalLayoutClip( _rect );
+            drawManager.EffectiveMapRectangle = EffectiveRectangle;
             drawManager.Projection = Projection;
             drawManager.Transformation = Transformation;
             drawManager.ReferencePoint = CentralPoint;

@@ -405,7 +405,7 @@ namespace SymeLor.GeoMarketing.Backend
                 case MapScaleType.TextTilde:
                     {
                         // One layout unit on the page stands for this many on the ground.
-                        double denominator = Math.Round(_map.LayoutToGeo(1.0));
+                        double denominator = Math.Round(_map.Scale);
                         string text = (_description.Type == MapScaleType.TextColon ? "1 : " : "1 ~ ") + denominator.ToString("N0");
                         DrawText(drawManager, font, text, center, ContentAlignment.MiddleCenter);
                         return;
@@ -414,7 +414,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             // The bar takes at most four fifths of the width, so the end labels fit beside it.
             double available = inner.AbsWidth * 0.8;
-            double availableInUnit = UnitConverter.Convert(InternalLengthUnit.LayoutUnit, _description.MapUnit, _map.LayoutToGeo(available));
+            double availableInUnit = UnitConverter.Convert(InternalLengthUnit.LayoutUnit, _description.MapUnit, available * _map.Scale);
             double length = RoundLength(availableInUnit);
             if (length <= 0) { return; }
             int barWidth = (int)(available * length / availableInUnit);

@@ -488,6 +488,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   {
 					  _dataSourceMode = TableDataSourceMode.Objects;
 					  _objectKeys = new List<int>(cd.ObjectKeys);
+					  _hiddenObjectKeys = null;
 				   }
 				   widths = CorrectInputColumnWidths(cd);
 				   ChangeStatisticKeys(cd.StatisticKeys);

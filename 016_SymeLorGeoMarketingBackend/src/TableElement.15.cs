@@ -253,6 +253,10 @@ namespace SymeLor.GeoMarketing.Backend
           }
         }
 
+        // Rows left out while only statistics are shown still count as the table's objects.
+        if (_hiddenObjectKeys != null)
+          currentObjectKeys.InsertRange(0, _hiddenObjectKeys);
+
         int[] actualObjectKeys = new int[0];
 
         switch (_dataSourceMode)
@@ -291,6 +295,7 @@ namespace SymeLor.GeoMarketing.Backend
             actualObjectKeys = objectKeys.ToArray();
             break;
         }
+        actualObjectKeys = OrderObjectKeys_Impl(actualObjectKeys);
 
         int statisticKeyCount = 0;
         for (int i = 0; i < currentObjectKeys.Count; i++)

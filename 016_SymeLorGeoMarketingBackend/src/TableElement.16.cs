@@ -48,6 +48,9 @@ namespace SymeLor.GeoMarketing.Backend {
             public TableDataSourceMode DataSourceMode;
             public string FormulaString;
             public bool ShowTitles;
+            public SortColumn[] SortColumns;
+            public bool ShowObjects;
+            public int[] HiddenObjectKeys;
             public string LayerKey;
             public int MapKey;
             public int MapLayerKey;
@@ -210,6 +213,11 @@ namespace SymeLor.GeoMarketing.Backend {
             state.DataSourceMode = _dataSourceMode;
             state.FormulaString = _formulaString;
             state.ShowTitles = _showTitles;
+            state.SortColumns = _sortColumns;
+            state.ShowObjects = _showObjects;
+            if (_hiddenObjectKeys != null) {
+                state.HiddenObjectKeys = _hiddenObjectKeys.ToArray();
+            }
             if (_layer != null) {
                 // LayerKey stays null when there is no layer. RestoreState reads that as "detach
                 // from the current layer".
@@ -341,6 +349,9 @@ namespace SymeLor.GeoMarketing.Backend {
             // from before the restore is kept.
             _mapLayer = null;
             _showTitles = state.ShowTitles;
+            _sortColumns = state.SortColumns;
+            _showObjects = state.ShowObjects;
+            _hiddenObjectKeys = state.HiddenObjectKeys == null ? null : new List<int>(state.HiddenObjectKeys);
             _formulaString = state.FormulaString;
 
             // Null collections in the snapshot leave the current ones unchanged.

@@ -573,7 +573,8 @@ namespace SymeLor.GeoMarketing.Backend
                                 {
                                     // The first table contributes every key, with statistic keys
                                     // filtered out, because statistics are reported by
-                                    // StatisticKeys.
+                                    // StatisticKeys; objects hidden behind the statistics count too.
+                                    if (tables[t]._hiddenObjectKeys != null) keyList.AddRange(tables[t]._hiddenObjectKeys);
                                     for (int i = 0; i < tables[t]._objectKeys.Count; i++)
                                     {
                                         int val = tables[t]._objectKeys[i];

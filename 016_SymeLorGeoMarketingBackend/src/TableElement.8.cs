@@ -441,6 +441,8 @@ namespace SymeLor.GeoMarketing.Backend
 
                 // First get the keys of all objects that need to be in the table
                 int[] newObjectKeys = new int[0];
+                // The kept object lists start from the rows, hidden ones included.
+                List<int> previousKeys = KeysIncludingHidden_Impl();
 
                 // If the layer is missing or disposed, newObjectKeys stays empty and the table
                 // shrinks to its statistic-free minimum.
@@ -470,11 +472,11 @@ namespace SymeLor.GeoMarketing.Backend
                             List<int> anSorted = new List<int>();
                             // Only keys still present in the layer (sorted index > -1) are kept,
                             // and they are reordered by the layer's sort order.
-                            if (_objectKeys != null)
+                            if (previousKeys != null)
                             {
-                                for (int i = 0; i < _objectKeys.Count; i++)
+                                for (int i = 0; i < previousKeys.Count; i++)
                                 {
-                                    int actualKey = _objectKeys[i];
+                                    int actualKey = previousKeys[i];
                                     int sortedIndex = _layer.GetSortedObjectIndex(actualKey);
                                     if (sortedIndex > -1)
                                     {
@@ -488,7 +490,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         // Int32.MaxValue, so they sort after every real object and
                                         // keep their relative order. With Count 5, i = 3 gives
                                         // MaxValue - 2 and i = 4 gives MaxValue - 1.
-                                        anSorted.Add(Int32.MaxValue - (_objectKeys.Count - i));
+                                        anSorted.Add(Int32.MaxValue - (previousKeys.Count - i));
                                     }
                                 }
                             }
@@ -530,11 +532,11 @@ namespace SymeLor.GeoMarketing.Backend
                             // all-objects case.
                             if (!_updateSelection)
                             {
-                                if (_objectKeys != null)
+                                if (previousKeys != null)
                                 {
-                                    for (int i = 0; i < _objectKeys.Count; i++)
+                                    for (int i = 0; i < previousKeys.Count; i++)
                                     {
-                                        int actualKey = _objectKeys[i];
+                                        int actualKey = previousKeys[i];
                                         int sortedIndex = _layer.GetSortedObjectIndex(actualKey);
                                         if (sortedIndex > -1)
                                         {
@@ -544,7 +546,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         else if (IsStatisticKey(actualKey))
                                         {
                                             selectedKeys.Add(actualKey);
-                                            selectedIndices.Add(Int32.MaxValue - (_objectKeys.Count - i));
+                                            selectedIndices.Add(Int32.MaxValue - (previousKeys.Count - i));
                                         }
                                     }
                                 }
@@ -616,6 +618,7 @@ namespace SymeLor.GeoMarketing.Backend
                             return;
                     }
                 }
+                newObjectKeys = HideObjectRows_Impl(OrderObjectKeys_Impl(newObjectKeys));
                 // Without a title row, an empty result still keeps one placeholder row with key
                 // -1, so the table never has zero rows.
                 if (newObjectKeys.Length == 0 && !_showTitles)

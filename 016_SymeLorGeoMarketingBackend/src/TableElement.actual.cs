@@ -392,6 +392,26 @@ namespace SymeLor.GeoMarketing.Backend
             // These attributes are written after the switch, so they are present whatever the
             // source mode.
             elot.SetAttribute("showTitles", XmlTools.Format(_showTitles));
+            elot.SetAttribute("showObjects", XmlTools.Format(_showObjects));
+            if (_hiddenObjectKeys != null)
+            {
+                foreach (int hiddenKey in _hiddenObjectKeys)
+                {
+                    XmlElement hiddenElement = xmlDoc.CreateElement("hiddenObject");
+                    hiddenElement.SetAttribute("key", XmlTools.Format(hiddenKey));
+                    elot.AppendChild(hiddenElement);
+                }
+            }
+            if (_sortColumns != null)
+            {
+                foreach (SortColumn sortColumn in _sortColumns)
+                {
+                    XmlElement sortElement = xmlDoc.CreateElement("sortColumn");
+                    sortElement.SetAttribute("columnID", XmlTools.Format(sortColumn.ColumnID));
+                    sortElement.SetAttribute("sortOrder", sortColumn.SortOrder.ToString());
+                    elot.AppendChild(sortElement);
+                }
+            }
             elot.SetAttribute("cellPadding", XmlTools.Format(_cellPadding));
             elot.SetAttribute("isMainElement", XmlTools.Format(_isMainElement));
             elot.SetAttribute("statAve", _statisticAverageString);

@@ -288,6 +288,7 @@ namespace SymeLor.GeoMarketing.Backend
 				this._type = LayoutElementType.TOC;
 			}
 			this._showTitles = XmlTools.ParseBooleanAttribute(element, "showTitles", false);
+			this._showObjects = XmlTools.ParseBooleanAttribute(element, "showObjects", true);
 			string layerKey = element.GetAttribute("layerKey");
 			if(layerKey != null)
 			{
@@ -333,6 +334,7 @@ namespace SymeLor.GeoMarketing.Backend
 			List<int> layerColumnIDs = new List<int>();
 			List<int> objectKeys = new List<int>();
 			List<float> currentRowHeights = new List<float>();
+			List<SortColumn> sortColumns = new List<SortColumn>();
 
 			List<CellFormat> tableCellFormats = new List<CellFormat>();
 			List<CellFormat> tableHeaderFormats = new List<CellFormat>();
@@ -492,8 +494,17 @@ namespace SymeLor.GeoMarketing.Backend
 					case "rowHeight":
 						currentRowHeights.Add(XmlTools.ParseFloatAttribute(childNode, "height", 0.0f));
 						break;
+					case "hiddenObject":
+						if(this._hiddenObjectKeys == null) this._hiddenObjectKeys = new List<int>();
+						this._hiddenObjectKeys.Add(XmlTools.ParseIntAttribute(childNode, "key", -1));
+						break;
+					case "sortColumn":
+						sortColumns.Add(new SortColumn(XmlTools.ParseIntAttribute(childNode, "columnID", -1),
+							XmlTools.ParseEnumAttribute<ColumnSortOrder>(childNode, "sortOrder", ColumnSortOrder.Ascending)));
+						break;
 				}
 			}
+			this._sortColumns = sortColumns.Count > 0 ? sortColumns.ToArray() : null;
 			this._rowCellFormats = rowCellFormats.ToArray();
 			this._columnCellFormats = columnCellFormats.ToArray();
 			this._horizontalLineFormats = horizontalLineFormats.ToArray();

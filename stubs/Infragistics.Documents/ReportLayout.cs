@@ -2,7 +2,7 @@
 // from the program's calls. This file: the elements of namespace Infragistics.Documents.Report
 // and their layout on pages (text wrapped to the width, grids split over pages with a repeated
 // header, groups kept on one page, flows in columns, images scaled to fit, page breaks, headers,
-// footers and page numbers); the pages are drawn with PDFsharp.
+// footers, page numbers and a table of contents); the pages are drawn with PDFsharp.
 using System;
 using System.Collections.Generic;
 using Infragistics.Documents.Graphics;
@@ -20,6 +20,8 @@ namespace Infragistics.Documents.Report
 		public float Width, Height;
 		public SectionElement Section;
 		public int IndexInSection;
+		// number of the page in the document, set before the pages are drawn
+		public int Number;
 		public readonly List<Action<XGraphics>> Ops = new List<Action<XGraphics>>();
 	}
 
@@ -47,6 +49,8 @@ namespace Infragistics.Documents.Report
 		}
 
 		public void Draw(Action<XGraphics> op) { if (!Measuring) _pages[PageIndex].Ops.Add(op); }
+
+		public LayoutPage CurrentPage { get { return _pages[PageIndex]; } }
 
 		public void NewPage()
 		{
@@ -158,6 +162,9 @@ namespace Infragistics.Documents.Report
 		public Width Width { get; set; }
 		public Height Height { get; set; }
 		public Paddings Paddings { get; set; }
+		public int TOCLevel { get; set; }
+		// page the text starts on, for a table of contents
+		internal LayoutPage Page;
 
 		public TextElement()
 		{
@@ -192,6 +199,7 @@ namespace Infragistics.Documents.Report
 			if (fixedHeight >= 0)
 			{
 				l.Ensure(fixedHeight);
+				if (!l.Measuring) Page = l.CurrentPage;
 				float contentHeight = lines.Count * lineHeight;
 				float y = l.Y + p.Top;
 				if (Alignment.Vertical == Infragistics.Documents.Report.Alignment.Middle) y = l.Y + (fixedHeight - contentHeight) / 2;
@@ -206,6 +214,7 @@ namespace Infragistics.Documents.Report
 			}
 
 			l.Y += p.Top;
+			if (!l.Measuring && lines.Count > 0) { l.Ensure(lineHeight); Page = l.CurrentPage; }
 			foreach (string line in lines)
 			{
 				l.Ensure(lineHeight);
@@ -621,8 +630,58 @@ namespace Infragistics.Documents.Report
 		}
 	}
 
+	/// <summary>
+	/// A table of contents: one line per text of the report with a TOCLevel, indented by level,
+	/// with the number of the page the text starts on at the right. The numbers are written when
+	/// the pages are drawn, after the whole report is laid out.
+	/// </summary>
+	internal sealed class TOCElement : Element
+	{
+		private const float Indent = 12f;
+		private readonly Report _report;
+
+		public TOCElement(Report report) { _report = report; }
+
+		private static void Collect(ContainerElement container, List<TextElement> entries)
+		{
+			foreach (Element child in container.Children)
+			{
+				TextElement text = child as TextElement;
+				if (text != null && text.TOCLevel > 0) entries.Add(text);
+				ContainerElement inner = child as ContainerElement;
+				if (inner != null) Collect(inner, entries);
+			}
+		}
+
+		internal override void LayoutContent(Layouter l)
+		{
+			List<TextElement> entries = new List<TextElement>();
+			foreach (SectionElement section in _report.Sections) Collect(section, entries);
+			Style style = TextElement.DefaultStyle();
+			XFont font = style.Font.ToXFont();
+			XBrush brush = style.Brush.ToXBrush();
+			float lineHeight = (float)font.GetHeight() * 1.5f;
+			foreach (TextElement entry in entries)
+			{
+				l.Ensure(lineHeight);
+				float x = l.X + (entry.TOCLevel - 1) * Indent, y = l.Y, right = l.X + l.Width;
+				string title = entry.Content;
+				TextElement target = entry;
+				l.Draw(g =>
+				{
+					string number = target.Page != null ? target.Page.Number.ToString() : "";
+					double numberWidth = PdfSupport.MeasureWidth(number, font);
+					g.DrawString(title, font, brush, x, y, XStringFormats.TopLeft);
+					g.DrawString(number, font, brush, right - numberWidth, y, XStringFormats.TopLeft);
+				});
+				l.Y += lineHeight;
+			}
+		}
+	}
+
 	internal sealed class SectionElement : ContainerElement, ISection
 	{
+		internal Report Report;
 		private BandElement _header, _footer;
 		public PageSize PageSize { get; set; }
 		public Margins PageMargins { get; set; }
@@ -643,6 +702,7 @@ namespace Infragistics.Documents.Report
 		public ISectionFooter AddFooter() { return _footer = new BandElement(); }
 		public ICanvas AddCanvas() { return Add(new CanvasElement()); }
 		public void AddPageBreak() { Add(new PageBreakElement()); }
+		public void AddTOC() { Add(new TOCElement(Report)); }
 
 		internal LayoutPage CreatePage(int index)
 		{
@@ -694,6 +754,7 @@ namespace Infragistics.Documents.Report
 			document.Info.Creator = info.Creator ?? "";
 			if (info.Created != DateTime.MinValue) document.Info.CreationDate = info.Created;
 			if (info.Modified != DateTime.MinValue) document.Info.ModificationDate = info.Modified;
+			for (int i = 0; i < pages.Count; i++) pages[i].Number = i + 1;
 			int sectionStart = 0;
 			for (int i = 0; i < pages.Count; i++)
 			{

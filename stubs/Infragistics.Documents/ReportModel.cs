@@ -181,7 +181,7 @@ namespace Infragistics.Documents.Report
 
 		public ISection AddSection()
 		{
-			SectionElement section = new SectionElement();
+			SectionElement section = new SectionElement { Report = this };
 			Sections.Add(section);
 			return section;
 		}
@@ -220,6 +220,8 @@ namespace Infragistics.Documents.Report.Text
 		Borders Borders { get; set; }
 		void AddContent(string text);
 		void AddLineBreak();
+		/// <summary>Level (1 and up) at which a table of contents lists the text; 0: not listed.</summary>
+		int TOCLevel { get; set; }
 	}
 }
 
@@ -340,6 +342,8 @@ namespace Infragistics.Documents.Report.Section
 		IFlow AddFlow();
 		ICanvas AddCanvas();
 		void AddPageBreak();
+		/// <summary>Adds a table of contents: the texts of the whole report with a TOCLevel, each with its page number.</summary>
+		void AddTOC();
 	}
 }
 

@@ -107,6 +107,23 @@ namespace SymeLor.GeoMarketing.Tests.Reporting
         }
 
         [Fact]
+        public void ATableOfContents_ListsTheHeadingsWithThePagesTheyStartOn()
+        {
+            ReportContainer report = NewReport();
+            report.AddTOC();
+            report.AddPageBreak();
+            report.AddHeading1("Overview");
+            report.AddText("not listed");
+            report.AddPageBreak();
+            report.AddHeading2("Details");
+
+            List<string> pages = Publish(report);
+
+            Assert.Equal(3, pages.Count);
+            Assert.Equal("Overview|2|Details|3|", pages[0]);
+        }
+
+        [Fact]
         public void APageBreak_IsRefusedWhileAGroupIsOpen()
         {
             ReportContainer report = NewReport();

@@ -66,6 +66,7 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Equal(2001m, Convert.ToDecimal(layer.GetValue(1, sales.Index)));
             Assert.Equal("2,001.00", layer.GetFormattedValue(1, sales.Index));
             Assert.Equal("Sales (1)", layer.GetUniqueColumnName("Sales"));
+            Assert.Equal(1500.75, sales.GetMedian());
         }
 
         [Fact]

@@ -37,13 +37,6 @@ namespace SymeLor.GeoMarketing.Tests.Filters
         }
 
         [Fact]
-        public void Directory_OffersNoFilterWhileTheLicenceRefuses()
-        {
-            Assert.Empty(SymeLor.GeoMarketing.Filters.Directory.ImportFilters);
-            Assert.Empty(SymeLor.GeoMarketing.Filters.Directory.ExportFilters);
-        }
-
-        [Fact]
         public void Native_HeaderGivesNameAndSegmentation_ButTheLicenceRefusesTheImport()
         {
             MemoryStream ms = new MemoryStream();

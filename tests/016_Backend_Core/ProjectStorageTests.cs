@@ -7,6 +7,7 @@ using Xunit;
 
 namespace SymeLor.GeoMarketing.Tests.BackendCore
 {
+    [Collection("Backend")]
     public class ProjectStorageTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "bc016-" + Guid.NewGuid().ToString("N"));

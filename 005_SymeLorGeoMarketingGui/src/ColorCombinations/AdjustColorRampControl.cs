@@ -98,31 +98,31 @@ namespace SymeLor.GeoMarketing.Gui.ColorCombinations
             {
                 case ManageColorCombinationsControl.ColorCombinationIndex.Hls2:
                     length = 2;
-                    type = ColorRampType.HLS;
+                    type = ColorRampType.CalcHls;
                     break;
                 case ManageColorCombinationsControl.ColorCombinationIndex.Hls3:
                     length = 3;
-                    type = ColorRampType.HLS;
+                    type = ColorRampType.CalcHls;
                     break;
                 case ManageColorCombinationsControl.ColorCombinationIndex.Rgb2:
                     length = 2;
-                    type = ColorRampType.RGB;
+                    type = ColorRampType.CalcRgb;
                     break;
                 case ManageColorCombinationsControl.ColorCombinationIndex.Rgb3:
                     length = 3;
-                    type = ColorRampType.RGB;
+                    type = ColorRampType.CalcRgb;
                     break;
                 case ManageColorCombinationsControl.ColorCombinationIndex.TwoAreas:
                     length = 2;
-                    type = ColorRampType.TwoAreas;
+                    type = ColorRampType.CalcTwoColors;
                     break;
                 case ManageColorCombinationsControl.ColorCombinationIndex.ThreeAreas:
                     length = 3;
-                    type = ColorRampType.ThreeAreas;
+                    type = ColorRampType.CalcThreeColors;
                     break;
                 case ManageColorCombinationsControl.ColorCombinationIndex.Mixed:
                     length = 3;
-                    type = ColorRampType.Mixed;
+                    type = ColorRampType.RandomThreeColors;
                     break;
                 case ManageColorCombinationsControl.ColorCombinationIndex.Individual:
                     return;

@@ -277,7 +277,7 @@ namespace SymeLor.GeoMarketing.Gui.Forms
 			// The hot spot at 50,50 is meant to centre the symbol on the point.
 			symbol.HotSpot = new PointF(50, 50);
 			symbol.Size = 2;
-			_virtualMapLayer.Presentations.Individual.SetSymbol(-3, symbol, AttributeUpdateType.SetIfDefault);
+			_virtualMapLayer.Presentations.Individual.SetSymbol(-3, symbol, AttributeUpdateType.All);
 			virtualMap.Layout.CommitTransaction();
             virtualMapControl.SetMaximizedMap(virtualMap, true);
 			lInitializeMap.Text = GuiManager.StringTable.Get("GeocodeAddress_DrawMap");

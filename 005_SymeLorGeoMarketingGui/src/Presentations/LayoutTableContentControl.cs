@@ -105,7 +105,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
          {
             cbSource.Items.Add(layer);
 
-            if (_tableElement.DataSourceMode != TableDataSourceMode.StaticData
+            if (_tableElement.DataSourceMode != TableDataSourceMode.HoldsData
                   && layer.Key == _tableElement.SourceLayerKey)
             {
                // Layer gefunden
@@ -117,7 +117,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
          // selection with "All" and checks all columns, and the steps below then replace that with
          // the element's stored state. If the stored layer key is not among the project layers,
          // nothing is selected and the column list stays empty.
-         if (_tableElement.DataSourceMode == TableDataSourceMode.StaticData) // use static data
+         if (_tableElement.DataSourceMode == TableDataSourceMode.HoldsData) // use static data
          {
             cbSource.SelectedIndex = 0;
          }
@@ -134,12 +134,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             tbFilter.Text = "";
 
-            if (_tableElement.DataSourceMode == TableDataSourceMode.Filtered)
+            if (_tableElement.DataSourceMode == TableDataSourceMode.Formula)
             {
                initSelectionType = ObjectSelectionType.FilteredByFormula;
                tbFilter.Text = _tableElement.Filter;
             }
-            else if (_tableElement.DataSourceMode == TableDataSourceMode.ObjectsVisibleInMap)
+            else if (_tableElement.DataSourceMode == TableDataSourceMode.Visibility)
             {
                initSelectionType = ObjectSelectionType.VisibleInMap;
                initMapLayer = _tableElement.GetSourceMapLayer();
@@ -353,7 +353,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                string errMsg;
                int pos;
                // The filter must be a formula yielding Bool on the selected layer.
-               if(!SelectedLayer.CheckFormula(this.Filter, ApiFormulaDataType.Bool, out errMsg, out pos))
+               if(!SelectedLayer.CheckFormula(this.Filter, ApiFormulaDataType.Boolean, out errMsg, out pos))
                {
                   GuiMessages.ShowError(GuiManager.StringTable.Get("TablePropertiesForumlaError"));
                   tbFilter.Focus();
@@ -429,8 +429,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       {
          // Serialisiere Controls
          _layoutTableContentData.SourceMode = UseStaticData ?
-                                                          TableDataSourceMode.StaticData
-                                                          : TableDataSourceMode.ObjectsFromSourceLayer;
+                                                          TableDataSourceMode.HoldsData
+                                                          : TableDataSourceMode.All;
 
          if (UseStaticData)
          {

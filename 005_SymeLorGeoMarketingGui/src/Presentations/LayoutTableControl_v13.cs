@@ -289,7 +289,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				{
                     // This must be read before the switch, because the Set*Mode calls change
                     // DataSourceMode. Column alignment is reset only when leaving static data.
-                    bool wasStaticData = ((_initialTableElement.DataSourceMode == TableDataSourceMode.StaticDataEnclosed));
+                    bool wasStaticData = ((_initialTableElement.DataSourceMode == TableDataSourceMode.HoldsData));
 
                     // The negative codes passed to SetObjectsMode are tied to the selection type
                     // by this switch. Undefined matches no case, so no mode is set for it.
@@ -452,8 +452,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// line tab stays hidden.
 			if ((formatType == FormatType.Fill) ||
 				(formatType == FormatType.Font) ||
-				(formatType == FormatType.Table) ||
-				(formatType == FormatType.TableGridLines))
+				(formatType == FormatType.TableThemes) ||
+				(formatType == FormatType.Pen))
 			{
 				return true;
 			}
@@ -545,9 +545,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             formatControl.SetTabVisible(FormatType.Fill, true);
             formatControl.SetTabVisible(FormatType.Font, true);
-            formatControl.SetTabVisible(FormatType.Line, false);
-            formatControl.SetTabVisible(FormatType.Table, true);
-            formatControl.SetTabVisible(FormatType.TableGridLines, true);
+            formatControl.SetTabVisible(FormatType.Pen, false);
+            formatControl.SetTabVisible(FormatType.TableThemes, true);
+            formatControl.SetTabVisible(FormatType.Pen, true);
         }
 
         #endregion

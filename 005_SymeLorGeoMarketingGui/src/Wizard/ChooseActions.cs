@@ -191,7 +191,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
                     {
                         // Only a thematic or point active layer is pre-selected; otherwise the
                         // first entry is used.
-                        if (mapLayer.Layer.Type == LayerType.Thematic || mapLayer.Layer.Type == LayerType.Point)
+                        if (mapLayer.Layer.Type == LayerType.Polygon || mapLayer.Layer.Type == LayerType.Point)
                             activeLayerKey = mapLayer.Key;
                     }
 

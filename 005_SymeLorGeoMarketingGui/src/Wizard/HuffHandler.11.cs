@@ -14,7 +14,6 @@ using Infragistics.UltraChart.Resources.Appearance;
 using Infragistics.UltraChart.Shared.Styles;
 using Infragistics.UltraChart.Shared.Styles.Composite;
 using Infragistics.Win.UltraWinChart;
-using SymeLor.GeoMarketing.Reporting.Report;
 using SymeLor.GeoMarketing.Reporting.Layout;
 using SymeLor.GeoMarketing.Shared;
 using Infragistics.UltraChart.Shared.Events;
@@ -63,7 +62,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             Color fontColor = settings.Chart1.ForeColor;
             using (UltraChart ultraChart1 = new UltraChart())
             {
-                ultraChart1.ChartType = ChartType.Composite;
+                ultraChart1.ChartType = ChartType.CompositeChart;
                 ultraChart1.BackgroundImageLayout = ImageLayout.Center;
 
                 ChartArea chartArea1 = new ChartArea();
@@ -295,7 +294,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     ultraChart1.TitleTop.Extent = (int)(ultraChart1.TitleTop.Extent * scale);
                     Rectangle r = new Rectangle(0, 0, s.Width, s.Height);
                     ultraChart1.DrawToBitmap(bitmap, r);
-                    report.AddBitmap(bitmap, ReportAlignment.Centered);
+                    report.AddBitmap(bitmap, ReportAlignment.Center);
                 }
                 // The point and paint arrays are dropped before the forced collection below, so it
                 // can reclaim them along with the chart just disposed. GC.Collect runs a full

@@ -290,14 +290,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 
                 // step 1: add overview section
                 NextProgressStep(progress);
-                whatIfScenarioReport.AddHeading(GuiManager.StringTable.Get("Huff_Report_Overview"), ReportAlignment.left, true);
+                whatIfScenarioReport.AddHeading(GuiManager.StringTable.Get("Huff_Report_Overview"), ReportAlignment.Left, true);
 
                 // Two-column flow: the overview map goes in the left column, and after
                 // AddFlowBreak the location table goes in the right one.
                 whatIfScenarioReport.CreateFlow(new float[] { 0.5f, 0.5f }, 500);
 
                 // add map
-                whatIfScenarioReport.AddHeading1(GuiManager.StringTable.Get("Huff_Report_OverviewMap"), ReportAlignment.left, true);
+                whatIfScenarioReport.AddHeading1(GuiManager.StringTable.Get("Huff_Report_OverviewMap"), ReportAlignment.Left, true);
                 AddOverviewMap(
                     whatIfScenarioReport,
                     virtualMap,
@@ -313,7 +313,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 List<int> closingKeys = GetClosingKeys();
 
                 // add section
-                whatIfScenarioReport.AddHeading1(GuiManager.StringTable.Get("Huff_Report_InfluencedLocationsList"), ReportAlignment.left, true);
+                whatIfScenarioReport.AddHeading1(GuiManager.StringTable.Get("Huff_Report_InfluencedLocationsList"), ReportAlignment.Left, true);
                 AddLocationInfoTable(whatIfScenarioReport, closingKeys, unchangedLocationsColor, closingLocationsColor);
 
                 whatIfScenarioReport.CloseFlow();
@@ -416,7 +416,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 
                 if (NewLocations != null && NewLocations.Length > 0)
                 {
-                    whatIfScenarioReport.AddHeading(GuiManager.StringTable.Get("Huff_Report_NewLocationsAndRelocations"), ReportAlignment.left, true);
+                    whatIfScenarioReport.AddHeading(GuiManager.StringTable.Get("Huff_Report_NewLocationsAndRelocations"), ReportAlignment.Left, true);
                 }
 
                 // added coverage map
@@ -432,10 +432,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // add market share maps and tables
                 if (closingLocationsMapLayer != null)
                 {
-                    closingLocationsMapLayer.SetLabelsVisible(GenericLabelId.BusinessLabel, false);
+                    closingLocationsMapLayer.SetLabelsVisible(RegioConstants.AllObjects, false);
                 }
 
-                unchangedLocationsMapLayer.SetLabelsVisible(GenericLabelId.BusinessLabel, false);
+                unchangedLocationsMapLayer.SetLabelsVisible(RegioConstants.AllObjects, false);
                 
                 AddMarketShareMapsAndTables(
                     whatIfScenarioReport,
@@ -445,12 +445,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                 if (closingLocationsMapLayer != null)
                 {
-                    closingLocationsMapLayer.SetLabelsVisible(GenericLabelId.BusinessLabel, true);
+                    closingLocationsMapLayer.SetLabelsVisible(RegioConstants.AllObjects, true);
                 }
 
                 // The business labels of unchanged locations are not restored to fully visible.
                 // For the remaining maps they are limited to selected objects.
-                unchangedLocationsMapLayer.SetLabelVisibility(GenericLabelId.BusinessLabel, LabelVisibility.SelectedObjectsOnly);
+                unchangedLocationsMapLayer.SetLabelVisibility(RegioConstants.AllObjects, LabelVisibility.OnlySelectedObjects);
 
                 NextProgressStep(progress);
 
@@ -497,7 +497,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // addchange of market share of existing locations
                 if (marketShareVisualizationMapLayers != null && marketShareVisualizationMapLayers.Length > 0)
                 {
-                    whatIfScenarioReport.AddHeading(GuiManager.StringTable.Get("Huff_Report_FurtherExistingLocations"), ReportAlignment.left, true);
+                    whatIfScenarioReport.AddHeading(GuiManager.StringTable.Get("Huff_Report_FurtherExistingLocations"), ReportAlignment.Left, true);
                     this.AddMarketShareChangesMapsAndTables(
                         whatIfScenarioReport, 
                         marketShareVisualizationMapLayers, 
@@ -512,7 +512,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // add flows from closing locations
                 if (closingLocationsMapLayer != null && closingLocationBallsMapLayer != null)
                 {
-                    whatIfScenarioReport.AddHeading(GuiManager.StringTable.Get("Huff_Report_ClosedLocations"), ReportAlignment.left, true);
+                    whatIfScenarioReport.AddHeading(GuiManager.StringTable.Get("Huff_Report_ClosedLocations"), ReportAlignment.Left, true);
                     this.AddFlowFromClosingLocationsMapAndTable(whatIfScenarioReport, closingLocationsMapLayer, closingLocationBallsMapLayer, closingLocationsColor);
                 }
 
@@ -521,7 +521,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // add section with change in relocations
                 if (relocationBruttoChanges != null && relocationBruttoChanges.Count > 0)
                 {
-                    whatIfScenarioReport.AddHeading(GuiManager.StringTable.Get("Huff_Report_Relocations"), ReportAlignment.left, true);
+                    whatIfScenarioReport.AddHeading(GuiManager.StringTable.Get("Huff_Report_Relocations"), ReportAlignment.Left, true);
                     AddBruttoChangesTable(whatIfScenarioReport, relocationBruttoChanges);
                 }
 
@@ -532,9 +532,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     // Switched off for the maps of the single relocations and switched back on
                     // after the loop.
-                    unchangedLocationsMapLayer.SetObjectsVisible(GenericLabelId.BusinessLabel, false);
-                    closingLocationsMapLayer.SetObjectsVisible(GenericLabelId.BusinessLabel, false);
-                    newLocationsMapLayer.SetObjectsVisible(GenericLabelId.BusinessLabel, false);
+                    unchangedLocationsMapLayer.SetObjectsVisible(RegioConstants.AllObjects, false);
+                    closingLocationsMapLayer.SetObjectsVisible(RegioConstants.AllObjects, false);
+                    newLocationsMapLayer.SetObjectsVisible(RegioConstants.AllObjects, false);
                     for (int i = 0; i < this.NewLocations.Length; i++)
                     {
                         // add map and table for each relocation
@@ -558,16 +558,16 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         }
                     }
 
-                    unchangedLocationsMapLayer.SetObjectsVisible(GenericLabelId.BusinessLabel, true);
-                    closingLocationsMapLayer.SetObjectsVisible(GenericLabelId.BusinessLabel, true);
-                    newLocationsMapLayer.SetObjectsVisible(GenericLabelId.BusinessLabel, true);
+                    unchangedLocationsMapLayer.SetObjectsVisible(RegioConstants.AllObjects, true);
+                    closingLocationsMapLayer.SetObjectsVisible(RegioConstants.AllObjects, true);
+                    newLocationsMapLayer.SetObjectsVisible(RegioConstants.AllObjects, true);
                 }
 
                 NextProgressStep(progress);
 
                 // add summary as last step
-                whatIfScenarioReport.AddHeading(GuiManager.StringTable.Get("Huff_LogTitle"), ReportAlignment.left, true);
-                whatIfScenarioReport.AddText(_Summary, ReportAlignment.left);
+                whatIfScenarioReport.AddHeading(GuiManager.StringTable.Get("Huff_LogTitle"), ReportAlignment.Left, true);
+                whatIfScenarioReport.AddText(_Summary, ReportAlignment.Left);
 
                 _ReportLayout = whatIfScenarioReport.FinishReport();
             }
@@ -656,7 +656,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     }
 
                     // remove virtual map and close resources
-                    virtualMap.Layout.GetFirstPage().DeleteElements(virtualMap.Key);
+                    virtualMap.Layout.GetFirstPage().DeleteElements(new int[] { virtualMap.Key });
                     virtualMap.Layout.Project.CloseVirtualLayout(virtualMap.Layout);
                 }
 
@@ -749,19 +749,19 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         /// </param>
         private void AddWholePotentialChangeComparison(LayoutReport report, List<int> ownLocations)
         {
-            report.AddHeading1(GuiManager.StringTable.Get("Huff_Report_PotentialChangeComparedToCompetitors"), ReportAlignment.left, true);
+            report.AddHeading1(GuiManager.StringTable.Get("Huff_Report_PotentialChangeComparedToCompetitors"), ReportAlignment.Left, true);
 
             // Own locations go in the left column, and AddFlowBreak moves the competitor table to
             // the right one.
             report.CreateFlow(new float[] { 0.5f, 0.5f }, PADDING);
 
-            report.AddHeading2(GuiManager.StringTable.Get("Huff_Report_OwnLocationsComplete"), ReportAlignment.left, false);
+            report.AddHeading2(GuiManager.StringTable.Get("Huff_Report_OwnLocationsComplete"), ReportAlignment.Left, false);
             this.AddPotentialChangesTable(report, ownLocations, true);
 
             // double column layout
             report.AddFlowBreak();
 
-            report.AddHeading2(GuiManager.StringTable.Get("Huff_Report_CompetitorsComplete"), ReportAlignment.left, false);
+            report.AddHeading2(GuiManager.StringTable.Get("Huff_Report_CompetitorsComplete"), ReportAlignment.Left, false);
             this.AddPotentialChangesTable(report, ownLocations, false);
 
             report.CloseFlow();
@@ -873,7 +873,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // add table to report
             TableElement tbl = report.AddTable(
                 report.GetAvailableWidth(), // as entry width the widht available after the report paddings is taken
-                ReportAlignment.left,
+                ReportAlignment.Left,
                 content,
                 widths,
                 isRightAligned,
@@ -906,7 +906,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
             if (logo != null)
             {
-                report.AddHeaderLogo(logo, ReportAlignment.right);
+                report.AddHeaderLogo(logo, ReportAlignment.Right);
             }
             else
             {
@@ -1025,8 +1025,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // outflows, with one entry per buying power column.
             int maxColumns = 3;
 
-            report.AddHeading1(GuiManager.StringTable.Get("Huff_WhatIfScenario_RelocationPotentialChanges"), ReportAlignment.left, true);
-            report.AddText(GuiManager.StringTable.Get("Huff_Report_RelocationPotentialChangesDescription"), ReportAlignment.left);
+            report.AddHeading1(GuiManager.StringTable.Get("Huff_WhatIfScenario_RelocationPotentialChanges"), ReportAlignment.Left, true);
+            report.AddText(GuiManager.StringTable.Get("Huff_Report_RelocationPotentialChangesDescription"), ReportAlignment.Left);
 
             string[] columnNames = new string[this.ColumnNames.Length * 3];
             for (int i = 0; i < this.ColumnNames.Length; i++)
@@ -1161,7 +1161,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                 TableElement tbl = report.AddTable(
                     report.GetAvailableWidth(), // as entry width the widht available after the report paddings is taken
-                    ReportAlignment.left,
+                    ReportAlignment.Left,
                     content,
                     relativeWidths,
                     selected,

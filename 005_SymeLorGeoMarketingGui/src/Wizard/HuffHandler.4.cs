@@ -82,8 +82,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             positiveData.DataSeries[0].LegendColumnCaptions = new string[] { GuiManager.StringTable.Get("Huff_WhatIfScenario_Increase", ColumnNames[0]) };
             negativeData.DataSeries[0].LegendColumnCaptions = new string[] { GuiManager.StringTable.Get("Huff_WhatIfScenario_Decrease", ColumnNames[0]) };
 
-            positiveData.XAxisLabelType = ChartLabelType.LabelDisplayNone;
-            negativeData.XAxisLabelType = ChartLabelType.LabelDisplayNone;
+            positiveData.XAxisLabelType = ChartLabelType.None;
+            negativeData.XAxisLabelType = ChartLabelType.None;
 
             positiveNettoChangesMapLayer.Presentations.Charts.Initialize(positiveData);
             negativeNettoChangesMapLayer.Presentations.Charts.Initialize(negativeData);
@@ -195,7 +195,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     switch (columns[j].Type)
                     { 
-                        case LayerColumnType.Key: text1[i + 1, j] = reallocationLayer.GetFormattedValue(sortedIndices[i], columns[j].Index); break;
+                        case LayerColumnType.String: text1[i + 1, j] = reallocationLayer.GetFormattedValue(sortedIndices[i], columns[j].Index); break;
                         case LayerColumnType.Integer:
                         case LayerColumnType.FloatingPoint:
                             // Sums are kept in decimal. Convert.ToDecimal throws OverflowException
@@ -240,7 +240,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             RgCellFormat tableFormat = table.GetFormatFromTableArea(new TableArea(0, 0, 0, 0));
             // Only the font is flagged for update and all pens are off. The target area, the sum
             // row, therefore takes the font of the first header cell and keeps its borders.
-            tableFormat.FormatValid = CellFormat.UpdateFlags.UpdateFont;
+            tableFormat.FormatValid = CellFormat.UpdateFlags.Font;
             tableFormat.PensSet = new bool[6];
             table.ApplyCellFormat(tableFormat, new TableArea(0, table.ColumnCount - 1, table.GetRowCount() - 1, table.GetRowCount() - 1));
         }

@@ -188,7 +188,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     RgCellFormat backCellFormat = RgCellFormat.CreateDefault();
                     backCellFormat.PensSet = new bool[6];
                     backCellFormat.Background = new RgBrush(colors[i]);
-                    backCellFormat.FormatValid = CellFormat.UpdateFlags.Background;
+                    backCellFormat.FormatValid = CellFormat.UpdateFlags.Brush;
                     // Only the background flag is marked valid, so only the fill of each area
                     // changes.
                     potentialZonesTable.ApplyCellFormat(backCellFormat, new TableArea(0, 0, i, i));
@@ -287,8 +287,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // The legend caption names only the first value column.
             chartDataSeries1.LegendColumnCaptions = new string[] { GuiManager.StringTable.Get("Huff_WhatIfScenario_Increase", ColumnNames[0]) };
             chartDataSeries1.Symbols = new RgSymbol[] { symbolAscending };
-            chartDataSeries1.Type = ChartType.ClusteredSpecial;
-            chartDataSeries1.LabelType = ChartLabelType.AsLegend;
+            chartDataSeries1.Type = ChartType.Bars2D;
+            chartDataSeries1.LabelType = ChartLabelType.Captions;
 
             cpd1.GlobalType = GlobalChartType.UseLocalChartTypes;
             cpd1.UseDefaultLegendItemStrings = false;
@@ -296,7 +296,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             cpd1.LegendSubtitle = string.Empty;
             cpd1.LabelFont = new RgFont(new Font(new FontFamily("Arial"), 12));
             cpd1.LabelFont.ForeColor = increaseColor;
-            cpd1.XAxisLabelType = ChartLabelType.AsLegend;
+            cpd1.XAxisLabelType = ChartLabelType.Captions;
             // Overwritten by BalanceChartSizes below, which also sets cpd2's size.
             cpd1.MaximumChartSize = 8;
             cpd1.ObjectNameColumnKey = layer.IdColumn.Key;
@@ -308,11 +308,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
             chartDataSeries2.Brushes = new RgBrush[] { new RgBrush(decreaseColor) };
             chartDataSeries2.ColumnKeys = new string[] { negativeColumnKey };
-            chartDataSeries2.LabelType = ChartLabelType.AsLegend;
+            chartDataSeries2.LabelType = ChartLabelType.Captions;
             chartDataSeries2.LegendColumnCaptions = new string[] { GuiManager.StringTable.Get("Huff_WhatIfScenario_Decrease", ColumnNames[0]) };
             chartDataSeries2.Symbols = new RgSymbol[] { symbolDescending };
-            chartDataSeries2.Type = ChartType.ClusteredSpecial;
-            chartDataSeries2.LabelType = ChartLabelType.AsLegend;
+            chartDataSeries2.Type = ChartType.Bars2D;
+            chartDataSeries2.LabelType = ChartLabelType.Captions;
 
             cpd2.GlobalType = GlobalChartType.UseLocalChartTypes;
             cpd2.UseDefaultLegendItemStrings = false;
@@ -320,7 +320,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             cpd2.LegendSubtitle = string.Empty;
             cpd2.LabelFont = new RgFont(new Font(new FontFamily("Arial"), 12));
             cpd2.LabelFont.ForeColor = decreaseColor;
-            cpd2.XAxisLabelType = ChartLabelType.AsLegend;
+            cpd2.XAxisLabelType = ChartLabelType.Captions;
             cpd2.ObjectNameColumnKey = layer.IdColumn.Key;
             cpd2.DrawObjects = false;
             cpd2.DataSeries = new ChartDataSeries[] { chartDataSeries2 };

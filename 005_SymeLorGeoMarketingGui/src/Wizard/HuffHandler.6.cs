@@ -114,12 +114,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					}
 
 					//Karte erzeugen
-					report.AddHeading1(Gui.GuiManager.StringTable.Get("Huff_Report_FlowsToNewLocation", newLocationName), ReportAlignment.LEFT, true);
+					report.AddHeading1(Gui.GuiManager.StringTable.Get("Huff_Report_FlowsToNewLocation", newLocationName), ReportAlignment.Left, true);
 					Size size = new Size(report.GetAvailableWidth(), report.GetAvailableHeight());
 					// Each location gets its own sequence: heading, map, page break, flow table
 					// and section break. Visibility and the stream presentation must be set before
 					// AddMap so the map shows only this location's flows.
-					Map reportMap = report.AddMap(size, map, ReportAlignment.LEFT);
+					Map reportMap = report.AddMap(size, map, ReportAlignment.Left);
 
 					reportMap.FitInMapLayers(new string[] { 
 						reallocationSourceMapLayer.Key, newLocationsMapLayer.Key
@@ -307,9 +307,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					}
 
 					//Karte erzeugen
-					report.AddHeading1(Gui.GuiManager.StringTable.Get("Huff_Report_FlowsFromClosingLocation", closingLocationName), ReportAlignment.LEFT, true);
+					report.AddHeading1(Gui.GuiManager.StringTable.Get("Huff_Report_FlowsFromClosingLocation", closingLocationName), ReportAlignment.Left, true);
 					Size size = new Size(report.GetAvailableWidth(), report.GetAvailableHeight());
-					Map reportMap = report.AddMap(size, map, ReportAlignment.LEFT);
+					Map reportMap = report.AddMap(size, map, ReportAlignment.Left);
 
 					// The map is fitted to the flow layer and the location layer, then scaled by
 					// SCALE_FACTOR. Layers that are still hidden are removed from the report map,
@@ -419,7 +419,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 							for (int k = 0; k < colors.Length; k++)
 							{
 								RgBrush brush = new RgBrush();
-								brush.Type = RegioBrushType.COLOR;
+								brush.Type = RegioBrushType.Solid;
 								brush.ForeColor = colors[k];
 								RgSymbol symbol = new RgSymbol();
 								// try to get the first symbol from the default symbol palette
@@ -439,9 +439,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 								newRanges[k].Pen = pen;
 								newRanges[k].Symbol = symbol;
 							}
-							allocatedLayers[i].CreateRanges(allocatedColumnKey, RangeCalcMode.EqualSpacing, RangeBoundsMode.Integer, newRanges);
+							allocatedLayers[i].CreateRanges(allocatedColumnKey, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, newRanges);
 							desc.ColumnKey = allocatedColumnKey;
-							desc.RangeBoundsMode = RangeBoundsMode.Integer;
+							desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
 							desc.Ranges = newRanges;
 							desc.LegendSubtitle = string.Empty;
 						}
@@ -462,12 +462,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				// The coverage layer is visible only while its map is added, and is hidden again
 				// afterwards. A null layer adds nothing to the report.
 				coverageMapLayer.IsVisible = true;
-				report.AddHeading1(Gui.GuiManager.StringTable.Get("Huff_Report_Coverage"), ReportAlignment.LEFT, true);
-				report.AddText(Gui.GuiManager.StringTable.Get("Huff_Report_CoverageDescription"), ReportAlignment.LEFT);
+				report.AddHeading1(Gui.GuiManager.StringTable.Get("Huff_Report_Coverage"), ReportAlignment.Left, true);
+				report.AddText(Gui.GuiManager.StringTable.Get("Huff_Report_CoverageDescription"), ReportAlignment.Left);
 
 				//Free map
 				Size size = new Size(report.GetAvailableWidth(), report.GetAvailableHeight());
-				Map reportMap = report.AddMap(size, coverageMapLayer.Map, ReportAlignment.LEFT);
+				Map reportMap = report.AddMap(size, coverageMapLayer.Map, ReportAlignment.Left);
 
 				reportMap.FitInMapLayers(new string[] {coverageMapLayer.Key});
 				reportMap.Scale = reportMap.Scale * SCALE_FACTOR;
@@ -650,9 +650,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			}
 			//Tabelle erzeugen
 			TableElement table = report.AddTable(report.GetAvailableWidth(),
-				ReportAlignment.CENTER, texts, columnProportions, null, true, true);
+				ReportAlignment.Center, texts, columnProportions, null, true, true);
 			RgCellFormat format = table.GetTableFormat().DataCellFormat;
-			format.FormatValid = CellFormat.UpdateFlags.FontColor;
+			format.FormatValid = CellFormat.UpdateFlags.Font;
 			format.PensSet = new bool[6];
 
 			// set colors
@@ -672,7 +672,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			int pageWidth = report.GetAvailableWidth();
 			int pageHeight = report.GetAvailableHeight();
 			Map reportMap = report.AddMap(new Size(pageWidth, pageHeight),
-				map, ReportAlignment.LEFT);
+				map, ReportAlignment.Left);
 
 			reportMap.FitInByKeys(layerIndices, keys);
 			reportMap.Scale = reportMap.Scale * SCALE_FACTOR;

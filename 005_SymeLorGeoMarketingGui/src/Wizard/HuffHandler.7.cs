@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			virtualLayout.GetFirstPage().Section.Size = new Size(WIDTH, HEIGHT);
 			// The map covers the whole WIDTH x HEIGHT page section, and its outline is drawn
 			// transparent.
-			map = virtualLayout.GetFirstPage().AddMap(new SymeLor.GeoMarketing.Shared.RECTANGLE(0, HEIGHT - 1, WIDTH - 1, 0));
+			map = virtualLayout.GetFirstPage().AddMap(new SymeLor.GeoMarketing.Shared.RECTANGLE(0, HEIGHT - 1, WIDTH - 1, 0), null);
 			map.Pen = new RgPen(Color.Transparent);
 
             unchangedLocationsMapLayer = map.ElementRoot.InsertLayer(unchangedLocationsLayer, -1);
@@ -84,8 +84,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 positiveNettoChangesMapLayer.LabelColumns = new string[] { positiveNettoChangesMapLayer.Layer.IdColumn.Key };
                 negativeNettoChangesMapLayer.LabelColumns = new string[] { negativeNettoChangesMapLayer.Layer.IdColumn.Key };
 
-                positiveNettoChangesMapLayer.SetLabelFonts(RegioConstants.AllObjects, new RgFont[] { reportSettings.HuffLocationFontNew }, AttributeUpdateType.AllObjects);
-                negativeNettoChangesMapLayer.SetLabelFonts(RegioConstants.AllObjects, new RgFont[] { reportSettings.HuffLocationFontClosed }, AttributeUpdateType.AllObjects);
+                positiveNettoChangesMapLayer.SetLabelFonts(RegioConstants.AllObjects, new RgFont[] { reportSettings.HuffLocationFontNew }, AttributeUpdateType.All);
+                negativeNettoChangesMapLayer.SetLabelFonts(RegioConstants.AllObjects, new RgFont[] { reportSettings.HuffLocationFontClosed }, AttributeUpdateType.All);
 
                 positiveNettoChangesMapLayer.HasConstantSymbols = true;
                 positiveNettoChangesMapLayer.HasConstantFonts = true;
@@ -147,17 +147,17 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
             // Labels appear only for selected objects, with overlap control on. New and closing
             // labels are also drawn on top.
-            unchangedLocationsMapLayer.SetLabelVisibility(RegioConstants.AllObjects, LabelVisibility.WhenObjectIsSelected);
+            unchangedLocationsMapLayer.SetLabelVisibility(RegioConstants.AllObjects, LabelVisibility.OnlySelectedObjects);
             unchangedLocationsMapLayer.LabelOverlappingControlActive = true;
 			if (newLocationsMapLayer != null)
 			{
-				newLocationsMapLayer.SetLabelVisibility(RegioConstants.AllObjects, LabelVisibility.WhenObjectIsSelected);
+				newLocationsMapLayer.SetLabelVisibility(RegioConstants.AllObjects, LabelVisibility.OnlySelectedObjects);
 				newLocationsMapLayer.ShowLabelsOnTop = true;
                 newLocationsMapLayer.LabelOverlappingControlActive = true;
 			}
             if (closingLocationsMapLayer != null)
             {
-                closingLocationsMapLayer.SetLabelVisibility(RegioConstants.AllObjects, LabelVisibility.WhenObjectIsSelected);
+                closingLocationsMapLayer.SetLabelVisibility(RegioConstants.AllObjects, LabelVisibility.OnlySelectedObjects);
                 closingLocationsMapLayer.ShowLabelsOnTop = true;
                 closingLocationsMapLayer.LabelOverlappingControlActive = true;
             }
@@ -183,7 +183,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         string key = coverageMapLayer.Layer.Columns[j].Key;
                         SimplePresentationDescription spd = DialogManager.Instance.GetSimplePresentationDescription(coverageMapLayer.Layer.Key, key);
-                        if (spd.ColumnKey == ProjectResource.NonNumericColumnKey)
+                        if (spd.ColumnKey == RegioConstants.NoColumnKey.ToString())
                         {
                             // A non-numeric column key means no usable presentation exists yet, so
                             // a fixed one with MaxColors unit ranges is built. With 3 colours the
@@ -196,7 +196,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             for (int k = 0; k < count; k++)
                             {
                                 RgBrush brush = new RgBrush();
-                                brush.Type = RegioBrushType.Uniform;
+                                brush.Type = RegioBrushType.Solid;
                                 brush.ForeColor = colors[k];
                                 RgSymbol s = new RgSymbol();
                                 RgPen pen = new RgPen();
@@ -212,7 +212,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             spd.DrawObjectOutlines = false;
                             spd.LegendTitle = coverageMapLayer.Layer.Name;
                             spd.LegendSubtitle = SymeLor.GeoMarketing.Gui.GuiManager.StringTable.Get("Huff_Report_CoverageLegendSubtitle", ranges[0].LowValue, ranges[count - 1].HighValue);
-                            spd.RangeBoundsMode = RangeBoundsMode.Custom;
+                            spd.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
                             spd.Ranges = ranges;
                             spd.LegendColumns = 2;
                             spd.UseDefaultLegendText = false;
@@ -285,8 +285,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			if (unchangedLocationsLayer.ObjectCount > 0)
 			{
 				unchangedSymbol = reportSettings.HuffSymbol;
-				unchangedLocationsMapLayer.Presentations.Individual.SetSymbol(RegioConstants.AllObjects, unchangedSymbol, AttributeUpdateType.AllObjects);
-				unchangedLocationsMapLayer.SetLabelFonts(RegioConstants.AllObjects, new RgFont[] { reportSettings.HuffLocationFont }, AttributeUpdateType.AllObjects);
+				unchangedLocationsMapLayer.Presentations.Individual.SetSymbol(RegioConstants.AllObjects, unchangedSymbol, AttributeUpdateType.All);
+				unchangedLocationsMapLayer.SetLabelFonts(RegioConstants.AllObjects, new RgFont[] { reportSettings.HuffLocationFont }, AttributeUpdateType.All);
 
                 unchangedLocationsMapLayer.SetLabelDescription(RegioConstants.AllObjects, labelDescription);
             }
@@ -296,8 +296,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			if (newLocationsMapLayer != null)
 			{
 				openingSymbol = reportSettings.HuffSymbolNew;
-				newLocationsMapLayer.Presentations.Individual.SetSymbol(RegioConstants.AllObjects, openingSymbol, AttributeUpdateType.AllObjects);				
-				newLocationsMapLayer.SetLabelFonts(RegioConstants.AllObjects, new RgFont[] { reportSettings.HuffLocationFontNew }, AttributeUpdateType.AllObjects);
+				newLocationsMapLayer.Presentations.Individual.SetSymbol(RegioConstants.AllObjects, openingSymbol, AttributeUpdateType.All);				
+				newLocationsMapLayer.SetLabelFonts(RegioConstants.AllObjects, new RgFont[] { reportSettings.HuffLocationFontNew }, AttributeUpdateType.All);
 
                 newLocationsMapLayer.SetLabelDescription(RegioConstants.AllObjects, labelDescription);
             }
@@ -311,15 +311,15 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // closing look as well.
                 for (int i = 0; i < _ClosingLocations.Length; i++)
                 {
-                    closingLocationsMapLayer.Presentations.Individual.SetSymbol(SourceLayer.GetObjectKey(_ClosingLocations[i]), closingSymbol, AttributeUpdateType.AllObjects);
-                    closingLocationsMapLayer.SetLabelFonts(SourceLayer.GetObjectKey(_ClosingLocations[i]), new RgFont[] { reportSettings.HuffLocationFontClosed }, AttributeUpdateType.AllObjects);
+                    closingLocationsMapLayer.Presentations.Individual.SetSymbol(SourceLayer.GetObjectKey(_ClosingLocations[i]), closingSymbol, AttributeUpdateType.All);
+                    closingLocationsMapLayer.SetLabelFonts(SourceLayer.GetObjectKey(_ClosingLocations[i]), new RgFont[] { reportSettings.HuffLocationFontClosed }, AttributeUpdateType.All);
                 }
 				for (int i = 0; i < _NewLocations.Length; i++)
 				{
 					if (_NewLocations[i].RelocationIndex >= 0)
 					{
-                        closingLocationsMapLayer.Presentations.Individual.SetSymbol(SourceLayer.GetObjectKey(_NewLocations[i].RelocationIndex), closingSymbol, AttributeUpdateType.AllObjects);
-                        closingLocationsMapLayer.SetLabelFonts(SourceLayer.GetObjectKey(_NewLocations[i].RelocationIndex), new RgFont[] { reportSettings.HuffLocationFontClosed }, AttributeUpdateType.AllObjects);
+                        closingLocationsMapLayer.Presentations.Individual.SetSymbol(SourceLayer.GetObjectKey(_NewLocations[i].RelocationIndex), closingSymbol, AttributeUpdateType.All);
+                        closingLocationsMapLayer.SetLabelFonts(SourceLayer.GetObjectKey(_NewLocations[i].RelocationIndex), new RgFont[] { reportSettings.HuffLocationFontClosed }, AttributeUpdateType.All);
 					}
 				}
 			}

@@ -179,7 +179,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     RgCellFormat format = RgCellFormat.CreateDefault();
                     format.Background = new RgBrush(colWidths[i]);
-                    format.FormatValid = CellFormat.UpdateFlags.Background;
+                    format.FormatValid = CellFormat.UpdateFlags.Brush;
                     format.PensSet = new bool[6];
                     element.ApplyCellFormat(format, new TableArea(0, 0, i, i));
                 }
@@ -344,8 +344,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             series.LegendColumnCaptions = new string[] { GuiManager.StringTable.Get("Huff_Report_Potential") };
             RgSymbol scaledPotentialSymbol = _Project.Application.Settings.GetReportSettings().HuffSymbolScaledPotential;
             series.Symbols = new RgSymbol[] { scaledPotentialSymbol };
-            series.Type = ChartType.ChartDot;
-            chartDescription.GlobalType = GlobalChartType.Both;
+            series.Type = ChartType.ScaledSymbol;
+            chartDescription.GlobalType = GlobalChartType.UseLocalChartTypes;
             chartDescription.UseDefaultLegendItemStrings = false;
             chartDescription.LegendTitle = string.Empty;
             chartDescription.LegendSubtitle = string.Empty;
@@ -509,9 +509,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 ranges[i].Pen = new RgPen(Color.Transparent);
                 ranges[i].Symbol = symbol;
             }
-            allocatedLayer.CreateRanges(potentialColumnKey, RangeCalcMode.Equidistant, RangeBoundsMode.HighValue, ranges);
+            allocatedLayer.CreateRanges(potentialColumnKey, RangeCalcMode.EqualDistance, RangeBoundsMode.SmallerA, ranges);
             presentation.ColumnKey = potentialColumnKey;
-            presentation.RangeBoundsMode = RangeBoundsMode.HighValue;
+            presentation.RangeBoundsMode = RangeBoundsMode.SmallerA;
             // The top range's upper bound is forced to the column maximum after CreateRanges, then
             // all bounds are rounded to two decimals. The counts below use these same rounded
             // ranges, so table counts and legend text agree. For example, a maximum of 1234.567 is
@@ -535,7 +535,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             allocatedMapLayer.Presentations.Symbol.Activate();
 
             // count number of objects in each range of colums
-            int[] rangeCounts = allocatedMapLayer.Presentations.Symbol.CountObjectsInRanges(potentialColumnKey, ranges, RangeBoundsMode.HighValue);
+            int[] rangeCounts = allocatedMapLayer.Presentations.Symbol.CountObjectsInRanges(potentialColumnKey, ranges, RangeBoundsMode.SmallerA);
 
             // heading 1
             report.AddHeading1(GuiManager.StringTable.Get("Huff_Report_AllocatedPotential", locationName), ReportAlignment.Left, true);
@@ -669,9 +669,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 ranges[i].Pen = new RgPen(Color.Transparent);
                 ranges[i].Symbol = symbol;
             }
-            allocatedLayer.CreateRanges(marketShareColumnKey, RangeCalcMode.Equidistant, RangeBoundsMode.LowHighValue, ranges);
+            allocatedLayer.CreateRanges(marketShareColumnKey, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, ranges);
             presentation.ColumnKey = marketShareColumnKey;
-            presentation.RangeBoundsMode = RangeBoundsMode.LowHighValue;
+            presentation.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
             ranges[ranges.Length - 1].HighValue = allocatedLayer.Columns[marketShareColumnKey].Maximum;
 
             string[] rangeStrings = new string[ranges.Length];

@@ -56,10 +56,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				ranges[i].Symbol = symbol;
 			}
 
-			layer.CreateRanges(columnIDString, RangeCalcMode.QuantilesAbsoluteFrequency, RangeBoundsMode.HighValueIncluded, ranges);
+			layer.CreateRanges(columnIDString, RangeCalcMode.EqualNumber, RangeBoundsMode.GreaterA_SmallerEqualB, ranges);
 
 			pmd.ColumnKey = columnIDString;
-			pmd.RangeBoundsMode = RangeBoundsMode.HighValueIncluded;
+			pmd.RangeBoundsMode = RangeBoundsMode.GreaterA_SmallerEqualB;
 
 			string[] legendRangeStrings = new String[ranges.Length];
 
@@ -100,8 +100,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			stdLocationLabelFonts[0].Effect = RegioFontEffect.Halo;
 			stdLocationLabelFonts[0].ForeColor = unchangedLocationsColor;
 
-			locationMapLayer.Presentations.Individual.SetSymbol(locationKey, existingLocationSymbol, AttributeUpdateType.Update);
-			locationMapLayer.SetLabelFonts(locationKey, stdLocationLabelFonts, AttributeUpdateType.Update);
+			locationMapLayer.Presentations.Individual.SetSymbol(locationKey, existingLocationSymbol, AttributeUpdateType.All);
+			locationMapLayer.SetLabelFonts(locationKey, stdLocationLabelFonts, AttributeUpdateType.All);
 
 			// The view is fitted around every share-change object plus the chosen site, then
 			// widened by SCALE_FACTOR.

@@ -20,7 +20,6 @@ using Infragistics.UltraChart.Core.Layers;
 
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Reporting.Layout;
-using SymeLor.GeoMarketing.Reporting.Report;
 using Infragistics.UltraChart.Data.Series;
 
 #endregion

@@ -50,7 +50,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
             for (int i=0; i < items.Length; i++)
             {
                 // Headings have no map layer behind them, so they get no presentation data.
-                if (items[i].Type == RgMapLegendItemType.Heading)
+                if (items[i].Type == RgMapLegendItemType.FreeText)
                 {
                     this.PresentationDescriptions[i] = null;
                     this.PresentationTypes[i] = LayerPresentationType.Undefined;
@@ -89,10 +89,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                     case LayerPresentationType.Prism:
                         this.PresentationDescriptions[i] = layer.Presentations.Prism.GetDescription().DeepClone();
                         break;
-                    case LayerPresentationType.Chart:
-                        // Chart, Characteristics and Cluster are read with GetData rather than
+                    case LayerPresentationType.Charts:
+                        // Chart and Cluster are read with GetData rather than
                         // GetDescription; DeepClone and MembersEqual expect
-                        // ChartPresentationDescription15, CharacteristicsPresentationDescription16
+                        // ChartPresentationDescription15, CharacteristicsPresentationDescription
                         // and ClusterPresentationDescription for these slots.
                         this.PresentationDescriptions[i] = layer.Presentations.Charts.GetData().DeepClone();
                         break;
@@ -103,9 +103,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                         this.PresentationDescriptions[i] = layer.Presentations.Portfolio.GetDescription().DeepClone();
                         break;
                     case LayerPresentationType.Characteristics:
-                        this.PresentationDescriptions[i] = layer.Presentations.Characteristics.GetData().DeepClone();
+                        this.PresentationDescriptions[i] = layer.Presentations.Characteristics.GetDescription().DeepClone();
                         break;
-                    case LayerPresentationType.StandaloneSymbol:
+                    case LayerPresentationType.Symbol:
                         // StandaloneSymbol is read from the Symbol presentation; DeepClone and
                         // MembersEqual treat its value as a SimplePresentationDescription.
                         this.PresentationDescriptions[i] = layer.Presentations.Symbol.GetDescription().DeepClone();
@@ -151,7 +151,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                     case LayerPresentationType.Pictogram:
                         this.PresentationDescriptions[i] = layer.Presentations.Pictogram.GetDescription().DeepClone();
                         break;
-                    case LayerPresentationType.Symbol3D:
+                    case LayerPresentationType.Symbol3DPortfolio:
                         // The Symbol3D tag maps to the Symbol3DPortfolio presentation and
                         // Symbol3DPortfolioPresentationDescription.
                         this.PresentationDescriptions[i] = layer.Presentations.Symbol3DPortfolio.GetDescription().DeepClone();
@@ -234,7 +234,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                             PrismPresentationDescription prismDescription = (PrismPresentationDescription)this.PresentationDescriptions[i];
                             clone.PresentationDescriptions[i] = prismDescription.DeepClone();
                             break;
-                        case LayerPresentationType.Chart:
+                        case LayerPresentationType.Charts:
                             ChartPresentationDescription15 chartDescription = (ChartPresentationDescription15)this.PresentationDescriptions[i];
                             clone.PresentationDescriptions[i] = chartDescription.DeepClone();
                             break;
@@ -247,10 +247,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                             clone.PresentationDescriptions[i] = portfolioDescription.DeepClone();
                             break;
                         case LayerPresentationType.Characteristics:
-                            CharacteristicsPresentationDescription16 characteristicsDescription = (CharacteristicsPresentationDescription16)this.PresentationDescriptions[i];
+                            CharacteristicsPresentationDescription characteristicsDescription = (CharacteristicsPresentationDescription)this.PresentationDescriptions[i];
                             clone.PresentationDescriptions[i] = characteristicsDescription.DeepClone();
                             break;
-                        case LayerPresentationType.StandaloneSymbol:
+                        case LayerPresentationType.Symbol:
                             // StandaloneSymbol entries are SimplePresentationDescription, matching
                             // what Init stores from the Symbol presentation.
                             SimplePresentationDescription symbolDescription = (SimplePresentationDescription)this.PresentationDescriptions[i];
@@ -309,7 +309,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                             PictogramPresentationDescription pictogrDescription = (PictogramPresentationDescription)this.PresentationDescriptions[i];
                             clone.PresentationDescriptions[i] = pictogrDescription.DeepClone();
                             break;
-                        case LayerPresentationType.Symbol3D:
+                        case LayerPresentationType.Symbol3DPortfolio:
                             Symbol3DPortfolioPresentationDescription sym3dDescription = (Symbol3DPortfolioPresentationDescription)this.PresentationDescriptions[i];
                             clone.PresentationDescriptions[i] = sym3dDescription.DeepClone();
                             break;
@@ -478,7 +478,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                                         return false;
                                 }
                                 break;
-                            case LayerPresentationType.Chart:
+                            case LayerPresentationType.Charts:
                                 {
                                     if (!(this.PresentationDescriptions[i] is ChartPresentationDescription15) || !(other.PresentationDescriptions[i] is ChartPresentationDescription15))
                                     {
@@ -518,17 +518,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                                 break;
                             case LayerPresentationType.Characteristics:
                                 {
-                                    if (!(this.PresentationDescriptions[i] is CharacteristicsPresentationDescription16) || !(other.PresentationDescriptions[i] is CharacteristicsPresentationDescription16))
+                                    if (!(this.PresentationDescriptions[i] is CharacteristicsPresentationDescription) || !(other.PresentationDescriptions[i] is CharacteristicsPresentationDescription))
                                     {
                                         return false;
                                     }
-                                    CharacteristicsPresentationDescription16 thisDescription = (CharacteristicsPresentationDescription16)this.PresentationDescriptions[i];
-                                    CharacteristicsPresentationDescription16 otherDescription = (CharacteristicsPresentationDescription16)other.PresentationDescriptions[i];
+                                    CharacteristicsPresentationDescription thisDescription = (CharacteristicsPresentationDescription)this.PresentationDescriptions[i];
+                                    CharacteristicsPresentationDescription otherDescription = (CharacteristicsPresentationDescription)other.PresentationDescriptions[i];
                                     if (thisDescription != otherDescription)
                                         return false;
                                 }
                                 break;
-                            case LayerPresentationType.StandaloneSymbol:
+                            case LayerPresentationType.Symbol:
                                 {
                                     // StandaloneSymbol shares SimplePresentationDescription with
                                     // Simple, as in Init and DeepClone.
@@ -700,7 +700,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                                         return false;
                                 }
                                 break;
-                            case LayerPresentationType.Symbol3D:
+                            case LayerPresentationType.Symbol3DPortfolio:
                                 {
                                     if (!(this.PresentationDescriptions[i] is Symbol3DPortfolioPresentationDescription) || !(other.PresentationDescriptions[i] is Symbol3DPortfolioPresentationDescription))
                                     {

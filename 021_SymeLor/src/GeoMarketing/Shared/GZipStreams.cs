@@ -25,5 +25,20 @@ namespace SymeLor.GeoMarketing.Shared
             : base(stream, System.IO.Compression.CompressionMode.Compress, true)
         {
         }
+
+        private long _written;
+
+        /// <summary>The number of uncompressed bytes written so far.</summary>
+        public override long Position
+        {
+            get { return _written; }
+            set { throw new System.NotSupportedException(); }
+        }
+
+        public override void Write(byte[] array, int offset, int count)
+        {
+            base.Write(array, offset, count);
+            _written += count;
+        }
     }
 }

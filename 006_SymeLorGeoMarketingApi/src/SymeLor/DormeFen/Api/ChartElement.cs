@@ -66,6 +66,34 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// The charts of this element as a version 15 description, one data series per chart.
+        /// </summary>
+        public ChartPresentationDescription15 ChartPresentationDescription15
+        {
+            get { return ChartPresentationDescription15.FromChartDescriptions(ChartDescriptions, SourceModes, true); }
+        }
+
+        /// <summary>
+        /// Shows the given charts with data of the given map layer; each series keeps its source
+        /// mode, and the object keys and filters of the element stay.
+        /// </summary>
+        public void ChangeSettings(ChartPresentationDescription15 description, MapLayer mapLayer)
+        {
+            ChartDataSourceMode[] sourceModes = new ChartDataSourceMode[description.DataSeries.Length];
+            int[][] objectKeys = new int[description.DataSeries.Length][];
+            String[] formulas = new String[description.DataSeries.Length];
+            int[][] oldObjectKeys = ObjectKeys;
+            String[] oldFormulas = Filters;
+            for (int i = 0; i < sourceModes.Length; i++)
+            {
+                sourceModes[i] = description.DataSeries[i].SourceMode;
+                objectKeys[i] = oldObjectKeys != null && i < oldObjectKeys.Length ? oldObjectKeys[i] : new int[0];
+                formulas[i] = oldFormulas != null && i < oldFormulas.Length ? oldFormulas[i] : "";
+            }
+            ChangeModeSettings(mapLayer, mapLayer.Layer, description.ToChartDescriptions(), sourceModes, objectKeys, formulas);
+        }
+
+        /// <summary>
         /// Get/set layer filters.
         /// </summary>
         public String[] Filters

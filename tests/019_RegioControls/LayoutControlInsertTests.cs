@@ -1,9 +1,8 @@
-// Pending: compiles now; runs once 016 Backend builds SymeLor.GeoMarketing.Backend.Backend and gives
-// RegioApplication a project with a layout. Then rename to .cs (in tests/019_RegioControls/).
 using System;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.RegioControls;
@@ -16,6 +15,7 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
     /// J31: the insert tools of the layout control track the rectangle the user drags on the page
     /// and insert the element there.
     /// </summary>
+    [Collection("Backend")]
     public class LayoutControlInsertTests
     {
         /// <summary>Reaches the control's own mouse-down handler, as a click on the page does.</summary>
@@ -30,7 +30,8 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
         private static void Post(Control c, int msg, Point p)
         {
             Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
-            MethodInfo post = xplat.GetMethod("PostMessage", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+            MethodInfo post = xplat.GetMethod("PostMessage", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public, null,
+                new[] { typeof(IntPtr), xplat.Assembly.GetType("System.Windows.Forms.Msg"), typeof(IntPtr), typeof(IntPtr) }, null);
             Type msgType = post.GetParameters()[1].ParameterType;
             post.Invoke(null, new object[] { c.Handle, Enum.ToObject(msgType, msg), IntPtr.Zero, (IntPtr)((p.Y << 16) | (p.X & 0xFFFF)) });
         }
@@ -50,26 +51,49 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
         [Fact]
         public void InsertMapAndText_StandOnThePageAtTheDrawnRectangle()
         {
-            RegioApplication app = new RegioApplication();
-            Project project = app.NewProject(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".rgp"));
-            Layout layout = project.NewLayout("Layout", null);
-            using (Form form = new Form { ClientSize = new Size(800, 900) })
+            // The application starts by its own constructor, which stops at the Gui (not built yet)
+            // with the Backend loaded, on a temporary user directory.
+            string dir = Path.Combine(Path.GetTempPath(), "lc019-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+            RegioApplication app = (RegioApplication)FormatterServices.GetUninitializedObject(typeof(RegioApplication));
+            try
             {
-                ClickableLayoutControl lc = new ClickableLayoutControl { Dock = DockStyle.Fill };
-                form.Controls.Add(lc);
-                form.Show();
-                lc.AttachLayout(layout);
-                Application.DoEvents();
+                typeof(RegioApplication).GetConstructor(Type.EmptyTypes).Invoke(app, null);
+            }
+            catch (TargetInvocationException)
+            {
+            }
+            try
+            {
+                Project project = app.NewProject(Path.Combine(dir, "layout.rgx"));
+                Layout layout = project.NewLayout("Layout", null);
+                project.LoadResource(layout);
+                using (Form form = new Form { ClientSize = new Size(800, 900) })
+                {
+                    ClickableLayoutControl lc = new ClickableLayoutControl { Dock = DockStyle.Fill };
+                    form.Controls.Add(lc);
+                    form.Show();
+                    lc.AttachLayout(layout);
+                    Application.DoEvents();
 
-                LayoutElement map = Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(400, 300));
-                Assert.IsType<Map>(map);
-                AssertStandsAt(lc, map, new Point(100, 100), new Point(400, 300));
+                    LayoutElement map = Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(400, 300));
+                    Assert.IsType<Map>(map);
+                    AssertStandsAt(lc, map, new Point(100, 100), new Point(400, 300));
 
-                lc.ActiveMap = null;
-                LayoutElement text = Drag(lc, LayoutClickType.InsertText, new Point(100, 500), new Point(400, 560));
-                Assert.IsType<TextElement>(text);
-                AssertStandsAt(lc, text, new Point(100, 500), new Point(400, 560));
-                lc.DetachLayout();
+                    lc.ActiveMap = null;
+                    LayoutElement text = Drag(lc, LayoutClickType.InsertText, new Point(100, 500), new Point(400, 560));
+                    Assert.IsType<TextElement>(text);
+                    AssertStandsAt(lc, text, new Point(100, 500), new Point(400, 560));
+                    lc.DetachLayout();
+                }
+            }
+            finally
+            {
+                app.Quit();
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+                try { Directory.Delete(dir, true); } catch (IOException) { }
             }
         }
 

@@ -1,0 +1,233 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using SymeLor.GeoMarketing.Filters;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.Filters
+{
+    /// <summary>
+    /// J9 and J10 over the real Backend, created as the Api creates it. The filters are licensed and
+    /// the licence refuses here, so the Directory the Backend reads lists none; the tests begin
+    /// behind the check and call the filter code that runs after it.
+    /// </summary>
+    public class FilterBackendTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "f012-" + Guid.NewGuid().ToString("N"));
+        readonly IBackend _backend;
+        readonly IProject _project;
+
+        public FilterBackendTests()
+        {
+            System.IO.Directory.CreateDirectory(_dir);
+            _backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(_dir, "templates"), null, false);
+            _project = _backend.CreateProject(Path.Combine(_dir, "p.rgx"));
+        }
+
+        public void Dispose()
+        {
+            try { _project.Close(); }
+            finally
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                _backend.Dispose();
+                try { System.IO.Directory.Delete(_dir, true); } catch (IOException) { }
+            }
+        }
+
+        IProjectFolder Folder { get { return _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder; } }
+
+        static object Call(object filter, string method, params object[] args)
+        {
+            try
+            {
+                foreach (MethodInfo m in filter.GetType().GetMethods(BindingFlags.Instance | BindingFlags.NonPublic))
+                    if (m.Name == method && m.GetParameters().Length == args.Length)
+                        try { return m.Invoke(filter, args); }
+                        catch (ArgumentException) { }
+                throw new MissingMethodException(method);
+            }
+            catch (TargetInvocationException e)
+            {
+                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
+        }
+
+        // Two objects of the type, named in the ID column and with a column Sales: "North" 1000 and "South" 2500.
+        ILayer CreateLayer(LayerType type)
+        {
+            ILayer layer = _project.CreateLayer("Shops", type, Folder);
+            layer.OpenOnce();
+            layer.StartTransaction("TA_Test");
+            layer.AddColumn(layer.ColumnCount, "Sales", ColumnType.Integer, 0);
+            for (int i = 0; i < 2; i++)
+            {
+                int x = 8000000 + 1000000 * i;
+                Point[] part = type == LayerType.Point ? new[] { new Point(x, 50000000) }
+                    : type == LayerType.Line ? new[] { new Point(x, 50000000), new Point(x + 500000, 50500000) }
+                    : new[] { new Point(x, 50000000), new Point(x + 500000, 50000000), new Point(x, 50500000), new Point(x, 50000000) };
+                UnboundGeoObject obj = new UnboundGeoObject(new[] { part }, part[0]);
+                obj.Repair(layer.Type);
+                int index = layer.InsertGeoObject(obj);
+                layer[0, index] = i == 0 ? "North" : "South";
+                layer[layer.ColumnCount - 1, index] = i == 0 ? 1000 : 2500;
+            }
+            layer.CommitTransaction();
+            return layer;
+        }
+
+        // Per object the type, the name in the ID column, the values of those of the columns the
+        // layer has and the first point, as "Point North 1000 8000000,50000000", sorted.
+        static string[] Rows(ILayer[] layers, params string[] columns)
+        {
+            System.Collections.Generic.List<string> rows = new System.Collections.Generic.List<string>();
+            foreach (ILayer layer in layers)
+            {
+                layer.OpenOnce();
+                for (int i = 0; i < layer.ObjectCount; i++)
+                {
+                    string row = layer.Type + " " + layer[0, i];
+                    foreach (string column in columns)
+                        for (int c = 0; c < layer.ColumnCount; c++)
+                            if (string.Equals(layer.GetColumn(c).Name, column, StringComparison.OrdinalIgnoreCase))
+                                row += " " + Convert.ToString(layer[c, i], System.Globalization.CultureInfo.InvariantCulture);
+                    Point p = layer.GetGeoObject(i).GetCoords(0)[0];
+                    rows.Add(row + " " + p.X + "," + p.Y);
+                }
+                layer.CloseOnce();
+            }
+            rows.Sort();
+            return rows.ToArray();
+        }
+
+        [Fact]
+        public void TheProjectFindsNoFilterWhileTheLicenceRefuses()
+        {
+            string file = Path.Combine(_dir, "shops.kml");
+            File.WriteAllText(file, Kml);
+            Assert.Empty(_backend.ImportFilters);
+            Assert.Empty(_backend.ExportFilters);
+            Assert.Null(_backend.GetTemplateFile(file));
+            Assert.Throws<FormatException>(() => _project.ImportTemplate(file, null, Folder));
+        }
+
+        // The code each export filter runs after its licence check, as its Export(layer, filename, ...) calls it.
+        void Export(object filter, ILayer layer, string file)
+        {
+            if (filter is NativeExportFilter)
+                using (FileStream fs = new FileStream(file, FileMode.Create))
+                    Call(filter, "ExportLicensed", layer, fs, _backend, _project, null, false, "Shops");
+            else if (filter is ShpExportFilter)
+                Call(filter, "ExportLicensed", layer, null, file, _backend, _project, null);
+            else if (filter is KMLExportFilter)
+                Call(filter, "ExportLicensed", layer, null, file, _backend, _project, null, false, "Shops");
+            else if (filter is MidMifExportFilter)
+                Call(filter, "ExportLicensed", layer, null, layer.DefaultRenderer, file, _backend, _project, null);
+            else
+                Call(filter, "ExportLicensed", file, layer, null, layer.DefaultRenderer, layer.DefaultLabelRenderer, layer.DefaultProjection, _project, null, "Shops");
+        }
+
+        ILayer[] Import(object filter, string file)
+        {
+            if (!(filter is NativeImportFilter))
+                return (ILayer[])Call(filter, "ImportLicensed", _backend, _project, file, null, Folder);
+            using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
+                return (ILayer[])Call(filter, "ImportLicensed", _backend, _project, fs, null, Folder);
+        }
+
+        [Theory]
+        [InlineData(typeof(NativeExportFilter), typeof(NativeImportFilter), ".lay", LayerType.Polygon)]
+        [InlineData(typeof(ShpExportFilter), typeof(ShpImportFilter), ".shp", LayerType.Line)]
+        [InlineData(typeof(MidMifExportFilter), typeof(MidMifImportFilter), ".mif", LayerType.Polygon)]
+        [InlineData(typeof(KMLExportFilter), typeof(KMLImportFilter), ".kml", LayerType.Point)]
+        [InlineData(typeof(Rx5ExportFilter), typeof(Rx5ImportFilter), ".rx5", LayerType.Polygon)]
+        public void ExportedLayerImportsBackWithItsObjectsAndValues(Type exportFilter, Type importFilter, string extension, LayerType type)
+        {
+            ILayer layer = CreateLayer(type);
+            // KML keeps the name of an object, no other values
+            string[] columns = exportFilter == typeof(KMLExportFilter) ? new string[0] : new[] { "Sales" };
+            string[] expected = Rows(new[] { layer }, columns);
+            string file = Path.Combine(_dir, "out" + extension);
+            Export(Activator.CreateInstance(exportFilter), layer, file);
+
+            ILayer[] imported = Import(Activator.CreateInstance(importFilter), file);
+            Assert.Equal(expected, Rows(imported, columns));
+        }
+
+        const string Mif = "Version 300\nCharset \"WindowsLatin1\"\nDelimiter \",\"\nCoordSys Earth Projection 1, 104\nColumns 2\n  Name Char(10)\n  Sales Integer\nData\n\n"
+            + "Point 8 50\nPline 2\n8 50\n8.5 50.5\nRegion 1\n  4\n8 50\n8.5 50\n8 50.5\n8 50\n";
+        // indented and with no empty points, as the KML and GPX readers expect
+        const string Kml = @"<?xml version=""1.0"" encoding=""UTF-8""?>
+<kml xmlns=""http://www.opengis.net/kml/2.2"">
+  <Document>
+    <name>Shops</name>
+    <Placemark>
+      <name>North</name>
+      <Point><coordinates>8,50</coordinates></Point>
+    </Placemark>
+    <Placemark>
+      <name>Mid</name>
+      <LineString><coordinates>8,50 8.5,50.5</coordinates></LineString>
+    </Placemark>
+    <Placemark>
+      <name>South</name>
+      <Polygon><outerBoundaryIs><LinearRing><coordinates>8,50 8.5,50 8,50.5 8,50</coordinates></LinearRing></outerBoundaryIs></Polygon>
+    </Placemark>
+  </Document>
+</kml>";
+        const string Gpx = @"<?xml version=""1.0""?>
+<gpx version=""1.1"" creator=""test"" xmlns=""http://www.topografix.com/GPX/1/1"">
+  <wpt lat=""50"" lon=""8"">
+    <ele>1000</ele>
+    <name>North</name>
+  </wpt>
+  <rte>
+    <name>Mid</name>
+    <number>1500</number>
+    <rtept lat=""50"" lon=""8""><ele>1</ele></rtept>
+    <rtept lat=""50.5"" lon=""8.5""><ele>2</ele></rtept>
+  </rte>
+  <trk>
+    <name>South</name>
+    <number>2500</number>
+    <trkseg>
+      <trkpt lat=""50"" lon=""8""><ele>1</ele></trkpt>
+      <trkpt lat=""50.5"" lon=""8.5""><ele>2</ele></trkpt>
+    </trkseg>
+  </trk>
+</gpx>";
+
+        // Files written as other programs write them: a point, a line and a polygon (GPX: a waypoint,
+        // a route and a track), named North, Mid and South, with the values 1000, 1500 and 2500.
+        [Theory]
+        [InlineData(typeof(MidMifImportFilter), "shops.mif", Mif, "\"North\",1000\n\"Mid\",1500\n\"South\",2500\n", "Sales",
+            "Line Mid 1500 8000000,50000000|Point North 1000 8000000,50000000|Polygon South 2500 8000000,50000000")]
+        [InlineData(typeof(KMLImportFilter), "shops.kml", Kml, null, "",
+            "Line Mid 8000000,50000000|Point North 8000000,50000000|Polygon South 8000000,50000000")]
+        [InlineData(typeof(KMLImportFilter), "shops.kmz", Kml, null, "",
+            "Line Mid 8000000,50000000|Point North 8000000,50000000|Polygon South 8000000,50000000")]
+        [InlineData(typeof(GPXImportFilter), "shops.gpx", Gpx, null, "Elevation|Route number|Track number",
+            "Line Mid 1500 8000000,50000000|Line South 2500 8000000,50000000|Point North 1000 8000000,50000000")]
+        public void ImportGivesTheObjectsAndValues(Type importFilter, string name, string text, string mid, string columns, string expected)
+        {
+            string file = Path.Combine(_dir, name);
+            if (name.EndsWith(".kmz"))
+                using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile())
+                {
+                    zip.AddEntry("doc.kml", text);
+                    zip.Save(file);
+                }
+            else
+                File.WriteAllText(file, text);
+            if (mid != null)
+                File.WriteAllText(Path.ChangeExtension(file, ".mid"), mid);
+            ILayer[] imported = Import(Activator.CreateInstance(importFilter), file);
+            Assert.Equal(expected.Split('|'), Rows(imported, columns.Split('|')));
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.BackendCore
+{
+    // One backend at a time: the cache manager is shared by all of them.
+    [Collection("Backend")]
+    public class OwnersMapsAndShutdownTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "bo016-" + Guid.NewGuid().ToString("N"));
+        readonly IBackend _backend;
+
+        public OwnersMapsAndShutdownTests()
+        {
+            Directory.CreateDirectory(_dir);
+            _backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(_dir, "templates"),
+                new MarshalToMainThreadDelegate((method, parameters) => method.DynamicInvoke(parameters)), true);
+        }
+
+        public void Dispose()
+        {
+            _backend.Dispose();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        static void InsertSquare(ILayer layer, int x, int value)
+        {
+            Point[] ring = { new Point(x, 0), new Point(x + 1000, 0), new Point(x + 1000, 1000), new Point(x, 1000), new Point(x, 0) };
+            UnboundGeoObject area = new UnboundGeoObject(new[] { ring }, new Point(x + 500, 500));
+            area.Repair(layer.Type);
+            int index = layer.InsertGeoObject(area);
+            layer[layer.ColumnCount - 1, index] = value;
+        }
+
+        [Fact]
+        public void AreasOfAnUnsegmentedLayerJoinAnOwnerAndNewAreasHaveNone()
+        {
+            IProject project = _backend.CreateProject(Path.Combine(_dir, "o.rgx"));
+            ILayer layer = project.CreateLayer("Areas", LayerType.Polygon, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            layer.OpenOnce();
+            layer.StartTransaction("TA_Test");
+            layer.AddColumn(layer.ColumnCount, "Pop", ColumnType.Integer, 0);
+            InsertSquare(layer, 0, 10);
+            InsertSquare(layer, 1000, 20);
+            layer.CommitTransaction();
+            layer.CreateOwnerLayer();
+            layer.AggregateObjects(layer.GetAllObjectKeys(), "A");
+
+            layer.StartTransaction("TA_Test");
+            InsertSquare(layer, 2000, 40);
+            layer.CommitTransaction();
+
+            int owner = Enumerable.Range(0, layer.ColumnCount).Single(c => layer.GetColumn(c).IsOwnerColumn);
+            Assert.Equal(new object[] { "A", "A", "" }, Enumerable.Range(0, 3).Select(i => layer[owner, i]).ToArray());
+            // The owner sums its two members only.
+            ILayer owners = layer.OwnerLayer;
+            Assert.Equal(1, owners.ObjectCount);
+            Assert.Equal(30, Convert.ToInt32(owners[owners.ColumnCount - 1, 0]));
+            project.Close();
+        }
+
+        [Fact]
+        public void MapCentreScaleAndLayersSurviveSaveAndReopen()
+        {
+            IProject project = _backend.CreateProject(Path.Combine(_dir, "m.rgx"));
+            ILayer areas = project.CreateLayer("Areas", LayerType.Polygon, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            ILayout layout = project.CreateLayout("Page", new Size(2100, 2970), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            IMap map = layout.GetFirstPage().AddMap(new RECTANGLE(100, 100, 1000, 1000), new[] { areas });
+            map.CentralPoint = new Point(8500000, 50100000);
+            map.Scale = 25000f;
+            project.Save();
+            project.Close();
+
+            project = _backend.OpenProject(Path.Combine(_dir, "m.rgx"));
+            layout = (ILayout)project.MemberByName("Page");
+            layout.OpenOnce();
+            IMap reopened = layout.GetFirstPage().Elements.OfType<IMap>().Single();
+            Assert.Equal(new Point(8500000, 50100000), reopened.CentralPoint);
+            Assert.Equal(25000f, reopened.Scale);
+            Assert.Equal(1, reopened.MapLayerCount);
+            project.Close();
+        }
+
+        [Fact]
+        public void DisposingTheBackendClosesProjectsLeftOpen()
+        {
+            IProject project = _backend.CreateProject(Path.Combine(_dir, "d.rgx"));
+            project.Save();
+            // Opened twice: both references are let go.
+            project = _backend.OpenProject(Path.Combine(_dir, "d.rgx"), true);
+            _backend.Dispose();
+            // Closed now, not later by its finalizer after the cache is gone.
+            Assert.Throws<ObjectDisposedException>(() => project.Layers);
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+using System.Drawing;
+using System.IO;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.BackendCore
+{
+    [Collection("Backend")]
+    public class FormulaColumnTests
+    {
+        // J13: a formula column over a layer, as the Api's Column.FormulaString / CalculationMode set it.
+        [Fact]
+        public void FormulaColumnComputesAndRejectsAnUnknownColumn()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "fc016-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
+            IProject project = null;
+            try
+            {
+                project = backend.CreateProject(Path.Combine(dir, "f.rgx"));
+                ILayer layer = project.CreateLayer("Shops", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                layer.OpenOnce();
+                layer.StartTransaction("TA_Test");
+                layer.AddColumn(layer.ColumnCount, "Sales", ColumnType.Integer, 0);
+                int sales = layer.ColumnCount - 1;
+                layer.AddColumn(layer.ColumnCount, "Double", ColumnType.FloatingPoint, 0);
+                for (int i = 0; i < 3; i++)
+                {
+                    UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { new Point(10 * i, 5) } }, new Point(10 * i, 5));
+                    point.Repair(layer.Type);
+                    layer[sales, layer.InsertGeoObject(point)] = 100 * (i + 1);
+                }
+                layer.CommitTransaction();
+
+                IColumn result = layer.GetColumn(sales + 1);
+                string code = Tools.ColumnIndexToCode(sales);
+                Assert.Null(result.TestFormula(code + " * 2 + 1"));
+                layer.StartTransaction("TA_Test");
+                result.FormulaString = code + " * 2 + 1";
+                result.UseFormula = true;
+                layer.CommitTransaction();
+                for (int i = 0; i < 3; i++)
+                    Assert.Equal(200.0 * (i + 1) + 1, Convert.ToDouble(layer[sales + 1, i]));
+                // A changed input recomputes the formula column.
+                layer.StartTransaction("TA_Test");
+                layer[sales, 0] = 7;
+                layer.CommitTransaction();
+                Assert.Equal(15.0, Convert.ToDouble(layer[sales + 1, 0]));
+
+                ParseException e = result.TestFormula("1 + ZZ");
+                Assert.Equal("Err_InvalidColumnID", e.Message);
+                Assert.Equal(4, e.Position);
+            }
+            finally
+            {
+                if (project != null)
+                    project.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                backend.Dispose();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
+    }
+}

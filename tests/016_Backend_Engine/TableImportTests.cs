@@ -1,0 +1,82 @@
+using System;
+using System.Drawing;
+using System.IO;
+using TextDataSource = SymeLor.GeoMarketing.Api.Import.TextDataSource;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.BackendCore
+{
+    [Collection("Backend")]
+    public class TableImportTests
+    {
+        // J8: a text table imported into a layer, its rows matched by key to the shops (the wizard's "import data" choice).
+        [Fact]
+        public void TextTableImportsAndMatchesByKey()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ti016-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllLines(Path.Combine(dir, "sales.csv"), new[] { "Shop;Revenue", "north;120", "south;80", "nowhere;5" });
+            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
+            IProject project = null;
+            try
+            {
+                project = backend.CreateProject(Path.Combine(dir, "i.rgx"));
+                IProjectFolder folder = project.GetProjectFolderTree(ProjectResourceType.Layer).Folder;
+                ILayer shops = project.CreateLayer("Shops", LayerType.Point, folder);
+                shops.OpenOnce();
+                shops.StartTransaction("TA_Test");
+                shops.AddColumn(shops.ColumnCount, "Name", ColumnType.String, 20);
+                string[] names = { "south", "north" };
+                for (int i = 0; i < 2; i++)
+                {
+                    UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { new Point(100 * i, 50) } }, new Point(100 * i, 50));
+                    point.Repair(shops.Type);
+                    shops[shops.ColumnCount - 1, shops.InsertGeoObject(point)] = names[i];
+                }
+                shops.CommitTransaction();
+
+                TextDataSource source = new TextDataSource();
+                string error;
+                Assert.True(source.InitDataSource(Path.Combine(dir, "sales.csv"), out error));
+                using (IDataImporter importer = backend.CreateDataImporter())
+                {
+                    importer.Source = source;
+                    importer.ImportMode = DataImportMode.AttributesData;
+                    importer.TargetLayer = shops;
+                    MatchColumnConfiguration key = new MatchColumnConfiguration();
+                    key.LayerColumn = shops.GetColumn(shops.ColumnCount - 1);
+                    key.SourceColumnIndex = 0;
+                    key.CompareAsText = true;
+                    key.MatchType = ImportMatchType.Exact;
+                    MatchConfiguration match = new MatchConfiguration();
+                    match.MatchMode = ImportPositionMode.Match;
+                    match.MatchColumns = new[] { key };
+                    importer.FirstPointConfiguration = match;
+                    TargetColumnConfiguration revenue = new TargetColumnConfiguration();
+                    revenue.SourceColumnIndex = 1;
+                    revenue.TargetColumnName = "Revenue";
+                    importer.TargetColumns = new[] { revenue };
+                    importer.WriteResult();
+                    Assert.Equal(1, importer.FullErrorCount);
+                }
+
+                Assert.Equal(2, shops.ObjectCount);
+                int column = shops.ColumnCount - 1;
+                Assert.Equal("Revenue", shops.GetColumn(column).Name);
+                for (int i = 0; i < 2; i++)
+                    Assert.Equal((string)shops[column - 1, i] == "north" ? 120 : 80, Convert.ToInt32(shops[column, i]));
+            }
+            finally
+            {
+                if (project != null)
+                    project.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                backend.Dispose();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
+    }
+}

@@ -1,0 +1,199 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Globalization;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using SymeLor.GeoMarketing.Backend;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.BackendRender
+{
+    /// <summary>
+    /// J19 and J31/J35: a map of a shaded layer on a page, drawn through the page's DrawManager as
+    /// the Api's Page.DrawTo does for the screen and the Gui's export wizard (Page.SaveToPng).
+    /// </summary>
+    public class RenderTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "br016-" + Guid.NewGuid().ToString("N"));
+        readonly IBackend _backend;
+        readonly IProject _project;
+        readonly CultureInfo _culture = Thread.CurrentThread.CurrentCulture;
+
+        public RenderTests()
+        {
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
+            Directory.CreateDirectory(_dir);
+            // As the Api's RegioApplication.LoadBackend creates it.
+            _backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(_dir, "templates"), null, false);
+            _project = _backend.CreateProject(Path.Combine(_dir, "p.rgx"));
+        }
+
+        public void Dispose()
+        {
+            try { _project.Close(); }
+            finally
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                _backend.Dispose();
+                try { Directory.Delete(_dir, true); } catch (IOException) { }
+                Thread.CurrentThread.CurrentCulture = _culture;
+            }
+        }
+
+        // Two squares side by side, Sales 1000 (left) and 2500 (right), on a map of an A4 page;
+        // the layer is shaded red up to 1500 and blue above (the "simple" presentation).
+        IPage ShadedPage(out IMapLayer mapLayer)
+        {
+            ILayer layer = _project.CreateLayer("Shops", LayerType.Polygon, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            layer.OpenOnce();
+            layer.StartTransaction("TA_Test");
+            layer.AddColumn(layer.ColumnCount, "Sales", ColumnType.Integer, 0);
+            for (int i = 0; i < 2; i++)
+            {
+                int x = 8000000 + 100000 * i, y = 50000000;
+                Point[] ring = { new Point(x, y), new Point(x + 100000, y), new Point(x + 100000, y + 100000), new Point(x, y + 100000), new Point(x, y) };
+                UnboundGeoObject square = new UnboundGeoObject(new[] { ring }, new Point(x + 50000, y + 50000));
+                square.Repair(layer.Type);
+                layer[layer.ColumnCount - 1, layer.InsertGeoObject(square)] = 1000 + 1500 * i;
+            }
+            layer.CommitTransaction();
+
+            ILayout layout = _project.CreateLayout("Map", new Size(21000, 29700), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            IPage page = layout.GetSections()[0].GetPages()[0];
+            layout.StartTransaction("TA_Map_AddLayer");
+            mapLayer = page.AddMap(new RECTANGLE(1000, 28700, 20000, 10000), new[] { layer })[0];
+            // Labels are licensed too: a map layer read back under the refusing licence has none.
+            mapLayer.LabelRenderer = null;
+            IBackendRenderer renderer = AddRenderer(mapLayer, 3);
+            CategoryRendererData data = new CategoryRendererData();
+            data.ColumnID = layer.GetColumn(layer.ColumnCount - 1).ColumnID;
+            data.Categories = new[] { new CategoryRange { LowerBound = 0, UpperBound = 1500 }, new CategoryRange { LowerBound = 1500, UpperBound = 3000 } };
+            data.Brushes = new[] { Solid(Color.Red), Solid(Color.Blue) };
+            renderer.SetParameter("DATA", data);
+            mapLayer.ActivateRenderer(Array.IndexOf(mapLayer.Renderers, renderer));
+            layout.CommitTransaction();
+            return page;
+        }
+
+        // Every renderer type is licensed and the licence refuses here, so this begins behind
+        // MapLayer.AddRenderer's check: it creates the renderer and adds it as the method does after it.
+        IBackendRenderer AddRenderer(IMapLayer mapLayer, ushort type)
+        {
+            IBackendRenderer renderer = ((Project)_project).CreateLayerRenderer(type, mapLayer);
+            ((IList)mapLayer.GetType().GetField("_renderers", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(mapLayer)).Add(renderer);
+            renderer.InitDependencies();
+            return renderer;
+        }
+
+        static BrushDescription Solid(Color color)
+        {
+            return new BrushDescription { Type = BrushType.Solid, Foreground = color, Background = color };
+        }
+
+        // As the Api's Page.DrawTo: the whole page into the bitmap.
+        static Bitmap Draw(IPage page, Size size)
+        {
+            Bitmap bitmap = new Bitmap(size.Width, size.Height, PixelFormat.Format32bppArgb);
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                g.Clear(Color.White);
+                LayoutDisplayContext dc = new LayoutDisplayContext();
+                RECTANGLE source = new RECTANGLE(0, page.Section.Size.Height, page.Section.Size.Width, 0);
+                dc.Init(source, new RECTANGLE(0, 0, size.Width - 1, size.Height - 1), 1f);
+                RECTANGLE clip = dc.ToPixel(source);
+                clip.Right += 7;
+                clip.Bottom += 7;
+                page.Draw(g, new[] { clip }, dc, TimeSpan.FromMilliseconds(500), null, null, true, null, true);
+            }
+            return bitmap;
+        }
+
+        // Mean x of the pixels of a colour, or -1 when there is none.
+        static int MeanX(Bitmap bitmap, Color color)
+        {
+            long sum = 0, count = 0;
+            for (int y = 0; y < bitmap.Height; y++)
+                for (int x = 0; x < bitmap.Width; x++)
+                    if (bitmap.GetPixel(x, y).ToArgb() == color.ToArgb()) { sum += x; count++; }
+            return count < 50 ? -1 : (int)(sum / count);
+        }
+
+        [Fact]
+        public void ShadedLayer_DrawsEachObjectInItsRangeColour()
+        {
+            IMapLayer mapLayer;
+            IPage page = ShadedPage(out mapLayer);
+            using (Bitmap bitmap = Draw(page, new Size(210, 297)))
+            {
+                int red = MeanX(bitmap, Color.Red), blue = MeanX(bitmap, Color.Blue);
+                Assert.True(red > 0 && blue > red, "red at " + red + ", blue at " + blue);
+            }
+        }
+
+        [Fact]
+        public void Legend_ListsTheRanges()
+        {
+            IMapLayer mapLayer;
+            IPage page = ShadedPage(out mapLayer);
+            IMapLegendElement legend = page.AddLegend(new RECTANGLE(1000, 9000, 10000, 1000), mapLayer.Map);
+            // The user ticks the layer in the legend settings the Gui opens on a new legend.
+            legend.SetMapItemShown(mapLayer, true, false);
+            // The Gui's "separate legend" turns the drawn blocks into plain layout elements.
+            IGroupElement group = legend.ConvertToGroup();
+            string[] texts = Flatten(group).OfType<ITextElement>().Select(t => t.Text).ToArray();
+            // Column as title, layer as subtitle, then the ranges' automatic captions.
+            Assert.Equal(new[] { "Sales", "Shops", "\u2264 1,500", "\u2264 3,000" }, texts);
+        }
+
+        static ILayoutElement[] Flatten(IGroupElement group)
+        {
+            return group.Elements.Cast<ILayoutElement>().SelectMany(e => e is IGroupElement ? Flatten((IGroupElement)e) : new[] { e }).ToArray();
+        }
+
+        [Fact]
+        public void PageWithLegendScaleAndNorthArrow_ExportsToPngOfThePageSizeAndToAnHtmlImageMap()
+        {
+            IMapLayer mapLayer;
+            IPage page = ShadedPage(out mapLayer);
+            IMap map = mapLayer.Map;
+            page.AddLegend(new RECTANGLE(1000, 9000, 10000, 1000), map).SetMapItemShown(mapLayer, true, false);
+            FontDescription font = FontDescription.CreateDefault();
+            page.AddMapScale(new RECTANGLE(11000, 9000, 16000, 7000), map, new MapScaleDescription(MapScaleType.DistanceBlackWhite, new RectF(0, 0, 0, 0), true) { Color = Color.Black, SecondColor = Color.White, Font = font });
+            page.AddNorthArrow(new RECTANGLE(17000, 9000, 20000, 6000), map, new NorthArrowDescription(NorthArrowType.Triangle, new RectF(0, 0, 0, 0), true) { Color = Color.Black, SecondColor = Color.White });
+
+            // As ExportLayoutAsGraphic: the page size (1/100 mm) at 72 dpi, written as PNG.
+            Size size = new Size((int)Math.Round(21000 / 2540.0 * 72), (int)Math.Round(29700 / 2540.0 * 72));
+            string file = Path.Combine(_dir, "page.png");
+            using (Bitmap bitmap = Draw(page, size))
+                bitmap.Save(file, ImageFormat.Png);
+            using (Bitmap png = new Bitmap(file))
+            {
+                Assert.Equal(size, png.Size);
+                Assert.True(MeanX(png, Color.Red) > 0);
+                // Below the map, the legend shows the first range's colour beside its caption.
+                Assert.Contains(Enumerable.Range(size.Height * 7 / 10, size.Height / 10).SelectMany(y => Enumerable.Range(0, size.Width / 2).Select(x => png.GetPixel(x, y).ToArgb())), c => c == Color.Red.ToArgb());
+            }
+
+            // As the Api's HtmlExportManager: the clickable areas of the layer's objects.
+            LayoutDisplayContext dc = new LayoutDisplayContext();
+            dc.Init(new RECTANGLE(0, 29700, 21000, 0), new RECTANGLE(0, 0, size.Width - 1, size.Height - 1), 1f);
+            StringWriter html = new StringWriter();
+            mapLayer.CreateHTMLImageMap(html, "imgMap", dc, new QuickinfoLine[0], false, -1, null, false, "_self", null);
+            // One polygon area per square, in page pixels: the left one ends where the right one begins.
+            string[] coords = html.ToString().Split('"').Where(c => c.Count(ch => ch == ',') == 7).ToArray();
+            Assert.Equal(2, coords.Length);
+            int[] right = coords.Select(c => c.Split(',').Where((v, i) => i % 2 == 0).Max(int.Parse)).OrderBy(x => x).ToArray();
+            int[] left = coords.Select(c => c.Split(',').Where((v, i) => i % 2 == 0).Min(int.Parse)).OrderBy(x => x).ToArray();
+            Assert.Equal(right[0], left[1]);
+            Assert.InRange(right[1], size.Width / 2, size.Width);
+        }
+    }
+}
