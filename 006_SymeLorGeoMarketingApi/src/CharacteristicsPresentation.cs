@@ -348,6 +348,7 @@ namespace SymeLor.GeoMarketing.Api
 				description.LegendSubtitle = bd.LegendSubtitle;
 				description.LegendColumns = bd.LegendColumns;
 				description.ShowLegendObjectCounts = bd.ShowLegendObjectCounts;
+				description.SizingInfo = sizingInfo;
 				return description;
 			}
 			catch (Exception ex)

@@ -9,5 +9,20 @@ namespace SymeLor.GeoMarketing.Api
     [Serializable]
     public class ClusterPresentationDescription
     {
+        /// <summary>
+        /// The description holds no members yet, so the copy is a new empty description.
+        /// </summary>
+        public ClusterPresentationDescription DeepClone()
+        {
+            return new ClusterPresentationDescription();
+        }
+
+        /// <summary>
+        /// Compares by content; with no members any other description is equal, null is not.
+        /// </summary>
+        public bool MembersEqual(ClusterPresentationDescription other)
+        {
+            return other != null;
+        }
     }
 }

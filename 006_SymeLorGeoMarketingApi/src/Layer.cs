@@ -16,7 +16,7 @@ namespace SymeLor.GeoMarketing.Api
 	/// Represents a layer of a project: its objects, their geometry and the table of values.
 	/// Wraps the backend layer; Project.GetResource hands out one instance per key.
 	/// </summary>
-	public class Layer : ProjectResource
+	public partial class Layer : ProjectResource
 	{
 		ILayer _backendLayer;
 		ColumnCollection _Columns;
@@ -1743,6 +1743,95 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		RoutingSettings RoutingSettings { get { return Application.Settings.GetRoutingSettings(); } }
+
+		/// <summary>
+		/// Writes the radial values into the result column: every object belongs to the next
+		/// location of the location layer (with match columns, the next one whose match value equals
+		/// the object's). Going outward from each location by distance, the values of the data
+		/// column of its objects are added up; an object gets the sum up to and including itself,
+		/// absolute or in percent of its location's total. Objects without a location or a value
+		/// are left unchanged. The caller opens the transaction.
+		/// </summary>
+		public void CalculateRadialValues(string resultColumnKey, string locationLayerKey, string localMatchColumnKey, string locationMatchColumnKey, string dataColumnKey, bool absolute)
+		{
+			Layer locationLayer = Project.GetResource(locationLayerKey) as Layer;
+			Column resultColumn = Columns[resultColumnKey];
+			Column dataColumn = Columns[dataColumnKey];
+			if (locationLayer == null || resultColumn == null || dataColumn == null)
+				return;
+			Column localColumn = Columns[localMatchColumnKey];
+			Column locationColumn = locationLayer.Columns[locationMatchColumnKey];
+			bool matched = localColumn != null && locationColumn != null;
+
+			// the locations, grouped by their match value when matching
+			Dictionary<string, List<Point>> locations = new Dictionary<string, List<Point>>();
+			List<Point> all = new List<Point>();
+			for (int i = 0; i < locationLayer.ObjectCount; i++)
+			{
+				Point p = locationLayer.GetObjectCentroid(i);
+				all.Add(p);
+				object key = matched ? locationLayer.GetValue(i, locationColumn.Index) : null;
+				if (key != null && key != DBNull.Value)
+				{
+					List<Point> list;
+					if (!locations.TryGetValue(key.ToString(), out list))
+						locations[key.ToString()] = list = new List<Point>();
+					list.Add(p);
+				}
+			}
+
+			// location point -> its objects with their distances
+			Dictionary<Point, List<KeyValuePair<float, int>>> assigned = new Dictionary<Point, List<KeyValuePair<float, int>>>();
+			for (int i = 0; i < ObjectCount; i++)
+			{
+				object value = GetValue(i, dataColumn.Index);
+				if (value == null || value == DBNull.Value)
+					continue;
+				List<Point> candidates = all;
+				if (matched)
+				{
+					object key = GetValue(i, localColumn.Index);
+					if (key == null || key == DBNull.Value || !locations.TryGetValue(key.ToString(), out candidates))
+						continue;
+				}
+				Point origin = GetObjectCentroid(i);
+				float nearest = float.MaxValue;
+				Point next = Point.Empty;
+				foreach (Point location in candidates)
+				{
+					float distance = GeometryTools.GeoDistance(origin, location);
+					if (distance < nearest)
+					{
+						nearest = distance;
+						next = location;
+					}
+				}
+				if (nearest == float.MaxValue)
+					continue;
+				List<KeyValuePair<float, int>> objects;
+				if (!assigned.TryGetValue(next, out objects))
+					assigned[next] = objects = new List<KeyValuePair<float, int>>();
+				objects.Add(new KeyValuePair<float, int>(nearest, i));
+			}
+
+			foreach (List<KeyValuePair<float, int>> objects in assigned.Values)
+			{
+				decimal total = 0;
+				foreach (KeyValuePair<float, int> o in objects)
+					total += Convert.ToDecimal(GetValue(o.Value, dataColumn.Index));
+				if (!absolute && total == 0)
+					continue;
+				// stable sort, so objects at the same distance keep their order
+				List<KeyValuePair<float, int>> outward = new List<KeyValuePair<float, int>>(objects);
+				outward.Sort((a, b) => a.Key != b.Key ? a.Key.CompareTo(b.Key) : a.Value.CompareTo(b.Value));
+				decimal sum = 0;
+				foreach (KeyValuePair<float, int> o in outward)
+				{
+					sum += Convert.ToDecimal(GetValue(o.Value, dataColumn.Index));
+					SetValue(o.Value, resultColumn.Index, absolute ? sum : 100 * sum / total);
+				}
+			}
+		}
 
 		/// <summary>Writes the air distance to the location assigned through the match columns.</summary>
 		public void CalculateDistanceToAssignedLocation(Layer locationLayer, string matchColumnKey, string locationMatchColumnKey, string resultColumnKey, GeoLengthUnit unit, string locationFilter)

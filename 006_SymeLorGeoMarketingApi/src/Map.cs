@@ -9,7 +9,7 @@ using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Api
 {
-	public class Map : LayoutElement
+	public partial class Map : LayoutElement
 	{
 		private MapLayerCollection _mapLayers;
 		private Projection _Projection;
@@ -2027,6 +2027,47 @@ namespace SymeLor.GeoMarketing.Api
             foreach (KeyValuePair<int, int> item in scrMapLayer.BackendMapLayer.CopyRegions(objectKey, destMap.BackendMap))
             {
                 copyTable.Add(item.Key.ToString(), item.Value.ToString());
+            }
+            return copyTable;
+        }
+
+        /// <summary>
+        /// Copies the region like the three-argument overload. In each point layer of a customer
+        /// column, only the objects whose value in that column is regionValue stay visible, in
+        /// place of those found by geo position.
+        /// </summary>
+        public Dictionary<string, string> CopyRegionTo(string srcMapLayerKey, Int32 objectIndex, Column[] customerColumns, string regionValue, Map destMap)
+        {
+            Dictionary<string, string> copyTable = CopyRegionTo(srcMapLayerKey, objectIndex, destMap);
+            destMap.Layout.StartTransaction("TA_CopyRegions");
+            try
+            {
+                foreach (Column column in customerColumns)
+                {
+                    Layer layer = column.Layer;
+                    for (int m = 0; m < destMap.MapLayers.Count; m++)
+                    {
+                        MapLayer destMapLayer = destMap.MapLayers[m];
+                        if (destMapLayer.Layer.Key != layer.Key)
+                            continue;
+                        destMapLayer.BackendMapLayer.SetObjectVisible((int)ConstantObjectKey.All, false);
+                        for (int i = 0; i < layer.ObjectCount; i++)
+                        {
+                            object value = layer.GetValue(i, column.Index);
+                            if (value != null && value != DBNull.Value && value.ToString() == regionValue)
+                                destMapLayer.BackendMapLayer.SetObjectVisible(layer.GetObjectKey(i), true);
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                destMap.Layout.RollbackTransaction();
+                throw;
+            }
+            finally
+            {
+                destMap.Layout.CommitTransaction();
             }
             return copyTable;
         }

@@ -10,7 +10,7 @@ namespace SymeLor.GeoMarketing.Api
     /// A group of map elements (map layers, background maps and other groups) in the element tree
     /// of a map. The root group of a map holds all of them.
     /// </summary>
-    public class MapElementGroup : MapElement
+    public partial class MapElementGroup : MapElement
     {
         /// <summary>
         /// The backend group.

@@ -748,6 +748,8 @@ namespace SymeLor.GeoMarketing.Api
         public String LegendSubtitle;
         public int LegendColumns;
         public bool ShowLegendObjectCounts;
+        /// <summary>The attribute-sizing info the description was read with.</summary>
+        public AttributeSizingInfo SizingInfo;
 
         [Obsolete("Set formatting directly on MapLegendElement.")]
         public RgFont LegendTitleFont;
@@ -812,6 +814,7 @@ namespace SymeLor.GeoMarketing.Api
             clone.LegendSubtitle = this.LegendSubtitle;
             clone.LegendColumns = this.LegendColumns;
             clone.ShowLegendObjectCounts = this.ShowLegendObjectCounts;
+            clone.SizingInfo = this.SizingInfo;
             return clone;
         }
 

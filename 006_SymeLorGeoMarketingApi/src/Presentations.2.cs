@@ -861,6 +861,18 @@ namespace SymeLor.GeoMarketing.Api
                 return _Stream;
             }
         }
+
+        /// <summary>
+        /// The cluster presentation
+        /// </summary>
+        public ClusterPresentation Cluster
+        {
+            get
+            {
+                // not available: the backend has no cluster renderer
+                return null;
+            }
+        }
         #endregion
 
         /// <summary> 

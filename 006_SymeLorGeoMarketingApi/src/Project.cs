@@ -13,7 +13,7 @@ using SymeLor.GeoMarketing.Shared.Huff;
 namespace SymeLor.GeoMarketing.Api
 {
 	/// <summary>Class representing a RegioGraph project.</summary>
-	public class Project
+	public partial class Project
 	{
 		/// <summary>
 		/// Backend project this wrapper mirrors. Reorganize replaces it, so the change listener is

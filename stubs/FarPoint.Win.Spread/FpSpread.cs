@@ -793,7 +793,7 @@ namespace FarPoint.Win.Spread
                 // A cell under a span shows its part of the spanning cell.
                 var span = SpanBounds(s.DataArea, r, c, e.CellBounds, out c);
                 var a = s.DataArea.AppearanceAt(r, c, s.DefaultStyle);
-                if (s.AlternatingRows || s.ActiveSkin != null)
+                if (s.AlternatingRows.Used || s.ActiveSkin != null)
                 {
                     var alt = r % 2 == 0 ? s.EvenRowBackColor : s.OddRowBackColor;
                     if (!alt.IsEmpty && s.DataArea.Get(r, c, false)?.BackColor.IsEmpty != false && s.RowList[r].BackColor.IsEmpty) a.BackColor = alt;

@@ -753,7 +753,8 @@ namespace FarPoint.Win.Spread
         public Color SelectionBackColor { get; set; } = SystemColors.Highlight;
         public Color SelectionForeColor { get; set; } = SystemColors.HighlightText;
         public bool AllowNoteEdit { get; set; }
-        public bool AlternatingRows { get; set; }
+        public AlternatingRows AlternatingRows { get { return _AlternatingRows ?? (_AlternatingRows = new AlternatingRows(this)); } }
+        private AlternatingRows _AlternatingRows;
         public OperationMode OperationMode { get { return _OperationMode; } set { _OperationMode = value; Touch(true); } }
         private OperationMode _OperationMode;
         public SelectionPolicy SelectionPolicy { get { return _SelectionPolicy; } set { _SelectionPolicy = value; Touch(true); } }
@@ -1085,6 +1086,27 @@ namespace FarPoint.Win.Spread
         protected virtual void Dispose(bool disposing)
         {
             Owner = null;
+        }
+    }
+
+    /// <summary>The sheet's alternating row styles: Get(0) colours the even rows, Get(1) the odd ones.</summary>
+    public class AlternatingRows
+    {
+        private readonly SheetView _sheet;
+        internal AlternatingRows(SheetView sheet) { _sheet = sheet; }
+        internal bool Used;
+        public AlternatingRow Get(int index) { Used = true; return new AlternatingRow(_sheet, index); }
+    }
+
+    public class AlternatingRow
+    {
+        private readonly SheetView _sheet;
+        private readonly int _index;
+        internal AlternatingRow(SheetView sheet, int index) { _sheet = sheet; _index = index; }
+        public Color BackColor
+        {
+            get { return _index % 2 == 0 ? _sheet.EvenRowBackColor : _sheet.OddRowBackColor; }
+            set { if (_index % 2 == 0) _sheet.EvenRowBackColor = value; else _sheet.OddRowBackColor = value; }
         }
     }
 }

@@ -1,0 +1,82 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.BackendRender
+{
+    /// <summary>
+    /// J19: a new map layer keeps the label renderer every layer gets, whose overlap data is
+    /// measured on several worker threads while the page draws.
+    /// </summary>
+    [Collection("Backend")]
+    public class LabelAndShadowTests : IDisposable
+    {
+        readonly string _dir = Path.Combine(Path.GetTempPath(), "bl016-" + Guid.NewGuid().ToString("N"));
+        readonly IBackend _backend;
+        readonly IProject _project;
+
+        public LabelAndShadowTests()
+        {
+            Directory.CreateDirectory(_dir);
+            _backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(_dir, "templates"), null, false);
+            _project = _backend.CreateProject(Path.Combine(_dir, "p.rgx"));
+        }
+
+        public void Dispose()
+        {
+            try { _project.Close(); }
+            finally
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                _backend.Dispose();
+                try { Directory.Delete(_dir, true); } catch (IOException) { }
+            }
+        }
+
+        [Fact]
+        public void MapLayerWithItsDefaultLabels_DrawsRepeatedly_AndLeavesTheMapBoxWhite()
+        {
+            ILayer layer = _project.CreateLayer("Towns", LayerType.Polygon, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            layer.OpenOnce();
+            layer.StartTransaction("TA_Test");
+            layer.AddColumn(layer.ColumnCount, "Name", ColumnType.String, 20);
+            // A row of small squares along the map's bottom edge; the area above them stays empty.
+            for (int i = 0; i < 40; i++)
+            {
+                int x = 8000000 + 10000 * i, y = 50000000;
+                Point[] ring = { new Point(x, y), new Point(x + 8000, y), new Point(x + 8000, y + 8000), new Point(x, y + 8000), new Point(x, y) };
+                UnboundGeoObject square = new UnboundGeoObject(new[] { ring }, new Point(x + 4000, y + 4000));
+                square.Repair(layer.Type);
+                layer[layer.ColumnCount - 1, layer.InsertGeoObject(square)] = "Town " + i;
+            }
+            layer.CommitTransaction();
+            ILayout layout = _project.CreateLayout("Map", new Size(21000, 29700), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            IPage page = layout.GetSections()[0].GetPages()[0];
+            layout.StartTransaction("TA_Map_AddLayer");
+            IMapLayer mapLayer = page.AddMap(new RECTANGLE(1000, 28700, 20000, 10000), new[] { layer })[0];
+            layout.CommitTransaction();
+            Assert.NotNull(mapLayer.LabelRenderer);
+
+            for (int n = 0; n < 3; n++)
+                using (Bitmap bitmap = new Bitmap(210, 297, PixelFormat.Format32bppArgb))
+                {
+                    using (Graphics g = Graphics.FromImage(bitmap))
+                    {
+                        g.Clear(Color.White);
+                        LayoutDisplayContext dc = new LayoutDisplayContext();
+                        RECTANGLE source = new RECTANGLE(0, 29700, 21000, 0);
+                        dc.Init(source, new RECTANGLE(0, 0, 209, 296), 1f);
+                        page.Draw(g, new[] { dc.ToPixel(source) }, dc, TimeSpan.FromMilliseconds(500), null, null, true, null, true);
+                    }
+                    // Inside the map's box, well above the squares, the page stays white.
+                    Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(100, 40).ToArgb());
+                }
+        }
+    }
+}
