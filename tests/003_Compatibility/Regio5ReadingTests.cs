@@ -15,6 +15,7 @@ namespace SymeLor.GeoMarketing.Tests.Compatibility
     /// Reading of legacy Regio5 documents: a compound file converted into a project (J17), and
     /// the style records that the RX5 export writes and the reader reads.
     /// </summary>
+    [Collection("Backend")]
     public class Regio5ReadingTests
     {
         [Fact]

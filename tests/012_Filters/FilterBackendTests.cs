@@ -14,6 +14,7 @@ namespace SymeLor.GeoMarketing.Tests.Filters
     /// the licence refuses here, so the Directory the Backend reads lists none; the tests begin
     /// behind the check and call the filter code that runs after it.
     /// </summary>
+    [Collection("Backend")]
     public class FilterBackendTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "f012-" + Guid.NewGuid().ToString("N"));

@@ -18,6 +18,7 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
     /// J19 and J31/J35: a map of a shaded layer on a page, drawn through the page's DrawManager as
     /// the Api's Page.DrawTo does for the screen and the Gui's export wizard (Page.SaveToPng).
     /// </summary>
+    [Collection("Backend")]
     public class RenderTests : IDisposable
     {
         readonly string _dir = Path.Combine(Path.GetTempPath(), "br016-" + Guid.NewGuid().ToString("N"));

@@ -18,6 +18,7 @@ namespace SymeLor.GeoMarketing.Tests.RouterApi
     /// name as RegioApplication loads it: shops 1, 2 and 4 km along a small made-up road network.
     /// Routing is licensed: the tests begin behind the check, with the calls the Gui makes after it.
     /// </summary>
+    [Collection("Backend")]
     public class RouterApiBackendTests : IDisposable
     {
         const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
