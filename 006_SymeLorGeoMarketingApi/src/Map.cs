@@ -2148,6 +2148,7 @@ namespace SymeLor.GeoMarketing.Api
         public void CopyContentsTo(Map destMap)
         {
             BackendMap.CopyContentsTo(destMap.InternalMap);
+            destMap.UpdateIfInsideTransaction();
         }
 
 

@@ -130,8 +130,8 @@ namespace SymeLor.GeoMarketing.Api
         SymeLorGeo.Interfaces.IPage binPage = _Section.InsertPage(index);
         if (binPage == null)
           return null;
-        // The new Page wrapper is looked up through the layout by key, which relies on the layout
-        // having picked up the inserted backend page.
+        _Layout.RefreshObjectList();//alle Pages
+        // The new Page wrapper is looked up through the layout by key.
         return _Layout.SearchPage(binPage.Key);
       }
       else

@@ -482,14 +482,10 @@ namespace SymeLor.GeoMarketing.Reporting.Layout
 		/// </summary>
 		public void AddPageBreak()
 		{
-			// Within a transaction the page wrappers are brought in line only on request, so the
-			// new page is taken from the refreshed section.
 			StartChange();
 			try
 			{
-				_Section.InsertPage(_Section.PageCount);
-				_Layout.RefreshObjectList();
-				_Page = _Section.GetPages()[_Section.PageCount - 1];
+				_Page = _Section.InsertPage(_Section.PageCount);
 			}
 			finally
 			{
@@ -538,8 +534,10 @@ namespace SymeLor.GeoMarketing.Reporting.Layout
 		/// </summary>
 		public void CancelReport()
 		{
+			// Closing discards a layout that was never saved; only a saved one is left to delete.
 			_Application.Project.CloseResource(_Layout);
-			_Application.Project.DeleteResource(_Layout);
+			if (!_Layout.IsDisposed)
+				_Application.Project.DeleteResource(_Layout);
 		}
 
 		#endregion
