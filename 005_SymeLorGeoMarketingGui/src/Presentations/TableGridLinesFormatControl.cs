@@ -4,10 +4,8 @@ using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
-using SymeLor.GeoMarketing.Reporting.Core.Utilities;
 using SymeLor.GeoMarketing.Shared;
 
-using Lang = SymeLor.GeoMarketing.Gui.Resources.Language;
 
 
 namespace SymeLor.GeoMarketing.Gui.Presentations

@@ -69,6 +69,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     private UltraTabPageControl utpShadow;
     private ExtendedFillControl fillControl1;
     private ShadowControl shadowControl1;
+    private UltraTabPageControl utpTableThemes;
+    private TableGridLinesFormatControl tableGridLinesFormatControl1;
+    private TableThemesControl tableThemesControl1;
 
     /// <summary>
     /// The five format tabs, in their order; they move while merged into a presentation's tabs.
@@ -87,7 +90,30 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 
       // This call is required by the Windows.Forms Designer.
       InitializeComponent();
-      _formatTabs = new UltraTab[] { utcProperties.Tabs["Fill"], utcProperties.Tabs["Pen"], utcProperties.Tabs["Symbol"], utcProperties.Tabs["Font"], utcProperties.Tabs["Shadow"] };
+
+      // The table controls are built here too. The grid lines control shares the pen tab with
+      // penControl1 and the table themes get a tab of their own; both show only while a layout
+      // table is formatted (ActivateLayoutTableFormatting).
+      this.tableGridLinesFormatControl1 = new TableGridLinesFormatControl();
+      this.tableGridLinesFormatControl1.Dock = DockStyle.Fill;
+      this.tableGridLinesFormatControl1.Name = "tableGridLinesFormatControl1";
+      this.tableGridLinesFormatControl1.Visible = false;
+      this.utpPen.Controls.Add(tableGridLinesFormatControl1);
+      this.tableThemesControl1 = new TableThemesControl();
+      this.tableThemesControl1.Dock = DockStyle.Fill;
+      this.tableThemesControl1.Name = "tableThemesControl1";
+      this.utpTableThemes = new UltraTabPageControl();
+      this.utpTableThemes.Name = "utpTableThemes";
+      this.utpTableThemes.Controls.Add(tableThemesControl1);
+      this.utcProperties.Controls.Add(utpTableThemes);
+      UltraTab tableThemesTab = new UltraTab();
+      tableThemesTab.Key = "TableThemes";
+      tableThemesTab.TabPage = this.utpTableThemes;
+      tableThemesTab.ToolTipText = GuiStrings.TT_PresentationTab_TableThemes;
+      tableThemesTab.Visible = false;
+      this.utcProperties.Tabs.Add(tableThemesTab);
+
+      _formatTabs = new UltraTab[] { utcProperties.Tabs["Fill"], utcProperties.Tabs["Pen"], utcProperties.Tabs["Symbol"], utcProperties.Tabs["Font"], utcProperties.Tabs["Shadow"], utcProperties.Tabs["TableThemes"] };
 
       // The fill control is built here instead of in InitializeComponent. It must be created and
       // added before Init runs, because Init calls into fillControl1.
@@ -207,6 +233,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
           return Api.FormatType.Symbol;
         if (this.utcProperties.SelectedTab.TabPage == this.utpShadow)
           return Api.FormatType.Shadow;
+        if (this.utcProperties.SelectedTab.TabPage == this.utpTableThemes)
+          return Api.FormatType.TableThemes;
 
         return Api.FormatType.Unknown;
       }
@@ -298,6 +326,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
           return TabPath.FormatFontFont;
         case Api.FormatType.Shadow:
           return TabPath.FormatShadow;
+        case Api.FormatType.TableThemes:
+          return TabPath.FormatTableThemes;
         default:
           return TabPath.Undefined;
       }
@@ -331,6 +361,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
           break;
         case TabPath.FormatShadow:
           ActivateShadow();
+          break;
+        case TabPath.FormatTableThemes:
+          this.utcProperties.SelectedTab = this.utcProperties.Tabs["TableThemes"];
           break;
       }
     }
@@ -513,6 +546,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
         case Api.FormatType.Shadow:
           this.utcProperties.Tabs["Shadow"].Visible = visible;
           break;
+        case Api.FormatType.TableThemes:
+          this.utcProperties.Tabs["TableThemes"].Visible = visible;
+          break;
       }
     }
     /// <summary>
@@ -532,6 +568,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
           return this.utcProperties.Tabs["Font"].Visible;
         case Api.FormatType.Shadow:
           return this.utcProperties.Tabs["Shadow"].Visible;
+        case Api.FormatType.TableThemes:
+          return this.utcProperties.Tabs["TableThemes"].Visible;
         default:
           return false;
       }
@@ -767,6 +805,58 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       symbolControl1.Init(symbol);
       penControl1.Init(pen);
       fontControl1.Init(font);
+    }
+
+    /// <summary>
+    /// Switches the format tabs to formatting a layout table and back: the pen tab then shows the
+    /// table's grid lines instead of a single pen, and the table themes tab can be shown.
+    /// </summary>
+    public void ActivateLayoutTableFormatting(bool active)
+    {
+      this.penControl1.Visible = !active;
+      this.tableGridLinesFormatControl1.Visible = active;
+      this.tableGridLinesFormatControl1.CallDirtyChecker = active;
+      if (!active)
+        this.utcProperties.Tabs["TableThemes"].Visible = false;
+    }
+
+    /// <summary>
+    /// The grid lines control of the pen tab, used while a layout table is formatted.
+    /// </summary>
+    public TableGridLinesFormatControl TableGridLinesFormatControl
+    {
+      get { return this.tableGridLinesFormatControl1; }
+    }
+
+    /// <summary>
+    /// The control of the table themes tab.
+    /// </summary>
+    public TableThemesControl TableThemesControl
+    {
+      get { return this.tableThemesControl1; }
+    }
+
+    /// <summary>
+    /// Reports the data of the selected tab to the DirtyChecker.
+    /// </summary>
+    public void UpdateDirtyState()
+    {
+      switch (this.ActivatedFormatType)
+      {
+        case Api.FormatType.Fill:
+          fillControl1.UpdateDirtyState();
+          break;
+        case Api.FormatType.Font:
+          fontControl1.UpdateDirtyState();
+          break;
+        case Api.FormatType.Pen:
+          if (tableGridLinesFormatControl1.Visible)
+            tableGridLinesFormatControl1.UpdateDirtyState();
+          break;
+        case Api.FormatType.TableThemes:
+          tableThemesControl1.UpdateDirtyState();
+          break;
+      }
     }
 
     /// <summary>
@@ -1039,5 +1129,80 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 
     }
     #endregion
+  }
+
+  /// <summary>
+  /// Lists the table formats of the palette as previews. Choosing one applies it to the selected
+  /// layout tables.
+  /// </summary>
+  internal class TableThemesControl : UserControl
+  {
+    private ListBox lbThemes;
+    private Api.RgTableFormat _tableFormat;
+    private bool _initializing;
+
+    public TableThemesControl()
+    {
+      this.lbThemes = new ListBox();
+      this.lbThemes.Dock = DockStyle.Fill;
+      this.lbThemes.DrawMode = DrawMode.OwnerDrawFixed;
+      this.lbThemes.ItemHeight = 68;
+      this.lbThemes.DrawItem += new DrawItemEventHandler(handle_lbThemes_DrawItem);
+      this.lbThemes.SelectedIndexChanged += new EventHandler(handle_lbThemes_SelectedIndexChanged);
+      this.Controls.Add(this.lbThemes);
+    }
+
+    /// <summary>
+    /// Shows the palette's table formats and selects the one equal to the table's format.
+    /// </summary>
+    public void Intitialize(Api.RgTableFormat tableFormat)
+    {
+      _initializing = true;
+      try
+      {
+        _tableFormat = tableFormat;
+        Presentations.CommonControls.DirtyChecker.SetInitialData(tableFormat);
+        lbThemes.Items.Clear();
+        foreach (Api.RgTableFormat format in PaletteManager.GetManager().GetTableFormatPalette())
+        {
+          lbThemes.Items.Add(format);
+          if (format.Equals(tableFormat))
+            lbThemes.SelectedItem = format;
+        }
+      }
+      finally
+      {
+        _initializing = false;
+      }
+    }
+
+    /// <summary>
+    /// Reports the chosen table format to the DirtyChecker.
+    /// </summary>
+    public void UpdateDirtyState()
+    {
+      Presentations.CommonControls.DirtyChecker.DataChanged(_tableFormat);
+    }
+
+    private void handle_lbThemes_DrawItem(object sender, DrawItemEventArgs e)
+    {
+      e.DrawBackground();
+      if (e.Index >= 0)
+      {
+        Api.RgTableFormat format = (Api.RgTableFormat)lbThemes.Items[e.Index];
+        format.DrawPreview(e.Graphics, new Rectangle(e.Bounds.X + 2, e.Bounds.Y + 2, 104, e.Bounds.Height - 4), format.ColumnHeaderVisible);
+      }
+      e.DrawFocusRectangle();
+    }
+
+    private void handle_lbThemes_SelectedIndexChanged(object sender, EventArgs e)
+    {
+      if (_initializing || lbThemes.SelectedItem == null)
+        return;
+
+      _tableFormat = (Api.RgTableFormat)lbThemes.SelectedItem;
+      GuiManager.Instance.ApplyTableTheme(_tableFormat);
+      UpdateDirtyState();
+    }
   }
 }
