@@ -119,7 +119,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 		{
 			//Initialisieren der Comboboxen
 			ComboBoxCellType cbNum = new ComboBoxCellType();
-			cbNum.ItemData = new string[] { ColumnImportAction.Sum.ToString(), ColumnImportAction.Average.ToString(), ColumnImportAction.Minimum.ToString(), ColumnImportAction.Maximum.ToString(), ColumnImportAction.LargestValue.ToString(),  ColumnImportAction.None.ToString()};
+			cbNum.ItemData = new string[] { ColumnImportAction.AddUp.ToString(), ColumnImportAction.Average.ToString(), ColumnImportAction.Minimum.ToString(), ColumnImportAction.Maximum.ToString(), ColumnImportAction.BiggestArea.ToString(),  ColumnImportAction.NoOperation.ToString()};
 			cbNum.Items = new string[] { EditorManager.StringTable.Get("Calc_Sum"), EditorManager.StringTable.Get("Calc_Average"), EditorManager.StringTable.Get("Calc_Min"), EditorManager.StringTable.Get("Calc_Max"), EditorManager.StringTable.Get("Calc_BiggestArea"), EditorManager.StringTable.Get("Calc_None")};
 			// With ItemData as editor value, the cell holds the ColumnImportAction name, not the
 			// display text. fpSpread1_ComboSelChange compares against those names.
@@ -130,7 +130,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 
 			ComboBoxCellType cbChar = new ComboBoxCellType();
 			// String columns get no Sum or Average.
-			cbChar.ItemData = new string[] { ColumnImportAction.Minimum.ToString(), ColumnImportAction.Maximum.ToString(), ColumnImportAction.LargestValue.ToString(), ColumnImportAction.None.ToString()};
+			cbChar.ItemData = new string[] { ColumnImportAction.Minimum.ToString(), ColumnImportAction.Maximum.ToString(), ColumnImportAction.BiggestArea.ToString(), ColumnImportAction.NoOperation.ToString()};
 			cbChar.Items = new string[] { EditorManager.StringTable.Get("Calc_Min"), EditorManager.StringTable.Get("Calc_Max"), EditorManager.StringTable.Get("Calc_BiggestArea"), EditorManager.StringTable.Get("Calc_None")};
 			cbChar.EditorValue = EditorValue.ItemData;
 			cbChar.AcceptsArrowKeys = FarPoint.Win.SuperEdit.AcceptsArrowKeys.AllArrows;
@@ -144,14 +144,14 @@ namespace SymeLor.GeoMarketing.EditorApi
 				if (_Layer.Columns[i].Type != LayerColumnType.String)
 				{
 					this.fpSpread1_Sheet1.Cells[i, 2].CellType = cbNum;
-					this.fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.Sum;
+					this.fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.AddUp;
 					this.fpSpread1_Sheet1.Cells[i, 1].Locked = true;
 					this.fpSpread1_Sheet1.Cells[i, 1].BackColor = SystemColors.ControlLight;
 				}
 				else
 				{
 					this.fpSpread1_Sheet1.Cells[i, 2].CellType = cbChar;
-					this.fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.None;
+					this.fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.NoOperation;
 					this.fpSpread1_Sheet1.Cells[i, 1].Locked = false;
 					this.fpSpread1_Sheet1.Cells[i, 1].BackColor = SystemColors.ControlLightLight;
 				}
@@ -190,20 +190,20 @@ namespace SymeLor.GeoMarketing.EditorApi
 			for (int i=0;i<_Layer.Columns.Count;i++)
 			{
 				this.fpSpread1_Sheet1.Cells[i, 0].Value = _Layer.Columns[i].Name; 
-				if (_Layer.Columns[i].Type == LayerColumnType.Double)
+				if (_Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
 				{ 
 					NumberCellType num = new NumberCellType();
 					num.DecimalPlaces = _Layer.Columns[i].DecimalPlaces;
 					this.fpSpread1_Sheet1.Cells[i, 1].CellType = num; 
 					// Numeric columns start with the sum over the selected objects.
-					fpSpread1_Sheet1.Cells[i, 1].Value = _Layer.Columns[i].CalcStatForSelectedObjects(ColumnImportAction.Sum); 
+					fpSpread1_Sheet1.Cells[i, 1].Value = _Layer.Columns[i].CalcStatForSelectedObjects(ColumnImportAction.AddUp); 
 				}
 				else if (_Layer.Columns[i].Type== LayerColumnType.Integer)
 				{
 					NumberCellType num = new NumberCellType();
 					num.DecimalPlaces = 0;
 					this.fpSpread1_Sheet1.Cells[i, 1].CellType = num;
-					this.fpSpread1_Sheet1.Cells[i, 1].Value = _Layer.Columns[i].CalcStatForSelectedObjects(ColumnImportAction.Sum);
+					this.fpSpread1_Sheet1.Cells[i, 1].Value = _Layer.Columns[i].CalcStatForSelectedObjects(ColumnImportAction.AddUp);
 				}
 				else
 				{
@@ -393,9 +393,9 @@ namespace SymeLor.GeoMarketing.EditorApi
 			// Skips the calls made while the constructor builds the grid.
 			if (_Initializing) return;
 			if (e.Column != 2) return;
-			if ((string)fpSpread1_Sheet1.Cells[e.Row, e.Column].Value == ColumnImportAction.Sum.ToString())
+			if ((string)fpSpread1_Sheet1.Cells[e.Row, e.Column].Value == ColumnImportAction.AddUp.ToString())
 			{
-				fpSpread1_Sheet1.Cells[e.Row, 1].Value = _Layer.Columns[e.Row].CalcStatForSelectedObjects(ColumnImportAction.Sum);
+				fpSpread1_Sheet1.Cells[e.Row, 1].Value = _Layer.Columns[e.Row].CalcStatForSelectedObjects(ColumnImportAction.AddUp);
 				fpSpread1_Sheet1.Cells[e.Row, 1].Locked = true;
 				fpSpread1_Sheet1.Cells[e.Row, 1].BackColor = SystemColors.ControlLight;
 			}
@@ -418,13 +418,13 @@ namespace SymeLor.GeoMarketing.EditorApi
 				fpSpread1_Sheet1.Cells[e.Row, 1].Locked = true;
 				fpSpread1_Sheet1.Cells[e.Row, 1].BackColor = SystemColors.ControlLight;
 			}
-			if ((string)fpSpread1_Sheet1.Cells[e.Row, e.Column].Value == ColumnImportAction.LargestValue.ToString())
+			if ((string)fpSpread1_Sheet1.Cells[e.Row, e.Column].Value == ColumnImportAction.BiggestArea.ToString())
 			{
-				fpSpread1_Sheet1.Cells[e.Row, 1].Value = _Layer.Columns[e.Row].CalcStatForSelectedObjects(ColumnImportAction.LargestValue);
+				fpSpread1_Sheet1.Cells[e.Row, 1].Value = _Layer.Columns[e.Row].CalcStatForSelectedObjects(ColumnImportAction.BiggestArea);
 				fpSpread1_Sheet1.Cells[e.Row, 1].Locked = true;
 				fpSpread1_Sheet1.Cells[e.Row, 1].BackColor = SystemColors.ControlLight;
 			}
-			if ((string)fpSpread1_Sheet1.Cells[e.Row, e.Column].Value == ColumnImportAction.None.ToString())
+			if ((string)fpSpread1_Sheet1.Cells[e.Row, e.Column].Value == ColumnImportAction.NoOperation.ToString())
 			{
 				fpSpread1_Sheet1.Cells[e.Row, 1].Locked = false;
 				fpSpread1_Sheet1.Cells[e.Row, 1].BackColor = SystemColors.ControlLightLight;
@@ -443,7 +443,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 		{
       for (int i = 0; i < fpSpread1_Sheet1.Rows.Count; ++i)
       {
-        fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.None.ToString();
+        fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.NoOperation.ToString();
         fpSpread1_ComboSelChange(this, new EditorNotifyEventArgs(null, null, i, 2));
         if (i == 0)
           _Blink = true;
@@ -456,7 +456,7 @@ namespace SymeLor.GeoMarketing.EditorApi
     {
       for (int i = 0; i < fpSpread1_Sheet1.Rows.Count; ++i)
       {
-        fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.None.ToString();
+        fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.NoOperation.ToString();
         fpSpread1_ComboSelChange(this, new EditorNotifyEventArgs(null, null, i, 2));
         if (i == 0)
           _Blink = true;
@@ -537,14 +537,14 @@ namespace SymeLor.GeoMarketing.EditorApi
 		/// </summary>
 		private void Highlight(Graphics g, Point[][] multiPolygon, LayerType layerType)
 		{
-			if (layerType == LayerType.Area)
+			if (layerType == LayerType.Polygon)
 			{
 				HatchBrush b = new HatchBrush(HatchStyle.DottedDiamond, Color.FromArgb(100, SystemColors.Highlight));
 				for(int i = 0; i < multiPolygon.Length; i++)				
 					g.FillPolygon(b, multiPolygon[i]);
 				b.Dispose();
 			}
-			else if (layerType == LayerType.Separator)
+			else if (layerType == LayerType.Line)
 			{
 				Pen p = new Pen(Color.Red, 2);
         for(int i = 0; i < multiPolygon.Length; i++)				
@@ -570,7 +570,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 					{
 						if (_Layer.Columns[i].Type != LayerColumnType.String)
 						{
-							this.fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.Sum.ToString();
+							this.fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.AddUp.ToString();
 							fpSpread1_ComboSelChange(sender, new EditorNotifyEventArgs(null, null, i, 2));
 						}
 					}
@@ -610,7 +610,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 				{
 					for (int i=0;i<this.fpSpread1_Sheet1.RowCount;i++)
 					{
-							this.fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.LargestValue.ToString();
+							this.fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.BiggestArea.ToString();
 							fpSpread1_ComboSelChange(sender, new EditorNotifyEventArgs(null, null, i, 2));
 					}
 					break;
@@ -619,7 +619,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 				{
 					for (int i=0;i<this.fpSpread1_Sheet1.RowCount;i++)
 					{
-						this.fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.None.ToString();
+						this.fpSpread1_Sheet1.Cells[i, 2].Value = ColumnImportAction.NoOperation.ToString();
 						fpSpread1_ComboSelChange(sender, new EditorNotifyEventArgs(null, null, i, 2));
 					}
 					break;

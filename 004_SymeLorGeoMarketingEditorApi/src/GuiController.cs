@@ -56,6 +56,11 @@ namespace SymeLor.GeoMarketing.EditorApi
 		private const string EDITOR_TOOLBAR_KEY = "EditorToolbar";
 		private const string ERRORCHECKER_CONTROL_KEY = "ErrorCheckerControl";
 
+		// Toolbar states under the names another version gave them: a main window with an open
+		// project is every state but NoProject, an active layout window every layout state.
+		private const MenuToolState MainWindowOpen = MenuToolState.All & ~MenuToolState.NoProject;
+		private const MenuToolState LayoutWindowActive = MenuToolState.Layout | MenuToolState.Map | MenuToolState.MapLayer;
+
 	    #endregion
 
 		#region Constructor
@@ -169,43 +174,43 @@ namespace SymeLor.GeoMarketing.EditorApi
 				_EditorMenu.SaveWithDefaultMenu = true;
 
 				// add tools
-				ICustomTool startEditorTool = _EditorMenu.AddTool("StartEditor", CustomToolType.ButtonTool, MenuToolState.All & ~MenuToolState.Never);
+				ICustomTool startEditorTool = _EditorMenu.AddTool("StartEditor", CustomToolType.ButtonTool, MenuToolState.All & ~MenuToolState.Table);
 				InitTool(startEditorTool);
 
-				ICustomTool deleteObjectPartTool = _EditorMenu.AddTool("DeleteObjectPart", CustomToolType.StateButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
+				ICustomTool deleteObjectPartTool = _EditorMenu.AddTool("DeleteObjectPart", CustomToolType.StateButtonTool, MainWindowOpen);
 				InitTool(deleteObjectPartTool);
 
-				ICustomTool separateObjectPartTool = _EditorMenu.AddTool("SeparateObjectPart", CustomToolType.StateButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
+				ICustomTool separateObjectPartTool = _EditorMenu.AddTool("SeparateObjectPart", CustomToolType.StateButtonTool, MainWindowOpen);
 				InitTool(separateObjectPartTool);
 
-				ICustomTool separateObjectToPartsTool = _EditorMenu.AddTool("SeparateObjectToParts", CustomToolType.ButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
+				ICustomTool separateObjectToPartsTool = _EditorMenu.AddTool("SeparateObjectToParts", CustomToolType.ButtonTool, MainWindowOpen);
 				InitTool(separateObjectToPartsTool);
 
-				ICustomTool mergeObjects = _EditorMenu.AddTool("MergeObjects", CustomToolType.ButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
+				ICustomTool mergeObjects = _EditorMenu.AddTool("MergeObjects", CustomToolType.ButtonTool, MainWindowOpen);
 				InitTool(mergeObjects);
 
-				ICustomTool mergeByValue = _EditorMenu.AddTool("MergeByValue", CustomToolType.ButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
+				ICustomTool mergeByValue = _EditorMenu.AddTool("MergeByValue", CustomToolType.ButtonTool, MainWindowOpen);
 				InitTool(mergeByValue);
 
-				ICustomTool splitObjectTool = _EditorMenu.AddTool("SplitObject", CustomToolType.StateButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.PolygonMapLayer);
+				ICustomTool splitObjectTool = _EditorMenu.AddTool("SplitObject", CustomToolType.StateButtonTool, MainWindowOpen);
 				InitTool(splitObjectTool);
 
-				ICustomTool errorCheckerTool = _EditorMenu.AddTool("ErrorCheck", CustomToolType.StateButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.PolygonMapLayer);
+				ICustomTool errorCheckerTool = _EditorMenu.AddTool("ErrorCheck", CustomToolType.StateButtonTool, MainWindowOpen);
 				InitTool(errorCheckerTool);
 
 				ICustomTool editorTool = _EditorMenu.AddTool("Editor", CustomToolType.PopupTool, MenuToolState.All);
 				InitTool(editorTool);
 
-				ICustomTool generalizeTool = _EditorMenu.AddTool("Generalize", CustomToolType.ButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
+				ICustomTool generalizeTool = _EditorMenu.AddTool("Generalize", CustomToolType.ButtonTool, MainWindowOpen);
 				InitTool(generalizeTool);
 
-				ICustomTool copyObjectsTool = _EditorMenu.AddTool("CopyObjectsTo", CustomToolType.PopupTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
+				ICustomTool copyObjectsTool = _EditorMenu.AddTool("CopyObjectsTo", CustomToolType.PopupTool, MainWindowOpen);
 				InitTool(copyObjectsTool);
 
-				ICustomTool adjustImageButton = _EditorMenu.AddTool("AdjustImage", CustomToolType.ButtonTool, MenuToolState.Layout);
+				ICustomTool adjustImageButton = _EditorMenu.AddTool("AdjustImage", CustomToolType.ButtonTool, LayoutWindowActive);
 				InitTool(adjustImageButton);
 
-				ICustomTool changeSegmentation = _EditorMenu.AddTool("ChangeSegmentation", CustomToolType.ButtonTool, MenuToolState.Layout & ~MenuToolState.Never);
+				ICustomTool changeSegmentation = _EditorMenu.AddTool("ChangeSegmentation", CustomToolType.ButtonTool, LayoutWindowActive);
 				InitTool(changeSegmentation);
 
 				mainToolbar = _EditorMenu.AddToolbar(EDITOR_TOOLBAR_KEY);
@@ -342,8 +347,9 @@ namespace SymeLor.GeoMarketing.EditorApi
 					controlIsCustomized = true;
 			}
 
-			// check if control alteady has the desired state
-			if (_DockableErrorCheckerControl != null && _DockableErrorCheckerControl.IsVisible == visible)
+			// check if control alteady has the desired state (a control hidden while the editor
+			// was inactive is still initialized, and hiding it for good resets it)
+			if (_DockableErrorCheckerControl != null && _DockableErrorCheckerControl.IsVisible == visible && _ErrorCheckerControl.Initialized == visible)
 				// control alteady has the desired state -> nothing to do
 				return;
 
@@ -416,7 +422,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbStartEditor_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_StartEditor;
-						ct.ToolState = MenuToolState.All & ~MenuToolState.Never;
+						ct.ToolState = MenuToolState.All & ~MenuToolState.Table;
 						ct.Shortcut = Shortcut.F8;
 						break;
 
@@ -425,7 +431,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbDeleteObjectPart_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_DeleteObjectPart;
-						ct.ToolState = MenuToolState.Project | MenuToolState.Never;
+						ct.ToolState = MainWindowOpen;
 						break;
 
 					case "SeparateObjectPart":
@@ -433,7 +439,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbSeparateObjectPart_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_SeparateObjectPart;
-						ct.ToolState = MenuToolState.Project | MenuToolState.Never;
+						ct.ToolState = MainWindowOpen;
 						break;
 
 					case "SeparateObjectToParts":
@@ -441,7 +447,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbSeparateObjectToParts_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_SeparateObjectToParts;
-						ct.ToolState = MenuToolState.Project | MenuToolState.Layout & ~MenuToolState.Never;
+						ct.ToolState = MainWindowOpen;
 						ct.Shortcut = Shortcut.CtrlShiftP;
 						break;
 
@@ -450,7 +456,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbMergeObjects_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_MergeObjects;
-						ct.ToolState = MenuToolState.Project | MenuToolState.Layout & ~MenuToolState.Never;
+						ct.ToolState = MainWindowOpen;
 						ct.Shortcut = Shortcut.CtrlShiftV;
 						break;
 
@@ -459,7 +465,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbMergeByValue_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_MergeByValue;
-						ct.ToolState = MenuToolState.Project | MenuToolState.Layout & ~MenuToolState.Never;
+						ct.ToolState = MainWindowOpen;
 						break;
 
 					case "SplitObject":
@@ -467,7 +473,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbSplitObject_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_SplitObject;
-						ct.ToolState = MenuToolState.Project | MenuToolState.Layout & ~MenuToolState.Never;
+						ct.ToolState = MainWindowOpen;
 						ct.Shortcut = Shortcut.CtrlShiftT;
 						break;
 
@@ -476,7 +482,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbErrorCheck_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_ErrorChecker;
-						ct.ToolState = MenuToolState.Project | MenuToolState.Never;
+						ct.ToolState = MainWindowOpen;
 						ct.Shortcut = Shortcut.F7;
 						break;
 
@@ -485,7 +491,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbGeneralize_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_Generalize;
-						ct.ToolState = MenuToolState.Project | MenuToolState.Layout & ~MenuToolState.Never;
+						ct.ToolState = MainWindowOpen;
 						break;
 
 					case "CopyObjectsTo":
@@ -493,7 +499,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbCopyObjectsTo_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_CopyTo;
-						ct.ToolState = MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer;
+						ct.ToolState = MainWindowOpen;
 						break;
 
 					case "AdjustImage":
@@ -501,7 +507,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbAdjustImage_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_AdjustImage;
-						ct.ToolState = MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer;
+						ct.ToolState = MainWindowOpen;
 						break;
 
 					case "ChangeSegmentation":
@@ -509,7 +515,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 						ct.TooltipText = EditorManager.StringTable.Get("tbChangeSegmentation_Undefined_Tooltip");
 						ct.Category = EditorManager.StringTable.Get("ToolCategory_Editor");
 						ct.Image = Properties.Resources.ButtonImage_ChangeSegmentation;
-						ct.ToolState = MenuToolState.Project & ~MenuToolState.Never;
+						ct.ToolState = MainWindowOpen;
 						break;
 				}
 			}
@@ -772,7 +778,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 				if (!_EditorSessionCreated || !mapLayer.Map.Layout.Equals(EditorManager.Instance.Layout))
 					return;
 
-				if ((int)mapLayer.Layer.Type == (int)SymeLor.GeoMarketing.Shared.LayerType.Table)
+				if (mapLayer.Layer.Type == LayerType.Table)
 					return;
 
 				// Exactly one snap image and one vertex image are added per layer; the On or Off
@@ -905,7 +911,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 								map.WorkLayer.Layer.Type == LayerType.Line &&
 								map.MapLayers[i].Layer.Type == LayerType.Polygon))
 							{
-								ICustomTool allLayersTool = copyObjectsToTool.AddTool("CopyObjectsTo" + map.MapLayers[i].Layer.Key, CustomToolType.ButtonTool, MenuToolState.Project | MenuToolState.Layout | MenuToolState.MapLayer);
+								ICustomTool allLayersTool = copyObjectsToTool.AddTool("CopyObjectsTo" + map.MapLayers[i].Layer.Key, CustomToolType.ButtonTool, MainWindowOpen);
 								allLayersTool.Text = map.MapLayers[i].Layer.Name;
 							}
 						}

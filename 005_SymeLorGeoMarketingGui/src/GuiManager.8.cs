@@ -699,6 +699,9 @@ namespace SymeLor.GeoMarketing.Gui{
                 RegioApplication.StartupLog("Loading task settings.");
                 TaskSettings.Load();
 
+                RegioApplication.StartupLog("Loading quick start module.");
+                QuickStart.Load();
+
                 RegioApplication.StartupLog("Hiding spash screen.");
                 // The splash screen is closed before plugin loading errors are shown, so they are
                 // not hidden behind it.

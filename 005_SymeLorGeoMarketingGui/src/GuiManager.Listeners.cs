@@ -426,6 +426,18 @@ namespace SymeLor.GeoMarketing.Gui
 				case "FileNewDefaultMap":
 					CreateDefaultMap();
 					break;
+				case "FileReplaceLayer":
+					QuickStart.ExecTask("ExecTask_ReplaceProjectLayer");
+					break;
+				case "ReportCompositionList":
+					QuickStart.ExecTask("ExecTask_CompositionList");
+					break;
+				case "ReportLocationRanking":
+					QuickStart.ExecTask("ExecTask_LocationRanking");
+					break;
+				case "ReportGrowthOptions":
+					QuickStart.ExecTask("ExecTask_CalcGrowthOptions");
+					break;
 				case "FileNewLayout":
 					mcFileNewLayout();
 					break;

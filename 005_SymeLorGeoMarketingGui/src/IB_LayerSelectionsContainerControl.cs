@@ -1203,7 +1203,9 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			public override Type BindToType(string assemblyName, string typeName)
 			{
-				// Every type name is rejected, whatever it is.
+				Type type = Type.GetType(typeName + ", " + assemblyName);
+				if (type != null && (type.IsPrimitive || type == typeof(string)))
+					return type;
 				throw new SerializationException(typeName);
 			}
 		}

@@ -319,7 +319,7 @@ namespace SymeLor.GeoMarketing.Gui
 			Layout += new LayoutEventHandler(Handle_Layout);
 			_vScrollBar1.Scroll += new ScrollEventHandler(Handle_VScrollbar_Scroll);
 
-			_MyFpSpread.ColumnWidthChanged += new ColumnWidthChangedEventHandler(Handle_MyFpSpread_ColumnWidthChange);
+			_MyFpSpread.ColumnWidthChanged += new FarPoint.Win.Spread.ColumnWidthChangedEventHandler(Handle_MyFpSpread_ColumnWidthChange);
 			_MyFpSpread.RowHeightChanged += new RowHeightChangedEventHandler(Handle_MyFpSpread_RowHeightChange);
 			_MyFpSpread.KeyDown += new KeyEventHandler(Handle_MyFpSpread_KeyDown);
 			_MyFpSpread.MouseWheeled += new MyFpSpread.MouseWheelHandler(Handle_MyFpSpread_MouseWheeled);
@@ -792,7 +792,7 @@ namespace SymeLor.GeoMarketing.Gui
 			_SelectedRange.PutCols(e.CurrentColumn - _SelectedRange.VariableCol);
 		}
 
-		private void Handle_MyFpSpread_ColumnWidthChange(object sender, ColumnWidthChangedEventArgs e)
+		private void Handle_MyFpSpread_ColumnWidthChange(object sender, FarPoint.Win.Spread.ColumnWidthChangedEventArgs e)
 		{
 			InitScrollbars();
 		}
@@ -999,7 +999,7 @@ namespace SymeLor.GeoMarketing.Gui
 				
 				switch (_Layer.Columns[index].Type)
 				{
-					case LayerColumnType.Text:						
+					case LayerColumnType.String:						
 						TextCellType cellType = new TextCellType();
 						_MyFpSpread.ActiveSheet.Columns[index].CellType = cellType;
 						_MyFpSpread.ActiveSheet.Columns[index].HorizontalAlignment = CellHorizontalAlignment.Left;
@@ -1011,7 +1011,7 @@ namespace SymeLor.GeoMarketing.Gui
 						_MyFpSpread.ActiveSheet.Columns[index].CellType = intNumericCellType;
 						_MyFpSpread.ActiveSheet.Columns[index].HorizontalAlignment = CellHorizontalAlignment.Right;
 						break;
-					case LayerColumnType.Numeric:
+					case LayerColumnType.FloatingPoint:
 						MyNumericCellType doubleNumericCellType = new MyNumericCellType(_Layer, index, true, _Layer.Columns[index].DisplayStyleShowsText);
 						_MyFpSpread.ActiveSheet.Columns[index].CellType = doubleNumericCellType;
 						_MyFpSpread.ActiveSheet.Columns[index].HorizontalAlignment = CellHorizontalAlignment.Right;

@@ -131,10 +131,10 @@ namespace SymeLor.GeoMarketing.Gui
             bool oldValue = _layoutControl.RefreshEnabled;
             _layoutControl.RefreshEnabled = enabled;
             // The map is refreshed only on the change from disabled to enabled. Enabling twice in
-            // a row refreshes once.
+            // a row refreshes once. Without a world project the overview has no map to refresh.
             if ( ! oldValue )
             {
-                if ( enabled )
+                if ( enabled && _worldExists )
                 {
                       _layoutControl.RefreshMap( _layoutControl.ActiveMap );
                 }

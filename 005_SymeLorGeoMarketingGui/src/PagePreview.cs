@@ -403,8 +403,9 @@ namespace SymeLor.GeoMarketing.Gui
 
         private void Handle_ResourceVisibleChanged(ProjectResource resource, bool IsVisible)
         {
-
-
+            // A closed layout is unloaded, so the preview lets go of it before it repaints.
+            if (!IsVisible && resource == this._Layout)
+                this.DetachLayout();
         }
 
         private void Handle_RegioApplication_LayoutPagesChanged(Layout layout, object[] pageKeys)

@@ -26,7 +26,8 @@ namespace SymeLor.GeoMarketing.Gui
         private static readonly PaletteManager _singletonManager;
 
         // To speed up calls backends and to share the same Ramps throught all available frmColorGradient objects
-        private ColorCombinationPalette _colorCombinationPalette;
+        // Empty, like the other palettes, until a palette file is loaded (a fresh user folder has none).
+        private ColorCombinationPalette _colorCombinationPalette = new ColorCombinationPalette(new ArrayList());
         /// <summary>
         /// Names such as "palette.pal" are appended to this path by plain string concatenation, so
         /// the directory path is expected to end with a separator.

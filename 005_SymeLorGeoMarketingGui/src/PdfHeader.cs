@@ -14,7 +14,6 @@ using Infragistics.Documents.Report.Document;
 using Infragistics.Documents.Report.Footer;
 using Infragistics.Documents.Report.Graphics;
 using Infragistics.Documents.Report.Header;
-using Infragistics.Documents.Report.Report;
 using Infragistics.Documents.Report.Section;
 using Infragistics.Documents.Report.Table;
 using Infragistics.Documents.Report.Text;

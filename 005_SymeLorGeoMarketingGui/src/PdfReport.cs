@@ -711,7 +711,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     _ActiveColumnIndex = 0;
 
-                    while (_Layer.Columns[_ColumnIndices[_ActiveColumnIndex]].Type == ColumnType.ctText)
+                    while (_Layer.Columns[_ColumnIndices[_ActiveColumnIndex]].Type == LayerColumnType.String)
                     {
                         _ActiveColumnIndex++;
                         if (_ActiveColumnIndex >= _ColumnIndices.Length)
@@ -732,7 +732,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     _ActiveColumnIndex++;
 
-                    while (_Layer.Columns[_ColumnIndices[_ActiveColumnIndex]].Type == ColumnType.ctText)
+                    while (_Layer.Columns[_ColumnIndices[_ActiveColumnIndex]].Type == LayerColumnType.String)
                     {
                         _ActiveColumnIndex++;
                         if (_ActiveColumnIndex >= _ColumnIndices.Length)

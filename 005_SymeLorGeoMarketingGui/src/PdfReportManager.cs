@@ -35,6 +35,11 @@ namespace SymeLor.GeoMarketing.Gui
 
         #endregion
 
+        /// <summary>
+        /// The property tag of a report whose layer listing carries statistic rows.
+        /// </summary>
+        public const string ReportStatistics = "ReportStatistics";
+
         #region "methods"
         
         #region "methods for layout report"

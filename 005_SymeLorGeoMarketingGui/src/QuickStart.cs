@@ -24,6 +24,15 @@ namespace SymeLor.GeoMarketing.Gui
                                             (Object[])null);
     }
 
+    public static void ExecTask(string method)
+    {
+      _quickStartApi.GetType().InvokeMember(method, 
+                                            BindingFlags.InvokeMethod, 
+                                            null, 
+                                            _quickStartApi, 
+                                            (Object[])null);
+    }
+
     public static void Load()
     {
      _quickStartApi = ModuleLoader.LoadModule("SymeLor.GeoMarketing.QuickStart.QuickStartApi",

@@ -163,6 +163,13 @@ namespace SymeLor.GeoMarketing.Gui
                 case ColorRampType.RandomThreeColors:
                     colors = getRandomThreeColors(colorCount);
                     break;
+                case ColorRampType.CustomColorCombination:
+                    // The ramp's own colours, repeated in order as a colour combination repeats
+                    // its brushes.
+                    colors = new Color[colorCount];
+                    for (int i = 0; i < colorCount; i++)
+                        colors[i] = _colors[i % _colors.Length];
+                    break;
                 // Unknown ramp types return an empty array and leave the cache and the reverse
                 // flag unchanged.
                 default:

@@ -8,7 +8,7 @@ namespace SymeLor.GeoMarketing.Gui
     bool _ImportMatchColumn = false;
 
     SymeLor.GeoMarketing.Api.ImportColumnMatching _ImportColumnConfig = new SymeLor.GeoMarketing.Api.ImportColumnMatching(
-         "", "-2147483648", "", "", SymeLor.GeoMarketing.Api.LayerColumnType.Text, SymeLor.GeoMarketing.Api.ColumnImportAction.Replace, -1, true,
+         "", "-2147483648", "", "", SymeLor.GeoMarketing.Api.LayerColumnType.String, SymeLor.GeoMarketing.Api.ColumnImportAction.Overwrite, -1, true,
          (System.Globalization.NumberFormatInfo)System.Globalization.CultureInfo.CurrentCulture.NumberFormat.Clone() );
 
     public char DecimalChar
@@ -43,14 +43,14 @@ namespace SymeLor.GeoMarketing.Gui
     {
       get
       {
-        return _ImportColumnConfig.Action == SymeLor.GeoMarketing.Api.ColumnImportAction.AddOn;
+        return _ImportColumnConfig.Action == SymeLor.GeoMarketing.Api.ColumnImportAction.AddUp;
       }
       set
       {
         if (value)
-          _ImportColumnConfig.Action = SymeLor.GeoMarketing.Api.ColumnImportAction.AddOn;
+          _ImportColumnConfig.Action = SymeLor.GeoMarketing.Api.ColumnImportAction.AddUp;
         else
-          _ImportColumnConfig.Action = SymeLor.GeoMarketing.Api.ColumnImportAction.Replace;
+          _ImportColumnConfig.Action = SymeLor.GeoMarketing.Api.ColumnImportAction.Overwrite;
       }
     }
     public SymeLor.GeoMarketing.Api.ColumnImportAction Action

@@ -6,6 +6,8 @@ using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api;
 namespace SymeLor.GeoMarketing.Gui
 {
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+    using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 	/// <summary>
 	/// Zusammenfassung für frmChooseLayer.
 	/// </summary>

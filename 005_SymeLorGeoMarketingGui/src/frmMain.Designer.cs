@@ -29,7 +29,7 @@ namespace SymeLor.GeoMarketing.Gui
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_DataSortDel = new Infragistics.Win.UltraWinToolbars.ButtonTool("DataSortDel");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_DataSortDesc = new Infragistics.Win.UltraWinToolbars.ButtonTool("DataSortDesc");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_DataSortMulti = new Infragistics.Win.UltraWinToolbars.ButtonTool("DataSortMulti");
-			Infragistics.Win.UltraWinToolbars.ButtonTool tool_DataTableDesign = new Infragistics.Win.UltraWinToolbars.ButtonTool("DataTableDesign");
+			Infragistics.Win.UltraWinToolbars.StateButtonTool tool_DataTableDesign = new Infragistics.Win.UltraWinToolbars.StateButtonTool("DataTableDesign");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_EditCopy = new Infragistics.Win.UltraWinToolbars.ButtonTool("EditCopy");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_EditCut = new Infragistics.Win.UltraWinToolbars.ButtonTool("EditCut");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_EditDelete = new Infragistics.Win.UltraWinToolbars.ButtonTool("EditDelete");
@@ -319,6 +319,7 @@ namespace SymeLor.GeoMarketing.Gui
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_MapSectionFitSelected = new Infragistics.Win.UltraWinToolbars.ButtonTool("MapSectionFitSelected");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_MapSectionFitSelectedMapElements = new Infragistics.Win.UltraWinToolbars.ButtonTool("MapSectionFitSelectedMapElements");
 			Infragistics.Win.UltraWinToolbars.PopupMenuTool tool_SwitchMenu = new Infragistics.Win.UltraWinToolbars.PopupMenuTool("SwitchMenu");
+			Infragistics.Win.UltraWinToolbars.PopupMenuTool tool_HiddenAddinMain = new Infragistics.Win.UltraWinToolbars.PopupMenuTool("HiddenAddinMain");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_EditUngroup = new Infragistics.Win.UltraWinToolbars.ButtonTool("EditUngroup");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_FastFormatFontHalo = new Infragistics.Win.UltraWinToolbars.ButtonTool("FastFormatFontHalo");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_FastFormatFontRectangle = new Infragistics.Win.UltraWinToolbars.ButtonTool("FastFormatFontRectangle");
@@ -586,6 +587,7 @@ namespace SymeLor.GeoMarketing.Gui
 			tool_FastFormatFontBold.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_FastFormatFontColor.SharedPropsInternal.Caption = resources.GetString("FastFormatFontColor.Caption");
 			tool_FastFormatFontColor.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
+			tool_FastFormatFontColor.SharedPropsInternal.AppearancesSmall.Appearance.Image = ((object)(resources.GetObject("FastFormatFontColor.Image")));
 			tool_FastFormatFontFamily.SharedPropsInternal.Caption = resources.GetString("FastFormatFontFamily.Caption");
 			tool_FastFormatFontFamily.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_FastFormatFontItalic.SharedPropsInternal.Caption = resources.GetString("FastFormatFontItalic.Caption");
@@ -608,6 +610,7 @@ namespace SymeLor.GeoMarketing.Gui
 			tool_FastFormatPenWidth.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_FastFormatSolidBrush.SharedPropsInternal.Caption = resources.GetString("FastFormatSolidBrush.Caption");
 			tool_FastFormatSolidBrush.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
+			tool_FastFormatSolidBrush.SharedPropsInternal.AppearancesSmall.Appearance.Image = ((object)(resources.GetObject("FastFormatSolidBrush.Image")));
 			tool_FastFormatSymbol.SharedPropsInternal.Caption = resources.GetString("FastFormatSymbol.Caption");
 			tool_FastFormatSymbol.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_FastFormatSymbolBigger.SharedPropsInternal.Caption = resources.GetString("FastFormatSymbolBigger.Caption");
@@ -976,6 +979,7 @@ namespace SymeLor.GeoMarketing.Gui
 			tool_MapSaveLayerDefaultSettings.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_FastFormatPenColor.SharedPropsInternal.Caption = resources.GetString("FastFormatPenColor.Caption");
 			tool_FastFormatPenColor.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
+			tool_FastFormatPenColor.SharedPropsInternal.AppearancesSmall.Appearance.Image = ((object)(resources.GetObject("FastFormatPenColor.Image")));
 			tool_GoToBox.SharedPropsInternal.Caption = resources.GetString("GoToBox.Caption");
 			tool_GoToBox.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_TableDesignPendingLinks.SharedPropsInternal.Caption = resources.GetString("TableDesignPendingLinks.Caption");
@@ -1100,6 +1104,8 @@ namespace SymeLor.GeoMarketing.Gui
 			tool_MapSectionFitSelectedMapElements.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_SwitchMenu.SharedPropsInternal.Caption = resources.GetString("SwitchMenu.Caption");
 			tool_SwitchMenu.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsAll);
+			tool_HiddenAddinMain.SharedPropsInternal.Caption = resources.GetString("HiddenAddinMain.Caption");
+			tool_HiddenAddinMain.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsAll);
 			tool_EditUngroup.SharedPropsInternal.Caption = resources.GetString("EditUngroup.Caption");
 			tool_EditUngroup.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_FastFormatFontHalo.SharedPropsInternal.Caption = resources.GetString("FastFormatFontHalo.Caption");
@@ -1493,6 +1499,7 @@ namespace SymeLor.GeoMarketing.Gui
 				tool_MapSectionFitSelected,
 				tool_MapSectionFitSelectedMapElements,
 				tool_SwitchMenu,
+				tool_HiddenAddinMain,
 				tool_EditUngroup,
 				tool_FastFormatFontHalo,
 				tool_FastFormatFontRectangle,

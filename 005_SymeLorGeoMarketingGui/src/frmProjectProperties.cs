@@ -9,6 +9,8 @@ using Infragistics.Win.UltraWinTree;
 
 namespace SymeLor.GeoMarketing.Gui
 {
+    using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+    using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
     internal partial class frmProjectProperties : DefaultModalFormBase
     {
         LayerMetaDataContainer _ActiveLayerData = null;

@@ -395,14 +395,16 @@ namespace SymeLor.GeoMarketing.Api
 
     /// <summary>
     /// Same order and values (0 to 3) as the obsolete Import.MatchType, so the two convert by a
-    /// plain numeric cast.
+    /// plain numeric cast. FirstWordOnly has no backend counterpart: ImportAdapter.FindBestMatch
+    /// turns it into an exact match of the first word.
     /// </summary>
     public enum LayerImportMatching
     {
         Exact,
         ChooseNext,
         ChoosePrev,
-        ChooseNearest
+        ChooseNearest,
+        FirstWordOnly
     }
 
 
@@ -927,7 +929,11 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>
 		/// 14 = IncludeUpper | ShowLower | ShowUpper.
 		/// </summary>
-		GreaterA_SmallerEqualB = 14
+		GreaterA_SmallerEqualB = 14,
+		/// <summary>
+		/// A histogram bar belongs to the range that holds the middle of its step.
+		/// </summary>
+		MiddleOfStep = 0x10
 	}
 
 	public enum RangeCalcMode{

@@ -274,10 +274,20 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
-        /// Passes the match type converted to the backend enum.
+        /// Passes the match type converted to the backend enum. FirstWordOnly looks for the text
+        /// before the first blank of the value, exactly.
         /// </summary>
         public int FindBestMatch(object value, LayerImportMatching importMatchType)
         {
+            if (importMatchType == LayerImportMatching.FirstWordOnly)
+            {
+                if (value is string)
+                {
+                    string[] words = ((string)value).Split((char[])null, System.StringSplitOptions.RemoveEmptyEntries);
+                    value = words.Length == 0 ? null : words[0];
+                }
+                importMatchType = LayerImportMatching.Exact;
+            }
             return _BackendAdapter.FindBestMatch(value, ApiTools.ToInterfaces(importMatchType));
         }
     }

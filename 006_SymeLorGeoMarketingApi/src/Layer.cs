@@ -756,9 +756,16 @@ namespace SymeLor.GeoMarketing.Api
 			return Wrap(column);
 		}
 
-		/// <summary>Deletes columns.</summary>
+		/// <summary>
+		/// Deletes columns. A BeforeDeleteColumns handler can cancel the deletion of all of them
+		/// before any is removed.
+		/// </summary>
 		public void DeleteColumns(params Column[] columns)
 		{
+			CancelEventArgs cea = new CancelEventArgs(false);
+			Application.Raise_BeforeDeleteColumns(columns, cea);
+			if (cea.Cancel)
+				return;
 			foreach (Column column in columns)
 				_backendLayer.RemoveColumn(column.BackendColumn.ColumnID);
 			Refresh();

@@ -678,7 +678,7 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>Gets the label font used last.</summary>
 		public RgFont LastUsedLabelFont
 		{
-			get { return ToExternalSize(new RgFont((FontDescription)Labels.GetParameter("LAST_FONT_USED"))); }
+			get { return ToExternalSize(new RgFont(((FontDescription[])Labels.GetParameter("LAST_FONT_USED"))[0])); }
 		}
 
 		/// <summary>Sets the parts of the label font of an object (or of several) that the flags name.</summary>

@@ -98,6 +98,8 @@ namespace SymeLor.GeoMarketing.Api
         public event ColumnsChangeHandler BeforeLayerColumnsChange;
         /// <summary>Raised on: after layer columns change.</summary>
         public event ColumnsChangeHandler AfterLayerColumnsChange;
+        /// <summary>Raised before columns of a layer are deleted; a handler can cancel the deletion.</summary>
+        public event BeforeDeleteColumnsHandler BeforeDeleteColumns;
         /// <summary>Raised on: column changed.</summary>
         public event ColumnChangedHandler ColumnChanged;
         /// <summary>Raised on: layout content changed.</summary>
@@ -377,6 +379,11 @@ namespace SymeLor.GeoMarketing.Api
         {
             if (AfterLayerColumnsChange != null)
                 AfterLayerColumnsChange(layer);
+        }
+        internal void Raise_BeforeDeleteColumns(Column[] columns, CancelEventArgs cea)
+        {
+            if (BeforeDeleteColumns != null)
+                BeforeDeleteColumns(columns, cea);
         }
         internal void Raise_ColumnChanged(Column Column, ColumnChangeEventInfo[] changes)
         {

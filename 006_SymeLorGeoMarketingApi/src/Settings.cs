@@ -137,6 +137,9 @@ namespace SymeLor.GeoMarketing.Api
             // program's configuration, so no change is raised for them.
             OverviewMapPath,
             DecimalPlacesColor,
+            // A setting of another version (the allocation network in use) that this one does
+            // not have, so no change is raised for it.
+            ActiveAllocationNetwork,
             // The name another version gave to the background projects in use.
             LoadBgProject = DefaultBackgroundProjects,
         }

@@ -1735,7 +1735,7 @@ namespace SymeLor.GeoMarketing.DataApi
 		}
 
 		/// <summary>
-		/// With differentCols, the colours come from a distinct ramp over the two configured chart
+		/// With differentCols, the colours repeat round robin over the two configured chart
 		/// colours and a fixed third colour. Otherwise every entry gets ChartColor1. The result
 		/// always has count entries.
 		/// </summary>
@@ -1746,7 +1746,7 @@ namespace SymeLor.GeoMarketing.DataApi
 			{
 				RgColorRamp ramp = new RgColorRamp();
 				ramp.Colors = new Color[] { settings.ChartColor1, settings.ChartColor2, Color.FromArgb(146, 133, 128) };
-				ramp.ColorRampType = ColorRampType.Distinct;
+				ramp.ColorRampType = ColorRampType.CustomColorCombination;
 				return ramp.GetColors(count, false);
 			}
 			else

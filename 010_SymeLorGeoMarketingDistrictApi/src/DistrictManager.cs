@@ -19,7 +19,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 	/// and once the Gui is initialized it adds the district menu. Clicks on the district tools
 	/// come back here and run the district commands on the work layer of the activated map.
 	/// </summary>
-	internal class DistrictManager : IRegioPlugin2
+	internal partial class DistrictManager : IRegioPlugin2
 	{
 		#region Static members
 		private static DistrictManager _Instance;
@@ -213,6 +213,33 @@ namespace SymeLor.GeoMarketing.DistrictApi
 					case ToolKey.DistrictSetOwnerNames:
 						mcSetOwnerNames();
 						break;
+					case ToolKey.DistrictBestLocations:
+						mcBestLocations();
+						break;
+					case ToolKey.DistrictSubstitutes:
+						mcSubstitutes();
+						break;
+					case ToolKey.DistrictInsertOwnerLayer:
+						mcInsertOwnerLayer();
+						break;
+					case ToolKey.DistrictLock:
+						mcLock(-2, true);
+						break;
+					case ToolKey.DistrictUnlock:
+						mcLock(-2, false);
+						break;
+					case ToolKey.DistrictUnlockAll:
+						mcLock(-3, false);
+						break;
+					case ToolKey.DistrictRegionReport:
+						mcRegionReport();
+						break;
+					case ToolKey.DistrictStatisticReport:
+						mcStatisticReport();
+						break;
+					case ToolKey.DistrictGenerateWizard:
+						mcGenerateWizard();
+						break;
 				}
 			}
 			catch (TransactionCancelledException)
@@ -223,6 +250,12 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				GuiComponentAccessor.HandleUnexpectedException(this, ex);
 			}
 		}
+
+		// The wizard commands (DistrictManager.Wizards.cs) run the district report wizard, the
+		// layer statistics report and the district wizard.
+		partial void mcRegionReport();
+		partial void mcStatisticReport();
+		partial void mcGenerateWizard();
 
 		/// <summary>
 		/// The base (member) layer of the work layer of the activated map: the work layer itself
@@ -436,17 +469,24 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			districtLayer.GenerateFromDistance(locationLayer.InternalLayer, DistrictTools.ToBackendColumnKey(locationColumnKey), maxDistance, maxValues);
 		}
 
+		// The work layer and its member layer when that has owners; otherwise null (without owners the user is told so).
+		private Layer GetDistrictedMemberLayer(out MapLayer workLayer)
+		{
+			workLayer = GetWorkLayer();
+			if (workLayer == null)
+				return null;
+			Layer memberLayer = GetMemberLayer(workLayer);
+			if (memberLayer.OwnerLayer == null)
+				MessageBox.Show(StringTable.Get("Msg_NoOwnerLayer"), StringTable.Get("MsgTitle_Hint"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+			return memberLayer.OwnerLayer == null ? null : memberLayer;
+		}
+
 		private void mcSetOwnerNames()
 		{
-			MapLayer workLayer = GetWorkLayer();
-			if (workLayer == null)
+			MapLayer workLayer;
+			Layer baseLayer = GetDistrictedMemberLayer(out workLayer);
+			if (baseLayer == null)
 				return;
-			Layer baseLayer = GetMemberLayer(workLayer);
-			if (baseLayer.OwnerLayer == null)
-			{
-				MessageBox.Show(StringTable.Get("Msg_NoOwnerLayer"), StringTable.Get("MsgTitle_Hint"), MessageBoxButtons.OK, MessageBoxIcon.Information);
-				return;
-			}
 			List<Layer> pointLayers = new List<Layer>();
 			foreach (MapLayer ml in workLayer.Map.MapLayers)
 			{
@@ -476,17 +516,139 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			districtLayer.AutoNameOwners(nameLayers, nameColumns);
 		}
 
-		private void mcSuggestions()
+		private void mcBestLocations()
+		{
+			MapLayer workLayer;
+			Layer memberLayer = GetDistrictedMemberLayer(out workLayer);
+			if (memberLayer == null)
+				return;
+			bool hasGraph = HasGraph(memberLayer);
+			frmBestLocations dlg = new frmBestLocations(memberLayer, workLayer.Map, hasGraph);
+			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+				return;
+			Layer target = dlg.TargetLayer;
+			if (target == null)
+			{
+				target = _RegioApp.Project.NewLayer(dlg.NewTargetName, LayerType.Point, null);
+				_RegioApp.Project.LoadResource(target);
+			}
+			Column avgColumn = null;
+			Column maxColumn = null;
+			if (dlg.InsertAvgDistance)
+				avgColumn = dlg.AvgColumn ?? target.InsertColumn(target.GetUniqueColumnName(dlg.AvgColumnName), LayerColumnType.FloatingPoint, -1);
+			if (dlg.InsertMaxDistance)
+				maxColumn = dlg.MaxColumn ?? target.InsertColumn(target.GetUniqueColumnName(dlg.MaxColumnName), LayerColumnType.FloatingPoint, -1);
+			CreateBestLocations(memberLayer, target, dlg.ColumnKeys, dlg.ColumnWeights, hasGraph && dlg.UseInfrastructureData, avgColumn, maxColumn);
+			if (dlg.TargetLayer == null)
+			{
+				Layout layout = workLayer.Map.Layout;
+				layout.StartTransaction("TA_Map_AddLayer");
+				workLayer.Map.InsertSorted(target);
+				layout.CommitTransaction();
+			}
+		}
+
+		/// <summary>
+		/// Adds to the target layer, for each owner of the member layer, a point at its best
+		/// location: the member from which the members, weighted by the columns, are nearest
+		/// (IDistrictLayer.CalculateGlobalStats). The point is named after the owner; the average
+		/// and the largest distance go into the columns that are given.
+		/// </summary>
+		public void CreateBestLocations(Layer memberLayer, Layer target, string[] columnKeys, double[] columnWeights, bool useInfrastructure,
+			Column avgColumn, Column maxColumn)
+		{
+			IDistrictLayer districtLayer = CreateDistrictLayer(memberLayer, null, 0, columnKeys, columnWeights, 0, useInfrastructure);
+			Layer ownerLayer = memberLayer.OwnerLayer;
+			Shared.GeoLengthUnit unit = DistrictTools.ToShared(_RegioApp.Settings.DistanceDisplayUnits);
+			for (int i = 0; i < ownerLayer.ObjectCount; i++)
+			{
+				int optimalLocation;
+				bool isDriveTime;
+				double maxDistance, avgDistance;
+				districtLayer.CalculateGlobalStats(ownerLayer.GetObjectKey(i), null, out optimalLocation, unit, out isDriveTime, out maxDistance, out avgDistance);
+				if (optimalLocation < 0)
+					continue;
+				int index = target.AddGeoObject(new Point[] { memberLayer.GetObjectCentroid(memberLayer.GetObjectIndex(optimalLocation)) });
+				target.SetValue(index, target.IdColumn.Index, ownerLayer.GetFormattedValue(i, ownerLayer.IdColumn.Index));
+				if (avgColumn != null)
+					target.SetValue(index, avgColumn.Index, avgDistance);
+				if (maxColumn != null)
+					target.SetValue(index, maxColumn.Index, maxDistance);
+			}
+		}
+
+		/// <summary>
+		/// Writes into new columns of the base layer, for each object, the nearest locations other
+		/// than those the chosen columns already assign it to (IDistrictLayer.AssignSubstitutes).
+		/// </summary>
+		private void mcSubstitutes()
 		{
 			MapLayer workLayer = GetWorkLayer();
 			if (workLayer == null)
 				return;
-			Layer memberLayer = GetMemberLayer(workLayer);
-			if (memberLayer.OwnerLayer == null)
-			{
-				MessageBox.Show(StringTable.Get("Msg_NoOwnerLayer"), StringTable.Get("MsgTitle_Hint"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+			Layer baseLayer = GetMemberLayer(workLayer);
+			frmSubstitutes dlg = new frmSubstitutes(baseLayer);
+			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
 				return;
+			string[] assignedKeys = dlg.AssignedColumns;
+			int[] assignedColumns = new int[assignedKeys.Length];
+			for (int i = 0; i < assignedKeys.Length; i++)
+				assignedColumns[i] = DistrictTools.ToBackendColumnKey(assignedKeys[i]);
+			int[] targetColumns = new int[dlg.NewSubstitutes];
+			for (int i = 0; i < targetColumns.Length; i++)
+			{
+				Column column = baseLayer.InsertColumn(baseLayer.GetUniqueColumnName(StringTable.Get("SubstituteColumnName", i + 1)), LayerColumnType.String, -1);
+				targetColumns[i] = DistrictTools.ToBackendColumnKey(column.Key);
 			}
+			IDistrictLayer districtLayer = HasGraph(baseLayer)
+				? DistrictFacade.CreateDistrictLayer(DistrictFacade.LoadDistanceGraph(baseLayer.InternalLayer))
+				: DistrictFacade.CreateDistrictLayer(baseLayer.InternalLayer);
+			districtLayer.AssignSubstitutes(dlg.LocationLayer.InternalLayer, DistrictTools.ToBackendColumnKey(dlg.LocationColumnKey), assignedColumns, targetColumns, dlg.MaxDriveTime);
+		}
+
+		/// <summary>
+		/// Adds the owner layer of the work layer's base layer to the map of the work layer.
+		/// </summary>
+		private void mcInsertOwnerLayer()
+		{
+			MapLayer workLayer;
+			Layer memberLayer = GetDistrictedMemberLayer(out workLayer);
+			if (memberLayer == null)
+				return;
+			Layer ownerLayer = memberLayer.OwnerLayer;
+			Layout layout = workLayer.Map.Layout;
+			layout.StartTransaction("TA_Map_AddLayer");
+			try
+			{
+				workLayer.Map.InsertSorted(ownerLayer);
+				layout.CommitTransaction();
+			}
+			catch
+			{
+				layout.RollbackTransaction();
+				throw;
+			}
+		}
+
+		/// <summary>
+		/// Locks or unlocks the assignment of objects of the work layer to their owners, so that
+		/// generating and optimizing leave them where they are: the selected objects (-2) or all
+		/// objects (-3), as the Backend takes them.
+		/// </summary>
+		private void mcLock(int objects, bool locked)
+		{
+			MapLayer workLayer = GetWorkLayer();
+			if (workLayer == null)
+				return;
+			workLayer.Layer.InternalLayer.SetObjectAggregationLocked(objects, locked);
+		}
+
+		private void mcSuggestions()
+		{
+			MapLayer workLayer;
+			Layer memberLayer = GetDistrictedMemberLayer(out workLayer);
+			if (memberLayer == null)
+				return;
 			_SuggestionDistrictLayer = DistrictFacade.CreateDistrictLayer(memberLayer.InternalLayer);
 			List<string> columnKeys = new List<string>();
 			for (int i = 0; i < memberLayer.Columns.Count; i++)

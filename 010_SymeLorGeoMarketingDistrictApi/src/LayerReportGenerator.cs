@@ -26,10 +26,10 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			bool exportTable, string path) {
 
 			// File names are appended by plain concatenation, so the folder must end in a
-			// backslash. For example, "C:\Reports" becomes "C:\Reports\", and the page is then
+			// directory separator. For example, "C:\Reports" becomes "C:\Reports\", and the page is then
 			// written to "C:\Reports\index.htm".
-			if (!path.EndsWith("\\")) {
-				path = path + "\\";
+			if (!path.EndsWith(Path.DirectorySeparatorChar.ToString())) {
+				path = path + Path.DirectorySeparatorChar;
 			}
 
 			// Determine if the Layer is locally open.

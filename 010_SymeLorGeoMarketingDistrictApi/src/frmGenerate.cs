@@ -11,6 +11,7 @@ using FarPoint.Win;
 using FarPoint.Win.Spread;
 using FarPoint.Win.Spread.CellType;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using Column = SymeLor.GeoMarketing.Api.Column;
 
 namespace SymeLor.GeoMarketing.DistrictApi
 {

@@ -10,6 +10,7 @@ using SymeLor.GeoMarketing.Api;
 using FarPoint.Win.Spread;
 using FarPoint.Win.Spread.CellType;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using Column = SymeLor.GeoMarketing.Api.Column;
 
 namespace SymeLor.GeoMarketing.DistrictApi
 {

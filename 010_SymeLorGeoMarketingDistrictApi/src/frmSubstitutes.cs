@@ -8,6 +8,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Shared;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using Column = SymeLor.GeoMarketing.Api.Column;
 
 namespace SymeLor.GeoMarketing.DistrictApi
 {

@@ -335,7 +335,7 @@ namespace SymeLor.GeoMarketing.Backend
             // Source column indices must be strictly ascending across the configurations, or the
             // gap-filling below would yield the same index twice.
             if (cfg.SourceColumnIndex <= last) throw new InvalidOperationException("Invalid operation for ColumnMatcher.GetSourceColumnIndices - len count is wrong!");
-            else if (cfg.SourceColumnIndex == last + 1) last++;
+            else if (cfg.SourceColumnIndex == last + 1) yield return ++last;
             else
             {
               // Yields every index from just after the last one returned up to this

@@ -217,7 +217,12 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 
 					bool useFirst = false;
-					MatchResult result = Match(srcIndex, record, geometry, null, ref useFirst);
+					// The matchers read the target layer's index maps, which takes a transaction
+					// on this thread.
+					MatchResult result;
+					_targetLayer.StartTransaction(null);
+					try { result = Match(srcIndex, record, geometry, null, ref useFirst); }
+					finally { _targetLayer.CommitTransaction(); }
 					CountMatchResult(result, useFirst);
 				}
 			}

@@ -1017,6 +1017,12 @@ namespace SymeLor.GeoMarketing.Backend
                     // potential values (TOP5_POT for potential object 1, TOP5_POT for potential object 2, ..., TOP5_OK, TOP5_AK)
                     // to absolute ones.
                     double potentialIntensity = value;
+                    // Slot 0 takes the main potential inside the limit, slots 1..3 the band of the
+                    // edge's distance (a distance on a band border counts in the lower band).
+                    int band = 0;
+                    while (band < 2 && GetDistance(key.EdgeId, key.LocationId) > (band + 1) * _maximumDistance / 3) band++;
+                    result[key.LocationId][0] += GetMainPotentialOnEdge(key.EdgeId) * potentialIntensity;
+                    result[key.LocationId][band + 1] += GetMainPotentialOnEdge(key.EdgeId) * potentialIntensity;
 
                     if (_rci != null)
                     {

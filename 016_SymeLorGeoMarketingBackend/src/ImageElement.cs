@@ -489,6 +489,22 @@ namespace SymeLor.GeoMarketing.Backend
             }
         }
 
+        internal override int PrepareExport(Stream stream, ObjectOrderDictionary exportedKeyTable,
+            LayoutExportCoverage coverage, Dictionary<IBackendRenderer, object> rendererList,
+            ObjectRenderer objRenderer, List<IProjectMember> exportedMembers, ref bool projectDependent)
+        {
+            // The image resource goes ahead of the element, once per key table.
+            if (_resourceKey != null && exportedKeyTable != null && !exportedKeyTable.ContainsKey(_resourceKey))
+            {
+                Project project = (Project)_owner.Project;
+                project.ExportResource(_resourceKey, stream);
+                exportedKeyTable[_resourceKey] = null;
+                if (exportedMembers != null)
+                    exportedMembers.Add(project.GetResource(_resourceKey));
+            }
+            return GetStorageSize();
+        }
+
         /// <summary>
         /// Resource key, alpha, three colours, two flags, the anchor count and per anchor the geo
         /// point and the image point: 4 + 1 + 12 + 2 + 4 + 16 per anchor bytes after the base.

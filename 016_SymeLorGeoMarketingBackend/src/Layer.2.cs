@@ -45,7 +45,7 @@ namespace SymeLor.GeoMarketing.Backend
 
            // Parse the attributes
            rootNode = (XmlElement)xmlDoc.SelectSingleNode("layer");
-           _layerType = XmlTools.ParseEnumAttribute<LayerType>(rootNode, "type", LayerType.Unknown);
+           _layerType = XmlTools.ParseEnumAttribute<LayerType>(rootNode, "type", LayerType.Polygon);
            _physicalObjectCount = XmlTools.ParseIntAttribute(rootNode, "physicalCount", 0);
            _logicalObjectCount = XmlTools.ParseIntAttribute(rootNode, "logicalCount", 0);
            // The hint never drops below the stored physical count, so later column allocations

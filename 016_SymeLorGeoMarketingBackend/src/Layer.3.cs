@@ -338,15 +338,6 @@ namespace SymeLor.GeoMarketing.Backend
 					if (unsortedIndex < 0) continue;
 					int key = UnsortedIndexToKey_Impl(unsortedIndex);
 
-					if (_memberColumn != null)
-					{	// member layers manage their own data
-						// first, delete data the member depends on!
-						Column c = MemberColumn as Column;
-						UnaggregateIterator iter = new UnaggregateIterator(_memberColumn);
-						c.ForEachRowWithOwner(key, iter.Delegate);
-						iter.Done();
-					}
-					else
 					{
 						if (multiAgg != null)	// we must deregister before deletion
 							foreach (Column c in _columns)
@@ -368,6 +359,15 @@ namespace SymeLor.GeoMarketing.Backend
 								_physicalObjectCount--;
 							}
 						}
+					}
+					if (_memberColumn != null)
+					{	// member layers manage their own data
+						// then un-assign the owner's members (the owner is deleted already, so
+						// their helpers do not delete it a second time)
+						Column c = MemberColumn as Column;
+						UnaggregateIterator iter = new UnaggregateIterator(_memberColumn);
+						c.ForEachRowWithOwner(key, iter.Delegate);
+						iter.Done();
 					}
 				}
 

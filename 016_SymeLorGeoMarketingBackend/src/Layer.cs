@@ -184,7 +184,7 @@ namespace SymeLor.GeoMarketing.Backend
 					_elements.Clear();
 					foreach (XmlElement elementXml in layerXml.SelectNodes("elements/*"))
 					{
-						_elements.Add(LayoutElement.LoadFrom(elementXml, this, null, null));
+						_elements.Add(LayoutElement.FinishImport(elementXml, this, null, null, source, keyRewriteTable, progressCallback, dataReferences));
 					}
 				}
 				else

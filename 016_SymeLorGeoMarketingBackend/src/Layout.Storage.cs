@@ -190,6 +190,7 @@ namespace SymeLor.GeoMarketing.Backend
 					_project.RemoveVirtualLayout(this);
 				else
 					_project.DeleteMember(_key);
+				_extendedDataCached = false;
 				return;
 			}
 			EventHub.FireEvent(null, this, EventHub.EventType.Reverted, false);
@@ -393,6 +394,18 @@ namespace SymeLor.GeoMarketing.Backend
 					types |= (LayoutChangeTypes)key;
 				else if (key is Page)
 					((Page)key).FireChangeEvents((Hashtable)changes[key], onlyActiveUser);
+				else if (key is LayoutElement)
+				{
+					// A map's table also holds its map layers, each with its own table.
+					Hashtable elementChanges = new Hashtable();
+					foreach (DictionaryEntry entry in (Hashtable)changes[key])
+						if (entry.Key is MapLayer)
+							((MapLayer)entry.Key).FireChangeEvents((Hashtable)entry.Value, onlyActiveUser);
+						else
+							elementChanges[entry.Key] = entry.Value;
+					if (elementChanges.Count > 0)
+						((LayoutElement)key).FireChangeEvents(elementChanges, onlyActiveUser);
+				}
 			}
 			if (types != 0)
 				FireChanged(types, onlyActiveUser, null);

@@ -281,9 +281,10 @@ namespace SymeLor.GeoMarketing.Backend
 					ImageElement imgElement = new ImageElement(elemElement, owner, page, group);
 					string key = imgElement.ResourceKey;
 					// Image resource keys are remapped through the import table. A key missing
-					// from the table throws KeyNotFoundException, which aborts the import of this
-					// element.
-					int resKey = keyRewriteTable[Tools.GetIntKey(key)];
+					// from it (elements copied within the project) stays as it is.
+					int resKey = Tools.GetIntKey(key);
+					if (keyRewriteTable != null && keyRewriteTable.ContainsKey(resKey))
+						resKey = keyRewriteTable[resKey];
 					imgElement.ResourceKey = Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, resKey);
 					return imgElement;
 				case "map":

@@ -16,7 +16,8 @@ namespace SymeLor.GeoMarketing.Backend
         internal MapItemGroup _rootGroup;                                   // Wurzel der Kartenebenen und Gruppen
         private List<MapLayer> _removedLayers = new List<MapLayer>();      // entfernte Kartenebenen (für Undo und Referenzzählung)
         private List<MapLegendElement> _connectedLegends = new List<MapLegendElement>();
-        private MapGridDescription _grid;
+        // a new map has its grid off, with the default pen and font to draw it when it is turned on
+        private MapGridDescription _grid = new MapGridDescription { Pen = PenDescription.CreateDefault(), Font = FontDescription.CreateDefault(), ApproximateSpacing = 100 };
         private IProjection _projection = Backend.CreateDefaultProjection_Static();
         private Point _centralPoint;                                        // Mittelpunkt der Karte (geo)
         private float _scale = 100000f;                                     // Maßstab 1:_scale

@@ -8,7 +8,9 @@ namespace SymeLor.GeoMarketing.QuickStart
 {
     internal interface IImportSettings
     {
+#if DATAHANDLER // 005's DataHandler (Gui.Wizard) is not in 005's build yet
         DataHandler DataHandler { get; }
+#endif
         Layer PlzMatchLayer { get; }
         PositioningMode PositioningMode { get; }
         CountryInfo SelectedCountry { get; }

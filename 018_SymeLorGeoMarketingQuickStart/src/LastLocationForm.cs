@@ -1,13 +1,15 @@
 using System.Drawing;
 using System.Windows.Forms;
 
+using SymeLor.GeoMarketing.Shared;
+
 namespace SymeLor.GeoMarketing.QuickStart
 {
     /// <summary>
     /// Dialog that shows at the given default location the first time and where the user left it
     /// every later time.
     /// </summary>
-    public class LastLocationForm : Form
+    public class LastLocationForm : DefaultModalFormBase
     {
         private bool _hasLastLocation;
         private Point _lastLocation;

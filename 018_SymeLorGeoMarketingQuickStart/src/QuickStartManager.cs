@@ -69,10 +69,6 @@ namespace SymeLor.GeoMarketing.QuickStart {
             TaskLocationRanking.Task.Start();
         }
 
-        public static void ExecTask_CompareDistricts() {
-            TaskCompareDistricts.Task.Start();
-        }
-
         public static void ExecTask_CompositionList() {
             TaskCompositionList.Task.Start();
         }
@@ -92,7 +88,6 @@ namespace SymeLor.GeoMarketing.QuickStart {
         public static void CloseReports(QS_CloseReportsParams crParams) {
             bool closed = TaskCalcGrowthOptions.Task.CloseReportPresenter();
             closed = TaskLocationRanking.Task.CloseReportPresenter() && closed;
-            closed = TaskCompareDistricts.Task.CloseReportPresenter() && closed;
             closed = TaskCompositionList.Task.CloseReportPresenter() && closed;
             if (!closed)
                 crParams.Cancel = true;

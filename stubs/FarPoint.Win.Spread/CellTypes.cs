@@ -202,7 +202,7 @@ namespace FarPoint.Win.Spread.CellType
 
         internal override string Format(object value)
         {
-            return (IsChecked(value) ? TextTrue : TextFalse) ?? "";
+            return IsChecked(value) ? TextTrue ?? "True" : TextFalse ?? "False";
         }
 
         internal override object Parse(string text)

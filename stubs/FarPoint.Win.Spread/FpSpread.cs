@@ -785,11 +785,11 @@ namespace FarPoint.Win.Spread
         private void Handle_CellPainting(object sender, DataGridViewCellPaintingEventArgs e)
         {
             var s = ActiveSheet;
-            if (s == null) return;
+            if (s == null) { e.Handled = true; return; }
             int r = e.RowIndex, c = e.ColumnIndex;
             if (r >= 0 && c >= 0)
             {
-                if (r >= s.RowCount || c >= s.ColumnCount) return;
+                if (r >= s.RowCount || c >= s.ColumnCount) { e.Handled = true; return; }
                 // A cell under a span shows its part of the spanning cell.
                 var span = SpanBounds(s.DataArea, r, c, e.CellBounds, out c);
                 var a = s.DataArea.AppearanceAt(r, c, s.DefaultStyle);

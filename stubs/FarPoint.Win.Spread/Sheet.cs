@@ -712,7 +712,7 @@ namespace FarPoint.Win.Spread
         public PrintInfo PrintInfo { get; set; } = new PrintInfo();
         public SheetSkin ActiveSkin
         {
-            get { return _ActiveSkin; }
+            get { return _ActiveSkin ?? new SheetSkin("Default", GrayAreaBackColor, DefaultStyle.BackColor, DefaultStyle.ForeColor, HorizontalGridLine.Color, GridLines.Both, ColumnHeader.DefaultStyle.BackColor, ColumnHeader.DefaultStyle.ForeColor, SelectionBackColor, SelectionForeColor, EvenRowBackColor, OddRowBackColor, ColumnHeaderVisible, RowHeaderVisible, false, false, false); }
             set
             {
                 _ActiveSkin = value;

@@ -50,6 +50,22 @@ namespace Infragistics.Win.Misc
         public Color ImageTransparentColor { get; set; }
         public Color BackColorInternal { get { return BackColor; } set { BackColor = value; } }
 
+        Size _imageSize;
+        Image _sizedSource, _sized;
+        /// <summary>The size the appearance's image is drawn at; empty draws it at its own size.</summary>
+        public Size ImageSize { get { return _imageSize; } set { _imageSize = value; _sizedSource = null; Invalidate(); } }
+
+        Image Sized(Image img)
+        {
+            if (img == null || _imageSize.Width <= 0 || _imageSize.Height <= 0 || img.Size == _imageSize) return img;
+            if (_sizedSource != img)
+            {
+                _sized = new Bitmap(img, _imageSize);
+                _sizedSource = img;
+            }
+            return _sized;
+        }
+
         /// <summary>The elements of the button: a button element holding the image and the text parts.</summary>
         public UIElement ControlUIElement
         {
@@ -86,7 +102,7 @@ namespace Infragistics.Win.Misc
         {
             if (_appearance != null)
             {
-                Image img = _appearance.GetImage();
+                Image img = Sized(_appearance.GetImage());
                 if (img != null && Image != img) Image = img;
                 if (!_appearance.ForeColor.IsEmpty && ForeColor != _appearance.ForeColor) ForeColor = _appearance.ForeColor;
                 if (!_appearance.BackColor.IsEmpty && _appearance.BackColor.A == 255 && BackColor != _appearance.BackColor) BackColor = _appearance.BackColor;

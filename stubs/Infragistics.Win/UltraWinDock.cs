@@ -87,11 +87,11 @@ namespace Infragistics.Win.UltraWinDock
         public DefaultableBoolean AllowPin { get; set; }
         public DefaultableBoolean ShowCaption { get; set; }
         public PaneDoubleClickAction DoubleClickAction { get; set; }
-        public Appearance Appearance { get; set; }
-        public Appearance CaptionAppearance { get; set; }
-        public Appearance ActiveCaptionAppearance { get; set; }
-        public Appearance ActiveTabAppearance { get; set; }
-        public Appearance TabAppearance { get; set; }
+        public Appearance Appearance { get; set; } = new Appearance();
+        public Appearance CaptionAppearance { get; set; } = new Appearance();
+        public Appearance ActiveCaptionAppearance { get; set; } = new Appearance();
+        public Appearance ActiveTabAppearance { get; set; } = new Appearance();
+        public Appearance TabAppearance { get; set; } = new Appearance();
     }
 
     public class GroupSettings : PaneSettings

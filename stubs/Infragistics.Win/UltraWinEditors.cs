@@ -12,7 +12,7 @@ namespace Infragistics.Win.UltraWinEditors
     public class UltraCheckEditor : CheckBox
     {
         public UltraCheckEditor() { }
-        public Appearance Appearance { get; set; }
+        public Appearance Appearance { get; set; } = new Appearance();
         public bool UseAppStyling { get; set; }
         public DefaultableBoolean UseOsThemes { get; set; }
         public UIElementButtonStyle GlyphStyle { get; set; }
@@ -27,9 +27,9 @@ namespace Infragistics.Win.UltraWinScrollBar
     public class ScrollBarLook
     {
         public ScrollBarArrowStyle ScrollBarArrowStyle { get; set; }
-        public Appearance TrackAppearance { get; set; }
-        public Appearance ThumbAppearance { get; set; }
-        public Appearance Appearance { get; set; }
+        public Appearance TrackAppearance { get; set; } = new Appearance();
+        public Appearance ThumbAppearance { get; set; } = new Appearance();
+        public Appearance Appearance { get; set; } = new Appearance();
     }
 
     /// <summary>The range and behaviour of a scroll bar.</summary>

@@ -43,7 +43,7 @@ namespace Infragistics.Win.UltraWinStatusBar
         public PanelSizingMode SizingMode { get; set; }
         public PanelStyle Style { get; set; }
         public DefaultableBoolean WrapText { get; set; }
-        public Appearance Appearance { get; set; }
+        public Appearance Appearance { get; set; } = new Appearance();
         public bool Enabled { get; set; } = true;
         public int Index { get { return Bar == null ? -1 : Bar.Panels.IndexOf(this); } }
 
@@ -92,7 +92,7 @@ namespace Infragistics.Win.UltraWinStatusBar
         }
         public StatusPanelsCollection Panels { get; private set; }
         public bool ShowToolTips { get; set; }
-        public Appearance PanelAppearance { get; set; }
+        public Appearance PanelAppearance { get; set; } = new Appearance();
         public UIElementBorderStyle BorderStyle { get; set; }
         public UIElementBorderStyle BorderStylePanel { get; set; }
         public DefaultableBoolean UseAppStyling { get; set; }

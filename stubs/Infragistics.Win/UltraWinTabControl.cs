@@ -72,9 +72,9 @@ namespace Infragistics.Win.UltraWinTabControl
         public bool Visible { get { return _visible; } set { _visible = value; Changed(); } }
         public bool Enabled { get { return _enabled; } set { _enabled = value; Changed(); } }
         public Appearance Appearance { get { if (_appearance == null) _appearance = new Appearance(); return _appearance; } set { _appearance = value; Changed(); } }
-        public Appearance ActiveAppearance { get; set; }
-        public Appearance SelectedAppearance { get; set; }
-        public Appearance ClientAreaAppearance { get; set; }
+        public Appearance ActiveAppearance { get; set; } = new Appearance();
+        public Appearance SelectedAppearance { get; set; } = new Appearance();
+        public Appearance ClientAreaAppearance { get; set; } = new Appearance();
         public int Index { get { return Control == null ? -1 : Control.Tabs.IndexOf(this); } }
         public UltraTabControlBase TabControl { get { return Control; } }
         public bool Selected { get { return Control != null && Control.SelectedTab == this; } set { if (value && Control != null) Control.SelectedTab = this; } }
@@ -176,8 +176,8 @@ namespace Infragistics.Win.UltraWinTabControl
         public Appearance Appearance { get { if (_appearance == null) _appearance = new Appearance(); return _appearance; } set { _appearance = value; Invalidate(); } }
         public Appearance ActiveTabAppearance { get { if (_activeTabAppearance == null) _activeTabAppearance = new Appearance(); return _activeTabAppearance; } set { _activeTabAppearance = value; Invalidate(); } }
         public Appearance ClientAreaAppearance { get { if (_clientAreaAppearance == null) _clientAreaAppearance = new Appearance(); return _clientAreaAppearance; } set { _clientAreaAppearance = value; Invalidate(); } }
-        public Appearance SelectedTabAppearance { get; set; }
-        public Appearance HotTrackAppearance { get; set; }
+        public Appearance SelectedTabAppearance { get; set; } = new Appearance();
+        public Appearance HotTrackAppearance { get; set; } = new Appearance();
 
         /// <summary>The page whose controls show on every tab.</summary>
         public UltraTabSharedControlsPage SharedControlsPage

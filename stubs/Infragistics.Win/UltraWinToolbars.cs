@@ -488,7 +488,7 @@ namespace Infragistics.Win.UltraWinToolbars
     public class PopupMenuSettings
     {
         public DefaultableBoolean IsSideStripVisible { get; set; }
-        public Appearance Appearance { get; set; }
+        public Appearance Appearance { get; set; } = new Appearance();
     }
 
     /// <summary>A menu of tools: a sub-menu in a menu, a drop-down button on a toolbar, or a context menu.</summary>
@@ -618,7 +618,7 @@ namespace Infragistics.Win.UltraWinToolbars
         bool _syncing;
         public ComboBoxTool(string key) : base(key) { }
         public DropDownStyle DropDownStyle { get; set; }
-        public Appearance EditAppearance { get; set; }
+        public Appearance EditAppearance { get; set; } = new Appearance();
         public bool AutoComplete { get; set; }
 
         ComboBoxTool R { get { return (Root as ComboBoxTool) ?? this; } }
@@ -911,7 +911,7 @@ namespace Infragistics.Win.UltraWinToolbars
         public int PaddingLeft { get; set; }
         public int PaddingRight { get; set; }
         public int ToolSpacing { get; set; }
-        public Appearance Appearance { get; set; }
+        public Appearance Appearance { get; set; } = new Appearance();
     }
 
     public class UltraToolbarBase : KeyedSubObjectBase, IToolsOwner
@@ -1252,7 +1252,7 @@ namespace Infragistics.Win.UltraWinToolbars
 
         public Ribbon Ribbon { get; private set; }
         public ToolbarSettings ToolbarSettings { get; private set; }
-        public Appearance Appearance { get; set; }
+        public Appearance Appearance { get; set; } = new Appearance();
         UltraToolbarsManager IToolsOwner.ToolbarsManager { get { return this; } }
 
         public DefaultableBoolean AlwaysShowMenusExpanded { get; set; }

@@ -144,7 +144,7 @@ namespace Infragistics.Win
             get { return _displayText ?? (DataValue == null ? "" : DataValue.ToString()); }
             set { _displayText = value; }
         }
-        public Appearance Appearance { get; set; }
+        public Appearance Appearance { get; set; } = new Appearance();
         public int Index { get { return Owner == null ? -1 : Owner.IndexOf(this); } }
         internal ValueListItemsCollection Owner;
         public override string ToString() { return DisplayText; }
@@ -177,7 +177,7 @@ namespace Infragistics.Win
         public ValueList() { ValueListItems = new ValueListItemsCollection(); }
         public ValueList(int contextID) : this() { }
         public ValueListItemsCollection ValueListItems { get; private set; }
-        public Appearance Appearance { get; set; }
+        public Appearance Appearance { get; set; } = new Appearance();
         public int MaxDropDownItems { get; set; }
         public string Key { get; set; }
         public string DisplayStyle { get; set; }

@@ -16,29 +16,20 @@ namespace SymeLor.GeoMarketing.Tests.Reporting
     /// J: the Huff report built as a layout of the project through ReportManager.CreateLayoutReport,
     /// with cover page, table of contents, headings, a flow and page and section breaks.
     /// </summary>
+    [Collection("Started program")]
     public class LayoutReportTests : IDisposable
     {
-        readonly string _dir = Path.Combine(Path.GetTempPath(), "rep002-" + Guid.NewGuid().ToString("N"));
-        readonly string _config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         readonly RegioApplication _app;
 
-        public LayoutReportTests()
+        public LayoutReportTests(StartedProgram started)
         {
-            Directory.CreateDirectory(_dir);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _dir);
-            _app = (RegioApplication)FormatterServices.GetUninitializedObject(typeof(RegioApplication));
-            // The constructor ends at the missing main window; the project model is up by then.
-            try { typeof(RegioApplication).GetConstructor(Type.EmptyTypes).Invoke(_app, null); }
-            catch (TargetInvocationException) { }
-            _app.NewProject(Path.Combine(_dir, "huff.rgx"));
+            _app = started.App;
+            _app.NewProject(Path.Combine(started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
         }
 
         public void Dispose()
         {
             _app.CloseProject();
-            _app.Quit();
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _config);
-            try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
 
         static List<string> Texts(Page page)

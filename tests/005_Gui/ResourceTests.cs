@@ -19,8 +19,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             SymeLor.GeoMarketing.Shared.StringTable table = new SymeLor.GeoMarketing.Shared.StringTable("SymeLor.GeoMarketing.Gui.GuiStrings", GuiAssembly);
             Assert.Contains("a.rgp", table.Get("Msg_CannotOpenProject", "a.rgp"));
-            // a file dialog filter read from the table must be "text|pattern"
-            Assert.Contains("|", table.Get("DlgFilter_NewRegioProjects", "x"));
+            // a file dialog filter read from the table must be "text|pattern" pairs, or the dialog refuses it
+            using (OpenFileDialog dialog = new OpenFileDialog())
+                foreach (string key in new[] { "DlgFilter_NewRegioProjects", "FileFilterDefault", "FileFilterExcel", "MapBookmarkExportFilter", "SaveErrorsFileFilter", "SaveErrorsFileFilterWithoutOldExcel" })
+                    dialog.Filter = table.Get(key, "x");
         }
 
         [Fact]

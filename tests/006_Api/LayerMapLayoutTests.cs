@@ -15,14 +15,14 @@ namespace SymeLor.GeoMarketing.Tests.Api
     /// layer, GuiManager's new project map, the table's values), on a project of the started
     /// application.
     /// </summary>
-    [Collection("Started application")]
+    [Collection("Started program")]
     public class LayerMapLayoutTests : IDisposable
     {
         readonly RegioApplication _app;
         readonly Project _project;
         readonly CultureInfo _culture = Thread.CurrentThread.CurrentCulture;
 
-        public LayerMapLayoutTests(StartedApplication started)
+        public LayerMapLayoutTests(StartedProgram started)
         {
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             _app = started.App;

@@ -9,13 +9,13 @@ namespace SymeLor.GeoMarketing.Tests.Api
     /// <summary>
     /// Removing a layout (J26/J29) through the Api, as the Gui's explorer does.
     /// </summary>
-    [Collection("Started application")]
+    [Collection("Started program")]
     public class LayoutDeleteTests : IDisposable
     {
         readonly RegioApplication _app;
         readonly Project _project;
 
-        public LayoutDeleteTests(StartedApplication started)
+        public LayoutDeleteTests(StartedProgram started)
         {
             _app = started.App;
             _project = _app.NewProject(Path.Combine(started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));

@@ -9,64 +9,13 @@ using Xunit;
 
 namespace SymeLor.GeoMarketing.Tests.Api
 {
-    /// <summary>
-    /// A RegioApplication started by its own constructor on a temporary user directory. The
-    /// constructor loads the settings, the Backend by name and the plug-ins, then the Gui; the
-    /// Gui's GuiManager is not in 005's build yet, so the start stops at Gui.Initialize and the
-    /// application goes on with everything built before it (as the program has it then).
-    /// </summary>
-    public class StartedApplication : IDisposable
-    {
-        readonly string _config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-        public readonly string Dir = Path.Combine(Path.GetTempPath(), "api006-" + Guid.NewGuid().ToString("N"));
-        public readonly RegioApplication App;
-
-        public StartedApplication()
-        {
-            Directory.CreateDirectory(Dir);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Dir);
-            // A plug-in folder (taken relative to the program folder) with this assembly, which
-            // holds a plug-in, named by the configuration file as the program reads it.
-            string plugins = Path.Combine(Dir, "plugins");
-            Directory.CreateDirectory(plugins);
-            File.Copy(typeof(StartedApplication).Assembly.Location, Path.Combine(plugins, "TestPlugin.dll"));
-            string relative = Uri.UnescapeDataString(new Uri(System.Windows.Forms.Application.StartupPath + "/").MakeRelativeUri(new Uri(plugins)).ToString());
-            string config = Path.Combine(Dir, "app.config");
-            File.WriteAllText(config, "<configuration><appSettings><add key=\"PluginDirectory\" value=\"" + relative + "\"/></appSettings></configuration>");
-            Assert.True(AppConfig.Load(config));
-            App = (RegioApplication)FormatterServices.GetUninitializedObject(typeof(RegioApplication));
-            try
-            {
-                typeof(RegioApplication).GetConstructor(Type.EmptyTypes).Invoke(App, null);
-            }
-            catch (TargetInvocationException e)
-            {
-                Assert.IsType<NullReferenceException>(e.InnerException);
-                Assert.Null(App.Gui.MdiParent);
-            }
-        }
-
-        public void Dispose()
-        {
-            Assert.True(App.Quit());
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _config);
-            try { Directory.Delete(Dir, true); } catch (IOException) { }
-        }
-    }
-
-    /// <summary>One started application for the tests that need it, run one after the other.</summary>
-    [CollectionDefinition("Started application")]
-    public class StartedApplicationCollection : ICollectionFixture<StartedApplication>
-    {
-    }
-
-    [Collection("Started application")]
+    [Collection("Started program")]
     public class RegioApplicationTests
     {
-        readonly StartedApplication _started;
+        readonly StartedProgram _started;
         readonly RegioApplication _app;
 
-        public RegioApplicationTests(StartedApplication started)
+        public RegioApplicationTests(StartedProgram started)
         {
             _started = started;
             _app = started.App;
@@ -99,14 +48,13 @@ namespace SymeLor.GeoMarketing.Tests.Api
         }
 
         [Fact]
-        public void PluginManager_HandsTheGuiCallsToThePluginsOfThePluginFolder_AndRecordsTheirFailures()
+        public void Start_HandsGuiInitializedToThePluginsOfThePluginFolder_AndRecordsTheirFailures()
         {
             Assert.True(_app.IsPluginLoaded(FailingPlugin.Guid));
-            _app.PluginManager.GuiInitialized();
-            PluginCallError error = Assert.Single(_app.PluginLoadErrors);
-            Assert.Equal("Failing plug-in", error.PluginName);
+            PluginCallError error = Assert.Single(_app.PluginLoadErrors, e => e.PluginName == "Failing plug-in");
             Assert.Equal("GuiInitialized", error.MethodName);
             Assert.Equal("not ready", error.Description);
+            Assert.Equal(1, _started.PluginErrorDialogs);
         }
 
         [Fact]
@@ -120,7 +68,9 @@ namespace SymeLor.GeoMarketing.Tests.Api
             // Opening is told to the Gui, which shows the reason; the caller gets no project.
             string damaged = Path.Combine(_started.Dir, "damaged.rgx");
             File.WriteAllText(damaged, "no project");
-            Assert.Null(_app.OpenProject(damaged));
+            Project opened = null;
+            Assert.Equal(1, ModalDialogs.Close("MessageBoxForm", () => opened = _app.OpenProject(damaged)));
+            Assert.Null(opened);
             Assert.False(_app.IsProjectOpen);
         }
     }

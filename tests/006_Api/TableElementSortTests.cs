@@ -14,14 +14,14 @@ namespace SymeLor.GeoMarketing.Tests.Api
     /// A layout table sorted as the Gui's sort commands do it (GuiManager.mcDataSortAsc/Desc and
     /// the sort dialog set TableElement.SortColumns).
     /// </summary>
-    [Collection("Started application")]
+    [Collection("Started program")]
     public class TableElementSortTests : IDisposable
     {
         readonly RegioApplication _app;
         readonly string _file;
         readonly CultureInfo _culture = Thread.CurrentThread.CurrentCulture;
 
-        public TableElementSortTests(StartedApplication started)
+        public TableElementSortTests(StartedProgram started)
         {
             Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
             _app = started.App;

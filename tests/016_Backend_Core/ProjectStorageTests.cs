@@ -206,5 +206,40 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             Assert.Equal(new[] { to[1] }, same.ConvertObjectKeys_FromTo(new[] { from[1] }));
             project.Close();
         }
+
+        // J26: an object layer with a picture copied into another project keeps its picture (the
+        // copy refers to the picture the target project got).
+        [Fact]
+        public void ObjectLayerWithAnImageCopiesIntoAnotherProject()
+        {
+            IProject source = _backend.CreateProject(PathOf("a.rgx"));
+            IProject target = _backend.CreateProject(PathOf("b.rgx"));
+            try
+            {
+                CreateShops(target);
+                CreateShops(target, "More");
+                // A name of more than 64 characters keeps the layer in the XML form.
+                ILayer layer = source.CreateLayer(new string('P', 70), LayerType.Layout, source.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                layer.OpenOnce();
+                byte[] logo;
+                using (Bitmap bitmap = new Bitmap(4, 4))
+                using (MemoryStream png = new MemoryStream())
+                {
+                    bitmap.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                    logo = png.ToArray();
+                }
+                int index = layer.AddImage(new RectF(8, 50, 9, 51), layer.DefaultProjection, logo);
+                ILayer copy = layer.DuplicateToProject(target);
+                copy.OpenOnce();
+                IImageElement image = (IImageElement)copy.GetElement(index);
+                Assert.Same(target, image.ImageResource.Project);
+                Assert.Equal(new Size(4, 4), image.Image.Size);
+            }
+            finally
+            {
+                source.Close();
+                target.Close();
+            }
+        }
     }
 }

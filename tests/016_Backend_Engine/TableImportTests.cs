@@ -78,5 +78,72 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 try { Directory.Delete(dir, true); } catch (IOException) { }
             }
         }
+
+        // J8 with a key of two neighbouring columns (shop and town): the row matching both gets its
+        // revenue, and the row that matches nothing shows both key columns in the error list.
+        [Fact]
+        public void TwoNeighbouringKeyColumnsAreBothMatchColumns()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ti016-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllLines(Path.Combine(dir, "sales.csv"), new[] { "Shop;Town;Revenue", "north;Ulm;120", "nowhere;Bonn;5" });
+            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
+            IProject project = null;
+            try
+            {
+                project = backend.CreateProject(Path.Combine(dir, "i.rgx"));
+                ILayer shops = project.CreateLayer("Shops", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                shops.OpenOnce();
+                shops.StartTransaction("TA_Test");
+                IColumn name = shops.AddColumn(shops.ColumnCount, "Name", ColumnType.String, 20);
+                IColumn town = shops.AddColumn(shops.ColumnCount, "Town", ColumnType.String, 20);
+                UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { new Point(0, 50) } }, new Point(0, 50));
+                point.Repair(shops.Type);
+                int row = shops.InsertGeoObject(point);
+                name[row] = "north";
+                town[row] = "Ulm";
+                shops.CommitTransaction();
+
+                TextDataSource source = new TextDataSource();
+                string error;
+                Assert.True(source.InitDataSource(Path.Combine(dir, "sales.csv"), out error));
+                using (IDataImporter importer = backend.CreateDataImporter())
+                {
+                    importer.Source = source;
+                    importer.ImportMode = DataImportMode.AttributesData;
+                    importer.TargetLayer = shops;
+                    MatchColumnConfiguration[] keys = new MatchColumnConfiguration[2];
+                    for (int i = 0; i < 2; i++)
+                    {
+                        keys[i].LayerColumn = i == 0 ? name : town;
+                        keys[i].SourceColumnIndex = i;
+                        keys[i].CompareAsText = true;
+                        keys[i].MatchType = ImportMatchType.Exact;
+                    }
+                    MatchConfiguration match = new MatchConfiguration();
+                    match.MatchMode = ImportPositionMode.Match;
+                    match.MatchColumns = keys;
+                    importer.FirstPointConfiguration = match;
+                    TargetColumnConfiguration revenue = new TargetColumnConfiguration();
+                    revenue.SourceColumnIndex = 2;
+                    revenue.TargetColumnName = "Revenue";
+                    importer.TargetColumns = new[] { revenue };
+                    importer.WriteResult();
+                    Assert.Equal(1, importer.FullErrorCount);
+                    foreach (PairOf<object[]> failed in importer.FullErrorData)
+                        Assert.Equal(new object[] { "nowhere", "Bonn", "5" }, new[] { failed[0][1], failed[0][2], failed[0][3] });
+                }
+                Assert.Equal(120, Convert.ToInt32(shops[shops.ColumnCount - 1, row]));
+            }
+            finally
+            {
+                if (project != null)
+                    project.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                backend.Dispose();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
     }
 }

@@ -78,5 +78,35 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
                     Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(100, 40).ToArgb());
                 }
         }
+
+        [Fact]
+        public void LabelVisibilitySetPerObject_ReadsBackByKeyAndByIndex()
+        {
+            ILayer layer = _project.CreateLayer("Towns", LayerType.Polygon, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            layer.OpenOnce();
+            layer.StartTransaction("TA_Test");
+            int[] keys = new int[2];
+            for (int i = 0; i < 2; i++)
+            {
+                int x = 8000000 + 10000 * i, y = 50000000;
+                UnboundGeoObject square = new UnboundGeoObject(new[] { new[] { new Point(x, y), new Point(x + 8000, y), new Point(x + 8000, y + 8000), new Point(x, y + 8000), new Point(x, y) } }, new Point(x + 4000, y + 4000));
+                square.Repair(layer.Type);
+                keys[i] = layer.InsertGeoObject(square);
+            }
+            layer.CommitTransaction();
+            int first = keys[0], key = keys[1];
+            ILayout layout = _project.CreateLayout("Map", new Size(21000, 29700), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            IPage page = layout.GetSections()[0].GetPages()[0];
+            layout.StartTransaction("TA_Map_AddLayer");
+            ILayerRenderer labels = page.AddMap(new RECTANGLE(1000, 28700, 20000, 10000), new[] { layer })[0].LabelRenderer;
+            layout.CommitTransaction();
+
+            labels.SetParameter("VISIBILITY", key, LabelVisibility.Invisible);
+            Assert.Equal(LabelVisibility.Invisible, (LabelVisibility)labels.GetParameter("VISIBILITY", key));
+            Assert.NotEqual(LabelVisibility.Invisible, (LabelVisibility)labels.GetParameter("VISIBILITY", first));
+            labels.SetParameter("VISIBILITY_I", 0, LabelVisibility.OverlapControl);
+            Assert.Equal(LabelVisibility.OverlapControl, (LabelVisibility)labels.GetParameter("VISIBILITY_I", 0));
+        }
     }
 }

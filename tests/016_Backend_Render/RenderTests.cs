@@ -196,5 +196,91 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             Assert.Equal(right[0], left[1]);
             Assert.InRange(right[1], size.Width / 2, size.Width);
         }
+
+        // J32: a map's own changes and those of its layers reach their handlers when the layout's
+        // transaction ends (the Api redraws the map and its presentations from them).
+        [Fact]
+        public void MapAndMapLayerChangesReachTheirHandlers()
+        {
+            IMapLayer mapLayer;
+            IPage page = ShadedPage(out mapLayer);
+            int mapChanges = 0, layerChanges = 0;
+            mapLayer.Map.Changed += (sender, changes, you, data) => mapChanges |= changes;
+            mapLayer.Changed += (sender, changes, you, data) => layerChanges |= changes;
+            mapLayer.Map.Layout.StartTransaction("TA_Test");
+            ((IFilledLayoutElement)mapLayer.Map).Brush = Solid(Color.Green);
+            mapLayer.Visible = false;
+            mapLayer.Map.Layout.CommitTransaction();
+            Assert.NotEqual(0, mapChanges & (int)LayoutElementChangeTypes.BrushChanged);
+            Assert.NotEqual(0, layerChanges & (int)MapLayerChangeTypes.VisibilityChanged);
+        }
+
+        // J30: a report section whose master page carries a logo is split into two sections;
+        // the new section gets its own copy of the logo on its master page.
+        [Fact]
+        public void SectionWithAnImageOnItsMasterPageSplits()
+        {
+            ILayout layout = _project.CreateLayout("Report", new Size(21000, 29700), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            ISection section = layout.GetSections()[0];
+            section.InsertPage(1);
+            section.MasterPage.AddImage(new RECTANGLE(1000, 28700, 5000, 26700), Logo());
+            ISection second = section.Split(1);
+            Assert.Equal(2, layout.GetSections().Count);
+            Assert.Single(second.GetPages());
+            Assert.IsAssignableFrom<IImageElement>(Assert.Single(second.MasterPage.Elements));
+        }
+
+        static byte[] Logo()
+        {
+            using (Bitmap bitmap = new Bitmap(4, 4))
+            using (MemoryStream png = new MemoryStream())
+            {
+                bitmap.Save(png, ImageFormat.Png);
+                return png.ToArray();
+            }
+        }
+
+        // J29: a layout with a logo exported to a file and imported into another project brings
+        // its picture along.
+        [Fact]
+        public void LayoutWithAnImageExportsIntoAnotherProject()
+        {
+            ILayout layout = _project.CreateLayout("Report", new Size(21000, 29700), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            layout.GetSections()[0].GetPages()[0].AddImage(new RECTANGLE(1000, 28700, 5000, 26700), Logo());
+            MemoryStream file = new MemoryStream();
+            layout.SaveToStream(file, false, true, "Report");
+            file.Position = 0;
+            IProject other = _backend.CreateProject(Path.Combine(_dir, "q.rgx"));
+            try
+            {
+                ILayer[] layers;
+                ILayout imported = other.ImportLayout(file, null, other.GetProjectFolderTree(ProjectResourceType.Layout).Folder, out layers);
+                imported.OpenOnce();
+                IPage page = imported.GetSections()[0].GetPages()[0];
+                IImageElement image = Assert.IsAssignableFrom<IImageElement>(Assert.Single(page.Elements));
+                Assert.Equal(new Size(4, 4), image.Image.Size);
+            }
+            finally
+            {
+                other.Close();
+            }
+        }
+
+        // J19: the symbol portfolio presentation (type 7) chosen before any ranges are set draws
+        // the map without symbols instead of failing.
+        [Fact]
+        public void SymbolPortfolioWithoutRangesDrawsNoSymbols()
+        {
+            IMapLayer mapLayer;
+            IPage page = ShadedPage(out mapLayer);
+            mapLayer.Map.Layout.StartTransaction("TA_Test");
+            IBackendRenderer renderer = AddRenderer(mapLayer, 7);
+            mapLayer.ActivateRenderer(Array.IndexOf(mapLayer.Renderers, renderer));
+            mapLayer.Map.Layout.CommitTransaction();
+            using (Bitmap bitmap = Draw(page, new Size(210, 297)))
+                Assert.Equal(-1, MeanX(bitmap, Color.Black));
+        }
     }
 }

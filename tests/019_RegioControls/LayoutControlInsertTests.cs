@@ -15,9 +15,16 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
     /// J31: the insert tools of the layout control track the rectangle the user drags on the page
     /// and insert the element there.
     /// </summary>
-    [Collection("Backend")]
+    [Collection("Started program")]
     public class LayoutControlInsertTests
     {
+        readonly StartedProgram _started;
+
+        public LayoutControlInsertTests(StartedProgram started)
+        {
+            _started = started;
+        }
+
         /// <summary>Reaches the control's own mouse-down handler, as a click on the page does.</summary>
         private class ClickableLayoutControl : LayoutControl
         {
@@ -51,23 +58,10 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
         [Fact]
         public void InsertMapAndText_StandOnThePageAtTheDrawnRectangle()
         {
-            // The application starts by its own constructor, which stops at the Gui (not built yet)
-            // with the Backend loaded, on a temporary user directory.
-            string dir = Path.Combine(Path.GetTempPath(), "lc019-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
-            RegioApplication app = (RegioApplication)FormatterServices.GetUninitializedObject(typeof(RegioApplication));
+            RegioApplication app = _started.App;
             try
             {
-                typeof(RegioApplication).GetConstructor(Type.EmptyTypes).Invoke(app, null);
-            }
-            catch (TargetInvocationException)
-            {
-            }
-            try
-            {
-                Project project = app.NewProject(Path.Combine(dir, "layout.rgx"));
+                Project project = app.NewProject(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
                 Layout layout = project.NewLayout("Layout", null);
                 project.LoadResource(layout);
                 using (Form form = new Form { ClientSize = new Size(800, 900) })
@@ -91,9 +85,7 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
             }
             finally
             {
-                app.Quit();
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-                try { Directory.Delete(dir, true); } catch (IOException) { }
+                app.CloseProject();
             }
         }
 

@@ -68,7 +68,7 @@ namespace SymeLor.GeoMarketing.Gui.ReportPresenter
             MapSelector.ValueList.ValueListItems.Clear();
 
             //Liste der verfügbaren Einträge auffüllen
-            if (_reportCreator.ReportMapType == ReportMapType.LayoutBased)
+            if (_reportCreator.ReportMapType == ReportMapType.MultipleLayouts)
             {
                 for (int i = 0; i < _reportCreator.Layouts.Length; i++)
                 {
@@ -144,7 +144,7 @@ namespace SymeLor.GeoMarketing.Gui.ReportPresenter
             {
                 // For LayoutBased reports this is true if any layout is dirty, and false for an
                 // empty Layouts array. Other map types always report false.
-                if (_reportCreator.ReportMapType == ReportMapType.LayoutBased)
+                if (_reportCreator.ReportMapType == ReportMapType.MultipleLayouts)
                 {
                     for (int i = 0; i < _reportCreator.Layouts.Length; i++) { if (_reportCreator.Layouts[i].IsDirty) { return true; } }
                 }
@@ -164,7 +164,7 @@ namespace SymeLor.GeoMarketing.Gui.ReportPresenter
         {
             // updateReport calls this after each rebuild. Edits made before the rebuild then no
             // longer trigger another one.
-            if (_reportCreator.ReportMapType == ReportMapType.LayoutBased)
+            if (_reportCreator.ReportMapType == ReportMapType.MultipleLayouts)
             {
                 for (int i = 0; i < _reportCreator.Layouts.Length; i++) 
                 {
@@ -226,7 +226,7 @@ namespace SymeLor.GeoMarketing.Gui.ReportPresenter
             // ApiLayout is null on the first call from Initialize, so there is nothing to detach
             // then.
             if (_layoutControl.ApiLayout != null) _layoutControl.DetachLayout();
-            if (_reportCreator.ReportMapType == ReportMapType.LayoutBased)
+            if (_reportCreator.ReportMapType == ReportMapType.MultipleLayouts)
             {
                 _layoutControl.AttachLayout(_reportCreator.Layouts[index]);
                 _layoutControl.ActivateFirstMap();

@@ -9,7 +9,7 @@ namespace SymeLor.GeoMarketing.Gui.ReportPresenter
         private System.Windows.Forms.TabPage tabPage_Maps;
         private SymeLor.GeoMarketing.Gui.ReportPresenter.LayoutsEditorControl layoutsEditorControl1;
         private System.Windows.Forms.TabPage tabPage_Preview;
-        private SymeLor.GeoMarketing.Gui.ReportPresenter.PdfReportViewer pdfReportViewer1;
+        private SymeLor.GeoMarketing.Gui.PdfReportViewer pdfReportViewer1;
         private System.Windows.Forms.TabControl tabControl1;
 
         /// <summary> 
@@ -31,7 +31,7 @@ namespace SymeLor.GeoMarketing.Gui.ReportPresenter
             this.tabPage_Maps = new System.Windows.Forms.TabPage();
             this.layoutsEditorControl1 = new SymeLor.GeoMarketing.Gui.ReportPresenter.LayoutsEditorControl();
             this.tabPage_Preview = new System.Windows.Forms.TabPage();
-            this.pdfReportViewer1 = new SymeLor.GeoMarketing.Gui.ReportPresenter.PdfReportViewer();
+            this.pdfReportViewer1 = new SymeLor.GeoMarketing.Gui.PdfReportViewer();
             this.tabControl1 = new System.Windows.Forms.TabControl();
             this.tabPage_Maps.SuspendLayout();
             this.tabPage_Preview.SuspendLayout();

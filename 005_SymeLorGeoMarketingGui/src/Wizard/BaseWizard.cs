@@ -56,6 +56,19 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             InitializeComponent();
         }
 
+        // the steps not shown are no child controls: they go with the wizard too
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                foreach (BaseStep step in _Steps.Values)
+                {
+                    step.Dispose();
+                }
+            }
+            base.Dispose(disposing);
+        }
+
         #region Properties
 
         public Dictionary<string, BaseStep> Steps
@@ -301,7 +314,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             EventHandler handler = step != null && step.IsFinished ? FinishClicked : NextClicked;
             if (handler != null)
             {
-                handler(this, EventArgs.Empty);
+                // only the step shown at the click acts on it: a later step that its move shows must not
+                foreach (EventHandler h in handler.GetInvocationList())
+                {
+                    if (!(h.Target is BaseStep) || h.Target == step) h(this, EventArgs.Empty);
+                }
             }
         }
 

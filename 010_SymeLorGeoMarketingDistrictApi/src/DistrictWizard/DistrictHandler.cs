@@ -301,7 +301,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             for (int i = _CurrentMapLayer.Map.MapLayers.Count - 1; i >= 0; --i)
             {
                 Layer layer = _CurrentMapLayer.Map.MapLayers[i].Layer;
-                if ((layer.Type == LayerType.Line && layer.IsSegmented) || layer.Type == LayerType.Point)
+                if ((layer.Type == LayerType.Polygon && layer.IsSegmented) || layer.Type == LayerType.Point)
                 {
                     if (!baseLayerList.Contains(layer))
                     {

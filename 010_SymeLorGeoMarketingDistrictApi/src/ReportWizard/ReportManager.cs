@@ -245,9 +245,9 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard {
                 wizard.CancelClicked += new EventHandler(wizard_CancelClicked);
 
                 // Every file name below is appended directly to _SavePath, so it must end in a
-                // backslash.
-                if (!_SavePath.EndsWith("\\")) {
-                    _SavePath += "\\";
+                // directory separator.
+                if (!_SavePath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())) {
+                    _SavePath += System.IO.Path.DirectorySeparatorChar;
                 }
 
                 string ErrorMessage = "";

@@ -827,6 +827,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                             return GetPosition(unsortedIndex);
                         }
+                    case "VISIBILITY":
+                        return GetPosition(_layer.GetUnsortedObjectIndex((int)keys[0])).Visibility;
+                    case "VISIBILITY_I":
+                        return GetPosition((int)keys[0]).Visibility;
                     case "POSITION_LAYOUT":
                         {
                             int unsortedIndex = _layer.GetUnsortedObjectIndex((int)keys[0]);

@@ -61,7 +61,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		private static int GetAxisIndex(Column column, CategoryRange[] categories, int objectIndex)
 		{
 			if (column == null)
-				return categories.Length <= 1 ? 0 : -1;
+				return categories.Length == 1 ? 0 : -1;
 			if (column.IsNullable_Impl && column.IsNull_Impl(objectIndex))
 				return -1;
 			return Column.GetCategoryIndex(column.GetValueAsDecimal(objectIndex), categories);

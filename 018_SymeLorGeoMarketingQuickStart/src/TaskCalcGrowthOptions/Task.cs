@@ -323,7 +323,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
             font.BackColor = Color.Black;
             font.Effect = RegioFontEffect.Halo;
             // A white label with a black halo keeps the ID labels readable over any range colour.
-            mapLayer.SetLabelFont(-3, font, AttributeUpdateType.Format);
+            mapLayer.SetLabelFont(-3, font, AttributeUpdateType.All);
             Column column = this._remaxColumn;
             SimplePresentationDescription description = SimplePresentationDescription.CreateDefault();
             // There is one range per stored colour. The number of colour classes therefore comes
@@ -334,7 +334,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
                 ranges[i] = new Range();
                 ranges[i].Brush = new RgBrush(TaskCalcGrowthOptionsSettings.RangeColors[i]);
             }
-            RangeBoundsMode no = RangeBoundsMode.No;
+            RangeBoundsMode no = 0;
             // The ranges are split into equal-width bands over the remax column.
             mapLayer.CreateRanges(column.Key, RangeCalcMode.EqualDistance, no, ranges);
             description.Ranges = ranges;
@@ -621,7 +621,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
         {
             get
             {
-                return ReportMapType.Single;
+                return ReportMapType.MultipleLayouts;
             }
         }
 

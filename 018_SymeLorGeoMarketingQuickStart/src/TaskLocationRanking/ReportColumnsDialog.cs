@@ -111,8 +111,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
 			foreach(Layer laExternalData in QuickStartManager.RegioApplication.Project.Layers)
 			{
 				// don't use any other data than external data
-				if(laExternalData.Type != LayerType.ExternalData && 
-					laExternalData.Type != LayerType.ExistingLocations)
+				if(laExternalData.Type != LayerType.Point && 
+					laExternalData.Type != LayerType.Polygon)
 				{
 					continue;
 				}
@@ -144,7 +144,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
 			// These layers are scanned independently of the project loop above, so a column can be
 			// listed in both passes. Items are not de-duplicated; Contains checks each one against
 			// selectedColumns.
-			Layer[] dezernateLayers = QuickStartManager.RegioApplication.GetExternalDataLayers(LayerType.ExternalData, LayerType.ExistingLocations);
+			Layer[] dezernateLayers = QuickStartManager.RegioApplication.GetExternalDataLayers(new LayerType[] { LayerType.Point, LayerType.Polygon });
 			foreach (Layer dezernateLayer in dezernateLayers)
 			{
 				if (dezernateLayer.HasNumericColumns == false)

@@ -311,7 +311,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                 matchings[0].SourceColumnIndex = marketDataSourceColumn.Index;
                 matchings[0].TargetColumnKey = _zoneMarketDataColumn.Key;
                 matchings[0].TargetColumnName = _zoneMarketDataColumn.Name;
-                matchings[0].Action = ColumnImportAction.UseAsNewColumn;
+                matchings[0].Action = ColumnImportAction.Overwrite;
                 matchings[0].Format = null;
 
                 ImportAdapter importAdapter = _zoneLayer.CreateImportAdapter();
@@ -363,7 +363,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                     matchings[j].SourceColumnIndex = sourceColumnsOfCurrentLayer[j].Index;
                     matchings[j].TargetColumnKey = copiedColumn.Key;
                     matchings[j].TargetColumnName = copiedColumn.Name;
-                    matchings[j].Action = ColumnImportAction.UseAsNewColumn;
+                    matchings[j].Action = ColumnImportAction.Overwrite;
                     matchings[j].Format = null;
                 }
 
@@ -422,17 +422,17 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                 // -3 applies the setting to all objects, as the trailing comment says. The same
                 // font object is reused for the zone labels after its colours and effect are
                 // changed.
-                locationMapLayer.SetLabelFont(-3, highlightLabelFont, AttributeUpdateType.OnlyUserDefinedValues); // show for all objects!
+                locationMapLayer.SetLabelFont(-3, highlightLabelFont, AttributeUpdateType.All); // show for all objects!
                 locationMapLayer.HasConstantFonts = true;
 
                 highlightLabelFont.ForeColor = Color.Black;
                 highlightLabelFont.Effect = RegioFontEffect.None;
-                zoneMapLayer.SetLabelFont(-3, highlightLabelFont, AttributeUpdateType.OnlyUserDefinedValues); // show for all objects
+                zoneMapLayer.SetLabelFont(-3, highlightLabelFont, AttributeUpdateType.All); // show for all objects
 
                 RgSymbol highlightLabelSymbol = new RgSymbol();
                 highlightLabelSymbol.Size = 3.5F;
                 locationMapLayer.HasConstantSymbols = true;
-                locationMapLayer.Presentations.Individual.SetSymbol(-3, highlightLabelSymbol, AttributeUpdateType.OnlyThisInstance);
+                locationMapLayer.Presentations.Individual.SetSymbol(-3, highlightLabelSymbol, AttributeUpdateType.All);
 
                 ReportSettings settings = GuiComponentAccessor.Instance.RegioApplication.Settings.GetReportSettings();
                 RgBrush zoneLayerBrush = new RgBrush(Color.FromArgb(255, settings.ChartColor1));
@@ -509,7 +509,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                         LocationDisplayData locationData = getLocationDisplayData(i);
                         dataHeader0.Rows.Add((object[])locationData.Values);
                     }
-                    report.AddTable(columnNames0.ToArray(), dataHeader0, 1, true, locationDataHeader.ColumnIsNumeric);
+                    report.AddTable(columnNames0.ToArray(), dataHeader0, 1, true, locationDataHeader.ColumnIsNumeric, null, 100.0f, false);
                     dataHeader0.Dispose();
                     dataHeader0 = null;
 
@@ -534,7 +534,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                             LocationDisplayData locationData = getLocationDisplayData(i);
                             dataHeader1.Rows.Add((object[])locationData.Values);
                         }
-                        report.AddTable(columnNames1.ToArray(), dataHeader1, 1, true, locationDataHeader.ColumnIsNumeric);
+                        report.AddTable(columnNames1.ToArray(), dataHeader1, 1, true, locationDataHeader.ColumnIsNumeric, null, 100.0f, false);
                         dataHeader1.Dispose();
                         dataHeader1 = null;
                     }
@@ -591,7 +591,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                         report.AddGap(5);
                         string[] columnTexts = new string[] { "", "" };
                         bool[] columnsAreNumeric = new bool[] { false, false };
-                        report.AddTable(columnTexts, columnsAreNumeric);
+                        report.AddTable(columnTexts, columnsAreNumeric, null, 100.0f);
                         LocationDisplayData locationDataHeader1 = getLocationDisplayData(-1);
                         LocationDisplayData locationData = getLocationDisplayData(i);
                         string[] curLocationFooter = new string[2];
@@ -820,7 +820,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
         #region Interface IReportCreator Members
 
         ReportMapType IReportCreator.ReportMapType {
-            get { return ReportMapType.AsBookmark; }
+            get { return ReportMapType.MapWithBookmarks; }
         }
 
         MapBookmarksContainer IReportCreator.GetMapWithBookmarks() {

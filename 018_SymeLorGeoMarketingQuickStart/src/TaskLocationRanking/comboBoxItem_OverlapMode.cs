@@ -43,15 +43,15 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
     	{
     		switch (this._overlapMode)
     		{
-    			case IsochronOverlapMode.Neighboring:
+    			case IsochronOverlapMode.NearestCenter:
     				// Resource keys must exist in the localized text resources, or the entry label
     				// comes from GetLocalString's handling of a missing key.
     				return QuickStartTools.GetLocalString("Task_LocationRanking_ZoneOverlapMode_Neighboring");
 
-    			case IsochronOverlapMode.Overlapping:
+    			case IsochronOverlapMode.AsObjects:
     				return QuickStartTools.GetLocalString("Task_LocationRanking_ZoneOverlapMode_Overlap");
 
-    			case IsochronOverlapMode.Intersect:
+    			case IsochronOverlapMode.AsOverlap:
     				return QuickStartTools.GetLocalString("Task_LocationRanking_ZoneOverlapMode_Intersect");
     			
 				// Any other mode shows as an empty entry.

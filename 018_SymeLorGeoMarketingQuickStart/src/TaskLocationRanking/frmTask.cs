@@ -8,7 +8,6 @@ using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Api.Routing;
 using SymeLor.GeoMarketing.Gui;
-using SymeLor.GeoMarketing.Gui.TaskLocationRanking;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 
@@ -206,7 +205,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
             Project proj = QuickStartManager.RegioApplication.Project;
             for (int i = 0; i < proj.Layers.Count; i++)
             {
-                if (proj.Layers[i].Type == LayerType.Location)
+                if (proj.Layers[i].Type == LayerType.Point)
                 {
                     cmbLocations.Items.Add(proj.Layers[i]);
                     // Each location layer is loaded before the user picks one, so counts and ids

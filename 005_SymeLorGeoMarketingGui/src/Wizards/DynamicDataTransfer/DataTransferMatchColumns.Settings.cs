@@ -18,46 +18,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 			_Initialized = false;
 			_SetCompareOption = true;
 
-			SourceColumnDescription[] schema = _TransferHandler.Source.Schema;
-			cbSource.Items.Clear();
-			foreach (SourceColumnDescription scd in schema)
-				cbSource.Items.Add(scd.Name);
-
-			cbTarget.Items.Clear();
-			Layer target = _TransferHandler.TargetLayer;
-			bool openedLocal = false;
-			if (target != null && !target.IsLocalOpen)
-			{
-				target.Project.LoadResource(target);
-				openedLocal = true;
-			}
-			if (target != null)
-			{
-				foreach (Column col in target.Columns)
-					cbTarget.Items.Add(new ColumnWrapper(col));
-			}
-			if (openedLocal)
-				target.Project.CloseResource(target);
-
-			// The stored match is shown again; without one the first columns are chosen.
-			MatchConfiguration config = _TransferHandler.FirstPointConfiguration;
-			MatchColumnConfiguration? match = null;
-			if (config.MatchColumns != null && config.MatchColumns.Length > 0)
-				match = config.MatchColumns[0];
-
-			cbSource.SelectedIndex = -1;
-			for (int i = 0; i < schema.Length && match.HasValue; i++)
-				if (schema[i].Index == match.Value.SourceColumnIndex)
-					cbSource.SelectedIndex = i;
-			if (cbSource.SelectedIndex < 0 && cbSource.Items.Count > 0)
-				cbSource.SelectedIndex = 0;
-
-			cbTarget.SelectedIndex = -1;
-			for (int i = 0; i < cbTarget.Items.Count && match.HasValue; i++)
-				if (((ColumnWrapper)cbTarget.Items[i]).ColumnKey == match.Value.LayerColumnKey)
-					cbTarget.SelectedIndex = i;
-			if (cbTarget.SelectedIndex < 0 && cbTarget.Items.Count > 0)
-				cbTarget.SelectedIndex = 0;
+			MatchColumnConfiguration? match = MatchColumnSettings.Fill(cbSource, cbTarget, _TransferHandler.Source.Schema, _TransferHandler.TargetLayer, _TransferHandler.FirstPointConfiguration, null);
 
 			_SetCompareOption = false;
 			if (match.HasValue)
@@ -86,11 +47,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 				return;
 
 			_SetCompareOption = true;
-			ColumnType sourceType = _TransferHandler.Source.Schema[cbSource.SelectedIndex].Type;
-			bool sourceNumeric = sourceType == ColumnType.Integer || sourceType == ColumnType.LongInteger;
-			bool targetNumeric = ((ColumnWrapper)cbTarget.SelectedItem).ColumnType == LayerColumnType.Integer;
-			rbCompareNumeric.Checked = sourceNumeric && targetNumeric;
-			rbCompareAsText.Checked = !(sourceNumeric && targetNumeric);
+			bool numeric = MatchColumnSettings.CompareNumeric(cbSource, cbTarget, _TransferHandler.Source.Schema);
+			rbCompareNumeric.Checked = numeric;
+			rbCompareAsText.Checked = !numeric;
 			_SetCompareOption = false;
 		}
 
@@ -103,19 +62,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 			if (!_Initialized || cbSource.SelectedIndex < 0 || !(cbTarget.SelectedItem is ColumnWrapper))
 				return;
 
-			MatchColumnConfiguration match = new MatchColumnConfiguration();
-			match.Layer = _TransferHandler.TargetLayer;
-			match.LayerColumnKey = ((ColumnWrapper)cbTarget.SelectedItem).ColumnKey;
-			match.LayerColumnName = ((ColumnWrapper)cbTarget.SelectedItem).ColumnName;
-			match.SourceColumnIndex = _TransferHandler.Source.Schema[cbSource.SelectedIndex].Index;
-			match.CompareAsText = rbCompareAsText.Checked;
-			match.TrimmedCharacters = (int)nudCutDigits.Value;
+			MatchColumnConfiguration match = MatchColumnSettings.CreateMatch(cbSource, cbTarget, _TransferHandler.Source.Schema, _TransferHandler.TargetLayer, rbCompareAsText.Checked, (int)nudCutDigits.Value);
 			match.MatchType = MatchType.Exact;
-
-			MatchConfiguration config = _TransferHandler.FirstPointConfiguration;
-			config.MatchMode = ImportPositionMode.Match;
-			config.MatchColumns = new MatchColumnConfiguration[] { match };
-			_TransferHandler.FirstPointConfiguration = config;
+			_TransferHandler.FirstPointConfiguration = MatchColumnSettings.WithMatch(_TransferHandler.FirstPointConfiguration, match);
 		}
 	}
 }

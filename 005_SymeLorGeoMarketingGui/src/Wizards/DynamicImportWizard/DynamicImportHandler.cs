@@ -573,10 +573,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 if (_TargetLayerCreated)
                 {
                     // For coordinate matches, a new layer takes its projection from the layer of
-                    // the first match column, so the imported coordinates are read in their source
-                    // projection. Any other mode uses the preview map projection when one exists.
+                    // the first match column when one is given as reference (the geocode step sets
+                    // none for coordinates: then the new layer keeps its own projection). Any other
+                    // mode uses the preview map projection when one exists.
                     if (FirstPointConfiguration.MatchMode == ImportPositionMode.LatLon || FirstPointConfiguration.MatchMode == ImportPositionMode.Spherical)
                     {
+                        if (FirstPointConfiguration.MatchColumns != null && FirstPointConfiguration.MatchColumns.Length > 0 && FirstPointConfiguration.MatchColumns[0].Layer != null)
+                        {
                         bool unloadNecessary = false;
                         try
                         {
@@ -594,6 +597,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                         {
                             if (unloadNecessary)
                                 FirstPointConfiguration.MatchColumns[0].Layer.Project.CloseResource(FirstPointConfiguration.MatchColumns[0].Layer);
+                        }
                         }
                     }
                     else

@@ -17,6 +17,7 @@ using SymeLor.GeoMarketing.Gui.Wizard;
 
 namespace SymeLor.GeoMarketing.Gui.Wizards.WebApplication
 {
+    using Column = SymeLor.GeoMarketing.Api.Column;
     internal partial class ConfigureColumns : BaseInteriorStep
     {
         #region Fields (3)
@@ -199,7 +200,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.WebApplication
                     if (mapElement is MapLayer)
                     {
                         if (((MapLayer)mapElement).Layer.Type == LayerType.Region ||
-                            ((MapLayer)mapElement).Layer.Type == LayerType.Target)
+                            ((MapLayer)mapElement).Layer.Type == LayerType.Point)
                         {
                             clbMapLayers.Items.Add((MapLayer)mapElement);
                         }

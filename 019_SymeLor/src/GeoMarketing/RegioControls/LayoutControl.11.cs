@@ -704,6 +704,10 @@ namespace SymeLor.GeoMarketing.RegioControls
 
             // Map rectangle to replace:
             RECTANGLE mapClipRect = _DisplayContext.FromLayoutToClipBoxPixel(map.Rectangle);
+            // A map with no pixels yet (the control not laid out) has no frame to hatch; Mono's
+            // libgdiplus aborts the process on the zero-sized strips below.
+            if (mapClipRect.Right <= mapClipRect.Left || mapClipRect.Bottom <= mapClipRect.Top)
+                return;
 
             // The rectangles may overlap other rectangles
             MultiPolygon overlappingPolyMpg = GetOverlappingPolygons(map);

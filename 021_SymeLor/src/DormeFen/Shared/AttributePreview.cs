@@ -594,8 +594,8 @@ namespace SymeLor.GeoMarketing.Shared
                 try
                 {
                     largeGraphics.Clear(Color.Transparent);
-                    largeGraphics.DrawImage(image, new Rectangle(0, 0, largeSize.Width, largeSize.Height), srcRect.X,
-                                            srcRect.Y, srcRect.Width, srcRect.Height, unit);
+                    // The source rectangle is the whole image (libgdiplus draws no metafile part).
+                    largeGraphics.DrawImage(image, new Rectangle(0, 0, largeSize.Width, largeSize.Height));
                 }
                 finally
                 {

@@ -184,7 +184,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
       System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmChooseChartColumns));
 			this.btnCancel = new System.Windows.Forms.Button();
 			this.btnOK = new System.Windows.Forms.Button();
-      this.chooseChartColumnsControl1 = new SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15.DragCheckedListBox();
+      this.chooseChartColumnsControl1 = new SymeLor.GeoMarketing.Gui.DragCheckedListBox();
       this.btnSortLayer = new System.Windows.Forms.Button();
       this.SuspendLayout();
       // 

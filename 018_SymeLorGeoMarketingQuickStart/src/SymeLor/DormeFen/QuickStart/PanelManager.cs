@@ -63,7 +63,9 @@ namespace SymeLor.GeoMarketing.QuickStart
                 }
                 if (_pnl_Import_ErrorFixing != null)
                 {
+#if DATAHANDLER // FixErrorsControl waits on 005's DataHandler
                     this.FixImportErrorsControl.Dispose();
+#endif
                     _pnl_Import_ErrorFixing.Dispose();
                 }
 
@@ -171,9 +173,11 @@ namespace SymeLor.GeoMarketing.QuickStart
                         this._pnl_Import_ErrorFixing.Location = _pnlParameters.Location;
 
                         this._parentForm.Controls.Add(this._pnl_Import_ErrorFixing);
+#if DATAHANDLER // FixErrorsControl waits on 005's DataHandler
                         FixErrorsControl fe = new FixErrorsControl();
                         fe.Dock = DockStyle.Fill;
                         this._pnl_Import_ErrorFixing.Controls.Add(fe);
+#endif
                     }
                     break;
 
@@ -425,6 +429,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             }
         }
 
+#if DATAHANDLER // FixErrorsControl waits on 005's DataHandler
         public FixErrorsControl FixImportErrorsControl
         {
             get
@@ -433,6 +438,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 return (FixErrorsControl)_pnl_Import_ErrorFixing.Controls[0];
             }
         }
+#endif
 
 
         public ReplaceLayerProgressControl UpdateProjectLayerProgressControl

@@ -6,6 +6,7 @@ using System.Xml;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Gui.Wizard;
 
 namespace SymeLor.GeoMarketing.QuickStart

@@ -4,6 +4,7 @@ namespace SymeLor.GeoMarketing.Shared.Huff
     /// Which locations a Huff result shows: all, only the selected ones (Selection) or the one
     /// with the key ChosenLocation (-1 for none); ColorPerLocation gives each its own colour.
     /// </summary>
+    [System.Serializable]
     public class RepresentationType
     {
         public bool Selection;

@@ -18,47 +18,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 			_Initialized = false;
 			_SetCompareOption = true;
 
-			SourceColumnDescription[] schema = _DataHandler.Source.Schema;
-			cbSource.Items.Clear();
-			foreach (SourceColumnDescription scd in schema)
-				cbSource.Items.Add(scd.Name);
-
-			cbTarget.Items.Clear();
-			Layer target = _DataHandler.TargetLayer;
-			bool openedLocal = false;
-			if (target != null && !target.IsLocalOpen)
-			{
-				target.Project.LoadResource(target);
-				openedLocal = true;
-			}
-			if (target != null)
-			{
-				foreach (Column col in target.Columns)
-					cbTarget.Items.Add(new ColumnWrapper(col));
-				ckbUsePOBoxData.Enabled = target.SupportsAdditionalMatchings;
-			}
-			if (openedLocal)
-				target.Project.CloseResource(target);
-
-			// The stored match is shown again; without one the first columns are chosen.
-			MatchConfiguration config = _DataHandler.FirstPointConfiguration;
-			MatchColumnConfiguration? match = null;
-			if (config.MatchColumns != null && config.MatchColumns.Length > 0)
-				match = config.MatchColumns[0];
-
-			cbSource.SelectedIndex = -1;
-			for (int i = 0; i < schema.Length && match.HasValue; i++)
-				if (schema[i].Index == match.Value.SourceColumnIndex)
-					cbSource.SelectedIndex = i;
-			if (cbSource.SelectedIndex < 0 && cbSource.Items.Count > 0)
-				cbSource.SelectedIndex = 0;
-
-			cbTarget.SelectedIndex = -1;
-			for (int i = 0; i < cbTarget.Items.Count && match.HasValue; i++)
-				if (((ColumnWrapper)cbTarget.Items[i]).ColumnKey == match.Value.LayerColumnKey)
-					cbTarget.SelectedIndex = i;
-			if (cbTarget.SelectedIndex < 0 && cbTarget.Items.Count > 0)
-				cbTarget.SelectedIndex = 0;
+			MatchColumnConfiguration? match = MatchColumnSettings.Fill(cbSource, cbTarget, _DataHandler.Source.Schema, _DataHandler.TargetLayer, _DataHandler.FirstPointConfiguration,
+				target => ckbUsePOBoxData.Enabled = target.SupportsAdditionalMatchings);
 
 			_SetCompareOption = false;
 			if (match.HasValue)
@@ -89,11 +50,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 				return;
 
 			_SetCompareOption = true;
-			ColumnType sourceType = _DataHandler.Source.Schema[cbSource.SelectedIndex].Type;
-			bool sourceNumeric = sourceType == ColumnType.Integer || sourceType == ColumnType.LongInteger;
-			bool targetNumeric = ((ColumnWrapper)cbTarget.SelectedItem).ColumnType == LayerColumnType.Integer;
-			rbCompareNumeric.Checked = sourceNumeric && targetNumeric;
-			rbCompareAsText.Checked = !(sourceNumeric && targetNumeric);
+			bool numeric = MatchColumnSettings.CompareNumeric(cbSource, cbTarget, _DataHandler.Source.Schema);
+			rbCompareNumeric.Checked = numeric;
+			rbCompareAsText.Checked = !numeric;
 			_SetCompareOption = false;
 		}
 
@@ -119,20 +78,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 			if (!_Initialized || cbSource.SelectedIndex < 0 || !(cbTarget.SelectedItem is ColumnWrapper))
 				return;
 
-			MatchColumnConfiguration match = new MatchColumnConfiguration();
-			match.Layer = _DataHandler.TargetLayer;
-			match.LayerColumnKey = ((ColumnWrapper)cbTarget.SelectedItem).ColumnKey;
-			match.LayerColumnName = ((ColumnWrapper)cbTarget.SelectedItem).ColumnName;
-			match.SourceColumnIndex = _DataHandler.Source.Schema[cbSource.SelectedIndex].Index;
-			match.CompareAsText = rbCompareAsText.Checked;
-			match.TrimmedCharacters = (int)nudCutDigits.Value;
+			MatchColumnConfiguration match = MatchColumnSettings.CreateMatch(cbSource, cbTarget, _DataHandler.Source.Schema, _DataHandler.TargetLayer, rbCompareAsText.Checked, (int)nudCutDigits.Value);
 			match.MatchType = cbNotFoundAction.SelectedItem == null ? MatchType.Exact : ((MatchTypeWrapper)cbNotFoundAction.SelectedItem).MatchType;
 			match.UseAdditionalMatchings = ckbUsePOBoxData.Enabled && ckbUsePOBoxData.Checked;
-
-			MatchConfiguration config = _DataHandler.FirstPointConfiguration;
-			config.MatchMode = ImportPositionMode.Match;
-			config.MatchColumns = new MatchColumnConfiguration[] { match };
-			_DataHandler.FirstPointConfiguration = config;
+			_DataHandler.FirstPointConfiguration = MatchColumnSettings.WithMatch(_DataHandler.FirstPointConfiguration, match);
 		}
 	}
 }

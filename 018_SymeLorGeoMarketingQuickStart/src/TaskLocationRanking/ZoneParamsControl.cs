@@ -1,7 +1,8 @@
 using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Api.Routing;
 
-namespace SymeLor.GeoMarketing.Gui.TaskLocationRanking
+namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
 {
 	/// <summary>
 	/// Container control for parameters for zones generation.
@@ -150,20 +151,20 @@ namespace SymeLor.GeoMarketing.Gui.TaskLocationRanking
 			// zone type
 			cmbZoneType.Items.Clear();
 			// The order of these items must match the indexes used in the switch below.
-			cmbZoneType.Items.Add(new ComboBoxItem_OverlapMode(IsochronOverlapMode.NoOverlaps));
-			cmbZoneType.Items.Add(new ComboBoxItem_OverlapMode(IsochronOverlapMode.AllowOverlap));
-			cmbZoneType.Items.Add(new ComboBoxItem_OverlapMode(IsochronOverlapMode.NoIntersection));
+			cmbZoneType.Items.Add(new ComboBoxItem_OverlapMode(IsochronOverlapMode.NearestCenter));
+			cmbZoneType.Items.Add(new ComboBoxItem_OverlapMode(IsochronOverlapMode.AsObjects));
+			cmbZoneType.Items.Add(new ComboBoxItem_OverlapMode(IsochronOverlapMode.AsOverlap));
 			
 			// select zone type
 			switch(extZoneParams.ZoneOverlapMode)
 			{
-				case IsochronOverlapMode.NoOverlaps:
+				case IsochronOverlapMode.NearestCenter:
 					cmbZoneType.SelectedIndex = 0;
 					break;
-				case IsochronOverlapMode.AllowOverlap:
+				case IsochronOverlapMode.AsObjects:
 					cmbZoneType.SelectedIndex = 1;
 					break;
-				case IsochronOverlapMode.NoIntersection:
+				case IsochronOverlapMode.AsOverlap:
 					cmbZoneType.SelectedIndex = 2;
 					break;
 				// Unknown saved modes fall back to NoOverlaps.
@@ -401,36 +402,4 @@ namespace SymeLor.GeoMarketing.Gui.TaskLocationRanking
 		
 	}
 
-	/// <summary>
-	/// Represents a combobox item of type IsochronOverlapMode.
-	/// </summary>
-	internal class ComboBoxItem_OverlapMode
-	{
-		private IsochronOverlapMode _overlapMode;
-		public ComboBoxItem_OverlapMode(IsochronOverlapMode overlapMode)
-		{
-			_overlapMode = overlapMode;
-		}
-
-		public IsochronOverlapMode OverlapMode
-		{
-			get { return _overlapMode; }
-		}
-
-		public override string ToString()
-		{
-			switch(_overlapMode)
-			{
-				case IsochronOverlapMode.NoOverlaps:
-					return GuiManager.StringTable.Get("Task_LocationRanking_ZoneOverlapMode_Neighboring");
-				case IsochronOverlapMode.AllowOverlap:
-					return GuiManager.StringTable.Get("Task_LocationRanking_ZoneOverlapMode_Overlap");
-				case IsochronOverlapMode.NoIntersection:
-					return GuiManager.StringTable.Get("Task_LocationRanking_ZoneOverlapMode_Intersect");
-				default:
-					// Modes without a text show as an empty entry.
-					return "";
-			}
-		}
-	}
 }

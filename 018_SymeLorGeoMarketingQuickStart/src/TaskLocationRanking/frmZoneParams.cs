@@ -2,8 +2,9 @@ using System;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Gui;
 
-namespace SymeLor.GeoMarketing.Gui.TaskLocationRanking
+namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
 {
     internal partial class frmZoneParams : DefaultModalFormBase
     {

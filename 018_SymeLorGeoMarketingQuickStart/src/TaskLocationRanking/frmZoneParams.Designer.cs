@@ -1,4 +1,4 @@
-namespace SymeLor.GeoMarketing.Gui.TaskLocationRanking
+namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
 {
     partial class frmZoneParams
     {

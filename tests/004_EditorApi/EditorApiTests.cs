@@ -1,0 +1,155 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
+namespace SymeLor.GeoMarketing.Tests.EditorApi
+{
+    /// <summary>
+    /// The editor is licensed: without the feature the Backend loads no editor facade and the
+    /// plug-in removes its menu. These tests begin behind both checks: the facade is made as
+    /// the Backend's TryLoadEditor makes it, and the plug-in is given its editor menu's tools.
+    /// </summary>
+    [Collection("Started program")]
+    public class EditorApiTests : IDisposable
+    {
+        static readonly Guid EditorGuid = new Guid("738F61DC-4EFA-4c30-BD98-12F07A878187");
+        static readonly string[] EditorTools = { "StartEditor", "DeleteObjectPart", "SeparateObjectPart", "SeparateObjectToParts", "MergeObjects",
+            "MergeByValue", "SplitObject", "ErrorCheck", "Generalize", "CopyObjectsTo", "AdjustImage", "ChangeSegmentation" };
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+        readonly RegioApplication _app;
+        readonly object _manager;
+        readonly Project _project;
+
+        public EditorApiTests(StartedProgram started)
+        {
+            _app = started.App;
+            Assert.True(_app.IsPluginLoaded(EditorGuid));
+            Type managerType = typeof(GeoMarketing.EditorApi.EditorApi).Assembly.GetType("SymeLor.GeoMarketing.EditorApi.EditorManager");
+            _manager = managerType.GetProperty("Instance").GetValue(null);
+            object guiController = Get(_manager, "GuiController");
+            if (Get(guiController, "_EditorMenu") == null)
+            {
+                object facade = SymeLor.GeoMarketing.Editor.Facade.CreateInstance((Backend.Backend)_app.InternalApplication);
+                typeof(Backend.Backend).GetField("_editorFacade", Any).SetValue(_app.InternalApplication, facade);
+                managerType.GetField("_EditorFacade", Any).SetValue(_manager, facade);
+                ICustomMenu menu = GuiComponentAccessor.Instance.Menu.CreateCustomMenu(EditorGuid);
+                foreach (string key in EditorTools)
+                    menu.AddTool(key, key == "ErrorCheck" ? CustomToolType.StateButtonTool : CustomToolType.ButtonTool, MenuToolState.All);
+                guiController.GetType().GetField("_EditorMenu", Any).SetValue(guiController, menu);
+            }
+            _project = _app.NewProject(Path.Combine(started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
+        }
+
+        public void Dispose()
+        {
+            GeoMarketing.EditorApi.EditorApi.CloseSession();
+            _app.CloseProject();
+        }
+
+        static object Get(object target, string member)
+        {
+            PropertyInfo p = target.GetType().GetProperty(member, Any);
+            return p != null ? p.GetValue(target) : target.GetType().GetField(member, Any).GetValue(target);
+        }
+
+        // A polygon layer of unit squares (in units of 10000) with a number column "Sales" of 1, 2, ...,
+        // shown as the work layer of a map; the editor session is opened on that map.
+        Layer EditAreas(params Point[] corners)
+        {
+            Layer layer = _project.NewLayer("Areas", LayerType.Polygon, null);
+            _project.LoadResource(layer);
+            Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            layer.BeginSetValues(new[] { sales });
+            foreach (Point c in corners)
+            {
+                int x = 8000000 + 10000 * c.X, y = 50000000 + 10000 * c.Y;
+                int index = layer.AddGeoObject(new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) });
+                layer.SetValue(index, sales.Index, layer.ObjectCount);
+            }
+            layer.EndSetValues();
+            Layout layout = _project.NewLayout("Map", null, new Size(21000, 29700), false);
+            _project.LoadResource(layout);
+            Page page = layout.GetFirstPage();
+            layout.StartTransaction("TA_Map_AddLayer");
+            Map map = page.AddMap(new RECTANGLE(500, page.Section.Height - 500, page.Section.Width - 500, 500), null);
+            map.WorkLayer = map.ElementRoot.InsertLayer(layer, -1);
+            layout.CommitTransaction();
+            GeoMarketing.EditorApi.EditorApi.CreateSession(map);
+            Assert.NotNull(GeoMarketing.EditorApi.EditorApi.InternalEditor);
+            return layer;
+        }
+
+        // The Gui raises CustomToolClick when a tool of a plug-in's menu is clicked.
+        static void ClickTool(string key)
+        {
+            typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { key });
+        }
+
+        [Fact]
+        public void WithoutTheLicence_TheEditorAddsNoMenu()
+        {
+            Assert.Null(GuiComponentAccessor.Instance.Menu.GetCustomMenu(EditorGuid, "EditorMenuKey"));
+        }
+
+        [Fact]
+        public void MergeTool_MergesTheTwoSelectedAreas_WithTheSumOfTheirNumbers()
+        {
+            Layer layer = EditAreas(new Point(0, 0), new Point(1, 0));
+            layer.SelectAll(true);
+
+            // The merge tool asks for the merged object's values; its proposal is accepted.
+            Timer accept = new Timer { Interval = 100 };
+            accept.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogGetMergedObjectData");
+                if (dialog != null)
+                    dialog.AcceptButton.PerformClick();
+            };
+            accept.Start();
+            try
+            {
+                ClickTool("MergeObjects");
+            }
+            finally
+            {
+                accept.Dispose();
+            }
+
+            Assert.Equal(1, layer.ObjectCount);
+            Assert.Equal(3, Convert.ToInt32(layer.GetValue(0, layer.Columns.GetFirstColumnWithName("Sales").Index)));
+        }
+
+        [Fact]
+        public void ErrorChecker_ListsTheGapAmongEightSquares()
+        {
+            // Eight squares around an empty middle square: one gap.
+            EditAreas(Enumerable.Range(0, 9).Where(i => i != 4).Select(i => new Point(i % 3, i / 3)).ToArray());
+
+            // The error check tool shows the error checker beside the editor; its first button starts the check.
+            ICustomMenu menu = (ICustomMenu)Get(Get(_manager, "GuiController"), "_EditorMenu");
+            menu.GetTool("ErrorCheck").Checked = true;
+            ClickTool("ErrorCheck");
+            UserControl checker = (UserControl)Get(Get(_manager, "GuiController"), "ErrorCheckerControl");
+            object start = ((Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)Get(checker, "ultraToolbarsManager1")).Tools["StartErrorCheck"];
+            start.GetType().GetMethod("PerformClick", Any).Invoke(start, null);
+
+            ListView errors = (ListView)Get(checker, "lvErrors");
+            ListViewItem gap = Assert.Single(errors.Items.Cast<ListViewItem>());
+            Assert.Equal("Error checker control error text gap or overlap", gap.Text);
+
+            // Clicked again, the tool hides the error checker, which lets go of the map.
+            menu.GetTool("ErrorCheck").Checked = false;
+            ClickTool("ErrorCheck");
+            Assert.False((bool)Get(checker, "Initialized"));
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinToolbars;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// J1 start and J2 new project: the Api loads the Gui assembly by name and initializes its
+    /// GuiManager (RegioApplication -> Gui -> GuiManager.Initialize), which builds frmMain with
+    /// the ribbon; a ribbon tool key goes through Handle_Toolbar_Click to its mc* method.
+    /// </summary>
+    [Collection("Started program")]
+    public class MainWindowTests
+    {
+        private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        private readonly RegioApplication _app;
+
+        public MainWindowTests(StartedProgram started)
+        {
+            _app = started.App;
+        }
+
+        [Fact]
+        public void Start_ShowsTheMainWindow_WithTheRibbonsFileTools()
+        {
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Assert.Equal("frmMain", main.GetType().Name);
+            Assert.True(main.Visible);
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            foreach (string key in new[] { "FileNewProject", "FileOpenProject", "FileSave", "FileSaveAs", "FileCloseProject", "HiddenAddinMain" })
+                Assert.True(ribbon.Tools.Exists(key), key);
+            Assert.True(ribbon.Ribbon.ApplicationMenu2010.NavigationMenu.Tools.Exists("FileNewProject"));
+            // the drawing controls of the main window share the colour combinations, there even without a palette file
+            Assert.NotNull(PaletteManager.GetManager().ColorCombinationPalette);
+        }
+
+        [Fact]
+        public void FileNewProjectKey_CreatesAnUntitledProjectWithItsDefaultMapShown()
+        {
+            // a closed project is not asked about before the new one replaces it
+            if (_app.Project != null)
+                Assert.True(_app.CloseProject());
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+
+            Assert.NotNull(_app.Project);
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            Assert.NotNull(map);
+            Assert.Equal(1, _app.Project.Layouts.Count);
+        }
+
+        [Fact]
+        public void WorkLayerOnTheActiveMap_PaintsItsColoursIntoTheFastFormatTools()
+        {
+            if (_app.Project != null)
+                Assert.True(_app.CloseProject());
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.WorkLayer = map.InsertSorted(_app.Project.NewLayer("Areas", LayerType.Polygon, null));
+            // the state change colours the tools' image bars and then the colour pickers beside them
+            gm.GetType().GetMethod("CurrentStateChanged", Any).Invoke(gm, null);
+
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            foreach (string[] tool in new[] { new[] { "FastFormatPenColor", "PenColorControl" }, new[] { "FastFormatFontColor", "TextColorControl" } })
+            {
+                Bitmap image = (Bitmap)ribbon.Tools[tool[0]].SharedProps.AppearancesSmall.Appearance.Image;
+                object picker = main.GetType().GetProperty(tool[1], Any).GetValue(main);
+                Color picked = (Color)picker.GetType().GetProperty("SelectedColor").GetValue(picker);
+                Assert.Equal(255, picked.A);
+                Assert.Equal(picked.ToArgb(), image.GetPixel(0, 15).ToArgb());
+            }
+        }
+    }
+}

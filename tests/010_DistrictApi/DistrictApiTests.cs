@@ -1,0 +1,232 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
+namespace SymeLor.GeoMarketing.Tests.DistrictApi
+{
+    /// <summary>
+    /// Districts are licensed: without the feature the Backend loads no district facade and the
+    /// plug-in adds no district menu. These tests begin behind both checks: the facade is made as
+    /// the Backend's TryLoadDistrict makes it, and the tools are clicked as the menu would.
+    /// </summary>
+    [Collection("Started program")]
+    public class DistrictApiTests : IDisposable
+    {
+        static readonly Guid DistrictGuid = new Guid("5B0E3C4A-7D21-4F6B-9C8E-2A1D6F0B7E35");
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+
+        readonly StartedProgram _started;
+        readonly RegioApplication _app;
+        readonly Project _project;
+
+        public DistrictApiTests(StartedProgram started)
+        {
+            _started = started;
+            _app = started.App;
+            Assert.True(_app.IsPluginLoaded(DistrictGuid));
+            Backend.Backend backend = (Backend.Backend)_app.InternalApplication;
+            if (backend.DistrictFacade == null)
+            {
+                Type facade = Assembly.Load("SymeLor.GeoMarketing.District").GetExportedTypes()
+                    .Single(t => t.IsClass && typeof(global::SymeLor.GeoMarketing.Interfaces.District.IDistrictFacade).IsAssignableFrom(t));
+                typeof(Backend.Backend).GetField("_districtFacade", Any).SetValue(backend, facade.GetMethod("CreateInstance", new[] { typeof(Backend.Backend) }).Invoke(null, new object[] { backend }));
+            }
+            _project = _app.NewProject(Path.Combine(started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
+        }
+
+        public void Dispose()
+        {
+            _app.CloseProject();
+        }
+
+        static object Get(object target, string member)
+        {
+            PropertyInfo p = target.GetType().GetProperty(member, Any);
+            return p != null ? p.GetValue(target) : target.GetType().GetField(member, Any).GetValue(target);
+        }
+
+        // A 4 x 4 grid of square areas with a number column "Pop" (10, 20, ... 160), the work layer
+        // of the activated map of a shown layout.
+        Layer Areas()
+        {
+            Layer layer = _project.NewLayer("Areas", LayerType.Polygon, null);
+            _project.LoadResource(layer);
+            Column pop = layer.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            layer.BeginSetValues(new[] { pop });
+            for (int i = 0; i < 16; i++)
+            {
+                int x = 8000000 + 10000 * (i % 4), y = 50000000 + 10000 * (i / 4);
+                int index = layer.AddGeoObject(new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) });
+                layer.SetValue(index, pop.Index, 10 * (i + 1));
+            }
+            layer.EndSetValues();
+            Layout layout = _project.NewLayout("Map", null, new Size(21000, 29700), false);
+            _project.LoadResource(layout);
+            Page page = layout.GetFirstPage();
+            layout.StartTransaction("TA_Map_AddLayer");
+            Map map = page.AddMap(new RECTANGLE(500, page.Section.Height - 500, page.Section.Width - 500, 500), null);
+            map.WorkLayer = map.ElementRoot.InsertLayer(layer, -1);
+            layout.CommitTransaction();
+            GuiComponentAccessor.Instance.SetResourceVisible(layout, true);
+            GuiComponentAccessor.Instance.ActivatedMap = map;
+            return layer;
+        }
+
+        // The Gui raises CustomToolClick when a tool of a plug-in's menu is clicked; the dialog the
+        // tool opens is filled by fill and closed with OK. A dialog still open after that (a
+        // question or the refused dialog itself) is cancelled, so the test ends.
+        static void ClickTool(string key, string dialog, Action<Form> fill)
+        {
+            bool pressed = false;
+            Timer accept = new Timer { Interval = 100 };
+            accept.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (pressed || form.GetType().Name != dialog)
+                {
+                    form.DialogResult = DialogResult.Cancel;
+                    return;
+                }
+                pressed = true;
+                fill(form);
+                // Clicked after this tick, so the timer goes on ticking while OK runs.
+                form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
+            };
+            accept.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { key });
+            }
+            finally
+            {
+                accept.Dispose();
+            }
+        }
+
+        [Fact]
+        public void GenerateTool_AssignsEveryAreaToOneOfTheAskedOwners_BalancedOnTheColumn()
+        {
+            Layer layer = Areas();
+
+            ClickTool("DistrictGenerate", "frmGenerate", form =>
+            {
+                ((NumericUpDown)Get(form, "nudLocationCount")).Value = 4;
+                ((FarPoint.Win.Spread.SheetView)Get(form, "fpSpread1_Sheet1")).Cells[0, 0].Value = true;
+            });
+
+            Layer owners = layer.OwnerLayer;
+            Assert.NotNull(owners);
+            Assert.Equal(4, owners.ObjectCount);
+            int pop = layer.Columns.GetFirstColumnWithName("Pop").Index;
+            var values = Enumerable.Range(0, layer.ObjectCount).ToDictionary(i => layer.GetObjectKey(i), i => Convert.ToInt32(layer.GetValue(i, pop)));
+            int[] sums = Enumerable.Range(0, 4).Select(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Sum(k => values[k])).ToArray();
+            // 1360 in all: every area in an owner, each owner near 340.
+            Assert.Equal(1360, sums.Sum());
+            Assert.All(sums, s => Assert.InRange(s, 340 * 0.7, 340 * 1.3));
+        }
+
+        // J55, the wizard: each Next moves one step on (base layer, action, options, second
+        // level, execute), and Finish on the last step makes the owners asked for.
+        [Fact]
+        public void GenerateWizard_GoesOneStepPerNext_AndFinishMakesTheOwners()
+        {
+            Layer layer = Areas();
+            // the wizard offers segmented areas only
+            layer.SetSegmentation(true);
+            var seen = new System.Collections.Generic.List<string>();
+            int ticks = 0;
+            Timer next = new Timer { Interval = 100 };
+            next.Tick += (s, e) =>
+            {
+                Form wizard = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (wizard == null)
+                    return;
+                object step = Get(wizard, "CurrentStep");
+                if (wizard.GetType().Name != "DistrictWizard" || ++ticks > 100)
+                {
+                    wizard.DialogResult = DialogResult.Cancel;
+                    return;
+                }
+                if (seen.LastOrDefault() == step.GetType().Name)
+                    return;
+                seen.Add(step.GetType().Name);
+                if (step.GetType().Name == "ChooseGenerateNewOptions")
+                    ((NumericUpDown)Get(step, "nudOwnerCount")).Value = 4;
+                wizard.BeginInvoke(new Action(((Button)Get(wizard, "next")).PerformClick));
+            };
+            next.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictGenerateWizard" });
+            }
+            finally
+            {
+                next.Dispose();
+            }
+
+            Assert.Equal(new[] { "ChooseBaseLayer", "ChooseAction", "ChooseGenerateNewOptions", "ChooseSecondLevel", "Execute" }, seen);
+            Assert.Equal(4, layer.OwnerLayer.ObjectCount);
+        }
+
+        // J58: the district report as the wizard's last step writes it, from the report manager
+        // its steps fill, on owners made by the district manager's Generate.
+        [Fact]
+        public void RegionReport_WritesTheIndexPageWithEveryOwnerAndOnePagePerOwner()
+        {
+            Layer layer = Areas();
+            Assembly api = Assembly.Load("SymeLor.GeoMarketing.DistrictApi");
+            Type managerType = api.GetType("SymeLor.GeoMarketing.DistrictApi.DistrictManager");
+            string pop = layer.Columns.GetFirstColumnWithName("Pop").Key;
+            managerType.GetMethod("Generate", new[] { typeof(Layer), typeof(Layer), typeof(double), typeof(int), typeof(string[]), typeof(double[]), typeof(double), typeof(string), typeof(bool), typeof(bool) })
+                .Invoke(managerType.GetProperty("Instance").GetValue(null), new object[] { layer, null, 0.0, 3, new[] { pop }, new[] { 1.0 }, 10.0, "Region #", false, false });
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            MapLayer owners = map.ElementRoot.InsertLayer(layer.OwnerLayer, -1);
+            map.Layout.CommitTransaction();
+
+            object report = Activator.CreateInstance(api.GetType("SymeLor.GeoMarketing.DistrictApi.ReportWizard.ReportManager"), _app);
+            foreach (var set in new (string, object)[] { ("OwnerMapLayer", owners), ("DistrictBackend", _app.InternalApplication.DistrictFacade), ("StartMap", map),
+                ("StartLayout", map.Layout), ("ReportColumns", new[] { pop }), ("ShowLayout", false), ("ShowDiagramms", false), ("ShowOwnerDiagramms", false) })
+                report.GetType().GetProperty(set.Item1).SetValue(report, set.Item2);
+            using (Form wizard = (Form)Activator.CreateInstance(api.GetType("SymeLor.GeoMarketing.DistrictApi.ReportWizard.DistrictReportWizard"), report))
+            {
+                string folder = Path.Combine(_started.Dir, "report");
+                report.GetType().GetMethod("Execute").Invoke(report, new object[] { folder, wizard });
+
+                string index = File.ReadAllText(Path.Combine(folder, "index.html"));
+                Assert.All(new[] { "Region 1", "Region 2", "Region 3" }, name => Assert.Contains(name, index));
+                for (int i = 0; i < layer.OwnerLayer.ObjectCount; i++)
+                    Assert.True(File.Exists(Path.Combine(folder, "region_" + layer.OwnerLayer.GetObjectKey(i), "index.html")));
+            }
+        }
+
+        // J58, the statistics report: one histogram per number column, one bar for each of the
+        // 16 distinct values, all of the same (full) height.
+        [Fact]
+        public void StatisticReport_DrawsTheHistogramOfEveryNumberColumn()
+        {
+            Layer layer = Areas();
+            string folder = Path.Combine(_started.Dir, "statistics");
+            Assembly.Load("SymeLor.GeoMarketing.DistrictApi").GetType("SymeLor.GeoMarketing.DistrictApi.LayerReportGenerator")
+                .GetMethod("CreateLayerReport", Any).Invoke(null, new object[] { layer, true, false, folder });
+
+            using (Bitmap image = new Bitmap(Path.Combine(folder, "histogram" + layer.Columns.GetFirstColumnWithName("Pop").Index + ".png")))
+            {
+                // the plot is 300 x 200 pixels at (18, 18)
+                int[] bars = Enumerable.Range(18, 300).Where(x => image.GetPixel(x, 217).ToArgb() != Color.White.ToArgb()).ToArray();
+                Assert.Equal(16, bars.Length);
+                Assert.All(bars, x => Assert.NotEqual(Color.White.ToArgb(), image.GetPixel(x, 18).ToArgb()));
+            }
+        }
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using TextDataSource = SymeLor.GeoMarketing.Api.Import.TextDataSource;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.BackendCore
+{
+    [Collection("Backend")]
+    public class ImportTargetColumnTests
+    {
+        // J8 as the import wizard sets it up: a CSV file with longitude and latitude imported as a new
+        // point layer; the chosen source columns (the first and the fourth) become new columns of their
+        // own names, each with its own source column's values.
+        [Fact]
+        public void ChosenColumnsOfANewPointLayerKeepTheirNamesAndValues()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tc016-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllLines(Path.Combine(dir, "shops.csv"), new[] { "Name;Lon;Lat;Sales", "North;8.5;50.1;120", "South;8.6;49.9;80" });
+            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
+            IProject project = null;
+            try
+            {
+                project = backend.CreateProject(Path.Combine(dir, "p.rgx"));
+                ILayer layer = project.CreateLayer("Imported", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                TextDataSource source = new TextDataSource();
+                string error;
+                Assert.True(source.InitDataSource(Path.Combine(dir, "shops.csv"), out error));
+                using (IDataImporter importer = backend.CreateDataImporter())
+                {
+                    importer.Source = source;
+                    importer.ImportMode = DataImportMode.PointPosition;
+                    importer.TargetLayer = layer;
+                    MatchConfiguration position = new MatchConfiguration();
+                    position.MatchMode = ImportPositionMode.LatLon;
+                    position.SourceLongitudeColumnIndex = 1;
+                    position.SourceLatitudeColumnIndex = 2;
+                    position.SourceIPColumnIndex = position.SourceStreetColumnIndex = position.SourcePostcodeColumnIndex = position.SourceCityColumnIndex = -1;
+                    importer.FirstPointConfiguration = position;
+                    TargetColumnConfiguration[] columns = new TargetColumnConfiguration[2];
+                    for (int i = 0; i < 2; i++)
+                    {
+                        columns[i].SourceColumnIndex = 3 * i;
+                        columns[i].TargetColumnName = source.Schema[3 * i].Name;
+                    }
+                    importer.TargetColumns = columns;
+                    importer.WriteResult();
+                }
+                Assert.Equal(2, layer.ObjectCount);
+                int first = layer.ColumnCount - 2;
+                Assert.Equal(new[] { "Name", "Sales" }, new[] { layer.GetColumn(first).Name, layer.GetColumn(first + 1).Name });
+                Assert.Equal("South", Convert.ToString(layer[first, 1]));
+                Assert.Equal(80, Convert.ToInt32(layer[first + 1, 1]));
+            }
+            finally
+            {
+                if (project != null)
+                    project.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                backend.Dispose();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
+    }
+}

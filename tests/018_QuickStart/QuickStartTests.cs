@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using SymeLor.GeoMarketing.QuickStart;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
+namespace SymeLor.GeoMarketing.Tests.QuickStart
+{
+    /// <summary>
+    /// The quick-start module as the Gui loads it (QuickStart.Load) and its ribbon tools hand on to it.
+    /// Its tools are licensed and layer templates are read by licensed filters, so the jobs are
+    /// tried behind those checks: the tool is clicked as the ribbon would, and the work the dialogs
+    /// start is called with what the dialogs hand it.
+    /// </summary>
+    [Collection("Started program")]
+    public class QuickStartTests : IDisposable
+    {
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        static readonly Assembly Module = typeof(QuickStartApi).Assembly;
+
+        readonly StartedProgram _started;
+        readonly Project _project;
+
+        public QuickStartTests(StartedProgram started)
+        {
+            _started = started;
+            // The start loads the module named by the configuration key QuickStartAssembly; the
+            // shared configuration names none, so it is loaded here as QuickStart.Load loads it.
+            FieldInfo api = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.QuickStart").GetField("_quickStartApi", Any);
+            if (api.GetValue(null) == null)
+                api.SetValue(null, new QuickStartApi(started.App));
+            _project = started.App.NewProject(Path.Combine(started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
+        }
+
+        public void Dispose()
+        {
+            _started.App.CloseProject();
+        }
+
+        static object Call(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethod(name, Any).Invoke(o, args);
+        }
+
+        // Squares of 10 km side in a row, their ids "A", "B", ...
+        Layer Areas(string name, int count)
+        {
+            Layer layer = _project.NewLayer(name, LayerType.Polygon, null);
+            _project.LoadResource(layer);
+            layer.BeginSetValues(new[] { layer.IdColumn });
+            for (int i = 0; i < count; i++)
+            {
+                int x = 8000000 + 10000 * i, y = 50000000;
+                int index = layer.AddGeoObject(new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) });
+                layer.SetValue(index, layer.IdColumnIndex, ((char)('A' + i)).ToString());
+            }
+            layer.EndSetValues();
+            return layer;
+        }
+
+        Map MapOf(Layer layer)
+        {
+            Layout layout = _project.NewLayout("Map " + layer.Name, null, new Size(21000, 29700), false);
+            _project.LoadResource(layout);
+            Page page = layout.GetFirstPage();
+            layout.StartTransaction("TA_Map_AddLayer");
+            Map map = page.AddMap(new RECTANGLE(500, page.Section.Height - 500, page.Section.Width - 500, 500), null);
+            map.WorkLayer = map.ElementRoot.InsertLayer(layer, -1);
+            layout.CommitTransaction();
+            return map;
+        }
+
+        // J12/J65: the ribbon tools reach the module; each opens its dialog (closed again here) on a
+        // project with a map layer and a point layer.
+        [Theory]
+        [InlineData("FileReplaceLayer", "frmTaskReplaceProjectLayer")]
+        [InlineData("ReportCompositionList", "frmCompositionList")]
+        [InlineData("ReportGrowthOptions", "frmGetParameters")]
+        public void RibbonTool_OpensTheDialogOfTheModule(string tool, string dialog)
+        {
+            Areas("Zones", 2);
+            _project.NewLayer("Shops", LayerType.Point, null);
+            string opened = null;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                timer.Dispose();
+                opened = form.GetType().Name;
+                form.Close();
+            };
+            timer.Start();
+            GuiComponentAccessor.Instance.ToolClick(tool);
+            Assert.Equal(dialog, opened);
+        }
+
+        // J12/J64: replacing a layer puts the new layer in place of the old one in every map that
+        // shows it (the layer the template import made, handed on as updateLayer hands it).
+        [Fact]
+        public void ReplaceLayer_PutsTheNewLayerInPlaceOfTheOldOneInTheMaps()
+        {
+            Layer oldLayer = Areas("Old", 2);
+            Layer newLayer = Areas("New", 3);
+            Map map = MapOf(oldLayer);
+            Layout layout = map.Layout;
+            using (Form form = (Form)Activator.CreateInstance(Module.GetType("SymeLor.GeoMarketing.QuickStart.frmTaskReplaceProjectLayer"), true))
+            {
+                UpdateSettings settings = new UpdateSettings(new[] { oldLayer }, new[] { newLayer }, new[] { new Dictionary<string, string>() },
+                    new string[1][], new Layer[1][], new string[1][], new ColumnCalculationMode[1][], new string[1][], new string[1][], new string[1][], new ColumnCalculationMode[1][]);
+                Call(form, "updateLayouts", new[] { layout }, settings);
+            }
+            string[] shown = layout.AllMaps13.SelectMany(m => m.MapLayers.Cast<MapLayer>()).Select(l => l.Layer.Name).ToArray();
+            Assert.Contains("New", shown);
+            Assert.DoesNotContain("Old", shown);
+        }
+
+        // J65: the composition list lists for each zone the base objects in it and is written as
+        // a spreadsheet (the parameters the dialog hands to its OkClicked handler).
+        [Fact]
+        public void CompositionList_WritesTheBaseObjectsOfEachZone()
+        {
+            Layer zones = Areas("Zones", 2);
+            Layer shops = _project.NewLayer("Shops", LayerType.Point, null);
+            _project.LoadResource(shops);
+            Column name = shops.InsertColumn("Name", LayerColumnType.String, -1, 20);
+            shops.BeginSetValues(new[] { name });
+            string[] names = { "First", "Second", "Third" };
+            for (int i = 0; i < 3; i++)
+                shops.SetValue(shops.AddGeoObject(new[] { new Point(8002000 + 6000 * i, 50005000) }), name.Index, names[i]);
+            shops.EndSetValues();
+            string file = Path.Combine(_started.Dir, "composition.xml");
+
+            Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskCompositionList.Task");
+            object parameters = Activator.CreateInstance(Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskCompositionList.TaskParams"));
+            foreach (KeyValuePair<string, object> p in new Dictionary<string, object> {
+                { "ProgressControl", Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.CompositionListProgressControl"), true) }, { "ZonesLayer", zones }, { "BaseLayer", shops },
+                { "BaseLayerColumnsInReport", new[] { name.Key } }, { "ExcelPath", file } })
+                parameters.GetType().GetField(p.Key).SetValue(parameters, p.Value);
+            Assert.True((bool)Call(Activator.CreateInstance(task, true), "go", parameters));
+
+            string written = File.ReadAllText(file);
+            int a = written.IndexOf(">A<"), b = written.IndexOf(">B<");
+            Assert.True(a >= 0 && b > a);
+            // First and Second lie in zone A, Third in zone B.
+            Assert.InRange(written.IndexOf("First"), a, b);
+            Assert.InRange(written.IndexOf("Second"), a, b);
+            Assert.True(written.IndexOf("Third") > b);
+        }
+    }
+}

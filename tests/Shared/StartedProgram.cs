@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests
+{
+    /// <summary>
+    /// The program as Main starts it (RegioApplication: settings, Backend, plug-ins, Gui) on a
+    /// temporary user directory, with the plug-ins (EditorApi, DataApi, DistrictApi and this
+    /// assembly, which holds a test plug-in) in a plug-in folder named by the configuration file,
+    /// as the start places them, and the skin and QuickStart files the Gui loads. The Gui starts once in a process: every test that needs the
+    /// started program shares this one.
+    /// </summary>
+    public class StartedProgram : IDisposable
+    {
+        readonly string _config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "program-" + Guid.NewGuid().ToString("N"));
+        public readonly RegioApplication App;
+        /// <summary>How often the start showed the plug-ins' load errors (the user closes the dialog).</summary>
+        public readonly int PluginErrorDialogs;
+
+        public StartedProgram()
+        {
+            Directory.CreateDirectory(Dir);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Dir);
+            string plugins = Path.Combine(Dir, "plugins");
+            Directory.CreateDirectory(plugins);
+            foreach (string name in new[] { "SymeLor.GeoMarketing.EditorApi", "SymeLor.GeoMarketing.DataApi", "SymeLor.GeoMarketing.DistrictApi" })
+            {
+                string dll = Assembly.Load(name).Location;
+                File.Copy(dll, Path.Combine(plugins, Path.GetFileName(dll)));
+            }
+            File.Copy(typeof(StartedProgram).Assembly.Location, Path.Combine(plugins, "TestPlugin.dll"));
+            // All are taken relative to the program folder, which is the test runner's here.
+            string bin = Path.GetDirectoryName(typeof(StartedProgram).Assembly.Location);
+            string config = Path.Combine(Dir, "app.config");
+            File.WriteAllText(config, "<configuration><appSettings><add key=\"PluginDirectory\" value=\"" + Relative(plugins) + "\"/>"
+                + "<add key=\"SkinLibrary\" value=\"" + Relative(Path.Combine(bin, "SymeLor.GeoMarketing.Skin.dll")) + "\"/>"
+                + "<add key=\"QuickStartAssembly\" value=\"" + Relative(Path.Combine(bin, "SymeLor.GeoMarketing.QuickStart.dll")) + "\"/></appSettings></configuration>");
+            Assert.True(AppConfig.Load(config));
+            RegioApplication app = null;
+            PluginErrorDialogs = ModalDialogs.Close("frmPluginLoadErrors", () => app = new RegioApplication());
+            App = app;
+        }
+
+        static string Relative(string path)
+        {
+            return Uri.UnescapeDataString(new Uri(Application.StartupPath + "/").MakeRelativeUri(new Uri(path)).ToString());
+        }
+
+        public void Dispose()
+        {
+            App.Quit();
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _config);
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+
+    [CollectionDefinition("Started program")]
+    public class StartedProgramCollection : ICollectionFixture<StartedProgram>
+    {
+    }
+}
