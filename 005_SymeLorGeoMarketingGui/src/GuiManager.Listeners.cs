@@ -648,6 +648,12 @@ namespace SymeLor.GeoMarketing.Gui
 				case "FileSaveAll":
 					mcFileSaveAll();
 					break;
+				case "FilePageSetup":
+					mcFilePageSetup();
+					break;
+				case "FileTogglePageFormat":
+					mcFileTogglePageFormat();
+					break;
 				case "FileSendMapAsMail":
 					mcFileSendMapAsMail();
 					break;
@@ -1072,6 +1078,34 @@ namespace SymeLor.GeoMarketing.Gui
 				mcFileSaveAs();
 			else
 				_Application.Project.Save();
+		}
+
+		// The section of the page shown in the active layout window, or null.
+		private Section GetActiveSection()
+		{
+			LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+			return lc == null || lc.ActivePage == null ? null : lc.ActivePage.Section;
+		}
+
+		internal void mcFilePageSetup()
+		{
+			Section section = GetActiveSection();
+			if (section == null)
+				return;
+			using (frmPageSetup frm = new frmPageSetup(section.Size, section.HeaderMargin, section.FooterMargin))
+			{
+				frm.StartPosition = FormStartPosition.CenterParent;
+				if (frm.ShowDialog(_mainForm) == DialogResult.OK)
+					section.SetSizeAndMargins(frm.SelectedSize, frm.Header, frm.Footer);
+			}
+		}
+
+		// Portrait becomes landscape and back: the section's width and height change places.
+		internal void mcFileTogglePageFormat()
+		{
+			Section section = GetActiveSection();
+			if (section != null)
+				section.SetSizeAndMargins(new System.Drawing.Size(section.Height, section.Width), section.HeaderMargin, section.FooterMargin);
 		}
 
 		internal void mcFileCloseProject()

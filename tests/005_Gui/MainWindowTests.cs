@@ -55,6 +55,19 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         [Fact]
+        public void FileTogglePageFormatKey_TurnsTheActivePageOfTheNewProjectToLandscape()
+        {
+            if (_app.Project != null)
+                Assert.True(_app.CloseProject());
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+            Section section = GuiComponentAccessor.Instance.ActivatedLayoutControl.ActivePage.Section;
+            Size before = section.Size;
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileTogglePageFormat", new object[0] });
+            Assert.Equal(new Size(before.Height, before.Width), section.Size);
+        }
+
+        [Fact]
         public void WorkLayerOnTheActiveMap_PaintsItsColoursIntoTheFastFormatTools()
         {
             if (_app.Project != null)
