@@ -476,9 +476,10 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			if (workLayer == null)
 				return null;
 			Layer memberLayer = GetMemberLayer(workLayer);
-			if (memberLayer.OwnerLayer == null)
-				MessageBox.Show(StringTable.Get("Msg_NoOwnerLayer"), StringTable.Get("MsgTitle_Hint"), MessageBoxButtons.OK, MessageBoxIcon.Information);
-			return memberLayer.OwnerLayer == null ? null : memberLayer;
+			if (memberLayer.OwnerLayer != null)
+				return memberLayer;
+			MessageBox.Show(StringTable.Get("Msg_NoOwnerLayer"), StringTable.Get("MsgTitle_Hint"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+			return null;
 		}
 
 		private void mcSetOwnerNames()

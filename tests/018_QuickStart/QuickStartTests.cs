@@ -32,11 +32,9 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
         public QuickStartTests(StartedProgram started)
         {
             _started = started;
-            // The start loads the module named by the configuration key QuickStartAssembly; the
-            // shared configuration names none, so it is loaded here as QuickStart.Load loads it.
+            // The start loaded the module named by the configuration key QuickStartAssembly.
             FieldInfo api = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.QuickStart").GetField("_quickStartApi", Any);
-            if (api.GetValue(null) == null)
-                api.SetValue(null, new QuickStartApi(started.App));
+            Assert.IsType<QuickStartApi>(api.GetValue(null));
             _project = started.App.NewProject(Path.Combine(started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
         }
 
