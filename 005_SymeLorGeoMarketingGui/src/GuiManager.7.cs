@@ -482,6 +482,62 @@ namespace SymeLor.GeoMarketing.Gui
                 ltc.InsertNewColumn12(-1);
         }
 
+        /// <summary>
+        /// Links a column of another layer into the active table, into the column the dialog names
+        /// (the first selected one to begin with) or into a new column; "not linked" unlinks it.
+        /// </summary>
+        internal void mcCalculationsLinkColumn()
+        {
+            LayerTableControl ltc = GetActiveLayerTableControl();
+            if (ltc == null)
+                return;
+            Layer layer = ltc.Layer;
+            Column[] selected = ltc.GetSelectedColumns();
+            using (frmLinkColumnExtended frm = new frmLinkColumnExtended())
+            {
+                if (!frm.Initialize(layer, selected.Length > 0 ? selected[0] : null) || frm.ShowDialog(_mainForm) != DialogResult.OK)
+                    return;
+                Column target = frm.TargetColumn;
+                Layer source = frm.SourceLayer;
+                if (source == null)
+                {
+                    if (target != null && target.IsLinkedIn)
+                        target.Unlink();
+                    return;
+                }
+                bool loaded = !source.IsLocalOpen;
+                if (loaded)
+                    source.Project.LoadResource(source);
+                layer.StartTransaction(target == null ? "TA_Layer_AddColumn" : "TA_Column_ChangeProps");
+                try
+                {
+                    // A count needs no source column: it counts the linked objects (by their ID).
+                    Column sourceColumn = source.Columns[frm.SourceColumnKey] ?? source.Columns[0];
+                    if (target == null)
+                    {
+                        if (frm.CalculationMode == ColumnCalculationMode.LinkCount)
+                            target = layer.InsertColumn(frm.TargetColumnName, LayerColumnType.Integer, -1, 0);
+                        else if (sourceColumn.Type == LayerColumnType.String)
+                            target = layer.InsertColumn(frm.TargetColumnName, LayerColumnType.String, -1, frm.SourceColumnLength);
+                        else
+                            target = layer.InsertColumn(frm.TargetColumnName, LayerColumnType.FloatingPoint, -1, 0);
+                    }
+                    target.LinkToSourceColumn(layer.Project.GetOrCreateRelation(source, layer), sourceColumn, frm.CalculationMode, frm.CountSelection);
+                }
+                catch (Exception ex)
+                {
+                    layer.RollbackTransaction();
+                    GuiTools.HandleUnexpectedException(this, ex);
+                }
+                finally
+                {
+                    layer.CommitTransaction();
+                    if (loaded)
+                        source.Project.CloseResource(source);
+                }
+            }
+        }
+
         #endregion
 
         #region Zeichenmenü

@@ -39,6 +39,9 @@ namespace SymeLor.GeoMarketing.Gui
 			// The cancel button of the status bar stops the running progress.
 			_StatusBar.Cancel += new EventHandler(Handle_StatusBar_Cancel);
 
+			// The layer list's "open table" (context menu, double click) opens each layer's table window.
+			_mainForm.MapControl.OpenTable += delegate(MapLayer[] maplayers) { foreach (MapLayer ml in maplayers) SetResourceVisible(ml.Layer, true); };
+
 			// The project explorer's commands on resources and folders.
 			ProjectExplorerControl pe = _mainForm.ProjectExplorer;
 			pe.OpenResourcesClicked += delegate(object[] args) { mcFileOpenResources((string[])args[0]); };
@@ -899,6 +902,9 @@ namespace SymeLor.GeoMarketing.Gui
 					break;
 				case "TableNewColumn":
 					mcTableNewColumn();
+					break;
+				case "CalculationsLinkColumn":
+					mcCalculationsLinkColumn();
 					break;
 				case "TableShowHideColumns":
 					mcTableShowHideColumns();

@@ -48,7 +48,7 @@ namespace SymeLor.GeoMarketing.Gui
             set { histogramView1.DrawLayerType = value; }
         }
 
-        public uint[] HistogramPixels
+        public uint[] Heights
         {
             get { return histogramView1.HistogramPixels; }
             set { histogramView1.HistogramPixels = value; }

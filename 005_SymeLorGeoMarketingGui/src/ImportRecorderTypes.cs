@@ -1,10 +1,10 @@
-namespace SymeLor.GeoMarketing.Gui
+namespace SymeLor.GeoMarketing.Gui.Wizard
 {
     /// <summary>
     /// How a recorded import (root ImportRecorderFile) positions its rows; read by name from the
     /// geocodeType attribute.
     /// </summary>
-    internal enum GeocodeType
+    public enum GeocodeType
     {
         Match,
         Coordinates,
@@ -14,7 +14,7 @@ namespace SymeLor.GeoMarketing.Gui
     /// <summary>
     /// The kind of source of a recorded import; read by name from the sourcetype attribute.
     /// </summary>
-    internal enum DataSourceType
+    public enum DataSourceType
     {
         Undefined,
         File,
@@ -25,7 +25,7 @@ namespace SymeLor.GeoMarketing.Gui
     /// <summary>
     /// The kind of file of a recorded file import; read by name from the filetype attribute.
     /// </summary>
-    internal enum FileType
+    public enum FileType
     {
         Undefined,
         Text,

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Xml;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard;
+using SymeLor.GeoMarketing.Gui.Wizard;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Api.Geocoding;
 using SymeLor.GeoMarketing.Api.Import;

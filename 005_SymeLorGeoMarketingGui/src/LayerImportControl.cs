@@ -12,7 +12,6 @@ using SymeLor.GeoMarketing.Api;
 using FarPoint.Win.Spread;
 using FarPoint.Win.Spread.CellType;
 using FarPoint.Win.Spread.Model;
-using FarPoint.Win.Spread.Drawing;
 
 namespace SymeLor.GeoMarketing.Gui
 {
@@ -96,7 +95,7 @@ namespace SymeLor.GeoMarketing.Gui
 				if(_MatchedColumns[i] != null)
 				{
 					this.fpSpread1_Sheet1.Cells[i,4].Locked = false;
-					if(((SourceColumnWrapper)_MatchedColumns[i]).ColumnType == LayerColumnType.Text)
+					if(((SourceColumnWrapper)_MatchedColumns[i]).ColumnType == LayerColumnType.String)
 					{
 						if(this._TransferMode)
 						{
@@ -181,7 +180,7 @@ namespace SymeLor.GeoMarketing.Gui
 						{
 							fpSpread1_Sheet1.Cells[_MatchColIndex, 4].Value = GuiManager.StringTable.Get("Overwrite");
 						}
-						else if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.Sum)
+						else if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.AddUp)
 						{
 							fpSpread1_Sheet1.Cells[_MatchColIndex, 4].Value = GuiManager.StringTable.Get("Sum");
 						}
@@ -189,11 +188,11 @@ namespace SymeLor.GeoMarketing.Gui
 						{
 							fpSpread1_Sheet1.Cells[_MatchColIndex, 4].Value = GuiManager.StringTable.Get("Average");
 						}
-						else if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.Min)
+						else if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.Minimum)
 						{
 							fpSpread1_Sheet1.Cells[_MatchColIndex, 4].Value = GuiManager.StringTable.Get("Min");
 						}
-						else if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.Max)
+						else if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.Maximum)
 						{
 							fpSpread1_Sheet1.Cells[_MatchColIndex, 4].Value = GuiManager.StringTable.Get("Max");
 						}
@@ -231,7 +230,7 @@ namespace SymeLor.GeoMarketing.Gui
 				// Clone gives a writable number format that does not affect the current culture.
 				if(_CompareColumn == null)
 				{
-					return new ImportColumnMatching("", "-2147483648", "", LayerColumnType.Text, ColumnImportAction.Overwrite, -1, false, (NumberFormatInfo)CultureInfo.CurrentCulture.NumberFormat.Clone());
+					return new ImportColumnMatching("", "-2147483648", "", LayerColumnType.String, ColumnImportAction.Overwrite, -1, false, (NumberFormatInfo)CultureInfo.CurrentCulture.NumberFormat.Clone());
 				}
 				else
 				{
@@ -429,15 +428,15 @@ namespace SymeLor.GeoMarketing.Gui
 					fpSpread1_Sheet1.Cells[idx, 0].Value = ilTypes.Images[0];
 					fpSpread1_Sheet1.Cells[idx, 4].Value = GuiManager.StringTable.Get("Sum");
 					fpSpread1_Sheet1.Cells[idx, 4].CellType = cbctNumber;
-					icw.Action = ColumnImportAction.Sum;
+					icw.Action = ColumnImportAction.AddUp;
 					break;
-					case (LayerColumnType.Float):
+					case (LayerColumnType.FloatingPoint):
 					fpSpread1_Sheet1.Cells[idx, 0].Value = ilTypes.Images[1];
 					fpSpread1_Sheet1.Cells[idx, 4].Value = GuiManager.StringTable.Get("Sum");
 					fpSpread1_Sheet1.Cells[idx, 4].CellType = cbctNumber;
-					icw.Action = ColumnImportAction.Sum;
+					icw.Action = ColumnImportAction.AddUp;
 					break;
-					case (LayerColumnType.Text):
+					case (LayerColumnType.String):
 					fpSpread1_Sheet1.Cells[idx, 0].Value = ilTypes.Images[2];
 					fpSpread1_Sheet1.Cells[idx, 4].Value = GuiManager.StringTable.Get("BiggestArea");
 					fpSpread1_Sheet1.Cells[idx, 4].CellType = cbctText;
@@ -455,12 +454,12 @@ namespace SymeLor.GeoMarketing.Gui
 					fpSpread1_Sheet1.Cells[idx, 4].Value = ilCommands.Images[0];
 					icw.AddUp = true;
 					break;
-					case (LayerColumnType.Float):
+					case (LayerColumnType.FloatingPoint):
 					fpSpread1_Sheet1.Cells[idx, 0].Value = ilTypes.Images[1];
 					fpSpread1_Sheet1.Cells[idx, 4].Value = ilCommands.Images[0];
 					icw.AddUp = true;
 					break;
-					case (LayerColumnType.Text):
+					case (LayerColumnType.String):
 					fpSpread1_Sheet1.Cells[idx, 0].Value = ilTypes.Images[2];
 					fpSpread1_Sheet1.Cells[idx, 4].Value = ilCommands.Images[1];
 					icw.AddUp = false;
@@ -544,7 +543,7 @@ namespace SymeLor.GeoMarketing.Gui
 							}
 						}
 						break;
-						case (LayerColumnType.Float):
+						case (LayerColumnType.FloatingPoint):
 						fpSpread1_Sheet1.Cells[i, 2].Value = ilTypes.Images[1];
 						fpSpread1_Sheet1.Cells[i, 1].BackColor = Color.White;
 
@@ -556,7 +555,7 @@ namespace SymeLor.GeoMarketing.Gui
 							}
 						}
 						break;
-						case (LayerColumnType.Text):
+						case (LayerColumnType.String):
 						fpSpread1_Sheet1.Cells[i, 2].Value = ilTypes.Images[2];
 						fpSpread1_Sheet1.Cells[i, 1].BackColor = Color.White;
 						if(!_ImportLayer.IsBaseLayer)
@@ -913,7 +912,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     fpSpread1_Sheet1.Cells[rowIdx, 0].Value = ilTypes.Images[0];
                                     if (_TransferMode)
                                     {
-                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType == LayerColumnType.Text)
+                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType == LayerColumnType.String)
                                         {
                                             this.fpSpread1_Sheet1.Cells[rowIdx, 4].CellType = cbctText;
                                             this.fpSpread1_Sheet1.Cells[rowIdx, 4].Value = GuiManager.StringTable.Get("BiggestArea");
@@ -923,12 +922,12 @@ namespace SymeLor.GeoMarketing.Gui
                                         {
                                             this.fpSpread1_Sheet1.Cells[rowIdx, 4].CellType = cbctNumber;
                                             fpSpread1_Sheet1.Cells[rowIdx, 4].Value = GuiManager.StringTable.Get("Sum");
-                                            ((SourceColumnWrapper)_MatchedColumns[rowIdx]).Action = ColumnImportAction.Sum;
+                                            ((SourceColumnWrapper)_MatchedColumns[rowIdx]).Action = ColumnImportAction.AddUp;
                                         }
                                     }
                                     else
                                     {
-                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType != LayerColumnType.Text)
+                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType != LayerColumnType.String)
                                         {
                                             fpSpread1_Sheet1.Cells[rowIdx, 4].Value = ilCommands.Images[0];
                                             ((SourceColumnWrapper)_MatchedColumns[rowIdx]).AddUp = true;
@@ -941,11 +940,11 @@ namespace SymeLor.GeoMarketing.Gui
                                         }
                                     }
                                     break;
-                                case (LayerColumnType.Float):
+                                case (LayerColumnType.FloatingPoint):
                                     fpSpread1_Sheet1.Cells[rowIdx, 0].Value = ilTypes.Images[1];
                                     if (_TransferMode)
                                     {
-                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType == LayerColumnType.Text)
+                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType == LayerColumnType.String)
                                         {
                                             this.fpSpread1_Sheet1.Cells[rowIdx, 4].CellType = cbctText;
                                             fpSpread1_Sheet1.Cells[rowIdx, 4].Value = GuiManager.StringTable.Get("BiggestArea");
@@ -955,12 +954,12 @@ namespace SymeLor.GeoMarketing.Gui
                                         {
                                             this.fpSpread1_Sheet1.Cells[rowIdx, 4].CellType = cbctNumber;
                                             fpSpread1_Sheet1.Cells[rowIdx, 4].Value = GuiManager.StringTable.Get("Sum");
-                                            ((SourceColumnWrapper)_MatchedColumns[rowIdx]).Action = ColumnImportAction.Sum;
+                                            ((SourceColumnWrapper)_MatchedColumns[rowIdx]).Action = ColumnImportAction.AddUp;
                                         }
                                     }
                                     else
                                     {
-                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType != LayerColumnType.Text)
+                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType != LayerColumnType.String)
                                         {
                                             fpSpread1_Sheet1.Cells[rowIdx, 4].Value = ilCommands.Images[0];
                                             ((SourceColumnWrapper)_MatchedColumns[rowIdx]).AddUp = true;
@@ -973,11 +972,11 @@ namespace SymeLor.GeoMarketing.Gui
                                         }
                                     }
                                     break;
-                                case (LayerColumnType.Text):
+                                case (LayerColumnType.String):
                                     fpSpread1_Sheet1.Cells[rowIdx, 0].Value = ilTypes.Images[2];
                                     if (_TransferMode)
                                     {
-                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType == LayerColumnType.Text)
+                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType == LayerColumnType.String)
                                         {
                                             this.fpSpread1_Sheet1.Cells[rowIdx, 4].CellType = cbctText;
                                             fpSpread1_Sheet1.Cells[rowIdx, 4].Value = GuiManager.StringTable.Get("BiggestArea");
@@ -987,7 +986,7 @@ namespace SymeLor.GeoMarketing.Gui
                                         {
                                             this.fpSpread1_Sheet1.Cells[rowIdx, 4].CellType = cbctNumber;
                                             fpSpread1_Sheet1.Cells[rowIdx, 4].Value = GuiManager.StringTable.Get("Sum");
-                                            ((SourceColumnWrapper)_MatchedColumns[rowIdx]).Action = ColumnImportAction.Sum;
+                                            ((SourceColumnWrapper)_MatchedColumns[rowIdx]).Action = ColumnImportAction.AddUp;
                                         }
                                     }
                                     else
@@ -1133,7 +1132,7 @@ namespace SymeLor.GeoMarketing.Gui
 						{
 							fpSpread1_Sheet1.Cells[row, 4].Value = GuiManager.StringTable.Get("Overwrite");
 						}
-						else if(((SourceColumnWrapper)_MatchedColumns[row]).Action == ColumnImportAction.Sum)
+						else if(((SourceColumnWrapper)_MatchedColumns[row]).Action == ColumnImportAction.AddUp)
 						{
 							fpSpread1_Sheet1.Cells[row, 4].Value = GuiManager.StringTable.Get("Sum");
 						}
@@ -1141,11 +1140,11 @@ namespace SymeLor.GeoMarketing.Gui
 						{
 							fpSpread1_Sheet1.Cells[row, 4].Value = GuiManager.StringTable.Get("Average");
 						}
-						else if(((SourceColumnWrapper)_MatchedColumns[row]).Action == ColumnImportAction.Min)
+						else if(((SourceColumnWrapper)_MatchedColumns[row]).Action == ColumnImportAction.Minimum)
 						{
 							fpSpread1_Sheet1.Cells[row, 4].Value = GuiManager.StringTable.Get("Min");
 						}
-						else if(((SourceColumnWrapper)_MatchedColumns[row]).Action == ColumnImportAction.Max)
+						else if(((SourceColumnWrapper)_MatchedColumns[row]).Action == ColumnImportAction.Maximum)
 						{
 							fpSpread1_Sheet1.Cells[row, 4].Value = GuiManager.StringTable.Get("Max");
 						}
@@ -1182,7 +1181,7 @@ namespace SymeLor.GeoMarketing.Gui
 							{
 								fpSpread1_Sheet1.Cells[_MatchColIndex, 4].Value = GuiManager.StringTable.Get("Overwrite");
 							}
-							else if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.Sum)
+							else if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.AddUp)
 							{
 								fpSpread1_Sheet1.Cells[_MatchColIndex, 4].Value = GuiManager.StringTable.Get("Sum");
 							}
@@ -1190,11 +1189,11 @@ namespace SymeLor.GeoMarketing.Gui
 							{
 								fpSpread1_Sheet1.Cells[_MatchColIndex, 4].Value = GuiManager.StringTable.Get("Average");
 							}
-							else if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.Min)
+							else if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.Minimum)
 							{
 								fpSpread1_Sheet1.Cells[_MatchColIndex, 4].Value = GuiManager.StringTable.Get("Min");
 							}
-							else if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.Max)
+							else if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.Maximum)
 							{
 								fpSpread1_Sheet1.Cells[_MatchColIndex, 4].Value = GuiManager.StringTable.Get("Max");
 							}
@@ -1255,7 +1254,7 @@ namespace SymeLor.GeoMarketing.Gui
 					((SourceColumnWrapper)_MatchedColumns[row]).AddUp = false;
 					fpSpread1_Sheet1.Cells[row, 4].Value = ilCommands.Images[1];
 				}
-				else if(!((SourceColumnWrapper)_MatchedColumns[row]).AddUp && ((SourceColumnWrapper)_MatchedColumns[row]).ColumnType != LayerColumnType.Text)
+				else if(!((SourceColumnWrapper)_MatchedColumns[row]).AddUp && ((SourceColumnWrapper)_MatchedColumns[row]).ColumnType != LayerColumnType.String)
 				{
 					((SourceColumnWrapper)_MatchedColumns[row]).AddUp = true;
 					fpSpread1_Sheet1.Cells[row, 4].Value = ilCommands.Images[0];
@@ -1264,7 +1263,7 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					if(row < _ImportLayer.Columns.Count)
 					{
-						if(_ImportLayer.Columns[row].Type != LayerColumnType.Text)
+						if(_ImportLayer.Columns[row].Type != LayerColumnType.String)
 						{
 							((SourceColumnWrapper)_MatchedColumns[row]).AddUp = true;
 							fpSpread1_Sheet1.Cells[row, 4].Value = ilCommands.Images[0];
@@ -1469,7 +1468,7 @@ namespace SymeLor.GeoMarketing.Gui
                         }
                         else if ((string)fpSpread1_Sheet1.Cells[e.Row, e.Column].Value == GuiManager.StringTable.Get("Sum"))
                         {
-                            ((SourceColumnWrapper)_MatchedColumns[e.Row]).Action = ColumnImportAction.Sum;
+                            ((SourceColumnWrapper)_MatchedColumns[e.Row]).Action = ColumnImportAction.AddUp;
                         }
                         else if ((string)fpSpread1_Sheet1.Cells[e.Row, e.Column].Value == GuiManager.StringTable.Get("Average"))
                         {
@@ -1477,11 +1476,11 @@ namespace SymeLor.GeoMarketing.Gui
                         }
                         else if ((string)fpSpread1_Sheet1.Cells[e.Row, e.Column].Value == GuiManager.StringTable.Get("Min"))
                         {
-                            ((SourceColumnWrapper)_MatchedColumns[e.Row]).Action = ColumnImportAction.Min;
+                            ((SourceColumnWrapper)_MatchedColumns[e.Row]).Action = ColumnImportAction.Minimum;
                         }
                         else if ((string)fpSpread1_Sheet1.Cells[e.Row, e.Column].Value == GuiManager.StringTable.Get("Max"))
                         {
-                            ((SourceColumnWrapper)_MatchedColumns[e.Row]).Action = ColumnImportAction.Max;
+                            ((SourceColumnWrapper)_MatchedColumns[e.Row]).Action = ColumnImportAction.Maximum;
                         }
                         else if ((string)fpSpread1_Sheet1.Cells[e.Row, e.Column].Value == GuiManager.StringTable.Get("BiggestArea"))
                         {
@@ -1701,11 +1700,11 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTInteger");
                     }
-                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.Float)
+                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.FloatingPoint)
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTFloat");
                     }
-                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.Text)
+                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.String)
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTString");
                     }
@@ -1716,11 +1715,11 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTInteger");
                     }
-                    else if (((SymeLor.GeoMarketing.Api.Column)(fpSpread1_Sheet1.Cells[rowIdx, 3].Value)).Type == LayerColumnType.Float)
+                    else if (((SymeLor.GeoMarketing.Api.Column)(fpSpread1_Sheet1.Cells[rowIdx, 3].Value)).Type == LayerColumnType.FloatingPoint)
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTFloat");
                     }
-                    else if (((SymeLor.GeoMarketing.Api.Column)(fpSpread1_Sheet1.Cells[rowIdx, 3].Value)).Type == LayerColumnType.Text)
+                    else if (((SymeLor.GeoMarketing.Api.Column)(fpSpread1_Sheet1.Cells[rowIdx, 3].Value)).Type == LayerColumnType.String)
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTString");
                     }
@@ -1731,11 +1730,11 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTInteger");
                     }
-                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.Float)
+                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.FloatingPoint)
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTFloat");
                     }
-                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.Text)
+                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.String)
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTString");
                     }

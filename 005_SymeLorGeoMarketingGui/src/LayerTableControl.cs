@@ -2294,8 +2294,13 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         private void InitScrollbars()
         {
-            _ToolTip.Show("", _vScrollBar1);
-            _ToolTip.Hide(_vScrollBar1);
+            // A control without a top-level window (not yet or no longer on the main window) gets
+            // no tooltip: Mono's ToolTip.Show throws for it.
+            if (_vScrollBar1.TopLevelControl != null)
+            {
+                _ToolTip.Show("", _vScrollBar1);
+                _ToolTip.Hide(_vScrollBar1);
+            }
 
             if (VScrollbarVisible())
             {

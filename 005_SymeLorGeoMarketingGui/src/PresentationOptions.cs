@@ -114,22 +114,22 @@ namespace SymeLor.GeoMarketing.Gui
 			_Initializing=true;			
 			switch (rbm)
 			{
-				case RangeBoundsMode.GreaterLow :
+				case RangeBoundsMode.GreaterA :
 					cbRangeMode.SelectedIndex=0;
 					break;
-				case RangeBoundsMode.LessHigh :
+				case RangeBoundsMode.SmallerA :
 					cbRangeMode.SelectedIndex=1;
 					break;
-                case RangeBoundsMode.GreaterEqualLow:
+                case RangeBoundsMode.GreaterEqualA:
 					cbRangeMode.SelectedIndex=2;
 					break;
-				case RangeBoundsMode.LessEqualHigh :
+				case RangeBoundsMode.SmallerEqualA :
 					cbRangeMode.SelectedIndex=3;
 					break;
-				case RangeBoundsMode.GreaterEqualLow_LessHigh:
+				case RangeBoundsMode.GreaterEqualA_SmallerB:
 					cbRangeMode.SelectedIndex=4;
 					break;
-                case RangeBoundsMode.GreaterLow_LessEqualHigh:
+                case RangeBoundsMode.GreaterA_SmallerEqualB:
 					cbRangeMode.SelectedIndex=5;
 					break;
 			}
@@ -411,7 +411,7 @@ namespace SymeLor.GeoMarketing.Gui
                         {
                             if (this.DistributionChanged != null)
                             {
-                                this.DistributionChanged(RangeCalcMode.Linear);
+                                this.DistributionChanged(RangeCalcMode.EqualDistance);
                             }
                             break;
                         }
@@ -420,7 +420,7 @@ namespace SymeLor.GeoMarketing.Gui
                         {
                             if (this.DistributionChanged != null)
                             {
-                                this.DistributionChanged(RangeCalcMode.EqualCount);
+                                this.DistributionChanged(RangeCalcMode.EqualNumber);
                             }
                             break;
                         }
@@ -428,7 +428,7 @@ namespace SymeLor.GeoMarketing.Gui
                         {
                             if (this.DistributionChanged != null)
                             {
-                                this.DistributionChanged(RangeCalcMode.NaturalBreaks);
+                                this.DistributionChanged(RangeCalcMode.Natural);
                             }
                             break;
                         }
@@ -524,27 +524,27 @@ namespace SymeLor.GeoMarketing.Gui
 				switch (cbRangeMode.SelectedIndex)
 				{
 					case 0 :
-						rbm = RangeBoundsMode.GreaterLow;
+						rbm = RangeBoundsMode.GreaterA;
 						break;
 					case 1 :
-						rbm = RangeBoundsMode.LessHigh;
+						rbm = RangeBoundsMode.SmallerA;
 						break;
 					case 2 :
-						rbm = RangeBoundsMode.GreaterEqualLow;
+						rbm = RangeBoundsMode.GreaterEqualA;
 						break;
 					case 3 :
-						rbm = RangeBoundsMode.LessEqualHigh;
+						rbm = RangeBoundsMode.SmallerEqualA;
 						break;
 					case 4 :
-						rbm = RangeBoundsMode.GreaterEqualLow_LessHigh;
+						rbm = RangeBoundsMode.GreaterEqualA_SmallerB;
 						break;
 					case 5 :
-						rbm = RangeBoundsMode.GreaterLow_LessEqualHigh;
+						rbm = RangeBoundsMode.GreaterA_SmallerEqualB;
 						break;
 					default :
                         // SelectedIndex is -1 when nothing is selected, and that case falls back
                         // to LessEqualHigh.
-                        rbm = RangeBoundsMode.LessEqualHigh;
+                        rbm = RangeBoundsMode.SmallerEqualA;
 						break;
 				}
 				if (this.RangeBoundsModeChanged != null) RangeBoundsModeChanged(rbm);

@@ -456,12 +456,12 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     fpSpread1_Sheet1.Columns[1].Label = "\U00002264 a" + _UnitString;                    
                 }
-                else if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.IncAExcB)
+                else if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB)
                 {
                     fpSpread1_Sheet1.Columns[0].Label = "\U00002265 a" + _UnitString; //">="
                     fpSpread1_Sheet1.Columns[1].Label = "< b" + _UnitString;                    
                 }
-                else if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.ExcAIncB)
+                else if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB)
                 {
                     fpSpread1_Sheet1.Columns[0].Label = "> a" + _UnitString;
                     fpSpread1_Sheet1.Columns[1].Label = "\U00002264 b" + _UnitString; //"<="
@@ -493,7 +493,7 @@ namespace SymeLor.GeoMarketing.Gui
                 if (_CountColVisible)
                 {
                     fpSpread1_Sheet1.Columns[3].Visible = true;
-                    if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.IncAExcB || _RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.ExcAIncB)
+                    if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB || _RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB)
                     {
                         fpSpread1_Sheet1.Columns[0].Visible = true;
                         fpSpread1_Sheet1.Columns[1].Visible = true;
@@ -527,7 +527,7 @@ namespace SymeLor.GeoMarketing.Gui
                 else
                 {
                     fpSpread1_Sheet1.Columns[3].Visible = false;
-                    if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.IncAExcB || _RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.ExcAIncB)
+                    if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB || _RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB)
                     {
                         fpSpread1_Sheet1.Columns[0].Visible = true;
                         fpSpread1_Sheet1.Columns[1].Visible = true;

@@ -26,6 +26,10 @@ namespace SymeLor.GeoMarketing.Gui
 		private TextBox tbSuffix;
 		private Button btnOK;
 		private Button btnCancel;
+		private Button btnFormula;
+		private Layer _Layer;
+		private ColumnCalculationMode _CalculationMode;
+		private string _Formula;
 
 		private static readonly LayerColumnType[] Types = { LayerColumnType.String, LayerColumnType.Integer, LayerColumnType.FloatingPoint };
 
@@ -63,6 +67,11 @@ namespace SymeLor.GeoMarketing.Gui
 			chkMultiLine.Text = GuiManager.StringTable.Get("frmColumnProperties_MultiLine");
 			btnOK = new Button();
 			btnCancel = new Button();
+			btnFormula = new Button();
+			btnFormula.AutoSize = true;
+			btnFormula.Location = new Point(10, 236);
+			btnFormula.Text = GuiManager.StringTable.Get("ColumnPropertiesFormula");
+			btnFormula.Click += new EventHandler(handle_btnFormula_Click);
 			btnOK.DialogResult = DialogResult.OK;
 			btnOK.Location = new Point(134, 236);
 			btnOK.Text = GuiManager.StringTable.Get("ButtonText_OK");
@@ -70,7 +79,7 @@ namespace SymeLor.GeoMarketing.Gui
 			btnCancel.DialogResult = DialogResult.Cancel;
 			btnCancel.Location = new Point(215, 236);
 			btnCancel.Text = GuiManager.StringTable.Get("ButtonText_Cancel");
-			Controls.AddRange(new Control[] { chkShowSeparator, chkMultiLine, btnOK, btnCancel });
+			Controls.AddRange(new Control[] { chkShowSeparator, chkMultiLine, btnFormula, btnOK, btnCancel });
 			AcceptButton = btnOK;
 			CancelButton = btnCancel;
 			ClientSize = new Size(300, 268);
@@ -102,6 +111,10 @@ namespace SymeLor.GeoMarketing.Gui
 		public void Init(LayerColumnDescription[] columns, bool baseLayerColumns, Layer layer)
 		{
 			_Initial = columns[0];
+			_Layer = layer;
+			// A new column's description has the formula mode without a formula: it gets none.
+			_CalculationMode = _Initial.CalculationMode == ColumnCalculationMode.Formula && string.IsNullOrEmpty(_Initial.Formula) ? ColumnCalculationMode.None : _Initial.CalculationMode;
+			_Formula = _Initial.Formula;
 			tbTitle.Text = _Initial.Name;
 			tbTitle.Enabled = columns.Length == 1;
 			int index = Array.IndexOf(Types, _Initial.Type);
@@ -146,6 +159,23 @@ namespace SymeLor.GeoMarketing.Gui
 			updateEnabled();
 		}
 
+		/// <summary>
+		/// The column's values come from a formula built in the formula dialog (a text formula for
+		/// a text column); the column itself is left out of the formula's columns.
+		/// </summary>
+		private void handle_btnFormula_Click(object sender, EventArgs e)
+		{
+			FormulaParameterType outputType = selectedType == LayerColumnType.String ? FormulaParameterType.Text : FormulaParameterType.Numeric;
+			using (frmSetFormula dlg = new frmSetFormula(outputType, _Layer, _Initial.Column, _Formula))
+			{
+				if (dlg.ShowDialog(this) == DialogResult.OK)
+				{
+					_Formula = dlg.Formula;
+					_CalculationMode = ColumnCalculationMode.Formula;
+				}
+			}
+		}
+
 		private void handle_btnOK_Click(object sender, EventArgs e)
 		{
 			ColumnPropertiesDialogResult r = new ColumnPropertiesDialogResult();
@@ -170,8 +200,9 @@ namespace SymeLor.GeoMarketing.Gui
 			r.Textcolor = _Initial.Textcolor;
 			r.ColumnFont = _Initial.TableFont;
 			r.HyperLink = _Initial.IsHyperLink;
-			r.CalculationMode = _Initial.CalculationMode;
-			r.Formula = _Initial.Formula;
+			r.CalculationMode = _CalculationMode;
+			r.Formula = _Formula;
+			r.CalculationModeTouched = _CalculationMode != _Initial.CalculationMode || _Formula != _Initial.Formula;
 			r.DisplayStyle = _Initial.DisplayStyle;
 			r.NegativeBarColor = _Initial.NegativeBarColor;
 			r.PositiveBarColor = _Initial.PositiveBarColor;

@@ -171,11 +171,11 @@ namespace SymeLor.GeoMarketing.Gui
 			
 			if (c != null)
 			{
-				if (eRes.ResultType == LayerImportResultType.NoColumnMatch)
+				if (eRes.ResultType == LayerImportResultType.NotFound)
 				{
 					c.BackColor = Color.LightPink;
 				}
-				else if ( eRes.ResultType == LayerImportResultType.NotUnique)
+				else if ( eRes.ResultType == LayerImportResultType.FormatError)
 				{
 					c.BackColor = Color.LightGreen;				
 				}
@@ -209,7 +209,7 @@ namespace SymeLor.GeoMarketing.Gui
 						cell.DecimalPlaces = 0;
 						fpSpread1_Sheet1.Columns[0].CellType = cell;
 					} 
-					else if (col.Type == LayerColumnType.Decimal)
+					else if (col.Type == LayerColumnType.FloatingPoint)
 					{
 						NumberCellType cell = new NumberCellType();
 						cell.DecimalPlaces = col.DecimalPlaces;
@@ -251,7 +251,7 @@ namespace SymeLor.GeoMarketing.Gui
 						cell.DecimalPlaces = 0;
 						fpSpread1_Sheet1.Columns[i + start].CellType = cell;
 					} 
-					else if (col.Type == LayerColumnType.Decimal)
+					else if (col.Type == LayerColumnType.FloatingPoint)
 					{
 						NumberCellType cell = new NumberCellType();
 						cell.DecimalPlaces = col.DecimalPlaces;
@@ -489,7 +489,7 @@ namespace SymeLor.GeoMarketing.Gui
 					// On success the row leaves the sheet, _Data and _ErrorList together. On
 					// failure the new result replaces the old one, so the highlight shows the
 					// latest problem.
-					if (lir.ResultType == LayerImportResultType.Success)
+					if (lir.ResultType == LayerImportResultType.Ok)
 					{
 						_Corrected ++;
 						_Data.RemoveAt(curr_row);

@@ -1,5 +1,6 @@
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 using System.Collections.Generic;
 using System;
 using System.ComponentModel;
@@ -42,19 +43,19 @@ namespace SymeLor.GeoMarketing.Gui
         /// Order matters here, because a cbCalc index is mapped back through this array.
         /// </summary>
         ColumnCalculationMode[] _NumericModes = new ColumnCalculationMode[]{ 
-            ColumnCalculationMode.Sum, 
-            ColumnCalculationMode.FirstValue, 
-            ColumnCalculationMode.Maximum, 
-            ColumnCalculationMode.Minimum,
-            ColumnCalculationMode.Average, 
-            ColumnCalculationMode.PivotCount };
+            ColumnCalculationMode.LinkSum, 
+            ColumnCalculationMode.LinkFirstValue, 
+            ColumnCalculationMode.LinkMaximum, 
+            ColumnCalculationMode.LinkMinimum,
+            ColumnCalculationMode.LinkAverage, 
+            ColumnCalculationMode.LinkCount };
 
         /// <summary>
         /// Strings can only be taken as the first value or counted.
         /// </summary>
         ColumnCalculationMode[] _StringModes = new ColumnCalculationMode[]{ 
-            ColumnCalculationMode.FirstValue,
-            ColumnCalculationMode.PivotCount };
+            ColumnCalculationMode.LinkFirstValue,
+            ColumnCalculationMode.LinkCount };
 
         SelectionSettings _OldSettings = new SelectionSettings();
         bool _ColTypeFirstTime = true;
@@ -270,7 +271,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// <summary>
         /// cbCalc is always filled from _StringModes or _NumericModes, in array order, so
         /// SelectedIndex maps straight back into whichever array _IsStringType names. For example,
-        /// index 1 is FirstValue for numeric columns but PivotCount for string columns.
+        /// index 1 is LinkFirstValue for numeric columns but LinkCount for string columns.
         /// _IsStringType must change together with each refill, or the index will map to the wrong
         /// mode.
         /// </summary>
@@ -286,7 +287,7 @@ namespace SymeLor.GeoMarketing.Gui
                     else
                         return _NumericModes[cbCalc.SelectedIndex];
                 }
-                return ColumnCalculationMode.NotSet;
+                return ColumnCalculationMode.None;
             }
         }
 
@@ -367,7 +368,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
             else
             {
-                _OldLayerColumnType = LayerColumnType.Double;
+                _OldLayerColumnType = LayerColumnType.FloatingPoint;
                 this.FillWithNumericModes();
             }
 
@@ -391,7 +392,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
             else
             {
-                _OldLayerColumnType = LayerColumnType.Double;
+                _OldLayerColumnType = LayerColumnType.FloatingPoint;
                 _IsStringType = false;
                 this.FillWithNumericModes();
             }
@@ -523,14 +524,14 @@ namespace SymeLor.GeoMarketing.Gui
 
         private void cbCalc_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // NotSet occurs only while cbCalc has no selection.
-            if (CalculationMode == ColumnCalculationMode.NotSet)
+            // None occurs only while cbCalc has no selection.
+            if (CalculationMode == ColumnCalculationMode.None)
             {
                 lbFormula.Text = GuiManager.StringTable.Get("LinkColumnFilterFormula");
 
                 cbColumns.Enabled = false;
             }
-            else if (CalculationMode != ColumnCalculationMode.PivotCount)
+            else if (CalculationMode != ColumnCalculationMode.LinkCount)
             {
                 lbFormula.Text = GuiManager.StringTable.Get("LinkColumnCountFormula");
 
@@ -542,16 +543,16 @@ namespace SymeLor.GeoMarketing.Gui
                 cbColumns.Enabled = false;
             }
 
-            // PivotCount counts records and needs no source column, so OK is allowed even without
+            // LinkCount counts records and needs no source column, so OK is allowed even without
             // one. Every other mode needs a source column.
-            if (cbColumns.SelectedItem == null && CalculationMode != ColumnCalculationMode.PivotCount)
+            if (cbColumns.SelectedItem == null && CalculationMode != ColumnCalculationMode.LinkCount)
                 btnOk.Enabled = false;
             else
                 btnOk.Enabled = true;
 
-            // This final assignment overrides the Enabled values set above, so only PivotCount
+            // This final assignment overrides the Enabled values set above, so only LinkCount
             // disables the source-column list.
-            if (CalculationMode == ColumnCalculationMode.PivotCount)
+            if (CalculationMode == ColumnCalculationMode.LinkCount)
             {
                 cbColumns.Enabled = false;
             }
@@ -612,20 +613,20 @@ namespace SymeLor.GeoMarketing.Gui
         }
         
         /// <summary>
-        /// A Standard target may take data from Standard or Point layers. A Point target may take
-        /// data only from Standard layers. Every other target type accepts no source at all.
+        /// A polygon target may take data from polygon or point layers. A point target may take
+        /// data only from polygon layers. Every other target type accepts no source at all.
         /// </summary>
         static bool MayAddLayer(Layer layer, Layer insertLayer)
         {
             switch (insertLayer.Type)
             {
-                case LayerType.Standard:
-                    if (layer.Type == LayerType.Standard || layer.Type == LayerType.Point)
+                case LayerType.Polygon:
+                    if (layer.Type == LayerType.Polygon || layer.Type == LayerType.Point)
                         return true;
                     else
                         return false;
                 case LayerType.Point:
-                    if (layer.Type == LayerType.Standard)
+                    if (layer.Type == LayerType.Polygon)
                         return true;
                     else
                         return false;
@@ -657,7 +658,7 @@ namespace SymeLor.GeoMarketing.Gui
                 lbFormula.Enabled = true;
                 cbCalc.Enabled = true;
 
-                if (CalculationMode == ColumnCalculationMode.PivotCount)
+                if (CalculationMode == ColumnCalculationMode.LinkCount)
                 {
                     label3.Enabled = false;
                     cbColumns.Enabled = false;
@@ -691,7 +692,7 @@ namespace SymeLor.GeoMarketing.Gui
                 }
                 this.cbColumns.Items.Add(new ColumnWrapper(selLayer.Columns[i]));
             }
-            // An empty column list still allows OK for PivotCount, which does not need a source
+            // An empty column list still allows OK for LinkCount, which does not need a source
             // column.
             if (this.cbColumns.Items.Count > 0)
             {
@@ -700,7 +701,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
             else
             {
-                if (CalculationMode != ColumnCalculationMode.PivotCount)
+                if (CalculationMode != ColumnCalculationMode.LinkCount)
                     btnOk.Enabled = false;
             }
             if (closeResource)
@@ -820,7 +821,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
 
             // Refilling cbCalc clears its items and selection. Selecting index 0 here keeps
-            // CalculationMode from returning NotSet after a type switch.
+            // CalculationMode from returning None after a type switch.
             if (cbCalc.SelectedIndex < 0 && cbCalc.Items.Count > 0)
                 cbCalc.SelectedIndex = 0;
         }
@@ -833,25 +834,25 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 switch (mode)
                 {
-                    case ColumnCalculationMode.NotSet:
+                    case ColumnCalculationMode.None:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeNoAggregation"));
                         break;
-                    case ColumnCalculationMode.FirstValue:
+                    case ColumnCalculationMode.LinkFirstValue:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeFirstValue"));
                         break;
-                    case ColumnCalculationMode.Average:
+                    case ColumnCalculationMode.LinkAverage:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeAverage"));
                         break;
-                    case ColumnCalculationMode.Minimum:
+                    case ColumnCalculationMode.LinkMinimum:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeMinimum"));
                         break;
-                    case ColumnCalculationMode.Maximum:
+                    case ColumnCalculationMode.LinkMaximum:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeMaximum"));
                         break;
-                    case ColumnCalculationMode.Sum:
+                    case ColumnCalculationMode.LinkSum:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeSum"));
                         break;
-                    case ColumnCalculationMode.PivotCount:
+                    case ColumnCalculationMode.LinkCount:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModePivotCount"));
                         break;
                 }
@@ -866,10 +867,10 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 switch (mode)
                 {
-                    case ColumnCalculationMode.FirstValue:
+                    case ColumnCalculationMode.LinkFirstValue:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeFirstValue"));
                         break;
-                    case ColumnCalculationMode.PivotCount:
+                    case ColumnCalculationMode.LinkCount:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModePivotCount"));
                         break;
                 }

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using FindFlags = SymeLor.GeoMarketing.Api.FindFlags;
 
 namespace SymeLor.GeoMarketing.Gui
 {
@@ -54,7 +55,7 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			if (_LookupColKey != "-2147483648" && _LookupValue != null && _ImportAdapter != null)
 			{
-				int index = _ImportAdapter.FindBestMatch(_LookupValue, LayerImportMatching.SimpleMatch);
+				int index = _ImportAdapter.FindBestMatch(_LookupValue, LayerImportMatching.Exact);
 				// A match at index 0 is never jumped to, only indices above 0.
 				if (index > 0)
 				{
@@ -237,7 +238,7 @@ namespace SymeLor.GeoMarketing.Gui
 				string newColumnKey = "-2147483648";
 				// RowIndex is both start and result, so repeated clicks continue from the last
 				// hit.
-				layerDataViewer1.Layer.FindValue(tbSearch.Text, colKeys, FindFlags.Continue, ref RowIndex, ref newColumnKey);
+				layerDataViewer1.Layer.FindValue(tbSearch.Text, colKeys, FindFlags.PartOfField, ref RowIndex, ref newColumnKey);
 
 				if (newColumnKey != "-2147483648" && RowIndex != -1) 
 				{

@@ -99,8 +99,8 @@ namespace SymeLor.GeoMarketing.Gui
 				this.listView1.Items[0].Selected = true;
 			}
 
-			ApiFormulaType type = ApiFormulaType.Formula;
-			ApiFormulaDataType dataType = ApiFormulaDataType.Bool;
+			ApiFormulaType type = ApiFormulaType.Expression;
+			ApiFormulaDataType dataType = ApiFormulaDataType.Boolean;
 			string[] parameters = null;
 			string resultPattern = "";
 			// resultPattern holds the literal text, the column reference or the function name,
@@ -122,7 +122,7 @@ namespace SymeLor.GeoMarketing.Gui
 					this.InitDialog(item);
 					return;
 				}
-				else if (type == ApiFormulaType.Column)
+				else if (type == ApiFormulaType.ColumnReference)
 				{
 					FormulaItem item = GetFormulaItem(FormulaBricks.COLREF, this._OutputType);
 					item.Formula = resultPattern;
@@ -206,7 +206,7 @@ namespace SymeLor.GeoMarketing.Gui
 												comboMatched = true;
 												break;
 											}
-											else if (dataType == ApiFormulaDataType.Text && cdw.TextConstant)
+											else if (dataType == ApiFormulaDataType.String && cdw.TextConstant)
 											{
 												cdw.CodeInternal = parameters[i];
 												combo.SelectedIndex = j;
@@ -215,7 +215,7 @@ namespace SymeLor.GeoMarketing.Gui
 											}
 										}
 									}
-									else if (type == ApiFormulaType.Formula)
+									else if (type == ApiFormulaType.Expression)
 									{
 										for (int j = 0; j < combo.Items.Count; j++)
 										{
@@ -224,7 +224,7 @@ namespace SymeLor.GeoMarketing.Gui
 											// expression's result type takes it. When no slot
 											// fits, the combo keeps the selection FillCombo gave
 											// it.
-											if (cdw.BoolFormula && dataType == ApiFormulaDataType.Bool)
+											if (cdw.BoolFormula && dataType == ApiFormulaDataType.Boolean)
 											{
 												cdw.CodeInternal = parameters[i];
 												combo.SelectedIndex = j;
@@ -246,7 +246,7 @@ namespace SymeLor.GeoMarketing.Gui
 												t.InvokeMember("RefreshItems", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.InvokeMethod, null, combo, new object[] { });
 												break;
 											}
-											else if (cdw.TextFormula && dataType == ApiFormulaDataType.Text)
+											else if (cdw.TextFormula && dataType == ApiFormulaDataType.String)
 											{
 												cdw.CodeInternal = parameters[i];
 												combo.SelectedIndex = j;
@@ -1264,7 +1264,7 @@ namespace SymeLor.GeoMarketing.Gui
 					{
 						// Leaving out the edited column keeps the formula from referring to
 						// itself. Every non-text column type counts as numeric.
-						if (this._Layer.Columns[i] != this._Column && this._Layer.Columns[i].Type != LayerColumnType.Text)
+						if (this._Layer.Columns[i] != this._Column && this._Layer.Columns[i].Type != LayerColumnType.String)
 						{
 							ColumnDataWrapper cdw = new ColumnDataWrapper();
 							// The code is built from the column's position in Layer.Columns. If
@@ -1296,7 +1296,7 @@ namespace SymeLor.GeoMarketing.Gui
 					this._Layer.Project.LoadResource(this._Layer);
 					for (int i = 0; i < this._Layer.Columns.Count; i++)
 					{
-						if (this._Layer.Columns[i] != this._Column && this._Layer.Columns[i].Type != LayerColumnType.Text)
+						if (this._Layer.Columns[i] != this._Column && this._Layer.Columns[i].Type != LayerColumnType.String)
 						{
 							ColumnDataWrapper cdw = new ColumnDataWrapper();
 							cdw.CodeInternal = Tools.ColumnIndexToCode(i);
@@ -1310,7 +1310,7 @@ namespace SymeLor.GeoMarketing.Gui
 					this._Layer.Project.LoadResource(this._Layer);
 					for (int i = 0; i < this._Layer.Columns.Count; i++)
 					{
-						if (this._Layer.Columns[i] != this._Column && this._Layer.Columns[i].Type == LayerColumnType.Text)
+						if (this._Layer.Columns[i] != this._Column && this._Layer.Columns[i].Type == LayerColumnType.String)
 						{
 							ColumnDataWrapper cdw = new ColumnDataWrapper();
 							cdw.CodeInternal = Tools.ColumnIndexToCode(i);
@@ -1514,6 +1514,9 @@ namespace SymeLor.GeoMarketing.Gui
 			// The designer sets DropDownList on every combo and FillCombo always selects index 0,
 			// so SelectedItem is expected to be set here.
 			ColumnDataWrapper cdw = (ColumnDataWrapper)((ComboBox)sender).SelectedItem;
+			// Mono raises the event with no selection while btn_Clicked swaps the selected item.
+			if (cdw == null)
+				return;
 			Button button = this.GetButton(GetComboIndex((ComboBox)sender));
 			if ((cdw.BoolFormula || cdw.NumericFormula || cdw.TextFormula || cdw.NumericConstant || cdw.TextConstant) &&
 				(cdw.CodeInternal == null || cdw.CodeInternal == ""))
@@ -1731,17 +1734,17 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			if (this.DialogResult == DialogResult.OK)
 			{
-				ApiFormulaDataType apiType = ApiFormulaDataType.Bool;
+				ApiFormulaDataType apiType = ApiFormulaDataType.Boolean;
 				switch (this._OutputType)
 				{
 					case FormulaParameterType.Bool:
-						apiType = ApiFormulaDataType.Bool;
+						apiType = ApiFormulaDataType.Boolean;
 						break;
 					case FormulaParameterType.Numeric:
 						apiType = ApiFormulaDataType.Numeric;
 						break;
 					case FormulaParameterType.Text:
-						apiType = ApiFormulaDataType.Text;
+						apiType = ApiFormulaDataType.String;
 						break;
 					default:
 						// Output types with no API data type skip the check and close normally.
@@ -1765,17 +1768,17 @@ namespace SymeLor.GeoMarketing.Gui
 		/// </summary>
 		private void tbFormula_Validating(object sender, CancelEventArgs e)
 		{
-			ApiFormulaDataType apiType = ApiFormulaDataType.Bool;
+			ApiFormulaDataType apiType = ApiFormulaDataType.Boolean;
 			switch (this._OutputType)
 			{
 				case FormulaParameterType.Bool:
-					apiType = ApiFormulaDataType.Bool;
+					apiType = ApiFormulaDataType.Boolean;
 					break;
 				case FormulaParameterType.Numeric:
 					apiType = ApiFormulaDataType.Numeric;
 					break;
 				case FormulaParameterType.Text:
-					apiType = ApiFormulaDataType.Text;
+					apiType = ApiFormulaDataType.String;
 					break;
 				default:
 					return;

@@ -7,6 +7,8 @@ using System.Text;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 using SymeLor.GeoMarketing.Gui.Wizard;
 using SymeLor.GeoMarketing.Api.Geocoding;
 
@@ -104,9 +106,9 @@ namespace SymeLor.GeoMarketing.Gui
 			int startCol=0;
 			if (_DataHandler.DoGeocode)
 			{
-				if (_DataHandler.GeocodeType == SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Ags)
+				if (_DataHandler.GeocodeType == SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Match)
 				{
-					if (_DataHandler.GeocodeLayer.Type == LayerType.PolygonMap)
+					if (_DataHandler.GeocodeLayer.Type == LayerType.Polygon)
 					{
 						startCol = 1;
 					}
@@ -128,7 +130,7 @@ namespace SymeLor.GeoMarketing.Gui
 				}
 				else if (_DataHandler.GeocodeType == GeocodeType.Coordinates)
 				{
-					if (_DataHandler.GeocodeLayer.Type == LayerType.PolygonMap)
+					if (_DataHandler.GeocodeLayer.Type == LayerType.Polygon)
 					{
 						startCol = 2;
 					}
@@ -149,7 +151,7 @@ namespace SymeLor.GeoMarketing.Gui
 			ImportColumnMatching[] matchings = _ImportAdapter.ImportColumnMatchings;
 			for (int i=0;i<matchings.Length;i++)
 			{
-				if (matchings[i].TargetColumnType==LayerColumnType.Double || matchings[i].TargetColumnType==LayerColumnType.Integer)
+				if (matchings[i].TargetColumnType==LayerColumnType.FloatingPoint || matchings[i].TargetColumnType==LayerColumnType.Integer)
 				{
 					fpSpread1_Sheet1.Columns[startCol+i].HorizontalAlignment = FarPoint.Win.Spread.CellHorizontalAlignment.Right;
 				}
@@ -203,12 +205,12 @@ namespace SymeLor.GeoMarketing.Gui
 
 			if (_DataHandler.GeocodeType==SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Address)
 			{
-				if (ir.ResultType==LayerImportResultType.Ambiguous)
+				if (ir.ResultType==LayerImportResultType.FormatError)
 				{
 					FarPoint.Win.Spread.Cell cell = fpSpread1_Sheet1.Cells[index,ir.ColumnIndex];
 					cell.BackColor = Color.LightPink;
 				}
-				else if (ir.ResultType==LayerImportResultType.Missing)
+				else if (ir.ResultType==LayerImportResultType.NotFound)
 				{
 					// A missing code in column 1 also marks the street in column 2. The same
 					// pairing holds for the second address at columns 4 and 5.
@@ -245,11 +247,11 @@ namespace SymeLor.GeoMarketing.Gui
 				FarPoint.Win.Spread.Cell cell = fpSpread1_Sheet1.Cells[index,ir.ColumnIndex];
 				if (cell != null)
 				{
-					if (ir.ResultType==LayerImportResultType.Ambiguous)
+					if (ir.ResultType==LayerImportResultType.FormatError)
 					{
 						cell.BackColor = Color.LightPink;
 					}
-					else if (ir.ResultType==LayerImportResultType.Missing)
+					else if (ir.ResultType==LayerImportResultType.NotFound)
 					{
 						cell.BackColor = Color.LightGreen;
 					}
@@ -463,9 +465,9 @@ namespace SymeLor.GeoMarketing.Gui
 					object keyValue2=null;
 					if (_DataHandler.DoGeocode)
 					{
-						if (_DataHandler.GeocodeType == SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Ags)
+						if (_DataHandler.GeocodeType == SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Match)
 						{
-							if (_DataHandler.GeocodeLayer.Type == LayerType.PolygonMap)
+							if (_DataHandler.GeocodeLayer.Type == LayerType.Polygon)
 							{
 								keyValue = values[0];
 								object[] importValues = new object[values.Length-1];
@@ -477,7 +479,7 @@ namespace SymeLor.GeoMarketing.Gui
 								// Plain means the row went through: it leaves the grid and counts
 								// as manually corrected. Any other result re-highlights the row in
 								// place.
-								if (ir.ResultType == LayerImportResultType.Plain)
+								if (ir.ResultType == LayerImportResultType.Ok)
 								{
 									fpSpread1_Sheet1.Rows.Remove(rowIndex, 1);
 									_ErrorCount--;
@@ -488,7 +490,7 @@ namespace SymeLor.GeoMarketing.Gui
 									formatRow(ir, rowIndex);
 								}
 							}
-							else if (_DataHandler.GeocodeLayer.Type == LayerType.PointMap)
+							else if (_DataHandler.GeocodeLayer.Type == LayerType.Point)
 							{
 								keyValue = values[0];
 								keyValue2 = values[1];
@@ -498,7 +500,7 @@ namespace SymeLor.GeoMarketing.Gui
 									importValues[i] = values[i+2];
 								}
 								LayerImportResult ir = _ImportAdapter.GeocodeData(keyValue, keyValue2, importValues);
-								if (ir.ResultType == LayerImportResultType.Plain)
+								if (ir.ResultType == LayerImportResultType.Ok)
 								{
 									fpSpread1_Sheet1.Rows.Remove(rowIndex, 1);
 									_ErrorCount--;
@@ -512,12 +514,12 @@ namespace SymeLor.GeoMarketing.Gui
 						}
 						else if (_DataHandler.GeocodeType == GeocodeType.Coordinates)
 						{
-							if (_DataHandler.GeocodeLayer.Type == LayerType.PolygonMap)
+							if (_DataHandler.GeocodeLayer.Type == LayerType.Polygon)
 							{
 								double d;
 								int ValueX = int.MinValue;
 								int ValueY = int.MinValue;
-								LayerImportResult ir = new LayerImportResult(LayerImportResultType.Plain, -1, -1);
+								LayerImportResult ir = new LayerImportResult(LayerImportResultType.Ok, -1, -1);
 								// Coordinates are parsed with each source column's own number
 								// format and stored as millionths of a degree, truncated toward
 								// zero: 8.6821 becomes 8682100. A failed parse records that column
@@ -530,7 +532,7 @@ namespace SymeLor.GeoMarketing.Gui
 								}
 								else
 								{
-									ir = new LayerImportResult(LayerImportResultType.Ambiguous, 0, -1);
+									ir = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
 								}
 								if (double.TryParse(values[1].ToString(), System.Globalization.NumberStyles.Float,
 									_DataHandler.SourceStartYColumn.NumberFormat, out d))
@@ -539,9 +541,9 @@ namespace SymeLor.GeoMarketing.Gui
 								}
 								else
 								{
-									ir = new LayerImportResult(LayerImportResultType.Ambiguous, 1, -1);
+									ir = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
 								}
-								if (ir.ResultType == LayerImportResultType.Plain)
+								if (ir.ResultType == LayerImportResultType.Ok)
 								{
 									// The range check runs only when every value parsed. X must
 									// lie within ±360 degrees and Y within ±90 degrees, which is
@@ -549,11 +551,11 @@ namespace SymeLor.GeoMarketing.Gui
 									// of range is the one highlighted.
 									if (ValueX < -360000000 || ValueX > 360000000)
 									{
-										ir = new LayerImportResult(LayerImportResultType.Ambiguous, 0, -1);
+										ir = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
 									}
 									else if (ValueY < -90000000 || ValueY > 90000000)
 									{
-										ir = new LayerImportResult(LayerImportResultType.Ambiguous, 1, -1);
+										ir = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
 									}
 									else
 									{
@@ -566,7 +568,7 @@ namespace SymeLor.GeoMarketing.Gui
 										ir = _ImportAdapter.GeocodeData((Point)p, importValues);
 									}
 								}
-								if (ir.ResultType == LayerImportResultType.Plain)
+								if (ir.ResultType == LayerImportResultType.Ok)
 								{
 									fpSpread1_Sheet1.Rows.Remove(rowIndex, 1);
 									_ErrorCount--;
@@ -577,9 +579,9 @@ namespace SymeLor.GeoMarketing.Gui
 									formatRow(ir, rowIndex);
 								}
 							}
-							else if (_DataHandler.GeocodeLayer.Type == LayerType.PointMap)
+							else if (_DataHandler.GeocodeLayer.Type == LayerType.Point)
 							{
-								LayerImportResult ir = new LayerImportResult(LayerImportResultType.Plain, -1, -1);
+								LayerImportResult ir = new LayerImportResult(LayerImportResultType.Ok, -1, -1);
 								int ValueX = int.MinValue;
 								int ValueY = int.MinValue;
 								int ValueX2 = int.MinValue;
@@ -592,7 +594,7 @@ namespace SymeLor.GeoMarketing.Gui
 								}
 								else
 								{
-									ir = new LayerImportResult(LayerImportResultType.Ambiguous, 0, -1);
+									ir = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
 								}
 								if (double.TryParse(values[1].ToString(), System.Globalization.NumberStyles.Float,
 									_DataHandler.SourceStartYColumn.NumberFormat, out d))
@@ -601,7 +603,7 @@ namespace SymeLor.GeoMarketing.Gui
 								}
 								else
 								{
-									ir = new LayerImportResult(LayerImportResultType.Ambiguous, 1, -1);
+									ir = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
 								}
 								if (double.TryParse(values[2].ToString(), System.Globalization.NumberStyles.Float,
 									_DataHandler.SourceEndXColumn.NumberFormat, out d))
@@ -610,7 +612,7 @@ namespace SymeLor.GeoMarketing.Gui
 								}
 								else
 								{
-									ir = new LayerImportResult(LayerImportResultType.Ambiguous, 2, -1);
+									ir = new LayerImportResult(LayerImportResultType.FormatError, 2, -1);
 								}
 								if (double.TryParse(values[3].ToString(), System.Globalization.NumberStyles.Float,
 									_DataHandler.SourceEndYColumn.NumberFormat, out d))
@@ -619,25 +621,25 @@ namespace SymeLor.GeoMarketing.Gui
 								}
 								else
 								{
-									ir = new LayerImportResult(LayerImportResultType.Ambiguous, 3, -1);
+									ir = new LayerImportResult(LayerImportResultType.FormatError, 3, -1);
 								}
-								if (ir.ResultType == LayerImportResultType.Plain)
+								if (ir.ResultType == LayerImportResultType.Ok)
 								{
 									if (ValueX < -360000000 || ValueX > 360000000)
 									{
-										ir = new LayerImportResult(LayerImportResultType.Ambiguous, 0, -1);
+										ir = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
 									}
 									else if (ValueY < -90000000 || ValueY > 90000000)
 									{
-										ir = new LayerImportResult(LayerImportResultType.Ambiguous, 1, -1);
+										ir = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
 									}
 									else if (ValueX2 < -360000000 || ValueX2 > 360000000)
 									{
-										ir = new LayerImportResult(LayerImportResultType.Ambiguous, 2, -1);
+										ir = new LayerImportResult(LayerImportResultType.FormatError, 2, -1);
 									}
 									else if (ValueY2 < -90000000 || ValueY2 > 90000000)
 									{
-										ir = new LayerImportResult(LayerImportResultType.Ambiguous, 3, -1);
+										ir = new LayerImportResult(LayerImportResultType.FormatError, 3, -1);
 									}
 									else
 									{
@@ -651,7 +653,7 @@ namespace SymeLor.GeoMarketing.Gui
 										ir = _ImportAdapter.GeocodeData((Point)p, p2, importValues);
 									}
 								}
-								if (ir.ResultType == LayerImportResultType.Plain)
+								if (ir.ResultType == LayerImportResultType.Ok)
 								{
 									fpSpread1_Sheet1.Rows.Remove(rowIndex, 1);
 									_ErrorCount--;
@@ -663,7 +665,7 @@ namespace SymeLor.GeoMarketing.Gui
 								}
 							}
 						}
-						else if (_DataHandler.GeocodeLayer.Type == LayerType.PolygonMap)
+						else if (_DataHandler.GeocodeLayer.Type == LayerType.Polygon)
 						{
 							string si = "";
 							string code = "";
@@ -686,7 +688,7 @@ namespace SymeLor.GeoMarketing.Gui
 								importValues[i] = values[i+3];
 							}
 							LayerImportResult ir = ((IAddressImportAdapter)_ImportAdapter).GeocodeData(code, street, si, importValues);
-							if (ir.ResultType == LayerImportResultType.Plain)
+							if (ir.ResultType == LayerImportResultType.Ok)
 							{
 								fpSpread1_Sheet1.Rows.Remove(rowIndex, 1);
 								_ErrorCount--;
@@ -697,7 +699,7 @@ namespace SymeLor.GeoMarketing.Gui
 								formatRow(ir, rowIndex);
 							}
 						}
-						else if (_DataHandler.GeocodeLayer.Type == LayerType.PointMap)
+						else if (_DataHandler.GeocodeLayer.Type == LayerType.Point)
 						{
 							// Point layers carry a second address in columns 3 to 5, in the same
 							// order.
@@ -737,7 +739,7 @@ namespace SymeLor.GeoMarketing.Gui
 								importValues[i] = values[i+6];
 							}
 							LayerImportResult ir = ((IAddressImportAdapter)_ImportAdapter).GeocodeData(code, street, si, code2, street2, si2, importValues);
-							if (ir.ResultType == LayerImportResultType.Plain)
+							if (ir.ResultType == LayerImportResultType.Ok)
 							{
 								fpSpread1_Sheet1.Rows.Remove(rowIndex, 1);
 								_ErrorCount--;
@@ -760,7 +762,7 @@ namespace SymeLor.GeoMarketing.Gui
 							importValues[i] = values[i+1];
 						}
 						LayerImportResult ir = _ImportAdapter.ImportData(keyValue, importValues);
-						if (ir.ResultType == LayerImportResultType.Plain)
+						if (ir.ResultType == LayerImportResultType.Ok)
 						{
 							fpSpread1_Sheet1.Rows.Remove(rowIndex, 1);
 							_ErrorCount--;
@@ -861,7 +863,7 @@ namespace SymeLor.GeoMarketing.Gui
 						// Only Ags mode passes a real target column key. Every other mode keeps
 						// this fixed default.
 						string matchKey = "-2147483648";
-						if (_DataHandler.GeocodeType==GeocodeType.Ags)
+						if (_DataHandler.GeocodeType==GeocodeType.Match)
 						{
 							matchKey = _ImportAdapter.LayerCompareColumn.TargetColumnKey.ToString();
 						}
@@ -870,7 +872,7 @@ namespace SymeLor.GeoMarketing.Gui
 						Layer targetLayer = null;
 						if (_DataHandler.DoGeocode)
 						{
-							if (_DataHandler.GeocodeType==SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Ags)
+							if (_DataHandler.GeocodeType==SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Match)
 							{
 								targetLayer = _ImportAdapter.GeocodeMatchLayer;
 							}
@@ -1006,7 +1008,7 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			// Ags mode: lookup is allowed only on highlighted cells. Address mode: columns 0 to 2,
 			// plus 3 and 4 for point layers. Any other type: never.
-			if (_DataHandler.GeocodeType == SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Ags)
+			if (_DataHandler.GeocodeType == SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Match)
 			{
 				if (fpSpread1_Sheet1.ActiveCell != null)
 				{
@@ -1032,7 +1034,7 @@ namespace SymeLor.GeoMarketing.Gui
 					{
 						btnLookUp.Enabled = true;
 					}
-					else if (fpSpread1_Sheet1.ActiveCell.Column.Index < 5 && _DataHandler.GeocodeLayer.Type == LayerType.PointMap)
+					else if (fpSpread1_Sheet1.ActiveCell.Column.Index < 5 && _DataHandler.GeocodeLayer.Type == LayerType.Point)
 					{
 						btnLookUp.Enabled = true;
 					}

@@ -214,6 +214,23 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// Creates histogram data for the shares of a column within the limit column's groups,
+        /// between the given bounds.
+        /// </summary>
+        public void CreateHistogramInRange(string columnKey, string limitColumnKey, uint[] heights, decimal lowerBound, decimal upperBound)
+        {
+            Column column = MapLayer.Layer.Columns[columnKey];
+            if (column == null)
+                throw new RegioApplicationException(ExceptionReason.NoSuchColumn1, columnKey);
+            Column limitColumn = MapLayer.Layer.Columns[limitColumnKey];
+            if (limitColumn == null)
+                throw new RegioApplicationException(ExceptionReason.NoSuchColumn1, limitColumnKey);
+            int[] counts = (int[])Renderer.GetParameter("PARTITION_COUNT", new object[] { column.BackendColumn.ColumnID, limitColumn.BackendColumn.ColumnID, MapLayer.HistogramCategories(heights.Length, lowerBound, upperBound) });
+            for (int i = 0; i < counts.Length; i++)
+                heights[i] = (uint)counts[i];
+        }
+
+        /// <summary>
         /// Fills the default legend title, subtitle and range texts into the description.
         /// </summary>
         public AbcLimitedPresentationDescription GetDefaultLegendTexts(AbcLimitedPresentationDescription description)

@@ -514,6 +514,27 @@ namespace SymeLor.GeoMarketing.Api
             minimum = hist.Minimum;
             maximum = hist.Maximum;
         }
+
+        /// <summary>
+        /// Creates histogram data for the shares of the given column between the given bounds.
+        /// </summary>
+        /// <param name="ColumnKey">Key of the column that sourced the histogram</param>
+        /// <param name="heights">A uint array, its size determines the number of bars the histogram data will contain</param>
+        /// <param name="lowerBound">lower bound of the first bar</param>
+        /// <param name="upperBound">upper bound of the last bar</param>
+        public void CreateHistogramInRange(string ColumnKey, uint[] heights, decimal lowerBound, decimal upperBound)
+        {
+            Column column = MapLayer.Layer.Columns[ColumnKey];
+
+            if (column == null)
+            {
+                throw new RegioApplicationException(ExceptionReason.NoSuchColumn1, ColumnKey);
+            }
+
+            int[] counts = (int[])Renderer.GetParameter("PARTITION_COUNT", new object[] { column.BackendColumn.ColumnID, -1, MapLayer.HistogramCategories(heights.Length, lowerBound, upperBound) });
+            for (int i = 0; i < counts.Length; i++)
+                heights[i] = (uint)counts[i];
+        }
         
         /// <summary>
         /// Returns the bounding box of a particular point symbol
@@ -591,6 +612,14 @@ namespace SymeLor.GeoMarketing.Api
                 default:
                     return false;
             }
+        }
+
+        /// <summary>
+        /// True if the column of the presentation exists in the layer.
+        /// </summary>
+        public bool IsColumnValid()
+        {
+            return MapLayer.Layer.Columns[GetDescription().ColumnKey] != null;
         }
     }
 }

@@ -1674,6 +1674,24 @@ namespace SymeLor.GeoMarketing.Api {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Cluster legend cluster symbol.
+        /// </summary>
+        internal static string ClusterLegend_ClusterSymbol {
+            get {
+                return ResourceManager.GetString("ClusterLegend_ClusterSymbol", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Cluster legend single point symbol.
+        /// </summary>
+        internal static string ClusterLegend_SinglePointSymbol {
+            get {
+                return ResourceManager.GetString("ClusterLegend_SinglePointSymbol", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Only for single locations allowed..
         /// </summary>
         internal static string Err_OnlyForSingleLocation {

@@ -474,5 +474,44 @@ namespace SymeLor.GeoMarketing.Api
 			}
 		}
 
+		/// <summary>
+		/// True if the column of the presentation exists in the layer.
+		/// </summary>
+		public bool IsColumnValid()
+		{
+			return MapLayer.Layer.Columns[GetDescription().ColumnKey] != null;
+		}
+
+		/// <summary>
+		/// The legend preview of a description: one line per value with the number of shown objects
+		/// holding it, ordered by the description's SortMode (by value, or by frequency with the most
+		/// frequent value first; equal ones keep the description's order).
+		/// </summary>
+		public ValueBasedRendererDataPreviewLine[] GetPreviewData(CharacteristicsPresentationDescription description)
+		{
+			object[] values = description.Values != null ? description.Values : new object[0];
+			int[] counts = MapLayer.CountObjectsWithValues(description.ColumnKey, values);
+			ValueBasedRendererDataPreviewLine[] lines = new ValueBasedRendererDataPreviewLine[values.Length];
+			for (int i = 0; i < values.Length; i++)
+			{
+				lines[i] = new ValueBasedRendererDataPreviewLine();
+				lines[i].Value = values[i];
+				lines[i].ValueIndex = i;
+				lines[i].ObjectCount = counts[i];
+			}
+			if (description.SortMode == CategorySortMode.Values)
+				Array.Sort(lines, delegate(ValueBasedRendererDataPreviewLine a, ValueBasedRendererDataPreviewLine b)
+				{
+					int c = System.Collections.Comparer.Default.Compare(a.Value, b.Value);
+					return c != 0 ? c : a.ValueIndex.CompareTo(b.ValueIndex);
+				});
+			else if (description.SortMode == CategorySortMode.Frequency)
+				Array.Sort(lines, delegate(ValueBasedRendererDataPreviewLine a, ValueBasedRendererDataPreviewLine b)
+				{
+					int c = b.ObjectCount.CompareTo(a.ObjectCount);
+					return c != 0 ? c : a.ValueIndex.CompareTo(b.ValueIndex);
+				});
+			return lines;
+		}
 	}
 }

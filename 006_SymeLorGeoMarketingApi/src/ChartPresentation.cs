@@ -185,5 +185,26 @@ namespace SymeLor.GeoMarketing.Api
             description.LegendSubtitle = reply.LegendSubtitle;
             return description;
         }
+
+        /// <summary>
+        /// Fills the default legend title, subtitle and column captions of every data series into
+        /// the version 15 description and returns it.
+        /// </summary>
+        public ChartPresentationDescription15 GetDefaultLegendStrings(ChartPresentationDescription15 description)
+        {
+            ChartRendererData data = new ChartRendererData();
+            SizeFixationType fixation = MapLayer.HasConstantSymbols ? SizeFixationType.Layout : SizeFixationType.Geo;
+            ChartDescription[] charts = description.ToChartDescriptions();
+            data.PartialCharts = new SymeLor.GeoMarketing.Interfaces.ChartDescription[charts.Length];
+            for (int i = 0; i < charts.Length; i++)
+                data.PartialCharts[i] = ApiTools.ToInterfaces(charts[i], fixation);
+            data.AdjustLegendAutomatically = description.UseDefaultLegendItemStrings;
+            ChartRendererData reply = (ChartRendererData)Renderer.GetParameter("LEGEND_DEFAULT_TEXTS", new object[] { data });
+            description.LegendTitle = reply.LegendTitle;
+            description.LegendSubtitle = reply.LegendSubtitle;
+            for (int i = 0; i < description.DataSeries.Length; i++)
+                description.DataSeries[i].LegendColumnCaptions = reply.PartialCharts[i].ColumnCaptions;
+            return description;
+        }
 }
 }

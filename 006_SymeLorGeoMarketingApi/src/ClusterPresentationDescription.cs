@@ -10,19 +10,34 @@ namespace SymeLor.GeoMarketing.Api
     public class ClusterPresentationDescription
     {
         /// <summary>
-        /// The description holds no members yet, so the copy is a new empty description.
+        /// Key of the numeric column whose values are summed per cluster; "-2147483648" sizes
+        /// the clusters by their element count.
+        /// </summary>
+        public String ClusterColumnKey = "-2147483648";
+        public String LegendTitle = "";
+        public String LegendSubTitle = "";
+        public String LegendSinglePointSymbolLabel = "";
+        public String LegendClusterSymbolLabel = "";
+        public bool UseDefaultLegendText = true;
+
+        /// <summary>
+        /// The members are strings and flags, so a member-wise copy is a deep copy.
         /// </summary>
         public ClusterPresentationDescription DeepClone()
         {
-            return new ClusterPresentationDescription();
+            return (ClusterPresentationDescription)MemberwiseClone();
         }
 
         /// <summary>
-        /// Compares by content; with no members any other description is equal, null is not.
+        /// Compares by content; null is never equal.
         /// </summary>
         public bool MembersEqual(ClusterPresentationDescription other)
         {
-            return other != null;
+            return other != null && ClusterColumnKey == other.ClusterColumnKey
+                && LegendTitle == other.LegendTitle && LegendSubTitle == other.LegendSubTitle
+                && LegendSinglePointSymbolLabel == other.LegendSinglePointSymbolLabel
+                && LegendClusterSymbolLabel == other.LegendClusterSymbolLabel
+                && UseDefaultLegendText == other.UseDefaultLegendText;
         }
     }
 }

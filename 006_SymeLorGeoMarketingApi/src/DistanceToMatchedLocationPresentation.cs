@@ -570,6 +570,30 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// Fills heights with the counts of the distances between the given bounds, in equal steps.
+        /// </summary>
+        public void CreateHistogramInRange(string LocationLayerKey, string MatchColumnKey, string LocationColumnKey, GeoLengthUnit LengthUnit, uint[] heights, decimal lowerBound, decimal upperBound)
+        {
+            Layer l = this.MapLayer.Layer.Project.Layers[LocationLayerKey];
+            if (l == null)
+                throw new RegioApplicationException(ExceptionReason.LayerNotInProject, LocationLayerKey);
+
+            Column localMatchColumn = this.MapLayer.Layer.Columns[MatchColumnKey];
+            if (localMatchColumn == null)
+                throw new RegioApplicationException(ExceptionReason.ColumnNotInLayer, MatchColumnKey);
+
+            Column locationMatchColumn = l.Columns[LocationColumnKey];
+            if (locationMatchColumn == null)
+                throw new RegioApplicationException(ExceptionReason.ColumnNotInLayer, LocationColumnKey);
+
+            object[] par = new object[] {LocationLayerKey, localMatchColumn.BackendColumn.ColumnID, locationMatchColumn.BackendColumn.ColumnID,
+                ApiTools.ToShared(LengthUnit), MapLayer.HistogramCategories(heights.Length, lowerBound, upperBound)};
+            int[] rs = (int[])Renderer.GetParameter(@"PARTITION_COUNT", par);
+            for (int i = 0; i < rs.Length; i++)
+                heights[i] = (uint)rs[i];
+        }
+
+        /// <summary>
         /// Just that. Query the rectangle the rendering of the symbol takes.
         /// </summary>
         public SymeLor.GeoMarketing.Shared.RECTANGLE GetPointSymbolRectangle(int ObjectKey)
@@ -618,6 +642,24 @@ namespace SymeLor.GeoMarketing.Api
                 case LayerType.Object: return false;
                 default: return false;
             }
+        }
+
+        /// <summary>
+        /// True if the match column of the presentation exists in the layer.
+        /// </summary>
+        public bool IsColumnValid()
+        {
+            return this.MapLayer.Layer.Columns[GetDescription().MatchColumnKey] != null;
+        }
+
+        /// <summary>
+        /// True if the location layer of the presentation exists and holds its location match column.
+        /// </summary>
+        public bool IsLocationMatchColumnValid()
+        {
+            DistanceToMatchedLocationPresentationDescription description = GetDescription();
+            Layer locationLayer = this.MapLayer.Map.Project.Layers[description.LocationLayerKey];
+            return locationLayer != null && locationLayer.Columns[description.LocationMatchColumnKey] != null;
         }
     }
 }

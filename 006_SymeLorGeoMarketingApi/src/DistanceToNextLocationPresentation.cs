@@ -527,6 +527,28 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
+		/// Fills heights with the counts of the distances between the given bounds, in equal steps.
+		/// </summary>
+		/// <param name="LocationLayerKey"></param>
+		/// <param name="LengthUnit"></param>
+		/// <param name="heights">The number of heights you specify here will be the bin count of the histogram.</param>
+		/// <param name="lowerBound"></param>
+		/// <param name="upperBound"></param>
+		public void CreateHistogramInRange(string LocationLayerKey, GeoLengthUnit LengthUnit,
+			uint[] heights, decimal lowerBound, decimal upperBound)
+		{
+			Layer layer = MapLayer.Layer.Project.Layers[LocationLayerKey];
+
+			if (layer == null)
+				throw new RegioApplicationException(ExceptionReason.LayerKeyNotFound, LocationLayerKey);
+
+			int[] counts = (int[])Renderer.GetParameter("PARTITION_COUNT", LocationLayerKey, -1, -1, LengthUnit.ToShared(),
+				MapLayer.HistogramCategories(heights.Length, lowerBound, upperBound));
+			for (int i = 0; i < counts.Length; i++)
+				heights[i] = (uint)counts[i];
+		}
+
+		/// <summary>
 		/// Returns the rectangle of the point symbol of the given object. For layers other than point layers an empty rectangle is returned.
 		/// </summary>
 		/// <param name="ObjectKey"></param>

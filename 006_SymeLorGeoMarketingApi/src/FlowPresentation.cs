@@ -205,6 +205,18 @@ namespace SymeLor.GeoMarketing.Api{
       }
 		}
   
+    /// <summary>
+    /// True if the location and stream columns of the presentation exist in the layer and its
+    /// source layer holds the source column.
+    /// </summary>
+    public bool IsColumnValid()
+    {
+      FlowPresentationDescription description = GetDescription();
+      Layer sourceLayer = this.MapLayer.Map.Project.Layers[description.SourceLayerKey];
+      return this.MapLayer.Layer.Columns[description.LocationColumnKey] != null
+        && this.MapLayer.Layer.Columns[description.StreamColumnKey] != null
+        && sourceLayer != null && sourceLayer.Columns[description.SourceColumnKey] != null;
+    }
   }
 
 }

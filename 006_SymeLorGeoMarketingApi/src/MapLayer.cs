@@ -468,18 +468,27 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>Counts the shown objects in equal steps between the given bounds.</summary>
 		public void CreateHistogramInRange(string columnKey, uint[] heights, decimal minValue, decimal maxValue)
 		{
-			CategoryRange[] categories = new CategoryRange[heights.Length];
-			decimal step = heights.Length == 0 ? 0 : (maxValue - minValue) / heights.Length;
-			for (int i = 0; i < categories.Length; i++)
-			{
-				categories[i].LowerBound = minValue + i * step;
-				categories[i].UpperBound = (i == categories.Length - 1) ? maxValue : minValue + (i + 1) * step;
-				categories[i].InclusionMode = BoundInclusionMode.GreaterEqAndLessThan;
-			}
 			int[] counts = new int[heights.Length];
-			BackendColumn(columnKey).CountPartition(categories, counts, _backendMapLayer);
+			BackendColumn(columnKey).CountPartition(HistogramCategories(heights.Length, minValue, maxValue), counts, _backendMapLayer);
 			for (int i = 0; i < counts.Length; i++)
 				heights[i] = (uint)counts[i];
+		}
+
+		/// <summary>
+		/// The bars of a histogram between the given bounds: equal steps, each holding its lower
+		/// bound; the last one also holds the upper bound.
+		/// </summary>
+		internal static CategoryRange[] HistogramCategories(int count, decimal minValue, decimal maxValue)
+		{
+			CategoryRange[] categories = new CategoryRange[count];
+			decimal step = count == 0 ? 0 : (maxValue - minValue) / count;
+			for (int i = 0; i < count; i++)
+			{
+				categories[i].LowerBound = minValue + i * step;
+				categories[i].UpperBound = (i == count - 1) ? maxValue : minValue + (i + 1) * step;
+				categories[i].InclusionMode = BoundInclusionMode.GreaterEqAndLessThan | ((i == count - 1) ? BoundInclusionMode.IncludeUpper : 0);
+			}
+			return categories;
 		}
 
 		/// <summary>Gets the distinct values of a column among the shown objects.</summary>

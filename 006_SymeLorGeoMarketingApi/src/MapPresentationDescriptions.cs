@@ -750,6 +750,8 @@ namespace SymeLor.GeoMarketing.Api
         public bool ShowLegendObjectCounts;
         /// <summary>The attribute-sizing info the description was read with.</summary>
         public AttributeSizingInfo SizingInfo;
+        /// <summary>Order of the values in the legend preview (GetPreviewData).</summary>
+        public CategorySortMode SortMode;
 
         [Obsolete("Set formatting directly on MapLegendElement.")]
         public RgFont LegendTitleFont;
@@ -815,6 +817,7 @@ namespace SymeLor.GeoMarketing.Api
             clone.LegendColumns = this.LegendColumns;
             clone.ShowLegendObjectCounts = this.ShowLegendObjectCounts;
             clone.SizingInfo = this.SizingInfo;
+            clone.SortMode = this.SortMode;
             return clone;
         }
 

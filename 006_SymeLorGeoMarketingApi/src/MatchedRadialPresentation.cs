@@ -610,6 +610,40 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
+		/// Fills the caller's heights array with the counts of the values between the given bounds,
+		/// in as many equal steps as the array is long.
+		/// </summary>
+		public void CreateHistogramInRange(
+			string LocationLayerKey,
+			string MatchColumnKey, 
+			string LocationColumnKey,
+			string ColumnKey, 
+			bool UseAbsoluteValues,
+			uint[] heights, decimal lowerBound, decimal upperBound)
+		{
+			Layer ml = this.MapLayer.Layer.Project.Layers[LocationLayerKey];
+			if (ml == null)
+				throw new RegioApplicationException(ExceptionReason.NotFoundInCollection, LocationLayerKey);
+
+			Column matchColumn = (Column)this.MapLayer.Layer.Columns[MatchColumnKey];
+			if (matchColumn == null)
+				throw new RegioApplicationException(ExceptionReason.NotFoundInCollection, MatchColumnKey);
+			Column locMatchColumn = (Column)ml.Columns[LocationColumnKey];
+			if (locMatchColumn == null)
+				throw new RegioApplicationException(ExceptionReason.NotFoundInCollection, LocationColumnKey);
+			Column dataColumn = (Column)this.MapLayer.Layer.Columns[ColumnKey];
+			if (dataColumn == null)
+				throw new RegioApplicationException(ExceptionReason.NotFoundInCollection, ColumnKey);
+
+			int[] counts = (int[])Renderer.GetParameter("PARTITION_COUNT", 
+				LocationLayerKey, matchColumn.BackendColumn.ColumnID, 
+				locMatchColumn.BackendColumn.ColumnID, dataColumn.BackendColumn.ColumnID,
+				MapLayer.HistogramCategories(heights.Length, lowerBound, upperBound), UseAbsoluteValues);
+			for (int i = 0; i < counts.Length; i++)
+				heights[i] = (uint)counts[i];
+		}
+
+		/// <summary>
 		/// Returns the symbol rectangle of one object on a point layer; any other layer type gets
 		/// an all-zero rectangle.
 		/// </summary>
@@ -656,6 +690,25 @@ namespace SymeLor.GeoMarketing.Api
 				default:
 					return false;
 			}
+		}
+
+		/// <summary>
+		/// True if the match column and the data column of the presentation exist in the layer.
+		/// </summary>
+		public bool ColumnsValid()
+		{
+			MatchedRadialPresentationDescription description = GetDescription();
+			return this.MapLayer.Layer.Columns[description.MatchColumnKey] != null && this.MapLayer.Layer.Columns[description.ColumnKey] != null;
+		}
+
+		/// <summary>
+		/// True if the location layer of the presentation exists and holds its location match column.
+		/// </summary>
+		public bool IsLocationMatchColumnValid()
+		{
+			MatchedRadialPresentationDescription description = GetDescription();
+			Layer locationLayer = this.MapLayer.Map.Project.Layers[description.LocationLayerKey];
+			return locationLayer != null && locationLayer.Columns[description.LocationMatchColumnKey] != null;
 		}
 	}
 }

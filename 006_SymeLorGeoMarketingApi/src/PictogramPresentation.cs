@@ -436,5 +436,21 @@ namespace SymeLor.GeoMarketing.Api
 			data.DrawTransparent = false;
 			Renderer.SetParameter("DATA", data);
 		}
+
+		/// <summary>
+		/// True if every column the pictograms show exists in the layer.
+		/// </summary>
+		public bool ColumnsValid()
+		{
+			PictogramPresentationDescription description = GetDescription();
+			if (description.ColumnKeys == null || description.ColumnKeys.Length == 0)
+				return false;
+			foreach (string key in description.ColumnKeys)
+			{
+				if (MapLayer.Layer.Columns[key] == null)
+					return false;
+			}
+			return true;
+		}
 	}
 }

@@ -576,5 +576,14 @@ namespace SymeLor.GeoMarketing.Api
                     return false;
             }
         }
+
+        /// <summary>
+        /// True if the x and y columns of the presentation exist in the layer.
+        /// </summary>
+        public bool ColumnsValid()
+        {
+            PortfolioPresentationDescription description = GetDescription();
+            return MapLayer.Layer.Columns[description.xColumnKey] != null && MapLayer.Layer.Columns[description.yColumnKey] != null;
+        }
 	}
 }

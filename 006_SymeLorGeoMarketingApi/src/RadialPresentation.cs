@@ -694,6 +694,32 @@ namespace SymeLor.GeoMarketing.Api
 			maximum = res.Maximum;
 		}
 
+		/// <summary>
+		/// Gets a histogram for the specified column between the given bounds.
+		/// </summary>
+		/// <param name="LocationLayerKey">The layer containing the location (so the one owning the column referenced by <paramref name="ColumnKey"/>).</param>
+		/// <param name="ColumnKey">The column to work on.</param>
+		/// <param name="UseAbsoluteValues">Use absolute (unsigned) values in calculations or signed values?</param>
+		/// <param name="heights">Height array specified by client with size = desired bar height count.
+		/// Receives the bar heights of the histogram.</param>
+		/// <param name="lowerBound">Lower bound of the first bar.</param>
+		/// <param name="upperBound">Upper bound of the last bar, which holds it.</param>
+		public void CreateHistogramInRange(string LocationLayerKey, string ColumnKey, bool UseAbsoluteValues, uint[] heights, decimal lowerBound, decimal upperBound)
+		{
+			Layer loc = MapLayer.Layer.Project.Layers[LocationLayerKey];
+			if (loc == null)
+				throw new RegioApplicationException(ExceptionReason.ParameterObjectNotFound, LocationLayerKey);
+
+			Column DataColumn = MapLayer.Layer.Columns[ColumnKey];
+			if (DataColumn == null)
+				throw new RegioApplicationException(ExceptionReason.ParameterObjectNotFound, ColumnKey);
+
+			int[] counts = (int[])Renderer.GetParameter("PARTITION_COUNT", LocationLayerKey, -1, -1,
+				DataColumn.BackendColumn.ColumnID, MapLayer.HistogramCategories(heights.Length, lowerBound, upperBound), UseAbsoluteValues);
+			for (int i = 0; i < counts.Length; i++)
+				heights[i] = (uint)counts[i];
+		}
+
 		#endregion
 
 		#region GetPointSymbolRectangle
@@ -764,5 +790,13 @@ namespace SymeLor.GeoMarketing.Api
 			}
 		}
 		#endregion
+
+		/// <summary>
+		/// True if the data column of the presentation exists in the layer.
+		/// </summary>
+		public bool IsColumnValid()
+		{
+			return MapLayer.Layer.Columns[GetDescription().ColumnKey] != null;
+		}
 	}
 }

@@ -672,6 +672,14 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// Adds a data file to the recent data files of the settings.
+        /// </summary>
+        public void AddToRecentDataFiles(string filename)
+        {
+            _Settings.AddToRecentDataFiles(filename);
+        }
+
+        /// <summary>
         /// Sets the default printer on the print document.
         /// </summary>
         public void SetDefaultPrinter()

@@ -480,5 +480,26 @@ namespace SymeLor.GeoMarketing.Api
             Anys.StarRubiniRendererData data = (Anys.StarRubiniRendererData)Renderer.GetParameter("DATA");
             Renderer.SetParameter("DATA", data);
         }
+
+        /// <summary>
+        /// True if the group column of the presentation exists in the layer.
+        /// </summary>
+        public bool IsColumnValid()
+        {
+            return MapLayer.Layer.Columns[GetDescription().GroupColumnKey] != null;
+        }
+
+        /// <summary>
+        /// True if the location layer of the presentation holds its location group column; without a
+        /// location layer no such column is used, so it counts as valid.
+        /// </summary>
+        public bool IsLocationMatchColumnValid()
+        {
+            RubiniCharacteristicsPresentationDescription description = GetDescription();
+            if (description.LocationLayerKey == null || description.LocationLayerKey == "")
+                return true;
+            Layer locationLayer = MapLayer.Map.Project.Layers[description.LocationLayerKey];
+            return locationLayer != null && locationLayer.Columns[description.LocationGroupColumnKey] != null;
+        }
     }
 }

@@ -731,6 +731,39 @@ namespace SymeLor.GeoMarketing.Api
 			maximum = histReply.Maximum;
 		}
 
+		/// <summary>
+		/// Creates histogram heights for the distances between the given bounds. Without a location
+		/// layer the location column is not used, as in CountObjectsInRanges.
+		/// </summary>
+		public void CreateHistogramInRange(string LocationLayerKey, string MatchColumnKey,
+			string LocationColumnKey, GeoLengthUnit LengthUnit, uint[] heights,
+			decimal lowerBound, decimal upperBound)
+		{
+			Layer locationLayer = MapLayer.Layer.Project.Layers[LocationLayerKey];
+			Column groupColumn = MapLayer.Layer.Columns[MatchColumnKey];
+
+			if (groupColumn == null)
+			{
+				throw new RegioApplicationException(ExceptionReason.ColumnKeyUndefined, new object[] { MatchColumnKey });
+			}
+
+			int locationGroupColumnId = -1;
+			if (locationLayer != null)
+			{
+				Column locLayerGroupColumn = locationLayer.Columns[LocationColumnKey];
+				if (locLayerGroupColumn == null)
+				{
+					throw new RegioApplicationException(ExceptionReason.ColumnKeyUndefined, new object[] { LocationColumnKey });
+				}
+				locationGroupColumnId = locLayerGroupColumn.BackendColumn.ColumnID;
+			}
+
+			int[] counts = (int[])Renderer.GetParameter("PARTITION_COUNT", LocationLayerKey, groupColumn.BackendColumn.ColumnID,
+				locationGroupColumnId, LengthUnit.ToShared(), MapLayer.HistogramCategories(heights.Length, lowerBound, upperBound));
+			for (int i = 0; i < counts.Length; i++)
+				heights[i] = (uint)counts[i];
+		}
+
 		#endregion
 
 		/// <summary>
@@ -839,6 +872,27 @@ namespace SymeLor.GeoMarketing.Api
 				(SymeLor.GeoMarketing.Interfaces.StarRubiniRendererData)Renderer.GetParameter("DATA");
 
 			Renderer.SetParameter("DATA", rubDat);
+		}
+
+		/// <summary>
+		/// True if the group column of the presentation exists in the layer.
+		/// </summary>
+		public bool IsColumnValid()
+		{
+			return MapLayer.Layer.Columns[GetDescription().GroupColumnKey] != null;
+		}
+
+		/// <summary>
+		/// True if the location layer of the presentation holds its location group column; without a
+		/// location layer no such column is used, so it counts as valid.
+		/// </summary>
+		public bool IsLocationMatchColumnValid()
+		{
+			RubiniDistancesPresentationDescription description = GetDescription();
+			if (description.LocationLayerKey == null || description.LocationLayerKey == "")
+				return true;
+			Layer locationLayer = MapLayer.Map.Project.Layers[description.LocationLayerKey];
+			return locationLayer != null && locationLayer.Columns[description.LocationGroupColumnKey] != null;
 		}
 	}
 }

@@ -484,5 +484,23 @@ namespace SymeLor.GeoMarketing.Api
             SymeLor.GeoMarketing.Interfaces.StarRubiniRendererData data = (SymeLor.GeoMarketing.Interfaces.StarRubiniRendererData)Renderer.GetParameter("DATA");
             Renderer.SetParameter("DATA", data);
         }
+
+        /// <summary>
+        /// True if the group column of the presentation exists in the layer.
+        /// </summary>
+        public bool IsColumnValid()
+        {
+            return this.MapLayer.Layer.Columns[GetDescription().GroupColumnKey] != null;
+        }
+
+        /// <summary>
+        /// True if the location layer of the presentation exists and holds its location group column.
+        /// </summary>
+        public bool IsLocationMatchColumnValid()
+        {
+            StarCharacteristicsPresentationDescription description = GetDescription();
+            Layer locationLayer = this.MapLayer.Map.Project.Layers[description.LocationLayerKey];
+            return locationLayer != null && locationLayer.Columns[description.LocationGroupColumnKey] != null;
+        }
     }
 }

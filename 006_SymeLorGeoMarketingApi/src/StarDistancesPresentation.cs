@@ -489,6 +489,29 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
+		/// Fills heights with the counts of the distances between the given bounds, in equal steps.
+		/// </summary>
+		public void CreateHistogramInRange(string LocationLayerKey, string MatchColumnKey, string LocationColumnKey, GeoLengthUnit LengthUnit, uint[] heights, decimal lowerBound, decimal upperBound)
+		{
+			Layer locLayer = this.MapLayer.Layer.Project.Layers[LocationLayerKey];
+			if (locLayer == null)
+				throw new RegioApplicationException(ExceptionReason.NoLayerWithKey, LocationLayerKey);
+
+			Column colLocalGroup = this.MapLayer.Layer.Columns[MatchColumnKey];
+			if (colLocalGroup == null)
+				throw new RegioApplicationException(ExceptionReason.NoColumnWithKey, MatchColumnKey);
+
+			Column colLocationGroup = locLayer.Columns[LocationColumnKey];
+			if (colLocationGroup == null)
+				throw new RegioApplicationException(ExceptionReason.NoColumnWithKey, LocationColumnKey);
+
+			object[] parameters = new object[] { LocationLayerKey, colLocalGroup.BackendColumn.ColumnID, colLocationGroup.BackendColumn.ColumnID, ApiTools.ToShared(LengthUnit), MapLayer.HistogramCategories(heights.Length, lowerBound, upperBound) };
+			int[] rv = (int[])Renderer.GetParameter("PARTITION_COUNT", parameters);
+			for (int i = 0; i < rv.Length; i++)
+				heights[i] = (uint)rv[i];
+		}
+
+		/// <summary>
 		/// This presentation never colors by format type, whatever the layer type.
 		/// </summary>
 		public override bool IsFormatTypeUsedForColoring(FormatType formatType)
@@ -544,5 +567,22 @@ namespace SymeLor.GeoMarketing.Api
 			Renderer.SetParameter("DATA", prm);
 		}
 
+		/// <summary>
+		/// True if the group column of the presentation exists in the layer.
+		/// </summary>
+		public bool IsColumnValid()
+		{
+			return this.MapLayer.Layer.Columns[GetDescription().GroupColumnKey] != null;
+		}
+
+		/// <summary>
+		/// True if the location layer of the presentation exists and holds its location group column.
+		/// </summary>
+		public bool IsLocationMatchColumnValid()
+		{
+			StarDistancesPresentationDescription description = GetDescription();
+			Layer locationLayer = this.MapLayer.Map.Project.Layers[description.LocationLayerKey];
+			return locationLayer != null && locationLayer.Columns[description.LocationGroupColumnKey] != null;
+		}
 	}
 }

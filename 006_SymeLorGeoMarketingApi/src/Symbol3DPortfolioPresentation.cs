@@ -1097,5 +1097,20 @@ namespace SymeLor.GeoMarketing.Api
 			data.DrawTransparent = false;
 			Renderer.SetParameter("DATA", data);
 		}
+
+		/// <summary>
+		/// True if the symbol, colour and size columns the presentation uses exist in the layer; an
+		/// unused column (key "-2147483648") counts as valid.
+		/// </summary>
+		public bool ColumnsValid()
+		{
+			Symbol3DPortfolioPresentationDescription description = GetDescription();
+			foreach (string key in new string[] { description.ColumnKey_Symbol, description.ColumnKey_Color, description.ColumnKey_Size })
+			{
+				if (key != "-2147483648" && !MapLayer.Layer.Columns.Exist(key))
+					return false;
+			}
+			return true;
+		}
 	}
 }

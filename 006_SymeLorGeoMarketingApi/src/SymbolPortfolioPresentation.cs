@@ -680,5 +680,14 @@ namespace SymeLor.GeoMarketing.Api
 			data.DrawTransparent = false;
 			Renderer.SetParameter("DATA", data);
 		}
+
+		/// <summary>
+		/// True if the x and y columns of the presentation exist in the layer.
+		/// </summary>
+		public bool ColumnsValid()
+		{
+			PortfolioPresentationDescription description = GetDescription();
+			return MapLayer.Layer.Columns[description.xColumnKey] != null && MapLayer.Layer.Columns[description.yColumnKey] != null;
+		}
 	}
 }

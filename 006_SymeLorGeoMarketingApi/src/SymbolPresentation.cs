@@ -490,5 +490,13 @@ namespace SymeLor.GeoMarketing.Api
 			crd.DrawTransparent = false;
 			Renderer.SetParameter("DATA", crd);
 		}
+
+		/// <summary>
+		/// True if the column of the presentation exists in the layer.
+		/// </summary>
+		public bool IsColumnValid()
+		{
+			return MapLayer.Layer.Columns[GetDescription().ColumnKey] != null;
+		}
 	}
 }

@@ -198,6 +198,9 @@ namespace SymeLor.GeoMarketing.DistrictApi
 					case ToolKey.DistrictGenerate:
 						mcGenerate();
 						break;
+					case ToolKey.DistrictGenerateWithLocations:
+						mcGenerateWithLocations();
+						break;
 					case ToolKey.DistrictSuggestions:
 						mcSuggestions();
 						break;
@@ -370,6 +373,45 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			IDistrictLayer districtLayer = CreateDistrictLayer(BaseLayer, borderLayer, borderWeight, ColumnKeys, ColumnWeight, tolerance, useInfrastructure);
 			districtLayer.OwnerNamePattern = ownerNamePattern;
 			districtLayer.Generate(count, locations, weights, names, keepNextLevel);
+		}
+
+		private void mcGenerateWithLocations()
+		{
+			MapLayer workLayer = GetWorkLayer();
+			if (workLayer == null)
+				return;
+			Layer baseLayer = GetMemberLayer(workLayer);
+			frmGenerateWithLocations dlg = new frmGenerateWithLocations(workLayer.Map, HasGraph(baseLayer));
+			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+				return;
+			GenerateFromPoints(baseLayer, dlg.CustomerLayer.Layer, dlg.CustomerColumn.Key, dlg.SubsidiariesLayer == null ? null : dlg.SubsidiariesLayer.Layer,
+				dlg.SubsidiariesColumn == null ? null : dlg.SubsidiariesColumn.Key, dlg.UseInfrastructure);
+		}
+
+		/// <summary>
+		/// Each object of the base layer holding points of the point layer goes to the owner named
+		/// by their match column value, the others to the nearest such owner
+		/// (IDistrictApi.GenerateFromPoints). The objects of a location layer, named by the
+		/// location column, fix the owners.
+		/// </summary>
+		public void GenerateFromPoints(Layer baseLayer, Layer pointLayer, string matchColumnID, Layer locationLayer, string locationColumnId,
+			bool useInfrastructure)
+		{
+			IDistrictLayer districtLayer = CreateDistrictLayer(baseLayer, null, 0, new string[0], new double[0], 0, useInfrastructure);
+			if (locationLayer == null)
+			{
+				districtLayer.GenerateFromPoints(pointLayer.InternalLayer, DistrictTools.ToBackendColumnKey(matchColumnID));
+				return;
+			}
+			int nameColumn = locationLayer.Columns[locationColumnId].Index;
+			Point[] locations = new Point[locationLayer.ObjectCount];
+			string[] names = new string[locations.Length];
+			for (int i = 0; i < locations.Length; i++)
+			{
+				locations[i] = locationLayer.GetObjectCentroid(i);
+				names[i] = locationLayer.GetFormattedValue(i, nameColumn);
+			}
+			districtLayer.GenerateFromPoints(pointLayer.InternalLayer, DistrictTools.ToBackendColumnKey(matchColumnID), locations, names);
 		}
 
 		private void mcOptimize()

@@ -99,6 +99,20 @@ namespace SymeLor.GeoMarketing.Backend
                 XmlElement el = node as XmlElement;
                 if( el != null && el.Name == "mapItemGroup" )
                     _rootGroup = new MapItemGroup( el, this, null, additionalBlockStream, keyRewriteTable, progressCallback, pathQueue );
+                else if( el != null && el.Name == "grid" )
+                {
+                    _grid.Active = XmlTools.ParseBooleanAttribute( el, "active", false );
+                    _grid.ApproximateSpacing = XmlTools.ParseIntAttribute( el, "approximateSpacing", _grid.ApproximateSpacing );
+                    _grid.LabelActive = XmlTools.ParseBooleanAttribute( el, "labelActive", false );
+                    _grid.LabelStyle = XmlTools.ParseEnumAttribute( el, "labelStyle", _grid.LabelStyle );
+                    foreach( XmlNode child in el.ChildNodes )
+                    {
+                        if( child.Name == "pen" )
+                            _grid.Pen = XmlTools.ParsePenElement( (XmlElement)child );
+                        else if( child.Name == "font" )
+                            _grid.Font = XmlTools.ParseFontElement( (XmlElement)child );
+                    }
+                }
             }
             if( _rootGroup == null )
                 _rootGroup = new MapItemGroup( -1, null, this, null );
@@ -120,6 +134,14 @@ namespace SymeLor.GeoMarketing.Backend
             res.SetAttribute( "tiltAxisAngle", XmlTools.Format( _tiltAxisAngle ) );
             res.SetAttribute( "backgroundScaleFactor", XmlTools.Format( _backgroundScaleFactor ) );
             res.SetAttribute( "autoAdjustProjection", XmlTools.Format( _autoAdjustProjection ) );
+            XmlElement grid = xmlDoc.CreateElement( "grid" );
+            grid.SetAttribute( "active", XmlTools.Format( _grid.Active ) );
+            grid.SetAttribute( "approximateSpacing", XmlTools.Format( _grid.ApproximateSpacing ) );
+            grid.SetAttribute( "labelActive", XmlTools.Format( _grid.LabelActive ) );
+            grid.SetAttribute( "labelStyle", _grid.LabelStyle.ToString() );
+            grid.AppendChild( XmlTools.CreatePenElement( xmlDoc, "pen", _grid.Pen ) );
+            grid.AppendChild( XmlTools.CreateFontElement( xmlDoc, "font", _grid.Font ) );
+            res.AppendChild( grid );
             res.AppendChild( _rootGroup.CreateXml( xmlDoc, saveBlocks, rendererHints ) );
             return res;
         }

@@ -8,7 +8,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 {
     internal interface IImportSettings
     {
-#if DATAHANDLER // 005's DataHandler (Gui.Wizard) is not in 005's build yet
+#if DATAHANDLER // read only by the import family (frmTaskUpdateLocations, FixErrorsControl, ...), which is out of the build
         DataHandler DataHandler { get; }
 #endif
         Layer PlzMatchLayer { get; }

@@ -73,6 +73,10 @@ namespace SymeLor.GeoMarketing.QuickStart {
             TaskCompositionList.Task.Start();
         }
 
+        public static void ExecTask_CompareDistricts() {
+            TaskCompareDistricts.Task.Start();
+        }
+
         public static void ExecTask_LayerStatistics() {
             GuiComponentAccessor.Instance.ToolClick("ReportLayerStatistics");
         }
@@ -89,6 +93,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
             bool closed = TaskCalcGrowthOptions.Task.CloseReportPresenter();
             closed = TaskLocationRanking.Task.CloseReportPresenter() && closed;
             closed = TaskCompositionList.Task.CloseReportPresenter() && closed;
+            closed = TaskCompareDistricts.Task.CloseReportPresenter() && closed;
             if (!closed)
                 crParams.Cancel = true;
         }

@@ -57,7 +57,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         [Fact]
-        public void DynamicWizard_ShowsTheStepsWorkerBesideIt()
+        public void DynamicWizard_ShowsTheStepsWorkerBesideIt_AndMovesOneStepANext()
         {
             using (Form wizard = (Form)New("SymeLor.GeoMarketing.Gui.DynamicWizard.BaseWizard"))
             {
@@ -67,14 +67,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 worker.GetType().GetEvent("WorkerShown").AddEventHandler(worker, new EventHandler((s, e) => shown++));
                 wizard.GetType().GetMethod("AddWorker", Any).Invoke(wizard, new object[] { "Source", worker });
                 Set(step, "Worker", "Source");
-                Set(step, "IsFinished", true);
+                Set(step, "NextStep", "End");
+                object end = New("SymeLor.GeoMarketing.Gui.DynamicWizard.BaseExteriorStep");
+                Set(end, "IsFinished", true);
                 object steps = Get(wizard, "Steps");
                 steps.GetType().GetMethod("Add").Invoke(steps, new[] { "Start", step });
+                steps.GetType().GetMethod("Add").Invoke(steps, new[] { "End", end });
                 Set(wizard, "FirstStepName", "Start");
                 wizard.Show();
                 Assert.Same(worker, Get(step, "MyWorkerControl"));
                 Assert.Same(((Control)step).Parent, worker.Parent);
                 Assert.Equal(1, shown);
+                Click(wizard, "next");                       // one Next moves one step: the shown step alone acts on it
+                Assert.Same(end, Get(wizard, "CurrentStep"));
+                Assert.NotEqual(DialogResult.OK, wizard.DialogResult);
             }
         }
     }

@@ -178,6 +178,34 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(4, layer.OwnerLayer.ObjectCount);
         }
 
+        // J55, generate with locations, as it runs after its dialog: the areas holding customers
+        // go to the owner named by their column, the other areas to the nearest of those owners.
+        [Fact]
+        public void GenerateFromPoints_NamesTheOwnersAfterTheCustomers_AndAssignsEveryArea()
+        {
+            Layer layer = Areas();
+            Layer customers = _project.NewLayer("Customers", LayerType.Point, null);
+            _project.LoadResource(customers);
+            Column rep = customers.InsertColumn("Rep", LayerColumnType.String, -1);
+            customers.BeginSetValues(new[] { rep });
+            // in the south-west area (Pop 10) and the north-east one (Pop 160)
+            customers.SetValue(customers.AddGeoObject(new[] { new Point(8005000, 50005000) }), rep.Index, "West");
+            customers.SetValue(customers.AddGeoObject(new[] { new Point(8035000, 50035000) }), rep.Index, "East");
+            customers.EndSetValues();
+
+            Type managerType = Assembly.Load("SymeLor.GeoMarketing.DistrictApi").GetType("SymeLor.GeoMarketing.DistrictApi.DistrictManager");
+            managerType.GetMethod("GenerateFromPoints").Invoke(managerType.GetProperty("Instance").GetValue(null), new object[] { layer, customers, rep.Key, null, null, false });
+
+            Layer owners = layer.OwnerLayer;
+            int pop = layer.Columns.GetFirstColumnWithName("Pop").Index;
+            var members = Enumerable.Range(0, owners.ObjectCount).ToDictionary(o => owners.GetFormattedValue(o, owners.IdColumn.Index),
+                o => owners.GetMemberKeys(owners.GetObjectKey(o)).Select(k => Convert.ToInt32(layer.GetValue(layer.GetObjectIndex(k), pop))).ToArray());
+            Assert.Equal(new[] { "East", "West" }, members.Keys.OrderBy(n => n));
+            Assert.Equal(16, members.Values.Sum(m => m.Length));
+            Assert.Contains(10, members["West"]);
+            Assert.Contains(160, members["East"]);
+        }
+
         // J58: the district report as the wizard's last step writes it, from the report manager
         // its steps fill, on owners made by the district manager's Generate.
         [Fact]

@@ -65,7 +65,7 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
         }
 
         [Fact]
-        public void MapCentreScaleAndLayersSurviveSaveAndReopen()
+        public void MapCentreScaleLayersAndGridSurviveSaveAndReopen()
         {
             IProject project = _backend.CreateProject(Path.Combine(_dir, "m.rgx"));
             ILayer areas = project.CreateLayer("Areas", LayerType.Polygon, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
@@ -73,6 +73,10 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             IMap map = layout.GetFirstPage().AddMap(new RECTANGLE(100, 100, 1000, 1000), new[] { areas });
             map.CentralPoint = new Point(8500000, 50100000);
             map.Scale = 25000f;
+            MapGridDescription grid = map.Grid;
+            grid.Active = true;
+            grid.ApproximateSpacing = 5000;
+            map.Grid = grid;
             project.Save();
             project.Close();
 
@@ -83,6 +87,8 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             Assert.Equal(new Point(8500000, 50100000), reopened.CentralPoint);
             Assert.Equal(25000f, reopened.Scale);
             Assert.Equal(1, reopened.MapLayerCount);
+            Assert.True(reopened.Grid.Active);
+            Assert.Equal(5000, reopened.Grid.ApproximateSpacing);
             project.Close();
         }
 

@@ -4,11 +4,16 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.QuickStart;
 using SymeLor.GeoMarketing.Shared;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.Content;
+using PdfSharp.Pdf.Content.Objects;
+using PdfSharp.Pdf.IO;
 using Xunit;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
@@ -62,6 +67,21 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             }
             layer.EndSetValues();
             return layer;
+        }
+
+        // Areas (see Areas) aggregated into districts, the i-th area into the district owners[i].
+        Layer Districts(string name, params string[] owners)
+        {
+            Layer areas = Areas(name + " areas", owners.Length);
+            areas.OwnerColumn.CreateOwnerLayer();
+            foreach (string owner in owners.Distinct())
+            {
+                areas.SelectAll(false);
+                for (int i = 0; i < owners.Length; i++)
+                    areas.SelectObject(i, owners[i] == owner);
+                areas.AggregateSelectedObjects(owner);
+            }
+            return areas.OwnerLayer;
         }
 
         Map MapOf(Layer layer)
@@ -153,6 +173,64 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.InRange(written.IndexOf("First"), a, b);
             Assert.InRange(written.IndexOf("Second"), a, b);
             Assert.True(written.IndexOf("Third") > b);
+        }
+
+        // J65: comparing two district layers (the districts of four areas each), started as the
+        // report panel's button starts it, with the layers the dialog offers: the report has a page
+        // for each district both layers have, then one for the district only the second has.
+        [Fact]
+        public void CompareDistricts_ReportsTheSharedDistrictsAndTheOnesOnlyOneLayerHas()
+        {
+            Districts("First", "North", "North", "South", "South");
+            Districts("Second", "North", "South", "South", "West");
+
+            // OK on the dialog with what it offers; the question on closing the report (save it?)
+            // is answered No.
+            bool pressed = false;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (pressed || form.GetType().Name != "frmGetCompareParameters")
+                {
+                    form.DialogResult = DialogResult.No;
+                    return;
+                }
+                pressed = true;
+                form.BeginInvoke(new Action(((Button)form.GetType().GetField("btnOK", Any).GetValue(form)).PerformClick));
+            };
+            answer.Start();
+            Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts.Task");
+            StringBuilder text = new StringBuilder("|");
+            try
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CompareDistricts").Invoke(null, null);
+                MemoryStream report = (MemoryStream)task.GetField("_pdfReportStream", Any).GetValue(task.GetField("_instance", Any).GetValue(null));
+                using (PdfDocument pdf = PdfReader.Open(new MemoryStream(report.ToArray()), PdfDocumentOpenMode.Import))
+                    foreach (PdfPage page in pdf.Pages)
+                        Collect(ContentReader.ReadContent(page), text);
+                Assert.True((bool)task.GetMethod("CloseReportPresenter").Invoke(null, null));
+            }
+            finally
+            {
+                answer.Dispose();
+            }
+            string written = text.ToString();
+            // the overview table: 2 districts in the first layer, 3 in the second
+            Assert.Contains("|2|3|", written);
+            // a page for each shared district (both layers and the deviation), then West alone
+            int north = written.IndexOf("|North|North|"), south = written.IndexOf("|South|South|"), west = written.IndexOf("|West|");
+            Assert.True(north > 0 && south > north && west > south);
+            Assert.DoesNotContain("Deviation", written.Substring(west));
+        }
+
+        static void Collect(CObject item, StringBuilder text)
+        {
+            if (item is CString) text.Append(((CString)item).Value).Append('|');
+            else if (item is COperator) Collect(((COperator)item).Operands, text);
+            else if (item is CSequence) foreach (CObject child in (CSequence)item) Collect(child, text);
         }
     }
 }

@@ -324,30 +324,40 @@ namespace SymeLor.GeoMarketing.Gui.DynamicWizard
             }
         }
 
+        /// <summary>
+        /// Raises a button's event: every step listens to the wizard, but only the step shown at
+        /// the click acts on it (a step that the move shows must not act on the same click).
+        /// </summary>
+        private void RaiseForShownStep(EventHandler handler)
+        {
+            if (handler == null)
+            {
+                return;
+            }
+            BaseStep step = CurrentStep;
+            foreach (EventHandler h in handler.GetInvocationList())
+            {
+                if (!(h.Target is BaseStep) || h.Target == step)
+                {
+                    h(this, EventArgs.Empty);
+                }
+            }
+        }
+
         private void back_Click(object sender, EventArgs e)
         {
-            if (BackClicked != null)
-            {
-                BackClicked(this, EventArgs.Empty);
-            }
+            RaiseForShownStep(BackClicked);
         }
 
         private void next_Click(object sender, EventArgs e)
         {
             BaseStep step = CurrentStep;
-            EventHandler handler = step != null && step.IsFinished ? FinishClicked : NextClicked;
-            if (handler != null)
-            {
-                handler(this, EventArgs.Empty);
-            }
+            RaiseForShownStep(step != null && step.IsFinished ? FinishClicked : NextClicked);
         }
 
         private void finishNow_Click(object sender, EventArgs e)
         {
-            if (FinishNowClicked != null)
-            {
-                FinishNowClicked(this, EventArgs.Empty);
-            }
+            RaiseForShownStep(FinishNowClicked);
         }
 
         private void cancel_Click(object sender, EventArgs e)

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Infragistics.Win.UltraWinTabControl;
 
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using System.Drawing;
 
@@ -37,8 +38,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // The tab shows only its icon; its text is cleared and the name moves into the
             // tooltip.
             this.ultraTabControl1.Tabs["Data"].Text = "";
-            this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get(StringTableIds.TT_PresentationTab_Data, GuiTools.GetPresentationString(LayerPresentationType.ABC));
-            this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(LayerPresentationType.ABC);
+            this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(LayerPresentationType.Abc));
+            this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(LayerPresentationType.Abc);
             this.ultraTabControl1.Tabs["Data"].Appearance.ImageHAlign = Infragistics.Win.HAlign.Center;
             ultraTabControl1.Tabs["Data"].Appearance.ImageVAlign = Infragistics.Win.VAlign.Middle;
 
@@ -146,7 +147,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                  * Lösung: übergebene Ranges die manuell eingegeben wurden, werden auf Stetigkeit geprueft 
                  * und ggf. robuster gemacht.
                  * */
-                AbcPresentationDescription presDesc = abcPresentationControl1.presentationDescription;
+                AbcPresentationDescription presDesc = abcPresentationControl1.AbcPresentationDescription;
                 MapLayer mapLayer = abcPresentationControl1.MapLayer;
                 // Ranges are made contiguous before anything is written to the layer, so the layer
                 // and the stored description receive the adjusted bounds.
@@ -186,9 +187,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         public override bool IsFormatTypeVisible(FormatType formatType)
         {
             // layer dots
-            if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Dots)
+            if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
             {
-                if (formatType == FormatType.Text || formatType == FormatType.Area)
+                if (formatType == FormatType.Font || formatType == FormatType.Fill)
                 {
                     return true;
                 }
@@ -197,16 +198,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // layer line
             if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Line)
             {
-                if (formatType == FormatType.Area)
+                if (formatType == FormatType.Fill)
                 {
                     return true;
                 }
                 return false;
             }
             // layer regions
-            if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Regions)
+            if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
             {
-                if (formatType == FormatType.Area)
+                if (formatType == FormatType.Fill)
                 {
                     return true;
                 }
@@ -250,31 +251,31 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
         {
             // layer dots
-            if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Dots)
+            if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
             {
                 formatControl.SetTabVisible(FormatType.Symbol, false);
-                formatControl.SetTabVisible(FormatType.Text, true);
-                formatControl.SetTabVisible(FormatType.Line, false);
-                formatControl.SetTabVisible(FormatType.Area, true);
-                formatControl.SetTabVisible(FormatType.Bubble, false);
+                formatControl.SetTabVisible(FormatType.Font, true);
+                formatControl.SetTabVisible(FormatType.Pen, false);
+                formatControl.SetTabVisible(FormatType.Fill, true);
+                formatControl.SetTabVisible(FormatType.Shadow, false);
             }
                 // layer line
             else if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Line)
             {
                 formatControl.SetTabVisible(FormatType.Symbol, false);
-                formatControl.SetTabVisible(FormatType.Text, false);
-                formatControl.SetTabVisible(FormatType.Line, false);
-                formatControl.SetTabVisible(FormatType.Area, true);
-                formatControl.SetTabVisible(FormatType.Bubble, false);
+                formatControl.SetTabVisible(FormatType.Font, false);
+                formatControl.SetTabVisible(FormatType.Pen, false);
+                formatControl.SetTabVisible(FormatType.Fill, true);
+                formatControl.SetTabVisible(FormatType.Shadow, false);
             }
                 // layer regions
-            else if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Regions)
+            else if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
             {
                 formatControl.SetTabVisible(FormatType.Symbol, false);
-                formatControl.SetTabVisible(FormatType.Text, false);
-                formatControl.SetTabVisible(FormatType.Line, false);
-                formatControl.SetTabVisible(FormatType.Area, true);
-                formatControl.SetTabVisible(FormatType.Bubble, false);
+                formatControl.SetTabVisible(FormatType.Font, false);
+                formatControl.SetTabVisible(FormatType.Pen, false);
+                formatControl.SetTabVisible(FormatType.Fill, true);
+                formatControl.SetTabVisible(FormatType.Shadow, false);
             }
         }
 
@@ -291,10 +292,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// </summary>
         private void checkRanges(AbcPresentationDescription ad)
         {
-            if (ad.RangeBoundsMode == RangeBoundsMode.Highest || ad.RangeBoundsMode == RangeBoundsMode.HigherAndEqual)
+            if (ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || ad.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
                 for (int i = 0; i < ad.Ranges.Length - 1; i++)
                     ad.Ranges[i].HighValue = ad.Ranges[i + 1].LowValue;
-            else if (ad.RangeBoundsMode == RangeBoundsMode.Lowest || ad.RangeBoundsMode == RangeBoundsMode.LowerAndEqual)
+            else if (ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || ad.RangeBoundsMode == RangeBoundsMode.GreaterA)
                 for (int i = 1; i < ad.Ranges.Length; i++)
                     ad.Ranges[i].LowValue = ad.Ranges[i - 1].HighValue;
         }

@@ -6,6 +6,7 @@ using System.Drawing;
 using Infragistics.Win.UltraWinTabControl;
 
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
@@ -33,7 +34,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             if (GuiManager.Instance != null)
             {
                 this.ultraTabControl1.Tabs["Data"].Text = "";
-                this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get(StringTableIds.TT_PresentationTab_Data, GuiTools.GetPresentationString(LayerPresentationType.Characteristics));
+                this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(LayerPresentationType.Characteristics));
                 this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(LayerPresentationType.Characteristics);
                 this.ultraTabControl1.Tabs["Data"].Appearance.ImageHAlign = Infragistics.Win.HAlign.Center;
                 this.ultraTabControl1.Tabs["Data"].Appearance.ImageVAlign = Infragistics.Win.VAlign.Middle;
@@ -136,13 +137,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             try
             {
                 // Only the visible categories go into the description that is applied and stored.
-                CharacteristicsPresentationDescription16 desc = this.categoryPresentationControl1.GetDescriptionWithVisibleCategories();
+                CharacteristicsPresentationDescription desc = this.categoryPresentationControl1.GetDescriptionWithVisibleCategories();
                 MapLayer mapLayer = this.categoryPresentationControl1.MapLayer;
 
                 mapLayer.Map.Layout.StartTransaction("TA_MapLayer_SetPresentation");
                 try
                 {
-                    mapLayer.Presentations.Characteristics.Initialize16(desc);
+                    mapLayer.Presentations.Characteristics.Initialize(desc);
                     // The column can be null when the description's column key is missing from the
                     // layer; it is used only as the key for storing the description.
                     Column column = mapLayer.Layer.Columns.Exist(desc.ColumnKey) ? mapLayer.Layer.Columns[desc.ColumnKey] : null;
@@ -180,9 +181,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         public override bool IsFormatTypeVisible(FormatType formatType)
         {
             // layer dots
-            if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Dots)
+            if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
             {
-                if (formatType == FormatType.Text || formatType == FormatType.Area)
+                if (formatType == FormatType.Font || formatType == FormatType.Fill)
                 {
                     return true;
                 }
@@ -191,16 +192,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // layer line
             if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Line)
             {
-                if (formatType == FormatType.Area)
+                if (formatType == FormatType.Fill)
                 {
                     return true;
                 }
                 return false;
             }
             // layer regions
-            if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Regions)
+            if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
             {
-                if (formatType == FormatType.Area)
+                if (formatType == FormatType.Fill)
                 {
                     return true;
                 }
@@ -271,31 +272,31 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
         {
             // layer dots
-            if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Dots)
+            if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
             {
                 formatControl.SetTabVisible(FormatType.Symbol, false);
-                formatControl.SetTabVisible(FormatType.Text, true);
-                formatControl.SetTabVisible(FormatType.Line, false);
-                formatControl.SetTabVisible(FormatType.Area, true);
-                formatControl.SetTabVisible(FormatType.Bubble, false);
+                formatControl.SetTabVisible(FormatType.Font, true);
+                formatControl.SetTabVisible(FormatType.Pen, false);
+                formatControl.SetTabVisible(FormatType.Fill, true);
+                formatControl.SetTabVisible(FormatType.Shadow, false);
             }
                 // layer line
             else if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Line)
             {
                 formatControl.SetTabVisible(FormatType.Symbol, false);
-                formatControl.SetTabVisible(FormatType.Text, false);
-                formatControl.SetTabVisible(FormatType.Line, false);
-                formatControl.SetTabVisible(FormatType.Area, true);
-                formatControl.SetTabVisible(FormatType.Bubble, false);
+                formatControl.SetTabVisible(FormatType.Font, false);
+                formatControl.SetTabVisible(FormatType.Pen, false);
+                formatControl.SetTabVisible(FormatType.Fill, true);
+                formatControl.SetTabVisible(FormatType.Shadow, false);
             }
                 // layer regions
-            else if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Regions)
+            else if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
             {
                 formatControl.SetTabVisible(FormatType.Symbol, false);
-                formatControl.SetTabVisible(FormatType.Text, false);
-                formatControl.SetTabVisible(FormatType.Line, false);
-                formatControl.SetTabVisible(FormatType.Area, true);
-                formatControl.SetTabVisible(FormatType.Bubble, false);
+                formatControl.SetTabVisible(FormatType.Font, false);
+                formatControl.SetTabVisible(FormatType.Pen, false);
+                formatControl.SetTabVisible(FormatType.Fill, true);
+                formatControl.SetTabVisible(FormatType.Shadow, false);
             }
         }
 

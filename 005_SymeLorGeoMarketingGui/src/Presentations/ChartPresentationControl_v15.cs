@@ -2,6 +2,7 @@ using System;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {

@@ -281,29 +281,29 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
             {
                 // Compares the shown text with the localized labels, so the result depends on the
                 // item text and not on the index. With nothing selected the text is empty and the
-                // result is Comparable.
+                // result is InColumn.
                 if (cbScaleMode.Text == ABSOLUTE)
                 {
-                    return ChartCompareType.Absolute;
+                    return ChartCompareType.Global;
                 }
                 else if (cbScaleMode.Text == RELATIVE)
                 {
-                    return ChartCompareType.Relative;
+                    return ChartCompareType.InRow;
                 }
                 else
                 {
-                    return ChartCompareType.Comparable;
+                    return ChartCompareType.InColumn;
                 }
             }
             set
             {
-                // An index is set only if the list has that many items. Asking for Comparable
+                // An index is set only if the list has that many items. Asking for InColumn
                 // while only two options are shown leaves the selection as it was.
-                if (value == ChartCompareType.Absolute)
+                if (value == ChartCompareType.Global)
                 {
                     if (cbScaleMode.Items.Count > 0) cbScaleMode.SelectedIndex = 0;
                 }
-                else if (value == ChartCompareType.Relative)
+                else if (value == ChartCompareType.InRow)
                 {
                     if (cbScaleMode.Items.Count > 1) cbScaleMode.SelectedIndex = 1;
                 }
@@ -492,14 +492,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
             lvAvailable.Items.Clear();
             // Clears the chosen categories as well, so every init starts with nothing chosen.
             categoryControl1.Categories = new CategoryWrapper[0];
-            // Only GeoPoint and DynamicGE columns are offered. ctr numbers them from 0 in load
+            // Only integer and floating point columns are offered. ctr numbers them from 0 in load
             // order, and this number is later stored as the category Position.
             Api.UnloadedColumnCollection unloadedColumns = _Layer.GetUnloadedColumns();
 
             for (int i = 0; i < unloadedColumns.Count; i++)
             {
-                if (unloadedColumns[i].Type == LayerColumnType.GeoPoint
-                     || unloadedColumns[i].Type == LayerColumnType.DynamicGE)
+                if (unloadedColumns[i].Type == LayerColumnType.Integer
+                     || unloadedColumns[i].Type == LayerColumnType.FloatingPoint)
                 {
                     lvAvailable.Items.Add(new ListViewItem(new string[] { unloadedColumns[i].Name, unloadedColumns[i].Key, ctr.ToString() }));
                     ctr++;
@@ -573,9 +573,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
                     // Every chosen key must be found among the layer's unloaded columns; the
                     // lookup on a missing key is not checked here.
                     Api.UnloadedColumn uc = ulc[keys[i]];
-                    if (d < uc.Maximum / 100.0)
+                    if (d < (double)uc.Maximum / 100.0)
                     {
-                        d = uc.Maximum / 100.0;
+                        d = (double)uc.Maximum / 100.0;
                     }
                 }
                 if (d == Double.MinValue) d = 1.0;

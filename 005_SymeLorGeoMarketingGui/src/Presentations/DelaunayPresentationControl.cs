@@ -51,7 +51,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             get
             {
-                _presentationDescription.MaxDistanceInKm = (float)SymeLor.GeoMarketing.Api.ApiTools.ConvertDistanceUnits(MaxDistance, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Kilometre);
+                _presentationDescription.MaxDistanceInKm = (float)SymeLor.GeoMarketing.Api.ApiTools.ConvertDistanceUnits(MaxDistance, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, SymeLor.GeoMarketing.Api.GeoLengthUnit.Kilometer);
                 return _presentationDescription;
             }
         }
@@ -144,7 +144,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this._toolbar = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.PresentationToolbar();
             this.rangeGridControl1 = new RangeGridControl();
             this.cbColorCombinations = new ColorCombinationComboBox();
-            this.histogramControl = new HistogramControl();
+            this.histogramControl = new CommonControls.v19.HistogramControl();
             this.SuspendLayout();
             // 
             // label2
@@ -200,7 +200,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.rangeGridControl1.DecimalPlaces = -1;
             this.rangeGridControl1.LayerMode = "RgBrush";
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.OneObjectWithin;
+            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
             this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;
@@ -302,13 +302,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             }
             if (_presentationDescription.ColumnKey == "-2147483648")	// new presentation description
             {
-                rangeGridControl1.RangeBoundsMode = RangeBoundsMode.IndividualValue;
-                _presentationDescription.RangeBoundsMode = RangeBoundsMode.IndividualValue;
+                rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                _presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
 
                 for (int i = 0; i < _mapLayer.Layer.Columns.Count; i++)		// select first numeric column
                 {
-                    if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Int32 ||
-                        _mapLayer.Layer.Columns[i].Type == LayerColumnType.Double)
+                    if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ||
+                        _mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
                     {
                         _presentationDescription.ColumnKey = _mapLayer.Layer.Columns[i].Key;
                         break;
@@ -334,7 +334,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 else
                 {
                     rangeGridControl1.Ranges = new Api.Range[20];
-                    Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(rangeGridControl1.Ranges.Length, ColorRampType.GreenToRed);
+                    Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(rangeGridControl1.Ranges.Length, ColorRampType.CalcRgb);
                     for (int i = 0; i < rangeGridControl1.Ranges.Length; ++i)
                     {
                         RgBrush b = new RgBrush();
@@ -371,7 +371,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 rangeGridControl1.RangeBoundsMode = _presentationDescription.RangeBoundsMode;
             }
 
-            if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.Int32)
+            if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.Integer)
             {
                 rangeGridControl1.DecimalPlaces = 0;
             }
@@ -379,7 +379,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             {
                 rangeGridControl1.DecimalPlaces = _mapLayer.Layer.Columns[_presentationDescription.ColumnKey].DecimalPlaces;
             }
-            MaxDistance = (float)SymeLor.GeoMarketing.Api.ApiTools.ConvertDistanceUnits(_presentationDescription.MaxDistanceInKm, GeoLengthUnit.Kilometre, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+            MaxDistance = (float)SymeLor.GeoMarketing.Api.ApiTools.ConvertDistanceUnits(_presentationDescription.MaxDistanceInKm, SymeLor.GeoMarketing.Api.GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
             rangeGridControl1.RangeStats = _mapLayer.CountObjectsInRanges(_presentationDescription.ColumnKey, rangeGridControl1.Ranges, rangeGridControl1.RangeBoundsMode);
             rangeGridControl1.InitRanges();
             _toolbar.InitShowHideLayerObjects(_presentationDescription.DrawObjects);
@@ -395,8 +395,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             cbColumns.Items.Clear();
             for (int i = 0; i < _mapLayer.Layer.Columns.Count; ++i)
             {
-                if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Int32 ||
-                    _mapLayer.Layer.Columns[i].Type == LayerColumnType.Double)
+                if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ||
+                    _mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
                 {
                     _columnKeys.Add(_mapLayer.Layer.Columns[i].Key);
                     cbColumns.Items.Add(_mapLayer.Layer.Columns[i].ToString());
@@ -480,7 +480,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     if (_presentationDescription.ColumnKey != (string)_columnKeys[cbColumns.SelectedIndex])
                     {
                         _presentationDescription.ColumnKey = (string)_columnKeys[cbColumns.SelectedIndex];
-                        if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.Int32)
+                        if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.Integer)
                         {
                             rangeGridControl1.DecimalPlaces = 0;
                         }
@@ -914,7 +914,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         }
 
         private bool _histogramInitialized = false;
-        private HistogramControl histogramControl;
+        private CommonControls.v19.HistogramControl histogramControl;
 
         // returns false in case of error
         internal bool UpdateAfterColumnsChanged(Layer layer)

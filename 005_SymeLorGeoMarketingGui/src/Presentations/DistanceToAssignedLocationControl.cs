@@ -24,7 +24,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         private ToolTip toolTip1;
         private System.ComponentModel.IContainer components;
         private MapLayer _mapLayer;
-        private RangeCalcMode _distMode = RangeCalcMode.EqualInterval;
+        private RangeCalcMode _distMode = RangeCalcMode.EqualDistance;
         private GeoLengthUnit _geoLengthUnit;
         private DistanceToMatchedLocationPresentationDescription _presentationDescription = DistanceToMatchedLocationPresentationDescription.CreateDefault();
         private string _initializationErrorMessage = "";
@@ -255,7 +255,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(DistanceToAssignedLocationControl));
             this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
-            this.rangeGridControl1 = new SymeLor.GeoMarketing.Gui.Presentations.RangeGridControl();
+            this.rangeGridControl1 = new SymeLor.GeoMarketing.Gui.RangeGridControl();
             this._toolbar = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.PresentationToolbar();
             this.cbColorCombinations = new SymeLor.GeoMarketing.Gui.ColorCombinations.ColorCombinationComboBox();
             this.locationMatchDisplayControl1 = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.LocationMatchDisplayControl();
@@ -270,14 +270,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.rangeGridControl1.DecimalPlaces = -1;
             this.rangeGridControl1.LayerMode = "RgBrush";
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.OpenZero;
+            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
             this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;
             this.rangeGridControl1.UnitString = "";
             this.rangeGridControl1.RangeChanged += new System.EventHandler(this.rangeGridControl1_RangeChanged);
             this.rangeGridControl1.PropertyChanged += new System.EventHandler(this.rangeGridControl1_PropertyChanged);
-            this.rangeGridControl1.RangesLoaded += new SymeLor.GeoMarketing.Gui.Presentations.RangeGridControl.RangesLoadedHandler(this.rangeGridControl1_RangesLoaded);
+            this.rangeGridControl1.RangesLoaded += new SymeLor.GeoMarketing.Gui.RangeGridControl.RangesLoadedHandler(this.rangeGridControl1_RangesLoaded);
             this.rangeGridControl1.ToggleColorRampDirection += new System.EventHandler(this.rangeGridControl1_ToggleColorRampDirection);
             // 
             // _toolbar
@@ -396,7 +396,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             {
                 for (int i = _mapLayer.Map.MapLayers.Count - 1; i >= 0; i--)
                 {
-                    if (_mapLayer.Map.MapLayers[i].Layer.Type == LayerType.LocationGroup && _mapLayer.Map.MapLayers[i].Layer.Key != _mapLayer.Layer.Key)
+                    if (_mapLayer.Map.MapLayers[i].Layer.Type == LayerType.Point && _mapLayer.Map.MapLayers[i].Layer.Key != _mapLayer.Layer.Key)
                     {
                         _presentationDescription.LocationLayerKey = _mapLayer.Map.MapLayers[i].Layer.Key;
                         _location = _mapLayer.Map.MapLayers[i].Layer;
@@ -446,8 +446,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             int[] counts = null;
 
-            rangeGridControl1.RangeBoundsMode = RangeBoundsMode.ClosedOpen;
-            _presentationDescription.RangeBoundsMode = RangeBoundsMode.ClosedOpen;
+            rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+            _presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
             
             if (_presentationDescription.LocationLayerKey == "" || _presentationDescription.Ranges.Length == 0)
             {
@@ -473,7 +473,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 {
                     // es gibt keine ranges, neue ranges erzeugen
                     rangeGridControl1.Ranges = new Range[GuiTools.GetPresentationClassCount(this._mapLayer.Layer.ObjectCount)];
-                    Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(rangeGridControl1.Ranges.Length, ColorRampType.Distance);
+                    Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(rangeGridControl1.Ranges.Length, ColorRampType.CalcRgb);
                     RgBrush canvasBrush;
                     RgSymbol canvasSymbol;
                     RgPen canvasPen;
@@ -1057,10 +1057,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 return;
             }
 
-            if (_mapLayer.Layer.Type==LayerType.LocationGroup)
+            if (_mapLayer.Layer.Type==LayerType.Point)
             {
                 _sizingManager.Visible                                                                                                              = true;
-                sizingModes                                                                                                                         = new AttributeSizingMode[] {AttributeSizingMode.DetailHi, AttributeSizingMode.DetailLow, AttributeSizingMode.AbstractHi, AttributeSizingMode.AbstractLow};
+                sizingModes                                                                                                                         = new AttributeSizingMode[] {AttributeSizingMode.Equal, AttributeSizingMode.Scaled, AttributeSizingMode.RangeDefined, AttributeSizingMode.LayerDefined};
                 _sizingManager.Init(_presentationDescription.GetSymbols(), sizingModes, sizingInfo);
             }
         }
@@ -1068,7 +1068,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         //--------------------------------------------
         private void sizingManager_SetAttributes()
         {
-            if (_mapLayer.Layer.Type==LayerType.LocationGroup)
+            if (_mapLayer.Layer.Type==LayerType.Point)
             {
                 _sizingManager.SetAttributes(rangeGridControl1.GetSymbols());
             }
@@ -1077,7 +1077,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         //--------------------------------------------
         private void sizingManager_AttributesChanged(bool sizeChanged)
         {
-            if (_mapLayer.Layer.Type==LayerType.LocationGroup)
+            if (_mapLayer.Layer.Type==LayerType.Point)
             {
                 _sizingManager.AttributesChanged(rangeGridControl1.GetSymbols(), sizeChanged);
             }

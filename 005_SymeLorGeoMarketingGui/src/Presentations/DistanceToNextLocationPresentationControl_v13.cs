@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using Infragistics.Win.UltraWinTabControl;
 
@@ -130,13 +131,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Point layers show Line and Symbol, line layers show only Symbol, and every other
             // type shows none. This must stay in step with AdjustFormatTabsVisibility.
-            if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.PointLayer)
+            if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.Point)
             {
-                if (formatType == FormatType.Line || formatType == FormatType.Symbol)
+                if (formatType == FormatType.Pen || formatType == FormatType.Symbol)
                     return true;
                 return false;
             }
-            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.LineLayer)
+            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.Line)
             {
                 if (formatType == FormatType.Symbol)
                     return true;
@@ -201,21 +202,21 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // The tabs set to visible here must match IsFormatTypeVisible. Layer types other than
             // point and line leave the tabs as they are.
-            if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.PointLayer)
+            if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.Point)
             {
-                formatControl.SetTabVisible(FormatType.Polygon, false);
-                formatControl.SetTabVisible(FormatType.Line, true);
-                formatControl.SetTabVisible(FormatType.Texturing, false);
+                formatControl.SetTabVisible(FormatType.Fill, false);
+                formatControl.SetTabVisible(FormatType.Pen, true);
+                formatControl.SetTabVisible(FormatType.Fill, false);
                 formatControl.SetTabVisible(FormatType.Symbol, true);
-                formatControl.SetTabVisible(FormatType.DistanceSettings, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
             }
-            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.LineLayer)
+            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.Line)
             {
-                formatControl.SetTabVisible(FormatType.Polygon, false);
-                formatControl.SetTabVisible(FormatType.Line, false);
-                formatControl.SetTabVisible(FormatType.Texturing, false);
+                formatControl.SetTabVisible(FormatType.Fill, false);
+                formatControl.SetTabVisible(FormatType.Pen, false);
+                formatControl.SetTabVisible(FormatType.Fill, false);
                 formatControl.SetTabVisible(FormatType.Symbol, true);
-                formatControl.SetTabVisible(FormatType.DistanceSettings, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
             }
         }
 
@@ -229,8 +230,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // Closes gaps between neighbouring ranges before the description is applied. Other
             // modes leave the ranges unchanged. With an empty or single-element array neither loop
             // runs.
-            if (dd.RangeBoundsMode == RangeBoundsMode.Simple ||
-                dd.RangeBoundsMode == RangeBoundsMode.Increasing)
+            if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB ||
+                dd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
             {
                 // Simple and Increasing copy each range's HighValue from the next range's
                 // LowValue, and the last HighValue stays as entered. Example: 0–5, 6–10, 11–20
@@ -240,8 +241,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     dd.Ranges[i].HighValue = dd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (dd.RangeBoundsMode == RangeBoundsMode.Decreasing ||
-                     dd.RangeBoundsMode == RangeBoundsMode.DecreasingStrict)
+            else if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA ||
+                     dd.RangeBoundsMode == RangeBoundsMode.GreaterA)
             {
                 // Decreasing modes copy each range's LowValue from the previous range's HighValue,
                 // and the first LowValue stays as entered. Example: 20–11, 10–6, 5–0 becomes
@@ -284,13 +285,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // For layer types other than point and line, this stays 0 and only the tab chrome is
             // kept.
             int controlHeight = 0;
-            if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.PointLayer)
+            if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.Point)
             {
-                controlHeight = this.distanceToLocationControl1.GetControlHeight(LayerType.PointLayer);
+                controlHeight = this.distanceToLocationControl1.GetControlHeight(LayerType.Point);
             }
-            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.LineLayer)
+            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.Line)
             {
-                controlHeight = this.distanceToLocationControl1.GetControlHeight(LayerType.LineLayer);
+                controlHeight = this.distanceToLocationControl1.GetControlHeight(LayerType.Line);
             }
 
             Size currSize = this.ClientSize;
@@ -322,7 +323,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             Infragistics.Win.Appearance appearance2 = new Infragistics.Win.Appearance();
             Infragistics.Win.UltraWinTabControl.UltraTab ultraTab1 = new Infragistics.Win.UltraWinTabControl.UltraTab();
             this.ultraTabPageControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-            this.distanceToLocationControl1 = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.DistanceToLocationControl();
+            this.distanceToLocationControl1 = new SymeLor.GeoMarketing.Gui.Presentations.DistanceToLocationControl();
             this.ultraTabControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabControl();
             this.ultraTabSharedControlsPage1 = new Infragistics.Win.UltraWinTabControl.UltraTabSharedControlsPage();
             this.ultraTabPageControl1.SuspendLayout();

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using Infragistics.Win.UltraWinTabControl;
 
@@ -120,8 +121,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Only point layers get format tabs, and then only Polygon, Line and Symbol. Any other
             // layer type shows none. This must match AdjustFormatTabsVisibility.
-            return this.dotDensityControl1.MapLayer.Layer.Type == LayerType.PointLayer &&
-                  (formatType == FormatType.Polygon || formatType == FormatType.Line || formatType == FormatType.Symbol);
+            return this.dotDensityControl1.MapLayer.Layer.Type == LayerType.Point &&
+                  (formatType == FormatType.Fill || formatType == FormatType.Pen || formatType == FormatType.Symbol);
         }
 
         /// <summary>
@@ -153,13 +154,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Non-point layers leave the format tabs unchanged. This mirrors IsFormatTypeVisible
             // returning false for them.
-            if (this.dotDensityControl1.MapLayer.Layer.Type == LayerType.PointLayer)
+            if (this.dotDensityControl1.MapLayer.Layer.Type == LayerType.Point)
             {
-                formatControl.SetTabVisible(FormatType.Polygon, true);
-                formatControl.SetTabVisible(FormatType.Line, true);
-                formatControl.SetTabVisible(FormatType.Texturing, false);
+                formatControl.SetTabVisible(FormatType.Fill, true);
+                formatControl.SetTabVisible(FormatType.Pen, true);
+                formatControl.SetTabVisible(FormatType.Fill, false);
                 formatControl.SetTabVisible(FormatType.Symbol, true);
-                formatControl.SetTabVisible(FormatType.DistanceSettings, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
             }
         }
 

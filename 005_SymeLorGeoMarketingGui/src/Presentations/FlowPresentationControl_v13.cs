@@ -1,4 +1,5 @@
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using Infragistics.Win.UltraWinTabControl;
 using System.Collections.Generic;
@@ -170,9 +171,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Only Legend and the format tab for the layer's own type are shown. Any other layer
             // type shows no format tab at all.
-            if (StreamPresentationControl1.MapLayer.Layer.Type == LayerType.DataLayer)
+            if (StreamPresentationControl1.MapLayer.Layer.Type == LayerType.Table)
             {
-                if (formatType == FormatType.DataLayer || formatType == FormatType.Legend)
+                if (formatType == FormatType.Unknown || formatType == FormatType.Unknown)
                 {
                     return true;
                 }
@@ -181,9 +182,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     return false;
                 }
             }
-            else if (StreamPresentationControl1.MapLayer.Layer.Type == LayerType.LocationLayer)
+            else if (StreamPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
             {
-                if (formatType == FormatType.LocationLayer || formatType == FormatType.Legend)
+                if (formatType == FormatType.Unknown || formatType == FormatType.Unknown)
                 {
                     return true;
                 }
@@ -253,25 +254,25 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// </summary>
         protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
         {
-            if (StreamPresentationControl1.MapLayer.Layer.Type == Api.LayerType.DataLayer)
+            if (StreamPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Table)
             {
-                formatControl.SetTabVisible(FormatType.CommonTable, false);
-                formatControl.SetTabVisible(FormatType.DataLayer, true);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
+                formatControl.SetTabVisible(FormatType.Unknown, true);
 
-                formatControl.SetTabVisible(FormatType.LocationLayer, false);
-                formatControl.SetTabVisible(FormatType.Legend, true);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
+                formatControl.SetTabVisible(FormatType.Unknown, true);
 
-                formatControl.SetTabVisible(FormatType.Polygon, false);
+                formatControl.SetTabVisible(FormatType.Fill, false);
             }
-            else if (StreamPresentationControl1.MapLayer.Layer.Type == Api.LayerType.LocationLayer)
+            else if (StreamPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
             {
-                formatControl.SetTabVisible(FormatType.CommonTable, false);
-                formatControl.SetTabVisible(FormatType.DataLayer, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
 
-                formatControl.SetTabVisible(FormatType.LocationLayer, true);
-                formatControl.SetTabVisible(FormatType.Legend, true);
+                formatControl.SetTabVisible(FormatType.Unknown, true);
+                formatControl.SetTabVisible(FormatType.Unknown, true);
 
-                formatControl.SetTabVisible(FormatType.Polygon, false);
+                formatControl.SetTabVisible(FormatType.Fill, false);
             }
         }
 
@@ -284,7 +285,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             for (int i = map.MapLayers.Count - 1; i >= 0; --i)
             {
                 MapLayer otherMapLayer = map.MapLayers[i];
-                if (otherMapLayer.Layer.Type == Api.LayerType.LocationLayer 
+                if (otherMapLayer.Layer.Type == Api.LayerType.Point 
                     && otherMapLayer.Key != workLayer.Key)
                 {
                     return true;

@@ -82,7 +82,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.ultraTabPageControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
             this.abcPresentationControl1 = new SymeLor.GeoMarketing.Gui.Presentations.ABCPresentationControl();
             this.ultraTabPageControl3 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-            this.histogramControl1 = new SymeLor.GeoMarketing.Gui.Presentations.HistogramControl();
+            this.histogramControl1 = new SymeLor.GeoMarketing.Gui.HistogramControl();
             this.ultraTabPageControl2 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
             this.legendControl1 = new SymeLor.GeoMarketing.Gui.Presentations.LegendControl();
             this.btnOK = new System.Windows.Forms.Button();

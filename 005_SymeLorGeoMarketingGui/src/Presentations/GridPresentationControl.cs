@@ -27,8 +27,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
     private SymeLor.GeoMarketing.Gui.RangeGridControl rangeGridControl1;
     
-		private SymeLor.GeoMarketing.Api.RangeCalcMode _distMode = RangeCalcMode.EqualIntervals;
-    private SymeLor.GeoMarketing.Api.GridPresentationDescription _presentationDescription = null;
+		private SymeLor.GeoMarketing.Api.RangeCalcMode _distMode = RangeCalcMode.EqualDistance;
+    private SymeLor.GeoMarketing.Api.GridPresentationDescription _presentationDescription;
 		private bool _initializing = true;
     private SymeLor.GeoMarketing.Api.MapLayer _mapLayer = null;
 		private ArrayList _columnKeys = new ArrayList();
@@ -239,7 +239,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       this.rangeGridControl1.DecimalPlaces = -1;
       this.rangeGridControl1.LayerMode = "RgBrush";
       this.rangeGridControl1.Name = "rangeGridControl1";
-      this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.UnlimitedLeftUnlimitedRight;
+      this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
       this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
       this.rangeGridControl1.RangeStats = new int[0];
       this.rangeGridControl1.ShowContextMenu = false;
@@ -400,14 +400,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
       if (_presentationDescription.ColumnKey == NullColumnKey)
       {
-        this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.LimitedLeftLimitedRight;
-        _presentationDescription.RangeBoundsMode =  RangeBoundsMode.LimitedLeftLimitedRight;
+        this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+        _presentationDescription.RangeBoundsMode =  RangeBoundsMode.GreaterEqualA_SmallerB;
 
 				//Use the first numeric (Integer or Single) column in the maplayer
 				for (int c = 0; c < _mapLayer.Layer.Columns.Count; c++)
 				{
 					if (_mapLayer.Layer.Columns[c].Type == LayerColumnType.Integer
-						|| _mapLayer.Layer.Columns[c].Type == LayerColumnType.Single)
+						|| _mapLayer.Layer.Columns[c].Type == LayerColumnType.FloatingPoint)
 					{
 						_presentationDescription.ColumnKey = _mapLayer.Layer.Columns[c].Key; break;
 					}
@@ -441,7 +441,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         else
         {
           CreateRangesResult ranges = _container.GetPartition(
-                        GuiTools.GetPresentationClassCount((int)_mapLayer.Layer.ObjectCount), RangeCalcMode.NaturalBreaks);
+                        GuiTools.GetPresentationClassCount((int)_mapLayer.Layer.ObjectCount), RangeCalcMode.Natural);
           Range[] lRangesFirstQuantile = new Range[ranges.HighValues.Length];
           int[] lStats = new int[ranges.HighValues.Length];
           for (int i = 0; i < ranges.HighValues.Length; i++)
@@ -451,7 +451,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
           }
 
           //Sets the brushes colors of the ranges
-          Color[] lBrushes = ColorCombinationPalette.GetDefaultColorRampColors(lRangesFirstQuantile.Length, ColorRampType.TwoColorRamp);
+          Color[] lBrushes = ColorCombinationPalette.GetDefaultColorRampColors(lRangesFirstQuantile.Length, ColorRampType.CalcTwoColors);
 		      for (int j = 0; j < lRangesFirstQuantile.Length; j++)
 					{
             RgBrush lGridBrush = new RgBrush();
@@ -470,14 +470,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
           
           switch (_mapLayer.Layer.Type)
           {
-            case LayerType.Points_Polygons:
-              _presentationDescription.CalcMode = GridCalcMode.CountOfPointsInPolygon;
+            case LayerType.Line:
+              _presentationDescription.CalcMode = GridCalcMode.AddUpOverlapping;
               break;
-            case LayerType.Polygons:
-              _presentationDescription.CalcMode = GridCalcMode.QuantitativeInput;
+            case LayerType.Polygon:
+              _presentationDescription.CalcMode = GridCalcMode.ValueAtCenter;
               break;
-            case LayerType.Points:
-              _presentationDescription.CalcMode = GridCalcMode.CountOfSurroundingPoints;
+            case LayerType.Point:
+              _presentationDescription.CalcMode = GridCalcMode.ProportionalSum;
               break;
             default:
               return false;
@@ -511,7 +511,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
       
       // set decimal places
-      if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.Single)
+      if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.FloatingPoint)
       {
 				rangeGridControl1.DecimalPlaces = 4;
 			}
@@ -541,7 +541,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       for (int i = 0; i < _mapLayer.Layer.Columns.Count; i++)
       {
         if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer
-          || _mapLayer.Layer.Columns[i].Type == LayerColumnType.Single)
+          || _mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
         {
           _columnKeys.Add(_mapLayer.Layer.Columns[i].Key);
           cbColumns.Items.Add(_mapLayer.Layer.Columns[i].ToString());
@@ -668,7 +668,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
               }
               
               // set decimal places
-              if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.Single)
+              if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.FloatingPoint)
               {
                 rangeGridControl1.DecimalPlaces = 4;
               }
@@ -976,7 +976,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     /// <param name="e">The <see cref="System.EventArgs"/> instance containing the event data.</param>
     private void handle_btnGridSettings_Click(object sender, EventArgs e)
     {
-      SymeLor.GeoMarketing.Gui.frmGridSettings gs = new frmGridSettings();
+      Cluster.frmGridSettings gs = new Cluster.frmGridSettings();
       gs.GridSettingsControl.Init( ref _presentationDescription, this._mapLayer );
       GuiManager.Instance.BeforeShowModalDialog();
       if (gs.ShowDialog(GuiManager.Instance.MainForm) == DialogResult.OK)

@@ -1,4 +1,5 @@
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using Infragistics.Win.UltraWinTabControl;
 using System.ComponentModel;
@@ -140,15 +141,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Every branch returns false, so the grid presentation never shows a format tab,
             // whatever the layer type.
-            if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.DataLayer)
+            if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Table)
             {
                 return false;
             }
-            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.FlowDataLayer)
+            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Line)
             {
                 return false;
             }
-            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.LocationLayer)
+            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
             {
                 return false;
             }
@@ -181,35 +182,35 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Hides all five format tabs for data, flow data and location layers. Any other layer
             // type leaves visibility unchanged.
-            if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.DataLayer)
+            if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Table)
             {
-                formatControl.SetTabVisible(FormatType.CommonTable, false);
-                formatControl.SetTabVisible(FormatType.DataLayer, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
 
-                formatControl.SetTabVisible(FormatType.LocationLayer, false);
-                formatControl.SetTabVisible(FormatType.Legend, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
 
-                formatControl.SetTabVisible(FormatType.Polygon, false);
+                formatControl.SetTabVisible(FormatType.Fill, false);
             }
-            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.FlowDataLayer)
+            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Line)
             {
-                formatControl.SetTabVisible(FormatType.CommonTable, false);
-                formatControl.SetTabVisible(FormatType.DataLayer, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
 
-                formatControl.SetTabVisible(FormatType.LocationLayer, false);
-                formatControl.SetTabVisible(FormatType.Legend, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
 
-                formatControl.SetTabVisible(FormatType.Polygon, false);
+                formatControl.SetTabVisible(FormatType.Fill, false);
             }
-            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.LocationLayer)
+            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
             {
-                formatControl.SetTabVisible(FormatType.CommonTable, false);
-                formatControl.SetTabVisible(FormatType.DataLayer, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
 
-                formatControl.SetTabVisible(FormatType.LocationLayer, false);
-                formatControl.SetTabVisible(FormatType.Legend, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
 
-                formatControl.SetTabVisible(FormatType.Polygon, false);
+                formatControl.SetTabVisible(FormatType.Fill, false);
             }
         }
 
@@ -247,16 +248,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// </summary>
         private void checkRanges(GridPresentationDescription gd)
         {
-            if (gd.RangeBoundsMode == Api.RangeBoundsMode.FixedSteps ||
-                gd.RangeBoundsMode == Api.RangeBoundsMode.FixedRanges)
+            if (gd.RangeBoundsMode == Api.RangeBoundsMode.GreaterEqualA_SmallerB ||
+                gd.RangeBoundsMode == Api.RangeBoundsMode.GreaterA_SmallerEqualB)
             {
                 for (int i = 0; i < gd.Ranges.Length - 1; i++)
                 {
                     gd.Ranges[i].HighValue = gd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (gd.RangeBoundsMode == Api.RangeBoundsMode.FixedSizeRange
-                || gd.RangeBoundsMode == Api.RangeBoundsMode.FixedSizeSteps)
+            else if (gd.RangeBoundsMode == Api.RangeBoundsMode.GreaterEqualA
+                || gd.RangeBoundsMode == Api.RangeBoundsMode.GreaterA)
             {
                 for (int i = 1; i < gd.Ranges.Length; i++)
                 {

@@ -107,7 +107,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     rbSpline.Visible = false;
                     break;
 
-                case LayerType.Area:
+                case LayerType.Polygon:
                     rbHauptwert.Visible = true;
                     rbHauptwert.Checked = true;
                     rbÜberschneidung.Visible = false;
@@ -134,23 +134,23 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
                 switch (description.CalcMode)
                 {
-                    case GridCalcMode.Flow:
+                    case GridCalcMode.AddUpOverlapping:
                         rbFluss.Checked = true;
                         break;
 
-                    case GridCalcMode.Circles:
+                    case GridCalcMode.CircleBuffer:
                         rbÜberschneidung.Checked = true;
                         break;
 
-                    case GridCalcMode.Center:
+                    case GridCalcMode.ProportionalSum:
                         rbPetrovskii.Checked = true;
                         break;
 
-                    case GridCalcMode.CenterValue:
+                    case GridCalcMode.ValueAtCenter:
                         rbHauptwert.Checked = true;
                         break;
 
-                    case GridCalcMode.Spline:
+                    case GridCalcMode.ThinPlateSpline:
                         if (mapLayer.Layer.ObjectCount <= 1000)
                         {
                             rbSpline.Checked = true;
@@ -205,28 +205,28 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             if (rbHauptwert.Checked)
             {
-                description.CalcMode = GridCalcMode.CenterValue;
+                description.CalcMode = GridCalcMode.ValueAtCenter;
             }
             else if (rbPetrovskii.Checked)
             {
-                description.CalcMode = GridCalcMode.Center;
+                description.CalcMode = GridCalcMode.ProportionalSum;
             }
             else if (rbFluss.Checked)
             {
-                description.CalcMode = GridCalcMode.Flow;
+                description.CalcMode = GridCalcMode.AddUpOverlapping;
             }
             else if (rbÜberschneidung.Checked)
             {
-                description.CalcMode = GridCalcMode.Circles;
+                description.CalcMode = GridCalcMode.CircleBuffer;
             }
             else if (rbSpline.Checked)
             {
-                description.CalcMode = GridCalcMode.Spline;
+                description.CalcMode = GridCalcMode.ThinPlateSpline;
             }
             else
             {
                 // Else we have a problem
-                description.CalcMode = GridCalcMode.Center;
+                description.CalcMode = GridCalcMode.ProportionalSum;
             }
 
             // The spinners have no decimal places, so the decimal to int cast loses nothing.
@@ -257,7 +257,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 {
                     lblCalcDescription.Text = GuiManager.StringTable.Get("GridCalcModeProportionalSumLine");
                 }
-                else if (_layerType == LayerType.Area)
+                else if (_layerType == LayerType.Polygon)
                 {
                     lblCalcDescription.Text = GuiManager.StringTable.Get("GridCalcModeProportionalSumPolygon");
                 }

@@ -8,6 +8,7 @@ using SymeLor.GeoMarketing.Reporting;
 
 using Infragistics.Win;
 using Infragistics.Win.UltraWinTabControl;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 
 
 namespace SymeLor.GeoMarketing.Gui.Presentations

@@ -8,6 +8,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
+using SymeLor.GeoMarketing.Gui.Presentations.Cluster;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {
@@ -153,7 +154,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 for (int i = 0; i < sourceItems.Length; i++)
                 {
                     RgMapLegendItem item = sourceItems[i];
-                    MapElement mapElement = legendElement.Map.FindMapElement(item.MapItemKey);
+                    MapElement mapElement = legendElement.Map.ElementRoot.SearchElementByKey(item.MapItemKey);
                     if (mapElement != null && !(mapElement is MapTile))
                     {
                         // The check box starts from the item's stored Visible flag.
@@ -294,9 +295,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     return PortfolioLegendControl.HasAnyTextboxFocus();
                 case LayerPresentationType.DotDensity:
                     return DotDensityLegendControl.HasAnyTextboxFocus();
-                case LayerPresentationType.ABC:
+                case LayerPresentationType.Abc:
                     return DefaultLegendControl.HasAnyTextboxFocus();
-                case LayerPresentationType.ABCLimited:
+                case LayerPresentationType.AbcLimited:
                     return DefaultLegendControl.HasAnyTextboxFocus();
                 case LayerPresentationType.DistanceToNextLocation:
                     return DefaultLegendControl.HasAnyTextboxFocus();
@@ -429,7 +430,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             {
                 RgMapLegendItem item = (RgMapLegendItem)cklbLegendItems.Items[i];
 
-                if (item.Type == RgMapLegendItemType.MapLayer)
+                if (item.Type == RgMapLegendItemType.MapItem)
                 {
                     MapElement mapElement = _initialLegendElement.Map.ElementRoot.SearchElementByKey(item.MapItemKey);
                     if (mapElement != null && mapElement is MapLayer)
@@ -684,7 +685,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                         showInfo(GuiStrings.InfoText_CannotShowLegend);
                         break;
                     }
-                    CharacteristicsPresentationDescription16 characteristicsDesc = selectedMapLayer.Presentations.Characteristics.GetData();
+                    CharacteristicsPresentationDescription characteristicsDesc = selectedMapLayer.Presentations.Characteristics.GetDescription();
                     // Characteristics also need preview lines computed from the description.
                     // handle_categoryLegendControl_SortClicked computes them again after a sort
                     // change.
@@ -726,7 +727,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     showLegend(DotDensityLegendControl);
                     break;
 
-                case LayerPresentationType.ABC:
+                case LayerPresentationType.Abc:
                     if (!selectedMapLayer.Presentations.Abc.IsColumnValid())
                     {
                         showInfo(GuiStrings.InfoText_CannotShowLegend);
@@ -737,7 +738,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     showLegend(DefaultLegendControl);
                     break;
 
-                case LayerPresentationType.ABCLimited:
+                case LayerPresentationType.AbcLimited:
                     if (!selectedMapLayer.Presentations.AbcLimited.ColumnsValid())
                     {
                         showInfo(GuiStrings.InfoText_CannotShowLegend);
@@ -950,11 +951,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     break;
 
                 case LayerPresentationType.Characteristics:
-                    CharacteristicsPresentationDescription16 characteristicsDesc = selectedMapLayer.Presentations.Characteristics.GetData();
-                    // The result of GetSettings is not assigned. Initialize16 receives the same
-                    // characteristicsDesc object that was passed in.
-                    CategoryLegendControl.GetSettings(characteristicsDesc);
-                    selectedMapLayer.Presentations.Characteristics.Initialize16(characteristicsDesc);
+                    CharacteristicsPresentationDescription characteristicsDesc = selectedMapLayer.Presentations.Characteristics.GetDescription();
+                    characteristicsDesc = CategoryLegendControl.GetSettings(characteristicsDesc);
+                    selectedMapLayer.Presentations.Characteristics.Initialize(characteristicsDesc);
                     break;
 
                 case LayerPresentationType.Symbol:
@@ -975,13 +974,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     selectedMapLayer.Presentations.DotDensity.Initialize(dotDensityDesc);
                     break;
 
-                case LayerPresentationType.ABC:
+                case LayerPresentationType.Abc:
                     AbcPresentationDescription abcDesc = selectedMapLayer.Presentations.Abc.GetDescription();
                     abcDesc = DefaultLegendControl.GetSettings(abcDesc);
                     selectedMapLayer.Presentations.Abc.Initialize(abcDesc);
                     break;
 
-                case LayerPresentationType.ABCLimited:
+                case LayerPresentationType.AbcLimited:
                     AbcLimitedPresentationDescription abcLimDesc = selectedMapLayer.Presentations.AbcLimited.GetDescription();
                     abcLimDesc = DefaultLegendControl.GetSettings(abcLimDesc);
                     selectedMapLayer.Presentations.AbcLimited.Initialize(abcLimDesc);
@@ -1073,6 +1072,27 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         }
 
         /// <summary>
+        /// Shows the settings of the selected item: the text and style of a free text, or the
+        /// legend of a map layer, and enables the buttons that apply to it.
+        /// </summary>
+        private void selectedLegendItemChanged()
+        {
+            bool freeText = isFreeTextItemSelected();
+            btnRemoveFreeText.Enabled = freeText;
+            btnShowPresentation.Enabled = getSelectedMapLayer() != null;
+            updateShowPresentationButton();
+
+            if (freeText)
+            {
+                RgMapLegendItem item = (RgMapLegendItem)cklbLegendItems.SelectedItem;
+                _individualHeaderControl.FreeTextBox.Text = item.Text;
+                _individualHeaderControl.FontComboBox.SelectedIndex = getFontComboIndexFromHeadingLevel(item.HeadingLevel);
+            }
+
+            showSelectedMapLayerLegend();
+        }
+
+        /// <summary>
         /// Replaces the panel content with legendControl, or clears it for null. It then reports
         /// the new minimum size through MinSizeChanged.
         /// </summary>
@@ -1140,7 +1160,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             }
 
             RgMapLegendItem selectedItem = (RgMapLegendItem)cklbLegendItems.SelectedItem;
-            if (selectedItem.Type != RgMapLegendItemType.MapLayer)
+            if (selectedItem.Type != RgMapLegendItemType.MapItem)
             {
                 return null;
             }
@@ -1525,6 +1545,99 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         }
 
         /// <summary>
+        /// Removes the selected free text line and selects the line that takes its place.
+        /// </summary>
+        private void handle_btnRemoveFreeText_Click(object sender, EventArgs e)
+        {
+            if (isFreeTextItemSelected() == false)
+            {
+                return;
+            }
+
+            int index = cklbLegendItems.SelectedIndex;
+            cklbLegendItems.Items.RemoveAt(index);
+            updateContentData_LegendItemsChanged();
+            updateAllCheckBox();
+
+            if (cklbLegendItems.Items.Count > 0)
+            {
+                cklbLegendItems.SetSelected(Math.Min(index, cklbLegendItems.Items.Count - 1), true);
+            }
+            else
+            {
+                selectedLegendItemChanged();
+            }
+        }
+
+        /// <summary>
+        /// Edits the fonts and alignments of the headings and of the default text in the category
+        /// dialog; cancelling keeps them.
+        /// </summary>
+        private void handle_btnFormatCategories_Click(object sender, EventArgs e)
+        {
+            RgFont[] fonts = new RgFont[CAT_COUNT];
+            StringAlignment[] alignments = new StringAlignment[CAT_COUNT];
+            fonts[CAT_INX_HEADING1] = _data.Heading1Font;
+            fonts[CAT_INX_HEADING2] = _data.Heading2Font;
+            fonts[CAT_INX_HEADING3] = _data.Heading3Font;
+            fonts[CAT_INX_DEFAULT] = _data.NormalFont;
+            alignments[CAT_INX_HEADING1] = _data.Heading1Alignment;
+            alignments[CAT_INX_HEADING2] = _data.Heading2Alignment;
+            alignments[CAT_INX_HEADING3] = _data.Heading3Alignment;
+            alignments[CAT_INX_DEFAULT] = _data.NormalAlignment;
+
+            using (frmLegendFormatCategories dlg = new frmLegendFormatCategories())
+            {
+                dlg.Init(fonts, alignments);
+                if (dlg.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+
+                _data.Heading1Font = dlg.Fonts[CAT_INX_HEADING1];
+                _data.Heading2Font = dlg.Fonts[CAT_INX_HEADING2];
+                _data.Heading3Font = dlg.Fonts[CAT_INX_HEADING3];
+                _data.NormalFont = dlg.Fonts[CAT_INX_DEFAULT];
+                _data.Heading1Alignment = dlg.Alignments[CAT_INX_HEADING1];
+                _data.Heading2Alignment = dlg.Alignments[CAT_INX_HEADING2];
+                _data.Heading3Alignment = dlg.Alignments[CAT_INX_HEADING3];
+                _data.NormalAlignment = dlg.Alignments[CAT_INX_DEFAULT];
+            }
+            DirtyChecker.DataChanged(_data);
+        }
+
+        /// <summary>
+        /// Gives the selected free text the chosen style. Individual keeps the text's own font,
+        /// or gets one from _defaultFreeTextFont; a heading or default style uses the legend's
+        /// font of that category.
+        /// </summary>
+        private void handle_cbFont_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            if (isFreeTextItemSelected() == false)
+            {
+                return;
+            }
+
+            int index = cklbLegendItems.SelectedIndex;
+            RgMapLegendItem item = (RgMapLegendItem)cklbLegendItems.SelectedItem;
+            LegendTextStyle level = getHeadingLevelFromFontComboIndex(_individualHeaderControl.FontComboBox.SelectedIndex);
+            if (item.HeadingLevel == level)
+            {
+                return;
+            }
+
+            item.HeadingLevel = level;
+            if (level == LegendTextStyle.Individual && item.Font == null)
+            {
+                item.Font = new RgFont(_defaultFreeTextFont);
+            }
+            cklbLegendItems.Items[index] = item;
+            _data.Items[index].HeadingLevel = item.HeadingLevel;
+            _data.Items[index].Font = level == LegendTextStyle.Individual ? item.Font : null;
+            DirtyChecker.DataChanged(_data);
+        }
+
+        /// <summary>
         /// Settings are written to the layout first, so edits are kept before the map's work layer
         /// and the active map change and the presentations tab opens. It returns without change
         /// when no map layer is selected or no layout control is active.
@@ -1646,13 +1759,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     desc = legendControl.GetSettings(desc);
                     _data.PresentationDescriptions[dataIndex] = desc;
                 }
-                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.ABC)
+                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Abc)
                 {
                     AbcPresentationDescription desc = (AbcPresentationDescription)_data.PresentationDescriptions[dataIndex];
                     desc = legendControl.GetSettings(desc);
                     _data.PresentationDescriptions[dataIndex] = desc;
                 }
-                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.ABCLimited)
+                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.AbcLimited)
                 {
                     AbcLimitedPresentationDescription desc = (AbcLimitedPresentationDescription)_data.PresentationDescriptions[dataIndex];
                     desc = legendControl.GetSettings(desc);
@@ -1735,10 +1848,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 CategoryLegendControl categoryLegendControl = (CategoryLegendControl)sender;
                 if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Characteristics)
                 {
-                    CharacteristicsPresentationDescription16 desc = (CharacteristicsPresentationDescription16)_data.PresentationDescriptions[dataIndex];
-                    // The result of GetSettings is not used here. What is stored is the object
-                    // that was passed in.
-                    categoryLegendControl.GetSettings(desc);
+                    CharacteristicsPresentationDescription desc = (CharacteristicsPresentationDescription)_data.PresentationDescriptions[dataIndex];
+                    desc = categoryLegendControl.GetSettings(desc);
                     _data.PresentationDescriptions[dataIndex] = desc;
                 }
                 else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.StarCharacteristics)
@@ -1849,7 +1960,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     legendControl.SetCategoryStrings(desc.LegendRangeStrings);
                     _data.PresentationDescriptions[dataIndex] = desc;
                 }
-                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.ABC)
+                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Abc)
                 {
                     AbcPresentationDescription desc = (AbcPresentationDescription)_data.PresentationDescriptions[dataIndex];
                     desc = selectedMapLayer.Presentations.Abc.GetDefaultLegendTexts(desc);
@@ -1858,7 +1969,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     legendControl.SetCategoryStrings(desc.LegendRangeStrings);
                     _data.PresentationDescriptions[dataIndex] = desc;
                 }
-                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.ABCLimited)
+                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.AbcLimited)
                 {
                     AbcLimitedPresentationDescription desc = (AbcLimitedPresentationDescription)_data.PresentationDescriptions[dataIndex];
                     desc = selectedMapLayer.Presentations.AbcLimited.GetDefaultLegendTexts(desc);
@@ -1974,7 +2085,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 CategoryLegendControl categoryLegendControl = (CategoryLegendControl)sender;
                 if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Characteristics)
                 {
-                    CharacteristicsPresentationDescription16 desc = (CharacteristicsPresentationDescription16)_data.PresentationDescriptions[dataIndex];
+                    CharacteristicsPresentationDescription desc = (CharacteristicsPresentationDescription)_data.PresentationDescriptions[dataIndex];
                     desc = selectedMapLayer.Presentations.Characteristics.GetDefaultLegendTexts(desc);
                     categoryLegendControl.InitTextFromDescription(desc);
                     _data.PresentationDescriptions[dataIndex] = desc;
@@ -2050,10 +2161,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 return;
             }
 
-            CharacteristicsPresentationDescription16 desc = (CharacteristicsPresentationDescription16)_data.PresentationDescriptions[dataIndex];
+            CharacteristicsPresentationDescription desc = (CharacteristicsPresentationDescription)_data.PresentationDescriptions[dataIndex];
             // The texts currently in the control are read into desc first. That way, edits survive
             // when Init below rebuilds the control from desc.
-            sender.GetSettings(desc);
+            desc = sender.GetSettings(desc);
 
             desc.SortMode = sortMode;
             // The preview lines depend on the sort mode, so they are computed after SortMode is

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {
@@ -184,15 +185,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		}
 
 		/// <summary>
-		/// Format and NoData are hidden because a legend offers only fill, font and shadow
+		/// Pen and Symbol are hidden because a legend offers only fill, font and shadow
 		/// formatting.
 		/// </summary>
 		protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
 		{
 			formatControl.SetTabVisible(FormatType.Fill, true);
 			formatControl.SetTabVisible(FormatType.Font, true);
-			formatControl.SetTabVisible(FormatType.Format, false);
-			formatControl.SetTabVisible(FormatType.NoData, false);
+			formatControl.SetTabVisible(FormatType.Pen, false);
+			formatControl.SetTabVisible(FormatType.Symbol, false);
 			formatControl.SetTabVisible(FormatType.Shadow, true);
 		}
 

@@ -5,6 +5,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using SymeLor.GeoMarketing.Shared;
+using MapScaleType = SymeLor.GeoMarketing.Api.MapScaleType;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {
@@ -340,7 +341,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             desc.Color = this.foreBackColorSelector1.Foreground;
             desc.SecondColor = this.foreBackColorSelector1.Background;
 
-            desc.DrawTo(e.Graphics, BackgroundType.Layout);
+            desc.DrawTo(e.Graphics, BackgroundType.White);
 
             e.Graphics.ResetClip();
             
@@ -426,7 +427,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.cbScale = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.MapScaleComboBox();
             this.label4 = new System.Windows.Forms.Label();
             this.label5 = new System.Windows.Forms.Label();
-            this.foreBackColorSelector1 = new SymeLor.GeoMarketing.Gui.Presentations.ForeBackColorSelector();
+            this.foreBackColorSelector1 = new SymeLor.GeoMarketing.Gui.ForeBackColorSelector();
             this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
             this.tbMap = new System.Windows.Forms.TextBox();
             this.label6 = new System.Windows.Forms.Label();

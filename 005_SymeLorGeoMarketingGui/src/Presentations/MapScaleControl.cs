@@ -9,6 +9,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Presentations;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {
@@ -140,14 +141,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         }
 
         /// <summary>
-        /// This must agree with AdjustFormatTabsVisibility: Font, Border, Background and Shadow are
-        /// shown, and Size is hidden.
+        /// This must agree with AdjustFormatTabsVisibility: Font, Pen (border), Fill (background) and Shadow are
+        /// shown, and Symbol (size) is hidden.
         /// </summary>
         public override bool IsFormatTypeVisible(FormatType formatType)
         {
             if (formatType == FormatType.Font
-                || formatType == FormatType.Border
-                || formatType == FormatType.Background
+                || formatType == FormatType.Pen
+                || formatType == FormatType.Fill
                 || formatType == FormatType.Shadow)
                 return true;
 
@@ -162,9 +163,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
         {
             formatControl.SetTabVisible(FormatType.Font, true);
-            formatControl.SetTabVisible(FormatType.Border, true);
-            formatControl.SetTabVisible(FormatType.Size, false);
-            formatControl.SetTabVisible(FormatType.Background, true);
+            formatControl.SetTabVisible(FormatType.Pen, true);
+            formatControl.SetTabVisible(FormatType.Symbol, false);
+            formatControl.SetTabVisible(FormatType.Fill, true);
             formatControl.SetTabVisible(FormatType.Shadow, true);
         }
 

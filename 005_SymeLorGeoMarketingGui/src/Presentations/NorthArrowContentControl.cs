@@ -6,6 +6,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
+using NorthArrowType = SymeLor.GeoMarketing.Api.NorthArrowType;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {
@@ -165,7 +166,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             narrDesc.Color = foreBackColorSelector1.Foreground;
             narrDesc.SecondColor = foreBackColorSelector1.Background;
 
-            narrDesc.DrawTo(e.Graphics, BackgroundType.Solid);
+            narrDesc.DrawTo(e.Graphics, BackgroundType.White);
 
             e.Graphics.ResetClip();
         }
@@ -201,7 +202,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(NorthArrowContentControl));
-            this.foreBackColorSelector1 = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.ForeBackColorSelector();
+            this.foreBackColorSelector1 = new SymeLor.GeoMarketing.Gui.ForeBackColorSelector();
             this.cbType = new System.Windows.Forms.ComboBox();
             this.label2 = new System.Windows.Forms.Label();
             this.label1 = new System.Windows.Forms.Label();

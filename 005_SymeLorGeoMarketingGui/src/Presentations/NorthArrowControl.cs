@@ -9,6 +9,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Presentations;
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {
@@ -109,13 +110,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 AdjustFormatTabsVisibility(AttachedFormatControl);
         }
         /// <summary>
-        /// This must agree with AdjustFormatTabsVisibility: Font, Border and Shadow are shown,
-        /// while Size and Background are hidden.
+        /// This must agree with AdjustFormatTabsVisibility: Font, Pen (border) and Shadow are shown,
+        /// while Symbol (size) and Fill (background) are hidden.
         /// </summary>
         public override bool IsFormatTypeVisible(FormatType formatType)
         {
             if (formatType == FormatType.Font
-                || formatType == FormatType.Border
+                || formatType == FormatType.Pen
                 || formatType == FormatType.Shadow)
                 return true;
 
@@ -131,9 +132,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
         {
             formatControl.SetTabVisible(FormatType.Font, true);
-            formatControl.SetTabVisible(FormatType.Border, true);
-            formatControl.SetTabVisible(FormatType.Size, false);
-            formatControl.SetTabVisible(FormatType.Background, false);
+            formatControl.SetTabVisible(FormatType.Pen, true);
+            formatControl.SetTabVisible(FormatType.Symbol, false);
+            formatControl.SetTabVisible(FormatType.Fill, false);
             formatControl.SetTabVisible(FormatType.Shadow, true);
         }
 

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
+using SymeLor.GeoMarketing.Gui.Presentations.Pictogram;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinTabControl;
@@ -144,20 +146,20 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		public override bool IsFormatTypeVisible(FormatType formatType)
 		{
-			if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.PostCodes)
+			if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
 			{
-				return (formatType == FormatType.Polygon
-					|| formatType == FormatType.Border
-					|| formatType == FormatType.Data);
+				return (formatType == FormatType.Fill
+					|| formatType == FormatType.Pen
+					|| formatType == FormatType.Unknown);
 			}
-			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Points)
+			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
 			{
-				return (formatType == FormatType.Border
-					|| formatType == FormatType.Data);
+				return (formatType == FormatType.Pen
+					|| formatType == FormatType.Unknown);
 			}
-			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Rings)
+			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Buffer)
 			{
-				return (formatType == FormatType.Data);
+				return (formatType == FormatType.Unknown);
 			}
 			return false;
 		}
@@ -182,29 +184,29 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
 		{
-			if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.PostCodes)
+			if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
 			{
-				formatControl.SetTabVisible(FormatType.Polygon, true);
-				formatControl.SetTabVisible(FormatType.Border, true);
-				formatControl.SetTabVisible(FormatType.Hatching, false);
-				formatControl.SetTabVisible(FormatType.Data, true);
-				formatControl.SetTabVisible(FormatType.Label, false);
+				formatControl.SetTabVisible(FormatType.Fill, true);
+				formatControl.SetTabVisible(FormatType.Pen, true);
+				formatControl.SetTabVisible(FormatType.Fill, false);
+				formatControl.SetTabVisible(FormatType.Unknown, true);
+				formatControl.SetTabVisible(FormatType.Font, false);
 			}
-			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Points)
+			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
 			{
-				formatControl.SetTabVisible(FormatType.Polygon, false);
-				formatControl.SetTabVisible(FormatType.Border, true);
-				formatControl.SetTabVisible(FormatType.Hatching, false);
-				formatControl.SetTabVisible(FormatType.Data, true);
-				formatControl.SetTabVisible(FormatType.Label, false);
+				formatControl.SetTabVisible(FormatType.Fill, false);
+				formatControl.SetTabVisible(FormatType.Pen, true);
+				formatControl.SetTabVisible(FormatType.Fill, false);
+				formatControl.SetTabVisible(FormatType.Unknown, true);
+				formatControl.SetTabVisible(FormatType.Font, false);
 			}
-			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Rings)
+			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Buffer)
 			{
-				formatControl.SetTabVisible(FormatType.Polygon, false);
-				formatControl.SetTabVisible(FormatType.Border, false);
-				formatControl.SetTabVisible(FormatType.Hatching, false);
-				formatControl.SetTabVisible(FormatType.Data, true);
-				formatControl.SetTabVisible(FormatType.Label, false);
+				formatControl.SetTabVisible(FormatType.Fill, false);
+				formatControl.SetTabVisible(FormatType.Pen, false);
+				formatControl.SetTabVisible(FormatType.Fill, false);
+				formatControl.SetTabVisible(FormatType.Unknown, true);
+				formatControl.SetTabVisible(FormatType.Font, false);
 			}
 		}
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinTabControl;
@@ -142,17 +143,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		public override bool IsFormatTypeVisible(FormatType formatType)
 		{
-			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.PostCodes)
+			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
 			{
-				if (formatType == FormatType.Border
-					|| formatType == FormatType.Data)
+				if (formatType == FormatType.Pen
+					|| formatType == FormatType.Unknown)
 				{
 					return true;
 				}
 			}
-			else if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Points)
+			else if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
 			{
-				if (formatType == FormatType.Data)
+				if (formatType == FormatType.Unknown)
 				{
 					return true;
 				}
@@ -192,21 +193,21 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
 		{
-			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.PostCodes)
+			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
 			{
-				formatControl.SetTabVisible(FormatType.Polygon, false);
-				formatControl.SetTabVisible(FormatType.Border, true);
-				formatControl.SetTabVisible(FormatType.Hatching, false);
-				formatControl.SetTabVisible(FormatType.Data, true);
-				formatControl.SetTabVisible(FormatType.Label, false);
+				formatControl.SetTabVisible(FormatType.Fill, false);
+				formatControl.SetTabVisible(FormatType.Pen, true);
+				formatControl.SetTabVisible(FormatType.Fill, false);
+				formatControl.SetTabVisible(FormatType.Unknown, true);
+				formatControl.SetTabVisible(FormatType.Font, false);
 			}
-			else if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Points)
+			else if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
 			{
-				formatControl.SetTabVisible(FormatType.Polygon, false);
-				formatControl.SetTabVisible(FormatType.Border, false);
-				formatControl.SetTabVisible(FormatType.Hatching, false);
-				formatControl.SetTabVisible(FormatType.Data, true);
-				formatControl.SetTabVisible(FormatType.Label, false);
+				formatControl.SetTabVisible(FormatType.Fill, false);
+				formatControl.SetTabVisible(FormatType.Pen, false);
+				formatControl.SetTabVisible(FormatType.Fill, false);
+				formatControl.SetTabVisible(FormatType.Unknown, true);
+				formatControl.SetTabVisible(FormatType.Font, false);
 			}
 		}
 

@@ -122,9 +122,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 
 		/// <summary>
-		/// The default item is Bubble, not transparent.
+		/// The default item is Symbol, not transparent.
 		/// </summary>
-		public PresentationsComboBoxItem() : this(LayerPresentationType.Bubble)
+		public PresentationsComboBoxItem() : this(LayerPresentationType.Symbol)
 		{
 		}
 

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Presentations.Version13;
+using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
@@ -16,7 +17,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         private static bool _HistogramVisible = true;
         private readonly TabControl tabControl;
         private readonly TabPage tpFormat;
+        private readonly TabPage tpData;
+        private readonly Panel pnlPresentation;
+        private readonly Button btnApply;
         private readonly IndividualFormatControl_v13 _IndividualFormatControl;
+        private PresentationBaseControl_v13 _PresentationControl;
+        private MapLayer _MapLayer;
+        private LayerPresentationType _PresentationType = LayerPresentationType.Undefined;
         private bool _EventHandlersEnabled = true;
         private bool _IsAssigningSettingsToLayoutElement;
         private TabPath _ActivePath = TabPath.Undefined;
@@ -31,6 +38,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             tabControl = new TabControl();
             tabControl.Dock = DockStyle.Fill;
             tabControl.TabPages.Add(tpFormat);
+            // The data tab holds the presentation dialog of the selected map layer; it is only in
+            // the tab control while a layer with such a dialog is shown.
+            pnlPresentation = new Panel();
+            pnlPresentation.Dock = DockStyle.Fill;
+            btnApply = new Button();
+            btnApply.Text = GuiManager.StringTable.Get("ButtonText_Accept");
+            btnApply.Dock = DockStyle.Bottom;
+            btnApply.Click += handle_btnApply_Click;
+            tpData = new TabPage();
+            tpData.Controls.Add(pnlPresentation);
+            tpData.Controls.Add(btnApply);
             Controls.Add(tabControl);
             Name = "PresentationsControl_v13";
         }
@@ -47,6 +65,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         public IndividualFormatControl_v13 IndividualFormatControl
         {
             get { return _IndividualFormatControl; }
+        }
+
+        /// <summary>
+        /// The presentation dialog shown on the data tab, or null.
+        /// </summary>
+        public PresentationBaseControl_v13 PresentationControl
+        {
+            get { return _PresentationControl; }
         }
 
         /// <summary>
@@ -98,9 +124,218 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 case TabPath.FormatFontSettings:
                     ActivateFormat(FormatType.Font);
                     break;
+                case TabPath.Data:
+                case TabPath.ChartPresentation:
+                    showSelectedMapLayer();
+                    tabControl.SelectedTab = tabControl.TabPages.Contains(tpData) ? tpData : tpFormat;
+                    break;
+                case TabPath.LayoutTableSettings:
+                case TabPath.LayoutLegendSettings:
+                case TabPath.LayoutMapScaleSettings:
+                case TabPath.LayoutNorthArrowSettings:
+                    showSelectedLayoutElement(path);
+                    tabControl.SelectedTab = tabControl.TabPages.Contains(tpData) ? tpData : tpFormat;
+                    break;
                 default:
                     tabControl.SelectedTab = tpFormat;
                     break;
+            }
+        }
+
+        /// <summary>
+        /// Shows on the data tab the presentation dialog of the given type, initialized by the map
+        /// layer; a type without a dialog of its own (the individual format) or a dialog that
+        /// cannot be initialized leaves the data tab out. Returns whether a dialog is shown.
+        /// </summary>
+        public bool ShowPresentation(MapLayer mapLayer, LayerPresentationType presentationType)
+        {
+            removePresentationControl();
+            PresentationBaseControl_v13 control = createPresentationControl(presentationType);
+            if (control == null)
+                return false;
+            if (!control.Init(mapLayer, false))
+            {
+                control.Dispose();
+                return false;
+            }
+            _MapLayer = mapLayer;
+            _PresentationType = presentationType;
+            showControl(control, GuiTools.GetPresentationString(presentationType));
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the settings of the data tab: the presentation to its map layer, or the settings
+        /// of a layout element to the element.
+        /// </summary>
+        public void ApplyPresentation()
+        {
+            if (_PresentationControl == null)
+                return;
+            if (_MapLayer == null)
+            {
+                _IsAssigningSettingsToLayoutElement = true;
+                try
+                {
+                    _PresentationControl.AssignSettingsToLayoutElement();
+                }
+                finally
+                {
+                    _IsAssigningSettingsToLayoutElement = false;
+                }
+                return;
+            }
+            _PresentationControl.SetPresentationToMapLayer();
+            _PresentationType = _MapLayer.Presentations.ActivePresentation.Type;
+        }
+
+        private void showControl(PresentationBaseControl_v13 control, string caption)
+        {
+            control.Dock = DockStyle.Fill;
+            pnlPresentation.Controls.Add(control);
+            control.InitializationComplete();
+            _PresentationControl = control;
+            tpData.Text = caption;
+            tabControl.TabPages.Insert(0, tpData);
+        }
+
+        /// <summary>
+        /// Shows on the data tab the settings of the last selected layout element, when it is of
+        /// the kind the path names.
+        /// </summary>
+        private void showSelectedLayoutElement(TabPath path)
+        {
+            removePresentationControl();
+            LayoutControl layoutControl = GuiManager.Instance != null ? GuiManager.Instance.GetActiveLayoutControl() : null;
+            LayoutElement element = layoutControl != null ? GuiTools.GetLastSelectedLayoutElement(layoutControl) : null;
+            if (path == TabPath.LayoutTableSettings && element is TableElement)
+            {
+                _ActiveTableElement = (TableElement)element;
+                LayoutTableControl control = new LayoutTableControl();
+                control.Init(_ActiveTableElement);
+                showControl(control, GuiManager.StringTable.Get("TT_PresentationTab_LayoutTable"));
+            }
+            else if (path == TabPath.LayoutLegendSettings && element is MapLegendElement)
+            {
+                LayoutLegendControl control = new LayoutLegendControl();
+                control.Init((MapLegendElement)element);
+                showControl(control, GuiManager.StringTable.Get("TT_PresentationTab_LayoutLegend"));
+            }
+            else if (path == TabPath.LayoutMapScaleSettings && element is MapScaleElement)
+            {
+                MapScaleControl control = new MapScaleControl();
+                control.Init((MapScaleElement)element);
+                showControl(control, GuiManager.StringTable.Get("TT_PresentationTab_LayoutMapScale"));
+            }
+            else if (path == TabPath.LayoutNorthArrowSettings && element is NorthArrowElement)
+            {
+                NorthArrowControl control = new NorthArrowControl();
+                control.Init((NorthArrowElement)element);
+                showControl(control, GuiManager.StringTable.Get("TT_PresentationTab_LayoutNorthArrow"));
+            }
+        }
+
+        /// <summary>
+        /// The presentation dialog of each presentation type; null for a type without one.
+        /// </summary>
+        private static PresentationBaseControl_v13 createPresentationControl(LayerPresentationType presentationType)
+        {
+            switch (presentationType)
+            {
+                case LayerPresentationType.Simple:
+                    return new SimplePresentationControl_v13();
+                case LayerPresentationType.Prism:
+                    return new PrismPresentationControl_v13();
+                case LayerPresentationType.Grid:
+                    return new GridPresentationControl_v13();
+                case LayerPresentationType.Portfolio:
+                    return new PortfolioPresentationControl_v13();
+                case LayerPresentationType.Characteristics:
+                    return new CategoryPresentationControl_v13();
+                case LayerPresentationType.Symbol:
+                    return new SymbolPresentationControl_v13();
+                case LayerPresentationType.SymbolPortfolio:
+                    return new SymbolPortfolioPresentationControl_v13();
+                case LayerPresentationType.DotDensity:
+                    return new DotDensityPresentationControl_v13();
+                case LayerPresentationType.Abc:
+                    return new AbcPresentationControl_v13();
+                case LayerPresentationType.AbcLimited:
+                    return new RegAbcPresentationControl_v13();
+                case LayerPresentationType.DistanceToNextLocation:
+                    return new DistanceToNextLocationPresentationControl_v13();
+                case LayerPresentationType.Radial:
+                    return new RadialPresentationControl_v13();
+                case LayerPresentationType.MatchedRadial:
+                    return new RadialRegionalPresentationControl_v13();
+                case LayerPresentationType.StarDistances:
+                    return new StarDistancesPresentationControl_v13();
+                case LayerPresentationType.StarCharacteristics:
+                    return new StarCategoriesPresentationControl_v13();
+                case LayerPresentationType.RubiniDistances:
+                    return new RubiniDistancesPresentationControl_v13();
+                case LayerPresentationType.RubiniCharacteristics:
+                    return new RubiniCategoriesPresentationControl_v13();
+                case LayerPresentationType.Pictogram:
+                    return new PictogramPresentationControl_v13();
+                case LayerPresentationType.Symbol3DPortfolio:
+                    return new Symbol3DPortfolioPresentationControl_v13();
+                case LayerPresentationType.Delaunay:
+                    return new DelaunayPresentationControl_v13();
+                case LayerPresentationType.Stream:
+                    return new FlowPresentationControl_v13();
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// The selected map layer is the work layer of the active map; the data tab shows its
+        /// presentation, unless it shows that one already.
+        /// </summary>
+        private void showSelectedMapLayer()
+        {
+            LayoutControl layoutControl = GuiManager.Instance != null ? GuiManager.Instance.GetActiveLayoutControl() : null;
+            Map map = layoutControl != null ? layoutControl.ActiveMap : null;
+            MapLayer workLayer = map != null ? map.WorkLayer : null;
+            if (workLayer == null)
+            {
+                // the settings of a layout element stay until another path is opened
+                if (_MapLayer != null)
+                    removePresentationControl();
+                return;
+            }
+            Presentation active = workLayer.Presentations.ActivePresentation;
+            LayerPresentationType type = active != null ? active.Type : LayerPresentationType.Undefined;
+            if (workLayer == _MapLayer && type == _PresentationType && _PresentationControl != null)
+                return;
+            ShowPresentation(workLayer, type);
+        }
+
+        private void removePresentationControl()
+        {
+            if (tabControl.TabPages.Contains(tpData))
+                tabControl.TabPages.Remove(tpData);
+            if (_PresentationControl != null)
+            {
+                _PresentationControl.UnInitialize();
+                pnlPresentation.Controls.Remove(_PresentationControl);
+                _PresentationControl.Dispose();
+            }
+            _PresentationControl = null;
+            _MapLayer = null;
+            _PresentationType = LayerPresentationType.Undefined;
+        }
+
+        private void handle_btnApply_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                ApplyPresentation();
+            }
+            catch (Exception ex)
+            {
+                GuiTools.HandleUnexpectedException(this, ex);
             }
         }
 
@@ -197,7 +432,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         public void VisibilityChanged()
         {
             if (Visible)
+            {
+                showSelectedMapLayer();
                 _IndividualFormatControl.Refresh();
+            }
         }
 
         /// <summary>
@@ -205,6 +443,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// </summary>
         public void UpdateSettings()
         {
+            showSelectedMapLayer();
             _IndividualFormatControl.Refresh();
         }
 

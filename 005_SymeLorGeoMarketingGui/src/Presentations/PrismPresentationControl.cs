@@ -34,7 +34,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     private ColorCombinationComboBox cbColorCombinations;
     private bool _histogramInitialized;
     private SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19.HistogramControl histogramControl;
-    private RangeCalcMode _distMode = RangeCalcMode.Uniformly;
+    private RangeCalcMode _distMode = RangeCalcMode.EqualDistance;
     private bool _initializing = true;
     private readonly ArrayList _columnKeys = new ArrayList();
 
@@ -255,7 +255,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       this.label1 = new System.Windows.Forms.Label();
       this.scPrismHeight = new SymeLor.GeoMarketing.RegioControls.SliderControl();
       this._toolbar = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.PresentationToolbar();
-      this.rangeGridControl1 = new SymeLor.GeoMarketing.Gui.Presentations.RangeGridControl();
+      this.rangeGridControl1 = new SymeLor.GeoMarketing.Gui.RangeGridControl();
       this.ultraToolbarsManager1 = new Infragistics.Win.UltraWinToolbars.UltraToolbarsManager(this.components);
       this.cbColorCombinations = new SymeLor.GeoMarketing.Gui.ColorCombinations.ColorCombinationComboBox();
       this.histogramControl = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19.HistogramControl();
@@ -329,14 +329,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       this.rangeGridControl1.DecimalPlaces = -1;
       this.rangeGridControl1.LayerMode = "RgBrush";
       this.rangeGridControl1.Name = "rangeGridControl1";
-      this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.LowValueExclusive_HighValueInclusive;
+      this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
       this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
       this.rangeGridControl1.RangeStats = new int[0];
       this.rangeGridControl1.ShowContextMenu = false;
       this.rangeGridControl1.UnitString = "";
       this.rangeGridControl1.RangeChanged += new System.EventHandler(this.rangeGridControl1_RangeChanged);
       this.rangeGridControl1.PropertyChanged += new System.EventHandler(this.rangeGridControl1_PropertyChanged);
-      this.rangeGridControl1.RangesLoaded += new SymeLor.GeoMarketing.Gui.Presentations.RangeGridControl.RangesLoadedHandler(this.rangeGridControl1_RangesLoaded);
+      this.rangeGridControl1.RangesLoaded += new SymeLor.GeoMarketing.Gui.RangeGridControl.RangesLoadedHandler(this.rangeGridControl1_RangesLoaded);
       this.rangeGridControl1.ToggleColorRampDirection += new System.EventHandler(this.rangeGridControl1_ToggleColorRampDirection);
       this.rangeGridControl1.Load += new System.EventHandler(this.rangeGridControl1_Load);
       //
@@ -418,11 +418,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
       if (_presentationDescription.ColumnKey == Convert.ToString(int.MinValue)) { // Initialize with default values from the Project
         // select first numeric column (temp and calc included)
-        rangeGridControl1.RangeBoundsMode = RangeBoundsMode.LowValueInclusive_HighValueInclusive;
-        _presentationDescription.RangeBoundsMode = RangeBoundsMode.LowValueInclusive_HighValueInclusive;
+        rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+        _presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
 
         for (int i = 0; i < _mapLayer.Layer.Columns.Count; i++) {
-          if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Number || _mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer) {
+          if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint || _mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer) {
             _presentationDescription.ColumnKey = _mapLayer.Layer.Columns[i].Key;
             break;
           }
@@ -449,7 +449,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         }
         else {
           rangeGridControl1.Ranges = new Range[GuiTools.GetPresentationClassCount(_mapLayer.Layer.ObjectCount)];
-          Color[] rangeColors = ColorCombinationPalette.GetDefaultColorRampColors(rangeGridControl1.Ranges.Length, ColorRampType.FiveColorCongruent);
+          Color[] rangeColors = ColorCombinationPalette.GetDefaultColorRampColors(rangeGridControl1.Ranges.Length, ColorRampType.CalcHls);
           for (int i = 0; i < rangeGridControl1.Ranges.Length; i++) {
             RgBrush brush = new RgBrush();
             brush.Type = RegioBrushType.Solid;
@@ -499,7 +499,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       _columnKeys.Clear();
       cbColumns.Items.Clear();
       for (int i = 0; i < _mapLayer.Layer.Columns.Count; i++) {
-        if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Number || _mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer) {
+        if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint || _mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer) {
           _columnKeys.Add(_mapLayer.Layer.Columns[i].Key);
           cbColumns.Items.Add(_mapLayer.Layer.Columns[i].ToString());
         }

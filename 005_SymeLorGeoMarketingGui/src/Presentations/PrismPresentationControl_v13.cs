@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
@@ -197,10 +198,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Only GisObjects layers get format tabs, and only Fill and Line. This must stay
             // consistent with AdjustFormatTabsVisibility.
-            if (prismPresentationControl1.MapLayer.Layer.Type != LayerType.GisObjects)
+            if (prismPresentationControl1.MapLayer.Layer.Type != LayerType.Object)
                 return false;
 
-            if (formatType == FormatType.Fill || formatType == FormatType.Line)
+            if (formatType == FormatType.Fill || formatType == FormatType.Pen)
                 return true;
 
             return false;
@@ -246,13 +247,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
         {
             // For other layer types the tab visibility set by the base class is left as it is.
-            if (prismPresentationControl1.MapLayer.Layer.Type == LayerType.GisObjects)
+            if (prismPresentationControl1.MapLayer.Layer.Type == LayerType.Object)
             {
-                formatControl.SetTabVisible(FormatType.Area, false);
+                formatControl.SetTabVisible(FormatType.Fill, false);
                 formatControl.SetTabVisible(FormatType.Fill, true);
-                formatControl.SetTabVisible(FormatType.Position, false);
-                formatControl.SetTabVisible(FormatType.Line, true);
-                formatControl.SetTabVisible(FormatType.Labels, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
+                formatControl.SetTabVisible(FormatType.Pen, true);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
             }
         }
 
@@ -261,12 +262,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		#region utils =============================================================
         private void checkRanges( PrismPresentationDescription pd )
         {
-            if( pd.RangeBoundsMode == RangeBoundsMode.HighLowBounds || pd.RangeBoundsMode == RangeBoundsMode.HighOnlyBounds )
+            if( pd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || pd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB )
             {
                 for( int i = 0; i < pd.Ranges.Length-1; i++ )
                     pd.Ranges[i].HighValue = pd.Ranges[i+1].LowValue;
             }
-            else if( pd.RangeBoundsMode == RangeBoundsMode.LowHighBounds || pd.RangeBoundsMode == RangeBoundsMode.LowOnlyBounds )
+            else if( pd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || pd.RangeBoundsMode == RangeBoundsMode.GreaterA )
             {
                 for( int i = 1; i < pd.Ranges.Length; i++ )
                     pd.Ranges[i].LowValue = pd.Ranges[i-1].HighValue;

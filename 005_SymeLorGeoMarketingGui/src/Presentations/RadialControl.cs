@@ -142,8 +142,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 			_initializing = false;
 			rangeGridControl1.InitRanges();
 			
-			if (_mapLayer.Layer.Type == LayerType.Symbol) {
-				AttributeSizingMode[] modes = new AttributeSizingMode[] {AttributeSizingMode.None, AttributeSizingMode.Calculate, AttributeSizingMode.Manual, AttributeSizingMode.Automatic};
+			if (_mapLayer.Layer.Type == LayerType.Point) {
+				AttributeSizingMode[] modes = new AttributeSizingMode[] {AttributeSizingMode.Equal, AttributeSizingMode.Scaled, AttributeSizingMode.RangeDefined, AttributeSizingMode.LayerDefined};
 				_sizingManager.Init(rangeGridControl1.GetSymbols(), modes, sizingInfo);
 			}
 
@@ -271,7 +271,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
             this.label1 = new System.Windows.Forms.Label();
             this.label4 = new System.Windows.Forms.Label();
             this._toolbar = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.PresentationToolbar();
-            this.rangeGridControl1 = new SymeLor.GeoMarketing.Gui.Presentations.RangeGridControl();
+            this.rangeGridControl1 = new SymeLor.GeoMarketing.Gui.RangeGridControl();
             this.cbColorCombinations = new SymeLor.GeoMarketing.Gui.ColorCombinations.ColorCombinationComboBox();
             this.cmbDummy = new System.Windows.Forms.ComboBox();
             this.histogramControl = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19.HistogramControl();
@@ -355,15 +355,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
             this.rangeGridControl1.DecimalPlaces = -1;
             this.rangeGridControl1.LayerMode = "RgBrush";
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = ((SymeLor.GeoMarketing.Api.RangeBoundsMode)(((SymeLor.GeoMarketing.Api.RangeBoundsMode.MinEqShortMaxLt | SymeLor.GeoMarketing.Api.RangeBoundsMode.MinLtShortMaxLt) 
-            | SymeLor.GeoMarketing.Api.RangeBoundsMode.MinLtShortMaxEq)));
+            this.rangeGridControl1.RangeBoundsMode = ((SymeLor.GeoMarketing.Api.RangeBoundsMode)(((SymeLor.GeoMarketing.Api.RangeBoundsMode.IncludeLower | SymeLor.GeoMarketing.Api.RangeBoundsMode.ShowLower) 
+            | SymeLor.GeoMarketing.Api.RangeBoundsMode.ShowUpper)));
             this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;
             this.rangeGridControl1.UnitString = "";
             this.rangeGridControl1.RangeChanged += new System.EventHandler(this.rangeGridControl1_RangeChanged);
             this.rangeGridControl1.PropertyChanged += new System.EventHandler(this.rangeGridControl1_PropertyChanged);
-            this.rangeGridControl1.RangesLoaded += new SymeLor.GeoMarketing.Gui.Presentations.RangeGridControl.RangesLoadedHandler(this.rangeGridControl1_RangesLoaded);
+            this.rangeGridControl1.RangesLoaded += new SymeLor.GeoMarketing.Gui.RangeGridControl.RangesLoadedHandler(this.rangeGridControl1_RangesLoaded);
             this.rangeGridControl1.ToggleColorRampDirection += new System.EventHandler(this.rangeGridControl1_ToggleColorRampDirection);
             // 
             // cbColorCombinations
@@ -462,8 +462,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 			}
 
 			if (_presentationDescription.LocationLayerKey == ""  ||  _presentationDescription.ColumnKey == int.MinValue.ToString()) {
-				rangeGridControl1.RangeBoundsMode = RangeBoundsMode.MinLeMaxLe;
-				_presentationDescription.RangeBoundsMode = RangeBoundsMode.MinLeMaxLe;
+				rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+				_presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
 
 				if (_presentationDescription.LocationLayerKey == "" ) {
 					_presentationDescription.LocationLayerKey = (string) _layerKeys[0];
@@ -483,7 +483,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 					Range[] ranges = new Range[5];
 
 					// Create Colors
-					Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(ranges.Length, ColorRampType.Red);
+					Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(ranges.Length, ColorRampType.CalcRgb);
 			
 					// Set default ranges
 					for (int i=0; i < ranges.Length; i++) {
@@ -552,7 +552,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 			_columnKeys.Clear();
 			cbColumns.Items.Clear();
 			for (int i = 0; i < _mapLayer.Layer.Columns.Count; ++i) {
-				if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer || _mapLayer.Layer.Columns[i].Type == LayerColumnType.Fix) {
+				if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer || _mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint) {
 					_columnKeys.Add(_mapLayer.Layer.Columns[i].Key);
 					cbColumns.Items.Add(_mapLayer.Layer.Columns[i].ToString());
 				}
@@ -572,7 +572,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 			_layerKeys.Clear();
 			cbLayers.Items.Clear();
 			for (int i = _mapLayer.Map.MapLayers.Count-1; i >= 0; --i) {
-				if (_mapLayer.Map.MapLayers[i].Layer.Type == LayerType.Symbol && _mapLayer.Map.MapLayers[i].Layer.Key != _mapLayer.Layer.Key) {
+				if (_mapLayer.Map.MapLayers[i].Layer.Type == LayerType.Point && _mapLayer.Map.MapLayers[i].Layer.Key != _mapLayer.Layer.Key) {
 					_layerKeys.Add(_mapLayer.Map.MapLayers[i].Layer.Key);
 					cbLayers.Items.Add(_mapLayer.Map.MapLayers[i].Layer.Name);
 				}
@@ -978,7 +978,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 				rangeGridControl1.UnitString = "";
 				if (!_presentationDescription.UseAbsoluteValues) {
 					_presentationDescription.UseAbsoluteValues = true;
-					SetNewRanges(RangeCalcMode.Data);
+					SetNewRanges(RangeCalcMode.EqualDistance);
 				}
 			} else {
 				_toolbar.ButtonVisible_Distribution = false;
@@ -1049,13 +1049,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 
 		// Attribute-Sizing-Manager
 		private void sizingManager_SetAttributes() {
-			if (_mapLayer.Layer.Type == LayerType.Symbol) {
+			if (_mapLayer.Layer.Type == LayerType.Point) {
 				_sizingManager.SetAttributes(rangeGridControl1.GetSymbols());
 			}
 		}
 
 		private void sizingManager_AttributesChanged(bool sizeChanged) {
-			if (_mapLayer.Layer.Type == LayerType.Symbol) {
+			if (_mapLayer.Layer.Type == LayerType.Point) {
 				_sizingManager.AttributesChanged(rangeGridControl1.GetSymbols(), sizeChanged);
 			}
 		}

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Reporting.Printing.PrintItems;
 using SymeLor.GeoMarketing.Gui.ColorCombinations;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19;
@@ -33,7 +32,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         private PresentationToolbar _toolbar;
         private System.Windows.Forms.ComboBox cmbDummy;
         private bool _histogramInitialized;
-        private HistogramControl histogramControl;
+        private CommonControls.v19.HistogramControl histogramControl;
 
         private bool _initializing = true;
         private ArrayList _columnKeys = new ArrayList();
@@ -116,16 +115,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             rangeGridControl1.InitRanges();
 
-            AttributeSizingMode[] sizingModes = new AttributeSizingMode[] { AttributeSizingMode.Uniform, AttributeSizingMode.Quantitative, 
-                                                                            AttributeSizingMode.Quality, AttributeSizingMode.Mixed };
+            AttributeSizingMode[] sizingModes = new AttributeSizingMode[] { AttributeSizingMode.Equal, AttributeSizingMode.Scaled, 
+                                                                            AttributeSizingMode.RangeDefined, AttributeSizingMode.LayerDefined };
 
-            if (_mapLayer.Layer.Type == LayerType.Symbols)
+            if (_mapLayer.Layer.Type == LayerType.Point)
                 _sizingManager.Init(rangeGridControl1.GetSymbols(), sizingModes, sizingInfo);
-            else if (_mapLayer.Layer.Type == LayerType.Lines)
+            else if (_mapLayer.Layer.Type == LayerType.Line)
                 _sizingManager.Init(rangeGridControl1.GetPens(), sizingModes, sizingInfo);
 
             histogramControl.Visible = PresentationsControl_v13.HistogramVisible;
-            histogramControl.Init(this.MapLayer, _presentationDescription, new HistogramControl.HistogramRangesChangedDelegate(ExternalRangesChange));
+            histogramControl.Init(this.MapLayer, _presentationDescription, new CommonControls.v19.HistogramControl.HistogramRangesChangedDelegate(ExternalRangesChange));
             _histogramInitialized = true;
 
             DirtyChecker.IsActive = true;
@@ -223,7 +222,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
             this.SuspendLayout();
 
-			if (_mapLayer.Layer.Type == LayerType.Regions)
+			if (_mapLayer.Layer.Type == LayerType.Polygon)
 			{
                 rangeGridControl1.LayerMode = "RgBrush";
                 _toolbar.ButtonVisible_EqualAttributes = false;
@@ -233,7 +232,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 cbColorCombinations.Location = new Point(cbColorCombinations.Left, _toolbar.Top - 4 - cbColorCombinations.Height);
                 cbColorCombinations.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Bottom;
             }
-			else if (_mapLayer.Layer.Type == LayerType.Lines)
+			else if (_mapLayer.Layer.Type == LayerType.Line)
 			{
                 rangeGridControl1.LayerMode = "RgPen";
                 _toolbar.ButtonVisible_EqualAttributes = true;
@@ -244,7 +243,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 cbColorCombinations.Location = new Point(cbColorCombinations.Left, _sizingManager.Location.Y - 4 - cbColorCombinations.Height);
                 cbColorCombinations.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Bottom;
             }
-			else if (_mapLayer.Layer.Type == LayerType.Symbols)
+			else if (_mapLayer.Layer.Type == LayerType.Point)
 			{
                 rangeGridControl1.LayerMode = "RgSymbol";
                 _toolbar.ButtonVisible_EqualAttributes = true;
@@ -293,7 +292,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(RegABCPresentationControl));
-            this.rangeGridControl1 = new SymeLor.GeoMarketing.Gui.Presentations.RangeGridControl();
+            this.rangeGridControl1 = new SymeLor.GeoMarketing.Gui.RangeGridControl();
             this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
             this.label2 = new System.Windows.Forms.Label();
             this.cbColumns = new System.Windows.Forms.ComboBox();
@@ -312,7 +311,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.rangeGridControl1.DecimalPlaces = -1;
             this.rangeGridControl1.LayerMode = "RgBrush";
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.LowerExQ_UpperInQ;
+            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
             this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;
@@ -413,13 +412,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             if (_presentationDescription.ColumnKey == NullColumnKey)
             {
-                rangeGridControl1.RangeBoundsMode = RangeBoundsMode.LowerEx_UpperIn;
-                _presentationDescription.RangeBoundsMode = RangeBoundsMode.LowerEx_UpperIn;
+                rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterA_SmallerEqualB;
+                _presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterA_SmallerEqualB;
 
                 for (int i = 0; i < _mapLayer.Layer.Columns.Count; i++)
                 {
-                    if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Ganzzahl ||
-                        _mapLayer.Layer.Columns[i].Type == LayerColumnType.Kommazahl)
+                    if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ||
+                        _mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
                     {
                         _presentationDescription.ColumnKey = _mapLayer.Layer.Columns[i].Key;
                         break;
@@ -444,11 +443,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 {
                     Range[] ranges = new SymeLor.GeoMarketing.Api.Range[3];
 
-                    Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(ranges.Length, ColorRampType.ExtremesToMiddle);
+                    Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(ranges.Length, ColorRampType.CalcThreeColors);
                     for (int i = 0; i < 3; i++)
                     {
                         RgBrush brush = new RgBrush();
-                        brush.Type = RegioBrushType.SolidColor;
+                        brush.Type = RegioBrushType.Solid;
                         brush.ForeColor = colors[i];
 
                         RgSymbol symbol = new RgSymbol();
@@ -513,8 +512,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				_limitColumnKeys.Add(_mapLayer.Layer.Columns[i].Key);
 				this.cbLimitColumn.Items.Add(_mapLayer.Layer.Columns[i].ToString());
-				if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Ganzzahl ||
-					_mapLayer.Layer.Columns[i].Type == LayerColumnType.Kommazahl)
+				if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ||
+					_mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
 				{
 					_columnKeys.Add(_mapLayer.Layer.Columns[i].Key);
 					this.cbColumns.Items.Add(_mapLayer.Layer.Columns[i].ToString());
@@ -809,17 +808,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         private void sizingManager_SetAttributes()
         {
-            if (_mapLayer.Layer.Type == LayerType.Symbols)
+            if (_mapLayer.Layer.Type == LayerType.Point)
                 _sizingManager.SetAttributes(this.rangeGridControl1.GetSymbols());
-            else if (_mapLayer.Layer.Type == LayerType.Lines)
+            else if (_mapLayer.Layer.Type == LayerType.Line)
                 _sizingManager.SetAttributes(this.rangeGridControl1.GetPens());
         }
 
         private void sizingManager_AttributesChanged(bool sizeChanged)
         {
-            if (_mapLayer.Layer.Type == LayerType.Symbols)
+            if (_mapLayer.Layer.Type == LayerType.Point)
                 _sizingManager.AttributesChanged(this.rangeGridControl1.GetSymbols(), sizeChanged);
-            else if (_mapLayer.Layer.Type == LayerType.Lines)
+            else if (_mapLayer.Layer.Type == LayerType.Line)
                 _sizingManager.AttributesChanged(this.rangeGridControl1.GetPens(), sizeChanged);
         }
 
@@ -968,7 +967,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
                 float sizeOfRange0 = 0;
 
-                if (_mapLayer.Layer.Type == LayerType.Symbols && this.rangeGridControl1.Ranges.Length != 0)
+                if (_mapLayer.Layer.Type == LayerType.Point && this.rangeGridControl1.Ranges.Length != 0)
                 {
                     _initializing = true;
 
@@ -984,7 +983,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     _initializing = false;
                     descriptionChanged(false);
                 }
-                else if (_mapLayer.Layer.Type == LayerType.Lines && this.rangeGridControl1.Ranges.Length != 0)
+                else if (_mapLayer.Layer.Type == LayerType.Line && this.rangeGridControl1.Ranges.Length != 0)
                 {
                     _initializing = true;
 

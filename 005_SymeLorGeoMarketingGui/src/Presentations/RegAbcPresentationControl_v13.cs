@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinTabControl;
@@ -137,16 +138,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// Keep in step with AdjustFormatTabsVisibility; only geographic and point layers allow
 			// any format type.
-			if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Geographic)
+			if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
 			{
-				if (formatType == FormatType.Regions || formatType == FormatType.Bubbles)
+				if (formatType == FormatType.Fill || formatType == FormatType.Shadow)
 					return true;
 				else
 					return false;
 			}
-			else if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Points)
+			else if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
 			{
-				if (formatType == FormatType.Bubbles)
+				if (formatType == FormatType.Shadow)
 					return true;
 				else
 					return false;
@@ -208,24 +209,24 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
 		{
 			// Layer types other than geographic and points leave the tab visibility unchanged.
-			if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Geographic)
+			if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
 			{
 				// Allow regions and bubbles:
-				formatControl.SetTabVisible(FormatType.ColorMarkers, false);
-				formatControl.SetTabVisible(FormatType.Regions, true);
-				formatControl.SetTabVisible(FormatType.Symbols, false);
-				formatControl.SetTabVisible(FormatType.Bubbles, true);
-				formatControl.SetTabVisible(FormatType.Flows, false);
+				formatControl.SetTabVisible(FormatType.Symbol, false);
+				formatControl.SetTabVisible(FormatType.Fill, true);
+				formatControl.SetTabVisible(FormatType.Symbol, false);
+				formatControl.SetTabVisible(FormatType.Shadow, true);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 				return;
 			}
-			else if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Points)
+			else if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
 			{
 				// Allow bubbles
-				formatControl.SetTabVisible(FormatType.ColorMarkers, false);
-				formatControl.SetTabVisible(FormatType.Regions, false);
-				formatControl.SetTabVisible(FormatType.Symbols, false);
-				formatControl.SetTabVisible(FormatType.Bubbles, true);
-				formatControl.SetTabVisible(FormatType.Flows, false);
+				formatControl.SetTabVisible(FormatType.Symbol, false);
+				formatControl.SetTabVisible(FormatType.Fill, false);
+				formatControl.SetTabVisible(FormatType.Symbol, false);
+				formatControl.SetTabVisible(FormatType.Shadow, true);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 				return;
 			}
 		}
@@ -241,16 +242,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void checkRanges(AbcLimitedPresentationDescription ad)
 		{
 			// check and update ranges to match
-			if (ad.RangeBoundsMode == RangeBoundsMode.AdaptableToData_LowHiHi ||
-				ad.RangeBoundsMode == RangeBoundsMode.AdaptableToData_LowLowHi)
+			if (ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB ||
+				ad.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
 			{
 				// Each high bound is set from the next range's low bound, and the last high is
 				// kept. For example, lows 0, 5, 9 give highs 5, 9 and the original last high.
 				for (int i = 0; i < ad.Ranges.Length - 1; i++)
 					ad.Ranges[i].HighValue = ad.Ranges[i + 1].LowValue;
 			}
-			else if (ad.RangeBoundsMode == RangeBoundsMode.AdaptableToData_LowHiLow ||
-					 ad.RangeBoundsMode == RangeBoundsMode.AdaptableToData_HiLowLow)
+			else if (ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA ||
+					 ad.RangeBoundsMode == RangeBoundsMode.GreaterA)
 			{
 				// Each low bound is set from the previous range's high bound, and the first low is
 				// kept. Arrays with one range or none are left untouched.

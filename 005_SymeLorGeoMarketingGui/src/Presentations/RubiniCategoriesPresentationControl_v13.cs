@@ -1,4 +1,5 @@
 using System;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {
@@ -30,8 +31,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			this.ultraTabControl1.Tabs["Data"].Text = "";
 			// The caption was cleared above, so the tab is identified only by its image and its
 			// tooltip.
-			this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(Api.LayerPresentationType.RubiniCategories));
-			this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(Api.LayerPresentationType.RubiniCategories);
+			this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(Api.LayerPresentationType.RubiniCharacteristics));
+			this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(Api.LayerPresentationType.RubiniCharacteristics);
 			this.ultraTabControl1.Tabs["Data"].Appearance.ImageHAlign = Infragistics.Win.HAlign.Center;
 			this.ultraTabControl1.Tabs["Data"].Appearance.ImageVAlign = Infragistics.Win.VAlign.Middle;
 
@@ -117,13 +118,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// The returned set must match the tabs that AdjustFormatTabsVisibility shows for the
 			// same layer type. Any other layer type uses no format tab at all.
-			if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.MapData) 
+			if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Polygon) 
 			{
-				return (formatType == Api.FormatType.Area || formatType == Api.FormatType.Outline || formatType == Api.FormatType.Text);
+				return (formatType == Api.FormatType.Fill || formatType == Api.FormatType.Pen || formatType == Api.FormatType.Font);
 			}
-			if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.SymbolData)
+			if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
 			{
-				return ( formatType == Api.FormatType.Symbol || formatType == Api.FormatType.Text );
+				return ( formatType == Api.FormatType.Symbol || formatType == Api.FormatType.Font );
 			}
 			return false;
 		}
@@ -204,21 +205,21 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// For layer types other than map data and symbol data, no tab visibility is changed,
 			// so the tabs keep their previous state.
-			if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.MapData) 
+			if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Polygon) 
 			{
-				formatControl.SetTabVisible(Api.FormatType.Area, true);
-				formatControl.SetTabVisible(Api.FormatType.Outline, true);
+				formatControl.SetTabVisible(Api.FormatType.Fill, true);
+				formatControl.SetTabVisible(Api.FormatType.Pen, true);
 				formatControl.SetTabVisible(Api.FormatType.Symbol, false);
-				formatControl.SetTabVisible(Api.FormatType.Text, true);
-				formatControl.SetTabVisible(Api.FormatType.SeriesLine, false);
+				formatControl.SetTabVisible(Api.FormatType.Font, true);
+				formatControl.SetTabVisible(Api.FormatType.Pen, false);
 			} 
-			else if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.SymbolData)
+			else if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
 			{
-				formatControl.SetTabVisible(Api.FormatType.Area, false);
-				formatControl.SetTabVisible(Api.FormatType.Outline, false);
+				formatControl.SetTabVisible(Api.FormatType.Fill, false);
+				formatControl.SetTabVisible(Api.FormatType.Pen, false);
 				formatControl.SetTabVisible(Api.FormatType.Symbol, true);
-				formatControl.SetTabVisible(Api.FormatType.Text, true);
-				formatControl.SetTabVisible(Api.FormatType.SeriesLine, false);
+				formatControl.SetTabVisible(Api.FormatType.Font, true);
+				formatControl.SetTabVisible(Api.FormatType.Pen, false);
 			}
 		}
 		// ----------------------------------------------

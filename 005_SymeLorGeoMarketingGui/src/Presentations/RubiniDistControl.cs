@@ -34,7 +34,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 		private MapLayer _mapLayer;
 
-		private RangeCalcMode _distMode = RangeCalcMode.NaturalBreaks;
+		private RangeCalcMode _distMode = RangeCalcMode.Natural;
 
 		private SliderControl scHeight;
 
@@ -123,9 +123,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			this.initGui();
 			AttributeSizingMode[] sizingModes = new AttributeSizingMode[3]
 			{
-				AttributeSizingMode.Input,
-				AttributeSizingMode.LayerMaxValue,
-				AttributeSizingMode.ViewMaxValue
+				AttributeSizingMode.RangeDefined,
+				AttributeSizingMode.LayerDefined,
+				AttributeSizingMode.Scaled
 			};
 			this._sizingManager.Init(this._presentationDescription.GetPens(), sizingModes, sizingInfo);
 			this._initializing = false;
@@ -180,7 +180,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			Infragistics.Win.UltraWinToolbars.ButtonTool buttonTool2 = new Infragistics.Win.UltraWinToolbars.ButtonTool("BtnEqual");
 			Infragistics.Win.UltraWinToolbars.ButtonTool buttonTool3 = new Infragistics.Win.UltraWinToolbars.ButtonTool("BtnNatural");
 			Infragistics.Win.UltraWinToolbars.ButtonTool buttonTool4 = new Infragistics.Win.UltraWinToolbars.ButtonTool("BtnLogarithmic");
-			this.rangeGridControl1 = new SymeLor.GeoMarketing.Gui.Presentations.RangeGridControl();
+			this.rangeGridControl1 = new SymeLor.GeoMarketing.Gui.RangeGridControl();
 			this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
 			this.ultraToolbarsManager1 = new Infragistics.Win.UltraWinToolbars.UltraToolbarsManager(this.components);
 			this._GridPresentationControl_Toolbars_Dock_Area_Top = new Infragistics.Win.UltraWinToolbars.UltraToolbarsDockArea();
@@ -201,7 +201,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			this.rangeGridControl1.DecimalPlaces = -1;
 			this.rangeGridControl1.LayerMode = "RgBrush";
 			this.rangeGridControl1.Name = "rangeGridControl1";
-			this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.Custom1;
+			this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
 			this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
 			this.rangeGridControl1.RangeStats = new int[0];
 			this.rangeGridControl1.ShowContextMenu = false;
@@ -332,7 +332,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 		private void initMatching()
 		{
-			this.locationMatchDisplayControl1.Init(this._presentationDescription.LocationLayerKey, this._presentationDescription.LocationGroupColumnKey, this._mapLayer, this._presentationDescription.GroupColumnKey, onlyRegular: false);
+			this.locationMatchDisplayControl1.Init(this._presentationDescription.LocationLayerKey, this._presentationDescription.LocationGroupColumnKey, this._mapLayer, this._presentationDescription.GroupColumnKey, locationsRequired: false);
 		}
 
 		private bool initRanges()
@@ -340,8 +340,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			int[] counts = null;
 			if (this._presentationDescription.Ranges.Length == 0)
 			{
-				this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.Custom;
-				this._presentationDescription.RangeBoundsMode = RangeBoundsMode.Custom;
+				this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+				this._presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
 				RubiniDistancesPresentationDescription loadedPresentation = DialogManager.Instance.GetRubiniDistancesPresentationDescription(this._mapLayer.Layer.Key, this._presentationDescription.LocationLayerKey, this._presentationDescription.LocationGroupColumnKey, this._presentationDescription.GroupColumnKey);
 				if (loadedPresentation.LocationLayerKey != "")
 				{
@@ -364,7 +364,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 						no = match;
 					}
 					this.rangeGridControl1.Ranges = new Range[no];
-					Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(this.rangeGridControl1.Ranges.Length, ColorRampType.FourColors);
+					Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(this.rangeGridControl1.Ranges.Length, ColorRampType.CalcHls);
 					for (int i = 0; i < no; i++)
 					{
 						RgBrush brush = new RgBrush();
@@ -427,7 +427,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				{
 					for (int i = this._mapLayer.Map.MapLayers.Count - 1; i >= 0; i--)
 					{
-						if (this._mapLayer.Map.MapLayers[i].Layer.Type == LayerType.RegularLayer && this._mapLayer.Map.MapLayers[i].Layer.Key != this._mapLayer.Layer.Key)
+						if (this._mapLayer.Map.MapLayers[i].Layer.Type == LayerType.Point && this._mapLayer.Map.MapLayers[i].Layer.Key != this._mapLayer.Layer.Key)
 						{
 							description.LocationLayerKey = this._mapLayer.Map.MapLayers[i].Layer.Key;
 							loc = this._mapLayer.Map.MapLayers[i].Layer;
@@ -472,7 +472,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			if (locationLayer == null)
 			{
 				bool isDataTruncated = false;
-				object[] values2 = this._mapLayer.GetCharacteristicValues(this._presentationDescription.GroupColumnKey, GuiManager.RegioApplication.Settings.LimitOfCategories, ascending: false, out isDataTruncated);
+				object[] values2 = this._mapLayer.GetCharacteristicValues(this._presentationDescription.GroupColumnKey, GuiManager.RegioApplication.Settings.LimitOfCategories, returnEmptyClass: false, out isDataTruncated);
 				if (values2.Length != 0 && values2.Length < 9)
 				{
 					return values2.Length;
@@ -480,13 +480,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				return 5;
 			}
 			bool isDataTruncated2 = false;
-			object[] values = locationLayer.GetCharacteristicValues(this._presentationDescription.LocationGroupColumnKey, GuiManager.RegioApplication.Settings.LimitOfCategories, ascending: false, out isDataTruncated2);
+			object[] values = locationLayer.GetCharacteristicValues(this._presentationDescription.LocationGroupColumnKey, GuiManager.RegioApplication.Settings.LimitOfCategories, returnEmptyClass: false, out isDataTruncated2);
 			List<string> set = new List<string>();
 			for (int i = 0; i < values.Length; i++)
 			{
 				set.Add(values[i].ToString());
 			}
-			object[] valuesWorkLayer = this._mapLayer.GetCharacteristicValues(this._presentationDescription.GroupColumnKey, GuiManager.RegioApplication.Settings.LimitOfCategories, ascending: false, out isDataTruncated2);
+			object[] valuesWorkLayer = this._mapLayer.GetCharacteristicValues(this._presentationDescription.GroupColumnKey, GuiManager.RegioApplication.Settings.LimitOfCategories, returnEmptyClass: false, out isDataTruncated2);
 			int count = 0;
 			for (int j = 0; j < valuesWorkLayer.Length; j++)
 			{

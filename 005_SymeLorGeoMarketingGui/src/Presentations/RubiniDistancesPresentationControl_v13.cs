@@ -1,4 +1,5 @@
 using System;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
 {
@@ -133,13 +134,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// The returned set must match the tabs that AdjustFormatTabsVisibility shows for the
 			// same layer type. Any other layer type uses no format tab at all.
-			if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.MapData) 
+			if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.Polygon) 
 			{
-				return (formatType == Api.FormatType.Area || formatType == Api.FormatType.Outline || formatType == Api.FormatType.Text);
+				return (formatType == Api.FormatType.Fill || formatType == Api.FormatType.Pen || formatType == Api.FormatType.Font);
 			}
-			else if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.SymbolData)
+			else if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.Point)
 			{
-				return ( formatType == Api.FormatType.Symbol || formatType == Api.FormatType.Text );
+				return ( formatType == Api.FormatType.Symbol || formatType == Api.FormatType.Font );
 			}
 			return false;
 		}
@@ -220,21 +221,21 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// For layer types other than map data and symbol data, no tab visibility is changed,
 			// so the tabs keep their previous state.
-			if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.MapData) 
+			if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.Polygon) 
 			{
-				formatControl.SetTabVisible(Api.FormatType.Area, true);
-				formatControl.SetTabVisible(Api.FormatType.Outline, true);
+				formatControl.SetTabVisible(Api.FormatType.Fill, true);
+				formatControl.SetTabVisible(Api.FormatType.Pen, true);
 				formatControl.SetTabVisible(Api.FormatType.Symbol, false);
-				formatControl.SetTabVisible(Api.FormatType.Text, true);
-				formatControl.SetTabVisible(Api.FormatType.SeriesLine, false);
+				formatControl.SetTabVisible(Api.FormatType.Font, true);
+				formatControl.SetTabVisible(Api.FormatType.Pen, false);
 			} 
-			else if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.SymbolData)
+			else if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.Point)
 			{
-				formatControl.SetTabVisible(Api.FormatType.Area, false);
-				formatControl.SetTabVisible(Api.FormatType.Outline, false);
+				formatControl.SetTabVisible(Api.FormatType.Fill, false);
+				formatControl.SetTabVisible(Api.FormatType.Pen, false);
 				formatControl.SetTabVisible(Api.FormatType.Symbol, true);
-				formatControl.SetTabVisible(Api.FormatType.Text, true);
-				formatControl.SetTabVisible(Api.FormatType.SeriesLine, false);
+				formatControl.SetTabVisible(Api.FormatType.Font, true);
+				formatControl.SetTabVisible(Api.FormatType.Pen, false);
 			}
 		}
 		// ----------------------------------------------
@@ -246,14 +247,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void checkRanges(Api.RubiniDistancesPresentationDescription rd) {
 			// Borders are aligned only in these four modes; in any other mode the ranges are
 			// passed on exactly as entered.
-			if (rd.RangeBoundsMode == Api.RangeBoundsMode.MeanValue || rd.RangeBoundsMode == Api.RangeBoundsMode.TopValue) {
+			if (rd.RangeBoundsMode == Api.RangeBoundsMode.GreaterEqualA_SmallerB || rd.RangeBoundsMode == Api.RangeBoundsMode.GreaterA_SmallerEqualB) {
 				for (int i = 0; i < rd.Ranges.Length - 1; i++) {
 					// Each upper border is replaced by the lower border of the next range, so the
 					// last range keeps its own upper border. Example: ranges 0-10, 12-20, 25-30
 					// become 0-12, 12-25, 25-30. With zero or one range the loop does not run.
 					rd.Ranges[i].HighValue = rd.Ranges[i+1].LowValue;
 				}
-			} else if (rd.RangeBoundsMode == Api.RangeBoundsMode.LowValue || rd.RangeBoundsMode == Api.RangeBoundsMode.NoLowValue) {
+			} else if (rd.RangeBoundsMode == Api.RangeBoundsMode.GreaterEqualA || rd.RangeBoundsMode == Api.RangeBoundsMode.GreaterA) {
 				// Here the first range keeps its own lower border, and each later range copies its
 				// lower border from the previous range's upper border.
 				for (int i = 1; i < rd.Ranges.Length; i++) {

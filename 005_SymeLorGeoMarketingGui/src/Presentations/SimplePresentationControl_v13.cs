@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using Infragistics.Win.UltraWinTabControl;
 
@@ -108,23 +109,23 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     }
 
     /// <summary>
-    /// Area layers get fill and number formats, line layers only number; any other layer type shows
+    /// Area layers get fill and pen formats, line layers only pen; any other layer type shows
     /// none.
     /// </summary>
     public override bool IsFormatTypeVisible(FormatType formatType)
     {
-      if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.AreaLayer)
+      if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
       {
-        if (formatType == FormatType.Fill || formatType == FormatType.Number)
+        if (formatType == FormatType.Fill || formatType == FormatType.Pen)
         {
           return true;
         }
         return false;
       }
 
-      if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.LineLayer)
+      if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.Line)
       {
-        if (formatType == FormatType.Number)
+        if (formatType == FormatType.Pen)
         {
           return true;
         }
@@ -167,21 +168,21 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     /// </summary>
     protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
     {
-      if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.AreaLayer)
+      if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
       {
-        formatControl.SetTabVisible(FormatType.Label, false);
+        formatControl.SetTabVisible(FormatType.Font, false);
         formatControl.SetTabVisible(FormatType.Fill, true);
         formatControl.SetTabVisible(FormatType.Symbol, false);
-        formatControl.SetTabVisible(FormatType.Number, true);
-        formatControl.SetTabVisible(FormatType.StarCharacteristicsClassification, false);
+        formatControl.SetTabVisible(FormatType.Pen, true);
+        formatControl.SetTabVisible(FormatType.Shadow, false);
       }
-      else if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.LineLayer)
+      else if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.Line)
       {
-        formatControl.SetTabVisible(FormatType.Label, false);
+        formatControl.SetTabVisible(FormatType.Font, false);
         formatControl.SetTabVisible(FormatType.Fill, false);
         formatControl.SetTabVisible(FormatType.Symbol, false);
-        formatControl.SetTabVisible(FormatType.Number, true);
-        formatControl.SetTabVisible(FormatType.StarCharacteristicsClassification, false);
+        formatControl.SetTabVisible(FormatType.Pen, true);
+        formatControl.SetTabVisible(FormatType.Shadow, false);
       }
     }
     #endregion
@@ -199,7 +200,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     {
       // in classes, the LowValue of a range is always to be equal to the HighValue of the next lower range.
       // so e.g. when preceding ranges are deleted, the LowValue of the range must be updated
-      if (sd.RangeBoundsMode == RangeBoundsMode.ClassesWithEqualDistances || sd.RangeBoundsMode == RangeBoundsMode.ClassesWithEqualSizes)
+      if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || sd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
       {
         // Stops one short of the end, so the last range keeps its own HighValue; empty and
         // one-element arrays are unchanged.
@@ -210,7 +211,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       }
       // in top-ranges, the high value is always to be equal to the low value of the next heigher range
       // so e.g. when succeding ranges are deleted, the HighValue of the range must be updated
-      else if (sd.RangeBoundsMode == RangeBoundsMode.TopValuesDownToEqualDistances || sd.RangeBoundsMode == RangeBoundsMode.TopValuesDownToEqualSizes)
+      else if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || sd.RangeBoundsMode == RangeBoundsMode.GreaterA)
       {
         // Starts at index 1, so the first (top) range keeps its own LowValue.
         for (int i = 1; i < sd.Ranges.Length; i++)

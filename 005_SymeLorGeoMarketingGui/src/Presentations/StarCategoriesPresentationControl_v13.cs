@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using Infragistics.Win.UltraWinTabControl;
 
@@ -130,13 +131,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     /// </summary>
     public override bool IsFormatTypeVisible(FormatType formatType)
     {
-      if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.AreaLayer)
+      if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
       {
-        return formatType == FormatType.Label || formatType == FormatType.Fill || formatType == FormatType.Number;
+        return formatType == FormatType.Font || formatType == FormatType.Fill || formatType == FormatType.Font;
       }
-      else if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.LocationLayer)
+      else if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
       {
-        return formatType == FormatType.Symbol || formatType == FormatType.Number;
+        return formatType == FormatType.Symbol || formatType == FormatType.Font;
       }
 
       return false;
@@ -186,21 +187,21 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     /// </summary>
     protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
     {
-      if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.AreaLayer)
+      if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
       {
-        formatControl.SetTabVisible(FormatType.Label, true);
+        formatControl.SetTabVisible(FormatType.Font, true);
         formatControl.SetTabVisible(FormatType.Fill, true);
         formatControl.SetTabVisible(FormatType.Symbol, false);
-        formatControl.SetTabVisible(FormatType.Number, true);
-        formatControl.SetTabVisible(FormatType.StarCharacteristicsClassification, false);
+        formatControl.SetTabVisible(FormatType.Font, true);
+        formatControl.SetTabVisible(FormatType.Unknown, false);
       }
-      else if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.LocationLayer)
+      else if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
       {
-        formatControl.SetTabVisible(FormatType.Label, false);
+        formatControl.SetTabVisible(FormatType.Font, false);
         formatControl.SetTabVisible(FormatType.Fill, false);
         formatControl.SetTabVisible(FormatType.Symbol, true);
-        formatControl.SetTabVisible(FormatType.Number, true);
-        formatControl.SetTabVisible(FormatType.StarCharacteristicsClassification, false);
+        formatControl.SetTabVisible(FormatType.Font, true);
+        formatControl.SetTabVisible(FormatType.Unknown, false);
       }
     }
     #endregion
@@ -222,7 +223,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         MapLayer ml = map.MapLayers[i];
         // Non-short-circuit &, so both sides are always evaluated; that is fine here since both
         // are plain comparisons.
-        if (ml.Layer.Type == LayerType.LocationLayer & ml.Layer.Key != workLayer.Layer.Key)
+        if (ml.Layer.Type == LayerType.Point & ml.Layer.Key != workLayer.Layer.Key)
         {
           return true;
         }

@@ -131,7 +131,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 			characteristicsControl1.AddCounterColumn();
 
-			characteristicsControl1.ControlMode = WorkMode.PresentationPreview;
+			characteristicsControl1.ControlMode = CharacteristicsControl.PEN;
 
 			AttributeSizingInfo sizingInfo = new AttributeSizingInfo();
 
@@ -149,9 +149,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 				AttributeSizingMode[] modes =
 					new AttributeSizingMode[]{
-												 AttributeSizingMode.FromMinMaxValues,
-												 AttributeSizingMode.FromValue,
-												 AttributeSizingMode.UsePenSize
+												 AttributeSizingMode.Scaled,
+												 AttributeSizingMode.Equal,
+												 AttributeSizingMode.RangeDefined
 											 };
 
 				_sizingManager.Init(	_presentationDescription.Pens,
@@ -361,9 +361,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 				if(_selectedColorCombi == null)
 				{
-					// When no combination was picked yet, a random smart hue ramp over red, green
+					// When no combination was picked yet, a random HLS ramp over red, green
 					// and blue is used.
-					cbColorCombinations.SelectedObject = new RgColorRamp(ColorRampType.RandomSmartHue, new Color[]{Color.Red, Color.Green, Color.Blue});
+					cbColorCombinations.SelectedObject = new RgColorRamp { ColorRampType = ColorRampType.RandomHls, Colors = new Color[]{Color.Red, Color.Green, Color.Blue} };
 				}
 				else
 				{
@@ -478,7 +478,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				// Search for location layer
 				for(int nemx = _mapLayer.Map.MapLayers.Count-1; nemx >= 0 ; nemx--)
 				{
-					if(	_mapLayer.Map.MapLayers[nemx].Layer.Type == LayerType.LocationsLayer &&
+					if(	_mapLayer.Map.MapLayers[nemx].Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Point &&
 						_mapLayer.Map.MapLayers[nemx].Layer.Key != _mapLayer.Layer.Key)
 					{
 						description.LocationLayerKey = _mapLayer.Map.MapLayers[nemx].Layer.Key;
@@ -600,7 +600,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// Set colors if count changed
 			if(sd.Values.Length < oldValues.Count)
 			{
-				Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(oldValues.Count, ColorRampType.RandomSmartHue);
+				Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(oldValues.Count, ColorRampType.RandomHls);
 				RgPen[] newPens = new RgPen[oldValues.Count];
 
 				for(int i = 0; i<oldValues.Count; i++)
@@ -680,7 +680,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
             this.label1 = new System.Windows.Forms.Label();
             this.scHeight = new SymeLor.GeoMarketing.RegioControls.SliderControl();
-            this.characteristicsControl1 = new SymeLor.GeoMarketing.Gui.Presentations.CharacteristicsControl();
+            this.characteristicsControl1 = new SymeLor.GeoMarketing.Gui.CharacteristicsControl();
             this.cbColorCombinations = new SymeLor.GeoMarketing.Gui.ColorCombinations.ColorCombinationComboBox();
             this._toolbar = new PresentationToolbar();
             this.locationMatchDisplayControl1 = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.LocationMatchDisplayControl();
@@ -719,7 +719,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // 
             resources.ApplyResources(this.characteristicsControl1, "characteristicsControl1");
             this.characteristicsControl1.BackColor = System.Drawing.SystemColors.Control;
-            this.characteristicsControl1.ControlMode = SymeLor.GeoMarketing.Gui.Presentations.CommonControls.WorkMode.Default;
+            this.characteristicsControl1.ControlMode = CharacteristicsControl.PEN;
             this.characteristicsControl1.Name = "characteristicsControl1";
             this.characteristicsControl1.Sizes = new float[0];
             this.characteristicsControl1.Values = new object[0];

@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         private bool _initializing = true;
 
-        private RangeCalcMode _distMode = RangeCalcMode.DefaultDistribution;
+        private RangeCalcMode _distMode = RangeCalcMode.EqualDistance;
         private GeoLengthUnit _geoLengthUnit;
 
         //the presentation description
@@ -163,7 +163,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             initGui();
 
             AttributeSizingMode[] supportedSizingModes =
-                new AttributeSizingMode[] { AttributeSizingMode.UniformlyScaled, AttributeSizingMode.Equal, AttributeSizingMode.Natural };
+                new AttributeSizingMode[] { AttributeSizingMode.RangeDefined, AttributeSizingMode.Equal, AttributeSizingMode.LayerDefined };
             this._sizingManager.Init(this._presentationDescription.GetPens(), supportedSizingModes, sizingInfo);
             
             this._initializing = false;
@@ -259,7 +259,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.rangeGridControl1.DecimalPlaces = -1;
             this.rangeGridControl1.LayerMode = "RgBrush";
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.Colors_13;
+            this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
             this.rangeGridControl1.Ranges = new Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;
@@ -435,7 +435,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 //take first different locations layer in project
                 for (int i = this._mapLayer.Map.MapLayers.Count - 1; i >= 0; i--)
                 {
-                    if (_mapLayer.Map.MapLayers[i].Layer.Type == LayerType.Locations
+                    if (_mapLayer.Map.MapLayers[i].Layer.Type == LayerType.Point
                         && _mapLayer.Map.MapLayers[i].Layer.Key != this._mapLayer.Layer.Key)
                     {
                         description.LocationLayerKey = _mapLayer.Map.MapLayers[i].Layer.Key;
@@ -484,8 +484,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             {
                 // new description, check if a _presentationDescription with identical layers and columns was already stored
 
-                this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.Colors_10;
-                this._presentationDescription.RangeBoundsMode = RangeBoundsMode.Colors_10;
+                this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.SmallerEqualA;
+                this._presentationDescription.RangeBoundsMode = RangeBoundsMode.SmallerEqualA;
 
                 SymeLor.GeoMarketing.Api.StarDistancesPresentationDescription savedDescription =
                     DialogManager.Instance.GetStarDistancesPresentationDescription(_mapLayer.Layer.Key,
@@ -521,12 +521,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                         rangeCount = matchedLocationCount;
                     }
                     rangeGridControl1.Ranges = new Range[rangeCount];
-                    Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(rangeGridControl1.Ranges.Length, ColorRampType.Light);
+                    Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(rangeGridControl1.Ranges.Length, ColorRampType.CalcHls);
 
                     for (int i = 0; i < rangeCount; i++)
                     {
                         RgBrush brush = new RgBrush();
-                        brush.Type = RegioBrushType.SolidFill;
+                        brush.Type = RegioBrushType.Solid;
                         brush.ForeColor = colors[i];
 
                         RgSymbol symbol = new RgSymbol();

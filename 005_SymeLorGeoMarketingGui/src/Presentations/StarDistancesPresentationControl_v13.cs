@@ -6,6 +6,7 @@ using System.Drawing;
 using System.ComponentModel;
 
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 
 using SymeLor.GeoMarketing.RegioControls;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
@@ -129,14 +130,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// Region and Place show no format types.
 			if ( starDistControl1.MapLayer.Layer.Type == LayerType.Region )
 			{
-				return (formatType == FormatType.Color
-					 || formatType == FormatType.Line
-					 || formatType == FormatType.Bubble);
+				return (formatType == FormatType.Fill
+					 || formatType == FormatType.Pen
+					 || formatType == FormatType.Shadow);
 			}
-			else if (starDistControl1.MapLayer.Layer.Type == LayerType.Place)
+			else if (starDistControl1.MapLayer.Layer.Type == LayerType.Point)
 			{
-				return (formatType == FormatType.Bar
-					 || formatType == FormatType.Bubble);
+				return (formatType == FormatType.Symbol
+					 || formatType == FormatType.Shadow);
 			}
 
 			return false;
@@ -186,19 +187,19 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			if (starDistControl1.MapLayer.Layer.Type == LayerType.Region)
 			{
-				formatControl.SetTabVisible(FormatType.Color, true);
-				formatControl.SetTabVisible(FormatType.Line, true);
-				formatControl.SetTabVisible(FormatType.Bar, false);
-				formatControl.SetTabVisible(FormatType.Bubble, true);
-				formatControl.SetTabVisible(FormatType.Pie, false);
+				formatControl.SetTabVisible(FormatType.Fill, true);
+				formatControl.SetTabVisible(FormatType.Pen, true);
+				formatControl.SetTabVisible(FormatType.Symbol, false);
+				formatControl.SetTabVisible(FormatType.Shadow, true);
+				formatControl.SetTabVisible(FormatType.Symbol, false);
 			}
-			else if (starDistControl1.MapLayer.Layer.Type == LayerType.Place)
+			else if (starDistControl1.MapLayer.Layer.Type == LayerType.Point)
 			{
-				formatControl.SetTabVisible(FormatType.Color, false);
-				formatControl.SetTabVisible(FormatType.Line, false);
-				formatControl.SetTabVisible(FormatType.Bar, true);
-				formatControl.SetTabVisible(FormatType.Bubble, true);
-				formatControl.SetTabVisible(FormatType.Pie, false);
+				formatControl.SetTabVisible(FormatType.Fill, false);
+				formatControl.SetTabVisible(FormatType.Pen, false);
+				formatControl.SetTabVisible(FormatType.Symbol, true);
+				formatControl.SetTabVisible(FormatType.Shadow, true);
+				formatControl.SetTabVisible(FormatType.Symbol, false);
 			}
 		}
 
@@ -210,7 +211,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			for (int i = map.MapLayers.Count - 1; i >= 0; i--)
 			{
 				MapLayer ml = map.MapLayers[i];
-                if (ml.Layer.Type == LayerType.Place && ml.Key != workLayer.Key)
+                if (ml.Layer.Type == LayerType.Point && ml.Key != workLayer.Key)
 				{
 					return true;
 				}
@@ -227,14 +228,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// Fix and Percentage modes treat each range's low value as authoritative: every high
 			// value is overwritten with the next range's low, so ranges 0-10, 12-20 become 0-12,
 			// 12-20. The last range keeps its own high value.
-			if (sd.RangeBoundsMode == RangeBoundsMode.Fix || sd.RangeBoundsMode == RangeBoundsMode.Percentage)
+			if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || sd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
 			{
 				for (int i = 0; i < sd.Ranges.Length - 1; i++)
 				{
 					sd.Ranges[i].HighValue = sd.Ranges[i + 1].LowValue;
 				}
 			}
-			else if (sd.RangeBoundsMode == RangeBoundsMode.FromTable || sd.RangeBoundsMode == RangeBoundsMode.DistributionMaxMinRound)
+			else if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || sd.RangeBoundsMode == RangeBoundsMode.GreaterA)
 			{
 				for (int i = 1; i < sd.Ranges.Length; i++)
 				{

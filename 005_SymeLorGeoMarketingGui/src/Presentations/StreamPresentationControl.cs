@@ -86,7 +86,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			DirtyChecker.IsActive = false;
 			_initializationErrorMessage = "";
 
-			characteristicsControl1.ControlMode = CharacteristicTableMode.Values;
+			characteristicsControl1.ControlMode = CharacteristicsControl.BRUSH;
 
 			_mapLayer = maplayer;
 			_presentationDescription = _mapLayer.Presentations.Stream.GetDescription();
@@ -372,7 +372,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				for (int i = _mapLayer.Map.MapLayers.Count-1; i >=0; i--)
 				{
-					if (_mapLayer.Map.MapLayers[i].Layer.Type == LayerType.Regular &&	
+					if (_mapLayer.Map.MapLayers[i].Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Point &&	
 						((Layer)_mapLayer.Map.MapLayers[i].Layer).Key != _mapLayer.Layer.Key)
 					{
 						description.SourceLayerKey = ((Layer) _mapLayer.Map.MapLayers[i].Layer).Key;
@@ -427,8 +427,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// index-parallel to the combo items so SelectedIndex maps straight to a column key.
 			for ( int i = 0 ; i < _mapLayer.Layer.Columns.Count ; i++ )
 			{
-				if ( ( _mapLayer.Layer.Columns[i].Type == LayerColumnType.Character ) ||
-					( _mapLayer.Layer.Columns[i].Type == LayerColumnType.Numeric ) )
+				if ( ( _mapLayer.Layer.Columns[i].Type == LayerColumnType.String ) ||
+					( _mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ) )
 				{
 					_columnKeys.Add( _mapLayer.Layer.Columns[i].Key );
 					cbColumns.Items.Add( _mapLayer.Layer.Columns[i].ToString() );
@@ -456,7 +456,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				cbColorCombinations.DisplayColorCount = getCurrentValueCount();
 				if( null == _selectedColorCombi )
 				{
-					cbColorCombinations.SelectedObject = new RgColorRamp( ColorRampType.BlueGreenRed, new Color[] { Color.Red, Color.Green, Color.Blue } );
+					cbColorCombinations.SelectedObject = new RgColorRamp { ColorRampType = ColorRampType.CalcRgb, Colors = new Color[] { Color.Red, Color.Green, Color.Blue } };
 				}
 				else
 				{
@@ -542,7 +542,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			if( fd.Values.Length < oldValues.Count )
 			{
 				// generating default colors for the new number of categories
-				Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors( oldValues.Count, ColorRampType.BlueGreenRed );
+				Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors( oldValues.Count, ColorRampType.CalcRgb );
 
 				// generating a default brush definition
 				RgBrush[] brushes = new RgBrush[oldValues.Count];
@@ -648,7 +648,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // 
             resources.ApplyResources(this.characteristicsControl1, "characteristicsControl1");
             this.characteristicsControl1.BackColor = System.Drawing.SystemColors.Control;
-            this.characteristicsControl1.ControlMode = CharacteristicTableMode.Values;
+            this.characteristicsControl1.ControlMode = CharacteristicsControl.BRUSH;
             this.characteristicsControl1.Name = "characteristicsControl1";
             this.characteristicsControl1.Sizes = new float[0];
             this.characteristicsControl1.Values = new object[0];

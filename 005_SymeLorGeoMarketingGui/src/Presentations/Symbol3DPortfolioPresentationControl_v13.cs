@@ -4,6 +4,7 @@ using System.Drawing;
 using System.ComponentModel;
 using Infragistics.Win;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using Infragistics.Win.UltraWinTabControl;
 
@@ -118,7 +119,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			
 			// Regions-list layers have no object outlines to show or hide, so that toolbar button
 			// is hidden for them.
-			if (this._mapLayer.Layer.Type != LayerType.RegionsList)
+			if (this._mapLayer.Layer.Type != LayerType.Polygon)
             {
 				dataControl.Toolbar.ButtonVisible_ShowHideLayerObjects = true;
 				dataControl.Toolbar.InitShowHideLayerObjects(this._presentationDescription.DrawObjectOutlines);
@@ -468,7 +469,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 						dataControl.rbSymbolCat.Enabled = true;
 						// Text columns cannot be split into value ranges, so the range option is
 						// disabled and the single-value option is forced on.
-						if (((Column)comboBox.SelectedItem).Type != LayerColumnType.Text)
+						if (((Column)comboBox.SelectedItem).Type != LayerColumnType.String)
 						{
 							dataControl.rbSymbolValue.Enabled = true;
 						}
@@ -516,7 +517,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					else
 					{
 						dataControl.rbColorCat.Enabled = true;
-						if (((Column)comboBox.SelectedItem).Type != LayerColumnType.Text)
+						if (((Column)comboBox.SelectedItem).Type != LayerColumnType.String)
 						{
 							dataControl.rbColorValue.Enabled = true;
 						}
@@ -567,7 +568,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					{
 						dataControl.rbSizeCat.Enabled = true;
 						dataControl.btnSetSize.Enabled = true;
-						if (((Column)comboBox.SelectedItem).Type != LayerColumnType.Text)
+						if (((Column)comboBox.SelectedItem).Type != LayerColumnType.String)
 						{
 							dataControl.rbSizeValue.Enabled = true;
 						}
@@ -785,7 +786,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					e.Graphics.SetClip(new Rectangle(2, 2, dataControl.panel1.Width - 6, dataControl.panel1.Height - 6));
 
 					// draw default symbol
-					this._presentationDescription.DefaultSymbol.DrawTo(e.Graphics, false, PreviewBackground.WhiteOpaqueFrame, true);
+					this._presentationDescription.DefaultSymbol.DrawTo(e.Graphics, false, PreviewBackground.White, true);
 
 					e.Graphics.ResetClip();
 				}
@@ -995,17 +996,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		public override bool IsFormatTypeVisible(FormatType formatType)
 		{
-			if (this._mapLayer.Layer.Type == LayerType.Shape)
+			if (this._mapLayer.Layer.Type == LayerType.Polygon)
 			{
-				return formatType == FormatType.Fill || formatType == FormatType.Line || formatType == FormatType.Text;
+				return formatType == FormatType.Fill || formatType == FormatType.Pen || formatType == FormatType.Font;
 			}
-			else if (this._mapLayer.Layer.Type == LayerType.TextLabelList)
+			else if (this._mapLayer.Layer.Type == LayerType.Object)
 			{
-				return formatType == FormatType.Line || formatType == FormatType.Text;
+				return formatType == FormatType.Pen || formatType == FormatType.Font;
 			}
-			else if (this._mapLayer.Layer.Type == LayerType.RegionsList)
+			else if (this._mapLayer.Layer.Type == LayerType.Polygon)
 			{
-				return formatType == FormatType.Text;
+				return formatType == FormatType.Font;
 			}
 			return false;
 		}
@@ -1031,7 +1032,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				{
 					for (int i = 0; i < changes.Length; ++i)
 					{
-						if (changes[i] == ColumnChangeEventInfo.ColumnType)
+						if (changes[i] == ColumnChangeEventInfo.Type)
 						{
 							this._columnTypeChanged = true;
 							break;
@@ -1065,29 +1066,29 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
 		{
-			if (this._mapLayer.Layer.Type == LayerType.Shape)
+			if (this._mapLayer.Layer.Type == LayerType.Polygon)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, true);
-				formatControl.SetTabVisible(FormatType.Line, true);
+				formatControl.SetTabVisible(FormatType.Pen, true);
 				formatControl.SetTabVisible(FormatType.Symbol, false);
-				formatControl.SetTabVisible(FormatType.Text, true);
-				formatControl.SetTabVisible(FormatType.VisibilityScale, false);
+				formatControl.SetTabVisible(FormatType.Font, true);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 			}
-			else if (this._mapLayer.Layer.Type == LayerType.TextLabelList)
+			else if (this._mapLayer.Layer.Type == LayerType.Object)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
-				formatControl.SetTabVisible(FormatType.Line, true);
+				formatControl.SetTabVisible(FormatType.Pen, true);
 				formatControl.SetTabVisible(FormatType.Symbol, false);
-				formatControl.SetTabVisible(FormatType.Text, true);
-				formatControl.SetTabVisible(FormatType.VisibilityScale, false);
+				formatControl.SetTabVisible(FormatType.Font, true);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 			}
-			else if (this._mapLayer.Layer.Type == LayerType.RegionsList)
+			else if (this._mapLayer.Layer.Type == LayerType.Polygon)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
-				formatControl.SetTabVisible(FormatType.Line, false);
+				formatControl.SetTabVisible(FormatType.Pen, false);
 				formatControl.SetTabVisible(FormatType.Symbol, false);
-				formatControl.SetTabVisible(FormatType.Text, true);
-				formatControl.SetTabVisible(FormatType.VisibilityScale, false);
+				formatControl.SetTabVisible(FormatType.Font, true);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 			}
 		}
 

@@ -6,6 +6,7 @@ using System.ComponentModel;
 using Infragistics.Win.UltraWinDock;
 using Infragistics.Win.UltraWinTabControl;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 
 #endregion
 
@@ -138,17 +139,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// Must agree with AdjustFormatTabsVisibility: area layers allow Fill, Line and Pie,
 			// line layers allow Line and Pie, point layers allow Pie only. Any other type shows no
 			// format tab.
-			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Area)
+			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
 			{
-				return ((formatType == FormatType.Fill) || (formatType == FormatType.Line) || (formatType == FormatType.Pie));
+				return ((formatType == FormatType.Fill) || (formatType == FormatType.Pen) || (formatType == FormatType.Symbol));
 			}
 			else if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Line)
 			{
-				return ((formatType == FormatType.Line) || (formatType == FormatType.Pie));
+				return ((formatType == FormatType.Pen) || (formatType == FormatType.Symbol));
 			}
 			else if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
 			{
-				return ((formatType == FormatType.Pie));
+				return ((formatType == FormatType.Symbol));
 			}
 			else return false;
 		}
@@ -174,30 +175,30 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// Label and Users tabs are hidden for every geometry. A layer type not listed here
 			// leaves the tab visibility unchanged.
-			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Area)
+			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, true);
-				formatControl.SetTabVisible(FormatType.Line, true);
-				formatControl.SetTabVisible(FormatType.Label, false);
-				formatControl.SetTabVisible(FormatType.Pie, true);
-				formatControl.SetTabVisible(FormatType.Users, false);
+				formatControl.SetTabVisible(FormatType.Pen, true);
+				formatControl.SetTabVisible(FormatType.Font, false);
+				formatControl.SetTabVisible(FormatType.Symbol, true);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 			}
 			else if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Line)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
-				formatControl.SetTabVisible(FormatType.Line, true);
-				formatControl.SetTabVisible(FormatType.Label, false);
-				formatControl.SetTabVisible(FormatType.Pie, true);
-				formatControl.SetTabVisible(FormatType.Users, false);
+				formatControl.SetTabVisible(FormatType.Pen, true);
+				formatControl.SetTabVisible(FormatType.Font, false);
+				formatControl.SetTabVisible(FormatType.Symbol, true);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 
 			}
 			else if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
-				formatControl.SetTabVisible(FormatType.Line, false);
-				formatControl.SetTabVisible(FormatType.Label, false);
-				formatControl.SetTabVisible(FormatType.Pie, true);
-				formatControl.SetTabVisible(FormatType.Users, false);
+				formatControl.SetTabVisible(FormatType.Pen, false);
+				formatControl.SetTabVisible(FormatType.Font, false);
+				formatControl.SetTabVisible(FormatType.Symbol, true);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 			}
 		}
 		

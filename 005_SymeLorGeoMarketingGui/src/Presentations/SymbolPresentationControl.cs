@@ -27,8 +27,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private ColorCombinationComboBox cbColorCombinations;
 		private System.Windows.Forms.ComboBox cmbDummy;
 		private bool _histogramInitialized;
-		private HistogramControl histogramControl;
-		private RangeCalcMode _distMode = RangeCalcMode.NaturalBreaks;
+		private CommonControls.v19.HistogramControl histogramControl;
+		private RangeCalcMode _distMode = RangeCalcMode.Natural;
 		private bool _initializing = true;
 		private ArrayList _columnKeys = new ArrayList();
 #pragma warning disable 414
@@ -125,23 +125,23 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				return false;
 
 			AttributeSizingMode[] availableAttributeSizingModes = null;
-			if (this._mapLayer.Layer.Type == LayerType.HighResoChoro)
+			if (this._mapLayer.Layer.Type == LayerType.Polygon)
 			{
 				availableAttributeSizingModes = new AttributeSizingMode[]
 				{
-					AttributeSizingMode.NoSizing,
-					AttributeSizingMode.AttributeScaled,
-					AttributeSizingMode.Arithmetic,
-					AttributeSizingMode.Geometric
+					AttributeSizingMode.Equal,
+					AttributeSizingMode.Scaled,
+					AttributeSizingMode.RangeDefined,
+					AttributeSizingMode.LayerDefined
 				};
 			}
 			else
 			{
 				availableAttributeSizingModes = new AttributeSizingMode[]
 				{
-					AttributeSizingMode.AttributeScaled,
-					AttributeSizingMode.Arithmetic,
-					AttributeSizingMode.Geometric
+					AttributeSizingMode.Scaled,
+					AttributeSizingMode.RangeDefined,
+					AttributeSizingMode.LayerDefined
 				};
 			}
 			_sizingManager.Init
@@ -254,7 +254,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.cbColumns = new System.Windows.Forms.ComboBox();
             this.cbColorCombinations = new SymeLor.GeoMarketing.Gui.ColorCombinations.ColorCombinationComboBox();
             this._toolbar = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.PresentationToolbar();
-            this.rangeGridControl1 = new SymeLor.GeoMarketing.Gui.Presentations.RangeGridControl();
+            this.rangeGridControl1 = new SymeLor.GeoMarketing.Gui.RangeGridControl();
             this.cmbDummy = new System.Windows.Forms.ComboBox();
             this.histogramControl = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19.HistogramControl();
             this.SuspendLayout();
@@ -308,14 +308,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.rangeGridControl1.DecimalPlaces = -1;
             this.rangeGridControl1.LayerMode = "RgBrush";
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.LowValueInclusiveHighValueInclusive;
+            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
             this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;
             this.rangeGridControl1.UnitString = "";
             this.rangeGridControl1.RangeChanged += new System.EventHandler(this.rangeGridControl1_RangeChanged);
             this.rangeGridControl1.PropertyChanged += new System.EventHandler(this.rangeGridControl1_PropertyChanged);
-            this.rangeGridControl1.RangesLoaded += new SymeLor.GeoMarketing.Gui.Presentations.RangeGridControl.RangesLoadedHandler(this.rangeGridControl1_RangesLoaded);
+            this.rangeGridControl1.RangesLoaded += new SymeLor.GeoMarketing.Gui.RangeGridControl.RangesLoadedHandler(this.rangeGridControl1_RangesLoaded);
             this.rangeGridControl1.ToggleColorRampDirection += new System.EventHandler(this.rangeGridControl1_ToggleColorRampDirection);
             // 
             // cmbDummy
@@ -356,13 +356,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 			if (_presentationDescription.ColumnKey == "-2147483648")
 			{
-				this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.Flat;
-				this._presentationDescription.RangeBoundsMode = RangeBoundsMode.Flat;
+				this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+				this._presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
 
 				for (int i = 0; i < _mapLayer.Layer.Columns.Count; ++i)
 				{
 					if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ||
-						_mapLayer.Layer.Columns[i].Type == LayerColumnType.Decimal)
+						_mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
 					{
 						_presentationDescription.ColumnKey = _mapLayer.Layer.Columns[i].Key;
 						break;
@@ -397,7 +397,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					this.rangeGridControl1.Ranges = new Range[GuiTools.GetPresentationClassCount(_mapLayer.Layer.ObjectCount)];
 
 					Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors
-						(this.rangeGridControl1.Ranges.Length, ColorRampType.Diverging);
+						(this.rangeGridControl1.Ranges.Length, ColorRampType.CalcThreeColors);
 
 					for (int i = 0; i < this.rangeGridControl1.Ranges.Length; ++i)
 					{
@@ -472,7 +472,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			for (int i = 0; i < this._mapLayer.Layer.Columns.Count; ++i)
 			{
 				if (this._mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ||
-					this._mapLayer.Layer.Columns[i].Type == LayerColumnType.Decimal)
+					this._mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
 				{
 					this._columnKeys.Add(this._mapLayer.Layer.Columns[i].Key);
 					this.cbColumns.Items.Add(this._mapLayer.Layer.Columns[i].ToString());

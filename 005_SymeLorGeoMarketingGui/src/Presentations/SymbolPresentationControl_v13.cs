@@ -6,6 +6,7 @@ using System.ComponentModel;
 using Infragistics.Win.UltraWinDock;
 using Infragistics.Win.UltraWinTabControl;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 
 #endregion
 
@@ -123,17 +124,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// <param name="formatType"></param>
 		public override bool IsFormatTypeVisible(FormatType formatType)
 		{
-			if (symbolPresentationControl1.MapLayer.Layer.Type == LayerType.Area)
+			if (symbolPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
 			{
-				return ((formatType == FormatType.Fill) || (formatType == FormatType.Line) || (formatType == FormatType.Pie));
+				return ((formatType == FormatType.Fill) || (formatType == FormatType.Pen) || (formatType == FormatType.Symbol));
 			}
 			else if (symbolPresentationControl1.MapLayer.Layer.Type == LayerType.Line)
 			{
-				return ((formatType == FormatType.Line) || (formatType == FormatType.Pie));
+				return ((formatType == FormatType.Pen) || (formatType == FormatType.Symbol));
 			}
 			else if (symbolPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
 			{
-				return ((formatType == FormatType.Pie));
+				return ((formatType == FormatType.Symbol));
 			}
 			else return false;
 		}
@@ -176,30 +177,30 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// <param name="formatControl">The format control.</param>
 		protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
 		{
-			if (symbolPresentationControl1.MapLayer.Layer.Type == LayerType.Area)
+			if (symbolPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, true);
-				formatControl.SetTabVisible(FormatType.Line, true);
-				formatControl.SetTabVisible(FormatType.Label, false);
-				formatControl.SetTabVisible(FormatType.Pie, true);
-				formatControl.SetTabVisible(FormatType.Users, false);
+				formatControl.SetTabVisible(FormatType.Pen, true);
+				formatControl.SetTabVisible(FormatType.Font, false);
+				formatControl.SetTabVisible(FormatType.Symbol, true);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 			}
 			else if (symbolPresentationControl1.MapLayer.Layer.Type == LayerType.Line)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
-				formatControl.SetTabVisible(FormatType.Line, true);
-				formatControl.SetTabVisible(FormatType.Label, false);
-				formatControl.SetTabVisible(FormatType.Pie, true);
-				formatControl.SetTabVisible(FormatType.Users, false);
+				formatControl.SetTabVisible(FormatType.Pen, true);
+				formatControl.SetTabVisible(FormatType.Font, false);
+				formatControl.SetTabVisible(FormatType.Symbol, true);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 
 			}
 			else if (symbolPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
-				formatControl.SetTabVisible(FormatType.Line, false);
-				formatControl.SetTabVisible(FormatType.Label, false);
-				formatControl.SetTabVisible(FormatType.Pie, true);
-				formatControl.SetTabVisible(FormatType.Users, false);
+				formatControl.SetTabVisible(FormatType.Pen, false);
+				formatControl.SetTabVisible(FormatType.Font, false);
+				formatControl.SetTabVisible(FormatType.Symbol, true);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 			}
 		}
 		
@@ -210,7 +211,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void checkRanges(SimplePresentationDescription sd)
 		{
 			// change maximum
-			if (sd.RangeBoundsMode == RangeBoundsMode.Maximum || sd.RangeBoundsMode == RangeBoundsMode.MaxInclusiveMinInclusive)
+			if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || sd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
 			{
 				// Maximum modes take each upper bound from the next range's lower bound: ranges
 				// 0–10 and 12–20 become 0–12 and 12–20. The last range keeps its upper bound.
@@ -220,7 +221,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				}
 			}
 			// change minimum
-			else if (sd.RangeBoundsMode == RangeBoundsMode.Minimum || sd.RangeBoundsMode == RangeBoundsMode.MinInclusiveMaxInclusive)
+			else if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || sd.RangeBoundsMode == RangeBoundsMode.GreaterA)
 			{
 				// Minimum modes take each lower bound from the previous range's upper bound: 0–10
 				// and 12–20 become 0–10 and 10–20. The first range keeps its lower bound.

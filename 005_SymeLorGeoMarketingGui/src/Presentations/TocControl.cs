@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings;
 using Api = SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations {
     internal partial class TocControl : PresentationBaseControl_v13 {
@@ -142,7 +143,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
         }
 
         public override bool IsFormatTypeVisible(Api.FormatType formatType) {
-            if (formatType == Api.FormatType.Brush  ||
+            if (formatType == Api.FormatType.Fill  ||
                 formatType == Api.FormatType.Font  ||
                 formatType == Api.FormatType.Pen ||
                 formatType == Api.FormatType.Shadow) {
@@ -208,9 +209,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
         }
 
         protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl) {
-            formatControl.SetTabVisible(Api.FormatType.Brush, true);
+            formatControl.SetTabVisible(Api.FormatType.Fill, true);
             formatControl.SetTabVisible(Api.FormatType.Font, true);
-            formatControl.SetTabVisible(Api.FormatType.Image, false);
+            formatControl.SetTabVisible(Api.FormatType.Symbol, false);
             formatControl.SetTabVisible(Api.FormatType.Pen, true);
             formatControl.SetTabVisible(Api.FormatType.Shadow, true);
         }

@@ -30,7 +30,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         LegendControl legendControl1;
         DistanceToAssignedLocationControl distanceToAssignedLocationControl1;
         UltraTabPageControl ultraTabPageControl3;
-        SymeLor.GeoMarketing.Gui.Controls.MatchLocationControl matchLocationControl1;
+        SymeLor.GeoMarketing.Gui.Presentations.CommonControls.MatchLocationControl matchLocationControl1;
         UltraTabPageControl ultraTabPageControl4;
         HistogramControl histogramControl1;
         private System.ComponentModel.IContainer components;
@@ -107,8 +107,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.ultraTabSharedControlsPage1 = new Infragistics.Win.UltraWinTabControl.UltraTabSharedControlsPage();
             this.distanceToAssignedLocationControl1 = new SymeLor.GeoMarketing.Gui.Presentations.DistanceToAssignedLocationControl();
             this.legendControl1 = new SymeLor.GeoMarketing.Gui.Presentations.LegendControl();
-            this.matchLocationControl1 = new SymeLor.GeoMarketing.Gui.Controls.MatchLocationControl();
-            this.histogramControl1 = new SymeLor.GeoMarketing.Gui.Presentations.HistogramControl();
+            this.matchLocationControl1 = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.MatchLocationControl();
+            this.histogramControl1 = new SymeLor.GeoMarketing.Gui.HistogramControl();
             this.ultraTabPageControl3.SuspendLayout();
             this.ultraTabPageControl1.SuspendLayout();
             this.ultraTabPageControl4.SuspendLayout();

@@ -16,13 +16,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         private System.Windows.Forms.ToolTip toolTip1;
         private System.Windows.Forms.Button btnOK;
         private System.ComponentModel.IContainer components;
-        private SymeLor.GeoMarketing.Gui.LegendControl legendControl1;
+        private SymeLor.GeoMarketing.Gui.Presentations.LegendControl legendControl1;
         private Infragistics.Win.UltraWinTabControl.UltraTabControl ultraTabControl1;
         private Infragistics.Win.UltraWinTabControl.UltraTabSharedControlsPage ultraTabSharedControlsPage1;
         private Infragistics.Win.UltraWinTabControl.UltraTabPageControl ultraTabPageControl1;
         private Infragistics.Win.UltraWinTabControl.UltraTabPageControl ultraTabPageControl2;
         private Infragistics.Win.UltraWinTabControl.UltraTabPageControl ultraTabPageControl3;
-        private SymeLor.GeoMarketing.Gui.Presentations.HistogramControl histogramControl1;
+        private SymeLor.GeoMarketing.Gui.HistogramControl histogramControl1;
         private SymeLor.GeoMarketing.Gui.Presentations.PrismPresentationControl prismPresentationControl1;
 
 
@@ -193,9 +193,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.ultraTabPageControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
             this.prismPresentationControl1 = new SymeLor.GeoMarketing.Gui.Presentations.PrismPresentationControl();
             this.ultraTabPageControl3 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-            this.histogramControl1 = new SymeLor.GeoMarketing.Gui.Presentations.HistogramControl();
+            this.histogramControl1 = new SymeLor.GeoMarketing.Gui.HistogramControl();
             this.ultraTabPageControl2 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-            this.legendControl1 = new SymeLor.GeoMarketing.Gui.LegendControl();
+            this.legendControl1 = new SymeLor.GeoMarketing.Gui.Presentations.LegendControl();
             this.btnCancel = new System.Windows.Forms.Button();
             this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
             this.btnOK = new System.Windows.Forms.Button();

@@ -20,7 +20,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private Infragistics.Win.UltraWinTabControl.UltraTabPageControl ultraTabPageControl2;
 		private SymeLor.GeoMarketing.Gui.Presentations.LegendControl legendControl1;
 		private Infragistics.Win.UltraWinTabControl.UltraTabPageControl ultraTabPageControl3;
-		private SymeLor.GeoMarketing.Gui.Presentations.HistogramControl histogramControl1;
+		private SymeLor.GeoMarketing.Gui.HistogramControl histogramControl1;
 
         private string _LocationLayerKey = "";
 
@@ -108,7 +108,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			this.ultraTabPageControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
 			this.radialControl1 = new SymeLor.GeoMarketing.Gui.Presentations.RadialControl();
 			this.ultraTabPageControl3 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-			this.histogramControl1 = new SymeLor.GeoMarketing.Gui.Presentations.HistogramControl();
+			this.histogramControl1 = new SymeLor.GeoMarketing.Gui.HistogramControl();
 			this.ultraTabPageControl2 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
 			this.legendControl1 = new SymeLor.GeoMarketing.Gui.Presentations.LegendControl();
 			this.btnCancel = new System.Windows.Forms.Button();

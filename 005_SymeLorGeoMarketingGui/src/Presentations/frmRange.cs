@@ -20,7 +20,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private SizingManager _sizingManager = new SizingManager();
 		private RgSymbol[] _symbolsForSizingManager = null;
 		private string _mode = null;
-		private RangeCalcMode _DistMode = RangeCalcMode.EqualCount;
+		private RangeCalcMode _DistMode = RangeCalcMode.EqualNumber;
 		private float _defScalerEqualSize = 3;
 		private float _defScalerFromScale = 2;
 		private float _defScalerToScale = 5;
@@ -188,8 +188,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			//sizingManager init
             if (_sizingManager.ControlsCreated)
             {
-                AttributeSizingInfo attSizingInfo = new AttributeSizingInfo(AttributeSizingMode.EqualScaling, 0.0f, 0.0f);
-                _sizingManager.Init(getSymbolsForSizingManager(), new AttributeSizingMode[] { AttributeSizingMode.EqualScaling }, attSizingInfo);
+                AttributeSizingInfo attSizingInfo = new AttributeSizingInfo(AttributeSizingMode.Equal, 0.0f, 0.0f);
+                _sizingManager.Init(getSymbolsForSizingManager(), new AttributeSizingMode[] { AttributeSizingMode.Equal, AttributeSizingMode.Scaled }, attSizingInfo);
             }
 			//toolbar init
 			_toolbar.SetClasses(rangeGridControl1.Ranges.Length);
@@ -260,11 +260,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			if (ranges == null || ranges.Length == 0)
 			{
-				rangeGridControl1.RangeBoundsMode = RangeBoundsMode.OnlyLowerBounds;
+				rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA;
 				// The default class count depends on the layer's object count. CreateRanges then
 				// fills in the bounds using the current distribution mode.
 				rangeGridControl1.Ranges = new Range[GuiTools.GetPresentationClassCount(this._MapLayer.Layer.ObjectCount)];
-				System.Drawing.Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(rangeGridControl1.Ranges.Length, ColorRampType.TransparentColorRamp);
+				System.Drawing.Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(rangeGridControl1.Ranges.Length, ColorRampType.CalcRgb);
 				RgBrush rgBrush;
                 RgSymbol rgSymbol;
                 RgPen rgPen;
@@ -346,16 +346,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		private void checkRanges()
 		{
-            if (rangeGridControl1.RangeBoundsMode == RangeBoundsMode.UppperBoundsAreIncluded
-                || rangeGridControl1.RangeBoundsMode == RangeBoundsMode.OnlyUpperbounds)
+            if (rangeGridControl1.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB
+                || rangeGridControl1.RangeBoundsMode == RangeBoundsMode.SmallerEqualA)
 			{
 				for (int i = 0; i < rangeGridControl1.Ranges.Length - 1; i++)
 				{
 					rangeGridControl1.Ranges[i].HighValue = rangeGridControl1.Ranges[i + 1].LowValue;
 				}
 			}
-			else if (rangeGridControl1.RangeBoundsMode == RangeBoundsMode.LowerBoundsAreIncluded
-                    || rangeGridControl1.RangeBoundsMode == RangeBoundsMode.OnlyLowerBounds)
+			else if (rangeGridControl1.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB
+                    || rangeGridControl1.RangeBoundsMode == RangeBoundsMode.GreaterEqualA)
 			{
 				for (int i = 1; i < rangeGridControl1.Ranges.Length; i++)
 				{
@@ -751,7 +751,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			try
 			{
-				System.Drawing.Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(ranges.Length, ColorRampType.TransparentColorRamp);
+				System.Drawing.Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(ranges.Length, ColorRampType.CalcRgb);
 				System.Collections.ArrayList palette = PaletteManager.GetManager().GetSymbolPalette();
 				if (rangeGridControl1.LayerMode == "RgSymbol")
 				{
@@ -875,7 +875,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.rangeGridControl1.LayerMode = "RgBrush";
             resources.ApplyResources(this.rangeGridControl1, "rangeGridControl1");
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.UppperBoundsAreIncluded;
+            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
             this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;

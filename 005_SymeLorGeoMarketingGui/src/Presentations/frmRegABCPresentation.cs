@@ -148,7 +148,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			this.ultraTabPageControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
 			this.regABCPresentationControl1 = new SymeLor.GeoMarketing.Gui.Presentations.RegABCPresentationControl();
 			this.ultraTabPageControl3 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-			this.histogramControl1 = new SymeLor.GeoMarketing.Gui.Presentations.HistogramControl();
+			this.histogramControl1 = new SymeLor.GeoMarketing.Gui.HistogramControl();
 			this.ultraTabPageControl2 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
 			this.legendControl1 = new SymeLor.GeoMarketing.Gui.Presentations.LegendControl();
 			this.btnOK = new System.Windows.Forms.Button();

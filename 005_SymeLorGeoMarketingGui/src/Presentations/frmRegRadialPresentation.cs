@@ -21,7 +21,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       private Infragistics.Win.UltraWinTabControl.UltraTabPageControl ultraTabPageControl2;
       private LegendControl legendControl1;
         private Infragistics.Win.UltraWinTabControl.UltraTabPageControl ultraTabPageControl3;
-      private Gui.Controls.MatchLocationControl matchLocationControl1;
+      private Gui.Presentations.CommonControls.MatchLocationControl matchLocationControl1;
         private Infragistics.Win.UltraWinTabControl.UltraTabPageControl ultraTabPageControl4;
         private HistogramControl histogramControl1;
         /// <summary>
@@ -95,11 +95,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             Infragistics.Win.UltraWinTabControl.UltraTab ultraTab3 = new Infragistics.Win.UltraWinTabControl.UltraTab();
             Infragistics.Win.UltraWinTabControl.UltraTab ultraTab4 = new Infragistics.Win.UltraWinTabControl.UltraTab();
             this.ultraTabPageControl3 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-            this.matchLocationControl1 = new SymeLor.GeoMarketing.Gui.Controls.MatchLocationControl();
+            this.matchLocationControl1 = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.MatchLocationControl();
             this.ultraTabPageControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
             this.regRadialControl1 = new SymeLor.GeoMarketing.Gui.Presentations.RegRadialControl();
             this.ultraTabPageControl4 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-            this.histogramControl1 = new SymeLor.GeoMarketing.Gui.Presentations.HistogramControl();
+            this.histogramControl1 = new SymeLor.GeoMarketing.Gui.HistogramControl();
             this.ultraTabPageControl2 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
             this.legendControl1 = new SymeLor.GeoMarketing.Gui.Presentations.LegendControl();
             this.btnCancel = new System.Windows.Forms.Button();

@@ -39,7 +39,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// <summary>
 		/// The control for mathing the location
 		/// </summary>
-		private SymeLor.GeoMarketing.Gui.Controls.MatchLocationControl matchLocationControl1;
+		private SymeLor.GeoMarketing.Gui.Presentations.CommonControls.MatchLocationControl matchLocationControl1;
 
 		/// <summary>
 		/// The control to present the star charactersitics
@@ -123,7 +123,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			this.ultraTabSharedControlsPage1 = new Infragistics.Win.UltraWinTabControl.UltraTabSharedControlsPage();
 			this.starCharPresentationControl1 = new SymeLor.GeoMarketing.Gui.Presentations.StarCharPresentationControl();
 			this.categoryLegendControl1 = new SymeLor.GeoMarketing.Gui.Presentations.CategoryLegendControl();
-			this.matchLocationControl1 = new SymeLor.GeoMarketing.Gui.Controls.MatchLocationControl();
+			this.matchLocationControl1 = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.MatchLocationControl();
 			this.ultraTabPageControl3.SuspendLayout();
 			this.ultraTabPageControl1.SuspendLayout();
 			this.ultraTabPageControl2.SuspendLayout();

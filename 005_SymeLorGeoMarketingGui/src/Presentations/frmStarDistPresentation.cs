@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Controls;
+using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations
@@ -113,7 +114,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			this.ultraTabSharedControlsPage1 = new Infragistics.Win.UltraWinTabControl.UltraTabSharedControlsPage();
 			this.starDistControl1 = new StarDistControl();
 			this.legendControl1 = new LegendControl();
-			this.matchLocationControl1 = new SymeLor.GeoMarketing.Gui.Controls.MatchLocationControl();
+			this.matchLocationControl1 = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.MatchLocationControl();
 			this.histogramControl1 = new HistogramControl();
 			this.ultraTabPageControl3.SuspendLayout();
 			this.ultraTabPageControl1.SuspendLayout();

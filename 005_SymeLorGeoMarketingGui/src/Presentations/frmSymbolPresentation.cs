@@ -18,7 +18,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private LegendControl legendControl1;
 		private SymbolPresentationControl symbolPresentationControl1;
 		private Infragistics.Win.UltraWinTabControl.UltraTabPageControl ultraTabPageControl3;
-		private SymeLor.GeoMarketing.Gui.Presentations.HistogramControl histogramControl1;
+		private SymeLor.GeoMarketing.Gui.HistogramControl histogramControl1;
 		/// <summary> 
 		/// Required designer variable.
 		/// </summary>
@@ -81,7 +81,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.ultraTabPageControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
             this.symbolPresentationControl1 = new SymeLor.GeoMarketing.Gui.Presentations.SymbolPresentationControl();
             this.ultraTabPageControl3 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-            this.histogramControl1 = new SymeLor.GeoMarketing.Gui.Presentations.HistogramControl();
+            this.histogramControl1 = new SymeLor.GeoMarketing.Gui.HistogramControl();
             this.ultraTabPageControl2 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
             this.legendControl1 = new SymeLor.GeoMarketing.Gui.Presentations.LegendControl();
             this.btnCancel = new System.Windows.Forms.Button();

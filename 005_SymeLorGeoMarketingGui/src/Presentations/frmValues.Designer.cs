@@ -16,7 +16,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void InitializeComponent()
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmValues));
-			this.characteristicsControl1 = new SymeLor.GeoMarketing.Gui.Presentations.CharacteristicsControl();
+			this.characteristicsControl1 = new SymeLor.GeoMarketing.Gui.CharacteristicsControl();
 			this.btnCancel = new System.Windows.Forms.Button();
 			this.btnOK = new System.Windows.Forms.Button();
 			this.lblTooManyObjects = new System.Windows.Forms.Label();

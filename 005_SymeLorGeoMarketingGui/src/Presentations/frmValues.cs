@@ -84,15 +84,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// In SIZE and SYMBOL mode the color-ramp combo is hidden and the grid grows down to
 			// the toolbar. Anchor is cleared while resizing so the new height is not undone by
 			// anchoring, then set again.
-			if (mode == (int)CharacteristicsControl.ControlModes.SIZE ||
-				mode == (int)CharacteristicsControl.ControlModes.SYMBOL)
+			if (mode == (int)CharacteristicsControl.SIZE ||
+				mode == (int)CharacteristicsControl.SYMBOL)
 			{
 				this.cbColorCombinations.Visible = false;
 				this.characteristicsControl1.Anchor = AnchorStyles.None;
 				this.characteristicsControl1.Size = new Size(this.characteristicsControl1.Width, this._toolbar.Top - this.characteristicsControl1.Top - 4);
 				this.characteristicsControl1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 
-				if (mode == (int)CharacteristicsControl.ControlModes.SIZE)
+				if (mode == (int)CharacteristicsControl.SIZE)
 				{
 					this._sizingManager.BeforeSetSizesToSymbols = sizingManager_BeforeSetSizesToSymbols;
 					this._sizingManager.AfterSetSizes = sizingManager_AfterSetSizes;
@@ -164,8 +164,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				// The sizing manager always starts in constant mode with zero bounds. The scaler
 				// defaults from SetScalerValues are passed in only when the size dialog is opened.
-				AttributeSizingInfo ils = new AttributeSizingInfo(AttributeSizingMode.CONSTANT,0.0F,0.0F);
-				this._sizingManager.Init(this.getSymbolsForSizingManager(), new AttributeSizingMode[]{AttributeSizingMode.CONSTANT},ils);
+				AttributeSizingInfo ils = new AttributeSizingInfo(AttributeSizingMode.Equal,0.0F,0.0F);
+				this._sizingManager.Init(this.getSymbolsForSizingManager(), new AttributeSizingMode[]{AttributeSizingMode.Equal},ils);
 			}
 
 			return true;
@@ -222,7 +222,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				symbols = new RgSymbol[values.Length];
 				sizes = new float[values.Length];
 
-				Color[] rampColors = ColorCombinationPalette.GetDefaultColorRampColors(values.Length, ColorRampType.Full);
+				Color[] rampColors = ColorCombinationPalette.GetDefaultColorRampColors(values.Length, ColorRampType.CalcHls);
 				
 				int iNumberOfSymbols = PaletteManager.GetManager().GetSymbolPalette().Count;
 				for (int i = 0; i < values.Length; ++i)
@@ -259,15 +259,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			values = checkValues(values, ref symbols, ref brushes, ref sizes);
 
 			this.characteristicsControl1.Values = values;
-			if (this.characteristicsControl1.ControlMode == (int)CharacteristicsControl.ControlModes.COLOR)
+			if (this.characteristicsControl1.ControlMode == (int)CharacteristicsControl.BRUSH)
 			{
 				this.characteristicsControl1.Brushes = brushes;
 			}
-			else if (this.characteristicsControl1.ControlMode == (int)CharacteristicsControl.ControlModes.SYMBOL)
+			else if (this.characteristicsControl1.ControlMode == (int)CharacteristicsControl.SYMBOL)
 			{
 				this.characteristicsControl1.Symbols = symbols;
 			}
-			else if (this.characteristicsControl1.ControlMode == (int)CharacteristicsControl.ControlModes.SIZE)
+			else if (this.characteristicsControl1.ControlMode == (int)CharacteristicsControl.SIZE)
 			{
 				this.characteristicsControl1.Sizes = sizes;
 			}
@@ -400,15 +400,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					// Only the list that matches the current mode gets the caller's entry. The
 					// other lists stay shorter than retValueList in this branch, and the caller
 					// applies only the array for its own mode.
-					if (this.characteristicsControl1.ControlMode == (int)CharacteristicsControl.ControlModes.COLOR)
+					if (this.characteristicsControl1.ControlMode == (int)CharacteristicsControl.BRUSH)
 					{
 						retBrushList.Add(brushArrayList[valIdx]);
 					}
-					else if (this.characteristicsControl1.ControlMode == (int)CharacteristicsControl.ControlModes.SYMBOL)
+					else if (this.characteristicsControl1.ControlMode == (int)CharacteristicsControl.SYMBOL)
 					{
 						retSymbolList.Add(symbolArrayList[valIdx]);
 					}
-					else if (this.characteristicsControl1.ControlMode == (int)CharacteristicsControl.ControlModes.SIZE)
+					else if (this.characteristicsControl1.ControlMode == (int)CharacteristicsControl.SIZE)
 					{
 						retSizeList.Add(sizeArrayList[valIdx]);
 					}

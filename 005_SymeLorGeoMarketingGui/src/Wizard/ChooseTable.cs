@@ -314,7 +314,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                     // Locking every column keeps the preview read-only. Each width is the
                     // preferred width plus 0.2.
-                    foreach(Column col in fpSpread1_Sheet1.Columns)
+                    foreach(FarPoint.Win.Spread.Column col in fpSpread1_Sheet1.Columns)
                     {
                         col.Locked = true;
                         col.Width = col.GetPreferredWidth() + .2f;

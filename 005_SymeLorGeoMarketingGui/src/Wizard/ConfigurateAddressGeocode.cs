@@ -47,11 +47,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // SkipUnmatched and SkipFormatError settings.
             _SkipItems = new LayerImportMatchingWrapper[2];
             _SkipItems[0] = new LayerImportMatchingWrapper();
-            _SkipItems[0].MatchingMode = LayerImportMatching.MatchBorder;
+            _SkipItems[0].MatchingMode = LayerImportMatching.Exact;
             _SkipItems[0].Skip = false;
             _SkipItems[0].Text = GuiManager.StringTable.Get("MatchExactSaveErrors");
             _SkipItems[1] = new LayerImportMatchingWrapper();
-            _SkipItems[1].MatchingMode = LayerImportMatching.MatchBorder;
+            _SkipItems[1].MatchingMode = LayerImportMatching.Exact;
             _SkipItems[1].Skip = true;
             _SkipItems[1].Text = GuiManager.StringTable.Get("MatchSkip");
             // Runs after InitializeComponent so the string table title and description replace the

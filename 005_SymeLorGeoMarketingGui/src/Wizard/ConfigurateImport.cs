@@ -71,26 +71,26 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // reordering or inserting an entry silently changes what gets restored.
             _NumericModeItems = new LayerImportMatchingWrapper[5];
             _NumericModeItems[0] = new LayerImportMatchingWrapper();
-            _NumericModeItems[0].MatchingMode = LayerImportMatching.MatchExactSaveErrors;
+            _NumericModeItems[0].MatchingMode = LayerImportMatching.Exact;
             _NumericModeItems[0].Skip = false;
             _NumericModeItems[0].Text = GuiManager.StringTable.Get("MatchExactSaveErrors");
             _NumericModeItems[1] = new LayerImportMatchingWrapper();
-            _NumericModeItems[1].MatchingMode = LayerImportMatching.MatchNext;
+            _NumericModeItems[1].MatchingMode = LayerImportMatching.ChooseNext;
             _NumericModeItems[1].Skip = false;
             _NumericModeItems[1].Text = GuiManager.StringTable.Get("MatchNext");
             _NumericModeItems[2] = new LayerImportMatchingWrapper();
-            _NumericModeItems[2].MatchingMode = LayerImportMatching.MatchPrevious;
+            _NumericModeItems[2].MatchingMode = LayerImportMatching.ChoosePrev;
             _NumericModeItems[2].Skip = false;
             _NumericModeItems[2].Text = GuiManager.StringTable.Get("MatchPrevious");
             _NumericModeItems[3] = new LayerImportMatchingWrapper();
-            _NumericModeItems[3].MatchingMode = LayerImportMatching.MatchNearest;
+            _NumericModeItems[3].MatchingMode = LayerImportMatching.ChooseNearest;
             _NumericModeItems[3].Skip = false;
             _NumericModeItems[3].Text = GuiManager.StringTable.Get("MatchNearest");
             _NumericModeItems[4] = new LayerImportMatchingWrapper();
             // The skip entry reuses MatchExactSaveErrors as its mode, because only the Skip flag
             // tells it apart from entry 0. Code that compares MatchingMode alone cannot tell these
             // two apart.
-            _NumericModeItems[4].MatchingMode = LayerImportMatching.MatchExactSaveErrors;
+            _NumericModeItems[4].MatchingMode = LayerImportMatching.Exact;
             _NumericModeItems[4].Skip = true;
             _NumericModeItems[4].Text = GuiManager.StringTable.Get("MatchSkip");
 
@@ -99,19 +99,19 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // array.
             _TextModeItems = new LayerImportMatchingWrapper[4];
             _TextModeItems[0] = new LayerImportMatchingWrapper();
-            _TextModeItems[0].MatchingMode = LayerImportMatching.MatchExactSaveErrors;
+            _TextModeItems[0].MatchingMode = LayerImportMatching.Exact;
             _TextModeItems[0].Skip = false;
             _TextModeItems[0].Text = GuiManager.StringTable.Get("MatchExactSaveErrors");
             _TextModeItems[1] = new LayerImportMatchingWrapper();
-            _TextModeItems[1].MatchingMode = LayerImportMatching.MatchNext;
+            _TextModeItems[1].MatchingMode = LayerImportMatching.ChooseNext;
             _TextModeItems[1].Skip = false;
             _TextModeItems[1].Text = GuiManager.StringTable.Get("MatchNext");
             _TextModeItems[2] = new LayerImportMatchingWrapper();
-            _TextModeItems[2].MatchingMode = LayerImportMatching.MatchPrevious;
+            _TextModeItems[2].MatchingMode = LayerImportMatching.ChoosePrev;
             _TextModeItems[2].Skip = false;
             _TextModeItems[2].Text = GuiManager.StringTable.Get("MatchPrevious");
             _TextModeItems[3] = new LayerImportMatchingWrapper();
-            _TextModeItems[3].MatchingMode = LayerImportMatching.MatchExactSaveErrors;
+            _TextModeItems[3].MatchingMode = LayerImportMatching.Exact;
             _TextModeItems[3].Skip = true;
             _TextModeItems[3].Text = GuiManager.StringTable.Get("MatchSkip");
 
@@ -119,11 +119,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // SkipFormatError onto these two positions.
             _FormatErrorItems = new LayerImportMatchingWrapper[2];
             _FormatErrorItems[0] = new LayerImportMatchingWrapper();
-            _FormatErrorItems[0].MatchingMode = LayerImportMatching.MatchExactSaveErrors;
+            _FormatErrorItems[0].MatchingMode = LayerImportMatching.Exact;
             _FormatErrorItems[0].Skip = false;
             _FormatErrorItems[0].Text = GuiManager.StringTable.Get("MatchExactSaveErrors");
             _FormatErrorItems[1] = new LayerImportMatchingWrapper();
-            _FormatErrorItems[1].MatchingMode = LayerImportMatching.MatchExactSaveErrors;
+            _FormatErrorItems[1].MatchingMode = LayerImportMatching.Exact;
             _FormatErrorItems[1].Skip = true;
             _FormatErrorItems[1].Text = GuiManager.StringTable.Get("MatchSkip");
         }
@@ -518,13 +518,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         // falls back to exact (index 0).
                         switch (((DataHandlerWizard)Wizard).DataHandler.MatchType)
                         {
-                            case LayerImportMatching.MatchNext:
+                            case LayerImportMatching.ChooseNext:
                                 this.cbNotFoundAction.SelectedIndex = 1;
                                 break;
-                            case LayerImportMatching.MatchPrevious:
+                            case LayerImportMatching.ChoosePrev:
                                 this.cbNotFoundAction.SelectedIndex = 2;
                                 break;
-                            case LayerImportMatching.MatchExactSaveErrors:
+                            case LayerImportMatching.Exact:
                                 this.cbNotFoundAction.SelectedIndex = 0;
                                 break;
                             default:
@@ -546,16 +546,16 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         switch (((DataHandlerWizard)Wizard).DataHandler.MatchType)
                         {
-                            case LayerImportMatching.MatchNext:
+                            case LayerImportMatching.ChooseNext:
                                 this.cbNotFoundAction.SelectedIndex = 1;
                                 break;
-                            case LayerImportMatching.MatchPrevious:
+                            case LayerImportMatching.ChoosePrev:
                                 this.cbNotFoundAction.SelectedIndex = 2;
                                 break;
-                            case LayerImportMatching.MatchNearest:
+                            case LayerImportMatching.ChooseNearest:
                                 this.cbNotFoundAction.SelectedIndex = 3;
                                 break;
-                            case LayerImportMatching.MatchExactSaveErrors:
+                            case LayerImportMatching.Exact:
                                 this.cbNotFoundAction.SelectedIndex = 0;
                                 break;
                             default:
@@ -604,7 +604,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 if (this.cbCompareType.SelectedIndex < 0)
                     return;
 
-                LayerImportMatching oldMode = LayerImportMatching.MatchExactSaveErrors;
+                LayerImportMatching oldMode = LayerImportMatching.Exact;
                 bool oldSkip = false;
                 // On the first call the list is still empty, so the defaults of exact without skip
                 // apply.
@@ -626,10 +626,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         switch (oldMode)
                         {
-                            case LayerImportMatching.MatchNext:
+                            case LayerImportMatching.ChooseNext:
                                 this.cbNotFoundAction.SelectedIndex = 1;
                                 break;
-                            case LayerImportMatching.MatchPrevious:
+                            case LayerImportMatching.ChoosePrev:
                                 this.cbNotFoundAction.SelectedIndex = 2;
                                 break;
                             default:
@@ -649,13 +649,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         switch (oldMode)
                         {
-                            case LayerImportMatching.MatchNext:
+                            case LayerImportMatching.ChooseNext:
                                 this.cbNotFoundAction.SelectedIndex = 1;
                                 break;
-                            case LayerImportMatching.MatchPrevious:
+                            case LayerImportMatching.ChoosePrev:
                                 this.cbNotFoundAction.SelectedIndex = 2;
                                 break;
-                            case LayerImportMatching.MatchNearest:
+                            case LayerImportMatching.ChooseNearest:
                                 this.cbNotFoundAction.SelectedIndex = 3;
                                 break;
                             default:

@@ -65,61 +65,61 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
 
       _NumericModeItems = new LayerImportMatchingWrapper[5];
       _NumericModeItems[0] = new LayerImportMatchingWrapper();
-      _NumericModeItems[0].MatchingMode = LayerImportMatching.MatchExact;
+      _NumericModeItems[0].MatchingMode = LayerImportMatching.Exact;
       _NumericModeItems[0].Skip = false;
       _NumericModeItems[0].Text = GuiManager.StringTable.Get("MatchExactSaveErrors");
 
       _NumericModeItems[1] = new LayerImportMatchingWrapper();
-      _NumericModeItems[1].MatchingMode = LayerImportMatching.MatchNext;
+      _NumericModeItems[1].MatchingMode = LayerImportMatching.ChooseNext;
       _NumericModeItems[1].Skip = false;
       _NumericModeItems[1].Text = GuiManager.StringTable.Get("MatchNext");
 
       _NumericModeItems[2] = new LayerImportMatchingWrapper();
-      _NumericModeItems[2].MatchingMode = LayerImportMatching.MatchPrevious;
+      _NumericModeItems[2].MatchingMode = LayerImportMatching.ChoosePrev;
       _NumericModeItems[2].Skip = false;
       _NumericModeItems[2].Text = GuiManager.StringTable.Get("MatchPrevious");
 
       _NumericModeItems[3] = new LayerImportMatchingWrapper();
-      _NumericModeItems[3].MatchingMode = LayerImportMatching.MatchNearest;
+      _NumericModeItems[3].MatchingMode = LayerImportMatching.ChooseNearest;
       _NumericModeItems[3].Skip = false;
       _NumericModeItems[3].Text = GuiManager.StringTable.Get("MatchNearest");
 
       _NumericModeItems[4] = new LayerImportMatchingWrapper();
       // The skip entry still carries MatchExact, so choosing it writes IgnoreNoMatch = true
       // together with ImportMatchType = MatchExact.
-      _NumericModeItems[4].MatchingMode = LayerImportMatching.MatchExact;
+      _NumericModeItems[4].MatchingMode = LayerImportMatching.Exact;
       _NumericModeItems[4].Skip = true;
       _NumericModeItems[4].Text = GuiManager.StringTable.Get("MatchSkip");
 
       _TextModeItems= new LayerImportMatchingWrapper[4];
       _TextModeItems[0] = new LayerImportMatchingWrapper();
-      _TextModeItems[0].MatchingMode = LayerImportMatching.MatchExact;
+      _TextModeItems[0].MatchingMode = LayerImportMatching.Exact;
       _TextModeItems[0].Skip = false;
       _TextModeItems[0].Text = GuiManager.StringTable.Get("MatchExactSaveErrors");
 
       _TextModeItems[1] = new LayerImportMatchingWrapper();
-      _TextModeItems[1].MatchingMode = LayerImportMatching.MatchNext;
+      _TextModeItems[1].MatchingMode = LayerImportMatching.ChooseNext;
       _TextModeItems[1].Skip = false;
       _TextModeItems[1].Text = GuiManager.StringTable.Get("MatchNext");
 
       _TextModeItems[2] = new LayerImportMatchingWrapper();
-      _TextModeItems[2].MatchingMode = LayerImportMatching.MatchPrevious;
+      _TextModeItems[2].MatchingMode = LayerImportMatching.ChoosePrev;
       _TextModeItems[2].Skip = false;
       _TextModeItems[2].Text = GuiManager.StringTable.Get("MatchPrevious");
 
       _TextModeItems[3] = new LayerImportMatchingWrapper();
-      _TextModeItems[3].MatchingMode = LayerImportMatching.MatchExact;
+      _TextModeItems[3].MatchingMode = LayerImportMatching.Exact;
       _TextModeItems[3].Skip = true;
       _TextModeItems[3].Text = GuiManager.StringTable.Get("MatchSkip");
 
       _FormatErrorItems = new LayerImportMatchingWrapper[2];
       _FormatErrorItems[0] = new LayerImportMatchingWrapper();
-      _FormatErrorItems[0].MatchingMode = LayerImportMatching.MatchExact;
+      _FormatErrorItems[0].MatchingMode = LayerImportMatching.Exact;
       _FormatErrorItems[0].Skip = false;
       _FormatErrorItems[0].Text = GuiManager.StringTable.Get("MatchExactSaveErrors");
 
       _FormatErrorItems[1] = new LayerImportMatchingWrapper();
-      _FormatErrorItems[1].MatchingMode = LayerImportMatching.MatchExact;
+      _FormatErrorItems[1].MatchingMode = LayerImportMatching.Exact;
       _FormatErrorItems[1].Skip = true;
       _FormatErrorItems[1].Text = GuiManager.StringTable.Get("MatchSkip");
     }
@@ -143,13 +143,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
             cbNotFoundAction.SelectedIndex = 3;
           } else {
             switch (_DataTransferHandler.ImportMatchType) {
-              case LayerImportMatching.MatchNext:
+              case LayerImportMatching.ChooseNext:
                 cbNotFoundAction.SelectedIndex = 1;
                 break;
-              case LayerImportMatching.MatchPrevious:
+              case LayerImportMatching.ChoosePrev:
                 cbNotFoundAction.SelectedIndex = 2;
                 break;
-              case LayerImportMatching.MatchExact:
+              case LayerImportMatching.Exact:
                 cbNotFoundAction.SelectedIndex = 0;
                 break;
               // Text mode has no nearest match, so MatchNearest or any other value falls back to
@@ -167,16 +167,16 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
             cbNotFoundAction.SelectedIndex=4;
           } else {
             switch (_DataTransferHandler.ImportMatchType) {
-              case LayerImportMatching.MatchNext:
+              case LayerImportMatching.ChooseNext:
                 cbNotFoundAction.SelectedIndex = 1;
                 break;
-              case LayerImportMatching.MatchPrevious:
+              case LayerImportMatching.ChoosePrev:
                 cbNotFoundAction.SelectedIndex = 2;
                 break;
-              case LayerImportMatching.MatchNearest:
+              case LayerImportMatching.ChooseNearest:
                 cbNotFoundAction.SelectedIndex = 3;
                 break;
-              case LayerImportMatching.MatchExact:
+              case LayerImportMatching.Exact:
                 cbNotFoundAction.SelectedIndex = 0;
                 break;
               default:
@@ -278,7 +278,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
         }
 
         // With nothing selected yet, the defaults map to the exact-match entry in either list.
-        LayerImportMatching previousMode = LayerImportMatching.MatchExact;
+        LayerImportMatching previousMode = LayerImportMatching.Exact;
         bool previousSkip = false;
 
         if(cbNotFoundAction.SelectedItem!=null) {
@@ -295,10 +295,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
             cbNotFoundAction.SelectedIndex=3;
           } else {
             switch (previousMode) {
-              case LayerImportMatching.MatchNext:
+              case LayerImportMatching.ChooseNext:
                 cbNotFoundAction.SelectedIndex = 1;
                 break;
-              case LayerImportMatching.MatchPrevious:
+              case LayerImportMatching.ChoosePrev:
                 cbNotFoundAction.SelectedIndex = 2;
                 break;
               // Switching from numeric to text turns MatchNearest into exact, because text mode
@@ -315,13 +315,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
             cbNotFoundAction.SelectedIndex=4;
           } else {
             switch (previousMode) {
-              case LayerImportMatching.MatchNext:
+              case LayerImportMatching.ChooseNext:
                 cbNotFoundAction.SelectedIndex = 1;
                 break;
-              case LayerImportMatching.MatchPrevious:
+              case LayerImportMatching.ChoosePrev:
                 cbNotFoundAction.SelectedIndex = 2;
                 break;
-              case LayerImportMatching.MatchNearest:
+              case LayerImportMatching.ChooseNearest:
                 cbNotFoundAction.SelectedIndex = 3;
                 break;
               default:
@@ -477,7 +477,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
       this.PreviousStep = "MatchDataTransferColumns";
       this.StepDescription = "Wählen Sie die Vergleichsstrategie und entscheiden Sie, was mit nicht zuordenbaren bzw. falsch formatierten Daten geschehen soll.";
       this.StepTitle = "Wie werden Daten verglichen und korrigiert?";
-      this.ShowStep += new SymeLor.GeoMarketing.Gui.ShowStepEventHandler(this.ConfigureDataTransferMatching_ShowStep);
+      this.ShowStep += new SymeLor.GeoMarketing.Gui.Wizard.ShowStepEventHandler(this.ConfigureDataTransferMatching_ShowStep);
       this.ValidateStep += new System.ComponentModel.CancelEventHandler(this.ConfigureDataTransferMatching_ValidateStep);
       this.Controls.SetChildIndex(this.label3, 0);
       this.Controls.SetChildIndex(this.cbCompareType, 0);

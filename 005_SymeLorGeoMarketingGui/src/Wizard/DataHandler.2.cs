@@ -14,6 +14,8 @@ using Infragistics.Win.UltraWinGrid;
 using System.Diagnostics;
 using SymeLor.GeoMarketing.Api.Geocoding;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {
@@ -550,7 +552,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // The progress control is added to the current step's controls, but
                 // RemoveImportProgress removes it from the wizard's own controls. Disposing the
                 // control still takes it off the step.
-                _Wizard.currentStep.Controls.Add(_ImportProgress.Control);
+                _Wizard.CurrentStep.Controls.Add(_ImportProgress.Control);
                 _ImportProgress.Control.BringToFront();
             }
         }
@@ -803,8 +805,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             ImportColumnMatching importColumn = new ImportColumnMatching("",
                                                                          "-2147483648",
                                                                          "",
-                                                                         LayerColumnType.Object,
-                                                                         ColumnImportAction.NoImport, -1, false,
+                                                                         LayerColumnType.String,
+                                                                         ColumnImportAction.NoOperation, -1, false,
                                                                          NumberFormatInfo.CurrentInfo);
 
             string geocodingStreet = "";
@@ -842,7 +844,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             _PreviousExecutionImportAdapter = ia;
 
             // initalisiere Fehlertabelle
-            DataSet errors = getErrorDataSet(false, GeocodeType.Match, LayerType.INVALID,
+            DataSet errors = getErrorDataSet(false, GeocodeType.Match, LayerType.Unknown,
                 /* first geocoding config */ null, null, null, null, null, null, null, null, null, null,
                 null, null, compareColumn, importColumnConfigs);
 
@@ -858,7 +860,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     // Only text (Object) target columns are measured here to size the column
                     // widths.
-                    if (c.TargetColumnType == LayerColumnType.Object)
+                    if (c.TargetColumnType == LayerColumnType.String)
                     {
                         sourceIndexList.Add(c.SourceColumnIndex);
                         targetKeyList.Add(c.TargetColumnKey);
@@ -958,7 +960,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 if (errorFilePath != null)
                 {
                     errorFileWriter = new ErrorWriter(errorFilePath, importColumnConfigs, DataTransferMode.Import,
-                                                      GeocodeType.Match, LayerType.LAYER, _saveOnlySourceDataToErrorFile);
+                                                      GeocodeType.Match, LayerType.Unknown, _saveOnlySourceDataToErrorFile);
                 }
 
                 //Import
@@ -999,7 +1001,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                              errorMatchings, cutDigits, lengths,
                                              errorFileWriter);
                     }
-                    if (result.ResultType == LayerImportResultType.Matched)
+                    if (result.ResultType == LayerImportResultType.Ok)
                     {
                         _ImportProgress.ImportedRows++;
                         _ImportProgress.OverallRows++;
@@ -1070,7 +1072,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 //Umwandlung der decimalen Spalten vom Double- in den Layer-Type
                 for (int i = 0; i < ia.ImportColumnMatchings.Length; i++)
                 {
-                    if (ia.ImportColumnMatchings[i].TargetColumnType == LayerColumnType.Decimal)
+                    if (ia.ImportColumnMatchings[i].TargetColumnType == LayerColumnType.FloatingPoint)
                     {
                         selectedTargetLayer.Columns[ia.ImportColumnMatchings[i].TargetColumnKey.ToString()]
                             .DecimalPlaces = calcDecimalPlacesAfterImport(lengths[i]);

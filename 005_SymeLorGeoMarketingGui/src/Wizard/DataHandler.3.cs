@@ -26,11 +26,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             DataSourceType dataSourceType,
             bool useAdditionalMatchingsData)
         {
-            var nullColumn = new SymeLor.GeoMarketing.Api.ImportColumnMatching("", "-2147483648", "", SymeLor.GeoMarketing.Api.LayerColumnType.Text, SymeLor.GeoMarketing.Api.ColumnImportAction.Replace, -1, false, NumberFormatInfo.CurrentInfo);
+            var nullColumn = new SymeLor.GeoMarketing.Api.ImportColumnMatching("", "-2147483648", "", SymeLor.GeoMarketing.Api.LayerColumnType.String, SymeLor.GeoMarketing.Api.ColumnImportAction.Overwrite, -1, false, NumberFormatInfo.CurrentInfo);
 
             string newfiltertxt = "";
             string newfilterlyr = "";
-            var importAdapter = getImportAdapter(importColumnConfigs, selectedTargetLayer, matchType, compareAsText, false, SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Match, false, null, nullColumn, compareColumn, countData, countColName, false, false, false, false, null, false, ref newfiltertxt, ref newfilterlyr, "", "", false, _beginEndTransactionCounts, useAdditionalMatchingsData);
+            var importAdapter = getImportAdapter(importColumnConfigs, selectedTargetLayer, matchType, compareAsText, false, SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Match, false, null, nullColumn, compareColumn, countData, countColName, false, false, false, false, new Api.ImportColumnMatching(), false, ref newfiltertxt, ref newfilterlyr, "", "", false, _beginEndTransactionCounts, useAdditionalMatchingsData);
             // The adapter is stored before the try block, so it stays reachable even when the
             // import below throws.
             _PreviousExecutionImportAdapter = importAdapter;
@@ -53,7 +53,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                 foreach (SymeLor.GeoMarketing.Api.ImportColumnMatching conf in importAdapter.ImportColumnMatchings)
                 {
-                    if (conf.TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.Text)
+                    if (conf.TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.String)
                     {
                         realColumnIndices.Add(conf.SourceColumnIndex);
                         realFieldNames.Add(conf.TargetColumnKey);
@@ -160,7 +160,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     for (int i = 0; i < importAdapter.ImportColumnMatchings.Length; i++)
                     {
                         row[i] = reader2.GetValue(importAdapter.ImportColumnMatchings[i].SourceColumnIndex);
-                        if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.Decimal && !(row[i] is DBNull))
+                        if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.FloatingPoint && !(row[i] is DBNull))
                         {
                             maxDecimalPlaces[i] = Math.Max(maxDecimalPlaces[i], Convert.ToDouble(row[i]));
                         }
@@ -182,7 +182,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                     // Both unmatched rows and format errors go to the error file, whatever the
                     // skip flags say.
-                    if (result.ResultType == SymeLor.GeoMarketing.Api.LayerImportResultType.NoData || result.ResultType == SymeLor.GeoMarketing.Api.LayerImportResultType.FormatError)
+                    if (result.ResultType == SymeLor.GeoMarketing.Api.LayerImportResultType.NotFound || result.ResultType == SymeLor.GeoMarketing.Api.LayerImportResultType.FormatError)
                     {
                         if (errorWriter != null)
                         {
@@ -220,7 +220,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         _ImportProgress.OverallRows += 1;
                         _ImportProgress.FormatErrorRows += 1;
                     }
-                    else if (result.ResultType == SymeLor.GeoMarketing.Api.LayerImportResultType.NoData)
+                    else if (result.ResultType == SymeLor.GeoMarketing.Api.LayerImportResultType.NotFound)
                     {
                         if (temperrors < SymeLor.GeoMarketing.Gui.Wizard.DataHandler.MAXERRORS)
                         {
@@ -306,7 +306,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // during the read loop.
                 for (int i = 0; i < importAdapter.ImportColumnMatchings.Length; i++)
                 {
-                    if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.Decimal)
+                    if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.FloatingPoint)
                     {
                         selectedTargetLayer.Columns[importAdapter.ImportColumnMatchings[i].TargetColumnKey.ToString()].DecimalPlaces =
                             this.calcDecimalPlacesAfterImport(maxDecimalPlaces[i]);
@@ -353,10 +353,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             string errorFilePath,
             bool useAdditionalMatchingsData)
         {
-            var nullColumn = new SymeLor.GeoMarketing.Api.ImportColumnMatching("", "-2147483648", "", SymeLor.GeoMarketing.Api.LayerColumnType.Text, SymeLor.GeoMarketing.Api.ColumnImportAction.Replace, -1, false, NumberFormatInfo.CurrentInfo);
+            var nullColumn = new SymeLor.GeoMarketing.Api.ImportColumnMatching("", "-2147483648", "", SymeLor.GeoMarketing.Api.LayerColumnType.String, SymeLor.GeoMarketing.Api.ColumnImportAction.Overwrite, -1, false, NumberFormatInfo.CurrentInfo);
             string newfiltertxt = "";
             string newfilterlyr = "";
-            var importAdapter = getImportAdapter(importColumnConfigs, selectedTargetLayer, matchType, compareAsText, false, SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Match, false, null, nullColumn, compareColumn, countData, countColName, false, false, false, false, null, false, ref newfiltertxt, ref newfilterlyr, "", "", false, _beginEndTransactionCounts, useAdditionalMatchingsData);
+            var importAdapter = getImportAdapter(importColumnConfigs, selectedTargetLayer, matchType, compareAsText, false, SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Match, false, null, nullColumn, compareColumn, countData, countColName, false, false, false, false, new Api.ImportColumnMatching(), false, ref newfiltertxt, ref newfilterlyr, "", "", false, _beginEndTransactionCounts, useAdditionalMatchingsData);
             // The adapter is stored before the try block, as in the database import.
             _PreviousExecutionImportAdapter =  importAdapter;
             System.Data.DataSet failures = this.getErrorDataSet(false, SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Match, 
@@ -372,7 +372,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 System.Collections.ArrayList realFieldNames = new System.Collections.ArrayList();
                 foreach (SymeLor.GeoMarketing.Api.ImportColumnMatching conf in importAdapter.ImportColumnMatchings)
                 {
-                    if (conf.TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.Text)
+                    if (conf.TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.String)
                     {
                         realColumnIndices.Add(conf.SourceColumnIndex);
                         realFieldNames.Add(conf.TargetColumnKey);
@@ -516,12 +516,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         {
                             result = this.importSplit(rawrow, separator, textmarker, importAdapter, compareColumn, failures, errors, cutDigits, maxDecimalPlaces, errorWriter);
                         }
-                        if (result.ResultType == SymeLor.GeoMarketing.Api.LayerImportResultType.Success)
+                        if (result.ResultType == SymeLor.GeoMarketing.Api.LayerImportResultType.Ok)
                         {
                             _ImportProgress.OverallRows += 1;
                             _ImportProgress.ImportedRows += 1;
                         }
-                        else if (result.ResultType == SymeLor.GeoMarketing.Api.LayerImportResultType.NoData)
+                        else if (result.ResultType == SymeLor.GeoMarketing.Api.LayerImportResultType.NotFound)
                         {
                             _ImportProgress.OverallRows += 1;
                             _ImportProgress.NotFoundRows += 1;
@@ -589,7 +589,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 importAdapter.EndImport(false); 
                 for (int i = 0; i < importAdapter.ImportColumnMatchings.Length; i++)
                 {
-                    if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.Decimal)
+                    if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.FloatingPoint)
                     {
                         selectedTargetLayer.Columns[importAdapter.ImportColumnMatchings[i].TargetColumnKey.ToString()].DecimalPlaces = 
                             this.calcDecimalPlacesAfterImport(maxDecimalPlaces[i]);

@@ -91,7 +91,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 selectedTargetLayerImporter.CreateTimestampColumnKey = createTimestampColumnKey;
                 selectedTargetLayerImporter.UpdateTimestampColumnKey = updateTimestampColumnKey;
 
-                if (geocodeType == GeocodeType.PointID)
+                if (geocodeType == GeocodeType.Match)
                 {
                     selectedTargetLayerImporter.GeocodeMatchLayer = geocodeMatchLayer;
                     selectedTargetLayerImporter.LayerCompareColumn = geocodeMatchColumn;
@@ -400,7 +400,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
             if (doGeoCode)
             {
-                if (geocodeType == GeocodeType.PointID)
+                if (geocodeType == GeocodeType.Match)
                 {
                     if (geocodeTargetLayerType == LayerType.Point)
                     {
@@ -519,7 +519,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 columnValueObjects[i] = columnValues[importColumnConfigsX[i].SourceColumnIndex];
 
                 // Save max value in numeric columns for automatic DecNrOfPlaces determination
-                if (importColumnConfigsX[i].TargetColumnType == LayerColumnType.Double)
+                if (importColumnConfigsX[i].TargetColumnType == LayerColumnType.FloatingPoint)
                 {
                     double v = 0;
                     // Only values that parse are counted toward the column maximum; empty or
@@ -530,7 +530,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 }
             }
             LayerImportResult resultItem = ia.ImportData(compareValue, columnValueObjects);
-            if (resultItem.ResultType == LayerImportResultType.Unmatched || resultItem.ResultType == LayerImportResultType.FormatError)
+            if (resultItem.ResultType == LayerImportResultType.NotFound || resultItem.ResultType == LayerImportResultType.FormatError)
             {
                 if (ew != null)
                     // writes detailed geocode PDF-Info
@@ -539,7 +539,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
             // A skipped result type is neither stored nor counted toward the limit, though the
             // ErrorWriter above still receives it.
-            if ((resultItem.ResultType == LayerImportResultType.Unmatched && !SkipUnmatched) || (resultItem.ResultType == LayerImportResultType.FormatError && !SkipFormatError))
+            if ((resultItem.ResultType == LayerImportResultType.NotFound && !SkipUnmatched) || (resultItem.ResultType == LayerImportResultType.FormatError && !SkipFormatError))
                 if (importErrors.Count < MAXERRORS)
                 {
                     importErrors.Add(resultItem);
@@ -604,7 +604,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 }
 
                 // Save max value in numeric columns for automatic DecNrOfPlaces determination
-                if (importColumnConfigsX[i].TargetColumnType == LayerColumnType.Double)
+                if (importColumnConfigsX[i].TargetColumnType == LayerColumnType.FloatingPoint)
                 {
                     double v = 0;
                     if (double.TryParse((string)columnValueObjects[i], out v))
@@ -612,14 +612,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 }
             }
             LayerImportResult resultItem = ia.ImportData(compareValue, columnValueObjects);
-            if (resultItem.ResultType == LayerImportResultType.Unmatched || resultItem.ResultType == LayerImportResultType.FormatError)
+            if (resultItem.ResultType == LayerImportResultType.NotFound || resultItem.ResultType == LayerImportResultType.FormatError)
                 if (ew != null)
                 {
                     // writes detailed geocode PDF-Info
                     ew.AppendPointMatch(columnValueObjects, compareValue, resultItem);
                 }
 
-            if ((resultItem.ResultType == LayerImportResultType.Unmatched && !SkipUnmatched) || (resultItem.ResultType == LayerImportResultType.FormatError && !SkipFormatError))
+            if ((resultItem.ResultType == LayerImportResultType.NotFound && !SkipUnmatched) || (resultItem.ResultType == LayerImportResultType.FormatError && !SkipFormatError))
                 if (importErrors.Count < MAXERRORS)
                 {
                     importErrors.Add(resultItem);

@@ -342,14 +342,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     // The Begin call must match the GeocodeData overloads used in the row loop
                     // below for the same geocode type.
-                    case GeocodeType.Address:
+                    case GeocodeType.Match:
                         importAdapter.BeginGeocodeMatch();
                         break;
                     case GeocodeType.Coordinates:
                         importAdapter.BeginGeocodeXY();
                         break;
-                    case GeocodeType.CoordinatesAndAddress:
-                    // CoordinatesAndAddress and any unlisted type take the address path. The
+                    // Any other type takes the address path. The
                     // adapter must implement IAddressImportAdapter here, and again for the row
                     // calls below.
                     default:
@@ -373,18 +372,18 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     for(int i=0; i<importColumnMatchings.Length; i++)
                     {
                         fieldValues[i] = dataReader.GetValue(importColumnMatchings[i].SourceColumnIndex);
-                        if(importColumnMatchings[i].TargetColumnType == LayerColumnType.Double && !(fieldValues[i] is DBNull))
+                        if(importColumnMatchings[i].TargetColumnType == LayerColumnType.FloatingPoint && !(fieldValues[i] is DBNull))
                             arrAfterCommaMax[i] = Math.Max(arrAfterCommaMax[i], Convert.ToDouble(fieldValues[i])); 
                     }
 
 
                     //Ergebnis des Geocodings
-                    LayerImportResult geocodeResult = new LayerImportResult(LayerImportResultType.OK, 0, -1);
+                    LayerImportResult geocodeResult = new LayerImportResult(LayerImportResultType.Ok, 0, -1);
 
                     //für den Fehler-Dataset
                     object[] dataSetFieldValues = null;
                     //Geocode eventuell starten
-                    if(geocodeType == GeocodeType.Address)
+                    if(geocodeType == GeocodeType.Match)
                     {
                         if(geocodeTargetLayerType == LayerType.Point)
                         {
@@ -406,7 +405,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             geocodeResult = importAdapter.GeocodeData(match, fieldValues);
 
                             //Geocode-Fehlermeldung
-                            if((geocodeResult.ResultType == LayerImportResultType.ErrorParsing || geocodeResult.ResultType == LayerImportResultType.ErrorNotFound)
+                            if((geocodeResult.ResultType == LayerImportResultType.FormatError || geocodeResult.ResultType == LayerImportResultType.NotFound)
                                 && errorWriter != null)
                             {
                                 errorWriter.AppendPointMatch(fieldValues, match, geocodeResult);
@@ -438,7 +437,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             geocodeResult = importAdapter.GeocodeData(match1, match2, fieldValues);
 
                             //Geocode-Fehlermeldung
-                            if((geocodeResult.ResultType == LayerImportResultType.ErrorParsing || geocodeResult.ResultType == LayerImportResultType.ErrorNotFound)
+                            if((geocodeResult.ResultType == LayerImportResultType.FormatError || geocodeResult.ResultType == LayerImportResultType.NotFound)
                                 && errorWriter != null)
                             {
                                 errorWriter.AppendLineMatch(fieldValues, match1, match2, geocodeResult);
@@ -464,13 +463,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                 geocodeSourceStartXColumn.NumberFormat, out convResult))
                                 x = (int)(convResult*1000000);
                             else
-                                geocodeResult = new LayerImportResult(LayerImportResultType.ErrorParsing, 0, -1);
+                                geocodeResult = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
 
                             if(Double.TryParse(yValue.ToString(), System.Globalization.NumberStyles.Float, 
                                 geocodeSourceStartYColumn.NumberFormat, out convResult))
                                 y = (int)(convResult*1000000);
                             else
-                                geocodeResult = new LayerImportResult(LayerImportResultType.ErrorParsing, 1, -1);
+                                geocodeResult = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
 							
                             //für den DataSet-Eintrag
                             dataSetFieldValues = new object[fieldValues.Length+2];
@@ -482,9 +481,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             // Allowed ranges after scaling: x from -360 to 360 and y from -90 to
                             // 90. Only the first value out of range is reported.
                             if(x < -360000000 || x > 360000000)
-                                geocodeResult = new LayerImportResult(LayerImportResultType.ErrorParsing, 0, -1);
+                                geocodeResult = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
                             else if(y < -90000000 || y > 90000000)
-                                geocodeResult = new LayerImportResult(LayerImportResultType.ErrorParsing, 1, -1);
+                                geocodeResult = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
                             else
                             {
                                 Point coordinate = new Point(x,y);
@@ -493,7 +492,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             }
 
                             //Geocode-Fehlermeldung
-                            if((geocodeResult.ResultType == LayerImportResultType.ErrorParsing || geocodeResult.ResultType == LayerImportResultType.ErrorNotFound)
+                            if((geocodeResult.ResultType == LayerImportResultType.FormatError || geocodeResult.ResultType == LayerImportResultType.NotFound)
                                 && errorWriter != null)
                             {
                                 errorWriter.AppendPointCoordinates(fieldValues, xValue, yValue, geocodeResult);
@@ -524,36 +523,36 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                 geocodeSourceStartXColumn.NumberFormat, out convResult))
                                 x1 = (int)(convResult*1000000);
                             else
-                                geocodeResult = new LayerImportResult(LayerImportResultType.ErrorParsing, 0, -1);
+                                geocodeResult = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
 
                             if(Double.TryParse(yValue1.ToString(), System.Globalization.NumberStyles.Float, 
                                 geocodeSourceStartYColumn.NumberFormat, out convResult))
                                 y1 = (int)(convResult*1000000);
                             else
-                                geocodeResult = new LayerImportResult(LayerImportResultType.ErrorParsing, 1, -1);
+                                geocodeResult = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
 
                             if(Double.TryParse(xValue2.ToString(), System.Globalization.NumberStyles.Float, 
                                 geocodeSourceEndXColumn.NumberFormat, out convResult))
                                 x2 = (int)(convResult*1000000);
                             else
-                                geocodeResult = new LayerImportResult(LayerImportResultType.ErrorParsing, 2, -1);
+                                geocodeResult = new LayerImportResult(LayerImportResultType.FormatError, 2, -1);
 
                             if(Double.TryParse(yValue2.ToString(), System.Globalization.NumberStyles.Float, 
                                 geocodeSourceEndYColumn.NumberFormat, out convResult))
                                 y2 = (int)(convResult*1000000);
                             else
-                                geocodeResult = new LayerImportResult(LayerImportResultType.ErrorParsing, 3, -1);
+                                geocodeResult = new LayerImportResult(LayerImportResultType.FormatError, 3, -1);
 
                             // The checks run in the order start x, start y, end x, end y. The
                             // first failure overwrites any earlier parse result.
                             if(x1 < -360000000 || x1 > 360000000)
-                                geocodeResult = new LayerImportResult(LayerImportResultType.ErrorParsing, 0, -1);
+                                geocodeResult = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
                             else if(y1 < -90000000 || y1 > 90000000)
-                                geocodeResult = new LayerImportResult(LayerImportResultType.ErrorParsing, 1, -1);
+                                geocodeResult = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
                             else if(x2 < -360000000 || x2 > 360000000)
-                                geocodeResult = new LayerImportResult(LayerImportResultType.ErrorParsing, 2, -1);
+                                geocodeResult = new LayerImportResult(LayerImportResultType.FormatError, 2, -1);
                             else if(y2 < -90000000 || y2 > 90000000)
-                                geocodeResult = new LayerImportResult(LayerImportResultType.ErrorParsing, 3, -1);
+                                geocodeResult = new LayerImportResult(LayerImportResultType.FormatError, 3, -1);
                             else
                             {
                                 Point startCoordinate = new Point(x1,y1);
@@ -563,7 +562,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             }
 
                             //Geocode-Fehlermeldung
-                            if((geocodeResult.ResultType == LayerImportResultType.ErrorParsing || geocodeResult.ResultType == LayerImportResultType.ErrorNotFound)
+                            if((geocodeResult.ResultType == LayerImportResultType.FormatError || geocodeResult.ResultType == LayerImportResultType.NotFound)
                                 && errorWriter != null)
                             {
                                 errorWriter.AppendLineCoordinates(fieldValues, xValue1, yValue1, xValue2, yValue2, geocodeResult);
@@ -592,7 +591,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             geocodeResult = ((IAddressImportAdapter)importAdapter).GeocodeData(zipValue.ToString(), 
                                 cityValue.ToString(), streetValue.ToString(), fieldValues);
                             //Geocode-Fehlermeldung
-                            if((geocodeResult.ResultType == LayerImportResultType.ErrorParsing || geocodeResult.ResultType == LayerImportResultType.ErrorNotFound)
+                            if((geocodeResult.ResultType == LayerImportResultType.FormatError || geocodeResult.ResultType == LayerImportResultType.NotFound)
                                 && errorWriter != null)
                             {
                                 errorWriter.AppendPointAddress(fieldValues, zipValue, cityValue, streetValue, geocodeResult);
@@ -621,7 +620,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             geocodeResult = ((IAddressImportAdapter)importAdapter).GeocodeData(zipValue1.ToString(), cityValue1.ToString(), streetValue1.ToString(),
                                 zipValue2.ToString(), cityValue2.ToString(), streetValue2.ToString(), fieldValues);
                             //Geocode-Fehlermeldung
-                            if(geocodeResult.ResultType == LayerImportResultType.ErrorParsing || geocodeResult.ResultType == LayerImportResultType.ErrorNotFound)
+                            if(geocodeResult.ResultType == LayerImportResultType.FormatError || geocodeResult.ResultType == LayerImportResultType.NotFound)
                             {
                                 if(errorWriter != null)
                                     errorWriter.AppendLineAddress(fieldValues, zipValue1, cityValue1, streetValue1, zipValue2, cityValue2, streetValue2, geocodeResult);
@@ -630,7 +629,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     }
                     // Every failed row is counted, but only the first MAXERRORS rows are kept for
                     // the error list. Later failures only set the overflow flag.
-                    if(geocodeResult.ResultType == LayerImportResultType.ErrorParsing)
+                    if(geocodeResult.ResultType == LayerImportResultType.FormatError)
                     {
                         if(importErrorRows < MAXERRORS)
                         {
@@ -646,7 +645,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         _ImportProgress.OverallRows += 1;
                         _ImportProgress.FormatErrorRows += 1;
                     }
-                    else if(geocodeResult.ResultType == LayerImportResultType.ErrorNotFound)
+                    else if(geocodeResult.ResultType == LayerImportResultType.NotFound)
                     {
                         if(importErrorRows < MAXERRORS)
                         {
@@ -660,7 +659,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         _ImportProgress.OverallRows += 1;
                         _ImportProgress.NotFoundRows += 1;
                     }
-                    else if(geocodeResult.ResultType == LayerImportResultType.Updated)
+                    else if(geocodeResult.ResultType == LayerImportResultType.UpdateOnGecode)
                     {
                         _ImportProgress.OverallRows += 1;
                         _ImportProgress.ImportedRows += 1;
@@ -727,7 +726,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 importAdapter.EndImport(false);
                 //Kümmern um die Nachkomma-Stellen kommt NACH EndImport
                 for(int i=0; i<importColumnMatchings.Length; i++)
-                    if(importColumnMatchings[i].TargetColumnType == LayerColumnType.Double)
+                    if(importColumnMatchings[i].TargetColumnType == LayerColumnType.FloatingPoint)
                         selectedTargetLayer.Columns[importColumnMatchings[i].TargetColumnKey.ToString()].DecimalPlaces = 
                             calcDecimalPlacesAfterImport(arrAfterCommaMax[i]);
             }

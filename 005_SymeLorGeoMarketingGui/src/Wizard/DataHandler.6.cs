@@ -127,7 +127,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 ArrayList aTargetColumnConfigs = new ArrayList(); //int of TargetColumnKey
                 foreach (ImportColumnMatching aMatching in hAdapter.ImportColumnMatchings)
                 {
-                    if (aMatching.TargetColumnType == Api.LayerColumnType.ColumnTypeString)
+                    if (aMatching.TargetColumnType == Api.LayerColumnType.String)
                     {
                         aImportLengthConfigs.Add(aMatching.SourceColumnIndex);
                         aTargetColumnConfigs.Add(aMatching.TargetColumnKey);
@@ -231,7 +231,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                 // The begin call must match the geocode type before any record is passed on. Any
                 // type other than postcode or coordinates is treated as address geocoding.
-                if (geocodeType == GeocodeType.Postcode)
+                if (geocodeType == GeocodeType.Match)
                     hAdapter.BeginGeocodeMatch();
                 else if (geocodeType == GeocodeType.Coordinates)
                     hAdapter.BeginGeocodeXY();
@@ -324,9 +324,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                     // Updated records count as imported as well as updated. Every result that is
                     // not successful, updated or not found counts as a format error.
-                    if (aResult.ResultType == LayerImportResultType.Successful)
+                    if (aResult.ResultType == LayerImportResultType.Ok)
                         _ImportProgress.ImportedRows += 1;
-                    else if (aResult.ResultType == LayerImportResultType.Updated)
+                    else if (aResult.ResultType == LayerImportResultType.UpdateOnGecode)
                     {
                         _ImportProgress.ImportedRows += 1;
                         _UpdatedRecords += 1;
@@ -403,7 +403,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // geocoding. Indexes line up with aMinMaxDecimalPlaces because both follow
                 // ImportColumnMatchings.
                 for (int i = 0; i < hAdapter.ImportColumnMatchings.Length; i++)
-                    if (hAdapter.ImportColumnMatchings[i].TargetColumnType == GeoMarketing.Api.LayerColumnType.ColumnTypeDouble)
+                    if (hAdapter.ImportColumnMatchings[i].TargetColumnType == GeoMarketing.Api.LayerColumnType.FloatingPoint)
                         selectedTargetLayer.Columns[hAdapter.ImportColumnMatchings[i].TargetColumnKey.ToString()].DecimalPlaces = calcDecimalPlacesAfterImport(aMinMaxDecimalPlaces[i]);
             }
             catch
@@ -550,7 +550,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 ArrayList aTargetColumnConfigs = new ArrayList(); //int of TargetColumnKey
                 foreach (ImportColumnMatching aMatching in hAdapter.ImportColumnMatchings)
                 {
-                    if (aMatching.TargetColumnType == Api.LayerColumnType.ColumnTypeString)
+                    if (aMatching.TargetColumnType == Api.LayerColumnType.String)
                     {
                         aImportLengthConfigs.Add(aMatching.SourceColumnIndex);
                         aTargetColumnConfigs.Add(aMatching.TargetColumnKey);
@@ -637,7 +637,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                 // Raw line count, including any header or empty lines.
                 hAdapter.SetObjectCountHint(clipboardLines.Length);
-                if (geocodeType == GeocodeType.Postcode)
+                if (geocodeType == GeocodeType.Match)
                     hAdapter.BeginGeocodeMatch();
                 else if (geocodeType == GeocodeType.Coordinates)
                     hAdapter.BeginGeocodeXY();
@@ -718,9 +718,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                     // Updated records count as imported as well as updated. Every result that is
                     // not successful, updated or not found counts as a format error.
-                    if (aResult.ResultType == LayerImportResultType.Successful)
+                    if (aResult.ResultType == LayerImportResultType.Ok)
                         _ImportProgress.ImportedRows += 1;
-                    else if (aResult.ResultType == LayerImportResultType.Updated)
+                    else if (aResult.ResultType == LayerImportResultType.UpdateOnGecode)
                     {
                         _ImportProgress.ImportedRows += 1;
                         _UpdatedRecords += 1;
@@ -786,7 +786,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // Runs after EndImport; the indexes follow ImportColumnMatchings, as
                 // aMinMaxDecimalPlaces does.
                 for (int i = 0; i < hAdapter.ImportColumnMatchings.Length; i++)
-                    if (hAdapter.ImportColumnMatchings[i].TargetColumnType == GeoMarketing.Api.LayerColumnType.ColumnTypeDouble)
+                    if (hAdapter.ImportColumnMatchings[i].TargetColumnType == GeoMarketing.Api.LayerColumnType.FloatingPoint)
                         selectedTargetLayer.Columns[hAdapter.ImportColumnMatchings[i].TargetColumnKey.ToString()].DecimalPlaces = calcDecimalPlacesAfterImport(aMinMaxDecimalPlaces[i]);
             }
             catch

@@ -55,7 +55,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             object[] matchvalues = null;
             // Starts as Matched so that a layer type outside the two handled branches returns
             // Matched and records nothing. In that case matchvalues stays null.
-            LayerImportResult lir = new LayerImportResult(LayerImportResultType.Matched, -1, -1);
+            LayerImportResult lir = new LayerImportResult(LayerImportResultType.Ok, -1, -1);
 
             // convert values to target column type and save max value (start-end)
             for (int i = 0; i < ims.Length; ++i)
@@ -65,7 +65,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 columns[i] = columnsText[ims[i].SourceColumnIndex];
 
                 // compare max value only for real external attribute columns
-                if (ims[i].TargetColumnType == LayerColumnType.External)
+                if (ims[i].TargetColumnType == LayerColumnType.FloatingPoint)
                 {
                     // Text that does not parse leaves the maximum unchanged. Parsing here uses the
                     // current culture, not the column's NumberFormat. The maximum only ever grows
@@ -85,7 +85,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             if (geocodeType == GeocodeType.Match)
             {// per match
 
-                if(geocodeTargetLayerType == LayerType.PointLayer)
+                if(geocodeTargetLayerType == LayerType.Point)
                 {
                     // get matchvalue of line
                     string m = columnsText[geocodeSourceStartMatchColumn.SourceColumnIndex];
@@ -114,13 +114,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                     // The error file receives every failed row, even when SkipUnmatched or
                     // SkipFormatError keeps it out of the in-memory list below.
-                    if ((lir.ResultType == LayerImportResultType.ParseError ||
-                         lir.ResultType == LayerImportResultType.NotMatchedWithRow) && ew != null)
+                    if ((lir.ResultType == LayerImportResultType.FormatError ||
+                         lir.ResultType == LayerImportResultType.NotFound) && ew != null)
                     {	// write error and close file at end of geocoding
                         ew.AppendPointMatch(columns, m,  lir);
                     }
                 }
-                else if (geocodeTargetLayerType == LayerType.LineLayer)
+                else if (geocodeTargetLayerType == LayerType.Line)
                 {
                     // get matchvalue of line
                     string m = columnsText[geocodeSourceStartMatchColumn.SourceColumnIndex];
@@ -152,8 +152,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // geocode line
                     lir = ia.GeocodeData(m, m2, columns);
 
-                    if ((lir.ResultType == LayerImportResultType.ParseError ||
-                         lir.ResultType == LayerImportResultType.NotMatchedWithRow) && ew != null)
+                    if ((lir.ResultType == LayerImportResultType.FormatError ||
+                         lir.ResultType == LayerImportResultType.NotFound) && ew != null)
                     {	// write error and close file at end of geocoding
 
                         ew.AppendLineMatch(columns, m, m2, lir);
@@ -164,7 +164,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             {// per coordinates
                 // Coordinates are scaled by 1,000,000 and truncated toward zero into int. For
                 // example, 8.6824 becomes 8682400 and -0.0000005 becomes 0.
-                if (geocodeTargetLayerType == LayerType.PointLayer)
+                if (geocodeTargetLayerType == LayerType.Point)
                 {
                     string x = columnsText[geocodeSourceStartXColumn.SourceColumnIndex];
                     string y = columnsText[geocodeSourceStartYColumn.SourceColumnIndex];
@@ -181,12 +181,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     if (Double.TryParse(x, NumberStyles.Float, geocodeSourceStartXColumn.NumberFormat, out d))
                         lat = (int)(d * 1000000);
                     else
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 0, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
 
                     if (Double.TryParse(y, NumberStyles.Float, geocodeSourceStartYColumn.NumberFormat, out d))
                         lon = (int)(d * 1000000);
                     else
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 1, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
 
                     // The raw x and y text is stored, not the scaled values, so the error table
                     // shows what the file contained.
@@ -204,9 +204,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // or did not parse, in that order. Accepted ranges are ±360,000,000 for lat
                     // and ±90,000,000 for lon, which is 360 and 90 before scaling.
                     if (lat < -360000000 || lat > 360000000)
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 0, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
                     else if (lon < -90000000 || lon > 90000000)
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 1, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
                     else
                     {
                         // valid coordinates -> geocode
@@ -215,13 +215,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         lir = ia.GeocodeData(startPoint, columns);
                     }
 
-                    if ((lir.ResultType == LayerImportResultType.ParseError ||
-                         lir.ResultType == LayerImportResultType.NotMatchedWithRow) && ew != null)
+                    if ((lir.ResultType == LayerImportResultType.FormatError ||
+                         lir.ResultType == LayerImportResultType.NotFound) && ew != null)
                     {	// write error and close file at end of geocoding
                         ew.AppendPointCoordinates(columns, x, y, lir);
                     }
                 }
-                else if (geocodeTargetLayerType == LayerType.LineLayer)
+                else if (geocodeTargetLayerType == LayerType.Line)
                 {
                     // The line variant uses four coordinates. Their error indices are 0 to 3, in
                     // the order x1, y1, x2, y2.
@@ -242,23 +242,23 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     if (Double.TryParse(x1, NumberStyles.Float, geocodeSourceStartXColumn.NumberFormat, out d))
                         lat1 = (int)(d * 1000000);
                     else
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 0, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
 
                     if (Double.TryParse(y1, NumberStyles.Float, geocodeSourceStartYColumn.NumberFormat, out d))
                         lon1 = (int)(d * 1000000);
                     else
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 1, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
 
                     // conversion for x2,y2
                     if (Double.TryParse(x2, NumberStyles.Float, geocodeSourceEndXColumn.NumberFormat, out d))
                         lat2 = (int)(d * 1000000);
                     else
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 2, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 2, -1);
 
                     if (Double.TryParse(y2, NumberStyles.Float, geocodeSourceEndYColumn.NumberFormat, out d))
                         lon2 = (int)(d * 1000000);
                     else
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 3, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 3, -1);
 
                     // Four raw coordinate strings lead the error row, followed by the mapped
                     // columns from index 4.
@@ -276,13 +276,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // The checks are ordered start before end and lat before lon. Only the first
                     // failing value is reported, even if several fail.
                     if (lat1 < -360000000 || lat1 > 360000000)
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 0, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
                     else if (lon1 < -90000000 || lon1 > 90000000)
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 1, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
                     else if (lat2 < -360000000 || lat2 > 360000000)
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 2, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 2, -1);
                     else if (lon2 < -90000000 || lon2 > 90000000)
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 3, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 3, -1);
                     else
                     {
                         // valid coordinates -> geocode
@@ -292,8 +292,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         lir = ia.GeocodeData(startPoint, endPoint, columns);
                     }
 
-                    if ((lir.ResultType == LayerImportResultType.ParseError ||
-                         lir.ResultType == LayerImportResultType.NotMatchedWithRow) && ew != null)
+                    if ((lir.ResultType == LayerImportResultType.FormatError ||
+                         lir.ResultType == LayerImportResultType.NotFound) && ew != null)
                     {	// write error and close file at end of geocoding
                         ew.AppendLineCoordinates(columns, x1, y1, x2, y2, lir);
                     }
@@ -301,7 +301,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             else
             {// per address
-                if (geocodeTargetLayerType == LayerType.PointLayer)
+                if (geocodeTargetLayerType == LayerType.Point)
                 {
                     // The address fields are read from their own columns and may also be among the
                     // mapped columns.
@@ -324,13 +324,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // the cast throws InvalidCastException and aborts this row.
                     lir = ((IAddressImportAdapter)ia).GeocodeData(zip, city, street, columns);
 
-                    if ((lir.ResultType == LayerImportResultType.ParseError ||
-                         lir.ResultType == LayerImportResultType.NotMatchedWithRow) && ew != null)
+                    if ((lir.ResultType == LayerImportResultType.FormatError ||
+                         lir.ResultType == LayerImportResultType.NotFound) && ew != null)
                     {	// write error and close file at end of geocoding
                         ew.AppendPointAddress(columns, zip, city, street, lir);
                     }
                 }
-                else if (geocodeTargetLayerType == LayerType.LineLayer)
+                else if (geocodeTargetLayerType == LayerType.Line)
                 {
                     // Start and end addresses are read separately. An empty field is passed
                     // through as it is.
@@ -359,8 +359,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // is not the street-first order of matchvalues.
                     lir = ((IAddressImportAdapter)ia).GeocodeData(startzip, startcity, startstreet, endzip, endcity, endstreet, columns);
 
-                    if (lir.ResultType == LayerImportResultType.ParseError ||
-                         lir.ResultType == LayerImportResultType.NotMatchedWithRow)
+                    if (lir.ResultType == LayerImportResultType.FormatError ||
+                         lir.ResultType == LayerImportResultType.NotFound)
                     {
                         if (ew != null)
                         {	// write error and close file at end of geocoding
@@ -371,8 +371,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
 
             // record errors
-            if ((lir.ResultType == LayerImportResultType.NotMatchedWithRow && !SkipUnmatched) ||
-                 (lir.ResultType == LayerImportResultType.ParseError && !SkipFormatError))
+            if ((lir.ResultType == LayerImportResultType.NotFound && !SkipUnmatched) ||
+                 (lir.ResultType == LayerImportResultType.FormatError && !SkipFormatError))
             {
                 // geocodeErrors and the rows of ds.Tables[0] are added together, so they stay
                 // parallel by index. After MAXERRORS entries, further failures are only flagged,
@@ -432,7 +432,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             ImportColumnMatching[] ims = ia.ImportColumnMatchings;
             object[] columns = new object[ims.Length];
             object[] matchvalues = null;
-            LayerImportResult lir = new LayerImportResult(LayerImportResultType.Matched, -1, -1);
+            LayerImportResult lir = new LayerImportResult(LayerImportResultType.Ok, -1, -1);
 
 
             // separator divides the fields. textmarker is the quote character handled by
@@ -459,7 +459,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 }
 
                 // compare max value only for real external attribute columns
-                if (ims[i].TargetColumnType == LayerColumnType.External)
+                if (ims[i].TargetColumnType == LayerColumnType.FloatingPoint)
                 {
                     // Empty or non-numeric fields do not change the maximum. Parsing here uses the
                     // current culture, while coordinate parsing uses the column NumberFormat.
@@ -475,7 +475,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             if (geocodeType == GeocodeType.Match)
             {// per match
 
-                if (geocodeTargetLayerType == LayerType.PointLayer)
+                if (geocodeTargetLayerType == LayerType.Point)
                 {
                     // get matchvalue of line
                     string m = "";
@@ -502,13 +502,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // geocode line
                     lir = ia.GeocodeData(m, columns);
 
-                    if ((lir.ResultType == LayerImportResultType.ParseError ||
-                         lir.ResultType == LayerImportResultType.NotMatchedWithRow) && ew != null)
+                    if ((lir.ResultType == LayerImportResultType.FormatError ||
+                         lir.ResultType == LayerImportResultType.NotFound) && ew != null)
                     {	// write error and close file at end of geocoding
                         ew.AppendPointMatch(columns, m, lir);
                     }
                 }
-                else if (geocodeTargetLayerType == LayerType.LineLayer)
+                else if (geocodeTargetLayerType == LayerType.Line)
                 {
                     // get matchvalue of line
                     string m = "";
@@ -541,8 +541,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // geocode line
                     lir = ia.GeocodeData(m, m2, columns);
 
-                    if ((lir.ResultType == LayerImportResultType.ParseError ||
-                         lir.ResultType == LayerImportResultType.NotMatchedWithRow) && ew != null)
+                    if ((lir.ResultType == LayerImportResultType.FormatError ||
+                         lir.ResultType == LayerImportResultType.NotFound) && ew != null)
                     {	// write error and close file at end of geocoding
 
                         ew.AppendLineMatch(columns, m, m2, lir);
@@ -552,7 +552,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             else
             if (geocodeType == GeocodeType.Coordinates)
             {// per coordinates
-                if (geocodeTargetLayerType == LayerType.PointLayer)
+                if (geocodeTargetLayerType == LayerType.Point)
                 {
                     string x = "";
                     string y = "";
@@ -577,12 +577,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     if (Double.TryParse(x, NumberStyles.Float, geocodeSourceStartXColumn.NumberFormat, out d))
                         lat = (int)(d * 1000000);
                     else
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 0, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
 
                     if (Double.TryParse(y, NumberStyles.Float, geocodeSourceStartYColumn.NumberFormat, out d))
                         lon = (int)(d * 1000000);
                     else
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 1, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
 
                     matchvalues = new object[columns.Length + 2];
                     matchvalues[0] = x;
@@ -596,9 +596,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // The range check overrides any earlier parse result. The index it reports is
                     // that of the first invalid value.
                     if (lat < -360000000 || lat > 360000000)
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 0, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
                     else if (lon < -90000000 || lon > 90000000)
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 1, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
                     else
                     {
                         // valid coordinates -> geocode
@@ -606,13 +606,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         lir = ia.GeocodeData(startPoint, columns);
                     }
 
-                    if ((lir.ResultType == LayerImportResultType.ParseError ||
-                         lir.ResultType == LayerImportResultType.NotMatchedWithRow) && ew != null)
+                    if ((lir.ResultType == LayerImportResultType.FormatError ||
+                         lir.ResultType == LayerImportResultType.NotFound) && ew != null)
                     {	// write error and close file at end of geocoding
                         ew.AppendPointCoordinates(columns, x, y, lir);
                     }
                 }
-                else if (geocodeTargetLayerType == LayerType.LineLayer)
+                else if (geocodeTargetLayerType == LayerType.Line)
                 {
                     string x1 = "";
                     string y1 = "";
@@ -660,34 +660,34 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     if (Double.TryParse(x1, NumberStyles.Float, geocodeSourceStartXColumn.NumberFormat, out d))
                         lat1 = (int)(d * 1000000);
                     else
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 0, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
 
                     if (Double.TryParse(y1, NumberStyles.Float, geocodeSourceStartYColumn.NumberFormat, out d))
                         lon1 = (int)(d * 1000000);
                     else
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 1, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
 
                     // conversion for x2,y2
                     if (Double.TryParse(x2, NumberStyles.Float, geocodeSourceEndXColumn.NumberFormat, out d))
                         lat2 = (int)(d * 1000000);
                     else
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 2, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 2, -1);
 
                     if (Double.TryParse(y2, NumberStyles.Float, geocodeSourceEndYColumn.NumberFormat, out d))
                         lon2 = (int)(d * 1000000);
                     else
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 3, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 3, -1);
 
                     // The start point is checked before the end point, and within each point lat
                     // before lon.
                     if (lat1 < -360000000 || lat1 > 360000000)
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 0, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 0, -1);
                     else if (lon1 < -90000000 || lon1 > 90000000)
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 1, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 1, -1);
                     else if (lat2 < -360000000 || lat2 > 360000000)
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 2, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 2, -1);
                     else if (lon2 < -90000000 || lon2 > 90000000)
-                        lir = new LayerImportResult(LayerImportResultType.ParseError, 3, -1);
+                        lir = new LayerImportResult(LayerImportResultType.FormatError, 3, -1);
                     else
                     {
                         // valid coordinates -> geocode
@@ -696,8 +696,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         lir = ia.GeocodeData(startPoint, endPoint, columns);
                     }
 
-                    if ((lir.ResultType == LayerImportResultType.ParseError ||
-                         lir.ResultType == LayerImportResultType.NotMatchedWithRow) && ew != null)
+                    if ((lir.ResultType == LayerImportResultType.FormatError ||
+                         lir.ResultType == LayerImportResultType.NotFound) && ew != null)
                     {	// write error and close file at end of geocoding
                         ew.AppendLineCoordinates(columns, x1, y1, x2, y2, lir);
                     }
@@ -705,7 +705,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             else
             {// per address
-                if(geocodeTargetLayerType == LayerType.PointLayer)
+                if(geocodeTargetLayerType == LayerType.Point)
                 {
                     string city = "";
                     string zip = "";
@@ -739,13 +739,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // Throws InvalidCastException if ia does not implement IAddressImportAdapter.
                     lir = ((IAddressImportAdapter)ia).GeocodeData(zip, city, street, columns);
 
-                    if ((lir.ResultType == LayerImportResultType.ParseError ||
-                         lir.ResultType == LayerImportResultType.NotMatchedWithRow) && ew != null)
+                    if ((lir.ResultType == LayerImportResultType.FormatError ||
+                         lir.ResultType == LayerImportResultType.NotFound) && ew != null)
                     {	// write error and close file at end of geocoding
                         ew.AppendPointAddress(columns, zip, city, street, lir);
                     }
                 }
-                else if (geocodeTargetLayerType == LayerType.LineLayer)
+                else if (geocodeTargetLayerType == LayerType.Line)
                 {
                     string startcity = "";
                     string startzip = "";
@@ -795,8 +795,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                     lir = ((IAddressImportAdapter)ia).GeocodeData(startzip, startcity, startstreet, endzip, endcity, endstreet, columns);
 
-                    if (lir.ResultType == LayerImportResultType.ParseError ||
-                         lir.ResultType == LayerImportResultType.NotMatchedWithRow)
+                    if (lir.ResultType == LayerImportResultType.FormatError ||
+                         lir.ResultType == LayerImportResultType.NotFound)
                     {
                         if (ew != null)
                         {	// write error and close file at end of geocoding
@@ -807,8 +807,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
 
                 // record errors
-            if ((lir.ResultType == LayerImportResultType.NotMatchedWithRow && !SkipUnmatched) ||
-                 (lir.ResultType == LayerImportResultType.ParseError && !SkipFormatError))
+            if ((lir.ResultType == LayerImportResultType.NotFound && !SkipUnmatched) ||
+                 (lir.ResultType == LayerImportResultType.FormatError && !SkipFormatError))
             {
                 // Bounded by MAXERRORS, as in geocodeFixed. Rows beyond the limit only set
                 // _TextImportTooManyErrors.

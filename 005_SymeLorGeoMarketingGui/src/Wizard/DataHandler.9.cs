@@ -54,7 +54,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             bool isgeocode = false;
             GeocodeType geocodeType = GeocodeType.Match;
             string _geomatchlayer = "";
-            LayerType geocodelayertype = LayerType.None;
+            LayerType geocodelayertype = LayerType.Unknown;
             int matchtextindex = -1;
             int matchtextendindex = -1;
             string geomatchcolumnname = "";
@@ -84,7 +84,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // Placeholder until the first COLUMN or EXTENDEDCOMPARECOLUMN start tag replaces it.
             // "-2147483648" is the key text used throughout this method wherever no real column
             // key is known yet.
-            ImportColumnMatching extendedcolumnconfig = new ImportColumnMatching("","-2147483648","", LayerColumnType.Text, ColumnImportAction.None, -1, true, new NumberFormatInfo());
+            ImportColumnMatching extendedcolumnconfig = new ImportColumnMatching("","-2147483648","", LayerColumnType.String, ColumnImportAction.NoOperation, -1, true, new NumberFormatInfo());
 
             int cutdigits = 0;
             bool count = false;
@@ -238,7 +238,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                     skipImportFormat = bool.Parse(xtr.GetAttribute("skipformat"));
                                     skipImportUnmatched = bool.Parse(xtr.GetAttribute("skipunmatched"));
 
-                                    if (geocodelayertype == LayerType.Area)
+                                    if (geocodelayertype == LayerType.Polygon)
                                     {
                                         matchtextindex = int.Parse(xtr.GetAttribute("sourcecolindexstart"));
                                         matchtextendindex = int.Parse(xtr.GetAttribute("sourcecolindexend"));
@@ -282,7 +282,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                 // ----------------------------------------
                                 else if(geocodeType==GeocodeType.Coordinates)
                                 {
-                                    if (geocodelayertype == LayerType.Area)
+                                    if (geocodelayertype == LayerType.Polygon)
                                     {
                                         startxindex = int.Parse(xtr.GetAttribute("sourcecolindexstartx"));
                                         startyindex = int.Parse(xtr.GetAttribute("sourcecolindexstarty"));
@@ -306,7 +306,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                     // nor Coordinates, that is, address geocoding. It reads city,
                                     // zip and street column indexes. Only Area layers also have
                                     // end indexes.
-                                    if (geocodelayertype == LayerType.Area)
+                                    if (geocodelayertype == LayerType.Polygon)
                                     {
                                         
                                         cityindex = int.Parse(xtr.GetAttribute("sourcecolindexstartcity"));
@@ -818,7 +818,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // - value and text which is userfriedly displayed
             string cmTargetName = "";
             string cmTargetKey = "-2147483648";
-            LayerColumnType cmTargetType = LayerColumnType.Text;
+            LayerColumnType cmTargetType = LayerColumnType.String;
             // matchtextindex stays -1 unless a Match action set it.
             int cmSourceIndex = matchtextindex;
 
@@ -834,7 +834,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 , cmTargetKey
                 , ""
                 , cmTargetType
-                , ColumnImportAction.None
+                , ColumnImportAction.NoOperation
                 , cmSourceIndex
                 ,false
                 ,NumberFormatInfo.CurrentInfo);
@@ -916,7 +916,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     colceateTextXEnd.SourceColumnName = "";
                     colreateTextYEnd.SourceColumnName = "";
                 }
-                else if (geocodelayertype == LayerType.Area)
+                else if (geocodelayertype == LayerType.Polygon)
                 {
                     matchTextStart.SourceColumnName = "Start";
                     geomatchTextEnd.SourceColumnName = "End";
@@ -1000,7 +1000,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     , geomatchcolumn.Key
                     , ""
                     , geomatchcolumn.Type
-                    , ColumnImportAction.None
+                    , ColumnImportAction.NoOperation
                     , importindex
                     ,false
                     ,NumberFormatInfo.CurrentInfo);
@@ -1012,7 +1012,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     , newcol.Key
                     , ""
                     , newcol.Type
-                    , ColumnImportAction.None
+                    , ColumnImportAction.NoOperation
                     , importindex
                     ,false
                     ,NumberFormatInfo.CurrentInfo);

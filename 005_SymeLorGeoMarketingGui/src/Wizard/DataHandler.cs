@@ -16,6 +16,8 @@ using SymeLor.GeoMarketing.Gui.Properties;
 using SymeLor.GeoMarketing.Api.Geocoding;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Api.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard {
     public partial class DataHandler {
@@ -716,7 +718,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
                     // DB files and the clipboard keep their column lists as they are. Only the
                     // other file types and ODBC re-read the columns from the selected table.
                     if (_DataSourceType == DataSourceType.File) {
-                        if (_FileType == FileType.DB) {
+                        if (_FileType == FileType.OleDb) {
                             return;
                         }
                     }

@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
 using SymeLor.GeoMarketing.Interfaces;
 using System.Data;
 using System.Linq;
@@ -382,7 +384,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         Column col = _TargetLayer.InsertColumn(
                             _CounterColumnName,
-                            LayerColumnType.Int,
+                            LayerColumnType.Integer,
                             -1, 0);
                         if (col != null)
                         {
@@ -944,7 +946,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                         if (col != null)
                         {
-                            if (col.Type == LayerColumnType.Float)
+                            if (col.Type == LayerColumnType.FloatingPoint)
                             {
                                 col.DecimalPlaces = sourceCol.DecimalPlaces;
                             }
@@ -983,7 +985,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             length);
                         if (col != null)
                         {
-                            if (col.Type == LayerColumnType.Float)
+                            if (col.Type == LayerColumnType.FloatingPoint)
                             {
                                 col.DecimalPlaces = sourceCol.DecimalPlaces;
                             }
@@ -1071,14 +1073,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             List<LayerImportResult> selec = new List<LayerImportResult>();
             foreach (LayerImportResult lir in results)
             {
-                if (lir.ResultType == LayerImportResultType.NoMatch)
+                if (lir.ResultType == LayerImportResultType.NotFound)
                 {
                     if (!_IgnoreNoMatch)
                     {
                         selec.Add(lir);
                     }
                 }
-                else if (lir.ResultType == LayerImportResultType.TypeError)
+                else if (lir.ResultType == LayerImportResultType.FormatError)
                 {
                     if (!_IgnoreFormatErrors)
                     {

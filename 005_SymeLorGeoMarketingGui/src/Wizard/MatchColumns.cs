@@ -15,8 +15,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
     internal class MatchColumns : BaseInteriorStep
     {
         private System.ComponentModel.IContainer components;
-        private SymeLor.GeoMarketing.Gui.Wizard.LayerImportControl layerImportControl1;
-        private SymeLor.GeoMarketing.Gui.Wizard.MatchColumnControl matchColumnControl1;
+        private SymeLor.GeoMarketing.Gui.LayerImportControl layerImportControl1;
+        private SymeLor.GeoMarketing.Gui.MatchColumnControl matchColumnControl1;
         private System.Windows.Forms.Label lblLayerName;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Label label2;
@@ -67,8 +67,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MatchColumns));
             this.lblLayerName = new System.Windows.Forms.Label();
-            this.layerImportControl1 = new SymeLor.GeoMarketing.Gui.Wizard.LayerImportControl();
-            this.matchColumnControl1 = new SymeLor.GeoMarketing.Gui.Wizard.MatchColumnControl();
+            this.layerImportControl1 = new SymeLor.GeoMarketing.Gui.LayerImportControl();
+            this.matchColumnControl1 = new SymeLor.GeoMarketing.Gui.MatchColumnControl();
             this.lblSource = new System.Windows.Forms.Label();
             this.label1 = new System.Windows.Forms.Label();
             this.label2 = new System.Windows.Forms.Label();
@@ -202,7 +202,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					// Clipboard and text-file imports come through the text column definition
 					// step, so Back has to return there instead of to the table chooser.
 					if (handler.DataSourceType == DataSourceType.Clipboard ||
-						 (handler.DataSourceType == DataSourceType.File && handler.FileType == OpenFileType.Txt))
+						 (handler.DataSourceType == DataSourceType.File && handler.FileType == FileType.Text))
 						 PreviousStep = "TextWizardColumnDefinition";
 					else
 						PreviousStep = "ChooseTable";

@@ -222,7 +222,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				}
 
 				// Bezeichnerspalte anzeigen?
-				if (_DataTransferHandler.DataTransferMode == TransferMode.Normal)
+				if (_DataTransferHandler.DataTransferMode == TransferMode.MatchCol)
 				{
 					layerImportControl1.MatchColVisible = true;
 					layerImportControl1.TransferMode = false;
@@ -258,7 +258,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				}
 
 				// Naechsten Schritt konfigurieren
-				if (_DataTransferHandler.DataTransferMode == TransferMode.Normal)
+				if (_DataTransferHandler.DataTransferMode == TransferMode.MatchCol)
 				{
 					NextStep = "ConfigureDataTransferMatching";
 					Wizard.GetStep("DataTransferFinished").PreviousStep = "ConfigureDataTransferMatching";
@@ -272,7 +272,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				}
 
 				// Optional Anzahlspalte anzeigen
-				if (_DataTransferHandler.DataTransferMode == TransferMode.Normal
+				if (_DataTransferHandler.DataTransferMode == TransferMode.MatchCol
 					|| _DataTransferHandler.DataTransferMode == TransferMode.ObjectsContained
 					|| _DataTransferHandler.DataTransferMode == TransferMode.ContainingObjects
 					|| _DataTransferHandler.DataTransferMode == TransferMode.Hierarchy)
@@ -347,7 +347,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					return;
 				}
 
-				if (_DataTransferHandler.DataTransferMode == TransferMode.Normal 
+				if (_DataTransferHandler.DataTransferMode == TransferMode.MatchCol 
 					&& layerImportControl1.CompareColumn.TargetColumnKey == Int32.MinValue.ToString())
 				{
 					GuiMessages.ShowHint(GuiManager.StringTable.Get("LayerTransferNoMatchColumn"));
@@ -367,7 +367,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				_DataTransferHandler.ImportColumnConfigs = layerImportControl1.ImportColumnConfigs;
 
 				// Optional Anzahlspalte
-				if (_DataTransferHandler.DataTransferMode == TransferMode.Normal
+				if (_DataTransferHandler.DataTransferMode == TransferMode.MatchCol
 					|| _DataTransferHandler.DataTransferMode == TransferMode.ObjectsContained
 					|| _DataTransferHandler.DataTransferMode == TransferMode.ContainingObjects
 					|| _DataTransferHandler.DataTransferMode == TransferMode.Hierarchy)
@@ -382,7 +382,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				}
 
 				// Transfer alleiniger Bezeichner
-				if (_DataTransferHandler.DataTransferMode == TransferMode.Normal)
+				if (_DataTransferHandler.DataTransferMode == TransferMode.MatchCol)
 				{
 					_DataTransferHandler.MatchColumn = layerImportControl1.CompareColumn;
 				}

@@ -356,7 +356,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			this.StepDescription = "Wählen Sie eine Datei, die Zwischenablage oder eine ODBC-Datenquelle als Quelle a" +
 				"us.";
 			this.StepTitle = "Welche Datenquelle wollen Sie verwenden?";
-			this.ShowStep += new SymeLor.GeoMarketing.Gui.Wizard.SelectDataSource.ShowStepEventHandler(this.SelectDataSource_ShowStep);
+			this.ShowStep += new SymeLor.GeoMarketing.Gui.Wizard.ShowStepEventHandler(this.SelectDataSource_ShowStep);
 			this.ValidateStep += new System.ComponentModel.CancelEventHandler(this.SelectDataSource_ValidateStep);
 			this.Controls.SetChildIndex(this.rbFile, 0);
 			this.Controls.SetChildIndex(this.Description, 0);

@@ -312,11 +312,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         // layer held by the data handler.
                         SetNewMatchLayer();
                         ((DataHandlerWizard)this.Wizard).DataHandler.Project.LoadResource(((DataHandlerWizard)this.Wizard).DataHandler.MatchLayer);        
-                        ((DataHandlerWizard)this.Wizard).DataHandler.MatchType = LayerImportMatching.ByID;
+                        ((DataHandlerWizard)this.Wizard).DataHandler.MatchType = LayerImportMatching.Exact;
                         Column idColumn = ((DataHandlerWizard)this.Wizard).DataHandler.MatchLayer.IdColumn;
                         // The postal layer's ID column is the match target; the chosen zip column
                         // supplies the values matched against it.
-                        ImportColumnMatching geoIdColumn = new ImportColumnMatching(idColumn.Name, idColumn.Key, idColumn.Name, idColumn.Type, ColumnImportAction.Data, -1, false);
+                        ImportColumnMatching geoIdColumn = new ImportColumnMatching(idColumn.Name, idColumn.Key, idColumn.Name, idColumn.Type, ColumnImportAction.Overwrite, -1, false);
                         ((DataHandlerWizard)this.Wizard).DataHandler.Project.CloseResource(((DataHandlerWizard)this.Wizard).DataHandler.MatchLayer);        
                         ((DataHandlerWizard)this.Wizard).DataHandler.LayerMatchColumn = geoIdColumn;
                         ((DataHandlerWizard)this.Wizard).DataHandler.SourceStartMatchColumn = (SourceColumnWrapper)cbZip.SelectedItem;

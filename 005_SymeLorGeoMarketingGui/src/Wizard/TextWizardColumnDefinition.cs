@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using System.Text; 
 using FarPoint.Win.Spread;
+using SymeLor.GeoMarketing.RegioControls;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {
@@ -69,7 +70,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
 		#endregion Construct
 
-		private void TextWizardColumnDefinition_ShowStep(object sender, SymeLor.GeoMarketing.RegioControls.Wizard.ShowStepEventArgs e)
+		private void TextWizardColumnDefinition_ShowStep(object sender, SymeLor.GeoMarketing.Gui.Wizard.ShowStepEventArgs e)
 		{
 			try
 			{
@@ -88,7 +89,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				DataHandler dh = ((DataHandlerWizard)this.Wizard).DataHandler;
 
 				// if a previously selected column has been de-selected these columns need to be initialized again
-				if ((dh.TransferMode == DataTransferMode.Matching && dh.MatchingInvalid) ||
+				if ((dh.TransferMode == DataTransferMode.Import && dh.MatchingInvalid) ||
 				    (dh.TransferMode == DataTransferMode.Geocode && dh.GeocodeInvalid))
 				{
 					// Forcing this flag makes the next ValidateStep write the columns back to the
@@ -207,7 +208,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				SourceColumnWrapper colInfo = new SourceColumnWrapper();
 				colInfo.SourceColumnName = "";
 				colInfo.ColumnType = typ[i];
-				if (typ[i] != SymeLor.GeoMarketing.Api.LayerColumnType.STRING)
+				if (typ[i] != SymeLor.GeoMarketing.Api.LayerColumnType.String)
 				{
 					// Only the first character of each separator string is kept.
 					colInfo.DecimalChar = _NumberFormatInfos[i].NumberDecimalSeparator[0];
@@ -239,7 +240,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			{
 				// Columns that no row proves numeric stay STRING with a fresh default format.
 				numberFormats[i] = new NumberFormatInfo();
-				retValues[i] = LayerColumnType.STRING;
+				retValues[i] = LayerColumnType.String;
 			}
 
 
@@ -279,9 +280,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				LayerColumnType[] temp = GetLayerColumnTypes(farPointViewList[i], numberTemp);
 				for (int j = 0; j < temp.Length; j++)
 				{
-					if (retValues[j] == LayerColumnType.STRING)
+					if (retValues[j] == LayerColumnType.String)
 					{
-						if (temp[j] != LayerColumnType.STRING)
+						if (temp[j] != LayerColumnType.String)
 						{
 							retValues[j] = temp[j];
 							numberFormats[j] = numberTemp[j];
@@ -289,8 +290,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					}
 					else
 					{
-						if (retValues[j] == LayerColumnType.INTEGER &&
-							temp[j] == LayerColumnType.FLOATINGPOINT)
+						if (retValues[j] == LayerColumnType.Integer &&
+							temp[j] == LayerColumnType.FloatingPoint)
 						{
 							retValues[j] = temp[j];
 							numberFormats[j] = numberTemp[j];
@@ -320,7 +321,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				{
 					double value;
 					numberFormats[i] = null;
-					typeArray[i] = LayerColumnType.STRING;
+					typeArray[i] = LayerColumnType.String;
 					// The culture info is cloned so that the formats stored per column never share
 					// or change the current culture's object.
 					NumberFormatInfo numberFormat = (NumberFormatInfo)NumberFormatInfo.CurrentInfo.Clone();
@@ -338,12 +339,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 						{
 							numberFormats[i] = (NumberFormatInfo)numberFormat.Clone();
 
-							typeArray[i] = LayerColumnType.FLOATINGPOINT;
+							typeArray[i] = LayerColumnType.FloatingPoint;
 						}
 						else
 						{
 							numberFormats[i] = (NumberFormatInfo)numberFormat.Clone();
-							typeArray[i] = LayerColumnType.INTEGER;
+							typeArray[i] = LayerColumnType.Integer;
 						}
 					}
 					else
@@ -383,14 +384,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 										if (!int.TryParse(strings[i], NumberStyles.Number, temp2, out temp))
 										{
 											numberFormats[i] = (NumberFormatInfo)temp2.Clone();
-											typeArray[i] = LayerColumnType.FLOATINGPOINT;
+											typeArray[i] = LayerColumnType.FloatingPoint;
 										}
 										else
 										{
-											if (typeArray[i] == LayerColumnType.STRING)
+											if (typeArray[i] == LayerColumnType.String)
 											{
 												numberFormats[i] = (NumberFormatInfo)temp2.Clone();
-												typeArray[i] = LayerColumnType.INTEGER;
+												typeArray[i] = LayerColumnType.Integer;
 											}
 										}
 									}
@@ -402,7 +403,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				else
 				{
 					numberFormats[i] = null;
-					typeArray[i] = LayerColumnType.STRING;
+					typeArray[i] = LayerColumnType.String;
 				}
 			}
 			return typeArray;
@@ -451,7 +452,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			{
 				// check for valid data !!!!!!!
 				if (((SourceColumnWrapper)this._CurrentColumns[0]).DecimalChar == ((SourceColumnWrapper)this._CurrentColumns[0]).GroupChar &&
-				    ((SourceColumnWrapper)this._CurrentColumns[0]).ColumnType != SymeLor.GeoMarketing.Api.LayerColumnType.STRING)
+				    ((SourceColumnWrapper)this._CurrentColumns[0]).ColumnType != SymeLor.GeoMarketing.Api.LayerColumnType.String)
 				{
 					MessageBox.Show(this, GuiManager.StringTable.Get("TextWizardWrongNumberFormat"), GuiManager.StringTable.Get("TextWizardWrongNumberFormatCaption"), MessageBoxButtons.OK);
 					return;
@@ -493,13 +494,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			
 				switch (((SourceColumnWrapper)this._CurrentColumns[0]).ColumnType)
 				{
-					case SymeLor.GeoMarketing.Api.LayerColumnType.STRING:
+					case SymeLor.GeoMarketing.Api.LayerColumnType.String:
 						this.cbColType.SelectedIndex = 0;
 						break;
-					case SymeLor.GeoMarketing.Api.LayerColumnType.INTEGER:
+					case SymeLor.GeoMarketing.Api.LayerColumnType.Integer:
 						this.cbColType.SelectedIndex = 1;
 						break;
-					case SymeLor.GeoMarketing.Api.LayerColumnType.FLOATINGPOINT:
+					case SymeLor.GeoMarketing.Api.LayerColumnType.FloatingPoint:
 						this.cbColType.SelectedIndex = 2;
 						break;
 				}
@@ -544,7 +545,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 						{
 							case 0:
 								// String-Spalte
-								colInfo.ColumnType = LayerColumnType.STRING;
+								colInfo.ColumnType = LayerColumnType.String;
 								cbDecimal.Visible = false;
 								cbGroup.Visible = false;
 								lblDecimal.Visible = false;
@@ -552,7 +553,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 								break;
 							case 1:
 								// Integer-Spalte
-								colInfo.ColumnType = LayerColumnType.INTEGER;
+								colInfo.ColumnType = LayerColumnType.Integer;
 								cbDecimal.Visible = true;
 								cbGroup.Visible = true;
 								lblDecimal.Visible = true;
@@ -560,7 +561,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 								break;
 							case 2:
 								// Floatingpoint-Spalte
-								colInfo.ColumnType = LayerColumnType.FLOATINGPOINT;
+								colInfo.ColumnType = LayerColumnType.FloatingPoint;
 								cbDecimal.Visible = true;
 								cbGroup.Visible = true;
 								lblDecimal.Visible = true;
@@ -854,7 +855,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			this.NextStep = "MatchColumns";
 			this.StepDescription = "Bestimmen Sie für jede Spalte den Spaltennamen und den Datentyp.";
 			this.StepTitle = "Welches Format haben die einzelnen Spalten?";
-			this.ShowStep += new SymeLor.GeoMarketing.RegioControls.Wizard.ShowStepEventHandler(this.TextWizardColumnDefinition_ShowStep);
+			this.ShowStep += new SymeLor.GeoMarketing.Gui.Wizard.ShowStepEventHandler(this.TextWizardColumnDefinition_ShowStep);
 			this.ValidateStep += new System.ComponentModel.CancelEventHandler(this.TextWizardColumnDefinition_ValidateStep);
 			this.Controls.SetChildIndex(this.label5, 0);
 			this.Controls.SetChildIndex(this.label4, 0);

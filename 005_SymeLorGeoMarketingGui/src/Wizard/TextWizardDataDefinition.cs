@@ -291,7 +291,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
       this.PreviousStep = "SelectDataSource";
       this.StepDescription = "Wählen Sie die Form, in der Ihre Daten vorliegen.";
       this.StepTitle = "Wie sind Ihre Daten strukturiert?";
-      this.ShowStep += new SymeLor.GeoMarketing.Gui.ShowStepEventHandler(this.TextWizardDataDefinition_ShowStep);
+      this.ShowStep += new SymeLor.GeoMarketing.Gui.Wizard.ShowStepEventHandler(this.TextWizardDataDefinition_ShowStep);
       this.ValidateStep += new System.ComponentModel.CancelEventHandler(this.TextWizardDataDefinition_ValidateStep);
       this.Controls.SetChildIndex(this.label1, 0);
       this.Controls.SetChildIndex(this.rbSeparator, 0);

@@ -209,7 +209,7 @@ namespace SymeLor.GeoMarketing.Api.Import
         public Projection GetPreviewMapProjection()
         {
             // A new Projection wrapper is built on each call.
-            return new Projection( _BackendDataImporter.PreviewMap.Projection );
+            return _BackendDataImporter.PreviewMap != null ? new Projection( _BackendDataImporter.PreviewMap.Projection ) : null;
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
         private static int CountDistrictLayersInProject() {
             int count = 0;
             foreach (Layer layer in QuickStartManager.RegioApplication.Project.Layers) {
-                if (layer.Type == LayerType.District) {
+                if (layer.IsBaseLayer == false) {
                     count++;
                 }
             }
@@ -216,7 +216,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                 // are read, so that bookmark 0 stores the full-page view.
                 formatLayoutForBookmarks(0, false);
                 double originalScale = _testLayouts[0].AllMaps[0].Scale;
-                PointLatLng originalPoint = _testLayouts[0].AllMaps[0].CentralPoint;
+                Point originalPoint = _testLayouts[0].AllMaps[0].CentralPoint;
 
                 // The bookmark array holds one overview entry plus one entry per paired,
                 // first-only and second-only district. For example, 3 + 1 + 2 districts give 7
@@ -398,7 +398,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                     new RECTANGLE(0,
                     _testLayouts[0].GetFirstPage().Section.Height - 1,
                     _testLayouts[0].GetFirstPage().Section.Width - 1,
-                    0));
+                    0), null);
 
                 // District 2 goes at position 0 and district 1 at position 1, with optional
                 // location layers above them.
@@ -426,28 +426,28 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                 district1MapLayer.LabelColumns = new string[1] { district1.IdColumn.Key };
                 district2MapLayer.LabelColumns = new string[1] { district2.IdColumn.Key };
                 district1MapLayer.HasConstantPens = true;
-                district1MapLayer.Presentations.Individual.SetPen(AttributePresenter.DefaultRestKey,
-                    new RgPen(Color.Black), AttributeUpdateType.Default);
+                district1MapLayer.Presentations.Individual.SetPen(-3,
+                    new RgPen(Color.Black), AttributeUpdateType.All);
                 RgFont tmpFont = new RgFont();
                 tmpFont.ForeColor = Color.Black;
                 tmpFont.Size = 11f;
                 tmpFont.FontFamily = "Arial";
-                district1MapLayer.SetLabelFont(AttributePresenter.DefaultRestKey, tmpFont, AttributeUpdateType.Default);
-                district1MapLayer.SetLabelVisibility(AttributePresenter.DefaultRestKey, LabelVisibility.Shown_WithZoomRestriction);
+                district1MapLayer.SetLabelFont(-3, tmpFont, AttributeUpdateType.All);
+                district1MapLayer.SetLabelVisibility(-3, LabelVisibility.AlwaysVisible);
                 district1MapLayer.LabelOverlappingControlActive = true;
                 if (centralPointLayer != null) {
                     RgSymbol rgSymbol = RgSymbol.CreateDefault();
                     rgSymbol.Color = Color.Black;
-                    centralPointLayer.Presentations.Individual.SetSymbol(AttributePresenter.DefaultRestKey, rgSymbol,
-                        AttributeUpdateType.Custom);
+                    centralPointLayer.Presentations.Individual.SetSymbol(-3, rgSymbol,
+                        AttributeUpdateType.All);
                     RgFont tmpFont2 = new RgFont();
                     tmpFont2.ForeColor = Color.Black;
                     tmpFont2.Size = 7f;
                     tmpFont2.FontFamily = "Arial";
-                    centralPointLayer.SetLabelFont(AttributePresenter.DefaultRestKey, tmpFont2,
-                        AttributeUpdateType.Default);
+                    centralPointLayer.SetLabelFont(-3, tmpFont2,
+                        AttributeUpdateType.All);
                     centralPointLayer.HasConstantFonts = false;
-                    centralPointLayer.SetLabelVisibility(AttributePresenter.DefaultRestKey, LabelVisibility.Never);
+                    centralPointLayer.SetLabelVisibility(-3, LabelVisibility.Invisible);
                     centralPointLayer.LabelOverlappingControlActive = true;
                 }
 
@@ -459,8 +459,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                     new RgBrush(Color.FromArgb(122, 20, 140, 255))};
 
                 district2MapLayer.Presentations.Individual.SetMultiBrush(brushes, false);
-                district2MapLayer.Presentations.Individual.SetPen(AttributePresenter.DefaultRestKey,
-                    new RgPen(Color.Transparent), AttributeUpdateType.Default);
+                district2MapLayer.Presentations.Individual.SetPen(-3,
+                    new RgPen(Color.Transparent), AttributeUpdateType.All);
 
                 for (int i = 0; i < district2MapLayer.Layer.ObjectCount; i++) {
                     QuickStartManager.RegioApplication.Raise_ProgressStep(progress);
@@ -474,7 +474,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                     tmpFont11.Size = 11f;
                     tmpFont11.FontFamily = "Arial";
                     tmpFont11.ForeColor = tmpColor;
-                    district2MapLayer.SetLabelFont(tmpKey, tmpFont11, AttributeUpdateType.Default);
+                    district2MapLayer.SetLabelFont(tmpKey, tmpFont11, AttributeUpdateType.All);
 
                     if (citiesMapLayer1 != null) {
                         RgFont tmpFont7 = new RgFont();
@@ -488,17 +488,17 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                             rgSymbol = RgSymbol.CreateDefault();
                             rgSymbol.Color = tmpColor;
                             citiesMapLayer1.Presentations.Individual.SetSymbol(tmpKeys2[j], rgSymbol,
-                                AttributeUpdateType.Custom);
-                            citiesMapLayer1.SetLabelFont(tmpKeys2[j], tmpFont7, AttributeUpdateType.Default);
+                                AttributeUpdateType.All);
+                            citiesMapLayer1.SetLabelFont(tmpKeys2[j], tmpFont7, AttributeUpdateType.All);
                             citiesMapLayer1.HasConstantFonts = false;
                         }
                     }
                 }
                 if (citiesMapLayer1 != null) {
-                    citiesMapLayer1.SetLabelVisibility(AttributePresenter.DefaultRestKey, LabelVisibility.Never);
+                    citiesMapLayer1.SetLabelVisibility(-3, LabelVisibility.Invisible);
                     citiesMapLayer1.LabelOverlappingControlActive = true;
                 }
-                district2MapLayer.SetLabelVisibility(AttributePresenter.DefaultRestKey, LabelVisibility.Shown_WithZoomRestriction);
+                district2MapLayer.SetLabelVisibility(-3, LabelVisibility.AlwaysVisible);
                 district2MapLayer.LabelOverlappingControlActive = true;
                 if (_useCityPoints) {
                     List<string> backgroundsToSearchFor = new List<string>();
@@ -1408,7 +1408,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
             chart.Border.Color = System.Drawing.Color.White;
             chart.Border.CornerRadius = 0;
             chart.BorderStyle = BorderStyle.None;
-            chart.ChartType = ChartType.Composite;
+            chart.ChartType = ChartType.CompositeChart;
 
             // axis charts
             chart.CompositeChart.ChartAreas.Add(area1);
@@ -1495,7 +1495,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
         #region IReportCreator Members
 
         ReportMapType IReportCreator.ReportMapType {
-            get { return ReportMapType.TestMap; }
+            get { return ReportMapType.MapWithBookmarks; }
         }
 
         MapBookmarksContainer IReportCreator.GetMapWithBookmarks() {

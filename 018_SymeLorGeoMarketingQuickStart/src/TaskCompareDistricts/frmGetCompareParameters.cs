@@ -52,9 +52,9 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts
             cbDistrict1.Items.Clear();
             cbDistrict1.ResetText();
             cbDistrict1.SelectedIndex = -1;
-            foreach (var l in proj.Layers)
+            foreach (Layer l in proj.Layers)
             {
-                if (l.Type == LayerType.PolygonLayer)
+                if (l.IsBaseLayer == false)
                 {
                     cbDistrict1.Items.Add(l);
                 }
@@ -68,15 +68,15 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts
             cbDistrict2.Items.Clear();
             cbDistrict2.ResetText();
             cbDistrict2.SelectedIndex = -1;
-            foreach (var l in proj.Layers)
+            foreach (Layer l in proj.Layers)
             {
-                if (l.Type == LayerType.PolygonLayer)
+                if (l.IsBaseLayer == false)
                 {
                     cbDistrict2.Items.Add(l);
                 }
             }
-            // The second district list preselects the second polygon layer so the two sides differ
-            // by default; with only one polygon layer it stays unselected and OK stays disabled.
+            // The second district list preselects the second district layer so the two sides differ
+            // by default; with only one district layer it stays unselected and OK stays disabled.
             if (cbDistrict2.Items.Count > 1)
             {
                 cbDistrict2.SelectedIndex = 1;
@@ -88,9 +88,9 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts
             // Index 0 is always the "no locations" text, so this list is never empty and the check
             // below always selects that entry.
             cbLocation1.Items.Add(QuickStartManager.StringTable.Get("NoLocations"));
-            foreach (var l in proj.Layers)
+            foreach (Layer l in proj.Layers)
             {
-                if (l.Type == LayerType.PointLayer)
+                if (l.Type == LayerType.Point)
                 {
                     cbLocation1.Items.Add(l);
                 }
@@ -106,9 +106,9 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts
             cbLocation2.SelectedIndex = -1;
             // Same placeholder at index 0 as in the first location list.
             cbLocation2.Items.Add(QuickStartManager.StringTable.Get("NoLocations"));
-            foreach (var l in proj.Layers)
+            foreach (Layer l in proj.Layers)
             {
-                if (l.Type == LayerType.PointLayer)
+                if (l.Type == LayerType.Point)
                 {
                     cbLocation2.Items.Add(l);
                 }

@@ -109,7 +109,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
             // constants
             rangeGridControl1.UnitString                  = " (%)";
             rangeGridControl1.LayerMode                   = "RgBrush";
-            rangeGridControl1.RangeBoundsMode             = RangeBoundsMode.UserDefined;
+            rangeGridControl1.RangeBoundsMode             = RangeBoundsMode.GreaterEqualA_SmallerB;
 
             _toolbar.SetLoadSaveMode(PresentationToolbar.LoadSaveMode.Ranges);
          
@@ -152,7 +152,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
         {
             // Only point layers are accepted. For any other layer the message is kept in
             // InitializationErrorMessage, and false is returned before any state is changed.
-            if ( mapLayer.Layer.Type != LayerType.Points )
+            if ( mapLayer.Layer.Type != LayerType.Point )
             {
                 _initializationErrorMessage = GuiManager.StringTable.Get("ClusterControl_NoPointLayer", mapLayer.Layer.Name);
                 if ( showErrorMessage )
@@ -445,7 +445,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
                 // controls are being filled.
                 labelVisibilityChanged();
 
-                if ( ! cmbMinClusterScale.Initialized )
+                if ( cmbMinClusterScale.Items.Count == 0 )
                 {
                     // The list of scale choices is filled only once, even if Init is called again.
                     cmbMinClusterScale.Init(GuiManager.RegioApplication.Settings.DefaultMapScales);
@@ -862,7 +862,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
 
             _data.ClusterSymbol.ActiveColor = Color.FromArgb(255, 0x81, 0x80, 0x80);
             e.Graphics.SetClip(this.pnlClusterSymbolDisplay.ClientRectangle);
-            _data.ClusterSymbol.DrawTo(e.Graphics, false, PreviewBackground.Sand, true);
+            _data.ClusterSymbol.DrawTo(e.Graphics, false, PreviewBackground.White, true);
             e.Graphics.ResetClip();
 
             _data.ClusterSymbol.ActiveColor = oldColor;
@@ -886,7 +886,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
         private void handle_pnlSinglePointSymbolDisplay_Paint(object sender, PaintEventArgs e)
         {
             e.Graphics.SetClip(this.pnlSinglePointSymbolDisplay.ClientRectangle);
-            _data.SinglePointSymbol.DrawTo(e.Graphics, false, PreviewBackground.Sand, true);
+            _data.SinglePointSymbol.DrawTo(e.Graphics, false, PreviewBackground.White, true);
             e.Graphics.ResetClip();
         }
 
@@ -1367,7 +1367,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
             rangeGridControl1.LayerMode = "RgBrush";
             resources.ApplyResources(rangeGridControl1, "rangeGridControl1");
             rangeGridControl1.Name = "rangeGridControl1";
-            rangeGridControl1.RangeBoundsMode = RangeBoundsMode.EqualIntervals;
+            rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
             rangeGridControl1.Ranges = new Api.Range[0];
             rangeGridControl1.RangeStats = new int[0];
             rangeGridControl1.ShowContextMenu = false;

@@ -71,7 +71,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmGridSettings));
             this.btnOk = new System.Windows.Forms.Button();
             this.btnCancel = new System.Windows.Forms.Button();
-            this.gridSettingsControl1 = new SymeLor.GeoMarketing.Gui.Presentations.Cluster.GridSettingsControl();
+            this.gridSettingsControl1 = new SymeLor.GeoMarketing.Gui.Presentations.GridSettingsControl();
             this.SuspendLayout();
             // 
             // btnOk

@@ -575,10 +575,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                             case CategoryAttributeType.Pen:
                                 return new RgPen(newBrush.ForeColor);
                             case CategoryAttributeType.Symbol:
-                                // A brush becomes a symbol with its ForeColor and a second
-                                // argument of 2f, while the pen-to-symbol case passes only the
+                                // A brush becomes a symbol with its ForeColor and a size
+                                // factor of 2, while the pen-to-symbol case passes only the
                                 // colour.
-                                return new RgSymbol(newBrush.ForeColor, 2f);
+                                return new RgSymbol(newBrush.ForeColor) { Size = 2f };
                         }
                     }
                 }

@@ -50,7 +50,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
             // neighbouring entries. Any clip the caller had set is replaced here and is not
             // restored afterwards.
             graphics.SetClip(rectangle);
-            font.DrawTo(graphics, Text, PreviewBackground.Background, ContentAlignment.MiddleLeft);
+            font.DrawTo(graphics, Text, PreviewBackground.None, ContentAlignment.MiddleLeft);
             graphics.ResetClip();
         }
 
@@ -64,7 +64,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                         return GuiStrings.FontEffect_None;
                     case RegioFontEffect.Rectangle:
                         return GuiStrings.FontEffect_Rectangle;
-                    case RegioFontEffect.Contour:
+                    case RegioFontEffect.Halo:
                         return GuiStrings.FontEffect_Contour;
 
                     // Any effect value not listed above is labelled as "none", so every entry

@@ -142,7 +142,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 					this._initialNumberOfLayerObjects = this._mapLayer.Layer.ObjectCount;
 					updateControls();
 
-					if (getVisibility() == LabelVisibilityMode.labelzAlwaysHidden)
+					if (getVisibility() == LabelVisibilityMode.Invisible)
 						setLabelsHiddenInfoVisible(true);
 					else
 						setLabelsHiddenInfoVisible(false);
@@ -204,14 +204,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 				if (_mapLayer.Layer.IsAnySelected())
 				{
 					// Alternativ-Schriftart, soweit nicht schon Beschriftung vorhanden.
-					_mapLayer.SetLabelFonts(-3, alternativeFonts, AttributeUpdateType.utAlwaysUpdate);
+					_mapLayer.SetLabelFonts(-3, alternativeFonts, AttributeUpdateType.All);
 					// Schriftart und Schriftstil für die markierten Objekte
-					_mapLayer.SetLabelFonts(-2, fonts, AttributeUpdateType.utAlwaysUpdate);
+					_mapLayer.SetLabelFonts(-2, fonts, AttributeUpdateType.All);
 				}
 				else
 				{
 					// Da nichts selektiert ist, alle Schriftarten auf alle Objekte im Layer anwenden
-					_mapLayer.SetLabelFonts(-3, fonts, AttributeUpdateType.utAlwaysUpdate);
+					_mapLayer.SetLabelFonts(-3, fonts, AttributeUpdateType.All);
 				}
 
 
@@ -224,43 +224,43 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 
 				// Sichtbarkeit
 				commonLabelFormat.Visibility = getVisibility();
-				if (commonLabelFormat.Visibility == LabelVisibilityMode.labelzUndefined)
-					commonLabelFormat.Visibility_Valid = SettingValidity.svInvalid;
+				if (commonLabelFormat.Visibility == LabelVisibilityMode.Undefined)
+					commonLabelFormat.Visibility_Valid = SettingValidity.Invalid;
 				else
-					commonLabelFormat.Visibility_Valid = SettingValidity.svValid;
+					commonLabelFormat.Visibility_Valid = SettingValidity.ValidForAll;
 
 				// Positioniermethode
 				commonLabelFormat.LabelAlignmentType = _toolbar.ObjectAlignmentType;
-				if (_toolbar.ObjectAlignmentType == LabelAlignmentType.labelAlignNotDefined)
-					commonLabelFormat.LabelAlignmentType_Valid = SettingValidity.svInvalid;
+				if (_toolbar.ObjectAlignmentType == LabelAlignmentType.Undefined)
+					commonLabelFormat.LabelAlignmentType_Valid = SettingValidity.Invalid;
 				else
-					commonLabelFormat.LabelAlignmentType_Valid = SettingValidity.svValid;
+					commonLabelFormat.LabelAlignmentType_Valid = SettingValidity.ValidForAll;
 				commonLabelFormat.LabelAlignment = _toolbar.ObjectAlignment;
-				if (_toolbar.ObjectAlignment == LabelAlignment.labelAlignmentNotDefined)
-					commonLabelFormat.LabelAlignment_Valid = SettingValidity.svInvalid;
+				if (_toolbar.ObjectAlignment == LabelAlignment.Undefined)
+					commonLabelFormat.LabelAlignment_Valid = SettingValidity.Invalid;
 				else
-					commonLabelFormat.LabelAlignment_Valid = SettingValidity.svValid;
+					commonLabelFormat.LabelAlignment_Valid = SettingValidity.ValidForAll;
 
 				// Spaltenausrichtung
 				commonLabelFormat.ColumnAlignment = _toolbar.ColumnAlignment;
-				if (_toolbar.ColumnAlignment == LabelColumnAlignment.LabelColumnAlignmentNotDefined)
-					commonLabelFormat.ColumnAlignment_Valid = SettingValidity.svInvalid;
+				if (_toolbar.ColumnAlignment == LabelColumnAlignment.Undefined)
+					commonLabelFormat.ColumnAlignment_Valid = SettingValidity.Invalid;
 				else
-					commonLabelFormat.ColumnAlignment_Valid = SettingValidity.svValid;
+					commonLabelFormat.ColumnAlignment_Valid = SettingValidity.ValidForAll;
 
 				// Verbindungslinie
 				commonLabelFormat.Pen = _connectionPen;
 				if (_connectionPen == null)
-					commonLabelFormat.Pen_Valid = SettingValidity.svInvalid;
+					commonLabelFormat.Pen_Valid = SettingValidity.Invalid;
 				else
-					commonLabelFormat.Pen_Valid = SettingValidity.svValid;
+					commonLabelFormat.Pen_Valid = SettingValidity.ValidForAll;
 
 				// Textdrehung
 				commonLabelFormat.Angle = _labelAngle;
 				if (double.IsNaN(_labelAngle))
-					commonLabelFormat.Angle_Valid = SettingValidity.svInvalid;
+					commonLabelFormat.Angle_Valid = SettingValidity.Invalid;
 				else
-					commonLabelFormat.Angle_Valid = SettingValidity.svValid;
+					commonLabelFormat.Angle_Valid = SettingValidity.ValidForAll;
 
 
 				// Eigenschaften den Objekten setzen
@@ -386,9 +386,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			// initLists clears the string items the designer puts into cbFontEffect. From here on
 			// every item is a FontEffectComboEntry, which DrawItem and initFontControls cast to.
 			// Init must therefore run before those casts.
-			this.cbFontEffect.Items.Add(new FontEffectComboEntry(RegioFontEffect.regioFontEffectNoEffect));
-			this.cbFontEffect.Items.Add(new FontEffectComboEntry(RegioFontEffect.regioFontEffectOutLine));
-			this.cbFontEffect.Items.Add(new FontEffectComboEntry(RegioFontEffect.regioFontEffectGlow));
+			this.cbFontEffect.Items.Add(new FontEffectComboEntry(RegioFontEffect.None));
+			this.cbFontEffect.Items.Add(new FontEffectComboEntry(RegioFontEffect.Halo));
+			this.cbFontEffect.Items.Add(new FontEffectComboEntry(RegioFontEffect.Rectangle));
 		}
 
 		private void updateControls()
@@ -422,47 +422,47 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			#endregion
 
 			#region Erscheinungsbild
-			if (_commonLabelFormat.Visibility_Valid == SettingValidity.svValid)
+			if (_commonLabelFormat.Visibility_Valid == SettingValidity.ValidForAll)
 				initVisibility(_commonLabelFormat.Visibility);
 			else
-				initVisibility(LabelVisibilityMode.labelzUndefined);
+				initVisibility(LabelVisibilityMode.Undefined);
 
 			// Positionierung
-			if (_commonLabelFormat.LabelAlignmentType_Valid == SettingValidity.svValid &&
-				_commonLabelFormat.LabelAlignment_Valid == SettingValidity.svValid)
+			if (_commonLabelFormat.LabelAlignmentType_Valid == SettingValidity.ValidForAll &&
+				_commonLabelFormat.LabelAlignment_Valid == SettingValidity.ValidForAll)
 			{
 				_toolbar.InitObjectAlignment(_commonLabelFormat.LabelAlignmentType, _commonLabelFormat.LabelAlignment);
 			}
 			else
 			{
-				_toolbar.InitObjectAlignment(LabelAlignmentType.labelAlignNotDefined, LabelAlignment.labelAlignmentNotDefined);
+				_toolbar.InitObjectAlignment(LabelAlignmentType.Undefined, LabelAlignment.Undefined);
 			}
 			// The on-line alignment tool is offered only for line layers.
-			_toolbar.IsToolVisible_ObjectAlign_OnLine = _mapLayer.Layer.Type == LayerType.ltLinezLayer;
+			_toolbar.IsToolVisible_ObjectAlign_OnLine = _mapLayer.Layer.Type == LayerType.Line;
 
 
 
 			// Spaltenausrichtung
-			if (_commonLabelFormat.ColumnAlignment_Valid == SettingValidity.svValid)
+			if (_commonLabelFormat.ColumnAlignment_Valid == SettingValidity.ValidForAll)
 			{
 				_toolbar.InitColumnAlignment(_commonLabelFormat.ColumnAlignment);
 			}
 			else
 			{
-				_toolbar.InitColumnAlignment(LabelColumnAlignment.LabelColumnAlignmentNotDefined);
+				_toolbar.InitColumnAlignment(LabelColumnAlignment.Undefined);
 			}
 
 			// Einstellungen
 			_visibilityRange = _mapLayer.LabelVisibilityRange;
 
 			// Verbindungslinie
-			if (_commonLabelFormat.Pen_Valid == SettingValidity.svValid)
+			if (_commonLabelFormat.Pen_Valid == SettingValidity.ValidForAll)
 			{
 				// The pen is copied, so the panel's pen is not the object held by the format read
 				// from the layer.
 				_connectionPen = _commonLabelFormat.Pen.DeepClone();
 			}
-			else if (_commonLabelFormat.Pen_Valid == SettingValidity.svDefault)
+			else if (_commonLabelFormat.Pen_Valid == SettingValidity.NoObjectsTested)
 			{
 				// Default-Farbe aus den Einstellungen laden
 				_connectionPen = new RgPen(GuiComponentAccessor.Instance.RegioApplication.Settings.GetReportSettings().LabelPen);
@@ -474,9 +474,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 
 			// Mindestbeschriftungsabstand
 			// Nur im Linienlayer aktiv
-			_labelDistance = _mapLayer.Layer.Type == LayerType.ltLinezLayer ? _mapLayer.MinimumLabelDistance : -1;
+			_labelDistance = _mapLayer.Layer.Type == LayerType.Line ? _mapLayer.MinimumLabelDistance : -1;
 
-			if (_commonLabelFormat.Angle_Valid == SettingValidity.svValid)
+			if (_commonLabelFormat.Angle_Valid == SettingValidity.ValidForAll)
 			{
 				_labelAngle = _commonLabelFormat.Angle;
 			}
@@ -501,17 +501,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			this.rbLabelsOff.Checked = false;
 			this.rbLabelsAuto.Checked = false;
 
-			if (visibilityMode == LabelVisibilityMode.labelzAlwaysVisible)
+			if (visibilityMode == LabelVisibilityMode.Visible)
 			{
 				this.rbLabelsOn.Checked = true;
 				setLabelsHiddenInfoVisible(false);
 			}
-			else if (visibilityMode == LabelVisibilityMode.labelzAlwaysHidden)
+			else if (visibilityMode == LabelVisibilityMode.Invisible)
 			{
 				this.rbLabelsOff.Checked = true;
 				setLabelsHiddenInfoVisible(true);
 			}
-			else if (visibilityMode == LabelVisibilityMode.labelzDependsOnScaleAndZoom)
+			else if (visibilityMode == LabelVisibilityMode.OverlapControl)
 			{
 				this.rbLabelsAuto.Checked = true;
 				setLabelsHiddenInfoVisible(false);
@@ -521,13 +521,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 		private LabelVisibilityMode getVisibility()
 		{
 			if (this.rbLabelsOn.Checked)
-				return LabelVisibilityMode.labelzAlwaysVisible;
+				return LabelVisibilityMode.Visible;
 			else if (this.rbLabelsOff.Checked)
-				return LabelVisibilityMode.labelzAlwaysHidden;
+				return LabelVisibilityMode.Invisible;
 			else if (this.rbLabelsAuto.Checked)
-				return LabelVisibilityMode.labelzDependsOnScaleAndZoom;
+				return LabelVisibilityMode.OverlapControl;
 			// No checked button means undefined. ApplySettings then sends visibility as invalid.
-			return LabelVisibilityMode.labelzUndefined;
+			return LabelVisibilityMode.Undefined;
 		}
 
 		private void updateFontControls(bool updateDirtyState)
@@ -639,7 +639,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 		private RegioFontEffect getSelectedFontEffect()
 		{
 			if (this.cbFontEffect.SelectedItem == null)
-				return RegioFontEffect.regioFontEffectNoEffect;
+				return RegioFontEffect.None;
 
 			return ((FontEffectComboEntry)this.cbFontEffect.SelectedItem).Effect;
 		}
@@ -1089,38 +1089,38 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 		{
 			// Positioniermethode
 			_currentLabelData.CombinedLabelFormat.LabelAlignmentType = _toolbar.ObjectAlignmentType;
-			if (_toolbar.ObjectAlignmentType == LabelAlignmentType.labelAlignNotDefined)
-				_currentLabelData.CombinedLabelFormat.LabelAlignmentType_Valid = SettingValidity.svInvalid;
+			if (_toolbar.ObjectAlignmentType == LabelAlignmentType.Undefined)
+				_currentLabelData.CombinedLabelFormat.LabelAlignmentType_Valid = SettingValidity.Invalid;
 			else
-				_currentLabelData.CombinedLabelFormat.LabelAlignmentType_Valid = SettingValidity.svValid;
+				_currentLabelData.CombinedLabelFormat.LabelAlignmentType_Valid = SettingValidity.ValidForAll;
 			// This must stay in step with the same block in ApplySettings, so the dirty comparison
 			// sees the same values that will be written.
 			_currentLabelData.CombinedLabelFormat.LabelAlignment = _toolbar.ObjectAlignment;
-			if (_toolbar.ObjectAlignment == LabelAlignment.labelAlignmentNotDefined)
-				_currentLabelData.CombinedLabelFormat.LabelAlignment_Valid = SettingValidity.svInvalid;
+			if (_toolbar.ObjectAlignment == LabelAlignment.Undefined)
+				_currentLabelData.CombinedLabelFormat.LabelAlignment_Valid = SettingValidity.Invalid;
 			else
-				_currentLabelData.CombinedLabelFormat.LabelAlignment_Valid = SettingValidity.svValid;
+				_currentLabelData.CombinedLabelFormat.LabelAlignment_Valid = SettingValidity.ValidForAll;
 
 			// Spaltenausrichtung
 			_currentLabelData.CombinedLabelFormat.ColumnAlignment = _toolbar.ColumnAlignment;
-			if (_toolbar.ColumnAlignment == LabelColumnAlignment.LabelColumnAlignmentNotDefined)
-				_currentLabelData.CombinedLabelFormat.ColumnAlignment_Valid = SettingValidity.svInvalid;
+			if (_toolbar.ColumnAlignment == LabelColumnAlignment.Undefined)
+				_currentLabelData.CombinedLabelFormat.ColumnAlignment_Valid = SettingValidity.Invalid;
 			else
-				_currentLabelData.CombinedLabelFormat.ColumnAlignment_Valid = SettingValidity.svValid;
+				_currentLabelData.CombinedLabelFormat.ColumnAlignment_Valid = SettingValidity.ValidForAll;
 
 			// Verbindungslinie
 			_currentLabelData.CombinedLabelFormat.Pen = _connectionPen;
 			if (_connectionPen == null)
-				_currentLabelData.CombinedLabelFormat.Pen_Valid = SettingValidity.svInvalid;
+				_currentLabelData.CombinedLabelFormat.Pen_Valid = SettingValidity.Invalid;
 			else
-				_currentLabelData.CombinedLabelFormat.Pen_Valid = SettingValidity.svValid;
+				_currentLabelData.CombinedLabelFormat.Pen_Valid = SettingValidity.ValidForAll;
 
 			// Linienwinkel
 			_currentLabelData.CombinedLabelFormat.Angle = _labelAngle;
 			if (double.IsNaN(_labelAngle))
-				_currentLabelData.CombinedLabelFormat.Angle_Valid = SettingValidity.svInvalid;
+				_currentLabelData.CombinedLabelFormat.Angle_Valid = SettingValidity.Invalid;
 			else
-				_currentLabelData.CombinedLabelFormat.Angle_Valid = SettingValidity.svValid;
+				_currentLabelData.CombinedLabelFormat.Angle_Valid = SettingValidity.ValidForAll;
 
 			// Einstellungen
 			_currentLabelData.OverlapControlActive = _toolbar.OverlapControlActive;

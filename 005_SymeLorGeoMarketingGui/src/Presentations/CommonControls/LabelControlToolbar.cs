@@ -203,17 +203,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
         /// </summary>
         public void InitObjectAlignment(LabelAlignmentType labelAlignmentType, LabelAlignment labelAlignment)
         {
-            if (labelAlignmentType == LabelAlignmentType.Layout)
+            if (labelAlignmentType == LabelAlignmentType.ObjectAligned)
             {
                 // A Layout alignment not listed below leaves the icon and tooltip as they were,
                 // but it is still stored at the end of the method.
                 switch (labelAlignment)
                 {
-                    case LabelAlignment.LeftTop:
+                    case LabelAlignment.TopLeft:
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.AppearancesSmall.Appearance.Image = IMAGE_OBJECTALIGN_LEFT_TOP;
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.ToolTipText = GuiStrings.LabelSettngsControl_ObjectAlign_Prefix + GuiStrings.LabelSettngsControl_ObjectAlign_TopLeft;
                         break;
-                    case LabelAlignment.CenterLeft:
+                    case LabelAlignment.MiddleLeft:
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.AppearancesSmall.Appearance.Image = IMAGE_OBJECTALIGN_LEFT;
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.ToolTipText = GuiStrings.LabelSettngsControl_ObjectAlign_Prefix + GuiStrings.LabelSettngsControl_ObjectAlign_CenterLeft;
                         break;
@@ -225,7 +225,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.AppearancesSmall.Appearance.Image = IMAGE_OBJECTALIGN_TOP;
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.ToolTipText = GuiStrings.LabelSettngsControl_ObjectAlign_Prefix + GuiStrings.LabelSettngsControl_ObjectAlign_TopCenter;
                         break;
-                    case LabelAlignment.Center:
+                    case LabelAlignment.MiddleCenter:
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.AppearancesSmall.Appearance.Image = IMAGE_OBJECTALIGN_CENTER;
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.ToolTipText = GuiStrings.LabelSettngsControl_ObjectAlign_Prefix + GuiStrings.LabelSettngsControl_ObjectAlign_Center;
                         break;
@@ -233,11 +233,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.AppearancesSmall.Appearance.Image = IMAGE_OBJECTALIGN_BOTTOM;
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.ToolTipText = GuiStrings.LabelSettngsControl_ObjectAlign_Prefix + GuiStrings.LabelSettngsControl_ObjectAlign_BottomCenter;
                         break;
-                    case LabelAlignment.RightTop:
+                    case LabelAlignment.TopRight:
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.AppearancesSmall.Appearance.Image = IMAGE_OBJECTALIGN_RIGHT_TOP;
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.ToolTipText = GuiStrings.LabelSettngsControl_ObjectAlign_Prefix + GuiStrings.LabelSettngsControl_ObjectAlign_TopRight;
                         break;
-                    case LabelAlignment.CenterRight:
+                    case LabelAlignment.MiddleRight:
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.AppearancesSmall.Appearance.Image = IMAGE_OBJECTALIGN_RIGHT;
                         ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.ToolTipText = GuiStrings.LabelSettngsControl_ObjectAlign_Prefix + GuiStrings.LabelSettngsControl_ObjectAlign_CenterRight;
                         break;
@@ -251,14 +251,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                         break;
                 }
             }
-            else if (labelAlignmentType == LabelAlignmentType.Manual)
+            else if (labelAlignmentType == LabelAlignmentType.Free)
             {
                 // For the manual and on-line types, labelAlignment is stored but does not affect
                 // the icon or tooltip.
                 ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.AppearancesSmall.Appearance.Image = IMAGE_OBJECTALIGN_FREE;
                 ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.ToolTipText = GuiStrings.LabelSettngsControl_ObjectAlign_Prefix + GuiStrings.LabelSettngsControl_ObjectAlign_Free;
             }
-            else if (labelAlignmentType == LabelAlignmentType.ManualLine)
+            else if (labelAlignmentType == LabelAlignmentType.FreeWithLine)
             {
                 ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.AppearancesSmall.Appearance.Image = IMAGE_OBJECTALIGN_FREE_LINE;
                 ultraToolbarsManager1.Tools[TOOLKEY_OBJECTALIGN].SharedProps.ToolTipText = GuiStrings.LabelSettngsControl_ObjectAlign_Prefix + GuiStrings.LabelSettngsControl_ObjectAlign_FreeWithLine;
@@ -434,53 +434,53 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
             switch (e.Tool.Key)
             {
                 case TOOLKEY_OBJECTALIGN_CENTER:
-                    InitObjectAlignment(LabelAlignmentType.Layout, LabelAlignment.Center);
+                    InitObjectAlignment(LabelAlignmentType.ObjectAligned, LabelAlignment.MiddleCenter);
                     // The event is raised after the Init call, so handlers already see the new
                     // value through the getters. Handlers must not use the EventArgs, which is
                     // always null.
                     if (SettingsChanged != null) SettingsChanged(this, null);
                     break;
                 case TOOLKEY_OBJECTALIGN_LEFT:
-                    InitObjectAlignment(LabelAlignmentType.Layout, LabelAlignment.CenterLeft);
+                    InitObjectAlignment(LabelAlignmentType.ObjectAligned, LabelAlignment.MiddleLeft);
                     if (SettingsChanged != null) SettingsChanged(this, null); 
                     break;
                 case TOOLKEY_OBJECTALIGN_LEFT_TOP:
-                    InitObjectAlignment(LabelAlignmentType.Layout, LabelAlignment.LeftTop);
+                    InitObjectAlignment(LabelAlignmentType.ObjectAligned, LabelAlignment.TopLeft);
                     if (SettingsChanged != null) SettingsChanged(this, null);
                     break;
                 case TOOLKEY_OBJECTALIGN_LEFT_BOTTOM:
-                    InitObjectAlignment(LabelAlignmentType.Layout, LabelAlignment.BottomLeft);
+                    InitObjectAlignment(LabelAlignmentType.ObjectAligned, LabelAlignment.BottomLeft);
                     if (SettingsChanged != null) SettingsChanged(this, null); 
                     break;
                 case TOOLKEY_OBJECTALIGN_RIGHT:
-                    InitObjectAlignment(LabelAlignmentType.Layout, LabelAlignment.CenterRight);
+                    InitObjectAlignment(LabelAlignmentType.ObjectAligned, LabelAlignment.MiddleRight);
                     if (SettingsChanged != null) SettingsChanged(this, null); 
                     break;
                 case TOOLKEY_OBJECTALIGN_RIGHT_TOP:
-                    InitObjectAlignment(LabelAlignmentType.Layout, LabelAlignment.RightTop);
+                    InitObjectAlignment(LabelAlignmentType.ObjectAligned, LabelAlignment.TopRight);
                     if (SettingsChanged != null) SettingsChanged(this, null); 
                     break;
                 case TOOLKEY_OBJECTALIGN_RIGHT_BOTTOM:
-                    InitObjectAlignment(LabelAlignmentType.Layout, LabelAlignment.BottomRight);
+                    InitObjectAlignment(LabelAlignmentType.ObjectAligned, LabelAlignment.BottomRight);
                     if (SettingsChanged != null) SettingsChanged(this, null); 
                     break;
                 case TOOLKEY_OBJECTALIGN_TOP:
-                    InitObjectAlignment(LabelAlignmentType.Layout, LabelAlignment.TopCenter);
+                    InitObjectAlignment(LabelAlignmentType.ObjectAligned, LabelAlignment.TopCenter);
                     if (SettingsChanged != null) SettingsChanged(this, null);
                     break;
                 case TOOLKEY_OBJECTALIGN_BOTTOM:
-                    InitObjectAlignment(LabelAlignmentType.Layout, LabelAlignment.BottomCenter);
+                    InitObjectAlignment(LabelAlignmentType.ObjectAligned, LabelAlignment.BottomCenter);
                     if (SettingsChanged != null) SettingsChanged(this, null); 
                     break;
                 case TOOLKEY_OBJECTALIGN_FREE:
                     // Manual, ManualLine and OnLine pass the current alignment through unchanged.
                     // ObjectAlignment therefore still reports the last layout position while the
                     // type is not Layout, and the toolbar shows no sign of that position.
-                    InitObjectAlignment(LabelAlignmentType.Manual, _labelAlignment);
+                    InitObjectAlignment(LabelAlignmentType.Free, _labelAlignment);
                     if (SettingsChanged != null) SettingsChanged(this, null); 
                     break;
                 case TOOLKEY_OBJECTALIGN_FREE_LINE:
-                    InitObjectAlignment(LabelAlignmentType.ManualLine, _labelAlignment);
+                    InitObjectAlignment(LabelAlignmentType.FreeWithLine, _labelAlignment);
                     if (SettingsChanged != null) SettingsChanged(this, null); 
                     break;
                 case TOOLKEY_OBJECTALIGN_ONLINE:

@@ -418,22 +418,22 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
             _Initializing = true;
             switch (rbm)
             {
-                case RangeBoundsMode.UpLocked:
+                case RangeBoundsMode.GreaterA:
                     cbRangeMode.SelectedIndex = 0;
                     break;
-                case RangeBoundsMode.DownLocked:
+                case RangeBoundsMode.SmallerA:
                     cbRangeMode.SelectedIndex = 1;
                     break;
-                case RangeBoundsMode.UpIncluded:
+                case RangeBoundsMode.GreaterEqualA:
                     cbRangeMode.SelectedIndex = 2;
                     break;
-                case RangeBoundsMode.DownIncluded:
+                case RangeBoundsMode.SmallerEqualA:
                     cbRangeMode.SelectedIndex = 3;
                     break;
-                case RangeBoundsMode.UpLockedDownOpen:
+                case RangeBoundsMode.GreaterEqualA_SmallerB:
                     cbRangeMode.SelectedIndex = 4;
                     break;
-                case RangeBoundsMode.UpOpenDownLocked:
+                case RangeBoundsMode.GreaterA_SmallerEqualB:
                     cbRangeMode.SelectedIndex = 5;
                     break;
             }
@@ -519,11 +519,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                     // Verteilungsmethode
                     case VALUE_DISTRIBUTION_EQUALCOUNT:
                         if (DistributionChanged != null)
-                            DistributionChanged(RangeCalcMode.EqualCounts);
+                            DistributionChanged(RangeCalcMode.EqualNumber);
                         break;
                     case VALUE_DISTRIBUTION_EQUALDISTANCE:
                         if (DistributionChanged != null)
-                            DistributionChanged(RangeCalcMode.EqualDistances);
+                            DistributionChanged(RangeCalcMode.EqualDistance);
                         break;
                     case VALUE_DISTRIBUTION_NATURAL:
                         if (DistributionChanged != null)
@@ -603,29 +603,29 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                 // Skips changes made by SetRangeBoundsMode, so setting the mode from code is not
                 // reported back as a user change.
                 if (_Initializing) return;
-                SymeLor.GeoMarketing.Api.RangeBoundsMode rbm = RangeBoundsMode.DownIncluded;
+                SymeLor.GeoMarketing.Api.RangeBoundsMode rbm = RangeBoundsMode.SmallerEqualA;
                 // The indices must match the order of the items added in the constructor, and
                 // SetRangeBoundsMode uses the same order. Any index outside 0–5, such as -1 when
-                // no item is selected, falls back to DownIncluded.
+                // no item is selected, falls back to SmallerEqualA.
                 switch (cbRangeMode.SelectedIndex)
                 {
                     case 0:
-                        rbm = RangeBoundsMode.UpLocked;
+                        rbm = RangeBoundsMode.GreaterA;
                         break;
                     case 1:
-                        rbm = RangeBoundsMode.DownLocked;
+                        rbm = RangeBoundsMode.SmallerA;
                         break;
                     case 2:
-                        rbm = RangeBoundsMode.UpIncluded;
+                        rbm = RangeBoundsMode.GreaterEqualA;
                         break;
                     case 3:
-                        rbm = RangeBoundsMode.DownIncluded;
+                        rbm = RangeBoundsMode.SmallerEqualA;
                         break;
                     case 4:
-                        rbm = RangeBoundsMode.UpLockedDownOpen;
+                        rbm = RangeBoundsMode.GreaterEqualA_SmallerB;
                         break;
                     case 5:
-                        rbm = RangeBoundsMode.UpOpenDownLocked;
+                        rbm = RangeBoundsMode.GreaterA_SmallerEqualB;
                         break;
                 }
                 if (RangeBoundsModeChanged != null)

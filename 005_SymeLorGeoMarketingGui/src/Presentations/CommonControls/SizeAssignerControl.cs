@@ -225,7 +225,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
             if (symbols == null || symbols.Length == 0)
                 return;
 
-            if (sizingMode == AttributeSizingMode.NONE)
+            if (sizingMode == AttributeSizingMode.Undefined)
             {
                 Init(symbols, true);
                 updateScaleValueDisplay();
@@ -256,7 +256,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
             if (pens == null || pens.Length == 0)
                 return;
 
-            if (sizingMode == AttributeSizingMode.NONE)
+            if (sizingMode == AttributeSizingMode.Undefined)
             {
                 // Lets the pens pick the mode, then replaces the stored sizes with the caller's
                 // values. The slider itself keeps the range taken from the pens.
@@ -340,7 +340,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
         {
             get
             {
-                // Equal wins if several buttons report Checked. NONE is returned when nothing is
+                // Equal wins if several buttons report Checked. Undefined is returned when nothing is
                 // checked, for example before any Init has run.
                 if (rbEqual.Checked)
                     return AttributeSizingMode.Equal;
@@ -350,7 +350,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                     return AttributeSizingMode.RangeDefined;
                 else if (rbLayerDefined.Checked)
                     return AttributeSizingMode.LayerDefined;
-                return AttributeSizingMode.NONE;
+                return AttributeSizingMode.Undefined;
             }
             set
             {
@@ -371,7 +371,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                     case AttributeSizingMode.LayerDefined:
                         rbLayerDefined.Checked = true;
                         break;
-                    case AttributeSizingMode.NONE:
+                    case AttributeSizingMode.Undefined:
                     default:
                         // do nothing
                         break;
@@ -564,7 +564,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
         /// <summary>
         /// Ensures one visible option is checked. A checked option that is hidden does not count.
         /// The fallback order Equal, Scaled, RangeDefined, LayerDefined differs from the layout
-        /// order. If every option is hidden, nothing is checked and SizingMode returns NONE.
+        /// order. If every option is hidden, nothing is checked and SizingMode returns Undefined.
         /// </summary>
         private void checkOneOption()
         {
@@ -592,7 +592,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
         /// Keeps each radio button's Visible property and _sizeModeVisible in step, because the
         /// layout and checkOneOption read only the array. It returns early when the state is
         /// unchanged, so repeated or duplicate calls do nothing. Hiding Scaled also hides the
-        /// slider. NONE and unknown modes are ignored. Changing visibility does not change which
+        /// slider. Undefined and unknown modes are ignored. Changing visibility does not change which
         /// option is checked.
         /// </summary>
         private void setRadioButtonVisibility(AttributeSizingMode mode, bool visible)
@@ -624,7 +624,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                     this.sizeScalerControl1.Visible = visible;
                     this._sizeModeVisible[INX_SCALED] = visible;
                     break;
-                case AttributeSizingMode.NONE:
+                case AttributeSizingMode.Undefined:
                 default:
                     return;
             }

@@ -1324,9 +1324,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
       this.pnlPreview = new DoubleBufferedPanel();
       this.btnReverse = new System.Windows.Forms.Button();
       this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
-      this.tbToScale = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.NumericTextBox();
-      this.tbFromScale = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.NumericTextBox();
-      this.tbSize = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.NumericTextBox();
+      this.tbToScale = new SymeLor.GeoMarketing.Gui.NumericTextBox();
+      this.tbFromScale = new SymeLor.GeoMarketing.Gui.NumericTextBox();
+      this.tbSize = new SymeLor.GeoMarketing.Gui.NumericTextBox();
       this.SuspendLayout();
       // 
       // doubleSlider1
@@ -1374,7 +1374,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
       this.tbToScale.MinInt = 0;
       this.tbToScale.Name = "tbToScale";
       this.tbToScale.ShowInvalidInputMessage = true;
-      this.tbToScale.Type = SymeLor.GeoMarketing.Gui.Presentations.CommonControls.NumericTextBox.NumericType.Integer;
+      this.tbToScale.Type = SymeLor.GeoMarketing.Gui.NumericTextBox.NumericType.Integer;
       // 
       // tbFromScale
       // 
@@ -1392,7 +1392,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
       this.tbFromScale.MinInt = 0;
       this.tbFromScale.Name = "tbFromScale";
       this.tbFromScale.ShowInvalidInputMessage = true;
-      this.tbFromScale.Type = SymeLor.GeoMarketing.Gui.Presentations.CommonControls.NumericTextBox.NumericType.Integer;
+      this.tbFromScale.Type = SymeLor.GeoMarketing.Gui.NumericTextBox.NumericType.Integer;
       // 
       // tbSize
       // 
@@ -1410,7 +1410,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
       this.tbSize.MinInt = 0;
       this.tbSize.Name = "tbSize";
       this.tbSize.ShowInvalidInputMessage = true;
-      this.tbSize.Type = SymeLor.GeoMarketing.Gui.Presentations.CommonControls.NumericTextBox.NumericType.Integer;
+      this.tbSize.Type = SymeLor.GeoMarketing.Gui.NumericTextBox.NumericType.Integer;
       // 
       // SizeScalerControl
       // 

@@ -17,7 +17,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
         /// change after CreateControls, or members reach fields of the set that was never created.
         /// </summary>
         SizeAssignerControl sizeAssignerControl;
-        ControlComboBox ccbAssignSizes;
+        SymeLor.GeoMarketing.Gui.CommonControls.ControlComboBox ccbAssignSizes;
         ToolTip _tooltip = new ToolTip();
         
         ComboBox cbSizeOptions;
@@ -46,7 +46,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 
             if (GuiManager.RegioApplication.Settings.UseAttributeSizingMode)
             {
-                ccbAssignSizes = new ControlComboBox();
+                ccbAssignSizes = new SymeLor.GeoMarketing.Gui.CommonControls.ControlComboBox();
                 sizeAssignerControl = new SizeAssignerControl();
 
                 parent.Controls.Add(ccbAssignSizes);
@@ -264,7 +264,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
         }
 
         /// <summary>
-        /// In assigner mode a size change switches the control to Attribute mode, while any other
+        /// In assigner mode a size change switches the control to RangeDefined mode, while any other
         /// change only refreshes the scaler attributes. In button mode the combo always returns to
         /// RangeDefined, whatever sizeChanged says.
         /// </summary>
@@ -278,7 +278,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                 }
                 else
                 {
-                    sizeAssignerControl.SizingMode = AttributeSizingMode.Attribute;
+                    sizeAssignerControl.SizingMode = AttributeSizingMode.RangeDefined;
                 }
             }
             else
@@ -299,7 +299,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                 }
                 else
                 {
-                    sizeAssignerControl.SizingMode = AttributeSizingMode.Attribute;
+                    sizeAssignerControl.SizingMode = AttributeSizingMode.RangeDefined;
                 }
             }
             else
@@ -316,13 +316,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                 if (GuiManager.RegioApplication.Settings.UseAttributeSizingMode)
                     return sizeAssignerControl.SizingInfo;
 
-                // Only a selected LayerDefined entry yields Visibility. RangeDefined and an empty
-                // selection both yield Attribute. Both numbers are always zero here.
+                // Only a selected LayerDefined entry yields LayerDefined. RangeDefined and an empty
+                // selection both yield RangeDefined. Both numbers are always zero here.
                 SizingOptionsComboBoxEntry selEntry = (SizingOptionsComboBoxEntry)cbSizeOptions.SelectedItem;
                 if (selEntry != null && selEntry.Type == SizingOptionsComboBoxEntry.OptionType.LayerDefined)
-                    return new AttributeSizingInfo(AttributeSizingMode.Visibility, 0, 0);
+                    return new AttributeSizingInfo(AttributeSizingMode.LayerDefined, 0, 0);
                 else
-                    return new AttributeSizingInfo(AttributeSizingMode.Attribute, 0, 0);
+                    return new AttributeSizingInfo(AttributeSizingMode.RangeDefined, 0, 0);
 
             }
         }
@@ -390,15 +390,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 
             if (_symbols != null)
             {
-                // With autoSetSizingMode the dialog opens in Auto mode instead of the mode last
+                // With autoSetSizingMode the dialog opens in Undefined mode (the sizes decide) instead of the mode last
                 // confirmed.
-                AttributeSizingMode sizingMode = autoSetSizingMode ? AttributeSizingMode.Auto : _sizingMode;
+                AttributeSizingMode sizingMode = autoSetSizingMode ? AttributeSizingMode.Undefined : _sizingMode;
                 frmEqualOrScaledSizes.SizeAssigner.Init(_symbols, _equalSize, _fromScale, _toScale, sizingMode);
                 frmEqualOrScaledSizes.SizeAssigner.InitUncheckedOptions(_equalSize, _fromScale, _toScale);
             }
             else if (_pens != null)
             {
-                AttributeSizingMode sizingMode = autoSetSizingMode ? AttributeSizingMode.Auto : _sizingMode;
+                AttributeSizingMode sizingMode = autoSetSizingMode ? AttributeSizingMode.Undefined : _sizingMode;
                 frmEqualOrScaledSizes.SizeAssigner.Init(_pens, _equalSize, _fromScale, _toScale, sizingMode);
                 frmEqualOrScaledSizes.SizeAssigner.InitUncheckedOptions(_equalSize, _fromScale, _toScale);
             }
@@ -517,7 +517,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
             frmEqualOrScaledSizes frmEqualOrScaledSizes = new frmEqualOrScaledSizes();
             frmEqualOrScaledSizes.SizeAssigner.SetMinMax(minSize, maxSize);
             // fromSize is passed both as the equal size and as the lower end of the scale.
-            frmEqualOrScaledSizes.SizeAssigner.Init(symbols, fromSize, fromSize, toSize, AttributeSizingMode.Auto);
+            frmEqualOrScaledSizes.SizeAssigner.Init(symbols, fromSize, fromSize, toSize, AttributeSizingMode.Undefined);
             
             GuiManager.Instance.BeforeShowModalDialog();
             if (frmEqualOrScaledSizes.ShowDialog(owner) != System.Windows.Forms.DialogResult.OK)
@@ -546,15 +546,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
         {
             cbSizeOptions.Items.Clear();
 
-            if (isAttributeSizingModeAvailable(AttributeSizingMode.Attribute, availableModes))
+            if (isAttributeSizingModeAvailable(AttributeSizingMode.RangeDefined, availableModes))
                 cbSizeOptions.Items.Add(new SizingOptionsComboBoxEntry(SizingOptionsComboBoxEntry.OptionType.RangeDefined));
 
-            if (isAttributeSizingModeAvailable(AttributeSizingMode.Visibility, availableModes))
+            if (isAttributeSizingModeAvailable(AttributeSizingMode.LayerDefined, availableModes))
                 cbSizeOptions.Items.Add(new SizingOptionsComboBoxEntry(SizingOptionsComboBoxEntry.OptionType.LayerDefined));
 
-            // Visibility selects LayerDefined, and every other mode selects RangeDefined. If that
+            // LayerDefined selects LayerDefined, and every other mode selects RangeDefined. If that
             // entry was not added, nothing is selected after the Clear above.
-            if (sizingInfo.Mode == AttributeSizingMode.Visibility)
+            if (sizingInfo.Mode == AttributeSizingMode.LayerDefined)
                 selectSizingOptionsComboEntry(SizingOptionsComboBoxEntry.OptionType.LayerDefined);
             else               
                 selectSizingOptionsComboEntry(SizingOptionsComboBoxEntry.OptionType.RangeDefined);

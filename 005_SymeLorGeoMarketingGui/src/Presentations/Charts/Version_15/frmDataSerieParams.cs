@@ -151,7 +151,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
     private void handle_pnlLineAreaColorPreview_Paint(object sender, PaintEventArgs e)
     {
       const PreviewBackground mode =
-        PreviewBackground.SimpleRectangleProportional;
+        PreviewBackground.None;
 
       if (_lineAreaColor == null) return;
 

@@ -45,7 +45,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19
         /// DescriptionChanged compares against it.
         /// </summary>
         private string _columnKey = Int32.MinValue.ToString();
-        private RangeBoundsMode _rangeBoundsMode = RangeBoundsMode.NoBounds;
+        private RangeBoundsMode _rangeBoundsMode = (RangeBoundsMode)0;
 
         private string _limitColumnKey = Int32.MinValue.ToString();
 
@@ -792,11 +792,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19
             // The layer type passed to the renderer is overridden for these modes.
             if (_mode == ControlMode.Delaunay)
             {
-                layerType = LayerType.Text;
+                layerType = LayerType.Polygon;
             }
             else if (_mode == ControlMode.Symbol)
             {
-                layerType = LayerType.Symbol;
+                layerType = LayerType.Point;
             }
 
             // The renderer fills _drawnRangeLeftLimits and _lastDrawnRangeRightLimit, which all

@@ -434,5 +434,13 @@ namespace SymeLor.GeoMarketing.Api
             }
             return false;
         }
+
+        /// <summary>
+        /// True if the column of the presentation exists in the layer.
+        /// </summary>
+        public bool IsColumnValid()
+        {
+            return MapLayer.Layer.Columns[GetDescription().ColumnKey] != null;
+        }
     }
 }

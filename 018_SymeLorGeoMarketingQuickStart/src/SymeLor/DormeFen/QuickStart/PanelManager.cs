@@ -63,7 +63,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 }
                 if (_pnl_Import_ErrorFixing != null)
                 {
-#if DATAHANDLER // FixErrorsControl waits on 005's DataHandler
+#if DATAHANDLER // FixErrorsControl (the import family) is out of the build
                     this.FixImportErrorsControl.Dispose();
 #endif
                     _pnl_Import_ErrorFixing.Dispose();
@@ -173,7 +173,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                         this._pnl_Import_ErrorFixing.Location = _pnlParameters.Location;
 
                         this._parentForm.Controls.Add(this._pnl_Import_ErrorFixing);
-#if DATAHANDLER // FixErrorsControl waits on 005's DataHandler
+#if DATAHANDLER // FixErrorsControl (the import family) is out of the build
                         FixErrorsControl fe = new FixErrorsControl();
                         fe.Dock = DockStyle.Fill;
                         this._pnl_Import_ErrorFixing.Controls.Add(fe);
@@ -429,7 +429,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             }
         }
 
-#if DATAHANDLER // FixErrorsControl waits on 005's DataHandler
+#if DATAHANDLER // FixErrorsControl (the import family) is out of the build
         public FixErrorsControl FixImportErrorsControl
         {
             get

@@ -1,4 +1,5 @@
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using Infragistics.Win;
 using System;
@@ -99,7 +100,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // type shows none.
             if (delaunayPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
             {
-                if (formatType == FormatType.Line || formatType == FormatType.Area) 
+                if (formatType == FormatType.Pen || formatType == FormatType.Fill) 
                     return true;
                 return false;
             }
@@ -124,11 +125,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // For layers that are not point layers the tab visibility is left as it was.
             if (delaunayPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
             {
-                formatControl.SetTabVisible(FormatType.Marker, false);
+                formatControl.SetTabVisible(FormatType.Unknown, false);
                 formatControl.SetTabVisible(FormatType.Symbol, false);
-                formatControl.SetTabVisible(FormatType.Line, true);
-                formatControl.SetTabVisible(FormatType.Area, true);
-                formatControl.SetTabVisible(FormatType.Text, false);
+                formatControl.SetTabVisible(FormatType.Pen, true);
+                formatControl.SetTabVisible(FormatType.Fill, true);
+                formatControl.SetTabVisible(FormatType.Font, false);
             }
         }
 
@@ -144,14 +145,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // high value is taken from the next range's low value, and the last range keeps its
             // own high value. Example: lows 0, 10, 20 with highs 9, 19, 30 become highs 10, 20,
             // 30.
-            if (dd.RangeBoundsMode == RangeBoundsMode.GrEq_Le || dd.RangeBoundsMode == RangeBoundsMode.Gr_LeEq)
+            if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || dd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
             {
                 for (int i = 0; i < dd.Ranges.Length - 1; ++i)
                 {
                     dd.Ranges[i].HighValue = dd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (dd.RangeBoundsMode == RangeBoundsMode.LeEq_Lt || dd.RangeBoundsMode == RangeBoundsMode.Le_LtEq)
+            else if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || dd.RangeBoundsMode == RangeBoundsMode.GreaterA)
             {
                 // In these modes each low value is taken from the previous range's high value, and
                 // the first range keeps its own low value. With zero or one range neither loop

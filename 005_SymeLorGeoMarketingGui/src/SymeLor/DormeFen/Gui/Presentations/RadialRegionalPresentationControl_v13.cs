@@ -5,17 +5,19 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 	using System.Windows.Forms;
 	using System.Drawing;
 	using SymeLor.GeoMarketing.Api;
+	using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 	using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 	using SymeLor.GeoMarketing.Shared;
+	using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
-	internal class RadialRegionalPresentationControl_v13 : Presentations.PresentationBaseControl_v13
+	internal class RadialRegionalPresentationControl_v13 : SymeLor.GeoMarketing.Gui.Presentations.PresentationBaseControl_v13
 	{
 		private string _initializationErrorMessage = "";
 		private System.ComponentModel.IContainer components;
 		private Infragistics.Win.UltraWinTabControl.UltraTabControl ultraTabControl1;
 		private Infragistics.Win.UltraWinTabControl.UltraTabSharedControlsPage ultraTabSharedControlsPage1;
 		private Infragistics.Win.UltraWinTabControl.UltraTabPageControl ultraTabPageControl1;
-		private Presentations.RegRadialControl regRadialControl1;
+		private SymeLor.GeoMarketing.Gui.Presentations.RegRadialControl regRadialControl1;
 
 		#region Constructor
 
@@ -31,8 +33,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			#region IconTab: Based on MapLayer
 
 			this.ultraTabControl1.Tabs["Data"].Text = "";
-            this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(LayerPresentationType.MatchedRadialRegional));
-			this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(LayerPresentationType.MatchedRadialRegional);
+            this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(LayerPresentationType.MatchedRadial));
+			this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(LayerPresentationType.MatchedRadial);
 			this.ultraTabControl1.Tabs["Data"].Appearance.ImageHAlign = Infragistics.Win.HAlign.Center;
 			this.ultraTabControl1.Tabs["Data"].Appearance.ImageVAlign = Infragistics.Win.VAlign.Middle;
 
@@ -94,7 +96,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			presentationLayer.Map.Layout.StartTransaction("TA_MapLayer_SetPresentation");
 			try
 			{
-				MatchedRadialPresentationDescription pd = this.regRadialControl1.PresentationDescription as MatchedRadialPresentationDescription;
+				MatchedRadialPresentationDescription pd = this.regRadialControl1.PresentationDescription;
 
 				// Ranges are aligned before Initialize and before the description is stored, so
 				// the layer, the dialog cache and the dirty baseline all see the same adjusted
@@ -136,15 +138,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// AdjustFormatTabsVisibility.
 			if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Point)
 			{
-				if (formatType == FormatType.Label || formatType == FormatType.Legend)
+				if (formatType == FormatType.Font || formatType == FormatType.Unknown)
 					return true;
 
 				return false;
 			}
 
-			if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Static)
+			if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Unknown)
 			{
-				if (formatType == FormatType.Legend)
+				if (formatType == FormatType.Unknown)
 					return true;
 
 				return false;
@@ -207,34 +209,34 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				//
 
 				// def
-				formatControl.SetTabVisible(FormatType.Default, false);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 				// label
-				formatControl.SetTabVisible(FormatType.Label, true);
+				formatControl.SetTabVisible(FormatType.Font, true);
 				// rel
-				formatControl.SetTabVisible(FormatType.Relief, false);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 				// leg
-				formatControl.SetTabVisible(FormatType.Legend, true);
+				formatControl.SetTabVisible(FormatType.Unknown, true);
 				// va
-				formatControl.SetTabVisible(FormatType.VisibilityAndAxis, false);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 				
 
 			}
-			else if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Static)
+			else if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Unknown)
 			{
 				//
 				// def + label + rel + leg + va 
 				//
 
 				// def
-				formatControl.SetTabVisible(FormatType.Default, false);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 				// label
-				formatControl.SetTabVisible(FormatType.Label, false);
+				formatControl.SetTabVisible(FormatType.Font, false);
 				// rel
-				formatControl.SetTabVisible(FormatType.Relief, false);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 				// leg
-				formatControl.SetTabVisible(FormatType.Legend, true);
+				formatControl.SetTabVisible(FormatType.Unknown, true);
 				// va
-				formatControl.SetTabVisible(FormatType.VisibilityAndAxis, false);
+				formatControl.SetTabVisible(FormatType.Unknown, false);
 			}
 		}
 
@@ -250,7 +252,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			for (int i = map.MapLayers.Count - 1; i >= 0; i--)
 			{
 				MapLayer ml = map.MapLayers[i];
-				if (ml.Layer.Type == LayerType.Static)
+				if (ml.Layer.Type == LayerType.Unknown)
 				{					
 					if (ml.Key != workLayer.Key)
 						return true;
@@ -260,7 +262,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		}
 		private void checkRanges(MatchedRadialPresentationDescription md)
 		{
-			if (md.RangeBoundsMode == RangeBoundsMode.UpperExcluded || md.RangeBoundsMode == RangeBoundsMode.UpperIncluded)
+			if (md.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || md.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
 			{
 				// Upper-bound modes: each range's HighValue is overwritten with the next range's
 				// LowValue so adjacent ranges meet with no gap or overlap. The last range keeps
@@ -269,7 +271,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				for (int i = 0; i < md.Ranges.Length - 1; i++)
 					md.Ranges[i].HighValue = md.Ranges[i + 1].LowValue;
 			}
-			else if (md.RangeBoundsMode == RangeBoundsMode.LowerIncluded || md.RangeBoundsMode == RangeBoundsMode.LowerExcluded)
+			else if (md.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || md.RangeBoundsMode == RangeBoundsMode.GreaterA)
 			{
 				// Lower-bound modes: each range after the first takes the previous range's
 				// HighValue as its LowValue, so the first range's LowValue is never changed. Zero
@@ -287,9 +289,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 			int shrink = 0;
 
-			if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Static)
+			if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Unknown)
 			{
-				shrink = this.regRadialControl1.GetControlHeight(LayerType.Static);
+				shrink = this.regRadialControl1.GetControlHeight(LayerType.Unknown);
 			}
 			else if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Point)
 			{

@@ -8,6 +8,7 @@ using Infragistics.Win;
 using Infragistics.Win.UltraWinTabControl;
 using Infragistics.Win.UltraWinToolbars;
 using Api = SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 {
@@ -54,6 +55,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       }
     }
 
+    /// <summary>
+    /// Another tab of the format control was selected.
+    /// </summary>
+    public event EventHandler SelectedTabChanged;
+
     #region Variablen
 
     private System.ComponentModel.IContainer components;
@@ -81,6 +87,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     /// The tab control the format tabs are merged into, or null.
     /// </summary>
     private UltraTabControl _mergedInto;
+    /// <summary>
+    /// The settings control whose tab is merged into the format tabs, or null.
+    /// </summary>
+    private OtherSettingsControl _attachedSettingsControl;
 
     #endregion
     #region Konstruktoren
@@ -113,6 +123,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       tableThemesTab.Visible = false;
       this.utcProperties.Tabs.Add(tableThemesTab);
 
+      this.utcProperties.SelectedTabChanged += new SelectedTabChangedEventHandler(handle_utcProperties_SelectedTabChanged);
       _formatTabs = new UltraTab[] { utcProperties.Tabs["Fill"], utcProperties.Tabs["Pen"], utcProperties.Tabs["Symbol"], utcProperties.Tabs["Font"], utcProperties.Tabs["Shadow"], utcProperties.Tabs["TableThemes"] };
 
       // The fill control is built here instead of in InitializeComponent. It must be created and
@@ -329,6 +340,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
         case Api.FormatType.TableThemes:
           return TabPath.FormatTableThemes;
         default:
+          // The tab of an attached settings control is the one other tab the format tabs hold.
+          if (_attachedSettingsControl != null && _attachedSettingsControl.IsTabActive)
+            return TabPath.OtherSettings;
           return TabPath.Undefined;
       }
     }
@@ -365,6 +379,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
         case TabPath.FormatTableThemes:
           this.utcProperties.SelectedTab = this.utcProperties.Tabs["TableThemes"];
           break;
+        case TabPath.OtherSettings:
+          if (_attachedSettingsControl != null && this.utcProperties.Tabs.Exists(_attachedSettingsControl.MainTabKey))
+            this.utcProperties.SelectedTab = this.utcProperties.Tabs[_attachedSettingsControl.MainTabKey];
+          break;
       }
     }
 
@@ -378,6 +396,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       foreach (UltraTab tab in _formatTabs)
       {
         UltraTabPageControl page = tab.TabPage;
+        utcProperties.Tabs.Remove(tab);
         utcProperties.Controls.Remove(page);
         tabControl.Controls.Add(page);
         tabControl.Tabs.Add(tab);
@@ -821,6 +840,70 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     }
 
     /// <summary>
+    /// Switches the format tabs to formatting a table of contents and back: the pen tab then shows
+    /// the lines of the table of contents, and the font tab reports its changes to the
+    /// DirtyChecker. The table themes tab stays hidden.
+    /// </summary>
+    public void ActivateLayoutTocFormatting(bool active)
+    {
+      this.penControl1.Visible = !active;
+      this.tableGridLinesFormatControl1.Visible = active;
+      this.tableGridLinesFormatControl1.CallDirtyChecker = active;
+      this.fontControl1.CallDirtyChecker = active;
+      this.utcProperties.Tabs["TableThemes"].Visible = false;
+    }
+
+    /// <summary>
+    /// Whether the font tab offers the font size; the scale bar sizes its text itself.
+    /// </summary>
+    public bool FontSizeSelectionEnabled
+    {
+      get { return this.fontControl1.SizeSelectionEnabled; }
+      set { this.fontControl1.SizeSelectionEnabled = value; }
+    }
+
+    /// <summary>
+    /// The alignment chosen on the font tab.
+    /// </summary>
+    public ContentAlignment GetContentAlignment()
+    {
+      return fontControl1.GetContentAlignment();
+    }
+
+    /// <summary>
+    /// The font tab's settings were written to the element: they become the DirtyChecker's
+    /// initial data.
+    /// </summary>
+    public void FontSettingsAssigned()
+    {
+      fontControl1.SettingsAssigned();
+    }
+
+    /// <summary>
+    /// Merges the tab of a settings control into the format tabs (for a presentation that hosts
+    /// the format control whole) and selects it; a settings control attached before is detached.
+    /// </summary>
+    public void AttachSettingsControl(OtherSettingsControl settingsControl)
+    {
+      if (_attachedSettingsControl != null)
+        DetachSettingsControl();
+      settingsControl.MergeTo(this.utcProperties);
+      _attachedSettingsControl = settingsControl;
+      SetActiveTab(TabPath.OtherSettings);
+    }
+
+    /// <summary>
+    /// Gives the settings control its tab back; nothing happens when none is attached.
+    /// </summary>
+    public void DetachSettingsControl()
+    {
+      if (_attachedSettingsControl == null)
+        return;
+      _attachedSettingsControl.UnMerge(this.utcProperties);
+      _attachedSettingsControl = null;
+    }
+
+    /// <summary>
     /// The grid lines control of the pen tab, used while a layout table is formatted.
     /// </summary>
     public TableGridLinesFormatControl TableGridLinesFormatControl
@@ -921,6 +1004,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     #endregion
 
     #region EventHandler
+
+    private void handle_utcProperties_SelectedTabChanged(object sender, SelectedTabChangedEventArgs e)
+    {
+      if (SelectedTabChanged != null)
+        SelectedTabChanged(this, EventArgs.Empty);
+    }
 
     /// <summary>
     /// Any exception thrown by a PropertySet subscriber is passed to

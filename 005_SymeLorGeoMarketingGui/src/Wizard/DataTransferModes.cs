@@ -1,0 +1,28 @@
+namespace SymeLor.GeoMarketing.Gui.Wizard
+{
+    /// <summary>
+    /// What a DataHandler run does with its source rows: import them into the columns of an
+    /// existing layer, geocode them into a point or line layer, or replay a recorded import.
+    /// </summary>
+    public enum DataTransferMode
+    {
+        Import,
+        Geocode,
+        Recorded
+    }
+
+    /// <summary>
+    /// How the data transfer wizard carries values from the source layer to the target layer;
+    /// chosen on ConfigureDataTransferCalculation and run by DataTransferHandler.
+    /// </summary>
+    internal enum TransferMode
+    {
+        MatchCol,
+        ContainingObjects,
+        DistributeData,
+        Hierarchy,
+        NextLocation,
+        ObjectsContained,
+        StreetPoints
+    }
+}

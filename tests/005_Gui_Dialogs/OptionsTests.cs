@@ -1,0 +1,54 @@
+using System.Reflection;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinToolbars;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// J66 options: the application menu's ExtrasOptions page (Controls.OptionsControl) is filled
+    /// from the program's settings when it opens (Toolbar BeforeToolDropdown) and copies the
+    /// edited settings back into RegioApplication.Settings when it closes (AfterToolCloseup).
+    /// </summary>
+    [Collection("Started program")]
+    public class OptionsTests
+    {
+        private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        private readonly RegioApplication _app;
+
+        public OptionsTests(StartedProgram started)
+        {
+            _app = started.App;
+        }
+
+        [Fact]
+        public void ExtrasOptions_OpensTheOptionsPage_AndClosingItHandsAChangedSettingToTheProgram()
+        {
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            ToolBase tool = ribbon.Tools["ExtrasOptions"];
+            bool before = _app.Settings.ShowQuickInfo;
+            try
+            {
+                // opening the page in the application menu fills it from the settings
+                typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(ribbon, new object[] { tool });
+                Control page = tool.Control;
+                Assert.Equal("OptionsControl", page.GetType().Name);
+                CheckBox showQuickInfos = (CheckBox)page.Controls.Find("chkShowQuickInfos", true)[0];
+                Assert.Equal(before, showQuickInfos.Checked);
+
+                showQuickInfos.Checked = !before;
+                Assert.Equal(before, _app.Settings.ShowQuickInfo);
+                // closing the page saves it
+                typeof(UltraToolbarsManager).GetMethod("OnAfterToolCloseup", Any).Invoke(ribbon, new object[] { tool });
+                Assert.Equal(!before, _app.Settings.ShowQuickInfo);
+            }
+            finally
+            {
+                _app.Settings.ShowQuickInfo = before;
+            }
+        }
+    }
+}

@@ -1,0 +1,116 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// The rules of the data pages the presentation dialogs host: what they hand to the layer's
+    /// presentation must be a description its renderer takes.
+    /// </summary>
+    [Collection("Started program")]
+    public class PresentationInnerControlTests
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        readonly StartedProgram _started;
+
+        public PresentationInnerControlTests(StartedProgram started)
+        {
+            _started = started;
+        }
+
+        static object Call(object o, string name, params object[] args) { return o.GetType().GetMethod(name, Any, null, Array.ConvertAll(args, a => a.GetType()), null).Invoke(o, args); }
+        static T Field<T>(object o, string name) { return (T)o.GetType().GetField(name, Any).GetValue(o); }
+
+        // A work layer of four shops with their sales and kind, in a new project, with the renderer
+        // of the given type that the Backend adds after the licence check.
+        MapLayer ShopsLayer(ushort rendererType)
+        {
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            // the layers of the former test are not saved
+            using (Timer noSave = new Timer { Interval = 100 })
+            {
+                noSave.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms)
+                        if (form.Modal && (form.GetType().Name == "frmSaveDocuments" || form.GetType().Name == "MessageBoxForm"))
+                        {
+                            form.DialogResult = DialogResult.No;
+                            break;
+                        }
+                };
+                noSave.Start();
+                gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+            }
+            Project project = _started.App.Project;
+            Layer layer = project.NewLayer("Shops", LayerType.Point, null);
+            project.LoadResource(layer);
+            Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            Column kind = layer.InsertColumn("Kind", LayerColumnType.String, -1, 10);
+            layer.BeginSetValues(new[] { sales, kind });
+            for (int i = 0; i < 4; i++)
+            {
+                int index = layer.AddGeoObject(new[] { new Point(8500000 + 100000 * i, 50000000 + 50000 * i) });
+                layer.SetValue(index, sales.Index, 80 + 60 * i);
+                layer.SetValue(index, kind.Index, i % 2 == 0 ? "Kiosk" : "Market");
+            }
+            layer.EndSetValues();
+            MapLayer mapLayer = GuiComponentAccessor.Instance.ActivatedMap.InsertSorted(layer);
+            object renderer = project.InternalProject.GetType().GetMethod("CreateLayerRenderer", new[] { typeof(ushort), typeof(SymeLor.GeoMarketing.Interfaces.IMapLayer) })
+                .Invoke(project.InternalProject, new object[] { rendererType, mapLayer.BackendMapLayer });
+            ((IList)mapLayer.BackendMapLayer.GetType().GetField("_renderers", Any).GetValue(mapLayer.BackendMapLayer)).Add(renderer);
+            renderer.GetType().GetMethod("InitDependencies").Invoke(renderer, null);
+            return mapLayer;
+        }
+
+        static object NewControl(string typeName, MapLayer mapLayer)
+        {
+            object control = Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType(typeName, true), true);
+            Assert.True((bool)Call(control, "Init", mapLayer, false));
+            return control;
+        }
+
+        // A limit moved past the other one drags it along: the classes A, B and C stay in order and
+        // without gaps, and the ABC renderer takes them as they are.
+        [Fact]
+        public void AbcLimits_KeepTheClassesContiguous_AndTheRendererTakesThem()
+        {
+            MapLayer mapLayer = ShopsLayer(12);
+            object control = NewControl("SymeLor.GeoMarketing.Gui.Presentations.ABCPresentationControl", mapLayer);
+
+            Field<NumericUpDown>(control, "nudLimitAB").Value = 70m;
+            AbcPresentationDescription desc = (AbcPresentationDescription)control.GetType().GetProperty("AbcPresentationDescription").GetValue(control);
+            Assert.Equal(new[] { 0m, 70m, 70m }, Array.ConvertAll(desc.Ranges, r => r.LowValue));
+            Assert.Equal(new[] { 70m, 70m, 100m }, Array.ConvertAll(desc.Ranges, r => r.HighValue));
+
+            mapLayer.Presentations.Abc.Initialize(desc);
+            Assert.Equal(new[] { 70m, 70m, 100m }, Array.ConvertAll(mapLayer.Presentations.Abc.GetDescription().Ranges, r => r.HighValue));
+        }
+
+        // An unchecked value leaves the description together with its own style, so each value
+        // the renderer gets keeps the colour it is listed with.
+        [Fact]
+        public void HiddenCategory_LeavesWithItsStyle()
+        {
+            MapLayer mapLayer = ShopsLayer(5);
+            object control = NewControl("SymeLor.GeoMarketing.Gui.Presentations.CategoryPresentationControl", mapLayer);
+            Field<ComboBox>(control, "cbColumns").SelectedIndex = Field<ArrayList>(control, "_columnKeys").IndexOf(mapLayer.Layer.Columns.GetFirstColumnWithName("Kind").Key);
+            CharacteristicsPresentationDescription all = (CharacteristicsPresentationDescription)control.GetType().GetProperty("CharacteristicsPresentationDescription").GetValue(control);
+            Assert.Equal(2, all.Values.Length);
+
+            Field<ListView>(control, "lvValues").Items[0].Checked = false;
+            CharacteristicsPresentationDescription visible = (CharacteristicsPresentationDescription)Call(control, "GetDescriptionWithVisibleCategories");
+            Assert.Equal(new[] { all.Values[1] }, visible.Values);
+            Assert.Equal(all.Brushes[1].ForeColor, visible.Brushes[0].ForeColor);
+
+            mapLayer.Presentations.Characteristics.Initialize(visible);
+            Assert.Equal(visible.Values, mapLayer.Presentations.Characteristics.GetDescription().Values);
+        }
+    }
+}

@@ -1,0 +1,103 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// J19 through the presentations pane of the main window: the pane shows the presentation
+    /// dialog of the work layer and its apply writes the presentation to the layer's renderer.
+    /// </summary>
+    [Collection("Started program")]
+    public class PresentationPaneTests
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        readonly StartedProgram _started;
+
+        public PresentationPaneTests(StartedProgram started)
+        {
+            _started = started;
+        }
+
+        static object Call(object o, string name, params object[] args) { return o.GetType().GetMethod(name, Any).Invoke(o, args); }
+
+        // The pane of the main window, with a new project whose map shows a work layer of three
+        // shops with their sales.
+        object Pane(out MapLayer mapLayer)
+        {
+            if (_started.App.Project != null)
+                Assert.True(_started.App.CloseProject());
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+            Project project = _started.App.Project;
+            Layer layer = project.NewLayer("Shops", LayerType.Point, null);
+            project.LoadResource(layer);
+            Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            layer.BeginSetValues(new[] { sales });
+            for (int i = 0; i < 3; i++)
+                layer.SetValue(layer.AddGeoObject(new[] { new Point(8500000 + 100000 * i, 50000000 + 50000 * i) }), sales.Index, 80 + 60 * i);
+            layer.EndSetValues();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            mapLayer = map.WorkLayer = map.InsertSorted(layer);
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            return main.GetType().GetProperty("PresentationsControl", Any).GetValue(main);
+        }
+
+        // Behind the licence check: the simple renderer the Backend adds after it.
+        void AddSimpleRenderer(MapLayer mapLayer)
+        {
+            object project = _started.App.Project.InternalProject;
+            object renderer = project.GetType().GetMethod("CreateLayerRenderer", new[] { typeof(ushort), typeof(SymeLor.GeoMarketing.Interfaces.IMapLayer) }).Invoke(project, new object[] { (ushort)3, mapLayer.BackendMapLayer });
+            ((IList)mapLayer.BackendMapLayer.GetType().GetField("_renderers", Any).GetValue(mapLayer.BackendMapLayer)).Add(renderer);
+            renderer.GetType().GetMethod("InitDependencies").Invoke(renderer, null);
+        }
+
+        // J19: the simple presentation (value classes) set through the pane's dialog becomes the
+        // layer's presentation and its renderer.
+        [Fact]
+        public void Pane_AppliesTheDialogsPresentationToTheWorkLayer()
+        {
+            MapLayer mapLayer;
+            object pane = Pane(out mapLayer);
+            AddSimpleRenderer(mapLayer);
+
+            // an individually formatted layer has no presentation dialog: the pane shows the format tab only
+            Call(pane, "UpdateSettings");
+            Assert.Null(pane.GetType().GetProperty("PresentationControl").GetValue(pane));
+
+            Assert.True((bool)Call(pane, "ShowPresentation", mapLayer, LayerPresentationType.Simple));
+            Call(pane, "ApplyPresentation");
+            Assert.Same(mapLayer.Presentations.Simple, mapLayer.Presentations.ActivePresentation);
+            Assert.Equal((ushort)3, mapLayer.BackendMapLayer.ActiveRenderer.Type);
+        }
+
+        // Classes [a, b) are applied without gaps: each class ends where the next one begins.
+        [Fact]
+        public void Apply_ClosesTheGapsBetweenClasses()
+        {
+            MapLayer mapLayer;
+            object pane = Pane(out mapLayer);
+            AddSimpleRenderer(mapLayer);
+            Assert.True((bool)Call(pane, "ShowPresentation", mapLayer, LayerPresentationType.Simple));
+            object host = pane.GetType().GetProperty("PresentationControl").GetValue(pane);
+            object inner = host.GetType().GetField("simplePresentationControl1", Any).GetValue(host);
+            SimplePresentationDescription edited = (SimplePresentationDescription)inner.GetType().GetProperty("PresentationDescription").GetValue(inner);
+            Assert.Equal(RangeBoundsMode.GreaterEqualA_SmallerB, edited.RangeBoundsMode);
+            Range low = (Range)edited.Ranges[0].Clone(), high = (Range)edited.Ranges[0].Clone();
+            low.LowValue = 80; low.HighValue = 100;
+            high.LowValue = 140; high.HighValue = 201;
+            edited.Ranges = new[] { low, high };
+            inner.GetType().GetProperty("SimplePresentationDescription").SetValue(inner, edited);
+
+            Call(pane, "ApplyPresentation");
+            Range[] applied = mapLayer.Presentations.Simple.GetDescription().Ranges;
+            Assert.Equal(140m, applied[0].HighValue);
+        }
+    }
+}

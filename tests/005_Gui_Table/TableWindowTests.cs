@@ -1,0 +1,164 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// J13, the table window: the layer list opens it, its new-column dialog makes a formula column
+    /// through the formula dialog.
+    /// </summary>
+    [Collection("Started program")]
+    public class TableWindowTests
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        readonly StartedProgram _started;
+
+        public TableWindowTests(StartedProgram started)
+        {
+            _started = started;
+            if (started.App.Project == null)
+                started.App.NewProject(Path.Combine(started.Dir, "tables.rgx"));
+        }
+
+        static object Field(object o, string name)
+        {
+            Type t = o.GetType();
+            while (t.GetField(name, Any) == null) t = t.BaseType;
+            return t.GetField(name, Any).GetValue(o);
+        }
+
+        // Runs the call and does each step on its dialog when that dialog is the topmost modal one, in order;
+        // a failing step closes the open dialogs and fails the test.
+        static void Answer(Action call, params Tuple<string, Action<Form>>[] steps)
+        {
+            int next = 0;
+            Exception failed = null;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form[] modal = Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray();
+                if (failed == null && next == steps.Length && modal.Length > 0)
+                    failed = new Exception("unexpected dialog " + modal.Last().GetType().Name + ": " + modal.Last().Text);
+                if (failed != null)
+                    foreach (Form f in modal) f.Close();
+                else if (next < steps.Length && modal.Length > 0 && modal.Last().GetType().Name == steps[next].Item1)
+                {
+                    Action<Form> step = steps[next++].Item2;
+                    Form top = modal.Last();
+                    top.BeginInvoke((Action)(() => { try { step(top); } catch (Exception ex) { failed = ex; } }));
+                }
+            };
+            timer.Start();
+            try { call(); } finally { timer.Dispose(); }
+            if (failed != null) throw new Exception("step " + next + " failed", failed);
+            Assert.Equal(steps.Length, next);
+        }
+
+        static Tuple<string, Action<Form>> On(string form, Action<Form> step) { return Tuple.Create(form, step); }
+
+        // J13: the layer list's "open table" opens the layer's table window showing its rows; the ribbon
+        // sorts it, adds a column and removes it in the table structure; the table's new column, given a
+        // formula built in the formula dialog (Sales times the constant 2), computes its values; the
+        // ribbon's link column fills a new column from another layer.
+        [Fact]
+        public void LayerListOpensTheTable_WhichSortsRestructuresAndComputesFormulaAndLinkColumns()
+        {
+            Project project = _started.App.Project;
+            Layer layer = project.NewLayer("Tabled", LayerType.Point, null);
+            project.LoadResource(layer);
+            Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            layer.BeginSetValues(new[] { sales });
+            for (int i = 0; i < 3; i++)
+                layer.SetValue(layer.AddGeoObject(new[] { new Point(8500000 + 100000 * i, 50000000) }), sales.Index, 80 + 60 * i);
+            layer.EndSetValues();
+            // two regions, the first two shops lie in the west one
+            Layer regions = project.NewLayer("Regions", LayerType.Polygon, null);
+            project.LoadResource(regions);
+            Column name = regions.InsertColumn("Name", LayerColumnType.String, -1, 10);
+            regions.BeginSetValues(new[] { name });
+            foreach (int x in new[] { 8400000, 8650000 })
+                regions.SetValue(regions.AddGeoObject(new[] { new Point(x, 49900000), new Point(x + 250000, 49900000), new Point(x + 250000, 50100000), new Point(x, 50100000), new Point(x, 49900000) }), name.Index, x == 8400000 ? "West" : "East");
+            regions.EndSetValues();
+            Layout layout = project.NewLayout("Tabled map", null, new Size(21000, 29700), false);
+            project.LoadResource(layout);
+            Page page = layout.GetFirstPage();
+            layout.StartTransaction("TA_Map_AddLayer");
+            MapLayer mapLayer = page.AddMap(new RECTANGLE(500, page.Section.Height - 500, page.Section.Width - 500, 500), null).ElementRoot.InsertLayer(layer, -1);
+            layout.CommitTransaction();
+
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            object mapControl = main.GetType().GetProperty("MapControl", Any).GetValue(main);
+            Delegate openTable = (Delegate)Field(mapControl, "OpenTable");
+            Assert.NotNull(openTable);
+            openTable.DynamicInvoke(new object[] { new[] { mapLayer } });
+            Form table = main.MdiChildren.Single(f => f.GetType().Name == "frmLayer" && f.GetType().GetProperty("LayerClass", Any).GetValue(f) == layer);
+            object control = table.GetType().GetProperty("LayerTableControl", Any).GetValue(table);
+            object sheet = Field(control, "_grid1").GetType().GetProperty("ActiveSheet").GetValue(Field(control, "_grid1"));
+            Assert.Equal("200", Convert.ToString(sheet.GetType().GetMethod("GetValue", new[] { typeof(int), typeof(int) }).Invoke(sheet, new object[] { 2, sales.Index })));
+
+            // the ribbon's "sort descending" sorts the open table by the active cell's column
+            sheet.GetType().GetMethod("SetActiveCell", new[] { typeof(int), typeof(int) }).Invoke(sheet, new object[] { 0, sales.Index });
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            Action<string> ribbon = key => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { key, new object[0] });
+            ribbon("DataSortDesc");
+            Assert.Equal(new[] { 200, 140, 80 }, Enumerable.Range(0, 3).Select(i => Convert.ToInt32(layer.GetValue(i, sales.Index))));
+
+            // a new column (the ribbon's new column opens the table's new-column dialog)
+            Answer(() => ribbon("TableNewColumn"),
+                On("frmColumnProperties", f => { ((TextBox)Field(f, "tbTitle")).Text = "Plain"; ((Button)Field(f, "btnOK")).PerformClick(); }));
+            Assert.NotNull(layer.Columns.GetFirstColumnWithName("Plain"));
+            // the ribbon's table structure removes it again
+            Answer(() => ribbon("TableStructure"),
+                On("frmTableStructure", f =>
+                {
+                    ListBox list = (ListBox)Field(f, "lstColumns");
+                    list.SelectedItem = list.Items.Cast<object>().Single(o => o.ToString() == "Plain");
+                    ((Button)Field(f, "btnDeleteColumns")).PerformClick();
+                    ((Button)Field(f, "btnOk")).PerformClick();
+                }));
+            Assert.Null(layer.Columns.GetFirstColumnWithName("Plain"));
+
+            // a new column whose formula is built in the formula dialog
+            Answer(() => ribbon("TableNewColumn"),
+                On("frmColumnProperties", f => { ((TextBox)Field(f, "tbTitle")).Text = "Doubled"; ((Button)Field(f, "btnFormula")).PerformClick(); }),
+                On("frmSetFormula", f =>
+                {
+                    ListView bricks = (ListView)Field(f, "listView1");
+                    bricks.Items.Cast<ListViewItem>().Single(i => i.GetType().GetField("Type").GetValue(i).ToString() == "OP_TIMES").Selected = true;
+                    ComboBox cb1 = (ComboBox)Field(f, "cb1"), cb2 = (ComboBox)Field(f, "cb2");
+                    cb1.SelectedItem = cb1.Items.Cast<object>().Single(o => o.ToString() == "Sales");
+                    cb2.SelectedItem = cb2.Items.Cast<object>().Single(o => (bool)o.GetType().GetField("NumericConstant").GetValue(o));
+                }),
+                On("frmGetNumericConstant", f => { f.GetType().GetProperty("NumericConstant").SetValue(f, "2"); ((Button)Field(f, "btnOK")).PerformClick(); }),
+                On("frmSetFormula", f => { Assert.Equal("(" + Tools.ColumnIndexToCode(sales.Index) + " * 2)", f.GetType().GetProperty("Formula").GetValue(f)); ((Button)Field(f, "btnOK")).PerformClick(); }),
+                On("frmColumnProperties", f => ((Button)Field(f, "btnOK")).PerformClick()));
+
+            Column doubled = layer.Columns.GetFirstColumnWithName("Doubled");
+            Assert.Equal(ColumnCalculationMode.Formula, doubled.CalculationMode);
+            Assert.Equal(new[] { 400.0, 280.0, 160.0 }, Enumerable.Range(0, 3).Select(i => Convert.ToDouble(layer.GetValue(i, doubled.Index))));
+
+            // the ribbon's "link column" takes each shop's region name into a new column
+            Answer(() => ribbon("CalculationsLinkColumn"),
+                On("frmLinkColumnExtended", f =>
+                {
+                    ((ComboBox)Field(f, "cbLayers")).SelectedItem = regions;
+                    ComboBox columns = (ComboBox)Field(f, "cbColumns");
+                    columns.SelectedItem = columns.Items.Cast<object>().Single(o => o.ToString().StartsWith("Name"));
+                    ((TextBox)Field(f, "tbNewColName")).Text = "Region";
+                    ((Button)Field(f, "btnOk")).PerformClick();
+                }));
+            Column region = layer.Columns.GetFirstColumnWithName("Region");
+            Assert.True(region.IsLinkedIn);
+            Assert.Equal(new[] { "East", "West", "West" }, Enumerable.Range(0, 3).Select(i => Convert.ToString(layer.GetValue(i, region.Index))));
+        }
+    }
+}
