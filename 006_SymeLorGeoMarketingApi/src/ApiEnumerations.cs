@@ -715,7 +715,32 @@ namespace SymeLor.GeoMarketing.Api
         /// <summary>
         /// The height of a 3D presentation (as other versions name it).
         /// </summary>
-        Height
+        Height,
+
+        /// <summary>
+        /// Colour information.
+        /// </summary>
+        Color,
+
+        /// <summary>
+        /// Vertical axis of a chart.
+        /// </summary>
+        VerticalAxis,
+
+        /// <summary>
+        /// Horizontal axis of a chart.
+        /// </summary>
+        HorizontalAxis,
+
+        /// <summary>
+        /// Hatching information.
+        /// </summary>
+        Hatching,
+
+        /// <summary>
+        /// Price information.
+        /// </summary>
+        Price
     };
 
     /// <summary>

@@ -122,7 +122,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // histogramControl1
             // 
             this.histogramControl1.ColumnKey = "-2147483648";
-            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Area;
+            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
             this.histogramControl1.Heights = null;
             resources.ApplyResources(this.histogramControl1, "histogramControl1");
             this.histogramControl1.MapLayer = null;
@@ -137,7 +137,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0});
             this.histogramControl1.Name = "histogramControl1";
-            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.LowerUnbound;
+            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
             this.histogramControl1.Ranges = null;
             // 
             // ultraTabPageControl2
@@ -252,7 +252,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
                 ad.UseDefaultLegendText = this.legendControl1.UseDefaultText;
 
-                if ((this.abcPresentationControl1.MapLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Linear) && this.abcPresentationControl1.UseSameSize)
+                if ((this.abcPresentationControl1.MapLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Line) && this.abcPresentationControl1.UseSameSize)
                 {
                         //set the size of all the symbols to the same size
                         for (int i = 0; i < ad.Ranges.Length; ++i)
@@ -295,19 +295,19 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         private void checkRanges(AbcPresentationDescription ad)
         {
-            if (ad.RangeBoundsMode == RangeBoundsMode.Fixed ||
-                ad.RangeBoundsMode == RangeBoundsMode.LowerUnbound)
+            if (ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB ||
+                ad.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
             {
-                //fixed and lower unbound need a corrected high
+                //these two modes need a corrected high
                 for (int i = 0; i < (ad.Ranges.Length - 1); ++i)
                 {
                     ad.Ranges[i].HighValue = ad.Ranges[i + 1].LowValue;
                 }
             }
-            else if (ad.RangeBoundsMode == RangeBoundsMode.FixedUnboundLimits ||
-                     ad.RangeBoundsMode == RangeBoundsMode.UpperUnbound)
+            else if (ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA ||
+                     ad.RangeBoundsMode == RangeBoundsMode.GreaterA)
             {
-                //FixedAndUnboundedLimits and UpperUnbound need the low value
+                //these two modes need the low value
                 for (int i = 1; i < ad.Ranges.Length; ++i)
                 {
                     ad.Ranges[i].LowValue = ad.Ranges[i - 1].HighValue;
@@ -366,7 +366,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             AbcPresentationDescription ad = this.abcPresentationControl1.AbcPresentationDescription;
             bool showLegend = false;
 
-            if (this.abcPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Unthemed)
+            if (this.abcPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Individual)
                 showLegend = true;//this is a new map layer, we want the legend to be true
             else
                 showLegend = this.abcPresentationControl1.MapLayer.IsLegendVisible;
@@ -432,12 +432,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             
             this.ClientSize = new Size(this.ClientSize.Width, 100);
 
-            if (this.abcPresentationControl1.MapLayer.Layer.Type == LayerType.Linear)
-                controlHeight = this.abcPresentationControl1.GetControlHeight(LayerType.Linear);
-            else if (this.abcPresentationControl1.MapLayer.Layer.Type == LayerType.Point)            
-                controlHeight = this.abcPresentationControl1.GetControlHeight(LayerType.Point);            
+            if (this.abcPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Line)
+                controlHeight = this.abcPresentationControl1.GetControlHeight(Api.LayerType.Line);
+            else if (this.abcPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point)            
+                controlHeight = this.abcPresentationControl1.GetControlHeight(Api.LayerType.Point);            
             else            
-                controlHeight = this.abcPresentationControl1.GetControlHeight(LayerType.Area);
+                controlHeight = this.abcPresentationControl1.GetControlHeight(Api.LayerType.Polygon);
 
             System.Drawing.Size size = this.ClientSize;
 

@@ -65,7 +65,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 GuiMessages.ShowHint(GuiManager.StringTable.Get("NoPointLayerPresent"));
                 return false;
             }
-            return distanceToAssignedLocationControl1.init(maplayer, this);
+            distanceToAssignedLocationControl1.Init(maplayer, true);
+            return distanceToAssignedLocationControl1.InitializationErrorMessage == "";
         }
 
         /// <summary>
@@ -200,7 +201,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // 
             resources.ApplyResources(this.distanceToAssignedLocationControl1, "distanceToAssignedLocationControl1");
             this.distanceToAssignedLocationControl1.LayerMode = "RgBrush";
-            this.distanceToAssignedLocationControl1.MapLayer = null;
             this.distanceToAssignedLocationControl1.Name = "distanceToAssignedLocationControl1";
             this.distanceToAssignedLocationControl1.SymbolSize = 5F;
             this.distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescriptionChanged += new SymeLor.GeoMarketing.Gui.Presentations.DistanceToAssignedLocationControl.PositionAwareEventHandler(this.distanceToAssignedLocationControl1_DistanceToMatchedLocationPresentationDescriptionChanged);
@@ -233,7 +233,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // histogramControl1
             // 
             this.histogramControl1.ColumnKey = "-2147483648";
-            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.PointLayer;
+            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Point;
             this.histogramControl1.Heights = null;
             resources.ApplyResources(this.histogramControl1, "histogramControl1");
             this.histogramControl1.MapLayer = null;
@@ -248,7 +248,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0});
             this.histogramControl1.Name = "histogramControl1";
-            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.Continuous;
+            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
             this.histogramControl1.Ranges = null;
             // 
             // frmDistanceToAssignedLocation
@@ -275,7 +275,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             try
             {
-                DistanceToMatchedLocationPresentationDescription outDescription = distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription;
+                DistanceToMatchedLocationPresentationDescription outDescription = distanceToAssignedLocationControl1.PresentationDescription;
 
                 // Must run before the description is applied so the range bounds are consistent.
                 // Legend values are copied from the legend tab after it, then the whole
@@ -348,14 +348,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         void checkRanges(DistanceToMatchedLocationPresentationDescription dd)
         {
 
-            if (dd.RangeBoundsMode == RangeBoundsMode.Continuous || dd.RangeBoundsMode == RangeBoundsMode.ContinuousWithAutoUpdate)
+            if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || dd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
             {
                 for (int i = 0; i < dd.Ranges.Length - 1; i++)
                 {
                     dd.Ranges[i].HighValue = dd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (dd.RangeBoundsMode == RangeBoundsMode.DiscreteClosedOpen || dd.RangeBoundsMode == RangeBoundsMode.DiscreteOpenClosed)
+            else if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || dd.RangeBoundsMode == RangeBoundsMode.GreaterA)
             {
                 for (int i = 1; i < dd.Ranges.Length; i++)
                 {
@@ -390,9 +390,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         void initHistogram()
         {
             histogramControl1.MapLayer = distanceToAssignedLocationControl1.MapLayer;
-            histogramControl1.Ranges = distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription.Ranges;
+            histogramControl1.Ranges = distanceToAssignedLocationControl1.PresentationDescription.Ranges;
             histogramControl1.RangeBoundsMode
-                = distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription.RangeBoundsMode;
+                = distanceToAssignedLocationControl1.PresentationDescription.RangeBoundsMode;
             histogramControl1.DrawLayerType = distanceToAssignedLocationControl1.MapLayer.Layer.Type;
             // decide when to recalc histogram
             // immediately after MatchLocationControl changes
@@ -404,10 +404,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 decimal realMin = -1;
                 decimal realMax = -1;
                 distanceToAssignedLocationControl1.MapLayer.Presentations.DistanceToMatchedLocation.CreateHistogram
-                    (distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription.LocationLayerKey,
-                    distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription.MatchColumnKey,
-                    distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription.LocationMatchColumnKey,
-                    distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription.LengthUnits,
+                    (distanceToAssignedLocationControl1.PresentationDescription.LocationLayerKey,
+                    distanceToAssignedLocationControl1.PresentationDescription.MatchColumnKey,
+                    distanceToAssignedLocationControl1.PresentationDescription.LocationMatchColumnKey,
+                    distanceToAssignedLocationControl1.PresentationDescription.LengthUnits,
                     heights, out realMin, out realMax);
                 histogramControl1.Heights = heights;
                 histogramControl1.Minimum = realMin;
@@ -420,11 +420,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         void initLegend()
         {
-            Api.DistanceToMatchedLocationPresentationDescription dd = distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription;
+            Api.DistanceToMatchedLocationPresentationDescription dd = distanceToAssignedLocationControl1.PresentationDescription;
             bool showLegend = false;
             // While a grid-layer presentation is active, the legend checkbox starts checked
             // whatever the layer's own legend flag says.
-            if (distanceToAssignedLocationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.GridLayerPresentation)
+            if (distanceToAssignedLocationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.DistanceToMatchedLocation)
             {
                 showLegend = true;
             }
@@ -451,7 +451,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             try
             {
-                DistanceToMatchedLocationPresentationDescription dd = distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription;
+                DistanceToMatchedLocationPresentationDescription dd = distanceToAssignedLocationControl1.PresentationDescription;
                 // Switching on default text fetches the default texts and pushes them into the
                 // legend control. Otherwise the user's texts are copied from the control into the
                 // description.
@@ -478,7 +478,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 dd.UseDefaultLegendText = legendControl1.UseDefaultText;
                 // Written back through the property so the range control holds the updated legend
                 // settings.
-                distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription = dd;
+                distanceToAssignedLocationControl1.PresentationDescription = dd;
             }
             catch (Exception ex)
             {
@@ -499,11 +499,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 // edits are not lost when the keys change.
                 distanceToAssignedLocationControl1.saveRanges();
 
-                DistanceToMatchedLocationPresentationDescription ddd = distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription;
+                DistanceToMatchedLocationPresentationDescription ddd = distanceToAssignedLocationControl1.PresentationDescription;
                 ddd.LocationLayerKey = matchLocationControl1.LocationLayerKey;
                 ddd.LocationMatchColumnKey = matchLocationControl1.LocationColumnKey;
                 ddd.MatchColumnKey = matchLocationControl1.TargetColumnKey;
-                distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription = ddd;
+                distanceToAssignedLocationControl1.PresentationDescription = ddd;
                 // Makes the range control pick up the new keys from the description.
                 distanceToAssignedLocationControl1.RereadDescription();
             }
@@ -521,17 +521,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             try
             {
                 bool ok = matchLocationControl1.Init(
-                    distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription.LocationLayerKey,
-                    distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription.LocationMatchColumnKey,
-                    distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription.MatchColumnKey);
+                    distanceToAssignedLocationControl1.PresentationDescription.LocationLayerKey,
+                    distanceToAssignedLocationControl1.PresentationDescription.LocationMatchColumnKey,
+                    distanceToAssignedLocationControl1.PresentationDescription.MatchColumnKey);
                 if (ok)
                 {
                     DistanceToMatchedLocationPresentationDescription ddd
-                        = distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription;
+                        = distanceToAssignedLocationControl1.PresentationDescription;
                     // The ranges are cleared only when that reload succeeds, so they can be
                     // rebuilt for the new matching.
                     ddd.Ranges = new Api.Range[0];
-                    distanceToAssignedLocationControl1.DistanceToMatchedLocationPresentationDescription = ddd;
+                    distanceToAssignedLocationControl1.PresentationDescription = ddd;
 
                 }
             }
@@ -548,13 +548,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // control's measured size.
             ClientSize = new Size(ClientSize.Width, 100);
             // Only grid and point layers get extra room. Any other layer type adds zero height.
-            if (distanceToAssignedLocationControl1.MapLayer.Layer.Type == Api.LayerType.GridLayer)
+            if (distanceToAssignedLocationControl1.MapLayer.Layer.Type == Api.LayerType.Polygon)
             {
-                controlHeight = distanceToAssignedLocationControl1.GetControlHeight(Api.LayerType.GridLayer);
+                controlHeight = distanceToAssignedLocationControl1.GetControlHeight(Api.LayerType.Polygon);
             }
-            else if (distanceToAssignedLocationControl1.MapLayer.Layer.Type == Api.LayerType.PointLayer)
+            else if (distanceToAssignedLocationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
             {
-                controlHeight = distanceToAssignedLocationControl1.GetControlHeight(Api.LayerType.PointLayer);
+                controlHeight = distanceToAssignedLocationControl1.GetControlHeight(Api.LayerType.Point);
             }
             Size desiredClientSize = ClientSize;
             // Final height = tab control height − shared page height + layer-specific control

@@ -126,7 +126,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// histogramControl1
 			// 
 			this.histogramControl1.ColumnKey = "-2147483648";
-			this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.RichGridBrush;
+			this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
 			this.histogramControl1.Heights = null;
 			resources.ApplyResources(this.histogramControl1, "histogramControl1");
 			this.histogramControl1.MapLayer = null;
@@ -141,7 +141,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 																			  0,
 																			  0});
 			this.histogramControl1.Name = "histogramControl1";
-			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.ExactSame;
+			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
 			this.histogramControl1.Ranges = null;
 			// 
 			// ultraTabPageControl2
@@ -307,7 +307,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
 
 
-            if (dd.RangeBoundsMode == RangeBoundsMode.ExactSame || dd.RangeBoundsMode == RangeBoundsMode.ExactSmallerThan)
+            if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || dd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
             {
                 // overlapping values
                 for (int i = 0; i < dd.Ranges.Length - 1; i ++)
@@ -316,7 +316,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
                 }
             }
-            else if (dd.RangeBoundsMode == RangeBoundsMode.BetweenSameHigher || dd.RangeBoundsMode == RangeBoundsMode.BetweenSmallerHighExactSame)
+            else if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || dd.RangeBoundsMode == RangeBoundsMode.GreaterA)
             {
                 for (int i = 1; i < dd.Ranges.Length; i ++)
                 {
@@ -386,7 +386,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             // If this presentation is already active the legend defaults to shown. Otherwise it
             // keeps the layer's current legend visibility.
-            if (this.distanceToLocationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.DistanceToLocations )
+            if (this.distanceToLocationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.DistanceToNextLocation )
             {
                 showLegend = true;
             }
@@ -466,13 +466,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.ClientSize = new Size(this.ClientSize.Width,100);
        
             int controlHeight = 0;
-            if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.RichGridShading)
+            if (this.distanceToLocationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
             {
-                controlHeight = this.distanceToLocationControl1.GetControlHeight(LayerType.RichGridShading);
+                controlHeight = this.distanceToLocationControl1.GetControlHeight(Api.LayerType.Point);
             }
-            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.RichGridBrush)
+            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == Api.LayerType.Polygon)
             {
-                controlHeight = this.distanceToLocationControl1.GetControlHeight(LayerType.RichGridBrush);
+                controlHeight = this.distanceToLocationControl1.GetControlHeight(Api.LayerType.Polygon);
             }
             Size newSize = this.ClientSize;
             // Tab control chrome plus range control plus button plus a 4 pixel margin. E.g. tab

@@ -11,7 +11,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     /// <summary>
     /// Zusammenfassung für frmGridPresentation.
     /// </summary>
-    internal class frmGridPresentation : SymeLor.GeoMarketing.Shared.DefaultModalFormBase
+    internal class frmGridPresentation : SymeLor.GeoMarketing.Shared.DefaultModalFormBase, IGridPresentationControlContainer
 	{
 		private System.Windows.Forms.Button btnCancel;
 		private System.Windows.Forms.Button btnOK;
@@ -325,7 +325,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // gridPresentationControl1
             // 
             resources.ApplyResources(this.gridPresentationControl1, "gridPresentationControl1");
-            this.gridPresentationControl1.MapLayer = null;
             this.gridPresentationControl1.Name = "gridPresentationControl1";
             this.gridPresentationControl1.GridPresentationDescriptionChanged += new SymeLor.GeoMarketing.Gui.Presentations.GridPresentationControl.PositionAwareEventHandler(this.gridPresentationControl1_GridPresentationDescriptionChanged);
             // 
@@ -429,7 +428,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 Enabled = false;
 
                 // Gridpresentation auslesen
-                GridPresentationDescription gridPresentationDescription = gridPresentationControl1.GridPresentationDescription;
+                GridPresentationDescription gridPresentationDescription = gridPresentationControl1.PresentationDescription;
 
                 // Before anything else, neighbouring range bounds are aligned so the applied
                 // ranges share borders in the common-border modes.
@@ -497,7 +496,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// <param name="gd"></param>
         private void checkRanges(GridPresentationDescription gd)
         {
-            if ((gd.RangeBoundsMode == RangeBoundsMode.EqualAreaWithCommonBorders) || (gd.RangeBoundsMode == RangeBoundsMode.EqualPeripheryWithCommonBorders))
+            if ((gd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB) || (gd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB))
             {
                 // In the equal-area and equal-periphery common-border modes, each high bound takes
                 // the next range's low bound, and the last range keeps its own high. For example,
@@ -506,7 +505,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 for (int i = 0; i < gd.Ranges.Length - 1; i++)
                     gd.Ranges[i].HighValue = gd.Ranges[i + 1].LowValue;
             }
-            else if((gd.RangeBoundsMode == RangeBoundsMode.ManualWithCommonBordersLow)||(gd.RangeBoundsMode == RangeBoundsMode.ManualWithCommonBordersHigh))
+            else if((gd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA)||(gd.RangeBoundsMode == RangeBoundsMode.GreaterA))
             {
                 // In the manual common-border modes it works the other way: each low bound takes
                 // the previous range's high bound, and the first range keeps its low. For example,
@@ -521,19 +520,19 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         private GridCalcMode getCalcMode()
         {
             if (this.rbHauptwert.Checked)
-                return GridCalcMode.Value;
+                return GridCalcMode.ValueAtCenter;
             if (this.rbPetrovskii.Checked)
-                return GridCalcMode.Sum;
+                return GridCalcMode.ProportionalSum;
             if (this.rbFluss.Checked)
-                return GridCalcMode.SumOverlapCells;
+                return GridCalcMode.AddUpOverlapping;
             if (this.rbÜberschneidung.Checked)
-                return GridCalcMode.SumByCircleBuffer;
+                return GridCalcMode.CircleBuffer;
             if (this.rbSpline.Checked)
-                return GridCalcMode.Spline;
-            // If no radio button is checked, the mode falls back to Sum and the Petrovskii button
+                return GridCalcMode.ThinPlateSpline;
+            // If no radio button is checked, the mode falls back to ProportionalSum and the Petrovskii button
             // is checked. That raises rb_CheckedChanged, so the description label follows.
             rbPetrovskii.Checked = true;
-            return GridCalcMode.Sum;
+            return GridCalcMode.ProportionalSum;
         }
         /// <summary>
         /// Initialisiert das Form
@@ -577,9 +576,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             // MapLayer must be set before the control's init and before the grid extent is read,
             // because both go through it.
-            gridPresentationControl1.MapLayer = mapLayer;
-            bool ok = gridPresentationControl1.init(this);
-            GridPresentationDescription grid = gridPresentationControl1.GridPresentationDescription;
+            bool ok = gridPresentationControl1.init(this, mapLayer, true);
+            GridPresentationDescription grid = gridPresentationControl1.PresentationDescription;
             // The extent in km of the whole layer is read once here and reused for every cell-size
             // label update.
             _GridSizeKm = gridPresentationControl1.MapLayer.Presentations.Grid.GetGridSizeKm();
@@ -596,19 +594,19 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 this.ckbDrawEmptyCells.Checked = grid.DrawEmptyCells;
                 switch (grid.CalcMode)
                 {
-                    case GridCalcMode.SumOverlapCells:
+                    case GridCalcMode.AddUpOverlapping:
                         rbFluss.Checked = true;
                         break;
-                    case GridCalcMode.SumByCircleBuffer:
+                    case GridCalcMode.CircleBuffer:
                         rbÜberschneidung.Checked = true;
                         break;
-                    case GridCalcMode.Sum:
+                    case GridCalcMode.ProportionalSum:
                         rbPetrovskii.Checked = true;
                         break;
-                    case GridCalcMode.Value:
+                    case GridCalcMode.ValueAtCenter:
                         rbHauptwert.Checked = true;
                         break;
-                    case GridCalcMode.Spline:
+                    case GridCalcMode.ThinPlateSpline:
                         // Spline is restored only if it is enabled for this layer, that is, a
                         // polygon layer with at most 1000 objects.
                         if (rbSpline.Enabled)
@@ -682,7 +680,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 Size gridSize = new Size((int)nudCellsHorizontal.Value, (int)nudCellsVertical.Value);
                 // Ranges are computed from the current grid size, calculation mode and smoothing
                 // in the dialog, not from the values last applied.
-                return gridPresentationControl1.MapLayer.Presentations.Grid.CreateRanges(gridSize, gridPresentationControl1.GridPresentationDescription.ColumnKey, this.getCalcMode(), this.scSmoothing.Value, rcMode, gridPresentationControl1.GridPresentationDescription.RangeBoundsMode, categoryCount);
+                return gridPresentationControl1.MapLayer.Presentations.Grid.CreateRanges(gridSize, gridPresentationControl1.PresentationDescription.ColumnKey, this.getCalcMode(), this.scSmoothing.Value, rcMode, gridPresentationControl1.PresentationDescription.RangeBoundsMode, categoryCount);
             }
             finally
             {
@@ -769,11 +767,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         }
         private void initLegend()
         {
-            GridPresentationDescription grid = gridPresentationControl1.GridPresentationDescription;
+            GridPresentationDescription grid = gridPresentationControl1.PresentationDescription;
             bool visible = false;
             // When a table presentation is active, the legend checkbox starts checked. Otherwise
             // it follows the layer's current legend visibility.
-            if (gridPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Table)
+            if (gridPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Grid)
             {
                 visible = true;
             }
@@ -798,7 +796,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             try
             {
-                GridPresentationDescription grid = gridPresentationControl1.GridPresentationDescription;
+                GridPresentationDescription grid = gridPresentationControl1.PresentationDescription;
 
                 // The default texts are loaded only at the moment default text is switched on.
                 // Otherwise the user's edited texts are copied into the description.
@@ -822,7 +820,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 grid.UseDefaultLegendText = legendControl1.UseDefaultText;
                 // The edited description is written back so the control holds the current legend
                 // settings.
-                gridPresentationControl1.GridPresentationDescription = grid;
+                gridPresentationControl1.PresentationDescription = grid;
             }
             catch (Exception ex)
             {

@@ -94,13 +94,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             int controlheight = 0;
             // Point layers use the point layout height; every other layer type uses the
             // ThematicArea height.
-            if (maplayer.Layer.Type == LayerType.Point)
+            if (maplayer.Layer.Type == Api.LayerType.Point)
             {
-                controlheight = this.portfolioPresentationControl1.GetControlHeight(LayerType.Point);
+                controlheight = this.portfolioPresentationControl1.GetControlHeight(Api.LayerType.Point);
             }
             else
             {
-                controlheight = this.portfolioPresentationControl1.GetControlHeight(LayerType.ThematicArea);
+                controlheight = this.portfolioPresentationControl1.GetControlHeight(Api.LayerType.Polygon);
             }
 
             Size temp = this.ClientSize;
@@ -188,8 +188,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // histogram2DControl1
             // 
             this.histogram2DControl1.Brushes = null;
-            this.histogram2DControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.ThematicArea;
-            this.histogram2DControl1.Heights = null;
+            this.histogram2DControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
+            this.histogram2DControl1.HistogramPixels = null;
             resources.ApplyResources(this.histogram2DControl1, "histogram2DControl1");
             this.histogram2DControl1.MapLayer = null;
             this.histogram2DControl1.Name = "histogram2DControl1";
@@ -208,7 +208,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0,
             0});
-            this.histogram2DControl1.XRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.Minimum;
+            this.histogram2DControl1.XRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
             this.histogram2DControl1.YColumnKey = "-2147483648";
             this.histogram2DControl1.YHighValues = null;
             this.histogram2DControl1.YLowValues = null;
@@ -222,7 +222,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0,
             0});
-            this.histogram2DControl1.YRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.Minimum;
+            this.histogram2DControl1.YRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
             // 
             // ultraTabPageControl2
             // 
@@ -238,10 +238,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.portfolioLegendControl1.ShowObjectCounts = true;
             this.portfolioLegendControl1.SubTitle = "Ein Untertitel";
             this.portfolioLegendControl1.Title = "Ein Titel";
-            this.portfolioLegendControl1.UseDefaultTexts = true;
+            this.portfolioLegendControl1.UseDefaultText = true;
             this.portfolioLegendControl1.XAxisText = "X-Achse";
             this.portfolioLegendControl1.YAxisText = "Y-Achse";
-            this.portfolioLegendControl1.UseDefaultTextChanged += new System.EventHandler(this.portfolioLegendControl1_UseDefaultTextChanged);
+            this.portfolioLegendControl1.SetDefaultTextClicked += new System.EventHandler(this.portfolioLegendControl1_UseDefaultTextChanged);
             // 
             // columnHeader2
             // 
@@ -405,14 +405,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.portfolioLegendControl1.XAxisText = portDesc.xLegendAxisCaption;
             this.portfolioLegendControl1.YAxisText = portDesc.yLegendAxisCaption;
             this.portfolioLegendControl1.ShowObjectCounts = portDesc.ShowLegendObjectCounts;
-            this.portfolioLegendControl1.UseDefaultTexts = portDesc.UseDefaultLegendText;
+            this.portfolioLegendControl1.UseDefaultText = portDesc.UseDefaultLegendText;
 
-            // When the active presentation is a table display, the legend visibility is
-            // hardcoded to true, to show the table objects legend regardless of the map display state
+            // When the active presentation is a portfolio presentation, the legend visibility is
+            // hardcoded to true, to show the legend regardless of the map display state
             bool isLegendVisible = false;
-            // A table display forces the legend checkbox on, so the table objects legend is shown
+            // A portfolio presentation forces the legend checkbox on, so the legend is shown
             // whatever the layer's own legend flag says.
-            if (this.portfolioPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Table)
+            if (this.portfolioPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Portfolio)
             {
                 isLegendVisible = true;
             }
@@ -432,11 +432,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         private void initHistogram()
         {
             // Avoid initialization of empty presentation descriptions
-            if ((this.portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.ThematicArea) && 
+            if ((this.portfolioPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Polygon) && 
                 (this.portfolioPresentationControl1.PortfolioPresentationDescription.Brushes.GetLength(0) == 0)) return;
             // Point layers draw with pens and area layers with brushes; an empty array of the type
             // in use means there is no class definition yet to preview.
-            if ((this.portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Point) &&
+            if ((this.portfolioPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point) &&
                 (this.portfolioPresentationControl1.PortfolioPresentationDescription.Pens.GetLength(0) == 0)) return;
 
             this.histogram2DControl1.MapLayer = this.portfolioPresentationControl1.MapLayer;
@@ -455,7 +455,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.histogram2DControl1.Symbols = this.portfolioPresentationControl1.PortfolioPresentationDescription.Symbols;
 
             // If not yet created, create the histogram data
-            if (this.histogram2DControl1.Heights == null)
+            if (this.histogram2DControl1.HistogramPixels == null)
             {
                 // The counts are built only once, the first time this runs; later description
                 // changes keep the same heights and ranges and only pass on the new classes and
@@ -479,7 +479,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     this.portfolioPresentationControl1.PortfolioPresentationDescription.yColumnKey, 
                     heights, out xMin, out yMin, out xMax, out yMax);
 
-                this.histogram2DControl1.Heights = heights;
+                this.histogram2DControl1.HistogramPixels = heights;
                 this.histogram2DControl1.XMinimum = xMin;
                 this.histogram2DControl1.XMaximum = xMax;
                 this.histogram2DControl1.YMinimum = yMin;
@@ -524,7 +524,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 desc = this.portfolioPresentationControl1.PortfolioPresentationDescription;
                 // The flag is stored in the description first, so the default texts lookup and
                 // initLegend both see the new setting.
-                desc.UseDefaultLegendText = portfolioLegendControl1.UseDefaultTexts;
+                desc.UseDefaultLegendText = portfolioLegendControl1.UseDefaultText;
                 if (desc.UseDefaultLegendText)
                 {
                     // Values other than the default value were not written to the

@@ -47,8 +47,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// </summary>
         public bool init(MapLayer mapLayer)
         {
-            prismPresentationControl1.MapLayer = mapLayer;
-            bool success = prismPresentationControl1.init();
+            bool success = prismPresentationControl1.Init(mapLayer, true);
 
             return success;
         }
@@ -62,7 +61,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             try
             {
-                PrismPresentationDescription pd = prismPresentationControl1.PrismPresentationDescription;
+                PrismPresentationDescription pd = prismPresentationControl1.PresentationDescription;
                 
                 // Legend values are copied before the transaction starts, so they are part of the
                 // description that gets applied.
@@ -153,8 +152,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         private void checkRanges(PrismPresentationDescription pd)
         {
-            if (pd.RangeBoundsMode == RangeBoundsMode.RightMaximum
-                || pd.RangeBoundsMode == RangeBoundsMode.RightMinimum)
+            if (pd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB
+                || pd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
             {
                 // ranges bis auf die letzte
                 for (int i = 0; i < pd.Ranges.Length - 1; i++)
@@ -162,8 +161,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     pd.Ranges[i].HighValue = pd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (pd.RangeBoundsMode == RangeBoundsMode.LeftMinimum
-                || pd.RangeBoundsMode == RangeBoundsMode.LeftMaximum)
+            else if (pd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA
+                || pd.RangeBoundsMode == RangeBoundsMode.GreaterA)
             {
                 // ranges bis auf die erste
                 for (int i = 1; i < pd.Ranges.Length; i++)
@@ -217,7 +216,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // prismPresentationControl1
             // 
             resources.ApplyResources(this.prismPresentationControl1, "prismPresentationControl1");
-            this.prismPresentationControl1.MapLayer = null;
             this.prismPresentationControl1.Name = "prismPresentationControl1";
             this.prismPresentationControl1.PrismPresentationDescriptionChanged += new SymeLor.GeoMarketing.Gui.Presentations.PrismPresentationControl.PositionAwareEventHandler(this.prismPresentationControl1_PrismPresentationDescriptionChanged);
             // 
@@ -230,7 +228,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // histogramControl1
             // 
             this.histogramControl1.ColumnKey = "-2147483648";
-            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Standard;
+            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
             this.histogramControl1.Heights = null;
             resources.ApplyResources(this.histogramControl1, "histogramControl1");
             this.histogramControl1.MapLayer = null;
@@ -245,7 +243,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0});
             this.histogramControl1.Name = "histogramControl1";
-            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.RightMaximum;
+            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
             this.histogramControl1.Ranges = null;
             // 
             // ultraTabPageControl2
@@ -341,7 +339,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// </summary>
         private void initLegend()
         {
-            PrismPresentationDescription pd = this.prismPresentationControl1.PrismPresentationDescription;
+            PrismPresentationDescription pd = this.prismPresentationControl1.PresentationDescription;
             bool legendVisible = false;
             // If the prism display is already active its legend starts visible; otherwise the
             // layer's current legend flag is kept.
@@ -378,7 +376,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             try
             {
-                PrismPresentationDescription pd = this.prismPresentationControl1.PrismPresentationDescription;
+                PrismPresentationDescription pd = this.prismPresentationControl1.PresentationDescription;
                 // Only on the switch to default text are the defaults fetched from the layer and
                 // pushed into the control. In every other case the texts typed by the user go into
                 // the description.
@@ -404,7 +402,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 pd.ShowLegendObjectCounts = this.legendControl1.ShowObjectCount;
                 pd.UseDefaultLegendText = this.legendControl1.UseDefaultText;
                 // The changed description is assigned back so the settings control keeps it.
-                this.prismPresentationControl1.PrismPresentationDescription = pd;
+                this.prismPresentationControl1.PresentationDescription = pd;
             }
             catch (Exception ex)
             {
@@ -440,9 +438,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         private void initHistogram()
         {
             this.histogramControl1.MapLayer = prismPresentationControl1.MapLayer;
-            this.histogramControl1.Ranges = prismPresentationControl1.PrismPresentationDescription.Ranges;
-            this.histogramControl1.ColumnKey = prismPresentationControl1.PrismPresentationDescription.ColumnKey;
-            this.histogramControl1.RangeBoundsMode = prismPresentationControl1.PrismPresentationDescription.RangeBoundsMode;
+            this.histogramControl1.Ranges = prismPresentationControl1.PresentationDescription.Ranges;
+            this.histogramControl1.ColumnKey = prismPresentationControl1.PresentationDescription.ColumnKey;
+            this.histogramControl1.RangeBoundsMode = prismPresentationControl1.PresentationDescription.RangeBoundsMode;
 
             this.histogramControl1.DrawLayerType = prismPresentationControl1.MapLayer.Layer.Type;
 
@@ -454,7 +452,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 uint[] heights = new uint[histogramControl1.HistogramWidth];
                 decimal minimum = -1;
                 decimal maximum = -1;
-                prismPresentationControl1.MapLayer.CreateHistogram(prismPresentationControl1.PrismPresentationDescription.ColumnKey, heights, out minimum, out maximum);
+                prismPresentationControl1.MapLayer.CreateHistogram(prismPresentationControl1.PresentationDescription.ColumnKey, heights, out minimum, out maximum);
                 this.histogramControl1.Heights = heights;
                 this.histogramControl1.Minimum = minimum;
                 this.histogramControl1.Maximum = maximum;

@@ -57,13 +57,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             //Abhängig vom Maplayertype muss der Wert so verändert werden das alle 
             //Steuerelemente sichtbar sind.
-            if (maplayer.Layer.Type == LayerType.Point)
+            if (maplayer.Layer.Type == Api.LayerType.Point)
             {
-                ctrlheight = radialControl1.GetControlHeight(LayerType.Point);
+                ctrlheight = radialControl1.GetControlHeight(Api.LayerType.Point);
             }
-            else if (maplayer.Layer.Type == LayerType.Polygon)
+            else if (maplayer.Layer.Type == Api.LayerType.Polygon)
             {
-                ctrlheight = radialControl1.GetControlHeight(LayerType.Polygon);
+                ctrlheight = radialControl1.GetControlHeight(Api.LayerType.Polygon);
             }
 
             // The new height is the tab control's frame (tab control minus page height) plus the
@@ -72,7 +72,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 this.ultraTabControl1.Size.Height - this.ultraTabPageControl1.Size.Height + ctrlheight + this.btnCancel.Height + 4);
 
 
-            bool ret = radialControl1.init(maplayer, this);
+            bool ret = radialControl1.Init(maplayer, true);
 
 			return ret;
 		}
@@ -132,7 +132,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// 
 			resources.ApplyResources(this.radialControl1, "radialControl1");
 			this.radialControl1.LayerMode = "RgBrush";
-			this.radialControl1.MapLayer = null;
 			this.radialControl1.Name = "radialControl1";
 			this.radialControl1.SymbolSize = 5F;
 			this.radialControl1.RadialPresentationDescriptionChanged += new SymeLor.GeoMarketing.Gui.Presentations.RadialControl.PositionAwareEventHandler(this.radialControl1_RadialPresentationDescriptionChanged);
@@ -163,7 +162,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 														0};
 			this.histogramControl1.Minimum = new System.Decimal(decimalArray1);
 			this.histogramControl1.Name = "histogramControl1";
-			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.LessThan;
+			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
 			this.histogramControl1.Ranges = null;
 			// 
 			// ultraTabPageControl2
@@ -261,7 +260,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			try
 			{
-				RadialPresentationDescription rd = this.radialControl1.RadialPresentationDescription;
+				RadialPresentationDescription rd = this.radialControl1.PresentationDescription;
 
                 // Bounds must be aligned before the description is stored and applied, because the
                 // histogram and legend read the same Ranges array.
@@ -328,8 +327,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         private void checkRanges(RadialPresentationDescription rd)
         {
             //Set HighBound of range to LowerBound of next range (when LessThan Bounds)
-            if ((rd.RangeBoundsMode == RangeBoundsMode.LessThan) || 
-                (rd.RangeBoundsMode == RangeBoundsMode.MoreOrEqualThan))
+            if ((rd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB) || 
+                (rd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB))
             {
                 // For LessThan and MoreOrEqualThan each range's high bound is copied from the next
                 // range's low bound, so the low values define the classes. Example: lows 0, 10, 25
@@ -342,8 +341,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 } 
             }
             //Set LowBound of next range to HighBound of current range (when Between Bounds)
-            else if ((rd.RangeBoundsMode == RangeBoundsMode.Between) || 
-                (rd.RangeBoundsMode == RangeBoundsMode.MoreAndLessThen))
+            else if ((rd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA) || 
+                (rd.RangeBoundsMode == RangeBoundsMode.GreaterA))
             {
                 //Set lower bound of current range
                 for (int i = 1; i < rd.Ranges.Length; i++)
@@ -377,9 +376,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void initHistogram()
 		{
 			this.histogramControl1.MapLayer = this.radialControl1.MapLayer;
-			this.histogramControl1.Ranges = this.radialControl1.RadialPresentationDescription.Ranges;
-            this.histogramControl1.RangeBoundsMode = this.radialControl1.RadialPresentationDescription.RangeBoundsMode;
-                this.histogramControl1.ColumnKey = this.radialControl1.RadialPresentationDescription.ColumnKey;
+			this.histogramControl1.Ranges = this.radialControl1.PresentationDescription.Ranges;
+            this.histogramControl1.RangeBoundsMode = this.radialControl1.PresentationDescription.RangeBoundsMode;
+                this.histogramControl1.ColumnKey = this.radialControl1.PresentationDescription.ColumnKey;
             this.histogramControl1.DrawLayerType = this.radialControl1.MapLayer.Layer.Type;
 			// The heights buffer must be exactly HistogramWidth long, since CreateHistogram fills
 			// one bucket per pixel column.
@@ -389,26 +388,26 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			decimal minimum = new decimal(-1);
             decimal maximum = new decimal(-1);
 			this.radialControl1.MapLayer.Presentations.Radial.CreateHistogram(
-				this.radialControl1.RadialPresentationDescription.LocationLayerKey,
-				this.radialControl1.RadialPresentationDescription.ColumnKey,
-                this.radialControl1.RadialPresentationDescription.UseAbsoluteValues,
+				this.radialControl1.PresentationDescription.LocationLayerKey,
+				this.radialControl1.PresentationDescription.ColumnKey,
+                this.radialControl1.PresentationDescription.UseAbsoluteValues,
 				heights,
 				out minimum,
 				out maximum);
 			this.histogramControl1.Heights = heights;
 			this.histogramControl1.Minimum = minimum;
             this.histogramControl1.Maximum = maximum;
-            this._LocationLayerKey = this.radialControl1.RadialPresentationDescription.LocationLayerKey;
+            this._LocationLayerKey = this.radialControl1.PresentationDescription.LocationLayerKey;
 			this.histogramControl1.RefreshHistogram();
 		}
 
 		private void initLegend()
 		{         
-			RadialPresentationDescription rd = this.radialControl1.RadialPresentationDescription;
+			RadialPresentationDescription rd = this.radialControl1.PresentationDescription;
 			bool isLegendVisible = false;
 			// An active SG presentation forces the legend checkbox on; otherwise the layer's
 			// current legend visibility is kept.
-			if (this.radialControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.SG)
+			if (this.radialControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Radial)
 			{
 				isLegendVisible = true;
 			}
@@ -432,7 +431,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			try
 			{
-				RadialPresentationDescription rd = this.radialControl1.RadialPresentationDescription;
+				RadialPresentationDescription rd = this.radialControl1.PresentationDescription;
 				// Switching back to default texts replaces title, subtitle and class strings with
 				// the generated ones; in every other case the user's edited texts are written into
 				// the description.
@@ -457,7 +456,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				rd.UseDefaultLegendText = this.legendControl1.UseDefaultText;
 				// The description is assigned back because GetDefaultLegendTexts may return a
 				// different instance than the one read at the start.
-				this.radialControl1.RadialPresentationDescription = rd;
+				this.radialControl1.PresentationDescription = rd;
 			}
 			catch(Exception ex)
 			{
@@ -474,13 +473,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             //Abhängig vom Maplayertype muss der Wert so verändert werden das alle 
             //Steuerelemente sichtbar sind.
-            if (this.radialControl1.MapLayer.Layer.Type == LayerType.Point)
+            if (this.radialControl1.MapLayer.Layer.Type == Api.LayerType.Point)
             {
-                ctrlheight = radialControl1.GetControlHeight(LayerType.Point);
+                ctrlheight = radialControl1.GetControlHeight(Api.LayerType.Point);
             }
-            else if (this.radialControl1.MapLayer.Layer.Type == LayerType.Polygon)
+            else if (this.radialControl1.MapLayer.Layer.Type == Api.LayerType.Polygon)
             {
-                ctrlheight = radialControl1.GetControlHeight(LayerType.Polygon);
+                ctrlheight = radialControl1.GetControlHeight(Api.LayerType.Polygon);
             }
 
             this.ClientSize = new System.Drawing.Size(this.ClientSize.Width, 

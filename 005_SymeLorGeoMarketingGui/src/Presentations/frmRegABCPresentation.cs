@@ -110,9 +110,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		public bool init(MapLayer mapLayer)
 		{
 			// Init gui and mapLayer of the sub control
-			regABCPresentationControl1.MapLayer = mapLayer;
 			// The result of the sub control init is returned unchanged.
-			bool ret = regABCPresentationControl1.init();
+			bool ret = regABCPresentationControl1.Init(mapLayer, true);
 			return ret;
 		}
 		/// <summary>
@@ -175,7 +174,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// regABCPresentationControl1
 			// 
 			resources.ApplyResources(this.regABCPresentationControl1, "regABCPresentationControl1");
-			this.regABCPresentationControl1.MapLayer = null;
 			this.regABCPresentationControl1.Name = "regABCPresentationControl1";
 			this.regABCPresentationControl1.SymbolSize = ((float)(3));
 			this.regABCPresentationControl1.AbcLimitedPresentationDescriptionChanged += new SymeLor.GeoMarketing.Gui.Presentations.RegABCPresentationControl.PositionAwareEventHandler(this.regABCLimitedPresentationControl1_AbcLimitedPresentationDescriptionChanged);
@@ -189,7 +187,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// histogramControl1
 			// 
 			this.histogramControl1.ColumnKey = "-2147483648";
-			this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.PieDiagram;
+			this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Line;
 			this.histogramControl1.Heights = null;
 			resources.ApplyResources(this.histogramControl1, "histogramControl1");
 			this.histogramControl1.MapLayer = null;
@@ -204,7 +202,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 																															 0,
 																															 0});
 			this.histogramControl1.Name = "histogramControl1";
-			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.RangeCount;
+			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
 			this.histogramControl1.Ranges = null;
 			// 
 			// ultraTabPageControl2
@@ -315,7 +313,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				// The description is changed in place. Range bounds, legend values and symbol
 				// sizes are all written into it before it is applied.
-				AbcLimitedPresentationDescription	ad = regABCPresentationControl1.AbcLimitedPresentationDescription;
+				AbcLimitedPresentationDescription	ad = regABCPresentationControl1.PresentationDescription;
 
 				// Fill empty legend ranges bound 
 				checkRanges(ad);
@@ -332,7 +330,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 				// Only point maps with the same-size option get one symbol size, and it overwrites
 				// the size of every range.
-				if(regABCPresentationControl1.MapLayer.Layer.Type == LayerType.PointMap && regABCPresentationControl1.UseSameSize)
+				if(regABCPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point && regABCPresentationControl1.UseSameSize)
 				{
 					// Set the new symbol size in every range description
 					for(int i=0; i<ad.Ranges.Length; i++)
@@ -394,13 +392,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// the second and third ranges become 10 and 20, and the first keeps its own low value.
 			// An empty or one-element array leaves every range unchanged. Other modes are not
 			// touched.
-			if(ad.RangeBoundsMode == RangeBoundsMode.LowValue || ad.RangeBoundsMode == RangeBoundsMode.RangeCount)
+			if(ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || ad.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
 			{
 				// Take each high value from the low value of the next range
 				for(int i=0; i<(ad.Ranges.Length - 1); i++)
 					ad.Ranges[i].HighValue		= ad.Ranges[i+1].LowValue;	
 			}
-			else if(ad.RangeBoundsMode == RangeBoundsMode.HighValue || ad.RangeBoundsMode == RangeBoundsMode.CategoryBoundaries)
+			else if(ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || ad.RangeBoundsMode == RangeBoundsMode.GreaterA)
 			{
 				// Take each low value from the high value of the previous range
 				for(int i=1; i<ad.Ranges.Length; i++)
@@ -433,26 +431,26 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void initHistogram()
 		{
 			histogramControl1.MapLayer			= regABCPresentationControl1.MapLayer;
-			histogramControl1.Ranges			= regABCPresentationControl1.AbcLimitedPresentationDescription.Ranges;
-			histogramControl1.ColumnKey			= regABCPresentationControl1.AbcLimitedPresentationDescription.ColumnKey;
-			histogramControl1.RangeBoundsMode	= regABCPresentationControl1.AbcLimitedPresentationDescription.RangeBoundsMode;
+			histogramControl1.Ranges			= regABCPresentationControl1.PresentationDescription.Ranges;
+			histogramControl1.ColumnKey			= regABCPresentationControl1.PresentationDescription.ColumnKey;
+			histogramControl1.RangeBoundsMode	= regABCPresentationControl1.PresentationDescription.RangeBoundsMode;
 			histogramControl1.DrawLayerType		= regABCPresentationControl1.MapLayer.Layer.Type;
 
 			// Fill with new data
-			if (histogramControl1.Heights == null || _LimitColumnKey != regABCPresentationControl1.AbcLimitedPresentationDescription.LimitColumnKey)
+			if (histogramControl1.Heights == null || _LimitColumnKey != regABCPresentationControl1.PresentationDescription.LimitColumnKey)
 			{
 				// One bucket per unit of histogram width. CreateHistogram fills the buckets and
 				// returns the value bounds.
 				uint[] heights = new uint[ histogramControl1.HistogramWidth ];
         decimal minimum = -1, maximum = -1;
-				regABCPresentationControl1.MapLayer.Presentations.AbcLimited.CreateHistogram( regABCPresentationControl1.AbcLimitedPresentationDescription.ColumnKey, 
-					regABCPresentationControl1.AbcLimitedPresentationDescription.LimitColumnKey, heights, out minimum, out maximum);
+				regABCPresentationControl1.MapLayer.Presentations.AbcLimited.CreateHistogram( regABCPresentationControl1.PresentationDescription.ColumnKey, 
+					regABCPresentationControl1.PresentationDescription.LimitColumnKey, heights, out minimum, out maximum);
 				// Heights, bounds and the cached key are stored together, so the next change
 				// rebuilds the data only when the limit column differs.
 				histogramControl1.Heights				= heights;
 				histogramControl1.Minimum				= minimum;
 				histogramControl1.Maximum				= maximum;
-				_LimitColumnKey							= regABCPresentationControl1.AbcLimitedPresentationDescription.LimitColumnKey;			
+				_LimitColumnKey							= regABCPresentationControl1.PresentationDescription.LimitColumnKey;			
 			}
 
 			// Redraw histogram
@@ -464,11 +462,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void initLegend()
 		{
 			// Get current legend info
-			AbcLimitedPresentationDescription		ad		= regABCPresentationControl1.AbcLimitedPresentationDescription;
+			AbcLimitedPresentationDescription		ad		= regABCPresentationControl1.PresentationDescription;
       bool show = false;
       // A layer whose active presentation is not visible gets the legend switched on by default.
       // Otherwise the current legend visibility is kept.
-      if (regABCPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.NotVisible)
+      if (regABCPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Individual)
       {
         show = true;
       }
@@ -503,7 +501,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				// GetDefaultLegendTexts returns a description, which is written back at the end of
 				// the handler, so ad may be replaced.
-				AbcLimitedPresentationDescription	ad		= regABCPresentationControl1.AbcLimitedPresentationDescription;
+				AbcLimitedPresentationDescription	ad		= regABCPresentationControl1.PresentationDescription;
 				// Check for changes between the legend string user settings and the default settings
 				if(legendControl1.UseDefaultText && !ad.UseDefaultLegendText)
 				{
@@ -534,7 +532,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				// This is stored last so the default-text branch runs only when the control
 				// switches from user text to default text.
 				ad.UseDefaultLegendText						= legendControl1.UseDefaultText;
-				regABCPresentationControl1.AbcLimitedPresentationDescription = ad;
+				regABCPresentationControl1.PresentationDescription = ad;
 			}
 			catch (System.Exception ex)
 			{
@@ -552,12 +550,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			ClientSize				= new System.Drawing.Size(ClientSize.Width, 100);
 			int height				= 0;
 			// Any layer type other than PointMap or ColoredMap gets the PieDiagram height.
-			if(regABCPresentationControl1.MapLayer.Layer.Type == LayerType.PointMap)
-				height				= regABCPresentationControl1.GetControlHeight(LayerType.PointMap);
-			else if(regABCPresentationControl1.MapLayer.Layer.Type == LayerType.ColoredMap)
-				height				= regABCPresentationControl1.GetControlHeight(LayerType.ColoredMap);
+			if(regABCPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
+				height				= regABCPresentationControl1.GetControlHeight(Api.LayerType.Point);
+			else if(regABCPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Polygon)
+				height				= regABCPresentationControl1.GetControlHeight(Api.LayerType.Polygon);
 			else
-				height				= regABCPresentationControl1.GetControlHeight(LayerType.PieDiagram);
+				height				= regABCPresentationControl1.GetControlHeight(Api.LayerType.Line);
 			// The tab control height minus the page height is the space used by the tab headers.
 			// Adding the content height, the button height and a 4 pixel margin gives the form
 			// height. For example, a tab control of 300, a page of 270, content of 200 and a

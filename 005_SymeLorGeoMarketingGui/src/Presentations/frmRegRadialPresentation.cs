@@ -155,7 +155,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // histogramControl1
             // 
             this.histogramControl1.ColumnKey = "-2147483648";
-            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Area;
+            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
             this.histogramControl1.Heights = null;
             resources.ApplyResources(this.histogramControl1, "histogramControl1");
             this.histogramControl1.MapLayer = null;
@@ -170,7 +170,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0});
             this.histogramControl1.Name = "histogramControl1";
-            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.EqualValues;
+            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
             this.histogramControl1.Ranges = null;
             // 
             // ultraTabPageControl2
@@ -352,14 +352,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// </summary>
         private void checkRanges(MatchedRadialPresentationDescription md)
         {
-            if (md.RangeBoundsMode == RangeBoundsMode.NorthOpen || md.RangeBoundsMode == RangeBoundsMode.EqualValues)
+            if (md.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || md.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
             {
                 for (int i = 0; i < md.Ranges.Length - 1; i++)
                 {
                     md.Ranges[i].HighValue = md.Ranges[i + 1].LowValue;
                 }
             }
-            else if (md.RangeBoundsMode == RangeBoundsMode.WestOpen || md.RangeBoundsMode == RangeBoundsMode.SouthOpen)
+            else if (md.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || md.RangeBoundsMode == RangeBoundsMode.GreaterA)
             {
                 for (int i = 1; i < md.Ranges.Length; i++)
                 {
@@ -425,9 +425,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
            // soll die legende angezeigt werden?
            //
            bool showLegend = false;
-           // A HeadQuarter presentation always starts with the legend shown. Otherwise the layer's
+           // A MatchedRadial presentation always starts with the legend shown. Otherwise the layer's
            // current legend visibility is kept.
-           if (regRadialControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.HeadQuarter)
+           if (regRadialControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.MatchedRadial)
               showLegend = true;
            else
               showLegend = regRadialControl1.MapLayer.IsLegendVisible;
@@ -548,16 +548,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // The height is shrunk first and then set from the content height computed below.
             ClientSize = new System.Drawing.Size(ClientSize.Width, 100);
 
-            // Layer types other than Symbol and Area add no content height (c stays 0).
+            // Layer types other than Point and Polygon add no content height (c stays 0).
             int c = 0;
             switch (regRadialControl1.MapLayer.Layer.Type)
             {
-                case LayerType.Symbol:
-                    c = regRadialControl1.GetControlHeight(LayerType.Symbol);
+                case Api.LayerType.Point:
+                    c = regRadialControl1.GetControlHeight(Api.LayerType.Point);
                     break;
 
-                case LayerType.Area:
-                    c = regRadialControl1.GetControlHeight(LayerType.Area);
+                case Api.LayerType.Polygon:
+                    c = regRadialControl1.GetControlHeight(Api.LayerType.Polygon);
                     break;
             }
 

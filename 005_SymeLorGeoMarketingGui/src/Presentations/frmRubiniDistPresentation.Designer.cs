@@ -65,7 +65,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// 
 			resources.ApplyResources(this.rubiniDistControl1, "rubiniDistControl1");
 			this.rubiniDistControl1.LayerMode = "RgBrush";
-			this.rubiniDistControl1.MapLayer = null;
 			this.rubiniDistControl1.Name = "rubiniDistControl1";
 			this.rubiniDistControl1.RubiniDistancesPresentationDescriptionChanged += new SymeLor.GeoMarketing.Gui.Presentations.RubiniDistControl.PositionAwareEventHandler(this.rubiniDistControl1_RubiniDistancesPresentationDescriptionChanged);
 			this.rubiniDistControl1.AskForMatching += new System.EventHandler(this.rubiniDistControl1_AskForMatching);
@@ -94,7 +93,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0});
 			this.histogramControl1.Name = "histogramControl1";
-			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.RelativeEverySecondValue;
+			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
 			this.histogramControl1.Ranges = null;
 			// 
 			// ultraTabPageControl2

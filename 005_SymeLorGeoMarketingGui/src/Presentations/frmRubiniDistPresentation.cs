@@ -40,7 +40,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 GuiMessages.ShowHint(GuiManager.StringTable.Get("NoPointLayerPresent"));
                 return false;
             }
-            if (rubiniDistControl1.init(maplayer, this) == false) return false;
+            if (rubiniDistControl1.Init(maplayer, true) == false) return false;
             return true;
         }
         #endregion
@@ -58,7 +58,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
             try
             {
-                RubiniDistancesPresentationDescription rd = this.rubiniDistControl1.RubiniDistancesPresentationDescription;
+                RubiniDistancesPresentationDescription rd = this.rubiniDistControl1.PresentationDescription;
                 // The ranges are made contiguous in place before anything is written to the layer,
                 // so the stored description has no gaps or overlaps between neighbouring classes.
                 checkRanges(rd);
@@ -112,8 +112,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		}
         private void checkRanges(RubiniDistancesPresentationDescription rd)
         {
-            if (rd.RangeBoundsMode == RangeBoundsMode.FixedEverySecondValue ||
-                rd.RangeBoundsMode == RangeBoundsMode.RelativeEverySecondValue)
+            if (rd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB ||
+                rd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
             {
                 // In the EverySecondValue modes the low values are authoritative. Each range's
                 // high is overwritten with the next range's low, and the last range keeps its own
@@ -124,8 +124,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     rd.Ranges[i].HighValue = rd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (rd.RangeBoundsMode == RangeBoundsMode.FixedUserdefinedBounds ||
-                     rd.RangeBoundsMode == RangeBoundsMode.RelativeUserdefinedBounds)
+            else if (rd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA ||
+                     rd.RangeBoundsMode == RangeBoundsMode.GreaterA)
             {
                 // In the user-defined modes the high values are authoritative. Each low from the
                 // second range on is copied from the previous high, and the first low stays as
@@ -153,9 +153,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         private void initHistogram()
         {
             histogramControl1.MapLayer = rubiniDistControl1.MapLayer;
-            histogramControl1.Ranges = rubiniDistControl1.RubiniDistancesPresentationDescription.Ranges;
-            histogramControl1.RangeBoundsMode = rubiniDistControl1.RubiniDistancesPresentationDescription.RangeBoundsMode;
-            histogramControl1.DrawLayerType = LayerType.RubiniCircle;
+            histogramControl1.Ranges = rubiniDistControl1.PresentationDescription.Ranges;
+            histogramControl1.RangeBoundsMode = rubiniDistControl1.PresentationDescription.RangeBoundsMode;
+            histogramControl1.DrawLayerType = Api.LayerType.Point;
             if (_MatchingChanged)
             {
                 // There is one bucket per histogram column. CreateHistogram fills the buckets and
@@ -170,10 +170,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 this.Cursor = Cursors.WaitCursor;
 
                 rubiniDistControl1.MapLayer.Presentations.RubiniDistances.CreateHistogram(
-                    rubiniDistControl1.RubiniDistancesPresentationDescription.LocationLayerKey,
-                    rubiniDistControl1.RubiniDistancesPresentationDescription.GroupColumnKey,
-                    rubiniDistControl1.RubiniDistancesPresentationDescription.LocationGroupColumnKey,
-                    rubiniDistControl1.RubiniDistancesPresentationDescription.LengthUnits, heights,
+                    rubiniDistControl1.PresentationDescription.LocationLayerKey,
+                    rubiniDistControl1.PresentationDescription.GroupColumnKey,
+                    rubiniDistControl1.PresentationDescription.LocationGroupColumnKey,
+                    rubiniDistControl1.PresentationDescription.LengthUnits, heights,
                     out minimum, out maximum);
  
                 this.Enabled = true;
@@ -189,7 +189,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         }
         private void initLegend()
         {
-            RubiniDistancesPresentationDescription rd = rubiniDistControl1.RubiniDistancesPresentationDescription;
+            RubiniDistancesPresentationDescription rd = rubiniDistControl1.PresentationDescription;
             bool showlegend = false;
             // If the distance presentation is already active, its legend is shown. Otherwise the
             // layer's current legend visibility is carried over.
@@ -216,7 +216,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             try
             {
-                RubiniDistancesPresentationDescription rd = rubiniDistControl1.RubiniDistancesPresentationDescription;
+                RubiniDistancesPresentationDescription rd = rubiniDistControl1.PresentationDescription;
                 // The defaults are fetched only when the user has just switched default text on.
                 // In that case they are pushed into the control. In every other case the user's
                 // texts are copied back into the description. Fonts, column count, object count
@@ -242,7 +242,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 rd.UseDefaultLegendText = legendControl1.UseDefaultText;
                 // The edited description is assigned back so that the control keeps the legend
                 // settings.
-                rubiniDistControl1.RubiniDistancesPresentationDescription = rd;
+                rubiniDistControl1.PresentationDescription = rd;
             }
             catch (Exception ex)
             {
@@ -261,11 +261,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 // The current ranges are saved before the location keys are replaced, and then the
                 // control rereads the description under the new matching.
                 rubiniDistControl1.saveRanges();
-                RubiniDistancesPresentationDescription rd = rubiniDistControl1.RubiniDistancesPresentationDescription;
+                RubiniDistancesPresentationDescription rd = rubiniDistControl1.PresentationDescription;
                 rd.LocationLayerKey = this.matchLocationControl1.LocationLayerKey;
                 rd.LocationGroupColumnKey = this.matchLocationControl1.LocationColumnKey;
                 rd.GroupColumnKey = this.matchLocationControl1.TargetColumnKey;
-                rubiniDistControl1.RubiniDistancesPresentationDescription = rd;
+                rubiniDistControl1.PresentationDescription = rd;
                 rubiniDistControl1.RereadDescription();
                 this.Enabled = true;
                 this.Cursor = Cursors.Default;
@@ -279,16 +279,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             try
             {
-                bool ok = matchLocationControl1.Init(rubiniDistControl1.RubiniDistancesPresentationDescription.LocationLayerKey,
-                                rubiniDistControl1.RubiniDistancesPresentationDescription.LocationGroupColumnKey,
-                                rubiniDistControl1.RubiniDistancesPresentationDescription.GroupColumnKey);
+                bool ok = matchLocationControl1.Init(rubiniDistControl1.PresentationDescription.LocationLayerKey,
+                                rubiniDistControl1.PresentationDescription.LocationGroupColumnKey,
+                                rubiniDistControl1.PresentationDescription.GroupColumnKey);
                 if (ok)
                 {
-                    RubiniDistancesPresentationDescription rubini = rubiniDistControl1.RubiniDistancesPresentationDescription;
+                    RubiniDistancesPresentationDescription rubini = rubiniDistControl1.PresentationDescription;
                     // After a successful re-matching the old classes no longer apply, so the
                     // ranges are reset to an empty array.
                     rubini.Ranges = new Range[0];
-                    rubiniDistControl1.RubiniDistancesPresentationDescription = rubini;
+                    rubiniDistControl1.PresentationDescription = rubini;
                 }
             }
             catch (Exception ex)

@@ -98,7 +98,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Only these four modes are adjusted; any other mode keeps the ranges as edited. With
             // zero or one range neither loop runs.
-            if (sd.RangeBoundsMode == RangeBoundsMode.Rb_LeftClosedLeftFrom || sd.RangeBoundsMode == RangeBoundsMode.Rb_LeftClosedRightFrom)
+            if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || sd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
             {
                 // alle highValues werden auf den lowValue des nächsten Elements gesetzt (außer dem letzten, beim letzten wird der highValue verwendet)
                 for (int i = 0; i < sd.Ranges.Length - 1; i++)
@@ -108,7 +108,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     sd.Ranges[i].HighValue = sd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (sd.RangeBoundsMode == RangeBoundsMode.Rb_RightCloseLeftFrom || sd.RangeBoundsMode == RangeBoundsMode.Rb_RightCloseRightFrom) // alle lowValues werden auf den highValue des Vorgängers gesetzt (außer dem ersten, beim ersten wird der lowValue verwendet)
+            else if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || sd.RangeBoundsMode == RangeBoundsMode.GreaterA) // alle lowValues werden auf den highValue des Vorgängers gesetzt (außer dem ersten, beim ersten wird der lowValue verwendet)
             {
                 for (int i = 1; i < sd.Ranges.Length; i++)
                 {
@@ -172,7 +172,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             // A thematic active presentation always shows its legend; for any other type the
             // layer's current legend visibility is kept.
-            if (this.simplePresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Thematic)
+            if (this.simplePresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Simple)
             {
                 legendVisisble = true;
             }
@@ -247,18 +247,18 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // real height is applied.
             base.ClientSize = new Size(base.ClientSize.Width, 100); // set to small value to shrink
 
-            // SymelorData layers use their own content height. Every other layer type uses the
-            // UserData height.
+            // Point layers use their own content height. Every other layer type uses the
+            // polygon height.
             int heightDependendFromMapLayerType = 0;
 
             // dependend on maplayer type we get additional height, which depends on the content of the different Controls
-            if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.SymelorData)
+            if (this.simplePresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
             {
-                heightDependendFromMapLayerType = this.simplePresentationControl1.GetControlHeight(LayerType.SymelorData);
+                heightDependendFromMapLayerType = this.simplePresentationControl1.GetControlHeight(Api.LayerType.Point);
             }
             else
             {
-                heightDependendFromMapLayerType = this.simplePresentationControl1.GetControlHeight(LayerType.UserData);
+                heightDependendFromMapLayerType = this.simplePresentationControl1.GetControlHeight(Api.LayerType.Polygon);
             }
 
             // The tab header height is the tab control height minus the page height. The content

@@ -79,7 +79,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				GuiMessages.ShowHint(GuiManager.StringTable.Get("NoPointLayerPresent"));
 				return false;
 			}
-			bool bok = this.starCharPresentationControl1.init(maplayer);
+			bool bok = this.starCharPresentationControl1.Init(maplayer, true);
 			if (bok)
 				initLegend();
 
@@ -202,7 +202,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// starCharPresentationControl1
 			// 
 			resources.ApplyResources(this.starCharPresentationControl1, "starCharPresentationControl1");
-			this.starCharPresentationControl1.MapLayer = null;
 			this.starCharPresentationControl1.Name = "starCharPresentationControl1";
 			this.starCharPresentationControl1.StarCharacteristicsPresentationDescriptionChanged += new System.EventHandler(this.starCharControl1_StarCharacteristicsPresentationDescriptionChanged);
 			this.starCharPresentationControl1.AskForMatching += new System.EventHandler(this.starCharControl1_AskForMatching);
@@ -258,7 +257,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				// gather data from control
 
-				StarCharacteristicsPresentationDescription desc = starCharPresentationControl1.StarCharacteristicsPresentationDescription;
+				StarCharacteristicsPresentationDescription desc = starCharPresentationControl1.PresentationDescription;
 				desc.LegendColumns = categoryLegendControl1.LegendColumnCount;
 				desc.LegendRangeStringsFont = categoryLegendControl1.CategoryFont;
 				desc.LegendSubtitle = categoryLegendControl1.SubTitle;
@@ -301,7 +300,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		private void initLegend()
 		{
-			StarCharacteristicsPresentationDescription desc = starCharPresentationControl1.StarCharacteristicsPresentationDescription;
+			StarCharacteristicsPresentationDescription desc = starCharPresentationControl1.PresentationDescription;
 
 			//eye legend
 			bool bShowLegend = false;
@@ -345,7 +344,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			try
 			{
-				StarCharacteristicsPresentationDescription desc = starCharPresentationControl1.StarCharacteristicsPresentationDescription;
+				StarCharacteristicsPresentationDescription desc = starCharPresentationControl1.PresentationDescription;
 				if (categoryLegendControl1.UseDefaultText && !desc.UseDefaultLegendText)
 				{
 					desc = starCharPresentationControl1.MapLayer.Presentations.StarCharacteristics.GetDefaultLegendTexts(desc);
@@ -367,7 +366,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				desc.UseDefaultLegendText = categoryLegendControl1.UseDefaultText;
 				desc.ShowLegendObjectCounts = categoryLegendControl1.ShowObjectCount;
 
-				starCharPresentationControl1.StarCharacteristicsPresentationDescription = desc;
+				starCharPresentationControl1.PresentationDescription = desc;
 			}
 			catch (Exception ex)
 			{
@@ -401,7 +400,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			try
 			{
-				StarCharacteristicsPresentationDescription desc = starCharPresentationControl1.StarCharacteristicsPresentationDescription;
+				StarCharacteristicsPresentationDescription desc = starCharPresentationControl1.PresentationDescription;
 				desc.LocationLayerKey = matchLocationControl1.LocationLayerKey;
 				desc.LocationGroupColumnKey = matchLocationControl1.LocationColumnKey;
 				if (matchLocationControl1.TargetColumnKey != desc.GroupColumnKey)
@@ -409,7 +408,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					desc.GroupColumnKey = matchLocationControl1.TargetColumnKey;
 					desc.Values = new object[0];
 				}
-				starCharPresentationControl1.StarCharacteristicsPresentationDescription = desc;
+				starCharPresentationControl1.PresentationDescription = desc;
 				starCharPresentationControl1.RereadDescription();
 			}
 			catch (Exception ex)
@@ -427,12 +426,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			try
 			{
-				bool result = this.matchLocationControl1.Init(this.starCharPresentationControl1.StarCharacteristicsPresentationDescription.LocationLayerKey, this.starCharPresentationControl1.StarCharacteristicsPresentationDescription.LocationGroupColumnKey, this.starCharPresentationControl1.StarCharacteristicsPresentationDescription.GroupColumnKey);
+				bool result = this.matchLocationControl1.Init(this.starCharPresentationControl1.PresentationDescription.LocationLayerKey, this.starCharPresentationControl1.PresentationDescription.LocationGroupColumnKey, this.starCharPresentationControl1.PresentationDescription.GroupColumnKey);
 				if (result)
 				{
-					StarCharacteristicsPresentationDescription desc = starCharPresentationControl1.StarCharacteristicsPresentationDescription;
+					StarCharacteristicsPresentationDescription desc = starCharPresentationControl1.PresentationDescription;
 					desc.Values = new object[0];
-					starCharPresentationControl1.StarCharacteristicsPresentationDescription = desc;
+					starCharPresentationControl1.PresentationDescription = desc;
 				}
 			}
 			catch (Exception ex)

@@ -71,7 +71,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				return false;
 			}
 			int numcols=maplayer.Layer.NumericColumnCount;
-			if(starDistControl1.init(maplayer, this))
+			if(starDistControl1.Init(maplayer, true))
 			{
 				return true;
 			}
@@ -207,7 +207,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// 
 			resources.ApplyResources(this.starDistControl1, "starDistControl1");
 			this.starDistControl1.LayerMode = "RgBrush";
-			this.starDistControl1.MapLayer = null;
 			this.starDistControl1.Name = "starDistControl1";
 			this.starDistControl1.AskForMatching += new System.EventHandler(this.starDistControl1_AskForMatching);
 			this.starDistControl1.StarDistancesPresentationDescriptionChanged += new StarDistControl.PositionAwareEventHandler(this.starDistControl1_StarDistancesPresentationDescriptionChanged);
@@ -239,7 +238,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// histogramControl1
 			// 
 			this.histogramControl1.ColumnKey = "-2147483648";
-			this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.DL3NumericRangeLayer;
+			this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
 			this.histogramControl1.Heights = null;
 			resources.ApplyResources(this.histogramControl1, "histogramControl1");
 			this.histogramControl1.MapLayer = null;
@@ -254,7 +253,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0});
 			this.histogramControl1.Name = "histogramControl1";
-			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.UpperLimitIncluding;
+			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
 			this.histogramControl1.Ranges = null;
 			// 
 			// frmStarDistPresentation
@@ -281,7 +280,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			try
 			{
-				StarDistancesPresentationDescription sd=starDistControl1.StarDistancesPresentationDescription;
+				StarDistancesPresentationDescription sd=starDistControl1.PresentationDescription;
 				checkRanges(sd);
 				sd.LegendColumns=legendControl1.LegendColumnCount;
 				sd.LegendRangeStrings=legendControl1.GetCategoryStrings();
@@ -336,8 +335,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		private void checkRanges(StarDistancesPresentationDescription sd)
 		{
-			if(sd.RangeBoundsMode==RangeBoundsMode.MaximumIncluding ||
-				sd.RangeBoundsMode==RangeBoundsMode.UpperLimitIncluding)
+			if(sd.RangeBoundsMode==RangeBoundsMode.GreaterEqualA_SmallerB ||
+				sd.RangeBoundsMode==RangeBoundsMode.GreaterA_SmallerEqualB)
 			{
 				// For example, ranges 0-5, 6-10 and 10-20 become 0-6, 6-10 and 10-20. The last
 				// range keeps its own high value.
@@ -347,8 +346,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				}
 			}
 			else
-				if(sd.RangeBoundsMode==RangeBoundsMode.MinimumExcluding ||
-				sd.RangeBoundsMode==RangeBoundsMode.LowerLimitExcluding)
+				if(sd.RangeBoundsMode==RangeBoundsMode.GreaterEqualA ||
+				sd.RangeBoundsMode==RangeBoundsMode.GreaterA)
 			{
 				for(int i=1;i<sd.Ranges.Length;i++)
 				{
@@ -373,9 +372,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void initHistogram()
 		{
             histogramControl1.MapLayer = starDistControl1.MapLayer;
-			histogramControl1.Ranges=starDistControl1.StarDistancesPresentationDescription.Ranges;
-			histogramControl1.RangeBoundsMode=starDistControl1.StarDistancesPresentationDescription.RangeBoundsMode;
-			histogramControl1.DrawLayerType=LayerType.DL3Distance; 
+			histogramControl1.Ranges=starDistControl1.PresentationDescription.Ranges;
+			histogramControl1.RangeBoundsMode=starDistControl1.PresentationDescription.RangeBoundsMode;
+			histogramControl1.DrawLayerType=Api.LayerType.Polygon; 
 			// CreateHistogram recomputes the distance data for the current location layer and
 			// columns. It runs only after the matching has changed, not on every range edit.
 			if(_MatchingChanged)
@@ -385,10 +384,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				uint[] heights=new uint[histogramControl1.HistogramWidth];
 				decimal minimum=-1,maximum=-1;
 				starDistControl1.MapLayer.Presentations.StarDistances.CreateHistogram(
-					starDistControl1.StarDistancesPresentationDescription.LocationLayerKey,
-					starDistControl1.StarDistancesPresentationDescription.GroupColumnKey,
-					starDistControl1.StarDistancesPresentationDescription.LocationGroupColumnKey,
-					starDistControl1.StarDistancesPresentationDescription.LengthUnits,heights, out minimum, out maximum);
+					starDistControl1.PresentationDescription.LocationLayerKey,
+					starDistControl1.PresentationDescription.GroupColumnKey,
+					starDistControl1.PresentationDescription.LocationGroupColumnKey,
+					starDistControl1.PresentationDescription.LengthUnits,heights, out minimum, out maximum);
 				histogramControl1.Heights=heights;
 				histogramControl1.Minimum=minimum;
 				histogramControl1.Maximum=maximum;
@@ -399,11 +398,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 		private void initLegend()
 		{
-			StarDistancesPresentationDescription sd=starDistControl1.StarDistancesPresentationDescription;
+			StarDistancesPresentationDescription sd=starDistControl1.PresentationDescription;
 			bool showLegend=false;
 			// A layer currently shown as a numeric range presentation always starts with the
 			// legend shown. Otherwise the legend follows the layer's current legend visibility.
-			if(starDistControl1.MapLayer.Presentations.ActivePresentation.Type==LayerPresentationType.DL3NumericRangePresentation)
+			if(starDistControl1.MapLayer.Presentations.ActivePresentation.Type==LayerPresentationType.StarDistances)
 			{
 				showLegend=true;
 			}
@@ -428,7 +427,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			try
 			{
-				StarDistancesPresentationDescription sd=starDistControl1.StarDistancesPresentationDescription;
+				StarDistancesPresentationDescription sd=starDistControl1.PresentationDescription;
 				// Switching back to default text replaces the title, subtitle and category strings
 				// with generated defaults and pushes them into the legend control. Otherwise the
 				// user's edited texts are copied into the description.
@@ -453,7 +452,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				sd.UseDefaultLegendText=legendControl1.UseDefaultText;
 				// The changed description is assigned back so the star distance control holds the
 				// new legend settings.
-				starDistControl1.StarDistancesPresentationDescription=sd;
+				starDistControl1.PresentationDescription=sd;
 			}
 			catch(Exception e1)
 			{
@@ -473,11 +472,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				// The ranges are saved before the description is read, so the read includes the
 				// user's current range edits.
 				starDistControl1.saveRanges();
-				StarDistancesPresentationDescription sd=starDistControl1.StarDistancesPresentationDescription;
+				StarDistancesPresentationDescription sd=starDistControl1.PresentationDescription;
 				sd.LocationLayerKey=matchLocationControl1.LocationLayerKey;
 				sd.LocationGroupColumnKey=matchLocationControl1.LocationColumnKey;
 				sd.GroupColumnKey=matchLocationControl1.TargetColumnKey;
-				starDistControl1.StarDistancesPresentationDescription=sd;
+				starDistControl1.PresentationDescription=sd;
 				starDistControl1.RereadDescription();
 				Enabled=true;
 				Cursor=Cursors.Default;
@@ -493,16 +492,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			try
 			{
 				bool hasMatch=matchLocationControl1.Init(
-					starDistControl1.StarDistancesPresentationDescription.LocationLayerKey,
-					starDistControl1.StarDistancesPresentationDescription.LocationGroupColumnKey,
-					starDistControl1.StarDistancesPresentationDescription.GroupColumnKey);
+					starDistControl1.PresentationDescription.LocationLayerKey,
+					starDistControl1.PresentationDescription.LocationGroupColumnKey,
+					starDistControl1.PresentationDescription.GroupColumnKey);
 				if(hasMatch)
 				{
-					StarDistancesPresentationDescription sd=starDistControl1.StarDistancesPresentationDescription;
+					StarDistancesPresentationDescription sd=starDistControl1.PresentationDescription;
 					// After a successful match the ranges are cleared, because classes from the
 					// previous matching no longer apply.
 					sd.Ranges=new Range[0];
-					starDistControl1.StarDistancesPresentationDescription=sd;
+					starDistControl1.PresentationDescription=sd;
 				}
 			}
 			catch(Exception e1)

@@ -84,13 +84,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			histogram2DControl1.YLowValues = portfolioPresentationControl1.PortfolioPresentationDescription.yLowValues;
 			histogram2DControl1.YHighValues = portfolioPresentationControl1.PortfolioPresentationDescription.yHighValues;
 			histogram2DControl1.XRangeBoundsMode = portfolioPresentationControl1.PortfolioPresentationDescription.yRangeBoundsMode;
-			histogram2DControl1.DrawLayerType = LayerType.Map;
+			histogram2DControl1.DrawLayerType = Api.LayerType.Map;
 
 			histogram2DControl1.Symbols = portfolioPresentationControl1.PortfolioPresentationDescription.Symbols;
 
 			// Histogram heights are counted only once per dialog. Later description changes reuse
 			// the counts and only update symbols, pens, brushes and range bounds.
-			if (histogram2DControl1.Heights == null)
+			if (histogram2DControl1.HistogramPixels == null)
 			{
 				// Each histogram cell covers 2x2 pixels, so a 200x100 display gives a 100x50 count
 				// grid.
@@ -103,7 +103,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					portfolioPresentationControl1.PortfolioPresentationDescription.yColumnKey,
 					heights,
 					out xmin, out ymin, out xmax, out ymax);
-				histogram2DControl1.Heights = heights;
+				histogram2DControl1.HistogramPixels = heights;
 				histogram2DControl1.XMinimum = xmin;
 				histogram2DControl1.XMaximum = xmax;
 				histogram2DControl1.YMinimum = ymin;
@@ -208,7 +208,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.ultraTabControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabControl();
             this.ultraTabSharedControlsPage1 = new Infragistics.Win.UltraWinTabControl.UltraTabSharedControlsPage();
             this.ultraTabPageControl3 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-            this.histogram2DControl1 = new SymeLor.GeoMarketing.Gui.Presentations.Histogram2DControl();
+            this.histogram2DControl1 = new SymeLor.GeoMarketing.Gui.Histogram2DControl();
             this.ultraTabPageControl1.SuspendLayout();
             this.ultraTabPageControl2.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.ultraTabControl1)).BeginInit();
@@ -277,10 +277,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.portfolioLegendControl1.ShowObjectCounts = true;
             this.portfolioLegendControl1.SubTitle = "Ein Untertitel";
             this.portfolioLegendControl1.Title = "Ein Titel";
-            this.portfolioLegendControl1.UseDefaultTexts = true;
+            this.portfolioLegendControl1.UseDefaultText = true;
             this.portfolioLegendControl1.XAxisText = "X-Achse";
             this.portfolioLegendControl1.YAxisText = "Y-Achse";
-            this.portfolioLegendControl1.UseDefaultTextChanged += new System.EventHandler(this.portfolioLegendControl1_UseDefaultTextChanged);
+            this.portfolioLegendControl1.SetDefaultTextClicked += new System.EventHandler(this.portfolioLegendControl1_UseDefaultTextChanged);
             // 
             // btnCancel
             // 
@@ -342,7 +342,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // 
             this.histogram2DControl1.Brushes = null;
             this.histogram2DControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Point;
-            this.histogram2DControl1.Heights = null;
+            this.histogram2DControl1.HistogramPixels = null;
             resources.ApplyResources(this.histogram2DControl1, "histogram2DControl1");
             this.histogram2DControl1.MapLayer = null;
             this.histogram2DControl1.Name = "histogram2DControl1";
@@ -361,7 +361,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0,
             0});
-            this.histogram2DControl1.XRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.RangeBoundsExcludingLimits;
+            this.histogram2DControl1.XRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
             this.histogram2DControl1.YColumnKey = "-2147483648";
             this.histogram2DControl1.YHighValues = null;
             this.histogram2DControl1.YLowValues = null;
@@ -375,7 +375,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0,
             0});
-            this.histogram2DControl1.YRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.RangeBoundsExcludingLimits;
+            this.histogram2DControl1.YRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
             // 
             // frmSymbolPortfolioPresentation
             // 
@@ -493,7 +493,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			portfolioLegendControl1.XAxisText = desc.xLegendAxisCaption;
 			portfolioLegendControl1.YAxisText = desc.yLegendAxisCaption;
 			portfolioLegendControl1.ShowObjectCounts = desc.ShowLegendObjectCounts;
-			portfolioLegendControl1.UseDefaultTexts = desc.UseDefaultLegendText;
+			portfolioLegendControl1.UseDefaultText = desc.UseDefaultLegendText;
 
 			bool visible = false;
             // When this layer already shows a symbol portfolio, the legend box starts checked.
@@ -551,7 +551,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			try
 			{
 				PortfolioPresentationDescription ppd = portfolioPresentationControl1.PortfolioPresentationDescription;
-				ppd.UseDefaultLegendText = portfolioLegendControl1.UseDefaultTexts;
+				ppd.UseDefaultLegendText = portfolioLegendControl1.UseDefaultText;
 				if(ppd.UseDefaultLegendText)
 				{
 					// With default texts on, the titles and axis captions are replaced by the

@@ -47,8 +47,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		public bool init( MapLayer mapLayer )
 		{
-			symbolPresentationControl1.MapLayer = mapLayer;
-			bool b = symbolPresentationControl1.init();
+			bool b = symbolPresentationControl1.Init(mapLayer, true);
 			return b;
 		}
 
@@ -104,7 +103,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // symbolPresentationControl1
             // 
             resources.ApplyResources(this.symbolPresentationControl1, "symbolPresentationControl1");
-            this.symbolPresentationControl1.MapLayer = null;
             this.symbolPresentationControl1.Name = "symbolPresentationControl1";
             this.symbolPresentationControl1.SymbolSize = 3F;
             this.symbolPresentationControl1.SymbolPresentationDescriptionChanged += new SymeLor.GeoMarketing.Gui.Presentations.SymbolPresentationControl.PositionAwareEventHandler(this.symbolPresentationControl1_SymbolPresentationDescriptionChanged);
@@ -118,7 +116,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // histogramControl1
             // 
             this.histogramControl1.ColumnKey = "-2147483648";
-            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.PointLayer;
+            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Point;
             this.histogramControl1.Heights = null;
             resources.ApplyResources(this.histogramControl1, "histogramControl1");
             this.histogramControl1.MapLayer = null;
@@ -133,7 +131,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                             0,
                             0});
             this.histogramControl1.Name = "histogramControl1";
-            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.EqualInterval;
+            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
             this.histogramControl1.Ranges = null;
             // 
             // ultraTabPageControl2
@@ -299,8 +297,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		private void checkRanges(SimplePresentationDescription sd)
 		{
-			if ( (sd.RangeBoundsMode == RangeBoundsMode.FixedQuantiles) ||
-				 (sd.RangeBoundsMode == RangeBoundsMode.EqualInterval)	)
+			if ( (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB) ||
+				 (sd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)	)
 			{
 				// Each high value takes the next range's low value, and the last high value is
 				// kept. For example, ranges 0–10 and 12–20 become 0–12 and 12–20.
@@ -309,8 +307,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					sd.Ranges[i].HighValue = sd.Ranges[i+1].LowValue;
 				}
 			}
-			else if ( (sd.RangeBoundsMode == RangeBoundsMode.LogarithmicQuantiles) ||
-					  (sd.RangeBoundsMode == RangeBoundsMode.LogarithmicEqualInterval)	)
+			else if ( (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA) ||
+					  (sd.RangeBoundsMode == RangeBoundsMode.GreaterA)	)
 			{
 				// The direction is reversed here: each low value takes the previous range's high
 				// value, and the first low value is kept.
@@ -344,7 +342,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			histogramControl1.Ranges = symbolPresentationControl1.SymbolPresentationDescription.Ranges;
 			histogramControl1.ColumnKey =  symbolPresentationControl1.SymbolPresentationDescription.ColumnKey;
 			histogramControl1.RangeBoundsMode = symbolPresentationControl1.SymbolPresentationDescription.RangeBoundsMode;			
-			histogramControl1.DrawLayerType = LayerType.ChoroplethLayer;
+			histogramControl1.DrawLayerType = Api.LayerType.Point;
 			// The histogram is computed once per dialog. Later description changes reuse the
 			// cached heights and update only the ranges, column and bounds mode.
 			if(histogramControl1.Heights == null)
@@ -368,7 +366,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			bool b = false;
 			// If symbols are already the active presentation, the legend option starts checked.
 			// Otherwise it takes the layer's current legend visibility.
-			if(symbolPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.SymbolPresentation)
+			if(symbolPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Symbol)
 				b = true;
 			else
 				b = symbolPresentationControl1.MapLayer.IsLegendVisible;
