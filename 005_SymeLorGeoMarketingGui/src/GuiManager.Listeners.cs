@@ -41,6 +41,8 @@ namespace SymeLor.GeoMarketing.Gui
 
 			// The layer list's "open table" (context menu, double click) opens each layer's table window.
 			_mainForm.MapControl.OpenTable += delegate(MapLayer[] maplayers) { foreach (MapLayer ml in maplayers) SetResourceVisible(ml.Layer, true); };
+			// The layer's presentation chosen in the map's property editor opens in the presentations pane.
+			_mainForm.MapControl.LayerPresentationChangeRequest += delegate(MapLayer ml, LayerPresentationType lpt, bool transparent) { _mainForm.PresentationsControl.ShowPresentation(ml, lpt); };
 
 			// The project explorer's commands on resources and folders.
 			ProjectExplorerControl pe = _mainForm.ProjectExplorer;

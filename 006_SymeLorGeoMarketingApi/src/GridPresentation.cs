@@ -173,6 +173,7 @@ namespace SymeLor.GeoMarketing.Api
             GridRendererData reply = (GridRendererData)Renderer.GetParameter("LEGEND_DEFAULT_TEXTS", new object[] { data });
             description.LegendTitle = reply.LegendTitle;
             description.LegendSubtitle = reply.LegendSubtitle;
+            description.LegendRangeStrings = reply.CategoryCaptions;
             return description;
         }
 }

@@ -71,7 +71,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Call(pane, "UpdateSettings");
             Assert.Null(pane.GetType().GetProperty("PresentationControl").GetValue(pane));
 
-            Assert.True((bool)Call(pane, "ShowPresentation", mapLayer, LayerPresentationType.Simple));
+            // the type chosen in the map's property editor reaches the pane
+            object mapControl = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            Call(mapControl, "Raise_LayerPresentationChangeRequest", mapLayer, LayerPresentationType.Simple, false);
+            Assert.NotNull(pane.GetType().GetProperty("PresentationControl").GetValue(pane));
             Call(pane, "ApplyPresentation");
             Assert.Same(mapLayer.Presentations.Simple, mapLayer.Presentations.ActivePresentation);
             Assert.Equal((ushort)3, mapLayer.BackendMapLayer.ActiveRenderer.Type);
