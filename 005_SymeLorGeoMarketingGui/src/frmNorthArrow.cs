@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using NorthArrowType = SymeLor.GeoMarketing.Api.NorthArrowType;
 
 namespace SymeLor.GeoMarketing.Gui
 {
@@ -67,7 +68,7 @@ namespace SymeLor.GeoMarketing.Gui
             ckbShow.Checked = true;
         }
 
-        private NorthArrowDescription _NorthArrowDescription = new NorthArrowDescription(NorthArrowType.DefaultClassic,
+        private NorthArrowDescription _NorthArrowDescription = new NorthArrowDescription(NorthArrowType.Triangle,
                                                                                          new RectF(0, 0, 0, 0),
                                                                                          true);
 
@@ -249,7 +250,7 @@ namespace SymeLor.GeoMarketing.Gui
                 nad.SecondColor = foreBackColorSelector1.Background;
                 nad.BackgroundColor = colorDropdownButton1.SelectedColor;
 
-                nad.DrawTo(e.Graphics, BackgroundType.ComboBoxItem);
+                nad.DrawTo(e.Graphics, BackgroundType.None);
 
                 // reset the clip and draw a focus rectangle to indicate association with an item in the drop-down list
                 e.Graphics.ResetClip();

@@ -13,6 +13,19 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 {
 	internal class DistanceToAssignedLocationControl : UserControl
 	{
+        public delegate void PositionAwareEventHandler(int position);
+
+        /// <summary>
+        /// Fired whenever the description changed; the position is the index of the changed range or -1.
+        /// </summary>
+        public event PositionAwareEventHandler DistanceToMatchedLocationPresentationDescriptionChanged;
+
+        /// <summary>
+        /// Fired when no matching of locations and objects could be found; the host shows the
+        /// matching and sets the chosen columns into the description.
+        /// </summary>
+        public event EventHandler AskForMatching;
+
 
         private SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19.HistogramControl histogramControl;
         private SymeLor.GeoMarketing.Gui.ColorCombinations.ColorCombinationComboBox cbColorCombinations;
@@ -115,6 +128,90 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             {
                 return _presentationDescription;
             }
+            set
+            {
+                _presentationDescription = value;
+                if (_mapLayer != null && !_initializing)
+                {
+                    rangeGridControl1.Ranges = new Range[_presentationDescription.Ranges.Length];
+                    for (int i = 0; i < rangeGridControl1.Ranges.Length; i++)
+                        rangeGridControl1.Ranges[i] = (Range)_presentationDescription.Ranges[i].Clone();
+                    rangeGridControl1.RangeBoundsMode = _presentationDescription.RangeBoundsMode;
+                    rangeGridControl1.RangeStats = this.countObjectsInRanges(_presentationDescription.LocationLayerKey, _presentationDescription.MatchColumnKey, _presentationDescription.LocationMatchColumnKey, _geoLengthUnit, rangeGridControl1.Ranges, rangeGridControl1.RangeBoundsMode);
+                    rangeGridControl1.InitRanges();
+                    this.sizingManager_SetAttributes();
+                    DirtyChecker.DataChanged(_mapLayer, _presentationDescription);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Object count of each class.
+        /// </summary>
+        public int[] RangeStats
+        {
+            get { return rangeGridControl1.RangeStats; }
+        }
+
+        /// <summary>
+        /// The style the ranges stand for: "RgBrush", "RgPen" or "RgSymbol".
+        /// </summary>
+        public string LayerMode
+        {
+            get { return rangeGridControl1.LayerMode; }
+            set { rangeGridControl1.LayerMode = value; }
+        }
+
+        /// <summary>
+        /// True when all symbols get the one SymbolSize (sizing mode Equal).
+        /// </summary>
+        public bool UseSameSize
+        {
+            get { return _sizingManager.SizingInfo.Mode == AttributeSizingMode.Equal; }
+        }
+
+        /// <summary>
+        /// The equal size of the sizing manager.
+        /// </summary>
+        public float SymbolSize
+        {
+            get
+            {
+                float equalSize, fromScale, toScale;
+                _sizingManager.GetScalerValues(out equalSize, out fromScale, out toScale);
+                return equalSize;
+            }
+            set
+            {
+                float equalSize, fromScale, toScale;
+                _sizingManager.GetScalerValues(out equalSize, out fromScale, out toScale);
+                _sizingManager.SetScalerValues(value, fromScale, toScale);
+            }
+        }
+
+        /// <summary>
+        /// Stores the ranges of the description for its layers and columns, so they come back
+        /// when this matching is chosen again.
+        /// </summary>
+        internal void saveRanges()
+        {
+            if (_presentationDescription.Ranges.Length == 0)
+                return;
+
+            DialogManager.Instance.AddDistanceToMatchedLocationPresentationDescription(_mapLayer.Layer.Key,
+                _presentationDescription.LocationLayerKey, _presentationDescription.LocationMatchColumnKey, _presentationDescription.MatchColumnKey,
+                _presentationDescription);
+        }
+
+        /// <summary>
+        /// Takes over a matching set from outside into the description: shows it and builds the
+        /// ranges for it, as a matching chosen in this control does.
+        /// </summary>
+        public void RereadDescription()
+        {
+            initMatching();
+            createRanges();
+            descriptionChanged(true);
         }
 
 
@@ -142,7 +239,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             rangeGridControl1.UnitString = " (" + GuiTools.GetDistanceUnitString(_geoLengthUnit) + ")";
 
             _presentationDescription = _mapLayer.Presentations.DistanceToMatchedLocation.GetDescription(out sizingInfo);
-            validateDescription();
+            if (!validateDescription() && AskForMatching != null)
+                AskForMatching(this, EventArgs.Empty);
             initMatching();
             initRanges();
             sizingManager_Init(ref sizingInfo);
@@ -783,6 +881,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             }
             
             DirtyChecker.DataChanged(_mapLayer, _presentationDescription);
+            if (DistanceToMatchedLocationPresentationDescriptionChanged != null)
+                DistanceToMatchedLocationPresentationDescriptionChanged(-1);
         }
 
         //--------------------------------------------

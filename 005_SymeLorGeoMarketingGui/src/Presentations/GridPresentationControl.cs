@@ -22,6 +22,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 	/// </summary>
 	internal class GridPresentationControl : System.Windows.Forms.UserControl
 	{
+		public delegate void PositionAwareEventHandler(int position);
+
+		/// <summary>
+		/// Fired whenever the description changed; the position is the index of the changed range or -1.
+		/// </summary>
+		public event PositionAwareEventHandler GridPresentationDescriptionChanged;
+
     #region members
     private const string NullColumnKey = "-2147483648";
 
@@ -320,6 +327,20 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       get
       {
         return _presentationDescription;
+      }
+      set
+      {
+        _presentationDescription = value;
+        if (_mapLayer != null && !_initializing)
+        {
+          rangeGridControl1.Ranges = new Range[_presentationDescription.Ranges.Length];
+          for (int i = 0; i < rangeGridControl1.Ranges.Length; i++)
+            rangeGridControl1.Ranges[i] = (Range)_presentationDescription.Ranges[i].Clone();
+          rangeGridControl1.RangeBoundsMode = _presentationDescription.RangeBoundsMode;
+          rangeGridControl1.RangeStats = new int[rangeGridControl1.Ranges.Length];
+          rangeGridControl1.InitRanges();
+          DirtyChecker.DataChanged(_mapLayer, _presentationDescription);
+        }
       }
     }
 
@@ -1002,6 +1023,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         _presentationDescription = _mapLayer.Presentations.Grid.GetDefaultLegendTexts(_presentationDescription);
       }
 			DirtyChecker.DataChanged(_mapLayer, _presentationDescription);
+			if (GridPresentationDescriptionChanged != null)
+				GridPresentationDescriptionChanged(-1);
 		}
 
     private void colorCombinationChanged()

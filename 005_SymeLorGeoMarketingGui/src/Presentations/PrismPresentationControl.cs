@@ -17,6 +17,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
   /// Steuerungselement für die Prismendarstellung.
   /// </summary>
   internal class PrismPresentationControl : UserControl {
+    public delegate void PositionAwareEventHandler(int position);
+
+    /// <summary>
+    /// Fired whenever the description changed; the position is the index of the changed range or -1.
+    /// </summary>
+    public event PositionAwareEventHandler PrismPresentationDescriptionChanged;
+
 
     private ComboBox cbColumns;
     private Label label2;
@@ -98,6 +105,27 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     public PrismPresentationDescription PresentationDescription
     {
       get { return _presentationDescription; }
+      set {
+        _presentationDescription = value;
+        if (_mapLayer != null && !_initializing) {
+          rangeGridControl1.Ranges = new Range[_presentationDescription.Ranges.Length];
+          for (int i = 0; i < rangeGridControl1.Ranges.Length; i++) {
+            rangeGridControl1.Ranges[i] = (Range)_presentationDescription.Ranges[i].Clone();
+          }
+          rangeGridControl1.RangeBoundsMode = _presentationDescription.RangeBoundsMode;
+          rangeGridControl1.RangeStats = _mapLayer.CountObjectsInRanges(_presentationDescription.ColumnKey, rangeGridControl1.Ranges, rangeGridControl1.RangeBoundsMode);
+          rangeGridControl1.InitRanges();
+          DirtyChecker.DataChanged(_mapLayer, _presentationDescription);
+        }
+      }
+    }
+
+    /// <summary>
+    /// Object count of each class.
+    /// </summary>
+    public int[] RangeStats
+    {
+      get { return rangeGridControl1.RangeStats; }
     }
 
     public bool SameHeight {
@@ -817,6 +845,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
       updateHeights();
       DirtyChecker.DataChanged(_mapLayer, _presentationDescription);
+      if (PrismPresentationDescriptionChanged != null)
+        PrismPresentationDescriptionChanged(-1);
     }
 
     private void colorCombinationChanged() {

@@ -17,6 +17,13 @@ using SymeLor.GeoMarketing.Gui.Properties;
 namespace SymeLor.GeoMarketing.Gui.Presentations {
     using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 	internal class RadialControl : UserControl {
+		public delegate void PositionAwareEventHandler(int position);
+
+		/// <summary>
+		/// Fired whenever the description changed; the position is the index of the changed range or -1.
+		/// </summary>
+		public event PositionAwareEventHandler RadialPresentationDescriptionChanged;
+
 		public string InitializationErrorMessage {
 			get { return _initializationErrorMessage; }
 		}
@@ -32,6 +39,50 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
 		public RadialPresentationDescription PresentationDescription {
 			get { return _presentationDescription; }
+			set {
+				_presentationDescription = value;
+				if (_mapLayer != null && !_initializing) {
+					rangeGridControl1.Ranges = new Range[_presentationDescription.Ranges.Length];
+					for (int i = 0; i < rangeGridControl1.Ranges.Length; ++i) {
+						rangeGridControl1.Ranges[i] = (Range) _presentationDescription.Ranges[i].Clone();
+					}
+					rangeGridControl1.RangeBoundsMode = _presentationDescription.RangeBoundsMode;
+					rangeGridControl1.RangeStats = GetRangeStats(_presentationDescription.LocationLayerKey, _presentationDescription.ColumnKey, _presentationDescription.Ranges, _presentationDescription.RangeBoundsMode, _presentationDescription.UseAbsoluteValues);
+					rangeGridControl1.InitRanges();
+					DirtyChecker.DataChanged(_mapLayer, _presentationDescription);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The style the ranges stand for: "RgBrush", "RgPen" or "RgSymbol".
+		/// </summary>
+		public string LayerMode {
+			get { return rangeGridControl1.LayerMode; }
+			set { rangeGridControl1.LayerMode = value; }
+		}
+
+		/// <summary>
+		/// True when all symbols get the one SymbolSize (sizing mode Equal).
+		/// </summary>
+		public bool UseSameSize {
+			get { return _sizingManager.SizingInfo.Mode == AttributeSizingMode.Equal; }
+		}
+
+		/// <summary>
+		/// The equal size of the sizing manager.
+		/// </summary>
+		public float SymbolSize {
+			get {
+				float equalSize, fromScale, toScale;
+				_sizingManager.GetScalerValues(out equalSize, out fromScale, out toScale);
+				return equalSize;
+			}
+			set {
+				float equalSize, fromScale, toScale;
+				_sizingManager.GetScalerValues(out equalSize, out fromScale, out toScale);
+				_sizingManager.SetScalerValues(value, fromScale, toScale);
+			}
 		}
 
 		public MapLayer MapLayer {
@@ -758,6 +809,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 				histogramControl.DescriptionChanged(_presentationDescription);
 			}
 			DirtyChecker.DataChanged(_mapLayer, _presentationDescription);
+			if (RadialPresentationDescriptionChanged != null)
+				RadialPresentationDescriptionChanged(-1);
 		}
 
 		private void colorCombinationChanged() {

@@ -16,6 +16,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 	/// </summary>
 	class RegABCPresentationControl : System.Windows.Forms.UserControl
     {
+        public delegate void PositionAwareEventHandler(int position);
+
+        /// <summary>
+        /// Fired whenever the description changed; the position is the index of the changed range or -1.
+        /// </summary>
+        public event PositionAwareEventHandler AbcLimitedPresentationDescriptionChanged;
+
         #region Fields
 
         private const string NullColumnKey = "-2147483648";
@@ -151,7 +158,60 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         #endregion
 		#region PresentationDescription
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		public AbcLimitedPresentationDescription PresentationDescription { get { return _presentationDescription; } }
+		public AbcLimitedPresentationDescription PresentationDescription
+		{
+			get { return _presentationDescription; }
+			set
+			{
+				_presentationDescription = value;
+				if (_mapLayer != null && !_initializing)
+				{
+					this.rangeGridControl1.Ranges = new Range[_presentationDescription.Ranges.Length];
+					for (int i = 0; i < this.rangeGridControl1.Ranges.Length; i++)
+						this.rangeGridControl1.Ranges[i] = (Range)_presentationDescription.Ranges[i].Clone();
+					this.rangeGridControl1.RangeBoundsMode = _presentationDescription.RangeBoundsMode;
+					this.rangeGridControl1.RangeStats = _mapLayer.Presentations.AbcLimited.CountObjectsInAbcRanges(_presentationDescription.ColumnKey, _presentationDescription.LimitColumnKey, rangeGridControl1.Ranges, rangeGridControl1.RangeBoundsMode);
+					this.rangeGridControl1.InitRanges();
+					this.sizingManager_SetAttributes();
+					DirtyChecker.DataChanged(_mapLayer, _presentationDescription);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Object count of each class.
+		/// </summary>
+		public int[] RangeStats
+		{
+			get { return this.rangeGridControl1.RangeStats; }
+		}
+
+		/// <summary>
+		/// True when all symbols get the one SymbolSize (sizing mode Equal).
+		/// </summary>
+		public bool UseSameSize
+		{
+			get { return _sizingManager.SizingInfo.Mode == AttributeSizingMode.Equal; }
+		}
+
+		/// <summary>
+		/// The equal size of the sizing manager.
+		/// </summary>
+		public float SymbolSize
+		{
+			get
+			{
+				float equalSize, fromScale, toScale;
+				_sizingManager.GetScalerValues(out equalSize, out fromScale, out toScale);
+				return equalSize;
+			}
+			set
+			{
+				float equalSize, fromScale, toScale;
+				_sizingManager.GetScalerValues(out equalSize, out fromScale, out toScale);
+				_sizingManager.SetScalerValues(value, fromScale, toScale);
+			}
+		}
 		#endregion
         #region MapLayer
         public MapLayer MapLayer { get { return _mapLayer; } }
@@ -790,6 +850,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 this.histogramControl.DescriptionChanged(_presentationDescription);
             
             DirtyChecker.DataChanged(_mapLayer, _presentationDescription);
+            if (AbcLimitedPresentationDescriptionChanged != null)
+                AbcLimitedPresentationDescriptionChanged(-1);
 		}
 
         private void colorCombinationChanged()

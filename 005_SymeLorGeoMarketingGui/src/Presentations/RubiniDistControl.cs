@@ -14,6 +14,19 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 {
 	internal class RubiniDistControl : UserControl
 	{
+		public delegate void PositionAwareEventHandler(int position);
+
+		/// <summary>
+		/// Fired whenever the description changed; the position is the index of the changed range or -1.
+		/// </summary>
+		public event PositionAwareEventHandler RubiniDistancesPresentationDescriptionChanged;
+
+		/// <summary>
+		/// Fired when no matching of locations and objects could be found; the host shows the
+		/// matching and sets the chosen columns into the description.
+		/// </summary>
+		public event EventHandler AskForMatching;
+
 		private bool _initializing = true;
 
 		private RangeGridControl rangeGridControl1;
@@ -65,7 +78,49 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 	    public AttributeSizingInfo SizingInfo => this._sizingManager.SizingInfo;
 
 	    [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
-		public RubiniDistancesPresentationDescription PresentationDescription => this._presentationDescription;
+		public RubiniDistancesPresentationDescription PresentationDescription
+		{
+			get { return this._presentationDescription; }
+			set
+			{
+				this._presentationDescription = value;
+				if (this._mapLayer != null && !this._initializing)
+				{
+					this.rangeGridControl1.Ranges = new Range[this._presentationDescription.Ranges.Length];
+					for (int i = 0; i < this.rangeGridControl1.Ranges.Length; i++)
+						this.rangeGridControl1.Ranges[i] = (Range)this._presentationDescription.Ranges[i].Clone();
+					this.rangeGridControl1.RangeBoundsMode = this._presentationDescription.RangeBoundsMode;
+					this.rangeGridControl1.RangeStats = this.countObjectsInRanges();
+					this.rangeGridControl1.InitRanges();
+					DirtyChecker.DataChanged(this._mapLayer, this._presentationDescription);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Object count of each class.
+		/// </summary>
+		public int[] RangeStats => this.rangeGridControl1.RangeStats;
+
+		/// <summary>
+		/// The style the ranges stand for: "RgBrush", "RgPen" or "RgSymbol".
+		/// </summary>
+		public string LayerMode
+		{
+			get { return this.rangeGridControl1.LayerMode; }
+			set { this.rangeGridControl1.LayerMode = value; }
+		}
+
+		/// <summary>
+		/// Takes over a matching set from outside into the description: shows it and builds the
+		/// ranges for it, as a matching chosen in this control does.
+		/// </summary>
+		public void RereadDescription()
+		{
+			this.initMatching();
+			this.createRanges(this.rangeGridControl1.Ranges.Length);
+			this.descriptionChanged(setDefaultLegendText: true);
+		}
 
 	    public MapLayer MapLayer => this._mapLayer;
 
@@ -114,7 +169,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			this.rangeGridControl1.UnitString = " (" + GuiTools.GetDistanceUnitString(this._geoLengthUnit) + ")";
 			AttributeSizingInfo sizingInfo = default(AttributeSizingInfo);
 			this._presentationDescription = this._mapLayer.Presentations.RubiniDistances.GetDescription(out sizingInfo);
-			this.validateDescription(ref this._presentationDescription);
+			if (!this.validateDescription(ref this._presentationDescription) && this.AskForMatching != null)
+				this.AskForMatching(this, EventArgs.Empty);
 			this.initMatching();
 			if (!this.initRanges())
 			{
@@ -735,6 +791,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				this.histogramControl.DescriptionChanged(this._presentationDescription);
 			}
 			DirtyChecker.DataChanged(this._mapLayer, this._presentationDescription);
+			if (this.RubiniDistancesPresentationDescriptionChanged != null)
+				this.RubiniDistancesPresentationDescriptionChanged(-1);
 		}
 
 		private void colorCombinationChanged()

@@ -17,6 +17,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 {
 	internal class StarCharPresentationControl : System.Windows.Forms.UserControl
 	{
+		/// <summary>
+		/// Fired whenever the description changed.
+		/// </summary>
+		public event EventHandler StarCharacteristicsPresentationDescriptionChanged;
+
+		/// <summary>
+		/// Fired when no matching of locations and objects could be found; the host shows the
+		/// matching and sets the chosen columns into the description.
+		/// </summary>
+		public event EventHandler AskForMatching;
+
 		/// <summary> 
 		/// Required designer variable.
 		/// </summary>
@@ -71,6 +82,25 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		public StarCharacteristicsPresentationDescription PresentationDescription
 		{
 			get { return _presentationDescription; }
+			set
+			{
+				_presentationDescription = value;
+				if (_mapLayer != null && !_initializing)
+				{
+					initCharacteristics();
+					DirtyChecker.DataChanged(_mapLayer, _presentationDescription);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Takes over a matching set from outside into the description: shows the matching and
+		/// renews the default legend texts, as a matching chosen in this control does.
+		/// </summary>
+		public void RereadDescription()
+		{
+			initMatching();
+			descriptionChanged(true);
 		}
 
 		#endregion
@@ -137,9 +167,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 			// Load description
 			_presentationDescription = _mapLayer.Presentations.StarCharacteristics.GetDescription(out sizingInfo);
-			// The validation result is ignored here; initCharacteristics then reads column keys
-			// that may still be unset.
-			validateDescription(ref _presentationDescription);
+			// The validation result is ignored here (beyond asking the host for a matching);
+			// initCharacteristics then reads column keys that may still be unset.
+			if (!validateDescription(ref _presentationDescription) && AskForMatching != null)
+				AskForMatching(this, EventArgs.Empty);
 
 			// Init controls
 			bool initOk = false;
@@ -913,6 +944,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				_presentationDescription = _mapLayer.Presentations.StarCharacteristics.GetDefaultLegendTexts(_presentationDescription);
 
 			DirtyChecker.DataChanged(_mapLayer, _presentationDescription);
+			if (StarCharacteristicsPresentationDescriptionChanged != null)
+				StarCharacteristicsPresentationDescriptionChanged(this, EventArgs.Empty);
 		}
 
 		#endregion

@@ -17,6 +17,19 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 {
     internal class StarDistControl : System.Windows.Forms.UserControl
     {
+        public delegate void PositionAwareEventHandler(int position);
+
+        /// <summary>
+        /// Fired whenever the description changed; the position is the index of the changed range or -1.
+        /// </summary>
+        public event PositionAwareEventHandler StarDistancesPresentationDescriptionChanged;
+
+        /// <summary>
+        /// Fired when no matching of locations and objects could be found; the host shows the
+        /// matching and sets the chosen columns into the description.
+        /// </summary>
+        public event EventHandler AskForMatching;
+
         #region Declarations
 
         private RangeGridControl rangeGridControl1;
@@ -64,6 +77,48 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         public StarDistancesPresentationDescription PresentationDescription
         {
             get { return _presentationDescription; }
+            set
+            {
+                _presentationDescription = value;
+                if (_mapLayer != null && !_initializing)
+                {
+                    rangeGridControl1.Ranges = new Range[_presentationDescription.Ranges.Length];
+                    for (int i = 0; i < rangeGridControl1.Ranges.Length; i++)
+                        rangeGridControl1.Ranges[i] = (Range)_presentationDescription.Ranges[i].Clone();
+                    rangeGridControl1.RangeBoundsMode = _presentationDescription.RangeBoundsMode;
+                    rangeGridControl1.RangeStats = this.countObjectsInRanges();
+                    rangeGridControl1.InitRanges();
+                    DirtyChecker.DataChanged(this._mapLayer, _presentationDescription);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Object count of each class.
+        /// </summary>
+        public int[] RangeStats
+        {
+            get { return rangeGridControl1.RangeStats; }
+        }
+
+        /// <summary>
+        /// The style the ranges stand for: "RgBrush", "RgPen" or "RgSymbol".
+        /// </summary>
+        public string LayerMode
+        {
+            get { return rangeGridControl1.LayerMode; }
+            set { rangeGridControl1.LayerMode = value; }
+        }
+
+        /// <summary>
+        /// Takes over a matching set from outside into the description: shows it and builds the
+        /// ranges for it, as a matching chosen in this control does.
+        /// </summary>
+        public void RereadDescription()
+        {
+            initMatching();
+            this.createRanges(this.rangeGridControl1.Ranges.Length);
+            descriptionChanged(true);
         }
 
         public SymeLor.GeoMarketing.Api.MapLayer MapLayer
@@ -152,7 +207,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             AttributeSizingInfo sizingInfo = new AttributeSizingInfo();
             this._presentationDescription = _mapLayer.Presentations.StarDistances.GetDescription(out sizingInfo);
 
-            validateDescription(ref this._presentationDescription);
+            if (!validateDescription(ref this._presentationDescription) && AskForMatching != null)
+                AskForMatching(this, EventArgs.Empty);
 
             initMatching();
 
@@ -913,6 +969,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             }
 
             DirtyChecker.DataChanged(this._mapLayer, _presentationDescription);
+            if (StarDistancesPresentationDescriptionChanged != null)
+                StarDistancesPresentationDescriptionChanged(-1);
         }
 
         private void colorCombinationChanged()

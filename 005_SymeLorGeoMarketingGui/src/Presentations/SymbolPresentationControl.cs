@@ -16,6 +16,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 	internal class SymbolPresentationControl : System.Windows.Forms.UserControl
 	{
+		public delegate void PositionAwareEventHandler(int position);
+
+		/// <summary>
+		/// Fired whenever the description changed; the position is the index of the changed range or -1.
+		/// </summary>
+		public event PositionAwareEventHandler SymbolPresentationDescriptionChanged;
+
 		private RangeGridControl rangeGridControl1;
 		private System.Windows.Forms.ToolTip toolTip1;
 		private System.Windows.Forms.Label label2;
@@ -91,6 +98,57 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		public SimplePresentationDescription SymbolPresentationDescription
 		{
 			get { return this._presentationDescription; }
+			set
+			{
+				this._presentationDescription = value;
+				if (this._mapLayer != null && !this._initializing)
+				{
+					this.rangeGridControl1.Ranges = new Range[this._presentationDescription.Ranges.Length];
+					for (int i = 0; i < this.rangeGridControl1.Ranges.Length; i++)
+						this.rangeGridControl1.Ranges[i] = (Range)this._presentationDescription.Ranges[i].Clone();
+					this.rangeGridControl1.RangeBoundsMode = this._presentationDescription.RangeBoundsMode;
+					this.rangeGridControl1.RangeStats = this._mapLayer.CountObjectsInRanges
+						(this._presentationDescription.ColumnKey, this.rangeGridControl1.Ranges, this.rangeGridControl1.RangeBoundsMode);
+					this.rangeGridControl1.InitRanges();
+					this._sizingManager.SetAttributes(this.rangeGridControl1.GetSymbols());
+					DirtyChecker.DataChanged_Symbols(this._mapLayer, this._presentationDescription);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Object count of each class.
+		/// </summary>
+		public int[] RangeStats
+		{
+			get { return this.rangeGridControl1.RangeStats; }
+		}
+
+		/// <summary>
+		/// True when all symbols get the one SymbolSize (sizing mode Equal).
+		/// </summary>
+		public bool UseSameSize
+		{
+			get { return this._sizingManager.SizingInfo.Mode == AttributeSizingMode.Equal; }
+		}
+
+		/// <summary>
+		/// The equal size of the sizing manager.
+		/// </summary>
+		public float SymbolSize
+		{
+			get
+			{
+				float equalSize, fromScale, toScale;
+				this._sizingManager.GetScalerValues(out equalSize, out fromScale, out toScale);
+				return equalSize;
+			}
+			set
+			{
+				float equalSize, fromScale, toScale;
+				this._sizingManager.GetScalerValues(out equalSize, out fromScale, out toScale);
+				this._sizingManager.SetScalerValues(value, fromScale, toScale);
+			}
 		}
 
 		[Browsable(false)]
@@ -945,6 +1003,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				histogramControl.DescriptionChanged(_presentationDescription);
 
 			DirtyChecker.DataChanged_Symbols(this._mapLayer, this._presentationDescription);
+			if (SymbolPresentationDescriptionChanged != null)
+				SymbolPresentationDescriptionChanged(-1);
 		}
 
 		private void updateControlPositions()
