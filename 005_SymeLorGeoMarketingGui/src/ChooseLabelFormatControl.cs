@@ -269,11 +269,11 @@ namespace SymeLor.GeoMarketing.Gui
           case ALIGNMENTTYPE_INDEX_FREE:
             return ApiLabelPositionType.Free;
           case ALIGNMENTTYPE_INDEX_FREE_WITH_LINE:
-            return ApiLabelPositionType.FreeWithLine;
+            return ApiLabelPositionType.FreeWithAnchor;
           case ALIGNMENTTYPE_INDEX_SYMBOL_ALIGNED:
-            return ApiLabelPositionType.SymbolAligned;
+            return ApiLabelPositionType.Aligned;
           case ALIGNMENTTYPE_INDEX_LINE_ALIGNED:
-            return ApiLabelPositionType.LineAligned;
+            return ApiLabelPositionType.OnLine;
           default:
             return ApiLabelPositionType.Free;
         }
@@ -313,13 +313,13 @@ namespace SymeLor.GeoMarketing.Gui
         case ApiLabelPositionType.Free:
           cmbAlignmentType.SelectedIndex = ALIGNMENTTYPE_INDEX_FREE;
           break;
-        case ApiLabelPositionType.FreeWithLine:
+        case ApiLabelPositionType.FreeWithAnchor:
           cmbAlignmentType.SelectedIndex = ALIGNMENTTYPE_INDEX_FREE_WITH_LINE;
           break;
-        case ApiLabelPositionType.SymbolAligned:
+        case ApiLabelPositionType.Aligned:
           cmbAlignmentType.SelectedIndex = ALIGNMENTTYPE_INDEX_SYMBOL_ALIGNED;
           break;
-        case ApiLabelPositionType.LineAligned:
+        case ApiLabelPositionType.OnLine:
           cmbAlignmentType.SelectedIndex = ALIGNMENTTYPE_INDEX_LINE_ALIGNED;
           break;
       }
@@ -327,7 +327,7 @@ namespace SymeLor.GeoMarketing.Gui
 
     private void Handle_btnAdvanced_Click( object sender, System.EventArgs e )
     {
-      frmAdvancedLabelOptions options = new frmAdvancedLabelOptions();
+      Presentations.CommonControls.frmLabelSettings options = new Presentations.CommonControls.frmLabelSettings();
       Point toScreen = btnAdvanced.Location;
       // The point is in this control's client coordinates, 2 pixels below the button's bottom
       // edge. It is converted to screen coordinates because the dialog is a top-level form.

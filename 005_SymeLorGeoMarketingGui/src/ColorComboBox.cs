@@ -123,7 +123,7 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			_Init = true;
 			this._Colors = null;
-			ArrayList ramps = SymeLor.GeoMarketing.PaletteManager.GetManager().GetColorRampPalette();
+			ArrayList ramps = SymeLor.GeoMarketing.Gui.PaletteManager.GetManager().GetColorRampPalette();
 			this.Items.Clear();
 			for(int i = 0; i < ramps.Count; i++)
 			{
@@ -318,7 +318,7 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					// The user ramp goes right after the palette ramps, just before the editor
 					// entry, replacing one added earlier.
-					int ind = SymeLor.GeoMarketing.PaletteManager.GetManager().GetColorRampPalette().Count;
+					int ind = SymeLor.GeoMarketing.Gui.PaletteManager.GetManager().GetColorRampPalette().Count;
 					if(this.Items[ind] is string)
 					{
 						this.Items.Insert(ind, frm.ColorRamp);
@@ -339,7 +339,7 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					this._Init = true;
 					this._Colors = null;
-					ArrayList ramps = SymeLor.GeoMarketing.PaletteManager.GetManager().GetColorRampPalette();
+					ArrayList ramps = SymeLor.GeoMarketing.Gui.PaletteManager.GetManager().GetColorRampPalette();
 					this.Items.Clear();
 					for(int i = 0; i < ramps.Count; i++)
 					{

@@ -50,6 +50,8 @@ namespace SymeLor.GeoMarketing.Gui
         ArrayList _ChartData = new ArrayList();
         int _MaxCharts = 8;
 
+        ArrayList _ChartPresentationData = new ArrayList();
+
         ArrayList _GridData = new ArrayList();
         int _MaxGrids = 8;
 
@@ -909,6 +911,33 @@ namespace SymeLor.GeoMarketing.Gui
                 _ChartData.RemoveAt(0);
             }
             _ChartData.Add(new MyWrapper(layerKey, description));
+        }
+
+        internal ChartPresentationDescription GetChartPresentationDescription(string layerKey)
+        {
+            foreach (MyWrapper mw in _ChartPresentationData)
+            {
+                if (mw.Key == layerKey)
+                    return (ChartPresentationDescription)mw.Load;
+            }
+            return ChartPresentationDescription.CreateDefault();
+        }
+
+        internal void AddChartPresentationDescription(string layerKey, ChartPresentationDescription description)
+        {
+            foreach (MyWrapper mw in _ChartPresentationData)
+            {
+                if (mw.Key == layerKey)
+                {
+                    _ChartPresentationData.Remove(mw);
+                    break;
+                }
+            }
+            while (_ChartPresentationData.Count > _MaxCharts)
+            {
+                _ChartPresentationData.RemoveAt(0);
+            }
+            _ChartPresentationData.Add(new MyWrapper(layerKey, description));
         }
 
         internal ClusterPresentationDescription GetClusterData(string layerKey)

@@ -434,6 +434,9 @@ namespace SymeLor.GeoMarketing.Gui
 				case "FileReplaceLayer":
 					QuickStart.ExecTask("ExecTask_ReplaceProjectLayer");
 					break;
+				case "FileUpdateImport":
+					QuickStart.ExecTask("ExecTask_UpdateLocations");
+					break;
 				case "ReportCompositionList":
 					QuickStart.ExecTask("ExecTask_CompositionList");
 					break;

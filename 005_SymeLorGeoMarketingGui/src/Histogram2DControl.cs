@@ -106,6 +106,14 @@ namespace SymeLor.GeoMarketing.Gui
             set { histogram2DView1.HistogramPixels = value; }
         }
 
+        /// <summary>
+        /// The size in pixels of the area the histogram image fills.
+        /// </summary>
+        public System.Drawing.Size HistogramSize
+        {
+            get { return histogram2DView1.Size; }
+        }
+
         public MapLayer MapLayer
         {
             get { return histogram2DView1.MapLayer; }

@@ -598,6 +598,11 @@ namespace SymeLor.GeoMarketing.Gui
             return _tableFormatPalette;
         }
 
+        public ArrayList GetColorRampPalette()
+        {
+            return _colorRampPalette;
+        }
+
         /// <summary>
         /// Writes all palettes as one UTF-8 XML document with root "Palette". Any write error
         /// propagates to the caller, while the finally block still closes the file.

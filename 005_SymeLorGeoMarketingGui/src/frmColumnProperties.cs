@@ -27,6 +27,8 @@ namespace SymeLor.GeoMarketing.Gui
 		private Button btnOK;
 		private Button btnCancel;
 		private Button btnFormula;
+		private Button btnLink;
+		private ColumnPropertiesDialogResult _Link;
 		private Layer _Layer;
 		private ColumnCalculationMode _CalculationMode;
 		private string _Formula;
@@ -79,7 +81,12 @@ namespace SymeLor.GeoMarketing.Gui
 			btnCancel.DialogResult = DialogResult.Cancel;
 			btnCancel.Location = new Point(215, 236);
 			btnCancel.Text = GuiManager.StringTable.Get("ButtonText_Cancel");
-			Controls.AddRange(new Control[] { chkShowSeparator, chkMultiLine, btnFormula, btnOK, btnCancel });
+			btnLink = new Button();
+			btnLink.AutoSize = true;
+			btnLink.Location = new Point(215, 198);
+			btnLink.Text = GuiManager.StringTable.Get("LayerTable_ctxLinkColumn");
+			btnLink.Click += new EventHandler(handle_btnLink_Click);
+			Controls.AddRange(new Control[] { chkShowSeparator, chkMultiLine, btnFormula, btnLink, btnOK, btnCancel });
 			AcceptButton = btnOK;
 			CancelButton = btnCancel;
 			ClientSize = new Size(300, 268);
@@ -126,6 +133,7 @@ namespace SymeLor.GeoMarketing.Gui
 			tbPrefix.Text = _Initial.Prefix ?? "";
 			tbSuffix.Text = _Initial.Suffix ?? "";
 			bool structureFixed = baseLayerColumns && _Initial.Column != null;
+			btnLink.Enabled = columns.Length == 1 && frmGetLinkConfig.GetDataLayers(layer).Length > 0;
 			cbType.Enabled = !structureFixed;
 			nudLength.Enabled = !structureFixed;
 			updateEnabled();
@@ -176,6 +184,28 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 
+		/// <summary>
+		/// The column takes its values from a column of another layer, linked as the link dialog
+		/// sets it up (source, calculation, relation and its match columns, filter).
+		/// </summary>
+		private void handle_btnLink_Click(object sender, EventArgs e)
+		{
+			Column column = _Initial.Column;
+			using (frmGetLinkConfig dlg = new frmGetLinkConfig(column, _Layer, column != null ? column.LinkSourceLayer : null, column != null ? column.LinkSourceColumnKey : null, false))
+			{
+				if (dlg.ShowDialog(this) != DialogResult.OK)
+					return;
+				_Link = new ColumnPropertiesDialogResult();
+				_Link.LinkColumnCalculationMode = dlg.CalculationMode;
+				_Link.LinkSourceLayer = dlg.SourceLayer;
+				_Link.LinkSourceColumnKey = dlg.SourceColumnKey;
+				_Link.LinkRelationType = dlg.RelationType;
+				_Link.LinkMatchColFromKey = dlg.MatchColFromKey;
+				_Link.LinkMatchColToKey = dlg.MatchColTo != null ? dlg.MatchColTo.Key : null;
+				_Link.LinkPivotFormula = dlg.CountSelection;
+			}
+		}
+
 		private void handle_btnOK_Click(object sender, EventArgs e)
 		{
 			ColumnPropertiesDialogResult r = new ColumnPropertiesDialogResult();
@@ -209,6 +239,17 @@ namespace SymeLor.GeoMarketing.Gui
 			r.Indexed = _Initial.Indexed;
 			r.IsLocked = _Initial.IsLocked;
 			r.LinkColumnCalculationMode = ColumnCalculationMode.None;
+			if (_Link != null)
+			{
+				r.LinkTouched = true;
+				r.LinkColumnCalculationMode = _Link.LinkColumnCalculationMode;
+				r.LinkSourceLayer = _Link.LinkSourceLayer;
+				r.LinkSourceColumnKey = _Link.LinkSourceColumnKey;
+				r.LinkRelationType = _Link.LinkRelationType;
+				r.LinkMatchColFromKey = _Link.LinkMatchColFromKey;
+				r.LinkMatchColToKey = _Link.LinkMatchColToKey;
+				r.LinkPivotFormula = _Link.LinkPivotFormula;
+			}
 			_Result = r;
 		}
 	}

@@ -7,6 +7,7 @@ using System.Globalization;
 
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 
 
@@ -150,19 +151,19 @@ namespace SymeLor.GeoMarketing.Gui
         /// which mode a saved index selects.
         /// </summary>
         ColumnCalculationMode[] _NumericModes = new ColumnCalculationMode[] {
-            ColumnCalculationMode.Sum,
-            ColumnCalculationMode.FirstValue, 
-            ColumnCalculationMode.Maximum,
-            ColumnCalculationMode.Minimum, 
-            ColumnCalculationMode.Average, 
-            ColumnCalculationMode.PivotCount };
+            ColumnCalculationMode.LinkSum,
+            ColumnCalculationMode.LinkFirstValue, 
+            ColumnCalculationMode.LinkMaximum,
+            ColumnCalculationMode.LinkMinimum, 
+            ColumnCalculationMode.LinkAverage, 
+            ColumnCalculationMode.LinkCount };
 
         /// <summary>
-        /// Index 1 here is PivotCount, which Initialize uses as the fallback for string columns.
+        /// Index 1 here is LinkCount, which Initialize uses as the fallback for string columns.
         /// </summary>
         ColumnCalculationMode[] _StringModes = new ColumnCalculationMode[] {
-            ColumnCalculationMode.FirstValue, 
-            ColumnCalculationMode.PivotCount };
+            ColumnCalculationMode.LinkFirstValue, 
+            ColumnCalculationMode.LinkCount };
 
         #endregion
 
@@ -337,19 +338,19 @@ namespace SymeLor.GeoMarketing.Gui
                 this.SourceLayer.IsOwnerLayerOf(this._TargetLayer))
             {
                 cbRelationType.Items.Add(GuiManager.StringTable.Get("LinkTypeHierarchy"));
-                _AvailableRelationTypes.Add(RelationType.Hierarchy);
+                _AvailableRelationTypes.Add(RelationType.AggregationHierarchy);
             }
 
             // geo position is available if source can have geo position
-            if (this.SourceLayer.Type != LayerType.GridPoint &&
-                this._TargetLayer.Type != LayerType.GridPoint)
+            if (this.SourceLayer.Type != LayerType.Table &&
+                this._TargetLayer.Type != LayerType.Table)
             {
-                // GeoPosition is allowed when the source holds polygons, or when spot data is
-                // placed into polygons. For example, Spot to Area is allowed, but Area to Spot
-                // needs the source to be Area.
-                if (this.SourceLayer.Type == LayerType.Area ||   // Polygon data
-                    (this.SourceLayer.Type == LayerType.Spot &&    // TPP
-                    this._TargetLayer.Type == LayerType.Area))  // Polygons
+                // GeoPosition is allowed when the source holds polygons, or when point data is
+                // placed into polygons. For example, Point to Polygon is allowed, but Polygon to Point
+                // needs the source to be Polygon.
+                if (this.SourceLayer.Type == LayerType.Polygon ||   // Polygon data
+                    (this.SourceLayer.Type == LayerType.Point &&    // TPP
+                    this._TargetLayer.Type == LayerType.Polygon))  // Polygons
                 {
                     cbRelationType.Items.Add(GuiManager.StringTable.Get("LinkTypeGeoPosition"));
                     _AvailableRelationTypes.Add(RelationType.GeoPosition);
@@ -374,7 +375,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
 
             cbRelationType.Items.Add(GuiManager.StringTable.Get("LinkTypeColumns"));
-            _AvailableRelationTypes.Add(RelationType.Column);
+            _AvailableRelationTypes.Add(RelationType.ColumnValues);
 
             cbRelationType.SelectedIndex = 0;
         }
@@ -443,7 +444,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 if (this.SourceColumnWrapper.ColumnType == LayerColumnType.String)
                 {
-                    // This selects PivotCount, which is _StringModes[1].
+                    // This selects LinkCount, which is _StringModes[1].
                     cbCalculationType.SelectedIndex = 1;
                 }
                 else
@@ -476,7 +477,7 @@ namespace SymeLor.GeoMarketing.Gui
                     // A column relation may have been stored in either direction. Keys are swapped
                     // so the source combo always shows the source layer's column and the target
                     // combo shows the target layer's column.
-                    if (rel.Type == RelationType.Column)
+                    if (rel.Type == RelationType.ColumnValues)
                     {
                         if (rel.FromLayer == SourceLayer && rel.ToLayer == _TargetLayer)
                         {
@@ -532,22 +533,22 @@ namespace SymeLor.GeoMarketing.Gui
                     case ColumnCalculationMode.None:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModeNoAggregation"));
                         break;
-                    case ColumnCalculationMode.FirstValue:
+                    case ColumnCalculationMode.LinkFirstValue:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModeFirstValue"));
                         break;
-                    case ColumnCalculationMode.Average:
+                    case ColumnCalculationMode.LinkAverage:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModeAverage"));
                         break;
-                    case ColumnCalculationMode.Minimum:
+                    case ColumnCalculationMode.LinkMinimum:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModeMinimum"));
                         break;
-                    case ColumnCalculationMode.Maximum:
+                    case ColumnCalculationMode.LinkMaximum:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModeMaximum"));
                         break;
-                    case ColumnCalculationMode.Sum:
+                    case ColumnCalculationMode.LinkSum:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModeSum"));
                         break;
-                    case ColumnCalculationMode.PivotCount:
+                    case ColumnCalculationMode.LinkCount:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModePivotCount"));
                         break;
                 }
@@ -561,10 +562,10 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 switch (mode)
                 {
-                    case ColumnCalculationMode.FirstValue:
+                    case ColumnCalculationMode.LinkFirstValue:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModeFirstValue"));
                         break;
-                    case ColumnCalculationMode.PivotCount:
+                    case ColumnCalculationMode.LinkCount:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModePivotCount"));
                         break;
                 }
@@ -700,7 +701,7 @@ namespace SymeLor.GeoMarketing.Gui
         private void Handle_cbRelationType_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (cbRelationType.SelectedIndex >= 0 &&
-                _AvailableRelationTypes[cbRelationType.SelectedIndex] == RelationType.Column)
+                _AvailableRelationTypes[cbRelationType.SelectedIndex] == RelationType.ColumnValues)
             {
                 cbMatchColSource.Enabled = true;
                 cbMatchColTarget.Enabled = true;
@@ -776,7 +777,7 @@ namespace SymeLor.GeoMarketing.Gui
         }
 
         /// <summary>
-        /// None and PivotCount label the text as a filter formula. Every other mode labels it as a
+        /// None and LinkCount label the text as a filter formula. Every other mode labels it as a
         /// count formula.
         /// </summary>
         private void Handle_cbCalc_SelectedIndexChanged(object sender, EventArgs e)
@@ -787,7 +788,7 @@ namespace SymeLor.GeoMarketing.Gui
                     lbFormula.Text = GuiManager.StringTable.Get("LinkColumnFilterFormula");
                     break;
                 default:
-                    if (this.CalculationMode == ColumnCalculationMode.PivotCount)
+                    if (this.CalculationMode == ColumnCalculationMode.LinkCount)
                     {
                         lbFormula.Text = GuiManager.StringTable.Get("LinkColumnFilterFormula");
                     }
@@ -875,19 +876,18 @@ namespace SymeLor.GeoMarketing.Gui
             }
             switch (targetLayer.Type)
             {
-                case LayerType.None:
-                case LayerType.GridPoint:
-                case LayerType.Statistic:
+                case LayerType.Unknown:
+                case LayerType.Table:
                     return false;
-                case LayerType.Area:
-                    if (layer.Type == LayerType.Area ||
-                        layer.Type == LayerType.Spot)
+                case LayerType.Polygon:
+                    if (layer.Type == LayerType.Polygon ||
+                        layer.Type == LayerType.Point)
                     {
                         return true;
                     }
                     return false;
-                case LayerType.Spot:
-                    if (layer.Type == LayerType.Area)
+                case LayerType.Point:
+                    if (layer.Type == LayerType.Polygon)
                     {
                         return true;
                     }

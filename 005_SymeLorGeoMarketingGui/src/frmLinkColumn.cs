@@ -7,6 +7,7 @@ using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.Gui
 {
@@ -22,7 +23,7 @@ namespace SymeLor.GeoMarketing.Gui
 		private Layer _Layer;
         private bool _IsStringType = true;
 		private int _SourceColumnLength = -1;
-		private LayerColumnType _OldLayerColumnType = LayerColumnType.StringType;
+		private LayerColumnType _OldLayerColumnType = LayerColumnType.String;
 
 		private IContainer components = null;
 		private Button btnCancel;
@@ -42,20 +43,20 @@ namespace SymeLor.GeoMarketing.Gui
 		/// column.
 		/// </summary>
 		private ColumnCalculationMode[] _NumericModesNoColumn = new ColumnCalculationMode[] {
-			ColumnCalculationMode.PivotCount,
+			ColumnCalculationMode.LinkCount,
 		};
 
 		private ColumnCalculationMode[] _NumericModes = new ColumnCalculationMode[] {
-			ColumnCalculationMode.Sum,
-			ColumnCalculationMode.FirstValue,
-            ColumnCalculationMode.Maximum,
-            ColumnCalculationMode.Minimum,
-            ColumnCalculationMode.Average,
-			ColumnCalculationMode.PivotCount,
+			ColumnCalculationMode.LinkSum,
+			ColumnCalculationMode.LinkFirstValue,
+            ColumnCalculationMode.LinkMaximum,
+            ColumnCalculationMode.LinkMinimum,
+            ColumnCalculationMode.LinkAverage,
+			ColumnCalculationMode.LinkCount,
 		};
 
 		private ColumnCalculationMode[] _StringModes = new ColumnCalculationMode[] {
-            ColumnCalculationMode.FirstValue,
+            ColumnCalculationMode.LinkFirstValue,
 		};
 
 		public int SourceColumnLength
@@ -123,12 +124,12 @@ namespace SymeLor.GeoMarketing.Gui
 
             if (_ShowStringColumns)
             {
-                _OldLayerColumnType = LayerColumnType.StringType;
+                _OldLayerColumnType = LayerColumnType.String;
 				FillWithStringModes();
             }
 			else
 			{
-				_OldLayerColumnType = LayerColumnType.NumericType;
+				_OldLayerColumnType = LayerColumnType.FloatingPoint;
 				FillWithNumericModes();
 			}
 
@@ -160,12 +161,12 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			if (_ShowStringColumns)
 			{
-                _OldLayerColumnType = LayerColumnType.StringType;
+                _OldLayerColumnType = LayerColumnType.String;
 				FillWithStringModes();
 			}
 			else
 			{
-				_OldLayerColumnType = LayerColumnType.NumericType;
+				_OldLayerColumnType = LayerColumnType.FloatingPoint;
 				FillWithNumericModes();
 			}
 
@@ -211,7 +212,7 @@ namespace SymeLor.GeoMarketing.Gui
                 }
             }
 
-            if (_OldLayerColumnType == LayerColumnType.StringType)
+            if (_OldLayerColumnType == LayerColumnType.String)
             {
 				for (int i = 0; i < _StringModes.Length; i++)
 				{
@@ -259,7 +260,7 @@ namespace SymeLor.GeoMarketing.Gui
 				lbFormula.Text = GuiManager.StringTable.Get("LinkColumnFilterFormula");
 				cbColumns.Enabled = false;
 			}
-			else if (CalculationMode != ColumnCalculationMode.PivotCount)
+			else if (CalculationMode != ColumnCalculationMode.LinkCount)
 			{
 				lbFormula.Text = GuiManager.StringTable.Get("LinkColumnCountFormula");
                 cbColumns.Enabled = true;
@@ -271,12 +272,12 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 
             // OK stays usable without a column only for a count, which needs no source column.
-            if (cbColumns.SelectedItem == null && CalculationMode != ColumnCalculationMode.PivotCount)
+            if (cbColumns.SelectedItem == null && CalculationMode != ColumnCalculationMode.LinkCount)
                 btnOk.Enabled = false;
             else
                 btnOk.Enabled = true;
 
-            if (CalculationMode == ColumnCalculationMode.PivotCount)
+            if (CalculationMode == ColumnCalculationMode.LinkCount)
             {
                 cbColumns.Enabled = false;
             }
@@ -333,23 +334,22 @@ namespace SymeLor.GeoMarketing.Gui
 
         private static bool MayAddLayer(Layer layer, Layer insertLayer)
         {
-			// Data layers accept Data or CTAS sources, CTAS layers only Data sources; every other
+			// Polygon layers accept polygon or point sources, point layers only polygon sources; every other
 			// target type gets no sources.
 			switch (insertLayer.Type)
 			{
-				case LayerType.Blank:
-				case LayerType.Heatmap:
-				case LayerType.PivotTable:
+				case LayerType.Unknown:
+				case LayerType.Table:
 					return false;
 
-				case LayerType.Data:
-					if (layer.Type == LayerType.Data || layer.Type == LayerType.CTAS)
+				case LayerType.Polygon:
+					if (layer.Type == LayerType.Polygon || layer.Type == LayerType.Point)
 						return true;
 					else
 						return false;
 
-				case LayerType.CTAS:
-					if (layer.Type == LayerType.Data)
+				case LayerType.Point:
+					if (layer.Type == LayerType.Polygon)
 						return true;
 					else
 						return false;
@@ -372,7 +372,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
 
 			for (int i = 0; i < layer.Columns.Count; i++)
-                if (layer.Columns[i].Type != LayerColumnType.StringType || _ShowStringColumns)
+                if (layer.Columns[i].Type != LayerColumnType.String || _ShowStringColumns)
 					cbColumns.Items.Add(new ColumnWrapper(layer.Columns[i]));
 
 			if (cbColumns.Items.Count > 0)
@@ -380,7 +380,7 @@ namespace SymeLor.GeoMarketing.Gui
 				cbColumns.SelectedIndex = 0;
                 btnOk.Enabled = true;
             }
-			else if (CalculationMode != ColumnCalculationMode.PivotCount)
+			else if (CalculationMode != ColumnCalculationMode.LinkCount)
 				btnOk.Enabled = false;
 
             if (mustClose)
@@ -464,16 +464,16 @@ namespace SymeLor.GeoMarketing.Gui
 			_ColTypeFirstTime = false;
 
 			// Both types numeric: the list is already right, only an empty selection is filled.
-			if (_OldLayerColumnType != LayerColumnType.StringType && newSelColumn.ColumnType != LayerColumnType.StringType)
+			if (_OldLayerColumnType != LayerColumnType.String && newSelColumn.ColumnType != LayerColumnType.String)
 			{
 				if (cbCalc.SelectedIndex < 0 && cbCalc.Items.Count > 0)
 					cbCalc.SelectedIndex = 0;
 				return;
 			}
 
-			if (newSelColumn.ColumnType == LayerColumnType.StringType)
+			if (newSelColumn.ColumnType == LayerColumnType.String)
 			{
-				_OldLayerColumnType = LayerColumnType.StringType;
+				_OldLayerColumnType = LayerColumnType.String;
                 _IsStringType = true;
 				FillWithStringModes();
 			}
@@ -505,22 +505,22 @@ namespace SymeLor.GeoMarketing.Gui
 					case ColumnCalculationMode.None:
 						cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeNoAggregation"));
 						break;
-					case ColumnCalculationMode.FirstValue:
+					case ColumnCalculationMode.LinkFirstValue:
 						cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeFirstValue"));
 						break;
-					case ColumnCalculationMode.Average:
+					case ColumnCalculationMode.LinkAverage:
 						cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeAverage"));
 						break;
-					case ColumnCalculationMode.Minimum:
+					case ColumnCalculationMode.LinkMinimum:
 						cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeMinimum"));
 						break;
-					case ColumnCalculationMode.Maximum:
+					case ColumnCalculationMode.LinkMaximum:
 						cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeMaximum"));
 						break;
-					case ColumnCalculationMode.Sum:
+					case ColumnCalculationMode.LinkSum:
 						cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeSum"));
 						break;
-					case ColumnCalculationMode.PivotCount:
+					case ColumnCalculationMode.LinkCount:
 						cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModePivotCount"));
 						break;
 				}
@@ -538,7 +538,7 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				switch (mode)
 				{
-					case ColumnCalculationMode.FirstValue:
+					case ColumnCalculationMode.LinkFirstValue:
 						cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeFirstValue"));
 						break;
 				}

@@ -197,10 +197,10 @@ namespace SymeLor.GeoMarketing.Gui
          // Distances are stored in km and shown in the application's current display unit. For
          // example, 1.5 km shown in metres becomes 1500. The unit comes from the running
          // application's settings, not from the unit chosen in this dialog.
-         _InfoBuffer = ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.km, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
-         _InfoRadius = ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.km, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
-         _InfoDriveDistance = ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.km, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
-         _InfoDriveTime = (float)(ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveTime, GeoLengthUnit.km, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits));
+         _InfoBuffer = ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+         _InfoRadius = ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+         _InfoDriveDistance = ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+         _InfoDriveTime = (float)(ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveTime, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits));
          _InfoDriveTime = src.InfoToolDriveTime;
 
          this.HelpTopic = "optionen.htm";
@@ -465,9 +465,9 @@ namespace SymeLor.GeoMarketing.Gui
          ckbRestoreWorkspace.Checked = _settings.RestoreWorkspace;
          // Shown with two decimals, in the current display unit. Drive time is a duration, so it
          // is not converted.
-         tbBuffer.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.km, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
-         tbRadius.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.km, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
-         tbDriveDistance.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.km, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
+         tbBuffer.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
+         tbRadius.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
+         tbDriveDistance.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
          tbDriveTime.Text = _settings.InfoToolDriveTime.ToString("N2");
          label14.Text = GuiTools.GetDistanceUnitString(GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
          label15.Text = GuiTools.GetDistanceUnitString(GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
@@ -554,9 +554,9 @@ namespace SymeLor.GeoMarketing.Gui
 
          // Values are converted back from the display unit to km for storage. For example, 1500
          // entered while in metres becomes 1.5 km.
-         _settings.InfoToolBufferWidth = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbBuffer.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.km);
-         _settings.InfoToolRadius = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbRadius.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.km);
-         _settings.InfoToolDriveDistance = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbDriveDistance.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.km);
+         _settings.InfoToolBufferWidth = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbBuffer.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Kilometer);
+         _settings.InfoToolRadius = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbRadius.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Kilometer);
+         _settings.InfoToolDriveDistance = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbDriveDistance.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Kilometer);
          _settings.InfoToolDriveTime = float.Parse(tbDriveTime.Text);
          _settings.Culture = ((CultureInfoWrapper)cbUILanguage.SelectedItem).CultureString;
       }
@@ -645,13 +645,13 @@ namespace SymeLor.GeoMarketing.Gui
          switch (cmbCoordinateDisplayStyle.SelectedIndex)
          {
             case 0:
-               cds = CoordinateDisplayStyle.Degree;
+               cds = CoordinateDisplayStyle.Degrees;
                break;
             case 1:
-               cds = CoordinateDisplayStyle.DegreeMinutes;
+               cds = CoordinateDisplayStyle.DegreesMinutes;
                break;
             case 2:
-               cds = CoordinateDisplayStyle.DegreeMinutesSeconds;
+               cds = CoordinateDisplayStyle.DegreesMinutesSeconds;
                break;
             case 3:
                cds = CoordinateDisplayStyle.Decimal;
@@ -665,13 +665,13 @@ namespace SymeLor.GeoMarketing.Gui
       {
          switch (cds)
          {
-            case CoordinateDisplayStyle.Degree:
+            case CoordinateDisplayStyle.Degrees:
                cmbCoordinateDisplayStyle.SelectedIndex = 0;
                break;
-            case CoordinateDisplayStyle.DegreeMinutes:
+            case CoordinateDisplayStyle.DegreesMinutes:
                cmbCoordinateDisplayStyle.SelectedIndex = 1;
                break;
-            case CoordinateDisplayStyle.DegreeMinutesSeconds:
+            case CoordinateDisplayStyle.DegreesMinutesSeconds:
                cmbCoordinateDisplayStyle.SelectedIndex = 2;
                break;
             case CoordinateDisplayStyle.Decimal:
@@ -715,15 +715,15 @@ namespace SymeLor.GeoMarketing.Gui
       /// </summary>
       private QuickInfoMode QuickInfoModeFromCombo()
       {
-         QuickInfoMode qim = QuickInfoMode.DisplayQuickInfoForSelectedLayers;
+         QuickInfoMode qim = QuickInfoMode.ShowForSelectedLayers;
 
          switch (cmbQuickInfoMode.SelectedIndex)
          {
             case 0:
-               qim = QuickInfoMode.DisplayQuickInfoForAllLayers;
+               qim = QuickInfoMode.ShowForAllLayers;
                break;
             case 1:
-               qim = QuickInfoMode.DisplayQuickInfoForSelectedLayers;
+               qim = QuickInfoMode.ShowForSelectedLayers;
                break;
          }
 
@@ -740,13 +740,13 @@ namespace SymeLor.GeoMarketing.Gui
          switch (cmbDrawCache.SelectedIndex)
          {
             case 0:
-               dcs = DrawCacheStrategy.Always;
+               dcs = DrawCacheStrategy.UseAlways;
                break;
             case 1:
                dcs = DrawCacheStrategy.OnlyWithBackground;
                break;
             case 2:
-               dcs = DrawCacheStrategy.Never;
+               dcs = DrawCacheStrategy.DirectDraw;
                break;
          }
 
@@ -757,10 +757,10 @@ namespace SymeLor.GeoMarketing.Gui
       {
          switch (qim)
          {
-            case QuickInfoMode.DisplayQuickInfoForAllLayers:
+            case QuickInfoMode.ShowForAllLayers:
                cmbQuickInfoMode.SelectedIndex = 0;
                break;
-            case QuickInfoMode.DisplayQuickInfoForSelectedLayers:
+            case QuickInfoMode.ShowForSelectedLayers:
                cmbQuickInfoMode.SelectedIndex = 1;
                break;
          }
@@ -770,13 +770,13 @@ namespace SymeLor.GeoMarketing.Gui
       {
          switch (dcs)
          {
-            case DrawCacheStrategy.Always:
+            case DrawCacheStrategy.UseAlways:
                cmbDrawCache.SelectedIndex = 0;
                break;
             case DrawCacheStrategy.OnlyWithBackground:
                cmbDrawCache.SelectedIndex = 1;
                break;
-            case DrawCacheStrategy.Never:
+            case DrawCacheStrategy.DirectDraw:
                cmbDrawCache.SelectedIndex = 2;
                break;
          }
@@ -797,24 +797,24 @@ namespace SymeLor.GeoMarketing.Gui
       /// </summary>
       private GeoLengthUnit DistanceDisplayUnitsFromCombo()
       {
-         GeoLengthUnit ddu = GeoLengthUnit.km;
+         GeoLengthUnit ddu = GeoLengthUnit.Kilometer;
 
          switch (cmbDistanceDisplayUnits.SelectedIndex)
          {
             case 0:
-               ddu = GeoLengthUnit.km;
+               ddu = GeoLengthUnit.Kilometer;
                break;
             case 1:
-               ddu = GeoLengthUnit.m;
+               ddu = GeoLengthUnit.Meter;
                break;
             case 2:
-               ddu = GeoLengthUnit.mi;
+               ddu = GeoLengthUnit.Mile;
                break;
             case 3:
-               ddu = GeoLengthUnit.yd;
+               ddu = GeoLengthUnit.Yard;
                break;
             case 4:
-               ddu = GeoLengthUnit.ft;
+               ddu = GeoLengthUnit.Foot;
                break;
          }
 
@@ -825,19 +825,19 @@ namespace SymeLor.GeoMarketing.Gui
       {
          switch (ddu)
          {
-            case GeoLengthUnit.km:
+            case GeoLengthUnit.Kilometer:
                cmbDistanceDisplayUnits.SelectedIndex = 0;
                break;
-            case GeoLengthUnit.m:
+            case GeoLengthUnit.Meter:
                cmbDistanceDisplayUnits.SelectedIndex = 1;
                break;
-            case GeoLengthUnit.mi:
+            case GeoLengthUnit.Mile:
                cmbDistanceDisplayUnits.SelectedIndex = 2;
                break;
-            case GeoLengthUnit.yd:
+            case GeoLengthUnit.Yard:
                cmbDistanceDisplayUnits.SelectedIndex = 3;
                break;
-            case GeoLengthUnit.ft:
+            case GeoLengthUnit.Foot:
                cmbDistanceDisplayUnits.SelectedIndex = 4;
                break;
          }
@@ -863,11 +863,11 @@ namespace SymeLor.GeoMarketing.Gui
       }
 
       /// <summary>
-      /// With no selection, the result falls back to DisplayDefaultMap.
+      /// With no selection, the result falls back to ShowStartDialog.
       /// </summary>
       private ApplicationStartAction ApplicationStartActionFromCombo()
       {
-         ApplicationStartAction asa = ApplicationStartAction.DisplayDefaultMap;
+         ApplicationStartAction asa = ApplicationStartAction.ShowStartDialog;
 
          switch (cmbApplicationStartAction.SelectedIndex)
          {
@@ -878,10 +878,10 @@ namespace SymeLor.GeoMarketing.Gui
                asa = ApplicationStartAction.OpenProject;
                break;
             case 2:
-               asa = ApplicationStartAction.DisplayDefaultMap;
+               asa = ApplicationStartAction.ShowStartDialog;
                break;
             case 3:
-               asa = ApplicationStartAction.DisplayEmptyProject;
+               asa = ApplicationStartAction.CreateUnsavedProject;
                break;
          }
 
@@ -898,13 +898,13 @@ namespace SymeLor.GeoMarketing.Gui
          switch (cbNewProject.SelectedIndex)
          {
             case 0:
-               npa = NewProjectAction.CreateNewProject;
+               npa = NewProjectAction.EmptyProject;
                break;
             case 1:
-               npa = NewProjectAction.CreateNewWorksheetProject;
+               npa = NewProjectAction.EmptyWorksheet;
                break;
             case 2:
-               npa = NewProjectAction.CreateNewDefaultMapProject;
+               npa = NewProjectAction.DefaultMap;
                break;
          }
 
@@ -912,8 +912,8 @@ namespace SymeLor.GeoMarketing.Gui
       }
 
       /// <summary>
-      /// Nothing and DisplayDefaultMap share index 2. Reading back through
-      /// ApplicationStartActionFromCombo always gives DisplayDefaultMap.
+      /// Nothing and ShowStartDialog share index 2. Reading back through
+      /// ApplicationStartActionFromCombo always gives ShowStartDialog.
       /// </summary>
       private void ApplicationStartActionCombo_SetSelIndex(ApplicationStartAction asa)
       {
@@ -928,10 +928,10 @@ namespace SymeLor.GeoMarketing.Gui
             case ApplicationStartAction.Nothing:
                cmbApplicationStartAction.SelectedIndex = 2;
                break;
-            case ApplicationStartAction.DisplayDefaultMap:
+            case ApplicationStartAction.ShowStartDialog:
                cmbApplicationStartAction.SelectedIndex = 2;
                break;
-            case ApplicationStartAction.DisplayEmptyProject:
+            case ApplicationStartAction.CreateUnsavedProject:
                cmbApplicationStartAction.SelectedIndex = 3;
                break;
          }
@@ -944,13 +944,13 @@ namespace SymeLor.GeoMarketing.Gui
       {
          switch (npa)
          {
-            case NewProjectAction.CreateNewProject:
+            case NewProjectAction.EmptyProject:
                cbNewProject.SelectedIndex = 0;
                break;
-            case NewProjectAction.CreateNewWorksheetProject:
+            case NewProjectAction.EmptyWorksheet:
                cbNewProject.SelectedIndex = 1;
                break;
-            case NewProjectAction.CreateNewDefaultMapProject:
+            case NewProjectAction.DefaultMap:
                cbNewProject.SelectedIndex = 2;
                break;
          }

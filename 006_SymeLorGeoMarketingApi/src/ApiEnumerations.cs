@@ -20,7 +20,12 @@ namespace SymeLor.GeoMarketing.Api
         /// <summary>
         /// All charts will operate in the same way
         /// </summary>
-        Global
+        Global,
+        // The names of the version 15 editor for the same scalings: every chart against the
+        // maximum of all values, each chart against its own maximum, each column against its own.
+        Absolute = Global,
+        Relative = InRow,
+        AbsoluteRelative = InColumn
     };
 
     /// <summary>
@@ -34,7 +39,10 @@ namespace SymeLor.GeoMarketing.Api
         Up,
         Down,
         Left,
-        Right
+        Right,
+        // The names of the version 15 editor.
+        Top = Up,
+        Bottom = Down
     };
 
     /// <summary>
@@ -48,7 +56,20 @@ namespace SymeLor.GeoMarketing.Api
         Top,
         Bottom,
         Left,
-        Right
+        Right,
+        /// <summary>
+        /// The labels sit on the chart itself.
+        /// </summary>
+        InChart,
+        /// <summary>
+        /// Stands for series with different positions.
+        /// </summary>
+        Invalid = -1,
+        // The names of the version 15 editor.
+        Above = Top,
+        Below = Bottom,
+        LeftOf = Left,
+        RightOf = Right
     };
 
     /// <summary>
@@ -62,7 +83,17 @@ namespace SymeLor.GeoMarketing.Api
         None,
         Values,
         Captions,
-        Objects
+        Objects,
+        /// <summary>
+        /// Stands for series with different label types.
+        /// </summary>
+        Invalid = -1,
+        // The names of the version 15 editor.
+        Categories = Captions,
+        ObjectNames = Objects,
+        ColumnSumValues = Captions,
+        ValueCount = Values,
+        ObjectName = Objects
     };
 
     /// <summary>
@@ -310,7 +341,106 @@ namespace SymeLor.GeoMarketing.Api
         /// <summary>
         /// Chart object displaying the parts of a whole as "three-dimensional" Klaiber bars.
         /// </summary>
-        Klaiber3D
+        Klaiber3D,
+
+        // The names of the version 15 editor for the charts above.
+        Line_Linear_With_Marks = Line,
+        Line_Area = LineWithArea,
+        Bar_2D = Bars2D,
+        Bar_2D_OwnerDraw = BarsSymbol,
+        Bar_3D_AsBox = BarsBox,
+        Bar_3D_AsCylinder = BarsCylinder,
+        Bar_3D_AsPyramid = BarsPyramid,
+        Bar_3D_AsCone = BarsCone,
+        Bar_3D_AsFrustumPyramid = BarsPyramidFrustum,
+        Bar_3D_AsFrustumCone = BarsConeFrustum,
+        Stack_2D = Stack2D,
+        Stack_3D_AsBox = StackBox,
+        Stack_3D_AsCylinder = StackCylinder,
+        Stack_3D_AsPyramid = StackPyramid,
+        Stack_3D_AsCone = StackCone,
+        Stack_3D_AsFrustumPyramid = StackPyramidFrustum,
+        Stack_3D_AsFrustumCone = StackConeFrustum,
+        Pie_2D = Pie2D,
+        Pie_3D_Fake_Standing = PieStanding,
+        Pie_3D_Fake_Lying = PieLying,
+        Pie_Half_2D = HalfPie2D,
+        Pie_Half_3D_Fake_Standing = HalfPieStanding,
+        Pie_Half_3D_Fake_Lying = HalfPieLying,
+        Ring_2D = Ring2D,
+        Ring_3D_Fake_Standing = RingStanding,
+        Ring_3D_Fake_Lying = RingLying,
+        HalfRing_2D = HalfRing2D,
+        HalfRing_3D_Fake_Standing = HalfRingStanding,
+        HalfRing_3D_Fake_Lying = HalfRingLying,
+        Segmente_2D = Segments2D,
+        Segmente_3D_Fake_Standing = SegmentsStanding,
+        Segmente_3D_Fake_Lying = SegmentsLying,
+        HalfSegmente_2D = HalfSegments2D,
+        HalfSegmente_3D_Fake_Standing = HalfSegmentsStanding,
+        HalfSegmente_3D_Fake_Lying = HalfSegmentsLying,
+        Count_2D = Count2D,
+        Count_25D = Count25D,
+        Count_3D = Count3D,
+        Count_Multi = MultiCount,
+        Count_Multi_25D = MultiCount25D,
+        Star_New = Star,
+        Star_Bars = StarBars,
+        Star_Ties = StarTies,
+        Star_Areas = StarAreas,
+        Area_NStripedTriangle = AreaStripedTriangle,
+        Area_NPartitionedTriangle = AreaPartitionedTriangle,
+        Area_NPartitionedQuadrangle = AreaPartitionedSquare,
+        Area_NConcentricCircles = AreaConcentricCircles,
+
+        // Charts of the version 15 editor that no renderer of the backend draws.
+        Area_NPartitionedTriangleDiffusion = Klaiber3D + 1,
+        Area_NPartitionedTriangleDiffusion3D,
+        Pie,
+        Bar,
+        Bar3D,
+        Area,
+        Bubble,
+        Bubble3D,
+        BubbleChart,
+        XYChart,
+        Scatter,
+        Polar,
+        Polar_Size_Bar,
+        BoxPlot,
+        SplineBoxPlot,
+        MeanDotPlot,
+        Bowl2D,
+        Bowl3D,
+        Cone2D,
+        Cone3D,
+        Pyramid2D,
+        Pyramid3D,
+        Wedge3D,
+        WindRose_Radar_3D,
+        Circular_Bar,
+        Circular_Pie,
+        Growth_Speed_Bar,
+        Growth_Speed_Pie,
+        Hierarchical_Bar,
+        Hierarchical_Pies,
+        Relative_Size_Pie,
+        Time_Path_Pie,
+        MapMarkerParts,
+        PercentageBar,
+        PartPercentageBar,
+        PartPercentageLine,
+        PartPercentagePie,
+        ProportionalPie,
+        ProportionalPartPercentagePie,
+        ProportionalOut2ValuePie,
+        ProportionalOut3ValuePie,
+        ProportionalOut2ValuePartPie,
+        ProportionalOut3ValuePartPie,
+        VariableProportionalPie,
+        VariableProportionalPartPercentagePie,
+        VariableProportionalOut2ValuePie,
+        VariableProportionalOut3ValuePie
     };
 
     /// <summary>

@@ -696,11 +696,38 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 
+		/// <summary>
+		/// Some chart values of the Api have a second name, the one of the version 15 editor;
+		/// the backend knows only the first. The value goes by a name both enums know; null if
+		/// there is none.
+		/// </summary>
+		private static object ToInterfacesByName(Type apiType, object value, Type interfacesType)
+		{
+			foreach (string name in Enum.GetNames(apiType))
+			{
+				if (Enum.IsDefined(interfacesType, name) && Enum.Parse(apiType, name).Equals(value))
+					return Enum.Parse(interfacesType, name);
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// As ToInterfacesByName; a value the backend has no name for keeps its number.
+		/// </summary>
+		private static object ToInterfacesByNameOrValue(Type apiType, object value, Type interfacesType)
+		{
+			object result = ToInterfacesByName(apiType, value, interfacesType);
+			return result ?? Enum.ToObject(interfacesType, Convert.ToInt32(value));
+		}
+
 		internal static SymeLor.GeoMarketing.Interfaces.ChartType ToInterfaces(ChartType ct)
 		{
-			// The mapping goes by member name, not by numeric value. Enum.Parse throws if the
-			// target enum has no member of the same name.
-			return (SymeLor.GeoMarketing.Interfaces.ChartType) Enum.Parse(typeof(SymeLor.GeoMarketing.Interfaces.ChartType), ct.ToString());
+			// The mapping goes by member name, not by numeric value. A chart no renderer of the
+			// backend draws has no such name.
+			object result = ToInterfacesByName(typeof(ChartType), ct, typeof(SymeLor.GeoMarketing.Interfaces.ChartType));
+			if (result == null)
+				throw new RegioApplicationException(ExceptionReason.InvalidChartType);
+			return (SymeLor.GeoMarketing.Interfaces.ChartType) result;
 		}
 
 		internal static ChartType ToApi(SymeLor.GeoMarketing.Interfaces.ChartType ct)
@@ -710,7 +737,7 @@ namespace SymeLor.GeoMarketing.Api
 
 		internal static SymeLor.GeoMarketing.Interfaces.ChartFaceDirection ToInterfaces(ChartFaceDirection cfd)
 		{
-			return (SymeLor.GeoMarketing.Interfaces.ChartFaceDirection) Enum.Parse(typeof(SymeLor.GeoMarketing.Interfaces.ChartFaceDirection), cfd.ToString());
+			return (SymeLor.GeoMarketing.Interfaces.ChartFaceDirection) ToInterfacesByNameOrValue(typeof(ChartFaceDirection), cfd, typeof(SymeLor.GeoMarketing.Interfaces.ChartFaceDirection));
 		}
 
 		internal static ChartFaceDirection ToApi(SymeLor.GeoMarketing.Interfaces.ChartFaceDirection cfd)
@@ -720,7 +747,7 @@ namespace SymeLor.GeoMarketing.Api
 
 		internal static SymeLor.GeoMarketing.Interfaces.ChartCompareType ToInterfaces(ChartCompareType cct)
 		{
-			return (SymeLor.GeoMarketing.Interfaces.ChartCompareType) Enum.Parse(typeof(SymeLor.GeoMarketing.Interfaces.ChartCompareType), cct.ToString());
+			return (SymeLor.GeoMarketing.Interfaces.ChartCompareType) ToInterfacesByNameOrValue(typeof(ChartCompareType), cct, typeof(SymeLor.GeoMarketing.Interfaces.ChartCompareType));
 		}
 
 		internal static GridProjectionMode ToInterfaces(GridCalcMode calcMode)
@@ -743,7 +770,7 @@ namespace SymeLor.GeoMarketing.Api
 
 		internal static SymeLor.GeoMarketing.Interfaces.ChartLabelType ToInterfaces(ChartLabelType clt)
 		{
-			return (SymeLor.GeoMarketing.Interfaces.ChartLabelType) Enum.Parse(typeof(SymeLor.GeoMarketing.Interfaces.ChartLabelType), clt.ToString());
+			return (SymeLor.GeoMarketing.Interfaces.ChartLabelType) ToInterfacesByNameOrValue(typeof(ChartLabelType), clt, typeof(SymeLor.GeoMarketing.Interfaces.ChartLabelType));
 		}
 
 		internal static ChartLabelType ToApi(SymeLor.GeoMarketing.Interfaces.ChartLabelType clt)
@@ -753,7 +780,7 @@ namespace SymeLor.GeoMarketing.Api
 
 		internal static SymeLor.GeoMarketing.Interfaces.ChartLabelPosition ToInterfaces(ChartLabelPosition clp)
 		{
-			return (SymeLor.GeoMarketing.Interfaces.ChartLabelPosition) Enum.Parse(typeof(SymeLor.GeoMarketing.Interfaces.ChartLabelPosition), clp.ToString());
+			return (SymeLor.GeoMarketing.Interfaces.ChartLabelPosition) ToInterfacesByNameOrValue(typeof(ChartLabelPosition), clp, typeof(SymeLor.GeoMarketing.Interfaces.ChartLabelPosition));
 		}
 
 		internal static ChartLabelPosition ToApi(SymeLor.GeoMarketing.Interfaces.ChartLabelPosition clp)

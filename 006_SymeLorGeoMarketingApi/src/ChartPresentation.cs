@@ -69,6 +69,25 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// Draws the charts of a version 15 description with values of this layer into a bitmap
+        /// of the given size; dataSeriesIndex is the series in front.
+        /// </summary>
+        public System.Drawing.Bitmap Preview15(ChartPresentationDescription15 description, System.Drawing.Size size, bool editable, int dataSeriesIndex)
+        {
+            ChartRendererData data = new ChartRendererData();
+            SizeFixationType fixation = MapLayer.HasConstantSymbols ? SizeFixationType.Layout : SizeFixationType.Geo;
+            ChartDescription[] charts = description.ToChartDescriptions();
+            data.PartialCharts = new SymeLor.GeoMarketing.Interfaces.ChartDescription[charts.Length];
+            for (int i = 0; i < charts.Length; i++)
+                data.PartialCharts[i] = ApiTools.ToInterfaces(charts[i], fixation);
+            data.DrawObjects = description.DrawObjects;
+            data.LegendTitle = description.LegendTitle;
+            data.LegendSubtitle = description.LegendSubtitle;
+            data.AdjustLegendAutomatically = description.UseDefaultLegendItemStrings;
+            return (System.Drawing.Bitmap)Renderer.GetParameter("PREVIEW", new object[] { data, size, editable, dataSeriesIndex });
+        }
+
+        /// <summary>
         /// Returns what was set with Initialize as a version 15 description.
         /// </summary>
         public ChartPresentationDescription15 GetData()

@@ -465,6 +465,15 @@ namespace SymeLor.GeoMarketing.Api
 			BackendColumn(columnKey).CreateHistogram(heights, _backendMapLayer, out minValue, out maxValue);
 		}
 
+		/// <summary>
+		/// Counts the shown objects in equal steps over the ranges of two columns: heights[i, j]
+		/// holds the objects in step i of the x column and step j of the y column.
+		/// </summary>
+		public void CreateHistogram(string xColumnKey, string yColumnKey, uint[,] heights, out decimal xMinValue, out decimal yMinValue, out decimal xMaxValue, out decimal yMaxValue)
+		{
+			_Layer.InternalLayer.Create2DHistogram(heights, BackendColumn(xColumnKey), BackendColumn(yColumnKey), _backendMapLayer, out xMinValue, out yMinValue, out xMaxValue, out yMaxValue);
+		}
+
 		/// <summary>Counts the shown objects in equal steps between the given bounds.</summary>
 		public void CreateHistogramInRange(string columnKey, uint[] heights, decimal minValue, decimal maxValue)
 		{

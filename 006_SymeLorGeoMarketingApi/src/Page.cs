@@ -275,6 +275,26 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>
 		/// Add chart.
 		/// </summary>
+		/// <summary>
+		/// Adds a chart of a version 15 description that takes its values from a map layer or a
+		/// layer; each series keeps its source mode, with no fixed objects and no filter.
+		/// </summary>
+		public ChartElement AddChart(RECTANGLE r, object dataSource, ChartPresentationDescription15 description)
+		{
+			ChartDataSourceMode[] modes = new ChartDataSourceMode[description.DataSeries.Length];
+			Int32[][] objectKeys = new Int32[modes.Length][];
+			string[] formulas = new string[modes.Length];
+			for (int i = 0; i < modes.Length; i++)
+			{
+				modes[i] = description.DataSeries[i].SourceMode;
+				objectKeys[i] = new Int32[0];
+				formulas[i] = description.DataSeries[i].Filter;
+			}
+			MapLayer mapLayer = dataSource as MapLayer;
+			Layer layer = mapLayer != null ? mapLayer.Layer : (Layer)dataSource;
+			return AddChart(r, description.ToChartDescriptions(), modes, objectKeys, formulas, mapLayer, layer);
+		}
+
 		public ChartElement AddChart(RECTANGLE r, ChartDescription[] chartDescriptions, ChartDataSourceMode[] modes, Int32[][] objectKeys, string[] formulas,
 			MapLayer mapLayer, Layer layer)
 		{

@@ -114,6 +114,24 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// Key of the matched column on the 'from' side of a column value relation; null for
+        /// other relations.
+        /// </summary>
+        public string FromColumnKey
+        {
+            get { return InternalRelation.FromColumn == null ? null : InternalRelation.FromColumn.ColumnID.ToString(); }
+        }
+
+        /// <summary>
+        /// Key of the matched column on the 'to' side of a column value relation; null for other
+        /// relations.
+        /// </summary>
+        public string ToColumnKey
+        {
+            get { return InternalRelation.ToColumn == null ? null : InternalRelation.ToColumn.ColumnID.ToString(); }
+        }
+
+        /// <summary>
         /// Calculates keys on the 'to' side for given 'from' object keys.
         /// </summary>
         /// <param name="fromKeys">Array of 'from' keys.</param>

@@ -222,6 +222,12 @@ namespace SymeLor.GeoMarketing.DistrictApi
 					case ToolKey.DistrictSubstitutes:
 						mcSubstitutes();
 						break;
+					case ToolKey.DistrictGenerateMaxValue:
+						mcGenerateMaxValue();
+						break;
+					case ToolKey.DistrictRecalcInfrastructure:
+						mcRecalcInfrastructure();
+						break;
 					case ToolKey.DistrictInsertOwnerLayer:
 						mcInsertOwnerLayer();
 						break;
@@ -509,6 +515,57 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				weights[i] = 1;
 			IDistrictLayer districtLayer = CreateDistrictLayer(baseLayer, null, 0, constraintColumnKeys, weights, 0, useInfrastructure);
 			districtLayer.GenerateFromDistance(locationLayer.InternalLayer, DistrictTools.ToBackendColumnKey(locationColumnKey), maxDistance, maxValues);
+		}
+
+		private void mcGenerateMaxValue()
+		{
+			MapLayer workLayer = GetWorkLayer();
+			if (workLayer == null)
+				return;
+			Layer baseLayer = GetMemberLayer(workLayer);
+			bool hasGraph = HasGraph(baseLayer);
+			frmGenerateMaxValue dlg = new frmGenerateMaxValue(baseLayer, hasGraph);
+			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+				return;
+			GenerateWithMaxValues(baseLayer, dlg.Pattern, dlg.ColumnKeys, dlg.ColumnMaxValues, dlg.CombineOr, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
+		}
+
+		/// <summary>
+		/// Grows new owners, named by the pattern, until their constraint columns reach the
+		/// maximum values (IDistrictApi.GenerateWithMaxValues).
+		/// </summary>
+		public void GenerateWithMaxValues(Layer baseLayer, string pattern, string[] constraintColumnKeys, double[] maxValues,
+			bool combineOr, bool useInfrastructure, bool keepNextLevel)
+		{
+			double[] weights = new double[constraintColumnKeys.Length];
+			for (int i = 0; i < weights.Length; i++)
+				weights[i] = 1;
+			IDistrictLayer districtLayer = CreateDistrictLayer(baseLayer, null, 0, constraintColumnKeys, weights, 0, useInfrastructure);
+			districtLayer.OwnerNamePattern = pattern;
+			districtLayer.GenerateMaxValues(maxValues, combineOr, keepNextLevel);
+		}
+
+		/// <summary>
+		/// Calculates the infrastructure data (distance graph) of the work layer's base layer anew
+		/// and stores it with the layer: routed between the chosen location layers when the
+		/// program has routing data, else between neighbouring objects.
+		/// </summary>
+		private void mcRecalcInfrastructure()
+		{
+			MapLayer workLayer = GetWorkLayer();
+			if (workLayer == null)
+				return;
+			Layer baseLayer = GetMemberLayer(workLayer);
+			frmRecalcInfrastructure dlg = new frmRecalcInfrastructure(workLayer.Map);
+			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+				return;
+			Interfaces.ILayer[] locations = new Interfaces.ILayer[dlg.LocationLayers.Length];
+			for (int i = 0; i < locations.Length; i++)
+				locations[i] = dlg.LocationLayers[i].InternalLayer;
+			Interfaces.District.IDistanceGraph graph = _RegioApp.IsRouterPresent
+				? DistrictFacade.CreateDistanceGraph(baseLayer.InternalLayer, locations, null, _RegioApp.InternalApplication.BackgroundRoutingIndices, new SpeedProfile(StringTable.Get("sp_medium"), SpeedProfileType.MediumCar))
+				: DistrictFacade.CreateBasicDistanceGraph(baseLayer.InternalLayer);
+			graph.Commit();
 		}
 
 		// The work layer and its member layer when that has owners; otherwise null (without owners the user is told so).

@@ -9,6 +9,13 @@ namespace SymeLor.GeoMarketing.Interfaces
 		ILayer ToLayer { get; }
 
 		/// <summary>
+		/// The columns whose values a column value relation matches, on FromLayer and on ToLayer;
+		/// null for every other kind of relation.
+		/// </summary>
+		IColumn FromColumn { get; }
+		IColumn ToColumn { get; }
+
+		/// <summary>
 		/// The four conversion methods map object keys in both directions between FromLayer and
 		/// ToLayer; the overloads with a formula also filter the result.
 		/// </summary>

@@ -125,6 +125,16 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 		}
 
+		internal Column FromColumn
+		{
+			get { CheckCols(); return _fromColumn; }
+		}
+
+		internal Column ToColumn
+		{
+			get { CheckCols(); return _toColumn; }
+		}
+
 		/// <summary>
 		/// Reading this can re-resolve the columns and re-register events as a side effect.
 		/// </summary>

@@ -834,6 +834,22 @@ namespace SymeLor.GeoMarketing.Backend
             }
         }
 
+        /// <summary>
+        /// Returns the matched column on the source layer of a column value relation, else null.
+        /// </summary>
+        public IColumn FromColumn
+        {
+            get { LoadNow(); ColumnValueRelationImplementation cv = _implementation as ColumnValueRelationImplementation; return cv == null ? null : cv.FromColumn; }
+        }
+
+        /// <summary>
+        /// Returns the matched column on the destination layer of a column value relation, else null.
+        /// </summary>
+        public IColumn ToColumn
+        {
+            get { LoadNow(); ColumnValueRelationImplementation cv = _implementation as ColumnValueRelationImplementation; return cv == null ? null : cv.ToColumn; }
+        }
+
         internal Layer ToLayer_Impl
         {
             get { CheckLayers(); return _toLayer; }

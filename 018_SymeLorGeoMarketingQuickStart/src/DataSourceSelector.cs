@@ -86,7 +86,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
             // A path exactly equal to "ODBC" or "CLIP" selects that source and is never opened as
             // a file.
             if (path == "ODBC") {
-                openDataSource("", DataSourceType.Odbc, null);
+                openDataSource("", DataSourceType.ODBC, null);
             } else if (path == "CLIP") {
                 openDataSource("", DataSourceType.Clipboard, null);
             } else {
@@ -105,7 +105,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
                     openDataSource(rid.SourceFilename, DataSourceType.File, null);
                 }
 
-            } else if ((rid.DataSourceType == DataSourceType.File) && (rid.FileType == FileType.Database)) {
+            } else if ((rid.DataSourceType == DataSourceType.File) && (rid.FileType == FileType.OleDb)) {
                 // The connection only parses the file path out of the recorded connection string;
                 // it is never opened.
                 OleDbConnection oleDbConnection = new OleDbConnection(rid.ConnectionString);
@@ -114,11 +114,11 @@ namespace SymeLor.GeoMarketing.QuickStart {
                     openDataSource(oleDbConnection.DataSource, DataSourceType.File, rid.TableName);
                 }
 
-            } else if (rid.DataSourceType == DataSourceType.Odbc) {
+            } else if (rid.DataSourceType == DataSourceType.ODBC) {
                 txtDataSource.Text = QuickStartTools.GetLocalString("SelectDataSourceOdbc");
                 txtDataSource.ReadOnly = true;
                 _dataHandler.InitialOdbcConnectionString = rid.ConnectionString;
-                openDataSource("", DataSourceType.Odbc, null);
+                openDataSource("", DataSourceType.ODBC, null);
                 // The recorded connection string applies to this one open only; clearing it keeps
                 // later ODBC selections from the menu from reusing it. openDataSource catches its
                 // own exceptions, so the reset is reached.
@@ -131,7 +131,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
         // properties
 
         public bool IsDataSourceDefined {
-            get { return (_dataHandler.DataSourceType != DataSourceType.None); }
+            get { return (_dataHandler.DataSourceType != DataSourceType.Undefined); }
         }
 
 
@@ -159,7 +159,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
             if (e.Tool.Key == TOOLKEY_USECLIPBOARDDATA) {
                 openDataSource("", DataSourceType.Clipboard, null);
             } else if (e.Tool.Key == TOOLKEY_USEODBCDATA) {
-                openDataSource("", DataSourceType.Odbc, null);
+                openDataSource("", DataSourceType.ODBC, null);
             }
         }
 
@@ -197,7 +197,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
         private void Handle_cmbEncodings_SelectedIndexChanged(object sender, EventArgs e) {
             // Before a source is open, including the selection made during Initialize, only
             // EncodingChanged is raised.
-            if ((_dataHandler != null) && (_dataHandler.DataSourceType != DataSourceType.None)) {
+            if ((_dataHandler != null) && (_dataHandler.DataSourceType != DataSourceType.Undefined)) {
                 _dataHandler.Encoding = getSelectedEncoding();
                 _dataHandler.QuickTextFileImport_UpdateColumnHeaders();
                 updatePreviewData();
@@ -268,8 +268,8 @@ namespace SymeLor.GeoMarketing.QuickStart {
                     txtDataSource.Text = filename;
                     txtDataSource.ReadOnly = false;
 
-                } else if (dataSourceType == DataSourceType.Odbc) {
-                    _dataHandler.DataSourceType = DataSourceType.Odbc;
+                } else if (dataSourceType == DataSourceType.ODBC) {
+                    _dataHandler.DataSourceType = DataSourceType.ODBC;
                     // Pending window messages are processed before InitializeDataSource is given
                     // this control.
                     Application.DoEvents();
@@ -340,7 +340,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
             if (defined == false) {
                 // Only the undefined case touches DataSourceType; IsDataSourceDefined reads it,
                 // and a defined source keeps the type set in openDataSource.
-                _dataHandler.DataSourceType = DataSourceType.None;
+                _dataHandler.DataSourceType = DataSourceType.Undefined;
             }
         }
 

@@ -575,7 +575,8 @@ namespace SymeLor.GeoMarketing.QuickStart
 
 		private void Handle_btnImportAll_Click(object sender, EventArgs e)
 		{
-			LayerImportResult gdlResult = new LayerImportResult();
+			// Until a row is imported the result is a failure, so a row that is not imported stays.
+			LayerImportResult gdlResult = new LayerImportResult { ResultType = LayerImportResultType.NotFound };
 
 			selectActiveRow(false);
 
@@ -614,13 +615,13 @@ namespace SymeLor.GeoMarketing.QuickStart
 						Point? geodPoint = convertToGeoPoint(strLong, strLat);
 
 						if (geodPoint.HasValue)
-							gdlResult = _importSettings.DataHandler.PreviousExecutionImportAdapter.GeocodeData((object)geodPoint, values);
+							gdlResult = _importSettings.DataHandler.PreviousExecutionImportAdapter.GeocodeData(geodPoint.Value, values);
 					}
 				}
 
-				// Only Added and AddedWithSomeErrors count as success here; every other result
-				// leaves the row in the grid.
-				if (gdlResult.ResultType == LayerImportResultType.Added || gdlResult.ResultType == LayerImportResultType.AddedWithSomeErrors)
+				// NotFound and FormatError leave the row in the grid; every other result (Ok, or an
+				// existing object updated) counts as success.
+				if (gdlResult.ResultType != LayerImportResultType.NotFound && gdlResult.ResultType != LayerImportResultType.FormatError)
 				{
 					// Only delete the error when successful, else leave it for the next pass
 
@@ -657,9 +658,9 @@ namespace SymeLor.GeoMarketing.QuickStart
 			string strStreet = _importSettings.DataHandler.Geocoders[0].FormatStreetAddress(agResult.Street, agResult.HouseNumber);
 			LayerImportResult gdlResult = ((IAddressImportAdapter)_importSettings.DataHandler.PreviousExecutionImportAdapter).GeocodeData(agResult.PostCode, agResult.City, strStreet, values);
 
-			// The single-record handlers treat every result except these two as success. This
-			// differs from Import All, which requires Added or AddedWithSomeErrors.
-			if (gdlResult.ResultType == LayerImportResultType.NotValidated || gdlResult.ResultType == LayerImportResultType.ValidatedButNotStoredInDatabase)
+			// The single-record handlers treat every result except these two as success, as Import
+			// All does.
+			if (gdlResult.ResultType == LayerImportResultType.NotFound || gdlResult.ResultType == LayerImportResultType.FormatError)
 				return;
 
 			// setAutoId runs before the row is removed, while the new object is still the last one
@@ -686,7 +687,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 
 			LayerImportResult gdlResult = _importSettings.DataHandler.PreviousExecutionImportAdapter.GeocodeData(plz, values);
 
-			if (gdlResult.ResultType == LayerImportResultType.NotValidated || gdlResult.ResultType == LayerImportResultType.ValidatedButNotStoredInDatabase)
+			if (gdlResult.ResultType == LayerImportResultType.NotFound || gdlResult.ResultType == LayerImportResultType.FormatError)
 				return;
 
 			setAutoId();
@@ -711,7 +712,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 
 			LayerImportResult gdlResult = _importSettings.DataHandler.PreviousExecutionImportAdapter.ImportData(matchValue, values);
 
-			if (gdlResult.ResultType == LayerImportResultType.NotValidated || gdlResult.ResultType == LayerImportResultType.ValidatedButNotStoredInDatabase)
+			if (gdlResult.ResultType == LayerImportResultType.NotFound || gdlResult.ResultType == LayerImportResultType.FormatError)
 				return;
 
 			removeActiveError();
@@ -736,7 +737,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 			Point geocodedCoordinates = Tools.FloatToIntCoordinates(new PointF(longtitude,latitude));
 			LayerImportResult gdlResult = _importSettings.DataHandler.PreviousExecutionImportAdapter.GeocodeData(geocodedCoordinates, values);
 
-			if (gdlResult.ResultType == LayerImportResultType.NotValidated || gdlResult.ResultType == LayerImportResultType.ValidatedButNotStoredInDatabase)
+			if (gdlResult.ResultType == LayerImportResultType.NotFound || gdlResult.ResultType == LayerImportResultType.FormatError)
 				return;
 
 			setAutoId();
@@ -1287,7 +1288,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 
 			int pos = -1;
 
-			if (compareType == SearchReplaceCompareType.Equals)
+			if (compareType == SearchReplaceCompareType.Exact)
 			{
 				if (String.Compare(searchValue, testValue, !caseSensitive) == 0)
 				{

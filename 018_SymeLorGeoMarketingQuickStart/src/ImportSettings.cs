@@ -8,9 +8,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 {
     internal interface IImportSettings
     {
-#if DATAHANDLER // read only by the import family (frmTaskUpdateLocations, FixErrorsControl, ...), which is out of the build
         DataHandler DataHandler { get; }
-#endif
         Layer PlzMatchLayer { get; }
         PositioningMode PositioningMode { get; }
         CountryInfo SelectedCountry { get; }

@@ -72,7 +72,7 @@ namespace SymeLor.GeoMarketing.QuickStart
         {
           // Init with first layer of the default country
           DialogSettingsImportData.CountryInfo = cInfo;
-          DialogSettingsImportData.SelectedLayer = QuickStartManager.GetDefMatchPostcodeLayer(cInfo.DefaultLayers);
+          DialogSettingsImportData.SelectedLayer = SymeLor.GeoMarketing.Api.Import.ImportTools.GetPostcodeLayer(cInfo.DefaultLayers);
           DialogSettingsImportData.IsDefaultLayer = true;
           return;
         }
@@ -84,7 +84,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             if (tmpCInfo.DefaultLayers.Length > 0)
             {
               DialogSettingsImportData.CountryInfo = tmpCInfo;
-              DialogSettingsImportData.SelectedLayer = QuickStartManager.GetDefMatchPostcodeLayer(tmpCInfo.DefaultLayers);
+              DialogSettingsImportData.SelectedLayer = SymeLor.GeoMarketing.Api.Import.ImportTools.GetPostcodeLayer(tmpCInfo.DefaultLayers);
               DialogSettingsImportData.IsDefaultLayer = true;
               return;
             }

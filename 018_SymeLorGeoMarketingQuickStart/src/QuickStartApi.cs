@@ -39,5 +39,10 @@ namespace SymeLor.GeoMarketing.QuickStart {
         public void ExecTask_CalcGrowthOptions() {
             QuickStartManager.ExecTask_CalcGrowthOptions();
         }
+
+        // For the ribbon tool FileUpdateImport (update an imported location layer).
+        public void ExecTask_UpdateLocations() {
+            QuickStartManager.ExecTask_UpdateLocations();
+        }
     }
 }

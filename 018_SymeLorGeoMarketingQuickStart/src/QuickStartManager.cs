@@ -11,7 +11,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
     /// the quick-start controls (SelectTaskControl, SelectReportControl) and QuickStartApi offer.
     /// CreateInstance must run before any other member.
     /// </summary>
-    internal class QuickStartManager {
+    internal partial class QuickStartManager {
         private static QuickStartManager _instance = null;
         private RegioApplication _regioApplication;
 

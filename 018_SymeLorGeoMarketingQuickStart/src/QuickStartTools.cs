@@ -12,7 +12,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
     /// <summary>
     /// Helpers shared by the quick-start tasks: strings, messages, layout bitmaps.
     /// </summary>
-    internal static class QuickStartTools {
+    internal static partial class QuickStartTools {
         /// <summary>
         /// The strings of the Gui assembly (GuiStrings), for the texts the tasks share with it.
         /// </summary>

@@ -402,7 +402,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 this.chklbChartColumns.Items.Clear();
                 foreach (SourceColumnWrapper sc in _dataHandler.SourceColumns)
                 {
-                    if (sc.ColumnType == LayerColumnType.Double || sc.ColumnType == LayerColumnType.Number)
+                    if (sc.ColumnType == LayerColumnType.FloatingPoint || sc.ColumnType == LayerColumnType.Integer)
                         this.chklbChartColumns.Items.Add(sc);
                 }
 
@@ -454,7 +454,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                         // A Category column can only be shown as categories, so the stored value
                         // type is overridden here; numeric columns keep whatever type was saved
                         // last time.
-                        if (sourceColumn.ColumnType == LayerColumnType.Category)
+                        if (sourceColumn.ColumnType == LayerColumnType.String)
                         {
                             _presentationColumnValueType = ColumnValueType.Categories;
                         }
@@ -546,7 +546,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             this.chklbChartColumns.Items.Clear();
             foreach (SourceColumnWrapper sc in _dataHandler.SourceColumns)
             {
-                if (sc.ColumnType == LayerColumnType.Double || sc.ColumnType == LayerColumnType.Number)
+                if (sc.ColumnType == LayerColumnType.FloatingPoint || sc.ColumnType == LayerColumnType.Integer)
                     this.chklbChartColumns.Items.Add(sc);
             }
             
@@ -632,7 +632,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 
                 // Category columns offer only Categories; numeric columns offer Values first and
                 // Categories as well.
-                if (scw.ColumnType == LayerColumnType.Category)
+                if (scw.ColumnType == LayerColumnType.String)
                 {
                     // Kategorien
 

@@ -187,7 +187,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             this.btnOK.Click += new EventHandler(this.Handle_btnOK_Click);
             this.btnCancel.Click += new EventHandler(this.Handle_btnCancel_Click);
             this.btnClose.Click += new EventHandler(this.Handle_btnClose_Click);
-            this._panelManager = new PanelManager((Control)this, this.pnlParameters);
+            this._panelManager = new PanelManager((Form)this, this.pnlParameters);
             this._panelManager.CreatePanel(PanelManager.PanelType.Import_Progress);
             this._panelManager.CreatePanel(PanelManager.PanelType.Import_Result);
             this._panelManager.CreatePanel(PanelManager.PanelType.Import_ErrorFixing);
@@ -409,7 +409,7 @@ namespace SymeLor.GeoMarketing.QuickStart
         /// </summary>
         private void Handle_dataSourceSelector1_DataSourceChanged(object sender, EventArgs e)
         {
-            if (this._dataHandler.DataSourceType == DataSourceType.None)
+            if (this._dataHandler.DataSourceType == DataSourceType.Undefined)
             {
                 this.setDataSourceDefined(false, "");
             }
@@ -418,8 +418,8 @@ namespace SymeLor.GeoMarketing.QuickStart
                 if (this.cmbTargetLayer.SelectedItem == null && this.cmbTargetLayer.Items.Count > 0)
                     this.cmbTargetLayer.SelectedItem = this.cmbTargetLayer.Items[0];
                 this.initSourceMatchColumnCombo();
-                this._frmPositionParameters.InitDefaultForUpdate((IWin32Window)this, (RecordedImportData)this.cmbTargetLayer.SelectedItem);
-                this._frmIdMatching.InitDefaultForUpdate((IWin32Window)this, (RecordedImportData)this.cmbTargetLayer.SelectedItem);
+                this._frmPositionParameters.InitDefaultForUpdate((IImportSettings)this, (RecordedImportData)this.cmbTargetLayer.SelectedItem);
+                this._frmIdMatching.InitDefaultForUpdate((IImportSettings)this, (RecordedImportData)this.cmbTargetLayer.SelectedItem);
                 this.lblPositionParameters_Add.Text = this._frmPositionParameters.SettingsDescription;
                 this.lblPositionParameters_Update.Text = this._frmPositionParameters.SettingsDescription;
                 this.lblDestLayerId.Text = this._frmIdMatching.SettingsDescription;
@@ -444,7 +444,7 @@ namespace SymeLor.GeoMarketing.QuickStart
         {
             foreach (RecordedImportData recordedImportData in this.cmbTargetLayer.Items)
             {
-                if (recordedImportData.HasRecordedImport && (recordedImportData.DataSourceType == DataSourceType.Table && recordedImportData.FileType == FileType.Access || recordedImportData.DataSourceType == DataSourceType.File) && recordedImportData.SourceFilename.Equals(this._dataHandler.DataSourceFileName))
+                if (recordedImportData.HasRecordedImport && (recordedImportData.DataSourceType == DataSourceType.File && recordedImportData.FileType == FileType.OleDb || recordedImportData.DataSourceType == DataSourceType.File) && recordedImportData.SourceFilename.Equals(this._dataHandler.DataSourceFileName))
                 {
                     this.setInitialTargetLayer(recordedImportData.Layer);
                     this.initUpdateOptions(recordedImportData);
@@ -515,22 +515,22 @@ namespace SymeLor.GeoMarketing.QuickStart
                 // the geocoder of the chosen country.
                 if (this._frmPositionParameters.PositioningMode == PositioningMode.PlzMatching)
                 {
-                    this._dataHandler.GeocodeType = GeocodeType.Zips;
+                    this._dataHandler.GeocodeType = GeocodeType.Match;
                     this._dataHandler.MatchLayer = this._frmPositionParameters.GetPlzMatchLayerFromCountryInfos();
                     Column idColumn = this._dataHandler.MatchLayer.IdColumn;
-                    this._dataHandler.LayerMatchColumn = new ImportColumnMatching(idColumn.Name, idColumn.Key, idColumn.Name, idColumn.Type, ColumnImportAction.NoChange, -1, false, (IFormatProvider)null);
+                    this._dataHandler.LayerMatchColumn = new ImportColumnMatching(idColumn.Name, idColumn.Key, idColumn.Name, idColumn.Type, ColumnImportAction.NoOperation, -1, false, (IFormatProvider)null);
                     this._dataHandler.SourceStartMatchColumn = this._frmPositionParameters.SourceColumnPlz;
                     this._dataHandler.UseAdditionalMatchings = this._dataHandler.MatchLayer.SupportsAdditionalMatchings;
                 }
                 else if (this._frmPositionParameters.PositioningMode == PositioningMode.Coordinates)
                 {
-                    this._dataHandler.GeocodeType = GeocodeType.GPS;
+                    this._dataHandler.GeocodeType = GeocodeType.Coordinates;
                     this._dataHandler.SourceStartXColumn = this._frmPositionParameters.SourceColumnCoordinateLong;
                     this._dataHandler.SourceStartYColumn = this._frmPositionParameters.SourceColumnCoordinateLat;
                 }
                 else if (this._frmPositionParameters.PositioningMode == PositioningMode.Address)
                 {
-                    this._dataHandler.GeocodeType = GeocodeType.Addresses;
+                    this._dataHandler.GeocodeType = GeocodeType.Address;
                     this._dataHandler.SourceStartZip = this._frmPositionParameters.SourceColumnAddressPlz;
                     this._dataHandler.SourceStartCity = this._frmPositionParameters.SourceColumnAddressLocation;
                     this._dataHandler.SourceStartStreet = this._frmPositionParameters.SourceColumnAddressStreet;
@@ -538,7 +538,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 }
                 // These are defaults. A layer with a recorded earlier import replaces them with
                 // the stored match type, comparison and timestamp settings.
-                this._dataHandler.MatchType = LayerImportMatching.ReplaceAll;
+                this._dataHandler.MatchType = LayerImportMatching.Exact;
                 this._dataHandler.CompareAsText = this._frmPositionParameters.CompareType == ImportCompareType.Text;
                 this._dataHandler.CutDigits = 0;
                 this._dataHandler.ShowErrorListAfterImport = false;
@@ -707,7 +707,7 @@ namespace SymeLor.GeoMarketing.QuickStart
         {
             foreach (Layer layer in (ProjectResourceCollection)QuickStartManager.RegioApplication.Project.Layers)
             {
-                if (layer.Type == LayerType.Points)
+                if (layer.Type == SymeLor.GeoMarketing.Api.LayerType.Point)
                 {
                     ProjectLayerInfo projectLayerInfo = new ProjectLayerInfo(layer);
                     QuickStartManager.RegioApplication.Project.LoadResource((ProjectResource)layer);
@@ -753,7 +753,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             foreach (SourceColumnWrapper sourceColumnWrapper2 in this._dataHandler.SourceColumns)
             {
                 this.cmbMatchColumnSource.Items.Add((object)sourceColumnWrapper2);
-                if (this.SelectedCountry != null && sourceColumnWrapper1 == null && QuickStartTools.TermFound(sourceColumnWrapper2.SourceColumnName, Countries.GetColumnTerms((ColumnContentType)5, this.SelectedCountry.CountryCode)))
+                if (this.SelectedCountry != null && sourceColumnWrapper1 == null && QuickStartTools.TermFound(sourceColumnWrapper2.SourceColumnName, SymeLor.GeoMarketing.Api.Import.ImportTools.GetColumnTerms((ColumnContentType)5)))
                     sourceColumnWrapper1 = sourceColumnWrapper2;
             }
             SourceColumnWrapper sourceColumnWrapper3 = (SourceColumnWrapper)null;
@@ -814,7 +814,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             Collection<Layer> collection = new Collection<Layer>();
             foreach (Layer layer in (ProjectResourceCollection)QuickStartManager.RegioApplication.Project.Layers)
             {
-                if (layer.Type == LayerType.Points)
+                if (layer.Type == SymeLor.GeoMarketing.Api.LayerType.Point)
                     collection.Add(layer);
             }
             Layer[] array = new Layer[collection.Count];

@@ -10,6 +10,9 @@ using SymeLor.GeoMarketing.Api.Geocoding;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Gui.Wizard;
 using SymeLor.GeoMarketing.Interfaces;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ChartType = SymeLor.GeoMarketing.Api.ChartType;
+using ChartCompareType = SymeLor.GeoMarketing.Api.ChartCompareType;
 
 namespace SymeLor.GeoMarketing.QuickStart
 {
@@ -403,9 +406,9 @@ namespace SymeLor.GeoMarketing.QuickStart
             _frmPositionParameters = new frmPositionParameters();
             _frmIdMatching = new frmIdMatching();
             _frmLayerDisplay = new frmLayerDisplay();
-            _frmLayerDisplay.TargetLayerType = LayerType.Symbol;
+            _frmLayerDisplay.TargetLayerType = LayerType.Point;
 
-            dataSourceSelector1.Initialize(_dataHandler, DataTransferMode.TU_TO_PROJECT);
+            dataSourceSelector1.Initialize(_dataHandler, DataTransferMode.Geocode);
             dataSourceSelector1.DataSourceChanged += new EventHandler(Handle_dataSourceSelector1_DataSourceChanged);
             dataSourceSelector1.EncodingChanged += new EventHandler(Handle_dataSourceSelector1_EncodingChanged);
 
@@ -611,7 +614,7 @@ namespace SymeLor.GeoMarketing.QuickStart
         {
             // When the selector is cleared, the dependent controls are disabled and the layer name
             // is reset. Otherwise the three sub-dialogs are given new defaults for the new source.
-            if (_dataHandler.DataSourceType == DataSourceType.Empty)
+            if (_dataHandler.DataSourceType == DataSourceType.Undefined)
             {
                 setDataSourceDefined(false, "");
                 return;
@@ -743,7 +746,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                         layerMatchColumn.Key,
                         layerMatchColumn.Name,
                         layerMatchColumn.Type,
-                        ColumnImportAction.TU_TO_PROJECT,
+                        ColumnImportAction.Overwrite,
                         -1,
                         false,
                         null);
@@ -754,7 +757,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 }
                 else if (_frmPositionParameters.PositioningMode == PositioningMode.Coordinates)
                 {
-                    _dataHandler.GeocodeType = SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Coordinate;
+                    _dataHandler.GeocodeType = SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Coordinates;
                     _dataHandler.SourceStartXColumn = _frmPositionParameters.SourceColumnCoordinateLong;
                     _dataHandler.SourceStartYColumn = _frmPositionParameters.SourceColumnCoordinateLat;
                 }
@@ -771,7 +774,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 //import attribute
                 _dataHandler.ShowErrorListAfterImport = false; //error display is shown directly after import
                 _dataHandler.SaveOnlySourceDataToErrorFile = true; //geocode.db for error editing
-                _dataHandler.MatchType = LayerImportMatching.Full;
+                _dataHandler.MatchType = LayerImportMatching.Exact;
                 // Unmatched rows and rows with format errors are not skipped; they are counted in
                 // NotFoundRowCount and FormatErrorCount and sent to error fixing.
                 _dataHandler.SkipUnmatched = false;
@@ -941,7 +944,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                     mainSymbol.Size = 2.5f;
                     // The key -3 is passed as given to SetSymbol, so every object of the new layer
                     // gets the main symbol with size 2.5 in the map only.
-                    newLayer.Presentations.Individual.SetSymbol(-3, mainSymbol, AttributeUpdateType.OnlyInMap);
+                    newLayer.Presentations.Individual.SetSymbol(-3, mainSymbol, AttributeUpdateType.All);
                 }
                 newLayer.Presentations.Individual.Activate();
             }
@@ -975,8 +978,8 @@ namespace SymeLor.GeoMarketing.QuickStart
                         ranges[n].Symbol = newSymbol;
                     }
 
-                    newLayer.CreateRanges(presentationColumn.Key, RangeCalcMode.EqualWidths, RangeBoundsMode.MinMax, ranges);
-                    desc.RangeBoundsMode = RangeBoundsMode.MinMax;
+                    newLayer.CreateRanges(presentationColumn.Key, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, ranges);
+                    desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
                     desc.Ranges = ranges;
                     desc.ColumnKey = presentationColumn.Key;
 
@@ -1091,7 +1094,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 // where every row failed leaves all maps as they were.
                 if (matches > 0)   //nur wenn was geokodiert wurde
                 {
-                    if (_frmLayerDisplay.PresentationType != PresentationType.NoDisplay)
+                    if (_frmLayerDisplay.PresentationType != PresentationType.None)
                     {
                         MapLayer newLayer = null;
                         Layout newLayout = null;

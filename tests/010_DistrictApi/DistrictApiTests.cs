@@ -18,7 +18,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
     /// the Backend's TryLoadDistrict makes it, and the tools are clicked as the menu would.
     /// </summary>
     [Collection("Started program")]
-    public class DistrictApiTests : IDisposable
+    public partial class DistrictApiTests : IDisposable
     {
         static readonly Guid DistrictGuid = new Guid("5B0E3C4A-7D21-4F6B-9C8E-2A1D6F0B7E35");
         const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;

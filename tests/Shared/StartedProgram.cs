@@ -47,6 +47,18 @@ namespace SymeLor.GeoMarketing.Tests
             App = app;
         }
 
+        /// <summary>
+        /// Closes the project and opens a new one as the FileNewProject tool does, its default map
+        /// shown: the state the program starts in, which a test that changes it leaves behind.
+        /// </summary>
+        public void NewProject()
+        {
+            if (App.Project != null)
+                Assert.True(App.CloseProject());
+            object gm = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+            gm.GetType().GetMethod("Handle_Toolbar_Click", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+        }
+
         static string Relative(string path)
         {
             return Uri.UnescapeDataString(new Uri(Application.StartupPath + "/").MakeRelativeUri(new Uri(path)).ToString());

@@ -172,7 +172,7 @@ namespace SymeLor.GeoMarketing.Gui.ColorCombinations
         /// <summary>
         /// The type box entry of a ramp; -1 for ramp types the box does not offer.
         /// </summary>
-        private static int getTypeIndex(RgColorRamp ramp)
+        internal static int getTypeIndex(RgColorRamp ramp)
         {
             int count = ramp.Colors == null ? 0 : ramp.Colors.Length;
             switch (ramp.ColorRampType)

@@ -7,6 +7,7 @@ using Infragistics.Win.UltraWinTabControl;
 
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using SymeLor.GeoMarketing.Gui.Properties;
 using SymeLor.GeoMarketing.Shared;
 
@@ -71,18 +72,18 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 			// primary chart control
 			cCPrimary.ChartDescriptionChanged += new EventHandler(this.cCPrimary_ChartDescriptionChanged);
-			cCPrimary.DrawGeoObjectsChanged +=new  SymeLor.GeoMarketing.Gui.Presentations.CommonControls.ChartControl.DrawGeoObjectEventHandler(this.cCPrimary_DrawGeoObjectsChanged);
+			cCPrimary.DrawGeoObjectsChanged +=new  SymeLor.GeoMarketing.Gui.Presentations.ChartControl.DrawGeoObjectEventHandler(this.cCPrimary_DrawGeoObjectsChanged);
 
 			// secondary chart control
 			cCSecondary.ChartDescriptionChanged += new EventHandler(this.cCSecondary_ChartDescriptionChanged);
-			cCSecondary.DrawGeoObjectsChanged +=new  SymeLor.GeoMarketing.Gui.Presentations.CommonControls.ChartControl.DrawGeoObjectEventHandler(this.cCSecondary_DrawGeoObjectsChanged);
+			cCSecondary.DrawGeoObjectsChanged +=new  SymeLor.GeoMarketing.Gui.Presentations.ChartControl.DrawGeoObjectEventHandler(this.cCSecondary_DrawGeoObjectsChanged);
 			cCPrimary.LegendChanged += new EventHandler(this.cCPrimary_LegendChanged);
 			cCSecondary.LegendChanged += new EventHandler(this.cCSecondary_LegendChanged);
 			this.btnShowLegendSettings.Click +=new System.EventHandler(this.handle_btnShowLegendSettings_Click);
 
 			HelpTopic = "diagramme.htm";
 
-			this.toolTip1.SetToolTip(btnShowLegendSettings, SymeLor.GeoMarketing.Gui.Properties.GuiStrings.TT_PresentationButton_LegendSettings);
+			this.toolTip1.SetToolTip(btnShowLegendSettings, GuiStrings.TT_PresentationButton_LegendSettings);
 		}
 
 		#region Public members
@@ -270,11 +271,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			//select valid formats for selected presentation
 			switch (_MapLayer.Layer.Type)
 			{
-				case LayerType.Data:
-					return formatType == FormatType.Plain || formatType == FormatType.Theme || formatType == FormatType.Symbol;
-				case LayerType.Text:
-					return formatType == FormatType.Theme || formatType == FormatType.Symbol;
-				case LayerType.Chart:
+				case SymeLor.GeoMarketing.Api.LayerType.Polygon:
+					return formatType == FormatType.Fill || formatType == FormatType.Pen || formatType == FormatType.Symbol;
+				case SymeLor.GeoMarketing.Api.LayerType.Line:
+					return formatType == FormatType.Pen || formatType == FormatType.Symbol;
+				case SymeLor.GeoMarketing.Api.LayerType.Point:
 					return formatType == FormatType.Color || formatType == FormatType.Symbol;
 				default:
 					return false;
@@ -455,26 +456,26 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			//select valid formats for selected presentation
 			switch (_MapLayer.Layer.Type)
 			{
-				case LayerType.Data :
-					formatControl.SetTabVisible(FormatType.Plain,true);
-					formatControl.SetTabVisible(FormatType.Theme,true);
+				case SymeLor.GeoMarketing.Api.LayerType.Polygon :
+					formatControl.SetTabVisible(FormatType.Fill,true);
+					formatControl.SetTabVisible(FormatType.Pen,true);
 					formatControl.SetTabVisible(FormatType.Color,false);
 					formatControl.SetTabVisible(FormatType.Symbol,true);
-					formatControl.SetTabVisible(FormatType.Text,false);
+					formatControl.SetTabVisible(FormatType.Font,false);
 					break;
-				case LayerType.Text :
-					formatControl.SetTabVisible(FormatType.Plain,false);
-					formatControl.SetTabVisible(FormatType.Theme,true);
+				case SymeLor.GeoMarketing.Api.LayerType.Line :
+					formatControl.SetTabVisible(FormatType.Fill,false);
+					formatControl.SetTabVisible(FormatType.Pen,true);
 					formatControl.SetTabVisible(FormatType.Color,false);     
 					formatControl.SetTabVisible(FormatType.Symbol,true);
-					formatControl.SetTabVisible(FormatType.Text,false);
+					formatControl.SetTabVisible(FormatType.Font,false);
 					break;
-				case LayerType.Chart :
-					formatControl.SetTabVisible(FormatType.Plain,false); 
-					formatControl.SetTabVisible(FormatType.Theme,false);
+				case SymeLor.GeoMarketing.Api.LayerType.Point :
+					formatControl.SetTabVisible(FormatType.Fill,false); 
+					formatControl.SetTabVisible(FormatType.Pen,false);
 					formatControl.SetTabVisible(FormatType.Color,true);     
 					formatControl.SetTabVisible(FormatType.Symbol,true);
-					formatControl.SetTabVisible(FormatType.Text,false);
+					formatControl.SetTabVisible(FormatType.Font,false);
 					break;
 			}
 		}
@@ -538,7 +539,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					_ChartPresentationDescription.LegendTitle = _MapLayer.Layer.Name;
 
 					//Default für Chartmaps diverser Typen
-					if(_MapLayer.Layer.Type == LayerType.Chart)
+					if(_MapLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Point)
 						 _ChartPresentationDescription.DrawObjectOutlines = false;
 					else
 						_ChartPresentationDescription.DrawObjectOutlines = true;
@@ -705,12 +706,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				// Invariant 1: Check for certain chart types if their denominator size is zero
 				switch(cd.Type)
 				{
-					case ChartType.GapPie2D:
-					case ChartType.LineChart:
-					case ChartType.Ring:
-					case ChartType.StackedBar3D:
-					case ChartType.Tank:
-						//in other cases than GAP-type, stacked or Ringdiagrams the size has to be 0
+					case ChartType.Count2D:
+					case ChartType.Count25D:
+					case ChartType.Count3D:
+					case ChartType.MultiCount:
+					case ChartType.MultiCount25D:
+						// count charts divide the values by the units per cube, so it must not be 0
 						if(cd.UnitsPerCube == 0)
 						{
 							if(i == 0)
@@ -1023,9 +1024,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             Infragistics.Win.UltraWinTabControl.UltraTab ultraTab1 = new Infragistics.Win.UltraWinTabControl.UltraTab(true);
             Infragistics.Win.UltraWinTabControl.UltraTab ultraTab2 = new Infragistics.Win.UltraWinTabControl.UltraTab();
             this.ultraTabPageControl1 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-            this.cCPrimary = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.ChartControl();
+            this.cCPrimary = new SymeLor.GeoMarketing.Gui.Presentations.ChartControl();
             this.ultraTabPageControl2 = new Infragistics.Win.UltraWinTabControl.UltraTabPageControl();
-            this.cCSecondary = new SymeLor.GeoMarketing.Gui.Presentations.CommonControls.ChartControl();
+            this.cCSecondary = new SymeLor.GeoMarketing.Gui.Presentations.ChartControl();
             this.panel1 = new System.Windows.Forms.Panel();
             this.btnShowLegendSettings = new System.Windows.Forms.Button();
             this.ckbTwoDiagrams = new System.Windows.Forms.CheckBox();
@@ -1047,9 +1048,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // 
             // cCPrimary
             // 
-            this.cCPrimary.ActiveTabKey = SymeLor.GeoMarketing.Gui.Properties.GuiStrings.String1;
+            this.cCPrimary.ActiveTabKey = "ChartType";
             resources.ApplyResources(this.cCPrimary, "cCPrimary");
-            this.cCPrimary.DataSourceMode = SymeLor.GeoMarketing.Shared.ChartDataSourceMode.ColumnSelection;
+            this.cCPrimary.DataSourceMode = SymeLor.GeoMarketing.Shared.ChartDataSourceMode.All;
             this.cCPrimary.DrawGeoObjects = false;
             this.cCPrimary.DualMode = false;
             this.cCPrimary.ForeColor = System.Drawing.SystemColors.ControlText;
@@ -1063,9 +1064,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // 
             // cCSecondary
             // 
-            this.cCSecondary.ActiveTabKey = SymeLor.GeoMarketing.Gui.Properties.GuiStrings.String1;
+            this.cCSecondary.ActiveTabKey = "ChartType";
             resources.ApplyResources(this.cCSecondary, "cCSecondary");
-            this.cCSecondary.DataSourceMode = SymeLor.GeoMarketing.Shared.ChartDataSourceMode.ColumnSelection;
+            this.cCSecondary.DataSourceMode = SymeLor.GeoMarketing.Shared.ChartDataSourceMode.All;
             this.cCSecondary.DrawGeoObjects = false;
             this.cCSecondary.DualMode = false;
             this.cCSecondary.Name = "cCSecondary";
@@ -1081,7 +1082,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // 
             this.btnShowLegendSettings.FlatAppearance.BorderSize = 0;
             resources.ApplyResources(this.btnShowLegendSettings, "btnShowLegendSettings");
-            this.btnShowLegendSettings.Image = global::SymeLor.GeoMarketing.Gui.Properties.Resources.Legend;
+            this.btnShowLegendSettings.Image = IconResources.Legend_16;
             this.btnShowLegendSettings.Name = "btnShowLegendSettings";
             this.btnShowLegendSettings.UseVisualStyleBackColor = true;
             // 

@@ -29,8 +29,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 return;            
             // The tab shows only the chart image, and the tooltip carries its name.
             this.ultraTabControl1.Tabs["Data"].Text = "";
-            this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(LayerPresentationType.ChartType));
-            this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(LayerPresentationType.ChartType);
+            this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(LayerPresentationType.Charts));
+            this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(LayerPresentationType.Charts);
             this.ultraTabControl1.Tabs["Data"].Appearance.ImageHAlign = Infragistics.Win.HAlign.Center;
             this.ultraTabControl1.Tabs["Data"].Appearance.ImageVAlign = Infragistics.Win.VAlign.Middle;
             this.utpcData.SizeChanged += new EventHandler(this.handle_ultraTabPageControl1_SizeChanged);
@@ -109,20 +109,20 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		#region format type visibility
 		public override bool IsFormatTypeVisible(FormatType formatType)
 		{
-			// These results must stay in step with AdjustFormatTabsVisibility. City shows Fill,
-			// Text and Border, Tag shows Text and Border, and Data shows Line and Border. Picture
+			// These results must stay in step with AdjustFormatTabsVisibility. Point layers show Fill,
+			// Font and Pen, object layers Font and Pen, and table layers Pen. Symbol
 			// is never shown, and other layer types show nothing.
-			if(this._mapLayer.Layer.Type == LayerType.City)
+			if(this._mapLayer.Layer.Type == LayerType.Point)
 			{
-				return (formatType == FormatType.Fill || formatType == FormatType.Text || formatType == FormatType.Border);
+				return (formatType == FormatType.Fill || formatType == FormatType.Font || formatType == FormatType.Pen);
 			}
-			if(this._mapLayer.Layer.Type == LayerType.Tag)
+			if(this._mapLayer.Layer.Type == LayerType.Object)
 			{
-				return (formatType == FormatType.Text || formatType == FormatType.Border);
+				return (formatType == FormatType.Font || formatType == FormatType.Pen);
 			}
-			if(this._mapLayer.Layer.Type == LayerType.Data)
+			if(this._mapLayer.Layer.Type == LayerType.Table)
 			{
-				return (formatType == FormatType.Line || formatType == FormatType.Border);
+				return (formatType == FormatType.Pen);
 			}
 			return false;
 		}
@@ -158,8 +158,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		public override TabPath GetActiveTab()
 		{
 			TabPath tabPath = base.GetActiveTab();
-			// When the base reports First, the chart control's own active tab is returned instead.
-			if (tabPath == TabPath.First)
+			// When the base reports its data tab, the chart control's own active tab is returned instead.
+			if (tabPath == TabPath.Data)
 				return chartControl1.GetActiveTab();
 			else
 				return tabPath;
@@ -185,29 +185,26 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
 		{
 			// A layer type not listed here leaves every tab as it was.
-			if (this._mapLayer.Layer.Type == LayerType.City)
+			if (this._mapLayer.Layer.Type == LayerType.Point)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, true);
-				formatControl.SetTabVisible(FormatType.Text, true);
-				formatControl.SetTabVisible(FormatType.Line, false);
-				formatControl.SetTabVisible(FormatType.Border, true);
-				formatControl.SetTabVisible(FormatType.Picture, false);
+				formatControl.SetTabVisible(FormatType.Font, true);
+				formatControl.SetTabVisible(FormatType.Pen, true);
+				formatControl.SetTabVisible(FormatType.Symbol, false);
 			}
-			if (this._mapLayer.Layer.Type == LayerType.Tag)
+			if (this._mapLayer.Layer.Type == LayerType.Object)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
-				formatControl.SetTabVisible(FormatType.Text, true);
-				formatControl.SetTabVisible(FormatType.Line, false);
-				formatControl.SetTabVisible(FormatType.Border, true);
-				formatControl.SetTabVisible(FormatType.Picture, false);
+				formatControl.SetTabVisible(FormatType.Font, true);
+				formatControl.SetTabVisible(FormatType.Pen, true);
+				formatControl.SetTabVisible(FormatType.Symbol, false);
 			}
-			if (this._mapLayer.Layer.Type == LayerType.Data)
+			if (this._mapLayer.Layer.Type == LayerType.Table)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
-				formatControl.SetTabVisible(FormatType.Text, false);
-				formatControl.SetTabVisible(FormatType.Line, true);
-				formatControl.SetTabVisible(FormatType.Border, true);
-				formatControl.SetTabVisible(FormatType.Picture, false);
+				formatControl.SetTabVisible(FormatType.Font, false);
+				formatControl.SetTabVisible(FormatType.Pen, true);
+				formatControl.SetTabVisible(FormatType.Symbol, false);
 			}
 		}
 		#endregion

@@ -5,6 +5,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
+using SymeLor.GeoMarketing.Gui.Presentations.Version13;
 using Infragistics.Win;
 using Infragistics.Win.UltraWinTabControl;
 using SymeLor.GeoMarketing.Gui;
@@ -143,7 +144,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 for (int i = 0; i < _ChartPresentationDescription.ChartDescriptions.Length; i++)
                 {
                     _ChartPresentationDescription.ChartDescriptions[i].MaximumChartSize = _LayoutChartSize;
-                    _ChartPresentationDescription.ChartDescriptions[i].CompareType = ChartCompareType.NoComparison;
+                    _ChartPresentationDescription.ChartDescriptions[i].CompareType = ChartCompareType.InRow;
                 }
 
                 return _ChartPresentationDescription;
@@ -154,7 +155,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 for (int i = 0; i < _ChartPresentationDescription.ChartDescriptions.Length; i++)
                 {
                     _ChartPresentationDescription.ChartDescriptions[i].MaximumChartSize = _LayoutChartSize;
-                    _ChartPresentationDescription.ChartDescriptions[i].CompareType = ChartCompareType.CompareSizeOnly;
+                    _ChartPresentationDescription.ChartDescriptions[i].CompareType = ChartCompareType.Global;
                 }
 
                 _ChartPresentationDescription = value;
@@ -340,14 +341,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             // A filtered data source with a blank or whitespace-only formula is rejected. The
             // secondary check runs only when two charts are shown.
-            if (DataSourceModes[0] == ChartDataSourceMode.Filtered && Formulas[0].Trim() == "")
+            if (DataSourceModes[0] == ChartDataSourceMode.Formula && Formulas[0].Trim() == "")
             {
                 GuiMessages.ShowMessage(GuiManager.StringTable.Get("FilterNotSet"));
                 this.ultraTabControl1.Tabs[0].Active = true;
                 cCPrimary.FocusFilter();
                 return false;
             }
-            if (DataSourceModes.Length > 1 && DataSourceModes[1] == ChartDataSourceMode.Filtered && Formulas[1].Trim() == "")
+            if (DataSourceModes.Length > 1 && DataSourceModes[1] == ChartDataSourceMode.Formula && Formulas[1].Trim() == "")
             {
                 GuiMessages.ShowMessage(GuiManager.StringTable.Get("FilterNotSet2"));
                 this.ultraTabControl1.Tabs[1].Active = true;
@@ -393,7 +394,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         private bool InitLayers(Page page, RECTANGLE layoutChartSize)
         {
-            // Grid layers are excluded. A project made up only of grid layers cannot host a chart.
+            // Layers of unknown type are excluded. A project made up only of such layers cannot host a chart.
             bool layerFound = false;
             _Initializing = true;
             cbLayer.Items.Clear();
@@ -401,7 +402,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             cbMapLayer.Items.Clear();
             foreach (Layer layer in page.Layout.Project.Layers)
             {
-                if (layer.Type != LayerType.Grid)
+                if (layer.Type != SymeLor.GeoMarketing.Api.LayerType.Unknown)
                 {
                     cbLayer.Items.Add(layer);
                     layerFound = true;
@@ -411,14 +412,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             bool layerUsed;
             foreach(Map map in page.Layout.AllMaps13)
             {
-                // A map is listed only if at least one of its layers is not a grid layer. The map
+                // A map is listed only if at least one of its layers is of a known type. The map
                 // option and its label are disabled when no map qualifies.
                 if(map.MapLayers.Count > 0)
                 {
                     layerUsed = false;
                     foreach (MapLayer mapLayer in map.MapLayers)
                     {
-                        if (mapLayer.Layer.Type != LayerType.Grid)
+                        if (mapLayer.Layer.Type != SymeLor.GeoMarketing.Api.LayerType.Unknown)
                         {
                             layerUsed = true;
                             break;
@@ -487,7 +488,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     _ChartPresentationDescription.LegendTitle = workLayer != null ? workLayer.Name : "";
                     // Object layers start without outlines and all other layers start with them.
                     // This applies only when no stored description with columns was found.
-                    if (workLayer != null && workLayer.Type == LayerType.Object)
+                    if (workLayer != null && workLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Object)
                     {
                         _ChartPresentationDescription.DrawObjectOutlines = false;
                     }
@@ -751,12 +752,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             for (int i = 0; i < _ChartPresentationDescription.ChartDescriptions.Length; i++)
             {
                 ChartDescription desc = _ChartPresentationDescription.ChartDescriptions[i];
-                // Only stacked chart types use UnitsPerCube, so only they reject zero.
-                if (desc.Type == ChartType.StackedCubes ||
-                    desc.Type == ChartType.StackedConsumptionResidence ||
-                    desc.Type == ChartType.StackedPurchasingPowerResidence ||
-                    desc.Type == ChartType.StackedConsumptionWork ||
-                    desc.Type == ChartType.StackedPurchasingPowerWork)
+                // Only count chart types use UnitsPerCube, so only they reject zero.
+                if (desc.Type == ChartType.Count2D ||
+                    desc.Type == ChartType.Count25D ||
+                    desc.Type == ChartType.Count3D ||
+                    desc.Type == ChartType.MultiCount ||
+                    desc.Type == ChartType.MultiCount25D)
                 {
                     // Zero units per cube is rejected. The matching tab is activated and the count
                     // options get the focus before the warning is shown.
@@ -1012,11 +1013,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             Map map = (Map)cbMap.SelectedItem;
             cbMapLayer.Items.Clear();
-            // Grid layers are never offered as a data source, in line with the filtering in
+            // Layers of unknown type are never offered as a data source, in line with the filtering in
             // InitLayers.
             foreach (MapLayer mapLayer in map.MapLayers)
             {
-                if (mapLayer.Layer.Type != LayerType.Grid)
+                if (mapLayer.Layer.Type != SymeLor.GeoMarketing.Api.LayerType.Unknown)
                 {
                     cbMapLayer.Items.Add(mapLayer);
                 }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Reporting;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 using Infragistics.Win;
 using Infragistics.Win.UltraWinTabControl;
@@ -183,9 +184,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         public override bool IsFormatTypeVisible(FormatType formatType)
         {
-            // Must match AdjustFormatTabsVisibility: Caption, Legend and Source shown; Labels and
-            // Colors hidden.
-            if (formatType == FormatType.Caption || formatType == FormatType.Legend || formatType == FormatType.Source)
+            // Must match AdjustFormatTabsVisibility: Fill, Pen and Shadow shown; Font and
+            // Symbol hidden.
+            if (formatType == FormatType.Fill || formatType == FormatType.Pen || formatType == FormatType.Shadow)
                 return true;
 
             return false;
@@ -204,11 +205,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
         {
-            formatControl.SetTabVisible(FormatType.Caption, true);
-            formatControl.SetTabVisible(FormatType.Legend, true);
-            formatControl.SetTabVisible(FormatType.Labels, false);
-            formatControl.SetTabVisible(FormatType.Colors, false);
-            formatControl.SetTabVisible(FormatType.Source, true);
+            formatControl.SetTabVisible(FormatType.Fill, true);
+            formatControl.SetTabVisible(FormatType.Pen, true);
+            formatControl.SetTabVisible(FormatType.Font, false);
+            formatControl.SetTabVisible(FormatType.Symbol, false);
+            formatControl.SetTabVisible(FormatType.Shadow, true);
         }
 
 
@@ -234,7 +235,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         #region Helper methods 
 
         /// <summary>
-        /// Picks the layer with the most numeric columns, skipping Wecom layers. Only the first map
+        /// Picks the layer with the most numeric columns, skipping buffer layers. Only the first map
         /// on the page is searched; the whole project is searched only if that yields nothing. The
         /// comparison is strict, so ties keep the earlier layer: counts 3, 7, 7 pick the first 7.
         /// Layers with zero numeric columns are never picked, so the result is null when all have
@@ -247,13 +248,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // first prefer layers from relevant map
             if (page != null)
             {
-                List<Map> maps = page.GetAllMaps(); ;
+                List<Map> maps = new List<Map>(page.Maps);
                 if (maps.Count > 0)
                 {
                     MapLayer maxNumericColumnMapLayer = null;
                     for (int iLayer = 0; iLayer < maps[0].MapLayers.Count; iLayer++)
                     {
-                        if (maps[0].MapLayers[iLayer].Layer.Type != LayerType.Wecom)
+                        if (maps[0].MapLayers[iLayer].Layer.Type != LayerType.Buffer)
                         {
                             int numericColumnCount = maps[0].MapLayers[iLayer].Layer.NumericColumnCount;
                             if (numericColumnCount > initialLayerMaxNumericColumnCount)
@@ -275,7 +276,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             Project project = GuiComponentAccessor.Instance.RegioApplication.Project;
             for (int iLayer = 0; iLayer < project.Layers.Count; iLayer++)
             {
-                if (project.Layers[iLayer].Type != LayerType.Wecom)
+                if (project.Layers[iLayer].Type != LayerType.Buffer)
                 {
                     // Each project layer is loaded just to read its column count and closed again
                     // right after.

@@ -40,7 +40,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         LayoutMapScaleSettings, 
         LayoutNorthArrowSettings, 
         OtherSettings, 
-        Undefined 
+        Undefined, 
+        ChartType, 
+        ChartLabel, 
+        Legend 
     } 
  
 } 

@@ -133,6 +133,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 case TabPath.LayoutLegendSettings:
                 case TabPath.LayoutMapScaleSettings:
                 case TabPath.LayoutNorthArrowSettings:
+                case TabPath.LayoutChart:
+                case TabPath.ChartData:
                     showSelectedLayoutElement(path);
                     tabControl.SelectedTab = tabControl.TabPages.Contains(tpData) ? tpData : tpFormat;
                     break;
@@ -227,6 +229,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 control.Init((MapScaleElement)element);
                 showControl(control, GuiManager.StringTable.Get("TT_PresentationTab_LayoutMapScale"));
             }
+            else if ((path == TabPath.LayoutChart || path == TabPath.ChartData) && element is ChartElement)
+            {
+                LayoutChartControl control = new LayoutChartControl();
+                control.Init((ChartElement)element);
+                showControl(control, GuiManager.StringTable.Get("TT_PresentationTab_LayoutChart"));
+            }
             else if (path == TabPath.LayoutNorthArrowSettings && element is NorthArrowElement)
             {
                 NorthArrowControl control = new NorthArrowControl();
@@ -284,6 +292,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     return new DelaunayPresentationControl_v13();
                 case LayerPresentationType.Stream:
                     return new FlowPresentationControl_v13();
+                case LayerPresentationType.Charts:
+                    return new ChartPresentationControl_v15();
                 default:
                     return null;
             }
@@ -411,11 +421,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         }
 
         /// <summary>
-        /// Adds an empty chart to the page; its data is set afterwards in the chart data tab.
+        /// Adds a chart of the layer with the most numeric columns to the page; its data is set
+        /// afterwards in the chart data tab. Null when the project has no such layer.
         /// </summary>
         public ChartElement AddNewLayoutChart(Page page, RECTANGLE r)
         {
-            return page.AddChart(r, new ChartDescription[0], new ChartDataSourceMode[0], new int[0][], new string[0], null, null);
+            using (LayoutChartControl control = new LayoutChartControl())
+                return control.AddNew(page, r);
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations 
 {
-	internal class frmChartPresentation : DefaultModalFormBase 
+	internal class frmChartPresentation : DefaultModalFormBase, IChartPresentationOwner
 	{
         private System.Windows.Forms.Button btnCancel;
         private System.Windows.Forms.Button btnOK;
@@ -30,7 +30,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         private SymeLor.GeoMarketing.Api.ChartDescription _SecondChartDescription = SymeLor.GeoMarketing.Api.ChartDescription.CreateDefault();
         private SymeLor.GeoMarketing.Api.ChartPresentationDescription _ChartPresentationDescription = SymeLor.GeoMarketing.Api.ChartPresentationDescription.CreateDefault();
 
-        internal SymeLor.GeoMarketing.Api.ChartPresentationDescription ChartPresentationDescription 
+        public SymeLor.GeoMarketing.Api.ChartPresentationDescription PresentationDescription
         {
             get 
             {
@@ -74,7 +74,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     _ChartPresentationDescription.LegendTitle = mapLayer.Layer.Name;
                     
 					// objects - no outlines by default
-					if (_MapLayer.Layer.Type == LayerType.Object) 
+					if (_MapLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Object) 
 					{
 						_ChartPresentationDescription.DrawObjectOutlines = false;
 					}
@@ -88,8 +88,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // filter deleted attributes
             this.checkForLostColumns();
 
-            cCPrimary.init(mapLayer, this, DialogType.ChartPresentation_Primary);
-            cCSecondary.init(mapLayer, this, DialogType.ChartPresentation_Secondary);
+            cCPrimary.Init(mapLayer, mapLayer.Layer, this, 0, false);
+            cCSecondary.Init(mapLayer, mapLayer.Layer, this, 1, false);
 
             if (_ChartPresentationDescription.ChartDescriptions.Length > 1)
             {
@@ -355,11 +355,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             {
                 switch (chartDescription.Type)
                 {
-                    case SymeLor.GeoMarketing.Api.ChartType.Geffer3_2D:
-                    case SymeLor.GeoMarketing.Api.ChartType.Geffer3_3D:
-                    case SymeLor.GeoMarketing.Api.ChartType.StackedCubes:
-                    case SymeLor.GeoMarketing.Api.ChartType.PXStackedCubes:
-                    case SymeLor.GeoMarketing.Api.ChartType.PropStackedCubes:
+                    case SymeLor.GeoMarketing.Api.ChartType.Count2D:
+                    case SymeLor.GeoMarketing.Api.ChartType.Count25D:
+                    case SymeLor.GeoMarketing.Api.ChartType.Count3D:
+                    case SymeLor.GeoMarketing.Api.ChartType.MultiCount:
+                    case SymeLor.GeoMarketing.Api.ChartType.MultiCount25D:
                         if (chartDescription.UnitsPerCube == 0)
                         {
                             MessageBox.Show(this, GuiManager.StringTable.Get("UnitsPerCubeIsZero"), GuiManager.StringTable.Get("ChartConstraintsErrorCaption"),

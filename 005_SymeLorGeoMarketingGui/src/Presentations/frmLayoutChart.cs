@@ -68,7 +68,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			}
 		}
 
-		public ChartPresentationDescription ChartPresentationDescription
+		public ChartPresentationDescription PresentationDescription
 		{
 			get
 			{
@@ -77,7 +77,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				for (int i = 0; i < _ChartPresentationDescription.ChartDescriptions.Length; i++)
 				{
 					_ChartPresentationDescription.ChartDescriptions[i].MaximumChartSize = _LayoutChartSize;
-					_ChartPresentationDescription.ChartDescriptions[i].CompareType = ChartCompareType.Variable;
+					_ChartPresentationDescription.ChartDescriptions[i].CompareType = ChartCompareType.InRow;
 				}
 				return _ChartPresentationDescription;
 			}
@@ -86,7 +86,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				for (int i = 0; i < _ChartPresentationDescription.ChartDescriptions.Length; i++)
 				{
 					_ChartPresentationDescription.ChartDescriptions[i].MaximumChartSize = _LayoutChartSize;
-					_ChartPresentationDescription.ChartDescriptions[i].CompareType = ChartCompareType.Manual;
+					_ChartPresentationDescription.ChartDescriptions[i].CompareType = ChartCompareType.Global;
 				}
 				_ChartPresentationDescription = value; 
 			}
@@ -178,7 +178,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			cbMapLayer.Items.Clear();
 			foreach(Layer lay in page.Layout.Project.Layers)
 			{
-				if (lay.Type != LayerType.GroupingLayer)
+				if (lay.Type != SymeLor.GeoMarketing.Api.LayerType.Unknown)
 				{
 					// Every listed layer has its resource loaded here; Dispose closes the same
 					// resources by walking cbLayer.Items, so the two must stay matched.
@@ -187,7 +187,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					ok = true;
 				}
 			}
-			// Without a single non-grouping layer no chart can be set up, and the caller gets
+			// Without a single layer of known type no chart can be set up, and the caller gets
 			// false before any map is added.
 			if(!ok)
 				return false;
@@ -196,12 +196,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				if (map.MapLayers.Count > 0)
 				{
-					// This flag is set true when at least one layer is not a grouping layer, so
+					// This flag is set true when at least one layer is of a known type, so
 					// only maps with a chartable layer are listed.
 					bool allGroupingLayers = false;
 					foreach(MapLayer mapLayer in map.MapLayers)
 					{
-						if (mapLayer.Layer.Type != LayerType.GroupingLayer)
+						if (mapLayer.Layer.Type != SymeLor.GeoMarketing.Api.LayerType.Unknown)
 						{
 							allGroupingLayers = true;
 							break;
@@ -260,7 +260,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				if (_ChartPresentationDescription.ChartDescriptions[0].ColumnKeys.Length == 0)
 				{
 					_ChartPresentationDescription.LegendTitle = layer != null ? layer.Name : "";
-					if (layer != null && layer.Type == LayerType.Points)
+					if (layer != null && layer.Type == SymeLor.GeoMarketing.Api.LayerType.Point)
 						_ChartPresentationDescription.DrawObjectOutlines = false;
 					else
 						_ChartPresentationDescription.DrawObjectOutlines = true;
@@ -319,8 +319,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// Drop column keys the current layer lacks before the chart controls are initialised,
 			// so they never receive keys they cannot resolve.
 			checkForLostColumns();
-			cCPrimary.init(MapLayer, Layer, this, 0, true);
-			cCSecondary.init(MapLayer, Layer, this, 1, true);
+			cCPrimary.Init(MapLayer, Layer, this, 0, true);
+			cCSecondary.Init(MapLayer, Layer, this, 1, true);
 			if (_ChartPresentationDescription.ChartDescriptions.Length > 1)
 			{
 				ckbTwoDiagrams.Checked = true;
@@ -359,8 +359,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				cbLayer.SelectedItem = layer;
 
 			checkForLostColumns();
-			cCPrimary.init(MapLayer, Layer, this, 0, true);
-			cCSecondary.init(MapLayer, Layer, this, 1, true);
+			cCPrimary.Init(MapLayer, Layer, this, 0, true);
+			cCSecondary.Init(MapLayer, Layer, this, 1, true);
 			if (_ChartPresentationDescription.ChartDescriptions.Length > 1)
 			{
 				ckbTwoDiagrams.Checked = true;
@@ -511,7 +511,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// cCPrimary
 			// 
 			resources.ApplyResources(this.cCPrimary, "cCPrimary");
-			this.cCPrimary.DataSourceMode = SymeLor.GeoMarketing.Shared.ChartDataSourceMode.Default;
+			this.cCPrimary.DataSourceMode = SymeLor.GeoMarketing.Shared.ChartDataSourceMode.All;
 			this.cCPrimary.DrawGeoObjects = false;
 			this.cCPrimary.DualMode = false;
 			this.cCPrimary.ForeColor = System.Drawing.SystemColors.ControlText;
@@ -529,7 +529,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// cCSecondary
 			// 
 			resources.ApplyResources(this.cCSecondary, "cCSecondary");
-			this.cCSecondary.DataSourceMode = SymeLor.GeoMarketing.Shared.ChartDataSourceMode.Default;
+			this.cCSecondary.DataSourceMode = SymeLor.GeoMarketing.Shared.ChartDataSourceMode.All;
 			this.cCSecondary.DrawGeoObjects = false;
 			this.cCSecondary.DualMode = false;
 			this.cCSecondary.Name = "cCSecondary";
@@ -677,13 +677,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				if (descriptionOK())
 				{
 					//data source mode
-					if (this.DataSourceModes[0] == ChartDataSourceMode.Selection && this.Formulas[0].Trim() == "")
+					if (this.DataSourceModes[0] == ChartDataSourceMode.Formula && this.Formulas[0].Trim() == "")
 					{
 						GuiMessages.ShowMessage(GuiManager.StringTable.Get("FilterNotSet"));
 						this.ultraTabControl1.Tabs[0].Active = true;
 						this.cCPrimary.FocusFilter();
 					}
-					else if (this.DataSourceModes.Length > 1 && this.DataSourceModes[1] == ChartDataSourceMode.Selection && this.Formulas[1].Trim() == "")
+					else if (this.DataSourceModes.Length > 1 && this.DataSourceModes[1] == ChartDataSourceMode.Formula && this.Formulas[1].Trim() == "")
 					{
 						GuiMessages.ShowMessage(GuiManager.StringTable.Get("FilterNotSet2"));
 						this.ultraTabControl1.Tabs[1].Active = true;
@@ -712,12 +712,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				switch (desc.Type)
 				{
-					case ChartType.BlockDiagram:		// Blockdiagram
-					case ChartType.BlockDiagram3DWall:
-					case ChartType.BlockDiagramGroupStack:
-					case ChartType.BlockDiagram3DWithBase:
-					case ChartType.BlockDiagram3DWall2:
-						// Block diagrams divide values by units per cube, so zero is rejected.
+					case ChartType.Count2D:
+					case ChartType.Count25D:
+					case ChartType.Count3D:
+					case ChartType.MultiCount:
+					case ChartType.MultiCount25D:
+						// Count charts divide values by units per cube, so zero is rejected.
 						if (desc.UnitsPerCube == 0)
 						{
 							MessageBox.Show(this, GuiManager.StringTable.Get("UnitsPerCubeIsZero"), GuiManager.StringTable.Get("ChartConstraintsErrorCaption"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -785,7 +785,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					this.ultraTabControl1.Tabs["Secondary"].Enabled = true;
 					cCPrimary.DualMode = true;
 					cCSecondary.DualMode = true;
-					cCSecondary.init(MapLayer, Layer, this, 1, true);
+					cCSecondary.Init(MapLayer, Layer, this, 1, true);
 				}
 				else
 				{
@@ -932,7 +932,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			cbMapLayer.Items.Clear();
 			foreach (MapLayer mapLayer in map.MapLayers)
 			{
-				if (mapLayer.Layer.Type != LayerType.GroupingLayer)
+				if (mapLayer.Layer.Type != SymeLor.GeoMarketing.Api.LayerType.Unknown)
 					cbMapLayer.Items.Add(mapLayer);
 			}
 			if (cbMapLayer.Items.Count > 0)

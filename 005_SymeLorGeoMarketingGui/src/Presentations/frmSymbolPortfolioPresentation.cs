@@ -83,7 +83,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			histogram2DControl1.XHighValues = portfolioPresentationControl1.PortfolioPresentationDescription.xHighValues;
 			histogram2DControl1.YLowValues = portfolioPresentationControl1.PortfolioPresentationDescription.yLowValues;
 			histogram2DControl1.YHighValues = portfolioPresentationControl1.PortfolioPresentationDescription.yHighValues;
-			histogram2DControl1.XRangeBoundsMode = portfolioPresentationControl1.PortfolioPresentationDescription.yRangeBoundsMode;
+			histogram2DControl1.XRangeBoundsMode = portfolioPresentationControl1.PortfolioPresentationDescription.xRangeBoundsMode;
+			histogram2DControl1.YRangeBoundsMode = portfolioPresentationControl1.PortfolioPresentationDescription.yRangeBoundsMode;
 			histogram2DControl1.DrawLayerType = Api.LayerType.Map;
 
 			histogram2DControl1.Symbols = portfolioPresentationControl1.PortfolioPresentationDescription.Symbols;

@@ -216,7 +216,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             this.Controls.Add(this.ckbAbsolutePath);
             this.IsFinished = true;
             this.Name = "ImportFinished12";
-            this.NextStep = SymeLor.GeoMarketing.Gui.Wizard.ImportExteriorSteps.FinishStep;
+            this.NextStep = SymeLor.GeoMarketing.Gui.Wizard.BaseStep.FinishStep;
             this.StepDescription = "Der Datenimport wurde durchgeführt.";
             this.ShowStep += new SymeLor.GeoMarketing.Gui.Wizard.ShowStepEventHandler(this.ImportFinished_ShowStep);
             this.ValidateStep += new System.ComponentModel.CancelEventHandler(this.ImportFinished_ValidateStep);

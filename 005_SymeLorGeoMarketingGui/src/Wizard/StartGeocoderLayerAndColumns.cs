@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			cbCountries.Items.Clear();
 			Dictionary<string, string>[] metaFilters = new Dictionary<string, string>[1];
 			Dictionary<string, string> metaFilter = new Dictionary<string, string>();
-			metaFilter.Add(LayerFilter.LayerDomain.ToString(), LayerDomain.SymelorPostalLayer.ToString());
+			metaFilter.Add(LayerMetaKeys.LayerDomain.ToString(), LayerDomain.Postcode.ToString());
 			metaFilters[0] = metaFilter;
 			Cursor cursor = this.Cursor;
 			this.Cursor = Cursors.WaitCursor;
@@ -270,7 +270,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         ((DataHandlerWizard)this.Wizard).DataHandler.SourceStartZip = (SourceColumnWrapper)cbZip.SelectedItem;
                         ((DataHandlerWizard)this.Wizard).DataHandler.SourceStartStreet = (SourceColumnWrapper)cbStreet.SelectedItem;
 
-                        ((DataHandlerWizard)this.Wizard).DataHandler.GeocodeLayer = ((DataHandlerWizard)this.Wizard).DataHandler.Project.NewLayer(tbLayerName.Text, LayerType.GeoCoding);
+                        ((DataHandlerWizard)this.Wizard).DataHandler.GeocodeLayer = ((DataHandlerWizard)this.Wizard).DataHandler.Project.NewLayer(tbLayerName.Text, Api.LayerType.Point, null);
                         //copy all data columns with no action
                         ImportColumnMatching[] translatedMatching = new ImportColumnMatching[((DataHandlerWizard)this.Wizard).DataHandler.SourceColumns.Length];
                         for (int i = 0; i < ((DataHandlerWizard)this.Wizard).DataHandler.SourceColumns.Length; i++)
@@ -292,7 +292,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             ((DataHandlerWizard)this.Wizard).DataHandler.StreetQuality = _WizStreetQuality;
                             int cityQuality = ((DataHandlerWizard)this.Wizard).DataHandler.CityQuality;
                             ((DataHandlerWizard)this.Wizard).DataHandler.CityQuality = _WizCityQuality;
-                            erg = ((DataHandlerWizard)this.Wizard).DataHandler.Execute((IStepper)this.Wizard);
+                            erg = ((DataHandlerWizard)this.Wizard).DataHandler.Execute(this.Wizard);
                             ((DataHandlerWizard)this.Wizard).DataHandler.StreetQuality = streetQuality;
                             ((DataHandlerWizard)this.Wizard).DataHandler.CityQuality = cityQuality;
                         }
@@ -316,12 +316,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         Column idColumn = ((DataHandlerWizard)this.Wizard).DataHandler.MatchLayer.IdColumn;
                         // The postal layer's ID column is the match target; the chosen zip column
                         // supplies the values matched against it.
-                        ImportColumnMatching geoIdColumn = new ImportColumnMatching(idColumn.Name, idColumn.Key, idColumn.Name, idColumn.Type, ColumnImportAction.Overwrite, -1, false);
+                        ImportColumnMatching geoIdColumn = new ImportColumnMatching(idColumn.Name, idColumn.Key, idColumn.Name, idColumn.Type, ColumnImportAction.Overwrite, -1, false, null);
                         ((DataHandlerWizard)this.Wizard).DataHandler.Project.CloseResource(((DataHandlerWizard)this.Wizard).DataHandler.MatchLayer);        
                         ((DataHandlerWizard)this.Wizard).DataHandler.LayerMatchColumn = geoIdColumn;
                         ((DataHandlerWizard)this.Wizard).DataHandler.SourceStartMatchColumn = (SourceColumnWrapper)cbZip.SelectedItem;
 
-                        ((DataHandlerWizard)this.Wizard).DataHandler.GeocodeLayer = ((DataHandlerWizard)this.Wizard).DataHandler.Project.NewLayer(tbLayerName.Text, LayerType.GeoCoding);
+                        ((DataHandlerWizard)this.Wizard).DataHandler.GeocodeLayer = ((DataHandlerWizard)this.Wizard).DataHandler.Project.NewLayer(tbLayerName.Text, Api.LayerType.Point, null);
 
                         //copy all data columns with no action
                         ImportColumnMatching[] translatedMatching = new ImportColumnMatching[((DataHandlerWizard)this.Wizard).DataHandler.SourceColumns.Length];
@@ -334,7 +334,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         ((DataHandlerWizard)this.Wizard).DataHandler.Matching = translatedMatching;
                         try
                         {
-                            erg = ((DataHandlerWizard)this.Wizard).DataHandler.Execute((IStepper)this.Wizard);
+                            erg = ((DataHandlerWizard)this.Wizard).DataHandler.Execute(this.Wizard);
                         }
                         finally
                         {
@@ -390,7 +390,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     Layer oldMatch = ((DataHandlerWizard)this.Wizard).DataHandler.MatchLayer;
                     ((DataHandlerWizard)this.Wizard).DataHandler.MatchLayer =
-                        ((DataHandlerWizard)this.Wizard).DataHandler.Project.ImportTemplate(geocoderWrapper.BasePostalLayer);
+                        ((DataHandlerWizard)this.Wizard).DataHandler.Project.ImportTemplate(geocoderWrapper.BasePostalLayer, null, null);
                     if (oldMatch.IsLocalOpen)
                         oldMatch.Project.CloseResource(oldMatch);
                     oldMatch.Project.DeleteResource(oldMatch);
@@ -398,7 +398,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             else
                 ((DataHandlerWizard)this.Wizard).DataHandler.MatchLayer =
-                    ((DataHandlerWizard)this.Wizard).DataHandler.Project.ImportTemplate(geocoderWrapper.BasePostalLayer);
+                    ((DataHandlerWizard)this.Wizard).DataHandler.Project.ImportTemplate(geocoderWrapper.BasePostalLayer, null, null);
         }
 
 		/// <summary>

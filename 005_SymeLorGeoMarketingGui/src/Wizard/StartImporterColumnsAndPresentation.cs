@@ -125,9 +125,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
 			for (int i = 0; i < mapLayer.Columns.Count; i++)
 			{
-                // Colormap columns are left out of both lists, so the user cannot pick them for
-                // presentation.
-                if (mapLayer.Columns[i].Type != ColumnType.ColormapColumn)
+                // Columns of no valid type are left out of both lists, so the user cannot pick them
+                // for presentation.
+                if (mapLayer.Columns[i].Type != (LayerColumnType)Shared.ColumnType.Invalid)
                 {
 					clbPresentationColumns.Items.Add(mapLayer.Columns[i]);
 				}
@@ -138,7 +138,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				SourceColumnWrapper[] sourceColumns = ((DataHandlerWizard)Wizard).DataHandler.SourceColumns;
 				for (int i = 0; i < sourceColumns.Length; i++)
 				{
-                    if (sourceColumns[i].ColumnType != ColumnType.ColormapColumn)
+                    if (sourceColumns[i].ColumnType != (LayerColumnType)Shared.ColumnType.Invalid)
                     {
 						clbPresentationColumns.Items.Add(sourceColumns[i]);
 					}
@@ -182,7 +182,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
 				((DataHandlerWizard)Wizard).DataHandler.Project.LoadResource(((DataHandlerWizard)Wizard).DataHandler.ImportLayer);
 
-				((DataHandlerWizard)Wizard).DataHandler.MatchType = LayerImportMatching.ExactName;
+				((DataHandlerWizard)Wizard).DataHandler.MatchType = LayerImportMatching.Exact;
 
 				//- Save the compare(match) column -//
 				Column tmpCompareCol = ((DataHandlerWizard)Wizard).DataHandler.ImportLayer.IdColumn;
@@ -191,7 +191,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				SourceColumnWrapper tmpDefineSourceCol = (SourceColumnWrapper)cbMatchColumn.SelectedItem;
 				ImportColumnMatching tmpCompareCM = new ImportColumnMatching(tmpCompareCol.Name,
 					tmpCompareCol.Key, tmpDefineSourceCol.SourceColumnName,
-					tmpCompareCol.Type, ColumnImportAction.Update,
+					tmpCompareCol.Type, ColumnImportAction.Overwrite,
 					tmpDefineSourceCol.SourceColumnIndex, false, null);
 
 				((DataHandlerWizard)Wizard).DataHandler.CompareColumn = tmpCompareCM;

@@ -90,7 +90,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 		{
 			InitializeComponent();
 			ProjectPath = projectPath;
-			this.WizardClosing += new System.EventHandler(this.StartImporterWizard_WizardClosing);
+			this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.StartImporterWizard_WizardClosing);
 			_HelpTopic = "importieren.htm";
 		}
 
@@ -105,43 +105,43 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 		{
 			try
 			{	
-				Step stepStartImporterFileName = new StartImporterFileName();
+				BaseStep stepStartImporterFileName = new StartImporterFileName();
 				AddStep("StartImporterFileName", stepStartImporterFileName);
 
-				Step stepChooseTable = new ChooseTable();
-				((WizardStep)stepChooseTable).PreviousStep = "StartImporterFileName";
-				((WizardStep)stepChooseTable).NextStep = "MatchColumns";
+				BaseStep stepChooseTable = new ChooseTable();
+				((BaseStep)stepChooseTable).PreviousStep = "StartImporterFileName";
+				((BaseStep)stepChooseTable).NextStep = "MatchColumns";
 				AddStep("ChooseTable", stepChooseTable);
 
-				Step stepStartImporterFilterTargetLayer = new StartImporterFilterTargetLayer();
-				((WizardStep)stepStartImporterFilterTargetLayer).PreviousStep = "ChooseTable";
-				((WizardStep)stepStartImporterFilterTargetLayer).NextStep = "SetColumns";
+				BaseStep stepStartImporterFilterTargetLayer = new StartImporterFilterTargetLayer();
+				((BaseStep)stepStartImporterFilterTargetLayer).PreviousStep = "ChooseTable";
+				((BaseStep)stepStartImporterFilterTargetLayer).NextStep = "SetColumns";
 				// The filter-target-layer step is registered under the name "MatchColumns", which
 				// is the name that ChooseTable and SetColumns refer to.
 				AddStep("MatchColumns", stepStartImporterFilterTargetLayer);
 
-				Step stepStartImporterColumnsAndPresentation = new StartImporterColumnsAndPresentation();
-				((WizardStep)stepStartImporterColumnsAndPresentation).PreviousStep = "MatchColumns";
-				((WizardStep)stepStartImporterColumnsAndPresentation).NextStep = "ImportFinished";
+				BaseStep stepStartImporterColumnsAndPresentation = new StartImporterColumnsAndPresentation();
+				((BaseStep)stepStartImporterColumnsAndPresentation).PreviousStep = "MatchColumns";
+				((BaseStep)stepStartImporterColumnsAndPresentation).NextStep = "ImportFinished";
 				AddStep("SetColumns", stepStartImporterColumnsAndPresentation);
 
-				Step stepImportFinished = new ImportFinished();
-				((WizardStep)stepImportFinished).PreviousStep = "SetColumns";
-				((WizardStep)stepImportFinished).IsFinished=true;
-			    ((ImportFinished)stepImportFinished).ShowSaveControls=false;
+				BaseStep stepImportFinished = new ImportFinished12();
+				((BaseStep)stepImportFinished).PreviousStep = "SetColumns";
+				((BaseStep)stepImportFinished).IsFinished=true;
+			    ((ImportFinished12)stepImportFinished).ShowSaveControls=false;
 			    AddStep("ImportFinished", stepImportFinished);
 
 				// for data file:
-				Step textWizardDataDefintion = new TextWizardDataDefinition();
+				BaseStep textWizardDataDefintion = new TextWizardDataDefinition();
 				AddStep("TextWizardDataDefinition", textWizardDataDefintion);
 
-				Step textWizardDataSeparation = new TextWizardDataSeparation();
+				BaseStep textWizardDataSeparation = new TextWizardDataSeparation();
 				AddStep("TextWizardDataSeparation", textWizardDataSeparation);
 
-				Step textWizardFixedWidthSeparation = new TextWizardFixedWidthSeparation();
+				BaseStep textWizardFixedWidthSeparation = new TextWizardFixedWidthSeparation();
 				AddStep("TextWizardFixedWidthSeparation", textWizardFixedWidthSeparation);
 
-				Step textWizardColumnDefinition = new TextWizardColumnDefinition();
+				BaseStep textWizardColumnDefinition = new TextWizardColumnDefinition();
 				AddStep("TextWizardColumnDefinition", textWizardColumnDefinition);
 			}
 			catch (Exception ex)
@@ -253,7 +253,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					pDesc.ColumnKey = key;
 					pDesc.DrawObjectOutlines = true;
 					pDesc.LegendColumns = 1;
-					pDesc.RangeBoundsMode = RangeBoundsMode.Smart;
+					pDesc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
 
 					// Class count depends on how many objects the layer holds, unlike the symbol
 					// case, which always uses eight classes.
@@ -265,7 +265,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
 					// Ranges must be allocated before this call, which fills their bounds from the
 					// chosen column's values.
-					ml.CreateRanges(pDesc.ColumnKey, RangeCalcMode.Automatic, RangeBoundsMode.Smart, ranges);
+					ml.CreateRanges(pDesc.ColumnKey, RangeCalcMode.Natural, RangeBoundsMode.GreaterEqualA_SmallerB, ranges);
 					
 					pDesc.Ranges = ranges;
 
@@ -297,7 +297,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					RgPen p = new RgPen(System.Drawing.Color.Transparent);
 					// Sets a transparent pen on the individual presentation for key -3, so the
 					// object outlines are not drawn even though DrawObjectOutlines is true.
-					ml.Presentations.Individual.SetPen(-3, p, AttributeUpdateType.CurrentFeature);
+					ml.Presentations.Individual.SetPen(-3, p, AttributeUpdateType.All);
 
 					ml.Presentations.Simple.Initialize(pDesc);
 					ml.Presentations.Simple.Activate();
@@ -354,11 +354,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					chartDesc.ChartDescriptions[0].Alignment = System.Drawing.ContentAlignment.MiddleCenter;
 					chartDesc.ChartDescriptions[0].ColumnKeys = keys;
 					chartDesc.ChartDescriptions[0].Brushes = brushes;
-					chartDesc.ChartDescriptions[0].CompareType = ChartCompareType.ColumnNearby;
+					chartDesc.ChartDescriptions[0].CompareType = ChartCompareType.InColumn;
 					chartDesc.ChartDescriptions[0].DrawBase = true;
 					chartDesc.ChartDescriptions[0].DrawYAxis = false;
 					chartDesc.ChartDescriptions[0].MaximumChartSize = 15;
-					chartDesc.ChartDescriptions[0].Type = ChartType.Bar;
+					chartDesc.ChartDescriptions[0].Type = ChartType.Bars2D;
 					chartDesc.DrawObjectOutlines = true;
 					chartDesc.UseDefaultLegendItemStrings = true;
 					
@@ -385,7 +385,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					pDesc.ColumnKey = key;
 					pDesc.DrawObjectOutlines = true;
 					pDesc.LegendColumns = 1;
-					pDesc.RangeBoundsMode = RangeBoundsMode.Smart;
+					pDesc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
 				
 					// Symbol presentation always uses eight classes, whatever the object count.
 					ranges = new SymeLor.GeoMarketing.Api.Range[8];
@@ -394,7 +394,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 						ranges[i] = new SymeLor.GeoMarketing.Api.Range();
 					}
 
-					ml.CreateRanges(pDesc.ColumnKey, RangeCalcMode.Automatic, RangeBoundsMode.Smart, ranges);
+					ml.CreateRanges(pDesc.ColumnKey, RangeCalcMode.Natural, RangeBoundsMode.GreaterEqualA_SmallerB, ranges);
 					
 					pDesc.Ranges = ranges;
 

@@ -21,6 +21,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 		static RgCellFormat _cellFormat;
 		static RgTableFormat _tableFormat;
 		static LayoutTableContentData _layoutTableContentData;
+		static LayoutChartContentData _layoutChartContentData;
 		static DocumentChartData _documentChartData;
 		static MapScaleContentData _mapScaleContentData;
 		static LayoutLegendContentData _layoutLegendContentData;
@@ -474,6 +475,45 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			        return;
 
 				GuiManager.Instance.MainForm.PresentationsControl.ShowDirtyState(!_layoutTableContentData.MembersEqual(ltcData));
+			}
+			catch
+			{
+				System.Diagnostics.Debugger.Break();
+			}
+		}
+		#endregion
+
+		#region LayoutChartContentData
+		/// <summary>
+		/// Copies current data of the desription to temorary storage
+		/// </summary>
+		public static void SetInitialData(LayoutChartContentData lccData)
+		{
+			try
+			{
+			    if (!_isActive)
+			        return;
+
+				_layoutChartContentData = lccData.DeepClone();
+				GuiManager.Instance.MainForm.PresentationsControl.ShowDirtyState(false);
+			}
+			catch
+			{
+				System.Diagnostics.Debugger.Break();
+			}
+		}
+
+		/// <summary>
+		/// Compares current data of the desription to temorary storage and outputs the result to GUI
+		/// </summary>
+		public static void DataChanged(LayoutChartContentData lccData)
+		{
+			try
+			{
+			    if (!_isActive)
+			        return;
+
+				GuiManager.Instance.MainForm.PresentationsControl.ShowDirtyState(!_layoutChartContentData.MembersEqual(lccData));
 			}
 			catch
 			{

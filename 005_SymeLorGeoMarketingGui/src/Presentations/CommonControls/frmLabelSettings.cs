@@ -24,6 +24,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 		private NumericUpDown nudDistance;
 		private CheckBox ckbAngle;
 		private NumericUpDown nudAngle;
+		private CheckBox ckbOverlapping;
+		private CheckBox ckbLabelsOnTop;
+		private CheckBox ckbConstantFonts;
 		private Button btnOK;
 		private Button btnCancel;
 
@@ -33,6 +36,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 
 			this.btnVisibilityRange.Text = GuiStrings.Label_DefineVisibilityRange_Labels;
 			this.lblDistance.Text = GuiStrings.ObjectProp_MapControlItem_MinimumLabelDistance;
+			this.ckbOverlapping.Text = GuiStrings.ObjectProp_MapControlItem_LabelOverlappingControlActive;
+			this.ckbLabelsOnTop.Text = GuiStrings.ObjectProp_MapControlItem_ShowLabelsOnTop;
+			this.ckbConstantFonts.Text = GuiStrings.ObjectProp_MapControlItem_HasConstantFonts;
 			this.btnVisibilityRange.Click += new EventHandler(handle_btnVisibilityRange_Click);
 			this.btnConnectionPen.Click += new EventHandler(handle_btnConnectionPen_Click);
 			this.ckbAngle.CheckedChanged += new EventHandler(handle_ckbAngle_CheckedChanged);
@@ -52,6 +58,41 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			nudAngle.Enabled = ckbAngle.Checked;
 			if (!float.IsNaN(labelAngle))
 				nudAngle.Value = (decimal)Math.Max(-360f, Math.Min(360f, labelAngle));
+		}
+
+		/// <summary>
+		/// The layer's label options as well (ChooseLabelFormatControl): overlap control, labels
+		/// drawn on top and constant font size, shown below the other settings.
+		/// </summary>
+		public void Init(VisibilityRange visibilityRange, RgPen connectionPen, int labelDistance, float labelAngle,
+			bool labelOverlappingControlActive, bool labelsOnTop, bool constantFonts)
+		{
+			Init(visibilityRange, connectionPen, labelDistance, labelAngle);
+			ckbOverlapping.Checked = labelOverlappingControlActive;
+			ckbLabelsOnTop.Checked = labelsOnTop;
+			ckbConstantFonts.Checked = constantFonts;
+			if (!ckbOverlapping.Visible)
+			{
+				ckbOverlapping.Visible = ckbLabelsOnTop.Visible = ckbConstantFonts.Visible = true;
+				btnOK.Top += 72;
+				btnCancel.Top += 72;
+				ClientSize = new Size(ClientSize.Width, ClientSize.Height + 72);
+			}
+		}
+
+		public bool LabelOverlappingControlActive
+		{
+			get { return ckbOverlapping.Checked; }
+		}
+
+		public bool LabelsOnTop
+		{
+			get { return ckbLabelsOnTop.Checked; }
+		}
+
+		public bool ConstantFonts
+		{
+			get { return ckbConstantFonts.Checked; }
 		}
 
 		public VisibilityRange VisibilityRange
@@ -116,6 +157,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			this.nudDistance = new NumericUpDown();
 			this.ckbAngle = new CheckBox();
 			this.nudAngle = new NumericUpDown();
+			this.ckbOverlapping = new CheckBox();
+			this.ckbLabelsOnTop = new CheckBox();
+			this.ckbConstantFonts = new CheckBox();
 			this.btnOK = new Button();
 			this.btnCancel = new Button();
 			((System.ComponentModel.ISupportInitialize)(this.nudDistance)).BeginInit();
@@ -164,6 +208,21 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			this.nudAngle.DecimalPlaces = 1;
 			this.nudAngle.Name = "nudAngle";
 			// 
+			// ckbOverlapping, ckbLabelsOnTop, ckbConstantFonts (shown by the second Init only)
+			// 
+			this.ckbOverlapping.Location = new Point(12, 130);
+			this.ckbOverlapping.Size = new Size(260, 20);
+			this.ckbOverlapping.Name = "ckbOverlapping";
+			this.ckbOverlapping.Visible = false;
+			this.ckbLabelsOnTop.Location = new Point(12, 154);
+			this.ckbLabelsOnTop.Size = new Size(260, 20);
+			this.ckbLabelsOnTop.Name = "ckbLabelsOnTop";
+			this.ckbLabelsOnTop.Visible = false;
+			this.ckbConstantFonts.Location = new Point(12, 178);
+			this.ckbConstantFonts.Size = new Size(260, 20);
+			this.ckbConstantFonts.Name = "ckbConstantFonts";
+			this.ckbConstantFonts.Visible = false;
+			// 
 			// btnOK
 			// 
 			this.btnOK.DialogResult = DialogResult.OK;
@@ -191,6 +250,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			this.Controls.Add(this.nudDistance);
 			this.Controls.Add(this.ckbAngle);
 			this.Controls.Add(this.nudAngle);
+			this.Controls.Add(this.ckbOverlapping);
+			this.Controls.Add(this.ckbLabelsOnTop);
+			this.Controls.Add(this.ckbConstantFonts);
 			this.Controls.Add(this.btnOK);
 			this.Controls.Add(this.btnCancel);
 			this.FormBorderStyle = FormBorderStyle.FixedDialog;

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using SymeLor.GeoMarketing.Shared;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 {
@@ -14,6 +15,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
         {
             MapLayer,
             Document,
+            Atlas,
             Unknown
         }
 
@@ -294,7 +296,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             {
                 for (int i = 0; i < chartData.DataSeries.Length; i++)
                 {
-                    if (chartData.DataSeries[i].SourceMode == ChartDataSourceMode.SpecifyFilter && chartData.DataSeries[i].Filter == "")
+                    if (chartData.DataSeries[i].SourceMode == ChartDataSourceMode.Formula && chartData.DataSeries[i].Filter == "")
                     {
                         SetActiveTab(TabPath.ChartPresentation);
                         chartParamsControl1.SetFocusToFilter();
@@ -642,7 +644,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
         {
             foreach (Layer layer in project.Layers)
             {
-                if (layer.Type != LayerType.RLF_Overlay && layer.HasNumericColumns)
+                if (layer.Type != LayerType.Buffer && layer.HasNumericColumns)
                 {
                     return true;
                 }
@@ -661,7 +663,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             List<UnloadedColumn> col = new List<UnloadedColumn>();
             for (int i = 0; i < allColumns.Count; i++)
             {
-                if (allColumns[i].IsNumeric)
+                if (allColumns[i].Type == LayerColumnType.Integer || allColumns[i].Type == LayerColumnType.FloatingPoint)
                 {
                     col.Add(allColumns[i]);
                 }
@@ -704,7 +706,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             Project project = GuiManager.RegioApplication.Project;
             foreach (Layer currentLayer in project.Layers)
             {
-                if (currentLayer.Type != LayerType.RLF_Overlay)
+                if (currentLayer.Type != LayerType.Buffer)
                 {
                     // A layer is closed again only when it had numeric columns. Layers loaded here
                     // that have none are not closed by this loop.
@@ -737,7 +739,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                 bool numericColumnFound = false;
                 foreach (MapLayer mapLayer1 in map.MapLayers)
                 {
-                    if (mapLayer1.Layer.Type != LayerType.RLF_Overlay && mapLayer1.Layer.HasNumericColumns)
+                    if (mapLayer1.Layer.Type != LayerType.Buffer && mapLayer1.Layer.HasNumericColumns)
                     {
                         numericColumnFound = true;
 
@@ -816,7 +818,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 
                 foreach (MapLayer mapLayer1 in selectedMap.MapLayers)
                 {
-                    if (mapLayer1.Layer.Type != LayerType.RLF_Overlay && mapLayer1.Layer.HasNumericColumns)
+                    if (mapLayer1.Layer.Type != LayerType.Buffer && mapLayer1.Layer.HasNumericColumns)
                     {
                         mapLayerComboBox.Items.Add(mapLayer1);
                     }
@@ -1007,7 +1009,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 
             for (int i = 0; i < project.Layers.Count; i++)
             {
-                if (project.Layers[i].Type != LayerType.RLF_Overlay)
+                if (project.Layers[i].Type != LayerType.Buffer)
                 {
                     // Each layer is loaded only to count its numeric columns, then closed again. A
                     // layer with zero numeric columns is never chosen, because the count must
@@ -1197,7 +1199,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 
             for (int i = 0; i < _documentChartData.Description.DataSeries.Length; i++)
             {
-                _documentChartData.Description.DataSeries[i].SourceMode = ChartDataSourceMode.SpecifyColumns;
+                _documentChartData.Description.DataSeries[i].SourceMode = ChartDataSourceMode.All;
             }
 
             // Sub-controls and the preview are refreshed from the rebuilt description. The change
@@ -1520,7 +1522,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 
                 foreach (MapLayer mapLayer in selectedMap.MapLayers)
                 {
-                    if (mapLayer.Layer.Type != LayerType.RLF_Overlay)
+                    if (mapLayer.Layer.Type != LayerType.Buffer)
                     {
                         mapLayerComboBox.Items.Add(mapLayer);
                     }

@@ -50,7 +50,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
     }
 
     /// <summary>
-    /// FilteredNames is labelled with the KeepObjects string. Any mode not listed shows as an empty
+    /// Objects is labelled with the KeepObjects string. Any mode not listed shows as an empty
     /// entry.
     /// </summary>
     public override string ToString()
@@ -59,9 +59,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
         return GuiStrings.ChartControl_CmbEntry_SourceAll;
       else if (_mode == ChartDataSourceMode.Formula)
         return GuiStrings.ChartControl_CmbEntry_SourceFormula;
-      else if (_mode == ChartDataSourceMode.Selected)
+      else if (_mode == ChartDataSourceMode.Selection)
         return GuiStrings.ChartControl_CmbEntry_SourceSelected;
-      else if (_mode == ChartDataSourceMode.FilteredNames)
+      else if (_mode == ChartDataSourceMode.Objects)
         return GuiStrings.ChartControl_CmbEntry_KeepObjects;
       else if (_mode == ChartDataSourceMode.Visibility)
         return GuiStrings.ChartControl_CmbEntry_SourceVisibility;

@@ -10,6 +10,8 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui.Presentations.CommonControls;
 using SymeLor.GeoMarketing.Shared;
 using Trace = System.Diagnostics.Trace;
+using ChartType = SymeLor.GeoMarketing.Api.ChartType;
+using ChartFaceDirection = SymeLor.GeoMarketing.Api.ChartFaceDirection;
 
 namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 {
@@ -37,8 +39,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 
         private SourceModeComboEntry _entrySourceAll = new SourceModeComboEntry(ChartDataSourceMode.All);
         private SourceModeComboEntry _entrySourceFormula = new SourceModeComboEntry(ChartDataSourceMode.Formula);
-        private SourceModeComboEntry _entrySourceSelected = new SourceModeComboEntry(ChartDataSourceMode.Selected);
-        private SourceModeComboEntry _entrySourceKeepObjects = new SourceModeComboEntry(ChartDataSourceMode.KeepObjects);
+        private SourceModeComboEntry _entrySourceSelected = new SourceModeComboEntry(ChartDataSourceMode.Selection);
+        private SourceModeComboEntry _entrySourceKeepObjects = new SourceModeComboEntry(ChartDataSourceMode.Objects);
         private SourceModeComboEntry _entrySourceVisibility = new SourceModeComboEntry(ChartDataSourceMode.Visibility);
 
         private bool _controlEventListenersEnabled = true;
@@ -629,7 +631,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             Boolean isKeepObjectsAllowed = false;
             for (Int32 i = 0; i < chartData.DataSeries.Length; i++)
             {
-                if (chartData.DataSeries[i].SourceMode == ChartDataSourceMode.KeepObjects)
+                if (chartData.DataSeries[i].SourceMode == ChartDataSourceMode.Objects)
                 {
                     isKeepObjectsAllowed = true;
                     break;
@@ -646,7 +648,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             {
                 cmbObjectFilter.Items.Add(_entrySourceAll);
                 cmbObjectFilter.Items.Add(_entrySourceSelected);
-                if ((allDataSeries == false && sourceMode == ChartDataSourceMode.KeepObjects)
+                if ((allDataSeries == false && sourceMode == ChartDataSourceMode.Objects)
                     || (allDataSeries == true && isKeepObjectsAllowed == true))
                     cmbObjectFilter.Items.Add(_entrySourceKeepObjects);
                 cmbObjectFilter.Items.Add(_entrySourceFormula);
@@ -662,9 +664,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                             cmbObjectFilter.SelectedItem = _entrySourceAll;
                         else if (commonSourceMode == ChartDataSourceMode.Formula)
                             cmbObjectFilter.SelectedItem = _entrySourceFormula;
-                        else if (commonSourceMode == ChartDataSourceMode.Selected)
+                        else if (commonSourceMode == ChartDataSourceMode.Selection)
                             cmbObjectFilter.SelectedItem = _entrySourceSelected;
-                        else if (commonSourceMode == ChartDataSourceMode.KeepObjects)
+                        else if (commonSourceMode == ChartDataSourceMode.Objects)
                             cmbObjectFilter.SelectedItem = _entrySourceKeepObjects;
                     }
                     else
@@ -678,9 +680,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                         cmbObjectFilter.SelectedItem = _entrySourceAll;
                     else if (sourceMode == ChartDataSourceMode.Formula)
                         cmbObjectFilter.SelectedItem = _entrySourceFormula;
-                    else if (sourceMode == ChartDataSourceMode.Selected)
+                    else if (sourceMode == ChartDataSourceMode.Selection)
                         cmbObjectFilter.SelectedItem = _entrySourceSelected;
-                    else if (sourceMode == ChartDataSourceMode.KeepObjects)
+                    else if (sourceMode == ChartDataSourceMode.Objects)
                         cmbObjectFilter.SelectedItem = _entrySourceKeepObjects;
                 }
             }
@@ -688,7 +690,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             {
                 cmbObjectFilter.Items.Add(_entrySourceAll);
                 cmbObjectFilter.Items.Add(_entrySourceSelected);
-                if ((allDataSeries == false && sourceMode == ChartDataSourceMode.KeepObjects)
+                if ((allDataSeries == false && sourceMode == ChartDataSourceMode.Objects)
                     || (allDataSeries == true && isKeepObjectsAllowed == true))
                     cmbObjectFilter.Items.Add(_entrySourceKeepObjects);
                 // Visibility is added only for a MapLayer source and is placed before Formula.
@@ -704,9 +706,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                             cmbObjectFilter.SelectedItem = _entrySourceAll;
                         else if (commonSourceMode == ChartDataSourceMode.Formula)
                             cmbObjectFilter.SelectedItem = _entrySourceFormula;
-                        else if (commonSourceMode == ChartDataSourceMode.Selected)
+                        else if (commonSourceMode == ChartDataSourceMode.Selection)
                             cmbObjectFilter.SelectedItem = _entrySourceSelected;
-                        else if (commonSourceMode == ChartDataSourceMode.KeepObjects)
+                        else if (commonSourceMode == ChartDataSourceMode.Objects)
                             cmbObjectFilter.SelectedItem = _entrySourceKeepObjects;
                         else if (commonSourceMode == ChartDataSourceMode.Visibility)
                             cmbObjectFilter.SelectedItem = _entrySourceVisibility;
@@ -722,9 +724,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                         cmbObjectFilter.SelectedItem = _entrySourceAll;
                     else if (sourceMode == ChartDataSourceMode.Formula)
                         cmbObjectFilter.SelectedItem = _entrySourceFormula;
-                    else if (sourceMode == ChartDataSourceMode.Selected)
+                    else if (sourceMode == ChartDataSourceMode.Selection)
                         cmbObjectFilter.SelectedItem = _entrySourceSelected;
-                    else if (sourceMode == ChartDataSourceMode.KeepObjects)
+                    else if (sourceMode == ChartDataSourceMode.Objects)
                         cmbObjectFilter.SelectedItem = _entrySourceKeepObjects;
                     else if (sourceMode == ChartDataSourceMode.Visibility)
                         cmbObjectFilter.SelectedItem = _entrySourceVisibility;
@@ -1464,12 +1466,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                 if (chartData.HasBrushForOtherSegment == true)
                 {
                     if (chartData.CutOffBrush != null)
-                        chartData.CutOffBrush.DrawTo(e.Graphics, PreviewBackground.Polygon3);
+                        chartData.CutOffBrush.DrawTo(e.Graphics, PreviewBackground.None);
                 }
                 else if (chartData.HasSymbolForOtherSegment == true)
                 {
                     if (chartData.CutOffSymbol != null)
-                        chartData.CutOffSymbol.DrawTo(e.Graphics, false, PreviewBackground.Polygon3, true);
+                        chartData.CutOffSymbol.DrawTo(e.Graphics, false, PreviewBackground.None, true);
                 }
             }
             catch

@@ -573,18 +573,18 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             g.SetClip(new Rectangle(0, 0, ATTRIBUTE_BITMAP_SIZE, ATTRIBUTE_BITMAP_SIZE));
 
             if (inxDataSeries < 0 || inxDataSeries >= _chartData.DataSeries.Length)
-                br.DrawTo(g, PreviewBackground.Transparent);
+                br.DrawTo(g, PreviewBackground.None);
             else if (inxColumn < 0 || inxColumn >= _chartData.DataSeries[inxDataSeries].ColumnKeys.Length)
-                br.DrawTo(g, PreviewBackground.Transparent);
+                br.DrawTo(g, PreviewBackground.None);
             else if (_chartData.DataSeries[inxDataSeries].HasBrushes)
             {
                 RgBrush column = _chartData.DataSeries[inxDataSeries].Brushes[inxColumn];
-                column.DrawTo(g, PreviewBackground.LightGray);
+                column.DrawTo(g, PreviewBackground.ControlColor);
             }
             else if (_chartData.DataSeries[inxDataSeries].HasSymbols)
             {
                 RgSymbol column = _chartData.DataSeries[inxDataSeries].Symbols[inxColumn];
-                column.DrawTo(g, false, PreviewBackground.Transparent, true);
+                column.DrawTo(g, false, PreviewBackground.None, true);
             }
             g.ResetClip();
             g.Dispose();
@@ -634,9 +634,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             g.Clear(ultraTree1.Appearance.BackColor);
 
             if (newAttribute is RgBrush)
-                ((RgBrush)newAttribute).DrawTo(g, PreviewBackground.LightGray);
+                ((RgBrush)newAttribute).DrawTo(g, PreviewBackground.ControlColor);
             else if (newAttribute is RgSymbol)
-                ((RgSymbol)newAttribute).DrawTo(g, false, PreviewBackground.Transparent, true);
+                ((RgSymbol)newAttribute).DrawTo(g, false, PreviewBackground.None, true);
 
             g.ResetClip();
             g.Dispose();
@@ -1517,7 +1517,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             List<UnloadedColumn> numericColumns = new List<UnloadedColumn>();
             for (int i = 0; i < _unloadedColumnsOfSourceLayer.Count; i++)
             {
-                if (_unloadedColumnsOfSourceLayer[i].IsNumeric)
+                if (_unloadedColumnsOfSourceLayer[i].Type == LayerColumnType.Integer || _unloadedColumnsOfSourceLayer[i].Type == LayerColumnType.FloatingPoint)
                     numericColumns.Add(_unloadedColumnsOfSourceLayer[i]);
             }
 
@@ -1656,7 +1656,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                 return;
             UltraTreeNode node = ultraTree1.Nodes[dsInx];
             UltraTreeNodeColumn col = node.DataColumnSetResolved.Columns[TEXT_COLUMN_KEY];
-            node.Cells[TEXT_COLUMN_KEY].AllowEdit = AllowCellEdit.Full;
+            node.Cells[TEXT_COLUMN_KEY].AllowEdit = DefaultableBoolean.True;
             node.ActivateCell(col);
             node.BeginCellEdit(col);
         }
@@ -1720,7 +1720,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             // in DataSeries.
             _chartData.DataSeries[inx].Name = (string)e.Node.Cells[TEXT_COLUMN_KEY].Value;
             chartDataChanged();
-            ultraTree1.Nodes[inx].Cells[TEXT_COLUMN_KEY].AllowEdit = AllowCellEdit.Default;
+            ultraTree1.Nodes[inx].Cells[TEXT_COLUMN_KEY].AllowEdit = DefaultableBoolean.Default;
         }
 
         private void handle_ultraTree1_MouseDoubleClick(object sender, MouseEventArgs e)

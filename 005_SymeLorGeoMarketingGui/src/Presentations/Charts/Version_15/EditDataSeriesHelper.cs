@@ -77,8 +77,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
     public static ApiChartIdentifier CreateInvalid()
     {
       // GlobalType and ChartType hold placeholder values here. Test Valid before using them.
-      return new ApiChartIdentifier((GlobalChartType)GlobalChartTypesPieHistogram.Undefined,
-        ChartTypes3Dim.NoChart3Dim, false);
+      return new ApiChartIdentifier(default(GlobalChartType),
+        default(ChartType), false);
     }
   }
 

@@ -70,7 +70,14 @@ namespace SymeLor.GeoMarketing.Api
         /// </summary>
         public ChartPresentationDescription15 ChartPresentationDescription15
         {
-            get { return ChartPresentationDescription15.FromChartDescriptions(ChartDescriptions, SourceModes, true); }
+            get
+            {
+                ChartPresentationDescription15 description = ChartPresentationDescription15.FromChartDescriptions(ChartDescriptions, SourceModes, true);
+                String[] filters = Filters;
+                for (int i = 0; filters != null && i < description.DataSeries.Length && i < filters.Length; i++)
+                    description.DataSeries[i].Filter = filters[i] ?? "";
+                return description;
+            }
         }
 
         /// <summary>
@@ -91,6 +98,55 @@ namespace SymeLor.GeoMarketing.Api
                 formulas[i] = oldFormulas != null && i < oldFormulas.Length ? oldFormulas[i] : "";
             }
             ChangeModeSettings(mapLayer, mapLayer.Layer, description.ToChartDescriptions(), sourceModes, objectKeys, formulas);
+        }
+
+        /// <summary>
+        /// Shows the given charts with data of a map layer or of a layer; each series keeps its
+        /// source mode and filter, the object keys of the element stay.
+        /// </summary>
+        public void ChangeSettings(ChartPresentationDescription15 description, object dataSource)
+        {
+            MapLayer mapLayer = dataSource as MapLayer;
+            Layer layer = mapLayer != null ? mapLayer.Layer : (Layer)dataSource;
+            ChartDataSourceMode[] sourceModes = new ChartDataSourceMode[description.DataSeries.Length];
+            int[][] objectKeys = new int[sourceModes.Length][];
+            String[] formulas = new String[sourceModes.Length];
+            int[][] oldObjectKeys = ObjectKeys;
+            for (int i = 0; i < sourceModes.Length; i++)
+            {
+                sourceModes[i] = description.DataSeries[i].SourceMode;
+                objectKeys[i] = oldObjectKeys != null && i < oldObjectKeys.Length ? oldObjectKeys[i] : new int[0];
+                formulas[i] = description.DataSeries[i].Filter;
+            }
+            ChangeModeSettings(mapLayer, layer, description.ToChartDescriptions(), sourceModes, objectKeys, formulas);
+        }
+
+        /// <summary>
+        /// Where the charts take their values: the source map layer, else the source layer.
+        /// </summary>
+        public object DataSource
+        {
+            get
+            {
+                if (SourceMapLayer != null)
+                    return SourceMapLayer;
+                return SourceLayer;
+            }
+        }
+
+        /// <summary>
+        /// Draws the charts of a version 15 description with values of a data source into a
+        /// bitmap of the given size. Charts are drawn by the chart renderer of a map layer, so a
+        /// source without one in a map (a plain layer not shown by this element) gives null.
+        /// </summary>
+        public Bitmap Preview15(ChartPresentationDescription15 description, object dataSource, Size size)
+        {
+            MapLayer mapLayer = dataSource as MapLayer;
+            if (mapLayer == null && dataSource is Layer && SourceMapLayer != null && SourceMapLayer.Layer.Key == ((Layer)dataSource).Key)
+                mapLayer = SourceMapLayer;
+            if (mapLayer == null)
+                return null;
+            return mapLayer.Presentations.Charts.Preview15(description, size, false, 0);
         }
 
         /// <summary>

@@ -63,9 +63,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 }
                 if (_pnl_Import_ErrorFixing != null)
                 {
-#if DATAHANDLER // FixErrorsControl (the import family) is out of the build
                     this.FixImportErrorsControl.Dispose();
-#endif
                     _pnl_Import_ErrorFixing.Dispose();
                 }
 
@@ -173,11 +171,9 @@ namespace SymeLor.GeoMarketing.QuickStart
                         this._pnl_Import_ErrorFixing.Location = _pnlParameters.Location;
 
                         this._parentForm.Controls.Add(this._pnl_Import_ErrorFixing);
-#if DATAHANDLER // FixErrorsControl (the import family) is out of the build
                         FixErrorsControl fe = new FixErrorsControl();
                         fe.Dock = DockStyle.Fill;
                         this._pnl_Import_ErrorFixing.Controls.Add(fe);
-#endif
                     }
                     break;
 
@@ -429,7 +425,6 @@ namespace SymeLor.GeoMarketing.QuickStart
             }
         }
 
-#if DATAHANDLER // FixErrorsControl (the import family) is out of the build
         public FixErrorsControl FixImportErrorsControl
         {
             get
@@ -438,7 +433,6 @@ namespace SymeLor.GeoMarketing.QuickStart
                 return (FixErrorsControl)_pnl_Import_ErrorFixing.Controls[0];
             }
         }
-#endif
 
 
         public ReplaceLayerProgressControl UpdateProjectLayerProgressControl

@@ -296,14 +296,14 @@ namespace SymeLor.GeoMarketing.QuickStart
 						this._dataSourceType = (DataSourceType)Enum.Parse(typeof(DataSourceType), reader.GetAttribute("sourcetype"), true);
 						// FileType is only read for file sources. For other sources it keeps its
 						// default of EXCEL.
-						if (this._dataSourceType == DataSourceType.FILE)
+						if (this._dataSourceType == DataSourceType.File)
 						{
 							this._fileType = (FileType)Enum.Parse(typeof(FileType), reader.GetAttribute("filetype"), true);
 							this._sourceFileName = reader.GetAttribute("sourcefilename");
 						}
 						// Both Access files and databases store a table name and a connection
 						// string.
-						if ((this._dataSourceType == DataSourceType.FILE && this._fileType == FileType.ACCESS) || (this._dataSourceType == DataSourceType.DATABASE))
+						if ((this._dataSourceType == DataSourceType.File && this._fileType == FileType.OleDb) || (this._dataSourceType == DataSourceType.ODBC))
 						{
 							this._tableName = reader.GetAttribute("tablename");
 							// The connection string is the element's text content, not an
@@ -312,7 +312,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 						}
 						// Only delimited text files record an encoding. For all other sources
 						// EncodingString stays empty.
-						if ((this._dataSourceType == DataSourceType.FILE && this._fileType == FileType.DELIMITED_TEXT))
+						if ((this._dataSourceType == DataSourceType.File && this._fileType == FileType.Text))
 						{
 							this._encodingString = reader.GetAttribute("encoding");
 						}
@@ -365,7 +365,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 		/// Defaults stay in effect when the matching element or attribute is absent from the
 		/// metadata.
 		/// </summary>
-		private FileType _fileType = FileType.EXCEL;
+		private FileType _fileType = FileType.OleDb;
 		private DataSourceType _dataSourceType;
 		private string _tableName = "";
 		private string _connectionString = "";

@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using SymeLor.GeoMarketing.QuickStart;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.QuickStart
+{
+    /// <summary>
+    /// The quick-start task "visualize locations" as its panel button starts it
+    /// (QuickStartManager.ExecTask_VisualizeLocations), driven as the user drives its dialogs.
+    /// </summary>
+    [Collection("Started program")]
+    public class VisualizeLocationsTests : IDisposable
+    {
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        static readonly Assembly Module = typeof(QuickStartApi).Assembly;
+
+        readonly StartedProgram _started;
+        readonly Project _project;
+
+        public VisualizeLocationsTests(StartedProgram started)
+        {
+            _started = started;
+            _project = started.App.NewProject(Path.Combine(started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
+        }
+
+        public void Dispose()
+        {
+            _started.NewProject();
+        }
+
+        static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, Any).GetValue(o);
+        }
+
+        static void Click(Form form, string button)
+        {
+            form.BeginInvoke(new Action(Field<Button>(form, button).PerformClick));
+        }
+
+        // J64: a list of points with coordinates (chosen as the data source, its coordinate columns
+        // as the position) becomes a point layer of the project, shown in a map.
+        [Fact]
+        public void VisualizeLocations_ImportsThePointsOfAFileAsALayerShownInAMap()
+        {
+            string file = Path.Combine(_started.Dir, "shops.csv");
+            File.WriteAllText(file, "Name;Longitude;Latitude\nFirst;8.5;50.1\nSecond;9.25;50.5\nThird;10;51\n");
+
+            string step = "source";
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (form.GetType().Name == "frmPositionParameters" && step == "position")
+                {
+                    step = "import";
+                    Field<RadioButton>(form, "rbCoordinateMode").Checked = true;
+                    Field<ComboBox>(form, "cmbLong").SelectedIndex = 1;
+                    Field<ComboBox>(form, "cmbLat").SelectedIndex = 2;
+                    Click(form, "btnAccept");
+                }
+                else if (form.GetType().Name == "frmTaskVisualizeLocations" && step == "source")
+                {
+                    step = "position";
+                    // the file the data source button's file dialog hands on
+                    object selector = Field<object>(form, "dataSourceSelector1");
+                    selector.GetType().GetMethod("InitFrom", new[] { typeof(string) }).Invoke(selector, new object[] { file });
+                    Click(form, "btnChangePositionParameters");
+                }
+                else if (form.GetType().Name == "frmTaskVisualizeLocations" && step == "import")
+                {
+                    step = "result";
+                    Click(form, "btnOK");
+                }
+                else if (form.GetType().Name == "frmTaskVisualizeLocations" && step == "result" && Field<Control>(form, "btnClose").Visible)
+                {
+                    step = "closed";
+                    Click(form, "btnClose");
+                }
+            };
+            timer.Start();
+            try
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_VisualizeLocations").Invoke(null, null);
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+
+            Assert.Equal("closed", step);
+            Layer layer = _project.Layers.Cast<Layer>().Single(l => l.Name == "shops");
+            Assert.Equal(SymeLor.GeoMarketing.Api.LayerType.Point, layer.Type);
+            Assert.Equal(3, layer.ObjectCount);
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            Assert.Contains("shops", map.MapLayers.Cast<MapLayer>().Select(l => l.Layer.Name));
+
+            // the import is recorded in the layer as the update task reads it back
+            object recorded = Activator.CreateInstance(Module.GetType("SymeLor.GeoMarketing.QuickStart.RecordedImportData"), Any, null, new object[] { layer }, null);
+            Assert.True((bool)recorded.GetType().GetProperty("HasRecordedImport").GetValue(recorded));
+            Assert.Equal("Coordinates", recorded.GetType().GetProperty("PositioningMode").GetValue(recorded).ToString());
+            Assert.Equal("Latitude", recorded.GetType().GetProperty("SourceColNameCoordinateLat").GetValue(recorded));
+            Assert.Equal(file, recorded.GetType().GetProperty("SourceFilename").GetValue(recorded));
+        }
+    }
+}

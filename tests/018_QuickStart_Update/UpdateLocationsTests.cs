@@ -1,0 +1,181 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
+namespace SymeLor.GeoMarketing.Tests.QuickStart
+{
+    /// <summary>
+    /// The quick-start task "update locations" as QuickStartManager starts it: its dialog is given
+    /// the source file as its data source selector opens it, and its OK is run.
+    /// </summary>
+    [Collection("Started program")]
+    public class UpdateLocationsTests : IDisposable
+    {
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        static readonly Assembly Module = typeof(SymeLor.GeoMarketing.QuickStart.QuickStartApi).Assembly;
+
+        readonly StartedProgram _started;
+        readonly Project _project;
+
+        public UpdateLocationsTests(StartedProgram started)
+        {
+            _started = started;
+            _project = started.App.NewProject(Path.Combine(started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
+        }
+
+        public void Dispose()
+        {
+            _started.NewProject();
+        }
+
+        static object Field(object o, string name)
+        {
+            FieldInfo field = o.GetType().GetField(name, Any);
+            return field != null ? field.GetValue(o) : o.GetType().GetProperty(name, Any).GetValue(o, null);
+        }
+
+        static object Call(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethod(name, Any, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(o, args);
+        }
+
+        // The point layer Shops: ids "1", "2", "3", names "Old1", ...
+        Layer Shops(out Column name)
+        {
+            Layer shops = _project.NewLayer("Shops", LayerType.Point, null);
+            _project.LoadResource(shops);
+            name = shops.InsertColumn("Name", LayerColumnType.String, -1, 20);
+            shops.BeginSetValues(new[] { shops.IdColumn, name });
+            for (int i = 0; i < 3; i++)
+            {
+                int index = shops.AddGeoObject(new[] { new Point(8000000 + 10000 * i, 50000000) });
+                shops.SetValue(index, shops.IdColumnIndex, (i + 1).ToString());
+                shops.SetValue(index, name.Index, "Old" + (i + 1));
+            }
+            shops.EndSetValues();
+            return shops;
+        }
+
+        // Runs the task on the source text (columns Id;Name;Long;Lat) updating the layer; fix is
+        // handed the error fixing control after OK.
+        void UpdateLocations(Layer shops, string source, Action<object> fix)
+        {
+            string file = Path.Combine(_started.Dir, "Shops.csv");
+            File.WriteAllText(file, source);
+
+            // In the dialog the task shows: the file is opened as the data source selector opens
+            // it, the position parameters dialog hands on the coordinate columns, OK is run and the
+            // dialog closed; any other dialog is noted and closed.
+            List<string> dialogs = new List<string>();
+            Exception failed = null;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray())
+                {
+                    if (form.GetType().Name != "frmTaskUpdateLocations")
+                    {
+                        dialogs.Add(form.GetType().Name + ": " + form.Text);
+                        form.Close();
+                        continue;
+                    }
+                    if (form.Tag != null)
+                        continue;
+                    form.Tag = "answered";
+                    try
+                    {
+                        Call(Field(form, "dataSourceSelector1"), "InitFrom", file);
+                        // the update target and match columns preselected: the point layer, the
+                        // source's first column
+                        Assert.Equal(shops.Key, ((Layer)Field(((ComboBox)Field(form, "cmbTargetLayer")).SelectedItem, "Layer")).Key);
+                        Assert.Equal("Id", Field(((ComboBox)Field(form, "cmbMatchColumnSource")).SelectedItem, "SourceColumnName"));
+                        object position = Field(form, "_frmPositionParameters");
+                        object[] columns = (object[])Field(Field(form, "_dataHandler"), "SourceColumns");
+                        FieldInfo mode = position.GetType().GetField("_positioningMode", Any);
+                        mode.SetValue(position, Enum.Parse(mode.FieldType, "Coordinates"));
+                        position.GetType().GetField("_sourceColCoordinateLong", Any).SetValue(position, columns[2]);
+                        position.GetType().GetField("_sourceColCoordinateLat", Any).SetValue(position, columns[3]);
+                        ((CheckBox)Field(form, "chkCreateBackupLayer")).Checked = false;
+                        ((CheckBox)Field(form, "chkRepositionLocatins")).Checked = true;
+                        ((Button)Field(form, "btnOK")).PerformClick();
+                        Assert.True((bool)Field(form, "_importFinish"), string.Join("; ", dialogs));
+                        if (fix != null)
+                        {
+                            // the result panel's "error details"
+                            Call(form, "Handle_ResultDisplayControl_ShowErrorDetailsClicked", form, EventArgs.Empty);
+                            fix(Field(Field(form, "_panelManager"), "FixImportErrorsControl"));
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        failed = ex;
+                    }
+                    form.DialogResult = DialogResult.OK;
+                }
+            };
+            answer.Start();
+            try
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_UpdateLocations").Invoke(null, null);
+            }
+            finally
+            {
+                answer.Dispose();
+            }
+            if (failed != null)
+                throw new Exception("in the dialog", failed);
+            Assert.Empty(dialogs);
+        }
+
+        // Object values by id
+        static Dictionary<string, object> ById(Layer layer, int column)
+        {
+            return Enumerable.Range(0, layer.ObjectCount).ToDictionary(i => layer.GetValue(i, layer.IdColumnIndex).ToString(), i => column < 0 ? layer.GetGeoObjectCoordinates(i)[0][0] : layer.GetValue(i, column));
+        }
+
+        // J64: the objects found in the source by their id get its values and positions; the one
+        // the source no longer has is removed.
+        [Fact]
+        public void UpdateLocations_UpdatesMatchedObjectsAndRemovesTheOthers()
+        {
+            Column name;
+            Layer shops = Shops(out name);
+            UpdateLocations(shops, "Id;Name;Long;Lat\r\n2;Second;9.5;50.5\r\n1;First;9.25;50.25\r\n", null);
+            Dictionary<string, object> names = ById(shops, name.Index);
+            Assert.Equal(new[] { "1", "2" }, names.Keys.OrderBy(k => k));
+            Assert.Equal("First", names["1"]);
+            Assert.Equal("Second", names["2"]);
+            // moved to the source's coordinates (millionths of a degree)
+            Assert.Equal(new Point(9250000, 50250000), ById(shops, -1)["1"]);
+        }
+
+        // A row whose coordinates cannot be read is listed in the error fixing panel; corrected
+        // there, "import all" updates its object and empties the list.
+        [Fact]
+        public void UpdateLocations_RowCorrectedInTheErrorListIsImported()
+        {
+            Column name;
+            Layer shops = Shops(out name);
+            UpdateLocations(shops, "Id;Name;Long;Lat\r\n1;First;9.25;50.25\r\n2;Second;east;50.5\r\n3;Third;9.75;50.75\r\n", fixing =>
+            {
+                FarPoint.Win.Spread.SheetView view = (FarPoint.Win.Spread.SheetView)Field(fixing, "fpSpreadImportFailures_Sheet1");
+                Assert.Equal(1, view.Rows.Count);
+                // the grid starts with the coordinates
+                Assert.Equal("east", view.Cells[0, 0].Text);
+                view.Cells[0, 0].Text = "9.5";
+                Call(Field(fixing, "btnImportAll"), "PerformClick");
+                Assert.Equal(0, view.Rows.Count);
+            });
+            Dictionary<string, object> names = ById(shops, name.Index);
+            Assert.Equal("Second", names["2"]);
+            Assert.Equal(new Point(9500000, 50500000), ById(shops, -1)["2"]);
+        }
+    }
+}
