@@ -28,6 +28,19 @@ namespace SymeLor.GeoMarketing.Api {
             return geocoder.HasPostcodeFormat(value);
         }
 
+        /// <summary>
+        /// Returns the accepted column headings of a content type; for ColumnContentType.Id the
+        /// customer number headings.
+        /// </summary>
+        /// <param name="type">The content type of the column</param>
+        /// <param name="countryId">The country code</param>
+        public static string[] GetColumnTerms(ColumnContentType type, string countryId) {
+            if (type == ColumnContentType.Id) {
+                return Import.ImportTools.COSTUMER_COLUMN_TERMS;
+            }
+            return Import.ImportTools.GetColumnTerms(type);
+        }
+
         #region Methods for RegioApplication use only
         /// <summary>
         /// Methods for reagio initialization use only

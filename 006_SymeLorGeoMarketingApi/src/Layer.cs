@@ -125,7 +125,8 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			_backendLayer.OpenOnce();
 			OpenInstances = OpenInstances + 1;
-			if (!_ColumnsLoaded)
+			// A first load reads the columns again: those of an earlier load were disposed on closing.
+			if (!_ColumnsLoaded || OpenInstances == 1)
 				Refresh();
 			if (OpenInstances == 1)
 				Application.Raise_AfterLoadResource(this);
@@ -483,8 +484,8 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>Gets the bounding box of an object.</summary>
 		public GeoBox GetGeoObjectBox(int index) { return new GeoBox(_backendLayer.GetGeoObjectBox(index)); }
 
-		/// <summary>Gets the area of an object.</summary>
-		public double GetGeoArea(int index) { return _backendLayer.GetGeoArea(index); }
+		/// <summary>Gets the area of an object in the square of the distance display unit (the Backend gives square metres).</summary>
+		public double GetGeoArea(int index) { return UnitConverter.ConvertArea(SymeLor.GeoMarketing.Shared.GeoLengthUnit.Meter, (SymeLor.GeoMarketing.Shared.GeoLengthUnit)Application.Settings.DistanceDisplayUnits, _backendLayer.GetGeoArea(index)); }
 
 		/// <summary>Gets the bounding box of several objects: the boxes of all of them merged.</summary>
 		public GeoBox GetGeoObjectBox(int[] indices)
@@ -511,15 +512,15 @@ namespace SymeLor.GeoMarketing.Api
 			return geoObject == null ? new Point[0][] : geoObject.GetCoords();
 		}
 
-		/// <summary>Gets the length of a line object.</summary>
-		public double GetGeoLength(int index) { return _backendLayer.GetGeoLength(index); }
+		/// <summary>Gets the length of a line object in the distance display unit (the Backend gives metres).</summary>
+		public double GetGeoLength(int index) { return UnitConverter.Convert(SymeLor.GeoMarketing.Shared.GeoLengthUnit.Meter, (SymeLor.GeoMarketing.Shared.GeoLengthUnit)Application.Settings.DistanceDisplayUnits, _backendLayer.GetGeoLength(index)); }
 
 		/// <summary>Gets the summed length of line objects.</summary>
 		public double GetGeoLength(int[] indices)
 		{
 			double length = 0;
 			foreach (int index in indices)
-				length += _backendLayer.GetGeoLength(index);
+				length += GetGeoLength(index);
 			return length;
 		}
 

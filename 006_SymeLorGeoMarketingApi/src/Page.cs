@@ -273,9 +273,6 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
-		/// Add chart.
-		/// </summary>
-		/// <summary>
 		/// Adds a chart of a version 15 description that takes its values from a map layer or a
 		/// layer; each series keeps its source mode, with no fixed objects and no filter.
 		/// </summary>
@@ -295,6 +292,9 @@ namespace SymeLor.GeoMarketing.Api
 			return AddChart(r, description.ToChartDescriptions(), modes, objectKeys, formulas, mapLayer, layer);
 		}
 
+		/// <summary>
+		/// Add chart.
+		/// </summary>
 		public ChartElement AddChart(RECTANGLE r, ChartDescription[] chartDescriptions, ChartDataSourceMode[] modes, Int32[][] objectKeys, string[] formulas,
 			MapLayer mapLayer, Layer layer)
 		{

@@ -532,9 +532,9 @@ namespace SymeLor.GeoMarketing.DistrictApi
 
 		/// <summary>
 		/// Grows new owners, named by the pattern, until their constraint columns reach the
-		/// maximum values (IDistrictApi.GenerateWithMaxValues).
+		/// maximum values.
 		/// </summary>
-		public void GenerateWithMaxValues(Layer baseLayer, string pattern, string[] constraintColumnKeys, double[] maxValues,
+		private void GenerateWithMaxValues(Layer baseLayer, string pattern, string[] constraintColumnKeys, double[] maxValues,
 			bool combineOr, bool useInfrastructure, bool keepNextLevel)
 		{
 			double[] weights = new double[constraintColumnKeys.Length];

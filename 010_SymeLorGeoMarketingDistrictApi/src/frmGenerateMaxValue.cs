@@ -41,7 +41,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			dgvColumns.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = DistrictManager.StringTable.Get("frmMaxValue") });
 			foreach (Column column in memberLayer.Columns)
 			{
-				if (column.Type == LayerColumnType.String)
+				if (!column.IsNumeric)
 					continue;
 				_NumericColumns.Add(column);
 				// The column's total is the default maximum, as in the generate with radius dialog.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using Clipper2Lib;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 
@@ -361,21 +362,29 @@ namespace SymeLor.GeoMarketing.Backend
             foreach (Column column in ownerLayer.Columns)
                 if (column.IsAggregatedFromBelow)
                     column.UpdateAggregation((Column)memberLayer.OwnerColumn, new int[] { ownerUnsorted }, ta);
-            // Only segmented layers and point layers (their cells) have segments to join.
-            if (_baseLayer.Type != LayerType.Point && !_baseLayer.Segmented)
-                return;
+            // Segmented layers and point layers (their cells) join segments; the members of a
+            // plain area layer are joined by their polygons, with the same even-odd rule.
+            bool plain = _baseLayer.Type != LayerType.Point && !_baseLayer.Segmented;
+            Paths64 polygons = new Paths64();
 
             AggregationHelper geometry = new AggregationHelper();
             long x = 0, y = 0;
             foreach (int member in helper.Members)
             {
-                geometry.XorWithObject(memberLayer.GetSegmentedObjectCoords(member), false);
+                if (plain)
+                    foreach (Point[] part in memberLayer.GetGeoObject_Unsorted_Impl(member).GetCoords())
+                        polygons.Add(new Path64(Array.ConvertAll(part, p => new Point64(p.X, p.Y))));
+                else
+                    geometry.XorWithObject(memberLayer.GetSegmentedObjectCoords(member), false);
                 Point c = memberLayer.GetGeoObjectCentroid_Unsorted_Impl(member);
                 x += c.X;
                 y += c.Y;
             }
             Point centroid = new Point((int)(x / helper.Members.Count), (int)(y / helper.Members.Count));
-            SegmentedGeoObject sgo = new SegmentedGeoObject(_baseLayer, geometry.GetResult(), centroid);
+            IGeoObject sgo = plain
+                ? (IGeoObject)new UnboundGeoObject(Clipper.Union(polygons, FillRule.EvenOdd).ConvertAll(
+                    path => path.ConvertAll(p => new Point((int)p.X, (int)p.Y)).ToArray()).ToArray(), centroid)
+                : new SegmentedGeoObject(_baseLayer, geometry.GetResult(), centroid);
             long sizeHint = long.MaxValue;
             ownerLayer.SetGeoObject_Impl(helper.OwnerKey, sgo, ta,
                 ownerLayer.IsObjectAggregationLocked_Unsorted_Impl(ownerUnsorted), null, -1, ref sizeHint);

@@ -151,12 +151,10 @@ namespace SymeLor.GeoMarketing.Backend
         }
 
         /// <summary>
-        /// Stores the graph in the layer, unless it was created empty (memory only).
+        /// Stores the graph in the layer.
         /// </summary>
         public unsafe void Commit()
         {
-            if (_mode == DistanceGraphCreate.Empty)
-                return;
             Project project = (Project)_layer.Project;
             Transaction ta = _layer.StartAndGetTransaction("TA_DistrictSaveDistanceGraph");
             try

@@ -620,9 +620,9 @@ namespace SymeLor.GeoMarketing.Backend
 
 			IGeoObject g = GetGeoObject_Unsorted_Impl(unsortedIndex);
 			if (g.PartCount == 0) return 0;
-			// A single part needs no hole detection. Its absolute area is used so the ring's
-			// winding direction does not matter.
-			if (g.PartCount == 1) return Math.Abs(GeometryTools.PolygonArea(g.GetCoords(0)));
+			// Areas are in square metres on the sphere. A single part needs no hole detection. Its
+			// absolute area is used so the ring's winding direction does not matter.
+			if (g.PartCount == 1) return Math.Abs(GeometryTools.UnprojPolygonArea(g.GetCoords(0))) * 1e6;
 			int[] index = new int[g.PartCount];
 			bool[] sign = new bool[g.PartCount];
 			double[] areas = new double[g.PartCount];
@@ -631,7 +631,7 @@ namespace SymeLor.GeoMarketing.Backend
 			for (int i = 0; i < g.PartCount; i++)
 			{
 				index[i] = i;
-				areas[i] = Math.Abs(GeometryTools.PolygonArea(parts[i]));
+				areas[i] = Math.Abs(GeometryTools.UnprojPolygonArea(parts[i])) * 1e6;
 			}
 			Array.Sort(areas, index);
 			for (int i = 0; i < g.PartCount; i++)
@@ -666,6 +666,10 @@ namespace SymeLor.GeoMarketing.Backend
 			return result;
 		}
 
+		/// <summary>
+		/// Length of a line, or the outline of a polygon, in metres (as the GeoLength() formula
+		/// and the areas in square metres are read).
+		/// </summary>
 		public unsafe double GetGeoLength_Unsorted_Impl(int unsortedIndex)
 		{
 			if (unsortedIndex < 0) return 0;
@@ -698,7 +702,7 @@ namespace SymeLor.GeoMarketing.Backend
 						{
 							_project.ReadTo(_allocData.GeoDataOffset, offset, &next, 8, _key);
 							offset += 8;
-							result += GeometryTools.GeoDistance(curr, next);
+							result += GeometryTools.GeoDistance(curr, next) * 1000.0;
 							curr = next;
 						}
 					}
@@ -742,7 +746,7 @@ namespace SymeLor.GeoMarketing.Backend
 								{
 									_project.ReadTo(baseLayer._allocData.SegmentDataOffset, curr, &pt1, 8, baseLayer._key);
 									curr += 8;
-									result += GeometryTools.GeoDistance(pt0, pt1);
+									result += GeometryTools.GeoDistance(pt0, pt1) * 1000.0;
 									pt0 = pt1;
 								}
 							}
@@ -775,13 +779,13 @@ namespace SymeLor.GeoMarketing.Backend
 						{
 							_project.ReadTo(_allocData.GeoDataOffset, offset, &next, 8, _key);
 							offset += 8;
-							result += GeometryTools.GeoDistance(curr, next);
+							result += GeometryTools.GeoDistance(curr, next) * 1000.0;
 							curr = next;
 						}
 						// Polygon outlines are closed by adding the edge from the last point back
 						// to the first. When a part has only one point, next is still the zero
 						// point and this adds a distance from the origin.
-						result += GeometryTools.GeoDistance(next, first);
+						result += GeometryTools.GeoDistance(next, first) * 1000.0;
 					}
 					return result;
 					}

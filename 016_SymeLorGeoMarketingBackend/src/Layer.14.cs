@@ -206,9 +206,9 @@ namespace SymeLor.GeoMarketing.Backend
                                     for (int i = 0; i < polygons.Length; i++)
                                     {
                                         if (holes[i])
-                                            intersectionArea -= Math.Abs(GeometryTools.PolygonArea(polygons[i]));
+                                            intersectionArea -= Math.Abs(GeometryTools.UnprojPolygonArea(polygons[i])) * 1e6;
                                         else
-                                            intersectionArea += Math.Abs(GeometryTools.PolygonArea(polygons[i]));
+                                            intersectionArea += Math.Abs(GeometryTools.UnprojPolygonArea(polygons[i])) * 1e6;
                                     }
 
                                     //Only proceed if we have actual intersection

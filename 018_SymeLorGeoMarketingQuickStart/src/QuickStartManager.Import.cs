@@ -26,13 +26,6 @@ namespace SymeLor.GeoMarketing.QuickStart {
             frm.Dispose();
         }
 
-        /// <summary>
-        /// The data import of the Gui, as its tool "FileImport" starts it.
-        /// </summary>
-        public static void ExecTask_Import() {
-            GuiComponentAccessor.Instance.ToolClick("FileImport");
-        }
-
         public static void ExecTask_UpdateLocations() {
             frmTaskUpdateLocations frm = new frmTaskUpdateLocations();
             frm.StartPosition = FormStartPosition.CenterParent;
@@ -49,7 +42,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
         public static Encoding[] Encodings {
             get {
                 if (_encodings == null) {
-                    int[] codePages = new int[] { 1256, 1257, 28592, 1250, 936, 950, 20866, 1251, 863, 1253, 1255, 861, 932, 949, 28605, 865, 437, 28592, 860, 874, 1254, 65000, 65001, 1200, 1201, 20127, 1258, 850, 28591, 1252 };
+                    int[] codePages = new int[] { 1256, 1257, 28592, 1250, 936, 950, 20866, 1251, 863, 1253, 1255, 861, 932, 949, 28605, 865, 437, 858, 860, 874, 1254, 65000, 65001, 1200, 1201, 20127, 1258, 850, 28591, 1252 };
                     Encoding[] encodings = new Encoding[codePages.Length];
                     for (int i = 0; i < codePages.Length; i++)
                         encodings[i] = Encoding.GetEncoding(codePages[i]);

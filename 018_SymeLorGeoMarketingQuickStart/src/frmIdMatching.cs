@@ -97,7 +97,7 @@ namespace SymeLor.GeoMarketing.QuickStart
       // The country-specific ID terms take precedence over the first-column default. When they
       // match, the ID is read from the source column instead of being created automatically.
       if ((importSettings.SelectedCountry != null) &&
-        (IsIdAvailable(SymeLor.GeoMarketing.Api.Import.ImportTools.GetColumnTerms(ColumnContentType.Id), out scwId)))
+        (IsIdAvailable(Countries.GetColumnTerms(ColumnContentType.Id, importSettings.SelectedCountry.CountryCode), out scwId)))
       {
         // Guaranteed non-null here, because IsIdAvailable only returns true after assigning it.
         _sourceMatchColumn = scwId;

@@ -164,8 +164,8 @@ namespace SymeLor.GeoMarketing.QuickStart {
 
       // Coordinates found?
       if (countriesInitialized) {
-        _sourceColCoordinateLong = QuickStartTools.FindSourceColumn(_dataHandler, SymeLor.GeoMarketing.Api.Import.ImportTools.GetColumnTerms(ColumnContentType.Longtitude));
-        _sourceColCoordinateLat = QuickStartTools.FindSourceColumn(_dataHandler, SymeLor.GeoMarketing.Api.Import.ImportTools.GetColumnTerms(ColumnContentType.Latitude));
+        _sourceColCoordinateLong = QuickStartTools.FindSourceColumn(_dataHandler, Countries.GetColumnTerms(ColumnContentType.Longtitude, SelectedCountry.CountryCode));
+        _sourceColCoordinateLat = QuickStartTools.FindSourceColumn(_dataHandler, Countries.GetColumnTerms(ColumnContentType.Latitude, SelectedCountry.CountryCode));
       }
       
       // Coordinates win only when both longitude and latitude columns were found; one alone falls

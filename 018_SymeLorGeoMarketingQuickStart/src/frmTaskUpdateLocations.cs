@@ -753,7 +753,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             foreach (SourceColumnWrapper sourceColumnWrapper2 in this._dataHandler.SourceColumns)
             {
                 this.cmbMatchColumnSource.Items.Add((object)sourceColumnWrapper2);
-                if (this.SelectedCountry != null && sourceColumnWrapper1 == null && QuickStartTools.TermFound(sourceColumnWrapper2.SourceColumnName, SymeLor.GeoMarketing.Api.Import.ImportTools.GetColumnTerms((ColumnContentType)5)))
+                if (this.SelectedCountry != null && sourceColumnWrapper1 == null && QuickStartTools.TermFound(sourceColumnWrapper2.SourceColumnName, Countries.GetColumnTerms((ColumnContentType)5, this.SelectedCountry.CountryCode)))
                     sourceColumnWrapper1 = sourceColumnWrapper2;
             }
             SourceColumnWrapper sourceColumnWrapper3 = (SourceColumnWrapper)null;

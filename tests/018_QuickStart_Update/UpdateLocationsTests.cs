@@ -71,54 +71,65 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             File.WriteAllText(file, source);
 
             // In the dialog the task shows: the file is opened as the data source selector opens
-            // it, the position parameters dialog hands on the coordinate columns, OK is run and the
-            // dialog closed; any other dialog is noted and closed.
+            // it, the position parameters dialog (its button) is given the coordinate columns, OK
+            // is run and the dialog closed; any other dialog is noted and closed.
             List<string> dialogs = new List<string>();
             Exception failed = null;
+            string step = "source";
             Timer answer = new Timer { Interval = 100 };
             answer.Tick += (s, e) =>
             {
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray())
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (form.GetType().Name == "frmPositionParameters" && step == "position")
                 {
-                    if (form.GetType().Name != "frmTaskUpdateLocations")
+                    step = "update";
+                    ((RadioButton)Field(form, "rbCoordinateMode")).Checked = true;
+                    ((ComboBox)Field(form, "cmbLong")).SelectedIndex = 2;
+                    ((ComboBox)Field(form, "cmbLat")).SelectedIndex = 3;
+                    form.BeginInvoke(new Action(((Button)Field(form, "btnAccept")).PerformClick));
+                    return;
+                }
+                if (form.GetType().Name != "frmTaskUpdateLocations")
+                {
+                    dialogs.Add(form.GetType().Name + ": " + form.Text);
+                    form.Close();
+                    return;
+                }
+                if (step == "position" || step == "done")
+                    return;
+                try
+                {
+                    if (step == "source")
                     {
-                        dialogs.Add(form.GetType().Name + ": " + form.Text);
-                        form.Close();
-                        continue;
-                    }
-                    if (form.Tag != null)
-                        continue;
-                    form.Tag = "answered";
-                    try
-                    {
+                        step = "position";
                         Call(Field(form, "dataSourceSelector1"), "InitFrom", file);
                         // the update target and match columns preselected: the point layer, the
                         // source's first column
                         Assert.Equal(shops.Key, ((Layer)Field(((ComboBox)Field(form, "cmbTargetLayer")).SelectedItem, "Layer")).Key);
                         Assert.Equal("Id", Field(((ComboBox)Field(form, "cmbMatchColumnSource")).SelectedItem, "SourceColumnName"));
-                        object position = Field(form, "_frmPositionParameters");
-                        object[] columns = (object[])Field(Field(form, "_dataHandler"), "SourceColumns");
-                        FieldInfo mode = position.GetType().GetField("_positioningMode", Any);
-                        mode.SetValue(position, Enum.Parse(mode.FieldType, "Coordinates"));
-                        position.GetType().GetField("_sourceColCoordinateLong", Any).SetValue(position, columns[2]);
-                        position.GetType().GetField("_sourceColCoordinateLat", Any).SetValue(position, columns[3]);
-                        ((CheckBox)Field(form, "chkCreateBackupLayer")).Checked = false;
-                        ((CheckBox)Field(form, "chkRepositionLocatins")).Checked = true;
-                        ((Button)Field(form, "btnOK")).PerformClick();
-                        Assert.True((bool)Field(form, "_importFinish"), string.Join("; ", dialogs));
-                        if (fix != null)
-                        {
-                            // the result panel's "error details"
-                            Call(form, "Handle_ResultDisplayControl_ShowErrorDetailsClicked", form, EventArgs.Empty);
-                            fix(Field(Field(form, "_panelManager"), "FixImportErrorsControl"));
-                        }
+                        form.BeginInvoke(new Action(((Button)Field(form, "btnChangePositionParameters_Update")).PerformClick));
+                        return;
                     }
-                    catch (Exception ex)
+                    step = "done";
+                    ((CheckBox)Field(form, "chkCreateBackupLayer")).Checked = false;
+                    ((CheckBox)Field(form, "chkRepositionLocatins")).Checked = true;
+                    ((Button)Field(form, "btnOK")).PerformClick();
+                    Assert.True((bool)Field(form, "_importFinish"), string.Join("; ", dialogs));
+                    if (fix != null)
                     {
-                        failed = ex;
+                        // the result panel's "error details"
+                        Call(form, "Handle_ResultDisplayControl_ShowErrorDetailsClicked", form, EventArgs.Empty);
+                        fix(Field(Field(form, "_panelManager"), "FixImportErrorsControl"));
                     }
-                    form.DialogResult = DialogResult.OK;
                 }
+                catch (Exception ex)
+                {
+                    failed = ex;
+                }
+                step = "done";
+                form.DialogResult = DialogResult.OK;
             };
             answer.Start();
             try

@@ -505,7 +505,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			public readonly ChartType Type;
 			private readonly string _Name;
 			public ChartTypeEntry(ChartType type, string name) { Type = type; _Name = name; }
-			public override string ToString() { return GuiManager.StringTable.Get("ChartName_" + _Name); }
+			// The texts are keyed by the singular (Bars2D -> ChartName_Bar2D, StarTies -> ChartName_StarTie).
+			public override string ToString() { return GuiManager.StringTable.Get("ChartName_" + _Name.Replace("Bars", "Bar").Replace("Segments", "Segment").Replace("Ties", "Tie").Replace("Areas", "Area")); }
 		}
 
 		private class ColumnEntry

@@ -116,7 +116,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
       this.lbSeparator.AutoSize = true;
       this.lbSeparator.Location = new System.Drawing.Point(8, 8);
-      this.lbSeparator.Text = "Separator:";
+      this.lbSeparator.Text = GuiManager.StringTable.Get("ImportSeparator");
       this.Controls.Add(this.lbSeparator);
       string[] names = {
         GuiManager.StringTable.Get("ImportSeparatorTabulator"),
@@ -146,7 +146,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
       this.lbTextMarker.AutoSize = true;
       this.lbTextMarker.Location = new System.Drawing.Point(200, 55);
-      this.lbTextMarker.Text = "Text marker:";
+      this.lbTextMarker.Text = GuiManager.StringTable.Get("ImportTextMarker");
       this.cbTextMarker.Name = "cbTextMarker";
       this.cbTextMarker.DropDownStyle = ComboBoxStyle.DropDownList;
       this.cbTextMarker.Items.AddRange(new object[] { GuiManager.StringTable.Get("ImportStringIdentifierNone"), "\"", "'" });
@@ -155,7 +155,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       this.cbTextMarker.SelectedIndexChanged += new EventHandler(this.settings_Changed);
 
       this.ckbFirstLineIsColumnHeader.Name = "ckbFirstLineIsColumnHeader";
-      this.ckbFirstLineIsColumnHeader.Text = "First line holds the column names";
+      this.ckbFirstLineIsColumnHeader.Text = GuiManager.StringTable.Get("ImportFirstLineIsColumnHeader");
       this.ckbFirstLineIsColumnHeader.Location = new System.Drawing.Point(16, 78);
       this.ckbFirstLineIsColumnHeader.Size = new System.Drawing.Size(300, 20);
       this.ckbFirstLineIsColumnHeader.CheckedChanged += new EventHandler(this.settings_Changed);

@@ -68,7 +68,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       this.SuspendLayout();
 
       this.ckbFirstLineIsColumnHeader.Name = "ckbFirstLineIsColumnHeader";
-      this.ckbFirstLineIsColumnHeader.Text = "First line holds the column names";
+      this.ckbFirstLineIsColumnHeader.Text = GuiManager.StringTable.Get("ImportFirstLineIsColumnHeader");
       this.ckbFirstLineIsColumnHeader.Location = new System.Drawing.Point(8, 8);
       this.ckbFirstLineIsColumnHeader.Size = new System.Drawing.Size(300, 20);
       this.ckbFirstLineIsColumnHeader.CheckedChanged += new EventHandler(this.ckbFirstLineIsColumnHeader_CheckedChanged);

@@ -60,10 +60,10 @@ namespace SymeLor.GeoMarketing.Api.Import
         private static readonly string[] LATITUDE_COLUMN_TERMS = new string[] { "breite", "breitengrad", "latitude", "lat", "y" };
 
         /// <summary>
-        /// GetColumnTerms has no case for customer numbers, so these terms are never used by the
-        /// lookups shown here.
+        /// GetColumnTerms has no case for customer numbers; Countries.GetColumnTerms hands these
+        /// terms on for ColumnContentType.Id.
         /// </summary>
-        private static readonly string[] COSTUMER_COLUMN_TERMS = new string[] { "kundennummer", "kdnr", "kundenr", "kundennr", "customer number", "customer no" };
+        internal static readonly string[] COSTUMER_COLUMN_TERMS = new string[] { "kundennummer", "kdnr", "kundenr", "kundennr", "customer number", "customer no" };
 
         /// <summary>
         /// Prüft die aktuellen Background Projects, ermittelt die jeweiligen Postleitzahlen- Layer und gibt diese zurück.

@@ -393,7 +393,10 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             lock (_projects)
             {
                 CachedProject p = Get(projectID);
-                bool writable = !p.Temp && !p.ReadOnly && p.Compression == ProjectCompressionMode.None;
+                // A temporary store saves into its temp file, so a later Revert reads the saved bytes.
+                if (p.Temp && p.File == null)
+                    p.File = new FileStream(p.FileName = Path.GetTempFileName(), FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+                bool writable = !p.ReadOnly && p.Compression == ProjectCompressionMode.None;
                 ForPages(p, offset, length, (index, page, start, end) =>
                 {
                     if (!page.IsDirty)
