@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Clipper2Lib;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 
@@ -363,17 +362,16 @@ namespace SymeLor.GeoMarketing.Backend
                 if (column.IsAggregatedFromBelow)
                     column.UpdateAggregation((Column)memberLayer.OwnerColumn, new int[] { ownerUnsorted }, ta);
             // Segmented layers and point layers (their cells) join segments; the members of a
-            // plain area layer are joined by their polygons, with the same even-odd rule.
+            // plain area layer are joined by their polygons, with the same exclusive-or rule.
             bool plain = _baseLayer.Type != LayerType.Point && !_baseLayer.Segmented;
-            Paths64 polygons = new Paths64();
+            PolygonClipper polygons = new PolygonClipper();
 
             AggregationHelper geometry = new AggregationHelper();
             long x = 0, y = 0;
             foreach (int member in helper.Members)
             {
                 if (plain)
-                    foreach (Point[] part in memberLayer.GetGeoObject_Unsorted_Impl(member).GetCoords())
-                        polygons.Add(new Path64(Array.ConvertAll(part, p => new Point64(p.X, p.Y))));
+                    polygons.Xor(memberLayer.GetGeoObject_Unsorted_Impl(member).GetCoords());
                 else
                     geometry.XorWithObject(memberLayer.GetSegmentedObjectCoords(member), false);
                 Point c = memberLayer.GetGeoObjectCentroid_Unsorted_Impl(member);
@@ -382,8 +380,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             Point centroid = new Point((int)(x / helper.Members.Count), (int)(y / helper.Members.Count));
             IGeoObject sgo = plain
-                ? (IGeoObject)new UnboundGeoObject(Clipper.Union(polygons, FillRule.EvenOdd).ConvertAll(
-                    path => path.ConvertAll(p => new Point((int)p.X, (int)p.Y)).ToArray()).ToArray(), centroid)
+                ? (IGeoObject)new UnboundGeoObject(polygons.GetResult(), centroid)
                 : new SegmentedGeoObject(_baseLayer, geometry.GetResult(), centroid);
             long sizeHint = long.MaxValue;
             ownerLayer.SetGeoObject_Impl(helper.OwnerKey, sgo, ta,

@@ -112,16 +112,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
         /// terms must equal the whole name, ignoring case.
         /// </summary>
         public static bool TermFound(string searchTerm, string[] terms) {
-            if (searchTerm == null || terms == null) return false;
-            foreach (string term in terms) {
-                if (term.Contains("*")) {
-                    if (searchTerm.ToUpper().Contains(term.ToUpper().Replace("*", "")))
-                        return true;
-                } else if (term.ToUpper().Equals(searchTerm.ToUpper())) {
-                    return true;
-                }
-            }
-            return false;
+            return searchTerm != null && terms != null && ImportTools.TermFound(searchTerm, terms);
         }
 
         /// <summary>The first source column whose name matches one of the terms, or null.</summary>
@@ -239,11 +230,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 
         /// <summary>The column of the layer with that name, or null.</summary>
         public static Column FindColumnInLayer(Layer layer, string columnName) {
-            for (int i = 0; i < layer.Columns.Count; i++) {
-                if (layer.Columns[i].Name == columnName)
-                    return layer.Columns[i];
-            }
-            return null;
+            return layer.Columns.GetFirstColumnWithName(columnName);
         }
 
         /// <summary>The layer column the source column was imported into, or null.</summary>

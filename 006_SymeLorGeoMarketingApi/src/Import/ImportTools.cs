@@ -1068,7 +1068,7 @@ namespace SymeLor.GeoMarketing.Api.Import
         /// <param name="searchTerm"></param>
         /// <param name="terms"></param>
         /// <returns></returns>
-        private static bool TermFound(string searchTerm, string[] terms)
+        public static bool TermFound(string searchTerm, string[] terms)
         {
             foreach (string term in terms)
             {

@@ -394,8 +394,8 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             {
                 CachedProject p = Get(projectID);
                 // A temporary store saves into its temp file, so a later Revert reads the saved bytes.
-                if (p.Temp && p.File == null)
-                    p.File = new FileStream(p.FileName = Path.GetTempFileName(), FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+                if (p.Temp)
+                    OpenTempFile(p);
                 bool writable = !p.ReadOnly && p.Compression == ProjectCompressionMode.None;
                 ForPages(p, offset, length, (index, page, start, end) =>
                 {
@@ -661,11 +661,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             {
                 if (!all && p.Pages.Count == 0)
                     return;
-                if (p.File == null)
-                {
-                    p.FileName = Path.GetTempFileName();
-                    p.File = new FileStream(p.FileName, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
-                }
+                OpenTempFile(p);
                 foreach (KeyValuePair<long, Page> kvp in p.Pages)
                 {
                     p.File.Position = kvp.Key * PageSize;
@@ -683,6 +679,18 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             foreach (long index in drop)
                 p.Pages.Remove(index);
             _cachedPages -= drop.Count;
+        }
+
+        /// <summary>
+        /// Gives a temp project its temp file, once.
+        /// </summary>
+        private static void OpenTempFile(CachedProject p)
+        {
+            if (p.File == null)
+            {
+                p.FileName = Path.GetTempFileName();
+                p.File = new FileStream(p.FileName, FileMode.Create, FileAccess.ReadWrite, FileShare.None);
+            }
         }
 
         private void TrimCache()
