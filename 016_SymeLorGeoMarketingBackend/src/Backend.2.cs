@@ -139,7 +139,7 @@ namespace SymeLor.GeoMarketing.Backend
     }
 
     /// <summary>
-    /// Yields the overview project last, even when it is null.
+    /// Yields the overview project last, when there is one.
     /// </summary>
     public IEnumerable<IProject> ReferenceProjectsWithOverview
     {
@@ -147,7 +147,8 @@ namespace SymeLor.GeoMarketing.Backend
       {
         foreach (Project p in _referenceProjects)
           yield return p;
-        yield return _overviewProject;
+        if (_overviewProject != null)
+          yield return _overviewProject;
       }
     }
 

@@ -286,14 +286,14 @@ namespace SymeLor.GeoMarketing.Backend {
                 // Execute operation
                 bool fitInOnFirstData = !suppressFitIn && !_map.HasLayers() && !_map.HasMixins();
 
-                // On an empty map the projection follows the mixin's background map, even when
+                // On an empty map the projection follows the mixin's background map (when it has one), even when
                 // suppressFitIn skips the fit-in.
                 bool changedProjection = !_map.HasLayers() && !_map.HasMixins();
 
                 MapMixin mapMixin = new MapMixin(key, metadataKey, _map, this);
                 _items.Insert(position, mapMixin);
 
-                if (changedProjection) {
+                if (changedProjection && mapMixin.RootGroup != null) {
                     _map.Projection = ((IMapItem)mapMixin.RootGroup).Map.Projection;
                 }
                 

@@ -330,7 +330,7 @@ namespace SymeLor.GeoMarketing.Api.Import
                     column.Name = _ColumnHeaders[i];
                 else
                     column.Name = "Column " + (i + 1);
-                column.NumberFormat = CultureInfo.CurrentCulture.NumberFormat;
+                column.NumberFormat = (NumberFormatInfo)CultureInfo.CurrentCulture.NumberFormat.Clone();
                 column.Type = GuessType(rows, i, column.NumberFormat);
                 schema[i] = column;
             }

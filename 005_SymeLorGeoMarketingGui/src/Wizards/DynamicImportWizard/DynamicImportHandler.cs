@@ -730,17 +730,17 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
         }
 
         /// <summary>
-        /// Builds one mapping per source column. In Import mode, every column except spherical ones
-        /// is imported as static and the target is cleared first. In update modes, every column
-        /// starts as "do nothing".
+        /// Builds one mapping per source column. When the rows are placed as points or lines, every
+        /// column is imported as static and the target is cleared first. When attributes are
+        /// imported into an existing layer, every column starts as "do nothing".
         /// </summary>
         internal TargetColumnConfiguration[] GetDefaultTargetColumns()
         {
             List<TargetColumnConfiguration> targetColumns = new List<TargetColumnConfiguration>();
             List<string> usedColumns = new List<string>();
-            if (_DataImporter.ImportMode == DataImportMode.Import)
+            if (_DataImporter.ImportMode != DataImportMode.AttributesData)
             {
-                // In Import mode, the columns used for matching and the ID column of a member
+                // When placing rows, the columns used for matching and the ID column of a member
                 // layer are reserved, so no source column gets mapped onto them by name.
                 if (FirstPointConfiguration.MatchColumns != null)
                     foreach (var col in FirstPointConfiguration.MatchColumns)
@@ -760,7 +760,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 for (int i = 0; i < schema.Length; i++)
                 {
                     TargetColumnConfiguration tcc = new TargetColumnConfiguration();
-                    if (_DataImporter.ImportMode == DataImportMode.Import)
+                    if (_DataImporter.ImportMode != DataImportMode.AttributesData)
                     {
                         tcc.Action = ColumnImportAction.Static;
                         tcc.ClearBeforeImport = true;

@@ -165,11 +165,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 case "DataSource":
                     return "ImportAction";
                 case "ImportAction":
-                    if (_DataHandler.ImportMode == DataImportMode.Update)
+                    if (_DataHandler.ImportMode == DataImportMode.AttributesData)
                     {
                         return "MatchColumn";
                     }
-                    else if (_DataHandler.ImportMode != DataImportMode.Update && _DataHandler.FirstPointConfiguration.MatchMode != ImportPositionMode.GeocodingResult)
+                    else if (_DataHandler.ImportMode != DataImportMode.AttributesData && _DataHandler.FirstPointConfiguration.MatchMode != ImportPositionMode.GeocodingResult)
                     {
                         return "GeocodeAction";
                     }
@@ -182,7 +182,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 case "GeocodeAction":
                     return "GetDataColumns";
                 case "GetDataColumns":
-                    if (_DataHandler.ImportMode == DataImportMode.Update)
+                    if (_DataHandler.ImportMode == DataImportMode.AttributesData)
                     {
                         return "CorrectErrors";
                     }
@@ -230,11 +230,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 case "GeocodeAction":
                     return "ImportAction";
                 case "GetDataColumns":
-                    if (_DataHandler.ImportMode == DataImportMode.Update)
+                    if (_DataHandler.ImportMode == DataImportMode.AttributesData)
                     {
                         return "MatchColumn";
                     }
-                    else if (_DataHandler.ImportMode != DataImportMode.Update && _DataHandler.FirstPointConfiguration.MatchMode != ImportPositionMode.GeocodingResult)
+                    else if (_DataHandler.ImportMode != DataImportMode.AttributesData && _DataHandler.FirstPointConfiguration.MatchMode != ImportPositionMode.GeocodingResult)
                     {
                         return "GeocodeAction";
                     }
@@ -245,7 +245,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 case "UpdateGeocode":
                     return "GetDataColumns";
                 case "CorrectErrors":
-                    if (_DataHandler.ImportMode == DataImportMode.Update)
+                    if (_DataHandler.ImportMode == DataImportMode.AttributesData)
                     {
                         return "GetDataColumns";
                     }

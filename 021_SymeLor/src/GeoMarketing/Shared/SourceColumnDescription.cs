@@ -15,5 +15,10 @@ namespace SymeLor.GeoMarketing.Shared
         public bool IsPrimaryKey;
         public int Decimals;
         public NumberFormatInfo NumberFormat;
+
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }
