@@ -469,9 +469,10 @@ namespace SymeLor.GeoMarketing.Api
         Table = 4,
         // Buffer zones generated around the objects of another layer.
         Buffer = 5,
-        // Names another version gave to these layer types.
+        // Names another version gave to these layer types ("individual" layers are the area
+        // layers that the dot density and prism renderers draw on).
         Region = Polygon,
-        Individual = Object,
+        Individual = Polygon,
         Map = Polygon,
         Value = Table
     }
