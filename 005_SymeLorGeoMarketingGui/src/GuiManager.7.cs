@@ -424,6 +424,39 @@ namespace SymeLor.GeoMarketing.Gui
             _mainForm.SetDockableComponentVisible(DockableComponent.Presentation, true);
         }  
 
+        /// <summary>
+        /// The presentation type each tool of the Shading gallery opens (ShadingRubini and
+        /// ShadingStar only open their submenus).
+        /// </summary>
+        internal static readonly Dictionary<string, LayerPresentationType> ShadingToolTypes = new Dictionary<string, LayerPresentationType>
+        {
+            { "ShadingSimple", LayerPresentationType.Simple }, { "ShadingCategory", LayerPresentationType.Characteristics },
+            { "ShadingABC", LayerPresentationType.Abc }, { "ShadingRegABC", LayerPresentationType.AbcLimited },
+            { "ShadingChart", LayerPresentationType.Charts }, { "ShadingDelaunay", LayerPresentationType.Delaunay },
+            { "ShadingDist2Loc", LayerPresentationType.DistanceToNextLocation }, { "ShadingDist2AssLoc", LayerPresentationType.DistanceToMatchedLocation },
+            { "ShadingDotDensity", LayerPresentationType.DotDensity }, { "ShadingGrid", LayerPresentationType.Grid },
+            { "ShadingPictogram", LayerPresentationType.Pictogram }, { "ShadingPortfolio", LayerPresentationType.Portfolio },
+            { "ShadingSymbolPortfolio", LayerPresentationType.SymbolPortfolio }, { "ShadingPrism", LayerPresentationType.Prism },
+            { "ShadingRadial", LayerPresentationType.Radial }, { "ShadingRegRadial", LayerPresentationType.MatchedRadial },
+            { "ShadingRubiniChar", LayerPresentationType.RubiniCharacteristics }, { "ShadingRubiniDist", LayerPresentationType.RubiniDistances },
+            { "ShadingStarChar", LayerPresentationType.StarCharacteristics }, { "ShadingStarDist", LayerPresentationType.StarDistances },
+            { "ShadingStream", LayerPresentationType.Stream }, { "ShadingSymbol", LayerPresentationType.Symbol },
+            { "ShadingSymbol3DPortfolio", LayerPresentationType.Symbol3DPortfolio }
+        };
+
+        /// <summary>
+        /// A tool of the Shading gallery: the presentations pane opens the presentation of the
+        /// tool's type for the work layer, as the map's property editor asks for one.
+        /// </summary>
+        internal void mcShadingPresentation(LayerPresentationType type)
+        {
+            MapLayer ml = GetActiveWorkLayer();
+            if (ml == null)
+                return;
+            _mainForm.SetDockableComponentVisible(DockableComponent.Presentation, true);
+            _mainForm.MapControl.Raise_LayerPresentationChangeRequest(ml, type, false);
+        }
+
         internal void mcInsertAddress()
         {
             // Nothing happens unless the Geocoder feature is available. The user gets a hint when
