@@ -197,6 +197,34 @@ namespace SymeLor.GeoMarketing.Gui
             }
         }
 
+        /// <summary>
+        /// The ribbon's Insert*Layer tools: an empty layer of the tool's type in the active map,
+        /// made as the layer list's context menu makes one.
+        /// </summary>
+        internal void mcInsertLayer(string toolKey)
+        {
+            if (GetActiveMap() == null)
+                return;
+            switch (toolKey)
+            {
+                case "InsertPointLayer":
+                    _mainForm.MapControl.NewLayer(LayerType.Point, "NewLayer_Point");
+                    break;
+                case "InsertAreaLayer":
+                    _mainForm.MapControl.NewLayer(LayerType.Polygon, "NewLayer_Polygon");
+                    break;
+                case "InsertLineLayer":
+                    _mainForm.MapControl.NewLayer(LayerType.Line, "NewLayer_Line");
+                    break;
+                case "InsertObjectLayer":
+                    _mainForm.MapControl.NewLayer(LayerType.Object, "NewLayer_Object");
+                    break;
+                case "InsertRegionLayer":
+                    _mainForm.MapControl.NewLayer(LayerType.Polygon, "NewLayer_SegmentedPolygon");
+                    break;
+            }
+        }
+
         internal void mcMapProjection()
         {
             if (GetActiveMap() != null)

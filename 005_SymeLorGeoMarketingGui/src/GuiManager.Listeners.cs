@@ -488,6 +488,13 @@ namespace SymeLor.GeoMarketing.Gui
 				case "InsertChart":
 					mcSetClickType(LayoutClickType.InsertChart);
 					break;
+				case "InsertPointLayer":
+				case "InsertAreaLayer":
+				case "InsertLineLayer":
+				case "InsertObjectLayer":
+				case "InsertRegionLayer":
+					mcInsertLayer(ToolKey);
+					break;
 				case "InsertGrid":
 					mcSetClickType(LayoutClickType.InsertGrid);
 					break;

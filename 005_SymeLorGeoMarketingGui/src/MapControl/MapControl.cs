@@ -2546,13 +2546,22 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 			}
 		}
 
+		/// <summary>
+		/// A new layer as the context menu makes one on the work layer's node (on an empty map:
+		/// at the top of the map).
+		/// </summary>
+		internal void NewLayer(SymeLor.GeoMarketing.Api.LayerType lt, string ToolKey) {
+			this._ContextMenuNode = this.GetWorkLayerNode();
+			ctxNewLayer(lt, ToolKey);
+		}
+
 		private void ctxNewLayer(SymeLor.GeoMarketing.Api.LayerType lt, string ToolKey) {
 			MethodLogger logger = new MethodLogger("MapControl.ctxNewLayer");
 			logger.LogParam("LayerType", lt);
 			if (this.RaiseClickForPlugins(ToolKey, null)) {
 				return;
 			}
-			MapElementGroup parent = null;
+			MapElementGroup parent = this._Map.ElementRoot;
 			int index = -1;
 			try {
 				if (this._ContextMenuNode != null) {
