@@ -333,6 +333,12 @@ namespace SymeLor.GeoMarketing.Gui
 				mcMapInfo(ToolKey);
 				return;
 			}
+			LayerPresentationType shadingType;
+			if (ShadingToolTypes.TryGetValue(ToolKey, out shadingType))
+			{
+				mcShadingPresentation(shadingType);
+				return;
+			}
 			if (ToolKey.StartsWith("InsertAutoText") && ToolKey != "InsertAutoText")
 			{
 				// The key names the placeholder that layout texts replace, e.g. [Date].
