@@ -305,8 +305,6 @@ namespace SymeLor.GeoMarketing.Gui
                 map.Layout.StartTransaction("TA_MapLayer_ShowObjects");
                 try
                 {
-                    // -2 and -3 are passed to SetObjectsVisible as given, with no meaning defined
-                    // here.
                     map.WorkLayer.SetObjectsVisible(-2, true);
                     // Selection is cleared after the change so the affected objects stop being
                     // marked.

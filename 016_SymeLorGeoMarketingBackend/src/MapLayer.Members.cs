@@ -615,13 +615,15 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				_map.ManagedPage.Layout.WriteLock(ta);
 				_layer.ReadLock(ta);
-				if (objectKey == -3)
+				// -3: all objects, -2: the selected objects
+				if (objectKey == -3 || objectKey == -2)
 				{
+					UserLayerView view = (UserLayerView)_layer.CurrentUserView;
 					EventHub.FireEvent(ta, this, EventHub.EventType.ObjectVisibilityChanged, false);
 					int physical = _layer.PhysicalObjectCount_Impl;
 					for (int i = 0; i < physical; ++i)
 					{
-						if (!_layer.IsDeletedOrGrouped_Impl(i))
+						if (!_layer.IsDeletedOrGrouped_Impl(i) && (objectKey == -3 || view.IsSelected_Unsorted(i)))
 							SetObjectVisible_Impl(i, visible, ta);
 					}
 					EventHub.FireEvent(ta, this, EventHub.EventType.ObjectVisibilityChanged, true);
