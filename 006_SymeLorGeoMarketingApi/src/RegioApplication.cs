@@ -374,10 +374,26 @@ namespace SymeLor.GeoMarketing.Api
         /// </summary>
         public static ProjectionType ProjectionTypeFromFactory(IProjectionFactory factory)
         {
-            if (factory == null || !Enum.IsDefined(typeof(ProjectionType), (int)factory.ProjectionType))
+            ProjectionType type;
+            if (factory == null || !ProjectionTypesByTag.TryGetValue(factory.ProjectionType, out type))
                 return ProjectionType.Unknown;
-            return (ProjectionType)factory.ProjectionType;
+            return type;
         }
+
+        // The type tag of each projection factory (family, class bits and running number, as
+        // 017 ProjectionEnum) and the projection it names.
+        static readonly Dictionary<ushort, ProjectionType> ProjectionTypesByTag = new Dictionary<ushort, ProjectionType>
+        {
+            { 0x010, ProjectionType.CylindricalEquidistant }, { 0x020, ProjectionType.CylindricalEqualArea },
+            { 0x040, ProjectionType.Mercator }, { 0x0C0, ProjectionType.TransverseMercator },
+            { 0x210, ProjectionType.ConicEquidistant }, { 0x220, ProjectionType.AlbersConicEqualArea },
+            { 0x240, ProjectionType.LambertConicConformal }, { 0x590, ProjectionType.AzimuthalEquidistant },
+            { 0x5A0, ProjectionType.AzimuthalEqualArea }, { 0x5C0, ProjectionType.Stereographic },
+            { 0x580, ProjectionType.Orthographic }, { 0x581, ProjectionType.Gnomonic },
+            { 0x610, ProjectionType.EckertIII }, { 0x621, ProjectionType.EckertIV },
+            { 0x611, ProjectionType.EckertV }, { 0x622, ProjectionType.EckertVI },
+            { 0x620, ProjectionType.Mollweide }, { 0x630, ProjectionType.Sinusoidal }
+        };
 
         #endregion
 

@@ -214,7 +214,24 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 if( _disposed )
                     throw new ObjectDisposedException( MethodBase.GetCurrentMethod().DeclaringType.FullName );
-                _projection = value;
+                Transaction trans = _owner.StartAndGetTransaction( "TA_SetProjection" );
+                try
+                {
+                    _owner.WriteLock( trans );
+                    EventHub.FireEvent( trans, this, EventHub.EventType.ProjectionChanged, false );
+                    trans.SaveObjectMemento( this );
+                    _projection = value;
+                    EventHub.FireEvent( trans, this, EventHub.EventType.ProjectionChanged, true );
+                }
+                catch
+                {
+                    _owner.RollbackTransaction();
+                    throw;
+                }
+                finally
+                {
+                    _owner.CommitTransaction();
+                }
             }
         }
 
