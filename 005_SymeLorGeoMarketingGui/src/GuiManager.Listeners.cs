@@ -333,6 +333,12 @@ namespace SymeLor.GeoMarketing.Gui
 				mcMapInfo(ToolKey);
 				return;
 			}
+			LayerPresentationType shadingType;
+			if (ShadingToolTypes.TryGetValue(ToolKey, out shadingType))
+			{
+				mcShadingPresentation(shadingType);
+				return;
+			}
 			if (ToolKey.StartsWith("InsertAutoText") && ToolKey != "InsertAutoText")
 			{
 				// The key names the placeholder that layout texts replace, e.g. [Date].
@@ -487,6 +493,13 @@ namespace SymeLor.GeoMarketing.Gui
 					break;
 				case "InsertChart":
 					mcSetClickType(LayoutClickType.InsertChart);
+					break;
+				case "InsertPointLayer":
+				case "InsertAreaLayer":
+				case "InsertLineLayer":
+				case "InsertObjectLayer":
+				case "InsertRegionLayer":
+					mcInsertLayer(ToolKey);
 					break;
 				case "InsertGrid":
 					mcSetClickType(LayoutClickType.InsertGrid);
