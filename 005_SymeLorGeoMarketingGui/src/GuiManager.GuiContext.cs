@@ -86,11 +86,11 @@ namespace SymeLor.GeoMarketing.Gui
 		}
 
 		/// <summary>
-		/// No symbol is chosen in a palette here: the layout control inserts none.
+		/// The user picks the symbol from the symbol palette.
 		/// </summary>
 		RgSymbol IGuiContext.QuerySymbolFromPalette()
 		{
-			return null;
+			return ShowSymbolDialog(_mainForm, null);
 		}
 
 		void IGuiContext.LayerObjectsByClickSelected(LayoutControl sender, MapLayer mapLayer, int ObjectIndex)
@@ -264,6 +264,21 @@ namespace SymeLor.GeoMarketing.Gui
 		void IGuiContext.ChartInserted(RECTANGLE r)
 		{
 			AddNewLayoutChart(r);
+		}
+
+		void IGuiContext.TOCInserted(RECTANGLE r)
+		{
+			AddNewToc(r);
+		}
+
+		void IGuiContext.MapScaleInserted(RECTANGLE r)
+		{
+			AddNewMapScale(r);
+		}
+
+		void IGuiContext.NorthArrowInserted(RECTANGLE r)
+		{
+			AddNewNorthArrow(r);
 		}
 
 		/// <summary>

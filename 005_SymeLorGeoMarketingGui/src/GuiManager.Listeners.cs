@@ -449,6 +449,12 @@ namespace SymeLor.GeoMarketing.Gui
 				case "FileNewLayout":
 					mcFileNewLayout();
 					break;
+				case "FileNewLayoutLandscape":
+					mcFileNewLayout(true);
+					break;
+				case "FileNewLayoutPortrait":
+					mcFileNewLayout(false);
+					break;
 				case "MyLocation":
 				case "MyMap":
 				case "MyPersonal":
@@ -1050,6 +1056,18 @@ namespace SymeLor.GeoMarketing.Gui
 		internal void mcFileNewLayout()
 		{
 			Layout newLayout = _Application.Project.NewLayout(CreateNameForNewLayout(), null, RegioApplication.Settings.DefaultLayoutSize, RegioApplication.Settings.UseDefaultTemplates);
+			SetResourceVisible(newLayout, true);
+		}
+
+		/// <summary>
+		/// Adds a layout of the default paper size turned to landscape or portrait and shows it.
+		/// </summary>
+		internal void mcFileNewLayout(bool landscape)
+		{
+			System.Drawing.Size size = RegioApplication.Settings.DefaultLayoutSize;
+			if (size.Width > size.Height != landscape)
+				size = new System.Drawing.Size(size.Height, size.Width);
+			Layout newLayout = _Application.Project.NewLayout(CreateNameForNewLayout(), null, size, RegioApplication.Settings.UseDefaultTemplates);
 			SetResourceVisible(newLayout, true);
 		}
 

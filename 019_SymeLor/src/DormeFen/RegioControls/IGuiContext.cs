@@ -305,6 +305,24 @@ namespace SymeLor.GeoMarketing.RegioControls
 		void ChartInserted(RECTANGLE r);
 
         /// <summary>
+        /// Is raised if a table of contents has been drawn; the client inserts it.
+        /// </summary>
+        /// <param name="r">The bounding box of the table of contents.</param>
+        void TOCInserted(RECTANGLE r);
+
+        /// <summary>
+        /// Is raised if a map scale has been drawn; the client inserts it for a map.
+        /// </summary>
+        /// <param name="r">The bounding box of the map scale.</param>
+        void MapScaleInserted(RECTANGLE r);
+
+        /// <summary>
+        /// Is raised if a north arrow has been drawn; the client inserts it for a map.
+        /// </summary>
+        /// <param name="r">The bounding box of the north arrow.</param>
+        void NorthArrowInserted(RECTANGLE r);
+
+        /// <summary>
         /// Is raised if the TableElement has been inserted, added via ShowTable method by the LayoutControl instance.
         /// </summary>
         /// <param name="te">The TableElement inserted</param>

@@ -179,7 +179,19 @@ namespace SymeLor.GeoMarketing.RegioControls
                     break;
                 case LayoutClickType.InsertChart:
                     if (e.Button == MouseButtons.Left)
-                        this.AddChart(ClickPointL);
+                        this.AddChart(ClickPointL, this._GuiContext.ChartInserted);
+                    break;
+                case LayoutClickType.InsertTOC:
+                    if (e.Button == MouseButtons.Left)
+                        this.AddChart(ClickPointL, this._GuiContext.TOCInserted);
+                    break;
+                case LayoutClickType.InsertMapScale:
+                    if (e.Button == MouseButtons.Left)
+                        this.AddChart(ClickPointL, this._GuiContext.MapScaleInserted);
+                    break;
+                case LayoutClickType.InsertNorthArrow:
+                    if (e.Button == MouseButtons.Left)
+                        this.AddChart(ClickPointL, this._GuiContext.NorthArrowInserted);
                     break;
                 case LayoutClickType.InsertPolygon:
                     if (e.Button == MouseButtons.Left)

@@ -291,8 +291,8 @@ namespace SymeLor.GeoMarketing.RegioControls
 
 
         /*------------------------------------------------------------------------*/
-        private void AddChart(Point ClickPoint)
-        // Einfügen eines neuen Diagrammes durch den Benutzer auf der Seite
+        private void AddChart(Point ClickPoint, Action<RECTANGLE> inserted)
+        // Einfügen eines neuen Diagrammes (Inhaltsverzeichnisses, Maßstabs, Nordpfeils) durch den Benutzer auf der Seite
         {
             // keine Layout da -> raus
             if (this._Layout == null)
@@ -318,11 +318,11 @@ namespace SymeLor.GeoMarketing.RegioControls
 
             if (rectangle.IsValidLAndLargerThanZero())
             {
-                // The chart itself is made by the GUI context from the dragged rectangle.
-                this._GuiContext.ChartInserted(rectangle);
+                // The element itself is made by the GUI context from the dragged rectangle.
+                inserted(rectangle);
             }//if
 
-            // The click type is reset even when no chart was made.
+            // The click type is reset even when no element was made.
             this.ClickType = LayoutClickType.Select;
         }//meth
 
