@@ -54,6 +54,14 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
+        /// The name, as the lists that offer map elements show it.
+        /// </summary>
+        public override string ToString()
+        {
+            return Name;
+        }
+
+        /// <summary>
         /// Returns the key of the map element.
         /// </summary>
         public string Key

@@ -452,7 +452,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			IDistrictLayer districtLayer = CreateDistrictLayer(BaseLayer, borderLayer, borderWeight, ColumnKeys, ColumnWeight, tolerance, useInfrastructure);
 			if (DistrictTools.ToBackendColumnKey(weightColKey) != int.MinValue)
 				districtLayer.AdjustOwnerWeightsFromColumn(DistrictTools.ToBackendColumnKey(weightColKey));
-			districtLayer.Optimize(useSelection, keepNextLevel);
+			RunOptimization(districtLayer, delegate { districtLayer.Optimize(useSelection, keepNextLevel); });
 		}
 
 		/// <summary>
@@ -465,7 +465,43 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			IDistrictLayer districtLayer = CreateDistrictLayer(BaseLayer, borderLayer, borderWeight, ColumnKeys, ColumnWeight, tolerance, useInfrastructure);
 			if (DistrictTools.ToBackendColumnKey(weightColKey) != int.MinValue)
 				districtLayer.AdjustOwnerWeightsFromColumn(DistrictTools.ToBackendColumnKey(weightColKey));
-			districtLayer.Optimize(useSelection, DistrictTools.ToBackendColumnKey(disruptionCostColumnKey), maxLocalDisruptionCost, keepNextlevel);
+			RunOptimization(districtLayer, delegate { districtLayer.Optimize(useSelection, DistrictTools.ToBackendColumnKey(disruptionCostColumnKey), maxLocalDisruptionCost, keepNextlevel); });
+		}
+
+		/// <summary>
+		/// An optimization goes on until it is ended (IDistrictLayer.EndOptimization), keeping the
+		/// best assignment it found. Each of its rounds reports the owners' values in percent of
+		/// their targets (OptimizeFeedback); the status bar shows how near the owners have come to
+		/// their targets (100 when every owner meets it), and its cancel button ends the optimization.
+		/// </summary>
+		private void RunOptimization(IDistrictLayer districtLayer, Action optimize)
+		{
+			Progress progress = new Progress("Progress_DistrictOptimize", 0, 100, 0, true);
+			progress.Text = StringTable.Get("Progress_DistrictOptimize");
+			progress.UseText = true;
+			DistrictOptimizeFeedback feedback = delegate(object[][] values, int highlight)
+			{
+				if (values == null)
+					return;
+				double balance = 100;
+				foreach (object[] owner in values)
+					balance = Math.Min(balance, 100 - Math.Abs(Convert.ToDouble(owner[0]) - 100));
+				progress.Value = Math.Max(progress.Value, (int)Math.Max(0, balance));
+				GuiManager.Instance.ProgressStep(progress);
+				if (progress.Cancelled)
+					districtLayer.EndOptimization();
+			};
+			districtLayer.OptimizeFeedback += feedback;
+			GuiManager.Instance.ProgressStart(progress);
+			try
+			{
+				optimize();
+			}
+			finally
+			{
+				districtLayer.OptimizeFeedback -= feedback;
+				GuiManager.Instance.ProgressReset(progress);
+			}
 		}
 
 		private void mcSplitMerge()
@@ -749,13 +785,17 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			Layer memberLayer = GetDistrictedMemberLayer(out workLayer);
 			if (memberLayer == null)
 				return;
-			_SuggestionDistrictLayer = DistrictFacade.CreateDistrictLayer(memberLayer.InternalLayer);
 			List<string> columnKeys = new List<string>();
 			for (int i = 0; i < memberLayer.Columns.Count; i++)
 			{
 				if (memberLayer.Columns[i].Type != LayerColumnType.String)
 					columnKeys.Add(memberLayer.Columns[i].Key);
 			}
+			// the suggestion list's values and targets are those of the columns the window shows
+			double[] weights = new double[columnKeys.Count];
+			for (int i = 0; i < weights.Length; i++)
+				weights[i] = 1;
+			_SuggestionDistrictLayer = CreateDistrictLayer(memberLayer, null, 0, columnKeys.ToArray(), weights, 0, false);
 			_GuiController.SetSuggestionListMenu();
 			_SuggestionsForm = new frmSuggestions(this, workLayer, GuiComponentAccessor.Instance.MdiParent as Form, memberLayer, columnKeys.ToArray(), DistrictFacade);
 			_SuggestionsForm.Show();

@@ -3,6 +3,7 @@ using SymeLor.GeoMarketing.Shared;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.DistrictApi 
 {
@@ -53,17 +54,17 @@ namespace SymeLor.GeoMarketing.DistrictApi
 		/// </summary>
 		private void InitControls()
 		{
-			// Lists district layers from the last map layer down. The MapLayer objects themselves
+			// Lists point layers from the last map layer down. The MapLayer objects themselves
 			// are stored, so CustomerLayer can cast SelectedItem back.
 			for (int i=_CurrentMap.MapLayers.Count-1;i>=0;i--)
 			{
-				if (_CurrentMap.MapLayers[i].Layer.IsBaseLayer == false)
+				if (_CurrentMap.MapLayers[i].Layer.Type == LayerType.Point)
 				{
 					cbCustomerLayer.Items.Add(_CurrentMap.MapLayers[i]);
 				}
 			}
 			// Selecting index 0 fills the customer columns and the branch layer list through
-			// cbCustomerLayer_SelectedIndexChanged. With no district layer, CustomerLayer stays
+			// cbCustomerLayer_SelectedIndexChanged. With no point layer, CustomerLayer stays
 			// null.
 			if (cbCustomerLayer.Items.Count>0)
 			{
@@ -106,7 +107,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 cbSubsidiaries.Items.Clear();
                 for (int i = _CurrentMap.MapLayers.Count - 1; i >= 0; i--)
                 {
-                    if (_CurrentMap.MapLayers[i].Layer.IsBaseLayer == false)
+                    if (_CurrentMap.MapLayers[i].Layer.Type == LayerType.Point)
                     {
                         // The chosen customer layer is left out, compared by Layer.Key, so
                         // customer and branch layers always differ.

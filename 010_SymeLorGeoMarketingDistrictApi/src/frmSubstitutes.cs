@@ -115,7 +115,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
             cbLayer.Items.Clear();
             foreach (Layer layer in this._TargetLayer.Project.Layers)
             {
-                if (layer.Type == LayerType.Object)
+                if (layer.Type == LayerType.Point)
                 {
                     cbLayer.Items.Add(layer);
                 }

@@ -659,6 +659,8 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 GuiComponentAccessor.Instance.ExternalActiveLayoutControl = null;
                 suggestionsMapOverview1.Dispose();
                 _DistrictManager.SuggestionsClosed();
+                // the menus given back take their states again
+                GuiComponentAccessor.Instance.ResumeGuiStateChangeLogic();
             }
             catch (Exception ex)
             {
