@@ -175,11 +175,25 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
         }
 
+        /// <summary>
+        /// The steps after this one are taken as they stand: each is shown and left as Next leaves
+        /// it, and the last one finishes the wizard; a step that refuses stays shown.
+        /// </summary>
         protected virtual void OnFinishNow()
         {
-            if (ValidateThisStep())
+            if (!ValidateThisStep())
+            {
+                return;
+            }
+            if (IsFinished)
             {
                 Wizard.FinishNow();
+                return;
+            }
+            Wizard.MoveNext();
+            if (Wizard.CurrentStep != this)
+            {
+                Wizard.CurrentStep.OnFinishNow();
             }
         }
     }

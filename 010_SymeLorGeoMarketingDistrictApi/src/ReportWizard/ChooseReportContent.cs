@@ -44,7 +44,8 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
         }
 
         /// <summary>
-        /// Lists the columns the layer step found; the columns chosen before stay checked.
+        /// Lists the columns the layer step found; the columns chosen before stay checked, and all
+        /// are checked before any was chosen.
         /// </summary>
         private void ChooseReportContent_ShowStep(object sender, ShowStepEventArgs e)
         {
@@ -53,7 +54,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
                 clbColumns.Items.Clear();
                 List<string> chosen = new List<string>(_ReportManager.ReportColumns ?? new string[0]);
                 foreach (Column c in _ReportManager.AvailableColumns)
-                    clbColumns.Items.Add(c, chosen.Contains(c.Key));
+                    clbColumns.Items.Add(c, _ReportManager.ReportColumns == null || chosen.Contains(c.Key));
                 ckbShowLayout.Checked = _ReportManager.ShowLayout;
                 ckbShowDiagramms.Checked = _ReportManager.ShowDiagramms;
                 ckbShowOwnerDiagramms.Checked = _ReportManager.ShowOwnerDiagramms;

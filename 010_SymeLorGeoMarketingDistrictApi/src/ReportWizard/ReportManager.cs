@@ -458,7 +458,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard {
 
                 // The file is saved into region_<key>, the folder createOwnerReport creates, which
                 // is why the chart runs after the page.
-                pic.Save(_SavePath + "region_" + objectKey + @"\chart1.png", ImageFormat.Png);
+                pic.Save(_SavePath + "region_" + objectKey + Path.DirectorySeparatorChar + "chart1.png", ImageFormat.Png);
                 oChart.Dispose();
                 
 
@@ -554,7 +554,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard {
             g.Dispose();
             renderBm.Dispose();
 
-            pic.Save(_SavePath + "region_" + objectKey + @"\chart2.png", ImageFormat.Png);
+            pic.Save(_SavePath + "region_" + objectKey + Path.DirectorySeparatorChar + "chart2.png", ImageFormat.Png);
             pic.Dispose();
         }
 
@@ -673,7 +673,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard {
 
                 // The chart is saved as chart.png at the export root, the name the index page
                 // links.
-                pic.Save(_SavePath + @"\chart.png", ImageFormat.Png);
+                pic.Save(_SavePath + "chart.png", ImageFormat.Png);
                 oChart.Dispose();
                 
                 return true;
