@@ -857,6 +857,12 @@ namespace SymeLor.GeoMarketing.Gui
 				case "MapSaveLayerDefaultSettings":
 					mcMapSaveLayerDefaultSettings();
 					break;
+				case "MapSectionZoom":
+					mcSetClickType(LayoutClickType.Zoom);
+					break;
+				case "MapSectionPan":
+					mcSetClickType(LayoutClickType.Pan);
+					break;
 				case "MapSectionZoomBack":
 					mcMapSectionZoomBack();
 					break;

@@ -597,6 +597,7 @@ namespace SymeLor.GeoMarketing.Gui
             this.SetCustomizeDialogResources();
             this.AddControlsToPopupControlContainers();
             this.InitFontSizeCombo();
+            this.InitZoomCombo();
             return true;
         }
 

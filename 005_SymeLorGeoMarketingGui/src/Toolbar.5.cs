@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Drawing;
@@ -343,6 +343,11 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         internal void InitZoomCombo()
         {
+            // The same steps as the status bar's page zoom; the Tag carries the value that ToolValueChanged sends.
+            ComboBoxTool tool = (ComboBoxTool)_ToolbarsMngr.Tools["ViewZoom"];
+            tool.ValueList.ValueListItems.Clear();
+            foreach (Controls.ZoomStep step in _MainForm.StatusbarNavigation.PageZoomSteps)
+                tool.ValueList.ValueListItems.Add(step.Value, step.Text).Tag = step.Value;
         }
 
         private bool IsCustomTool(string Key)

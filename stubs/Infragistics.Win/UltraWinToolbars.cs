@@ -710,12 +710,14 @@ namespace Infragistics.Win.UltraWinToolbars
         internal override ToolStripItem CreateItem(bool inMenu)
         {
             ToolStripComboBox cb = new ToolStripComboBox();
-            cb.DropDownStyle = DropDownStyle == DropDownStyle.DropDown ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList;
+            cb.DropDownStyle = DropDownStyle == DropDownStyle.DropDownList ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown;
             int width = InstanceProps.Width > 0 ? InstanceProps.Width : SharedProps.Width;
             if (width > 0) { cb.AutoSize = false; cb.Width = width; }
             cb.SelectedIndexChanged += delegate { if (!_syncing && cb.SelectedIndex >= 0) SelectedIndex = cb.SelectedIndex; };
             cb.TextUpdate += delegate { if (!_syncing && cb.DropDownStyle == ComboBoxStyle.DropDown) { R._text = cb.Text; R._selectedIndex = -1; RaiseValueChanged(); } };
             UltraToolbarsManager.HookKeys(cb.Control, this);
+            // Enter in the edit portion confirms the typed text as a click on the tool.
+            cb.KeyDown += delegate (object s, KeyEventArgs k) { if (k.KeyCode == Keys.Enter && cb.DropDownStyle == ComboBoxStyle.DropDown) PerformClick(); };
             return cb;
         }
 

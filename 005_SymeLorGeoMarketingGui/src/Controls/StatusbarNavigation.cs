@@ -786,6 +786,12 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             }
         }
 
+        /// <summary>The page zoom steps (ZoomStep), which the ribbon's zoom combo offers too.</summary>
+        internal ComboBox.ObjectCollection PageZoomSteps
+        {
+            get { return cbPageZoom.Items; }
+        }
+
         internal void SelectPageZoom(int ZoomValue)
         {
             bool found = false;
