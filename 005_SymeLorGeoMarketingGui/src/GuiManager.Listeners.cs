@@ -240,7 +240,7 @@ namespace SymeLor.GeoMarketing.Gui
 			bool asTemplate = (bool)args[0];
 			OpenFileDialog dlg = new OpenFileDialog();
 			dlg.Title = StringTable.Get(asTemplate ? "DlgCaption_ImportLayoutTemplate" : "DlgCaption_ImportLayoutFromFile");
-			dlg.Filter = StringTable.Get(asTemplate ? "FileFilter_LayoutTemplates" : "FileFilter_LayoutFiles");
+			dlg.Filter = StringTable.Get(asTemplate ? "DlgFilterName_LayoutTemplates" : "DlgFilterName_LayoutFiles");
 			dlg.CheckFileExists = true;
 			if (dlg.ShowDialog(_mainForm) != DialogResult.OK)
 				return;

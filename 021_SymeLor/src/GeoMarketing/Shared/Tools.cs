@@ -491,14 +491,14 @@ namespace SymeLor.GeoMarketing.Shared
         }
 
         /// <summary>
-        /// False for an empty name and for a name with a character that a file name may not hold
-        /// on Windows or here.
+        /// False for an empty path and for a path (its caller's full file path) with a character
+        /// that a path, or its file name, may not hold.
         /// </summary>
         public static bool IsFilenameValid(string fileName)
         {
             if (string.IsNullOrEmpty(fileName) || fileName.Trim().Length == 0)
                 return false;
-            return fileName.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && fileName.IndexOfAny("\\/:*?\"<>|".ToCharArray()) < 0;
+            return fileName.IndexOfAny(Path.GetInvalidPathChars()) < 0 && Path.GetFileName(fileName).IndexOfAny(Path.GetInvalidFileNameChars()) < 0;
         }
 
         /// <summary>
