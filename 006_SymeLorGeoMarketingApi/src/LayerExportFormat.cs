@@ -16,8 +16,9 @@ namespace SymeLor.GeoMarketing.Api
 		public string FileFilter
 		{
             // All members delegate to the wrapped export filter, so values reflect the filter's
-            // current state.
-            get { return _ExportFilter.FileFilter;}
+            // current state. The filter gives its bare pattern ("*.shp"); the dialog's pair is
+            // the format's name with it.
+            get { return _ExportFilter.Name + " (" + _ExportFilter.FileFilter + ")|" + _ExportFilter.FileFilter; }
 		}
 
         /// <summary>

@@ -197,6 +197,7 @@ namespace SymeLor.GeoMarketing.Filters
                             case ColumnType.String:
                                 sw.WriteLine("char (" + CodePageFinder.GetColLength(col.Length, encoding) + ")");
                                 break;
+                            case ColumnType.Integer:
                             case ColumnType.LongInteger:
                                 sw.WriteLine("integer");
                                 break;

@@ -360,6 +360,9 @@ namespace SymeLor.GeoMarketing.Filters
 							col.TableFont = fd;
 							if (cols[j].AggregationMode == ColumnAggregationMode.IDColumn)
 								layer.IDColumn = col;
+							// the owner column holds the owner key that ImportDataRecord writes
+							else if (cols[j].AggregationMode == ColumnAggregationMode.OwnerColumn)
+								col.AggregationMode = ColumnAggregationMode.OwnerColumn;
 							cols[j].TargetObject = col;
 							cols[j].TargetWriter = new BinaryWriter(col.GetDataStream(false), Encoding.Unicode);
 							break;

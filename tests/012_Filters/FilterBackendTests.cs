@@ -141,6 +141,22 @@ namespace SymeLor.GeoMarketing.Tests.Filters
                 return (ILayer[])Call(filter, "ImportLicensed", _backend, _project, fs, null, Folder);
         }
 
+        // The file name the ExportLayer tool's dialog proposes for the layer in the format; its Browse
+        // button sets the format's filter as the file dialog's.
+        string ExportDialogFileName(object exportFilter)
+        {
+            SymeLor.GeoMarketing.Api.LayerExportFormat format = (SymeLor.GeoMarketing.Api.LayerExportFormat)Activator.CreateInstance(typeof(SymeLor.GeoMarketing.Api.LayerExportFormat),
+                BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { null, exportFilter }, null);
+            Type dialogType = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmExportLayerAsTemplate", true);
+            using (System.Windows.Forms.SaveFileDialog browse = new System.Windows.Forms.SaveFileDialog())
+                browse.Filter = format.FileFilter;
+            using (System.Windows.Forms.Form dialog = (System.Windows.Forms.Form)Activator.CreateInstance(dialogType, true))
+            {
+                dialogType.GetMethod("Init").Invoke(dialog, new object[] { "Shops", new[] { format }, _dir });
+                return (string)dialogType.GetProperty("Filename").GetValue(dialog);
+            }
+        }
+
         [Theory]
         [InlineData(typeof(NativeExportFilter), typeof(NativeImportFilter), ".lay", LayerType.Polygon)]
         [InlineData(typeof(ShpExportFilter), typeof(ShpImportFilter), ".shp", LayerType.Line)]
@@ -151,13 +167,19 @@ namespace SymeLor.GeoMarketing.Tests.Filters
         {
             ILayer layer = CreateLayer(type);
             // KML keeps the name of an object, no other values
-            string[] columns = exportFilter == typeof(KMLExportFilter) ? new string[0] : new[] { "Sales" };
+            string[] columns = exportFilter == typeof(KMLExportFilter) ? new string[0] : new[] { "Sales", layer.OwnerColumn.Name };
             string[] expected = Rows(new[] { layer }, columns);
-            string file = Path.Combine(_dir, "out" + extension);
-            Export(Activator.CreateInstance(exportFilter), layer, file);
+            object filter = Activator.CreateInstance(exportFilter);
+            string file = ExportDialogFileName(filter);
+            Assert.Equal(Path.Combine(_dir, "Shops" + extension), file);
+            Export(filter, layer, file);
 
             ILayer[] imported = Import(Activator.CreateInstance(importFilter), file);
             Assert.Equal(expected, Rows(imported, columns));
+            // numbers stay numbers (SHP reads its 11 digit integers as floating point)
+            for (int c = 0; c < imported[0].ColumnCount; c++)
+                if (imported[0].GetColumn(c).Name == "Sales")
+                    Assert.Contains(imported[0].GetColumn(c).Type, new[] { ColumnType.Integer, ColumnType.FloatingPoint });
         }
 
         const string Mif = "Version 300\nCharset \"WindowsLatin1\"\nDelimiter \",\"\nCoordSys Earth Projection 1, 104\nColumns 2\n  Name Char(10)\n  Sales Integer\nData\n\n"
