@@ -427,8 +427,11 @@ namespace FarPoint.Win.Spread
             get { return First?.Value; }
             set
             {
+                // CellChanged tells of a changed value: setting the value a cell holds raises none
+                bool changed = !Equals(First?.Value, value);
                 Set(d => d.Value = value);
-                _Grid.Sheet?.OnCellChanged(_Grid, _Row, _Column);
+                if (changed)
+                    _Grid.Sheet?.OnCellChanged(_Grid, _Row, _Column);
             }
         }
 

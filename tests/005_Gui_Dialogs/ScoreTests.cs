@@ -1,0 +1,110 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// J49 score: the CalculateScore tool opens frmScore for the active layer table; the checked
+    /// columns with their weights become a score column of standardised values.
+    /// </summary>
+    [Collection("Started program")]
+    public class ScoreTests
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        readonly StartedProgram _started;
+
+        public ScoreTests(StartedProgram started)
+        {
+            _started = started;
+            started.NewProject();
+        }
+
+        static object Field(object o, string name)
+        {
+            Type t = o.GetType();
+            while (t.GetField(name, Any) == null) t = t.BaseType;
+            return t.GetField(name, Any).GetValue(o);
+        }
+
+        // A weight typed into the signed column is mirrored into the slider column (each column's
+        // CellChanged sets the other); A weighted 1 and B weighted 3 give 0.25 and 0.75 of the
+        // shifted z-values.
+        [Fact]
+        public void CalculateScore_OnTheLayerTable_WritesTheWeightedStandardisedScore()
+        {
+            Project project = _started.App.Project;
+            Layer layer = project.NewLayer("Scored", LayerType.Polygon, null);
+            project.LoadResource(layer);
+            Column a = layer.InsertColumn("A", LayerColumnType.Integer, -1, 0);
+            Column b = layer.InsertColumn("B", LayerColumnType.Integer, -1, 0);
+            layer.BeginSetValues(new[] { a, b });
+            for (int i = 0; i < 4; i++)
+            {
+                int x = 8000000 + 10000 * i, y = 50000000;
+                int index = layer.AddGeoObject(new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) });
+                layer.SetValue(index, a.Index, 10 * (i + 1));
+                layer.SetValue(index, b.Index, 100 - 30 * i);
+            }
+            layer.EndSetValues();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            MapLayer mapLayer = map.ElementRoot.InsertLayer(layer, -1);
+            map.Layout.CommitTransaction();
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            ((Delegate)Field(main.GetType().GetProperty("MapControl", Any).GetValue(main), "OpenTable")).DynamicInvoke(new object[] { new[] { mapLayer } });
+            Assert.Equal(layer, GuiComponentAccessor.Instance.ActivatedLayerTable);
+
+            object mirrored = null;
+            string scoreName = null;
+            bool answered = false;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (answered || form.GetType().Name != "frmScore")
+                {
+                    form.Close();
+                    return;
+                }
+                answered = true;
+                FarPoint.Win.Spread.SheetView sheet = (FarPoint.Win.Spread.SheetView)Field(form, "fpSpread1_Sheet1");
+                int rowA = Enumerable.Range(0, sheet.RowCount).Single(r => ((Column)sheet.Cells[r, 1].Value).Name == "A");
+                int rowB = Enumerable.Range(0, sheet.RowCount).Single(r => ((Column)sheet.Cells[r, 1].Value).Name == "B");
+                // the user clicks the check boxes of A and B
+                object spread = Field(form, "fpSpread1");
+                foreach (int row in new[] { rowA, rowB })
+                    spread.GetType().GetMethod("Handle_CellMouseClick", Any).Invoke(spread, new object[] { spread, new DataGridViewCellMouseEventArgs(0, row, 1, 1, new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0)) });
+                sheet.Cells[rowB, 3].Value = 3;
+                mirrored = sheet.Cells[rowB, 2].Value;
+                scoreName = ((TextBox)Field(form, "tbColName")).Text;
+                form.BeginInvoke((Action)((Button)Field(form, "btnOK")).PerformClick);
+            };
+            timer.Start();
+            try
+            {
+                object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+                gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "CalculateScore", new object[0] });
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+
+            Assert.True(answered);
+            Assert.Equal(3, mirrored);
+            Column score = layer.Columns.GetFirstColumnWithName(scoreName);
+            double[] expected = { 1.7428, 1.3555, 0.9682, 0.5809 };
+            for (int i = 0; i < 4; i++)
+                Assert.Equal(expected[i], Convert.ToDouble(layer.GetValue(i, score.Index)), 3);
+        }
+    }
+}
