@@ -263,7 +263,7 @@ namespace SymeLor.GeoMarketing.Backend
                     }
 
                     //Switching maplayers by TogglingTechnique - Fallback
-					using (Bitmap swapBitmap = new Bitmap(targetBitmap.Width, targetBitmap.Height, PixelFormat.Format16bppRgb555))
+					using (Bitmap swapBitmap = new Bitmap(targetBitmap.Width, targetBitmap.Height, PixelFormat.Format32bppArgb))
 					{
 						if (from != null)
 						{
@@ -284,12 +284,11 @@ namespace SymeLor.GeoMarketing.Backend
 								g.Dispose();
 							}
 
-							// The target is locked as 32bpp ARGB and the swap bitmap as 16bpp
-							// RGB555, so the inner loop reads target pixels as uint and source
-							// pixels as short; the two strides differ and each line pointer is
-							// computed from its own stride.
+							// Target and swap bitmap are both locked as 32bpp ARGB (a format
+							// libgdiplus can also draw on), so the inner loop reads both as uint;
+							// each line pointer is computed from its own stride.
 							BitmapData targetData = targetBitmap.LockBits(new Rectangle(0, 0, targetBitmap.Width, targetBitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
-							BitmapData sourceData = swapBitmap.LockBits(new Rectangle(0, 0, targetBitmap.Width, targetBitmap.Height), ImageLockMode.ReadOnly, PixelFormat.Format16bppRgb555);
+							BitmapData sourceData = swapBitmap.LockBits(new Rectangle(0, 0, targetBitmap.Width, targetBitmap.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
 							try
 							{
 								int trgMod = targetData.Stride;
@@ -299,20 +298,20 @@ namespace SymeLor.GeoMarketing.Backend
 								unsafe
 								{
 									uint* trgBase = (uint*)targetData.Scan0.ToPointer();
-									short* srcBase = (short*)sourceData.Scan0.ToPointer();
+									uint* srcBase = (uint*)sourceData.Scan0.ToPointer();
 									for (int y = 0; y < height; y++)
 									{
 										uint* trgLine = (uint*)((byte*)trgBase + y * trgMod);
-										short* srcLine = (short*)((byte*)srcBase + y * srcMod);
+										uint* srcLine = (uint*)((byte*)srcBase + y * srcMod);
 										for (int x = 0; x < width; x++)
 										{
-											// A non-zero pixel in the 16bpp swap bitmap marks a
+											// A pixel with non-zero colour bits in the swap bitmap marks a
 											// selected pixel; XOR with 0x808080 flips the top bit
 											// of each RGB channel, so a second pass over the same
 											// pixels restores the original colour. This is why the
 											// deselect pass (from) and the select pass (to) can
 											// run one after the other on the same target.
-											if (srcLine[x] != 0)
+											if ((srcLine[x] & 0xFFFFFF) != 0)
 												// toggle the 1-bits of the swap bitmap into the target bitmap
 												trgLine[x] ^= 0x808080;
 										}
@@ -346,7 +345,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 
 							BitmapData targetData = targetBitmap.LockBits(new Rectangle(0, 0, targetBitmap.Width, targetBitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
-							BitmapData sourceData = swapBitmap.LockBits(new Rectangle(0, 0, targetBitmap.Width, targetBitmap.Height), ImageLockMode.ReadOnly, PixelFormat.Format16bppRgb555);
+							BitmapData sourceData = swapBitmap.LockBits(new Rectangle(0, 0, targetBitmap.Width, targetBitmap.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
 							try
 							{
 								int trgMod = targetData.Stride;
@@ -356,14 +355,14 @@ namespace SymeLor.GeoMarketing.Backend
 								unsafe
 								{
 									uint* trgBase = (uint*)targetData.Scan0.ToPointer();
-									short* srcBase = (short*)sourceData.Scan0.ToPointer();
+									uint* srcBase = (uint*)sourceData.Scan0.ToPointer();
 									for (int y = 0; y < height; y++)
 									{
 										uint* trgLine = (uint*)((byte*)trgBase + y * trgMod);
-										short* srcLine = (short*)((byte*)srcBase + y * srcMod);
+										uint* srcLine = (uint*)((byte*)srcBase + y * srcMod);
 										for (int x = 0; x < width; x++)
 										{
-											if (srcLine[x] != 0)
+											if ((srcLine[x] & 0xFFFFFF) != 0)
 												// toggle the 1-bits of the swap bitmap into the target bitmap
 												trgLine[x] ^= 0x808080;
 										}
@@ -508,7 +507,7 @@ namespace SymeLor.GeoMarketing.Backend
                         // change count of zero are left alone.
                         mapLayers = workLayers.ToArray();
 
-                        using (Bitmap swapBitmap = new Bitmap(targetBitmap.Width, targetBitmap.Height, PixelFormat.Format16bppRgb555))
+                        using (Bitmap swapBitmap = new Bitmap(targetBitmap.Width, targetBitmap.Height, PixelFormat.Format32bppArgb))
                         {
                             Graphics g = Graphics.FromImage(swapBitmap);
                             g.SetClip(new Rectangle(0, 0, targetBitmap.Width, targetBitmap.Height));
@@ -532,7 +531,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
 
                             BitmapData targetData = targetBitmap.LockBits(new Rectangle(0, 0, targetBitmap.Width, targetBitmap.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
-                            BitmapData sourceData = swapBitmap.LockBits(new Rectangle(0, 0, targetBitmap.Width, targetBitmap.Height), ImageLockMode.ReadOnly, PixelFormat.Format16bppRgb555);
+                            BitmapData sourceData = swapBitmap.LockBits(new Rectangle(0, 0, targetBitmap.Width, targetBitmap.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
                             try
                             {
                                 int trgMod = targetData.Stride;
@@ -542,14 +541,14 @@ namespace SymeLor.GeoMarketing.Backend
                                 unsafe
                                 {
                                     uint* trgBase = (uint*)targetData.Scan0.ToPointer();
-                                    short* srcBase = (short*)sourceData.Scan0.ToPointer();
+                                    uint* srcBase = (uint*)sourceData.Scan0.ToPointer();
                                     for (int y = 0; y < height; y++)
                                     {
                                         uint* trgLine = (uint*)((byte*)trgBase + y * trgMod);
-                                        short* srcLine = (short*)((byte*)srcBase + y * srcMod);
+                                        uint* srcLine = (uint*)((byte*)srcBase + y * srcMod);
                                         for (int x = 0; x < width; x++)
                                         {
-                                            if (srcLine[x] != 0)
+                                            if ((srcLine[x] & 0xFFFFFF) != 0)
                                                 // toggle the 1-bits of the swap bitmap into the target bitmap
                                                 trgLine[x] ^= 0x808080;
                                         }
@@ -4263,8 +4262,8 @@ namespace SymeLor.GeoMarketing.Backend
 			if (_disposed)
 				throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
 
-			// The canvas is cleared to black, which is zero, so only pixels drawn by the selection
-			// become non-zero for the XOR step.
+			// The canvas is cleared to black, whose colour bits are zero, so only pixels drawn by the
+			// selection have non-zero colour bits for the XOR step.
 			dm.ClearCanvas(System.Drawing.Color.Black);
 			RECTANGLE layoutBox = ldc.FromClipBoxPixelToLayout(new RECTANGLE(pixelBox));
 
@@ -4452,7 +4451,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 							if (workLayers.Length > 0)
 							{
-								selectionBitmap = new Bitmap(targetBitmap.Width, targetBitmap.Height, PixelFormat.Format16bppRgb555);
+								selectionBitmap = new Bitmap(targetBitmap.Width, targetBitmap.Height, PixelFormat.Format32bppArgb);
 								selectionSize = new Size(targetBitmap.Width, targetBitmap.Height);
 							}
 						}
@@ -4557,7 +4556,7 @@ namespace SymeLor.GeoMarketing.Backend
 								{
 									Rectangle lockArea = new Rectangle(drawnArea.Left, drawnArea.Top, drawnArea.AbsWidth, drawnArea.AbsHeight);
 									BitmapData targetData = targetBitmap.LockBits(lockArea, ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
-									BitmapData sourceData = selectionBitmap.LockBits(lockArea, ImageLockMode.ReadOnly, PixelFormat.Format16bppRgb555);
+									BitmapData sourceData = selectionBitmap.LockBits(lockArea, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
 									try
 									{
 										int trgMod = targetData.Stride;
@@ -4567,10 +4566,10 @@ namespace SymeLor.GeoMarketing.Backend
 											for (int y = 0; y < drawnArea.AbsHeight; y++)
 											{
 												uint* trgLine = (uint*)((byte*)targetData.Scan0.ToPointer() + y * trgMod);
-												short* srcLine = (short*)((byte*)sourceData.Scan0.ToPointer() + y * srcMod);
+												uint* srcLine = (uint*)((byte*)sourceData.Scan0.ToPointer() + y * srcMod);
 												for (int x = 0; x < drawnArea.AbsWidth; x++)
 												{
-													if (srcLine[x] != 0)
+													if ((srcLine[x] & 0xFFFFFF) != 0)
 														// toggle the 1-bits of the selection bitmap into the target bitmap
 														trgLine[x] ^= 0x808080;
 												}

@@ -1,0 +1,104 @@
+using System;
+using System.Drawing;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using SymeLor.GeoMarketing.RegioControls;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// Drawing with a selection and the layout clipboard under libgdiplus: J25 fit to the
+    /// selection, J27 copy a map region, J68 copy and paste a layout element. The layout control
+    /// draws a selection through an overlay bitmap and copies elements through a bitmap drawn at
+    /// their resolution; a drawing fault shows the unexpected-error dialog.
+    /// </summary>
+    [Collection("Started program")]
+    public class MapSelectionClipboardTests
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        readonly object _gui;
+
+        public MapSelectionClipboardTests(StartedProgram started)
+        {
+            started.NewProject();
+            _gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+        }
+
+        // Clicks the tools in turn, lets the layout draw, and returns how many error dialogs showed.
+        int Click(params string[] keys)
+        {
+            return ModalDialogs.Close("frmUnexpectedException", () =>
+            {
+                foreach (string key in keys)
+                {
+                    _gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(_gui, new object[] { key, new object[0] });
+                    for (int i = 0; i < 20; i++) { Application.DoEvents(); Thread.Sleep(20); }
+                }
+            });
+        }
+
+        // Four squares in a row on the activated map, the first and third selected.
+        static Layer SelectedSquares()
+        {
+            Project project = GuiComponentAccessor.Instance.ActivatedMap.Layout.Project;
+            Layer layer = project.NewLayer("Squares", LayerType.Polygon, null);
+            project.LoadResource(layer);
+            for (int i = 0; i < 4; i++)
+            {
+                int x = 8000000 + 10000 * i, y = 50000000;
+                layer.AddGeoObject(new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) });
+            }
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            map.WorkLayer = map.ElementRoot.InsertLayer(layer, -1);
+            map.Layout.CommitTransaction();
+            layer.SelectObject(0, true);
+            layer.SelectObject(2, true);
+            return layer;
+        }
+
+        [Fact]
+        public void FitToSelection_WithTwoSelectedObjects_ZoomsInAndDraws()
+        {
+            SelectedSquares();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            Assert.Equal(0, Click("MapSectionFitAll"));
+            double all = map.Scale;
+            Assert.Equal(0, Click("MapSectionFitSelected"));
+            Assert.True(map.Scale < all);
+        }
+
+        [Fact]
+        public void CopyArea_WithTwoSelectedObjects_PastesTheRegionIntoAnotherMap()
+        {
+            SelectedSquares();
+            Map source = GuiComponentAccessor.Instance.ActivatedMap;
+            Assert.Equal(0, Click("MapCopyArea"));
+            Page page = source.Page;
+            source.Layout.StartTransaction("TA_Map_Add");
+            Map target = page.AddMap(new SymeLor.GeoMarketing.Shared.RECTANGLE(1000, 9000, 9000, 1000), null);
+            source.Layout.CommitTransaction();
+            GuiComponentAccessor.Instance.ActivatedMap = target;
+            Assert.Equal(0, Click("MapPasteArea"));
+            Assert.NotEmpty(target.ElementRoot.GetChildMapLayers());
+        }
+
+        [Fact]
+        public void EditCopy_OfALayoutElement_IsPastedBackAsASecondElement()
+        {
+            LayoutControl control = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            Page page = map.Page;
+            int before = page.ElementCount;
+            control.ActiveMap = null;
+            control.SelectElement(map.Key, true);
+            Assert.Equal(0, Click("EditCopy", "EditPaste"));
+            Assert.Equal(before + 1, page.ElementCount);
+        }
+    }
+}
