@@ -1339,6 +1339,12 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				throw new ArgumentException("Parameter invalid");
 			}
+			// Mono's libgdiplus records nothing into a metafile, and drawing through the HDC of a
+			// metafile's Graphics ends the process there.
+			if (Type.GetType("Mono.Runtime") != null)
+			{
+				throw new NotSupportedException("EMF cannot be written here: Mono's libgdiplus does not record metafiles.");
+			}
 
 			Bitmap bmp = null;
 			Metafile metaf = null;

@@ -162,5 +162,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                     Assert.Equal(new Size(165, 234), bitmap.Size);      // A4 at 20 dpi
             }
         }
+
+        // J35 as EMF: libgdiplus records no metafile, so the graphic step refuses with the
+        // program's own exception (the step's validation shows it) and writes no file.
+        [Fact]
+        public void ExportWizard_RefusesEmfUnderLibgdiplus_WithoutWritingAFile()
+        {
+            Layout layout = Show(Shops("ExportedEmf")).Map.Layout;
+            string folder = Path.Combine(_started.Dir, "exportemf");
+            Directory.CreateDirectory(folder);
+            Type wizardType = Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ExportWizard", true);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(wizardType, Any, null, new[] { _started.App.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_started.App.Gui) }, null))
+            {
+                wizardType.GetProperty("CurrentLayout").SetValue(wizard, layout);
+                wizard.Show();
+                object step = Call(wizard, "GetStep", "ExportLayoutAsGraphic");
+                step.GetType().GetProperty("FormatIndex").SetValue(step, 5);
+                step.GetType().GetProperty("TargetFolder").SetValue(step, folder);
+                TargetInvocationException refused = Assert.Throws<TargetInvocationException>(() => Call(step, "Export", layout));
+                Assert.IsType<NotSupportedException>(refused.InnerException);
+                Assert.Empty(Directory.GetFiles(folder));
+            }
+        }
     }
 }
