@@ -395,10 +395,7 @@ namespace SymeLor.GeoMarketing.Interfaces
             {
                 proj.BindSymbol(ref sd);
             }
-            // Skips the first two characters of the key and parses the remainder as an integer. A
-            // key that is shorter or not numeric after that point makes Substring or int.Parse
-            // throw.
-            this.SymbolRef = int.Parse(sd.SymbolKey.Substring(2));
+            this.SymbolRef = Tools.GetIntKey(sd.SymbolKey);
             this.UsesOriginalColor = (byte)(sd.UsesOriginalColor ? 1 : 0);
             this.Color = sd.Color.ToArgb();
             this.Alpha = sd.Alpha;

@@ -760,17 +760,8 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					CommitTransaction();
 				}
-				stream.Position = 0;
-				// Resource records written by the elements come first; the layout record follows.
-				int head;
-				while ((head = stream.ReadByte()) != (int)ProjectResourceType.Layout)
-				{
-					if (head < 0)
-						throw new InvalidDataException();
-					SkipResourceRecord(stream, head);
-				}
 				IProjectFolder folder = targetFolder ?? (addToToc ? (IProjectFolder)_parentFolder : null);
-				return LoadFromStream(stream, null, folder, _project, new Dictionary<int, int>(), addToToc, false);
+				return LoadFromStream(stream, null, folder, _project, SkipResourceRecords(stream), addToToc, false);
 			}
 		}
 
@@ -802,33 +793,37 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					CommitTransaction();
 				}
-				stream.Position = 0;
-				int head;
-				while ((head = stream.ReadByte()) != (int)ProjectResourceType.Layout)
-				{
-					if (head < 0)
-						throw new InvalidDataException();
-					SkipResourceRecord(stream, head);
-				}
+				Dictionary<int, int> keyRewriteTable = SkipResourceRecords(stream);
 				IProjectFolder folder = (_parentFolder == null ? null : newProject.GetFolder(_parentFolder.Key))
 					?? newProject.GetFolder(Tools.CreateRootFolderKey(ProjectResourceType.Layout));
-				LoadFromStream(stream, null, folder, newProject, new Dictionary<int, int>(), true, false, true).Save();
+				LoadFromStream(stream, null, folder, newProject, keyRewriteTable, true, false, true).Save();
 			}
 		}
 
 		/// <summary>
-		/// Skips a resource record of the elements (its content already is in this project).
+		/// Reads the stream from its start up to the layout record, skipping the resource records
+		/// of the elements (their content already is in the target project under its key), and
+		/// returns the key rewrite table that keeps each of those keys.
 		/// </summary>
-		private static void SkipResourceRecord(Stream stream, int head)
+		private static Dictionary<int, int> SkipResourceRecords(Stream stream)
 		{
-			if (head != (int)ProjectResourceType.EmbeddedResource)
-				throw new InvalidDataException();
-			stream.ReadByte();
+			Dictionary<int, int> keyRewriteTable = new Dictionary<int, int>();
+			stream.Position = 0;
+			int head;
 			byte[] intBuf = new byte[4];
-			Backend.ReadComplete(stream, intBuf, 0, 4);
-			Backend.ReadComplete(stream, intBuf, 0, 4);
-			int size = BitConverter.ToInt32(intBuf, 0);
-			stream.Seek(size, SeekOrigin.Current);
+			while ((head = stream.ReadByte()) != (int)ProjectResourceType.Layout)
+			{
+				if (head != (int)ProjectResourceType.EmbeddedResource)
+					throw new InvalidDataException();
+				stream.ReadByte();
+				Backend.ReadComplete(stream, intBuf, 0, 4);
+				int key = BitConverter.ToInt32(intBuf, 0);
+				keyRewriteTable[key] = key;
+				Backend.ReadComplete(stream, intBuf, 0, 4);
+				int size = BitConverter.ToInt32(intBuf, 0);
+				stream.Seek(size, SeekOrigin.Current);
+			}
+			return keyRewriteTable;
 		}
 		#endregion
 	}

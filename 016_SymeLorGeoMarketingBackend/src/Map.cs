@@ -488,6 +488,23 @@ namespace SymeLor.GeoMarketing.Backend
             }
         }
 
+        internal override int PrepareExport( System.IO.Stream stream, ObjectOrderDictionary exportedKeyTable, LayoutExportCoverage coverage,
+            Dictionary<IBackendRenderer, object> rendererList, Renderers.ObjectRenderer objRenderer, List<IProjectMember> exportedMembers, ref bool projectDependent )
+        {
+            // The map layers write their layers (as the coverage asks) and their renderers'
+            // resources ahead of the layout record; 4 counts the map's version number.
+            return base.PrepareExport( stream, exportedKeyTable, coverage, rendererList, objRenderer, exportedMembers, ref projectDependent ) + 4
+                + _rootGroup.PrepareExport( stream, exportedKeyTable, rendererList, coverage, exportedMembers, ref projectDependent );
+        }
+
+        internal override void ExportBlocks( System.IO.Stream stream, ObjectOrderDictionary exportedMembers, Dictionary<IBackendRenderer, object> rendererList, LayoutExportCoverage coverage )
+        {
+            // In the order of the map layers in the XML, each in the object order PrepareExport
+            // entered for its layer.
+            foreach( MapLayer mapLayer in MapLayers )
+                mapLayer.ExportBlocks( stream, exportedMembers[ ( (IProjectMember)mapLayer.Layer ).Key ], rendererList );
+        }
+
         internal override void UpdateReferences( int count )
         {
             // With no references left, the cached drawing of this map is dropped.

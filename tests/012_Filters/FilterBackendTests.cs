@@ -143,6 +143,7 @@ namespace SymeLor.GeoMarketing.Tests.Filters
 
         [Theory]
         [InlineData(typeof(NativeExportFilter), typeof(NativeImportFilter), ".lay", LayerType.Polygon)]
+        [InlineData(typeof(NativeExportFilter), typeof(NativeImportFilter), ".lay", LayerType.Point)]
         [InlineData(typeof(ShpExportFilter), typeof(ShpImportFilter), ".shp", LayerType.Line)]
         [InlineData(typeof(MidMifExportFilter), typeof(MidMifImportFilter), ".mif", LayerType.Polygon)]
         [InlineData(typeof(KMLExportFilter), typeof(KMLImportFilter), ".kml", LayerType.Point)]
