@@ -1075,7 +1075,7 @@ namespace SymeLor.GeoMarketing.Gui
 		internal void mcFileSave()
 		{
 			ProjectResource resource = GetActiveResource();
-			if (resource != null)
+			if (resource != null && _Application.Project.FileName != null)
 				resource.Save();
 			else if (_Application.Project != null)
 				mcFileSaveAll();
