@@ -1762,11 +1762,13 @@ namespace SymeLor.GeoMarketing.Api
 
 		public void Save()
 		{
-			_backendProject.Save();
+			// A layout the API changed is saved with the project; saving clears its flag.
 			foreach (Layout layout in Layouts)
 			{
-				layout.IsLocalDirty = false;
+				if (layout.IsLocalDirty)
+					layout.Save();
 			}
+			_backendProject.Save();
 		}
 		#endregion
 		#region Helper Functions
