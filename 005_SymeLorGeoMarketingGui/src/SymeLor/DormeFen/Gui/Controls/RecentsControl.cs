@@ -221,10 +221,9 @@ namespace SymeLor.GeoMarketing.Gui.Controls
         public static string GetDisplayName(string path)
         {
             // DriveInfo is built from the full path and takes its root; a UNC path makes the
-            // constructor throw, so such entries abort Initialize through its outer catch.
-            var lDriveInfo = new System.IO.DriveInfo(path);
-            
-            if (lDriveInfo.DriveType == System.IO.DriveType.Fixed)
+            // constructor throw, so such entries abort Initialize through its outer catch. The
+            // shell and drive letters are Windows': elsewhere the last path segment is shown.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT && new System.IO.DriveInfo(path).DriveType == System.IO.DriveType.Fixed)
             {
                 var fi = new SHFILEINFO();
                 // A zero return means the shell call failed, and then null is returned; callers in
