@@ -27,6 +27,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 			// Tool states follow the project: nothing but the project-less tools without one.
 			_Application.ProjectLoaded += new DefaultHandler(Handle_Application_ProjectChanged);
+			_Application.ProjectLoaded += new DefaultHandler(LoadSessionFromProject);
 			_Application.ProjectClosed += new DefaultHandler(Handle_Application_ProjectChanged);
 			_Application.UndoStackChanged += new UndoStackChangedHandler(Handle_Application_UndoStackChanged);
 
