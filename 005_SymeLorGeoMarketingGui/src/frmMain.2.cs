@@ -776,6 +776,12 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					return;
 				}
+				// The message sent below needs user32; elsewhere the child is activated directly.
+				if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				{
+					childToActivate.Activate();
+					return;
+				}
 				MdiClient mdiClient = GetMDIClient();
 				if (mdiClient == null)
 				{
