@@ -1,0 +1,145 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinToolbars;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// J3, J4, J5, J7, J29 and J68 as the ribbon tools run them (Handle_Toolbar_Click), on a new
+    /// project whose default map shows a point layer of 4 objects.
+    /// </summary>
+    [Collection("Started program")]
+    public class ProjectFileTests : IDisposable
+    {
+        private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        private readonly StartedProgram _started;
+        private readonly RegioApplication _app;
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "pf-" + Guid.NewGuid().ToString("N"));
+        private readonly bool _restoreWorkspace;
+        private readonly object _gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+
+        public ProjectFileTests(StartedProgram started)
+        {
+            _started = started;
+            _app = started.App;
+            _restoreWorkspace = _app.Settings.RestoreWorkspace;
+            Directory.CreateDirectory(_dir);
+            started.NewProject();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            Layer shops = _app.Project.NewLayer("Shops", LayerType.Point, null);
+            _app.Project.LoadResource(shops);
+            for (int i = 0; i < 4; i++)
+                shops.AddGeoObject(new[] { new Point(8005000 + 10000 * i, 50005000) });
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            map.ElementRoot.InsertLayer(shops, -1);
+            map.Layout.CommitTransaction();
+        }
+
+        public void Dispose()
+        {
+            _app.Settings.RestoreWorkspace = _restoreWorkspace;
+            _started.NewProject();
+            try { Directory.Delete(_dir, true); } catch (IOException) { }
+        }
+
+        void Tool(string key, params object[] args)
+        {
+            _gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(_gm, new object[] { key, args });
+        }
+
+        // Runs the tool and answers the file dialog it opens with the path, as the user types it.
+        void ToolWithFile(string key, string path)
+        {
+            bool answered = false;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    FileDialog dialog = form.Modal ? form.GetType().GetField("owner", Any)?.GetValue(form) as FileDialog : null;
+                    if (dialog == null || answered)
+                        continue;
+                    answered = true;
+                    ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(dialog)).Text = path;
+                    ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
+                    break;
+                }
+            };
+            timer.Start();
+            try { ModalDialogs.Close("MessageBoxForm", () => Tool(key)); }
+            finally { timer.Dispose(); }
+            Assert.True(answered, key + " asked for no file");
+        }
+
+        // J4: FileSave of the untitled project asks for its name; FileSaveAs of the saved project
+        // writes a copy with its layer, objects and layout, and goes on with the copy.
+        [Fact]
+        public void FileSaveOfTheNewProject_AndSaveAsOfTheSavedOne_WriteBothFiles()
+        {
+            string first = Path.Combine(_dir, "first.symelorproject"), copy = Path.Combine(_dir, "copy.symelorproject");
+            ToolWithFile("FileSave", first);
+            Assert.Equal(first, _app.Project.FileName);
+            ToolWithFile("FileSaveAs", copy);
+
+            Assert.Equal(copy, _app.Project.FileName);
+            Assert.Equal(1, _app.Project.Layouts.Count);
+            Assert.Equal(4, _app.Project.Layers.Cast<Layer>().Single().ObjectCount);
+            Assert.True(File.Exists(first));
+        }
+
+        // J29: the duplicate of the active layout shows the point layer in its map.
+        [Fact]
+        public void FileDuplicateLayout_CopiesTheMapWithItsPointLayer()
+        {
+            Tool("FileDuplicateLayout");
+
+            Assert.Equal(2, _app.Project.Layouts.Count);
+            Layout copy = _app.Project.Layouts.Cast<Layout>().Last();
+            Assert.Equal(1, copy.Maps.Cast<Map>().Single().MapLayers.Count);
+        }
+
+        // J5, J3 and J7: the closed project is in the recent list; opened from there it shows the
+        // windows it was closed with.
+        [Fact]
+        public void ClosedProject_OpenedFromTheRecentList_ShowsItsWindowsAgain()
+        {
+            string file = Path.Combine(_dir, "p.symelorproject");
+            Tool("FileNewLayout");
+            ToolWithFile("FileSave", file);
+            _app.Settings.RestoreWorkspace = true;
+            // nothing is left unsaved: a question closed unanswered keeps the project open
+            ModalDialogs.Close("frmSaveDocuments", () => Tool("FileCloseProject"));
+            Assert.Null(_app.Project);
+
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            Control recents = ((PopupControlContainerTool)ribbon.Tools["FileRecentProjects"]).Control;
+            ListView files = (ListView)recents.GetType().GetField("lvFiles", Any).GetValue(recents);
+            Assert.Equal(file, files.Items[0].SubItems[2].Text);
+            Rectangle bounds = files.Items[0].Bounds;
+            recents.GetType().GetMethod("lvFiles_MouseClick", Any).Invoke(recents, new object[] { files, new MouseEventArgs(MouseButtons.Left, 1, bounds.X + 2, bounds.Y + 2, 0) });
+
+            Assert.Equal(file, _app.Project.FileName);
+            Assert.Equal(2, main.MdiChildren.Length);
+        }
+
+        // J68: choosing a window in the window list makes it the active one.
+        [Fact]
+        public void WindowList_ActivatesTheChosenWindow()
+        {
+            Layout first = _app.Project.Layouts.Cast<Layout>().Single();
+            Tool("FileNewLayout");
+            Assert.NotEqual(first.Name, GuiComponentAccessor.Instance.MdiParent.ActiveMdiChild.Text);
+
+            Tool("WindowList", first.Key);
+            Assert.Equal(first.Name, GuiComponentAccessor.Instance.MdiParent.ActiveMdiChild.Text);
+        }
+    }
+}
