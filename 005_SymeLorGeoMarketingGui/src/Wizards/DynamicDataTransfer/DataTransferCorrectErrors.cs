@@ -195,12 +195,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
                 }
                 return;
             }
-            // Next, Previous and Nearest only apply when matching is by Geoid or Name1/Name2. This
+            // Next, Previous and Nearest only apply when matching is by a key column or Name1/Name2. This
             // branch reads MatchColumns[0] without a length check, so those modes need at least
             // one match column.
             switch (_TransferHandler.FirstPointConfiguration.MatchMode)
             {
-                case ImportPositionMode.InitialPositionGeoid:
+                case ImportPositionMode.KeyPointColumn:
                 case ImportPositionMode.InitialPositionName1Name2:
                     lblMatchErrors.Visible = true;
                     btnNext.Visible       = true;

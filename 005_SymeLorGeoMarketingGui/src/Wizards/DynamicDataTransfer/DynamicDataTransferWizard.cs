@@ -85,13 +85,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
         internal string GetNextStep(BaseStep step)
         {
 
-            // Forward routing. Matching by Geoid or Name1/Name2 adds the MatchColumns step; other
+            // Forward routing. Matching by a key column (or Name1/Name2) adds the MatchColumns step; other
             // modes go straight to ConfigureTransferColumns. GetPreviousStep must mirror this.
             switch (Steps.GetKey(step))
             {
                 case "ConfigureCalculation":
 
-                    if (((_TransferHandler.FirstPointConfiguration.MatchMode == ImportPositionMode.InitialPositionGeoid) || (_TransferHandler.FirstPointConfiguration.MatchMode == ImportPositionMode.InitialPositionName1Name2))
+                    if (((_TransferHandler.FirstPointConfiguration.MatchMode == ImportPositionMode.KeyPointColumn) || (_TransferHandler.FirstPointConfiguration.MatchMode == ImportPositionMode.InitialPositionName1Name2))
                            )
                     {
                         //Geoid zeigt dass es Punkdaten sind
@@ -123,7 +123,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
             {
                 case "ConfigureCalculation": return "SelectSource";
                 case "ConfigureTransferColumns": 
-                if (((_TransferHandler.FirstPointConfiguration.MatchMode == ImportPositionMode.InitialPositionGeoid) || (_TransferHandler.FirstPointConfiguration.MatchMode == ImportPositionMode.InitialPositionName1Name2))
+                if (((_TransferHandler.FirstPointConfiguration.MatchMode == ImportPositionMode.KeyPointColumn) || (_TransferHandler.FirstPointConfiguration.MatchMode == ImportPositionMode.InitialPositionName1Name2))
                            )
                     {
                         //Geoid zeigt dass es Punkdaten sind
