@@ -47,6 +47,7 @@ namespace SymeLor.GeoMarketing.Api
                 data.SmoothRadius = description.Smoothing;
                 data.LegendTitle = description.LegendTitle;
                 data.LegendSubtitle = description.LegendSubtitle;
+                data.CategoryCaptions = description.LegendRangeStrings;
                 data.AdjustLegendAutomatically = description.UseDefaultLegendText;
                 data.LegendColumns = description.LegendColumns;
                 Renderer.SetParameter("DATA", new object[] { data });
@@ -130,6 +131,7 @@ namespace SymeLor.GeoMarketing.Api
                 description.Smoothing = data.SmoothRadius;
                 description.LegendTitle = data.LegendTitle;
                 description.LegendSubtitle = data.LegendSubtitle;
+                description.LegendRangeStrings = data.CategoryCaptions;
                 description.UseDefaultLegendText = data.AdjustLegendAutomatically;
                 description.LegendColumns = data.LegendColumns;
                 return description;
