@@ -101,9 +101,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             drawManager.InitFonts(1);
             drawManager.SetupFont(0, LayoutFont(legend));
-            // The draw manager takes the side of the anchor the text lies on: below it, and to the
-            // right of, around or to the left of it.
-            drawManager.DrawTextAtLayoutPoint(Anchor, 0.0f, _text, _alignment == StringAlignment.Center ? ContentAlignment.BottomCenter : _alignment == StringAlignment.Far ? ContentAlignment.BottomLeft : ContentAlignment.BottomRight, 0);
+            drawManager.DrawTextAtLayoutPoint(Anchor, 0.0f, _text, TextAlignment, 0);
         }
 
         public override void DrawPdf(MapLegendElement mapLegendElement, Map map, IGraphics igraphics, int dpi, Infragistics.Documents.Reports.Utils.FileBuffer fileBuffer)

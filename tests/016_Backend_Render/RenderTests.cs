@@ -197,6 +197,41 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             Assert.InRange(right[1], size.Width / 2, size.Width);
         }
 
+        // J31: a text element's text stands inside its box, from the corner its alignment names.
+        [Fact]
+        public void TextElement_DrawsItsTextInsideItsBox()
+        {
+            IMapLayer mapLayer;
+            IPage page = ShadedPage(out mapLayer);
+            FontDescription font = FontDescription.CreateDefault();
+            font.Size = 600;
+            font.Fixation = SizeFixationType.Layout;
+            page.AddText(new RECTANGLE(1000, 9000, 20000, 6000), "Sales by shop", font);
+            using (Bitmap bitmap = Draw(page, new Size(210, 297)))
+            {
+                // Inside the frame (x 10..200, y 207..237 in pixels), left of its middle.
+                int dark = Enumerable.Range(209, 27).Sum(y => Enumerable.Range(12, 90).Count(x => bitmap.GetPixel(x, y).GetBrightness() < 0.5f));
+                Assert.True(dark > 20, dark + " dark pixels");
+            }
+        }
+
+        // J20: a label of a text column shows the column's text.
+        [Fact]
+        public void LabelOfATextColumn_ReadsItsText()
+        {
+            IMapLayer mapLayer;
+            ShadedPage(out mapLayer);
+            ILayer layer = mapLayer.Layer;
+            layer.StartTransaction("TA_Test");
+            layer.AddColumn(layer.ColumnCount, "Name", ColumnType.String, 20);
+            layer[layer.ColumnCount - 1, 0] = "North shop";
+            layer.CommitTransaction();
+            MethodInfo getLabelText = typeof(SymeLor.GeoMarketing.Backend.Renderers.LabelRenderer).GetMethod("GetLabelText", BindingFlags.Static | BindingFlags.NonPublic, null,
+                new[] { typeof(System.Collections.Generic.List<Column>), typeof(int), typeof(int).MakeByRefType(), typeof(int).MakeByRefType(), typeof(bool).MakeByRefType() }, null);
+            object[] args = { new System.Collections.Generic.List<Column> { (Column)layer.GetColumn(layer.ColumnCount - 1) }, 0, 0, 0, false };
+            Assert.Equal(new[] { "North shop" }, (string[])getLabelText.Invoke(null, args));
+        }
+
         // J32: a map's own changes and those of its layers reach their handlers when the layout's
         // transaction ends (the Api redraws the map and its presentations from them).
         [Fact]

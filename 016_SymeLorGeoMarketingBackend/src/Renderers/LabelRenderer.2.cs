@@ -538,9 +538,6 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         {
                             switch (col.DisplayMode)
                             {
-                                case ColumnDisplayMode.NumAbsolute:
-                                    strs.Add(col.Prefix + col.Format(col.GetDisplayedValue(objIdx).Value) + col.Suffix);
-                                    break;
                                 case ColumnDisplayMode.NumPercentOfSum:
                                 case ColumnDisplayMode.NumPercentOfMaxValue:
                                 case ColumnDisplayMode.NumPercentFromAverage:
@@ -672,9 +669,6 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         {
                             switch (col.DisplayMode)
                             {
-                                case ColumnDisplayMode.NumAbsolute:
-                                    strs.Add(col.Prefix + col.Format(col.GetDisplayedValue(objIdx).Value) + col.Suffix);
-                                    break;
                                 case ColumnDisplayMode.NumPercentOfSum:
                                 case ColumnDisplayMode.NumPercentOfMaxValue:
                                 case ColumnDisplayMode.NumPercentFromAverage:

@@ -767,14 +767,6 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     switch (col.DisplayMode)
                     {
-                        case ColumnDisplayMode.NumAbsolute:
-                            {
-                                var val = col.GetDisplayedValue(objIdx);
-                                var formattedVal = col.Format((double)val.Value);
-                                string ls = col.Prefix + formattedVal + col.Suffix;
-                                labelStrings.Add(ls);
-                                break;
-                            }
                         case ColumnDisplayMode.NumPercentOfSum:
                         case ColumnDisplayMode.NumPercentOfMaxValue:
                         case ColumnDisplayMode.NumPercentFromAverage:
@@ -850,18 +842,6 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     switch (col.DisplayMode)
                     {
-                        case ColumnDisplayMode.NumAbsolute:
-                            {
-                                var val = col.GetDisplayedValue(objIdx);
-                                var formattedVal = col.Format((double)val.Value);
-                                var prefix = col.Prefix;
-                                sb.Append(prefix);
-                                sb.Append(formattedVal);
-                                var suffix = col.Suffix;
-                                sb.Append(suffix);
-                                partLen = prefix.Length + formattedVal.Length + suffix.Length;
-                                break;
-                            }
                         case ColumnDisplayMode.NumPercentOfSum:
                         case ColumnDisplayMode.NumPercentOfMaxValue:
                         case ColumnDisplayMode.NumPercentFromAverage:
