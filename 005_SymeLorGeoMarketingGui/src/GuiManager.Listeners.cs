@@ -510,6 +510,7 @@ namespace SymeLor.GeoMarketing.Gui
 					mcSetClickType(LayoutClickType.InsertNorthArrow);
 					break;
 				case "CalculateCircles":
+				case "MapCreateCircles":
 					mcCalculateCircles();
 					break;
 				case "CalculateHuff":
@@ -531,6 +532,8 @@ namespace SymeLor.GeoMarketing.Gui
 					mcCalculateVoronoi();
 					break;
 				case "CalculateZones":
+				case "CalculateIsochroneAreas":
+				case "CalculationIsochrones":
 					mcCalculateZones();
 					break;
 				case "DataSortAsc":

@@ -274,6 +274,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         _symbols.Add(newSymbol);
 
                         break;
+
+                    // Table layers draw nothing: no style blocks.
+                    default:
+                        _brushRefOffset = _penRefOffset = _symbolRefOffset = -1;
+                        break;
                 }
             }
         }
