@@ -392,7 +392,9 @@ namespace SymeLor.GeoMarketing.Backend
         private void FitToLogicalRectangle( RectF extent )
         {
             IProjection projection = Projection;
-            if( projection == null || !( extent.Right > extent.Left ) || !( extent.Top > extent.Bottom ) )
+            // An extent without width or height (a point, a north-south street) is centred; the
+            // side it has decides the scale, and a point keeps the scale.
+            if( projection == null || !( extent.Right >= extent.Left ) || !( extent.Top >= extent.Bottom ) )
                 return;
             PointF mid = new PointF( 0.5f * ( extent.Left + extent.Right ), 0.5f * ( extent.Top + extent.Bottom ) );
             if( !projection.CanUnproject( mid ) )
@@ -401,7 +403,7 @@ namespace SymeLor.GeoMarketing.Backend
             RECTANGLE rect = EffectiveRectangle;
             double wanted = Math.Min( rect.AbsWidth / (double)extent.AbsWidth, rect.AbsHeight / (double)extent.AbsHeight );
             double current = LayoutUnitsPerLogicalUnit( projection, _centralPoint, _scale );
-            if( wanted > 0 && current > 0 )
+            if( wanted > 0 && !double.IsInfinity( wanted ) && current > 0 )
                 Scale = (float)( _scale * current / wanted );
         }
 

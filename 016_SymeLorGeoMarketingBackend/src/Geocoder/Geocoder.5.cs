@@ -974,7 +974,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                 // part is never paired against a single original part here.
                 foreach (string[] testCombi in CreateCombis(a, (b.Length == 1) ? 2 : 1))
                 {
-                    foreach (string[] origCombi in CreateCombis(b, a.Length == testCombi.Length ? 1 : testCombi.Length - a.Length))
+                    foreach (string[] origCombi in CreateCombis(b, a.Length == testCombi.Length ? 1 : a.Length - testCombi.Length))
                     {
                         if (origCombi.Length == 1)
                         {
