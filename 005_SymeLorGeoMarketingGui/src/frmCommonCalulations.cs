@@ -13,7 +13,7 @@ namespace SymeLor.GeoMarketing.Gui
     {
         private static readonly string[] Names =
         {
-            "ABC classification", "Difference or quotient", "Index", "Matrix", "Trend",
+            "ABC classification", "Difference", "Quotient", "Index", "Matrix", "Trend",
             "Radial", "Perimeter and area", "Distance to next location", "Time to next location",
             "Distance to assigned location", "Time to assigned location", "Distance from average",
             "Distance from average in percent", "Percent of maximum", "Percent of sum", "Per mille of sum"
@@ -48,13 +48,13 @@ namespace SymeLor.GeoMarketing.Gui
             switch (settings.CalculationType)
             {
                 case CalculationType.Radial:
-                    lbCalculations.SelectedIndex = 5;
+                    lbCalculations.SelectedIndex = 6;
                     ((CalcRadial)CurrentControl).SetValues(
                         (Layer)settings.Parameters["DestLayer"], (Layer)settings.Parameters["LocationLayer"],
                         (Column)settings.Parameters["ValueColumn"], null, null, (bool)settings.Parameters["Percent"]);
                     break;
                 case CalculationType.DistanceToAssigned:
-                    lbCalculations.SelectedIndex = 9;
+                    lbCalculations.SelectedIndex = 10;
                     ((CalcDistanceToAssignedLocationControl)CurrentControl).SetValues(
                         (Layer)settings.Parameters["DestLayer"], (Layer)settings.Parameters["LocationLayer"],
                         (string)settings.Parameters["MatchColumn"], (string)settings.Parameters["LocationMatchColumn"]);
@@ -72,20 +72,21 @@ namespace SymeLor.GeoMarketing.Gui
             switch (index)
             {
                 case 0: return new CalcABC();
-                case 1: return new CalcDiffOrQuot();
-                case 2: return new CalcIndex();
-                case 3: return new CalcMatrix();
-                case 4: return new CalcTrend();
-                case 5: return new CalcRadial();
-                case 6: return new CalcPerimeterAndAreaControl();
-                case 7: return new CalcDistanceToNextLocationControl();
-                case 8: return new CalcTimeToNextLocationControl();
-                case 9: return new CalcDistanceToAssignedLocationControl();
-                case 10: return new CalcTimeToAssignedLocationControl();
-                case 11: return new CalcSpecials(SpecialCalculationMode.AbsAvgDist);
-                case 12: return new CalcSpecials(SpecialCalculationMode.PercentAvgDist);
-                case 13: return new CalcSpecials(SpecialCalculationMode.PercentMax);
-                case 14: return new CalcSpecials(SpecialCalculationMode.PercentSum);
+                case 1: return new CalcDiffOrQuot(true);
+                case 2: return new CalcDiffOrQuot(false);
+                case 3: return new CalcIndex();
+                case 4: return new CalcMatrix();
+                case 5: return new CalcTrend();
+                case 6: return new CalcRadial();
+                case 7: return new CalcPerimeterAndAreaControl();
+                case 8: return new CalcDistanceToNextLocationControl();
+                case 9: return new CalcTimeToNextLocationControl();
+                case 10: return new CalcDistanceToAssignedLocationControl();
+                case 11: return new CalcTimeToAssignedLocationControl();
+                case 12: return new CalcSpecials(SpecialCalculationMode.AbsAvgDist);
+                case 13: return new CalcSpecials(SpecialCalculationMode.PercentAvgDist);
+                case 14: return new CalcSpecials(SpecialCalculationMode.PercentMax);
+                case 15: return new CalcSpecials(SpecialCalculationMode.PercentSum);
                 default: return new CalcSpecials(SpecialCalculationMode.PermilleSum);
             }
         }

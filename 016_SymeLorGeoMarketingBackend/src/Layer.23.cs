@@ -135,9 +135,9 @@ namespace SymeLor.GeoMarketing.Backend {
                             if (float.IsInfinity(distances[i]))
                                 continue;
 
-                            // Routing returns meters. For example, 2500 m becomes 2.5 when
-                            // lengthUnit is kilometers.
-                            targetColumn.SetValue(desc.TargetIndices[i], UnitConverter.Convert(GeoLengthUnit.Meter, lengthUnit, distances[i]), transaction);
+                            // Routing returns kilometers. For example, 2.5 km becomes 2500 when
+                            // lengthUnit is meters.
+                            targetColumn.SetValue(desc.TargetIndices[i], UnitConverter.Convert(GeoLengthUnit.Kilometer, lengthUnit, distances[i]), transaction);
                             // Each target index may belong to only one group. Dictionary.Add
                             // throws on a repeated key, and that rolls back the whole run.
                             targetIndexToDone.Add(desc.TargetIndices[i], true);
@@ -321,7 +321,7 @@ namespace SymeLor.GeoMarketing.Backend {
                         continue;
                     }
 						
-                    targetColumn.SetValue(i, UnitConverter.Convert(GeoLengthUnit.Meter, lengthUnit, distances[index]), transaction);
+                    targetColumn.SetValue(i, UnitConverter.Convert(GeoLengthUnit.Kilometer, lengthUnit, distances[index]), transaction);
 
                     // write the location ID to a local column
                     if (locationMatchColumn != null && targetLocationRef != null)
@@ -340,7 +340,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
         /// <summary>
         /// Same flow as the routed distance to the assigned location, except that the routing call
-        /// uses speedProfile. The results are written unconverted, without the meter-to-unit step.
+        /// uses speedProfile. The results are written unconverted, without the kilometer-to-unit step.
         /// </summary>
         public void CalculateRoutedTimeToAssignedLocation(ILayer locationiLayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, SpeedProfile speedProfile, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance, Dictionary<string, Dictionary<long, float>> distanceFactors, float biasFactor, bool collectDistanceFactors) {
 		
