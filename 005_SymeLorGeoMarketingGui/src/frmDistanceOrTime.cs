@@ -118,11 +118,12 @@ namespace SymeLor.GeoMarketing.Gui
     private void RegioApplication_SettingChanged(SettingType st, object OldValue, object NewValue)
     {
       // Only the first matching branch runs. NewValue must be a boxed float, or the unboxing cast
-      // throws. The value is assigned without unit conversion. Assigning Value raises ValueChanged
-      // when it differs from the current value, and that handler writes it back into the settings.
+      // throws. Distances come in metres and are shown in the display units, as Initialize shows
+      // them. Assigning Value raises ValueChanged when it differs from the current value, and that
+      // handler writes it back into the settings.
       if (st == SettingType.InfoToolDriveDistance && _IsDistance)
       {
-        numericUpDown1.Value = (decimal)(float)NewValue;
+        ShowMeters((float)NewValue);
       }
       else if (st == SettingType.InfoToolDriveTime && !_IsDistance)
       {
@@ -130,12 +131,21 @@ namespace SymeLor.GeoMarketing.Gui
       }
       else if (st == SettingType.InfoToolBufferWidth && _IsBuffer)
       {
-        numericUpDown1.Value = (decimal)(float)NewValue;
+        ShowMeters((float)NewValue);
       }
       else if (st == SettingType.InfoToolRadius && _IsRadius)
       {
-        numericUpDown1.Value = (decimal)(float)NewValue;
+        ShowMeters((float)NewValue);
       }
+    }
+
+    /// <summary>
+    /// Shows a distance given in metres in the display units.
+    /// </summary>
+    private void ShowMeters(float meters)
+    {
+      numericUpDown1.Value = (decimal)ApiTools.ConvertDistanceUnits(meters, Api.GeoLengthUnit.Meter,
+        GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
     }
     #endregion
 
@@ -152,30 +162,21 @@ namespace SymeLor.GeoMarketing.Gui
       if (_IsRadius)
       {
         // eingehende distanz ist immer Meter, angezeigt wird in den Anzeigeeinheiten
-        numericUpDown1.Value = (decimal)ApiTools.ConvertDistanceUnits(
-          GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius
-          , Api.GeoLengthUnit.Meter
-          , GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+        ShowMeters(GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius);
           lbUnit.Text = GuiTools.GetDistanceUnitString(GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
           this.Text = GuiManager.StringTable.Get("str_Radius");
       }
       else if(_IsBuffer)
       {
         // eingehende distanz ist immer Meter, angezeigt wird in den Anzeigeeinheiten
-        numericUpDown1.Value = (decimal)ApiTools.ConvertDistanceUnits(
-          GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolBufferWidth
-          , Api.GeoLengthUnit.Meter
-          , GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+        ShowMeters(GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolBufferWidth);
           lbUnit.Text = GuiTools.GetDistanceUnitString(GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
           this.Text = GuiManager.StringTable.Get("str_Buffer");
       }
       else if (_IsDistance)
       {
         // eingehende distanz ist immer Meter, angezeigt wird in den Anzeigeeinheiten
-        numericUpDown1.Value = (decimal)ApiTools.ConvertDistanceUnits(
-          GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolDriveDistance
-          , Api.GeoLengthUnit.Meter
-          , GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+        ShowMeters(GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolDriveDistance);
           lbUnit.Text = GuiTools.GetDistanceUnitString(GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
           this.Text = GuiManager.StringTable.Get("RoutedDistance");
       }
