@@ -530,6 +530,7 @@ namespace SymeLor.GeoMarketing.Gui
 					mcSetClickType(LayoutClickType.InsertNorthArrow);
 					break;
 				case "CalculateCircles":
+				case "MapCreateCircles":
 					mcCalculateCircles();
 					break;
 				case "CalculateHuff":
@@ -551,6 +552,8 @@ namespace SymeLor.GeoMarketing.Gui
 					mcCalculateVoronoi();
 					break;
 				case "CalculateZones":
+				case "CalculateIsochroneAreas":
+				case "CalculationIsochrones":
 					mcCalculateZones();
 					break;
 				case "DataSortAsc":
