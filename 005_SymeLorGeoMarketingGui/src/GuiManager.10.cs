@@ -118,6 +118,17 @@ namespace SymeLor.GeoMarketing.Gui
     }
 
     /// <summary>
+    /// Applies an angle of the perspective window to the active map and redraws it.
+    /// </summary>
+    private void SetMapPerspective(Action<Map> setAngle)
+    {
+      LayoutControl lc = GetActiveLayoutControl();
+      if (lc == null || lc.ActiveMap == null) return;
+      setAngle(lc.ActiveMap);
+      lc.RefreshMap(lc.ActiveMap);
+    }
+
+    /// <summary>
     /// Without an active map the perspective window is disabled and its angles are reset to 0.
     /// </summary>
     private void UpdateMapPrespectiveWindow()

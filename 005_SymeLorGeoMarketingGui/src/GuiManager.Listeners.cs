@@ -24,6 +24,14 @@ namespace SymeLor.GeoMarketing.Gui
 			// arrives here (plug-ins had their chance in the toolbar already).
 			_Toolbar.Click += new Toolbar.ToolbarClickHandler(Handle_Toolbar_Click);
 			_Toolbar.QueryActiveDoc += new Toolbar.QueryActiveDocHandler(Handle_Toolbar_QueryActiveDoc);
+			_Toolbar.QueryMapPerspective += delegate(ref float rotation, ref float tilt, ref float tiltAxis)
+			{
+				Map map = GetActiveMap();
+				if (map != null) { rotation = map.RotationAngle; tilt = map.TiltAngle; tiltAxis = map.TiltAxisAngle; }
+			};
+			_mainForm.MapPerspectiveControl.RotationChanged += delegate(float angle) { SetMapPerspective(map => map.RotationAngle = angle); };
+			_mainForm.MapPerspectiveControl.TiltChanged += delegate(float angle) { SetMapPerspective(map => map.TiltAngle = angle); };
+			_mainForm.MapPerspectiveControl.TiltAxisChanged += delegate(float angle) { SetMapPerspective(map => map.TiltAxisAngle = angle); };
 
 			// Tool states follow the project: nothing but the project-less tools without one.
 			_Application.ProjectLoaded += new DefaultHandler(Handle_Application_ProjectChanged);

@@ -384,11 +384,11 @@ namespace SymeLor.GeoMarketing.RegioControls
                     Point ClickPointG = _ActiveMap.LayoutToGeo(ClickPointL);
                     if (e.Delta > 0)
                     {
-                        _ActiveMap.ZoomIn(ClickPointL);
+                        _ActiveMap.ZoomIn(ClickPointG);
                     }
                     else
                     {
-                        _ActiveMap.ZoomOut(ClickPointL);
+                        _ActiveMap.ZoomOut(ClickPointG);
                     }
 
                 }
