@@ -83,7 +83,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void FileSaveOfTheNewProject_AndSaveAsOfTheSavedOne_WriteBothFiles()
         {
-            string first = Path.Combine(_dir, "first.symelorproject"), copy = Path.Combine(_dir, "copy.symelorproject");
+            string first = Path.Combine(_dir, "first.symelor"), copy = Path.Combine(_dir, "copy.symelor");
             ToolWithFile("FileSave", first);
             Assert.Equal(first, _app.Project.FileName);
             ToolWithFile("FileSaveAs", copy);
@@ -110,7 +110,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void ClosedProject_OpenedFromTheRecentList_ShowsItsWindowsAgain()
         {
-            string file = Path.Combine(_dir, "p.symelorproject");
+            string file = Path.Combine(_dir, "p.symelor");
             Tool("FileNewLayout");
             ToolWithFile("FileSave", file);
             _app.Settings.RestoreWorkspace = true;
