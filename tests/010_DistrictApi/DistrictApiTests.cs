@@ -81,9 +81,10 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         }
 
         // The Gui raises CustomToolClick when a tool of a plug-in's menu is clicked; the dialog the
-        // tool opens is filled by fill and closed with OK. A dialog still open after that (a
-        // question or the refused dialog itself) is cancelled, so the test ends.
-        static void ClickTool(string key, string dialog, Action<Form> fill)
+        // tool opens is filled by fill and closed with its OK button (or the button named). A
+        // dialog still open after that (a question or the refused dialog itself) is cancelled, so
+        // the test ends.
+        static void ClickTool(string key, string dialog, Action<Form> fill, string button = "btnOk")
         {
             bool pressed = false;
             Timer accept = new Timer { Interval = 100 };
@@ -100,7 +101,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                 pressed = true;
                 fill(form);
                 // Clicked after this tick, so the timer goes on ticking while OK runs.
-                form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
+                form.BeginInvoke(new Action(((Button)Get(form, button)).PerformClick));
             };
             accept.Start();
             try

@@ -1,7 +1,11 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Interfaces.District;
 using Xunit;
 
@@ -46,6 +50,181 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             IDistanceGraph graph = facade.LoadDistanceGraph(layer.InternalLayer);
             Assert.Equal(1, graph.CalcGraphComponentCount());
             Assert.Equal(16, Enumerable.Range(0, 16).Count(i => graph.GetEdges(graph.GetVertexID(i)).Count > 0));
+        }
+            // Owners Big (the first 14 areas, 1050) and Small (the last two, 310).
+        Layer AreasOfTwoOwners()
+        {
+            Layer layer = Areas();
+            layer.InternalLayer.CreateOwnerLayer();
+            layer.InternalLayer.AggregateObjects(Enumerable.Range(0, 14).Select(i => layer.GetObjectKey(i)).ToArray(), "Big");
+            layer.InternalLayer.AggregateObjects(Enumerable.Range(14, 2).Select(i => layer.GetObjectKey(i)).ToArray(), "Small");
+            return layer;
+        }
+
+        // Three locations named by "Rep": in the south-west, north-east and south-east areas.
+        Layer Locations()
+        {
+            Layer locations = _project.NewLayer("Locations", LayerType.Point, null);
+            _project.LoadResource(locations);
+            Column rep = locations.InsertColumn("Rep", LayerColumnType.String, -1);
+            locations.BeginSetValues(new[] { rep });
+            locations.SetValue(locations.AddGeoObject(new[] { new System.Drawing.Point(8005000, 50005000) }), rep.Index, "West");
+            locations.SetValue(locations.AddGeoObject(new[] { new System.Drawing.Point(8035000, 50035000) }), rep.Index, "East");
+            locations.SetValue(locations.AddGeoObject(new[] { new System.Drawing.Point(8035000, 50005000) }), rep.Index, "South");
+            locations.EndSetValues();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            map.ElementRoot.InsertLayer(locations, -1);
+            map.Layout.CommitTransaction();
+            return locations;
+        }
+
+        static int IndexOf(System.Collections.IList items, string text)
+        {
+            return items.Cast<object>().ToList().FindIndex(o => o.ToString() == text);
+        }
+
+        // J55, generate with locations: the dialog offers the map's point layers, and the owners
+        // are named after the customers' column.
+        [Fact]
+        public void GenerateWithLocationsTool_OffersThePointLayer_AndNamesTheOwnersAfterItsColumn()
+        {
+            Layer layer = Areas();
+            Locations();
+
+            ClickTool("DistrictGenerateWithLocations", "frmGenerateWithLocations", form =>
+            {
+                Assert.Equal(new[] { "Locations" }, ((ComboBox)Get(form, "cbCustomerLayer")).Items.Cast<object>().Select(o => o.ToString()));
+                ListBox columns = (ListBox)Get(form, "lbCustomerColumns");
+                columns.SelectedIndex = IndexOf(columns.Items, "Rep");
+            }, "btnOK");
+
+            Layer owners = layer.OwnerLayer;
+            Assert.Equal(new[] { "East", "South", "West" }, Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetFormattedValue(o, owners.IdColumn.Index)).OrderBy(n => n));
+            Assert.Equal(16, Enumerable.Range(0, owners.ObjectCount).Sum(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length));
+        }
+
+        // J56, optimize: it runs until the status bar's cancel button ends it, and keeps the
+        // best assignment found: both owners end near 680.
+        [Fact]
+        public void OptimizeTool_RunsUntilTheStatusBarsCancel_AndLeavesBalancedOwners()
+        {
+            Layer layer = AreasOfTwoOwners();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager").GetProperty("Instance", Any).GetValue(null);
+            Timer cancel = new Timer { Interval = 3000 };
+            cancel.Tick += (s, e) =>
+            {
+                cancel.Stop();
+                gm.GetType().GetMethod("Handle_StatusBar_Cancel", Any).Invoke(gm, new object[] { null, EventArgs.Empty });
+            };
+            cancel.Start();
+            try
+            {
+                ClickTool("DistrictOptimize", "frmOptimize", form => ((FarPoint.Win.Spread.SheetView)Get(form, "fpSpread1_Sheet1")).Cells[0, 0].Value = true);
+            }
+            finally
+            {
+                cancel.Dispose();
+            }
+
+            Layer owners = layer.OwnerLayer;
+            int pop = layer.Columns.GetFirstColumnWithName("Pop").Index;
+            int[] sums = Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Sum(k => Convert.ToInt32(layer.GetValue(layer.GetObjectIndex(k), pop)))).ToArray();
+            Assert.Equal(1360, sums.Sum());
+            Assert.All(sums, v => Assert.InRange(v, 680 * 0.85, 680 * 1.15));
+        }
+
+        // J57, substitutes: each area gets the nearest location other than its owner's.
+        [Fact]
+        public void SubstitutesTool_WritesTheNearestOtherLocationOfEachArea()
+        {
+            Layer layer = Areas();
+            Layer locations = Locations();
+            Type managerType = Assembly.Load("SymeLor.GeoMarketing.DistrictApi").GetType("SymeLor.GeoMarketing.DistrictApi.DistrictManager");
+            managerType.GetMethod("GenerateFromPoints").Invoke(managerType.GetProperty("Instance").GetValue(null), new object[] { layer, locations, locations.Columns.GetFirstColumnWithName("Rep").Key, null, null, false });
+
+            ClickTool("DistrictSubstitutes", "frmSubstitutes", form =>
+            {
+                Assert.Equal(new[] { "Locations" }, ((ComboBox)Get(form, "cbLayer")).Items.Cast<object>().Select(o => o.ToString()));
+                ComboBox columns = (ComboBox)Get(form, "cbColumn");
+                columns.SelectedIndex = IndexOf(columns.Items, "Rep");
+                ((NumericUpDown)Get(form, "nudSubstitutes")).Value = 1;
+            });
+
+            Column substitute = layer.Columns[layer.Columns.Count - 1];
+            int owner = layer.OwnerColumn.Index;
+            // the south-west area belongs to West; South is nearer to it than East
+            Assert.Equal("West", layer.GetFormattedValue(0, owner));
+            Assert.Equal("South", layer.GetFormattedValue(0, substitute.Index));
+            Assert.All(Enumerable.Range(0, 16), i => Assert.NotEqual(layer.GetFormattedValue(i, owner), layer.GetFormattedValue(i, substitute.Index)));
+        }
+
+        // J57, suggestions: the window shows each owner's column value in percent of its target,
+        // and closing it gives the main window's tools back.
+        [Fact]
+        public void SuggestionsTool_ShowsTheOwnersPercentOfTarget_AndClosingGivesTheToolsBack()
+        {
+            Layer layer = AreasOfTwoOwners();
+            // the plug-in's menu as CreateDistrictMenu makes it past its licence check
+            Type managerType = Assembly.Load("SymeLor.GeoMarketing.DistrictApi").GetType("SymeLor.GeoMarketing.DistrictApi.DistrictManager");
+            object controller = Get(managerType.GetProperty("Instance").GetValue(null), "_GuiController");
+            ICustomMenu menu = GuiComponentAccessor.Instance.Menu.CreateCustomMenu(DistrictGuid);
+            foreach (string key in new[] { "DistrictGenerate", "DistrictGenerateRadius", "DistrictGenerateWithLocations", "DistrictLock", "DistrictLockMenu", "DistrictOptimize", "DistrictSplitMerge", "DistrictSuggestions",
+                "DistrictUnlock", "DistrictUnlockAll", "DistrictRegionReport", "DistrictBestLocations", "DistrictSetOwnerNames", "DistrictGenerateMaxValue", "DistrictInsertOwnerLayer", "DistrictRecalcInfrastructure", "DistrictSubstitutes" })
+                menu.AddTool(key, CustomToolType.ButtonTool, MenuToolState.All);
+            controller.GetType().GetField("_DistrictMenu", Any).SetValue(controller, menu);
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("UltraToolbar", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            bool lockedWhileOpen;
+            double[] percents;
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictSuggestions" });
+                using (Form suggestions = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmSuggestions"))
+                {
+                    lockedWhileOpen = !ribbon.Tools["FileNewProject"].SharedProps.Enabled;
+                    IDistrictSuggestionList list = (IDistrictSuggestionList)Get(suggestions, "_SuggestionList");
+                    Layer owners = layer.OwnerLayer;
+                    percents = Enumerable.Range(0, owners.ObjectCount).Select(o => list.GetOwnerValue(owners.GetObjectKey(o), 0) / list.GetOwnerTarget(owners.GetObjectKey(o), 0) * 100).ToArray();
+                    suggestions.Close();
+                }
+            }
+            finally
+            {
+                controller.GetType().GetField("_DistrictMenu", Any).SetValue(controller, null);
+                GuiComponentAccessor.Instance.Menu.RemoveCustomMenu(menu);
+            }
+
+            Assert.True(lockedWhileOpen);
+            Assert.True(ribbon.Tools["FileNewProject"].SharedProps.Enabled);
+            // 1360 / 2 = 680 is each owner's target
+            Assert.Equal(new[] { Math.Round(1050 * 100.0 / 680, 6), Math.Round(310 * 100.0 / 680, 6) }, percents.Select(p => Math.Round(p, 6)));
+        }
+
+        // J58, the region report: "Finish now" on its first step writes the report with the
+        // settings of the later steps as they stand.
+        [Fact]
+        public void RegionReportTool_FinishNowOnTheFirstStep_WritesTheHtmlReport()
+        {
+            Layer layer = AreasOfTwoOwners();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            map.ElementRoot.InsertLayer(layer.OwnerLayer, -1);
+            map.Layout.CommitTransaction();
+            string folder = Path.Combine(_started.Dir, "report-" + Guid.NewGuid().ToString("N"));
+
+            ClickTool("DistrictRegionReport", "DistrictReportWizard", form =>
+            {
+                object step = Get(form, "CurrentStep");
+                ((TextBox)Get(step, "tbPath")).Text = folder;
+                ((RadioButton)Get(step, "rbHTML")).Checked = true;
+            }, "finishNow");
+
+            string index = File.ReadAllText(Path.Combine(folder, "index.html"));
+            Assert.Contains("Big", index);
+            Assert.Contains("Small", index);
+            Assert.True(File.Exists(Path.Combine(folder, "chart.png")));
+            for (int i = 0; i < layer.OwnerLayer.ObjectCount; i++)
+                Assert.True(File.Exists(Path.Combine(folder, "region_" + layer.OwnerLayer.GetObjectKey(i), "map.png")));
         }
     }
 }
