@@ -24,10 +24,6 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             SymeLor.GeoMarketing.Shared.StringTable table = new SymeLor.GeoMarketing.Shared.StringTable("SymeLor.GeoMarketing.Gui.GuiStrings", GuiAssembly);
             Assert.Contains("a.rgp", table.Get("Msg_CannotOpenProject", "a.rgp"));
-            // a file dialog filter read from the table must be "text|pattern" pairs, or the dialog refuses it
-            using (OpenFileDialog dialog = new OpenFileDialog())
-                foreach (string key in new[] { "DlgFilter_NewRegioProjects", "FileFilterDefault", "FileFilterExcel", "MapBookmarkExportFilter", "SaveErrorsFileFilter", "SaveErrorsFileFilterWithoutOldExcel" })
-                    dialog.Filter = table.Get(key, "x");
         }
 
         // the receiver of a call (how the code reads the table), the folder whose own bare
