@@ -139,6 +139,62 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(before + 1, _started.App.Project.Layers.Count);
         }
 
+        // Next on the wizard's steps until one of the given type shows, then Cancel; the step types passed
+        // on the way. A message or an error dialog on the way is closed and the walk goes on.
+        static string Walk(System.Windows.Forms.Form wizard, string lastStep)
+        {
+            string steps = "";
+            ModalDialogs.Close("frmUnexpectedException", () => ModalDialogs.Close("MessageBoxForm", delegate
+            {
+                wizard.Show();
+                System.Windows.Forms.Button next = (System.Windows.Forms.Button)Field(wizard, "next");
+                for (int i = 0; i < 6 && !steps.EndsWith(lastStep); i++)
+                {
+                    steps += (steps == "" ? "" : " ") + wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard).GetType().Name;
+                    if (!steps.EndsWith(lastStep))
+                        next.PerformClick();
+                }
+                // cancelled: the wizard rolls back what its steps began
+                wizard.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+                wizard.Close();
+            }));
+            return steps;
+        }
+
+        // J41 as the CalculateCircles tool opens it: its steps go on to the finished step.
+        [Fact]
+        public void CircleWizard_GoesThroughItsStepsToFinished()
+        {
+            Shops("Circle steps");
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.CircleWizard", true), Any, null, new object[] { _started.App.Project }, null))
+                Assert.Equal("CirclesStart CirclesChooseRadius CirclesImportData CreateCirclesFinished", Walk(wizard, "CreateCirclesFinished"));
+        }
+
+        // J42 as the CalculateZones tool opens it: the wizard makes its steps, up to the finished one, and
+        // shows the first (the next ones need a routing provider).
+        [Fact]
+        public void ZonesWizard_MakesItsSteps()
+        {
+            Shops("Zone steps");
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ZonesWizard", true), Any, null, new object[] { _started.App.Project }, null))
+            {
+                Assert.Equal("ZonesStart", Walk(wizard, "ZonesStart"));
+                Assert.NotNull(Call(wizard, "GetStep", "ZonesFinished"));
+            }
+        }
+
+        // J38 as the MapLayoutGenerator tool opens it: its steps go on to the step that generates.
+        [Fact]
+        public void LayoutGenerator_GoesThroughItsStepsToGenerating()
+        {
+            object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
+            {
+                wizard.GetType().GetProperty("SourceMap").SetValue(wizard, Show(Shops("Generated")).Map);
+                Assert.Equal("ChooseActions SelectTargetFolder LayoutsToCreate GeneratorExecute", Walk(wizard, "GeneratorExecute"));
+            }
+        }
+
         // J35: the export wizard's graphic step writes the layout's page as a PNG file.
         [Fact]
         public void ExportWizard_WritesALayoutAsPng()
