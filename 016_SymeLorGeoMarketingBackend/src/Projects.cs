@@ -259,8 +259,9 @@ namespace SymeLor.GeoMarketing.Backend
 				if (layer.Dirty)
 					layer.Save();
 
+			// A layout not stored yet (a new project's clean default layout) is saved as well.
 			foreach (Layout c in Layouts)
-				if (c.Dirty || c.ZoomDirty)
+				if (c.Dirty || c.ZoomDirty || c.IsTemporary)
 					c.Save();
 
 			foreach (SlideShow ss in SlideShows)

@@ -207,6 +207,22 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             project.Close();
         }
 
+        // J4: the clean layout of a new project (its default map, made clean on purpose) is
+        // stored by the project's save, so it is there after reopening.
+        [Fact]
+        public void CleanNewLayoutIsStoredByTheProjectsSave()
+        {
+            IProject project = _backend.CreateProject(PathOf("n.rgx"));
+            ILayout layout = project.CreateLayout("Page", new Size(2100, 2970), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.ResetDirty();
+            project.Save();
+            project.Close();
+
+            project = _backend.OpenProject(PathOf("n.rgx"));
+            Assert.NotNull(project.MemberByName("Page"));
+            project.Close();
+        }
+
         // J26: an object layer with a picture copied into another project keeps its picture (the
         // copy refers to the picture the target project got).
         [Fact]
