@@ -24,6 +24,14 @@ namespace SymeLor.GeoMarketing.Gui
 			// arrives here (plug-ins had their chance in the toolbar already).
 			_Toolbar.Click += new Toolbar.ToolbarClickHandler(Handle_Toolbar_Click);
 			_Toolbar.QueryActiveDoc += new Toolbar.QueryActiveDocHandler(Handle_Toolbar_QueryActiveDoc);
+			_Toolbar.QueryMapPerspective += delegate(ref float rotation, ref float tilt, ref float tiltAxis)
+			{
+				Map map = GetActiveMap();
+				if (map != null) { rotation = map.RotationAngle; tilt = map.TiltAngle; tiltAxis = map.TiltAxisAngle; }
+			};
+			_mainForm.MapPerspectiveControl.RotationChanged += delegate(float angle) { SetMapPerspective(map => map.RotationAngle = angle); };
+			_mainForm.MapPerspectiveControl.TiltChanged += delegate(float angle) { SetMapPerspective(map => map.TiltAngle = angle); };
+			_mainForm.MapPerspectiveControl.TiltAxisChanged += delegate(float angle) { SetMapPerspective(map => map.TiltAxisAngle = angle); };
 
 			// Tool states follow the project: nothing but the project-less tools without one.
 			_Application.ProjectLoaded += new DefaultHandler(Handle_Application_ProjectChanged);
@@ -241,7 +249,7 @@ namespace SymeLor.GeoMarketing.Gui
 			bool asTemplate = (bool)args[0];
 			OpenFileDialog dlg = new OpenFileDialog();
 			dlg.Title = StringTable.Get(asTemplate ? "DlgCaption_ImportLayoutTemplate" : "DlgCaption_ImportLayoutFromFile");
-			dlg.Filter = StringTable.Get(asTemplate ? "FileFilter_LayoutTemplates" : "FileFilter_LayoutFiles");
+			dlg.Filter = StringTable.Get(asTemplate ? "DlgFilterName_LayoutTemplates" : "DlgFilterName_LayoutFiles");
 			dlg.CheckFileExists = true;
 			if (dlg.ShowDialog(_mainForm) != DialogResult.OK)
 				return;
@@ -332,6 +340,12 @@ namespace SymeLor.GeoMarketing.Gui
 			if (ToolKey.StartsWith("MapInfos") && ToolKey != "MapInfos")
 			{
 				mcMapInfo(ToolKey);
+				return;
+			}
+			LayerPresentationType shadingType;
+			if (ShadingToolTypes.TryGetValue(ToolKey, out shadingType))
+			{
+				mcShadingPresentation(shadingType);
 				return;
 			}
 			if (ToolKey.StartsWith("InsertAutoText") && ToolKey != "InsertAutoText")
@@ -450,6 +464,12 @@ namespace SymeLor.GeoMarketing.Gui
 				case "FileNewLayout":
 					mcFileNewLayout();
 					break;
+				case "FileNewLayoutLandscape":
+					mcFileNewLayout(true);
+					break;
+				case "FileNewLayoutPortrait":
+					mcFileNewLayout(false);
+					break;
 				case "MyLocation":
 				case "MyMap":
 				case "MyPersonal":
@@ -489,6 +509,13 @@ namespace SymeLor.GeoMarketing.Gui
 				case "InsertChart":
 					mcSetClickType(LayoutClickType.InsertChart);
 					break;
+				case "InsertPointLayer":
+				case "InsertAreaLayer":
+				case "InsertLineLayer":
+				case "InsertObjectLayer":
+				case "InsertRegionLayer":
+					mcInsertLayer(ToolKey);
+					break;
 				case "InsertGrid":
 					mcSetClickType(LayoutClickType.InsertGrid);
 					break;
@@ -511,6 +538,7 @@ namespace SymeLor.GeoMarketing.Gui
 					mcSetClickType(LayoutClickType.InsertNorthArrow);
 					break;
 				case "CalculateCircles":
+				case "MapCreateCircles":
 					mcCalculateCircles();
 					break;
 				case "CalculateHuff":
@@ -532,6 +560,8 @@ namespace SymeLor.GeoMarketing.Gui
 					mcCalculateVoronoi();
 					break;
 				case "CalculateZones":
+				case "CalculateIsochroneAreas":
+				case "CalculationIsochrones":
 					mcCalculateZones();
 					break;
 				case "DataSortAsc":
@@ -858,6 +888,12 @@ namespace SymeLor.GeoMarketing.Gui
 				case "MapSaveLayerDefaultSettings":
 					mcMapSaveLayerDefaultSettings();
 					break;
+				case "MapSectionZoom":
+					mcSetClickType(LayoutClickType.Zoom);
+					break;
+				case "MapSectionPan":
+					mcSetClickType(LayoutClickType.Pan);
+					break;
 				case "MapSectionZoomBack":
 					mcMapSectionZoomBack();
 					break;
@@ -1051,6 +1087,18 @@ namespace SymeLor.GeoMarketing.Gui
 		internal void mcFileNewLayout()
 		{
 			Layout newLayout = _Application.Project.NewLayout(CreateNameForNewLayout(), null, RegioApplication.Settings.DefaultLayoutSize, RegioApplication.Settings.UseDefaultTemplates);
+			SetResourceVisible(newLayout, true);
+		}
+
+		/// <summary>
+		/// Adds a layout of the default paper size turned to landscape or portrait and shows it.
+		/// </summary>
+		internal void mcFileNewLayout(bool landscape)
+		{
+			System.Drawing.Size size = RegioApplication.Settings.DefaultLayoutSize;
+			if (size.Width > size.Height != landscape)
+				size = new System.Drawing.Size(size.Height, size.Width);
+			Layout newLayout = _Application.Project.NewLayout(CreateNameForNewLayout(), null, size, RegioApplication.Settings.UseDefaultTemplates);
 			SetResourceVisible(newLayout, true);
 		}
 
