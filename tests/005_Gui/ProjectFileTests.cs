@@ -130,6 +130,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(2, main.MdiChildren.Length);
         }
 
+        // J5: at the end the dialog settings are stored, also the last categories presentation
+        // (its description holds the attribute sizing).
+        [Fact]
+        public void DialogSettingsWithACategoriesPresentation_AreStored()
+        {
+            Type type = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.DialogManager", true);
+            object dialogs = type.GetProperty("Instance", Any).GetValue(null);
+            CharacteristicsPresentationDescription categories = new CharacteristicsPresentationDescription { SizingInfo = new AttributeSizingInfo(AttributeSizingMode.Equal, 0, 0) };
+            type.GetMethod("AddCharacteristicsPresentationDescription", Any).Invoke(dialogs, new object[] { _app.Project.Layers.Cast<Layer>().Single().IdColumn, categories });
+            try
+            {
+                using (MemoryStream stream = new MemoryStream())
+                {
+                    Assert.Equal(0, ModalDialogs.Close("frmUnexpectedException", () => type.GetMethod("SaveToStream", Any).Invoke(dialogs, new object[] { stream })));
+                    Assert.True(stream.Length > 0);
+                }
+            }
+            finally
+            {
+                // the program's end stores them again, and must not meet a failure this test found
+                ((System.Collections.IList)type.GetField("_CharacteristicsData", Any).GetValue(dialogs)).Clear();
+            }
+        }
+
         // J68: choosing a window in the window list makes it the active one.
         [Fact]
         public void WindowList_ActivatesTheChosenWindow()
