@@ -4,8 +4,8 @@ using System.Drawing;
 using System.IO;
 using System.Reflection;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Api.Import;
 using SymeLor.GeoMarketing.Shared;
+using System.Windows.Forms;
 using Xunit;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
@@ -51,34 +51,68 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             return layer;
         }
 
-        // J8: the import wizard's handler imports a CSV file with longitude and latitude columns as a new point layer.
+        static Control Find(Control root, string name)
+        {
+            foreach (Control c in root.Controls)
+            {
+                if (c.Name == name) return c;
+                Control found = Find(c, name);
+                if (found != null) return found;
+            }
+            return null;
+        }
+
+        static void Pump()
+        {
+            for (int i = 0; i < 20; i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(15); }
+        }
+
+        // Next as the user clicks it once the wizard's background import has caught up.
+        static string Next(System.Windows.Forms.Form wizard)
+        {
+            object handler = Field(wizard, "_DataHandler");
+            for (int i = 0; i < 100 && (i < 5 || (bool)handler.GetType().GetProperty("ImportInProgress").GetValue(handler)); i++)
+                Pump();
+            ((Button)Field(wizard, "next")).PerformClick();
+            Pump();
+            return Steps(wizard);
+        }
+
+        static string Steps(System.Windows.Forms.Form wizard)
+        {
+            return wizard.GetType().BaseType.GetProperty("CurrentStep").GetValue(wizard).GetType().Name;
+        }
+
+        // J8: the import wizard as FileImport opens it (no background project installed) imports a CSV
+        // file with longitude and latitude columns as a new point layer with all its columns.
         [Fact]
         public void ImportWizard_ImportsACsvFileAsAPointLayer()
         {
-            const string name = "Imported";
-            string csv = Path.Combine(_started.Dir, name + ".csv");
+            string csv = Path.Combine(_started.Dir, "Imported.csv");
             File.WriteAllLines(csv, new[] { "Name;Lon;Lat;Sales", "North;8.5;50.1;120", "South;8.6;49.9;80", "East;8.8;50.0;200" });
-            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
+            int before = _started.App.Project.Layers.Count;
+            using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
             {
-                object handler = Field(wizard, "_DataHandler");
-                TextDataSource source = new TextDataSource();
-                string format;
-                Assert.True(source.InitDataSource(csv, out format));
-                handler.GetType().GetProperty("Source").SetValue(handler, source);
-                handler.GetType().GetProperty("ImportMode").SetValue(handler, DataImportMode.PointPosition);
-                Call(handler, "SetTargetLayer", Call(handler, "GetNewLayer", LayerType.Point, name), true);
-                MatchConfiguration position = new MatchConfiguration();
-                position.MatchMode = ImportPositionMode.LatLon;
-                position.SourceLongitudeColumnIndex = 1;
-                position.SourceLatitudeColumnIndex = 2;
-                position.SourceIPColumnIndex = position.SourceStreetColumnIndex = position.SourcePostcodeColumnIndex = position.SourceCityColumnIndex = -1;
-                handler.GetType().GetProperty("FirstPointConfiguration").SetValue(handler, position);
-                Call(handler, "WriteResult");
+                wizard.Show(_started.App.Gui.MdiParent);
+                Pump();
+                ((RadioButton)Find(wizard, "rbFile")).Checked = true;
+                Find(wizard, "tbFileName").Text = csv;                   // as the file dialog writes it
+                Assert.Equal("ImportAction", Next(wizard));              // a new point layer is preselected
+                Assert.Equal("GeocodeAction", Next(wizard));
+                ((RadioButton)Find(wizard, "rbGeoData")).Checked = true;
+                ((ComboBox)Find(wizard, "cbGeoStartX")).SelectedItem = "Lon";
+                ((ComboBox)Find(wizard, "cbGeoStartY")).SelectedItem = "Lat";
+                Assert.Equal("GetDataColumns", Next(wizard));
+                Assert.Equal("DynamicImportFinished", Next(wizard));      // no errors: the error step passes on
+                ((Button)Field(wizard, "next")).PerformClick();         // Finish writes the layer
             }
-            Layer layer = _started.App.Project.SearchLayer(name);
+            Assert.Equal(before + 1, _started.App.Project.Layers.Count);
+            Layer layer = _started.App.Project.SearchLayer("Imported.csv");
+            _started.App.Project.LoadResource(layer);
             Assert.Equal(LayerType.Point, layer.Type);
             Assert.Equal(3, layer.ObjectCount);
             Assert.Equal(new Point(8500000, 50100000), layer.GetObjectCentroid(0));     // North at 8.5 / 50.1
+            Assert.Equal("200", Convert.ToString(layer.GetValue(2, layer.Columns.GetFirstColumnWithName("Sales").Index)));
         }
 
         // A layout with one map showing the layer.

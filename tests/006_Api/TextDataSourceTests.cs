@@ -55,6 +55,20 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Equal("Say \"hi\"", rows[1][1]);
         }
 
+        // The import wizard's text settings change a column's separators: each column has its own
+        // writable number format, not the (read-only, shared) one of the culture.
+        [Fact]
+        public void InitDataSource_GivesEachColumnItsOwnWritableNumberFormat()
+        {
+            Write("Id;Value", "1;1.5");
+            TextDataSource source = new TextDataSource();
+            string error;
+            Assert.True(source.InitDataSource(_file, out error));
+            Assert.False(source.Schema[1].NumberFormat.IsReadOnly);
+            source.Schema[1].NumberFormat.NumberGroupSeparator = "'";
+            Assert.Equal(",", CultureInfo.CurrentCulture.NumberFormat.NumberGroupSeparator);
+        }
+
         [Fact]
         public void InitDataSource_ReportsAMissingFile()
         {

@@ -921,6 +921,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 
 		private void ErrorWorker_WorkerShown(object sender, EventArgs e)
 		{
+			// The grid shows the error set of the running import as soon as the worker is shown;
+			// the importer only reports later changes of the set.
+			Handle_DataImporter_ErrorSetChanged(this, EventArgs.Empty);
 			this.dataGridView1.Columns[0].Visible = false;
 
 			try

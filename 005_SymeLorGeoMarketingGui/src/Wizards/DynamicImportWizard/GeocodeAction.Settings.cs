@@ -190,6 +190,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 			if (_Initializing || _DataHandler == null || _DataHandler.Source == null)
 				return;
 
+			// A running match keeps its configuration: it is stopped before the new one is set.
+			_DataHandler.ResetMatching();
 			MatchConfiguration first = BuildConfiguration(_DataHandler.FirstPointConfiguration, true);
 			_DataHandler.FirstPointConfiguration = first;
 			if (pnlEnd.Visible)

@@ -336,6 +336,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 			PreviousStep = ((DynamicImportWizard)this.Wizard).GetPreviousStep(this);
 			NextStep = ((DynamicImportWizard)this.Wizard).GetNextStep(this);
 			e.Cancel = this.CancelAfterCheckSettings(false);
+			// The rows are placed while the next steps show their preview.
+			if (!e.Cancel)
+				_DataHandler.StartMatching();
 		}
 
 		#region Helper methods
