@@ -242,11 +242,18 @@ namespace SymeLor.GeoMarketing.Backend
 				if (targetIndex >= targetCount)
 					return;
 
-				foreach (KeyValuePair<int, bool> source in _reverseMatcher.GetSourceIndices(targetIndex))
+				// The reverse matcher reads the target layer's index maps, which takes a
+				// transaction on this thread.
+				_targetLayer.StartTransaction(null);
+				try
 				{
-					StoreMatch(source.Key, targetIndex, TargetGeometryMarker());
-					CountMatchResult(MatchResult.Matched, source.Value);
+					foreach (KeyValuePair<int, bool> source in _reverseMatcher.GetSourceIndices(targetIndex))
+					{
+						StoreMatch(source.Key, targetIndex, TargetGeometryMarker());
+						CountMatchResult(MatchResult.Matched, source.Value);
+					}
 				}
+				finally { _targetLayer.CommitTransaction(); }
 			}
 		}
 
@@ -619,7 +626,13 @@ namespace SymeLor.GeoMarketing.Backend
 					if (_importErrors != null && _importErrors.ActiveOrCorrected(match.SourceIndex))
 						continue;
 
-					if (Target(match, GetRecordWithoutGeometry(match.SourceIndex)))
+					// Targeting reads the target layer's index maps and values, which takes a
+					// transaction on this thread.
+					bool targeted;
+					_targetLayer.StartTransaction(null);
+					try { targeted = Target(match, GetRecordWithoutGeometry(match.SourceIndex)); }
+					finally { _targetLayer.CommitTransaction(); }
+					if (targeted)
 						Interlocked.Increment(ref _counts.TargetedCorrectly);
 					else
 						Interlocked.Increment(ref _counts.ActiveTargetErrors);
