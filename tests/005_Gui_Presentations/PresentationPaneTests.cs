@@ -52,8 +52,13 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         // Behind the licence check: the simple renderer the Backend adds after it.
         void AddSimpleRenderer(MapLayer mapLayer)
         {
+            AddRenderer(mapLayer, 3);
+        }
+
+        void AddRenderer(MapLayer mapLayer, ushort type)
+        {
             object project = _started.App.Project.InternalProject;
-            object renderer = project.GetType().GetMethod("CreateLayerRenderer", new[] { typeof(ushort), typeof(SymeLor.GeoMarketing.Interfaces.IMapLayer) }).Invoke(project, new object[] { (ushort)3, mapLayer.BackendMapLayer });
+            object renderer = project.GetType().GetMethod("CreateLayerRenderer", new[] { typeof(ushort), typeof(SymeLor.GeoMarketing.Interfaces.IMapLayer) }).Invoke(project, new object[] { type, mapLayer.BackendMapLayer });
             ((IList)mapLayer.BackendMapLayer.GetType().GetField("_renderers", Any).GetValue(mapLayer.BackendMapLayer)).Add(renderer);
             renderer.GetType().GetMethod("InitDependencies").Invoke(renderer, null);
         }
@@ -78,6 +83,36 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Call(pane, "ApplyPresentation");
             Assert.Same(mapLayer.Presentations.Simple, mapLayer.Presentations.ActivePresentation);
             Assert.Equal((ushort)3, mapLayer.BackendMapLayer.ActiveRenderer.Type);
+        }
+
+        // J19: the Shading gallery's dot density tool, behind its check, opens the dot density
+        // dialog for the work layer of areas, and its apply makes it the layer's presentation.
+        [Fact]
+        public void DotDensityTool_OpensAndAppliesTheDotDensityOfTheAreaLayer()
+        {
+            MapLayer shops;
+            object pane = Pane(out shops);
+            Project project = _started.App.Project;
+            Layer areas = project.NewLayer("Areas", LayerType.Polygon, null);
+            project.LoadResource(areas);
+            Column pop = areas.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            areas.BeginSetValues(new[] { pop });
+            for (int i = 0; i < 2; i++)
+            {
+                int x = 8500000 + 200000 * i;
+                areas.SetValue(areas.AddGeoObject(new[] { new Point(x, 50000000), new Point(x + 200000, 50000000), new Point(x + 200000, 50200000), new Point(x, 50200000), new Point(x, 50000000) }), pop.Index, 500 * (i + 1));
+            }
+            areas.EndSetValues();
+            Map map = shops.Map;
+            MapLayer mapLayer = map.WorkLayer = map.InsertSorted(areas);
+            AddRenderer(mapLayer, 8);
+
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "ShadingDotDensity", new object[0] });
+            Assert.Equal("DotDensityPresentationControl_v13", pane.GetType().GetProperty("PresentationControl").GetValue(pane).GetType().Name);
+            Call(pane, "ApplyPresentation");
+            Assert.Same(mapLayer.Presentations.DotDensity, mapLayer.Presentations.ActivePresentation);
+            Assert.Equal((ushort)8, mapLayer.BackendMapLayer.ActiveRenderer.Type);
         }
 
         // Classes [a, b) are applied without gaps: each class ends where the next one begins.

@@ -1,0 +1,99 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// The map tools of the ribbon as the tool dispatch runs them on the active map: new layers
+    /// (J26), hiding and showing objects (J21) and the map projection (J23).
+    /// </summary>
+    [Collection("Started program")]
+    public class MapToolsTests
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        readonly StartedProgram _started;
+
+        public MapToolsTests(StartedProgram started)
+        {
+            _started = started;
+        }
+
+        static void Tool(string key)
+        {
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { key, new object[0] });
+        }
+
+        // A new project whose map shows a work layer of three squares.
+        MapLayer Squares()
+        {
+            _started.NewProject();
+            Project project = _started.App.Project;
+            Layer layer = project.NewLayer("Squares", LayerType.Polygon, null);
+            project.LoadResource(layer);
+            for (int i = 0; i < 3; i++)
+            {
+                int x = 8000000 + 200000 * i;
+                layer.AddGeoObject(new[] { new Point(x, 50000000), new Point(x + 200000, 50000000), new Point(x + 200000, 50200000), new Point(x, 50200000), new Point(x, 50000000) });
+            }
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            return map.WorkLayer = map.InsertSorted(layer);
+        }
+
+        // J26: the ribbon's new area layer tool adds an empty area layer to the map.
+        [Fact]
+        public void InsertAreaLayer_AddsAnEmptyAreaLayerToTheMap()
+        {
+            Map map = Squares().Map;
+            Tool("InsertAreaLayer");
+            MapLayer added = map.MapLayers.Cast<MapLayer>().Single(ml => ml.Layer.Name != "Squares");
+            Assert.Equal(LayerType.Polygon, added.Layer.Type);
+            Assert.Equal(0, added.Layer.ObjectCount);
+        }
+
+        // J21: the two selected objects are hidden, and shown again once selected.
+        [Fact]
+        public void HideObjects_HidesTheSelectedOnes_ShowObjectsShowsThemAgain()
+        {
+            MapLayer squares = Squares();
+            Layer layer = squares.Layer;
+            layer.SelectObject(0, true);
+            layer.SelectObject(2, true);
+            Tool("MapHideObjects");
+            Assert.Equal(new[] { false, true, false }, Enumerable.Range(0, 3).Select(i => squares.IsObjectVisible(layer.GetObjectKey(i))));
+            layer.SelectObject(0, true);
+            Tool("MapShowObjects");
+            Assert.Equal(new[] { true, true, false }, Enumerable.Range(0, 3).Select(i => squares.IsObjectVisible(layer.GetObjectKey(i))));
+        }
+
+        // J23: the projection chosen in the dialog is the map's projection, read back under its
+        // own name and type.
+        [Fact]
+        public void MapProjection_StoresTheChosenProjection()
+        {
+            Map map = Squares().Map;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.GetType().Name == "frmProjectionProperties");
+                if (dialog == null)
+                    return;
+                answer.Stop();
+                ComboBox projections = (ComboBox)dialog.Controls.Find("cbProjections", true)[0];
+                projections.SelectedIndex = projections.Items.Cast<object>().ToList().FindIndex(o => o.ToString().Contains("Transverse"));
+                ((Button)dialog.Controls.Find("btnOk", true)[0]).PerformClick();
+            };
+            answer.Start();
+            try { Tool("MapProjection"); } finally { answer.Dispose(); }
+            Assert.Equal(ProjectionType.TransverseMercator, map.Projection.ProjectionType);
+            Assert.Equal("Projection_TransverseMercator", map.Projection.Name);
+        }
+    }
+}
