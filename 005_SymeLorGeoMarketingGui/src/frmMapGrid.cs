@@ -27,7 +27,8 @@ namespace SymeLor.GeoMarketing.Gui
             foreach (MapGridLabelStyle style in Enum.GetValues(typeof(MapGridLabelStyle)))
                 cmbLabelStyle.Items.Add(style);
             chkVisible.Checked = grid.Visible;
-            numSpacing.Value = Math.Max(numSpacing.Minimum, Math.Min(numSpacing.Maximum, grid.Spacing));
+            // the spacing is shown in millimetres on the page; the map keeps it in layout units
+            numSpacing.Value = Math.Max(numSpacing.Minimum, Math.Min(numSpacing.Maximum, (decimal)UnitConverter.LayoutUnitsToMm(grid.Spacing)));
             chkLabels.Checked = grid.LabelsVisible;
             cmbLabelStyle.SelectedItem = grid.LabelStyle;
         }
@@ -41,7 +42,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 MapGridDescription grid = _Grid;
                 grid.Visible = chkVisible.Checked;
-                grid.Spacing = (int)numSpacing.Value;
+                grid.Spacing = (int)UnitConverter.MmToLayoutUnits((double)numSpacing.Value);
                 grid.LabelsVisible = chkLabels.Checked;
                 if (cmbLabelStyle.SelectedItem != null)
                     grid.LabelStyle = (MapGridLabelStyle)cmbLabelStyle.SelectedItem;
@@ -66,11 +67,11 @@ namespace SymeLor.GeoMarketing.Gui
             this.chkVisible.Text = "Show grid";
             this.lblSpacing.Location = new System.Drawing.Point(12, 40);
             this.lblSpacing.Size = new System.Drawing.Size(120, 18);
-            this.lblSpacing.Text = "Spacing:";
+            this.lblSpacing.Text = "Spacing (mm):";
             this.numSpacing.Location = new System.Drawing.Point(140, 38);
             this.numSpacing.Size = new System.Drawing.Size(122, 20);
             this.numSpacing.Minimum = 1;
-            this.numSpacing.Maximum = int.MaxValue;
+            this.numSpacing.Maximum = int.MaxValue / 100;
             this.numSpacing.Name = "numSpacing";
             this.chkLabels.Location = new System.Drawing.Point(12, 66);
             this.chkLabels.Size = new System.Drawing.Size(120, 20);

@@ -217,6 +217,8 @@ namespace SymeLor.GeoMarketing.Backend
                 geoBox, safeGeoDistance, directDraw, !directDraw );
             ( (Backend)_owner.Project.Backend ).FireCosmeticDraw( this, geoBox, drawManager, dmBuffer, safeGeoDistance );
             FireAdditionalDraw( geoBox, drawManager, dmBuffer, safeGeoDistance );
+            if( _grid.Active )
+                DrawGrid( drawManager, dmBuffer, geoBox );
             drawManager.ClearInternalLayoutClip();
 
             drawManager.ClearObject( dmBuffer );

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
@@ -86,6 +87,49 @@ namespace SymeLor.GeoMarketing.Backend
                 overlapManager.GetMapOverlapData( worldTileRect ).TryGetValue( label, out data );
                 return data;
             }
+        }
+
+        /// <summary>
+        /// Draws the meridians and parallels of the grid over the map content. The grid's spacing
+        /// is a distance on the page (layout units of 1/100 mm); at the map's scale it gives the
+        /// step in degrees, rounded to a readable one.
+        /// </summary>
+        private unsafe void DrawGrid( DrawManager drawManager, DrawManagerBuffer dmBuffer, BoundingBox geoBox )
+        {
+            // spacing * scale / 100000 metres on the ground, about 111.32 km to a degree
+            double step = _grid.ApproximateSpacing * (double)_scale / 100000.0 / 111320.0;
+            RoundSpacing( ref step, _grid.LabelStyle );
+            long microStep = Math.Max( 1L, (long)Math.Round( step * 1000000.0 ) );
+            int west = Math.Max( geoBox.West, -180000000 ), east = Math.Min( geoBox.East, 180000000 );
+            int south = Math.Max( geoBox.South, -90000000 ), north = Math.Min( geoBox.North, 90000000 );
+            if( west >= east || south >= north )
+                return;
+
+            drawManager.ClearObject( dmBuffer );
+            drawManager.LayerType = LayerType.Line;
+            drawManager.InitPens( 1 );
+            drawManager.SetupPen( 0, _grid.Pen );
+            // each line is drawn through 65 points, so that it follows the projection's curves
+            const int Steps = 64;
+            Point[] line = new Point[Steps + 1];
+            fixed( Point* p = line )
+            {
+                for( long x = (long)Math.Ceiling( west / (double)microStep ) * microStep; x <= east; x += microStep )
+                {
+                    for( int i = 0; i <= Steps; i++ )
+                        line[i] = new Point( (int)x, (int)( south + (long)( north - south ) * i / Steps ) );
+                    drawManager.AddGeoPoints( p, line.Length, dmBuffer );
+                    drawManager.EndPart( dmBuffer );
+                }
+                for( long y = (long)Math.Ceiling( south / (double)microStep ) * microStep; y <= north; y += microStep )
+                {
+                    for( int i = 0; i <= Steps; i++ )
+                        line[i] = new Point( (int)( west + (long)( east - west ) * i / Steps ), (int)y );
+                    drawManager.AddGeoPoints( p, line.Length, dmBuffer );
+                    drawManager.EndPart( dmBuffer );
+                }
+            }
+            drawManager.DrawObject( 0, -1, -1, dmBuffer );
         }
 
         /// <summary>
