@@ -12,7 +12,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 {
     /// <summary>
     /// The map tools of the ribbon as the tool dispatch runs them on the active map: new layers
-    /// (J26), hiding and showing objects (J21) and the map projection (J23).
+    /// (J26), hiding and showing objects (J21), the map projection (J23) and the map grid (J24).
     /// </summary>
     [Collection("Started program")]
     public class MapToolsTests
@@ -71,6 +71,41 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             layer.SelectObject(0, true);
             Tool("MapShowObjects");
             Assert.Equal(new[] { true, true, false }, Enumerable.Range(0, 3).Select(i => squares.IsObjectVisible(layer.GetObjectKey(i))));
+        }
+
+        static int Opaque(Map map)
+        {
+            int count = 0;
+            using (Bitmap image = map.Layout.GetFirstPage().DrawElementsToBitmap(new[] { map.Key }, 60, 400))
+                for (int y = 0; y < image.Height; y++)
+                    for (int x = 0; x < image.Width; x++)
+                        if (image.GetPixel(x, y).A != 0)
+                            count++;
+            return count;
+        }
+
+        // J24: the grid dialog shows the grid at the typed spacing of 5 mm, and the map draws it.
+        [Fact]
+        public void MapGrid_TakesTheTypedSpacingAndIsDrawn()
+        {
+            Map map = Squares().Map;
+            int plain = Opaque(map);
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.GetType().Name == "frmMapGrid");
+                if (dialog == null)
+                    return;
+                answer.Stop();
+                ((CheckBox)dialog.Controls.Find("chkVisible", true)[0]).Checked = true;
+                ((NumericUpDown)dialog.Controls.Find("numSpacing", true)[0]).Value = 5;
+                dialog.Controls.OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+            };
+            answer.Start();
+            try { Tool("MapGrid"); } finally { answer.Dispose(); }
+            Assert.True(map.MapGrid.Visible);
+            Assert.Equal(500, map.MapGrid.Spacing);
+            Assert.True(Opaque(map) > plain + 1000);
         }
 
         // J23: the projection chosen in the dialog is the map's projection, read back under its
