@@ -313,6 +313,7 @@ namespace SymeLor.GeoMarketing.Api
     /// A sizing mode with its scale range. The values are stored as given, with no ordering or
     /// range check, so FromScale may be greater than ToScale.
     /// </summary>
+    [Serializable]
     public struct AttributeSizingInfo
     {
         public AttributeSizingMode Mode;
