@@ -1079,6 +1079,9 @@ namespace SymeLor.GeoMarketing.EditorApi
 
 		internal void BeforeCreateFullScreenToolbar()
 		{
+			// Without the Editor feature there is no editor menu to hide.
+			if (_EditorMenu == null)
+				return;
 			// The current visibility is saved before hiding so AfterCreateFullScreenToolbar can
 			// restore it; the two calls must be paired.
 			_editorToolVisible = _EditorMenu.GetTool("Editor").Visible;
@@ -1095,6 +1098,8 @@ namespace SymeLor.GeoMarketing.EditorApi
 		/// </summary>
 		internal void AfterCreateFullScreenToolbar()
 		{
+			if (_EditorMenu == null)
+				return;
 			_EditorMenu.GetTool("Editor").Visible = _editorToolVisible;
 			_EditorMenu.GetToolbar(EDITOR_TOOLBAR_KEY).Visible = _editorToolbarVisible;
 			_EditorMenu.GetToolbar(EDITOR_TOOLBAR_KEY).VisibleInCustomizer = _editorToolbarVisibleInCustomizer;

@@ -404,6 +404,73 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 
+		/// <summary>
+		/// Shows the active layout, or else the active layer table, in the print preview as the
+		/// program's printer prints it.
+		/// </summary>
+		private void mcFilePrintPreview()
+		{
+			frmPrintPreview preview = new frmPrintPreview();
+			Layout layout = GetActiveLayout();
+			Layer layer = GetActiveLayerTable();
+			if (layout != null)
+				preview.SetPrintDocument(layout.CreatePrintDocument(true));
+			else if (layer != null)
+			{
+				LayerTablePrintDocument document = new LayerTablePrintDocument(layer, _Application.PrintDocument);
+				document.Initialize(true);
+				preview.SetPrintDocument(document);
+			}
+			else
+				return;
+			preview.ShowDialog(_mainForm);
+			preview.Dispose();
+		}
+
+		/// <summary>
+		/// Prints the layouts the user ticks, each turned as chosen, on the default printer, one
+		/// print document serving all of them as the layout generator prints its layouts.
+		/// </summary>
+		private void mcFilePrintMultipleLayouts()
+		{
+			frmPrintSelected dlg = new frmPrintSelected(_Application.Project.Layouts);
+			if (dlg.ShowDialog(_mainForm) != DialogResult.OK)
+				return;
+			System.Drawing.Printing.PrintDocument document = null;
+			try
+			{
+				for (int i = 0; i < dlg.Keys.Length; i++)
+				{
+					Layout layout = (Layout)_Application.Project.GetResource(dlg.Keys[i]);
+					_Application.Project.LoadResource(layout);
+					try
+					{
+						if (document == null)
+							document = layout.CreatePrintDocument(false);
+						document.DefaultPageSettings.Landscape = !dlg.PrintAsPortrait[i];
+						document.PrinterSettings.DefaultPageSettings.Landscape = !dlg.PrintAsPortrait[i];
+						LayoutPrintDocument lpd = layout.CreatePrintDocument(document, false);
+						lpd.Print();
+						lpd.Dispose();
+					}
+					finally
+					{
+						_Application.Project.CloseResource(layout);
+					}
+				}
+			}
+			catch
+			{
+				GuiMessages.ShowError(StringTable.Get("Msg_ErrPrintMultipleLayouts"));
+			}
+			finally
+			{
+				if (document != null)
+					document.Dispose();
+				dlg.Dispose();
+			}
+		}
+
 		private void mcFileSendMapAsMail()
 		{
 			LayoutControl LayoutControl = GetActiveLayoutControl();
@@ -422,11 +489,10 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				TmpFileStream = new FileStream(TmpMapFileName, FileMode.Create, FileAccess.Write);
 
-				// Size in pixels is the section size in points times 150, matching the 150 dpi
-				// passed to SaveToPng. For example, a section that converts to 595 points gives
-				// 595 * 150 = 89250. The cast truncates the point value before the multiplication.
-				int PixelWidth = (int)UnitConverter.LayoutUnitsToPoint(Page.Section.Width) * 150;
-				int PixelHeight = (int)UnitConverter.LayoutUnitsToPoint(Page.Section.Height) * 150;
+				// Size in pixels is the section size at the 150 dpi passed to SaveToPng. For
+				// example, a section 210 mm wide gives 1240 pixels.
+				int PixelWidth = (int)UnitConverter.MmToPixel(UnitConverter.LayoutUnitsToMm(Page.Section.Width), 150);
+				int PixelHeight = (int)UnitConverter.MmToPixel(UnitConverter.LayoutUnitsToMm(Page.Section.Height), 150);
 				IMap tmpMapOnlyMap = Page.Section.Layout.InternalLayout.MapOnlyMap;
 
 				if (tmpMapOnlyMap != null)

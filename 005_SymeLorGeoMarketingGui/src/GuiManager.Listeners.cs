@@ -671,6 +671,12 @@ namespace SymeLor.GeoMarketing.Gui
 				case "FileSendMapAsMail":
 					mcFileSendMapAsMail();
 					break;
+				case "FilePrintPreview":
+					mcFilePrintPreview();
+					break;
+				case "FilePrintMultipleLayouts":
+					mcFilePrintMultipleLayouts();
+					break;
 				case "FileSlideshow":
 					mcFileSlideshow();
 					break;

@@ -330,6 +330,8 @@ namespace SymeLor.GeoMarketing.Gui
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_MapPasteLayerFromClipboard = new Infragistics.Win.UltraWinToolbars.ButtonTool("MapPasteLayerFromClipboard");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_MapPasteRegion = new Infragistics.Win.UltraWinToolbars.ButtonTool("MapPasteRegion");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_MapSectionZoomBack = new Infragistics.Win.UltraWinToolbars.ButtonTool("MapSectionZoomBack");
+			Infragistics.Win.UltraWinToolbars.StateButtonTool tool_MapSectionZoom = new Infragistics.Win.UltraWinToolbars.StateButtonTool("MapSectionZoom");
+			Infragistics.Win.UltraWinToolbars.StateButtonTool tool_MapSectionPan = new Infragistics.Win.UltraWinToolbars.StateButtonTool("MapSectionPan");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_MapShowAllObjects = new Infragistics.Win.UltraWinToolbars.ButtonTool("MapShowAllObjects");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_MapShowObjects = new Infragistics.Win.UltraWinToolbars.ButtonTool("MapShowObjects");
 			Infragistics.Win.UltraWinToolbars.ButtonTool tool_MapToggleQuickInfo = new Infragistics.Win.UltraWinToolbars.ButtonTool("MapToggleQuickInfo");
@@ -1126,6 +1128,10 @@ namespace SymeLor.GeoMarketing.Gui
 			tool_MapPasteRegion.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_MapSectionZoomBack.SharedPropsInternal.Caption = resources.GetString("MapSectionZoomBack.Caption");
 			tool_MapSectionZoomBack.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
+			tool_MapSectionZoom.SharedPropsInternal.Caption = resources.GetString("MapSectionZoom.Caption");
+			tool_MapSectionZoom.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
+			tool_MapSectionPan.SharedPropsInternal.Caption = resources.GetString("MapSectionPan.Caption");
+			tool_MapSectionPan.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_MapShowAllObjects.SharedPropsInternal.Caption = resources.GetString("MapShowAllObjects.Caption");
 			tool_MapShowAllObjects.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_MapShowObjects.SharedPropsInternal.Caption = resources.GetString("MapShowObjects.Caption");
@@ -1510,6 +1516,8 @@ namespace SymeLor.GeoMarketing.Gui
 				tool_MapPasteLayerFromClipboard,
 				tool_MapPasteRegion,
 				tool_MapSectionZoomBack,
+				tool_MapSectionZoom,
+				tool_MapSectionPan,
 				tool_MapShowAllObjects,
 				tool_MapShowObjects,
 				tool_MapToggleQuickInfo,

@@ -666,14 +666,21 @@ namespace SymeLor.GeoMarketing.DistrictApi
       get { return _TrackCircleCursor; }
     }
 
+    /// <summary>
+    /// Without the District feature there is no district menu, so there is no tool to hide.
+    /// </summary>
     public void BeforeCreateFullScreenToolbar()
     {
+      if (_DistrictMenu == null)
+        return;
       _suggestionToolVisible = _DistrictMenu.GetTool("DistrictSuggestions").Visible;
       _DistrictMenu.GetTool("DistrictSuggestions").Visible = false;
     }
 
     public void AfterResetFullScreenToolbar()
     {
+      if (_DistrictMenu == null)
+        return;
       _DistrictMenu.GetTool("DistrictSuggestions").Visible = _suggestionToolVisible;
     }
 

@@ -653,13 +653,13 @@ namespace SymeLor.GeoMarketing.Backend
                     break;
             }
 
-            // The "N" beside the tip.
+            // The "N" just below the tip, inside the element's box.
             FontDescription font = FontDescription.CreateDefault();
             font.Size = (float)(radius * 0.4);
             font.Fixation = SizeFixationType.Layout;
             font.Foreground = first;
             Point tip = Figure(center, radius * 1.05, angle, 0, 1)[0];
-            DrawText(drawManager, font, "N", tip, ContentAlignment.BottomCenter);
+            DrawText(drawManager, font, "N", tip, ContentAlignment.TopCenter);
         }
 
         /// <summary>

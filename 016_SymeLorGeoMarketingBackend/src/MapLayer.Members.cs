@@ -203,11 +203,13 @@ namespace SymeLor.GeoMarketing.Backend
 			Transaction ta = _map.ManagedPage.Layout.StartAndGetTransaction("TA_ActivateLayerRenderer");
 			try
 			{
-				_map.ManagedPage.Layout.WriteLock(ta);
 				if (index < 0 || index >= _renderers.Count)
 					throw new ArgumentOutOfRangeException("index");
+				// The active renderer stays active: nothing is written, so a reading transaction
+				// (an export that redraws the tools' state) may ask for it.
 				if (index == 0)
 					return;
+				_map.ManagedPage.Layout.WriteLock(ta);
 
 				EventHub.FireEvent(ta, this, EventHub.EventType.ActiveRendererChanged, false);
 				ta.SaveObjectMemento(this);

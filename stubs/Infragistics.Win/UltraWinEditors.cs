@@ -9,9 +9,11 @@ using System.Windows.Forms;
 namespace Infragistics.Win.UltraWinEditors
 {
     /// <summary>A check box with an appearance.</summary>
-    public class UltraCheckEditor : CheckBox
+    public class UltraCheckEditor : CheckBox, ISupportInitialize
     {
         public UltraCheckEditor() { }
+        public void BeginInit() { SuspendLayout(); }
+        public void EndInit() { ResumeLayout(); }
         public Appearance Appearance { get; set; } = new Appearance();
         public bool UseAppStyling { get; set; }
         public DefaultableBoolean UseOsThemes { get; set; }

@@ -1604,7 +1604,9 @@ namespace Infragistics.Win.UltraWinToolbars
             }
         }
 
-        const int LayoutVersion = 1;
+        // 2: the tools (kind, key, caption, a menu's tools) come first, as the library's layout
+        // carries them, so another manager that loads it has the tools; 1: the arrangement only.
+        const int LayoutVersion = 2;
 
         /// <summary>Writes the layout: toolbars (visible, place, tools), ribbon tabs and groups with their tools, quick access tools.</summary>
         public void SaveAsBinary(Stream stream) { SaveAsBinary(stream, true); }
@@ -1612,6 +1614,9 @@ namespace Infragistics.Win.UltraWinToolbars
         {
             BinaryWriter w = new BinaryWriter(stream);
             w.Write(LayoutVersion);
+            w.Write(Tools.Count);
+            foreach (ToolBase t in Tools) { w.Write(t.GetType().FullName); w.Write(t.Key); w.Write(t.SharedProps.Caption ?? ""); }
+            foreach (ToolBase t in Tools) { PopupMenuTool menu = t as PopupMenuTool; w.Write(menu != null); if (menu != null) WriteTools(w, menu.Tools); }
             w.Write(Toolbars.Count);
             foreach (UltraToolbar tb in Toolbars)
             {
@@ -1644,6 +1649,32 @@ namespace Infragistics.Win.UltraWinToolbars
             return l;
         }
 
+        /// <summary>Adds the tools of a saved layout that this manager lacks, then fills their menus.</summary>
+        void ReadToolDefinitions(BinaryReader r)
+        {
+            List<ToolBase> added = new List<ToolBase>();
+            int n = r.ReadInt32();
+            for (int i = 0; i < n; i++)
+            {
+                Type type = typeof(ToolBase).Assembly.GetType(r.ReadString());
+                string key = r.ReadString(), caption = r.ReadString();
+                ToolBase t = null;
+                if (type != null && !Tools.Exists(key))
+                {
+                    t = (ToolBase)Activator.CreateInstance(type, key);
+                    t.SharedProps.Caption = caption;
+                    Tools.Add(t);
+                }
+                added.Add(t);
+            }
+            foreach (ToolBase t in added)
+            {
+                if (!r.ReadBoolean()) continue;
+                List<KeyValuePair<string, bool>> keys = ReadTools(r);
+                if (t is PopupMenuTool) SetTools(((PopupMenuTool)t).Tools, keys);
+            }
+        }
+
         void SetTools(ToolsCollection tools, List<KeyValuePair<string, bool>> keys)
         {
             tools.Clear();
@@ -1654,14 +1685,16 @@ namespace Infragistics.Win.UltraWinToolbars
             }
         }
 
-        /// <summary>Restores a layout written by SaveAsBinary (tools missing from Tools are left out).</summary>
+        /// <summary>Restores a layout written by SaveAsBinary: the tools this manager lacks are added.</summary>
         public void LoadFromBinary(Stream stream)
         {
             BinaryReader r = new BinaryReader(stream);
-            if (r.ReadInt32() != LayoutVersion) throw new InvalidDataException("Unknown toolbar layout.");
+            int version = r.ReadInt32();
+            if (version != LayoutVersion && version != 1) throw new InvalidDataException("Unknown toolbar layout.");
             BeginUpdate();
             try
             {
+                if (version == LayoutVersion) ReadToolDefinitions(r);
                 int n = r.ReadInt32();
                 HashSet<string> seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 for (int i = 0; i < n; i++)

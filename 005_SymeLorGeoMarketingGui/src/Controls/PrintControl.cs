@@ -189,7 +189,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             else
                 if (defaultDrucker != null)
                     cbPrinter.SelectedItem = defaultDrucker;
-                else
+                else if (cbPrinter.Items.Count > 0)
                     cbPrinter.SelectedIndex = 0;
 
             if (_LayoutPrintDocument != null)

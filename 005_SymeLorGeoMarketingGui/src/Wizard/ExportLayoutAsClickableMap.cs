@@ -97,16 +97,16 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         cbLayouts.SelectedItem = ((ExportWizard)Wizard).CurrentLayout;
                         System.Drawing.Size ps = GetUsableMapPageSize(((ExportWizard)Wizard).CurrentLayout);
-                        tbHeight.Text = ((int)UnitConverter.Convert(InternalLengthUnit.Point, LayoutLengthUnit.Millimeter, ps.Height) * 96).ToString();
-                        tbWidth.Text = ((int)UnitConverter.Convert(InternalLengthUnit.Point, LayoutLengthUnit.Millimeter, ps.Width) * 96).ToString();
+                        tbHeight.Text = ((int)UnitConverter.MmToPixel(UnitConverter.LayoutUnitsToMm(ps.Height), 96)).ToString();
+                        tbWidth.Text = ((int)UnitConverter.MmToPixel(UnitConverter.LayoutUnitsToMm(ps.Width), 96)).ToString();
                     }
                     else if (cbLayouts.Items.Count > 0)
                     {
                         cbLayouts.SelectedIndex = 0;
 
                         System.Drawing.Size ps = GetUsableMapPageSize((Layout)cbLayouts.Items[0]);
-                        tbHeight.Text = ((int)UnitConverter.Convert(InternalLengthUnit.Point, LayoutLengthUnit.Millimeter, ps.Height) * 96).ToString();
-                        tbWidth.Text = ((int)UnitConverter.Convert(InternalLengthUnit.Point, LayoutLengthUnit.Millimeter, ps.Width) * 96).ToString();
+                        tbHeight.Text = ((int)UnitConverter.MmToPixel(UnitConverter.LayoutUnitsToMm(ps.Height), 96)).ToString();
+                        tbWidth.Text = ((int)UnitConverter.MmToPixel(UnitConverter.LayoutUnitsToMm(ps.Width), 96)).ToString();
                     }
 
                     // This reads _Layout, which is assigned by cbLayouts_SelectedIndexChanged when
