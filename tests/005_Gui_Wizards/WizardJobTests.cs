@@ -162,5 +162,36 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                     Assert.Equal(new Size(165, 234), bitmap.Size);      // A4 at 20 dpi
             }
         }
+
+        // J35: the export wizard's clickable-map steps write the page at 96 dpi as a picture and an
+        // HTML page with the image map of the shops, as the user goes through them with Next.
+        [Fact]
+        public void ExportWizard_WritesAClickableHtmlMap()
+        {
+            MapLayer mapLayer = Show(Shops("Clickable"));
+            mapLayer.Map.FitInMap();
+            string file = Path.Combine(_started.Dir, "html", "shops.htm");
+            Type wizardType = Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ExportWizard", true);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(wizardType, Any, null, new[] { _started.App.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_started.App.Gui) }, null))
+            {
+                wizardType.GetProperty("CurrentProject").SetValue(wizard, _started.App.Project);
+                wizardType.GetProperty("CurrentLayout").SetValue(wizard, mapLayer.Map.Layout);
+                wizardType.GetProperty("CurrentMap").SetValue(wizard, mapLayer.Map);
+                wizard.Show();
+                System.Windows.Forms.Button next = (System.Windows.Forms.Button)Field(wizard, "next");
+                ((System.Windows.Forms.RadioButton)Field(Call(wizard, "GetStep", "ChooseAction"), "rbHtml")).Checked = true;
+                next.PerformClick();
+                object step = Call(wizard, "GetStep", "ExportLayoutAsClickableMap");
+                Assert.Equal(new Size(793, 1122), step.GetType().GetProperty("ImageSize").GetValue(step));
+                ((System.Windows.Forms.TextBox)Field(step, "tbFilename")).Text = file;
+                next.PerformClick();
+                // a failed export would stop at its warning
+                Assert.Equal(0, ModalDialogs.Close("MessageBoxForm", () => next.PerformClick()));
+            }
+            Assert.True(new FileInfo(Path.Combine(_started.Dir, "html", "shops.gif")).Length > 0);
+            string html = File.ReadAllText(file);
+            Assert.Contains("usemap=\"#imgMap\" border=\"0\" width=\"793\" height=\"1122\"", html);
+            Assert.Contains("<map id=\"imgMap\"", html);
+        }
     }
 }

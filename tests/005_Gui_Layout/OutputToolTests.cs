@@ -1,0 +1,74 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinToolbars;
+using SymeLor.GeoMarketing.Gui;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// J34 printing, J36 the map by e-mail and J39 full screen, clicked through the ribbon's tool
+    /// dispatch of the started program (no printer and no mail client here).
+    /// </summary>
+    [Collection("Started program")]
+    public class OutputToolTests
+    {
+        private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        private readonly StartedProgram _started;
+
+        public OutputToolTests(StartedProgram started)
+        {
+            _started = started;
+        }
+
+        private static object GuiManager()
+        {
+            return typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+        }
+
+        private static void Tool(string key)
+        {
+            object gm = GuiManager();
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { key, new object[0] });
+        }
+
+        [Fact]
+        public void PrintPopupIsBuiltWithoutAPrinter_AndPrintMultipleLayoutsOffersTheLayouts()
+        {
+            _started.NewProject();
+            object toolbar = GuiManager().GetType().GetProperty("Toolbar", Any).GetValue(GuiManager());
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            Assert.NotNull(((PopupControlContainerTool)manager.Tools["FilePrint"]).Control);
+            Assert.Equal(1, ModalDialogs.Close("frmPrintSelected", () => Tool("FilePrintMultipleLayouts")));
+        }
+
+        [Fact]
+        public void SendMapAsMail_WritesThePageAt150Dpi_BeforeTheMailHandOver()
+        {
+            _started.NewProject();
+            string png = Path.Combine(Path.GetTempPath(), "map.png");
+            File.Delete(png);
+            // no mail client here: the hand-over fails after the picture is written
+            ModalDialogs.Close("frmUnexpectedException", () => Tool("FileSendMapAsMail"));
+            using (Bitmap bitmap = new Bitmap(png))
+                Assert.Equal(new Size(1240, 1753), bitmap.Size);     // A4 at 150 dpi
+        }
+
+        [Fact]
+        public void ViewFullScreen_ShowsTheMapWindow_AndClosingItReturns()
+        {
+            _started.NewProject();
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Assert.Equal(0, ModalDialogs.Close("frmUnexpectedException", () => Tool("ViewFullScreen")));
+            Form full = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmFullScreen");
+            full.Close();
+            Application.DoEvents();
+            Assert.True(main.Visible);
+            Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "frmFullScreen");
+        }
+    }
+}
