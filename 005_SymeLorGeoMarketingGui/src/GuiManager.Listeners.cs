@@ -696,6 +696,12 @@ namespace SymeLor.GeoMarketing.Gui
 				case "FileSendMapAsMail":
 					mcFileSendMapAsMail();
 					break;
+				case "FilePrintPreview":
+					mcFilePrintPreview();
+					break;
+				case "FilePrintMultipleLayouts":
+					mcFilePrintMultipleLayouts();
+					break;
 				case "FileSlideshow":
 					mcFileSlideshow();
 					break;
