@@ -574,6 +574,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             this._Lambda = 1.0f;
             this._RoutingLimit = 10.0f;
             this._SpeedProfile = null;
+            // All locations until the representation step chooses.
+            this._RepresentationType = new RepresentationType();
         }
 
         public void Rollback()

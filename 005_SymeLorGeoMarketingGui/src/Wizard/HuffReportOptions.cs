@@ -8,7 +8,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 {
     /// <summary>
     /// Huff wizard step for the report: the author named in it and the logo image printed in its
-    /// header (an empty path uses the default logo).
+    /// header (an empty path uses the default logo). Leaving it runs the model.
     /// </summary>
     internal class HuffReportOptions : BaseInteriorStep
     {
@@ -86,6 +86,23 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             _HuffHandler.Author = tbAuthor.Text;
             _HuffHandler.Logo = logo;
+
+            // The model runs when the last settings step is left, as the circle wizard's data step
+            // runs its handler; the finished step shows its summary. A failed run keeps the wizard
+            // on this step (Execute tells the user why).
+            ProgressControl progress = new ProgressControl();
+            progress.Dock = DockStyle.Fill;
+            Controls.Add(progress);
+            progress.BringToFront();
+            try
+            {
+                e.Cancel = !_HuffHandler.Execute(progress);
+            }
+            finally
+            {
+                Controls.Remove(progress);
+                progress.Dispose();
+            }
         }
 
         private void btnLogo_Click(object sender, EventArgs e)
