@@ -8,6 +8,7 @@ using SymeLor.GeoMarketing.Api.Routing;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using Xunit;
+using GeoLengthUnit = SymeLor.GeoMarketing.Shared.GeoLengthUnit;
 using LayerType = SymeLor.GeoMarketing.Shared.LayerType;
 using ProjectResourceType = SymeLor.GeoMarketing.Shared.ProjectResourceType;
 
@@ -106,6 +107,20 @@ namespace SymeLor.GeoMarketing.Tests.RouterApi
         {
             Assert.Equal(new[] { _shopKeys[0] }, _api.GetObjectKeysInDriveDistance(_shops, _providers, At(0), 1.5f, IsochronDirection.FromCenter, true));
             Assert.Equal(_shopKeys, _api.GetObjectKeysInDriveDistance(_shops, _providers, At(0), 4.5f, IsochronDirection.FromCenter, true));
+        }
+
+        /// <summary>J48 "distance to next location", routed: the router counts kilometres.</summary>
+        [Fact]
+        public void TheRoutedDistanceToTheNextShop_IsWrittenInTheChosenUnit()
+        {
+            ILayer homes = _project.CreateLayer("Homes", LayerType.Point, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            IColumn distance = homes.AddColumn(homes.ColumnCount, "m", ColumnType.FloatingPoint, 0);
+            foreach (int km in new[] { 0, 3 })
+                homes.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(km) } }, At(km)));
+            homes.CalculateRoutedDistanceToNearestLocation(_shops.InternalMapLayer.Layer, distance.ColumnID, GeoLengthUnit.Meter, -1, -1,
+                Array.ConvertAll(_providers, p => p.InternalRouter), 100, IsochronDirection.FromCenter, false, 0.02f, 10);
+            Assert.InRange(Convert.ToDouble(distance[0]), 990, 1010);
+            Assert.InRange(Convert.ToDouble(distance[1]), 990, 1010);
         }
 
         [Fact]

@@ -1,0 +1,49 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// J63: the distance window the drive-distance info tool shows (frmDistanceOrTime) takes the
+    /// distance in the display unit and keeps it in metres in the settings.
+    /// </summary>
+    [Collection("Started program")]
+    public class DistanceWindowTests
+    {
+        private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        private readonly RegioApplication _app;
+
+        public DistanceWindowTests(StartedProgram started)
+        {
+            _app = started.App;
+        }
+
+        [Fact]
+        public void ADistanceTypedInKilometres_IsKeptAsMetres_AndStaysInTheWindow()
+        {
+            float before = _app.Settings.InfoToolDriveDistance;
+            GeoLengthUnit unit = _app.Settings.DistanceDisplayUnits;
+            _app.Settings.DistanceDisplayUnits = GeoLengthUnit.Kilometer;
+            Type type = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmDistanceOrTime", true);
+            try
+            {
+                using (Form window = (Form)Activator.CreateInstance(type, Any, null, new object[] { true }, null))
+                {
+                    NumericUpDown box = window.Controls.OfType<NumericUpDown>().Single();
+                    box.Value = 2.5m;
+                    Assert.Equal(2500f, _app.Settings.InfoToolDriveDistance);
+                    Assert.Equal(2.5m, box.Value);
+                }
+            }
+            finally
+            {
+                _app.Settings.InfoToolDriveDistance = before;
+                _app.Settings.DistanceDisplayUnits = unit;
+            }
+        }
+    }
+}
