@@ -497,9 +497,9 @@ namespace SymeLor.GeoMarketing.Backend
 					geocoder.DuplicateTo(newProject);
 				foreach (SymeLor.GeoMarketing.Backend.Geocoder.GoToIndex index in GoToIndices)
 					index.DuplicateTo(newProject);
+				// A layout not stored yet is copied too: the copy holds what the project shows.
 				foreach (Layout layout in Layouts)
-					if (!layout.IsTemporary)
-						layout.DuplicateTo(newProject);
+					layout.DuplicateTo(newProject);
 				foreach (SlideShow slideShow in SlideShows)
 					if (!slideShow.IsTemporary)
 						slideShow.DuplicateTo(newProject);

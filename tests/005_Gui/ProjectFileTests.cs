@@ -79,17 +79,19 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         // J4: FileSave of the untitled project asks for its name; FileSaveAs of the saved project
-        // writes a copy with its layer, objects and layout, and goes on with the copy.
+        // writes a copy with its layer, objects and layouts, and goes on with the copy.
         [Fact]
         public void FileSaveOfTheNewProject_AndSaveAsOfTheSavedOne_WriteBothFiles()
         {
             string first = Path.Combine(_dir, "first.symelor"), copy = Path.Combine(_dir, "copy.symelor");
             ToolWithFile("FileSave", first);
             Assert.Equal(first, _app.Project.FileName);
+            // a layout made after the save goes into the copy too
+            Tool("FileNewLayout");
             ToolWithFile("FileSaveAs", copy);
 
             Assert.Equal(copy, _app.Project.FileName);
-            Assert.Equal(1, _app.Project.Layouts.Count);
+            Assert.Equal(2, _app.Project.Layouts.Count);
             Assert.Equal(4, _app.Project.Layers.Cast<Layer>().Single().ObjectCount);
             Assert.True(File.Exists(first));
         }
