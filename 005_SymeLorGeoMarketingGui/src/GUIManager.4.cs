@@ -404,6 +404,25 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 
+		private void mcFileWebApplication()
+		{
+			if (GuiComponentAccessor.Instance.ActivatedMap == null)
+				return;
+			using (Wizards.WebApplication.WebApplicationWizard wizard = new Wizards.WebApplication.WebApplicationWizard())
+			{
+				if (wizard.ShowDialog(_mainForm) != DialogResult.OK)
+					return;
+				try
+				{
+					wizard.Export();
+				}
+				catch (Exception e)
+				{
+					GuiTools.HandleUnexpectedException(this, e);
+				}
+			}
+		}
+
 		private void mcFileSendMapAsMail()
 		{
 			LayoutControl LayoutControl = GetActiveLayoutControl();

@@ -699,6 +699,9 @@ namespace SymeLor.GeoMarketing.Gui
 				case "FileSlideshow":
 					mcFileSlideshow();
 					break;
+				case "FileWebApplication":
+					mcFileWebApplication();
+					break;
 				case "FileTransferLayerData":
 					mcFileTransferLayerData();
 					break;

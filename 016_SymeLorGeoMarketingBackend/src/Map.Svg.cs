@@ -57,7 +57,10 @@ namespace SymeLor.GeoMarketing.Backend
 				using (DrawManagerBuffer dmBuffer = drawManager.CreateBuffer())
 				{
 					foreach (KeyValuePair<IBackendRenderer, MapMixin> pair in ormList)
+					{
+						drawManager.SkinItem = SelectSkinItem(pair.Value, (MapLayer)pair.Key.MapLayer);
 						pair.Key.Draw(geoBox, drawManager, dmBuffer, safeGeoDistance, null);
+					}
 				}
 				using (Bitmap bitmap = drawManager.Result)
 				using (MemoryStream stream = new MemoryStream())

@@ -118,7 +118,19 @@ namespace SymeLor.GeoMarketing.Backend
 
 					RECTANGLE bounds = new RECTANGLE(int.MaxValue, int.MaxValue, int.MinValue, int.MinValue);
 					StringBuilder d = new StringBuilder();
-					foreach (Point[] part in _layer.GetGeoObject_Unsorted_Impl(i).GetCoords())
+					if (_layer.Type == LayerType.Point)
+					{
+						// a point is clicked on its symbol: the rectangle the renderer draws it in, as
+						// in the HTML image map (CreateHTMLImageMap)
+						RectF rect = ((IBackendRenderer)ActiveRenderer).GetLayoutRectangle(i, this).IntersectL(new RectF(_map.Rectangle));
+						if (rect.Left > rect.Right || rect.Bottom > rect.Top)
+							continue;
+						Point p1 = ldc.FromLayoutToClipBoxPixel(new PointF(rect.Left, rect.Top));
+						Point p2 = ldc.FromLayoutToClipBoxPixel(new PointF(rect.Right, rect.Bottom));
+						bounds = bounds.AddP(p1).AddP(p2);
+						d.AppendFormat(CultureInfo.InvariantCulture, "M{0} {1}L{2} {1}L{2} {3}L{0} {3}Z", p1.X, p1.Y, p2.X, p2.Y);
+					}
+					else foreach (Point[] part in _layer.GetGeoObject_Unsorted_Impl(i).GetCoords())
 					{
 						PointF[] projected = projection.Project(part, null);
 						for (int j = 0; j < projected.Length; j++)

@@ -13,7 +13,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 {
     /// <summary>
     /// The wizard jobs as the ribbon starts them: J8 import (DynamicImportWizard and its handler),
-    /// J18 shading, J41 circles, J35 export, each driven through its own steps and handler.
+    /// J18 shading, J41 circles, J35 export, J37 web application export, each driven through its own
+    /// steps and handler.
     /// </summary>
     [Collection("Started program")]
     public class WizardJobTests
@@ -182,6 +183,52 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 TargetInvocationException refused = Assert.Throws<TargetInvocationException>(() => Call(step, "Export", layout));
                 Assert.IsType<NotSupportedException>(refused.InnerException);
                 Assert.Empty(Directory.GetFiles(folder));
+            }
+        }
+
+        // J37: the web application wizard takes the folder and the clickable layer with its columns;
+        // its export is licensed (Map.CreateSVG refuses), so the map is written behind the checks,
+        // from the wizard's configuration as CreateSVG hands it on, with the shipped templates.
+        [Fact]
+        public void WebApplicationWizard_WritesTheMapPageAndClickableObjects()
+        {
+            // the map of the program's window, as the tool exports it
+            Map map = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap;
+            MapLayer mapLayer = map.InsertSorted(Shops("Web"));
+            map.FitInMapLayers(mapLayer.Key);
+            string folder = Path.Combine(_started.Dir, "web");
+            Directory.CreateDirectory(folder);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.WebApplication.WebApplicationWizard", true), true))
+            {
+                wizard.Show();
+                System.Windows.Forms.Button next = (System.Windows.Forms.Button)Field(wizard, "next");
+                next.PerformClick();    // no folder chosen: the step stays
+                Assert.Equal("SelectLocalTargetDirectory", wizard.GetType().GetProperty("CurrentStep").GetValue(wizard).GetType().Name);
+                Call(wizard, "GetStep", "SelectLocalTargetDirectory").GetType().GetProperty("LocalTargetDirectory").SetValue(Call(wizard, "GetStep", "SelectLocalTargetDirectory"), folder);
+                next.PerformClick();
+                object columns = wizard.GetType().GetProperty("CurrentStep").GetValue(wizard);
+                System.Windows.Forms.CheckedListBox layers = (System.Windows.Forms.CheckedListBox)Field(columns, "clbMapLayers");
+                layers.SelectedIndex = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<MapLayer>(layers.Items)).FindIndex(m => m.Key == mapLayer.Key);
+                layers.SetItemChecked(layers.SelectedIndex, true);
+                ((System.Windows.Forms.CheckBox)Field(columns, "ckbAll")).Checked = true;
+                TargetInvocationException refused = Assert.Throws<TargetInvocationException>(() => Call(wizard, "Export"));
+                Assert.IsType<NotSupportedException>(refused.InnerException);
+
+                RgSvgLayer config = Assert.Single((RgSvgLayer[])columns.GetType().GetProperty("ClickableMapLayers").GetValue(columns));
+                object side = typeof(Map).Assembly.GetType("SymeLor.GeoMarketing.Api.ApiTools", true).GetMethod("ToInterfaces", BindingFlags.Static | BindingFlags.NonPublic, null, new[] { typeof(RgSvgLayer) }, null).Invoke(null, new object[] { config });
+                Array sides = Array.CreateInstance(side.GetType(), 1);
+                sides.SetValue(side, 0);
+                object backendMap = typeof(Map).GetProperty("InternalMap", Any).GetValue(map);
+                string templates = Path.Combine(Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "SvgTemplates");
+                string[] files = (string[])backendMap.GetType().GetMethod("WriteSVG", Any).Invoke(backendMap, new object[] { sides, 96f, 0, false, templates, folder, SvgDynamicMode.FullyStatic });
+                Assert.Contains("index.html", files);
+                Assert.DoesNotContain("version.txt", files);
+                // each shop is a clickable path on its symbol, and the page's data names its sales
+                string svg = File.ReadAllText(Path.Combine(folder, "map.svg"));
+                Assert.Equal(3, System.Text.RegularExpressions.Regex.Matches(svg, "<path id=\"o[0-9_]+\" d=\"M[0-9]+ [0-9]+L").Count);
+                string data = File.ReadAllText(Path.Combine(folder, "map_data.js"));
+                Assert.Contains("\"140\"", data);
+                Assert.Contains("map_data.js", File.ReadAllText(Path.Combine(folder, "index.html")));
             }
         }
     }

@@ -45,6 +45,14 @@ namespace SymeLor.GeoMarketing.Backend
 				throw new NotSupportedException("WebApplicationWizard not supported");
 			}
 
+			return WriteSVG(clickableLayerConfig, dpi, additionalZoomLevels, inlineImages, templateDirectory, targetDirectory, dynamicMode);
+		}
+
+		/// <summary>
+		/// The export that CreateSVG runs after its checks.
+		/// </summary>
+		private string[] WriteSVG(SVGLayerDescription[] clickableLayerConfig, float dpi, int additionalZoomLevels, bool inlineImages, string templateDirectory, string targetDirectory, SvgDynamicMode dynamicMode)
+		{
 			float oldZoomFactor = ZoomFactor;
 
 			// A read lock is held for the whole export. The finally block at the end restores
