@@ -314,6 +314,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         public void WebApplicationWizard_WritesTheMapPageAndClickableObjects()
         {
             // the map of the program's window, as the tool exports it
+            if (SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap == null)
+                SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.CreateDefaultMap();
             Map map = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap;
             MapLayer mapLayer = map.InsertSorted(Shops("Web"));
             map.FitInMapLayers(mapLayer.Key);
