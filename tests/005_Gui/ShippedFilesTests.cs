@@ -50,6 +50,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             {
                 dialog.GetType().GetMethod("Init").Invoke(dialog, new object[] { layout.Name, _started.Dir, false });
                 file = (string)dialog.GetType().GetProperty("Filename").GetValue(dialog);
+                // OK takes the proposed path (a refusal would show a message, closed here)
+                dialog.Show();
+                ModalDialogs.Close("MessageBoxForm", ((Button)dialog.GetType().GetField("btnOK", Any).GetValue(dialog)).PerformClick);
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
             }
             Assert.Equal(".layout", Path.GetExtension(file));
             using (FileStream fs = File.Create(file))
