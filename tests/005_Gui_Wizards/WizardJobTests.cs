@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
@@ -70,7 +71,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         // Next as the user clicks it once the wizard's background import has caught up.
         static string Next(System.Windows.Forms.Form wizard)
         {
-            object handler = Field(wizard, "_DataHandler");
+            object handler = Field(wizard, wizard.GetType().Name == "DynamicImportWizard" ? "_DataHandler" : "_TransferHandler");
             for (int i = 0; i < 100 && (i < 5 || (bool)handler.GetType().GetProperty("ImportInProgress").GetValue(handler)); i++)
                 Pump();
             ((Button)Field(wizard, "next")).PerformClick();
@@ -113,6 +114,70 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(3, layer.ObjectCount);
             Assert.Equal(new Point(8500000, 50100000), layer.GetObjectCentroid(0));     // North at 8.5 / 50.1
             Assert.Equal("200", Convert.ToString(layer.GetValue(2, layer.Columns.GetFirstColumnWithName("Sales").Index)));
+        }
+
+        static Point[] Square(double lon, double lat, double half)
+        {
+            Func<double, int> m = v => (int)Math.Round(v * 1000000);
+            return new[] { new Point(m(lon - half), m(lat - half)), new Point(m(lon + half), m(lat - half)), new Point(m(lon + half), m(lat + half)), new Point(m(lon - half), m(lat + half)), new Point(m(lon - half), m(lat - half)) };
+        }
+
+        // A polygon layer with the given IDs, centres and half sizes (degrees); values go into the extra columns.
+        Layer Areas(string name, string[] ids, double[][] centres, double half, params object[][] values)
+        {
+            Project project = _started.App.Project;
+            Layer layer = project.NewLayer(name, LayerType.Polygon, null);
+            project.LoadResource(layer);
+            Column region = values.Length > 0 ? layer.InsertColumn("Region", LayerColumnType.String, -1) : null;
+            Column rate = values.Length > 0 ? layer.InsertColumn("Rate", LayerColumnType.FloatingPoint, -1) : null;
+            layer.BeginSetValues(values.Length > 0 ? new[] { layer.IdColumn, region, rate } : new[] { layer.IdColumn });
+            for (int i = 0; i < ids.Length; i++)
+            {
+                int o = layer.AddGeoObject(Square(centres[i][0], centres[i][1], half));
+                layer.SetValue(o, layer.IdColumn.Index, ids[i]);
+                if (values.Length > 0) { layer.SetValue(o, region.Index, values[i][0]); layer.SetValue(o, rate.Index, values[i][1]); }
+            }
+            layer.EndSetValues();
+            return layer;
+        }
+
+        // J11: the data transfer wizard as FileTransferLayerData opens it moves the Region and Rate of
+        // two large areas into the squares inside them, matched by ID (B and C in both layers) or by
+        // the nearest location (every square).
+        [Theory]
+        [InlineData("rbMatch", ",South,North,", ",1.25,7.5,")]
+        [InlineData("rbNextLoc", "South,South,North,North", "1.25,1.25,7.5,7.5")]
+        public void TransferWizard_WritesTheSourceValuesIntoTheTargetLayer(string choice, string regions, string rates)
+        {
+            Layer source = Areas("Regions " + choice, new[] { "B", "C" }, new[] { new[] { 8.5, 49.5 }, new[] { 8.5, 50.5 } }, 0.5, new object[] { "South", 1.25 }, new object[] { "North", 7.5 });
+            Layer target = Areas("Squares " + choice, new[] { "A", "B", "C", "D" }, new[] { new[] { 8.2, 49.5 }, new[] { 8.7, 49.5 }, new[] { 8.2, 50.5 }, new[] { 8.7, 50.5 } }, 0.1);
+            Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer.DynamicDataTransferWizard", true), true);
+            try
+            {
+                wizard.Show(_started.App.Gui.MdiParent);
+                Pump();
+                ((ComboBox)Find(wizard, "cbSourceLayer")).SelectedItem = source;
+                ((ComboBox)Find(wizard, "cbTargetLayer")).SelectedItem = target;
+                Assert.Equal("ConfigureCalculation", Next(wizard));
+                ((RadioButton)Find(wizard, choice)).Checked = true;
+                if (choice == "rbMatch")
+                    Assert.Equal("DataTransferMatchColumns", Next(wizard));   // the ID columns are matched by default
+                Assert.Equal("ConfigureTransferColumns", Next(wizard));
+                Control spread = Find(wizard, "fpSpread1");
+                MethodInfo click = spread.GetType().GetMethod("Handle_CellMouseClick", Any);
+                foreach (int row in new[] { 2, 3 })                            // tick Region and Rate
+                    click.Invoke(spread, new object[] { null, new DataGridViewCellMouseEventArgs(0, row, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });
+                Assert.Equal("TransferFinished", Next(wizard));                // no errors: the error step passes on
+                ((Button)Field(wizard, "next")).PerformClick();               // Finish writes the values and closes
+            }
+            finally
+            {
+                if (!wizard.IsDisposed) wizard.Dispose();
+            }
+            Column region = target.Columns.GetFirstColumnWithName("Region"), rate = target.Columns.GetFirstColumnWithName("Rate");
+            Func<Column, string> values = c => string.Join(",", new[] { 0, 1, 2, 3 }.Select(i => Convert.ToString(target.GetValue(i, c.Index), System.Globalization.CultureInfo.InvariantCulture)));
+            Assert.Equal(regions, values(region));
+            Assert.Equal(rates, values(rate));
         }
 
         // A layout with one map showing the layer.

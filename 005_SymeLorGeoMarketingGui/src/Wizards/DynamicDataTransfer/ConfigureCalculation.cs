@@ -217,7 +217,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
             }
 
             // The stored mode is read back so that returning to this step restores the earlier
-            // choice. A mode not listed here leaves the radio buttons checked as they were.
+            // choice; a new configuration (Match) and a key column match both check rbMatch. A
+            // mode not listed here leaves the radio buttons checked as they were.
             MatchConfiguration config = _TransferHandler.FirstPointConfiguration;
             if (config.MatchMode == ImportPositionMode.EnclosingAreaColumn)
             {
@@ -234,7 +235,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
                     rbMatch.Checked = true;
             }
             else if (config.MatchMode == ImportPositionMode.KeyPointColumn ||
-                config.MatchMode == ImportPositionMode.KeyPointCoordinates)
+                config.MatchMode == ImportPositionMode.KeyPointCoordinates ||
+                config.MatchMode == ImportPositionMode.Match)
             {
                 rbMatch.Checked = true;
             }

@@ -163,6 +163,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 				System.Threading.Thread.Sleep(100);
 			}
 			_DataImporter.Dispose();
+			_FrmMap.Dispose();
 		}
 
 		#endregion
