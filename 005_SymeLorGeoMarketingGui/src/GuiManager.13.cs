@@ -429,8 +429,8 @@ namespace SymeLor.GeoMarketing.Gui
             Layer layer = GetActiveLayerTable();
             LayoutControl layoutControl = GetActiveLayoutControl();
 
-            // Effects are applied to map layers only. With an active layout or layer table this
-            // call does nothing except reset the edit textbox.
+            // Effects go to the map layers' labels or to the selected elements of a layout; with
+            // an active layer table this call does nothing except reset the edit textbox.
             if (map != null)
             {
                 MapLayer[] selectedLayer = getMapLayersToApplyAttributes();
@@ -469,6 +469,35 @@ namespace SymeLor.GeoMarketing.Gui
                 finally
                 {
                     map.Layout.CommitTransaction();
+                }
+            }
+            else if (layout != null && layoutControl != null && layoutControl.SelectedObjectKeys.Count > 0)
+            {
+                layoutControl.ApiLayout.StartTransaction("TA_TextElement_ChangeFont");
+                try
+                {
+                    for (int index = 0; index < layoutControl.SelectedObjectKeys.Count; index++)
+                    {
+                        LayoutElement element = layoutControl.ActivePage.SearchElement(layoutControl.SelectedObjectKeys[index]);
+                        if (element != null && element.HasFont)
+                        {
+                            // Removing clears only this effect; another one stays.
+                            RgFont font = element.Font;
+                            if (styleSet)
+                                font.Effect = regioFontEffect;
+                            else if (font.Effect == regioFontEffect)
+                                font.Effect = RegioFontEffect.None;
+                            element.Font = font;
+                        }
+                    }
+                }
+                catch
+                {
+                    layoutControl.ApiLayout.RollbackTransaction();
+                }
+                finally
+                {
+                    layoutControl.ApiLayout.CommitTransaction();
                 }
             }
 

@@ -11,7 +11,7 @@ using Xunit;
 namespace SymeLor.GeoMarketing.Tests.Gui
 {
     /// <summary>
-    /// J29 new layouts and J31 inserting an element by a drag, through the ribbon's tool dispatch
+    /// J29 new layouts, J31 inserting an element by a drag and J32 fast formatting, through the ribbon's tool dispatch
     /// and the active layout window as the started program shows them.
     /// </summary>
     [Collection("Started program")]
@@ -46,6 +46,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Tool("FileNewLayoutPortrait");
             Assert.True(ActiveSection().Height > ActiveSection().Width);
             Assert.Equal(layouts + 2, _started.App.Project.Layouts.Count);
+        }
+
+        [Fact]
+        public void FastFormatFontBigger_EnlargesTheSelectedText()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            lc.ActivePage.Element(0).Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
+            TextElement text = lc.ActivePage.AddText(new RECTANGLE(1000, 10000, 10000, 8000), "Sales", new RgFont());
+            float size = text.Font.Size;
+            lc.ActiveMap = null;
+            lc.SelectElement(text.Key, true);
+            Tool("FastFormatFontBigger");
+            Assert.Equal(size / 0.9f, text.Font.Size, 2);
         }
 
         private static void Post(Control c, int msg, Point p)

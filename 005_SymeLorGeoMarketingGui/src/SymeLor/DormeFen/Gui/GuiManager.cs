@@ -569,6 +569,9 @@ namespace SymeLor.GeoMarketing.Gui
 				finally
 				{ map.Layout.CommitTransaction(); }
 			}
+			//falls ein Layout aktiv ist
+			else if (GetActiveLayout() != null)
+				ScaleSelectedElementFonts(0.9f);
 			//falls eine Tabelle selektiert ist
 			else if (layer != null)
 			{
@@ -587,6 +590,31 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 		}
 	    
+		/// <summary>
+		/// Scales the fonts of the selected elements of the active layout by the factor, in one
+		/// step of the undo list.
+		/// </summary>
+		private void ScaleSelectedElementFonts(float factor)
+		{
+			LayoutControl layoutControl = GetActiveLayoutControl();
+			if (layoutControl == null || layoutControl.SelectedObjectKeys.Count == 0)
+				return;
+			layoutControl.ApiLayout.StartTransaction("TA_TextElement_ChangeFont");
+			try
+			{
+				foreach (int key in layoutControl.SelectedObjectKeys)
+				{
+					LayoutElement element = layoutControl.ActivePage.SearchElement(key);
+					if (element != null && element.HasFont)
+						element.SetFontSize(element.Font.Size * factor);
+				}
+			}
+			catch
+			{ layoutControl.ApiLayout.RollbackTransaction(); }
+			finally
+			{ layoutControl.ApiLayout.CommitTransaction(); }
+		}
+
 		private void mcFastFormatFontHalo()
         {
             // The effect is applied or removed according to the checked state of the toolbar
@@ -637,6 +665,9 @@ namespace SymeLor.GeoMarketing.Gui
 				finally
 				{ map.Layout.CommitTransaction(); }
 			}
+			//falls ein Layout aktiv ist
+			else if (GetActiveLayout() != null)
+				ScaleSelectedElementFonts(1.111111111f);
 			//falls eine Tabelle selektiert ist
 			else if (layer != null)
 			{
