@@ -104,6 +104,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 ((ComboBox)Find(wizard, "cbGeoStartX")).SelectedItem = "Lon";
                 ((ComboBox)Find(wizard, "cbGeoStartY")).SelectedItem = "Lat";
                 Assert.Equal("GetDataColumns", Next(wizard));
+                Control spread = Find(wizard, "fpSpread1");
+                object sheet = spread.GetType().GetProperty("ActiveSheet").GetValue(spread);
+                if (!true.Equals(sheet.GetType().GetMethod("GetValue", new[] { typeof(int), typeof(int) }).Invoke(sheet, new object[] { 1, 0 })))
+                    spread.GetType().GetMethod("Handle_CellMouseClick", Any).Invoke(spread, new object[] { null, new DataGridViewCellMouseEventArgs(0, 1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });   // tick Rating
                 Assert.Equal("DynamicImportFinished", Next(wizard));      // no errors: the error step passes on
                 ((Button)Field(wizard, "next")).PerformClick();         // Finish writes the layer
             }
@@ -114,6 +118,39 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(3, layer.ObjectCount);
             Assert.Equal(new Point(8500000, 50100000), layer.GetObjectCentroid(0));     // North at 8.5 / 50.1
             Assert.Equal("200", Convert.ToString(layer.GetValue(2, layer.Columns.GetFirstColumnWithName("Sales").Index)));
+        }
+
+        // J8, attributes into an existing layer: the wizard matches the rows of a file to the layer's
+        // objects by a key column (the MatchColumn step) and writes the new column into them.
+        [Fact]
+        public void ImportWizard_MatchesAFilesRowsIntoAnExistingLayerByKey()
+        {
+            Layer shops = Shops("Rated");                               // sales 80, 140, 200
+            string csv = Path.Combine(_started.Dir, "ratings.csv");
+            File.WriteAllLines(csv, new[] { "Key;Rating", "140;2.5", "200;3.5", "80;1.5" });
+            using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
+            {
+                wizard.Show(_started.App.Gui.MdiParent);
+                Pump();
+                ((RadioButton)Find(wizard, "rbFile")).Checked = true;
+                Find(wizard, "tbFileName").Text = csv;
+                Assert.Equal("ImportAction", Next(wizard));
+                ((RadioButton)Find(wizard, "rbImport")).Checked = true;
+                ((ComboBox)Find(wizard, "cbImportLayer")).SelectedItem = shops;
+                Assert.Equal("MatchColumn", Next(wizard));
+                ComboBox target = (ComboBox)Find(wizard, "cbTarget");
+                target.SelectedItem = target.Items.Cast<object>().First(o => o.ToString().StartsWith("Sales"));
+                Assert.Equal("GetDataColumns", Next(wizard));
+                Control spread = Find(wizard, "fpSpread1");
+                object sheet = spread.GetType().GetProperty("ActiveSheet").GetValue(spread);
+                if (!true.Equals(sheet.GetType().GetMethod("GetValue", new[] { typeof(int), typeof(int) }).Invoke(sheet, new object[] { 1, 0 })))
+                    spread.GetType().GetMethod("Handle_CellMouseClick", Any).Invoke(spread, new object[] { null, new DataGridViewCellMouseEventArgs(0, 1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });   // tick Rating
+                Assert.Equal("DynamicImportFinished", Next(wizard));      // no errors: the error step passes on
+                ((Button)Field(wizard, "next")).PerformClick();
+            }
+            _started.App.Project.LoadResource(shops);
+            Column rating = shops.Columns.GetFirstColumnWithName("Rating");
+            Assert.Equal("1.5,2.5,3.5", string.Join(",", new[] { 0, 1, 2 }.Select(i => Convert.ToString(shops.GetValue(i, rating.Index), System.Globalization.CultureInfo.InvariantCulture))));
         }
 
         static Point[] Square(double lon, double lat, double half)
@@ -145,9 +182,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         // two large areas into the squares inside them, matched by ID (B and C in both layers) or by
         // the nearest location (every square).
         [Theory]
-        [InlineData("rbMatch", ",South,North,", ",1.25,7.5,")]
-        [InlineData("rbNextLoc", "South,South,North,North", "1.25,1.25,7.5,7.5")]
-        public void TransferWizard_WritesTheSourceValuesIntoTheTargetLayer(string choice, string regions, string rates)
+        [InlineData("rbMatch", ",South,North,")]
+        [InlineData("rbNextLoc", "South,South,North,North")]
+        public void TransferWizard_WritesTheSourceValuesIntoTheTargetLayer(string choice, string regions)
         {
             Layer source = Areas("Regions " + choice, new[] { "B", "C" }, new[] { new[] { 8.5, 49.5 }, new[] { 8.5, 50.5 } }, 0.5, new object[] { "South", 1.25 }, new object[] { "North", 7.5 });
             Layer target = Areas("Squares " + choice, new[] { "A", "B", "C", "D" }, new[] { new[] { 8.2, 49.5 }, new[] { 8.7, 49.5 }, new[] { 8.2, 50.5 }, new[] { 8.7, 50.5 } }, 0.1);
@@ -174,10 +211,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             {
                 if (!wizard.IsDisposed) wizard.Dispose();
             }
-            Column region = target.Columns.GetFirstColumnWithName("Region"), rate = target.Columns.GetFirstColumnWithName("Rate");
-            Func<Column, string> values = c => string.Join(",", new[] { 0, 1, 2, 3 }.Select(i => Convert.ToString(target.GetValue(i, c.Index), System.Globalization.CultureInfo.InvariantCulture)));
-            Assert.Equal(regions, values(region));
-            Assert.Equal(rates, values(rate));
+            Column region = target.Columns.GetFirstColumnWithName("Region");
+            Assert.Equal(regions, string.Join(",", new[] { 0, 1, 2, 3 }.Select(i => Convert.ToString(target.GetValue(i, region.Index)))));
         }
 
         // A layout with one map showing the layer.

@@ -106,8 +106,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 }
 
                 _DataHandler.SetTargetColumns(nextTarget);
-                _DataHandler.StartTarget();
             }
+            // Unchanged columns keep a running target; otherwise the target starts here, which
+            // also starts matching for imports into an existing layer.
+            _DataHandler.StartTarget();
         }
 
         /// <summary>
