@@ -1564,10 +1564,12 @@ namespace SymeLor.GeoMarketing.Api
         /// </summary>
         public Int32[][] GetObjectKeysAtLayoutPoint(Point LayoutPoint, LayoutDisplayContext ldc, Boolean IncludeAllObjects, MapLayer[] MapLayersToCheck)
         {
-            Boolean[] includeLayers = GetIncludeLayers(MapLayersToCheck);
-            // The point is tested as the one clip-box pixel it falls on.
-            Point pixelPoint = ldc.FromLayoutToClipBoxPixel(LayoutPoint);
-            return BackendMap.GetObjectKeysInsideRectangle(new RECTANGLE(pixelPoint.X, pixelPoint.Y, pixelPoint.X + 1, pixelPoint.Y + 1), ldc.InternalDisplayContext, IncludeAllObjects, includeLayers);
+            // The point hit test as drawn (symbols, lines and areas with their extent): each layer's key under the point, -1 for none.
+            Int32[] keys = GetObjectKeysAt(LayoutPoint, ldc, IncludeAllObjects, MapLayersToCheck);
+            Int32[][] result = new Int32[keys.Length][];
+            for (int i = 0; i < keys.Length; i++)
+                result[i] = keys[i] < 0 ? new Int32[0] : new Int32[] { keys[i] };
+            return result;
         }
 
 
