@@ -63,13 +63,27 @@ namespace SymeLor.GeoMarketing.Editor
             {
                 selection = new Dictionary<int, bool>();
                 int count = queue.Count;
-                for (int i = 0; i < count; i++)
+                // The layer is read under its own transaction, as each pass does.
+                layer.StartAndGetTransaction(null);
+                try
                 {
-                    GeneralizationChange change = queue.Dequeue();
-                    if (change.Source != layer)
-                        queue.Enqueue(change);
-                    foreach (int key in layer.GetOverlappingKeys_Impl(change.Box))
-                        selection[layer.GetUnsortedObjectIndex(key)] = true;
+                    for (int i = 0; i < count; i++)
+                    {
+                        GeneralizationChange change = queue.Dequeue();
+                        if (change.Source != layer)
+                            queue.Enqueue(change);
+                        foreach (int key in layer.GetOverlappingKeys_Impl(change.Box))
+                            selection[layer.GetUnsortedObjectIndex(key)] = true;
+                    }
+                }
+                catch
+                {
+                    layer.RollbackTransaction();
+                    throw;
+                }
+                finally
+                {
+                    layer.CommitTransaction();
                 }
             }
             ForEachGeneralizationObject(layer, rootProgress, selection, delegate(int objectIndex, IGeoObject geoObject)
