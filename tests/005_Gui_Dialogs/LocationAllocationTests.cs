@@ -1,0 +1,101 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// J46 location allocation is licensed; the test begins behind the check, at the dialog the
+    /// tool opens: Calculate runs LocationAllocationManager and closes the dialog with OK.
+    /// </summary>
+    [Collection("Started program")]
+    public class LocationAllocationTests
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        readonly StartedProgram _started;
+
+        public LocationAllocationTests(StartedProgram started)
+        {
+            _started = started;
+            started.NewProject();
+            // The dialog asks the demand layer for its distance graph; the district facade is made
+            // as the Backend's TryLoadDistrict makes it when licensed.
+            Backend.Backend backend = (Backend.Backend)started.App.InternalApplication;
+            if (backend.DistrictFacade == null)
+            {
+                Type facade = Assembly.Load("SymeLor.GeoMarketing.District").GetExportedTypes()
+                    .Single(t => t.IsClass && typeof(Interfaces.District.IDistrictFacade).IsAssignableFrom(t));
+                typeof(Backend.Backend).GetField("_districtFacade", Any).SetValue(backend, facade.GetMethod("CreateInstance", new[] { typeof(Backend.Backend) }).Invoke(null, new object[] { backend }));
+            }
+        }
+
+        static object Get(object o, string name)
+        {
+            for (Type t = o.GetType(); ; t = t.BaseType)
+            {
+                PropertyInfo p = t.GetProperty(name, Any);
+                if (p != null) return p.GetValue(o);
+                FieldInfo f = t.GetField(name, Any);
+                if (f != null) return f.GetValue(o);
+            }
+        }
+
+        // 3 x 3 areas, the south-west and north-east ones weighing 100 and the others 1; candidates
+        // at the centroids of areas 0, 2, 4 and 8. By hand, only {0, 8} leaves no 100 away from a
+        // location; within 1 km of it lie areas 0, 8 and their east/west neighbours 1 and 7
+        // (0.7 km; north/south neighbours are 1.1 km away): 202 of 207.
+        [Fact]
+        public void Calculate_TwoOfFourCandidates_PicksTheBestPair_WritesLocationAndOwnerLayers()
+        {
+            Project project = _started.App.Project;
+            Layer areas = project.NewLayer("Areas", LayerType.Polygon, null);
+            project.LoadResource(areas);
+            Column pop = areas.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            areas.BeginSetValues(new[] { pop });
+            for (int i = 0; i < 9; i++)
+            {
+                int x = 8000000 + 10000 * (i % 3), y = 50000000 + 10000 * (i / 3);
+                int index = areas.AddGeoObject(new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) });
+                areas.SetValue(index, pop.Index, i == 0 || i == 8 ? 100 : 1);
+            }
+            areas.EndSetValues();
+            areas.SetSegmentation(true);
+            Layer candidates = project.NewLayer("Candidates", LayerType.Point, null);
+            project.LoadResource(candidates);
+            int[] at = { 0, 2, 4, 8 };
+            foreach (int a in at)
+                candidates.SetValue(candidates.AddGeoObject(new[] { areas.GetObjectCentroid(a) }), candidates.IdColumn.Index, "C" + a);
+
+            Type type = Assembly.Load("SymeLor.GeoMarketing.Gui").GetType("SymeLor.GeoMarketing.Gui.frmLocationAllocation", true);
+            using (Form dialog = (Form)Activator.CreateInstance(type, true))
+            {
+                Assert.True((bool)type.GetMethod("Initialize", Any, null, new[] { typeof(Project) }, null).Invoke(dialog, new object[] { project }));
+                ((ComboBox)Get(dialog, "cbCandidates")).SelectedItem = candidates;
+                ((NumericUpDown)Get(dialog, "nudLocationCount")).Value = 2;
+                ((ComboBox)Get(dialog, "cbMethod")).SelectedIndex = 0;
+                ((ComboBox)Get(dialog, "cbWeightCol")).SelectedIndex = 1;
+                ((NumericUpDown)Get(dialog, "nudLimit")).Value = 1;
+                _started.App.Settings.DistanceDisplayUnits = Api.GeoLengthUnit.Kilometer;
+                // a failing run shows its error in a message box; it is closed so the test ends
+                ModalDialogs.Close("MessageBoxForm", () => type.GetMethod("btnCalculate_Click", Any).Invoke(dialog, new object[] { null, EventArgs.Empty }));
+
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
+                Layer locations = project.Layers[(string)Get(dialog, "FlagLayerKey")];
+                Assert.Equal(new[] { "C0", "C8" }, Enumerable.Range(0, locations.ObjectCount).Select(i => locations.GetFormattedValue(i, locations.IdColumn.Index)).OrderBy(s => s));
+                Layer owners = areas.OwnerLayer;
+                Assert.Equal(2, owners.ObjectCount);
+                Assert.Equal(new[] { "C0", "C0", "C8", "C8" }, new[] { 0, 1, 7, 8 }.Select(i => areas.GetFormattedValue(i, areas.OwnerColumn.Index)));
+                Assert.Equal(202f / 207f, (float)Get(dialog, "Coverage"), 5);
+                double sum = Enumerable.Range(0, 9).Sum(i => (i == 0 || i == 8 ? 100 : 1)
+                    * Math.Min(GeometryTools.GeoDistance(areas.GetObjectCentroid(i), areas.GetObjectCentroid(0)), GeometryTools.GeoDistance(areas.GetObjectCentroid(i), areas.GetObjectCentroid(8))));
+                Assert.Equal((sum / 207).ToString("N2") + " km", Get(dialog, "AverageDistance"));
+            }
+        }
+    }
+}
