@@ -30,7 +30,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             if (backend.DistrictFacade == null)
             {
                 Type facade = Assembly.Load("SymeLor.GeoMarketing.District").GetExportedTypes()
-                    .Single(t => t.IsClass && typeof(Interfaces.District.IDistrictFacade).IsAssignableFrom(t));
+                    .Single(t => t.IsClass && typeof(global::SymeLor.GeoMarketing.Interfaces.District.IDistrictFacade).IsAssignableFrom(t));
                 typeof(Backend.Backend).GetField("_districtFacade", Any).SetValue(backend, facade.GetMethod("CreateInstance", new[] { typeof(Backend.Backend) }).Invoke(null, new object[] { backend }));
             }
         }
@@ -81,7 +81,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 ((ComboBox)Get(dialog, "cbMethod")).SelectedIndex = 0;
                 ((ComboBox)Get(dialog, "cbWeightCol")).SelectedIndex = 1;
                 ((NumericUpDown)Get(dialog, "nudLimit")).Value = 1;
-                _started.App.Settings.DistanceDisplayUnits = Api.GeoLengthUnit.Kilometer;
+                _started.App.Settings.DistanceDisplayUnits = global::SymeLor.GeoMarketing.Api.GeoLengthUnit.Kilometer;
                 // a failing run shows its error in a message box; it is closed so the test ends
                 ModalDialogs.Close("MessageBoxForm", () => type.GetMethod("btnCalculate_Click", Any).Invoke(dialog, new object[] { null, EventArgs.Empty }));
 
