@@ -202,15 +202,7 @@ namespace SymeLor.GeoMarketing.Backend
             drawManager.DrawObjectShadow( 0, 0, 0, dmBuffer );
             drawManager.DrawObject( -1, -1, 0, dmBuffer );
 
-            drawManager.SetInternalLayoutClip( _rect );
-            drawManager.EffectiveMapRectangle = EffectiveRectangle;
-            drawManager.Projection = Projection;
-            drawManager.Transformation = Transformation;
-            drawManager.ReferencePoint = CentralPoint;
-
-            RECTANGLE r = EffectiveRectangle;
-            RectF layoutBox = Transformation.ApplyBackward( new RectF( r.Left, r.Top, r.Right, r.Bottom ), true );
-            BoundingBox geoBox = Projection.Unproject( layoutBox );
+            BoundingBox geoBox = BeginMapContent( drawManager );
             int safeGeoDistance = SafeGeoDistance( dc );
 
             Backend.DrawCache.Process( drawManager, dmBuffer, this, AllDrawnRenderers( _scale, false ).ToArray(),
@@ -226,6 +218,44 @@ namespace SymeLor.GeoMarketing.Backend
             drawManager.AddLayoutBox( _rect, dmBuffer );
             drawManager.EndPart( dmBuffer );
             drawManager.DrawObject( 0, -1, -1, dmBuffer );
+        }
+
+        /// <summary>
+        /// Clips the draw manager to the map and gives it the map's projection and transformation;
+        /// returns the geographic box the map shows.
+        /// </summary>
+        private BoundingBox BeginMapContent( DrawManager drawManager )
+        {
+            drawManager.SetInternalLayoutClip( _rect );
+            drawManager.EffectiveMapRectangle = EffectiveRectangle;
+            drawManager.Projection = Projection;
+            drawManager.Transformation = Transformation;
+            drawManager.ReferencePoint = CentralPoint;
+
+            RECTANGLE r = EffectiveRectangle;
+            RectF layoutBox = Transformation.ApplyBackward( new RectF( r.Left, r.Top, r.Right, r.Bottom ), true );
+            return Projection.Unproject( layoutBox );
+        }
+
+        /// <summary>
+        /// The selected objects of those given work layers that belong to this map, drawn by their
+        /// active renderers in the map's clip, projection and transformation (Page's selection overlay).
+        /// </summary>
+        protected internal override void DrawSelection( DrawManager drawManager, DrawManagerBuffer dmBuffer, RECTANGLE clipBox,
+            LayoutDisplayContext dc, IMapLayer[] workLayers, bool toggle )
+        {
+            BoundingBox geoBox = BeginMapContent( drawManager );
+            int safeGeoDistance = SafeGeoDistance( dc );
+            foreach( IMapLayer ml in workLayers )
+            {
+                if( drawManager.Cancelled )
+                    break;
+                if( ml.Map != this )
+                    continue;
+                drawManager.SkinItem = ml;
+                ( (IBackendRenderer)ml.ActiveRenderer ).DrawSelection( geoBox, drawManager, dmBuffer, safeGeoDistance, toggle );
+            }
+            drawManager.ClearInternalLayoutClip();
         }
 
         /// <summary>
