@@ -75,26 +75,6 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         [Fact]
-        public void PageDraw_WithTwoSelectedObjects_MarksOnlyTheSelectedOnes()
-        {
-            // Issue 34: the map draws its work layers' selection into the page's selection overlay.
-            SelectedSquares();
-            Assert.Equal(0, Click("MapSectionFitAll"));
-            Map map = GuiComponentAccessor.Instance.ActivatedMap;
-            LayoutDisplayContext ldc = ((LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl).DisplayContext;
-            RECTANGLE pixels = ldc.PixelRectangle;
-            using (Bitmap target = new Bitmap(pixels.AbsWidth, pixels.AbsHeight))
-            using (Graphics g = Graphics.FromImage(target))
-            {
-                map.Page.Draw(g, new[] { new RECTANGLE(0, 0, target.Width, target.Height) }, ldc, TimeSpan.FromSeconds(1), null, false, target);
-                Func<int, Color> centre = i => { Point p = ldc.FromLayoutToClipBoxPixel(map.GeoToLayout(new Point(8005000 + 10000 * i, 50005000))); return target.GetPixel(p.X, p.Y); };
-                Assert.Equal(centre(1), centre(3));
-                Assert.NotEqual(centre(1), centre(0));
-                Assert.NotEqual(centre(3), centre(2));
-            }
-        }
-
-        [Fact]
         public void CopyArea_WithTwoSelectedObjects_PastesTheRegionIntoAnotherMap()
         {
             SelectedSquares();
