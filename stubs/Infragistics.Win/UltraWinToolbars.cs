@@ -1494,7 +1494,15 @@ namespace Infragistics.Win.UltraWinToolbars
         {
             ToolStripItem[] old = items.Cast<ToolStripItem>().ToArray();
             items.Clear();
-            foreach (ToolStripItem i in old) { if (i is ToolStripControlHost) ((ToolStripControlHost)i).Control.Parent = null; i.Dispose(); }
+            foreach (ToolStripItem i in old)
+            {
+                if (i is ToolStripControlHost) ((ToolStripControlHost)i).Control.Parent = null;
+                // Mono disposes no drop-down with its item: the tools filled into it are cleared here, else
+                // their hosted boxes are finalized after the window and lay out a drop-down with freed fonts
+                ToolStripDropDownItem d = i as ToolStripDropDownItem;
+                if (d != null && !(i.Tag is ControlContainerTool)) ClearItems(d.DropDownItems);
+                i.Dispose();
+            }
         }
 
         void BuildRibbonStrip()
@@ -1737,7 +1745,7 @@ namespace Infragistics.Win.UltraWinToolbars
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing && _ribbonStrip != null) { _ribbonStrip.Dispose(); _ribbonStrip = null; }
+            if (disposing && _ribbonStrip != null) { ClearItems(_ribbonStrip.Items); _ribbonStrip.Dispose(); _ribbonStrip = null; }
             base.Dispose(disposing);
         }
     }
