@@ -56,7 +56,9 @@ namespace SymeLor.GeoMarketing.Api
 
 		void Handle_backendLayout_Reverted(object sender)
 		{
-			if (IsLocalOpen)
+			// A layout never stored (a virtual one the project's close reverts) is dropped by its
+			// revert: it has no stored content to load again.
+			if (IsLocalOpen && !IsTemporary)
 				RefreshObjectList();
 			Application.Raise_ResourceReverted(this);
 		}
