@@ -201,11 +201,21 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         }
 
         // J58, the region report: "Finish now" on its first step writes the report with the
-        // settings of the later steps as they stand.
-        [Fact]
-        public void RegionReportTool_FinishNowOnTheFirstStep_WritesTheHtmlReport()
+        // settings of the later steps as they stand, on a map placed on the page and on the
+        // default map.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RegionReportTool_FinishNowOnTheFirstStep_WritesTheHtmlReport(bool defaultMap)
         {
             Layer layer = AreasOfTwoOwners();
+            // The default map of a new project, maximized as full screen mapping shows it: its
+            // Rectangle is the window's, wider than the page.
+            if (defaultMap)
+            {
+                GuiComponentAccessor.Instance.CreateDefaultMap();
+                GuiComponentAccessor.Instance.ActivatedLayoutControl.MaximizeActiveMap(true);
+            }
             Map map = GuiComponentAccessor.Instance.ActivatedMap;
             map.Layout.StartTransaction("TA_Map_AddLayer");
             map.ElementRoot.InsertLayer(layer.OwnerLayer, -1);

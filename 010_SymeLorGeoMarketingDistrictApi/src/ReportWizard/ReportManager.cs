@@ -827,8 +827,9 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard {
 
         /// <summary>
         /// The number passed in is the visible position, not an owner key, and the project turns it
-        /// into a unique resource name. The new map takes its rectangle, brush, pen, shadow,
-        /// rotation and tilt from the owner map, so each owner image is drawn like the overview.
+        /// into a unique resource name. The new map takes its rectangle on the page, brush, pen,
+        /// shadow, rotation and tilt from the owner map, so each owner image is drawn like the
+        /// overview.
         /// </summary>
         private Layout GetNewLayout(int objectKey, ProjectFolder pf) {
             string name = ((ProjectResource)_OwnerMapLayer.Layer).Project.GetUniqueResourceName(objectKey.ToString(), ProjectResourceType.Layout);
@@ -836,7 +837,8 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard {
             ((ProjectResource)_OwnerMapLayer.Layer).Project.LoadResource(l);
             l.Size = _StartLayout.Size;
 
-            _TargetMap = l.AddMap(((MapElement)_OwnerMapLayer).Map.Rectangle);
+            // The page rectangle: Map.Rectangle of a map shown in map-only mode is the window's.
+            _TargetMap = l.AddMap(((MapElement)_OwnerMapLayer).Map.InternalLayoutElement.Rectangle);
 
 
             // Brush, pen and shadow are cloned so the new map holds its own instances rather than
