@@ -332,7 +332,11 @@ namespace Infragistics.Win.UltraWinTree
             if (!_list.Remove(node)) return;
             UltraTree t = TreeResolved;
             if (t != null) t.Detach(node);
-            node.TN.Remove();
+            // The TreeView selects a neighbour of a removed selected node; the tree's selection
+            // does not follow that (removing a node selects no other).
+            if (t != null) t.RemovingNode = true;
+            try { node.TN.Remove(); }
+            finally { if (t != null) t.RemovingNode = false; }
             node.ParentCollection = null;
         }
 
@@ -540,6 +544,7 @@ namespace Infragistics.Win.UltraWinTree
         Override _override = new Override();
         Appearance _appearance;
         bool _internalSelect;
+        internal bool RemovingNode;
         internal bool EditAllowedOnce;
         const string BlankImage = "_blank";
 
@@ -743,7 +748,7 @@ namespace Infragistics.Win.UltraWinTree
         {
             base.OnBeforeSelect(e);
             UltraTreeNode node = e.Node == null ? null : e.Node.Tag as UltraTreeNode;
-            if (node == null) return;
+            if (node == null || RemovingNode) return;
             if (_internalSelect && _selected.Contains(node)) return;
             List<UltraTreeNode> next = new List<UltraTreeNode>();
             if (IsExtended(node) && (ModifierKeys & Keys.Control) != 0 && !_internalSelect)

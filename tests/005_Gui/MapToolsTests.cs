@@ -58,6 +58,17 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(0, added.Layer.ObjectCount);
         }
 
+        // Each new layer becomes the work layer, also when the layer list is rebuilt around a
+        // selected layer (removing its node selects no other layer).
+        [Fact]
+        public void InsertObjectLayer_AfterANewAreaLayer_MakesTheObjectLayerTheWorkLayer()
+        {
+            Map map = Squares().Map;
+            Tool("InsertAreaLayer");
+            Tool("InsertObjectLayer");
+            Assert.Equal(LayerType.Object, map.WorkLayer.Layer.Type);
+        }
+
         // J21: the two selected objects are hidden, and shown again once selected.
         [Fact]
         public void HideObjects_HidesTheSelectedOnes_ShowObjectsShowsThemAgain()
