@@ -31,6 +31,7 @@ namespace SymeLor.GeoMarketing.Api
         private const ushort RENDERER_TYPE_SYMBOL3DPORTFOLIO = 18;
         private const ushort RENDERER_TYPE_DELAUNAY = 19;
         private const ushort RENDERER_TYPE_STREAM = 20;
+        private const ushort RENDERER_TYPE_CLUSTER = 21;
         private const ushort RENDERER_TYPE_OBJECT = 255;
         
         private MapLayer _MapLayer;
@@ -62,6 +63,7 @@ namespace SymeLor.GeoMarketing.Api
         private Symbol3DPortfolioPresentation _Symbol3DPortfolio;
         private DelaunayPresentation _Delaunay;
         private FlowPresentation _Stream;
+        private ClusterPresentation _Cluster;
 
         #endregion --- Member variables ---
 
@@ -126,6 +128,8 @@ namespace SymeLor.GeoMarketing.Api
                         return Delaunay;
                     case LayerPresentationType.Stream:
                         return Stream;
+                    case LayerPresentationType.Cluster:
+                        return Cluster;
                 }
 
                 return null;
@@ -869,8 +873,19 @@ namespace SymeLor.GeoMarketing.Api
         {
             get
             {
-                // not available: the backend has no cluster renderer
-                return null;
+                ILayerRenderer renderer = GetRendererFromList(RENDERER_TYPE_CLUSTER);
+
+                if ((_Cluster == null) || (renderer == null))
+                {
+                    if (renderer == null)
+                    {
+                        int index = _MapLayer.BackendMapLayer.AddRenderer(RENDERER_TYPE_CLUSTER);
+                        renderer = _MapLayer.BackendMapLayer.Renderers[index];
+                    }
+
+                    _Cluster = new ClusterPresentation(_MapLayer, renderer, this);
+                }
+                return _Cluster;
             }
         }
         #endregion
@@ -906,6 +921,7 @@ namespace SymeLor.GeoMarketing.Api
             _Symbol3DPortfolio = null;
             _Delaunay = null;
             _Stream = null;
+            _Cluster = null;
 
 
             // The subscription comes before Init, so renderers that Init adds through the getters
@@ -1039,6 +1055,9 @@ namespace SymeLor.GeoMarketing.Api
                     break;
                 case RENDERER_TYPE_STREAM:
                     Stream.Activate();
+                    break;
+                case RENDERER_TYPE_CLUSTER:
+                    Cluster.Activate();
                     break;
                     
             }
@@ -1268,6 +1287,8 @@ namespace SymeLor.GeoMarketing.Api
                     return RENDERER_TYPE_DELAUNAY;
                 case LayerPresentationType.Stream:
                     return RENDERER_TYPE_STREAM;
+                case LayerPresentationType.Cluster:
+                    return RENDERER_TYPE_CLUSTER;
             }
             // Zero is none of the renderer codes, so an unknown style matches no renderer and
             // nothing is activated.
@@ -1307,6 +1328,8 @@ namespace SymeLor.GeoMarketing.Api
                     return LayerPresentationType.Delaunay;
                 case RENDERER_TYPE_STREAM:
                     return LayerPresentationType.Stream;
+                case RENDERER_TYPE_CLUSTER:
+                    return LayerPresentationType.Cluster;
             }
             // The ABC, distance, radial, star and Rubini codes are missing here on purpose. Their
             // variant can only be told from the renderer's "DATA", which the caller reads.

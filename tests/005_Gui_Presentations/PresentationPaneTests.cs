@@ -137,5 +137,79 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Range[] applied = mapLayer.Presentations.Simple.GetDescription().Ranges;
             Assert.Equal(140m, applied[0].HighValue);
         }
+
+        // J19: behind its check, the cluster presentation chosen for a work layer of 20 points in
+        // two groups draws one cluster symbol per group, and its renderer record reads back as it
+        // was written (the map layer stores it so; loading a project then drops it by the licence).
+        [Fact]
+        public void ClusterPresentation_DrawsOneSymbolPerGroupAndReadsBack()
+        {
+            MapLayer shops;
+            object pane = Pane(out shops);
+            Project project = _started.App.Project;
+            Layer stores = project.NewLayer("Stores", LayerType.Point, null);
+            project.LoadResource(stores);
+            for (int i = 0; i < 20; i++)
+                stores.AddGeoObject(new[] { new Point(10500000 + 1500000 * (i / 10) + 2000 * (i % 10), 52000000 + 1000000 * (i / 10) + 1500 * (i % 5)) });
+            Map map = shops.Map;
+            MapLayer mapLayer = map.WorkLayer = map.InsertSorted(stores);
+            map.FitInMapLayers(mapLayer.Key);
+            map.Scale = map.Scale * 1.5f;
+            AddRenderer(mapLayer, 21);
+
+            object mapControl = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            Call(mapControl, "Raise_LayerPresentationChangeRequest", mapLayer, LayerPresentationType.Cluster, false);
+            Call(pane, "ApplyPresentation");
+            Assert.Same(mapLayer.Presentations.Cluster, mapLayer.Presentations.ActivePresentation);
+            Assert.Equal("Stores", mapLayer.Presentations.Cluster.GetData().LegendSubTitle);
+
+            Bitmap page;
+            using (System.IO.MemoryStream png = new System.IO.MemoryStream())
+            {
+                map.Page.SaveToPng(png, 400, 565, 48, 48, false);
+                page = new Bitmap(png);
+            }
+            Assert.Equal(2, RedBlobs(page));
+
+            object renderer = mapLayer.BackendMapLayer.ActiveRenderer;
+            System.IO.MemoryStream record = new System.IO.MemoryStream();
+            renderer.GetType().GetMethod("SaveTo").Invoke(renderer, new object[] { new System.IO.BinaryWriter(record), false, null });
+            record.Position = 0;
+            Type factory = renderer.GetType().Assembly.GetType("SymeLor.GeoMarketing.Backend.Renderers.RendererFactory", true);
+            object read = factory.GetMethod("LoadRenderer", new[] { mapLayer.BackendMapLayer.GetType(), typeof(System.IO.BinaryReader), typeof(long) })
+                .Invoke(null, new object[] { mapLayer.BackendMapLayer, new System.IO.BinaryReader(record), 0L });
+            SymeLor.GeoMarketing.Interfaces.ClusterRendererData data = (SymeLor.GeoMarketing.Interfaces.ClusterRendererData)((SymeLor.GeoMarketing.Interfaces.ILayerRenderer)read).GetParameter("DATA");
+            Assert.Equal("Stores", data.LegendSubtitle);
+            Assert.Equal(new[] { 0.2f, 0.4f, 0.6f, 0.8f, 1f }, data.ScaleLimits);
+        }
+
+        // Connected areas of strong red, the colour the default cluster symbol is drawn in.
+        static int RedBlobs(Bitmap b)
+        {
+            bool[,] seen = new bool[b.Width, b.Height];
+            Func<int, int, bool> red = (x, y) => { Color c = b.GetPixel(x, y); return c.R > 200 && c.G < 80 && c.B < 80; };
+            int blobs = 0;
+            for (int x = 0; x < b.Width; x++)
+                for (int y = 0; y < b.Height; y++)
+                {
+                    if (seen[x, y] || !red(x, y))
+                        continue;
+                    blobs++;
+                    System.Collections.Generic.Stack<Point> todo = new System.Collections.Generic.Stack<Point>();
+                    todo.Push(new Point(x, y));
+                    seen[x, y] = true;
+                    while (todo.Count > 0)
+                    {
+                        Point p = todo.Pop();
+                        foreach (Point q in new[] { new Point(p.X + 1, p.Y), new Point(p.X - 1, p.Y), new Point(p.X, p.Y + 1), new Point(p.X, p.Y - 1) })
+                            if (q.X >= 0 && q.Y >= 0 && q.X < b.Width && q.Y < b.Height && !seen[q.X, q.Y] && red(q.X, q.Y))
+                            {
+                                seen[q.X, q.Y] = true;
+                                todo.Push(q);
+                            }
+                    }
+                }
+            return blobs;
+        }
     }
 }

@@ -292,6 +292,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     return new DelaunayPresentationControl_v13();
                 case LayerPresentationType.Stream:
                     return new FlowPresentationControl_v13();
+                case LayerPresentationType.Cluster:
+                    return new ClusterPresentationControl();
                 case LayerPresentationType.Charts:
                     return new ChartPresentationControl_v15();
                 default:

@@ -30,6 +30,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         Symbol3DPortfolioRenderer = 18,
         DelaunayRenderer = 19,
         FlowRenderer = 20,
+        ClusterRenderer = 21,
 
         /// <summary>
         /// Runtime-only marker; writing it to a file makes it unreadable by the type table.

@@ -62,6 +62,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 case BuiltinLayerRendererType.Symbol3DPortfolioRenderer: return new Symbol3DPortfolioRenderer(owner, (BinaryReader)null, -1, null);
                 case BuiltinLayerRendererType.DelaunayRenderer: return new DelaunayRenderer(owner);
                 case BuiltinLayerRendererType.FlowRenderer: return new FlowRenderer(owner);
+                case BuiltinLayerRendererType.ClusterRenderer: return new ClusterRenderer(owner, (BinaryReader)null, -1);
                 case BuiltinLayerRendererType.ObjectRenderer: return new ObjectRenderer(owner, (BinaryReader)null, -1);
                 default: return null;
             }
@@ -127,6 +128,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 case BuiltinLayerRendererType.RubiniRenderer: return new RubiniRenderer(owner, br, offset, legendSettings);
                 case BuiltinLayerRendererType.PictogramRenderer: return new PictogramRenderer(owner, br, offset, legendSettings);
                 case BuiltinLayerRendererType.Symbol3DPortfolioRenderer: return new Symbol3DPortfolioRenderer(owner, br, offset, legendSettings);
+                case BuiltinLayerRendererType.ClusterRenderer: return new ClusterRenderer(owner, br, offset);
                 case BuiltinLayerRendererType.ObjectRenderer: return new ObjectRenderer(owner, br, offset);
                 default: return Skip(br, size);
             }
@@ -190,6 +192,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 case "multidimRenderer": return new Symbol3DPortfolioRenderer(owner, element);
                 case "delaunayRenderer": return new DelaunayRenderer(owner, element);
                 case "streamRenderer": return new FlowRenderer(owner, element);
+                case "clusterRenderer": return new ClusterRenderer(owner, element);
                 case "objectRenderer": return new ObjectRenderer(owner, element);
                 default: return null;
             }

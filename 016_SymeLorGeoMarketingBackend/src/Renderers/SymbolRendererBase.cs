@@ -483,7 +483,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         /// <param name="drawManager">The drawing context.</param>
         /// <param name="dmBuffer">The drawing context dependent buffer.</param>
         /// <param name="safeGeoDistance">Some distance within which a geo point is regarded equal.</param>
-        public void Draw(BoundingBox geoBox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
+        public virtual void Draw(BoundingBox geoBox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
             int safeGeoDistance, int[] sortedIndices)
         {
             // Object layers draw their own geometry, so the individual renderer is only consulted
