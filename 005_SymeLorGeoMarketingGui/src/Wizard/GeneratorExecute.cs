@@ -5,7 +5,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 {
     /// <summary>
     /// Last step of the layout generator. The step before it has run the generator; this one
-    /// shows the generator's summary of what was created, printed and exported.
+    /// shows the generator's summary of what was created, printed and exported. Finish commits
+    /// the run (the created layouts are saved); closing otherwise aborts it.
     /// </summary>
     internal class GeneratorExecute : BaseExteriorStep
     {
@@ -23,6 +24,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             InitializeComponent();
             StepTitle = GuiManager.StringTable.Get("GeneratorExecuteStepTitle");
             StepDescription = GuiManager.StringTable.Get("GeneratorExecuteStepDescription");
+        }
+
+        protected override void OnFinish()
+        {
+            _Generator.Commit();
+            base.OnFinish();
         }
 
         private void InitializeComponent()
