@@ -44,6 +44,12 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     roadSnaps[i] = RoutingIndex.SnapOnRoad(routingIndices, geoCenters[i], 0.02f, 10f);
                     maximumBBox[i] = new BoundingBox(geoCenters[i]);
+                    // the snapped road is written to the center's result as well, so its grid must hold it
+                    if (roadSnaps[i].HasValue)
+                    {
+                        maximumBBox[i].Add(roadSnaps[i].Value.Edge.StartPoint.GeoPosition);
+                        maximumBBox[i].Add(roadSnaps[i].Value.Edge.EndPoint.GeoPosition);
+                    }
                     resultStreams[i] = new TempCacheStream(CacheManager);
                 }
                 float[,] distanceBounds = new float[centerCount, bounds.ZoneCount];

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using SymeLor.GeoMarketing.Api;
@@ -100,6 +101,26 @@ namespace SymeLor.GeoMarketing.Tests.RouterApi
             Assert.Equal(within, ShopsInZoneAround(At(0), 2.5));
             // J52: the drive-time search of the info browser finds the same objects.
             Assert.Equal(within, _api.GetObjectKeysInDriveTime(_shops, _providers, At(0), 2.5f, new SpeedProfile(), IsochronDirection.FromCenter, true));
+        }
+
+        /// <summary>
+        /// J42 in the zones wizard's default mode (nearest center): the zone of a center holds the road it
+        /// stands on, so the shop at 2 km lies in the zone of the center at 2.5 km, not of the one at 1 km.
+        /// </summary>
+        [Fact]
+        public void NearestCenterZones_HoldTheRoadTheirCenterStandsOn()
+        {
+            ILayer zones = _project.CreateLayer("Nearest", LayerType.Polygon, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            _api.CreateLocationZonesV12(new CreateZoneParams
+            {
+                ZoneLayer = (Layer)Activator.CreateInstance(typeof(Layer), Private, null, new object[] { _apiProject, zones, null }, null),
+                RoutingProviders = _providers, IsochronCalcMode = IsochronCalcMode.Minutes, IsochronDirection = IsochronDirection.FromCenter,
+                IsochronOverlapMode = IsochronOverlapMode.NearestCenter, ZoneParams = new[] { new ZoneParams(2, new RgBrush(Color.Red)) },
+                ZoneLocationParams = new[] { new ZoneLocationParams(At(1), "A"), new ZoneLocationParams(new Point(At(2).X, At(2).Y + Km / 2), "M") },
+            });
+            int[] shopsOfM = Enumerable.Range(0, zones.ObjectCount).Where(i => zones.IDColumn[i].ToString().Contains("M"))
+                .SelectMany(i => _shops.InternalMapLayer.GetObjectKeysInObject(zones, zones.GetObjectKey(i), true, null)).Distinct().OrderBy(k => k).ToArray();
+            Assert.Equal(new[] { _shopKeys[1], _shopKeys[2] }, shopsOfM);
         }
 
         [Fact]
