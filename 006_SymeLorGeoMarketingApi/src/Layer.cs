@@ -1850,13 +1850,13 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>Writes the air distance to the nearest location and its ID.</summary>
 		public void CalculateDistanceToNearestLocation(Layer locationLayer, string[] resultColumnKeys, GeoLengthUnit unit, string[] resultIdColumnKeys, string locationIdColumnKey, string locationFilter)
 		{
-			_backendLayer.CalculateDistanceToNearestLocation(locationLayer.InternalLayer, ColumnId(resultColumnKeys[0]), ApiTools.ToShared(unit),
-				ResultIdColumn(resultIdColumnKeys), ColumnId(locationIdColumnKey));
+			_backendLayer.CalculateDistanceToNearestLocation(locationLayer.InternalLayer, ColumnIds(resultColumnKeys), ApiTools.ToShared(unit),
+				ColumnIds(resultIdColumnKeys), ColumnId(locationIdColumnKey));
 		}
 
-		static int ResultIdColumn(string[] keys)
+		static int[] ColumnIds(string[] keys)
 		{
-			return keys == null || keys.Length == 0 ? -1 : ColumnId(keys[0]);
+			return keys == null ? new int[0] : Array.ConvertAll(keys, ColumnId);
 		}
 
 		/// <summary>Writes the routed distance to the location assigned through the match columns.</summary>
@@ -1871,8 +1871,8 @@ namespace SymeLor.GeoMarketing.Api
 		public void CalculateRoutedDistanceToNearestLocation(Layer locationLayer, string[] resultColumnKeys, GeoLengthUnit unit, string[] resultIdColumnKeys, string locationIdColumnKey, IRoutingProvider[] providers, float routingLimit, bool showProgress, string locationFilter)
 		{
 			RoutingSettings rs = RoutingSettings;
-			_backendLayer.CalculateRoutedDistanceToNearestLocation(locationLayer.InternalLayer, ColumnId(resultColumnKeys[0]), ApiTools.ToShared(unit),
-				ResultIdColumn(resultIdColumnKeys), ColumnId(locationIdColumnKey), RoutingIndices(providers), routingLimit,
+			_backendLayer.CalculateRoutedDistanceToNearestLocation(locationLayer.InternalLayer, ColumnIds(resultColumnKeys), ApiTools.ToShared(unit),
+				ColumnIds(resultIdColumnKeys), ColumnId(locationIdColumnKey), RoutingIndices(providers), routingLimit,
 				rs.IsochronDirection, rs.AddSnapDistance, rs.MaxStreetSnapDistance, rs.MaxSnapDistance);
 		}
 
@@ -1888,8 +1888,8 @@ namespace SymeLor.GeoMarketing.Api
 		public void CalculateRoutedTimeToNearestLocation(Layer locationLayer, string[] resultColumnKeys, SpeedProfile speedProfile, string[] resultIdColumnKeys, string locationIdColumnKey, IRoutingProvider[] providers, float routingLimit, bool showProgress, string locationFilter)
 		{
 			RoutingSettings rs = RoutingSettings;
-			_backendLayer.CalculateRoutedTimeToNearestLocation(locationLayer.InternalLayer, ColumnId(resultColumnKeys[0]), speedProfile,
-				ResultIdColumn(resultIdColumnKeys), ColumnId(locationIdColumnKey), RoutingIndices(providers), routingLimit,
+			_backendLayer.CalculateRoutedTimeToNearestLocation(locationLayer.InternalLayer, ColumnIds(resultColumnKeys), speedProfile,
+				ColumnIds(resultIdColumnKeys), ColumnId(locationIdColumnKey), RoutingIndices(providers), routingLimit,
 				rs.IsochronDirection, rs.MaxStreetSnapDistance, rs.MaxSnapDistance);
 		}
 

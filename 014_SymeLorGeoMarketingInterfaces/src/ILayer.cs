@@ -947,13 +947,13 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// resulting in an "reversed voronoi" from a central layer
 		/// </summary>
 		/// <param name="locationLayer"></param>
-		/// <param name="targetColumnID">the column receiving distances</param>
+		/// <param name="targetColumnIDs">the columns receiving distances, one per rank: the nearest, the second nearest, ...</param>
 		/// <param name="lengthUnit">the length unit in which the distance is calculated</param>
-		/// <param name="locationTargetColumnID">if this is != -1, the neares location index is copoied to this column</param>
+		/// <param name="locationTargetColumnIDs">per rank, if this is != -1, the location key of that rank is copied to this column</param>
 		/// <param name="locationMatchColumnID">if this is != -1, the nearest location key is copied to this column</param>
 		void CalculateDistanceToNearestLocation(ILayer locationLayer,
-			int targetColumnID, GeoLengthUnit lengthUnit,
-			int locationTargetColumnID, int locationMatchColumnID);
+			int[] targetColumnIDs, GeoLengthUnit lengthUnit,
+			int[] locationTargetColumnIDs, int locationMatchColumnID);
 
 		/// <summary>
 		/// routes the center pton of each object of this layer with a certain location where the layer and the location are linked by {layer:idcolumn}::{location:matchcolumn}
@@ -971,13 +971,13 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// resulting in an "reversed voronoi" from a central layer
 		/// </summary>
 		/// <param name="locationLayer"></param>
-		/// <param name="targetColumnID">the column receiving distances</param>
+		/// <param name="targetColumnIDs">the columns receiving distances, one per rank: the nearest, the second nearest, ...</param>
 		/// <param name="lengthUnit">the length unit in which the distance is calculated</param>
-		/// <param name="locationTargetColumnID">if this is != -1, the neares location index is copoied to this column</param>
+		/// <param name="locationTargetColumnIDs">per rank, if this is != -1, the location key of that rank is copied to this column</param>
 		/// <param name="locationMatchColumnID">if this is != -1, the nearest location key is copied to this column</param>
 		void CalculateRoutedDistanceToNearestLocation(ILayer locationLayer,
-			int targetColumnID, GeoLengthUnit lengthUnit,
-			int locationTargetColumnID, int locationMatchColumnID, IRoutingIndex[] routingIndices, float routingLimit,
+			int[] targetColumnIDs, GeoLengthUnit lengthUnit,
+			int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] routingIndices, float routingLimit,
 			IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance);
 
 		/// <summary>
@@ -1007,9 +1007,9 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// the column receiving times is assumed to have correct time units.
 		/// </summary>
 		/// <param name="locationLayer"></param>
-		/// <param name="targetColumnID"></param>
+		/// <param name="targetColumnIDs">the columns receiving times, one per rank: the nearest, the second nearest, ...</param>
 		/// <param name="speedProfile"></param>
-		/// <param name="locationTargetColumnID"></param>
+		/// <param name="locationTargetColumnIDs">per rank, the column receiving the location key of that rank (-1: none)</param>
 		/// <param name="locationMatchColumnID"></param>
 		/// <param name="routingIndices"></param>
 		/// <param name="routingLimit"></param>
@@ -1017,8 +1017,8 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// <param name="maxStreetSnapDistance"></param>
 		/// <param name="maxSnapDistance"></param>
 		void CalculateRoutedTimeToNearestLocation(ILayer locationLayer,
-			int targetColumnID, SpeedProfile speedProfile,
-			int locationTargetColumnID, int locationMatchColumnID, IRoutingIndex[] routingIndices, float routingLimit,
+			int[] targetColumnIDs, SpeedProfile speedProfile,
+			int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] routingIndices, float routingLimit,
 			IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance);
 
 		/// <summary>

@@ -177,7 +177,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// For each live object, this finds the location with the shortest route and writes that
         /// distance, and optionally the location's key, into local columns.
         /// </summary>
-        public void CalculateRoutedDistanceToNearestLocation(ILayer locationiLayer, int targetColumnID, GeoLengthUnit lengthUnit, int locationTargetColumnID, int locationMatchColumnID, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance) {
+        public void CalculateRoutedDistanceToNearestLocation(ILayer locationiLayer, int[] targetColumnIDs, GeoLengthUnit lengthUnit, int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance) {
 
             if (this._disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
@@ -212,8 +212,8 @@ namespace SymeLor.GeoMarketing.Backend {
                     return;
                 }
 
-                Column targetColumn = (Column)GetColumnByID(targetColumnID);
-                if (targetColumn == null)
+                Column[] targetColumns = ColumnsByID(targetColumnIDs);
+                if (targetColumns[0] == null)
                     return;
 
                 // First pass counts the live objects so that sources can be sized exactly. The
@@ -239,10 +239,9 @@ namespace SymeLor.GeoMarketing.Backend {
                         index++;
                     }
                 }
-                // The location key is written only when both the local reference column and the
-                // location match column exist. Otherwise locationKeys stays all null and is never
-                // read.
-                Column targetLocationRef = GetColumnByID(locationTargetColumnID) as Column;
+                // A location key is written only where the location match column and that rank's
+                // local reference column exist.
+                Column[] targetLocationRefs = ColumnsByID(locationTargetColumnIDs);
                 Column locationMatchColumn = locationLayer.GetColumnByID(locationMatchColumnID) as Column;
 
                 index = 0;
@@ -269,7 +268,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
 
                         // create the lookup key of the location
-                        if(locationMatchColumn != null && targetLocationRef != null)
+                        if(locationMatchColumn != null)
                             locationKeys[index] = locationMatchColumn.GetFormattedValue(i);
 
                         index++;
@@ -277,10 +276,8 @@ namespace SymeLor.GeoMarketing.Backend {
                 }
 
                 bool getRoutes = true;
-                Point[][] routes = null;
-                float[] distances = null;
-                float[] phyDistances = null;
-                int[] targetChain;
+                float[][] distances;
+                int[][] targetChains;
 
                 // Here the locations are passed as the route origins and the objects as the
                 // targets, the reverse of the assigned variant. Inbound and Outbound are swapped
@@ -301,34 +298,15 @@ namespace SymeLor.GeoMarketing.Backend {
                         break;
                 }
 
-                // No progress object is passed, so this single bulk routing call reports no steps.
-                _project.Backend.RoutedDistance(indices, locs, sources, false, getRoutes, null, out routes, null, routingLimit, out distances, out phyDistances, out targetChain, false, direction, addSnapDistance, maxStreetSnapDistance, maxSnapDistance);
+                // No progress object is passed, so the bulk routing calls report no steps.
+                SearchNearestByRank(locs, sources, targetColumns.Length, delegate(Point[] from, Point[] to, out float[] d, out int[] c) {
+                    Point[][] routes;
+                    float[] phyDistances;
+                    _project.Backend.RoutedDistance(indices, from, to, false, getRoutes, null, out routes, null, routingLimit, out d, out phyDistances, out c, false, direction, addSnapDistance, maxStreetSnapDistance, maxSnapDistance);
+                }, out distances, out targetChains);
 
-                // index walks the live objects in the same order used to build sources, so
-                // distances[index] and targetChain[index] belong to physical object i.
-                index = 0;
-                for (int i = 0; i < PhysicalObjectCount_Impl; i++) {
-                    if (IsDeletedOrGrouped_Impl(i)) {
-                        continue;
-                    }
-							
-                    // -1 means no location was reached for this object. The distance is then
-                    // cleared, if the column allows nulls, and no key is written.
-                    if (targetChain[index] == -1) {
-                        if (targetColumn.IsNullable_Impl)
-                            targetColumn.SetValue(i, DBNull.Value, transaction);
-                        index++;
-                        continue;
-                    }
-						
-                    targetColumn.SetValue(i, UnitConverter.Convert(GeoLengthUnit.Kilometer, lengthUnit, distances[index]), transaction);
-
-                    // write the location ID to a local column
-                    if (locationMatchColumn != null && targetLocationRef != null)
-                        targetLocationRef.SetValue(i, locationKeys[targetChain[index]], transaction);
-
-                    index++;
-                }
+                WriteNearestByRank(targetColumns, locationMatchColumn != null ? targetLocationRefs : new Column[0], locationKeys, distances, targetChains,
+                    km => (object)UnitConverter.Convert(GeoLengthUnit.Kilometer, lengthUnit, km), transaction);
             } catch {
                 RollbackTransaction();
                 throw;
@@ -492,7 +470,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// This is the time counterpart of the routed distance to the nearest location. It uses the
         /// same source/location ordering and the same direction swap.
         /// </summary>
-        public void CalculateRoutedTimeToNearestLocation(ILayer locationiLayer, int targetColumnID, SpeedProfile speedProfile, int locationTargetColumnID, int locationMatchColumnID, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance) {
+        public void CalculateRoutedTimeToNearestLocation(ILayer locationiLayer, int[] targetColumnIDs, SpeedProfile speedProfile, int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance) {
 
             if (this._disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
@@ -527,8 +505,8 @@ namespace SymeLor.GeoMarketing.Backend {
                     return;
                 }
 
-                Column targetColumn = (Column)GetColumnByID(targetColumnID);
-                if (targetColumn == null)
+                Column[] targetColumns = ColumnsByID(targetColumnIDs);
+                if (targetColumns[0] == null)
                     return;
 
                 int index = 0;
@@ -552,7 +530,7 @@ namespace SymeLor.GeoMarketing.Backend {
                     }
                 }
 
-                Column targetLocationRef = GetColumnByID(locationTargetColumnID) as Column;
+                Column[] targetLocationRefs = ColumnsByID(locationTargetColumnIDs);
                 Column locationMatchColumn = locationLayer.GetColumnByID(locationMatchColumnID) as Column;
 
                 index = 0;
@@ -577,7 +555,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
 
                         // create the lookup key of the location
-                        if (locationMatchColumn != null && targetLocationRef != null)
+                        if (locationMatchColumn != null)
                             locationKeys[index] = locationMatchColumn.GetFormattedValue(i);
 
                         index++;
@@ -585,10 +563,8 @@ namespace SymeLor.GeoMarketing.Backend {
                 }
 
                 bool getRoutes = true;
-                Point[][] routes = null;
-                float[] distances = null;
-                float[] phyDistances = null;
-                int[] targetChain;
+                float[][] distances;
+                int[][] targetChains;
 
                 // The locations are the origins in this call, so Inbound and Outbound are swapped
                 // to keep the caller's meaning. Unknown values fall back to Outbound.
@@ -607,32 +583,16 @@ namespace SymeLor.GeoMarketing.Backend {
                         break;
                 }
 
-                _project.Backend.RoutedDistance(indices, locs, sources, true, getRoutes, null, out routes, speedProfile, routingLimit, out distances, out phyDistances, out targetChain, false, direction, false, maxStreetSnapDistance, maxSnapDistance);
+                SearchNearestByRank(locs, sources, targetColumns.Length, delegate(Point[] from, Point[] to, out float[] d, out int[] c) {
+                    Point[][] routes;
+                    float[] phyDistances;
+                    _project.Backend.RoutedDistance(indices, from, to, true, getRoutes, null, out routes, speedProfile, routingLimit, out d, out phyDistances, out c, false, direction, false, maxStreetSnapDistance, maxSnapDistance);
+                }, out distances, out targetChains);
 
-                // The order must match the sources array: live objects in physical order.
-                index = 0;
-                for (int i = 0; i < PhysicalObjectCount_Impl; i++) {
-                    if (IsDeletedOrGrouped_Impl(i)) {
-                        continue;
-                    }
-							
-                    if (targetChain[index] == -1) {
-                        if (targetColumn.IsNullable_Impl)
-                            targetColumn.SetValue(i, DBNull.Value, transaction);
-                        index++;
-                        continue;
-                    }
-						
-                    // The value is written as returned by routing with speedProfile, without unit
-                    // conversion.
-                    targetColumn.SetValue(i, distances[index], transaction);
-
-                    // write the location ID to a local column
-                    if (locationMatchColumn != null && targetLocationRef != null)
-                        targetLocationRef.SetValue(i, locationKeys[targetChain[index]], transaction);
-
-                    index++;
-                }
+                // The value is written as returned by routing with speedProfile, without unit
+                // conversion.
+                WriteNearestByRank(targetColumns, locationMatchColumn != null ? targetLocationRefs : new Column[0], locationKeys, distances, targetChains,
+                    minutes => (object)minutes, transaction);
             } catch {
                 RollbackTransaction();
                 throw;
@@ -776,7 +736,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// Straight-line distance from each live local object to its nearest location, optionally
         /// with that location's key.
         /// </summary>
-        public void CalculateDistanceToNearestLocation(ILayer locationILayer, int targetColumnID, GeoLengthUnit lengthUnit, int locationTargetColumnID, int locationMatchColumnID) {
+        public void CalculateDistanceToNearestLocation(ILayer locationILayer, int[] targetColumnIDs, GeoLengthUnit lengthUnit, int[] locationTargetColumnIDs, int locationMatchColumnID) {
 
             if (this._disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
@@ -797,16 +757,16 @@ namespace SymeLor.GeoMarketing.Backend {
                     return;
                 }
 
-                Column targetColumn = (Column)GetColumnByID(targetColumnID);
-                if (targetColumn == null)
+                Column[] targetColumns = ColumnsByID(targetColumnIDs);
+                if (targetColumns[0] == null)
                     return;
 
                 int count = 0;
 
-                Column targetLocationRef = (Column)GetColumnByID(locationTargetColumnID);
+                Column[] targetLocationRefs = ColumnsByID(locationTargetColumnIDs);
                 Column locValuesColumn = (Column)locationLayer.GetColumnByID(locationMatchColumnID);
-                // valuesList is filled only when both key columns exist. Then it runs in parallel
-                // with locations, so newIndex selects the key of the chosen point.
+                // valuesList is filled when the key column exists. Then it runs in parallel
+                // with locations, so a found index selects the key of the chosen point.
                 List<string> valuesList = new List<string>();
 
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
@@ -820,7 +780,7 @@ namespace SymeLor.GeoMarketing.Backend {
                         }
 
                         // create the lookup key of the location
-                        if (locValuesColumn != null && targetLocationRef != null)
+                        if (locValuesColumn != null)
                             valuesList.Add(locValuesColumn.GetFormattedValue(i));
 
                     }
@@ -839,41 +799,44 @@ namespace SymeLor.GeoMarketing.Backend {
                         if (IsDeletedOrGrouped_Impl(i))
                             continue;
 
-                        // For administrative objects, FindBestLocation_Impl picks the location and
-                        // returns the polygon distance. Other types use a linear scan over the
-                        // centroids.
-                        if (Type == LayerType.Polygon) {
+                        // Each rank searches the locations not found at the ranks before it, so
+                        // the second column gets the second nearest location.
+                        List<int> found = new List<int>();
+                        for (int rank = 0; rank < targetColumns.Length; rank++) {
+                            int[] allowed = LocationsLeft(locations.Length, found);
+                            if (allowed.Length == 0)
+                                break;
+                            Point[] candidates = Array.ConvertAll(allowed, j => locations[j]);
 
-                            double distance;
-                            int newIndex = FindBestLocation_Impl(locations, i, out distance);
-
-                            targetColumn.SetValue(i, UnitConverter.Convert(GeoLengthUnit.Kilometer, lengthUnit, distance), transaction);
-
-                            // write the location ID to a local column
-                            if (locValuesColumn != null && targetLocationRef != null)
-                                targetLocationRef.SetValue(i, valuesList[newIndex], transaction);
-                        } else {
-                            // Starting at infinity makes the first finite distance win. A later
-                            // location replaces the current one only when it is strictly closer,
-                            // so ties keep the earlier location.
                             double distance = double.PositiveInfinity;
-                            Point point = GetGeoObjectCentroid_Unsorted_Impl(i);
-
                             int newIndex = -1;
 
-                            for (int j = 0; j < locations.Length; j++) {
-                                double currentDistance = GeometryTools.GeoDistance(point, locations[j]);
+                            // For administrative objects, FindBestLocation_Impl picks the location and
+                            // returns the polygon distance. Other types use a linear scan over the
+                            // centroids.
+                            if (Type == LayerType.Polygon) {
+                                newIndex = FindBestLocation_Impl(candidates, i, out distance);
+                            } else {
+                                // Starting at infinity makes the first finite distance win. A later
+                                // location replaces the current one only when it is strictly closer,
+                                // so ties keep the earlier location.
+                                Point point = GetGeoObjectCentroid_Unsorted_Impl(i);
 
-                                if (currentDistance < distance) {
-                                    distance = currentDistance;
-                                    newIndex = j;
+                                for (int j = 0; j < candidates.Length; j++) {
+                                    double currentDistance = GeometryTools.GeoDistance(point, candidates[j]);
+
+                                    if (currentDistance < distance) {
+                                        distance = currentDistance;
+                                        newIndex = j;
+                                    }
                                 }
                             }
+                            found.Add(allowed[newIndex]);
 
-                            targetColumn.SetValue(i, UnitConverter.Convert(GeoLengthUnit.Kilometer, lengthUnit, distance), transaction);
+                            targetColumns[rank].SetValue(i, UnitConverter.Convert(GeoLengthUnit.Kilometer, lengthUnit, distance), transaction);
                             // write the location ID to a local column
-                            if (locValuesColumn != null && targetLocationRef != null)
-                                targetLocationRef.SetValue(i, valuesList[newIndex], transaction);
+                            if (locValuesColumn != null && targetLocationRefs.Length > rank && targetLocationRefs[rank] != null)
+                                targetLocationRefs[rank].SetValue(i, valuesList[allowed[newIndex]], transaction);
                         }
                     }
                 } finally {
@@ -884,6 +847,97 @@ namespace SymeLor.GeoMarketing.Backend {
                 throw;
             } finally {
                 CommitTransaction();
+            }
+        }
+
+        /// <summary>The columns of the IDs; null where there is none (ID -1).</summary>
+        Column[] ColumnsByID(int[] columnIDs) {
+            return Array.ConvertAll(columnIDs ?? new int[0], id => GetColumnByID(id) as Column);
+        }
+
+        /// <summary>The indices below count that are not yet found.</summary>
+        static int[] LocationsLeft(int count, List<int> found) {
+            List<int> left = new List<int>();
+            for (int j = 0; j < count; j++)
+                if (!found.Contains(j))
+                    left.Add(j);
+            return left.ToArray();
+        }
+
+        /// <summary>
+        /// Writes each rank's value and location key to the live objects, in the order the
+        /// sources were built (live objects in physical order). An unreached rank (-1) is
+        /// cleared where the column allows nulls, and no key is written.
+        /// </summary>
+        void WriteNearestByRank(Column[] targetColumns, Column[] targetLocationRefs, string[] locationKeys, float[][] distances, int[][] targetChains, Converter<float, object> value, Transaction transaction) {
+            for (int rank = 0; rank < targetColumns.Length; rank++) {
+                int index = 0;
+                for (int i = 0; i < PhysicalObjectCount_Impl; i++) {
+                    if (IsDeletedOrGrouped_Impl(i))
+                        continue;
+                    int chain = targetChains[rank][index];
+                    if (chain == -1) {
+                        if (targetColumns[rank].IsNullable_Impl)
+                            targetColumns[rank].SetValue(i, DBNull.Value, transaction);
+                    } else {
+                        targetColumns[rank].SetValue(i, value(distances[rank][index]), transaction);
+                        // write the location ID to a local column
+                        if (targetLocationRefs.Length > rank && targetLocationRefs[rank] != null)
+                            targetLocationRefs[rank].SetValue(i, locationKeys[chain], transaction);
+                    }
+                    index++;
+                }
+            }
+        }
+
+        /// <summary>One nearest-location search: for each of sources, the distance to the nearest of locations and its index there (-1 when none is reached).</summary>
+        delegate void NearestSearch(Point[] locations, Point[] sources, out float[] distances, out int[] targetChain);
+
+        /// <summary>
+        /// The nearest locations of each source by rank: rank 0 from one search over all
+        /// locations; each next rank from one search per group of sources that found the same
+        /// locations so far, over the locations left. Unreached ranks keep -1.
+        /// </summary>
+        static void SearchNearestByRank(Point[] locations, Point[] sources, int rankCount, NearestSearch search, out float[][] distances, out int[][] chains) {
+            distances = new float[rankCount][];
+            chains = new int[rankCount][];
+            for (int rank = 0; rank < rankCount; rank++) {
+                distances[rank] = new float[sources.Length];
+                chains[rank] = new int[sources.Length];
+                for (int i = 0; i < sources.Length; i++)
+                    chains[rank][i] = -1;
+            }
+            Dictionary<string, List<int>> groups = new Dictionary<string, List<int>>();
+            groups[""] = new List<int>();
+            for (int i = 0; i < sources.Length; i++)
+                groups[""].Add(i);
+
+            for (int rank = 0; rank < rankCount; rank++) {
+                Dictionary<string, List<int>> next = new Dictionary<string, List<int>>();
+                foreach (List<int> members in groups.Values) {
+                    List<int> found = new List<int>();
+                    for (int r = 0; r < rank; r++)
+                        found.Add(chains[r][members[0]]);
+                    int[] allowed = LocationsLeft(locations.Length, found);
+                    if (allowed.Length == 0)
+                        continue;
+
+                    float[] d;
+                    int[] c;
+                    search(Array.ConvertAll(allowed, j => locations[j]), members.ConvertAll(m => sources[m]).ToArray(), out d, out c);
+                    for (int k = 0; k < members.Count; k++) {
+                        if (c[k] == -1)
+                            continue;
+                        int m = members[k];
+                        chains[rank][m] = allowed[c[k]];
+                        distances[rank][m] = d[k];
+                        string key = string.Join(",", found) + "," + chains[rank][m];
+                        if (!next.ContainsKey(key))
+                            next[key] = new List<int>();
+                        next[key].Add(m);
+                    }
+                }
+                groups = next;
             }
         }
 

@@ -109,18 +109,24 @@ namespace SymeLor.GeoMarketing.Tests.RouterApi
             Assert.Equal(_shopKeys, _api.GetObjectKeysInDriveDistance(_shops, _providers, At(0), 4.5f, IsochronDirection.FromCenter, true));
         }
 
-        /// <summary>J48 "distance to next location", routed: the router counts kilometres.</summary>
+        /// <summary>J48 "distance to next location", routed: the router counts kilometres; 2 next
+        /// locations fill the second column with the second nearest shop, within the limit in km.</summary>
         [Fact]
-        public void TheRoutedDistanceToTheNextShop_IsWrittenInTheChosenUnit()
+        public void TheRoutedDistanceToTheNextShops_IsWrittenInTheChosenUnit_PerRank()
         {
             ILayer homes = _project.CreateLayer("Homes", LayerType.Point, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
             IColumn distance = homes.AddColumn(homes.ColumnCount, "m", ColumnType.FloatingPoint, 0);
+            IColumn second = homes.AddColumn(homes.ColumnCount, "m (2)", ColumnType.FloatingPoint, 0);
             foreach (int km in new[] { 0, 3 })
                 homes.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(km) } }, At(km)));
-            homes.CalculateRoutedDistanceToNearestLocation(_shops.InternalMapLayer.Layer, distance.ColumnID, GeoLengthUnit.Meter, -1, -1,
-                Array.ConvertAll(_providers, p => p.InternalRouter), 100, IsochronDirection.FromCenter, false, 0.02f, 10);
+            homes.CalculateRoutedDistanceToNearestLocation(_shops.InternalMapLayer.Layer, new[] { distance.ColumnID, second.ColumnID }, GeoLengthUnit.Meter, new int[0], -1,
+                Array.ConvertAll(_providers, p => p.InternalRouter), 2.5f, IsochronDirection.FromCenter, false, 0.02f, 10);
             Assert.InRange(Convert.ToDouble(distance[0]), 990, 1010);
             Assert.InRange(Convert.ToDouble(distance[1]), 990, 1010);
+            // From km 0 the second shop lies 2 km away (within the 2.5 km limit); from km 3 the
+            // shops at km 2 and 4 are both 1 km away.
+            Assert.InRange(Convert.ToDouble(second[0]), 1990, 2010);
+            Assert.InRange(Convert.ToDouble(second[1]), 990, 1010);
         }
 
         [Fact]
