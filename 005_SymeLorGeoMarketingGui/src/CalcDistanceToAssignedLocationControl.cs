@@ -105,9 +105,10 @@ namespace SymeLor.GeoMarketing.Gui
                         IRoutingProvider[] providers = GuiComponentAccessor.Instance.RegioApplication.RouterApi.GetProviders();
                         
                         // The search limit is entered in the display distance unit and converted
-                        // to meters. With display unit meters, the default of 50 stays 50.
+                        // to kilometres, the router's unit. With display unit kilometres, the
+                        // default of 50 stays 50.
                         float maxSearchDistance = (float) ApiTools.ConvertDistanceUnits((double)numericUpDown1.Value,
-                            GuiManager.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);
+                            GuiManager.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Kilometer);
                         // The filter text is passed only while the filter box is checked;
                         // otherwise null is passed.
                         destLayer.CalculateRoutedDistanceToAssignedLocation(locationLayer, destLayerColumn.Key, locationLayerColumn.Key, resultColumn.Key, GuiManager.RegioApplication.Settings.DistanceDisplayUnits, providers, maxSearchDistance, ckbUseFilter.Checked ? tbFilterString.Text : null);

@@ -151,12 +151,12 @@ namespace SymeLor.GeoMarketing.Gui
 					if (GuiComponentAccessor.Instance.RegioApplication.IsRouterPresent)
 					{
 						IRoutingProvider[] routingProviders = GuiComponentAccessor.Instance.RegioApplication.RouterApi.GetProviders();
-						// The radius is entered in display units but passed in metres. With
-						// kilometres as the display unit, 50 becomes 50000.
+						// The radius is entered in display units and passed in kilometres, the
+						// router's unit. With metres as the display unit, 50 becomes 0.05.
 						float searchRadius = (float)ApiTools.ConvertDistanceUnits(
 							(double)numericUpDown1.Value, 
 							GuiManager.RegioApplication.Settings.DistanceDisplayUnits, 
-							GeoLengthUnit.Meter);
+							GeoLengthUnit.Kilometer);
 
 						layer.CalculateRoutedDistanceToNearestLocation(
 							locationLayer, 
