@@ -922,7 +922,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 }
                                 // Values are computed onto street centroids. The source and target
                                 // column arrays correspond by index.
-                                newLayer.CreatePotentialOnStreetCentroids(columns.ToArray(), dialog.SourceLayer, potentialColumns.ToArray(), dialog.BackgroundProject, dialog.OnlySelected);
+                                dialog.SourceLayer.CreatePotentialOnStreetCentroids(columns.ToArray(), newLayer, potentialColumns.ToArray(), dialog.BackgroundProject, dialog.OnlySelected);
                             }
                             catch
                             {

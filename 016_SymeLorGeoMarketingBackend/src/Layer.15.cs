@@ -26,7 +26,7 @@ namespace SymeLor.GeoMarketing.Backend
 		/// <param name="sourceColumns">The columns of the current layer that are to be redistributed</param>
 		/// <param name="target">The layer that will hold the new street layer 
 		/// representing the potential. It must be non-null, empty and of type 
-		/// Street.</param>
+		/// Point (one point per street centroid).</param>
 		/// <param name="targetColumns">The columns within <c>target</c> that will 
 		/// receive the new values.</param>
 		/// <param name="backgroundProject">The project containing the info layers and
@@ -74,7 +74,7 @@ namespace SymeLor.GeoMarketing.Backend
       }
 
 			Layer target2 = (Layer)target;
-			if (target2.Type != LayerType.Line)
+			if (target2.Type != LayerType.Point)
 			{
 				throw new InvalidOperationException("Err_WrongTargetLayerType");
 			}
