@@ -308,15 +308,15 @@ namespace SymeLor.GeoMarketing.Backend
                                   globalTotalPotentials[i] = new double[subtractFactors.Length];
                                   // The snapped edge is written twice, once for each direction.
                                   // The negative startDist marks the part that lies behind the
-                                  // snap point. With the numbers above, the records cover -7..3
-                                  // towards EndPoint and -3..7 towards StartPoint.
+                                  // snap point. With the numbers above, the records cover -3..7
+                                  // towards EndPoint and -7..3 towards StartPoint.
                                   WriteEdge(bwStreets[i], roadSnaps[i].Value.RoutingIndexId,
                                           roadSnaps[i].Value.Edge.ExtendedObjectIndex,
-                                          roadSnaps[i].Value.Edge.EndPoint.GeoPosition, -edgeToEnd, edgeToStart,
+                                          roadSnaps[i].Value.Edge.StartPoint.GeoPosition, -edgeToEnd, edgeToStart,
                                           subtractFactors);
                                   WriteEdge(bwStreets[i], roadSnaps[i].Value.RoutingIndexId,
                                           roadSnaps[i].Value.Edge.ExtendedObjectIndex,
-                                          roadSnaps[i].Value.Edge.StartPoint.GeoPosition, -edgeToStart, edgeToEnd,
+                                          roadSnaps[i].Value.Edge.EndPoint.GeoPosition, -edgeToStart, edgeToEnd,
                                           subtractFactors);
                                   {
                                       // Two vertex events leave the snap point, one towards
@@ -481,11 +481,11 @@ namespace SymeLor.GeoMarketing.Backend
                               // edge, one for each direction.
                               WriteEdge(bwStreets[i], roadSnaps[i].Value.RoutingIndexId,
                                       roadSnaps[i].Value.Edge.ExtendedObjectIndex,
-                                      roadSnaps[i].Value.Edge.EndPoint.GeoPosition, -edgeToEnd, edgeToStart,
+                                      roadSnaps[i].Value.Edge.StartPoint.GeoPosition, -edgeToEnd, edgeToStart,
                                       subtractFactors);
                               WriteEdge(bwStreets[i], roadSnaps[i].Value.RoutingIndexId,
                                       roadSnaps[i].Value.Edge.ExtendedObjectIndex,
-                                      roadSnaps[i].Value.Edge.StartPoint.GeoPosition, -edgeToStart, edgeToEnd,
+                                      roadSnaps[i].Value.Edge.EndPoint.GeoPosition, -edgeToStart, edgeToEnd,
                                       subtractFactors);
                               {
                                   RoutingEvent rev2 = new RoutingEvent();

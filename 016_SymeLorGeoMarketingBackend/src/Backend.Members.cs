@@ -44,6 +44,12 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     roadSnaps[i] = RoutingIndex.SnapOnRoad(routingIndices, geoCenters[i], 0.02f, 10f);
                     maximumBBox[i] = new BoundingBox(geoCenters[i]);
+                    // The snapped edge is written for the center as it is, so its grid spans it.
+                    if (roadSnaps[i].HasValue)
+                    {
+                        maximumBBox[i].Add(roadSnaps[i].Value.Edge.StartPoint.GeoPosition);
+                        maximumBBox[i].Add(roadSnaps[i].Value.Edge.EndPoint.GeoPosition);
+                    }
                     resultStreams[i] = new TempCacheStream(CacheManager);
                 }
                 float[,] distanceBounds = new float[centerCount, bounds.ZoneCount];

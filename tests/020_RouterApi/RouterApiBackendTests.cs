@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using SymeLor.GeoMarketing.Api;
@@ -107,6 +108,33 @@ namespace SymeLor.GeoMarketing.Tests.RouterApi
         {
             Assert.Equal(new[] { _shopKeys[0] }, _api.GetObjectKeysInDriveDistance(_shops, _providers, At(0), 1.5f, IsochronDirection.FromCenter, true));
             Assert.Equal(_shopKeys, _api.GetObjectKeysInDriveDistance(_shops, _providers, At(0), 4.5f, IsochronDirection.FromCenter, true));
+        }
+
+        /// <summary>
+        /// J42 with nearest-centre splitting: the shop at the road's end (km 4, snapped onto the
+        /// end of the last segment) gets the road from km 3, where the shop at km 2 stops.
+        /// </summary>
+        [Fact]
+        public void TheZoneOfTheShopAtTheRoadsEnd_ReachesTheMidpointToTheNextShop()
+        {
+            ILayer zones = _project.CreateLayer("Zones", LayerType.Polygon, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            CreateZoneParams zoneParams = new CreateZoneParams
+            {
+                ZoneLayer = (Layer)Activator.CreateInstance(typeof(Layer), Private, null, new object[] { _apiProject, zones, null }, null),
+                RoutingProviders = _providers, IsochronCalcMode = IsochronCalcMode.Minutes, IsochronDirection = IsochronDirection.FromCenter,
+                ZoneParams = new[] { new ZoneParams(2, new RgBrush(Color.Red)) },
+                ZoneLocationParams = new[] { new ZoneLocationParams(At(1), "A"), new ZoneLocationParams(At(2), "B"), new ZoneLocationParams(At(4), "C") },
+                IsochronOverlapMode = IsochronOverlapMode.NearestCenter,
+            };
+            _api.CreateLocationZonesV12(zoneParams);
+            int south = int.MaxValue;
+            for (int i = 0; i < zones.ObjectCount; i++)
+            {
+                Point[] ring = zones.GetGeoObject(i).GetCoords(0);
+                if (Array.Exists(ring, p => p.Y > At(4).Y))
+                    south = Math.Min(south, Array.ConvertAll(ring, p => p.Y).Min());
+            }
+            Assert.InRange(south, At(3).Y - Km / 10, At(3).Y + Km / 10);
         }
 
         /// <summary>J48 "distance to next location", routed: the router counts kilometres; 2 next
