@@ -300,16 +300,11 @@ namespace SymeLor.GeoMarketing.Backend
         }
 
         /// <summary>
-        /// Das Rechteck (Layout), in das die Karte gezeichnet wird: im Nur-Karte-Modus des Layouts
-        /// dessen erweitertes Kartenrechteck, sonst das eigene.
+        /// Das Rechteck (Layout), in das die Karte gezeichnet wird.
         /// </summary>
         internal RECTANGLE EffectiveRectangle
         {
-            get
-            {
-                Layout layout = _owner as Layout;
-                return layout != null && layout.MapOnlyMap == this ? layout.ExtendedMapRectangle : _rect;
-            }
+            get { return _rect; }
         }
 
         /// <summary>
