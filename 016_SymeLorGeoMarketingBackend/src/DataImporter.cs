@@ -360,6 +360,9 @@ namespace SymeLor.GeoMarketing.Backend
 					ThreadSync.Exit(_targetTasks);
 					try
 					{
+						// A worker still queued is taken off the pool's queue: Join returns at
+						// once for it, and it would start later inside the next target run.
+						PrioritizableThreadPool.CancelUserWorkItem(taskId);
 						// Target workers wait on _matchTargetSync for new matchings; without this
 						// pulse a waiting worker never sees _targetCancelling and Join blocks.
 						ThreadSync.Enter(_matchTargetSync);

@@ -181,11 +181,12 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
         // J11: the data transfer wizard as FileTransferLayerData opens it moves the Region and Rate of
         // two large areas into the squares inside them, matched by ID (B and C in both layers) or by
-        // the nearest location (every square).
+        // the nearest location (every square). Rate is added up by default: each square takes its
+        // area's rate once.
         [Theory]
-        [InlineData("rbMatch", ",South,North,")]
-        [InlineData("rbNextLoc", "South,South,North,North")]
-        public void TransferWizard_WritesTheSourceValuesIntoTheTargetLayer(string choice, string regions)
+        [InlineData("rbMatch", ",South,North,", ",1.25,7.5,")]
+        [InlineData("rbNextLoc", "South,South,North,North", "1.25,1.25,7.5,7.5")]
+        public void TransferWizard_WritesTheSourceValuesIntoTheTargetLayer(string choice, string regions, string rates)
         {
             Layer source = Areas("Regions " + choice, new[] { "B", "C" }, new[] { new[] { 8.5, 49.5 }, new[] { 8.5, 50.5 } }, 0.5, new object[] { "South", 1.25 }, new object[] { "North", 7.5 });
             Layer target = Areas("Squares " + choice, new[] { "A", "B", "C", "D" }, new[] { new[] { 8.2, 49.5 }, new[] { 8.7, 49.5 }, new[] { 8.2, 50.5 }, new[] { 8.7, 50.5 } }, 0.1);
@@ -214,6 +215,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
             Column region = target.Columns.GetFirstColumnWithName("Region");
             Assert.Equal(regions, string.Join(",", new[] { 0, 1, 2, 3 }.Select(i => Convert.ToString(target.GetValue(i, region.Index)))));
+            Column rate = target.Columns.GetFirstColumnWithName("Rate");
+            Assert.Equal(rates, string.Join(",", new[] { 0, 1, 2, 3 }.Select(i => Convert.ToString(target.GetValue(i, rate.Index), System.Globalization.CultureInfo.InvariantCulture))));
         }
 
         // A layout with one map showing the layer.
