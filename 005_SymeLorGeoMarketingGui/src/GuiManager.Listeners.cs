@@ -37,6 +37,8 @@ namespace SymeLor.GeoMarketing.Gui
 			_Application.ProjectLoaded += new DefaultHandler(Handle_Application_ProjectChanged);
 			_Application.ProjectLoaded += new DefaultHandler(LoadSessionFromProject);
 			_Application.ProjectClosed += new DefaultHandler(Handle_Application_ProjectChanged);
+			// ... and the active map's work layer: the layer tools follow its type.
+			_Application.MapLayerStateChanged += delegate { CurrentStateChanged(); };
 			_Application.UndoStackChanged += new UndoStackChangedHandler(Handle_Application_UndoStackChanged);
 
 			// The colour pickers of the fast format popups apply the picked colour to the

@@ -219,6 +219,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(rates, string.Join(",", new[] { 0, 1, 2, 3 }.Select(i => Convert.ToString(target.GetValue(i, rate.Index), System.Globalization.CultureInfo.InvariantCulture))));
         }
 
+        // J11's tool FileTransferLayerData follows the work layer: making a layer the work layer
+        // refreshes the ribbon's tool states, so the tool is enabled.
+        [Fact]
+        public void WorkLayerChange_EnablesTheTransferTool()
+        {
+            MapLayer first = Show(Shops("Work layer"));
+            Map map = first.Map;
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            MapLayer second = map.ElementRoot.InsertLayer(Shops("Second work layer"), -1);
+            map.Layout.CommitTransaction();
+            Infragistics.Win.UltraWinToolbars.UltraToolbarsManager ribbon = (Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)_started.App.Gui.MdiParent.GetType().GetProperty("UltraToolbar", Any).GetValue(_started.App.Gui.MdiParent);
+            ribbon.Tools["FileTransferLayerData"].SharedProps.Enabled = false;
+            map.WorkLayer = map.WorkLayer.Key == second.Key ? first : second;
+            Assert.True(ribbon.Tools["FileTransferLayerData"].SharedProps.Enabled);
+        }
+
         // A layout with one map showing the layer.
         MapLayer Show(Layer layer)
         {
