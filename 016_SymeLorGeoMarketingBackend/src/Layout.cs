@@ -35,7 +35,6 @@ namespace SymeLor.GeoMarketing.Backend
 		private List<Page> _removedPages = new List<Page>();
 		private bool _isTemplate;
 		private bool _zoomDirty;
-		private bool _checkingRedraw;
 		/// <summary>
 		/// Do the data block offsets in the loaded XML point to blocks of this project?
 		/// </summary>
@@ -70,31 +69,6 @@ namespace SymeLor.GeoMarketing.Backend
 		private void RegisterEvents()
 		{
 			EventHub.Register(HandleMapViewChanged, EventHub.EventType.MapViewChanged);
-			EventHub.Register(HandleTransactionCommit, EventHub.EventType.TransactionCommit);
-		}
-
-		/// <summary>
-		/// After a commit the redraw areas the pages collected are handed to their users. The
-		/// check and the redraws it causes commit transactions of their own, whose commits are
-		/// not checked again.
-		/// </summary>
-		private void HandleTransactionCommit(Transaction ta, IEventSource sender, EventHub.EventType type, bool postEvent, object[] args)
-		{
-			if (!postEvent || _checkingRedraw || !_extendedDataCached || !IsOpen)
-				return;
-			_checkingRedraw = true;
-			try
-			{
-				List<object> previewKeys = new List<object>();
-				foreach (Page page in AllPages)
-					page.CheckRedraw(previewKeys, sender);
-				if (previewKeys.Count > 0)
-					FirePreviewUpdate(previewKeys.ToArray());
-			}
-			finally
-			{
-				_checkingRedraw = false;
-			}
 		}
 
 		private void HandleMapViewChanged(Transaction ta, IEventSource sender, EventHub.EventType type, bool postEvent, object[] args)
