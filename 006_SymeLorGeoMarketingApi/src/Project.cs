@@ -473,9 +473,21 @@ namespace SymeLor.GeoMarketing.Api
 					Dictionary<string, bool> containedLayers = new Dictionary<string, bool>();
 					foreach (Layout layout in Layouts)
 					{
-						foreach (string layerKey in layout.GetContainedLayers(null).Keys)
+						// A closed layout is opened for the moment to read the layers it shows.
+						bool closed = !layout.IsLocalOpen;
+						if (closed)
+							LoadResource(layout);
+						try
 						{
-							containedLayers[layerKey] = true;
+							foreach (string layerKey in layout.GetContainedLayers(null).Keys)
+							{
+								containedLayers[layerKey] = true;
+							}
+						}
+						finally
+						{
+							if (closed)
+								CloseResource(layout);
 						}
 					}
 					List<Layer> structure = new List<Layer>();

@@ -295,7 +295,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
         // Next on the wizard's steps until one of the given type shows, then Cancel; the step types passed
         // on the way. A message or an error dialog on the way is closed and the walk goes on.
-        static string Walk(System.Windows.Forms.Form wizard, string lastStep)
+        static string Walk(System.Windows.Forms.Form wizard, string lastStep, bool finish = false)
         {
             string steps = "";
             ModalDialogs.Close("frmUnexpectedException", () => ModalDialogs.Close("MessageBoxForm", delegate
@@ -307,6 +307,11 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                     steps += (steps == "" ? "" : " ") + wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard).GetType().Name;
                     if (!steps.EndsWith(lastStep))
                         next.PerformClick();
+                }
+                if (finish)
+                {
+                    next.PerformClick();
+                    return;
                 }
                 // cancelled: the wizard rolls back what its steps began
                 wizard.DialogResult = System.Windows.Forms.DialogResult.Cancel;
@@ -337,15 +342,18 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
-        // J38 as the MapLayoutGenerator tool opens it: its steps go on to the step that generates.
+        // J38 as the MapLayoutGenerator tool opens it: its steps go on to the step that generates, and
+        // Finish keeps one layout per object of the cut layer.
         [Fact]
-        public void LayoutGenerator_GoesThroughItsStepsToGenerating()
+        public void LayoutGenerator_MakesOneLayoutPerObject()
         {
             object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
             using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
             {
                 wizard.GetType().GetProperty("SourceMap").SetValue(wizard, Show(Shops("Generated")).Map);
-                Assert.Equal("ChooseActions SelectTargetFolder LayoutsToCreate GeneratorExecute", Walk(wizard, "GeneratorExecute"));
+                int layouts = _started.App.Project.Layouts.Count;
+                Assert.Equal("ChooseActions SelectTargetFolder LayoutsToCreate GeneratorExecute", Walk(wizard, "GeneratorExecute", true));
+                Assert.Equal(layouts + 3, _started.App.Project.Layouts.Count);
             }
         }
 
