@@ -36,6 +36,12 @@ namespace SymeLor.GeoMarketing.Backend
 		private bool _isTemplate;
 		private bool _zoomDirty;
 		/// <summary>
+		/// Set on the thread while a layout checks its redraw areas: the commits of that check are
+		/// checked by no layout again (each would start the checks of all other layouts anew).
+		/// </summary>
+		[ThreadStatic]
+		private static bool _checkingRedraw;
+		/// <summary>
 		/// Do the data block offsets in the loaded XML point to blocks of this project?
 		/// </summary>
 		private bool _blockReferencesValid = true;
@@ -69,6 +75,31 @@ namespace SymeLor.GeoMarketing.Backend
 		private void RegisterEvents()
 		{
 			EventHub.Register(HandleMapViewChanged, EventHub.EventType.MapViewChanged);
+			EventHub.Register(HandleTransactionCommit, EventHub.EventType.TransactionCommit);
+		}
+
+		/// <summary>
+		/// After a commit the redraw areas the pages collected are handed to their users. The
+		/// check and the redraws it causes commit transactions of their own, whose commits are
+		/// not checked again by any layout.
+		/// </summary>
+		private void HandleTransactionCommit(Transaction ta, IEventSource sender, EventHub.EventType type, bool postEvent, object[] args)
+		{
+			if (!postEvent || _checkingRedraw || !_extendedDataCached || !IsOpen)
+				return;
+			_checkingRedraw = true;
+			try
+			{
+				List<object> previewKeys = new List<object>();
+				foreach (Page page in AllPages)
+					page.CheckRedraw(previewKeys, sender);
+				if (previewKeys.Count > 0)
+					FirePreviewUpdate(previewKeys.ToArray());
+			}
+			finally
+			{
+				_checkingRedraw = false;
+			}
 		}
 
 		private void HandleMapViewChanged(Transaction ta, IEventSource sender, EventHub.EventType type, bool postEvent, object[] args)

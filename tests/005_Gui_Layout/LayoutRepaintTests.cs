@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using SymeLor.GeoMarketing.RegioControls;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// A change on the layout asks the layout window for a repaint of its area when the change is
+    /// committed, without a manual refresh; such a part of the page is drawn where the whole page
+    /// draws it.
+    /// </summary>
+    [Collection("Started program")]
+    public class LayoutRepaintTests
+    {
+        private readonly StartedProgram _started;
+
+        public LayoutRepaintTests(StartedProgram started)
+        {
+            _started = started;
+        }
+
+        [Fact]
+        public void ResizedMap_RequestsARepaintOfItsArea()
+        {
+            _started.NewProject();
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Map map = (Map)lc.ActivePage.Element(0);
+            List<RECTANGLE> requested = new List<RECTANGLE>();
+            PageRefreshRequiredHandler record = (page, rects) => { if (page.Key.Equals(lc.ActivePage.Key)) requested.AddRange(rects); };
+            _started.App.PageRefreshRequired += record;
+            try
+            {
+                map.Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
+            }
+            finally
+            {
+                _started.App.PageRefreshRequired -= record;
+            }
+            Assert.Contains(requested, r => r.Left <= 500 && r.Top >= 29200 && r.Right >= 20500 && r.Bottom <= 16000);
+        }
+
+        // A repaint of a part away from the picture's corner (here the middle of the window, with
+        // the map's frame in it) gives the pixels the whole page gives there.
+        [Fact]
+        public void PartOfThePage_IsDrawnAsTheWholePageDrawsIt()
+        {
+            _started.NewProject();
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            SymeLor.GeoMarketing.Api.LayoutDisplayContext dc = lc.DisplayContext;
+            int w = dc.ScreenClipBox.AbsWidth, h = dc.ScreenClipBox.AbsHeight;
+            Point middle = dc.FromClipBoxPixelToLayout(new Point(w / 2, h / 2));
+            lc.ActivePage.Element(0).Rectangle = new RECTANGLE(middle.X - 3000, middle.Y + 2000, middle.X + 3000, middle.Y - 2000);
+            RECTANGLE part = new RECTANGLE(w / 4, h / 4, w * 3 / 4, h * 3 / 4);
+            using (Bitmap whole = new Bitmap(w, h))
+            using (Bitmap partial = new Bitmap(w, h))
+            {
+                using (Graphics g = Graphics.FromImage(whole))
+                    lc.ActivePage.Draw(g, new[] { new RECTANGLE(0, 0, w, h) }, dc, TimeSpan.Zero, null, false, whole);
+                using (Graphics g = Graphics.FromImage(partial))
+                    lc.ActivePage.Draw(g, new[] { part }, dc, TimeSpan.Zero, null, false, partial);
+                int differing = 0, drawn = 0;
+                for (int x = part.Left + 4; x < part.Right - 4; x++)
+                    for (int y = part.Top + 4; y < part.Bottom - 4; y++)
+                    {
+                        Color c = whole.GetPixel(x, y);
+                        if (c.ToArgb() != Color.White.ToArgb())
+                            drawn++;
+                        if (c != partial.GetPixel(x, y))
+                            differing++;
+                    }
+                Assert.True(drawn > 0);
+                Assert.Equal(0, differing);
+            }
+        }
+    }
+}
