@@ -135,18 +135,20 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
-        /// Draws the charts of a version 15 description with values of a data source into a
-        /// bitmap of the given size. Charts are drawn by the chart renderer of a map layer, so a
-        /// source without one in a map (a plain layer not shown by this element) gives null.
+        /// Draws the charts of a version 15 description with values of a data source (a map layer
+        /// or a layer) into a bitmap of the given size, as the element draws them: by the layer,
+        /// with no chart renderer of a map layer.
         /// </summary>
         public Bitmap Preview15(ChartPresentationDescription15 description, object dataSource, Size size)
         {
-            MapLayer mapLayer = dataSource as MapLayer;
-            if (mapLayer == null && dataSource is Layer && SourceMapLayer != null && SourceMapLayer.Layer.Key == ((Layer)dataSource).Key)
-                mapLayer = SourceMapLayer;
-            if (mapLayer == null)
+            Layer layer = dataSource is MapLayer ? ((MapLayer)dataSource).Layer : dataSource as Layer;
+            if (layer == null)
                 return null;
-            return mapLayer.Presentations.Charts.Preview15(description, size, false, 0);
+            ChartDescription[] charts = description.ToChartDescriptions();
+            Interfaces.ChartDescription[] partialCharts = new Interfaces.ChartDescription[charts.Length];
+            for (int i = 0; i < charts.Length; i++)
+                partialCharts[i] = ApiTools.ToInterfaces(charts[i], SizeFixationType.Layout);
+            return layer.BackendLayer.GetChartPreview(partialCharts, size, false, 0);
         }
 
         /// <summary>
