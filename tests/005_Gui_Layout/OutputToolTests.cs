@@ -37,12 +37,15 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         [Fact]
-        public void PrintPopupIsBuiltWithoutAPrinter_AndPrintMultipleLayoutsOffersTheLayouts()
+        public void PrintPopupOpensWithoutAPrinter_AndPrintMultipleLayoutsOffersTheLayouts()
         {
             _started.NewProject();
             object toolbar = GuiManager().GetType().GetProperty("Toolbar", Any).GetValue(GuiManager());
             UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
-            Assert.NotNull(((PopupControlContainerTool)manager.Tools["FilePrint"]).Control);
+            PopupControlContainerTool print = (PopupControlContainerTool)manager.Tools["FilePrint"];
+            Assert.NotNull(print.Control);
+            // opened from the File menu, it rereads the printers for the active layout
+            Assert.True((bool)typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(manager, new object[] { print }));
             Assert.Equal(1, ModalDialogs.Close("frmPrintSelected", () => Tool("FilePrintMultipleLayouts")));
         }
 

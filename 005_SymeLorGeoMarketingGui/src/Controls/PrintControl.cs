@@ -192,6 +192,10 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 else if (cbPrinter.Items.Count > 0)
                     cbPrinter.SelectedIndex = 0;
 
+            // Without a printer the documents have no sheets (no page settings to lay them out on),
+            // so there is no page to preview.
+            if (cbPrinter.Items.Count == 0)
+                return;
             if (_LayoutPrintDocument != null)
             {
                 SetPrintDocument(_LayoutPrintDocument);
