@@ -715,9 +715,22 @@ namespace Infragistics.Win.UltraWinToolbars
             if (width > 0) { cb.AutoSize = false; cb.Width = width; }
             cb.SelectedIndexChanged += delegate { if (!_syncing && cb.SelectedIndex >= 0) SelectedIndex = cb.SelectedIndex; };
             cb.TextUpdate += delegate { if (!_syncing && cb.DropDownStyle == ComboBoxStyle.DropDown) { R._text = cb.Text; R._selectedIndex = -1; RaiseValueChanged(); } };
-            UltraToolbarsManager.HookKeys(cb.Control, this);
-            // Enter in the edit portion confirms the typed text as a click on the tool.
-            cb.KeyDown += delegate (object s, KeyEventArgs k) { if (k.KeyCode == Keys.Enter && cb.DropDownStyle == ComboBoxStyle.DropDown) PerformClick(); };
+            Action<Control> hookKeys = delegate (Control c)
+            {
+                UltraToolbarsManager.HookKeys(c, this);
+                // Enter in the edit portion confirms the typed text as a click on the tool, which
+                // closes a menu that shows it like any tool clicked there.
+                c.KeyDown += delegate (object s, KeyEventArgs k)
+                {
+                    if (k.KeyCode != Keys.Enter || cb.DropDownStyle != ComboBoxStyle.DropDown) return;
+                    PerformClick();
+                    ToolStripDropDown menu = cb.Owner as ToolStripDropDown;
+                    if (menu != null) menu.Close(ToolStripDropDownCloseReason.ItemClicked);
+                };
+            };
+            hookKeys(cb.Control);
+            cb.Control.Tag = hookKeys;
+            ComboEditKeys.Register();
             return cb;
         }
 
@@ -738,6 +751,33 @@ namespace Infragistics.Win.UltraWinToolbars
                 if (i < 0 && cb.DropDownStyle == ComboBoxStyle.DropDown) cb.Text = R._text ?? "";
             }
             finally { _syncing = false; }
+        }
+    }
+
+    /// <summary>
+    /// Mono hands the keys typed into a combo on a drop-down menu straight to the combo's edit box, a
+    /// child control that raises none of the combo's key events; the first key there gives the edit box
+    /// the combo's key hooks (kept in the combo's Tag).
+    /// </summary>
+    sealed class ComboEditKeys : IMessageFilter
+    {
+        static ComboEditKeys _instance;
+        readonly HashSet<Control> _hooked = new HashSet<Control>();
+
+        internal static void Register()
+        {
+            if (_instance == null) Application.AddMessageFilter(_instance = new ComboEditKeys());
+        }
+
+        public bool PreFilterMessage(ref Message m)
+        {
+            const int WM_KEYDOWN = 0x100;
+            if (m.Msg != WM_KEYDOWN) return false;
+            Control edit = Control.FromHandle(m.HWnd);
+            ComboBox combo = edit == null ? null : edit.Parent as ComboBox;
+            Action<Control> hookKeys = combo == null ? null : combo.Tag as Action<Control>;
+            if (hookKeys != null && _hooked.Add(edit)) hookKeys(edit);
+            return false;
         }
     }
 
