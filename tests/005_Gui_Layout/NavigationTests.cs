@@ -1,0 +1,88 @@
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using Infragistics.Win.UltraWinToolbars;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Gui;
+using SymeLor.GeoMarketing.RegioControls;
+using Xunit;
+
+namespace SymeLor.GeoMarketing.Tests.Gui
+{
+    /// <summary>
+    /// J25 navigation as the main window joins it: the ribbon's zoom combo, a wheel step over the
+    /// map with zoom back, and the perspective popup's scroll bars.
+    /// </summary>
+    [Collection("Started program")]
+    public class NavigationTests
+    {
+        const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+        readonly object _gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+
+        public NavigationTests(StartedProgram started)
+        {
+            started.NewProject();
+        }
+
+        object Field(object o, string name)
+        {
+            FieldInfo f = o.GetType().GetField(name, Any);
+            return f != null ? f.GetValue(o) : o.GetType().GetProperty(name, Any).GetValue(o);
+        }
+
+        [Fact]
+        public void ZoomCombo_TypedValueConfirmed_SetsThePageZoom()
+        {
+            UltraToolbarsManager manager = (UltraToolbarsManager)Field(Field(_gui, "_Toolbar"), "_ToolbarsMngr");
+            ComboBoxTool zoom = (ComboBoxTool)manager.Tools["ViewZoom"];
+            zoom.Text = "150";
+
+            // Enter in the combo confirms the text as a click on the tool.
+            typeof(ToolBase).GetMethod("PerformClick", Any).Invoke(zoom, null);
+
+            Assert.Equal(150f, GuiComponentAccessor.Instance.ActivatedLayoutControl.Zoom);
+            Assert.Equal("150%", zoom.Text);
+        }
+
+        [Fact]
+        public void WheelStepOverTheMap_ZoomsInAtThePointer_AndZoomBackReturns()
+        {
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Map map = lc.ActiveMap;
+            Point centre = map.CentralPoint;
+            float scale = map.Scale;
+            Control pict = (Control)Field(lc, "pictLayout");
+            Point pixel = new Point(pict.Width / 3, pict.Height / 3);
+            Point geo = map.LayoutToGeo(lc.DisplayContext.ToLayout(pixel));
+
+            typeof(Control).GetMethod("OnMouseWheel", Any).Invoke(pict, new object[] { new MouseEventArgs(MouseButtons.None, 0, pixel.X, pixel.Y, 120) });
+
+            Assert.Equal(geo, map.CentralPoint);
+            Assert.Equal(scale / 2, map.Scale);
+            _gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(_gui, new object[] { "MapSectionZoomBack", new object[0] });
+            Assert.Equal(centre, map.CentralPoint);
+            Assert.Equal(scale, map.Scale);
+        }
+
+        [Fact]
+        public void PerspectiveScrollBars_TurnAndTiltTheActiveMap()
+        {
+            Control perspective = (Control)Field(Field(_gui, "_mainForm"), "MapPerspectiveControl");
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+
+            Scroll(perspective, "scrollBarRotation", 120);
+            Scroll(perspective, "scrollBarTilt", 30);
+
+            Assert.Equal(120f, map.RotationAngle);
+            Assert.Equal(60f, map.TiltAngle);
+        }
+
+        // The user drags a bar's thumb and lets go.
+        void Scroll(Control perspective, string bar, int value)
+        {
+            ScrollBar inner = (ScrollBar)Field(Field(perspective, bar), "Inner");
+            inner.Value = value;
+            typeof(ScrollBar).GetMethod("OnScroll", Any).Invoke(inner, new object[] { new ScrollEventArgs(ScrollEventType.EndScroll, value) });
+        }
+    }
+}
