@@ -80,6 +80,20 @@ namespace SymeLor.GeoMarketing.Gui
             base.Dispose(disposing);
         }
 
+        private const int WM_SIZE = 0x0005;
+
+        protected override void OnClientSizeChanged(EventArgs e)
+        {
+            base.OnClientSizeChanged(e);
+            // Mono's X11 driver sends no WM_SIZE, only the position change that gives the form its
+            // new client size; that size goes through the WM_SIZE handling below.
+            if (Type.GetType("Mono.Runtime") != null && IsHandleCreated)
+            {
+                Message size = Message.Create(Handle, WM_SIZE, (IntPtr)(int)WindowState, (IntPtr)((ClientSize.Height << 16) | ClientSize.Width));
+                WndProc(ref size);
+            }
+        }
+
         protected override void WndProc(ref System.Windows.Forms.Message msg)
         {
             // Next/previous document commands are consumed even when the GUI is disabled. The
@@ -87,7 +101,6 @@ namespace SymeLor.GeoMarketing.Gui
             const int SC_PREVIOUSMDIPARENTWINDOW = 0xf050; // Dokument vorherige
             const int SC_NEXTMDIPARENTWINDOW = 0xf040; // Dokument nächste
             const int WM_SYSCOMMAND = 0x112;
-            const int WM_SIZE = 0x0005;
 
             const int WM_CLOSE = 0x0010;
 

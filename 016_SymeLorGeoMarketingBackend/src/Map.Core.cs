@@ -197,7 +197,7 @@ namespace SymeLor.GeoMarketing.Backend
             drawManager.SetupPen( 0, _pen );
             drawManager.InitShadows( 1 );
             drawManager.SetupShadow( 0, _shadow );
-            drawManager.AddLayoutBox( _rect, dmBuffer );
+            drawManager.AddLayoutBox( EffectiveRectangle, dmBuffer );
             drawManager.EndPart( dmBuffer );
             drawManager.DrawObjectShadow( 0, 0, 0, dmBuffer );
             drawManager.DrawObject( -1, -1, 0, dmBuffer );
@@ -217,7 +217,7 @@ namespace SymeLor.GeoMarketing.Backend
             drawManager.LayerType = LayerType.Polygon;
             drawManager.InitPens( 1 );
             drawManager.SetupPen( 0, _pen );
-            drawManager.AddLayoutBox( _rect, dmBuffer );
+            drawManager.AddLayoutBox( EffectiveRectangle, dmBuffer );
             drawManager.EndPart( dmBuffer );
             drawManager.DrawObject( 0, -1, -1, dmBuffer );
         }
@@ -228,7 +228,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// </summary>
         private BoundingBox BeginMapContent( DrawManager drawManager )
         {
-            drawManager.SetInternalLayoutClip( _rect );
+            drawManager.SetInternalLayoutClip( EffectiveRectangle );
             drawManager.EffectiveMapRectangle = EffectiveRectangle;
             drawManager.Projection = Projection;
             drawManager.Transformation = Transformation;

@@ -300,11 +300,16 @@ namespace SymeLor.GeoMarketing.Backend
         }
 
         /// <summary>
-        /// Das Rechteck (Layout), in das die Karte gezeichnet wird.
+        /// Das Rechteck (Layout), in das die Karte gezeichnet wird: im Nur-Karte-Modus des Layouts
+        /// dessen erweitertes Kartenrechteck, sonst das eigene.
         /// </summary>
         internal RECTANGLE EffectiveRectangle
         {
-            get { return _rect; }
+            get
+            {
+                Layout layout = _owner as Layout;
+                return layout != null && layout.MapOnlyMap == this ? layout.ExtendedMapRectangle : _rect;
+            }
         }
 
         /// <summary>

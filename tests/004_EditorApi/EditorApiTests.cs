@@ -151,5 +151,23 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             ClickTool("ErrorCheck");
             Assert.False((bool)Get(checker, "Initialized"));
         }
+
+        [Fact]
+        public void EditorWindow_DrawsTheWorkLayerInItsMap()
+        {
+            EditAreas(new Point(0, 0), new Point(1, 0), new Point(0, 1));
+
+            // The editor's layout control fills its window (frmEditor.UpdateLayout on the window's
+            // resize) and shows its one map over the whole control (map-only mode); the drawn image
+            // holds the borders of the squares around its centre, where the map is centred on them.
+            Form editor = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor");
+            Application.DoEvents();
+            Control layoutControl = (Control)Get(editor, "layoutControl1");
+            Assert.True(editor.ClientSize.Width > 292);
+            Assert.Equal(editor.ClientSize, layoutControl.Size);
+            layoutControl.GetType().GetMethod("RefreshLayout", Type.EmptyTypes).Invoke(layoutControl, null);
+            Bitmap image = (Bitmap)Get(layoutControl, "_cachedImage");
+            Assert.Contains(Enumerable.Range(0, 41 * 41), i => image.GetPixel(image.Width / 2 - 20 + i % 41, image.Height / 2 - 20 + i / 41).GetBrightness() < 0.5f);
+        }
     }
 }

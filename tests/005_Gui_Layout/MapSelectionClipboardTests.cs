@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Drawing;
 using System.Reflection;
 using System.Threading;
@@ -72,6 +73,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             double all = map.Scale;
             Assert.Equal(0, Click("MapSectionFitSelected"));
             Assert.True(map.Scale < all);
+        }
+
+        [Fact]
+        public void PageDraw_WithTwoSelectedObjects_MarksOnlyTheSelectedOnes()
+        {
+            // Issue 34: the map draws its work layers' selection into the page's selection overlay.
+            SelectedSquares();
+            Assert.Equal(0, Click("MapSectionFitAll"));
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            LayoutDisplayContext ldc = ((LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl).DisplayContext;
+            RECTANGLE pixels = ldc.PixelRectangle;
+            using (Bitmap target = new Bitmap(pixels.AbsWidth, pixels.AbsHeight))
+            using (Graphics g = Graphics.FromImage(target))
+            {
+                map.Page.Draw(g, new[] { new RECTANGLE(0, 0, target.Width, target.Height) }, ldc, TimeSpan.FromSeconds(1), null, false, target);
+                // The selection is a hatch, so the brightness is averaged over 10 x 10 pixels about each centre.
+                Func<int, float> centre = i => { Point p = ldc.FromLayoutToClipBoxPixel(map.GeoToLayout(new Point(8005000 + 10000 * i, 50005000))); return Enumerable.Range(0, 100).Average(k => target.GetPixel(p.X - 5 + k % 10, p.Y - 5 + k / 10).GetBrightness()); };
+                Assert.Equal(centre(1), centre(3));
+                Assert.True(centre(0) < centre(1) - 0.2f);
+                Assert.True(centre(2) < centre(3) - 0.2f);
+            }
         }
 
         [Fact]
