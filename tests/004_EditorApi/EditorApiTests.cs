@@ -23,6 +23,8 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
         static readonly Guid EditorGuid = new Guid("738F61DC-4EFA-4c30-BD98-12F07A878187");
         static readonly string[] EditorTools = { "StartEditor", "DeleteObjectPart", "SeparateObjectPart", "SeparateObjectToParts", "MergeObjects",
             "MergeByValue", "SplitObject", "ErrorCheck", "Generalize", "CopyObjectsTo", "AdjustImage", "ChangeSegmentation" };
+        // The tools that GuiController.CreateEditorMenu makes state buttons.
+        static readonly string[] StateTools = { "DeleteObjectPart", "SeparateObjectPart", "SplitObject", "ErrorCheck" };
         const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
         readonly RegioApplication _app;
@@ -43,7 +45,7 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
                 managerType.GetField("_EditorFacade", Any).SetValue(_manager, facade);
                 ICustomMenu menu = GuiComponentAccessor.Instance.Menu.CreateCustomMenu(EditorGuid);
                 foreach (string key in EditorTools)
-                    menu.AddTool(key, key == "ErrorCheck" ? CustomToolType.StateButtonTool : CustomToolType.ButtonTool, MenuToolState.All);
+                    menu.AddTool(key, StateTools.Contains(key) ? CustomToolType.StateButtonTool : CustomToolType.ButtonTool, MenuToolState.All);
                 guiController.GetType().GetField("_EditorMenu", Any).SetValue(guiController, menu);
             }
             _project = _app.NewProject(Path.Combine(started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
@@ -65,14 +67,23 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
         // shown as the work layer of a map; the editor session is opened on that map.
         Layer EditAreas(params Point[] corners)
         {
+            return EditAreas(corners.Select(c => new[] { c }).ToArray());
+        }
+
+        // The same with objects of several parts, each part a unit square.
+        Layer EditAreas(params Point[][] objects)
+        {
             Layer layer = _project.NewLayer("Areas", LayerType.Polygon, null);
             _project.LoadResource(layer);
             Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
             layer.BeginSetValues(new[] { sales });
-            foreach (Point c in corners)
+            foreach (Point[] parts in objects)
             {
-                int x = 8000000 + 10000 * c.X, y = 50000000 + 10000 * c.Y;
-                int index = layer.AddGeoObject(new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) });
+                int index = layer.AddGeoObject(parts.Select(c =>
+                {
+                    int x = 8000000 + 10000 * c.X, y = 50000000 + 10000 * c.Y;
+                    return new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) };
+                }).ToArray());
                 layer.SetValue(index, sales.Index, layer.ObjectCount);
             }
             layer.EndSetValues();
@@ -92,6 +103,49 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
         static void ClickTool(string key)
         {
             typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { key });
+        }
+
+        // A part tool is chosen and the part whose square has the given corner is clicked in the
+        // editor's map: the mouse move over it finds the part, the mouse down waits for the
+        // button's release (posted here) and then acts on it.
+        void ClickPart(string tool, Point corner)
+        {
+            ICustomMenu menu = (ICustomMenu)Get(Get(_manager, "GuiController"), "_EditorMenu");
+            menu.GetTool(tool).Checked = true;
+            ClickTool(tool);
+            Form editor = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor");
+            Application.DoEvents();
+            object layoutControl = Get(editor, "layoutControl1");
+            Control display = (Control)Get(layoutControl, "DisplayControl");
+            Point pixel = (Point)editor.GetType().GetMethod("TransformGeoToPixel", Any).Invoke(editor, new object[] { new Point(8005000 + 10000 * corner.X, 50005000 + 10000 * corner.Y) });
+            layoutControl.GetType().GetMethod("Handle_pictLayout_MouseMove", Any).Invoke(layoutControl, new object[] { display, new MouseEventArgs(MouseButtons.None, 0, pixel.X, pixel.Y, 0) });
+            PostedInput.Post(display, Win.WM_LBUTTONUP, pixel);
+            layoutControl.GetType().GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(layoutControl, new object[] { display, new MouseEventArgs(MouseButtons.Left, 1, pixel.X, pixel.Y, 0) });
+        }
+
+        [Fact]
+        public void SeparatePartTool_ClickedOnAPartOfTheSelectedObject_MakesItAnObjectOfItsOwn()
+        {
+            Layer layer = EditAreas(new[] { new[] { new Point(0, 0), new Point(2, 0), new Point(4, 0) } });
+            layer.SelectObject(0, true);
+
+            ClickPart("SeparateObjectPart", new Point(2, 0));
+
+            Assert.Equal(2, layer.ObjectCount);
+            Assert.Equal(new[] { 2, 1 }, Enumerable.Range(0, 2).Select(i => layer.GetGeoObjectCoordinates(i).Length));
+        }
+
+        [Fact]
+        public void DeletePartTool_ClickedOnAPartOfTheSelectedObject_RemovesThatPart()
+        {
+            Layer layer = EditAreas(new[] { new[] { new Point(0, 0), new Point(2, 0) } });
+            layer.SelectObject(0, true);
+
+            ClickPart("DeleteObjectPart", new Point(2, 0));
+
+            Assert.Equal(1, layer.ObjectCount);
+            Point[] left = Assert.Single(layer.GetGeoObjectCoordinates(0));
+            Assert.Equal(8000000, left.Min(p => p.X));
         }
 
         [Fact]

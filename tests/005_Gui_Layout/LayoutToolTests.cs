@@ -63,14 +63,6 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(size / 0.9f, text.Font.Size, 2);
         }
 
-        private static void Post(Control c, int msg, Point p)
-        {
-            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
-            MethodInfo post = xplat.GetMethod("PostMessage", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public, null,
-                new[] { typeof(IntPtr), xplat.Assembly.GetType("System.Windows.Forms.Msg"), typeof(IntPtr), typeof(IntPtr) }, null);
-            post.Invoke(null, new object[] { c.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, msg), IntPtr.Zero, (IntPtr)((p.Y << 16) | (p.X & 0xFFFF)) });
-        }
-
         [Fact]
         public void InsertMapScale_DraggedBelowTheMap_AddsTheMapsScaleThere()
         {
@@ -83,8 +75,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
             Tool("InsertMapScale");
             Point from = lc.DisplayContext.ToPixel(new Point(1000, 3000)), to = lc.DisplayContext.ToPixel(new Point(7000, 1000));
-            Post(lc.DisplayControl, Win.WM_MOUSEMOVE, to);
-            Post(lc.DisplayControl, Win.WM_LBUTTONUP, to);
+            PostedInput.Post(lc.DisplayControl, Win.WM_MOUSEMOVE, to);
+            PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, to);
             typeof(LayoutControl).GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0) });
 
             MapScaleElement scale = (MapScaleElement)lc.ActivePage.GetElementAt(new Point(4000, 2000));

@@ -34,21 +34,12 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
             }
         }
 
-        private static void Post(Control c, int msg, Point p)
-        {
-            Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
-            MethodInfo post = xplat.GetMethod("PostMessage", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public, null,
-                new[] { typeof(IntPtr), xplat.Assembly.GetType("System.Windows.Forms.Msg"), typeof(IntPtr), typeof(IntPtr) }, null);
-            Type msgType = post.GetParameters()[1].ParameterType;
-            post.Invoke(null, new object[] { c.Handle, Enum.ToObject(msgType, msg), IntPtr.Zero, (IntPtr)((p.Y << 16) | (p.X & 0xFFFF)) });
-        }
-
         private static LayoutElement Drag(ClickableLayoutControl lc, LayoutClickType tool, Point from, Point to)
         {
             int before = lc.ActivePage.ElementCount;
             lc.ClickType = tool;
-            Post(lc.DisplayControl, Win.WM_MOUSEMOVE, to);
-            Post(lc.DisplayControl, Win.WM_LBUTTONUP, to);
+            PostedInput.Post(lc.DisplayControl, Win.WM_MOUSEMOVE, to);
+            PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, to);
             lc.Press(from);
             Assert.Equal(before + 1, lc.ActivePage.ElementCount);
             Point centre = new Point((from.X + to.X) / 2, (from.Y + to.Y) / 2);
