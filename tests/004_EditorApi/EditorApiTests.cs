@@ -73,6 +73,11 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
         // The same with objects of several parts, each part a unit square.
         Layer EditAreas(params Point[][] objects)
         {
+            return Edit(NewAreas(objects));
+        }
+
+        Layer NewAreas(params Point[][] objects)
+        {
             Layer layer = _project.NewLayer("Areas", LayerType.Polygon, null);
             _project.LoadResource(layer);
             Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
@@ -87,6 +92,12 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
                 layer.SetValue(index, sales.Index, layer.ObjectCount);
             }
             layer.EndSetValues();
+            return layer;
+        }
+
+        // The layer shown as the work layer of a map; the editor session is opened on that map.
+        Layer Edit(Layer layer)
+        {
             Layout layout = _project.NewLayout("Map", null, new Size(21000, 29700), false);
             _project.LoadResource(layout);
             Page page = layout.GetFirstPage();
@@ -183,10 +194,18 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
         }
 
         [Fact]
-        public void ErrorChecker_ListsTheGapAmongEightSquares()
+        public void ErrorChecker_ListsTheGapAndTheOverlap_EachWithItsObjects()
         {
-            // Eight squares around an empty middle square: one gap.
-            EditAreas(Enumerable.Range(0, 9).Where(i => i != 4).Select(i => new Point(i % 3, i / 3)).ToArray());
+            // Eight squares around an empty middle square (a gap), and apart from them two 2 x 1
+            // rectangles lying half over each other (an overlap); the objects are named by their IDs.
+            Layer layer = NewAreas(Enumerable.Range(0, 9).Where(i => i != 4).Select(i => new[] { new Point(i % 3, i / 3) }).ToArray());
+            foreach (int x in new[] { 8100000, 8110000 })
+                layer.AddGeoObject(new[] { 0, 1, 2, 2, 1, 0, 0 }.Select((dx, i) => new Point(x + 10000 * dx, i >= 3 && i < 6 ? 50010000 : 50000000)).ToArray());
+            layer.BeginSetValues(new[] { layer.IdColumn });
+            for (int i = 0; i < layer.ObjectCount; i++)
+                layer.SetValue(i, layer.IdColumn.Index, "ID" + i);
+            layer.EndSetValues();
+            Edit(layer);
 
             // The error check tool shows the error checker beside the editor; its first button starts the check.
             ICustomMenu menu = (ICustomMenu)Get(Get(_manager, "GuiController"), "_EditorMenu");
@@ -197,8 +216,10 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             start.GetType().GetMethod("PerformClick", Any).Invoke(start, null);
 
             ListView errors = (ListView)Get(checker, "lvErrors");
-            ListViewItem gap = Assert.Single(errors.Items.Cast<ListViewItem>());
-            Assert.Equal("Error checker control error text gap or overlap", gap.Text);
+            // The entries name the objects around the gap and the two overlapping ones.
+            Assert.Equal(new[] { "Areas: ID1, Areas: ID3, Areas: ID4, Areas: ID6", "Areas: ID8, Areas: ID9" },
+                errors.Items.Cast<ListViewItem>().Select(e => string.Join(", ", e.SubItems[1].Text.Split(new[] { ", " }, StringSplitOptions.None).OrderBy(o => o))).Distinct().OrderBy(o => o));
+            Assert.All(errors.Items.Cast<ListViewItem>(), e => Assert.Equal("Error checker control error text gap or overlap", e.Text));
 
             // Clicked again, the tool hides the error checker, which lets go of the map.
             menu.GetTool("ErrorCheck").Checked = false;
