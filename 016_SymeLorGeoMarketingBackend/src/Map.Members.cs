@@ -301,14 +301,18 @@ namespace SymeLor.GeoMarketing.Backend
 
         /// <summary>
         /// Das Rechteck (Layout), in das die Karte gezeichnet wird: im Nur-Karte-Modus des Layouts
-        /// dessen erweitertes Kartenrechteck, sonst das eigene.
+        /// dessen erweitertes Kartenrechteck, sobald das Layout-Fenster es gesetzt hat (es beginnt
+        /// leer), sonst das eigene.
         /// </summary>
         internal RECTANGLE EffectiveRectangle
         {
             get
             {
                 Layout layout = _owner as Layout;
-                return layout != null && layout.MapOnlyMap == this ? layout.ExtendedMapRectangle : _rect;
+                if( layout == null || layout.MapOnlyMap != this )
+                    return _rect;
+                RECTANGLE extended = layout.ExtendedMapRectangle;
+                return extended.AbsWidth > 0 && extended.AbsHeight > 0 ? extended : _rect;
             }
         }
 

@@ -122,7 +122,7 @@ namespace SymeLor.GeoMarketing.Backend
 					{
 						// a point is clicked on its symbol: the rectangle the renderer draws it in, as
 						// in the HTML image map (CreateHTMLImageMap)
-						RectF rect = ((IBackendRenderer)ActiveRenderer).GetLayoutRectangle(i, this).IntersectL(new RectF(_map.Rectangle));
+						RectF rect = ((IBackendRenderer)ActiveRenderer).GetLayoutRectangle(i, this).IntersectL(new RectF(_map.EffectiveRectangle));
 						if (rect.Left > rect.Right || rect.Bottom > rect.Top)
 							continue;
 						Point p1 = ldc.FromLayoutToClipBoxPixel(new PointF(rect.Left, rect.Top));
