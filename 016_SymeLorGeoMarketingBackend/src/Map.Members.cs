@@ -300,11 +300,20 @@ namespace SymeLor.GeoMarketing.Backend
         }
 
         /// <summary>
-        /// Das Rechteck (Layout), in das die Karte gezeichnet wird.
+        /// Das Rechteck (Layout), in das die Karte gezeichnet wird: im Nur-Karte-Modus des Layouts
+        /// dessen erweitertes Kartenrechteck, sobald das Layout-Fenster es gesetzt hat (es beginnt
+        /// leer), sonst das eigene.
         /// </summary>
         internal RECTANGLE EffectiveRectangle
         {
-            get { return _rect; }
+            get
+            {
+                Layout layout = _owner as Layout;
+                if( layout == null || layout.MapOnlyMap != this )
+                    return _rect;
+                RECTANGLE extended = layout.ExtendedMapRectangle;
+                return extended.AbsWidth > 0 && extended.AbsHeight > 0 ? extended : _rect;
+            }
         }
 
         /// <summary>

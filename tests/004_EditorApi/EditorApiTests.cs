@@ -23,6 +23,8 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
         static readonly Guid EditorGuid = new Guid("738F61DC-4EFA-4c30-BD98-12F07A878187");
         static readonly string[] EditorTools = { "StartEditor", "DeleteObjectPart", "SeparateObjectPart", "SeparateObjectToParts", "MergeObjects",
             "MergeByValue", "SplitObject", "ErrorCheck", "Generalize", "CopyObjectsTo", "AdjustImage", "ChangeSegmentation" };
+        // The tools that GuiController.CreateEditorMenu makes state buttons.
+        static readonly string[] StateTools = { "DeleteObjectPart", "SeparateObjectPart", "SplitObject", "ErrorCheck" };
         const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
         readonly RegioApplication _app;
@@ -43,7 +45,7 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
                 managerType.GetField("_EditorFacade", Any).SetValue(_manager, facade);
                 ICustomMenu menu = GuiComponentAccessor.Instance.Menu.CreateCustomMenu(EditorGuid);
                 foreach (string key in EditorTools)
-                    menu.AddTool(key, key == "ErrorCheck" ? CustomToolType.StateButtonTool : CustomToolType.ButtonTool, MenuToolState.All);
+                    menu.AddTool(key, StateTools.Contains(key) ? CustomToolType.StateButtonTool : CustomToolType.ButtonTool, MenuToolState.All);
                 guiController.GetType().GetField("_EditorMenu", Any).SetValue(guiController, menu);
             }
             _project = _app.NewProject(Path.Combine(started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
@@ -65,17 +67,37 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
         // shown as the work layer of a map; the editor session is opened on that map.
         Layer EditAreas(params Point[] corners)
         {
+            return EditAreas(corners.Select(c => new[] { c }).ToArray());
+        }
+
+        // The same with objects of several parts, each part a unit square.
+        Layer EditAreas(params Point[][] objects)
+        {
+            return Edit(NewAreas(objects));
+        }
+
+        Layer NewAreas(params Point[][] objects)
+        {
             Layer layer = _project.NewLayer("Areas", LayerType.Polygon, null);
             _project.LoadResource(layer);
             Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
             layer.BeginSetValues(new[] { sales });
-            foreach (Point c in corners)
+            foreach (Point[] parts in objects)
             {
-                int x = 8000000 + 10000 * c.X, y = 50000000 + 10000 * c.Y;
-                int index = layer.AddGeoObject(new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) });
+                int index = layer.AddGeoObject(parts.Select(c =>
+                {
+                    int x = 8000000 + 10000 * c.X, y = 50000000 + 10000 * c.Y;
+                    return new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) };
+                }).ToArray());
                 layer.SetValue(index, sales.Index, layer.ObjectCount);
             }
             layer.EndSetValues();
+            return layer;
+        }
+
+        // The layer shown as the work layer of a map; the editor session is opened on that map.
+        Layer Edit(Layer layer)
+        {
             Layout layout = _project.NewLayout("Map", null, new Size(21000, 29700), false);
             _project.LoadResource(layout);
             Page page = layout.GetFirstPage();
@@ -92,6 +114,49 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
         static void ClickTool(string key)
         {
             typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { key });
+        }
+
+        // A part tool is chosen and the part whose square has the given corner is clicked in the
+        // editor's map: the mouse move over it finds the part, the mouse down waits for the
+        // button's release (posted here) and then acts on it.
+        void ClickPart(string tool, Point corner)
+        {
+            ICustomMenu menu = (ICustomMenu)Get(Get(_manager, "GuiController"), "_EditorMenu");
+            menu.GetTool(tool).Checked = true;
+            ClickTool(tool);
+            Form editor = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor");
+            Application.DoEvents();
+            object layoutControl = Get(editor, "layoutControl1");
+            Control display = (Control)Get(layoutControl, "DisplayControl");
+            Point pixel = (Point)editor.GetType().GetMethod("TransformGeoToPixel", Any).Invoke(editor, new object[] { new Point(8005000 + 10000 * corner.X, 50005000 + 10000 * corner.Y) });
+            layoutControl.GetType().GetMethod("Handle_pictLayout_MouseMove", Any).Invoke(layoutControl, new object[] { display, new MouseEventArgs(MouseButtons.None, 0, pixel.X, pixel.Y, 0) });
+            PostedInput.Post(display, Win.WM_LBUTTONUP, pixel);
+            layoutControl.GetType().GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(layoutControl, new object[] { display, new MouseEventArgs(MouseButtons.Left, 1, pixel.X, pixel.Y, 0) });
+        }
+
+        [Fact]
+        public void SeparatePartTool_ClickedOnAPartOfTheSelectedObject_MakesItAnObjectOfItsOwn()
+        {
+            Layer layer = EditAreas(new[] { new[] { new Point(0, 0), new Point(2, 0), new Point(4, 0) } });
+            layer.SelectObject(0, true);
+
+            ClickPart("SeparateObjectPart", new Point(2, 0));
+
+            Assert.Equal(2, layer.ObjectCount);
+            Assert.Equal(new[] { 2, 1 }, Enumerable.Range(0, 2).Select(i => layer.GetGeoObjectCoordinates(i).Length));
+        }
+
+        [Fact]
+        public void DeletePartTool_ClickedOnAPartOfTheSelectedObject_RemovesThatPart()
+        {
+            Layer layer = EditAreas(new[] { new[] { new Point(0, 0), new Point(2, 0) } });
+            layer.SelectObject(0, true);
+
+            ClickPart("DeleteObjectPart", new Point(2, 0));
+
+            Assert.Equal(1, layer.ObjectCount);
+            Point[] left = Assert.Single(layer.GetGeoObjectCoordinates(0));
+            Assert.Equal(8000000, left.Min(p => p.X));
         }
 
         [Fact]
@@ -129,10 +194,18 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
         }
 
         [Fact]
-        public void ErrorChecker_ListsTheGapAmongEightSquares()
+        public void ErrorChecker_ListsTheGapAndTheOverlap_EachWithItsObjects()
         {
-            // Eight squares around an empty middle square: one gap.
-            EditAreas(Enumerable.Range(0, 9).Where(i => i != 4).Select(i => new Point(i % 3, i / 3)).ToArray());
+            // Eight squares around an empty middle square (a gap), and apart from them two 2 x 1
+            // rectangles lying half over each other (an overlap); the objects are named by their IDs.
+            Layer layer = NewAreas(Enumerable.Range(0, 9).Where(i => i != 4).Select(i => new[] { new Point(i % 3, i / 3) }).ToArray());
+            foreach (int x in new[] { 8100000, 8110000 })
+                layer.AddGeoObject(new[] { 0, 1, 2, 2, 1, 0, 0 }.Select((dx, i) => new Point(x + 10000 * dx, i >= 3 && i < 6 ? 50010000 : 50000000)).ToArray());
+            layer.BeginSetValues(new[] { layer.IdColumn });
+            for (int i = 0; i < layer.ObjectCount; i++)
+                layer.SetValue(i, layer.IdColumn.Index, "ID" + i);
+            layer.EndSetValues();
+            Edit(layer);
 
             // The error check tool shows the error checker beside the editor; its first button starts the check.
             ICustomMenu menu = (ICustomMenu)Get(Get(_manager, "GuiController"), "_EditorMenu");
@@ -143,13 +216,33 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             start.GetType().GetMethod("PerformClick", Any).Invoke(start, null);
 
             ListView errors = (ListView)Get(checker, "lvErrors");
-            ListViewItem gap = Assert.Single(errors.Items.Cast<ListViewItem>());
-            Assert.Equal("Error checker control error text gap or overlap", gap.Text);
+            // The entries name the objects around the gap and the two overlapping ones.
+            Assert.Equal(new[] { "Areas: ID1, Areas: ID3, Areas: ID4, Areas: ID6", "Areas: ID8, Areas: ID9" },
+                errors.Items.Cast<ListViewItem>().Select(e => string.Join(", ", e.SubItems[1].Text.Split(new[] { ", " }, StringSplitOptions.None).OrderBy(o => o))).Distinct().OrderBy(o => o));
+            Assert.All(errors.Items.Cast<ListViewItem>(), e => Assert.Equal("Error checker control error text gap or overlap", e.Text));
 
             // Clicked again, the tool hides the error checker, which lets go of the map.
             menu.GetTool("ErrorCheck").Checked = false;
             ClickTool("ErrorCheck");
             Assert.False((bool)Get(checker, "Initialized"));
+        }
+
+        [Fact]
+        public void EditorWindow_DrawsTheWorkLayerInItsMap()
+        {
+            EditAreas(new Point(0, 0), new Point(1, 0), new Point(0, 1));
+
+            // The editor's layout control fills its window (frmEditor.UpdateLayout on the window's
+            // resize) and shows its one map over the whole control (map-only mode); the drawn image
+            // holds the borders of the squares around its centre, where the map is centred on them.
+            Form editor = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor");
+            Application.DoEvents();
+            Control layoutControl = (Control)Get(editor, "layoutControl1");
+            Assert.True(editor.ClientSize.Width > 292);
+            Assert.Equal(editor.ClientSize, layoutControl.Size);
+            layoutControl.GetType().GetMethod("RefreshLayout", Type.EmptyTypes).Invoke(layoutControl, null);
+            Bitmap image = (Bitmap)Get(layoutControl, "_cachedImage");
+            Assert.Contains(Enumerable.Range(0, 41 * 41), i => image.GetPixel(image.Width / 2 - 20 + i % 41, image.Height / 2 - 20 + i / 41).GetBrightness() < 0.5f);
         }
     }
 }
