@@ -54,6 +54,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             SymeLor.GeoMarketing.Api.LayoutDisplayContext dc = lc.DisplayContext;
             int w = dc.ScreenClipBox.AbsWidth, h = dc.ScreenClipBox.AbsHeight;
             Point middle = dc.FromClipBoxPixelToLayout(new Point(w / 2, h / 2));
+            // The map stands as an element of the page, not in the window's map-only mode.
+            lc.ActivePage.Section.Layout.InternalLayout.MapOnlyMap = null;
             lc.ActivePage.Element(0).Rectangle = new RECTANGLE(middle.X - 3000, middle.Y + 2000, middle.X + 3000, middle.Y - 2000);
             RECTANGLE part = new RECTANGLE(w / 4, h / 4, w * 3 / 4, h * 3 / 4);
             using (Bitmap whole = new Bitmap(w, h))
