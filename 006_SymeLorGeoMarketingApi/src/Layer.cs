@@ -1851,7 +1851,7 @@ namespace SymeLor.GeoMarketing.Api
 		public void CalculateDistanceToNearestLocation(Layer locationLayer, string[] resultColumnKeys, GeoLengthUnit unit, string[] resultIdColumnKeys, string locationIdColumnKey, string locationFilter)
 		{
 			_backendLayer.CalculateDistanceToNearestLocation(locationLayer.InternalLayer, ColumnIds(resultColumnKeys), ApiTools.ToShared(unit),
-				ColumnIds(resultIdColumnKeys), ColumnId(locationIdColumnKey));
+				ColumnIds(resultIdColumnKeys), ColumnId(locationIdColumnKey), locationFilter);
 		}
 
 		static int[] ColumnIds(string[] keys)
@@ -1873,7 +1873,7 @@ namespace SymeLor.GeoMarketing.Api
 			RoutingSettings rs = RoutingSettings;
 			_backendLayer.CalculateRoutedDistanceToNearestLocation(locationLayer.InternalLayer, ColumnIds(resultColumnKeys), ApiTools.ToShared(unit),
 				ColumnIds(resultIdColumnKeys), ColumnId(locationIdColumnKey), RoutingIndices(providers), routingLimit,
-				rs.IsochronDirection, rs.AddSnapDistance, rs.MaxStreetSnapDistance, rs.MaxSnapDistance);
+				rs.IsochronDirection, rs.AddSnapDistance, rs.MaxStreetSnapDistance, rs.MaxSnapDistance, locationFilter);
 		}
 
 		/// <summary>Writes the travel time to the location assigned through the match columns.</summary>
@@ -1890,7 +1890,7 @@ namespace SymeLor.GeoMarketing.Api
 			RoutingSettings rs = RoutingSettings;
 			_backendLayer.CalculateRoutedTimeToNearestLocation(locationLayer.InternalLayer, ColumnIds(resultColumnKeys), speedProfile,
 				ColumnIds(resultIdColumnKeys), ColumnId(locationIdColumnKey), RoutingIndices(providers), routingLimit,
-				rs.IsochronDirection, rs.MaxStreetSnapDistance, rs.MaxSnapDistance);
+				rs.IsochronDirection, rs.MaxStreetSnapDistance, rs.MaxSnapDistance, locationFilter);
 		}
 
 		/// <summary>Creates the distance layer (distance matrix) of the settings.</summary>

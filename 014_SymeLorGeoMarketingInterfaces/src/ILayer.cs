@@ -951,9 +951,10 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// <param name="lengthUnit">the length unit in which the distance is calculated</param>
 		/// <param name="locationTargetColumnIDs">per rank, if this is != -1, the location key of that rank is copied to this column</param>
 		/// <param name="locationMatchColumnID">if this is != -1, the nearest location key is copied to this column</param>
+		/// <param name="locationFilter">a predicate on the location layer: only the locations it matches are searched (null or empty: all)</param>
 		void CalculateDistanceToNearestLocation(ILayer locationLayer,
 			int[] targetColumnIDs, GeoLengthUnit lengthUnit,
-			int[] locationTargetColumnIDs, int locationMatchColumnID);
+			int[] locationTargetColumnIDs, int locationMatchColumnID, string locationFilter);
 
 		/// <summary>
 		/// routes the center pton of each object of this layer with a certain location where the layer and the location are linked by {layer:idcolumn}::{location:matchcolumn}
@@ -975,10 +976,11 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// <param name="lengthUnit">the length unit in which the distance is calculated</param>
 		/// <param name="locationTargetColumnIDs">per rank, if this is != -1, the location key of that rank is copied to this column</param>
 		/// <param name="locationMatchColumnID">if this is != -1, the nearest location key is copied to this column</param>
+		/// <param name="locationFilter">a predicate on the location layer: only the locations it matches are searched (null or empty: all)</param>
 		void CalculateRoutedDistanceToNearestLocation(ILayer locationLayer,
 			int[] targetColumnIDs, GeoLengthUnit lengthUnit,
 			int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] routingIndices, float routingLimit,
-			IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance);
+			IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance, string locationFilter);
 
 		/// <summary>
 		/// routes the center pton of each object of this layer with a certain location where the layer and the location are linked by {layer:idcolumn}::{location:matchcolumn};
@@ -1016,10 +1018,11 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// <param name="direction"></param>
 		/// <param name="maxStreetSnapDistance"></param>
 		/// <param name="maxSnapDistance"></param>
+		/// <param name="locationFilter">a predicate on the location layer: only the locations it matches are searched (null or empty: all)</param>
 		void CalculateRoutedTimeToNearestLocation(ILayer locationLayer,
 			int[] targetColumnIDs, SpeedProfile speedProfile,
 			int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] routingIndices, float routingLimit,
-			IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance);
+			IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance, string locationFilter);
 
 		/// <summary>
 		/// Assigns quantile based classes to two columns from all objects on this (middle) layer or all of their base layers/objects

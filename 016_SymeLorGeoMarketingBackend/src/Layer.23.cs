@@ -177,7 +177,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// For each live object, this finds the location with the shortest route and writes that
         /// distance, and optionally the location's key, into local columns.
         /// </summary>
-        public void CalculateRoutedDistanceToNearestLocation(ILayer locationiLayer, int[] targetColumnIDs, GeoLengthUnit lengthUnit, int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance) {
+        public void CalculateRoutedDistanceToNearestLocation(ILayer locationiLayer, int[] targetColumnIDs, GeoLengthUnit lengthUnit, int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance, string locationFilter) {
 
             if (this._disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
@@ -244,10 +244,11 @@ namespace SymeLor.GeoMarketing.Backend {
                 Column[] targetLocationRefs = ColumnsByID(locationTargetColumnIDs);
                 Column locationMatchColumn = locationLayer.GetColumnByID(locationMatchColumnID) as Column;
 
+                bool[] searched = locationLayer.LiveObjectsMatching_Impl(locationFilter);
                 index = 0;
 
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
-                    if (!locationLayer.IsDeletedOrGrouped_Impl(i))
+                    if (searched[i])
                         index++;
                 }
 
@@ -258,7 +259,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                 index = 0;
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
-                    if (!locationLayer.IsDeletedOrGrouped_Impl(i)) {
+                    if (searched[i]) {
 
                         if (locationLayer.Type == LayerType.Point) {
                             locs[index] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
@@ -470,7 +471,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// This is the time counterpart of the routed distance to the nearest location. It uses the
         /// same source/location ordering and the same direction swap.
         /// </summary>
-        public void CalculateRoutedTimeToNearestLocation(ILayer locationiLayer, int[] targetColumnIDs, SpeedProfile speedProfile, int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance) {
+        public void CalculateRoutedTimeToNearestLocation(ILayer locationiLayer, int[] targetColumnIDs, SpeedProfile speedProfile, int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance, string locationFilter) {
 
             if (this._disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
@@ -533,10 +534,11 @@ namespace SymeLor.GeoMarketing.Backend {
                 Column[] targetLocationRefs = ColumnsByID(locationTargetColumnIDs);
                 Column locationMatchColumn = locationLayer.GetColumnByID(locationMatchColumnID) as Column;
 
+                bool[] searched = locationLayer.LiveObjectsMatching_Impl(locationFilter);
                 index = 0;
 
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
-                    if (!locationLayer.IsDeletedOrGrouped_Impl(i))
+                    if (searched[i])
                         index++;
                 }
 
@@ -545,7 +547,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                 index = 0;
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
-                    if (!locationLayer.IsDeletedOrGrouped_Impl(i)) {
+                    if (searched[i]) {
 
                         if (locationLayer.Type == LayerType.Point) {
                             locs[index] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
@@ -736,7 +738,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// Straight-line distance from each live local object to its nearest location, optionally
         /// with that location's key.
         /// </summary>
-        public void CalculateDistanceToNearestLocation(ILayer locationILayer, int[] targetColumnIDs, GeoLengthUnit lengthUnit, int[] locationTargetColumnIDs, int locationMatchColumnID) {
+        public void CalculateDistanceToNearestLocation(ILayer locationILayer, int[] targetColumnIDs, GeoLengthUnit lengthUnit, int[] locationTargetColumnIDs, int locationMatchColumnID, string locationFilter) {
 
             if (this._disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
@@ -768,10 +770,11 @@ namespace SymeLor.GeoMarketing.Backend {
                 // valuesList is filled when the key column exists. Then it runs in parallel
                 // with locations, so a found index selects the key of the chosen point.
                 List<string> valuesList = new List<string>();
+                bool[] searched = locationLayer.LiveObjectsMatching_Impl(locationFilter);
 
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
 
-                    if (!locationLayer.IsDeletedOrGrouped_Impl(i)) {
+                    if (searched[i]) {
 
                         if (locationLayer.Type == LayerType.Point) {
                             locations[count++] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
@@ -787,6 +790,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
 				
                 }
+                Array.Resize(ref locations, count);
 
                 Progress progress = new Progress("Progress_AssignLocations", 0, PhysicalObjectCount_Impl, 0, false);
                 EventProgressParam param = _project.Backend.CreateProgress(progress);
@@ -848,6 +852,22 @@ namespace SymeLor.GeoMarketing.Backend {
             } finally {
                 CommitTransaction();
             }
+        }
+
+        /// <summary>Per unsorted index: the object is live and the filter (a predicate on this layer; null or empty: none) matches it.</summary>
+        bool[] LiveObjectsMatching_Impl(string filter) {
+            bool[] matching = new bool[PhysicalObjectCount_Impl];
+            Formulas.FormulaBrick brick = string.IsNullOrEmpty(filter) ? null : ParsePredicate(filter);
+            try {
+                for (int i = 0; i < matching.Length; i++) {
+                    object o = IsDeletedOrGrouped_Impl(i) ? false : brick == null ? true : brick.Evaluate(i);
+                    matching[i] = !Convert.IsDBNull(o) && (bool)o;
+                }
+            } finally {
+                if (brick != null)
+                    brick.Dispose();
+            }
+            return matching;
         }
 
         /// <summary>The columns of the IDs; null where there is none (ID -1).</summary>

@@ -168,7 +168,7 @@ namespace SymeLor.GeoMarketing.Tests.RouterApi
             foreach (int km in new[] { 0, 3 })
                 homes.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(km) } }, At(km)));
             homes.CalculateRoutedDistanceToNearestLocation(_shops.InternalMapLayer.Layer, new[] { distance.ColumnID, second.ColumnID }, GeoLengthUnit.Meter, new int[0], -1,
-                Array.ConvertAll(_providers, p => p.InternalRouter), 2.5f, IsochronDirection.FromCenter, false, 0.02f, 10);
+                Array.ConvertAll(_providers, p => p.InternalRouter), 2.5f, IsochronDirection.FromCenter, false, 0.02f, 10, null);
             Assert.InRange(Convert.ToDouble(distance[0]), 990, 1010);
             Assert.InRange(Convert.ToDouble(distance[1]), 990, 1010);
             // From km 0 the second shop lies 2 km away (within the 2.5 km limit); from km 3 the
