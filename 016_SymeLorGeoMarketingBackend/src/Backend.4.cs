@@ -171,10 +171,12 @@ namespace SymeLor.GeoMarketing.Backend
                                 foreach (RoutingEdge edge in edges)
                                 {
                                     MultiRouterEdgeId edgeId = new MultiRouterEdgeId(routerIdx, edge.ExtendedObjectIndex);
-                                    // Each edge is expanded only once over all centers, so a later
-                                    // center reaching the same edge does not add its potential a
-                                    // second time.
-                                    if (!edgeHandled.ContainsKey(edgeId))
+                                    // An edge is expanded when it is new, or when this front reaches
+                                    // its end before the front that took it has passed it: then the
+                                    // two meet on the edge (below). A passed edge is done, so its
+                                    // potential is not added a second time.
+                                    bool handled;
+                                    if (!edgeHandled.ContainsKey(edgeId) || edgeHandled.Search(edgeId, out handled) > distance2)
                                     {
                                         #region update edge potential
 
@@ -210,9 +212,6 @@ namespace SymeLor.GeoMarketing.Backend
                                         #endregion
 
                                         bool isRouteEnd = false;
-                                        // This branch can only run if edgeHandled changes between
-                                        // the check above and here; within this method nothing
-                                        // inserts in between.
                                         if (edgeHandled.ContainsKey(edgeId))
                                         {
                                             #region update distance of other ends
@@ -327,13 +326,13 @@ namespace SymeLor.GeoMarketing.Backend
                                             #endregion
 
                                             edgeHandled.Insert(edgeId, edgeHandleDistance);
-
-                                            #region update zone bbox
-
-                                            maximumBBox[centerIdx].Add(edge.EndPoint.GeoPosition);
-
-                                            #endregion
                                         }
+
+                                        #region update zone bbox
+
+                                        maximumBBox[centerIdx].Add(edge.EndPoint.GeoPosition);
+
+                                        #endregion
 
                                         #region enqueue next vertex
 

@@ -77,6 +77,10 @@ namespace SymeLor.GeoMarketing.Backend
                 LineGrid[] grids = new LineGrid[centerCount];
                 Dictionary<long, Layer> edgeLayers = new Dictionary<long, Layer>();
                 double[] potentials = new double[bounds.DimensionCount];
+                // NearestCenter: where the fronts of two centers meet on a road, each one's part
+                // of it ends at the meeting point.
+                Dictionary<MultiRouterEdgeId, List<ZoneEdgeRecord>> roadRecords = overlap == IsochronOverlapMode.NearestCenter
+                    ? ReadZoneEdgeRecords(resultStreams, potentials) : null;
                 float maxDiag = 0;
                 for (int i = 0; i < centerCount; i++)
                 {
@@ -107,13 +111,14 @@ namespace SymeLor.GeoMarketing.Backend
                         if (line.Count < 2)
                             continue;
                         Point[] segment = line.ToArray();
+                        float meeting = MeetingDistance(roadRecords, i, new MultiRouterEdgeId(idxIdx, extObjIndex), endPos, startDist);
                         for (int z = 0; z < bounds.ZoneCount; z++)
                         {
                             float zoneStart = z == 0 ? 0 : distanceBounds[i, z - 1];
                             float zoneEnd = distanceBounds[i, z];
                             if (float.IsInfinity(zoneEnd) || zoneEnd <= zoneStart)
                                 continue;
-                            grid.AddSegment(segment, (ushort)i, (ushort)z, startDist, endDist, zoneStart, zoneEnd);
+                            grid.AddSegment(segment, (ushort)i, (ushort)z, startDist, endDist, zoneStart, Math.Min(zoneEnd, meeting));
                         }
                     }
                     grid.FloodFill(this, progress, makeCompact, geoCenters[i], centerNames[i], smoothingFactor);
@@ -175,6 +180,56 @@ namespace SymeLor.GeoMarketing.Backend
                 epp.FireReset();
             }
             return areas;
+        }
+
+        /// <summary>One road record of a center's routing result.</summary>
+        private struct ZoneEdgeRecord
+        {
+            public int Center;
+            public Point EndPos;
+            public float StartDist, EndDist;
+        }
+
+        /// <summary>The road records of all centers' results, by road.</summary>
+        private static Dictionary<MultiRouterEdgeId, List<ZoneEdgeRecord>> ReadZoneEdgeRecords(TempCacheStream[] resultStreams, double[] potentials)
+        {
+            Dictionary<MultiRouterEdgeId, List<ZoneEdgeRecord>> records = new Dictionary<MultiRouterEdgeId, List<ZoneEdgeRecord>>();
+            for (int i = 0; i < resultStreams.Length; i++)
+            {
+                resultStreams[i].Position = 0;
+                BinaryReader br = new BinaryReader(resultStreams[i]);
+                while (resultStreams[i].Position < resultStreams[i].Length)
+                {
+                    ZoneEdgeRecord record = new ZoneEdgeRecord { Center = i };
+                    int idxIdx;
+                    long extObjIndex;
+                    ReadEdge(br, out idxIdx, out extObjIndex, out record.EndPos, out record.StartDist, out record.EndDist, potentials);
+                    if (idxIdx < 0)
+                        continue;
+                    MultiRouterEdgeId id = new MultiRouterEdgeId(idxIdx, extObjIndex);
+                    List<ZoneEdgeRecord> list;
+                    if (!records.TryGetValue(id, out list))
+                        records[id] = list = new List<ZoneEdgeRecord>();
+                    list.Add(record);
+                }
+            }
+            return records;
+        }
+
+        /// <summary>
+        /// The distance at which a center's record of a road meets the nearest front of another
+        /// center coming the other way along it: halfway between this record's start and the other
+        /// record's end (as CalcRouting splits a road where two fronts meet); infinity when none.
+        /// </summary>
+        private static float MeetingDistance(Dictionary<MultiRouterEdgeId, List<ZoneEdgeRecord>> records, int center, MultiRouterEdgeId road, Point endPos, float startDist)
+        {
+            float meeting = float.PositiveInfinity;
+            List<ZoneEdgeRecord> list;
+            if (records != null && records.TryGetValue(road, out list))
+                foreach (ZoneEdgeRecord other in list)
+                    if (other.Center != center && other.EndPos != endPos)
+                        meeting = Math.Min(meeting, (startDist + other.EndDist) / 2);
+            return meeting;
         }
     }
 }

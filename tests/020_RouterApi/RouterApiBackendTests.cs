@@ -123,6 +123,27 @@ namespace SymeLor.GeoMarketing.Tests.RouterApi
             Assert.Equal(new[] { _shopKeys[1], _shopKeys[2] }, shopsOfM);
         }
 
+        /// <summary>
+        /// J42 nearest-centre zones of shops at km 1 and 2 (2 minutes): both fronts enter the road
+        /// between them and meet halfway, so each zone ends at km 1.5, mid-segment.
+        /// </summary>
+        [Fact]
+        public void NearestCenterZones_SplitTheRoadBetweenTwoCenters_WhereTheirFrontsMeet()
+        {
+            ILayer zones = _project.CreateLayer("Halfway", LayerType.Polygon, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            _api.CreateLocationZonesV12(new CreateZoneParams
+            {
+                ZoneLayer = (Layer)Activator.CreateInstance(typeof(Layer), Private, null, new object[] { _apiProject, zones, null }, null),
+                RoutingProviders = _providers, IsochronCalcMode = IsochronCalcMode.Minutes, IsochronDirection = IsochronDirection.FromCenter,
+                IsochronOverlapMode = IsochronOverlapMode.NearestCenter, ZoneParams = new[] { new ZoneParams(2, new RgBrush(Color.Red)) },
+                ZoneLocationParams = new[] { new ZoneLocationParams(At(1), "A"), new ZoneLocationParams(At(2), "B") },
+            });
+            Func<string, Point[]> ring = id => zones.GetGeoObject(Enumerable.Range(0, zones.ObjectCount).Single(i => zones.IDColumn[i].ToString() == id)).GetCoords(0);
+            int halfway = (At(1).Y + At(2).Y) / 2;
+            Assert.InRange(ring("A 1").Max(p => p.Y), halfway - Km / 20, halfway + Km / 20);
+            Assert.InRange(ring("B 1").Min(p => p.Y), halfway - Km / 20, halfway + Km / 20);
+        }
+
         [Fact]
         public void TheObjectsInDistance_OfAMadeMapLayer_AreTheRightKeys()
         {
