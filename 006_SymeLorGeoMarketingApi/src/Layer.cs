@@ -1844,7 +1844,7 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>Writes the air distance to the location assigned through the match columns.</summary>
 		public void CalculateDistanceToAssignedLocation(Layer locationLayer, string matchColumnKey, string locationMatchColumnKey, string resultColumnKey, GeoLengthUnit unit, string locationFilter)
 		{
-			_backendLayer.CalculateDistanceToAssignedLocation(locationLayer.InternalLayer, ColumnId(matchColumnKey), ColumnId(locationMatchColumnKey), ColumnId(resultColumnKey), ApiTools.ToShared(unit));
+			_backendLayer.CalculateDistanceToAssignedLocation(locationLayer.InternalLayer, ColumnId(matchColumnKey), ColumnId(locationMatchColumnKey), ColumnId(resultColumnKey), ApiTools.ToShared(unit), locationFilter);
 		}
 
 		/// <summary>Writes the air distance to the nearest location and its ID.</summary>
@@ -1864,7 +1864,7 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			RoutingSettings rs = RoutingSettings;
 			_backendLayer.CalculateRoutedDistanceToAssignedLocation(locationLayer.InternalLayer, ColumnId(matchColumnKey), ColumnId(locationMatchColumnKey), ColumnId(resultColumnKey), ApiTools.ToShared(unit),
-				RoutingIndices(providers), routingLimit, rs.IsochronDirection, rs.AddSnapDistance, rs.MaxStreetSnapDistance, rs.MaxSnapDistance);
+				RoutingIndices(providers), routingLimit, rs.IsochronDirection, rs.AddSnapDistance, rs.MaxStreetSnapDistance, rs.MaxSnapDistance, locationFilter);
 		}
 
 		/// <summary>Writes the routed distance to the nearest location and its ID.</summary>
@@ -1881,7 +1881,7 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			RoutingSettings rs = RoutingSettings;
 			_backendLayer.CalculateRoutedTimeToAssignedLocation(locationLayer.InternalLayer, ColumnId(matchColumnKey), ColumnId(locationMatchColumnKey), ColumnId(resultColumnKey), speedProfile,
-				RoutingIndices(providers), routingLimit, rs.IsochronDirection, rs.MaxStreetSnapDistance, rs.MaxSnapDistance, null, 1f, false);
+				RoutingIndices(providers), routingLimit, rs.IsochronDirection, rs.MaxStreetSnapDistance, rs.MaxSnapDistance, null, 1f, false, locationFilter);
 		}
 
 		/// <summary>Writes the travel time to the nearest location and its ID.</summary>

@@ -940,7 +940,8 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// <param name="locationMatchColumnID"></param>
 		/// <param name="targetColumnID">the column receiving distances. It is assumed that has been created withe the correct distance unit.</param>
 		/// <param name="lengthUnit">the length unit in which the distance is calculated</param>
-		void CalculateDistanceToAssignedLocation(ILayer locationLayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, GeoLengthUnit lengthUnit);
+		/// <param name="locationFilter">a predicate on the location layer: only the locations it matches are assigned (null or empty: all)</param>
+		void CalculateDistanceToAssignedLocation(ILayer locationLayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, GeoLengthUnit lengthUnit, string locationFilter);
 
 		/// <summary>
 		/// for all middle layer (this layer) objects, the location layer neighbor is searched
@@ -963,9 +964,10 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// <param name="localMatchColumnID"></param>
 		/// <param name="locationMatchColumnID"></param>
 		/// <param name="targetColumnID"></param>
+		/// <param name="locationFilter">a predicate on the location layer: only the locations it matches are assigned (null or empty: all)</param>
 		void CalculateRoutedDistanceToAssignedLocation(ILayer locationLayer,
 			int localMatchColumnID, int locationMatchColumnID, int targetColumnID, GeoLengthUnit lengthUnit, IRoutingIndex[] routingIndices, float routingLimit,
-			IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance);
+			IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance, string locationFilter);
 
 		/// <summary>
 		/// for all middle layer (this layer) objects, the location layer neighbor is searched
@@ -999,10 +1001,11 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// <param name="distanceFactors"></param>
 		/// <param name="biasFactor"></param>
 		/// <param name="collectDistanceFactors"></param>
+		/// <param name="locationFilter">a predicate on the location layer: only the locations it matches are assigned (null or empty: all)</param>
 		void CalculateRoutedTimeToAssignedLocation(ILayer locationLayer,
 			int localMatchColumnID, int locationMatchColumnID, int targetColumnID, SpeedProfile speedProfile, IRoutingIndex[] routingIndices, float routingLimit,
 			IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance,
-			Dictionary<string, Dictionary<long, float>> distanceFactors, float biasFactor, bool collectDistanceFactors);
+			Dictionary<string, Dictionary<long, float>> distanceFactors, float biasFactor, bool collectDistanceFactors, string locationFilter);
 
 		/// <summary>
 		/// routes the center pton of each object of this layer with a certain location where the layer and the location are linked by {layer:idcolumn}::{location:matchcolumn};

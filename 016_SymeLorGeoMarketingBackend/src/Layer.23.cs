@@ -21,7 +21,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
         #region Public Methods
 
-        public void CalculateRoutedDistanceToAssignedLocation(ILayer locationiLayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, GeoLengthUnit lengthUnit, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance) {
+        public void CalculateRoutedDistanceToAssignedLocation(ILayer locationiLayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, GeoLengthUnit lengthUnit, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance, string locationFilter) {
 		
             // Both layers are checked for disposal before any transaction is started, so a
             // disposed layer fails without opening a transaction.
@@ -75,7 +75,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 // Each group pairs one location (LocationIndex, unsorted) with the local objects
                 // whose match value points to it. Progress advances once per group, not once per
                 // object.
-                Dictionary<object, GroupDescription> groups = GetGroups(locationLayer, locationMatchColumn, localMatchColumn, false);
+                Dictionary<object, GroupDescription> groups = GroupsOfLocations(locationLayer, locationMatchColumn, localMatchColumn, locationFilter);
 					
                 Progress progress = new Progress("Progress_AssignLocations", 0, groups.Count, 1, false);
 
@@ -321,7 +321,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// Same flow as the routed distance to the assigned location, except that the routing call
         /// uses speedProfile. The results are written unconverted, without the kilometer-to-unit step.
         /// </summary>
-        public void CalculateRoutedTimeToAssignedLocation(ILayer locationiLayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, SpeedProfile speedProfile, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance, Dictionary<string, Dictionary<long, float>> distanceFactors, float biasFactor, bool collectDistanceFactors) {
+        public void CalculateRoutedTimeToAssignedLocation(ILayer locationiLayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, SpeedProfile speedProfile, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance, Dictionary<string, Dictionary<long, float>> distanceFactors, float biasFactor, bool collectDistanceFactors, string locationFilter) {
 		
             if (this._disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
@@ -364,7 +364,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 Column localMatchColumn = GetColumnByID(localMatchColumnID) as Column;
                 Column locationMatchColumn = locationLayer.GetColumnByID(locationMatchColumnID) as Column;	
 
-                Dictionary<object, GroupDescription> groups = GetGroups(locationLayer, locationMatchColumn, localMatchColumn, false);
+                Dictionary<object, GroupDescription> groups = GroupsOfLocations(locationLayer, locationMatchColumn, localMatchColumn, locationFilter);
 					
                 // Progress counts groups, so one step covers one location and all of its assigned
                 // objects.
@@ -607,7 +607,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// Straight-line distance from each local object to the location whose match value equals
         /// its own local match value. Objects without a match get -1.
         /// </summary>
-        public void CalculateDistanceToAssignedLocation(ILayer locationILayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, GeoLengthUnit lengthUnit) {
+        public void CalculateDistanceToAssignedLocation(ILayer locationILayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, GeoLengthUnit lengthUnit, string locationFilter) {
             if (this._disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
             
@@ -634,13 +634,13 @@ namespace SymeLor.GeoMarketing.Backend {
                     return;
 
                 int count = 0;
+                bool[] searched = locationLayer.LiveObjectsMatching_Impl(locationFilter);
 
-                // Fills locations with the centroids of live location objects in physical order.
-                // The array size (LogicalObjectCount_Impl) has to equal this number of live
-                // objects.
+                // Fills locations with the centroids of the live location objects the filter
+                // matches, in physical order.
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
 
-                    if (!locationLayer.IsDeletedOrGrouped_Impl(i)) {
+                    if (searched[i]) {
 
                         if (locationLayer.Type == LayerType.Point) {
                             locations[count++] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
@@ -653,6 +653,8 @@ namespace SymeLor.GeoMarketing.Backend {
 				
                 }
 
+                Array.Resize(ref locations, count);
+
                 Column localMatchColumn = (Column)GetColumnByID(localMatchColumnID);
                 Column locationMatchColumn = (Column)locationLayer.GetColumnByID(locationMatchColumnID);
 
@@ -663,7 +665,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                 count = 0;
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
-                    if (locationLayer.IsDeletedOrGrouped_Impl(i))
+                    if (!searched[i])
                         continue;
 
                     if (locationMatchColumn.IsNullable_Impl && locationMatchColumn.IsNull_Impl(i)) {
@@ -868,6 +870,16 @@ namespace SymeLor.GeoMarketing.Backend {
                     brick.Dispose();
             }
             return matching;
+        }
+
+        /// <summary>The groups of this layer's objects by the location they are assigned to, of the live locations the filter matches.</summary>
+        Dictionary<object, GroupDescription> GroupsOfLocations(Layer locationLayer, Column locationMatchColumn, Column localMatchColumn, string locationFilter) {
+            bool[] searched = locationLayer.LiveObjectsMatching_Impl(locationFilter);
+            List<int> locations = new List<int>();
+            for (int i = 0; i < searched.Length; i++)
+                if (searched[i])
+                    locations.Add(i);
+            return GetGroups(locationLayer, locationMatchColumn, localMatchColumn, locations, AllUnsortedIndices, locations.Count, LogicalObjectCount_Impl);
         }
 
         /// <summary>The columns of the IDs; null where there is none (ID -1).</summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
@@ -11,8 +12,9 @@ using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 namespace SymeLor.GeoMarketing.Tests.Gui
 {
     /// <summary>
-    /// J48 "distance to the next location" as frmCommonCalulations (CalculateTableValues) runs its
-    /// control: the location filter chosen in the dialog leaves its locations out of the search.
+    /// J48 "distance to the next / the assigned location" as frmCommonCalulations
+    /// (CalculateTableValues) runs its controls: the location filter chosen in the dialog leaves
+    /// its locations out.
     /// </summary>
     [Collection("Started program")]
     public class TableCalculationTests
@@ -29,8 +31,11 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
         static object Field(object o, string name) { return o.GetType().GetField(name, Any).GetValue(o); }
 
-        [Fact]
-        public void DistanceToTheNextLocation_SearchesOnlyTheLocationsTheFilterKeeps()
+        /// <summary>
+        /// Shops A, B, C (sales 100, 200, 300) 1 km apart and a home 1 km before A, assigned to A;
+        /// the control runs with the filter text the filter dialog leaves: every shop but A.
+        /// </summary>
+        object Run(string control, Action<Control, Layer, Layer> choose)
         {
             Project project = _started.App.Project;
             Layer shops = project.NewLayer("Filtered shops", LayerType.Point, null), homes = project.NewLayer("Homes", LayerType.Point, null);
@@ -45,26 +50,55 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 shops.SetValue(o, shops.IdColumn.Index, "ABC".Substring(i, 1));
             }
             shops.EndSetValues();
-            homes.AddGeoObject(new[] { new Point(8000000, 50000000 - 9000) });
-            Control control = (Control)Activator.CreateInstance(typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui.CalcDistanceToNextLocationControl", true), true);
+            Column shop = homes.InsertColumn("Shop", LayerColumnType.String, -1, 1);
+            homes.BeginSetValues(new[] { shop });
+            homes.SetValue(homes.AddGeoObject(new[] { new Point(8000000, 50000000 - 9000) }), shop.Index, "A");
+            homes.EndSetValues();
+            Control calc = (Control)Activator.CreateInstance(typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui." + control, true), true);
             try
             {
-                control.GetType().GetMethod("SetValues", Any).Invoke(control, new object[] { homes, shops });
-                ((CheckBox)Field(control, "ckbUseFilter")).Checked = true;
-                // The text the filter dialog leaves in the box: every shop but A (sales 100).
-                ((TextBox)Field(control, "tbFilterString")).Text = Tools.ColumnIndexToCode(sales.Index) + " > 100";
-                control.GetType().GetMethod("Calculate", Any).Invoke(control, null);
-                Assert.Equal("B", homes.GetValue(0, homes.Columns.Count - 1));
+                choose(calc, homes, shops);
+                ((CheckBox)Field(calc, "ckbUseFilter")).Checked = true;
+                ((TextBox)Field(calc, "tbFilterString")).Text = Tools.ColumnIndexToCode(sales.Index) + " > 100";
+                calc.GetType().GetMethod("Calculate", Any).Invoke(calc, null);
+                return homes.GetValue(0, homes.Columns.Count - 1);
             }
             finally
             {
-                control.Dispose();
+                calc.Dispose();
+                // as the CalculateTableValues tool does after its dialog: the cached layer list goes
+                calc.GetType().BaseType.GetMethod("Reset", BindingFlags.Static | BindingFlags.Public).Invoke(null, null);
                 foreach (Layer layer in new[] { homes, shops })
                 {
                     project.CloseResource(layer);
                     project.DeleteResource(layer);
                 }
             }
+        }
+
+        static void Pick(Control calc, string combo, Func<object, bool> item)
+        {
+            ComboBox box = (ComboBox)Field(calc, combo);
+            box.SelectedItem = box.Items.Cast<object>().First(item);
+        }
+
+        [Fact]
+        public void DistanceToTheNextLocation_SearchesOnlyTheLocationsTheFilterKeeps()
+        {
+            Assert.Equal("B", Run("CalcDistanceToNextLocationControl", (calc, homes, shops) =>
+                calc.GetType().GetMethod("SetValues", Any).Invoke(calc, new object[] { homes, shops })));
+        }
+
+        [Fact]
+        public void DistanceToTheAssignedLocation_HasNoneWhereTheFilterLeavesItOut()
+        {
+            Assert.Equal(-1.0, Convert.ToDouble(Run("CalcDistanceToAssignedLocationControl", (calc, homes, shops) =>
+            {
+                Pick(calc, "cmbDestLayer", o => o == homes);
+                Pick(calc, "cmbLocationLayer", o => o == shops);
+                Pick(calc, "cmbDestLayerColumns", o => o.ToString() == "Shop");
+                Pick(calc, "cmbLocationLayerColumns", o => o.ToString() == shops.IdColumn.Name);
+            })));
         }
     }
 }
