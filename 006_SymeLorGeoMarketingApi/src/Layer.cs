@@ -1844,14 +1844,14 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>Writes the air distance to the location assigned through the match columns.</summary>
 		public void CalculateDistanceToAssignedLocation(Layer locationLayer, string matchColumnKey, string locationMatchColumnKey, string resultColumnKey, GeoLengthUnit unit, string locationFilter)
 		{
-			_backendLayer.CalculateDistanceToAssignedLocation(locationLayer.InternalLayer, ColumnId(matchColumnKey), ColumnId(locationMatchColumnKey), ColumnId(resultColumnKey), ApiTools.ToShared(unit));
+			_backendLayer.CalculateDistanceToAssignedLocation(locationLayer.InternalLayer, ColumnId(matchColumnKey), ColumnId(locationMatchColumnKey), ColumnId(resultColumnKey), ApiTools.ToShared(unit), locationFilter);
 		}
 
 		/// <summary>Writes the air distance to the nearest location and its ID.</summary>
 		public void CalculateDistanceToNearestLocation(Layer locationLayer, string[] resultColumnKeys, GeoLengthUnit unit, string[] resultIdColumnKeys, string locationIdColumnKey, string locationFilter)
 		{
 			_backendLayer.CalculateDistanceToNearestLocation(locationLayer.InternalLayer, ColumnIds(resultColumnKeys), ApiTools.ToShared(unit),
-				ColumnIds(resultIdColumnKeys), ColumnId(locationIdColumnKey));
+				ColumnIds(resultIdColumnKeys), ColumnId(locationIdColumnKey), locationFilter);
 		}
 
 		static int[] ColumnIds(string[] keys)
@@ -1864,7 +1864,7 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			RoutingSettings rs = RoutingSettings;
 			_backendLayer.CalculateRoutedDistanceToAssignedLocation(locationLayer.InternalLayer, ColumnId(matchColumnKey), ColumnId(locationMatchColumnKey), ColumnId(resultColumnKey), ApiTools.ToShared(unit),
-				RoutingIndices(providers), routingLimit, rs.IsochronDirection, rs.AddSnapDistance, rs.MaxStreetSnapDistance, rs.MaxSnapDistance);
+				RoutingIndices(providers), routingLimit, rs.IsochronDirection, rs.AddSnapDistance, rs.MaxStreetSnapDistance, rs.MaxSnapDistance, locationFilter);
 		}
 
 		/// <summary>Writes the routed distance to the nearest location and its ID.</summary>
@@ -1873,7 +1873,7 @@ namespace SymeLor.GeoMarketing.Api
 			RoutingSettings rs = RoutingSettings;
 			_backendLayer.CalculateRoutedDistanceToNearestLocation(locationLayer.InternalLayer, ColumnIds(resultColumnKeys), ApiTools.ToShared(unit),
 				ColumnIds(resultIdColumnKeys), ColumnId(locationIdColumnKey), RoutingIndices(providers), routingLimit,
-				rs.IsochronDirection, rs.AddSnapDistance, rs.MaxStreetSnapDistance, rs.MaxSnapDistance);
+				rs.IsochronDirection, rs.AddSnapDistance, rs.MaxStreetSnapDistance, rs.MaxSnapDistance, locationFilter);
 		}
 
 		/// <summary>Writes the travel time to the location assigned through the match columns.</summary>
@@ -1881,7 +1881,7 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			RoutingSettings rs = RoutingSettings;
 			_backendLayer.CalculateRoutedTimeToAssignedLocation(locationLayer.InternalLayer, ColumnId(matchColumnKey), ColumnId(locationMatchColumnKey), ColumnId(resultColumnKey), speedProfile,
-				RoutingIndices(providers), routingLimit, rs.IsochronDirection, rs.MaxStreetSnapDistance, rs.MaxSnapDistance, null, 1f, false);
+				RoutingIndices(providers), routingLimit, rs.IsochronDirection, rs.MaxStreetSnapDistance, rs.MaxSnapDistance, null, 1f, false, locationFilter);
 		}
 
 		/// <summary>Writes the travel time to the nearest location and its ID.</summary>
@@ -1890,7 +1890,7 @@ namespace SymeLor.GeoMarketing.Api
 			RoutingSettings rs = RoutingSettings;
 			_backendLayer.CalculateRoutedTimeToNearestLocation(locationLayer.InternalLayer, ColumnIds(resultColumnKeys), speedProfile,
 				ColumnIds(resultIdColumnKeys), ColumnId(locationIdColumnKey), RoutingIndices(providers), routingLimit,
-				rs.IsochronDirection, rs.MaxStreetSnapDistance, rs.MaxSnapDistance);
+				rs.IsochronDirection, rs.MaxStreetSnapDistance, rs.MaxSnapDistance, locationFilter);
 		}
 
 		/// <summary>Creates the distance layer (distance matrix) of the settings.</summary>

@@ -21,7 +21,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
         #region Public Methods
 
-        public void CalculateRoutedDistanceToAssignedLocation(ILayer locationiLayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, GeoLengthUnit lengthUnit, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance) {
+        public void CalculateRoutedDistanceToAssignedLocation(ILayer locationiLayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, GeoLengthUnit lengthUnit, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance, string locationFilter) {
 		
             // Both layers are checked for disposal before any transaction is started, so a
             // disposed layer fails without opening a transaction.
@@ -75,7 +75,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 // Each group pairs one location (LocationIndex, unsorted) with the local objects
                 // whose match value points to it. Progress advances once per group, not once per
                 // object.
-                Dictionary<object, GroupDescription> groups = GetGroups(locationLayer, locationMatchColumn, localMatchColumn, false);
+                Dictionary<object, GroupDescription> groups = GroupsOfLocations(locationLayer, locationMatchColumn, localMatchColumn, locationFilter);
 					
                 Progress progress = new Progress("Progress_AssignLocations", 0, groups.Count, 1, false);
 
@@ -177,7 +177,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// For each live object, this finds the location with the shortest route and writes that
         /// distance, and optionally the location's key, into local columns.
         /// </summary>
-        public void CalculateRoutedDistanceToNearestLocation(ILayer locationiLayer, int[] targetColumnIDs, GeoLengthUnit lengthUnit, int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance) {
+        public void CalculateRoutedDistanceToNearestLocation(ILayer locationiLayer, int[] targetColumnIDs, GeoLengthUnit lengthUnit, int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance, string locationFilter) {
 
             if (this._disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
@@ -244,10 +244,11 @@ namespace SymeLor.GeoMarketing.Backend {
                 Column[] targetLocationRefs = ColumnsByID(locationTargetColumnIDs);
                 Column locationMatchColumn = locationLayer.GetColumnByID(locationMatchColumnID) as Column;
 
+                bool[] searched = locationLayer.LiveObjectsMatching_Impl(locationFilter);
                 index = 0;
 
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
-                    if (!locationLayer.IsDeletedOrGrouped_Impl(i))
+                    if (searched[i])
                         index++;
                 }
 
@@ -258,7 +259,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                 index = 0;
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
-                    if (!locationLayer.IsDeletedOrGrouped_Impl(i)) {
+                    if (searched[i]) {
 
                         if (locationLayer.Type == LayerType.Point) {
                             locs[index] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
@@ -320,7 +321,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// Same flow as the routed distance to the assigned location, except that the routing call
         /// uses speedProfile. The results are written unconverted, without the kilometer-to-unit step.
         /// </summary>
-        public void CalculateRoutedTimeToAssignedLocation(ILayer locationiLayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, SpeedProfile speedProfile, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance, Dictionary<string, Dictionary<long, float>> distanceFactors, float biasFactor, bool collectDistanceFactors) {
+        public void CalculateRoutedTimeToAssignedLocation(ILayer locationiLayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, SpeedProfile speedProfile, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance, Dictionary<string, Dictionary<long, float>> distanceFactors, float biasFactor, bool collectDistanceFactors, string locationFilter) {
 		
             if (this._disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
@@ -363,7 +364,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 Column localMatchColumn = GetColumnByID(localMatchColumnID) as Column;
                 Column locationMatchColumn = locationLayer.GetColumnByID(locationMatchColumnID) as Column;	
 
-                Dictionary<object, GroupDescription> groups = GetGroups(locationLayer, locationMatchColumn, localMatchColumn, false);
+                Dictionary<object, GroupDescription> groups = GroupsOfLocations(locationLayer, locationMatchColumn, localMatchColumn, locationFilter);
 					
                 // Progress counts groups, so one step covers one location and all of its assigned
                 // objects.
@@ -470,7 +471,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// This is the time counterpart of the routed distance to the nearest location. It uses the
         /// same source/location ordering and the same direction swap.
         /// </summary>
-        public void CalculateRoutedTimeToNearestLocation(ILayer locationiLayer, int[] targetColumnIDs, SpeedProfile speedProfile, int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance) {
+        public void CalculateRoutedTimeToNearestLocation(ILayer locationiLayer, int[] targetColumnIDs, SpeedProfile speedProfile, int[] locationTargetColumnIDs, int locationMatchColumnID, IRoutingIndex[] iroutingIndices, float routingLimit, IsochronDirection direction, float maxStreetSnapDistance, float maxSnapDistance, string locationFilter) {
 
             if (this._disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
@@ -533,10 +534,11 @@ namespace SymeLor.GeoMarketing.Backend {
                 Column[] targetLocationRefs = ColumnsByID(locationTargetColumnIDs);
                 Column locationMatchColumn = locationLayer.GetColumnByID(locationMatchColumnID) as Column;
 
+                bool[] searched = locationLayer.LiveObjectsMatching_Impl(locationFilter);
                 index = 0;
 
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
-                    if (!locationLayer.IsDeletedOrGrouped_Impl(i))
+                    if (searched[i])
                         index++;
                 }
 
@@ -545,7 +547,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                 index = 0;
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
-                    if (!locationLayer.IsDeletedOrGrouped_Impl(i)) {
+                    if (searched[i]) {
 
                         if (locationLayer.Type == LayerType.Point) {
                             locs[index] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
@@ -605,7 +607,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// Straight-line distance from each local object to the location whose match value equals
         /// its own local match value. Objects without a match get -1.
         /// </summary>
-        public void CalculateDistanceToAssignedLocation(ILayer locationILayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, GeoLengthUnit lengthUnit) {
+        public void CalculateDistanceToAssignedLocation(ILayer locationILayer, int localMatchColumnID, int locationMatchColumnID, int targetColumnID, GeoLengthUnit lengthUnit, string locationFilter) {
             if (this._disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
             
@@ -632,13 +634,13 @@ namespace SymeLor.GeoMarketing.Backend {
                     return;
 
                 int count = 0;
+                bool[] searched = locationLayer.LiveObjectsMatching_Impl(locationFilter);
 
-                // Fills locations with the centroids of live location objects in physical order.
-                // The array size (LogicalObjectCount_Impl) has to equal this number of live
-                // objects.
+                // Fills locations with the centroids of the live location objects the filter
+                // matches, in physical order.
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
 
-                    if (!locationLayer.IsDeletedOrGrouped_Impl(i)) {
+                    if (searched[i]) {
 
                         if (locationLayer.Type == LayerType.Point) {
                             locations[count++] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
@@ -651,6 +653,8 @@ namespace SymeLor.GeoMarketing.Backend {
 				
                 }
 
+                Array.Resize(ref locations, count);
+
                 Column localMatchColumn = (Column)GetColumnByID(localMatchColumnID);
                 Column locationMatchColumn = (Column)locationLayer.GetColumnByID(locationMatchColumnID);
 
@@ -661,7 +665,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                 count = 0;
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
-                    if (locationLayer.IsDeletedOrGrouped_Impl(i))
+                    if (!searched[i])
                         continue;
 
                     if (locationMatchColumn.IsNullable_Impl && locationMatchColumn.IsNull_Impl(i)) {
@@ -736,7 +740,7 @@ namespace SymeLor.GeoMarketing.Backend {
         /// Straight-line distance from each live local object to its nearest location, optionally
         /// with that location's key.
         /// </summary>
-        public void CalculateDistanceToNearestLocation(ILayer locationILayer, int[] targetColumnIDs, GeoLengthUnit lengthUnit, int[] locationTargetColumnIDs, int locationMatchColumnID) {
+        public void CalculateDistanceToNearestLocation(ILayer locationILayer, int[] targetColumnIDs, GeoLengthUnit lengthUnit, int[] locationTargetColumnIDs, int locationMatchColumnID, string locationFilter) {
 
             if (this._disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
@@ -768,10 +772,11 @@ namespace SymeLor.GeoMarketing.Backend {
                 // valuesList is filled when the key column exists. Then it runs in parallel
                 // with locations, so a found index selects the key of the chosen point.
                 List<string> valuesList = new List<string>();
+                bool[] searched = locationLayer.LiveObjectsMatching_Impl(locationFilter);
 
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
 
-                    if (!locationLayer.IsDeletedOrGrouped_Impl(i)) {
+                    if (searched[i]) {
 
                         if (locationLayer.Type == LayerType.Point) {
                             locations[count++] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
@@ -787,6 +792,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
 				
                 }
+                Array.Resize(ref locations, count);
 
                 Progress progress = new Progress("Progress_AssignLocations", 0, PhysicalObjectCount_Impl, 0, false);
                 EventProgressParam param = _project.Backend.CreateProgress(progress);
@@ -848,6 +854,32 @@ namespace SymeLor.GeoMarketing.Backend {
             } finally {
                 CommitTransaction();
             }
+        }
+
+        /// <summary>Per unsorted index: the object is live and the filter (a predicate on this layer; null or empty: none) matches it.</summary>
+        bool[] LiveObjectsMatching_Impl(string filter) {
+            bool[] matching = new bool[PhysicalObjectCount_Impl];
+            Formulas.FormulaBrick brick = string.IsNullOrEmpty(filter) ? null : ParsePredicate(filter);
+            try {
+                for (int i = 0; i < matching.Length; i++) {
+                    object o = IsDeletedOrGrouped_Impl(i) ? false : brick == null ? true : brick.Evaluate(i);
+                    matching[i] = !Convert.IsDBNull(o) && (bool)o;
+                }
+            } finally {
+                if (brick != null)
+                    brick.Dispose();
+            }
+            return matching;
+        }
+
+        /// <summary>The groups of this layer's objects by the location they are assigned to, of the live locations the filter matches.</summary>
+        Dictionary<object, GroupDescription> GroupsOfLocations(Layer locationLayer, Column locationMatchColumn, Column localMatchColumn, string locationFilter) {
+            bool[] searched = locationLayer.LiveObjectsMatching_Impl(locationFilter);
+            List<int> locations = new List<int>();
+            for (int i = 0; i < searched.Length; i++)
+                if (searched[i])
+                    locations.Add(i);
+            return GetGroups(locationLayer, locationMatchColumn, localMatchColumn, locations, AllUnsortedIndices, locations.Count, LogicalObjectCount_Impl);
         }
 
         /// <summary>The columns of the IDs; null where there is none (ID -1).</summary>
