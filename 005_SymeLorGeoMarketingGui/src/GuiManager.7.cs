@@ -446,12 +446,14 @@ namespace SymeLor.GeoMarketing.Gui
 
         /// <summary>
         /// A tool of the Shading gallery: the presentations pane opens the presentation of the
-        /// tool's type for the work layer, as the map's property editor asks for one.
+        /// tool's type for the work layer, as the map's property editor asks for one. A type the
+        /// work layer does not offer (the Api's presentation of that name is null there, e.g. dot
+        /// density on points, Delaunay on areas) opens nothing.
         /// </summary>
         internal void mcShadingPresentation(LayerPresentationType type)
         {
             MapLayer ml = GetActiveWorkLayer();
-            if (ml == null)
+            if (ml == null || ml.Presentations.GetType().GetProperty(type.ToString()).GetValue(ml.Presentations, null) == null)
                 return;
             _mainForm.SetDockableComponentVisible(DockableComponent.Presentation, true);
             _mainForm.MapControl.Raise_LayerPresentationChangeRequest(ml, type, false);

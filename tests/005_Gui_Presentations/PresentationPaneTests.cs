@@ -115,6 +115,19 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal((ushort)8, mapLayer.BackendMapLayer.ActiveRenderer.Type);
         }
 
+        // The Shading gallery's dot density tool on a work layer of points, which the Api offers
+        // no dot density (an area presentation), opens nothing (the pane's dialog threw).
+        [Fact]
+        public void DotDensityTool_OpensNothingOnThePointLayer()
+        {
+            MapLayer mapLayer;
+            object pane = Pane(out mapLayer);
+            Call(pane, "UpdateSettings");
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "ShadingDotDensity", new object[0] });
+            Assert.Null(pane.GetType().GetProperty("PresentationControl").GetValue(pane));
+        }
+
         // Classes [a, b) are applied without gaps: each class ends where the next one begins.
         [Fact]
         public void Apply_ClosesTheGapsBetweenClasses()
