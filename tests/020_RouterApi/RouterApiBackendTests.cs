@@ -103,6 +103,20 @@ namespace SymeLor.GeoMarketing.Tests.RouterApi
             Assert.Equal(within, _api.GetObjectKeysInDriveTime(_shops, _providers, At(0), 2.5f, new SpeedProfile(), IsochronDirection.FromCenter, true));
         }
 
+        // The 2-minute zones of the centers in the zones wizard's default mode (nearest center).
+        ILayer NearestCenterZones(string name, params ZoneLocationParams[] centers)
+        {
+            ILayer zones = _project.CreateLayer(name, LayerType.Polygon, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            _api.CreateLocationZonesV12(new CreateZoneParams
+            {
+                ZoneLayer = (Layer)Activator.CreateInstance(typeof(Layer), Private, null, new object[] { _apiProject, zones, null }, null),
+                RoutingProviders = _providers, IsochronCalcMode = IsochronCalcMode.Minutes, IsochronDirection = IsochronDirection.FromCenter,
+                IsochronOverlapMode = IsochronOverlapMode.NearestCenter, ZoneParams = new[] { new ZoneParams(2, new RgBrush(Color.Red)) },
+                ZoneLocationParams = centers,
+            });
+            return zones;
+        }
+
         /// <summary>
         /// J42 in the zones wizard's default mode (nearest center): the zone of a center holds the road it
         /// stands on, so the shop at 2 km lies in the zone of the center at 2.5 km, not of the one at 1 km.
@@ -110,14 +124,7 @@ namespace SymeLor.GeoMarketing.Tests.RouterApi
         [Fact]
         public void NearestCenterZones_HoldTheRoadTheirCenterStandsOn()
         {
-            ILayer zones = _project.CreateLayer("Nearest", LayerType.Polygon, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
-            _api.CreateLocationZonesV12(new CreateZoneParams
-            {
-                ZoneLayer = (Layer)Activator.CreateInstance(typeof(Layer), Private, null, new object[] { _apiProject, zones, null }, null),
-                RoutingProviders = _providers, IsochronCalcMode = IsochronCalcMode.Minutes, IsochronDirection = IsochronDirection.FromCenter,
-                IsochronOverlapMode = IsochronOverlapMode.NearestCenter, ZoneParams = new[] { new ZoneParams(2, new RgBrush(Color.Red)) },
-                ZoneLocationParams = new[] { new ZoneLocationParams(At(1), "A"), new ZoneLocationParams(new Point(At(2).X, At(2).Y + Km / 2), "M") },
-            });
+            ILayer zones = NearestCenterZones("Nearest", new ZoneLocationParams(At(1), "A"), new ZoneLocationParams(new Point(At(2).X, At(2).Y + Km / 2), "M"));
             int[] shopsOfM = Enumerable.Range(0, zones.ObjectCount).Where(i => zones.IDColumn[i].ToString().Contains("M"))
                 .SelectMany(i => _shops.InternalMapLayer.GetObjectKeysInObject(zones, zones.GetObjectKey(i), true, null)).Distinct().OrderBy(k => k).ToArray();
             Assert.Equal(new[] { _shopKeys[1], _shopKeys[2] }, shopsOfM);
@@ -130,14 +137,7 @@ namespace SymeLor.GeoMarketing.Tests.RouterApi
         [Fact]
         public void NearestCenterZones_SplitTheRoadBetweenTwoCenters_WhereTheirFrontsMeet()
         {
-            ILayer zones = _project.CreateLayer("Halfway", LayerType.Polygon, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
-            _api.CreateLocationZonesV12(new CreateZoneParams
-            {
-                ZoneLayer = (Layer)Activator.CreateInstance(typeof(Layer), Private, null, new object[] { _apiProject, zones, null }, null),
-                RoutingProviders = _providers, IsochronCalcMode = IsochronCalcMode.Minutes, IsochronDirection = IsochronDirection.FromCenter,
-                IsochronOverlapMode = IsochronOverlapMode.NearestCenter, ZoneParams = new[] { new ZoneParams(2, new RgBrush(Color.Red)) },
-                ZoneLocationParams = new[] { new ZoneLocationParams(At(1), "A"), new ZoneLocationParams(At(2), "B") },
-            });
+            ILayer zones = NearestCenterZones("Halfway", new ZoneLocationParams(At(1), "A"), new ZoneLocationParams(At(2), "B"));
             Func<string, Point[]> ring = id => zones.GetGeoObject(Enumerable.Range(0, zones.ObjectCount).Single(i => zones.IDColumn[i].ToString() == id)).GetCoords(0);
             int halfway = (At(1).Y + At(2).Y) / 2;
             Assert.InRange(ring("A 1").Max(p => p.Y), halfway - Km / 20, halfway + Km / 20);
