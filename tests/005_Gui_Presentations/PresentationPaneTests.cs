@@ -86,12 +86,18 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         // J19: the Shading gallery's dot density tool, behind its check, opens the dot density
-        // dialog for the work layer of areas, and its apply makes it the layer's presentation.
+        // dialog for the work layer of areas, and its apply makes it the layer's presentation; on
+        // the work layer of points, which the Api offers no dot density, it opens nothing.
         [Fact]
         public void DotDensityTool_OpensAndAppliesTheDotDensityOfTheAreaLayer()
         {
             MapLayer shops;
             object pane = Pane(out shops);
+            Call(pane, "UpdateSettings");
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "ShadingDotDensity", new object[0] });
+            Assert.Null(pane.GetType().GetProperty("PresentationControl").GetValue(pane));
+
             Project project = _started.App.Project;
             Layer areas = project.NewLayer("Areas", LayerType.Polygon, null);
             project.LoadResource(areas);
@@ -107,25 +113,11 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             MapLayer mapLayer = map.WorkLayer = map.InsertSorted(areas);
             AddRenderer(mapLayer, 8);
 
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
             gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "ShadingDotDensity", new object[0] });
             Assert.Equal("DotDensityPresentationControl_v13", pane.GetType().GetProperty("PresentationControl").GetValue(pane).GetType().Name);
             Call(pane, "ApplyPresentation");
             Assert.Same(mapLayer.Presentations.DotDensity, mapLayer.Presentations.ActivePresentation);
             Assert.Equal((ushort)8, mapLayer.BackendMapLayer.ActiveRenderer.Type);
-        }
-
-        // The Shading gallery's dot density tool on a work layer of points, which the Api offers
-        // no dot density (an area presentation), opens nothing (the pane's dialog threw).
-        [Fact]
-        public void DotDensityTool_OpensNothingOnThePointLayer()
-        {
-            MapLayer mapLayer;
-            object pane = Pane(out mapLayer);
-            Call(pane, "UpdateSettings");
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
-            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "ShadingDotDensity", new object[0] });
-            Assert.Null(pane.GetType().GetProperty("PresentationControl").GetValue(pane));
         }
 
         // Classes [a, b) are applied without gaps: each class ends where the next one begins.
