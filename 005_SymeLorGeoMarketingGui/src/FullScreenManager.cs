@@ -93,9 +93,7 @@ namespace SymeLor.GeoMarketing.Gui
             // Build Window
             _frmFullScreen = new frmFullScreen();
             // Kept hidden until Show(owner) at the end, so the window is never seen half built.
-            // The 800x500 size only applies when the window leaves the maximized state.
             _frmFullScreen.Visible = false;
-            _frmFullScreen.Size = new Size(800, 500);
             _frmFullScreen.WindowState = FormWindowState.Maximized;
             _frmFullScreen.TopMost = false;
             _frmFullScreen.ShowInTaskbar = true;
@@ -104,6 +102,11 @@ namespace SymeLor.GeoMarketing.Gui
             // Without a border there is no caption. Closing is offered by
             // FullScreenSystemButtonsControl, and WindowSize covers the whole screen area.
             _frmFullScreen.FormBorderStyle = FormBorderStyle.None;
+            // Mono leaves maximizing to the window manager (none under Xvfb; with one, only after
+            // the controls were laid out), so the borderless window takes the bounds of the main
+            // window's screen itself before it is shown.
+            _frmFullScreen.StartPosition = FormStartPosition.Manual;
+            _frmFullScreen.Bounds = Screen.FromControl(GuiComponentAccessor.Instance.MdiParent).Bounds;
             // Closing the window by other means runs through this handler. CloseFullscreen
             // switches it off with _formClosingHandlerEnabled, so the save question is not asked
             // twice.
@@ -150,6 +153,7 @@ namespace SymeLor.GeoMarketing.Gui
             GuiManager.RegioApplication.ProjectContentChanged += new ProjectContentChangedHandler(Handle_RegioApplication_ProjectContentChanged);
             GuiManager.RegioApplication.ApplicationQuitted += new DefaultHandler(Handle_RegioApplication_ApplicationQuitted);
             GuiManager.RegioApplication.AfterUndo += new UndoRedoHandler(Handle_RegioApplication_AfterUndo);
+            GuiManager.RegioApplication.BeforeCloseProject += new DefaultCancelHandler(Handle_RegioApplication_BeforeCloseProject);
             
             // The MDI parent owns the window. ExternalActiveLayoutControl is set after showing, so
             // other components route to this layout control from now on.
@@ -382,6 +386,13 @@ namespace SymeLor.GeoMarketing.Gui
                 FullScreenManager.CloseFullscreen(false);
             }
         }
+
+        private static void Handle_RegioApplication_BeforeCloseProject(CancelEventArgs e)
+        {
+            // The maps shown belong to the project, so full screen ends before it closes, without
+            // asking: closing the project asks about saving itself.
+            FullScreenManager.CloseFullscreen(false);
+        }
         #endregion
 
         #region event handler - form
@@ -563,6 +574,7 @@ namespace SymeLor.GeoMarketing.Gui
             GuiManager.RegioApplication.ApplicationQuitted -= new DefaultHandler(Handle_RegioApplication_ApplicationQuitted);
             GuiManager.RegioApplication.ProjectContentChanged -= new ProjectContentChangedHandler(Handle_RegioApplication_ProjectContentChanged);
             GuiManager.RegioApplication.AfterUndo -= new UndoRedoHandler(Handle_RegioApplication_AfterUndo);
+            GuiManager.RegioApplication.BeforeCloseProject -= new DefaultCancelHandler(Handle_RegioApplication_BeforeCloseProject);
 
             _systemButtonsControl.Dispose();
             _layoutControl.Dispose();

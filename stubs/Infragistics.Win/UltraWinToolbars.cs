@@ -1493,7 +1493,7 @@ namespace Infragistics.Win.UltraWinToolbars
             Dictionary<DockedPosition, List<ToolStrip>> strips = new Dictionary<DockedPosition, List<ToolStrip>>();
             foreach (DockedPosition p in Enum.GetValues(typeof(DockedPosition))) strips[p] = new List<ToolStrip>();
 
-            if (Ribbon.Visible || Ribbon.Tabs.Count > 0 || Ribbon.ApplicationMenu2010.NavigationMenu.Tools.Count > 0)
+            if (Ribbon.Visible)
             {
                 BuildRibbonStrip();
                 strips[DockedPosition.Top].Add(_ribbonStrip);
@@ -1654,9 +1654,10 @@ namespace Infragistics.Win.UltraWinToolbars
             }
         }
 
-        // 2: the tools (kind, key, caption, a menu's tools) come first, as the library's layout
-        // carries them, so another manager that loads it has the tools; 1: the arrangement only.
-        const int LayoutVersion = 2;
+        // 3: the tools (kind, key, caption, a serializable tag, a menu's tools) come first, as the
+        // library's layout carries them, so another manager that loads it has the tools; 2: the
+        // same without tags; 1: the arrangement only.
+        const int LayoutVersion = 3;
 
         /// <summary>Writes the layout: toolbars (visible, place, tools), ribbon tabs and groups with their tools, quick access tools.</summary>
         public void SaveAsBinary(Stream stream) { SaveAsBinary(stream, true); }
@@ -1665,7 +1666,7 @@ namespace Infragistics.Win.UltraWinToolbars
             BinaryWriter w = new BinaryWriter(stream);
             w.Write(LayoutVersion);
             w.Write(Tools.Count);
-            foreach (ToolBase t in Tools) { w.Write(t.GetType().FullName); w.Write(t.Key); w.Write(t.SharedProps.Caption ?? ""); }
+            foreach (ToolBase t in Tools) { w.Write(t.GetType().FullName); w.Write(t.Key); w.Write(t.SharedProps.Caption ?? ""); WriteTag(w, t.Tag); }
             foreach (ToolBase t in Tools) { PopupMenuTool menu = t as PopupMenuTool; w.Write(menu != null); if (menu != null) WriteTools(w, menu.Tools); }
             w.Write(Toolbars.Count);
             foreach (UltraToolbar tb in Toolbars)
@@ -1685,6 +1686,25 @@ namespace Infragistics.Win.UltraWinToolbars
             w.Flush();
         }
 
+        static void WriteTag(BinaryWriter w, object tag)
+        {
+            byte[] bytes = new byte[0];
+            if (tag != null && tag.GetType().IsSerializable)
+            {
+                MemoryStream ms = new MemoryStream();
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(ms, tag);
+                bytes = ms.ToArray();
+            }
+            w.Write(bytes.Length);
+            w.Write(bytes);
+        }
+
+        static object ReadTag(BinaryReader r)
+        {
+            byte[] bytes = r.ReadBytes(r.ReadInt32());
+            return bytes.Length == 0 ? null : new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Deserialize(new MemoryStream(bytes));
+        }
+
         static void WriteTools(BinaryWriter w, ToolsCollection tools)
         {
             w.Write(tools.Count);
@@ -1700,7 +1720,7 @@ namespace Infragistics.Win.UltraWinToolbars
         }
 
         /// <summary>Adds the tools of a saved layout that this manager lacks, then fills their menus.</summary>
-        void ReadToolDefinitions(BinaryReader r)
+        void ReadToolDefinitions(BinaryReader r, int version)
         {
             List<ToolBase> added = new List<ToolBase>();
             int n = r.ReadInt32();
@@ -1708,11 +1728,13 @@ namespace Infragistics.Win.UltraWinToolbars
             {
                 Type type = typeof(ToolBase).Assembly.GetType(r.ReadString());
                 string key = r.ReadString(), caption = r.ReadString();
+                object tag = version >= 3 ? ReadTag(r) : null;
                 ToolBase t = null;
                 if (type != null && !Tools.Exists(key))
                 {
                     t = (ToolBase)Activator.CreateInstance(type, key);
                     t.SharedProps.Caption = caption;
+                    t.Tag = tag;
                     Tools.Add(t);
                 }
                 added.Add(t);
@@ -1740,11 +1762,11 @@ namespace Infragistics.Win.UltraWinToolbars
         {
             BinaryReader r = new BinaryReader(stream);
             int version = r.ReadInt32();
-            if (version != LayoutVersion && version != 1) throw new InvalidDataException("Unknown toolbar layout.");
+            if (version < 1 || version > LayoutVersion) throw new InvalidDataException("Unknown toolbar layout.");
             BeginUpdate();
             try
             {
-                if (version == LayoutVersion) ReadToolDefinitions(r);
+                if (version >= 2) ReadToolDefinitions(r, version);
                 int n = r.ReadInt32();
                 HashSet<string> seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
                 for (int i = 0; i < n; i++)

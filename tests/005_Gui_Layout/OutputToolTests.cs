@@ -68,10 +68,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Form main = GuiComponentAccessor.Instance.MdiParent;
             Assert.Equal(0, ModalDialogs.Close("frmUnexpectedException", () => Tool("ViewFullScreen")));
             Form full = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmFullScreen");
+            Assert.Equal(Screen.FromControl(main).Bounds, full.Bounds);
+            // the fit menu on the full-screen toolbar (a copy of the main toolbar's tools, their tags
+            // with them) reaches the tool dispatch
+            ToolStripDropDownItem fit = full.Controls.Find("FullScreenToolbarContainerControl", true)[0].Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<ToolStrip>())
+                .SelectMany(ts => ts.Items.OfType<ToolStripDropDownItem>()).Single(i => i.Tag.ToString() == "MapSectionFit");
+            fit.ShowDropDown();
+            fit.DropDownItems.Cast<ToolStripItem>().Single(i => i.Tag.ToString() == "MapSectionFitAll").PerformClick();
             full.Close();
             Application.DoEvents();
             Assert.True(main.Visible);
             Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "frmFullScreen");
+        }
+
+        [Fact]
+        public void ClosingTheProjectInFullScreen_EndsFullScreen()
+        {
+            _started.NewProject();
+            Tool("ViewFullScreen");
+            Assert.Equal(0, ModalDialogs.Close("frmUnexpectedException", () => Assert.True(_started.App.CloseProject())));
+            Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "frmFullScreen");
+            Assert.True(GuiComponentAccessor.Instance.MdiParent.Visible);
         }
     }
 }
