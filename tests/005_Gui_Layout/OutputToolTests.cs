@@ -66,6 +66,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             _started.NewProject();
             Form main = GuiComponentAccessor.Instance.MdiParent;
+            SymeLor.GeoMarketing.Api.Layer shops = _started.App.Project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
+            _started.App.Project.LoadResource(shops);
+            GuiComponentAccessor.Instance.ActivatedMap.InsertSorted(shops);
             Assert.Equal(0, ModalDialogs.Close("frmUnexpectedException", () => Tool("ViewFullScreen")));
             Form full = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmFullScreen");
             Assert.Equal(Screen.FromControl(main).Bounds, full.Bounds);
@@ -79,6 +82,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Application.DoEvents();
             Assert.True(main.Visible);
             Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "frmFullScreen");
+            // the layer list shows the map's layer again
+            Assert.Single(((Infragistics.Win.UltraWinTree.UltraTree)main.Controls.Find("treeLayers", true)[0]).Nodes.Cast<object>());
         }
 
         [Fact]
