@@ -117,8 +117,8 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			IUserLayerView view = _backendLayer.CurrentUserView;
 			int[] indices = view.SelectionChangedIndices;
-			view.ResetSelectionChanges();
 			Application.Raise_LayerSelectionChanged(this, indices);
+			view.ResetSelectionChanges();
 		}
 
 		internal override void Open()

@@ -650,15 +650,15 @@ namespace SymeLor.GeoMarketing.Backend
 
 		#region Redraw and references
 		/// <summary>
-		/// Queues a redraw of the layout rectangle on the map's page, cut to the map's own
-		/// rectangle. An unbounded rectangle (infinities or float.MinValue/MaxValue) redraws the
-		/// whole map.
+		/// Queues a redraw of the layout rectangle on the map's page, cut to the rectangle the
+		/// map is drawn in. An unbounded rectangle (infinities or float.MinValue/MaxValue) redraws
+		/// the whole map.
 		/// </summary>
 		internal void AddRedrawRectangle(RectF layoutRect, bool forAll)
 		{
 			if (_map == null || _map.ManagedPage == null)
 				return;
-			RECTANGLE mapRect = ((ILayoutElement)_map).Rectangle;
+			RECTANGLE mapRect = _map.EffectiveRectangle;
 			RectF r = new RectF(
 				Math.Max(layoutRect.Left, mapRect.Left),
 				Math.Min(layoutRect.Top, mapRect.Top),

@@ -159,6 +159,44 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.Equal(8000000, left.Min(p => p.X));
         }
 
+        // The brightness of the editor window's picture around the middle of the unit square with
+        // the given corner, as the window shows it (no refresh).
+        float Brightness(Point corner)
+        {
+            Form editor = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor");
+            Application.DoEvents();
+            Point pixel = (Point)editor.GetType().GetMethod("TransformGeoToPixel", Any).Invoke(editor, new object[] { new Point(8005000 + 10000 * corner.X, 50005000 + 10000 * corner.Y) });
+            Bitmap image = (Bitmap)Get(Get(editor, "layoutControl1"), "_cachedImage");
+            return Enumerable.Range(0, 100).Average(i => image.GetPixel(pixel.X - 5 + i % 10, pixel.Y - 5 + i / 10).GetBrightness());
+        }
+
+        [Fact]
+        public void EditorWindow_ShowsASelectionWithoutRefresh()
+        {
+            Layer layer = EditAreas(new Point(0, 0), new Point(2, 0));
+            Assert.True(Brightness(new Point(2, 0)) > 0.99f);
+
+            layer.SelectObject(1, true);
+
+            Assert.True(Brightness(new Point(2, 0)) < 0.9f);
+            Assert.True(Brightness(new Point(0, 0)) > 0.99f);
+        }
+
+        // The part at the right edge of the window lies outside the map's own rectangle (a page),
+        // inside the window's wider map-only rectangle.
+        [Fact]
+        public void SeparatePartTool_RepaintsThePartWithoutRefresh()
+        {
+            Layer layer = EditAreas(new[] { new[] { new Point(0, 0), new Point(3, 0), new Point(6, 0) } });
+            layer.SelectObject(0, true);
+            Assert.True(Brightness(new Point(6, 0)) < 0.9f);
+
+            ClickPart("SeparateObjectPart", new Point(6, 0));
+
+            Assert.Equal(2, layer.ObjectCount);
+            Assert.True(Brightness(new Point(6, 0)) > 0.99f);
+        }
+
         [Fact]
         public void WithoutTheLicence_TheEditorAddsNoMenu()
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Reflection;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.RegioControls;
@@ -42,6 +43,28 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 _started.App.PageRefreshRequired -= record;
             }
             Assert.Contains(requested, r => r.Left <= 500 && r.Top >= 29200 && r.Right >= 20500 && r.Bottom <= 16000);
+        }
+
+        // Pages of different layouts may have the same key: a repaint asked for by another
+        // layout's page is not drawn in the window (it redrew its own page there and dropped the
+        // areas its own page had collected).
+        [Fact]
+        public void RepaintOfAnotherLayoutsPage_IsNotDrawnInTheWindow()
+        {
+            _started.NewProject();
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Layout other = _started.App.Project.NewLayout("Other", null, new Size(21000, 29700), false);
+            _started.App.Project.LoadResource(other);
+            Page page = other.GetFirstPage();
+            Assert.Equal(lc.ActivePage.Key, page.Key);
+            Bitmap image = (Bitmap)typeof(LayoutControl).GetField("_cachedImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lc);
+            image.SetPixel(image.Width / 2, image.Height / 2, Color.Red);
+
+            other.StartTransaction("TA_Map_AddLayer");
+            page.AddMap(new RECTANGLE(0, page.Section.Height, page.Section.Width, 0), null);
+            other.CommitTransaction();
+
+            Assert.Equal(Color.Red.ToArgb(), image.GetPixel(image.Width / 2, image.Height / 2).ToArgb());
         }
 
         // A repaint of a part away from the picture's corner (here the middle of the window, with

@@ -701,7 +701,7 @@ namespace SymeLor.GeoMarketing.RegioControls
         {
             // Only refreshes of the working page count. When master page editing is on, that is
             // the section's master page, not the active page.
-            if (IsDisposed || WorkingPage == null || !page.Key.Equals(WorkingPage.Key))
+            if (IsDisposed || WorkingPage == null || !page.Equals(WorkingPage))
             {
                 return;
             }
