@@ -1408,7 +1408,7 @@ namespace Infragistics.Win.UltraWinToolbars
             if (host != null)
             {
                 _pending = true;
-                host.BeginInvoke((MethodInvoker)delegate { _pending = false; if (_dirty && _updateLevel == 0) Rebuild(); });
+                host.BeginInvoke((MethodInvoker)delegate { _pending = false; if (_dirty && _updateLevel == 0 && !host.IsDisposed) Rebuild(); });
                 return;
             }
             // no window yet: build once when the first one gets its handle
