@@ -197,7 +197,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 m.SourceColumnIndex = -1;
                 m.TargetColumnKey = "-2147483648";
                 m.TargetColumnName = m.SourceColumnName;
-                m.Action = ColumnImportAction.Import;
+                m.Action = ColumnImportAction.AddUp;
                 m.Format = null;
                 m.TargetColumnType = LayerColumnType.Integer;
                 cols.Add(m);
@@ -215,7 +215,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     m.SourceColumnIndex = i;
                     m.TargetColumnKey = "-2147483648";
                     m.TargetColumnName = m.SourceColumnName;
-                    m.Action = ColumnImportAction.Import;
+                    m.Action = ColumnImportAction.AddUp;
                     m.Format = null;
                     m.TargetColumnType = _SourceLayer.Columns[i].Type;
                     cols.Add(m);
