@@ -504,9 +504,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       }
 
       // Bounds are always read from the grid, even in column mode. Time values stay in minutes;
-      // distances are converted from the display unit to meters.
+      // distances are converted from the display unit to kilometers.
       GeoLengthUnit displayUnits = GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits;
-      GeoLengthUnit inputUnits = GeoLengthUnit.Meter;
+      GeoLengthUnit inputUnits = GeoLengthUnit.Kilometer;
       double[] bounds = new double[fpSpread1_Sheet1.RowCount];
 
       for (int i = 0; i < bounds.Length; i++)
