@@ -733,7 +733,7 @@ internal class InfoBrowserControl : UserControl
 				MapLayer[] array = getInfoLayers();
 				if (array != null)
 				{
-					int[][] objectKeysInRadius = _CurrentLayoutControl.ActiveMap.GetObjectKeysInRadius(val, GuiManager.RegioApplication.Settings.InfoToolRadius, false, array);
+					int[][] objectKeysInRadius = _CurrentLayoutControl.ActiveMap.GetObjectKeysInRadius(val, (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolRadius, GeoLengthUnit.Meter, GeoLengthUnit.Kilometer), false, array);
 					showInBrowser(objectKeysInRadius, flag);
 					_CurrentLayoutControl.DisplayControl.Focus();
 				}
@@ -764,7 +764,7 @@ internal class InfoBrowserControl : UserControl
 				MapLayer[] array = getInfoLayers();
 				if (array != null)
 				{
-					int[][] objectKeysInBuffer = _CurrentLayoutControl.ActiveMap.GetObjectKeysInBuffer(_CurrentLayoutControl.ActiveMap.WorkLayer.Layer, objectKeyAt, GuiManager.RegioApplication.Settings.InfoToolBufferWidth, false, array);
+					int[][] objectKeysInBuffer = _CurrentLayoutControl.ActiveMap.GetObjectKeysInBuffer(_CurrentLayoutControl.ActiveMap.WorkLayer.Layer, objectKeyAt, (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolBufferWidth, GeoLengthUnit.Meter, GeoLengthUnit.Kilometer), false, array);
 					showInBrowser(objectKeysInBuffer, shiftKeyDown);
 					_CurrentLayoutControl.DisplayControl.Focus();
 				}
@@ -790,7 +790,7 @@ internal class InfoBrowserControl : UserControl
 			}
 			bool shiftKeyDown = SG.IsShiftKeyDown();
 			Point val = _CurrentLayoutControl.ActiveMap.LayoutToGeo(ClickPointL);
-			float infoToolDriveDistance = GuiManager.RegioApplication.Settings.InfoToolDriveDistance;
+			float infoToolDriveDistance = (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolDriveDistance, GeoLengthUnit.Meter, GeoLengthUnit.Kilometer);
 			MapLayer[] array = getInfoLayers();
 			if (array != null)
 			{
