@@ -293,9 +293,9 @@ namespace SymeLor.GeoMarketing.Gui
                 Column newDestLayerColumn = null;
                 if (resultColumnControl1.SelectedColumn == null)
                 {
-                    // A new result column is numeric (4 bytes) with 2 decimal places. An existing
+                    // A new result column is floating point with 2 decimal places. An existing
                     // column chosen by the user is written as it is.
-                    newDestLayerColumn = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Integer, -1, 0);
+                    newDestLayerColumn = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.FloatingPoint, -1, 0);
                     newDestLayerColumn.DecimalPlaces = 2;
                 }
                 else
