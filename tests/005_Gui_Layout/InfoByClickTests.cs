@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -45,6 +46,63 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             int[][] keys = map.GetObjectKeysAtLayoutPoint(map.GeoToLayout(new Point(8020000, 50000000)), ldc, false, new[] { shops });
 
             Assert.Equal(new[] { layer.GetObjectKey(2) }, keys.Single(k => k.Length > 0));
+        }
+
+        /// <summary>
+        /// J52 info inside a radius: with 1.5 km in the distance window (kept as 1500 m) a click at
+        /// km 3 of a road with shops at km 1, 2 and 4 lists the shops at km 2 and 4, not the one at km 1.
+        /// </summary>
+        [Fact]
+        public void InfoInsideRadius_ListsTheShopsWithinTheRadiusTheWindowShows()
+        {
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            Project project = map.Layout.Project;
+            Layer layer = project.NewLayer("Road shops", LayerType.Point, null);
+            project.LoadResource(layer);
+            foreach (int km in new[] { 1, 2, 4 })
+                layer.AddGeoObject(new[] { new Point(8000000, 50000000 + 8993 * km) });
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            MapLayer shops = map.WorkLayer = map.ElementRoot.InsertLayer(layer, -1);
+            map.Layout.CommitTransaction();
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            Action<string> tool = key => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { key, new object[0] });
+            map.UpdateView(new Point(8000000, 50000000 + 8993 * 2), 50000);
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); Thread.Sleep(20); }
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            // the layer chosen in the layer list: the info browser asks the chosen layers
+            object layers = main.GetType().GetProperty("MapControl", Any).GetValue(main);
+            layers.GetType().GetProperty("SelectedMapElements").SetValue(layers, new System.Collections.ObjectModel.Collection<MapElement> { shops });
+            object browser = main.GetType().GetProperty("InfoBrowser", Any).GetValue(main);
+            float radius = GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius;
+            GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius = 1500;
+            try
+            {
+                tool("MapInfosInsideRadius");
+                LayoutControl lc = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
+                Point pixel = lc.DisplayContext.ToPixel(map.GeoToLayout(new Point(8000000, 50000000 + 8993 * 3)));
+                foreach (string handler in new[] { "Handle_pictLayout_MouseDown", "Handle_pictLayout_MouseUp" })
+                    typeof(LayoutControl).GetMethod(handler, Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, pixel.X, pixel.Y, 0) });
+
+                Control listed = All((Control)browser.GetType().GetField("_layerSelectionsContainerControl", Any).GetValue(browser)).Single(c => c.GetType().Name == "IB_LayerSelectionControl" && c.GetType().GetProperty("Layer").GetValue(c) == layer);
+                Assert.Equal(new[] { layer.GetObjectKey(1), layer.GetObjectKey(2) }, ((int[])listed.GetType().GetProperty("ObjectKeys").GetValue(listed)).OrderBy(k => k));
+            }
+            finally
+            {
+                GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius = radius;
+                tool("MapInfosByClick");    // closes the distance window
+                browser.GetType().GetProperty("ClickType").SetValue(browser, InfoBrowserClickType.None);
+                gui.GetType().GetProperty("IsInfoBrowserVisible").SetValue(gui, false);
+            }
+        }
+
+        static System.Collections.Generic.IEnumerable<Control> All(Control root)
+        {
+            foreach (Control c in root.Controls)
+            {
+                yield return c;
+                foreach (Control d in All(c))
+                    yield return d;
+            }
         }
     }
 }

@@ -5,9 +5,11 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using Xunit;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+using ProjectResourceType = SymeLor.GeoMarketing.Shared.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.Tests.Gui
 {
@@ -80,6 +82,64 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             ComboBox box = (ComboBox)Field(calc, combo);
             box.SelectedItem = box.Items.Cast<object>().First(item);
+        }
+
+        /// <summary>
+        /// J48 "time to the assigned location" over a road of four 1 km segments at 60 km/h with its
+        /// routing index (a reference project, as background data gives it): homes at km 0, 3.5 and
+        /// 2.2 assigned to the shops at km 4, 1 and 2 get their minutes with two decimals.
+        /// </summary>
+        [Fact]
+        public void TimeToTheAssignedLocation_IsWrittenInMinutesWithTwoDecimals()
+        {
+            Func<double, Point> at = km => new Point(8000000, 50000000 + (int)(km * 8993));
+            IBackend backend = (IBackend)_started.App.InternalApplication;
+            string netFile = Path.Combine(_started.Dir, "road.rgx");
+            IProject net = backend.CreateProject(netFile);
+            ILayer roads = net.CreateLayer("Roads", SymeLor.GeoMarketing.Shared.LayerType.Line, net.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            IColumn speed = roads.AddColumn(0, "km/h", ColumnType.Integer, 0);
+            for (int i = 0; i < 4; i++)
+                speed[roads.InsertGeoObject(new UnboundGeoObject(new[] { new[] { at(i), at(i + 1) } }, at(i)))] = 60;
+            net.CreateRoutingIndex("Net", new[] { roads }, 100);
+            net.Close();
+            // the project language comes from the UI culture, which the program's settings file sets
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentUICulture;
+            System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("de-DE");
+            backend.AddReferenceProject(netFile);
+            System.Threading.Thread.CurrentThread.CurrentUICulture = culture;
+            Project project = _started.App.Project;
+            Layer shops = project.NewLayer("Assigned shops", LayerType.Point, null), homes = project.NewLayer("Homes", LayerType.Point, null);
+            Control calc = null;
+            try
+            {
+                project.LoadResource(shops);
+                project.LoadResource(homes);
+                foreach (int km in new[] { 1, 2, 4 })
+                    shops.SetValue(shops.AddGeoObject(new[] { at(km) }), shops.IdColumn.Index, "km " + km);
+                Column shop = homes.InsertColumn("Shop", LayerColumnType.String, -1, 10);
+                foreach (double[] home in new[] { new double[] { 0, 4 }, new[] { 3.5, 1 }, new[] { 2.2, 2 } })
+                    homes.SetValue(homes.AddGeoObject(new[] { at(home[0]) }), shop.Index, "km " + home[1]);
+                calc = (Control)Activator.CreateInstance(typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui.CalcTimeToAssignedLocationControl", true), true);
+                Pick(calc, "cmbDestLayer", o => o == homes);
+                Pick(calc, "cmbLocationLayer", o => o == shops);
+                Pick(calc, "cmbDestLayerColumns", o => o.ToString() == "Shop");
+                Pick(calc, "cmbLocationLayerColumns", o => o.ToString() == shops.IdColumn.Name);
+                calc.GetType().GetMethod("Calculate", Any).Invoke(calc, null);
+                Assert.Equal(new[] { 5.54, 3.47, 0.28 }, Enumerable.Range(0, 3).Select(i => Math.Round(Convert.ToDouble(homes.GetValue(i, homes.Columns.Count - 1)), 2)));
+            }
+            finally
+            {
+                if (calc != null)
+                    calc.Dispose();
+                typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui.CalcControlBase", true).GetMethod("Reset", BindingFlags.Static | BindingFlags.Public).Invoke(null, null);
+                foreach (Layer layer in new[] { homes, shops })
+                {
+                    project.CloseResource(layer);
+                    project.DeleteResource(layer);
+                }
+                // the reference projects of the background-maps folder again, as at the start
+                _started.App.BackgroundProjectTree.Refresh();
+            }
         }
 
         [Fact]

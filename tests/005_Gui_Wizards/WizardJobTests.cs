@@ -293,6 +293,67 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(before + 1, _started.App.Project.Layers.Count);
         }
 
+        // J41 with data from an area layer: the data step's columns are summed into each circle,
+        // every area by the share of it the circle covers (two 1 km squares wholly inside: 1000 + 2000).
+        [Fact]
+        public void CircleWizard_ImportsAreaData_AsTheSumOverTheCircle()
+        {
+            Layer shops = Shops("Circled areas"), squares = _started.App.Project.NewLayer("Pop squares", LayerType.Polygon, null);
+            _started.App.Project.LoadResource(squares);
+            Column pop = squares.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            for (int i = 0; i < 2; i++)
+            {
+                int x = 8500000 - 14000 * i, y = 50000000;
+                squares.SetValue(squares.AddGeoObject(new[] { new Point(x, y), new Point(x + 14000, y), new Point(x + 14000, y + 9000), new Point(x, y + 9000), new Point(x, y) }), pop.Index, 1000 * (i + 1));
+            }
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.CircleWizard", true), Any, null, new object[] { _started.App.Project }, null))
+            using (Control step = (Control)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.CirclesImportData", true), true))
+            {
+                object handler = Field(wizard, "_CreateCirclesHandler");
+                handler.GetType().GetProperty("LocationLayer").SetValue(handler, shops);
+                handler.GetType().GetProperty("LocationDataColumnKey").SetValue(handler, shops.IdColumn.Key);
+                handler.GetType().GetProperty("Radiuses").SetValue(handler, new ArrayList { 5.0 });
+                // as the data step hands on its choices for an area layer
+                handler.GetType().GetProperty("ImportData").SetValue(handler, true);
+                handler.GetType().GetProperty("LinkColumns").SetValue(handler, false);
+                handler.GetType().GetProperty("ImportSourceLayer").SetValue(handler, squares);
+                handler.GetType().GetProperty("ImportColumnMatching").SetValue(handler, Call(step, "GetColumns", squares));
+                Assert.True((bool)Call(handler, "Execute", new SymeLor.GeoMarketing.Gui.ProgressControl()));
+                Layer circles = (Layer)handler.GetType().GetProperty("TargetLayer").GetValue(handler);
+                Assert.Equal(3000.0, Convert.ToDouble(circles.GetValue(0, circles.Columns.GetFirstColumnWithName("Pop").Index)), 0);
+                Call(handler, "Commit");
+            }
+        }
+
+        // J42: distance zone sizes, typed in the display unit, go to the zone handler in km, the unit
+        // of the router's Kilometers mode that the handler asks for.
+        [Fact]
+        public void ZonesWizard_DistanceZoneSizes_GoToTheHandlerInKilometres()
+        {
+            Layer shops = Shops("Zone sizes");
+            SymeLor.GeoMarketing.Api.GeoLengthUnit unit = _started.App.Settings.DistanceDisplayUnits;
+            _started.App.Settings.DistanceDisplayUnits = SymeLor.GeoMarketing.Api.GeoLengthUnit.Kilometer;
+            try
+            {
+                using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ZonesWizard", true), Any, null, new object[] { _started.App.Project }, null))
+                using (Control step = (Control)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ZonesNumberAndSizes", true), true))
+                {
+                    object handler = Field(wizard, "_ZoneHandler");
+                    step.GetType().GetProperty("ZoneHandler").SetValue(step, handler);
+                    handler.GetType().GetProperty("LocationLayer").SetValue(handler, shops);
+                    handler.GetType().GetProperty("CreateTimeZones").SetValue(handler, false);
+                    Call(step, "ZonesNumberAndSizes_ShowStep", step, null);
+                    ((FarPoint.Win.Spread.FpSpread)Field(step, "fpSpread1")).ActiveSheet.Cells[0, 1].Value = 1.5;
+                    Call(step, "ZonesNumberAndSizes_ValidateStep", step, new System.ComponentModel.CancelEventArgs());
+                    Assert.Equal(new[] { 1.5 }, (double[])handler.GetType().GetProperty("Bounds").GetValue(handler));
+                }
+            }
+            finally
+            {
+                _started.App.Settings.DistanceDisplayUnits = unit;
+            }
+        }
+
         // Next on the wizard's steps until one of the given type shows, then Cancel; the step types passed
         // on the way. A message or an error dialog on the way is closed and the walk goes on.
         static string Walk(System.Windows.Forms.Form wizard, string lastStep, bool finish = false)
