@@ -338,7 +338,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             bool AddToSelection = Tools.IsShiftKeyDown();
             Point ClickPointGeo = ActiveMap.LayoutToGeo(ClickPointL);
 
-            Single DriveDistance = _Layout.Application.Settings.InfoToolDriveDistance;
+            Single DriveDistance = (Single)ApiTools.ConvertDistanceUnits((double)_Layout.Application.Settings.InfoToolDriveDistance, Api.GeoLengthUnit.Meter, Api.GeoLengthUnit.Kilometer);
 
             MapLayer WorkLayer = ActiveMap.WorkLayer;
 
