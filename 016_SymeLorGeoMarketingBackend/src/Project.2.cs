@@ -455,16 +455,18 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                     // Only layers with aggregation level 0 or below are disposed directly here.
                     // Column layers are assumed to be handled by the general member pass below.
+                    // All of them are closed before the first is disposed: closing one reverts its
+                    // hierarchy and deletes its temporary owner layers, which writes the table of
+                    // contents, and that lists every layer still in the project.
                     List<Layer> deleteLayers = new List<Layer>();
                     foreach (Layer layer in Layers)
                         if (layer.AggregationLevel <= 0)
                             deleteLayers.Add(layer);
                     foreach (Layer layer in deleteLayers)
-                    {
                         while (layer.OpenInstances > 0)
                             layer.CloseOnce();
+                    foreach (Layer layer in deleteLayers)
                         layer.Dispose(true);
-                    }
                     // Each member is closed as many times as it was opened, so open counts reach
                     // zero before Dispose.
                     foreach (ProjectMemberCollection pmc in _memberCollections)
