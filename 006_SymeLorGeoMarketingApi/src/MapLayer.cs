@@ -591,7 +591,8 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			RgFont result = new RgFont(font);
 			double layoutUnits = UnitConverter.PointToLayoutUnits(font.Size);
-			result.Size = (float)(HasConstantFonts ? layoutUnits : layoutUnits * Map.Scale);
+			result.Size = (float)(HasConstantFonts ? layoutUnits : Map.LayoutToProjected(layoutUnits));
+			result.Fixation = HasConstantFonts ? SizeFixationType.Layout : SizeFixationType.Geo;
 			return result;
 		}
 
@@ -599,7 +600,7 @@ namespace SymeLor.GeoMarketing.Api
 		public RgFont ToExternalSize(RgFont font)
 		{
 			RgFont result = new RgFont(font);
-			double layoutUnits = HasConstantFonts ? font.Size : font.Size / Map.Scale;
+			double layoutUnits = HasConstantFonts ? font.Size : Map.ProjectedToLayout(font.Size);
 			result.Size = (float)UnitConverter.LayoutUnitsToPoint(layoutUnits);
 			return result;
 		}
