@@ -45,7 +45,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
 
         public void Dispose()
         {
-            _started.App.CloseProject();
+            ModalDialogs.Answer(() => _started.App.CloseProject(), new Dictionary<string, Action<Form>>());
         }
 
         static object Call(object o, string name, params object[] args)
@@ -175,48 +175,46 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.True(written.IndexOf("Third") > b);
         }
 
-        // J65: comparing two district layers (the districts of four areas each), started as the
-        // report panel's button starts it, with the layers the dialog offers: the report has a page
-        // for each district both layers have, then one for the district only the second has.
+        // J65: comparing two district layers (the districts of nine areas each, in geographic
+        // coordinates), started as the report panel's button starts it, with the layers the dialog
+        // offers: the report has a page for each district both layers have, then one for the
+        // district only the second has; the labels draw at the 11 pt the task sets.
         [Fact]
         public void CompareDistricts_ReportsTheSharedDistrictsAndTheOnesOnlyOneLayerHas()
         {
-            Districts("First", "North", "North", "South", "South");
-            Districts("Second", "North", "South", "South", "West");
+            Districts("First", "North", "North", "North", "North", "South", "South", "South", "South", "South");
+            Districts("Second", "North", "North", "North", "South", "South", "South", "South", "West", "West");
 
             // OK on the dialog with what it offers; the question on closing the report (save it?)
             // is answered No.
-            bool pressed = false;
-            Timer answer = new Timer { Interval = 100 };
-            answer.Tick += (s, e) =>
-            {
-                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-                if (form == null)
-                    return;
-                if (pressed || form.GetType().Name != "frmGetCompareParameters")
-                {
-                    form.DialogResult = DialogResult.No;
-                    return;
-                }
-                pressed = true;
-                form.BeginInvoke(new Action(((Button)form.GetType().GetField("btnOK", Any).GetValue(form)).PerformClick));
-            };
-            answer.Start();
             Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts.Task");
             StringBuilder text = new StringBuilder("|");
-            try
+            bool closed = false;
+            ModalDialogs.Answer(() =>
             {
                 Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CompareDistricts").Invoke(null, null);
-                MemoryStream report = (MemoryStream)task.GetField("_pdfReportStream", Any).GetValue(task.GetField("_instance", Any).GetValue(null));
-                using (PdfDocument pdf = PdfReader.Open(new MemoryStream(report.ToArray()), PdfDocumentOpenMode.Import))
-                    foreach (PdfPage page in pdf.Pages)
-                        Collect(ContentReader.ReadContent(page), text);
-                Assert.True((bool)task.GetMethod("CloseReportPresenter").Invoke(null, null));
-            }
-            finally
-            {
-                answer.Dispose();
-            }
+                try
+                {
+                    object instance = task.GetField("_instance", Any).GetValue(null);
+                    MemoryStream report = (MemoryStream)task.GetField("_pdfReportStream", Any).GetValue(instance);
+                    using (PdfDocument pdf = PdfReader.Open(new MemoryStream(report.ToArray()), PdfDocumentOpenMode.Import))
+                        foreach (PdfPage page in pdf.Pages)
+                            Collect(ContentReader.ReadContent(page), text);
+                    Map map = ((Layout[])task.GetField("_testLayouts", Any).GetValue(instance))[0].AllMaps[0];
+                    // the labels draw at the size the task set (a size that follows the map is kept in map units)
+                    MapLayer districts = map.MapLayers[0];
+                    FontDescription font = (FontDescription)districts.InternalMapLayer.LabelRenderer.GetParameter("FONT", districts.Layer.GetObjectKey(0));
+                    double size = font.Fixation == SizeFixationType.Geo ? map.ProjectedToLayout(font.Size) : font.Size;
+                    Assert.InRange(size, UnitConverter.PointToLayoutUnits(11) - 1, UnitConverter.PointToLayoutUnits(11) + 1);
+                }
+                finally
+                {
+                    closed = (bool)task.GetMethod("CloseReportPresenter").Invoke(null, null);
+                }
+            }, new Dictionary<string, Action<Form>> {
+                { "frmGetCompareParameters", form => form.BeginInvoke(new Action(((Button)form.GetType().GetField("btnOK", Any).GetValue(form)).PerformClick)) },
+                { "MessageBoxForm", form => form.DialogResult = DialogResult.No } });
+            Assert.True(closed);
             string written = text.ToString();
             // the overview table: 2 districts in the first layer, 3 in the second
             Assert.Contains("|2|3|", written);

@@ -1,26 +1,49 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows.Forms;
+using Xunit;
 
 namespace SymeLor.GeoMarketing.Tests
 {
-    /// <summary>Answers the modal dialogs that the program shows to the user while a call runs.</summary>
+    /// <summary>
+    /// Answers the modal dialogs that the program shows to the user while a call runs: only those
+    /// of the types the call expects. The program's unexpected-error dialog (ExceptionManager's),
+    /// unless expected, is closed and its text kept; the call then fails with it.
+    /// </summary>
     public static class ModalDialogs
     {
+        const string ErrorDialog = "frmUnexpectedException";
+        // The dialog types the running calls answer; the error dialogs met and the texts of those no call claimed yet.
+        static readonly List<string> Answering = new List<string>();
+        static readonly HashSet<Form> ErrorDialogs = new HashSet<Form>();
+        static readonly List<string> Errors = new List<string>();
+
         /// <summary>Runs the call and closes each modal dialog of the named form type that it shows, as its close box does; returns how many.</summary>
         public static int Close(string formType, Action call)
         {
-            int closed = 0;
+            return Answer(call, new Dictionary<string, Action<Form>> { { formType, form => form.Close() } });
+        }
+
+        /// <summary>Runs the call and answers each modal dialog it shows of a type named in answers, once, with its answer; returns how many.</summary>
+        public static int Answer(Action call, IDictionary<string, Action<Form>> answers)
+        {
+            int answered = 0, errors = Errors.Count;
+            HashSet<Form> seen = new HashSet<Form>();
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form form in Application.OpenForms)
-                    if (form.Modal && form.GetType().Name == formType)
+                Action<Form> answer;
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    if (form.Modal && answers.TryGetValue(form.GetType().Name, out answer) && seen.Add(form))
                     {
-                        form.Close();
-                        closed++;
+                        answer(form);
+                        answered++;
                         break;
                     }
+                CloseErrorDialogs();
             };
+            Answering.AddRange(answers.Keys);
             timer.Start();
             try
             {
@@ -29,8 +52,42 @@ namespace SymeLor.GeoMarketing.Tests
             finally
             {
                 timer.Dispose();
+                foreach (string type in answers.Keys)
+                    Answering.Remove(type);
+                FailOnErrors(errors);
             }
-            return closed;
+            return answered;
+        }
+
+        /// <summary>Closes the unexpected-error dialogs of calls outside Answer as long as the program runs (the timer's life).</summary>
+        internal static Timer WatchErrors()
+        {
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) => CloseErrorDialogs();
+            timer.Start();
+            return timer;
+        }
+
+        /// <summary>Fails with the texts of the unexpected-error dialogs met since the first errors.</summary>
+        internal static void FailOnErrors(int first)
+        {
+            if (Errors.Count <= first)
+                return;
+            string text = string.Join(Environment.NewLine, Errors.Skip(first));
+            Errors.RemoveRange(first, Errors.Count - first);
+            Assert.Fail("The program showed its unexpected-error dialog: " + text);
+        }
+
+        static void CloseErrorDialogs()
+        {
+            if (Answering.Contains(ErrorDialog))
+                return;
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                if (form.Modal && form.GetType().Name == ErrorDialog && ErrorDialogs.Add(form))
+                {
+                    Errors.Add(form.Controls["txtError"].Text);
+                    form.Close();
+                }
         }
     }
 }

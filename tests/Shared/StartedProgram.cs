@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -22,6 +23,8 @@ namespace SymeLor.GeoMarketing.Tests
         public readonly RegioApplication App;
         /// <summary>How often the start showed the plug-ins' load errors (the user closes the dialog).</summary>
         public readonly int PluginErrorDialogs;
+        // Closes the unexpected-error dialogs met outside ModalDialogs' calls, so no test waits on one.
+        readonly Timer _errorDialogs = ModalDialogs.WatchErrors();
 
         public StartedProgram()
         {
@@ -53,10 +56,13 @@ namespace SymeLor.GeoMarketing.Tests
         /// </summary>
         public void NewProject()
         {
-            if (App.Project != null)
-                Assert.True(App.CloseProject());
-            object gm = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
-            gm.GetType().GetMethod("Handle_Toolbar_Click", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+            ModalDialogs.Answer(() =>
+            {
+                if (App.Project != null)
+                    Assert.True(App.CloseProject());
+                object gm = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+                gm.GetType().GetMethod("Handle_Toolbar_Click", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+            }, new Dictionary<string, Action<Form>>());
         }
 
         static string Relative(string path)
@@ -67,8 +73,11 @@ namespace SymeLor.GeoMarketing.Tests
         public void Dispose()
         {
             App.Quit();
+            _errorDialogs.Dispose();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _config);
             try { Directory.Delete(Dir, true); } catch (IOException) { }
+            // the error dialogs that no test's call claimed fail the run
+            ModalDialogs.FailOnErrors(0);
         }
     }
 
