@@ -91,11 +91,11 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 }
                 MapLayer layer = null;
                 // Walks from the last map layer down, so the last layer is listed first. Only
-                // district layers other than this control's own layer are offered.
+                // point layers (the locations) other than this control's own layer are offered.
                 for (int i = ((MapElement)this._MapLayer).Map.MapLayers.Count - 1; i >= 0; i--)
                 {
                     layer = ((MapElement)this._MapLayer).Map.MapLayers[i];
-                    if ((layer.Layer.IsBaseLayer == false) && (((MapElement)layer).Key != ((MapElement)this._MapLayer).Key))
+                    if ((layer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Point) && (((MapElement)layer).Key != ((MapElement)this._MapLayer).Key))
                     {
                         this.cbLocationLayer.Items.Add(((ProjectResource)layer.Layer).Name);
                         this._LayerKeys.Add(((ProjectResource)layer.Layer).Key);

@@ -216,6 +216,8 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                 GuiComponentAccessor.Instance.CreateDefaultMap();
                 GuiComponentAccessor.Instance.ActivatedLayoutControl.MaximizeActiveMap(true);
             }
+            // a point layer in the map brings the report's location step in
+            Locations();
             Map map = GuiComponentAccessor.Instance.ActivatedMap;
             map.Layout.StartTransaction("TA_Map_AddLayer");
             map.ElementRoot.InsertLayer(layer.OwnerLayer, -1);
@@ -232,7 +234,9 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             string index = File.ReadAllText(Path.Combine(folder, "index.html"));
             Assert.Contains("Big", index);
             Assert.Contains("Small", index);
+            Assert.True(File.Exists(Path.Combine(folder, "map.png")));
             Assert.True(File.Exists(Path.Combine(folder, "chart.png")));
+            Assert.True(File.Exists(Path.Combine(folder, "report.css")));
             for (int i = 0; i < layer.OwnerLayer.ObjectCount; i++)
                 Assert.True(File.Exists(Path.Combine(folder, "region_" + layer.OwnerLayer.GetObjectKey(i), "map.png")));
         }
