@@ -216,12 +216,12 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                 GuiComponentAccessor.Instance.CreateDefaultMap();
                 GuiComponentAccessor.Instance.ActivatedLayoutControl.MaximizeActiveMap(true);
             }
-            // a point layer in the map brings the report's location step in
-            Locations();
             Map map = GuiComponentAccessor.Instance.ActivatedMap;
             map.Layout.StartTransaction("TA_Map_AddLayer");
             map.ElementRoot.InsertLayer(layer.OwnerLayer, -1);
             map.Layout.CommitTransaction();
+            // a point layer in the map brings the report's location step in
+            Locations();
             string folder = Path.Combine(_started.Dir, "report-" + Guid.NewGuid().ToString("N"));
 
             ClickTool("DistrictRegionReport", "DistrictReportWizard", form =>
