@@ -1613,7 +1613,7 @@ namespace SymeLor.GeoMarketing.Gui
                     break;
 
                 case "CreateTerritoryFromColumn":
-                    _LayerTableControl.CreateTerritoryFromColumn(_LayerTableCtxDestColumnIndex + 1);
+                    _LayerTableControl.CreateTerritoryFromColumn(_LayerTableCtxDestColumnIndex);
                     break;
 
                 case "FindDuplicates":

@@ -1481,14 +1481,39 @@ namespace SymeLor.GeoMarketing.Api
 			return Wrap(copy);
 		}
 
-		/// <summary>Creates an owner layer whose objects are the values of a column.</summary>
+		/// <summary>
+		/// Creates an owner layer whose objects are the values of a column: the owner column
+		/// aggregates each object under its value (the Backend makes the owner layer and an owner
+		/// per value); an object with an empty value stays without owner.
+		/// </summary>
 		public Layer CreateTerritoryFromColumn(string name, int columnIndex)
 		{
-			IColumn column = Columns[columnIndex].BackendColumn;
-			if (name == null)
-				column.CreateOwnerLayer();
-			else
-				column.InsertOwnerLayer(name);
+			IColumn column = _backendLayer.OwnerColumn;
+			Dictionary<string, List<int>> members = new Dictionary<string, List<int>>();
+			for (int i = 0; i < ObjectCount; i++)
+			{
+				string value = GetFormattedValue(i, columnIndex);
+				if (!members.ContainsKey(value))
+					members[value] = new List<int>();
+				members[value].Add(GetObjectKey(i));
+			}
+			StartTransaction("TA_CreateOwnerLayer");
+			try
+			{
+				if (name != null)
+					column.InsertOwnerLayer(name);
+				foreach (KeyValuePair<string, List<int>> owner in members)
+					column.AggregateObjects(owner.Value.ToArray(), owner.Key);
+			}
+			catch
+			{
+				RollbackTransaction();
+				throw;
+			}
+			finally
+			{
+				CommitTransaction();
+			}
 			Project.Refresh();
 			return Wrap(column.OwnerLayer);
 		}

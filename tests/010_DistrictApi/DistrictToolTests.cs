@@ -13,6 +13,24 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
 {
     public partial class DistrictApiTests
     {
+        // J54, territory from a column, as the table's context menu runs it behind its licence
+        // check: each area goes to the owner named by its value in the column.
+        [Fact]
+        public void CreateTerritoryFromColumn_MakesAnOwnerPerValueOfThePlainColumn()
+        {
+            Layer layer = Areas();
+            Column rep = layer.InsertColumn("Rep", LayerColumnType.String, -1);
+            layer.BeginSetValues(new[] { rep });
+            for (int i = 0; i < 16; i++)
+                layer.SetValue(i, rep.Index, new[] { "Ann", "Bob", "Cy" }[i % 3]);
+            layer.EndSetValues();
+
+            Layer owners = layer.CreateTerritoryFromColumn(null, rep.Index);
+
+            Assert.Equal(owners.Key, layer.OwnerLayer.Key);
+            Assert.Equal(new[] { "Ann:6", "Bob:5", "Cy:5" }, Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetFormattedValue(o, owners.IdColumn.Index) + ":" + owners.GetMemberKeys(owners.GetObjectKey(o)).Length).OrderBy(n => n));
+        }
+
         // J55, generate with maximum values: the owners grow until the checked column reaches its
         // maximum, so every area is in an owner and no owner holds more than the maximum.
         [Fact]
