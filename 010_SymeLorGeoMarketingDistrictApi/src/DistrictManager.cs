@@ -474,7 +474,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 		/// their targets (OptimizeFeedback); the status bar shows how near the owners have come to
 		/// their targets (100 when every owner meets it), and its cancel button ends the optimization.
 		/// </summary>
-		private void RunOptimization(IDistrictLayer districtLayer, Action optimize)
+		internal void RunOptimization(IDistrictLayer districtLayer, Action optimize)
 		{
 			Progress progress = new Progress("Progress_DistrictOptimize", 0, 100, 0, true);
 			progress.Text = StringTable.Get("Progress_DistrictOptimize");

@@ -122,6 +122,57 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(16, Enumerable.Range(0, owners.ObjectCount).Sum(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length));
         }
 
+        // J55, the wizard with locations: 16 areas by object count around 3 locations never all
+        // meet their targets, so the generation runs until the wizard's Cancel ends it, keeping
+        // the best assignment found: an owner per location, every area in one.
+        [Fact]
+        public void GenerateWizardWithLocations_RunsUntilTheWizardsCancel_AndKeepsAnOwnerPerLocation()
+        {
+            Layer layer = Areas();
+            layer.SetSegmentation(true);
+            Locations();
+            string last = null;
+            int running = 0;
+            Timer next = new Timer { Interval = 100 };
+            next.Tick += (s, e) =>
+            {
+                Form wizard = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (wizard == null)
+                    return;
+                if (wizard.GetType().Name != "DistrictWizard")
+                {
+                    wizard.DialogResult = DialogResult.Cancel;
+                    return;
+                }
+                object step = Get(wizard, "CurrentStep");
+                if (last == step.GetType().Name)
+                {
+                    if (last == "Execute" && ++running == 20)
+                        ((Button)Get(wizard, "cancel")).PerformClick();
+                    return;
+                }
+                last = step.GetType().Name;
+                if (last == "ChooseBaseLayer")
+                    ((ComboBox)Get(step, "cbBaseLayer")).SelectedItem = layer;
+                if (last == "ChooseAction")
+                    ((RadioButton)Get(step, "rbGenerateLocations")).Checked = true;
+                wizard.BeginInvoke(new Action(((Button)Get(wizard, "next")).PerformClick));
+            };
+            next.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictGenerateWizard" });
+            }
+            finally
+            {
+                next.Dispose();
+            }
+
+            Layer owners = layer.OwnerLayer;
+            Assert.Equal(3, owners.ObjectCount);
+            Assert.Equal(16, Enumerable.Range(0, 3).Sum(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length));
+        }
+
         // J56, optimize: it runs until the status bar's cancel button ends it, and keeps the
         // best assignment found: both owners end near 680.
         [Fact]

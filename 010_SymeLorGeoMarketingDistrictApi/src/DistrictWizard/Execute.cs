@@ -80,48 +80,51 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             if (_DistrictHandler.OptimizeColumn != null)
                 districtLayer.AddObjectiveColumn(DistrictTools.ToBackendColumnKey(_DistrictHandler.OptimizeColumn.Key), 1);
 
-            switch (_DistrictHandler.DistrictWizardAction)
+            Run(districtLayer, delegate
             {
-                case DistrictWizardAction.GenerateNew:
-                    districtLayer.Generate(_DistrictHandler.RegionCount, false);
-                    break;
-                case DistrictWizardAction.GenerateLocation:
-                    {
-                        Layer locations = _DistrictHandler.LocationLayer;
-                        Point[] points = new Point[locations.ObjectCount];
-                        double[] weights = new double[points.Length];
-                        string[] names = new string[points.Length];
-                        for (int i = 0; i < points.Length; i++)
-                        {
-                            points[i] = locations.GetObjectCentroid(i);
-                            weights[i] = _DistrictHandler.PointLayerWeightColumn == null ? 1.0 : Convert.ToDouble(locations.GetValue(i, _DistrictHandler.PointLayerWeightColumn.Index));
-                            names[i] = locations.GetFormattedValue(i, locations.IdColumn.Index);
-                        }
-                        districtLayer.Generate(points.Length, points, weights, names, false);
+                switch (_DistrictHandler.DistrictWizardAction)
+                {
+                    case DistrictWizardAction.GenerateNew:
+                        districtLayer.Generate(_DistrictHandler.RegionCount, false);
                         break;
-                    }
-                case DistrictWizardAction.GenerateCustomer:
-                    {
-                        Layer customers = _DistrictHandler.CustomerLayer;
-                        int matchColumn = DistrictTools.ToBackendColumnKey(_DistrictHandler.CustomerLayerMatchColumn.Key);
-                        Layer locations = _DistrictHandler.LocationLayer;
-                        if (locations == null)
+                    case DistrictWizardAction.GenerateLocation:
                         {
-                            districtLayer.GenerateFromPoints(customers.InternalLayer, matchColumn);
+                            Layer locations = _DistrictHandler.LocationLayer;
+                            Point[] points = new Point[locations.ObjectCount];
+                            double[] weights = new double[points.Length];
+                            string[] names = new string[points.Length];
+                            for (int i = 0; i < points.Length; i++)
+                            {
+                                points[i] = locations.GetObjectCentroid(i);
+                                weights[i] = _DistrictHandler.PointLayerWeightColumn == null ? 1.0 : Convert.ToDouble(locations.GetValue(i, _DistrictHandler.PointLayerWeightColumn.Index));
+                                names[i] = locations.GetFormattedValue(i, locations.IdColumn.Index);
+                            }
+                            districtLayer.Generate(points.Length, points, weights, names, false);
                             break;
                         }
-                        // The locations seed the territories named by their match values.
-                        Point[] points = new Point[locations.ObjectCount];
-                        string[] names = new string[points.Length];
-                        for (int i = 0; i < points.Length; i++)
+                    case DistrictWizardAction.GenerateCustomer:
                         {
-                            points[i] = locations.GetObjectCentroid(i);
-                            names[i] = locations.GetFormattedValue(i, _DistrictHandler.LocationLayerMatchColumn.Index);
+                            Layer customers = _DistrictHandler.CustomerLayer;
+                            int matchColumn = DistrictTools.ToBackendColumnKey(_DistrictHandler.CustomerLayerMatchColumn.Key);
+                            Layer locations = _DistrictHandler.LocationLayer;
+                            if (locations == null)
+                            {
+                                districtLayer.GenerateFromPoints(customers.InternalLayer, matchColumn);
+                                break;
+                            }
+                            // The locations seed the territories named by their match values.
+                            Point[] points = new Point[locations.ObjectCount];
+                            string[] names = new string[points.Length];
+                            for (int i = 0; i < points.Length; i++)
+                            {
+                                points[i] = locations.GetObjectCentroid(i);
+                                names[i] = locations.GetFormattedValue(i, _DistrictHandler.LocationLayerMatchColumn.Index);
+                            }
+                            districtLayer.GenerateFromPoints(customers.InternalLayer, matchColumn, points, names);
+                            break;
                         }
-                        districtLayer.GenerateFromPoints(customers.InternalLayer, matchColumn, points, names);
-                        break;
-                    }
-            }
+                }
+            });
             NameOwners(districtLayer, _DistrictHandler.NamingLayer, _DistrictHandler.NamingColumn);
 
             if (_DistrictHandler.CreateSecondLevel)
@@ -131,8 +134,27 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
                 secondLevel.OwnerNamePattern = _DistrictHandler.SecondLevelRegionPatternString;
                 if (_DistrictHandler.SecondLevelOptimizeColumn != null)
                     secondLevel.AddObjectiveColumn(DistrictTools.ToBackendColumnKey(_DistrictHandler.SecondLevelOptimizeColumn.Key), 1);
-                secondLevel.Generate(_DistrictHandler.SecondLevelRegionCount, false);
+                Run(secondLevel, delegate { secondLevel.Generate(_DistrictHandler.SecondLevelRegionCount, false); });
                 NameOwners(secondLevel, _DistrictHandler.SecondLevelNamingLayer, _DistrictHandler.SecondLevelNamingColumn);
+            }
+        }
+
+        /// <summary>
+        /// A generation optimizes until its owners meet their targets, which the owners of few
+        /// objects may never do: it runs as an optimization does (its progress in the status bar),
+        /// and the wizard's Cancel ends it, keeping the best assignment found.
+        /// </summary>
+        private void Run(IDistrictLayer districtLayer, Action generate)
+        {
+            EventHandler end = delegate { districtLayer.EndOptimization(); };
+            Wizard.CancelClicked += end;
+            try
+            {
+                DistrictManager.Instance.RunOptimization(districtLayer, generate);
+            }
+            finally
+            {
+                Wizard.CancelClicked -= end;
             }
         }
 
