@@ -13,6 +13,24 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
 {
     public partial class DistrictApiTests
     {
+        // J54, territory from a column, as the table's context menu runs it behind its licence
+        // check: each area goes to the owner named by its value in the column.
+        [Fact]
+        public void CreateTerritoryFromColumn_MakesAnOwnerPerValueOfThePlainColumn()
+        {
+            Layer layer = Areas();
+            Column rep = layer.InsertColumn("Rep", LayerColumnType.String, -1);
+            layer.BeginSetValues(new[] { rep });
+            for (int i = 0; i < 16; i++)
+                layer.SetValue(i, rep.Index, new[] { "Ann", "Bob", "Cy" }[i % 3]);
+            layer.EndSetValues();
+
+            Layer owners = layer.CreateTerritoryFromColumn(null, rep.Index);
+
+            Assert.Equal(owners.Key, layer.OwnerLayer.Key);
+            Assert.Equal(new[] { "Ann:6", "Bob:5", "Cy:5" }, Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetFormattedValue(o, owners.IdColumn.Index) + ":" + owners.GetMemberKeys(owners.GetObjectKey(o)).Length).OrderBy(n => n));
+        }
+
         // J55, generate with maximum values: the owners grow until the checked column reaches its
         // maximum, so every area is in an owner and no owner holds more than the maximum.
         [Fact]
@@ -102,6 +120,57 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Layer owners = layer.OwnerLayer;
             Assert.Equal(new[] { "East", "South", "West" }, Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetFormattedValue(o, owners.IdColumn.Index)).OrderBy(n => n));
             Assert.Equal(16, Enumerable.Range(0, owners.ObjectCount).Sum(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length));
+        }
+
+        // J55, the wizard with locations: 16 areas by object count around 3 locations never all
+        // meet their targets, so the generation runs until the wizard's Cancel ends it, keeping
+        // the best assignment found: an owner per location, every area in one.
+        [Fact]
+        public void GenerateWizardWithLocations_RunsUntilTheWizardsCancel_AndKeepsAnOwnerPerLocation()
+        {
+            Layer layer = Areas();
+            layer.SetSegmentation(true);
+            Locations();
+            string last = null;
+            int running = 0;
+            Timer next = new Timer { Interval = 100 };
+            next.Tick += (s, e) =>
+            {
+                Form wizard = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (wizard == null)
+                    return;
+                if (wizard.GetType().Name != "DistrictWizard")
+                {
+                    wizard.DialogResult = DialogResult.Cancel;
+                    return;
+                }
+                object step = Get(wizard, "CurrentStep");
+                if (last == step.GetType().Name)
+                {
+                    if (last == "Execute" && ++running == 20)
+                        ((Button)Get(wizard, "cancel")).PerformClick();
+                    return;
+                }
+                last = step.GetType().Name;
+                if (last == "ChooseBaseLayer")
+                    ((ComboBox)Get(step, "cbBaseLayer")).SelectedItem = layer;
+                if (last == "ChooseAction")
+                    ((RadioButton)Get(step, "rbGenerateLocations")).Checked = true;
+                wizard.BeginInvoke(new Action(((Button)Get(wizard, "next")).PerformClick));
+            };
+            next.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictGenerateWizard" });
+            }
+            finally
+            {
+                next.Dispose();
+            }
+
+            Layer owners = layer.OwnerLayer;
+            Assert.Equal(3, owners.ObjectCount);
+            Assert.Equal(16, Enumerable.Range(0, 3).Sum(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length));
         }
 
         // J56, optimize: it runs until the status bar's cancel button ends it, and keeps the
@@ -220,6 +289,8 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             map.Layout.StartTransaction("TA_Map_AddLayer");
             map.ElementRoot.InsertLayer(layer.OwnerLayer, -1);
             map.Layout.CommitTransaction();
+            // a point layer in the map brings the report's location step in
+            Locations();
             string folder = Path.Combine(_started.Dir, "report-" + Guid.NewGuid().ToString("N"));
 
             ClickTool("DistrictRegionReport", "DistrictReportWizard", form =>
@@ -232,7 +303,9 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             string index = File.ReadAllText(Path.Combine(folder, "index.html"));
             Assert.Contains("Big", index);
             Assert.Contains("Small", index);
+            Assert.True(File.Exists(Path.Combine(folder, "map.png")));
             Assert.True(File.Exists(Path.Combine(folder, "chart.png")));
+            Assert.True(File.Exists(Path.Combine(folder, "report.css")));
             for (int i = 0; i < layer.OwnerLayer.ObjectCount; i++)
                 Assert.True(File.Exists(Path.Combine(folder, "region_" + layer.OwnerLayer.GetObjectKey(i), "map.png")));
         }
