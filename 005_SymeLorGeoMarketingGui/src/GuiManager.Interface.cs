@@ -32,12 +32,12 @@ namespace SymeLor.GeoMarketing.Gui
 
 		/// <summary>
 		/// A layout control outside the document windows (a plug-in's) that the GUI treats as the
-		/// active one.
+		/// active one; its map becomes the active map.
 		/// </summary>
 		public Control igmExternalActiveLayoutControl
 		{
 			get { return _ExternalActiveLayoutControl; }
-			set { _ExternalActiveLayoutControl = (LayoutControl)value; }
+			set { _ExternalActiveLayoutControl = (LayoutControl)value; OnActiveMapChanged(); }
 		}
 
 		public Control igmGetLayoutControl(Layout Layout)
