@@ -1468,9 +1468,9 @@ namespace SymeLor.GeoMarketing.EditorApi
 					StringTable.Get("MsgTitle_Error"), MessageBoxButtons.OK, MessageBoxIcon.Stop);
 				return;
 			}
-			// Segmentation is toggled only for line layers. Owner layers are rejected before this
-			// point.
-			if (ml != null && ml.Layer.Type == Api.LayerType.Line)
+			// Segmentation is toggled only for polygon layers (the Backend segments polygons only).
+			// Owner layers are rejected before this point.
+			if (ml != null && ml.Layer.Type == Api.LayerType.Polygon)
 				ml.Layer.SetSegmentation(!ml.Layer.IsSegmented);
 		}
 		internal void EditorFormActivated(bool Activated)
