@@ -1349,6 +1349,7 @@ namespace SymeLor.GeoMarketing.Editor
 
             List<ErrorGeoIndexElement> edgeList = new List<ErrorGeoIndexElement>();
             List<ErrorGeoIndexElement> giList = new List<ErrorGeoIndexElement>();
+            List<ErrorGeoIndexElement> giIncoming = new List<ErrorGeoIndexElement>();
             Dictionary<Drawing.Point, int> indexTable = new Dictionary<Drawing.Point, int>();
             Interfaces.GenericGeoIndex<int> layerObjectIndex = null;
 
@@ -1413,7 +1414,11 @@ namespace SymeLor.GeoMarketing.Editor
 						{
 							// At a branch, the continuation with the smallest angle returned by
 							// CalcRightHandAngle is taken, which keeps the walk on the tightest
-							// ring.
+							// ring. An edge coming into the vertex at a smaller angle (or along the
+							// same edge) claims the next continuation after it, so the rings found
+							// do not cross.
+							giIncoming.Clear();
+							gapOverlapIndex.GetOverlapping (new BoundingBox (currentElement.Q), giIncoming);
 							int selected = 0;
 							double minimum = Double.PositiveInfinity;
 							for (int i = 0; i < giList.Count; i++)
@@ -1421,7 +1426,20 @@ namespace SymeLor.GeoMarketing.Editor
 								double angle = CalcRightHandAngle (
 									currentElement.P, currentElement.Q, giList[i].Q);
 
-								if (angle < minimum)
+								int claimed = 0;
+								for (int j = 0; j < giList.Count; j++)
+								{
+									double other = CalcRightHandAngle (currentElement.P, currentElement.Q, giList[j].Q);
+									if (other < angle || other == angle && j < i)
+										claimed--;
+								}
+								foreach (ErrorGeoIndexElement other in giIncoming)
+									if (other.Q.Equals (currentElement.Q) && !other.Equals (currentElement) &&
+										(other.P.Equals (currentElement.P) ||
+										 CalcRightHandAngle (currentElement.P, currentElement.Q, other.P) < angle))
+										claimed++;
+
+								if (claimed == 0 && angle < minimum)
 								{
 									minimum = angle;
 									selected = i;
@@ -1471,14 +1489,11 @@ namespace SymeLor.GeoMarketing.Editor
             double dvery = (double)vertex.Y - (double)comingFrom.Y;
             double dservx = (double)vertex.X - (double)goingTo.X;
             double dservy = (double)vertex.Y - (double)goingTo.Y;
-            double vecVert = Math.Sqrt(dverx * dverx + dvery * dvery);
-            double vecServ = Math.Sqrt(dservx * dservx + dservy * dservy);
-            // The cosine of the angle between the two vectors, both pointing away from the vertex.
-            // Example: (0,0)→(1,0)→(2,0) gives vectors (1,0) and (-1,0), so cos = -1 and the angle
-            // is π. Math.Acos returns 0..π, and a zero-length edge divides by zero.
-            double valueCos = (dverx * dservx + dvery * dservy) / vecVert / vecServ;
-            double angle = Math.Acos(valueCos);
-            if (angle < 0)
+            // The angle turning the first vector clockwise onto the second. Example:
+            // (0,0)→(1,0)→(2,0) gives vectors (1,0) and (-1,0), so the angle is π; a left turn
+            // gives less, a right turn more, and an edge back to comingFrom 2π.
+            double angle = -Math.Atan2(dverx * dservy - dvery * dservx, dverx * dservx + dvery * dservy);
+            if (angle <= 0)
                 angle = 2 * Math.PI + angle;
 
             return angle;
@@ -1578,6 +1593,36 @@ namespace SymeLor.GeoMarketing.Editor
 
                     if (possibleAreas.Count < 2)
                         return;
+
+                    // The centroid of the outline around overlapping objects may lie in their
+                    // overlap; every corner of an overlap lies in two objects, while that outline
+                    // has corners in one object only.
+                    foreach (Drawing.Point corner in goGeom)
+                    {
+                        testGeom.Clear();
+                        layerObjectIndex.GetOverlapping (new BoundingBox (corner), testGeom);
+                        int containing = 0;
+                        foreach (int objIdx in testGeom)
+                        {
+                            Drawing.Point[][] ioCoords = _layer.GetGeoObject_Unsorted_Impl (objIdx).GetCoords();
+                            // A corner of a part counts as inside, and holes toggle.
+                            bool inside = false;
+                            foreach (Drawing.Point[] part in ioCoords)
+                            {
+                                if (Array.IndexOf (part, corner) >= 0)
+                                {
+                                    inside = true;
+                                    break;
+                                }
+                                if (Shared.GeometryTools.PointInPolygon (corner, part))
+                                    inside = !inside;
+                            }
+                            if (inside)
+                                containing++;
+                        }
+                        if (containing < 2)
+                            return;
+                    }
 
 				    // A ring formed by one object part, enclosed by a larger part of another
 				    // object, is reported as an invalid enclave instead of an overlap.
