@@ -116,6 +116,31 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { key });
         }
 
+        // Runs the call and answers the dialog of the named form type that it shows: fill sets its
+        // fields, then its accept button is pressed.
+        static void Answer(string formType, Action<Form> fill, Action call)
+        {
+            Timer accept = new Timer { Interval = 100 };
+            accept.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == formType);
+                if (dialog != null)
+                {
+                    fill(dialog);
+                    dialog.AcceptButton.PerformClick();
+                }
+            };
+            accept.Start();
+            try
+            {
+                call();
+            }
+            finally
+            {
+                accept.Dispose();
+            }
+        }
+
         // A part tool is chosen and the part whose square has the given corner is clicked in the
         // editor's map: the mouse move over it finds the part, the mouse down waits for the
         // button's release (posted here) and then acts on it.
@@ -210,35 +235,65 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             layer.SelectAll(true);
 
             // The merge tool asks for the merged object's values; its proposal is accepted.
-            Timer accept = new Timer { Interval = 100 };
-            accept.Tick += (s, e) =>
-            {
-                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogGetMergedObjectData");
-                if (dialog != null)
-                    dialog.AcceptButton.PerformClick();
-            };
-            accept.Start();
-            try
-            {
-                ClickTool("MergeObjects");
-            }
-            finally
-            {
-                accept.Dispose();
-            }
+            Answer("DialogGetMergedObjectData", dialog => { }, () => ClickTool("MergeObjects"));
 
             Assert.Equal(1, layer.ObjectCount);
             Assert.Equal(3, Convert.ToInt32(layer.GetValue(0, layer.Columns.GetFirstColumnWithName("Sales").Index)));
         }
 
         [Fact]
+        public void MergeByValueTool_AsProposed_KeepsTheAreasOfDifferentValuesApart()
+        {
+            // Sales is 1, 2 and 3; the proposed count of characters keeps the values whole.
+            Layer layer = EditAreas(new Point(0, 0), new Point(1, 0), new Point(2, 0));
+
+            Answer("DialogMergeObjectsUsingData", dialog => dialog.Controls.OfType<ComboBox>().Single().SelectedItem = "Sales", () => ClickTool("MergeByValue"));
+
+            Assert.Equal(3, layer.ObjectCount);
+        }
+
+        [Fact]
+        public void SegmentationTool_SegmentsTheAreasOfTheWorkLayer()
+        {
+            Layer layer = EditAreas(new Point(0, 0), new Point(1, 0));
+
+            ClickTool("ChangeSegmentation");
+
+            Assert.True(layer.IsSegmented);
+        }
+
+        // The layer list shows the editor's map while the editor is active; the tool generalizes
+        // the layers selected there (the work layer).
+        [Fact]
+        public void GeneralizeTool_GeneralizesTheWorkLayerOfTheEditor()
+        {
+            // A circle of about 100 km radius with 72 vertices.
+            Layer layer = NewAreas();
+            layer.AddGeoObject(new[] { Enumerable.Range(0, 73).Select(i => new Point(8000000 + (int)Math.Round(1000000 * Math.Cos(i * Math.PI / 36)), 50000000 + (int)Math.Round(1000000 * Math.Sin(i * Math.PI / 36)))).ToArray() });
+            Edit(layer);
+
+            Answer("DialogGeneralize", dialog =>
+            {
+                NumericUpDown[] values = dialog.Controls.OfType<NumericUpDown>().ToArray();
+                values[0].Value = 30;
+                values[1].Value = 1000000;
+            }, () => ClickTool("Generalize"));
+
+            Assert.InRange(layer.GetGeoObjectCoordinates(0)[0].Length, 4, 71);
+        }
+
+        [Fact]
         public void ErrorChecker_ListsTheGapAndTheOverlap_EachWithItsObjects()
         {
             // Eight squares around an empty middle square (a gap), and apart from them two 2 x 1
-            // rectangles lying half over each other (an overlap); the objects are named by their IDs.
+            // rectangles lying half over each other (an overlap), and two 8 x 8 squares side by side
+            // whose shared edge bows from the left one into the right one (an overlap meeting only at
+            // the shared corners); the objects are named by their IDs.
             Layer layer = NewAreas(Enumerable.Range(0, 9).Where(i => i != 4).Select(i => new[] { new Point(i % 3, i / 3) }).ToArray());
             foreach (int x in new[] { 8100000, 8110000 })
                 layer.AddGeoObject(new[] { 0, 1, 2, 2, 1, 0, 0 }.Select((dx, i) => new Point(x + 10000 * dx, i >= 3 && i < 6 ? 50010000 : 50000000)).ToArray());
+            foreach (int[] xy in new[] { new[] { 36, 0, 28, 0, 28, 8, 36, 8, 36, 0 }, new[] { 28, 0, 20, 0, 20, 8, 28, 8, 32, 3, 28, 0 } })
+                layer.AddGeoObject(Enumerable.Range(0, xy.Length / 2).Select(i => new Point(8000000 + 10000 * xy[2 * i], 50000000 + 10000 * xy[2 * i + 1])).ToArray());
             layer.BeginSetValues(new[] { layer.IdColumn });
             for (int i = 0; i < layer.ObjectCount; i++)
                 layer.SetValue(i, layer.IdColumn.Index, "ID" + i);
@@ -254,9 +309,9 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             start.GetType().GetMethod("PerformClick", Any).Invoke(start, null);
 
             ListView errors = (ListView)Get(checker, "lvErrors");
-            // The entries name the objects around the gap and the two overlapping ones.
-            Assert.Equal(new[] { "Areas: ID1, Areas: ID3, Areas: ID4, Areas: ID6", "Areas: ID8, Areas: ID9" },
-                errors.Items.Cast<ListViewItem>().Select(e => string.Join(", ", e.SubItems[1].Text.Split(new[] { ", " }, StringSplitOptions.None).OrderBy(o => o))).Distinct().OrderBy(o => o));
+            // One entry each, naming the objects around the gap and the two overlapping ones.
+            Assert.Equal(new[] { "Areas: ID1, Areas: ID3, Areas: ID4, Areas: ID6", "Areas: ID10, Areas: ID11", "Areas: ID8, Areas: ID9" },
+                errors.Items.Cast<ListViewItem>().Select(e => string.Join(", ", e.SubItems[1].Text.Split(new[] { ", " }, StringSplitOptions.None).OrderBy(o => o, StringComparer.Ordinal))).OrderBy(o => o, StringComparer.Ordinal));
             Assert.All(errors.Items.Cast<ListViewItem>(), e => Assert.Equal("Error checker control error text gap or overlap", e.Text));
 
             // Clicked again, the tool hides the error checker, which lets go of the map.
