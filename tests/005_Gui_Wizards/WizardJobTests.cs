@@ -121,6 +121,37 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("200", Convert.ToString(layer.GetValue(2, layer.Columns.GetFirstColumnWithName("Sales").Index)));
         }
 
+        // J8 with a row whose Lat cell is empty: the error step shows that row (the grid is bound
+        // before its error marks under Mono, which raised SelectionChanged on none) and the
+        // import goes on with the other rows.
+        [Fact]
+        public void ImportWizard_ShowsARowWithoutPositionInTheErrorStep_AndImportsTheOthers()
+        {
+            string csv = Path.Combine(_started.Dir, "NoLat.csv");
+            File.WriteAllLines(csv, new[] { "Name;Lon;Lat", "North;8.5;50.1", "South;8.6;", "East;8.8;50.0" });
+            using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
+            {
+                wizard.Show(_started.App.Gui.MdiParent);
+                Pump();
+                ((RadioButton)Find(wizard, "rbFile")).Checked = true;
+                Find(wizard, "tbFileName").Text = csv;
+                Next(wizard);
+                Next(wizard);
+                ((RadioButton)Find(wizard, "rbGeoData")).Checked = true;
+                ((ComboBox)Find(wizard, "cbGeoStartX")).SelectedItem = "Lon";
+                ((ComboBox)Find(wizard, "cbGeoStartY")).SelectedItem = "Lat";
+                Assert.Equal("GetDataColumns", Next(wizard));
+                Assert.Equal("CorrectErrors", Next(wizard));
+                DataGridViewRow row = Assert.Single(((DataGridView)Find(wizard, "dataGridView1")).Rows.Cast<DataGridViewRow>());
+                Assert.Contains("South", row.Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value)));
+                Assert.Equal("DynamicImportFinished", Next(wizard));
+                ((Button)Field(wizard, "next")).PerformClick();
+            }
+            Layer layer = _started.App.Project.SearchLayer("NoLat.csv");
+            _started.App.Project.LoadResource(layer);
+            Assert.Equal(2, layer.ObjectCount);
+        }
+
         // J8, attributes into an existing layer: the wizard matches the rows of a file to the layer's
         // objects by a key column (the MatchColumn step) and writes the new column into them.
         [Fact]

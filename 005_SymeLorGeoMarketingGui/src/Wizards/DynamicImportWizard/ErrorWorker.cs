@@ -1005,8 +1005,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 
 			this._BindingSource = new BindingSource();
 			this._BindingSource.DataSource = this._DataHandler.ImportErrors.Tables[0];
-			this.dataGridView1.DataSource = _BindingSource;
 			this._ErrorMetaData = this._DataHandler.ImportErrors.Tables[1];
+			this.dataGridView1.DataSource = _BindingSource;
 
 			foreach (DataGridViewColumn col in this.dataGridView1.Columns)
 			{
