@@ -45,7 +45,9 @@ namespace SymeLor.GeoMarketing.Gui
 
         private void initialize()
         {
-            _listView.Items.Clear();
+            // A virtual list has no items of its own (VirtualListSize below); Mono refuses to clear one.
+            if (!_listView.VirtualMode)
+                _listView.Items.Clear();
             while (_listView.Columns.Count > 0)
                 _listView.Columns.RemoveAt(0);
 
@@ -53,8 +55,9 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 ColumnHeader header = new ColumnHeader();
                 header.Text = column.Name;
-                // A width of -2 sizes the column to its header text.
-                header.Width = -2;
+                // The column is as wide as its header text (what a width of -2 gives; Mono measures
+                // the items for -2, which an empty virtual list refuses to list).
+                header.Width = TextRenderer.MeasureText(column.Name, _listView.Font).Width + 15;
                 _listView.Columns.Add(header);
             }
 

@@ -74,7 +74,11 @@ namespace SymeLor.GeoMarketing.Filters
 		{
 			if (!FeatureManager.SupportsFeature("LayImport"))
 				throw new System.NotSupportedException();
+			return GetMetadataPreviewLicensed(filename);
+		}
 
+		private IDictionary<string, string> GetMetadataPreviewLicensed(string filename)
+		{
 			if (!File.Exists(filename))
 				return null;
 
@@ -104,11 +108,10 @@ namespace SymeLor.GeoMarketing.Filters
 								int count = reader.ReadInt32();
 								for(int i=0; i<count; ++i)
 								{
-									byte[] strdata = ReadLengthPrefixed(reader, fs);
-									string key = Encoding.UTF8.GetString(strdata);
-									
-									strdata = ReadLengthPrefixed(reader, fs);
-									string val = Encoding.UTF8.GetString(strdata);
+									// The strings are the metadata dictionary's (WriteState):
+									// a 7-bit encoded length and the UTF-8 bytes.
+									string key = reader.ReadString();
+									string val = reader.ReadString();
 									
 									result[key] = val;
 								}
@@ -179,7 +182,11 @@ namespace SymeLor.GeoMarketing.Filters
 		{
 			if (!FeatureManager.SupportsFeature("LayImport"))
 				throw new System.NotSupportedException();
+			return PreviewTypeLicensed(filename);
+		}
 
+		private LayerType PreviewTypeLicensed(string filename)
+		{
 			if (!File.Exists(filename))
 				return (LayerType) (-1);
 
@@ -352,7 +359,7 @@ namespace SymeLor.GeoMarketing.Filters
 								// Each entry is a key and a value, so 2*count strings are skipped.
 								for(int i=0; i<2*count; ++i)
 								{
-									ReadLengthPrefixed(reader, fs);
+									reader.ReadString();
 								}
 								break;
 							}
@@ -425,16 +432,6 @@ namespace SymeLor.GeoMarketing.Filters
 				// The progress is reset even when loading throws.
 				progressParam.FireReset();
 			}
-		}
-		
-		private static byte[] ReadLengthPrefixed(BinaryReader reader, Stream stream)
-		{
-			int len = reader.ReadInt32();
-			// A negative length or one running past the end of the stream throws instead of
-			// allocating a buffer.
-			if (len < 0 || len > stream.Length - stream.Position)
-				throw new InvalidDataException("Invalid string length in layer file.");
-			return reader.ReadBytes(len);
 		}
 		
 		private const uint RGL_MAGIC_BYTES = 0x1A4C4752;	// RGL\0x1A

@@ -142,6 +142,83 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.DoesNotContain("Old", shown);
         }
 
+        // The native layer filter behind its licence checks: each call goes to the code they guard.
+        class NativeFilterBehindTheChecks : SymeLor.GeoMarketing.Interfaces.IImportFilter
+        {
+            readonly SymeLor.GeoMarketing.Filters.NativeImportFilter _filter = new SymeLor.GeoMarketing.Filters.NativeImportFilter();
+            object Licensed(string name, params object[] args)
+            {
+                try { return _filter.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(_filter, args); }
+                catch (TargetInvocationException e) { throw e.InnerException; }
+            }
+            public string Name { get { return _filter.Name; } }
+            public string FileFilter { get { return _filter.FileFilter; } }
+            public bool SupportsStreams { get { return true; } }
+            public bool CanImport(string filename) { using (Stream s = File.OpenRead(filename)) return filename.EndsWith(".lay") && CanImport(s); }
+            public bool CanImport(Stream stream) { return (bool)Licensed("CanImportLicensed", stream); }
+            public SymeLor.GeoMarketing.Shared.LayerType PreviewType(string filename) { return (SymeLor.GeoMarketing.Shared.LayerType)Licensed("PreviewTypeLicensed", filename); }
+            public bool PreviewSegmented(string filename) { return _filter.PreviewSegmented(filename); }
+            public string GetName(string filename) { return _filter.GetName(filename); }
+            public IDictionary<string, string> GetMetadataPreview(string filename) { return (IDictionary<string, string>)Licensed("GetMetadataPreviewLicensed", filename); }
+            public bool IsIncomplete(string filename) { return _filter.IsIncomplete(filename); }
+            public SymeLor.GeoMarketing.Interfaces.BoundingBox GetBoundingBox(string filename) { return _filter.GetBoundingBox(filename); }
+            public SymeLor.GeoMarketing.Interfaces.ILayer[] Import(SymeLor.GeoMarketing.Interfaces.IBackend backend, SymeLor.GeoMarketing.Interfaces.IProject project, string filename, Progress progress, SymeLor.GeoMarketing.Interfaces.IProjectFolder folder)
+            {
+                using (Stream s = File.OpenRead(filename)) return Import(backend, project, s, progress, folder);
+            }
+            public SymeLor.GeoMarketing.Interfaces.ILayer[] Import(SymeLor.GeoMarketing.Interfaces.IBackend backend, SymeLor.GeoMarketing.Interfaces.IProject project, Stream stream, Progress progress, SymeLor.GeoMarketing.Interfaces.IProjectFolder folder)
+            {
+                return (SymeLor.GeoMarketing.Interfaces.ILayer[])Licensed("ImportLicensed", backend, project, stream, progress, folder);
+            }
+            public string[] GetTouchedFiles(string filename) { return _filter.GetTouchedFiles(filename); }
+        }
+
+        // J12: replacing a project layer by a newer template of it (a native layer file with its
+        // metadata, written by the export filter), behind the filters' licence checks: the dialog
+        // finds the template by the metadata the file's header holds, and OK runs to the result;
+        // the map then shows the template's objects.
+        [Fact]
+        public void ReplaceLayer_ReplacesTheLayerByANewerTemplateOfIt()
+        {
+            Layer zones = Areas("Zones", 2), newer = Areas("Zones", 3);
+            foreach (Layer layer in new[] { zones, newer })
+            {
+                layer.Metadata["LayerKey"] = "Zones";
+                layer.Metadata["LayerLanguage"] = "EN";
+                layer.Metadata["LayerVersion"] = layer == zones ? "1" : "2";
+            }
+            Map map = MapOf(zones);
+            string folder = Path.Combine(_started.Dir, Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            using (FileStream fs = File.Create(Path.Combine(folder, "zones.lay")))
+                Call(new SymeLor.GeoMarketing.Filters.NativeExportFilter(), "ExportLicensed", newer.BackendLayer, fs, _started.App.InternalApplication, _project.InternalProject, null, false, "Zones");
+            _project.CloseResource(newer);
+            _project.DeleteResource(newer);
+            FieldInfo filters = typeof(SymeLor.GeoMarketing.Filters.Directory).GetField("_importFilters", Any);
+            object licensed = filters.GetValue(null);
+            filters.SetValue(null, new SymeLor.GeoMarketing.Interfaces.IImportFilter[] { new NativeFilterBehindTheChecks() });
+            _started.App.InternalApplication.SetTemplateRootDir(folder);
+            try
+            {
+                using (Form form = (Form)Activator.CreateInstance(Module.GetType("SymeLor.GeoMarketing.QuickStart.frmTaskReplaceProjectLayer"), true))
+                {
+                    form.Show();
+                    Assert.Equal("Zones", Assert.Single(((ListBox)form.Controls.Find("lbTemplates", true)[0]).Items.Cast<string>()));
+                    ((RadioButton)form.Controls.Find("rbNoBackup", true)[0]).Checked = true;
+                    Assert.Equal(0, ModalDialogs.Close("frmUnexpectedException", ((Button)form.Controls.Find("btnOK", true)[0]).PerformClick));
+                    Assert.True(form.Controls.Find("btnClose", true)[0].Visible);
+                }
+            }
+            finally
+            {
+                filters.SetValue(null, licensed);
+                _started.App.InternalApplication.SetTemplateRootDir(_started.App.Settings.TemplatePath);
+            }
+            Layer shown = map.MapLayers.Cast<MapLayer>().Single().Layer;
+            Assert.Equal("2", shown.Metadata["LayerVersion"]);
+            Assert.Equal(3, shown.ObjectCount);
+        }
+
         // J65: the composition list lists for each zone the base objects in it and is written as
         // a spreadsheet (the parameters the dialog hands to its OkClicked handler).
         [Fact]
