@@ -473,7 +473,9 @@ namespace Infragistics.Win.UltraWinToolbars
                 if (c != null) { c.Visible = true; dd.Items.Add(new ToolStripControlHost(c) { AutoSize = false, Size = c.Size }); }
             };
             item.DropDownOpened += delegate { UltraToolbarsManager m = ToolbarsManager; if (m != null) m.OnAfterToolDropdown(this); };
-            item.DropDownClosed += delegate { UltraToolbarsManager m = ToolbarsManager; if (m != null) m.OnAfterToolCloseup(this); };
+            // the control is the tool's, shared by all its items: the closed popup lets go of it, so that
+            // disposing an old item (a menu filled again) does not dispose it with the item's host
+            item.DropDownClosed += delegate { UltraToolbarsManager m = ToolbarsManager; if (m != null) m.OnAfterToolCloseup(this); dd.Items.Clear(); };
             return item;
         }
     }
