@@ -1256,22 +1256,26 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
-        /// Copies every setting that differs into dest through dest's own properties, so dest
-        /// raises its change events for exactly the settings that change.
+        /// Copies the settings that Copy hands on and that differ into dest through dest's own
+        /// properties, so dest raises its change events for exactly the settings that change. The
+        /// other settings (those a copy made by Copy does not hold) keep what dest holds.
         /// </summary>
         public void CopyWithCheck(Settings dest)
         {
+            // Copy onto fresh settings takes the copied settings only; the others stay at their defaults in both
+            Settings before = new Settings(null);
+            dest.Copy(before);
+            Settings after = new Settings(null);
+            this.Copy(after);
             foreach (System.Reflection.PropertyInfo pi in typeof(Settings).GetProperties())
             {
                 if (!pi.CanRead || !pi.CanWrite || pi.GetIndexParameters().Length > 0)
                     continue;
-                object value = pi.GetValue(this, null);
-                object old = pi.GetValue(dest, null);
+                object value = pi.GetValue(after, null);
+                object old = pi.GetValue(before, null);
                 if (!Equals(value, old) && !(value is Array && old is Array && SameItems((Array)value, (Array)old)))
-                    pi.SetValue(dest, value, null);
+                    pi.SetValue(dest, pi.GetValue(this, null), null);
             }
-            dest.SetReportSettings(GetReportSettings());
-            dest.SetRoutingSettings(GetRoutingSettings());
         }
 
         private static bool SameItems(Array a, Array b)

@@ -50,5 +50,33 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 _app.Settings.ShowQuickInfo = before;
             }
         }
+
+        // Opening and closing the page writes back only what its copy of the settings holds: the
+        // layout snap size and the report settings, which the copy lacks, keep their values.
+        [Fact]
+        public void ExtrasOptions_ClosingThePage_KeepsTheSettingsItsCopyDoesNotHold()
+        {
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            ToolBase tool = ribbon.Tools["ExtrasOptions"];
+            int snap = _app.Settings.LayoutSnapSize;
+            ReportSettings report = _app.Settings.GetReportSettings();
+            try
+            {
+                _app.Settings.LayoutSnapSize = 300;
+                ReportSettings changed = _app.Settings.GetReportSettings();
+                changed.BitmapsResolution = 200;
+                _app.Settings.SetReportSettings(changed);
+                typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(ribbon, new object[] { tool });
+                typeof(UltraToolbarsManager).GetMethod("OnAfterToolCloseup", Any).Invoke(ribbon, new object[] { tool });
+                Assert.Equal(300, _app.Settings.LayoutSnapSize);
+                Assert.Equal(200, _app.Settings.GetReportSettings().BitmapsResolution);
+            }
+            finally
+            {
+                _app.Settings.LayoutSnapSize = snap;
+                _app.Settings.SetReportSettings(report);
+            }
+        }
     }
 }
