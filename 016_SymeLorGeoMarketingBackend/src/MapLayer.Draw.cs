@@ -96,6 +96,10 @@ namespace SymeLor.GeoMarketing.Backend
 
 				if (metafile)
 				{
+					// Mono's libgdiplus records nothing into a metafile, and drawing through the HDC of a
+					// metafile's Graphics ends the process there: no picture is made.
+					if (Type.GetType("Mono.Runtime") != null)
+						return null;
 					Metafile result;
 					using (Bitmap reference = new Bitmap(1, 1))
 					using (Graphics referenceGraphics = Graphics.FromImage(reference))

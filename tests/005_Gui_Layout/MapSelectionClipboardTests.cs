@@ -111,6 +111,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.NotEmpty(target.ElementRoot.GetChildMapLayers());
         }
 
+        // J68: the copy of the work layer's selected objects goes on the clipboard without their
+        // picture (libgdiplus records no metafile; drawing into one ended the process) and is
+        // pasted into another work layer.
+        [Fact]
+        public void EditCopy_OfTwoSelectedObjects_IsPastedIntoAnotherLayer()
+        {
+            SelectedSquares();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            Assert.Equal(0, Click("EditCopy"));
+            Layer other = map.Layout.Project.NewLayer("Other squares", LayerType.Polygon, null);
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            map.WorkLayer = map.ElementRoot.InsertLayer(other, -1);
+            map.Layout.CommitTransaction();
+            Assert.Equal(0, Click("EditPaste"));
+            Assert.Equal(2, other.ObjectCount);
+        }
+
         [Fact]
         public void EditCopy_OfALayoutElement_IsPastedBackAsASecondElement()
         {

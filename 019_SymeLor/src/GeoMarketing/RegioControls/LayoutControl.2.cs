@@ -794,7 +794,8 @@ namespace SymeLor.GeoMarketing.RegioControls
 							COPIED_MAPLAYER_DATA.MapLayerKey = _ActiveMap.WorkLayer.Key;
 							COPIED_MAPLAYER_DATA.MapKey = _ActiveMap.Key;
 						}
-						mf.Dispose();
+						if (mf != null)
+							mf.Dispose();
 					}
 					catch(Exception e)
 					{
