@@ -1503,6 +1503,15 @@ namespace SymeLor.GeoMarketing.Api
             dest.DefaultMapScales = this.DefaultMapScales;
 
             dest.DefNoOfColorCombinationColors = this.DefNoOfColorCombinationColors;
+
+            // The layout snapping and the territory names, which the options page shows as well.
+            dest.LayoutSnapSize = this.LayoutSnapSize;
+            dest.SnapOnGrid = this.SnapOnGrid;
+            dest.SnapOnLayoutElements = this.SnapOnLayoutElements;
+            dest.TerritoryLayerNames_de = this.TerritoryLayerNames_de;
+            dest.TerritoryLayerNames_en = this.TerritoryLayerNames_en;
+            dest.TerritoryObjectPattern_de = this.TerritoryObjectPattern_de;
+            dest.TerritoryObjectPattern_en = this.TerritoryObjectPattern_en;
         }
 
 
