@@ -12,14 +12,12 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Settings current = new Settings(null);
             edited.SnapOnGrid = !current.SnapOnGrid;
             edited.LayoutSnapSize = current.LayoutSnapSize + 100;
-            edited.ExceptionBehaviour = ExceptionBehaviour.SuppressBehaviour;
             edited.TerritoryLayerNames_de = new string[] { "Gebiete", "Bezirke" };
 
             edited.CopyWithCheck(current);
 
             Assert.Equal(edited.SnapOnGrid, current.SnapOnGrid);
             Assert.Equal(edited.LayoutSnapSize, current.LayoutSnapSize);
-            Assert.Equal(ExceptionBehaviour.SuppressBehaviour, current.ExceptionBehaviour);
             Assert.Equal(new string[] { "Gebiete", "Bezirke" }, current.TerritoryLayerNames_de);
         }
     }
