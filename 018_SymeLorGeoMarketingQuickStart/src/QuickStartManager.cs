@@ -44,10 +44,10 @@ namespace SymeLor.GeoMarketing.QuickStart {
 
         /// <summary>
         /// The district wizard belongs to the district plug-in, which offers it as its tool
-        /// "DistrictGenerateWizard".
+        /// "DistrictGenerateWizard"; the click is handed on as the toolbar hands on plug-in tools.
         /// </summary>
         public static void ExecTask_ShowDistrictWizard() {
-            GuiComponentAccessor.Instance.ToolClick("DistrictGenerateWizard");
+            GuiManager.Instance.OnCustomToolClick("DistrictGenerateWizard");
         }
 
         public static void ExecTask_ReplaceProjectLayer() {
