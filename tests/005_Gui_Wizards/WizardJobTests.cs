@@ -268,6 +268,19 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Same(mapLayer.Presentations.Abc, mapLayer.Presentations.ActivePresentation);
         }
 
+        // J18: for absolute and relative shading the columns step offers the number columns, whole and
+        // decimal, and no text column.
+        [Fact]
+        public void ShadingWizard_OffersTheNumberColumnsForAbsoluteShading()
+        {
+            Layer layer = Shops("Decimals");
+            layer.InsertColumn("Revenue", LayerColumnType.FloatingPoint, -1, 0);
+            object handler = Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard.ShadingHandler", true), true);
+            handler.GetType().GetProperty("TargetLayer").SetValue(handler, Show(layer));
+            handler.GetType().GetProperty("EndPoint").SetValue(handler, Enum.Parse(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard.ShadingWizardEndPoints", true), "Absolute"));
+            Assert.Equal(new[] { "Sales", "Revenue" }, ((IEnumerable)Call(handler, "GetFittingColumns")).Cast<Column>().Select(c => c.Name));
+        }
+
         // J41: the circle wizard's handler draws one circle per location and radius into a new layer.
         [Fact]
         public void CircleWizard_MakesCirclesAroundTheLocations()

@@ -137,7 +137,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 // True as soon as any column is not relative.
                 for (int i = 0; i < _MapLayer.Layer.Columns.Count; i++)
                 {
-                    if (_MapLayer.Layer.Columns[i].Type != LayerColumnType.FloatingPoint)
+                    if (_MapLayer.Layer.Columns[i].Type != LayerColumnType.String)
                     {
                         return true;
                     }
@@ -160,7 +160,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 
                 for (int i = 0; i < _MapLayer.Layer.Columns.Count; i++)
                 {
-                    if (_MapLayer.Layer.Columns[i].Type != LayerColumnType.FloatingPoint)
+                    if (_MapLayer.Layer.Columns[i].Type != LayerColumnType.String)
                     {
                         return true;
                     }
@@ -294,7 +294,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                     case ShadingWizardEndPoints.Relative:
                         {
                             //check the type of the column
-                            if (column.Type == LayerColumnType.FloatingPoint)
+                            if (column.Type == LayerColumnType.String)
                             {
                                 continue;
                             }
@@ -328,7 +328,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                         break;
                     case ShadingWizardEndPoints.LocationDefault:
                         {
-                            if (column.Type == LayerColumnType.FloatingPoint)
+                            if (column.Type == LayerColumnType.String)
                             {
                                 continue;
                             }
@@ -370,7 +370,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
             {
                 for (int i = 0; i < _SelectedColumns.Length; i++)
                 {
-                    if (_SelectedColumns[i].Type == LayerColumnType.FloatingPoint)
+                    if (_SelectedColumns[i].Type == LayerColumnType.String)
                     {
                         absolutes++;
                     }
@@ -1180,7 +1180,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 // Takes the first non-relative column as the stream column.
                 for (int i = 0; i < _MapLayer.Layer.Columns.Count; i++)
                 {
-                    if (_MapLayer.Layer.Columns[i].Type != LayerColumnType.FloatingPoint)
+                    if (_MapLayer.Layer.Columns[i].Type != LayerColumnType.String)
                     {
                         found = true;
                         desc.StreamColumnKey = _MapLayer.Layer.Columns[i].Key;
@@ -1325,7 +1325,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
             {
                 order_Symbol = 0;
                 //if its really a columntype we change our defaultselection
-                if (_MapLayer.Layer.Columns[columnKeys[order_Symbol]].Type == LayerColumnType.FloatingPoint)
+                if (_MapLayer.Layer.Columns[columnKeys[order_Symbol]].Type == LayerColumnType.String)
                 {
                     useCategoryFlags[0] = true;
                 }
@@ -1361,7 +1361,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                         order_Color = i;
 
                         //if its really a columntype we change our defaultselection
-                        if (_MapLayer.Layer.Columns[columnKeys[order_Color]].Type == LayerColumnType.FloatingPoint)
+                        if (_MapLayer.Layer.Columns[columnKeys[order_Color]].Type == LayerColumnType.String)
                         {
                             useCategoryFlags[order_Color] = true;
                             break;
@@ -1400,7 +1400,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                     {
                         order_Size = i;
                         //if its really a columntype we change our defaultselection
-                        if (_MapLayer.Layer.Columns[columnKeys[order_Size]].Type == LayerColumnType.FloatingPoint)
+                        if (_MapLayer.Layer.Columns[columnKeys[order_Size]].Type == LayerColumnType.String)
                         {
                             useCategoryFlags[order_Size] = true;
                             break;
