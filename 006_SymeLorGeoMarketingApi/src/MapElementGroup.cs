@@ -112,7 +112,9 @@ namespace SymeLor.GeoMarketing.Api
                     }
                     IMapMixin mixin = (IMapMixin)item;
                     BackgroundMap treeMap = Map.Application.BackgroundProjectTree.FindLayout(mixin.MetadataKey);
-                    if (treeMap != null)
+                    // The Backend finds a mixin's map by its LayoutKey only: a map of a layout
+                    // without one gives the mixin no root group to show.
+                    if (treeMap != null && mixin.RootGroup != null)
                     {
                         elements.Add(treeMap.CreateGuest(Map, mixin));
                     }

@@ -734,18 +734,21 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
-        /// Gets the layers of the open project that hold data of outside files, of the given types.
+        /// Gets the layers of the background projects that provide background data (the external
+        /// data beside the open project's own layers), of the given types.
         /// </summary>
         public Layer[] GetExternalDataLayers(LayerType[] types)
         {
             List<Layer> result = new List<Layer>();
             if (_Project == null)
                 return result.ToArray();
-            foreach (Layer layer in _Project.Layers)
-            {
-                if (Array.IndexOf(types, layer.Type) >= 0)
-                    result.Add(layer);
-            }
+            foreach (BackgroundProject bp in _BackgroundProjectTree.AvailableBackgroundProjects)
+                foreach (Layer layer in bp.Layers)
+                {
+                    if (Array.IndexOf(types, layer.Type) >= 0 && layer.Metadata.ContainsKey("LayerProvidesBackgroundData")
+                        && layer.Metadata["LayerProvidesBackgroundData"].ToLower(System.Globalization.CultureInfo.InvariantCulture).Equals("true"))
+                        result.Add(layer);
+                }
             return result.ToArray();
         }
 

@@ -805,7 +805,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 		internal static int AutosortCompare(MapLayer a, Layer b)
 		{
-			return AutosortCompare(a._layer, b);
+			return AutosortCompare(a == null ? null : a._layer, b);
 		}
 		#endregion
 	}

@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.QuickStart;
+using SymeLor.GeoMarketing.Shared;
+using Xunit;
+using LayerType = SymeLor.GeoMarketing.Api.LayerType;
+
+namespace SymeLor.GeoMarketing.Tests.QuickStart
+{
+    /// <summary>
+    /// The quick-start report "location ranking" as its ribbon tool starts it (the tool is licensed:
+    /// the test begins behind the check, at QuickStartManager.ExecTask_LocationRanking), its dialogs
+    /// driven as the user drives them, over a road with its routing index in a background map.
+    /// </summary>
+    [Collection("Started program")]
+    public class LocationRankingTests : IDisposable
+    {
+        const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        const int Km = 8993; // micro-degrees of latitude in one km
+        static readonly Assembly Module = typeof(QuickStartApi).Assembly;
+
+        readonly StartedProgram _started;
+        readonly Project _project;
+        readonly string _backgroundMaps;
+
+        public LocationRankingTests(StartedProgram started)
+        {
+            _started = started;
+            _backgroundMaps = started.App.Settings.BackgroundMapsPath;
+            // the background map of a made-up town: a straight road of ten 1 km segments at 60 km/h
+            // and its routing index, in a map of a layout that has no LayoutKey
+            string folder = Path.Combine(started.Dir, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            IProject town = started.App.InternalApplication.CreateProject(Path.Combine(folder, "town.symelor"));
+            ILayer roads = town.CreateLayer("Roads", SymeLor.GeoMarketing.Shared.LayerType.Line, town.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer).Folder);
+            IColumn speed = roads.AddColumn(0, "km/h", SymeLor.GeoMarketing.Shared.ColumnType.Integer, 0);
+            for (int i = 0; i < 10; i++)
+                speed[roads.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(i), At(i + 1) } }, At(i)))] = 60;
+            town.CreateRoutingIndex("Net", new[] { roads }, 100);
+            town.CreateLayout("Town", new Size(1000, 1000), town.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { roads });
+            town.Save();
+            town.Close();
+            // the program sets the UI culture at start (StringTable); the projects' language comes from it
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentUICulture;
+            System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
+            started.App.Settings.BackgroundMapsPath = folder;
+            started.App.BackgroundProjectTree.Refresh();
+            System.Threading.Thread.CurrentThread.CurrentUICulture = culture;
+            _project = started.App.NewProject(Path.Combine(started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
+        }
+
+        public void Dispose()
+        {
+            _started.App.Settings.BackgroundMapsPath = _backgroundMaps;
+            _started.App.BackgroundProjectTree.Refresh();
+            _started.NewProject();
+        }
+
+        static Point At(double km) { return new Point(8000000, 50000000 + (int)(km * Km)); }
+
+        static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, Any).GetValue(o);
+        }
+
+        // J65: 2 km zones around four shops on the road, ranked by the revenue of the areas they
+        // cover; the column picker lists each data layer once, and the report is written.
+        [Fact]
+        public void LocationRanking_RanksTheZonesOfTheLocations_AndWritesTheReport()
+        {
+            Layer shops = _project.NewLayer("Shops", LayerType.Point, null);
+            _project.LoadResource(shops);
+            shops.BeginSetValues(new[] { shops.IdColumn });
+            for (int i = 0; i < 4; i++)
+                shops.SetValue(shops.AddGeoObject(new[] { At(1 + 2.5 * i) }), shops.IdColumnIndex, "S" + i);
+            shops.EndSetValues();
+            Layer areas = _project.NewLayer("Areas", LayerType.Polygon, null);
+            _project.LoadResource(areas);
+            Column revenue = areas.InsertColumn("Revenue", LayerColumnType.FloatingPoint, -1, 0);
+            areas.BeginSetValues(new[] { revenue });
+            for (int i = 0; i < 6; i++)
+            {
+                Point a = At(2 * i), b = At(2 * i + 2);
+                areas.SetValue(areas.AddGeoObject(new[] { new Point(a.X - Km, a.Y), new Point(a.X + Km, a.Y), new Point(a.X + Km, b.Y), new Point(a.X - Km, b.Y), new Point(a.X - Km, a.Y) }), revenue.Index, 1.5 * (i + 1));
+            }
+            areas.EndSetValues();
+
+            // 2 km, the routing provider ticked in the zone parameters, OK; any other dialog is unexpected
+            int pickerEntries = 0;
+            List<string> unexpected = new List<string>();
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null || (form.GetType().Name == "frmTask" && pickerEntries > 0))
+                    return;
+                if (form.GetType().Name == "frmTask")
+                {
+                    pickerEntries = Field<ComboBox>(Field<object>(form, "layerColumnSelector1"), "cmbColumns").Items.Count;
+                    Field<RadioButton>(form, "rbDistance").Checked = true;
+                    Field<TextBox>(form, "txtDistanceOrTime").Text = "2";
+                    form.BeginInvoke(new Action(() =>
+                    {
+                        Field<Button>(form, "btnExtendedZoneParameters").PerformClick();
+                        Field<Button>(form, "btnOK").PerformClick();
+                        // a run that fails goes back to the parameters: the dialog is closed
+                        if (form.DialogResult == DialogResult.None)
+                            form.DialogResult = DialogResult.Cancel;
+                    }));
+                }
+                else if (form.GetType().Name == "frmZoneParams")
+                {
+                    CheckedListBox providers = Field<CheckedListBox>(Field<object>(form, "zoneParamsControl1"), "chklbRoutingProviders");
+                    providers.SetItemChecked(0, true);
+                    form.DialogResult = DialogResult.OK;
+                }
+                else
+                {
+                    // the question on closing the report (save it?) is answered No
+                    if (form.GetType().Name != "MessageBoxForm")
+                        unexpected.Add(form.GetType().Name);
+                    form.DialogResult = DialogResult.No;
+                }
+            };
+            timer.Start();
+            Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskLocationRanking.Task");
+            try
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_LocationRanking").Invoke(null, null);
+                Layer zones = _project.Layers.Cast<Layer>().Single(l => l != shops && l != areas);
+                Assert.Equal(4, zones.ObjectCount);
+                MemoryStream report = (MemoryStream)task.GetField("_pdfReportStream", Any).GetValue(task.GetField("_instance", Any).GetValue(null));
+                Assert.True(report.Length > 0);
+                Assert.True((bool)task.GetMethod("CloseReportPresenter").Invoke(null, null));
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+            Assert.Empty(unexpected);
+            // the Areas layer's heading and its Revenue column
+            Assert.Equal(2, pickerEntries);
+        }
+    }
+}
