@@ -247,7 +247,7 @@ namespace SymeLor.GeoMarketing.CACopyData
 			if(bool.Parse(savedState[CopyLayers] as string))
 			{
 				// delete user config from program dir
-				string configPath = savedState[ProgramPath] as string + "Userdef.config";
+				string configPath = savedState[ProgramPath] as string + "UserDef.config";
 				if(System.IO.File.Exists(configPath))
 				{
 					try
@@ -459,7 +459,7 @@ namespace SymeLor.GeoMarketing.CACopyData
 				}
 			}
 
-			string path = di.FullName;
+			string path = di.FullName.TrimEnd(Path.DirectorySeparatorChar);
 			if(!path.EndsWith("\\"))
 				path += "\\";
 			if(dirsCreated.Contains(path))
@@ -647,7 +647,7 @@ namespace SymeLor.GeoMarketing.CACopyData
                         newFi.SetAccessControl(fSecurity);
                         }
                         
-                        copiedFiles.Add(targetPath + fi.Name);
+                        copiedFiles.Add(newFi.FullName);
                         Context.LogMessage("      done.");
                     }
                 }
@@ -703,7 +703,7 @@ namespace SymeLor.GeoMarketing.CACopyData
                         newFi.SetAccessControl(fSecurity);
                         }
                         
-                        copiedFiles.Add(pluginTargetPath + fi.Name);
+                        copiedFiles.Add(newFi.FullName);
                         Context.LogMessage("      done.");
                     }
                 }
@@ -772,7 +772,7 @@ namespace SymeLor.GeoMarketing.CACopyData
                         newFi.SetAccessControl(fSecurity);
                         }
                         
-                        copiedFiles.Add(targetPath + fi.Name);
+                        copiedFiles.Add(newFi.FullName);
                         Context.LogMessage("      done.");
                     }
                 }
@@ -909,7 +909,7 @@ namespace SymeLor.GeoMarketing.CACopyData
                     p.Set(_FileCount, _CopiedLayers, "Weitere Daten kopieren...", targetdir.Name);
                     Context.LogMessage("      Creating target directory " + targetdir.FullName + "...");
 					targetdir.Create();
-					string tempstring = targetdir.FullName;
+					string tempstring = targetdir.FullName.TrimEnd(Path.DirectorySeparatorChar);
 					if(!tempstring.EndsWith("\\"))
 						tempstring += "\\";
 					createdDirs.Add(tempstring);
@@ -950,7 +950,7 @@ namespace SymeLor.GeoMarketing.CACopyData
                         fSecurity.AddAccessRule(new FileSystemAccessRule(allAccount, FileSystemRights.FullControl, AccessControlType.Allow));
                         }
 
-                        copiedFiles.Add(ttarget + fi.Name);
+                        copiedFiles.Add(newFi.FullName);
                         Context.LogMessage("      done.");
                     }
                 }

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Configuration.Install;
 using System.IO;
+using System.Linq;
 using SymeLor.GeoMarketing.CACopyData;
 using Xunit;
 
@@ -8,12 +9,12 @@ namespace SymeLor.GeoMarketing.Tests.CACopyData
 {
     /// <summary>
     /// Runs the custom action as the setup does: the parameters as the installer hands them on
-    /// (paths in quotes), Install and Commit with one saved state.
+    /// (paths in quotes), Install and Commit with one saved state, then Uninstall with that state.
     /// </summary>
     public class CopyDataTests
     {
         [Fact]
-        public void Install_CopiesSelectedDataAndSetsUserDefPaths()
+        public void Install_CopiesSelectedDataAndSetsUserDefPaths_UninstallRemovesWhatItCopied()
         {
             string dir = Path.Combine(Path.GetTempPath(), "cacopydata-" + Path.GetRandomFileName());
             string src = Path.Combine(dir, "src");
@@ -53,6 +54,13 @@ namespace SymeLor.GeoMarketing.Tests.CACopyData
             string config = File.ReadAllText(Path.Combine(dir, "prog", "UserDef.config"));
             Assert.Contains("key=\"TemplatePath\" value=\"" + Path.Combine(dir, "layers"), config);
             Assert.Contains("key=\"ImportPath\" value=\"" + Path.Combine(dir, "data"), config);
+
+            foreach (string key in new[] { "remove_layers", "remove_data", "remove_projects" })
+                action.Context.Parameters[key] = "1";
+            action.Uninstall(state);
+            // the file that was there before stays; the copied ones, the user config and the created folders go
+            Assert.Equal(new[] { Path.Combine(dir, "data", "market.dat") }, Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Where(f => !f.StartsWith(src)));
+            Assert.False(Directory.Exists(Path.Combine(dir, "layers", "Germany")) || Directory.Exists(Path.Combine(dir, "projects")));
             Directory.Delete(dir, true);
         }
 
