@@ -651,10 +651,11 @@ namespace SymeLor.GeoMarketing.Backend
 		#region Redraw and references
 		/// <summary>
 		/// Queues a redraw of the layout rectangle on the map's page, cut to the rectangle the
-		/// map is drawn in. An unbounded rectangle (infinities or float.MinValue/MaxValue) redraws
-		/// the whole map.
+		/// map is drawn in, and drops what the draw cache holds there for the layer's objects or
+		/// (label) its labels. An unbounded rectangle (infinities or float.MinValue/MaxValue)
+		/// redraws the whole map.
 		/// </summary>
-		internal void AddRedrawRectangle(RectF layoutRect, bool forAll)
+		internal void AddRedrawRectangle(RectF layoutRect, bool label)
 		{
 			if (_map == null || _map.ManagedPage == null)
 				return;
@@ -667,7 +668,8 @@ namespace SymeLor.GeoMarketing.Backend
 			// Nothing of the rectangle lies on the map.
 			if (r.Left > r.Right || r.Bottom > r.Top)
 				return;
-			_map.ManagedPage.AddRedrawRectangle(r, forAll);
+			DrawCache.Invalidate(this, r, true, label);
+			_map.ManagedPage.AddRedrawRectangle(r, label);
 		}
 
 		/// <summary>

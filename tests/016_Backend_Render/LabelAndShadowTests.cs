@@ -79,6 +79,59 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
                 }
         }
 
+        // J20: label columns chosen after the map was drawn are drawn (the label placement the
+        // first drawing cached is dropped when the labels change).
+        [Fact]
+        public void LabelColumnsSetAfterTheMapWasDrawn_AreDrawn()
+        {
+            ILayer layer = _project.CreateLayer("Towns", LayerType.Polygon, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            layer.OpenOnce();
+            layer.StartTransaction("TA_Test");
+            IColumn name = layer.AddColumn(layer.ColumnCount, "Name", ColumnType.String, 20);
+            for (int i = 0; i < 2; i++)
+            {
+                int x = 8000000 + 400000 * i, y = 50000000;
+                UnboundGeoObject square = new UnboundGeoObject(new[] { new[] { new Point(x, y), new Point(x + 400000, y), new Point(x + 400000, y + 400000), new Point(x, y + 400000), new Point(x, y) } }, new Point(x + 200000, y + 200000));
+                square.Repair(layer.Type);
+                layer[layer.ColumnCount - 1, layer.InsertGeoObject(square)] = "Town " + i;
+            }
+            layer.CommitTransaction();
+            ILayout layout = _project.CreateLayout("Map", new Size(21000, 29700), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            IPage page = layout.GetSections()[0].GetPages()[0];
+            layout.StartTransaction("TA_Map_AddLayer");
+            IMapLayer mapLayer = page.AddMap(new RECTANGLE(1000, 28700, 20000, 1000), new[] { layer })[0];
+            layout.CommitTransaction();
+
+            // the layer's ID column, which labels it, is empty: no text inside the squares
+            int before = DarkPixels(page);
+            layout.StartTransaction("TA_MapLayer_LabelColumns");
+            mapLayer.LabelRenderer.SetParameter("COLUMNS", new[] { name.ColumnID });
+            layout.CommitTransaction();
+            Assert.True(DarkPixels(page) > before + 20);
+        }
+
+        static int DarkPixels(IPage page)
+        {
+            using (Bitmap bitmap = new Bitmap(420, 594, PixelFormat.Format32bppArgb))
+            {
+                using (Graphics g = Graphics.FromImage(bitmap))
+                {
+                    g.Clear(Color.White);
+                    LayoutDisplayContext dc = new LayoutDisplayContext();
+                    RECTANGLE source = new RECTANGLE(0, 29700, 21000, 0);
+                    dc.Init(source, new RECTANGLE(0, 0, 419, 593), 1f);
+                    page.Draw(g, new[] { dc.ToPixel(source) }, dc, TimeSpan.FromSeconds(5), null, null, true, null, true);
+                }
+                int dark = 0;
+                for (int x = 0; x < bitmap.Width; x++)
+                    for (int y = 0; y < bitmap.Height; y++)
+                        if (bitmap.GetPixel(x, y).GetBrightness() < 0.5f)
+                            dark++;
+                return dark;
+            }
+        }
+
         [Fact]
         public void LabelVisibilitySetPerObject_ReadsBackByKeyAndByIndex()
         {
