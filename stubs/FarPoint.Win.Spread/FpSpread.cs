@@ -701,7 +701,7 @@ namespace FarPoint.Win.Spread
                 if (rows == 0) RowCount = 0;
                 if (columns == 0 && ColumnCount > 0) { RowCount = 0; Columns.Clear(); }
                 while (ColumnCount > columns) Columns.RemoveAt(ColumnCount - 1);
-                while (ColumnCount < columns) Columns.Add(new DataGridViewColumn(new SpreadTextCell()));
+                while (ColumnCount < columns) Columns.Add(new DataGridViewColumn(new SpreadTextCell()) { MinimumWidth = 2 });
                 if (s == null) return;
                 float zoom = s.ZoomFactor;
                 RowTemplate.Height = Math.Max(2, (int)((s.DataArea.RowTemplate?.Size ?? s.DataArea.DefaultRowHeight) * zoom));

@@ -120,6 +120,60 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal((ushort)8, mapLayer.BackendMapLayer.ActiveRenderer.Type);
         }
 
+        // J19: each Shading tool opens the pane on its data tab (Mono shows no page the selected
+        // index names after the tab was taken out and put back), filled by the presentation's dialog.
+        [Fact]
+        public void ShadingTools_OpenThePaneOnTheDataTabEachTime()
+        {
+            MapLayer mapLayer;
+            object pane = Pane(out mapLayer);
+            AddSimpleRenderer(mapLayer);
+            TabPage data = (TabPage)pane.GetType().GetField("tpData", Any).GetValue(pane);
+            for (int i = 0; i < 2; i++)
+            {
+                Shading("ShadingSimple");
+                Assert.True(data.Visible);
+            }
+            Control host = (Control)pane.GetType().GetProperty("PresentationControl").GetValue(pane);
+            Assert.Equal(host.ClientSize, ((Control)host.GetType().GetField("ultraTabControl1", Any).GetValue(host)).Size);
+        }
+
+        // J19: the star characteristics open in the pane (the dialog narrows its spreadsheet's
+        // columns down to none), and the Shading tool after them opens its dialog.
+        [Fact]
+        public void StarCharacteristics_OpenAndTheNextShadingToolStillOpens()
+        {
+            MapLayer shops;
+            object pane = Pane(out shops);
+            Project project = _started.App.Project;
+            Layer areas = project.NewLayer("Areas", LayerType.Polygon, null);
+            project.LoadResource(areas);
+            Column pop = areas.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            areas.BeginSetValues(new[] { pop });
+            areas.SetValue(areas.AddGeoObject(new[] { new Point(8500000, 50000000), new Point(8700000, 50000000), new Point(8700000, 50200000), new Point(8500000, 50200000), new Point(8500000, 50000000) }), pop.Index, 500);
+            areas.EndSetValues();
+            MapLayer mapLayer = shops.Map.WorkLayer = shops.Map.InsertSorted(areas);
+            AddRenderer(mapLayer, 10);
+            AddRenderer(mapLayer, 15);
+            // the star renderer of the characteristics (by value)
+            SymeLor.GeoMarketing.Interfaces.ILayerRenderer star = mapLayer.BackendMapLayer.Renderers[2];
+            SymeLor.GeoMarketing.Interfaces.StarRubiniRendererData starData = (SymeLor.GeoMarketing.Interfaces.StarRubiniRendererData)star.GetParameter("DATA");
+            starData.FormatByValue = true;
+            star.SetParameter("DATA", starData);
+
+            Shading("ShadingStarChar");
+            Assert.Equal("StarCategoriesPresentationControl_v13", pane.GetType().GetProperty("PresentationControl").GetValue(pane).GetType().Name);
+            Shading("ShadingPrism");
+            Assert.Equal("PrismPresentationControl_v13", pane.GetType().GetProperty("PresentationControl").GetValue(pane).GetType().Name);
+        }
+
+        void Shading(string tool)
+        {
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { tool, new object[0] });
+            Application.DoEvents();
+        }
+
         // Classes [a, b) are applied without gaps: each class ends where the next one begins.
         [Fact]
         public void Apply_ClosesTheGapsBetweenClasses()

@@ -647,6 +647,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		protected void InitForMergedFormatTabs(UltraTabControl tabControl, string presentationTabKey)
 		{
 			_ultraTabControl = tabControl;
+			// The hosts' layout resources are not shipped: the tab control fills the host.
+			_ultraTabControl.Dock = DockStyle.Fill;
 			_ultraTabControl.UseOsThemes = Infragistics.Win.DefaultableBoolean.False;
 			_ultraTabControl.Appearance.BorderColor3DBase = Color.FromArgb(220, 220, 220);
 			_presentationTabKey = presentationTabKey;

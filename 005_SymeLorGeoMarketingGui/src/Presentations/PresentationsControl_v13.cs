@@ -199,6 +199,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             _PresentationControl = control;
             tpData.Text = caption;
             tabControl.TabPages.Insert(0, tpData);
+            // Mono keeps the selected index on an insert before it, so the index names the new
+            // page without showing it: the format page is selected first, then the data page.
+            tabControl.SelectedTab = tpFormat;
+            tabControl.SelectedTab = tpData;
         }
 
         /// <summary>
@@ -326,6 +330,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         private void removePresentationControl()
         {
+            // Mono shows no page after the selected one is removed: the format page is selected first.
+            tabControl.SelectedTab = tpFormat;
             if (tabControl.TabPages.Contains(tpData))
                 tabControl.TabPages.Remove(tpData);
             if (_PresentationControl != null)
