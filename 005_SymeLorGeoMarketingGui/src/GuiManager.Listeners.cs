@@ -52,6 +52,12 @@ namespace SymeLor.GeoMarketing.Gui
 
 			// The layer list's "open table" (context menu, double click) opens each layer's table window.
 			_mainForm.MapControl.OpenTable += delegate(MapLayer[] maplayers) { foreach (MapLayer ml in maplayers) SetResourceVisible(ml.Layer, true); };
+			// The layer list's copy and paste of a layer and its layer defaults.
+			_mainForm.MapControl.CopyLayerClicked += new MapControl.MapControl.CopyLayerHandler(mcMapCopyLayerToClipboard);
+			_mainForm.MapControl.PasteLayerClicked += new MapControl.MapControl.PasteLayerHandler(mcMapPasteLayerFromClipboard);
+			_mainForm.MapControl.QueryMapLayerInClipboard += delegate(ref bool isInClipboard) { isInClipboard = IsMapLayerInClipboard(); };
+			_mainForm.MapControl.SaveDefaultSettingsClicked += new MapControl.MapControl.CopyLayerHandler(SaveLayerDefaults);
+			_mainForm.MapControl.LoadDefaultSettingsClicked += new MapControl.MapControl.CopyLayerHandler(LoadLayerDefaults);
 			// The layer's presentation chosen in the map's property editor opens in the presentations pane.
 			_mainForm.MapControl.LayerPresentationChangeRequest += delegate(MapLayer ml, LayerPresentationType lpt, bool transparent) { _mainForm.PresentationsControl.ShowPresentation(ml, lpt); };
 

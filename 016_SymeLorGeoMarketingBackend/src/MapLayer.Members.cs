@@ -377,9 +377,13 @@ namespace SymeLor.GeoMarketing.Backend
 				ta.SaveObjectMemento(this);
 				if ((what & RENDERER_FLAGS) != 0 && _layer.DefaultRenderer != null && _renderers.Count > 0)
 				{
+					// The active renderer is replaced: announced as ActivateRenderer does, so the
+					// map layer is redrawn and the labels follow the new renderer.
+					EventHub.FireEvent(ta, this, EventHub.EventType.ActiveRendererChanged, false);
 					_removedRenderers.Add(_renderers[0]);
 					_renderers[0] = ((IBackendRenderer)_layer.DefaultRenderer).CreateCopy(this);
 					_renderers[0].InitDependencies();
+					EventHub.FireEvent(ta, this, EventHub.EventType.ActiveRendererChanged, true);
 				}
 				if ((what & LABEL_FLAGS) != 0 && _layer.DefaultLabelRenderer != null)
 				{

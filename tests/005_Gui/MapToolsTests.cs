@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
+using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.Gui;
 using Xunit;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
@@ -117,6 +118,68 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(map.MapGrid.Visible);
             Assert.Equal(500, map.MapGrid.Spacing);
             Assert.True(Opaque(map) > plain + 1000);
+        }
+
+        // J26: the layer list's context menu copies the work layer (then offers to paste it),
+        // pastes it into the map and opens the dialogs of the layer defaults.
+        [Fact]
+        public void LayerListMenu_CopiesAndPastesTheLayerAndOpensItsDefaults()
+        {
+            Map map = Squares().Map;
+            object mapControl = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            UltraToolbarsManager menu = (UltraToolbarsManager)mapControl.GetType().GetField("ultraToolbarsManager1", Any).GetValue(mapControl);
+            Action<string> click = key => mapControl.GetType().GetMethod("Handle_ultraToolbarsManager1_ToolClick", Any).Invoke(mapControl, new object[] { menu, new ToolClickEventArgs(menu.Tools[key], null) });
+            mapControl.GetType().GetMethod("SelectWorkLayer", Any).Invoke(mapControl, null);
+
+            click("CopyLayer");
+            mapControl.GetType().GetMethod("Handle_ultraToolbarsManager1_BeforeToolDropdown", Any).Invoke(mapControl, new object[] { menu, new BeforeToolDropdownEventArgs(menu.Tools["ContextMenu"]) });
+            Assert.True(menu.Tools["PasteLayer"].SharedProps.Enabled);
+            click("PasteLayer");
+            Assert.Equal(2, map.MapLayers.Count);
+            Assert.Equal(1, ModalDialogs.Close("frmLoadSaveDefaultSettings", () => click("SaveDefaults")));
+            Assert.Equal(1, ModalDialogs.Close("frmLoadSaveDefaultSettings", () => click("LoadDefaults")));
+        }
+
+        // J26: the layer defaults loaded from the ribbon (all parts) give the layer its saved look
+        // in the window.
+        [Fact]
+        public void LoadLayerDefaults_ShowsTheSavedLookInTheWindow()
+        {
+            MapLayer squares = Squares();
+            Fill(squares, Color.Green);
+            squares.SaveDefaultSettings(MapLayerSettingsSaveLoadFlags.All);
+            Fill(squares, Color.Yellow);
+            Assert.Equal(Color.Yellow.ToArgb(), WindowMiddle());
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.GetType().Name == "frmLoadSaveDefaultSettings");
+                if (dialog == null)
+                    return;
+                answer.Stop();
+                ((Button)dialog.AcceptButton).PerformClick();
+            };
+            answer.Start();
+            try { Tool("MapLoadLayerDefaultSettings"); } finally { answer.Dispose(); }
+            Assert.Equal(Color.Green.ToArgb(), WindowMiddle());
+        }
+
+        static void Fill(MapLayer mapLayer, Color color)
+        {
+            SymeLor.GeoMarketing.Shared.BrushDescription brush = SymeLor.GeoMarketing.Shared.BrushDescription.CreateDefault();
+            brush.Foreground = color;
+            mapLayer.Map.Layout.StartTransaction("TA_FormatObject");
+            mapLayer.BackendMapLayer.ActiveRenderer.SetParameter("BRUSH", -3, brush);
+            mapLayer.Map.Layout.CommitTransaction();
+        }
+
+        // The colour in the middle of the map window, as the window shows it (no refresh).
+        static int WindowMiddle()
+        {
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Application.DoEvents();
+            Bitmap image = (Bitmap)lc.GetType().GetField("_cachedImage", Any).GetValue(lc);
+            return image.GetPixel(image.Width / 2, image.Height / 2).ToArgb();
         }
 
         // J23: the projection chosen in the dialog is the map's projection, read back under its
