@@ -37,6 +37,9 @@ namespace SymeLor.GeoMarketing.Gui
 			_Application.ProjectLoaded += new DefaultHandler(Handle_Application_ProjectChanged);
 			_Application.ProjectLoaded += new DefaultHandler(LoadSessionFromProject);
 			_Application.ProjectClosed += new DefaultHandler(Handle_Application_ProjectChanged);
+			// A closing project takes the presentation or layout element dialog of the presentations
+			// pane along (the individual format has no dialog: the pane keeps its format tab).
+			_Application.StartClosingProject += delegate { _mainForm.PresentationsControl.ShowPresentation(null, LayerPresentationType.Individual); };
 			// ... and the active map's work layer: the layer tools follow its type.
 			_Application.MapLayerStateChanged += delegate { CurrentStateChanged(); };
 			_Application.UndoStackChanged += new UndoStackChangedHandler(Handle_Application_UndoStackChanged);

@@ -121,7 +121,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         // J19: each Shading tool opens the pane on its data tab (Mono shows no page the selected
-        // index names after the tab was taken out and put back), filled by the presentation's dialog.
+        // index names after the tab was taken out and put back), filled by the presentation's
+        // dialog, until the project closes.
         [Fact]
         public void ShadingTools_OpenThePaneOnTheDataTabEachTime()
         {
@@ -136,6 +137,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
             Control host = (Control)pane.GetType().GetProperty("PresentationControl").GetValue(pane);
             Assert.Equal(host.ClientSize, ((Control)host.GetType().GetField("ultraTabControl1", Any).GetValue(host)).Size);
+            // a closed project's dialog leaves the pane (shown, it drew the closed layers)
+            _started.NewProject();
+            Assert.Null(pane.GetType().GetProperty("PresentationControl").GetValue(pane));
         }
 
         // J19: the star characteristics open in the pane (the dialog narrows its spreadsheet's
