@@ -37,6 +37,9 @@ namespace SymeLor.GeoMarketing.Gui
 			_Application.ProjectLoaded += new DefaultHandler(Handle_Application_ProjectChanged);
 			_Application.ProjectLoaded += new DefaultHandler(LoadSessionFromProject);
 			_Application.ProjectClosed += new DefaultHandler(Handle_Application_ProjectChanged);
+			// A closing project takes the presentation or layout element dialog of the presentations
+			// pane along (the individual format has no dialog: the pane keeps its format tab).
+			_Application.StartClosingProject += delegate { _mainForm.PresentationsControl.ShowPresentation(null, LayerPresentationType.Individual); };
 			// ... and the active map's work layer: the layer tools follow its type.
 			_Application.MapLayerStateChanged += delegate { CurrentStateChanged(); };
 			_Application.UndoStackChanged += new UndoStackChangedHandler(Handle_Application_UndoStackChanged);
@@ -52,6 +55,12 @@ namespace SymeLor.GeoMarketing.Gui
 
 			// The layer list's "open table" (context menu, double click) opens each layer's table window.
 			_mainForm.MapControl.OpenTable += delegate(MapLayer[] maplayers) { foreach (MapLayer ml in maplayers) SetResourceVisible(ml.Layer, true); };
+			// The layer list's copy and paste of a layer and its layer defaults.
+			_mainForm.MapControl.CopyLayerClicked += new MapControl.MapControl.CopyLayerHandler(mcMapCopyLayerToClipboard);
+			_mainForm.MapControl.PasteLayerClicked += new MapControl.MapControl.PasteLayerHandler(mcMapPasteLayerFromClipboard);
+			_mainForm.MapControl.QueryMapLayerInClipboard += delegate(ref bool isInClipboard) { isInClipboard = IsMapLayerInClipboard(); };
+			_mainForm.MapControl.SaveDefaultSettingsClicked += new MapControl.MapControl.CopyLayerHandler(SaveLayerDefaults);
+			_mainForm.MapControl.LoadDefaultSettingsClicked += new MapControl.MapControl.CopyLayerHandler(LoadLayerDefaults);
 			// The layer's presentation chosen in the map's property editor opens in the presentations pane.
 			_mainForm.MapControl.LayerPresentationChangeRequest += delegate(MapLayer ml, LayerPresentationType lpt, bool transparent) { _mainForm.PresentationsControl.ShowPresentation(ml, lpt); };
 

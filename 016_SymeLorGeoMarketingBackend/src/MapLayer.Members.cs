@@ -377,9 +377,13 @@ namespace SymeLor.GeoMarketing.Backend
 				ta.SaveObjectMemento(this);
 				if ((what & RENDERER_FLAGS) != 0 && _layer.DefaultRenderer != null && _renderers.Count > 0)
 				{
+					// The active renderer is replaced: announced as ActivateRenderer does, so the
+					// map layer is redrawn and the labels follow the new renderer.
+					EventHub.FireEvent(ta, this, EventHub.EventType.ActiveRendererChanged, false);
 					_removedRenderers.Add(_renderers[0]);
 					_renderers[0] = ((IBackendRenderer)_layer.DefaultRenderer).CreateCopy(this);
 					_renderers[0].InitDependencies();
+					EventHub.FireEvent(ta, this, EventHub.EventType.ActiveRendererChanged, true);
 				}
 				if ((what & LABEL_FLAGS) != 0 && _layer.DefaultLabelRenderer != null)
 				{
@@ -651,10 +655,11 @@ namespace SymeLor.GeoMarketing.Backend
 		#region Redraw and references
 		/// <summary>
 		/// Queues a redraw of the layout rectangle on the map's page, cut to the rectangle the
-		/// map is drawn in. An unbounded rectangle (infinities or float.MinValue/MaxValue) redraws
-		/// the whole map.
+		/// map is drawn in, and drops what the draw cache holds there for the layer's objects or
+		/// (label) its labels. An unbounded rectangle (infinities or float.MinValue/MaxValue)
+		/// redraws the whole map.
 		/// </summary>
-		internal void AddRedrawRectangle(RectF layoutRect, bool forAll)
+		internal void AddRedrawRectangle(RectF layoutRect, bool label)
 		{
 			if (_map == null || _map.ManagedPage == null)
 				return;
@@ -667,7 +672,8 @@ namespace SymeLor.GeoMarketing.Backend
 			// Nothing of the rectangle lies on the map.
 			if (r.Left > r.Right || r.Bottom > r.Top)
 				return;
-			_map.ManagedPage.AddRedrawRectangle(r, forAll);
+			DrawCache.Invalidate(this, r, true, label);
+			_map.ManagedPage.AddRedrawRectangle(r, label);
 		}
 
 		/// <summary>
