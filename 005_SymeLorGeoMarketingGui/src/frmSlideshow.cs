@@ -417,6 +417,10 @@ namespace SymeLor.GeoMarketing.Gui
                 fss.WindowState = FormWindowState.Maximized;
 
                 fss.Show();
+                // Mono leaves maximizing to the window manager (none under Xvfb), so the
+                // borderless player takes its screen's bounds itself, as full screen does; after
+                // Show, which scales the form's designed size.
+                fss.Bounds = Screen.FromControl(fss).Bounds;
 
                 // StartShow runs after Show, once the player window exists.
                 fss.StartShow();
