@@ -557,7 +557,7 @@ namespace SymeLor.GeoMarketing.Gui
                     Presentation preses = selectedLayer[index].Presentations.ActivePresentation;
 
                     // set given symbol
-                    if (selectedLayer[index].Layer.Type == LayerType.Line)
+                    if (selectedLayer[index].Layer.Type == LayerType.Point)
                     {
                         selectedLayer[index].Presentations.Individual.SetSymbol(assignIndex, symbol, AttributeUpdateType.All);
                         if (!preses.IndividualSymbolsVisible)
@@ -781,7 +781,7 @@ namespace SymeLor.GeoMarketing.Gui
                         Presentation preses = selectedLayer[index].Presentations.ActivePresentation;
 
                         // set given pen
-                        if (selectedLayer[index].Layer.Type != LayerType.Line)
+                        if (selectedLayer[index].Layer.Type != LayerType.Point)
                         {
                             selectedLayer[index].Presentations.Individual.SetPen(assignIndex, pen, AttributeUpdateType.All);
 

@@ -639,13 +639,13 @@ namespace SymeLor.GeoMarketing.Gui
 					mcFastFormatFontBold();
 					break;
 				case "FastFormatFontHalo":
-					mcFastFormatFontHalo();
+					mcFastFormatFontHalo(ToolKey);
 					break;
 				case "FastFormatFontItalic":
 					mcFastFormatFontItalic();
 					break;
 				case "FastFormatFontRectangle":
-					mcFastFormatFontRectangle();
+					mcFastFormatFontRectangle(ToolKey);
 					break;
 				case "FastFormatFontSmaller":
 					mcFastFormatFontSmaller();
@@ -1026,10 +1026,10 @@ namespace SymeLor.GeoMarketing.Gui
 					mcEditUngroup();
 					break;
 				case "FastFormatCaptionBoxed":
-					mcFastFormatFontRectangle();
+					mcFastFormatFontRectangle(ToolKey);
 					break;
 				case "FastFormatCaptionHalo":
-					mcFastFormatFontHalo();
+					mcFastFormatFontHalo(ToolKey);
 					break;
 				case "FilterOnOff":
 					mcMapFilterOnOff();

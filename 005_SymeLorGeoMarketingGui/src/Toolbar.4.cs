@@ -67,12 +67,12 @@ namespace SymeLor.GeoMarketing.Gui
             this._ClickEnabled = false;
 
             StateButtonTool _tool = (StateButtonTool)_ToolbarsMngr.Tools["FastFormatCaptionHalo"];
-            // Only Halo checks the Halo button, and only Transparent checks the Boxed button. Any
+            // Only Halo checks the Halo button, and only Rectangle checks the Boxed button. Any
             // other effect leaves both unchecked.
             _tool.Checked              = (regioFontEffect == RegioFontEffect.Halo) ;
 
             _tool = (StateButtonTool)_ToolbarsMngr.Tools["FastFormatCaptionBoxed"];
-            _tool.Checked              = (regioFontEffect == RegioFontEffect.None) ;
+            _tool.Checked              = (regioFontEffect == RegioFontEffect.Rectangle) ;
 
             // enable click-event handler
             this._ClickEnabled = true;

@@ -41,6 +41,8 @@ namespace SymeLor.GeoMarketing.Api
 				RefreshObjectList();
 				Application.Raise_LayoutPagesChanged(this, data);
 			}
+			else if ((types & LayoutChangeTypes.ChildrenOrderChanged) != 0)
+				RefreshObjectList();
 			if ((types & LayoutChangeTypes.NameChanged) != 0)
 				Application.Raise_ResourceRenamed(Key, Name);
 			if ((types & LayoutChangeTypes.ParentChanged) != 0)

@@ -615,15 +615,17 @@ namespace SymeLor.GeoMarketing.Gui
 			{ layoutControl.ApiLayout.CommitTransaction(); }
 		}
 
-		private void mcFastFormatFontHalo()
+		private void mcFastFormatFontHalo(string toolKey)
         {
-            // The effect is applied or removed according to the checked state of the toolbar
-            // button.
-            ApplyFontEffect(RegioFontEffect.Halo , ((StateButtonTool)Toolbar.UltraToolbarsManager.Tools["FastFormatCaptionHalo"]).Checked);
+            // The effect is applied or removed according to the checked state of the clicked
+            // toolbar button; a plain button applies it.
+            StateButtonTool tool = Toolbar.UltraToolbarsManager.Tools[toolKey] as StateButtonTool;
+            ApplyFontEffect(RegioFontEffect.Halo, tool == null || tool.Checked);
         }
-		private void mcFastFormatFontRectangle()
+		private void mcFastFormatFontRectangle(string toolKey)
         {
-            ApplyFontEffect(RegioFontEffect.Rectangle, ((StateButtonTool)Toolbar.UltraToolbarsManager.Tools["FastFormatCaptionBoxed"]).Checked);
+            StateButtonTool tool = Toolbar.UltraToolbarsManager.Tools[toolKey] as StateButtonTool;
+            ApplyFontEffect(RegioFontEffect.Rectangle, tool == null || tool.Checked);
 	    }
 
         #region FontStyle
@@ -833,9 +835,11 @@ namespace SymeLor.GeoMarketing.Gui
 		#region stift/symbol austausch
 		internal void mcFastFormatPen(RgPen pen)
 		{
+			ApplyPen(pen);
 		}
 		internal void mcFastFormatSymbol(RgSymbol symbol)
 		{
+			ApplySymbol(symbol);
 		}
 		#endregion		
 
