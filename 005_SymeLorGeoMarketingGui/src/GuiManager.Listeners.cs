@@ -258,7 +258,17 @@ namespace SymeLor.GeoMarketing.Gui
 			ProjectFolder folder = _Application.Project.SearchFolder((string)args[1], ProjectResourceType.Layout);
 			using (System.IO.FileStream fs = new System.IO.FileStream(dlg.FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
 			{
-				Layout layout = _Application.Project.ImportLayout(fs, folder);
+				Layout layout;
+				try
+				{
+					layout = _Application.Project.ImportLayout(fs, folder);
+				}
+				catch (Exception ex) when (ex is System.IO.InvalidDataException || ex is System.IO.EndOfStreamException)
+				{
+					// A file that holds no layout, or a cut one, is refused with the program's message.
+					GuiMessages.ShowError(StringTable.Get("Msg_CannotImportLayout", dlg.FileName));
+					return;
+				}
 				if (layout != null)
 					SetResourceVisible(layout, true);
 			}
