@@ -102,5 +102,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Assert.Equal(0, differing);
             }
         }
+
+        // J31 a picture of the palette's symbol put on the page is drawn in the window by the
+        // repaint of its area.
+        [Fact]
+        public void PictureAddedToThePage_IsDrawnInTheWindow()
+        {
+            _started.NewProject();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+            gm.GetType().GetMethod("Handle_Toolbar_Click", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(gm, new object[] { "ViewLayout", new object[0] });
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            lc.ActivePage.Element(0).Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
+            lc.ActivePage.AddImage(new RECTANGLE(4000, 12000, 8000, 8000), RgSymbol.CreateDefault().RawImage);
+            Bitmap image = (Bitmap)typeof(LayoutControl).GetField("_cachedImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lc);
+            Point centre = lc.DisplayContext.FromLayoutToClipBoxPixel(new Point(6000, 10000));
+            Assert.NotEqual(Color.White.ToArgb(), image.GetPixel(centre.X, centre.Y).ToArgb());
+        }
     }
 }

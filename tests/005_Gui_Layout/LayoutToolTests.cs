@@ -1,7 +1,10 @@
 using System;
 using System.Drawing;
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.RegioControls;
@@ -11,8 +14,8 @@ using Xunit;
 namespace SymeLor.GeoMarketing.Tests.Gui
 {
     /// <summary>
-    /// J29 new layouts, J31 inserting an element by a drag and J32 fast formatting, through the ribbon's tool dispatch
-    /// and the active layout window as the started program shows them.
+    /// J29 new and imported layouts, J31 inserting an element by a drag and J32 fast formatting, through the ribbon's tool
+    /// dispatch and the active layout window as the started program shows them.
     /// </summary>
     [Collection("Started program")]
     public class LayoutToolTests
@@ -82,6 +85,90 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             MapScaleElement scale = (MapScaleElement)lc.ActivePage.GetElementAt(new Point(4000, 2000));
             Assert.Equal(map.Key, scale.Map.Key);
             Assert.Equal(LayoutClickType.Select, lc.ClickType);
+        }
+
+        [Fact]
+        public void ImportLayoutFromFile_RefusesAFileWithoutALayout_WithTheProgramsMessage()
+        {
+            _started.NewProject();
+            string file = Path.Combine(_started.Dir, "no.layout");
+            File.WriteAllText(file, "no layout");
+            int layouts = _started.App.Project.Layouts.Count;
+            string message = null;
+            bool opened = false;
+            // answers the file dialog with the file, as the user types it, and reads the message box
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    FieldInfo owner = f.GetType().GetField("owner", Any), text = f.GetType().GetField("msgbox_text", Any);
+                    FileDialog dialog = owner == null ? null : owner.GetValue(f) as FileDialog;
+                    if (dialog != null && f.Visible && !opened)
+                    {
+                        opened = true;
+                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(dialog)).Text = file;
+                        ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
+                    }
+                    else if (text != null && f.Visible)
+                    {
+                        message = (string)text.GetValue(f);
+                        f.Close();
+                    }
+                }
+            };
+            timer.Start();
+            try
+            {
+                object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+                gm.GetType().GetMethod("Handle_ProjectExplorer_ImportLayout", Any).Invoke(gm, new object[] { new object[] { false, _started.App.Project.Layouts[0].Folder.Key } });
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+            Assert.Contains("Import Layout " + file, message);
+            Assert.Equal(layouts, _started.App.Project.Layouts.Count);
+        }
+
+        [Fact]
+        public void FastFormatting_AppliesTheSymbolTheEffectsAndTheOrderToTheSelection()
+        {
+            _started.NewProject();
+            Layer shops = _started.App.Project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
+            _started.App.Project.LoadResource(shops);
+            int shop = shops.AddGeoObject(new[] { new Point(8500000, 50000000) });
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            MapLayer mapLayer = map.WorkLayer = map.InsertSorted(shops);
+            shops.SelectAll(true);
+            RgSymbol symbol = RgSymbol.CreateDefault();
+            symbol.Color = Color.Green;
+            symbol.UsesOriginalColor = false;
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            ModalDialogs.Close("MessageBoxForm", () => gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FastFormatSymbol", new object[] { symbol } }));
+            Assert.Equal(Color.Green.ToArgb(), mapLayer.Presentations.Individual.GetSymbol(shop).Color.ToArgb());
+
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            lc.ActivePage.Element(0).Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
+            TextElement text = lc.ActivePage.AddText(new RECTANGLE(1000, 10000, 10000, 8000), "Sales", new RgFont());
+            RectangleElement box = lc.ActivePage.AddRectangle(new RECTANGLE(12000, 10000, 16000, 6000));
+            lc.ActiveMap = null;
+            lc.SelectElement(text.Key, true);
+            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            Action<string> click = key => typeof(ToolBase).GetMethod("PerformClick", Any).Invoke(manager.Tools[key], null);
+            // the toolbar shows a font without effect, the user clicks Boxed
+            toolbar.GetType().GetMethod("SetFastFormat_FontEffect", Any).Invoke(toolbar, new object[] { RegioFontEffect.None });
+            click("FastFormatCaptionBoxed");
+            Assert.Equal(RegioFontEffect.Rectangle, text.Font.Effect);
+            click("FastFormatFontHalo");
+            Assert.Equal(RegioFontEffect.Halo, text.Font.Effect);
+
+            lc.SelectAllElements(false);
+            lc.SelectElement(box.Key, true);
+            Tool("FormatOrderToBack");
+            Assert.Equal(0, lc.ActivePage.GetElementIndex(box.Key));
         }
     }
 }

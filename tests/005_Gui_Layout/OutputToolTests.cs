@@ -11,8 +11,8 @@ using Xunit;
 namespace SymeLor.GeoMarketing.Tests.Gui
 {
     /// <summary>
-    /// J34 printing, J36 the map by e-mail and J39 full screen, clicked through the ribbon's tool
-    /// dispatch of the started program (no printer and no mail client here).
+    /// J34 printing, J36 the map by e-mail and J39 full screen and slideshow, clicked through the ribbon's
+    /// tool dispatch of the started program (no printer and no mail client here).
     /// </summary>
     [Collection("Started program")]
     public class OutputToolTests
@@ -94,6 +94,24 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(0, ModalDialogs.Close("frmUnexpectedException", () => Assert.True(_started.App.CloseProject())));
             Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "frmFullScreen");
             Assert.True(GuiComponentAccessor.Instance.MdiParent.Visible);
+        }
+
+        [Fact]
+        public void SlideshowPlayer_CoversTheScreen()
+        {
+            _started.NewProject();
+            using (Form dialog = (Form)Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmSlideshow", true), Any, null, new[] { GuiManager() }, null))
+            {
+                dialog.Show();
+                Func<string, Control> field = name => (Control)dialog.GetType().GetField(name, Any).GetValue(dialog);
+                ((Button)field("btnNewSlideshow")).PerformClick();
+                ((Infragistics.Win.UltraWinTree.UltraTree)field("utLayouts")).Nodes[0].Selected = true;
+                ((Button)field("btnLayoutAdd")).PerformClick();
+                ((Button)field("btnStart")).PerformClick();
+                Form player = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmSilverScreen");
+                Assert.Equal(Screen.FromControl(player).Bounds, player.Bounds);
+                player.Close();
+            }
         }
     }
 }
