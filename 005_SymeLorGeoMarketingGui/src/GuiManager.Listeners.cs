@@ -267,7 +267,17 @@ namespace SymeLor.GeoMarketing.Gui
 			ProjectFolder folder = _Application.Project.SearchFolder((string)args[1], ProjectResourceType.Layout);
 			using (System.IO.FileStream fs = new System.IO.FileStream(dlg.FileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
 			{
-				Layout layout = _Application.Project.ImportLayout(fs, folder);
+				Layout layout;
+				try
+				{
+					layout = _Application.Project.ImportLayout(fs, folder);
+				}
+				catch (Exception ex) when (ex is System.IO.InvalidDataException || ex is System.IO.EndOfStreamException)
+				{
+					// A file that holds no layout, or a cut one, is refused with the program's message.
+					GuiMessages.ShowError(StringTable.Get("Msg_CannotImportLayout", dlg.FileName));
+					return;
+				}
 				if (layout != null)
 					SetResourceVisible(layout, true);
 			}
@@ -648,13 +658,13 @@ namespace SymeLor.GeoMarketing.Gui
 					mcFastFormatFontBold();
 					break;
 				case "FastFormatFontHalo":
-					mcFastFormatFontHalo();
+					mcFastFormatFontHalo(ToolKey);
 					break;
 				case "FastFormatFontItalic":
 					mcFastFormatFontItalic();
 					break;
 				case "FastFormatFontRectangle":
-					mcFastFormatFontRectangle();
+					mcFastFormatFontRectangle(ToolKey);
 					break;
 				case "FastFormatFontSmaller":
 					mcFastFormatFontSmaller();
@@ -1035,10 +1045,10 @@ namespace SymeLor.GeoMarketing.Gui
 					mcEditUngroup();
 					break;
 				case "FastFormatCaptionBoxed":
-					mcFastFormatFontRectangle();
+					mcFastFormatFontRectangle(ToolKey);
 					break;
 				case "FastFormatCaptionHalo":
-					mcFastFormatFontHalo();
+					mcFastFormatFontHalo(ToolKey);
 					break;
 				case "FilterOnOff":
 					mcMapFilterOnOff();
