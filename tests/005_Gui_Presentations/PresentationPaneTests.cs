@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
@@ -169,6 +170,29 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("StarCategoriesPresentationControl_v13", pane.GetType().GetProperty("PresentationControl").GetValue(pane).GetType().Name);
             Shading("ShadingPrism");
             Assert.Equal("PrismPresentationControl_v13", pane.GetType().GetProperty("PresentationControl").GetValue(pane).GetType().Name);
+        }
+
+        // J19: the flow dialog in the pane lays out its controls (from its resources): the stream
+        // column's combo shows clear of the others.
+        [Fact]
+        public void Flow_ShowsTheStreamColumnClearOfTheOtherControls()
+        {
+            MapLayer shops;
+            object pane = Pane(out shops);
+            Project project = _started.App.Project;
+            Layer areas = project.NewLayer("Areas", LayerType.Polygon, null);
+            project.LoadResource(areas);
+            areas.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            areas.AddGeoObject(new[] { new Point(8500000, 50000000), new Point(8700000, 50000000), new Point(8700000, 50200000), new Point(8500000, 50000000) });
+            MapLayer mapLayer = shops.Map.WorkLayer = shops.Map.InsertSorted(areas);
+            AddRenderer(mapLayer, 20);
+
+            Shading("ShadingStream");
+            object host = pane.GetType().GetProperty("PresentationControl").GetValue(pane);
+            Control flow = (Control)host.GetType().GetField("StreamPresentationControl1", Any).GetValue(host);
+            Control columns = flow.Controls["cbColumns"];
+            Assert.True(columns.Visible);
+            Assert.Empty(flow.Controls.Cast<Control>().Where(c => c != columns && c.Visible && c.Bounds.IntersectsWith(columns.Bounds)));
         }
 
         void Shading(string tool)
