@@ -55,6 +55,8 @@ namespace SymeLor.GeoMarketing.Gui
 
 			// The layer list's "open table" (context menu, double click) opens each layer's table window.
 			_mainForm.MapControl.OpenTable += delegate(MapLayer[] maplayers) { foreach (MapLayer ml in maplayers) SetResourceVisible(ml.Layer, true); };
+			// The layer list's export of a layer, as the ribbon's ExportLayer tool.
+			_mainForm.MapControl.ExportLayerClicked += new MapControl.MapControl.ExportLayerHandler(mcMapExportLayer);
 			// The layer list's copy and paste of a layer and its layer defaults.
 			_mainForm.MapControl.CopyLayerClicked += new MapControl.MapControl.CopyLayerHandler(mcMapCopyLayerToClipboard);
 			_mainForm.MapControl.PasteLayerClicked += new MapControl.MapControl.PasteLayerHandler(mcMapPasteLayerFromClipboard);

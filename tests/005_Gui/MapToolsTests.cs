@@ -140,6 +140,16 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(1, ModalDialogs.Close("frmLoadSaveDefaultSettings", () => click("LoadDefaults")));
         }
 
+        // J26: Export in the layer list's context menu goes to the layer export of the ribbon's
+        // ExportLayer tool (its dialog offers the export formats the licence allows: none here).
+        [Fact]
+        public void LayerListMenu_ExportGoesToTheLayerExport()
+        {
+            object mapControl = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            Delegate export = (Delegate)mapControl.GetType().GetField("ExportLayerClicked", Any).GetValue(mapControl);
+            Assert.Equal("mcMapExportLayer", Assert.Single(export.GetInvocationList()).Method.Name);
+        }
+
         // J26: the layer defaults loaded from the ribbon (all parts) give the layer its saved look
         // in the window.
         [Fact]
