@@ -39,6 +39,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// event handling
 			this.ultraTabControl1.SelectedTabChanged += new Infragistics.Win.UltraWinTabControl.SelectedTabChangedEventHandler(this.handle_ultraTabControl1_SelectedTabChanged);
 			rubiniCharPresentationControl1.Toolbar.LegendSettingsClicked += new EventHandler(this.handle_PresentationToolbar_ShowLegendSettingsClicked);
+			rubiniCharPresentationControl1.AskForMatching += new EventHandler(this.handle_rubiniCharPresentationControl1_AskForMatching);
 
 			HelpTopic = "baeume_nach_merkmalen.htm";
 
@@ -262,6 +263,39 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void handle_PresentationToolbar_ShowLegendSettingsClicked(object sender, System.EventArgs e)
 		{
 			ShowLegendSettings(rubiniCharPresentationControl1.MapLayer);
+		}
+
+		/// <summary>
+		/// Event handler when the data control asks for the matching ('...'): the matching dialog
+		/// chooses the location layer and the group columns of both layers for the description.
+		/// </summary>
+		private void handle_rubiniCharPresentationControl1_AskForMatching(object sender, EventArgs e)
+		{
+			try
+			{
+				Api.MapLayer mapLayer = rubiniCharPresentationControl1.MapLayer;
+				Api.RubiniCharacteristicsPresentationDescription pd = rubiniCharPresentationControl1.PresentationDescription;
+				using (CommonControls.frmLocationMatch frm = new CommonControls.frmLocationMatch())
+				{
+					frm.LocationMatchControl.Init(mapLayer, mapLayer.Map.Project.Layers[pd.LocationLayerKey], pd.GroupColumnKey, pd.LocationGroupColumnKey, true);
+					if (frm.ShowDialog(GuiManager.Instance.MainForm) != System.Windows.Forms.DialogResult.OK)
+						return;
+					pd.LocationLayerKey = frm.LocationMatchControl.LocationLayer.Key;
+					pd.LocationGroupColumnKey = frm.LocationMatchControl.LocationMatchColumn.Key;
+					// the values are those of the object layer's group column
+					if (frm.LocationMatchControl.WorkLayerMatchColumn.Key != pd.GroupColumnKey)
+					{
+						pd.GroupColumnKey = frm.LocationMatchControl.WorkLayerMatchColumn.Key;
+						pd.Values = new object[0];
+					}
+				}
+				rubiniCharPresentationControl1.RubiniCharacteristicsPresentationDescription = pd;
+				rubiniCharPresentationControl1.RereadDescription();
+			}
+			catch (Exception ex)
+			{
+				GuiTools.HandleUnexpectedException(this, ex);
+			}
 		}
 
 		// ----------------------------------------------
