@@ -119,6 +119,25 @@ namespace SymeLor.GeoMarketing.Backend
         }
         #endregion
 
+        #region Freigabe
+        /// <summary>
+        /// Gibt mit der Karte ihre Kartenebenen und Hintergrundkarten frei; sie melden sich dabei beim EventHub ab.
+        /// </summary>
+        protected internal override void Dispose()
+        {
+            if( !_disposed )
+                _rootGroup.Dispose();
+            base.Dispose();
+        }
+
+        protected internal override void DisposeWithoutRevert()
+        {
+            if( !_disposed )
+                _rootGroup.DisposeWithoutRevert();
+            base.DisposeWithoutRevert();
+        }
+        #endregion
+
         #region Speichern
         /// <summary>
         /// Schreibt den Kartenzustand und die Kartenebenen, wie der Xml-Konstruktor sie liest.
