@@ -187,7 +187,13 @@ namespace SymeLor.GeoMarketing.Backend
 			if (IsTemporary)
 			{
 				if (_project.VirtualLayouts.Contains(this))
+				{
+					// Dropped for good: its pages' maps let go of the events they listen to.
 					_project.RemoveVirtualLayout(this);
+					foreach (Section section in _sections)
+						section.DisposeWithoutRevert();
+					_sections.Clear();
+				}
 				else
 					_project.DeleteMember(_key);
 				_extendedDataCached = false;
