@@ -80,51 +80,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             if (_DistrictHandler.OptimizeColumn != null)
                 districtLayer.AddObjectiveColumn(DistrictTools.ToBackendColumnKey(_DistrictHandler.OptimizeColumn.Key), 1);
 
-            Run(districtLayer, delegate
-            {
-                switch (_DistrictHandler.DistrictWizardAction)
-                {
-                    case DistrictWizardAction.GenerateNew:
-                        districtLayer.Generate(_DistrictHandler.RegionCount, false);
-                        break;
-                    case DistrictWizardAction.GenerateLocation:
-                        {
-                            Layer locations = _DistrictHandler.LocationLayer;
-                            Point[] points = new Point[locations.ObjectCount];
-                            double[] weights = new double[points.Length];
-                            string[] names = new string[points.Length];
-                            for (int i = 0; i < points.Length; i++)
-                            {
-                                points[i] = locations.GetObjectCentroid(i);
-                                weights[i] = _DistrictHandler.PointLayerWeightColumn == null ? 1.0 : Convert.ToDouble(locations.GetValue(i, _DistrictHandler.PointLayerWeightColumn.Index));
-                                names[i] = locations.GetFormattedValue(i, locations.IdColumn.Index);
-                            }
-                            districtLayer.Generate(points.Length, points, weights, names, false);
-                            break;
-                        }
-                    case DistrictWizardAction.GenerateCustomer:
-                        {
-                            Layer customers = _DistrictHandler.CustomerLayer;
-                            int matchColumn = DistrictTools.ToBackendColumnKey(_DistrictHandler.CustomerLayerMatchColumn.Key);
-                            Layer locations = _DistrictHandler.LocationLayer;
-                            if (locations == null)
-                            {
-                                districtLayer.GenerateFromPoints(customers.InternalLayer, matchColumn);
-                                break;
-                            }
-                            // The locations seed the territories named by their match values.
-                            Point[] points = new Point[locations.ObjectCount];
-                            string[] names = new string[points.Length];
-                            for (int i = 0; i < points.Length; i++)
-                            {
-                                points[i] = locations.GetObjectCentroid(i);
-                                names[i] = locations.GetFormattedValue(i, _DistrictHandler.LocationLayerMatchColumn.Index);
-                            }
-                            districtLayer.GenerateFromPoints(customers.InternalLayer, matchColumn, points, names);
-                            break;
-                        }
-                }
-            });
+            Run(districtLayer, delegate { GenerateByAction(districtLayer); });
             NameOwners(districtLayer, _DistrictHandler.NamingLayer, _DistrictHandler.NamingColumn);
 
             if (_DistrictHandler.CreateSecondLevel)
@@ -136,6 +92,55 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
                     secondLevel.AddObjectiveColumn(DistrictTools.ToBackendColumnKey(_DistrictHandler.SecondLevelOptimizeColumn.Key), 1);
                 Run(secondLevel, delegate { secondLevel.Generate(_DistrictHandler.SecondLevelRegionCount, false); });
                 NameOwners(secondLevel, _DistrictHandler.SecondLevelNamingLayer, _DistrictHandler.SecondLevelNamingColumn);
+            }
+        }
+
+        /// <summary>
+        /// Generates the first level's owners as the wizard's action asks.
+        /// </summary>
+        private void GenerateByAction(IDistrictLayer districtLayer)
+        {
+            switch (_DistrictHandler.DistrictWizardAction)
+            {
+                case DistrictWizardAction.GenerateNew:
+                    districtLayer.Generate(_DistrictHandler.RegionCount, false);
+                    break;
+                case DistrictWizardAction.GenerateLocation:
+                    {
+                        Layer locations = _DistrictHandler.LocationLayer;
+                        Point[] points = new Point[locations.ObjectCount];
+                        double[] weights = new double[points.Length];
+                        string[] names = new string[points.Length];
+                        for (int i = 0; i < points.Length; i++)
+                        {
+                            points[i] = locations.GetObjectCentroid(i);
+                            weights[i] = _DistrictHandler.PointLayerWeightColumn == null ? 1.0 : Convert.ToDouble(locations.GetValue(i, _DistrictHandler.PointLayerWeightColumn.Index));
+                            names[i] = locations.GetFormattedValue(i, locations.IdColumn.Index);
+                        }
+                        districtLayer.Generate(points.Length, points, weights, names, false);
+                        break;
+                    }
+                case DistrictWizardAction.GenerateCustomer:
+                    {
+                        Layer customers = _DistrictHandler.CustomerLayer;
+                        int matchColumn = DistrictTools.ToBackendColumnKey(_DistrictHandler.CustomerLayerMatchColumn.Key);
+                        Layer locations = _DistrictHandler.LocationLayer;
+                        if (locations == null)
+                        {
+                            districtLayer.GenerateFromPoints(customers.InternalLayer, matchColumn);
+                            break;
+                        }
+                        // The locations seed the territories named by their match values.
+                        Point[] points = new Point[locations.ObjectCount];
+                        string[] names = new string[points.Length];
+                        for (int i = 0; i < points.Length; i++)
+                        {
+                            points[i] = locations.GetObjectCentroid(i);
+                            names[i] = locations.GetFormattedValue(i, _DistrictHandler.LocationLayerMatchColumn.Index);
+                        }
+                        districtLayer.GenerateFromPoints(customers.InternalLayer, matchColumn, points, names);
+                        break;
+                    }
             }
         }
 
