@@ -1419,20 +1419,20 @@ namespace SymeLor.GeoMarketing.Editor
 							// do not cross.
 							giIncoming.Clear();
 							gapOverlapIndex.GetOverlapping (new BoundingBox (currentElement.Q), giIncoming);
+							double[] angles = new double[giList.Count];
+							for (int i = 0; i < giList.Count; i++)
+								angles[i] = CalcRightHandAngle (
+									currentElement.P, currentElement.Q, giList[i].Q);
 							int selected = 0;
 							double minimum = Double.PositiveInfinity;
 							for (int i = 0; i < giList.Count; i++)
 							{
-								double angle = CalcRightHandAngle (
-									currentElement.P, currentElement.Q, giList[i].Q);
+								double angle = angles[i];
 
 								int claimed = 0;
 								for (int j = 0; j < giList.Count; j++)
-								{
-									double other = CalcRightHandAngle (currentElement.P, currentElement.Q, giList[j].Q);
-									if (other < angle || other == angle && j < i)
+									if (angles[j] < angle || angles[j] == angle && j < i)
 										claimed--;
-								}
 								foreach (ErrorGeoIndexElement other in giIncoming)
 									if (other.Q.Equals (currentElement.Q) && !other.Equals (currentElement) &&
 										(other.P.Equals (currentElement.P) ||
