@@ -28,7 +28,7 @@ namespace SymeLor.GeoMarketing.Gui
         internal static int _taskLocationRanking_DistanceOrTime = 10;
         internal static GeoMarketing.Shared.SpeedProfileType _taskLocationRanking_SpeedProfileType = GeoMarketing.Shared.SpeedProfileType.MediumCar;
         internal static string _taskLocationRanking_SpeedProfileName = null;
-        internal static GeoMarketing.Shared.IsochronOverlapMode _taskLocationRanking_ZoneType = GeoMarketing.Shared.IsochronOverlapMode.AsOverlap;
+        internal static GeoMarketing.Shared.IsochronOverlapMode _taskLocationRanking_ZoneType = GeoMarketing.Shared.IsochronOverlapMode.NearestCenter;
         internal static string[] _taskLocationRanking_RoutingProviderNames = new string[] { };
         internal static int _taskLocationRanking_ZoneSmoothingFactor = 0;
         internal static bool _taskLocationRanking_MakeZonesCompact = true;
@@ -232,7 +232,7 @@ namespace SymeLor.GeoMarketing.Gui
                 _taskLocationRanking_ZoneCalcMode = GeoMarketing.Shared.IsochronCalcMode.Kilometers;
                 _taskLocationRanking_DistanceOrTime = 10;
                 _taskLocationRanking_SpeedProfileType = GeoMarketing.Shared.SpeedProfileType.MediumCar;
-                _taskLocationRanking_ZoneType = GeoMarketing.Shared.IsochronOverlapMode.AsOverlap;
+                _taskLocationRanking_ZoneType = GeoMarketing.Shared.IsochronOverlapMode.NearestCenter;
                 _taskLocationRanking_ZoneSmoothingFactor = 0;
                 _taskLocationRanking_MakeZonesCompact = true;
                 _taskLocationRanking_ZoneBrush = new GeoMarketing.Api.RgBrush(Color.Red);

@@ -21,7 +21,9 @@ namespace SymeLor.GeoMarketing.Backend
         /// center that reaches it first); the reached roads of each center are rasterized zone by
         /// zone into a grid and spread off-road (LineGrid), and the outline of every zone becomes
         /// an area. With AsOverlap the parts where zones of several centers overlap become areas
-        /// of their own that list all those zones; with AsObjects every zone stays one area.
+        /// of their own that list all those zones; with AsObjects and NearestCenter every zone
+        /// stays one area (NearestCenter: the other centers' roads steer each grid's fill, so the
+        /// zones only touch).
         /// </summary>
         public List<IsochronAreaDescription> CreateIsochronAreas(IRoutingIndex[] routingIndices, Point[] geoCenters,
             string[] centerNames, IsochronCalcMode calcMode, IsochronDirection direction, IsochronOverlapMode overlap,
@@ -95,30 +97,39 @@ namespace SymeLor.GeoMarketing.Backend
                     }
 
                     LineGrid grid = new LineGrid(maximumBBox[i], tileSize, IsochronCrawlSpeed, maxDist, gridKey, ref gridData);
-                    resultStreams[i].Position = 0;
-                    BinaryReader br = new BinaryReader(resultStreams[i]);
-                    while (resultStreams[i].Position < resultStreams[i].Length)
+                    // NearestCenter: the roads the other centers reach go into this grid as seat records
+                    // (owner 65534): they steer the fill, so off the roads a tile goes to the nearest road
+                    // and the zones of two centers meet without overlapping.
+                    for (int j = 0; j < centerCount; j++)
                     {
-                        int idxIdx;
-                        long extObjIndex;
-                        Point endPos;
-                        float startDist, endDist;
-                        ReadEdge(br, out idxIdx, out extObjIndex, out endPos, out startDist, out endDist, potentials);
-                        // Point potentials (negative router index) have no geometry.
-                        if (idxIdx < 0)
+                        if (j != i && (overlap != IsochronOverlapMode.NearestCenter || !grid.BoundingBox.Overlaps(maximumBBox[j])))
                             continue;
-                        List<Point> line = new List<Point>(GetRouteSegment(idxIdx, extObjIndex, 0, 100, endPos, routingIndices, edgeLayers));
-                        if (line.Count < 2)
-                            continue;
-                        Point[] segment = line.ToArray();
-                        float meeting = MeetingDistance(roadRecords, i, new MultiRouterEdgeId(idxIdx, extObjIndex), endPos, startDist);
-                        for (int z = 0; z < bounds.ZoneCount; z++)
+                        ushort owner = j == i ? (ushort)i : (ushort)65534;
+                        resultStreams[j].Position = 0;
+                        BinaryReader br = new BinaryReader(resultStreams[j]);
+                        while (resultStreams[j].Position < resultStreams[j].Length)
                         {
-                            float zoneStart = z == 0 ? 0 : distanceBounds[i, z - 1];
-                            float zoneEnd = distanceBounds[i, z];
-                            if (float.IsInfinity(zoneEnd) || zoneEnd <= zoneStart)
+                            int idxIdx;
+                            long extObjIndex;
+                            Point endPos;
+                            float startDist, endDist;
+                            ReadEdge(br, out idxIdx, out extObjIndex, out endPos, out startDist, out endDist, potentials);
+                            // Point potentials (negative router index) have no geometry.
+                            if (idxIdx < 0)
                                 continue;
-                            grid.AddSegment(segment, (ushort)i, (ushort)z, startDist, endDist, zoneStart, Math.Min(zoneEnd, meeting));
+                            List<Point> line = new List<Point>(GetRouteSegment(idxIdx, extObjIndex, 0, 100, endPos, routingIndices, edgeLayers));
+                            if (line.Count < 2)
+                                continue;
+                            Point[] segment = line.ToArray();
+                            float meeting = MeetingDistance(roadRecords, j, new MultiRouterEdgeId(idxIdx, extObjIndex), endPos, startDist);
+                            for (int z = 0; z < bounds.ZoneCount; z++)
+                            {
+                                float zoneStart = z == 0 ? 0 : distanceBounds[j, z - 1];
+                                float zoneEnd = distanceBounds[j, z];
+                                if (float.IsInfinity(zoneEnd) || zoneEnd <= zoneStart)
+                                    continue;
+                                grid.AddSegment(segment, owner, (ushort)z, startDist, endDist, zoneStart, Math.Min(zoneEnd, meeting));
+                            }
                         }
                     }
                     grid.FloodFill(this, progress, makeCompact, geoCenters[i], centerNames[i], smoothingFactor);
@@ -133,7 +144,7 @@ namespace SymeLor.GeoMarketing.Backend
                     if (grids[i] == null)
                         continue;
                     List<LineGrid> overlapGrids = new List<LineGrid>();
-                    if (overlap != IsochronOverlapMode.AsObjects)
+                    if (overlap == IsochronOverlapMode.AsOverlap)
                         for (int j = 0; j < centerCount; j++)
                             if (j != i && grids[j] != null && grids[i].Overlaps(grids[j]))
                                 overlapGrids.Add(grids[j]);

@@ -71,7 +71,8 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
         }
 
         // J65: 2 km zones around four shops on the road, ranked by the revenue of the areas they
-        // cover; the column picker lists each data layer once, and the report is written.
+        // cover; the column picker lists each data layer once, and the report is written. The
+        // zones cover the road they follow: every point of it lies in a zone.
         [Fact]
         public void LocationRanking_RanksTheZonesOfTheLocations_AndWritesTheReport()
         {
@@ -131,11 +132,15 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             };
             timer.Start();
             Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskLocationRanking.Task");
+            List<double> uncovered = new List<double>();
             try
             {
                 Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_LocationRanking").Invoke(null, null);
                 Layer zones = _project.Layers.Cast<Layer>().Single(l => l != shops && l != areas);
                 Assert.Equal(4, zones.ObjectCount);
+                for (double km = 0.25; km < 10; km += 0.25)
+                    if (zones.GetPolygonKeyAt(At(km)) < 0)
+                        uncovered.Add(km);
                 MemoryStream report = (MemoryStream)task.GetField("_pdfReportStream", Any).GetValue(task.GetField("_instance", Any).GetValue(null));
                 Assert.True(report.Length > 0);
                 Assert.True((bool)task.GetMethod("CloseReportPresenter").Invoke(null, null));
@@ -147,6 +152,8 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.Empty(unexpected);
             // the Areas layer's heading and its Revenue column
             Assert.Equal(2, pickerEntries);
+            // the kilometres of the road that lie in no zone
+            Assert.Empty(uncovered);
         }
     }
 }
