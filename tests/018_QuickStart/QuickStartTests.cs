@@ -255,12 +255,16 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
         // J65: comparing two district layers (the districts of nine areas each, in geographic
         // coordinates), started as the report panel's button starts it, with the layers the dialog
         // offers: the report has a page for each district both layers have, then one for the
-        // district only the second has; the labels draw at the 11 pt the task sets.
+        // district only the second has; the labels draw at the 11 pt the task sets, and the
+        // locations (a point layer chosen for both) at the size of the layer's default symbol.
         [Fact]
         public void CompareDistricts_ReportsTheSharedDistrictsAndTheOnesOnlyOneLayerHas()
         {
             Districts("First", "North", "North", "North", "North", "South", "South", "South", "South", "South");
             Districts("Second", "North", "North", "North", "South", "South", "South", "South", "West", "West");
+            Layer shops = _project.NewLayer("Shops", LayerType.Point, null);
+            _project.LoadResource(shops);
+            shops.AddGeoObject(new[] { new Point(8005000, 50005000) });
 
             // OK on the dialog with what it offers; the question on closing the report (save it?)
             // is answered No.
@@ -283,13 +287,24 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                     FontDescription font = (FontDescription)districts.InternalMapLayer.LabelRenderer.GetParameter("FONT", districts.Layer.GetObjectKey(0));
                     double size = font.Fixation == SizeFixationType.Geo ? map.ProjectedToLayout(font.Size) : font.Size;
                     Assert.InRange(size, UnitConverter.PointToLayoutUnits(11) - 1, UnitConverter.PointToLayoutUnits(11) + 1);
+                    foreach (MapLayer locations in map.MapLayers.Cast<MapLayer>().Where(l => l.Layer.Type == LayerType.Point))
+                        Assert.Equal(SymbolDescription.CreateDefault().Size, ((SymbolDescription)locations.InternalMapLayer.ActiveRenderer.GetParameter("SYMBOL", shops.GetObjectKey(0))).Size);
                 }
                 finally
                 {
                     closed = (bool)task.GetMethod("CloseReportPresenter").Invoke(null, null);
                 }
             }, new Dictionary<string, Action<Form>> {
-                { "frmGetCompareParameters", form => form.BeginInvoke(new Action(((Button)form.GetType().GetField("btnOK", Any).GetValue(form)).PerformClick)) },
+                { "frmGetCompareParameters", form =>
+                    {
+                        // the last entry of each location list is the Shops layer
+                        foreach (string locations in new[] { "cbLocation1", "cbLocation2" })
+                        {
+                            ComboBox list = (ComboBox)form.GetType().GetField(locations, Any).GetValue(form);
+                            list.SelectedIndex = list.Items.Count - 1;
+                        }
+                        form.BeginInvoke(new Action(((Button)form.GetType().GetField("btnOK", Any).GetValue(form)).PerformClick));
+                    } },
                 { "MessageBoxForm", form => form.DialogResult = DialogResult.No } });
             Assert.True(closed);
             string written = text.ToString();

@@ -439,7 +439,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                     RgSymbol rgSymbol = RgSymbol.CreateDefault();
                     rgSymbol.Color = Color.Black;
                     centralPointLayer.Presentations.Individual.SetSymbol(-3, rgSymbol,
-                        AttributeUpdateType.All);
+                        AttributeUpdateType.OnlyColor);
                     RgFont tmpFont2 = new RgFont();
                     tmpFont2.ForeColor = Color.Black;
                     tmpFont2.Size = 7f;
@@ -488,7 +488,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                             rgSymbol = RgSymbol.CreateDefault();
                             rgSymbol.Color = tmpColor;
                             citiesMapLayer1.Presentations.Individual.SetSymbol(tmpKeys2[j], rgSymbol,
-                                AttributeUpdateType.All);
+                                AttributeUpdateType.OnlyColor);
                             citiesMapLayer1.SetLabelFont(tmpKeys2[j], tmpFont7, AttributeUpdateType.All);
                             citiesMapLayer1.HasConstantFonts = false;
                         }
