@@ -346,8 +346,15 @@ namespace SymeLor.GeoMarketing.DistrictApi
 		{
 			IDistrictLayer districtLayer = CreateDistrictLayer(baseLayer, borderLayer, borderWeight, ColumnKeys, ColumnWeight, tolerance, useInfrastructure);
 			districtLayer.OwnerNamePattern = ownerNamePattern;
-			districtLayer.Generate(RegionCount, keepNextLevel);
+			RunOptimization(districtLayer, delegate { districtLayer.Generate(RegionCount, keepNextLevel, GenerateTimeout); });
 		}
+
+		/// <summary>
+		/// A generation stops when every owner meets its target within the tolerance, which equal
+		/// objects may never allow (16 areas of one value in 3 owners: 5/5/6 is 12.5% over); then
+		/// it ends once this time passes without a better assignment and keeps the best one.
+		/// </summary>
+		static readonly TimeSpan GenerateTimeout = TimeSpan.FromSeconds(10);
 
 		/// <summary>
 		/// Grows one owner around each object of the location layer, weighted by the weight
@@ -378,7 +385,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			}
 			IDistrictLayer districtLayer = CreateDistrictLayer(BaseLayer, borderLayer, borderWeight, ColumnKeys, ColumnWeight, tolerance, useInfrastructure);
 			districtLayer.OwnerNamePattern = ownerNamePattern;
-			districtLayer.Generate(count, locations, weights, names, keepNextLevel);
+			RunOptimization(districtLayer, delegate { districtLayer.Generate(count, locations, weights, names, keepNextLevel, GenerateTimeout); });
 		}
 
 		private void mcGenerateWithLocations()

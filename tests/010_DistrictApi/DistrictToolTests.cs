@@ -122,6 +122,30 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(16, Enumerable.Range(0, owners.ObjectCount).Sum(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length));
         }
 
+        // J55, generate with the location option on equal values: 16 areas of Pop 100 around 3
+        // locations cannot all meet the 10% tolerance (500/500/600); the tool ends by itself with
+        // the best assignment, an owner per location, every area in one.
+        [Fact]
+        public void GenerateTool_WithLocationsOnEqualValues_EndsWithAnOwnerPerLocation()
+        {
+            Layer layer = Areas();
+            int pop = layer.Columns.GetFirstColumnWithName("Pop").Index;
+            layer.BeginSetValues(new[] { layer.Columns[pop] });
+            for (int i = 0; i < 16; i++)
+                layer.SetValue(i, pop, 100);
+            layer.EndSetValues();
+            Locations();
+
+            ClickTool("DistrictGenerate", "frmGenerate", form =>
+            {
+                ((RadioButton)Get(form, "rbLocationLayer")).Checked = true;
+                ((FarPoint.Win.Spread.SheetView)Get(form, "fpSpread1_Sheet1")).Cells[0, 0].Value = true;
+            });
+
+            Layer owners = layer.OwnerLayer;
+            Assert.Equal(new[] { 5, 5, 6 }, Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length).OrderBy(n => n));
+        }
+
         // J55, the wizard with locations: 16 areas by object count around 3 locations never all
         // meet their targets, so the generation runs until the wizard's Cancel ends it, keeping
         // the best assignment found: an owner per location, every area in one.
