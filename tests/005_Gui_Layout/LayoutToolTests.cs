@@ -151,7 +151,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Tool("ViewLayout");
             LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
             lc.ActivePage.Element(0).Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
-            TextElement text = lc.ActivePage.AddText(new RECTANGLE(1000, 10000, 10000, 8000), "Sales", new RgFont());
+            TextElement text = lc.ActivePage.AddText(new RECTANGLE(1000, 10000, 10000, 8000), "Sales", new RgFont { Size = 40, BackColor = Color.Yellow });
             RectangleElement box = lc.ActivePage.AddRectangle(new RECTANGLE(12000, 10000, 16000, 6000));
             lc.ActiveMap = null;
             lc.SelectElement(text.Key, true);
@@ -159,11 +159,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
             Action<string> click = key => typeof(ToolBase).GetMethod("PerformClick", Any).Invoke(manager.Tools[key], null);
             // the toolbar shows a font without effect, the user clicks Boxed
+            // and the page shows each effect in the text's yellow background: none without effect,
+            // a box around the text, a thin ring around its letters
+            Bitmap image = (Bitmap)typeof(LayoutControl).GetField("_cachedImage", Any).GetValue(lc);
+            Point from = lc.DisplayContext.FromLayoutToClipBoxPixel(new Point(1000, 10000)), to = lc.DisplayContext.FromLayoutToClipBoxPixel(new Point(10000, 8000));
+            Func<int> yellow = () => Enumerable.Range(from.X, to.X - from.X).Sum(x => Enumerable.Range(from.Y, to.Y - from.Y).Count(y => image.GetPixel(x, y).ToArgb() == Color.Yellow.ToArgb()));
             toolbar.GetType().GetMethod("SetFastFormat_FontEffect", Any).Invoke(toolbar, new object[] { RegioFontEffect.None });
+            Assert.Equal(0, yellow());
             click("FastFormatCaptionBoxed");
             Assert.Equal(RegioFontEffect.Rectangle, text.Font.Effect);
+            int boxed = yellow();
             click("FastFormatFontHalo");
             Assert.Equal(RegioFontEffect.Halo, text.Font.Effect);
+            int halo = yellow();
+            Assert.InRange(halo, 1, boxed / 3);
 
             lc.SelectAllElements(false);
             lc.SelectElement(box.Key, true);

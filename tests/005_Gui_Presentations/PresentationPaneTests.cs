@@ -270,7 +270,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { 0.2f, 0.4f, 0.6f, 0.8f, 1f }, data.ScaleLimits);
         }
 
-        // Connected areas of strong red, the colour the default cluster symbol is drawn in.
+        // Connected areas of strong red, the colour the default cluster symbol is drawn in, larger
+        // than the red left inside a digit of its label (the 0 of 10).
         static int RedBlobs(Bitmap b)
         {
             bool[,] seen = new bool[b.Width, b.Height];
@@ -281,13 +282,14 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 {
                     if (seen[x, y] || !red(x, y))
                         continue;
-                    blobs++;
+                    int size = 0;
                     System.Collections.Generic.Stack<Point> todo = new System.Collections.Generic.Stack<Point>();
                     todo.Push(new Point(x, y));
                     seen[x, y] = true;
                     while (todo.Count > 0)
                     {
                         Point p = todo.Pop();
+                        size++;
                         foreach (Point q in new[] { new Point(p.X + 1, p.Y), new Point(p.X - 1, p.Y), new Point(p.X, p.Y + 1), new Point(p.X, p.Y - 1) })
                             if (q.X >= 0 && q.Y >= 0 && q.X < b.Width && q.Y < b.Height && !seen[q.X, q.Y] && red(q.X, q.Y))
                             {
@@ -295,6 +297,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                                 todo.Push(q);
                             }
                     }
+                    if (size >= 20)
+                        blobs++;
                 }
             return blobs;
         }

@@ -28,6 +28,9 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         public Gdiplus.Font* fontObject;
         public Gdiplus.Brush* foreground;
         public Gdiplus.Brush* background;
+        public SymeLor.GeoMarketing.Shared.FontEffect effect;
+        public uint foregroundColor;
+        public uint backgroundColor;
     }
 
     internal unsafe struct InternalSymbol
