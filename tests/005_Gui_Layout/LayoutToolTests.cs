@@ -87,6 +87,45 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(LayoutClickType.Select, lc.ClickType);
         }
 
+        // J31 a chart dragged right beside the table just inserted (still selected): the drag
+        // starts where a dirty table's update button would stand, which this table does not show.
+        [Fact]
+        public void InsertChart_DraggedBesideTheSelectedNewTable_AddsTheChart()
+        {
+            _started.NewProject();
+            Layer shops = _started.App.Project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
+            _started.App.Project.LoadResource(shops);
+            Column sales = shops.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            shops.BeginSetValues(new[] { sales });
+            shops.SetValue(shops.AddGeoObject(new[] { new Point(8500000, 50000000) }), sales.Index, 80);
+            shops.EndSetValues();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.WorkLayer = map.InsertSorted(shops);
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            lc.ActivePage.Element(0).Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
+            Application.DoEvents();
+            Action<Point, Point> drag = (from, to) =>
+            {
+                PostedInput.Post(lc.DisplayControl, Win.WM_MOUSEMOVE, to);
+                PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, to);
+                typeof(LayoutControl).GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0) });
+            };
+
+            Tool("InsertTable");
+            drag(lc.DisplayContext.ToPixel(new Point(1500, 14000)), lc.DisplayContext.ToPixel(new Point(9000, 9000)));
+            TableElement table = (TableElement)lc.ActivePage.GetElementAt(new Point(2000, 13500));
+            Assert.Equal(new[] { table.Key }, lc.SelectedObjectKeys);
+            Tool("InsertChart");
+            RECTANGLE box = table.GetRectangle(lc.ActivePage);
+            Point beside = lc.DisplayContext.ToPixel(new Point(Math.Max(box.Left, box.Right), Math.Max(box.Top, box.Bottom)));
+            beside.Offset(10, 4);
+            drag(beside, new Point(beside.X + 150, beside.Y + 100));
+
+            Assert.IsType<ChartElement>(lc.ActivePage.GetElementAt(lc.DisplayContext.ToLayout(new Point(beside.X + 75, beside.Y + 50))));
+            Assert.Equal(LayoutClickType.Select, lc.ClickType);
+        }
+
         [Fact]
         public void ImportLayoutFromFile_RefusesAFileWithoutALayout_WithTheProgramsMessage()
         {

@@ -353,7 +353,8 @@ namespace SymeLor.GeoMarketing.RegioControls
 
         /// <summary>
         /// Every selected table whose update button contains the click is updated, not only the
-        /// first, and the return value says whether any was.
+        /// first, and the return value says whether any was. Only a dirty table shows the button
+        /// (DrawSelection), so only a dirty one takes the click.
         /// </summary>
         private bool HandleTableUpdate(Point ClickPointP)
         {
@@ -361,7 +362,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             for (int i = 0; i < _SelectedObjectKeys.Count; i++)
             {
                 LayoutElement el = WorkingPage.SearchElement(_SelectedObjectKeys[i]);
-                if (el != null && el.Type == RgLayoutElementType.Table)
+                if (el != null && el.Type == RgLayoutElementType.Table && ((TableElement)el).IsDirty)
                 {
                     RECTANGLE r = GetActivePageRectangle(el);
                     r = _DisplayContext.ToPixel(r);
