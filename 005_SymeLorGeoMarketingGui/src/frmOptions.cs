@@ -194,12 +194,12 @@ namespace SymeLor.GeoMarketing.Gui
          // user types something that does not parse.
          _PrintOverlap = src.PrintOverlappingRange;
          _AutoSaveTime = src.AutoSaveMinutes;
-         // Distances are stored in km and shown in the application's current display unit. For
-         // example, 1.5 km shown in metres becomes 1500. The unit comes from the running
+         // Distances are stored in metres and shown in the application's current display unit. For
+         // example, 1500 m shown in kilometres becomes 1.5. The unit comes from the running
          // application's settings, not from the unit chosen in this dialog.
-         _InfoBuffer = ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
-         _InfoRadius = ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
-         _InfoDriveDistance = ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+         _InfoBuffer = ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+         _InfoRadius = ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+         _InfoDriveDistance = ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
          _InfoDriveTime = (float)(ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveTime, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits));
          _InfoDriveTime = src.InfoToolDriveTime;
 
@@ -465,9 +465,9 @@ namespace SymeLor.GeoMarketing.Gui
          ckbRestoreWorkspace.Checked = _settings.RestoreWorkspace;
          // Shown with two decimals, in the current display unit. Drive time is a duration, so it
          // is not converted.
-         tbBuffer.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
-         tbRadius.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
-         tbDriveDistance.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
+         tbBuffer.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
+         tbRadius.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
+         tbDriveDistance.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
          tbDriveTime.Text = _settings.InfoToolDriveTime.ToString("N2");
          label14.Text = GuiTools.GetDistanceUnitString(GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
          label15.Text = GuiTools.GetDistanceUnitString(GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
@@ -552,11 +552,11 @@ namespace SymeLor.GeoMarketing.Gui
          _settings.FullScreenMapping = ckbFullScreenMapping.Checked;
          _settings.RestoreWorkspace = ckbRestoreWorkspace.Checked;
 
-         // Values are converted back from the display unit to km for storage. For example, 1500
-         // entered while in metres becomes 1.5 km.
-         _settings.InfoToolBufferWidth = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbBuffer.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Kilometer);
-         _settings.InfoToolRadius = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbRadius.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Kilometer);
-         _settings.InfoToolDriveDistance = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbDriveDistance.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Kilometer);
+         // Values are converted back from the display unit to metres for storage. For example, 1.5
+         // entered while in kilometres becomes 1500 m.
+         _settings.InfoToolBufferWidth = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbBuffer.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);
+         _settings.InfoToolRadius = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbRadius.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);
+         _settings.InfoToolDriveDistance = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbDriveDistance.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);
          _settings.InfoToolDriveTime = float.Parse(tbDriveTime.Text);
          _settings.Culture = ((CultureInfoWrapper)cbUILanguage.SelectedItem).CultureString;
       }

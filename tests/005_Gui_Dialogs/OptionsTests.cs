@@ -51,6 +51,42 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // Opens or closes the options page as the application menu does; returns the page.
+        static Control OpenOrClosePage(string menuEvent)
+        {
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            typeof(UltraToolbarsManager).GetMethod(menuEvent, Any).Invoke(ribbon, new object[] { ribbon.Tools["ExtrasOptions"] });
+            return ribbon.Tools["ExtrasOptions"].Control;
+        }
+
+        // J66, J52: the info tool distances are kept in metres, as the toolbar and the distance
+        // window keep them: 1500 m reads 1.50 with kilometres as display unit, and 2 typed there
+        // is stored as 2000 m.
+        [Fact]
+        public void ExtrasOptions_ShowsTheInfoRadiusInTheDisplayUnit_AndStoresTheTypedOneInMetres()
+        {
+            float radius = _app.Settings.InfoToolRadius;
+            GeoLengthUnit unit = _app.Settings.DistanceDisplayUnits;
+            _app.Settings.DistanceDisplayUnits = GeoLengthUnit.Kilometer;
+            _app.Settings.InfoToolRadius = 1500;
+            try
+            {
+                Control page = OpenOrClosePage("OnBeforeToolDropdown");
+                TextBox tbRadius = (TextBox)page.Controls.Find("tbRadius", true)[0];
+                Assert.Equal(1.5.ToString("N2"), tbRadius.Text);
+
+                tbRadius.Text = "2";
+                OpenOrClosePage("OnAfterToolCloseup");
+                Assert.Equal(2000f, _app.Settings.InfoToolRadius);
+            }
+            finally
+            {
+                _app.Settings.InfoToolRadius = radius;
+                _app.Settings.DistanceDisplayUnits = unit;
+            }
+        }
+
         // Opening and closing the page writes back only what its copy of the settings holds: the
         // layout snap size and the report settings, which the copy lacks, keep their values.
         [Fact]

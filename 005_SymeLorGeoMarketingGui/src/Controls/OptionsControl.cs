@@ -223,11 +223,11 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             // Store loaded values to be able to restore the values on a textbox TextChanged Event
 			this._PrintOverlap = src.PrintOverlappingRange;
 			this._AutoSaveTime = src.AutoSaveMinutes;
-            // Stored distances are in kilometres and the text boxes show the application's display
+            // Stored distances are in metres and the text boxes show the application's display
             // unit, so the backups are converted the same way as in SettingsToControls.
-            this._InfoBuffer = ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
-            this._InfoRadius = ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
-            this._InfoDriveDistance = ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+            this._InfoBuffer = ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+            this._InfoRadius = ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
+            this._InfoDriveDistance = ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
             this._InfoDriveTime = (float)ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveTime, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
             // Drive time is kept in minutes and is not a distance, so the value taken from src is
             // the one that stands.
@@ -588,11 +588,11 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 			this.ckbShiftElementsUnderTable.Checked = _settings.ShiftElementsUnderTable;
 			this.ckbFullScreenMapping.Checked = _settings.FullScreenMapping;
 			this.ckbRestoreWorkspace.Checked = _settings.RestoreWorkspace;
-            // Stored in kilometres, shown in the display unit with two decimals; for example 5 km
+            // Stored in metres, shown in the display unit with two decimals; for example 5000 m
             // shown in metres reads "5,000.00" in an English culture.
-            this.tbBuffer.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2"); // Convert into default unit
-            this.tbRadius.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
-            this.tbDriveDistance.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.Kilometer, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
+            this.tbBuffer.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2"); // Convert into default unit
+            this.tbRadius.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
+            this.tbDriveDistance.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
             // Drive time is shown as is, without unit conversion.
             this.tbDriveTime.Text = ((double)_settings.InfoToolDriveTime).ToString("N2");
             this.label14.Text = GuiTools.GetDistanceUnitString(GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
@@ -719,10 +719,10 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 			this._settings.FullScreenMapping = ckbFullScreenMapping.Checked;
 			this._settings.RestoreWorkspace = ckbRestoreWorkspace.Checked;
             // The reverse of the display conversion: user input in the display unit is stored in
-            // kilometres as a float.
-            this._settings.InfoToolBufferWidth = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbBuffer.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Kilometer);    // Convert from user input into unit "kilometer"              
-            this._settings.InfoToolRadius = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbRadius.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Kilometer);    // Convert from user input into unit "kilometer"
-            this._settings.InfoToolDriveDistance = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbDriveDistance.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Kilometer);    // Convert from user input into unit "kilometer"   
+            // metres as a float.
+            this._settings.InfoToolBufferWidth = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbBuffer.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);    // Convert from user input into unit "meter"              
+            this._settings.InfoToolRadius = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbRadius.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);    // Convert from user input into unit "meter"
+            this._settings.InfoToolDriveDistance = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbDriveDistance.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);    // Convert from user input into unit "meter"   
             this._settings.InfoToolDriveTime = float.Parse(this.tbDriveTime.Text);
 
             bool bCultureChanged = false;
