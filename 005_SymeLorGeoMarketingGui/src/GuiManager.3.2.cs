@@ -81,7 +81,7 @@ namespace SymeLor.GeoMarketing.Gui
                         _DistanceOrTimeForm.Dispose();
                         _DistanceOrTimeForm = null;
                     }
-                    _DistanceOrTimeForm = new frmDistanceOrTime(ct == LayoutClickType.SelectByDriveTime);
+                    _DistanceOrTimeForm = new frmDistanceOrTime(ct == LayoutClickType.SelectByDriveDistance);
                     _DistanceOrTimeForm.Show((System.Windows.Forms.IWin32Window)GuiComponentAccessor.Instance.MdiParent);
                 }
                 else

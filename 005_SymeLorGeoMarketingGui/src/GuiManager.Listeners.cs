@@ -37,6 +37,11 @@ namespace SymeLor.GeoMarketing.Gui
 			_Application.ProjectLoaded += new DefaultHandler(Handle_Application_ProjectChanged);
 			_Application.ProjectLoaded += new DefaultHandler(LoadSessionFromProject);
 			_Application.ProjectClosed += new DefaultHandler(Handle_Application_ProjectChanged);
+			// The ribbon's bookmark list shows the project's bookmarks: those of an opened project,
+			// none after closing, and the list again when one is made, imported or deleted.
+			_Application.ProjectLoaded += new DefaultHandler(Handle_Application_ProjectBookmarksChanged);
+			_Application.ProjectClosed += new DefaultHandler(Handle_Application_ProjectBookmarksChanged);
+			_Application.ProjectBookmarksChanged += new DefaultHandler(Handle_Application_ProjectBookmarksChanged);
 			// A closing project takes the presentation or layout element dialog of the presentations
 			// pane along (the individual format has no dialog: the pane keeps its format tab).
 			_Application.StartClosingProject += delegate { _mainForm.PresentationsControl.ShowPresentation(null, LayerPresentationType.Individual); };
@@ -322,6 +327,11 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			CurrentStateChanged();
 			UpdateUndoRedoButton();
+		}
+
+		private void Handle_Application_ProjectBookmarksChanged()
+		{
+			_Toolbar.InitMapBookmarks(_Application.Project == null ? null : _Application.Project.GetBookmarks());
 		}
 
 		private void Handle_Application_UndoStackChanged(ProjectResource resource)
@@ -925,6 +935,20 @@ namespace SymeLor.GeoMarketing.Gui
 					break;
 				case "MapSectionPan":
 					mcSetClickType(LayoutClickType.Pan);
+					break;
+				case "EditSelectByRadius":
+					mcSetClickType(LayoutClickType.SelectByRadius);
+					break;
+				case "EditSelectByPolygon":
+					mcSetClickType(LayoutClickType.SelectByPolygon);
+					break;
+				case "EditSelectByDriveDistance":
+				case "SelectByDriveDistance":
+					mcSetClickType(LayoutClickType.SelectByDriveDistance);
+					break;
+				case "EditSelectByDriveTime":
+				case "SelectByDriveTime":
+					mcSetClickType(LayoutClickType.SelectByDriveTime);
 					break;
 				case "MapSectionZoomBack":
 					mcMapSectionZoomBack();

@@ -536,9 +536,7 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>Replaces the geometry of an object.</summary>
 		public void SetGeoObjectCoordinates(int index, Point[][] parts)
 		{
-			UnboundGeoObject geoObject = new UnboundGeoObject(parts, Centroid(parts));
-			geoObject.Repair(_backendLayer.Type);
-			_backendLayer.SetGeoObject(index, geoObject);
+			_backendLayer.SetGeoObject(index, NewGeoObject(parts));
 		}
 
 		/// <summary>Gets the key of the polygon at a geo point, -1 if there is none.</summary>
@@ -559,9 +557,21 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>Adds an object with several parts.</summary>
 		public int AddGeoObject(Point[][] parts)
 		{
+			return _backendLayer.InsertGeoObject(NewGeoObject(parts));
+		}
+
+		/// <summary>
+		/// The repaired object with the centroid the Backend gives an imported one: a polygon's lies
+		/// inside it at its area centroid, a line's on its longest part. A point keeps the mean of its
+		/// vertices (the Backend's spherical mean moves it by a rounding step).
+		/// </summary>
+		UnboundGeoObject NewGeoObject(Point[][] parts)
+		{
 			UnboundGeoObject geoObject = new UnboundGeoObject(parts, Centroid(parts));
 			geoObject.Repair(_backendLayer.Type);
-			return _backendLayer.InsertGeoObject(geoObject);
+			if (_backendLayer.Type != SymeLor.GeoMarketing.Shared.LayerType.Point)
+				geoObject.CalcCentroid(_backendLayer.Type);
+			return geoObject;
 		}
 
 		static Point Centroid(Point[][] parts)

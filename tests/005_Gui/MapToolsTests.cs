@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -13,7 +14,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 {
     /// <summary>
     /// The map tools of the ribbon as the tool dispatch runs them on the active map: new layers
-    /// (J26), hiding and showing objects (J21), the map projection (J23) and the map grid (J24).
+    /// (J26), hiding, showing and selecting objects (J21), bookmarks (J22), the map projection
+    /// (J23), the map grid (J24) and drawn areas (J50).
     /// </summary>
     [Collection("Started program")]
     public class MapToolsTests
@@ -94,6 +96,119 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                         if (image.GetPixel(x, y).A != 0)
                             count++;
             return count;
+        }
+
+        // Draws a polygon on the active map as the pointer does: the press at the first corner
+        // starts the tool, a click at each further corner adds it, a click at the first closes it.
+        static void DrawPolygon(Map map, params Point[] corners)
+        {
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Point[] pixels = corners.Select(c => lc.DisplayContext.ToPixel(map.GeoToLayout(c))).ToArray();
+            foreach (Point p in pixels.Skip(1).Concat(new[] { pixels[0] }))
+            {
+                PostedInput.Post(lc.DisplayControl, SymeLor.GeoMarketing.Shared.Win.WM_MOUSEMOVE, p);
+                PostedInput.Post(lc.DisplayControl, SymeLor.GeoMarketing.Shared.Win.WM_LBUTTONDOWN, p);
+            }
+            Click(lc, pixels[0]);
+        }
+
+        static void Click(SymeLor.GeoMarketing.RegioControls.LayoutControl lc, Point pixel)
+        {
+            foreach (string handler in new[] { "Handle_pictLayout_MouseDown", "Handle_pictLayout_MouseUp" })
+                lc.GetType().GetMethod(handler, Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, pixel.X, pixel.Y, 0) });
+        }
+
+        // J21: the Edit > Select menu's polygon tool selects the square inside the drawn polygon.
+        [Fact]
+        public void EditSelectByPolygon_APolygonDrawnInTheMiddleSquare_SelectsIt()
+        {
+            MapLayer squares = Squares();
+            squares.Map.UpdateView(new Point(8300000, 50100000), 800000);
+            Application.DoEvents();
+            Tool("EditSelectByPolygon");
+            DrawPolygon(squares.Map, new Point(8250000, 50050000), new Point(8350000, 50050000), new Point(8350000, 50150000), new Point(8250000, 50150000));
+            Assert.Equal(new[] { 1 }, squares.Layer.SelectedIndices);
+        }
+
+        // J21: with 2.5 km in the window the drive-distance tool opens, a click at km 3 of the
+        // town's road selects the shops at km 1, 2 and 4, not the one at km 7.
+        [Fact]
+        public void SelectByDriveDistance_AClickOnTheRoad_SelectsTheShopsWithinTheDistanceTheWindowShows()
+        {
+            _started.NewProject();
+            float distance = _started.App.Settings.InfoToolDriveDistance;
+            GeoLengthUnit unit = _started.App.Settings.DistanceDisplayUnits;
+            using (new BackgroundTown(_started))
+            {
+                Project project = _started.App.Project;
+                Layer shops = project.NewLayer("Shops", LayerType.Point, null);
+                project.LoadResource(shops);
+                foreach (int km in new[] { 1, 2, 4, 7 })
+                    shops.AddGeoObject(new[] { BackgroundTown.At(km) });
+                Map map = GuiComponentAccessor.Instance.ActivatedMap;
+                map.WorkLayer = map.InsertSorted(shops);
+                map.UpdateView(BackgroundTown.At(4), 100000);
+                Application.DoEvents();
+                _started.App.Settings.DistanceDisplayUnits = GeoLengthUnit.Kilometer;
+                try
+                {
+                    Tool("SelectByDriveDistance");
+                    Form window = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmDistanceOrTime");
+                    window.Controls.OfType<NumericUpDown>().Single().Value = 2.5m;
+                    SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+                    Click(lc, lc.DisplayContext.ToPixel(map.GeoToLayout(BackgroundTown.At(3))));
+                    Assert.Equal(new[] { 0, 1, 2 }, shops.SelectedIndices.OrderBy(i => i));
+                }
+                finally
+                {
+                    Tool("MapSectionPan");    // closes the window
+                    _started.App.Settings.InfoToolDriveDistance = distance;
+                    _started.App.Settings.DistanceDisplayUnits = unit;
+                }
+            }
+        }
+
+        // J50: a 1 km square drawn with the polygon tool in a new area layer gets its centre as
+        // centroid, where its label and the info radius measure from.
+        [Fact]
+        public void InsertPolygon_ASquareDrawnInAnAreaLayer_GetsItsCentreAsCentroid()
+        {
+            Map map = Squares().Map;
+            Tool("InsertAreaLayer");
+            map.UpdateView(new Point(8005000, 50004500), 50000);
+            Application.DoEvents();
+            Tool("InsertPolygon");
+            DrawPolygon(map, new Point(7998000, 50000000), new Point(8012000, 50000000), new Point(8012000, 50009000), new Point(7998000, 50009000));
+            Layer areas = map.WorkLayer.Layer;
+            Point[] drawn = areas.GetGeoObjectCoordinates(0)[0];
+            Point centroid = areas.GetObjectCentroid(0);
+            Assert.InRange(centroid.X, (drawn.Min(p => p.X) + drawn.Max(p => p.X)) / 2 - 20, (drawn.Min(p => p.X) + drawn.Max(p => p.X)) / 2 + 20);
+            Assert.InRange(centroid.Y, (drawn.Min(p => p.Y) + drawn.Max(p => p.Y)) / 2 - 20, (drawn.Min(p => p.Y) + drawn.Max(p => p.Y)) / 2 + 20);
+        }
+
+        // J22: two bookmarks made with the new-bookmark tool are listed in the ribbon's "Go to
+        // bookmark" list; choosing the first shows its section, Next the second one's.
+        [Fact]
+        public void NewBookmark_IsListedToGoTo_AndNextStepsToTheFollowingOne()
+        {
+            Map map = Squares().Map;
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            ComboBoxTool list = (ComboBoxTool)((UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main)).Tools["MapGotoBookmark"];
+            Point frankfurt = new Point(8700000, 50100000), berlin = new Point(13400000, 52500000);
+            foreach (KeyValuePair<string, Point> place in new Dictionary<string, Point> { { "Frankfurt", frankfurt }, { "Berlin", berlin } })
+            {
+                map.UpdateView(place.Value, 250000);
+                ModalDialogs.Answer(() => Tool("MapNewBookmark"), new Dictionary<string, Action<Form>>
+                {
+                    { "frmGetBookmarkName", f => { f.Controls.Find("txtName", true)[0].Text = place.Key; ((Button)f.Controls.Find("btnOK", true)[0]).PerformClick(); } }
+                });
+            }
+            Assert.Equal(new[] { "Frankfurt", "Berlin" }, list.ValueList.ValueListItems.Cast<Infragistics.Win.ValueListItem>().Select(i => i.DisplayText));
+
+            list.SelectedIndex = 0;
+            Assert.Equal(frankfurt, map.CentralPoint);
+            Tool("MapBookmarkNext");
+            Assert.Equal(berlin, map.CentralPoint);
         }
 
         // J24: the grid dialog shows the grid at the typed spacing of 5 mm, and the map draws it.

@@ -23,47 +23,27 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
     public class LocationRankingTests : IDisposable
     {
         const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
-        const int Km = 8993; // micro-degrees of latitude in one km
+        const int Km = BackgroundTown.Km;
         static readonly Assembly Module = typeof(QuickStartApi).Assembly;
 
         readonly StartedProgram _started;
         readonly Project _project;
-        readonly string _backgroundMaps;
+        readonly BackgroundTown _town;
 
         public LocationRankingTests(StartedProgram started)
         {
             _started = started;
-            _backgroundMaps = started.App.Settings.BackgroundMapsPath;
-            // the background map of a made-up town: a straight road of ten 1 km segments at 60 km/h
-            // and its routing index, in a map of a layout that has no LayoutKey
-            string folder = Path.Combine(started.Dir, Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            IProject town = started.App.InternalApplication.CreateProject(Path.Combine(folder, "town.symelor"));
-            ILayer roads = town.CreateLayer("Roads", SymeLor.GeoMarketing.Shared.LayerType.Line, town.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer).Folder);
-            IColumn speed = roads.AddColumn(0, "km/h", SymeLor.GeoMarketing.Shared.ColumnType.Integer, 0);
-            for (int i = 0; i < 10; i++)
-                speed[roads.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(i), At(i + 1) } }, At(i)))] = 60;
-            town.CreateRoutingIndex("Net", new[] { roads }, 100);
-            town.CreateLayout("Town", new Size(1000, 1000), town.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { roads });
-            town.Save();
-            town.Close();
-            // the program sets the UI culture at start (StringTable); the projects' language comes from it
-            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentUICulture;
-            System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
-            started.App.Settings.BackgroundMapsPath = folder;
-            started.App.BackgroundProjectTree.Refresh();
-            System.Threading.Thread.CurrentThread.CurrentUICulture = culture;
+            _town = new BackgroundTown(started);
             _project = started.App.NewProject(Path.Combine(started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
         }
 
         public void Dispose()
         {
-            _started.App.Settings.BackgroundMapsPath = _backgroundMaps;
-            _started.App.BackgroundProjectTree.Refresh();
+            _town.Dispose();
             _started.NewProject();
         }
 
-        static Point At(double km) { return new Point(8000000, 50000000 + (int)(km * Km)); }
+        static Point At(double km) { return BackgroundTown.At(km); }
 
         static T Field<T>(object o, string name)
         {
