@@ -254,6 +254,11 @@ namespace SymeLor.GeoMarketing.Backend
             public NearestLocationMatcher(DataImporter importer, double maxDistance)
             {
                 this._importer = importer;
+                // An area's location is its centroid (the one an imported area gets), as the
+                // layers' own nearest-location transfer takes it; any other record's is its first
+                // point.
+                ILayerDataSource layerSource = importer._source as ILayerDataSource;
+                bool areas = layerSource != null && layerSource.Layer.Type == LayerType.Polygon;
                 // All source records with a location are collected lazily on first use of Value.
                 // Record i is read until GetRecord returns null, which ends the source. Records
                 // without a point are skipped, so locations and indices stay parallel.
@@ -275,7 +280,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                         if (geometry != null && geometry.Length > 0 && geometry[0].Length > 0)
                         {
-                            locations.Add(geometry[0][0]);
+                            locations.Add(areas ? UnboundGeoObject.CalcPolygonCentroid(new UnboundGeoObject(geometry, geometry[0][0])) : geometry[0][0]);
                             indices.Add(i);
                         }
                     }
