@@ -1613,7 +1613,7 @@ namespace SymeLor.GeoMarketing.Gui
                     break;
 
                 case "CreateTerritoryFromColumn":
-                    _LayerTableControl.CreateTerritoryFromColumn(_LayerTableCtxDestColumnIndex);
+                    _LayerTableControl.CreateTerritoryFromColumn(_LayerTableCtxDestColumnIndex + 1);
                     break;
 
                 case "FindDuplicates":

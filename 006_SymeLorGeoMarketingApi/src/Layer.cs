@@ -1482,17 +1482,20 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
-		/// Creates an owner layer whose objects are the values of a column: the owner column
+		/// Creates an owner layer whose objects are the values of the column left of the position
+		/// (the table passes the position just right of the clicked column): the owner column
 		/// aggregates each object under its value (the Backend makes the owner layer and an owner
-		/// per value); an object with an empty value stays without owner.
+		/// per value); an object with an empty value stays without owner. A layer that has an
+		/// owner layer gets a new owner column at the position, as CreateEmptyScenario makes it,
+		/// so its territories stay.
 		/// </summary>
-		public Layer CreateTerritoryFromColumn(string name, int columnIndex)
+		public Layer CreateTerritoryFromColumn(string name, int position)
 		{
 			IColumn column = _backendLayer.OwnerColumn;
 			Dictionary<string, List<int>> members = new Dictionary<string, List<int>>();
 			for (int i = 0; i < ObjectCount; i++)
 			{
-				string value = GetFormattedValue(i, columnIndex);
+				string value = GetFormattedValue(i, position - 1);
 				if (!members.ContainsKey(value))
 					members[value] = new List<int>();
 				members[value].Add(GetObjectKey(i));
@@ -1500,6 +1503,8 @@ namespace SymeLor.GeoMarketing.Api
 			StartTransaction("TA_CreateOwnerLayer");
 			try
 			{
+				if (_backendLayer.OwnerLayer != null)
+					column = CreateEmptyScenario(position).BackendColumn;
 				if (name != null)
 					column.InsertOwnerLayer(name);
 				foreach (KeyValuePair<string, List<int>> owner in members)

@@ -14,21 +14,48 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
     public partial class DistrictApiTests
     {
         // J54, territory from a column, as the table's context menu runs it behind its licence
-        // check: each area goes to the owner named by its value in the column.
+        // check (the menu passes the position right of the clicked column): each area goes to the
+        // owner named by its value in the column.
         [Fact]
         public void CreateTerritoryFromColumn_MakesAnOwnerPerValueOfThePlainColumn()
         {
             Layer layer = Areas();
+            Column rep = Reps(layer);
+
+            Layer owners = layer.CreateTerritoryFromColumn(null, rep.Index + 1);
+
+            Assert.Equal(owners.Key, layer.OwnerLayer.Key);
+            Assert.Equal(new[] { "Ann:6", "Bob:5", "Cy:5" }, MemberCounts(owners));
+        }
+
+        // J54 on a layer that has territories: the territory goes to a new owner column, which the
+        // Backend makes behind its own licence check (that refuses here), so the user's owners
+        // keep their members.
+        [Fact]
+        public void CreateTerritoryFromColumn_KeepsTheTerritoriesTheLayerHas()
+        {
+            Layer layer = AreasOfTwoOwners();
+            Column rep = Reps(layer);
+
+            Assert.Throws<NotSupportedException>(() => layer.CreateTerritoryFromColumn(null, rep.Index + 1));
+
+            Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
+        }
+
+        // A text column "Rep" that names Ann, Bob and Cy in turn.
+        static Column Reps(Layer layer)
+        {
             Column rep = layer.InsertColumn("Rep", LayerColumnType.String, -1);
             layer.BeginSetValues(new[] { rep });
             for (int i = 0; i < 16; i++)
                 layer.SetValue(i, rep.Index, new[] { "Ann", "Bob", "Cy" }[i % 3]);
             layer.EndSetValues();
+            return rep;
+        }
 
-            Layer owners = layer.CreateTerritoryFromColumn(null, rep.Index);
-
-            Assert.Equal(owners.Key, layer.OwnerLayer.Key);
-            Assert.Equal(new[] { "Ann:6", "Bob:5", "Cy:5" }, Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetFormattedValue(o, owners.IdColumn.Index) + ":" + owners.GetMemberKeys(owners.GetObjectKey(o)).Length).OrderBy(n => n));
+        static string[] MemberCounts(Layer owners)
+        {
+            return Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetFormattedValue(o, owners.IdColumn.Index) + ":" + owners.GetMemberKeys(owners.GetObjectKey(o)).Length).OrderBy(n => n).ToArray();
         }
 
         // J55, generate with maximum values: the owners grow until the checked column reaches its
