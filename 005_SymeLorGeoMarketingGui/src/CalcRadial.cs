@@ -253,7 +253,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 				// Location layers fill the source list whether or not they also have numeric
 				// columns, so a layer can appear in both lists.
-				if(projectLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Point)
+				if(projectLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Location)
 				{
 					this.cmbLocations.Items.Add(projectLayer);
 				}

@@ -203,7 +203,7 @@ namespace SymeLor.GeoMarketing.Gui
             Layer firstLocationLayer = null;
             foreach (Layer layer in SortedProjectLayers)
             {
-                if (layer.Type == LayerType.Point)
+                if (layer.Type == LayerType.Location)
                 {
                     firstLocationLayer = layer;
                     break;
@@ -265,7 +265,7 @@ namespace SymeLor.GeoMarketing.Gui
             // Nach Location-Layern suchen...
             foreach (Layer layer in SortedProjectLayers)
             {
-                if (layer.Type == LayerType.Point)
+                if (layer.Type == LayerType.Location)
                 {
                     this.cmbLocationLayer.Items.Add(layer);
                 }

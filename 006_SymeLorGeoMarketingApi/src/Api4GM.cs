@@ -371,10 +371,15 @@ namespace SymeLor.GeoMarketing.Api
         String = 0,
         Integer = 1,
         FloatingPoint = 3,
+        // Another name of text columns, which the shading wizard lists without statistics.
+        AlphaNumeric = String,
         // The name another version gave to text columns.
         Standard = String,
         // Another name of text columns: they are listed, where number columns get statistics.
-        User = String
+        User = String,
+        // The name another version's shading wizard gives to text columns: absolute and relative
+        // shading offer the others, the number columns.
+        Relative = String
     }
 
     /// <summary>
@@ -474,7 +479,11 @@ namespace SymeLor.GeoMarketing.Api
         Region = Polygon,
         Individual = Polygon,
         Map = Polygon,
-        Value = Table
+        Value = Table,
+        Location = Point,
+        Geographical = Polygon,
+        Graphic = Object,
+        Diagram = Table
     }
 
     public enum LayoutClickType {
@@ -934,7 +943,11 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>
 		/// A histogram bar belongs to the range that holds the middle of its step.
 		/// </summary>
-		MiddleOfStep = 0x10
+		MiddleOfStep = 0x10,
+		/// <summary>
+		/// The name another version's shading wizard gives to the bounds of its ranges.
+		/// </summary>
+		UniqueValues = GreaterEqualA_SmallerB
 	}
 
 	public enum RangeCalcMode{
@@ -942,7 +955,9 @@ namespace SymeLor.GeoMarketing.Api
 		EqualNumber, 
 		Natural, 
 		Logarithmic, 
-		Statistical
+		Statistical,
+		// The name another version's shading wizard gives to its ranges of equal width.
+		FixedClasses = EqualDistance
 	}
 
 

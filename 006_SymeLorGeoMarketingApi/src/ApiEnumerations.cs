@@ -748,7 +748,11 @@ namespace SymeLor.GeoMarketing.Api
         ValueAtCenter,
         AddUpOverlapping,
         CircleBuffer,
-        ThinPlateSpline
+        ThinPlateSpline,
+        // The names another version's shading wizard gives to the modes it chooses.
+        Sum = ProportionalSum,
+        Average = ValueAtCenter,
+        UniqueCount = ThinPlateSpline
     };
 
     /// <summary>

@@ -433,7 +433,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			//
 			InitializeComponent();
 			ckbUseInfrastructure.Checked = hasGraph;
-			ckbUseInfrastructure.Enabled = hasGraph && memberLayer.Type != LayerType.Point;
+			ckbUseInfrastructure.Enabled = hasGraph && memberLayer.Type != LayerType.Location;
 			_Map = map;
 			_MemberLayer = memberLayer;
 			HelpTopic = "BestLocationsDialog.htm";
@@ -481,7 +481,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				cbLocationLayer.Items.Add(DistrictManager.StringTable.Get("BestLocationsNewLayer"));
 				for (int i = _Map.MapLayers.Count - 1; i >= 0; i--)
 				{
-					if (_Map.MapLayers[i].Layer.Type == LayerType.Point &&
+					if (_Map.MapLayers[i].Layer.Type == LayerType.Location &&
 						!cbLocationLayer.Items.Contains(_Map.MapLayers[i].Layer))
 					{
 						cbLocationLayer.Items.Add(_Map.MapLayers[i].Layer);

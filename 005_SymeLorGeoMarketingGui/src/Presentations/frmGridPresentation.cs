@@ -522,17 +522,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             if (this.rbHauptwert.Checked)
                 return GridCalcMode.ValueAtCenter;
             if (this.rbPetrovskii.Checked)
-                return GridCalcMode.ProportionalSum;
+                return GridCalcMode.Sum;
             if (this.rbFluss.Checked)
                 return GridCalcMode.AddUpOverlapping;
             if (this.rbÜberschneidung.Checked)
                 return GridCalcMode.CircleBuffer;
             if (this.rbSpline.Checked)
                 return GridCalcMode.ThinPlateSpline;
-            // If no radio button is checked, the mode falls back to ProportionalSum and the Petrovskii button
+            // If no radio button is checked, the mode falls back to Sum and the Petrovskii button
             // is checked. That raises rb_CheckedChanged, so the description label follows.
             rbPetrovskii.Checked = true;
-            return GridCalcMode.ProportionalSum;
+            return GridCalcMode.Sum;
         }
         /// <summary>
         /// Initialisiert das Form
@@ -600,7 +600,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     case GridCalcMode.CircleBuffer:
                         rbÜberschneidung.Checked = true;
                         break;
-                    case GridCalcMode.ProportionalSum:
+                    case GridCalcMode.Sum:
                         rbPetrovskii.Checked = true;
                         break;
                     case GridCalcMode.ValueAtCenter:

@@ -401,7 +401,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         // Only location layers are offered. num marks the layer whose name matches
                         // the stored SourceLayerName.
-                        if (layerArray[k].Type == LayerType.Point)
+                        if (layerArray[k].Type == LayerType.Location)
                         {
                             if (!string.IsNullOrEmpty(this._HuffHandler.SourceLayerName))
                             {
@@ -425,7 +425,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     }
                     // An active work layer or active layer table of location type takes precedence
                     // over the stored name.
-                    if ((layer != null) && (layer.Type == LayerType.Point))
+                    if ((layer != null) && (layer.Type == LayerType.Location))
                     {
                         this.cbSourceLayer.SelectedItem = layer;
                     }

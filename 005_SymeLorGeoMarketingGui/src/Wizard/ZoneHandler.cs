@@ -313,7 +313,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				List<Layer> lls = new List<Layer>();
 				for (int i = 0; i < _Project.Layers.Count; i++)
 				{
-					if (_Project.Layers[i].Type == LayerType.Point)
+					if (_Project.Layers[i].Type == LayerType.Location)
 					{
 						lls.Add(_Project.Layers[i]);
 					}
@@ -362,7 +362,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			}
 			if (l != null)
 			{
-				if (l.Type == LayerType.Point)
+				if (l.Type == LayerType.Location)
 				{
 					LocationLayer = l;
 				}

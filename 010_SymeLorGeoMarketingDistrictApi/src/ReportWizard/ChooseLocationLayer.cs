@@ -175,7 +175,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
                 bool hasLocationLayers = false;
                 for (int i = (map.MapLayers.Count - 1); i >= 0; i--)
                 {
-                    if (map.MapLayers[i].Layer.Type == LayerType.Point)
+                    if (map.MapLayers[i].Layer.Type == LayerType.Location)
                     {
                         hasLocationLayers = true;
                         break;

@@ -205,7 +205,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
             Project proj = QuickStartManager.RegioApplication.Project;
             for (int i = 0; i < proj.Layers.Count; i++)
             {
-                if (proj.Layers[i].Type == LayerType.Point)
+                if (proj.Layers[i].Type == LayerType.Location)
                 {
                     cmbLocations.Items.Add(proj.Layers[i]);
                     // Each location layer is loaded before the user picks one, so counts and ids

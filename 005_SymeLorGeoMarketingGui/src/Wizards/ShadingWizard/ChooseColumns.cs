@@ -149,7 +149,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                     this.fpSpread1_Sheet1.Cells[i, 1].Text = colList[i].Name;
                     // Only numeric columns show statistics. Alphanumeric columns show "-" in text
                     // cells.
-                    if (colList[i].Type != LayerColumnType.String)
+                    if (colList[i].Type != LayerColumnType.AlphaNumeric)
                     {
                         // Format der Zahlen ermitteln
                         FarPoint.Win.Spread.CellType.NumberCellType numbFormat = new FarPoint.Win.Spread.CellType.NumberCellType();

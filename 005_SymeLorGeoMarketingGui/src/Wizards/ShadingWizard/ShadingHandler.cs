@@ -137,7 +137,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 // True as soon as any column is not relative.
                 for (int i = 0; i < _MapLayer.Layer.Columns.Count; i++)
                 {
-                    if (_MapLayer.Layer.Columns[i].Type != LayerColumnType.String)
+                    if (_MapLayer.Layer.Columns[i].Type != LayerColumnType.Relative)
                     {
                         return true;
                     }
@@ -160,7 +160,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 
                 for (int i = 0; i < _MapLayer.Layer.Columns.Count; i++)
                 {
-                    if (_MapLayer.Layer.Columns[i].Type != LayerColumnType.String)
+                    if (_MapLayer.Layer.Columns[i].Type != LayerColumnType.Relative)
                     {
                         return true;
                     }
@@ -221,9 +221,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 
         #region methods
         /// <summary>
-        /// Gets a list of all mapalayer containing a layer of type <see cref="LayerType.Point"/>.
+        /// Gets a list of all mapalayer containing a layer of type <see cref="LayerType.Location"/>.
         /// </summary>
-        /// <returns>null if there is no map attached, otherwise a list with all maplayer containing a layer with a <see cref="LayerType.Point"/>.</returns>
+        /// <returns>null if there is no map attached, otherwise a list with all maplayer containing a layer with a <see cref="LayerType.Location"/>.</returns>
         public List<MapLayer> GetLocationMapLayers()
         {
             // Without a map null is returned, so HasLocationLayer, which reads Count, needs a map.
@@ -239,7 +239,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
             {
                 // Location layers are compared by resource key, so the target layer itself is left
                 // out even when it is a location layer.
-                if (_Map.MapLayers[i].Layer.Type == LayerType.Point && ((ProjectResource)_Map.MapLayers[i].Layer).Key != ((ProjectResource)_MapLayer.Layer).Key)
+                if (_Map.MapLayers[i].Layer.Type == LayerType.Location && ((ProjectResource)_Map.MapLayers[i].Layer).Key != ((ProjectResource)_MapLayer.Layer).Key)
                 {
                     maplayers.Add(_Map.MapLayers[i]);
                 }
@@ -251,7 +251,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
         /// Gets a list of all mapalayers of the map, except GraphicLayers.
         /// </summary>
         /// <returns>null if there is no map attached, otherwise a list with all maplayer containing a layer which is
-        /// no <see cref="LayerType.Object"/> and no unavailable Layer.</returns>
+        /// no <see cref="LayerType.Graphic"/> and no unavailable Layer.</returns>
         public List<MapLayer> GetMapLayers()
         {
             if (_Map == null)
@@ -264,7 +264,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
             for (int i = _Map.MapLayers.Count - 1; i >= 0; i--)
             {
                 // Graphic layers and layers whose type is -1 are left out.
-                if (_Map.MapLayers[i].Layer.Type != LayerType.Object && (int)_Map.MapLayers[i].Layer.Type != -1)
+                if (_Map.MapLayers[i].Layer.Type != LayerType.Graphic && (int)_Map.MapLayers[i].Layer.Type != -1)
                 {
                     maplayers.Add(_Map.MapLayers[i]);
                 }
@@ -294,7 +294,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                     case ShadingWizardEndPoints.Relative:
                         {
                             //check the type of the column
-                            if (column.Type == LayerColumnType.String)
+                            if (column.Type == LayerColumnType.Relative)
                             {
                                 continue;
                             }
@@ -328,7 +328,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                         break;
                     case ShadingWizardEndPoints.LocationDefault:
                         {
-                            if (column.Type == LayerColumnType.String)
+                            if (column.Type == LayerColumnType.Relative)
                             {
                                 continue;
                             }
@@ -370,7 +370,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
             {
                 for (int i = 0; i < _SelectedColumns.Length; i++)
                 {
-                    if (_SelectedColumns[i].Type == LayerColumnType.String)
+                    if (_SelectedColumns[i].Type == LayerColumnType.Relative)
                     {
                         absolutes++;
                     }
@@ -384,7 +384,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
             switch (_EndPoint)
             {
                 case ShadingWizardEndPoints.Absolute:
-                    if (_MapLayer.Layer.Type == LayerType.Point || _MapLayer.Layer.Type == LayerType.Polygon)
+                    if (_MapLayer.Layer.Type == LayerType.Location || _MapLayer.Layer.Type == LayerType.Geographical)
                     {
                         if (FeatureManager.SupportsFeature("AbcRenderer"))
                         {
@@ -412,7 +412,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                         }
 
                         // Delaunay is only offered for location layers.
-                        if (_MapLayer.Layer.Type == LayerType.Point && FeatureManager.SupportsFeature("DelaunayRenderer"))
+                        if (_MapLayer.Layer.Type == LayerType.Location && FeatureManager.SupportsFeature("DelaunayRenderer"))
                         {
                             availableShadings.Add(Shadings.Delaunay);
                         }
@@ -452,7 +452,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 
                     return availableShadings.ToArray();
                 case ShadingWizardEndPoints.Relative:
-                    if (_MapLayer.Layer.Type == LayerType.Point)
+                    if (_MapLayer.Layer.Type == LayerType.Location)
                     {
                         if (FeatureManager.SupportsFeature("SymbolCategoryRenderer"))
                         {
@@ -477,7 +477,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                         return availableShadings.ToArray();
                     }
 
-                    if (_MapLayer.Layer.Type == LayerType.Polygon)
+                    if (_MapLayer.Layer.Type == LayerType.Geographical)
                     {
                         if (FeatureManager.SupportsFeature("CategoryRenderer"))
                         {
@@ -534,7 +534,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 
                     return availableShadings.ToArray();
                 case ShadingWizardEndPoints.Multiple:
-                    if (_MapLayer.Layer.Type == LayerType.Point)
+                    if (_MapLayer.Layer.Type == LayerType.Location)
                     {
                         // With a count of 0, exactly two columns also allow the symbol portfolio,
                         // fewer than four allow 3D symbols, and four or more leave only charts and
@@ -627,7 +627,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                         return availableShadings.ToArray();
                     }
 
-                    if (_MapLayer.Layer.Type == LayerType.Polygon)
+                    if (_MapLayer.Layer.Type == LayerType.Geographical)
                     {
                         if (absolutes == 0)
                         {
@@ -804,7 +804,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 
                     return availableShadings.ToArray();
                 case ShadingWizardEndPoints.Values:
-                    if (_MapLayer.Layer.Type == LayerType.Point)
+                    if (_MapLayer.Layer.Type == LayerType.Location)
                     {
                         if (FeatureManager.SupportsFeature("ValueBasedRenderer"))
                         {
@@ -818,7 +818,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 
                         return availableShadings.ToArray();
                     }
-                    if (_MapLayer.Layer.Type == LayerType.Polygon)
+                    if (_MapLayer.Layer.Type == LayerType.Geographical)
                     {
                         if (FeatureManager.SupportsFeature("ValueBasedRenderer"))
                         {
@@ -1084,7 +1084,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                             * (_MapLayer.Layer.InternalLayer.BoundingBox.Height / 10000d)
                             / _MapLayer.Layer.ObjectCount)));
 
-                desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                desc.RangeBoundsMode = RangeBoundsMode.UniqueValues;
                 desc.UseDefaultLegendText = true;
 
                 // The Delaunay default uses a fixed 20 classes instead of a count derived from the
@@ -1119,7 +1119,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 
                 // Fills in the bounds of the 20 prepared classes for the chosen column, so each
                 // range knows which values it covers.
-                _MapLayer.Presentations.Delaunay.CreateRanges(desc.ColumnKey, RangeCalcMode.EqualDistance, desc.RangeBoundsMode, desc.Ranges);
+                _MapLayer.Presentations.Delaunay.CreateRanges(desc.ColumnKey, RangeCalcMode.FixedClasses, desc.RangeBoundsMode, desc.Ranges);
                 #endregion
 
             }
@@ -1180,7 +1180,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 // Takes the first non-relative column as the stream column.
                 for (int i = 0; i < _MapLayer.Layer.Columns.Count; i++)
                 {
-                    if (_MapLayer.Layer.Columns[i].Type != LayerColumnType.String)
+                    if (_MapLayer.Layer.Columns[i].Type != LayerColumnType.Relative)
                     {
                         found = true;
                         desc.StreamColumnKey = _MapLayer.Layer.Columns[i].Key;
@@ -1240,7 +1240,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 }
 
                 // Computes class bounds for the first selected column into the prepared ranges.
-                _MapLayer.Layer.CreateRanges(_SelectedColumns[0].Key, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, ranges);
+                _MapLayer.Layer.CreateRanges(_SelectedColumns[0].Key, RangeCalcMode.FixedClasses, RangeBoundsMode.UniqueValues, ranges);
 
                 float[] heights = new float[classColors.Length];
                 // Heights are shared evenly as whole numbers, because 100 / ranges.Length is
@@ -1252,7 +1252,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 }
 
                 desc.ColumnKey = _SelectedColumns[0].Key;
-                desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                desc.RangeBoundsMode = RangeBoundsMode.UniqueValues;
                 desc.Ranges = ranges;
                 desc.Heights = heights;
             }
@@ -1325,7 +1325,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
             {
                 order_Symbol = 0;
                 //if its really a columntype we change our defaultselection
-                if (_MapLayer.Layer.Columns[columnKeys[order_Symbol]].Type == LayerColumnType.String)
+                if (_MapLayer.Layer.Columns[columnKeys[order_Symbol]].Type == LayerColumnType.Relative)
                 {
                     useCategoryFlags[0] = true;
                 }
@@ -1361,7 +1361,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                         order_Color = i;
 
                         //if its really a columntype we change our defaultselection
-                        if (_MapLayer.Layer.Columns[columnKeys[order_Color]].Type == LayerColumnType.String)
+                        if (_MapLayer.Layer.Columns[columnKeys[order_Color]].Type == LayerColumnType.Relative)
                         {
                             useCategoryFlags[order_Color] = true;
                             break;
@@ -1400,7 +1400,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                     {
                         order_Size = i;
                         //if its really a columntype we change our defaultselection
-                        if (_MapLayer.Layer.Columns[columnKeys[order_Size]].Type == LayerColumnType.String)
+                        if (_MapLayer.Layer.Columns[columnKeys[order_Size]].Type == LayerColumnType.Relative)
                         {
                             useCategoryFlags[order_Size] = true;
                             break;
@@ -1547,8 +1547,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                         range_Symbol[i] = new Range();
                     }
                     _MapLayer.CreateRanges(columnKeys[order_Symbol],
-                        RangeCalcMode.EqualDistance,
-                        RangeBoundsMode.GreaterEqualA_SmallerB,
+                        RangeCalcMode.FixedClasses,
+                        RangeBoundsMode.UniqueValues,
                         range_Symbol);
 
                     desc.Ranges_Symbol = range_Symbol;
@@ -1610,8 +1610,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                     }
 
                     _MapLayer.CreateRanges(columnKeys[order_Color],
-                        RangeCalcMode.EqualDistance,
-                        RangeBoundsMode.GreaterEqualA_SmallerB,
+                        RangeCalcMode.FixedClasses,
+                        RangeBoundsMode.UniqueValues,
                         range_Color);
 
                     desc.Ranges_Color = range_Color;
@@ -1672,8 +1672,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                     }
 
                     _MapLayer.CreateRanges(columnKeys[order_Size],
-                        RangeCalcMode.EqualDistance,
-                        RangeBoundsMode.GreaterEqualA_SmallerB,
+                        RangeCalcMode.FixedClasses,
+                        RangeBoundsMode.UniqueValues,
                         range_Size);
 
                     desc.Ranges_Size = range_Size;
@@ -1835,10 +1835,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                     ranges[i].Symbol = symbol;
                 }
 
-                _MapLayer.Layer.CreateRanges(_SelectedColumns[0].Key, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, ranges);
+                _MapLayer.Layer.CreateRanges(_SelectedColumns[0].Key, RangeCalcMode.FixedClasses, RangeBoundsMode.UniqueValues, ranges);
 
                 desc.ColumnKey = _SelectedColumns[0].Key;
-                desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                desc.RangeBoundsMode = RangeBoundsMode.UniqueValues;
                 desc.Ranges = ranges;
             }
 
@@ -1893,7 +1893,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 CreateRangesResult intervalls =
                     _MapLayer.Presentations.DistanceToMatchedLocation.CreateRanges(
                     _LocationLayer.Layer.Key, _TargetColumnKey, _LocationColumnKey, _MapLayer.Application.Settings.DistanceDisplayUnits,
-                    RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, ranges.Length);
+                    RangeCalcMode.FixedClasses, RangeBoundsMode.UniqueValues, ranges.Length);
                 // Copies the computed bounds into the prepared ranges; their count was passed in,
                 // so both arrays are indexed alike.
                 for (int i = 0; i < ranges.Length; i++)
@@ -1902,7 +1902,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                     ranges[i].HighValue = intervalls.HighValues[i];
                 }
 
-                desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                desc.RangeBoundsMode = RangeBoundsMode.UniqueValues;
                 // The unit must match the one the ranges were computed in, or the class bounds
                 // would be read in another unit.
                 desc.LengthUnits = _MapLayer.Application.Settings.DistanceDisplayUnits;
@@ -1960,14 +1960,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 
                 CreateRangesResult intervalls =
                     _MapLayer.Presentations.DistanceToNextLocation.CreateRanges(
-                    _LocationLayer.Layer.Key, _MapLayer.Application.Settings.DistanceDisplayUnits, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, ranges.Length);
+                    _LocationLayer.Layer.Key, _MapLayer.Application.Settings.DistanceDisplayUnits, RangeCalcMode.FixedClasses, RangeBoundsMode.UniqueValues, ranges.Length);
                 for (int i = 0; i < ranges.Length; i++)
                 {
                     ranges[i].LowValue = intervalls.LowValues[i];
                     ranges[i].HighValue = intervalls.HighValues[i];
                 }
 
-                desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                desc.RangeBoundsMode = RangeBoundsMode.UniqueValues;
                 desc.LengthUnits = _MapLayer.Application.Settings.DistanceDisplayUnits;
                 desc.LocationLayerKey = _LocationLayer.Layer.Key;
                 desc.Ranges = ranges;
@@ -2029,14 +2029,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 CreateRangesResult intervalls =
                     _MapLayer.Presentations.StarDistances.CreateRanges(
                     _LocationLayer.Layer.Key, _TargetColumnKey, _LocationColumnKey, _MapLayer.Application.Settings.DistanceDisplayUnits,
-                    RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, ranges.Length);
+                    RangeCalcMode.FixedClasses, RangeBoundsMode.UniqueValues, ranges.Length);
                 for (int i = 0; i < ranges.Length; i++)
                 {
                     ranges[i].LowValue = intervalls.LowValues[i];
                     ranges[i].HighValue = intervalls.HighValues[i];
                 }
 
-                desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                desc.RangeBoundsMode = RangeBoundsMode.UniqueValues;
                 desc.LengthUnits = _MapLayer.Application.Settings.DistanceDisplayUnits;
                 desc.LocationLayerKey = _LocationLayer.Layer.Key;
                 desc.GroupColumnKey = _TargetColumnKey;
@@ -2153,14 +2153,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 CreateRangesResult intervalls =
                     _MapLayer.Presentations.RubiniDistances.CreateRanges(
                     locationLayerKey, _TargetColumnKey, _LocationColumnKey, _MapLayer.Application.Settings.DistanceDisplayUnits,
-                    RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, ranges.Length);
+                    RangeCalcMode.FixedClasses, RangeBoundsMode.UniqueValues, ranges.Length);
                 for (int i = 0; i < ranges.Length; i++)
                 {
                     ranges[i].LowValue = intervalls.LowValues[i];
                     ranges[i].HighValue = intervalls.HighValues[i];
                 }
 
-                desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                desc.RangeBoundsMode = RangeBoundsMode.UniqueValues;
                 desc.LengthUnits = _MapLayer.Application.Settings.DistanceDisplayUnits;
                 // An empty key is kept when no location layer is chosen.
                 if (_LocationLayer == null)
@@ -2359,8 +2359,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
 
                 // CreateRanges fills the bounds of the two classes per axis; they are then copied
                 // into the separate low and high arrays that the description expects.
-                _MapLayer.Layer.CreateRanges(_SelectedColumns[0].Key, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, xRanges);
-                _MapLayer.Layer.CreateRanges(_SelectedColumns[1].Key, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, yRanges);
+                _MapLayer.Layer.CreateRanges(_SelectedColumns[0].Key, RangeCalcMode.FixedClasses, RangeBoundsMode.UniqueValues, xRanges);
+                _MapLayer.Layer.CreateRanges(_SelectedColumns[1].Key, RangeCalcMode.FixedClasses, RangeBoundsMode.UniqueValues, yRanges);
                 xLowValues[0] = xRanges[0].LowValue;
                 xLowValues[1] = xRanges[1].LowValue;
                 yLowValues[0] = yRanges[0].LowValue;
@@ -2443,8 +2443,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 decimal[] xHighValues = new decimal[2];
                 decimal[] yHighValues = new decimal[2];
 
-                _MapLayer.Layer.CreateRanges(_SelectedColumns[0].Key, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, xRanges);
-                _MapLayer.Layer.CreateRanges(_SelectedColumns[1].Key, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, yRanges);
+                _MapLayer.Layer.CreateRanges(_SelectedColumns[0].Key, RangeCalcMode.FixedClasses, RangeBoundsMode.UniqueValues, xRanges);
+                _MapLayer.Layer.CreateRanges(_SelectedColumns[1].Key, RangeCalcMode.FixedClasses, RangeBoundsMode.UniqueValues, yRanges);
                 xLowValues[0] = xRanges[0].LowValue;
                 xLowValues[1] = xRanges[1].LowValue;
                 yLowValues[0] = yRanges[0].LowValue;
@@ -2515,7 +2515,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 // Absolute values are summed per grid cell.
                 if (_EndPoint == ShadingWizardEndPoints.Absolute)
                 {
-                    desc.CalcMode = GridCalcMode.ProportionalSum;
+                    desc.CalcMode = GridCalcMode.Sum;
                 }
                 else
                 {
@@ -2523,15 +2523,15 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                     // give the value at the cell centre; other layer types sum.
                     if (_MapLayer.Layer.Type == LayerType.Point)
                     {
-                        desc.CalcMode = GridCalcMode.ThinPlateSpline;
+                        desc.CalcMode = GridCalcMode.UniqueCount;
                     }
-                    else if (_MapLayer.Layer.Type == LayerType.Polygon)
+                    else if (_MapLayer.Layer.Type == LayerType.Geographical)
                     {
-                        desc.CalcMode = GridCalcMode.ValueAtCenter;
+                        desc.CalcMode = GridCalcMode.Average;
                     }
                     else
                     {
-                        desc.CalcMode = GridCalcMode.ProportionalSum;
+                        desc.CalcMode = GridCalcMode.Sum;
                     }
                 }
 
@@ -2542,7 +2542,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 // mode and the smoothing.
                 desc.GridSize = new Size(250, 250);
                 desc.Height = 30;
-                desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                desc.RangeBoundsMode = RangeBoundsMode.UniqueValues;
                 desc.Smoothing = 10;
                 desc.LegendColumns = 1;
                 desc.UseDefaultLegendText = true;
@@ -2576,7 +2576,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 // smoothing, not from the raw column, so they come from the grid presentation.
                 CreateRangesResult intervalls =
                     _MapLayer.Presentations.Grid.CreateRanges(desc.GridSize, desc.ColumnKey, desc.CalcMode, (int)desc.Smoothing,
-                    RangeCalcMode.EqualDistance, desc.RangeBoundsMode, desc.Ranges.Length);
+                    RangeCalcMode.FixedClasses, desc.RangeBoundsMode, desc.Ranges.Length);
                 for (int i = 0; i < desc.Ranges.Length; i++)
                 {
                     desc.Ranges[i].LowValue = intervalls.LowValues[i];
@@ -2756,9 +2756,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                     ranges[i].Symbol = symbol;
                 }
 
-                _MapLayer.Layer.CreateRanges(_SelectedColumns[0].Key, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, ranges);
+                _MapLayer.Layer.CreateRanges(_SelectedColumns[0].Key, RangeCalcMode.FixedClasses, RangeBoundsMode.UniqueValues, ranges);
                 desc.ColumnKey = _SelectedColumns[0].Key;
-                desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                desc.RangeBoundsMode = RangeBoundsMode.UniqueValues;
                 desc.Ranges = ranges;
                 desc.DrawObjectOutlines = true;
             }
@@ -2818,7 +2818,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 ranges[4].HighValue = 100;
 
                 desc.ColumnKey = _SelectedColumns[0].Key;
-                desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                desc.RangeBoundsMode = RangeBoundsMode.UniqueValues;
                 desc.Ranges = ranges;
                 // The matched radial variant also needs the two match columns linking the layer to
                 // the location layer.
@@ -2881,7 +2881,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 ranges[4].HighValue = 100;
 
                 desc.ColumnKey = _SelectedColumns[0].Key;
-                desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                desc.RangeBoundsMode = RangeBoundsMode.UniqueValues;
                 desc.Ranges = ranges;
                 desc.LocationLayerKey = _LocationLayer.Layer.Key;
             }
@@ -2935,7 +2935,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 ranges[2].HighValue = 100;
 
                 desc.ColumnKey = _SelectedColumns[0].Key;
-                desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                desc.RangeBoundsMode = RangeBoundsMode.UniqueValues;
                 desc.Ranges = ranges;
 
                 //now lookup a valid grouping column we can use
@@ -3022,7 +3022,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 ranges[2].HighValue = 100;
 
                 desc.ColumnKey = _SelectedColumns[0].Key;
-                desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                desc.RangeBoundsMode = RangeBoundsMode.UniqueValues;
                 desc.Ranges = ranges;
             }
 

@@ -208,8 +208,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
             // Add all layers to the layout
             foreach (Api.Layer layer in GuiManager.RegioApplication.Project.Layers)
             {
-                // Table layers are skipped and never added to the map.
-                if (layer.Type != LayerType.Table)
+                // Diagram layers are skipped and never added to the map.
+                if (layer.Type != LayerType.Diagram)
                 {
                     // An index of -1 is passed for each layer, so they are inserted in project
                     // order.
