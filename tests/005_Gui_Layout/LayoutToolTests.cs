@@ -131,6 +131,66 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(layouts, _started.App.Project.Layouts.Count);
         }
 
+        // J32: the fast format pen and symbol popups list the pens and symbols of the shipped
+        // palette; a row clicked gives the work layer its symbol, or, with no map active, the
+        // selected element its pen.
+        [Fact]
+        public void FastFormatPenAndSymbolPopups_OfferThePalette_AndARowFormatsTheSelection()
+        {
+            _started.NewProject();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            // The program loads the palette shipped beside it at its start; the test runner is
+            // elsewhere, so it is loaded as the palette load tool does after its file dialog.
+            Assert.True(PaletteManager.GetManager().LoadPalette(Path.Combine(Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "palettes", "palette.pal")));
+            gm.GetType().GetMethod("ReinitPalette", Any).Invoke(gm, null);
+            Layer shops = _started.App.Project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
+            _started.App.Project.LoadResource(shops);
+            int shop = shops.AddGeoObject(new[] { new Point(8500000, 50000000) });
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            MapLayer mapLayer = map.WorkLayer = map.InsertSorted(shops);
+            // the ribbon tab that holds the tool opens, then the tool's popup; the row is clicked
+            // and the popup closes; asked whether all objects take it, the user says yes
+            MenuStrip ribbon = (MenuStrip)GuiComponentAccessor.Instance.MdiParent.Controls.Find("RibbonMenuStrip", true)[0];
+            Func<string, ListBox> open = key =>
+            {
+                foreach (ToolStripMenuItem tab in ribbon.Items.OfType<ToolStripMenuItem>())
+                {
+                    tab.ShowDropDown();
+                    ToolStripDropDownItem tool = tab.DropDownItems.OfType<ToolStripDropDownItem>().FirstOrDefault(i => i.Tag != null && i.Tag.ToString() == key);
+                    if (tool != null)
+                    {
+                        tool.ShowDropDown();
+                        return tool.DropDown.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<ListBox>()).Single();
+                    }
+                    tab.HideDropDown();
+                }
+                return null;
+            };
+            Action<ListBox, int> pick = (list, row) => ModalDialogs.Answer(() =>
+            {
+                Rectangle r = list.GetItemRectangle(row);
+                typeof(Control).GetMethod("OnMouseClick", Any).Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 1, r.X + 5, r.Y + r.Height / 2, 0) });
+                foreach (ToolStripMenuItem tab in ribbon.Items.OfType<ToolStripMenuItem>())
+                    tab.HideDropDown();
+            }, new System.Collections.Generic.Dictionary<string, Action<Form>> { { "MessageBoxForm", form => form.DialogResult = DialogResult.Yes } });
+
+            ListBox symbols = open("FastFormatSymbol");
+            Assert.Equal(6, symbols.Items.Count);
+            pick(symbols, 2);
+            Assert.Equal(((RgSymbol)symbols.Items[2]).Color.ToArgb(), mapLayer.Presentations.Individual.GetSymbol(shop).Color.ToArgb());
+
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            RectangleElement box = lc.ActivePage.AddRectangle(new RECTANGLE(12000, 10000, 16000, 6000));
+            lc.ActiveMap = null;
+            lc.SelectAllElements(false);
+            lc.SelectElement(box.Key, true);
+            ListBox pens = open("FastFormatPen");
+            Assert.Equal(6, pens.Items.Count);
+            pick(pens, 4);
+            Assert.True(((RgPen)pens.Items[4]).MembersEqual(box.Pen));
+        }
+
         [Fact]
         public void FastFormatting_AppliesTheSymbolTheEffectsAndTheOrderToTheSelection()
         {
