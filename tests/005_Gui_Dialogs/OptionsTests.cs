@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinToolbars;
@@ -77,6 +78,53 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 _app.Settings.LayoutSnapSize = snap;
                 _app.Settings.SetReportSettings(report);
             }
+        }
+            // J66 (issue 56): the options and report settings pages, opened as the file menu opens them
+        // and shown at the size the program gives them, show every category's fields where a user can
+        // work them, and what is typed is kept when the page closes.
+        [Fact]
+        public void OptionsAndReportSettings_ShowTheirFields_AndKeepWhatIsTyped()
+        {
+            int minutes = _app.Settings.AutoSaveMinutes;
+            ReportSettings report = _app.Settings.GetReportSettings();
+            try
+            {
+                ShownPage("ExtrasOptions", page => ((TextBox)page.Controls.Find("tbAutoSave", true)[0]).Text = (minutes + 1).ToString());
+                Assert.Equal(minutes + 1, _app.Settings.AutoSaveMinutes);
+                ShownPage("ExtrasReportConfig", page => ((NumericUpDown)page.Controls.Find("numericUpDown1", true)[0]).Value = 300);
+                Assert.Equal(300, _app.Settings.GetReportSettings().BitmapsResolution);
+            }
+            finally
+            {
+                _app.Settings.AutoSaveMinutes = minutes;
+                _app.Settings.SetReportSettings(report);
+            }
+        }
+
+        // opens the tool's page, shows each of its categories in a window of the page's size, types
+        // into it and closes the page
+        void ShownPage(string key, Action<Control> type)
+        {
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            ToolBase tool = ribbon.Tools[key];
+            typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(ribbon, new object[] { tool });
+            Control page = tool.Control;
+            using (Form window = new Form { ClientSize = page.Size })
+            {
+                window.Controls.Add(page);
+                window.Show();
+                ListBox categories = (ListBox)page.Controls.Find("lstCategory", true)[0];
+                for (int i = 0; i < categories.Items.Count; i++)
+                {
+                    categories.SelectedIndex = i;
+                    Application.DoEvents();
+                    Workable.Assert(page);
+                }
+                type(page);
+                window.Controls.Remove(page);
+            }
+            typeof(UltraToolbarsManager).GetMethod("OnAfterToolCloseup", Any).Invoke(ribbon, new object[] { tool });
         }
     }
 }

@@ -283,6 +283,15 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                     FontDescription font = (FontDescription)districts.InternalMapLayer.LabelRenderer.GetParameter("FONT", districts.Layer.GetObjectKey(0));
                     double size = font.Fixation == SizeFixationType.Geo ? map.ProjectedToLayout(font.Size) : font.Size;
                     Assert.InRange(size, UnitConverter.PointToLayoutUnits(11) - 1, UnitConverter.PointToLayoutUnits(11) + 1);
+                    // the report window shows the report's pages where a user can work them (the
+                    // toolbars' empty dock areas, a pixel wide under Mono, aside) and its Close button closes it
+                    Form window = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmReportPresenter");
+                    Assert.Empty(Workable.Problems(window).Where(p => !p.Contains("_Toolbars_Dock_Area_")));
+                    Control view = window.Controls.Find("pdfPageView1", true)[0];
+                    object document = view.GetType().GetProperty("Document").GetValue(view);
+                    Assert.True((int)document.GetType().GetProperty("PageCount").GetValue(document) > 0);
+                    ((Button)window.Controls.Find("btnClose", true)[0]).PerformClick();
+                    Assert.False(window.Visible);
                 }
                 finally
                 {
