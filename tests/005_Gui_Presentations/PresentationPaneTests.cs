@@ -195,6 +195,55 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Empty(flow.Controls.Cast<Control>().Where(c => c != columns && c.Visible && c.Bounds.IntersectsWith(columns.Bounds)));
         }
 
+        // Issue 58 (J19, J31, J28): the panes the Shading tools and the inserted layout elements
+        // open, and the colour-combination dialog, lay out their fields from their resources:
+        // inside their parents, apart and with their texts whole.
+        [Fact]
+        public void PanesAndColourDialog_ShowTheirFieldsApartAndWhole()
+        {
+            MapLayer shops;
+            object pane = Pane(out shops);
+            AddRenderer(shops, 18);
+            Shading("ShadingSymbol3DPortfolio");
+            Workable.Assert(Field(pane.GetType().GetProperty("PresentationControl").GetValue(pane), "dataControl"));
+
+            Layer areas = _started.App.Project.NewLayer("Areas", LayerType.Polygon, null);
+            _started.App.Project.LoadResource(areas);
+            areas.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            areas.AddGeoObject(new[] { new Point(8500000, 50000000), new Point(8700000, 50000000), new Point(8700000, 50200000), new Point(8500000, 50000000) });
+            AddRenderer(shops.Map.WorkLayer = shops.Map.InsertSorted(areas), 15);
+            Shading("ShadingStarDist");
+            Control star = Field(pane.GetType().GetProperty("PresentationControl").GetValue(pane), "starDistControl1");
+            Workable.Assert(Field(star, "locationMatchDisplayControl1"));
+            Workable.Assert(Field(star, "_toolbar"));
+
+            // the layout elements as the layout control inserts them
+            shops.Map.WorkLayer = shops;
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            SymeLor.GeoMarketing.Shared.RECTANGLE box = new SymeLor.GeoMarketing.Shared.RECTANGLE(1000, 9000, 9000, 3000);
+            Call(gm, "AddNewLegend", box);
+            Workable.Assert(Field(pane.GetType().GetProperty("PresentationControl").GetValue(pane), "layoutLegendContentControl1"));
+            object layoutControl = gm.GetType().GetMethod("GetActiveLayoutControl", Any, null, Type.EmptyTypes, null).Invoke(gm, null);
+            layoutControl.GetType().GetMethod("AddTable", Any, null, new[] { typeof(SymeLor.GeoMarketing.Shared.RECTANGLE), typeof(string[,]), typeof(bool) }, null)
+                .Invoke(layoutControl, new object[] { box, new string[2, 2] { { "A", "B" }, { " ", " " } }, false });
+            Workable.Assert(Field(pane.GetType().GetProperty("PresentationControl").GetValue(pane), "layoutTableContentControl1"));
+            Call(gm, "AddNewLayoutChart", box);
+            Control chart = Field(pane.GetType().GetProperty("PresentationControl").GetValue(pane), "chartControl1");
+            foreach (string part in new[] { "dataSeriesDefinerControl1", "chartParamsControl1", "chartLabelsControl1" })
+                Workable.Assert(Field(chart, part));
+
+            // J28: the Palette tool's colour-combination dialog
+            Assert.Equal(1, ModalDialogs.Answer(() => Call(gm, "Handle_Toolbar_Click", "FormatPaletteColorRamp", new object[0]),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "frmManageColorCombinations", form =>
+                {
+                    Workable.Assert(form.Controls.Find("adjustColorRampControl1", true).Single());
+                    Assert.True(form.ClientRectangle.Contains(form.Controls["btnCancel"].Bounds));
+                    form.Close();
+                } } }));
+        }
+
+        static Control Field(object o, string name) { return (Control)o.GetType().GetField(name, Any).GetValue(o); }
+
         void Shading(string tool)
         {
             object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
