@@ -307,6 +307,8 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             UserControl checker = (UserControl)Get(Get(_manager, "GuiController"), "ErrorCheckerControl");
             object start = ((Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)Get(checker, "ultraToolbarsManager1")).Tools["StartErrorCheck"];
             start.GetType().GetMethod("PerformClick", Any).Invoke(start, null);
+            // the list and its state readable (the toolbar's unused dock areas have no width)
+            Workable.Assert((Control)Get(checker, "pnlFill"));
 
             ListView errors = (ListView)Get(checker, "lvErrors");
             // One entry each, naming the objects around the gap and the two overlapping ones.

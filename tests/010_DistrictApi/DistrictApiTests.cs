@@ -118,12 +118,18 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         public void GenerateTool_AssignsEveryAreaToOneOfTheAskedOwners_BalancedOnTheColumn()
         {
             Layer layer = Areas();
+            System.Collections.Generic.List<string> unworkable = null;
 
             ClickTool("DistrictGenerate", "frmGenerate", form =>
             {
+                // every field readable and reachable, the advanced part shown by its check box
+                ((CheckBox)Get(form, "ckbAdvanced")).Checked = true;
+                unworkable = Workable.Problems(form);
                 ((NumericUpDown)Get(form, "nudLocationCount")).Value = 4;
                 ((FarPoint.Win.Spread.SheetView)Get(form, "fpSpread1_Sheet1")).Cells[0, 0].Value = true;
             });
+
+            Assert.Empty(unworkable);
 
             Layer owners = layer.OwnerLayer;
             Assert.NotNull(owners);
@@ -145,6 +151,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             // the wizard offers segmented areas only
             layer.SetSegmentation(true);
             var seen = new System.Collections.Generic.List<string>();
+            var unworkable = new System.Collections.Generic.List<string>();
             int ticks = 0;
             Timer next = new Timer { Interval = 100 };
             next.Tick += (s, e) =>
@@ -161,6 +168,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                 if (seen.LastOrDefault() == step.GetType().Name)
                     return;
                 seen.Add(step.GetType().Name);
+                unworkable.AddRange(Workable.Problems((Control)step));
                 if (step.GetType().Name == "ChooseGenerateNewOptions")
                     ((NumericUpDown)Get(step, "nudOwnerCount")).Value = 4;
                 wizard.BeginInvoke(new Action(((Button)Get(wizard, "next")).PerformClick));
@@ -176,6 +184,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             }
 
             Assert.Equal(new[] { "ChooseBaseLayer", "ChooseAction", "ChooseGenerateNewOptions", "ChooseSecondLevel", "Execute" }, seen);
+            Assert.Empty(unworkable);
             Assert.Equal(4, layer.OwnerLayer.ObjectCount);
         }
 

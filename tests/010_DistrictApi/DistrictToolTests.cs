@@ -179,6 +179,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         public void OptimizeTool_RunsUntilTheStatusBarsCancel_AndLeavesBalancedOwners()
         {
             Layer layer = AreasOfTwoOwners();
+            System.Collections.Generic.List<string> unworkable = null;
             object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager").GetProperty("Instance", Any).GetValue(null);
             Timer cancel = new Timer { Interval = 3000 };
             cancel.Tick += (s, e) =>
@@ -189,13 +190,19 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             cancel.Start();
             try
             {
-                ClickTool("DistrictOptimize", "frmOptimize", form => ((FarPoint.Win.Spread.SheetView)Get(form, "fpSpread1_Sheet1")).Cells[0, 0].Value = true);
+                ClickTool("DistrictOptimize", "frmOptimize", form =>
+                {
+                    ((CheckBox)Get(form, "ckbAdvanced")).Checked = true;
+                    unworkable = Workable.Problems(form);
+                    ((FarPoint.Win.Spread.SheetView)Get(form, "fpSpread1_Sheet1")).Cells[0, 0].Value = true;
+                });
             }
             finally
             {
                 cancel.Dispose();
             }
 
+            Assert.Empty(unworkable);
             Layer owners = layer.OwnerLayer;
             int pop = layer.Columns.GetFirstColumnWithName("Pop").Index;
             int[] sums = Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Sum(k => Convert.ToInt32(layer.GetValue(layer.GetObjectIndex(k), pop)))).ToArray();

@@ -203,6 +203,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                 using (Form form = (Form)Activator.CreateInstance(Module.GetType("SymeLor.GeoMarketing.QuickStart.frmTaskReplaceProjectLayer"), true))
                 {
                     form.Show();
+                    Workable.Assert(form);
                     Assert.Equal("Zones", Assert.Single(((ListBox)form.Controls.Find("lbTemplates", true)[0]).Items.Cast<string>()));
                     ((RadioButton)form.Controls.Find("rbNoBackup", true)[0]).Checked = true;
                     Assert.Equal(0, ModalDialogs.Close("frmUnexpectedException", ((Button)form.Controls.Find("btnOK", true)[0]).PerformClick));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -53,6 +54,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             File.WriteAllText(file, "Name;Longitude;Latitude\nFirst;8.5;50.1\nSecond;9.25;50.5\nThird;10;51\n");
 
             string step = "source";
+            List<string> unworkable = null;
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
@@ -73,6 +75,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                     // the file the data source button's file dialog hands on
                     object selector = Field<object>(form, "dataSourceSelector1");
                     selector.GetType().GetMethod("InitFrom", new[] { typeof(string) }).Invoke(selector, new object[] { file });
+                    unworkable = Workable.Problems(form);
                     Click(form, "btnChangePositionParameters");
                 }
                 else if (form.GetType().Name == "frmTaskVisualizeLocations" && step == "import")
@@ -97,6 +100,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             }
 
             Assert.Equal("closed", step);
+            Assert.Empty(unworkable);
             Layer layer = _project.Layers.Cast<Layer>().Single(l => l.Name == "shops");
             Assert.Equal(SymeLor.GeoMarketing.Api.LayerType.Point, layer.Type);
             Assert.Equal(3, layer.ObjectCount);

@@ -105,6 +105,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                     {
                         step = "position";
                         Call(Field(form, "dataSourceSelector1"), "InitFrom", file);
+                        Workable.Assert(form);
                         // the update target and match columns preselected: the point layer, the
                         // source's first column
                         Assert.Equal(shops.Key, ((Layer)Field(((ComboBox)Field(form, "cmbTargetLayer")).SelectedItem, "Layer")).Key);
