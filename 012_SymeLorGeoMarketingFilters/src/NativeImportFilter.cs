@@ -108,10 +108,11 @@ namespace SymeLor.GeoMarketing.Filters
 								int count = reader.ReadInt32();
 								for(int i=0; i<count; ++i)
 								{
-									// The strings are the metadata dictionary's (WriteState):
-									// a 7-bit encoded length and the UTF-8 bytes.
-									string key = reader.ReadString();
-									string val = reader.ReadString();
+									byte[] strdata = ReadLengthPrefixed(reader, fs);
+									string key = Encoding.UTF8.GetString(strdata);
+									
+									strdata = ReadLengthPrefixed(reader, fs);
+									string val = Encoding.UTF8.GetString(strdata);
 									
 									result[key] = val;
 								}
@@ -359,7 +360,7 @@ namespace SymeLor.GeoMarketing.Filters
 								// Each entry is a key and a value, so 2*count strings are skipped.
 								for(int i=0; i<2*count; ++i)
 								{
-									reader.ReadString();
+									ReadLengthPrefixed(reader, fs);
 								}
 								break;
 							}
@@ -392,7 +393,7 @@ namespace SymeLor.GeoMarketing.Filters
 
 			try
 			{
-				FileProgressUpdater fileProgressUpdater = new FileProgressUpdater(fs, progressParam);
+				using (FileProgressUpdater fileProgressUpdater = new FileProgressUpdater(fs, progressParam))
 				{
 					List<ILayer> layers = new List<ILayer>();
 					IDictionary<string, IProjectMember> members = null;
@@ -432,6 +433,16 @@ namespace SymeLor.GeoMarketing.Filters
 				// The progress is reset even when loading throws.
 				progressParam.FireReset();
 			}
+		}
+		
+		private static byte[] ReadLengthPrefixed(BinaryReader reader, Stream stream)
+		{
+			int len = reader.ReadInt32();
+			// A negative length or one running past the end of the stream throws instead of
+			// allocating a buffer.
+			if (len < 0 || len > stream.Length - stream.Position)
+				throw new InvalidDataException("Invalid string length in layer file.");
+			return reader.ReadBytes(len);
 		}
 		
 		private const uint RGL_MAGIC_BYTES = 0x1A4C4752;	// RGL\0x1A

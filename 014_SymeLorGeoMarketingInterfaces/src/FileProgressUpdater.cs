@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace SymeLor.GeoMarketing.Interfaces
@@ -6,7 +7,7 @@ namespace SymeLor.GeoMarketing.Interfaces
     /// Reports a stream's read position as progress and tells the reader whether the user
     /// cancelled.
     /// </summary>
-    public class FileProgressUpdater
+    public class FileProgressUpdater : IDisposable
     {
         private Stream _stream;
         private EventProgressParam _progress;
@@ -25,6 +26,14 @@ namespace SymeLor.GeoMarketing.Interfaces
         {
             _progress.FireStep((int)_stream.Position);
             return _progress.Cancelled;
+        }
+
+        /// <summary>
+        /// The reader uses the updater inside a using block; it owns neither the stream nor the
+        /// progress, so there is nothing to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 }

@@ -250,9 +250,25 @@ namespace SymeLor.GeoMarketing.Backend
 				throw new InvalidDataException();
 			for (int i = 0; i < count; i++)
 			{
-				string key = src.ReadString();
-				items[key] = src.ReadString();
+				string key = ReadString(src);
+				items[key] = ReadString(src);
 			}
+		}
+
+		/// <summary>
+		/// The strings are an Int32 byte length and the UTF-8 bytes, as the layer file's META
+		/// section is read (the native import filter).
+		/// </summary>
+		private static string ReadString(BinaryReader src)
+		{
+			return Encoding.UTF8.GetString(src.ReadBytes(src.ReadInt32()));
+		}
+
+		private static void WriteString(BinaryWriter dst, string s)
+		{
+			byte[] bytes = Encoding.UTF8.GetBytes(s);
+			dst.Write(bytes.Length);
+			dst.Write(bytes);
 		}
 
 		public void WriteState(BinaryWriter dst)
@@ -261,8 +277,8 @@ namespace SymeLor.GeoMarketing.Backend
 			dst.Write(items.Length);
 			foreach (KeyValuePair<string, string> item in items)
 			{
-				dst.Write(item.Key);
-				dst.Write(item.Value ?? String.Empty);
+				WriteString(dst, item.Key);
+				WriteString(dst, item.Value ?? String.Empty);
 			}
 		}
 
@@ -275,15 +291,11 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
-		/// Bytes BinaryWriter.Write(string) writes: the 7-bit encoded length and the UTF-8 bytes.
+		/// Bytes WriteString writes: the Int32 length and the UTF-8 bytes.
 		/// </summary>
 		private static int StringSize(string s)
 		{
-			int bytes = Encoding.UTF8.GetByteCount(s);
-			int prefix = 1;
-			for (uint v = (uint)bytes; v >= 0x80; v >>= 7)
-				prefix++;
-			return prefix + bytes;
+			return 4 + Encoding.UTF8.GetByteCount(s);
 		}
 		#endregion
 	}

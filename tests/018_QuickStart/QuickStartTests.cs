@@ -173,33 +173,64 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             public string[] GetTouchedFiles(string filename) { return _filter.GetTouchedFiles(filename); }
         }
 
-        // J12: replacing a project layer by a newer template of it (a native layer file with its
-        // metadata, written by the export filter), behind the filters' licence checks: the dialog
-        // finds the template by the metadata the file's header holds, and OK runs to the result;
-        // the map then shows the template's objects.
+        // The native layer export behind its licence check, for the export of a project layer.
+        class NativeExportBehindTheCheck : SymeLor.GeoMarketing.Interfaces.IExportFilter
+        {
+            readonly SymeLor.GeoMarketing.Filters.NativeExportFilter _filter = new SymeLor.GeoMarketing.Filters.NativeExportFilter();
+            public string Name { get { return _filter.Name; } }
+            public string FileFilter { get { return _filter.FileFilter; } }
+            public bool CanExport(SymeLor.GeoMarketing.Interfaces.IMapLayer mapLayer) { return true; }
+            public bool CanExport(SymeLor.GeoMarketing.Interfaces.ILayer layer) { return true; }
+            public bool SupportsHierarchies { get { return _filter.SupportsHierarchies; } }
+            public bool IsDefault { get { return _filter.IsDefault; } }
+            public bool SupportsStreams { get { return _filter.SupportsStreams; } }
+            public bool SupportsLogicalNames { get { return _filter.SupportsLogicalNames; } }
+            public void Export(SymeLor.GeoMarketing.Interfaces.IMapLayer mapLayer, string filename, SymeLor.GeoMarketing.Interfaces.IBackend backend, SymeLor.GeoMarketing.Interfaces.IProject project, Progress progress, string logicalName) { throw new NotSupportedException(); }
+            public void Export(SymeLor.GeoMarketing.Interfaces.IMapLayer mapLayer, Stream stream, SymeLor.GeoMarketing.Interfaces.IBackend backend, SymeLor.GeoMarketing.Interfaces.IProject project, Progress progress, string logicalName) { throw new NotSupportedException(); }
+            public void Export(SymeLor.GeoMarketing.Interfaces.ILayer layer, string filename, SymeLor.GeoMarketing.Interfaces.IBackend backend, SymeLor.GeoMarketing.Interfaces.IProject project, Progress progress, bool withOwners, string logicalName)
+            {
+                using (FileStream fs = File.Create(filename)) Export(layer, fs, backend, project, progress, withOwners, logicalName);
+            }
+            public void Export(SymeLor.GeoMarketing.Interfaces.ILayer layer, Stream stream, SymeLor.GeoMarketing.Interfaces.IBackend backend, SymeLor.GeoMarketing.Interfaces.IProject project, Progress progress, bool withOwners, string logicalName)
+            {
+                Call(_filter, "ExportLicensed", layer, stream, backend, project, progress, withOwners, logicalName);
+            }
+        }
+
+        // J10/J12: replacing a project layer by a newer template of it (a native layer file with its
+        // metadata, umlauts included, written by the project explorer's export of the layer),
+        // behind the filters' licence checks: the dialog finds the template by the metadata the
+        // file's header holds, and OK runs to the result; the map then shows the template's objects.
         [Fact]
         public void ReplaceLayer_ReplacesTheLayerByANewerTemplateOfIt()
         {
             Layer zones = Areas("Zones", 2), newer = Areas("Zones", 3);
             foreach (Layer layer in new[] { zones, newer })
             {
-                layer.Metadata["LayerKey"] = "Zones";
+                layer.Metadata["LayerKey"] = "Zonen Süd";
                 layer.Metadata["LayerLanguage"] = "EN";
                 layer.Metadata["LayerVersion"] = layer == zones ? "1" : "2";
             }
             Map map = MapOf(zones);
             string folder = Path.Combine(_started.Dir, Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(folder);
-            using (FileStream fs = File.Create(Path.Combine(folder, "zones.lay")))
-                Call(new SymeLor.GeoMarketing.Filters.NativeExportFilter(), "ExportLicensed", newer.BackendLayer, fs, _started.App.InternalApplication, _project.InternalProject, null, false, "Zones");
-            _project.CloseResource(newer);
-            _project.DeleteResource(newer);
-            FieldInfo filters = typeof(SymeLor.GeoMarketing.Filters.Directory).GetField("_importFilters", Any);
-            object licensed = filters.GetValue(null);
-            filters.SetValue(null, new SymeLor.GeoMarketing.Interfaces.IImportFilter[] { new NativeFilterBehindTheChecks() });
-            _started.App.InternalApplication.SetTemplateRootDir(folder);
+            FieldInfo importFilters = typeof(SymeLor.GeoMarketing.Filters.Directory).GetField("_importFilters", Any);
+            FieldInfo exportFilters = typeof(SymeLor.GeoMarketing.Filters.Directory).GetField("_exportFilters", Any);
+            object licensedImport = importFilters.GetValue(null), licensedExport = exportFilters.GetValue(null);
+            importFilters.SetValue(null, new SymeLor.GeoMarketing.Interfaces.IImportFilter[] { new NativeFilterBehindTheChecks() });
+            exportFilters.SetValue(null, new SymeLor.GeoMarketing.Interfaces.IExportFilter[] { new NativeExportBehindTheCheck() });
             try
             {
+                object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager").GetProperty("Instance", Any).GetValue(null);
+                Assert.Equal(1, ModalDialogs.Answer(() => Call(gui, "Handle_ProjectExplorer_ExportResource", new object[] { new object[] { newer.Key } }),
+                    new Dictionary<string, Action<Form>> { { "frmExportLayerAsTemplate", form =>
+                    {
+                        form.Controls.Find("txtFilename", true)[0].Text = Path.Combine(folder, "zones.lay");
+                        ((Button)form.Controls.Find("btnOK", true)[0]).PerformClick();
+                    } } }));
+                _started.App.InternalApplication.SetTemplateRootDir(folder);
+                _project.CloseResource(newer);
+                _project.DeleteResource(newer);
                 using (Form form = (Form)Activator.CreateInstance(Module.GetType("SymeLor.GeoMarketing.QuickStart.frmTaskReplaceProjectLayer"), true))
                 {
                     form.Show();
@@ -211,11 +242,13 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             }
             finally
             {
-                filters.SetValue(null, licensed);
+                importFilters.SetValue(null, licensedImport);
+                exportFilters.SetValue(null, licensedExport);
                 _started.App.InternalApplication.SetTemplateRootDir(_started.App.Settings.TemplatePath);
             }
             Layer shown = map.MapLayers.Cast<MapLayer>().Single().Layer;
             Assert.Equal("2", shown.Metadata["LayerVersion"]);
+            Assert.Equal("Zonen Süd", shown.Metadata["LayerKey"]);
             Assert.Equal(3, shown.ObjectCount);
         }
 
