@@ -274,7 +274,7 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					layout = _Application.Project.ImportLayout(fs, folder);
 				}
-				catch (Exception ex) when (ex is System.IO.InvalidDataException || ex is System.IO.EndOfStreamException)
+				catch (FormatException)
 				{
 					// A file that holds no layout, or a cut one, is refused with the program's message.
 					GuiMessages.ShowError(StringTable.Get("Msg_CannotImportLayout", dlg.FileName));

@@ -589,8 +589,9 @@ namespace SymeLor.GeoMarketing.Backend
 
 		#region layout records in project data streams
 		/// <summary>
-		/// Writes the layout (and the resources its elements use) in the form of
-		/// Project.LoadDataFromStream, ending with the terminator byte.
+		/// Writes a layout file: the head that Backend.IsLayoutTemplate reads, then the layout (and
+		/// the resources its elements use) in the form of Project.LoadDataFromStream, ending with
+		/// the terminator byte.
 		/// </summary>
 		public void SaveToStream(Stream stream, bool asTemplate, bool saveLayers, string logicalName)
 		{
@@ -603,6 +604,7 @@ namespace SymeLor.GeoMarketing.Backend
 				LoadNow();
 				LayoutExportCoverage coverage = asTemplate ? LayoutExportCoverage.AsTemplate
 					: (saveLayers ? LayoutExportCoverage.Complete : LayoutExportCoverage.WithoutLayers);
+				WriteFileHead(stream, logicalName ?? _name);
 				WriteRecord(stream, coverage, logicalName ?? _name);
 				stream.WriteByte((byte)0xff);
 			}
@@ -614,6 +616,30 @@ namespace SymeLor.GeoMarketing.Backend
 			finally
 			{
 				CommitTransaction();
+			}
+		}
+
+		/// <summary>
+		/// The head of a layout file, as Backend.IsLayoutTemplate reads it: the magic number, a
+		/// checksum and the project's path (the reader passes over both), the version, attributes,
+		/// the name (130 bytes of UTF-16 with its terminating zero), a reserved Int32 and the size
+		/// of the first section.
+		/// </summary>
+		private void WriteFileHead(Stream stream, string name)
+		{
+			using (BinaryWriter bw = new BinaryWriter(new StreamCloseBlocker(stream)))
+			{
+				bw.Write(0x1A464752);	// RGF\x1A
+				bw.Write((uint)0);
+				bw.Write(_project.Name ?? "");
+				bw.Write(GetMinimumVersion(true));
+				bw.Write((ushort)0);
+				byte[] nameBytes = new byte[130];
+				Encoding.Unicode.GetBytes(name.Length > 64 ? name.Substring(0, 64) : name).CopyTo(nameBytes, 0);
+				bw.Write(nameBytes);
+				bw.Write(0);
+				bw.Write(_sections[0].Size.Width);
+				bw.Write(_sections[0].Size.Height);
 			}
 		}
 
@@ -709,8 +735,9 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
-		/// Reads a layout file (a project data stream) into the project; returns its layout and
-		/// the layers that came with it.
+		/// Reads a layout file (its head, then a project data stream) into the project; returns its
+		/// layout and the layers that came with it. A stream that is no layout file, or a cut one,
+		/// throws FormatException.
 		/// </summary>
 		internal static Layout LoadFromStream(Stream stream, Progress outerProgress, IProjectFolder targetFolder, Project project,
 			bool addToToc, bool withLayers, out ILayer[] importedLayers)
@@ -718,7 +745,27 @@ namespace SymeLor.GeoMarketing.Backend
 			ProgressUpdateCallback callback = null;
 			if (outerProgress != null)
 				callback = delegate { return outerProgress.Cancelled; };
-			IDictionary<string, IProjectMember> members = project.LoadDataFromStream(stream, callback, targetFolder, addToToc);
+			IDictionary<string, IProjectMember> members;
+			try
+			{
+				string name;
+				System.Drawing.Size size;
+				if (!project.Backend.IsLayoutTemplate(stream, out name, out size))
+					throw new FormatException("Err_NoLayoutInStream");
+				// IsLayoutTemplate puts the stream back at the head's start; the records follow the head.
+				using (BinaryReader reader = new BinaryReader(new StreamCloseBlocker(stream)))
+				{
+					reader.ReadBytes(8);	// magic number, checksum
+					reader.ReadString();	// project path
+					reader.ReadBytes(2 + 2 + 130 + 4 + 8);	// version, attributes, name, reserved, size
+				}
+				members = project.LoadDataFromStream(stream, callback, targetFolder, addToToc);
+			}
+			catch (Exception e) when (e is InvalidDataException || e is EndOfStreamException)
+			{
+				// The file ends inside its head or a record, or a record's sizes do not fit it.
+				throw new FormatException("Err_NoLayoutInStream", e);
+			}
 			Layout result = null;
 			List<ILayer> layers = new List<ILayer>();
 			foreach (IProjectMember member in members.Values)
@@ -730,7 +777,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 			importedLayers = layers.ToArray();
 			if (result == null)
-				throw new InvalidDataException("Err_NoLayoutInStream");
+				throw new FormatException("Err_NoLayoutInStream");
 			return result;
 		}
 

@@ -87,12 +87,31 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(LayoutClickType.Select, lc.ClickType);
         }
 
-        [Fact]
-        public void ImportLayoutFromFile_RefusesAFileWithoutALayout_WithTheProgramsMessage()
+        // J29: a file that is no layout file (text, empty, another kind of file) or a cut one is
+        // refused with the program's message, from the file menu and as a template.
+        [Theory]
+        [InlineData("text", false)]
+        [InlineData("empty", true)]
+        [InlineData("program", false)]
+        [InlineData("cut", true)]
+        public void ImportLayoutFromFile_RefusesAFileWithoutALayout_WithTheProgramsMessage(string kind, bool asTemplate)
         {
             _started.NewProject();
-            string file = Path.Combine(_started.Dir, "no.layout");
-            File.WriteAllText(file, "no layout");
+            string file = Path.Combine(_started.Dir, kind + ".layout");
+            if (kind == "text")
+                File.WriteAllText(file, "this is not a layout\n");
+            else if (kind == "empty")
+                File.WriteAllBytes(file, new byte[0]);
+            else if (kind == "program")
+                File.Copy(typeof(Layout).Assembly.Location, file);
+            else
+            {
+                using (MemoryStream ms = new MemoryStream())
+                {
+                    _started.App.Project.ExportLayout(_started.App.Project.Layouts[0], ms, asTemplate, true, "Cut");
+                    File.WriteAllBytes(file, ms.ToArray().Take((int)ms.Length / 2).ToArray());
+                }
+            }
             int layouts = _started.App.Project.Layouts.Count;
             string message = null;
             bool opened = false;
@@ -121,7 +140,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             try
             {
                 object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
-                gm.GetType().GetMethod("Handle_ProjectExplorer_ImportLayout", Any).Invoke(gm, new object[] { new object[] { false, _started.App.Project.Layouts[0].Folder.Key } });
+                gm.GetType().GetMethod("Handle_ProjectExplorer_ImportLayout", Any).Invoke(gm, new object[] { new object[] { asTemplate, _started.App.Project.Layouts[0].Folder.Key } });
             }
             finally
             {
