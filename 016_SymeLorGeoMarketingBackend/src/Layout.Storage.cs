@@ -165,6 +165,14 @@ namespace SymeLor.GeoMarketing.Backend
 			_dirty = true;
 		}
 
+		/// <summary>
+		/// Writes the recovered content into the layout's block (see Project.Recover).
+		/// </summary>
+		internal void StoreRecovered()
+		{
+			_dataOffset = _project.SaveXmlBlock(CreateXml(true, LayoutExportCoverage.Complete, null, null), _dataOffset, _key);
+		}
+
 		public override ushort GetMinimumVersion(bool forExport)
 		{
 			ushort version = 0x0100;

@@ -541,6 +541,13 @@ namespace SymeLor.GeoMarketing.Backend
 
 			_asvSaveTime = DateTime.UtcNow;
 
+			// A recovered layout stores its recovered state in its block now that the blocks are
+			// back (allocating one earlier could take the place of a recovered block): closing it
+			// then reloads that state, where a layout never saved was dropped.
+			foreach (ProjectMember m in result)
+				if (m is Layout)
+					((Layout) m).StoreRecovered();
+
 			// Aktional freischalten
 			foreach (ProjectMember m in result)
 				if (m is Layer)

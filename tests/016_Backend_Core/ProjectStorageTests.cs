@@ -148,6 +148,35 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             recovered.Close();
         }
 
+        // J7: a layout made after the last save, with a rectangle on it, is autosaved; after a
+        // crash the recovery brings it back, and it stays when it is opened and closed again (as
+        // the Api does when it opens the project: the close reverts it).
+        [Fact]
+        public void AutosavedNewLayoutIsRecoveredAfterACrash()
+        {
+            IProject project = _backend.CreateProject(PathOf("c.rgx"));
+            CreateShops(project);
+            project.Save();
+            ILayout layout = project.CreateLayout("New", new Size(2100, 2970), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.StartTransaction("TA_Test");
+            layout.AddRectangle(new RECTANGLE(100, 1000, 1000, 100));
+            layout.CommitTransaction();
+            project.AutoSaveForRecovery();
+            File.Copy(PathOf("c.rgx.asv"), PathOf("keep.asv"));
+            project.ThrowAway();
+            File.Move(PathOf("keep.asv"), PathOf("c.rgx.asv"));
+
+            IProject recovered = _backend.RecoverProject(PathOf("c.rgx")).Key;
+            ILayout back = (ILayout)recovered.MemberByName("New");
+            back.OpenOnce();
+            back.CloseOnce();
+            Assert.Same(back, recovered.MemberByName("New"));
+            back.OpenOnce();
+            Assert.IsAssignableFrom<IRectangleElement>(Assert.Single(back.GetFirstPage().Elements));
+            back.CloseOnce();
+            recovered.Close();
+        }
+
         [Fact]
         public void DamagedFilesAreRefusedWithTheirReason()
         {
