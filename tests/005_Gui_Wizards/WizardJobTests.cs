@@ -69,9 +69,12 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             for (int i = 0; i < 20; i++) { System.Windows.Forms.Application.DoEvents(); System.Threading.Thread.Sleep(15); }
         }
 
-        // Next as the user clicks it once the wizard's background import has caught up.
-        static string Next(System.Windows.Forms.Form wizard)
+        // Next as the user clicks it once the wizard's background import has caught up; workable: the
+        // step and its worker as shown have every control inside, uncovered and readable (issue 57).
+        static string Next(System.Windows.Forms.Form wizard, bool workable = false)
         {
+            if (workable)
+                Workable.Assert((Control)Field(wizard, "panelStep"));
             object handler = Field(wizard, wizard.GetType().Name == "DynamicImportWizard" ? "_DataHandler" : "_TransferHandler");
             for (int i = 0; i < 100 && (i < 5 || (bool)handler.GetType().GetProperty("ImportInProgress").GetValue(handler)); i++)
                 Pump();
@@ -135,16 +138,16 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Pump();
                 ((RadioButton)Find(wizard, "rbFile")).Checked = true;
                 Find(wizard, "tbFileName").Text = csv;
-                Next(wizard);
-                Next(wizard);
+                Next(wizard, true);
+                Next(wizard, true);
                 ((RadioButton)Find(wizard, "rbGeoData")).Checked = true;
                 ((ComboBox)Find(wizard, "cbGeoStartX")).SelectedItem = "Lon";
                 ((ComboBox)Find(wizard, "cbGeoStartY")).SelectedItem = "Lat";
-                Assert.Equal("GetDataColumns", Next(wizard));
-                Assert.Equal("CorrectErrors", Next(wizard));
+                Assert.Equal("GetDataColumns", Next(wizard, true));
+                Assert.Equal("CorrectErrors", Next(wizard, true));
                 DataGridViewRow row = Assert.Single(((DataGridView)Find(wizard, "dataGridView1")).Rows.Cast<DataGridViewRow>());
                 Assert.Contains("South", row.Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value)));
-                Assert.Equal("DynamicImportFinished", Next(wizard));
+                Assert.Equal("DynamicImportFinished", Next(wizard, true));
                 ((Button)Field(wizard, "next")).PerformClick();
             }
             Layer layer = _started.App.Project.SearchLayer("NoLat.csv");
@@ -228,16 +231,16 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Pump();
                 ((ComboBox)Find(wizard, "cbSourceLayer")).SelectedItem = source;
                 ((ComboBox)Find(wizard, "cbTargetLayer")).SelectedItem = target;
-                Assert.Equal("ConfigureCalculation", Next(wizard));
+                Assert.Equal("ConfigureCalculation", Next(wizard, true));
                 ((RadioButton)Find(wizard, choice)).Checked = true;
                 if (choice == "rbMatch")
-                    Assert.Equal("DataTransferMatchColumns", Next(wizard));   // the ID columns are matched by default
-                Assert.Equal("ConfigureTransferColumns", Next(wizard));
+                    Assert.Equal("DataTransferMatchColumns", Next(wizard, true));   // the ID columns are matched by default
+                Assert.Equal("ConfigureTransferColumns", Next(wizard, true));
                 Control spread = Find(wizard, "fpSpread1");
                 MethodInfo click = spread.GetType().GetMethod("Handle_CellMouseClick", Any);
                 foreach (int row in new[] { 2, 3 })                            // tick Region and Rate
                     click.Invoke(spread, new object[] { null, new DataGridViewCellMouseEventArgs(0, row, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });
-                Assert.Equal("TransferFinished", Next(wizard));                // no errors: the error step passes on
+                Assert.Equal("TransferFinished", Next(wizard, true));                // no errors: the error step passes on
                 ((Button)Field(wizard, "next")).PerformClick();               // Finish writes the values and closes
             }
             finally
@@ -277,6 +280,31 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             MapLayer mapLayer = map.ElementRoot.InsertLayer(layer, -1);
             layout.CommitTransaction();
             return mapLayer;
+        }
+
+        // J18 as its tool ShowPresentationWizard opens it: the steps up to a shading by locations show every
+        // control inside, uncovered and readable (issue 57); the wizard is cancelled before the shading.
+        [Fact]
+        public void ShadingWizard_FromItsTool_ShowsWorkableSteps()
+        {
+            Show(Shops("Shading steps"));
+            string steps = "";
+            object gui = _started.App.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_started.App.Gui);
+            ModalDialogs.Answer(() => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "ShowPresentationWizard", new object[0] }),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "ShadingWizard", wizard =>
+                {
+                    for (int i = 0; i < 4; i++)
+                    {
+                        steps += Steps(wizard) + " ";
+                        if (i == 1)
+                            ((RadioButton)Find(wizard, "rbLocation")).Checked = true;
+                        Workable.Assert((Control)Field(wizard, "panelStep"));
+                        ((Button)Field(wizard, "next")).PerformClick();
+                        Pump();
+                    }
+                    wizard.Close();
+                } } });
+            Assert.Equal("ChooseMapLayer ChooseFirstLevelConstraints ChooseLocationConstraints ChooseLocationLayer2 ", steps);
         }
 
         // J18: the shading wizard's handler shades the map layer by a number column (ABC classes). The ABC
@@ -399,8 +427,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         // Next on the wizard's steps until one of the given type shows, then Cancel; the step types passed
-        // on the way. A message or an error dialog on the way is closed and the walk goes on.
-        static string Walk(System.Windows.Forms.Form wizard, string lastStep, bool finish = false)
+        // on the way. A message or an error dialog on the way is closed and the walk goes on. workable:
+        // each step passed shows every control inside, uncovered and readable (issue 57).
+        static string Walk(System.Windows.Forms.Form wizard, string lastStep, bool finish = false, bool workable = false)
         {
             string steps = "";
             ModalDialogs.Close("frmUnexpectedException", () => ModalDialogs.Close("MessageBoxForm", delegate
@@ -411,7 +440,11 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 {
                     steps += (steps == "" ? "" : " ") + wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard).GetType().Name;
                     if (!steps.EndsWith(lastStep))
+                    {
+                        if (workable)
+                            Workable.Assert((System.Windows.Forms.Control)Field(wizard, "panelStep"));
                         next.PerformClick();
+                    }
                 }
                 if (finish)
                 {
@@ -431,7 +464,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             Shops("Circle steps");
             using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.CircleWizard", true), Any, null, new object[] { _started.App.Project }, null))
-                Assert.Equal("CirclesStart CirclesChooseRadius CirclesImportData CreateCirclesFinished", Walk(wizard, "CreateCirclesFinished"));
+                Assert.Equal("CirclesStart CirclesChooseRadius CirclesImportData CreateCirclesFinished", Walk(wizard, "CreateCirclesFinished", workable: true));
         }
 
         // J42 as the CalculateZones tool opens it: the wizard makes its steps, up to the finished one, and
