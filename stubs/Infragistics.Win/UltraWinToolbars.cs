@@ -1245,6 +1245,9 @@ namespace Infragistics.Win.UltraWinToolbars
             }
             ResumeLayout(true);
             FitSize();
+            // an empty area takes no room (Mono makes a window of no size a pixel wide); it is hidden
+            // only once its window exists, since the manager builds its strips when the first area's is made
+            if (IsHandleCreated) Visible = strips.Count > 0 && _manager.Visible;
         }
 
         internal void FitSize()
@@ -1256,6 +1259,12 @@ namespace Infragistics.Win.UltraWinToolbars
         }
 
         protected override void OnLayout(LayoutEventArgs levent) { base.OnLayout(levent); }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            if (Controls.Count == 0) Visible = false;
+        }
 
         protected override void Dispose(bool disposing)
         {

@@ -289,10 +289,9 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                     Assert.InRange(size, UnitConverter.PointToLayoutUnits(11) - 1, UnitConverter.PointToLayoutUnits(11) + 1);
                     foreach (MapLayer locations in map.MapLayers.Cast<MapLayer>().Where(l => l.Layer.Type == LayerType.Point))
                         Assert.Equal(SymbolDescription.CreateDefault().Size, ((SymbolDescription)locations.InternalMapLayer.ActiveRenderer.GetParameter("SYMBOL", shops.GetObjectKey(0))).Size);
-                    // the report window shows the report's pages where a user can work them (the
-                    // toolbars' empty dock areas, a pixel wide under Mono, aside) and its Close button closes it
+                    // the report window shows the report's pages where a user can work them and its Close button closes it
                     Form window = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmReportPresenter");
-                    Assert.Empty(Workable.Problems(window).Where(p => !p.Contains("_Toolbars_Dock_Area_")));
+                    Workable.Assert(window);
                     Control view = window.Controls.Find("pdfPageView1", true)[0];
                     object document = view.GetType().GetProperty("Document").GetValue(view);
                     Assert.True((int)document.GetType().GetProperty("PageCount").GetValue(document) > 0);
