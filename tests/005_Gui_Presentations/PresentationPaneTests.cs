@@ -195,8 +195,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Empty(flow.Controls.Cast<Control>().Where(c => c != columns && c.Visible && c.Bounds.IntersectsWith(columns.Bounds)));
         }
 
-        // Issue 58 (J19, J31, J28): the panes the Shading tools and the inserted layout elements
-        // open, and the colour-combination dialog, lay out their fields from their resources:
+        // Issue 58 (J19, J20, J31, J28): the panes the Shading tools and the inserted layout elements
+        // open, and the colour-combination and label column dialogs, lay out their fields from their resources:
         // inside their parents, apart and with their texts whole.
         [Fact]
         public void PanesAndColourDialog_ShowTheirFieldsApartAndWhole()
@@ -216,6 +216,11 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Control star = Field(pane.GetType().GetProperty("PresentationControl").GetValue(pane), "starDistControl1");
             Workable.Assert(Field(star, "locationMatchDisplayControl1"));
             Workable.Assert(Field(star, "_toolbar"));
+            // the prism's histogram keeps its value and zoom labels apart
+            AddRenderer(shops.Map.WorkLayer, 10);
+            Shading("ShadingPrism");
+            Control histogram = Field(Field(pane.GetType().GetProperty("PresentationControl").GetValue(pane), "prismPresentationControl1"), "histogramControl");
+            Assert.Empty(Workable.Problems(histogram).Where(p => p.Contains(" covers ")));
 
             // the layout elements as the layout control inserts them
             shops.Map.WorkLayer = shops;
@@ -240,6 +245,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                     Assert.True(form.ClientRectangle.Contains(form.Controls["btnCancel"].Bounds));
                     form.Close();
                 } } }));
+            // J20: the label tool's column dialog for the work layer
+            Assert.Equal(1, ModalDialogs.Answer(() => Call(gm, "Handle_Toolbar_Click", "MapCaptionConfig", new object[0]),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "frmLabelColumns", form => { Workable.Assert(form); form.Close(); } } }));
         }
 
         static Control Field(object o, string name) { return (Control)o.GetType().GetField(name, Any).GetValue(o); }
