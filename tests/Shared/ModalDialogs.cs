@@ -18,6 +18,8 @@ namespace SymeLor.GeoMarketing.Tests
         static readonly List<string> Answering = new List<string>();
         static readonly HashSet<Form> ErrorDialogs = new HashSet<Form>();
         static readonly List<string> Errors = new List<string>();
+        // When each modal dialog that no call answers was first seen: one left open a while is closed as an error, so no run hangs on it.
+        static readonly Dictionary<Form, DateTime> Unanswered = new Dictionary<Form, DateTime>();
 
         /// <summary>Runs the call and closes each modal dialog of the named form type that it shows, as its close box does; returns how many.</summary>
         public static int Close(string formType, Action call)
@@ -87,6 +89,19 @@ namespace SymeLor.GeoMarketing.Tests
                 {
                     Errors.Add(form.Controls["txtError"].Text);
                     form.Close();
+                }
+                else if (form.Modal && form.Visible && !Answering.Contains(form.GetType().Name))
+                {
+                    DateTime first;
+                    if (!Unanswered.TryGetValue(form, out first))
+                        Unanswered[form] = DateTime.Now;
+                    else if ((DateTime.Now - first).TotalSeconds > 30)
+                    {
+                        Unanswered.Remove(form);
+                        System.Reflection.FieldInfo text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                        Errors.Add("a dialog nobody answered: " + form.GetType().Name + " \"" + form.Text + "\" " + (text == null ? "" : text.GetValue(form)));
+                        form.Close();
+                    }
                 }
         }
     }

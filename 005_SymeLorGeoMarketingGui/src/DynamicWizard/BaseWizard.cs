@@ -420,6 +420,9 @@ namespace SymeLor.GeoMarketing.Gui.DynamicWizard
             this.bottomPanel.Height = 44;
             this.bottomPanel.Name = "bottomPanel";
             Button[] buttons = { this.help, this.finishNow, this.back, this.next, this.cancel };
+            // The buttons fill the panel as placed below, so the right-anchored ones keep to its
+            // right edge when the panel takes the form's width.
+            this.bottomPanel.Width = 8 + buttons.Length * 96;
             string[] names = { "help", "finishNow", "back", "next", "cancel" };
             string[] texts = { "Help", "Finish now", "< Back", GuiStrings.WizardNext, "Cancel" };
             for (int i = 0; i < buttons.Length; i++)

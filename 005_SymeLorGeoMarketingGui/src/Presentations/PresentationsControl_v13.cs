@@ -42,6 +42,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // the tab control while a layer with such a dialog is shown.
             pnlPresentation = new Panel();
             pnlPresentation.Dock = DockStyle.Fill;
+            // A dialog taller than the pane (a legend's or a table's settings) scrolls in it.
+            pnlPresentation.AutoScroll = true;
             btnApply = new Button();
             btnApply.Text = GuiManager.StringTable.Get("ButtonText_Accept");
             btnApply.Dock = DockStyle.Bottom;
@@ -194,6 +196,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         private void showControl(PresentationBaseControl_v13 control, string caption)
         {
             control.Dock = DockStyle.Fill;
+            pnlPresentation.AutoScrollMinSize = control.MinimumSize;
             pnlPresentation.Controls.Add(control);
             control.InitializationComplete();
             _PresentationControl = control;
