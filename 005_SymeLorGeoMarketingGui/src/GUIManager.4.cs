@@ -207,11 +207,11 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			// Check whether at least two Layers are actually existing
 			int layerCount = 0;
-			// Router layers are not counted. Counting stops at two, since two are enough to allow
-			// a transfer.
+			// Router layers are not counted, nor point layers, which the wizard offers neither as
+			// source nor as target. Counting stops at two, since two are enough to allow a transfer.
 			foreach (Layer layer in _Application.Project.Layers)
 			{
-				if (layer.Type != LayerType.Unknown)
+				if (layer.Type != LayerType.Unknown && layer.Type != LayerType.Point)
 				{
 					++layerCount;
 

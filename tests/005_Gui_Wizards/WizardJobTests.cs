@@ -269,6 +269,18 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(ribbon.Tools["FileTransferLayerData"].SharedProps.Enabled);
         }
 
+        // J11 in a project of point layers only, which the transfer wizard offers neither as source nor
+        // as target: the tool says there are too few layers (the wizard threw on its empty lists).
+        [Fact]
+        public void TransferTool_WithOnlyPointLayers_SaysTooFewLayers()
+        {
+            _started.NewProject();
+            Shops("Points A");
+            Shops("Points B");
+            object gui = _started.App.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_started.App.Gui);
+            Assert.Equal(1, ModalDialogs.Close("MessageBoxForm", () => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "FileTransferLayerData", new object[0] })));
+        }
+
         // A layout with one map showing the layer.
         MapLayer Show(Layer layer)
         {
