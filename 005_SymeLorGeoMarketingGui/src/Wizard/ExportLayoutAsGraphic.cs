@@ -219,7 +219,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             this.lblFormat.Location = new Point(16, 14);
             this.lblFormat.Text = GuiManager.StringTable.Get("ExportLayoutAsGraphicFormat");
             this.cbFormat.DropDownStyle = ComboBoxStyle.DropDownList;
-            this.cbFormat.Location = new Point(140, 10);
+            this.cbFormat.Location = new Point(216, 10);
             this.cbFormat.Name = "cbFormat";
             this.cbFormat.Size = new Size(160, 21);
             this.cbFormat.Items.AddRange(new object[] { "PNG", "JPG", "TIFF", "GIF", "BMP", "EMF" });
@@ -228,7 +228,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             this.lblDpi.AutoSize = true;
             this.lblDpi.Location = new Point(16, 44);
             this.lblDpi.Text = GuiManager.StringTable.Get("ExportLayoutAsGraphicDpi");
-            this.nudDpi.Location = new Point(140, 40);
+            this.nudDpi.Location = new Point(216, 40);
             this.nudDpi.Name = "nudDpi";
             this.nudDpi.Minimum = 10;
             this.nudDpi.Maximum = 1200;
@@ -238,10 +238,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             this.lblFolder.AutoSize = true;
             this.lblFolder.Location = new Point(16, 74);
             this.lblFolder.Text = GuiManager.StringTable.Get("ExportLayoutAsGraphicFolder");
-            this.tbFolder.Location = new Point(140, 70);
+            this.tbFolder.Location = new Point(216, 70);
             this.tbFolder.Name = "tbFolder";
-            this.tbFolder.Size = new Size(270, 20);
-            this.btnFolder.Location = new Point(416, 69);
+            this.tbFolder.Size = new Size(200, 20);
+            this.btnFolder.Location = new Point(422, 69);
             this.btnFolder.Name = "btnFolder";
             this.btnFolder.Size = new Size(32, 22);
             this.btnFolder.Text = "...";

@@ -40,7 +40,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // tbSummary
             // 
             this.tbSummary.Location = new Point(16, 80);
-            this.tbSummary.Size = new Size(400, 180);
+            this.tbSummary.Size = new Size(440, 148);
             this.tbSummary.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.tbSummary.Multiline = true;
             this.tbSummary.ReadOnly = true;

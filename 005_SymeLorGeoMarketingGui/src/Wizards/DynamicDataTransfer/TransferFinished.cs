@@ -33,8 +33,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
             this.tbResult = new TextBox();
             this.timer1 = new Timer();
             this.SuspendLayout();
-            this.tbResult.Location = new Point(16, 80);
-            this.tbResult.Size = new Size(400, 180);
+            this.tbResult.Location = new Point(8, 8);
+            this.tbResult.Size = new Size(308, 297);
             this.tbResult.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.tbResult.Multiline = true;
             this.tbResult.ReadOnly = true;
