@@ -211,6 +211,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             MenuStrip ribbon = (MenuStrip)GuiComponentAccessor.Instance.MdiParent.Controls.Find("RibbonMenuStrip", true)[0];
             Func<string, ListBox> open = key =>
             {
+                // as before a user's click, the ribbon rebuild the program posted (new project, palette, layout window) runs
+                // first; run while the tab's menu is open, it orphans that menu, whose next paint throws and ends the program
+                Application.DoEvents();
                 foreach (ToolStripMenuItem tab in ribbon.Items.OfType<ToolStripMenuItem>())
                 {
                     tab.ShowDropDown();
