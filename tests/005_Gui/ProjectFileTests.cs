@@ -66,9 +66,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                     FileDialog dialog = form.Modal ? form.GetType().GetField("owner", Any)?.GetValue(form) as FileDialog : null;
                     if (dialog == null || answered)
                         continue;
-                    answered = true;
-                    ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(dialog)).Text = path;
-                    ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
+                    answered = ModalDialogs.Choose(dialog, path);
                     break;
                 }
             };

@@ -163,11 +163,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                     FieldInfo owner = f.GetType().GetField("owner", Any), text = f.GetType().GetField("msgbox_text", Any);
                     FileDialog dialog = owner == null ? null : owner.GetValue(f) as FileDialog;
                     if (dialog != null && f.Visible && !opened)
-                    {
-                        opened = true;
-                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(dialog)).Text = file;
-                        ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
-                    }
+                        opened = ModalDialogs.Choose(dialog, file);
                     else if (text != null && f.Visible)
                     {
                         message = (string)text.GetValue(f);

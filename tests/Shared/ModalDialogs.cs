@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -59,6 +60,30 @@ namespace SymeLor.GeoMarketing.Tests
                 FailOnErrors(errors);
             }
             return answered;
+        }
+
+        /// <summary>
+        /// Types the path into Mono's file dialog and clicks Open (Save), as the user does; false while the dialog's thread
+        /// hands a picture of the folder shown to the window (clicked then, Mono's dialog waits for it forever): try again.
+        /// </summary>
+        public static bool Choose(FileDialog dialog, string path)
+        {
+            const BindingFlags Any = BindingFlags.Instance | BindingFlags.NonPublic;
+            object view = typeof(FileDialog).GetField("mwfFileView", Any).GetValue(dialog), thumbs = view.GetType().GetField("thumbCreator", Any).GetValue(view);
+            object handing = thumbs == null ? null : thumbs.GetType().GetField("lockobject", Any).GetValue(thumbs);
+            if (handing != null && !System.Threading.Monitor.TryEnter(handing))
+                return false;
+            try
+            {
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(dialog)).Text = path;
+                ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
+            }
+            finally
+            {
+                if (handing != null)
+                    System.Threading.Monitor.Exit(handing);
+            }
+            return true;
         }
 
         /// <summary>Closes the unexpected-error dialogs of calls outside Answer as long as the program runs (the timer's life).</summary>
