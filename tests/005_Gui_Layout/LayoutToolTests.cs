@@ -163,11 +163,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                     FieldInfo owner = f.GetType().GetField("owner", Any), text = f.GetType().GetField("msgbox_text", Any);
                     FileDialog dialog = owner == null ? null : owner.GetValue(f) as FileDialog;
                     if (dialog != null && f.Visible && !opened)
-                    {
-                        opened = true;
-                        ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Any).GetValue(dialog)).Text = file;
-                        ((Button)typeof(FileDialog).GetField("openSaveButton", Any).GetValue(dialog)).PerformClick();
-                    }
+                        opened = ModalDialogs.Choose(dialog, file);
                     else if (text != null && f.Visible)
                     {
                         message = (string)text.GetValue(f);
@@ -211,6 +207,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             MenuStrip ribbon = (MenuStrip)GuiComponentAccessor.Instance.MdiParent.Controls.Find("RibbonMenuStrip", true)[0];
             Func<string, ListBox> open = key =>
             {
+                // as before a user's click, the ribbon rebuild the program posted (new project, palette, layout window) runs
+                // first; run while the tab's menu is open, it orphans that menu, whose next paint throws and ends the program
+                Application.DoEvents();
                 foreach (ToolStripMenuItem tab in ribbon.Items.OfType<ToolStripMenuItem>())
                 {
                     tab.ShowDropDown();
