@@ -274,7 +274,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void TransferTool_WithOnlyPointLayers_SaysTooFewLayers()
         {
-            _started.NewProject();
+            Assert.True(_started.App.CloseProject());
+            _started.App.NewProject(Path.Combine(_started.Dir, "points.rgx"));
             Shops("Points A");
             Shops("Points B");
             object gui = _started.App.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_started.App.Gui);
