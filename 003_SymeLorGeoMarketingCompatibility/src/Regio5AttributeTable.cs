@@ -362,7 +362,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                             brush.GradientType = GradientType.CircleOut;
                             break;
                         case 11:
-                            brush.GradientType = GradientType.BevelOut;
+                            brush.GradientType = GradientType.Pyramid;
                             break;
                         case 12:
                             brush.GradientType = GradientType.CircleOut;
@@ -650,7 +650,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                 font.Effect = FontEffect.None;
             }
             else
-                font.Effect = FontEffect.Halo;
+                font.Effect = FontEffect.Haloing;
             font.Fixation = SizeFixationType.Layout;
             font.Size = height;
             br.ReadInt32 (); // some unknown member
@@ -726,7 +726,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                 newFont.Effect = FontEffect.None;
             }
             else
-                newFont.Effect = FontEffect.Halo;
+                newFont.Effect = FontEffect.Haloing;
             if (fix)
             {
                 newFont.Fixation = SizeFixationType.Layout;
@@ -840,7 +840,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                                 brush.GradientType = GradientType.CircleOut;
                                 break;
                             case 11:
-                                brush.GradientType = GradientType.BevelOut;
+                                brush.GradientType = GradientType.Pyramid;
                                 break;
                             case 12:
                                 brush.GradientType = GradientType.CircleOut;

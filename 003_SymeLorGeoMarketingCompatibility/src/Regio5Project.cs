@@ -43,14 +43,14 @@ namespace SymeLor.GeoMarketing.Compatibility
             {
                 case Regio5LayerType.Region:
                 case Regio5LayerType.Area:
-                    return LayerType.Polygon;
+                    return LayerType.Region;
                     
                 case Regio5LayerType.Line:
                     return LayerType.Line;
                 case Regio5LayerType.Point:
                     return LayerType.Point;
                 case Regio5LayerType.Object:
-                    return LayerType.Object;
+                    return LayerType.Individual;
                 default:
                     return unchecked((LayerType)(-1));
             }
@@ -301,7 +301,7 @@ namespace SymeLor.GeoMarketing.Compatibility
             br.ReadInt64();
             br.ReadBytes(100);
 
-            ILayer rgpLayer = target.CreateEmptyLayer(layerName, LayerType.Object, target.GetProjectFolderTree(ProjectResourceType.Layer).Folder, false);
+            ILayer rgpLayer = target.CreateEmptyLayer(layerName, LayerType.Individual, target.GetProjectFolderTree(ProjectResourceType.Layer).Folder, false);
             rgpLayer.StartTransaction("");
             try
             {
@@ -666,7 +666,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                         {
                             if (cols[j].ColumnPosition == i)
                             {
-                                if (cols[j].AggregationMode == ColumnAggregationMode.IDColumn)
+                                if (cols[j].AggregationMode == ColumnAggregationMode.ID)
                                 {
                                     cols[j].TargetObject = rgpLayer.IDColumn;
                                     layerData.ColumnOrder[j] = cols[j].TargetObject.ColumnID;
@@ -678,7 +678,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                                     idOrigIndex = j;
                                     idTargIndex = i;
                                 }
-                                else if (cols[j].AggregationMode == ColumnAggregationMode.OwnerColumn)
+                                else if (cols[j].AggregationMode == ColumnAggregationMode.Owner)
                                 {
                                     cols[j].TargetObject = rgpLayer.OwnerColumn;
                                     layerData.ColumnOrder[j] = cols[j].TargetObject.ColumnID;
@@ -809,7 +809,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                         int unsorted = rgpLayer.SortedIndexToUnsortedIndex_Impl(aggIndex);
                         for (int j = 0; j < attrBytes.Length; j++)
                         {
-                            if (cols[j].AggregationMode == ColumnAggregationMode.NoAggregation && cols[j].TargetObject != null)
+                            if (cols[j].AggregationMode == ColumnAggregationMode.Regular && cols[j].TargetObject != null)
                             {
                                 cols[j].TargetObject[unsorted] = attrBytes[j];
                             }
@@ -1908,12 +1908,12 @@ namespace SymeLor.GeoMarketing.Compatibility
             if ((objStatus & 0x04) == 0)
             {
                 // Deaktiviert
-                lp.Visibility = LabelVisibility.Invisible;
+                lp.Visibility = LabelVisibility.AlwaysHide;
             }
             else
             {
                 // Aktiviert
-                lp.Visibility = LabelVisibility.AlwaysVisible;
+                lp.Visibility = LabelVisibility.Always;
             }
         }
 
@@ -2077,14 +2077,14 @@ namespace SymeLor.GeoMarketing.Compatibility
                 case Regio5BoundType.rltGT:
                     return BoundInclusionMode.GreaterThan;
                 default:
-                case Regio5BoundType.rltLTEQ:
-                    return BoundInclusionMode.LessEqThan;
+                case Regio5BoundType.rltInvalid:
+                    return BoundInclusionMode.Invalid;
                 case Regio5BoundType.rltGTEQ:
-                    return BoundInclusionMode.GreaterEqThan;
+                    return BoundInclusionMode.GreaterThanEqual;
                 case Regio5BoundType.rltGT_LTEQ:
-                    return BoundInclusionMode.GreaterAndLessEqThan;
+                    return BoundInclusionMode.GreaterThan_LessThanEqual;
                 case Regio5BoundType.rltGTEQ_LT:
-                    return BoundInclusionMode.GreaterEqAndLessThan;
+                    return BoundInclusionMode.GreaterThanEqual_LessThan;
             }
         }
 
@@ -2356,11 +2356,11 @@ namespace SymeLor.GeoMarketing.Compatibility
                         cols[i].ByteLength = 4;
                         break;
                     case 2:
-                        cols[i].Type = ColumnType.FloatingPoint;
+                        cols[i].Type = ColumnType.Double;
                         cols[i].ByteLength = 8;
                         break;
                     case 3:
-                        cols[i].Type = ColumnType.String;
+                        cols[i].Type = ColumnType.Blob;
                         cols[i].ByteLength = per_prec;
                         break;
                 }
@@ -2418,31 +2418,31 @@ namespace SymeLor.GeoMarketing.Compatibility
                 switch (per_stat)   // 0=none, 1=sum, 2=avg, 3=temp, 4=static
                 {
                     case 0:
-                        cols[i].AggregationMode = ColumnAggregationMode.NoAggregation;
+                        cols[i].AggregationMode = ColumnAggregationMode.Regular;
                         break;
                     case 1:
                         cols[i].AggregationMode = ColumnAggregationMode.Sum;
                         break;
                     case 2:
-                        cols[i].AggregationMode = ColumnAggregationMode.Average;
+                        cols[i].AggregationMode = ColumnAggregationMode.Avg;
                         break;
                     case 3:
                         // Bei Regio_5 "Temporär"
-                        cols[i].AggregationMode = ColumnAggregationMode.NoAggregation;
+                        cols[i].AggregationMode = ColumnAggregationMode.Temporary;
                         break;
                     case 4:
                         // Bei Regio_5 "Statisch"
-                        cols[i].AggregationMode = ColumnAggregationMode.NoAggregation;
+                        cols[i].AggregationMode = ColumnAggregationMode.Static;
                         break;
                 }
 
                 if (br.ReadInt16() != 0)          // ID-Spalte?
                 {
-                    cols[i].AggregationMode = ColumnAggregationMode.IDColumn;
+                    cols[i].AggregationMode = ColumnAggregationMode.ID;
                 }
                 if (br.ReadInt16() != 0)          // Eigentümerspalte?
                 {
-                    cols[i].AggregationMode = ColumnAggregationMode.OwnerColumn;
+                    cols[i].AggregationMode = ColumnAggregationMode.Owner;
                 }
 
                 /* mKeepHyphenation */
@@ -2456,19 +2456,19 @@ namespace SymeLor.GeoMarketing.Compatibility
                     switch (per_style)
                     {
                         case 0:
-                            cols[i].DisplayMode = ColumnDisplayMode.NumAbsolute;
+                            cols[i].DisplayMode = ColumnDisplayMode.Unchanged;
                             break;
                         case 1:
-                            cols[i].DisplayMode = ColumnDisplayMode.NumAbsolute;
+                            cols[i].DisplayMode = ColumnDisplayMode.NotZero;
                             break;
                         case 2:
-                            cols[i].DisplayMode = ColumnDisplayMode.NumAbsolute;
+                            cols[i].DisplayMode = ColumnDisplayMode.Minimum;
                             break;
                         case 4:
-                            cols[i].DisplayMode = ColumnDisplayMode.NumAbsolute;
+                            cols[i].DisplayMode = ColumnDisplayMode.Medium;
                             break;
                         case 8:
-                            cols[i].DisplayMode = ColumnDisplayMode.NumAbsolute;
+                            cols[i].DisplayMode = ColumnDisplayMode.UnchangedOrReading;
                             break;
                     }
                 }
@@ -2518,7 +2518,7 @@ namespace SymeLor.GeoMarketing.Compatibility
             for (int i = 0; i < cols.Length; i++)
             {
                 byteCount += cols[i].ByteLength;
-                if (cols[i].AggregationMode == ColumnAggregationMode.OwnerColumn)
+                if (cols[i].AggregationMode == ColumnAggregationMode.Owner)
                 {
                     // Eigentümerspalten: Bytes nicht auswerten, NULL schreiben
                     cols[i].TargetWriter.Write((int)-1); // NULL
@@ -2535,11 +2535,11 @@ namespace SymeLor.GeoMarketing.Compatibility
                             int iVal = br.ReadInt32();
                             cols[i].TargetWriter.Write(iVal);
                             break;
-                        case ColumnType.FloatingPoint:
+                        case ColumnType.Double:
                             double dVal = br.ReadDouble();
                             cols[i].TargetWriter.Write(dVal);
                             break;
-                        case ColumnType.String:
+                        case ColumnType.Blob:
                             if (cols[i].ByteLength == 0)
                             {
                                 cols[i].TargetWriter.Write('\0');
@@ -2579,7 +2579,7 @@ namespace SymeLor.GeoMarketing.Compatibility
             for (int i = 0; i < cols.Length; i++)
             {
                 byteCount += cols[i].ByteLength;
-                if (cols[i].AggregationMode == ColumnAggregationMode.OwnerColumn)
+                if (cols[i].AggregationMode == ColumnAggregationMode.Owner)
                 {
                     // Eigentümerspalten: Bytes nicht auswerten, NULL schreiben
                     if (cols[i].ByteLength > 0)
@@ -2596,11 +2596,11 @@ namespace SymeLor.GeoMarketing.Compatibility
                             int iVal = br.ReadInt32();
                             fields[i] = iVal;
                             break;
-                        case ColumnType.FloatingPoint:
+                        case ColumnType.Double:
                             double dVal = br.ReadDouble();
                             fields[i] = dVal;
                             break;
-                        case ColumnType.String:
+                        case ColumnType.Blob:
                             if (cols[i].ByteLength == 0)
                             {
                                 fields[i] = string.Empty;

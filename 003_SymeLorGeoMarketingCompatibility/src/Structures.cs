@@ -111,7 +111,9 @@ namespace SymeLor.GeoMarketing.Compatibility
         rltGTEQ = 2,
         rltLTEQ = 3,
         rltGT_LTEQ = 4,
-        rltGTEQ_LT = 5
+        rltGTEQ_LT = 5,
+        // Other versions' names of these values, which the first commit's lines use:
+        rltInvalid = rltLTEQ
     }
     /// <summary>
     /// Mutable struct: reading one out of a list or array gives a copy, so changes to the copy are

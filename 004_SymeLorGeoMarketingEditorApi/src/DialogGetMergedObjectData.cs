@@ -190,7 +190,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 			for (int i=0;i<_Layer.Columns.Count;i++)
 			{
 				this.fpSpread1_Sheet1.Cells[i, 0].Value = _Layer.Columns[i].Name; 
-				if (_Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
+				if (_Layer.Columns[i].Type == LayerColumnType.Double)
 				{ 
 					NumberCellType num = new NumberCellType();
 					num.DecimalPlaces = _Layer.Columns[i].DecimalPlaces;
@@ -537,14 +537,14 @@ namespace SymeLor.GeoMarketing.EditorApi
 		/// </summary>
 		private void Highlight(Graphics g, Point[][] multiPolygon, LayerType layerType)
 		{
-			if (layerType == LayerType.Polygon)
+			if (layerType == LayerType.Area)
 			{
 				HatchBrush b = new HatchBrush(HatchStyle.DottedDiamond, Color.FromArgb(100, SystemColors.Highlight));
 				for(int i = 0; i < multiPolygon.Length; i++)				
 					g.FillPolygon(b, multiPolygon[i]);
 				b.Dispose();
 			}
-			else if (layerType == LayerType.Line)
+			else if (layerType == LayerType.Separator)
 			{
 				Pen p = new Pen(Color.Red, 2);
         for(int i = 0; i < multiPolygon.Length; i++)				

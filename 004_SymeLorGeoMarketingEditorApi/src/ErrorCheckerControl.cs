@@ -361,7 +361,7 @@ namespace SymeLor.GeoMarketing.EditorApi
             if (_Map.WorkLayer != null)
             {
                 // Resource layers can neither be checked nor given reference layers.
-                ultraToolbarsManager1.Tools[TOOLKEY_START_ERRORCHECK].SharedProps.Enabled = _Map.WorkLayer.Layer.Type != LayerType.Object;
+                ultraToolbarsManager1.Tools[TOOLKEY_START_ERRORCHECK].SharedProps.Enabled = _Map.WorkLayer.Layer.Type != LayerType.Resource;
                 if (lvErrors.SelectedItems.Count > 0)
                 {
                     ultraToolbarsManager1.Tools[TOOLKEY_SHOW_ERROR].SharedProps.Enabled = true;
@@ -373,7 +373,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                     ultraToolbarsManager1.Tools[TOOLKEY_AUTO_CORRECT].SharedProps.Enabled = false;
                 }
                 ultraToolbarsManager1.Tools[TOOLKEY_AUTO_CORRECTALL].SharedProps.Enabled = (lvErrors.Items.Count > 0);
-                ultraToolbarsManager1.Tools[TOOLKEY_REFERENCE_LAYERS].SharedProps.Enabled = _Map.WorkLayer.Layer.Type != LayerType.Object;
+                ultraToolbarsManager1.Tools[TOOLKEY_REFERENCE_LAYERS].SharedProps.Enabled = _Map.WorkLayer.Layer.Type != LayerType.Resource;
             }
             else
             {

@@ -778,7 +778,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 				if (!_EditorSessionCreated || !mapLayer.Map.Layout.Equals(EditorManager.Instance.Layout))
 					return;
 
-				if (mapLayer.Layer.Type == LayerType.Table)
+				if (mapLayer.Layer.Type == LayerType.ValueLayer)
 					return;
 
 				// Exactly one snap image and one vertex image are added per layer; the On or Off
@@ -907,8 +907,8 @@ namespace SymeLor.GeoMarketing.EditorApi
 								!layers.Contains(map.MapLayers[i].Layer) &&
 								(map.WorkLayer.Layer.Type == map.MapLayers[i].Layer.Type ||
 								map.WorkLayer.Layer.Type == LayerType.Polygon &&
-								map.MapLayers[i].Layer.Type == LayerType.Line ||
-								map.WorkLayer.Layer.Type == LayerType.Line &&
+								map.MapLayers[i].Layer.Type == LayerType.LineSegments ||
+								map.WorkLayer.Layer.Type == LayerType.LineSegments &&
 								map.MapLayers[i].Layer.Type == LayerType.Polygon))
 							{
 								ICustomTool allLayersTool = copyObjectsToTool.AddTool("CopyObjectsTo" + map.MapLayers[i].Layer.Key, CustomToolType.ButtonTool, MainWindowOpen);

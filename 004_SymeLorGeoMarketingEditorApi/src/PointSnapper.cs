@@ -68,7 +68,9 @@ namespace SymeLor.GeoMarketing.EditorApi
         /// <summary>
         /// Between two snapped points.
         /// </summary>
-        FromSnappedToSnapped
+        FromSnappedToSnapped,
+        // Other versions' names of these values, which the first commit's lines use:
+        None = NoChange
     }
 
     /// <summary>

@@ -934,7 +934,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                   FeedbackTool.DrawRubberLine(DigitizeHDC, snapper.SnappedPoint.Value.PixelCoordinates, polyPixel[polyPixel.Count - 1], 0, DigitizePolyPenWidth, DigitizePolyPenColor);
                 }
               }
-              else if (snapper.SnapChangeType == SnapChangeType.NoChange)
+              else if (snapper.SnapChangeType == SnapChangeType.None)
               {
                 if (!snapper.IsPointSnapped)
                 {
@@ -1385,7 +1385,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                   FeedbackTool.DrawRubberLine(DigitizeHDC, snapper.SnappedPoint.Value.PixelCoordinates, polyPixel[polyPixel.Count - 1], 0, DigitizePolyPenWidth, DigitizePolyPenColor);
                 }
               }
-              else if (snapper.SnapChangeType == SnapChangeType.NoChange)
+              else if (snapper.SnapChangeType == SnapChangeType.None)
               {
                 if (!snapper.IsPointSnapped)
                 {

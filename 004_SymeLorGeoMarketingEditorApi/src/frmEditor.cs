@@ -674,14 +674,14 @@ namespace SymeLor.GeoMarketing.EditorApi
                 if (this.layoutControl1.ActiveMap.WorkLayer != null)
                 {
                     if ((this.layoutControl1.ActiveMap.WorkLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Polygon) ||
-                        this.layoutControl1.ActiveMap.WorkLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Line)
+                        this.layoutControl1.ActiveMap.WorkLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Polyline)
                     {
                         // GetGeoObjectCoordinates returns one point array per part of the object.
                         System.Drawing.Point[][] objParts = this.layoutControl1.ActiveMap.WorkLayer.Layer.GetGeoObjectCoordinates(objectIndex);
 
                         if (partIndex >= 0 && partIndex < objParts.Length)
                         {
-                            if (this.layoutControl1.ActiveMap.WorkLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Line)
+                            if (this.layoutControl1.ActiveMap.WorkLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Polyline)
                             {
                                 return (objParts[partIndex].Length > 2);
                             }
@@ -712,7 +712,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 
             // Any missing map, non-image work layer or missing selection means "no".
             if (map == null || map.WorkLayer == null ||
-                map.WorkLayer.Layer.Type != Api.LayerType.Object ||
+                map.WorkLayer.Layer.Type != Api.LayerType.Image ||
                 map.WorkLayer.Layer.SelectedIndices == null)
             {
                 return false;
@@ -726,7 +726,7 @@ namespace SymeLor.GeoMarketing.EditorApi
             // SelectedIndices is read through GetValue, so it works on any array type.
             Api.LayoutElement objElem = map.WorkLayer.Layer.GetObjectLayerElement((int)map.WorkLayer.Layer.SelectedIndices.GetValue(0));
 
-            if (objElem == null || ((int)objElem.Type) != ((int)(RgLayoutElementType.Image)))
+            if (objElem == null || ((int)objElem.Type) != ((int)(RgLayoutElementType.Graphic)))
             {
                 return false;
             }
@@ -750,7 +750,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 
             // find out, whether we need a new image layer
             bool createImageLayer = false;
-            if (map.WorkLayer == null || map.WorkLayer.Layer.Type != Api.LayerType.Object)
+            if (map.WorkLayer == null || map.WorkLayer.Layer.Type != Api.LayerType.Image)
                 createImageLayer = true;
 
             // Find out if we need to add a new ImageElement
@@ -769,7 +769,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                     if (createImageLayer)
                     {
                         // Create a new layer
-                        Api.Layer newImgLayer = map.Project.NewLayer(this.CreateNameForNewObjectLayer(map.Application), Api.LayerType.Object, null);
+                        Api.Layer newImgLayer = map.Project.NewLayer(this.CreateNameForNewObjectLayer(map.Application), Api.LayerType.Image, null);
                         newImgLayer.DefaultProjection = map.Projection;
 
                         // Add that new layer to the map
@@ -805,7 +805,7 @@ namespace SymeLor.GeoMarketing.EditorApi
             // Relies on the new element having been selected above, so SelectedIndices has exactly
             // one entry.
             Api.LayoutElement objElem = map.WorkLayer.Layer.GetObjectLayerElement((int)map.WorkLayer.Layer.SelectedIndices.GetValue(0));
-            if (((int)objElem.Type) == ((int)(RgLayoutElementType.Image)))
+            if (((int)objElem.Type) == ((int)(RgLayoutElementType.Graphic)))
             {
                 return (Api.ImageElement)objElem;
             }
@@ -916,7 +916,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 if (_DialogAdjustImage.Visible)
                 {
                     // Dialog ist geoeffnet
-                    if (this.Map.WorkLayer == null || this.Map.WorkLayer.Layer.Type != Api.LayerType.Object)
+                    if (this.Map.WorkLayer == null || this.Map.WorkLayer.Layer.Type != Api.LayerType.Image)
                     {
                         // Worklayer existiert nicht: Close
                         this.CloseDialog_AdjustImage();
@@ -1327,7 +1327,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 // Check for mouse action
                 if (_MouseDownActionParams.Value.Action == MouseDownAction.MovePoint)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
                         return;
 
                     // Shift+click on a second vertex selects the boundary section between it and
@@ -1396,7 +1396,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                 {
                                     Point[] part = this.layoutControl1.ActiveMap.WorkLayer.Layer.GetGeoObjectCoordinates(commonObjectIDs[i])[partIndices[i]];
 
-                                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Line)
+                                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Polyline)
                                     {
                                         int min;
                                         int max;
@@ -1534,7 +1534,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                                                 Api.Layer refLayer = this.layoutControl1.ActiveMap.Project.Layers["LY" + System.Convert.ToString(commonRefObjects[refObjectIndex][0])];
                                                                 Point[] part = refLayer.GetGeoObjectCoordinates(commonRefObjects[refObjectIndex][1])[commonPartIndices[refObjectIndex]];
 
-                                                                if (refLayer.Type == Api.LayerType.Line)
+                                                                if (refLayer.Type == Api.LayerType.Polyline)
                                                                 {
                                                                     int min;
                                                                     int max;
@@ -1916,10 +1916,10 @@ namespace SymeLor.GeoMarketing.EditorApi
                     else if (Tools.IsKeyDown((short)VIRTUAL_KEYS.VK_CONTROL))
                     {
                         // ID #4127; Teilselektion von Images 
-                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
+                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
                             return;
 
-                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Polygon || layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Line)
+                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Polygon || layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Polyline)
                         {
                             // MovePolys edits these coordinate arrays in place. They are written
                             // back only when it reports that the move was accepted.
@@ -1992,7 +1992,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 }
                 else if (_MouseDownActionParams.Value.Action == MouseDownAction.InsertPoint)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
                         return;
 
                     // Set WaitCursor
@@ -2006,7 +2006,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 }
                 else if (_MouseDownActionParams.Value.Action == MouseDownAction.DeletePoint)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
                         return;
 
                     // Set WaitCursor
@@ -2018,7 +2018,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 }
                 else if (_MouseDownActionParams.Value.Action == MouseDownAction.MoveObject)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
                         return;
 
                     if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Polygon)
@@ -2063,7 +2063,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 }
                 else if (_MouseDownActionParams.Value.Action == MouseDownAction.SeparateObjectPart)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
                         return;
 
                     // ClickOk runs its own check of the click and returns false when the click is
@@ -2084,7 +2084,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 }
                 else if (_MouseDownActionParams.Value.Action == MouseDownAction.DeleteObjectPart)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
                         return;
 
                     // The highlight is removed before the part disappears, so it does not point at
@@ -2107,7 +2107,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                 }
                 else if (_MouseDownActionParams.Value.Action == MouseDownAction.InsertObject)
                 {
-                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
+                    if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
                         return;
 
                     // Dirty hack, #4172
@@ -2167,7 +2167,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 
                     if (this.layoutControl1.ClickType == Api.LayoutClickType.InsertPolygonObject)
                     {
-                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
+                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
                             return;
 
                         // The flag is true for polygons, so DigitizePolyline closes the ring. It
@@ -2223,7 +2223,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                     }
                     else if (this.layoutControl1.ClickType == Api.LayoutClickType.InsertPolylineObject)
                     {
-                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
+                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
                             return;
 
                         Collection<Point> result = RubberBandTools.DigitizePolyline(geoPoint, false, this, this._InsertObjectPointSnapper);
@@ -2283,7 +2283,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                     // only on object must be selected
                     if (_MouseDownActionParams.Value.SnapPoint != null)
                     {
-                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Object)
+                        if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Image)
                             return;
 
                         // Splitting works on exactly one selected object. Any other selection
@@ -2324,7 +2324,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                             // split starts without a first point.
                             this._SplitPolygonPointSnapper.Reset();
                         }
-                        else if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Line)
+                        else if (layoutControl1.ActiveMap.WorkLayer.Layer.Type == Api.LayerType.Polyline)
                         {
                             // A polyline is split at the single snapped point, with no line to
                             // digitize.

@@ -96,7 +96,7 @@ namespace SymeLor.GeoMarketing.Gui
                 if (resultColumnControl1.SelectedColumn == null)
                 {
                     // Name of new column might be updated during execution of InsertColumn in case of invalid given name.
-                    resultColumn = destLayer.InsertColumn( resultColumnControl1.NewColumnName, LayerColumnType.String, -1, maxLabelLength);
+                    resultColumn = destLayer.InsertColumn( resultColumnControl1.NewColumnName, LayerColumnType.Classification, -1, maxLabelLength);
                 }
                 else
                 {
@@ -176,7 +176,7 @@ namespace SymeLor.GeoMarketing.Gui
         private void InitControls()
         {
             Collection<LayerColumnType> allowedColumnTypes = new Collection<LayerColumnType>();
-            allowedColumnTypes.Add(LayerColumnType.String);
+            allowedColumnTypes.Add(LayerColumnType.Classification);
             resultColumnControl1.AllowedColumnTypes = allowedColumnTypes;
             foreach (Layer testLayer in SortedProjectLayers)
             {

@@ -78,7 +78,7 @@ namespace SymeLor.GeoMarketing.Gui
                 // otherwise the existing column is overwritten.
                 if (resultColumnControl1.SelectedColumn == null)//new name; add column
                 {
-                    newColumn = selectedLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.FloatingPoint, -1, 0);
+                    newColumn = selectedLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Value, -1, 0);
                 }
                 else
                 {

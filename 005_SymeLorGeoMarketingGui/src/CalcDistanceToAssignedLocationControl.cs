@@ -88,7 +88,7 @@ namespace SymeLor.GeoMarketing.Gui
                 Column resultColumn = null;
                 if (resultColumnControl1.SelectedColumn == null)
                 {
-                    resultColumn = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.FloatingPoint, -1, 0);
+                    resultColumn = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Double, -1, 0);
                     resultColumn.DecimalPlaces = 2;
                 }
                 else
@@ -155,7 +155,7 @@ namespace SymeLor.GeoMarketing.Gui
             Layer locationLayer = null;
             foreach (Layer l in CalcControlBase.SortedProjectLayers)
             {
-                if (l.Type == LayerType.Point)
+                if (l.Type == LayerType.Gis)
                 {
                     locationLayer = l;
                     break;
@@ -165,7 +165,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 foreach (Layer l in CalcControlBase.SortedProjectLayers)
                 {
-                    if (l.Type != LayerType.Object && !l.Equals(locationLayer))
+                    if (l.Type != LayerType.Label && !l.Equals(locationLayer))
                         return true;
                 }
             }
@@ -206,7 +206,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             foreach (Layer l in CalcControlBase.SortedProjectLayers)
             {
-                if (l.Type == LayerType.Point)
+                if (l.Type == LayerType.Gis)
                     cmbLocationLayer.Items.Add(l);
             }
             // ValidateProjectContent has already guaranteed one Gis layer, so index 0 exists.
@@ -218,7 +218,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 // The current location layer is kept out of the destination list, so a layer is
                 // never measured against itself.
-                if (l.Type != LayerType.Object && !l.Equals(SelectedLocationLayer))
+                if (l.Type != LayerType.Label && !l.Equals(SelectedLocationLayer))
                     cmbDestLayer.Items.Add(l);
             }
             Layer preferredLayer = InitializationLayer;

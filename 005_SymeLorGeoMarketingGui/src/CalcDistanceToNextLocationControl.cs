@@ -101,7 +101,7 @@ namespace SymeLor.GeoMarketing.Gui
 				// are always inserted as new columns.
 				if (resultColumnControl1.SelectedColumn == null)
 				{
-					distanceColumns[0] = layer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.FloatingPoint, -1, 0);
+					distanceColumns[0] = layer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Decimal, -1, 0);
 					distanceColumns[0].DecimalPlaces = 2;
 				}
 				else
@@ -112,7 +112,7 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					// ID columns take the width of the location layer's ID column so every ID
 					// fits.
-					locationIdColumns[0] = layer.InsertColumn(resultColumnControl2.NewColumnName, LayerColumnType.String, -1, locationLayer.IdColumn.Length);
+					locationIdColumns[0] = layer.InsertColumn(resultColumnControl2.NewColumnName, LayerColumnType.Text, -1, locationLayer.IdColumn.Length);
 				}
 				else
 					locationIdColumns[0] = resultColumnControl2.SelectedColumn;
@@ -124,9 +124,9 @@ namespace SymeLor.GeoMarketing.Gui
 					// inserts "Dist (2)" and "Dist (3)".
 					for (int i = 1; i < nudNextLocations.Value; i++)
 					{
-						distanceColumns[i] = layer.InsertColumn(resultColumnControl1.NewColumnName + " (" + (i + 1) + ")", LayerColumnType.FloatingPoint, -1, 0);
+						distanceColumns[i] = layer.InsertColumn(resultColumnControl1.NewColumnName + " (" + (i + 1) + ")", LayerColumnType.Decimal, -1, 0);
 						distanceColumns[i].DecimalPlaces = 2;
-						locationIdColumns[i] = layer.InsertColumn(resultColumnControl2.NewColumnName + " (" + (i + 1) + ")", LayerColumnType.String, -1, locationLayer.IdColumn.Length);
+						locationIdColumns[i] = layer.InsertColumn(resultColumnControl2.NewColumnName + " (" + (i + 1) + ")", LayerColumnType.Text, -1, locationLayer.IdColumn.Length);
 					}
 				}
 
@@ -212,7 +212,7 @@ namespace SymeLor.GeoMarketing.Gui
 			Layer o2oLayer = null;
 			foreach(Layer layer in SortedProjectLayers)
 			{
-				if (layer.Type == LayerType.Point) 
+				if (layer.Type == LayerType.OneToOne) 
 				{
 					o2oLayer = layer;
 					break;			
@@ -228,7 +228,7 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					// Any layer other than a distance layer can take the results, including the
 					// 1:1 layer found above.
-					if (layer.Type != LayerType.Buffer)
+					if (layer.Type != LayerType.Distance)
 					{
 						return true;
 					}
@@ -247,7 +247,7 @@ namespace SymeLor.GeoMarketing.Gui
 			_Initializing = true;
 			try
 			{
-				resultColumnControl2.AllowedColumnTypes = new System.Collections.ObjectModel.Collection<LayerColumnType>() { LayerColumnType.String };
+				resultColumnControl2.AllowedColumnTypes = new System.Collections.ObjectModel.Collection<LayerColumnType>() { LayerColumnType.Text };
 
 				// Routing options are hidden when there is no router or no routing provider.
 				// Failures here are swallowed so the rest of the setup still runs.
@@ -276,7 +276,7 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				// InitControls only runs after ValidateProjectContent succeeded, so at least one
 				// 1:1 layer is added. Selecting index 0 below relies on this.
-				if (layer.Type == LayerType.Point) 
+				if (layer.Type == LayerType.OneToOne) 
 				{
 						this.cmbLocationLayer.Items.Add(layer);
 				}				
@@ -303,7 +303,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// fill the destination layer combobox with all layers except distance layers 
 			foreach(Layer layer in SortedProjectLayers)
 			{
-				if (layer.Type != LayerType.Buffer) 
+				if (layer.Type != LayerType.Distance) 
 				{
 					this.cmbDestLayer.Items.Add(layer);
 				}

@@ -80,7 +80,7 @@ namespace SymeLor.GeoMarketing.Gui
 					Column areaColumn = null;
 					if (resultColumnControl1.SelectedColumn == null)
 					{
-						areaColumn = layer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.FloatingPoint, -1, 0);
+						areaColumn = layer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Decimal, -1, 0);
 					}
 					else
 						areaColumn = resultColumnControl1.SelectedColumn;
@@ -117,7 +117,7 @@ namespace SymeLor.GeoMarketing.Gui
 					Column lengthColumn = null;
 					if (resultColumnControl1.SelectedColumn == null)
 					{
-						lengthColumn = layer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.FloatingPoint, -1, 0);
+						lengthColumn = layer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Decimal, -1, 0);
 					}
 					else
 						lengthColumn = resultColumnControl1.SelectedColumn;

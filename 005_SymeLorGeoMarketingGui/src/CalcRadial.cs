@@ -104,7 +104,7 @@ namespace SymeLor.GeoMarketing.Gui
 				if(resultColumnControl1.SelectedColumn == null)
 				{
                     // Datei:15731 - Höhe ist immer 20
-                    newColumn = projectLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.FloatingPoint, -1, 20);
+                    newColumn = projectLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Double, -1, 20);
 				}
 				else // existing column was selected...
 				{
@@ -233,7 +233,7 @@ namespace SymeLor.GeoMarketing.Gui
             System.Collections.ObjectModel.Collection<LayerColumnType> allowednewcolumntypes = new Collection<LayerColumnType>();
             // The result column may only be Double or Integer, because the radial values are
             // numeric.
-            allowednewcolumntypes.Add(LayerColumnType.FloatingPoint);
+            allowednewcolumntypes.Add(LayerColumnType.Double);
             allowednewcolumntypes.Add(LayerColumnType.Integer);
 			this.resultColumnControl1.AllowedColumnTypes = allowednewcolumntypes;
 

@@ -114,7 +114,7 @@ namespace SymeLor.GeoMarketing.Gui
 				if(resultColumnControl1.SelectedColumn == null)
 				{
 					// A null SelectedColumn means a new Double column is created.
-					newColumn = projectLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.FloatingPoint, -1, width);
+					newColumn = projectLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Double, -1, width);
 				}
 				else // existing column was selected...
 				{

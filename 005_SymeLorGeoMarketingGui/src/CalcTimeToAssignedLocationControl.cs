@@ -295,7 +295,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     // A new result column is floating point with 2 decimal places. An existing
                     // column chosen by the user is written as it is.
-                    newDestLayerColumn = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.FloatingPoint, -1, 0);
+                    newDestLayerColumn = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Numeric4Byte, -1, 0);
                     newDestLayerColumn.DecimalPlaces = 2;
                 }
                 else
@@ -366,7 +366,7 @@ namespace SymeLor.GeoMarketing.Gui
             //get container layer
             foreach (Layer layer in SortedProjectLayers)
             {
-                if (layer.Type == LayerType.Point)
+                if (layer.Type == LayerType.Container)
                 {
                     containerLayer = layer;
                     break;
@@ -378,7 +378,7 @@ namespace SymeLor.GeoMarketing.Gui
                 //get destination layer not container layer
                 foreach (Layer layer in SortedProjectLayers)
                 {
-                    if (layer.Type != LayerType.Table && false == layer.Equals(containerLayer))
+                    if (layer.Type != LayerType.Aggregated && false == layer.Equals(containerLayer))
                     {
                         return true; //Found a valid project
                     }
@@ -428,7 +428,7 @@ namespace SymeLor.GeoMarketing.Gui
             //Location layers
             foreach (Layer layer in SortedProjectLayers)
             {
-                if (layer.Type == LayerType.Point)
+                if (layer.Type == LayerType.Container)
                 {
                     cmbLocationLayer.Items.Add(layer);
                 }
@@ -443,7 +443,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 // Destinations are every non-aggregated layer except the current location layer,
                 // so one layer is never both source and target.
-                if (layer.Type != LayerType.Table && false == layer.Equals(SelectedLocationLayer))
+                if (layer.Type != LayerType.Aggregated && false == layer.Equals(SelectedLocationLayer))
                 {
                     cmbDestLayer.Items.Add(layer);
                 }

@@ -99,7 +99,7 @@ namespace SymeLor.GeoMarketing.Gui
                 Column[] resultColumn = new Column[(int)nudNextLocations.Value];
                 if (this.resultColumnControl1.SelectedColumn == null)
                 {
-                    resultColumn[0] = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.FloatingPoint, -1, 0);
+                    resultColumn[0] = destLayer.InsertColumn(resultColumnControl1.NewColumnName, LayerColumnType.Double, -1, 0);
                     resultColumn[0].DecimalPlaces = 2;
                 }
                 else
@@ -126,7 +126,7 @@ namespace SymeLor.GeoMarketing.Gui
                         // Extra ranks reuse the new-column name plus a rank suffix. For example,
                         // base name "Zeit" with 3 sites gives "Zeit", "Zeit (2)" and "Zeit (3)".
                         // This happens even when slot 0 is an existing column.
-                        resultColumn[i] = destLayer.InsertColumn(resultColumnControl1.NewColumnName + " (" + (i + 1) + ")", LayerColumnType.FloatingPoint, -1, 0);
+                        resultColumn[i] = destLayer.InsertColumn(resultColumnControl1.NewColumnName + " (" + (i + 1) + ")", LayerColumnType.Double, -1, 0);
                         resultColumn[i].DecimalPlaces = 2;
 
                         resultIdColumn[i] = destLayer.InsertColumn(resultColumnControl2.NewColumnName + " (" + (i+1) + ")", LayerColumnType.String, -1, locLayer.IdColumn.Length);
@@ -214,7 +214,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 foreach (Layer layer in SortedProjectLayers)
                 {
-                    if (layer.Type != LayerType.Table)
+                    if (layer.Type != LayerType.Holding)
                     {
                         return true;
                     }
@@ -287,7 +287,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             foreach (Layer layer in SortedProjectLayers)
             {
-                if (layer.Type != LayerType.Table)
+                if (layer.Type != LayerType.Holding)
                 {
                     cmbDestLayer.Items.Add(layer);
                 }

@@ -77,7 +77,7 @@ namespace SymeLor.GeoMarketing.Gui
                 Api.Column destColumn = null;
                 // insert new column or use the selected column
                 if (this.resultColumnControl1.SelectedColumn == null)
-                    destColumn = layer.InsertColumn(this.resultColumnControl1.NewColumnName, Api.LayerColumnType.FloatingPoint, -1, 0);
+                    destColumn = layer.InsertColumn(this.resultColumnControl1.NewColumnName, Api.LayerColumnType.Double, -1, 0);
                 else destColumn = this.resultColumnControl1.SelectedColumn;
 
                 // compose the formula

@@ -14,7 +14,14 @@ namespace SymeLor.GeoMarketing.Gui
 		RandomRgb3,
 		CalcTwoColors,
 		CalcThreeColors,
+		// Other versions' names of these values, which the first commit's lines use:
+		ThreeAreas = CalcThreeColors,
+		ExtremesToMiddle = CalcThreeColors,
+		Diverging = CalcThreeColors,
 		RandomThreeColors,
-		CustomColorCombination
+		Mixed = RandomThreeColors,
+		CustomColorCombination,
+		Distinct = CustomColorCombination,
+		RoundRobinAcrossColors = CustomColorCombination
 	}
 }

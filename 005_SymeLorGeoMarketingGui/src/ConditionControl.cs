@@ -152,7 +152,7 @@ namespace SymeLor.GeoMarketing.Gui
 				cbOperator.Items.Clear();
 				switch (_Columns[cbColumn.SelectedIndex].Type)
 				{
-					case LayerColumnType.Integer :
+					case LayerColumnType.Boolean :
 					case LayerColumnType.FloatingPoint :
 						cbOperator.Items.Add(EQUAL);
 						cbOperator.Items.Add(NOTEQUAL);
@@ -164,7 +164,7 @@ namespace SymeLor.GeoMarketing.Gui
 						cbOperator.Items.Add(ISNOTEMPTY);
 						break;
 
-					case LayerColumnType.String :
+					case LayerColumnType.Characteristic :
 						cbOperator.Items.Add(EQUAL);
 						cbOperator.Items.Add(NOTEQUAL);
 						cbOperator.Items.Add(GREATER);
@@ -200,7 +200,7 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			bool valuesTruncated = false;
 			cbValue.AutoCompleteCustomSource.Clear();
-			if (selectedColumn.Type == LayerColumnType.String)
+			if (selectedColumn.Type == LayerColumnType.Characteristic)
 			{
 				object[] values = null;
                 if (_SelectedObjectKeys == null)
@@ -245,42 +245,42 @@ namespace SymeLor.GeoMarketing.Gui
 
 			if (cbOperator.Text == EQUAL)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
 					return "MATCHES(TOUPPER(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + "), TOUPPER(\"" + toCompare + "\"))";
 				else
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " = " + toCompare;
 			}
 			else if (cbOperator.Text == NOTEQUAL)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
 					return "NOT(MATCHES(TOUPPER(" +Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + "), TOUPPER(\"" + toCompare + "\")))";
 				else
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " <> " + toCompare;
 			}
 			else if (cbOperator.Text == GREATER)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
 					return "TOUPPER(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + ") > TOUPPER(\"" + toCompare+ "\")";
 				else
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " > " + toCompare;
 			}
 			else if (cbOperator.Text == SMALLER)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
 					return "TOUPPER(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + ") < TOUPPER(\"" + toCompare + "\")";
 				else
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " < " + toCompare;
 			}
 			else if (cbOperator.Text == GREATEREQUAL)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
 					return "TOUPPER(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + ") >= TOUPPER(\"" + toCompare + "\")";
 				else
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " >= " + toCompare;
 			}
 			else if (cbOperator.Text == SMALLEREQUAL)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
 					return "TOUPPER(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + ") <= TOUPPER(\"" + toCompare + "\")";
 				else
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " <= " + toCompare;
@@ -317,14 +317,14 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				// Text columns count the empty string as empty, while numeric and boolean columns
 				// test ISNULL.
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " = \"\"";
 				else
 					return "ISNULL(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + ")";
 			}
 			else if (cbOperator.Text == ISNOTEMPTY)
 			{
-				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
+				if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
 					return Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + " <> \"\"";
 				else
 					return "NOT(ISNULL(" + Shared.Tools.ColumnIndexToCode(_Columns[cbColumn.SelectedIndex].Index) + "))";
@@ -440,7 +440,7 @@ namespace SymeLor.GeoMarketing.Gui
 		/// </summary>
 		private int GetOperatorIndex(Shared.SelectionOperator selectionOperator)
 		{
-			if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.String)
+			if (_Columns[cbColumn.SelectedIndex].Type == LayerColumnType.Characteristic)
 			{
 				switch (selectionOperator)
 				{
@@ -578,14 +578,14 @@ namespace SymeLor.GeoMarketing.Gui
 					break;
 
 				case 6:
-					if (ColumnType == LayerColumnType.String)
+					if (ColumnType == LayerColumnType.Characteristic)
 						desc =  ConditionControl.STARTSWITH;
 					else
 						desc =  ConditionControl.ISEMPTY;
 					break;
 
 				case 7:
-					if (ColumnType == LayerColumnType.String)
+					if (ColumnType == LayerColumnType.Characteristic)
 						desc =  ConditionControl.STARTSNOTWITH;
 					else
 						desc =  ConditionControl.ISNOTEMPTY;
@@ -616,7 +616,7 @@ namespace SymeLor.GeoMarketing.Gui
 					break;
 			}
 			string name = ColumnName.Substring(0, Math.Min(ColumnName.Length, 15)) + "... ";
-			if (ColumnType == LayerColumnType.String)
+			if (ColumnType == LayerColumnType.Characteristic)
 			{
 				switch (OperatorIndex)
 				{

@@ -681,7 +681,7 @@ namespace SymeLor.GeoMarketing.Gui
                 _LayoutControl.ActivePage.SearchElement(_LayoutControl.SelectedObjectKeys[0]).Type == RgLayoutElementType.Table)
             {
                 LayoutElement le = _LayoutControl.ActivePage.SearchElement(_LayoutControl.SelectedObjectKeys[0]);
-                if (((TableElement)le).DataSourceMode == TableDataSourceMode.HoldsData)
+                if (((TableElement)le).DataSourceMode == TableDataSourceMode.StaticData)
                 {
                     if (rowDeleteWanted == true && ((TableElement)le).GetRowCount() <= 1)
                         return false;
@@ -705,7 +705,7 @@ namespace SymeLor.GeoMarketing.Gui
                     _GuiManager.StartHyperlink(_LayoutElementAtClickPoint.Hyperlink);
                 }
             }
-            else if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type == LayerType.Object && _LayerObjectKeyAtClickPoint != -1)
+            else if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type == LayerType.GrButtonLayer && _LayerObjectKeyAtClickPoint != -1)
             {
                 int objnr = _LayoutControl.ActiveMap.WorkLayer.Layer.GetObjectIndex(_LayerObjectKeyAtClickPoint);
                 LayoutElement le = _LayoutControl.ActiveMap.WorkLayer.Layer.GetObjectLayerElement(objnr);
@@ -895,15 +895,15 @@ namespace SymeLor.GeoMarketing.Gui
 
         private void Handle_CtxLayout_BeforePopup(object sender, BeforeToolDropdownEventArgs e)
         {
-            bool hasTextbox = _LayoutElementAtClickPoint != null && _LayoutElementAtClickPoint.Type == RgLayoutElementType.Text;
+            bool hasTextbox = _LayoutElementAtClickPoint != null && _LayoutElementAtClickPoint.Type == RgLayoutElementType.TextBox;
             // Drives the check mark of the auto-wrap entry. It is only true when the clicked
             // element is a text box with wrapping on.
-            bool isTextbox = _LayoutElementAtClickPoint != null && _LayoutElementAtClickPoint.Type == RgLayoutElementType.Text && ((TextElement)_LayoutElementAtClickPoint).AutoWrap;
+            bool isTextbox = _LayoutElementAtClickPoint != null && _LayoutElementAtClickPoint.Type == RgLayoutElementType.TextBox && ((TextElement)_LayoutElementAtClickPoint).AutoWrap;
             bool hasMap = _LayoutElementAtClickPoint != null && _LayoutElementAtClickPoint.Type == RgLayoutElementType.Map;
             bool hasHyperLink = _LayoutElementAtClickPoint != null && _LayoutElementAtClickPoint.Hyperlink != null && _LayoutElementAtClickPoint.Hyperlink != "";
             // True when the only selected element is a group. "Properties" is disabled in that
             // case, because groups have no single element's settings to show.
-            bool oneButtonOnly = _LayoutElementAtClickPoint != null && _LayoutControl.SelectedObjectKeys.Count == 1 && _LayoutElementAtClickPoint.Type == RgLayoutElementType.Group;
+            bool oneButtonOnly = _LayoutElementAtClickPoint != null && _LayoutControl.SelectedObjectKeys.Count == 1 && _LayoutElementAtClickPoint.Type == RgLayoutElementType.GroupedElements;
 
             if (IsToolEnabledStateDefinedByPlugin(_CtxLayoutControl_Layout, "Cut") == false)
                 _CtxLayoutControl_Layout.Tools["Cut"].SharedProps.Enabled = _LayoutControl.SelectedObjectKeys.Count > 0;
@@ -930,7 +930,7 @@ namespace SymeLor.GeoMarketing.Gui
                 _CtxLayoutControl_Layout.Tools["Group"].SharedProps.Enabled = _LayoutControl.SelectedObjectKeys.Count > 1;
 
             if (IsToolEnabledStateDefinedByPlugin(_CtxLayoutControl_Layout, "Ungroup") == false)
-                _CtxLayoutControl_Layout.Tools["Ungroup"].SharedProps.Enabled = OnlyEqualElementTypesSelected(RgLayoutElementType.Group);
+                _CtxLayoutControl_Layout.Tools["Ungroup"].SharedProps.Enabled = OnlyEqualElementTypesSelected(RgLayoutElementType.GroupedElements);
 
             if (IsToolEnabledStateDefinedByPlugin(_CtxLayoutControl_Layout, "SortAsc") == false)
                 _CtxLayoutControl_Layout.Tools["SortAsc"].SharedProps.Enabled = this.LayoutTableSelected();
@@ -956,7 +956,7 @@ namespace SymeLor.GeoMarketing.Gui
                 _CtxLayoutControl_Layout.Tools["TableSettings"].SharedProps.Visible = OnlyEqualElementTypesSelected(RgLayoutElementType.Table);
 
             if (IsToolEnabledStateDefinedByPlugin(_CtxLayoutControl_Layout, "TextBoxAutoWrap") == false)
-                _CtxLayoutControl_Layout.Tools["TextBoxAutoWrap"].SharedProps.Visible = OnlyEqualElementTypesSelected(RgLayoutElementType.Text);
+                _CtxLayoutControl_Layout.Tools["TextBoxAutoWrap"].SharedProps.Visible = OnlyEqualElementTypesSelected(RgLayoutElementType.TextBox);
 
             // Table editing entries appear only for exactly one selected table with static data.
             // Delete variants also need at least two rows or columns, so deleting can never remove
@@ -1029,7 +1029,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             // Any work layer other than a button layer counts here, which decides whether
             // "Presentation" is enabled.
-            if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.Object)
+            if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.GrButtonLayer)
             {
                 isOLEMapLayer = true;
             }
@@ -1037,7 +1037,7 @@ namespace SymeLor.GeoMarketing.Gui
             // For button layers, the hyperlink comes from the layout element behind the clicked
             // object. Only a non-empty string counts; the link itself is read again in
             // StartHyperlink.
-            if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type == LayerType.Object && _LayerObjectKeyAtClickPoint != -1)
+            if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type == LayerType.GrButtonLayer && _LayerObjectKeyAtClickPoint != -1)
             {
                 int objnr = _LayoutControl.ActiveMap.WorkLayer.Layer.GetObjectIndex(_LayerObjectKeyAtClickPoint);
                 LayoutElement le = _LayoutControl.ActiveMap.WorkLayer.Layer.GetObjectLayerElement(objnr);
@@ -1049,7 +1049,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             // For other layers, the hyperlink is the formatted value of the layer's hyperlink
             // column in the clicked row. A value of only whitespace does not count as a link.
-            if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.Object && _LayerObjectKeyAtClickPoint != -1 && _LayoutControl.ActiveMap.WorkLayer.Layer.HyperLinkColumn != null)
+            if (_LayoutControl.ActiveMap.WorkLayer != null && _LayoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.GrButtonLayer && _LayerObjectKeyAtClickPoint != -1 && _LayoutControl.ActiveMap.WorkLayer.Layer.HyperLinkColumn != null)
             {
                 string tmp = _LayoutControl.ActiveMap.WorkLayer.Layer.GetFormattedValue(_LayoutControl.ActiveMap.WorkLayer.Layer.GetObjectIndex(_LayerObjectKeyAtClickPoint), _LayoutControl.ActiveMap.WorkLayer.Layer.HyperLinkColumn.Index);
                 if (tmp.Trim() != "")
@@ -1241,12 +1241,12 @@ namespace SymeLor.GeoMarketing.Gui
                         // hint is shown and nothing is grouped. With partial capability, a hint is
                         // shown and grouping still proceeds with the objects that can be grouped.
                         CanGroupResult res = _LayoutControl.CanGroupSelectedObjects();
-                        if (res == CanGroupResult.TableSkipped)
+                        if (res == CanGroupResult.NoObjectCanBeGrouped)
                         {
                             GuiMessages.ShowHint(GuiManager.StringTable.Get("CannotGroupTableSkipped"));
                             break;
                         }
-                        else if (res == CanGroupResult.OkButTableSkipped)
+                        else if (res == CanGroupResult.PartialGroupCapability)
                         {
                             GuiMessages.ShowHint(GuiManager.StringTable.Get("CanGroupButTableSkipped"));
                         }
@@ -1432,7 +1432,7 @@ namespace SymeLor.GeoMarketing.Gui
                 bool canFillUpAny = false;
                 foreach (Column c in _LayerTableControl.GetColumnsInSelection())
                 {
-                    if (!c.IsLocked && !c.IsLinkedIn && c.CalculationMode != ColumnCalculationMode.Formula && !c.IsAggregatedFromBelow)
+                    if (!c.IsLocked && !c.IsLinkedIn && c.CalculationMode != ColumnCalculationMode.FillDown && !c.IsAggregatedFromBelow)
                     {
                         if (!c.IsIdColumn || c.Layer.MemberLayer == null)
                         {
@@ -1497,7 +1497,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                 // Depends on the right-clicked column rather than the selection, and never applies
                 // to button layers.
-                if (_LayerTableControl.Layer.Type != LayerType.Object && _LayerTableCtxDestColumnIndex >= 0)
+                if (_LayerTableControl.Layer.Type != LayerType.GrButtonLayer && _LayerTableCtxDestColumnIndex >= 0)
                 {
                     SymeLor.GeoMarketing.Api.Column col = _LayerTableControl.Layer.Columns[_LayerTableCtxDestColumnIndex];
                     if (col.IsAlternativeOwnerColumn)

@@ -1120,7 +1120,7 @@ namespace SymeLor.GeoMarketing.Gui
                 foreach (ConditionWrapper wrapper in ss.Conditions)
                 {
                     Column column = layer.Columns.GetFirstColumnWithName(wrapper.ColumnName);
-                    if (null == column || ((column.Type == LayerColumnType.String && wrapper.ColumnType != LayerColumnType.String) || (column.IsNumeric && wrapper.ColumnType == LayerColumnType.String)))
+                    if (null == column || ((column.Type == LayerColumnType.Character && wrapper.ColumnType != LayerColumnType.Character) || (column.IsNumeric && wrapper.ColumnType == LayerColumnType.Character)))
                         return false;
                 }
                 return true;

@@ -119,7 +119,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             // Frees the presentations control so ShowPresentationWindow can host it in the
             // floating form. ResetToolbar attaches it to the pane again.
-            GuiManager.Instance.MainForm.DetachDockableControlFromDockablePane(DockableComponent.Presentation);
+            GuiManager.Instance.MainForm.DetachDockableControlFromDockablePane(DockableComponent.Presentations);
         }
 
         public byte[] ResetToolbar()
@@ -140,7 +140,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
 
             GuiManager.Instance.MainForm.PresentationsControl.Visible = true;
-            GuiManager.Instance.MainForm.AttachDockableControlToDockablePane(DockableComponent.Presentation);
+            GuiManager.Instance.MainForm.AttachDockableControlToDockablePane(DockableComponent.Presentations);
 
             // save toolbar data
             try

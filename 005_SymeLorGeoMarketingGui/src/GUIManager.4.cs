@@ -211,7 +211,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// source nor as target. Counting stops at two, since two are enough to allow a transfer.
 			foreach (Layer layer in _Application.Project.Layers)
 			{
-				if (layer.Type != LayerType.Unknown && layer.Type != LayerType.Point)
+				if (layer.Type != LayerType.Router && layer.Type != LayerType.Point)
 				{
 					++layerCount;
 
@@ -913,12 +913,12 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				CanGroupResult canGroupResult = LayoutControl.CanGroupSelectedObjects();
 
-				if (canGroupResult == CanGroupResult.TableSkipped)
+				if (canGroupResult == CanGroupResult.CanNotGroupTables)
 				{
 					GuiMessages.ShowHint(StringTable.Get("CannotGroupTableSkipped"));
 					return;
 				}
-				else if (canGroupResult == CanGroupResult.OkButTableSkipped)
+				else if (canGroupResult == CanGroupResult.CanGroupButTableSkipped)
 				{
 					GuiMessages.ShowHint(StringTable.Get("CanGroupButTableSkipped"));
 				}

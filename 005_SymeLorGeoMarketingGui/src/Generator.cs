@@ -494,7 +494,7 @@ namespace SymeLor.GeoMarketing.Gui
                 Point point = new Point();
                 // 25000 is only the starting value; both branches below overwrite it.
                 float scale = 25000;
-                if (cutLayer.Layer.Type == LayerType.Polygon)
+                if (cutLayer.Layer.Type == LayerType.Geographic)
                 {
                     // For geographic layers the map works out the scale and centre that fit the
                     // region. Other layer types use the object centroid and the configured scale
@@ -612,7 +612,7 @@ namespace SymeLor.GeoMarketing.Gui
                         //map key translate
                         Dictionary<string, string> keysTranslate;
 
-                        if (CutLayer.Type == LayerType.Point)
+                        if (CutLayer.Type == LayerType.StyledPoint)
                         {
                             // Styled point layers copy the whole content and hide the points
                             // outside the object, using the configured scale. Other layers copy
@@ -814,8 +814,8 @@ namespace SymeLor.GeoMarketing.Gui
             MapLayer cutMapLayer = _SourceMap.MapLayers[_CutMapLayerKey];
             // The link column leaves 12 characters beyond the longest name for the "./" +
             // "/index.htm" wrapper.
-            Column linkColumn = cutMapLayer.Layer.InsertColumn("LinkColumn", LayerColumnType.String, -1, maxLength + 12);
-            Column showColumn = cutMapLayer.Layer.InsertColumn("NameColumn", LayerColumnType.String, -1, maxLength);
+            Column linkColumn = cutMapLayer.Layer.InsertColumn("LinkColumn", LayerColumnType.General, -1, maxLength + 12);
+            Column showColumn = cutMapLayer.Layer.InsertColumn("NameColumn", LayerColumnType.General, -1, maxLength);
 
             try
             {
@@ -1239,7 +1239,7 @@ namespace SymeLor.GeoMarketing.Gui
                 // layers are offered. The two arrays share indices.
                 for (int i = _SourceMap.MapLayers.Count - 1; i >= 0; i--)
                 {
-                    if (_SourceMap.MapLayers[i].Layer.Type == LayerType.Polygon || _SourceMap.MapLayers[i].Layer.Type == LayerType.Point)
+                    if (_SourceMap.MapLayers[i].Layer.Type == LayerType.Geographic || _SourceMap.MapLayers[i].Layer.Type == LayerType.StyledPoint)
                     {
                         names.Add(_SourceMap.MapLayers[i].Layer.Name);
                         mlkeys.Add(_SourceMap.MapLayers[i].Key);

@@ -150,7 +150,7 @@ defskin.ShowRowHeader && sheetView.RowHeaderVisible);
             switch (dc)
             {
                 case DockableComponent.InfoBrowser: return GetGuiManager().IsDockableComponentVisible(DockableComponent.InfoBrowser);
-                case DockableComponent.Presentation: return GetGuiManager().IsDockableComponentVisible(DockableComponent.Presentation);
+                case DockableComponent.Palette: return GetGuiManager().IsDockableComponentVisible(DockableComponent.Palette);
                 default: return false;
             }
         }
@@ -164,7 +164,7 @@ defskin.ShowRowHeader && sheetView.RowHeaderVisible);
             switch (dc)
             {
                 case DockableComponent.InfoBrowser: GetGuiManager().IsInfoBrowserVisible = visible; break;
-                case DockableComponent.Presentation: GetGuiManager().SetDockableComponentVisible(DockableComponent.Presentation, visible); break;
+                case DockableComponent.Palette: GetGuiManager().SetDockableComponentVisible(DockableComponent.Palette, visible); break;
             }
         }
 
@@ -176,7 +176,7 @@ defskin.ShowRowHeader && sheetView.RowHeaderVisible);
             switch (dc)
             {
                 case DockableComponent.InfoBrowser:
-                case DockableComponent.Presentation:
+                case DockableComponent.Palette:
                     GetGuiManager().ActivateDockableComponent(dc);
                     break;
                 default:

@@ -25,7 +25,7 @@ namespace SymeLor.GeoMarketing.Gui
       MapLayer ml = GetActiveWorkLayer();
       if (ml == null) return false;
       if (ml.Layer.Type != LayerType.Polygon) return false;
-      if (ml.Presentations.ActivePresentation.Type != LayerPresentationType.Individual) return false;
+      if (ml.Presentations.ActivePresentation.Type != LayerPresentationType.Continuous) return false;
       return ml.Presentations.Individual.Transparent;
     }
 
@@ -232,7 +232,7 @@ namespace SymeLor.GeoMarketing.Gui
         _Toolbar.UpdateFormatTableTool(false);
         // For label layers, the alignment shown is that of the first selected label's text
         // element.
-        if (workLayer.Layer.Type == LayerType.Object)
+        if (workLayer.Layer.Type == LayerType.Label)
         {
           int[] keys = workLayer.Layer.SelectedKeys;
           if (keys != null && keys.Length > 0)
@@ -274,7 +274,7 @@ namespace SymeLor.GeoMarketing.Gui
           else
           {
             _mainForm.PresentationsControl.IndividualFormatControl.InitExtraControls(new FontControl.AlignmentParams(false, FontControl.AlignmentType.ContentAlignment), false);
-            updateParagraphStyle(TextElementCategory.Unknown);
+            updateParagraphStyle(TextElementCategory.NoFormat);
           }
           // The table format tool is on only when the last selected element is a table.
           _Toolbar.UpdateFormatTableTool(element is TableElement);
@@ -282,7 +282,7 @@ namespace SymeLor.GeoMarketing.Gui
         }
         else
         {
-          updateParagraphStyle(TextElementCategory.Unknown);
+          updateParagraphStyle(TextElementCategory.NoFormat);
           _mainForm.PresentationsControl.IndividualFormatControl.InitExtraControls(new FontControl.AlignmentParams(false, FontControl.AlignmentType.ContentAlignment), false);
         }
         // With an active layout no further source is looked at, even when nothing is selected.
@@ -347,7 +347,7 @@ namespace SymeLor.GeoMarketing.Gui
     private void UpdateFastFormatFontSize()
     {
       MapLayer wl = GetActiveWorkLayer();
-      if (wl == null || wl.Layer.Type == LayerType.Object) return;
+      if (wl == null || wl.Layer.Type == LayerType.Label) return;
       RgFont font = null;
       int[] keys = wl.Layer.SelectedKeys;
       if (keys != null && keys.Length > 0)
@@ -365,7 +365,7 @@ namespace SymeLor.GeoMarketing.Gui
     {
       // Unknown disables the paragraph style tool; any other level enables it and selects that
       // level.
-      if (level == TextElementCategory.Unknown)
+      if (level == TextElementCategory.NoFormat)
       {
         _Toolbar.EnableParagraphStyle(false);
         return;
@@ -397,11 +397,11 @@ namespace SymeLor.GeoMarketing.Gui
         {
           case LayerType.Polygon:
             return 512;
-          case LayerType.Line:
+          case LayerType.Polyline:
             return 1024;
           case LayerType.Point:
             return 256;
-          case LayerType.Object:
+          case LayerType.Label:
             return 2048;
         }
         return 2;
@@ -445,11 +445,11 @@ namespace SymeLor.GeoMarketing.Gui
           {
             case LayerType.Polygon:
               return 32;
-            case LayerType.Line:
+            case LayerType.Polyline:
               return 64;
             case LayerType.Point:
               return 16;
-            case LayerType.Object:
+            case LayerType.Label:
               return 128;
           }
           return res;
@@ -462,13 +462,13 @@ namespace SymeLor.GeoMarketing.Gui
             case LayerType.Polygon:
               res |= 32;
               break;
-            case LayerType.Line:
+            case LayerType.Polyline:
               res |= 64;
               break;
             case LayerType.Point:
               res |= 16;
               break;
-            case LayerType.Object:
+            case LayerType.Label:
               res |= 128;
               break;
           }
@@ -490,7 +490,7 @@ namespace SymeLor.GeoMarketing.Gui
       {
         // On a map, polygons go only into a polygon or label work layer that is an unsegmented
         // base layer.
-        if (map.WorkLayer == null || (map.WorkLayer.Layer.Type != LayerType.Polygon && map.WorkLayer.Layer.Type != LayerType.Object)) return false;
+        if (map.WorkLayer == null || (map.WorkLayer.Layer.Type != LayerType.Polygon && map.WorkLayer.Layer.Type != LayerType.Label)) return false;
         return !map.WorkLayer.Layer.IsSegmented && map.WorkLayer.Layer.IsBaseLayer;
       }
     }
@@ -506,7 +506,7 @@ namespace SymeLor.GeoMarketing.Gui
       else
       {
         // Polylines go into a polyline or label work layer, with no further condition.
-        if (map.WorkLayer == null || (map.WorkLayer.Layer.Type != LayerType.Line && map.WorkLayer.Layer.Type != LayerType.Object)) return false;
+        if (map.WorkLayer == null || (map.WorkLayer.Layer.Type != LayerType.Polyline && map.WorkLayer.Layer.Type != LayerType.Label)) return false;
         return true;
 
       }

@@ -949,7 +949,7 @@ namespace SymeLor.GeoMarketing.Gui
 			MapLayer	selectedMapLayer = null;
 
 			Map map = GetActiveMap();
-			if ( map != null && map.WorkLayer != null && map.WorkLayer.Layer.Type != LayerType.Table && map.WorkLayer.Layer.Type != LayerType.Unknown)
+			if ( map != null && map.WorkLayer != null && map.WorkLayer.Layer.Type != LayerType.DataTable && map.WorkLayer.Layer.Type != LayerType.None)
 			{
 				selectedMapLayer = map.WorkLayer;
 			}
@@ -957,7 +957,7 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				LayoutControl lc = GetActiveLayoutControl();
 				map = lc?.GetFirstMap();
-				if ( map != null && map.WorkLayer != null && map.WorkLayer.Layer.Type != LayerType.Table && map.WorkLayer.Layer.Type != LayerType.Unknown)
+				if ( map != null && map.WorkLayer != null && map.WorkLayer.Layer.Type != LayerType.DataTable && map.WorkLayer.Layer.Type != LayerType.None)
 				{
 					selectedMapLayer = map.WorkLayer;
 				}
@@ -966,7 +966,7 @@ namespace SymeLor.GeoMarketing.Gui
 					bool	ok = false;
 					foreach ( Layer l in _Application.Project.Layers)
 					{
-						if ( l.Type != LayerType.Table && l.Type != LayerType.Unknown )
+						if ( l.Type != LayerType.DataTable && l.Type != LayerType.None )
 						{
 							ok = true;
 							break;

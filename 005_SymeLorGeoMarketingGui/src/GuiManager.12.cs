@@ -617,7 +617,7 @@ namespace SymeLor.GeoMarketing.Gui
 					if (prco == null)
 						return false;
 
-					return (prco.ResourceType == ProjectResourceType.Layer);
+					return (prco.ResourceType == ProjectResourceType.LayerTemplate);
 				}
 				return false;
 			}
@@ -659,7 +659,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// For a theme set, only formats that already drive its coloring are edited directly.
 			// Other formats need a switch to the individual presentation, which is offered only
 			// when the individual one is transparent and the format could be assigned to it.
-			if (activePresentation.Type == LayerPresentationType.Characteristics)
+			if (activePresentation.Type == LayerPresentationType.ThemeSet)
 			{
 				if (activePresentation.IsFormatTypeUsedForColoring(formatType))
 				{
@@ -1022,7 +1022,7 @@ namespace SymeLor.GeoMarketing.Gui
 							// Each heading level maps to its font in the report settings. A
 							// category not listed here keeps its current font.
 							ReportSettings rs = _Application.Settings.GetReportSettings();
-							if (headingLevel == TextElementCategory.Standard)
+							if (headingLevel == TextElementCategory.UserDefined)
 								elem.Font = rs.Default;
 							else if (headingLevel == TextElementCategory.Heading1)
 								elem.Font = rs.Heading1;

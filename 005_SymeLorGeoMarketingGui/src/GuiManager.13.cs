@@ -61,7 +61,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                         // Layers of type Punkt get the font through their individual presentation.
                         // All other layer types get it as their label font.
-                        if (selectedLayer[index].Layer.Type != LayerType.Point)
+                        if (selectedLayer[index].Layer.Type != LayerType.Punkt)
                         {
                             selectedLayer[index].SetLabelFont(assignIndex, font, AttributeUpdateType.OnlyType);
                         }
@@ -180,7 +180,7 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         int assignIndex = this.GetAssignIndex(selectedLayer[index].Layer);
 
-                        if (selectedLayer[index].Layer.Type != LayerType.Point)
+                        if (selectedLayer[index].Layer.Type != LayerType.Punkt)
                         {
                             selectedLayer[index].SetLabelFont(assignIndex, font, AttributeUpdateType.OnlySize);
                         }
@@ -287,7 +287,7 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         int assignIndex = this.GetAssignIndex(selectedLayer[index].Layer);
 
-                        if (selectedLayer[index].Layer.Type != LayerType.Point)
+                        if (selectedLayer[index].Layer.Type != LayerType.Punkt)
                         {
                             // Bold is checked before Italic. If both flags are passed at once,
                             // only the bold update reaches map layers. A style that is neither
@@ -454,7 +454,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                         // Only layers that are not of type Punkt take the effect, because it goes
                         // to the label font. Punkt layers are left unchanged.
-                        if (selectedLayer[index].Layer.Type != LayerType.Point)
+                        if (selectedLayer[index].Layer.Type != LayerType.Punkt)
                         {
                             selectedLayer[index].SetLabelFont(assignIndex, font, FontUpdateType12.Effect);
                         }

@@ -613,7 +613,7 @@ namespace SymeLor.GeoMarketing.Gui {
 			if(layoutControl == null) return;
 			// Unknown means that no heading level was chosen. The method returns before a
 			// transaction starts, so existing levels stay unchanged.
-			if(headingLevel == TextElementCategory.Unknown) return;
+			if(headingLevel == TextElementCategory.NotSet) return;
 			layoutControl.ApiLayout.StartTransaction("TA_ChangeLayoutobjectProperties");
 			try {
 				ReportSettings reportSettings = RegioApplication.Settings.GetReportSettings();
@@ -658,8 +658,8 @@ namespace SymeLor.GeoMarketing.Gui {
 				layoutControl.SelectElement(element.Key, true);
 				// The second line (using the event) is a fix. The event is fired after all elements are selected and keeps the path in
 				// the presenationscontrol, otherwise, the wrond TabPath is set some when within the method (the ObjectGP is activated).
-				SetDockableComponentVisible(DockableComponent.Presentation, true);
-				ActivateDockableComponent(DockableComponent.Presentation);
+				SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
+				ActivateDockableComponent(DockableComponent.TAM_Presentations);
 				// The tab path is set last, after the panel has been activated.
 				_mainForm.PresentationsControl.SetActivePath(Gui.Presentations.TabPath.ChartData);
 
@@ -680,8 +680,8 @@ namespace SymeLor.GeoMarketing.Gui {
 				layoutControl.SelectElement(element.Key, true);
 				// The second line (using the event) is a fix. The event is fired after all elements are selected and keeps the path in
 				// the presenationscontrol, otherwise, the wrond TabPath is set some when within the method (the ObjectGP is activated).
-				SetDockableComponentVisible(DockableComponent.Presentation, true);
-				ActivateDockableComponent(DockableComponent.Presentation);
+				SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
+				ActivateDockableComponent(DockableComponent.TAM_Presentations);
 				// Opens the table settings tab for the new table.
 				_mainForm.PresentationsControl.SetActivePath(Gui.Presentations.TabPath.LayoutTableSettings);
 			}
@@ -711,8 +711,8 @@ namespace SymeLor.GeoMarketing.Gui {
 				layoutControl.SelectElement(element.Key, true);
 				// The second line (using the event) is a fix. The event is fired after all elements are selected and keeps the path in
 				// the presenationscontrol, otherwise, the wrond TabPath is set some when within the method (the ObjectGP is activated).
-				SetDockableComponentVisible(DockableComponent.Presentation, true);
-				ActivateDockableComponent(DockableComponent.Presentation);
+				SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
+				ActivateDockableComponent(DockableComponent.TAM_Presentations);
 				_mainForm.PresentationsControl.SetActivePath(Gui.Presentations.TabPath.LayoutLegendSettings);
 			}
 		}
@@ -735,8 +735,8 @@ namespace SymeLor.GeoMarketing.Gui {
 				layoutControl.SelectElement(element.Key, true);
 				// The second line (using the event) is a fix. The event is fired after all elements are selected and keeps the path in
 				// the presenationscontrol, otherwise, the wrond TabPath is set some when within the method (the ObjectGP is activated).
-				SetDockableComponentVisible(DockableComponent.Presentation, true);
-				ActivateDockableComponent(DockableComponent.Presentation);
+				SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
+				ActivateDockableComponent(DockableComponent.TAM_Presentations);
 			}
 		}
 
@@ -765,8 +765,8 @@ namespace SymeLor.GeoMarketing.Gui {
 				layoutControl.SelectElement(element.Key, true);
 				// The second line (using the event) is a fix. The event is fired after all elements are selected and keeps the path in
 				// the presenationscontrol, otherwise, the wrond TabPath is set some when within the method (the ObjectGP is activated).
-				SetDockableComponentVisible(DockableComponent.Presentation, true);
-				ActivateDockableComponent(DockableComponent.Presentation);
+				SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
+				ActivateDockableComponent(DockableComponent.TAM_Presentations);
 				_mainForm.PresentationsControl.SetActivePath(Gui.Presentations.TabPath.LayoutMapScaleSettings);
 			}
 		}
@@ -796,8 +796,8 @@ namespace SymeLor.GeoMarketing.Gui {
 				layoutControl.SelectElement(element.Key, true);
 				// The second line (using the event) is a fix. The event is fired after all elements are selected and keeps the path in
 				// the presenationscontrol, otherwise, the wrond TabPath is set some when within the method (the ObjectGP is activated).
-				SetDockableComponentVisible(DockableComponent.Presentation, true);
-				ActivateDockableComponent(DockableComponent.Presentation);
+				SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
+				ActivateDockableComponent(DockableComponent.TAM_Presentations);
 				_mainForm.PresentationsControl.SetActivePath(Gui.Presentations.TabPath.LayoutNorthArrowSettings);
 			}
 		}

@@ -59,7 +59,7 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			Layer srcLayer = GuiComponentAccessor.Instance.RegioApplication.Project.Layers[resourceKey];
 
-			if (srcLayer.Type == LayerType.Object)
+			if (srcLayer.Type == LayerType.Layout)
 				return; // resource is a layout layer => cannot create centroid layer
 
 			Layer dstLayer = RegioApplication.Project.NewLayer(StringTable.Get("CentroidLayer", new Object[] { srcLayer.Name }), LayerType.Point, srcLayer.Folder);
@@ -190,7 +190,7 @@ namespace SymeLor.GeoMarketing.Gui
                     // Layout layers with no selection leave every tool null.
                     if (objects != null && objects.Length > 0)
                     {    
-                        if (layer.Layer.Type == LayerType.Object)
+                        if (layer.Layer.Type == LayerType.Layout)
                         {
                             LayoutElement leLayer = layer.Layer.SearchObjectLayerElement(objects[0]);
                             if (leLayer.HasFont)
@@ -211,7 +211,7 @@ namespace SymeLor.GeoMarketing.Gui
                     }
                     else
                     {
-                        if (layer.Layer.Type != LayerType.Object)
+                        if (layer.Layer.Type != LayerType.Layout)
                         {
                             key = layer.LastUsedLabelFont;
                             if ((layer.Layer.Type == LayerType.Point) && (layer.Presentations.ActivePresentation.Type == LayerPresentationType.Symbol))
@@ -338,35 +338,35 @@ namespace SymeLor.GeoMarketing.Gui
 				// Point layers are movable in every listed presentation.
 				switch (ml.Presentations.ActivePresentation.Type)
 				{
-					case LayerPresentationType.Individual:
+					case LayerPresentationType.Labels:
 					case LayerPresentationType.Symbol:
-					case LayerPresentationType.Pictogram:
-					case LayerPresentationType.Charts:
-					case LayerPresentationType.DotDensity:
+					case LayerPresentationType.Image:
+					case LayerPresentationType.Statistics:
+					case LayerPresentationType.Histogram:
 						return true;
 				}
 					
 					return false;
 
-				case LayerType.Polygon:
+				case LayerType.Area:
 				case LayerType.Line:
 
 					// Area and line layers are movable only with Individual, Charts or DotDensity
 					// presentations.
 					switch (ml.Presentations.ActivePresentation.Type)
 					{
-						case LayerPresentationType.Individual:
+						case LayerPresentationType.Pen:
 
-						case LayerPresentationType.Charts:
+						case LayerPresentationType.PieChart:
 
-						case LayerPresentationType.DotDensity:
+						case LayerPresentationType.Density:
 							return true;
 					}
 
 					return false;
 
 
-				case LayerType.Object:
+				case LayerType.Layout:
 					return false;
 			}
 

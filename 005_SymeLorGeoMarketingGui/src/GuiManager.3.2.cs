@@ -48,7 +48,7 @@ namespace SymeLor.GeoMarketing.Gui
                     MapLayer mapLayer = GetActiveWorkLayer();
                     // Without a layer table, a multi layer or missing work layer ends the command
                     // without any message.
-                    if (mapLayer != null && mapLayer.Layer.Type != LayerType.Object)
+                    if (mapLayer != null && mapLayer.Layer.Type != LayerType.MultiLayer)
                     {
                         lyr = mapLayer.Layer;
                     }
@@ -156,9 +156,9 @@ namespace SymeLor.GeoMarketing.Gui
                         int labelIndex = GetAssignIndex(mapLayers[iMapLayer].Layer);
 
                         // Multi layers are skipped; their labels are not set here.
-                        if (mapLayers[iMapLayer].Layer.Type != LayerType.Object)
+                        if (mapLayers[iMapLayer].Layer.Type != LayerType.MultiLayer)
                         {
-                            mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.AlwaysVisible);
+                            mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.OnAuto);
                         }
                     }
                 }
@@ -192,9 +192,9 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         int labelIndex = GetAssignIndex(mapLayers[iMapLayer].Layer);
 
-                        if (mapLayers[iMapLayer].Layer.Type != LayerType.Object)
+                        if (mapLayers[iMapLayer].Layer.Type != LayerType.MultiLayer)
                         {
-                            mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.Invisible);
+                            mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.Off);
                         }
                     }
                 }
@@ -227,9 +227,9 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         int labelIndex = GetAssignIndex(mapLayers[iMapLayer].Layer);
 
-                        if (mapLayers[iMapLayer].Layer.Type != LayerType.Object)
+                        if (mapLayers[iMapLayer].Layer.Type != LayerType.MultiLayer)
                         {
-                            mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.OverlapControl);
+                            mapLayers[iMapLayer].SetLabelVisibility(labelIndex, LabelVisibility.Automatic);
                         }
                     }
                 }
@@ -268,7 +268,7 @@ namespace SymeLor.GeoMarketing.Gui
             foreach (MapLayer mapLayer in mapLayers)
             {
                 // Hiding unmarked points is offered only when a point layer is present.
-                hasPoints = (hasPoints || mapLayer.Layer.Type == LayerType.Point);
+                hasPoints = (hasPoints || mapLayer.Layer.Type == LayerType.Points);
                 if (hasPoints) break;
             }
             form.HidePointsEnabled = hasPoints;
@@ -387,7 +387,7 @@ namespace SymeLor.GeoMarketing.Gui
                 Layer activeTable = GetActiveLayerTable();
                 // The layer table takes precedence; a multi layer table falls through to the map
                 // path.
-                if (activeTable != null && activeTable.Type != LayerType.Object)
+                if (activeTable != null && activeTable.Type != LayerType.MultiLayer)
                 {
                     if (!activeTable.IsAnySelected())
                     {
@@ -427,7 +427,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                     LayoutControl layoutctrl = GetActiveLayoutControl();
                     MapLayer mapLayer = GetActiveWorkLayer();
-                    if (layoutctrl != null && mapLayer != null && mapLayer.Layer.Type != LayerType.Object)
+                    if (layoutctrl != null && mapLayer != null && mapLayer.Layer.Type != LayerType.MultiLayer)
                     {
                         if (!mapLayer.Layer.IsAnySelected())
                         {

@@ -435,12 +435,12 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     // Only layout windows take the LAYOUT lock and only layer-table windows take
                     // the LAYERTABLE lock; other menu kinds are just stored.
-                    if (_mainForm.MdiChildren[i] is frmLayout && cm == ApplicationContextMenu.Layout)
+                    if (_mainForm.MdiChildren[i] is frmLayout && cm == ApplicationContextMenu.LAYOUT)
                     {
                         LayoutControl lc = ((frmLayout)_mainForm.MdiChildren[i]).LayoutControl;
                         lc.ContextMenuLocked = Lock;
                     }
-                    else if (_mainForm.MdiChildren[i] is frmLayer && cm == ApplicationContextMenu.LayerTable)
+                    else if (_mainForm.MdiChildren[i] is frmLayer && cm == ApplicationContextMenu.LAYERTABLE)
                     {
                         LayerTableControl tc = ((frmLayer)_mainForm.MdiChildren[i]).LayerTableControl;
                         tc.ContextMenuLocked = Lock;
@@ -828,7 +828,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             // Through the API only the info browser and color manager are reported; every other
             // component counts as not visible.
-            if (dc == DockableComponent.InfoBrowser || dc == DockableComponent.Presentation)
+            if (dc == DockableComponent.INFOBROWSER || dc == DockableComponent.COLOR_MANAGER)
             {
                 return this.IsDockableComponentVisible(dc);
             }
@@ -839,12 +839,12 @@ namespace SymeLor.GeoMarketing.Gui
         {
             // The color manager goes through the general dock routine, while the info browser uses
             // its own property; other components are ignored.
-            if (dc == DockableComponent.Presentation)
+            if (dc == DockableComponent.COLOR_MANAGER)
             {
                 this.SetDockableComponentVisible(dc, visible);
                 return;
             }
-            if (dc == DockableComponent.InfoBrowser)
+            if (dc == DockableComponent.INFOBROWSER)
             {
                 this.IsInfoBrowserVisible = visible;
             }
@@ -852,7 +852,7 @@ namespace SymeLor.GeoMarketing.Gui
 
         public void igmActivateDockableComponent(DockableComponent dc)
         {
-            if ((dc == DockableComponent.InfoBrowser || dc == DockableComponent.Presentation))
+            if ((dc == DockableComponent.INFOBROWSER || dc == DockableComponent.COLOR_MANAGER))
                 this.ActivateDockableComponent(dc);
         }
 

@@ -228,16 +228,16 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         internal void mcViewFormatAndAnalysis()
         {
-            bool bIsVisible = _mainForm.IsDockableComponentVisible(DockableComponent.Presentation);
-            _mainForm.SetDockableComponentVisible(DockableComponent.Presentation, !bIsVisible);
+            bool bIsVisible = _mainForm.IsDockableComponentVisible(DockableComponent.FormatAndAnalyze);
+            _mainForm.SetDockableComponentVisible(DockableComponent.FormatAndAnalyze, !bIsVisible);
         }
 
         private void mcViewFormatAndAnalysisToggle()
         {
             // Inverts the current visibility of the format and analysis panel, the same as
             // mcViewFormatAndAnalysis.
-            bool bNewState = !_mainForm.IsDockableComponentVisible(DockableComponent.Presentation);
-            _mainForm.SetDockableComponentVisible(DockableComponent.Presentation, bNewState);
+            bool bNewState = !_mainForm.IsDockableComponentVisible(DockableComponent.FormatAndAnalyze);
+            _mainForm.SetDockableComponentVisible(DockableComponent.FormatAndAnalyze, bNewState);
         }
 
 
@@ -332,14 +332,14 @@ namespace SymeLor.GeoMarketing.Gui
                     LayoutElement layoutElement = page.Element(iElement);
                     // Only table and table-of-contents elements are updated, and only when marked
                     // dirty, so clean elements cost nothing.
-                    if (layoutElement.Type == RgLayoutElementType.Table)
+                    if (layoutElement.Type == RgLayoutElementType.rgLayoutElementTable)
                     {
                         if (((TableElement)layoutElement).IsDirty)
                         {
                             ((TableElement)layoutElement).Update();
                         }
                     }
-                    else if (layoutElement.Type == RgLayoutElementType.TOC)
+                    else if (layoutElement.Type == RgLayoutElementType.rgLayoutElementToc)
                     {
                         if (((TOCElement)layoutElement).IsDirty)
                         {
@@ -414,7 +414,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 // Any non-text column counts as numeric; the statistics form is opened only when
                 // at least one exists.
-                if (lyr.Columns[i].Type != LayerColumnType.String)
+                if (lyr.Columns[i].Type != LayerColumnType.Text)
                 {
                     hasNumericColumns = true;
                     break;

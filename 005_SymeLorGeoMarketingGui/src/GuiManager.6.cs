@@ -45,7 +45,7 @@ namespace SymeLor.GeoMarketing.Gui
             string newObjectsId = "";
             Layer layer = GetActiveLayerTable();
             // Raster layers have no objects to aggregate, so they fall through to the map branch.
-            if (layer != null && layer.Type != LayerType.Unknown)
+            if (layer != null && layer.Type != LayerType.Raster)
             {
                 if (layer.OwnerLayer == null)
                 {
@@ -98,7 +98,7 @@ namespace SymeLor.GeoMarketing.Gui
             // This branch is reached only when no non-raster layer table is active.
             LayoutControl layoutControl = GetActiveLayoutControl();
 
-            if ((layoutControl != null) && (layoutControl.ActiveMap != null) && (layoutControl.ActiveMap.WorkLayer != null) && (layoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.Unknown))
+            if ((layoutControl != null) && (layoutControl.ActiveMap != null) && (layoutControl.ActiveMap.WorkLayer != null) && (layoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.Raster))
             {
                 if (layoutControl.ActiveMap.WorkLayer.Layer.OwnerLayer == null)
                 {
@@ -130,7 +130,7 @@ namespace SymeLor.GeoMarketing.Gui
                 MapLayer mapLayer = GetActiveWorkLayer();
                 // The raster check applies only to the work layer fallback, not to a layer taken
                 // from the table view.
-                if ((mapLayer != null) && (mapLayer.Layer.Type != LayerType.Unknown))
+                if ((mapLayer != null) && (mapLayer.Layer.Type != LayerType.Raster))
                     layer = mapLayer.Layer;
                 else
                     return;
@@ -566,7 +566,7 @@ namespace SymeLor.GeoMarketing.Gui
             for (int i = 0; i < _Application.Project.Layers.Count; i++)
             {
                 if ((_Application.Project.Layers[i].Type == LayerType.Point)
-                    || (_Application.Project.Layers[i].Type == LayerType.Line)
+                    || (_Application.Project.Layers[i].Type == LayerType.StreetSegment)
                     || (_Application.Project.Layers[i].Type == LayerType.Polygon))
                 {
                     anyLayerFound = true;

@@ -181,7 +181,7 @@ namespace SymeLor.GeoMarketing.Gui
                 return;
             // Only Reporting layers can supply a region. For any other layer, or when nothing is
             // selected, the stored copy is cleared so a later paste does nothing.
-            if (ml.Layer.Type != LayerType.Polygon)
+            if (ml.Layer.Type != LayerType.Reporting)
             {
                 DialogManager.Instance.SetCopyAreaWrapper(null);
                 return;
@@ -396,7 +396,7 @@ namespace SymeLor.GeoMarketing.Gui
             Map map = GetActiveMap();
             // Transparent shading is only applied to Reporting layers, while individual shading
             // applies to any work layer.
-            if (map != null && map.WorkLayer != null && map.WorkLayer.Layer.Type == LayerType.Polygon)
+            if (map != null && map.WorkLayer != null && map.WorkLayer.Layer.Type == LayerType.Reporting)
             {
                 map.WorkLayer.Presentations.Individual.Transparent = true;
                 map.WorkLayer.Presentations.Individual.Activate();
@@ -418,7 +418,7 @@ namespace SymeLor.GeoMarketing.Gui
             MapLayer ml = GetActiveWorkLayer();
 
             // Thematic shading is never offered for layers of type REGIOGRAPH.
-            if (ml == null || (ml.Layer.Type == LayerType.Object))
+            if (ml == null || (ml.Layer.Type == LayerType.REGIOGRAPH))
                 return;
 
             _mainForm.SetDockableComponentVisible(DockableComponent.Presentation, true);

@@ -65,7 +65,7 @@ namespace SymeLor.GeoMarketing.Gui{
             {
                 key1 = ((SymeLor.GeoMarketing.Api.ProjectResource)activeLayer.Layer).Key;
             }
-            else if ((activeLayer != null) && (activeLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Polygon))
+            else if ((activeLayer != null) && (activeLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Group))
             {
                 key2 = ((SymeLor.GeoMarketing.Api.ProjectResource)activeLayer.Layer).Key;
             }
@@ -75,7 +75,7 @@ namespace SymeLor.GeoMarketing.Gui{
             {
                 for (int i = 0; i < sourceMap.MapLayers.Count; i++)
                 {
-                    if (sourceMap.MapLayers[i].Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Polygon)
+                    if (sourceMap.MapLayers[i].Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Group)
                     {
                         key2 = ((SymeLor.GeoMarketing.Api.ProjectResource)sourceMap.MapLayers[i].Layer).Key;
                         break; 
@@ -88,7 +88,7 @@ namespace SymeLor.GeoMarketing.Gui{
             // The dialog offers all project layers, not only those of the active map.
             for (int i = 0; i < _Application.Project.Layers.Count; i++)
             {
-                if (_Application.Project.Layers[i].Type == SymeLor.GeoMarketing.Api.LayerType.Polygon)
+                if (_Application.Project.Layers[i].Type == SymeLor.GeoMarketing.Api.LayerType.Group)
                 {
                     boundingLayers.Add(_Application.Project.Layers[i]);
                 }

@@ -494,7 +494,7 @@ namespace SymeLor.GeoMarketing.Gui
 					return GuiStrings.PresentationText_DistanceToMatchedLocation;
 				case LayerPresentationType.Radial:
 					return GuiStrings.PresentationText_Radial;
-				case LayerPresentationType.MatchedRadial:
+				case LayerPresentationType.RadialMatched:
                     return GuiStrings.PresentationText_RadialMatched;
                 case LayerPresentationType.Prism:
 					return GuiStrings.PresentationText_Prism;
@@ -504,13 +504,13 @@ namespace SymeLor.GeoMarketing.Gui
                     return GuiStrings.PresentationText_Delaunay;
                 case LayerPresentationType.RubiniDistances:
                     return GuiStrings.PresentationText_RubiniDistances;
-                case LayerPresentationType.RubiniCharacteristics:
+                case LayerPresentationType.RubiniCategories:
                     return GuiStrings.PresentationText_RubiniCategories;
                 case LayerPresentationType.StarDistances:
                     return GuiStrings.PresentationText_StarDistances;
-                case LayerPresentationType.StarCharacteristics:
+                case LayerPresentationType.StarCategories:
                     return GuiStrings.PresentationText_StarCategories;
-                case LayerPresentationType.Stream:
+                case LayerPresentationType.Flow:
                     return GuiStrings.PresentationText_Flow;
                 case LayerPresentationType.Cluster:
                     return GuiStrings.PresentationText_Cluster;
@@ -577,7 +577,7 @@ namespace SymeLor.GeoMarketing.Gui
 					return GuiStrings.PresentationDescription_DistanceToMatchedLocation;
 				case LayerPresentationType.Radial:
 					return GuiStrings.PresentationDescription_Radial;
-				case LayerPresentationType.MatchedRadial:
+				case LayerPresentationType.RadialMatched:
                     return GuiStrings.PresentationDescription_RadialMatched;
                 case LayerPresentationType.Prism:
 					return GuiStrings.PresentationDescription_Prism;
@@ -587,13 +587,13 @@ namespace SymeLor.GeoMarketing.Gui
                     return GuiStrings.PresentationDescription_Delaunay;
                 case LayerPresentationType.RubiniDistances:
                     return GuiStrings.PresentationDescription_RubiniDistances;
-                case LayerPresentationType.RubiniCharacteristics:
+                case LayerPresentationType.RubiniCategories:
                     return GuiStrings.PresentationDescription_RubiniCategories;
                 case LayerPresentationType.StarDistances:
                     return GuiStrings.PresentationDescription_StarDistances;
-                case LayerPresentationType.StarCharacteristics:
+                case LayerPresentationType.StarCategories:
                     return GuiStrings.PresentationDescription_StarCategories;
-                case LayerPresentationType.Stream:
+                case LayerPresentationType.Flow:
                     return GuiStrings.PresentationDescription_Flow;
                 case LayerPresentationType.Cluster:
                     return GuiStrings.PresentationDescription_Cluster;
@@ -715,7 +715,7 @@ namespace SymeLor.GeoMarketing.Gui
                         return Resources.PresentationRadialLargePoint;
                     }
                     return Resources.PresentationRadialLarge;
-                case LayerPresentationType.MatchedRadial:
+                case LayerPresentationType.RadialMatched:
                     if (type == LayerType.Point)
                     {
                         return Resources.PresentationRadialRegionalLargePoint;
@@ -729,13 +729,13 @@ namespace SymeLor.GeoMarketing.Gui
                     return Resources.PresentationDelaunayLarge;
                 case LayerPresentationType.RubiniDistances:
                     return Resources.PresentationRubiniDistancesLarge;
-                case LayerPresentationType.RubiniCharacteristics:
+                case LayerPresentationType.RubiniCategories:
                     return Resources.PresentationRubiniCharacteristicsLarge;
                 case LayerPresentationType.StarDistances:
                     return Resources.PresentationStarDistancesLarge;
-                case LayerPresentationType.StarCharacteristics:
+                case LayerPresentationType.StarCategories:
                     return Resources.PresentationStarCharacteristicsLarge;
-                case LayerPresentationType.Stream:
+                case LayerPresentationType.Flow:
                     return Resources.PresentationFlowLarge;
                 case LayerPresentationType.Cluster:
                     return Resources.PresentationClusterLarge;
@@ -803,7 +803,7 @@ namespace SymeLor.GeoMarketing.Gui
                     return Resources.PresentationDist2MatchedLoc;
                 case LayerPresentationType.Radial:
                     return Resources.PresentationRadial;
-                case LayerPresentationType.MatchedRadial:
+                case LayerPresentationType.RadialMatched:
                     return Resources.PresentationRadialRegional;
                 case LayerPresentationType.Prism:
                     return Resources.PresentationPrism;
@@ -813,13 +813,13 @@ namespace SymeLor.GeoMarketing.Gui
                     return Resources.PresentationDelaunay;
                 case LayerPresentationType.RubiniDistances:
                     return Resources.PresentationRubiniDistances;
-                case LayerPresentationType.RubiniCharacteristics:
+                case LayerPresentationType.RubiniCategories:
                     return Resources.PresentationRubiniCharacteristics;
                 case LayerPresentationType.StarDistances:
                     return Resources.PresentationStarDistances;
-                case LayerPresentationType.StarCharacteristics:
+                case LayerPresentationType.StarCategories:
                     return Resources.PresentationStarCharacteristics;
-                case LayerPresentationType.Stream:
+                case LayerPresentationType.Flow:
                     return Resources.PresentationFlow;
                 case LayerPresentationType.Cluster:
                     return Resources.PresentationCluster;
@@ -868,13 +868,13 @@ namespace SymeLor.GeoMarketing.Gui
         {
             switch (leType)
             {
-                case RgLayoutElementType.Rectangle:
+                case RgLayoutElementType.Box:
                     return GuiStrings.Rectangle;
-                case RgLayoutElementType.RoundRectangle:
+                case RgLayoutElementType.RoundedRectangle:
                     return GuiStrings.RoundedRectangle;
                 case RgLayoutElementType.Ellipse:
                     return GuiStrings.Ellipse;
-                case RgLayoutElementType.Polyline:
+                case RgLayoutElementType.PolyLine:
                     return GuiStrings.PolyLine;
                 case RgLayoutElementType.Polygon:
                     return GuiStrings.Polygon;
@@ -884,13 +884,13 @@ namespace SymeLor.GeoMarketing.Gui
                     return GuiStrings.Map;
                 case RgLayoutElementType.Image:
                     return GuiStrings.Image;
-                case RgLayoutElementType.Ole:
+                case RgLayoutElementType.OLE:
                     return GuiStrings.OLE_Element;
                 case RgLayoutElementType.Group:
                     return GuiStrings.GroupElement;
                 case RgLayoutElementType.Legend:
                     return GuiStrings.Legend;
-                case RgLayoutElementType.MapLegend:
+                case RgLayoutElementType.MapLegendElement:
                     return GuiStrings.MapLegendElement;
                 case RgLayoutElementType.Table:
                     return GuiStrings.TableElement;

@@ -78,7 +78,7 @@ namespace SymeLor.GeoMarketing.Gui
             | System.Windows.Forms.AnchorStyles.Right)));
             this.histogram2DView1.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
             this.histogram2DView1.Brushes = null;
-            this.histogram2DView1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Unknown;
+            this.histogram2DView1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Other;
             this.histogram2DView1.HistogramPixels = null;
             this.histogram2DView1.Location = new System.Drawing.Point(40, 17);
             this.histogram2DView1.MapLayer = null;
@@ -101,7 +101,7 @@ namespace SymeLor.GeoMarketing.Gui
             0,
             0,
             0});
-            this.histogram2DView1.XRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+            this.histogram2DView1.XRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.NextLessThan;
             this.histogram2DView1.YColumnKey = "-2147483648";
             this.histogram2DView1.YHighValues = null;
             this.histogram2DView1.YLowValues = null;
@@ -115,7 +115,7 @@ namespace SymeLor.GeoMarketing.Gui
             0,
             0,
             0});
-            this.histogram2DView1.YRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+            this.histogram2DView1.YRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.NextLessThan;
             // 
             // Histogram2DControl
             // 

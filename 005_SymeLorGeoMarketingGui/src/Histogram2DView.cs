@@ -8,8 +8,8 @@ namespace SymeLor.GeoMarketing.Gui
     internal partial class Histogram2DView : UserControl
     {
         private Bitmap _Bitmap = null;
-        private RangeBoundsMode _XRangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
-        private RangeBoundsMode _YRangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+        private RangeBoundsMode _XRangeBoundsMode = RangeBoundsMode.NextLessThan;
+        private RangeBoundsMode _YRangeBoundsMode = RangeBoundsMode.NextLessThan;
         private MapLayer _MapLayer = null;
         private RgBrush[,] _Brushes = null;
         private RgPen[,] _Pens = null;
@@ -26,7 +26,7 @@ namespace SymeLor.GeoMarketing.Gui
 
         private string _XColumnKey = "-2147483648";
         private string _YColumnKey = "-2147483648";
-        private LayerType _LayerType = LayerType.Unknown;
+        private LayerType _LayerType = LayerType.Other;
 
         private UInt32[,] _histogramPixels = null;
 

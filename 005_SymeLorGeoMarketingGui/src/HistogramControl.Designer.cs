@@ -90,7 +90,7 @@ namespace SymeLor.GeoMarketing.Gui
                         | System.Windows.Forms.AnchorStyles.Right)));
             this.histogramView1.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
             this.histogramView1.ColumnKey = "-2147483648";
-            this.histogramView1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
+            this.histogramView1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Normal;
             this.histogramView1.HistogramPixels = null;
             this.histogramView1.Location = new System.Drawing.Point(16, 38);
             this.histogramView1.MapLayer = null;
@@ -105,7 +105,7 @@ namespace SymeLor.GeoMarketing.Gui
             0,
             0});
             this.histogramView1.Name = "histogramView1";
-            this.histogramView1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+            this.histogramView1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.ClosedOpen;
             this.histogramView1.Ranges = null;
             this.histogramView1.Size = new System.Drawing.Size(97, 88);
             this.histogramView1.TabIndex = 2;

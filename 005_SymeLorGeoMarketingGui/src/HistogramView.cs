@@ -19,7 +19,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// from it, so the first assignment always clears the cached counts.
         /// </summary>
         private string _ColumnKey = "-2147483648";
-        private RangeBoundsMode _RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+        private RangeBoundsMode _RangeBoundsMode = RangeBoundsMode.Absolute;
 
         private LayerType _LayerType;
 

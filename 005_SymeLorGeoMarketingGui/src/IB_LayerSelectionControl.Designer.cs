@@ -338,7 +338,7 @@ namespace SymeLor.GeoMarketing.Gui
 			for (int columnIndex = 0; columnIndex < this._LayerObjectBrowserControl.Layer.Columns.Count; columnIndex++)
 			{
 				this.fsStatistics_Sheet1.Cells[0, columnIndex, 3, columnIndex].CellType = new FarPoint.Win.Spread.CellType.TextCellType();
-				if (this._LayerObjectBrowserControl.Layer.Columns[columnIndex].Type == GeoMarketing.Api.LayerColumnType.FloatingPoint)
+				if (this._LayerObjectBrowserControl.Layer.Columns[columnIndex].Type == GeoMarketing.Api.LayerColumnType.Double)
 				{
 					this.fsStatistics_Sheet1.Cells[0, columnIndex, 3, columnIndex].HorizontalAlignment = FarPoint.Win.Spread.CellHorizontalAlignment.Right;
 					this.fsStatistics_Sheet1.Cells[0, columnIndex, 3, columnIndex].BackColor = this._LayerObjectBrowserControl.Layer.Columns[columnIndex].Backcolor;
@@ -362,7 +362,7 @@ namespace SymeLor.GeoMarketing.Gui
 					this.fsStatistics_Sheet1.Cells[2, columnIndex].Value = min.ToString(format);
 					this.fsStatistics_Sheet1.Cells[3, columnIndex].Value = max.ToString(format);
 				}
-				else if (this._LayerObjectBrowserControl.Layer.Columns[columnIndex].Type == GeoMarketing.Api.LayerColumnType.Integer)
+				else if (this._LayerObjectBrowserControl.Layer.Columns[columnIndex].Type == GeoMarketing.Api.LayerColumnType.Int)
 				{
 					this.fsStatistics_Sheet1.Cells[0, columnIndex, 3, columnIndex].HorizontalAlignment = FarPoint.Win.Spread.CellHorizontalAlignment.Right;
 					this.fsStatistics_Sheet1.Cells[0, columnIndex, 3, columnIndex].BackColor = this._LayerObjectBrowserControl.Layer.Columns[columnIndex].Backcolor;

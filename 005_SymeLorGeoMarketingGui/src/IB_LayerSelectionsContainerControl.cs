@@ -519,7 +519,7 @@ namespace SymeLor.GeoMarketing.Gui
 			this.ResumeLayout();
 			_InfoBrowserControl.Cursor = Cursors.Default;
 
-			GuiComponentAccessor.Instance.SetDockableComponentVisible(DockableComponent.InfoBrowser, true);
+			GuiComponentAccessor.Instance.SetDockableComponentVisible(DockableComponent.InfoLayers, true);
 		}
 
 		/// <summary>
@@ -549,7 +549,7 @@ namespace SymeLor.GeoMarketing.Gui
 			EndUpdate();
 			_InfoBrowserControl.Cursor = Cursors.Default;
 
-			GuiComponentAccessor.Instance.SetDockableComponentVisible(DockableComponent.InfoBrowser, true);
+			GuiComponentAccessor.Instance.SetDockableComponentVisible(DockableComponent.InfoLayers, true);
 		}
 
 		/// <summary>

@@ -8,7 +8,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
     {
         Match,
         Coordinates,
-        Address
+        Address,
+        // Other versions' names of these values, which the first commit's lines use:
+        Addresses = Address
     }
 
     /// <summary>
@@ -29,6 +31,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
     {
         Undefined,
         Text,
-        OleDb
+        // Other versions' names of these values, which the first commit's lines use:
+        ACCESS = OleDb,
+        DELIMITED_TEXT = Text,
+        OleDb,
+        EXCEL = OleDb,
+        Access = OleDb,
+        DB = OleDb,
+        Database = OleDb
     }
 }

@@ -688,7 +688,7 @@ internal class InfoBrowserControl : UserControl
 	{
 		try
 		{
-			if (_CurrentLayoutControl == null || _CurrentLayoutControl.ActiveMap == null || _CurrentLayoutControl.ActiveMap.WorkLayer == null || _CurrentLayoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.Polygon)
+			if (_CurrentLayoutControl == null || _CurrentLayoutControl.ActiveMap == null || _CurrentLayoutControl.ActiveMap.WorkLayer == null || _CurrentLayoutControl.ActiveMap.WorkLayer.Layer.Type != LayerType.Area)
 			{
 				return;
 			}

@@ -47,7 +47,7 @@ namespace SymeLor.GeoMarketing.Gui
             // The column title comes from the localized string table, so it depends on the current
             // UI language.
             lcd.Name = GuiManager.StringTable.Get("str_DefNewColumnTitle");
-            lcd.Type = LayerColumnType.FloatingPoint;
+            lcd.Type = LayerColumnType.Values;
             lcd.IsIdColumn = false;
             lcd.IsOwnerColumn = false;
             lcd.MultiLine = false;
@@ -55,7 +55,7 @@ namespace SymeLor.GeoMarketing.Gui
             lcd.IsNumeric = true;
             lcd.ShowSeparator = true;
             lcd.DisplayStyle = ColumnDisplayStyle.Absolute;
-            lcd.CalculationMode = ColumnCalculationMode.Formula;
+            lcd.CalculationMode = ColumnCalculationMode.Mathematical;
             lcd.Formula = "";
             lcd.DecimalPlaces = 2;
             lcd.Length = 0;

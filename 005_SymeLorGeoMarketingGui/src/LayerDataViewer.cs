@@ -999,7 +999,7 @@ namespace SymeLor.GeoMarketing.Gui
 				
 				switch (_Layer.Columns[index].Type)
 				{
-					case LayerColumnType.String:						
+					case LayerColumnType.Text:						
 						TextCellType cellType = new TextCellType();
 						_MyFpSpread.ActiveSheet.Columns[index].CellType = cellType;
 						_MyFpSpread.ActiveSheet.Columns[index].HorizontalAlignment = CellHorizontalAlignment.Left;

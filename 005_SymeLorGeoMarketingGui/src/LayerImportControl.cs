@@ -95,7 +95,7 @@ namespace SymeLor.GeoMarketing.Gui
 				if(_MatchedColumns[i] != null)
 				{
 					this.fpSpread1_Sheet1.Cells[i,4].Locked = false;
-					if(((SourceColumnWrapper)_MatchedColumns[i]).ColumnType == LayerColumnType.String)
+					if(((SourceColumnWrapper)_MatchedColumns[i]).ColumnType == LayerColumnType.Text)
 					{
 						if(this._TransferMode)
 						{
@@ -230,7 +230,7 @@ namespace SymeLor.GeoMarketing.Gui
 				// Clone gives a writable number format that does not affect the current culture.
 				if(_CompareColumn == null)
 				{
-					return new ImportColumnMatching("", "-2147483648", "", LayerColumnType.String, ColumnImportAction.Overwrite, -1, false, (NumberFormatInfo)CultureInfo.CurrentCulture.NumberFormat.Clone());
+					return new ImportColumnMatching("", "-2147483648", "", LayerColumnType.Text, ColumnImportAction.Overwrite, -1, false, (NumberFormatInfo)CultureInfo.CurrentCulture.NumberFormat.Clone());
 				}
 				else
 				{
@@ -430,13 +430,13 @@ namespace SymeLor.GeoMarketing.Gui
 					fpSpread1_Sheet1.Cells[idx, 4].CellType = cbctNumber;
 					icw.Action = ColumnImportAction.AddUp;
 					break;
-					case (LayerColumnType.FloatingPoint):
+					case (LayerColumnType.Float):
 					fpSpread1_Sheet1.Cells[idx, 0].Value = ilTypes.Images[1];
 					fpSpread1_Sheet1.Cells[idx, 4].Value = GuiManager.StringTable.Get("Sum");
 					fpSpread1_Sheet1.Cells[idx, 4].CellType = cbctNumber;
 					icw.Action = ColumnImportAction.AddUp;
 					break;
-					case (LayerColumnType.String):
+					case (LayerColumnType.Text):
 					fpSpread1_Sheet1.Cells[idx, 0].Value = ilTypes.Images[2];
 					fpSpread1_Sheet1.Cells[idx, 4].Value = GuiManager.StringTable.Get("BiggestArea");
 					fpSpread1_Sheet1.Cells[idx, 4].CellType = cbctText;
@@ -454,12 +454,12 @@ namespace SymeLor.GeoMarketing.Gui
 					fpSpread1_Sheet1.Cells[idx, 4].Value = ilCommands.Images[0];
 					icw.AddUp = true;
 					break;
-					case (LayerColumnType.FloatingPoint):
+					case (LayerColumnType.Float):
 					fpSpread1_Sheet1.Cells[idx, 0].Value = ilTypes.Images[1];
 					fpSpread1_Sheet1.Cells[idx, 4].Value = ilCommands.Images[0];
 					icw.AddUp = true;
 					break;
-					case (LayerColumnType.String):
+					case (LayerColumnType.Text):
 					fpSpread1_Sheet1.Cells[idx, 0].Value = ilTypes.Images[2];
 					fpSpread1_Sheet1.Cells[idx, 4].Value = ilCommands.Images[1];
 					icw.AddUp = false;
@@ -543,7 +543,7 @@ namespace SymeLor.GeoMarketing.Gui
 							}
 						}
 						break;
-						case (LayerColumnType.FloatingPoint):
+						case (LayerColumnType.Float):
 						fpSpread1_Sheet1.Cells[i, 2].Value = ilTypes.Images[1];
 						fpSpread1_Sheet1.Cells[i, 1].BackColor = Color.White;
 
@@ -555,7 +555,7 @@ namespace SymeLor.GeoMarketing.Gui
 							}
 						}
 						break;
-						case (LayerColumnType.String):
+						case (LayerColumnType.Text):
 						fpSpread1_Sheet1.Cells[i, 2].Value = ilTypes.Images[2];
 						fpSpread1_Sheet1.Cells[i, 1].BackColor = Color.White;
 						if(!_ImportLayer.IsBaseLayer)
@@ -912,7 +912,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     fpSpread1_Sheet1.Cells[rowIdx, 0].Value = ilTypes.Images[0];
                                     if (_TransferMode)
                                     {
-                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType == LayerColumnType.String)
+                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType == LayerColumnType.Text)
                                         {
                                             this.fpSpread1_Sheet1.Cells[rowIdx, 4].CellType = cbctText;
                                             this.fpSpread1_Sheet1.Cells[rowIdx, 4].Value = GuiManager.StringTable.Get("BiggestArea");
@@ -927,7 +927,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     }
                                     else
                                     {
-                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType != LayerColumnType.String)
+                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType != LayerColumnType.Text)
                                         {
                                             fpSpread1_Sheet1.Cells[rowIdx, 4].Value = ilCommands.Images[0];
                                             ((SourceColumnWrapper)_MatchedColumns[rowIdx]).AddUp = true;
@@ -940,11 +940,11 @@ namespace SymeLor.GeoMarketing.Gui
                                         }
                                     }
                                     break;
-                                case (LayerColumnType.FloatingPoint):
+                                case (LayerColumnType.Float):
                                     fpSpread1_Sheet1.Cells[rowIdx, 0].Value = ilTypes.Images[1];
                                     if (_TransferMode)
                                     {
-                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType == LayerColumnType.String)
+                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType == LayerColumnType.Text)
                                         {
                                             this.fpSpread1_Sheet1.Cells[rowIdx, 4].CellType = cbctText;
                                             fpSpread1_Sheet1.Cells[rowIdx, 4].Value = GuiManager.StringTable.Get("BiggestArea");
@@ -959,7 +959,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     }
                                     else
                                     {
-                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType != LayerColumnType.String)
+                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType != LayerColumnType.Text)
                                         {
                                             fpSpread1_Sheet1.Cells[rowIdx, 4].Value = ilCommands.Images[0];
                                             ((SourceColumnWrapper)_MatchedColumns[rowIdx]).AddUp = true;
@@ -972,11 +972,11 @@ namespace SymeLor.GeoMarketing.Gui
                                         }
                                     }
                                     break;
-                                case (LayerColumnType.String):
+                                case (LayerColumnType.Text):
                                     fpSpread1_Sheet1.Cells[rowIdx, 0].Value = ilTypes.Images[2];
                                     if (_TransferMode)
                                     {
-                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType == LayerColumnType.String)
+                                        if (((SourceColumnWrapper)_MatchedColumns[rowIdx]).ColumnType == LayerColumnType.Text)
                                         {
                                             this.fpSpread1_Sheet1.Cells[rowIdx, 4].CellType = cbctText;
                                             fpSpread1_Sheet1.Cells[rowIdx, 4].Value = GuiManager.StringTable.Get("BiggestArea");
@@ -1254,7 +1254,7 @@ namespace SymeLor.GeoMarketing.Gui
 					((SourceColumnWrapper)_MatchedColumns[row]).AddUp = false;
 					fpSpread1_Sheet1.Cells[row, 4].Value = ilCommands.Images[1];
 				}
-				else if(!((SourceColumnWrapper)_MatchedColumns[row]).AddUp && ((SourceColumnWrapper)_MatchedColumns[row]).ColumnType != LayerColumnType.String)
+				else if(!((SourceColumnWrapper)_MatchedColumns[row]).AddUp && ((SourceColumnWrapper)_MatchedColumns[row]).ColumnType != LayerColumnType.Text)
 				{
 					((SourceColumnWrapper)_MatchedColumns[row]).AddUp = true;
 					fpSpread1_Sheet1.Cells[row, 4].Value = ilCommands.Images[0];
@@ -1263,7 +1263,7 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					if(row < _ImportLayer.Columns.Count)
 					{
-						if(_ImportLayer.Columns[row].Type != LayerColumnType.String)
+						if(_ImportLayer.Columns[row].Type != LayerColumnType.Text)
 						{
 							((SourceColumnWrapper)_MatchedColumns[row]).AddUp = true;
 							fpSpread1_Sheet1.Cells[row, 4].Value = ilCommands.Images[0];
@@ -1700,11 +1700,11 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTInteger");
                     }
-                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.FloatingPoint)
+                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.Float)
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTFloat");
                     }
-                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.String)
+                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.Text)
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTString");
                     }
@@ -1715,11 +1715,11 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTInteger");
                     }
-                    else if (((SymeLor.GeoMarketing.Api.Column)(fpSpread1_Sheet1.Cells[rowIdx, 3].Value)).Type == LayerColumnType.FloatingPoint)
+                    else if (((SymeLor.GeoMarketing.Api.Column)(fpSpread1_Sheet1.Cells[rowIdx, 3].Value)).Type == LayerColumnType.Float)
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTFloat");
                     }
-                    else if (((SymeLor.GeoMarketing.Api.Column)(fpSpread1_Sheet1.Cells[rowIdx, 3].Value)).Type == LayerColumnType.String)
+                    else if (((SymeLor.GeoMarketing.Api.Column)(fpSpread1_Sheet1.Cells[rowIdx, 3].Value)).Type == LayerColumnType.Text)
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTString");
                     }
@@ -1730,11 +1730,11 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTInteger");
                     }
-                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.FloatingPoint)
+                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.Float)
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTFloat");
                     }
-                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.String)
+                    else if (((SourceColumnWrapper)(_MatchedColumns[rowIdx])).ColumnType == LayerColumnType.Text)
                     {
                         e.TipText = GuiManager.StringTable.Get("ImportTTString");
                     }

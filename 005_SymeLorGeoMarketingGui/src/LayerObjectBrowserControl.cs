@@ -74,7 +74,7 @@ namespace SymeLor.GeoMarketing.Gui
                 return res;
             }
 
-            if (this._Layer.Columns[_ColumnIndex].Type == LayerColumnType.String)
+            if (this._Layer.Columns[_ColumnIndex].Type == LayerColumnType.Text)
             {
                 string valueX = (string)valueObjectX;
                 string valueY = (string)valueObjectY;
@@ -87,7 +87,7 @@ namespace SymeLor.GeoMarketing.Gui
                 }
                 return res;
             }
-            else if (this._Layer.Columns[_ColumnIndex].Type == LayerColumnType.FloatingPoint)
+            else if (this._Layer.Columns[_ColumnIndex].Type == LayerColumnType.Real)
             {
                 double valueX = (double)valueObjectX;
                 double valueY = (double)valueObjectY;
@@ -350,7 +350,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 switch (_LayerObjectBrowserControl.Layer.Columns[index].Type)
                 {
-                    case LayerColumnType.String:
+                    case LayerColumnType.Text:
                         TextCellType ct = new TextCellType();
                         _Grid.ActiveSheet.Columns[index].CellType = ct;
                         _Grid.ActiveSheet.Columns[index].HorizontalAlignment = FarPoint.Win.Spread.CellHorizontalAlignment.Left;
@@ -362,7 +362,7 @@ namespace SymeLor.GeoMarketing.Gui
                         _Grid.ActiveSheet.Columns[index].CellType = n1;
                         _Grid.ActiveSheet.Columns[index].HorizontalAlignment = FarPoint.Win.Spread.CellHorizontalAlignment.Right;
                         break;
-                    case LayerColumnType.FloatingPoint:
+                    case LayerColumnType.Real:
                         MyNumericCellType n2 = new MyNumericCellType(_LayerObjectBrowserControl.Layer, index, true, _LayerObjectBrowserControl.Layer.Columns[index].DisplayStyleShowsText);
                         _Grid.ActiveSheet.Columns[index].CellType = n2;
                         _Grid.ActiveSheet.Columns[index].HorizontalAlignment = FarPoint.Win.Spread.CellHorizontalAlignment.Right;

@@ -683,7 +683,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             var rectToBePaintedOn = r;
             bool isFormula = _Column.FormulaString != null && _Column.FormulaString.Trim() != "" && _Column.CalculationMode ==
-                SymeLor.GeoMarketing.Api.ColumnCalculationMode.Formula;
+                SymeLor.GeoMarketing.Api.ColumnCalculationMode.AsFunctionWithoutExpand;
 
             if (_Column.IsIdColumn || _Column.IsOwnerColumn || _Column.IsAlternativeOwnerColumn
                 || _Column.IsAggregatedFromBelow || _Column.IsLinkedIn || isFormula)
@@ -729,7 +729,7 @@ namespace SymeLor.GeoMarketing.Gui
                     g.DrawImage(Resources.ColumnLinkedIn, point);
                 }
                 else if (_Column.FormulaString != null && _Column.FormulaString.Trim() != "" && _Column.CalculationMode ==
-                SymeLor.GeoMarketing.Api.ColumnCalculationMode.Formula)
+                SymeLor.GeoMarketing.Api.ColumnCalculationMode.AsFunctionWithoutExpand)
                 {
                     g.DrawImage(Resources.ColumnFunction, point);
                 }

@@ -658,7 +658,7 @@ namespace SymeLor.GeoMarketing.Gui
                         // DisplayWidth is in hundredths of a millimetre.
                         c.DisplayWidth = 2500; // 25 mm
 
-                        if (GetNewColumn.ColumnType != LayerColumnType.String)
+                        if (GetNewColumn.ColumnType != LayerColumnType.Text)
                         {
                             c.ShowSeparator = GetNewColumn.FormatValues;
 
@@ -719,7 +719,7 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         c.DisplayWidth = 2500; // 25 mm
 
-                        if (res.ColumnType != LayerColumnType.String)
+                        if (res.ColumnType != LayerColumnType.Text)
                         {
                             c.ShowSeparator = res.ShowSeparator;
 
@@ -744,7 +744,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                         // The formula is set before the calculation mode, so the mode switch finds
                         // it already in place.
-                        if (res.CalculationMode == ColumnCalculationMode.Formula)
+                        if (res.CalculationMode == ColumnCalculationMode.User)
                         {
                             c.FormulaString = res.Formula;
                         }
@@ -756,7 +756,7 @@ namespace SymeLor.GeoMarketing.Gui
                         c.Indexed = res.Indexed;
                         c.IsLocked = res.IsLocked;
 
-                        if (res.LinkColumnCalculationMode != ColumnCalculationMode.None)
+                        if (res.LinkColumnCalculationMode != ColumnCalculationMode.Standard)
                         {
                             Layer linkSourceLayer = res.LinkSourceLayer;
                             // A link source that is not open is loaded only for linking and closed
@@ -770,7 +770,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                             Column linkSource = linkSourceLayer.Columns[res.LinkSourceColumnKey];
                             if (linkSource == null
-                                && res.LinkColumnCalculationMode == ColumnCalculationMode.LinkCount)
+                                && res.LinkColumnCalculationMode == ColumnCalculationMode.CumulativeUpwards)
                             {
                                 // special case: ObjectId is used in "CumulativeUpwards", so don't expect any columnKey!
                                 linkSource = linkSourceLayer.Columns[0];
@@ -811,7 +811,7 @@ namespace SymeLor.GeoMarketing.Gui
             Relation runningN2Mrelation = null;
 
             bool relationWasLoaded;
-            if (result.LinkRelationType == RelationType.ColumnValues)
+            if (result.LinkRelationType == RelationType.N2MLocked)
             {
                 // relation between the matching columns of both layers
                 Column linkBridgeLayerN2MTargetColumn = result.LinkSourceLayer.Columns[result.LinkMatchColFromKey];
@@ -1047,7 +1047,7 @@ namespace SymeLor.GeoMarketing.Gui
                         {
                             column.Name = result[i].Name;
 
-                            if (column.Type == LayerColumnType.String)
+                            if (column.Type == LayerColumnType.Text)
                             {
                                 column.MultiLine = result[i].MultiLine;
                             }
@@ -1750,7 +1750,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 UpdateSelection(null);
                                 break;
 
-                            case ColumnChangeEventInfo.BarColor:
+                            case ColumnChangeEventInfo.PositiveBarColor:
                                 RefreshColumnBarColor(column);
                                 break;
 
@@ -1763,12 +1763,12 @@ namespace SymeLor.GeoMarketing.Gui
                                 break;
 
                             // The average follows the sum, so both are refreshed together.
-                            case ColumnChangeEventInfo.Addition:
+                            case ColumnChangeEventInfo.AdditionChanged:
                                 RefreshColumnAdditionChanged(column);
                                 RefreshColumnAverageChanged(column);
                                 break;
 
-                            case ColumnChangeEventInfo.Extrema:
+                            case ColumnChangeEventInfo.ExtremaChanged:
                                 RefreshColumnExtremaChanged(column);
                                 break;
 
@@ -1984,7 +1984,7 @@ namespace SymeLor.GeoMarketing.Gui
                 LayerColumnType ColType = _layer.Columns[index].Type;
                 switch (ColType)
                 {
-                    case LayerColumnType.String:
+                    case LayerColumnType.Text:
                         TextCellType StrType = new TextCellType();
                         _grid1.ActiveSheet.Columns[index].CellType = StrType;
                         _grid1.ActiveSheet.Columns[index].HorizontalAlignment = CellHorizontalAlignment.Left;
@@ -2038,7 +2038,7 @@ namespace SymeLor.GeoMarketing.Gui
             // Only plain text display of a standard column can be edited. Bars and calculated
             // columns are always locked in the grid, whatever the column's own lock says.
             if ((_layer.Columns[index].DisplayStyle == ColumnDisplayStyle.Absolute &&
-                _layer.Columns[index].CalculationMode == ColumnCalculationMode.None))
+                _layer.Columns[index].CalculationMode == ColumnCalculationMode.Standard))
             {
                 _grid1.ActiveSheet.Columns[index].Locked = _layer.Columns[index].IsLocked;
             }
@@ -2450,7 +2450,7 @@ namespace SymeLor.GeoMarketing.Gui
                     // Text columns and the absolute-values mode show raw formatted values; bar
                     // columns get BarColumnData for their renderer; other columns show the display
                     // value, for example a computed or aggregated form.
-                    if (column.Type == LayerColumnType.String || this._DisplayAbsoluteValues)
+                    if (column.Type == LayerColumnType.Text || this._DisplayAbsoluteValues)
                     {
                         for (int i = _firstVirtualRowInGrid; i < _firstVirtualRowInGrid + _GridRowCount; i++)
                         {
@@ -2567,7 +2567,7 @@ namespace SymeLor.GeoMarketing.Gui
 
         private void LayerColumnToGrid(int columnIndex)
         {
-            if (_layer.Columns[columnIndex].Type == LayerColumnType.String)
+            if (_layer.Columns[columnIndex].Type == LayerColumnType.Text)
             {
                 for (int i = _firstVirtualRowInGrid; i < _firstVirtualRowInGrid + _GridRowCount; i++)
                 {
@@ -2602,7 +2602,7 @@ namespace SymeLor.GeoMarketing.Gui
         private void LayerValueToGrid(int layerrow, int columnIndex)
         {
             object result = null;
-            if (_layer.Columns[columnIndex].Type == LayerColumnType.String)
+            if (_layer.Columns[columnIndex].Type == LayerColumnType.Text)
             {
                 _grid1.ActiveSheet.SetValue(GridRowFromVirtualRow(layerrow), columnIndex, _layer.GetFormattedValue(layerrow, columnIndex));
                 return;
@@ -3629,7 +3629,7 @@ namespace SymeLor.GeoMarketing.Gui
         protected void RefreshColumnLock(Column column)
         {
             if ((column.DisplayStyle == ColumnDisplayStyle.Absolute &&
-                column.CalculationMode == ColumnCalculationMode.None))
+                column.CalculationMode == ColumnCalculationMode.Standard))
             {
                 _grid1.ActiveSheet.Columns[column.Index].Locked = column.IsLocked;
             }
@@ -3702,7 +3702,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             LayerColumnToGrid(column.Index);
             if ((column.DisplayStyle == ColumnDisplayStyle.Absolute &&
-                column.CalculationMode == ColumnCalculationMode.None))
+                column.CalculationMode == ColumnCalculationMode.Standard))
             {
                 _grid1.ActiveSheet.Columns[column.Index].Locked = column.IsLocked;
             }
@@ -3777,7 +3777,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                 for (int i = 0; i < columns.Length; i++)
                 {
-                    if (columns[i].Type == LayerColumnType.String)
+                    if (columns[i].Type == LayerColumnType.Text)
                     {
                         if (FmtRes.MultiLineTouched)
                         {
@@ -3808,7 +3808,7 @@ namespace SymeLor.GeoMarketing.Gui
                     if (FmtRes.CalculationModeTouched)
                     {
                         // unlinking and formula must be set before changing the calculation mode
-                        if (FmtRes.CalculationMode == ColumnCalculationMode.Formula)
+                        if (FmtRes.CalculationMode == ColumnCalculationMode.User)
                         {
                             if (columns[i].IsLinkedIn)
                             {
@@ -3819,10 +3819,10 @@ namespace SymeLor.GeoMarketing.Gui
                                 columns[i].FormulaString = FmtRes.Formula;
                             }
                         } else
-                        if (FmtRes.CalculationMode == ColumnCalculationMode.AggregationSum
-                            || FmtRes.CalculationMode == ColumnCalculationMode.LinkCount
+                        if (FmtRes.CalculationMode == ColumnCalculationMode.Addition
+                            || FmtRes.CalculationMode == ColumnCalculationMode.CumulativeUpwards
                             || FmtRes.CalculationMode == ColumnCalculationMode.Average
-                            || FmtRes.CalculationMode == ColumnCalculationMode.AggregationMaximum)
+                            || FmtRes.CalculationMode == ColumnCalculationMode.Extrema)
                         {
                             if (columns[i].IsLinkedIn)
                             {
@@ -3885,7 +3885,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                 if (FmtRes.LinkTouched)
                 {
-                    if (FmtRes.LinkColumnCalculationMode == ColumnCalculationMode.None)
+                    if (FmtRes.LinkColumnCalculationMode == ColumnCalculationMode.Standard)
                     {
                         if (columns[0].IsLinkedIn)
                         {
@@ -3904,7 +3904,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                         Column linkSource = linkSourceLayer.Columns[FmtRes.LinkSourceColumnKey];
                         if (linkSource == null
-                            && FmtRes.LinkColumnCalculationMode == ColumnCalculationMode.LinkCount)
+                            && FmtRes.LinkColumnCalculationMode == ColumnCalculationMode.CumulativeUpwards)
                         {
                             // special case: ObjectId is used in "CumulativeUpwards", so don't expect any columnKey!
                             linkSource = linkSourceLayer.Columns[0];
@@ -4400,7 +4400,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             Column col = _layer.Columns[selectedCol];
 
-            if (col.IsLocked || col.IsLinkedIn || col.CalculationMode == ColumnCalculationMode.Formula || col.IsAggregatedFromBelow)
+            if (col.IsLocked || col.IsLinkedIn || col.CalculationMode == ColumnCalculationMode.User || col.IsAggregatedFromBelow)
             {
                 _grid1.EditMode = false;
                 return;

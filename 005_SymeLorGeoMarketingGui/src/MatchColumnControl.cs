@@ -133,7 +133,7 @@ namespace SymeLor.GeoMarketing.Gui
 							// leaves the icon cell empty.
 							fpSpread1_Sheet1.Cells[row, 0].Value = ilTypes.Images[0]; //int
 							break;
-						case LayerColumnType.FloatingPoint:
+						case LayerColumnType.Double:
 							fpSpread1_Sheet1.Cells[row, 0].Value = ilTypes.Images[1]; //double
 							break;
 						case LayerColumnType.String:
@@ -443,7 +443,7 @@ namespace SymeLor.GeoMarketing.Gui
 					{
 						e.TipText = GuiManager.StringTable.Get("ImportTTInteger");
 					}
-					else if (((SourceColumnWrapper)fpSpread1_Sheet1.Cells[e.Row, 1].Value).ColumnType == LayerColumnType.FloatingPoint)
+					else if (((SourceColumnWrapper)fpSpread1_Sheet1.Cells[e.Row, 1].Value).ColumnType == LayerColumnType.Double)
 					{
 						e.TipText = GuiManager.StringTable.Get("ImportTTFloat");
 					}

@@ -27,8 +27,8 @@ namespace SymeLor.GeoMarketing.Gui
       tn2 = (Infragistics.Win.UltraWinTree.UltraTreeNode)y;
 
       //Always sort root folders: layouts on top
-      if (_ProjectExplorerControl.IsRootFolderKey(tn1.Key, Api.ProjectResourceType.Layout) && _ProjectExplorerControl.IsRootFolderKey(tn2.Key, Api.ProjectResourceType.Layer)) return -1;
-      if (_ProjectExplorerControl.IsRootFolderKey(tn1.Key, Api.ProjectResourceType.Layer) && _ProjectExplorerControl.IsRootFolderKey(tn2.Key, Api.ProjectResourceType.Layout)) return 1;
+      if (_ProjectExplorerControl.IsRootFolderKey(tn1.Key, Api.ProjectResourceType.OwnResource) && _ProjectExplorerControl.IsRootFolderKey(tn2.Key, Api.ProjectResourceType.PublicResource)) return -1;
+      if (_ProjectExplorerControl.IsRootFolderKey(tn1.Key, Api.ProjectResourceType.PublicResource) && _ProjectExplorerControl.IsRootFolderKey(tn2.Key, Api.ProjectResourceType.OwnResource)) return 1;
 
 
       bool bIsFolder1 = _ProjectExplorerControl.IsFolderNode(tn1);

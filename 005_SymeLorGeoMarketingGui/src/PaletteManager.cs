@@ -1325,7 +1325,7 @@ namespace SymeLor.GeoMarketing.Gui
                     res.GradientType = (RegioBrushGradientType)Enum.Parse(typeof(RegioBrushGradientType), x.GetAttribute("style"));
                     // The angle is present only for Linear and CenterToCorner gradients, the same
                     // condition under which writeGradientToXml writes it.
-                    if ((res.GradientType == RegioBrushGradientType.Linear) || (res.GradientType == RegioBrushGradientType.RectangleOut))
+                    if ((res.GradientType == RegioBrushGradientType.Linear) || (res.GradientType == RegioBrushGradientType.CenterToCorner))
                         res.GradientAngle = float.Parse(x.GetAttribute("linearangle"), CultureInfo.InvariantCulture);
                     x.Read();
                     while (!(x.Name.ToUpper(CultureInfo.InvariantCulture) == "GRADIENT"))
@@ -2105,7 +2105,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 gradient = new RgBrush();
                                 gradient.Type = RegioBrushType.Gradient;
                                 gradient.GradientType = (RegioBrushGradientType)Enum.Parse(typeof(RegioBrushGradientType), paletteReader.GetAttribute("style"));
-                                if ((gradient.GradientType == RegioBrushGradientType.Linear) || (gradient.GradientType == RegioBrushGradientType.RectangleOut))
+                                if ((gradient.GradientType == RegioBrushGradientType.Linear) || (gradient.GradientType == RegioBrushGradientType.CenterToCorner))
                                     gradient.GradientAngle = float.Parse(paletteReader.GetAttribute("linearangle"), CultureInfo.InvariantCulture);
                             }
                             else
@@ -2270,7 +2270,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             x.WriteStartElement("Gradient");
             x.WriteAttributeString("style", b.GradientType.ToString());
-            if ((b.GradientType == RegioBrushGradientType.Linear) || (b.GradientType == RegioBrushGradientType.RectangleOut))
+            if ((b.GradientType == RegioBrushGradientType.Linear) || (b.GradientType == RegioBrushGradientType.CenterToCorner))
                 x.WriteAttributeString("linearangle", b.GradientAngle.ToString(CultureInfo.InvariantCulture));
             x.WriteStartElement("StartColor");
             x.WriteAttributeString("alpha", b.ForeColor.A.ToString(CultureInfo.InvariantCulture));

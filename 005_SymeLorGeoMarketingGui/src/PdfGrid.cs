@@ -658,7 +658,7 @@ namespace SymeLor.GeoMarketing.Gui
         for (int j = 0; j < Report.ColumnIndices.Length; j++)
         {
           bool useAlignment = true;
-          if (layer.Columns[Report.ColumnIndices[j]].Type == LayerColumnType.String)
+          if (layer.Columns[Report.ColumnIndices[j]].Type == LayerColumnType.Text)
           {
             useAlignment = false;
           }
@@ -695,7 +695,7 @@ namespace SymeLor.GeoMarketing.Gui
         string s = "";
         row.KeepWithNext = true;
         row.KeepSolid = true;
-        if (col.Type == LayerColumnType.FloatingPoint)
+        if (col.Type == LayerColumnType.Decimal)
         {
           s = col.Maximum.ToString("N" + col.DecimalPlaces);
         }
@@ -728,7 +728,7 @@ namespace SymeLor.GeoMarketing.Gui
         string s = "";
         row.KeepWithNext = true;
         row.KeepSolid = true;
-        if (col.Type == LayerColumnType.FloatingPoint)
+        if (col.Type == LayerColumnType.Decimal)
         {
           s = col.Minimum.ToString("N" + col.DecimalPlaces);
         }
@@ -761,7 +761,7 @@ namespace SymeLor.GeoMarketing.Gui
         string s = "";
         row.KeepWithNext = true;
         row.KeepSolid = true;
-        if (col.Type == LayerColumnType.FloatingPoint)
+        if (col.Type == LayerColumnType.Decimal)
         {
           s = col.Average.ToString("N" + col.DecimalPlaces);
         }
@@ -794,7 +794,7 @@ namespace SymeLor.GeoMarketing.Gui
         string s = "";
         row.KeepWithNext = true;
         row.KeepSolid = true;
-        if (col.Type == LayerColumnType.FloatingPoint)
+        if (col.Type == LayerColumnType.Decimal)
         {
           s = col.Sum.ToString("N" + col.DecimalPlaces);
         }
@@ -856,7 +856,7 @@ namespace SymeLor.GeoMarketing.Gui
         for (int j = 0; j < columnNames.Length; j++)
         {
           bool useAlignment = true;
-          if (layer.Columns[columnNames[j]].Type == LayerColumnType.String)
+          if (layer.Columns[columnNames[j]].Type == LayerColumnType.Text)
           {
             useAlignment = false;
           }
@@ -911,7 +911,7 @@ namespace SymeLor.GeoMarketing.Gui
               Column layerColumn = layer.Columns[columnNames[column]];
               string content = layer.GetFormattedValue(l, layerColumn.Index);
               bool useAlignment = true;
-              if (layerColumn.Type == LayerColumnType.String)
+              if (layerColumn.Type == LayerColumnType.Text)
               {
                 useAlignment = false;
               }
@@ -955,7 +955,7 @@ namespace SymeLor.GeoMarketing.Gui
         IGridCell cell = row.AddCell();
         _CellFormat.FillCell(cell, GuiManager.StringTable.Get("frmStatisticsMaximum"), false);
         cell = row.AddCell();
-        if (col.Type == LayerColumnType.FloatingPoint)
+        if (col.Type == LayerColumnType.Decimal)
         {
           s = col.Maximum.ToString("N" + col.DecimalPlaces);
         }
@@ -972,7 +972,7 @@ namespace SymeLor.GeoMarketing.Gui
         cell = row.AddCell();
         _CellFormat.FillCell(cell, GuiManager.StringTable.Get("frmStatisticsMinimum"), false);
         cell = row.AddCell();
-        if (col.Type == LayerColumnType.FloatingPoint)
+        if (col.Type == LayerColumnType.Decimal)
         {
           s = col.Minimum.ToString("N" + col.DecimalPlaces);
         }
@@ -988,7 +988,7 @@ namespace SymeLor.GeoMarketing.Gui
         cell = row.AddCell();
         _CellFormat.FillCell(cell, GuiManager.StringTable.Get("frmStatisticsAverage"), false);
         cell = row.AddCell();
-        if (col.Type == LayerColumnType.FloatingPoint)
+        if (col.Type == LayerColumnType.Decimal)
         {
           s = col.Average.ToString("N" + col.DecimalPlaces);
         }
@@ -1004,7 +1004,7 @@ namespace SymeLor.GeoMarketing.Gui
         cell = row.AddCell();
         _CellFormat.FillCell(cell, GuiManager.StringTable.Get("frmStatisticsSum"), false);
         cell = row.AddCell();
-        if (col.Type == LayerColumnType.FloatingPoint)
+        if (col.Type == LayerColumnType.Decimal)
         {
           s = col.Sum.ToString("N" + col.DecimalPlaces);
         }
@@ -1062,7 +1062,7 @@ namespace SymeLor.GeoMarketing.Gui
         for (int i = 0; i < columnIndices.Length; i++)
         {
           bool useAlignment = true;
-          if (layer.Columns[columnIndices[i]].Type == LayerColumnType.String)
+          if (layer.Columns[columnIndices[i]].Type == LayerColumnType.Text)
           {
             useAlignment = false;
           }
@@ -1126,7 +1126,7 @@ namespace SymeLor.GeoMarketing.Gui
               Column layerColumn = layer.Columns[columnIndices[column]];
               string content = layer.GetFormattedValue(n, layerColumn.Index);
               bool useAlignment = true;
-              if (layerColumn.Type == LayerColumnType.String)
+              if (layerColumn.Type == LayerColumnType.Text)
               {
                 useAlignment = false;
               }
@@ -1183,7 +1183,7 @@ namespace SymeLor.GeoMarketing.Gui
             // the whole layer is passed on.
             col.Layer.CalcStatistics(col.Index, objectKeys, out sum, out minimum, out maximum);
 
-            if (col.Type == LayerColumnType.FloatingPoint)
+            if (col.Type == LayerColumnType.Decimal)
             {
               s = maximum.ToString("N" + col.DecimalPlaces);
             }
@@ -1222,7 +1222,7 @@ namespace SymeLor.GeoMarketing.Gui
             decimal sum;
             col.Layer.CalcStatistics(col.Index, objectKeys, out sum, out minimum, out maximum);
 
-            if (col.Type == LayerColumnType.FloatingPoint)
+            if (col.Type == LayerColumnType.Decimal)
             {
               s = minimum.ToString("N" + col.DecimalPlaces);
             }
@@ -1261,7 +1261,7 @@ namespace SymeLor.GeoMarketing.Gui
             decimal sum;
             col.Layer.CalcStatistics(col.Index, objectKeys, out sum, out minimum, out maximum);
 
-            if (col.Type == LayerColumnType.FloatingPoint)
+            if (col.Type == LayerColumnType.Decimal)
             {
               // The average here is the sum over the selected objects divided by their count, not
               // col.Average, so it matches the rows above; Math.Max keeps an empty selection from
@@ -1303,7 +1303,7 @@ namespace SymeLor.GeoMarketing.Gui
             decimal sum;
             col.Layer.CalcStatistics(col.Index, objectKeys, out sum, out minimum, out maximum);
 
-            if (col.Type == LayerColumnType.FloatingPoint)
+            if (col.Type == LayerColumnType.Decimal)
             {
               s = sum.ToString("N" + col.DecimalPlaces);
             }

@@ -141,7 +141,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     // row's pass, and in the first row they stay null.
                                     if( num == 0 )
                                         data[i] = " ";
-                                    else if( col.Type == LayerColumnType.FloatingPoint )
+                                    else if( col.Type == LayerColumnType.Double )
                                         data[i] = max.ToString( "N" + col.DecimalPlaces );
                                     else if( col.Type == LayerColumnType.Integer )
                                         data[i] = max.ToString( "N0" );
@@ -158,7 +158,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     int num = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
                                     if( num == 0 )
                                         data[i] = " ";
-                                    else if( col.Type == LayerColumnType.FloatingPoint )
+                                    else if( col.Type == LayerColumnType.Double )
                                         data[i] = min.ToString( "N" + col.DecimalPlaces );
                                     else if( col.Type == LayerColumnType.Integer )
                                         data[i] = min.ToString( "N0" );
@@ -175,7 +175,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     int num = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
                                     if( num == 0 )
                                         data[i] = " ";
-                                    else if( col.Type == LayerColumnType.FloatingPoint )
+                                    else if( col.Type == LayerColumnType.Double )
                                         data[i] = ( sum / num ).ToString( "N" + col.DecimalPlaces );
                                     else if( col.Type == LayerColumnType.Integer )
                                         data[i] = ( sum / num ).ToString( "N0" );
@@ -192,7 +192,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     int num = col.Layer.CalcStatistics( col.Index, objectKeys, out sum, out min, out max );
                                     if( num == 0 )
                                         data[i] = " ";
-                                    else if( col.Type == LayerColumnType.FloatingPoint )
+                                    else if( col.Type == LayerColumnType.Double )
                                         data[i] = sum.ToString( "N" + col.DecimalPlaces );
                                     else if( col.Type == LayerColumnType.Integer )
                                         data[i] = ( sum ).ToString( "N0" );

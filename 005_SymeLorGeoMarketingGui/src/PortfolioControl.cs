@@ -738,15 +738,15 @@ namespace SymeLor.GeoMarketing.Gui
 
                             // Only choropleth, boxplot and bubble-chart layers draw a preview. Any
                             // other layer type shows counts only.
-                            if (_LayerType == LayerType.Polygon)
+                            if (_LayerType == LayerType.LAYERTYPE_CHOROPLETH)
                             {
                                 _Brushes[x, y].DrawTo(gr, PreviewBackground.None);
                             }
-                            else if (_LayerType == LayerType.Line)
+                            else if (_LayerType == LayerType.LAYERTYPE_BOXPLOT)
                             {
                                 _Pens[x, y].DrawTo(gr, PreviewBackground.None);
                             }
-                            else if (_LayerType == LayerType.Point)
+                            else if (_LayerType == LayerType.LAYERTYPE_BUBBLECHART)
                             {
                                 _Symbols[x, y].DrawTo(gr, false, PreviewBackground.None, false);
                             }
@@ -821,7 +821,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     switch (_LayerType)
                     {
-                        case LayerType.Polygon:
+                        case LayerType.LAYERTYPE_CHOROPLETH:
                             // A null result leaves the cell unchanged and raises no event.
                             RgBrush resultBrush = Dialogs.PickBrush(this.ParentForm, panel1, _Brushes[_Clicked.X, _Clicked.Y]);
                             if (resultBrush != null)
@@ -831,7 +831,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 fireAttributeChanged();
                             }
                             break;
-                        case LayerType.Line:
+                        case LayerType.LAYERTYPE_BOXPLOT:
                             RgPen resultPen = Dialogs.PickPen(this.ParentForm, (Control)sender, _Pens[_Clicked.X, _Clicked.Y]);
                             if (resultPen != null)
                             {
@@ -844,7 +844,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 fireAttributeChanged();
                             }
                             break;
-                        case LayerType.Point:
+                        case LayerType.LAYERTYPE_BUBBLECHART:
                             RgSymbol resultSymbol = Dialogs.PickSymbol(this.ParentForm, (Control)sender, _Symbols[_Clicked.X, _Clicked.Y], true);
                             if (resultSymbol != null)
                             {
@@ -882,7 +882,7 @@ namespace SymeLor.GeoMarketing.Gui
                             brushes = _FormColorRampSelect.GetBrushes();
                             switch (_LayerType)
                             {
-                                case LayerType.Polygon:
+                                case LayerType.LAYERTYPE_CHOROPLETH:
                                     for (int x = 0; x < _Columns; x++)
                                     {
                                         // The ramp brush replaces the cell's brush, while pens and
@@ -891,13 +891,13 @@ namespace SymeLor.GeoMarketing.Gui
                                         _Brushes[x, _Clicked.Y] = brushes[x];
                                     }
                                     break;
-                                case LayerType.Line:
+                                case LayerType.LAYERTYPE_BOXPLOT:
                                     for (int x = 0; x < _Columns; x++)
                                     {
                                         _Pens[x, _Clicked.Y][0].ForeColor = brushes[x].ForeColor;
                                     }
                                     break;
-                                case LayerType.Point:
+                                case LayerType.LAYERTYPE_BUBBLECHART:
                                     for (int x = 0; x < _Columns; x++)
                                     {
                                         _Symbols[x, _Clicked.Y].UsesOriginalColor = false;
@@ -917,20 +917,20 @@ namespace SymeLor.GeoMarketing.Gui
                             brushes = _FormColorRampSelect.GetBrushes();
                             switch (_LayerType)
                             {
-                                case LayerType.Polygon:
+                                case LayerType.LAYERTYPE_CHOROPLETH:
                                     for (int y = 0; y < _Rows; y++)
                                     {
                                         // Ramp colour 0 goes to internal row 0, the top row.
                                         _Brushes[_Clicked.X, y] = brushes[y];
                                     }
                                     break;
-                                case LayerType.Line:
+                                case LayerType.LAYERTYPE_BOXPLOT:
                                     for (int y = 0; y < _Rows; y++)
                                     {
                                         _Pens[_Clicked.X, y][0].ForeColor = brushes[y].ForeColor;
                                     }
                                     break;
-                                case LayerType.Point:
+                                case LayerType.LAYERTYPE_BUBBLECHART:
                                     for (int y = 0; y < _Rows; y++)
                                     {
                                         _Symbols[_Clicked.X, y].UsesOriginalColor = false;
@@ -958,19 +958,19 @@ namespace SymeLor.GeoMarketing.Gui
                             {
                                 switch (_LayerType)
                                 {
-                                    case LayerType.Polygon:
+                                    case LayerType.LAYERTYPE_CHOROPLETH:
                                         for (int ix = 0; ix < _Columns; ix++)
                                         {
                                             _Brushes[ix, ix] = brushes[ix];
                                         }
                                         break;
-                                    case LayerType.Line:
+                                    case LayerType.LAYERTYPE_BOXPLOT:
                                         for (int ix = 0; ix < _Columns; ix++)
                                         {
                                             _Pens[ix, ix][0].ForeColor = brushes[ix].ForeColor;
                                         }
                                         break;
-                                    case LayerType.Point:
+                                    case LayerType.LAYERTYPE_BUBBLECHART:
                                         for (int ix = 0; ix < _Columns; ix++)
                                         {
                                             _Symbols[ix, ix].UsesOriginalColor = false;
@@ -984,7 +984,7 @@ namespace SymeLor.GeoMarketing.Gui
                             {
                                 switch (_LayerType)
                                 {
-                                    case LayerType.Point:
+                                    case LayerType.LAYERTYPE_BUBBLECHART:
                                         for (int ix = 0; ix < _Columns; ix++)
                                         {
                                             _Symbols[ix, _Columns - ix - 1].UsesOriginalColor = false;
@@ -992,7 +992,7 @@ namespace SymeLor.GeoMarketing.Gui
                                             _Symbols[ix, _Columns - ix - 1].Color = brushes[ix].ForeColor;
                                         }
                                         break;
-                                    case LayerType.Polygon:
+                                    case LayerType.LAYERTYPE_CHOROPLETH:
                                         for (int ix = 0; ix < _Columns; ix++)
                                         {
                                             // Only ForeColor is copied here, so each cell keeps
@@ -1001,7 +1001,7 @@ namespace SymeLor.GeoMarketing.Gui
                                             _Brushes[ix, _Columns - ix - 1].ForeColor = brushes[ix].ForeColor;
                                         }
                                         break;
-                                    case LayerType.Line:
+                                    case LayerType.LAYERTYPE_BOXPLOT:
                                         for (int ix = 0; ix < _Columns; ix++)
                                         {
                                             _Pens[ix, _Columns - ix - 1][0].ForeColor = brushes[ix].ForeColor;

@@ -114,22 +114,22 @@ namespace SymeLor.GeoMarketing.Gui
 			_Initializing=true;			
 			switch (rbm)
 			{
-				case RangeBoundsMode.GreaterA :
+				case RangeBoundsMode.GreaterLow :
 					cbRangeMode.SelectedIndex=0;
 					break;
-				case RangeBoundsMode.SmallerA :
+				case RangeBoundsMode.LessHigh :
 					cbRangeMode.SelectedIndex=1;
 					break;
-                case RangeBoundsMode.GreaterEqualA:
+                case RangeBoundsMode.GreaterEqualLow:
 					cbRangeMode.SelectedIndex=2;
 					break;
-				case RangeBoundsMode.SmallerEqualA :
+				case RangeBoundsMode.LessEqualHigh :
 					cbRangeMode.SelectedIndex=3;
 					break;
-				case RangeBoundsMode.GreaterEqualA_SmallerB:
+				case RangeBoundsMode.GreaterEqualLow_LessHigh:
 					cbRangeMode.SelectedIndex=4;
 					break;
-                case RangeBoundsMode.GreaterA_SmallerEqualB:
+                case RangeBoundsMode.GreaterLow_LessEqualHigh:
 					cbRangeMode.SelectedIndex=5;
 					break;
 			}
@@ -524,27 +524,27 @@ namespace SymeLor.GeoMarketing.Gui
 				switch (cbRangeMode.SelectedIndex)
 				{
 					case 0 :
-						rbm = RangeBoundsMode.GreaterA;
+						rbm = RangeBoundsMode.GreaterLow;
 						break;
 					case 1 :
-						rbm = RangeBoundsMode.SmallerA;
+						rbm = RangeBoundsMode.LessHigh;
 						break;
 					case 2 :
-						rbm = RangeBoundsMode.GreaterEqualA;
+						rbm = RangeBoundsMode.GreaterEqualLow;
 						break;
 					case 3 :
-						rbm = RangeBoundsMode.SmallerEqualA;
+						rbm = RangeBoundsMode.LessEqualHigh;
 						break;
 					case 4 :
-						rbm = RangeBoundsMode.GreaterEqualA_SmallerB;
+						rbm = RangeBoundsMode.GreaterEqualLow_LessHigh;
 						break;
 					case 5 :
-						rbm = RangeBoundsMode.GreaterA_SmallerEqualB;
+						rbm = RangeBoundsMode.GreaterLow_LessEqualHigh;
 						break;
 					default :
                         // SelectedIndex is -1 when nothing is selected, and that case falls back
                         // to LessEqualHigh.
-                        rbm = RangeBoundsMode.SmallerEqualA;
+                        rbm = RangeBoundsMode.LessEqualHigh;
 						break;
 				}
 				if (this.RangeBoundsModeChanged != null) RangeBoundsModeChanged(rbm);

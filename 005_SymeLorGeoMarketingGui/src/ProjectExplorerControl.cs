@@ -2164,7 +2164,7 @@ namespace SymeLor.GeoMarketing.Gui
                     if (tvResources.SelectedNodes.Count > 0)
                     {
                         UltraTreeNode utn = tvResources.SelectedNodes[0];
-                        if ((utn.Tag is Layer) && (((Layer)utn.Tag).Type == LayerType.Polygon))
+                        if ((utn.Tag is Layer) && (((Layer)utn.Tag).Type == LayerType.Area))
                         {
                             _LayerContextMenu.Tools["CreateCentroidLayer"].SharedProps.Enabled = true;
                             _LayerContextMenu.Tools["CreateCentroidLayer"].SharedProps.Visible = true;
@@ -3423,7 +3423,7 @@ namespace SymeLor.GeoMarketing.Gui
                         return LayerTypePointLock;
                     case LayerType.Line:
                         return LayerTypeLineLock;
-                    case LayerType.Polygon:
+                    case LayerType.Area:
                         return layer.IsSegmented ? LayerTypeRegion : LayerTypeArea;
                     case LayerType.Object:
                         return LayerTypeObject;
@@ -3439,7 +3439,7 @@ namespace SymeLor.GeoMarketing.Gui
                             return LayerTypePoint;
                         case LayerType.Line:
                             return LayerTypeLine;
-                        case LayerType.Polygon:
+                        case LayerType.Area:
                             return layer.IsSegmented ? LayerTypeRegion : LayerTypeArea;
                         case LayerType.Object:
                             return LayerTypeObject;
@@ -3453,7 +3453,7 @@ namespace SymeLor.GeoMarketing.Gui
                             return LayerTypePoint;
                         case LayerType.Line:
                             return LayerTypeLine;
-                        case LayerType.Polygon:
+                        case LayerType.Area:
                             return layer.IsSegmented ? LayerTypeRegionActive : LayerTypeAreaActive;
                         case LayerType.Object:
                             return LayerTypeObject;

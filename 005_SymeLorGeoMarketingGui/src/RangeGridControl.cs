@@ -62,8 +62,8 @@ namespace SymeLor.GeoMarketing.Gui
         public const SymeLor.GeoMarketing.Api.RangeBoundsMode SmallerA = SymeLor.GeoMarketing.Api.RangeBoundsMode.SmallerA;
         public const SymeLor.GeoMarketing.Api.RangeBoundsMode GreaterEqualA = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA;
         public const SymeLor.GeoMarketing.Api.RangeBoundsMode SmallerEqualA = SymeLor.GeoMarketing.Api.RangeBoundsMode.SmallerEqualA;
-        public const SymeLor.GeoMarketing.Api.RangeBoundsMode IncAExcB = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
-        public const SymeLor.GeoMarketing.Api.RangeBoundsMode ExcAIncB = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
+        public const SymeLor.GeoMarketing.Api.RangeBoundsMode IncAExcB = SymeLor.GeoMarketing.Api.RangeBoundsMode.IncAExcB;
+        public const SymeLor.GeoMarketing.Api.RangeBoundsMode ExcAIncB = SymeLor.GeoMarketing.Api.RangeBoundsMode.ExcAIncB;
 
         public const string BRUSH = "RgBrush";
         public const string PEN = "RgPen";
@@ -456,12 +456,12 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     fpSpread1_Sheet1.Columns[1].Label = "\U00002264 a" + _UnitString;                    
                 }
-                else if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB)
+                else if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.IncAExcB)
                 {
                     fpSpread1_Sheet1.Columns[0].Label = "\U00002265 a" + _UnitString; //">="
                     fpSpread1_Sheet1.Columns[1].Label = "< b" + _UnitString;                    
                 }
-                else if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB)
+                else if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.ExcAIncB)
                 {
                     fpSpread1_Sheet1.Columns[0].Label = "> a" + _UnitString;
                     fpSpread1_Sheet1.Columns[1].Label = "\U00002264 b" + _UnitString; //"<="
@@ -493,7 +493,7 @@ namespace SymeLor.GeoMarketing.Gui
                 if (_CountColVisible)
                 {
                     fpSpread1_Sheet1.Columns[3].Visible = true;
-                    if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB || _RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB)
+                    if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.IncAExcB || _RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.ExcAIncB)
                     {
                         fpSpread1_Sheet1.Columns[0].Visible = true;
                         fpSpread1_Sheet1.Columns[1].Visible = true;
@@ -527,7 +527,7 @@ namespace SymeLor.GeoMarketing.Gui
                 else
                 {
                     fpSpread1_Sheet1.Columns[3].Visible = false;
-                    if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB || _RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB)
+                    if (_RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.IncAExcB || _RangeBoundsMode == SymeLor.GeoMarketing.Api.RangeBoundsMode.ExcAIncB)
                     {
                         fpSpread1_Sheet1.Columns[0].Visible = true;
                         fpSpread1_Sheet1.Columns[1].Visible = true;

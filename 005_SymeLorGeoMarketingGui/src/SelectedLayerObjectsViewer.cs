@@ -866,7 +866,7 @@ namespace SymeLor.GeoMarketing.Gui
         {            
             int column = _grid1.ActiveSheet.ActiveCell.Column.Index;
             Column c = _layer.Columns[column];
-            if (c.IsLocked || c.IsLinkedIn || c.CalculationMode == ColumnCalculationMode.Formula || c.IsAggregatedFromBelow)
+            if (c.IsLocked || c.IsLinkedIn || c.CalculationMode == ColumnCalculationMode.Calculated || c.IsAggregatedFromBelow)
                 _grid1.EditMode = false;
         }
 
@@ -1667,21 +1667,21 @@ namespace SymeLor.GeoMarketing.Gui
                          {
                              switch (changes[j])
                              {
-                                 case ColumnChangeEventInfo.Type:
+                                 case ColumnChangeEventInfo.Columntype:
                                      break;
-                                 case ColumnChangeEventInfo.CalculationMode:
+                                 case ColumnChangeEventInfo.Calcmode:
                                      break;             
-                                 case ColumnChangeEventInfo.OwnerStatusChanged:
+                                 case ColumnChangeEventInfo.Kind:
                                      break;
-                                 case ColumnChangeEventInfo.Locked:
+                                 case ColumnChangeEventInfo.IdColumn:
                                      break;
                                  case ColumnChangeEventInfo.Name:
                                      RefreshColumnName(column);
                                      break;
-                                 case ColumnChangeEventInfo.MultiLine:
+                                 case ColumnChangeEventInfo.Multiline:
                                      RefreshColumnMultiLine(column);
                                      break;
-                                 case ColumnChangeEventInfo.DecimalPlaces:
+                                 case ColumnChangeEventInfo.Decimals:
                                      RefreshColumnDecCount(column);
                                      break;
                                 case ColumnChangeEventInfo.ShowSeparator:
@@ -1903,7 +1903,7 @@ namespace SymeLor.GeoMarketing.Gui
                 LayerColumnType colType = _layer.Columns[index].Type;
                 switch (colType)
                 {
-                    case LayerColumnType.String:
+                    case LayerColumnType.Text:
                         {
                             TextCellType textcell1 = new TextCellType();
                             _grid1.ActiveSheet.Columns[index].CellType = textcell1;
@@ -1919,7 +1919,7 @@ namespace SymeLor.GeoMarketing.Gui
                             _grid1.ActiveSheet.Columns[index].HorizontalAlignment = CellHorizontalAlignment.Right;
                             break;
                         }
-                    case LayerColumnType.FloatingPoint:
+                    case LayerColumnType.Real:
                         {
                             MyNumericCellType numbercell1 = new MyNumericCellType(_layer, index, true, _layer.Columns[index].DisplayStyleShowsText);
                             _grid1.ActiveSheet.Columns[index].CellType = numbercell1;

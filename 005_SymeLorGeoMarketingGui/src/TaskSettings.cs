@@ -26,7 +26,7 @@ namespace SymeLor.GeoMarketing.Gui
         internal static string _taskLocationRanking_LastUsedDataLayerColumn = "";
         internal static GeoMarketing.Shared.IsochronCalcMode _taskLocationRanking_ZoneCalcMode = GeoMarketing.Shared.IsochronCalcMode.Kilometers;
         internal static int _taskLocationRanking_DistanceOrTime = 10;
-        internal static GeoMarketing.Shared.SpeedProfileType _taskLocationRanking_SpeedProfileType = GeoMarketing.Shared.SpeedProfileType.MediumCar;
+        internal static GeoMarketing.Shared.SpeedProfileType _taskLocationRanking_SpeedProfileType = GeoMarketing.Shared.SpeedProfileType.DefaultCar;
         internal static string _taskLocationRanking_SpeedProfileName = null;
         internal static GeoMarketing.Shared.IsochronOverlapMode _taskLocationRanking_ZoneType = GeoMarketing.Shared.IsochronOverlapMode.NearestCenter;
         internal static string[] _taskLocationRanking_RoutingProviderNames = new string[] { };
@@ -231,7 +231,7 @@ namespace SymeLor.GeoMarketing.Gui
                 _taskLocationRanking_LastUsedDataLayerColumn = "";
                 _taskLocationRanking_ZoneCalcMode = GeoMarketing.Shared.IsochronCalcMode.Kilometers;
                 _taskLocationRanking_DistanceOrTime = 10;
-                _taskLocationRanking_SpeedProfileType = GeoMarketing.Shared.SpeedProfileType.MediumCar;
+                _taskLocationRanking_SpeedProfileType = GeoMarketing.Shared.SpeedProfileType.DefaultCar;
                 _taskLocationRanking_ZoneType = GeoMarketing.Shared.IsochronOverlapMode.NearestCenter;
                 _taskLocationRanking_ZoneSmoothingFactor = 0;
                 _taskLocationRanking_MakeZonesCompact = true;

@@ -1007,7 +1007,7 @@ namespace SymeLor.GeoMarketing.Gui
 				// The popup appears only when neither the application-wide lock nor this control's
 				// own lock is set.
 				if (e.Button == MouseButtons.Right &&
-					!this._GuiManager.IsContextMenuLocked(ApplicationContextMenu.TemplateExplorer) &&
+					!this._GuiManager.IsContextMenuLocked(ApplicationContextMenu.WfTreeControlContext) &&
 					!this._ContextMenuLocked)
 				{
 					this._ContextMenu.ShowPopup();

@@ -124,10 +124,10 @@ namespace SymeLor.GeoMarketing.Gui
                 tool.Checked = GuiComponentAccessor.Instance.Navigation.IsVisible(NavigationElementType.TemplateExplorer);
 
                 tool = ((StateButtonTool)_ToolbarsMngr.Tools["ViewInfoBrowser"]);
-                tool.Checked = _GuiManager.MainForm.IsDockableComponentVisible(DockableComponent.InfoBrowser);
+                tool.Checked = _GuiManager.MainForm.IsDockableComponentVisible(DockableComponent.Infobrowser);
 
                 tool = ((StateButtonTool)_ToolbarsMngr.Tools["ViewFormatAndAnalysisToggle"]);
-                tool.Checked = _GuiManager.MainForm.IsDockableComponentVisible(DockableComponent.Presentation);
+                tool.Checked = _GuiManager.MainForm.IsDockableComponentVisible(DockableComponent.FormatMapcolorWindow);
                 _ClickEnabled = b;
             }
             else if (e.Tool.Key == "MapPerspective")

@@ -248,7 +248,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 bool bCustomerLayerFound = false;
                                 foreach (Layer layer in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
                                 {
-                                    if (layer.Type == LayerType.Table)
+                                    if (layer.Type == LayerType.CustomerTable)
                                     {
                                         bCustomerLayerFound = true;
                                         break;

@@ -449,7 +449,7 @@ namespace SymeLor.GeoMarketing.Gui
 			tool = (StateButtonTool)_ToolbarsMngr.Tools["ViewInfoBrowser"];
 			tool.Checked = _GuiManager.MainForm.IsDockableComponentVisible(DockableComponent.InfoBrowser);
 			tool = (StateButtonTool)_ToolbarsMngr.Tools["ViewFormatAndAnalysisToggle"];
-			tool.Checked = _GuiManager.MainForm.IsDockableComponentVisible(DockableComponent.Presentation);
+			tool.Checked = _GuiManager.MainForm.IsDockableComponentVisible(DockableComponent.FormatAndAnalysis);
 			tool = (StateButtonTool)_ToolbarsMngr.Tools["SnapToElements"];
 			tool.Checked = GuiComponentAccessor.Instance.RegioApplication.Settings.SnapOnLayoutElements;
 			tool = (StateButtonTool)_ToolbarsMngr.Tools["SnapToGrid"];

@@ -77,8 +77,8 @@ namespace SymeLor.GeoMarketing.Gui
 			// layers of the two potential types are preselected.
 			if (GuiComponentAccessor.Instance.ActivatedLayerTable != null)
 			{
-				if (GuiComponentAccessor.Instance.ActivatedLayerTable.Type == LayerType.Polygon 
-						|| GuiComponentAccessor.Instance.ActivatedLayerTable.Type == LayerType.Polygon)
+				if (GuiComponentAccessor.Instance.ActivatedLayerTable.Type == LayerType.PixelPlus50urDeResCalcPot 
+						|| GuiComponentAccessor.Instance.ActivatedLayerTable.Type == LayerType.MultiPixelPlus50urDeResCalcPot)
 				{
 					preselectedLayer = GuiComponentAccessor.Instance.ActivatedLayerTable;
 				}
@@ -86,8 +86,8 @@ namespace SymeLor.GeoMarketing.Gui
 			
 			if (preselectedLayer == null && GuiComponentAccessor.Instance.ActivatedWorkLayer != null)
 			{
-				if (GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer.Type == LayerType.Polygon 
-						|| GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer.Type == LayerType.Polygon)
+				if (GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer.Type == LayerType.PixelPlus50urDeResCalcPot 
+						|| GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer.Type == LayerType.MultiPixelPlus50urDeResCalcPot)
 				{
 					preselectedLayer = GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer;
 				}
@@ -96,7 +96,7 @@ namespace SymeLor.GeoMarketing.Gui
 			//sonst normale Suche nach geeigneten Layern
 			foreach (SymeLor.GeoMarketing.Api.Layer layer in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
 			{
-				if (layer.Type == LayerType.Polygon || layer.Type == LayerType.Polygon  )
+				if (layer.Type == LayerType.PixelPlus50urDeResCalcPot || layer.Type == LayerType.MultiPixelPlus50urDeResCalcPot  )
 				{
 					bool closeAfterUse = false;
 					try

@@ -209,7 +209,7 @@ namespace SymeLor.GeoMarketing.Gui
 						cell.DecimalPlaces = 0;
 						fpSpread1_Sheet1.Columns[0].CellType = cell;
 					} 
-					else if (col.Type == LayerColumnType.FloatingPoint)
+					else if (col.Type == LayerColumnType.Decimal)
 					{
 						NumberCellType cell = new NumberCellType();
 						cell.DecimalPlaces = col.DecimalPlaces;
@@ -251,7 +251,7 @@ namespace SymeLor.GeoMarketing.Gui
 						cell.DecimalPlaces = 0;
 						fpSpread1_Sheet1.Columns[i + start].CellType = cell;
 					} 
-					else if (col.Type == LayerColumnType.FloatingPoint)
+					else if (col.Type == LayerColumnType.Decimal)
 					{
 						NumberCellType cell = new NumberCellType();
 						cell.DecimalPlaces = col.DecimalPlaces;

@@ -213,7 +213,7 @@ namespace SymeLor.GeoMarketing.Gui
                             // number format, for example 2.5 rather than 2,5 for decimals.
                             countColumn.FormulaString = "if("+Tools.ColumnIndexToCode(((GeoMarketing.Api.Column)cbSourceColumns.SelectedItem).Index)+"=="+value.ToString(System.Globalization.CultureInfo.InvariantCulture)+", 1, 0)";
                         }
-                        else if (((GeoMarketing.Api.Column)cbSourceColumns.SelectedItem).Type == GeoMarketing.Api.LayerColumnType.FloatingPoint)
+                        else if (((GeoMarketing.Api.Column)cbSourceColumns.SelectedItem).Type == GeoMarketing.Api.LayerColumnType.Decimal)
                         {
                             double value = (double)fpSpread1_Sheet1.Cells[i, 1].Value;
                             countColumn.FormulaString = "if(" + Tools.ColumnIndexToCode(((GeoMarketing.Api.Column)cbSourceColumns.SelectedItem).Index) + "==" + value.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", 1, 0)";

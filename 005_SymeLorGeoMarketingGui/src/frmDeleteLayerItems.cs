@@ -69,7 +69,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 // Several map layers can share one Layer, so it is added only once. Only regular
                 // layers can be the source.
-                if (!cbLayer.Items.Contains(ml.Layer) && ml.Layer.Type == LayerType.Polygon)
+                if (!cbLayer.Items.Contains(ml.Layer) && ml.Layer.Type == LayerType.Regular)
                     cbLayer.Items.Add(ml.Layer);
             }
 
@@ -97,7 +97,7 @@ namespace SymeLor.GeoMarketing.Gui
                 // To prevent RegExp Gkv Layer to be deleted, 
                 // we removed its possibility to be selected in the Combo of the deleted layers. 
                 if (!ckbCutLayers.Items.Contains(ml.Layer.BaseLayer) 
-                    && ml.Layer.BaseLayer.Type != LayerType.Unknown)
+                    && ml.Layer.BaseLayer.Type != LayerType.RegExp)
                     ckbCutLayers.Items.Add(ml.Layer.BaseLayer);
             }
 

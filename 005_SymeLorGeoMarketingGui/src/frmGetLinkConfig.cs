@@ -152,18 +152,18 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         ColumnCalculationMode[] _NumericModes = new ColumnCalculationMode[] {
             ColumnCalculationMode.LinkSum,
-            ColumnCalculationMode.LinkFirstValue, 
+            ColumnCalculationMode.FirstValue, 
             ColumnCalculationMode.LinkMaximum,
             ColumnCalculationMode.LinkMinimum, 
             ColumnCalculationMode.LinkAverage, 
-            ColumnCalculationMode.LinkCount };
+            ColumnCalculationMode.PivotCount };
 
         /// <summary>
         /// Index 1 here is LinkCount, which Initialize uses as the fallback for string columns.
         /// </summary>
         ColumnCalculationMode[] _StringModes = new ColumnCalculationMode[] {
-            ColumnCalculationMode.LinkFirstValue, 
-            ColumnCalculationMode.LinkCount };
+            ColumnCalculationMode.FirstValue, 
+            ColumnCalculationMode.PivotCount };
 
         #endregion
 
@@ -338,19 +338,19 @@ namespace SymeLor.GeoMarketing.Gui
                 this.SourceLayer.IsOwnerLayerOf(this._TargetLayer))
             {
                 cbRelationType.Items.Add(GuiManager.StringTable.Get("LinkTypeHierarchy"));
-                _AvailableRelationTypes.Add(RelationType.AggregationHierarchy);
+                _AvailableRelationTypes.Add(RelationType.Hierarchy);
             }
 
             // geo position is available if source can have geo position
-            if (this.SourceLayer.Type != LayerType.Table &&
-                this._TargetLayer.Type != LayerType.Table)
+            if (this.SourceLayer.Type != LayerType.GridPoint &&
+                this._TargetLayer.Type != LayerType.GridPoint)
             {
                 // GeoPosition is allowed when the source holds polygons, or when point data is
                 // placed into polygons. For example, Point to Polygon is allowed, but Polygon to Point
                 // needs the source to be Polygon.
-                if (this.SourceLayer.Type == LayerType.Polygon ||   // Polygon data
-                    (this.SourceLayer.Type == LayerType.Point &&    // TPP
-                    this._TargetLayer.Type == LayerType.Polygon))  // Polygons
+                if (this.SourceLayer.Type == LayerType.Area ||   // Polygon data
+                    (this.SourceLayer.Type == LayerType.Spot &&    // TPP
+                    this._TargetLayer.Type == LayerType.Area))  // Polygons
                 {
                     cbRelationType.Items.Add(GuiManager.StringTable.Get("LinkTypeGeoPosition"));
                     _AvailableRelationTypes.Add(RelationType.GeoPosition);
@@ -375,7 +375,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
 
             cbRelationType.Items.Add(GuiManager.StringTable.Get("LinkTypeColumns"));
-            _AvailableRelationTypes.Add(RelationType.ColumnValues);
+            _AvailableRelationTypes.Add(RelationType.Column);
 
             cbRelationType.SelectedIndex = 0;
         }
@@ -477,7 +477,7 @@ namespace SymeLor.GeoMarketing.Gui
                     // A column relation may have been stored in either direction. Keys are swapped
                     // so the source combo always shows the source layer's column and the target
                     // combo shows the target layer's column.
-                    if (rel.Type == RelationType.ColumnValues)
+                    if (rel.Type == RelationType.Column)
                     {
                         if (rel.FromLayer == SourceLayer && rel.ToLayer == _TargetLayer)
                         {
@@ -533,7 +533,7 @@ namespace SymeLor.GeoMarketing.Gui
                     case ColumnCalculationMode.None:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModeNoAggregation"));
                         break;
-                    case ColumnCalculationMode.LinkFirstValue:
+                    case ColumnCalculationMode.FirstValue:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModeFirstValue"));
                         break;
                     case ColumnCalculationMode.LinkAverage:
@@ -548,7 +548,7 @@ namespace SymeLor.GeoMarketing.Gui
                     case ColumnCalculationMode.LinkSum:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModeSum"));
                         break;
-                    case ColumnCalculationMode.LinkCount:
+                    case ColumnCalculationMode.PivotCount:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModePivotCount"));
                         break;
                 }
@@ -562,10 +562,10 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 switch (mode)
                 {
-                    case ColumnCalculationMode.LinkFirstValue:
+                    case ColumnCalculationMode.FirstValue:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModeFirstValue"));
                         break;
-                    case ColumnCalculationMode.LinkCount:
+                    case ColumnCalculationMode.PivotCount:
                         cbCalculationType.Items.Add(GuiManager.StringTable.Get("AggregationModePivotCount"));
                         break;
                 }
@@ -701,7 +701,7 @@ namespace SymeLor.GeoMarketing.Gui
         private void Handle_cbRelationType_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (cbRelationType.SelectedIndex >= 0 &&
-                _AvailableRelationTypes[cbRelationType.SelectedIndex] == RelationType.ColumnValues)
+                _AvailableRelationTypes[cbRelationType.SelectedIndex] == RelationType.Column)
             {
                 cbMatchColSource.Enabled = true;
                 cbMatchColTarget.Enabled = true;
@@ -788,7 +788,7 @@ namespace SymeLor.GeoMarketing.Gui
                     lbFormula.Text = GuiManager.StringTable.Get("LinkColumnFilterFormula");
                     break;
                 default:
-                    if (this.CalculationMode == ColumnCalculationMode.LinkCount)
+                    if (this.CalculationMode == ColumnCalculationMode.PivotCount)
                     {
                         lbFormula.Text = GuiManager.StringTable.Get("LinkColumnFilterFormula");
                     }
@@ -876,18 +876,18 @@ namespace SymeLor.GeoMarketing.Gui
             }
             switch (targetLayer.Type)
             {
-                case LayerType.Unknown:
-                case LayerType.Table:
+                case LayerType.None:
+                case LayerType.GridPoint:
                     return false;
-                case LayerType.Polygon:
-                    if (layer.Type == LayerType.Polygon ||
-                        layer.Type == LayerType.Point)
+                case LayerType.Area:
+                    if (layer.Type == LayerType.Area ||
+                        layer.Type == LayerType.Spot)
                     {
                         return true;
                     }
                     return false;
-                case LayerType.Point:
-                    if (layer.Type == LayerType.Polygon)
+                case LayerType.Spot:
+                    if (layer.Type == LayerType.Area)
                     {
                         return true;
                     }

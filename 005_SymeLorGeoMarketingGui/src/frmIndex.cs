@@ -121,7 +121,7 @@ namespace SymeLor.GeoMarketing.Gui
                         return false;
                     }
                     resultColumn.FormulaString = formula;
-                    resultColumn.CalculationMode = ColumnCalculationMode.Formula;
+                    resultColumn.CalculationMode = ColumnCalculationMode.AutoCalculate;
                     this._Undo = true;
                     this._UndoLayer = resultColumn.Layer;
                     this._UndoLayout = null;
@@ -174,7 +174,7 @@ namespace SymeLor.GeoMarketing.Gui
                     }
                     // Fills the eight prepared Range objects in place from the values of the new
                     // column.
-                    resultColumn.Layer.CreateRanges(resultColumn.Key, this.GetRangeCalcMode(), RangeBoundsMode.GreaterEqualA_SmallerB, ranges);
+                    resultColumn.Layer.CreateRanges(resultColumn.Key, this.GetRangeCalcMode(), RangeBoundsMode.EqualCount, ranges);
                     for (int j = 0; j < ranges.Length; j++)
                     {
                         ranges[j].Brush = brushes[j];
@@ -185,17 +185,17 @@ namespace SymeLor.GeoMarketing.Gui
                     spDesc.Ranges = ranges;
                     spDesc.ColumnKey = resultColumn.Key;
                     spDesc.UseDefaultLegendText = true;
-                    spDesc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
-                    if (layer.Layer.Type == LayerType.Point)
+                    spDesc.RangeBoundsMode = RangeBoundsMode.EqualCount;
+                    if (layer.Layer.Type == LayerType.Symbol)
                     {
                         // Symbol layers get symbol presentation; every other layer type is
                         // coloured by simple presentation.
-                        layer.Presentations.Symbol.Initialize(spDesc, new AttributeSizingInfo(AttributeSizingMode.RangeDefined, 0f, 0f));
+                        layer.Presentations.Symbol.Initialize(spDesc, new AttributeSizingInfo(AttributeSizingMode.UseCustomValueRange, 0f, 0f));
                         layer.Presentations.Symbol.Activate();
                     }
                     else
                     {
-                        layer.Presentations.Simple.Initialize(spDesc, new AttributeSizingInfo(AttributeSizingMode.RangeDefined, 0f, 0f));
+                        layer.Presentations.Simple.Initialize(spDesc, new AttributeSizingInfo(AttributeSizingMode.UseCustomValueRange, 0f, 0f));
                         layer.Presentations.Simple.Activate();
                     }
                     // Recorded only after the presentation succeeds, so Undo reverts the layout
@@ -406,7 +406,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 foreach (MapLayer layer in GuiComponentAccessor.Instance.ActivatedMap.ElementRoot.GetChildMapLayers())
                 {
-                    if (((layer.Layer.Type != LayerType.Buffer) && (layer.Layer.Type != LayerType.Unknown)) && !this.cbLayers.Items.Contains(layer.Layer))
+                    if (((layer.Layer.Type != LayerType.Range) && (layer.Layer.Type != LayerType.Unknown)) && !this.cbLayers.Items.Contains(layer.Layer))
                     {
                         this.cbLayers.Items.Add(layer.Layer);
                     }
@@ -423,7 +423,7 @@ namespace SymeLor.GeoMarketing.Gui
                 this.colorCombinationComboBox1.DisplayColorCount = 8;
                 this.colorCombinationComboBox1.SelectedIndex = 0;
             }
-            else if ((GuiComponentAccessor.Instance.ActivatedLayerTable != null) && (GuiComponentAccessor.Instance.ActivatedLayerTable.Type != LayerType.Buffer))
+            else if ((GuiComponentAccessor.Instance.ActivatedLayerTable != null) && (GuiComponentAccessor.Instance.ActivatedLayerTable.Type != LayerType.Range))
             {
                 this.cbLayers.Items.Add(GuiComponentAccessor.Instance.ActivatedLayerTable);
                 this.cbLayers.SelectedIndex = 0;

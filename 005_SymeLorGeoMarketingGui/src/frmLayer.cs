@@ -44,7 +44,7 @@ namespace SymeLor.GeoMarketing.Gui
 			this.Text = L.Name;
 
 			_layerTableControl1.AttachLayer(_Layer);
-			_layerTableControl1.ContextMenuLocked = this.GuiManager.IsContextMenuLocked(ApplicationContextMenu.LayerTable);
+			_layerTableControl1.ContextMenuLocked = this.GuiManager.IsContextMenuLocked(ApplicationContextMenu.LayerBrowseContextMenu);
 			
 			_layerTableControl1.BeginEditCell += new GuiComponentAccessor.BeginEditCellHandler(Handle_layerTableControl1_BeginEditCell);
 			_layerTableControl1.BeforePasteValue += new GuiComponentAccessor.BeforePasteValueHandler(Handle_layerTableControl1_BeforePasteValue);

@@ -66,7 +66,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// Attaching needs the layout set; L must not be null, since its Name is read on the
 			// line above.
 			LayoutControl.AttachLayout(_Layout);
-			LayoutControl.ContextMenuLocked = GuiManager.Instance.IsContextMenuLocked(ApplicationContextMenu.Layout);
+			LayoutControl.ContextMenuLocked = GuiManager.Instance.IsContextMenuLocked(ApplicationContextMenu.LayoutContextMenu);
 			LayoutControl.GuiContext = GuiManager.Instance;
 			Closing += new CancelEventHandler(Handle_frmLayout_Closing);
 		}

@@ -48,14 +48,14 @@ namespace SymeLor.GeoMarketing.Gui
             int count = element.ColumnCount;
             // A transposed keyed table shows its columns as rows, so the row count gives the
             // number of sortable entries.
-            if (element.DataSourceMode != TableDataSourceMode.HoldsData && element.Transposed)
+            if (element.DataSourceMode != TableDataSourceMode.ConstDescriptions && element.Transposed)
             {
                 count = element.GetRowCount();
             }
 
 			for (int i = 0; i < count; i++)
 			{
-                if (element.DataSourceMode != TableDataSourceMode.HoldsData)
+                if (element.DataSourceMode != TableDataSourceMode.ConstDescriptions)
                 {
                     int columnID = int.Parse("-2147483648");
                     // This is checked inside the loop, so with a count of zero Init still returns
@@ -79,7 +79,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 			// The outer loop runs over the stored sort columns, so the restored list keeps their
 			// order. Constant description tables always start with an empty selection.
-			if (element.DataSourceMode != TableDataSourceMode.HoldsData && element.SortColumns != null)
+			if (element.DataSourceMode != TableDataSourceMode.ConstDescriptions && element.SortColumns != null)
 			{
 				for (int j = 0; j < element.SortColumns.Length; j++)
 				{

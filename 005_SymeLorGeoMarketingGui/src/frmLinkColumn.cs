@@ -23,7 +23,7 @@ namespace SymeLor.GeoMarketing.Gui
 		private Layer _Layer;
         private bool _IsStringType = true;
 		private int _SourceColumnLength = -1;
-		private LayerColumnType _OldLayerColumnType = LayerColumnType.String;
+		private LayerColumnType _OldLayerColumnType = LayerColumnType.StringType;
 
 		private IContainer components = null;
 		private Button btnCancel;
@@ -43,20 +43,20 @@ namespace SymeLor.GeoMarketing.Gui
 		/// column.
 		/// </summary>
 		private ColumnCalculationMode[] _NumericModesNoColumn = new ColumnCalculationMode[] {
-			ColumnCalculationMode.LinkCount,
+			ColumnCalculationMode.PivotCount,
 		};
 
 		private ColumnCalculationMode[] _NumericModes = new ColumnCalculationMode[] {
 			ColumnCalculationMode.LinkSum,
-			ColumnCalculationMode.LinkFirstValue,
+			ColumnCalculationMode.FirstValue,
             ColumnCalculationMode.LinkMaximum,
             ColumnCalculationMode.LinkMinimum,
             ColumnCalculationMode.LinkAverage,
-			ColumnCalculationMode.LinkCount,
+			ColumnCalculationMode.PivotCount,
 		};
 
 		private ColumnCalculationMode[] _StringModes = new ColumnCalculationMode[] {
-            ColumnCalculationMode.LinkFirstValue,
+            ColumnCalculationMode.FirstValue,
 		};
 
 		public int SourceColumnLength
@@ -124,12 +124,12 @@ namespace SymeLor.GeoMarketing.Gui
 
             if (_ShowStringColumns)
             {
-                _OldLayerColumnType = LayerColumnType.String;
+                _OldLayerColumnType = LayerColumnType.StringType;
 				FillWithStringModes();
             }
 			else
 			{
-				_OldLayerColumnType = LayerColumnType.FloatingPoint;
+				_OldLayerColumnType = LayerColumnType.NumericType;
 				FillWithNumericModes();
 			}
 
@@ -161,12 +161,12 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			if (_ShowStringColumns)
 			{
-                _OldLayerColumnType = LayerColumnType.String;
+                _OldLayerColumnType = LayerColumnType.StringType;
 				FillWithStringModes();
 			}
 			else
 			{
-				_OldLayerColumnType = LayerColumnType.FloatingPoint;
+				_OldLayerColumnType = LayerColumnType.NumericType;
 				FillWithNumericModes();
 			}
 
@@ -212,7 +212,7 @@ namespace SymeLor.GeoMarketing.Gui
                 }
             }
 
-            if (_OldLayerColumnType == LayerColumnType.String)
+            if (_OldLayerColumnType == LayerColumnType.StringType)
             {
 				for (int i = 0; i < _StringModes.Length; i++)
 				{
@@ -260,7 +260,7 @@ namespace SymeLor.GeoMarketing.Gui
 				lbFormula.Text = GuiManager.StringTable.Get("LinkColumnFilterFormula");
 				cbColumns.Enabled = false;
 			}
-			else if (CalculationMode != ColumnCalculationMode.LinkCount)
+			else if (CalculationMode != ColumnCalculationMode.PivotCount)
 			{
 				lbFormula.Text = GuiManager.StringTable.Get("LinkColumnCountFormula");
                 cbColumns.Enabled = true;
@@ -272,12 +272,12 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 
             // OK stays usable without a column only for a count, which needs no source column.
-            if (cbColumns.SelectedItem == null && CalculationMode != ColumnCalculationMode.LinkCount)
+            if (cbColumns.SelectedItem == null && CalculationMode != ColumnCalculationMode.PivotCount)
                 btnOk.Enabled = false;
             else
                 btnOk.Enabled = true;
 
-            if (CalculationMode == ColumnCalculationMode.LinkCount)
+            if (CalculationMode == ColumnCalculationMode.PivotCount)
             {
                 cbColumns.Enabled = false;
             }
@@ -338,8 +338,8 @@ namespace SymeLor.GeoMarketing.Gui
 			// target type gets no sources.
 			switch (insertLayer.Type)
 			{
-				case LayerType.Unknown:
-				case LayerType.Table:
+				case LayerType.Blank:
+				case LayerType.Heatmap:
 					return false;
 
 				case LayerType.Polygon:
@@ -348,7 +348,7 @@ namespace SymeLor.GeoMarketing.Gui
 					else
 						return false;
 
-				case LayerType.Point:
+				case LayerType.CTAS:
 					if (layer.Type == LayerType.Polygon)
 						return true;
 					else
@@ -372,7 +372,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
 
 			for (int i = 0; i < layer.Columns.Count; i++)
-                if (layer.Columns[i].Type != LayerColumnType.String || _ShowStringColumns)
+                if (layer.Columns[i].Type != LayerColumnType.StringType || _ShowStringColumns)
 					cbColumns.Items.Add(new ColumnWrapper(layer.Columns[i]));
 
 			if (cbColumns.Items.Count > 0)
@@ -380,7 +380,7 @@ namespace SymeLor.GeoMarketing.Gui
 				cbColumns.SelectedIndex = 0;
                 btnOk.Enabled = true;
             }
-			else if (CalculationMode != ColumnCalculationMode.LinkCount)
+			else if (CalculationMode != ColumnCalculationMode.PivotCount)
 				btnOk.Enabled = false;
 
             if (mustClose)
@@ -464,16 +464,16 @@ namespace SymeLor.GeoMarketing.Gui
 			_ColTypeFirstTime = false;
 
 			// Both types numeric: the list is already right, only an empty selection is filled.
-			if (_OldLayerColumnType != LayerColumnType.String && newSelColumn.ColumnType != LayerColumnType.String)
+			if (_OldLayerColumnType != LayerColumnType.StringType && newSelColumn.ColumnType != LayerColumnType.StringType)
 			{
 				if (cbCalc.SelectedIndex < 0 && cbCalc.Items.Count > 0)
 					cbCalc.SelectedIndex = 0;
 				return;
 			}
 
-			if (newSelColumn.ColumnType == LayerColumnType.String)
+			if (newSelColumn.ColumnType == LayerColumnType.StringType)
 			{
-				_OldLayerColumnType = LayerColumnType.String;
+				_OldLayerColumnType = LayerColumnType.StringType;
                 _IsStringType = true;
 				FillWithStringModes();
 			}
@@ -505,7 +505,7 @@ namespace SymeLor.GeoMarketing.Gui
 					case ColumnCalculationMode.None:
 						cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeNoAggregation"));
 						break;
-					case ColumnCalculationMode.LinkFirstValue:
+					case ColumnCalculationMode.FirstValue:
 						cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeFirstValue"));
 						break;
 					case ColumnCalculationMode.LinkAverage:
@@ -520,7 +520,7 @@ namespace SymeLor.GeoMarketing.Gui
 					case ColumnCalculationMode.LinkSum:
 						cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeSum"));
 						break;
-					case ColumnCalculationMode.LinkCount:
+					case ColumnCalculationMode.PivotCount:
 						cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModePivotCount"));
 						break;
 				}
@@ -538,7 +538,7 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				switch (mode)
 				{
-					case ColumnCalculationMode.LinkFirstValue:
+					case ColumnCalculationMode.FirstValue:
 						cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeFirstValue"));
 						break;
 				}

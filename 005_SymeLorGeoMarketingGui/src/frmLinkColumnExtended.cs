@@ -44,18 +44,18 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         ColumnCalculationMode[] _NumericModes = new ColumnCalculationMode[]{ 
             ColumnCalculationMode.LinkSum, 
-            ColumnCalculationMode.LinkFirstValue, 
+            ColumnCalculationMode.FirstValue, 
             ColumnCalculationMode.LinkMaximum, 
             ColumnCalculationMode.LinkMinimum,
             ColumnCalculationMode.LinkAverage, 
-            ColumnCalculationMode.LinkCount };
+            ColumnCalculationMode.PivotCount };
 
         /// <summary>
         /// Strings can only be taken as the first value or counted.
         /// </summary>
         ColumnCalculationMode[] _StringModes = new ColumnCalculationMode[]{ 
-            ColumnCalculationMode.LinkFirstValue,
-            ColumnCalculationMode.LinkCount };
+            ColumnCalculationMode.FirstValue,
+            ColumnCalculationMode.PivotCount };
 
         SelectionSettings _OldSettings = new SelectionSettings();
         bool _ColTypeFirstTime = true;
@@ -287,7 +287,7 @@ namespace SymeLor.GeoMarketing.Gui
                     else
                         return _NumericModes[cbCalc.SelectedIndex];
                 }
-                return ColumnCalculationMode.None;
+                return ColumnCalculationMode.NotSet;
             }
         }
 
@@ -368,7 +368,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
             else
             {
-                _OldLayerColumnType = LayerColumnType.FloatingPoint;
+                _OldLayerColumnType = LayerColumnType.Double;
                 this.FillWithNumericModes();
             }
 
@@ -392,7 +392,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
             else
             {
-                _OldLayerColumnType = LayerColumnType.FloatingPoint;
+                _OldLayerColumnType = LayerColumnType.Double;
                 _IsStringType = false;
                 this.FillWithNumericModes();
             }
@@ -525,13 +525,13 @@ namespace SymeLor.GeoMarketing.Gui
         private void cbCalc_SelectedIndexChanged(object sender, EventArgs e)
         {
             // None occurs only while cbCalc has no selection.
-            if (CalculationMode == ColumnCalculationMode.None)
+            if (CalculationMode == ColumnCalculationMode.NotSet)
             {
                 lbFormula.Text = GuiManager.StringTable.Get("LinkColumnFilterFormula");
 
                 cbColumns.Enabled = false;
             }
-            else if (CalculationMode != ColumnCalculationMode.LinkCount)
+            else if (CalculationMode != ColumnCalculationMode.PivotCount)
             {
                 lbFormula.Text = GuiManager.StringTable.Get("LinkColumnCountFormula");
 
@@ -545,14 +545,14 @@ namespace SymeLor.GeoMarketing.Gui
 
             // LinkCount counts records and needs no source column, so OK is allowed even without
             // one. Every other mode needs a source column.
-            if (cbColumns.SelectedItem == null && CalculationMode != ColumnCalculationMode.LinkCount)
+            if (cbColumns.SelectedItem == null && CalculationMode != ColumnCalculationMode.PivotCount)
                 btnOk.Enabled = false;
             else
                 btnOk.Enabled = true;
 
             // This final assignment overrides the Enabled values set above, so only LinkCount
             // disables the source-column list.
-            if (CalculationMode == ColumnCalculationMode.LinkCount)
+            if (CalculationMode == ColumnCalculationMode.PivotCount)
             {
                 cbColumns.Enabled = false;
             }
@@ -620,13 +620,13 @@ namespace SymeLor.GeoMarketing.Gui
         {
             switch (insertLayer.Type)
             {
-                case LayerType.Polygon:
-                    if (layer.Type == LayerType.Polygon || layer.Type == LayerType.Point)
+                case LayerType.Standard:
+                    if (layer.Type == LayerType.Standard || layer.Type == LayerType.Point)
                         return true;
                     else
                         return false;
                 case LayerType.Point:
-                    if (layer.Type == LayerType.Polygon)
+                    if (layer.Type == LayerType.Standard)
                         return true;
                     else
                         return false;
@@ -658,7 +658,7 @@ namespace SymeLor.GeoMarketing.Gui
                 lbFormula.Enabled = true;
                 cbCalc.Enabled = true;
 
-                if (CalculationMode == ColumnCalculationMode.LinkCount)
+                if (CalculationMode == ColumnCalculationMode.PivotCount)
                 {
                     label3.Enabled = false;
                     cbColumns.Enabled = false;
@@ -701,7 +701,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
             else
             {
-                if (CalculationMode != ColumnCalculationMode.LinkCount)
+                if (CalculationMode != ColumnCalculationMode.PivotCount)
                     btnOk.Enabled = false;
             }
             if (closeResource)
@@ -834,10 +834,10 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 switch (mode)
                 {
-                    case ColumnCalculationMode.None:
+                    case ColumnCalculationMode.NotSet:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeNoAggregation"));
                         break;
-                    case ColumnCalculationMode.LinkFirstValue:
+                    case ColumnCalculationMode.FirstValue:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeFirstValue"));
                         break;
                     case ColumnCalculationMode.LinkAverage:
@@ -852,7 +852,7 @@ namespace SymeLor.GeoMarketing.Gui
                     case ColumnCalculationMode.LinkSum:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeSum"));
                         break;
-                    case ColumnCalculationMode.LinkCount:
+                    case ColumnCalculationMode.PivotCount:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModePivotCount"));
                         break;
                 }
@@ -867,10 +867,10 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 switch (mode)
                 {
-                    case ColumnCalculationMode.LinkFirstValue:
+                    case ColumnCalculationMode.FirstValue:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModeFirstValue"));
                         break;
-                    case ColumnCalculationMode.LinkCount:
+                    case ColumnCalculationMode.PivotCount:
                         cbCalc.Items.Add(GuiManager.StringTable.Get("AggregationModePivotCount"));
                         break;
                 }

@@ -231,7 +231,7 @@ namespace SymeLor.GeoMarketing.Gui
 			cbBaseLayer.Items.Clear();
 			foreach(Layer l in project.Layers)
 			{
-				if(l.Type == LayerType.Polygon && l.IsSegmented) cbBaseLayer.Items.Add(l);
+				if(l.Type == LayerType.Normal && l.IsSegmented) cbBaseLayer.Items.Add(l);
 			}
 
 			// The activated work layer takes priority. The activated layer table is used only when
@@ -271,7 +271,7 @@ namespace SymeLor.GeoMarketing.Gui
 			cbCandidates.Items.Add(GuiManager.StringTable.Get("LocationAllocationSelectedBaseObjectsAreCandidates"));
 			foreach(Layer l2 in project.Layers)
 			{
-				if(l2.Type == LayerType.Point) cbCandidates.Items.Add(l2);
+				if(l2.Type == LayerType.LocationOwner) cbCandidates.Items.Add(l2);
 			}
 			
 			// Selecting index 0 raises cbCandidates_SelectedIndexChanged, which fills
@@ -309,7 +309,7 @@ namespace SymeLor.GeoMarketing.Gui
 					{
 						// Alpha columns are left out because the weight must be numeric. Index 0
 						// stays "number of objects", matching the SelectedIndex == 0 checks.
-						if(c.Type != LayerColumnType.String)
+						if(c.Type != LayerColumnType.Alpha)
 						{
 							this.cbWeightCol.Items.Add(new ColumnWrapper(c));
 						}
@@ -357,7 +357,7 @@ namespace SymeLor.GeoMarketing.Gui
 			this.cbFixedLocations.Items.Add(GuiManager.StringTable.Get("LocationAllocationNoFixedLocations"));
 			foreach(Layer l in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
 			{
-				if(l.Type == LayerType.Point && l != cbCandidates.SelectedItem)
+				if(l.Type == LayerType.LocationOwner && l != cbCandidates.SelectedItem)
 				{
 					this.cbFixedLocations.Items.Add(l);
 				}

@@ -63,7 +63,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 case DockableComponent.InfoBrowser:
                     return ultraDockManager1.ControlPanes[infoBrowserControl];
-                case DockableComponent.Presentation:
+                case DockableComponent.PresentationControl:
                     return ultraDockManager1.ControlPanes[presentationsControl];
                 default:
                     return null;
@@ -76,7 +76,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 case DockableComponent.InfoBrowser:
                     return infoBrowserControl;
-                case DockableComponent.Presentation:
+                case DockableComponent.PresentationControl:
                     return presentationsControl;
                 default:
                     return null;
@@ -92,9 +92,9 @@ namespace SymeLor.GeoMarketing.Gui
 				case DOCK_PANE_KEY_INFOBROWSER:
 					return DockableComponent.InfoBrowser;
 				case DOCK_PANE_KEY_PRESENTATIONCONTROL:
-					return DockableComponent.Presentation;
+					return DockableComponent.PresentationControl;
 				default:
-					return DockableComponent.Presentation;
+					return DockableComponent.PresentationControl;
 			}
 		}
 
@@ -109,7 +109,7 @@ namespace SymeLor.GeoMarketing.Gui
 					}
 					break;
 
-				case DockableComponent.Presentation:
+				case DockableComponent.PresentationControl:
 					if (ultraDockManager1.ControlPanes.Exists(DOCK_PANE_KEY_PRESENTATIONCONTROL)) {
 						ultraDockManager1.ControlPanes[DOCK_PANE_KEY_PRESENTATIONCONTROL].Control = presentationsControl;
 					}
@@ -126,7 +126,7 @@ namespace SymeLor.GeoMarketing.Gui
 					}
 					break;
 				
-				case DockableComponent.Presentation:
+				case DockableComponent.PresentationControl:
 					if (ultraDockManager1.ControlPanes.Exists(DOCK_PANE_KEY_PRESENTATIONCONTROL)) {
 						ultraDockManager1.ControlPanes[DOCK_PANE_KEY_PRESENTATIONCONTROL].Control = null;
 					}
@@ -313,7 +313,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                 // Both panes are hidden before saving, so the stored default starts with them
                 // hidden.
-                SetDockableComponentVisible(DockableComponent.Presentation, false);
+                SetDockableComponentVisible(DockableComponent.PresentationControl, false);
                 SetDockableComponentVisible(DockableComponent.InfoBrowser, false);
 
                 try

@@ -462,7 +462,7 @@ namespace SymeLor.GeoMarketing.Gui
 				Api.DockableComponent cmp = GetDockableComponent((string)e.Pane.Key);
 				// The presentation control is told about its visibility change before the
 				// after-close event fires, so listeners see its updated state.
-				if (cmp==DockableComponent.Presentation)
+				if (cmp==DockableComponent.PresentationControl)
 				{
 					PresentationsControl.VisibilityChanged();
 				}
@@ -830,7 +830,7 @@ namespace SymeLor.GeoMarketing.Gui
 		public void EnableGui(bool enable)
 		{
 			// Enable/disable presentation control:
-			this.EnableDockableComponent(DockableComponent.Presentation, enable);
+			this.EnableDockableComponent(DockableComponent.PresentationControl, enable);
 
 			// Enable/disable Overview:
 			this.overViewControl.Enabled = enable;
@@ -1214,7 +1214,7 @@ namespace SymeLor.GeoMarketing.Gui
 			
 			// The presentation control must learn of every visibility change, whether it comes
 			// from here or from the pane close button.
-			if (cmp==DockableComponent.Presentation)
+			if (cmp==DockableComponent.PresentationControl)
 			{
 				PresentationsControl.VisibilityChanged();
 			}

@@ -645,13 +645,13 @@ namespace SymeLor.GeoMarketing.Gui
          switch (cmbCoordinateDisplayStyle.SelectedIndex)
          {
             case 0:
-               cds = CoordinateDisplayStyle.Degrees;
+               cds = CoordinateDisplayStyle.Degree;
                break;
             case 1:
-               cds = CoordinateDisplayStyle.DegreesMinutes;
+               cds = CoordinateDisplayStyle.DegreeMinutes;
                break;
             case 2:
-               cds = CoordinateDisplayStyle.DegreesMinutesSeconds;
+               cds = CoordinateDisplayStyle.DegreeMinutesSeconds;
                break;
             case 3:
                cds = CoordinateDisplayStyle.Decimal;
@@ -665,13 +665,13 @@ namespace SymeLor.GeoMarketing.Gui
       {
          switch (cds)
          {
-            case CoordinateDisplayStyle.Degrees:
+            case CoordinateDisplayStyle.Degree:
                cmbCoordinateDisplayStyle.SelectedIndex = 0;
                break;
-            case CoordinateDisplayStyle.DegreesMinutes:
+            case CoordinateDisplayStyle.DegreeMinutes:
                cmbCoordinateDisplayStyle.SelectedIndex = 1;
                break;
-            case CoordinateDisplayStyle.DegreesMinutesSeconds:
+            case CoordinateDisplayStyle.DegreeMinutesSeconds:
                cmbCoordinateDisplayStyle.SelectedIndex = 2;
                break;
             case CoordinateDisplayStyle.Decimal:
@@ -715,15 +715,15 @@ namespace SymeLor.GeoMarketing.Gui
       /// </summary>
       private QuickInfoMode QuickInfoModeFromCombo()
       {
-         QuickInfoMode qim = QuickInfoMode.ShowForSelectedLayers;
+         QuickInfoMode qim = QuickInfoMode.DisplayQuickInfoForSelectedLayers;
 
          switch (cmbQuickInfoMode.SelectedIndex)
          {
             case 0:
-               qim = QuickInfoMode.ShowForAllLayers;
+               qim = QuickInfoMode.DisplayQuickInfoForAllLayers;
                break;
             case 1:
-               qim = QuickInfoMode.ShowForSelectedLayers;
+               qim = QuickInfoMode.DisplayQuickInfoForSelectedLayers;
                break;
          }
 
@@ -740,13 +740,13 @@ namespace SymeLor.GeoMarketing.Gui
          switch (cmbDrawCache.SelectedIndex)
          {
             case 0:
-               dcs = DrawCacheStrategy.UseAlways;
+               dcs = DrawCacheStrategy.Always;
                break;
             case 1:
                dcs = DrawCacheStrategy.OnlyWithBackground;
                break;
             case 2:
-               dcs = DrawCacheStrategy.DirectDraw;
+               dcs = DrawCacheStrategy.Never;
                break;
          }
 
@@ -757,10 +757,10 @@ namespace SymeLor.GeoMarketing.Gui
       {
          switch (qim)
          {
-            case QuickInfoMode.ShowForAllLayers:
+            case QuickInfoMode.DisplayQuickInfoForAllLayers:
                cmbQuickInfoMode.SelectedIndex = 0;
                break;
-            case QuickInfoMode.ShowForSelectedLayers:
+            case QuickInfoMode.DisplayQuickInfoForSelectedLayers:
                cmbQuickInfoMode.SelectedIndex = 1;
                break;
          }
@@ -770,13 +770,13 @@ namespace SymeLor.GeoMarketing.Gui
       {
          switch (dcs)
          {
-            case DrawCacheStrategy.UseAlways:
+            case DrawCacheStrategy.Always:
                cmbDrawCache.SelectedIndex = 0;
                break;
             case DrawCacheStrategy.OnlyWithBackground:
                cmbDrawCache.SelectedIndex = 1;
                break;
-            case DrawCacheStrategy.DirectDraw:
+            case DrawCacheStrategy.Never:
                cmbDrawCache.SelectedIndex = 2;
                break;
          }
@@ -867,7 +867,7 @@ namespace SymeLor.GeoMarketing.Gui
       /// </summary>
       private ApplicationStartAction ApplicationStartActionFromCombo()
       {
-         ApplicationStartAction asa = ApplicationStartAction.ShowStartDialog;
+         ApplicationStartAction asa = ApplicationStartAction.DisplayDefaultMap;
 
          switch (cmbApplicationStartAction.SelectedIndex)
          {
@@ -878,10 +878,10 @@ namespace SymeLor.GeoMarketing.Gui
                asa = ApplicationStartAction.OpenProject;
                break;
             case 2:
-               asa = ApplicationStartAction.ShowStartDialog;
+               asa = ApplicationStartAction.DisplayDefaultMap;
                break;
             case 3:
-               asa = ApplicationStartAction.CreateUnsavedProject;
+               asa = ApplicationStartAction.DisplayEmptyProject;
                break;
          }
 
@@ -898,10 +898,10 @@ namespace SymeLor.GeoMarketing.Gui
          switch (cbNewProject.SelectedIndex)
          {
             case 0:
-               npa = NewProjectAction.EmptyProject;
+               npa = NewProjectAction.CreateNewProject;
                break;
             case 1:
-               npa = NewProjectAction.EmptyWorksheet;
+               npa = NewProjectAction.CreateNewWorksheetProject;
                break;
             case 2:
                npa = NewProjectAction.DefaultMap;
@@ -928,10 +928,10 @@ namespace SymeLor.GeoMarketing.Gui
             case ApplicationStartAction.Nothing:
                cmbApplicationStartAction.SelectedIndex = 2;
                break;
-            case ApplicationStartAction.ShowStartDialog:
+            case ApplicationStartAction.DisplayDefaultMap:
                cmbApplicationStartAction.SelectedIndex = 2;
                break;
-            case ApplicationStartAction.CreateUnsavedProject:
+            case ApplicationStartAction.DisplayEmptyProject:
                cmbApplicationStartAction.SelectedIndex = 3;
                break;
          }
@@ -944,10 +944,10 @@ namespace SymeLor.GeoMarketing.Gui
       {
          switch (npa)
          {
-            case NewProjectAction.EmptyProject:
+            case NewProjectAction.CreateNewProject:
                cbNewProject.SelectedIndex = 0;
                break;
-            case NewProjectAction.EmptyWorksheet:
+            case NewProjectAction.CreateNewWorksheetProject:
                cbNewProject.SelectedIndex = 1;
                break;
             case NewProjectAction.DefaultMap:

@@ -95,7 +95,7 @@ namespace SymeLor.GeoMarketing.Gui
               case LayerType.Line:
                 root.Override.NodeAppearance.Image = SymeLor.GeoMarketing.Gui.IconResources.LayerTypeLine_16;
                 break;
-              case LayerType.Polygon:
+              case LayerType.Area:
                 if (layer.IsSegmented)
                 {
                   root.Override.NodeAppearance.Image = SymeLor.GeoMarketing.Gui.IconResources.LayerTypeRegion_16;
@@ -105,7 +105,7 @@ namespace SymeLor.GeoMarketing.Gui
                   root.Override.NodeAppearance.Image = SymeLor.GeoMarketing.Gui.IconResources.LayerTypeArea_16;
                 }
                 break;
-              case LayerType.Object:
+              case LayerType.EPS:
                 root.Override.NodeAppearance.Image = SymeLor.GeoMarketing.Gui.IconResources.LayerTypeObject_16;
                 break;
             }

@@ -79,13 +79,13 @@ namespace SymeLor.GeoMarketing.Gui
 					// Layer types not listed here get no image.
 					switch (DirtyLayerStructures[i][0].Type)
 					{
-						case LayerType.Point:
+						case LayerType.MapPoints:
 							newNode.Override.NodeAppearance.Image = IconResources.LayerTypePoint_16;
 							break;
-						case LayerType.Line:
+						case LayerType.MapLines:
 							newNode.Override.NodeAppearance.Image = IconResources.LayerTypeLine_16;
 							break;
-						case LayerType.Polygon:
+						case LayerType.MapAreas:
 							if (DirtyLayerStructures[i][0].IsSegmented)
 							{
 								newNode.Override.NodeAppearance.Image = IconResources.LayerTypeRegion_16;
@@ -95,7 +95,7 @@ namespace SymeLor.GeoMarketing.Gui
 								newNode.Override.NodeAppearance.Image = IconResources.LayerTypeArea_16;
 							}
 							break;
-						case LayerType.Object:
+						case LayerType.MapObjects:
 							newNode.Override.NodeAppearance.Image = IconResources.LayerTypeObject_16;
 							break;
 					}

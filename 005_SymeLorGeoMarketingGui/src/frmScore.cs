@@ -90,7 +90,7 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					// The same layer can appear under several map layers, so it is added only
 					// once.
-					if (mapLayer.Layer.Type != LayerType.Unknown && mapLayer.Layer.Type != LayerType.Unknown && !cbLayers.Items.Contains(mapLayer.Layer))
+					if (mapLayer.Layer.Type != LayerType.ClusterLayer && mapLayer.Layer.Type != LayerType.Undefined && !cbLayers.Items.Contains(mapLayer.Layer))
 					{
 						cbLayers.Items.Add(mapLayer.Layer);
 					}
@@ -108,7 +108,7 @@ namespace SymeLor.GeoMarketing.Gui
 				colorCombinationComboBox1.DisplayColorCount = 8;
 				colorCombinationComboBox1.SelectedIndex = 0;
 			}
-			else if (GuiComponentAccessor.Instance.ActivatedLayerTable != null && GuiComponentAccessor.Instance.ActivatedLayerTable.Type != LayerType.Unknown)
+			else if (GuiComponentAccessor.Instance.ActivatedLayerTable != null && GuiComponentAccessor.Instance.ActivatedLayerTable.Type != LayerType.ClusterLayer)
 			{
 				cbLayers.Items.Add(GuiComponentAccessor.Instance.ActivatedLayerTable);
 				cbLayers.SelectedIndex = 0;
@@ -330,7 +330,7 @@ namespace SymeLor.GeoMarketing.Gui
                         {
                             brushes = ((RgColorCombination)cc).GetBrushes(8);
                         }
-                        targetColumn.Layer.CreateRanges(targetColumn.Key, GetRangeCalcMode(), RangeBoundsMode.GreaterEqualA_SmallerB, ranges);
+                        targetColumn.Layer.CreateRanges(targetColumn.Key, GetRangeCalcMode(), RangeBoundsMode.DoNotOverlay, ranges);
 
                         for (int i = 0; i < ranges.Length; i++)
                         {
@@ -343,18 +343,18 @@ namespace SymeLor.GeoMarketing.Gui
                         spd.Ranges = ranges;
                         spd.ColumnKey = targetColumn.Key;
                         spd.UseDefaultLegendText = true;
-                        spd.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                        spd.RangeBoundsMode = RangeBoundsMode.DoNotOverlay;
 
                         // Point lookup layers are shown through the symbol presentation, so each
                         // range also gets a symbol of the same colour.
-                        if (mapLayer.Layer.Type == LayerType.Point)
+                        if (mapLayer.Layer.Type == LayerType.PointLookupTable)
                         {
-                            mapLayer.Presentations.Symbol.Initialize(spd, new AttributeSizingInfo(AttributeSizingMode.Equal, 0, 0));
+                            mapLayer.Presentations.Symbol.Initialize(spd, new AttributeSizingInfo(AttributeSizingMode.FixedSize, 0, 0));
                             mapLayer.Presentations.Symbol.Activate();
                         }
                         else
                         {
-                            mapLayer.Presentations.Simple.Initialize(spd, new AttributeSizingInfo(AttributeSizingMode.Equal, 0, 0));
+                            mapLayer.Presentations.Simple.Initialize(spd, new AttributeSizingInfo(AttributeSizingMode.FixedSize, 0, 0));
                             mapLayer.Presentations.Simple.Activate();
                         }
 

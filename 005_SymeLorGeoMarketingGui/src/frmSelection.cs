@@ -85,7 +85,7 @@ namespace SymeLor.GeoMarketing.Gui
 				// These indices follow the order of the images in ilTypes: integer, decimal, then
 				// text for every other type.
 				if (aColumn.Type == LayerColumnType.Integer) imageIndex = 0;
-				else if (aColumn.Type == LayerColumnType.FloatingPoint) imageIndex = 1;
+				else if (aColumn.Type == LayerColumnType.Double) imageIndex = 1;
 				else imageIndex = 2;
 
 				// The second subitem holds the column code alone. A double-click inserts that code

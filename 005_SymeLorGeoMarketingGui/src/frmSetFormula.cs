@@ -1264,7 +1264,7 @@ namespace SymeLor.GeoMarketing.Gui
 					{
 						// Leaving out the edited column keeps the formula from referring to
 						// itself. Every non-text column type counts as numeric.
-						if (this._Layer.Columns[i] != this._Column && this._Layer.Columns[i].Type != LayerColumnType.String)
+						if (this._Layer.Columns[i] != this._Column && this._Layer.Columns[i].Type != LayerColumnType.Text)
 						{
 							ColumnDataWrapper cdw = new ColumnDataWrapper();
 							// The code is built from the column's position in Layer.Columns. If
@@ -1296,7 +1296,7 @@ namespace SymeLor.GeoMarketing.Gui
 					this._Layer.Project.LoadResource(this._Layer);
 					for (int i = 0; i < this._Layer.Columns.Count; i++)
 					{
-						if (this._Layer.Columns[i] != this._Column && this._Layer.Columns[i].Type != LayerColumnType.String)
+						if (this._Layer.Columns[i] != this._Column && this._Layer.Columns[i].Type != LayerColumnType.Text)
 						{
 							ColumnDataWrapper cdw = new ColumnDataWrapper();
 							cdw.CodeInternal = Tools.ColumnIndexToCode(i);
@@ -1310,7 +1310,7 @@ namespace SymeLor.GeoMarketing.Gui
 					this._Layer.Project.LoadResource(this._Layer);
 					for (int i = 0; i < this._Layer.Columns.Count; i++)
 					{
-						if (this._Layer.Columns[i] != this._Column && this._Layer.Columns[i].Type == LayerColumnType.String)
+						if (this._Layer.Columns[i] != this._Column && this._Layer.Columns[i].Type == LayerColumnType.Text)
 						{
 							ColumnDataWrapper cdw = new ColumnDataWrapper();
 							cdw.CodeInternal = Tools.ColumnIndexToCode(i);

@@ -108,7 +108,7 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				if (_DataHandler.GeocodeType == SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Match)
 				{
-					if (_DataHandler.GeocodeLayer.Type == LayerType.Polygon)
+					if (_DataHandler.GeocodeLayer.Type == LayerType.PolygonMap)
 					{
 						startCol = 1;
 					}
@@ -130,7 +130,7 @@ namespace SymeLor.GeoMarketing.Gui
 				}
 				else if (_DataHandler.GeocodeType == GeocodeType.Coordinates)
 				{
-					if (_DataHandler.GeocodeLayer.Type == LayerType.Polygon)
+					if (_DataHandler.GeocodeLayer.Type == LayerType.PolygonMap)
 					{
 						startCol = 2;
 					}
@@ -151,7 +151,7 @@ namespace SymeLor.GeoMarketing.Gui
 			ImportColumnMatching[] matchings = _ImportAdapter.ImportColumnMatchings;
 			for (int i=0;i<matchings.Length;i++)
 			{
-				if (matchings[i].TargetColumnType==LayerColumnType.FloatingPoint || matchings[i].TargetColumnType==LayerColumnType.Integer)
+				if (matchings[i].TargetColumnType==LayerColumnType.Double || matchings[i].TargetColumnType==LayerColumnType.Integer)
 				{
 					fpSpread1_Sheet1.Columns[startCol+i].HorizontalAlignment = FarPoint.Win.Spread.CellHorizontalAlignment.Right;
 				}
@@ -467,7 +467,7 @@ namespace SymeLor.GeoMarketing.Gui
 					{
 						if (_DataHandler.GeocodeType == SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Match)
 						{
-							if (_DataHandler.GeocodeLayer.Type == LayerType.Polygon)
+							if (_DataHandler.GeocodeLayer.Type == LayerType.PolygonMap)
 							{
 								keyValue = values[0];
 								object[] importValues = new object[values.Length-1];
@@ -490,7 +490,7 @@ namespace SymeLor.GeoMarketing.Gui
 									formatRow(ir, rowIndex);
 								}
 							}
-							else if (_DataHandler.GeocodeLayer.Type == LayerType.Point)
+							else if (_DataHandler.GeocodeLayer.Type == LayerType.PointMap)
 							{
 								keyValue = values[0];
 								keyValue2 = values[1];
@@ -514,7 +514,7 @@ namespace SymeLor.GeoMarketing.Gui
 						}
 						else if (_DataHandler.GeocodeType == GeocodeType.Coordinates)
 						{
-							if (_DataHandler.GeocodeLayer.Type == LayerType.Polygon)
+							if (_DataHandler.GeocodeLayer.Type == LayerType.PolygonMap)
 							{
 								double d;
 								int ValueX = int.MinValue;
@@ -579,7 +579,7 @@ namespace SymeLor.GeoMarketing.Gui
 									formatRow(ir, rowIndex);
 								}
 							}
-							else if (_DataHandler.GeocodeLayer.Type == LayerType.Point)
+							else if (_DataHandler.GeocodeLayer.Type == LayerType.PointMap)
 							{
 								LayerImportResult ir = new LayerImportResult(LayerImportResultType.Ok, -1, -1);
 								int ValueX = int.MinValue;
@@ -665,7 +665,7 @@ namespace SymeLor.GeoMarketing.Gui
 								}
 							}
 						}
-						else if (_DataHandler.GeocodeLayer.Type == LayerType.Polygon)
+						else if (_DataHandler.GeocodeLayer.Type == LayerType.PolygonMap)
 						{
 							string si = "";
 							string code = "";
@@ -699,7 +699,7 @@ namespace SymeLor.GeoMarketing.Gui
 								formatRow(ir, rowIndex);
 							}
 						}
-						else if (_DataHandler.GeocodeLayer.Type == LayerType.Point)
+						else if (_DataHandler.GeocodeLayer.Type == LayerType.PointMap)
 						{
 							// Point layers carry a second address in columns 3 to 5, in the same
 							// order.
@@ -1034,7 +1034,7 @@ namespace SymeLor.GeoMarketing.Gui
 					{
 						btnLookUp.Enabled = true;
 					}
-					else if (fpSpread1_Sheet1.ActiveCell.Column.Index < 5 && _DataHandler.GeocodeLayer.Type == LayerType.Point)
+					else if (fpSpread1_Sheet1.ActiveCell.Column.Index < 5 && _DataHandler.GeocodeLayer.Type == LayerType.PointMap)
 					{
 						btnLookUp.Enabled = true;
 					}

@@ -63,7 +63,7 @@ namespace SymeLor.GeoMarketing.Gui
 			for(idx = 0; idx < layer.Columns.Count; idx++)
 			{
 				//Leere Statistiken für nicht-numerische Spalten auslassen
-				if(layer.Columns[idx].Type != LayerColumnType.String)
+				if(layer.Columns[idx].Type != LayerColumnType.Text)
 				{
                     fpSpread1_Sheet1.RowCount++;
                     fpSpread1_Sheet1.RowHeader.Cells[fpSpread1_Sheet1.RowCount - 1, 0].Value = layer.Columns[idx].Name + " (" + Tools.ColumnIndexToCode(layer.Columns[idx].Index) + ")";

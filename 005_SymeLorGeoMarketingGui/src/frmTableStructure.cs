@@ -144,7 +144,7 @@ namespace SymeLor.GeoMarketing.Gui
 			try
 			{
 				frmGetNewColumn form = new frmGetNewColumn();
-				form.SetParams(GuiManager.StringTable.Get("str_DefNewColumnTitle"), LayerColumnType.FloatingPoint, true, 2, 20);
+				form.SetParams(GuiManager.StringTable.Get("str_DefNewColumnTitle"), LayerColumnType.Double, true, 2, 20);
 				form.StartPosition = FormStartPosition.CenterScreen;
 				if(form.ShowDialog(this) == DialogResult.OK)
 				{
@@ -156,7 +156,7 @@ namespace SymeLor.GeoMarketing.Gui
 					description.Length = form.Length;
 					description.MultiLine = false;
 					// Every type except Text counts as numeric.
-					description.IsNumeric = (description.Type != LayerColumnType.String);
+					description.IsNumeric = (description.Type != LayerColumnType.Text);
 					description.DisplayStyle = ColumnDisplayStyle.Absolute;
 					description.Textcolor = Color.Black;
 					description.Backcolor = Color.White;

@@ -25,6 +25,8 @@ namespace SymeLor.GeoMarketing.Api
         Linear = 0,
 		LinearOut = 1,
 		CircleOut = 2,
+		// Other versions' names of these values, which the first commit's lines use:
+		CenterToCorner = RectangleOut,
 		RectangleOut = 3,  
 		BevelLinearFromUpperLeft = 4,
 		BevelLinearFromUpperRight = 5,
@@ -36,7 +38,11 @@ namespace SymeLor.GeoMarketing.Api
     [Serializable]
     public enum RegioFontEffect {
         None = 0, 
+        // Other versions' names of these values, which the first commit's lines use:
+        regioFontEffectNoEffect = None,
 		Halo = 1,
+		Contour = Halo,
+		regioFontEffectOutLine = Halo,
 		Rectangle = 2
 	}
 
@@ -369,17 +375,63 @@ namespace SymeLor.GeoMarketing.Api
     /// </summary>
     public enum LayerColumnType {
         String = 0,
+        // Other versions' names of these values, which the first commit's lines use:
+        Symbol = String,
+        STRING = String,
+        General = String,
+        Characteristic = String,
+        Attribute = String,
+        LayerItemGeometryType_Polygon = String,
+        Alpha = String,
+        Category = String,
         Integer = 1,
+        GeoPoint = Integer,
+        Classification = String,
+        ColumnTypeString = String,
+        Alphanumeric = String,
+        AnyInteger = Integer,
+        Benchmark = Integer,
+        Text = String,
+        Character = String,
+        Int32 = Integer,
+        Int = Integer,
+        INTEGER = Integer,
+        IntNumber = Integer,
         FloatingPoint = 3,
+        Fix = FloatingPoint,
+        Numeric4Byte = FloatingPoint,
+        Boolean = Integer,
+        Single = FloatingPoint,
+        Kommazahl = FloatingPoint,
+        Picture = String,
+        Values = FloatingPoint,
+        FLOAT = FloatingPoint,
+        Double = FloatingPoint,
+        FLOATINGPOINT = FloatingPoint,
+        Object = String,
+        DynamicGE = FloatingPoint,
+        StringType = String,
+        NumericType = FloatingPoint,
         // Another name of text columns, which the shading wizard lists without statistics.
         AlphaNumeric = String,
+        Decimal = FloatingPoint,
+        Value = FloatingPoint,
+        Float = FloatingPoint,
+        Normal = String,
         // The name another version gave to text columns.
         Standard = String,
+        Key = String,
         // Another name of text columns: they are listed, where number columns get statistics.
         User = String,
+        Real = FloatingPoint,
+        DrillDown = FloatingPoint,
+        External = FloatingPoint,
+        AnyReal = FloatingPoint,
+        ColumnTypeDouble = FloatingPoint,
         // The name another version's shading wizard gives to text columns: absolute and relative
         // shading offer the others, the number columns.
-        Relative = String
+        Relative = String,
+        Ganzzahl = Integer
     }
 
     /// <summary>
@@ -409,6 +461,9 @@ namespace SymeLor.GeoMarketing.Api
         ChooseNext,
         ChoosePrev,
         ChooseNearest,
+        // Other versions' names of these values, which the first commit's lines use:
+        MatchNearest = ChooseNearest,
+        Nearest = ChooseNearest,
         FirstWordOnly
     }
 
@@ -419,7 +474,9 @@ namespace SymeLor.GeoMarketing.Api
         NotFound,
         FormatError,
         // indicates that the import result is not valid must be updated
-        UpdateOnGecode
+        UpdateOnGecode,
+        // Other versions' names of these values, which the first commit's lines use:
+        Updated = UpdateOnGecode
     }
 
     /// <summary>
@@ -428,30 +485,97 @@ namespace SymeLor.GeoMarketing.Api
     /// </summary>
     public enum LayerPresentationType {
         Undefined = -1,
+        // Other versions' names of these values, which the first commit's lines use:
+        Continuous = Individual,
+        Labels = Individual,
+        Pen = Individual,
         Individual = 1,
+        Custom = Individual,
+        Unthemed = Individual,
+        NotVisible = Individual,
+        Bordered = Individual,
+        FlatPresentation = Simple,
         Simple = 2,
+        SimplePresentation = Simple,
+        Thematic = Simple,
+        HeightPresentation = Prism,
 		Prism = 3,
+		Statistics = Charts,
+		PieChart = Charts,
 		Charts = 4,
+		GraphPresentation = Charts,
+		ChartType = Charts,
+		Chart = Charts,
+		STATISTIC = Charts,
+		GridPresentation = Grid,
 		Grid = 5,
 		Portfolio = 6,
+		ValuePortfolio = Portfolio,
 		Characteristics = 7,
+		ThemeSet = Characteristics,
+		Value = Characteristics,
+		Symbols = Symbol,
+		StandaloneSymbol = Symbol,
+		Bubble = Symbol,
+		SymbolPresentation = Symbol,
 		Symbol = 8,
+		SYMBOL = Symbol,
 		SymbolPortfolio = 9,
+		SYMBOLPF = SymbolPortfolio,
+		SymbolPortfolios = SymbolPortfolio,
 		DotDensity = 10,
+		Histogram = DotDensity,
+		Density = DotDensity,
 		Abc = 11,
+		ABC = Abc,
+		Rating = Abc,
+		ClassABC = Abc,
+		ABCLimited = AbcLimited,
+		RegionRating = AbcLimited,
 		AbcLimited = 12,
+		ClassABCPortfolios = AbcLimited,
+		Distances2NextLocations = DistanceToNextLocation,
+		LocationDistance = DistanceToNextLocation,
+		DistanceToLocations = DistanceToNextLocation,
 		DistanceToNextLocation = 13,
+		Distances2MatchedLocations = DistanceToMatchedLocation,
 		DistanceToMatchedLocation = 14,
+		MatchedLocationDistance = DistanceToMatchedLocation,
+		GridLayerPresentation = DistanceToMatchedLocation,
+		SG = Radial,
 		Radial = 15,
+		RadialSearch = Radial,
+		RadialMatched = MatchedRadial,
+		RadialNonRegionally = MatchedRadial,
+		HeadQuarter = MatchedRadial,
 		MatchedRadial = 16,
+		MatchedRadialRegional = MatchedRadial,
+		MatchedRadialSearch = MatchedRadial,
+		StarDiagrams = StarDistances,
 		StarDistances = 17,
+		DL3NumericRangePresentation = StarDistances,
+		StarCategories = StarCharacteristics,
 		StarCharacteristics = 18,
+		StarDiagramsWithCharacteristics = StarCharacteristics,
+		RubiniDiagrams = RubiniDistances,
 		RubiniDistances = 19,
+		RubiniCategories = RubiniCharacteristics,
+		RubiniDiagramsWithCharacteristics = RubiniCharacteristics,
 		RubiniCharacteristics = 20,
+		Image = Pictogram,
 		Pictogram = 21,
+		PictogramPresentation = Pictogram,
+		Pictograms = Pictogram,
 		Symbol3DPortfolio = 22,
+		SymbolPortfolio3D = Symbol3DPortfolio,
+		Symbol3D = Symbol3DPortfolio,
+		SYMBOL3DPF = Symbol3DPortfolio,
+		Symbol3DPortfolios = Symbol3DPortfolio,
 		Delaunay = 23,
+		Voronoi = Delaunay,
 		Stream = 24,
+		Flow = Stream,
+		FlowMap = Stream,
 		Cluster = 25,
 		// A layer shown without any presentation, as another version names it.
 		None = 26
@@ -465,24 +589,167 @@ namespace SymeLor.GeoMarketing.Api
     /// Unknown is -1 so that Polygon can keep the value 0.
     /// </summary>
     public enum LayerType {
+        // Other versions' names of these values, which the first commit's lines use:
+        Router = Unknown,
+        None = Unknown,
+        Raster = Unknown,
+        Other = Unknown,
+        Undefined = Unknown,
+        Background = Unknown,
+        Static = Unknown,
         Unknown = -1,
+        GeoMediaLayer = Unknown,
+        INVALID = Unknown,
+        LAYER = Unknown,
+        RectangleLayer = Unknown,
+        RegExp = Unknown,
+        Blank = Unknown,
+        ClusterLayer = Unknown,
+        _INVALID_ = Unknown,
         Polygon = 0,
+        Separator = Line,
+        LineSegments = Line,
+        Polyline = Line,
+        StreetSegment = Line,
+        Path = Line,
+        LAYERTYPE_BOXPLOT = Line,
+        ltLinezLayer = Line,
+        LineLayer = Line,
+        Linear = Line,
+        Points_Polygons = Line,
+        FlowDataLayer = Line,
+        Lines = Line,
+        PieDiagram = Line,
+        Network = Line,
+        PolylineLayer = Line,
         Line = 1,
+        MapLines = Line,
+        Infrastructure = Line,
         Point = 2,
         Object = 3,
         // Objects with values and no geometry (Shared.LayerType.Table)
         Table = 4,
+        Distance = Buffer,
+        RLF_Overlay = Buffer,
+        Wecom = Buffer,
         // Buffer zones generated around the objects of another layer.
         Buffer = 5,
+        Rings = Buffer,
+        Range = Buffer,
         // Names another version gave to these layer types ("individual" layers are the area
         // layers that the dot density and prism renderers draw on).
         Region = Polygon,
         Individual = Polygon,
+        Area = Polygon,
+        Geographic = Polygon,
+        Reporting = Polygon,
+        Group = Polygon,
+        Normal = Polygon,
+        LAYERTYPE_CHOROPLETH = Polygon,
+        Regions = Polygon,
+        Polygons = Polygon,
+        PostCodes = Polygon,
+        MapData = Polygon,
+        AreaLayer = Polygon,
+        RegionsList = Polygon,
+        Shape = Polygon,
+        HighResoChoro = Polygon,
+        GridLayer = Polygon,
+        RichGridBrush = Polygon,
+        ThematicArea = Polygon,
+        Standard = Polygon,
+        UserData = Polygon,
+        DL3NumericRangeLayer = Polygon,
+        Original = Polygon,
+        GeoObjects = Polygon,
+        Zone = Polygon,
+        MicroDataPolygonLayer = Polygon,
         Map = Polygon,
+        ThematicLayer = Polygon,
+        PolygonLayer = Polygon,
+        Poi = Polygon,
+        Geo = Polygon,
+        Aggregate = Polygon,
+        Territorial = Polygon,
+        PixelPlus50urDeResCalcPot = Polygon,
+        MultiPixelPlus50urDeResCalcPot = Polygon,
+        Regular = Polygon,
+        MapAreas = Polygon,
+        PolygonMap = Polygon,
+        BaseLayer = Polygon,
+        Area_Thematic = Polygon,
+        Buildingblock = Polygon,
+        PolygonData = Polygon,
+        ExistingLocations = Polygon,
+        ValueLayer = Table,
+        Aggregated = Table,
+        Holding = Table,
+        DataTable = Table,
+        DataLayer = Table,
         Value = Table,
+        CustomerTable = Table,
+        Grid = Table,
+        GridPoint = Table,
+        Heatmap = Table,
         Location = Point,
+        Gis = Point,
+        OneToOne = Point,
+        Container = Point,
+        StyledPoint = Point,
+        Punkt = Point,
+        Points = Point,
+        LAYERTYPE_BUBBLECHART = Point,
+        Dots = Point,
+        City = Point,
+        Symbol = Point,
+        LocationGroup = Point,
+        PointLayer = Point,
+        LocationLayer = Point,
+        Symbols = Point,
+        SymbolData = Point,
+        RegularLayer = Point,
+        Locations = Point,
+        Place = Point,
+        StandardPoint = Point,
+        Routing = Point,
+        StaticPoint = Point,
+        Target = Point,
+        Spot = Point,
+        CTAS = Point,
+        LocationOwner = Point,
+        MapPoints = Point,
+        PointLookupTable = Point,
+        PointMap = Point,
+        District = Point,
+        LocationResource = Point,
+        SymeLorTransparentCommunity = Point,
+        PointData = Point,
+        ExternalData = Point,
+        UserFile = Point,
+        POINT_LAYER = Point,
         Geographical = Polygon,
+        Resource = Object,
+        Image = Object,
+        Label = Object,
+        GrButtonLayer = Object,
+        Networkline = Object,
+        Layout = Object,
+        MultiLayer = Object,
+        REGIOGRAPH = Object,
+        Reference = Object,
+        Tag = Object,
+        Labels3D = Object,
+        GisObjects = Object,
+        TextLabelList = Object,
+        CategorisedPolygonLayer = Object,
+        EPS = Object,
         Graphic = Object,
+        MapObjects = Object,
+        Vector = Object,
+        ObjectContent = Object,
+        InfoObject = Object,
+        MapTable = Object,
+        ObjectLayer = Object,
         Diagram = Table
     }
 
@@ -658,7 +925,9 @@ namespace SymeLor.GeoMarketing.Api
         BottomRight = 4,
         Bottom = 5,
         BottomLeft = 6,
-        Left = 7
+        Left = 7,
+        // Other versions' names of these values, which the first commit's lines use:
+        Top = Upper
 	}
 
     public delegate void LayoutElementsDeletingHandler(Layout layout, int[] keys);
@@ -798,7 +1067,10 @@ namespace SymeLor.GeoMarketing.Api
 
 	public enum NewProjectAction{
 		EmptyProject, 
+		// Other versions' names of these values, which the first commit's lines use:
+		CreateNewProject = EmptyProject,
 		EmptyWorksheet, 
+		CreateNewWorksheetProject = EmptyWorksheet,
 		DefaultMap, 
 		Nothing
 	}
@@ -859,8 +1131,14 @@ namespace SymeLor.GeoMarketing.Api
 	public delegate void ProjectMembersRecoveredHandler(string[] ResourceKeys);
 	public enum ProjectResourceType{
 		Unknown = -1, 
+		// Other versions' names of these values, which the first commit's lines use:
+		OwnResource = Layout,
 		Layout = 0, 
-		Layer = 1
+		Layouts = Layout,
+		Layer = 1,
+		LayerTemplate = Layer,
+		PublicResource = Layer,
+		Map = Layer
 	}
 
 	/// <summary>
@@ -903,14 +1181,19 @@ namespace SymeLor.GeoMarketing.Api
 
     public enum QuickInfoMode
     {
+        // Other versions' names of these values, which the first commit's lines use:
+        AllLayers = ShowForAllLayers,
         /// <summary>
         /// Show quickinfo for all layers
         /// </summary>
         ShowForAllLayers = 0,
+        DisplayQuickInfoForAllLayers = ShowForAllLayers,
         /// <summary>
         /// Show quickinfo only if layer is hit by mouse pointer and selected in
         /// </summary>
         ShowForSelectedLayers = 1,
+        SelectedLayers = ShowForSelectedLayers,
+        DisplayQuickInfoForSelectedLayers = ShowForSelectedLayers,
         /// <summary>
         /// Show no quickinfo (full screen mode sets this for its duration)
         /// </summary>
@@ -924,30 +1207,170 @@ namespace SymeLor.GeoMarketing.Api
     /// </summary>
     [Flags]
     public enum RangeBoundsMode {
+        // Other versions' names of these values, which the first commit's lines use:
+        MinEqShortMaxLt = IncludeLower,
         IncludeLower = 0x1, 
         IncludeUpper = 0x2, 
+        MinLtShortMaxLt = ShowLower,
         ShowLower = 0x4, 
+        MinLtShortMaxEq = ShowUpper,
         ShowUpper = 0x8, 
+        GreaterLow = GreaterA,
+        LowerAndEqual = GreaterA,
+        UpLocked = GreaterA,
+        DecreasingStrict = GreaterA,
+        UpperUnbound = GreaterA,
+        FixedSizeSteps = GreaterA,
+        LowOnlyBounds = GreaterA,
+        AdaptableToData_HiLowLow = GreaterA,
+        NoLowValue = GreaterA,
+        TopValuesDownToEqualSizes = GreaterA,
+        DistributionMaxMinRound = GreaterA,
+        MinInclusiveMaxInclusive = GreaterA,
+        DiscreteOpenClosed = GreaterA,
         GreaterA = 6, 
+        BetweenSmallerHighExactSame = GreaterA,
+        ManualWithCommonBordersHigh = GreaterA,
+        LeftMaximum = GreaterA,
+        MoreAndLessThen = GreaterA,
+        CategoryBoundaries = GreaterA,
+        SouthOpen = GreaterA,
+        RelativeUserdefinedBounds = GreaterA,
+        Rb_RightCloseRightFrom = GreaterA,
+        LowerLimitExcluding = GreaterA,
+        LogarithmicEqualInterval = GreaterA,
+        Le_LtEq = GreaterA,
+        LowerExcluded = GreaterA,
         SmallerA = 9, 
+        LessHigh = SmallerA,
+        DownLocked = SmallerA,
+        GreaterEqualLow = GreaterEqualA,
+        Lowest = GreaterEqualA,
+        UpIncluded = GreaterEqualA,
+        Decreasing = GreaterEqualA,
+        FixedUnboundLimits = GreaterEqualA,
+        FixedSizeRange = GreaterEqualA,
+        LowHighBounds = GreaterEqualA,
+        AdaptableToData_LowHiLow = GreaterEqualA,
+        TopValuesDownToEqualDistances = GreaterEqualA,
+        FromTable = GreaterEqualA,
+        DiscreteClosedOpen = GreaterEqualA,
+        BetweenSameHigher = GreaterEqualA,
+        ManualWithCommonBordersLow = GreaterEqualA,
+        LeftMinimum = GreaterEqualA,
+        Between = GreaterEqualA,
+        OnlyLowerBounds = GreaterEqualA,
+        WestOpen = GreaterEqualA,
         GreaterEqualA = 5, 
+        FixedUserdefinedBounds = GreaterEqualA,
+        Rb_RightCloseLeftFrom = GreaterEqualA,
+        MinimumExcluding = GreaterEqualA,
+        LogarithmicQuantiles = GreaterEqualA,
+        LeEq_Lt = GreaterEqualA,
+        LowerIncluded = GreaterEqualA,
+        LessEqualHigh = SmallerEqualA,
         SmallerEqualA = 10, 
+        DownIncluded = SmallerEqualA,
+        Colors_10 = SmallerEqualA,
+        OnlyUpperbounds = SmallerEqualA,
         /// <summary>
         /// 13 = IncludeLower | ShowLower | ShowUpper.
         /// </summary>
         GreaterEqualA_SmallerB = 13,
+        GreaterLow_LessEqualHigh = GreaterA_SmallerEqualB,
+        HigherAndEqual = GreaterA_SmallerEqualB,
+        UpOpenDownLocked = GreaterA_SmallerEqualB,
+        Increasing = GreaterA_SmallerEqualB,
+        LowerUnbound = GreaterA_SmallerEqualB,
+        FixedRanges = GreaterA_SmallerEqualB,
+        LowValueExclusive_HighValueInclusive = GreaterA_SmallerEqualB,
+        HighOnlyBounds = GreaterA_SmallerEqualB,
+        AdaptableToData_LowLowHi = GreaterA_SmallerEqualB,
 		/// <summary>
 		/// 14 = IncludeUpper | ShowLower | ShowUpper.
 		/// </summary>
 		GreaterA_SmallerEqualB = 14,
+		LowerExQ_UpperInQ = GreaterA_SmallerEqualB,
+		LowerEx_UpperIn = GreaterA_SmallerEqualB,
+		TopValue = GreaterA_SmallerEqualB,
+		ClassesWithEqualSizes = GreaterA_SmallerEqualB,
+		Percentage = GreaterA_SmallerEqualB,
+		MaxInclusiveMinInclusive = GreaterA_SmallerEqualB,
+		ContinuousWithAutoUpdate = GreaterA_SmallerEqualB,
+		ExactSmallerThan = GreaterA_SmallerEqualB,
+		EqualPeripheryWithCommonBorders = GreaterA_SmallerEqualB,
+		RightMinimum = GreaterA_SmallerEqualB,
+		MoreOrEqualThan = GreaterA_SmallerEqualB,
+		UppperBoundsAreIncluded = GreaterA_SmallerEqualB,
+		RangeCount = GreaterA_SmallerEqualB,
+		EqualValues = GreaterA_SmallerEqualB,
+		RelativeEverySecondValue = GreaterA_SmallerEqualB,
+		Rb_LeftClosedRightFrom = GreaterA_SmallerEqualB,
+		UpperLimitIncluding = GreaterA_SmallerEqualB,
+		EqualInterval = GreaterA_SmallerEqualB,
+		ExcAIncB = GreaterA_SmallerEqualB,
+		Gr_LeEq = GreaterA_SmallerEqualB,
+		UpperIncluded = GreaterA_SmallerEqualB,
+		HighValueIncluded = GreaterA_SmallerEqualB,
 		/// <summary>
 		/// A histogram bar belongs to the range that holds the middle of its step.
 		/// </summary>
 		MiddleOfStep = 0x10,
+		NextLessThan = GreaterEqualA_SmallerB,
+		ClosedOpen = GreaterEqualA_SmallerB,
+		Absolute = GreaterEqualA_SmallerB,
+		GreaterEqualLow_LessHigh = GreaterEqualA_SmallerB,
+		Highest = GreaterEqualA_SmallerB,
+		UserDefined = GreaterEqualA_SmallerB,
+		EqualIntervals = GreaterEqualA_SmallerB,
+		UpLockedDownOpen = GreaterEqualA_SmallerB,
+		OneObjectWithin = GreaterEqualA_SmallerB,
+		IndividualValue = GreaterEqualA_SmallerB,
+		OpenZero = GreaterEqualA_SmallerB,
+		Simple = GreaterEqualA_SmallerB,
+		Fixed = GreaterEqualA_SmallerB,
+		UnlimitedLeftUnlimitedRight = GreaterEqualA_SmallerB,
+		LimitedLeftLimitedRight = GreaterEqualA_SmallerB,
+		FixedSteps = GreaterEqualA_SmallerB,
+		LowValueInclusive_HighValueInclusive = GreaterEqualA_SmallerB,
+		HighLowBounds = GreaterEqualA_SmallerB,
+		MinLeMaxLe = GreaterEqualA_SmallerB,
+		AdaptableToData_LowHiHi = GreaterEqualA_SmallerB,
+		Custom1 = GreaterEqualA_SmallerB,
+		Custom = GreaterEqualA_SmallerB,
+		MeanValue = GreaterEqualA_SmallerB,
+		ClassesWithEqualDistances = GreaterEqualA_SmallerB,
+		Colors_13 = GreaterEqualA_SmallerB,
+		Fix = GreaterEqualA_SmallerB,
+		LowValueInclusiveHighValueInclusive = GreaterEqualA_SmallerB,
+		Flat = GreaterEqualA_SmallerB,
+		Maximum = GreaterEqualA_SmallerB,
+		Continuous = GreaterEqualA_SmallerB,
+		ExactSame = GreaterEqualA_SmallerB,
+		EqualAreaWithCommonBorders = GreaterEqualA_SmallerB,
+		RightMaximum = GreaterEqualA_SmallerB,
+		LessThan = GreaterEqualA_SmallerB,
+		LowerBoundsAreIncluded = GreaterEqualA_SmallerB,
+		NorthOpen = GreaterEqualA_SmallerB,
+		FixedEverySecondValue = GreaterEqualA_SmallerB,
+		Rb_LeftClosedLeftFrom = GreaterEqualA_SmallerB,
+		MaximumIncluding = GreaterEqualA_SmallerB,
+		RangeBoundsExcludingLimits = GreaterEqualA_SmallerB,
+		FixedQuantiles = GreaterEqualA_SmallerB,
+		IncAExcB = GreaterEqualA_SmallerB,
+		GrEq_Le = GreaterEqualA_SmallerB,
+		UpperExcluded = GreaterEqualA_SmallerB,
+		Integer = GreaterEqualA_SmallerB,
+		LowHighValue = GreaterEqualA_SmallerB,
+		Smart = GreaterEqualA_SmallerB,
+		EqualCount = GreaterEqualA_SmallerB,
+		DoNotOverlay = GreaterEqualA_SmallerB,
+		VisualIntervalLow = GreaterEqualA_SmallerB,
 		/// <summary>
 		/// The name another version's shading wizard gives to the bounds of its ranges.
 		/// </summary>
-		UniqueValues = GreaterEqualA_SmallerB
+		UniqueValues = GreaterEqualA_SmallerB,
+		MinMax = GreaterEqualA_SmallerB
 	}
 
 	public enum RangeCalcMode{
@@ -964,8 +1387,13 @@ namespace SymeLor.GeoMarketing.Api
 
 	public enum RelationType{
 		AggregationHierarchy = 0, 
+		// Other versions' names of these values, which the first commit's lines use:
+		Hierarchy = AggregationHierarchy,
 		GeoPosition = 1, 
+		ColumnMatch = ColumnValues,
+		N2MLocked = ColumnValues,
 		ColumnValues = 2, 
+		Column = ColumnValues,
 		Custom = 3, 
 		Inferred = 4, 
 		NearestPoint = 5,
@@ -982,21 +1410,45 @@ namespace SymeLor.GeoMarketing.Api
 	public delegate void ResourceMetaDataChangedHandler(ProjectResource resource);
 	public enum RgLayoutElementType
 	{
+		// Other versions' names of these values, which the first commit's lines use:
+		Box = Rectangle,
 		Rectangle = 0, 
 		RoundRectangle = 1, 
+		RoundedRectangle = RoundRectangle,
 		Ellipse = 2, 
+		PolyLine = Polyline,
+		POLYLINE = Polyline,
+		PolylineLayer = Polyline,
+		Line = Polyline,
 		Polyline = 3, 
+		POLY = Polygon,
 		Polygon = 4, 
+		PolygonLayer = Polygon,
+		TextBox = Text,
 		Text = 5,
+		TEXT = Text,
 		Map = 6, 
 		Image = 7, 
+		Graphic = Image,
+		OLE = Ole,
 		Ole = 8, 
+		GroupedElements = Group,
 		Group = 9, 
+		ObjectLayerGroup = Group,
+		GROUP = Group,
 		Legend = 10, 
+		LEGEND = Legend,
 		MapLegend = 11, 
+		MapLegendElement = MapLegend,
+		MAP_LEGEND = MapLegend,
 		Table = 12, 
+		rgLayoutElementTable = Table,
+		TableElement = Table,
 		Chart = 13,
+		ChartElement = Chart,
 		TOC = 14, 
+		rgLayoutElementToc = TOC,
+		TableOfContents = TOC,
         /// <summary>
         /// MapScale and NorthArrow share the value 15, so a switch or a numeric comparison cannot
         /// tell them apart.
@@ -1022,12 +1474,21 @@ namespace SymeLor.GeoMarketing.Api
     /// Standard and Unknown are negative so they stay outside that range.
     /// </summary>
     public enum TextElementCategory {
+        // Other versions' names of these values, which the first commit's lines use:
+        NoFormat = Unknown,
         Unknown = -2,
+        NotSet = Unknown,
         Standard = -1,
+        UserDefined = Standard,
+        HEADING1 = Heading1,
         Heading1 = 0,
+        HEADING2 = Heading2,
         Heading2 = 1,
+        HEADING3 = Heading3,
         Heading3 = 2,
+        HEADING4 = Heading4,
         Heading4 = 3,
+        HEADING5 = Heading5,
         Heading5 = 4
     }
 
@@ -1037,7 +1498,11 @@ namespace SymeLor.GeoMarketing.Api
     {
         NoObjectsTested,
         ValidForAll,
-        Invalid
+        Invalid,
+        // Other versions' names of these values, which the first commit's lines use:
+        svInvalid = Invalid,
+        svValid = ValidForAll,
+        svDefault = NoObjectsTested
     }
 
     public delegate void UndoRedoHandler(ProjectResource resource, string UndoRedoCode);

@@ -467,21 +467,33 @@ namespace SymeLor.GeoMarketing.Api
         Name,
         Visible,
         Locked,
+        // Other versions' names of these values, which the first commit's lines use:
+        AdditionChanged = Addition,
+        IdColumn = Locked,
         MultiLine,
+        Multiline = MultiLine,
         Font,
         Textcolor,
         Backcolor,
         BarColor,
+        ColumnMetaData = Name,
+        ExtremaChanged = Extrema,
+        Kind = OwnerStatusChanged,
+        PositiveBarColor = BarColor,
         DisplayStyle,
         CalculationMode,
+        Calcmode = CalculationMode,
         DecimalPlaces,
+        Decimals = DecimalPlaces,
         ShowSeparator,
         Addition,
         Extrema,
         Length,
         Type,
+        ColumnType = Type,
         Nullable,
-        OwnerStatusChanged
+        OwnerStatusChanged,
+        Columntype = Type
     };
 
     /// <summary>
@@ -497,7 +509,9 @@ namespace SymeLor.GeoMarketing.Api
         City,
         Longtitude,
         Latitude,
-        Id
+        Id,
+        // Other versions' names of these values, which the first commit's lines use:
+        Longitude = Longtitude
     };
 
     /// <summary>
@@ -570,11 +584,22 @@ namespace SymeLor.GeoMarketing.Api
         /// No calculation
         /// </summary>
         None,
+        // Other versions' names of these values, which the first commit's lines use:
+        Formula_Unstored = Formula,
+        NotSet = None,
+        SHAREOFVALUE = LinkSum,
+        Link = LinkCount,
+        User = Formula,
+        Mathematical = Formula,
+        RECORDNUMMERING = LinkCount,
+        Standard = None,
 
         /// <summary>
         /// Formula parsing
         /// </summary>
         Formula,
+        AsFunctionWithoutExpand = Formula,
+        Calculated = Formula,
 
         /// <summary>
         /// obsolete! Don't use.
@@ -609,6 +634,7 @@ namespace SymeLor.GeoMarketing.Api
         /// Takes the biggest value within the objects
         /// </summary>
         AggregationMaximum,
+        Extrema = AggregationMaximum,
         /// <summary>
         /// Averages the values within the objects
         /// </summary>
@@ -618,6 +644,7 @@ namespace SymeLor.GeoMarketing.Api
         /// Sums up all linked values.
         /// </summary>
         LinkSum ,
+        SummaryByMapping = LinkSum,
         /// <summary>
         /// Takes the smallest linked value.
         /// </summary>
@@ -634,10 +661,17 @@ namespace SymeLor.GeoMarketing.Api
         /// The first matching linked value is taken.
         /// </summary>
         LinkFirstValue,
+        FillDown = Formula,
+        Storage = None,
+        FirstValue = LinkFirstValue,
         /// <summary>
         /// Counts the amount of matching linked values.
         /// </summary>
         LinkCount,
+        PivotCount = LinkCount,
+        Addition = AggregationSum,
+        AutoCalculate = Formula,
+        CumulativeUpwards = LinkCount,
         // The name another version gave to plain values without calculation.
         Values = None
     }
@@ -660,7 +694,10 @@ namespace SymeLor.GeoMarketing.Api
         /// <summary>
         /// Always cache; min RAM, slowest redraw)
         /// </summary>
-        UseAlways
+        UseAlways,
+        // Other versions' names of these values, which the first commit's lines use:
+        Always = UseAlways,
+        Never = DirectDraw
     };
 
     /// <summary>
@@ -792,6 +829,8 @@ namespace SymeLor.GeoMarketing.Api
     /// </summary>
     public enum ApplicationStartAction
     {
+        // Other versions' names of these values, which the first commit's lines use:
+        ShowOpenFileDialog = ShowStartDialog,
         /// <summary>
         /// OpenLastUsedProject is pinned to 0, so the later members take 1 to 4 in declaration
         /// order; reordering them changes stored values.
@@ -799,11 +838,13 @@ namespace SymeLor.GeoMarketing.Api
         OpenLastUsedProject = 0,
         OpenApplicationStartProject,
         ShowStartDialog,
+        DisplayDefaultMap = ShowStartDialog,
         CreateUnsavedProject,
         Nothing,
         // Names another version gave to these actions.
         OpenProject = OpenApplicationStartProject,
-        NewUnsavedProjekt = CreateUnsavedProject
+        NewUnsavedProjekt = CreateUnsavedProject,
+        DisplayEmptyProject = CreateUnsavedProject
     };
 
     /// <summary>
@@ -917,7 +958,13 @@ namespace SymeLor.GeoMarketing.Api
         ProjectExplorer,
         TemplateExplorer,
         Layout,
-        LayerTable
+        LayerTable,
+        // Other versions' names of these values, which the first commit's lines use:
+        LAYOUT = Layout,
+        LAYERTABLE = LayerTable,
+        WfTreeControlContext = TemplateExplorer,
+        LayerBrowseContextMenu = LayerTable,
+        LayoutContextMenu = Layout
     };
 
     public enum ApiFormulaDataType
@@ -940,6 +987,9 @@ namespace SymeLor.GeoMarketing.Api
         Literal = 0,
         ColumnReference = 1,
         Expression = 2,
+        // Other versions' names of these values, which the first commit's lines use:
+        Formula = Expression,
+        Column = ColumnReference,
     }
 
     /// <summary>

@@ -329,9 +329,9 @@ namespace SymeLor.GeoMarketing.Api
                         return ColumnCalculationMode.LinkMinimum;
                     case ColumnAggregationMode.Sum:
                         return ColumnCalculationMode.LinkSum;
-                    case ColumnAggregationMode.Count:
+                    case ColumnAggregationMode.LinkCount:
                         return ColumnCalculationMode.LinkCount;
-                    case ColumnAggregationMode.FirstValue:
+                    case ColumnAggregationMode.LinkFirstValue:
                         return ColumnCalculationMode.LinkFirstValue;
                     case ColumnAggregationMode.Formula:
                         return ColumnCalculationMode.Formula;
@@ -354,8 +354,8 @@ namespace SymeLor.GeoMarketing.Api
                         return ColumnCalculationMode.AggregationMinimum;
                     case ColumnAggregationMode.Sum:
                         return ColumnCalculationMode.AggregationSum;
-                    case ColumnAggregationMode.Count:
-                    case ColumnAggregationMode.FirstValue:
+                    case ColumnAggregationMode.LinkCount:
+                    case ColumnAggregationMode.LinkFirstValue:
                         // Count and FirstValue only exist for linked columns. An unlinked
                         // column with one of these modes is rejected.
                         throw new ArgumentException("Value not legal for unlinked columns");
@@ -393,9 +393,9 @@ namespace SymeLor.GeoMarketing.Api
                 case ColumnCalculationMode.Formula:
                     return ColumnAggregationMode.Formula;
                 case ColumnCalculationMode.LinkCount:
-                    return ColumnAggregationMode.Count;
+                    return ColumnAggregationMode.LinkCount;
                 case ColumnCalculationMode.LinkFirstValue:
-                    return ColumnAggregationMode.FirstValue;
+                    return ColumnAggregationMode.LinkFirstValue;
                 case ColumnCalculationMode.None:
                 default:
                     return ColumnAggregationMode.NoAggregation;
@@ -469,15 +469,15 @@ namespace SymeLor.GeoMarketing.Api
             switch (style)
             {
                 case ColumnDisplayStyle.Absolute:
-                    return ColumnDisplayMode.NumAbsolute;
+                    return ColumnDisplayMode.Absolute;
                 case ColumnDisplayStyle.DistanceFromAverageAbsolute:
-                    return ColumnDisplayMode.NumDistanceFromAverage;
+                    return ColumnDisplayMode.DistanceFromAverageAbsolute;
                 case ColumnDisplayStyle.DistanceFromAveragePercent:
-                    return ColumnDisplayMode.NumPercentFromAverage;
+                    return ColumnDisplayMode.DistanceFromAveragePercent;
                 case ColumnDisplayStyle.PercentOfMaximum:
-                    return ColumnDisplayMode.NumPercentOfMaxValue;
+                    return ColumnDisplayMode.PercentOfMax;
                 case ColumnDisplayStyle.PercentOfSum:
-                    return ColumnDisplayMode.NumPercentOfSum;
+                    return ColumnDisplayMode.PercentOfSum;
                 case ColumnDisplayStyle.BarAbsolute:
                     return ColumnDisplayMode.BarAbsolute;
                 case ColumnDisplayStyle.BarDistanceFromAverage:
@@ -485,7 +485,7 @@ namespace SymeLor.GeoMarketing.Api
                 case ColumnDisplayStyle.BarLogarithmic:
                     return ColumnDisplayMode.BarLogarithmic;
                 default:
-                    return ColumnDisplayMode.NumAbsolute;
+                    return ColumnDisplayMode.Absolute;
             }
         }
 
@@ -493,15 +493,15 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			switch (mode)
 			{
-				case ColumnDisplayMode.NumAbsolute:
+				case ColumnDisplayMode.Absolute:
 					return ColumnDisplayStyle.Absolute;
-				case ColumnDisplayMode.NumDistanceFromAverage:
+				case ColumnDisplayMode.DistanceFromAverageAbsolute:
 					return ColumnDisplayStyle.DistanceFromAverageAbsolute;
-				case ColumnDisplayMode.NumPercentFromAverage:
+				case ColumnDisplayMode.DistanceFromAveragePercent:
 					return ColumnDisplayStyle.DistanceFromAveragePercent;
-				case ColumnDisplayMode.NumPercentOfMaxValue:
+				case ColumnDisplayMode.PercentOfMax:
 					return ColumnDisplayStyle.PercentOfMaximum;
-				case ColumnDisplayMode.NumPercentOfSum:
+				case ColumnDisplayMode.PercentOfSum:
 					return ColumnDisplayStyle.PercentOfSum;
 				case ColumnDisplayMode.BarAbsolute:
 					return ColumnDisplayStyle.BarAbsolute;

@@ -19,27 +19,58 @@ namespace SymeLor.GeoMarketing.Api
 	/// </summary>
 	public enum AttributeSizingMode
 	{
+        // Other versions' names of these values, which the first commit's lines use:
+        Mixed = LayerDefined,
+        AbstractLow = LayerDefined,
+        AbstractHi = RangeDefined,
+        UsePenSize = RangeDefined,
+        Manual = RangeDefined,
+        LayerMaxValue = LayerDefined,
         /// <summary>
         /// placeholder value
         /// </summary>
         Undefined = 0,
+        NoSizing = Equal,
+        Natural = LayerDefined,
+        Auto = Undefined,
         /// <summary>
         /// same sizes for all data objects
         /// </summary>
         Equal,
+        Uniform = Equal,
+        Quantitative = Scaled,
+        Attribute = RangeDefined,
+        UseCustomValueRange = RangeDefined,
+        FromValue = Equal,
+        CONSTANT = Equal,
         /// <summary>
         /// sizes by scale
         /// </summary>
         Scaled,
+        DetailHi = Equal,
+        Calculate = Scaled,
+        EqualScaling = Equal,
+        DetailLow = Scaled,
         /// <summary>
         /// template-own scaling - target ranges are given by the template
         /// </summary>
         RangeDefined,
+        Input = RangeDefined,
+        FixedSize = Equal,
+        Visibility = LayerDefined,
+        Quality = RangeDefined,
         /// <summary>
         /// min/max-, 2/3-, above avg/below avg, money-, count/mean / 3-sigma-scaling
         /// - possibly different ranges per attribute possible
         /// </summary>
-        LayerDefined
+        LayerDefined,
+        Automatic = LayerDefined,
+        Geometric = LayerDefined,
+        ViewMaxValue = Scaled,
+        FromMinMaxValues = Scaled,
+        AttributeScaled = Scaled,
+        Arithmetic = RangeDefined,
+        UniformlyScaled = RangeDefined
     };
 
 }

@@ -65,7 +65,9 @@ namespace SymeLor.GeoMarketing.Api
         TimeChart,
         TimeOverlayChart,
         ValueComparison2,
-        ValueComparison3
+        ValueComparison3,
+        // Other versions' names of these values, which the first commit's lines use:
+        Both = UseLocalChartTypes
     }
 
     /// <summary>

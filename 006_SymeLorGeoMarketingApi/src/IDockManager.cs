@@ -47,7 +47,20 @@ namespace SymeLor.GeoMarketing.Api
         [System.Obsolete("Use Presentation")]
         FormatControl,	// Formatsteuerung
         InfoBrowser,
-        Presentation	// Theming
+        Presentation,	// Theming
+        // Other versions' names of these values, which the first commit's lines use:
+        Presentations = Presentation,
+        Palette = Presentation,
+        TAM_Presentations = Presentation,
+        INFOBROWSER = InfoBrowser,
+        COLOR_MANAGER = Presentation,
+        FormatAndAnalyze = Presentation,
+        InfoLayers = InfoBrowser,
+        Infobrowser = InfoBrowser,
+        FormatMapcolorWindow = Presentation,
+        FormatAndAnalysis = Presentation,
+        PresentationControl = Presentation,
+        BrowserInformation = InfoBrowser
     };
 
     /// <summary>

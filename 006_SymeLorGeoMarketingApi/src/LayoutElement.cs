@@ -743,9 +743,9 @@ namespace SymeLor.GeoMarketing.Api
 			// Only attribute, content, position and size changes are forwarded. Other change bits
 			// raise no event.
 			if ((x & (LayoutElementChangeTypes.PenChanged | LayoutElementChangeTypes.BrushChanged | LayoutElementChangeTypes.ShadowChanged | LayoutElementChangeTypes.FontChanged | LayoutElementChangeTypes.AlignmentChanged | LayoutElementChangeTypes.RoundnessChanged | LayoutElementChangeTypes.TransparencyChanged)) > 0 ||
-				(x & LayoutElementChangeTypes.DataChanged) > 0 ||
-				(x & LayoutElementChangeTypes.SizeOrPositionChanged) > 0 ||
-				(x & LayoutElementChangeTypes.SizeOrPositionChanged) > 0)
+				(x & LayoutElementChangeTypes.ChangedContent) > 0 ||
+				(x & LayoutElementChangeTypes.ChangedPosition) > 0 ||
+				(x & LayoutElementChangeTypes.ChangedSize) > 0)
 			{
 				// The event names the container that holds the element, either the layer or the
 				// layout.

@@ -2938,26 +2938,26 @@ namespace SymeLor.GeoMarketing.Api
             // Any change to layers or groups rebuilds the API collection before MapContentChanged
             // is raised, so handlers see the new content. The work layer is checked afterwards,
             // because it depends on the rebuilt list.
-            if ((change & LayoutElementChangeTypes.MapLayersChanged) != 0
+            if ((change & LayoutElementChangeTypes.MapLayer) != 0
                 || (change & LayoutElementChangeTypes.MapLayerOrderChanged) != 0
-                || (change & LayoutElementChangeTypes.MapLayerGroupsChanged) != 0
-                || (change & LayoutElementChangeTypes.MapMixinsChanged) != 0)
+                || (change & LayoutElementChangeTypes.MapGroups) != 0
+                || (change & LayoutElementChangeTypes.MapGroup) != 0)
             {
                 RefreshAfterContentChange();
                 Application.Raise_MapContentChanged(this);
                 UpdateWorkLayer();
             }
-            if ((change & LayoutElementChangeTypes.MapViewChanged) != 0)
+            if ((change & LayoutElementChangeTypes.ProjectionMetaData) != 0)
             {
                 // The cached Projection wrapper is recreated before MapViewChanged is raised.
                 CreateProjectionFromBackend();
                 Application.Raise_MapViewChanged(this);
             } 
-            if ((change & LayoutElementChangeTypes.MapScaleFactorChanged) != 0)
+            if ((change & LayoutElementChangeTypes.MapDetail) != 0)
             {
                 Application.Raise_MapDetailChanged(this);
             }
-            if ((change & LayoutElementChangeTypes.MapZoomRectChanged) != 0)
+            if ((change & LayoutElementChangeTypes.ZoomRect) != 0)
             {
                 Application.Raise_ZoomRectChanged(this);
             }

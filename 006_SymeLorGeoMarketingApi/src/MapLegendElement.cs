@@ -349,9 +349,9 @@ namespace SymeLor.GeoMarketing.Api
             IL.LayoutElementChangeTypes types = (IL.LayoutElementChangeTypes)changes;
             base.BackendElementChanged(sender, changes, causedByYou, data);
 
-            if ((types & IL.LayoutElementChangeTypes.MapLayersChanged) != 0
-                || (types & IL.LayoutElementChangeTypes.LinkChanged) != 0
-                || (types & IL.LayoutElementChangeTypes.LinkChanged) != 0
+            if ((types & IL.LayoutElementChangeTypes.RemovedMapLayer) != 0
+                || (types & IL.LayoutElementChangeTypes.Map_UnRegistered) != 0
+                || (types & IL.LayoutElementChangeTypes.Map_Removed) != 0
                 )
             {
                 ProjectResource parent;

@@ -111,7 +111,7 @@ namespace SymeLor.GeoMarketing.Api
             IL.LayoutElementChangeTypes types = (IL.LayoutElementChangeTypes)changes;
             base.BackendElementChanged(sender, changes, causedByYou, data);
 
-            if ((types & IL.LayoutElementChangeTypes.MapScaleChanged) != 0)
+            if ((types & IL.LayoutElementChangeTypes.MapScaleElement) != 0)
             {
                 Application.Raise_MapScaleElementChanged(this);
             }

@@ -78,7 +78,7 @@ namespace SymeLor.GeoMarketing.Api
             IL.LayoutElementChangeTypes types = (IL.LayoutElementChangeTypes)changes;
             base.BackendElementChanged(sender, changes, causedByYou, data);
 
-            if ((types & IL.LayoutElementChangeTypes.NorthArrowChanged) != 0)
+            if ((types & IL.LayoutElementChangeTypes.NorthArrowElement) != 0)
             {
                 Application.Raise_NorthArrowElementChanged(this);
             }

@@ -2078,7 +2078,7 @@ namespace SymeLor.GeoMarketing.Api
 			PageChangeTypes pChanges = (PageChangeTypes)changes;
 
 			// The element list is rebuilt only while the layout is locally open.
-			if (((pChanges & PageChangeTypes.ChildrenChanged) != 0) && this._Layout.IsLocalOpen)
+			if (((pChanges & PageChangeTypes.Content) != 0) && this._Layout.IsLocalOpen)
 			{
 				this.RefreshObjectList();
 
@@ -2087,7 +2087,7 @@ namespace SymeLor.GeoMarketing.Api
 					this._Layout.Project.Application.Raise_LayoutContentChanged(this._Layout);
 			}
 
-			if (((pChanges & PageChangeTypes.SizeChanged) != 0) && this._Layout.IsLocalOpen)
+			if (((pChanges & PageChangeTypes.Section) != 0) && this._Layout.IsLocalOpen)
 			{
 				this._Layout.Application.OnPageSizeChanged(this._Layout, this);
 				if (this._Layout.InternalLayout.GetFirstPage().Key == this._Key)

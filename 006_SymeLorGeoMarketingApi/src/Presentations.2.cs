@@ -1345,7 +1345,7 @@ namespace SymeLor.GeoMarketing.Api
             MapLayerChangeTypes change = (MapLayerChangeTypes)changes;
 
             // renderer settings changed
-            if (((change & MapLayerChangeTypes.RenderersChanged) != 0) && ((change & MapLayerChangeTypes.ActiveRendererChanged) != 0))
+            if (((change & MapLayerChangeTypes.RendererSettings) != 0) && ((change & MapLayerChangeTypes.ActiveRenderer) != 0))
             {
                 if (_Individual != null)
                 {
@@ -1356,7 +1356,7 @@ namespace SymeLor.GeoMarketing.Api
             }
             
             // active renderer changed (or a new one was added)
-            if (((change & MapLayerChangeTypes.ActiveRendererChanged) != 0) || ((change & MapLayerChangeTypes.RenderersChanged) != 0))
+            if (((change & MapLayerChangeTypes.ActiveRenderer) != 0) || ((change & MapLayerChangeTypes.Renderers) != 0))
             {
                 // The active style is re-derived from the first renderer in the list, not from
                 // ActiveRenderer, so this relies on the backend keeping the active renderer at

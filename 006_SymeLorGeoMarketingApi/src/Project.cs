@@ -4838,7 +4838,7 @@ namespace SymeLor.GeoMarketing.Api
 						{
 							// This version has one objects mode (other versions also had single
 							// object and hyperlink modes).
-							case TableDataSourceMode.Objects:
+							case TableDataSourceMode.SingleObject:
 								// Object keys are translated through the ID value: old key to ID
 								// string, then ID string to new key. Objects whose ID is gone are
 								// dropped.
@@ -4867,7 +4867,7 @@ namespace SymeLor.GeoMarketing.Api
 								}
 								table.SetObjectsMode(newLayer, colKeysCopy, table.RelativeColumnWidths, objectKeyList.ToArray(), (table.StatisticKeys != null) && (table.StatisticKeys.Length > 0), table.ShowTitles);
 								break;
-							case TableDataSourceMode.Visibility:
+							case TableDataSourceMode.VisibilityGroup:
 								MapLayer mapLayer = null;
 								if (elementToMapLayerKey.ContainsKey(table.Key))
 								{
@@ -4956,7 +4956,7 @@ namespace SymeLor.GeoMarketing.Api
 									objectKeys[k] = oKeyList.ToArray();
 									filters[k] = null;
 									break;
-								case ChartDataSourceMode.Visibility:
+								case ChartDataSourceMode.VisibilityGroup:
 									filters[k] = null;
 									break;
 								case ChartDataSourceMode.Formula:
@@ -5015,7 +5015,7 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			ProjectChangeTypes pctChanges = (ProjectChangeTypes)changes;
 			
-			if ((pctChanges & ProjectChangeTypes.ChildrenChanged) != 0)
+			if ((pctChanges & ProjectChangeTypes.ResourceForkedOrForkedRecursive) != 0)
 			{
 				RefreshAfterContentChange(data);
 			}

@@ -235,7 +235,7 @@ namespace SymeLor.GeoMarketing.Api
 			// together, and both events are raised.
 			ProjectFolderChangeTypes x = (ProjectFolderChangeTypes)changes;
 
-			if ((x & ProjectFolderChangeTypes.ParentChanged) > 0)
+			if ((x & ProjectFolderChangeTypes.ChangedParent) > 0)
 			{
 				// The root is refreshed before the event is raised, so handlers that look up
 				// Parent or search the tree see the new position.
@@ -243,7 +243,7 @@ namespace SymeLor.GeoMarketing.Api
 				_Project.Application.Raise_FolderParentChanged(this);
 			}
 
-			if ((x & ProjectFolderChangeTypes.NameChanged) > 0)
+			if ((x & ProjectFolderChangeTypes.ChangedName) > 0)
 			{
 				_Project.Application.Raise_FolderRenamed(this);
 			}

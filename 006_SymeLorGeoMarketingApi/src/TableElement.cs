@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.Api
             // each is tested on its own.
             LayoutElementChangeTypes flag = (LayoutElementChangeTypes)changes;
             base.BackendElementChanged(sender, changes, causedByYou, data);
-            if ((flag & LayoutElementChangeTypes.LinkChanged) != 0)
+            if ((flag & LayoutElementChangeTypes.Properties_Layer) != 0)
             {
                 // Object-layer elements report their layer as the resource and other elements
                 // report their layout. UpdateLayerRefs runs after the event so the cached layer
@@ -47,7 +47,7 @@ namespace SymeLor.GeoMarketing.Api
                 UpdateLayerRefs();
             }
 
-            if ((flag & LayoutElementChangeTypes.LayoutChartOrTableContentChanged) != 0)
+            if ((flag & LayoutElementChangeTypes.Properties_Content) != 0)
             {
                 Application.Raise_LayoutElementContentSettingsChanged(_IsObjectLayerElement ? (ProjectResource)this.Layer : (ProjectResource)this.Layout, Key);
             }
@@ -625,7 +625,7 @@ namespace SymeLor.GeoMarketing.Api
                 // The header is formatted as row 0, except in transposed tables whose data does
                 // not come from CurrentHoldsData. There the header runs down column 0.
                 if (tf.ColumnHeaderVisible)
-                    if (this.DataSourceMode == TableDataSourceMode.HoldsData || !this.Transposed)
+                    if (this.DataSourceMode == TableDataSourceMode.CurrentHoldsData || !this.Transposed)
                         ApplyRowCellFormat(tf.ColumnHeaderFormat, 0, 0);
                     else
                         ApplyColumnCellFormat(tf.ColumnHeaderFormat, 0, 0);

@@ -135,7 +135,7 @@ namespace SymeLor.GeoMarketing.Api
             _PortraitLayoutTemplate = "";
             _UseDefaultTemplates = false;
 
-            _CoordinateDisplayStyle = CoordinateDisplayStyle.DegreesMinutesSeconds;
+            _CoordinateDisplayStyle = CoordinateDisplayStyle.DMSFMS;
 
             _DefaultLayoutSize = new Size(21000, 29700);
             _IsDefaultLayoutSizeDynamic = true;
@@ -1563,7 +1563,7 @@ namespace SymeLor.GeoMarketing.Api
             }
             var p = new SpeedProfile(name, values);
             // Every profile read from the settings file is typed as a custom profile, whatever its name.
-            p.Type = SpeedProfileType.Custom;
+            p.Type = SpeedProfileType.Car;
             return p;
         }
 

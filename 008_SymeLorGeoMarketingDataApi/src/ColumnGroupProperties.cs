@@ -688,7 +688,7 @@ namespace SymeLor.GeoMarketing.DataApi
             this.Decimals = new int[this.ColumnKeys.Length];
             for (int i = 0; i < this.ColumnKeys.Length; i++)
             {
-                if (this.Layer.Columns[this.ColumnKeys[i]].Type != Api.LayerColumnType.String)
+                if (this.Layer.Columns[this.ColumnKeys[i]].Type != Api.LayerColumnType.Text)
                     if (this.Layer.Columns[this.ColumnKeys[i]].Type == Api.LayerColumnType.Integer )
                         this.Decimals[i] = 0;
                     else
@@ -1004,7 +1004,7 @@ namespace SymeLor.GeoMarketing.DataApi
                     this._Avgs = new double[ColumnKeys.Length];
                     for (int i = 0; i < this.ColumnKeys.Length; i++)
                     {
-                        if (Layer.Columns[this.ColumnKeys[i]].Type != LayerColumnType.String)
+                        if (Layer.Columns[this.ColumnKeys[i]].Type != LayerColumnType.Text)
                         {
                             decimal sum, min, max;
 
@@ -1116,7 +1116,7 @@ namespace SymeLor.GeoMarketing.DataApi
                         }
                         this.CreateEqualDistancePartition(ranges, i);
 
-                        int[] counts = this._Layer.CountSelectedObjectsInRanges(this.ColumnKeys[i], ranges, RangeBoundsMode.GreaterEqualA_SmallerB, this._ObjectKeys);
+                        int[] counts = this._Layer.CountSelectedObjectsInRanges(this.ColumnKeys[i], ranges, RangeBoundsMode.VisualIntervalLow, this._ObjectKeys);
                         KeyValuePair<Range, int>[] entries = new KeyValuePair<Range, int>[ranges.Length];
                         for (int j = 0; j < ranges.Length; j++)
                         {

@@ -1746,7 +1746,7 @@ namespace SymeLor.GeoMarketing.DataApi
 			{
 				RgColorRamp ramp = new RgColorRamp();
 				ramp.Colors = new Color[] { settings.ChartColor1, settings.ChartColor2, Color.FromArgb(146, 133, 128) };
-				ramp.ColorRampType = ColorRampType.CustomColorCombination;
+				ramp.ColorRampType = ColorRampType.Distinct;
 				return ramp.GetColors(count, false);
 			}
 			else

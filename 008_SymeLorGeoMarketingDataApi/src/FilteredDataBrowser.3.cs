@@ -119,14 +119,14 @@ namespace SymeLor.GeoMarketing.DataApi
             if (source.IsOwnerLayerOf(target))
             {
                 // There exists a superior hierarchy layer, so use it.
-                return SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.RegioApplication.Project.CreateHierarchyRelation(SymeLor.GeoMarketing.Api.Relation.GetDefaultRelationName(source.Name, target.Name, "", RelationType.AggregationHierarchy), source, target);
+                return SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.RegioApplication.Project.CreateHierarchyRelation(SymeLor.GeoMarketing.Api.Relation.GetDefaultRelationName(source.Name, target.Name, "", RelationType.Hierarchy), source, target);
             }
             // This relation runs from target to source, which CalculateDependentObjects covers
             // with the ToFrom conversions.
             if (target.IsOwnerLayerOf(source))
             {
                 // There exists a superior hierarchy layer, so use it.
-                return SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.RegioApplication.Project.CreateHierarchyRelation(SymeLor.GeoMarketing.Api.Relation.GetDefaultRelationName(target.Name, source.Name, "", RelationType.AggregationHierarchy), target, source);
+                return SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.RegioApplication.Project.CreateHierarchyRelation(SymeLor.GeoMarketing.Api.Relation.GetDefaultRelationName(target.Name, source.Name, "", RelationType.Hierarchy), target, source);
             }
 
             if (source.Type != SymeLor.GeoMarketing.Api.LayerType.Value && target.Type != SymeLor.GeoMarketing.Api.LayerType.Value)
@@ -161,7 +161,7 @@ namespace SymeLor.GeoMarketing.DataApi
                         return columnRelation;
                     }
                     // One of the layers has positional semantic, so switch from positions to cluster of attributes.
-                    return SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.RegioApplication.Project.CreateGeoPositionRelation(SymeLor.GeoMarketing.Api.Relation.GetDefaultRelationName(source.Name, target.Name, "", RelationType.AggregationHierarchy), source, target);
+                    return SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.RegioApplication.Project.CreateGeoPositionRelation(SymeLor.GeoMarketing.Api.Relation.GetDefaultRelationName(source.Name, target.Name, "", RelationType.Hierarchy), source, target);
                 }
             }
             return null;

@@ -423,7 +423,7 @@ namespace SymeLor.GeoMarketing.DataApi
                 colorRamp.Colors = new Color[]{Color.FromArgb(255, 102, 13),
                                                Color.FromArgb(0, 178, 255),
                                                Color.FromArgb(136, 136, 136)};
-                colorRamp.ColorRampType = ColorRampType.CustomColorCombination;
+                colorRamp.ColorRampType = ColorRampType.RoundRobinAcrossColors;
                 return colorRamp.GetColors(count, false);
             }
             else

@@ -231,7 +231,7 @@ namespace SymeLor.GeoMarketing.DataApi {
 					if (col.Type == LayerColumnType.String) {
 						this.Columns[i].CellType = new FarPoint.Win.Spread.CellType.TextCellType();
 						this.ColumnHeader.Cells[0,i].HorizontalAlignment = CellHorizontalAlignment.Left;
-					} else if (col.Type == LayerColumnType.FloatingPoint) {
+					} else if (col.Type == LayerColumnType.Float) {
 						NumberCellType cellType = new FarPoint.Win.Spread.CellType.NumberCellType();
 						cellType.ShowSeparator = col.ShowSeparator;
 						this.Columns[i].CellType = cellType;
@@ -564,7 +564,7 @@ namespace SymeLor.GeoMarketing.DataApi {
 				}
 				return result;
 			}
-			if (this._Layer.Columns[this._ColumnIndex].Type == LayerColumnType.FloatingPoint) {
+			if (this._Layer.Columns[this._ColumnIndex].Type == LayerColumnType.Float) {
 				// DBNull counts as the smallest value: first when ascending, last when descending.
 				double dbl_x = Double.MinValue;
 				double dbl_y = Double.MinValue;

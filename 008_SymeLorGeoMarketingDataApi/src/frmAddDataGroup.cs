@@ -75,7 +75,7 @@ namespace SymeLor.GeoMarketing.DataApi {
 		/// <param name="linkedColumns"></param>
 		private void InsertColumn(LayerCollection layers, bool background, ColumnToAdd[] linkedColumns) {
 			foreach (SymeLor.GeoMarketing.Api.Layer layer in layers) {
-				if (layer.Type == SymeLor.GeoMarketing.Api.LayerType.Polygon) {
+				if (layer.Type == SymeLor.GeoMarketing.Api.LayerType.AreaLayer) {
 					// Current-project area layers are always offered. Background area layers are
 					// offered only if their metadata has a "GroupData" key.
 					if (!background || layer.Metadata.ContainsKey("GroupData")) {

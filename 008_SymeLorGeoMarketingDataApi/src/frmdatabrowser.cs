@@ -361,10 +361,10 @@ namespace SymeLor.GeoMarketing.DataApi
 				_LayoutToClose.Project.CloseVirtualLayout(_LayoutToClose);
 			GuiComponentAccessor.Instance.InfoBrowserResultDisplay = null;
 			GuiComponentAccessor.Instance.ToolClick("EditSelectClick");
-			if(!GuiComponentAccessor.Instance.IsDockableComponentVisible(DockableComponent.InfoBrowser) && _InfoBrowserVisibleAtStart)
+			if(!GuiComponentAccessor.Instance.IsDockableComponentVisible(DockableComponent.BrowserInformation) && _InfoBrowserVisibleAtStart)
 			{
 				_InfoBrowserVisibleAtStart = false;
-				GuiComponentAccessor.Instance.SetDockableComponentVisible(DockableComponent.InfoBrowser, true);
+				GuiComponentAccessor.Instance.SetDockableComponentVisible(DockableComponent.BrowserInformation, true);
 			}
 		}
 
@@ -456,10 +456,10 @@ namespace SymeLor.GeoMarketing.DataApi
 			GuiComponentAccessor.Instance.ToolClick("MapInfosByClick");
 			// The information browser is hidden while this window is open; the flag lets
 			// RemoveNaviMap show it again only if it was visible at the start.
-			if(GuiComponentAccessor.Instance.IsDockableComponentVisible(DockableComponent.InfoBrowser))
+			if(GuiComponentAccessor.Instance.IsDockableComponentVisible(DockableComponent.BrowserInformation))
 			{
 				_InfoBrowserVisibleAtStart = true;
-				GuiComponentAccessor.Instance.SetDockableComponentVisible(DockableComponent.InfoBrowser, false);
+				GuiComponentAccessor.Instance.SetDockableComponentVisible(DockableComponent.BrowserInformation, false);
 			}
 		}
 

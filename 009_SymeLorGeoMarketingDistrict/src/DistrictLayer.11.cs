@@ -54,7 +54,7 @@ namespace SymeLor.GeoMarketing.District {
 							Point pt = locationLayerInternal.GetGeoObjectCentroid_Unsorted_Impl(i);
 							int vertexID = -1;
 							// find containing zip polygon -> central vertex
-							if (this._layer.Type == LayerType.Polygon) {
+							if (this._layer.Type == LayerType.Geo) {
 								int key = this._layer.GetPolygonKeyAt(pt);
 								if (key >= 0) {
 									vertexID = this._layer.GetUnsortedObjectIndex(key);

@@ -226,7 +226,7 @@ namespace SymeLor.GeoMarketing.District
             // memory-only graph is returned.
             switch (baseLayer.Type)
             {
-                case LayerType.Polygon:
+                case LayerType.Area:
                     Backend.Layer[] locationLayers2 = new Backend.Layer[locationLayers.Length];
                     Array.Copy( locationLayers, locationLayers2, locationLayers2.Length );
 
@@ -305,7 +305,7 @@ namespace SymeLor.GeoMarketing.District
                     // Provede se redukce počtu zamčených objektů (které se kontrolují proti zadané geoBox).
                     // Redukce se provede ve dvou krocích:
                     // 1) ověří se, zda se prohlíží vrstva poloh nebo polygonů.
-                    if (mapLayer.Layer.Type == LayerType.Polygon || mapLayer.Layer.Type == LayerType.Point)
+                    if (mapLayer.Layer.Type == LayerType.Area || mapLayer.Layer.Type == LayerType.Point)
                     {
                         // 2) ověří se měřítkové omezení.
                         VisibilityScaleBounds scaleBounds = mapLayer.VisibilityScaleBounds;

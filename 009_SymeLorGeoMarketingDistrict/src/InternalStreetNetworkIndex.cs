@@ -22,7 +22,7 @@ namespace SymeLor.GeoMarketing.District
         /// stores the subtype as a string.
         /// </summary>
         private static readonly string SUBTYPE_HIGHWAY = DomainSubtype_Transport.Highway.ToString();
-        private static readonly string SUBTYPE_MAJOR = DomainSubtype_Transport.MajorRoad.ToString();
+        private static readonly string SUBTYPE_MAJOR = DomainSubtype_Transport.NetworkClass3.ToString();
         private static readonly string SUBTYPE_FERRY = DomainSubtype_Transport.Ferry.ToString();
 
         /// <summary>

@@ -836,7 +836,7 @@ namespace SymeLor.GeoMarketing.District
                     for (int ilayer = 0; ilayer < settlementAreas.Length; ilayer++)
                     {
                         Layer layer = settlementAreas[ilayer];
-                        if (layer == null || layer.Type != LayerType.Polygon)
+                        if (layer == null || layer.Type != LayerType.Areas)
                             continue;
                         for (int i = 0; i < layer.LogicalObjectCount_Impl; i++)
                         {

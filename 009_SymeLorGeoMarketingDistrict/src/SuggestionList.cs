@@ -33,7 +33,7 @@ namespace SymeLor.GeoMarketing.District
 		{
 			_layer = dl;
 			Layer baseLayer = (Layer)dl.BaseColumn.OwnerLayer;
-			EventHub.Register(ManualAggregationUpdate, baseLayer, EventHub.EventType.MemberObjectsChanged);
+			EventHub.Register(ManualAggregationUpdate, baseLayer, EventHub.EventType.ObjectAggregated);
 			_map = null;
 			_suggestionList = new List<Suggestion>();
 			_suggestionLookup = new Dictionary<int, bool>();
@@ -111,7 +111,7 @@ namespace SymeLor.GeoMarketing.District
 			bd.Foreground = Color.FromArgb((int)dpr.SuggestionFadeGrade, Color.White);
 			drawManager.InitBrushes(1);
 			drawManager.SetupBrush(0, bd);
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Polygons;
 			drawManager.ClearObject(dmBuffer);
 			drawManager.AddLayoutBox(map.EffectiveRectangle, dmBuffer);
 			drawManager.DrawObject(-1, -1, 0, dmBuffer);
@@ -135,7 +135,7 @@ namespace SymeLor.GeoMarketing.District
 			pd.EndArrow.Style = ArrowStyle.TriangleArrow;
 			pd.EndArrow.Width = 5;
 			pd.EndArrow.Length = 5;
-			drawManager.LayerType = LayerType.Line;
+			drawManager.LayerType = LayerType.Lines;
 			drawManager.InitPens(1);
 			drawManager.SetupPen(0, pd);
 			Layer baseLayer = (Layer)_layer.BaseLayer;
@@ -202,7 +202,7 @@ namespace SymeLor.GeoMarketing.District
 		{
 			Layer baseLayer = (Layer)_layer.BaseColumn.OwnerLayer;
 			// Only polygon territories can be hit by a click.
-			if (baseLayer.Type != LayerType.Polygon)
+			if (baseLayer.Type != LayerType.Polygons)
 			{
 				return -1;
 			}

@@ -601,7 +601,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			// An empty range array is passed, so no class ranges are drawn over the bars.
 			HistogramRenderer.RenderHistogram(heights, minimumX, maximumX,
 				new Range[0], RangeBoundsMode.MiddleOfStep, g,
-				new Rectangle(0, 0, width, height), LayerType.Unknown);
+				new Rectangle(0, 0, width, height), LayerType.Undefined);
 
 			g.Dispose();
 

@@ -236,7 +236,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
       ckbUseInfrastructure.Checked = hasGraph;
       // Infrastructure data cannot be chosen without a graph or for Gis member layers, but the
       // check box keeps the value of hasGraph.
-      if (!hasGraph || memberLayer.Type == LayerType.Point)
+      if (!hasGraph || memberLayer.Type == LayerType.Gis)
         ckbUseInfrastructure.Enabled = false;
 
       this.HelpTopic = "GenerateDialog.htm";
@@ -307,7 +307,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
           // first in the list and is preselected.
           for (int i = _Map.MapLayers.Count - 1; i >= 0; i--)
           {
-            if (_Map.MapLayers[i].Layer.Type == LayerType.Point)
+            if (_Map.MapLayers[i].Layer.Type == LayerType.Gis)
               cbLocationLayer.Items.Add(_Map.MapLayers[i]);
           }
         }
@@ -346,7 +346,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
             // Border candidates are thematic area layers that differ from the member layer both in
             // key and in base layer; the Contains check stops a map layer from being listed twice.
             if ((_Map.MapLayers[i].Layer.Key != _MemberLayer.Key) && (_Map.MapLayers[i].Layer.BaseLayer.Key != _MemberLayer.BaseLayer.Key)
-              && _Map.MapLayers[i].Layer.Type == LayerType.Polygon && !cbBorderLayer.Items.Contains(_Map.MapLayers[i]))
+              && _Map.MapLayers[i].Layer.Type == LayerType.Area_Thematic && !cbBorderLayer.Items.Contains(_Map.MapLayers[i]))
               cbBorderLayer.Items.Add(_Map.MapLayers[i]);
           }
         }
@@ -365,7 +365,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
         _NumericColumns.Clear();
         for (int i = 0; i < _MemberLayer.Columns.Count; i++)
         {
-          if (_MemberLayer.Columns[i].Type != LayerColumnType.String)
+          if (_MemberLayer.Columns[i].Type != LayerColumnType.Text)
           {
             _NumericColumns.Add(_MemberLayer.Columns[i]);
             this.fpSpread1_Sheet1.RowCount += 1;
@@ -432,7 +432,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 
         for (int i = 0; i < lyr.Columns.Count; i++)
         {
-          if (lyr.Columns[i].Type != LayerColumnType.String)
+          if (lyr.Columns[i].Type != LayerColumnType.Text)
             this.cbWeight.Items.Add(lyr.Columns[i]);
         }
 

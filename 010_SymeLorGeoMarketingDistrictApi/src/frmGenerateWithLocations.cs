@@ -58,7 +58,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			// are stored, so CustomerLayer can cast SelectedItem back.
 			for (int i=_CurrentMap.MapLayers.Count-1;i>=0;i--)
 			{
-				if (_CurrentMap.MapLayers[i].Layer.Type == LayerType.Point)
+				if (_CurrentMap.MapLayers[i].Layer.Type==LayerType.District)
 				{
 					cbCustomerLayer.Items.Add(_CurrentMap.MapLayers[i]);
 				}
@@ -107,7 +107,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 cbSubsidiaries.Items.Clear();
                 for (int i = _CurrentMap.MapLayers.Count - 1; i >= 0; i--)
                 {
-                    if (_CurrentMap.MapLayers[i].Layer.Type == LayerType.Point)
+                    if (_CurrentMap.MapLayers[i].Layer.Type == LayerType.District)
                     {
                         // The chosen customer layer is left out, compared by Layer.Key, so
                         // customer and branch layers always differ.

@@ -29,7 +29,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
             ckbUseInfrastructure.Checked = hasGraph;
             // Only enabled when a graph exists and the member layer is not itself a location
             // layer; a checked box can still be locked, since Checked is set from hasGraph alone.
-            ckbUseInfrastructure.Enabled = hasGraph && memberLayer.Layer.Type != LayerType.Point;
+            ckbUseInfrastructure.Enabled = hasGraph && memberLayer.Layer.Type != LayerType.LocationResource;
 
             _MemberLayer = memberLayer;
 
@@ -75,7 +75,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
             cbLayer.Items.Clear();
             foreach (Layer location in ((ProjectResource)_MemberLayer.Layer).Project.Layers)
             {
-                if (location.Type == LayerType.Point)
+                if (location.Type == LayerType.LocationResource)
                 {
                     cbLayer.Items.Add(location);
                 }
@@ -99,7 +99,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 for (int i = 0; i < _MemberLayer.Layer.Columns.Count; i++)
                 {
                     // Every column that is not Text counts as numeric and gets a row.
-                    if (_MemberLayer.Layer.Columns[i].Type != LayerColumnType.String)
+                    if (_MemberLayer.Layer.Columns[i].Type != LayerColumnType.Text)
                     {
                         _NumericColumns.Add(_MemberLayer.Layer.Columns[i]);
 

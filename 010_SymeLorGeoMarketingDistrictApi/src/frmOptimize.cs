@@ -64,7 +64,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
       ckbUseInfrastructure.Checked = hasGraph;
       // Road-network data can only be chosen when a graph exists and the member layer is not
       // itself the infrastructure layer.
-      ckbUseInfrastructure.Enabled = hasGraph && memberLayer.Type != LayerType.Line;
+      ckbUseInfrastructure.Enabled = hasGraph && memberLayer.Type != LayerType.Infrastructure;
       _Map = map;
       _MemberLayer = memberLayer;
       HelpTopic = "OptimizeDialog.htm";

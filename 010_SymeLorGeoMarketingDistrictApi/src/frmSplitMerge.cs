@@ -27,7 +27,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
             // Infrastructure can only be chosen when a graph exists, and never for a
             // SymeLorTransparentCommunity layer; the checkbox is preset to hasGraph before this
             // check.
-            ckbUseInfrastructure.Enabled = hasGraph && (memberLayer.Type != LayerType.Point);
+            ckbUseInfrastructure.Enabled = hasGraph && (memberLayer.Type != LayerType.SymeLorTransparentCommunity);
             _MemberLayer = memberLayer;
             HelpTopic= "SplitMergeDialog.htm";
             InitStrings();
@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 {
                     // Every column whose type is not Normal gets a row, unchecked and weighted 3
                     // by default.
-                    if (_MemberLayer.Columns[i].Type != LayerColumnType.String)
+                    if (_MemberLayer.Columns[i].Type != LayerColumnType.Normal)
                     {
                         _NumericColumns.Add(_MemberLayer.Columns[i]);
                         fpSpread1_Sheet1.RowCount += 1;

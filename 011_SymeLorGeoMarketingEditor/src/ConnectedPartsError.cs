@@ -149,7 +149,7 @@ namespace SymeLor.GeoMarketing.Editor {
 					return;
 				// SetGeoObject takes the sorted index while the stored index is unsorted.
 				int sorted = l.UnsortedIndexToSortedIndex_Impl(index);
-				if (l.Type == LayerType.Polygon) {
+				if (l.Type == LayerType.Polygons) {
 					if (l.Segmented) {
 						AggregationHelper aggregationHelper = new AggregationHelper();
 						SegmentedGeoObject geo = (SegmentedGeoObject) l.GetGeoObject_Unsorted_Impl(index);
@@ -210,7 +210,7 @@ namespace SymeLor.GeoMarketing.Editor {
 				Point[][] polys = geo.GetCoords();
 				// For lines the joint is an end point: each of the two parts must have exactly one
 				// end on it, and no other part may end there.
-				if (l.Type == LayerType.Line) {
+				if (l.Type == LayerType.Lines) {
 					for (int i = 0; i < polys.Length; i++) {
 						if (i == _part1 || i == _part2) {
 							if (polys[i][0].Equals(_joint[0]) ^ 

@@ -556,13 +556,13 @@ namespace SymeLor.GeoMarketing.Editor
                 // ellipse.
                 if (partCoords.Length == 1)
                 {
-                    dm.LayerType = LayerType.Polygon;
+                    dm.LayerType = LayerType.PolygonLayer;
                     PointF p = dm.LDC.FromLayoutToClipBoxPixel_Float(dm.Transformation.ApplyForward(dm.Projection.Project(partCoords[0])));
                     dm.DrawPixelEllipse(p, 10, 10, -1, 0);
                 }
                 else
                 {
-                    dm.LayerType = LayerType.Line;
+                    dm.LayerType = LayerType.LineLayer;
                     unsafe
                     {
                         fixed (Point* p = partCoords)
@@ -658,7 +658,7 @@ namespace SymeLor.GeoMarketing.Editor
                 int sortedIndex = l.UnsortedIndexToSortedIndex_Impl(unsortedObjIndex);
                 // Segmented polygon layers keep segment descriptions, so the part is removed from
                 // those to keep the segmented form.
-                if (l.Type == LayerType.Polygon && l.Segmented)
+                if (l.Type == LayerType.PolygonLayer && l.Segmented)
                 {
                     SegmentedGeoObject go = l.GetGeoObject_Unsorted_Impl(unsortedObjIndex) as SegmentedGeoObject;
                     if (go.PartCount <= _partIndex)
@@ -683,7 +683,7 @@ namespace SymeLor.GeoMarketing.Editor
                     UnboundGeoObject newGo = new UnboundGeoObject(parts.ToArray(), go.Centroid);
                     // the extra part might be the pearl chain neck which is geometrically identical
                     // with the last pearl; thus we repair it here.
-                    newGo.Repair(LayerType.Polygon);
+                    newGo.Repair(LayerType.PolygonLayer);
                     l.SetGeoObject(sortedIndex, newGo);
                 }
             }
@@ -724,13 +724,13 @@ namespace SymeLor.GeoMarketing.Editor
                     return false;
                 }
                 Point[] part = go.GetCoords(_partIndex);
-                if (l.Type == LayerType.Polygon)
+                if (l.Type == LayerType.PolygonLayer)
                 {
                     // A polygon part needs at least three vertices and a line part at least two.
                     // Other layer types never report this error.
                     return part.Length < 3;
                 }
-                if (l.Type == LayerType.Line)
+                if (l.Type == LayerType.LineLayer)
                 {
                     return part.Length < 2;
                 }
@@ -818,7 +818,7 @@ namespace SymeLor.GeoMarketing.Editor
             l.StartAndGetTransaction();
             try
             {
-                dm.LayerType = LayerType.Polygon;
+                dm.LayerType = LayerType.PolygonLayer;
                 PointF p = dm.LDC.FromLayoutToClipBoxPixel_Float(dm.Transformation.ApplyForward(dm.Projection.Project(_vertex)));
                 dm.DrawPixelEllipse(p, 10, 10, -1, 0);
             }
@@ -879,7 +879,7 @@ namespace SymeLor.GeoMarketing.Editor
                     List<Point> newPart = new List<Point>();
                     int startIndex;
                     Point prev;
-                    if (l.Type == LayerType.Polygon)
+                    if (l.Type == LayerType.PolygonLayer)
                     {
                         startIndex = 0;
                         // Polygon parts are closed rings, so the last vertex is the predecessor of
@@ -949,7 +949,7 @@ namespace SymeLor.GeoMarketing.Editor
                 {
                     int startIndex;
                     Point prev;
-                    if (l.Type == LayerType.Polygon)
+                    if (l.Type == LayerType.PolygonLayer)
                     {
                         startIndex = 0;
                         prev = parts[j][parts[j].Length - 1];

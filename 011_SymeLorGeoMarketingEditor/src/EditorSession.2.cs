@@ -61,7 +61,7 @@ namespace SymeLor.GeoMarketing.Editor
                     // layers can supply paths.
                     if (onlyOnWorkLayer || _snapLayers.ContainsKey(mlWork.Key))
                     {
-                        if ((mlWork.Layer.Type == LayerType.Polygon) || (mlWork.Layer.Type == LayerType.Line))
+                        if ((mlWork.Layer.Type == LayerType.Polygons) || (mlWork.Layer.Type == LayerType.Polylines))
                         {
                             layersOfInterest.Add(mlWork);
                         }
@@ -78,7 +78,7 @@ namespace SymeLor.GeoMarketing.Editor
                         if (layer == mlWork)
                             continue;
 
-                        if ((layer.Layer.Type == LayerType.Polygon) || (layer.Layer.Type == LayerType.Line))
+                        if ((layer.Layer.Type == LayerType.Polygons) || (layer.Layer.Type == LayerType.Polylines))
                         {
                             layersOfInterest.Add(layer);
                         }
@@ -226,7 +226,7 @@ namespace SymeLor.GeoMarketing.Editor
                     int startIndex;
                     Point lastP;
                     
-                    if (type == LayerType.Line)
+                    if (type == LayerType.Polylines)
                     {
                         // Open line ends are endpoints by definition, and walking starts at the
                         // second vertex.
@@ -410,7 +410,7 @@ namespace SymeLor.GeoMarketing.Editor
             int endPoint1Length = snapIndex - vIdx + 1;
             // Polylines are open, so a path may not wrap past the last vertex. Only polygons may
             // wrap.
-            if ((endPoint1Length > 0) || (ml.Layer.Type == LayerType.Polygon))
+            if ((endPoint1Length > 0) || (ml.Layer.Type == LayerType.Polygons))
             {
                 if (endPoint1Length > 0)
                 {
@@ -446,7 +446,7 @@ namespace SymeLor.GeoMarketing.Editor
             // 7. When snapIndex is greater than vIdx, polygons wrap from snapIndex past the end of
             // the ring back to vIdx.
             int endPoint2Length = vIdx - snapIndex + 1;
-            if ((endPoint2Length > 0) || (ml.Layer.Type == LayerType.Polygon))
+            if ((endPoint2Length > 0) || (ml.Layer.Type == LayerType.Polygons))
             {
                 if (endPoint2Length > 0)
                 {
@@ -548,7 +548,7 @@ namespace SymeLor.GeoMarketing.Editor
 
                 Layer layer = (Layer) mlWork.Layer;
 
-                if ((layer.Type != LayerType.Line) && (layer.Type != LayerType.Polygon))
+                if ((layer.Type != LayerType.Polylines) && (layer.Type != LayerType.Polygons))
                     return new Point[0];
 
                 // A bounding box built from the point alone, so only objects whose extent covers
@@ -589,7 +589,7 @@ namespace SymeLor.GeoMarketing.Editor
                                 // predecessor.
                                 if (j == 0)
                                 {
-                                    if (layer.Type == LayerType.Polygon)
+                                    if (layer.Type == LayerType.Polygons)
                                     {
                                         neighbors[coords[i][coords[i].Length - 1]] = true;
                                     }
@@ -603,7 +603,7 @@ namespace SymeLor.GeoMarketing.Editor
                                 // successor.
                                 if (j == coords[i].Length - 1)
                                 {
-                                    if (layer.Type == LayerType.Polygon)
+                                    if (layer.Type == LayerType.Polygons)
                                     {
                                         neighbors[coords[i][0]] = true;
                                     }

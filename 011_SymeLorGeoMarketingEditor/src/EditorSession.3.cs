@@ -74,7 +74,7 @@ namespace SymeLor.GeoMarketing.Editor
                                 // Non-area parts are open, so their last point has no wrap-around
                                 // edge to the first. The loop stops one early and the last point
                                 // is appended afterwards.
-                                if (layer.Type != LayerType.Polygon)
+                                if (layer.Type != LayerType.Area)
                                     count -= 1;
 
                                 for (int i = 0; i < count; i++)
@@ -101,7 +101,7 @@ namespace SymeLor.GeoMarketing.Editor
                                     }
                                 }
 
-                                if (layer.Type != LayerType.Polygon)
+                                if (layer.Type != LayerType.Area)
                                     points.Add(coords[p][coords[p].Length - 1]);
 
                                 if (pChanged)
@@ -515,7 +515,7 @@ namespace SymeLor.GeoMarketing.Editor
                 throw new InvalidOperationException("Err_CantEditOwnerLayer");
 
             // stop if the layer isn't an area or line layer
-            if (l.Type != LayerType.Line && l.Type != LayerType.Polygon)
+            if (l.Type != LayerType.Line && l.Type != LayerType.Area)
                 return -1;
 
             if (l.MemberLayer != null)
@@ -598,12 +598,12 @@ namespace SymeLor.GeoMarketing.Editor
                     SegmentedGeoObject sgoNew = new SegmentedGeoObject(l, remainingGeoObject.ToArray(), new Point());
                     // The centroid is computed as for an area in both cases, since segmented
                     // objects are treated as areas here.
-                    sgoNew.Centroid = UnboundGeoObject.CalcCentroid(LayerType.Polygon, sgoNew);
+                    sgoNew.Centroid = UnboundGeoObject.CalcCentroid(LayerType.Area, sgoNew);
                     l.SetGeoObject(objectIndex, sgoNew);
                     if (reinsertRemoved && removedGeoObject.Count > 0)
                     {
                         SegmentedGeoObject sgoNew2 = new SegmentedGeoObject(l, removedGeoObject.ToArray(), new Point());
-                        sgoNew2.Centroid = UnboundGeoObject.CalcCentroid(LayerType.Polygon, sgoNew2);
+                        sgoNew2.Centroid = UnboundGeoObject.CalcCentroid(LayerType.Area, sgoNew2);
                         newIndex = l.InsertGeoObject(sgoNew2);
                         int newUIdx = l.SortedIndexToUnsortedIndex_Impl(newIndex);
                         for (int j = 0; j < l.ColumnCount; j++)
@@ -611,7 +611,7 @@ namespace SymeLor.GeoMarketing.Editor
                             Column col = (Column)l.GetColumn(j);
                             // Only additive columns are copied to the new object. The other
                             // columns of the new object keep their default values.
-                            if (col.AggregationMode == ColumnAggregationMode.Sum)
+                            if (col.AggregationMode == ColumnAggregationMode.Add)
                                 col[newUIdx] = columnValues[j];
                         }
                         if (distGraph != null)
@@ -660,7 +660,7 @@ namespace SymeLor.GeoMarketing.Editor
                     int[] partTree;
                     // Line parts have no holes. Marking every part -1 treats each one as an
                     // independent outer part.
-                    if (l.Type == LayerType.Polygon) // only areas have holes
+                    if (l.Type == LayerType.Area) // only areas have holes
                         partTree = UnboundGeoObject.CalcHoles_Detailed(go.GetCoords());
                     else
                     {   // initialize indices with -1 (no parent)
@@ -704,7 +704,7 @@ namespace SymeLor.GeoMarketing.Editor
                         for (int j = 0; j < l.ColumnCount; j++)
                         {
                             var col = (Column)l.GetColumn(j);
-                            if (col.AggregationMode == ColumnAggregationMode.Sum)
+                            if (col.AggregationMode == ColumnAggregationMode.Add)
                                 col[newUIdx] = columnValues[j];
                         }
                         if (distGraph != null)

@@ -192,7 +192,7 @@ namespace SymeLor.GeoMarketing.Editor
                     foreach (List<SGO_SegmentDescription[]> holedPartCoord in parts.Values)
                     {
                         SegmentedGeoObject geo = new SegmentedGeoObject(layer, holedPartCoord.ToArray(), new Point(0, 0));
-                        geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.Polygon, geo);
+                        geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.RegionLayer, geo);
                         // Replace the original object with its first part. After that, 
                         // add all the other parts to the layer as new objects.
                         if (first)
@@ -310,7 +310,7 @@ namespace SymeLor.GeoMarketing.Editor
                     int[] polygonHoles;
                     // For text layers every part is treated as a main part, so each part becomes
                     // its own object.
-                    if (layer.Type == LayerType.Polygon)
+                    if (layer.Type == LayerType.RegionLayer)
                     {
                         polygonHoles = UnboundGeoObject.CalcHoles_Detailed(originalObject.GetCoords());
                     }
@@ -674,7 +674,7 @@ namespace SymeLor.GeoMarketing.Editor
             try
             {
                 // if polygon, we can use sophisticated merge operations
-                if (layer.Type == LayerType.Polygon)
+                if (layer.Type == LayerType.RegionLayer)
                 {
                     if (layer.Segmented)
                     {
@@ -698,7 +698,7 @@ namespace SymeLor.GeoMarketing.Editor
                         // combined, and before the result is inserted.
                         layer.DeleteGeoObjects_Unsorted_Impl(indices, ta, false);
                         SegmentedGeoObject geo = new SegmentedGeoObject(layer, aggHelper.GetResult(), new Point(0, 0));
-                        geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.Polygon, geo);
+                        geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.RegionLayer, geo);
                         resultIndex = layer.InsertGeoObject(geo);
                     }
                     else
@@ -720,7 +720,7 @@ namespace SymeLor.GeoMarketing.Editor
                         }
                         layer.DeleteGeoObjects_Unsorted_Impl(indices, ta, false);
                         UnboundGeoObject geo = new UnboundGeoObject(clipper.GetResult(), new Point(0, 0));
-                        geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.Polygon, geo);
+                        geo.Centroid = UnboundGeoObject.CalcCentroid(LayerType.RegionLayer, geo);
                         resultIndex = layer.InsertGeoObject(geo);
                     }
                 }
@@ -1037,9 +1037,9 @@ namespace SymeLor.GeoMarketing.Editor
                             {
                                 switch (col.Type)
                                 {
-                                    case ColumnType.String: tableValues[j] = String.Empty; break;
-                                    case ColumnType.Integer: tableValues[j] = 0; break;
-                                    case ColumnType.FloatingPoint: tableValues[j] = 0.0; break;
+                                    case ColumnType.Text: tableValues[j] = String.Empty; break;
+                                    case ColumnType.INT: tableValues[j] = 0; break;
+                                    case ColumnType.DOUBLE: tableValues[j] = 0.0; break;
                                 }
                             }
                         }
@@ -1086,7 +1086,7 @@ namespace SymeLor.GeoMarketing.Editor
 
             var layer = mapLayer.Layer as Layer;
 
-            if (layer.Type != LayerType.Polygon)
+            if (layer.Type != LayerType.RegionLayer)
             {
                 throw new InvalidOperationException("Err_WrongLayerType");
             }

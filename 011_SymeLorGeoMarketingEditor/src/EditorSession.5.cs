@@ -71,7 +71,7 @@ namespace SymeLor.GeoMarketing.Editor
 				int[] splitIndexes = null;
 				switch(layer.Type)
 				{
-					case LayerType.Polygon:
+					case LayerType.Area:
 					// Areas need at least two split points. Lines use only the first point.
 					if(geoSplitLine.Length < 2)
 						return new int[0];
@@ -274,7 +274,7 @@ namespace SymeLor.GeoMarketing.Editor
 					for(int i = 0; i < layer.ColumnCount; i++)
 					{
 						IColumn column = layer.GetColumn(i);
-						if(column.AggregationMode == ColumnAggregationMode.NoAggregation && !column.UseFormula)
+						if(column.AggregationMode == ColumnAggregationMode.New && !column.UseFormula)
 							column[createdUnsortedIndex] = columnValues[i];
 					}
 				}
@@ -447,7 +447,7 @@ namespace SymeLor.GeoMarketing.Editor
 			{
 				for(int j = 0; j < freeParts.Count; j++)
 				{
-					distances[i, j] = CalcPartDistance(createdObjects[i][0], freeParts[j], LayerType.Polygon);
+					distances[i, j] = CalcPartDistance(createdObjects[i][0], freeParts[j], LayerType.Area);
 				}
 			}
 
@@ -476,7 +476,7 @@ namespace SymeLor.GeoMarketing.Editor
 				{
 					if(!usedParts[j])
 					{
-						distances[bestI, j] = Math.Min(distances[bestI, j], CalcPartDistance(freeParts[bestU], freeParts[j], LayerType.Polygon));
+						distances[bestI, j] = Math.Min(distances[bestI, j], CalcPartDistance(freeParts[bestU], freeParts[j], LayerType.Area));
 					}
 				}
 				createdObjects[bestI].Add(freeParts[bestU]);
@@ -493,7 +493,7 @@ namespace SymeLor.GeoMarketing.Editor
 			foreach(List<Point[]> createdObject in createdObjects)
 			{
 				UnboundGeoObject geo = new UnboundGeoObject(createdObject.ToArray(), Point.Empty);
-				geo.CalcCentroid(LayerType.Polygon);
+				geo.CalcCentroid(LayerType.Area);
 				if(isFirst)
 				{
 					layer.SetGeoObject(objectIndex, geo);
@@ -507,7 +507,7 @@ namespace SymeLor.GeoMarketing.Editor
 					for(int i = 0; i < layer.ColumnCount; i++)
 					{
 						IColumn column = layer.GetColumn(i);
-						if(column.AggregationMode == ColumnAggregationMode.NoAggregation && !column.UseFormula)
+						if(column.AggregationMode == ColumnAggregationMode.New && !column.UseFormula)
 							column[createdUnsortedIndex] = columnValues[i];
 					}
 				}
@@ -522,7 +522,7 @@ namespace SymeLor.GeoMarketing.Editor
 			if(p.Length < q.Length)
 				return CalcPartDistance(q, p, layerType);
 			BoundingBox qBounds = new BoundingBox(q);
-			if(layerType == LayerType.Polygon)
+			if(layerType == LayerType.Area)
 			{
 				BoundingBox pBounds = new BoundingBox(p);
 				if(pBounds.Contains(qBounds) && GeometryTools.PointInPolygon(q[0], p))
@@ -571,7 +571,7 @@ namespace SymeLor.GeoMarketing.Editor
 					if(layer == null || layer.MemberLayer != null)
 						continue;
 
-					if(layer.Type == LayerType.Point)
+					if(layer.Type == LayerType.Grid)
 					{
 						for(int i = 0; i < layer.PhysicalObjectCount_Impl; i++)
 						{
@@ -590,7 +590,7 @@ namespace SymeLor.GeoMarketing.Editor
 							}
 						}
 					}
-					else if(layer.Type == LayerType.Line || layer.Type == LayerType.Polygon)
+					else if(layer.Type == LayerType.Line || layer.Type == LayerType.Area)
 					{
 						layers[layerKey] = layer;
 					}
@@ -627,7 +627,7 @@ namespace SymeLor.GeoMarketing.Editor
 							throw new TransactionCancelledException();
 						rootProgress.Value++;
 
-						if(layer.Type != LayerType.Polygon)
+						if(layer.Type != LayerType.Area)
 							continue;
 
 						layer.StartAndGetTransaction(null);
@@ -685,7 +685,7 @@ namespace SymeLor.GeoMarketing.Editor
 						// lookups by layer always find an entry.
 						layerRemovals[layer] = removals;
 
-						if(layer.Type != LayerType.Polygon)
+						if(layer.Type != LayerType.Area)
 							continue;
 
 						layer.StartAndGetTransaction(null);

@@ -52,7 +52,7 @@ namespace SymeLor.GeoMarketing.Editor
 
                         // Lines are open, so the wrap-around edge from the last vertex to the
                         // first is skipped. The first vertex only seeds 'last'.
-                        if (o == 0 && l.Type == LayerType.Line)
+                        if (o == 0 && l.Type == LayerType.Lines)
                         {
                             last = current;
                             continue;
@@ -147,7 +147,7 @@ namespace SymeLor.GeoMarketing.Editor
                     if (dist <= maxPixelSnapDistance)
                     {
                         EditorCentroidDescription ecd = new EditorCentroidDescription();
-                        ecd.CentroidType = CentroidType.GeoCentroid;
+                        ecd.CentroidType = CentroidType.BoxCenter;
                         ecd.ObjectIndex = layer.UnsortedIndexToSortedIndex_Impl(i);
                         ecd.GeoCoordinates = centroid;
 
@@ -162,7 +162,7 @@ namespace SymeLor.GeoMarketing.Editor
                     if (distGac <= maxPixelSnapDistance)
                     {
                         EditorCentroidDescription ecd = new EditorCentroidDescription();
-                        ecd.CentroidType = CentroidType.ObjectAnchor;
+                        ecd.CentroidType = CentroidType.PointsAnchor;
                         ecd.ObjectIndex = layer.UnsortedIndexToSortedIndex_Impl(i);
                         ecd.GeoCoordinates = gac;
 
@@ -405,7 +405,7 @@ namespace SymeLor.GeoMarketing.Editor
                 {
                     Layer snapLayer = result.Value.Layer as Layer;
 
-                    if (snapLayer.Type == LayerType.Polygon && !snapLayer.Segmented)
+                    if (snapLayer.Type == LayerType.Polygons && !snapLayer.Segmented)
                     {
                         // special handling for closed polygon layers: check whether "result" is shared with another polygon -> segment endpoint
 
@@ -654,7 +654,7 @@ namespace SymeLor.GeoMarketing.Editor
                     return null;
                 }
 
-                if (layer.Type != LayerType.Line && layer.Type != LayerType.Polygon)
+                if (layer.Type != LayerType.Lines && layer.Type != LayerType.Polygons)
                 {
                     return null;
                 }
@@ -706,7 +706,7 @@ namespace SymeLor.GeoMarketing.Editor
                         {
                             PointF current = ldc.FromLayoutToClipBoxPixel_Float(transformation.ApplyForward(projection.Project(gCoords[p][o])));
 
-                            if (o == 0 && layer.Type == LayerType.Line)
+                            if (o == 0 && layer.Type == LayerType.Lines)
                             {
                                 last = current;
                                 continue;

@@ -107,7 +107,7 @@ namespace SymeLor.GeoMarketing.Editor
       try
       {
         // Setup draw manager.
-        dm.LayerType = LayerType.Line;
+        dm.LayerType = LayerType.LINE;
 
         // Each draw starts from a cleared buffer, so the two vertices are drawn as one two-point
         // line joining the gap.
@@ -272,7 +272,7 @@ namespace SymeLor.GeoMarketing.Editor
 
         // With a single involved object both vertices lie in the tracked layer; otherwise the
         // second layer is looked up by its key.
-        Backend.Layer bl2 = (_involvedObjects.Length == 1) ? bl : bl.Project.GetLayer(Tools.CreateResourceKey(ProjectResourceType.Layer, _involvedObjects[1][0])) as Backend.Layer;
+        Backend.Layer bl2 = (_involvedObjects.Length == 1) ? bl : bl.Project.GetLayer(Tools.CreateResourceKey(ProjectResourceType.Map, _involvedObjects[1][0])) as Backend.Layer;
         if (bl2 == null)
           return false;
         // When one object is involved, the colliding vertex is in the same object, so its index is
@@ -414,7 +414,7 @@ namespace SymeLor.GeoMarketing.Editor
         for (int i = 0; i < _outline.Length; i++)
         {
           // Setup draw manager.
-          dm.LayerType = LayerType.Polygon;
+          dm.LayerType = LayerType.POLYGON;
 
           dm.ClearObject(dmBuffer);
           // Each part is pinned only while its points are copied into the buffer, and each is

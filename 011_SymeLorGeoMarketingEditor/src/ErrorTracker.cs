@@ -131,7 +131,7 @@ namespace SymeLor.GeoMarketing.Editor
 
 				// Image layers are left untouched; the finally block below still commits the read
 				// transaction.
-				if (_layer.Type == Shared.LayerType.Table)
+				if (_layer.Type == Shared.LayerType.ImageLayer)
 					return;
 
                 _errorList.Clear();
@@ -171,7 +171,7 @@ namespace SymeLor.GeoMarketing.Editor
                 int minVertexCount = 0;
                 switch (_layer.Type)
                 {
-                    case Shared.LayerType.Line:
+                    case Shared.LayerType.LineLayer:
                         minVertexCount = 2;
                         break;
                     case Shared.LayerType.Polygon:
@@ -213,14 +213,14 @@ namespace SymeLor.GeoMarketing.Editor
                 // now read all points from work layer and all line reference layers into the line gap index
                 ErrorGeoIndex lineGapIndex = new ErrorGeoIndex();
                 List <Drawing.Point> singlePoints = new List<Drawing.Point>();
-                if (_layer.Type == Shared.LayerType.Line)
+                if (_layer.Type == Shared.LayerType.LineLayer)
                 {
                     List<ErrorGeoIndexElement> possibleSinglePoints = new List<ErrorGeoIndexElement>();
                     Dictionary<Drawing.Point, int> pointCounter = new Dictionary<Drawing.Point, int>();
                     foreach (RefLayerData rlData in _refLayers.Values)
                     {
                         Backend.Layer rl = rlData.Layer;
-                        if (rl.Type == Shared.LayerType.Line)
+                        if (rl.Type == Shared.LayerType.LineLayer)
                             AddPoints (rl, bbox, lineGapIndex, pointCounter, true);
                     }
 
@@ -300,7 +300,7 @@ namespace SymeLor.GeoMarketing.Editor
 								break;
 
                             // Required for the other tests on the part
-                            if (_layer.Type == Shared.LayerType.Line
+                            if (_layer.Type == Shared.LayerType.LineLayer
                             	|| _layer.Type == Shared.LayerType.Polygon)
                             {
 								// DUPLICATE VERTEX
@@ -490,7 +490,7 @@ namespace SymeLor.GeoMarketing.Editor
                             // single point, because a line does not connect its ends.
                             int fwdPrev = coords[partIdx].Length - 1;   // index of previous vertex
                             int loopEnd;    // first vertex to be compared (skipped for lines)
-                            if (l.Type == Shared.LayerType.Line)
+                            if (l.Type == Shared.LayerType.LineLayer)
                                 loopEnd = 1;
                             else
                                 loopEnd = 0;
@@ -998,7 +998,7 @@ namespace SymeLor.GeoMarketing.Editor
 					case Shared.LayerType.Polygon:
 						extendExamBox = true;
 						break;
-					case Shared.LayerType.Line:
+					case Shared.LayerType.LineLayer:
 						// no vertex-vertex comparison from beginning of the line
 						if (fwdVerIdx != 0)
 							extendExamBox = true;
@@ -2037,7 +2037,7 @@ namespace SymeLor.GeoMarketing.Editor
                 case Shared.LayerType.Point:
                     minVertexCount = 1;
                     break;
-                case Shared.LayerType.Line:
+                case Shared.LayerType.LineLayer:
                     minVertexCount = 2;
                     break;
                 case Shared.LayerType.Polygon:
@@ -2070,7 +2070,7 @@ namespace SymeLor.GeoMarketing.Editor
                     if (CheckDegeneratedPart (coords [partIdx], minVertexCount, objIdx, partIdx, true, testedErrors))
                         continue;
 
-                    if (_layer.Type == Shared.LayerType.Line
+                    if (_layer.Type == Shared.LayerType.LineLayer
                         || _layer.Type == Shared.LayerType.Polygon)
                     {
                         CheckDuplicateVertices (coords [partIdx], objIdx, true, testedErrors);
@@ -2172,7 +2172,7 @@ namespace SymeLor.GeoMarketing.Editor
                 AddOverlappingObjects (rl, bbox, geoIndex, false);
             }
 
-            if (_layer.Type == Shared.LayerType.Line)
+            if (_layer.Type == Shared.LayerType.LineLayer)
             {
                 ErrorGeoIndex lineGapIndex = new ErrorGeoIndex();
                 Dictionary<Drawing.Point, int> pointCounter = new Dictionary<Drawing.Point, int>();
@@ -2180,7 +2180,7 @@ namespace SymeLor.GeoMarketing.Editor
                 foreach (RefLayerData rlData in _refLayers.Values)
                 {
                     Backend.Layer rl = rlData.Layer;
-                    if (rl.Type == Shared.LayerType.Line)
+                    if (rl.Type == Shared.LayerType.LineLayer)
                         AddPoints (rl, bbox, lineGapIndex, pointCounter, false);
                 }
 

@@ -91,7 +91,7 @@ namespace SymeLor.GeoMarketing.Editor
                 }
 
                 // Only the hole part is drawn, as a map-type outline, not the whole object.
-                dm.LayerType = LayerType.Line;
+                dm.LayerType = LayerType.eMap;
                 dm.ClearObject(dmBuffer);
 
                 Point[] geoPoints = go.GetCoords(_partIndex);
@@ -323,7 +323,7 @@ namespace SymeLor.GeoMarketing.Editor
                     return;
                 }
 
-                dm.LayerType = LayerType.Line;
+                dm.LayerType = LayerType.eMap;
                 dm.ClearObject(dmBuffer);
 
                 Point[] geoPoints = go.GetCoords(_partIndex);

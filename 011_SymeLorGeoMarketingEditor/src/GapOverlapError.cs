@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.Editor {
 			Layer layer = _tracker.TrackedLayer as Layer;
 			Transaction t = layer.StartAndGetTransaction(null);
 			try {
-				dm.LayerType = LayerType.Polygon;
+				dm.LayerType = LayerType.Polygons;
 				dm.ClearObject(dmBuffer);
 				fixed (Point* ol = _outline) {
 					dm.AddGeoPoints(ol, _outline.Length, dmBuffer);

@@ -86,7 +86,7 @@ namespace SymeLor.GeoMarketing.Editor {
 			Layer layer = _tracker.TrackedLayer as Layer;
 			Transaction t = layer.StartAndGetTransaction(null);
 			try {
-				dm.LayerType = LayerType.Line;
+				dm.LayerType = LayerType.Lines;
 				dm.ClearObject(dmBuffer);
 				fixed (Point* ol = _overlappingEdges) {
 					dm.AddGeoPoints(ol, 2, dmBuffer);

@@ -100,7 +100,7 @@ namespace SymeLor.GeoMarketing.Editor
             layer.StartAndGetTransaction();
             try
             {
-                dm.LayerType = LayerType.Point;
+                dm.LayerType = LayerType.Presentation;
                 dm.ClearObject(dmBuffer);
                 Point[] pts = new Point[] { this._vertex };
                 fixed (Point* ptsPtr = pts)

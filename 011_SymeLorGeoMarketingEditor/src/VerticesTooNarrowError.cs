@@ -109,7 +109,7 @@ namespace SymeLor.GeoMarketing.Editor
             layer.StartAndGetTransaction();
             try
             {
-                dm.LayerType = LayerType.Point;
+                dm.LayerType = LayerType.Presentation;
                 dm.ClearObject(dmBuffer);
                 Point[] pts = new Point[] { this._vertex };
                 // AddGeoPoints takes a raw pointer, so each array is pinned for the duration of

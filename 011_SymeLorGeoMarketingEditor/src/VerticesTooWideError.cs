@@ -100,7 +100,7 @@ namespace SymeLor.GeoMarketing.Editor
 				if(co.Length<=_vertexIndex)
 					return;
 
-				dm.LayerType=LayerType.Line;
+				dm.LayerType=LayerType.Polyline;
 				dm.ClearObject(dmBuffer);
 				fixed(Point* pp=co)
 				{

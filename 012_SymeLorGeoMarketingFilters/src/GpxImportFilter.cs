@@ -1767,33 +1767,33 @@ namespace SymeLor.GeoMarketing.Filters
 				pointLayer.DefaultLabelRenderer = project.CreateLayerRenderer(LABEL_RENDERER_TYPE, pointLayer);
 				pointLayer.DefaultLabelRenderer.SetParameter(Parameters.COLUMNS, cols);
 				IColumn elevation = pointLayer.AddColumn(pointLayer.ColumnCount, "Elevation",
-				                                         ColumnType.FloatingPoint, -1);
+				                                         ColumnType.Float32, -1);
 				IColumn timeCol = pointLayer.AddColumn(pointLayer.ColumnCount, "Time",
-				                                   ColumnType.String, wptTimeLength);
+				                                   ColumnType.Text, wptTimeLength);
 				IColumn commentCol = pointLayer.AddColumn(pointLayer.ColumnCount, "Comment",
-				                                   ColumnType.String, wptCommentLength);
+				                                   ColumnType.Text, wptCommentLength);
 				IColumn descriptionCol = pointLayer.AddColumn(pointLayer.ColumnCount, "Description",
-				                                   ColumnType.String, wptDescriptionLength);
+				                                   ColumnType.Text, wptDescriptionLength);
 				IColumn symbolCol = pointLayer.AddColumn(pointLayer.ColumnCount, "Symbol",
-				                                   ColumnType.String, wptSymbolLength);
+				                                   ColumnType.Text, wptSymbolLength);
 				IColumn typeCol = pointLayer.AddColumn(pointLayer.ColumnCount, "Type",
-				                                   ColumnType.String, wptTypeLength);
+				                                   ColumnType.Text, wptTypeLength);
 				IColumn satNumber = pointLayer.AddColumn(pointLayer.ColumnCount, "Number of Satellites",
 				                                   ColumnType.Integer, -1);
 				IColumn hdop = pointLayer.AddColumn(pointLayer.ColumnCount, "HDOP",
-				                                   ColumnType.FloatingPoint, -1);
+				                                   ColumnType.Float32, -1);
 				IColumn vdop = pointLayer.AddColumn(pointLayer.ColumnCount, "VDOP",
-				                                   ColumnType.FloatingPoint, -1);
+				                                   ColumnType.Float32, -1);
 				IColumn pdop = pointLayer.AddColumn(pointLayer.ColumnCount, "PDOP",
-				                                   ColumnType.FloatingPoint, -1);
+				                                   ColumnType.Float32, -1);
 				IColumn ageOfData = pointLayer.AddColumn(pointLayer.ColumnCount, "Age of DGPS Data",
-				                                   ColumnType.FloatingPoint, -1);
+				                                   ColumnType.Float32, -1);
 				IColumn dgpsID = pointLayer.AddColumn(pointLayer.ColumnCount, "DGPS ID",
 				                                   ColumnType.Integer, -1);
 				IColumn linkCol = pointLayer.AddColumn(pointLayer.ColumnCount, "Link",
-				                                   ColumnType.String, wptLinkLength);
+				                                   ColumnType.Text, wptLinkLength);
 				IColumn geoHeightCol = pointLayer.AddColumn(pointLayer.ColumnCount, "GEOID_HEIGHT",
-				                                   ColumnType.FloatingPoint, -1);
+				                                   ColumnType.Float32, -1);
 
 				// The hint receives the object count, column count and the precomputed geo block
 				// size. It has to come after all columns are added, because ColumnCount is read
@@ -2082,17 +2082,17 @@ namespace SymeLor.GeoMarketing.Filters
 				lineLayer.DefaultLabelRenderer = project.CreateLayerRenderer(LABEL_RENDERER_TYPE, lineLayer);
 				lineLayer.DefaultLabelRenderer.SetParameter(Parameters.COLUMNS, cols);
 
-				IColumn commCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Comment", ColumnType.String, rteCommentLength);
+				IColumn commCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Comment", ColumnType.Text, rteCommentLength);
 
-				IColumn descrCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Description", ColumnType.String, rteDescriptionLength);
+				IColumn descrCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Description", ColumnType.Text, rteDescriptionLength);
 
 				IColumn numberCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Route number", ColumnType.Integer, -1);
 
-				IColumn sourceCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Source", ColumnType.String, rteSourceLength);
+				IColumn sourceCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Source", ColumnType.Text, rteSourceLength);
 
-				IColumn typeCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Type", ColumnType.String, rteTypeLength);
+				IColumn typeCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Type", ColumnType.Text, rteTypeLength);
 
-				IColumn linkCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Link", ColumnType.String, rteLinkLength);
+				IColumn linkCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Link", ColumnType.Text, rteLinkLength);
 
 				lineLayer.AllocationHint(lineHilbertCodes.Count, lineLayer.ColumnCount, geoBlockSize, 0);
 
@@ -2305,12 +2305,12 @@ namespace SymeLor.GeoMarketing.Filters
 				lineLayer.DefaultLabelRenderer = project.CreateLayerRenderer(LABEL_RENDERER_TYPE, lineLayer);
 				lineLayer.DefaultLabelRenderer.SetParameter(Parameters.COLUMNS, cols);
 
-				IColumn commCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Comment", ColumnType.String, trkCommentLength);
-				IColumn descrCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Description", ColumnType.String, trkDescriptionLength);
+				IColumn commCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Comment", ColumnType.Text, trkCommentLength);
+				IColumn descrCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Description", ColumnType.Text, trkDescriptionLength);
 				IColumn numberCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Track number", ColumnType.Integer, -1);
-				IColumn sourceCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Source", ColumnType.String, trkSourceLength);
-				IColumn typeCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Type", ColumnType.String, trkTypeLength);
-				IColumn linkCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Link", ColumnType.String, trkLinkLength);
+				IColumn sourceCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Source", ColumnType.Text, trkSourceLength);
+				IColumn typeCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Type", ColumnType.Text, trkTypeLength);
+				IColumn linkCol = lineLayer.AddColumn(lineLayer.ColumnCount, "Link", ColumnType.Text, trkLinkLength);
 
 				lineLayer.AllocationHint(lineHilbertCodes.Count, lineLayer.ColumnCount, geoBlockSize, 0);
 

@@ -35,7 +35,7 @@ namespace SymeLor.GeoMarketing.Filters
 			if (!FeatureManager.SupportsFeature("KMLExport"))
 				return false;
 
-			if (mapLayer.Layer.Type == LayerType.Object)
+			if (mapLayer.Layer.Type == LayerType.Raster)
 				return false;
 
 			// Actually, all layers which
@@ -52,7 +52,7 @@ namespace SymeLor.GeoMarketing.Filters
 
             // No renderer check here, because this path always falls back to the layer's default
             // renderer.
-            return layer.Type != LayerType.Object;
+            return layer.Type != LayerType.Raster;
         }
 
 		public bool SupportsHierarchies
@@ -151,7 +151,7 @@ namespace SymeLor.GeoMarketing.Filters
 
 					switch (layer.Type)
 					{
-						case LayerType.Polygon:
+						case LayerType.Area:
 							Dictionary<BrushDescription,int> areaBrushStylesToIndices = new Dictionary<BrushDescription,int>();
 							Dictionary<PenDescription,int> areaPenStylesToIndices = new Dictionary<PenDescription,int>();
 							Dictionary<PairOf<int>,KeyValuePair<BrushDescription,PenDescription>> areaStyleKeysToStyles = new Dictionary<PairOf<int>,KeyValuePair<BrushDescription,PenDescription>>();

@@ -126,7 +126,7 @@ namespace SymeLor.GeoMarketing.Filters {
             if (isLineString && !isPoint && !isPolygon)
                 return LayerType.Line;
             if (isPolygon && !isPoint && !isLineString)
-                return LayerType.Polygon;
+                return LayerType.Region;
 
             return (LayerType)(-1);
         }
@@ -485,8 +485,8 @@ namespace SymeLor.GeoMarketing.Filters {
             BoundingBox objectBBox;
             BoundingBox[] partBoxes;
             UnboundGeoObject kmlRegion = GetPolygon(multiPolygon, out objectBBox, out partBoxes);
-            kmlRegion.Repair(LayerType.Polygon);
-            kmlRegion.CalcCentroid(LayerType.Polygon);
+            kmlRegion.Repair(LayerType.Region);
+            kmlRegion.CalcCentroid(LayerType.Region);
 
             // write RGX header
             RGX_GeoObjectHeader regionInfo = new RGX_GeoObjectHeader();
@@ -1920,7 +1920,7 @@ namespace SymeLor.GeoMarketing.Filters {
         }
         #endregion
         private ILayer CreatePolygonLayer(List<ImportObjectDescription> polygonHilbertCodes, string objectTemp, string styleTemp, List<long> polygonFilePositions, long geoBlockSize, IProject project, IProjectFolder targetFolder, string layerName, ILayer polygonLayer, EventProgressParam pp, ref int currentObjectNumber, int maxPolygonNameLength) {
-            polygonLayer = project.CreateLayer(StringManager.GetString("Layername_KML_Areas", layerName), LayerType.Polygon, targetFolder);
+            polygonLayer = project.CreateLayer(StringManager.GetString("Layername_KML_Areas", layerName), LayerType.Region, targetFolder);
             polygonLayer.StartTransaction("");
             FileStream fs = null;
             BinaryReader br = null;

@@ -194,14 +194,14 @@ namespace SymeLor.GeoMarketing.Filters
                         sw.Write(name + " ");
                         switch (col.Type)
                         {
-                            case ColumnType.String:
+                            case ColumnType.Text:
                                 sw.WriteLine("char (" + CodePageFinder.GetColLength(col.Length, encoding) + ")");
                                 break;
                             case ColumnType.Integer:
                             case ColumnType.LongInteger:
                                 sw.WriteLine("integer");
                                 break;
-                            case ColumnType.FloatingPoint:
+                            case ColumnType.Double:
                             case ColumnType.Decimal:
                                 // Double and Decimal both map to a fixed width of 40 with the
                                 // column's own decimal places.
@@ -229,7 +229,7 @@ namespace SymeLor.GeoMarketing.Filters
                         IGeoObject go = layer.GetGeoObject( i );                        
                         switch (layer.Type)
                         {
-                            case LayerType.Point:
+                            case LayerType.Symbols:
                                 {
                                     sw.WriteLine("POINT " + ToMifCoords(go.GetCoords(0, 0)));
 
@@ -262,7 +262,7 @@ namespace SymeLor.GeoMarketing.Filters
                                         sw.WriteLine("SYMBOL (" + mif_symbol + ", " + ToMifColor(sym.Color) + ", " + ToMifSymbolSize(size) + ")");
                                 }
                                 break;
-                            case LayerType.Line:
+                            case LayerType.Lines:
                                 {
                                     if (go.PartCount == 0)
                                     {
@@ -299,7 +299,7 @@ namespace SymeLor.GeoMarketing.Filters
                                     }
                                 }
                                 break;
-                            case LayerType.Polygon:
+                            case LayerType.Areas:
                                 {
                                     if (go.PartCount == 0)
                                     {
@@ -380,7 +380,7 @@ namespace SymeLor.GeoMarketing.Filters
                             }
                             switch (col.Type)
                             {
-                                case ColumnType.String:
+                                case ColumnType.Text:
                                     // Line breaks become spaces so each record stays on one line,
                                     // and embedded quotes are doubled to escape them.
                                     sw2.Write("\"" + ((string)value).Replace("\n", " ").Replace("\"", "\"\"") + "\"");
@@ -391,7 +391,7 @@ namespace SymeLor.GeoMarketing.Filters
                                     // locale.
                                     sw2.Write(((long)value).ToString(CultureInfo.InvariantCulture));
                                     break;
-                                case ColumnType.FloatingPoint:
+                                case ColumnType.Double:
                                     sw2.Write(((double)value).ToString(CultureInfo.InvariantCulture));
                                     break;
                                 case ColumnType.Decimal:

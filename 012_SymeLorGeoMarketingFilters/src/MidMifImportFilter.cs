@@ -237,7 +237,7 @@ namespace SymeLor.GeoMarketing.Filters
                 {
                     case "POINT":
                     case "MULTIPOINT":
-                        lt = LayerType.Point;
+                        lt = LayerType.Symbol;
                         break;
                     case "LINE":
                     case "PLINE":
@@ -245,7 +245,7 @@ namespace SymeLor.GeoMarketing.Filters
                         break;
                     case "REGION":
                     case "RECT":
-                        lt = LayerType.Polygon;
+                        lt = LayerType.Region;
                         break;
                     default:
                         lt = (LayerType)(-1);
@@ -594,16 +594,16 @@ namespace SymeLor.GeoMarketing.Filters
                                         {
                                             int length = int.Parse(parts[1]);
                                             if (length < 10)
-                                                cols[i].type = ColumnType.Integer;
+                                                cols[i].type = ColumnType.integer;
                                             else
                                             {
-                                                cols[i].type = ColumnType.FloatingPoint;
+                                                cols[i].type = ColumnType.floatingPoint;
                                                 cols[i].decimals = 0;
                                             }
                                         }
                                         else
                                         {
-                                            cols[i].type = ColumnType.FloatingPoint;
+                                            cols[i].type = ColumnType.floatingPoint;
                                             cols[i].decimals = decimals;
                                         }
                                     }
@@ -611,25 +611,25 @@ namespace SymeLor.GeoMarketing.Filters
                                     {
                                         // Any other parenthesised type is treated as text with the
                                         // given length, e.g. CHAR(20) gives length 20.
-                                        cols[i].type = ColumnType.String;
+                                        cols[i].type = ColumnType.text;
                                         cols[i].length = int.Parse(parts[1]);
                                     }
                                     break;
                                 case "SMALLINT":
                                 case "INTEGER":
                                     // it is an long value with fixed length
-                                    cols[i].type = ColumnType.Integer;
+                                    cols[i].type = ColumnType.integer;
                                     break;
                                 case "FLOAT":
-                                    cols[i].type = ColumnType.FloatingPoint;
+                                    cols[i].type = ColumnType.floatingPoint;
                                     break;
                                 case "DATE":
-                                    cols[i].type = ColumnType.String;
+                                    cols[i].type = ColumnType.text;
                                     // strings are always longer than time
                                     cols[i].length = 32;
                                     break;
                                 case "LOGICAL":
-                                    cols[i].type = ColumnType.String;
+                                    cols[i].type = ColumnType.text;
                                     // strings are always longer than logical values
                                     // write "TRUE" instead of true
                                     cols[i].length = 5;
@@ -908,10 +908,10 @@ namespace SymeLor.GeoMarketing.Filters
                 transform);
             currentObject.BoundingBox = new BoundingBox(p);
             LayerDescription ld;
-            if (!layerTable.ContainsKey(LayerType.Point))
-                ld = AddLayerToTable(layerTable, LayerType.Point);
+            if (!layerTable.ContainsKey(LayerType.Symbol))
+                ld = AddLayerToTable(layerTable, LayerType.Symbol);
             else
-                ld = layerTable[LayerType.Point];
+                ld = layerTable[LayerType.Symbol];
             // Keys are handed out per layer in file order, starting at 0, so NextKey ends up as
             // the layer's object count.
             currentObject.ObjectIndex = ld.NextKey++;
@@ -1011,10 +1011,10 @@ namespace SymeLor.GeoMarketing.Filters
         {
             int partCnt = ReadCount(mifReader);
             LayerDescription ld;
-            if (!layerTable.ContainsKey(LayerType.Polygon))
-                ld = AddLayerToTable(layerTable, LayerType.Polygon);
+            if (!layerTable.ContainsKey(LayerType.Region))
+                ld = AddLayerToTable(layerTable, LayerType.Region);
             else
-                ld = layerTable[LayerType.Polygon];
+                ld = layerTable[LayerType.Region];
             // REGION n lists n polygons, each with its own point count; every part adds a part
             // header and 8 bytes per point.
             ld.GeoDataSize += sizeof(RGX_GeoObjectHeader) + partCnt * sizeof(RGX_ObjectPartHeader);
@@ -1051,10 +1051,10 @@ namespace SymeLor.GeoMarketing.Filters
             BinaryReader mifReader, ImportObjectDescription currentObject, long currentMidOffset, double[] transform)
         {
             LayerDescription ld;
-            if (!layerTable.ContainsKey(LayerType.Polygon))
-                ld = AddLayerToTable(layerTable, LayerType.Polygon);
+            if (!layerTable.ContainsKey(LayerType.Region))
+                ld = AddLayerToTable(layerTable, LayerType.Region);
             else
-                ld = layerTable[LayerType.Polygon];
+                ld = layerTable[LayerType.Region];
             // Two corners are read but four are stored (see ImportRectangle), hence 32 bytes of
             // points.
             ld.GeoDataSize += sizeof(RGX_GeoObjectHeader) + sizeof(RGX_ObjectPartHeader) + 32;
@@ -1102,10 +1102,10 @@ namespace SymeLor.GeoMarketing.Filters
                 if (i == 0) boundingRect.Add(p);
             }
             LayerDescription ld;
-            if (!layerTable.ContainsKey(LayerType.Point))
-                ld = AddLayerToTable(layerTable, LayerType.Point);
+            if (!layerTable.ContainsKey(LayerType.Symbol))
+                ld = AddLayerToTable(layerTable, LayerType.Symbol);
             else
-                ld = layerTable[LayerType.Point];
+                ld = layerTable[LayerType.Symbol];
             currentObject.ObjectIndex = ld.NextKey++;
             currentObject.BoundingBox = boundingRect;
             currentObject.HilbertCode = GeometryTools.CalcHilbertCode(boundingRect.Center);
@@ -1152,16 +1152,16 @@ namespace SymeLor.GeoMarketing.Filters
                 if (tok.StartsWith("\"")) tok = tok.Substring(1, tok.Length - 2);
                 switch (cols[i].type)
                 {
-                    case ColumnType.String:
+                    case ColumnType.text:
                         char[] cBuffer = new char[cols[i].length + 1];
                         tok.CopyTo(0, cBuffer, 0, Math.Min(tok.Length, cBuffer.Length));
                         ld.ColumnWriters[i].Write(cBuffer);
                         break;
-                    case ColumnType.Integer:
+                    case ColumnType.integer:
                         try { ld.ColumnWriters[i].Write(int.Parse(tok.Trim(), CultureInfo.InvariantCulture)); }
                         catch (FormatException) { ld.ColumnWriters[i].Write(int.MinValue); }
                         break;
-                    case ColumnType.FloatingPoint:
+                    case ColumnType.floatingPoint:
                         try { ld.ColumnWriters[i].Write(double.Parse(tok.Trim(), CultureInfo.InvariantCulture)); }
                         catch (FormatException) { ld.ColumnWriters[i].Write(double.NaN); }
                         break;
@@ -2171,8 +2171,8 @@ namespace SymeLor.GeoMarketing.Filters
             }
             ld.AddBBox(objDescr.BoundingBox, projRect);
             UnboundGeoObject obj = new UnboundGeoObject(points, Point.Empty);
-            obj.Repair(LayerType.Polygon);
-            obj.CalcCentroid(LayerType.Polygon);
+            obj.Repair(LayerType.Region);
+            obj.CalcCentroid(LayerType.Region);
             string tok = ReadToken(mifSR, true);
             for (; tok.StartsWith("PEN") || tok.StartsWith("BRUSH") || tok.Equals("CENTER"); tok = ReadToken(mifSR, true))
             {
@@ -2297,8 +2297,8 @@ namespace SymeLor.GeoMarketing.Filters
             foreach (Point p in points) projRect = projRect.AddL(ld.Projection.Project(p));
             ld.AddBBox(objDescr.BoundingBox, projRect);
             UnboundGeoObject obj = new UnboundGeoObject(new Point[][] { points }, Point.Empty);
-            obj.Repair(LayerType.Polygon); // fake for the ring computasion dll
-            obj.CalcCentroid(LayerType.Polygon);
+            obj.Repair(LayerType.Region); // fake for the ring computasion dll
+            obj.CalcCentroid(LayerType.Region);
             string tok = ReadToken(mifSR, true);
             for (; tok.StartsWith("PEN") || tok.StartsWith("BRUSH") || tok.Equals("CENTER"); tok = ReadToken(mifSR, true))
             {
@@ -2422,8 +2422,8 @@ namespace SymeLor.GeoMarketing.Filters
             }
             ld.AddBBox(objDescr.BoundingBox, projRect);
             UnboundGeoObject obj = new UnboundGeoObject(points, Point.Empty);
-            obj.Repair(LayerType.Point);
-            obj.CalcCentroid(LayerType.Point);
+            obj.Repair(LayerType.Symbol);
+            obj.CalcCentroid(LayerType.Symbol);
             RGX_GeoObjectHeader head = new RGX_GeoObjectHeader();
             head.BoundingBox = new RGX_BoundingBox(objDescr.BoundingBox);
             head.Centroid = obj.Centroid;
@@ -2618,12 +2618,12 @@ namespace SymeLor.GeoMarketing.Filters
                             cols[i].length);
                         // The first text column becomes the ID column. Once there is one, the
                         // layer's column 0 is removed.
-                        if (cols[i].type == ColumnType.String && !hasIDColumn)
+                        if (cols[i].type == ColumnType.text && !hasIDColumn)
                         {
                             hasIDColumn = true;
                             Layer.IDColumn = column;
                         }
-                        if (cols[i].type == ColumnType.FloatingPoint)
+                        if (cols[i].type == ColumnType.floatingPoint)
                         {
                             column.DecimalPlaces = cols[i].decimals;
                             column.ShowThousandSeparator = true;

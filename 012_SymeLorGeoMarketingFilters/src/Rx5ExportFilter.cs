@@ -36,14 +36,14 @@ namespace SymeLor.GeoMarketing.Filters {
 		/// </summary>
 		public bool CanExport(IMapLayer mapLayer) {
 			if(!FeatureManager.SupportsFeature("Rx5Export")) return false;
-			if(mapLayer.Layer.Type == LayerType.Object) return false;
+			if(mapLayer.Layer.Type == LayerType.Bitmap) return false;
 			ILayerRenderer objectRenderer = mapLayer.ActiveRenderer;
 			return objectRenderer.SupportsAttributeQuery;
 		}
 
 		public bool CanExport(ILayer layer) {
 			if(!FeatureManager.SupportsFeature("Rx5Export")) return false;
-			if(layer.Type == LayerType.Object) return false;
+			if(layer.Type == LayerType.Bitmap) return false;
 			return true;
 		}
 
@@ -117,7 +117,7 @@ namespace SymeLor.GeoMarketing.Filters {
 					// 2 a point. Other layer types fall through as 0.
 					int objType = 0;
 					switch(layer.Type) {
-					case LayerType.Polygon:
+					case LayerType.Area:
 						if(layer.Segmented) objType = 0;
 						else objType = 4;
 						break;
@@ -168,11 +168,11 @@ namespace SymeLor.GeoMarketing.Filters {
 					for(int c = 0; c < layer.ColumnCount; c++) {
 						IColumn col = layer.GetColumn(c);
 						switch(col.Type) {
-						case ColumnType.Integer:
+						case ColumnType.Byte:
 							dataSize += 4;
 							break;
 						case ColumnType.LongInteger:
-						case ColumnType.FloatingPoint:
+						case ColumnType.Double:
 						case ColumnType.Decimal:
 							dataSize += 8;
 							break;
@@ -370,13 +370,13 @@ namespace SymeLor.GeoMarketing.Filters {
 							encoding.GetBytes(col.Name, 0, Math.Min(32, col.Name.Length), ansiColName, 0);
 							writer.Write(ansiColName);	// Sz
 							switch(col.Type) {
-							case ColumnType.Integer:
+							case ColumnType.Byte:
 								writer.Write((short)1);	// iDataType = short
 								colTypes[c] = 1; // Int
 								writer.Write((short)0);	// iDecPlaces
 								break;
 							case ColumnType.LongInteger:
-							case ColumnType.FloatingPoint:
+							case ColumnType.Double:
 							case ColumnType.Decimal:
 								writer.Write((short)2);	// iDataType = double
 								colTypes[c] = 2; // Double
@@ -537,7 +537,7 @@ namespace SymeLor.GeoMarketing.Filters {
 									case ContentAlignment.BottomRight: flags |= 72; break;
 									}
 								} else flags |= 8;
-								if(labelPos.Visibility != LabelVisibility.Invisible) flags |= 4; // Wertung: Legendeneintrag anzeigen
+								if(labelPos.Visibility != LabelVisibility.Never) flags |= 4; // Wertung: Legendeneintrag anzeigen
 							}
 
 							Point geoAnchor = obj.Centroid;
@@ -799,7 +799,7 @@ namespace SymeLor.GeoMarketing.Filters {
 			for(int i = 0; i < layer.ObjectCount; ++i) {
 				int objIndex = layer.SortedIndexToUnsortedIndex_Impl(i);
 				// Build brush/pen/symbol table
-				if(layer.Type == LayerType.Polygon) {
+				if(layer.Type == LayerType.Area) {
 					BrushDescription brushD = (BrushDescription)objRenderer.GetParameter("Q_BRUSH", objIndex);
 					if(!result.BrushMapping.ContainsKey(brushD)) {
 						TpBrush step2 = ConvertBrush(brushD);
@@ -976,7 +976,7 @@ namespace SymeLor.GeoMarketing.Filters {
 					break;
 				case GradientType.CircleOut: item.Info1 = 8; break;
 				case GradientType.RectangleOut: item.Info1 = 9; break;
-				case GradientType.BevelOut: item.Info1 = 11; break;
+				case GradientType.Balloon: item.Info1 = 11; break;
 				}
 				break;
 			case BrushType.Texture: item.Type = 5; item.Info1 = (uint)bd.InternalTextureID; break;
@@ -1078,7 +1078,7 @@ namespace SymeLor.GeoMarketing.Filters {
 			item.BackgroundColor = (int)Regio5AttributeTable.ConvertToColorRef(fd.Background);
 			// A background only applies to outline text. Any other effect becomes transparent,
 			// background mode 1.
-			if(fd.Effect != FontEffect.Halo) item.BackgroundColor = -1; // Hintergrund nur für Outline-Text
+			if(fd.Effect != FontEffect.Outline) item.BackgroundColor = -1; // Hintergrund nur für Outline-Text
 			// Setup background mode
 			if(item.BackgroundColor == -1) {
 				item.BkMode = 1;

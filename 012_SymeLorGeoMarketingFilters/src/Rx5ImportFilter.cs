@@ -501,7 +501,7 @@ namespace SymeLor.GeoMarketing.Filters
 				case 4:
 					return LayerType.Polygon;
 				case 1:
-					return LayerType.Line;
+					return LayerType.LineLayer;
 				case 2:
 					return LayerType.Point;
 				default:
@@ -1395,7 +1395,7 @@ namespace SymeLor.GeoMarketing.Filters
 			}
 			labelPos.InnerAlignment = ContentAlignment.MiddleCenter;
 			if ((objStatus & 0x04) == 0)     // visible
-				labelPos.Visibility = LabelVisibility.Invisible;
+				labelPos.Visibility = LabelVisibility.Hidden;
 			else
 				labelPos.Visibility = LabelVisibility.AlwaysVisible;
 			return labelPos;

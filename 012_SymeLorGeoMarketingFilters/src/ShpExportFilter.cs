@@ -266,10 +266,10 @@ namespace SymeLor.GeoMarketing.Filters
 									// byte.
 									collen[i] = Math.Min(GetEncodedLength(layer, column, gisEnc), 255);
 									break;
-								case ColumnType.Integer:
+								case ColumnType.Int:
 									collen[i] = 11;
 									break;
-								case ColumnType.FloatingPoint:
+								case ColumnType.Double:
 								case ColumnType.Decimal:
 									collen[i] = 40;
 									break;
@@ -311,13 +311,13 @@ namespace SymeLor.GeoMarketing.Filters
 									dbf.Write((byte)collen[i]);
 									dbf.Write((byte)0);
 									break;
-								case ColumnType.Integer:
+								case ColumnType.Int:
 									dbf.Write((byte)'N');
 									dbf.Write(0);
 									dbf.Write((byte)11);
 									dbf.Write((byte)0);
 									break;
-								case ColumnType.FloatingPoint:
+								case ColumnType.Double:
 								case ColumnType.Decimal:
 									dbf.Write((byte)'N');
 									dbf.Write(0);
@@ -505,12 +505,12 @@ namespace SymeLor.GeoMarketing.Filters
 										case ColumnType.String:
 											sValue = (string)data;
 											break;
-										case ColumnType.Integer:
+										case ColumnType.Int:
 											// Invariant culture keeps '.' as the decimal separator
 											// whatever the user's locale.
 											sValue = ((int)data).ToString(CultureInfo.InvariantCulture);
 											break;
-										case ColumnType.FloatingPoint:
+										case ColumnType.Double:
 											sValue = ((double)data).ToString("f" + column.DecimalPlaces,
 												CultureInfo.InvariantCulture);
 											break;
@@ -777,11 +777,11 @@ namespace SymeLor.GeoMarketing.Filters
 						// those elements.
 						AddAttrElement(detailed, "String", column.Length, -1, -1, null, null, null, column.Name);
 						break;
-					case ColumnType.Integer:
+					case ColumnType.Int:
 						AddAttrElement(detailed, "Integer", 11, 11, 0, null,
 							null, null, column.Name);
 						break;
-					case ColumnType.FloatingPoint:
+					case ColumnType.Double:
 						AddAttrElement(detailed, "Double", 20, 20, column.DecimalPlaces, null, null,
 							null, column.Name);
 						break;

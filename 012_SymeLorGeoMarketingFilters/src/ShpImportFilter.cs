@@ -127,19 +127,19 @@ namespace SymeLor.GeoMarketing.Filters
 					case 1: // POINT
 					case 11: // POINTZ
 					case 21: // POINTM
-						return LayerType.Point;
+						return LayerType.PointObjects;
 					case 8: // MULTIPOINT
 					case 18: // MULTIPOINTZ
 					case 28: // MULTIPOINTM
-						return LayerType.Point;
+						return LayerType.PointObjects;
 					case 3: // POLYLINE
 					case 13: // POLYLINEZ
 					case 23: // POLYLINEM
-						return LayerType.Line;
+						return LayerType.LineObjects;
 					case 5: // POLYGON
 					case 15: // POLYGONZ
 					case 25: // POLYGONM
-						return LayerType.Polygon;
+						return LayerType.AreaObjects;
 					default:
 						return (LayerType) (-1);
 				}
@@ -517,7 +517,7 @@ namespace SymeLor.GeoMarketing.Filters
 							{
 								// dBase column type codes
 								case 'C': // character
-									layer.AddColumn(layerColumn++, name, ColumnType.String, columnTypes[i].length);
+									layer.AddColumn(layerColumn++, name, ColumnType.Character, columnTypes[i].length);
 									layer.GetColumn(layerColumn - 1).StatCalculationActive = false;
 									if (!idColumnCreated)
 									{
@@ -526,20 +526,20 @@ namespace SymeLor.GeoMarketing.Filters
 									}
 									break;
 								case 'D': // date
-									layer.AddColumn(layerColumn++, name, ColumnType.String, columnTypes[i].length);
+									layer.AddColumn(layerColumn++, name, ColumnType.Character, columnTypes[i].length);
 									layer.GetColumn(layerColumn - 1).StatCalculationActive = false;
 									break;
 								case 'N': // number
 									if (decimals > 0)
 									{
-										IColumn col = layer.AddColumn(layerColumn++, name, ColumnType.FloatingPoint, 0);
+										IColumn col = layer.AddColumn(layerColumn++, name, ColumnType.Float, 0);
 										col.DecimalPlaces = decimals;
 										col.StatCalculationActive = false;
 										columnTypes[i].basicType = 'F';
 									}
 									else if (columnTypes[i].length > 9)
 									{
-										IColumn col = layer.AddColumn(layerColumn++, name, ColumnType.FloatingPoint, 0);
+										IColumn col = layer.AddColumn(layerColumn++, name, ColumnType.Float, 0);
 										col.DecimalPlaces = 0;
 										col.StatCalculationActive = false;
 										columnTypes[i].basicType = 'F';
@@ -552,12 +552,12 @@ namespace SymeLor.GeoMarketing.Filters
 									}
 									break;
 								case 'L': // logical
-									layer.AddColumn(layerColumn++, name, ColumnType.String, TRUE_STRING.Length - 1);
+									layer.AddColumn(layerColumn++, name, ColumnType.Character, TRUE_STRING.Length - 1);
 									layer.GetColumn(layerColumn - 1).StatCalculationActive = false;
 									break;
 								case 'F': // float
 									{
-										IColumn col = layer.AddColumn(layerColumn++, name, ColumnType.FloatingPoint, 0);
+										IColumn col = layer.AddColumn(layerColumn++, name, ColumnType.Float, 0);
 										col.DecimalPlaces = decimals;
 										col.StatCalculationActive = false;
 									}
@@ -597,7 +597,7 @@ namespace SymeLor.GeoMarketing.Filters
 				}
                 ILayerRenderer renderer = project.CreateLayerRenderer(1, layer);
 				layer.DefaultRenderer = renderer;
-				if (type == LayerType.Polygon)
+				if (type == LayerType.AreaObjects)
 				{
 					BrushDescription brushDescription = BrushDescription.CreateDefault();
 					brushDescription.Foreground = Color.FromArgb(255, 255, 208);
@@ -606,12 +606,12 @@ namespace SymeLor.GeoMarketing.Filters
 					penDescription.Parts[0].Foreground = Color.FromArgb(192, 192, 192);
 					renderer.SetParameter("PEN", -3, penDescription);
 				}
-				else if (type == LayerType.Line)
+				else if (type == LayerType.LineObjects)
 				{
 					PenDescription penDescription = PenDescription.CreateDefault();
 					renderer.SetParameter("PEN", -3, penDescription);
 				}
-				else if (type == LayerType.Point)
+				else if (type == LayerType.PointObjects)
 				{
 					SymbolDescription symbolDescription = SymbolDescription.CreateDefault();
 					renderer.SetParameter("SYMBOL", -3, symbolDescription);
@@ -809,7 +809,7 @@ namespace SymeLor.GeoMarketing.Filters
                 IColumn idCol = layer.IDColumn;
                 if (idCol == null)
 				{
-					layer.AddColumn(0, StringManager.GetString("ColumnName_ID"), ColumnType.String, 32);
+					layer.AddColumn(0, StringManager.GetString("ColumnName_ID"), ColumnType.Character, 32);
 					layer.IDColumn = layer.GetColumn(0);
 				}
 				else
@@ -970,8 +970,8 @@ namespace SymeLor.GeoMarketing.Filters
 			BoundingBox bounds;
 			BoundingBox[] partBounds;
 			UnboundGeoObject ugo = this.ImportPolyX(br, out bounds, out partBounds);
-			ugo.Repair(LayerType.Line);
-			ugo.CalcCentroid(LayerType.Line);
+			ugo.Repair(LayerType.LineObjects);
+			ugo.CalcCentroid(LayerType.LineObjects);
 			RGX_GeoObjectHeader header = new RGX_GeoObjectHeader();
 			header.ObjectIndex = rgxIndex;
 			header.BoundingBox = new RGX_BoundingBox(bounds);
@@ -1005,8 +1005,8 @@ namespace SymeLor.GeoMarketing.Filters
 			BoundingBox bounds;
 			BoundingBox[] partBounds;
 			UnboundGeoObject ugo = ImportPolyX(br, out bounds, out partBounds);
-			ugo.Repair(LayerType.Polygon);
-			ugo.CalcCentroid(LayerType.Polygon);
+			ugo.Repair(LayerType.AreaObjects);
+			ugo.CalcCentroid(LayerType.AreaObjects);
 			RGX_GeoObjectHeader header = new RGX_GeoObjectHeader();
 			header.ObjectIndex = rgxIndex;
 			header.BoundingBox = new RGX_BoundingBox(bounds);

@@ -5,9 +5,14 @@ namespace SymeLor.GeoMarketing.Interfaces
     /// </summary>
     public enum AccessCheckStrategy
     {
+        // Other versions' names of these values, which the first commit's lines use:
+        Never = DontCheck,
         DontCheck = 0,
+        ConfigFile = Fast,
         Fast = 1,
+        QuickMode = Fast,
         CompleteOnWrite = 2,
+        QuickModeWrite = CompleteOnWrite,
         Complete = 3,
     }
 }

@@ -22,11 +22,16 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// nothing has changed
 		/// </summary>
 		Unchanged			= 0,
+		// Other versions' names of these values, which the first commit's lines use:
+		Section = SizeChanged,
+		Size = SizeChanged,
 
 		/// <summary>
 		/// a page has been moved (for the old page) or has changed zoom factor (for the new page), i.e. parts of the map that would change, if rendered on this map (scale and position matter, rendering to SVG does not)
 		/// </summary>
 		SizeChanged			= 1 << 0,
+		Content = ChildrenChanged,
+		Elements = ChildrenChanged,
 		/// <summary>
 		/// the page struture has changed (pages have been removed or replaced)
 		/// </summary>

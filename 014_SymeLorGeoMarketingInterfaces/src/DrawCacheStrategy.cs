@@ -8,5 +8,9 @@ namespace SymeLor.GeoMarketing.Interfaces
         DirectDraw = 0,
         OnlyWithBackground = 1,
         UseAlways = 2,
+        // Other versions' names of these values, which the first commit's lines use:
+        Default = OnlyWithBackground,
+        NeverDraw = UseAlways,
+        AlwaysDraw = DirectDraw,
     }
 }

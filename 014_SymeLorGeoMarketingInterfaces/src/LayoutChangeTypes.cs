@@ -13,12 +13,18 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// caches or spatial indices, have changed.
 		/// </summary>
 		Unchanged = 0,
+		// Other versions' names of these values, which the first commit's lines use:
+		FolderChanged = ParentChanged,
 
 		ParentChanged = 1,
 		NameChanged = 2,
+		ZOrder = ChildrenOrderChanged,
 		ChildrenOrderChanged = 4,
+		Metadata = MetadataChanged,
 		MetadataChanged = 8,
+		Pages = PagesChanged,
 		PagesChanged = 16,
+		Sections = SectionsChanged,
 		SectionsChanged = 32,
 		PreviewChanged = 64,
 

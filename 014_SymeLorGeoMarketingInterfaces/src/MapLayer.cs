@@ -17,15 +17,21 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// nothing has changed, i.e. true and visible flags are set for all flags
 		/// </summary>
 		Unchanged						= 0,
+		// Other versions' names of these values, which the first commit's lines use:
+		Visibility = VisibilityChanged,
 
 		/// <summary>
 		/// layer has become visible or invisible
 		/// </summary>
 		VisibilityChanged				= 1 << 0,
+		ObjectVisibility = ObjectVisibilityChanged,
 		/// <summary>
 		/// one of the object map items has changed visibility
 		/// </summary>
 		ObjectVisibilityChanged			= 1 << 1,
+		RendererSettings = RenderersChanged,
+		Renderers = RenderersChanged,
+		AttachedRenderers = RenderersChanged,
 		/// <summary>
 		/// HistogrammFormats: one or more of the renderers have changed
 		/// </summary>
@@ -34,6 +40,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// FontFormat or ContourFormat: color, line length or width have changed
 		/// </summary>
 		FormatChanged					= 1 << 3,
+		VisibilityBounds = VisibilityBoundsChanged,
 		/// <summary>
 		/// LabelItem, ObjectMapItem or ChartMapItem: minimum or maximum visibilities were bounded (not scales)
 		/// </summary>
@@ -42,10 +49,12 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// HistogrammFormat: active renderer has changed
 		/// </summary>
 		ActiveRendererChanged			= 1 << 5,
+		ActiveRenderer = ActiveRendererChanged,
 		/// <summary>
 		/// LabelItem: the quickinfo has changed
 		/// </summary>
 		QuickinfoChanged				= 1 << 6,
+		Quickinfo = QuickinfoChanged,
 	}
 
 	/// <summary>

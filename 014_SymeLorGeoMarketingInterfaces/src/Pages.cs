@@ -8,6 +8,8 @@ namespace SymeLor.GeoMarketing.Interfaces
 	[Flags]
 	public enum ProjectChangeTypes
 	{
+		// Other versions' names of these values, which the first commit's lines use:
+		ProjectHeaderChanged = Unspecified,
 		/// <summary>
 		/// object will change in every way (unused)
 		/// </summary>
@@ -16,6 +18,16 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// no changes at all
 		/// </summary>
 		Unchanged				= 0,
+		ResourceForkedOrForkedRecursive = ChildrenChanged,
+		MemberAddedOrRemoved = ChildrenChanged,
+		MembersChanged = ChildrenChanged,
+		Info = ChildrenChanged,
+		Add = ChildrenChanged,
+		Metadata = ChildrenChanged,
+		FolderChange = ChildrenChanged,
+		TOC = ChildrenChanged,
+		Membership = ChildrenChanged,
+		OperationFinished = ChildrenChanged,
 
 		/// <summary>
 		/// children folders or project objects have changed (i.e. a zoom has been added or removed)
@@ -37,11 +49,14 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// no changes at all
 		/// </summary>
 		Unchanged			= 0,
+		// Other versions' names of these values, which the first commit's lines use:
+		ChangedParent = ParentChanged,
 		
 		/// <summary>
 		/// parent folder has changed
 		/// </summary>
 		ParentChanged		= 1,
+		ChangedName = NameChanged,
 		/// <summary>
 		/// folder has been renamed
 		/// </summary>

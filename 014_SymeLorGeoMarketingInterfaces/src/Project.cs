@@ -391,7 +391,10 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// <summary>
 		/// statistical snap points - not available at the moment
 		/// </summary>
-		Statistical
+		Statistical,
+		// Other versions' names of these values, which the first commit's lines use:
+		EqualCount = EqualNumber,
+		Jenks = NaturalBreaks
 	}
 
 	/// <summary>
@@ -420,8 +423,14 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// Values are fixed explicitly because they are persisted; new kinds must take new numbers.
 		/// </summary>
 		AggregationHierarchy = 0,
+		// Other versions' names of these values, which the first commit's lines use:
+		Hierarchy = AggregationHierarchy,
 		GeoPosition = 1,
+		ColumnValue = ColumnValues,
+		Column = ColumnValues,
 		ColumnValues = 2,
+		MANY_TO_MANY = Custom,
+		CustomRelation = Custom,
 		Custom = 3,
 		Inferred = 4,
 		NearestPoint = 5
@@ -443,7 +452,9 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// <summary>
 		/// at least one value is invalid (even if the displayshape is unpicked but the column might be valid)
 		/// </summary>
-		Invalid
+		Invalid,
+		// Other versions' names of these values, which the first commit's lines use:
+		Valid = ValidForAll
 	}
 
 	/// <summary>
@@ -464,6 +475,8 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// the name has changed
 		/// </summary>
 		NameChanged		= 1 << 1,
+		// Other versions' names of these values, which the first commit's lines use:
+		Slides = SlidesChanged,
 		/// <summary>
 		/// the page collection has changed
 		/// </summary>

@@ -46,13 +46,13 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// </summary>
 		public void Repair( LayerType type ) {
 			switch( type ) {
-				case LayerType.Polygon:
+				case LayerType.polygon:
 					RepairPolygon();
 					break;
-				case LayerType.Line:
+				case LayerType.line:
 					RepairLine();
 					break;
-				case LayerType.Point:
+				case LayerType.point:
 					RepairPoint();
 					break;
 			}
@@ -65,11 +65,11 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// </summary>
 		private int MinPartSize( LayerType type ) {
 			switch( type ) {
-				case LayerType.Polygon:
+				case LayerType.polygon:
 					return 3;
-				case LayerType.Line:
+				case LayerType.line:
 					return 2;
-				case LayerType.Point:
+				case LayerType.point:
 					return 1;
 			}
 			return 0;
@@ -170,13 +170,13 @@ namespace SymeLor.GeoMarketing.Interfaces
 
 		public void CalcCentroid( LayerType layerType ) {
 			switch( layerType ) {
-				case LayerType.Polygon:
+				case LayerType.polygon:
 					_centroid=CalcPolygonCentroid( this );
 					break;
-				case LayerType.Line:
+				case LayerType.line:
 					_centroid=CalcLineCentroid( this );
 					break;
-				case LayerType.Point:
+				case LayerType.point:
 					_centroid=CalcPointCentroid( this );
 					break;
 			}
@@ -185,11 +185,11 @@ namespace SymeLor.GeoMarketing.Interfaces
 
 		public static Point CalcCentroid( LayerType layerType,IGeoObject go ) {
 			switch( layerType ) {
-				case LayerType.Polygon:
+				case LayerType.polygon:
 					return CalcPolygonCentroid( go );
-				case LayerType.Line:
+				case LayerType.line:
 					return CalcLineCentroid( go );
-				case LayerType.Point:
+				case LayerType.point:
 					return CalcPointCentroid( go );
 			}
 			return Point.Empty;

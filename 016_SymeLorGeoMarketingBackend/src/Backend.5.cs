@@ -450,10 +450,10 @@ namespace SymeLor.GeoMarketing.Backend
                                                 // The route must be assembled now, while the
                                                 // predecessor chain for this target is complete and
                                                 // the search state is current.
-                                                vertices[a] = AssembleRoute(incomingEdges, startSnap, geoFrom, endSnaps[a].Value, geoTo[a], routingIndices, layerCache, exactRouteCoords, direction, profile.Type == SpeedProfileType.Pedestrian);
+                                                vertices[a] = AssembleRoute(incomingEdges, startSnap, geoFrom, endSnaps[a].Value, geoTo[a], routingIndices, layerCache, exactRouteCoords, direction, profile.Type == SpeedProfileType.Walking);
                                                 if (collectDistanceFactors)
                                                 {
-                                                    CollectDistanceFactors(distanceFactors, biasFactor, incomingEdges, startSnap, geoFrom, endSnaps[a].Value, geoTo[a], routingIndices, direction, profile.Type == SpeedProfileType.Pedestrian);
+                                                    CollectDistanceFactors(distanceFactors, biasFactor, incomingEdges, startSnap, geoFrom, endSnaps[a].Value, geoTo[a], routingIndices, direction, profile.Type == SpeedProfileType.Walking);
                                                 }
                                                 result[a] = pair.Key.RealDistance;
                                                 otherResult[a] = pair.Key.OtherDistance;

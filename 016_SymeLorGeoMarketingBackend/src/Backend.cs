@@ -30,7 +30,7 @@ namespace SymeLor.GeoMarketing.Backend
 
         private bool _shiftElementsUnderTable;
 
-        private AccessCheckStrategy _accessCheckStrategy = AccessCheckStrategy.Fast;
+        private AccessCheckStrategy _accessCheckStrategy = AccessCheckStrategy.ConfigFile;
 
         private List<Project> _openProjects;
         private List<Project> _referenceProjects;

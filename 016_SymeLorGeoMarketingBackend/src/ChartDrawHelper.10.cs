@@ -211,9 +211,9 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 // For 3D types the box grows by a quarter slot on every side to take the depth
                 // faces. Both face-direction branches do the same here.
-                case SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramid:
-                case SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum:
-                case SymeLor.GeoMarketing.Interfaces.ChartType.StackBox:
+                case SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3D:
+                case SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D:
+                case SymeLor.GeoMarketing.Interfaces.ChartType.StackVertical3D:
                     if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Right || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Left)
                     {
                         boundingBox.X -= 0.25f * baseW;
@@ -231,9 +231,9 @@ namespace SymeLor.GeoMarketing.Backend
                     break;
                 // These types add depth along one axis only: horizontally for sideways charts,
                 // vertically for upright ones.
-                case SymeLor.GeoMarketing.Interfaces.ChartType.StackCone:
-                case SymeLor.GeoMarketing.Interfaces.ChartType.StackCylinder:
-                case SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum:
+                case SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3DPlain:
+                case SymeLor.GeoMarketing.Interfaces.ChartType.StackVertical3DPlain:
+                case SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D:
                     if (description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Right || description.FaceDirection == SymeLor.GeoMarketing.Interfaces.ChartFaceDirection.Left)
                     {
                         boundingBox.X -= 0.25f * baseW;
@@ -297,13 +297,13 @@ namespace SymeLor.GeoMarketing.Backend
 
                     // The non-Plain3D types taper against the current stack's own total, so the
                     // reference starts at the negative total.
-                    if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                    if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                         finalMaxSum = totalSumNegative;
                     //Y-Axis
                     if (description.DrawYAxis)
                     {
-                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.Stack2D)
+                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.GroupVertical)
                         {
                             // GroupVertical draws a plain line as the axis. The other types draw
                             // the 3D floor and wall boxes below.
@@ -365,7 +365,7 @@ namespace SymeLor.GeoMarketing.Backend
                             if (markerText.Length > maxYMarker.Length)
                                 maxYMarker = markerText;
 
-                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.Stack2D)
+                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.GroupVertical)
                             {
                                 _drawManager.DrawPixelLine(new PointF(anchor.X - 0.5f * baseW, anchor.Y - lastHeight), new PointF(anchor.X + ((countT * baseW + 0.5f * baseW)), anchor.Y - lastHeight), chartHelper.PenOffset);
                                 var markerPoint = new Point((int)(anchor.X - 0.5f * baseW - 0.05f * pixelSize.Width), (int)(anchor.Y - lastHeight));
@@ -388,8 +388,8 @@ namespace SymeLor.GeoMarketing.Backend
                     // negativ stacks
                     for (int i = 0; i < values.GetLength(1); i++)
                     {
-                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             finalMaxSum = scaleSumNegatives[i];
                         // Each column's negatives start this far up, so all columns end their
                         // negative part at the same height. Example: totals 20 and 5 with divisor
@@ -405,10 +405,10 @@ namespace SymeLor.GeoMarketing.Backend
                             // Column i is centred in slot 2i. The extra half slot places the bar
                             // relative to its left edge.
                             var posi = new PointF(anchor.X + (2 * i + 0.5f) * baseW, anchor.Y - runningHeight);
-                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramid
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackCone
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3DPlain
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             {
                                 // runningNegatives starts at minus the column's negative total and
                                 // rises to 0. That makes the taper similarSize grow towards the
@@ -437,7 +437,7 @@ namespace SymeLor.GeoMarketing.Backend
                     float baseHeight = runningHeight;
                     if (description.DrawBase)
                     {
-                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.Stack2D)
+                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.GroupVertical)
                         {
                             _drawManager.DrawPixelLine(new PointF(anchor.X - 0.5f * baseW, anchor.Y - runningHeight),
                                              new PointF(anchor.X + ((countT * baseW + 0.5f * baseW)), anchor.Y - runningHeight), chartHelper.PenOffset);
@@ -465,8 +465,8 @@ namespace SymeLor.GeoMarketing.Backend
                         // baseW.
                         runningNegatives = 0;
                         runningHeight = baseHeight;
-                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             finalMaxSum = scaleSumPositives[i];
                         // Rows run in reverse, matching the order used for the positive part of
                         // xSums.
@@ -480,10 +480,10 @@ namespace SymeLor.GeoMarketing.Backend
                             var posi = new PointF(anchor.X + (2 * i + 0.5f) * baseW, anchor.Y - runningHeight);
 
                             runningHeight += (float)values[j, i] / scaleSums[i] * scaleY;
-                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramid
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackCone
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3DPlain
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             {
                                 var similarSize = 1 - (float)(runningNegatives / finalMaxSum);
                                 var widthSize = baseW * similarSize;
@@ -513,13 +513,13 @@ namespace SymeLor.GeoMarketing.Backend
                     runningHeight = 0;
                     runningNegatives = -totalSumNegative;
 
-                    if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                    if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                         finalMaxSum = totalSumNegative;
                     //Y-Axis
                     if (description.DrawYAxis)
                     {
-                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.Stack2D)
+                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.GroupVertical)
                         {
                             _drawManager.DrawPixelLine(new PointF(anchor.X - 0.5f * baseW, anchor.Y),
                                 new PointF(anchor.X - 0.5f * baseW, anchor.Y - pixelSize.Height), chartHelper.PenOffset);
@@ -568,7 +568,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 maxYMarker = markerText;
 
                             // markers are measured from the top edge
-                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.Stack2D)
+                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.GroupVertical)
                             {
                                 _drawManager.DrawPixelLine(new PointF(anchor.X - 0.5f * baseW, anchor.Y - pixelSize.Height + lastHeight),
                                     new PointF(anchor.X + ((countT * baseW + 0.5f * baseW)), anchor.Y - pixelSize.Height + lastHeight), chartHelper.PenOffset);
@@ -589,8 +589,8 @@ namespace SymeLor.GeoMarketing.Backend
                     // positiv stacks
                     for (int i = 0; i < values.GetLength(1); i++)
                     {
-                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             finalMaxSum = scaleSumPositives[i];
                         runningNegatives = -scaleSumPositives[i];
                         // The positive part is offset by how much smaller this column's positive
@@ -604,10 +604,10 @@ namespace SymeLor.GeoMarketing.Backend
                             // posi is taken after the length is added, so the bar is anchored at
                             // its far end, which is drawn back by the negated length.
                             var posi = new PointF(anchor.X + (2 * i + 0.5f) * baseW, anchor.Y - runningHeight);
-                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramid
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackCone
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3DPlain
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             {
                                 runningNegatives += values[j, i];
                                 var similarSize = 1 + (float)(runningNegatives / finalMaxSum);
@@ -626,7 +626,7 @@ namespace SymeLor.GeoMarketing.Backend
                     baseHeight = runningHeight;
                     if (description.DrawBase)
                     {
-                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.Stack2D)
+                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.GroupVertical)
                         {
                             _drawManager.DrawPixelLine(new PointF(anchor.X - 0.5f * baseW, anchor.Y - runningHeight),
                                              new PointF(anchor.X + ((countT * baseW + 0.5f * baseW)), anchor.Y - runningHeight), chartHelper.PenOffset);
@@ -649,8 +649,8 @@ namespace SymeLor.GeoMarketing.Backend
                     {
                         runningNegatives = 0;
                         runningHeight = baseHeight;
-                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             finalMaxSum = scaleSumNegatives[i];
                         for (int j = values.GetLength(0) - 1; j >= 0; j--)
                         {
@@ -660,10 +660,10 @@ namespace SymeLor.GeoMarketing.Backend
                             var posi = new PointF(anchor.X + (2 * i + 0.5f) * baseW, anchor.Y - runningHeight);
 
                             runningHeight -= (float)values[j, i] / scaleSums[i] * scaleYb;
-                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramid
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackCone
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3DPlain
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             {
                                 var similarSize = 1 - (float)(runningNegatives / finalMaxSum);
                                 var widthSize = baseW * similarSize;
@@ -691,13 +691,13 @@ namespace SymeLor.GeoMarketing.Backend
                     runningHeight = 0;
                     runningNegatives = -totalSumNegative;
 
-                    if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                    if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                         finalMaxSum = totalSumNegative;
                     //Y-Axis
                     if (description.DrawYAxis)
                     {
-                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.Stack2D)
+                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.GroupVertical)
                         {
                             _drawManager.DrawPixelLine(new PointF(anchor.X, anchor.Y + 0.5f * baseW),
                                new PointF(anchor.X + pixelSize.Width, anchor.Y + 0.5f * baseW), chartHelper.PenOffset);
@@ -747,7 +747,7 @@ namespace SymeLor.GeoMarketing.Backend
                             if (markerText.Length > maxYMarker.Length)
                                 maxYMarker = markerText;
 
-                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.Stack2D)
+                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.GroupVertical)
                             {
                                 _drawManager.DrawPixelLine(new PointF(anchor.X + lastWidth, anchor.Y + 0.5f * baseW),
                                     new PointF(anchor.X + lastWidth, anchor.Y - (countT + 0.5f) * baseW), chartHelper.PenOffset);
@@ -773,8 +773,8 @@ namespace SymeLor.GeoMarketing.Backend
                     for (int i = values.GetLength(1) - 1; i >= 0; i--)
                     {
 
-                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             finalMaxSum = scaleSumNegatives[i];
                         runningHeight = (float)(totalSumNegative - scaleSumNegatives[i]) / scaleSums[i] * scaleYp;
                         runningNegatives = -scaleSumNegatives[i];
@@ -790,10 +790,10 @@ namespace SymeLor.GeoMarketing.Backend
                             // i sits in slot 2i.
                             var posi = new PointF(anchor.X + runningHeight, anchor.Y - countT * baseW + (2 * i + 0.5f) * baseW);
 
-                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramid
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackCone
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3DPlain
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             {
                                 runningNegatives -= values[j, i];
                                 var similarSize = 1 + (float)(runningNegatives / finalMaxSum);
@@ -818,7 +818,7 @@ namespace SymeLor.GeoMarketing.Backend
                     baseHeight = runningHeight;
                     if (description.DrawBase)
                     {
-                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.Stack2D)
+                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.GroupVertical)
                         {
                             _drawManager.DrawPixelLine(new PointF(anchor.X + runningHeight, anchor.Y + 0.5f * baseW),
                                 new PointF(anchor.X + runningHeight, anchor.Y - (countT + 0.5f) * baseW), chartHelper.PenOffset);
@@ -845,8 +845,8 @@ namespace SymeLor.GeoMarketing.Backend
                         runningNegatives = 0;
                         runningHeight = baseHeight;
 
-                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             finalMaxSum = scaleSumPositives[i];
                         for (int j = values.GetLength(0) - 1; j >= 0; j--)
                         {
@@ -856,10 +856,10 @@ namespace SymeLor.GeoMarketing.Backend
                             var posi = new PointF(anchor.X + runningHeight, anchor.Y - countT * baseW + (2 * i + 0.5f) * baseW);
 
                             runningHeight += (float)values[j, i] / scaleSums[i] * scaleYp;
-                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramid
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackCone
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3DPlain
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             {
                                 var similarSize = 1 - (float)(runningNegatives / finalMaxSum);
                                 var widthSize = baseW * similarSize;
@@ -891,13 +891,13 @@ namespace SymeLor.GeoMarketing.Backend
                     // drawn first.
                     runningNegatives = -totalSumPositive;
 
-                    if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                    if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                         finalMaxSum = totalSumPositive;
                     //Y-Axis
                     if (description.DrawYAxis)
                     {
-                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.Stack2D)
+                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.GroupVertical)
                         {
                             _drawManager.DrawPixelLine(new PointF(anchor.X, anchor.Y + 0.5f * baseW),
                                new PointF(anchor.X + pixelSize.Width, anchor.Y + 0.5f * baseW), chartHelper.PenOffset);
@@ -948,7 +948,7 @@ namespace SymeLor.GeoMarketing.Backend
                             if (markerText.Length > maxYMarker.Length)
                                 maxYMarker = markerText;
 
-                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.Stack2D)
+                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.GroupVertical)
                             {
                                 _drawManager.DrawPixelLine(new PointF(anchor.X + pixelSize.Width - lastWidth, anchor.Y + 0.5f * baseW),
                                    new PointF(anchor.X + (pixelSize.Width) - lastWidth, anchor.Y - (countT + 0.5f) * baseW), chartHelper.PenOffset);
@@ -970,8 +970,8 @@ namespace SymeLor.GeoMarketing.Backend
                     // positiv stacks
                     for (int i = values.GetLength(1) - 1; i >= 0; i--)
                     {
-                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             finalMaxSum = scaleSumPositives[i];
                         // Each column's positives are offset so all columns end at the same line,
                         // as in the other directions.
@@ -987,10 +987,10 @@ namespace SymeLor.GeoMarketing.Backend
 
                             var posi = new PointF(anchor.X + runningWidth, anchor.Y - countT * baseW + (2 * i + 0.5f) * baseW);
 
-                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramid
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackCone
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3DPlain
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             {
                                 runningNegatives += values[j, i];
                                 var similarSize = 1 + (float)(runningNegatives / finalMaxSum);
@@ -1016,7 +1016,7 @@ namespace SymeLor.GeoMarketing.Backend
                     float baseWidth = runningWidth;
                     if (description.DrawBase)
                     {
-                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.Stack2D)
+                        if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.GroupVertical)
                         {
                             _drawManager.DrawPixelLine(new PointF(anchor.X + runningWidth, anchor.Y + 0.5f * baseW),
                               new PointF(anchor.X + runningWidth, anchor.Y - (countT + 0.5f) * baseW), chartHelper.PenOffset);
@@ -1039,8 +1039,8 @@ namespace SymeLor.GeoMarketing.Backend
                     {
                         runningNegatives = 0;
                         runningWidth = baseWidth;
-                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                        if (description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                            && description.Type != SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             finalMaxSum = scaleSumNegatives[i];
                         for (int j = values.GetLength(0) - 1; j >= 0; j--)
                         {
@@ -1050,10 +1050,10 @@ namespace SymeLor.GeoMarketing.Backend
                             var posi = new PointF(anchor.X + runningWidth, anchor.Y - countT * baseW + (2 * i + 0.5f) * baseW);
 
                             runningWidth += (float)values[j, i] / scaleSums[i] * scaleYPp;
-                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramid
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackCone
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackPyramidFrustum
-                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackConeFrustum)
+                            if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3DPlain
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
+                                || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackVerticalPlain3D)
                             {
                                 var similarSize = 1 - (float)(runningNegatives / finalMaxSum);
                                 var widthSize = baseW * similarSize;

@@ -23,8 +23,8 @@ namespace SymeLor.GeoMarketing.Backend
                     // since screen Y grows downward.
                     dm.DrawPixelRectangle(new PointF(baseCenter.X - 0.5F * barWidth, baseCenter.Y), barWidth, -height, brushIndex);
                     break;
-                case ChartType.BarsBox:
-                case ChartType.StackBox:
+                case ChartType.BoxElement:
+                case ChartType.BoxElement3d:
                     // Box and pyramid anchors sit 0.75 of the width left and 0.25 down, while
                     // cylinder and cone use 0.5 left; e.g. width 20 at centre (100, 50) gives (85,
                     // 55) for a box and (90, 55) for a cylinder.
@@ -35,9 +35,9 @@ namespace SymeLor.GeoMarketing.Backend
                     dm.DrawPixelStandingCylinder(new PointF(baseCenter.X - 0.5F * barWidth, baseCenter.Y + 0.25F * barWidth), barWidth, height, barWidth, brushIndex);
                     break;
                 case ChartType.BarsPyramid:
-                case ChartType.BarsPyramidFrustum:
+                case ChartType.TruncPyramid:
                 case ChartType.StackPyramid:
-                case ChartType.StackPyramidFrustum:
+                case ChartType.TruncPyramid3d:
                     // Truncated drawing needs maxHeight as the full shape height, with height as
                     // the part actually drawn. The chart type alone never selects the frustum;
                     // only cutIt does.
@@ -51,9 +51,9 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                     break;
                 case ChartType.BarsCone:
-                case ChartType.BarsConeFrustum:
+                case ChartType.TruncCone:
                 case ChartType.StackCone:
-                case ChartType.StackConeFrustum:
+                case ChartType.TruncCone3d:
                     if (cutIt)
                     {
                         dm.DrawPixelStandingConeFrustum(new PointF(baseCenter.X - 0.5F * barWidth, baseCenter.Y + 0.25F * barWidth), barWidth, maxHeight, height, barWidth, brushIndex);
@@ -63,7 +63,7 @@ namespace SymeLor.GeoMarketing.Backend
                         dm.DrawPixelStandingCone(new PointF(baseCenter.X - 0.5F * barWidth, baseCenter.Y + 0.25F * barWidth), barWidth, height, barWidth, brushIndex);
                     }
                     break;
-                case ChartType.BarsSymbol:
+                case ChartType.RectangleSymbol:
                     // FaceDirection is passed as its integer value; height is negated as for the
                     // flat bar.
                     dm.DrawPixelSymbolRectangle(new PointF(baseCenter.X - 0.5F * barWidth, baseCenter.Y), (int)cd.FaceDirection, barWidth, -height, brushIndex);
@@ -87,8 +87,8 @@ namespace SymeLor.GeoMarketing.Backend
                     // negated height of the standing bar.
                     dm.DrawPixelRectangle(new PointF(baseCenter.X, baseCenter.Y - 0.5F * barWidth), height, barWidth, brushIndex);
                     break;
-                case ChartType.BarsBox:
-                case ChartType.StackBox:
+                case ChartType.BoxElement:
+                case ChartType.BoxElement3d:
                     // Box and pyramid anchors are offset 0.75 of the width down, while cylinder
                     // and cone are offset 0.5 down; e.g. width 20 at (100, 50) gives (95, 65) for
                     // a box and (95, 60) for a cylinder.
@@ -99,9 +99,9 @@ namespace SymeLor.GeoMarketing.Backend
                     dm.DrawPixelLyingCylinder(new PointF(baseCenter.X - 0.25F * barWidth, baseCenter.Y + 0.5F * barWidth), height, barWidth, barWidth, brushIndex);
                     break;
                 case ChartType.BarsPyramid:
-                case ChartType.BarsPyramidFrustum:
+                case ChartType.TruncPyramid:
                 case ChartType.StackPyramid:
-                case ChartType.StackPyramidFrustum:
+                case ChartType.TruncPyramid3d:
                     if (cutIt)
                     {
                         // Lying frustums take maxHeight before height, in the length position,
@@ -114,9 +114,9 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                     break;
                 case ChartType.BarsCone:
-                case ChartType.BarsConeFrustum:
+                case ChartType.TruncCone:
                 case ChartType.StackCone:
-                case ChartType.StackConeFrustum:
+                case ChartType.TruncCone3d:
                     if (cutIt)
                     {
                         dm.DrawPixelLyingConeFrustum(new PointF(baseCenter.X - 0.25F * barWidth, baseCenter.Y + 0.5F * barWidth), maxHeight, height, barWidth, barWidth, brushIndex);
@@ -126,7 +126,7 @@ namespace SymeLor.GeoMarketing.Backend
                         dm.DrawPixelLyingCone(new PointF(baseCenter.X - 0.25F * barWidth, baseCenter.Y + 0.5F * barWidth), height, barWidth, barWidth, brushIndex);
                     }
                     break;
-                case ChartType.BarsSymbol:
+                case ChartType.RectangleSymbol:
                     dm.DrawPixelSymbolRectangle(new PointF(baseCenter.X, baseCenter.Y - 0.5F * barWidth), (int)cd.FaceDirection, height, barWidth, brushIndex);
                     break;
                 default:

@@ -46,22 +46,22 @@ namespace SymeLor.GeoMarketing.Backend
 
             switch (description.Type)
             {
-                case ChartType.Pie2D:
-                case ChartType.Ring2D:
-                case ChartType.PieLying:
-                case ChartType.RingLying:
+                case ChartType.PieRaster2D:
+                case ChartType.DonutRaster2D:
+                case ChartType.PieRasterPersp45:
+                case ChartType.DonutRasterPersp45:
                     anchor = AlignAnchor(anchor, description.Alignment, new SizeF(scale*pixelSize.Width, scale*pixelSize.Height));
                     break;
-                case ChartType.PieStanding:
-                case ChartType.RingStanding:
+                case ChartType.Pie3DRaster2D:
+                case ChartType.Donut3DRaster2D:
                     // A 3D pie is flattened to half its height, so it is aligned on a box of half
                     // height.
                     anchor = AlignAnchor(anchor, description.Alignment, new SizeF(scale*pixelSize.Width, 0.5f*scale*pixelSize.Height));
                     break;
-                case ChartType.HalfPie2D:
-                case ChartType.HalfRing2D:
-                case ChartType.HalfPieLying:
-                case ChartType.HalfRingLying:
+                case ChartType.Bar2DRaster2D:
+                case ChartType.Cylinder2DRaster2D:
+                case ChartType.Bar2DRasterPersp45:
+                case ChartType.Cylinder2DRasterPersp45:
                 {
                     // Bars span only 180 degrees, which is half a disc. The anchor moves a quarter
                     // of the size toward the side the half disc occupies, and alignment then uses
@@ -93,8 +93,8 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                     break;
                 }
-                case ChartType.HalfPieStanding:
-                case ChartType.HalfRingStanding:
+                case ChartType.Bar3DRaster2D:
+                case ChartType.Cylinder3DRaster2D:
                 {
                     switch (description.FaceDirection) // bei Balken gibt's eine Umkehrung der Richtung
                         {
@@ -140,8 +140,8 @@ namespace SymeLor.GeoMarketing.Backend
 
                 switch (description.Type)
                 {
-                    case ChartType.HalfPie2D:
-                    case ChartType.HalfRing2D:
+                    case ChartType.Bar2DRaster2D:
+                    case ChartType.Cylinder2DRaster2D:
                         switch (description.FaceDirection)
                         {
                             case ChartFaceDirection.Up:
@@ -162,8 +162,8 @@ namespace SymeLor.GeoMarketing.Backend
                                 break;
                         }
                         break;
-                    case ChartType.HalfPieLying:
-                    case ChartType.HalfRingLying:
+                    case ChartType.Bar2DRasterPersp45:
+                    case ChartType.Cylinder2DRasterPersp45:
                         switch (description.FaceDirection)
                         {
                             case ChartFaceDirection.Up:
@@ -205,20 +205,20 @@ namespace SymeLor.GeoMarketing.Backend
             // anchor was shifted to.
             switch (description.Type)
             {
-                case ChartType.Pie2D:
-                case ChartType.PieStanding:
-                case ChartType.PieLying:
-                case ChartType.Ring2D:
-                case ChartType.RingStanding:
-                case ChartType.RingLying:
+                case ChartType.PieRaster2D:
+                case ChartType.Pie3DRaster2D:
+                case ChartType.PieRasterPersp45:
+                case ChartType.DonutRaster2D:
+                case ChartType.Donut3DRaster2D:
+                case ChartType.DonutRasterPersp45:
                     angles[0] = 270;
                     break;
-                case ChartType.HalfPie2D:
-                case ChartType.HalfPieStanding:
-                case ChartType.HalfRing2D:
-                case ChartType.HalfRingStanding:
-                case ChartType.HalfPieLying:
-                case ChartType.HalfRingLying:
+                case ChartType.Bar2DRaster2D:
+                case ChartType.Bar3DRaster2D:
+                case ChartType.Cylinder2DRaster2D:
+                case ChartType.Cylinder3DRaster2D:
+                case ChartType.Bar2DRasterPersp45:
+                case ChartType.Cylinder2DRasterPersp45:
                     switch (description.FaceDirection)
                     {
                         case ChartFaceDirection.Right:
@@ -244,22 +244,22 @@ namespace SymeLor.GeoMarketing.Backend
 
                 switch (description.Type)
                 {
-                    case ChartType.Pie2D:
-                    case ChartType.PieStanding:
-                    case ChartType.PieLying:
-                    case ChartType.Ring2D:
-                    case ChartType.RingStanding:
-                    case ChartType.RingLying:
+                    case ChartType.PieRaster2D:
+                    case ChartType.Pie3DRaster2D:
+                    case ChartType.PieRasterPersp45:
+                    case ChartType.DonutRaster2D:
+                    case ChartType.Donut3DRaster2D:
+                    case ChartType.DonutRasterPersp45:
                         // A pie divides 360 degrees. Bars divide 180 degrees in the direction set
                         // by clockwise.
                         angles[i + 1] = angles[i] + 360 * fsum;
                         break;
-                    case ChartType.HalfPie2D:
-                    case ChartType.HalfPieStanding:
-                    case ChartType.HalfRing2D:
-                    case ChartType.HalfRingStanding:
-                    case ChartType.HalfPieLying:
-                    case ChartType.HalfRingLying:
+                    case ChartType.Bar2DRaster2D:
+                    case ChartType.Bar3DRaster2D:
+                    case ChartType.Cylinder2DRaster2D:
+                    case ChartType.Cylinder3DRaster2D:
+                    case ChartType.Bar2DRasterPersp45:
+                    case ChartType.Cylinder2DRasterPersp45:
                         if (clockwise)
                             angles[i + 1] = angles[i] + 180 * fsum;
                         else
@@ -277,10 +277,10 @@ namespace SymeLor.GeoMarketing.Backend
             // Flat views and single slices have no overlapping sides, so index order is enough.
             // Every other view needs a back-to-front order.
             if (GetLength(values, description.SingleObjects) == 1
-                || description.Type == ChartType.Pie2D
-                || description.Type == ChartType.HalfPie2D
-                || description.Type == ChartType.Ring2D
-                || description.Type == ChartType.HalfRing2D)
+                || description.Type == ChartType.PieRaster2D
+                || description.Type == ChartType.Bar2DRaster2D
+                || description.Type == ChartType.DonutRaster2D
+                || description.Type == ChartType.Cylinder2DRaster2D)
             {
                 for (int i = 0; i < GetLength(values, description.SingleObjects); i++)
                 {
@@ -292,10 +292,10 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 switch (description.Type)
                 {
-                    case ChartType.PieStanding:
-                    case ChartType.HalfPieStanding:
-                    case ChartType.RingStanding:
-                    case ChartType.HalfRingStanding:
+                    case ChartType.Pie3DRaster2D:
+                    case ChartType.Bar3DRaster2D:
+                    case ChartType.Donut3DRaster2D:
+                    case ChartType.Cylinder3DRaster2D:
                     {
                         // vi is the slice that covers 270 degrees, the far side at the top. hi is
                         // the slice that covers 90 degrees, the near side at the bottom. The
@@ -556,8 +556,8 @@ namespace SymeLor.GeoMarketing.Backend
 
             // South and East perspective bases lie in front of the diagram, so they are drawn
             // after the slices and cover them.
-            if ((description.DrawBase) && (description.Type == ChartType.HalfPieLying
-                || description.Type == ChartType.HalfRingLying))
+            if ((description.DrawBase) && (description.Type == ChartType.Bar2DRasterPersp45
+                || description.Type == ChartType.Cylinder2DRasterPersp45))
             {
                 var width = pixelSize.Width * scalef;
                 var height = pixelSize.Height * scalef;
@@ -589,30 +589,30 @@ namespace SymeLor.GeoMarketing.Backend
 
                 switch (description.Type)
                 {
-                    case ChartType.Pie2D:
-                    case ChartType.Ring2D:
+                    case ChartType.PieRaster2D:
+                    case ChartType.DonutRaster2D:
                         labelBasePosition = new RectangleF(anchor.X - 0.5f * pixelSize.Width * scalef,
                                                            anchor.Y - 0.5f * pixelSize.Height * scalef,
                                                            pixelSize.Width * scalef, pixelSize.Height * scalef);
                         break;
-                    case ChartType.PieLying:
-                    case ChartType.RingLying:
+                    case ChartType.PieRasterPersp45:
+                    case ChartType.DonutRasterPersp45:
                         // A perspective pie is placed in a box 1.2 times its size, with 0.1 margin
                         // on each side.
                         labelBasePosition = new RectangleF(anchor.X - 0.6f * pixelSize.Width * scalef,
                                                            anchor.Y - 0.6f * pixelSize.Height * scalef,
                                                            1.2f * pixelSize.Width * scalef, 1.2f * pixelSize.Height * scalef);
                         break;
-                    case ChartType.PieStanding:
-                    case ChartType.RingStanding:
+                    case ChartType.Pie3DRaster2D:
+                    case ChartType.Donut3DRaster2D:
                         // 3D pies use 0.7 of the height, which covers the flattened top plus its
                         // side wall.
                         labelBasePosition = new RectangleF(anchor.X - 0.5f * pixelSize.Width * scalef,
                                                            anchor.Y - 0.35f * pixelSize.Height * scalef,
                                                            pixelSize.Width * scalef, 0.7f * pixelSize.Height * scalef);
                         break;
-                    case ChartType.HalfPie2D:
-                    case ChartType.HalfRing2D:
+                    case ChartType.Bar2DRaster2D:
+                    case ChartType.Cylinder2DRaster2D:
                         switch (description.FaceDirection)
                         {
                             case ChartFaceDirection.Up:
@@ -644,8 +644,8 @@ namespace SymeLor.GeoMarketing.Backend
                                 break;
                         }
                         break;
-                    case ChartType.HalfPieLying:
-                    case ChartType.HalfRingLying:
+                    case ChartType.Bar2DRasterPersp45:
+                    case ChartType.Cylinder2DRasterPersp45:
                         switch (description.FaceDirection)
                         {
                             case ChartFaceDirection.Up:
@@ -674,8 +674,8 @@ namespace SymeLor.GeoMarketing.Backend
                                 break;
                         }
                         break;
-                    case ChartType.HalfPieStanding:
-                    case ChartType.HalfRingStanding:
+                    case ChartType.Bar3DRaster2D:
+                    case ChartType.Cylinder3DRaster2D:
                         switch (description.FaceDirection)
                         {
                             case ChartFaceDirection.Up:

@@ -33,7 +33,7 @@ namespace SymeLor.GeoMarketing.Backend {
                     // ObjectPlus compares the precomputed maxima. The other comparison types
                     // compare the absolute values themselves, so negative values count by
                     // magnitude.
-                    if (description.CompareType == ChartCompareType.Global)
+                    if (description.CompareType == ChartCompareType.ObjectPlus)
                         //maximum for this object
                         scale = Math.Max(scale, maxima[i]);
                     else
@@ -55,8 +55,8 @@ namespace SymeLor.GeoMarketing.Backend {
             // top and positiveCutoff choose the draw order further down, so nearer segments are
             // painted last.
             switch (description.Type) {
-                case ChartType.Segments2D:
-                case ChartType.SegmentsStanding:
+                case ChartType.Stacked_Circle:
+                case ChartType.Stacked_Circle_Doughnut:
                     baseAngle = 270;
                     // The full circle is split evenly. With 8 entries each segment spans 45
                     // degrees, starting at 270.
@@ -67,7 +67,7 @@ namespace SymeLor.GeoMarketing.Backend {
                     // With fewer than 8 entries this is 0.
                     positiveCutoff = GetLength(values, description.SingleObjects) / 8;
                     break;
-                case ChartType.SegmentsLying:
+                case ChartType.Stacked_Half_Circle:
                     baseAngle = 270;
                     // This uses 360 like the full circle, so with n entries the half circle spans
                     // 360/n degrees per segment.
@@ -76,8 +76,8 @@ namespace SymeLor.GeoMarketing.Backend {
                     // With 6 entries the draw order splits at index 3.
                     positiveCutoff = GetLength(values, description.SingleObjects) / 2;
                     break;
-                case ChartType.HalfSegments2D:
-                case ChartType.HalfSegmentsStanding:
+                case ChartType.Stacked_Column:
+                case ChartType.Stacked_Bar:
                     // Column and bar segments share a 180 degree span, so a single entry covers
                     // the whole half.
                     stepAngle = 180f / GetLength(values, description.SingleObjects);
@@ -117,7 +117,7 @@ namespace SymeLor.GeoMarketing.Backend {
                     if (!clockwise)
                         stepAngle = -stepAngle;
                     break;
-                case ChartType.HalfSegmentsLying:
+                case ChartType.Stacked_ClusteredColumn:
                     // Clustered columns use the same 180 degree span but their own split points.
                     stepAngle = 180f / GetLength(values, description.SingleObjects);
 
@@ -194,17 +194,17 @@ namespace SymeLor.GeoMarketing.Backend {
 
             // adjust anchor for all kinds of charts
             switch (description.Type) {
-                case ChartType.Segments2D:
-                case ChartType.SegmentsStanding:
+                case ChartType.Stacked_Circle:
+                case ChartType.Stacked_Circle_Doughnut:
                     // A full circle aligns on its whole bounding square.
                     anchor = AlignAnchor(anchor, description.Alignment, new SizeF(pixelSize.Width * maximumScaleFactor, pixelSize.Height * maximumScaleFactor));
                     break;
-                case ChartType.SegmentsLying:
+                case ChartType.Stacked_Half_Circle:
                     // Half circles align on a box half as high as it is wide.
                     anchor = AlignAnchor(anchor, description.Alignment, new SizeF(pixelSize.Width * maximumScaleFactor, 0.5f * pixelSize.Height * maximumScaleFactor));
                     break;
-                case ChartType.HalfSegments2D:
-                case ChartType.HalfSegmentsStanding:
+                case ChartType.Stacked_Column:
+                case ChartType.Stacked_Bar:
                     switch (description.FaceDirection) {
                         case ChartFaceDirection.Up:
                             anchor.Y += 0.25f * pixelSize.Height * maximumScaleFactor;
@@ -224,7 +224,7 @@ namespace SymeLor.GeoMarketing.Backend {
                             break;
                     }
                     break;
-                case ChartType.HalfSegmentsLying:
+                case ChartType.Stacked_ClusteredColumn:
                     switch (description.FaceDirection) {
                         case ChartFaceDirection.Up:
                             // Clustered columns use a quarter height for North and South, so the
@@ -251,7 +251,7 @@ namespace SymeLor.GeoMarketing.Backend {
             //draw base line/bracket
             if (description.DrawBase) {
                 switch (description.Type) {
-                    case ChartType.HalfSegments2D:
+                    case ChartType.Stacked_Column:
                         switch (description.FaceDirection) {
                             case ChartFaceDirection.Up:
                             case ChartFaceDirection.Down:
@@ -265,7 +265,7 @@ namespace SymeLor.GeoMarketing.Backend {
                                 break;
                         }
                         break;
-                    case ChartType.HalfSegmentsStanding:
+                    case ChartType.Stacked_Bar:
                         switch (description.FaceDirection) {
                             case ChartFaceDirection.Up:
                                 // The brush index goes one past the last segment brush, at
@@ -282,8 +282,8 @@ namespace SymeLor.GeoMarketing.Backend {
             }
 
             // draw normal chart: let the normal drawing code handle the drawing
-            if (GetLength(values, description.SingleObjects) == 1 || description.Type == ChartType.Segments2D ||
-                description.Type == ChartType.HalfSegments2D) {
+            if (GetLength(values, description.SingleObjects) == 1 || description.Type == ChartType.Stacked_Circle ||
+                description.Type == ChartType.Stacked_Column) {
                 for (var i = 0; i < GetLength(values, description.SingleObjects); i++) {
                     DrawSegment(_drawManager, ref description, anchor, Math.Abs(GetValue(values, i, description.SingleObjects)),
                         baseAngle + i * stepAngle, baseAngle + (i + 1) * stepAngle, chartHelper.BrushOffset + i, pixelSize,
@@ -336,7 +336,7 @@ namespace SymeLor.GeoMarketing.Backend {
             }
 
             //draw bracket for bar charts (bracket at positive end of the chart)
-            if (description.DrawBase && description.Type == ChartType.HalfSegmentsStanding) {
+            if (description.DrawBase && description.Type == ChartType.Stacked_Bar) {
                 switch (description.FaceDirection) {
                     case ChartFaceDirection.Down:
                         _drawManager.DrawPixelBox(new PointF(anchor.X - pixelSize.Width / 2f * maximumScaleFactor - defaultWidth, anchor.Y + defaultWidth / 2f), pixelSize.Width * maximumScaleFactor + defaultWidth, 0, 2 * defaultWidth, chartHelper.BrushOffset + GetLength(values, description.SingleObjects));
@@ -354,20 +354,20 @@ namespace SymeLor.GeoMarketing.Backend {
                 var pixelSizeTemp = pixelSize;
                 var chartRectangle = new RectangleF();
                 switch (description.Type) {
-                    case ChartType.Segments2D:
+                    case ChartType.Stacked_Circle:
                         chartRectangle = new RectangleF(anchor.X - 0.5f * pixelSize.Width * maximumScaleFactor, anchor.Y - 0.5f * pixelSize.Height * maximumScaleFactor, pixelSize.Width * maximumScaleFactor, pixelSize.Height * maximumScaleFactor);
                         break;
-                    case ChartType.SegmentsStanding:
+                    case ChartType.Stacked_Circle_Doughnut:
                         chartRectangle = new RectangleF(anchor.X - 0.5f * pixelSize.Width * maximumScaleFactor, anchor.Y - 0.5f * pixelSize.Height * maximumScaleFactor, pixelSize.Width * maximumScaleFactor, pixelSize.Height * maximumScaleFactor);
                         // Grows by a quarter of defaultWidth on each side for the doughnut ring.
                         chartRectangle.X -= defaultWidth / 4; chartRectangle.Width += defaultWidth / 2;
                         chartRectangle.Y -= defaultWidth / 4; chartRectangle.Height += defaultWidth / 2;
                         break;
-                    case ChartType.SegmentsLying:
+                    case ChartType.Stacked_Half_Circle:
                         chartRectangle = new RectangleF(anchor.X - 0.5f * pixelSize.Width * maximumScaleFactor, anchor.Y - 0.25f * pixelSize.Height * maximumScaleFactor, pixelSize.Width * maximumScaleFactor, 0.5f * pixelSize.Height * maximumScaleFactor);
                         chartRectangle.Y -= defaultWidth / 2; chartRectangle.Height += defaultWidth / 2;
                         break;
-                    case ChartType.HalfSegments2D:
+                    case ChartType.Stacked_Column:
                         switch (description.FaceDirection) {
                             case ChartFaceDirection.Up:
                                 // The 0.1 widening on each side matches the overhang of the base
@@ -385,7 +385,7 @@ namespace SymeLor.GeoMarketing.Backend {
                                 break;
                         }
                         break;
-                    case ChartType.HalfSegmentsStanding:
+                    case ChartType.Stacked_Bar:
                         switch (description.FaceDirection) {
                             case ChartFaceDirection.Up:
                                 chartRectangle = new RectangleF(anchor.X - 0.5f * pixelSize.Width * maximumScaleFactor, anchor.Y - 0.5f * pixelSize.Height * maximumScaleFactor, pixelSize.Width * maximumScaleFactor, 0.5f * pixelSize.Height * maximumScaleFactor);
@@ -429,7 +429,7 @@ namespace SymeLor.GeoMarketing.Backend {
                                 break;
                         }
                         break;
-                    case ChartType.HalfSegmentsLying:
+                    case ChartType.Stacked_ClusteredColumn:
                         switch (description.FaceDirection) {
                             case ChartFaceDirection.Up:
                                 chartRectangle = new RectangleF(anchor.X - 0.5f * pixelSize.Width * maximumScaleFactor, anchor.Y - 0.25f * pixelSize.Height * maximumScaleFactor, pixelSize.Width * maximumScaleFactor, 0.25f * pixelSize.Height * maximumScaleFactor);

@@ -25,7 +25,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             decimal maximum = 0;
 
-            if (description.CompareType == ChartCompareType.Global)
+            if (description.CompareType == ChartCompareType.ObjectsToEverything)
             {
                 for (int j = 0; j < maxima.Length; ++j)
                 {
@@ -63,7 +63,7 @@ namespace SymeLor.GeoMarketing.Backend
             // rays, so neighbouring rays stay apart.
             float width = Math.Min(.1f, 1f / GetLength(values, description.SingleObjects)) * pixelSize.Width; // Breite der Spitze
             float rMin = 0;
-            if (description.Type == ChartType.StarBars && GetLength(values, description.SingleObjects) > 2)
+            if (description.Type == ChartType.FlagStarChart && GetLength(values, description.SingleObjects) > 2)
             {
                 // For flag stars, rMin is the inner radius at which rectangles of this width
                 // placed around the centre just touch. Example: 4 rays and a width of 10 give 5 *
@@ -71,7 +71,7 @@ namespace SymeLor.GeoMarketing.Backend
                 rMin = .5f * width * (float)Math.Tan(Math.PI / 2 - Math.PI / GetLength(values, description.SingleObjects));
             }
 
-            if (description.Type == ChartType.StarBars)
+            if (description.Type == ChartType.FlagStarChart)
             {
                 // Only the part of the radius beyond rMin scales with the value, so the aligned
                 // size keeps the inner ring of 2 * rMin at full size.
@@ -90,7 +90,7 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 switch (description.CompareType)
                 {
-                    case ChartCompareType.Global:
+                    case ChartCompareType.ObjectsToEverything:
                     case ChartCompareType.InRow:
                         // Each ray length is mapped linearly from rMin (a value of zero) up to
                         // half the pixel height (the maximum).
@@ -117,7 +117,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 switch (description.Type)
                 {
-                    case ChartType.StarBars:
+                    case ChartType.FlagStarChart:
                         helper.PointBuffer[0].X = anchor.X - width / 2;
                         helper.PointBuffer[0].Y = anchor.Y - helper.ScaledValueCache[i];
                         helper.PointBuffer[1].X = anchor.X + width / 2;
@@ -127,7 +127,7 @@ namespace SymeLor.GeoMarketing.Backend
                         helper.PointBuffer[3].X = anchor.X - width / 2;
                         helper.PointBuffer[3].Y = anchor.Y - rMin;
                         break;
-                    case ChartType.StarTies:
+                    case ChartType.HalfedStarChart:
                         helper.PointBuffer[0].X = anchor.X;
                         helper.PointBuffer[0].Y = anchor.Y - helper.ScaledValueCache[i];
                         // The side points take their width from this ray and its neighbours, so
@@ -140,7 +140,7 @@ namespace SymeLor.GeoMarketing.Backend
                         helper.PointBuffer[3].X = anchor.X - (float)Math.Sin(Math.PI / GetLength(values, description.SingleObjects)) * wIn;
                         helper.PointBuffer[3].Y = anchor.Y - (float)Math.Cos(Math.PI / GetLength(values, description.SingleObjects)) * wIn;
                         break;
-                    case ChartType.Star:
+                    case ChartType.QuadStarChart:
                         // The half-angle of a quad ray is capped at 22.5° and never exceeds a
                         // quarter of the angular step, so rays cannot overlap.
                         float phi = (float)Math.Min(Math.PI / 8, Math.PI / 2 / GetLength(values, description.SingleObjects));
@@ -153,7 +153,7 @@ namespace SymeLor.GeoMarketing.Backend
                         helper.PointBuffer[3].X = anchor.X - wThis;
                         helper.PointBuffer[3].Y = anchor.Y - helper.ScaledValueCache[i] * 3 / 4;
                         break;
-                    case ChartType.StarAreas:
+                    case ChartType.RibbonStarChart:
                         helper.PointBuffer[0].X = anchor.X;
                         helper.PointBuffer[0].Y = anchor.Y - helper.ScaledValueCache[i];
                         float vOut = helper.ScaledValueCache[(i + 1) % GetLength(values, description.SingleObjects)];
@@ -224,7 +224,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
 
             // Only the stair types stack every value. The other types show the first value alone.
-            int loopCount = description.Type == ChartType.MultiCount || description.Type == ChartType.MultiCount25D ? GetLength(values, description.SingleObjects) : 1;
+            int loopCount = description.Type == ChartType.ClimbingStairs || description.Type == ChartType.ClimbingStairsWithPanel ? GetLength(values, description.SingleObjects) : 1;
             int cubeCount = 0;
             for (int i = 0; i < loopCount; ++i)
             {
@@ -239,7 +239,7 @@ namespace SymeLor.GeoMarketing.Backend
             int rowSize, endX, endY, endZ;
             SizeF cubeSize;
 
-            if (description.Type == ChartType.Count3D)
+            if (description.Type == ChartType.Towers)
             {
                 // Towers fill a cube of side rowSize, taken from maxCubes and not from this
                 // chart's count, so all charts share one cube scale. Example: maxCubes 30 gives
@@ -276,7 +276,7 @@ namespace SymeLor.GeoMarketing.Backend
                 anchor.X -= .5f * endX * cubeSize.Width;
                 anchor.Y += .5f * endY * cubeSize.Height;
 
-                if (description.Type == ChartType.MultiCount25D || description.Type == ChartType.Count25D)
+                if (description.Type == ChartType.ClimbingStairsWithPanel || description.Type == ChartType.Skyline)
                 {
                     // These types draw 3D boxes, so the anchor is moved by the extra quarter cube
                     // of depth.
@@ -301,16 +301,16 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 switch (description.Type)
                 {
-                    case ChartType.Count2D:
-                    case ChartType.MultiCount:
+                    case ChartType.XBarChart:
+                    case ChartType.ClimbingStairs:
                         _drawManager.DrawPixelLine(
                             new PointF(anchor.X - .5f * cubeSize.Width, anchor.Y),
                             new PointF(anchor.X + (endX + .5f) * cubeSize.Width, anchor.Y),
                             chartHelper.PenOffset);
                         break;
-                    case ChartType.MultiCount25D:
-                    case ChartType.Count3D:
-                    case ChartType.Count25D:
+                    case ChartType.ClimbingStairsWithPanel:
+                    case ChartType.Towers:
+                    case ChartType.Skyline:
                         _drawManager.DrawPixelBox(
                             new PointF(anchor.X - (.5f + .5f * (endZ - .5f)) * cubeSize.Width, anchor.Y + .5f * (endZ - .5f) * cubeSize.Height),
                             (endX + 1) * cubeSize.Width,
@@ -333,8 +333,8 @@ namespace SymeLor.GeoMarketing.Backend
 
                     switch (description.Type)
                     {
-                        case ChartType.Count2D:
-                        case ChartType.MultiCount:
+                        case ChartType.XBarChart:
+                        case ChartType.ClimbingStairs:
                             cubePos.X += .5f * (cubeSize.Width - boxSize.Width);
                             cubePos.Y -= cubeSize.Height;
                             cubePos.Y += .5f * (cubeSize.Height - boxSize.Height);
@@ -347,8 +347,8 @@ namespace SymeLor.GeoMarketing.Backend
                             bY = 0;
                             bX++;
                             break;
-                        case ChartType.MultiCount25D:
-                        case ChartType.Count25D:
+                        case ChartType.ClimbingStairsWithPanel:
+                        case ChartType.Skyline:
                             cubePos.X += .75f * (cubeSize.Width - boxSize.Width);
                             cubePos.Y -= .75f * (cubeSize.Height - boxSize.Height);
                             _drawManager.DrawPixelBox(cubePos, boxSize.Width, boxSize.Height, boxSize.Width, chartHelper.BrushOffset + j);
@@ -358,7 +358,7 @@ namespace SymeLor.GeoMarketing.Backend
                             bY = 0;
                             bX++;
                             break;
-                        case ChartType.Count3D:
+                        case ChartType.Towers:
                             cubePos.X += .75f * (cubeSize.Width - boxSize.Width);
                             cubePos.Y -= .75f * (cubeSize.Height - boxSize.Height);
                             // With single objects every tower cube shares the first brush.
@@ -388,8 +388,8 @@ namespace SymeLor.GeoMarketing.Backend
                 r.Y = anchor.Y - endY * cubeSize.Height;
                 r.Height = endY * cubeSize.Height;
 
-                if (description.Type == ChartType.Count2D ||
-                    description.Type == ChartType.MultiCount)
+                if (description.Type == ChartType.XBarChart ||
+                    description.Type == ChartType.ClimbingStairs)
                 {
                     if (description.DrawBase)
                     {
@@ -484,10 +484,10 @@ namespace SymeLor.GeoMarketing.Backend
             }
             // x and y, plus z for XYZ, share one scale so the edges can be compared directly. This
             // requires values to have at least two rows, indexed [row, 0].
-            if (description.CompareType == ChartCompareType.Global)
+            if (description.CompareType == ChartCompareType.ObjectsToEverything)
             {
                 decimal maximum = Math.Max(maxima[0], maxima[1]);
-                if (maxima.Length > 2 && description.Type == ChartType.Klaiber3D)
+                if (maxima.Length > 2 && description.Type == ChartType.KlaiberChartXYZ)
                 {
                     maximum = Math.Max(maximum, maxima[2]);
                 }
@@ -497,7 +497,7 @@ namespace SymeLor.GeoMarketing.Backend
                 }
                 xDistance = (float)(float)(Math.Abs(values[0, 0]) / maximum) * pixelSize.Width;
                 yDistance = (float)(float)(Math.Abs(values[1, 0]) / maximum) * pixelSize.Height;
-                if (values.GetLength(0) > 2 && description.Type == ChartType.Klaiber3D)
+                if (values.GetLength(0) > 2 && description.Type == ChartType.KlaiberChartXYZ)
                 {
                     zDistance = (float)(float)(Math.Abs(values[2, 0]) / maximum) * pixelSize.Width;
                 }
@@ -505,7 +505,7 @@ namespace SymeLor.GeoMarketing.Backend
             else if (description.CompareType == ChartCompareType.InRow)
             {
                 decimal maximum = Math.Max(Math.Abs(values[0, 0]), Math.Abs(values[1, 0]));
-                if (values.GetLength(0) > 2 && description.Type == ChartType.Klaiber3D)
+                if (values.GetLength(0) > 2 && description.Type == ChartType.KlaiberChartXYZ)
                 {
                     maximum = Math.Max(maximum, Math.Abs(values[2, 0]));
                 }
@@ -515,7 +515,7 @@ namespace SymeLor.GeoMarketing.Backend
                 }
                 xDistance = (float)(float)(Math.Abs(values[0, 0]) / maximum) * pixelSize.Width;
                 yDistance = (float)(float)(Math.Abs(values[1, 0]) / maximum) * pixelSize.Height;
-                if (values.GetLength(0) > 2 && description.Type == ChartType.Klaiber3D)
+                if (values.GetLength(0) > 2 && description.Type == ChartType.KlaiberChartXYZ)
                 {
                     zDistance = (float)(float)(Math.Abs(values[2, 0]) / maximum) * pixelSize.Width;
                 }
@@ -532,7 +532,7 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     yDistance = (float)(float)(Math.Abs(values[1, 0]) / maxima[1]) * pixelSize.Height;
                 }
-                if (maxima.Length > 2 && description.Type == ChartType.Klaiber3D && maxima[2] > 0)
+                if (maxima.Length > 2 && description.Type == ChartType.KlaiberChartXYZ && maxima[2] > 0)
                 {
                     zDistance = (float)(float)(Math.Abs(values[2, 0]) / maxima[2]) * pixelSize.Width;
                 }
@@ -549,7 +549,7 @@ namespace SymeLor.GeoMarketing.Backend
             if (description.LabelType != ChartLabelType.None)
             {
                 SizeF textSize = pixelSize;
-                PairOf<int> labelSize = description.Type == ChartType.Klaiber3D
+                PairOf<int> labelSize = description.Type == ChartType.KlaiberChartXYZ
                                             ? new PairOf<int>(3, 1)
                                             : new PairOf<int>(2, 1);
                 switch (description.LabelPosition)
@@ -575,7 +575,7 @@ namespace SymeLor.GeoMarketing.Backend
 
         private void InitScaledObjectChart(ref ChartDescription cd, ChartHelper chartHelper)
         {
-            if (cd.Type == ChartType.ScaledSymbol)
+            if (cd.Type == ChartType.ScaledSymbols)
             {
                 if (cd.Symbols == null || cd.Symbols.Length == 0)
                 {
@@ -612,7 +612,7 @@ namespace SymeLor.GeoMarketing.Backend
                 return;
             }
             SizeF symbolSize = pixelSize;
-            if (description.Type == ChartType.ScaledSymbol)
+            if (description.Type == ChartType.ScaledSymbols)
             {
                 // Symbols are scaled by area, so the side follows the square root of the ratio.
                 // Example: a quarter of the maximum gives half the size. A negative value gives
@@ -633,7 +633,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             switch (description.Type)
             {
-                case ChartType.ScaledSymbol:
+                case ChartType.ScaledSymbols:
                     {
                         anchor = AlignAnchor(anchor, description.Alignment, symbolSize);
                         _drawManager.InitSymbols(1);
@@ -651,7 +651,7 @@ namespace SymeLor.GeoMarketing.Backend
                                                   symbolSize.Height);
                     }
                     break;
-                case ChartType.ScaledCube:
+                case ChartType.ScaledColumns:
                     {
                         // The box adds half its width in oblique depth, so it is shrunk to keep
                         // the full drawing near pixelSize.
@@ -670,7 +670,7 @@ namespace SymeLor.GeoMarketing.Backend
                         _drawManager.DrawPixelBox(anchor, symbolSize.Width, symbolSize.Height, symbolSize.Width, chartHelper.BrushOffset);
                     }
                     break;
-                case ChartType.ScaledSphere:
+                case ChartType.ScaledSpheres:
                     {
                         anchor = AlignAnchor(anchor, description.Alignment, symbolSize);
                         _drawManager.DrawPixelSphere(anchor, symbolSize.Width, symbolSize.Height, chartHelper.BrushOffset);

@@ -14,7 +14,7 @@ namespace SymeLor.GeoMarketing.Backend
 		#region Chart Utilities
 		
 		private static readonly ChartType[] OBJECT_REPLACES_COLUMN_TYPES = {
-			ChartType.Bars2D, ChartType.BarsSymbol, ChartType.BarsBox, ChartType.BarsCylinder,
+			ChartType.RectangleRegular_Hard, ChartType.RectangleRegular_Soft, ChartType.RectangleRegular_Hard_Edge, ChartType.RectangleRegular_Glass,
 			ChartType.BarsPyramid, ChartType.BarsCone, ChartType.BarsPyramidFrustum, ChartType.BarsConeFrustum,
 			ChartType.Stack2D, ChartType.StackBox, ChartType.StackCylinder, ChartType.StackPyramid,
 			ChartType.StackCone, ChartType.StackPyramidFrustum, ChartType.StackConeFrustum
@@ -203,7 +203,7 @@ namespace SymeLor.GeoMarketing.Backend
 			ChartFaceDirection effDir = cd.FaceDirection;
 			// Regular cylinder charts are always labelled as if they face up, whatever
 			// FaceDirection says.
-			if (cd.Type == ChartType.Line || cd.Type == ChartType.LineWithArea) {
+			if (cd.Type == ChartType.CylinderRegular || cd.Type == ChartType.CylinderRegular_Edge) {
 				effDir = ChartFaceDirection.Up;
 			}
 			// The rectangle is adjusted before any positions are taken from it, so every position
@@ -259,8 +259,8 @@ namespace SymeLor.GeoMarketing.Backend
 			List<float> absolutePositions = new List<float>();
 			List<string> labels = new List<string>();
 			switch (cd.Type) {
-				case ChartType.Line:
-				case ChartType.LineWithArea: {
+				case ChartType.CylinderRegular:
+				case ChartType.CylinderRegular_Edge: {
 					for (int i = 0; i < valueCounts[0]; i++) {
 						switch (cd.XAxisLabelType) {
 							case ChartLabelType.Captions: {
@@ -295,14 +295,14 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					break;
 				}
-				case ChartType.Bars2D:
-				case ChartType.BarsSymbol:
-				case ChartType.BarsBox:
-				case ChartType.BarsPyramid:
-				case ChartType.BarsCylinder:
-				case ChartType.BarsCone:
-				case ChartType.BarsConeFrustum:
-				case ChartType.BarsPyramidFrustum: {
+				case ChartType.RectangleStacked100:
+				case ChartType.RectangleStacked100_Edge:
+				case ChartType.RectangleStacked:
+				case ChartType.RectangleStacked_Edge:
+				case ChartType.CylinderStacked100:
+				case ChartType.CylinderStacked100_Edge:
+				case ChartType.CylinderStacked:
+				case ChartType.CylinderStacked_Edge: {
 					for (int i = 0; i < valueCounts[1]; i++) {
 						for (int j = 0; j < valueCounts[0]; j++) {
 							switch (cd.XAxisLabelType) {
@@ -351,13 +351,13 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					break;
 				}
-				case ChartType.StackCylinder:
-				case ChartType.StackCone:
-				case ChartType.StackConeFrustum:
-				case ChartType.Stack2D:
-				case ChartType.StackBox:
-				case ChartType.StackPyramid:
-				case ChartType.StackPyramidFrustum: {
+				case ChartType.CylinderScaled_Soft:
+				case ChartType.CylinderScaled_Hard:
+				case ChartType.CylinderScaled_Hard_Edge:
+				case ChartType.CubeScaled_Soft:
+				case ChartType.CubeScaled_Hard:
+				case ChartType.CubeScaledTilted_Soft:
+				case ChartType.CubeScaledTilted_Hard: {
 					for (int i = 0; i < valueCounts[1]; i++) {
 						switch (cd.XAxisLabelType) {
 							case ChartLabelType.Captions: {

@@ -251,27 +251,27 @@ namespace SymeLor.GeoMarketing.Backend
                     {
                         case Interfaces.ChartType.Bars2D:
                         case Interfaces.ChartType.Pie2D:
-                        case Interfaces.ChartType.BarsSymbol:
-                        case Interfaces.ChartType.Ring2D:
+                        case Interfaces.ChartType.Thermometer:
+                        case Interfaces.ChartType.Ring:
                             scaleThisChart = true;
                             break;
                         case Interfaces.ChartType.Stack2D:
-                        case Interfaces.ChartType.StackBox:
+                        case Interfaces.ChartType.NormalizedStackedBar:
                         case Interfaces.ChartType.Star:
-                        case Interfaces.ChartType.HalfPieStanding:
-                        case Interfaces.ChartType.HalfRingStanding:
-                        case Interfaces.ChartType.HalfPie2D:
-                        case Interfaces.ChartType.HalfRing2D:
+                        case Interfaces.ChartType.SemicircleInverted:
+                        case Interfaces.ChartType.SemicircleInvertedProportional:
+                        case Interfaces.ChartType.Semicircle:
+                        case Interfaces.ChartType.SemicircleProportional:
                             // Multi-part charts count as scalable only when they have more than
                             // one column; a single element is not stretched.
                             scaleThisChart = numberOfChartColumns[chartIndex] > 1;
                             break;
-                        case Interfaces.ChartType.Segments2D:
-                        case Interfaces.ChartType.SegmentsStanding:
-                        case Interfaces.ChartType.SegmentsLying:
-                        case Interfaces.ChartType.HalfSegments2D:
-                        case Interfaces.ChartType.HalfSegmentsStanding:
-                        case Interfaces.ChartType.HalfSegmentsLying:
+                        case Interfaces.ChartType.Plus:
+                        case Interfaces.ChartType.PlusInverted:
+                        case Interfaces.ChartType.PlusProportional:
+                        case Interfaces.ChartType.PlusInvertedProportional:
+                        case Interfaces.ChartType.PlusNormalized:
+                        case Interfaces.ChartType.PlusInvertedNormalized:
                             scaleThisChart = numberOfElementsPerRow[chartIndex] > 1;
                             break;
                     }
@@ -438,7 +438,7 @@ namespace SymeLor.GeoMarketing.Backend
             switch (chartDescription.Type)
             {
                 case Interfaces.ChartType.Pie2D:
-                case Interfaces.ChartType.Ring2D:
+                case Interfaces.ChartType.Ring:
                     System.Drawing.PointF pieLabelPosition= new PointF(chartRect.Left, (chartRect.Top + chartRect.Bottom) / 2);
                     // The label sits to the left of the chart's vertical middle with a gap of 5 %
                     // of the chart width, e.g. 10 pixels for a width of 200.
@@ -446,19 +446,19 @@ namespace SymeLor.GeoMarketing.Backend
                     return _drawManager.LDC.FromLayoutToClipBoxPixel(DrawManager.GetLayoutTextBoundingRect(_drawManager.LDC.FromClipBoxPixelToLayout(pieLabelPosition), 0.0f, maxValue, ContentAlignment.MiddleLeft, chartDescription.LabelFont));
                 case Interfaces.ChartType.Bars2D:
                 case Interfaces.ChartType.Stack2D:
-                case Interfaces.ChartType.StackBox:
-                case Interfaces.ChartType.HalfPieStanding:
-                case Interfaces.ChartType.HalfPie2D:
-                case Interfaces.ChartType.HalfRingStanding:
-                case Interfaces.ChartType.HalfRing2D:
-                case Interfaces.ChartType.SegmentsStanding:
-                case Interfaces.ChartType.HalfSegmentsLying:
-                case Interfaces.ChartType.HalfSegments2D:
-                case Interfaces.ChartType.Segments2D:
-                case Interfaces.ChartType.HalfSegmentsStanding:
-                case Interfaces.ChartType.SegmentsLying:
+                case Interfaces.ChartType.NormalizedStackedBar:
+                case Interfaces.ChartType.SemicircleInverted:
+                case Interfaces.ChartType.Semicircle:
+                case Interfaces.ChartType.SemicircleInvertedProportional:
+                case Interfaces.ChartType.SemicircleProportional:
+                case Interfaces.ChartType.PlusInverted:
+                case Interfaces.ChartType.PlusInvertedNormalized:
+                case Interfaces.ChartType.PlusInvertedProportional:
+                case Interfaces.ChartType.Plus:
+                case Interfaces.ChartType.PlusNormalized:
+                case Interfaces.ChartType.PlusProportional:
                 case Interfaces.ChartType.Star:
-                case ChartType.BarsSymbol:
+                case ChartType.Thermometer:
                     // Horizontal charts carry their value scale along the left side; other
                     // directions put it below, rotated by -45 degrees.
                     if(chartDescription.FaceDirection == ChartFaceDirection.Up 

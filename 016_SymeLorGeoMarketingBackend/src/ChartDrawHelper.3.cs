@@ -161,14 +161,14 @@ namespace SymeLor.GeoMarketing.Backend
                 // DEPRICATED AS SOON AS LABELS NOT ONLY DRAWN AT THE X-AXIS:
                 switch (cd.Type)
                 {
-                    case Interfaces.ChartType.Bars2D:
-                    case Interfaces.ChartType.BarsSymbol:
-                    case Interfaces.ChartType.BarsBox:
-                    case Interfaces.ChartType.BarsCylinder:
-                    case Interfaces.ChartType.BarsPyramid:
-                    case Interfaces.ChartType.BarsCone:
-                    case Interfaces.ChartType.BarsPyramidFrustum:
-                    case Interfaces.ChartType.BarsConeFrustum:
+                    case Interfaces.ChartType.Bar_Blue:
+                    case Interfaces.ChartType.Bar_Green:
+                    case Interfaces.ChartType.ClusteredLine_Blue_BackToFront:
+                    case Interfaces.ChartType.ClusteredLine_Blue_FrontToBack:
+                    case Interfaces.ChartType.ClusteredLine_Green_BackToFront:
+                    case Interfaces.ChartType.ClusteredLine_Green_FrontToBack:
+                    case Interfaces.ChartType.ClusteredLine_Red_BackToFront:
+                    case Interfaces.ChartType.ClusteredLine_Red_FrontToBack:
                         // Clustered charts get one slot per value plus one gap between
                         // neighbouring objects. For example, 3 columns and 2 objects give 3*2 + 2
                         // - 1 = 7 slots.
@@ -186,20 +186,20 @@ namespace SymeLor.GeoMarketing.Backend
                             smallerDimension = 1;
                         }
                         break;
-                    case Interfaces.ChartType.Line:
-                    case Interfaces.ChartType.LineWithArea:
+                    case Interfaces.ChartType.Line_Blue:
+                    case Interfaces.ChartType.Line_Green:
                         largerDimension = valueCount[0];
                         // Simple line charts label only columns, so the object loop runs once.
                         axisCountOfLabels[1] = 1;
                         smallerDimension = 1;
                         break;
-                    case Interfaces.ChartType.Stack2D:
-                    case Interfaces.ChartType.StackBox:
-                    case Interfaces.ChartType.StackCylinder:
-                    case Interfaces.ChartType.StackPyramid:
-                    case Interfaces.ChartType.StackCone:
-                    case Interfaces.ChartType.StackPyramidFrustum:
-                    case Interfaces.ChartType.StackConeFrustum:
+                    case Interfaces.ChartType.StackedBar_Blue:
+                    case Interfaces.ChartType.SummedLine_Green_BackToFront:
+                    case Interfaces.ChartType.SummedLine_Green_FrontToBack:
+                    case Interfaces.ChartType.SummedLine_Red_BackToFront:
+                    case Interfaces.ChartType.SummedLine_Red_FrontToBack:
+                    case Interfaces.ChartType.SummedLine_Yellow_BackToFront:
+                    case Interfaces.ChartType.SummedLine_Yellow_FrontToBack:
                         // Stacked and summed charts draw one stack per object with a gap between
                         // stacks. For example, 3 objects give 2*3 - 1 = 5 slots.
                         largerDimension = 2 * valueCount[1] - 1;
@@ -433,20 +433,20 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 switch (cd.Type)
                 {
-                    case Interfaces.ChartType.Pie2D:
-                    case Interfaces.ChartType.PieStanding:
-                    case Interfaces.ChartType.PieLying:
-                    case Interfaces.ChartType.Ring2D:
-                    case Interfaces.ChartType.RingStanding:
-                    case Interfaces.ChartType.RingLying:
-                    case Interfaces.ChartType.HalfPie2D:
-                    case Interfaces.ChartType.HalfPieStanding:
+                    case Interfaces.ChartType.Pie_Blue:
+                    case Interfaces.ChartType.Pie_Green:
+                    case Interfaces.ChartType.Pie_Red:
+                    case Interfaces.ChartType.Pie_Yellow:
+                    case Interfaces.ChartType.Pie_Blue_012:
+                    case Interfaces.ChartType.Pie_Blue_345:
+                    case Interfaces.ChartType.Pie_Green_012:
+                    case Interfaces.ChartType.Pie_Green_345:
                         {
                             break;
                         }
-                    case Interfaces.ChartType.Bars2D:
-                    case Interfaces.ChartType.BarsSymbol:
-                    case Interfaces.ChartType.Stack2D:
+                    case Interfaces.ChartType.Bar_Blue:
+                    case Interfaces.ChartType.Bar_Green:
+                    case Interfaces.ChartType.StackedBar_Blue:
                         switch (faceDirection)
                         {
                             // down / back - str
@@ -471,12 +471,12 @@ namespace SymeLor.GeoMarketing.Backend
                                 }
                         }
                         return;
-                    case Interfaces.ChartType.BarsBox:
-                    case Interfaces.ChartType.BarsPyramid:
-                    case Interfaces.ChartType.BarsPyramidFrustum:
-                    case Interfaces.ChartType.StackBox:
-                    case Interfaces.ChartType.StackPyramid:
-                    case Interfaces.ChartType.StackPyramidFrustum:
+                    case Interfaces.ChartType.ClusteredLine_Blue_BackToFront:
+                    case Interfaces.ChartType.ClusteredLine_Green_BackToFront:
+                    case Interfaces.ChartType.ClusteredLine_Red_BackToFront:
+                    case Interfaces.ChartType.SummedLine_Green_BackToFront:
+                    case Interfaces.ChartType.SummedLine_Red_BackToFront:
+                    case Interfaces.ChartType.SummedLine_Yellow_BackToFront:
                         switch (faceDirection)
                         {
                             // down / back - starts at left margin
@@ -514,12 +514,12 @@ namespace SymeLor.GeoMarketing.Backend
                                 }
                         }
                         return;
-                    case Interfaces.ChartType.BarsCylinder:
-                    case Interfaces.ChartType.BarsCone:
-                    case Interfaces.ChartType.BarsConeFrustum:
-                    case Interfaces.ChartType.StackCylinder:
-                    case Interfaces.ChartType.StackCone:
-                    case Interfaces.ChartType.StackConeFrustum:
+                    case Interfaces.ChartType.ClusteredLine_Blue_FrontToBack:
+                    case Interfaces.ChartType.ClusteredLine_Green_FrontToBack:
+                    case Interfaces.ChartType.ClusteredLine_Red_FrontToBack:
+                    case Interfaces.ChartType.SummedLine_Green_FrontToBack:
+                    case Interfaces.ChartType.SummedLine_Red_FrontToBack:
+                    case Interfaces.ChartType.SummedLine_Yellow_FrontToBack:
                         switch (faceDirection)
                         {
                             // down / back
@@ -549,12 +549,12 @@ namespace SymeLor.GeoMarketing.Backend
             // For example, a width of 90 and 4 values give 90 / 4.5 = 20, so 10 is trimmed.
             switch (cd.Type)
             {
-                case Interfaces.ChartType.BarsBox:
-                case Interfaces.ChartType.BarsPyramid:
-                case Interfaces.ChartType.BarsPyramidFrustum:
-                case Interfaces.ChartType.StackBox:
-                case Interfaces.ChartType.StackPyramid:
-                case Interfaces.ChartType.StackPyramidFrustum:
+                case Interfaces.ChartType.ClusteredLine_Blue_BackToFront:
+                case Interfaces.ChartType.ClusteredLine_Green_BackToFront:
+                case Interfaces.ChartType.ClusteredLine_Red_BackToFront:
+                case Interfaces.ChartType.SummedLine_Green_BackToFront:
+                case Interfaces.ChartType.SummedLine_Red_BackToFront:
+                case Interfaces.ChartType.SummedLine_Yellow_BackToFront:
                     switch (faceDirection)
                     {
                         // top / front
@@ -601,8 +601,8 @@ namespace SymeLor.GeoMarketing.Backend
                     // drawn.
                     default :
                         return;
-                    case Interfaces.ChartType.Bars2D:
-                    case Interfaces.ChartType.BarsSymbol:
+                    case Interfaces.ChartType.Bar_Blue:
+                    case Interfaces.ChartType.Bar_Green:
                         switch (faceDirection)
                         {
                             // down / back - str
@@ -626,9 +626,9 @@ namespace SymeLor.GeoMarketing.Backend
                                 }
                         }
                         return;
-                    case Interfaces.ChartType.BarsBox:
-                    case Interfaces.ChartType.BarsPyramid:
-                    case Interfaces.ChartType.BarsPyramidFrustum:
+                    case Interfaces.ChartType.ClusteredLine_Blue_BackToFront:
+                    case Interfaces.ChartType.ClusteredLine_Green_BackToFront:
+                    case Interfaces.ChartType.ClusteredLine_Red_BackToFront:
                         switch (faceDirection)
                         {
                             // down / back - starts at left margin
@@ -665,9 +665,9 @@ namespace SymeLor.GeoMarketing.Backend
                                 }
                         }
                         return;
-                    case Interfaces.ChartType.BarsCylinder:
-                    case Interfaces.ChartType.BarsCone:
-                    case Interfaces.ChartType.BarsConeFrustum:
+                    case Interfaces.ChartType.ClusteredLine_Blue_FrontToBack:
+                    case Interfaces.ChartType.ClusteredLine_Green_FrontToBack:
+                    case Interfaces.ChartType.ClusteredLine_Red_FrontToBack:
                         switch (faceDirection)
                         {
                             // down / back
@@ -695,9 +695,9 @@ namespace SymeLor.GeoMarketing.Backend
             // Without a base, only back-to-front lines lose half a share on one side.
             switch (cd.Type)
             {
-                case Interfaces.ChartType.BarsBox:
-                case Interfaces.ChartType.BarsPyramid:
-                case Interfaces.ChartType.BarsPyramidFrustum:
+                case Interfaces.ChartType.ClusteredLine_Blue_BackToFront:
+                case Interfaces.ChartType.ClusteredLine_Green_BackToFront:
+                case Interfaces.ChartType.ClusteredLine_Red_BackToFront:
                     switch (faceDirection)
                     {
                         // top / front

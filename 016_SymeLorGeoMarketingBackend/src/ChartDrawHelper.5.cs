@@ -30,14 +30,14 @@ namespace SymeLor.GeoMarketing.Backend
 					// Only grows the size: a scale factor of 1 or less leaves the width unchanged.
 					chartsize.Width = Math.Max(chartsize.Width, size.Width * _scaleFactors[chartIndex]);
 					break;
-				case ChartType.Bars2D:
-				case ChartType.BarsSymbol:
-				case ChartType.BarsBox:
-				case ChartType.BarsCylinder:
-				case ChartType.BarsPyramid:
-				case ChartType.BarsCone:
-				case ChartType.BarsPyramidFrustum:
-				case ChartType.BarsConeFrustum:
+				case ChartType.Simple2DBarChart:
+				case ChartType.Simple2DColumnChart:
+				case ChartType.Stacked2DBarChart:
+				case ChartType.Stacked2DColumnChart:
+				case ChartType.StackedParallelBarChart:
+				case ChartType.StackedParallelColumnChart:
+				case ChartType.StackedSequentialBarChart:
+				case ChartType.StackedSequentialColumnChart:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
 						case ChartFaceDirection.Down:
@@ -60,15 +60,15 @@ namespace SymeLor.GeoMarketing.Backend
 			// additional things that may overstretch the limits
 			switch (_descriptions[chartIndex].Type)
 			{
-				case ChartType.HalfPie2D:
+				case ChartType.MarketP4Sales:
 				case ChartType.HalfPieStanding:
 				case ChartType.HalfPieLying:
-				case ChartType.HalfRing2D:
-				case ChartType.HalfRingStanding:
-				case ChartType.HalfRingLying:
-				case ChartType.HalfSegments2D:
-				case ChartType.HalfSegmentsStanding:
-				case ChartType.HalfSegmentsLying:
+				case ChartType.LocAnaPieChartOneDimensional:
+				case ChartType.LocAnaPieChartTwoDimensional:
+				case ChartType.LocAnaPieChartThreeDimensional:
+				case ChartType.LocAnaBarChartOneDimensional:
+				case ChartType.LocAnaBarChartTwoDimensional:
+				case ChartType.LocAnaBarChartThreeDimensional:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
 						case ChartFaceDirection.Down:
@@ -86,13 +86,13 @@ namespace SymeLor.GeoMarketing.Backend
 							break;
 					}
 					break;
-				case ChartType.Stack2D:
-				case ChartType.StackBox:
-				case ChartType.StackCylinder:
-				case ChartType.StackPyramid:
-				case ChartType.StackCone:
-				case ChartType.StackPyramidFrustum:
-				case ChartType.StackConeFrustum:
+				case ChartType.GroupedSimple2DBarChart:
+				case ChartType.Grouped2DBarChart:
+				case ChartType.Grouped2DColumnChart:
+				case ChartType.ParallelBarChart:
+				case ChartType.ParallelColumnChart:
+				case ChartType.SequentialBarChart:
+				case ChartType.SequentialColumnChart:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
 						case ChartFaceDirection.Down:
@@ -126,9 +126,9 @@ namespace SymeLor.GeoMarketing.Backend
 			// allow a certain amount of overstretching the limits
 			switch (_descriptions[chartIndex].Type)
 			{
-				case ChartType.BarsBox:
-				case ChartType.BarsPyramid:
-				case ChartType.BarsPyramidFrustum:
+				case ChartType.Stacked2DBarChart:
+				case ChartType.StackedParallelBarChart:
+				case ChartType.StackedSequentialBarChart:
 					// Bar kinds get the same margin on all four sides, based on the larger of
 					// width and height, e.g. width 56 and 14 columns give 1 pixel per side.
 					rect.Top -= 0.25f * Math.Max(chartsize.Width, chartsize.Height) / columnCount;
@@ -136,9 +136,9 @@ namespace SymeLor.GeoMarketing.Backend
 					rect.Left -= 0.25f * Math.Max(chartsize.Width, chartsize.Height) / columnCount;
 					rect.Right += 0.25f * Math.Max(chartsize.Width, chartsize.Height) / columnCount;
 					break;
-				case ChartType.BarsCylinder:
-				case ChartType.BarsCone:
-				case ChartType.BarsConeFrustum:
+				case ChartType.Stacked2DColumnChart:
+				case ChartType.StackedParallelColumnChart:
+				case ChartType.StackedSequentialColumnChart:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
 						case ChartFaceDirection.Down:
@@ -157,9 +157,9 @@ namespace SymeLor.GeoMarketing.Backend
 							break;
 					}
 					break;
-				case ChartType.StackBox:
-				case ChartType.StackPyramid:
-				case ChartType.StackPyramidFrustum:
+				case ChartType.Grouped2DBarChart:
+				case ChartType.ParallelBarChart:
+				case ChartType.SequentialBarChart:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
 						case ChartFaceDirection.Down:
@@ -178,9 +178,9 @@ namespace SymeLor.GeoMarketing.Backend
 							break;
 					}
 					break;
-				case ChartType.StackCylinder:
-				case ChartType.StackCone:
-				case ChartType.StackConeFrustum:
+				case ChartType.Grouped2DColumnChart:
+				case ChartType.ParallelColumnChart:
+				case ChartType.SequentialColumnChart:
 					switch (_descriptions[chartIndex].FaceDirection)
 					{
 						case ChartFaceDirection.Down:
@@ -195,18 +195,18 @@ namespace SymeLor.GeoMarketing.Backend
 							break;
 					}
 					break;
-				case ChartType.HalfPieStanding:
+				case ChartType.MarketP4DistributionSingle:
 				case ChartType.HalfRingStanding:
-				case ChartType.HalfSegmentsStanding:
+				case ChartType.LocAnaPieChartTwoDimensionalSingle:
 					// These margins use the unscaled size, so they do not follow the scale factor.
 					rect.Top -= 0.05f * size.Height;
 					rect.Bottom += 0.05f * size.Height;
 					rect.Left -= 0.05f * size.Width;
 					rect.Right += 0.05f * size.Width;
 					break;
-				case ChartType.HalfPieLying:
+				case ChartType.MarketP4SalesAndDistributionSingle:
 				case ChartType.HalfRingLying:
-				case ChartType.HalfSegmentsLying:
+				case ChartType.LocAnaPieChartThreeDimensionalSingle:
 					// Halving here comes after any halving in the block above, so
 					// three-dimensional kinds facing south or north end at a quarter of the
 					// height.
@@ -215,8 +215,8 @@ namespace SymeLor.GeoMarketing.Backend
 					rect.Top -= 0.1f * size.Height;
 					rect.Bottom += 0.1f * size.Height;
 					break;
-				case ChartType.Count25D:
-				case ChartType.MultiCount25D:
+				case ChartType.BarMarketPotentialPercentage:
+				case ChartType.BarMarketPotentialPercentageSingle:
 					float cubePerObject = _descriptions[chartIndex].UnitsPerCube;
 					// A zero UnitsPerCube is treated as one unit per cube so the division below
 					// stays finite.
@@ -240,7 +240,7 @@ namespace SymeLor.GeoMarketing.Backend
 					rect.Left -= 0.25f * size.Width / cubesPerSide;
 					rect.Right += 0.25f * size.Width / cubesPerSide;
 					break;
-				case ChartType.ScaledSymbol:
+				case ChartType.SymbolChart:
 					rect.Top -= 0.25f * size.Height;
 					rect.Bottom += 0.25f * size.Height;
 					rect.Left -= 0.25f * size.Width;
@@ -257,8 +257,8 @@ namespace SymeLor.GeoMarketing.Backend
 			if (_descriptions[chartIndex].DrawYAxis)
 				switch (_descriptions[chartIndex].Type)
 				{
-					case ChartType.Bars2D:
-					case ChartType.BarsSymbol:
+					case ChartType.Simple2DBarChart:
+					case ChartType.Simple2DColumnChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -274,9 +274,9 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						yaxis = true;
 						break;
-					case ChartType.BarsBox:
-					case ChartType.BarsPyramid:
-					case ChartType.BarsPyramidFrustum:
+					case ChartType.Stacked2DBarChart:
+					case ChartType.StackedParallelBarChart:
+					case ChartType.StackedSequentialBarChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -296,9 +296,9 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						yaxis = true;
 						break;
-					case ChartType.BarsCylinder:
-					case ChartType.BarsCone:
-					case ChartType.BarsConeFrustum:
+					case ChartType.Stacked2DColumnChart:
+					case ChartType.StackedParallelColumnChart:
+					case ChartType.StackedSequentialColumnChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -318,7 +318,7 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						yaxis = true;
 						break;
-					case ChartType.Stack2D:
+					case ChartType.GroupedSimple2DBarChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -334,9 +334,9 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						yaxis = true;
 						break;
-					case ChartType.StackBox:
-					case ChartType.StackPyramid:
-					case ChartType.StackPyramidFrustum:
+					case ChartType.Grouped2DBarChart:
+					case ChartType.ParallelBarChart:
+					case ChartType.SequentialBarChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -356,9 +356,9 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						yaxis = true;
 						break;
-					case ChartType.StackCylinder:
-					case ChartType.StackCone:
-					case ChartType.StackConeFrustum:
+					case ChartType.Grouped2DColumnChart:
+					case ChartType.ParallelColumnChart:
+					case ChartType.SequentialColumnChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -384,8 +384,8 @@ namespace SymeLor.GeoMarketing.Backend
 			if (_descriptions[chartIndex].DrawBase && ! yaxis)
 				switch (_descriptions[chartIndex].Type)
 				{
-					case ChartType.Bars2D:
-					case ChartType.BarsSymbol:
+					case ChartType.Simple2DBarChart:
+					case ChartType.Simple2DColumnChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -400,9 +400,9 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.BarsBox:
-					case ChartType.BarsPyramid:
-					case ChartType.BarsPyramidFrustum:
+					case ChartType.Stacked2DBarChart:
+					case ChartType.StackedParallelBarChart:
+					case ChartType.StackedSequentialBarChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -429,9 +429,9 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.BarsCylinder:
-					case ChartType.BarsCone:
-					case ChartType.BarsConeFrustum:
+					case ChartType.Stacked2DColumnChart:
+					case ChartType.StackedParallelColumnChart:
+					case ChartType.StackedSequentialColumnChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -456,7 +456,7 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.Stack2D:
+					case ChartType.GroupedSimple2DBarChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -471,9 +471,9 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.StackBox:
-					case ChartType.StackPyramid:
-					case ChartType.StackPyramidFrustum:
+					case ChartType.Grouped2DBarChart:
+					case ChartType.ParallelBarChart:
+					case ChartType.SequentialBarChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -498,9 +498,9 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.StackCylinder:
-					case ChartType.StackCone:
-					case ChartType.StackConeFrustum:
+					case ChartType.Grouped2DColumnChart:
+					case ChartType.ParallelColumnChart:
+					case ChartType.SequentialColumnChart:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -525,9 +525,9 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.HalfPie2D:
-					case ChartType.HalfRing2D:
-					case ChartType.HalfSegments2D:
+					case ChartType.MarketP4Sales:
+					case ChartType.LocAnaPieChartOneDimensional:
+					case ChartType.LocAnaBarChartOneDimensional:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -543,8 +543,8 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						break;
 					case ChartType.HalfPieStanding:
-					case ChartType.HalfRingStanding:
-					case ChartType.HalfSegmentsStanding:
+					case ChartType.LocAnaPieChartTwoDimensional:
+					case ChartType.LocAnaBarChartTwoDimensional:
 						switch (_descriptions[chartIndex].FaceDirection)
 						{
 							case ChartFaceDirection.Down:
@@ -569,8 +569,8 @@ namespace SymeLor.GeoMarketing.Backend
 								break;
 						}
 						break;
-					case ChartType.Count2D:
-					case ChartType.MultiCount:
+					case ChartType.BarMarketPotentialAbsolute:
+					case ChartType.BarMarketPotentialAbsoluteSingle:
 						// These locals are declared in this case and reused by the following
 						// cases, which share the switch scope; the later cases assign without
 						// redeclaring.
@@ -588,8 +588,8 @@ namespace SymeLor.GeoMarketing.Backend
 						rect.Left -= 0.5f * size.Width / cubesPerSide;
 						rect.Right += 0.5f * size.Width / cubesPerSide;
 						break;
-					case ChartType.Count25D:
-					case ChartType.MultiCount25D:
+					case ChartType.BarMarketPotentialPercentage:
+					case ChartType.BarMarketPotentialPercentageSingle:
 						cubePerObject = _descriptions[chartIndex].UnitsPerCube;
 						if (cubePerObject == 0)
 							cubePerObject = 1;
@@ -605,7 +605,7 @@ namespace SymeLor.GeoMarketing.Backend
 						rect.Left -= 0.75f * size.Width / cubesPerSide;
 						rect.Right += 0.75f * size.Width / cubesPerSide;
 						break;
-					case ChartType.Count3D:
+					case ChartType.BarMarketPotentialPercentage200:
 						cubePerObject = _descriptions[chartIndex].UnitsPerCube;
 						if (cubePerObject == 0)
 							cubePerObject = 1;

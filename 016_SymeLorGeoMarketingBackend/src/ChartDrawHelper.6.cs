@@ -24,13 +24,13 @@ namespace SymeLor.GeoMarketing.Backend {
                     return;
                 }
                 switch (this._descriptions[index].Type) {
-                    case ChartType.Line:
-                    case ChartType.LineWithArea:
+                    case ChartType.TYP_LINECHART:
+                    case ChartType.TYP_SMOOTHLINECHART:
                     this.DrawLineChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxSpans[index], (PointF[]) this._chartHelpers[index].AdditionalCache, columns[index], this._pixelSizes[index], this._scaleFactors[index], objectNames[index]);
                         continue;
-                    case ChartType.Bars2D:
-                    case ChartType.BarsBox:
-                    case ChartType.BarsSymbol:
+                    case ChartType.TYP_BARCHART2D:
+                    case ChartType.TYP_BARCHART3D:
+                    case ChartType.TYP_STRUCTURBAR2D:
                     case ChartType.BarsCylinder:
                     case ChartType.BarsPyramid:
                     case ChartType.BarsCone:
@@ -38,8 +38,8 @@ namespace SymeLor.GeoMarketing.Backend {
                     case ChartType.BarsConeFrustum:
                     this.DrawBarChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], (decimal[,]) this._chartHelpers[index].AdditionalCache, minima[index], maxima[index], maxSpans[index], columns[index], this._pixelSizes[index], this._scaleFactors[index], objectNames[index]);
                         continue;
-                    case ChartType.Stack2D:
-                    case ChartType.StackBox:
+                    case ChartType.TYP_GENESTCHART:
+                    case ChartType.TYP_LINSTACKCHART:
                     case ChartType.StackCylinder:
                     case ChartType.StackPyramid:
                     case ChartType.StackCone:
@@ -47,9 +47,9 @@ namespace SymeLor.GeoMarketing.Backend {
                     case ChartType.StackConeFrustum:
                         this.DrawStackChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxSums[index], maxPosNeg[index], columns[index], this._pixelSizes[index], this._scaleFactors[index], objectNames[index]);
                         continue;
-                    case ChartType.Pie2D:
-                    case ChartType.PieStanding:
-                    case ChartType.PieLying:
+                    case ChartType.TYP_CIRCLECHART:
+                    case ChartType.TYP_PIECHART:
+                    case ChartType.TYP_BUBBLECHART:
                     case ChartType.HalfPie2D:
                     case ChartType.HalfPieStanding:
                     case ChartType.HalfPieLying:
@@ -61,22 +61,22 @@ namespace SymeLor.GeoMarketing.Backend {
                     case ChartType.HalfRingLying:
                     this.DrawPieChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], (float[]) this._chartHelpers[index].AdditionalCache, maxSums[index], columns[index], this._pixelSizes[index], objectNames[index]);
                         continue;
-                    case ChartType.Segments2D:
-                    case ChartType.SegmentsStanding:
-                    case ChartType.SegmentsLying:
+                    case ChartType.TYP_SEGMENTCHART:
+                    case ChartType.TYP_VARIABLESEGMENTCHART:
+                    case ChartType.TYP_DIVIDEDVARSEGMENTCHART:
                     case ChartType.HalfSegments2D:
                     case ChartType.HalfSegmentsStanding:
                     case ChartType.HalfSegmentsLying:
                     this.DrawSegmentChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxima[index], ((float[][]) this._chartHelpers[index].AdditionalCache)[0], ((float[][]) this._chartHelpers[index].AdditionalCache)[1], columns[index], this._pixelSizes[index], objectNames[index]);
                         continue;
-                    case ChartType.Star:
-                    case ChartType.StarBars:
+                    case ChartType.TYP_STARCHART:
+                    case ChartType.TYP_EQUALSTARCHART:
                     case ChartType.StarTies:
                     case ChartType.StarAreas:
                     this.DrawStarChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxima[index], (ChartDrawHelper.StarChartHelper) this._chartHelpers[index].AdditionalCache, columns[index], this._pixelSizes[index], objectNames[index]);
                         continue;
-                    case ChartType.Count2D:
-                    case ChartType.Count3D:
+                    case ChartType.TYP_ITEMPICTOGRAM:
+                    case ChartType.TYP_CUBEPICTOGRAM:
                     case ChartType.Count25D:
                     case ChartType.MultiCount:
                     case ChartType.MultiCount25D:
@@ -90,7 +90,7 @@ namespace SymeLor.GeoMarketing.Backend {
                             length = 1;
                                 break;
                             case ChartType.MultiCount:
-                            case ChartType.MultiCount25D:
+                            case ChartType.TYP_DIVSTRUCTCUBEPICTOGRAM:
                             length = ChartDrawHelper.GetLength(values[index], this._descriptions[index].SingleObjects);
                                 break;
                         }
@@ -118,19 +118,19 @@ namespace SymeLor.GeoMarketing.Backend {
                         // This break only leaves the inner switch, so the loop goes on with the
                         // next description just as the continue statements do.
                         break;
-                    case ChartType.AreaStripedTriangle:
-                    case ChartType.AreaPartitionedTriangle:
-                    case ChartType.AreaPartitionedSquare:
-                    case ChartType.AreaConcentricCircles:
+                    case ChartType.TYP_AREACHART:
+                    case ChartType.TYP_STOCKAREACHART:
+                    case ChartType.TYP_STRUCTURAREACHART:
+                    case ChartType.TYP_LINKSTRUCTAREACHART:
                     this.DrawAreaChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxSums[index], (PointF[]) this._chartHelpers[index].AdditionalCache, columns[index], this._pixelSizes[index], objectNames[index]);
                         continue;
-                    case ChartType.Klaiber2D:
-                    case ChartType.Klaiber3D:
+                    case ChartType.TYP_KLAIBERCHART:
+                    case ChartType.TYP_KLAIBERCUBECHART:
                     this.DrawKlaiberChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxima[index], columns[index], this._pixelSizes[index], objectNames[index]);
                         continue;
-                    case ChartType.ScaledSymbol:
-                    case ChartType.ScaledCube:
-                    case ChartType.ScaledSphere:
+                    case ChartType.TYP_OBJECTSCALEDCHART:
+                    case ChartType.TYP_OBJECTSCALEDCUBECHART:
+                    case ChartType.TYP_OBJECTSCALEDINSELCHART:
                     this.DrawScaledObjectChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxima[index][0], columns[index], this._pixelSizes[index], objectNames[index]);
                         continue;
                     default:
@@ -247,16 +247,16 @@ namespace SymeLor.GeoMarketing.Backend {
                             drawManager.SetDiffuseActive(highlightedPart != index);
 
                         switch (cds[index].Type) {
-                            case ChartType.Line:
-                                case ChartType.LineWithArea:
+                            case ChartType.TYP_LINECHART:
+                                case ChartType.TYP_SMOOTHLINECHART:
                                 // The line chart point buffer holds one point per column plus two
                                 // extra points.
                                 PointF[] additionalCache1 = new PointF[cds[index].ColumnIDs.Length + 2];
                                 drawHelper.DrawLineChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], num2, additionalCache1, columnArray1[index], sizeFArray[index], 1f, strArray1[index]);
                                 break;
-                            case ChartType.Bars2D:
-                                case ChartType.BarsBox:
-                                case ChartType.BarsSymbol:
+                            case ChartType.TYP_BARCHART2D:
+                                case ChartType.TYP_BARCHART3D:
+                                case ChartType.TYP_STRUCTURBAR2D:
                                 case ChartType.BarsCylinder:
                                 case ChartType.BarsPyramid:
                                 case ChartType.BarsCone:
@@ -265,8 +265,8 @@ namespace SymeLor.GeoMarketing.Backend {
                                 decimal[,] maxSpans = new decimal[numArray[index].GetLength(0), numArray[index].GetLength(1)];
                                 drawHelper.DrawBarChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], maxSpans, numArray2[index], numArray3[index], num2, columnArray1[index], sizeFArray[index], 1f, strArray1[index]);
                                 break;
-                            case ChartType.Stack2D:
-                                case ChartType.StackBox:
+                            case ChartType.TYP_GENESTCHART:
+                                case ChartType.TYP_LINSTACKCHART:
                                 case ChartType.StackCylinder:
                                 case ChartType.StackPyramid:
                                 case ChartType.StackCone:
@@ -276,9 +276,9 @@ namespace SymeLor.GeoMarketing.Backend {
                                 // maximum of 1000.
                                 drawHelper.DrawStackChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], (decimal) (1000 * numArray[index].GetLength(0)), (decimal) (1000 * numArray[index].GetLength(0)), columnArray1[index], sizeFArray[index], 1f, strArray1[index]);
                                 break;
-                            case ChartType.Pie2D:
-                                case ChartType.PieStanding:
-                                case ChartType.PieLying:
+                            case ChartType.TYP_CIRCLECHART:
+                                case ChartType.TYP_PIECHART:
+                                case ChartType.TYP_BUBBLECHART:
                                 case ChartType.HalfPie2D:
                                 case ChartType.HalfPieStanding:
                                 case ChartType.HalfPieLying:
@@ -294,9 +294,9 @@ namespace SymeLor.GeoMarketing.Backend {
                                 // there are series.
                                 drawHelper.DrawPieChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], additionalCache2, (decimal) (1000 * ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects)), columnArray1[index], sizeFArray[index], strArray1[index]);
                                 break;
-                            case ChartType.Segments2D:
-                                case ChartType.SegmentsStanding:
-                                case ChartType.SegmentsLying:
+                            case ChartType.TYP_SEGMENTCHART:
+                                case ChartType.TYP_VARIABLESEGMENTCHART:
+                                case ChartType.TYP_DIVIDEDVARSEGMENTCHART:
                                 case ChartType.HalfSegments2D:
                                 case ChartType.HalfSegmentsStanding:
                                 case ChartType.HalfSegmentsLying:
@@ -304,8 +304,8 @@ namespace SymeLor.GeoMarketing.Backend {
                                 float[] additionalCache4 = new float[ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects)];
                                 drawHelper.DrawSegmentChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], numArray3[index], additionalCache3, additionalCache4, columnArray1[index], sizeFArray[index], strArray1[index]);
                                 break;
-                            case ChartType.Star:
-                                case ChartType.StarBars:
+                            case ChartType.TYP_STARCHART:
+                                case ChartType.TYP_EQUALSTARCHART:
                                 case ChartType.StarTies:
                                 case ChartType.StarAreas:
                                 ChartDrawHelper.StarChartHelper starChartHelper = new ChartDrawHelper.StarChartHelper();
@@ -318,8 +318,8 @@ namespace SymeLor.GeoMarketing.Backend {
                                 drawHelper.DrawStarChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], numArray3[index], starChartHelper, columnArray1[index], sizeFArray[index], strArray1[index]);
                                 break;
                             }
-                            case ChartType.Count2D:
-                                case ChartType.Count3D:
+                            case ChartType.TYP_ITEMPICTOGRAM:
+                                case ChartType.TYP_CUBEPICTOGRAM:
                                 case ChartType.Count25D:
                                 // With 50 units per cube and sample values up to 1000, a pictogram
                                 // needs at most 1000 / 50 = 20 cubes, which is the count passed
@@ -328,34 +328,34 @@ namespace SymeLor.GeoMarketing.Backend {
                             drawHelper.DrawCountChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], 20, columnArray1[index], sizeFArray[index], strArray1[index]);
                                 break;
                             case ChartType.MultiCount:
-                            case ChartType.MultiCount25D:
+                                case ChartType.TYP_DIVSTRUCTCUBEPICTOGRAM:
                                 cds[index].UnitsPerCube = 50f;
                             // Divided-structure pictograms stack one block of up to 20 cubes per
                             // series, so the count is 20 times the series count.
                             drawHelper.DrawCountChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], 20 * ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects), columnArray1[index], sizeFArray[index], strArray1[index]);
                                 break;
-                            case ChartType.AreaStripedTriangle:
-                                case ChartType.AreaConcentricCircles:
+                            case ChartType.TYP_AREACHART:
+                                case ChartType.TYP_LINKSTRUCTAREACHART:
                                 PointF[] additionalCache5 = new PointF[5];
                                 drawHelper.DrawAreaChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], (decimal) (1000 * ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects)), additionalCache5, columnArray1[index], sizeFArray[index], strArray1[index]);
                                 break;
-                            case ChartType.AreaPartitionedTriangle:
+                            case ChartType.TYP_STOCKAREACHART:
                                 PointF[] additionalCache6 = new PointF[5];
                                 // Stock and structure area charts are previewed with fixed totals
                                 // of 3000 and 4000 instead of one derived from the series count.
                                 drawHelper.DrawAreaChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], new decimal(3000), additionalCache6, columnArray1[index], sizeFArray[index], strArray1[index]);
                                 break;
-                            case ChartType.AreaPartitionedSquare:
+                            case ChartType.TYP_STRUCTURAREACHART:
                                 PointF[] additionalCache7 = new PointF[5];
                                 drawHelper.DrawAreaChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], new decimal(4000), additionalCache7, columnArray1[index], sizeFArray[index], strArray1[index]);
                                 break;
-                            case ChartType.Klaiber2D:
-                                case ChartType.Klaiber3D:
+                            case ChartType.TYP_KLAIBERCHART:
+                                case ChartType.TYP_KLAIBERCUBECHART:
                                 drawHelper.DrawKlaiberChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], numArray3[index], columnArray1[index], sizeFArray[index], strArray1[index]);
                                 break;
-                            case ChartType.ScaledSymbol:
-                                case ChartType.ScaledCube:
-                                case ChartType.ScaledSphere:
+                            case ChartType.TYP_OBJECTSCALEDCHART:
+                                case ChartType.TYP_OBJECTSCALEDCUBECHART:
+                                case ChartType.TYP_OBJECTSCALEDINSELCHART:
                                 drawHelper.DrawScaledObjectChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], numArray3[index][0], columnArray1[index], sizeFArray[index], strArray1[index]);
                                 break;
                             default:

@@ -214,7 +214,7 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     chartPoints[i].X = anchor.X + (i + 0.5f) * xFactor;
                 }
-                if (description.Type == ChartType.Line)
+                if (description.Type == ChartType.Diagram)
                 {
                     fixed (PointF* pPoints = chartPoints)
                     {

@@ -261,9 +261,9 @@ namespace SymeLor.GeoMarketing.Backend
 			// Expand chartBounds by 0.25 bar widths
 			switch (description.Type)
 			{
-				case ChartType.BarsPyramid:
-				case ChartType.BarsBox:
-				case ChartType.BarsPyramidFrustum:
+				case ChartType._3DBar_Mountain:
+				case ChartType._3DBar_Area:
+				case ChartType._3DBar_Block:
 					if (description.FaceDirection == ChartFaceDirection.Right || description.FaceDirection == ChartFaceDirection.Left)
 					{
 						chartBounds.X -= 0.25f * pixelSize.Height / objectCount;
@@ -279,9 +279,9 @@ namespace SymeLor.GeoMarketing.Backend
 						chartBounds.Height += 0.5f * pixelSize.Width / objectCount;
 					}
 					break;
-				case ChartType.BarsCone:
-				case ChartType.BarsCylinder:
-				case ChartType.BarsConeFrustum:
+				case ChartType._3DBar:
+				case ChartType._3DBar_Cylinder:
+				case ChartType._3DBar_Pyramid:
 					if (description.FaceDirection == ChartFaceDirection.Right || description.FaceDirection == ChartFaceDirection.Left)
 					{
 						chartBounds.X -= 0.25f * pixelSize.Height / objectCount;
@@ -322,7 +322,7 @@ namespace SymeLor.GeoMarketing.Backend
 					{
 						// Line and stair charts get a thin axis line with grid lines. The other
 						// types get 3D wall boxes with marker ledges.
-						if (description.Type == ChartType.Bars2D || description.Type == ChartType.BarsSymbol)
+						if (description.Type == ChartType._3DBar_Line || description.Type == ChartType._3DBar_Stair)
 						{
 							_drawManager.DrawPixelLine(
 								new PointF(anchor.X - 0.5f * barWidth, anchor.Y),
@@ -419,14 +419,14 @@ namespace SymeLor.GeoMarketing.Backend
 									(float)scaledValueCache[i, j] * pixelSize.Height,
 									-xBase,
 									chartHelper.BrushOffset + i,
-									description.Type == ChartType.BarsPyramidFrustum || description.Type == ChartType.BarsConeFrustum);
+									description.Type == ChartType._3DBar_Block || description.Type == ChartType._3DBar_Pyramid);
 							}
 						}
 					}
 
 					if (description.DrawBase)
 					{
-						if (description.Type == ChartType.Bars2D || description.Type == ChartType.BarsSymbol)
+						if (description.Type == ChartType._3DBar_Line || description.Type == ChartType._3DBar_Stair)
 						{
 							_drawManager.DrawPixelLine(
 								new PointF(anchor.X - 0.5f * barWidth, anchor.Y - yOffsetPixels),
@@ -471,7 +471,7 @@ namespace SymeLor.GeoMarketing.Backend
 									(float)scaledValueCache[i, j] * pixelSize.Height,
 									xBase,
 									chartHelper.BrushOffset + i,
-									description.Type == ChartType.BarsPyramidFrustum || description.Type == ChartType.BarsConeFrustum);
+									description.Type == ChartType._3DBar_Block || description.Type == ChartType._3DBar_Pyramid);
 							}
 						}
 					}
@@ -488,7 +488,7 @@ namespace SymeLor.GeoMarketing.Backend
 					if (description.DrawYAxis)
 					{
 
-						if (description.Type == ChartType.Bars2D || description.Type == ChartType.BarsSymbol)
+						if (description.Type == ChartType._3DBar_Line || description.Type == ChartType._3DBar_Stair)
 						{
 							_drawManager.DrawPixelLine(
 								new PointF(anchor.X - 0.5f * barWidth, anchor.Y),
@@ -574,14 +574,14 @@ namespace SymeLor.GeoMarketing.Backend
 									-(float)scaledValueCache[i, j] * pixelSize.Height,
 									-xBase,
 									chartHelper.BrushOffset + i,
-									description.Type == ChartType.BarsPyramidFrustum || description.Type == ChartType.BarsConeFrustum);
+									description.Type == ChartType._3DBar_Block || description.Type == ChartType._3DBar_Pyramid);
 							}
 						}
 					}
 
 					if (description.DrawBase)
 					{
-						if (description.Type == ChartType.Bars2D || description.Type == ChartType.BarsSymbol)
+						if (description.Type == ChartType._3DBar_Line || description.Type == ChartType._3DBar_Stair)
 						{
 							_drawManager.DrawPixelLine(
 								new PointF(anchor.X - 0.5f * barWidth, anchor.Y - pixelSize.Height * yBase + yOffsetPixels),
@@ -625,7 +625,7 @@ namespace SymeLor.GeoMarketing.Backend
 									-(float)scaledValueCache[i, j] * pixelSize.Height,
 									xBase,
 									chartHelper.BrushOffset + i,
-									description.Type == ChartType.BarsPyramidFrustum || description.Type == ChartType.BarsConeFrustum);
+									description.Type == ChartType._3DBar_Block || description.Type == ChartType._3DBar_Pyramid);
 							}
 						}
 					}
@@ -640,7 +640,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 					if (description.DrawYAxis)
 					{
-						if (description.Type == ChartType.Bars2D || description.Type == ChartType.BarsSymbol)
+						if (description.Type == ChartType._3DBar_Line || description.Type == ChartType._3DBar_Stair)
 						{
 							_drawManager.DrawPixelLine(
 								new PointF(anchor.X, anchor.Y + 0.5f * barWidth),
@@ -728,14 +728,14 @@ namespace SymeLor.GeoMarketing.Backend
 									(float)scaledValueCache[i, j] * pixelSize.Width,
 									-xBase,
 									chartHelper.BrushOffset + i,
-									description.Type == ChartType.BarsPyramidFrustum || description.Type == ChartType.BarsConeFrustum);
+									description.Type == ChartType._3DBar_Block || description.Type == ChartType._3DBar_Pyramid);
 							}
 						}
 					}
 
 					if (description.DrawBase)
 					{
-						if (description.Type == ChartType.Bars2D || description.Type == ChartType.BarsSymbol)
+						if (description.Type == ChartType._3DBar_Line || description.Type == ChartType._3DBar_Stair)
 						{
 							_drawManager.DrawPixelLine(
 								new PointF(anchor.X + yOffsetPixels, anchor.Y - pixelSize.Height - 0.5f * barWidth),
@@ -778,7 +778,7 @@ namespace SymeLor.GeoMarketing.Backend
 									(float)scaledValueCache[i, j] * pixelSize.Width,
 									xBase,
 									chartHelper.BrushOffset + i,
-									description.Type == ChartType.BarsPyramidFrustum || description.Type == ChartType.BarsConeFrustum);
+									description.Type == ChartType._3DBar_Block || description.Type == ChartType._3DBar_Pyramid);
 							}
 						}
 					}
@@ -793,7 +793,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 					if (description.DrawYAxis)
 					{
-						if (description.Type == ChartType.Bars2D || description.Type == ChartType.BarsSymbol)
+						if (description.Type == ChartType._3DBar_Line || description.Type == ChartType._3DBar_Stair)
 						{
 							_drawManager.DrawPixelLine(
 								new PointF(anchor.X, anchor.Y + 0.5f * barWidth),
@@ -880,14 +880,14 @@ namespace SymeLor.GeoMarketing.Backend
 									-(float)scaledValueCache[i, j] * pixelSize.Width,
 									-xBase,
 									chartHelper.BrushOffset + i,
-									description.Type == ChartType.BarsPyramidFrustum || description.Type == ChartType.BarsConeFrustum);
+									description.Type == ChartType._3DBar_Block || description.Type == ChartType._3DBar_Pyramid);
 							}
 						}
 					}
 
 					if (description.DrawBase)
 					{
-						if (description.Type == ChartType.Bars2D || description.Type == ChartType.BarsSymbol)
+						if (description.Type == ChartType._3DBar_Line || description.Type == ChartType._3DBar_Stair)
 						{
 							_drawManager.DrawPixelLine(
 								new PointF(anchor.X + pixelSize.Width * xFactor - yOffsetPixels, anchor.Y - pixelSize.Height - 0.5f * barWidth),
@@ -931,7 +931,7 @@ namespace SymeLor.GeoMarketing.Backend
 									-(float)scaledValueCache[i, j] * pixelSize.Width,
 									xBase,
 									chartHelper.BrushOffset + i,
-									description.Type == ChartType.BarsPyramidFrustum || description.Type == ChartType.BarsConeFrustum);
+									description.Type == ChartType._3DBar_Block || description.Type == ChartType._3DBar_Pyramid);
 							}
 						}
 					}

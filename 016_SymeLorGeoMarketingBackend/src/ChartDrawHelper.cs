@@ -83,49 +83,49 @@ namespace SymeLor.GeoMarketing.Backend
 				chartHelpers[chartIndex].FontOffset = chartIndex;
 
 				switch (_descriptions[chartIndex].Type) {
-					case ChartType.Line:
-					case ChartType.LineWithArea:
+					case ChartType.LineChart:
+					case ChartType.PercentageLineChart:
 						// The block holds one brush per column plus one extra, which matches the
 						// trailing translucent brush set up by InitChartBrushes.
 						brushOffset += _descriptions[chartIndex].ColumnIDs.Length + 1;
 						penOffset += 3;
 						break;
 					case ChartType.Bars2D:
-					case ChartType.BarsSymbol:
-					case ChartType.BarsBox:
-					case ChartType.BarsCylinder:
-					case ChartType.BarsPyramid:
-					case ChartType.BarsCone:
-					case ChartType.BarsPyramidFrustum:
-					case ChartType.BarsConeFrustum:
+					case ChartType.SymbolLineChart:
+					case ChartType.WideBarChart:
+					case ChartType.ThinBarChart:
+					case ChartType.ThreeDBarChart:
+					case ChartType.StackBarChart:
+					case ChartType.DoubleBarChart:
+					case ChartType.PercentageBarChart:
 						brushOffset += _descriptions[chartIndex].ColumnIDs.Length + 1;
 						penOffset += 2;
 						break;
 					case ChartType.Stack2D:
-					case ChartType.StackBox:
-					case ChartType.StackCylinder:
-					case ChartType.StackPyramid:
-					case ChartType.StackCone:
-					case ChartType.StackPyramidFrustum:
-					case ChartType.StackConeFrustum:
+					case ChartType.WideColumnChart:
+					case ChartType.ThinColumnChart:
+					case ChartType.ThreeDColumnChart:
+					case ChartType.StackColumnChart:
+					case ChartType.DoubleColumnChart:
+					case ChartType.PercentageColumnChart:
 					case ChartType.Count2D:
-					case ChartType.Count25D:
-					case ChartType.Count3D:
+					case ChartType.PercentagePieChart:
+					case ChartType.ThreeDPieChart:
 						brushOffset += _descriptions[chartIndex].ColumnIDs.Length + 1;
 						penOffset += 2;
 						break;
-					case ChartType.Klaiber2D:
-					case ChartType.Klaiber3D:
+					case ChartType.ComparativeKlaiberChart:
+					case ChartType.Klaiber40ComparativeChart:
 						brushOffset++;
 						penOffset += 2;
 						break;
-					case ChartType.ScaledCube:
-					case ChartType.ScaledSphere:
+					case ChartType.SliceChart:
+					case ChartType.Klaiber40SliceChart:
 						brushOffset++;
 						break;
 					// Image charts reserve no brush or pen slots, so they share the offsets of the
 					// following chart.
-					case ChartType.ScaledSymbol:
+					case ChartType.ImageChart:
 						break;
 					// Area, star, Rosen and Klaiber types are counted here. Single-object charts
 					// size their block by object count instead of column count.
@@ -147,51 +147,51 @@ namespace SymeLor.GeoMarketing.Backend
 
 			for (int chartIndex = 0; chartIndex < _descriptions.Length; chartIndex++) {
 				switch (_descriptions[chartIndex].Type) {
-					case ChartType.Line:
-					case ChartType.LineWithArea:
+					case ChartType.LineChart:
+					case ChartType.PercentageLineChart:
 						InitLineChart(ref _descriptions[chartIndex], chartHelpers[chartIndex], _pixelSizes[chartIndex]);
 						// Each chart type gets a scratch buffer in AdditionalCache, sized for its
 						// columns or objects, so drawing can reuse it for every region.
 						chartHelpers[chartIndex].AdditionalCache = new PointF[_descriptions[chartIndex].ColumnIDs.Length + 2];
 						break;
 					case ChartType.Bars2D:
-					case ChartType.BarsSymbol:
-					case ChartType.BarsBox:
-					case ChartType.BarsCylinder:
-					case ChartType.BarsPyramid:
-					case ChartType.BarsCone:
-					case ChartType.BarsPyramidFrustum:
-					case ChartType.BarsConeFrustum:
+					case ChartType.SymbolLineChart:
+					case ChartType.WideBarChart:
+					case ChartType.ThinBarChart:
+					case ChartType.ThreeDBarChart:
+					case ChartType.StackBarChart:
+					case ChartType.DoubleBarChart:
+					case ChartType.PercentageBarChart:
 						InitChartBrushes(ref _descriptions[chartIndex], chartHelpers[chartIndex], singleObjectCounts[chartIndex]);
 						// The buffer holds one cell per column and object.
 						chartHelpers[chartIndex].AdditionalCache = new decimal[_descriptions[chartIndex].ColumnIDs.Length, singleObjectCounts[chartIndex]];
 						break;
 					case ChartType.Stack2D:
-					case ChartType.StackBox:
-					case ChartType.StackCylinder:
-					case ChartType.StackPyramid:
-					case ChartType.StackCone:
-					case ChartType.StackPyramidFrustum:
-					case ChartType.StackConeFrustum:
+					case ChartType.WideColumnChart:
+					case ChartType.ThinColumnChart:
+					case ChartType.ThreeDColumnChart:
+					case ChartType.StackColumnChart:
+					case ChartType.DoubleColumnChart:
+					case ChartType.PercentageColumnChart:
 					case ChartType.Count2D:
-					case ChartType.Count25D:
-					case ChartType.Count3D:
-					case ChartType.MultiCount:
-					case ChartType.MultiCount25D:
+					case ChartType.PercentagePieChart:
+					case ChartType.ThreeDPieChart:
+					case ChartType.RosenPercentageChart:
+					case ChartType.RosenRelativeChart:
 						InitChartBrushes(ref _descriptions[chartIndex], chartHelpers[chartIndex], singleObjectCounts[chartIndex]);
 						break;
-					case ChartType.Pie2D:
-					case ChartType.PieStanding:
-					case ChartType.PieLying:
-					case ChartType.Ring2D:
-					case ChartType.RingStanding:
-					case ChartType.RingLying:
-					case ChartType.HalfPie2D:
-					case ChartType.HalfPieStanding:
-					case ChartType.HalfPieLying:
-					case ChartType.HalfRing2D:
-					case ChartType.HalfRingStanding:
-					case ChartType.HalfRingLying:
+					case ChartType.AreaChart:
+					case ChartType.StackAreaChart:
+					case ChartType.PercentageAreaChart:
+					case ChartType.AreaChart_Compatibility:
+					case ChartType.StackAreaChart_Compatibility:
+					case ChartType.PercentageAreaChart_Compatibility:
+					case ChartType.PartialLineChart:
+					case ChartType.PartialAreaChart:
+					case ChartType.PartialStackAreaChart:
+					case ChartType.PartialLineChart_Compatibility:
+					case ChartType.PartialAreaChart_Compatibility:
+					case ChartType.PartialStackAreaChart_Compatibility:
 						InitChartBrushes(ref _descriptions[chartIndex], chartHelpers[chartIndex], singleObjectCounts[chartIndex]);
 						if (_descriptions[chartIndex].SingleObjects) {
 							chartHelpers[chartIndex].AdditionalCache = new float[singleObjectCounts[chartIndex] + 1];
@@ -200,12 +200,12 @@ namespace SymeLor.GeoMarketing.Backend
 							chartHelpers[chartIndex].AdditionalCache = new float[_descriptions[chartIndex].ColumnIDs.Length + 1];
 						}
 						break;
-					case ChartType.Segments2D:
-					case ChartType.SegmentsStanding:
-					case ChartType.SegmentsLying:
-					case ChartType.HalfSegments2D:
-					case ChartType.HalfSegmentsStanding:
-					case ChartType.HalfSegmentsLying:
+					case ChartType.StarChart:
+					case ChartType.PercentageStarChart:
+					case ChartType.FilledStarChart:
+					case ChartType.StarChart_Compatibility:
+					case ChartType.PercentageStarChart_Compatibility:
+					case ChartType.FilledStarChart_Compatibility:
 						InitChartBrushes(ref _descriptions[chartIndex], chartHelpers[chartIndex], singleObjectCounts[chartIndex]);
 
 						float[][] buffers = new float[2][];
@@ -219,21 +219,21 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						chartHelpers[chartIndex].AdditionalCache = buffers;
 						break;
-					case ChartType.ScaledSymbol:
-					case ChartType.ScaledSphere:
-					case ChartType.ScaledCube:
+					case ChartType.ImageChart:
+					case ChartType.Klaiber40SliceChart:
+					case ChartType.SliceChart:
 						InitScaledObjectChart(ref _descriptions[chartIndex], chartHelpers[chartIndex]);
 						chartHelpers[chartIndex].AdditionalCache = null;
 						break;
-					case ChartType.Klaiber3D:
-					case ChartType.Klaiber2D:
+					case ChartType.Klaiber40ComparativeChart:
+					case ChartType.ComparativeKlaiberChart:
 						InitKlaiberChart(ref _descriptions[chartIndex], chartHelpers[chartIndex]);
 						chartHelpers[chartIndex].AdditionalCache = null;
 						break;
-					case ChartType.Star:
-					case ChartType.StarBars:
-					case ChartType.StarTies:
-					case ChartType.StarAreas:
+					case ChartType.Klaiber110KlaiberChart:
+					case ChartType.Klaiber110ComparativeChart:
+					case ChartType.Klaiber110PercentageChart:
+					case ChartType.Klaiber110RelativeChart:
 						InitChartBrushes(ref _descriptions[chartIndex], chartHelpers[chartIndex], singleObjectCounts[chartIndex]);
 						StarChartHelper helper = new StarChartHelper();
 						if (_descriptions[chartIndex].SingleObjects) {
@@ -246,10 +246,10 @@ namespace SymeLor.GeoMarketing.Backend
 						helper.Matrix = new System.Drawing.Drawing2D.Matrix();
 						chartHelpers[chartIndex].AdditionalCache = helper;
 						break;
-					case ChartType.AreaConcentricCircles:
-					case ChartType.AreaPartitionedTriangle:
-					case ChartType.AreaPartitionedSquare:
-					case ChartType.AreaStripedTriangle:
+					case ChartType.KlaiberChart:
+					case ChartType.FourKlaiberCharts:
+					case ChartType.TwoKlaiberCharts:
+					case ChartType.ThreeKlaiberCharts:
 						InitChartBrushes(ref _descriptions[chartIndex], chartHelpers[chartIndex], singleObjectCounts[chartIndex]);
 						chartHelpers[chartIndex].AdditionalCache = new PointF[5];
 						break;
@@ -273,18 +273,18 @@ namespace SymeLor.GeoMarketing.Backend
 
 			// TwoKlaiberCharts and FourKlaiberCharts use a fixed brush count regardless of
 			// columns. Pie types use one brush here.
-			if (cd.Type == ChartType.AreaPartitionedSquare) {
+			if (cd.Type == ChartType.TwoKlaiberCharts) {
 				brushCount = 4;
 			}
-			else if (cd.Type == ChartType.AreaPartitionedTriangle) {
+			else if (cd.Type == ChartType.FourKlaiberCharts) {
 				brushCount = 3;
 			}
 			else if (cd.Type == ChartType.Count2D || cd.Type == ChartType.Count25D
-					   || cd.Type == ChartType.Count3D) {
+					   || cd.Type == ChartType.ThreeDPieChart) {
 				brushCount = 1;
 			}
 
-			if (cd.Type == ChartType.BarsSymbol) {
+			if (cd.Type == ChartType.SymbolLineChart) {
 				for (int i = 0; i < brushCount; i++) {
 					// Missing entries in Symbols or Brushes fall back to defaults, so short or
 					// null arrays are accepted. Plain brushes default to white.
@@ -329,10 +329,10 @@ namespace SymeLor.GeoMarketing.Backend
 
 			int brushCount = singleObjectCount;
 
-			if (cd.Type == ChartType.AreaPartitionedSquare) {
+			if (cd.Type == ChartType.TwoKlaiberCharts) {
 				brushCount = Math.Min(brushCount, 4);
 			}
-			else if (cd.Type == ChartType.AreaPartitionedTriangle) {
+			else if (cd.Type == ChartType.FourKlaiberCharts) {
 				brushCount = Math.Min(brushCount, 3);
 			}
 

@@ -65,7 +65,7 @@ namespace SymeLor.GeoMarketing.Backend
                     if (formula[i] == null || formula[i] == string.Empty)
                         throw new ArgumentException("Err_FormulaRequired");
                 }
-                if (dataSourceMode[i] == ChartDataSourceMode.Visibility)
+                if (dataSourceMode[i] == ChartDataSourceMode.MapSelection)
                 {
                     if (mapLayer == null)
                         throw new ArgumentException("Err_MapLayerRequired");
@@ -578,7 +578,7 @@ namespace SymeLor.GeoMarketing.Backend
                             if (formulas[i] == null || formulas[i] == string.Empty)
                                 throw new ArgumentException("Err_FormulaRequired");
                         }
-                        if (sourceModes[i] == ChartDataSourceMode.Visibility)
+                        if (sourceModes[i] == ChartDataSourceMode.MapSelection)
                         {
                             if (mapLayer == null)
                                 throw new ArgumentException("Err_MapLayerRequired");
@@ -1202,7 +1202,7 @@ namespace SymeLor.GeoMarketing.Backend
             // Drawing order is fill and shadow first, then the clipped chart, then the border pen
             // last, so the border sits on top of the chart.
             drawManager.ClearObject(dmBuffer);
-            drawManager.LayerType = LayerType.Polygon;
+            drawManager.LayerType = LayerType.LayoutElement;
 
             drawManager.InitShadows(1);
             drawManager.SetupShadow(0, _shadow);
@@ -1435,7 +1435,7 @@ namespace SymeLor.GeoMarketing.Backend
                             UserLayerView view = (UserLayerView)_layer.CurrentUserView;
                             objectKeys = view.SelectedKeys;
                             break;
-                        case ChartDataSourceMode.Visibility:
+                        case ChartDataSourceMode.MapSelection:
                             MapLayer ml = MapLayer;
                             List<int> keys = new List<int>();
                             if (ml != null)
@@ -1808,7 +1808,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 }
                             _cachedKeys[part] = keys.ToArray();
                             break;
-                        case ChartDataSourceMode.Visibility:
+                        case ChartDataSourceMode.MapSelection:
                             keys = new List<int>();
                             if (_mapLayer != null)
                                 for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)

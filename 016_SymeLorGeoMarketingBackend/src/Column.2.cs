@@ -398,7 +398,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					break;
 
-				case ColumnType.FloatingPoint:
+				case ColumnType.Float:
 					if (_nullable)
 					{
 						SetFloatingPoint(index, Double.NaN, ta, fireEvent);
@@ -419,7 +419,7 @@ namespace SymeLor.GeoMarketing.Backend
 					SetDecimal(index, new decimal(0), ta);
 					break;
 
-				case ColumnType.DateTime:
+				case ColumnType.Date:
 					SetDateTime(index, DateTime.Today, ta);
 					break;
 			}
@@ -652,7 +652,7 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						return bestIndex;
 					}
-					case ColumnType.FloatingPoint:
+					case ColumnType.Float:
 					{
 						double value_float = (double)value;
 						double best_float = 0.0;
@@ -772,7 +772,7 @@ namespace SymeLor.GeoMarketing.Backend
 						return bestIndex;
 					}
 
-					case ColumnType.DateTime:
+					case ColumnType.Date:
 					{
 						long value_date_time = ((DateTime)value).Ticks;
 						long best_date_time = 0;
@@ -1220,7 +1220,7 @@ namespace SymeLor.GeoMarketing.Backend
 					return value.ToString();
 				case ColumnType.Integer:
 				case ColumnType.LongInteger:
-				case ColumnType.FloatingPoint:
+				case ColumnType.Float:
 				case ColumnType.Decimal:
 					if (separator)
 					{
@@ -1230,7 +1230,7 @@ namespace SymeLor.GeoMarketing.Backend
 						return String.Format("{0:n" + decimals + "}", value);
 					}
 					return String.Format("{0:f" + decimals + "}", value);
-				case ColumnType.DateTime:
+				case ColumnType.Date:
 					// DateTime.MinValue is shown as empty.
 					if (value.Equals(DateTime.MinValue))
 					{

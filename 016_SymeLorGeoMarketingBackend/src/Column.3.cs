@@ -75,7 +75,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
 					// Text length becomes the longest formatted value of any live object, and
 					// never less than the current length, so no converted value is truncated.
-					if(value == ColumnType.String) {
+					if(value == ColumnType.Text) {
 						int maxLen = _length;
 						for(int i = 0; i < _layer.PhysicalObjectCount_Impl; i++) {
 							if(! _layer.IsDeleted_Impl(i)) {
@@ -91,10 +91,10 @@ namespace SymeLor.GeoMarketing.Backend {
 						case ColumnType.Integer:
 							byteLen = 4;
 							break;
-						case ColumnType.FloatingPoint:
+						case ColumnType.Float:
 							byteLen = 8;
 							break;
-						case ColumnType.String:
+						case ColumnType.Text:
 							// Text stores two bytes per character plus one terminating character,
 							// so a length of 10 needs 22 bytes.
 							byteLen = 2 * (_length + 1);
@@ -124,7 +124,7 @@ namespace SymeLor.GeoMarketing.Backend {
 					progress.FireStart();
 					try {
 						switch(value) {
-							case ColumnType.String:
+							case ColumnType.Text:
 								// Enhance the length first if neccessary, then convert those objects that are not deleted
 								if(RecordSize < (2 * (_length + 1))) {
 									for(int i = _layer.PhysicalObjectCount_Impl - 1; i >= 0; i--) {
@@ -171,7 +171,7 @@ namespace SymeLor.GeoMarketing.Backend {
 								// Float to Integer needs no record growth (8 bytes to 4), so
 								// ascending order works. NaN, and values that fail the cast,
 								// become int.MinValue, which this column then treats as null.
-								if(oldType == ColumnType.FloatingPoint) {
+								if(oldType == ColumnType.Float) {
 									for(int i = 0; i < _layer.PhysicalObjectCount_Impl; i++) {
 										progress.FireStep(i);
 										if(progress.Cancelled) {
@@ -261,7 +261,7 @@ namespace SymeLor.GeoMarketing.Backend {
 									}
 								}
 								break;
-							case ColumnType.FloatingPoint:
+							case ColumnType.Float:
 								// Integer to Float widens 4 to 8 bytes, so rows go from last to
 								// first. A null integer (int.MinValue on a nullable column)
 								// becomes NaN.
@@ -355,7 +355,7 @@ namespace SymeLor.GeoMarketing.Backend {
 					// Leaving Text makes this column aggregatable. It is re-added to each owner
 					// layer after the nearest non-text column that precedes it, or at -1 if there
 					// is none.
-					if(oldType == ColumnType.String) {
+					if(oldType == ColumnType.Text) {
 						// If a string column is converted into another type, we need also
 						// to update the columns that get aggregated in upward direction.
 						bool seen = false;
@@ -365,7 +365,7 @@ namespace SymeLor.GeoMarketing.Backend {
 							if(col == this) {
 								seen = true;
 							}
-							else if(seen && col.Type != ColumnType.String) {
+							else if(seen && col.Type != ColumnType.Text) {
 								prevCol = col.ColumnID;
 								break;
 							}
@@ -377,7 +377,7 @@ namespace SymeLor.GeoMarketing.Backend {
 							}
 						}
 					}
-					else if(value == ColumnType.String) {
+					else if(value == ColumnType.Text) {
 						// Convert those columns to text columns that refer to this column.
 						foreach(Column C in _layer.Columns) {
 							// Formulas that refer to this column stop being formulas once it
@@ -613,9 +613,9 @@ namespace SymeLor.GeoMarketing.Backend {
 
 					switch(value) {
 						case ColumnAggregationMode.NoAggregation:
-						case ColumnAggregationMode.IDColumn:
-						case ColumnAggregationMode.OwnerColumn:
-						case ColumnAggregationMode.AlternativeOwnerColumn:
+						case ColumnAggregationMode.Key:
+						case ColumnAggregationMode.Owner:
+						case ColumnAggregationMode.AlternativeOwner:
 							break;
 
 						default:
@@ -726,7 +726,7 @@ namespace SymeLor.GeoMarketing.Backend {
 					throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
 				}
 
-				return _aggregationMode == ColumnAggregationMode.IDColumn;
+				return _aggregationMode == ColumnAggregationMode.Key;
 			}
 		}
 
@@ -736,10 +736,10 @@ namespace SymeLor.GeoMarketing.Backend {
 			}
 
 			if(value) {
-				_aggregationMode = ColumnAggregationMode.IDColumn;
+				_aggregationMode = ColumnAggregationMode.Key;
 			}
 			else {
-				if(_aggregationMode == ColumnAggregationMode.IDColumn) {
+				if(_aggregationMode == ColumnAggregationMode.Key) {
 					_aggregationMode = ColumnAggregationMode.NoAggregation;
 				}
 			}
@@ -755,7 +755,7 @@ namespace SymeLor.GeoMarketing.Backend {
 			}
 
 			// This test does not depend on the lock, so it runs before the transaction starts.
-			if(Type != ColumnType.String) {
+			if(Type != ColumnType.Text) {
 				return false;
 			}
 
@@ -803,7 +803,7 @@ namespace SymeLor.GeoMarketing.Backend {
 				Transaction t = _layer.StartAndGetTransaction(null);
 				try {
 					_layer.ReadLock(t);
-					return _aggregationMode == ColumnAggregationMode.OwnerColumn;
+					return _aggregationMode == ColumnAggregationMode.Owner;
 				}
 				catch {
 					_layer.RollbackTransaction();
@@ -820,13 +820,13 @@ namespace SymeLor.GeoMarketing.Backend {
 				// After disposal this returns the cached mode instead of throwing, unlike the
 				// other properties.
 				if(_disposed) {
-					return _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn;
+					return _aggregationMode == ColumnAggregationMode.AlternativeOwner;
 				}
 
 				Transaction t = _layer.StartAndGetTransaction(null);
 				try {
 					_layer.ReadLock(t);
-					return _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn;
+					return _aggregationMode == ColumnAggregationMode.AlternativeOwner;
 				}
 				catch {
 					_layer.RollbackTransaction();
@@ -996,7 +996,7 @@ namespace SymeLor.GeoMarketing.Backend {
 											// Text values sort with a natural comparer, so "2"
 											// comes before "10". Other types use their default
 											// ordering.
-											if(_type == ColumnType.String) {
+											if(_type == ColumnType.Text) {
 												Array.Sort(_result, new NaturalStringComparer());
 											}
 											else {
@@ -1014,7 +1014,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
 				object[] result = new object[htUsed.Count];
 				htUsed.Keys.CopyTo(result, 0);
-				if(_type == ColumnType.String) {
+				if(_type == ColumnType.Text) {
 					Array.Sort(result, new NaturalStringComparer());
 				}
 				else {

@@ -91,7 +91,7 @@ namespace SymeLor.GeoMarketing.Backend
                         object[] valArray = new object[hashtable.Count];
                         hashtable.Keys.CopyTo(valArray, 0);
 
-                        if (_type == ColumnType.String)
+                        if (_type == ColumnType._STRING)
                         {
                             Array.Sort(valArray, new NaturalStringComparer());
                         }
@@ -107,7 +107,7 @@ namespace SymeLor.GeoMarketing.Backend
                 object[] rc = new object[hashtable.Count];
                 hashtable.Keys.CopyTo(rc, 0);
 
-                if (_type == ColumnType.String)
+                if (_type == ColumnType._STRING)
                 {
                     Array.Sort(rc, new NaturalStringComparer());
                 }
@@ -191,7 +191,7 @@ namespace SymeLor.GeoMarketing.Backend
                 object[] rc = new object[hashtable.Count];
                 hashtable.Keys.CopyTo(rc, 0);
 
-                if (_type == ColumnType.String)
+                if (_type == ColumnType._STRING)
                 {
                     Array.Sort(rc, new NaturalStringComparer());
                 }
@@ -291,7 +291,7 @@ namespace SymeLor.GeoMarketing.Backend
                 case PartitionType.EqualDistance:
                     CreateEqualDistancePartition(pr);
                     break;
-                case PartitionType.EqualNumber:
+                case PartitionType.EqualCount:
                     CreateEqualCountPartition(pr, values);
                     break;
                 case PartitionType.NaturalBreaks:
@@ -805,9 +805,9 @@ namespace SymeLor.GeoMarketing.Backend
             }
 
             // check whether we can pass a "nice" zero
-            if (lower < 0 || ((((inclusion & BoundInclusionMode.IncludeUpper) != 0) && lower == 0)))
+            if (lower < 0 || ((((inclusion & BoundInclusionMode.UpperExlusive) != 0) && lower == 0)))
             {
-                if (upper > 0 || ((((inclusion & BoundInclusionMode.IncludeLower) != 0) && upper == 0)))
+                if (upper > 0 || ((((inclusion & BoundInclusionMode.LowerExlusive) != 0) && upper == 0)))
                 {
                     return 0;
                 }
@@ -817,13 +817,13 @@ namespace SymeLor.GeoMarketing.Backend
             if (lower <= 0 && upper <= 0)
             {
                 BoundInclusionMode transInclusion = 0;
-                if ((inclusion & BoundInclusionMode.IncludeLower) != 0)
+                if ((inclusion & BoundInclusionMode.LowerExlusive) != 0)
                 {
-                    transInclusion |= BoundInclusionMode.IncludeUpper;
+                    transInclusion |= BoundInclusionMode.UpperExlusive;
                 }
-                if ((inclusion & BoundInclusionMode.IncludeUpper) != 0)
+                if ((inclusion & BoundInclusionMode.UpperExlusive) != 0)
                 {
-                    transInclusion |= BoundInclusionMode.IncludeLower;
+                    transInclusion |= BoundInclusionMode.LowerExlusive;
                 }
                 return -NiceBound(-upper, -lower, transInclusion);
             }
@@ -843,7 +843,7 @@ namespace SymeLor.GeoMarketing.Backend
                 if (intLower != intUpper) // intLower < intUpper
                 {
                     // this significance can be used as step size and yields a reasonably small number of step values
-					if (intUpper != upper || (inclusion & BoundInclusionMode.IncludeLower) != 0)
+					if (intUpper != upper || (inclusion & BoundInclusionMode.LowerExlusive) != 0)
 					{
 						// this special case prevents a fully zero class: when extra space is needed because the upper border has to be rounded downward
 						// instead of upward, it uses all the extra space at one of the classes near the middle using round()
@@ -855,7 +855,7 @@ namespace SymeLor.GeoMarketing.Backend
 				        return intUpper - rangeSig;
 				    }
                 }
-                if (intLower == lower && (inclusion & BoundInclusionMode.IncludeUpper) != 0)
+                if (intLower == lower && (inclusion & BoundInclusionMode.UpperExlusive) != 0)
                 {
                     return intLower;
                 }
@@ -1120,7 +1120,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// </summary>
         private static int CategoryComparer(decimal value, BoundInclusionMode bim, decimal low, decimal high)
         {
-            if ((bim & BoundInclusionMode.IncludeLower) != 0)
+            if ((bim & BoundInclusionMode.LowerExlusive) != 0)
             { // [... 
                 if (value < low)  
                 {
@@ -1134,7 +1134,7 @@ namespace SymeLor.GeoMarketing.Backend
                     return -1; 
                 }
             }
-            if ((bim & BoundInclusionMode.IncludeUpper) != 0)
+            if ((bim & BoundInclusionMode.UpperExlusive) != 0)
             { // ...]
                 if (value > high) 
                 { 
@@ -1170,8 +1170,8 @@ namespace SymeLor.GeoMarketing.Backend
 
             // When both unbound flags are set, classes are searched linearly, because their bounds
             // need not be contiguous or sorted.
-            if ((categories[0].InclusionMode & BoundInclusionMode.ShowLower) != 0 &&
-                (categories[0].InclusionMode & BoundInclusionMode.ShowUpper) != 0)
+            if ((categories[0].InclusionMode & BoundInclusionMode.InclusiveUnbound) != 0 &&
+                (categories[0].InclusionMode & BoundInclusionMode.ExclusiveUnbound) != 0)
             {
                 for (int i = 0; i < categories.Length; i++)
                 {
@@ -1192,7 +1192,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 // Without the flag, a class's own bound is ignored and the neighbouring class's
                 // bound is used, so contiguous classes share borders exactly.
-                if ((categories[mid].InclusionMode & BoundInclusionMode.ShowLower) != 0)
+                if ((categories[mid].InclusionMode & BoundInclusionMode.InclusiveUnbound) != 0)
                 {
                     lower = categories[mid].LowerBound;
                 }
@@ -1205,7 +1205,7 @@ namespace SymeLor.GeoMarketing.Backend
                     lower = decimal.MinValue;
                 }
 
-                if ((categories[mid].InclusionMode & BoundInclusionMode.ShowUpper) != 0)
+                if ((categories[mid].InclusionMode & BoundInclusionMode.ExclusiveUnbound) != 0)
                 {
                     upper = categories[mid].UpperBound;
                 }
@@ -1236,14 +1236,14 @@ namespace SymeLor.GeoMarketing.Backend
             // bounded on that side.
             if (right <= 0)
             {
-                if ((categories[0].InclusionMode & BoundInclusionMode.ShowLower) == 0)
+                if ((categories[0].InclusionMode & BoundInclusionMode.InclusiveUnbound) == 0)
                 {
                     return 0;
                 }
             }
             else if (left >= categories.Length)
             {
-                if ((categories[categories.Length - 1].InclusionMode & BoundInclusionMode.ShowUpper) == 0)
+                if ((categories[categories.Length - 1].InclusionMode & BoundInclusionMode.ExclusiveUnbound) == 0)
                 {
                     return categories.Length - 1;
                 }

@@ -300,7 +300,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			switch (type)
 			{
-			case ColumnType.Integer:
+			case ColumnType.Int:
 				if (obj == null)
 					return (nullable ? DBNull.Value : (object)0);
 				else if (obj is int)
@@ -401,7 +401,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else
 					return Convert.ChangeType(obj, typeof(long), format);
 
-			case ColumnType.FloatingPoint:
+			case ColumnType.Double:
 				if (obj == null)
 					return (nullable ? DBNull.Value : (object)0.0);
 				else if (obj is double)
@@ -529,7 +529,7 @@ namespace SymeLor.GeoMarketing.Backend
 			error = false;
 			switch (type)
 			{
-			case ColumnType.Integer:
+			case ColumnType.Int:
 				{
 					if (obj == null)
 						return (nullable ? DBNull.Value : (object)0);
@@ -717,7 +717,7 @@ namespace SymeLor.GeoMarketing.Backend
 							return nullable ? DBNull.Value : (object)(long.MinValue);
 						}
 				}
-			case ColumnType.FloatingPoint:
+			case ColumnType.Double:
 				{
 					if (obj == null)
 						return (nullable ? DBNull.Value : (object)0.0);
@@ -1109,7 +1109,7 @@ namespace SymeLor.GeoMarketing.Backend
 					_layer.ReadLock(t);
 					// display mode only makes sense for doubles and ints
 					if (_type == ColumnType.String || _type == ColumnType.DateTime)
-						return ColumnDisplayMode.NumAbsolute;
+						return ColumnDisplayMode.AsIs;
 					return _displayMode;
 				}
 				catch

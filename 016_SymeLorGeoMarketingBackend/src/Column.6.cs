@@ -541,7 +541,7 @@ namespace SymeLor.GeoMarketing.Backend
 			xmlElement.SetAttribute("aggregation", _aggregationMode.ToString());
 			if (_formulaString != null && !_formulaString.Equals(""))
 				xmlElement.SetAttribute("formula", _formulaString);
-			if (_aggregationMode == ColumnAggregationMode.OwnerColumn || _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
+			if (_aggregationMode == ColumnAggregationMode.OwnerIndex || _aggregationMode == ColumnAggregationMode.MemberCount)
 				xmlElement.SetAttribute("hasOwnerLayer", XmlTools.Format(_ownerLayer != null));
 			xmlElement.SetAttribute("width", XmlTools.Format(_displayWidth));
 			xmlElement.SetAttribute("alignment", _alignment.ToString());
@@ -593,7 +593,7 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 // Owner and alternative owner columns store a 32-bit owner key per row whatever
                 // the column type.
-                if (_aggregationMode == ColumnAggregationMode.OwnerColumn || _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
+                if (_aggregationMode == ColumnAggregationMode.OwnerIndex || _aggregationMode == ColumnAggregationMode.MemberCount)
                 	return sizeof(uint);
                 
                 switch (_type)

@@ -356,7 +356,7 @@ namespace SymeLor.GeoMarketing.Backend
             _aggregationMode = c._aggregationMode;
             // Only Id, Owner, AltOwner and Formula modes are copied; aggregating modes are reset
             // to None.
-            if(_aggregationMode != ColumnAggregationMode.IDColumn && _aggregationMode != ColumnAggregationMode.OwnerColumn && _aggregationMode != ColumnAggregationMode.AlternativeOwnerColumn && _aggregationMode != ColumnAggregationMode.Formula)
+            if(_aggregationMode != ColumnAggregationMode.Id && _aggregationMode != ColumnAggregationMode.Owner && _aggregationMode != ColumnAggregationMode.AltOwner && _aggregationMode != ColumnAggregationMode.Formula)
                 _aggregationMode = ColumnAggregationMode.NoAggregation;
             _displayWidth = c._displayWidth;
             _alignment = c._alignment;
@@ -385,7 +385,7 @@ namespace SymeLor.GeoMarketing.Backend
                     switch (aggregationMode)
                     {
                         case ColumnAggregationMode.Sum:
-                        case ColumnAggregationMode.Average:
+                        case ColumnAggregationMode.Mean:
                             values[ownerIndex] += GetInteger(memberIndex);
                             break;
                         case ColumnAggregationMode.Minimum:
@@ -400,7 +400,7 @@ namespace SymeLor.GeoMarketing.Backend
                     switch (aggregationMode)
                     {
                         case ColumnAggregationMode.Sum:
-                        case ColumnAggregationMode.Average:
+                        case ColumnAggregationMode.Mean:
                             values[ownerIndex] += GetLongInteger(memberIndex);
                             break;
                         case ColumnAggregationMode.Minimum:
@@ -415,7 +415,7 @@ namespace SymeLor.GeoMarketing.Backend
                     switch (aggregationMode)
                     {
                         case ColumnAggregationMode.Sum:
-                        case ColumnAggregationMode.Average:
+                        case ColumnAggregationMode.Mean:
                             values[ownerIndex] += Tools.SafeDecimalCast(GetFloatingPoint(memberIndex));
                             break;
                         case ColumnAggregationMode.Minimum:
@@ -430,7 +430,7 @@ namespace SymeLor.GeoMarketing.Backend
                     switch (aggregationMode) // does not collect anything for this.AggregationMode==ColumnAggregationMode.NoAggregation
                     {
                         case ColumnAggregationMode.Sum:
-                        case ColumnAggregationMode.Average:
+                        case ColumnAggregationMode.Mean:
                             values[ownerIndex] += GetDecimal(memberIndex);
                             break;
                         case ColumnAggregationMode.Minimum:
@@ -479,7 +479,7 @@ namespace SymeLor.GeoMarketing.Backend
                     _thisColumnBelow.CollectAggregationValue(0, i, tmpval, _aggregationMode);
                     ++count;
                 }
-                if(_aggregationMode == ColumnAggregationMode.Average && count > 0)
+                if(_aggregationMode == ColumnAggregationMode.Mean && count > 0)
                     tmpval[0] /= count;
 
                 // The undo copy covers just this owner's record: the block header is skipped, then
@@ -495,7 +495,7 @@ namespace SymeLor.GeoMarketing.Backend
                         SetNull_Impl(ui, ta);
                         return;
                     }
-                    if(_aggregationMode == ColumnAggregationMode.Average)
+                    if(_aggregationMode == ColumnAggregationMode.Mean)
                         tmpval[0] = new decimal(0);
                 }
 
@@ -606,7 +606,7 @@ namespace SymeLor.GeoMarketing.Backend
                     
                 // Mean divides the sum by the member count, for example 10 + 20 + 30 over 3 gives
                 // 20. Owners with a count of 0 are handled below per type.
-                if(_aggregationMode == ColumnAggregationMode.Average)
+                if(_aggregationMode == ColumnAggregationMode.Mean)
                     for(int i = 0; i < counters.Length; ++i)
                         if(counters[i] != 0)
                             values[i] /= counters[i];
@@ -630,7 +630,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     SetNull_Impl(i, ta);
                                     continue;
                                 }
-                                if(_aggregationMode == ColumnAggregationMode.Average)
+                                if(_aggregationMode == ColumnAggregationMode.Mean)
                                     values[i] = 0;
                             }
                             decimal rounded = Math.Round(values[i]);
@@ -652,7 +652,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     SetNull_Impl(i, ta);
                                     continue;
                                 }
-                                if(_aggregationMode == ColumnAggregationMode.Average)
+                                if(_aggregationMode == ColumnAggregationMode.Mean)
                                     values[i] = 0;
                             }
                             decimal rounded = Math.Round(values[i]);
@@ -674,7 +674,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     SetNull_Impl(i, ta);
                                     continue;
                                 }
-                                if(_aggregationMode == ColumnAggregationMode.Average)
+                                if(_aggregationMode == ColumnAggregationMode.Mean)
                                     values[i] = 0;
                             }
                             SetFloatingPoint(i, (double)values[i], ta, true);
@@ -693,7 +693,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     SetNull_Impl(i, ta);
                                     continue;
                                 }
-                                if(_aggregationMode == ColumnAggregationMode.Average)
+                                if(_aggregationMode == ColumnAggregationMode.Mean)
                                     values[i] = 0;
                             }
                             SetDecimal(i, values[i], ta);
@@ -747,9 +747,9 @@ namespace SymeLor.GeoMarketing.Backend
                         // hold formulas.
                         if(_aggregationMode == ColumnAggregationMode.Formula)
                             return;
-                        if(_aggregationMode == ColumnAggregationMode.IDColumn)
+                        if(_aggregationMode == ColumnAggregationMode.Id)
                             throw new InvalidOperationException("Err_NoFormulasOnIDColumn");
-                        if(_aggregationMode == ColumnAggregationMode.OwnerColumn || _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
+                        if(_aggregationMode == ColumnAggregationMode.Owner || _aggregationMode == ColumnAggregationMode.AltOwner)
                             throw new InvalidOperationException("Err_NoFormulasOnOwnerColumn");
 
                         EventHub.FireEvent(ta, this, EventHub.EventType.FormulaChanged, false);

@@ -1015,7 +1015,7 @@ namespace SymeLor.GeoMarketing.Backend
 									UpdateStatsOnUpdate(null, 0, ta);
 									break;
 
-								case ColumnType.FloatingPoint:
+								case ColumnType.Float:
 									SetFloatingPoint(i, 0.0, ta, true);
 									UpdateStatsOnUpdate(null, 0, ta);
 									break;
@@ -1119,8 +1119,8 @@ namespace SymeLor.GeoMarketing.Backend
 
 		internal unsafe bool IsNull_Impl(int unsortedIndex)
 		{
-			if (_aggregationMode == ColumnAggregationMode.OwnerColumn
-				|| _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
+			if (_aggregationMode == ColumnAggregationMode.OwnerReference
+				|| _aggregationMode == ColumnAggregationMode.AlternativeOwnerReference)
 			{
 				// Owner references use a negative key as null, whatever the column type.
 				return (GetOwnerKey(unsortedIndex) < 0);
@@ -1131,7 +1131,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// Integer nulls are stored as int.MinValue, so that value cannot be held as real
 				// data in a nullable column.
 				return (GetInteger(unsortedIndex) == int.MinValue);
-			case ColumnType.FloatingPoint:
+			case ColumnType.Float:
 				return Double.IsNaN(GetFloatingPoint(unsortedIndex));
 			case ColumnType.String:
 				Project p = (Project)_layer.Project;
@@ -1204,11 +1204,11 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				minimumVersion = Math.Max(minimumVersion, _formula.MinimumVersion);
 			}
-			if (_layer.Type == LayerType.Point && _ownerLayer != null && _ownerLayer.Segmented)
+			if (_layer.Type == LayerType.Slave && _ownerLayer != null && _ownerLayer.Segmented)
 			{
 				minimumVersion = Math.Max(minimumVersion, (ushort)0xC00);
 			}
-			if (_aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
+			if (_aggregationMode == ColumnAggregationMode.AlternativeOwnerReference)
 			{
 				if (withOwners)
 				{

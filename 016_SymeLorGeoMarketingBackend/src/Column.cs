@@ -127,8 +127,8 @@ namespace SymeLor.GeoMarketing.Backend
 					_nullObjectCount = 0;
 					break;
 
-				case ColumnType.Integer:
-				case ColumnType.LongInteger:
+				case ColumnType.NumberInt:
+				case ColumnType.NumberBoolean:
 					_length = 0;
 					_decimals = 0;
 					_alignment = System.Drawing.ContentAlignment.MiddleRight;
@@ -138,7 +138,7 @@ namespace SymeLor.GeoMarketing.Backend
 					_nullObjectCount = _layer.LogicalObjectCount_Impl;
 					break;
 
-				case ColumnType.DateTime:
+				case ColumnType.Pixelvalue:
 					_length = length;
 					_decimals = 0;
 					_alignment = System.Drawing.ContentAlignment.MiddleLeft;
@@ -163,7 +163,7 @@ namespace SymeLor.GeoMarketing.Backend
 			_useSeparator = true;
 			_locked = false;
 			_multiline = false;
-			_aggregationMode = ColumnAggregationMode.NoAggregation;
+			_aggregationMode = ColumnAggregationMode.eDisabled;
 			// Default width, in the same units as the width read from saved and imported columns.
 			_displayWidth = 3000;
 			_font = SymeLor.GeoMarketing.Shared.FontDescription.CreateDefault();
@@ -171,7 +171,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// at 9 points whatever the layout scaling.
 			_font.Size = _font.MaxSize = _font.MinSize = (float)SymeLor.GeoMarketing.Shared.UnitConverter.PointToLayoutUnits(9.0);
 			_font.Background = Color.White;
-			_displayMode = ColumnDisplayMode.NumAbsolute;
+			_displayMode = ColumnDisplayMode.eRegular;
 			_positiveBarColor = Color.Lime;
 			_negativeBarColor = Color.Red;
 			_prefix = _suffix = "";
@@ -213,11 +213,11 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			// Columns below that have no numeric aggregation of their own, computed by expression
 			// or linked in, fall back to Sum when aggregated upward.
-			if (columnBelow.AggregationMode == ColumnAggregationMode.NoAggregation ||
-				columnBelow.AggregationMode == ColumnAggregationMode.Formula ||
+			if (columnBelow.AggregationMode == ColumnAggregationMode.eDisabled ||
+				columnBelow.AggregationMode == ColumnAggregationMode.eExpression ||
 				columnBelow.IsLinkedIn)
 			{
-				_aggregationMode = ColumnAggregationMode.Sum;
+				_aggregationMode = ColumnAggregationMode.eEqualDistribution;
 			}
 			else
 			{
@@ -352,7 +352,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			// Only numeric columns aggregate from a member layer, so String and DateTime columns
 			// never subscribe.
-			if (layer.MemberLayer != null && _type != ColumnType.String && _type != ColumnType.DateTime)
+			if (layer.MemberLayer != null && _type != ColumnType.String && _type != ColumnType.Pixelvalue)
 			{
 				_thisColumnBelow = layer.MemberLayer.GetColumnByID(_key) as Column;
 				this.RegisterColumnBelowEvents();
@@ -369,7 +369,7 @@ namespace SymeLor.GeoMarketing.Backend
 				_nullable = true;
 			}
 
-			if (_type == ColumnType.Integer && _minimum == int.MinValue)
+			if (_type == ColumnType.NumberInt && _minimum == int.MinValue)
 			{
 				_nullObjectCount = 0;
 			}
@@ -420,13 +420,13 @@ namespace SymeLor.GeoMarketing.Backend
 			_locked = XmlTools.ParseBooleanAttribute(element, "locked", false);
 			_visible = XmlTools.ParseBooleanAttribute(element, "visible", true);
 
-			_aggregationMode = XmlTools.ParseEnumAttribute<ColumnAggregationMode>(element, "aggregation", ColumnAggregationMode.NoAggregation);
+			_aggregationMode = XmlTools.ParseEnumAttribute<ColumnAggregationMode>(element, "aggregation", ColumnAggregationMode.eDisabled);
 			_formulaString = XmlTools.GetStringAttribute(element, "formula", "");
 
 			_displayWidth = XmlTools.ParseIntAttribute(element, "width", 3000);
 
 			_alignment = XmlTools.ParseEnumAttribute<System.Drawing.ContentAlignment>(element, "alignment", System.Drawing.ContentAlignment.MiddleLeft);
-			_displayMode = XmlTools.ParseEnumAttribute<ColumnDisplayMode>(element, "displayMode", ColumnDisplayMode.NumAbsolute);
+			_displayMode = XmlTools.ParseEnumAttribute<ColumnDisplayMode>(element, "displayMode", ColumnDisplayMode.eRegular);
 
 			_positiveBarColor = XmlTools.ConvertColor(element.GetAttribute("barColorPos"));
 			_negativeBarColor = XmlTools.ConvertColor(element.GetAttribute("barColorNeg"));
@@ -470,7 +470,7 @@ namespace SymeLor.GeoMarketing.Backend
 					{
 						_linkSourceLayer = null;
 						_linkRelation = null;
-						_aggregationMode = ColumnAggregationMode.NoAggregation;
+						_aggregationMode = ColumnAggregationMode.eDisabled;
 					}
 
 					if (_linkRelation != null)
@@ -523,7 +523,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			this._changePath = new object[] { _layer, this };
 
-			if (layer.MemberLayer != null && _type != ColumnType.String && _type != ColumnType.DateTime)
+			if (layer.MemberLayer != null && _type != ColumnType.String && _type != ColumnType.Pixelvalue)
 			{
 				_thisColumnBelow = layer.MemberLayer.GetColumnByID(_key) as Column;
 				this.RegisterColumnBelowEvents();
@@ -551,9 +551,9 @@ namespace SymeLor.GeoMarketing.Backend
 			_locked = prototype._locked;
 			_visible = prototype._visible;
 			// A plain division column is copied as division-with-factor.
-			if (prototype._aggregationMode == ColumnAggregationMode.OwnerColumn)
+			if (prototype._aggregationMode == ColumnAggregationMode.eDivision)
 			{
-				_aggregationMode = ColumnAggregationMode.AlternativeOwnerColumn;
+				_aggregationMode = ColumnAggregationMode.eDivisionWithFactor;
 			}
 			else
 			{
@@ -611,7 +611,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			this._changePath = new object[] { _layer, this };
 
-			if (this._layer.MemberLayer != null && this._type != ColumnType.String && _type != ColumnType.DateTime)
+			if (this._layer.MemberLayer != null && this._type != ColumnType.String && _type != ColumnType.Pixelvalue)
 			{
 				this._thisColumnBelow = this._layer.MemberLayer.GetColumnByID(this._key) as Column;
 				this.RegisterColumnBelowEvents();
@@ -653,8 +653,8 @@ namespace SymeLor.GeoMarketing.Backend
 							_minimum = decimal.MaxValue;
 							_maximum = decimal.MinValue;
 						}
-						else if (_aggregationMode == ColumnAggregationMode.OwnerColumn ||
-							_aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
+						else if (_aggregationMode == ColumnAggregationMode.eDivision ||
+							_aggregationMode == ColumnAggregationMode.eDivisionWithFactor)
 						{
 							// Division columns are filled with 0xff but keep the prototype's
 							// statistics.
@@ -723,7 +723,7 @@ namespace SymeLor.GeoMarketing.Backend
 				_linkRelation = _layer.Project.GetRelation(_linkRelationKey) as Relation;
 				if (_linkRelation == null)
 				{
-					_aggregationMode = ColumnAggregationMode.NoAggregation;
+					_aggregationMode = ColumnAggregationMode.eDisabled;
 				}
 			}
 
@@ -844,7 +844,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// clear up any relation that used to exist in the source
 				if (_linkRelationKey != null)
 				{
-					_aggregationMode = ColumnAggregationMode.NoAggregation;
+					_aggregationMode = ColumnAggregationMode.eDisabled;
 				}
 				_linkFilterFormula = null;
 				_linkFilterFormulaString = null;
@@ -867,8 +867,8 @@ namespace SymeLor.GeoMarketing.Backend
 					_lookupIndexOffset = ((Project)_layer.Project).ImportXmlDataBlock(colElement, "lookupIndex", pathQueue, source, Backend.CacheManager.BlockSize, sizeof(RGX_BlockHeader) + sizeof(ProjectBTree.TreeHeader), _layer.Key);
 				}
 
-				if (_aggregationMode == ColumnAggregationMode.OwnerColumn ||
-					_aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
+				if (_aggregationMode == ColumnAggregationMode.eDivision ||
+					_aggregationMode == ColumnAggregationMode.eDivisionWithFactor)
 				{
 					// Division columns that have an owner layer are queued so they can be
 					// reconnected once all layers exist. The attribute defaults to true.
@@ -900,8 +900,8 @@ namespace SymeLor.GeoMarketing.Backend
 			_ownerLayer = null;
 			_revertedOwnerLayer = null;
 
-			if (_aggregationMode != ColumnAggregationMode.OwnerColumn &&
-				_aggregationMode != ColumnAggregationMode.AlternativeOwnerColumn)
+			if (_aggregationMode != ColumnAggregationMode.eDivision &&
+				_aggregationMode != ColumnAggregationMode.eDivisionWithFactor)
 			{
 				return;
 			}
@@ -924,7 +924,7 @@ namespace SymeLor.GeoMarketing.Backend
 		/// </summary>
 		internal void ActivateFormula()
 		{
-			if (_aggregationMode == ColumnAggregationMode.Formula)
+			if (_aggregationMode == ColumnAggregationMode.eExpression)
 			{
 				CreateFormula(false);
 				// only register when we actually get a formula

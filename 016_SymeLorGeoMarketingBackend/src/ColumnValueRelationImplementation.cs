@@ -220,7 +220,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 		public override RelationType Type
 		{
-			get { return RelationType.ColumnValues; }
+			get { return RelationType.ColumnValue; }
 		}
 
 		internal override bool CanCloneForNewLayers { get { return true; } }

@@ -163,7 +163,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 _data.LocationGroupColumnID = XmlTools.ParseIntAttribute(element, "locationColumnId", -1);
                 // Every attribute falls back to a default when absent, so partial XML still loads.
                 // Example: a missing height gives a flat 0 and therefore straight lines.
-                _data.BoundInclusionMode = XmlTools.ParseEnumAttribute<BoundInclusionMode>(element, "boundType", BoundInclusionMode.GreaterEqAndLessThan);
+                _data.BoundInclusionMode = XmlTools.ParseEnumAttribute<BoundInclusionMode>(element, "boundType", BoundInclusionMode.DEFAULT_03);
                 _data.FormatByValue = XmlTools.ParseBooleanAttribute(element, "formatByValue", false);
                 _data.DrawObjects = XmlTools.ParseBooleanAttribute(element, "drawObjects", true);
                 _data.LengthUnit = XmlTools.ParseEnumAttribute<GeoLengthUnit>(element, "lengthUnit", GeoLengthUnit.Meter);
@@ -174,7 +174,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 if (_data.FormatByValue) {
                     List<object> values = new List<object>();
 
-                    ColumnType ct = XmlTools.ParseEnumAttribute<ColumnType>(element, "colType", ColumnType.String);
+                    ColumnType ct = XmlTools.ParseEnumAttribute<ColumnType>(element, "colType", ColumnType.Text);
 
                     // Parse XML to get value, caption, pen for each category
                     foreach (XmlElement valueElement in element.SelectNodes("value")) {
@@ -182,10 +182,10 @@ namespace SymeLor.GeoMarketing.Backend {
                             case ColumnType.Integer:
                                 values.Add(XmlTools.ParseIntAttribute(valueElement, "value", 0));
                                 break;
-                            case ColumnType.FloatingPoint:
+                            case ColumnType.Double:
                                 values.Add(XmlTools.ParseDoubleAttribute(valueElement, "value", 0.0));
                                 break;
-                            case ColumnType.String:
+                            case ColumnType.Text:
                             default:
                                 values.Add(XmlTools.GetStringAttribute(valueElement, "value", ""));
                                 break;
@@ -306,7 +306,7 @@ namespace SymeLor.GeoMarketing.Backend {
                             // For a column type not listed here, no bytes are read for the value
                             // and the slot stays null. Only the pen record is consumed.
                             switch ((ColumnType)rec.ColumnType) {
-                                case ColumnType.String:
+                                case ColumnType.Text:
                                     {
                                         int len = br.ReadInt32();
                                         _data.Values[catIdx] = System.Text.Encoding.UTF8.GetString(br.ReadBytes(len));
@@ -317,10 +317,10 @@ namespace SymeLor.GeoMarketing.Backend {
                                     break;
                                 // LongInteger values are stored as 64-bit integers. Text values
                                 // are stored as a 32-bit length prefix followed by UTF-8 bytes.
-                                case ColumnType.LongInteger:
+                                case ColumnType.SmallIntRank:
                                     _data.Values[catIdx] = br.ReadInt64();
                                     break;
-                                case ColumnType.FloatingPoint:
+                                case ColumnType.Double:
                                     _data.Values[catIdx] = br.ReadDouble();
                                     break;
                                 case ColumnType.Decimal:
@@ -521,7 +521,7 @@ namespace SymeLor.GeoMarketing.Backend {
             /// symbols stay visible over the lines.
             /// </summary>
             public void Draw(BoundingBox geoBox, DrawManager drawManager, DrawManagerBuffer dmBuffer, int safeGeoDistance, int[] sortedIndices) {
-                if (_data.DrawObjects && (_layer.Type != LayerType.Point) && _objectRenderer != null)
+                if (_data.DrawObjects && (_layer.Type != LayerType.Symbol) && _objectRenderer != null)
                     _objectRenderer.Draw(geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices);
 
                 // The line layer type is set before CacheValues and the connection drawing, so
@@ -530,7 +530,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 CacheValues();
                 Draw(drawManager, dmBuffer, sortedIndices);
 
-                if (_data.DrawObjects && (_layer.Type == LayerType.Point) && _objectRenderer != null)
+                if (_data.DrawObjects && (_layer.Type == LayerType.Symbol) && _objectRenderer != null)
                     _objectRenderer.Draw(geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices);
             }
 
@@ -701,12 +701,12 @@ namespace SymeLor.GeoMarketing.Backend {
                     // SaveTo also forces the count to 0 in that case, so the two stay in step.
                     if (col != null) {
                         switch (col.Type) {
-                            case ColumnType.String:
+                            case ColumnType.Text:
                             case ColumnType.Integer:
                                 valMemSize = 4;
                                 break;
-                            case ColumnType.LongInteger:
-                            case ColumnType.FloatingPoint:
+                            case ColumnType.SmallIntRank:
+                            case ColumnType.Double:
                             case ColumnType.DateTime:
                                 valMemSize = 8;
                                 break;
@@ -718,7 +718,7 @@ namespace SymeLor.GeoMarketing.Backend {
                                 break;
                         }
                         size += _data.Values.Length * (valMemSize + sizeof(RGX_PenDescription));
-                        if (col.Type == ColumnType.String) {
+                        if (col.Type == ColumnType.Text) {
                             for (int i = 0; i < _data.Values.Length; i++) {
                                 size += Encoding.UTF8.GetByteCount((string)_data.Values[i]);
                             }
@@ -755,7 +755,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 IColumn col = _layer.GetColumnByID(_data.LocalGroupColumnID);
                 if (col == null) {
                     rec.CategoryOrValueCount = 0;
-                    rec.ColumnType = (byte)ColumnType.String; // this only matters if CategoryOrValueCount > 0
+                    rec.ColumnType = (byte)ColumnType.Text; // this only matters if CategoryOrValueCount > 0
                 } else {
                     rec.ColumnType = (byte)col.Type;
                 }
@@ -791,7 +791,7 @@ namespace SymeLor.GeoMarketing.Backend {
                     // InvalidCastException here.
                     for (int i = 0; i < rec.CategoryOrValueCount; i++) {
                         switch ((ColumnType)rec.ColumnType) {
-                            case ColumnType.String:
+                            case ColumnType.Text:
                                 byte[] valBytes = System.Text.Encoding.UTF8.GetBytes((string)_data.Values[i]);
                                 bw.Write(valBytes.Length);
                                 bw.Write(valBytes);
@@ -799,10 +799,10 @@ namespace SymeLor.GeoMarketing.Backend {
                             case ColumnType.Integer:
                                 bw.Write((int)_data.Values[i]);
                                 break;
-                            case ColumnType.LongInteger:
+                            case ColumnType.SmallIntRank:
                                 bw.Write((long)_data.Values[i]);
                                 break;
-                            case ColumnType.FloatingPoint:
+                            case ColumnType.Double:
                                 bw.Write((double)_data.Values[i]);
                                 break;
                             case ColumnType.Decimal:
@@ -1598,7 +1598,7 @@ namespace SymeLor.GeoMarketing.Backend {
                     Column col = (Column)_layer.GetColumnByID(_data.LocalGroupColumnID);
                     // Text values, or a column that cannot be found, are left-aligned. Numeric
                     // labels are right-aligned.
-                    if (col == null || col.Type == ColumnType.String) {             // labels won't get aligned nicely for text categories
+                    if (col == null || col.Type == ColumnType.Text) {             // labels won't get aligned nicely for text categories
                         textAlign = StringAlignment.Near;
                     }
                 }
@@ -1631,7 +1631,7 @@ namespace SymeLor.GeoMarketing.Backend {
                     // Object pens are used only when objects are drawn and the layer is not a
                     // symbol layer. The brush and symbol properties below apply the same rule for
                     // point and symbol layers.
-                    if (_data.DrawObjects && (_layer.Type != LayerType.Point)) {
+                    if (_data.DrawObjects && (_layer.Type != LayerType.Symbol)) {
                         return true;
                     } else
                         return false;
@@ -1647,7 +1647,7 @@ namespace SymeLor.GeoMarketing.Backend {
             }
             public bool UsesIndividualSymbols {
                 get {
-                    if (_data.DrawObjects && (_layer.Type == LayerType.Point)) {
+                    if (_data.DrawObjects && (_layer.Type == LayerType.Symbol)) {
                         return true;
                     } else
                         return false;
@@ -1703,12 +1703,12 @@ namespace SymeLor.GeoMarketing.Backend {
                     // The column type is taken from the runtime type of the first value. Anything
                     // other than int or double is recorded as Text, so LoadData reads those values
                     // back as strings.
-                    ColumnType ct = ColumnType.String;
+                    ColumnType ct = ColumnType.Text;
                     if (_data.Values.Length > 0) {
                         if (_data.Values[0] is int)
                             ct = ColumnType.Integer;
                         else if (_data.Values[0] is double)
-                            ct = ColumnType.FloatingPoint;
+                            ct = ColumnType.Double;
                     }
                     renderer.SetAttribute("colType", ct.ToString());
 

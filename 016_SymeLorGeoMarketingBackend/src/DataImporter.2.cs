@@ -1054,7 +1054,7 @@ namespace SymeLor.GeoMarketing.Backend
                         else
                             recordPosition += 4;
                         break;
-                    case ColumnType.FloatingPoint:
+                    case ColumnType.Double:
                         recordPosition += 8;
                         break;
                 }

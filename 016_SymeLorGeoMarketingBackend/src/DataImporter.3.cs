@@ -166,9 +166,9 @@ namespace SymeLor.GeoMarketing.Backend
                     if (targetType != ColumnType.String)
                     {
                         if ((_targetColumns[i].Action == ImportAction.AddUp)
-                            || (_targetColumns[i].Action == ImportAction.Average))
+                            || (_targetColumns[i].Action == ImportAction.WeightedMean))
                         {
-                            targetType = ColumnType.FloatingPoint;
+                            targetType = ColumnType.Float;
                         }
                     }
                     bool typeChanged = false;
@@ -704,9 +704,9 @@ namespace SymeLor.GeoMarketing.Backend
                                         ((string)record[i]).Length);
                                 }
                                 break;
-                            case ColumnType.Integer:
+                            case ColumnType.Int:
                                 if ((_targetColumns[i].Action == ImportAction.AddUp)
-                                    || (_targetColumns[i].Action == ImportAction.Average))
+                                    || (_targetColumns[i].Action == ImportAction.WeightedMean))
                                 {
                                     if ((record[i] == null) || Convert.IsDBNull(record[i]))
                                     {
@@ -729,7 +729,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     }
                                 }
                                 break;
-                            case ColumnType.FloatingPoint:
+                            case ColumnType.Float:
                                 if ((record[i] == null) || Convert.IsDBNull(record[i]))
                                 {
                                     writer.Write(Double.NaN);
@@ -877,9 +877,9 @@ namespace SymeLor.GeoMarketing.Backend
                     case ColumnType.String:
                         record[i] = ReadStringFromCache(_resultDataProjectId, ref position);
                         break;
-                    case ColumnType.Integer:
+                    case ColumnType.Int:
                         if ((_targetColumns[i].Action == ImportAction.AddUp)
-                            || (_targetColumns[i].Action == ImportAction.Average))
+                            || (_targetColumns[i].Action == ImportAction.WeightedMean))
                         {
                             var number = _cacheManager.ReadDouble(_resultDataProjectId, position);
                             position += sizeof(double);
@@ -907,7 +907,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
 
                         break;
-                    case ColumnType.FloatingPoint:
+                    case ColumnType.Float:
                         var value = _cacheManager.ReadDouble(_resultDataProjectId, position);
                         position += sizeof(double);
                         if (Double.IsNaN(value))
@@ -947,9 +947,9 @@ namespace SymeLor.GeoMarketing.Backend
                     case ColumnType.String:
                         record[i] = ReadStringFromCache(_resultDataProjectId, ref position);
                         break;
-                    case ColumnType.Integer:
+                    case ColumnType.Int:
                         if ((_targetColumns[i].Action == ImportAction.AddUp)
-                            || (_targetColumns[i].Action == ImportAction.Average))
+                            || (_targetColumns[i].Action == ImportAction.WeightedMean))
                         {
                             var number = _cacheManager.ReadDouble(_resultDataProjectId, position);
                             position += sizeof(double);
@@ -977,7 +977,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
 
                         break;
-                    case ColumnType.FloatingPoint:
+                    case ColumnType.Float:
                         var value = _cacheManager.ReadDouble(_resultDataProjectId, position);
                         position += sizeof(double);
                         if (Double.IsNaN(value))
@@ -1090,7 +1090,7 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                 }
                 else if ((_targetSchema[i].Type != ColumnType.String)
-                    && (_targetColumns[i].Action == ImportAction.Average))
+                    && (_targetColumns[i].Action == ImportAction.WeightedMean))
                 {
                     if ((record[i] == null) || (Convert.IsDBNull(record[i])))
                     {
@@ -1112,7 +1112,7 @@ namespace SymeLor.GeoMarketing.Backend
                         weightSums[i] = total;
                     }
                 }
-                else if (_targetColumns[i].Action == ImportAction.Maximum)
+                else if (_targetColumns[i].Action == ImportAction.Max)
                 {
                     if ((record[i] == null) || (Convert.IsDBNull(record[i])))
                     {
@@ -1136,7 +1136,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                     }
                 }
-                else if (_targetColumns[i].Action == ImportAction.Minimum)
+                else if (_targetColumns[i].Action == ImportAction.Min)
                 {
                     if ((record[i] == null) || (Convert.IsDBNull(record[i])))
                     {
@@ -1158,7 +1158,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                     }
                 }
-                else if (_targetColumns[i].Action == ImportAction.BiggestArea)
+                else if (_targetColumns[i].Action == ImportAction.MaxTargetValue)
                 {
                     // Keeps the value from the row with the largest transfer value seen so far.
                     // That value is held in weightSums for this column, so the slot is reused here
@@ -1202,13 +1202,13 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 if ((_targetColumns[i].TargetColumn != null)
                     && !_targetColumns[i].ClearBeforeImport 
-                    && (_targetColumns[i].Action != ImportAction.Average))
+                    && (_targetColumns[i].Action != ImportAction.WeightedMean))
                 {
                     object value = _targetColumns[i].TargetColumn[unsortedIndex];
                     if ((_targetColumns[i].Action == ImportAction.AddUp)
-                        || (_targetColumns[i].Action == ImportAction.Average))
+                        || (_targetColumns[i].Action == ImportAction.WeightedMean))
                     {
-                        if (_targetSchema[i].Type == ColumnType.Integer)
+                        if (_targetSchema[i].Type == ColumnType.Int)
                         {
                             // Int columns that are summed or averaged are carried as double. The
                             // cache writes them as Double, and CombineTarget casts them to double.

@@ -136,13 +136,13 @@ namespace SymeLor.GeoMarketing.Backend
 					else
 					{
 						bool conversionFailed;
-						obj = Column.ConvertToColumnType_TypeSafe(obj, ColumnType.FloatingPoint, this._sourceSchema[matchColumnConfiguration.SourceColumnIndex].NumberFormat, true, out conversionFailed);
+						obj = Column.ConvertToColumnType_TypeSafe(obj, ColumnType.Double, this._sourceSchema[matchColumnConfiguration.SourceColumnIndex].NumberFormat, true, out conversionFailed);
 						if (conversionFailed)
 						{
 							result = false;
 							return result;
 						}
-						obj2 = Column.ConvertToColumnType_TypeSafe(obj2, ColumnType.FloatingPoint, null, true, out conversionFailed);
+						obj2 = Column.ConvertToColumnType_TypeSafe(obj2, ColumnType.Double, null, true, out conversionFailed);
 						if (conversionFailed)
 						{
 							result = false;
@@ -713,7 +713,7 @@ namespace SymeLor.GeoMarketing.Backend
 			case ColumnType.LongInteger:
 				result = typeof(long);
 				return result;
-			case ColumnType.FloatingPoint:
+			case ColumnType.Double:
 				result = typeof(double);
 				return result;
 			case ColumnType.Decimal:
@@ -737,7 +737,7 @@ namespace SymeLor.GeoMarketing.Backend
 				array[this._sourceTargetTransfer[i][1]] = ((targetLine[i] != null) ? targetLine[i] : DBNull.Value);
 				// Columns that are added or recalculated into Integer targets are coerced to int
 				// here.
-				if (this._targetColumns[i].Action == ImportAction.Average || this._targetColumns[i].Action == ImportAction.AddUp)
+				if (this._targetColumns[i].Action == ImportAction.Recalculate || this._targetColumns[i].Action == ImportAction.Add)
 				{
 					if (this._targetSchema[i].Type == ColumnType.Integer)
 					{
@@ -756,7 +756,7 @@ namespace SymeLor.GeoMarketing.Backend
 						case ColumnType.Integer:
 							array[this._sourceTargetTransfer[i][1]] = 0;
 							break;
-						case ColumnType.FloatingPoint:
+						case ColumnType.Double:
 							array[this._sourceTargetTransfer[i][1]] = 0.0;
 							break;
 						}
@@ -785,7 +785,7 @@ namespace SymeLor.GeoMarketing.Backend
 							case ColumnType.Integer:
 								array[j] = 0;
 								break;
-							case ColumnType.FloatingPoint:
+							case ColumnType.Double:
 								array[j] = 0.0;
 								break;
 							}
@@ -961,7 +961,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					switch (this._targetLayer.Type)
 					{
-					case LayerType.Point:
+					case LayerType.Symbol:
 					{
 						SymbolDescription symbol = SymbolDescription.CreateDefault();
 						dm.InitSymbols(3);
@@ -1129,7 +1129,7 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 		private unsafe void DrawObject(DrawManager dm, DrawManagerBuffer dmBuffer, Point[][] geo, int color)
 		{
-			if (this._targetLayer.Type == LayerType.Point)
+			if (this._targetLayer.Type == LayerType.Symbol)
 			{
 				// Symbols draw only their first point.
 				dm.DrawSymbol(geo[0][0], color);

@@ -375,7 +375,7 @@ namespace SymeLor.GeoMarketing.Backend
 
           // Values that do not convert to a double but are not DBNull are stored under the key -1.
           double key = -1;
-          object value = Column.ConvertToColumnType_TypeSafe(column[i], ColumnType.FloatingPoint, format, true);
+          object value = Column.ConvertToColumnType_TypeSafe(column[i], ColumnType.Real, format, true);
           if (value is double)
             key = (double)value;
 
@@ -417,7 +417,7 @@ namespace SymeLor.GeoMarketing.Backend
             break;
 
           case ColumnType.Integer:
-          case ColumnType.FloatingPoint:
+          case ColumnType.Real:
             // A number formatted as text never needs more than 32 characters, so this bounds the
             // key length of the string index.
             maxLen = 32; // enough for any number
@@ -499,7 +499,7 @@ namespace SymeLor.GeoMarketing.Backend
                 compareValue = Trim(s, _configs[0].TrimmedCharacters);
               }
 
-              o = Column.ConvertToColumnType_TypeSafe(compareValue, ColumnType.FloatingPoint, _importer.GetFormatProvider(_configs[0].SourceColumnIndex), true, out autoCorrected);
+              o = Column.ConvertToColumnType_TypeSafe(compareValue, ColumnType.Real, _importer.GetFormatProvider(_configs[0].SourceColumnIndex), true, out autoCorrected);
 
               // A value that only converts after being corrected counts as no match in this
               // lookup.
@@ -528,7 +528,7 @@ namespace SymeLor.GeoMarketing.Backend
           }
 
           // use database
-          object sqlObj = Column.ConvertToColumnType_TypeSafe(compareValue, _configs[0].CompareAsText ? ColumnType.String : ColumnType.FloatingPoint, _importer.GetFormatProvider(_configs[0].SourceColumnIndex), true);
+          object sqlObj = Column.ConvertToColumnType_TypeSafe(compareValue, _configs[0].CompareAsText ? ColumnType.String : ColumnType.Real, _importer.GetFormatProvider(_configs[0].SourceColumnIndex), true);
           if (sqlObj == null || Convert.IsDBNull(sqlObj)) return -1;
 
           int matchIndex;
@@ -604,7 +604,7 @@ namespace SymeLor.GeoMarketing.Backend
                 vOrg = Trim(sb, _configs[0].TrimmedCharacters);
               }
 
-              o = Column.ConvertToColumnType_TypeSafe(vOrg, ColumnType.FloatingPoint, _importer.GetFormatProvider(_configs[0].SourceColumnIndex), true);
+              o = Column.ConvertToColumnType_TypeSafe(vOrg, ColumnType.Real, _importer.GetFormatProvider(_configs[0].SourceColumnIndex), true);
 
               if (o == null || Convert.IsDBNull(o))
                 return new KeyValuePair<int, bool>[0];
@@ -634,7 +634,7 @@ namespace SymeLor.GeoMarketing.Backend
           object compareValue;
           try
           {
-            compareValue = Column.ConvertToColumnType_TypeSafe(row[_configs[0].SourceColumnIndex], _configs[0].CompareAsText ? ColumnType.String : ColumnType.FloatingPoint, _importer.GetFormatProvider(_configs[0].SourceColumnIndex), true);
+            compareValue = Column.ConvertToColumnType_TypeSafe(row[_configs[0].SourceColumnIndex], _configs[0].CompareAsText ? ColumnType.String : ColumnType.Real, _importer.GetFormatProvider(_configs[0].SourceColumnIndex), true);
 
             if (compareValue == null || Convert.IsDBNull(compareValue))
               return new KeyValuePair<int, bool>[0];
@@ -664,7 +664,7 @@ namespace SymeLor.GeoMarketing.Backend
           object layerValue;
           try
           {
-            layerValue = Column.ConvertToColumnType_TypeSafe(_configs[0].LayerColumn[index], _configs[0].CompareAsText ? ColumnType.String : ColumnType.FloatingPoint, _importer.GetFormatProvider(_configs[0].SourceColumnIndex), true);
+            layerValue = Column.ConvertToColumnType_TypeSafe(_configs[0].LayerColumn[index], _configs[0].CompareAsText ? ColumnType.String : ColumnType.Real, _importer.GetFormatProvider(_configs[0].SourceColumnIndex), true);
             if (layerValue == null || Convert.IsDBNull(layerValue))
               return new KeyValuePair<int, bool>[0];
           }
@@ -717,14 +717,14 @@ namespace SymeLor.GeoMarketing.Backend
           }
           // srcObject is autocorrected only if untrimmed compare has failed, not now!
 
-          srcObject = Column.ConvertToColumnType_TypeSafe(srcObject, asText ? ColumnType.String : ColumnType.FloatingPoint, _importer._sourceSchema[_configs[colIndex].SourceColumnIndex].NumberFormat, true);
+          srcObject = Column.ConvertToColumnType_TypeSafe(srcObject, asText ? ColumnType.String : ColumnType.Real, _importer._sourceSchema[_configs[colIndex].SourceColumnIndex].NumberFormat, true);
           if (srcObject == null || Convert.IsDBNull(srcObject)) { return false; }
         }
         catch (FormatException) { return false; }
 
         try
         {
-          layerObject = Column.ConvertToColumnType_TypeSafe(layerObject, asText ? ColumnType.String : ColumnType.FloatingPoint, _importer._sourceSchema[_configs[colIndex].SourceColumnIndex].NumberFormat, true);
+          layerObject = Column.ConvertToColumnType_TypeSafe(layerObject, asText ? ColumnType.String : ColumnType.Real, _importer._sourceSchema[_configs[colIndex].SourceColumnIndex].NumberFormat, true);
           if (layerObject == null || Convert.IsDBNull(layerObject)) { return false; }
         }
         catch (FormatException) { return false; }

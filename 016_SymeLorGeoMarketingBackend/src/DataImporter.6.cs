@@ -154,7 +154,7 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 // Only geo layers have polygons to test against; for any other layer type the row
                 // yields no target indices at all.
-                if (this._importer._targetLayer.Type != LayerType.Polygon)
+                if (this._importer._targetLayer.Type != LayerType.GeoLayer)
                     yield break;
                 GeocodeResult? gcr = null;
                 Geocoder.Geocoder gc = null;
@@ -349,7 +349,7 @@ namespace SymeLor.GeoMarketing.Backend
             /// </summary>
             public IEnumerable<KeyValuePair<int, bool>> GetTargetIndices(int rowIndex, object[] row, ImportMatchType? matchTypeOverride)
             {
-                if (this._importer._targetLayer.Type != LayerType.Polygon)
+                if (this._importer._targetLayer.Type != LayerType.GeoLayer)
                     yield break;
                 GeocodeResult? gcr = null;
                 Geocoder.Geocoder gc = null;
@@ -387,14 +387,14 @@ namespace SymeLor.GeoMarketing.Backend
                 gc = null;
 
                 object latO, longO;
-                latO = Column.ConvertToColumnType_TypeSafe(row[this._latitudeIndex], ColumnType.FloatingPoint, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, true);
+                latO = Column.ConvertToColumnType_TypeSafe(row[this._latitudeIndex], ColumnType.Double, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, true);
                 // Cells that cannot be converted to double, or are empty, make the row unplaceable
                 // instead of throwing.
                 if ((latO == null) || Convert.IsDBNull(latO))
                     return null;
 
                 // Longitude is converted with the latitude column's number format.
-                longO = Column.ConvertToColumnType_TypeSafe(row[this._longitudeIndex], ColumnType.FloatingPoint, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, true);
+                longO = Column.ConvertToColumnType_TypeSafe(row[this._longitudeIndex], ColumnType.Double, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, true);
                 if ((longO == null) || Convert.IsDBNull(longO))
                     return null;
 
@@ -430,7 +430,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // The validation from GetGeometry is repeated here so that each failing coordinate
                 // gets its own error. If both coordinates are bad, two errors are stored; if both
                 // are valid, none are.
-                latO = Column.ConvertToColumnType_TypeSafe(row[this._latitudeIndex], ColumnType.FloatingPoint, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, true);
+                latO = Column.ConvertToColumnType_TypeSafe(row[this._latitudeIndex], ColumnType.Double, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, true);
                 if ((latO == null) || Convert.IsDBNull(latO))
                 {
                     this._importer.StoreError(ErrorDescription.ErrorType.MatchErrorLatitude, index, this._latitudeIndex, corr_o);
@@ -445,7 +445,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 // Here the final argument is false, while GetGeometry passes true for the same
                 // conversion, so the two may treat this cell differently.
-                longO = Column.ConvertToColumnType_TypeSafe(row[this._longitudeIndex], ColumnType.FloatingPoint, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, false);
+                longO = Column.ConvertToColumnType_TypeSafe(row[this._longitudeIndex], ColumnType.Double, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, false);
                 if ((longO == null) || Convert.IsDBNull(longO))
                 {
                     this._importer.StoreError(ErrorDescription.ErrorType.MatchErrorLongitude, index, this._longitudeIndex, corr_o);
@@ -561,7 +561,7 @@ namespace SymeLor.GeoMarketing.Backend
             /// </summary>
             public IEnumerable<KeyValuePair<int, bool>> GetTargetIndices(int rowIndex, object[] row, ImportMatchType? matchTypeOverride)
             {
-                if (this._importer._targetLayer.Type != LayerType.Polygon)
+                if (this._importer._targetLayer.Type != LayerType.GeoLayer)
                     yield break;
                 GeocodeResult? gcr = null;
                 Geocoder.Geocoder gc = null;

@@ -192,7 +192,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                         }
                     }
-                    else if (_importer._targetLayer.Type == LayerType.Polygon && geometry[0].Length > 0)
+                    else if (_importer._targetLayer.Type == LayerType.Geo && geometry[0].Length > 0)
                     {
                         // geometry is a single point
                         BoundingBox bounds = new BoundingBox(geometry[0][0]);

@@ -551,7 +551,7 @@ namespace SymeLor.GeoMarketing.Backend
 								// Decimals of -1 on a Double column means "decide after import";
 								// those columns are set in the loop at the end from the imported
 								// values.
-								if (_targetSchema[i].Decimals != -1 || added.Type != ColumnType.FloatingPoint)
+								if (_targetSchema[i].Decimals != -1 || added.Type != ColumnType.Double)
 									added.DecimalPlaces = Math.Max(_targetSchema[i].Decimals, 0);
 								// A negative source index marks a special import column; it is
 								// stored in metadata so it can be recognised later.
@@ -666,7 +666,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 						for (int col = 0; col < context.ResultColumns.Length; col++)
 						{
-							if (_targetSchema[col].Decimals != -1 || context.ResultColumns[col].Type != ColumnType.FloatingPoint)
+							if (_targetSchema[col].Decimals != -1 || context.ResultColumns[col].Type != ColumnType.Double)
 								continue;
 
 							if (!context.HasDecimals[col])

@@ -374,26 +374,26 @@ namespace SymeLor.GeoMarketing.Backend
 
 			switch (_column.Type)
 			{
-				case ColumnType.String:
+				case ColumnType.STRING:
 					currentEntry = FindMatch((string)columnValue, CompareExternal_String, out exactMatch);
 					break;
-				case ColumnType.Integer:
+				case ColumnType.INTEGER:
 					int intValue = (int)columnValue;
 					currentEntry = FindMatch(&intValue, CompareExternal, out exactMatch);
 					break;
-				case ColumnType.FloatingPoint:
+				case ColumnType.FLOATINGPOINT:
 					double doubleValue = (double)columnValue;
 					currentEntry = FindMatch(&doubleValue, CompareExternal, out exactMatch);
 					break;
-				case ColumnType.LongInteger:
+				case ColumnType.LONGINTEGER:
 					long int64Value = (long)columnValue;
 					currentEntry = FindMatch(&int64Value, CompareExternal, out exactMatch);
 					break;
-				case ColumnType.Decimal:
+				case ColumnType.DECIMAL:
 					decimal decimalValue = (decimal)columnValue;
 					currentEntry = FindMatch(&decimalValue, CompareExternal, out exactMatch);
 					break;
-				case ColumnType.DateTime:
+				case ColumnType.DATETIME:
 					DateTime dateTimeValue = (DateTime)columnValue;
 					currentEntry = FindMatch(&dateTimeValue, CompareExternal, out exactMatch);
 					break;
@@ -441,7 +441,7 @@ namespace SymeLor.GeoMarketing.Backend
 						else
 							return -1;
 					case ImportMatchType.ChooseNearest:
-						if (_column.Type == ColumnType.String)
+						if (_column.Type == ColumnType.STRING)
 						{
 							throw new ArgumentException("Err_CantFindNearestOnStringColumn");
 						}
@@ -503,26 +503,26 @@ namespace SymeLor.GeoMarketing.Backend
 
 			switch (_column.Type)
 			{
-				case ColumnType.String:
+				case ColumnType.STRING:
 					CollectMatches((string)_column.ConvertToColumnType(value), matches, CompareExternal_String);
 					break;
-				case ColumnType.Integer:
+				case ColumnType.INTEGER:
 					int intKey = (int)_column.ConvertToColumnType(value);
 					CollectMatches(&intKey, matches, CompareExternal);
 					break;
-				case ColumnType.FloatingPoint:
+				case ColumnType.FLOATINGPOINT:
 					double doubleKey = (double)_column.ConvertToColumnType(value);
 					CollectMatches(&doubleKey, matches, CompareExternal);
 					break;
-				case ColumnType.LongInteger:
+				case ColumnType.LONGINTEGER:
 					long longKey = (long)_column.ConvertToColumnType(value);
 					CollectMatches(&longKey, matches, CompareExternal);
 					break;
-				case ColumnType.Decimal:
+				case ColumnType.DECIMAL:
 					decimal decimalKey = (decimal)_column.ConvertToColumnType(value);
 					CollectMatches(&decimalKey, matches, CompareExternal);
 					break;
-				case ColumnType.DateTime:
+				case ColumnType.DATETIME:
 					DateTime dateTimeKey = (DateTime)_column.ConvertToColumnType(value);
 					CollectMatches(&dateTimeKey, matches, CompareExternal);
 					break;
@@ -585,27 +585,27 @@ namespace SymeLor.GeoMarketing.Backend
 			else
 				switch (_column.Type)
 				{
-					case ColumnType.Integer:
+					case ColumnType.INTEGER:
 						result = _column.GetInteger(aInt32Value).CompareTo(_column.GetInteger(bInt32Value));
 						break;
 
-					case ColumnType.FloatingPoint:
+					case ColumnType.FLOATINGPOINT:
 						result = _column.GetFloatingPoint(aInt32Value).CompareTo(_column.GetFloatingPoint(bInt32Value));
 						break;
 
-					case ColumnType.String:
+					case ColumnType.STRING:
 						result = _column.GetString(aInt32Value).CompareTo(_column.GetString(bInt32Value));
 						break;
 
-					case ColumnType.LongInteger:
+					case ColumnType.LONGINTEGER:
 						result = _column.GetLongInteger(aInt32Value).CompareTo(_column.GetLongInteger(bInt32Value));
 						break;
 
-					case ColumnType.Decimal:
+					case ColumnType.DECIMAL:
 						result = _column.GetDecimal(aInt32Value).CompareTo(_column.GetDecimal(bInt32Value));
 						break;
 
-					case ColumnType.DateTime:
+					case ColumnType.DATETIME:
 						result = _column.GetDateTime(aInt32Value).CompareTo(_column.GetDateTime(bInt32Value));
 						break;
 

@@ -443,18 +443,18 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					case EventType.NameChanged:
 						if (sender is Column)
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.MetadataChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Metadata] = null;
 						else if (sender is MapItemGroup)
-							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.MapLayerGroupsChanged] = null;
+							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.Children] = null;
 						break;
 						
 					case EventType.MetadataChanged:
 						if (sender is Layer)
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.MetadataChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Metadata] = null;
 						else if (sender is Layout)
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutChangeTypes.MetadataChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutChangeTypes.Metadata] = null;
 						else if (sender is Column)
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.MetadataChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Attributes] = null;
 						break;
 					
 					case EventType.ObjectsChanged:
@@ -463,67 +463,67 @@ namespace SymeLor.GeoMarketing.Backend
 							var range = (ObjectRange)pair.Value;
 							// The range is recorded by key here, whereas the other range cases
 							// record sorted indices.
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.RowsChanged] = new object[] { range.FromKey, range.ToKey };
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Objects] = new object[] { range.FromKey, range.ToKey };
 						}
 						break;
 
 					case EventType.ColumnsChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.ColumnsChanged] = pair.Value;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Columns] = pair.Value;
 						}
 						break;
 
 					case EventType.ColumnOrderChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.ColumnOrderChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.ColumnOrder] = null;
 						}
 						break;
 
 					case EventType.SegmentationChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.SegmentationChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Segmentation] = null;
 						}
 						break;
 
 					case EventType.SortOrderChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.SortOrderChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Sorting] = null;
 						}
 						break;
 
 					case EventType.IdColumnChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.IDColumnChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Ids] = null;
 						}
 						break;
 
 					case EventType.CentroidChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.GeoObjectsChanged] = ((ObjectRange)(pair.Value)).SortedRange;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Geometry] = ((ObjectRange)(pair.Value)).SortedRange;
 						}
 						break;
 
 					case EventType.GeometryChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.GeoObjectsChanged] = ((ObjectRange)(pair.Value)).SortedRange;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Geometry] = ((ObjectRange)(pair.Value)).SortedRange;
 						}
 						else if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.DataChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Attributes] = null;
 						}
 						break;
 
 					case EventType.DistrictLocksChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.DistrictLocksChanged] = ((ObjectRange)(pair.Value)).SortedRange;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.DistrictLocks] = ((ObjectRange)(pair.Value)).SortedRange;
 						}
 						break;
 						
@@ -535,17 +535,17 @@ namespace SymeLor.GeoMarketing.Backend
 							// column and its layer. Every other column only reports changed data.
 							if (col.IsOwnerColumn || col.IsAlternativeOwnerColumn)
 							{
-								GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.OwnerStatusChanged] = null;
+								GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.OwnerColumnIsAggregate] = null;
 
 								var layer = col.OwnerLayer as Layer;
 								if (layer != null)
 								{
-									GetChangeTable(globalTable, layer.ChangePath)[LayerChangeTypes.OwnerStatusChanged] = null;
+									GetChangeTable(globalTable, layer.ChangePath)[LayerChangeTypes.OwnerColumnIsAggregate] = null;
 								}
 							}
 							else
 							{
-								GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Unspecified] = null;
+								GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Data] = null;
 							}
 						}
 						break;
@@ -553,81 +553,81 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.DecimalsChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.DecimalsChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.DecimalPlaces] = null;
 						}
 						break;
 
 					case EventType.SeparatorChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.SeparatorChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.ThousandsSeparator] = null;
 						}
 						break;
 
 					case EventType.PositiveBarColorChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.PositiveBarColorChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.PositiveBarColor] = null;
 						}
 						break;
 
 					case EventType.NegativeBarColorChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.NegativeBarColorChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.NegativeBarColor] = null;
 						}
 						break;
 
 					case EventType.DisplayModeChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.DisplayModeChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.DisplayMode] = null;
 						}
 						break;
 
 					case EventType.WidthChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.DisplayWidthChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Width] = null;
 						}
 						break;
 
 					case EventType.LengthChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.LengthChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Length] = null;
 						}
 						break;
 
 					case EventType.LockedChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.LockedChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Locked] = null;
 						}
 						break;
 
 					case EventType.MultilineChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.MultilineChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Multiline] = null;
 						}
 						break;
 
 					case EventType.AlignmentChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.AlignmentChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Alignment] = null;
 						}
 						else if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.AlignmentChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Alignment] = null;
 						}
 						else if (sender is IBackendRenderer)
 						{
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
 							}
 						}
 						break;
@@ -635,35 +635,35 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.PrefixChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.PrefixChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Prefix] = null;
 						}
 						break;
 
 					case EventType.SuffixChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.SuffixChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Suffix] = null;
 						}
 						break;
 
 					case EventType.NullableChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.NullableChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Nullable] = null;
 						}
 						break;
 
 					case EventType.IndexedChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.IndexedChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Indexed] = null;
 						}
 						break;
 
 					case EventType.TypeChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.TypeChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Type] = null;
 						}
 						break;
 
@@ -681,12 +681,12 @@ namespace SymeLor.GeoMarketing.Backend
 							// Merges with a range already recorded for this layer: for example,
 							// rows 5..9 followed by rows 2..6 leave 2..9. The stored entry must be
 							// an object[] of two boxed ints, as built below.
-							if (table.ContainsKey(LayerChangeTypes.DataChanged))
+							if (table.ContainsKey(LayerChangeTypes.Column))
 							{
-								range[0] = Math.Min(pairData.FromSorted, (int)((object[])(table[LayerChangeTypes.DataChanged]))[0]);
-								range[1] = Math.Max(pairData.ToSorted, (int)((object[])(table[LayerChangeTypes.DataChanged]))[1]);
+								range[0] = Math.Min(pairData.FromSorted, (int)((object[])(table[LayerChangeTypes.Column]))[0]);
+								range[1] = Math.Max(pairData.ToSorted, (int)((object[])(table[LayerChangeTypes.Column]))[1]);
 							}
-							table[LayerChangeTypes.DataChanged] = range;
+							table[LayerChangeTypes.Column] = range;
 						}
 						break;
 
@@ -694,21 +694,21 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.MaximumChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.ExtremaChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.MinMax] = null;
 						}
 						break;
 
 					case EventType.ColumnSumChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.ColumnSumChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Sums] = null;
 						}
 						break;
 
 					case EventType.FormulaChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.FormulaChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Formula] = null;
 						}
 						break;
 
@@ -718,7 +718,7 @@ namespace SymeLor.GeoMarketing.Backend
 							var pages = (sender as Section).GetPages();
 							foreach (Page page in pages)
 							{
-								GetChangeTable(globalTable, page.ChangePath)[PageChangeTypes.SizeChanged] = null;
+								GetChangeTable(globalTable, page.ChangePath)[PageChangeTypes.Size] = null;
 							}
 						}
 						break;
@@ -726,43 +726,43 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.ChildrenChanged:
 						if (sender is Page)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[PageChangeTypes.ChildrenChanged] = pair.Value;
+							GetChangeTable(globalTable, sender.ChangePath)[PageChangeTypes.Elements] = pair.Value;
 						}
 						else if (sender is GroupElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.DataChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Attributes] = null;
 						}
 						else if (sender is MapItemGroup)
 						{
-							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.MapLayerGroupsChanged] = null;
+							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.Children] = null;
 						}
 						break;
 
 					case EventType.SizeOrPositionChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.SizeOrPositionChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Parent] = null;
 						}
 						break;
 
 					case EventType.ZOrderChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, ((Layout)(sender as LayoutElement).Layout).ChangePath)[LayoutChangeTypes.ChildrenOrderChanged] = null;
+							GetChangeTable(globalTable, ((Layout)(sender as LayoutElement).Layout).ChangePath)[LayoutChangeTypes.ZOrder] = null;
 						}
 						break;
 
 					case EventType.PenChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.PenChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Pen] = null;
 						}
 						else if (sender is IBackendRenderer)
 						{
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
 							}
 						}
 						break;
@@ -770,14 +770,14 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.BrushChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.BrushChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Brush] = null;
 						}
 						else if (sender is IBackendRenderer)
 						{
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
 							}
 						}
 						break;
@@ -788,7 +788,7 @@ namespace SymeLor.GeoMarketing.Backend
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
 							}
 						}
 						break;
@@ -796,14 +796,14 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.ShadowChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.ShadowChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Shadow] = null;
 						}
 						else if (sender is IBackendRenderer)
 						{
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
 							}
 						}
 						break;
@@ -811,20 +811,20 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.FontChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.FontChanged] = null;
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.FontChanged] = null;
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.FontChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Font] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.BoldFlag] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.ItalicFlag] = null;
 						}
 						else if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.FontChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Font] = null;
 						}
 						else if (sender is IBackendRenderer)
 						{
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
 							}
 						}
 						break;
@@ -832,42 +832,42 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.RoundnessChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.RoundnessChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Corners] = null;
 						}
 						break;
 
 					case EventType.ImageChanged:
 						if (sender is ImageElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.DataChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Attributes] = null;
 						}
 						break;
 
 					case EventType.ColorsChanged:
 						if (sender is ImageElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.TransparencyChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Colors] = null;
 						}
 						break;
 
 					case EventType.TextChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.DataChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Attributes] = null;
 						}
 						break;
 
 					case EventType.HeadingLevelChanged:
 						if (sender is TextElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.DataChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Attributes] = null;
 						}
 						break;
 
 					case EventType.LinkChanged:
 						if (sender is LayoutElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.LinkChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.PageLinkColumn] = null;
 						}
 						break;
 
@@ -878,161 +878,161 @@ namespace SymeLor.GeoMarketing.Backend
 						}
 						else if (sender is MapItemGroup)
 						{
-							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.MapLayerGroupsChanged] = null;
+							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.Children] = null;
 						}
 						break;
 
 					case EventType.MapMixinsChanged:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapMixinsChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapMixins] = null;
 						}
 						else if (sender is MapItemGroup)
 						{
-							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.MapLayerGroupsChanged] = null;
+							GetChangeTable(globalTable, ((Map)(sender as MapItemGroup).Map).ChangePath)[LayoutElementChangeTypes.Children] = null;
 						}
 						break;
 						
 					case EventType.MapItemMoved:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapLayerOrderChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapItem] = null;
 						}
 						break;
 
 					case EventType.ProjectionChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.DefaultProjectionChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Projection] = null;
 						}
 						else if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapViewChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapProjection] = null;
 						}
 						break;
 
 					case EventType.PerspectiveChanged:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapViewChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapProjection] = null;
 						}
 						break;
 
 					case EventType.BookmarksChanged:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapBookmarksChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Bookmarks] = null;
 						}
 						break;
 
 					case EventType.NorthArrowChanged:
 						if (sender is NorthArrowElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.NorthArrowChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.AdditionalAttributes] = null;
 						}
 						break;
 
 					case EventType.ScaleBarChanged:
 						if (sender is MapScaleElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapScaleChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.AdditionalAttributes2] = null;
 						}
 						break;
 
 					case EventType.GridChanged:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.GridChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Grid] = null;
 						}
 						break;
 
 					case EventType.ScaleFactorChanged:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapScaleFactorChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.ScaleFactor] = null;
 						}
 						break;
 
 					case EventType.MapViewChanged:
 						if (sender is Map)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapViewChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.MapView] = null;
 						}
 						break;
 
 					case EventType.VisibilityChanged:
 						if (sender is Column)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.VisibilityChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[ColumnChangeTypes.Visibility] = null;
 						}
 						else if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.VisibilityChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.Visibility] = null;
 						}
 						else if (sender is MapMixin)
 						{
-							GetChangeTable(globalTable, ((Map)(sender as MapMixin).Map).ChangePath)[LayoutElementChangeTypes.MapMixinsChanged] = null;
+							GetChangeTable(globalTable, ((Map)(sender as MapMixin).Map).ChangePath)[LayoutElementChangeTypes.MapMixins] = null;
 						}
 						break;
 
 					case EventType.ObjectVisibilityChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.ObjectVisibilityChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.ObjectVisibility] = null;
 						}
 						else if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.ObjectVisibilityChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.ObjectVisibility] = null;
 						}
 						break;
 
 					case EventType.RenderersChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.DefaultRenderersChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.Renderers] = null;
 						}
 						else if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.AttachedRenderers] = null;
 						}
 						break;
 
 					case EventType.ActiveRendererChanged:
 						if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.ActiveRendererChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.ActiveRenderer] = null;
 						}
 						break;
 
 					case EventType.LabelRendererChanged:
 						if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.AttachedRenderers] = null;
 						}
 						break;
 
 					case EventType.VisibilityBoundsChanged:
 						if (sender is Layer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.VisibilityBoundsChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayerChangeTypes.VisibilityBounds] = null;
 						}
 						else if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.VisibilityBoundsChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.VisibilityBounds] = null;
 						}
 						break;
 
 					case EventType.AnchorsChanged:
 						if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.Renderers] = null;
 						}
 						else if (sender is IBackendRenderer)
 						{
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
 							}
 						}
 						break;
@@ -1043,14 +1043,14 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.FontFixationChanged:
 						if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.Renderers] = null;
 						}
 						break;
 
 					case EventType.QuickinfoChanged:
 						if (sender is MapLayer)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.QuickinfoChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[MapLayerChangeTypes.Quickinfo] = null;
 						}
 						break;
 
@@ -1065,7 +1065,7 @@ namespace SymeLor.GeoMarketing.Backend
 							var mapLayer = (sender as IBackendRenderer).MapLayer as MapLayer;
 							if (mapLayer != null)
 							{
-								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.RenderersChanged] = null;
+								GetChangeTable(globalTable, mapLayer.ChangePath)[MapLayerChangeTypes.Renderers] = null;
 							}
 						}
 						break;
@@ -1073,7 +1073,7 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.SlidesChanged:
 						if (sender is SlideShow)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[SlideShowChangeTypes.SlidesChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[SlideShowChangeTypes.Slides] = null;
 						}
 						break;
 						
@@ -1081,14 +1081,14 @@ namespace SymeLor.GeoMarketing.Backend
 						if (sender is Layout)
 						{
 							var pages = pair.Value;
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutChangeTypes.PagesChanged] = pages;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutChangeTypes.Pages] = pages;
 						}
 						break;
 						
 					case EventType.SectionsChanged:
 						if (sender is Layout)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutChangeTypes.SectionsChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutChangeTypes.Sections] = null;
 						}
 						break;
 
@@ -1101,7 +1101,7 @@ namespace SymeLor.GeoMarketing.Backend
 							// nothing, and a value that is not an object[] throws.
 							if (range != null && ((object[])range).Length > 1)
 							{
-								GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.DataChanged] = null;
+								GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Attributes] = null;
 							}
 						}
 						break;
@@ -1109,17 +1109,17 @@ namespace SymeLor.GeoMarketing.Backend
 					case EventType.ContentChanged:
 						if (sender is TableElement || sender is ChartElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.LayoutChartOrTableContentChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.TableContent] = null;
 						}
 						break;
 						
 					case EventType.TableFormatChanged:
 						if (sender is TableElement)
 						{
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.FontChanged] = null;
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.ShadowChanged] = null;
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.BrushChanged] = null;
-							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.PenChanged] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Font] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Shadow] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Brush] = null;
+							GetChangeTable(globalTable, sender.ChangePath)[LayoutElementChangeTypes.Pen] = null;
 						}
 						break;
 				}
@@ -1400,7 +1400,9 @@ namespace SymeLor.GeoMarketing.Backend
 			SlidesChanged,
 			RelationChanged_FromSide,
 			RelationChanged_ToSide,
-			RelationInvalidateCache
+			RelationInvalidateCache,
+			// Other versions' names of these values, which the first commit's lines use:
+			ObjectAggregated = MemberObjectsChanged
 		}
 	}
 }

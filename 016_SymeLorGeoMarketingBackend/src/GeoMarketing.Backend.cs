@@ -410,7 +410,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     // destination is assigned the start point whose wave reached
                                     // it first.
                                     int startPointNumber = top.Value.Key.StartPointNumber;
-                                    vertices[b] = AssembleRoute(spt, startSnaps[startPointNumber].Value, geoFrom[startPointNumber], endSnaps[b].Value, geoTo[b], routingIndices, layers, exactRouteCoords, direction, (profile.Type == SpeedProfileType.Pedestrian));
+                                    vertices[b] = AssembleRoute(spt, startSnaps[startPointNumber].Value, geoFrom[startPointNumber], endSnaps[b].Value, geoTo[b], routingIndices, layers, exactRouteCoords, direction, (profile.Type == SpeedProfileType.automatic));
                                     result[b] = top.Key.RealDistance;
                                     otherResult[b] = top.Key.OtherDistance;
                                     startPointNumbers[b] = startPointNumber;

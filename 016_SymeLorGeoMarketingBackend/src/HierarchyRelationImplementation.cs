@@ -181,7 +181,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 		public override RelationType Type
 		{
-			get { return RelationType.AggregationHierarchy; }
+			get { return RelationType.Hierarchy; }
 		}
 
 		internal override bool CanCloneForNewLayers { get { return true; } }

@@ -103,13 +103,13 @@ namespace SymeLor.GeoMarketing.Backend
             if (_locationAttractivityColumn != null)
             {
                 ColumnType type = _locationAttractivityColumn.Type;
-                if (type != ColumnType.Integer && type != ColumnType.FloatingPoint && type != ColumnType.FloatingPoint)
+                if (type != ColumnType.Int && type != ColumnType.Single && type != ColumnType.Double)
                 {
                     return false;
                 }
             }
 
-            if (_potentialColumn.Type != ColumnType.Integer && _potentialColumn.Type != ColumnType.FloatingPoint && _potentialColumn.Type != ColumnType.FloatingPoint)
+            if (_potentialColumn.Type != ColumnType.Int && _potentialColumn.Type != ColumnType.Single && _potentialColumn.Type != ColumnType.Double)
             {
                 return false;
             }
@@ -677,7 +677,7 @@ namespace SymeLor.GeoMarketing.Backend
                 tr.DisableRollback();
 
                 // The layer gets a unique name, while the legend keeps the requested one.
-                result = (Layer)_locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Point, _layerTargetFolder);
+                result = (Layer)_locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Points, _layerTargetFolder);
 
                 if (result.Metadata != null)
                 {
@@ -769,7 +769,7 @@ namespace SymeLor.GeoMarketing.Backend
                     Column theColumn = (Column)result.AddColumn(
                             result.ColumnCount,
                             columnNamePrefixTemplate + "Zone",
-                            ColumnType.FloatingPoint,
+                            ColumnType.Single,
                             0);
                     newColumns.Add(theColumn);
 
@@ -787,7 +787,7 @@ namespace SymeLor.GeoMarketing.Backend
                             Column theColumn = (Column)result.AddColumn(
                                     result.ColumnCount,
                                     _allPotentialColumns[i].Name,
-                                    ColumnType.FloatingPoint,
+                                    ColumnType.Single,
                                     0);
                             newColumns.Add(theColumn);
 

@@ -32,10 +32,10 @@ namespace SymeLor.GeoMarketing.Backend
                 
                 // CreateUniqueName is used so the new layer does not collide with an existing
                 // member name.
-                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Polygon, _layerTargetFolder);
+                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Normal, _layerTargetFolder);
                 createdLayer.DefaultProjection = projection;
-                ((IProjectMember)createdLayer).Metadata["LayerDomain"] = LayerDomain.User.ToString();
-                ((IProjectMember)createdLayer).Metadata["LayerSubtype"] = DomainSubtype_User.Other.ToString();
+                ((IProjectMember)createdLayer).Metadata["LayerDomain"] = LayerDomain.Count.ToString();
+                ((IProjectMember)createdLayer).Metadata["LayerSubtype"] = DomainSubtype_User.UP.ToString();
 
                 // When FocusedUnsortedIndices is null, every location is routed; otherwise only
                 // the focused ones are. Each scenario and scope has its own completion flag, so
@@ -136,11 +136,11 @@ namespace SymeLor.GeoMarketing.Backend
                     // layer for every kept edge. The source layer's size is added once per edge,
                     // not once per layer.
                     createdLayer.AllocationHint(relevantResult.Count, -1, sizeof(RGX_BlockHeader) + geoSize, -1);
-                    Column covColumn = (Column)createdLayer.AddColumn(createdLayer.ColumnCount, coverageColumnName, ColumnType.FloatingPoint, 0);
+                    Column covColumn = (Column)createdLayer.AddColumn(createdLayer.ColumnCount, coverageColumnName, ColumnType.Double, 0);
                     var potCols = new Column[_allPotentialColumns.Length];
                     for (int i = 0; i < _allPotentialColumns.Length; i++)
                     {
-                        if (_allPotentialColumns[i] != null) potCols[i] = (Column)createdLayer.AddColumn(createdLayer.ColumnCount, _allPotentialColumns[i].Name, ColumnType.FloatingPoint, -1);
+                        if (_allPotentialColumns[i] != null) potCols[i] = (Column)createdLayer.AddColumn(createdLayer.ColumnCount, _allPotentialColumns[i].Name, ColumnType.Double, -1);
                     }
                     coverageColumn = covColumn;
                     int internalOffset = sizeof(RGX_BlockHeader);
@@ -226,7 +226,7 @@ namespace SymeLor.GeoMarketing.Backend
                 _locationLayer.ReadLock(ta);
                 ta.DisableRollback();
 
-                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Polygon, _layerTargetFolder);
+                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Normal, _layerTargetFolder);
                 createdLayer.DefaultProjection = projection;
 
                 if (FocusedUnsortedIndices == null)
@@ -426,7 +426,7 @@ namespace SymeLor.GeoMarketing.Backend
                 _locationLayer.ReadLock(ta);
                 ta.DisableRollback();
 
-                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Polygon, _layerTargetFolder);
+                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Normal, _layerTargetFolder);
                 createdLayer.DefaultProjection = projection;
 
                 if (FocusedUnsortedIndices == null)

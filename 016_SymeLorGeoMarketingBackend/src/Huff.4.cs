@@ -33,9 +33,9 @@ namespace SymeLor.GeoMarketing.Backend {
                 // create the target layer
                 createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), Shared.LayerType.Point, _layerTargetFolder) as Layer;
                 createdLayer.DefaultProjection = projection;
-                marketShareColumn = createdLayer.AddColumn(createdLayer.ColumnCount, probabilityColumnName, Shared.ColumnType.FloatingPoint, -1) as Column;
-                Column completePotentialColumn = createdLayer.AddColumn(createdLayer.ColumnCount, completePotentialColumnName, Shared.ColumnType.FloatingPoint, -1) as Column;
-                allocatedPotentialColumn = createdLayer.AddColumn(createdLayer.ColumnCount, allocatedPotentialColumnName, Shared.ColumnType.FloatingPoint, -1) as Column;
+                marketShareColumn = createdLayer.AddColumn(createdLayer.ColumnCount, probabilityColumnName, Shared.ColumnType.Double, -1) as Column;
+                Column completePotentialColumn = createdLayer.AddColumn(createdLayer.ColumnCount, completePotentialColumnName, Shared.ColumnType.Double, -1) as Column;
+                allocatedPotentialColumn = createdLayer.AddColumn(createdLayer.ColumnCount, allocatedPotentialColumnName, Shared.ColumnType.Double, -1) as Column;
 
                 // calculate potential
                 if (useWhatIfScenario) {

@@ -331,7 +331,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 				createdLayer = (Layer)_locationLayer.Project.CreateLayer(layerName, LayerType.Point, _layerTargetFolder);
 				createdLayer.DefaultProjection = projection;
-				marketShareColumn = (Column)createdLayer.AddColumn(createdLayer.ColumnCount, probabilityChangeColumnName, ColumnType.FloatingPoint, -1);
+				marketShareColumn = (Column)createdLayer.AddColumn(createdLayer.ColumnCount, probabilityChangeColumnName, ColumnType.Double, -1);
 
 				InitPotentialBinding(outerProgress);
 
@@ -470,7 +470,7 @@ namespace SymeLor.GeoMarketing.Backend
 				Column reallocationTargetToColumn = (Column)layer.AddColumn(layer.ColumnCount, destColumnName, ColumnType.String, _locationLayer.IDColumn.Length);
 				reallocationTargetToColumnID = reallocationTargetToColumn.ColumnID;
 
-				Column reallocationTargetFlowColumn = (Column)layer.AddColumn(layer.ColumnCount, flowColumnName, ColumnType.FloatingPoint, -1);
+				Column reallocationTargetFlowColumn = (Column)layer.AddColumn(layer.ColumnCount, flowColumnName, ColumnType.Double, -1);
 				reallocationTargetFlowColumnIDs = new[] { reallocationTargetFlowColumn.ColumnID };
 
 
@@ -595,7 +595,7 @@ namespace SymeLor.GeoMarketing.Backend
 				Column reallocationSourceToColumn = (Column)layer.AddColumn(layer.ColumnCount, destColumnName, ColumnType.String, _locationLayer.IDColumn.Length);
 				reallocationSourceToColumnID = reallocationSourceToColumn.ColumnID;
 
-				Column reallocationSourceFlowColumn = (Column)layer.AddColumn(layer.ColumnCount, flowColumnName, ColumnType.FloatingPoint, -1);
+				Column reallocationSourceFlowColumn = (Column)layer.AddColumn(layer.ColumnCount, flowColumnName, ColumnType.Double, -1);
 				reallocationSourceFlowColumnIDs = new[] { reallocationSourceFlowColumn.ColumnID };
 
 

@@ -50,8 +50,8 @@ namespace SymeLor.GeoMarketing.Backend
 				// call and later calls reuse them.
 				CalcReallocationFlows(outerProgress, transaction);
 
-				Column positiveFlowColumn = (Column)retVal.AddColumn(retVal.ColumnCount, positiveFlowColumnName, ColumnType.FloatingPoint, -1);
-				Column negativeFlowColumn = (Column)retVal.AddColumn(retVal.ColumnCount, negativeFlowColumnName, ColumnType.FloatingPoint, -1);
+				Column positiveFlowColumn = (Column)retVal.AddColumn(retVal.ColumnCount, positiveFlowColumnName, ColumnType.Double, -1);
+				Column negativeFlowColumn = (Column)retVal.AddColumn(retVal.ColumnCount, negativeFlowColumnName, ColumnType.Double, -1);
 				Column idColumn = (Column)retVal.IDColumn;
 
 				// The step count is the number of flow pairs, matching the one FireStep per pair

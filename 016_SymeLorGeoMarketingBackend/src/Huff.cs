@@ -283,11 +283,11 @@ namespace SymeLor.GeoMarketing.Backend {
             // Attractivity is optional. When it is present, it must be numeric, the same as the
             // potential column.
             if(_locationAttractivityColumn != null)
-                if(_locationAttractivityColumn.Type != ColumnType.FloatingPoint &&
-                    _locationAttractivityColumn.Type != ColumnType.Integer &&
+                if(_locationAttractivityColumn.Type != ColumnType.Double &&
+                    _locationAttractivityColumn.Type != ColumnType.Byte &&
                     _locationAttractivityColumn.Type != ColumnType.LongInteger) return false;
-            if(_potentialColumn.Type != ColumnType.FloatingPoint &&
-                    _potentialColumn.Type != ColumnType.Integer &&
+            if(_potentialColumn.Type != ColumnType.Double &&
+                    _potentialColumn.Type != ColumnType.Byte &&
                     _potentialColumn.Type != ColumnType.LongInteger) return false;
             if(_locationNameColumn.Type != ColumnType.String) return false;
             // At least one location is required. An empty location layer ends the run with false

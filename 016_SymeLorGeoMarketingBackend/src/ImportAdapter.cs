@@ -50,7 +50,7 @@ namespace SymeLor.GeoMarketing.Backend
 		ImportColumnConfig[] _importColumns = new ImportColumnConfig[0];
 
 		ImportColumnConfig _compareColumn =
-			new ImportColumnConfig(null, int.MinValue, null, ColumnType.String, ImportAction.Overwrite, int.MinValue, false, null);
+			new ImportColumnConfig(null, int.MinValue, null, ColumnType.Text, ImportAction.Change, int.MinValue, false, null);
 
 		int _columnReallocIndex = -1;
 
@@ -84,7 +84,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 		CachedBTree<double, int> _extendedGcCompareIndex;
 		ImportColumnConfig _extendedGcCompareColumn = new Shared.ImportColumnConfig(null, int.MinValue,
-			null, ColumnType.String, ImportAction.Overwrite, int.MinValue, false, null);
+			null, ColumnType.Text, ImportAction.Change, int.MinValue, false, null);
 		Column _updateTimestampColumnObject = null,
 			_createTimestampColumnObject = null,
 			_extendedGcCompareColumnObject = null;
@@ -118,7 +118,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this._aggregationHelperSet = null;
 
 			this._compareAsText = true;
-			this._compareColumn = new ImportColumnConfig(null, int.MinValue, null, ColumnType.String, ImportAction.Overwrite, int.MinValue, false, null);
+			this._compareColumn = new ImportColumnConfig(null, int.MinValue, null, ColumnType.Text, ImportAction.Change, int.MinValue, false, null);
 
 			this._countColumnID = -1;
 			this._addressColumnIDs = new int[0];
@@ -559,7 +559,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			switch (this._matchLayer.Type)
 			{
-				case LayerType.Point :
+				case LayerType.Sample :
 					{
 						Point sampleCoordinates = this._matchLayer.GetGeoObjectCentroid_Unsorted_Impl(matchIndex);
 						return position.Equals(sampleCoordinates);
@@ -576,7 +576,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						return false;
 					}
-				case LayerType.Polygon :
+				case LayerType.Area :
 					{
 						IGeoObject polygonObject =
 							this._matchLayer.GetGeoObject_Unsorted_Impl(matchIndex);
@@ -785,20 +785,20 @@ namespace SymeLor.GeoMarketing.Backend
 				if (this._columnObjects[ii].IsIDColumn && this._targetLayer.MemberColumn != null)
 					throw new ArgumentException("Err_CantImportIntoIDColumn");
 				if (this._columnObjects[ii].IsAggregatedFromBelow)
-					this._columnObjects[ii].AggregationMode = ColumnAggregationMode.NoAggregation;
+					this._columnObjects[ii].AggregationMode = ColumnAggregationMode.UseSpecial;
 				if (this._columnObjects[ii].UseFormula)
 					this._columnObjects[ii].UseFormula = false;
 				if (this._columnObjects[ii].IsLinkedIn)
 					this._columnObjects[ii].Unlink();
 				// Text, DateTime and owner columns cannot be summed, so any action other than
 				// AddUp (appending text) is forced to Overwrite.
-				if ((this._columnObjects[ii].Type == ColumnType.String) ||
+				if ((this._columnObjects[ii].Type == ColumnType.Text) ||
 					(this._columnObjects[ii].Type == ColumnType.DateTime) ||
 					(this._columnObjects[ii].IsOwnerColumn) ||
 					(this._columnObjects[ii].IsAlternativeOwnerColumn))
 				{
-					if (this._importColumns[ii].Action != ImportAction.AddUp)
-						this._importColumns[ii].Action = ImportAction.Overwrite;
+					if (this._importColumns[ii].Action != ImportAction.Append)
+						this._importColumns[ii].Action = ImportAction.Change;
 				}
 
 				this._columnObjects[ii].StoreAllForUndo(this._transaction);
@@ -842,7 +842,7 @@ namespace SymeLor.GeoMarketing.Backend
 					this._addressColumnObjects[ii].UseFormula = false;
 					this._addressColumnObjects[ii].Unlink();
 					if (this._addressColumnObjects[ii].IsAggregatedFromBelow)
-						this._addressColumnObjects[ii].AggregationMode = ColumnAggregationMode.NoAggregation;
+						this._addressColumnObjects[ii].AggregationMode = ColumnAggregationMode.UseSpecial;
 					if (performClear)
 						this._addressColumnObjects[ii].Clear();
 				}
@@ -859,7 +859,7 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				// Count and quality columns must be numeric. Text and DateTime columns are ignored
 				// by returning null.
-				if ((col.Type == ColumnType.String) ||
+				if ((col.Type == ColumnType.Text) ||
 					(col.Type == ColumnType.DateTime))
 				{
 					col = null;
@@ -867,7 +867,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else
 				{
 					if (col.IsAggregatedFromBelow)
-						col.AggregationMode = ColumnAggregationMode.NoAggregation;
+						col.AggregationMode = ColumnAggregationMode.UseSpecial;
 					if (col.UseFormula)
 						col.UseFormula = false;
 					if (col.IsLinkedIn)
@@ -885,7 +885,7 @@ namespace SymeLor.GeoMarketing.Backend
 			Column col = (Column)this._targetLayer.GetColumnByID(columnID);
 			if (col != null)
 			{
-				if (col.Type != ColumnType.String)
+				if (col.Type != ColumnType.Text)
 				{
 					col = null;
 				}
@@ -914,7 +914,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			if (!this._isGeocoding_XY)
 				throw new InvalidOperationException("Err_NotImporting");
-			if (this._targetLayer.Type != LayerType.Point)
+			if (this._targetLayer.Type != LayerType.Sample)
 				throw new InvalidOperationException("Err_WrongTargetLayerType");
 			return this.GeocodePoint(position, data, 2, null, null, null, 0, 0);
 		}
@@ -933,7 +933,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			if (!this._isGeocoding_Address)
 				throw new InvalidOperationException("Err_NotImporting");
-			if (this._targetLayer.Type != LayerType.Point)
+			if (this._targetLayer.Type != LayerType.Sample)
 				throw new InvalidOperationException("Err_WrongTargetLayerType");
 			int importIndex;
 			// With RepositionUpdatedObjects set, the existing-object check is left to
@@ -988,7 +988,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			if (!this._isGeocoding_Address)
 				throw new InvalidOperationException("Err_NotImporting");
-			if (this._targetLayer.Type != LayerType.Point)
+			if (this._targetLayer.Type != LayerType.Sample)
 				throw new InvalidOperationException("Err_WrongTargetLayerType");
 			if (this._extendedGeocode && !this._repositionUpdatedObjects)
 			{
@@ -1189,7 +1189,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						}
 						this._columnObjects[ii].AggregateObject(newLogicalIndex,
-							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.String, null, false),
+							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.Text, null, false),
 							this._aggregationHelperSet);
 					}
 					else
@@ -1582,7 +1582,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						}
 						this._columnObjects[ii].AggregateObject(newLogicalIndex,
-							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.String, null, false),
+							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.Text, null, false),
 							this._aggregationHelperSet);
 					}
 					else
@@ -1644,7 +1644,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			if (!this._isGeocoding_Match)
 				throw new InvalidOperationException("Err_NotImporting");
-			if (this._targetLayer.Type != LayerType.Point)
+			if (this._targetLayer.Type != LayerType.Sample)
 				throw new InvalidOperationException("Err_WrongTargetLayerType");
 
 			// Starts at -1 so that a FormatException thrown before the data loop reports column 0,
@@ -1761,7 +1761,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						}
 						this._columnObjects[ii].AggregateObject(newLogicalIndex,
-							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.String, null, false),
+							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.Text, null, false),
 							this._aggregationHelperSet);
 					}
 					else
@@ -1940,7 +1940,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						}
 						this._columnObjects[ii].AggregateObject(newLogicalIndex,
-							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.String, null, false),
+							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.Text, null, false),
 							this._aggregationHelperSet);
 					}
 					else
@@ -2038,7 +2038,7 @@ namespace SymeLor.GeoMarketing.Backend
 					// Sum values are converted to double whatever the column type is, because the
 					// later branches add them with a (double) cast.
 					if (this._importColumns[ii].Action == ImportAction.AddUp)
-						convertedData[ii] = Column.ConvertToColumnType(data[ii], ColumnType.FloatingPoint,
+						convertedData[ii] = Column.ConvertToColumnType(data[ii], ColumnType.DoubleByte,
 							FormatProvider(this._importColumns[ii].Format), true);
 					else
 						convertedData[ii] = (this._columnObjects[ii].ConvertToColumnType(data[ii],
@@ -2060,7 +2060,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						}
 						this._columnObjects[ii].AggregateObject(this._targetLayer.UnsortedIndexToSortedIndex_Impl(importIndex),
-							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.String, null, false),
+							(string)Column.ConvertToColumnType(convertedData[ii], ColumnType.Text, null, false),
 							this._aggregationHelperSet);
 					}
 					else if (this._importColumns[ii].Action == ImportAction.AddUp)
@@ -2154,7 +2154,7 @@ namespace SymeLor.GeoMarketing.Backend
 				if (this._compareAsText)
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.String,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.Text,
 						FormatProvider(this._compareColumn.Format), true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return -1;
@@ -2176,7 +2176,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.FloatingPoint,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.DoubleByte,
 						FormatProvider(this._compareColumn.Format), true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return -1;
@@ -2221,7 +2221,7 @@ namespace SymeLor.GeoMarketing.Backend
 				if (this._compareAsText)
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.String,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.Text,
 						FormatProvider(this._compareColumn.Format), true);
 					if (convertedCompareValue == null || convertedCompareValue is DBNull)
 						return -1;
@@ -2238,7 +2238,7 @@ namespace SymeLor.GeoMarketing.Backend
 					try
 					{
 						object convertedCompareValue;
-						convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.FloatingPoint,
+						convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.DoubleByte,
 							FormatProvider(this._compareColumn.Format), true);
 						if (convertedCompareValue == null || convertedCompareValue is DBNull)
 							return -1;
@@ -2268,10 +2268,10 @@ namespace SymeLor.GeoMarketing.Backend
 			int foundIndex = -1;
 			if (this._extendedGcCompareIndex != null)
 			{
-				if (this._extendedGcCompareColumnObject.Type == ColumnType.String)
+				if (this._extendedGcCompareColumnObject.Type == ColumnType.Text)
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.String,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.Text,
 						FormatProvider(this._extendedGcCompareColumn.Format), true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return -1;
@@ -2285,7 +2285,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.FloatingPoint,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.DoubleByte,
 						FormatProvider(this._extendedGcCompareColumn.Format), true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return -1;
@@ -2306,10 +2306,10 @@ namespace SymeLor.GeoMarketing.Backend
 
 			if (this._extendedGcCompareIndex != null)
 			{
-				if (this._extendedGcCompareColumnObject.Type == ColumnType.String)
+				if (this._extendedGcCompareColumnObject.Type == ColumnType.Text)
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.String,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.Text,
 						FormatProvider(this._extendedGcCompareColumn.Format), true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return;
@@ -2319,7 +2319,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else
 				{
 					object convertedCompareValue;
-					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.FloatingPoint,
+					convertedCompareValue = Column.ConvertToColumnType(compareValue, ColumnType.DoubleByte,
 						FormatProvider(this._extendedGcCompareColumn.Format), true);
 					if (convertedCompareValue == null || Convert.IsDBNull(convertedCompareValue))
 						return;
@@ -2362,7 +2362,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					// Nearest-value matching needs numeric distances, so it cannot be used on a
 					// text compare column with text comparison.
-					if (this._compareColumnObject.Type == ColumnType.String && this._compareAsText)
+					if (this._compareColumnObject.Type == ColumnType.Text && this._compareAsText)
 						throw new ArgumentException("Err_CantFindNearestOnStringColumn");
 				}
 				if (this._compareAsText)
@@ -2391,7 +2391,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// Returns null when the column's own index can serve the search; Find then falls back
 			// to Column.FindValue. forceCreation bypasses this, and the extended geocode index
 			// uses it because that index needs Insert during the run.
-			if ((!forceCreation) && column.Indexed && column.Type != ColumnType.String &&
+			if ((!forceCreation) && column.Indexed && column.Type != ColumnType.Text &&
 				(additionalMatches == null))
 				return null;
 
@@ -2416,7 +2416,7 @@ namespace SymeLor.GeoMarketing.Backend
 					{
 						// Values that cannot be converted to double are skipped, so those rows can
 						// never be matched numerically.
-						double val = (double)Column.ConvertToColumnType(column[ii], ColumnType.FloatingPoint, format, false);
+						double val = (double)Column.ConvertToColumnType(column[ii], ColumnType.DoubleByte, format, false);
 						compareIndex.Insert(val, ii);
 					}
 					catch (Exception)
@@ -2432,8 +2432,8 @@ namespace SymeLor.GeoMarketing.Backend
 						double destKey;
 						try
 						{
-							srcKey = (double)Column.ConvertToColumnType(entry.Key, ColumnType.FloatingPoint, format, false);
-							destKey = (double)Column.ConvertToColumnType(entry.Value, ColumnType.FloatingPoint, format, false);
+							srcKey = (double)Column.ConvertToColumnType(entry.Key, ColumnType.DoubleByte, format, false);
+							destKey = (double)Column.ConvertToColumnType(entry.Value, ColumnType.DoubleByte, format, false);
 						}
 						catch
 						{
@@ -2476,7 +2476,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			// Same shortcut as the numeric index, for text columns that already have an index and
 			// no additional matchings.
-			if ((!forceCreation) && column.Indexed && column.Type == ColumnType.String &&
+			if ((!forceCreation) && column.Indexed && column.Type == ColumnType.Text &&
 				(additionalMatches == null))
 				return null;
 
@@ -2485,11 +2485,11 @@ namespace SymeLor.GeoMarketing.Backend
 			int margin = 0;
 			switch (column.Type)
 			{
-				case ColumnType.String:
+				case ColumnType.Text:
 					margin = column.Length;
 					break;
 				case ColumnType.Integer:
-				case ColumnType.FloatingPoint:
+				case ColumnType.DoubleByte:
 					margin = 32;
 					break;
 			}
@@ -2557,7 +2557,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this._additionalMatchCount = 0;
 			this._transaction = this._targetLayer.StartAndGetTransaction("TA_Geocode");
 			this._targetLayer.WriteLock(this._transaction);
-			if (this._targetLayer.Type == LayerType.Point)
+			if (this._targetLayer.Type == LayerType.Sample)
 			{
 				if (this._objectCountHint < 0)
 					this._objectCountHint = 0;
@@ -2624,7 +2624,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this.SetImportTimestamp();
 			if (this._extendedGeocode)
 			{
-				if (this._extendedGcCompareColumnObject.Type == ColumnType.String)
+				if (this._extendedGcCompareColumnObject.Type == ColumnType.Text)
 					this._extendedGcCompareIndex = this.CreateStringIndex(FormatProvider(this._extendedGcCompareColumn.Format),
 						this._extendedGcCompareColumnObject, null, true);
 				else
@@ -2659,7 +2659,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this._minStreetQuality = minStreetQuality;
 			this._transaction = this._targetLayer.StartAndGetTransaction("TA_Geocode");
 			this._targetLayer.WriteLock(this._transaction);
-			if (this._targetLayer.Type == LayerType.Point)
+			if (this._targetLayer.Type == LayerType.Sample)
 			{
 				if (this._objectCountHint < 0)
 					this._objectCountHint = 0;
@@ -2714,7 +2714,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this.SetImportTimestamp();
 			if (this._extendedGeocode)
 			{
-				if (this._extendedGcCompareColumnObject.Type == ColumnType.String)
+				if (this._extendedGcCompareColumnObject.Type == ColumnType.Text)
 					this._extendedGcCompareIndex = this.CreateStringIndex(FormatProvider(this._extendedGcCompareColumn.Format),
 						this._extendedGcCompareColumnObject, null, true);
 				else
@@ -2774,14 +2774,14 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				if (this._matchType == ImportMatchType.ChooseNearest)
 				{
-					if (this._compareColumnObject.Type == ColumnType.String && this._compareAsText)
+					if (this._compareColumnObject.Type == ColumnType.Text && this._compareAsText)
 					{
 						this._targetLayer.RollbackTransaction();
 						throw new ArgumentException("Err_CantFindNearestOnStringColumn");
 					}
 				}
 			}
-			if (this._targetLayer.Type == LayerType.Point)
+			if (this._targetLayer.Type == LayerType.Sample)
 			{
 				if (this._objectCountHint < 0)
 					this._objectCountHint = 0;
@@ -2845,7 +2845,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this.SetImportTimestamp();
 			if (this._extendedGeocode)
 			{
-				if (this._extendedGcCompareColumnObject.Type == ColumnType.String)
+				if (this._extendedGcCompareColumnObject.Type == ColumnType.Text)
 					this._extendedGcCompareIndex = this.CreateStringIndex(FormatProvider(this._extendedGcCompareColumn.Format),
 						this._extendedGcCompareColumnObject, null, true);
 				else

@@ -408,7 +408,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this.WriteLock();
 			AggregationHelperSet ahs = new AggregationHelperSet(this.BaseLayer, true);
 
-			if (this.BaseLayer.Type == SymeLor.GeoMarketing.Shared.LayerType.Point)
+			if (this.BaseLayer.Type == SymeLor.GeoMarketing.Shared.LayerType.Cells)
 			{
 				if (suspendCells)
 				{
@@ -445,7 +445,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 		public void FinishMultiAggregation(object aggregationStatus)
 		{
-			if (this.BaseLayer.Type == SymeLor.GeoMarketing.Shared.LayerType.Point)
+			if (this.BaseLayer.Type == SymeLor.GeoMarketing.Shared.LayerType.Cells)
 			{
 				// Clears the flag before the rebuild, so the rebuild runs with cells no longer
 				// suspended.

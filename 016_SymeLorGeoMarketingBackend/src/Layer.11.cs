@@ -495,7 +495,7 @@ namespace SymeLor.GeoMarketing.Backend
 			Array.Copy(unsortedRows, 0, newSortOrder, 0, unsortedRows.Length);
 			// Map-position layers keep an element list in display order, and it must follow the
 			// new sort order.
-			if (Type == LayerType.Layout)
+			if (Type == LayerType.MapPositions)
 				SyncElementList(newSortOrder, ta);
 			
 			// Both blocks are saved for undo before any write. The sort index is sized by the
@@ -615,7 +615,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			// Only geo-object layers have area. Segments and other layer types return 0, as does a
 			// negative index.
-			if (_layerType != LayerType.Polygon) return 0;
+			if (_layerType != LayerType.GeoObjects) return 0;
 			if (unsortedIndex < 0) return 0;
 
 			IGeoObject g = GetGeoObject_Unsorted_Impl(unsortedIndex);
@@ -676,7 +676,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			switch(Type)
 			{
-				case LayerType.Line:
+				case LayerType.Segments:
 				{
 					// The pointer list holds one 8-byte offset per unsorted object. A negative
 					// offset means the object has no geometry, and its length is 0.
@@ -708,7 +708,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					return result;
 				}
-				case LayerType.Polygon:
+				case LayerType.GeoObjects:
 				{
 					if (Segmented)
 					{

@@ -35,10 +35,10 @@ namespace SymeLor.GeoMarketing.Backend
 
             #region Error messages
 
-            if (this.Type != LayerType.Polygon)
+            if (this.Type != LayerType.Source)
                 throw new InvalidOperationException("Err_WrongSourceLayerType");
 
-            if (targetLayer.Type != LayerType.Polygon)
+            if (targetLayer.Type != LayerType.Target)
                 throw new InvalidOperationException("Err_WrongTargetLayerType");
 
             #endregion
@@ -57,9 +57,9 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 sourceColumns[i] = (Column)this.GetColumn(adapter.ImportColumnConfigs[i].SourceColIndex);
 
-                if (adapter.ImportColumnConfigs[i].Action == ImportAction.AddUp)
+                if (adapter.ImportColumnConfigs[i].Action == ImportAction.CalcFromSource)
                     needsSourceArea = true;
-                else if (adapter.ImportColumnConfigs[i].Action == ImportAction.Average)
+                else if (adapter.ImportColumnConfigs[i].Action == ImportAction.CalcFromTarget)
                     needsTargetArea = true;
                 else if (adapter.ImportColumnConfigs[i].Action == ImportAction.BiggestArea)
                     needsMax = true;
@@ -112,21 +112,21 @@ namespace SymeLor.GeoMarketing.Backend
                     {
                         switch (adapter.ImportColumnConfigs[i].Action)
                         {
-                            case ImportAction.AddUp:
-                            case ImportAction.Average:
+                            case ImportAction.CalcFromSource:
+                            case ImportAction.CalcFromTarget:
                                 // Area shares add up from zero. Maximum and Minimum start
                                 // at negative and positive infinity so that any real source value
                                 // replaces them.
                                 resultValues[i] = (Double)0;
                                 break;
-                            case ImportAction.Overwrite:
+                            case ImportAction.Disregard:
                             case ImportAction.BiggestArea:
                                 resultValues[i] = null;
                                 break;
-                            case ImportAction.Maximum:
+                            case ImportAction.LargestPart:
                                 resultValues[i] = Double.NegativeInfinity;
                                 break;
-                            case ImportAction.Minimum:
+                            case ImportAction.SmallestPart:
                                 resultValues[i] = Double.PositiveInfinity;
                                 break;
                         }
@@ -235,7 +235,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     {
                                         switch (adapter.ImportColumnConfigs[i].Action)
                                         {
-                                            case ImportAction.AddUp:
+                                            case ImportAction.CalcFromSource:
                                                 {
                                                     Double wert = (Double)sourceColumns[i].GetValueAsDecimal (unsortedSourceIndex);
 
@@ -253,13 +253,13 @@ namespace SymeLor.GeoMarketing.Backend
                                                     resultValues[i] = (Object)(result_wert + wert);
                                                     break;
                                                 }
-                                            case ImportAction.Overwrite:
+                                            case ImportAction.Disregard:
                                                 {
                                                     //Copy source result, no change
                                                     resultValues[i] = (Object)(sourceColumns[i][unsortedSourceIndex]);
                                                     break;
                                                 }
-                                            case ImportAction.Average:
+                                            case ImportAction.CalcFromTarget:
                                                 {
                                                     Double wert = (Double)sourceColumns[i].GetValueAsDecimal(unsortedSourceIndex);
 
@@ -274,7 +274,7 @@ namespace SymeLor.GeoMarketing.Backend
                                                     resultValues[i] = (Object)(result_wert + wert);
                                                     break;
                                                 }
-                                            case ImportAction.Minimum:
+                                            case ImportAction.SmallestPart:
                                                 {
                                                     Double result_value = (Double)resultValues[i];
                                                     Double src_value = (Double)sourceColumns[i].GetValueAsDecimal(unsortedSourceIndex);
@@ -282,7 +282,7 @@ namespace SymeLor.GeoMarketing.Backend
                                                         resultValues[i] = src_value;
                                                     break;
                                                 }
-                                            case ImportAction.Maximum:
+                                            case ImportAction.LargestPart:
                                                 {
                                                     //Use highest value
                                                     Double result_value = (Double)resultValues[i];
@@ -310,7 +310,7 @@ namespace SymeLor.GeoMarketing.Backend
                     //Correct undefined
                     for (int i = 0; i < resultValues.Length; i++)
                     {
-                        if ((adapter.ImportColumnConfigs[i].Action == ImportAction.Minimum) || (adapter.ImportColumnConfigs[i].Action == ImportAction.Maximum))
+                        if ((adapter.ImportColumnConfigs[i].Action == ImportAction.SmallestPart) || (adapter.ImportColumnConfigs[i].Action == ImportAction.LargestPart))
                         {
                             // If no source supplied a value, the starting infinity is still there.
                             // It is turned into 0 so that an infinity is never imported.
@@ -376,7 +376,7 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 transferLayer[i] = (Layer)itransferLayer[i];
 
-                if ((transferLayer[i] == null) || ((transferLayer[i].Type != LayerType.Point) && (transferLayer[i].Type != LayerType.Line)))
+                if ((transferLayer[i] == null) || ((transferLayer[i].Type != LayerType.Aggregate) && (transferLayer[i].Type != LayerType.Middle)))
                     throw new InvalidOperationException("Err_WrongTransferLayerType");
             }
 
@@ -390,10 +390,10 @@ namespace SymeLor.GeoMarketing.Backend
 
             #region Error messages
 
-            if (this.Type != LayerType.Polygon)
+            if (this.Type != LayerType.Source)
                 throw new InvalidOperationException("Err_WrongSourceLayerType");
 
-            if (targetLayer.Type != LayerType.Polygon)
+            if (targetLayer.Type != LayerType.Target)
                 throw new InvalidOperationException("Err_WrongTargetLayerType");
 
             #endregion
@@ -424,10 +424,10 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 switch (adapter.ImportColumnConfigs[i].Action)
                 {
-                    case ImportAction.AddUp:
+                    case ImportAction.CalcFromSource:
                         resultValues[i] = (Decimal)0;
                         break;
-                    case ImportAction.Overwrite:
+                    case ImportAction.Disregard:
                         resultValues[i] = DBNull.Value;
                         break;
                 }
@@ -564,7 +564,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         {
                                             switch (adapter.ImportColumnConfigs[i].Action)
                                             {
-                                                case ImportAction.AddUp:
+                                                case ImportAction.CalcFromSource:
                                                     {
                                                         Decimal wert = sourceColumns[i].GetValueAsDecimal(sourceUnsortedObjectIndex);
 
@@ -583,7 +583,7 @@ namespace SymeLor.GeoMarketing.Backend
                                                         resultValues[i] = wert;
                                                         break;
                                                     }
-                                                case ImportAction.Overwrite: //Copy source result, no change
+                                                case ImportAction.Disregard: //Copy source result, no change
                                                     resultValues[i] = sourceColumns[i].GetValueAsDecimal(sourceUnsortedObjectIndex);
                                                     break;
                                             }
@@ -592,12 +592,12 @@ namespace SymeLor.GeoMarketing.Backend
                                         {
                                             switch (adapter.ImportColumnConfigs[i].Action)
                                             {
-                                                case ImportAction.AddUp:
+                                                case ImportAction.CalcFromSource:
                                                     {
                                                         resultValues[i] = 0.0m;
                                                         break;
                                                     }
-                                                case ImportAction.Overwrite:
+                                                case ImportAction.Disregard:
                                                     resultValues[i] = DBNull.Value;
                                                     break;
                                             }
@@ -655,7 +655,7 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 transferLayer[i] = (Layer)itransferLayer[i];
 
-                if ((transferLayer[i].Type != LayerType.Point) && (transferLayer[i].Type != LayerType.Line))
+                if ((transferLayer[i].Type != LayerType.Aggregate) && (transferLayer[i].Type != LayerType.Middle))
                     throw new InvalidOperationException("Err_WrongTransferLayerType");
             }
 
@@ -669,10 +669,10 @@ namespace SymeLor.GeoMarketing.Backend
 
             #region Error messages
 
-            if (this.Type != LayerType.Polygon)
+            if (this.Type != LayerType.Source)
                 throw new InvalidOperationException("Err_WrongSourceLayerType");
 
-            if (targetLayer.Type != LayerType.Polygon)
+            if (targetLayer.Type != LayerType.Target)
                 throw new InvalidOperationException("Err_WrongTargetLayerType");
 
             #endregion
@@ -779,10 +779,10 @@ namespace SymeLor.GeoMarketing.Backend
                         {
                             switch (adapter.ImportColumnConfigs[i].Action)
                             {
-                                case ImportAction.AddUp:
+                                case ImportAction.CalcFromSource:
                                     resultValues[i] = (Decimal)0;
                                     break;
-                                case ImportAction.Overwrite:
+                                case ImportAction.Disregard:
                                     resultValues[i] = DBNull.Value;
                                     break;
                             }
@@ -798,7 +798,7 @@ namespace SymeLor.GeoMarketing.Backend
                         {
                             switch (adapter.ImportColumnConfigs[i].Action)
                             {
-                                case ImportAction.AddUp:
+                                case ImportAction.CalcFromSource:
                                     {
                                         Decimal correctedValue = (Decimal)correctedValues[i];
 
@@ -815,7 +815,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         resultValues[i] = result_value + correctedValue;
                                         break;
                                     }
-                                case ImportAction.Overwrite:
+                                case ImportAction.Disregard:
                                     {
                                         //Copy source result, no change
                                         resultValues[i] = correctedValues[i];
@@ -873,7 +873,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 // When a CalcFromSource column is present, the last argument to
                 // GetMemberKeys_Transitive is false. Its meaning isn't shown.
-                if (adapter.ImportColumnConfigs[i].Action == ImportAction.AddUp)
+                if (adapter.ImportColumnConfigs[i].Action == ImportAction.CalcFromSource)
                     needsMax = true;
             }
             List<ImportResult> errors = new List<ImportResult>();

@@ -56,7 +56,7 @@ namespace SymeLor.GeoMarketing.Backend
 
       foreach (ILayer backgroundLayer in backgroundProject.Layers)
       {
-        if (backgroundLayer.Type == LayerType.Line && 
+        if (backgroundLayer.Type == LayerType.Potential && 
           backgroundLayer.Metadata.ContainsKey("LayerProvidesDataDistribution") &&
           backgroundLayer.Metadata["LayerProvidesDataDistribution"].ToLower(CultureInfo.InvariantCulture).Equals("true"))
         {
@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.Backend
           potentialLayers2[iPotentialLayer] = (Layer)potentialLayers[iPotentialLayer];
           // Only potential layers whose metadata marks them as providing data distribution were
           // collected, and each one must really be a potential layer.
-          if (potentialLayers2[iPotentialLayer].Type != LayerType.Line || potentialLayers2[iPotentialLayer] == null)
+          if (potentialLayers2[iPotentialLayer].Type != LayerType.Potential || potentialLayers2[iPotentialLayer] == null)
           {
             throw new InvalidOperationException("Err_WrongTransferLayerType");
           }
@@ -119,7 +119,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					// Info sources produce fractional shares, so every target column must be
 					// decimal.
-					if (Type == LayerType.Polygon && targetColumns2[iTargetColumn].Type != ColumnType.Decimal)
+					if (Type == LayerType.Info && targetColumns2[iTargetColumn].Type != ColumnType.Decimal)
 					{
 						throw new ArgumentException("Err_WrongTargetColumnType");
 					}
@@ -219,7 +219,7 @@ namespace SymeLor.GeoMarketing.Backend
                     sortedElements.Add(pe);
                   }
                 }
-                else if (Type == LayerType.Polygon)
+                else if (Type == LayerType.Info)
                 {
                   int[] keys = new int[1];
                   keys[0] = UnsortedIndexToKey_Impl(unsortedIndex);
@@ -603,7 +603,7 @@ namespace SymeLor.GeoMarketing.Backend
 				double dist = GeometryTools.GeoDistance(centroid, locations[i]);
 				// Containment is only tested for info layers; for other layer types only centroid
 				// distance counts.
-				if (_layerType == LayerType.Polygon && objectBox.Contains(locations[i]))
+				if (_layerType == LayerType.Info && objectBox.Contains(locations[i]))
 				{
 					IProjection currentProjection = this.DefaultProjection;
 					// The object's coordinates are projected lazily once and reused for all later

@@ -745,7 +745,7 @@ namespace SymeLor.GeoMarketing.Backend
 				throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
 			}
 
-			if (_layerType != LayerType.Polygon)
+			if (_layerType != LayerType.Undefined)
 			{
 				// error
 				throw new InvalidOperationException("Err_WrongTargetLayerType");

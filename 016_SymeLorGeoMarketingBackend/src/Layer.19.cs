@@ -70,7 +70,7 @@ namespace SymeLor.GeoMarketing.Backend
 								// Image layers export layout elements and write no renderer
 								// resources. Their per-element resources are written by
 								// PrepareExport before the marker byte.
-								if (_layerType == LayerType.Layout)
+								if (_layerType == LayerType.Image)
 								{
 									using (ObjectOrderDictionary cacheMgr = new ObjectOrderDictionary(Backend.CacheManager))
 									{
@@ -187,7 +187,7 @@ namespace SymeLor.GeoMarketing.Backend
 										// each part becomes its own single-part object. An object
 										// with two segments of 5 and 3 points is written as 2
 										// objects holding 8 points in total.
-										if (targetLayerType == LayerType.Line && _layerType == LayerType.Polygon) // write exploded to singlepart objects to map
+										if (targetLayerType == LayerType.Map && _layerType == LayerType.OutsideWorld) // write exploded to singlepart objects to map
 										{
 											if (_segmented)
 											{
@@ -237,7 +237,7 @@ namespace SymeLor.GeoMarketing.Backend
 														{
 															Point[] coords = sgo.GetSegment(ssd.Offset, ssd.Length);
 															UnboundGeoObject ugo = new UnboundGeoObject(new [] { coords }, new Point());
-															ugo.CalcCentroid(LayerType.Line);
+															ugo.CalcCentroid(LayerType.Map);
 															writer.Write(ugo.Centroid.X);
 															writer.Write(ugo.Centroid.Y);
 															writer.Write(ugo.PartCount);
@@ -313,7 +313,7 @@ namespace SymeLor.GeoMarketing.Backend
 												}
 											}
 										}
-										else if (targetLayerType == LayerType.Polygon && _layerType == LayerType.Line)
+										else if (targetLayerType == LayerType.OutsideWorld && _layerType == LayerType.Map)
 										{
 											// Map rings that are closed by a repeated first point
 											// lose that last point. A 5-point ring whose first and
@@ -475,7 +475,7 @@ namespace SymeLor.GeoMarketing.Backend
 								#endregion
 
 								#region Write out user data
-								if (_layerType == LayerType.Polygon && targetLayerType == LayerType.Line)
+								if (_layerType == LayerType.OutsideWorld && targetLayerType == LayerType.Map)
 								{
 									#region Write out user data from outside layer to map layer
 									// For segmented sources, each object's row is repeated once
@@ -515,8 +515,8 @@ namespace SymeLor.GeoMarketing.Backend
 																	switch (column.Type)
 																	{
 																		case ColumnType.Integer   : writer.Write((int) column[i]); break;
-																		case ColumnType.LongInteger    : writer.Write((long) column[i]); break;
-																		case ColumnType.FloatingPoint     : writer.Write((double) column[i]); break;
+																		case ColumnType.Bigint    : writer.Write((long) column[i]); break;
+																		case ColumnType.Float     : writer.Write((double) column[i]); break;
 																		case ColumnType.Decimal   : writer.Write((decimal) column[i]); break;
 																		// DateTime is stored as its tick count, an Int64.
 																		// Column types that are not listed write nothing.
@@ -530,8 +530,8 @@ namespace SymeLor.GeoMarketing.Backend
 																switch (column.Type)
 																{
 																	case ColumnType.Integer   : writer.Write((int) column[i]); break;
-																	case ColumnType.LongInteger    : writer.Write((long) column[i]); break;
-																	case ColumnType.FloatingPoint     : writer.Write((double) column[i]); break;
+																	case ColumnType.Bigint    : writer.Write((long) column[i]); break;
+																	case ColumnType.Float     : writer.Write((double) column[i]); break;
 																	case ColumnType.Decimal   : writer.Write((decimal) column[i]); break;
 																	case ColumnType.DateTime  : writer.Write(((DateTime) column[i]).Ticks); break;
 																	case ColumnType.String    : writer.Write((string) column[i]); break;
@@ -568,7 +568,7 @@ namespace SymeLor.GeoMarketing.Backend
 												{
 													Point[] coords = sgo.GetSegment(ssd.Offset, ssd.Length);
 													UnboundGeoObject ugo = new UnboundGeoObject(new [] { coords }, new Point());
-													ugo.CalcCentroid(LayerType.Line);
+													ugo.CalcCentroid(LayerType.Map);
 
 													//		sgo anchor
 													writer.Write(ugo.Centroid.X);
@@ -647,8 +647,8 @@ namespace SymeLor.GeoMarketing.Backend
 															switch (column.Type)
 															{
 																case ColumnType.Integer		: writer.Write((int) column[i]); break;
-																case ColumnType.LongInteger		: writer.Write((long) column[i]); break;
-																case ColumnType.FloatingPoint		: writer.Write((double) column[i]); break;
+																case ColumnType.Bigint		: writer.Write((long) column[i]); break;
+																case ColumnType.Float		: writer.Write((double) column[i]); break;
 																case ColumnType.Decimal		: writer.Write((decimal) column[i]); break;
 																case ColumnType.DateTime	: writer.Write(((DateTime) column[i]).Ticks); break;
 																case ColumnType.String		: writer.Write((string) column[i]); break;
@@ -660,8 +660,8 @@ namespace SymeLor.GeoMarketing.Backend
 														switch (column.Type)
 														{
 															case ColumnType.Integer		: writer.Write((int) column[i]); break;
-															case ColumnType.LongInteger		: writer.Write((long) column[i]); break;
-															case ColumnType.FloatingPoint		: writer.Write((double) column[i]); break;
+															case ColumnType.Bigint		: writer.Write((long) column[i]); break;
+															case ColumnType.Float		: writer.Write((double) column[i]); break;
 															case ColumnType.Decimal		: writer.Write((decimal) column[i]); break;
 															case ColumnType.DateTime	: writer.Write(((DateTime) column[i]).Ticks); break;
 															case ColumnType.String		: writer.Write((string) column[i]); break;
@@ -729,7 +729,7 @@ namespace SymeLor.GeoMarketing.Backend
 									}
 									#endregion
 								}
-								else if (targetLayerType == LayerType.Polygon && _layerType == LayerType.Line) // to outside world layer
+								else if (targetLayerType == LayerType.OutsideWorld && _layerType == LayerType.Map) // to outside world layer
 								{
 									#region Write out user data from map layer to outside layer
 									int index = exportedObjectsList.Count;
@@ -754,8 +754,8 @@ namespace SymeLor.GeoMarketing.Backend
 														switch (column.Type)
 														{
 															case ColumnType.Integer		: writer.Write((int) column[i]); break;
-															case ColumnType.LongInteger		: writer.Write((long) column[i]); break;
-															case ColumnType.FloatingPoint		: writer.Write((double) column[i]); break;
+															case ColumnType.Bigint		: writer.Write((long) column[i]); break;
+															case ColumnType.Float		: writer.Write((double) column[i]); break;
 															case ColumnType.Decimal		: writer.Write((decimal) column[i]); break;
 															case ColumnType.DateTime	: writer.Write(((DateTime) column[i]).Ticks); break;
 															case ColumnType.String		: writer.Write((string) column[i]); break;
@@ -767,8 +767,8 @@ namespace SymeLor.GeoMarketing.Backend
 													switch (column.Type)
 													{
 														case ColumnType.Integer		: writer.Write((int) column[i]); break;
-														case ColumnType.LongInteger		: writer.Write((long) column[i]); break;
-														case ColumnType.FloatingPoint		: writer.Write((double) column[i]); break;
+														case ColumnType.Bigint		: writer.Write((long) column[i]); break;
+														case ColumnType.Float		: writer.Write((double) column[i]); break;
 														case ColumnType.Decimal		: writer.Write((decimal) column[i]); break;
 														case ColumnType.DateTime	: writer.Write(((DateTime) column[i]).Ticks); break;
 														case ColumnType.String		: writer.Write((string) column[i]); break;
@@ -859,8 +859,8 @@ namespace SymeLor.GeoMarketing.Backend
 														switch (column.Type)
 														{
 															case ColumnType.Integer		: writer.Write((int) column[i]); break;
-															case ColumnType.LongInteger		: writer.Write((long) column[i]); break;
-															case ColumnType.FloatingPoint		: writer.Write((double) column[i]); break;
+															case ColumnType.Bigint		: writer.Write((long) column[i]); break;
+															case ColumnType.Float		: writer.Write((double) column[i]); break;
 															case ColumnType.Decimal		: writer.Write((decimal) column[i]); break;
 															case ColumnType.DateTime	: writer.Write(((DateTime) column[i]).Ticks); break;
 															case ColumnType.String		: writer.Write((string) column[i]); break;
@@ -872,8 +872,8 @@ namespace SymeLor.GeoMarketing.Backend
 													switch (column.Type)
 													{
 														case ColumnType.Integer		: writer.Write((int) column[i]); break;
-														case ColumnType.LongInteger		: writer.Write((long) column[i]); break;
-														case ColumnType.FloatingPoint		: writer.Write((double) column[i]); break;
+														case ColumnType.Bigint		: writer.Write((long) column[i]); break;
+														case ColumnType.Float		: writer.Write((double) column[i]); break;
 														case ColumnType.Decimal		: writer.Write((decimal) column[i]); break;
 														case ColumnType.DateTime	: writer.Write(((DateTime) column[i]).Ticks); break;
 														case ColumnType.String		: writer.Write((string) column[i]); break;
@@ -884,7 +884,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 									// Image layers get user data only. Their styles were already
 									// covered by the layout element export.
-									if(_layerType != LayerType.Layout)
+									if(_layerType != LayerType.Image)
 									{
 										int next = 2 * exportedObjectsList.Count;
 										foreach (int i in exportedObjectsList)
@@ -918,7 +918,7 @@ namespace SymeLor.GeoMarketing.Backend
 													break;
 												}
 
-												case LayerType.Line: // Map
+												case LayerType.Map: // Map
 												{
 													if (ir == null)
 														new RGX_PenDescription(PenDescription.CreateDefault()).WriteTo(writer);
@@ -927,7 +927,7 @@ namespace SymeLor.GeoMarketing.Backend
 													break;
 												}
 
-												case LayerType.Polygon: // Outside world
+												case LayerType.OutsideWorld: // Outside world
 												{
 													if (ir == null)
 													{

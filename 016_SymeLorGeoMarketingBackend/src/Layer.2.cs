@@ -45,7 +45,7 @@ namespace SymeLor.GeoMarketing.Backend
 
            // Parse the attributes
            rootNode = (XmlElement)xmlDoc.SelectSingleNode("layer");
-           _layerType = XmlTools.ParseEnumAttribute<LayerType>(rootNode, "type", LayerType.Polygon);
+           _layerType = XmlTools.ParseEnumAttribute<LayerType>(rootNode, "type", LayerType.Undefined);
            _physicalObjectCount = XmlTools.ParseIntAttribute(rootNode, "physicalCount", 0);
            _logicalObjectCount = XmlTools.ParseIntAttribute(rootNode, "logicalCount", 0);
            // The hint never drops below the stored physical count, so later column allocations
@@ -206,13 +206,13 @@ namespace SymeLor.GeoMarketing.Backend
            // Create first 2 columns
            if (withDefaultColumns)
            {
-               col = CreateDefaultColumn(ColumnAggregationMode.IDColumn, idColWidth);
+               col = CreateDefaultColumn(ColumnAggregationMode.OwnerDefinedID, idColWidth);
                col.WriteTo(writer);
                // A subtitle length of zero means no subtitle text follows.
                writer.Write((int)0);  // No subtitle
                if (type != LayerType.Layout)
                {
-                   col = CreateDefaultColumn(ColumnAggregationMode.OwnerColumn, 0);
+                   col = CreateDefaultColumn(ColumnAggregationMode.Member, 0);
                    col.WriteTo(writer);
                    writer.Write((int)0);  // No subtitle
                }
@@ -301,7 +301,7 @@ namespace SymeLor.GeoMarketing.Backend
        public Point[] GetGeoSegment(long offset, int length)
        {
            // Segment data exists only for point layers (cells) or segmented layers.
-           if (_layerType != LayerType.Point && !_segmented)
+           if (_layerType != LayerType.Boundaries && !_segmented)
                throw new InvalidOperationException();
            Point[] points = new Point[length];
            fixed (Point* p = points)
@@ -436,7 +436,7 @@ namespace SymeLor.GeoMarketing.Backend
            RGX_ColumnDescription col = new RGX_ColumnDescription();
            col.DataOffset = -1;
            string colName;
-           if (columnMode == ColumnAggregationMode.IDColumn)
+           if (columnMode == ColumnAggregationMode.OwnerDefinedID)
            {
                // Keys 1 and 2 are fixed for the default ID and owner columns. Random keys from
                // CreateColumnKey are used only for columns added later.
@@ -454,7 +454,7 @@ namespace SymeLor.GeoMarketing.Backend
            // without a terminator.
            for (int i = 0; i < 65; ++i)
                colNamePtr[i] = colName.Length > i ? colName[i] : '\0';
-           if (columnMode == ColumnAggregationMode.IDColumn)
+           if (columnMode == ColumnAggregationMode.OwnerDefinedID)
            {
                // Only the ID column honours a caller width; zero or negative falls back to 32,
                // like the owner column.

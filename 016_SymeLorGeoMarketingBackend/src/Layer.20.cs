@@ -47,7 +47,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 Dictionary<int, int> importedKeyMapping;
 
-                if (_layerType == LayerType.Table)
+                if (_layerType == LayerType.RGXLT_Logical)
                 {
                     Transaction ta = StartAndGetTransaction("TA_InsertObjects");
                     try
@@ -67,7 +67,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                             importedKeyMapping = new Dictionary<int, int>(); // view index -> key of imported resource in _project
                             ProjectResourceType nextBlockType = (ProjectResourceType)reader.ReadByte();
-                            while (nextBlockType == ProjectResourceType.EmbeddedResource)
+                            while (nextBlockType == ProjectResourceType.PRT_EMBEDDED_SYMBOL)
                             {
                                 byte resType = reader.ReadByte();
                                 int resViewIndex = reader.ReadInt32();
@@ -144,7 +144,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     {
                                         if (targetColumn.Name.Equals(MetaData_Names[MetaData_ColumnIndex]))
                                         {
-                                            if (targetColumn.Type == ColumnType.String || MetaData_Types[MetaData_ColumnIndex] != ColumnType.String)
+                                            if (targetColumn.Type == ColumnType.CT_STRING || MetaData_Types[MetaData_ColumnIndex] != ColumnType.CT_STRING)
                                             {
                                                 MetaData_Columns[MetaData_ColumnIndex] = targetColumn;
                                                 if (targetColumn.IsIDColumn)
@@ -210,22 +210,22 @@ namespace SymeLor.GeoMarketing.Backend
                                         {
                                             switch (MetaData_Types[MetaData_ColumnIndex])
                                             {
-                                                case ColumnType.String:
+                                                case ColumnType.CT_STRING:
                                                     MetaData_Value = reader.ReadString();
                                                     break;
-                                                case ColumnType.Integer:
+                                                case ColumnType.CT_INT:
                                                     MetaData_Value = reader.ReadInt32();
                                                     break;
-                                                case ColumnType.LongInteger:
+                                                case ColumnType.CT_INT64:
                                                     MetaData_Value = reader.ReadInt64();
                                                     break;
-                                                case ColumnType.FloatingPoint:
+                                                case ColumnType.CT_DOUBLE:
                                                     MetaData_Value = reader.ReadDouble();
                                                     break;
-                                                case ColumnType.Decimal:
+                                                case ColumnType.CT_DECIMAL:
                                                     MetaData_Value = reader.ReadDecimal();
                                                     break;
-                                                case ColumnType.DateTime:
+                                                case ColumnType.CT_DATETIME:
                                                     MetaData_Value = new DateTime(reader.ReadInt64());
                                                     break;
                                                 default:
@@ -297,7 +297,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                                 ProjectResourceType nextBlockType = (ProjectResourceType)reader.ReadByte();
                                 importedKeyMapping = new Dictionary<int, int>(); // view index -> key of imported resource in _project
-                                while (nextBlockType == ProjectResourceType.EmbeddedResource)
+                                while (nextBlockType == ProjectResourceType.PRT_EMBEDDED_SYMBOL)
                                 {
                                     byte resType = reader.ReadByte();
                                     int resViewIndex = reader.ReadInt32();
@@ -422,7 +422,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         {
                                             if (targetColumn.Name.Equals(MetaData_Names[MetaData_ColumnIndex]))
                                             {
-                                                if (targetColumn.Type == ColumnType.String || MetaData_Types[MetaData_ColumnIndex] != ColumnType.String)
+                                                if (targetColumn.Type == ColumnType.CT_STRING || MetaData_Types[MetaData_ColumnIndex] != ColumnType.CT_STRING)
                                                 {
                                                     MetaData_Columns[MetaData_ColumnIndex] = targetColumn;
                                                     targetColumn.StoreAllForUndo(ta);
@@ -494,22 +494,22 @@ namespace SymeLor.GeoMarketing.Backend
                                             {
                                                 switch (MetaData_Types[MetaData_ColumnIndex])
                                                 {
-                                                    case ColumnType.String:
+                                                    case ColumnType.CT_STRING:
                                                         MetaData_Value = reader.ReadString();
                                                         break;
-                                                    case ColumnType.Integer:
+                                                    case ColumnType.CT_INT:
                                                         MetaData_Value = reader.ReadInt32();
                                                         break;
-                                                    case ColumnType.LongInteger:
+                                                    case ColumnType.CT_INT64:
                                                         MetaData_Value = reader.ReadInt64();
                                                         break;
-                                                    case ColumnType.FloatingPoint:
+                                                    case ColumnType.CT_DOUBLE:
                                                         MetaData_Value = reader.ReadDouble();
                                                         break;
-                                                    case ColumnType.Decimal:
+                                                    case ColumnType.CT_DECIMAL:
                                                         MetaData_Value = reader.ReadDecimal();
                                                         break;
-                                                    case ColumnType.DateTime:
+                                                    case ColumnType.CT_DATETIME:
                                                         MetaData_Value = new DateTime(reader.ReadInt64());
                                                         break;
                                                     default:
@@ -544,25 +544,25 @@ namespace SymeLor.GeoMarketing.Backend
                                         RGX_PenDescription rgxpen;
                                         switch (_layerType)
                                         {
-                                            case LayerType.Point:
+                                            case LayerType.RGXLT_Symbol:
                                                 RGX_SymbolDescription rgxsym = RGX_SymbolDescription.ReadFrom(reader);
                                                 SymbolDescription sym = rgxsym.ToSymbolDescription();
                                                 int key = Tools.GetIntKey(sym.SymbolKey);
                                                 int resourceIndexInFile = importedKeyMapping[key];
-                                                sym.SymbolKey = Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, resourceIndexInFile);
+                                                sym.SymbolKey = Tools.CreateResourceKey(ProjectResourceType.PRT_EMBEDDED_SYMBOL, resourceIndexInFile);
                                                 int symbolIndex = symbols.IndexOf(sym);
                                                 if (symbolIndex >= 0) { importFormatData.SymbolIndex = symbolIndex; }
                                                 else { importFormatData.SymbolIndex = symbols.Count; symbols.Add(sym); }
 
                                                 break;
-                                            case LayerType.Line:
+                                            case LayerType.RGXLT_Line:
                                                 rgxpen = RGX_PenDescription.ReadFrom(reader);
                                                 PenDescription pen = rgxpen.ToPenDescription();
                                                 int penIndex = pens.IndexOf(pen);
                                                 if (penIndex >= 0) { importFormatData.PenIndex = penIndex; }
                                                 else { importFormatData.PenIndex = pens.Count; pens.Add(pen); }
                                                 break;
-                                            case LayerType.Polygon:
+                                            case LayerType.RGXLT_Region:
                                                 RGX_BrushDescription rgxbrush = RGX_BrushDescription.ReadFrom(reader);
                                                 BrushDescription brush = rgxbrush.ToBrushDescription();
                                                 int brushIndex = brushes.IndexOf(brush);

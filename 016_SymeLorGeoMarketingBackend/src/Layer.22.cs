@@ -236,7 +236,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // Layers that are missing or not line layers are skipped, but their index still
                 // occupies a slot in the result keys.
                 if (lineLayer != null
-                  && lineLayer.Type == LayerType.Line)
+                  && lineLayer.Type == LayerType.LineLayer)
                 {
                   lineLayer.ReadLock(transaction);
                   if (!lineLayer._extendedDataCached)

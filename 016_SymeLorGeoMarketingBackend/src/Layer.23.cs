@@ -100,7 +100,7 @@ namespace SymeLor.GeoMarketing.Backend {
                         // GeoCoding layers address centroids by sorted index, so the unsorted
                         // index is mapped first. Other layer types take the unsorted index
                         // directly.
-                        if (locationLayer.Type == LayerType.Point) {
+                        if (locationLayer.Type == LayerType.GeoCoding_Impl) {
                             location = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(desc.LocationIndex));
                         } else {
                             location = locationLayer.GetGeoObjectCentroid_Unsorted_Impl(desc.LocationIndex);
@@ -108,7 +108,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                         Point[] ss = new Point[desc.TargetIndices.Length];
 							
-                        if (Type == LayerType.Point) {
+                        if (Type == LayerType.GeoCoding_Impl) {
                             for (int i = 0; i < ss.Length; i++) {
                                 ss[i] = GetObjectCentroid(UnsortedIndexToSortedIndex_Impl(desc.TargetIndices[i]));
                             }
@@ -231,7 +231,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 index = 0;
                 for (int i = 0; i < PhysicalObjectCount_Impl; i++) {
                     if (!IsDeletedOrGrouped_Impl(i)) {
-                        if (Type == LayerType.Point) {
+                        if (Type == LayerType.GeoCoding_Impl) {
                             sources[index] = GetObjectCentroid(UnsortedIndexToSortedIndex_Impl(i));
                         } else {
                             sources[index] = GetGeoObjectCentroid_Unsorted_Impl(i);
@@ -261,7 +261,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
                     if (searched[i]) {
 
-                        if (locationLayer.Type == LayerType.Point) {
+                        if (locationLayer.Type == LayerType.GeoCoding_Impl) {
                             locs[index] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
                         } else {
                             locs[index] = locationLayer.GetGeoObjectCentroid_Unsorted_Impl(i);
@@ -386,7 +386,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                         Point location = new Point();
 
-                        if (locationLayer.Type == LayerType.Point) {
+                        if (locationLayer.Type == LayerType.GeoCoding_Impl) {
                             location = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(desc.LocationIndex));
                         } else {
                             location = locationLayer.GetGeoObjectCentroid_Unsorted_Impl(desc.LocationIndex);
@@ -394,7 +394,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                         Point[] ss = new Point[desc.TargetIndices.Length];
 							
-                        if (Type == LayerType.Point) {
+                        if (Type == LayerType.GeoCoding_Impl) {
                             for (int i = 0; i < ss.Length; i++) {
                                 ss[i] = GetObjectCentroid(UnsortedIndexToSortedIndex_Impl(desc.TargetIndices[i]));
                             }
@@ -522,7 +522,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 index = 0;
                 for (int i = 0; i < PhysicalObjectCount_Impl; i++) {
                     if (!IsDeletedOrGrouped_Impl(i)) {
-                        if (Type == LayerType.Point) {
+                        if (Type == LayerType.GeoCoding_Impl) {
                             sources[index] = GetObjectCentroid(UnsortedIndexToSortedIndex_Impl(i));
                         } else {
                             sources[index] = GetGeoObjectCentroid_Unsorted_Impl(i);
@@ -549,7 +549,7 @@ namespace SymeLor.GeoMarketing.Backend {
                 for (int i = 0; i < locationLayer.PhysicalObjectCount_Impl; i++) {
                     if (searched[i]) {
 
-                        if (locationLayer.Type == LayerType.Point) {
+                        if (locationLayer.Type == LayerType.GeoCoding_Impl) {
                             locs[index] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
                         } else {
                             locs[index] = locationLayer.GetGeoObjectCentroid_Unsorted_Impl(i);
@@ -642,7 +642,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                     if (searched[i]) {
 
-                        if (locationLayer.Type == LayerType.Point) {
+                        if (locationLayer.Type == LayerType.GeoCoding_Impl) {
                             locations[count++] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
                         } else {
                             locations[count++] = locationLayer.GetGeoObjectCentroid_Unsorted_Impl(i);					
@@ -715,7 +715,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                             // For administrative objects the distance is measured to the polygon
                             // itself rather than to its centroid.
-                            if (Type == LayerType.Polygon) {
+                            if (Type == LayerType.Administrative_Impl) {
                                 distance = DistanceToPolygon_Impl(locations[index], i);
                             } else {
                                 distance = GeometryTools.GeoDistance(GetGeoObjectCentroid_Unsorted_Impl(i), locations[index]);
@@ -778,7 +778,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
                     if (searched[i]) {
 
-                        if (locationLayer.Type == LayerType.Point) {
+                        if (locationLayer.Type == LayerType.GeoCoding_Impl) {
                             locations[count++] = locationLayer.GetObjectCentroid(locationLayer.UnsortedIndexToSortedIndex_Impl(i));
                         } else {
                             locations[count++] = locationLayer.GetGeoObjectCentroid_Unsorted_Impl(i);

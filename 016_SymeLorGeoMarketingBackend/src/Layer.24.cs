@@ -435,11 +435,11 @@ namespace SymeLor.GeoMarketing.Backend
 			// it was on before.
 			bool wasPrefetching = Backend.CacheManager.PrefetchEnabled;
 			if(wasPrefetching) Backend.CacheManager.PrefetchEnabled = false;
-			if(this._layerType != LayerType.Point && this._layerType != LayerType.Point &&
-			   this._layerType != LayerType.Point)
+			if(this._layerType != LayerType.Point && this._layerType != LayerType.TextPoint &&
+			   this._layerType != LayerType.UnloadedPoint)
 				throw new NotSupportedException("Chosen Layer is not point layer.");
 			if(locationLayer != null && locationLayer.Type != LayerType.Point  && 
-			   locationLayer.Type != LayerType.Point  && locationLayer.Type != LayerType.Point)
+			   locationLayer.Type != LayerType.TextPoint  && locationLayer.Type != LayerType.UnloadedPoint)
 				throw new NotSupportedException("Chosen location layer is not a point layer.");
 
 			Transaction tMaster = null;
@@ -597,7 +597,7 @@ namespace SymeLor.GeoMarketing.Backend
 						resultLayer.DefaultLabelRenderer.SetParameter("FONT_I", new object[] { -3, fullScaleFontLabel });
 						resultLayer.DefaultLabelRenderer.SetParameter("COLUMNS", new object[] { new int[] { resultLayer.IDColumn.ColumnID } });
 					}
-					resultLayer.DefaultLabelRenderer.SetParameter("VISIBILITY_I", new object[2] { -2, LabelVisibility.OnlySelectedObjects } );
+					resultLayer.DefaultLabelRenderer.SetParameter("VISIBILITY_I", new object[2] { -2, LabelVisibility.WhenSelected } );
 					FontDescription minimumScaleFontLabel = FontDescription.CreateDefault();
 					minimumScaleFontLabel.Foreground = Color.FromArgb(78, 96, 166);
 					resultLayer.DefaultLabelRenderer.SetParameter("FONT_I", new object[2] { -2, minimumScaleFontLabel });
@@ -759,7 +759,7 @@ namespace SymeLor.GeoMarketing.Backend
 					try
 					{
 						dependentDistanceColumn = resultLayer.GetColumnByID(settings.DependentDistanceColumnId);
-						if(dependentDistanceColumn == null || dependentDistanceColumn.Type != ColumnType.FloatingPoint)
+						if(dependentDistanceColumn == null || dependentDistanceColumn.Type != ColumnType.Double)
 						{
 							throw new ArgumentException("Err_WrongDependentDistanceColumNType");
 						}
@@ -797,7 +797,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					throw new NullReferenceException("Err_NoDistanceLayer");
 				}
-				if(resultLayer.Type != LayerType.Point)
+				if(resultLayer.Type != LayerType.TextPoint)
 				{
 					throw new ArgumentOutOfRangeException("Err_WrongDistanceLayerType");
 				}
@@ -805,7 +805,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					throw new NullReferenceException("Err_NoDistanceColumn");
 				}
-				if(optimizedDistanceColumn.Type != ColumnType.FloatingPoint)
+				if(optimizedDistanceColumn.Type != ColumnType.Double)
 				{
 					throw new ArgumentException("Err_WrongDistanceColumnType");
 				}
@@ -813,7 +813,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					throw new NullReferenceException("Err_NoStartNameColumn");
 				}
-				if(locationNameColumn.Type != ColumnType.String)
+				if(locationNameColumn.Type != ColumnType.Text)
 				{
 					throw new ArgumentException("Err_WrongStartNameColumnType");
 				}
@@ -821,7 +821,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					throw new NullReferenceException("Err_NoEndNameColumn");
 				}
-				if(baseNameColumn.Type != ColumnType.String)
+				if(baseNameColumn.Type != ColumnType.Text)
 				{
 					throw new ArgumentException("Err_WrongEndNameColumnType");
 				}

@@ -13,7 +13,7 @@ namespace SymeLor.GeoMarketing.Backend {
 			if(_disposed)
 				throw new ObjectDisposedException(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.FullName);
 
-			if(boundingILayer.Type != LayerType.Polygon)
+			if(boundingILayer.Type != LayerType.Polygons)
 				throw new ArgumentException("Err_BoundingLayerMustBePolygon");
 
 			Transaction t = _project.StartAndGetTransaction("TA_CreateVoronoiLayer");
@@ -162,7 +162,7 @@ namespace SymeLor.GeoMarketing.Backend {
 												int sourcePointToPointMapIndex = sourcePointToPointMap[n];
 												UnboundGeoObject o = new UnboundGeoObject(objClipped[sourcePointToPointMapIndex], sourcePoints[sourcePointToPointMapIndex]);
 
-												o.Repair(LayerType.Polygon);
+												o.Repair(LayerType.Polygons);
 
 												ImportObjectDescription iodesc = new ImportObjectDescription();
 
@@ -197,7 +197,7 @@ namespace SymeLor.GeoMarketing.Backend {
 												Point[][] gcoords = ToGeo(clippedObjectCoords);
 												UnboundGeoObject o = new UnboundGeoObject(gcoords, sourcePoints[sourcePointToPointMapIndex]);
 
-												o.Repair(LayerType.Polygon);
+												o.Repair(LayerType.Polygons);
 
 												ImportObjectDescription iodesc = new ImportObjectDescription();
 
@@ -239,7 +239,7 @@ namespace SymeLor.GeoMarketing.Backend {
 					BinaryReader tempRead = new BinaryReader(new StreamCloseBlocker(tempStream));
 
 					try {
-						Layer newLayer = (Layer)_project.CreateEmptyLayer(newLayerName, LayerType.Polygon, _parentFolder, false);
+						Layer newLayer = (Layer)_project.CreateEmptyLayer(newLayerName, LayerType.Polygons, _parentFolder, false);
 
 						try {
 							newLayer.WriteLock(t);
@@ -353,7 +353,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
 									if(corrected) {
 										gob = new UnboundGeoObject(gobCoords, gob.Centroid);
-										gob.Repair(LayerType.Polygon);
+										gob.Repair(LayerType.Polygons);
 									}
 
 									iodesc.RgpOffset = geoWriter.BaseStream.Position;
@@ -558,7 +558,7 @@ namespace SymeLor.GeoMarketing.Backend {
 				if(Type == LayerType.Layout) {
 					foreach(LayoutElement e in _elements)
 						e.GetUsedResources(usedResourceKeys);
-				} else if(Type == LayerType.Object) {
+				} else if(Type == LayerType.Objects) {
 					SymeLor.GeoMarketing.Backend.Renderers.IndividualRenderer renderer = (SymeLor.GeoMarketing.Backend.Renderers.IndividualRenderer)DefaultRenderer;
 
 					if(renderer == null)
@@ -746,7 +746,7 @@ namespace SymeLor.GeoMarketing.Backend {
 				EventHub.FireEvent(null, targetProject, EventHub.EventType.MembersChanged,
 					true, localReturnValue.Key);
 
-				targetProject.FireChanged(ProjectChangeTypes.ChildrenChanged, false,
+				targetProject.FireChanged(ProjectChangeTypes.MemberAddedOrRemoved, false,
 					localReturnValue.Key);
 
 				// The copy of this layer is preferred; otherwise the first copied layer is

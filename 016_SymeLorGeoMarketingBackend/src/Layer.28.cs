@@ -45,7 +45,7 @@ namespace SymeLor.GeoMarketing.Backend
               {
                 // A coupling index qualifies when one of its layers has a non-region-key column
                 // whose name the bounds accept as a potential column.
-                if (col.Type != ColumnType.String &&
+                if (col.Type != ColumnType.NamedRegionKey &&
                   bounds.ContainsPotentialColumnName(col.Name) && !couplingIds.Contains(rci))
                 {
                   couplingIds.Add(rci);    
@@ -309,7 +309,7 @@ namespace SymeLor.GeoMarketing.Backend
       IProjection proj = map.Projection;
       Point centralPoint = map.CentralPoint;
 
-      if (Type == LayerType.Layout)
+      if (Type == LayerType.Aggregation)
       {
         // Sorted so that BinarySearch can test membership; this sorts the caller's array in place.
         if (keyList != null)

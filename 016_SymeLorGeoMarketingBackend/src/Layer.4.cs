@@ -168,7 +168,7 @@ namespace SymeLor.GeoMarketing.Backend
             var gpts = go.GetCoords();
             switch (_layerType)
             {
-                case LayerType.Polygon:
+                case LayerType.Area:
                     // versuche 1000 Mal an ein zufälliges Polygon innerhalb des
                     // übergeordneten Geoobjekts zu kommen.
                     for (int tries = 0; tries < 1000; tries++)
@@ -264,7 +264,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             switch (_layerType)
             {
-                case LayerType.Polygon:
+                case LayerType.Area:
 
                     RECTANGLE[] polyRec = new RECTANGLE[gpts.Length];
 

@@ -129,7 +129,7 @@ namespace SymeLor.GeoMarketing.Backend
             if (this._disposed)
                 throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
 
-            if (_layerType != LayerType.Layout)
+            if (_layerType != LayerType.Ole)
                 throw new InvalidOperationException("Err_CantInsertElementIntoGeoLayer");
 
             Transaction ta = StartAndGetTransaction("TA_AddOleElement");
@@ -196,7 +196,7 @@ namespace SymeLor.GeoMarketing.Backend
             if (this._disposed)
                 throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
 
-            if (_layerType != LayerType.Layout)
+            if (_layerType != LayerType.Ole)
                 throw new InvalidOperationException("Err_CantInsertElementIntoGeoLayer");
 
             Transaction ta = StartAndGetTransaction("TA_AddOleElement");
@@ -246,7 +246,7 @@ namespace SymeLor.GeoMarketing.Backend
             if (this._disposed)
                 throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
 
-            if (_layerType != LayerType.Layout)
+            if (_layerType != LayerType.Ole)
                 throw new InvalidOperationException("Err_CantInsertElementIntoGeoLayer");
 
             Transaction ta = StartAndGetTransaction("TA_AddOleElement");
@@ -886,7 +886,7 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                 }
             }
-            else if (this._layerType == LayerType.Polygon && Segmented)
+            else if (this._layerType == LayerType.Region && Segmented)
             {
                 RGX_ObjectPartHeader partRec = new RGX_ObjectPartHeader();
                 RGX_SegmentReference segmentReference = new RGX_SegmentReference();

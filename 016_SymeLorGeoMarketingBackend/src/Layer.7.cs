@@ -22,7 +22,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			Project f = _project;
 			RGX_LayerAllocationData ad = _allocData;
-			if (_layerType == LayerType.Point)
+			if (_layerType == LayerType.Connection)
 			{
               // Create AggregationCells es gibt sie sonst noch nicht
               if (_allocData.SegmentDataOffset < 0 || _aggregationCellOffset < 0 || _aggregationCellRefOffset<0)
@@ -123,7 +123,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// alternative owner column and the new one takes over as owner column.
 				oc.AggregationMode = ColumnAggregationMode.AlternativeOwnerColumn;
 				Column c = new Column(oc, Backend.GetString("ColumnName_Owner"), k, false);
-				c.AggregationMode = ColumnAggregationMode.OwnerColumn;
+				c.AggregationMode = ColumnAggregationMode.SumPP;
 
 				// If no owner column is found, the new column is appended at the end.
 				int insertIndex = _columns.Count;
@@ -318,7 +318,7 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				lr = _project.CreateLayerRenderer(2, newLayer);
 				newLayer.DefaultLabelRenderer = lr;
-				lr.SetParameter("VISIBILITY", -3, LabelVisibility.AlwaysVisible);
+				lr.SetParameter("VISIBILITY", -3, LabelVisibility.ShowAll);
 				Column c = (Column)newLayer.IDColumn;
 				lr.SetParameter("COLUMNS", new int[] { c.ColumnID });
 			}
@@ -587,7 +587,7 @@ namespace SymeLor.GeoMarketing.Backend
 						throw new InvalidOperationException("Err_ColumnDoesNotBelongToLayer");
 					if (!nc.IsAlternativeOwnerColumn)
 						throw new InvalidOperationException("Err_InvalidOwnerColumn");
-					nc.AggregationMode = ColumnAggregationMode.OwnerColumn;
+					nc.AggregationMode = ColumnAggregationMode.SumPP;
 					oc.AggregationMode = ColumnAggregationMode.AlternativeOwnerColumn;
 
 					// An old owner column with no owner layer cannot be used as an alternative
@@ -830,7 +830,7 @@ namespace SymeLor.GeoMarketing.Backend
 			xe.AppendChild(XmlTools.CreateDataBlockElement(doc, "hiddenObjects", allocData.HiddenObjectsOffset));
           // Aggregation cell blocks are written only for point layers with segment data;
           // every other case writes -1 so readers see them as absent.
-          if (Type == GeoMarketing.Shared.LayerType.Point && allocData.SegmentDataOffset >= 0)
+          if (Type == GeoMarketing.Shared.LayerType.Connection && allocData.SegmentDataOffset >= 0)
             {
               xe.AppendChild(XmlTools.CreateDataBlockElement(doc, "aggregationCells", _aggregationCellOffset));
               xe.AppendChild(XmlTools.CreateDataBlockElement(doc, "aggregationCellRefs", _aggregationCellRefOffset));

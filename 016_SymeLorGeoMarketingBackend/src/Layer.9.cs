@@ -589,7 +589,7 @@ namespace SymeLor.GeoMarketing.Backend
 				);
 			}
 			else if (
-				segmentsFromBase && _layerType == LayerType.Polygon && Segmented &&
+				segmentsFromBase && _layerType == LayerType.Physical && Segmented &&
 				AggregationLevel > 0
 			) {
 				Layer baseLayer = BaseLayer;
@@ -802,7 +802,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// true after it, around the change.
 				EventHub.FireEvent(ta, ownerColumn, EventHub.EventType.NameChanged, false);
 				Layer newLayer = CreateLayer(
-					_project, LayerType.Polygon, ownerLayerName, (ProjectFolder) Folder, true,
+					_project, LayerType.Physical, ownerLayerName, (ProjectFolder) Folder, true,
 					_project.CreateMemberKey(), segmented, OwnerColumn.Length
 				);
 				ownerColumn.SetOwnerLayer(newLayer, ta);

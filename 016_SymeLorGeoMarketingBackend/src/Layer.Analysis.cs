@@ -79,7 +79,7 @@ namespace SymeLor.GeoMarketing.Backend
             Column targetTime, Column targetA, Column targetB, ref long nextGeoPos, Transaction ta)
         {
             UnboundGeoObject ugo = new UnboundGeoObject(new Point[][] { dmp.Route }, Point.Empty);
-            ugo.Repair(LayerType.Line);
+            ugo.Repair(LayerType.Lines);
             // Repair may drop degenerate parts, so the part and point counts are checked only
             // after it runs.
             if (ugo.PartCount == 0 || ugo.TotalPointCount == 1)
@@ -87,7 +87,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // If the route is a single point, i.e. just the location itself, it is not valid!
                 return -1;
             }
-            ugo.CalcCentroid(LayerType.Line);
+            ugo.CalcCentroid(LayerType.Lines);
             // This advances nextGeoPos, so later inserts in the same run are appended after this
             // object.
             int physRecordNo = target.InsertGeoObject_Unsorted_Impl(ugo, ta, ref nextGeoPos);

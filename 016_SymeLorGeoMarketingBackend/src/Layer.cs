@@ -22,7 +22,7 @@ namespace SymeLor.GeoMarketing.Backend
 	{
 		#region Constructor(s)
         public Layer(Project project, int key, string name, ProjectFolder folder, LayerType type, long offset, bool inXml)
-            : base(project, SymeLor.GeoMarketing.Shared.Tools.CreateResourceKey(ProjectResourceType.Layer, key), name, folder, offset, inXml)
+            : base(project, SymeLor.GeoMarketing.Shared.Tools.CreateResourceKey(ProjectResourceType.Ebene, key), name, folder, offset, inXml)
         {
             _layerType = type;
             _memberColumn = null;
@@ -34,7 +34,7 @@ namespace SymeLor.GeoMarketing.Backend
         public Layer(int key, string name, Column memberColumn, LayerType type, long offset, bool inXml, bool temporary)
             : this((Project)memberColumn.Layer.Project, key, name, memberColumn, memberColumn.Layer.Folder as ProjectFolder, type, offset, inXml, temporary) { }
         public Layer(Project project, int key, string name, Column memberColumn, ProjectFolder folder, LayerType type, long offset, bool inXml, bool temporary)
-			: base(project, SymeLor.GeoMarketing.Shared.Tools.CreateResourceKey(ProjectResourceType.Layer, key), name, folder, offset, inXml)
+			: base(project, SymeLor.GeoMarketing.Shared.Tools.CreateResourceKey(ProjectResourceType.Ebene, key), name, folder, offset, inXml)
 		{
 			_layerType = type;
 			_memberColumn = memberColumn;
@@ -76,7 +76,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			get
 			{
-				return ProjectResourceType.Layer;
+				return ProjectResourceType.Ebene;
 			}
 		}
 		#endregion
@@ -91,7 +91,7 @@ namespace SymeLor.GeoMarketing.Backend
 				System.Xml.XmlDocument xml = _project.LoadXmlBlock(_dataOffset, _key);
 				XmlElement layerXml = (XmlElement) xml.SelectSingleNode("layer");
 
-				_layerType = XmlTools.ParseEnumAttribute<LayerType>(layerXml, "type", LayerType.Point);
+				_layerType = XmlTools.ParseEnumAttribute<LayerType>(layerXml, "type", LayerType.Symbole);
 				_physicalObjectCount = XmlTools.ParseIntAttribute(layerXml, "physicalCount", 0);
 				_logicalObjectCount = XmlTools.ParseIntAttribute(layerXml, "logicalCount", 0);
 				_defaultProjection = _project.Backend.CreateProjection(XmlTools.ConvertProjectionCode(layerXml.GetAttribute("defaultProjection")));

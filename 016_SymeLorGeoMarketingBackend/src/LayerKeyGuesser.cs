@@ -277,7 +277,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 case LayerDomain.LandUse:
                                     subtype = ((DomainSubtype_LandUse)int.Parse(parts[3])).ToString();
                                     break;
-                                case LayerDomain.MiscRegion:
+                                case LayerDomain.Misc:
                                     subtype = ((DomainSubtype_MiscRegion)int.Parse(parts[3])).ToString();
                                     break;
                                 case LayerDomain.Point:

@@ -285,7 +285,7 @@ namespace SymeLor.GeoMarketing.Backend
 					int resKey = Tools.GetIntKey(key);
 					if (keyRewriteTable != null && keyRewriteTable.ContainsKey(resKey))
 						resKey = keyRewriteTable[resKey];
-					imgElement.ResourceKey = Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, resKey);
+					imgElement.ResourceKey = Tools.CreateResourceKey(ProjectResourceType.Bitmap, resKey);
 					return imgElement;
 				case "map":
 					return new Map(elemElement, owner, page, group, additionalBlockStream, keyRewriteTable, progressCallback, pathQueue);
@@ -338,7 +338,7 @@ namespace SymeLor.GeoMarketing.Backend
 					ImageElement imgElement = new ImageElement(owner, page, group, br, offset);
 					string key = imgElement.ResourceKey;
 					int resKey = keyRewriteTable[Tools.GetIntKey(key)];
-					imgElement.ResourceKey = Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, resKey);
+					imgElement.ResourceKey = Tools.CreateResourceKey(ProjectResourceType.Bitmap, resKey);
 					return imgElement;
 				case LayoutElementType.Map:
 					return new Map(owner, page, group, br, offset - br.BaseStream.Position + 1 + 4, additionalBlockStream, keyRewriteTable, progressCallback);

@@ -616,7 +616,7 @@ namespace SymeLor.GeoMarketing.Backend
 									// Absolute-number columns add their raw decimal value; other
 									// columns add the displayed value and skip it when that is
 									// null.
-									if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
+									if (column.DisplayMode == ColumnDisplayMode.FormattedString)
 									{
 										sum += column.GetValueAsDecimal(unsortedIndex);
 									}
@@ -640,7 +640,7 @@ namespace SymeLor.GeoMarketing.Backend
 									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k].ObjectKeysForStatistics[i]);
 									if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 									{
-										if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
+										if (column.DisplayMode == ColumnDisplayMode.FormattedString)
 										{
 											sum += column.GetValueAsDecimal(unsortedIndex);
 										}
@@ -697,7 +697,7 @@ namespace SymeLor.GeoMarketing.Backend
 								int unsortedIndex = _layer.GetUnsortedObjectIndex(ObjectKeysForStatistics[i]);
 								if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 								{
-									if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
+									if (column.DisplayMode == ColumnDisplayMode.FormattedString)
 									{
 										sum += column.GetValueAsDecimal(unsortedIndex);
 										count++;
@@ -721,7 +721,7 @@ namespace SymeLor.GeoMarketing.Backend
 									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k].ObjectKeysForStatistics[i]);
 									if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 									{
-										if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
+										if (column.DisplayMode == ColumnDisplayMode.FormattedString)
 										{
 											sum += column.GetValueAsDecimal(unsortedIndex);
 											count++;
@@ -775,7 +775,7 @@ namespace SymeLor.GeoMarketing.Backend
 								int unsortedIndex = _layer.GetUnsortedObjectIndex(ObjectKeysForStatistics[i]);
 								if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 								{
-									if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
+									if (column.DisplayMode == ColumnDisplayMode.FormattedString)
 									{
 										max = Math.Max(max, column.GetValueAsDecimal(unsortedIndex));
 										empty = false;
@@ -799,7 +799,7 @@ namespace SymeLor.GeoMarketing.Backend
 									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k].ObjectKeysForStatistics[i]);
 									if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 									{
-										if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
+										if (column.DisplayMode == ColumnDisplayMode.FormattedString)
 										{
 											max = Math.Max(max, column.GetValueAsDecimal(unsortedIndex));
 											empty = false;
@@ -851,7 +851,7 @@ namespace SymeLor.GeoMarketing.Backend
 								int unsortedIndex = _layer.GetUnsortedObjectIndex(ObjectKeysForStatistics[i]);
 								if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 								{
-									if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
+									if (column.DisplayMode == ColumnDisplayMode.FormattedString)
 									{
 										min = Math.Min(min, column.GetValueAsDecimal(unsortedIndex));
 										empty = false;
@@ -875,7 +875,7 @@ namespace SymeLor.GeoMarketing.Backend
 									int unsortedIndex = _layer.GetUnsortedObjectIndex(tables[k].ObjectKeysForStatistics[i]);
 									if (unsortedIndex >= 0 && _layer.IsDeletedOrGrouped_Impl(unsortedIndex) == false && column.IsNull(unsortedIndex) == false)
 									{
-										if (column.DisplayMode == ColumnDisplayMode.NumAbsolute)
+										if (column.DisplayMode == ColumnDisplayMode.FormattedString)
 										{
 											min = Math.Min(min, column.GetValueAsDecimal(unsortedIndex));
 											empty = false;
@@ -909,7 +909,7 @@ namespace SymeLor.GeoMarketing.Backend
 						int index = _layer.GetUnsortedObjectIndex(_objectKeys[objIndex]);
 						// In selected-objects mode, objects not visible in the linked map layer,
 						// or when no such layer is found, show blank cells.
-						if (_dataSourceMode == TableDataSourceMode.Selection)
+						if (_dataSourceMode == TableDataSourceMode.SelectedObjects)
 						{
 							if (this.MapLayer == null || index < 0 || this.MapLayer.IsObjectVisible_Impl(index) == false)
 							{
@@ -932,7 +932,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 						// String and absolute-number columns supply their own text; other columns
 						// format the displayed value.
-						if (column.Type == ColumnType.String || column.DisplayMode == ColumnDisplayMode.NumAbsolute)
+						if (column.Type == ColumnType.String || column.DisplayMode == ColumnDisplayMode.FormattedString)
 						{
 							return column.GetFormattedValue(index);
 						}

@@ -236,7 +236,7 @@ namespace SymeLor.GeoMarketing.Backend
 													   continue;
 												   
 												   // skip if user does not allow hidden labels to be enabled
-												   if(labelPos.Visibility == LabelVisibility.Invisible && !allowEnable) 
+												   if(labelPos.Visibility == LabelVisibility.DONT_DRAW && !allowEnable) 
 													   continue;
 
 												   // get label layout rectangle
@@ -254,7 +254,7 @@ namespace SymeLor.GeoMarketing.Backend
 													   {
 														   // A label with no visible text is always hidden,
 														   // whatever the other flags say.
-														   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.Invisible); // always set for empty labels
+														   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.DONT_DRAW); // always set for empty labels
 														   continue;
 													   }
 
@@ -293,7 +293,7 @@ namespace SymeLor.GeoMarketing.Backend
 					
 														   if(overlap)
 														   {
-															   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.Invisible);
+															   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.DONT_DRAW);
 															   continue; // skip this label
 														   }
 													   }
@@ -363,7 +363,7 @@ namespace SymeLor.GeoMarketing.Backend
 												   {
 													   idCol.GetFormattedValue(sortedContainerIndex);
 
-													   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.AlwaysVisible);
+													   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.FORCE_VISIBLE);
 													   AddToDict(positionLableDict, positionLabelText, layoutLabelRect, sortedContainerIndex, sqMinDist);
 													   bestFitRect=layoutLabelRect;
 													   
@@ -400,9 +400,9 @@ namespace SymeLor.GeoMarketing.Backend
 																	   // OverlapControl, so the renderer still decides.
 																	   labelPos.PositionType = LabelPositionType.Aligned;
 																	   if(hardSettings)
-																		   labelPos.Visibility = LabelVisibility.AlwaysVisible;
-																	   else if(labelPos.Visibility == LabelVisibility.Invisible)
-																		   labelPos.Visibility = LabelVisibility.OverlapControl;
+																		   labelPos.Visibility = LabelVisibility.FORCE_VISIBLE;
+																	   else if(labelPos.Visibility == LabelVisibility.DONT_DRAW)
+																		   labelPos.Visibility = LabelVisibility.DEFAULT;
 																	   lblRend.SetParameter("POSITION_I", sortedContainerIndex, labelPos);
 
 																	   AddToDict(positionLableDict, positionLabelText, layoutLabelRect, sortedContainerIndex, sqMinDist);																	   
@@ -436,11 +436,11 @@ namespace SymeLor.GeoMarketing.Backend
 
 												   // Hard settings turn every OverlapControl visibility into
 												   // AlwaysVisible before it is written back.
-												   if(hardSettings && labelPos.Visibility == LabelVisibility.OverlapControl)
-													   labelPos.Visibility = LabelVisibility.AlwaysVisible;
+												   if(hardSettings && labelPos.Visibility == LabelVisibility.DEFAULT)
+													   labelPos.Visibility = LabelVisibility.FORCE_VISIBLE;
 
 												   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, labelPos.Visibility);
-												   if(labelPos.Visibility == LabelVisibility.Invisible)
+												   if(labelPos.Visibility == LabelVisibility.DONT_DRAW)
                                                    {
 													   // A hidden label must not keep its position in the
 													   // dictionary. Otherwise it would suppress a
@@ -472,7 +472,7 @@ namespace SymeLor.GeoMarketing.Backend
 														   else
 														   {
 		 													   // bot: disables drawing of the label
-															   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.Invisible);
+															   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.DONT_DRAW);
                                                                
 													           if(positionLableDict != null && positionLabelText != null && positionLableDict.ContainsKey(positionLabelText))
 													               positionLableDict[positionLabelText].Remove(RectCenter(layoutLabelRect));
@@ -510,13 +510,13 @@ namespace SymeLor.GeoMarketing.Backend
 														   labelPos.PositionType = LabelPositionType.Aligned;
 														   
 														   if(hardSettings)
-															   labelPos.Visibility = LabelVisibility.AlwaysVisible;
-														   else if(labelPos.Visibility == LabelVisibility.Invisible)
-															   labelPos.Visibility = LabelVisibility.OverlapControl;
+															   labelPos.Visibility = LabelVisibility.FORCE_VISIBLE;
+														   else if(labelPos.Visibility == LabelVisibility.DONT_DRAW)
+															   labelPos.Visibility = LabelVisibility.DEFAULT;
 														   
 														   lblRend.SetParameter("POSITION_I", sortedContainerIndex, labelPos);
 														   
-	     	 											   if(labelPos.Visibility == LabelVisibility.Invisible)
+	     	 											   if(labelPos.Visibility == LabelVisibility.DONT_DRAW)
 		                                                   {
 															   if(positionLableDict != null && positionLabelText != null && positionLableDict.ContainsKey(positionLabelText))
 			                                                   {
@@ -530,11 +530,11 @@ namespace SymeLor.GeoMarketing.Backend
 													   }
 													   else if(hardSettings)
 													   {
-														   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.AlwaysVisible);
+														   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.FORCE_VISIBLE);
 														   AddToDict(positionLableDict, positionLabelText, layoutLabelRect, sortedContainerIndex, sqMinDist);
 													   }
-													   else if(labelPos.Visibility == LabelVisibility.Invisible)
-														   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.OverlapControl);
+													   else if(labelPos.Visibility == LabelVisibility.DONT_DRAW)
+														   lblRend.SetParameter("VISIBILITY_I", sortedContainerIndex, LabelVisibility.DEFAULT);
 													       
 													   label2dIndex.Add(bestFitRect, unchecked((ulong)(-1))); // add finally chosen layout rect
 													   if(supportsRect)

@@ -49,7 +49,7 @@ namespace SymeLor.GeoMarketing.Backend
                         // Every other visible layer goes to candidateOtherLayers.
                         if( ml.Map != this
                             && ( (IProjectMember)ml.Layer ).Metadata.ContainsKey( "LayerDomain" )
-                            && ( (IProjectMember)ml.Layer ).Metadata[ "LayerDomain" ].Equals( LayerDomain.Backdrop.ToString() ) )
+                            && ( (IProjectMember)ml.Layer ).Metadata[ "LayerDomain" ].Equals( LayerDomain.Secondary.ToString() ) )
                         {
                             if ( ( ml.Layer.Type == LayerType.Polygon ) && ml.Layer.Segmented )
                             {

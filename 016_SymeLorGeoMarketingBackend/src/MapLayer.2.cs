@@ -220,7 +220,7 @@ namespace SymeLor.GeoMarketing.Backend
                 dm.SkinItem = (skinItem != null) ? skinItem : this;
 
                 dm.ClearCanvas(Color.White);
-                dm.LayerType = LayerType.Polygon;
+                dm.LayerType = LayerType.Solid;
                 Int32 objectStartIndex = 0;
 
                 renderer.DrawIndices(bb, dm, buf, objectStartIndex, ids, true);
@@ -360,7 +360,7 @@ namespace SymeLor.GeoMarketing.Backend
                 dm.SkinItem = (skinItem != null) ? skinItem : this;
 
                 dm.ClearCanvas(Color.White);
-                dm.LayerType = LayerType.Polygon;
+                dm.LayerType = LayerType.Solid;
                 Int32 objectStartIndex = 0;
                 MapLayerOverlapData data = null;
 

@@ -37,13 +37,13 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				_map.ManagedPage.Layout.ReadLock(t);
 				_layer.ReadLock(t);
-				if (layer.Type != LayerType.Polygon)
+				if (layer.Type != LayerType.Base)
 				{
 					// Only base layers can serve as the outer area; other layer types give an
 					// empty result, not an error.
 					return new int[0];
 				}
-				if (_layer.Type == LayerType.Object)
+				if (_layer.Type == LayerType.Label)
 				{
 					return new int[0];
 				}
@@ -295,7 +295,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 							// Step 4a: sometimes the projected geoCoords do not build a contained invariant point list, because they are reversed
 							// so check with basePoints, and eventually revert the point List
-							if (_layer.Type == LayerType.Polygon && objectBox.Contains(baseBox))
+							if (_layer.Type == LayerType.Base && objectBox.Contains(baseBox))
 							{
 								PointF[][] projectedLargeParts = new PointF[largeObject.PartCount][];
 								Dictionary<Point, bool> largePoints = new Dictionary<Point, bool>();
@@ -384,7 +384,7 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				_map.ManagedPage.Layout.ReadLock(t);
 				_layer.ReadLock(t);
-				if (_layer.Type == LayerType.Object)
+				if (_layer.Type == LayerType.Label)
 				{
 					return new int[0];
 				}
@@ -418,7 +418,7 @@ namespace SymeLor.GeoMarketing.Backend
 					{
 						// Only base layers have outlines worth testing. Other layers are judged by
 						// their centroid alone.
-						if (_layer.Type == LayerType.Polygon)
+						if (_layer.Type == LayerType.Base)
 						{
 							BoundingBox objectBox = _layer.GetGeoObjectBox_Unsorted_Impl(i);
 							// Widening the object box by the radius lets any object within the
@@ -493,11 +493,11 @@ namespace SymeLor.GeoMarketing.Backend
 				_layer.ReadLock(t);
 				// Buffers are only built around objects of a point layer; any other source layer
 				// gives an empty result.
-				if (layer.Type != LayerType.Point)
+				if (layer.Type != LayerType.Custom)
 				{
 					return new int[0];
 				}
-				if (_layer.Type == LayerType.Object)
+				if (_layer.Type == LayerType.Label)
 				{
 					return new int[0];
 				}

@@ -23,7 +23,7 @@ namespace SymeLor.GeoMarketing.Backend
                 throw new ObjectDisposedException(System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.FullName);
             }
             // Only standard and multipoint layers have objects that can become map regions.
-            if (_layer.Type != LayerType.Polygon && _layer.Type != LayerType.Point)
+            if (_layer.Type != LayerType.Standard && _layer.Type != LayerType.Multipoint)
                 throw new InvalidOperationException("Err_WrongLayerType");
             Transaction r = _map.ManagedPage.Layout.StartAndGetTransaction(null);
             try
@@ -56,7 +56,7 @@ namespace SymeLor.GeoMarketing.Backend
                 progress.FireStart();
                 try
                 {
-                    if (_layer.Type == LayerType.Polygon)
+                    if (_layer.Type == LayerType.Standard)
                     {
                         // iterate over all objects in the layer
                         for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)
@@ -373,7 +373,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 writer.Write("alt=\"" + tooltipLinesMultiple + "\" title=\"" + tooltipLinesFlat + "\" ");
 							}
                             // write the area object coordinates converted to pixels
-                            if (_layer.Type == LayerType.Point)
+                            if (_layer.Type == LayerType.Multipoint)
                             {
                                 writer.Write("shape=\"rect\" coords=\"");
                             }

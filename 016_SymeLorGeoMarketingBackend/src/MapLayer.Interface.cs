@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (_disposed)
                 throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
-            if (_layer.Type != LayerType.Polygon)
+            if (_layer.Type != LayerType.Region)
                 throw new InvalidOperationException("Err_CookieCuttingBoundsMustBePolygons");
             Transaction ta = ((Layout)_map.Layout).StartAndGetTransaction();
             try
@@ -184,7 +184,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (_disposed)
                 throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
-            if (_layer.Type != LayerType.Polygon)
+            if (_layer.Type != LayerType.Region)
                 throw new InvalidOperationException("Err_CookieCuttingBoundsMustBePolygons");
             Transaction ta = _map.ManagedPage.Layout.StartAndGetTransaction();
             try
@@ -394,7 +394,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (_disposed)
                 throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
-            if (_layer.Type != LayerType.Polygon)
+            if (_layer.Type != LayerType.Region)
                 throw new InvalidOperationException("Err_CookieCuttingBoundsMustBePolygons");
             Dictionary<int, int> map = new Dictionary<int, int>();
 
@@ -472,7 +472,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 }
 
                                 // Area layers are cloned without hiding anything.
-                                if (sourceLayer.Layer.Type != LayerType.Polygon)
+                                if (sourceLayer.Layer.Type != LayerType.Thematic)
                                 {
                                     int[] sourceKeys = null;
                                     if (objectKey < 0)
@@ -675,7 +675,7 @@ namespace SymeLor.GeoMarketing.Backend
                 throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
             // The memento is saved before any field changes so the transaction can restore them.
             ta.SaveObjectMemento(this);
-            if (_layer != null && _layer.Type != LayerType.Polygon)
+            if (_layer != null && _layer.Type != LayerType.Thematic)
             {
                 this.TestGeoAnchorRealloc();
                 // Anchor points are copied per physical index and skip deleted or grouped slots.

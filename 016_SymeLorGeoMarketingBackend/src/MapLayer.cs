@@ -252,9 +252,9 @@ namespace SymeLor.GeoMarketing.Backend
 
 			// Bitmap layers always get exactly the built-in bitmap renderer and, further down, no
 			// label renderer.
-			if (_layer.Type == LayerType.Object)
+			if (_layer.Type == LayerType.Bitmap)
 			{
-                IBackendRenderer rend = ((Project)layer.Project).CreateLayerRenderer((ushort)BuiltinLayerRendererType.ObjectRenderer, this);
+                IBackendRenderer rend = ((Project)layer.Project).CreateLayerRenderer((ushort)BuiltinLayerRendererType.Bitmap, this);
 				_renderers.Add(rend);
 			}
 			else
@@ -266,22 +266,22 @@ namespace SymeLor.GeoMarketing.Backend
 				}
 				else
 				{
-                    IBackendRenderer rend = ((Project)layer.Project).CreateLayerRenderer((ushort)BuiltinLayerRendererType.IndividualRenderer, this);
+                    IBackendRenderer rend = ((Project)layer.Project).CreateLayerRenderer((ushort)BuiltinLayerRendererType.Centroid, this);
 
 					switch (_layer.Type)
 					{
-						case LayerType.Polygon:
+						case LayerType.Polygonal:
 							// -3 is passed as the index for every default style parameter that is
 							// set here.
 							rend.SetParameter("BRUSH", -3, BrushDescription.CreateDefault());
 							rend.SetParameter("PEN", -3, PenDescription.CreateDefault());
 							break;
 
-						case LayerType.Line:
+						case LayerType.Polyline:
 							rend.SetParameter("PEN", -3, PenDescription.CreateDefault());
 							break;
 
-						case LayerType.Point:
+						case LayerType.Symbol:
 							rend.SetParameter("SYMBOL", -3, SymbolDescription.CreateDefault());
 							break;
 					}
@@ -291,7 +291,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 
 			_labelRenderer = null;
-			if (_layer.Type == LayerType.Object) // no labels for bitmaps
+			if (_layer.Type == LayerType.Bitmap) // no labels for bitmaps
 			{
 				_labelRenderer = null;
 			}
@@ -301,7 +301,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 			else
 			{
-                IBackendRenderer rend = ((Project)layer.Project).CreateLayerRenderer((ushort)BuiltinLayerRendererType.LabelRenderer, this);
+                IBackendRenderer rend = ((Project)layer.Project).CreateLayerRenderer((ushort)BuiltinLayerRendererType.ObjectDescription, this);
 				// With no default label renderer, objects are labelled by the layer's ID column.
 				rend.SetParameter("COLUMNS", new int[] { _layer.IDColumn.ColumnID });
 				_labelRenderer = rend;
@@ -518,7 +518,7 @@ namespace SymeLor.GeoMarketing.Backend
 			if (skinItem == null)
 				skinItem = this;
 
-			if (layer.Type == LayerType.Object)
+			if (layer.Type == LayerType.Bitmap)
 			{
 				// do the following and bring about the same result as below
 				// (we know it is a raster layer, so we do not have to instantiate
@@ -587,7 +587,7 @@ namespace SymeLor.GeoMarketing.Backend
 			Point cp = skinMap1.CentralPoint;
 
 			RECTANGLE maxDrawOffset = new RECTANGLE();
-			if (layer.Type == LayerType.Point)
+			if (layer.Type == LayerType.Symbol)
 			{
 				// very lame: for symbol layers, assemble the render info so that we can get away a best-effort estimate
 				maxDrawOffset = ((IBackendRenderer)ActiveRenderer).GetMaxDrawOffset(skinItem, trans1, proj1, cp);

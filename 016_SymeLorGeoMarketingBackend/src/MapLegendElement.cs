@@ -335,7 +335,7 @@ namespace SymeLor.GeoMarketing.Backend
                 return;
             }
             drawManager.ClearObject(dmBuffer);
-            drawManager.LayerType = LayerType.Polygon;
+            drawManager.LayerType = LayerType.Default;
             drawManager.InitBrushes(1);
             drawManager.SetupBrush(0, Brush);
             drawManager.InitPens(1);
@@ -392,7 +392,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
 
             drawManager.ClearObject(dmBuffer);
-            drawManager.LayerType = LayerType.Polygon;
+            drawManager.LayerType = LayerType.Default;
             drawManager.InitPens(1);
             drawManager.SetupPen(0, pen);
             drawManager.AddLayoutBox(outerRect, dmBuffer);
@@ -1168,19 +1168,19 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     switch (categories[i].InclusionMode)
                     {
-                        case BoundInclusionMode.LessThan:
+                        case BoundInclusionMode.Less:
                             texts[i] = "< # " + (float)categories[i].UpperBound;
                             break;
-                        case BoundInclusionMode.GreaterThan:
+                        case BoundInclusionMode.Greater:
                             texts[i] = "> # " + (float)categories[i].LowerBound;
                             break;
-                        case BoundInclusionMode.LessEqThan:
+                        case BoundInclusionMode.LessEq:
                             texts[i] = "≤ # " + (float)categories[i].UpperBound;
                             break;
-                        case BoundInclusionMode.GreaterEqAndLessThan:
+                        case BoundInclusionMode.Between:
                             texts[i] = "≥ # " + (float)categories[i].LowerBound + " # - # < # " + (float)categories[i].UpperBound;
                             break;
-                        case BoundInclusionMode.GreaterAndLessEqThan:
+                        case BoundInclusionMode.BetweenLessEq:
                             // The order of the bounds matches the Between case, with the inclusion
                             // swapped.
                             texts[i] = "> # " + (float)categories[i].LowerBound + " # - # ≤ # " + (float)categories[i].UpperBound;
@@ -1200,19 +1200,19 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     switch (categories[i].InclusionMode)
                     {
-                        case BoundInclusionMode.LessThan:
+                        case BoundInclusionMode.Less:
                             texts[i] = "< # " + systemColumn.Prefix + systemColumn.Format(categories[i].UpperBound) + systemColumn.Suffix;
                             break;
-                        case BoundInclusionMode.GreaterThan:
+                        case BoundInclusionMode.Greater:
                             texts[i] = "> # " + systemColumn.Prefix + systemColumn.Format(categories[i].LowerBound) + systemColumn.Suffix;
                             break;
-                        case BoundInclusionMode.LessEqThan:
+                        case BoundInclusionMode.LessEq:
                             texts[i] = "≤ # " + systemColumn.Prefix + systemColumn.Format(categories[i].UpperBound) + systemColumn.Suffix;
                             break;
-                        case BoundInclusionMode.GreaterEqAndLessThan:
+                        case BoundInclusionMode.Between:
                             texts[i] = "≥ # " + systemColumn.Prefix + systemColumn.Format(categories[i].LowerBound) + systemColumn.Suffix + " # - # < # " + systemColumn.Prefix + systemColumn.Format(categories[i].UpperBound) + systemColumn.Suffix;
                             break;
-                        case BoundInclusionMode.GreaterAndLessEqThan:
+                        case BoundInclusionMode.BetweenLessEq:
                             texts[i] = "> # " + systemColumn.Prefix + systemColumn.Format(categories[i].LowerBound) + systemColumn.Suffix + " # - # ≤ # " + systemColumn.Prefix + systemColumn.Format(categories[i].UpperBound) + systemColumn.Suffix;
                             break;
                         default:

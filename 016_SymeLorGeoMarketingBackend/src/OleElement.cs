@@ -35,7 +35,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             // Field order must match StoreTo: icon flag first, then resource number.
             bool asIcon = br.ReadBoolean();
-            _resourceKey = Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, br.ReadInt32());
+            _resourceKey = Tools.CreateResourceKey(ProjectResourceType.Ole, br.ReadInt32());
 
             // Loads the embedded object from the project resource; the resource must already exist
             // in the project.
@@ -61,7 +61,7 @@ namespace SymeLor.GeoMarketing.Backend
                 resKey = keyRewriteTable[resKey];
             }
 
-            _resourceKey = Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, resKey);
+            _resourceKey = Tools.CreateResourceKey(ProjectResourceType.Ole, resKey);
 
             IEmbeddedResource resource = _owner.Project.GetResource(_resourceKey);
             _oleObject = OleObject.LoadEmbeddedObject(resource.ResourceStream, asIcon);
@@ -105,7 +105,7 @@ namespace SymeLor.GeoMarketing.Backend
             if ((keyRewriteTable != null) && keyRewriteTable.ContainsKey(resKey))
             {
                 resKey = keyRewriteTable[resKey];
-                _resourceKey = Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, resKey);
+                _resourceKey = Tools.CreateResourceKey(ProjectResourceType.Ole, resKey);
             }
 
             IEmbeddedResource resource = _owner.Project.GetResource(_resourceKey);
@@ -146,7 +146,7 @@ namespace SymeLor.GeoMarketing.Backend
             // The background and shadow are drawn first, then the object, then the outline as its
             // own pass, so the border stays on top of the object.
             drawManager.ClearObject(dmBuffer);
-            drawManager.LayerType = LayerType.Polygon;
+            drawManager.LayerType = LayerType.Background;
 
             drawManager.InitBrushes(1);
             drawManager.SetupBrush(0, _brush);
@@ -334,7 +334,7 @@ namespace SymeLor.GeoMarketing.Backend
                 return;
             }
 
-            drawManager.LayerType = LayerType.Polygon;
+            drawManager.LayerType = LayerType.Background;
 
             ObjectRenderer rp = (ObjectRenderer)ml.ActiveRenderer;
 
@@ -361,7 +361,7 @@ namespace SymeLor.GeoMarketing.Backend
 
         protected internal override void ObjLayer_DrawIndex(DrawManager drawManager, DrawManagerBuffer dmBuffer, LayoutDisplayContext dc, MapLayer ml, int id)
         {
-            drawManager.LayerType = LayerType.Polygon;
+            drawManager.LayerType = LayerType.Background;
 
             ObjectRenderer rp = (ObjectRenderer)ml.ActiveRenderer;
 

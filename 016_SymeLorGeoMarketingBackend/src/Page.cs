@@ -200,7 +200,7 @@ namespace SymeLor.GeoMarketing.Backend
                         PageUserData pageData = new PageUserData();
 
                         //Determine bounding box of all selected objects of frommapitem
-                        if ((from != null) && (from.Layer.Type != LayerType.Object))
+                        if ((from != null) && (from.Layer.Type != LayerType.Vector))
                         {
                             UserLayerView _curUserViewFrom = fromLayer.CurrentUserView as UserLayerView;
                             for (int i = 0; i < fromLayer.PhysicalObjectCount_Impl; i++)
@@ -218,7 +218,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
 
                         //Determine bounding box of all selected objects of tomapitem
-                        if ((to != null) && (to.Layer.Type != LayerType.Object))
+                        if ((to != null) && (to.Layer.Type != LayerType.Vector))
                         {
                             UserLayerView _curUserViewTo = toLayer.CurrentUserView as UserLayerView;
                             for (int i = 0; i < toLayer.PhysicalObjectCount_Impl; i++)
@@ -439,7 +439,7 @@ namespace SymeLor.GeoMarketing.Backend
 						//for all layers: find bounding box of all selected objects
 						foreach (Layer layer in layers)
 						{
-                            if (layer.Type != LayerType.Object)
+                            if (layer.Type != LayerType.Vector)
                             {
                                 UserLayerView _curUserView = layer.CurrentUserView as UserLayerView;
                                 // Above 1000 changed selections the per-object test is skipped and
@@ -1220,14 +1220,14 @@ namespace SymeLor.GeoMarketing.Backend
 
 		public ITableElement AddTable(String[][] content, RECTANGLE r, float[] widths, String[] statisticStrings, bool repeatTitle, bool supportMultiLineText)
 		{
-			return this.AddTable(r, widths, TableDataSourceMode.HoldsData, content, null, null, false, null, null, null, null, statisticStrings, repeatTitle, supportMultiLineText, null);
+			return this.AddTable(r, widths, TableDataSourceMode.DataStoredInTable, content, null, null, false, null, null, null, null, statisticStrings, repeatTitle, supportMultiLineText, null);
 		}
 
         public ITOCElement AddTOC(RECTANGLE r, bool supportMultiLineText, TOCFormat tocFormat)
         {
             // A TOC uses four empty statistic strings.
             String[] statisticStrings = new String[4] { String.Empty, String.Empty, String.Empty, String.Empty };
-            return this.AddTable(r, null, TableDataSourceMode.TableOfContents, null, null, null, false, null, null, null, null, statisticStrings, false, supportMultiLineText, tocFormat);
+            return this.AddTable(r, null, TableDataSourceMode.DataStoredInTOC, null, null, null, false, null, null, null, null, statisticStrings, false, supportMultiLineText, tocFormat);
         }
 
 		public ITableElement AddTable(ILayer layer, int[] columnIDs, int[] objectKeys, RECTANGLE r, float[] widths, int[] statisticKeys, string[] statisticStrings, bool showColumnTitles, bool repeatTitle, bool supportMultiLineText)
@@ -1239,26 +1239,26 @@ namespace SymeLor.GeoMarketing.Backend
 			// other array is taken as the list of object keys.
 			if(objectKeys.Length == 1 && objectKeys[0] == -3)
 			{
-				return this.AddTable(r, widths, TableDataSourceMode.All, null, layer, columnIDs, showColumnTitles, null, null, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
+				return this.AddTable(r, widths, TableDataSourceMode.Fields, null, layer, columnIDs, showColumnTitles, null, null, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
 			}
 			else if(objectKeys.Length == 1 && objectKeys[0] == -2)
 			{
-				return this.AddTable(r, widths, TableDataSourceMode.Selection, null, layer, columnIDs, showColumnTitles, null, null, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
+				return this.AddTable(r, widths, TableDataSourceMode.FieldValues, null, layer, columnIDs, showColumnTitles, null, null, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
 			}
 			else // normal handling for selected or all objects
 			{
-				return this.AddTable(r, widths, TableDataSourceMode.Objects, null, layer, columnIDs, showColumnTitles, objectKeys, null, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
+				return this.AddTable(r, widths, TableDataSourceMode.AttributesForLayer, null, layer, columnIDs, showColumnTitles, objectKeys, null, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
 			}
 		}
 
 		public ITableElement AddTable(IMapLayer mapLayer, int[] columnIDs, RECTANGLE r, float[] widths, int[] statisticKeys, string[] statisticStrings, bool showColumnTitles, bool repeatTitle, bool supportMultiLineText)
 		{
-			return this.AddTable(r, widths, TableDataSourceMode.Visibility, null, null, columnIDs, showColumnTitles, null, null, mapLayer, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
+			return this.AddTable(r, widths, TableDataSourceMode.AttributesInView, null, null, columnIDs, showColumnTitles, null, null, mapLayer, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
 		}
 
 		public ITableElement AddTable(ILayer layer, int[] columnIDs, string formula, RECTANGLE r, float[] widths, int[] statisticKeys, string[] statisticStrings, bool showColumnTitles, bool repeatTitle, bool supportMultiLineText)
 		{
-			return this.AddTable(r, widths, TableDataSourceMode.Formula, null, layer, columnIDs, showColumnTitles, null, formula, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
+			return this.AddTable(r, widths, TableDataSourceMode.FieldsFilteredByFormula, null, layer, columnIDs, showColumnTitles, null, formula, null, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, null);
 		}
 
         public IEllipseElement AddEllipse(RECTANGLE r)
@@ -3889,24 +3889,24 @@ namespace SymeLor.GeoMarketing.Backend
 				TableElement te = null;
 				switch (dataSourceMode)
 				{
-					case TableDataSourceMode.HoldsData:
+					case TableDataSourceMode.DataStoredInTable:
 						te = new TableElement(_layout, this, r, key, content, widths, statisticStrings, cellFormat, linePen, invisiblePen, -1, true, repeatTitle, supportMultiLineText, true, false);
 						break;
 
-					case TableDataSourceMode.TableOfContents:
+					case TableDataSourceMode.DataStoredInTOC:
 						te = new TableElement(_layout, this, r, key, statisticStrings, cellFormat, tocFormat, -1, supportMultiLineText);
 						break;
 
-					case TableDataSourceMode.All:
-					case TableDataSourceMode.Selection:
+					case TableDataSourceMode.Fields:
+					case TableDataSourceMode.FieldValues:
 						te = new TableElement(_layout, this, key, r, widths, showColumnTitles, cellFormat, linePen, invisiblePen, layer, dataSourceMode, columnIDs, statisticKeys, statisticStrings, repeatTitle, supportMultiLineText, true);
 						break;
 
-					case TableDataSourceMode.Formula:
+					case TableDataSourceMode.FieldsFilteredByFormula:
 						te = new TableElement(_layout, this, key, r, layer, columnIDs, widths, formula, cellFormat, linePen, invisiblePen, statisticKeys, statisticStrings, showColumnTitles, repeatTitle, supportMultiLineText, true);
 						break;
 
-					case TableDataSourceMode.Objects:
+					case TableDataSourceMode.AttributesForLayer:
 						List<int> rowKeys = new List<int>(objectKeys);
 						if (statisticKeys != null)
 						{
@@ -3918,7 +3918,7 @@ namespace SymeLor.GeoMarketing.Backend
 						te = new TableElement(_layout, this, key, r, layer, rowKeys.ToArray(), columnIDs, widths, cellFormat, linePen, invisiblePen, statisticStrings, showColumnTitles, repeatTitle, supportMultiLineText, true);
 						break;
 
-					case TableDataSourceMode.Visibility:
+					case TableDataSourceMode.AttributesInView:
 						te = new TableElement(_layout, this, key, r, columnIDs, widths, cellFormat, linePen, invisiblePen, mapLayer, statisticKeys, statisticStrings, showColumnTitles, repeatTitle, supportMultiLineText, true);
 						break;
 

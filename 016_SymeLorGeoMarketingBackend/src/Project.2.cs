@@ -688,7 +688,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, er.Key);
             SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-            FireChanged(ProjectChangeTypes.ChildrenChanged, false, er.Key);
+            FireChanged(ProjectChangeTypes.MembersChanged, false, er.Key);
             SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
             return er;
         }
@@ -713,7 +713,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, er.Key);
             SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-            FireChanged(ProjectChangeTypes.ChildrenChanged, false, er.Key);
+            FireChanged(ProjectChangeTypes.MembersChanged, false, er.Key);
             SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
             return er;
         }
@@ -774,7 +774,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, er.Key);
             SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-            FireChanged(ProjectChangeTypes.ChildrenChanged, false, er.Key);
+            FireChanged(ProjectChangeTypes.MembersChanged, false, er.Key);
             SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
             return er;
         }

@@ -385,7 +385,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// The change notification is wrapped in a generic commit begin (false) and end (true)
 			// pair.
 			Backend.FireGenericCommitEvent(false);
-			FireChanged(ProjectChangeTypes.ChildrenChanged, false, new object[] { key });
+			FireChanged(ProjectChangeTypes.Info, false, new object[] { key });
 			Backend.FireGenericCommitEvent(true);
 		}
 
@@ -554,7 +554,7 @@ namespace SymeLor.GeoMarketing.Backend
 				_lock.AcquireReaderLock(-1);
 				try
 				{
-					return _memberCollections[(int)ProjectResourceType.RoutingIndex] as IProjectMemberCollection;
+					return _memberCollections[(int)ProjectResourceType.RoutingIndexNew] as IProjectMemberCollection;
 				}
 				finally
 				{
@@ -573,7 +573,7 @@ namespace SymeLor.GeoMarketing.Backend
 				_lock.AcquireReaderLock(-1);
 				try
 				{
-					return _memberCollections[(int)ProjectResourceType.RouteCouplingIndex] as IProjectMemberCollection;
+					return _memberCollections[(int)ProjectResourceType.RouteCoupling] as IProjectMemberCollection;
 				}
 				finally
 				{
@@ -669,10 +669,10 @@ namespace SymeLor.GeoMarketing.Backend
 
 				// Annotation layers get no default renderers. Renderer kinds 1 and 2 are used as
 				// the default and label renderer respectively.
-				if (type != LayerType.Layout && result.DefaultRenderer == null)
+				if (type != LayerType.AnnotationLayer && result.DefaultRenderer == null)
 					result.DefaultRenderer = RendererFactory.CreateRenderer(1, result);
 
-				if (type != LayerType.Layout && result.DefaultLabelRenderer == null)
+				if (type != LayerType.AnnotationLayer && result.DefaultLabelRenderer == null)
 					result.DefaultLabelRenderer = RendererFactory.CreateRenderer(2, result);
 
 				((ProjectMemberCollection)Layers).AddElement(result);
@@ -688,7 +688,7 @@ namespace SymeLor.GeoMarketing.Backend
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, result.Key);
 
 			Backend.FireGenericCommitEvent(false);
-			FireChanged(ProjectChangeTypes.ChildrenChanged, false, new object[] { result.Key });
+			FireChanged(ProjectChangeTypes.Info, false, new object[] { result.Key });
 			Backend.FireGenericCommitEvent(true);
 
 			return result;
@@ -720,16 +720,16 @@ namespace SymeLor.GeoMarketing.Backend
 				// Create layer (no need to reserve space within the data block)
 				result = Layer.CreateLayer(this, type, friendlyName, (ProjectFolder)targetFolder, true, key, false, 0);
 
-				if (type != LayerType.Layout && result.DefaultRenderer == null)
+				if (type != LayerType.AnnotationLayer && result.DefaultRenderer == null)
 					result.DefaultRenderer = RendererFactory.CreateRenderer(1, result);
 
-				if (type != LayerType.Layout)
+				if (type != LayerType.AnnotationLayer)
 				{
 					// working rendering
 					ILayerRenderer renderer = CreateLayerRenderer(2, result);
 					Column column = (Column)result.IDColumn;
 					renderer.SetParameter("COLUMNS", new int[] { column.ColumnID });
-					renderer.SetParameter("VISIBILITY", -3, LabelVisibility.OverlapControl);
+					renderer.SetParameter("VISIBILITY", -3, LabelVisibility.Regular);
 					result.DefaultLabelRenderer = renderer;
 
 					// working quickinfo
@@ -758,7 +758,7 @@ namespace SymeLor.GeoMarketing.Backend
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, result.Key);
 
 			Backend.FireGenericCommitEvent(false);
-			FireChanged(ProjectChangeTypes.ChildrenChanged, false, new object[] { result.Key });
+			FireChanged(ProjectChangeTypes.Info, false, new object[] { result.Key });
 			Backend.FireGenericCommitEvent(true);
 
 			return result;
@@ -989,7 +989,7 @@ namespace SymeLor.GeoMarketing.Backend
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, result.Key);
 
 			Backend.FireGenericCommitEvent(false);
-			FireChanged(ProjectChangeTypes.ChildrenChanged, false, new object[] { result.Key });
+			FireChanged(ProjectChangeTypes.Info, false, new object[] { result.Key });
 			Backend.FireGenericCommitEvent(true);
 
 			return result;
@@ -1022,7 +1022,7 @@ namespace SymeLor.GeoMarketing.Backend
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, result.Key);
 
 			Backend.FireGenericCommitEvent(false);
-			FireChanged(ProjectChangeTypes.ChildrenChanged, false, new object[] { result.Key });
+			FireChanged(ProjectChangeTypes.Info, false, new object[] { result.Key });
 			Backend.FireGenericCommitEvent(true);
 
 			return result;

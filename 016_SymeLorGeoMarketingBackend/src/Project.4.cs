@@ -651,10 +651,10 @@ namespace SymeLor.GeoMarketing.Backend
           ProjectChangeTypes cct = (ProjectChangeTypes)ce.Key;
           switch (cct)
           {
-            case ProjectChangeTypes.Unspecified:
+            case ProjectChangeTypes.ProjectHeaderChanged:
               // The value for a header change must be the object[] of event arguments.
               object[] param = (object[])ce.Value;
-              FireChanged(ProjectChangeTypes.Unspecified, onlyActiveUser, param);
+              FireChanged(ProjectChangeTypes.ProjectHeaderChanged, onlyActiveUser, param);
               break;
           }
         }

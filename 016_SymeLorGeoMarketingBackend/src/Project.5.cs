@@ -139,7 +139,7 @@ namespace SymeLor.GeoMarketing.Backend
 						objectsByKey[Tools.CreateResourceKey(ProjectResourceType.EmbeddedResource, oldId)] = res;
 						break;
 					}
-					case ProjectResourceType.ColumnLinkReminder:
+					case ProjectResourceType.XmlBlock:
 					{
 						// StreamCloseBlocker keeps reader.Close from closing the caller's stream,
 						// which the loop still reads from.
@@ -214,7 +214,7 @@ namespace SymeLor.GeoMarketing.Backend
 									{
 										int sourceColumnId = XmlTools.ParseIntAttribute(xpLinkReminder, "sourceColumn", -1);
 										Column linkedSourceColumn = linkedSourceLayer.GetColumnByID(sourceColumnId) as Column;
-										ColumnAggregationMode aggregationMode = XmlTools.ParseEnumAttribute<ColumnAggregationMode>(xpLinkReminder, "aggregationMode", ColumnAggregationMode.NoAggregation);
+										ColumnAggregationMode aggregationMode = XmlTools.ParseEnumAttribute<ColumnAggregationMode>(xpLinkReminder, "aggregationMode", ColumnAggregationMode.Exact);
 										// A failed relink is swallowed, so one bad column does not
 										// abort the import; the column keeps whatever state
 										// LinkToSourceColumn left it in.
@@ -255,7 +255,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// FireChanged, then the keys of everything imported in this call.
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, keys);
 			Backend.FireGenericCommitEvent(false);
-			FireChanged(ProjectChangeTypes.ChildrenChanged, false, keys);
+			FireChanged(ProjectChangeTypes.Add, false, keys);
 			Backend.FireGenericCommitEvent(true);
 			return objectsByKey;
 		}
@@ -271,7 +271,7 @@ namespace SymeLor.GeoMarketing.Backend
                         Relation r = (Relation)pm;
                         // Many-to-many relations are exported only when both of their layers are
                         // in the exported list as well; invalid relations are never exported.
-                        if (r.IsValid && ((r.Type != RelationType.Custom) || (memberList.Contains(r.FromLayer) && memberList.Contains(r.ToLayer))))
+                        if (r.IsValid && ((r.Type != RelationType.MANY_TO_MANY) || (memberList.Contains(r.FromLayer) && memberList.Contains(r.ToLayer))))
                         {
                             r.SaveToStream(writer);
                         }
@@ -726,7 +726,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					ProjectResourceType resType = Tools.GetResourceTypeOfKey(mem.Key);
 
-					writer.Write((byte)ProjectResourceType.Metadata);
+					writer.Write((byte)ProjectResourceType.KeyValuePairBlock);
 					writer.Write((byte)resType);
 					writer.Write(Tools.GetIntKey(mem.Key));
 					mem.WriteMetadata(writer, false);
@@ -739,7 +739,7 @@ namespace SymeLor.GeoMarketing.Backend
 			using (BinaryReader reader = new BinaryReader(new StreamCloseBlocker(s)))
 			{
 				byte headByte = reader.ReadByte(); // Meta-Info-Start Byte
-				while (headByte == (byte)ProjectResourceType.Metadata)
+				while (headByte == (byte)ProjectResourceType.KeyValuePairBlock)
 				{
 					ProjectResourceType resType = (ProjectResourceType)reader.ReadByte();
 					int key = reader.ReadInt32();

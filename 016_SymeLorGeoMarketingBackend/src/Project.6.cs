@@ -184,7 +184,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// FireChanged is bracketed by generic commit events, false before it and true after
 			// it. The other Create*Relation methods keep the same order.
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-			this.FireChanged(ProjectChangeTypes.ChildrenChanged, false, res.Key);
+			this.FireChanged(ProjectChangeTypes.Metadata, false, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
 			return res;
 		}
@@ -213,7 +213,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-			this.FireChanged(ProjectChangeTypes.ChildrenChanged, false, res.Key);
+			this.FireChanged(ProjectChangeTypes.Metadata, false, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
 			return res;
 		}
@@ -242,7 +242,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-			this.FireChanged(ProjectChangeTypes.ChildrenChanged, false, res.Key);
+			this.FireChanged(ProjectChangeTypes.Metadata, false, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
 			return res;
 		}
@@ -271,7 +271,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-			this.FireChanged(ProjectChangeTypes.ChildrenChanged, false, res.Key);
+			this.FireChanged(ProjectChangeTypes.Metadata, false, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
 			return res;
 		}
@@ -301,7 +301,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-			this.FireChanged(ProjectChangeTypes.ChildrenChanged, false, res.Key);
+			this.FireChanged(ProjectChangeTypes.Metadata, false, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
 			return res;
 		}
@@ -330,7 +330,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(false);
-			this.FireChanged(ProjectChangeTypes.ChildrenChanged, false, res.Key);
+			this.FireChanged(ProjectChangeTypes.Metadata, false, res.Key);
 			SymeLor.GeoMarketing.Backend.Backend.FireGenericCommitEvent(true);
 			return res;
 		}
@@ -701,7 +701,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			AccessCheckStrategy ps = this._backend.AccessCheckStrategy;
 
-			if (ps == AccessCheckStrategy.DontCheck)
+			if (ps == AccessCheckStrategy.Never)
 			{
 				return;
 			}
@@ -731,12 +731,12 @@ namespace SymeLor.GeoMarketing.Backend
 					blockAddress, offset, length, ownerKey, forWriting);
 			}
 
-			if (ps == AccessCheckStrategy.Fast)
+			if (ps == AccessCheckStrategy.QuickMode)
 			{
 				return;
 			}
 
-			if (ps == AccessCheckStrategy.CompleteOnWrite && !forWriting)
+			if (ps == AccessCheckStrategy.QuickModeWrite && !forWriting)
 			{
 				return;
 			}

@@ -251,7 +251,7 @@ namespace SymeLor.GeoMarketing.Backend
 						
 						// Line_2P layers stop after the columns; the entry table and format
 						// records that follow are read only for all other layer types.
-						if (lay.Type != LayerType.Line)
+						if (lay.Type != LayerType.Line_2P)
 						{
 							int tableEntries = cacheManager.ReadInt(_projectID, colOffset);
 							colOffset += 4;

@@ -355,14 +355,14 @@ namespace SymeLor.GeoMarketing.Backend
 				// its metadata is registered.
 				if (col != null) {
 					layer = new Layer(Tools.GetIntKey(element.GetAttribute("id")), XmlTools.GetStringAttribute(element, "name", ""),
-						col, XmlTools.ParseEnumAttribute<LayerType>(element, "type", LayerType.Polygon), XmlTools.HexToOffset(element.GetAttribute("offset")),
+						col, XmlTools.ParseEnumAttribute<LayerType>(element, "type", LayerType.EmbloVector), XmlTools.HexToOffset(element.GetAttribute("offset")),
 						element.GetAttribute("savedAs").ToLowerInvariant().Equals("text"), false);
 				}
 			} else {
 				// independent Layer
 				ProjectFolder folder = GetFolder(element.GetAttribute("folder"));
 				layer = new Layer(this, Tools.GetIntKey(element.GetAttribute("id")), XmlTools.GetStringAttribute(element, "name", ""),
-					folder, XmlTools.ParseEnumAttribute<LayerType>(element, "type", LayerType.Point), XmlTools.HexToOffset(element.GetAttribute("offset")),
+					folder, XmlTools.ParseEnumAttribute<LayerType>(element, "type", LayerType.PointIconLayer), XmlTools.HexToOffset(element.GetAttribute("offset")),
 					element.GetAttribute("savedAs").ToLowerInvariant().Equals("text"));
 			}
 			if (layer != null) {

@@ -170,19 +170,19 @@ namespace SymeLor.GeoMarketing.Backend
 				throw new System.InvalidOperationException("Err_FolderNotEmpty");
 
 			// Make sure no layer is stored in the folder
-			if (Tools.GetResourceTypeOfFolderKey(child.Key) == ProjectResourceType.Layer)
+			if (Tools.GetResourceTypeOfFolderKey(child.Key) == ProjectResourceType.MapServers)
 				foreach (Layer _l in m_project.Layers)
 					if (_l.Folder == child)
 						throw new System.InvalidOperationException("Err_FolderNotEmpty");
 
 			// Make sure no layout is stored in the folder
-			if (Tools.GetResourceTypeOfFolderKey(child.Key) == ProjectResourceType.Layout)
+			if (Tools.GetResourceTypeOfFolderKey(child.Key) == ProjectResourceType.Layouts)
 				foreach (Layout _l in m_project.Layouts)
 					if (_l.Folder == child)
 						throw new System.InvalidOperationException("Err_FolderNotEmpty");
 
 			// Make sure no overlay is stored in the folder
-			if (Tools.GetResourceTypeOfFolderKey(child.Key) == ProjectResourceType.EmbeddedResource)
+			if (Tools.GetResourceTypeOfFolderKey(child.Key) == ProjectResourceType.Overlays)
 				foreach (EmbeddedResource _l in m_project.Resources)
 					if (_l.Folder == child)
 						throw new System.InvalidOperationException("Err_FolderNotEmpty");
@@ -201,7 +201,7 @@ namespace SymeLor.GeoMarketing.Backend
 			EventHub.FireEvent(null, m_project, EventHub.EventType.FoldersChanged, true, new object[] { child.Key });
 
 			// Notify change-observers
-			m_project.FireChanged(ProjectChangeTypes.ChildrenChanged, false, new object[] { child.Key });
+			m_project.FireChanged(ProjectChangeTypes.FolderChange, false, new object[] { child.Key });
 
 			// Fire a general commit-event that changes have occured.
 			Backend.FireGenericCommitEvent(false);
@@ -349,7 +349,7 @@ namespace SymeLor.GeoMarketing.Backend
 			Backend.FireGenericCommitEvent(false);
 
 			// Notify change-observers
-			m_project.FireChanged(ProjectChangeTypes.ChildrenChanged, false, new object[] { newFolder.Key });
+			m_project.FireChanged(ProjectChangeTypes.FolderChange, false, new object[] { newFolder.Key });
 
 			// Fire a general commit-event that changes have occured.
 			Backend.FireGenericCommitEvent(true);

@@ -521,12 +521,12 @@ namespace SymeLor.GeoMarketing.Backend
 				Hashtable changes = new Hashtable();
 				if(this is Layer)
 				{
-					changes[LayerChangeTypes.ParentChanged] = null;
+					changes[LayerChangeTypes.FolderChanged] = null;
 					((Layer)this).FireChangeEvents(changes, false);
 				}
 				else if(this is Layout)
 				{
-					changes[LayoutChangeTypes.ParentChanged] = null;
+					changes[LayoutChangeTypes.FolderChanged] = null;
 					((Layout)this).FireChangeEvents(changes, false);
 				}
 				Backend.FireGenericCommitEvent(true);

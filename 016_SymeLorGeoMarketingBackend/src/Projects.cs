@@ -476,7 +476,7 @@ namespace SymeLor.GeoMarketing.Backend
 										// only its column binding is refreshed.
 										if (oldLayer == null)
 										{
-											oldLayer = new Layer(this, Tools.GetIntKey(temporaryKey), name, column, pLayer.Folder as ProjectFolder, LayerType.Polygon, offset, store, true);
+											oldLayer = new Layer(this, Tools.GetIntKey(temporaryKey), name, column, pLayer.Folder as ProjectFolder, LayerType.MapSetSurface, offset, store, true);
 											AddMember(oldLayer);
 										}
 										// Assigned unconditionally, so the recovered layer wins
@@ -564,7 +564,7 @@ namespace SymeLor.GeoMarketing.Backend
 					keys.Add(m.Key);
 				// One TOC change notice covers all recovered members, sent to every user, not only
 				// the active one.
-				FireChanged(ProjectChangeTypes.ChildrenChanged, false, keys.ToArray());
+				FireChanged(ProjectChangeTypes.TOC, false, keys.ToArray());
 			}
 
 			return result.ToArray();

@@ -149,7 +149,7 @@ namespace SymeLor.GeoMarketing.Backend
                 return CreateHierarchyRelation(ownerProject, memberLayer, ownerLayer, name);
 
             //Create relation object
-            Relation result = new Relation(RelationType.AggregationHierarchy, ownerProject, name, ownerLayer, memberLayer);
+            Relation result = new Relation(RelationType.Hierarchy, ownerProject, name, ownerLayer, memberLayer);
             result._implementation = new HierarchyRelationImplementation(result);
             result.Save();
             return result;
@@ -222,7 +222,7 @@ namespace SymeLor.GeoMarketing.Backend
                 throw new ArgumentException();
 
             //Create relation object
-            Relation result = new Relation(RelationType.ColumnValues, ownerProject, name, fromColumn.Layer, toColumn.Layer);
+            Relation result = new Relation(RelationType.Column, ownerProject, name, fromColumn.Layer, toColumn.Layer);
             result._implementation = new ColumnValueRelationImplementation(result, fromColumn.ColumnID, toColumn.ColumnID, prefixAllowed);
             result.Save();
             return result;
@@ -245,7 +245,7 @@ namespace SymeLor.GeoMarketing.Backend
                 throw new ArgumentException();
 
             //Create relation object
-            Relation result = new Relation(RelationType.Custom, ownerProject, name, fromLayer, toLayer);
+            Relation result = new Relation(RelationType.CustomRelation, ownerProject, name, fromLayer, toLayer);
             result._implementation = new CustomRelationImplementation(result);
             result.Save();
             return result;
@@ -427,11 +427,11 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     case RelationType.GeoPosition:
                         return new GeoPositionRelationImplementation(project, element, this);
-                    case RelationType.AggregationHierarchy:
+                    case RelationType.Hierarchy:
                         return new HierarchyRelationImplementation(project, element, this);
-                    case RelationType.ColumnValues:
+                    case RelationType.Column:
                         return new ColumnValueRelationImplementation(project, element, this);
-                    case RelationType.Custom:
+                    case RelationType.CustomRelation:
                         return new CustomRelationImplementation(project, element, this);
                     case RelationType.Inferred:
                         return new InferredRelationImplementation(project, element, this, keyRewriteTable);
@@ -1297,7 +1297,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// <param name="toKey">Destination index</param>
         public void AddCustomPair(int fromKey, int toKey)
         {
-            if (Type != RelationType.Custom)
+            if (Type != RelationType.CustomRelation)
                 throw new NotSupportedException();
             ((CustomRelationImplementation)_implementation).Add(fromKey, toKey);
         }
@@ -1370,7 +1370,7 @@ namespace SymeLor.GeoMarketing.Backend
                 Backend.FireGenericCommitEvent(false);
 
                 //Fire enqueued events
-                _project.FireChanged(ProjectChangeTypes.ChildrenChanged, false, newRelation.Key);
+                _project.FireChanged(ProjectChangeTypes.Membership, false, newRelation.Key);
                 Backend.FireGenericCommitEvent(true);
 
                 //Return preliminary clone

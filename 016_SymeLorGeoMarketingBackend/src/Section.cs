@@ -1121,7 +1121,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 							if(table.TableSourceMode == TableDataSourceMode.TableOfContents)
 								table.UpdateTableOfContents(ta);
-							else if(table.TableSourceMode != TableDataSourceMode.HoldsData)
+							else if(table.TableSourceMode != TableDataSourceMode.Static)
 							{
 								table.RemoveRemovedColumns(ta);
 								table.UpdateDataFromLayer(ta);
@@ -1805,7 +1805,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 				// Zeilen übernehmen
 				int targetRow = mainElement.RowNumber_Impl;
-				if(mainElement.TableSourceMode == TableDataSourceMode.HoldsData || mainElement.TableSourceMode == TableDataSourceMode.TableOfContents)
+				if(mainElement.TableSourceMode == TableDataSourceMode.Static || mainElement.TableSourceMode == TableDataSourceMode.TableOfContents)
 				{
 					string[][] rowStrings;
 					if(mainElement.RepeatsTitle)
@@ -2297,7 +2297,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// Continuation parts always start directly under the header margin, in page-local
 				// coordinates with the origin at the bottom.
 				RECTANGLE partRectangle = new RECTANGLE(le.Rectangle.Left, _size.Height - _headerMargin, le.Rectangle.Right, _size.Height - _headerMargin - partHeights[part]);
-				if(mainTable.TableSourceMode == TableDataSourceMode.HoldsData || mainTable.TableSourceMode == TableDataSourceMode.TableOfContents)
+				if(mainTable.TableSourceMode == TableDataSourceMode.Static || mainTable.TableSourceMode == TableDataSourceMode.TableOfContents)
 				{
 					List<string[]> rowStrings = new List<string[]>();
 					List<float> partRowHeights = new List<float>();
@@ -2311,7 +2311,7 @@ namespace SymeLor.GeoMarketing.Backend
 						rowStrings.Add(mainTable.GetRowStrings_Impl(row + r));
 						partRowHeights.Add(rowHeights[row + r]);
 					}
-					if(mainTable.TableSourceMode == TableDataSourceMode.HoldsData)
+					if(mainTable.TableSourceMode == TableDataSourceMode.Static)
 					{
 						partTable = new TableElement(_owner, le.ManagedPage, partRectangle, _owner.CreateElementKey(), rowStrings.ToArray(), mainTable.RelativeColumnWidths, mainTable.StatisticStrings, mainTable.GetTableCellFormat(), mainTable.GetHorizontalTableLineFormat(), mainTable.GetVerticalTableLineFormat(), -1, false, mainTable.RepeatsTitle, mainTable.SupportMultiLineText, mainTable.AutoWrap, mainTable.Transposed);
 					}

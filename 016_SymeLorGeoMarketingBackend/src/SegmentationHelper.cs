@@ -33,7 +33,7 @@ namespace SymeLor.GeoMarketing.Backend
                 int firstRelevantPos;
                 ComparablePoint lastPt;
 
-                if (layerType == LayerType.Polygon)
+                if (layerType == LayerType.SMP_POLYGON)
                 {
                     if (!ContainsAnchor(currPart[0])) AddAnchor(currPart[0]);
                     if (!ContainsAnchor(currPart[currPart.Length - 1])) AddAnchor(currPart[currPart.Length - 1]);
@@ -320,11 +320,11 @@ namespace SymeLor.GeoMarketing.Backend
                 long partIdx2 = hi | (uint)partIdx;
                 if (!deletedParts.ContainsKey(partIdx2))
                 {
-                    if (layerType == LayerType.Polygon)
+                    if (layerType == LayerType.SMP_POLYGON)
                     {
                         GeneralizeObjectPart(maxError, maxVertexDistance, generalizedSegment, coords[partIdx], ref addMe, ref changeBox);
                     }
-                    else if (layerType == LayerType.Line)
+                    else if (layerType == LayerType.SMP_LINE)
                     {
                         // polylines need special handling, we can't change the closed line property
                         Point[] wrappedSegment = new Point[coords[partIdx].Length + 1];

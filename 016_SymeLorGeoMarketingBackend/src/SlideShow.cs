@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.Backend
 						if( _slides[i] < 0)
 							slideKeys[i] = null;
 						else
-							slideKeys[i] = Tools.CreateResourceKey( ProjectResourceType.Layout, _slides[i]);
+							slideKeys[i] = Tools.CreateResourceKey( ProjectResourceType.Worksheet, _slides[i]);
 					}
 					return slideKeys;
 				}
@@ -249,7 +249,7 @@ namespace SymeLor.GeoMarketing.Backend
 			foreach( int key in _slides)
 			{
 				XmlElement newNode = xmlDoc.CreateElement( "slide");
-				newNode.SetAttribute( "worksheetKey", Tools.CreateResourceKey( ProjectResourceType.Layout, key));
+				newNode.SetAttribute( "worksheetKey", Tools.CreateResourceKey( ProjectResourceType.Worksheet, key));
 				root.AppendChild( newNode);
 			}
 

@@ -243,7 +243,7 @@ namespace SymeLor.GeoMarketing.Backend {
 						flag = true;
 					}
 					try {
-						if (this._layerType == SymeLor.GeoMarketing.Shared.LayerType.Object) {
+						if (this._layerType == SymeLor.GeoMarketing.Shared.LayerType.ObjectLayer) {
 							this.ExportObjectLayer_Impl(destination, objectOrderDictionary, (MapLayer)formatFrom, withOwners, logicalName, exportedMembers, transaction);
 						}
 						else {

@@ -140,8 +140,8 @@ namespace SymeLor.GeoMarketing.Backend
             if (_disposed) { throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName); }
 
             // Raw row strings exist only in the two modes that keep their own text matrix.
-            if (_dataSourceMode != TableDataSourceMode.HoldsData
-                && _dataSourceMode != TableDataSourceMode.TableOfContents)
+            if (_dataSourceMode != TableDataSourceMode.LayerExists
+                && _dataSourceMode != TableDataSourceMode.SimpleTOC)
             {
                 throw new InvalidOperationException("Err_TableBoundToLayer");
             }
@@ -162,7 +162,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (_disposed) { throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName); }
 
-            if (_dataSourceMode != TableDataSourceMode.TableOfContents)
+            if (_dataSourceMode != TableDataSourceMode.SimpleTOC)
             {
                 throw new InvalidOperationException();
             }
@@ -175,7 +175,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (_disposed) { throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName); }
 
-            if (_dataSourceMode != TableDataSourceMode.TableOfContents)
+            if (_dataSourceMode != TableDataSourceMode.SimpleTOC)
             {
                 throw new InvalidOperationException();
             }
@@ -255,8 +255,8 @@ namespace SymeLor.GeoMarketing.Backend
                 // Object keys belong to rows only when the table is not transposed and has no text
                 // matrix of its own.
                 if (_isTransposed
-                    || _dataSourceMode == TableDataSourceMode.HoldsData
-                    || _dataSourceMode == TableDataSourceMode.TableOfContents)
+                    || _dataSourceMode == TableDataSourceMode.LayerExists
+                    || _dataSourceMode == TableDataSourceMode.SimpleTOC)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }
@@ -292,8 +292,8 @@ namespace SymeLor.GeoMarketing.Backend
             // Column object keys exist only on a transposed, layer-bound table. In that case the
             // object keys run along the columns.
             if (!_isTransposed
-                || _dataSourceMode == TableDataSourceMode.HoldsData
-                || _dataSourceMode == TableDataSourceMode.TableOfContents)
+                || _dataSourceMode == TableDataSourceMode.LayerExists
+                || _dataSourceMode == TableDataSourceMode.SimpleTOC)
             {
                 throw new InvalidOperationException();
             }
@@ -310,8 +310,8 @@ namespace SymeLor.GeoMarketing.Backend
             // When transposed, every row stands for a layer column, and its ID comes from
             // _layerColumnIDs.
             if (!_isTransposed
-                || _dataSourceMode == TableDataSourceMode.HoldsData
-                || _dataSourceMode == TableDataSourceMode.TableOfContents)
+                || _dataSourceMode == TableDataSourceMode.LayerExists
+                || _dataSourceMode == TableDataSourceMode.SimpleTOC)
             {
                 throw new InvalidOperationException("Err_TableBoundToLayer");
             }
@@ -356,7 +356,7 @@ namespace SymeLor.GeoMarketing.Backend
             if (_disposed) { throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName); }
 
             // A table of contents can be switched back to untransposed but never transposed.
-            if (_dataSourceMode == TableDataSourceMode.TableOfContents)
+            if (_dataSourceMode == TableDataSourceMode.SimpleTOC)
             {
                 if (transposed)
                 {
@@ -432,8 +432,8 @@ namespace SymeLor.GeoMarketing.Backend
             // Only tables with their own text matrix transpose their text here. In the other modes
             // the content comes through the key and column ID arrays, whose roles swap with
             // _isTransposed.
-            if (_dataSourceMode == TableDataSourceMode.HoldsData
-                || _dataSourceMode == TableDataSourceMode.TableOfContents)
+            if (_dataSourceMode == TableDataSourceMode.LayerExists
+                || _dataSourceMode == TableDataSourceMode.SimpleTOC)
             {
                 _textMatrix = TransposeTextContent(_textMatrix);
             }
@@ -545,8 +545,8 @@ namespace SymeLor.GeoMarketing.Backend
                 System.Array.Resize<int>(ref _rowCellFormats, _rowCellFormats.Length - number);
 
                 // Adjust RowKeys & Text
-                if (_dataSourceMode == TableDataSourceMode.HoldsData
-                    || _dataSourceMode == TableDataSourceMode.TableOfContents)
+                if (_dataSourceMode == TableDataSourceMode.LayerExists
+                    || _dataSourceMode == TableDataSourceMode.SimpleTOC)
                 {
                     // The per-row data is trimmed from the end to match the new row count. Which
                     // list holds that data depends on the data source mode and on transposition.
@@ -582,8 +582,8 @@ namespace SymeLor.GeoMarketing.Backend
                 }
 
                 // Check values
-                if (_dataSourceMode == TableDataSourceMode.HoldsData
-                    || _dataSourceMode == TableDataSourceMode.TableOfContents)
+                if (_dataSourceMode == TableDataSourceMode.LayerExists
+                    || _dataSourceMode == TableDataSourceMode.SimpleTOC)
                 {
                     throw new NotSupportedException();
                 }
@@ -832,8 +832,8 @@ namespace SymeLor.GeoMarketing.Backend
                 System.Array.Resize<float>(ref _columnWidths, _columnCellFormats.Length);
 
                 // Adjust LayerColumnIDs
-                if (_dataSourceMode == TableDataSourceMode.HoldsData
-                    || _dataSourceMode == TableDataSourceMode.TableOfContents)
+                if (_dataSourceMode == TableDataSourceMode.LayerExists
+                    || _dataSourceMode == TableDataSourceMode.SimpleTOC)
                 {
                     // Each text row loses its last number entries.
                     for (int i = 0; i < _textMatrix.Count; i++)
@@ -876,8 +876,8 @@ namespace SymeLor.GeoMarketing.Backend
                 }
 
                 // Check values
-                if (_dataSourceMode == TableDataSourceMode.HoldsData
-                    || _dataSourceMode == TableDataSourceMode.TableOfContents)
+                if (_dataSourceMode == TableDataSourceMode.LayerExists
+                    || _dataSourceMode == TableDataSourceMode.SimpleTOC)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }

@@ -17,9 +17,9 @@ namespace SymeLor.GeoMarketing.Backend
             RECTANGLE clipBox, LayoutDisplayContext dc, bool directDraw, bool drawInteractiveExtras, Page activePage)
         {
             drawManager.ClearObject(dmBuffer);
-            drawManager.LayerType = LayerType.Table;
+            drawManager.LayerType = LayerType.General;
 
-            if (_dataSourceMode == TableDataSourceMode.Visibility)
+            if (_dataSourceMode == TableDataSourceMode.BasedOnMapGrid)
             {
                 // The map layer is looked up again when it is missing or disposed before the
                 // validity check below uses it.
@@ -29,10 +29,10 @@ namespace SymeLor.GeoMarketing.Backend
 
             // Only layer-based modes need a live _layer; manual and TOC text needs no layer.
             // Map-grid mode also needs a live map layer.
-            if ((_dataSourceMode != TableDataSourceMode.HoldsData &&
-                 _dataSourceMode != TableDataSourceMode.TableOfContents &&
+            if ((_dataSourceMode != TableDataSourceMode.Manual &&
+                 _dataSourceMode != TableDataSourceMode.TOC &&
                  (_layer == null || _layer.Disposed))
-                || (_dataSourceMode == TableDataSourceMode.Visibility &&
+                || (_dataSourceMode == TableDataSourceMode.BasedOnMapGrid &&
                     (_mapLayer == null || _mapLayer.Disposed)))
             {
                 DrawErrorSymbol(drawManager, dc, directDraw, drawInteractiveExtras);
@@ -43,7 +43,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 List<int> entryInfoKeys = new List<int>();
                 List<EntryInfo> dummyEntryInfos;
-                if (_dataSourceMode == TableDataSourceMode.TableOfContents)
+                if (_dataSourceMode == TableDataSourceMode.TOC)
                 {
                     dummyEntryInfos = null;
                     // Heading rows are looked up by entry key, so each row finds its text even
@@ -144,8 +144,8 @@ namespace SymeLor.GeoMarketing.Backend
                         float[] afterEmDescents = new float[_cellFormatTypes.Count];
                         // Find the column that holds the row titles:
                         int titleStringColIndex = -1;
-                        if (_dataSourceMode != TableDataSourceMode.HoldsData &&
-                            _dataSourceMode != TableDataSourceMode.TableOfContents &&
+                        if (_dataSourceMode != TableDataSourceMode.Manual &&
+                            _dataSourceMode != TableDataSourceMode.TOC &&
                             _layer != null && !_layer.Disposed)
                             for (int colIdx = 0; colIdx < _layerColumnIDs.Length; colIdx++)
                             {
@@ -205,11 +205,11 @@ namespace SymeLor.GeoMarketing.Backend
                                     drawManager.DrawObject(-1, -1, cfNubmer, dmBuffer);
 
                                 Point textViewablePoint = new Point(0, 0);
-                                if (_dataSourceMode == TableDataSourceMode.HoldsData)
+                                if (_dataSourceMode == TableDataSourceMode.Manual)
                                 {
                                     textLine = _textMatrix[i][j];
                                 }
-                                else if (_dataSourceMode == TableDataSourceMode.TableOfContents)
+                                else if (_dataSourceMode == TableDataSourceMode.TOC)
                                 {
                                     int textMatrixRow = entryInfoKeys.IndexOf(_tocEntryInfos[i].Key);
                                     // A single entry with key -1 takes the first heading row
@@ -225,10 +225,10 @@ namespace SymeLor.GeoMarketing.Backend
                                 {
                                     // This repeats the lookup for each cell, since the map layer
                                     // may still be null here.
-                                    if (_dataSourceMode == TableDataSourceMode.Visibility && _mapLayer == null)
+                                    if (_dataSourceMode == TableDataSourceMode.BasedOnMapGrid && _mapLayer == null)
                                         _mapLayer = GetMapLayer();
 
-                                    if (_layer == null || _layer.Disposed || (_dataSourceMode == TableDataSourceMode.Visibility &&
+                                    if (_layer == null || _layer.Disposed || (_dataSourceMode == TableDataSourceMode.BasedOnMapGrid &&
                                         (_mapLayer == null || _mapLayer.Disposed)))
                                         textLine = string.Empty;
                                     else
@@ -367,7 +367,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
 
                         // and now the lines!:
-                        drawManager.LayerType = Shared.LayerType.Line;
+                        drawManager.LayerType = Shared.LayerType.MapOverlay;
 
                         float[] lineWidths = new float[_lineFormatTypes.Count];
                         bool[] lineIsDont = new bool[_lineFormatTypes.Count];

@@ -39,7 +39,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			// In Visibility mode a missing or disposed map layer is fetched again before the
 			// checks below. If it still cannot be had, nothing is drawn.
-			if (_dataSourceMode == TableDataSourceMode.Visibility)
+			if (_dataSourceMode == TableDataSourceMode.MapColumns)
 			{
 				if (_mapLayer == null || _mapLayer.Disposed)
 				{
@@ -49,11 +49,11 @@ namespace SymeLor.GeoMarketing.Backend
 
 			// Fixed text and automatic legend keys need no data layer. Every other mode needs a
 			// live _layer.
-			if (_dataSourceMode == TableDataSourceMode.HoldsData ||
-			    _dataSourceMode == TableDataSourceMode.TableOfContents ||
+			if (_dataSourceMode == TableDataSourceMode.UneditableText ||
+			    _dataSourceMode == TableDataSourceMode.AutomaticLayerKey ||
 			    (_layer != null && !_layer.Disposed))
 			{
-				if (_dataSourceMode != TableDataSourceMode.Visibility ||
+				if (_dataSourceMode != TableDataSourceMode.MapColumns ||
 				    (_mapLayer != null && !_mapLayer.Disposed))
 				{
 					List<string[]> headings = null;
@@ -61,7 +61,7 @@ namespace SymeLor.GeoMarketing.Backend
 					List<int> tocCategoryKeys = new List<int>();
 					// The legend entry keys are collected in heading order, so a row's key can
 					// later be mapped to its heading row with IndexOf.
-					if (_dataSourceMode == TableDataSourceMode.TableOfContents)
+					if (_dataSourceMode == TableDataSourceMode.AutomaticLayerKey)
 					{
 						List<EntryInfo> dummy = null;
 						headings = GetHeadings(out dummy, true);
@@ -150,8 +150,8 @@ namespace SymeLor.GeoMarketing.Backend
 						// -1 when no such column exists, or in modes without a layer.
 						int 	layerIdColumn = -1;
 
-						if (_dataSourceMode != TableDataSourceMode.HoldsData &&
-						    _dataSourceMode != TableDataSourceMode.TableOfContents)
+						if (_dataSourceMode != TableDataSourceMode.UneditableText &&
+						    _dataSourceMode != TableDataSourceMode.AutomaticLayerKey)
 						{
 							if (_layer != null && !_layer.Disposed)
 							{
@@ -237,11 +237,11 @@ namespace SymeLor.GeoMarketing.Backend
 
 								Point textPosition = new Point (0, 0);
 
-								if (_dataSourceMode == TableDataSourceMode.HoldsData)
+								if (_dataSourceMode == TableDataSourceMode.UneditableText)
 								{
 									currentText = _textMatrix[k][l];
 								}
-								else if (_dataSourceMode == TableDataSourceMode.TableOfContents)
+								else if (_dataSourceMode == TableDataSourceMode.AutomaticLayerKey)
 								{
 									int tocEntryIndex = tocCategoryKeys.IndexOf (_tocEntryInfos[k].Key);
 									// A single legend entry with key -1 always takes the first
@@ -262,13 +262,13 @@ namespace SymeLor.GeoMarketing.Backend
 								}
 								else
 								{
-									if (_dataSourceMode == TableDataSourceMode.Visibility && _mapLayer == null)
+									if (_dataSourceMode == TableDataSourceMode.MapColumns && _mapLayer == null)
 									{
 										// PDF export needs a MapLayer object for extraction of format info
 										_mapLayer = GetMapLayer();
 									}
 									if (_layer == null || _layer.Disposed ||
-									    (_dataSourceMode == TableDataSourceMode.Visibility &&
+									    (_dataSourceMode == TableDataSourceMode.MapColumns &&
 									     (_mapLayer == null || _mapLayer.Disposed)))
 									{
 										currentText = string.Empty;

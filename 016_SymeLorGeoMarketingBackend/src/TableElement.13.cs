@@ -19,7 +19,7 @@ namespace SymeLor.GeoMarketing.Backend
 	   {
 		  // The HoldsData and TableOfContents modes cannot be created here and must be reached later through
 		  // ChangeTableSourceMode.
-		  if (mode == TableDataSourceMode.HoldsData || mode == TableDataSourceMode.TableOfContents)
+		  if (mode == TableDataSourceMode.CustomerText || mode == TableDataSourceMode.CustomerImage)
 		  {
 			 //These source modes require arguments which are not yet supported by AddTable.
 			 throw new ArgumentOutOfRangeException();
@@ -37,7 +37,7 @@ namespace SymeLor.GeoMarketing.Backend
 				throw new ArgumentException("Err_FormulaRequired");
 			 }
 		  }
-		  if (mode == TableDataSourceMode.Visibility)
+		  if (mode == TableDataSourceMode.MapLayer)
 		  {
 			 if (mapLayer == null)
 			 {
@@ -49,7 +49,7 @@ namespace SymeLor.GeoMarketing.Backend
 		  {
 			 throw new ArgumentException("Err_LayerRequired");
 		  }
-		  if (mode == TableDataSourceMode.Objects)
+		  if (mode == TableDataSourceMode.ObjectList)
 		  {
 			 if (objectKeys == null || objectKeys.Length == 0)
 			 {
@@ -183,12 +183,12 @@ namespace SymeLor.GeoMarketing.Backend
 				_formulaString = _layer.NormalizeFormula(formula);
 			 }
 		  }
-		  else if (_dataSourceMode == TableDataSourceMode.Visibility)
+		  else if (_dataSourceMode == TableDataSourceMode.MapLayer)
 		  {
 			 _mapLayerKey = mapLayer.Key;
 			 _mapKey = ((IMapItem)mapLayer).Map.Key;
 		  }
-		  else if (_dataSourceMode == TableDataSourceMode.Selection)
+		  else if (_dataSourceMode == TableDataSourceMode.Select)
 		  {
 			 _updateSelection = true;
 		  }
@@ -277,7 +277,7 @@ namespace SymeLor.GeoMarketing.Backend
 			 float[] widths;
 			 switch (cd.SourceMode)
 			 {
-			    case TableDataSourceMode.All:
+			    case TableDataSourceMode.Layer:
 				   if (cd.Layer == null || cd.ColumnIDs == null || cd.ColumnIDs.Length == 0)
 				   {
 					  throw new ArgumentException();
@@ -291,7 +291,7 @@ namespace SymeLor.GeoMarketing.Backend
 					  // The HoldsData and TableOfContents modes have no _layerColumnIDs, since they are set to null
 					  // when switching to text. In those modes the row count stands in for the old
 					  // column count of a transposed table.
-					  if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
+					  if (_dataSourceMode == TableDataSourceMode.CustomerText || _dataSourceMode == TableDataSourceMode.CustomerImage)
 					  {
 						 AdaptLayerColumnNumber(_rowCellFormats.Length, cd.ColumnIDs.Length);
 					  }
@@ -304,7 +304,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   {
 					  AdaptLayerColumnNumber(_columnWidths.Length, widths.Length);
 				   }
-				   _dataSourceMode = TableDataSourceMode.All;
+				   _dataSourceMode = TableDataSourceMode.Layer;
 				   // set updated management information...
 				   if (_layer != cd.Layer)
 				   {
@@ -338,7 +338,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   if (pe != null) throw pe;
 				   if (_isTransposed)
 				   {
-					  if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
+					  if (_dataSourceMode == TableDataSourceMode.CustomerText || _dataSourceMode == TableDataSourceMode.CustomerImage)
 					  {
 						 AdaptLayerColumnNumber(_rowCellFormats.Length, cd.ColumnIDs.Length);
 					  }
@@ -371,7 +371,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   ChangeStatisticKeys(cd.StatisticKeys);
 				   RegisterEvents();
 				   break;
-			    case TableDataSourceMode.Selection:
+			    case TableDataSourceMode.Select:
 				   if (cd.Layer == null || cd.ColumnIDs == null || cd.ColumnIDs.Length == 0)
 				   {
 					  throw new ArgumentException();
@@ -380,7 +380,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   DeregisterEvents();
 				   if (_isTransposed)
 				   {
-					  if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
+					  if (_dataSourceMode == TableDataSourceMode.CustomerText || _dataSourceMode == TableDataSourceMode.CustomerImage)
 					  {
 						 AdaptLayerColumnNumber(_rowCellFormats.Length, cd.ColumnIDs.Length);
 					  }
@@ -393,7 +393,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   {
 					  AdaptLayerColumnNumber(_columnWidths.Length, widths.Length);
 				   }
-				   _dataSourceMode = TableDataSourceMode.Selection;
+				   _dataSourceMode = TableDataSourceMode.Select;
 				   _updateSelection = true;
 				   // set updated management information...
 				   if (_layer != cd.Layer)
@@ -414,7 +414,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   ChangeStatisticKeys(cd.StatisticKeys);
 				   RegisterEvents();
 				   break;
-			    case TableDataSourceMode.Visibility:
+			    case TableDataSourceMode.MapLayer:
 				   if (cd.MapLayer == null || cd.ColumnIDs == null || cd.ColumnIDs.Length == 0)
 				   {
 					  throw new ArgumentException();
@@ -423,7 +423,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   DeregisterEvents();
 				   if (_isTransposed)
 				   {
-					  if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
+					  if (_dataSourceMode == TableDataSourceMode.CustomerText || _dataSourceMode == TableDataSourceMode.CustomerImage)
 					  {
 						 AdaptLayerColumnNumber(_rowCellFormats.Length, cd.ColumnIDs.Length);
 					  }
@@ -436,7 +436,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   {
 					  AdaptLayerColumnNumber(_columnWidths.Length, widths.Length);
 				   }
-				   _dataSourceMode = TableDataSourceMode.Visibility;
+				   _dataSourceMode = TableDataSourceMode.MapLayer;
 				   // set updated management information...
 				   if (_layer != cd.MapLayer.Layer)
 				   {
@@ -458,7 +458,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   ChangeStatisticKeys(cd.StatisticKeys);
 				   RegisterEvents();
 				   break;
-			    case TableDataSourceMode.Objects:
+			    case TableDataSourceMode.ObjectList:
 				   if (cd.Layer == null || cd.ObjectKeys == null || cd.ObjectKeys.Length == 0 || cd.ColumnIDs == null || cd.ColumnIDs.Length == 0)
 				   {
 					  throw new ArgumentException();
@@ -477,16 +477,16 @@ namespace SymeLor.GeoMarketing.Backend
 				   // and in both cases the old _objectKeys are kept.
 				   if (cd.ObjectKeys.Length == 1 && cd.ObjectKeys[0] == -3)
 				   {
-					  _dataSourceMode = TableDataSourceMode.All;
+					  _dataSourceMode = TableDataSourceMode.Layer;
 				   }
 				   else if (cd.ObjectKeys.Length == 1 && cd.ObjectKeys[0] == -2)
 				   {
-					  _dataSourceMode = TableDataSourceMode.Selection;
+					  _dataSourceMode = TableDataSourceMode.Select;
 					  _updateSelection = true;
 				   }
 				   else
 				   {
-					  _dataSourceMode = TableDataSourceMode.Objects;
+					  _dataSourceMode = TableDataSourceMode.ObjectList;
 					  _objectKeys = new List<int>(cd.ObjectKeys);
 					  _hiddenObjectKeys = null;
 				   }
@@ -494,7 +494,7 @@ namespace SymeLor.GeoMarketing.Backend
 				   ChangeStatisticKeys(cd.StatisticKeys);
 				   if (_isTransposed)
 				   {
-					  if (oldMode == TableDataSourceMode.HoldsData || oldMode == TableDataSourceMode.TableOfContents)
+					  if (oldMode == TableDataSourceMode.CustomerText || oldMode == TableDataSourceMode.CustomerImage)
 					  {
 						 AdaptLayerColumnNumber(_rowCellFormats.Length, cd.ColumnIDs.Length);
 					  }
@@ -519,19 +519,19 @@ namespace SymeLor.GeoMarketing.Backend
 				   _tocEntryInfos = new EntryInfo[0];
 				   RegisterEvents();
 				   break;
-			    case TableDataSourceMode.HoldsData:
+			    case TableDataSourceMode.CustomerText:
 				   // Switching to HoldsData when the table is already in that mode does nothing
 				   // at all, and cd.ShowTitles is then ignored.
-				   if (_dataSourceMode != TableDataSourceMode.HoldsData)
+				   if (_dataSourceMode != TableDataSourceMode.CustomerText)
 				   {
 					  DeregisterEvents();
-					  if (_dataSourceMode == TableDataSourceMode.TableOfContents)
+					  if (_dataSourceMode == TableDataSourceMode.CustomerImage)
 					  {
-						 _dataSourceMode = TableDataSourceMode.HoldsData;
+						 _dataSourceMode = TableDataSourceMode.CustomerText;
 					  }
 					  else
 					  {
-						 _dataSourceMode = TableDataSourceMode.HoldsData;
+						 _dataSourceMode = TableDataSourceMode.CustomerText;
 						 // compute an array of strings from the old column content...
 						 int idKeyColumnIndex = -1;
 						 if (_layer != null && !_layer.Disposed)
@@ -539,7 +539,7 @@ namespace SymeLor.GeoMarketing.Backend
 							for (int j = 0; j < _layerColumnIDs.Length; j++)
 							{
 							    IColumn co = _layer.GetColumnByID(_layerColumnIDs[j]);
-							    if (co.Type == ColumnType.String && !co.IsOwnerColumn && !co.IsAlternativeOwnerColumn)
+							    if (co.Type == ColumnType.FeatureId && !co.IsOwnerColumn && !co.IsAlternativeOwnerColumn)
 								 {
 								    idKeyColumnIndex = j;
 								    break;
@@ -676,7 +676,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 	   internal void RemoveRemovedColumns(Transaction ta)
 	   {
-		  if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
+		  if (_dataSourceMode == TableDataSourceMode.CustomerText || _dataSourceMode == TableDataSourceMode.CustomerImage)
 		  {
 			 throw new InvalidOperationException("Err_TableBoundToLayer");
 		  }

@@ -969,7 +969,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (ta != null)
             {
-                if (_dataSourceMode != TableDataSourceMode.HoldsData && _dataSourceMode != TableDataSourceMode.TableOfContents)
+                if (_dataSourceMode != TableDataSourceMode.Rows && _dataSourceMode != TableDataSourceMode.MultilayerValues)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }
@@ -983,7 +983,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (ta != null)
             {
-                if (_dataSourceMode != TableDataSourceMode.HoldsData && _dataSourceMode != TableDataSourceMode.TableOfContents)
+                if (_dataSourceMode != TableDataSourceMode.Rows && _dataSourceMode != TableDataSourceMode.MultilayerValues)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }
@@ -1003,7 +1003,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (ta != null)
             {
-                if (_dataSourceMode != TableDataSourceMode.HoldsData && _dataSourceMode != TableDataSourceMode.TableOfContents)
+                if (_dataSourceMode != TableDataSourceMode.Rows && _dataSourceMode != TableDataSourceMode.MultilayerValues)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }
@@ -1024,7 +1024,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (ta != null)
             {
-                if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
+                if (_dataSourceMode == TableDataSourceMode.Rows || _dataSourceMode == TableDataSourceMode.MultilayerValues)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }
@@ -1052,7 +1052,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (ta != null)
             {
-                if (_dataSourceMode == TableDataSourceMode.HoldsData)
+                if (_dataSourceMode == TableDataSourceMode.Rows)
                 {
                     throw new InvalidOperationException();
                 }
@@ -1073,7 +1073,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// </summary>
         private string GetCellText_Impl(int row, int column)
         {
-            if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
+            if (_dataSourceMode == TableDataSourceMode.Rows || _dataSourceMode == TableDataSourceMode.MultilayerValues)
             {
                 if(_textMatrix[row][column] == null)
                 {
@@ -1097,7 +1097,7 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     IColumn col = _layer.GetColumnByID(_layerColumnIDs[i]);
 
-                    if(col.Type == ColumnType.String && !col.IsOwnerColumn && !col.IsAlternativeOwnerColumn)
+                    if(col.Type == ColumnType.MetaData && !col.IsOwnerColumn && !col.IsAlternativeOwnerColumn)
                     {
                         ownerIndex = i;
 

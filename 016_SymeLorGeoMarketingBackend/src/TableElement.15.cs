@@ -157,7 +157,7 @@ namespace SymeLor.GeoMarketing.Backend
       if (_disposed)
         throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
 
-      if (_dataSourceMode == Shared.TableDataSourceMode.HoldsData)
+      if (_dataSourceMode == Shared.TableDataSourceMode.Heading)
         return false;
 
       TableElement[] elements = null;
@@ -171,7 +171,7 @@ namespace SymeLor.GeoMarketing.Backend
 
         // The table of contents is rebuilt from the layout headings, not from a data layer, so it
         // returns before any layer checks.
-        if (_dataSourceMode == Shared.TableDataSourceMode.TableOfContents)
+        if (_dataSourceMode == Shared.TableDataSourceMode.TOC)
         {
           List<EntryInfo> entryInfoList;
           List<string[]> headingsList = GetHeadings(out entryInfoList, true);
@@ -211,7 +211,7 @@ namespace SymeLor.GeoMarketing.Backend
         if (_layer == null || _layer.Disposed)
           return true;
 
-        if ((_dataSourceMode == Shared.TableDataSourceMode.Visibility) && (this.MapLayer == null))
+        if ((_dataSourceMode == Shared.TableDataSourceMode.ObjectsInMap) && (this.MapLayer == null))
           return true;
 
         List<int> currentObjectKeys = new List<int>();
@@ -261,11 +261,11 @@ namespace SymeLor.GeoMarketing.Backend
 
         switch (_dataSourceMode)
         {
-          case Shared.TableDataSourceMode.All:
+          case Shared.TableDataSourceMode.Maximum:
             actualObjectKeys = _layer.GetAllObjectKeys();
             break;
           case Shared.TableDataSourceMode.Selection:
-          case Shared.TableDataSourceMode.Objects:
+          case Shared.TableDataSourceMode.Data:
             List<int> entries = new List<int>();
             for (int i = 0; i < currentObjectKeys.Count; i++)
             {
@@ -274,13 +274,13 @@ namespace SymeLor.GeoMarketing.Backend
             }
             actualObjectKeys = entries.ToArray();
             break;
-          case Shared.TableDataSourceMode.Formula:
+          case Shared.TableDataSourceMode.Filter:
             Shared.ParseException testResult = _layer.TestFormula(_formulaString, Interfaces.FormulaDataType.Boolean);
             if (testResult != null)
               return true; // formula string is invalid
             actualObjectKeys = _layer.FilterKeys(_formulaString, _layer.GetAllObjectKeys());
             break;
-          case Shared.TableDataSourceMode.Visibility:
+          case Shared.TableDataSourceMode.ObjectsInMap:
             List<int> objectKeys = new List<int>();
             MapLayer mapLayer = this.MapLayer;
             if (mapLayer != null)
@@ -508,11 +508,11 @@ namespace SymeLor.GeoMarketing.Backend
         if (
           !_supportsMultiLineText ||
           (
-            ((_dataSourceMode != Shared.TableDataSourceMode.HoldsData && _dataSourceMode != Shared.TableDataSourceMode.TableOfContents)
+            ((_dataSourceMode != Shared.TableDataSourceMode.Heading && _dataSourceMode != Shared.TableDataSourceMode.TOC)
             && !_isTransposed
             && rowIndex >= 0
             && (_objectKeys == null || _objectKeys[rowIndex] < 0 || IsStatisticKey(_objectKeys[rowIndex])))
-            || ((_dataSourceMode != Shared.TableDataSourceMode.HoldsData && _dataSourceMode != Shared.TableDataSourceMode.TableOfContents)
+            || ((_dataSourceMode != Shared.TableDataSourceMode.Heading && _dataSourceMode != Shared.TableDataSourceMode.TOC)
             && _isTransposed
             && columnIndex >= 0
             && (_objectKeys == null || _objectKeys[columnIndex] < 0 || IsStatisticKey(_objectKeys[columnIndex])))
@@ -636,7 +636,7 @@ namespace SymeLor.GeoMarketing.Backend
       if (!_tableDirty)
         return;
 
-      if (_dataSourceMode == Shared.TableDataSourceMode.TableOfContents)
+      if (_dataSourceMode == Shared.TableDataSourceMode.TOC)
       {
         this.Update();
         return;

@@ -93,8 +93,8 @@ namespace SymeLor.GeoMarketing.Backend {
                     size += HorizontalLineFormats.Length * 4;
 
                     // text matrix
-                    if (DataSourceMode == TableDataSourceMode.HoldsData ||
-                        DataSourceMode == TableDataSourceMode.TableOfContents) {
+                    if (DataSourceMode == TableDataSourceMode.Text ||
+                        DataSourceMode == TableDataSourceMode.ObjectIDs) {
                         // This estimate assumes every row is as wide as row 0. For example, 10
                         // rows of 3 cells count as 10 * 3 * 64 = 1920. An empty or null matrix
                         // adds nothing.
@@ -184,8 +184,8 @@ namespace SymeLor.GeoMarketing.Backend {
             state.ColumnWidths = (float[])_columnWidths.Clone();
 
             List<string[]> matrix = new List<string[]>();
-            if (_dataSourceMode == TableDataSourceMode.HoldsData ||
-                _dataSourceMode == TableDataSourceMode.TableOfContents) {
+            if (_dataSourceMode == TableDataSourceMode.Text ||
+                _dataSourceMode == TableDataSourceMode.ObjectIDs) {
                 // The text is captured only when there is one text row per row format. Otherwise
                 // TextMatrix stays null, and restoring this snapshot keeps whatever text the table
                 // holds at that time.
@@ -313,8 +313,8 @@ namespace SymeLor.GeoMarketing.Backend {
 
             List<string[]> matrix = new List<string[]>();
             _dataSourceMode = state.DataSourceMode;
-            if (_dataSourceMode == TableDataSourceMode.HoldsData ||
-                _dataSourceMode == TableDataSourceMode.TableOfContents) {
+            if (_dataSourceMode == TableDataSourceMode.Text ||
+                _dataSourceMode == TableDataSourceMode.ObjectIDs) {
                 // Without a captured matrix, the current _textMatrix is left as it is, not
                 // cleared.
                 if (state.TextMatrix != null) {

@@ -471,7 +471,7 @@ namespace SymeLor.GeoMarketing.Backend
 					_owner.WriteLock(transaction);
                     // A HoldsData table cannot be transposed. Turning transposition off is still
                     // allowed.
-                    if (_dataSourceMode == TableDataSourceMode.HoldsData)
+                    if (_dataSourceMode == TableDataSourceMode.BuildYourOwnTable)
 					{
 						if (value)
 						{
@@ -531,7 +531,7 @@ namespace SymeLor.GeoMarketing.Backend
 		public override UInt16 GetMinimumVersion(Boolean branchIntoLayers, Boolean branchIntoMapLayers, Boolean forExport)
 		{
 			// 3584 = 0x0e00
-			if (_isTransposed || _autoWrap || _dataSourceMode == TableDataSourceMode.HoldsData)
+			if (_isTransposed || _autoWrap || _dataSourceMode == TableDataSourceMode.BuildYourOwnTable)
 				return 3584;
 			return 3328;
 		}

@@ -242,7 +242,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             // Single-row and single-cell edits are only allowed when the table is fed from an area
             // source. In any other mode the content comes from a layer and would be overwritten.
-            if (_dataSourceMode != TableDataSourceMode.HoldsData && _dataSourceMode != TableDataSourceMode.TableOfContents)
+            if (_dataSourceMode != TableDataSourceMode.AREA_SIMPLE && _dataSourceMode != TableDataSourceMode.AREA_THEME)
                 throw new InvalidOperationException("Err_TableBoundToLayer");
 
             Transaction t = _owner.StartAndGetTransaction("TA_ReplaceCellText");
@@ -346,7 +346,7 @@ namespace SymeLor.GeoMarketing.Backend
             if (_disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
 
-            if (_dataSourceMode != TableDataSourceMode.HoldsData && _dataSourceMode != TableDataSourceMode.TableOfContents)
+            if (_dataSourceMode != TableDataSourceMode.AREA_SIMPLE && _dataSourceMode != TableDataSourceMode.AREA_THEME)
                 throw new InvalidOperationException("Err_TableBoundToLayer");
 
             Transaction t = _owner.StartAndGetTransaction("TA_ReplaceCellText");

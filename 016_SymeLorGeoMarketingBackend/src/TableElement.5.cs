@@ -109,7 +109,7 @@ namespace SymeLor.GeoMarketing.Backend
                     _owner.ReadLock(transaction);
                     // TOC format exists only in TOC mode and is read from the main table, so every
                     // part of a split table reports the same format.
-                    if (_dataSourceMode != TableDataSourceMode.TableOfContents) throw new NotSupportedException("Err_TableNotInTOCMode");
+                    if (_dataSourceMode != TableDataSourceMode.IsTOC) throw new NotSupportedException("Err_TableNotInTOCMode");
                     var mainTable = (TableElement)_page.Section.FindElement(GetMainKey());
                     // A clone is returned so callers cannot change the stored format without going
                     // through the setter and its events.
@@ -125,7 +125,7 @@ namespace SymeLor.GeoMarketing.Backend
                 try
                 {
                     _owner.WriteLock(transaction);
-                    if (_dataSourceMode != TableDataSourceMode.TableOfContents) throw new NotSupportedException("Err_TableNotInTOCMode");
+                    if (_dataSourceMode != TableDataSourceMode.IsTOC) throw new NotSupportedException("Err_TableNotInTOCMode");
                     EventHub.FireEvent(transaction, this, EventHub.EventType.TableFormatChanged, false);
 
                     var mainTable = (TableElement)_page.Section.FindElement(GetMainKey());
@@ -163,11 +163,11 @@ namespace SymeLor.GeoMarketing.Backend
             
             // TOC and holds-data tables cannot be switched to formulas, because they have no layer
             // columns to evaluate against.
-            if (mainTable.TableSourceMode == TableDataSourceMode.TableOfContents || mainTable.TableSourceMode == TableDataSourceMode.HoldsData) throw new NotSupportedException();
+            if (mainTable.TableSourceMode == TableDataSourceMode.IsTOC || mainTable.TableSourceMode == TableDataSourceMode.OnlyHoldsData) throw new NotSupportedException();
             
             // Everything except the mode and formula is carried over from this element, so only
             // the data source changes.
-            var data = new TableChangeData(mainTable.Key, TableDataSourceMode.Formula, _layer, null, null, StatisticKeys, _layerColumnIDs, _columnWidths, formula, _showTitles);
+            var data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsFormula, _layer, null, null, StatisticKeys, _layerColumnIDs, _columnWidths, formula, _showTitles);
             // The table is rebuilt by arranging the whole section, which can split it across pages
             // again. Passing true shifts the following elements.
             _page.Section.ArrangeElementsInSectionOnPages(null, -1, data, true);
@@ -223,7 +223,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 // The layer is cast to the concrete Layer type, so a foreign ILayer implementation
                 // fails here with an InvalidCastException.
-                var data = new TableChangeData(mainTable.Key, TableDataSourceMode.Formula, (Layer)layer, null, null, statisticKeys, columnIDs, columnWidths, formula, showTitles);
+                var data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsFormula, (Layer)layer, null, null, statisticKeys, columnIDs, columnWidths, formula, showTitles);
                 _page.Section.ArrangeElementsInSectionOnPages(null, -1, data, true);
             }
             catch { _owner.RollbackTransaction(); throw; }
@@ -250,18 +250,18 @@ namespace SymeLor.GeoMarketing.Backend
             if (tables == null || tables.Length < 1 || tables[0] == null) throw new NullReferenceException();
             var mainTable = tables[0];
 
-            if (mainTable.TableSourceMode == TableDataSourceMode.TableOfContents || mainTable.TableSourceMode == TableDataSourceMode.HoldsData) throw new NotSupportedException();
+            if (mainTable.TableSourceMode == TableDataSourceMode.IsTOC || mainTable.TableSourceMode == TableDataSourceMode.OnlyHoldsData) throw new NotSupportedException();
 
             TableChangeData data;
             // A one-element array holding -3 switches to data mode and -2 to selection mode
             // instead of listing objects.
             if (objectKeys.Length == 1 && objectKeys[0] == -3)
             {
-                data = new TableChangeData(mainTable.Key, TableDataSourceMode.All, _layer, null, null, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
+                data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsData, _layer, null, null, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
             }
             else if (objectKeys.Length == 1 && objectKeys[0] == -2)
             {
-                data = new TableChangeData(mainTable.Key, TableDataSourceMode.Selection, _layer, null, null, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
+                data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsSelection, _layer, null, null, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
                 // Selection mode entered through -2 sets _updateSelection, while keeping selection
                 // through -5 clears it.
                 mainTable._updateSelection = true;
@@ -270,21 +270,21 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 if (mainTable.ObjectKeys != null && mainTable.ObjectKeys.Length == 1 && mainTable.ObjectKeys[0] == -3)
                 {
-                    data = new TableChangeData(mainTable.Key, TableDataSourceMode.All, _layer, null, null, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
+                    data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsData, _layer, null, null, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
                 }
                 else if (mainTable.ObjectKeys != null && mainTable.ObjectKeys.Length == 1 && mainTable.ObjectKeys[0] == -2)
                 {
-                    data = new TableChangeData(mainTable.Key, TableDataSourceMode.Selection, _layer, null, null, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
+                    data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsSelection, _layer, null, null, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
                     mainTable._updateSelection = false;
                 }
                 else
                 {
-                    data = new TableChangeData(mainTable.Key, TableDataSourceMode.Objects, _layer, null, mainTable.ObjectKeys, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
+                    data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsObjects, _layer, null, mainTable.ObjectKeys, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
                 }
             }
             else
             {
-                data = new TableChangeData(mainTable.Key, TableDataSourceMode.Objects, _layer, null, objectKeys, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
+                data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsObjects, _layer, null, objectKeys, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
             }
 
             _page.Section.ArrangeElementsInSectionOnPages(null, -1, data, true);
@@ -337,32 +337,32 @@ namespace SymeLor.GeoMarketing.Backend
                 TableChangeData data;
                 if (objectKeys.Length == 1 && objectKeys[0] == -3)
                 {
-                    data = new TableChangeData(mainTable.Key, TableDataSourceMode.All, (Layer)layer, null, null, statisticKeys, columnIDs, columnWidths, null, showTitles);
+                    data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsData, (Layer)layer, null, null, statisticKeys, columnIDs, columnWidths, null, showTitles);
                 }
                 else if (objectKeys.Length == 1 && objectKeys[0] == -2)
                 {
-                    data = new TableChangeData(mainTable.Key, TableDataSourceMode.Selection, (Layer)layer, null, null, statisticKeys, columnIDs, columnWidths, null, showTitles);
+                    data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsSelection, (Layer)layer, null, null, statisticKeys, columnIDs, columnWidths, null, showTitles);
                     mainTable._updateSelection = true;
                 }
                 else if (objectKeys.Length == 1 && objectKeys[0] == -5)
                 {
                     if (mainTable.ObjectKeys != null && mainTable.ObjectKeys.Length == 1 && mainTable.ObjectKeys[0] == -3)
                     {
-                        data = new TableChangeData(mainTable.Key, TableDataSourceMode.All, (Layer)layer, null, null, statisticKeys, columnIDs, columnWidths, null, showTitles);
+                        data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsData, (Layer)layer, null, null, statisticKeys, columnIDs, columnWidths, null, showTitles);
                     }
                     else if (mainTable.ObjectKeys != null && mainTable.ObjectKeys.Length == 1 && mainTable.ObjectKeys[0] == -2)
                     {
-                        data = new TableChangeData(mainTable.Key, TableDataSourceMode.Selection, (Layer)layer, null, null, statisticKeys, columnIDs, columnWidths, null, showTitles);
+                        data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsSelection, (Layer)layer, null, null, statisticKeys, columnIDs, columnWidths, null, showTitles);
                         mainTable._updateSelection = false;
                     }
                     else
                     {
-                        data = new TableChangeData(mainTable.Key, TableDataSourceMode.Objects, (Layer)layer, null, mainTable.ObjectKeys, statisticKeys, columnIDs, columnWidths, null, showTitles);
+                        data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsObjects, (Layer)layer, null, mainTable.ObjectKeys, statisticKeys, columnIDs, columnWidths, null, showTitles);
                     }
                 }
                 else
                 {
-                    data = new TableChangeData(mainTable.Key, TableDataSourceMode.Objects, (Layer)layer, null, objectKeys, statisticKeys, columnIDs, columnWidths, null, showTitles);
+                    data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsObjects, (Layer)layer, null, objectKeys, statisticKeys, columnIDs, columnWidths, null, showTitles);
                 }
                 _page.Section.ArrangeElementsInSectionOnPages(null, -1, data, true);
             }
@@ -391,7 +391,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             // The data layer is taken from the map layer, and both are passed so the table can
             // follow what the map shows.
-            var data = new TableChangeData(mainTable.Key, TableDataSourceMode.Visibility, (Layer)((MapLayer)mapLayer).Layer, (MapLayer)mapLayer, null, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
+            var data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsVisibility, (Layer)((MapLayer)mapLayer).Layer, (MapLayer)mapLayer, null, StatisticKeys, _layerColumnIDs, _columnWidths, null, _showTitles);
             _page.Section.ArrangeElementsInSectionOnPages(null, -1, data, true);
         }
         /// <summary>
@@ -437,7 +437,7 @@ namespace SymeLor.GeoMarketing.Backend
                 if (tables == null || tables.Length < 1 || tables[0] == null) throw new NullReferenceException();
                 var mainTable = tables[0];
 
-                var data = new TableChangeData(mainTable.Key, TableDataSourceMode.Visibility, (Layer)((MapLayer)mapLayer).Layer, (MapLayer)mapLayer, null, statisticKeys, columnIDs, columnWidths, null, showTitles);
+                var data = new TableChangeData(mainTable.Key, TableDataSourceMode.IsVisibility, (Layer)((MapLayer)mapLayer).Layer, (MapLayer)mapLayer, null, statisticKeys, columnIDs, columnWidths, null, showTitles);
                 // Unlike the short overloads, the caller decides whether elements after the table
                 // move.
                 _page.Section.ArrangeElementsInSectionOnPages(null, -1, data, shiftFollowingElements);
@@ -466,7 +466,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 // Holds-data mode drops the layer, keys, columns and widths, and keeps only the
                 // title flag.
-                var data = new TableChangeData(mainTable.Key, TableDataSourceMode.HoldsData, null, null, null, null, null, null, null, _showTitles);
+                var data = new TableChangeData(mainTable.Key, TableDataSourceMode.OnlyHoldsData, null, null, null, null, null, null, null, _showTitles);
                 _page.Section.ArrangeElementsInSectionOnPages(null, -1, data, true);
             }
             catch { _owner.RollbackTransaction(); throw; }
@@ -560,11 +560,11 @@ namespace SymeLor.GeoMarketing.Backend
                         // Data and selection modes are reported with the single marker keys -3 and
                         // -2. These are the same values that ChangeToObjectsMode accepts to switch
                         // into those modes.
-                        case TableDataSourceMode.All: return new int[] { -3 };
-                        case TableDataSourceMode.Selection: return new int[] { -2 };
-                        case TableDataSourceMode.Formula:
-                        case TableDataSourceMode.Visibility:
-                        case TableDataSourceMode.Objects:
+                        case TableDataSourceMode.IsData: return new int[] { -3 };
+                        case TableDataSourceMode.IsSelection: return new int[] { -2 };
+                        case TableDataSourceMode.IsFormula:
+                        case TableDataSourceMode.IsVisibility:
+                        case TableDataSourceMode.IsObjects:
                             var keyList = new List<int>();
                             var tables = GetTables(mainKey);
                             for (int t = 0; t < tables.Length; t++)

@@ -1023,7 +1023,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             switch (tableDataSourceMode)
             {
-                case TableDataSourceMode.HoldsData:
+                case TableDataSourceMode.ObjectListDescriptions:
                     // Only return the columns that would be converted to objects in a cartogram object table
                     if (_textMatrix == null || _textMatrix.Count == 0 || _textMatrix[0] == null)
                     {
@@ -1036,7 +1036,7 @@ namespace SymeLor.GeoMarketing.Backend
                         // Only the length matters here. The IDs in the array are all zero.
                         return new int[_textMatrix[0].Length];
                     }
-                case TableDataSourceMode.TableOfContents:
+                case TableDataSourceMode.Collection:
                     // Just a collection of charts will be used. The actual number of charts in a collection is
                     // 2, which is single criteria collection. There can only be up to 2 charts in a collection.
                     return new int[2];
@@ -1075,7 +1075,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 layer.ReadLock(ta);
                                 switch (tableDataSourceMode)
                                 {
-                                    case TableDataSourceMode.All:
+                                    case TableDataSourceMode.AllObjects:
                                         foreach (int objectKey in layer.GetAllObjectKeys())
                                         {
                                             result.Add(objectKey);
@@ -1097,7 +1097,7 @@ namespace SymeLor.GeoMarketing.Backend
                                             }
                                         }
                                         break;
-                                    case TableDataSourceMode.Formula:
+                                    case TableDataSourceMode.AllObjectsFilteredWithFormula:
                                         // An invalid formula is thrown as its ParseException. It
                                         // goes through the catch, so the layer transaction is
                                         // rolled back.
@@ -1124,7 +1124,7 @@ namespace SymeLor.GeoMarketing.Backend
                                             }
                                         }
                                         break;
-                                    case TableDataSourceMode.Objects:
+                                    case TableDataSourceMode.ObjectListKeys:
                                         List<int> transposeColumnIds2 = new List<int>();
                                         List<int> sortIndex2 = new List<int>();
                                         if (objectKeys != null)
@@ -1168,7 +1168,7 @@ namespace SymeLor.GeoMarketing.Backend
                                             result.Add(objectKey);
                                         }
                                         break;
-                                    case TableDataSourceMode.Selection:
+                                    case TableDataSourceMode.CurrentSelection:
                                         UserLayerView view = (UserLayerView)(layer.CurrentUserView);
                                         // Going through sorted indexes gives the selected objects
                                         // in the layer's sort order and not in storage order.
@@ -1194,7 +1194,7 @@ namespace SymeLor.GeoMarketing.Backend
                                             }
                                         }
                                         break;
-                                    case TableDataSourceMode.Visibility:
+                                    case TableDataSourceMode.CurrentMapSelection:
                                         // A missing map layer is an error only in this mode.
                                         if (iMapLayer == null)
                                         {

@@ -196,7 +196,7 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				case EventHub.EventType.NameChanged:
 					// Titles are shown only for layer-bound tables, so a rename matters only then.
-					if(_showTitles && _dataSourceMode != TableDataSourceMode.HoldsData && _dataSourceMode != TableDataSourceMode.TableOfContents)
+					if(_showTitles && _dataSourceMode != TableDataSourceMode.NodeChildren && _dataSourceMode != TableDataSourceMode.Widget)
 					{
 						owners = GetTables(_key);
 						SetTablesDirty(owners, ta);
@@ -271,7 +271,7 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								if (column.ColumnID == t._layerColumnIDs[j])
 								{
-									if (column.Type == ColumnType.FloatingPoint)
+									if (column.Type == ColumnType.FloatNumber)
 									{
 										// For float columns a value change can alter a row height.
 										// A changed height forces a full recalculation instead of
@@ -296,7 +296,7 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								if (owners[i]._objectKeys[j] >= range.FromKey && owners[i]._objectKeys[j] <= range.ToKey)
 								{
-									if (column.Type == ColumnType.FloatingPoint)
+									if (column.Type == ColumnType.FloatNumber)
 									{
 										int row;
 										// When a title row is shown above the data, object row j
@@ -644,7 +644,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			// In a transposed table bound to a layer, the columns are data objects and cannot be
 			// removed one by one. Only text-matrix tables (HoldsData or TableOfContents) allow it.
-			if (_isTransposed && _dataSourceMode != TableDataSourceMode.HoldsData && _dataSourceMode != TableDataSourceMode.TableOfContents)
+			if (_isTransposed && _dataSourceMode != TableDataSourceMode.NodeChildren && _dataSourceMode != TableDataSourceMode.Widget)
 				throw new InvalidOperationException("Err_TableBoundToLayer");
 
 			// Without a transaction nothing is changed. Removal happens only inside a transaction.
@@ -688,7 +688,7 @@ namespace SymeLor.GeoMarketing.Backend
 						_activeCell -= 1;
 				}
 
-				if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
+				if (_dataSourceMode == TableDataSourceMode.NodeChildren || _dataSourceMode == TableDataSourceMode.Widget)
 				{
 					for (int i = 0; i < _rowCellFormats.Length; ++i)
 					{
@@ -797,7 +797,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			// Only transposed layer tables or text-matrix tables have removable rows. In a
 			// transposed table the rows are layer columns.
-			if (!_isTransposed && _dataSourceMode != TableDataSourceMode.HoldsData && _dataSourceMode != TableDataSourceMode.TableOfContents)
+			if (!_isTransposed && _dataSourceMode != TableDataSourceMode.NodeChildren && _dataSourceMode != TableDataSourceMode.Widget)
 				throw new InvalidOperationException("Err_TableBoundToLayer");
 
 			if (RowNumber_Impl <= rowNumber)
@@ -832,7 +832,7 @@ namespace SymeLor.GeoMarketing.Backend
 						_activeCell -= 1L << 32;
 				}
 
-				if (_dataSourceMode == TableDataSourceMode.HoldsData || _dataSourceMode == TableDataSourceMode.TableOfContents)
+				if (_dataSourceMode == TableDataSourceMode.NodeChildren || _dataSourceMode == TableDataSourceMode.Widget)
 				{
 					_textMatrix.RemoveAt(rowNumber);
 				}

@@ -43,8 +43,8 @@ namespace SymeLor.GeoMarketing.Backend
 
                 // Only tables not filled from a layer accept inserted rows; layer-bound tables get
                 // their rows from UpdateDataFromLayer.
-                if (_dataSourceMode != TableDataSourceMode.HoldsData &&
-                    _dataSourceMode != TableDataSourceMode.TableOfContents)
+                if (_dataSourceMode != TableDataSourceMode.PreviousStatisticResult &&
+                    _dataSourceMode != TableDataSourceMode.TOC)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }
@@ -431,8 +431,8 @@ namespace SymeLor.GeoMarketing.Backend
 
             if (ta != null)
             {
-                if (_dataSourceMode == TableDataSourceMode.HoldsData || 
-                    _dataSourceMode == TableDataSourceMode.TableOfContents)
+                if (_dataSourceMode == TableDataSourceMode.PreviousStatisticResult || 
+                    _dataSourceMode == TableDataSourceMode.TOC)
                 {
                     // nothing to do here
                     return;
@@ -451,7 +451,7 @@ namespace SymeLor.GeoMarketing.Backend
                     _layer.ReadLock(ta);
                     switch (_dataSourceMode)
                     {
-                        case TableDataSourceMode.All:
+                        case TableDataSourceMode.AllObjectsInLayerDataView:
                             // All objects of the layer come first, followed by the statistic keys
                             // the table already held, in their old order.
                             List<int> keyList = new List<int>(_layer.GetAllObjectKeys());
@@ -467,7 +467,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             newObjectKeys = keyList.ToArray();
                             break;
-                        case TableDataSourceMode.Objects:
+                        case TableDataSourceMode.AllObjectsInLayer:
                             List<int> anObjects = new List<int>();
                             List<int> anSorted = new List<int>();
                             // Only keys still present in the layer (sorted index > -1) are kept,
@@ -498,7 +498,7 @@ namespace SymeLor.GeoMarketing.Backend
                             int[] newIndices = anSorted.ToArray();
                             Array.Sort<int, int>(newIndices, newObjectKeys);
                             break;
-                        case TableDataSourceMode.Formula:
+                        case TableDataSourceMode.LayerDataViewFilteredByFormula:
                             ParseException exception = _layer.TestFormula(_formulaString, FormulaDataType.Boolean);
                             List<int> filteredKeys = null;
                             // An invalid formula lets no object through, so only statistic keys
@@ -524,7 +524,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             newObjectKeys = filteredKeys.ToArray();
                             break;
-                        case TableDataSourceMode.Selection:
+                        case TableDataSourceMode.SelectedObjectsInLayerDataView:
                             List<int> selectedKeys = new List<int>();
                             List<int> selectedIndices = new List<int>();
                             // Without a pending selection update, the previous key set is kept,
@@ -582,7 +582,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             newObjectKeys = selectedKeys.ToArray();
                             break;
-                        case TableDataSourceMode.Visibility:
+                        case TableDataSourceMode.VisibleObjectsInMap:
                             List<int> visibleKeys = new List<int>();
                             MapLayer mapLayer = GetMapLayer();
                             if (mapLayer != null)
@@ -611,7 +611,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             newObjectKeys = visibleKeys.ToArray();
                             break;
-                        case TableDataSourceMode.HoldsData:
+                        case TableDataSourceMode.PreviousStatisticResult:
                             // nothing to do here
                             return;
                         default:
@@ -865,7 +865,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             if (ta != null)
             {
-                if (_dataSourceMode != TableDataSourceMode.TableOfContents)
+                if (_dataSourceMode != TableDataSourceMode.TOC)
                 {
                     // nothing to do here
                     return;

@@ -45,8 +45,8 @@ namespace SymeLor.GeoMarketing.Backend
         {
             // Plain text rows can only be added when the table is filled from typed text or in
             // multilayer mode. Key-based rows use the other overload.
-            if (_dataSourceMode != TableDataSourceMode.HoldsData &&
-                _dataSourceMode != TableDataSourceMode.TableOfContents)
+            if (_dataSourceMode != TableDataSourceMode.TextMatrix &&
+                _dataSourceMode != TableDataSourceMode.Multilayer)
                 throw new InvalidOperationException("Err_TableBoundToLayer");
 
             if (ta != null)
@@ -72,8 +72,8 @@ namespace SymeLor.GeoMarketing.Backend
         {
             // Object keys can only be added when the table is bound to data. For a transposed
             // table, a new row is a layer column id rather than an object key.
-            if (_dataSourceMode == TableDataSourceMode.HoldsData ||
-               _dataSourceMode == TableDataSourceMode.TableOfContents)
+            if (_dataSourceMode == TableDataSourceMode.TextMatrix ||
+               _dataSourceMode == TableDataSourceMode.Multilayer)
                 throw new InvalidOperationException("Err_TableBoundToLayer");
 
             if (ta != null)
@@ -107,8 +107,8 @@ namespace SymeLor.GeoMarketing.Backend
         {
             // Object keys become columns only in a transposed, data-bound table.
             if (!_isTransposed ||
-                  _dataSourceMode == TableDataSourceMode.HoldsData ||
-               _dataSourceMode == TableDataSourceMode.TableOfContents)
+                  _dataSourceMode == TableDataSourceMode.TextMatrix ||
+               _dataSourceMode == TableDataSourceMode.Multilayer)
                 throw new InvalidOperationException("Err_TableBoundToLayer");
 
             if (ta != null)
@@ -146,8 +146,8 @@ namespace SymeLor.GeoMarketing.Backend
         internal void AddColumns_Impl(int startIndex, int number, Transaction ta)
         {
             if (!_isTransposed ||
-                 _dataSourceMode == TableDataSourceMode.HoldsData ||
-               _dataSourceMode == TableDataSourceMode.TableOfContents)
+                 _dataSourceMode == TableDataSourceMode.TextMatrix ||
+               _dataSourceMode == TableDataSourceMode.Multilayer)
                 throw new InvalidOperationException("Err_TableBoundToLayer");
 
             if (number <= 0)
@@ -261,7 +261,7 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 ta.SaveObjectMemento(this);
 
-                if (_dataSourceMode == TableDataSourceMode.HoldsData)
+                if (_dataSourceMode == TableDataSourceMode.TextMatrix)
                     throw new InvalidOperationException();
 
                 long oldKey;

@@ -210,8 +210,8 @@ namespace SymeLor.GeoMarketing.Backend
             // written.
             switch (_dataSourceMode)
             {
-                case TableDataSourceMode.HoldsData:
-                case TableDataSourceMode.TableOfContents:
+                case TableDataSourceMode.FromString:
+                case TableDataSourceMode.TOCFrameContent:
                     {
                         // Cells are written row by row as one flat list. _textMatrix must have at
                         // least as many rows as _rowCellFormats, and each row may be of a
@@ -236,7 +236,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                         // TOC formatting is written only when both the format and the entry list
                         // are set. Otherwise a TOC frame saves as plain text.
-                        if (_dataSourceMode == TableDataSourceMode.TableOfContents && _tocFormat != null && _tocEntryInfos != null)
+                        if (_dataSourceMode == TableDataSourceMode.TOCFrameContent && _tocFormat != null && _tocEntryInfos != null)
                         {
                             if (_tocFormat.ContentLevelFormats != null)
                             {
@@ -298,9 +298,9 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                         break;
                     }
-                case TableDataSourceMode.All:
-                case TableDataSourceMode.Selection:
-                case TableDataSourceMode.Objects:
+                case TableDataSourceMode.TOCLinesContent:
+                case TableDataSourceMode.FromLayerValues:
+                case TableDataSourceMode.FromLayerValuesWithSetNumber:
                     {
                         // The layer key is left out when the layer is missing or disposed, and the
                         // object keys and column IDs are still written.
@@ -329,7 +329,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                         break;
                     }
-                case TableDataSourceMode.Formula:
+                case TableDataSourceMode.FromFormula:
                     {
                         elot.SetAttribute("formula", _formulaString);
                         if (_layer != null && !_layer.Disposed)
@@ -357,7 +357,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                         break;
                     }
-                case TableDataSourceMode.Visibility:
+                case TableDataSourceMode.FromMapValues:
                     {
                         // The map and map layer keys are written in this mode even when the layer
                         // itself is gone.
@@ -434,7 +434,7 @@ namespace SymeLor.GeoMarketing.Backend
                 return;
             // A TOC frame has to rebuild when text elements are inserted, removed or changed, or
             // when their heading level, size or position changes.
-            if (_dataSourceMode == TableDataSourceMode.TableOfContents)
+            if (_dataSourceMode == TableDataSourceMode.TOCFrameContent)
             {
                 EventHub.Register(Handle_TextElementInsertedRemovedChanged, EventHub.EventType.ChildrenChanged);
                 EventHub.Register(Handle_TextElementInsertedRemovedChanged, EventHub.EventType.TextChanged);
@@ -561,7 +561,7 @@ namespace SymeLor.GeoMarketing.Backend
         internal TableElement(ProjectMember owner, Page page, RECTANGLE rect, int key, string[] statisticStrings, string[][] content, EntryInfo[] tocEntryInfos, CellFormat cellFormat, TOCFormat tocFormat, int unsortedIndex, bool supportMultiLineText, bool autoWrap)
             : this(owner, page, rect, key, content, tocFormat.ColumnWidths, statisticStrings, cellFormat, tocFormat.LineFormats[0], tocFormat.LineFormats[1], unsortedIndex, true, false, supportMultiLineText, autoWrap, false)
         {
-            _dataSourceMode = TableDataSourceMode.TableOfContents;
+            _dataSourceMode = TableDataSourceMode.TOCFrameContent;
             _type = LayoutElementType.TOC;
             _tocFormat = tocFormat;
             _tocEntryInfos = tocEntryInfos;

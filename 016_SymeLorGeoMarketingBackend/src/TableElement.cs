@@ -216,7 +216,7 @@ namespace SymeLor.GeoMarketing.Backend
 				}
 				this._textMatrix.Add(temp);
 			}
-			this._dataSourceMode = TableDataSourceMode.HoldsData;
+			this._dataSourceMode = TableDataSourceMode.Static;
 			this._showTitles = true;
 			this._isTitleRepeating = repeatTitle;
 			this._isTransposed = isTransposed;
@@ -282,7 +282,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this._statisticMinimumString = element.GetAttribute("statMin");
 
 			// A missing or unparsable sourceMode falls back to Static.
-			this._dataSourceMode = XmlTools.ParseEnumAttribute<TableDataSourceMode>(element, "sourceMode", TableDataSourceMode.HoldsData);
+			this._dataSourceMode = XmlTools.ParseEnumAttribute<TableDataSourceMode>(element, "sourceMode", TableDataSourceMode.Static);
 			if(this._dataSourceMode == TableDataSourceMode.TableOfContents)
 			{
 				this._type = LayoutElementType.TOC;
@@ -525,7 +525,7 @@ namespace SymeLor.GeoMarketing.Backend
 			int offset = 0;
 			// Cell text is restored only in Static and TableOfContents modes. In the other modes
 			// the table content is not read from cellText.
-			if(this._dataSourceMode == TableDataSourceMode.HoldsData || this._dataSourceMode == TableDataSourceMode.TableOfContents)
+			if(this._dataSourceMode == TableDataSourceMode.Static || this._dataSourceMode == TableDataSourceMode.TableOfContents)
 			{
 				if(this._textMatrix != null)
 				{
@@ -559,7 +559,7 @@ namespace SymeLor.GeoMarketing.Backend
 		public TableElement(ProjectMember owner, Page page, int key, RECTANGLE rect, int[] columnIDs, float[] colwidths,
 			CellFormat cellFormat, PenDescription horizontalLinePen, PenDescription verticalLinePen, Interfaces.IMapLayer mapLayer, 
 			int[] statisticKeys, string[] statisticStrings, bool showTitles, bool repeatTitle, bool supportMultiLineText, bool autoWrap)
-			: this(owner, page, key, rect, TableDataSourceMode.Visibility, mapLayer.Layer, mapLayer, statisticKeys, columnIDs, colwidths,
+			: this(owner, page, key, rect, TableDataSourceMode.Map, mapLayer.Layer, mapLayer, statisticKeys, columnIDs, colwidths,
 			null, cellFormat, horizontalLinePen, verticalLinePen, -1, statisticStrings, showTitles, repeatTitle, supportMultiLineText, true, false, null, autoWrap)
 		{
 		}
@@ -577,7 +577,7 @@ namespace SymeLor.GeoMarketing.Backend
 			Interfaces.ILayer layer, int[] objectKeys, int[] columnIDs, float[] colwidths,
 			CellFormat cellFormat, PenDescription horizontalLinePen, PenDescription verticalLinePen,
 			string[] statisticStrings, bool showTitles, bool repeatTitle, bool supportMultiLineText, bool autoWrap)
-			: this(owner, page, key, rect, TableDataSourceMode.Objects, layer, null, objectKeys, columnIDs, colwidths,
+			: this(owner, page, key, rect, TableDataSourceMode.DataItem, layer, null, objectKeys, columnIDs, colwidths,
 			null, cellFormat, horizontalLinePen, verticalLinePen, -1, statisticStrings, showTitles, repeatTitle, supportMultiLineText, true, false, null, autoWrap)
 		{
 		}

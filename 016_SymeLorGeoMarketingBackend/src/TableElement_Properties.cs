@@ -860,8 +860,8 @@ namespace SymeLor.GeoMarketing.Backend
             // rows, so the same indices are handed to RemoveRows. That call opens its own
             // transaction.
             if (_isTransposed &&
-                _dataSourceMode != TableDataSourceMode.All &&
-                _dataSourceMode != TableDataSourceMode.Selection)
+                _dataSourceMode != TableDataSourceMode.DynamicByLayer &&
+                _dataSourceMode != TableDataSourceMode.LayerAndSelection)
             {
                 RemoveRows(columnIndices);
                 return;
@@ -982,8 +982,8 @@ namespace SymeLor.GeoMarketing.Backend
                 // Selection modes. A transposed table reaches this point through
                 // RemoveColumns.
                 if (_isTransposed == false &&
-                    _dataSourceMode != TableDataSourceMode.All &&
-                    _dataSourceMode != TableDataSourceMode.Selection)
+                    _dataSourceMode != TableDataSourceMode.DynamicByLayer &&
+                    _dataSourceMode != TableDataSourceMode.LayerAndSelection)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }
@@ -1139,8 +1139,8 @@ namespace SymeLor.GeoMarketing.Backend
                 _owner.WriteLock(t);
 
                 // Rows can be inserted only in the two layer-driven modes.
-                if (_dataSourceMode != TableDataSourceMode.All &&
-                    _dataSourceMode != TableDataSourceMode.Selection)
+                if (_dataSourceMode != TableDataSourceMode.DynamicByLayer &&
+                    _dataSourceMode != TableDataSourceMode.LayerAndSelection)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }
@@ -1259,8 +1259,8 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 _owner.WriteLock(t);
 
-                if (_dataSourceMode != TableDataSourceMode.All &&
-                    _dataSourceMode != TableDataSourceMode.Selection)
+                if (_dataSourceMode != TableDataSourceMode.DynamicByLayer &&
+                    _dataSourceMode != TableDataSourceMode.LayerAndSelection)
                 {
                     throw new InvalidOperationException("Err_TableBoundToLayer");
                 }

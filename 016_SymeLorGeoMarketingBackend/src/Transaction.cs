@@ -883,7 +883,7 @@ namespace SymeLor.GeoMarketing.Backend
                             ((Project)member.Project).RemoveMember(member);
                         }
                         EventHub.FireEvent(this, _project, EventHub.EventType.MembersChanged, true, member.Key);
-                        ((Project)member.Project).FireChanged(ProjectChangeTypes.ChildrenChanged, false, member.Key);
+                        ((Project)member.Project).FireChanged(ProjectChangeTypes.OperationFinished, false, member.Key);
                         WaitForBackgroundTasks();
                     }
                 }
@@ -996,7 +996,7 @@ namespace SymeLor.GeoMarketing.Backend
                     foreach (ProjectMember member in _createdMembers)
                     {
                         ((Project)member.Project).RemoveMember(member);
-                        ((Project)member.Project).FireChanged(ProjectChangeTypes.ChildrenChanged, false, member.Key);
+                        ((Project)member.Project).FireChanged(ProjectChangeTypes.OperationFinished, false, member.Key);
                     }
                 }
                 if (ContainsChanges)

@@ -105,7 +105,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
                     openDataSource(rid.SourceFilename, DataSourceType.File, null);
                 }
 
-            } else if ((rid.DataSourceType == DataSourceType.File) && (rid.FileType == FileType.OleDb)) {
+            } else if ((rid.DataSourceType == DataSourceType.File) && (rid.FileType == FileType.Database)) {
                 // The connection only parses the file path out of the recorded connection string;
                 // it is never opened.
                 OleDbConnection oleDbConnection = new OleDbConnection(rid.ConnectionString);

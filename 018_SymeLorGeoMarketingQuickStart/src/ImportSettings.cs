@@ -51,7 +51,9 @@ namespace SymeLor.GeoMarketing.QuickStart
         None,
         Individual,
         Data,
-        Charts
+        Charts,
+        // Other versions' names of these values, which the first commit's lines use:
+        NoDisplay = None
     }
 
     /// <summary>

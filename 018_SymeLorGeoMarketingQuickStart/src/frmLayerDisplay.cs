@@ -454,7 +454,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                         // A Category column can only be shown as categories, so the stored value
                         // type is overridden here; numeric columns keep whatever type was saved
                         // last time.
-                        if (sourceColumn.ColumnType == LayerColumnType.String)
+                        if (sourceColumn.ColumnType == LayerColumnType.Category)
                         {
                             _presentationColumnValueType = ColumnValueType.Categories;
                         }
@@ -632,7 +632,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 
                 // Category columns offer only Categories; numeric columns offer Values first and
                 // Categories as well.
-                if (scw.ColumnType == LayerColumnType.String)
+                if (scw.ColumnType == LayerColumnType.Category)
                 {
                     // Kategorien
 

@@ -164,7 +164,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 
       // Coordinates found?
       if (countriesInitialized) {
-        _sourceColCoordinateLong = QuickStartTools.FindSourceColumn(_dataHandler, Countries.GetColumnTerms(ColumnContentType.Longtitude, SelectedCountry.CountryCode));
+        _sourceColCoordinateLong = QuickStartTools.FindSourceColumn(_dataHandler, Countries.GetColumnTerms(ColumnContentType.Longitude, SelectedCountry.CountryCode));
         _sourceColCoordinateLat = QuickStartTools.FindSourceColumn(_dataHandler, Countries.GetColumnTerms(ColumnContentType.Latitude, SelectedCountry.CountryCode));
       }
       

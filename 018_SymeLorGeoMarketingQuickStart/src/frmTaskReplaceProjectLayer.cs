@@ -773,7 +773,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 				GetFlatElements( page.Element( i ), flatElements );
 				foreach ( LayoutElement le in flatElements ) {
 					if ( !elementToMapLayerKey.ContainsKey( le.Key ) ) {
-						if ( le.Type == RgLayoutElementType.Table ) {
+						if ( le.Type == RgLayoutElementType.TableElement ) {
 							TableElement table = ( TableElement ) le;
 							string sourceLayerKey;
 							int mapKey;
@@ -781,7 +781,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 							if ( !string.IsNullOrEmpty( mapLayerKey ) ) {
 								elementToMapLayerKey.Add( table.Key, new MapAndMapLayerKey( mapKey, mapLayerKey ) );
 							}
-						} else if ( le.Type == RgLayoutElementType.Chart ) {
+						} else if ( le.Type == RgLayoutElementType.ChartElement ) {
 							ChartElement chart = ( ChartElement ) le;
 							string sourceLayerKey;
 							int mapKey;
@@ -817,7 +817,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 				List<LayoutElement> flatElements = new List<LayoutElement>();
 				GetFlatElements( page.Element( n ), flatElements );
 				foreach ( LayoutElement le in flatElements ) {
-					if ( le.Type == RgLayoutElementType.Table ) {
+					if ( le.Type == RgLayoutElementType.TableElement ) {
 						if ( duplicates.ContainsKey( le.Key ) ) {
 							continue;
 						}
@@ -900,7 +900,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 							}
 						}
 
-					} else if ( le.Type == RgLayoutElementType.Chart ) {
+					} else if ( le.Type == RgLayoutElementType.ChartElement ) {
 						ChartElement chart = ( ChartElement ) le;
 						//update is done with change mode, no of the old modes required
 						if ( chart.SourceLayer != null && chart.SourceLayer == oldLayer ) {
@@ -1669,7 +1669,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 				for ( int j = 0; j < colKeysForFormulaArr.Length; ++j ) {
 					string formula = oldLayer.Columns[colKeysForFormulaArr[j]].InternalColumn.TransferFormula( columnKeys, newLayer.InternalLayer );
 					newLayer.Columns[columnKeys[colKeysForFormulaArr[j]]].FormulaString = formula;
-					newLayer.Columns[columnKeys[colKeysForFormulaArr[j]]].CalculationMode = ColumnCalculationMode.Formula;
+					newLayer.Columns[columnKeys[colKeysForFormulaArr[j]]].CalculationMode = ColumnCalculationMode.Formula_Unstored;
 				}
 
 				// Werte in Owner Columns kopieren und neuberechnen:
@@ -1971,9 +1971,9 @@ namespace SymeLor.GeoMarketing.QuickStart {
 									columnIDsCurLayer.Add( layerOld.Columns[i].InternalColumn.ColumnID, layerNew.Columns[index].InternalColumn.ColumnID );
 
 									transferColumnProperties( layerNew, index, layerOld, i );
-									if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.Formula ) {
+									if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.Formula_Unstored ) {
 										formulaColsCurLayerList.Add( layerOld.Columns[i].Key );
-									} else if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.None ) {
+									} else if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.Storage ) {
 										copyColKeysCurLayerList.Add( layerOld.Columns[i].Key );
 									}
 								} else {
@@ -1984,10 +1984,10 @@ namespace SymeLor.GeoMarketing.QuickStart {
 									columnIDsCurLayer.Add( layerOld.Columns[i].InternalColumn.ColumnID, layerNew.Columns[layerNew.Columns.Count - 1].InternalColumn.ColumnID );
 
 									transferColumnProperties( layerNew, layerNew.Columns.Count - 1, layerOld, i );
-									if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.Formula ) {
+									if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.Formula_Unstored ) {
 										formulaColsCurLayerList.Add( layerOld.Columns[i].Key );
 									}
-									if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.None ) {
+									if ( layerOld.Columns[i].CalculationMode == ColumnCalculationMode.Storage ) {
 										copyColKeysCurLayerList.Add( layerOld.Columns[i].Key );
 									}
 								}
@@ -2033,7 +2033,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 						for ( int j = 0; j < formulaColsCurLayerList.Count; ++j ) {
 							string formula = layerOld.Columns[formulaColsCurLayerList[j]].InternalColumn.TransferFormula( colKeyDictionaryCurLayer, layerNew.InternalLayer );
 							layerNew.Columns[colKeyDictionaryCurLayer[formulaColsCurLayerList[j]]].FormulaString = formula;
-							layerNew.Columns[colKeyDictionaryCurLayer[formulaColsCurLayerList[j]]].CalculationMode = ColumnCalculationMode.Formula;
+							layerNew.Columns[colKeyDictionaryCurLayer[formulaColsCurLayerList[j]]].CalculationMode = ColumnCalculationMode.Formula_Unstored;
 						}
 						QuickStartManager.RegioApplication.Raise_ProgressStep( progress );
 						if ( progress.Cancelled ) {
@@ -2418,9 +2418,9 @@ namespace SymeLor.GeoMarketing.QuickStart {
 					newLayer.Columns.Update();
 					transferColumnProperties( newLayer, newLayer.Columns.Count - 1, oldLayer, i );
 
-					if ( column.CalculationMode == ColumnCalculationMode.Formula ) {
+					if ( column.CalculationMode == ColumnCalculationMode.Formula_Unstored ) {
 						formulaKeysList.Add( column.Key );
-					} else if ( column.CalculationMode == ColumnCalculationMode.None ) {
+					} else if ( column.CalculationMode == ColumnCalculationMode.Storage ) {
 						copiedKeys.Add( column.Key );
 					}
 					columnKeys.Add( column.Key, newLayer.Columns[newLayer.Columns.Count - 1].Key );

@@ -530,7 +530,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 }
                 else if (this._frmPositionParameters.PositioningMode == PositioningMode.Address)
                 {
-                    this._dataHandler.GeocodeType = GeocodeType.Address;
+                    this._dataHandler.GeocodeType = GeocodeType.Addresses;
                     this._dataHandler.SourceStartZip = this._frmPositionParameters.SourceColumnAddressPlz;
                     this._dataHandler.SourceStartCity = this._frmPositionParameters.SourceColumnAddressLocation;
                     this._dataHandler.SourceStartStreet = this._frmPositionParameters.SourceColumnAddressStreet;

@@ -406,9 +406,9 @@ namespace SymeLor.GeoMarketing.QuickStart
             _frmPositionParameters = new frmPositionParameters();
             _frmIdMatching = new frmIdMatching();
             _frmLayerDisplay = new frmLayerDisplay();
-            _frmLayerDisplay.TargetLayerType = LayerType.Point;
+            _frmLayerDisplay.TargetLayerType = LayerType.Symbol;
 
-            dataSourceSelector1.Initialize(_dataHandler, DataTransferMode.Geocode);
+            dataSourceSelector1.Initialize(_dataHandler, DataTransferMode.TU_TO_PROJECT);
             dataSourceSelector1.DataSourceChanged += new EventHandler(Handle_dataSourceSelector1_DataSourceChanged);
             dataSourceSelector1.EncodingChanged += new EventHandler(Handle_dataSourceSelector1_EncodingChanged);
 
@@ -979,7 +979,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                     }
 
                     newLayer.CreateRanges(presentationColumn.Key, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, ranges);
-                    desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                    desc.RangeBoundsMode = RangeBoundsMode.MinMax;
                     desc.Ranges = ranges;
                     desc.ColumnKey = presentationColumn.Key;
 
@@ -1094,7 +1094,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 // where every row failed leaves all maps as they were.
                 if (matches > 0)   //nur wenn was geokodiert wurde
                 {
-                    if (_frmLayerDisplay.PresentationType != PresentationType.None)
+                    if (_frmLayerDisplay.PresentationType != PresentationType.NoDisplay)
                     {
                         MapLayer newLayer = null;
                         Layout newLayout = null;

@@ -118,11 +118,11 @@ namespace SymeLor.GeoMarketing.Gui.ColorCombinations
                     break;
                 case ManageColorCombinationsControl.ColorCombinationIndex.ThreeAreas:
                     length = 3;
-                    type = ColorRampType.CalcThreeColors;
+                    type = ColorRampType.ThreeAreas;
                     break;
                 case ManageColorCombinationsControl.ColorCombinationIndex.Mixed:
                     length = 3;
-                    type = ColorRampType.RandomThreeColors;
+                    type = ColorRampType.Mixed;
                     break;
                 case ManageColorCombinationsControl.ColorCombinationIndex.Individual:
                     return;

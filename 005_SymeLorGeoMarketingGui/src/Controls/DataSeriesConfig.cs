@@ -28,7 +28,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls {
                 if( currentKeys == null ) {
                     // nasty assumption: the first column is assigned to the first serie entry except the symbol column
                     for( int j = 0; j < layer.Columns.Count; j++ ) {
-                        if( layer.Columns[j].Type != LayerColumnType.String ) {
+                        if( layer.Columns[j].Type != LayerColumnType.Symbol ) {
                             sheet.Cells[i, 1].Value = layer.Columns[j].Name;
                             break;
                         }
@@ -70,7 +70,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls {
             ComboBoxCellType comboBoxCellType = new ComboBoxCellType();
             List<string> tmp = new List<string>();
             for( int i = 0; i < layer.Columns.Count; i++ ) {
-                if( layer.Columns[i].Type != LayerColumnType.String ) {
+                if( layer.Columns[i].Type != LayerColumnType.Symbol ) {
                     tmp.Add( layer.Columns[i].Name );
                 }
             }

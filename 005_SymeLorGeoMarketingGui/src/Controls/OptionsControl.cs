@@ -870,7 +870,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
         {
             // The indexes in these switches must follow the order of the items added in
             // InitCoordinateDisplayStyleCombo.
-            SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle Result = SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.Decimal;
+            SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle Result = SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.DecimalDegrees;
             switch(this.cmbCoordinateDisplayStyle.SelectedIndex)
             {
                 case 0:
@@ -883,7 +883,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                     Result = SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.DegreesMinutesSeconds;
                     break;
                 case 3:
-                    Result = SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.Decimal;
+                    Result = SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.DecimalDegrees;
                     break;
             }
             return Result;
@@ -905,7 +905,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 case (SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.DegreesMinutesSeconds):
                     this.cmbCoordinateDisplayStyle.SelectedIndex = 2;
                     break;
-                case (SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.Decimal):
+                case (SymeLor.GeoMarketing.Shared.CoordinateDisplayStyle.DecimalDegrees):
                     this.cmbCoordinateDisplayStyle.SelectedIndex = 3;
                     break;
                 default:
@@ -946,14 +946,14 @@ namespace SymeLor.GeoMarketing.Gui.Controls
         /// </summary>
         private QuickInfoMode QuickInfoModeFromCombo()
         {
-			QuickInfoMode Result = QuickInfoMode.ShowForSelectedLayers;
+			QuickInfoMode Result = QuickInfoMode.SelectedLayers;
             switch (this.cmbQuickInfoMode.SelectedIndex) 
             {
                 case 0:
-                    Result = QuickInfoMode.ShowForAllLayers;
+                    Result = QuickInfoMode.AllLayers;
                     break;
                 case 1:
-                    Result = QuickInfoMode.ShowForSelectedLayers;
+                    Result = QuickInfoMode.SelectedLayers;
                     break;
             }
             return Result;
@@ -984,10 +984,10 @@ namespace SymeLor.GeoMarketing.Gui.Controls
         {
             switch (qim) 
             {
-                case QuickInfoMode.ShowForAllLayers:
+                case QuickInfoMode.AllLayers:
                     this.cmbQuickInfoMode.SelectedIndex = 0;
                     break;
-                case QuickInfoMode.ShowForSelectedLayers:
+                case QuickInfoMode.SelectedLayers:
                     this.cmbQuickInfoMode.SelectedIndex = 1;
                     break;
                 default:
@@ -1155,7 +1155,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 				case (ApplicationStartAction.OpenProject):
 					this.cmbApplicationStartAction.SelectedIndex = 1;
 					break;
-				case (ApplicationStartAction.ShowStartDialog):
+				case (ApplicationStartAction.ShowOpenFileDialog):
 					this.cmbApplicationStartAction.SelectedIndex = 2;
 					break;
                 case (ApplicationStartAction.Nothing):

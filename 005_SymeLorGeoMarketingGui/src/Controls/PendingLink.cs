@@ -87,7 +87,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 
                 // ColumnValues relates the layers through a pair of matching columns; every other
                 // type relates the source layer to the target column's layer directly.
-                if (_RelationType == RelationType.ColumnValues)
+                if (_RelationType == RelationType.ColumnMatch)
                 {
                     Column matchColumnFrom = _Source.Columns[_MatchColumnFromKey];
                     relation = project.GetOrCreateColumnRelation(matchColumnFrom, _MatchColumnTo, false, out relationCreated);

@@ -68,7 +68,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls {
 			// Only a metadata change triggers a rebuild; other column changes are ignored.
 			for (int i = 0; i < changes.Length; ++i) {
 				//Label is changed
-				if (changes[i] == ColumnChangeEventInfo.Name) {
+				if (changes[i] == ColumnChangeEventInfo.ColumnMetaData) {
 					Initialize();
 					break;
 				}
@@ -424,7 +424,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls {
 						return IconResources.LayerTypeArea_16;
 
 					return IconResources.LayerTypeRegion_16;
-				case LayerType.Object:
+				case LayerType.Networkline:
 					return IconResources.LayerTypeObject_16;
 			}
 			// Layer types not listed get no icon.

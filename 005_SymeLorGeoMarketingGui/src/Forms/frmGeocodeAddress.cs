@@ -474,7 +474,7 @@ namespace SymeLor.GeoMarketing.Gui.Forms
 			}
 			// The column gets at least the default length and grows to fit longer text; the
 			// metadata marker lets later calls reuse it.
-			Column _column = layer.InsertColumn(DynamicImportHandler.GetSpecialColumnName(specialImportColumn, false), LayerColumnType.String, -1, Math.Max(defaultColumnLength, text.Length));
+			Column _column = layer.InsertColumn(DynamicImportHandler.GetSpecialColumnName(specialImportColumn, false), LayerColumnType.Text, -1, Math.Max(defaultColumnLength, text.Length));
 			_column.Metadata.Add("ColumnSpecialImport", specialImportColumn.ToString(CultureInfo.InvariantCulture));
 			return _column.Index;
 		}

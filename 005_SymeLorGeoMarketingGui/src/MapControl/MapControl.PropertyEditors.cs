@@ -194,9 +194,9 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                     return GuiManager.StringTable.Get("str_Presentation_SymbolPortfolio");
                 case LayerPresentationType.DotDensity:
                     return GuiManager.StringTable.Get("str_Presentation_DotDensity");
-                case LayerPresentationType.Abc:
+                case LayerPresentationType.ABC:
                     return GuiManager.StringTable.Get("str_Presentation_Abc");
-                case LayerPresentationType.AbcLimited:
+                case LayerPresentationType.ABCLimited:
                     return GuiManager.StringTable.Get("str_Presentation_AbcLimited");
                 case LayerPresentationType.DistanceToNextLocation:
                     return GuiManager.StringTable.Get("str_Presentation_DistanceToNextLocation");

@@ -2095,18 +2095,18 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 
 		internal Image GetImage(LayerPresentationType type, bool Transparent) {
 			switch (type) {
-				case LayerPresentationType.Individual:
+				case LayerPresentationType.Custom:
 					if (!Transparent) {
 						return Resources.PresentationIndividual;
 					}
 					return Resources.PresentationTransparent;
-				case LayerPresentationType.Simple:
+				case LayerPresentationType.FlatPresentation:
 					return Resources.PresentationSimple;
-				case LayerPresentationType.Prism:
+				case LayerPresentationType.HeightPresentation:
 					return Resources.PresentationPrism;
-				case LayerPresentationType.Charts:
+				case LayerPresentationType.GraphPresentation:
 					return Resources.PresentationChart;
-				case LayerPresentationType.Grid:
+				case LayerPresentationType.GridPresentation:
 					return Resources.PresentationGrid;
 				case LayerPresentationType.Portfolio:
 					return Resources.PresentationPortfolio;
@@ -2118,33 +2118,33 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 					return Resources.PresentationSymbolPortfolio;
 				case LayerPresentationType.DotDensity:
 					return Resources.PresentationDotDensity;
-				case LayerPresentationType.Abc:
+				case LayerPresentationType.Rating:
 					return Resources.PresentationAbc;
-				case LayerPresentationType.AbcLimited:
+				case LayerPresentationType.RegionRating:
 					return Resources.PresentationAbcRegional;
-				case LayerPresentationType.DistanceToNextLocation:
+				case LayerPresentationType.Distances2NextLocations:
 					return Resources.PresentationDist2NextLoc;
-				case LayerPresentationType.DistanceToMatchedLocation:
+				case LayerPresentationType.Distances2MatchedLocations:
 					return Resources.PresentationDist2MatchedLoc;
 				case LayerPresentationType.Radial:
 					return Resources.PresentationRadial;
-				case LayerPresentationType.MatchedRadial:
+				case LayerPresentationType.RadialNonRegionally:
 					return Resources.PresentationRadialRegional;
-				case LayerPresentationType.StarDistances:
+				case LayerPresentationType.StarDiagrams:
 					return Resources.PresentationStarDistances;
-				case LayerPresentationType.StarCharacteristics:
+				case LayerPresentationType.StarDiagramsWithCharacteristics:
 					return Resources.PresentationStarCharacteristics;
-				case LayerPresentationType.RubiniDistances:
+				case LayerPresentationType.RubiniDiagrams:
 					return Resources.PresentationRubiniDistances;
-				case LayerPresentationType.RubiniCharacteristics:
+				case LayerPresentationType.RubiniDiagramsWithCharacteristics:
 					return Resources.PresentationRubiniCharacteristics;
 				case LayerPresentationType.Pictogram:
 					return Resources.PresentationPictogram;
-				case LayerPresentationType.Symbol3DPortfolio:
+				case LayerPresentationType.SymbolPortfolio3D:
 					return Resources.PresentationSymbol3DPortfolio;
-				case LayerPresentationType.Stream:
+				case LayerPresentationType.FlowMap:
 					return Resources.PresentationFlow;
-				case LayerPresentationType.Delaunay:
+				case LayerPresentationType.Voronoi:
 					return Resources.PresentationDelaunay;
 				case LayerPresentationType.Cluster:
 					return Resources.PresentationCluster;

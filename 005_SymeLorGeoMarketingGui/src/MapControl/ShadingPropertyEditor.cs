@@ -358,7 +358,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                     break;
                 
                 // Path layers have no Transparent entry, so Individual is at position 0.
-                case LayerType.Line:
+                case LayerType.Path:
                     _listView.Items.Add(GuiManager.StringTable.Get("str_Presentation_Individual"), 1);
                     if (FeatureManager.SupportsFeature("ValueBasedRenderer"))
                     {
@@ -533,7 +533,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
 
                     break;
                 // Reference layers offer Individual as their only style.
-                case LayerType.Object:
+                case LayerType.Reference:
                     _listView.Items.Add(GuiManager.StringTable.Get("str_Presentation_Individual"), 1);
                     break;
 
@@ -566,19 +566,19 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Individual,false);
                             break;
                         case 2:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Characteristics, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Value, false);
                             break;
                         case 3:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Pictogram, false);
                             break;
                         case 4:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Simple, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.SimplePresentation, false);
                             break;
                         case 5:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Symbol, false);
                             break;
                         case 6:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Portfolio, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.ValuePortfolio, false);
                             break;
                         case 7:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.SymbolPortfolio, false);
@@ -599,10 +599,10 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Charts, false);
                             break;
                         case 13:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.DistanceToNextLocation, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.LocationDistance, false);
                             break;
                         case 14:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.DistanceToMatchedLocation, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.MatchedLocationDistance, false);
                             break;
                         case 15:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Radial, false);
@@ -629,33 +629,33 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.StarCharacteristics, false);
                             break;
                         case 23:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Stream, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Flow, false);
                             // A position not covered by these cases raises no request, and the
                             // layer keeps its presentation.
                             break;
 
                     }
                     break;
-                case LayerType.Line :
+                case LayerType.Path :
                      switch (index)
                     {
                         case 0:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Individual, false);
                             break;
                          case 1 :
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Characteristics, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Value, false);
                             break;
                         case 2:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Pictogram, false);
                             break;
                         case 3:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Simple, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.SimplePresentation, false);
                             break;
                         case 4:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Symbol, false);
                             break;
                         case 5:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Portfolio, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.ValuePortfolio, false);
                             break;
                         case 6:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.SymbolPortfolio, false);
@@ -699,7 +699,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Individual, false);
                             break;
                          case 1 :
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Characteristics, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Value, false);
                             break;
                         case 2:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Pictogram, false);
@@ -724,10 +724,10 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Charts, false);
                             break;
                         case 9 : 
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.DistanceToNextLocation, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.LocationDistance, false);
                             break;
                         case 10 :
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.DistanceToMatchedLocation, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.MatchedLocationDistance, false);
                             break;
                         case 11:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Radial, false);
@@ -748,7 +748,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.StarCharacteristics, false);
                             break;
                         case 17:
-                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Stream, false);
+                            _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Flow, false);
                             break;
                         case 18:
                             _MapControl.Raise_LayerPresentationChangeRequest(_MapLayer, LayerPresentationType.Grid, false);
@@ -764,7 +764,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                     }
                     break;
                 
-                    case LayerType.Object:
+                    case LayerType.Reference:
                        
                        
                        // A reference layer has one entry, so any position requests the individual

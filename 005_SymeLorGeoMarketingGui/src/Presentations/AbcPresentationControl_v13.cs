@@ -39,7 +39,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // tooltip.
             this.ultraTabControl1.Tabs["Data"].Text = "";
             this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(LayerPresentationType.Abc));
-            this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(LayerPresentationType.Abc);
+            this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(LayerPresentationType.ABC);
             this.ultraTabControl1.Tabs["Data"].Appearance.ImageHAlign = Infragistics.Win.HAlign.Center;
             ultraTabControl1.Tabs["Data"].Appearance.ImageVAlign = Infragistics.Win.VAlign.Middle;
 
@@ -187,7 +187,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         public override bool IsFormatTypeVisible(FormatType formatType)
         {
             // layer dots
-            if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
+            if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Dots)
             {
                 if (formatType == FormatType.Font || formatType == FormatType.Fill)
                 {
@@ -205,7 +205,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 return false;
             }
             // layer regions
-            if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+            if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Regions)
             {
                 if (formatType == FormatType.Fill)
                 {
@@ -251,7 +251,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
         {
             // layer dots
-            if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
+            if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Dots)
             {
                 formatControl.SetTabVisible(FormatType.Symbol, false);
                 formatControl.SetTabVisible(FormatType.Font, true);
@@ -269,7 +269,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 formatControl.SetTabVisible(FormatType.Shadow, false);
             }
                 // layer regions
-            else if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+            else if (abcPresentationControl1.MapLayer.Layer.Type == LayerType.Regions)
             {
                 formatControl.SetTabVisible(FormatType.Symbol, false);
                 formatControl.SetTabVisible(FormatType.Font, false);
@@ -292,10 +292,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// </summary>
         private void checkRanges(AbcPresentationDescription ad)
         {
-            if (ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || ad.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+            if (ad.RangeBoundsMode == RangeBoundsMode.Highest || ad.RangeBoundsMode == RangeBoundsMode.HigherAndEqual)
                 for (int i = 0; i < ad.Ranges.Length - 1; i++)
                     ad.Ranges[i].HighValue = ad.Ranges[i + 1].LowValue;
-            else if (ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || ad.RangeBoundsMode == RangeBoundsMode.GreaterA)
+            else if (ad.RangeBoundsMode == RangeBoundsMode.Lowest || ad.RangeBoundsMode == RangeBoundsMode.LowerAndEqual)
                 for (int i = 1; i < ad.Ranges.Length; i++)
                     ad.Ranges[i].LowValue = ad.Ranges[i - 1].HighValue;
         }

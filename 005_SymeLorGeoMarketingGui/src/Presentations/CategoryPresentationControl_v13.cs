@@ -181,7 +181,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         public override bool IsFormatTypeVisible(FormatType formatType)
         {
             // layer dots
-            if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
+            if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Dots)
             {
                 if (formatType == FormatType.Font || formatType == FormatType.Fill)
                 {
@@ -199,7 +199,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 return false;
             }
             // layer regions
-            if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+            if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Regions)
             {
                 if (formatType == FormatType.Fill)
                 {
@@ -272,7 +272,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
         {
             // layer dots
-            if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
+            if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Dots)
             {
                 formatControl.SetTabVisible(FormatType.Symbol, false);
                 formatControl.SetTabVisible(FormatType.Font, true);
@@ -290,7 +290,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 formatControl.SetTabVisible(FormatType.Shadow, false);
             }
                 // layer regions
-            else if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+            else if (this.categoryPresentationControl1.MapLayer.Layer.Type == LayerType.Regions)
             {
                 formatControl.SetTabVisible(FormatType.Symbol, false);
                 formatControl.SetTabVisible(FormatType.Font, false);

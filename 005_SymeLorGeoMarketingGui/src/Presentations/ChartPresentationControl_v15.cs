@@ -29,8 +29,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 return;            
             // The tab shows only the chart image, and the tooltip carries its name.
             this.ultraTabControl1.Tabs["Data"].Text = "";
-            this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(LayerPresentationType.Charts));
-            this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(LayerPresentationType.Charts);
+            this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(LayerPresentationType.ChartType));
+            this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(LayerPresentationType.ChartType);
             this.ultraTabControl1.Tabs["Data"].Appearance.ImageHAlign = Infragistics.Win.HAlign.Center;
             this.ultraTabControl1.Tabs["Data"].Appearance.ImageVAlign = Infragistics.Win.VAlign.Middle;
             this.utpcData.SizeChanged += new EventHandler(this.handle_ultraTabPageControl1_SizeChanged);
@@ -112,11 +112,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// These results must stay in step with AdjustFormatTabsVisibility. Point layers show Fill,
 			// Font and Pen, object layers Font and Pen, and table layers Pen. Symbol
 			// is never shown, and other layer types show nothing.
-			if(this._mapLayer.Layer.Type == LayerType.Point)
+			if(this._mapLayer.Layer.Type == LayerType.City)
 			{
 				return (formatType == FormatType.Fill || formatType == FormatType.Font || formatType == FormatType.Pen);
 			}
-			if(this._mapLayer.Layer.Type == LayerType.Object)
+			if(this._mapLayer.Layer.Type == LayerType.Tag)
 			{
 				return (formatType == FormatType.Font || formatType == FormatType.Pen);
 			}
@@ -159,7 +159,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			TabPath tabPath = base.GetActiveTab();
 			// When the base reports its data tab, the chart control's own active tab is returned instead.
-			if (tabPath == TabPath.Data)
+			if (tabPath == TabPath.First)
 				return chartControl1.GetActiveTab();
 			else
 				return tabPath;
@@ -185,14 +185,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
 		{
 			// A layer type not listed here leaves every tab as it was.
-			if (this._mapLayer.Layer.Type == LayerType.Point)
+			if (this._mapLayer.Layer.Type == LayerType.City)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, true);
 				formatControl.SetTabVisible(FormatType.Font, true);
 				formatControl.SetTabVisible(FormatType.Pen, true);
 				formatControl.SetTabVisible(FormatType.Symbol, false);
 			}
-			if (this._mapLayer.Layer.Type == LayerType.Object)
+			if (this._mapLayer.Layer.Type == LayerType.Tag)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
 				formatControl.SetTabVisible(FormatType.Font, true);

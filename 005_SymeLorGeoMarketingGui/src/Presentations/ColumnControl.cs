@@ -284,11 +284,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
                 // result is InColumn.
                 if (cbScaleMode.Text == ABSOLUTE)
                 {
-                    return ChartCompareType.Global;
+                    return ChartCompareType.Absolute;
                 }
                 else if (cbScaleMode.Text == RELATIVE)
                 {
-                    return ChartCompareType.InRow;
+                    return ChartCompareType.Relative;
                 }
                 else
                 {
@@ -299,11 +299,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
             {
                 // An index is set only if the list has that many items. Asking for InColumn
                 // while only two options are shown leaves the selection as it was.
-                if (value == ChartCompareType.Global)
+                if (value == ChartCompareType.Absolute)
                 {
                     if (cbScaleMode.Items.Count > 0) cbScaleMode.SelectedIndex = 0;
                 }
-                else if (value == ChartCompareType.InRow)
+                else if (value == ChartCompareType.Relative)
                 {
                     if (cbScaleMode.Items.Count > 1) cbScaleMode.SelectedIndex = 1;
                 }
@@ -498,8 +498,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 
             for (int i = 0; i < unloadedColumns.Count; i++)
             {
-                if (unloadedColumns[i].Type == LayerColumnType.Integer
-                     || unloadedColumns[i].Type == LayerColumnType.FloatingPoint)
+                if (unloadedColumns[i].Type == LayerColumnType.GeoPoint
+                     || unloadedColumns[i].Type == LayerColumnType.DynamicGE)
                 {
                     lvAvailable.Items.Add(new ListViewItem(new string[] { unloadedColumns[i].Name, unloadedColumns[i].Key, ctr.ToString() }));
                     ctr++;

@@ -200,7 +200,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.rangeGridControl1.DecimalPlaces = -1;
             this.rangeGridControl1.LayerMode = "RgBrush";
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.OneObjectWithin;
             this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;
@@ -302,13 +302,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             }
             if (_presentationDescription.ColumnKey == "-2147483648")	// new presentation description
             {
-                rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
-                _presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                rangeGridControl1.RangeBoundsMode = RangeBoundsMode.IndividualValue;
+                _presentationDescription.RangeBoundsMode = RangeBoundsMode.IndividualValue;
 
                 for (int i = 0; i < _mapLayer.Layer.Columns.Count; i++)		// select first numeric column
                 {
-                    if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ||
-                        _mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
+                    if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Int32 ||
+                        _mapLayer.Layer.Columns[i].Type == LayerColumnType.Double)
                     {
                         _presentationDescription.ColumnKey = _mapLayer.Layer.Columns[i].Key;
                         break;
@@ -371,7 +371,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 rangeGridControl1.RangeBoundsMode = _presentationDescription.RangeBoundsMode;
             }
 
-            if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.Integer)
+            if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.Int32)
             {
                 rangeGridControl1.DecimalPlaces = 0;
             }
@@ -395,8 +395,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             cbColumns.Items.Clear();
             for (int i = 0; i < _mapLayer.Layer.Columns.Count; ++i)
             {
-                if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ||
-                    _mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
+                if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Int32 ||
+                    _mapLayer.Layer.Columns[i].Type == LayerColumnType.Double)
                 {
                     _columnKeys.Add(_mapLayer.Layer.Columns[i].Key);
                     cbColumns.Items.Add(_mapLayer.Layer.Columns[i].ToString());
@@ -480,7 +480,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     if (_presentationDescription.ColumnKey != (string)_columnKeys[cbColumns.SelectedIndex])
                     {
                         _presentationDescription.ColumnKey = (string)_columnKeys[cbColumns.SelectedIndex];
-                        if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.Integer)
+                        if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.Int32)
                         {
                             rangeGridControl1.DecimalPlaces = 0;
                         }

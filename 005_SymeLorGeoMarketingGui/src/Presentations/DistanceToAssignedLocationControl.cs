@@ -368,7 +368,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.rangeGridControl1.DecimalPlaces = -1;
             this.rangeGridControl1.LayerMode = "RgBrush";
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.OpenZero;
             this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;
@@ -494,7 +494,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             {
                 for (int i = _mapLayer.Map.MapLayers.Count - 1; i >= 0; i--)
                 {
-                    if (_mapLayer.Map.MapLayers[i].Layer.Type == LayerType.Point && _mapLayer.Map.MapLayers[i].Layer.Key != _mapLayer.Layer.Key)
+                    if (_mapLayer.Map.MapLayers[i].Layer.Type == LayerType.LocationGroup && _mapLayer.Map.MapLayers[i].Layer.Key != _mapLayer.Layer.Key)
                     {
                         _presentationDescription.LocationLayerKey = _mapLayer.Map.MapLayers[i].Layer.Key;
                         _location = _mapLayer.Map.MapLayers[i].Layer;
@@ -544,8 +544,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             int[] counts = null;
 
-            rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
-            _presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+            rangeGridControl1.RangeBoundsMode = RangeBoundsMode.ClosedOpen;
+            _presentationDescription.RangeBoundsMode = RangeBoundsMode.ClosedOpen;
             
             if (_presentationDescription.LocationLayerKey == "" || _presentationDescription.Ranges.Length == 0)
             {
@@ -1157,10 +1157,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 return;
             }
 
-            if (_mapLayer.Layer.Type==LayerType.Point)
+            if (_mapLayer.Layer.Type==LayerType.LocationGroup)
             {
                 _sizingManager.Visible                                                                                                              = true;
-                sizingModes                                                                                                                         = new AttributeSizingMode[] {AttributeSizingMode.Equal, AttributeSizingMode.Scaled, AttributeSizingMode.RangeDefined, AttributeSizingMode.LayerDefined};
+                sizingModes                                                                                                                         = new AttributeSizingMode[] {AttributeSizingMode.DetailHi, AttributeSizingMode.DetailLow, AttributeSizingMode.AbstractHi, AttributeSizingMode.AbstractLow};
                 _sizingManager.Init(_presentationDescription.GetSymbols(), sizingModes, sizingInfo);
             }
         }
@@ -1168,7 +1168,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         //--------------------------------------------
         private void sizingManager_SetAttributes()
         {
-            if (_mapLayer.Layer.Type==LayerType.Point)
+            if (_mapLayer.Layer.Type==LayerType.LocationGroup)
             {
                 _sizingManager.SetAttributes(rangeGridControl1.GetSymbols());
             }
@@ -1177,7 +1177,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         //--------------------------------------------
         private void sizingManager_AttributesChanged(bool sizeChanged)
         {
-            if (_mapLayer.Layer.Type==LayerType.Point)
+            if (_mapLayer.Layer.Type==LayerType.LocationGroup)
             {
                 _sizingManager.AttributesChanged(rangeGridControl1.GetSymbols(), sizeChanged);
             }

@@ -131,13 +131,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Point layers show Line and Symbol, line layers show only Symbol, and every other
             // type shows none. This must stay in step with AdjustFormatTabsVisibility.
-            if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.Point)
+            if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.PointLayer)
             {
                 if (formatType == FormatType.Pen || formatType == FormatType.Symbol)
                     return true;
                 return false;
             }
-            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.Line)
+            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.LineLayer)
             {
                 if (formatType == FormatType.Symbol)
                     return true;
@@ -202,7 +202,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // The tabs set to visible here must match IsFormatTypeVisible. Layer types other than
             // point and line leave the tabs as they are.
-            if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.Point)
+            if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.PointLayer)
             {
                 formatControl.SetTabVisible(FormatType.Fill, false);
                 formatControl.SetTabVisible(FormatType.Pen, true);
@@ -210,7 +210,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 formatControl.SetTabVisible(FormatType.Symbol, true);
                 formatControl.SetTabVisible(FormatType.Unknown, false);
             }
-            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.Line)
+            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.LineLayer)
             {
                 formatControl.SetTabVisible(FormatType.Fill, false);
                 formatControl.SetTabVisible(FormatType.Pen, false);
@@ -230,8 +230,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // Closes gaps between neighbouring ranges before the description is applied. Other
             // modes leave the ranges unchanged. With an empty or single-element array neither loop
             // runs.
-            if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB ||
-                dd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+            if (dd.RangeBoundsMode == RangeBoundsMode.Simple ||
+                dd.RangeBoundsMode == RangeBoundsMode.Increasing)
             {
                 // Simple and Increasing copy each range's HighValue from the next range's
                 // LowValue, and the last HighValue stays as entered. Example: 0–5, 6–10, 11–20
@@ -241,8 +241,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     dd.Ranges[i].HighValue = dd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA ||
-                     dd.RangeBoundsMode == RangeBoundsMode.GreaterA)
+            else if (dd.RangeBoundsMode == RangeBoundsMode.Decreasing ||
+                     dd.RangeBoundsMode == RangeBoundsMode.DecreasingStrict)
             {
                 // Decreasing modes copy each range's LowValue from the previous range's HighValue,
                 // and the first LowValue stays as entered. Example: 20–11, 10–6, 5–0 becomes
@@ -285,13 +285,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // For layer types other than point and line, this stays 0 and only the tab chrome is
             // kept.
             int controlHeight = 0;
-            if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.Point)
+            if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.PointLayer)
             {
-                controlHeight = this.distanceToLocationControl1.GetControlHeight(LayerType.Point);
+                controlHeight = this.distanceToLocationControl1.GetControlHeight(LayerType.PointLayer);
             }
-            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.Line)
+            else if (this.distanceToLocationControl1.MapLayer.Layer.Type == LayerType.LineLayer)
             {
-                controlHeight = this.distanceToLocationControl1.GetControlHeight(LayerType.Line);
+                controlHeight = this.distanceToLocationControl1.GetControlHeight(LayerType.LineLayer);
             }
 
             Size currSize = this.ClientSize;

@@ -121,7 +121,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Only point layers get format tabs, and then only Polygon, Line and Symbol. Any other
             // layer type shows none. This must match AdjustFormatTabsVisibility.
-            return this.dotDensityControl1.MapLayer.Layer.Type == LayerType.Point &&
+            return this.dotDensityControl1.MapLayer.Layer.Type == LayerType.PointLayer &&
                   (formatType == FormatType.Fill || formatType == FormatType.Pen || formatType == FormatType.Symbol);
         }
 
@@ -154,7 +154,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Non-point layers leave the format tabs unchanged. This mirrors IsFormatTypeVisible
             // returning false for them.
-            if (this.dotDensityControl1.MapLayer.Layer.Type == LayerType.Point)
+            if (this.dotDensityControl1.MapLayer.Layer.Type == LayerType.PointLayer)
             {
                 formatControl.SetTabVisible(FormatType.Fill, true);
                 formatControl.SetTabVisible(FormatType.Pen, true);

@@ -171,7 +171,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Only Legend and the format tab for the layer's own type are shown. Any other layer
             // type shows no format tab at all.
-            if (StreamPresentationControl1.MapLayer.Layer.Type == LayerType.Table)
+            if (StreamPresentationControl1.MapLayer.Layer.Type == LayerType.DataLayer)
             {
                 if (formatType == FormatType.Unknown || formatType == FormatType.Unknown)
                 {
@@ -182,7 +182,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     return false;
                 }
             }
-            else if (StreamPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
+            else if (StreamPresentationControl1.MapLayer.Layer.Type == LayerType.LocationLayer)
             {
                 if (formatType == FormatType.Unknown || formatType == FormatType.Unknown)
                 {
@@ -254,7 +254,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// </summary>
         protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
         {
-            if (StreamPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Table)
+            if (StreamPresentationControl1.MapLayer.Layer.Type == Api.LayerType.DataLayer)
             {
                 formatControl.SetTabVisible(FormatType.Unknown, false);
                 formatControl.SetTabVisible(FormatType.Unknown, true);
@@ -264,7 +264,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
                 formatControl.SetTabVisible(FormatType.Fill, false);
             }
-            else if (StreamPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
+            else if (StreamPresentationControl1.MapLayer.Layer.Type == Api.LayerType.LocationLayer)
             {
                 formatControl.SetTabVisible(FormatType.Unknown, false);
                 formatControl.SetTabVisible(FormatType.Unknown, false);
@@ -285,7 +285,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             for (int i = map.MapLayers.Count - 1; i >= 0; --i)
             {
                 MapLayer otherMapLayer = map.MapLayers[i];
-                if (otherMapLayer.Layer.Type == Api.LayerType.Point 
+                if (otherMapLayer.Layer.Type == Api.LayerType.LocationLayer 
                     && otherMapLayer.Key != workLayer.Key)
                 {
                     return true;

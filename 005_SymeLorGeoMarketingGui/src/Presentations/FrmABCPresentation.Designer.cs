@@ -122,7 +122,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // histogramControl1
             // 
             this.histogramControl1.ColumnKey = "-2147483648";
-            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
+            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Area;
             this.histogramControl1.Heights = null;
             resources.ApplyResources(this.histogramControl1, "histogramControl1");
             this.histogramControl1.MapLayer = null;
@@ -137,7 +137,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0});
             this.histogramControl1.Name = "histogramControl1";
-            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
+            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.LowerUnbound;
             this.histogramControl1.Ranges = null;
             // 
             // ultraTabPageControl2
@@ -252,7 +252,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
                 ad.UseDefaultLegendText = this.legendControl1.UseDefaultText;
 
-                if ((this.abcPresentationControl1.MapLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Line) && this.abcPresentationControl1.UseSameSize)
+                if ((this.abcPresentationControl1.MapLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Linear) && this.abcPresentationControl1.UseSameSize)
                 {
                         //set the size of all the symbols to the same size
                         for (int i = 0; i < ad.Ranges.Length; ++i)
@@ -295,8 +295,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         private void checkRanges(AbcPresentationDescription ad)
         {
-            if (ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB ||
-                ad.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+            if (ad.RangeBoundsMode == RangeBoundsMode.Fixed ||
+                ad.RangeBoundsMode == RangeBoundsMode.LowerUnbound)
             {
                 //these two modes need a corrected high
                 for (int i = 0; i < (ad.Ranges.Length - 1); ++i)
@@ -304,8 +304,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     ad.Ranges[i].HighValue = ad.Ranges[i + 1].LowValue;
                 }
             }
-            else if (ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA ||
-                     ad.RangeBoundsMode == RangeBoundsMode.GreaterA)
+            else if (ad.RangeBoundsMode == RangeBoundsMode.FixedUnboundLimits ||
+                     ad.RangeBoundsMode == RangeBoundsMode.UpperUnbound)
             {
                 //these two modes need the low value
                 for (int i = 1; i < ad.Ranges.Length; ++i)
@@ -366,7 +366,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             AbcPresentationDescription ad = this.abcPresentationControl1.AbcPresentationDescription;
             bool showLegend = false;
 
-            if (this.abcPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Individual)
+            if (this.abcPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Unthemed)
                 showLegend = true;//this is a new map layer, we want the legend to be true
             else
                 showLegend = this.abcPresentationControl1.MapLayer.IsLegendVisible;

@@ -246,7 +246,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       this.rangeGridControl1.DecimalPlaces = -1;
       this.rangeGridControl1.LayerMode = "RgBrush";
       this.rangeGridControl1.Name = "rangeGridControl1";
-      this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+      this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.UnlimitedLeftUnlimitedRight;
       this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
       this.rangeGridControl1.RangeStats = new int[0];
       this.rangeGridControl1.ShowContextMenu = false;
@@ -421,14 +421,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
       if (_presentationDescription.ColumnKey == NullColumnKey)
       {
-        this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
-        _presentationDescription.RangeBoundsMode =  RangeBoundsMode.GreaterEqualA_SmallerB;
+        this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.LimitedLeftLimitedRight;
+        _presentationDescription.RangeBoundsMode =  RangeBoundsMode.LimitedLeftLimitedRight;
 
 				//Use the first numeric (Integer or Single) column in the maplayer
 				for (int c = 0; c < _mapLayer.Layer.Columns.Count; c++)
 				{
 					if (_mapLayer.Layer.Columns[c].Type == LayerColumnType.Integer
-						|| _mapLayer.Layer.Columns[c].Type == LayerColumnType.FloatingPoint)
+						|| _mapLayer.Layer.Columns[c].Type == LayerColumnType.Single)
 					{
 						_presentationDescription.ColumnKey = _mapLayer.Layer.Columns[c].Key; break;
 					}
@@ -491,13 +491,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
           
           switch (_mapLayer.Layer.Type)
           {
-            case LayerType.Line:
+            case LayerType.Points_Polygons:
               _presentationDescription.CalcMode = GridCalcMode.AddUpOverlapping;
               break;
-            case LayerType.Polygon:
+            case LayerType.Polygons:
               _presentationDescription.CalcMode = GridCalcMode.ValueAtCenter;
               break;
-            case LayerType.Point:
+            case LayerType.Points:
               _presentationDescription.CalcMode = GridCalcMode.ProportionalSum;
               break;
             default:
@@ -532,7 +532,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
       
       // set decimal places
-      if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.FloatingPoint)
+      if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.Single)
       {
 				rangeGridControl1.DecimalPlaces = 4;
 			}
@@ -562,7 +562,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       for (int i = 0; i < _mapLayer.Layer.Columns.Count; i++)
       {
         if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer
-          || _mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
+          || _mapLayer.Layer.Columns[i].Type == LayerColumnType.Single)
         {
           _columnKeys.Add(_mapLayer.Layer.Columns[i].Key);
           cbColumns.Items.Add(_mapLayer.Layer.Columns[i].ToString());
@@ -689,7 +689,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
               }
               
               // set decimal places
-              if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.FloatingPoint)
+              if (_mapLayer.Layer.Columns[_presentationDescription.ColumnKey].Type == LayerColumnType.Single)
               {
                 rangeGridControl1.DecimalPlaces = 4;
               }

@@ -141,15 +141,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Every branch returns false, so the grid presentation never shows a format tab,
             // whatever the layer type.
-            if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Table)
+            if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.DataLayer)
             {
                 return false;
             }
-            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Line)
+            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.FlowDataLayer)
             {
                 return false;
             }
-            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
+            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.LocationLayer)
             {
                 return false;
             }
@@ -182,7 +182,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Hides all five format tabs for data, flow data and location layers. Any other layer
             // type leaves visibility unchanged.
-            if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Table)
+            if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.DataLayer)
             {
                 formatControl.SetTabVisible(FormatType.Unknown, false);
                 formatControl.SetTabVisible(FormatType.Unknown, false);
@@ -192,7 +192,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
                 formatControl.SetTabVisible(FormatType.Fill, false);
             }
-            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Line)
+            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.FlowDataLayer)
             {
                 formatControl.SetTabVisible(FormatType.Unknown, false);
                 formatControl.SetTabVisible(FormatType.Unknown, false);
@@ -202,7 +202,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
                 formatControl.SetTabVisible(FormatType.Fill, false);
             }
-            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
+            else if (gridPresentationControl1.MapLayer.Layer.Type == Api.LayerType.LocationLayer)
             {
                 formatControl.SetTabVisible(FormatType.Unknown, false);
                 formatControl.SetTabVisible(FormatType.Unknown, false);
@@ -248,16 +248,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// </summary>
         private void checkRanges(GridPresentationDescription gd)
         {
-            if (gd.RangeBoundsMode == Api.RangeBoundsMode.GreaterEqualA_SmallerB ||
-                gd.RangeBoundsMode == Api.RangeBoundsMode.GreaterA_SmallerEqualB)
+            if (gd.RangeBoundsMode == Api.RangeBoundsMode.FixedSteps ||
+                gd.RangeBoundsMode == Api.RangeBoundsMode.FixedRanges)
             {
                 for (int i = 0; i < gd.Ranges.Length - 1; i++)
                 {
                     gd.Ranges[i].HighValue = gd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (gd.RangeBoundsMode == Api.RangeBoundsMode.GreaterEqualA
-                || gd.RangeBoundsMode == Api.RangeBoundsMode.GreaterA)
+            else if (gd.RangeBoundsMode == Api.RangeBoundsMode.FixedSizeRange
+                || gd.RangeBoundsMode == Api.RangeBoundsMode.FixedSizeSteps)
             {
                 for (int i = 1; i < gd.Ranges.Length; i++)
                 {

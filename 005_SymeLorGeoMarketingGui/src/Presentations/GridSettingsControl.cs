@@ -107,7 +107,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     rbSpline.Visible = false;
                     break;
 
-                case LayerType.Polygon:
+                case LayerType.Area:
                     rbHauptwert.Visible = true;
                     rbHauptwert.Checked = true;
                     rbÜberschneidung.Visible = false;
@@ -257,7 +257,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 {
                     lblCalcDescription.Text = GuiManager.StringTable.Get("GridCalcModeProportionalSumLine");
                 }
-                else if (_layerType == LayerType.Polygon)
+                else if (_layerType == LayerType.Area)
                 {
                     lblCalcDescription.Text = GuiManager.StringTable.Get("GridCalcModeProportionalSumPolygon");
                 }

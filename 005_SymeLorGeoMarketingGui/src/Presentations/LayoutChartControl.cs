@@ -254,7 +254,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     MapLayer maxNumericColumnMapLayer = null;
                     for (int iLayer = 0; iLayer < maps[0].MapLayers.Count; iLayer++)
                     {
-                        if (maps[0].MapLayers[iLayer].Layer.Type != LayerType.Buffer)
+                        if (maps[0].MapLayers[iLayer].Layer.Type != LayerType.Wecom)
                         {
                             int numericColumnCount = maps[0].MapLayers[iLayer].Layer.NumericColumnCount;
                             if (numericColumnCount > initialLayerMaxNumericColumnCount)
@@ -276,7 +276,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             Project project = GuiComponentAccessor.Instance.RegioApplication.Project;
             for (int iLayer = 0; iLayer < project.Layers.Count; iLayer++)
             {
-                if (project.Layers[iLayer].Type != LayerType.Buffer)
+                if (project.Layers[iLayer].Type != LayerType.Wecom)
                 {
                     // Each project layer is loaded just to read its column count and closed again
                     // right after.

@@ -295,9 +295,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     return PortfolioLegendControl.HasAnyTextboxFocus();
                 case LayerPresentationType.DotDensity:
                     return DotDensityLegendControl.HasAnyTextboxFocus();
-                case LayerPresentationType.Abc:
+                case LayerPresentationType.ABC:
                     return DefaultLegendControl.HasAnyTextboxFocus();
-                case LayerPresentationType.AbcLimited:
+                case LayerPresentationType.ABCLimited:
                     return DefaultLegendControl.HasAnyTextboxFocus();
                 case LayerPresentationType.DistanceToNextLocation:
                     return DefaultLegendControl.HasAnyTextboxFocus();
@@ -727,7 +727,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     showLegend(DotDensityLegendControl);
                     break;
 
-                case LayerPresentationType.Abc:
+                case LayerPresentationType.ABC:
                     if (!selectedMapLayer.Presentations.Abc.IsColumnValid())
                     {
                         showInfo(GuiStrings.InfoText_CannotShowLegend);
@@ -738,7 +738,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     showLegend(DefaultLegendControl);
                     break;
 
-                case LayerPresentationType.AbcLimited:
+                case LayerPresentationType.ABCLimited:
                     if (!selectedMapLayer.Presentations.AbcLimited.ColumnsValid())
                     {
                         showInfo(GuiStrings.InfoText_CannotShowLegend);
@@ -974,13 +974,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     selectedMapLayer.Presentations.DotDensity.Initialize(dotDensityDesc);
                     break;
 
-                case LayerPresentationType.Abc:
+                case LayerPresentationType.ABC:
                     AbcPresentationDescription abcDesc = selectedMapLayer.Presentations.Abc.GetDescription();
                     abcDesc = DefaultLegendControl.GetSettings(abcDesc);
                     selectedMapLayer.Presentations.Abc.Initialize(abcDesc);
                     break;
 
-                case LayerPresentationType.AbcLimited:
+                case LayerPresentationType.ABCLimited:
                     AbcLimitedPresentationDescription abcLimDesc = selectedMapLayer.Presentations.AbcLimited.GetDescription();
                     abcLimDesc = DefaultLegendControl.GetSettings(abcLimDesc);
                     selectedMapLayer.Presentations.AbcLimited.Initialize(abcLimDesc);
@@ -1759,13 +1759,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     desc = legendControl.GetSettings(desc);
                     _data.PresentationDescriptions[dataIndex] = desc;
                 }
-                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Abc)
+                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.ABC)
                 {
                     AbcPresentationDescription desc = (AbcPresentationDescription)_data.PresentationDescriptions[dataIndex];
                     desc = legendControl.GetSettings(desc);
                     _data.PresentationDescriptions[dataIndex] = desc;
                 }
-                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.AbcLimited)
+                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.ABCLimited)
                 {
                     AbcLimitedPresentationDescription desc = (AbcLimitedPresentationDescription)_data.PresentationDescriptions[dataIndex];
                     desc = legendControl.GetSettings(desc);
@@ -1960,7 +1960,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     legendControl.SetCategoryStrings(desc.LegendRangeStrings);
                     _data.PresentationDescriptions[dataIndex] = desc;
                 }
-                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Abc)
+                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.ABC)
                 {
                     AbcPresentationDescription desc = (AbcPresentationDescription)_data.PresentationDescriptions[dataIndex];
                     desc = selectedMapLayer.Presentations.Abc.GetDefaultLegendTexts(desc);
@@ -1969,7 +1969,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     legendControl.SetCategoryStrings(desc.LegendRangeStrings);
                     _data.PresentationDescriptions[dataIndex] = desc;
                 }
-                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.AbcLimited)
+                else if (selectedMapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.ABCLimited)
                 {
                     AbcLimitedPresentationDescription desc = (AbcLimitedPresentationDescription)_data.PresentationDescriptions[dataIndex];
                     desc = selectedMapLayer.Presentations.AbcLimited.GetDefaultLegendTexts(desc);

@@ -105,7 +105,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
          {
             cbSource.Items.Add(layer);
 
-            if (_tableElement.DataSourceMode != TableDataSourceMode.HoldsData
+            if (_tableElement.DataSourceMode != TableDataSourceMode.StaticData
                   && layer.Key == _tableElement.SourceLayerKey)
             {
                // Layer gefunden
@@ -117,7 +117,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
          // selection with "All" and checks all columns, and the steps below then replace that with
          // the element's stored state. If the stored layer key is not among the project layers,
          // nothing is selected and the column list stays empty.
-         if (_tableElement.DataSourceMode == TableDataSourceMode.HoldsData) // use static data
+         if (_tableElement.DataSourceMode == TableDataSourceMode.StaticData) // use static data
          {
             cbSource.SelectedIndex = 0;
          }
@@ -134,12 +134,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             tbFilter.Text = "";
 
-            if (_tableElement.DataSourceMode == TableDataSourceMode.Formula)
+            if (_tableElement.DataSourceMode == TableDataSourceMode.Filtered)
             {
                initSelectionType = ObjectSelectionType.FilteredByFormula;
                tbFilter.Text = _tableElement.Filter;
             }
-            else if (_tableElement.DataSourceMode == TableDataSourceMode.Visibility)
+            else if (_tableElement.DataSourceMode == TableDataSourceMode.ObjectsVisibleInMap)
             {
                initSelectionType = ObjectSelectionType.VisibleInMap;
                initMapLayer = _tableElement.GetSourceMapLayer();
@@ -429,8 +429,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       {
          // Serialisiere Controls
          _layoutTableContentData.SourceMode = UseStaticData ?
-                                                          TableDataSourceMode.HoldsData
-                                                          : TableDataSourceMode.All;
+                                                          TableDataSourceMode.StaticData
+                                                          : TableDataSourceMode.ObjectsFromSourceLayer;
 
          if (UseStaticData)
          {

@@ -289,7 +289,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				{
                     // This must be read before the switch, because the Set*Mode calls change
                     // DataSourceMode. Column alignment is reset only when leaving static data.
-                    bool wasStaticData = ((_initialTableElement.DataSourceMode == TableDataSourceMode.HoldsData));
+                    bool wasStaticData = ((_initialTableElement.DataSourceMode == TableDataSourceMode.StaticDataEnclosed));
 
                     // The negative codes passed to SetObjectsMode are tied to the selection type
                     // by this switch. Undefined matches no case, so no mode is set for it.

@@ -43,7 +43,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         Undefined, 
         ChartType, 
         ChartLabel, 
-        Legend 
+        Legend, 
+        // Other versions' names of these values, which the first commit's lines use:
+        First = Data
     } 
  
 } 

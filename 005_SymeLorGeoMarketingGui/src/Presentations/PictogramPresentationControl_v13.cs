@@ -146,18 +146,18 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		public override bool IsFormatTypeVisible(FormatType formatType)
 		{
-			if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+			if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.PostCodes)
 			{
 				return (formatType == FormatType.Fill
 					|| formatType == FormatType.Pen
 					|| formatType == FormatType.Unknown);
 			}
-			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
+			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Points)
 			{
 				return (formatType == FormatType.Pen
 					|| formatType == FormatType.Unknown);
 			}
-			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Buffer)
+			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Rings)
 			{
 				return (formatType == FormatType.Unknown);
 			}
@@ -184,7 +184,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
 		{
-			if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+			if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.PostCodes)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, true);
 				formatControl.SetTabVisible(FormatType.Pen, true);
@@ -192,7 +192,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				formatControl.SetTabVisible(FormatType.Unknown, true);
 				formatControl.SetTabVisible(FormatType.Font, false);
 			}
-			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
+			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Points)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
 				formatControl.SetTabVisible(FormatType.Pen, true);
@@ -200,7 +200,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				formatControl.SetTabVisible(FormatType.Unknown, true);
 				formatControl.SetTabVisible(FormatType.Font, false);
 			}
-			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Buffer)
+			else if (pictogramPresentationControl1.MapLayer.Layer.Type == LayerType.Rings)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
 				formatControl.SetTabVisible(FormatType.Pen, false);

@@ -143,7 +143,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		public override bool IsFormatTypeVisible(FormatType formatType)
 		{
-			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.PostCodes)
 			{
 				if (formatType == FormatType.Pen
 					|| formatType == FormatType.Unknown)
@@ -151,7 +151,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					return true;
 				}
 			}
-			else if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
+			else if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Points)
 			{
 				if (formatType == FormatType.Unknown)
 				{
@@ -193,7 +193,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
 		{
-			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.PostCodes)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
 				formatControl.SetTabVisible(FormatType.Pen, true);
@@ -201,7 +201,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				formatControl.SetTabVisible(FormatType.Unknown, true);
 				formatControl.SetTabVisible(FormatType.Font, false);
 			}
-			else if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
+			else if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Points)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
 				formatControl.SetTabVisible(FormatType.Pen, false);

@@ -124,7 +124,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// <summary>
 		/// The default item is Symbol, not transparent.
 		/// </summary>
-		public PresentationsComboBoxItem() : this(LayerPresentationType.Symbol)
+		public PresentationsComboBoxItem() : this(LayerPresentationType.Bubble)
 		{
 		}
 

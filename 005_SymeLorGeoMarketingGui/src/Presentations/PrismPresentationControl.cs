@@ -357,7 +357,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       this.rangeGridControl1.DecimalPlaces = -1;
       this.rangeGridControl1.LayerMode = "RgBrush";
       this.rangeGridControl1.Name = "rangeGridControl1";
-      this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
+      this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.LowValueExclusive_HighValueInclusive;
       this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
       this.rangeGridControl1.RangeStats = new int[0];
       this.rangeGridControl1.ShowContextMenu = false;
@@ -446,8 +446,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
       if (_presentationDescription.ColumnKey == Convert.ToString(int.MinValue)) { // Initialize with default values from the Project
         // select first numeric column (temp and calc included)
-        rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
-        _presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+        rangeGridControl1.RangeBoundsMode = RangeBoundsMode.LowValueInclusive_HighValueInclusive;
+        _presentationDescription.RangeBoundsMode = RangeBoundsMode.LowValueInclusive_HighValueInclusive;
 
         for (int i = 0; i < _mapLayer.Layer.Columns.Count; i++) {
           if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint || _mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer) {

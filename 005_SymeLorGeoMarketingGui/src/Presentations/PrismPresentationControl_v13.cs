@@ -198,7 +198,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Only GisObjects layers get format tabs, and only Fill and Line. This must stay
             // consistent with AdjustFormatTabsVisibility.
-            if (prismPresentationControl1.MapLayer.Layer.Type != LayerType.Object)
+            if (prismPresentationControl1.MapLayer.Layer.Type != LayerType.GisObjects)
                 return false;
 
             if (formatType == FormatType.Fill || formatType == FormatType.Pen)
@@ -247,7 +247,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
         {
             // For other layer types the tab visibility set by the base class is left as it is.
-            if (prismPresentationControl1.MapLayer.Layer.Type == LayerType.Object)
+            if (prismPresentationControl1.MapLayer.Layer.Type == LayerType.GisObjects)
             {
                 formatControl.SetTabVisible(FormatType.Fill, false);
                 formatControl.SetTabVisible(FormatType.Fill, true);
@@ -262,12 +262,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		#region utils =============================================================
         private void checkRanges( PrismPresentationDescription pd )
         {
-            if( pd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || pd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB )
+            if( pd.RangeBoundsMode == RangeBoundsMode.HighLowBounds || pd.RangeBoundsMode == RangeBoundsMode.HighOnlyBounds )
             {
                 for( int i = 0; i < pd.Ranges.Length-1; i++ )
                     pd.Ranges[i].HighValue = pd.Ranges[i+1].LowValue;
             }
-            else if( pd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || pd.RangeBoundsMode == RangeBoundsMode.GreaterA )
+            else if( pd.RangeBoundsMode == RangeBoundsMode.LowHighBounds || pd.RangeBoundsMode == RangeBoundsMode.LowOnlyBounds )
             {
                 for( int i = 1; i < pd.Ranges.Length; i++ )
                     pd.Ranges[i].LowValue = pd.Ranges[i-1].HighValue;

@@ -193,7 +193,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 			_initializing = false;
 			rangeGridControl1.InitRanges();
 			
-			if (_mapLayer.Layer.Type == LayerType.Point) {
+			if (_mapLayer.Layer.Type == LayerType.Symbol) {
 				AttributeSizingMode[] modes = new AttributeSizingMode[] {AttributeSizingMode.Equal, AttributeSizingMode.Scaled, AttributeSizingMode.RangeDefined, AttributeSizingMode.LayerDefined};
 				_sizingManager.Init(rangeGridControl1.GetSymbols(), modes, sizingInfo);
 			}
@@ -406,8 +406,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
             this.rangeGridControl1.DecimalPlaces = -1;
             this.rangeGridControl1.LayerMode = "RgBrush";
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = ((SymeLor.GeoMarketing.Api.RangeBoundsMode)(((SymeLor.GeoMarketing.Api.RangeBoundsMode.IncludeLower | SymeLor.GeoMarketing.Api.RangeBoundsMode.ShowLower) 
-            | SymeLor.GeoMarketing.Api.RangeBoundsMode.ShowUpper)));
+            this.rangeGridControl1.RangeBoundsMode = ((SymeLor.GeoMarketing.Api.RangeBoundsMode)(((SymeLor.GeoMarketing.Api.RangeBoundsMode.MinEqShortMaxLt | SymeLor.GeoMarketing.Api.RangeBoundsMode.MinLtShortMaxLt) 
+            | SymeLor.GeoMarketing.Api.RangeBoundsMode.MinLtShortMaxEq)));
             this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;
@@ -513,8 +513,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 			}
 
 			if (_presentationDescription.LocationLayerKey == ""  ||  _presentationDescription.ColumnKey == int.MinValue.ToString()) {
-				rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
-				_presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+				rangeGridControl1.RangeBoundsMode = RangeBoundsMode.MinLeMaxLe;
+				_presentationDescription.RangeBoundsMode = RangeBoundsMode.MinLeMaxLe;
 
 				if (_presentationDescription.LocationLayerKey == "" ) {
 					_presentationDescription.LocationLayerKey = (string) _layerKeys[0];
@@ -603,7 +603,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 			_columnKeys.Clear();
 			cbColumns.Items.Clear();
 			for (int i = 0; i < _mapLayer.Layer.Columns.Count; ++i) {
-				if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer || _mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint) {
+				if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer || _mapLayer.Layer.Columns[i].Type == LayerColumnType.Fix) {
 					_columnKeys.Add(_mapLayer.Layer.Columns[i].Key);
 					cbColumns.Items.Add(_mapLayer.Layer.Columns[i].ToString());
 				}
@@ -623,7 +623,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 			_layerKeys.Clear();
 			cbLayers.Items.Clear();
 			for (int i = _mapLayer.Map.MapLayers.Count-1; i >= 0; --i) {
-				if (_mapLayer.Map.MapLayers[i].Layer.Type == LayerType.Point && _mapLayer.Map.MapLayers[i].Layer.Key != _mapLayer.Layer.Key) {
+				if (_mapLayer.Map.MapLayers[i].Layer.Type == LayerType.Symbol && _mapLayer.Map.MapLayers[i].Layer.Key != _mapLayer.Layer.Key) {
 					_layerKeys.Add(_mapLayer.Map.MapLayers[i].Layer.Key);
 					cbLayers.Items.Add(_mapLayer.Map.MapLayers[i].Layer.Name);
 				}
@@ -1102,13 +1102,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 
 		// Attribute-Sizing-Manager
 		private void sizingManager_SetAttributes() {
-			if (_mapLayer.Layer.Type == LayerType.Point) {
+			if (_mapLayer.Layer.Type == LayerType.Symbol) {
 				_sizingManager.SetAttributes(rangeGridControl1.GetSymbols());
 			}
 		}
 
 		private void sizingManager_AttributesChanged(bool sizeChanged) {
-			if (_mapLayer.Layer.Type == LayerType.Point) {
+			if (_mapLayer.Layer.Type == LayerType.Symbol) {
 				_sizingManager.AttributesChanged(rangeGridControl1.GetSymbols(), sizeChanged);
 			}
 		}

@@ -73,10 +73,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			int controlHeight = 0;
 
 			// Set control's height
-			if (mapLayer.Layer.Type == LayerType.Point)
-				controlHeight = radialControl1.GetControlHeight(LayerType.Point);
-			else if (mapLayer.Layer.Type == LayerType.Polygon)
-				controlHeight = radialControl1.GetControlHeight(LayerType.Polygon);
+			if (mapLayer.Layer.Type == LayerType.Points)
+				controlHeight = radialControl1.GetControlHeight(LayerType.Points);
+			else if (mapLayer.Layer.Type == LayerType.Geographic)
+				controlHeight = radialControl1.GetControlHeight(LayerType.Geographic);
 
 			// Height is tab header overhead (tab control height minus page height) plus the
 			// sub-control's own height plus 4. For example, a 200 tab control with a 170 page and
@@ -159,14 +159,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// Must stay consistent with AdjustFormatTabsVisibility: geographic layers allow
 			// regions and bubbles, point layers only bubbles, and other layer types allow none.
-			if (radialControl1.MapLayer.Layer.Type == LayerType.Polygon)
+			if (radialControl1.MapLayer.Layer.Type == LayerType.Geographic)
 			{
 				if (formatType == FormatType.Fill || formatType == FormatType.Shadow)
 					return true;
 				else
 					return false;
 			}
-			else if (radialControl1.MapLayer.Layer.Type == LayerType.Point)
+			else if (radialControl1.MapLayer.Layer.Type == LayerType.Points)
 			{
 				if (formatType == FormatType.Shadow)
 					return true;
@@ -249,7 +249,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// For layer types other than geographic and points, no tab visibility is changed and
 			// the format tabs keep their previous state.
-			if (radialControl1.MapLayer.Layer.Type == LayerType.Polygon)
+			if (radialControl1.MapLayer.Layer.Type == LayerType.Geographic)
 			{
 				// Allow regions and bubbles:
 				formatControl.SetTabVisible(FormatType.Symbol, false);
@@ -259,7 +259,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				formatControl.SetTabVisible(FormatType.Unknown, false);
 				return;
 			}
-			else if (radialControl1.MapLayer.Layer.Type == LayerType.Point)
+			else if (radialControl1.MapLayer.Layer.Type == LayerType.Points)
 			{
 				// Allow bubbles
 				formatControl.SetTabVisible(FormatType.Symbol, false);
@@ -282,8 +282,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void checkRanges(RadialPresentationDescription rd)
 		{
 			// check and update ranges to match
-			if (rd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB ||
-				rd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+			if (rd.RangeBoundsMode == RangeBoundsMode.AdaptableToData_LowHiHi ||
+				rd.RangeBoundsMode == RangeBoundsMode.AdaptableToData_LowLowHi)
 			{
 				// In these modes each range's high bound is taken from the next range's low bound,
 				// and the last range keeps its own high. For example, lows 0, 10, 25 give highs
@@ -291,8 +291,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				for (int i = 0; i < rd.Ranges.Length - 1; i++)
 					rd.Ranges[i].HighValue = rd.Ranges[i + 1].LowValue;
 			}
-			else if (rd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA ||
-					 rd.RangeBoundsMode == RangeBoundsMode.GreaterA)
+			else if (rd.RangeBoundsMode == RangeBoundsMode.AdaptableToData_LowHiLow ||
+					 rd.RangeBoundsMode == RangeBoundsMode.AdaptableToData_HiLowLow)
 			{
 				// In these modes each range's low bound is taken from the previous range's high
 				// bound, and the first range keeps its own low. With zero or one range the loop
@@ -311,10 +311,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 			// Set control's height
 			int controlHeight = 0;
-			if (radialControl1.MapLayer.Layer.Type == LayerType.Point)
-				controlHeight = radialControl1.GetControlHeight(LayerType.Point);
-			else if (radialControl1.MapLayer.Layer.Type == LayerType.Polygon)
-				controlHeight = radialControl1.GetControlHeight(LayerType.Polygon);
+			if (radialControl1.MapLayer.Layer.Type == LayerType.Points)
+				controlHeight = radialControl1.GetControlHeight(LayerType.Points);
+			else if (radialControl1.MapLayer.Layer.Type == LayerType.Geographic)
+				controlHeight = radialControl1.GetControlHeight(LayerType.Geographic);
 
 			// Uses the same formula as Init, because loading can reset the layout set there.
 			this.ClientSize = new Size(this.ClientSize.Width,

@@ -122,12 +122,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             rangeGridControl1.InitRanges();
 
-            AttributeSizingMode[] sizingModes = new AttributeSizingMode[] { AttributeSizingMode.Equal, AttributeSizingMode.Scaled, 
-                                                                            AttributeSizingMode.RangeDefined, AttributeSizingMode.LayerDefined };
+            AttributeSizingMode[] sizingModes = new AttributeSizingMode[] { AttributeSizingMode.Uniform, AttributeSizingMode.Quantitative, 
+                                                                            AttributeSizingMode.Quality, AttributeSizingMode.Mixed };
 
-            if (_mapLayer.Layer.Type == LayerType.Point)
+            if (_mapLayer.Layer.Type == LayerType.Symbols)
                 _sizingManager.Init(rangeGridControl1.GetSymbols(), sizingModes, sizingInfo);
-            else if (_mapLayer.Layer.Type == LayerType.Line)
+            else if (_mapLayer.Layer.Type == LayerType.Lines)
                 _sizingManager.Init(rangeGridControl1.GetPens(), sizingModes, sizingInfo);
 
             histogramControl.Visible = PresentationsControl_v13.HistogramVisible;
@@ -282,7 +282,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
             this.SuspendLayout();
 
-			if (_mapLayer.Layer.Type == LayerType.Polygon)
+			if (_mapLayer.Layer.Type == LayerType.Regions)
 			{
                 rangeGridControl1.LayerMode = "RgBrush";
                 _toolbar.ButtonVisible_EqualAttributes = false;
@@ -292,7 +292,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 cbColorCombinations.Location = new Point(cbColorCombinations.Left, _toolbar.Top - 4 - cbColorCombinations.Height);
                 cbColorCombinations.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Bottom;
             }
-			else if (_mapLayer.Layer.Type == LayerType.Line)
+			else if (_mapLayer.Layer.Type == LayerType.Lines)
 			{
                 rangeGridControl1.LayerMode = "RgPen";
                 _toolbar.ButtonVisible_EqualAttributes = true;
@@ -303,7 +303,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 cbColorCombinations.Location = new Point(cbColorCombinations.Left, _sizingManager.Location.Y - 4 - cbColorCombinations.Height);
                 cbColorCombinations.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Bottom;
             }
-			else if (_mapLayer.Layer.Type == LayerType.Point)
+			else if (_mapLayer.Layer.Type == LayerType.Symbols)
 			{
                 rangeGridControl1.LayerMode = "RgSymbol";
                 _toolbar.ButtonVisible_EqualAttributes = true;
@@ -371,7 +371,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.rangeGridControl1.DecimalPlaces = -1;
             this.rangeGridControl1.LayerMode = "RgBrush";
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
+            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.LowerExQ_UpperInQ;
             this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;
@@ -472,13 +472,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             if (_presentationDescription.ColumnKey == NullColumnKey)
             {
-                rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterA_SmallerEqualB;
-                _presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterA_SmallerEqualB;
+                rangeGridControl1.RangeBoundsMode = RangeBoundsMode.LowerEx_UpperIn;
+                _presentationDescription.RangeBoundsMode = RangeBoundsMode.LowerEx_UpperIn;
 
                 for (int i = 0; i < _mapLayer.Layer.Columns.Count; i++)
                 {
-                    if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ||
-                        _mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
+                    if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Ganzzahl ||
+                        _mapLayer.Layer.Columns[i].Type == LayerColumnType.Kommazahl)
                     {
                         _presentationDescription.ColumnKey = _mapLayer.Layer.Columns[i].Key;
                         break;
@@ -503,7 +503,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 {
                     Range[] ranges = new SymeLor.GeoMarketing.Api.Range[3];
 
-                    Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(ranges.Length, ColorRampType.CalcThreeColors);
+                    Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors(ranges.Length, ColorRampType.ExtremesToMiddle);
                     for (int i = 0; i < 3; i++)
                     {
                         RgBrush brush = new RgBrush();
@@ -572,8 +572,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				_limitColumnKeys.Add(_mapLayer.Layer.Columns[i].Key);
 				this.cbLimitColumn.Items.Add(_mapLayer.Layer.Columns[i].ToString());
-				if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ||
-					_mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
+				if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Ganzzahl ||
+					_mapLayer.Layer.Columns[i].Type == LayerColumnType.Kommazahl)
 				{
 					_columnKeys.Add(_mapLayer.Layer.Columns[i].Key);
 					this.cbColumns.Items.Add(_mapLayer.Layer.Columns[i].ToString());
@@ -870,17 +870,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         private void sizingManager_SetAttributes()
         {
-            if (_mapLayer.Layer.Type == LayerType.Point)
+            if (_mapLayer.Layer.Type == LayerType.Symbols)
                 _sizingManager.SetAttributes(this.rangeGridControl1.GetSymbols());
-            else if (_mapLayer.Layer.Type == LayerType.Line)
+            else if (_mapLayer.Layer.Type == LayerType.Lines)
                 _sizingManager.SetAttributes(this.rangeGridControl1.GetPens());
         }
 
         private void sizingManager_AttributesChanged(bool sizeChanged)
         {
-            if (_mapLayer.Layer.Type == LayerType.Point)
+            if (_mapLayer.Layer.Type == LayerType.Symbols)
                 _sizingManager.AttributesChanged(this.rangeGridControl1.GetSymbols(), sizeChanged);
-            else if (_mapLayer.Layer.Type == LayerType.Line)
+            else if (_mapLayer.Layer.Type == LayerType.Lines)
                 _sizingManager.AttributesChanged(this.rangeGridControl1.GetPens(), sizeChanged);
         }
 
@@ -1029,7 +1029,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
                 float sizeOfRange0 = 0;
 
-                if (_mapLayer.Layer.Type == LayerType.Point && this.rangeGridControl1.Ranges.Length != 0)
+                if (_mapLayer.Layer.Type == LayerType.Symbols && this.rangeGridControl1.Ranges.Length != 0)
                 {
                     _initializing = true;
 
@@ -1045,7 +1045,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     _initializing = false;
                     descriptionChanged(false);
                 }
-                else if (_mapLayer.Layer.Type == LayerType.Line && this.rangeGridControl1.Ranges.Length != 0)
+                else if (_mapLayer.Layer.Type == LayerType.Lines && this.rangeGridControl1.Ranges.Length != 0)
                 {
                     _initializing = true;
 

@@ -138,14 +138,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// Keep in step with AdjustFormatTabsVisibility; only geographic and point layers allow
 			// any format type.
-			if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+			if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Geographic)
 			{
 				if (formatType == FormatType.Fill || formatType == FormatType.Shadow)
 					return true;
 				else
 					return false;
 			}
-			else if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
+			else if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Points)
 			{
 				if (formatType == FormatType.Shadow)
 					return true;
@@ -209,7 +209,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
 		{
 			// Layer types other than geographic and points leave the tab visibility unchanged.
-			if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+			if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Geographic)
 			{
 				// Allow regions and bubbles:
 				formatControl.SetTabVisible(FormatType.Symbol, false);
@@ -219,7 +219,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				formatControl.SetTabVisible(FormatType.Unknown, false);
 				return;
 			}
-			else if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
+			else if (regABCPresentationControl1.MapLayer.Layer.Type == LayerType.Points)
 			{
 				// Allow bubbles
 				formatControl.SetTabVisible(FormatType.Symbol, false);
@@ -242,16 +242,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void checkRanges(AbcLimitedPresentationDescription ad)
 		{
 			// check and update ranges to match
-			if (ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB ||
-				ad.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+			if (ad.RangeBoundsMode == RangeBoundsMode.AdaptableToData_LowHiHi ||
+				ad.RangeBoundsMode == RangeBoundsMode.AdaptableToData_LowLowHi)
 			{
 				// Each high bound is set from the next range's low bound, and the last high is
 				// kept. For example, lows 0, 5, 9 give highs 5, 9 and the original last high.
 				for (int i = 0; i < ad.Ranges.Length - 1; i++)
 					ad.Ranges[i].HighValue = ad.Ranges[i + 1].LowValue;
 			}
-			else if (ad.RangeBoundsMode == RangeBoundsMode.GreaterEqualA ||
-					 ad.RangeBoundsMode == RangeBoundsMode.GreaterA)
+			else if (ad.RangeBoundsMode == RangeBoundsMode.AdaptableToData_LowHiLow ||
+					 ad.RangeBoundsMode == RangeBoundsMode.AdaptableToData_HiLowLow)
 			{
 				// Each low bound is set from the previous range's high bound, and the first low is
 				// kept. Arrays with one range or none are left untouched.

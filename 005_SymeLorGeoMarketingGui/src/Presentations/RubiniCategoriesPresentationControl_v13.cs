@@ -31,8 +31,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			this.ultraTabControl1.Tabs["Data"].Text = "";
 			// The caption was cleared above, so the tab is identified only by its image and its
 			// tooltip.
-			this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(Api.LayerPresentationType.RubiniCharacteristics));
-			this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(Api.LayerPresentationType.RubiniCharacteristics);
+			this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(Api.LayerPresentationType.RubiniCategories));
+			this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(Api.LayerPresentationType.RubiniCategories);
 			this.ultraTabControl1.Tabs["Data"].Appearance.ImageHAlign = Infragistics.Win.HAlign.Center;
 			this.ultraTabControl1.Tabs["Data"].Appearance.ImageVAlign = Infragistics.Win.VAlign.Middle;
 
@@ -119,11 +119,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// The returned set must match the tabs that AdjustFormatTabsVisibility shows for the
 			// same layer type. Any other layer type uses no format tab at all.
-			if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Polygon) 
+			if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.MapData) 
 			{
 				return (formatType == Api.FormatType.Fill || formatType == Api.FormatType.Pen || formatType == Api.FormatType.Font);
 			}
-			if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
+			if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.SymbolData)
 			{
 				return ( formatType == Api.FormatType.Symbol || formatType == Api.FormatType.Font );
 			}
@@ -206,7 +206,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// For layer types other than map data and symbol data, no tab visibility is changed,
 			// so the tabs keep their previous state.
-			if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Polygon) 
+			if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.MapData) 
 			{
 				formatControl.SetTabVisible(Api.FormatType.Fill, true);
 				formatControl.SetTabVisible(Api.FormatType.Pen, true);
@@ -214,7 +214,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				formatControl.SetTabVisible(Api.FormatType.Font, true);
 				formatControl.SetTabVisible(Api.FormatType.Pen, false);
 			} 
-			else if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
+			else if (rubiniCharPresentationControl1.MapLayer.Layer.Type == Api.LayerType.SymbolData)
 			{
 				formatControl.SetTabVisible(Api.FormatType.Fill, false);
 				formatControl.SetTabVisible(Api.FormatType.Pen, false);

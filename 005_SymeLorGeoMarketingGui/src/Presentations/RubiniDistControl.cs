@@ -179,9 +179,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			this.initGui();
 			AttributeSizingMode[] sizingModes = new AttributeSizingMode[3]
 			{
-				AttributeSizingMode.RangeDefined,
-				AttributeSizingMode.LayerDefined,
-				AttributeSizingMode.Scaled
+				AttributeSizingMode.Input,
+				AttributeSizingMode.LayerMaxValue,
+				AttributeSizingMode.ViewMaxValue
 			};
 			this._sizingManager.Init(this._presentationDescription.GetPens(), sizingModes, sizingInfo);
 			this._initializing = false;
@@ -257,7 +257,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			this.rangeGridControl1.DecimalPlaces = -1;
 			this.rangeGridControl1.LayerMode = "RgBrush";
 			this.rangeGridControl1.Name = "rangeGridControl1";
-			this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+			this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.Custom1;
 			this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
 			this.rangeGridControl1.RangeStats = new int[0];
 			this.rangeGridControl1.ShowContextMenu = false;
@@ -396,8 +396,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			int[] counts = null;
 			if (this._presentationDescription.Ranges.Length == 0)
 			{
-				this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
-				this._presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+				this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.Custom;
+				this._presentationDescription.RangeBoundsMode = RangeBoundsMode.Custom;
 				RubiniDistancesPresentationDescription loadedPresentation = DialogManager.Instance.GetRubiniDistancesPresentationDescription(this._mapLayer.Layer.Key, this._presentationDescription.LocationLayerKey, this._presentationDescription.LocationGroupColumnKey, this._presentationDescription.GroupColumnKey);
 				if (loadedPresentation.LocationLayerKey != "")
 				{
@@ -483,7 +483,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				{
 					for (int i = this._mapLayer.Map.MapLayers.Count - 1; i >= 0; i--)
 					{
-						if (this._mapLayer.Map.MapLayers[i].Layer.Type == LayerType.Point && this._mapLayer.Map.MapLayers[i].Layer.Key != this._mapLayer.Layer.Key)
+						if (this._mapLayer.Map.MapLayers[i].Layer.Type == LayerType.RegularLayer && this._mapLayer.Map.MapLayers[i].Layer.Key != this._mapLayer.Layer.Key)
 						{
 							description.LocationLayerKey = this._mapLayer.Map.MapLayers[i].Layer.Key;
 							loc = this._mapLayer.Map.MapLayers[i].Layer;

@@ -134,11 +134,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// The returned set must match the tabs that AdjustFormatTabsVisibility shows for the
 			// same layer type. Any other layer type uses no format tab at all.
-			if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.Polygon) 
+			if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.MapData) 
 			{
 				return (formatType == Api.FormatType.Fill || formatType == Api.FormatType.Pen || formatType == Api.FormatType.Font);
 			}
-			else if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.Point)
+			else if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.SymbolData)
 			{
 				return ( formatType == Api.FormatType.Symbol || formatType == Api.FormatType.Font );
 			}
@@ -221,7 +221,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// For layer types other than map data and symbol data, no tab visibility is changed,
 			// so the tabs keep their previous state.
-			if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.Polygon) 
+			if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.MapData) 
 			{
 				formatControl.SetTabVisible(Api.FormatType.Fill, true);
 				formatControl.SetTabVisible(Api.FormatType.Pen, true);
@@ -229,7 +229,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				formatControl.SetTabVisible(Api.FormatType.Font, true);
 				formatControl.SetTabVisible(Api.FormatType.Pen, false);
 			} 
-			else if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.Point)
+			else if (rubiniDistControl1.MapLayer.Layer.Type == Api.LayerType.SymbolData)
 			{
 				formatControl.SetTabVisible(Api.FormatType.Fill, false);
 				formatControl.SetTabVisible(Api.FormatType.Pen, false);
@@ -247,7 +247,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void checkRanges(Api.RubiniDistancesPresentationDescription rd) {
 			// Borders are aligned only in these four modes; in any other mode the ranges are
 			// passed on exactly as entered.
-			if (rd.RangeBoundsMode == Api.RangeBoundsMode.GreaterEqualA_SmallerB || rd.RangeBoundsMode == Api.RangeBoundsMode.GreaterA_SmallerEqualB) {
+			if (rd.RangeBoundsMode == Api.RangeBoundsMode.MeanValue || rd.RangeBoundsMode == Api.RangeBoundsMode.TopValue) {
 				for (int i = 0; i < rd.Ranges.Length - 1; i++) {
 					// Each upper border is replaced by the lower border of the next range, so the
 					// last range keeps its own upper border. Example: ranges 0-10, 12-20, 25-30

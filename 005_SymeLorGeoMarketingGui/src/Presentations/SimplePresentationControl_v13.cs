@@ -114,7 +114,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     /// </summary>
     public override bool IsFormatTypeVisible(FormatType formatType)
     {
-      if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+      if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.AreaLayer)
       {
         if (formatType == FormatType.Fill || formatType == FormatType.Pen)
         {
@@ -123,7 +123,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         return false;
       }
 
-      if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.Line)
+      if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.LineLayer)
       {
         if (formatType == FormatType.Pen)
         {
@@ -168,7 +168,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     /// </summary>
     protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
     {
-      if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+      if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.AreaLayer)
       {
         formatControl.SetTabVisible(FormatType.Font, false);
         formatControl.SetTabVisible(FormatType.Fill, true);
@@ -176,7 +176,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         formatControl.SetTabVisible(FormatType.Pen, true);
         formatControl.SetTabVisible(FormatType.Shadow, false);
       }
-      else if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.Line)
+      else if (this.simplePresentationControl1.MapLayer.Layer.Type == LayerType.LineLayer)
       {
         formatControl.SetTabVisible(FormatType.Font, false);
         formatControl.SetTabVisible(FormatType.Fill, false);
@@ -200,7 +200,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     {
       // in classes, the LowValue of a range is always to be equal to the HighValue of the next lower range.
       // so e.g. when preceding ranges are deleted, the LowValue of the range must be updated
-      if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || sd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+      if (sd.RangeBoundsMode == RangeBoundsMode.ClassesWithEqualDistances || sd.RangeBoundsMode == RangeBoundsMode.ClassesWithEqualSizes)
       {
         // Stops one short of the end, so the last range keeps its own HighValue; empty and
         // one-element arrays are unchanged.
@@ -211,7 +211,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       }
       // in top-ranges, the high value is always to be equal to the low value of the next heigher range
       // so e.g. when succeding ranges are deleted, the HighValue of the range must be updated
-      else if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || sd.RangeBoundsMode == RangeBoundsMode.GreaterA)
+      else if (sd.RangeBoundsMode == RangeBoundsMode.TopValuesDownToEqualDistances || sd.RangeBoundsMode == RangeBoundsMode.TopValuesDownToEqualSizes)
       {
         // Starts at index 1, so the first (top) range keeps its own LowValue.
         for (int i = 1; i < sd.Ranges.Length; i++)

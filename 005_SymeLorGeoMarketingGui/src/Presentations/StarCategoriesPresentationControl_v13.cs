@@ -131,11 +131,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     /// </summary>
     public override bool IsFormatTypeVisible(FormatType formatType)
     {
-      if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+      if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.AreaLayer)
       {
         return formatType == FormatType.Font || formatType == FormatType.Fill || formatType == FormatType.Font;
       }
-      else if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
+      else if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.LocationLayer)
       {
         return formatType == FormatType.Symbol || formatType == FormatType.Font;
       }
@@ -187,7 +187,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     /// </summary>
     protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
     {
-      if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+      if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.AreaLayer)
       {
         formatControl.SetTabVisible(FormatType.Font, true);
         formatControl.SetTabVisible(FormatType.Fill, true);
@@ -195,7 +195,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         formatControl.SetTabVisible(FormatType.Font, true);
         formatControl.SetTabVisible(FormatType.Unknown, false);
       }
-      else if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.Point)
+      else if (this.starCharPresentationControl1.MapLayer.Layer.Type == LayerType.LocationLayer)
       {
         formatControl.SetTabVisible(FormatType.Font, false);
         formatControl.SetTabVisible(FormatType.Fill, false);
@@ -223,7 +223,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         MapLayer ml = map.MapLayers[i];
         // Non-short-circuit &, so both sides are always evaluated; that is fine here since both
         // are plain comparisons.
-        if (ml.Layer.Type == LayerType.Point & ml.Layer.Key != workLayer.Layer.Key)
+        if (ml.Layer.Type == LayerType.LocationLayer & ml.Layer.Key != workLayer.Layer.Key)
         {
           return true;
         }

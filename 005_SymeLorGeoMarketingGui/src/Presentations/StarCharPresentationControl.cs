@@ -180,9 +180,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 				AttributeSizingMode[] modes =
 					new AttributeSizingMode[]{
-												 AttributeSizingMode.Scaled,
-												 AttributeSizingMode.Equal,
-												 AttributeSizingMode.RangeDefined
+												 AttributeSizingMode.FromMinMaxValues,
+												 AttributeSizingMode.FromValue,
+												 AttributeSizingMode.UsePenSize
 											 };
 
 				_sizingManager.Init(	_presentationDescription.Pens,

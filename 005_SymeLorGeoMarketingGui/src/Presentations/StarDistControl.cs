@@ -219,7 +219,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             initGui();
 
             AttributeSizingMode[] supportedSizingModes =
-                new AttributeSizingMode[] { AttributeSizingMode.RangeDefined, AttributeSizingMode.Equal, AttributeSizingMode.LayerDefined };
+                new AttributeSizingMode[] { AttributeSizingMode.UniformlyScaled, AttributeSizingMode.Equal, AttributeSizingMode.Natural };
             this._sizingManager.Init(this._presentationDescription.GetPens(), supportedSizingModes, sizingInfo);
             
             this._initializing = false;
@@ -315,7 +315,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.rangeGridControl1.DecimalPlaces = -1;
             this.rangeGridControl1.LayerMode = "RgBrush";
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+            this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.Colors_13;
             this.rangeGridControl1.Ranges = new Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;
@@ -491,7 +491,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 //take first different locations layer in project
                 for (int i = this._mapLayer.Map.MapLayers.Count - 1; i >= 0; i--)
                 {
-                    if (_mapLayer.Map.MapLayers[i].Layer.Type == LayerType.Point
+                    if (_mapLayer.Map.MapLayers[i].Layer.Type == LayerType.Locations
                         && _mapLayer.Map.MapLayers[i].Layer.Key != this._mapLayer.Layer.Key)
                     {
                         description.LocationLayerKey = _mapLayer.Map.MapLayers[i].Layer.Key;
@@ -540,8 +540,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             {
                 // new description, check if a _presentationDescription with identical layers and columns was already stored
 
-                this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.SmallerEqualA;
-                this._presentationDescription.RangeBoundsMode = RangeBoundsMode.SmallerEqualA;
+                this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.Colors_10;
+                this._presentationDescription.RangeBoundsMode = RangeBoundsMode.Colors_10;
 
                 SymeLor.GeoMarketing.Api.StarDistancesPresentationDescription savedDescription =
                     DialogManager.Instance.GetStarDistancesPresentationDescription(_mapLayer.Layer.Key,

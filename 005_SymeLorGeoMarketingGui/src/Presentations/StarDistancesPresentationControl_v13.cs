@@ -134,7 +134,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					 || formatType == FormatType.Pen
 					 || formatType == FormatType.Shadow);
 			}
-			else if (starDistControl1.MapLayer.Layer.Type == LayerType.Point)
+			else if (starDistControl1.MapLayer.Layer.Type == LayerType.Place)
 			{
 				return (formatType == FormatType.Symbol
 					 || formatType == FormatType.Shadow);
@@ -193,7 +193,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				formatControl.SetTabVisible(FormatType.Shadow, true);
 				formatControl.SetTabVisible(FormatType.Symbol, false);
 			}
-			else if (starDistControl1.MapLayer.Layer.Type == LayerType.Point)
+			else if (starDistControl1.MapLayer.Layer.Type == LayerType.Place)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
 				formatControl.SetTabVisible(FormatType.Pen, false);
@@ -211,7 +211,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			for (int i = map.MapLayers.Count - 1; i >= 0; i--)
 			{
 				MapLayer ml = map.MapLayers[i];
-                if (ml.Layer.Type == LayerType.Point && ml.Key != workLayer.Key)
+                if (ml.Layer.Type == LayerType.Place && ml.Key != workLayer.Key)
 				{
 					return true;
 				}
@@ -228,14 +228,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// Fix and Percentage modes treat each range's low value as authoritative: every high
 			// value is overwritten with the next range's low, so ranges 0-10, 12-20 become 0-12,
 			// 12-20. The last range keeps its own high value.
-			if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || sd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+			if (sd.RangeBoundsMode == RangeBoundsMode.Fix || sd.RangeBoundsMode == RangeBoundsMode.Percentage)
 			{
 				for (int i = 0; i < sd.Ranges.Length - 1; i++)
 				{
 					sd.Ranges[i].HighValue = sd.Ranges[i + 1].LowValue;
 				}
 			}
-			else if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || sd.RangeBoundsMode == RangeBoundsMode.GreaterA)
+			else if (sd.RangeBoundsMode == RangeBoundsMode.FromTable || sd.RangeBoundsMode == RangeBoundsMode.DistributionMaxMinRound)
 			{
 				for (int i = 1; i < sd.Ranges.Length; i++)
 				{

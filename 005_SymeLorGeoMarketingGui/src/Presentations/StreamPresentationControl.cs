@@ -427,7 +427,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// index-parallel to the combo items so SelectedIndex maps straight to a column key.
 			for ( int i = 0 ; i < _mapLayer.Layer.Columns.Count ; i++ )
 			{
-				if ( ( _mapLayer.Layer.Columns[i].Type == LayerColumnType.String ) ||
+				if ( ( _mapLayer.Layer.Columns[i].Type == LayerColumnType.Character ) ||
 					( _mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ) )
 				{
 					_columnKeys.Add( _mapLayer.Layer.Columns[i].Key );

@@ -119,7 +119,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			
 			// Regions-list layers have no object outlines to show or hide, so that toolbar button
 			// is hidden for them.
-			if (this._mapLayer.Layer.Type != LayerType.Polygon)
+			if (this._mapLayer.Layer.Type != LayerType.RegionsList)
             {
 				dataControl.Toolbar.ButtonVisible_ShowHideLayerObjects = true;
 				dataControl.Toolbar.InitShowHideLayerObjects(this._presentationDescription.DrawObjectOutlines);
@@ -469,7 +469,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 						dataControl.rbSymbolCat.Enabled = true;
 						// Text columns cannot be split into value ranges, so the range option is
 						// disabled and the single-value option is forced on.
-						if (((Column)comboBox.SelectedItem).Type != LayerColumnType.String)
+						if (((Column)comboBox.SelectedItem).Type != LayerColumnType.Text)
 						{
 							dataControl.rbSymbolValue.Enabled = true;
 						}
@@ -517,7 +517,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					else
 					{
 						dataControl.rbColorCat.Enabled = true;
-						if (((Column)comboBox.SelectedItem).Type != LayerColumnType.String)
+						if (((Column)comboBox.SelectedItem).Type != LayerColumnType.Text)
 						{
 							dataControl.rbColorValue.Enabled = true;
 						}
@@ -568,7 +568,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					{
 						dataControl.rbSizeCat.Enabled = true;
 						dataControl.btnSetSize.Enabled = true;
-						if (((Column)comboBox.SelectedItem).Type != LayerColumnType.String)
+						if (((Column)comboBox.SelectedItem).Type != LayerColumnType.Text)
 						{
 							dataControl.rbSizeValue.Enabled = true;
 						}
@@ -996,15 +996,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		public override bool IsFormatTypeVisible(FormatType formatType)
 		{
-			if (this._mapLayer.Layer.Type == LayerType.Polygon)
+			if (this._mapLayer.Layer.Type == LayerType.Shape)
 			{
 				return formatType == FormatType.Fill || formatType == FormatType.Pen || formatType == FormatType.Font;
 			}
-			else if (this._mapLayer.Layer.Type == LayerType.Object)
+			else if (this._mapLayer.Layer.Type == LayerType.TextLabelList)
 			{
 				return formatType == FormatType.Pen || formatType == FormatType.Font;
 			}
-			else if (this._mapLayer.Layer.Type == LayerType.Polygon)
+			else if (this._mapLayer.Layer.Type == LayerType.RegionsList)
 			{
 				return formatType == FormatType.Font;
 			}
@@ -1032,7 +1032,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				{
 					for (int i = 0; i < changes.Length; ++i)
 					{
-						if (changes[i] == ColumnChangeEventInfo.Type)
+						if (changes[i] == ColumnChangeEventInfo.ColumnType)
 						{
 							this._columnTypeChanged = true;
 							break;
@@ -1066,7 +1066,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
 		{
-			if (this._mapLayer.Layer.Type == LayerType.Polygon)
+			if (this._mapLayer.Layer.Type == LayerType.Shape)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, true);
 				formatControl.SetTabVisible(FormatType.Pen, true);
@@ -1074,7 +1074,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				formatControl.SetTabVisible(FormatType.Font, true);
 				formatControl.SetTabVisible(FormatType.Unknown, false);
 			}
-			else if (this._mapLayer.Layer.Type == LayerType.Object)
+			else if (this._mapLayer.Layer.Type == LayerType.TextLabelList)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
 				formatControl.SetTabVisible(FormatType.Pen, true);
@@ -1082,7 +1082,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				formatControl.SetTabVisible(FormatType.Font, true);
 				formatControl.SetTabVisible(FormatType.Unknown, false);
 			}
-			else if (this._mapLayer.Layer.Type == LayerType.Polygon)
+			else if (this._mapLayer.Layer.Type == LayerType.RegionsList)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, false);
 				formatControl.SetTabVisible(FormatType.Pen, false);

@@ -139,7 +139,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// Must agree with AdjustFormatTabsVisibility: area layers allow Fill, Line and Pie,
 			// line layers allow Line and Pie, point layers allow Pie only. Any other type shows no
 			// format tab.
-			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Area)
 			{
 				return ((formatType == FormatType.Fill) || (formatType == FormatType.Pen) || (formatType == FormatType.Symbol));
 			}
@@ -175,7 +175,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// Label and Users tabs are hidden for every geometry. A layer type not listed here
 			// leaves the tab visibility unchanged.
-			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+			if (portfolioPresentationControl1.MapLayer.Layer.Type == LayerType.Area)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, true);
 				formatControl.SetTabVisible(FormatType.Pen, true);

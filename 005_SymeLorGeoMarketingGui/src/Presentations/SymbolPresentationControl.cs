@@ -183,23 +183,23 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				return false;
 
 			AttributeSizingMode[] availableAttributeSizingModes = null;
-			if (this._mapLayer.Layer.Type == LayerType.Polygon)
+			if (this._mapLayer.Layer.Type == LayerType.HighResoChoro)
 			{
 				availableAttributeSizingModes = new AttributeSizingMode[]
 				{
-					AttributeSizingMode.Equal,
-					AttributeSizingMode.Scaled,
-					AttributeSizingMode.RangeDefined,
-					AttributeSizingMode.LayerDefined
+					AttributeSizingMode.NoSizing,
+					AttributeSizingMode.AttributeScaled,
+					AttributeSizingMode.Arithmetic,
+					AttributeSizingMode.Geometric
 				};
 			}
 			else
 			{
 				availableAttributeSizingModes = new AttributeSizingMode[]
 				{
-					AttributeSizingMode.Scaled,
-					AttributeSizingMode.RangeDefined,
-					AttributeSizingMode.LayerDefined
+					AttributeSizingMode.AttributeScaled,
+					AttributeSizingMode.Arithmetic,
+					AttributeSizingMode.Geometric
 				};
 			}
 			_sizingManager.Init
@@ -366,7 +366,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.rangeGridControl1.DecimalPlaces = -1;
             this.rangeGridControl1.LayerMode = "RgBrush";
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.LowValueInclusiveHighValueInclusive;
             this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;
@@ -414,13 +414,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 			if (_presentationDescription.ColumnKey == "-2147483648")
 			{
-				this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
-				this._presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+				this.rangeGridControl1.RangeBoundsMode = RangeBoundsMode.Flat;
+				this._presentationDescription.RangeBoundsMode = RangeBoundsMode.Flat;
 
 				for (int i = 0; i < _mapLayer.Layer.Columns.Count; ++i)
 				{
 					if (_mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ||
-						_mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
+						_mapLayer.Layer.Columns[i].Type == LayerColumnType.Decimal)
 					{
 						_presentationDescription.ColumnKey = _mapLayer.Layer.Columns[i].Key;
 						break;
@@ -455,7 +455,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					this.rangeGridControl1.Ranges = new Range[GuiTools.GetPresentationClassCount(_mapLayer.Layer.ObjectCount)];
 
 					Color[] colors = ColorCombinationPalette.GetDefaultColorRampColors
-						(this.rangeGridControl1.Ranges.Length, ColorRampType.CalcThreeColors);
+						(this.rangeGridControl1.Ranges.Length, ColorRampType.Diverging);
 
 					for (int i = 0; i < this.rangeGridControl1.Ranges.Length; ++i)
 					{
@@ -530,7 +530,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			for (int i = 0; i < this._mapLayer.Layer.Columns.Count; ++i)
 			{
 				if (this._mapLayer.Layer.Columns[i].Type == LayerColumnType.Integer ||
-					this._mapLayer.Layer.Columns[i].Type == LayerColumnType.FloatingPoint)
+					this._mapLayer.Layer.Columns[i].Type == LayerColumnType.Decimal)
 				{
 					this._columnKeys.Add(this._mapLayer.Layer.Columns[i].Key);
 					this.cbColumns.Items.Add(this._mapLayer.Layer.Columns[i].ToString());

@@ -124,7 +124,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// <param name="formatType"></param>
 		public override bool IsFormatTypeVisible(FormatType formatType)
 		{
-			if (symbolPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+			if (symbolPresentationControl1.MapLayer.Layer.Type == LayerType.Area)
 			{
 				return ((formatType == FormatType.Fill) || (formatType == FormatType.Pen) || (formatType == FormatType.Symbol));
 			}
@@ -177,7 +177,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// <param name="formatControl">The format control.</param>
 		protected override void AdjustFormatTabsVisibility(IndividualFormatControl_v13 formatControl)
 		{
-			if (symbolPresentationControl1.MapLayer.Layer.Type == LayerType.Polygon)
+			if (symbolPresentationControl1.MapLayer.Layer.Type == LayerType.Area)
 			{
 				formatControl.SetTabVisible(FormatType.Fill, true);
 				formatControl.SetTabVisible(FormatType.Pen, true);
@@ -211,7 +211,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private void checkRanges(SimplePresentationDescription sd)
 		{
 			// change maximum
-			if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || sd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+			if (sd.RangeBoundsMode == RangeBoundsMode.Maximum || sd.RangeBoundsMode == RangeBoundsMode.MaxInclusiveMinInclusive)
 			{
 				// Maximum modes take each upper bound from the next range's lower bound: ranges
 				// 0–10 and 12–20 become 0–12 and 12–20. The last range keeps its upper bound.

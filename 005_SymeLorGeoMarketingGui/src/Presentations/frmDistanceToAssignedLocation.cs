@@ -233,7 +233,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // histogramControl1
             // 
             this.histogramControl1.ColumnKey = "-2147483648";
-            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Point;
+            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.PointLayer;
             this.histogramControl1.Heights = null;
             resources.ApplyResources(this.histogramControl1, "histogramControl1");
             this.histogramControl1.MapLayer = null;
@@ -248,7 +248,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0});
             this.histogramControl1.Name = "histogramControl1";
-            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.Continuous;
             this.histogramControl1.Ranges = null;
             // 
             // frmDistanceToAssignedLocation
@@ -348,14 +348,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         void checkRanges(DistanceToMatchedLocationPresentationDescription dd)
         {
 
-            if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || dd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+            if (dd.RangeBoundsMode == RangeBoundsMode.Continuous || dd.RangeBoundsMode == RangeBoundsMode.ContinuousWithAutoUpdate)
             {
                 for (int i = 0; i < dd.Ranges.Length - 1; i++)
                 {
                     dd.Ranges[i].HighValue = dd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || dd.RangeBoundsMode == RangeBoundsMode.GreaterA)
+            else if (dd.RangeBoundsMode == RangeBoundsMode.DiscreteClosedOpen || dd.RangeBoundsMode == RangeBoundsMode.DiscreteOpenClosed)
             {
                 for (int i = 1; i < dd.Ranges.Length; i++)
                 {
@@ -424,7 +424,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             bool showLegend = false;
             // While a grid-layer presentation is active, the legend checkbox starts checked
             // whatever the layer's own legend flag says.
-            if (distanceToAssignedLocationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.DistanceToMatchedLocation)
+            if (distanceToAssignedLocationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.GridLayerPresentation)
             {
                 showLegend = true;
             }
@@ -548,13 +548,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // control's measured size.
             ClientSize = new Size(ClientSize.Width, 100);
             // Only grid and point layers get extra room. Any other layer type adds zero height.
-            if (distanceToAssignedLocationControl1.MapLayer.Layer.Type == Api.LayerType.Polygon)
+            if (distanceToAssignedLocationControl1.MapLayer.Layer.Type == Api.LayerType.GridLayer)
             {
-                controlHeight = distanceToAssignedLocationControl1.GetControlHeight(Api.LayerType.Polygon);
+                controlHeight = distanceToAssignedLocationControl1.GetControlHeight(Api.LayerType.GridLayer);
             }
-            else if (distanceToAssignedLocationControl1.MapLayer.Layer.Type == Api.LayerType.Point)
+            else if (distanceToAssignedLocationControl1.MapLayer.Layer.Type == Api.LayerType.PointLayer)
             {
-                controlHeight = distanceToAssignedLocationControl1.GetControlHeight(Api.LayerType.Point);
+                controlHeight = distanceToAssignedLocationControl1.GetControlHeight(Api.LayerType.PointLayer);
             }
             Size desiredClientSize = ClientSize;
             // Final height = tab control height − shared page height + layer-specific control

@@ -126,7 +126,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// histogramControl1
 			// 
 			this.histogramControl1.ColumnKey = "-2147483648";
-			this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
+			this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.RichGridBrush;
 			this.histogramControl1.Heights = null;
 			resources.ApplyResources(this.histogramControl1, "histogramControl1");
 			this.histogramControl1.MapLayer = null;
@@ -141,7 +141,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 																			  0,
 																			  0});
 			this.histogramControl1.Name = "histogramControl1";
-			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.ExactSame;
 			this.histogramControl1.Ranges = null;
 			// 
 			// ultraTabPageControl2
@@ -307,7 +307,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
 
 
-            if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || dd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+            if (dd.RangeBoundsMode == RangeBoundsMode.ExactSame || dd.RangeBoundsMode == RangeBoundsMode.ExactSmallerThan)
             {
                 // overlapping values
                 for (int i = 0; i < dd.Ranges.Length - 1; i ++)
@@ -316,7 +316,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
                 }
             }
-            else if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || dd.RangeBoundsMode == RangeBoundsMode.GreaterA)
+            else if (dd.RangeBoundsMode == RangeBoundsMode.BetweenSameHigher || dd.RangeBoundsMode == RangeBoundsMode.BetweenSmallerHighExactSame)
             {
                 for (int i = 1; i < dd.Ranges.Length; i ++)
                 {
@@ -386,7 +386,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             // If this presentation is already active the legend defaults to shown. Otherwise it
             // keeps the layer's current legend visibility.
-            if (this.distanceToLocationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.DistanceToNextLocation )
+            if (this.distanceToLocationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.DistanceToLocations )
             {
                 showLegend = true;
             }

@@ -496,7 +496,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// <param name="gd"></param>
         private void checkRanges(GridPresentationDescription gd)
         {
-            if ((gd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB) || (gd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB))
+            if ((gd.RangeBoundsMode == RangeBoundsMode.EqualAreaWithCommonBorders) || (gd.RangeBoundsMode == RangeBoundsMode.EqualPeripheryWithCommonBorders))
             {
                 // In the equal-area and equal-periphery common-border modes, each high bound takes
                 // the next range's low bound, and the last range keeps its own high. For example,
@@ -505,7 +505,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 for (int i = 0; i < gd.Ranges.Length - 1; i++)
                     gd.Ranges[i].HighValue = gd.Ranges[i + 1].LowValue;
             }
-            else if((gd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA)||(gd.RangeBoundsMode == RangeBoundsMode.GreaterA))
+            else if((gd.RangeBoundsMode == RangeBoundsMode.ManualWithCommonBordersLow)||(gd.RangeBoundsMode == RangeBoundsMode.ManualWithCommonBordersHigh))
             {
                 // In the manual common-border modes it works the other way: each low bound takes
                 // the previous range's high bound, and the first range keeps its low. For example,

@@ -188,7 +188,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // histogram2DControl1
             // 
             this.histogram2DControl1.Brushes = null;
-            this.histogram2DControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
+            this.histogram2DControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.ThematicArea;
             this.histogram2DControl1.HistogramPixels = null;
             resources.ApplyResources(this.histogram2DControl1, "histogram2DControl1");
             this.histogram2DControl1.MapLayer = null;

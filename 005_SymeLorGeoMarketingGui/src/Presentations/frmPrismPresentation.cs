@@ -152,8 +152,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         private void checkRanges(PrismPresentationDescription pd)
         {
-            if (pd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB
-                || pd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+            if (pd.RangeBoundsMode == RangeBoundsMode.RightMaximum
+                || pd.RangeBoundsMode == RangeBoundsMode.RightMinimum)
             {
                 // ranges bis auf die letzte
                 for (int i = 0; i < pd.Ranges.Length - 1; i++)
@@ -161,8 +161,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     pd.Ranges[i].HighValue = pd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (pd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA
-                || pd.RangeBoundsMode == RangeBoundsMode.GreaterA)
+            else if (pd.RangeBoundsMode == RangeBoundsMode.LeftMinimum
+                || pd.RangeBoundsMode == RangeBoundsMode.LeftMaximum)
             {
                 // ranges bis auf die erste
                 for (int i = 1; i < pd.Ranges.Length; i++)
@@ -228,7 +228,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // histogramControl1
             // 
             this.histogramControl1.ColumnKey = "-2147483648";
-            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
+            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Standard;
             this.histogramControl1.Heights = null;
             resources.ApplyResources(this.histogramControl1, "histogramControl1");
             this.histogramControl1.MapLayer = null;
@@ -243,7 +243,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0});
             this.histogramControl1.Name = "histogramControl1";
-            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.RightMaximum;
             this.histogramControl1.Ranges = null;
             // 
             // ultraTabPageControl2

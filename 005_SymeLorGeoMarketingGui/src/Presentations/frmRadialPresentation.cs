@@ -162,7 +162,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 														0};
 			this.histogramControl1.Minimum = new System.Decimal(decimalArray1);
 			this.histogramControl1.Name = "histogramControl1";
-			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.LessThan;
 			this.histogramControl1.Ranges = null;
 			// 
 			// ultraTabPageControl2
@@ -327,8 +327,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         private void checkRanges(RadialPresentationDescription rd)
         {
             //Set HighBound of range to LowerBound of next range (when LessThan Bounds)
-            if ((rd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB) || 
-                (rd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB))
+            if ((rd.RangeBoundsMode == RangeBoundsMode.LessThan) || 
+                (rd.RangeBoundsMode == RangeBoundsMode.MoreOrEqualThan))
             {
                 // For LessThan and MoreOrEqualThan each range's high bound is copied from the next
                 // range's low bound, so the low values define the classes. Example: lows 0, 10, 25
@@ -341,8 +341,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 } 
             }
             //Set LowBound of next range to HighBound of current range (when Between Bounds)
-            else if ((rd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA) || 
-                (rd.RangeBoundsMode == RangeBoundsMode.GreaterA))
+            else if ((rd.RangeBoundsMode == RangeBoundsMode.Between) || 
+                (rd.RangeBoundsMode == RangeBoundsMode.MoreAndLessThen))
             {
                 //Set lower bound of current range
                 for (int i = 1; i < rd.Ranges.Length; i++)
@@ -407,7 +407,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			bool isLegendVisible = false;
 			// An active SG presentation forces the legend checkbox on; otherwise the layer's
 			// current legend visibility is kept.
-			if (this.radialControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Radial)
+			if (this.radialControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.SG)
 			{
 				isLegendVisible = true;
 			}

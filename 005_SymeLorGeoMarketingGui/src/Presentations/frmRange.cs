@@ -188,7 +188,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			//sizingManager init
             if (_sizingManager.ControlsCreated)
             {
-                AttributeSizingInfo attSizingInfo = new AttributeSizingInfo(AttributeSizingMode.Equal, 0.0f, 0.0f);
+                AttributeSizingInfo attSizingInfo = new AttributeSizingInfo(AttributeSizingMode.EqualScaling, 0.0f, 0.0f);
                 _sizingManager.Init(getSymbolsForSizingManager(), new AttributeSizingMode[] { AttributeSizingMode.Equal, AttributeSizingMode.Scaled }, attSizingInfo);
             }
 			//toolbar init
@@ -260,7 +260,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			if (ranges == null || ranges.Length == 0)
 			{
-				rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA;
+				rangeGridControl1.RangeBoundsMode = RangeBoundsMode.OnlyLowerBounds;
 				// The default class count depends on the layer's object count. CreateRanges then
 				// fills in the bounds using the current distribution mode.
 				rangeGridControl1.Ranges = new Range[GuiTools.GetPresentationClassCount(this._MapLayer.Layer.ObjectCount)];
@@ -346,16 +346,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		private void checkRanges()
 		{
-            if (rangeGridControl1.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB
-                || rangeGridControl1.RangeBoundsMode == RangeBoundsMode.SmallerEqualA)
+            if (rangeGridControl1.RangeBoundsMode == RangeBoundsMode.UppperBoundsAreIncluded
+                || rangeGridControl1.RangeBoundsMode == RangeBoundsMode.OnlyUpperbounds)
 			{
 				for (int i = 0; i < rangeGridControl1.Ranges.Length - 1; i++)
 				{
 					rangeGridControl1.Ranges[i].HighValue = rangeGridControl1.Ranges[i + 1].LowValue;
 				}
 			}
-			else if (rangeGridControl1.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB
-                    || rangeGridControl1.RangeBoundsMode == RangeBoundsMode.GreaterEqualA)
+			else if (rangeGridControl1.RangeBoundsMode == RangeBoundsMode.LowerBoundsAreIncluded
+                    || rangeGridControl1.RangeBoundsMode == RangeBoundsMode.OnlyLowerBounds)
 			{
 				for (int i = 1; i < rangeGridControl1.Ranges.Length; i++)
 				{
@@ -875,7 +875,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             this.rangeGridControl1.LayerMode = "RgBrush";
             resources.ApplyResources(this.rangeGridControl1, "rangeGridControl1");
             this.rangeGridControl1.Name = "rangeGridControl1";
-            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
+            this.rangeGridControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.UppperBoundsAreIncluded;
             this.rangeGridControl1.Ranges = new SymeLor.GeoMarketing.Api.Range[0];
             this.rangeGridControl1.RangeStats = new int[0];
             this.rangeGridControl1.ShowContextMenu = false;

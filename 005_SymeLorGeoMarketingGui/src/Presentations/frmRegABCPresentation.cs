@@ -187,7 +187,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// histogramControl1
 			// 
 			this.histogramControl1.ColumnKey = "-2147483648";
-			this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Line;
+			this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.PieDiagram;
 			this.histogramControl1.Heights = null;
 			resources.ApplyResources(this.histogramControl1, "histogramControl1");
 			this.histogramControl1.MapLayer = null;
@@ -202,7 +202,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 																															 0,
 																															 0});
 			this.histogramControl1.Name = "histogramControl1";
-			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
+			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.RangeCount;
 			this.histogramControl1.Ranges = null;
 			// 
 			// ultraTabPageControl2
@@ -466,7 +466,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       bool show = false;
       // A layer whose active presentation is not visible gets the legend switched on by default.
       // Otherwise the current legend visibility is kept.
-      if (regABCPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Individual)
+      if (regABCPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.NotVisible)
       {
         show = true;
       }

@@ -155,7 +155,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // histogramControl1
             // 
             this.histogramControl1.ColumnKey = "-2147483648";
-            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
+            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Area;
             this.histogramControl1.Heights = null;
             resources.ApplyResources(this.histogramControl1, "histogramControl1");
             this.histogramControl1.MapLayer = null;
@@ -170,7 +170,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0});
             this.histogramControl1.Name = "histogramControl1";
-            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
+            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.EqualValues;
             this.histogramControl1.Ranges = null;
             // 
             // ultraTabPageControl2
@@ -352,14 +352,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// </summary>
         private void checkRanges(MatchedRadialPresentationDescription md)
         {
-            if (md.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || md.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+            if (md.RangeBoundsMode == RangeBoundsMode.NorthOpen || md.RangeBoundsMode == RangeBoundsMode.EqualValues)
             {
                 for (int i = 0; i < md.Ranges.Length - 1; i++)
                 {
                     md.Ranges[i].HighValue = md.Ranges[i + 1].LowValue;
                 }
             }
-            else if (md.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || md.RangeBoundsMode == RangeBoundsMode.GreaterA)
+            else if (md.RangeBoundsMode == RangeBoundsMode.WestOpen || md.RangeBoundsMode == RangeBoundsMode.SouthOpen)
             {
                 for (int i = 1; i < md.Ranges.Length; i++)
                 {
@@ -427,7 +427,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
            bool showLegend = false;
            // A MatchedRadial presentation always starts with the legend shown. Otherwise the layer's
            // current legend visibility is kept.
-           if (regRadialControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.MatchedRadial)
+           if (regRadialControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.HeadQuarter)
               showLegend = true;
            else
               showLegend = regRadialControl1.MapLayer.IsLegendVisible;

@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0});
 			this.histogramControl1.Name = "histogramControl1";
-			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
+			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.RelativeEverySecondValue;
 			this.histogramControl1.Ranges = null;
 			// 
 			// ultraTabPageControl2

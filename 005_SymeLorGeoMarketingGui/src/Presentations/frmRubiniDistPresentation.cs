@@ -112,8 +112,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		}
         private void checkRanges(RubiniDistancesPresentationDescription rd)
         {
-            if (rd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB ||
-                rd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+            if (rd.RangeBoundsMode == RangeBoundsMode.FixedEverySecondValue ||
+                rd.RangeBoundsMode == RangeBoundsMode.RelativeEverySecondValue)
             {
                 // In the EverySecondValue modes the low values are authoritative. Each range's
                 // high is overwritten with the next range's low, and the last range keeps its own
@@ -124,8 +124,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     rd.Ranges[i].HighValue = rd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (rd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA ||
-                     rd.RangeBoundsMode == RangeBoundsMode.GreaterA)
+            else if (rd.RangeBoundsMode == RangeBoundsMode.FixedUserdefinedBounds ||
+                     rd.RangeBoundsMode == RangeBoundsMode.RelativeUserdefinedBounds)
             {
                 // In the user-defined modes the high values are authoritative. Each low from the
                 // second range on is copied from the previous high, and the first low stays as

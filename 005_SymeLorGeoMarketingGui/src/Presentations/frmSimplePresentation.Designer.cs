@@ -79,14 +79,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // histogramControl1
             // 
             this.histogramControl1.ColumnKey = "-2147483648";
-            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
+            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.UserData;
             this.histogramControl1.Heights = null;
             resources.ApplyResources(this.histogramControl1, "histogramControl1");
             this.histogramControl1.MapLayer = null;
             this.histogramControl1.Maximum = new decimal(new int[] { 0, 0, 0, 0 });
             this.histogramControl1.Minimum = new decimal(new int[] { 0, 0, 0, 0 });
             this.histogramControl1.Name = "histogramControl1";
-            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
+            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.Rb_LeftClosedRightFrom;
             this.histogramControl1.Ranges = null;
             // 
             // ultraTabPageControl2

@@ -98,7 +98,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             // Only these four modes are adjusted; any other mode keeps the ranges as edited. With
             // zero or one range neither loop runs.
-            if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || sd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+            if (sd.RangeBoundsMode == RangeBoundsMode.Rb_LeftClosedLeftFrom || sd.RangeBoundsMode == RangeBoundsMode.Rb_LeftClosedRightFrom)
             {
                 // alle highValues werden auf den lowValue des nächsten Elements gesetzt (außer dem letzten, beim letzten wird der highValue verwendet)
                 for (int i = 0; i < sd.Ranges.Length - 1; i++)
@@ -108,7 +108,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     sd.Ranges[i].HighValue = sd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || sd.RangeBoundsMode == RangeBoundsMode.GreaterA) // alle lowValues werden auf den highValue des Vorgängers gesetzt (außer dem ersten, beim ersten wird der lowValue verwendet)
+            else if (sd.RangeBoundsMode == RangeBoundsMode.Rb_RightCloseLeftFrom || sd.RangeBoundsMode == RangeBoundsMode.Rb_RightCloseRightFrom) // alle lowValues werden auf den highValue des Vorgängers gesetzt (außer dem ersten, beim ersten wird der lowValue verwendet)
             {
                 for (int i = 1; i < sd.Ranges.Length; i++)
                 {
@@ -172,7 +172,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
             // A thematic active presentation always shows its legend; for any other type the
             // layer's current legend visibility is kept.
-            if (this.simplePresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Simple)
+            if (this.simplePresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Thematic)
             {
                 legendVisisble = true;
             }

@@ -238,7 +238,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// histogramControl1
 			// 
 			this.histogramControl1.ColumnKey = "-2147483648";
-			this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Polygon;
+			this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.DL3NumericRangeLayer;
 			this.histogramControl1.Heights = null;
 			resources.ApplyResources(this.histogramControl1, "histogramControl1");
 			this.histogramControl1.MapLayer = null;
@@ -253,7 +253,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0});
 			this.histogramControl1.Name = "histogramControl1";
-			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
+			this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.UpperLimitIncluding;
 			this.histogramControl1.Ranges = null;
 			// 
 			// frmStarDistPresentation
@@ -335,8 +335,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		private void checkRanges(StarDistancesPresentationDescription sd)
 		{
-			if(sd.RangeBoundsMode==RangeBoundsMode.GreaterEqualA_SmallerB ||
-				sd.RangeBoundsMode==RangeBoundsMode.GreaterA_SmallerEqualB)
+			if(sd.RangeBoundsMode==RangeBoundsMode.MaximumIncluding ||
+				sd.RangeBoundsMode==RangeBoundsMode.UpperLimitIncluding)
 			{
 				// For example, ranges 0-5, 6-10 and 10-20 become 0-6, 6-10 and 10-20. The last
 				// range keeps its own high value.
@@ -346,8 +346,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				}
 			}
 			else
-				if(sd.RangeBoundsMode==RangeBoundsMode.GreaterEqualA ||
-				sd.RangeBoundsMode==RangeBoundsMode.GreaterA)
+				if(sd.RangeBoundsMode==RangeBoundsMode.MinimumExcluding ||
+				sd.RangeBoundsMode==RangeBoundsMode.LowerLimitExcluding)
 			{
 				for(int i=1;i<sd.Ranges.Length;i++)
 				{
@@ -402,7 +402,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			bool showLegend=false;
 			// A layer currently shown as a numeric range presentation always starts with the
 			// legend shown. Otherwise the legend follows the layer's current legend visibility.
-			if(starDistControl1.MapLayer.Presentations.ActivePresentation.Type==LayerPresentationType.StarDistances)
+			if(starDistControl1.MapLayer.Presentations.ActivePresentation.Type==LayerPresentationType.DL3NumericRangePresentation)
 			{
 				showLegend=true;
 			}

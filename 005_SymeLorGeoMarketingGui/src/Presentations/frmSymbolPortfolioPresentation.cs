@@ -362,7 +362,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0,
             0});
-            this.histogram2DControl1.XRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+            this.histogram2DControl1.XRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.RangeBoundsExcludingLimits;
             this.histogram2DControl1.YColumnKey = "-2147483648";
             this.histogram2DControl1.YHighValues = null;
             this.histogram2DControl1.YLowValues = null;
@@ -376,7 +376,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             0,
             0,
             0});
-            this.histogram2DControl1.YRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterEqualA_SmallerB;
+            this.histogram2DControl1.YRangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.RangeBoundsExcludingLimits;
             // 
             // frmSymbolPortfolioPresentation
             // 

@@ -116,7 +116,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // histogramControl1
             // 
             this.histogramControl1.ColumnKey = "-2147483648";
-            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.Point;
+            this.histogramControl1.DrawLayerType = SymeLor.GeoMarketing.Api.LayerType.PointLayer;
             this.histogramControl1.Heights = null;
             resources.ApplyResources(this.histogramControl1, "histogramControl1");
             this.histogramControl1.MapLayer = null;
@@ -131,7 +131,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                             0,
                             0});
             this.histogramControl1.Name = "histogramControl1";
-            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.GreaterA_SmallerEqualB;
+            this.histogramControl1.RangeBoundsMode = SymeLor.GeoMarketing.Api.RangeBoundsMode.EqualInterval;
             this.histogramControl1.Ranges = null;
             // 
             // ultraTabPageControl2
@@ -297,8 +297,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		private void checkRanges(SimplePresentationDescription sd)
 		{
-			if ( (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB) ||
-				 (sd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)	)
+			if ( (sd.RangeBoundsMode == RangeBoundsMode.FixedQuantiles) ||
+				 (sd.RangeBoundsMode == RangeBoundsMode.EqualInterval)	)
 			{
 				// Each high value takes the next range's low value, and the last high value is
 				// kept. For example, ranges 0–10 and 12–20 become 0–12 and 12–20.
@@ -307,8 +307,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					sd.Ranges[i].HighValue = sd.Ranges[i+1].LowValue;
 				}
 			}
-			else if ( (sd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA) ||
-					  (sd.RangeBoundsMode == RangeBoundsMode.GreaterA)	)
+			else if ( (sd.RangeBoundsMode == RangeBoundsMode.LogarithmicQuantiles) ||
+					  (sd.RangeBoundsMode == RangeBoundsMode.LogarithmicEqualInterval)	)
 			{
 				// The direction is reversed here: each low value takes the previous range's high
 				// value, and the first low value is kept.
@@ -366,7 +366,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			bool b = false;
 			// If symbols are already the active presentation, the legend option starts checked.
 			// Otherwise it takes the layer's current legend visibility.
-			if(symbolPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.Symbol)
+			if(symbolPresentationControl1.MapLayer.Presentations.ActivePresentation.Type == LayerPresentationType.SymbolPresentation)
 				b = true;
 			else
 				b = symbolPresentationControl1.MapLayer.IsLegendVisible;

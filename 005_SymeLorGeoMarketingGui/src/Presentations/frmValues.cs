@@ -164,8 +164,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				// The sizing manager always starts in constant mode with zero bounds. The scaler
 				// defaults from SetScalerValues are passed in only when the size dialog is opened.
-				AttributeSizingInfo ils = new AttributeSizingInfo(AttributeSizingMode.Equal,0.0F,0.0F);
-				this._sizingManager.Init(this.getSymbolsForSizingManager(), new AttributeSizingMode[]{AttributeSizingMode.Equal},ils);
+				AttributeSizingInfo ils = new AttributeSizingInfo(AttributeSizingMode.CONSTANT,0.0F,0.0F);
+				this._sizingManager.Init(this.getSymbolsForSizingManager(), new AttributeSizingMode[]{AttributeSizingMode.CONSTANT},ils);
 			}
 
 			return true;

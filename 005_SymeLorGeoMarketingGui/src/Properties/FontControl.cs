@@ -1246,31 +1246,31 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 			}
 			else if(_SelectedFont.MembersEqual(_reportSettings.Heading1))
 			{
-				_headingLevel = TextElementCategory.Heading1;
+				_headingLevel = TextElementCategory.HEADING1;
 				// Parameter an _fontControlData uebergeben
 				_fontControlData.HeadingLevel = _headingLevel;
 			}
 			else if(_SelectedFont.MembersEqual(_reportSettings.Heading2))
 			{
-				_headingLevel = TextElementCategory.Heading2;
+				_headingLevel = TextElementCategory.HEADING2;
 				// Parameter an _fontControlData uebergeben
 				_fontControlData.HeadingLevel = _headingLevel;
 			}
 			else if(_SelectedFont.MembersEqual(_reportSettings.Heading3))
 			{
-				_headingLevel = TextElementCategory.Heading3;
+				_headingLevel = TextElementCategory.HEADING3;
 				// Parameter an _fontControlData uebergeben
 				_fontControlData.HeadingLevel = _headingLevel;
 			}
 			else if(_SelectedFont.MembersEqual(_reportSettings.Heading4))
 			{
-				_headingLevel = TextElementCategory.Heading4;
+				_headingLevel = TextElementCategory.HEADING4;
 				// Parameter an _fontControlData uebergeben
 				_fontControlData.HeadingLevel = _headingLevel;
 			}
 			else if(_SelectedFont.MembersEqual(_reportSettings.Heading5))
 			{
-				_headingLevel = TextElementCategory.Heading5;
+				_headingLevel = TextElementCategory.HEADING5;
 				// Parameter an _fontControlData uebergeben
 				_fontControlData.HeadingLevel = _headingLevel;
 			}
@@ -1307,19 +1307,19 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 					cbHeadingLevel.SelectedIndex = -1;
 					break;
 
-					case ((int)TextElementCategory.Heading1):
+					case ((int)TextElementCategory.HEADING1):
 					cbHeadingLevel.SelectedItem = GuiStrings.ParagraphStyleHeading1;
 					break;
-					case ((int)TextElementCategory.Heading2):
+					case ((int)TextElementCategory.HEADING2):
 					cbHeadingLevel.SelectedItem = GuiStrings.ParagraphStyleHeading2;
 					break;
-					case ((int)TextElementCategory.Heading3):
+					case ((int)TextElementCategory.HEADING3):
 					cbHeadingLevel.SelectedItem = GuiStrings.ParagraphStyleHeading3;
 					break;
-					case ((int)TextElementCategory.Heading4):
+					case ((int)TextElementCategory.HEADING4):
 					cbHeadingLevel.SelectedItem = GuiStrings.ParagraphStyleHeading4;
 					break;
-					case ((int)TextElementCategory.Heading5):
+					case ((int)TextElementCategory.HEADING5):
 					cbHeadingLevel.SelectedItem = GuiStrings.ParagraphStyleHeading5;
 					break;
 				}
@@ -1387,31 +1387,31 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 			}
 			else if ((string)cbHeadingLevel.SelectedItem == GuiStrings.ParagraphStyleHeading1)
 			{
-				_headingLevel = TextElementCategory.Heading1;
+				_headingLevel = TextElementCategory.HEADING1;
 				_fontControlData.HeadingLevel = _headingLevel;
 				font = _reportSettings.Heading1;
 			}
 			else if ((string)cbHeadingLevel.SelectedItem == GuiStrings.ParagraphStyleHeading2)
 			{
-				_headingLevel = TextElementCategory.Heading2;
+				_headingLevel = TextElementCategory.HEADING2;
 				_fontControlData.HeadingLevel = _headingLevel;
 				font = _reportSettings.Heading2;
 			}
 			else if ((string)cbHeadingLevel.SelectedItem == GuiStrings.ParagraphStyleHeading3)
 			{
-				_headingLevel = TextElementCategory.Heading3;
+				_headingLevel = TextElementCategory.HEADING3;
 				_fontControlData.HeadingLevel = _headingLevel;
 				font = _reportSettings.Heading3;
 			}
 			else if ((string)cbHeadingLevel.SelectedItem == GuiStrings.ParagraphStyleHeading4)
 			{
-				_headingLevel = TextElementCategory.Heading4;
+				_headingLevel = TextElementCategory.HEADING4;
 				_fontControlData.HeadingLevel = _headingLevel;
 				font = _reportSettings.Heading4;
 			}
 			else if ((string)cbHeadingLevel.SelectedItem == GuiStrings.ParagraphStyleHeading5)
 			{
-				_headingLevel = TextElementCategory.Heading5;
+				_headingLevel = TextElementCategory.HEADING5;
 				_fontControlData.HeadingLevel = _headingLevel;
 				font = _reportSettings.Heading5;
 			}

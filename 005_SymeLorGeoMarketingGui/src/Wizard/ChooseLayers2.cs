@@ -80,7 +80,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         Column col = columnArray[k];
                         ColumnWrapper wrapper = new ColumnWrapper(col);
-                        if (col.Type == LayerColumnType.String)
+                        if (col.Type == LayerColumnType.Alphanumeric)
                         {
                             // Only alphanumeric columns can mark competitors. A stored competition
                             // column always wins the preselection, because this branch overwrites
@@ -203,7 +203,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     Column column = columnArray[k];
                     ColumnWrapper wrapper = new ColumnWrapper(column);
                     // Only non-alphanumeric columns are offered for attraction or market share.
-                    if (column.Type != LayerColumnType.String)
+                    if (column.Type != LayerColumnType.Alphanumeric)
                     {
                         if (this._HuffHandler.AttractionColumnID == column.InternalColumn.ColumnID)
                         {

@@ -89,7 +89,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				return;
 
             tvDocuments.BeginUpdate();
-			ProjectFolderTree folderTree = GuiComponentAccessor.Instance.RegioApplication.Project.ProjectFolderRoot( ProjectResourceType.Layout );
+			ProjectFolderTree folderTree = GuiComponentAccessor.Instance.RegioApplication.Project.ProjectFolderRoot( ProjectResourceType.Layouts );
 			ProjectFolderCollection	folders = folderTree.Folders;
 
 			// Folders go in before layouts because AddLayout looks up its parent folder node by
@@ -246,7 +246,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			get
 			{
 				if( GuiComponentAccessor.Instance.RegioApplication.Project != null )
-					return GuiComponentAccessor.Instance.RegioApplication.Project.ProjectFolderRoot( ProjectResourceType.Layout ).RootFolder.Key;
+					return GuiComponentAccessor.Instance.RegioApplication.Project.ProjectFolderRoot( ProjectResourceType.Layouts ).RootFolder.Key;
 				return null;
 			}
 		}

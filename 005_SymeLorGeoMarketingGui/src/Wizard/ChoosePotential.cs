@@ -119,7 +119,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			// The background-project chooser is shown only when the layer has no coupling of its
 			// own: always for Original layers, and for Routing layers only when FindRoutingProject
 			// returns null. Every other layer type hides it.
-			if (((PotentialLayerWrapper)cbPotentialLayer.SelectedItem).Layer.Type == LayerType.Polygon || (((PotentialLayerWrapper)cbPotentialLayer.SelectedItem).Layer.Type == LayerType.Point && (GuiComponentAccessor.Instance.RegioApplication.Project.FindRoutingProject(out couplingKey, this._HuffHandler.BackgroundProjects, ((PotentialLayerWrapper)cbPotentialLayer.SelectedItem).Layer.Key)) == null))
+			if (((PotentialLayerWrapper)cbPotentialLayer.SelectedItem).Layer.Type == LayerType.Original || (((PotentialLayerWrapper)cbPotentialLayer.SelectedItem).Layer.Type == LayerType.Routing && (GuiComponentAccessor.Instance.RegioApplication.Project.FindRoutingProject(out couplingKey, this._HuffHandler.BackgroundProjects, ((PotentialLayerWrapper)cbPotentialLayer.SelectedItem).Layer.Key)) == null))
 			{                
 				cbBackgroundProject.Items.Clear();
 				cbBackgroundProject.ResetText();
@@ -255,7 +255,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     potentialRoutingCoupling = _HuffHandler.PotentialLayer.Key;
                 if (!string.IsNullOrEmpty(potentialRoutingCoupling))
                 {
-                    if (this.HuffHandler.PotentialLayer.Type == LayerType.Point)
+                    if (this.HuffHandler.PotentialLayer.Type == LayerType.Routing)
                     {
                         if (_HuffHandler.PotentialProject != null)
                         {
@@ -285,7 +285,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             _HuffHandler.RouteCouplingKey = couplingKey;
                         }
                     }
-                    else if (this.HuffHandler.PotentialLayer.Type == LayerType.Polygon)
+                    else if (this.HuffHandler.PotentialLayer.Type == LayerType.Original)
                     {
                         // ask the user which background project he wants the potential layer to be coupled to
                         if (cbBackgroundProject.SelectedIndex == -1 || cbBackgroundProject.SelectedItem == null)
@@ -361,7 +361,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         // Network layers are never offered. Any other layer of the current project
                         // qualifies once it has at least one numeric column, and the break adds it
                         // only once.
-                        if (layer.Type != LayerType.Line)
+                        if (layer.Type != LayerType.Network)
                         {
                             try
                             {

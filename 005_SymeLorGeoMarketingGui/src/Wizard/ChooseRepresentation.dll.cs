@@ -164,7 +164,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             int id = 0;
             for (int i = 0; i < _HuffHandler.SourceLayer.Columns.Count; i++)
             {
-                if (_HuffHandler.SourceLayer.Columns[i].Type == LayerColumnType.String)
+                if (_HuffHandler.SourceLayer.Columns[i].Type == LayerColumnType.Attribute)
                 {
                     int columnId = _HuffHandler.SourceLayer.Columns[i].InternalColumn.ColumnID;
                     if (_HuffHandler.SourceIDColumn == _HuffHandler.SourceLayer.Columns[i].InternalColumn.ColumnID)

@@ -264,7 +264,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // The remaining non-text columns are appended unchecked, skipping any already
                 // listed as saved keys.
                 foreach (Column col in _CreateCircleHandler.LocationLayer.Columns)
-                    if (col.Type != SymeLor.GeoMarketing.Api.LayerColumnType.String)
+                    if (col.Type != SymeLor.GeoMarketing.Api.LayerColumnType.LayerItemGeometryType_Polygon)
                     {
                         if (_CreateCircleHandler.ZoneBoundsColumnKeys == null || Array.IndexOf(_CreateCircleHandler.ZoneBoundsColumnKeys, col.Key) < 0)
                             dragCheckedListBox1.Items.Add(col, false);
@@ -380,7 +380,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             List<Layer> layerListe = new List<Layer>();
             foreach (MapLayer mapLayer in GuiComponentAccessor.Instance.ActivatedMap.MapLayers)
             {
-                if (!layerListe.Contains(mapLayer.Layer) && mapLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.Polygon)
+                if (!layerListe.Contains(mapLayer.Layer) && mapLayer.Layer.Type == SymeLor.GeoMarketing.Api.LayerType.GeoObjects)
                 {
                     layerListe.Add(mapLayer.Layer);
                 }

@@ -122,7 +122,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
             // SelectedItem is cast before the null check further down, so this handler assumes a
             // layer is selected whenever the index changes.
-            if (((SymeLor.GeoMarketing.Api.Layer)cbImportSourceLayer.SelectedItem).Type == LayerType.Table)
+            if (((SymeLor.GeoMarketing.Api.Layer)cbImportSourceLayer.SelectedItem).Type == LayerType.Grid)
             {
                 pnlDistribution.Visible = false;
                 ckbLinked.Visible = true;
@@ -130,7 +130,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
             // Layer types other than Grid and Zone leave the panel and link checkbox visibility as
             // they were.
-            if (((SymeLor.GeoMarketing.Api.Layer)cbImportSourceLayer.SelectedItem).Type == SymeLor.GeoMarketing.Api.LayerType.Polygon)
+            if (((SymeLor.GeoMarketing.Api.Layer)cbImportSourceLayer.SelectedItem).Type == SymeLor.GeoMarketing.Api.LayerType.Zone)
             {
                 if (SymeLor.GeoMarketing.Shared.FeatureManager.SupportsFeature("DataDistribution_Infrastructure"))
                 {
@@ -188,7 +188,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             List<ImportColumnMatching> cols = new List<ImportColumnMatching>();
             // For a linked grid source an extra count column with source index -1 is put first; it
             // has no matching column in the source layer.
-            if (_SourceLayer.Type == LayerType.Table && ckbLinked.Checked)
+            if (_SourceLayer.Type == LayerType.Grid && ckbLinked.Checked)
             {
                 ImportColumnMatching m = new ImportColumnMatching();
 
@@ -199,14 +199,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 m.TargetColumnName = m.SourceColumnName;
                 m.Action = ColumnImportAction.AddUp;
                 m.Format = null;
-                m.TargetColumnType = LayerColumnType.Integer;
+                m.TargetColumnType = LayerColumnType.Benchmark;
                 cols.Add(m);
             }
             for (int i = 0; i < _SourceLayer.Columns.Count; i++)
             {
                 // Text columns are never offered for import; SourceColumnIndex keeps the position
                 // in the full column list, so indices skip over text columns.
-                if (_SourceLayer.Columns[i].Type != LayerColumnType.String)
+                if (_SourceLayer.Columns[i].Type != LayerColumnType.Text)
                 {
                     ImportColumnMatching m = new ImportColumnMatching();
 

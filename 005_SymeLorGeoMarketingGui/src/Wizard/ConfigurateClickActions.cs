@@ -320,7 +320,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // of MapLayers; GeoMedia layers and layers with no visible object are left
                     // out.
                     for (int i = m.MapLayers.Count - 1; i >= 0; i--)
-                        if (m.MapLayers[i].Layer.Type != LayerType.Unknown)
+                        if (m.MapLayers[i].Layer.Type != LayerType.GeoMediaLayer)
                             if (m.MapLayers[i].IsVisible &&
                                 m.MapLayers[i].IsAnyObjectVisible())
                                 cbLayer.Items.Add(m.MapLayers[i]);

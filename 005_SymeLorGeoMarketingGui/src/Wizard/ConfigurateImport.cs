@@ -83,7 +83,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             _NumericModeItems[2].Skip = false;
             _NumericModeItems[2].Text = GuiManager.StringTable.Get("MatchPrevious");
             _NumericModeItems[3] = new LayerImportMatchingWrapper();
-            _NumericModeItems[3].MatchingMode = LayerImportMatching.ChooseNearest;
+            _NumericModeItems[3].MatchingMode = LayerImportMatching.MatchNearest;
             _NumericModeItems[3].Skip = false;
             _NumericModeItems[3].Text = GuiManager.StringTable.Get("MatchNearest");
             _NumericModeItems[4] = new LayerImportMatchingWrapper();
@@ -552,7 +552,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             case LayerImportMatching.ChoosePrev:
                                 this.cbNotFoundAction.SelectedIndex = 2;
                                 break;
-                            case LayerImportMatching.ChooseNearest:
+                            case LayerImportMatching.MatchNearest:
                                 this.cbNotFoundAction.SelectedIndex = 3;
                                 break;
                             case LayerImportMatching.Exact:
@@ -655,7 +655,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             case LayerImportMatching.ChoosePrev:
                                 this.cbNotFoundAction.SelectedIndex = 2;
                                 break;
-                            case LayerImportMatching.ChooseNearest:
+                            case LayerImportMatching.MatchNearest:
                                 this.cbNotFoundAction.SelectedIndex = 3;
                                 break;
                             default:

@@ -148,9 +148,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 this.rbStreetPoints.Visible = false;
             }
 
-            if (_DataTransferHandler.SourceLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Point)
+            if (_DataTransferHandler.SourceLayer.Type == SymeLor.GeoMarketing.Api.LayerType.PointLayer)
             {
-                if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Point)
+                if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.PointLayer)
                 {                    
                     rbContainingObject.Enabled = false;
                     rbDistributeData.Enabled = false;
@@ -160,7 +160,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     rbObjectsContained.Enabled = false;
                     rbStreetPoints.Enabled = false;                    
                 }
-                else if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Polygon)
+                else if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.MicroDataPolygonLayer)
                 {
                     rbContainingObject.Enabled = true;
                     rbDistributeData.Enabled = false;
@@ -176,7 +176,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     }
                     rbStreetPoints.Enabled = false;
                 }
-                else if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Object)
+                else if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.CategorisedPolygonLayer)
                 {
                     rbContainingObject.Enabled = false;
                     rbDistributeData.Enabled = false;
@@ -197,9 +197,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     rbStreetPoints.Enabled = false;
                 }
             }
-            else if (_DataTransferHandler.SourceLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Polygon)
+            else if (_DataTransferHandler.SourceLayer.Type == SymeLor.GeoMarketing.Api.LayerType.MicroDataPolygonLayer)
             {
-                if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Point)
+                if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.PointLayer)
                 {
                     rbContainingObject.Enabled = false;
                     rbDistributeData.Enabled = false;
@@ -213,7 +213,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     }
                     rbStreetPoints.Enabled = false;
                 }
-                else if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Polygon)
+                else if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.MicroDataPolygonLayer)
                 {
                     rbContainingObject.Enabled = false;
                     rbDistributeData.Enabled = true;
@@ -232,7 +232,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // data polygon.
                     rbStreetPoints.Enabled = true;
                 }
-                else if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Object)
+                else if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.CategorisedPolygonLayer)
                 {
                     rbContainingObject.Enabled = false;
                     rbDistributeData.Enabled = false;
@@ -257,9 +257,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     rbStreetPoints.Enabled = false;
                 }
             }
-            else if (_DataTransferHandler.SourceLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Object)
+            else if (_DataTransferHandler.SourceLayer.Type == SymeLor.GeoMarketing.Api.LayerType.CategorisedPolygonLayer)
             {
-                if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Point)
+                if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.PointLayer)
                 {
                     rbContainingObject.Enabled = false;
                     rbDistributeData.Enabled = false;
@@ -269,7 +269,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     rbObjectsContained.Enabled = false;
                     rbStreetPoints.Enabled = false;
                 }
-                else if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.Polygon)
+                else if (_DataTransferHandler.TargetLayer.Type == SymeLor.GeoMarketing.Api.LayerType.MicroDataPolygonLayer)
                 {
                     rbContainingObject.Enabled = false;
                     rbDistributeData.Enabled = false;

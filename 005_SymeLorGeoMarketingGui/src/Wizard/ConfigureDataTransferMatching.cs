@@ -80,7 +80,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
       _NumericModeItems[2].Text = GuiManager.StringTable.Get("MatchPrevious");
 
       _NumericModeItems[3] = new LayerImportMatchingWrapper();
-      _NumericModeItems[3].MatchingMode = LayerImportMatching.ChooseNearest;
+      _NumericModeItems[3].MatchingMode = LayerImportMatching.MatchNearest;
       _NumericModeItems[3].Skip = false;
       _NumericModeItems[3].Text = GuiManager.StringTable.Get("MatchNearest");
 
@@ -173,7 +173,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
               case LayerImportMatching.ChoosePrev:
                 cbNotFoundAction.SelectedIndex = 2;
                 break;
-              case LayerImportMatching.ChooseNearest:
+              case LayerImportMatching.MatchNearest:
                 cbNotFoundAction.SelectedIndex = 3;
                 break;
               case LayerImportMatching.Exact:
@@ -321,7 +321,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
               case LayerImportMatching.ChoosePrev:
                 cbNotFoundAction.SelectedIndex = 2;
                 break;
-              case LayerImportMatching.ChooseNearest:
+              case LayerImportMatching.MatchNearest:
                 cbNotFoundAction.SelectedIndex = 3;
                 break;
               default:

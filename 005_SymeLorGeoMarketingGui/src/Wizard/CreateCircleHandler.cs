@@ -832,14 +832,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                     Column source = _ImportSourceLayer.Columns[0];
 
-                    target.LinkToSourceColumn(source, ColumnCalculationMode.LinkCount, null);
+                    target.LinkToSourceColumn(source, ColumnCalculationMode.Link, null);
                 }
                 else
                 {
                     Column target = _TargetLayer.Columns[_ImportColumnMatching[i].TargetColumnKey];
 
                     Column source = _ImportSourceLayer.Columns[_ImportColumnMatching[i].SourceColumnIndex];
-                    target.LinkToSourceColumn(source, ColumnCalculationMode.LinkSum, null);
+                    target.LinkToSourceColumn(source, ColumnCalculationMode.SummaryByMapping, null);
                 }
 
             }
@@ -957,7 +957,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         Column c = _TargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, index, 50);
                         if (c != null)
                         {
-                            if (c.Type == LayerColumnType.FloatingPoint)
+                            if (c.Type == LayerColumnType.Decimal)
                             {
                                 c.DecimalPlaces = _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].DecimalPlaces;
                             }
@@ -982,7 +982,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             Column c = _TargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, -1, 50);
                             if (c != null)
                             {
-                                if (c.Type == LayerColumnType.FloatingPoint)
+                                if (c.Type == LayerColumnType.Decimal)
                                 {
                                     c.DecimalPlaces = _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].DecimalPlaces;
                                 }
@@ -1050,7 +1050,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         Column c = _ExportTargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, index, 50);
                         if (c != null)
                         {
-                            if (c.Type == LayerColumnType.FloatingPoint)
+                            if (c.Type == LayerColumnType.Decimal)
                             {
                                 c.DecimalPlaces = _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].DecimalPlaces;
                             }
@@ -1073,7 +1073,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             Column c = _TargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, -1, 50);
                             if (c != null)
                             {
-                                if (c.Type == LayerColumnType.FloatingPoint)
+                                if (c.Type == LayerColumnType.Decimal)
                                 {
                                     c.DecimalPlaces = _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].DecimalPlaces;
                                 }
@@ -1220,7 +1220,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         }
                         else
                         {
-                            _TargetRadiusColumn = _TargetLayer.InsertColumn(_NewRadiusColumnName, LayerColumnType.FloatingPoint, -1, 0);
+                            _TargetRadiusColumn = _TargetLayer.InsertColumn(_NewRadiusColumnName, LayerColumnType.Decimal, -1, 0);
                         }
                     }
                 }

@@ -805,7 +805,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             ImportColumnMatching importColumn = new ImportColumnMatching("",
                                                                          "-2147483648",
                                                                          "",
-                                                                         LayerColumnType.String,
+                                                                         LayerColumnType.Object,
                                                                          ColumnImportAction.NoOperation, -1, false,
                                                                          NumberFormatInfo.CurrentInfo);
 
@@ -844,7 +844,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             _PreviousExecutionImportAdapter = ia;
 
             // initalisiere Fehlertabelle
-            DataSet errors = getErrorDataSet(false, GeocodeType.Match, LayerType.Unknown,
+            DataSet errors = getErrorDataSet(false, GeocodeType.Match, LayerType.INVALID,
                 /* first geocoding config */ null, null, null, null, null, null, null, null, null, null,
                 null, null, compareColumn, importColumnConfigs);
 
@@ -860,7 +860,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     // Only text (Object) target columns are measured here to size the column
                     // widths.
-                    if (c.TargetColumnType == LayerColumnType.String)
+                    if (c.TargetColumnType == LayerColumnType.Object)
                     {
                         sourceIndexList.Add(c.SourceColumnIndex);
                         targetKeyList.Add(c.TargetColumnKey);
@@ -960,7 +960,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 if (errorFilePath != null)
                 {
                     errorFileWriter = new ErrorWriter(errorFilePath, importColumnConfigs, DataTransferMode.Import,
-                                                      GeocodeType.Match, LayerType.Unknown, _saveOnlySourceDataToErrorFile);
+                                                      GeocodeType.Match, LayerType.LAYER, _saveOnlySourceDataToErrorFile);
                 }
 
                 //Import
@@ -1072,7 +1072,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 //Umwandlung der decimalen Spalten vom Double- in den Layer-Type
                 for (int i = 0; i < ia.ImportColumnMatchings.Length; i++)
                 {
-                    if (ia.ImportColumnMatchings[i].TargetColumnType == LayerColumnType.FloatingPoint)
+                    if (ia.ImportColumnMatchings[i].TargetColumnType == LayerColumnType.Decimal)
                     {
                         selectedTargetLayer.Columns[ia.ImportColumnMatchings[i].TargetColumnKey.ToString()]
                             .DecimalPlaces = calcDecimalPlacesAfterImport(lengths[i]);

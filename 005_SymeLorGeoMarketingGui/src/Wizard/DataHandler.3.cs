@@ -53,7 +53,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                 foreach (SymeLor.GeoMarketing.Api.ImportColumnMatching conf in importAdapter.ImportColumnMatchings)
                 {
-                    if (conf.TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.String)
+                    if (conf.TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.Text)
                     {
                         realColumnIndices.Add(conf.SourceColumnIndex);
                         realFieldNames.Add(conf.TargetColumnKey);
@@ -160,7 +160,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     for (int i = 0; i < importAdapter.ImportColumnMatchings.Length; i++)
                     {
                         row[i] = reader2.GetValue(importAdapter.ImportColumnMatchings[i].SourceColumnIndex);
-                        if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.FloatingPoint && !(row[i] is DBNull))
+                        if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.Decimal && !(row[i] is DBNull))
                         {
                             maxDecimalPlaces[i] = Math.Max(maxDecimalPlaces[i], Convert.ToDouble(row[i]));
                         }
@@ -306,7 +306,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // during the read loop.
                 for (int i = 0; i < importAdapter.ImportColumnMatchings.Length; i++)
                 {
-                    if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.FloatingPoint)
+                    if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.Decimal)
                     {
                         selectedTargetLayer.Columns[importAdapter.ImportColumnMatchings[i].TargetColumnKey.ToString()].DecimalPlaces =
                             this.calcDecimalPlacesAfterImport(maxDecimalPlaces[i]);
@@ -372,7 +372,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 System.Collections.ArrayList realFieldNames = new System.Collections.ArrayList();
                 foreach (SymeLor.GeoMarketing.Api.ImportColumnMatching conf in importAdapter.ImportColumnMatchings)
                 {
-                    if (conf.TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.String)
+                    if (conf.TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.Text)
                     {
                         realColumnIndices.Add(conf.SourceColumnIndex);
                         realFieldNames.Add(conf.TargetColumnKey);
@@ -589,7 +589,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 importAdapter.EndImport(false); 
                 for (int i = 0; i < importAdapter.ImportColumnMatchings.Length; i++)
                 {
-                    if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.FloatingPoint)
+                    if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.Decimal)
                     {
                         selectedTargetLayer.Columns[importAdapter.ImportColumnMatchings[i].TargetColumnKey.ToString()].DecimalPlaces = 
                             this.calcDecimalPlacesAfterImport(maxDecimalPlaces[i]);

@@ -519,7 +519,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 columnValueObjects[i] = columnValues[importColumnConfigsX[i].SourceColumnIndex];
 
                 // Save max value in numeric columns for automatic DecNrOfPlaces determination
-                if (importColumnConfigsX[i].TargetColumnType == LayerColumnType.FloatingPoint)
+                if (importColumnConfigsX[i].TargetColumnType == LayerColumnType.Double)
                 {
                     double v = 0;
                     // Only values that parse are counted toward the column maximum; empty or
@@ -604,7 +604,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 }
 
                 // Save max value in numeric columns for automatic DecNrOfPlaces determination
-                if (importColumnConfigsX[i].TargetColumnType == LayerColumnType.FloatingPoint)
+                if (importColumnConfigsX[i].TargetColumnType == LayerColumnType.Double)
                 {
                     double v = 0;
                     if (double.TryParse((string)columnValueObjects[i], out v))

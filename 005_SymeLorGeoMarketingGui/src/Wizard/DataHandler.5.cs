@@ -372,7 +372,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     for(int i=0; i<importColumnMatchings.Length; i++)
                     {
                         fieldValues[i] = dataReader.GetValue(importColumnMatchings[i].SourceColumnIndex);
-                        if(importColumnMatchings[i].TargetColumnType == LayerColumnType.FloatingPoint && !(fieldValues[i] is DBNull))
+                        if(importColumnMatchings[i].TargetColumnType == LayerColumnType.Double && !(fieldValues[i] is DBNull))
                             arrAfterCommaMax[i] = Math.Max(arrAfterCommaMax[i], Convert.ToDouble(fieldValues[i])); 
                     }
 
@@ -659,7 +659,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         _ImportProgress.OverallRows += 1;
                         _ImportProgress.NotFoundRows += 1;
                     }
-                    else if(geocodeResult.ResultType == LayerImportResultType.UpdateOnGecode)
+                    else if(geocodeResult.ResultType == LayerImportResultType.Updated)
                     {
                         _ImportProgress.OverallRows += 1;
                         _ImportProgress.ImportedRows += 1;
@@ -726,7 +726,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 importAdapter.EndImport(false);
                 //Kümmern um die Nachkomma-Stellen kommt NACH EndImport
                 for(int i=0; i<importColumnMatchings.Length; i++)
-                    if(importColumnMatchings[i].TargetColumnType == LayerColumnType.FloatingPoint)
+                    if(importColumnMatchings[i].TargetColumnType == LayerColumnType.Double)
                         selectedTargetLayer.Columns[importColumnMatchings[i].TargetColumnKey.ToString()].DecimalPlaces = 
                             calcDecimalPlacesAfterImport(arrAfterCommaMax[i]);
             }

@@ -127,7 +127,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 ArrayList aTargetColumnConfigs = new ArrayList(); //int of TargetColumnKey
                 foreach (ImportColumnMatching aMatching in hAdapter.ImportColumnMatchings)
                 {
-                    if (aMatching.TargetColumnType == Api.LayerColumnType.String)
+                    if (aMatching.TargetColumnType == Api.LayerColumnType.ColumnTypeString)
                     {
                         aImportLengthConfigs.Add(aMatching.SourceColumnIndex);
                         aTargetColumnConfigs.Add(aMatching.TargetColumnKey);
@@ -326,7 +326,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // not successful, updated or not found counts as a format error.
                     if (aResult.ResultType == LayerImportResultType.Ok)
                         _ImportProgress.ImportedRows += 1;
-                    else if (aResult.ResultType == LayerImportResultType.UpdateOnGecode)
+                    else if (aResult.ResultType == LayerImportResultType.Updated)
                     {
                         _ImportProgress.ImportedRows += 1;
                         _UpdatedRecords += 1;
@@ -403,7 +403,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // geocoding. Indexes line up with aMinMaxDecimalPlaces because both follow
                 // ImportColumnMatchings.
                 for (int i = 0; i < hAdapter.ImportColumnMatchings.Length; i++)
-                    if (hAdapter.ImportColumnMatchings[i].TargetColumnType == GeoMarketing.Api.LayerColumnType.FloatingPoint)
+                    if (hAdapter.ImportColumnMatchings[i].TargetColumnType == GeoMarketing.Api.LayerColumnType.ColumnTypeDouble)
                         selectedTargetLayer.Columns[hAdapter.ImportColumnMatchings[i].TargetColumnKey.ToString()].DecimalPlaces = calcDecimalPlacesAfterImport(aMinMaxDecimalPlaces[i]);
             }
             catch
@@ -550,7 +550,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 ArrayList aTargetColumnConfigs = new ArrayList(); //int of TargetColumnKey
                 foreach (ImportColumnMatching aMatching in hAdapter.ImportColumnMatchings)
                 {
-                    if (aMatching.TargetColumnType == Api.LayerColumnType.String)
+                    if (aMatching.TargetColumnType == Api.LayerColumnType.ColumnTypeString)
                     {
                         aImportLengthConfigs.Add(aMatching.SourceColumnIndex);
                         aTargetColumnConfigs.Add(aMatching.TargetColumnKey);
@@ -720,7 +720,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // not successful, updated or not found counts as a format error.
                     if (aResult.ResultType == LayerImportResultType.Ok)
                         _ImportProgress.ImportedRows += 1;
-                    else if (aResult.ResultType == LayerImportResultType.UpdateOnGecode)
+                    else if (aResult.ResultType == LayerImportResultType.Updated)
                     {
                         _ImportProgress.ImportedRows += 1;
                         _UpdatedRecords += 1;
@@ -786,7 +786,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // Runs after EndImport; the indexes follow ImportColumnMatchings, as
                 // aMinMaxDecimalPlaces does.
                 for (int i = 0; i < hAdapter.ImportColumnMatchings.Length; i++)
-                    if (hAdapter.ImportColumnMatchings[i].TargetColumnType == GeoMarketing.Api.LayerColumnType.FloatingPoint)
+                    if (hAdapter.ImportColumnMatchings[i].TargetColumnType == GeoMarketing.Api.LayerColumnType.ColumnTypeDouble)
                         selectedTargetLayer.Columns[hAdapter.ImportColumnMatchings[i].TargetColumnKey.ToString()].DecimalPlaces = calcDecimalPlacesAfterImport(aMinMaxDecimalPlaces[i]);
             }
             catch

@@ -65,7 +65,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 columns[i] = columnsText[ims[i].SourceColumnIndex];
 
                 // compare max value only for real external attribute columns
-                if (ims[i].TargetColumnType == LayerColumnType.FloatingPoint)
+                if (ims[i].TargetColumnType == LayerColumnType.External)
                 {
                     // Text that does not parse leaves the maximum unchanged. Parsing here uses the
                     // current culture, not the column's NumberFormat. The maximum only ever grows
@@ -85,7 +85,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             if (geocodeType == GeocodeType.Match)
             {// per match
 
-                if(geocodeTargetLayerType == LayerType.Point)
+                if(geocodeTargetLayerType == LayerType.PointLayer)
                 {
                     // get matchvalue of line
                     string m = columnsText[geocodeSourceStartMatchColumn.SourceColumnIndex];
@@ -120,7 +120,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         ew.AppendPointMatch(columns, m,  lir);
                     }
                 }
-                else if (geocodeTargetLayerType == LayerType.Line)
+                else if (geocodeTargetLayerType == LayerType.LineLayer)
                 {
                     // get matchvalue of line
                     string m = columnsText[geocodeSourceStartMatchColumn.SourceColumnIndex];
@@ -164,7 +164,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             {// per coordinates
                 // Coordinates are scaled by 1,000,000 and truncated toward zero into int. For
                 // example, 8.6824 becomes 8682400 and -0.0000005 becomes 0.
-                if (geocodeTargetLayerType == LayerType.Point)
+                if (geocodeTargetLayerType == LayerType.PointLayer)
                 {
                     string x = columnsText[geocodeSourceStartXColumn.SourceColumnIndex];
                     string y = columnsText[geocodeSourceStartYColumn.SourceColumnIndex];
@@ -221,7 +221,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         ew.AppendPointCoordinates(columns, x, y, lir);
                     }
                 }
-                else if (geocodeTargetLayerType == LayerType.Line)
+                else if (geocodeTargetLayerType == LayerType.LineLayer)
                 {
                     // The line variant uses four coordinates. Their error indices are 0 to 3, in
                     // the order x1, y1, x2, y2.
@@ -301,7 +301,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             else
             {// per address
-                if (geocodeTargetLayerType == LayerType.Point)
+                if (geocodeTargetLayerType == LayerType.PointLayer)
                 {
                     // The address fields are read from their own columns and may also be among the
                     // mapped columns.
@@ -330,7 +330,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         ew.AppendPointAddress(columns, zip, city, street, lir);
                     }
                 }
-                else if (geocodeTargetLayerType == LayerType.Line)
+                else if (geocodeTargetLayerType == LayerType.LineLayer)
                 {
                     // Start and end addresses are read separately. An empty field is passed
                     // through as it is.
@@ -459,7 +459,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 }
 
                 // compare max value only for real external attribute columns
-                if (ims[i].TargetColumnType == LayerColumnType.FloatingPoint)
+                if (ims[i].TargetColumnType == LayerColumnType.External)
                 {
                     // Empty or non-numeric fields do not change the maximum. Parsing here uses the
                     // current culture, while coordinate parsing uses the column NumberFormat.
@@ -475,7 +475,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             if (geocodeType == GeocodeType.Match)
             {// per match
 
-                if (geocodeTargetLayerType == LayerType.Point)
+                if (geocodeTargetLayerType == LayerType.PointLayer)
                 {
                     // get matchvalue of line
                     string m = "";
@@ -508,7 +508,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         ew.AppendPointMatch(columns, m, lir);
                     }
                 }
-                else if (geocodeTargetLayerType == LayerType.Line)
+                else if (geocodeTargetLayerType == LayerType.LineLayer)
                 {
                     // get matchvalue of line
                     string m = "";
@@ -552,7 +552,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             else
             if (geocodeType == GeocodeType.Coordinates)
             {// per coordinates
-                if (geocodeTargetLayerType == LayerType.Point)
+                if (geocodeTargetLayerType == LayerType.PointLayer)
                 {
                     string x = "";
                     string y = "";
@@ -612,7 +612,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         ew.AppendPointCoordinates(columns, x, y, lir);
                     }
                 }
-                else if (geocodeTargetLayerType == LayerType.Line)
+                else if (geocodeTargetLayerType == LayerType.LineLayer)
                 {
                     string x1 = "";
                     string y1 = "";
@@ -705,7 +705,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             else
             {// per address
-                if(geocodeTargetLayerType == LayerType.Point)
+                if(geocodeTargetLayerType == LayerType.PointLayer)
                 {
                     string city = "";
                     string zip = "";
@@ -745,7 +745,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         ew.AppendPointAddress(columns, zip, city, street, lir);
                     }
                 }
-                else if (geocodeTargetLayerType == LayerType.Line)
+                else if (geocodeTargetLayerType == LayerType.LineLayer)
                 {
                     string startcity = "";
                     string startzip = "";

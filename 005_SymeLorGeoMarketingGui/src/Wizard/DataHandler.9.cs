@@ -54,7 +54,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             bool isgeocode = false;
             GeocodeType geocodeType = GeocodeType.Match;
             string _geomatchlayer = "";
-            LayerType geocodelayertype = LayerType.Unknown;
+            LayerType geocodelayertype = LayerType.None;
             int matchtextindex = -1;
             int matchtextendindex = -1;
             string geomatchcolumnname = "";
@@ -238,7 +238,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                     skipImportFormat = bool.Parse(xtr.GetAttribute("skipformat"));
                                     skipImportUnmatched = bool.Parse(xtr.GetAttribute("skipunmatched"));
 
-                                    if (geocodelayertype == LayerType.Polygon)
+                                    if (geocodelayertype == LayerType.Area)
                                     {
                                         matchtextindex = int.Parse(xtr.GetAttribute("sourcecolindexstart"));
                                         matchtextendindex = int.Parse(xtr.GetAttribute("sourcecolindexend"));
@@ -282,7 +282,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                 // ----------------------------------------
                                 else if(geocodeType==GeocodeType.Coordinates)
                                 {
-                                    if (geocodelayertype == LayerType.Polygon)
+                                    if (geocodelayertype == LayerType.Area)
                                     {
                                         startxindex = int.Parse(xtr.GetAttribute("sourcecolindexstartx"));
                                         startyindex = int.Parse(xtr.GetAttribute("sourcecolindexstarty"));
@@ -306,7 +306,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                     // nor Coordinates, that is, address geocoding. It reads city,
                                     // zip and street column indexes. Only Area layers also have
                                     // end indexes.
-                                    if (geocodelayertype == LayerType.Polygon)
+                                    if (geocodelayertype == LayerType.Area)
                                     {
                                         
                                         cityindex = int.Parse(xtr.GetAttribute("sourcecolindexstartcity"));
@@ -818,7 +818,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // - value and text which is userfriedly displayed
             string cmTargetName = "";
             string cmTargetKey = "-2147483648";
-            LayerColumnType cmTargetType = LayerColumnType.String;
+            LayerColumnType cmTargetType = LayerColumnType.Text;
             // matchtextindex stays -1 unless a Match action set it.
             int cmSourceIndex = matchtextindex;
 
@@ -916,7 +916,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     colceateTextXEnd.SourceColumnName = "";
                     colreateTextYEnd.SourceColumnName = "";
                 }
-                else if (geocodelayertype == LayerType.Polygon)
+                else if (geocodelayertype == LayerType.Area)
                 {
                     matchTextStart.SourceColumnName = "Start";
                     geomatchTextEnd.SourceColumnName = "End";

@@ -718,7 +718,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
                     // DB files and the clipboard keep their column lists as they are. Only the
                     // other file types and ODBC re-read the columns from the selected table.
                     if (_DataSourceType == DataSourceType.File) {
-                        if (_FileType == FileType.OleDb) {
+                        if (_FileType == FileType.DB) {
                             return;
                         }
                     }

@@ -384,7 +384,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         Column col = _TargetLayer.InsertColumn(
                             _CounterColumnName,
-                            LayerColumnType.Integer,
+                            LayerColumnType.Int,
                             -1, 0);
                         if (col != null)
                         {
@@ -946,7 +946,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                         if (col != null)
                         {
-                            if (col.Type == LayerColumnType.FloatingPoint)
+                            if (col.Type == LayerColumnType.Float)
                             {
                                 col.DecimalPlaces = sourceCol.DecimalPlaces;
                             }
@@ -985,7 +985,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             length);
                         if (col != null)
                         {
-                            if (col.Type == LayerColumnType.FloatingPoint)
+                            if (col.Type == LayerColumnType.Float)
                             {
                                 col.DecimalPlaces = sourceCol.DecimalPlaces;
                             }

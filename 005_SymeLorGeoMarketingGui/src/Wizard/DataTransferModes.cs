@@ -8,7 +8,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
     {
         Import,
         Geocode,
-        Recorded
+        Recorded,
+        // Other versions' names of these values, which the first commit's lines use:
+        Matching = Import,
+        TU_TO_PROJECT = Geocode
     }
 
     /// <summary>

@@ -143,8 +143,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
           result.StartTransaction("TA_Calculate_DistanceTable");
           //#9646 Initiale LayerDomaine definieren, da sonst die Kommitierung nach dem Export fehlschlaegt
           if (!result.Metadata.ContainsKey("LayerDomain") || result.Metadata["LayerDomain"].Equals("")) {
-            result.Metadata["LayerDomain"] = LayerDomain.User.ToString();
-            result.Metadata["LayerSubtype"] = DomainSubtype_User.Distance.ToString();
+            result.Metadata["LayerDomain"] = LayerDomain.Base.ToString();
+            result.Metadata["LayerSubtype"] = DomainSubtype_User.None.ToString();
           }
 
           // Exactly one of the three routing modes is expected. They are checked in the order
@@ -162,17 +162,17 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
 
           if (useAirlineDist) {
             distanceColumn = GetColumnByName(result, distanceUnitName);
-            if (distanceColumn == null || distanceColumn.Type != LayerColumnType.FloatingPoint) {
-              distanceColumn = result.InsertColumn(distanceUnitName, LayerColumnType.FloatingPoint, -1, 0);
+            if (distanceColumn == null || distanceColumn.Type != LayerColumnType.Double) {
+              distanceColumn = result.InsertColumn(distanceUnitName, LayerColumnType.Double, -1, 0);
             }
           } else if (useTime) {
             timeColumn = GetColumnByName(result, timeUnitName);
-            if (timeColumn == null || timeColumn.Type != LayerColumnType.FloatingPoint) {
-              timeColumn = result.InsertColumn(timeUnitName, LayerColumnType.FloatingPoint, -1, 0);
+            if (timeColumn == null || timeColumn.Type != LayerColumnType.Double) {
+              timeColumn = result.InsertColumn(timeUnitName, LayerColumnType.Double, -1, 0);
             }
             distanceColumn = GetColumnByName(result, distanceUnitName);
-            if (distanceColumn == null || distanceColumn.Type != LayerColumnType.FloatingPoint) {
-              distanceColumn = result.InsertColumn(distanceUnitName, LayerColumnType.FloatingPoint, -1, 0);
+            if (distanceColumn == null || distanceColumn.Type != LayerColumnType.Double) {
+              distanceColumn = result.InsertColumn(distanceUnitName, LayerColumnType.Double, -1, 0);
             }
           } else if (useRoute) {
             // For a shortest-distance table the distance column fills the "time" slot and the time
@@ -180,12 +180,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
             // optimized column, so here the distance is the optimized value and drive time is the
             // dependent one.
             timeColumn = GetColumnByName(result, distanceUnitName);
-            if (timeColumn == null || timeColumn.Type != LayerColumnType.FloatingPoint) {
-              timeColumn = result.InsertColumn(distanceUnitName, LayerColumnType.FloatingPoint, -1, 0);
+            if (timeColumn == null || timeColumn.Type != LayerColumnType.Double) {
+              timeColumn = result.InsertColumn(distanceUnitName, LayerColumnType.Double, -1, 0);
             }
             distanceColumn = GetColumnByName(result, timeUnitName);
-            if (distanceColumn == null || distanceColumn.Type != LayerColumnType.FloatingPoint) {
-              distanceColumn = result.InsertColumn(timeUnitName, LayerColumnType.FloatingPoint, -1, 0);
+            if (distanceColumn == null || distanceColumn.Type != LayerColumnType.Double) {
+              distanceColumn = result.InsertColumn(timeUnitName, LayerColumnType.Double, -1, 0);
             }
           }
 

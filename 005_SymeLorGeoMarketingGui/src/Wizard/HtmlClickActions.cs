@@ -260,7 +260,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // becomes the default selection.
                     for( int i=_Generator.SouceMap.MapLayers.Count -1; i>=0; i--)
                     {
-                        if (_Generator.SouceMap.MapLayers[i].Layer.Type != LayerType.Polygon)
+                        if (_Generator.SouceMap.MapLayers[i].Layer.Type != LayerType.ThematicLayer)
                         {
                             cbLayer.Items.Add(_Generator.SouceMap.MapLayers[i]);
                         }

@@ -150,7 +150,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     indices.Add(i);
                     // The casts unbox, so the flow column must hold exactly double or int values.
                     // Any other stored type throws InvalidCastException.
-                    if (flowColumn.Type == LayerColumnType.FloatingPoint)
+                    if (flowColumn.Type == LayerColumnType.Double)
                     {
                         flows.Add((double)reallocationLayer.GetValue(i, flowColumn.Index));
                     }
@@ -195,9 +195,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     switch (columns[j].Type)
                     { 
-                        case LayerColumnType.String: text1[i + 1, j] = reallocationLayer.GetFormattedValue(sortedIndices[i], columns[j].Index); break;
-                        case LayerColumnType.Integer:
-                        case LayerColumnType.FloatingPoint:
+                        case LayerColumnType.Key: text1[i + 1, j] = reallocationLayer.GetFormattedValue(sortedIndices[i], columns[j].Index); break;
+                        case LayerColumnType.IntNumber:
+                        case LayerColumnType.Double:
                             // Sums are kept in decimal. Convert.ToDecimal throws OverflowException
                             // for NaN, infinity, or values beyond the decimal range.
                             decimal value = Convert.ToDecimal(reallocationLayer.GetValue(sortedIndices[i], columns[j].Index));

@@ -107,7 +107,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                     // Only Integer and Double columns are summed. The first column
                                     // met at each table position supplies the number format for
                                     // that position's total.
-                                    if (column.Type == LayerColumnType.Integer || column.Type == LayerColumnType.FloatingPoint)
+                                    if (column.Type == LayerColumnType.Integer || column.Type == LayerColumnType.Double)
                                     {
                                         totalValues[col - 2] += System.Convert.ToDouble(layer.GetValue(i, column.Index));
                                         if (valueColumns[col - 2] == null)

@@ -441,7 +441,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 							}
 							allocatedLayers[i].CreateRanges(allocatedColumnKey, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, newRanges);
 							desc.ColumnKey = allocatedColumnKey;
-							desc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+							desc.RangeBoundsMode = RangeBoundsMode.Integer;
 							desc.Ranges = newRanges;
 							desc.LegendSubtitle = string.Empty;
 						}
@@ -559,11 +559,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					// gives "1,234.50" or "1234.50" in an English culture. Any other column type
 					// leaves the cell empty.
 					if (attractionColumnIndex == -1 ||
-						this._SourceLayer.Columns[attractionColumnIndex].Type == LayerColumnType.Integer)
+						this._SourceLayer.Columns[attractionColumnIndex].Type == LayerColumnType.INTEGER)
 					{
 						attractionValue = location.Attraction.ToString();
 					}
-					else if (this._SourceLayer.Columns[attractionColumnIndex].Type == LayerColumnType.FloatingPoint)
+					else if (this._SourceLayer.Columns[attractionColumnIndex].Type == LayerColumnType.FLOAT)
 					{
 						if (this._SourceLayer.Columns[attractionColumnIndex].ShowSeparator)
 						{

@@ -147,17 +147,17 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
             // Labels appear only for selected objects, with overlap control on. New and closing
             // labels are also drawn on top.
-            unchangedLocationsMapLayer.SetLabelVisibility(RegioConstants.AllObjects, LabelVisibility.OnlySelectedObjects);
+            unchangedLocationsMapLayer.SetLabelVisibility(RegioConstants.AllObjects, LabelVisibility.WhenObjectIsSelected);
             unchangedLocationsMapLayer.LabelOverlappingControlActive = true;
 			if (newLocationsMapLayer != null)
 			{
-				newLocationsMapLayer.SetLabelVisibility(RegioConstants.AllObjects, LabelVisibility.OnlySelectedObjects);
+				newLocationsMapLayer.SetLabelVisibility(RegioConstants.AllObjects, LabelVisibility.WhenObjectIsSelected);
 				newLocationsMapLayer.ShowLabelsOnTop = true;
                 newLocationsMapLayer.LabelOverlappingControlActive = true;
 			}
             if (closingLocationsMapLayer != null)
             {
-                closingLocationsMapLayer.SetLabelVisibility(RegioConstants.AllObjects, LabelVisibility.OnlySelectedObjects);
+                closingLocationsMapLayer.SetLabelVisibility(RegioConstants.AllObjects, LabelVisibility.WhenObjectIsSelected);
                 closingLocationsMapLayer.ShowLabelsOnTop = true;
                 closingLocationsMapLayer.LabelOverlappingControlActive = true;
             }
@@ -212,7 +212,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             spd.DrawObjectOutlines = false;
                             spd.LegendTitle = coverageMapLayer.Layer.Name;
                             spd.LegendSubtitle = SymeLor.GeoMarketing.Gui.GuiManager.StringTable.Get("Huff_Report_CoverageLegendSubtitle", ranges[0].LowValue, ranges[count - 1].HighValue);
-                            spd.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+                            spd.RangeBoundsMode = RangeBoundsMode.Custom;
                             spd.Ranges = ranges;
                             spd.LegendColumns = 2;
                             spd.UseDefaultLegendText = false;

@@ -120,7 +120,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                 if (i >= pageSplit * rowsPerPage)
                                 {
                                     tableContent[targetRow + 1, currentTableColumn] = marketShareLayer.GetFormattedValue(rowIndex, column.Index);
-                                    if (column.Type == LayerColumnType.FloatingPoint || column.Type == LayerColumnType.Integer)
+                                    if (column.Type == LayerColumnType.Double || column.Type == LayerColumnType.Int32)
                                     {
                                         // Totals add raw values, not the formatted text, so
                                         // rounding in the cells does not change them. The first
@@ -345,7 +345,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             RgSymbol scaledPotentialSymbol = _Project.Application.Settings.GetReportSettings().HuffSymbolScaledPotential;
             series.Symbols = new RgSymbol[] { scaledPotentialSymbol };
             series.Type = ChartType.ScaledSymbol;
-            chartDescription.GlobalType = GlobalChartType.UseLocalChartTypes;
+            chartDescription.GlobalType = GlobalChartType.Both;
             chartDescription.UseDefaultLegendItemStrings = false;
             chartDescription.LegendTitle = string.Empty;
             chartDescription.LegendSubtitle = string.Empty;
@@ -671,7 +671,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             allocatedLayer.CreateRanges(marketShareColumnKey, RangeCalcMode.EqualDistance, RangeBoundsMode.GreaterEqualA_SmallerB, ranges);
             presentation.ColumnKey = marketShareColumnKey;
-            presentation.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+            presentation.RangeBoundsMode = RangeBoundsMode.LowHighValue;
             ranges[ranges.Length - 1].HighValue = allocatedLayer.Columns[marketShareColumnKey].Maximum;
 
             string[] rangeStrings = new string[ranges.Length];

@@ -59,7 +59,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			layer.CreateRanges(columnIDString, RangeCalcMode.EqualNumber, RangeBoundsMode.GreaterA_SmallerEqualB, ranges);
 
 			pmd.ColumnKey = columnIDString;
-			pmd.RangeBoundsMode = RangeBoundsMode.GreaterA_SmallerEqualB;
+			pmd.RangeBoundsMode = RangeBoundsMode.HighValueIncluded;
 
 			string[] legendRangeStrings = new String[ranges.Length];
 

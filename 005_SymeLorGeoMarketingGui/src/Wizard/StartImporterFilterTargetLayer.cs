@@ -157,15 +157,15 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             Dictionary<String, String>[] Filters = new Dictionary<String, String>[3];
             //PostalLayer Filter
             Filters[0] = new Dictionary<String, String>();
-            Filters[0].Add("LayerDomain", LayerDomain.Postcode.ToString());
+            Filters[0].Add("LayerDomain", LayerDomain.PostalLayer.ToString());
             
             //AdminLayer Filter
             Filters[1] = new Dictionary<String, String>();
-            Filters[1].Add("LayerDomain", LayerDomain.Admin.ToString());
+            Filters[1].Add("LayerDomain", LayerDomain.AdminLayer.ToString());
             
             //SpecialLayer Filter
             Filters[2] = new Dictionary<String, String>();
-            Filters[2].Add("LayerDomain", LayerDomain.MiscRegion.ToString());
+            Filters[2].Add("LayerDomain", LayerDomain.SpecialLayer.ToString());
 
             // The cursor, parent, buttons, title and description changed below stay that way until
             // FillTargetLayerCombos restores them after the background load. The old cursor

@@ -253,7 +253,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					pDesc.ColumnKey = key;
 					pDesc.DrawObjectOutlines = true;
 					pDesc.LegendColumns = 1;
-					pDesc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+					pDesc.RangeBoundsMode = RangeBoundsMode.Smart;
 
 					// Class count depends on how many objects the layer holds, unlike the symbol
 					// case, which always uses eight classes.
@@ -385,7 +385,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					pDesc.ColumnKey = key;
 					pDesc.DrawObjectOutlines = true;
 					pDesc.LegendColumns = 1;
-					pDesc.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+					pDesc.RangeBoundsMode = RangeBoundsMode.Smart;
 				
 					// Symbol presentation always uses eight classes, whatever the object count.
 					ranges = new SymeLor.GeoMarketing.Api.Range[8];

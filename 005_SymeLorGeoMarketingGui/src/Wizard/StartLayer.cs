@@ -61,9 +61,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // Only polygon, point and polyline layers can be start layers.
                     for (int i = 0; i < GuiComponentAccessor.Instance.RegioApplication.Project.Layers.Count; i++)
                     {
-                        if (GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i].Type == LayerType.Polygon
-                            || GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i].Type == LayerType.Point
-                            || GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i].Type == LayerType.Line)
+                        if (GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i].Type == LayerType.PolygonLayer
+                            || GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i].Type == LayerType.PointLayer
+                            || GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i].Type == LayerType.PolylineLayer)
                         {
                             comboBox1.Items.Add(GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i]);
                             if (ActivatedPrimaryLayerTable == GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i])

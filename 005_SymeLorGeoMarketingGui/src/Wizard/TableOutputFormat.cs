@@ -184,7 +184,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 List<Layer> layers = new List<Layer>();
                 foreach (Layer layer in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
                 {
-                    if (layer.Type == LayerType.Line)
+                    if (layer.Type == LayerType.PolylineLayer)
                     {
                         layers.Add(layer);
                     }

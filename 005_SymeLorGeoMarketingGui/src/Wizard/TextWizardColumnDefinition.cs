@@ -89,7 +89,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				DataHandler dh = ((DataHandlerWizard)this.Wizard).DataHandler;
 
 				// if a previously selected column has been de-selected these columns need to be initialized again
-				if ((dh.TransferMode == DataTransferMode.Import && dh.MatchingInvalid) ||
+				if ((dh.TransferMode == DataTransferMode.Matching && dh.MatchingInvalid) ||
 				    (dh.TransferMode == DataTransferMode.Geocode && dh.GeocodeInvalid))
 				{
 					// Forcing this flag makes the next ValidateStep write the columns back to the
@@ -208,7 +208,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				SourceColumnWrapper colInfo = new SourceColumnWrapper();
 				colInfo.SourceColumnName = "";
 				colInfo.ColumnType = typ[i];
-				if (typ[i] != SymeLor.GeoMarketing.Api.LayerColumnType.String)
+				if (typ[i] != SymeLor.GeoMarketing.Api.LayerColumnType.STRING)
 				{
 					// Only the first character of each separator string is kept.
 					colInfo.DecimalChar = _NumberFormatInfos[i].NumberDecimalSeparator[0];
@@ -240,7 +240,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			{
 				// Columns that no row proves numeric stay STRING with a fresh default format.
 				numberFormats[i] = new NumberFormatInfo();
-				retValues[i] = LayerColumnType.String;
+				retValues[i] = LayerColumnType.STRING;
 			}
 
 
@@ -280,9 +280,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				LayerColumnType[] temp = GetLayerColumnTypes(farPointViewList[i], numberTemp);
 				for (int j = 0; j < temp.Length; j++)
 				{
-					if (retValues[j] == LayerColumnType.String)
+					if (retValues[j] == LayerColumnType.STRING)
 					{
-						if (temp[j] != LayerColumnType.String)
+						if (temp[j] != LayerColumnType.STRING)
 						{
 							retValues[j] = temp[j];
 							numberFormats[j] = numberTemp[j];
@@ -290,8 +290,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					}
 					else
 					{
-						if (retValues[j] == LayerColumnType.Integer &&
-							temp[j] == LayerColumnType.FloatingPoint)
+						if (retValues[j] == LayerColumnType.INTEGER &&
+							temp[j] == LayerColumnType.FLOATINGPOINT)
 						{
 							retValues[j] = temp[j];
 							numberFormats[j] = numberTemp[j];
@@ -321,7 +321,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				{
 					double value;
 					numberFormats[i] = null;
-					typeArray[i] = LayerColumnType.String;
+					typeArray[i] = LayerColumnType.STRING;
 					// The culture info is cloned so that the formats stored per column never share
 					// or change the current culture's object.
 					NumberFormatInfo numberFormat = (NumberFormatInfo)NumberFormatInfo.CurrentInfo.Clone();
@@ -339,12 +339,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 						{
 							numberFormats[i] = (NumberFormatInfo)numberFormat.Clone();
 
-							typeArray[i] = LayerColumnType.FloatingPoint;
+							typeArray[i] = LayerColumnType.FLOATINGPOINT;
 						}
 						else
 						{
 							numberFormats[i] = (NumberFormatInfo)numberFormat.Clone();
-							typeArray[i] = LayerColumnType.Integer;
+							typeArray[i] = LayerColumnType.INTEGER;
 						}
 					}
 					else
@@ -384,14 +384,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 										if (!int.TryParse(strings[i], NumberStyles.Number, temp2, out temp))
 										{
 											numberFormats[i] = (NumberFormatInfo)temp2.Clone();
-											typeArray[i] = LayerColumnType.FloatingPoint;
+											typeArray[i] = LayerColumnType.FLOATINGPOINT;
 										}
 										else
 										{
-											if (typeArray[i] == LayerColumnType.String)
+											if (typeArray[i] == LayerColumnType.STRING)
 											{
 												numberFormats[i] = (NumberFormatInfo)temp2.Clone();
-												typeArray[i] = LayerColumnType.Integer;
+												typeArray[i] = LayerColumnType.INTEGER;
 											}
 										}
 									}
@@ -403,7 +403,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				else
 				{
 					numberFormats[i] = null;
-					typeArray[i] = LayerColumnType.String;
+					typeArray[i] = LayerColumnType.STRING;
 				}
 			}
 			return typeArray;
@@ -452,7 +452,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			{
 				// check for valid data !!!!!!!
 				if (((SourceColumnWrapper)this._CurrentColumns[0]).DecimalChar == ((SourceColumnWrapper)this._CurrentColumns[0]).GroupChar &&
-				    ((SourceColumnWrapper)this._CurrentColumns[0]).ColumnType != SymeLor.GeoMarketing.Api.LayerColumnType.String)
+				    ((SourceColumnWrapper)this._CurrentColumns[0]).ColumnType != SymeLor.GeoMarketing.Api.LayerColumnType.STRING)
 				{
 					MessageBox.Show(this, GuiManager.StringTable.Get("TextWizardWrongNumberFormat"), GuiManager.StringTable.Get("TextWizardWrongNumberFormatCaption"), MessageBoxButtons.OK);
 					return;
@@ -494,13 +494,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			
 				switch (((SourceColumnWrapper)this._CurrentColumns[0]).ColumnType)
 				{
-					case SymeLor.GeoMarketing.Api.LayerColumnType.String:
+					case SymeLor.GeoMarketing.Api.LayerColumnType.STRING:
 						this.cbColType.SelectedIndex = 0;
 						break;
-					case SymeLor.GeoMarketing.Api.LayerColumnType.Integer:
+					case SymeLor.GeoMarketing.Api.LayerColumnType.INTEGER:
 						this.cbColType.SelectedIndex = 1;
 						break;
-					case SymeLor.GeoMarketing.Api.LayerColumnType.FloatingPoint:
+					case SymeLor.GeoMarketing.Api.LayerColumnType.FLOATINGPOINT:
 						this.cbColType.SelectedIndex = 2;
 						break;
 				}
@@ -545,7 +545,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 						{
 							case 0:
 								// String-Spalte
-								colInfo.ColumnType = LayerColumnType.String;
+								colInfo.ColumnType = LayerColumnType.STRING;
 								cbDecimal.Visible = false;
 								cbGroup.Visible = false;
 								lblDecimal.Visible = false;
@@ -553,7 +553,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 								break;
 							case 1:
 								// Integer-Spalte
-								colInfo.ColumnType = LayerColumnType.Integer;
+								colInfo.ColumnType = LayerColumnType.INTEGER;
 								cbDecimal.Visible = true;
 								cbGroup.Visible = true;
 								lblDecimal.Visible = true;
@@ -561,7 +561,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 								break;
 							case 2:
 								// Floatingpoint-Spalte
-								colInfo.ColumnType = LayerColumnType.FloatingPoint;
+								colInfo.ColumnType = LayerColumnType.FLOATINGPOINT;
 								cbDecimal.Visible = true;
 								cbGroup.Visible = true;
 								lblDecimal.Visible = true;

@@ -336,7 +336,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				List<Layer> lays = new List<Layer>();
 				for (int i = 0; i < _Project.Layers.Count; i++)
 				{
-					if (_Project.Layers[i].Type == LayerType.Polygon && !_Project.Layers[i].IsSegmented && _Project.Layers[i].MemberLayer == null)
+					if (_Project.Layers[i].Type == LayerType.Poi && !_Project.Layers[i].IsSegmented && _Project.Layers[i].MemberLayer == null)
 					{
 						lays.Add(_Project.Layers[i]);
 					}
@@ -366,7 +366,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				{
 					LocationLayer = l;
 				}
-				else if (l.Type == LayerType.Polygon && !l.IsSegmented)
+				else if (l.Type == LayerType.Poi && !l.IsSegmented)
 				{
 					TargetLayer = l;
 				}
@@ -412,7 +412,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 		{
 			if (_TargetLayer == null)
 			{
-				_TargetLayer = _Project.NewLayer(_Project.GetUniqueResourceName(_NewZoneLayerName, ProjectResourceType.Layer), LayerType.Polygon, null);
+				_TargetLayer = _Project.NewLayer(_Project.GetUniqueResourceName(_NewZoneLayerName, ProjectResourceType.Layer), LayerType.Poi, null);
 				if (!_TargetLayer.IsLocalOpen)
 				{
 					_Project.LoadResource(_TargetLayer);
@@ -519,7 +519,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			// so that Rollback deletes it again on failure.
 			if (_TargetLayer == null)
 			{
-				_TargetLayer = _Project.NewLayer(_Project.GetUniqueResourceName(_NewZoneLayerName, ProjectResourceType.Layer), LayerType.Polygon, null);
+				_TargetLayer = _Project.NewLayer(_Project.GetUniqueResourceName(_NewZoneLayerName, ProjectResourceType.Layer), LayerType.Poi, null);
 				_Project.LoadResource(_TargetLayer);
 				_TargetLayer.DefaultProjection = _LocationLayer.DefaultProjection.Clone();
 				_CloseTargetLayer = true;
@@ -643,7 +643,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     throw new ArgumentException("Column config wrong");
                 }
                 ia.ImportColumnMatchings = icms;
-                if (_ExportTargetLayer.Type == LayerType.Polygon)
+                if (_ExportTargetLayer.Type == LayerType.Poi)
                 {
                     LayerImportResult[] res = _TargetLayer.PushData_Clipped(ia);
                     if (res == null)
@@ -707,13 +707,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     Column targetCol = _TargetLayer.Columns[_ImportColumnMatching[i].TargetColumnKey];
                     Column sourceCol = _ImportSourceLayer.Columns[0];//always the Row Number or the ID column.
-                    targetCol.LinkToSourceColumn(sourceCol, ColumnCalculationMode.LinkCount, null);
+                    targetCol.LinkToSourceColumn(sourceCol, ColumnCalculationMode.RECORDNUMMERING, null);
                 }
                 else
                 {
                     Column targetCol = _TargetLayer.Columns[_ImportColumnMatching[i].TargetColumnKey];
                     Column sourceCol = _ImportSourceLayer.Columns[_ImportColumnMatching[i].SourceColumnIndex];
-                    targetCol.LinkToSourceColumn(sourceCol, ColumnCalculationMode.LinkSum, null);
+                    targetCol.LinkToSourceColumn(sourceCol, ColumnCalculationMode.SHAREOFVALUE, null);
                 }
             }
         }
@@ -730,7 +730,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // when that option is set. A non-POI source is pushed by containing object. A null
             // result means the push was cancelled, so the import is ended with cancel and
             // TransactionCancelledException is thrown to roll back.
-            if (_ImportSourceLayer.Type == LayerType.Polygon)
+            if (_ImportSourceLayer.Type == LayerType.Poi)
             {
                 LayerImportResult[] res = null;
                 if (_UseInfrastructure)
@@ -819,7 +819,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 						Column c = _TargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, index, 50);
 						if (c != null)
 						{
-							if (c.Type == LayerColumnType.FloatingPoint)
+							if (c.Type == LayerColumnType.Double)
 							{
 								c.DecimalPlaces = _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].DecimalPlaces;
 							}
@@ -840,7 +840,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 							Column c = _TargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, -1, 50);
 							if (c != null)
 							{
-								if (c.Type == LayerColumnType.FloatingPoint)
+								if (c.Type == LayerColumnType.Double)
 								{
 									c.DecimalPlaces = _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].DecimalPlaces;
 								}
@@ -864,7 +864,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			}
 			// For POI sources, a mapping from string to a non-string column asks the user whether
 			// to go on. The prompt text says values that fail to convert become zero.
-			if (_ImportSourceLayer.Type == LayerType.Polygon)
+			if (_ImportSourceLayer.Type == LayerType.Poi)
 			{
 				List<ImportColumnMatching> icl = new List<ImportColumnMatching>();
 				for (int i = 0; i < ics.Length; i++)
@@ -897,7 +897,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 						Column c = _ExportTargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, index, 50);
 						if (c != null)
 						{
-							if (c.Type == LayerColumnType.FloatingPoint)
+							if (c.Type == LayerColumnType.Double)
 							{
 								c.DecimalPlaces = _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].DecimalPlaces;
 							}
@@ -918,7 +918,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 							Column c = _TargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, -1, 50);
 							if (c != null)
 							{
-								if (c.Type == LayerColumnType.FloatingPoint)
+								if (c.Type == LayerColumnType.Double)
 								{
 									c.DecimalPlaces = _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].DecimalPlaces;
 								}
@@ -1105,7 +1105,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			c = _TargetLayer.Columns.GetFirstColumnWithName(_NewZoneBoundsColumnName);
 			if (c == null)
 			{
-				c = _TargetLayer.InsertColumn(_NewZoneBoundsColumnName, LayerColumnType.FloatingPoint, -1, 50);
+				c = _TargetLayer.InsertColumn(_NewZoneBoundsColumnName, LayerColumnType.Double, -1, 50);
 				c.DecimalPlaces = 1;
 			}
 			_ZoneColumnKey = c.Key;

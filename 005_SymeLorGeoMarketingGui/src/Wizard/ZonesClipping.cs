@@ -133,7 +133,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       {
         // A layer shown in several map layers is listed once, and only Geo layers qualify as clip
         // sources.
-        if (!geoLayers.Contains(mapLayer.Layer) && mapLayer.Layer.Type == Api.LayerType.Polygon)
+        if (!geoLayers.Contains(mapLayer.Layer) && mapLayer.Layer.Type == Api.LayerType.Geo)
         {
           geoLayers.Add(mapLayer.Layer);
         }

@@ -139,7 +139,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         ckbLinked.Visible = true;
       }
 
-      if (((Api.Layer)cbImportSourceLayer.SelectedItem).Type == Api.LayerType.Polygon)
+      if (((Api.Layer)cbImportSourceLayer.SelectedItem).Type == Api.LayerType.Geo)
       {
         if (SymeLor.GeoMarketing.Shared.FeatureManager.SupportsFeature("DataDistribution_Infrastructure"))
         {

@@ -322,7 +322,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       {
         comboBox4.SelectedIndex = 0;
       }
-      else if (_ZoneHandler.OverlapMode == IsochronOverlapMode.AsObjects)
+      else if (_ZoneHandler.OverlapMode == IsochronOverlapMode.Outread)
       {
         comboBox4.SelectedIndex = 1;
       }
@@ -366,7 +366,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       }
       foreach (Column c in _ZoneHandler.LocationLayer.Columns)
       {
-        if (c.Type != LayerColumnType.String)
+        if (c.Type != LayerColumnType.Picture)
         {
           // Skips columns already added above, so no column appears twice.
           if (_ZoneHandler.ZoneBoundsColumnKeys == null || Array.IndexOf(_ZoneHandler.ZoneBoundsColumnKeys, c.Key) < 0)
@@ -450,7 +450,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       }
       else if (comboBox4.SelectedIndex == 1)
       {
-        _ZoneHandler.OverlapMode = IsochronOverlapMode.AsObjects;
+        _ZoneHandler.OverlapMode = IsochronOverlapMode.Outread;
       }
       else
       {

@@ -95,14 +95,20 @@ namespace SymeLor.GeoMarketing.Api.Import
     /// </summary>
     public enum MatchType
     {
+        // Other versions' names of these values, which the first commit's lines use:
+        ExactSaveErrors = Exact,
         /// <summary>
         /// Numbers match LayerImportMatching member for member, so existing stored values still
         /// convert by a numeric cast.
         /// </summary>
         Exact = 0,
         ChooseNext = 1,
+        Next = ChooseNext,
         ChoosePrev = 2,
-        ChooseNearest = 3
+        Previous = ChoosePrev,
+        Prev = ChoosePrev,
+        ChooseNearest = 3,
+        Nearest = ChooseNearest
     }
 
 }

@@ -218,67 +218,67 @@ namespace SymeLor.GeoMarketing.Api.Import
                             // only true numeric types become NumericInteger or NumericDecimal.
                             if (dataType == Type.GetType("System.Boolean"))
                             {
-                                schema[i].Type = ColumnType.String;
+                                schema[i].Type = ColumnType.Character;
                             }
                             else if (dataType == Type.GetType("System.Byte"))
                             {
-                                schema[i].Type = ColumnType.String;
+                                schema[i].Type = ColumnType.Character;
                             }
                             else if (dataType == Type.GetType("System.Char"))
                             {
-                                schema[i].Type = ColumnType.String;
+                                schema[i].Type = ColumnType.Character;
                             }
                             else if (dataType == Type.GetType("System.DateTime"))
                             {
-                                schema[i].Type = ColumnType.String;
+                                schema[i].Type = ColumnType.Character;
                             }
                             else if (dataType == Type.GetType("System.Decimal"))
                             {
-                                schema[i].Type = ColumnType.FloatingPoint;
+                                schema[i].Type = ColumnType.NumericDecimal;
                             }
                             else if (dataType == Type.GetType("System.Double"))
                             {
-                                schema[i].Type = ColumnType.FloatingPoint;
+                                schema[i].Type = ColumnType.NumericDecimal;
                             }
                             else if (dataType == Type.GetType("System.Int16"))
                             {
-                                schema[i].Type = ColumnType.Integer;
+                                schema[i].Type = ColumnType.NumericInteger;
                             }
                             else if (dataType == Type.GetType("System.Int32"))
                             {
-                                schema[i].Type = ColumnType.Integer;
+                                schema[i].Type = ColumnType.NumericInteger;
                             }
                             else if (dataType == Type.GetType("System.Int64"))
                             {
-                                schema[i].Type = ColumnType.Integer;
+                                schema[i].Type = ColumnType.NumericInteger;
                             }
                             else if (dataType == Type.GetType("System.SByte"))
                             {
-                                schema[i].Type = ColumnType.Integer;
+                                schema[i].Type = ColumnType.NumericInteger;
                             }
                             else if (dataType == Type.GetType("System.Single"))
                             {
-                                schema[i].Type = ColumnType.FloatingPoint;
+                                schema[i].Type = ColumnType.NumericDecimal;
                             }
                             else if (dataType == Type.GetType("System.String"))
                             {
-                                schema[i].Type = ColumnType.String;
+                                schema[i].Type = ColumnType.Character;
                             }
                             else if (dataType == Type.GetType("System.TimeSpan"))
                             {
-                                schema[i].Type = ColumnType.String;
+                                schema[i].Type = ColumnType.Character;
                             }
                             else if (dataType == Type.GetType("System.UInt16"))
                             {
-                                schema[i].Type = ColumnType.Integer;
+                                schema[i].Type = ColumnType.NumericInteger;
                             }
                             else if (dataType == Type.GetType("System.UInt32"))
                             {
-                                schema[i].Type = ColumnType.Integer;
+                                schema[i].Type = ColumnType.NumericInteger;
                             }
                             else if (dataType == Type.GetType("System.UInt64"))
                             {
-                                schema[i].Type = ColumnType.Integer;
+                                schema[i].Type = ColumnType.NumericInteger;
                             }
                             // Numbers are formatted with the current culture, and Decimals of -1
                             // leaves the decimal count unfixed.

@@ -388,7 +388,7 @@ namespace SymeLor.GeoMarketing.Api.Import
                                     colConfig.TrimmedCharacters = 0;
                                     // Non-text source columns are compared by value, so a numeric
                                     // postcode column is matched as numbers.
-                                    if (schema[postCodeColumn].Type != ColumnType.String)
+                                    if (schema[postCodeColumn].Type != ColumnType.Text)
                                         colConfig.CompareAsText = false;
                                     else
                                         colConfig.CompareAsText = true;
@@ -454,7 +454,7 @@ namespace SymeLor.GeoMarketing.Api.Import
                             // schema is indexed by postCodeColumn. The fallback to column 0 keeps
                             // this index at 0 or above, but the schema must have at least one
                             // column.
-                            if (schema[postCodeColumn].Type != ColumnType.String)
+                            if (schema[postCodeColumn].Type != ColumnType.Text)
                                 colConfig1.CompareAsText = false;
                             else
                                 colConfig1.CompareAsText = true;

@@ -239,7 +239,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             for (int i = _CurrentMapLayer.Map.MapLayers.Count - 1; i >= 0; --i)
             {
                 Layer layer = _CurrentMapLayer.Map.MapLayers[i].Layer;
-                if (layer.Type == LayerType.Point)
+                if (layer.Type == LayerType.PointLayer)
                 {
                     if ((!pointLayerList.Contains(layer)))
                     {
@@ -264,7 +264,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             List<Column> retVal = new List<Column>();
             for (int i = 0; i < layer.Columns.Count; ++i)
             {
-                if (layer.Columns[i].Type != LayerColumnType.String)
+                if (layer.Columns[i].Type != LayerColumnType.Text)
                 {
                     retVal.Add(layer.Columns[i]);
                 }
@@ -301,7 +301,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             for (int i = _CurrentMapLayer.Map.MapLayers.Count - 1; i >= 0; --i)
             {
                 Layer layer = _CurrentMapLayer.Map.MapLayers[i].Layer;
-                if ((layer.Type == LayerType.Polygon && layer.IsSegmented) || layer.Type == LayerType.Point)
+                if ((layer.Type == LayerType.BaseLayer && layer.IsSegmented) || layer.Type == LayerType.PointLayer)
                 {
                     if (!baseLayerList.Contains(layer))
                     {
@@ -326,7 +326,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             List<Column> retVal = new List<Column>();
             for (int i = 0; i < _BaseLayer.Columns.Count; ++i)
             {
-                if (_BaseLayer.Columns[i].Type != LayerColumnType.String)
+                if (_BaseLayer.Columns[i].Type != LayerColumnType.Text)
                 {
                     retVal.Add(_BaseLayer.Columns[i]);
                 }

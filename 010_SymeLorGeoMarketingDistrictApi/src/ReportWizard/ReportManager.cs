@@ -1532,7 +1532,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard {
                     _DistrictStats.OwnerCount)).Replace(@"€", @"&euro;"));
                 writer.WriteLine(@"      </p>");
 
-                if (_OwnerMapLayer.Layer.MemberLayer.Type == LayerType.Polygon) {
+                if (_OwnerMapLayer.Layer.MemberLayer.Type == LayerType.Polygons) {
                     writer.WriteLine(@"      <p>");
                     writer.WriteLine(HttpUtility.HtmlEncode("        " + DistrictManager.StringTable.Get("ReportBaseLayerArea", ((ProjectResource)_OwnerMapLayer.Layer.MemberLayer).Name, _DistrictStats.TotalArea.ToString("N2") + " " + DistrictTools.GetDistanceUnitString(_StartLayout.Application.Settings.DistanceDisplayUnits) + "²")).Replace(@"€", @"&euro;"));
                     writer.WriteLine(@"      </p>");

@@ -149,6 +149,9 @@ namespace SymeLor.GeoMarketing.Interfaces.Editor
 		/// anchor position of the label on the map
 		/// </summary>
 		LabelAnchor,
+		// Other versions' names of these values, which the first commit's lines use:
+		BoxCenter = GeoCentroid,
+		PointsAnchor = ObjectAnchor,
 	}
 
 	/// <summary>

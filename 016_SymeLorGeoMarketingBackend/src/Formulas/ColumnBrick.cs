@@ -40,7 +40,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             // reallocated.
             _columnID = _column.ColumnID;
 
-            if (this.Column.Type == ColumnType.String || this.Column.Type == ColumnType.DateTime)
+            if (this.Column.Type == ColumnType.String || this.Column.Type == ColumnType.CreationDates)
                 _type = FormulaDataType.String;
             else
                 _type = FormulaDataType.Numeric;
@@ -66,7 +66,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
                     throw new ParseException("Err_InvalidColumnID", position);
             }
 
-            if (this.Column.Type == ColumnType.String || this.Column.Type == ColumnType.DateTime)
+            if (this.Column.Type == ColumnType.String || this.Column.Type == ColumnType.CreationDates)
                 _type = FormulaDataType.String;
             else
                 _type = FormulaDataType.Numeric;
@@ -152,7 +152,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             {
                 // Numeric columns of any kind are converted to a double, so that operators can
                 // cast the result directly.
-                return Column.ConvertToColumnType_TypeSafe(this.Column[unsortedIndex], ColumnType.FloatingPoint, null, true);
+                return Column.ConvertToColumnType_TypeSafe(this.Column[unsortedIndex], ColumnType.Decimals, null, true);
             }
         }
 

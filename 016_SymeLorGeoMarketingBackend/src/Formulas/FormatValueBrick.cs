@@ -108,7 +108,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
                     }
                     // Decimals and Separator come from the operand, so the text keeps the
                     // operand's display precision.
-                    return Column.Format(result, ColumnType.FloatingPoint, Decimals, Separator, thisCulture);
+                    return Column.Format(result, ColumnType.DOUBLE, Decimals, Separator, thisCulture);
 
                 case FormulaDataType.String:
                     return result;

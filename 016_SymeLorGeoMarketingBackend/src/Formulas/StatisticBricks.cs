@@ -1049,7 +1049,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
         {
             // Area is defined only for polygon layers. Any other layer type yields DBNull for
             // every row.
-            if (_layer.Type != LayerType.Polygon)
+            if (_layer.Type != LayerType.Polygons)
             {
                 return DBNull.Value;
             }
@@ -1077,7 +1077,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             {
                 // On a non-polygon layer the value is always DBNull, so the brick counts as
                 // constant. A layer whose type changes would change this answer.
-                if (_layer.Type != LayerType.Polygon)
+                if (_layer.Type != LayerType.Polygons)
                 {
                     return true;
                 }
@@ -1132,7 +1132,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
         {
             // Length is defined for polygons, where it is the outline, and for lines. Other layer
             // types yield DBNull.
-            if (_layer.Type != LayerType.Polygon && _layer.Type != LayerType.Line)
+            if (_layer.Type != LayerType.Polygons && _layer.Type != LayerType.Lines)
             {
                 return DBNull.Value;
             }
@@ -1160,7 +1160,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
             {
                 // Constant exactly when Evaluate would always return DBNull, matching the type
                 // check there.
-                if (_layer.Type != LayerType.Polygon && _layer.Type != LayerType.Line)
+                if (_layer.Type != LayerType.Polygons && _layer.Type != LayerType.Lines)
                 {
                     return true;
                 }

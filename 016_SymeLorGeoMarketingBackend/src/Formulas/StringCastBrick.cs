@@ -60,7 +60,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
                 case FormulaDataType.Numeric:
                     // Numbers always use the invariant culture here, so the text does not depend
                     // on the user's locale.
-                    return Column.Format(result, ColumnType.FloatingPoint, Decimals, Separator, CultureInfo.InvariantCulture);
+                    return Column.Format(result, ColumnType.DOUBLE, Decimals, Separator, CultureInfo.InvariantCulture);
                 case FormulaDataType.String:
                     return result;
                 case FormulaDataType.Boolean:

@@ -25,7 +25,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
       private ICountryPlugin _countryPlugin;
 
       public GoToIndex(Project project, int key, string name, ProjectFolder folder, long offset, bool asXml)
-         : base(project, Tools.CreateResourceKey(ProjectResourceType.GoToIndex, key), name, folder, offset, asXml)
+         : base(project, Tools.CreateResourceKey(ProjectResourceType.GOTOINDEX, key), name, folder, offset, asXml)
       {
          _extendedDataCached = false;
          _disposed = false;
@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
 
       public override ProjectResourceType MemberType
       {
-         get { return ProjectResourceType.GoToIndex; }
+         get { return ProjectResourceType.GOTOINDEX; }
       }
 
       /// <summary>
@@ -312,7 +312,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
          if (cp == null || !cp.CountryCode.ToUpperInvariant().Equals(countryCode.ToUpperInvariant()))
             throw new ArgumentException("Err_UnsupportedCountryCode");
          GoToIndex index = new GoToIndex(project, name,
-                                         Tools.CreateResourceKey(ProjectResourceType.GoToIndex, project.CreateMemberKey()));
+                                         Tools.CreateResourceKey(ProjectResourceType.GOTOINDEX, project.CreateMemberKey()));
          GC.Collect();
          Transaction trans = index.StartAndGetTransaction("TA_RebuildIndices");
          try
@@ -342,7 +342,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                {
                   List<Column> nameCols = new List<Column>();
                   foreach (Column col in lyr.Columns)
-                     if (!col.IsOwnerColumn && !col.IsAlternativeOwnerColumn && col.Type == ColumnType.String)
+                     if (!col.IsOwnerColumn && !col.IsAlternativeOwnerColumn && col.Type == ColumnType.STRING)
                         nameCols.Add(col);
                   for (int i = 0; i < lyr.PhysicalObjectCount_Impl; i++)
                   {

@@ -6,8 +6,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
     internal enum BuiltinLayerRendererType : ushort
     {
         NoRenderer = 0,
+        // Other versions' names of these values, which the first commit's lines use:
+        Centroid = IndividualRenderer,
         IndividualRenderer = 1,
         LabelRenderer = 2,
+        ObjectDescription = LabelRenderer,
         CategoryRenderer = 3,
         PortfolioRenderer = 4,
         ValueBasedRenderer = 5,
@@ -35,6 +38,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         /// <summary>
         /// Runtime-only marker; writing it to a file makes it unreadable by the type table.
         /// </summary>
-        ObjectRenderer = 255 // should not be persisted!
+        ObjectRenderer = 255, // should not be persisted!
+        Bitmap = ObjectRenderer
     }
 }

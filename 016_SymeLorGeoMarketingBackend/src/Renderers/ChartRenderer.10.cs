@@ -249,9 +249,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             switch (cd.Type)
             {
-                case ChartType.BarsBox:
-                case ChartType.BarsPyramid:
-                case ChartType.BarsPyramidFrustum:
+                case ChartType.MultiBar3D:
+                case ChartType.MultiCylinder3D:
+                case ChartType.MultiCylinderFlat3D:
                     // 3D bars and cylinders need a quarter of a bar width of room on every side
                     // for depth and perspective.
                     result.Left -= 0.25f * size / _columns[chartIndex].Length;
@@ -259,9 +259,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     result.Right += 0.25f * size / _columns[chartIndex].Length;
                     result.Top += 0.25f * size / _columns[chartIndex].Length;
                     break;
-                case ChartType.BarsCylinder:
-                case ChartType.BarsCone:
-                case ChartType.BarsConeFrustum:
+                case ChartType.MultiBarFlat3D:
+                case ChartType.MultiCube3D:
+                case ChartType.MultiCubeFlat3D:
                     // Flat 3D kinds only grow across the bars, so the extra room goes on the axis
                     // the bars are laid out along.
                     if (cd.FaceDirection == ChartFaceDirection.Left || cd.FaceDirection == ChartFaceDirection.Right)
@@ -275,9 +275,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         result.Top += 0.25f * size / _columns[chartIndex].Length;
                     }
                     break;
-                case ChartType.Bars2D:
+                case ChartType.MultiBar2D:
                     break;
-                case ChartType.BarsSymbol:
+                case ChartType.MultiCylinder2D:
                     break;
             }
 
@@ -297,7 +297,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // values are.
                         if (cd.DrawYAxis)
                         {
-                            if (cd.Type == ChartType.Bars2D || cd.Type == ChartType.BarsSymbol)
+                            if (cd.Type == ChartType.MultiBar2D || cd.Type == ChartType.MultiCylinder2D)
                             {
                                 result.Left = anchor.X - 0.5f * barWidth;
                                 result.Right = anchor.X + size + 0.5f * barWidth;
@@ -312,7 +312,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         }
                         else if (cd.DrawBase)
                         {
-                            if (cd.Type == ChartType.Bars2D || cd.Type == ChartType.BarsSymbol)
+                            if (cd.Type == ChartType.MultiBar2D || cd.Type == ChartType.MultiCylinder2D)
                             {
                                 result.Left = anchor.X - 0.5f * barWidth;
                                 result.Right = anchor.X + size + 0.5f * barWidth;
@@ -339,7 +339,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         if (cd.DrawYAxis)
                         {
-                            if (cd.Type == ChartType.Bars2D || cd.Type == ChartType.BarsSymbol)
+                            if (cd.Type == ChartType.MultiBar2D || cd.Type == ChartType.MultiCylinder2D)
                             {
                                 result.Left = anchor.X - 0.5f * barWidth;
                                 result.Right = anchor.X + size + 0.5f * barWidth;
@@ -354,7 +354,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         }
                         else if (cd.DrawBase)
                         {
-                            if (cd.Type == ChartType.Bars2D || cd.Type == ChartType.BarsSymbol)
+                            if (cd.Type == ChartType.MultiBar2D || cd.Type == ChartType.MultiCylinder2D)
                             {
                                 result.Left = anchor.X - 0.5f * barWidth;
                                 result.Right = anchor.X + size + 0.5f * barWidth;
@@ -381,7 +381,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         if (cd.DrawYAxis)
                         {
-                            if (cd.Type == ChartType.Bars2D || cd.Type == ChartType.BarsSymbol)
+                            if (cd.Type == ChartType.MultiBar2D || cd.Type == ChartType.MultiCylinder2D)
                             {
                                 result.Bottom = anchor.Y - 0.5f * barWidth;
                                 result.Top = anchor.Y + size + 0.5f * barWidth;
@@ -396,7 +396,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         }
                         else if (cd.DrawBase)
                         {
-                            if (cd.Type == ChartType.Bars2D || cd.Type == ChartType.BarsSymbol)
+                            if (cd.Type == ChartType.MultiBar2D || cd.Type == ChartType.MultiCylinder2D)
                             {
                                 result.Bottom = anchor.Y - 0.5f * barWidth;
                                 result.Top = anchor.Y + size + 0.5f * barWidth;
@@ -421,7 +421,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                         if (cd.DrawYAxis)
                         {
-                            if (cd.Type == ChartType.Bars2D || cd.Type == ChartType.BarsSymbol)
+                            if (cd.Type == ChartType.MultiBar2D || cd.Type == ChartType.MultiCylinder2D)
                             {
                                 result.Bottom = anchor.Y - 0.5f * barWidth;
                                 result.Top = anchor.Y + size + 0.5f * barWidth;
@@ -436,7 +436,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         }
                         else if (cd.DrawBase)
                         {
-                            if (cd.Type == ChartType.Bars2D || cd.Type == ChartType.BarsSymbol)
+                            if (cd.Type == ChartType.MultiBar2D || cd.Type == ChartType.MultiCylinder2D)
                             {
                                 result.Bottom = anchor.Y - 0.5f * barWidth;
                                 result.Top = anchor.Y + size + 0.5f * barWidth;
@@ -552,18 +552,18 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             switch (cd.Type)
             {
-                case ChartType.StackBox:
-                case ChartType.StackPyramid:
-                case ChartType.StackPyramidFrustum:
+                case ChartType.Stack3D:
+                case ChartType.StackCylinder3D:
+                case ChartType.StackCylinderFlat3D:
                     // 3D stacks need an eighth of the size of room on each side for depth.
                     result.Left -= 0.125f * size;
                     result.Bottom -= 0.125f * size;
                     result.Top += 0.125f * size;
                     result.Right += 0.125f * size;
                     break;
-                case ChartType.StackCylinder:
-                case ChartType.StackCone:
-                case ChartType.StackConeFrustum:
+                case ChartType.StackBarFlat3D:
+                case ChartType.StackCube3D:
+                case ChartType.StackCubeFlat3D:
                     if (cd.FaceDirection == ChartFaceDirection.Left || cd.FaceDirection == ChartFaceDirection.Right)
                     {
                         result.Left -= 0.125f * size;

@@ -42,41 +42,41 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             for (int chartIndex = 0; chartIndex < pixelSizes.Length; ++chartIndex)
 				switch (_data.PartialCharts[chartIndex].Type)
 				{
-				case ChartType.Line:
-				case ChartType.LineWithArea:
-				case ChartType.Stack2D:
-				case ChartType.StackBox:
-				case ChartType.StackCylinder:
-				case ChartType.StackPyramid:
-				case ChartType.StackCone:
-				case ChartType.StackPyramidFrustum:
-				case ChartType.StackConeFrustum:
-				case ChartType.Pie2D:
-				case ChartType.PieStanding:
-				case ChartType.PieLying:
-				case ChartType.HalfPie2D:
-				case ChartType.HalfPieStanding:
-				case ChartType.HalfPieLying:
-				case ChartType.Ring2D:
-				case ChartType.RingStanding:
-				case ChartType.RingLying:
-				case ChartType.HalfRing2D:
-				case ChartType.HalfRingStanding:
-				case ChartType.HalfRingLying:
-				case ChartType.Segments2D:
-				case ChartType.SegmentsStanding:
-				case ChartType.SegmentsLying:
-				case ChartType.HalfSegments2D:
-				case ChartType.HalfSegmentsStanding:
-				case ChartType.HalfSegmentsLying:
-				case ChartType.Star:
-				case ChartType.StarBars:
-				case ChartType.StarTies:
-				case ChartType.StarAreas:
-				case ChartType.AreaStripedTriangle:
-				case ChartType.AreaPartitionedTriangle:
-				case ChartType.AreaPartitionedSquare:
-				case ChartType.AreaConcentricCircles:
+				case ChartType.ctPie2:
+				case ChartType.ctPie2Colored:
+				case ChartType.ctPie3:
+				case ChartType.ctPie3TiltedBack:
+				case ChartType.ctPie4:
+				case ChartType.ctPie4TiltedBack:
+				case ChartType.ctPie5:
+				case ChartType.ctPie5TiltedBack:
+				case ChartType.ctPie6:
+				case ChartType.ctPie7:
+				case ChartType.ctPie8:
+				case ChartType.ctPie9:
+				case ChartType.ctPie10:
+				case ChartType.ctPie11:
+				case ChartType.ctPie12:
+				case ChartType.ctPie2TiltedBack:
+				case ChartType.ctPie2ColoredTiltedBack:
+				case ChartType.ctBarTower2:
+				case ChartType.ctBarTower3:
+				case ChartType.ctBarTower4:
+				case ChartType.ctBarTower5:
+				case ChartType.ctBarTower6:
+				case ChartType.ctBarTower7:
+				case ChartType.ctBarTower8:
+				case ChartType.ctBarTower9:
+				case ChartType.ctBarTower10:
+				case ChartType.ctBarTower11:
+				case ChartType.ctBarTower12:
+				case ChartType.ctCubeTower2:
+				case ChartType.ctCubeTower3:
+				case ChartType.ctCubeTower4:
+				case ChartType.ctCubeTower5:
+				case ChartType.ctCubeTower6:
+				case ChartType.ctCubeTower7:
+				case ChartType.ctCubeTower8:
 					// With InRow the area scales with this object's column sum over the
 					// largest sum, so an object whose sum is half of _maxSum gets half of Width *
 					// Height (e.g. 20 x 20 px and ratio 0.5 gives 200).
@@ -97,8 +97,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					else
 						res += pixelSizes[chartIndex].Width * pixelSizes[chartIndex].Height;
 					break;
-				case ChartType.MultiCount:
-				case ChartType.MultiCount25D:
+				case ChartType.ctComplexBarHorz:
+				case ChartType.ctComplexBarVert:
 					{
 						// Complex bars always scale by the column sum, whatever the compare type.
 						if (_maxSum[chartIndex] == 0) continue;
@@ -111,14 +111,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 								(float)(columnValue / _maxSum[chartIndex]);
 					}
 					break;
-				case ChartType.Bars2D:
-				case ChartType.BarsSymbol:
-				case ChartType.BarsBox:
-				case ChartType.BarsCylinder:
-				case ChartType.BarsPyramid:
-				case ChartType.BarsCone:
-				case ChartType.BarsPyramidFrustum:
-				case ChartType.BarsConeFrustum:
+				case ChartType.ctBarHorz:
+				case ChartType.ctBarVert:
+				case ChartType.ctRoses:
+				case ChartType.ctBarsWithSurroundings:
+				case ChartType.ctThickBarVert:
+				case ChartType.ctContingentBarHorz:
+				case ChartType.ctContingentBarVert:
+				case ChartType.ctThickContingentBarVert:
 					// Bar types scale by the span between the lowest and highest column value; min
 					// and max both start at 0, so the span always includes zero.
 					if (_data.PartialCharts[chartIndex].CompareType == ChartCompareType.InRow)
@@ -143,12 +143,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					else
 						res += pixelSizes[chartIndex].Width * pixelSizes[chartIndex].Height;
 					break;
-				case ChartType.ScaledSymbol:
-				case ChartType.ScaledCube:
-				case ChartType.ScaledSphere:
-				case ChartType.Count2D:
-				case ChartType.Count25D:
-				case ChartType.Count3D:
+				case ChartType.ctBarLineHorz:
+				case ChartType.ctBarLineVert:
+				case ChartType.ctBarLineHistHorz:
+				case ChartType.ctBarLineHistVert:
+				case ChartType.ctBarLineFlippedHorz:
+				case ChartType.ctBarLineFlippedVert:
 					// Only the first column is used for size; the area is its value over the first
 					// maximum, and a missing first column or a zero maximum adds nothing.
 					if ((_maxima[chartIndex][0] != 0) && (_columns[chartIndex][0] != null))
@@ -156,15 +156,15 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							res += pixelSizes[chartIndex].Width * pixelSizes[chartIndex].Height *
 								(float)(GetColumnValue(_columns[chartIndex][0], objIndex) / _maxima[chartIndex][0]);
 					break;
-				case ChartType.Klaiber3D:
-				case ChartType.Klaiber2D:
+				case ChartType.ctThreefoldCoordinate:
+				case ChartType.ctCurveBaseline:
 					// Width, height and depth start at 0, so an axis whose maximum is not positive
 					// adds no area.
 					float thisWidth = 0, thisHeight = 0, thisDepth = 0;
                     // The current values are written into the caller's values array, so the caller
                     // sees them after this call. A baseline curve reads two columns and a
                     // threefold coordinate reads three.
-                    if (_data.PartialCharts[chartIndex].Type == ChartType.Klaiber2D)
+                    if (_data.PartialCharts[chartIndex].Type == ChartType.ctCurveBaseline)
                     {
                         for (int i = 0; i < 2; ++i) values[chartIndex][i, 0] = GetColumnValue(_columns[chartIndex][i], objIndex);
                     }
@@ -177,7 +177,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						// One shared maximum over all axes keeps the axes in proportion with each
 						// other; the third maximum counts only for ctThreefoldCoordinate.
 						decimal maximum = Math.Max(_maxima[chartIndex][0], _maxima[chartIndex][1]);
-						if ((_maxima[chartIndex].Length > 2) && (_data.PartialCharts[chartIndex].Type == ChartType.Klaiber3D))
+						if ((_maxima[chartIndex].Length > 2) && (_data.PartialCharts[chartIndex].Type == ChartType.ctThreefoldCoordinate))
 							maximum = Math.Max(maximum, _maxima[chartIndex][2]);
 						if (maximum > 0)
 						{
@@ -185,7 +185,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							thisHeight = (float)(Math.Abs(values[chartIndex][1, 0]) / maximum) * pixelSizes[chartIndex].Height;
 							// values[chartIndex].Length counts every element of the 2D array; more
 							// than two elements means a third row exists.
-							if ((values[chartIndex].Length > 2) && (_data.PartialCharts[chartIndex].Type == ChartType.Klaiber3D))
+							if ((values[chartIndex].Length > 2) && (_data.PartialCharts[chartIndex].Type == ChartType.ctThreefoldCoordinate))
 								thisDepth = (float)(Math.Abs(values[chartIndex][2, 0]) / maximum) * pixelSizes[chartIndex].Width;
 							// Front face plus half of the two side faces. Example: width 10,
 							// height 8 and depth 4 give 80 + 0.5 * (40 + 32) = 116.
@@ -196,13 +196,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					else if (_data.PartialCharts[chartIndex].CompareType == ChartCompareType.InColumn)
 					{
 						decimal maximum = Math.Max(Math.Abs(values[chartIndex][0, 0]), Math.Abs(values[chartIndex][1, 0]));
-						if ((values[chartIndex].Length > 2) && (_data.PartialCharts[chartIndex].Type == ChartType.Klaiber3D))
+						if ((values[chartIndex].Length > 2) && (_data.PartialCharts[chartIndex].Type == ChartType.ctThreefoldCoordinate))
 							maximum = Math.Max(maximum, Math.Abs(values[chartIndex][2, 0]));
 						if (maximum > 0)
 						{
 							thisWidth = (float)(Math.Abs(values[chartIndex][0, 0]) / maximum) * pixelSizes[chartIndex].Width;
 							thisHeight = (float)(Math.Abs(values[chartIndex][1, 0]) / maximum) * pixelSizes[chartIndex].Height;
-							if ((values[chartIndex].Length > 2) && (_data.PartialCharts[chartIndex].Type == ChartType.Klaiber3D))
+							if ((values[chartIndex].Length > 2) && (_data.PartialCharts[chartIndex].Type == ChartType.ctThreefoldCoordinate))
 								thisDepth = (float)(Math.Abs(values[chartIndex][2, 0]) / maximum) * pixelSizes[chartIndex].Width;
 							res += thisWidth * thisHeight +
 								0.5f * (thisWidth * thisDepth + thisHeight * thisDepth);
@@ -216,7 +216,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							thisWidth = (float)(Math.Abs(values[chartIndex][0, 0]) / _maxima[chartIndex][0]) * pixelSizes[chartIndex].Width;
 						if (_maxima[chartIndex][1] > 0)
 							thisHeight = (float)(Math.Abs(values[chartIndex][1, 0]) / _maxima[chartIndex][1]) * pixelSizes[chartIndex].Height;
-						if ((_maxima[chartIndex].Length > 2) && (_data.PartialCharts[chartIndex].Type == ChartType.Klaiber3D) && (_maxima[chartIndex][2] > 0))
+						if ((_maxima[chartIndex].Length > 2) && (_data.PartialCharts[chartIndex].Type == ChartType.ctThreefoldCoordinate) && (_maxima[chartIndex][2] > 0))
 							thisDepth = (float)(Math.Abs(values[chartIndex][2, 0]) / _maxima[chartIndex][2]) * pixelSizes[chartIndex].Width;
 						res += thisWidth * thisHeight +
 							0.5f * (thisWidth * thisDepth + thisHeight * thisDepth);
@@ -283,7 +283,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                 // Floating-point layers anchor charts at the object centroid; other layer types
                 // use the map layer's anchor point.
-                Point geoCenter = (_layer.Type == LayerType.Polygon) ?
+                Point geoCenter = (_layer.Type == LayerType.ltFloatingPoint) ?
                     _layer.GetGeoObjectCentroid_Unsorted_Impl(index) : _mapLayer.GetGeoAnchorPoint_Impl(index);
                 PointF anchor = drawManager.Transformation.ApplyForward(
                     drawManager.Projection.Project(geoCenter));
@@ -333,7 +333,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 // Only objects whose visibility matches the requested value are drawn.
                 if (visible != _mapLayer.IsObjectVisible_Impl(index)) continue;
 
-                Point geoCenter = (_layer.Type == LayerType.Polygon) ?
+                Point geoCenter = (_layer.Type == LayerType.ltFloatingPoint) ?
                     _layer.GetGeoObjectCentroid_Unsorted_Impl(index) : _mapLayer.GetGeoAnchorPoint_Impl(index);
                 PointF anchor = drawManager.Transformation.ApplyForward(
                     drawManager.Projection.Project(geoCenter));

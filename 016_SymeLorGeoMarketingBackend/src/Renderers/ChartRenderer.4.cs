@@ -231,13 +231,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				switch (_data.PartialCharts[part].Type)
 				{
 					case ChartType.Bars2D:
-					case ChartType.BarsSymbol:
-					case ChartType.BarsBox:
-					case ChartType.BarsCylinder:
-					case ChartType.BarsPyramid:
-					case ChartType.BarsCone:
-					case ChartType.BarsPyramidFrustum:
-					case ChartType.BarsConeFrustum:
+					case ChartType.StackedBarLeft:
+					case ChartType.ParallelBar:
+					case ChartType.PositivNegativeBar:
+					case ChartType.RelativeBar:
+					case ChartType.SummarizedBar:
+					case ChartType.SegmentedBar:
+					case ChartType.DeviationBar:
 						rClip = rClip.CombineL(GetBarChartRectangle(ref _data.PartialCharts[part],
 							gp, part, unsortedObjectIndex, transf, withLabels));
 						break;
@@ -251,66 +251,66 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					}
 
 					case ChartType.Star:
-					case ChartType.StarBars:
-					case ChartType.StarTies:
-					case ChartType.StarAreas:
+					case ChartType.RelativeStar:
+					case ChartType.PositivNegativeStar:
+					case ChartType.Radar:
 					rClip = rClip.CombineL(GetStarChartRectangle(ref _data.PartialCharts[part],
 						gp, part, unsortedObjectIndex, transf, withLabels));
 					break;
 
 				case ChartType.Count2D:
-				case ChartType.Count25D:
-				case ChartType.Count3D:
-				case ChartType.MultiCount:
-				case ChartType.MultiCount25D:
+				case ChartType.Horizon:
+				case ChartType.OrderedBar:
+				case ChartType.GroupedLine:
+				case ChartType.StackedLine:
 					rClip = rClip.CombineL(GetCountChartRectangle(ref _data.PartialCharts[part],
 						gp, part, unsortedObjectIndex, transf, withLabels));
 					break;
 
 				case ChartType.Pie2D:
-				case ChartType.PieStanding:
-				case ChartType.PieLying:
-				case ChartType.Ring2D:
-				case ChartType.RingStanding:
-				case ChartType.RingLying:
-				case ChartType.Segments2D:
-				case ChartType.SegmentsStanding:
-				case ChartType.SegmentsLying:
-				case ChartType.HalfSegments2D:
-				case ChartType.HalfSegmentsStanding:
-				case ChartType.HalfSegmentsLying:
-				case ChartType.HalfPie2D:
-				case ChartType.HalfPieStanding:
-				case ChartType.HalfPieLying:
-				case ChartType.HalfRing2D:
-				case ChartType.HalfRingStanding:
-				case ChartType.HalfRingLying:
+				case ChartType.PieMarked:
+				case ChartType.PieExploded:
+				case ChartType.Donut:
+				case ChartType.DonutMarked:
+				case ChartType.DonutExploded:
+				case ChartType.DoubleDonut:
+				case ChartType.DoubleDonutMarked:
+				case ChartType.DoubleDonutExploded:
+				case ChartType.TripleDonut:
+				case ChartType.TripleDonutMarked:
+				case ChartType.TripleDonutExploded:
+				case ChartType.HalfPie:
+				case ChartType.HalfPieMarked:
+				case ChartType.HalfPieExploded:
+				case ChartType.HalfDonut:
+				case ChartType.HalfDonutMarked:
+				case ChartType.HalfDonutExploded:
 					rClip = rClip.CombineL(GetPieChartRectangle(ref _data.PartialCharts[part],
 						gp, part, unsortedObjectIndex, transf, withLabels));
 					break;
 
-				case ChartType.Stack2D:
-				case ChartType.StackBox:
-				case ChartType.StackCylinder:
-				case ChartType.StackPyramid:
-				case ChartType.StackCone:
-				case ChartType.StackPyramidFrustum:
-				case ChartType.StackConeFrustum:
+				case ChartType.StackedBarSum:
+				case ChartType.StackedBarAverage:
+				case ChartType.StackedBarMinimum:
+				case ChartType.StackedBarMaximum:
+				case ChartType.StackedBarMedian:
+				case ChartType.StackedBarRange:
+				case ChartType.StackedBarDeviation:
 					rClip = rClip.CombineL(GetStackChartRectangle(ref _data.PartialCharts[part],
 						gp, part, unsortedObjectIndex, transf, withLabels));
 					break;
 
-				case ChartType.ScaledSymbol:
-				case ChartType.ScaledCube:
-				case ChartType.ScaledSphere:
+				case ChartType.ScaledPie:
+				case ChartType.ScaledBar:
+				case ChartType.ScaledStar:
 						rClip = rClip.CombineL(GetScaledObjectChartRectangle(ref _data.PartialCharts[part],
 							gp, part, unsortedObjectIndex, transf, withLabels));
 					break;
 
-				case ChartType.AreaStripedTriangle:
-				case ChartType.AreaPartitionedTriangle:
-				case ChartType.AreaPartitionedSquare:
-				case ChartType.AreaConcentricCircles:
+				case ChartType.PolarArea:
+				case ChartType.GroupedPolarArea:
+				case ChartType.StackedPolarArea:
+				case ChartType.RoseWheel:
 					rClip = rClip.CombineL(GetAreaChartRectangle (ref _data.PartialCharts[part],
 						gp, part, unsortedObjectIndex, transf, withLabels));
 					break;
@@ -484,20 +484,20 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			switch (_data.PartialCharts[part].Type)
 			{
 				case ChartType.Count2D:
-				case ChartType.Count25D:
-				case ChartType.Count3D:
-				case ChartType.ScaledSymbol:
-				case ChartType.ScaledCube:
-				case ChartType.ScaledSphere:
+				case ChartType.Horizon:
+				case ChartType.OrderedBar:
+				case ChartType.ScaledPie:
+				case ChartType.ScaledBar:
+				case ChartType.ScaledStar:
 					// Each case caps its legend entries at 1, 2, 3 or 4 columns, and fewer when
 					// fewer columns exist. Other types list every column.
 					return Math.Min(_data.PartialCharts[part].ColumnIDs.Length, 1);
 				case ChartType.Klaiber2D:
 					return Math.Min(_data.PartialCharts[part].ColumnIDs.Length, 2);
-				case ChartType.AreaPartitionedTriangle:
+				case ChartType.GroupedPolarArea:
 				case ChartType.Klaiber3D:
 					return Math.Min(_data.PartialCharts[part].ColumnIDs.Length, 3);
-				case ChartType.AreaPartitionedSquare:
+				case ChartType.StackedPolarArea:
 					return Math.Min(_data.PartialCharts[part].ColumnIDs.Length, 4);
 				default:
 					return _data.PartialCharts[part].ColumnIDs.Length;

@@ -33,18 +33,18 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 switch (cd.Type)
                 {
                     case ChartType.Pie2D:
-                    case ChartType.PieStanding:
+                    case ChartType.PointBlend:
                     case ChartType.PieLying:
-                    case ChartType.HalfPie2D:
-                    case ChartType.HalfPieStanding:
-                    case ChartType.HalfPieLying:
+                    case ChartType.TriangleBlend:
+                    case ChartType.InvTriangle:
+                    case ChartType.InvTriangleBlend:
 
                     case ChartType.Star:
-                    case ChartType.StarBars:
-                    case ChartType.Segments2D:
-                    case ChartType.SegmentsStanding:
-                    case ChartType.SegmentsLying:
-                    case ChartType.HalfSegments2D:
+                    case ChartType.StarBlend:
+                    case ChartType.WindRose:
+                    case ChartType.WindRoseBlend:
+                    case ChartType.Diamond:
+                    case ChartType.DiamondBlend:
                         {
                             // Both axes come from the width so the segment stays circular. It is
                             // anchored at the left edge, mid-height, with an arc from 345 of 30
@@ -54,20 +54,20 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         }
                         break;
                     case ChartType.RingLying:
-                    case ChartType.HalfRing2D:
-                    case ChartType.HalfRingStanding:
-                    case ChartType.HalfRingLying:
-                    case ChartType.Ring2D:
-                    case ChartType.RingStanding:
+                    case ChartType.SphereBlend:
+                    case ChartType.Pin:
+                    case ChartType.PinBlend:
+                    case ChartType.Ring:
+                    case ChartType.RingBlend:
                         {
                             SizeF targetsize = dm.LDC.FromLayoutToClipBoxPixel(new SizeF(rect.AbsWidth, rect.AbsWidth));
                             dm.DrawPixelStandingRingSegment((PointF)dm.LDC.FromLayoutToClipBoxPixel(new PointF(rect.Left, (rect.Top + rect.Bottom) / 2)), 0.8f * targetsize.Width, 0.5f * targetsize.Width, 0, 345, 30);
                         }
                         break;
-                    case ChartType.BarsBox:
-                    case ChartType.StackBox:
-                    case ChartType.Count3D:
-                    case ChartType.ScaledCube:
+                    case ChartType.Box:
+                    case ChartType.BoxBlend:
+                    case ChartType.Needle:
+                    case ChartType.NeedleBlend:
                         {
                             // Square box from the left edge with side length equal to the height,
                             // converted to pixels. The box is drawn from its bottom-left corner.
@@ -86,7 +86,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             dm.DrawObject(0, -1, 0, dmBuffer);
                         }
                         break;
-                    case ChartType.AreaConcentricCircles:
+                    case ChartType.Ellipse:
                         {
                             dm.ClearObject(dmBuffer);
                             rect.Right = rect.Left + rect.AbsHeight;
@@ -94,7 +94,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             dm.DrawObject(-1, -1, 0, dmBuffer);
                         }
                         break;
-                    case ChartType.ScaledSphere:
+                    case ChartType.CakeSphere:
                         {
                             RectF realrect = dm.LDC.FromLayoutToClipBoxPixel(new RectF(rect.Left, rect.Top, rect.Left + rect.AbsHeight, rect.Bottom));
                             // The radius and centre come from the square built from the height.
@@ -104,8 +104,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                        }
                         break;
                     // Strip charts get no icon.
-                    case ChartType.Line:
-                    case ChartType.LineWithArea:
+                    case ChartType.Strip:
+                    case ChartType.StripBlend:
                         break;
                 }
             }

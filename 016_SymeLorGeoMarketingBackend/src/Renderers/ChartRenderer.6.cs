@@ -50,10 +50,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			{
 				case ChartType.Pie2D:
 				case ChartType.PieLying:
-				case ChartType.Ring2D:
-				case ChartType.RingLying:
-				case ChartType.Segments2D:
-				case ChartType.SegmentsLying:
+				case ChartType.PieDonut:
+				case ChartType.PieDonut3D:
+				case ChartType.PieDonutMulti:
+				case ChartType.PieDonutMulti3D:
 				{
 					decimal maximum = _maxSum[chartIndex];
 					// The size is divided by (1 + ExplosionFactor) so the legend outline matches
@@ -104,12 +104,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.HalfPie2D:
-				case ChartType.HalfPieLying:
-				case ChartType.HalfRing2D:
-				case ChartType.HalfRingLying:
-				case ChartType.HalfSegments2D:
-				case ChartType.HalfSegmentsLying:
+				case ChartType.Rose:
+				case ChartType.Rose3D:
+				case ChartType.RoseDonut:
+				case ChartType.RoseDonut3D:
+				case ChartType.RoseDonutMulti:
+				case ChartType.RoseDonutMulti3D:
 				{
 					decimal maximum = _maxSum[chartIndex];
 					maxChartSize /= (1.0f + _data.PartialCharts[chartIndex].ExplosionFactor);
@@ -141,9 +141,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight / 2.0f + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.PieStanding:
-				case ChartType.RingStanding:
-				case ChartType.SegmentsStanding:
+				case ChartType.Dial:
+				case ChartType.Dial3D:
+				case ChartType.DialMulti:
 				{
 					decimal maximum = _maxSum[chartIndex];
 					maxChartSize /= (1.0f + _data.PartialCharts[chartIndex].ExplosionFactor);
@@ -182,7 +182,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				}
 				case ChartType.HalfPieStanding:
 				case ChartType.HalfRingStanding:
-				case ChartType.HalfSegmentsStanding:
+				case ChartType.PyramidMulti:
 				{
 					decimal maximum = _maxSum[chartIndex];
 					maxChartSize /= (1.0f + _data.PartialCharts[chartIndex].ExplosionFactor);
@@ -219,11 +219,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				case ChartType.Bars2D:
 				case ChartType.BarsBox:
 				case ChartType.BarsPyramid:
-				case ChartType.BarsPyramidFrustum:
-				case ChartType.BarsCone:
-				case ChartType.BarsConeFrustum:
-				case ChartType.BarsSymbol:
-				case ChartType.BarsCylinder:
+				case ChartType.StackedBar3D:
+				case ChartType.StackedBar100:
+				case ChartType.StackedBar3D100:
+				case ChartType.Histogram:
+				case ChartType.Histogram3D:
 				{
 					// Bars are sized by the value span from _maxSpan, not by the sum. No explosion
 					// factor is applied.
@@ -257,13 +257,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight / 4.0f + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.Stack2D:
-				case ChartType.StackBox:
+				case ChartType.Column:
+				case ChartType.Column3D:
 				case ChartType.StackCylinder:
 				case ChartType.StackPyramid:
 				case ChartType.StackCone:
 				case ChartType.StackPyramidFrustum:
-				case ChartType.StackConeFrustum:
+				case ChartType.Spike:
 				{
 					decimal maximum = _maxSum[chartIndex];
 					maxChartSize /= (1.0f + _data.PartialCharts[chartIndex].ExplosionFactor);
@@ -294,8 +294,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight / 4.0f + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.Klaiber3D:
-				case ChartType.Klaiber2D:
+				case ChartType.StackedColumn3D:
+				case ChartType.StackedColumn100:
 				{
 					// The maximum starts at zero, so an empty _maxima entry or only negative
 					// values give 0.
@@ -307,7 +307,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 					// Stacked and grouped 3D charts are scaled on half the maximum chart size.
 					maxChartSize /= 2.0f;
-					if (_data.PartialCharts[chartIndex].Type == ChartType.Klaiber3D)
+					if (_data.PartialCharts[chartIndex].Type == ChartType.StackedColumn3D)
 					{
 						// The 3D stacked column is drawn with a slanted top, so its depth is taken
 						// off the usable height. Thickness is min(0.1, 1/n) times the full width 2
@@ -344,8 +344,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight / 4.0f + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.Line:
-				case ChartType.LineWithArea:
+				case ChartType.GroupedBar3D:
+				case ChartType.GroupedColumn3D:
 				{
 					decimal maximum = new decimal(0);
 					for (int j = 0; j < _maxima[chartIndex].Length; j++)
@@ -380,7 +380,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight / 4.0f + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.ScaledCube:
+				case ChartType.SymbolSquare:
 				{
 					// Symbol kinds read only the first maximum, so _maxima[chartIndex] must hold
 					// at least one entry.
@@ -409,7 +409,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.ScaledSymbol:
+				case ChartType.SymbolDiamond:
 				{
 					decimal maximum = _maxima[chartIndex][0];
 					// The size is divided by sqrt(2), which turns the diagonal into a side length.
@@ -445,7 +445,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + 1.5f * rect.AbsHeight + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.ScaledSphere:
+				case ChartType.SymbolCircle:
 				{
 					decimal maximum = _maxima[chartIndex][0];
 					int decimals = this.ScaleLegendSizeNice(ref maximum, ref maxChartSize, rect.AbsHeight, 3);
@@ -473,7 +473,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					break;
 				}
 				#region LipCharts
-				case ChartType.AreaConcentricCircles:
+				case ChartType.LipCircle:
 				{
 					// Lip charts are sized by the sum, like pies, but take no explosion factor.
 					decimal maximum = _maxSum[chartIndex];
@@ -501,7 +501,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.AreaPartitionedSquare:
+				case ChartType.LipSquare:
 				{
 					decimal maximum = _maxSum[chartIndex];
 					int decimals = this.ScaleLegendSizeNice(ref maximum, ref maxChartSize, rect.AbsHeight, 2);
@@ -528,8 +528,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + rect.AbsHeight + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
 					break;
 				}
-				case ChartType.AreaStripedTriangle:
-				case ChartType.AreaPartitionedTriangle:
+				case ChartType.LipTriangleUp:
+				case ChartType.LipTriangleDown:
 				{
 					// Up and down triangles share this code and are both drawn with the apex at
 					// the top.

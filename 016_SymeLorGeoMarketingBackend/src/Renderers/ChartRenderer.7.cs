@@ -47,13 +47,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             switch (_data.PartialCharts[chartIndex].Type)
             {
 
-                case ChartType.PieLying:
-                case ChartType.Pie2D:
-                case ChartType.RingLying:
-                case ChartType.Ring2D:
-                case ChartType.SegmentsLying:
-                case ChartType.Segments2D:
-                case ChartType.SegmentsStanding:
+                case ChartType.Pie3DChart:
+                case ChartType.Pie2DChart:
+                case ChartType.Pie3DExplodedChart:
+                case ChartType.Pie2DExplodedChart:
+                case ChartType.Pie3DStackedChart:
+                case ChartType.Pie2DStackedChart:
+                case ChartType.MiniPie3DChart:
                     {
                         // Pie legends scale by the largest total of all segments, because the
                         // radius of a pie follows its sum.
@@ -63,7 +63,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // the plain pie diameter. For example, with a maximum size of 60 and a
                         // factor of 0.2, the diameter is 50. MiniPie3DChart is drawn without
                         // explosion, so it is exempt.
-                        if (_data.PartialCharts[chartIndex].Type != ChartType.SegmentsStanding)
+                        if (_data.PartialCharts[chartIndex].Type != ChartType.MiniPie3DChart)
                             maxSize /= (1.0f + _data.PartialCharts[chartIndex].ExplosionFactor);
                         // Rounds maximumSum to a value that is easy to read and rescales maxSize
                         // to match, limited to the legend height. The trailing argument and the
@@ -114,8 +114,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         break;
                     }
                
-                case ChartType.HalfPie2D:
-                case ChartType.HalfPieLying:
+                case ChartType.Pie3DSupportRatiosChart:
+                case ChartType.Pie3DAppMixChart:
                     {
                         // These pie variants are always scaled down by the explosion factor; there
                         // is no exemption like MiniPie3DChart has in the branch above.
@@ -154,7 +154,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         PdfHelper.DrawText(igraphics, igraphics.Font, string.Format("{0:n" + decimals + "}", maximumSum), PdfHelper.ToPdfCoords(new Point((int)(rect.Left + rect.AbsHeight / 2 + font.Size), (int)(rect.Bottom + maxSize)), legend.Page), ContentAlignment.TopLeft);
                         break;
                     }
-                case ChartType.ScaledSphere:
+                case ChartType.Circle2DChart:
                     {
                         // A circle chart scales by the first series only. Other series are ignored
                         // for the legend.
@@ -191,7 +191,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         PdfHelper.DrawText(igraphics, igraphics.Font, string.Format("{0:n" + decimals + "}", maxVal), PdfHelper.ToPdfCoords(new Point((int)(rect.Left + rect.AbsHeight + font.Size), (int)(rect.Bottom + maxSize)), legend.Page), ContentAlignment.TopLeft);
                         break;
                     }
-                case ChartType.ScaledCube:
+                case ChartType.MiniCylinder3DChart:
                     {
                         decimal maxVal = _maxima[chartIndex][0];
                         // A 3D box takes more space than its front face. Dividing by √2 leaves the
@@ -243,7 +243,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             PdfHelper.ToPdfCoords(new Point((int)(rect.Left + 1.5f * rect.AbsHeight + font.Size), (int)(rect.Bottom + maxSize)), legend.Page), ContentAlignment.TopLeft);
                         break;
                     }
-                case ChartType.AreaPartitionedSquare:
+                case ChartType.MiniRect3DChart:
                     {
                         // Mini rectangles scale by the largest total of all values, like the pie
                         // charts.
@@ -282,7 +282,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         PdfHelper.DrawText(igraphics, igraphics.Font, string.Format("{0:n" + decimals + "}", maximumSum), PdfHelper.ToPdfCoords(new Point((int)(rect.Left + rect.AbsHeight + font.Size), (int)(rect.Bottom + maxSize)), legend.Page), ContentAlignment.TopLeft);
                         break;
                     }
-                case ChartType.ScaledSymbol:
+                case ChartType.DifRect2DChart:
                     {
                         // This chart scales by the first series maximum only.
                         decimal maxVal = _maxima[chartIndex][0];
@@ -320,8 +320,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         PdfHelper.DrawText(igraphics, igraphics.Font, string.Format("{0:n" + decimals + "}", maxVal), PdfHelper.ToPdfCoords(new Point((int)(rect.Left + rect.AbsHeight + font.Size), (int)(rect.Bottom + maxSize)), legend.Page), ContentAlignment.TopLeft);
                         break;
                     }
-                case ChartType.AreaStripedTriangle:
-                case ChartType.AreaPartitionedTriangle:
+                case ChartType.Hexagon2DChart:
+                case ChartType.MiniHexagon2DChart:
                     {
                         // Hexagon charts use the legend value from _maxSum. Their reference shape
                         // is a triangle whose height is maxSize.
@@ -375,7 +375,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         PdfHelper.DrawText(igraphics, igraphics.Font, string.Format("{0:n" + decimals + "}", maxVal), PdfHelper.ToPdfCoords(new Point((int)(rect.Left + rect.AbsHeight / SIN_PI_3 + font.Size), (int)(rect.Bottom + maxSize)), legend.Page), ContentAlignment.TopLeft);
                         break;
                     }
-                case ChartType.PieStanding:
+                case ChartType.PieBarChart:
                     {
                         decimal maximumSum = _maxSum[chartIndex];
                         // Pie-bar charts are also divided by 2 after the explosion correction. The
@@ -425,7 +425,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         break;
                     }
 
-                case ChartType.HalfPieStanding:
+                case ChartType.PieBar2DAppMixChart:
                     {
                         decimal maximumSum = _maxSum[chartIndex];
                         maxSize /= (1.0f + _data.PartialCharts[chartIndex].ExplosionFactor);
@@ -455,8 +455,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         break;
                     }
 
-                case ChartType.Line:
-                case ChartType.LineWithArea:
+                case ChartType.Differentiation2DChart:
+                case ChartType.MiniDifferentiation2DChart:
                     {
                         // Differentiation charts scale by the largest span between values, not by
                         // a sum, and draw a narrow bar one quarter as wide as the band height.
@@ -496,10 +496,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         break;
                     }
 
-                case ChartType.Bars2D:
-                case ChartType.BarsBox:
-                case ChartType.BarsCylinder:
-                case ChartType.BarsPyramid:
+                case ChartType.Bar2DChart:
+                case ChartType.Bar3DChart:
+                case ChartType.Cylinder2DChart:
+                case ChartType.PyramidBarChart:
                     {
                         // Starting from zero means the value is never negative, even if all maxima
                         // are negative. An empty series list keeps it at zero.
@@ -510,7 +510,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // The columns are drawn at half the chart's maximum size, so the legend
                         // bar uses that height.
                         maxSize /= 2;
-                        if (_data.PartialCharts[chartIndex].Type == ChartType.BarsCylinder)
+                        if (_data.PartialCharts[chartIndex].Type == ChartType.Cylinder2DChart)
                         {
                             // The column width is 2 × maxSize times the smaller of 0.1 and 1/n for
                             // n columns.
@@ -556,13 +556,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         break;
                     }
 
-                case ChartType.Stack2D:
-                case ChartType.StackBox:
-                case ChartType.StackPyramid:
-                case ChartType.StackCylinder:
-                case ChartType.StackCone:
-                case ChartType.StackConeFrustum:
-                case ChartType.StackPyramidFrustum:
+                case ChartType.Bar2DStackedChart:
+                case ChartType.Bar3DStackedChart:
+                case ChartType.SwotBarChart:
+                case ChartType.Cylinder2DStackedChart:
+                case ChartType.Cylinder3DStackedChart:
+                case ChartType.StackedCylinderChart:
+                case ChartType.Segment3DBarChart:
                     {
                         decimal maximumSum = _maxSum[chartIndex];
                         // Stacked bars scale by the largest stack total, corrected for explosion

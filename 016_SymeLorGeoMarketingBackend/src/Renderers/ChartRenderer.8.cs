@@ -44,7 +44,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // the value that ScaleLegendSizeNice paired with that size.
             switch (_data.PartialCharts[chartIndex].Type)
             {
-                case ChartType.ScaledSymbol:
+                case ChartType.RectanglePillar:
                     {
                         decimal max = _maxima[chartIndex][0];
                         // Removes the explosion share so the sample shows the bare symbol size.
@@ -123,7 +123,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.AreaPartitionedSquare:
+                case ChartType.RectanglePie:
                     {
                         // Pie-style and stacked charts are labelled with the largest sum per
                         // symbol, not the largest single value.
@@ -175,17 +175,17 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.PieLying:
-                case ChartType.Ring2D:
-                case ChartType.RingLying:
-                case ChartType.Segments2D:
-                case ChartType.SegmentsLying:
-                case ChartType.Pie2D:
+                case ChartType.CircleStackedPillar:
+                case ChartType.CircleStackedColumn:
+                case ChartType.CircleStackedPercentPillar:
+                case ChartType.CircleStackedPercentColumn:
+                case ChartType.CircleStackedExplosionPillar:
+                case ChartType.CircleStackedExplosionColumn:
                     {
                         decimal max = _maxSum[chartIndex];
                         // CirclePie keeps its full size here. The other circle types in this group
                         // remove the explosion share.
-                        if (_data.PartialCharts[chartIndex].Type != ChartType.Pie2D)
+                        if (_data.PartialCharts[chartIndex].Type != ChartType.CirclePie)
                         {
                             maximumChartSize /= (1 + _data.PartialCharts[chartIndex].ExplosionFactor);
                         }
@@ -235,7 +235,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.ScaledCube:
+                case ChartType.TrianglePillar:
                     {
                         // Pillar types use only the first entry of _maxima for the label value.
                         decimal max = _maxima[chartIndex][0];
@@ -318,7 +318,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.ScaledSphere:
+                case ChartType.CirclePillar:
                     {
                         decimal max = _maxima[chartIndex][0];
                         maximumChartSize /= (1 + _data.PartialCharts[chartIndex].ExplosionFactor);
@@ -368,8 +368,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.AreaStripedTriangle:
-                case ChartType.AreaPartitionedTriangle:
+                case ChartType.TrianglePie:
+                case ChartType.TriangleExplosionPie:
                     {
                         decimal max = _maxSum[chartIndex];
                         // Triangle pies use the fitted size as the triangle height. The sample is
@@ -445,12 +445,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.HalfPie2D:
-                case ChartType.HalfPieLying:
-                case ChartType.HalfRing2D:
-                case ChartType.HalfRingLying:
-                case ChartType.HalfSegments2D:
-                case ChartType.HalfSegmentsLying:
+                case ChartType.SemicircleStackedPillar:
+                case ChartType.SemicircleStackedColumn:
+                case ChartType.SemicircleStackedPercentPillar:
+                case ChartType.SemicircleStackedPercentColumn:
+                case ChartType.SemicircleStackedExplosionPillar:
+                case ChartType.SemicircleStackedExplosionColumn:
                     {
                         // The GraphicsPath is created only to trace the arc and is disposed in the
                         // finally block, even when something in between throws.
@@ -531,9 +531,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.PieStanding:
-                case ChartType.RingStanding:
-                case ChartType.SegmentsStanding:
+                case ChartType.CircleStackedPart:
+                case ChartType.CircleStackedPercentPart:
+                case ChartType.CircleStackedExplosionPart:
                     {
                         decimal max = _maxSum[chartIndex];
                         //based on assumption that it's the same for both the first and the second half
@@ -593,9 +593,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.HalfPieStanding:
-                case ChartType.HalfRingStanding:
-                case ChartType.HalfSegmentsStanding:
+                case ChartType.SemicircleStackedPart:
+                case ChartType.SemicircleStackedPercentPart:
+                case ChartType.SemicircleStackedExplosionPart:
                     {
                         GraphicsPath path = new GraphicsPath();
                         try
@@ -669,14 +669,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.Bars2D:
-                case ChartType.BarsSymbol:
-                case ChartType.BarsBox:
-                case ChartType.BarsCylinder:
-                case ChartType.BarsPyramid:
-                case ChartType.BarsCone:
-                case ChartType.BarsPyramidFrustum:
-                case ChartType.BarsConeFrustum:
+                case ChartType.RectanglePropPillar:
+                case ChartType.RectanglePropColumn:
+                case ChartType.CirclePropPillar:
+                case ChartType.CirclePropColumn:
+                case ChartType.TrianglePropPillar:
+                case ChartType.TrianglePropColumn:
+                case ChartType.SemicirclePropPillar:
+                case ChartType.SemicirclePropColumn:
                     {
                         // Proportional types are labelled with the value span from _maxSpan.
                         decimal max = _maxSpan[chartIndex];
@@ -729,13 +729,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.Stack2D:
-                case ChartType.StackBox:
-                case ChartType.StackCylinder:
-                case ChartType.StackPyramid:
-                case ChartType.StackCone:
-                case ChartType.StackPyramidFrustum:
-                case ChartType.StackConeFrustum:
+                case ChartType.RectangleStackedPropPillar:
+                case ChartType.CircleStackedPropPillar:
+                case ChartType.CircleStackedPropColumn:
+                case ChartType.TriangleStackedPropPillar:
+                case ChartType.TriangleStackedPropColumn:
+                case ChartType.SemicircleStackedPropPillar:
+                case ChartType.SemicircleStackedPropColumn:
                     {
                         decimal max = _maxSum[chartIndex];
                         //based on assumption that it's the same for both the first and the second half
@@ -785,10 +785,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case ChartType.Line:
-                case ChartType.Klaiber3D:
-                case ChartType.LineWithArea:
-                case ChartType.Klaiber2D:
+                case ChartType.BarPillar:
+                case ChartType.BarColumn:
+                case ChartType.BarStackedPillar:
+                case ChartType.BarStackedColumn:
                     {
                         // Bars are labelled with the largest value across all entries of _maxima.
                         // Starting from 0 means negative maxima give a label of 0.
@@ -802,7 +802,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // the chart size.
                         maximumChartSize /= 2;
 
-                        if (_data.PartialCharts[chartIndex].Type == ChartType.Klaiber3D)
+                        if (_data.PartialCharts[chartIndex].Type == ChartType.BarColumn)
                         {
                             // For BarColumn the gap is the smaller of 0.1 and 1/n, times twice the
                             // half size. With n = 4 and a half size of 40, the gap is 8.

@@ -24,11 +24,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             float width = bounds.AbsWidth;
             switch (cd.Type)
             {
-                case ChartType.ScaledSymbol:
+                case ChartType.SingleSymbol:
                 case ChartType.ScaledSphere:
                     return new Size((int)(6 * legendItemFont.Size + width), (int)(5 * legendItemFont.Size));
                 case ChartType.AreaStripedTriangle:
-                case ChartType.AreaPartitionedTriangle:
+                case ChartType.TriangleSqrt:
                     // For these types a size sample is offered only in InColumn compare mode;
                     // any other mode returns the no-sample marker.
                     if (cd.CompareType != ChartCompareType.InColumn)
@@ -38,57 +38,57 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     return new Size((int)((5 / SIN_PI_3 + 1) * legendItemFont.Size + width), (int)(5 * legendItemFont.Size));
                 case ChartType.ScaledCube:
                     return new Size((int)(5.5 * legendItemFont.Size + width), (int)(4.5 * legendItemFont.Size));
-                case ChartType.AreaPartitionedSquare:
-                case ChartType.AreaConcentricCircles:
-                case ChartType.Pie2D:
-                case ChartType.PieStanding:
-                case ChartType.Ring2D:
-                case ChartType.RingStanding:
-                case ChartType.Segments2D:
-                case ChartType.SegmentsStanding:
+                case ChartType.Block:
+                case ChartType.Pillar:
+                case ChartType.Stacked:
+                case ChartType.StackedSqrt:
+                case ChartType.Ring:
+                case ChartType.RingSqrt:
+                case ChartType.Stacked3D:
+                case ChartType.StackedSqrt3D:
                     if (cd.CompareType != ChartCompareType.InColumn)
                         return new Size(-1, -1);
                     return new Size((int)(6 * legendItemFont.Size + width), (int)(5 * legendItemFont.Size));
                 case ChartType.HalfPie2D:
-                case ChartType.HalfPieStanding:
-                case ChartType.HalfRing2D:
-                case ChartType.HalfRingStanding:
+                case ChartType.KlaiberSqrt:
+                case ChartType.Annular:
+                case ChartType.AnnularSqrt:
                 case ChartType.HalfSegments2D:
-                case ChartType.HalfSegmentsStanding:
+                case ChartType.KlaiberSqrt3D:
                     if (cd.CompareType != ChartCompareType.InColumn)
                         return new Size(-1, -1);
                     return new Size((int)(3.5 * legendItemFont.Size + width), (int)(5 * legendItemFont.Size));
-                case ChartType.PieLying:
-                case ChartType.RingLying:
-                case ChartType.SegmentsLying:
+                case ChartType.StackedResult:
+                case ChartType.RingResult:
+                case ChartType.StackedResult3D:
                     if (cd.CompareType != ChartCompareType.InColumn)
                         return new Size(-1, -1);
                     return new Size((int)(7 * legendItemFont.Size + width), (int)(3 * legendItemFont.Size));
-                case ChartType.HalfPieLying:
-                case ChartType.HalfRingLying:
-                case ChartType.HalfSegmentsLying:
+                case ChartType.KlaiberResult:
+                case ChartType.AnnularResult:
+                case ChartType.KlaiberResult3D:
                     if (cd.CompareType != ChartCompareType.InColumn)
                         return new Size(-1, -1);
                     return new Size((int)(4 * legendItemFont.Size + width), (int)(3 * legendItemFont.Size));
-                case ChartType.BarsCylinder:
+                case ChartType.GridColored:
                 case ChartType.BarsSymbol:
-                case ChartType.BarsPyramid:
-                case ChartType.BarsCone:
-                case ChartType.Bars2D:
-                case ChartType.StarBars:
-                case ChartType.BarsBox:
-                case ChartType.BarsPyramidFrustum:
-                case ChartType.StackPyramid:
-                case ChartType.StackCone:
-                case ChartType.StackPyramidFrustum:
-                case ChartType.Stack2D:
-                case ChartType.StackBox:
-                case ChartType.StackCylinder:
-                case ChartType.StackConeFrustum:
-                case ChartType.BarsConeFrustum:
-                case ChartType.Line:
-                case ChartType.LineWithArea:
-                case ChartType.Star:
+                case ChartType.GridLinear:
+                case ChartType.GridLog:
+                case ChartType.BarColored:
+                case ChartType.BarUnified:
+                case ChartType.BarContinous:
+                case ChartType.ColorGrid:
+                case ChartType.GridColored3D:
+                case ChartType.GridLinear3D:
+                case ChartType.GridLog3D:
+                case ChartType.BarColored3D:
+                case ChartType.BarUnified3D:
+                case ChartType.BarContinous3D:
+                case ChartType.ColorGrid3D:
+                case ChartType.BlockGrid:
+                case ChartType.PillarGrid:
+                case ChartType.PillarSqrtGrid:
+                case ChartType.TriangleGrid:
                     if (cd.CompareType != ChartCompareType.InColumn)
                         return new Size(-1, -1);
                     return new Size((int)(2.25f * legendItemFont.Size + width), (int)(5 * legendItemFont.Size));
@@ -291,7 +291,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     // layout. Those ColumnCaptions and Brushes entries must exist or indexing
                     // throws.
                     return new KlaiberLegendBlock(cd.Brushes[0], cd.ColumnCaptions[0], cd.ColumnCaptions[1], null, CreateLegendTextCallback(partIndex, 0, -1), CreateLegendTextCallback(partIndex, 1, -1), null);
-                case ChartType.Klaiber3D:
+                case ChartType.KlaiberResultColored:
                     return new KlaiberLegendBlock(cd.Brushes[0], cd.ColumnCaptions[0], cd.ColumnCaptions[1], cd.ColumnCaptions[2], CreateLegendTextCallback(partIndex, 0, -1), CreateLegendTextCallback(partIndex, 1, -1), CreateLegendTextCallback(partIndex, 2, -1));
             }
             List<String[]> columnCaptions = new List<string[]>();
@@ -319,8 +319,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             MapLegendBlock block = fields;
             switch (cd.Type)
             {
-                case ChartType.Count2D:
-                case ChartType.MultiCount:
+                case ChartType.CubeA:
+                case ChartType.CubeB:
                     TableLegendBlock cb = new TableLegendBlock(1, 2, 1);
                     cb.SetChild(0, 0, new BrushLegendBlock(BrushDescription.CreateDefault(), true, false));
                     // The "n" format gives a culture-specific number with group separators and two
@@ -333,9 +333,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                     block = glb;
                     break;
-                case ChartType.Count25D:
-                case ChartType.Count3D:
-                case ChartType.MultiCount25D:
+                case ChartType.CubeSqrtA:
+                case ChartType.CubeResultA:
+                case ChartType.CubeSqrtB:
                     TableLegendBlock csb = new TableLegendBlock(1, 2, 1);
                     csb.SetChild(0, 0, new CubeBrushLegendBlock(BrushDescription.CreateDefault(), false));
                     csb.SetChild(0, 1, new TextLegendBlock("= " + _data.PartialCharts[partIndex].UnitsPerCube.ToString("n"), LegendTextStyle.Text, StringAlignment.Near, null));
@@ -373,68 +373,68 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         {
             switch (type)
             {
-                case ChartType.BarsCylinder:
-                case ChartType.BarsPyramid:
-                case ChartType.BarsCone:
-                case ChartType.Bars2D:
-                case ChartType.StarBars:
-                case ChartType.BarsBox:
-                case ChartType.BarsPyramidFrustum:
-                case ChartType.StackPyramid:
-                case ChartType.StackCone:
-                case ChartType.StackPyramidFrustum:
-                case ChartType.Stack2D:
-                case ChartType.StackBox:
-                case ChartType.StackCylinder:
-                case ChartType.StackConeFrustum:
-                case ChartType.Count2D:
-                case ChartType.MultiCount:
-                case ChartType.BarsConeFrustum:
-                case ChartType.Line:
-                case ChartType.LineWithArea:
-                case ChartType.Star:
+                case ChartType.GridColored:
+                case ChartType.GridLinear:
+                case ChartType.GridLog:
+                case ChartType.BarColored:
+                case ChartType.BarUnified:
+                case ChartType.BarContinous:
+                case ChartType.ColorGrid:
+                case ChartType.GridColored3D:
+                case ChartType.GridLinear3D:
+                case ChartType.GridLog3D:
+                case ChartType.BarColored3D:
+                case ChartType.BarUnified3D:
+                case ChartType.BarContinous3D:
+                case ChartType.ColorGrid3D:
+                case ChartType.CubeA:
+                case ChartType.CubeB:
+                case ChartType.BlockGrid:
+                case ChartType.PillarGrid:
+                case ChartType.PillarSqrtGrid:
+                case ChartType.TriangleGrid:
                 case ChartType.AreaStripedTriangle:
-                case ChartType.AreaPartitionedTriangle:
-                case ChartType.AreaPartitionedSquare:
-                case ChartType.AreaConcentricCircles:
+                case ChartType.TriangleSqrt:
+                case ChartType.Block:
+                case ChartType.Pillar:
                     return new BrushLegendBlock(brushes[index], true, false);
-                case ChartType.Count25D:
-                case ChartType.Count3D:
-                case ChartType.MultiCount25D:
+                case ChartType.CubeSqrtA:
+                case ChartType.CubeResultA:
+                case ChartType.CubeSqrtB:
                 case ChartType.ScaledCube:
                     return new CubeBrushLegendBlock(brushes[index], false);
 
-                case ChartType.Pie2D:
-                case ChartType.PieStanding:
-                case ChartType.PieLying:
+                case ChartType.Stacked:
+                case ChartType.StackedSqrt:
+                case ChartType.StackedResult:
                 case ChartType.HalfPie2D:
-                case ChartType.HalfPieStanding:
-                case ChartType.HalfPieLying:
-                case ChartType.Segments2D:
-                case ChartType.SegmentsStanding:
-                case ChartType.SegmentsLying:
+                case ChartType.KlaiberSqrt:
+                case ChartType.KlaiberResult:
+                case ChartType.Stacked3D:
+                case ChartType.StackedSqrt3D:
+                case ChartType.StackedResult3D:
                 case ChartType.HalfSegments2D:
-                case ChartType.HalfSegmentsStanding:
-                case ChartType.HalfSegmentsLying:
+                case ChartType.KlaiberSqrt3D:
+                case ChartType.KlaiberResult3D:
                     return new PieBrushLegendBlock(brushes[index]);
 
-                case ChartType.Ring2D:
-                case ChartType.RingStanding:
-                case ChartType.RingLying:
-                case ChartType.HalfRing2D:
-                case ChartType.HalfRingStanding:
-                case ChartType.HalfRingLying:
+                case ChartType.Ring:
+                case ChartType.RingSqrt:
+                case ChartType.RingResult:
+                case ChartType.Annular:
+                case ChartType.AnnularSqrt:
+                case ChartType.AnnularResult:
                     return new RingBrushLegendBlock(brushes[index]);
 
-                case ChartType.StarTies:
-                case ChartType.StarAreas:
+                case ChartType.Circle:
+                case ChartType.CircleSqrt:
                     return new SphereBrushLegendBlock(brushes[index], false);
 
                 case ChartType.ScaledSphere:
                     return new SphereBrushLegendBlock(brushes[index], true);
 
                 case ChartType.BarsSymbol:
-                case ChartType.ScaledSymbol:
+                case ChartType.SingleSymbol:
                     return new SymbolLegendBlock(symbols[index], _owner.Project, false);
 
                 default:
@@ -471,7 +471,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         {
             get
             {
-                return _layer.Type == LayerType.Polygon && _data.DrawObjects && !_data.DrawTransparent;
+                return _layer.Type == LayerType.Standard && _data.DrawObjects && !_data.DrawTransparent;
             }
         }
         public bool UsesIndividualSymbols

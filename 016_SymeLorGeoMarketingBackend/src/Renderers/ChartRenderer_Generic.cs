@@ -35,7 +35,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			// draw map
 			if ((_data.DrawObjects) && (_objectRenderer!=null))
 			{
-				if ((_layer.Type == LayerType.Polygon) && (!_data.DrawTransparent))
+				if ((_layer.Type == LayerType.regular) && (!_data.DrawTransparent))
 					_objectRenderer.Draw(geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices);
 				else
 					_objectRenderer.DrawTransparent(geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices);
@@ -64,23 +64,23 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 				switch (_data.PartialCharts[p].Type)
 				{
-					case ChartType.Line:
-					case ChartType.LineWithArea:
-					case ChartType.Bars2D:
-					case ChartType.BarsSymbol:
-					case ChartType.BarsBox:
-					case ChartType.BarsCylinder:
-					case ChartType.BarsPyramid:
-					case ChartType.BarsCone:
-					case ChartType.BarsPyramidFrustum:
-					case ChartType.BarsConeFrustum:
-					case ChartType.Stack2D:
-					case ChartType.StackBox:
-					case ChartType.StackCylinder:
-					case ChartType.StackPyramid:
-					case ChartType.StackCone:
-					case ChartType.StackPyramidFrustum:
-					case ChartType.StackConeFrustum:
+					case ChartType.barDiagram:
+					case ChartType.barCylinder:
+					case ChartType.barCylinder3D:
+					case ChartType.barHeart:
+					case ChartType.barPyramid:
+					case ChartType.barRectangle3D:
+					case ChartType.barVase:
+					case ChartType.piDiagram:
+					case ChartType.piPyramid:
+					case ChartType.piCone:
+					case ChartType.barGlass:
+					case ChartType.bubbleColor:
+					case ChartType.bubbleColorSize:
+					case ChartType.symbolColorSize:
+					case ChartType.symbolColor:
+					case ChartType.cubeGroup:
+					case ChartType.cubeGroup3D:
 					case ChartType.Pie2D:
 					case ChartType.PieStanding:
 					case ChartType.PieLying:
@@ -112,19 +112,19 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						values[p] = new decimal[_columns[p].Length, 1];
 						break;
 
-					case ChartType.Klaiber3D:
-					case ChartType.Klaiber2D:
+					case ChartType.barDiagram3D:
+					case ChartType.barCylinderSize3D:
 						// These 3D types use at most three columns, so only the first three column
 						// values are read.
 						values[p] = new decimal[3, 1];
 						break;
 
-					case ChartType.Count2D:
-					case ChartType.Count25D:
-					case ChartType.Count3D:
-					case ChartType.ScaledSymbol:
-					case ChartType.ScaledCube:
-					case ChartType.ScaledSphere:
+					case ChartType.pLine:
+					case ChartType.pLine2D:
+					case ChartType.pLine3D:
+					case ChartType.cubeStack:
+					case ChartType.cubeStack2D:
+					case ChartType.cubeStack3D:
 						// These types read only the first column.
 						values[p] = new decimal[1, 1];
 						break;
@@ -226,23 +226,23 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					}
 					switch (_data.PartialCharts[p].Type)
 					{
-						case ChartType.Line:
-						case ChartType.LineWithArea:
-						case ChartType.Bars2D:
-						case ChartType.BarsSymbol:
-						case ChartType.BarsBox:
-						case ChartType.BarsCylinder:
-						case ChartType.BarsPyramid:
-						case ChartType.BarsCone:
-						case ChartType.BarsPyramidFrustum:
-						case ChartType.BarsConeFrustum:
-						case ChartType.Stack2D:
-						case ChartType.StackBox:
-						case ChartType.StackCylinder:
-						case ChartType.StackPyramid:
-						case ChartType.StackCone:
-						case ChartType.StackPyramidFrustum:
-						case ChartType.StackConeFrustum:
+						case ChartType.barDiagram:
+						case ChartType.barCylinder:
+						case ChartType.barCylinder3D:
+						case ChartType.barHeart:
+						case ChartType.barPyramid:
+						case ChartType.barRectangle3D:
+						case ChartType.barVase:
+						case ChartType.piDiagram:
+						case ChartType.piPyramid:
+						case ChartType.piCone:
+						case ChartType.barGlass:
+						case ChartType.bubbleColor:
+						case ChartType.bubbleColorSize:
+						case ChartType.symbolColorSize:
+						case ChartType.symbolColor:
+						case ChartType.cubeGroup:
+						case ChartType.cubeGroup3D:
 						case ChartType.Pie2D:
 						case ChartType.PieStanding:
 						case ChartType.PieLying:
@@ -281,8 +281,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							}
 							break;
 
-						case ChartType.Klaiber3D:
-						case ChartType.Klaiber2D:
+						case ChartType.barDiagram3D:
+						case ChartType.barCylinderSize3D:
 
 							for (int i = 0; i < Math.Min(3, _columns[p].Length); i++)
 							{
@@ -291,12 +291,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							}
 							break;
 
-						case ChartType.Count25D:
-						case ChartType.Count3D:
-						case ChartType.Count2D:
-						case ChartType.ScaledSymbol:
-						case ChartType.ScaledCube:
-						case ChartType.ScaledSphere:
+						case ChartType.pLine2D:
+						case ChartType.pLine3D:
+						case ChartType.pLine:
+						case ChartType.cubeStack:
+						case ChartType.cubeStack2D:
+						case ChartType.cubeStack3D:
 							
 							// Reads _columns[p][0], so these types need at least one resolved
 							// column.

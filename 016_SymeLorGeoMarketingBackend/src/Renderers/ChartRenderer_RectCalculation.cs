@@ -52,12 +52,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 switch (cd.Type)
                 {
-                    case ChartType.Ring2D:
-                    case ChartType.RingLying:
-                    case ChartType.SegmentsStanding:
-                    case ChartType.HalfSegments2D:
-                    case ChartType.HalfSegmentsLying:
-                    case ChartType.HalfSegmentsStanding:
+                    case ChartType.NorthPole:
+                    case ChartType.TwinPole:
+                    case ChartType.TwinPole_Balks:
+                    case ChartType.NorthPole3D:
+                    case ChartType.TwinPole3D:
+                    case ChartType.TwinPole_Balks3D:
                         {
                             // Despite the name, this holds the largest absolute column value, not
                             // a sum. The pole charts scale by their longest bar.
@@ -126,15 +126,15 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // height; otherwise the width is halved.
             switch (cd.Type)
             {
-                case ChartType.HalfRing2D:
-                case ChartType.HalfPie2D:
-                case ChartType.HalfPieStanding:
-                case ChartType.HalfRingLying:
-                case ChartType.HalfPieLying:
-                case ChartType.HalfRingStanding:
-                case ChartType.HalfSegments2D:
-                case ChartType.HalfSegmentsLying:
-                case ChartType.HalfSegmentsStanding:
+                case ChartType.Egg:
+                case ChartType.DicePieces:
+                case ChartType.Camembert:
+                case ChartType.Egg3D:
+                case ChartType.DicePieces3D:
+                case ChartType.Camembert3D:
+                case ChartType.NorthPole3D:
+                case ChartType.TwinPole3D:
+                case ChartType.TwinPole_Balks3D:
                     {
                         if (cd.FaceDirection == ChartFaceDirection.Left ||
                             cd.FaceDirection == ChartFaceDirection.Right)
@@ -152,11 +152,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             switch (cd.Type)
             {
                 case ChartType.PieStanding:
-                case ChartType.HalfPieStanding:
+                case ChartType.Camembert:
                 case ChartType.RingStanding:
-                case ChartType.HalfRingStanding:
-                case ChartType.SegmentsStanding:
-                case ChartType.HalfSegmentsStanding:
+                case ChartType.Camembert3D:
+                case ChartType.TwinPole_Balks:
+                case ChartType.TwinPole_Balks3D:
                     // This halving also applies on top of the flattening above, so Camembert ends
                     // up with both axes at half size.
                     chartSize.Height *= 0.5f; // die zweigeteilten Diagramme bestehen eben aus zwei Haelften
@@ -180,9 +180,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     break;
 
                 case ChartType.Pie2D:
-                case ChartType.HalfPie2D:
-                case ChartType.PieLying:
-                case ChartType.HalfPieLying:
+                case ChartType.DicePieces:
+                case ChartType.Cube3D:
+                case ChartType.DicePieces3D:
                     // Margins are fractions of the scaled size, while TwinPole margins use the
                     // unscaled additional value.
                     chartSize.Width += 0.1f * size;
@@ -190,20 +190,20 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     break;
 
                 case ChartType.PieStanding:
-                case ChartType.HalfPieStanding:
+                case ChartType.Camembert:
                 case ChartType.RingStanding:
-                case ChartType.HalfRingStanding:
+                case ChartType.Camembert3D:
                     chartSize.Height += 0.2f * size;
                     break;
 
-                case ChartType.RingLying:
-                case ChartType.HalfSegmentsLying:
+                case ChartType.TwinPole:
+                case ChartType.TwinPole3D:
                     chartSize.Width += 0.5f * additional;
                     chartSize.Height += 0.5f * additional;
                     break;
 
-                case ChartType.SegmentsStanding:
-                case ChartType.HalfSegmentsStanding:
+                case ChartType.TwinPole_Balks:
+                case ChartType.TwinPole_Balks3D:
                     {
                         chartSize.Height += additional;
                         break;
@@ -222,8 +222,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 switch (cd.Type)
                 {
-                    case ChartType.HalfRing2D:
-                    case ChartType.HalfRingLying:
+                    case ChartType.Egg:
+                    case ChartType.Egg3D:
                     {
                         switch (cd.FaceDirection)
                         {
@@ -240,7 +240,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         }
                         break;
                     }
-                    case ChartType.HalfSegments2D:
+                    case ChartType.NorthPole3D:
                     {
                         switch (cd.FaceDirection)
                         {
@@ -257,8 +257,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         }
                         break;
                     }
-                    case ChartType.HalfPie2D:
-                    case ChartType.HalfPieLying:
+                    case ChartType.DicePieces:
+                    case ChartType.DicePieces3D:
                     {
                         switch (cd.FaceDirection)
                         {
@@ -285,7 +285,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         }
                         break;
                     }
-                    case ChartType.HalfSegmentsLying:
+                    case ChartType.TwinPole3D:
                     {
                         switch (cd.FaceDirection)
                         {
@@ -427,13 +427,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     int labelCount = _columns[chartIndex].Length;
                     // DragonTooth und CircularBlossom malen nur max. 3 bzw. 4 Labels:
-                    if (cd.Type == ChartType.AreaPartitionedTriangle)
+                    if (cd.Type == ChartType.DragonTooth)
                     {
                         // The label area must follow the number of labels actually drawn, not the
                         // number of columns.
                         labelCount = Math.Min(3, labelCount);
                     }
-                    if (cd.Type == ChartType.AreaConcentricCircles)
+                    if (cd.Type == ChartType.Blossom)
                     {
                         labelCount = Math.Min(4, labelCount);
                     }
@@ -465,7 +465,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 unitsPerCube = 1.0f;
             }
             // Only StackedCubeMatrix types count every column; all other types use column 0 alone.
-            int max = (cd.Type == ChartType.MultiCount || cd.Type == ChartType.MultiCount25D)
+            int max = (cd.Type == ChartType.StackedCubeMatrix || cd.Type == ChartType.StackedCubeMatrix3D)
                 ? _columns[chartIndex].Length
                 : 1;
 
@@ -499,7 +499,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             int Ebenen;
             float cubeSize;
 
-            if (cd.Type == ChartType.Count3D)
+            if (cd.Type == ChartType.LattetoGraphStack)
             {
                 // Cube-root grid for the 3-D stack. Example: 30 maximum cubes gives ceil(3.1) = 4
                 // per side.
@@ -532,8 +532,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 anchor.X -= 0.5f*sideLengthX*cubeSize;
                 anchor.Y -= 0.5f*Ebenen*cubeSize;
 
-                if (cd.Type == ChartType.Count25D ||
-                    cd.Type == ChartType.MultiCount25D)
+                if (cd.Type == ChartType.LattetoGraphLatte ||
+                    cd.Type == ChartType.StackedCubeMatrix3D)
                 {
                     // korrektur bei vertikalem WL
                     anchor.X -= 0.25f*cubeSize;
@@ -549,8 +549,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             r.Bottom = anchor.Y;
             r.Top = anchor.Y + Ebenen*cubeSize;
 
-            if (cd.Type == ChartType.Count2D ||
-                cd.Type == ChartType.MultiCount)
+            if (cd.Type == ChartType.LattetoGraph ||
+                cd.Type == ChartType.StackedCubeMatrix)
             {
                 if (cd.DrawBase)
                 {
@@ -662,7 +662,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // cone angle correction, for corner radius values
 
             float alpha = 0;
-            if (cd.Type == ChartType.StarBars && _columns[chartIndex].Length > 2)
+            if (cd.Type == ChartType.ConeChartOval && _columns[chartIndex].Length > 2)
             {
                 // this is the angle between cone pitch angle and the circle segment tangent
                 alpha =
@@ -675,7 +675,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
 
             SizeF starSize;
-            if (cd.Type == ChartType.StarBars)
+            if (cd.Type == ChartType.ConeChartOval)
             {
                 // Only the inner part scales with the value; the 2·alpha corner overhang stays
                 // constant.
@@ -738,7 +738,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 max2 = Math.Max(max2, -_minima[chartIndex][0]);
                 max2 = Math.Max(max2, -_minima[chartIndex][1]);
 
-                if (_maxima[chartIndex].Length > 2 && cd.Type == ChartType.Klaiber3D)
+                if (_maxima[chartIndex].Length > 2 && cd.Type == ChartType.Statistik3D)
                 {
                     max2 = Math.Max(max2, _maxima[chartIndex][2]);
                     max2 = Math.Max(max2, -_minima[chartIndex][2]);
@@ -760,7 +760,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 decimal value1 = GetColumnValue(_columns[chartIndex][1], objIndex);
                 breadth = (float)(Math.Abs(value1) / max2) * size;
 
-                if (_columns[chartIndex].Length > 2 && cd.Type == ChartType.Klaiber3D)
+                if (_columns[chartIndex].Length > 2 && cd.Type == ChartType.Statistik3D)
                 {
                     decimal value2 = GetColumnValue(_columns[chartIndex][2], objIndex);
                     depth = (float)(Math.Abs(value2) / max2) * size;
@@ -776,7 +776,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                 decimal max2 = Math.Max(Math.Abs(value0), Math.Abs(value1));
 
-                if (_columns[chartIndex].Length > 2 && cd.Type == ChartType.Klaiber3D)
+                if (_columns[chartIndex].Length > 2 && cd.Type == ChartType.Statistik3D)
                 {
                     value2 = GetColumnValue(_columns[chartIndex][2], objIndex);
                     max2 = Math.Max(max2, Math.Abs(value2));
@@ -794,7 +794,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 width = (float)(Math.Abs(value0) / max2) * size;
                 breadth = (float)(Math.Abs(value1) / max2) * size;
 
-                if (_columns[chartIndex].Length > 2 && cd.Type == ChartType.Klaiber3D)
+                if (_columns[chartIndex].Length > 2 && cd.Type == ChartType.Statistik3D)
                 {
                     depth = (float) (Math.Abs(value2)/max2)*size;
                 }
@@ -823,7 +823,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 }
 
                 // spalte 2 (in 3D-diagrammen):
-                if (_columns[chartIndex].Length > 2 && cd.Type == ChartType.Klaiber3D)
+                if (_columns[chartIndex].Length > 2 && cd.Type == ChartType.Statistik3D)
                 {
                     decimal max2 = Math.Max(_maxima[chartIndex][2], -_minima[chartIndex][2]);
                     if (max2 > 0)
@@ -852,7 +852,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                     r = r.CombineL(GetChartLabelRectangle(r, ref cd, maxSize, true,
                                                           Math.Min(_columns[chartIndex].Length,
-                                                                   cd.Type == ChartType.Klaiber3D ? 3 : 2),
+                                                                   cd.Type == ChartType.Statistik3D ? 3 : 2),
                                                           objIndex, _columns[chartIndex], transformation));
                 }
             }
@@ -885,7 +885,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
 
             // Größe des Kreises, bzw Radius eines Würfels
-            if (cd.Type == ChartType.ScaledSymbol)
+            if (cd.Type == ChartType.RegionalAuthorityPerimeterChart)
             {
                 size *= (float)Math.Sqrt((double)(value / max));
             }
@@ -897,7 +897,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             layoutAnchor = ChartDrawHelper.AlignLayoutAnchor(layoutAnchor, cd.Alignment, new SizeF(size, size));
 
-            if (cd.Type == ChartType.ScaledCube)
+            if (cd.Type == ChartType.RegionalAuthorityAreaChart)
             {
                 // Applied after alignment, so the area chart's larger extent of 1.5/√2 ≈ 1.06 is
                 // centred on the already aligned anchor.

@@ -199,7 +199,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             double cutDistanceInM = (double)_data.MaxDistanceInKm;
             cutDistanceInM = Math.Min(20000.0, cutDistanceInM); 
 
-            drawManager.LayerType = LayerType.Polygon;
+            drawManager.LayerType = LayerType.AREA;
             // From here on, drawing goes to the area layer. LayerType is switched back to ACTUAL
             // before the object symbols are drawn on top.
             int[] actualIndices = _layer.GetOverlappingUnsortedIndices_Impl(geoBox);
@@ -411,7 +411,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
 
 
-            drawManager.LayerType = LayerType.Polygon;
+            drawManager.LayerType = LayerType.ACTUAL;
             // Object symbols are drawn last, over the surface, and only when an individual
             // renderer exists.
             if (_data.DrawObjects && _objectRenderer != null)
@@ -703,7 +703,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 switch (_data.BoundInclusionMode)
                 {
                     case BoundInclusionMode.IncludeLower | BoundInclusionMode.IncludeUpper:
-                    case BoundInclusionMode.IncludeLower:
+                    case BoundInclusionMode.InclusiveInclusive:
                     case BoundInclusionMode.IncludeUpper:
                     case (BoundInclusionMode)0:
                         if ((decimal)val1 >= upperBound) continue;
@@ -2305,7 +2305,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
          DrawManagerBuffer dmBuffer, int safeGeoDistance,
          bool toggle)
         {
-            if (_layer.Type != LayerType.Polygon) return;
+            if (_layer.Type != LayerType.ACTUAL) return;
             // The clip box is widened by the draw offset, so markers near the view edge are still
             // checked.
             RectF layoutBox = drawManager.Transformation.ApplyForward(drawManager.Projection.Project(geoBox), true);
@@ -2348,7 +2348,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
              List<int> mapping, bool visible)
         {
             if (!_data.DrawObjects) return;
-            if (_layer.Type != LayerType.Polygon) return;
+            if (_layer.Type != LayerType.ACTUAL) return;
             RectF layoutBox = drawManager.Transformation.ApplyForward(
                                 drawManager.Projection.Project(geoBox), true);
             RECTANGLE offset = GetMaxDrawOffset(drawManager.SkinItem,
@@ -2401,7 +2401,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         bool testInvisibleObjects)
         {
             if (!_data.DrawObjects) return;
-            if (_layer.Type != LayerType.Polygon) return;
+            if (_layer.Type != LayerType.ACTUAL) return;
 
             for (int i = 0; i < _layer.PhysicalObjectCount_Impl; ++i)
             {
@@ -3374,7 +3374,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         {
             get
             {
-                if (_data.DrawObjects && _layer.Type == LayerType.Polygon)
+                if (_data.DrawObjects && _layer.Type == LayerType.ACTUAL)
                 {
                     return true;
                 }

@@ -297,14 +297,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		{
 			//First we're drawing the surrounding (minus holes) of all regarded objects
 			if (_data.DrawObjects && _objectRenderer != null) {
-				if (_layer.Type == LayerType.Polygon && !_data.DrawTransparent)
+				if (_layer.Type == LayerType.Geometric && !_data.DrawTransparent)
 					_objectRenderer.Draw(geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices);
 				else
 					_objectRenderer.DrawTransparent(geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices);
 			}
 
 			//Now we can render the dots
-			if (_layer.Type != LayerType.Polygon)
+			if (_layer.Type != LayerType.Geometric)
 				return;
 
 			//Generate the renderBuffer
@@ -331,7 +331,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			BrushDescription bd = BrushDescription.CreateDefault();
 			bd.Foreground = _data.DotColor;
 			drawManager.SetupBrush(0, bd);
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Geometric;
 
 			//Iterate over all objects (both tile and normal storage)
 			int numTiles = 0;
@@ -1547,7 +1547,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			{
 				// Brushes matter only for the filled outline draw, which is the same condition
 				// Draw uses to call the non-transparent path.
-				if (_layer.Type == LayerType.Polygon && _data.DrawObjects && !_data.DrawTransparent)
+				if (_layer.Type == LayerType.Geometric && _data.DrawObjects && !_data.DrawTransparent)
 					return true;
 				return false;
 			}

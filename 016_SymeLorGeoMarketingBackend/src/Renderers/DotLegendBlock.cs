@@ -57,7 +57,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			// layout paths all use this same placement.
 			SymeLor.GeoMarketing.Shared.RECTANGLE rect = this.GetFinalPosition(legend, StringAlignment.Center, StringAlignment.Near);
 
-			drawManager.LayerType = SymeLor.GeoMarketing.Shared.LayerType.Polygon;
+			drawManager.LayerType = SymeLor.GeoMarketing.Shared.LayerType.Background;
 			// One brush slot is enough: DrawObject below picks brush 0 and passes -1 for the other
 			// indexes.
 			drawManager.InitBrushes(1);

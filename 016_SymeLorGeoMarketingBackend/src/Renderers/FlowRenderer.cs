@@ -175,7 +175,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				_objectRenderer.DrawTransparent(geoBox, dm, dmBuffer, safeGeoDistance, sortedIndices);
 
 			// draw anchor points of points layers
-			dm.LayerType = LayerType.Polygon;
+			dm.LayerType = LayerType.Area;
 
 			if (_groups == null)
 				CacheValues();
@@ -2554,7 +2554,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				if (_data.Values[0] is int)
 					colType = ColumnType.Integer;
 				else if (_data.Values[0] is double)
-					colType = ColumnType.FloatingPoint;
+					colType = ColumnType.Double;
 			}
 			// store it
 			ge.SetAttribute("colType", colType.ToString());
@@ -2629,7 +2629,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				switch (colType)
 				{
 					case ColumnType.Integer: valueList.Add(XmlTools.ParseIntAttribute(el, "value", 0)); break;
-					case ColumnType.FloatingPoint: valueList.Add(XmlTools.ParseDoubleAttribute(el, "value", 0)); break;
+					case ColumnType.Double: valueList.Add(XmlTools.ParseDoubleAttribute(el, "value", 0)); break;
 					case ColumnType.String:
 					default: valueList.Add(XmlTools.GetStringAttribute(el, "value", "")); break;
 				}

@@ -118,7 +118,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			_data.Height = XmlTools.ParseFloatAttribute(element, "height", 0.0f);
 			_data.DrawEmptyCells = XmlTools.ParseBooleanAttribute(element, "drawEmptyCells", false);
 			_data.DrawOutlines = XmlTools.ParseBooleanAttribute(element, "drawGridLines", true);
-			_data.BoundInclusionMode = XmlTools.ParseEnumAttribute<BoundInclusionMode>(element, "boundType", BoundInclusionMode.LessEqThan);
+			_data.BoundInclusionMode = XmlTools.ParseEnumAttribute<BoundInclusionMode>(element, "boundType", BoundInclusionMode.LessEqual);
 			
 			List<CategoryRange> range = new List<CategoryRange>();
 			List<string> captions = new List<string>();
@@ -610,7 +610,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		{			
 			if (x < 0)
 			{
-				if (_data.GridProjectionMode == GridProjectionMode.ThinPlateSpline)
+				if (_data.GridProjectionMode == GridProjectionMode.TPS)
 					return GridAt(0, y);
 				else
 					return 0.0f;
@@ -618,7 +618,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 			if (y < 0)
 			{
-				if (_data.GridProjectionMode == GridProjectionMode.ThinPlateSpline)
+				if (_data.GridProjectionMode == GridProjectionMode.TPS)
 					return GridAt(x, 0);
 				else
 					return 0.0f;
@@ -626,7 +626,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 			if (x >= _cachedGrid.GetLength(0))
 			{
-				if (_data.GridProjectionMode == GridProjectionMode.ThinPlateSpline)
+				if (_data.GridProjectionMode == GridProjectionMode.TPS)
 					return GridAt(_cachedGrid.GetLength(0) - 1, y);
 				else
 					return 0.0f;
@@ -634,7 +634,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 			if (y >= _cachedGrid.GetLength(1))
 			{
-				if (_data.GridProjectionMode == GridProjectionMode.ThinPlateSpline)
+				if (_data.GridProjectionMode == GridProjectionMode.TPS)
 					return GridAt(x, _cachedGrid.GetLength(1) - 1);
 				else
 					return 0.0f;
@@ -906,14 +906,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             prefix = column.Prefix;
                             suffix = column.Suffix;
 							switch (column.Type) {
-								case ColumnType.FloatingPoint:
-								case ColumnType.Integer:
+								case ColumnType.TT_Real:
+								case ColumnType.TT_Integer:
 									if (column.ShowThousandSeparator)
 										captionFormat = "{0:n4}";
 									else
 										captionFormat = "{0:f4}";
 									break;
-								case ColumnType.Decimal:
+								case ColumnType.TT_Decimal:
 									if (column.ShowThousandSeparator)
 										captionFormat = "{0:n" + (column.DecimalPlaces + 2) + "}";
 									else
@@ -942,20 +942,20 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						{
 							switch (data.Categories[i].InclusionMode)
 							{
-								case BoundInclusionMode.LessThan:
+								case BoundInclusionMode.Less:
 									data.CategoryCaptions[i] = "< # " + prefix + string.Format(captionFormat, (float)data.Categories[i].UpperBound) + suffix;
 									break;
-								case BoundInclusionMode.GreaterThan:
+								case BoundInclusionMode.Greater_Less:
 									data.CategoryCaptions[i] = "> # " + prefix + string.Format(captionFormat, (float)data.Categories[i].LowerBound) + suffix;
 									break;
-								case BoundInclusionMode.LessEqThan:
+								case BoundInclusionMode.LessEqual:
 									data.CategoryCaptions[i] = "≤ # " + prefix + string.Format(captionFormat, (float)data.Categories[i].UpperBound) + suffix;
 									break;
-								case BoundInclusionMode.GreaterEqAndLessThan:
+								case BoundInclusionMode.GreaterEqual_Less_Greater:
 									data.CategoryCaptions[i] = "≥ # " + prefix + string.Format(captionFormat, (float)data.Categories[i].LowerBound) + suffix +
 										" # - # < # " + prefix + string.Format(captionFormat, (float)data.Categories[i].UpperBound) + suffix;
 									break;
-								case BoundInclusionMode.GreaterAndLessEqThan:
+								case BoundInclusionMode.Greater_LessEqual_Greater:
 									data.CategoryCaptions[i] = "> # " + prefix + string.Format(captionFormat, (float)data.Categories[i].LowerBound) + suffix +
 										" # - # ≤ # " + prefix + string.Format(captionFormat, (float)data.Categories[i].UpperBound) + suffix;
 									break;
@@ -1066,10 +1066,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				case PartitionType.EqualDistance:
 					CreateEqualDistancePartition(reply.Categories, gridStatus);
 					break;
-				case PartitionType.EqualNumber:
+				case PartitionType.EqualCount:
 					CreateEqualCountPartition(reply.Categories, gridStatus);
 					break;
-				case PartitionType.NaturalBreaks:
+				case PartitionType.Jenks:
 					CreateNaturalBreaksPartition(reply.Categories, gridStatus);
 					break;
 				case PartitionType.Logarithmic:
@@ -2138,7 +2138,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				case GridProjectionMode.CircleBuffer:
 					FillGrid_CircleBuffer(_mapLayer.Map.Projection, changeRect, borderSize, gridStatus);
 					break;
-				case GridProjectionMode.ThinPlateSpline:
+				case GridProjectionMode.TPS:
 					FillGrid_ThinPlateSpline(_mapLayer.Map.Projection, changeRect, gridStatus);
 					break;
 			}
@@ -2350,7 +2350,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case GridProjectionMode.CircleBuffer:
 						FillGrid_CircleBuffer(_mapLayer.Map.Projection, changeRect, borderSize, gridStatus);
 						break;
-					case GridProjectionMode.ThinPlateSpline:
+					case GridProjectionMode.TPS:
 						FillGrid_ThinPlateSpline(_mapLayer.Map.Projection, changeRect, gridStatus);
 						break;
 				}
@@ -3588,7 +3588,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case GridProjectionMode.CircleBuffer:
 						FillGrid_CircleBuffer(_mapLayer.Map.Projection, changeRect, borderSize, gridStatus);
 						break;
-					case GridProjectionMode.ThinPlateSpline:
+					case GridProjectionMode.TPS:
 						FillGrid_ThinPlateSpline(_mapLayer.Map.Projection, changeRect, gridStatus);
 						break;
 				}
@@ -3804,14 +3804,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 prefix = column.Prefix;
                 suffix = column.Suffix;
 				switch (column.Type) {
-					case ColumnType.FloatingPoint:
-					case ColumnType.Integer:
+					case ColumnType.TT_Real:
+					case ColumnType.TT_Integer:
 						if (column.ShowThousandSeparator)
 							captionFormat = "{0:n4}";
 						else
 							captionFormat = "{0:f4}";
 						break;
-					case ColumnType.Decimal:
+					case ColumnType.TT_Decimal:
 						if (column.ShowThousandSeparator)
 							captionFormat = "{0:n" + (column.DecimalPlaces + 2) + "}";
 						else
@@ -3833,20 +3833,20 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			{
 				switch (_data.Categories[i].InclusionMode)
 				{
-					case BoundInclusionMode.LessThan:
+					case BoundInclusionMode.Less:
 						_data.CategoryCaptions[i] = "< # " + prefix + string.Format(captionFormat, (float)_data.Categories[i].UpperBound) + suffix;
 						break;
-					case BoundInclusionMode.GreaterThan:
+					case BoundInclusionMode.Greater_Less:
 						_data.CategoryCaptions[i] = "> # " + prefix + string.Format(captionFormat, (float)_data.Categories[i].LowerBound) + suffix;
 						break;
-					case BoundInclusionMode.LessEqThan:
+					case BoundInclusionMode.LessEqual:
 						_data.CategoryCaptions[i] = "≤ # " + prefix + string.Format(captionFormat, (float)_data.Categories[i].UpperBound) + suffix;
 						break;
-					case BoundInclusionMode.GreaterEqAndLessThan:
+					case BoundInclusionMode.GreaterEqual_Less_Greater:
 						_data.CategoryCaptions[i] = "≥ # " + prefix + string.Format(captionFormat, (float)_data.Categories[i].LowerBound) + suffix + " # - # < # " +
 							prefix + string.Format(captionFormat, (float)_data.Categories[i].UpperBound) + suffix;
 						break;
-					case BoundInclusionMode.GreaterAndLessEqThan:
+					case BoundInclusionMode.Greater_LessEqual_Greater:
 						_data.CategoryCaptions[i] = "> # " + prefix + string.Format(captionFormat, (float)_data.Categories[i].LowerBound) + suffix + " # - # ≤ # " +
 							prefix + string.Format(captionFormat, (float)_data.Categories[i].UpperBound) + suffix;
 						break;
@@ -4233,7 +4233,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		public virtual ushort GetMinimumVersion(bool keepLow)
 		{
 			// TPS grids need a newer minimum file format than the other modes.
-			if (_data.GridProjectionMode == GridProjectionMode.ThinPlateSpline)
+			if (_data.GridProjectionMode == GridProjectionMode.TPS)
 				return 2816;
 			return 256;
 		}

@@ -227,7 +227,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 switch (_layer.Type)
                 {
                     // Polygons use a fill and an outline, so both brush and pen blocks exist.
-                    case LayerType.Polygon:
+                    case LayerType.ltPolygonLayer:
                         _brushRefOffset = _owner.Project.AllocateBlock(Tools.GetIntKey(_owner.Key), initialOffsetSize);
                         _penRefOffset = _owner.Project.AllocateBlock(Tools.GetIntKey(_owner.Key), initialOffsetSize);
                         _symbolRefOffset = -1;
@@ -248,7 +248,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         break;
 
                     // Lines need only pens.
-                    case LayerType.Line:
+                    case LayerType.ltLineLayer:
                         _penRefOffset = _owner.Project.AllocateBlock(Tools.GetIntKey(_owner.Key), initialOffsetSize);
                         _brushRefOffset = _symbolRefOffset = -1;
                         for (int i = 0; i < _layer.ObjectCountHint; ++i)
@@ -262,7 +262,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         break;
 
                     // Points need only symbols.
-                    case LayerType.Point:
+                    case LayerType.ltPointLayer:
                         _symbolRefOffset = _owner.Project.AllocateBlock(Tools.GetIntKey(_owner.Key), initialOffsetSize);
                         _brushRefOffset = _penRefOffset = -1;
                         for (int i = 0; i < _layer.ObjectCountHint; ++i)
@@ -1643,7 +1643,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         /// </summary>
         unsafe void SetMultibrush( BrushDescription[] brushes, bool allObjects, Transaction ta )
         {
-            if( _layer.Type != LayerType.Polygon )
+            if( _layer.Type != LayerType.ltPolygonLayer )
                 return;
             if( brushes.Length == 0 )
                 return;
@@ -2278,7 +2278,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         {
             // Transparent polygons still draw their outlines through DrawTransparent. Other layer
             // types ignore the flag here.
-            if( _transparent && _layer.Type == LayerType.Polygon )
+            if( _transparent && _layer.Type == LayerType.ltPolygonLayer )
             {
                 DrawTransparent( geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices );
                 return;
@@ -2288,7 +2288,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
         public void DrawTransparent( BoundingBox geoBox, DrawManager drawManager, DrawManagerBuffer dmBuffer, int safeGeoDistance, int[] sortedIndices )
         {
-            if( _layer.Type != LayerType.Polygon )
+            if( _layer.Type != LayerType.ltPolygonLayer )
             {
                 Draw( geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices );
                 return;
@@ -2313,7 +2313,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             BoundingBox geoBox = BoundingBox.CreateWholeEarth();
             switch( _layer.Type )
             {
-                case LayerType.Polygon:
+                case LayerType.ltPolygonLayer:
                     InitBrushes_Silhouette( drawManager, color );
                     InitPens_Silhouette( drawManager, lineColor );
                     if( _layer.Segmented )
@@ -2321,11 +2321,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     else
                         DrawPolygons( _layer.GeodataBlockOffset, _layer.GeoIndexBlockOffset, geoBox, drawManager, dmBuffer, safeGeoDistance, true, 1, null );
                     break;
-                case LayerType.Line:
+                case LayerType.ltLineLayer:
                     InitPens_Silhouette( drawManager, lineColor );
                     DrawLines( _layer.GeodataBlockOffset, _layer.GeoIndexBlockOffset, geoBox, drawManager, dmBuffer, safeGeoDistance, 1, null );
                     break;
-                case LayerType.Point:
+                case LayerType.ltPointLayer:
                     InitSymbols_Silhouette( drawManager, color );
                     DrawPoints( _layer.GeodataBlockOffset, _layer.GeoIndexBlockOffset, geoBox, drawManager, safeGeoDistance, true, null );
                     break;
@@ -2491,7 +2491,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             if( hint != null )
             {
-                if( _layer.Type == LayerType.Polygon )
+                if( _layer.Type == LayerType.ltPolygonLayer )
                 {
                     // Renumbers the last-used index the same way export compacts the style list:
                     // each unused index at or below it lowers it by one. Example: last brush 3
@@ -2502,7 +2502,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             data.LastBrushUsed--;
                     }
                 }
-                if( _layer.Type != LayerType.Point )
+                if( _layer.Type != LayerType.ltPointLayer )
                 {
                     for( int i = _lastPenUsed; i >= 0; --i )
                     {
@@ -2711,7 +2711,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             ExportHints hint = new ExportHints();
             switch( _layer.Type )
             {
-                case LayerType.Polygon:
+                case LayerType.ltPolygonLayer:
                     // The last-used style is always kept so it survives the renumbering.
                     if( _lastBrushUsed >= 0 && _lastBrushUsed < _brushes.Count )
                         hint.usedBrushes[_lastBrushUsed] = true;
@@ -2729,7 +2729,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             hint.usedPens[pid] = true;
                     }
                     break;
-                case LayerType.Line:
+                case LayerType.ltLineLayer:
                     if( _lastPenUsed >= 0 && _lastPenUsed < _pens.Count )
                         hint.usedPens[_lastPenUsed] = true;
                     for( int i = 0; i < _layer.PhysicalObjectCount_Impl; ++i )
@@ -2741,7 +2741,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             hint.usedPens[pid] = true;
                     }
                     break;
-                case LayerType.Point:
+                case LayerType.ltPointLayer:
                     if( _lastSymbolUsed >= 0 && _lastSymbolUsed < _symbols.Count )
                         hint.usedSymbols[_lastSymbolUsed] = true;
                     for( int i = 0; i < _layer.PhysicalObjectCount_Impl; ++i )
@@ -2756,7 +2756,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
             exportHints = hint;
             // Only point layers have resources to export.
-            if( _layer.Type != LayerType.Point )
+            if( _layer.Type != LayerType.ltPointLayer )
                 return; // that's all
             if( destination == null )
                 return;
@@ -3117,7 +3117,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         public override void GetUsedResources( Dictionary<string, bool> usedResourceKeys )
         {
             // Only point layers reference external resources.
-            if( _layer.Type != LayerType.Point )
+            if( _layer.Type != LayerType.ltPointLayer )
                 return;
 
             // find all used symbols
@@ -3428,7 +3428,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             switch( _layer.Type )
             {
-                case LayerType.Polygon:
+                case LayerType.ltPolygonLayer:
 
                     // Transparent or invisible fills make the legend show the outline pen. When
                     // the outline is invisible too, there is no entry.
@@ -3449,7 +3449,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     }
                     break;
 
-                case LayerType.Line:
+                case LayerType.ltLineLayer:
 
                     if( _pens.Count > 0 && !OnlyInvisiblePens( skinItem, effectiveScale ) )
                         block1 = new PenLegendBlock( GetPens( skinItem, effectiveScale )[0] );
@@ -3457,7 +3457,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         return null;
                     break;
 
-                case LayerType.Point:
+                case LayerType.ltPointLayer:
 
                     if( _symbols.Count > 0 )
                         block1 = new SymbolLegendBlock( GetSymbols( skinItem, effectiveScale )[0], _owner.Project, true );

@@ -110,7 +110,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		/// </summary>
 		unsafe void DrawArrows(MapLegendElement legend, DrawManager drawManager, DrawManagerBuffer buffer)
 		{
-			drawManager.LayerType = LayerType.Line;
+			drawManager.LayerType = LayerType.Foreground;
 			drawManager.InitPens(1);
 
 			PenDescription pen = PenDescription.CreateDefault();

@@ -370,7 +370,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // Street labels are only assumed for polygon layers whose metadata LayerDomain equals
             // STRS, and only when automatic overlap is not switched off.
             return _layer.Metadata["LayerDomain"].Equals(
-                LayerDomain.Transport.ToString());
+                LayerDomain.STRS.ToString());
         }
 
 
@@ -770,7 +770,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     // String columns use their declared length and all other columns use 20
                     // characters. Prefix and suffix are added, and 'W' stands for the widest
                     // letter. Example: a 10-character column with prefix "$" gives 11 Ws.
-                    if (column.Type == ColumnType.String)
+                    if (column.Type == ColumnType.CString)
                         length = column.Length;
                     else
                         length = 20; // sufficiently large for all double values reasonable for visualization

@@ -391,7 +391,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers {
             record.LinePenIndex = (short)_lastPenUsed;
 
             record.LabelAnchorPoint = record.SplineAnchor0 = record.SplineAnchor2 = record.SplineAnchor3 = Point.Empty;
-            if (_layer.Type == LayerType.Object) {
+            if (_layer.Type == LayerType.Graphic) {
                 // On graphic layers, the not-yet-allocated markers -2 and -3 decide the default
                 // position type: Free or Online. Other offsets leave the stored type unchanged.
                 if (_dataOffset == -2) record.LabelPositionType = (byte)LabelPositionType.Free;
@@ -416,7 +416,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers {
                 record.ObjectKey = key;
                 record.Visibility = (byte)_lastVisibility;
                 // Giving a record "Always" visibility clears _noAutoOverlap.
-                if (_lastVisibility == LabelVisibility.AlwaysVisible) _noAutoOverlap = false;
+                if (_lastVisibility == LabelVisibility.Always) _noAutoOverlap = false;
                 record.FontIndex = _lastFontUsed;
                 record.LinePenIndex = (short)_lastPenUsed;
             }

@@ -125,39 +125,39 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         result.EntireFont_Valid[iCol] =
                             result.FontBackColor_Valid[iCol] = result.FontForeColor_Valid[iCol] =
                                 result.FontFamily_Valid[iCol] = result.FontSize_Valid[iCol] = result.FontStyle_Valid[iCol] =
-                                    result.FontEffect_Valid[iCol] = SettingValidity.ValidForAll;
+                                    result.FontEffect_Valid[iCol] = SettingValidity.Valid;
                     }
                     else
                     {
                         // A difference in any single part also marks the entire font Invalid.
                         // Parts that still agree stay Valid and can be applied on their own.
-                        if (result.FontFamily_Valid[iCol] == SettingValidity.ValidForAll &&
+                        if (result.FontFamily_Valid[iCol] == SettingValidity.Valid &&
                             !result.Fonts[iCol].FontFamily.Equals(elementFont[iCol].FontFamily))
                         {
                             result.FontFamily_Valid[iCol] = SettingValidity.Invalid;
                             result.EntireFont_Valid[iCol] = SettingValidity.Invalid;
                         }
-                        if (result.FontSize_Valid[iCol] == SettingValidity.ValidForAll && result.Fonts[iCol].Size != elementFont[iCol].Size)
+                        if (result.FontSize_Valid[iCol] == SettingValidity.Valid && result.Fonts[iCol].Size != elementFont[iCol].Size)
                         {
                             result.FontSize_Valid[iCol] = SettingValidity.Invalid;
                             result.EntireFont_Valid[iCol] = SettingValidity.Invalid;
                         }
-                        if (result.FontStyle_Valid[iCol] == SettingValidity.ValidForAll && result.Fonts[iCol].Style != elementFont[iCol].Style)
+                        if (result.FontStyle_Valid[iCol] == SettingValidity.Valid && result.Fonts[iCol].Style != elementFont[iCol].Style)
                         {
                             result.FontStyle_Valid[iCol] = SettingValidity.Invalid;
                             result.EntireFont_Valid[iCol] = SettingValidity.Invalid;
                         }
-                        if (result.FontEffect_Valid[iCol] == SettingValidity.ValidForAll && result.Fonts[iCol].Effect != elementFont[iCol].Effect)
+                        if (result.FontEffect_Valid[iCol] == SettingValidity.Valid && result.Fonts[iCol].Effect != elementFont[iCol].Effect)
                         {
                             result.FontEffect_Valid[iCol] = SettingValidity.Invalid;
                             result.EntireFont_Valid[iCol] = SettingValidity.Invalid;
                         }
-                        if (result.FontForeColor_Valid[iCol] == SettingValidity.ValidForAll && result.Fonts[iCol].Foreground != elementFont[iCol].Foreground)
+                        if (result.FontForeColor_Valid[iCol] == SettingValidity.Valid && result.Fonts[iCol].Foreground != elementFont[iCol].Foreground)
                         {
                             result.FontForeColor_Valid[iCol] = SettingValidity.Invalid;
                             result.EntireFont_Valid[iCol] = SettingValidity.Invalid;
                         }
-                        if (result.FontBackColor_Valid[iCol] == SettingValidity.ValidForAll && result.Fonts[iCol].Background != elementFont[iCol].Background)
+                        if (result.FontBackColor_Valid[iCol] == SettingValidity.Valid && result.Fonts[iCol].Background != elementFont[iCol].Background)
                         {
                             result.FontBackColor_Valid[iCol] = SettingValidity.Invalid;
                             result.EntireFont_Valid[iCol] = SettingValidity.Invalid;
@@ -175,7 +175,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 if (result.Pen_Valid == 0)
                 {
                     result.Pen = this.GetPenDescription(record.LinePenIndex).Clone();
-                    result.Pen_Valid = SettingValidity.ValidForAll;
+                    result.Pen_Valid = SettingValidity.Valid;
                 }
                 else
                 {
@@ -188,7 +188,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             if (result.Visibility_Valid == 0)
             {
                 result.Position.Visibility = (LabelVisibility)record.Visibility;
-                result.Visibility_Valid = SettingValidity.ValidForAll;
+                result.Visibility_Valid = SettingValidity.Valid;
             }
             else if ((int)result.Position.Visibility != record.Visibility)
             {
@@ -199,7 +199,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             if (result.PositionType_Valid == 0)
             {
                 result.Position.PositionType = (LabelPositionType)record.LabelPositionType;
-                result.PositionType_Valid = SettingValidity.ValidForAll;
+                result.PositionType_Valid = SettingValidity.Valid;
             }
             else if ((int)result.Position.PositionType != record.LabelPositionType)
             {
@@ -213,7 +213,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 if (result.OuterAlignment_Valid == 0)
                 {
                     result.Position.OuterAlignment = Tools.FromByteCode(record.OuterAlignment);
-                    result.OuterAlignment_Valid = SettingValidity.ValidForAll;
+                    result.OuterAlignment_Valid = SettingValidity.Valid;
                 }
                 else if (result.Position.OuterAlignment != Tools.FromByteCode(record.OuterAlignment))
                 {
@@ -223,7 +223,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 if (result.InnerAlignment_Valid == 0)
                 {
                     result.Position.InnerAlignment = Tools.FromByteCode(record.InnerAlignment);
-                    result.InnerAlignment_Valid = SettingValidity.ValidForAll;
+                    result.InnerAlignment_Valid = SettingValidity.Valid;
                 }
                 else if (result.Position.InnerAlignment != Tools.FromByteCode(record.InnerAlignment))
                 {
@@ -234,7 +234,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 if (result.Angle_Valid == 0)
                 {
                     result.Position.Angle = record.Angle;
-                    result.Angle_Valid = SettingValidity.ValidForAll;
+                    result.Angle_Valid = SettingValidity.Valid;
                 }
                 else if (result.Position.Angle != record.Angle)
                 {
@@ -257,11 +257,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 fontFlags[iFont] = FontDescription.UpdateFlags.All;
                 // When the entire font is Valid every part is written. Otherwise each part that is
                 // not Valid is masked out of the update.
-                if (format.EntireFont_Valid[iFont] != SettingValidity.ValidForAll)
+                if (format.EntireFont_Valid[iFont] != SettingValidity.Valid)
                 {
-                    if (format.FontFamily_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontFamily;
+                    if (format.FontFamily_Valid[iFont] != SettingValidity.Valid) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontFamily;
                     if (format.FontSize_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.Size;
-                    if (format.FontStyle_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontStyle;
+                    if (format.FontStyle_Valid[iFont] != SettingValidity.Valid) fontFlags[iFont] &= ~FontDescription.UpdateFlags.FontStyle;
                     if (format.FontBackColor_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.BackColor;
                     if (format.FontForeColor_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.ForeColor;
                     if (format.FontEffect_Valid[iFont] != SettingValidity.ValidForAll) fontFlags[iFont] &= ~FontDescription.UpdateFlags.Effect;
@@ -270,13 +270,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             SetFont(objectIndex, format.Fonts, fontFlags, ta);
 
             LabelPosition.UpdateFlags positionFlags = LabelPosition.UpdateFlags.All;
-            if (format.EntirePosition_Valid != SettingValidity.ValidForAll)
+            if (format.EntirePosition_Valid != SettingValidity.Valid)
             {
-                if (format.PositionType_Valid != SettingValidity.ValidForAll) positionFlags &= ~LabelPosition.UpdateFlags.PositionType;
-                if (format.Angle_Valid != SettingValidity.ValidForAll) positionFlags &= ~LabelPosition.UpdateFlags.Angle;
-                if (format.InnerAlignment_Valid != SettingValidity.ValidForAll) positionFlags &= ~LabelPosition.UpdateFlags.InnerAlignment;
-                if (format.OuterAlignment_Valid != SettingValidity.ValidForAll) positionFlags &= ~LabelPosition.UpdateFlags.OuterAlignment;
-                if (format.Visibility_Valid != SettingValidity.ValidForAll) positionFlags &= ~LabelPosition.UpdateFlags.Visibility;
+                if (format.PositionType_Valid != SettingValidity.Valid) positionFlags &= ~LabelPosition.UpdateFlags.PositionType;
+                if (format.Angle_Valid != SettingValidity.Valid) positionFlags &= ~LabelPosition.UpdateFlags.Angle;
+                if (format.InnerAlignment_Valid != SettingValidity.Valid) positionFlags &= ~LabelPosition.UpdateFlags.InnerAlignment;
+                if (format.OuterAlignment_Valid != SettingValidity.Valid) positionFlags &= ~LabelPosition.UpdateFlags.OuterAlignment;
+                if (format.Visibility_Valid != SettingValidity.Valid) positionFlags &= ~LabelPosition.UpdateFlags.Visibility;
             }
             SetPosition(objectIndex, format.Position, positionFlags, ta);
 
@@ -538,9 +538,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         {
                             switch (col.DisplayMode)
                             {
-                                case ColumnDisplayMode.NumPercentOfSum:
-                                case ColumnDisplayMode.NumPercentOfMaxValue:
-                                case ColumnDisplayMode.NumPercentFromAverage:
+                                case ColumnDisplayMode.Plain:
+                                case ColumnDisplayMode.Percent:
+                                case ColumnDisplayMode.PercentMinusUnity:
                                     strs.Add(col.Prefix + col.Format(col.GetDisplayedValue(objIdx).Value) + "%" + col.Suffix);
                                     break;
                                 default:
@@ -669,9 +669,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         {
                             switch (col.DisplayMode)
                             {
-                                case ColumnDisplayMode.NumPercentOfSum:
-                                case ColumnDisplayMode.NumPercentOfMaxValue:
-                                case ColumnDisplayMode.NumPercentFromAverage:
+                                case ColumnDisplayMode.Plain:
+                                case ColumnDisplayMode.Percent:
+                                case ColumnDisplayMode.PercentMinusUnity:
                                     strs.Add(col.Prefix + col.Format(col.GetDisplayedValue(objIdx).Value) + "%" + col.Suffix);
                                     break;
                                 default:

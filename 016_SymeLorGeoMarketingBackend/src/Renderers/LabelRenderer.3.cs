@@ -268,7 +268,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             lrend.Flags = 0;
             if (_lastVisibility != default(LabelVisibility))
                 lrend.Flags |= (byte)LabelRendererFlags.LastVisDifferent;
-            if (_lastVisibility == LabelVisibility.AlwaysVisible)
+            if (_lastVisibility == LabelVisibility.Inverted)
                 lrend.Flags |= (byte)LabelRendererFlags.LastVisInverted;
             if (_overlapControl) lrend.Flags |= (byte)LabelRendererFlags.OverlapControl;
             if (_minimumLabelDistance > 0) lrend.Flags |= (byte)LabelRendererFlags.MinLabelDist;

@@ -16,7 +16,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		private unsafe SymeLor.GeoMarketing.Backend.MapLayerOverlapData.FreeLabel[] CreateRiverLabels(BoundingBox geoBox, RECTANGLE layoutClipRect, DrawManager drawManager, IMapItem skinItem, int[] sortedIndices, Generic2DIndex<bool> overlapData, StreetLabelData sld, List<Column> usedColumns, bool forced, FutureCancelCallback cancelled)
 		{
 			// Hack: tell DrawManager backend works on global layer coordinates
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Standard;
 
 			List<MapLayerOverlapData.FreeLabel> result = new List<SymeLor.GeoMarketing.Backend.MapLayerOverlapData.FreeLabel>();
 			
@@ -392,7 +392,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				return result.ToArray();
 
 			// Hack: tell DrawManager backend works on global layer coordinates
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Standard;
 
 			Transformation transformation = drawManager.Transformation;
 
@@ -437,7 +437,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				return result.ToArray();
 
 			// Hack: tell DrawManager backend works on global layer coordinates
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Standard;
 
 			Project project = (Project)_layer.Project;
 			long layerGeoOffset = _layer.GeodataBlockOffset;

@@ -537,7 +537,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 }
             }
 
-            drawManager.LayerType = LayerType.Polygon;
+            drawManager.LayerType = LayerType.ThematicLayer;
 
             // Without given overlap data it is built from all visible tiles, with no index filter.
             if (mlod == null)
@@ -767,9 +767,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     switch (col.DisplayMode)
                     {
-                        case ColumnDisplayMode.NumPercentOfSum:
-                        case ColumnDisplayMode.NumPercentOfMaxValue:
-                        case ColumnDisplayMode.NumPercentFromAverage:
+                        case ColumnDisplayMode.GeometricObject:
+                        case ColumnDisplayMode.Normal:
+                        case ColumnDisplayMode.SupplementaryValue1:
                             {
                                 var val = col.GetDisplayedValue(objIdx);
                                 var formattedVal = col.Format((double)val.Value);
@@ -842,9 +842,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     switch (col.DisplayMode)
                     {
-                        case ColumnDisplayMode.NumPercentOfSum:
-                        case ColumnDisplayMode.NumPercentOfMaxValue:
-                        case ColumnDisplayMode.NumPercentFromAverage:
+                        case ColumnDisplayMode.GeometricObject:
+                        case ColumnDisplayMode.Normal:
+                        case ColumnDisplayMode.SupplementaryValue1:
                             {
                                 var val = col.GetDisplayedValue(objIdx);
                                 var formattedVal = col.Format((double)val.Value);

@@ -449,7 +449,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                 _lastFontUsed = 0;
                 _lastPenUsed = 0;
-                _lastVisibility = LabelVisibility.AlwaysVisible;
+                _lastVisibility = LabelVisibility.Always;
                 _overlapControl = false;
                 _minimumLabelDistance = 0;
                 _maximumLabelOffset = new RECTANGLE(0, 0, 0, 0);

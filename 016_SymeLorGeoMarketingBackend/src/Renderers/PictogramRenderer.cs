@@ -537,7 +537,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 								if (_layer.IsDeletedOrGrouped_Impl(j) || (col.IsNullable_Impl && col.IsNull_Impl(j)) || !_mapLayer.IsObjectVisible_Impl(j))
 									continue;
 
-								if (col.Type == ColumnType.String && !col[j].Equals(""))
+								if (col.Type == ColumnType.Text && !col[j].Equals(""))
 									objCounts[i]++;
 								else if (col.GetValueAsDecimal(j) != 0)
 									objCounts[i]++;
@@ -770,7 +770,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				// Aligned pictograms on point layers are placed next to the object's symbol using
 				// the individual renderer's anchor, which may also change the alignment. Every
 				// other case uses the plain anchor point and a centred grid.
-				if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+				if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
 					pos					= iRenderer.GetAnchorPoint(i, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, drawManager.SkinItem, drawManager.Projection, drawManager.Transformation, drawManager.ReferencePoint);
 				else
 				{
@@ -801,7 +801,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						visState[j]	= false;
 						// Text columns that are empty fall through to GetValueAsDecimal, so the
 						// decimal test decides for them as well.
-						if (columns[j].Type == ColumnType.String && !columns[j][i].Equals(""))
+						if (columns[j].Type == ColumnType.Text && !columns[j][i].Equals(""))
 							visState[j]	= true;
 						else if (columns[j].GetValueAsDecimal(i) != 0)
 							visState[j]	= true;
@@ -1029,7 +1029,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				ContentAlignment	alignment	= _data.PictogramAlignment;
 				// Convert the point into layout coordinates - in case of area and line layer draw symbols at the centroid
 				Point	pos;
-				if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+				if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
 					pos					= iRenderer.GetAnchorPoint(i, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, drawManager.SkinItem, drawManager.Projection, drawManager.Transformation, drawManager.ReferencePoint);
 				else
 				{
@@ -1054,7 +1054,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					else
 					{
 						visState[j]	= false;
-						if (columns[j].Type == ColumnType.String && !columns[j][i].Equals(""))
+						if (columns[j].Type == ColumnType.Text && !columns[j][i].Equals(""))
 							visState[j]	= true;
 						else if (columns[j].GetValueAsDecimal(i) != 0)
 							visState[j]	= true;
@@ -1238,7 +1238,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 				// Convert the point into layout coordinates - in case of area and line layer draw symbols at the centroid
 				Point	pos;
-				if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+				if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
 					pos					= iRenderer.GetAnchorPoint(i, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, drawManager.SkinItem, drawManager.Projection, drawManager.Transformation, drawManager.ReferencePoint);
 				else
 				{
@@ -1262,7 +1262,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					else
 					{
 						visState[j]	= false;
-						if (columns[j].Type == ColumnType.String && !columns[j][i].Equals(""))
+						if (columns[j].Type == ColumnType.Text && !columns[j][i].Equals(""))
 							visState[j]	= true;
 						else if (columns[j].GetValueAsDecimal(i) != 0)
 							visState[j]	= true;
@@ -1501,7 +1501,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 				// Convert the point into layout coordinates - in case of area and line layer draw symbols at the centroid
 				Point	pos;
-				if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+				if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
 					pos					= iRenderer.GetAnchorPoint(i, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, drawManager.SkinItem, drawManager.Projection, drawManager.Transformation, drawManager.ReferencePoint);
 				else
 				{
@@ -1525,7 +1525,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					else
 					{
 						visState[j]	= false;
-						if (columns[j].Type == ColumnType.String && !columns[j][i].Equals(""))
+						if (columns[j].Type == ColumnType.Text && !columns[j][i].Equals(""))
 							visState[j]	= true;
 						else if (columns[j].GetValueAsDecimal(i) != 0)
 							visState[j]	= true;
@@ -1676,7 +1676,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 				// Convert the point into layout coordinates - in case of area and line layer draw symbols at the centroid
 				Point				pos;
-				if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+				if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
 					pos						= iRenderer.GetAnchorPoint(i, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(i), ref alignment, skinItem, proj, tf, refPoint);
 				else
 				{
@@ -1698,7 +1698,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					else
 					{
 						visState[j]	= false;
-						if (columns[j].Type == ColumnType.String && !columns[j][i].Equals(""))
+						if (columns[j].Type == ColumnType.Text && !columns[j][i].Equals(""))
 							visState[j]	= true;
 						else if (columns[j].GetValueAsDecimal(i) != 0)
 							visState[j]	= true;
@@ -2096,7 +2096,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 
 			// Check whether the pictogram is visible - in this case adjust the alignment
-			if (_layer.Type == LayerType.Point && _data.AlignPictograms && _data.DrawObjects)
+			if (_layer.Type == LayerType.MultiPoint && _data.AlignPictograms && _data.DrawObjects)
 			{
 				switch (_data.PictogramAlignment)
 				{
@@ -2171,7 +2171,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			// Convert the point of a point layer into layout coordinates
 			Point	pos;
 			ContentAlignment	pictAlignment	= _data.PictogramAlignment;
-			if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+			if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
 				pos					= iRenderer.GetAnchorPoint(unsortedObjectIndex, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(unsortedObjectIndex), ref pictAlignment, skinItem, proj, tf, centralPoint);
 			else
 			{
@@ -2194,7 +2194,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				else
 				{
 					visState[j]	= false;
-					if (columns[j].Type == ColumnType.String && !columns[j][unsortedObjectIndex].Equals(""))
+					if (columns[j].Type == ColumnType.Text && !columns[j][unsortedObjectIndex].Equals(""))
 						visState[j]	= true;
 					else if (columns[j].GetValueAsDecimal(unsortedObjectIndex) != 0)
 						visState[j]	= true;
@@ -2830,7 +2830,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							if(_layer.IsDeletedOrGrouped_Impl(i) || (col.IsNullable_Impl && col.IsNull_Impl(i)) || !_mapLayer.IsObjectVisible_Impl(i))
 								continue;
 
-							if (col.Type == ColumnType.String && !col[i].Equals(""))
+							if (col.Type == ColumnType.Text && !col[i].Equals(""))
 								sum++;
 							else if (col.GetValueAsDecimal(i) != 0)
 								sum++;
@@ -2897,7 +2897,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			Transformation	tf				= map.Transformation;
 			Point			centralPoint	= map.CentralPoint;
 			// Convert the point into layout coordinates - in case of area and line layer draw symbols at the centroid
-			if(_layer.Type == LayerType.Point && _data.DrawObjects && _data.AlignPictograms)
+			if(_layer.Type == LayerType.MultiPoint && _data.DrawObjects && _data.AlignPictograms)
 				pos							= iRenderer.GetAnchorPoint(objectIndex, LabelPositionType.Aligned, _layer.GetGeoObjectCentroid_Unsorted_Impl(objectIndex), ref alignment, skinItem, proj, tf, centralPoint);
 			else
 			{
@@ -2920,7 +2920,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				else
 				{
 					visState[j]	= false;
-					if (columns[j].Type == ColumnType.String && !columns[j][objectIndex].Equals(""))
+					if (columns[j].Type == ColumnType.Text && !columns[j][objectIndex].Equals(""))
 						visState[j]	= true;
 					else if (columns[j].GetValueAsDecimal(objectIndex) != 0)
 						visState[j]	= true;
@@ -3017,12 +3017,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		// As we are using view-based renderers for the dot rendereder, i'm used to assume that the renderer
 		// "UsesIndividualPens" property is required if we use the individual renderer's symbols since that usage
 		// is not dependent on the user view while the usage according to the *status* is.
-		public bool UsesIndividualPens { get { return _data.DrawObjects && _layer.Type != LayerType.Point; } }
+		public bool UsesIndividualPens { get { return _data.DrawObjects && _layer.Type != LayerType.MultiPoint; } }
 		/// <summary>
 		/// Brushes matter only for polygons drawn opaque, matching the branch in Draw.
 		/// </summary>
 		public bool UsesIndividualBrushes{ get { return _layer.Type == LayerType.Polygon && _data.DrawObjects && !_data.DrawTransparent; }}
-        public bool UsesIndividualSymbols { get{ return _data.DrawObjects && _layer.Type == LayerType.Point; }}
+        public bool UsesIndividualSymbols { get{ return _data.DrawObjects && _layer.Type == LayerType.MultiPoint; }}
 
 		// legend editor support
 		public Point UnprojectLabelPoint(int unsortedIndex, Point labelPoint, IProjection projection, Transformation transformation)

@@ -123,7 +123,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			_data = new PrismRendererData();
 			_data.ColumnID = XmlTools.ParseIntAttribute(element, "columnId", -1);
 			_data.BoundInclusionMode = XmlTools.ParseEnumAttribute<BoundInclusionMode>
-				(element, "boundType", BoundInclusionMode.GreaterEqAndLessThan);
+				(element, "boundType", BoundInclusionMode.FromAToZLessThanEnd);
 
 			List<CategoryRange> catList = new List<CategoryRange>();
 			List<string> descList = new List<string>();
@@ -648,7 +648,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, int[] sortedIndices)
 		{
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Poly;
 
 			// setup the brushes for the map layer
 			InitBrushes(drawManager);
@@ -897,7 +897,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, UserLayerView ulv, bool toggle)
 		{
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Poly;
 
 			// setup the pens
 			InitPens(drawManager);
@@ -1073,7 +1073,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, List<int> mapping, bool visible)
 		{
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Poly;
 
 			// setup the pens
 			InitPens(drawManager);
@@ -1218,7 +1218,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, GraphicObjectAction action, bool testInvisibleObjects)
 		{
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Poly;
 
 			// setup the pens
 			InitPens(drawManager);
@@ -1444,7 +1444,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			long geodataBlockOffset, long geoindexBlockOffset, BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, int[] sortedIndices)
 		{
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Poly;
 
 			// setup the brushes for the map layer
 			InitBrushes(drawManager);
@@ -1653,7 +1653,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			long geodataBlockOffset, long geoindexBlockOffset, BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, UserLayerView ulv, bool toggle)
 		{
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Poly;
 
 			// setup the pens
 			InitPens(drawManager);
@@ -1801,7 +1801,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			long geodataBlockOffset, long geoindexBlockOffset, BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, List<int> mapping, bool visible)
 		{
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Poly;
 
 			// setup the pens
 			InitPens(drawManager);
@@ -1983,7 +1983,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, GraphicObjectAction action, bool testInvisibleObjects)
 		{
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Poly;
 
 			// setup the pens
 			InitPens(drawManager);
@@ -2030,7 +2030,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		public void Draw(BoundingBox geoBox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, int[] sortedIndices)
 		{
-			if (_layer.Type != LayerType.Polygon) return;
+			if (_layer.Type != LayerType.Poly) return;
 
 			drawManager.SetClippingActive(false);
 
@@ -2068,7 +2068,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			UserLayerView ulv, BoundingBox geoBox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, bool toggle)
 		{
-			if (_layer.Type != LayerType.Polygon) return;
+			if (_layer.Type != LayerType.Poly) return;
 
 			drawManager.SetClippingActive(false);
 			
@@ -2090,7 +2090,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		public void DrawIndices(BoundingBox geoBox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, List<int> mapping, bool visible)
 		{
-			if (_layer.Type != LayerType.Polygon) return;
+			if (_layer.Type != LayerType.Poly) return;
 
 			drawManager.SetClippingActive(false);
 
@@ -2120,7 +2120,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		public unsafe void ForEachObjectInsideRegion(BoundingBox geoBox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 		    int safeGeoDistance, GraphicObjectAction action, bool testInvisibleObjects)
 		{
-			if (_layer.Type != LayerType.Polygon) return;
+			if (_layer.Type != LayerType.Poly) return;
 
 			SizeF[] offsets = new SizeF[_data.Categories.Length];
 

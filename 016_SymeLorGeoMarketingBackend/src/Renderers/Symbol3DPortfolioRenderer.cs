@@ -90,7 +90,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             XmlElement shapeElement = (XmlElement)element.SelectSingleNode("shapes");
             _data.ColumnID_Shape = XmlTools.ParseIntAttribute(shapeElement, "columnId", -1);
             _data.UsesValues_Shape = XmlTools.ParseBooleanAttribute(shapeElement, "useValues", false);
-            _data.BoundInclusionMode_Shape = XmlTools.ParseEnumAttribute<BoundInclusionMode>(shapeElement, "boundType", BoundInclusionMode.GreaterEqAndLessThan);
+            _data.BoundInclusionMode_Shape = XmlTools.ParseEnumAttribute<BoundInclusionMode>(shapeElement, "boundType", BoundInclusionMode.Default);
             _data.LegendHeader_Shape = XmlTools.GetStringAttribute(shapeElement, "description", "");
 
             List<SymbolDescription> symbols = new List<SymbolDescription>();
@@ -104,10 +104,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     switch (columnType)
                     {
-                        case ColumnType.Integer:
+                        case ColumnType.Int:
                             values.Add(XmlTools.ParseIntAttribute(valueElement, "value", 0));
                             break;
-                        case ColumnType.FloatingPoint:
+                        case ColumnType.Double:
                             values.Add(XmlTools.ParseDoubleAttribute(valueElement, "value", 0));
                             break;
                         case ColumnType.String:
@@ -148,7 +148,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 XmlElement colorElement = (XmlElement)element.SelectSingleNode("colors");
                 _data.ColumnID_Color = XmlTools.ParseIntAttribute(colorElement, "columnId", -1);
                 _data.UsesValues_Color = XmlTools.ParseBooleanAttribute(colorElement, "useValues", false);
-                _data.BoundInclusionMode_Color = XmlTools.ParseEnumAttribute<BoundInclusionMode>(colorElement, "boundType", BoundInclusionMode.GreaterEqAndLessThan);
+                _data.BoundInclusionMode_Color = XmlTools.ParseEnumAttribute<BoundInclusionMode>(colorElement, "boundType", BoundInclusionMode.Default);
                 _data.LegendHeader_Color = XmlTools.GetStringAttribute(colorElement, "description", "");
 
                 List<Color> colors = new List<Color>();
@@ -160,10 +160,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     {
                         switch (columnType)
                         {
-                            case ColumnType.Integer:
+                            case ColumnType.Int:
                                 values.Add(XmlTools.ParseIntAttribute(valueElement, "value", 0));
                                 break;
-                            case ColumnType.FloatingPoint:
+                            case ColumnType.Double:
                                 values.Add(XmlTools.ParseDoubleAttribute(valueElement, "value", 0));
                                 break;
                             case ColumnType.String:
@@ -200,7 +200,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     XmlElement sizeElement = (XmlElement)element.SelectSingleNode("sizes");
                     _data.ColumnID_Size = XmlTools.ParseIntAttribute(sizeElement, "columnId", -1);
                     _data.UsesValues_Size = XmlTools.ParseBooleanAttribute(sizeElement, "useValues", false);
-                    _data.BoundInclusionMode_Size = XmlTools.ParseEnumAttribute<BoundInclusionMode>(sizeElement, "boundType", BoundInclusionMode.GreaterEqAndLessThan);
+                    _data.BoundInclusionMode_Size = XmlTools.ParseEnumAttribute<BoundInclusionMode>(sizeElement, "boundType", BoundInclusionMode.Default);
                     _data.LegendHeader_Size = XmlTools.GetStringAttribute(sizeElement, "description", "");
                     _data.Fixation = XmlTools.ParseEnumAttribute<SizeFixationType>(sizeElement, "fixation", SizeFixationType.Layout);
                     // The stagger settings are attributes of the renderer element, not of the
@@ -219,10 +219,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         {
                             switch (columnType)
                             {
-                                case ColumnType.Integer:
+                                case ColumnType.Int:
                                     values.Add(XmlTools.ParseIntAttribute(valueElement, "value", 0));
                                     break;
-                                case ColumnType.FloatingPoint:
+                                case ColumnType.Double:
                                     values.Add(XmlTools.ParseDoubleAttribute(valueElement, "value", 0));
                                     break;
                                 case ColumnType.String:
@@ -508,13 +508,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     int length = br.ReadInt32();
                     return Encoding.UTF8.GetString(br.ReadBytes(CheckedCount(br, length)));
 
-                case ColumnType.Integer:
+                case ColumnType.Int:
                     return br.ReadInt32();
                 case ColumnType.Decimal:
                     return br.ReadDecimal();
                 case ColumnType.LongInteger:
                     return br.ReadInt64();
-                case ColumnType.FloatingPoint:
+                case ColumnType.Double:
                     return br.ReadDouble();
                 case ColumnType.DateTime:
                     // DateTime is stored as ticks. The Kind is not kept and comes back as
@@ -608,7 +608,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
             if (value is int)
             {
-                return ColumnType.Integer;
+                return ColumnType.Int;
             }
             if (value is long)
             {
@@ -616,7 +616,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
             if (value is double)
             {
-                return ColumnType.FloatingPoint;
+                return ColumnType.Double;
             }
             if (value is decimal)
             {
@@ -834,7 +834,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     return;
                 }
             }
-            if (_layer.Type == LayerType.Point)
+            if (_layer.Type == LayerType.Dot3DLayer)
             {
                 if (_data.SizeStagger.Type == SizeStaggerType.UseIndividual)
                 {
@@ -2391,11 +2391,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     if(_data.Values_Shape[0] is Int32)
                     {
-                        columnType = ColumnType.Integer;
+                        columnType = ColumnType.Int;
                     }
                     else if (_data.Values_Shape[0] is Double)
                     {
-                        columnType = ColumnType.FloatingPoint;
+                        columnType = ColumnType.Double;
                     }
                 }
                 shapeElement.SetAttribute("colType", columnType.ToString());
@@ -2466,11 +2466,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     if (_data.Values_Color[0] is Int32)
                     {
-                        columnType = ColumnType.Integer;
+                        columnType = ColumnType.Int;
                     }
                     else if (_data.Values_Color[0] is Double)
                     {
-                        columnType = ColumnType.FloatingPoint;
+                        columnType = ColumnType.Double;
                     }
                 }
                 colorElement.SetAttribute("colType", columnType.ToString());
@@ -2542,11 +2542,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     if (_data.Values_Size[0] is Int32)
                     {
-                        columnType = ColumnType.Integer;
+                        columnType = ColumnType.Int;
                     }
                     else if (_data.Values_Size[0] is Double)
                     {
-                        columnType = ColumnType.FloatingPoint;
+                        columnType = ColumnType.Double;
                     }
                 }
                 sizeElement.SetAttribute("colType", columnType.ToString());

@@ -495,7 +495,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     // Area layers are drawn filled only when transparency is off; every other case
                     // draws transparently. The symbols are then drawn on top.
-                    if (_layer.Type == LayerType.Polygon && _drawTransparent == false)
+                    if (_layer.Type == LayerType.Area && _drawTransparent == false)
                     {
                         objRenderer.Draw(geoBox, drawManager, dmBuffer, safeGeoDistance, sortedIndices);
 
@@ -1447,7 +1447,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 // Brushes are needed only when area objects are drawn filled, matching the opaque
                 // branch in Draw.
-                if (_layer.Type == LayerType.Polygon && _drawObjects && _drawTransparent == false)
+                if (_layer.Type == LayerType.Area && _drawObjects && _drawTransparent == false)
                     return true;
 
                 return false;

@@ -91,7 +91,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 			List<object> values = new List<object>();
 			List<BrushDescription> brushes = null;
-			if (_layer.Type == Shared.LayerType.Polygon)
+			if (_layer.Type == Shared.LayerType.Area)
 				brushes = new List<BrushDescription>();
 			List<PenDescription> pens = null;
 			if (_layer.Type == Shared.LayerType.Line)
@@ -113,7 +113,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case ColumnType.Integer:
 						values.Add(XmlTools.ParseIntAttribute(e1, "value", 0));
 						break;
-					case ColumnType.FloatingPoint:
+					case ColumnType.Double:
 						values.Add(XmlTools.ParseDoubleAttribute(e1, "value", 0));
 						break;
 				}
@@ -265,7 +265,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						case Shared.ColumnType.LongInteger:
 							_data.Values[i] = br.ReadInt64();
 							break;
-						case Shared.ColumnType.FloatingPoint:
+						case Shared.ColumnType.Double:
 							_data.Values[i] = br.ReadDouble();
 							break;
 						case Shared.ColumnType.Decimal:
@@ -278,7 +278,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 					switch (_layer.Type)
 					{
-						case Shared.LayerType.Polygon:
+						case Shared.LayerType.Area:
 							_brushes.Add(RGX_BrushDescription.ReadFrom(br).ToBrushDescription());
 							break;
 						case Shared.LayerType.Line:
@@ -847,7 +847,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							_data = ((ValueBasedRendererData)parameters[0]).DeepClone();
 							switch (_layer.Type)
 							{
-								case LayerType.Polygon:
+								case LayerType.Area:
 									// Pads the style array with defaults, or cuts it, to exactly
 									// one entry per value. The lookups and the save code index the
 									// two arrays in parallel.
@@ -906,7 +906,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							{
 								switch (_layer.Type)
 								{
-									case LayerType.Polygon: Array.Sort(_data.Values, _data.Brushes, _stringComparer); break;
+									case LayerType.Area: Array.Sort(_data.Values, _data.Brushes, _stringComparer); break;
 									case LayerType.Line: Array.Sort(_data.Values, _data.Pens, _stringComparer); break;
 									case LayerType.Point: Array.Sort(_data.Values, _data.Symbols, _stringComparer); break;
 								}
@@ -915,7 +915,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							{
 								switch (_layer.Type)
 								{
-									case LayerType.Polygon: Array.Sort(_data.Values, _data.Brushes); break;
+									case LayerType.Area: Array.Sort(_data.Values, _data.Brushes); break;
 									case LayerType.Line: Array.Sort(_data.Values, _data.Pens); break;
 									case LayerType.Point: Array.Sort(_data.Values, _data.Symbols); break;
 								}
@@ -974,7 +974,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						valueSize = 4;
 						break;
 					case Shared.ColumnType.LongInteger:
-					case Shared.ColumnType.FloatingPoint:
+					case Shared.ColumnType.Double:
 					case Shared.ColumnType.DateTime:
 						valueSize = 8;
 						break;
@@ -986,7 +986,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				int size2 = 0;
 				switch (_layer.Type)
 				{
-					case Shared.LayerType.Polygon:
+					case Shared.LayerType.Area:
 						size2 = _data.Values.Length * (valueSize + sizeof(RGX_BrushDescription));
 						break;
 					case Shared.LayerType.Line:
@@ -1073,7 +1073,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case ColumnType.LongInteger:
 						bw.Write(Convert.ToInt64(_data.Values[i]));
 						break;
-					case ColumnType.FloatingPoint:
+					case ColumnType.Double:
 						bw.Write(Convert.ToDouble(_data.Values[i]));
 						break;
 					case ColumnType.Decimal:
@@ -1086,7 +1086,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 				switch (_layer.Type)
 				{
-					case LayerType.Polygon:
+					case LayerType.Area:
 						new RGX_BrushDescription(_brushes[i]).WriteTo(bw);
 						break;
 
@@ -1437,7 +1437,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			{
 				switch (_layer.Type)
 				{
-					case LayerType.Polygon:
+					case LayerType.Area:
 						tableBlock.SetChild(i, 0, new BrushLegendBlock(_data.Brushes[i]));
 						break;
 					case LayerType.Line:
@@ -1583,7 +1583,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			if (_data.Values.Length > 0)
 			{
 				if (_data.Values[0] is Int32) columnType = ColumnType.Integer;
-				else if (_data.Values[0] is double) columnType = ColumnType.FloatingPoint;
+				else if (_data.Values[0] is double) columnType = ColumnType.Double;
 			}
 			e.SetAttribute("colType", columnType.ToString());
 
@@ -1606,7 +1606,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 				switch (_layer.Type)
 				{
-					case Shared.LayerType.Polygon:
+					case Shared.LayerType.Area:
 						e1.AppendChild(XmlTools.CreateBrushElement(xmlDoc, "brush", _data.Brushes[i]));
 						break;
 					case Shared.LayerType.Line:

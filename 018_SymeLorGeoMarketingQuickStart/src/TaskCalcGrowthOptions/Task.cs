@@ -226,7 +226,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
                 // The name is made unique so the new column cannot collide with an existing one.
                 // The same applies to the growth and destination columns.
                 string uniqueColumnName = this.getUniqueColumnName(QuickStartTools.GetLocalString("Task_CalcGrowthOptions_RemaxColumnName"));
-                this._remaxColumn = this._layer.InsertColumn(uniqueColumnName, LayerColumnType.FloatingPoint, -1, 0);
+                this._remaxColumn = this._layer.InsertColumn(uniqueColumnName, LayerColumnType.Double, -1, 0);
                 this._remaxColumn.DecimalPlaces = 2;
                 this._remaxColumn.Prefix = QuickStartTools.GetLocalString("Task_CalcGrowthOptions_RemaxColumnPrefix");
                 // The helper columns are hidden. They exist only to feed the map ranges, the
@@ -239,13 +239,13 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
                 if (this._useGrowth)
                 {
                     str2 = this.getUniqueColumnName(QuickStartTools.GetLocalString("Task_CalcGrowthOptions_GrowthColumnName"));
-                    this._growthColumn = this._layer.InsertColumn(str2, LayerColumnType.FloatingPoint, -1, 0);
+                    this._growthColumn = this._layer.InsertColumn(str2, LayerColumnType.Double, -1, 0);
                     this._growthColumn.DecimalPlaces = 1;
                     this._growthColumn.Prefix = QuickStartTools.GetLocalString("Task_CalcGrowthOptions_GrowthColumnPrefix");
                     this._growthColumn.Suffix = "%";
                     this._growthColumn.IsVisible = false;
                     str3 = this.getUniqueColumnName(QuickStartTools.GetLocalString("Task_CalcGrowthOptions_DestinationRevenueColumnName"));
-                    this._destRevenueColumn = this._layer.InsertColumn(str3, LayerColumnType.FloatingPoint, -1, 0);
+                    this._destRevenueColumn = this._layer.InsertColumn(str3, LayerColumnType.Double, -1, 0);
                     // The destination revenue is formatted like the source revenue column, so both
                     // read alike in the report.
                     this._destRevenueColumn.DecimalPlaces = this._revenueColumn.DecimalPlaces;

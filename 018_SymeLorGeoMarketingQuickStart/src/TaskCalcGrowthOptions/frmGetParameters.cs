@@ -120,7 +120,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
             Project project = QuickStartManager.RegioApplication.Project;
             for (int i = 0; i < project.Layers.Count; i++)
             {
-                if (project.Layers[i].Type == LayerType.Polygon)
+                if (project.Layers[i].Type == LayerType.Buildingblock)
                 {
                     this.cmbLayers.Items.Add(project.Layers[i]);
                     // Each building-block layer is loaded so that its columns can be listed; the

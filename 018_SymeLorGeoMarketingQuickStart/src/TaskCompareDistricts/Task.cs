@@ -1021,7 +1021,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                         newTableRow[3] = string.Empty;
                         // numeric values
                         if (district1.Columns[columnIndices[i][0]].Type == district2.Columns[columnIndices[i][1]].Type &&
-                            district1.Columns[columnIndices[i][0]].Type != LayerColumnType.String) {
+                            district1.Columns[columnIndices[i][0]].Type != LayerColumnType.Text) {
                             object value1
                                 = district1.GetValue(districts[j][0], columnIndices[i][0]);
                             object value2
@@ -1188,13 +1188,13 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
             // layer2 adds only unpaired numeric columns to the second-only list.
             Dictionary<int, bool> colsUsed = new Dictionary<int, bool>();
             foreach (Column column in layer1.Columns) {
-                if (column.Type == LayerColumnType.Integer || column.Type == LayerColumnType.FloatingPoint) {
+                if (column.Type == LayerColumnType.Integer || column.Type == LayerColumnType.Double) {
                     // ID, owner and matching columns are left out, so district keys are never
                     // averaged or charted.
                     if (!column.IsIdColumn && !column.IsOwnerColumn && column.Index != matchingColumn1) {
                         int equalColumnIndex = -1;
                         foreach (Column column2 in layer2.Columns) {
-                            if (column2.Type == LayerColumnType.Integer || column2.Type == LayerColumnType.FloatingPoint) {
+                            if (column2.Type == LayerColumnType.Integer || column2.Type == LayerColumnType.Double) {
                                 if (!column2.IsIdColumn && !column2.IsOwnerColumn && column2.Index != matchingColumn2) {
                                     // Columns pair only by exact, case-sensitive name, and only
                                     // within the Integer/Double types. The first match in layer2
@@ -1219,7 +1219,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                 }
             }
             foreach (Column column in layer2.Columns) {
-                if (column.Type == LayerColumnType.Integer || column.Type == LayerColumnType.FloatingPoint) {
+                if (column.Type == LayerColumnType.Integer || column.Type == LayerColumnType.Double) {
                     if (!colsUsed.ContainsKey(column.Index)) {
                         if (!column.IsIdColumn && !column.IsOwnerColumn && column.Index != matchingColumn2) {
                             columnIndices2.Add(column.Index);

@@ -90,7 +90,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts
             cbLocation1.Items.Add(QuickStartManager.StringTable.Get("NoLocations"));
             foreach (Layer l in proj.Layers)
             {
-                if (l.Type == LayerType.Point)
+                if (l.Type == LayerType.PointLayer)
                 {
                     cbLocation1.Items.Add(l);
                 }
@@ -108,7 +108,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts
             cbLocation2.Items.Add(QuickStartManager.StringTable.Get("NoLocations"));
             foreach (Layer l in proj.Layers)
             {
-                if (l.Type == LayerType.Point)
+                if (l.Type == LayerType.PointLayer)
                 {
                     cbLocation2.Items.Add(l);
                 }

@@ -392,7 +392,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                                         switch (baseLayerColumns[column].Type)
                                         {
                                             case LayerColumnType.Integer:
-                                            case LayerColumnType.FloatingPoint:
+                                            case LayerColumnType.DrillDown:
                                                 object val = baseLayer.GetValue(objectIndex, baseLayerColumnIndices[column]);
                                                 // DBNull values are skipped, so they add nothing to
                                                 // the sum but are still counted in the object total
@@ -408,7 +408,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                                     switch (baseLayerColumns[column].Type)
                                     {
                                         case LayerColumnType.Integer:
-                                        case LayerColumnType.FloatingPoint:
+                                        case LayerColumnType.DrillDown:
                                             if (baseLayerColumns[column].ShowSeparator)
                                                 sumLine[column] = String.Format("{0:n" + baseLayerColumns[column].DecimalPlaces + "}", sums[column]);
                                             else
@@ -700,7 +700,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                             switch (baseLayer.Columns[colIndices[column]].Type)
                             {
                                 case LayerColumnType.Integer:
-                                case LayerColumnType.FloatingPoint:
+                                case LayerColumnType.DrillDown:
                                     object val = baseLayer.GetValue(objectIndex, colIndices[column]);
                                     if (val != DBNull.Value) sums[column] += Convert.ToDecimal(val);
                                     break;
@@ -718,7 +718,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                             switch (baseLayer.Columns[colIndices[column]].Type)
                             {
                                 case LayerColumnType.Integer:
-                                case LayerColumnType.FloatingPoint:
+                                case LayerColumnType.DrillDown:
                                     if (baseLayer.Columns[colIndices[column]].ShowSeparator)
                                         cells[column] = String.Format("{0:n" + baseLayer.Columns[colIndices[column]].DecimalPlaces + "}", sums[column]);
                                     else
@@ -1230,7 +1230,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                             {
                                 // Unboxing with (double) requires the stored value to be a double.
                                 // Any other boxed type throws InvalidCastException.
-                                case LayerColumnType.FloatingPoint:
+                                case LayerColumnType.DrillDown:
                                     object value = baseLayer.GetValue(baseLayer.GetObjectIndex(zoneToBases[zone][i]), baseLayerColumns[column].Index);
                                     // A DBNull value writes a cell with no Data element, so the
                                     // row still keeps one cell per column.
@@ -1288,7 +1288,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                         {
                             switch (baseLayerColumns[column].Type)
                             {
-                                case LayerColumnType.FloatingPoint:
+                                case LayerColumnType.DrillDown:
                                 case LayerColumnType.Integer:
                                     // The sum is rounded to the column's decimal places. For
                                     // example, 12.345 with 2 places becomes 12.34 or 12.35,

@@ -102,9 +102,9 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
 
             for (int i = 0; i < project.Layers.Count; i++)
             {
-                if (project.Layers[i].Type == LayerType.Polygon || project.Layers[i].Type == LayerType.Point)
+                if (project.Layers[i].Type == LayerType.PolygonData || project.Layers[i].Type == LayerType.PointData)
                 {
-                    if (project.Layers[i].Type == LayerType.Polygon)
+                    if (project.Layers[i].Type == LayerType.PolygonData)
                     {
                         cmbZones.Items.Add(project.Layers[i]);
                     }

@@ -111,8 +111,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
 			foreach(Layer laExternalData in QuickStartManager.RegioApplication.Project.Layers)
 			{
 				// don't use any other data than external data
-				if(laExternalData.Type != LayerType.Point && 
-					laExternalData.Type != LayerType.Polygon)
+				if(laExternalData.Type != LayerType.ExternalData && 
+					laExternalData.Type != LayerType.ExistingLocations)
 				{
 					continue;
 				}

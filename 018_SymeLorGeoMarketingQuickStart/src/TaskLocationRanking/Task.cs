@@ -166,7 +166,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
             string zoneBoundsColumnSuffix_Min = QuickStartTools.GetLocalString("Task_LocationRanking_ZoneBoundsColumnSuffix_Min");
             string zoneBoundsColumnSuffix_Km = QuickStartTools.GetLocalString("Task_LocationRanking_ZoneBoundsColumnSuffix_Km");
 
-            _zoneBoundsColumn = _zoneLayer.InsertColumn(zoneColumnName, LayerColumnType.FloatingPoint, -1, 0);
+            _zoneBoundsColumn = _zoneLayer.InsertColumn(zoneColumnName, LayerColumnType.Real, -1, 0);
             if(_taskParams.ZoneCalcMode == IsochronCalcMode.Minutes)
                 _zoneBoundsColumn.Suffix = zoneBoundsColumnSuffix_Min;
             else if(_taskParams.ZoneCalcMode == IsochronCalcMode.Kilometers)
@@ -174,7 +174,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
 
             // A text column of width 20 holds the formatted location id. It is the only link from
             // a zone back to its location, used in filtering, labels and report rows.
-            _zoneLocationColumn = _zoneLayer.InsertColumn(zoneMarketDataColumnName, LayerColumnType.String, -1, 20);
+            _zoneLocationColumn = _zoneLayer.InsertColumn(zoneMarketDataColumnName, LayerColumnType.Text, -1, 20);
 
             int locationIdColIdx = _taskParams.LocationLayer.IdColumn.Index;
             RgBrush zoneBrush = TaskLocationRankingSettings.ZoneBrush;
@@ -244,7 +244,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
             // types get neither.
             if(_taskParams.MarketDataColumn.Layer.Type == LayerType.Point) {
                 _zoneMarketDataColumn = _zoneLayer.InsertColumn(_taskParams.MarketDataColumn.Name, _taskParams.MarketDataColumn.Type, -1, 0);
-                if(_zoneMarketDataColumn.Type == LayerColumnType.FloatingPoint) // following params depend on column type
+                if(_zoneMarketDataColumn.Type == LayerColumnType.Real) // following params depend on column type
                     _zoneMarketDataColumn.DecimalPlaces = _taskParams.MarketDataColumn.DecimalPlaces;
                 _zoneMarketDataColumn.Prefix = _taskParams.MarketDataColumn.Prefix;
                 _zoneMarketDataColumn.Suffix = _taskParams.MarketDataColumn.Suffix;
@@ -261,7 +261,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
             foreach(Column columnForReport in _taskParams.LinkedColumnsInReport) {
                 if(columnForReport.Layer.Type == LayerType.Point) {
                     Column copiedColumn = _zoneLayer.InsertColumn(columnForReport.Name, columnForReport.Type, -1, 0);
-                    if(copiedColumn.Type == LayerColumnType.FloatingPoint) // following params depend on column type
+                    if(copiedColumn.Type == LayerColumnType.Real) // following params depend on column type
                         copiedColumn.DecimalPlaces = columnForReport.DecimalPlaces;
                     copiedColumn.LinkToSourceColumn(columnForReport);
                     _zoneReportDataColumns.Add(copiedColumn);
@@ -300,7 +300,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
             // fill column with market data values from polygon layer
             if(marketDataSourceColumn != null) {
                 _zoneMarketDataColumn = _zoneLayer.InsertColumn(marketDataSourceColumn.Name, marketDataSourceColumn.Type, -1, 0);
-                if(_zoneMarketDataColumn.Type == LayerColumnType.FloatingPoint) // following params depend on column type
+                if(_zoneMarketDataColumn.Type == LayerColumnType.Real) // following params depend on column type
                     _zoneMarketDataColumn.DecimalPlaces = marketDataSourceColumn.DecimalPlaces;
                 _zoneMarketDataColumn.Prefix = marketDataSourceColumn.Prefix;
                 _zoneMarketDataColumn.Suffix = marketDataSourceColumn.Suffix;
@@ -352,7 +352,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                 ImportColumnMatching[] matchings = new ImportColumnMatching[sourceColumnsOfCurrentLayer.Count];
                 for(j = 0; j < sourceColumnsOfCurrentLayer.Count; j++) {
                     Column copiedColumn = _zoneLayer.InsertColumn(sourceColumnsOfCurrentLayer[j].Name, sourceColumnsOfCurrentLayer[j].Type, -1, 0);
-                    if(copiedColumn.Type == LayerColumnType.FloatingPoint) // following params depend on column type
+                    if(copiedColumn.Type == LayerColumnType.Real) // following params depend on column type
                         copiedColumn.DecimalPlaces = sourceColumnsOfCurrentLayer[j].DecimalPlaces;
                     // Copied region columns are appended after the point-layer copies. This order
                     // can differ from LinkedColumnsInReport, which getLocationDisplayData indexes

@@ -48,7 +48,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
     				// comes from GetLocalString's handling of a missing key.
     				return QuickStartTools.GetLocalString("Task_LocationRanking_ZoneOverlapMode_Neighboring");
 
-    			case IsochronOverlapMode.AsObjects:
+    			case IsochronOverlapMode.Overlapping:
     				return QuickStartTools.GetLocalString("Task_LocationRanking_ZoneOverlapMode_Overlap");
 
     			case IsochronOverlapMode.AsOverlap:

@@ -250,7 +250,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
                 {
                     // Built-in profile types are unique, so the type alone is enough. User-defined
                     // profiles share one type and must also match by name.
-                    if (prf.Type != SpeedProfileType.Custom ||
+                    if (prf.Type != SpeedProfileType.UserDefined ||
                         prf.Name.Equals(TaskLocationRankingSettings.SpeedProfileName))
                         _extendedZoneParams.SpeedProfile = prf;
                 }

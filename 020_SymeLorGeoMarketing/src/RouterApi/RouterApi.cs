@@ -38,7 +38,7 @@ namespace SymeLor.GeoMarketing.RouterApi
 		/// </summary>
 		private SpeedProfile _DefaultSpeedProfile = new SpeedProfile(
 			RouterApi.StringTable.Get("sp_medium"), 
-			SpeedProfileType.MediumCar);
+			SpeedProfileType.TRAVEL_SPEED_PROFILE_ESTIMATED);
 
         public RouterApi(RegioApplication app) {
             this._RegioApplication = app;
@@ -101,7 +101,7 @@ namespace SymeLor.GeoMarketing.RouterApi
 
             // A center layer is optional, but when given it has to be a point layer.
             if (createZoneParams.CenterLayer != null && 
-                createZoneParams.CenterLayer.Type != LayerType.Point)
+                createZoneParams.CenterLayer.Type != LayerType.POINT_LAYER)
             {
                 throw new RegioApplicationException(ExceptionReason.ARGUMENT_NULL_OR_EMPTY);
             }
@@ -262,7 +262,7 @@ namespace SymeLor.GeoMarketing.RouterApi
             }
 
             if (createZoneParams.CenterLayer != null &&
-                createZoneParams.CenterLayer.Type != LayerType.Point)
+                createZoneParams.CenterLayer.Type != LayerType.POINT_LAYER)
             {
                 throw new RegioApplicationException(ExceptionReason.ARGUMENT_NULL_OR_EMPTY);
             }
@@ -709,23 +709,23 @@ namespace SymeLor.GeoMarketing.RouterApi
 		{
 			_speedProfiles.Add(new SpeedProfile(
 				StringTable.Get("sp_slow"), 
-				SpeedProfileType.SlowCar));
+				SpeedProfileType.TRAVEL_SPEED_PROFILE_WALKING));
 
 			_speedProfiles.Add(new SpeedProfile(
 				StringTable.Get("sp_medium"), 
-				SpeedProfileType.MediumCar));
+				SpeedProfileType.TRAVEL_SPEED_PROFILE_ESTIMATED));
 
 			_speedProfiles.Add(new SpeedProfile(
 				StringTable.Get("sp_fast"), 
-				SpeedProfileType.FastCar));
+				SpeedProfileType.TRAVEL_SPEED_PROFILE_RAIL));
 
 			_speedProfiles.Add(new SpeedProfile(
 				StringTable.Get("sp_truck"), 
-				SpeedProfileType.Truck));
+				SpeedProfileType.TRAVEL_SPEED_PROFILE_MOTORBIKE));
 
 			_speedProfiles.Add(new SpeedProfile(
 				StringTable.Get("sp_pedestrian"), 
-				SpeedProfileType.Pedestrian));
+				SpeedProfileType.TRAVEL_SPEED_PROFILE_ECONOMIC));
 		}
 
 		/// <summary>
@@ -734,7 +734,7 @@ namespace SymeLor.GeoMarketing.RouterApi
 		/// </summary>
 		public void AddSpeedProfile(SpeedProfile profile)
 		{
-			profile.Type = SpeedProfileType.Custom;
+			profile.Type = SpeedProfileType.TRAVEL_SPEED_PROFILE_CUSTOM;
 
 			// No duplicate check is made, so adding the same profile twice lists it twice.
 			_speedProfiles.Add(profile);

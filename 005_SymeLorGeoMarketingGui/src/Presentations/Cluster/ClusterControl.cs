@@ -109,7 +109,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
             // constants
             rangeGridControl1.UnitString                  = " (%)";
             rangeGridControl1.LayerMode                   = "RgBrush";
-            rangeGridControl1.RangeBoundsMode             = RangeBoundsMode.GreaterEqualA_SmallerB;
+            rangeGridControl1.RangeBoundsMode             = RangeBoundsMode.UserDefined;
 
             _toolbar.SetLoadSaveMode(PresentationToolbar.LoadSaveMode.Ranges);
          
@@ -152,7 +152,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
         {
             // Only point layers are accepted. For any other layer the message is kept in
             // InitializationErrorMessage, and false is returned before any state is changed.
-            if ( mapLayer.Layer.Type != LayerType.Point )
+            if ( mapLayer.Layer.Type != LayerType.Points )
             {
                 _initializationErrorMessage = GuiManager.StringTable.Get("ClusterControl_NoPointLayer", mapLayer.Layer.Name);
                 if ( showErrorMessage )
@@ -1367,7 +1367,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
             rangeGridControl1.LayerMode = "RgBrush";
             resources.ApplyResources(rangeGridControl1, "rangeGridControl1");
             rangeGridControl1.Name = "rangeGridControl1";
-            rangeGridControl1.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
+            rangeGridControl1.RangeBoundsMode = RangeBoundsMode.EqualIntervals;
             rangeGridControl1.Ranges = new Api.Range[0];
             rangeGridControl1.RangeStats = new int[0];
             rangeGridControl1.ShowContextMenu = false;

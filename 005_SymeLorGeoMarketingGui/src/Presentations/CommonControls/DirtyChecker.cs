@@ -740,7 +740,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			        return;
 
 				_chartData = chartData.DeepClone();
-				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Charts);
+				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Chart);
 			}
 			catch
 			{
@@ -759,7 +759,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			    if (!_isActive)
 			        return;
 
-				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Charts) == false)
+				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Chart) == false)
 					GuiManager.Instance.MainForm.PresentationsControl.ShowDirtyState(_chartData != chartData);
 			}
 			catch
@@ -811,7 +811,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 				_chartData15 = chartData15.DeepClone();
 				// Shares LayerPresentationType.Charts with the obsolete overload, but keeps its own
 				// snapshot in _chartData15.
-				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Charts);
+				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Chart);
 			}
 			catch
 			{
@@ -829,7 +829,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 				if (!_isActive)
 					return;
 
-				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Charts) == false)
+				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Chart) == false)
 					GuiManager.Instance.MainForm.PresentationsControl.ShowDirtyState(!_chartData15.MembersEqual(chartData15));
 			}
 			catch
@@ -1514,7 +1514,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			        return;
 
 				_flowData = flowData.DeepClone();
-				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Stream);
+				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Flow);
 			}
 			catch
 			{
@@ -1532,7 +1532,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			    if (!_isActive)
 			        return;
 
-				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Stream) == false)
+				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Flow) == false)
 					GuiManager.Instance.MainForm.PresentationsControl.ShowDirtyState(_flowData != flowData);
 			}
 			catch
@@ -1556,7 +1556,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 
 				_symbolData = simpleData.DeepClone();
 				_sizingInfo = sizingInfo;
-				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Symbol);
+				setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Symbols);
 			}
 			catch
 			{
@@ -1574,7 +1574,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			    if (!_isActive)
 			        return;
 
-				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Symbol) == false)
+				if (setDirtyIfPresentationDiffers(mapLayer, LayerPresentationType.Symbols) == false)
 					GuiManager.Instance.MainForm.PresentationsControl.ShowDirtyState(_symbolData != simpleData);
 			}
 			catch

@@ -64,7 +64,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                         return GuiStrings.FontEffect_None;
                     case RegioFontEffect.Rectangle:
                         return GuiStrings.FontEffect_Rectangle;
-                    case RegioFontEffect.Halo:
+                    case RegioFontEffect.Contour:
                         return GuiStrings.FontEffect_Contour;
 
                     // Any effect value not listed above is labelled as "none", so every entry

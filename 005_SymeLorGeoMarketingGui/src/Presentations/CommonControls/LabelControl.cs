@@ -225,42 +225,42 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 				// Sichtbarkeit
 				commonLabelFormat.Visibility = getVisibility();
 				if (commonLabelFormat.Visibility == LabelVisibilityMode.Undefined)
-					commonLabelFormat.Visibility_Valid = SettingValidity.Invalid;
+					commonLabelFormat.Visibility_Valid = SettingValidity.svInvalid;
 				else
-					commonLabelFormat.Visibility_Valid = SettingValidity.ValidForAll;
+					commonLabelFormat.Visibility_Valid = SettingValidity.svValid;
 
 				// Positioniermethode
 				commonLabelFormat.LabelAlignmentType = _toolbar.ObjectAlignmentType;
 				if (_toolbar.ObjectAlignmentType == LabelAlignmentType.Undefined)
-					commonLabelFormat.LabelAlignmentType_Valid = SettingValidity.Invalid;
+					commonLabelFormat.LabelAlignmentType_Valid = SettingValidity.svInvalid;
 				else
-					commonLabelFormat.LabelAlignmentType_Valid = SettingValidity.ValidForAll;
+					commonLabelFormat.LabelAlignmentType_Valid = SettingValidity.svValid;
 				commonLabelFormat.LabelAlignment = _toolbar.ObjectAlignment;
 				if (_toolbar.ObjectAlignment == LabelAlignment.Undefined)
-					commonLabelFormat.LabelAlignment_Valid = SettingValidity.Invalid;
+					commonLabelFormat.LabelAlignment_Valid = SettingValidity.svInvalid;
 				else
-					commonLabelFormat.LabelAlignment_Valid = SettingValidity.ValidForAll;
+					commonLabelFormat.LabelAlignment_Valid = SettingValidity.svValid;
 
 				// Spaltenausrichtung
 				commonLabelFormat.ColumnAlignment = _toolbar.ColumnAlignment;
 				if (_toolbar.ColumnAlignment == LabelColumnAlignment.Undefined)
-					commonLabelFormat.ColumnAlignment_Valid = SettingValidity.Invalid;
+					commonLabelFormat.ColumnAlignment_Valid = SettingValidity.svInvalid;
 				else
-					commonLabelFormat.ColumnAlignment_Valid = SettingValidity.ValidForAll;
+					commonLabelFormat.ColumnAlignment_Valid = SettingValidity.svValid;
 
 				// Verbindungslinie
 				commonLabelFormat.Pen = _connectionPen;
 				if (_connectionPen == null)
-					commonLabelFormat.Pen_Valid = SettingValidity.Invalid;
+					commonLabelFormat.Pen_Valid = SettingValidity.svInvalid;
 				else
-					commonLabelFormat.Pen_Valid = SettingValidity.ValidForAll;
+					commonLabelFormat.Pen_Valid = SettingValidity.svValid;
 
 				// Textdrehung
 				commonLabelFormat.Angle = _labelAngle;
 				if (double.IsNaN(_labelAngle))
-					commonLabelFormat.Angle_Valid = SettingValidity.Invalid;
+					commonLabelFormat.Angle_Valid = SettingValidity.svInvalid;
 				else
-					commonLabelFormat.Angle_Valid = SettingValidity.ValidForAll;
+					commonLabelFormat.Angle_Valid = SettingValidity.svValid;
 
 
 				// Eigenschaften den Objekten setzen
@@ -386,8 +386,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			// initLists clears the string items the designer puts into cbFontEffect. From here on
 			// every item is a FontEffectComboEntry, which DrawItem and initFontControls cast to.
 			// Init must therefore run before those casts.
-			this.cbFontEffect.Items.Add(new FontEffectComboEntry(RegioFontEffect.None));
-			this.cbFontEffect.Items.Add(new FontEffectComboEntry(RegioFontEffect.Halo));
+			this.cbFontEffect.Items.Add(new FontEffectComboEntry(RegioFontEffect.regioFontEffectNoEffect));
+			this.cbFontEffect.Items.Add(new FontEffectComboEntry(RegioFontEffect.regioFontEffectOutLine));
 			this.cbFontEffect.Items.Add(new FontEffectComboEntry(RegioFontEffect.Rectangle));
 		}
 
@@ -422,14 +422,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			#endregion
 
 			#region Erscheinungsbild
-			if (_commonLabelFormat.Visibility_Valid == SettingValidity.ValidForAll)
+			if (_commonLabelFormat.Visibility_Valid == SettingValidity.svValid)
 				initVisibility(_commonLabelFormat.Visibility);
 			else
 				initVisibility(LabelVisibilityMode.Undefined);
 
 			// Positionierung
-			if (_commonLabelFormat.LabelAlignmentType_Valid == SettingValidity.ValidForAll &&
-				_commonLabelFormat.LabelAlignment_Valid == SettingValidity.ValidForAll)
+			if (_commonLabelFormat.LabelAlignmentType_Valid == SettingValidity.svValid &&
+				_commonLabelFormat.LabelAlignment_Valid == SettingValidity.svValid)
 			{
 				_toolbar.InitObjectAlignment(_commonLabelFormat.LabelAlignmentType, _commonLabelFormat.LabelAlignment);
 			}
@@ -438,12 +438,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 				_toolbar.InitObjectAlignment(LabelAlignmentType.Undefined, LabelAlignment.Undefined);
 			}
 			// The on-line alignment tool is offered only for line layers.
-			_toolbar.IsToolVisible_ObjectAlign_OnLine = _mapLayer.Layer.Type == LayerType.Line;
+			_toolbar.IsToolVisible_ObjectAlign_OnLine = _mapLayer.Layer.Type == LayerType.ltLinezLayer;
 
 
 
 			// Spaltenausrichtung
-			if (_commonLabelFormat.ColumnAlignment_Valid == SettingValidity.ValidForAll)
+			if (_commonLabelFormat.ColumnAlignment_Valid == SettingValidity.svValid)
 			{
 				_toolbar.InitColumnAlignment(_commonLabelFormat.ColumnAlignment);
 			}
@@ -456,13 +456,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			_visibilityRange = _mapLayer.LabelVisibilityRange;
 
 			// Verbindungslinie
-			if (_commonLabelFormat.Pen_Valid == SettingValidity.ValidForAll)
+			if (_commonLabelFormat.Pen_Valid == SettingValidity.svValid)
 			{
 				// The pen is copied, so the panel's pen is not the object held by the format read
 				// from the layer.
 				_connectionPen = _commonLabelFormat.Pen.DeepClone();
 			}
-			else if (_commonLabelFormat.Pen_Valid == SettingValidity.NoObjectsTested)
+			else if (_commonLabelFormat.Pen_Valid == SettingValidity.svDefault)
 			{
 				// Default-Farbe aus den Einstellungen laden
 				_connectionPen = new RgPen(GuiComponentAccessor.Instance.RegioApplication.Settings.GetReportSettings().LabelPen);
@@ -474,9 +474,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 
 			// Mindestbeschriftungsabstand
 			// Nur im Linienlayer aktiv
-			_labelDistance = _mapLayer.Layer.Type == LayerType.Line ? _mapLayer.MinimumLabelDistance : -1;
+			_labelDistance = _mapLayer.Layer.Type == LayerType.ltLinezLayer ? _mapLayer.MinimumLabelDistance : -1;
 
-			if (_commonLabelFormat.Angle_Valid == SettingValidity.ValidForAll)
+			if (_commonLabelFormat.Angle_Valid == SettingValidity.svValid)
 			{
 				_labelAngle = _commonLabelFormat.Angle;
 			}
@@ -639,7 +639,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 		private RegioFontEffect getSelectedFontEffect()
 		{
 			if (this.cbFontEffect.SelectedItem == null)
-				return RegioFontEffect.None;
+				return RegioFontEffect.regioFontEffectNoEffect;
 
 			return ((FontEffectComboEntry)this.cbFontEffect.SelectedItem).Effect;
 		}
@@ -1090,37 +1090,37 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 			// Positioniermethode
 			_currentLabelData.CombinedLabelFormat.LabelAlignmentType = _toolbar.ObjectAlignmentType;
 			if (_toolbar.ObjectAlignmentType == LabelAlignmentType.Undefined)
-				_currentLabelData.CombinedLabelFormat.LabelAlignmentType_Valid = SettingValidity.Invalid;
+				_currentLabelData.CombinedLabelFormat.LabelAlignmentType_Valid = SettingValidity.svInvalid;
 			else
-				_currentLabelData.CombinedLabelFormat.LabelAlignmentType_Valid = SettingValidity.ValidForAll;
+				_currentLabelData.CombinedLabelFormat.LabelAlignmentType_Valid = SettingValidity.svValid;
 			// This must stay in step with the same block in ApplySettings, so the dirty comparison
 			// sees the same values that will be written.
 			_currentLabelData.CombinedLabelFormat.LabelAlignment = _toolbar.ObjectAlignment;
 			if (_toolbar.ObjectAlignment == LabelAlignment.Undefined)
-				_currentLabelData.CombinedLabelFormat.LabelAlignment_Valid = SettingValidity.Invalid;
+				_currentLabelData.CombinedLabelFormat.LabelAlignment_Valid = SettingValidity.svInvalid;
 			else
-				_currentLabelData.CombinedLabelFormat.LabelAlignment_Valid = SettingValidity.ValidForAll;
+				_currentLabelData.CombinedLabelFormat.LabelAlignment_Valid = SettingValidity.svValid;
 
 			// Spaltenausrichtung
 			_currentLabelData.CombinedLabelFormat.ColumnAlignment = _toolbar.ColumnAlignment;
 			if (_toolbar.ColumnAlignment == LabelColumnAlignment.Undefined)
-				_currentLabelData.CombinedLabelFormat.ColumnAlignment_Valid = SettingValidity.Invalid;
+				_currentLabelData.CombinedLabelFormat.ColumnAlignment_Valid = SettingValidity.svInvalid;
 			else
-				_currentLabelData.CombinedLabelFormat.ColumnAlignment_Valid = SettingValidity.ValidForAll;
+				_currentLabelData.CombinedLabelFormat.ColumnAlignment_Valid = SettingValidity.svValid;
 
 			// Verbindungslinie
 			_currentLabelData.CombinedLabelFormat.Pen = _connectionPen;
 			if (_connectionPen == null)
-				_currentLabelData.CombinedLabelFormat.Pen_Valid = SettingValidity.Invalid;
+				_currentLabelData.CombinedLabelFormat.Pen_Valid = SettingValidity.svInvalid;
 			else
-				_currentLabelData.CombinedLabelFormat.Pen_Valid = SettingValidity.ValidForAll;
+				_currentLabelData.CombinedLabelFormat.Pen_Valid = SettingValidity.svValid;
 
 			// Linienwinkel
 			_currentLabelData.CombinedLabelFormat.Angle = _labelAngle;
 			if (double.IsNaN(_labelAngle))
-				_currentLabelData.CombinedLabelFormat.Angle_Valid = SettingValidity.Invalid;
+				_currentLabelData.CombinedLabelFormat.Angle_Valid = SettingValidity.svInvalid;
 			else
-				_currentLabelData.CombinedLabelFormat.Angle_Valid = SettingValidity.ValidForAll;
+				_currentLabelData.CombinedLabelFormat.Angle_Valid = SettingValidity.svValid;
 
 			// Einstellungen
 			_currentLabelData.OverlapControlActive = _toolbar.OverlapControlActive;

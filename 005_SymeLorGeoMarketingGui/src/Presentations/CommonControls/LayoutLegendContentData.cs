@@ -89,7 +89,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                     case LayerPresentationType.Prism:
                         this.PresentationDescriptions[i] = layer.Presentations.Prism.GetDescription().DeepClone();
                         break;
-                    case LayerPresentationType.Charts:
+                    case LayerPresentationType.Chart:
                         // Chart and Cluster are read with GetData rather than
                         // GetDescription; DeepClone and MembersEqual expect
                         // ChartPresentationDescription15, CharacteristicsPresentationDescription
@@ -105,7 +105,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                     case LayerPresentationType.Characteristics:
                         this.PresentationDescriptions[i] = layer.Presentations.Characteristics.GetDescription().DeepClone();
                         break;
-                    case LayerPresentationType.Symbol:
+                    case LayerPresentationType.StandaloneSymbol:
                         // StandaloneSymbol is read from the Symbol presentation; DeepClone and
                         // MembersEqual treat its value as a SimplePresentationDescription.
                         this.PresentationDescriptions[i] = layer.Presentations.Symbol.GetDescription().DeepClone();
@@ -151,7 +151,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                     case LayerPresentationType.Pictogram:
                         this.PresentationDescriptions[i] = layer.Presentations.Pictogram.GetDescription().DeepClone();
                         break;
-                    case LayerPresentationType.Symbol3DPortfolio:
+                    case LayerPresentationType.Symbol3D:
                         // The Symbol3D tag maps to the Symbol3DPortfolio presentation and
                         // Symbol3DPortfolioPresentationDescription.
                         this.PresentationDescriptions[i] = layer.Presentations.Symbol3DPortfolio.GetDescription().DeepClone();
@@ -234,7 +234,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                             PrismPresentationDescription prismDescription = (PrismPresentationDescription)this.PresentationDescriptions[i];
                             clone.PresentationDescriptions[i] = prismDescription.DeepClone();
                             break;
-                        case LayerPresentationType.Charts:
+                        case LayerPresentationType.Chart:
                             ChartPresentationDescription15 chartDescription = (ChartPresentationDescription15)this.PresentationDescriptions[i];
                             clone.PresentationDescriptions[i] = chartDescription.DeepClone();
                             break;
@@ -250,7 +250,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                             CharacteristicsPresentationDescription characteristicsDescription = (CharacteristicsPresentationDescription)this.PresentationDescriptions[i];
                             clone.PresentationDescriptions[i] = characteristicsDescription.DeepClone();
                             break;
-                        case LayerPresentationType.Symbol:
+                        case LayerPresentationType.StandaloneSymbol:
                             // StandaloneSymbol entries are SimplePresentationDescription, matching
                             // what Init stores from the Symbol presentation.
                             SimplePresentationDescription symbolDescription = (SimplePresentationDescription)this.PresentationDescriptions[i];
@@ -309,7 +309,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                             PictogramPresentationDescription pictogrDescription = (PictogramPresentationDescription)this.PresentationDescriptions[i];
                             clone.PresentationDescriptions[i] = pictogrDescription.DeepClone();
                             break;
-                        case LayerPresentationType.Symbol3DPortfolio:
+                        case LayerPresentationType.Symbol3D:
                             Symbol3DPortfolioPresentationDescription sym3dDescription = (Symbol3DPortfolioPresentationDescription)this.PresentationDescriptions[i];
                             clone.PresentationDescriptions[i] = sym3dDescription.DeepClone();
                             break;
@@ -478,7 +478,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                                         return false;
                                 }
                                 break;
-                            case LayerPresentationType.Charts:
+                            case LayerPresentationType.Chart:
                                 {
                                     if (!(this.PresentationDescriptions[i] is ChartPresentationDescription15) || !(other.PresentationDescriptions[i] is ChartPresentationDescription15))
                                     {
@@ -528,7 +528,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                                         return false;
                                 }
                                 break;
-                            case LayerPresentationType.Symbol:
+                            case LayerPresentationType.StandaloneSymbol:
                                 {
                                     // StandaloneSymbol shares SimplePresentationDescription with
                                     // Simple, as in Init and DeepClone.
@@ -700,7 +700,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                                         return false;
                                 }
                                 break;
-                            case LayerPresentationType.Symbol3DPortfolio:
+                            case LayerPresentationType.Symbol3D:
                                 {
                                     if (!(this.PresentationDescriptions[i] is Symbol3DPortfolioPresentationDescription) || !(other.PresentationDescriptions[i] is Symbol3DPortfolioPresentationDescription))
                                     {

@@ -32,9 +32,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 
             // Statistics mode is kept as is. Every other source mode is stored as Objects, and the
             // way objects are chosen goes into ObjectSelectionType.
-            if (tableElement.DataSourceMode == TableDataSourceMode.HoldsData)
+            if (tableElement.DataSourceMode == TableDataSourceMode.Statistics)
             {
-                dataClass.SourceMode = TableDataSourceMode.HoldsData;
+                dataClass.SourceMode = TableDataSourceMode.Statistics;
             }
             else
             {
@@ -45,11 +45,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 
             // Undefined remains only in statistics mode.
             dataClass.ObjectSelectionType = LayoutTableContentControl.ObjectSelectionType.Undefined;
-            if (tableElement.DataSourceMode != TableDataSourceMode.HoldsData)
+            if (tableElement.DataSourceMode != TableDataSourceMode.Statistics)
             {
                 // Filtered and visible modes are checked first. Only after them do explicit object
                 // keys decide between keeping those objects and using all objects.
-                if (tableElement.DataSourceMode == TableDataSourceMode.Formula)
+                if (tableElement.DataSourceMode == TableDataSourceMode.FilteredObjects)
                 {
                     dataClass.ObjectSelectionType = LayoutTableContentControl.ObjectSelectionType.FilteredByFormula;
                 }
@@ -143,7 +143,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
             }
             // In statistics mode, source layer, selection, columns, statistics, ShowObjects and
             // ShowTitles are not compared. Only RepeatsTitle, Transposed and AutoWrap decide.
-            if (this.SourceMode != TableDataSourceMode.HoldsData)
+            if (this.SourceMode != TableDataSourceMode.Statistics)
             {
                 if (this.SourceLayerKey != other.SourceLayerKey)
                 {

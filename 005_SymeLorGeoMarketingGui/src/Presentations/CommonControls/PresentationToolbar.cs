@@ -418,22 +418,22 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
             _Initializing = true;
             switch (rbm)
             {
-                case RangeBoundsMode.GreaterA:
+                case RangeBoundsMode.UpLocked:
                     cbRangeMode.SelectedIndex = 0;
                     break;
-                case RangeBoundsMode.SmallerA:
+                case RangeBoundsMode.DownLocked:
                     cbRangeMode.SelectedIndex = 1;
                     break;
-                case RangeBoundsMode.GreaterEqualA:
+                case RangeBoundsMode.UpIncluded:
                     cbRangeMode.SelectedIndex = 2;
                     break;
-                case RangeBoundsMode.SmallerEqualA:
+                case RangeBoundsMode.DownIncluded:
                     cbRangeMode.SelectedIndex = 3;
                     break;
-                case RangeBoundsMode.GreaterEqualA_SmallerB:
+                case RangeBoundsMode.UpLockedDownOpen:
                     cbRangeMode.SelectedIndex = 4;
                     break;
-                case RangeBoundsMode.GreaterA_SmallerEqualB:
+                case RangeBoundsMode.UpOpenDownLocked:
                     cbRangeMode.SelectedIndex = 5;
                     break;
             }
@@ -603,29 +603,29 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                 // Skips changes made by SetRangeBoundsMode, so setting the mode from code is not
                 // reported back as a user change.
                 if (_Initializing) return;
-                SymeLor.GeoMarketing.Api.RangeBoundsMode rbm = RangeBoundsMode.SmallerEqualA;
+                SymeLor.GeoMarketing.Api.RangeBoundsMode rbm = RangeBoundsMode.DownIncluded;
                 // The indices must match the order of the items added in the constructor, and
                 // SetRangeBoundsMode uses the same order. Any index outside 0–5, such as -1 when
                 // no item is selected, falls back to SmallerEqualA.
                 switch (cbRangeMode.SelectedIndex)
                 {
                     case 0:
-                        rbm = RangeBoundsMode.GreaterA;
+                        rbm = RangeBoundsMode.UpLocked;
                         break;
                     case 1:
-                        rbm = RangeBoundsMode.SmallerA;
+                        rbm = RangeBoundsMode.DownLocked;
                         break;
                     case 2:
-                        rbm = RangeBoundsMode.GreaterEqualA;
+                        rbm = RangeBoundsMode.UpIncluded;
                         break;
                     case 3:
-                        rbm = RangeBoundsMode.SmallerEqualA;
+                        rbm = RangeBoundsMode.DownIncluded;
                         break;
                     case 4:
-                        rbm = RangeBoundsMode.GreaterEqualA_SmallerB;
+                        rbm = RangeBoundsMode.UpLockedDownOpen;
                         break;
                     case 5:
-                        rbm = RangeBoundsMode.GreaterA_SmallerEqualB;
+                        rbm = RangeBoundsMode.UpOpenDownLocked;
                         break;
                 }
                 if (RangeBoundsModeChanged != null)

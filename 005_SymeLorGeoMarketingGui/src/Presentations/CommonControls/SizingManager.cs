@@ -278,7 +278,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                 }
                 else
                 {
-                    sizeAssignerControl.SizingMode = AttributeSizingMode.RangeDefined;
+                    sizeAssignerControl.SizingMode = AttributeSizingMode.Attribute;
                 }
             }
             else
@@ -299,7 +299,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                 }
                 else
                 {
-                    sizeAssignerControl.SizingMode = AttributeSizingMode.RangeDefined;
+                    sizeAssignerControl.SizingMode = AttributeSizingMode.Attribute;
                 }
             }
             else
@@ -320,9 +320,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                 // selection both yield RangeDefined. Both numbers are always zero here.
                 SizingOptionsComboBoxEntry selEntry = (SizingOptionsComboBoxEntry)cbSizeOptions.SelectedItem;
                 if (selEntry != null && selEntry.Type == SizingOptionsComboBoxEntry.OptionType.LayerDefined)
-                    return new AttributeSizingInfo(AttributeSizingMode.LayerDefined, 0, 0);
+                    return new AttributeSizingInfo(AttributeSizingMode.Visibility, 0, 0);
                 else
-                    return new AttributeSizingInfo(AttributeSizingMode.RangeDefined, 0, 0);
+                    return new AttributeSizingInfo(AttributeSizingMode.Attribute, 0, 0);
 
             }
         }
@@ -392,13 +392,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
             {
                 // With autoSetSizingMode the dialog opens in Undefined mode (the sizes decide) instead of the mode last
                 // confirmed.
-                AttributeSizingMode sizingMode = autoSetSizingMode ? AttributeSizingMode.Undefined : _sizingMode;
+                AttributeSizingMode sizingMode = autoSetSizingMode ? AttributeSizingMode.Auto : _sizingMode;
                 frmEqualOrScaledSizes.SizeAssigner.Init(_symbols, _equalSize, _fromScale, _toScale, sizingMode);
                 frmEqualOrScaledSizes.SizeAssigner.InitUncheckedOptions(_equalSize, _fromScale, _toScale);
             }
             else if (_pens != null)
             {
-                AttributeSizingMode sizingMode = autoSetSizingMode ? AttributeSizingMode.Undefined : _sizingMode;
+                AttributeSizingMode sizingMode = autoSetSizingMode ? AttributeSizingMode.Auto : _sizingMode;
                 frmEqualOrScaledSizes.SizeAssigner.Init(_pens, _equalSize, _fromScale, _toScale, sizingMode);
                 frmEqualOrScaledSizes.SizeAssigner.InitUncheckedOptions(_equalSize, _fromScale, _toScale);
             }
@@ -517,7 +517,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
             frmEqualOrScaledSizes frmEqualOrScaledSizes = new frmEqualOrScaledSizes();
             frmEqualOrScaledSizes.SizeAssigner.SetMinMax(minSize, maxSize);
             // fromSize is passed both as the equal size and as the lower end of the scale.
-            frmEqualOrScaledSizes.SizeAssigner.Init(symbols, fromSize, fromSize, toSize, AttributeSizingMode.Undefined);
+            frmEqualOrScaledSizes.SizeAssigner.Init(symbols, fromSize, fromSize, toSize, AttributeSizingMode.Auto);
             
             GuiManager.Instance.BeforeShowModalDialog();
             if (frmEqualOrScaledSizes.ShowDialog(owner) != System.Windows.Forms.DialogResult.OK)
@@ -546,15 +546,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
         {
             cbSizeOptions.Items.Clear();
 
-            if (isAttributeSizingModeAvailable(AttributeSizingMode.RangeDefined, availableModes))
+            if (isAttributeSizingModeAvailable(AttributeSizingMode.Attribute, availableModes))
                 cbSizeOptions.Items.Add(new SizingOptionsComboBoxEntry(SizingOptionsComboBoxEntry.OptionType.RangeDefined));
 
-            if (isAttributeSizingModeAvailable(AttributeSizingMode.LayerDefined, availableModes))
+            if (isAttributeSizingModeAvailable(AttributeSizingMode.Visibility, availableModes))
                 cbSizeOptions.Items.Add(new SizingOptionsComboBoxEntry(SizingOptionsComboBoxEntry.OptionType.LayerDefined));
 
             // LayerDefined selects LayerDefined, and every other mode selects RangeDefined. If that
             // entry was not added, nothing is selected after the Clear above.
-            if (sizingInfo.Mode == AttributeSizingMode.LayerDefined)
+            if (sizingInfo.Mode == AttributeSizingMode.Visibility)
                 selectSizingOptionsComboEntry(SizingOptionsComboBoxEntry.OptionType.LayerDefined);
             else               
                 selectSizingOptionsComboEntry(SizingOptionsComboBoxEntry.OptionType.RangeDefined);

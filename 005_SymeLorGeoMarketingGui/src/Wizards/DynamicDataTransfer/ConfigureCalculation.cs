@@ -80,9 +80,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
             // depends on the types: for Aggregate to Object the target must own the source, for
             // Object to Aggregate the source must own the target, and for Object to Object either
             // direction counts.
-            if (_TransferHandler.SourceLayer.Type == LayerType.Polygon)
+            if (_TransferHandler.SourceLayer.Type == LayerType.Aggregate)
             {
-                if (_TransferHandler.TargetLayer.Type == LayerType.Polygon)
+                if (_TransferHandler.TargetLayer.Type == LayerType.Aggregate)
                 {
                     rbContainingObject.Enabled = false;
                     rbDistributeData.Enabled = false;
@@ -124,7 +124,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
             }
             else if (_TransferHandler.SourceLayer.Type == LayerType.Object)
             {
-                if (_TransferHandler.TargetLayer.Type == LayerType.Polygon)
+                if (_TransferHandler.TargetLayer.Type == LayerType.Aggregate)
                 {
                     rbContainingObject.Enabled = true;
                     rbDistributeData.Enabled = false;
@@ -175,7 +175,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
             }
             else if (_TransferHandler.SourceLayer.Type == LayerType.Point)
             {
-                if (_TransferHandler.TargetLayer.Type == LayerType.Polygon)
+                if (_TransferHandler.TargetLayer.Type == LayerType.Aggregate)
                 {
                     rbContainingObject.Enabled = false;
                     rbDistributeData.Enabled = false;

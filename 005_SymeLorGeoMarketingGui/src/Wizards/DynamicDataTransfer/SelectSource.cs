@@ -88,7 +88,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 
             foreach (Layer l in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
             {
-                if (l.Type == LayerType.Point)
+                if (l.Type == LayerType.Points)
                     continue;
 
                 if (this.cbSourceLayer.SelectedItem != null && 
@@ -128,7 +128,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 
                 foreach (Layer l in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
                 {
-                    if (l.Type == LayerType.Point)
+                    if (l.Type == LayerType.Points)
                         continue;
 
                     this.cbSourceLayer.Items.Add(l);

@@ -295,7 +295,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 				// source is described by its containing objects, any other by the objects
 				// contained.
 				case ImportPositionMode.MatchOverlaps:
-					if (SourceLayer.Type == LayerType.Polygon)
+					if (SourceLayer.Type == LayerType.Territorial)
 					{
 						sb.AppendLine(GuiManager.StringTable.Get("DataTransfer_Result_ContainingObjectsUsed", new object[] { SourceLayer.Name, _DataImporter.TargetLayer.Name }));
 					}

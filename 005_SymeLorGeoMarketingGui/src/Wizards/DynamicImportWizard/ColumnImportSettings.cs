@@ -160,8 +160,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 this.fpSpread1_Sheet1.Cells[i, 0].Value = false;
                 switch (_SourceColumns[i].Type)
                 {
-                    case ColumnType.Integer:
-                    case ColumnType.LongInteger:
+                    case ColumnType.Discrete:
+                    case ColumnType.Continuous:
                     case ColumnType.FloatingPoint:
                     case ColumnType.Decimal:
                         // Numbers use image 0, DateTime uses image 1, and every other type uses

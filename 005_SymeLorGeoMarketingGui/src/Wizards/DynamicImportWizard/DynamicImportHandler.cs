@@ -1091,7 +1091,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                         // In address mode, only UpdateMapAndTable and UpdateTable create a layer;
                         // in other modes, the target may stay null.
                         if (this.ImportMode == DataImportMode.UpdateMapAndTable)
-                            this.SetTargetLayer(GetNewLayer(LayerType.Point, isw.TargetLayerName), true);
+                            this.SetTargetLayer(GetNewLayer(LayerType.StaticPoint, isw.TargetLayerName), true);
                         else if (this.ImportMode == DataImportMode.UpdateTable)
                             this.SetTargetLayer(GetNewLayer(LayerType.Table, isw.TargetLayerName), true);
                     }

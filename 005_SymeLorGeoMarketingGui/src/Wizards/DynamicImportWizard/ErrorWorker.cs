@@ -207,7 +207,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 		internal void MatchToNearest()
 		{
 			this.dataGridView1.SuspendLayout();
-			this.ImportAgain(LayerImportMatching.ChooseNearest);
+			this.ImportAgain(LayerImportMatching.Nearest);
 			this.dataGridView1.ResumeLayout();
 			this._BindingSource.ResetBindings(true);
 		}

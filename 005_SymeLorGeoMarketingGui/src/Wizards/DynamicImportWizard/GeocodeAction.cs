@@ -149,13 +149,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 			_NumericModeItems[0].MatchType = MatchType.Exact;
 			_NumericModeItems[0].Text = GuiManager.StringTable.Get("MatchExactSaveErrors", null);
 			_NumericModeItems[1] = new MatchTypeWrapper();
-			_NumericModeItems[1].MatchType = MatchType.ChooseNext;
+			_NumericModeItems[1].MatchType = MatchType.Next;
 			_NumericModeItems[1].Text = GuiManager.StringTable.Get("MatchNext", null);
 			_NumericModeItems[2] = new MatchTypeWrapper();
-			_NumericModeItems[2].MatchType = MatchType.ChoosePrev;
+			_NumericModeItems[2].MatchType = MatchType.Prev;
 			_NumericModeItems[2].Text = GuiManager.StringTable.Get("MatchPrevious", null);
 			_NumericModeItems[3] = new MatchTypeWrapper();
-			_NumericModeItems[3].MatchType = MatchType.ChooseNearest;
+			_NumericModeItems[3].MatchType = MatchType.Nearest;
 			_NumericModeItems[3].Text = GuiManager.StringTable.Get("MatchNearest", null);
 
 			_TextModeItems = new MatchTypeWrapper[3];
@@ -163,10 +163,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 			_TextModeItems[0].MatchType = MatchType.Exact;
 			_TextModeItems[0].Text = GuiManager.StringTable.Get("MatchExactSaveErrors", null);
 			_TextModeItems[1] = new MatchTypeWrapper();
-			_TextModeItems[1].MatchType = MatchType.ChooseNext;
+			_TextModeItems[1].MatchType = MatchType.Next;
 			_TextModeItems[1].Text = GuiManager.StringTable.Get("MatchNext", null);
 			_TextModeItems[2] = new MatchTypeWrapper();
-			_TextModeItems[2].MatchType = MatchType.ChoosePrev;
+			_TextModeItems[2].MatchType = MatchType.Prev;
 			_TextModeItems[2].Text = GuiManager.StringTable.Get("MatchPrevious", null);
 		}
 
@@ -358,7 +358,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
             for (int i = 0; i < GuiComponentAccessor.Instance.RegioApplication.Project.Layers.Count; i++)
             {
                 if (GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i] != _DataHandler.TargetLayer
-                    && GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i].Type != LayerType.Unknown)
+                    && GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i].Type != LayerType.RectangleLayer)
                 {
                     layerList.Add(GuiComponentAccessor.Instance.RegioApplication.Project.Layers[i]);
                 }

@@ -156,7 +156,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 {
                     // This assumes the source schema has at least as many entries as the preview
                     // table has columns, in the same order.
-                    if (_DataHandler.Source.Schema[i].Type != ColumnType.String)
+                    if (_DataHandler.Source.Schema[i].Type != ColumnType.Text)
                     {
                         dataGridView1.Columns[i].DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
                         dataGridView1.Columns[i].HeaderCell.Style.Alignment = DataGridViewContentAlignment.TopRight;

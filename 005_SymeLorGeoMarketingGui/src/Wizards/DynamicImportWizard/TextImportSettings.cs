@@ -460,14 +460,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 tbColName.Text = scd.Name;
                 switch(scd.Type)
                 {
-                    case(ColumnType.String):
+                    case(ColumnType.Varchar):
                     default:
                         cbColType.SelectedIndex = 0;
                         break;
-                    case(ColumnType.Integer):
+                    case(ColumnType.Int):
                         cbColType.SelectedIndex = 1;
                         break;
-                    case (ColumnType.FloatingPoint):
+                    case (ColumnType.Double):
                         cbColType.SelectedIndex = 2;
                         break;
                 }
@@ -578,16 +578,16 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 switch (cbColType.SelectedIndex)
                 {
                     case(0):
-                        if(scd.Type != ColumnType.String)
+                        if(scd.Type != ColumnType.Varchar)
                         {
                             cbDecimal.Enabled = false;
                             cbGroup.Enabled = false;
-                            scd.Type = ColumnType.String;
+                            scd.Type = ColumnType.Varchar;
                             changed = true;
                         }
                         break;
                     case(1):
-                        if(scd.Type != ColumnType.Integer)
+                        if(scd.Type != ColumnType.Int)
                         {
                             cbDecimal.Enabled = true;
                             cbGroup.Enabled = true;
@@ -602,7 +602,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                             {
                                 cbGroup.SelectedIndex = 0;
                             }
-                            scd.Type = ColumnType.Integer;
+                            scd.Type = ColumnType.Int;
                             string gs = cbGroup.Text;
                             // An empty or plain-space group separator is stored as U+00A0, the
                             // form the space entry is read back from.
@@ -626,7 +626,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                         }
                         break;
                     case(2):
-                        if(scd.Type != ColumnType.FloatingPoint)
+                        if(scd.Type != ColumnType.Double)
                         {
                             cbDecimal.Enabled = true;
                             cbGroup.Enabled = true;
@@ -638,7 +638,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                             {
                                 cbGroup.SelectedIndex = 0;
                             }
-                            scd.Type = ColumnType.FloatingPoint;
+                            scd.Type = ColumnType.Double;
                             string gs = cbGroup.Text;
                             if (gs == "" || gs == " ")
                             {

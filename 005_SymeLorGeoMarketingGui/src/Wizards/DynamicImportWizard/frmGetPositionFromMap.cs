@@ -124,7 +124,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     _ClickMapLayer.SetLabelFont(-3, font, AttributeUpdateType.All);
 
                     _ClickMapLayer.HasConstantFonts = true;
-                    _ClickMapLayer.SetLabelVisibility(-3, LabelVisibility.AlwaysVisible);
+                    _ClickMapLayer.SetLabelVisibility(-3, LabelVisibility.Allways);
                 }
 
                 // An objectKey of -1 means no preselected object: the view fits the whole click
@@ -313,7 +313,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     if (_SelectedMatchObjectKey >= 0)
                     {
                         _SelectedMatchObjectIndex = _ClickMapLayer.Layer.GetObjectIndex(_SelectedMatchObjectKey);
-                        if (_ClickColumn.Type == LayerColumnType.String)
+                        if (_ClickColumn.Type == LayerColumnType.Attribute)
                             textBox1.Text = (string)_ClickColumn.Layer.GetValue(_ClickColumn.Layer.GetObjectIndex(_SelectedMatchObjectKey), _ClickColumn.Index);
                         else
                             textBox1.Text = _ClickColumn.Layer.GetFormattedDisplayValue(_ClickColumn.Layer.GetObjectIndex(_SelectedMatchObjectKey), _ClickColumn.Index);

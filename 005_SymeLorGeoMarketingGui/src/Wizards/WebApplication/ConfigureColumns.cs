@@ -200,7 +200,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.WebApplication
                     if (mapElement is MapLayer)
                     {
                         if (((MapLayer)mapElement).Layer.Type == LayerType.Region ||
-                            ((MapLayer)mapElement).Layer.Type == LayerType.Point)
+                            ((MapLayer)mapElement).Layer.Type == LayerType.Target)
                         {
                             clbMapLayers.Items.Add((MapLayer)mapElement);
                         }

@@ -31,6 +31,11 @@ namespace SymeLor.GeoMarketing.RegioControls
         /// <summary>
         /// Indicating that the Maplayer does not match the clickmode (only if a explicit maplayer specified)
         /// </summary>
-        WrongMapLayerType
+        WrongMapLayerType,
+        // Other versions' names of these values, which the first commit's lines use:
+        NoObjectCanBeGrouped = TableSkipped,
+        PartialGroupCapability = OkButTableSkipped,
+        CanNotGroupTables = TableSkipped,
+        CanGroupButTableSkipped = OkButTableSkipped
     }
 }

@@ -494,7 +494,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                             }
                             else
                             {
-                                if (ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Object
+                                if (ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Vector
                                     && CanAddLayoutElementAt(pictLayout.PointToClient(new Point(e.X, e.Y))))
                                 {
                                     Point p = _DisplayContext.ToLayout(pictLayout.PointToClient(new Point(e.X, e.Y)));

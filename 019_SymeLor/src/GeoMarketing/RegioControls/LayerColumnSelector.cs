@@ -111,7 +111,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             {
                 Layer layer = _regioApplication.Project.Layers[i];
 
-                if (layer.Type == LayerType.Point || layer.Type == LayerType.Polygon)
+                if (layer.Type == LayerType.UserFile || layer.Type == LayerType.Normal)
                 {
                     // Project layers are loaded before the numeric check, so ones without numeric
                     // columns are loaded and later closed as well; the external layers below are
@@ -140,7 +140,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 }
             }
 
-            Layer[] externalDataLayers = _regioApplication.GetExternalDataLayers(new LayerType[] { LayerType.Point, LayerType.Polygon });
+            Layer[] externalDataLayers = _regioApplication.GetExternalDataLayers(new LayerType[] { LayerType.UserFile, LayerType.Normal });
             for (int i = 0; i < externalDataLayers.Length; i++)
             {
                 if (externalDataLayers[i].HasNumericColumns)

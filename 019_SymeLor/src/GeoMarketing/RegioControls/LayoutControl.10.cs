@@ -271,12 +271,12 @@ using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 				if(OK == -1)
 					return;
 
-				if(this.ActiveMap.WorkLayer.Layer.Type == LayerType.Polygon) {
+				if(this.ActiveMap.WorkLayer.Layer.Type == LayerType.Normal) {
 					RgB = this.ActiveMap.WorkLayer.Presentations.Individual.GetBrush(OK);
 					RgP = this.ActiveMap.WorkLayer.Presentations.Individual.GetPen(OK);
 					RgF = this.ActiveMap.WorkLayer.GetLabelFont(OK);
 				}
-				else if(this.ActiveMap.WorkLayer.Layer.Type == LayerType.Point) {
+				else if(this.ActiveMap.WorkLayer.Layer.Type == LayerType.Symbol) {
 					RgS = this.ActiveMap.WorkLayer.Presentations.Individual.GetSymbol(OK);
 					RgF = this.ActiveMap.WorkLayer.GetLabelFont(OK);
 				}
@@ -284,7 +284,7 @@ using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 					RgP = this.ActiveMap.WorkLayer.Presentations.Individual.GetPen(OK);
 					RgF = this.ActiveMap.WorkLayer.GetLabelFont(OK);
 				}
-				else if(this.ActiveMap.WorkLayer.Layer.Type == LayerType.Object) {
+				else if(this.ActiveMap.WorkLayer.Layer.Type == LayerType.Image) {
 					RgB = this.ActiveMap.WorkLayer.Presentations.Individual.GetBrush(OK);
 					RgP = this.ActiveMap.WorkLayer.Presentations.Individual.GetPen(OK);
 					RgF = this.ActiveMap.WorkLayer.Presentations.Individual.GetFont(OK);
@@ -299,7 +299,7 @@ using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 		}
 
 		private void AddToOwner(Point ClickPointL) {
-			if(ActiveMap == null || ActiveMap.WorkLayer == null || ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
+			if(ActiveMap == null || ActiveMap.WorkLayer == null || ActiveMap.WorkLayer.Layer.Type == LayerType.Image)
 				return;
 			if(ActiveMap.WorkLayer.Layer.OwnerLayer == null) {
 				return;

@@ -47,7 +47,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
                 // Group elements are kept separately, one multipolygon each. Ellipses and round
                 // rectangles keep their true shape instead of being flattened to points.
-                if (el.Type == RgLayoutElementType.Group)
+                if (el.Type == RgLayoutElementType.ObjectLayerGroup)
                 {
                     arDummy.Add(new MultiPolygonF(((GroupElement)el).GetProjectedMultiPolygon(p)));
                 }
@@ -179,7 +179,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             // The key is cleared on every call, so a stale label key never survives a failed hit.
             _CurrentEditLabelObjectKey = -1;
 
-            if (ActiveMap == null || ActiveMap.WorkLayer == null || ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
+            if (ActiveMap == null || ActiveMap.WorkLayer == null || ActiveMap.WorkLayer.Layer.Type == LayerType.ObjectContent)
                 return false;
 
             if (!Tools.IsControlKeyDown())
@@ -208,18 +208,18 @@ namespace SymeLor.GeoMarketing.RegioControls
             _CurrentMovePresentationSymbolObjectKey = -1;
             _MovePointCoordinates = false;
 
-            if (ActiveMap == null || ActiveMap.WorkLayer == null || ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
+            if (ActiveMap == null || ActiveMap.WorkLayer == null || ActiveMap.WorkLayer.Layer.Type == LayerType.ObjectContent)
                 return false;
 
             LayerPresentationType presentation = ActiveMap.WorkLayer.Presentations.ActivePresentation.Type;
-            bool pointLayer = (ActiveMap.WorkLayer.Layer.Type == LayerType.Point);
+            bool pointLayer = (ActiveMap.WorkLayer.Layer.Type == LayerType.Points);
 
             if (!pointLayer &&
-                presentation != LayerPresentationType.Charts &&
-                presentation != LayerPresentationType.SymbolPortfolio &&
-                presentation != LayerPresentationType.Symbol3DPortfolio &&
-                presentation != LayerPresentationType.Pictogram &&
-                presentation != LayerPresentationType.Symbol)
+                presentation != LayerPresentationType.STATISTIC &&
+                presentation != LayerPresentationType.SYMBOLPF &&
+                presentation != LayerPresentationType.SYMBOL3DPF &&
+                presentation != LayerPresentationType.PictogramPresentation &&
+                presentation != LayerPresentationType.SYMBOL)
                 return false;
 
             if (!Tools.IsControlKeyDown())
@@ -229,7 +229,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
             switch (presentation)
             {
-                case LayerPresentationType.Charts:
+                case LayerPresentationType.STATISTIC:
                     nObjToMove = ActiveMap.WorkLayer.Presentations.Charts.GetObjectKeyAt(_DisplayContext.ToLayout(pxlPoint));
                     // For point layers, a miss on the chart or pictogram falls back to the point
                     // itself. Only then are the point's coordinates moved.
@@ -240,19 +240,19 @@ namespace SymeLor.GeoMarketing.RegioControls
                             _MovePointCoordinates = true;
                     }
                     break;
-                case LayerPresentationType.Symbol:
+                case LayerPresentationType.SYMBOL:
                     nObjToMove = ActiveMap.WorkLayer.Presentations.Symbol.GetObjectKeyAt(_DisplayContext.ToLayout(pxlPoint));
                     // On point layers, a symbol hit moves the point coordinates rather than just
                     // the symbol offset.
                     if (pointLayer && nObjToMove != -1)
                         _MovePointCoordinates = true;
                     break;
-                case LayerPresentationType.SymbolPortfolio:
+                case LayerPresentationType.SYMBOLPF:
                     nObjToMove = ActiveMap.WorkLayer.Presentations.SymbolPortfolio.GetObjectKeyAt(_DisplayContext.ToLayout(pxlPoint));
                     if (pointLayer && nObjToMove != -1)
                         _MovePointCoordinates = true;
                     break;
-                case LayerPresentationType.Pictogram:
+                case LayerPresentationType.PictogramPresentation:
                     nObjToMove = ActiveMap.WorkLayer.Presentations.Pictogram.GetObjectKeyAt(_DisplayContext.ToLayout(pxlPoint));
                     if (pointLayer && nObjToMove == -1)
                     {
@@ -261,7 +261,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                             _MovePointCoordinates = true;
                     }
                     break;
-                case LayerPresentationType.Symbol3DPortfolio:
+                case LayerPresentationType.SYMBOL3DPF:
                     nObjToMove = ActiveMap.WorkLayer.Presentations.Symbol3DPortfolio.GetObjectKeyAt(_DisplayContext.ToLayout(pxlPoint));
                     if (pointLayer && nObjToMove != -1)
                         _MovePointCoordinates = true;
@@ -299,7 +299,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             if (ActiveMap != null && SetEditNorthArrowOrMapScaleCursor(p))
                 return;
 
-            if (ActiveMap != null && ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
+            if (ActiveMap != null && ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.ObjectContent)
             {
                 SetEditCursor_ObjectLayer(p, ActiveMap.WorkLayer);
                 return;
@@ -570,7 +570,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             }
 
             // Object layer tools are allowed only while the object layer is the work layer.
-            if ((ActiveMap.WorkLayer != null) && (ActiveMap.WorkLayer.Layer.Type != LayerType.Object) &&
+            if ((ActiveMap.WorkLayer != null) && (ActiveMap.WorkLayer.Layer.Type != LayerType.ObjectContent) &&
                     IsObjectLayerClickType(ClickType))
             {
                 ClickType = LayoutClickType.Select;

@@ -341,7 +341,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                                 {
                                     // Text columns use the formatted value and all other columns
                                     // the display value.
-                                    if (quickInfoLayers[QiLayer].Layer.Columns[columnIndex].Type == LayerColumnType.String)
+                                    if (quickInfoLayers[QiLayer].Layer.Columns[columnIndex].Type == LayerColumnType.Text)
                                     {
                                         qiString += quickInfoLayers[QiLayer].Layer.GetFormattedValue(quickInfoObjectIndexes[QiLayer], columnIndex);
                                     }
@@ -358,7 +358,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                                 }
 
                                 //Aggregation
-                                if (columnIndex != -1 && quickInfoObjectIndexes[QiLayer] != -1 && quickInfoLayers[QiLayer].Layer.Columns[columnIndex].Type != LayerColumnType.String
+                                if (columnIndex != -1 && quickInfoObjectIndexes[QiLayer] != -1 && quickInfoLayers[QiLayer].Layer.Columns[columnIndex].Type != LayerColumnType.Text
                                     && quickInfoLayers[QiLayer] == _ActiveMap.WorkLayer && _ActiveMap.WorkLayer.Layer.IsSelected(quickInfoObjectIndexes[QiLayer])
                                     && _ActiveMap.WorkLayer.Layer.SelectedIndices.Length > 1
                                     )
@@ -672,7 +672,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 		{
 			// Only tables filled by hand can be edited in a cell; ClickPointL is not used, and the
 			// active cell comes from the table.
-			if(tableElement.DataSourceMode != TableDataSourceMode.HoldsData)
+			if(tableElement.DataSourceMode != TableDataSourceMode.Manual)
 				return;
             Page act_p = null;
             RECTANGLE act_rect;
@@ -846,7 +846,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 Layer layer = ActiveMap.WorkLayer.Layer;
                 // Graphic layers, layers with no owner layer, and layers not in the active map
                 // cannot be rearranged.
-                if (layer.Type == LayerType.Object || layer.OwnerLayer == null || !ActiveMap.ContainsLayer(layer.Key))
+                if (layer.Type == LayerType.Graphic || layer.OwnerLayer == null || !ActiveMap.ContainsLayer(layer.Key))
                     return false;
 
                 return true;

@@ -71,7 +71,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 case Keys.Shift | Keys.Up:
                     stepVector.x = 0;
                     stepVector.y = STEP;
-                    WorkingPage.StretchElements(keys, stepVector, LayoutElementStretchType.Upper, false);
+                    WorkingPage.StretchElements(keys, stepVector, LayoutElementStretchType.Top, false);
                     return true;
                 case Keys.Control | Keys.Right:
                     stepVector.x = STEP;
@@ -91,7 +91,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 case Keys.Shift | Keys.Down:
                     stepVector.x = 0;
                     stepVector.y = STEP * -1;
-                    WorkingPage.StretchElements(keys, stepVector, LayoutElementStretchType.Upper, false);
+                    WorkingPage.StretchElements(keys, stepVector, LayoutElementStretchType.Top, false);
                     return true;
                 // This case is reached only when no table cell is being edited, because the text
                 // box check above returns first.
@@ -109,7 +109,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                                 case LayerType.Point:
                                     this.ClickType = LayoutClickType.InsertPointObject;
                                     break;
-                                case LayerType.Line:
+                                case LayerType.Polyline:
                                     this.ClickType = LayoutClickType.InsertPolylineObject;
                                     break;
                                 case LayerType.Polygon:
@@ -160,7 +160,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             EditTableTextCookie cookie = (EditTableTextCookie)_TableTextBox.Tag;
             // Cell navigation only runs for tables whose data source mode is Enabled. Otherwise
             // Tab leaves the current cell edit unchanged.
-            if (cookie.Table.DataSourceMode != TableDataSourceMode.HoldsData) return;
+            if (cookie.Table.DataSourceMode != TableDataSourceMode.Enabled) return;
             int col = cookie.Column;
             int row = cookie.Row;
 
@@ -332,7 +332,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                             brush = _ActiveMap.WorkLayer.Presentations.Individual.GetBrush(objectKey);
 
                         hasPen = (_ActiveMap.WorkLayer.Layer.Type == LayerType.Polygon ||
-                                (_ActiveMap.WorkLayer.Layer.Type == LayerType.Line));
+                                (_ActiveMap.WorkLayer.Layer.Type == LayerType.Polyline));
                         if (hasPen)
                             pen = _ActiveMap.WorkLayer.Presentations.Individual.GetPen(objectKey);
 
@@ -545,7 +545,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     if (font != null)
                         _ActiveMap.WorkLayer.SetLabelFont(objectKey, font, AttributeUpdateType.All);
                 }
-                else if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Line)
+                else if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Polyline)
                 {
                     if (pen != null)
                         _ActiveMap.WorkLayer.Presentations.Individual.SetPen(objectKey, pen, AttributeUpdateType.All);

@@ -526,7 +526,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 									// Cell texts are cleared only for manually filled tables; for
 									// other data source modes the cut only copies the text to the
 									// clipboard.
-									if(te.DataSourceMode == TableDataSourceMode.HoldsData)
+									if(te.DataSourceMode == TableDataSourceMode.Manual)
 									{
 										el.Layout.StartTransaction("TA_ChangeElementText");
 										try

@@ -67,7 +67,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                         Cursor = oldCursor;
                     }
                 }
-                else if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
+                else if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Layout)
                     // Einfügen von OLE-Objekten auf Layout-Ebene unterstützen
                 {
                     // OLE formats are used only when no device-independent bitmap is offered as
@@ -779,7 +779,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             {
                 // ActiveMap.WorkLayer is read without a null check here, unlike in
                 // GroupSelectedObjects.
-                if (ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
+                if (ActiveMap.WorkLayer.Layer.Type == LayerType.Layout)
                 {
                     Layer layoutLayer = ActiveMap.WorkLayer.Layer;
                     int[] layoutKeys = layoutLayer.SelectedKeys;
@@ -833,7 +833,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
             if (ActiveMap != null)
             {
-                if (ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
+                if (ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Layout)
                 {
                     Layer layoutLayer = ActiveMap.WorkLayer.Layer;
                     int[] layoutKeys = layoutLayer.SelectedKeys;
@@ -903,7 +903,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             ArrayList elementsToBeEmptied = new ArrayList();
             if (ActiveMap != null)
             {
-                if (ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
+                if (ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Layout)
                 {
                     Layer layoutLayer = ActiveMap.WorkLayer.Layer;
                     layoutLayer.StartTransaction("TA_UnGroupElements");

@@ -435,7 +435,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 if (ActiveMap.WorkLayer != null)
                 {
                     //Check if we hit an info object by its text - if so, do the TableCellEditing like in other cases
-                    if (ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
+                    if (ActiveMap.WorkLayer.Layer.Type == LayerType.InfoObject)
                     {
                         // Retrieve the layout element depending on where the user clicked
                         int ObjectKey = ActiveMap.WorkLayer.GetObjectKeyAt(ClickPointL, _DisplayContext, true);
@@ -654,7 +654,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             {
                 var dragObject = (ProjectExplorerDragObject) e.Data.GetData(typeof (ProjectExplorerDragObject));
 
-                if (dragObject.ResourceType == ProjectResourceType.Layer)
+                if (dragObject.ResourceType == ProjectResourceType.Map)
                 {
                     e.Effect = DragDropEffects.Copy;
                     return;

@@ -156,15 +156,15 @@ namespace SymeLor.GeoMarketing.RegioControls
         {
             // A group passes its own rectangle down to its children, so every nested text or
             // legend scales by the group's height ratio rather than its own.
-            if (element.Type == RgLayoutElementType.Group)
+            if (element.Type == RgLayoutElementType.GROUP)
             {
                 GroupElement groupElement = (GroupElement)element;
                 for (int j = 0; j < groupElement.ElementCount; j++)
                     StretchElementFonts(groupElement.Element(j), st, v, Proportional, stretchRectangle);
             }
-            if (element.Type == RgLayoutElementType.Legend ||
-                element.Type == RgLayoutElementType.Text ||
-                element.Type == RgLayoutElementType.MapLegend)
+            if (element.Type == RgLayoutElementType.LEGEND ||
+                element.Type == RgLayoutElementType.TEXT ||
+                element.Type == RgLayoutElementType.MAP_LEGEND)
             {
                 Point[] Poly = new Point[5];
                 Tools.RectangleToPolygon(stretchRectangle, Poly);
@@ -176,7 +176,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 float Faktor = ((float)(newRectangle.Top - newRectangle.Bottom)) /
                                ((float)(stretchRectangle.Top - stretchRectangle.Bottom));
 
-                if (element.Type == RgLayoutElementType.Legend)
+                if (element.Type == RgLayoutElementType.LEGEND)
                 {
                     LegendElement legendElement = (LegendElement)element;
                     RgFont[] arrayFont = legendElement.Fonts;
@@ -187,7 +187,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     legendElement.Fonts = arrayFont;
                 }
 
-                if (element.Type == RgLayoutElementType.Text)
+                if (element.Type == RgLayoutElementType.TEXT)
                 {
                     TextElement textElement = (TextElement)element;
                     RgFont font = textElement.Font;
@@ -196,7 +196,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     textElement.Font = font;
                 }
 
-                if (element.Type == RgLayoutElementType.MapLegend)
+                if (element.Type == RgLayoutElementType.MAP_LEGEND)
                 {
                     RgFont font = null;
 
@@ -233,9 +233,9 @@ namespace SymeLor.GeoMarketing.RegioControls
         {
             Point[] p = null;
             bool isFreeHand = false;
-            if (el.Type != RgLayoutElementType.Polygon && el.Type != RgLayoutElementType.Polyline)
+            if (el.Type != RgLayoutElementType.POLY && el.Type != RgLayoutElementType.POLYLINE)
                 return;
-            bool isPolyLine = el.Type == RgLayoutElementType.Polyline;
+            bool isPolyLine = el.Type == RgLayoutElementType.POLYLINE;
             if (et == PolyEditType.Add)
             {
                 // The new point is inserted directly after index. For example, A,B,C with index 1
@@ -290,7 +290,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     // inner borders for tracking
                     FeedbackTool fbt = new FeedbackTool(_DisplayContext.LayoutRectangle,
                         _DisplayContext.LayoutRectangle, _DisplayContext);
-                    if (el.Type == RgLayoutElementType.Polygon)
+                    if (el.Type == RgLayoutElementType.POLY)
                     {
                         // For POLY, an end vertex has a single neighbour, which is the only point
                         // the rubber band is drawn to.
@@ -503,7 +503,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             {
                 Point[] trackBorder = null;
                 // A polyline vertex at either end has one neighbour. An inner vertex has two.
-                if (maplayer.Layer.Type == LayerType.Line)
+                if (maplayer.Layer.Type == LayerType.Polyline)
                 {
                     if (AddRemIndex == 0)
                     {

@@ -37,10 +37,10 @@ namespace SymeLor.GeoMarketing.RegioControls
             // Only polyline and polygon layer elements can be edited here; any other element type
             // is left unchanged.
             if (
-                (el.Type != Gk.RgLayoutElementType.Polyline) &&
-                (el.Type != Gk.RgLayoutElementType.Polygon)
+                (el.Type != Gk.RgLayoutElementType.PolylineLayer) &&
+                (el.Type != Gk.RgLayoutElementType.PolygonLayer)
                 ) return;
-            bool IsPolygon = (el.Type == Gk.RgLayoutElementType.Polygon);
+            bool IsPolygon = (el.Type == Gk.RgLayoutElementType.PolygonLayer);
 
             PointF[] OldPolyF = el.GetProjectedPoints(P);
 
@@ -123,7 +123,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             if (et == Gs.PolyEditType.Shift)
             {
                 Point[] Vectors = null;
-                if (el.Type == Gk.RgLayoutElementType.Polyline)
+                if (el.Type == Gk.RgLayoutElementType.PolylineLayer)
                 {
                     // A polyline end has only one neighbour, so the rubber band drawn while
                     // dragging has a single segment there.
@@ -543,7 +543,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                         symbolRect = ActiveMap.WorkLayer.Presentations.Charts.GetChartRectangle(_CurrentMovePresentationSymbolObjectKey);
                     }
                     break;
-                case Gk.LayerPresentationType.Symbol:
+                case Gk.LayerPresentationType.Symbols:
                 {
                     if (_MovePointCoordinates)
                     {
@@ -557,7 +557,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     }
                     break;
                 }
-                case Gk.LayerPresentationType.SymbolPortfolio:
+                case Gk.LayerPresentationType.SymbolPortfolios:
                 {
                     if (_MovePointCoordinates)
                     {
@@ -571,7 +571,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     }
                     break;
                 }
-                case Gk.LayerPresentationType.Pictogram:
+                case Gk.LayerPresentationType.Pictograms:
                 {
                     if (_MovePointCoordinates)
                     {
@@ -585,7 +585,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     }
                     break;
                 }
-                case Gk.LayerPresentationType.Symbol3DPortfolio:
+                case Gk.LayerPresentationType.Symbol3DPortfolios:
                 {
                     
                     if (_MovePointCoordinates)
@@ -615,7 +615,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
                 }
 
-                case Gk.LayerPresentationType.Abc:
+                case Gk.LayerPresentationType.ClassABC:
                 {
                     if (_MovePointCoordinates)
                     {
@@ -624,7 +624,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     }
                     break;
                 }
-                case Gk.LayerPresentationType.AbcLimited:
+                case Gk.LayerPresentationType.ClassABCPortfolios:
                 {
                     if (_MovePointCoordinates)
                     {
@@ -654,7 +654,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     break;
                 }
 
-                case Gk.LayerPresentationType.Radial:
+                case Gk.LayerPresentationType.RadialSearch:
                 {
                     if (_MovePointCoordinates)
                     {
@@ -663,7 +663,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     }
                     break;
                 }
-                case Gk.LayerPresentationType.MatchedRadial:
+                case Gk.LayerPresentationType.MatchedRadialSearch:
                 {
                     if (_MovePointCoordinates)
                     {

@@ -522,7 +522,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
                     return;
                 // Map-table layers hold layout-like elements with handles, so they get the
                 // stretch, round and shift workflow instead of label or symbol editing.
-                if (ActiveMap.WorkLayer.Layer.Type != LayerType.Object) {
+                if (ActiveMap.WorkLayer.Layer.Type != LayerType.MapTable) {
                     if (EditLabel(ClickPointL))
                         return; // editing started
                     if (MovePresentationSymbol(ClickPointL))

@@ -24,11 +24,11 @@ namespace SymeLor.GeoMarketing.RegioControls
             if (el != null)
             {
                 g = CreateGraphicsObject();
-                if (el.Type == RgLayoutElementType.Polyline && el.Points.Length == 2)
+                if (el.Type == RgLayoutElementType.Line && el.Points.Length == 2)
                 {
                     Tools.DrawSelectionRectangles(g, _DisplayContext.ToPixel(el.Points));
                 }
-                else if (el.Type == RgLayoutElementType.Polyline || el.Type == RgLayoutElementType.Polygon)
+                else if (el.Type == RgLayoutElementType.Line || el.Type == RgLayoutElementType.Polygon)
                 {
                     Tools.DrawPolyPoints(g, _DisplayContext.ToPixel(el.Points));
                 }
@@ -74,11 +74,11 @@ namespace SymeLor.GeoMarketing.RegioControls
                 LayoutElement el = WorkingPage.SearchElement(_SelectedObjectKeys[i]);
                 if (el != null)
                 {
-                    if (el.Type == RgLayoutElementType.Polyline && el.Points.Length == 2)
+                    if (el.Type == RgLayoutElementType.Line && el.Points.Length == 2)
                     {
                         Tools.DrawSelectionRectangles(g, _DisplayContext.ToPixel(el.Points));
                     }
-                    else if (el.Type == RgLayoutElementType.Polyline || el.Type == RgLayoutElementType.Polygon)
+                    else if (el.Type == RgLayoutElementType.Line || el.Type == RgLayoutElementType.Polygon)
                     {
                         Tools.DrawPolyPoints(g, _DisplayContext.ToPixel(el.Points));
                     }
@@ -118,7 +118,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
             // Object layer handles are clipped to the map element's pixel rectangle, so handles of
             // objects outside the map frame are not drawn.
-            if (ActiveMap != null && ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
+            if (ActiveMap != null && ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.ObjectLayer)
             {
                 Layer objectLayer = ActiveMap.WorkLayer.Layer;
                 Projection proj = ActiveMap.Projection;
@@ -139,13 +139,13 @@ namespace SymeLor.GeoMarketing.RegioControls
                         pv = Tools.CastPoint(ActiveDisplayMap.ToViewport(p));
                         RECTANGLE rLayer = new RECTANGLE(ActiveDisplayMap.ToViewport(r));
 
-                        if (el.Type == RgLayoutElementType.Polyline && p.Length == 2)
+                        if (el.Type == RgLayoutElementType.Line && p.Length == 2)
                         {
                             Tools.DrawSelectionRectangles(g, pv, mapRectD);
                         }
                         else
                         {
-                            if (el.Type == RgLayoutElementType.Polyline || el.Type == RgLayoutElementType.Polygon)
+                            if (el.Type == RgLayoutElementType.Line || el.Type == RgLayoutElementType.Polygon)
                             {
                                 Tools.DrawPolyPoints(g, pv, mapRectD);
                             }
@@ -411,7 +411,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     {
                         // A two-point line has handles only at its ends. a becomes the grabbed end
                         // and b the fixed end, and their relative position picks the StretchType.
-                        if (el.Type == RgLayoutElementType.Polyline && el.Points.Length == 2)
+                        if (el.Type == RgLayoutElementType.Line && el.Points.Length == 2)
                         {
                             RECTANGLE r = Tools.GetSelectionRectangle(_DisplayContext.ToPixel(el.Points[0]));
                             int a, b;
@@ -572,7 +572,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     {
                         PointF[] p2 = el.GetProjectedPoints(proj);
 
-                        if (el.Type == RgLayoutElementType.Polyline && p2.Length == 2)
+                        if (el.Type == RgLayoutElementType.Line && p2.Length == 2)
                         {
                             PointF pp = GetDisplayMap(((MapElement)objectLayer).Map).ToViewport(p2[0]);
                             // The viewport point is truncated to whole pixels to build the handle
@@ -777,11 +777,11 @@ namespace SymeLor.GeoMarketing.RegioControls
                 {
                     if (el != null)
                     {
-                        if (el.Type == RgLayoutElementType.Polyline || el.Type == RgLayoutElementType.Polygon)
+                        if (el.Type == RgLayoutElementType.Line || el.Type == RgLayoutElementType.Polygon)
                         {
                             // Polygons are passed as closed to the segment test, so the edge from
                             // the last point back to the first can also take an inserted point.
-                            bool isPolygon = el.Type == RgLayoutElementType.Polyline ? false : true;
+                            bool isPolygon = el.Type == RgLayoutElementType.Line ? false : true;
                             Point[] pl = _DisplayContext.ToPixel(el.Points);
                             // Insert is tested first, then displace, then remove. If several keys
                             // are held, the first matching mode wins for each element.
@@ -830,7 +830,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             partindex = -1;
             pointindex = -1;
 
-            if (maplayer.Layer.Type != LayerType.Line && maplayer.Layer.Type != LayerType.Polygon)
+            if (maplayer.Layer.Type != LayerType.LineLayer && maplayer.Layer.Type != LayerType.PolygonLayer)
             {
                 return -1;
             }
@@ -878,7 +878,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             Point pt = _DisplayContext.ToPixel(pL);
             Point[][] pl = maplayer.Layer.GetGeoObjectCoordinates(index1);
             bool clipped = false;
-            bool isLine = maplayer.Layer.Type == LayerType.Line;
+            bool isLine = maplayer.Layer.Type == LayerType.LineLayer;
             int tmpidx;
 
             // Each part is converted from geo coordinates to layout and then pixel coordinates

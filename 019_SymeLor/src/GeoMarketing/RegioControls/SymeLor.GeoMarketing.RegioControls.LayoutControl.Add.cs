@@ -32,7 +32,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             // if no OverlayLayer is active (why ever...)
             // or the double click occured not over an overlay-layer element
             //  -> don't create new layout element
-            if (this.ActiveMap.WorkLayer == null || this.ActiveMap.WorkLayer.Layer.Type != LayerType.Object)
+            if (this.ActiveMap.WorkLayer == null || this.ActiveMap.WorkLayer.Layer.Type != LayerType.Vector)
             {
                 // On a map, layout elements can only be added to a vector work layer.
                 return false;
@@ -68,7 +68,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             }//if
             // Polygons may go into polygon base layers or vector layers; all other layer types are
             // refused.
-            if (this.ActiveMap.WorkLayer.Layer.Type != LayerType.Polygon && this.ActiveMap.WorkLayer.Layer.Type != LayerType.Object)
+            if (this.ActiveMap.WorkLayer.Layer.Type != LayerType.Polygon && this.ActiveMap.WorkLayer.Layer.Type != LayerType.Vector)
             {
                 return false;
             }//if
@@ -108,7 +108,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 return false;
             }//if
             // Polylines may go into line layers or vector layers only.
-            if (this.ActiveMap.WorkLayer.Layer.Type != LayerType.Line && this.ActiveMap.WorkLayer.Layer.Type != LayerType.Object)
+            if (this.ActiveMap.WorkLayer.Layer.Type != LayerType.Line && this.ActiveMap.WorkLayer.Layer.Type != LayerType.Vector)
             {
                 return false;
             }//if
@@ -535,7 +535,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 {
                     Layer _Layer = this.ActiveMap.WorkLayer.Layer;
 
-                    if (_Layer.Type == LayerType.Object)
+                    if (_Layer.Type == LayerType.Vector)
                     {
                         RectF llPage = this.ActiveMap.LayoutToProjected(this.ActiveMap.Rectangle);
                         PointF llLayerPt = this.ActiveMap.LayoutToProjected(ClickPointL);
@@ -665,7 +665,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 // wurde in eine Vector Layer Karte geklickt -> neues Element im Vector Layer auf den Karten-Level
                 {
                     Layer _Layer = this.ActiveMap.WorkLayer.Layer;
-                    if (_Layer.Type == LayerType.Object)
+                    if (_Layer.Type == LayerType.Vector)
                     {
                         RectF llPage = this.ActiveMap.LayoutToProjected(this.ActiveMap.Rectangle);
                         PointF llLayerPt = this.ActiveMap.LayoutToProjected(ClickPointL);

@@ -451,7 +451,7 @@ namespace SymeLor.GeoMarketing.RegioControls
     [Serializable]
     internal class LayerObjectsClipboardObject
     {
-        private Api.LayerType _LayerType = Api.LayerType.Unknown;
+        private Api.LayerType _LayerType = Api.LayerType._INVALID_;
         public Api.LayerType LayerType
         {
             get

@@ -9,6 +9,9 @@ namespace SymeLor.GeoMarketing.Shared
 		Selection,
 		Formula,
 		Visibility,
+		// Other versions' names of these values, which the first commit's lines use:
+		VisibilityGroup = Visibility,
+		MapSelection = Visibility,
 		Objects
 	}
 }

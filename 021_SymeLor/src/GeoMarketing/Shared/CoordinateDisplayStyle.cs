@@ -4,12 +4,18 @@ namespace SymeLor.GeoMarketing.Shared
 {
 	public enum CoordinateDisplayStyle
 	{
+		// Other versions' names of these values, which the first commit's lines use:
+		Degree = Degrees,
 		/// <summary>
 		/// The numbers grow with precision, from 0 up to 2, and Decimal is 3.
 		/// </summary>
 		Degrees					= 0,
 		DegreesMinutes			= 1,
+		DegreeMinutes = DegreesMinutes,
 		DegreesMinutesSeconds	= 2,
-		Decimal					= 3
+		DegreeMinutesSeconds = DegreesMinutesSeconds,
+		DMSFMS = DegreesMinutesSeconds,
+		Decimal					= 3,
+		DecimalDegrees = Decimal
 	}
 }

@@ -10,8 +10,11 @@ namespace SymeLor.GeoMarketing.Shared
     {
         /// <summary> No Effect</summary>
         None = 0,
+        // Other versions' names of these values, which the first commit's lines use:
+        Haloing = Halo,
         /// <summary> Draws a halo around text</summary>
         Halo = 1, 
+        Outline = Halo,
         /// <summary> draws a rectangle around each text word</summary>
         Rectangle = 2
     }

@@ -16,6 +16,9 @@ namespace SymeLor.GeoMarketing.Shared
         BevelLinearFromUpperRight,
         BevelLinearFromLowerLeft,
         BevelLinearFromLowerRight,
-        BevelOut
+        BevelOut,
+        // Other versions' names of these values, which the first commit's lines use:
+        Pyramid = BevelOut,
+        Balloon = BevelOut
     }
 }

@@ -8,18 +8,35 @@ namespace SymeLor.GeoMarketing.Shared
     /// </summary>
     public enum ImportAction
     {
+        // Other versions' names of these values, which the first commit's lines use:
+        Change = Overwrite,
+        Disregard = Overwrite,
         /// <summary>The last value overwrites all previous values</summary>
         Overwrite = 0, 
+        Add = AddUp,
+        Append = AddUp,
         /// <summary>The value is added to the existing value</summary>
         AddUp = 1, 
+        CalcFromSource = AddUp,
+        WeightedMean = Average,
         /// <summary>The value is averaged from all other values the entry has</summary>
         Average = 2, 
+        Recalculate = Average,
+        CalcFromTarget = Average,
         /// <summary>The minimum of all other values the entry has, </summary>
         Minimum = 3, 
+        Min = Minimum,
+        SmallestPart = Minimum,
+        MinMin = Minimum,
+        Max = Maximum,
+        LargestPart = Maximum,
         /// <summary>The maximum of all other values the entry has,</summary>
         Maximum = 4, 
+        MinMax = Maximum,
+        MaxTargetValue = BiggestArea,
         /// <summary>The value of the biggest area</summary>
         BiggestArea = 5,
+        MaxGeo = BiggestArea,
         /// <summary>the value is left as it is</summary>
         NoAction = 6
     }

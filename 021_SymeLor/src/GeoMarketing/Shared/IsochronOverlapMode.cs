@@ -8,5 +8,8 @@ namespace SymeLor.GeoMarketing.Shared
         NearestCenter,
         AsOverlap,
         AsObjects,
+        // Other versions' names of these values, which the first commit's lines use:
+        Outread = AsObjects,
+        Overlapping = AsObjects,
     }
 }

@@ -7,17 +7,26 @@ namespace SymeLor.GeoMarketing.Shared
     public enum LayerDomain
     {
         Uncategorized = -1,
+        // Other versions' names of these values, which the first commit's lines use:
+        Base = User,
         User = 0,
+        Count = User,
+        AdminLayer = Admin,
         Admin = 1,
         Postcode = 2,
+        PostalLayer = Postcode,
         Elevation = 3,
+        STRS = Transport,
         Transport = 4,
         HydroLine = 5,
         Point = 6,
         HydroArea = 7,
         LandUse = 8,
+        SpecialLayer = MiscRegion,
         MiscRegion = 9,
+        Misc = MiscRegion,
         Backdrop = 98,
+        Secondary = Backdrop,
         Other = 99,
     }
 
@@ -89,6 +98,8 @@ namespace SymeLor.GeoMarketing.Shared
         AddressArea = 21,
         Road = 2,
         Other = 99,
+        // Other versions' names of these values, which the first commit's lines use:
+        NetworkClass3 = MajorRoad,
     }
 
     /// <summary>
@@ -166,7 +177,10 @@ namespace SymeLor.GeoMarketing.Shared
         Customer = 1,
         IsochronArea = 2,
         Distance=3,
-        Other = 99
+        Other = 99,
+        // Other versions' names of these values, which the first commit's lines use:
+        None = Distance,
+        UP = Other
 
     }
 

@@ -7,18 +7,29 @@ namespace SymeLor.GeoMarketing.Shared
     public enum ProjectResourceType
     {
         Unknown = -1,
+        // Other versions' names of these values, which the first commit's lines use:
+        Layouts = Layout,
         Layout = 0,
+        Worksheet = Layout,
+        Overlays = EmbeddedResource,
         TempLayout = 100,
         Layer = 1,
+        Map = Layer,
         ColumnLinkReminder = 101,
         Resource = 2,
+        RoutingIndexNew = RoutingIndex,
         SlideShow=3,
         Folder = 4,
+        Ole = EmbeddedResource,
         Metadata = 5,
+        Ebene = Layer,
         Geocoder = 6,
+        GOTOINDEX = GoToIndex,
         RoutingIndex = 7,
+        Bitmap = EmbeddedResource,
         GoToIndex = 8,
         RouteCouplingIndex = 9,
+        RouteCoupling = RouteCouplingIndex,
         Relation = 10,
         /// <summary>
         /// Alias of the highest low value; move it when adding past Relation.
@@ -42,11 +53,15 @@ namespace SymeLor.GeoMarketing.Shared
         /// Symbols and other embedded resources are resources.
         /// </summary>
         EmbeddedResource = Resource,
+        PRT_EMBEDDED_SYMBOL = EmbeddedResource,
         EMBEDDEDRESOURCE = Resource,
+        KeyValuePairBlock = Metadata,
         Symbol = Resource,
+        MapServers = Layer,
         /// <summary>
         /// The layers of a layer (recorded in autosave files) are layers.
         /// </summary>
-        MapSetSurface = Layer
+        MapSetSurface = Layer,
+        XmlBlock = ColumnLinkReminder
     }
 }

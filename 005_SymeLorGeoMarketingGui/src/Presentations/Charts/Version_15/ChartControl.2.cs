@@ -644,7 +644,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
         {
             foreach (Layer layer in project.Layers)
             {
-                if (layer.Type != LayerType.Buffer && layer.HasNumericColumns)
+                if (layer.Type != LayerType.RLF_Overlay && layer.HasNumericColumns)
                 {
                     return true;
                 }
@@ -706,7 +706,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             Project project = GuiManager.RegioApplication.Project;
             foreach (Layer currentLayer in project.Layers)
             {
-                if (currentLayer.Type != LayerType.Buffer)
+                if (currentLayer.Type != LayerType.RLF_Overlay)
                 {
                     // A layer is closed again only when it had numeric columns. Layers loaded here
                     // that have none are not closed by this loop.
@@ -739,7 +739,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                 bool numericColumnFound = false;
                 foreach (MapLayer mapLayer1 in map.MapLayers)
                 {
-                    if (mapLayer1.Layer.Type != LayerType.Buffer && mapLayer1.Layer.HasNumericColumns)
+                    if (mapLayer1.Layer.Type != LayerType.RLF_Overlay && mapLayer1.Layer.HasNumericColumns)
                     {
                         numericColumnFound = true;
 
@@ -818,7 +818,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 
                 foreach (MapLayer mapLayer1 in selectedMap.MapLayers)
                 {
-                    if (mapLayer1.Layer.Type != LayerType.Buffer && mapLayer1.Layer.HasNumericColumns)
+                    if (mapLayer1.Layer.Type != LayerType.RLF_Overlay && mapLayer1.Layer.HasNumericColumns)
                     {
                         mapLayerComboBox.Items.Add(mapLayer1);
                     }
@@ -1009,7 +1009,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 
             for (int i = 0; i < project.Layers.Count; i++)
             {
-                if (project.Layers[i].Type != LayerType.Buffer)
+                if (project.Layers[i].Type != LayerType.RLF_Overlay)
                 {
                     // Each layer is loaded only to count its numeric columns, then closed again. A
                     // layer with zero numeric columns is never chosen, because the count must
@@ -1522,7 +1522,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 
                 foreach (MapLayer mapLayer in selectedMap.MapLayers)
                 {
-                    if (mapLayer.Layer.Type != LayerType.Buffer)
+                    if (mapLayer.Layer.Type != LayerType.RLF_Overlay)
                     {
                         mapLayerComboBox.Items.Add(mapLayer);
                     }

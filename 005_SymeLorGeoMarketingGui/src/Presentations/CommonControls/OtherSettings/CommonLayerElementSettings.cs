@@ -172,7 +172,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
             }
 
             // Beschriftung
-            if (_mapLayer.Layer.Type != LayerType.Unknown)
+            if (_mapLayer.Layer.Type != LayerType.Undefined)
             {
                 Point labelPoint = mapLayer.GetLabelPoint(objectKey);
                 float labelAngle = mapLayer.GetLabelDescription(objectKey).Angle;
@@ -251,7 +251,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
             }
 
             // Beschriftung --> muss deaktiviert werden (Punkt kann bei mehreren selektierten Objekten nicht bestimmt werden)
-            if (_mapLayer.Layer.Type != LayerType.Unknown)
+            if (_mapLayer.Layer.Type != LayerType.Undefined)
             {
                 // Label point and angle cannot be taken from several objects, so the fields are
                 // cleared and made read-only.
@@ -357,7 +357,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
                     }
                 }
 
-                if (_mapLayer.Layer.Type != LayerType.Unknown)
+                if (_mapLayer.Layer.Type != LayerType.Undefined)
                 {
                     // The existing description is fetched first so that only its Angle changes and
                     // its other settings are written back as they were.
@@ -478,7 +478,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
                     case LayerType.Point:
                         _lblNothingSelected.Text = GuiStrings.PresentationDialog_Label_NoPointSelected;
                         break;
-                    case LayerType.Unknown:
+                    case LayerType.Undefined:
                         _lblNothingSelected.Text = GuiStrings.PresentationDialog_Label_NoObjectSelected;
                         break;
                 }
@@ -555,7 +555,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
                 {
                     _data.Data[columnIndex] = null;
                 }
-                else if (_mapLayer.Layer.Columns[columnIndex].Type == LayerColumnType.FloatingPoint)
+                else if (_mapLayer.Layer.Columns[columnIndex].Type == LayerColumnType.Real)
                 {
                     // This is an unboxing cast, so the viewer must pass a boxed double for Real
                     // columns or it throws.

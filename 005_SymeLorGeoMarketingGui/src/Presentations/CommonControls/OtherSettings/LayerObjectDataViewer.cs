@@ -91,14 +91,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
                 {
                     fpSpread1_Sheet1.Cells[i, 0].Value = _layer.Columns[i].Name;
 
-                    if (_layer.Columns[i].Type == LayerColumnType.FloatingPoint)
+                    if (_layer.Columns[i].Type == LayerColumnType.AnyReal)
                     {
                         NumberCellType c = new NumberCellType();
                         c.DecimalPlaces = _layer.Columns[i].DecimalPlaces;
 
                         fpSpread1_Sheet1.Cells[i, 1].CellType = c;
                     }
-                    else if (_layer.Columns[i].Type == LayerColumnType.Integer)
+                    else if (_layer.Columns[i].Type == LayerColumnType.AnyInteger)
                     {
                         NumberCellType c = new NumberCellType();
                         c.DecimalPlaces = 0;
@@ -156,14 +156,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
             {
                 fpSpread1_Sheet1.Cells[i, 0].Value = _layer.Columns[i].Name;
 
-                if (_layer.Columns[i].Type == LayerColumnType.FloatingPoint)
+                if (_layer.Columns[i].Type == LayerColumnType.AnyReal)
                 {
                     NumberCellType c = new NumberCellType();
                     c.DecimalPlaces = _layer.Columns[i].DecimalPlaces;
 
                     fpSpread1_Sheet1.Cells[i, 1].CellType = c;
                 }
-                else if (_layer.Columns[i].Type == LayerColumnType.Integer)
+                else if (_layer.Columns[i].Type == LayerColumnType.AnyInteger)
                 {
                     NumberCellType c = new NumberCellType();
                     c.DecimalPlaces = 0;
@@ -180,7 +180,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
                 Decimal minValue, maxValue, avgValue;                
                 _layer.CalcStatisticsWithIndices(i, objectIndices, out minValue, out maxValue, out avgValue);
                 
-                if ((_layer.Columns[i].Type == LayerColumnType.FloatingPoint) || (_layer.Columns[i].Type == LayerColumnType.Integer))
+                if ((_layer.Columns[i].Type == LayerColumnType.AnyReal) || (_layer.Columns[i].Type == LayerColumnType.AnyInteger))
                 {
                     fpSpread1_Sheet1.Cells[i, 1].Value = minValue;
                 }

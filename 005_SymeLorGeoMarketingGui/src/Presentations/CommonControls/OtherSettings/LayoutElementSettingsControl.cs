@@ -136,7 +136,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
             _data.Link = layoutElement.Hyperlink;
 
             // special initilaization for TextElements
-            if (layoutElement.Type == RgLayoutElementType.Text)
+            if (layoutElement.Type == RgLayoutElementType.TextBox)
             {
                 // get text heading and check the associated layout element
                 TextElementCategory textCategory = checkAndUpdateHeadingLevel((TextElement)layoutElement);
@@ -323,7 +323,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
 
         private void initLayoutElementSpecific(LayoutElement layoutElement)
         {
-            if (layoutElement.Type == RgLayoutElementType.Text)
+            if (layoutElement.Type == RgLayoutElementType.TextBox)
             {
                 pnlTextFormat.Visible = true;
                 // The minimum height is two pixels below the last visible row. That row is the

@@ -486,7 +486,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
 					{
 						// Labels3D layers keep their own label range and flags, and they are
 						// skipped in the loops below as well.
-						if (_mapLayers[i].Layer.Type != LayerType.Object)
+						if (_mapLayers[i].Layer.Type != LayerType.Labels3D)
 							_mapLayers[i].LabelVisibilityRange = _data.LabelVisibilityRange;
 					}
 				}
@@ -501,7 +501,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
 				{
 					for (int i = 0; i < _mapLayers.Count; i++)
 					{
-						if (_mapLayers[i].Layer.Type != LayerType.Object)
+						if (_mapLayers[i].Layer.Type != LayerType.Labels3D)
 							_mapLayers[i].HasConstantSymbols = _data.SymbolsConstant;
 					}
 				}
@@ -510,7 +510,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
 				{
 					for (int i = 0; i < _mapLayers.Count; i++)
 					{
-						if (_mapLayers[i].Layer.Type != LayerType.Object)
+						if (_mapLayers[i].Layer.Type != LayerType.Labels3D)
 							_mapLayers[i].HasConstantPens = _data.LinesConstant;
 					}
 				}
@@ -519,7 +519,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
 				{
 					for (int i = 0; i < _mapLayers.Count; i++)
 					{
-						if (_mapLayers[i].Layer.Type != LayerType.Object)
+						if (_mapLayers[i].Layer.Type != LayerType.Labels3D)
 							_mapLayers[i].HasConstantFonts = _data.FontsConstant;
 					}
 				}
@@ -529,7 +529,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
 					// Layers containing labels are not affected.
 					for (int i = 0; i < _mapLayers.Count; i++)
 					{
-						if (_mapLayers[i].Layer.Type != LayerType.Object)
+						if (_mapLayers[i].Layer.Type != LayerType.Labels3D)
 							_mapLayers[i].ShowLabelsOnTop = _data.LabelsOnTop;
 					}
 				}
@@ -538,7 +538,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
 				{
 					for (int i = 0; i < _mapLayers.Count; i++)
 					{
-						if (_mapLayers[i].Layer.Type != LayerType.Object)
+						if (_mapLayers[i].Layer.Type != LayerType.Labels3D)
 							_mapLayers[i].LabelOverlappingControlActive = _data.CheckOverlappingLabelsGlobal;
 					}
 				}

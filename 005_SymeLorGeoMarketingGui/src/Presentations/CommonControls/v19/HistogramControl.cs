@@ -796,7 +796,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19
             }
             else if (_mode == ControlMode.Symbol)
             {
-                layerType = LayerType.Point;
+                layerType = LayerType.Symbol;
             }
 
             // The renderer fills _drawnRangeLeftLimits and _lastDrawnRangeRightLimit, which all

@@ -77,7 +77,7 @@ namespace SymeLor.GeoMarketing.Gui
 							if (elements[i].Type == RgLayoutElementType.Table && ((TableElement)elements[i]).PageCount > 1)
 								continue;
 							else
-								if (elements[i].Type == RgLayoutElementType.TOC && ((TOCElement)elements[i]).PageCount > 1)
+								if (elements[i].Type == RgLayoutElementType.TableOfContents && ((TOCElement)elements[i]).PageCount > 1)
 									continue;
 							LayoutElement element = elements[i];
 							RECTANGLE elementRect = new RECTANGLE(element.Rectangle);
@@ -168,7 +168,7 @@ namespace SymeLor.GeoMarketing.Gui
 							// vertical spacing.
 							if (element.Type != RgLayoutElementType.Table || ((ITableElement)element.InternalLayoutElement).GetPages().Length <= 1)
 							{
-								if (element.Type != RgLayoutElementType.TOC || ((ITOCElement)element.InternalLayoutElement).GetPages().Length <= 1)
+								if (element.Type != RgLayoutElementType.TableOfContents || ((ITOCElement)element.InternalLayoutElement).GetPages().Length <= 1)
 								{
 									RECTANGLE elementRect = new RECTANGLE(element.Rectangle);
 									elementRect.Bottom = lh - element.Rectangle.AbsHeight / 2;
@@ -372,7 +372,7 @@ namespace SymeLor.GeoMarketing.Gui
 					// the active page, not from the element rectangle.
 					if (firstSelectedElement.Type == RgLayoutElementType.Table)
 						h = ((TableElement)firstSelectedElement).GetRectangle(layout_control.ActivePage).AbsHeight;
-					else if (firstSelectedElement.Type == RgLayoutElementType.TOC)
+					else if (firstSelectedElement.Type == RgLayoutElementType.TableOfContents)
 						h = ((TOCElement)firstSelectedElement).GetRectangle(layout_control.ActivePage).AbsHeight;
                     
 					try
@@ -385,7 +385,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 							// Tables and tables of contents take only the width; their height is
 							// left as it is.
-							if (element.Type != RgLayoutElementType.Table && element.Type != RgLayoutElementType.TOC)
+							if (element.Type != RgLayoutElementType.Table && element.Type != RgLayoutElementType.TableOfContents)
 							{
 								//Oben anpassen
 								elementRect.Top = elementRect.Bottom + h;
@@ -435,7 +435,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 					if (firstSelected.Type == RgLayoutElementType.Table)
 						h = ((TableElement)firstSelected).GetRectangle(layout_control.ActivePage).AbsHeight;
-					else if (firstSelected.Type == RgLayoutElementType.TOC)
+					else if (firstSelected.Type == RgLayoutElementType.TableOfContents)
 						h = ((TOCElement)firstSelected).GetRectangle(layout_control.ActivePage).AbsHeight;
                     
 					try
@@ -445,7 +445,7 @@ namespace SymeLor.GeoMarketing.Gui
 						{
 							LayoutElement element = page.Element(page.GetElementIndex(key));
 
-							if (element.Type != RgLayoutElementType.Table && element.Type != RgLayoutElementType.TOC)
+							if (element.Type != RgLayoutElementType.Table && element.Type != RgLayoutElementType.TableOfContents)
 							{
 								RECTANGLE elementRect = new RECTANGLE(element.Rectangle);
 								//Oben anpassen
@@ -560,7 +560,7 @@ namespace SymeLor.GeoMarketing.Gui
                     for (int i = 0; i < maplayers.Length; i++)
                     {
                         int index = GetAssignIndex(maplayers[i].Layer);
-                        if (maplayers[i].Layer.Type != LayerType.Unknown)
+                        if (maplayers[i].Layer.Type != LayerType.Background)
                             maplayers[i].ScaleLabelFont(index, 0.9f);
                     }
 				}
@@ -658,7 +658,7 @@ namespace SymeLor.GeoMarketing.Gui
                     for (int i = 0; i < maplayers.Length; i++)
 				    {
 				        int index = GetAssignIndex(maplayers[i].Layer);
-                        if (maplayers[i].Layer.Type != LayerType.Unknown)
+                        if (maplayers[i].Layer.Type != LayerType.Background)
                             maplayers[i].ScaleLabelFont(index, 1.111111111f);
 				    }
 				}
@@ -707,13 +707,13 @@ namespace SymeLor.GeoMarketing.Gui
                         int index = GetAssignIndex(maplayers[i].Layer);
                         Presentation prearr = maplayers[i].Presentations.ActivePresentation;
 						// Only standard point layers have their symbols scaled.
-						if (maplayers[i].Layer.Type == LayerType.Point)
+						if (maplayers[i].Layer.Type == LayerType.StandardPoint)
 						{
 							maplayers[i].ScaleSymbols(index, 0.9f);
 							// Layers whose active presentation is not Bordered are gathered here
 							// so the user can be asked whether to switch them to the individual
 							// presentation.
-							if (prearr.Type != LayerPresentationType.Individual)
+							if (prearr.Type != LayerPresentationType.Bordered)
 								coll.Add(maplayers[i]);
 						}
 					}
@@ -752,10 +752,10 @@ namespace SymeLor.GeoMarketing.Gui
 					{
                         int index = GetAssignIndex(maplayers[i].Layer);
                         Presentation prearr = maplayers[i].Presentations.ActivePresentation;
-						if (maplayers[i].Layer.Type == LayerType.Point)
+						if (maplayers[i].Layer.Type == LayerType.StandardPoint)
 						{
 							maplayers[i].ScaleSymbols(index, 1.11111111f);
-							if (prearr.Type != LayerPresentationType.Individual)
+							if (prearr.Type != LayerPresentationType.Bordered)
 								coll.Add(maplayers[i]);
 						}
 					}
@@ -793,7 +793,7 @@ namespace SymeLor.GeoMarketing.Gui
 						int index = GetAssignIndex(maplayers[i].Layer);
                         Presentation prearr = maplayers[i].Presentations.ActivePresentation;
 						// Pen widths are scaled only on line and area layers.
-						if(maplayers[i].Layer.Type == LayerType.Line || maplayers[i].Layer.Type == LayerType.Polygon)
+						if(maplayers[i].Layer.Type == LayerType.Line || maplayers[i].Layer.Type == LayerType.Area)
 							maplayers[i].ScalePens(index, 0.9f);
 					}
 				}
@@ -819,7 +819,7 @@ namespace SymeLor.GeoMarketing.Gui
 					{
 						int index = GetAssignIndex(maplayers[i].Layer);
                         Presentation prearr = maplayers[i].Presentations.ActivePresentation;
-						if(maplayers[i].Layer.Type == LayerType.Line || maplayers[i].Layer.Type == LayerType.Polygon)
+						if(maplayers[i].Layer.Type == LayerType.Line || maplayers[i].Layer.Type == LayerType.Area)
 							maplayers[i].ScalePens(index, 1.11111111f);
 					}
 				}

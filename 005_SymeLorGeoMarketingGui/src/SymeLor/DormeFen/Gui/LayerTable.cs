@@ -275,7 +275,7 @@ namespace SymeLor.GeoMarketing.Gui
                 LayerColumnType ct = _Layer.Columns[index].Type;
                 switch (ct)
                 {
-                    case LayerColumnType.String:
+                    case LayerColumnType.Text:
                         {
                             TextCellType ctt = new TextCellType();
                             _Grid.ActiveSheet.Columns[index].CellType = ctt;
@@ -284,14 +284,14 @@ namespace SymeLor.GeoMarketing.Gui
                             ctt.MaxLength = _Layer.Columns[index].Length;
                             break;
                         }
-                    case LayerColumnType.Integer:
+                    case LayerColumnType.Int:
                         {
                             MyNumericCellType ctn = new MyNumericCellType(_Layer, index, false, _Layer.Columns[index].DisplayStyleShowsText);
                             _Grid.ActiveSheet.Columns[index].CellType = ctn;
                             _Grid.ActiveSheet.Columns[index].HorizontalAlignment = FarPoint.Win.Spread.CellHorizontalAlignment.Right;
                             break;
                         }
-                    case LayerColumnType.FloatingPoint:
+                    case LayerColumnType.Float:
                         {
                             MyNumericCellType ctn = new MyNumericCellType(_Layer, index, true, _Layer.Columns[index].DisplayStyleShowsText);
                             _Grid.ActiveSheet.Columns[index].CellType = ctn;
@@ -399,7 +399,7 @@ namespace SymeLor.GeoMarketing.Gui
                     Column currentColumn = _Layer.Columns[col];
                     // Text columns use the formatted value, bar columns use value-with-range data,
                     // and the rest use the formatted display value.
-                    if (currentColumn.Type == LayerColumnType.String)
+                    if (currentColumn.Type == LayerColumnType.Text)
                     {
                         for (int row = 0; row < _Layer.ObjectCount; row++)
                         {

@@ -326,7 +326,7 @@ namespace SymeLor.GeoMarketing.Api
             LayoutElementChangeTypes types = (LayoutElementChangeTypes)changes;
             base.BackendElementChanged(sender, changes, causedByYou, data);
 
-            if ((types & LayoutElementChangeTypes.LinkChanged) != 0)
+            if ((types & LayoutElementChangeTypes.LayerSettings) != 0)
             {
                 // Object layer charts report against their layer; all others report against the
                 // layout.
@@ -334,7 +334,7 @@ namespace SymeLor.GeoMarketing.Api
                     _IsObjectLayerElement ? (ProjectResource)Layer : Layout, Key);
                 UpdateLayerRefs();
             }
-            if ((types & LayoutElementChangeTypes.LayoutChartOrTableContentChanged) != 0)
+            if ((types & LayoutElementChangeTypes.AreaOfInterest) != 0)
             {
                 Application.Raise_LayoutElementContentSettingsChanged(
                     _IsObjectLayerElement ? (ProjectResource)Layer : Layout, Key);

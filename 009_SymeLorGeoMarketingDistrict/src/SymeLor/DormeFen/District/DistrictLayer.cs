@@ -473,7 +473,7 @@ namespace SymeLor.GeoMarketing.District
 
             // On a base layer each member object is tested and credited to its owner. Otherwise
             // the owner objects themselves are tested.
-            if (_layer.Type == LayerType.Polygon) {
+            if (_layer.Type == LayerType.Base) {
                 Progress progr = new Progress("Progress_DistrictAutoNameOwners", 0, _layer.PhysicalObjectCount_Impl, 0);
                 progr.SetFormatArgs(new object[] { nameLayer.Name });
                 EventProgressParam param = ((IProgress)_layer.Project.Backend).CreateProgress(progr);

@@ -175,7 +175,7 @@ namespace SymeLor.GeoMarketing.Editor
       LayoutElementChangeTypes types = (LayoutElementChangeTypes)changes;
       // Trackers are only pruned when the layer composition changed; other change types leave them
       // untouched.
-      if ((types & LayoutElementChangeTypes.MapLayersChanged) != 0)
+      if ((types & LayoutElementChangeTypes.NewComposition) != 0)
       {
 
         // Used as a set of the layer keys still present in the editor map; the bool value carries
@@ -307,7 +307,7 @@ namespace SymeLor.GeoMarketing.Editor
       Layer wl = this.WorkLayer;
       if (wl == null) return;
       // Vertex selection only applies to line and polygon layers; any other type is ignored.
-      if (wl.Type != LayerType.Line && wl.Type != LayerType.Polygon) return;
+      if (wl.Type != LayerType.LINE && wl.Type != LayerType.POLYGON) return;
       
       // The bounding box only narrows the candidates. A vertex matches an object only on exact
       // Point equality with one of its coordinates.
@@ -479,7 +479,7 @@ namespace SymeLor.GeoMarketing.Editor
     {
       Layer wl = this.WorkLayer;
       if (wl == null) return;
-      if (wl.Type != LayerType.Line && wl.Type != LayerType.Polygon) return;
+      if (wl.Type != LayerType.LINE && wl.Type != LayerType.POLYGON) return;
 
       Transformation t = this._editorMap.Transformation;
       IProjection p = this._editorMap.Projection;
@@ -630,7 +630,7 @@ namespace SymeLor.GeoMarketing.Editor
     {
       Layer wl = this.WorkLayer;
       if (wl == null) return;
-      if (wl.Type != LayerType.Line && wl.Type != LayerType.Polygon) return;
+      if (wl.Type != LayerType.LINE && wl.Type != LayerType.POLYGON) return;
       // If no vertex of the work layer was ever selected, there is nothing to remove.
       if (!this._selectedVertices.ContainsKey(wl.Key)) return;
       this._selectedVertices[wl.Key].Remove(vertex);
@@ -778,7 +778,7 @@ namespace SymeLor.GeoMarketing.Editor
         RECTANGLE pixelRect;
         //Here it doesn't matter, but this is only to achive generic functionality of this method
         //(e.g. because we need that it only snaps to vertices and not in-between)
-        if (layer.Type == LayerType.Polygon)
+        if (layer.Type == LayerType.POLYGON)
         {
           // Polygons are hit-tested with a zero-size rectangle at the click. Lines widen it by the
           // snap distance: a click at (100,50) with distance 5 gives (95,45)-(105,55).
@@ -809,12 +809,12 @@ namespace SymeLor.GeoMarketing.Editor
         switch (layer.Type)
         {
           //"is smaller" means below in the data tables; the higher the number the "higher" is the object.
-          case LayerType.Polygon:
+          case LayerType.POLYGON:
             // A null MapLayer disables the visibility check, so all objects of the layer are
             // searched.
             result = this.GetPolygonObjectAt(geoClickPosition, snapBoundingBox, layer, onlyVisibleObjects ? ml : null, ulv);
             break;
-          case LayerType.Line:
+          case LayerType.LINE:
             result = this.GetLineObjectAt(new PointF((float)pixelClickPosition.X, (float)pixelClickPosition.Y), snapBoundingBox,
               new RectF(pixelRect), ldc, t1, p, layer, onlyVisibleObjects ? ml : null, ulv, maxPixelSnapDistance);            
             break;

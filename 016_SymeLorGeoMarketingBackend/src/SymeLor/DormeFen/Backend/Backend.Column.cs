@@ -40,7 +40,7 @@ namespace SymeLor.GeoMarketing.Backend
 				case ColumnType.Integer:
 				case ColumnType.LongInteger:
 				case ColumnType.FloatingPoint:
-				case ColumnType.Decimal:
+				case ColumnType.DoubleFloatingPoint:
 					// "n" adds group separators, "f" does not; both round to decimals places, e.g.
 					// 1234.5 with 1 decimal gives "1,234.5" against "1234.5" under an
 					// invariant-style provider.
@@ -96,15 +96,15 @@ namespace SymeLor.GeoMarketing.Backend
 
 				switch (_displayMode)
 				{
-					case ColumnDisplayMode.NumAbsolute:
-					case ColumnDisplayMode.BarAbsolute:
+					case ColumnDisplayMode.Absolute:
+					case ColumnDisplayMode.LogAbsolute:
 						ret.Value = val;
 						// Bounds always include zero so bars drawn from zero fit; e.g. values
 						// 5..20 give bounds 0..20.
 						ret.Minimum = Math.Min(0, Minimum);
 						ret.Maximum = Math.Max(0, Maximum);
 						break;
-					case ColumnDisplayMode.NumPercentOfSum:
+					case ColumnDisplayMode.Quota:
 						if (ColumnSum == 0)
 							ret.Value = 0;
 						else
@@ -112,7 +112,7 @@ namespace SymeLor.GeoMarketing.Backend
 						ret.Minimum = 0;
 						ret.Maximum = 100;
 						break;
-					case ColumnDisplayMode.NumPercentOfMaxValue:
+					case ColumnDisplayMode.Index:
 						// Index scales against the maximum, so the maximum becomes 100; with no
 						// positive maximum all values show as 0.
 						if (Maximum <= 0)
@@ -122,7 +122,7 @@ namespace SymeLor.GeoMarketing.Backend
 						ret.Minimum = 0;
 						ret.Maximum = 100;
 						break;
-					case ColumnDisplayMode.NumDistanceFromAverage:
+					case ColumnDisplayMode.RelDiff:
 					case ColumnDisplayMode.BarDistanceFromAverage:
 						{
 							decimal avg = Average;
@@ -131,7 +131,7 @@ namespace SymeLor.GeoMarketing.Backend
 							ret.Maximum = Maximum - avg;
 						}
 						break;
-					case ColumnDisplayMode.NumPercentFromAverage:
+					case ColumnDisplayMode.PercRelDiff:
 						{
 							decimal avg = Average;
 							// With a zero average no percentage exists, so the value is 0 and the
@@ -152,7 +152,7 @@ namespace SymeLor.GeoMarketing.Backend
 							}
 						}
 						break;
-					case ColumnDisplayMode.BarLogarithmic:
+					case ColumnDisplayMode.SickleValue:
 						// The value is log base Maximum of val times 100, so val = Maximum gives
 						// 100; values up to 1 map to 0 because their logarithm would be zero or
 						// negative.
@@ -194,7 +194,7 @@ namespace SymeLor.GeoMarketing.Backend
 				case ColumnType.Integer: return GetInteger(index);
 				case ColumnType.FloatingPoint: return Tools.SafeDecimalCast(GetFloatingPoint(index));
 				case ColumnType.LongInteger: return GetLongInteger(index);
-				case ColumnType.Decimal: return GetDecimal(index);
+				case ColumnType.DoubleFloatingPoint: return GetDecimal(index);
 				default: return 0;
 			}
 		}
@@ -214,7 +214,7 @@ namespace SymeLor.GeoMarketing.Backend
 				case ColumnType.Integer: return GetInteger(index);
 				case ColumnType.FloatingPoint: return GetFloatingPoint(index);
 				case ColumnType.LongInteger: return GetLongInteger(index);
-				case ColumnType.Decimal: return (double)GetDecimal(index);
+				case ColumnType.DoubleFloatingPoint: return (double)GetDecimal(index);
 				default: return 0;
 			}
 		}
@@ -316,7 +316,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 					// Aggregated columns store no own value; the result is the owner's ID found
 					// through the owner key, or empty when any link in that chain is missing.
-					if (_aggregationMode == ColumnAggregationMode.OwnerColumn || _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
+					if (_aggregationMode == ColumnAggregationMode.AggregateOwner || _aggregationMode == ColumnAggregationMode.AggregateMemberOwner)
 					{
 						// try to get owner key
 						int ownerKey = GetOwnerKey(index);
@@ -344,7 +344,7 @@ namespace SymeLor.GeoMarketing.Backend
 						case ColumnType.Integer: return GetInteger(index);
 						case ColumnType.FloatingPoint: return GetFloatingPoint(index);
 						case ColumnType.LongInteger: return GetLongInteger(index);
-						case ColumnType.Decimal: return GetDecimal(index);
+						case ColumnType.DoubleFloatingPoint: return GetDecimal(index);
 						case ColumnType.DateTime: return GetDateTime(index);
 						default: return null;
 					}
@@ -405,7 +405,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 
 			// automatically aggregate instead of setting value if column is marked for aggregation
-			if (_aggregationMode == ColumnAggregationMode.OwnerColumn || _aggregationMode == ColumnAggregationMode.AlternativeOwnerColumn)
+			if (_aggregationMode == ColumnAggregationMode.AggregateOwner || _aggregationMode == ColumnAggregationMode.AggregateMemberOwner)
 			{
 				// In aggregation mode the cell leaves the NULL count first; line 399 adds it back
 				// if the joined value ends up empty.
@@ -483,7 +483,7 @@ namespace SymeLor.GeoMarketing.Backend
 					case ColumnType.Integer: SetInteger(index, (int)conv, ta, true); break;
 					case ColumnType.FloatingPoint: SetFloatingPoint(index, (double)conv, ta, true); break;
 					case ColumnType.LongInteger: SetLongInteger(index, (long)conv, ta); break;
-					case ColumnType.Decimal: SetDecimal(index, (decimal)conv, ta); break;
+					case ColumnType.DoubleFloatingPoint: SetDecimal(index, (decimal)conv, ta); break;
 					case ColumnType.DateTime: SetDateTime(index, (DateTime)conv, ta); break;
 				}
 
@@ -550,7 +550,7 @@ namespace SymeLor.GeoMarketing.Backend
 				case ColumnType.FloatingPoint: SetFloatingPoint(objectIndex, double.NaN, ta, true); break; //#SyncTag: CheckNull<>AssignNull
 				// Decimal NULL is stored as 0, so a NULL check cannot rely on the stored value
 				// alone for this type.
-				case ColumnType.Decimal: SetDecimal(objectIndex, 0, ta); break;
+				case ColumnType.DoubleFloatingPoint: SetDecimal(objectIndex, 0, ta); break;
 				// DateTime has no sentinel here; today's date is only a filler and the cell counts
 				// as NULL through other means, so never read it as a real date.
 				case ColumnType.DateTime: SetDateTime(objectIndex, DateTime.Today, ta); break; // use todays date as non-null value

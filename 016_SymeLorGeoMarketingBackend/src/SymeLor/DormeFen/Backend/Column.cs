@@ -133,7 +133,7 @@ namespace SymeLor.GeoMarketing.Backend
                 try
                 {
                     _layer.ReadLock(t);
-                    if (_type == ColumnType.String || _type == ColumnType.DateTime)
+                    if (_type == ColumnType.String || _type == ColumnType.Recording)
                     {
                         return 0;
                     }
@@ -177,7 +177,7 @@ namespace SymeLor.GeoMarketing.Backend
                 try
                 {
                     _layer.ReadLock(t);
-                    if (_type == ColumnType.String || _type == ColumnType.DateTime)
+                    if (_type == ColumnType.String || _type == ColumnType.Recording)
                     {
                         return 0;
                     }
@@ -220,7 +220,7 @@ namespace SymeLor.GeoMarketing.Backend
                 try
                 {
                     _layer.ReadLock(t);
-                    if (_type == ColumnType.String || _type == ColumnType.DateTime)
+                    if (_type == ColumnType.String || _type == ColumnType.Recording)
                     {
                         return 0;
                     }
@@ -268,7 +268,7 @@ namespace SymeLor.GeoMarketing.Backend
                 try
                 {
                     _layer.ReadLock(t);
-                    if (_type == ColumnType.String || _type == ColumnType.DateTime)
+                    if (_type == ColumnType.String || _type == ColumnType.Recording)
                     {
                         return 0;
                     }
@@ -338,14 +338,14 @@ namespace SymeLor.GeoMarketing.Backend
                             string std = isowner ? GetOwnerString(k) : GetString(k);
                             // The first non-null value seeds the result. MaxGeo does not seed,
                             // because its value has to come from the object with the largest area.
-                            if (min == null && stat != ImportAction.BiggestArea)
+                            if (min == null && stat != ImportAction.MaxGeo)
                             {
                                 min = std;
                                 continue;
                             }
                             switch (stat)
                             {
-                                case ImportAction.BiggestArea:
+                                case ImportAction.MaxGeo:
                                     // MaxGeo picks the value of the object with the largest
                                     // geographic area. Objects with an area of 0 or less are never
                                     // chosen, and if none is larger than 0 the result stays null.
@@ -356,7 +356,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         min = std;
                                     }
                                     break;
-                                case ImportAction.Maximum:
+                                case ImportAction.MinMax:
                                     // This comparison is culture-sensitive through
                                     // string.CompareTo, not an ordinal comparison.
                                     if (std.CompareTo(min) > 0)
@@ -364,7 +364,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         min = std;
                                     }
                                     break;
-                                case ImportAction.Minimum:
+                                case ImportAction.MinMin:
                                     if (std.CompareTo(min) < 0)
                                     {
                                         min = std;
@@ -394,7 +394,7 @@ namespace SymeLor.GeoMarketing.Backend
                         int vv = GetInteger(k);
                         // The seeding value is counted, so the average includes it. For example,
                         // 2, 4 and 9 give a sum of 15 and a count of 3, so the average is 5.
-                        if (double.IsNaN(value) && stat != ImportAction.BiggestArea)
+                        if (double.IsNaN(value) && stat != ImportAction.MaxGeo)
                         {
                             value = vv;
                             ++vcount;
@@ -402,7 +402,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                         switch (stat)
                         {
-                            case ImportAction.BiggestArea:
+                            case ImportAction.MaxGeo:
                                 double g = _layer.GetGeoArea_Unsorted_Impl(k);
                                 if (g > vmaxgeo)
                                 {
@@ -410,13 +410,13 @@ namespace SymeLor.GeoMarketing.Backend
                                     value = vv;
                                 }
                                 break;
-                            case ImportAction.Maximum:
+                            case ImportAction.MinMax:
                                 if (vv > value)
                                 {
                                     value = vv;
                                 }
                                 break;
-                            case ImportAction.Minimum:
+                            case ImportAction.MinMin:
                                 if (vv < value)
                                 {
                                     value = vv;
@@ -460,7 +460,7 @@ namespace SymeLor.GeoMarketing.Backend
                             continue;
                         }
                         double fvv = GetFloatingPoint(k);
-                        if (double.IsNaN(fvalue) && stat != ImportAction.BiggestArea)
+                        if (double.IsNaN(fvalue) && stat != ImportAction.MaxGeo)
                         {
                             fvalue = fvv;
                             ++fvcount;
@@ -468,7 +468,7 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                         switch (stat)
                         {
-                            case ImportAction.BiggestArea:
+                            case ImportAction.MaxGeo:
                                 double g = _layer.GetGeoArea_Unsorted_Impl(k);
                                 if (g > fvmaxgeo)
                                 {
@@ -476,13 +476,13 @@ namespace SymeLor.GeoMarketing.Backend
                                     fvalue = fvv;
                                 }
                                 break;
-                            case ImportAction.Maximum:
+                            case ImportAction.MinMax:
                                 if (fvv > fvalue)
                                 {
                                     fvalue = fvv;
                                 }
                                 break;
-                            case ImportAction.Minimum:
+                            case ImportAction.MinMin:
                                 if (fvv < fvalue)
                                 {
                                     fvalue = fvv;
@@ -557,14 +557,14 @@ namespace SymeLor.GeoMarketing.Backend
                             string std = isowner ? GetOwnerString(k) : GetString(k);
                             // The first selected non-null value seeds the result, except under
                             // MaxGeo, which picks by largest area.
-                            if (min == null && stat != ImportAction.BiggestArea)
+                            if (min == null && stat != ImportAction.MaxGeo)
                             {
                                 min = std;
                                 continue;
                             }
                             switch (stat)
                             {
-                                case ImportAction.BiggestArea:
+                                case ImportAction.MaxGeo:
                                     double g = _layer.GetGeoArea_Unsorted_Impl(k);
                                     if (g > maxgeo)
                                     {
@@ -572,13 +572,13 @@ namespace SymeLor.GeoMarketing.Backend
                                         min = std;
                                     }
                                     break;
-                                case ImportAction.Maximum:
+                                case ImportAction.MinMax:
                                     if (std.CompareTo(min) > 0)
                                     {
                                         min = std;
                                     }
                                     break;
-                                case ImportAction.Minimum:
+                                case ImportAction.MinMin:
                                     if (std.CompareTo(min) < 0)
                                     {
                                         min = std;
@@ -608,7 +608,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             int vv = GetInteger(k);
                             // NaN marks "no value yet", the same as in CalcStatForIndices.
-                            if (double.IsNaN(value) && stat != ImportAction.BiggestArea)
+                            if (double.IsNaN(value) && stat != ImportAction.MaxGeo)
                             {
                                 value = vv;
                                 ++vcount;
@@ -616,7 +616,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             switch (stat)
                             {
-                                case ImportAction.BiggestArea:
+                                case ImportAction.MaxGeo:
                                     double g = _layer.GetGeoArea_Unsorted_Impl(k);
                                     if (g > vmaxgeo)
                                     {
@@ -624,13 +624,13 @@ namespace SymeLor.GeoMarketing.Backend
                                         value = vv;
                                     }
                                     break;
-                                case ImportAction.Maximum:
+                                case ImportAction.MinMax:
                                     if (vv > value)
                                     {
                                         value = vv;
                                     }
                                     break;
-                                case ImportAction.Minimum:
+                                case ImportAction.MinMin:
                                     if (vv < value)
                                     {
                                         value = vv;
@@ -674,7 +674,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 continue;
                             }
                             double fvv = GetFloatingPoint(k);
-                            if (double.IsNaN(fvalue) && stat != ImportAction.BiggestArea)
+                            if (double.IsNaN(fvalue) && stat != ImportAction.MaxGeo)
                             {
                                 fvalue = fvv;
                                 ++fvcount;
@@ -682,7 +682,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             switch (stat)
                             {
-                                case ImportAction.BiggestArea:
+                                case ImportAction.MaxGeo:
                                     double g = _layer.GetGeoArea_Unsorted_Impl(k);
                                     if (g > fvmaxgeo)
                                     {
@@ -690,13 +690,13 @@ namespace SymeLor.GeoMarketing.Backend
                                         fvalue = fvv;
                                     }
                                     break;
-                                case ImportAction.Maximum:
+                                case ImportAction.MinMax:
                                     if (fvv > fvalue)
                                     {
                                         fvalue = fvv;
                                     }
                                     break;
-                                case ImportAction.Minimum:
+                                case ImportAction.MinMin:
                                     if (fvv < fvalue)
                                     {
                                         fvalue = fvv;
@@ -749,7 +749,7 @@ namespace SymeLor.GeoMarketing.Backend
                 _layer.ReadLock(t);
                 // For text or recording columns, or when every value is null, all outputs are 0
                 // and the count is 0.
-                if (_type == ColumnType.String || _type == ColumnType.DateTime || _layer.LogicalObjectCount_Impl - _nullObjectCount == 0)
+                if (_type == ColumnType.String || _type == ColumnType.Recording || _layer.LogicalObjectCount_Impl - _nullObjectCount == 0)
                 {
                     sum = 0;
                     minimum = 0;
@@ -1041,7 +1041,7 @@ namespace SymeLor.GeoMarketing.Backend
                 try
                 {
                     _layer.ReadLock(t);
-                    if (_type == ColumnType.String || _type == ColumnType.DateTime)
+                    if (_type == ColumnType.String || _type == ColumnType.Recording)
                     {
                         return 0;
                     }
@@ -1069,7 +1069,7 @@ namespace SymeLor.GeoMarketing.Backend
                     _layer.WriteLock(t);
                     // Setting decimal places on a text or recording column is ignored without any
                     // notice.
-                    if (_type == ColumnType.String || _type == ColumnType.DateTime)
+                    if (_type == ColumnType.String || _type == ColumnType.Recording)
                     {
                         return;
                     }

@@ -24,7 +24,7 @@ namespace SymeLor.GeoMarketing.Backend
 		private Dictionary<Map, MapCache> _mapCaches;
 		private ulong _nextAccessTimestamp;
 		private byte[] _paintingIcon = Tools.GetPaintingIcon();
-		private DrawCacheStrategy _strategy = DrawCacheStrategy.OnlyWithBackground;
+		private DrawCacheStrategy _strategy = DrawCacheStrategy.Default;
 
 		public DrawCache(long cacheSize)
 		{
@@ -2920,16 +2920,16 @@ namespace SymeLor.GeoMarketing.Backend
 		/// </summary>
 		private bool ShouldDirectDraw(Map map, KeyValuePair<IBackendRenderer, MapMixin>[] renderers)
 		{
-			if (Strategy == DrawCacheStrategy.UseAlways)
+			if (Strategy == DrawCacheStrategy.NeverDraw)
 				return false;
-			if (Strategy == DrawCacheStrategy.DirectDraw)
+			if (Strategy == DrawCacheStrategy.AlwaysDraw)
 				return true;
 			foreach (var kvp in renderers)
 			{
 				if (kvp.Key != null && kvp.Value != null)
 				{
 					var layer = kvp.Key.MapLayer.Layer as Layer;
-					if (layer.Type != LayerType.Object)
+					if (layer.Type != LayerType.Raster)
 						return false;
 				}
 			}

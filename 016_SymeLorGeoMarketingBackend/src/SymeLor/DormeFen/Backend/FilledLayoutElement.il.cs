@@ -219,7 +219,7 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				// The object is cleared first, then the box is painted with a single black brush
 				// through the inverse pen slot (-1).
-				drawManager.LayerType = LayerType.Polygon;
+				drawManager.LayerType = LayerType.Normal;
 				// Clear
 				drawManager.ClearObject(dmBuffer);
 
@@ -285,7 +285,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// outline bitmap in DrawPdf_After.
 				using (DrawManager drawManager = new DrawManager(ldc2, pixSize.Width + 1, pixSize.Height + 1, dpi, Backend.CacheManager, true))
 				{
-					drawManager.LayerType = LayerType.Polygon;
+					drawManager.LayerType = LayerType.Normal;
 					using (DrawManagerBuffer dm_buffer = drawManager.CreateBuffer())
 					{
 						// Markup (solid black)
@@ -331,7 +331,7 @@ namespace SymeLor.GeoMarketing.Backend
 				ldc2.Init(formattedRectangle, new RECTANGLE(0, 0, pixSize.Width, pixSize.Height), 1.0f);
 				using (DrawManager drawManager = new DrawManager(ldc2, pixSize.Width, pixSize.Height, dpi, Backend.CacheManager, true))
 				{
-					drawManager.LayerType = LayerType.Polygon;
+					drawManager.LayerType = LayerType.Normal;
 					using (DrawManagerBuffer dm_buffer = drawManager.CreateBuffer())
 					{
 						drawManager.InitPens(1);

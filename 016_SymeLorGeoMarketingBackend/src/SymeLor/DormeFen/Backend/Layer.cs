@@ -53,7 +53,7 @@ namespace SymeLor.GeoMarketing.Backend
 			BoundingBox childBox;
 			RectF childBoxP;
 
-			if (Type == LayerType.Point)
+			if (Type == LayerType.Points)
 			{
 				startingOffset = InsertPointObject(obj,
 						unsortedIndex, ta, out childBox, out childBoxP, internalOffset, -1, ref searchStart);

@@ -299,7 +299,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			drawManager.ClearObject(dmBuffer);
 
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Vectors;
 			drawManager.InitBrushes(1);
 			drawManager.SetupBrush(0, _brush);
 			drawManager.InitPens(1);
@@ -419,7 +419,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 			if (drawFrame)
 			{
-				drawManager.LayerType = LayerType.Polygon;
+				drawManager.LayerType = LayerType.Vectors;
 				drawManager.ClearObject(dmBuffer);
 				BrushDescription b = BrushDescription.CreateDefault();
 				b.Foreground = Color.Black;
@@ -457,7 +457,7 @@ namespace SymeLor.GeoMarketing.Backend
 				return;
 			}
 			drawManager.ClearObject(dmBuffer);
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Vectors;
 			ObjectRenderer ren = (ObjectRenderer) ml.ActiveRenderer;
 			ren.InitAttributes(drawManager, _unsortedIndex, this);
 			// do not cache MapRectangle
@@ -496,7 +496,7 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			drawManager.ClearObject(dmBuffer);
 
-			drawManager.LayerType = LayerType.Polygon;
+			drawManager.LayerType = LayerType.Vectors;
 			ObjectRenderer ren = (ObjectRenderer) ml.ActiveRenderer;
 			ren.InitAttributes(drawManager, _unsortedIndex, this);
 

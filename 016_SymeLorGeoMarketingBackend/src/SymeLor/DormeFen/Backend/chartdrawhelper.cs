@@ -54,12 +54,12 @@ namespace SymeLor.GeoMarketing.Backend
 
         switch (cd.Type)
         {
-          case ChartType.PieLying:
-          case ChartType.SegmentsLying:
-          case ChartType.RingLying:
-          case ChartType.HalfRingLying:
-          case ChartType.HalfPieLying:
-          case ChartType.HalfSegmentsLying:
+          case ChartType.PieChart3DFlat:
+          case ChartType.RingChart3DFlat:
+          case ChartType.DonutChart3DFlat:
+          case ChartType.DonutDisplacedChart3DFlat:
+          case ChartType.PieDisplacedChart3DFlat:
+          case ChartType.RingDisplacedChart3DFlat:
             // Flat 3D charts lie on an ellipse of half height, so the vertical pull-out is halved
             // to keep the exploded segment moving along its own radius.
             newAnchor.X += (float)(Math.Cos(averageAngle * Math.PI / 180) * explosionOffset);
@@ -80,44 +80,44 @@ namespace SymeLor.GeoMarketing.Backend
         switch (cd.Type)
         {
           case ChartType.Pie2D:
-          case ChartType.Segments2D:
-          case ChartType.HalfPie2D:
-          case ChartType.HalfSegments2D:
+          case ChartType.RingChart:
+          case ChartType.PieDisplacedChart:
+          case ChartType.RingDisplacedChart:
             dm.DrawPixelStandingSegment(newAnchor, pixelSize.Width * scaleFactor, pixelSize.Height * scaleFactor, 0, startAngle, endAngle - startAngle + 360, brushIndex);
             break;
-          case ChartType.PieStanding:
-          case ChartType.SegmentsStanding:
-          case ChartType.HalfPieStanding:
-          case ChartType.HalfSegmentsStanding:
+          case ChartType.PieChart3D:
+          case ChartType.RingChart3D:
+          case ChartType.PieDisplacedChart3D:
+          case ChartType.RingDisplacedChart3D:
             // Standing 3D shapes are shifted left and down by a quarter of the depth each, so the
             // front face plus its extrusion stays centred on the anchor.
             newAnchor.X -= 0.25f * depth;
             newAnchor.Y += 0.25f * depth;
             dm.DrawPixelStandingSegment(newAnchor, pixelSize.Width * scaleFactor, pixelSize.Height * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
             break;
-          case ChartType.PieLying:
-          case ChartType.SegmentsLying:
-          case ChartType.HalfPieLying:
-          case ChartType.HalfSegmentsLying:
+          case ChartType.PieChart3DFlat:
+          case ChartType.RingChart3DFlat:
+          case ChartType.PieDisplacedChart3DFlat:
+          case ChartType.RingDisplacedChart3DFlat:
             // Lying shapes are shifted down by half the depth so the disc and its side wall
             // together centre on the anchor.
             newAnchor.Y += 0.5f * depth;
             dm.DrawPixelLyingSegment(newAnchor, pixelSize.Width * scaleFactor, depth, pixelSize.Height * scaleFactor, startAngle, endAngle - startAngle + 360, brushIndex);
             break;
-          case ChartType.Ring2D:
-          case ChartType.HalfRing2D:
+          case ChartType.DonutChart:
+          case ChartType.DonutDisplacedChart:
             // Ring charts use half the width as outer radius and 0.35 of the width as inner
             // radius, so the hole is 70 % of the outer diameter; the height is not used.
             dm.DrawPixelStandingRingSegment(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, 0, startAngle, endAngle - startAngle + 360, brushIndex);
             break;
-          case ChartType.RingStanding:
-          case ChartType.HalfRingStanding:
+          case ChartType.DonutChart3D:
+          case ChartType.DonutDisplacedChart3D:
             newAnchor.X -= 0.25f * depth;
             newAnchor.Y += 0.25f * depth;
             dm.DrawPixelStandingRingSegment(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
             break;
-          case ChartType.RingLying:
-          case ChartType.HalfRingLying:
+          case ChartType.DonutChart3DFlat:
+          case ChartType.DonutDisplacedChart3DFlat:
             newAnchor.Y += 0.5f * depth;
             dm.DrawPixelLyingRingSegment(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
             break;
@@ -128,38 +128,38 @@ namespace SymeLor.GeoMarketing.Backend
         switch (cd.Type)
         {
           case ChartType.Pie2D:
-          case ChartType.Segments2D:
-          case ChartType.HalfPie2D:
-          case ChartType.HalfSegments2D:
+          case ChartType.RingChart:
+          case ChartType.PieDisplacedChart:
+          case ChartType.RingDisplacedChart:
             dm.DrawPixelStandingSegment(newAnchor, pixelSize.Width * scaleFactor, pixelSize.Height * scaleFactor, 0, startAngle, endAngle - startAngle, brushIndex);
             break;
-          case ChartType.PieStanding:
-          case ChartType.SegmentsStanding:
-          case ChartType.HalfPieStanding:
-          case ChartType.HalfSegmentsStanding:
+          case ChartType.PieChart3D:
+          case ChartType.RingChart3D:
+          case ChartType.PieDisplacedChart3D:
+          case ChartType.RingDisplacedChart3D:
             newAnchor.X -= 0.25f * depth;
             newAnchor.Y += 0.25f * depth;
             dm.DrawPixelStandingSegment(newAnchor, pixelSize.Width * scaleFactor, pixelSize.Height * scaleFactor, depth, startAngle, endAngle - startAngle, brushIndex);
             break;
-          case ChartType.PieLying:
-          case ChartType.SegmentsLying:
-          case ChartType.HalfPieLying:
-          case ChartType.HalfSegmentsLying:
+          case ChartType.PieChart3DFlat:
+          case ChartType.RingChart3DFlat:
+          case ChartType.PieDisplacedChart3DFlat:
+          case ChartType.RingDisplacedChart3DFlat:
             newAnchor.Y += 0.5f * depth;
             dm.DrawPixelLyingSegment(newAnchor, pixelSize.Width * scaleFactor, depth, pixelSize.Height * scaleFactor, startAngle, endAngle - startAngle, brushIndex);
             break;
-          case ChartType.Ring2D:
-          case ChartType.HalfRing2D:
+          case ChartType.DonutChart:
+          case ChartType.DonutDisplacedChart:
             dm.DrawPixelStandingRingSegment(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, 0, startAngle, endAngle - startAngle, brushIndex);
             break;
-          case ChartType.RingStanding:
-          case ChartType.HalfRingStanding:
+          case ChartType.DonutChart3D:
+          case ChartType.DonutDisplacedChart3D:
             newAnchor.X -= 0.25f * depth;
             newAnchor.Y += 0.25f * depth;
             dm.DrawPixelStandingRingSegment(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, depth, startAngle, endAngle - startAngle, brushIndex);
             break;
-          case ChartType.RingLying:
-          case ChartType.HalfRingLying:
+          case ChartType.DonutChart3DFlat:
+          case ChartType.DonutDisplacedChart3DFlat:
             newAnchor.Y += 0.5f * depth;
             dm.DrawPixelLyingRingSegment(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, depth, startAngle, endAngle - startAngle, brushIndex);
             break;
@@ -197,7 +197,7 @@ namespace SymeLor.GeoMarketing.Backend
       newAnchor.X -= 0.25f * depth;
       newAnchor.Y += 0.25f * depth;
 
-      if (cd.Type == ChartType.PieStanding)
+      if (cd.Type == ChartType.PieChart3D)
         dm.DrawPixelStandingSegment_SW(newAnchor, pixelSize.Width * scaleFactor, pixelSize.Height * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
       else
         dm.DrawPixelStandingRingSegment_SW(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
@@ -232,7 +232,7 @@ namespace SymeLor.GeoMarketing.Backend
       newAnchor.X -= 0.25f * depth;
       newAnchor.Y += 0.25f * depth;
 
-      if (cd.Type == ChartType.PieStanding)
+      if (cd.Type == ChartType.PieChart3D)
         dm.DrawPixelStandingSegment_NE(newAnchor, pixelSize.Width * scaleFactor, pixelSize.Height * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
       else
         dm.DrawPixelStandingRingSegment_NE(newAnchor, 0.5f * pixelSize.Width * scaleFactor, 0.35f * pixelSize.Width * scaleFactor, depth, startAngle, endAngle - startAngle + 360, brushIndex);
@@ -272,9 +272,9 @@ namespace SymeLor.GeoMarketing.Backend
         int length = GetLength(values, description.SingleObjects);
         // Triangle and square charts use only their first 3 or 4 values. The length capped here is
         // also the label dimension used further down.
-        if (description.Type == ChartType.AreaPartitionedTriangle)
+        if (description.Type == ChartType.CubeDiagramArea3)
           length = Math.Min(length, 3);
-        else if (description.Type == ChartType.AreaPartitionedSquare)
+        else if (description.Type == ChartType.CubeDiagramArea4)
           length = Math.Min(length, 4);
         if (description.CompareType == ChartCompareType.InRow)
         {
@@ -289,7 +289,7 @@ namespace SymeLor.GeoMarketing.Backend
         RectangleF rect = new RectangleF();
         switch (description.Type)
         {
-          case ChartType.AreaStripedTriangle:
+          case ChartType.CubeDiagramAreaSquareRoot:
             {
               decimal total = 0;
               // Side lengths scale with the square root of the total, so the area is proportional
@@ -335,7 +335,7 @@ namespace SymeLor.GeoMarketing.Backend
               }
             }
             break;
-          case ChartType.AreaPartitionedTriangle:
+          case ChartType.CubeDiagramArea3:
             {
               decimal x1 = Math.Abs(GetValue(values, 0, description.SingleObjects));
               decimal x2 = GetLength(values, description.SingleObjects) > 1 ? Math.Abs(GetValue(values, 1, description.SingleObjects)) : 0;
@@ -381,7 +381,7 @@ namespace SymeLor.GeoMarketing.Backend
               }
               break;
             }
-          case ChartType.AreaPartitionedSquare:
+          case ChartType.CubeDiagramArea4:
             {
               decimal x1 = Math.Abs(GetValue(values, 0, description.SingleObjects));
               decimal x2 = GetLength(values, description.SingleObjects) > 1 ? Math.Abs(GetValue(values, 1, description.SingleObjects)) : 0;
@@ -455,7 +455,7 @@ namespace SymeLor.GeoMarketing.Backend
               }
               break;
             }
-          case ChartType.AreaConcentricCircles:
+          case ChartType.CubeDiagramAreaHorizon:
             {
               // Circle radii also follow the square root of the running total, so each ring area
               // matches its value.

@@ -365,7 +365,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 		/// Defaults stay in effect when the matching element or attribute is absent from the
 		/// metadata.
 		/// </summary>
-		private FileType _fileType = FileType.OleDb;
+		private FileType _fileType = FileType.EXCEL;
 		private DataSourceType _dataSourceType;
 		private string _tableName = "";
 		private string _connectionString = "";

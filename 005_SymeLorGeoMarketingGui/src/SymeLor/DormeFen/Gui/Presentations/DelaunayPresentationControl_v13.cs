@@ -145,14 +145,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // high value is taken from the next range's low value, and the last range keeps its
             // own high value. Example: lows 0, 10, 20 with highs 9, 19, 30 become highs 10, 20,
             // 30.
-            if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || dd.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+            if (dd.RangeBoundsMode == RangeBoundsMode.GrEq_Le || dd.RangeBoundsMode == RangeBoundsMode.Gr_LeEq)
             {
                 for (int i = 0; i < dd.Ranges.Length - 1; ++i)
                 {
                     dd.Ranges[i].HighValue = dd.Ranges[i + 1].LowValue;
                 }
             }
-            else if (dd.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || dd.RangeBoundsMode == RangeBoundsMode.GreaterA)
+            else if (dd.RangeBoundsMode == RangeBoundsMode.LeEq_Lt || dd.RangeBoundsMode == RangeBoundsMode.Le_LtEq)
             {
                 // In these modes each low value is taken from the previous range's high value, and
                 // the first range keeps its own low value. With zero or one range neither loop

@@ -33,8 +33,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			#region IconTab: Based on MapLayer
 
 			this.ultraTabControl1.Tabs["Data"].Text = "";
-            this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(LayerPresentationType.MatchedRadial));
-			this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(LayerPresentationType.MatchedRadial);
+            this.ultraTabControl1.Tabs["Data"].ToolTipText = GuiManager.StringTable.Get("TT_PresentationTab_Data", GuiTools.GetPresentationString(LayerPresentationType.MatchedRadialRegional));
+			this.ultraTabControl1.Tabs["Data"].Appearance.Image = GuiTools.GetPresentationImage(LayerPresentationType.MatchedRadialRegional);
 			this.ultraTabControl1.Tabs["Data"].Appearance.ImageHAlign = Infragistics.Win.HAlign.Center;
 			this.ultraTabControl1.Tabs["Data"].Appearance.ImageVAlign = Infragistics.Win.VAlign.Middle;
 
@@ -144,7 +144,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				return false;
 			}
 
-			if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Unknown)
+			if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Static)
 			{
 				if (formatType == FormatType.Unknown)
 					return true;
@@ -221,7 +221,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				
 
 			}
-			else if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Unknown)
+			else if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Static)
 			{
 				//
 				// def + label + rel + leg + va 
@@ -252,7 +252,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			for (int i = map.MapLayers.Count - 1; i >= 0; i--)
 			{
 				MapLayer ml = map.MapLayers[i];
-				if (ml.Layer.Type == LayerType.Unknown)
+				if (ml.Layer.Type == LayerType.Static)
 				{					
 					if (ml.Key != workLayer.Key)
 						return true;
@@ -262,7 +262,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		}
 		private void checkRanges(MatchedRadialPresentationDescription md)
 		{
-			if (md.RangeBoundsMode == RangeBoundsMode.GreaterEqualA_SmallerB || md.RangeBoundsMode == RangeBoundsMode.GreaterA_SmallerEqualB)
+			if (md.RangeBoundsMode == RangeBoundsMode.UpperExcluded || md.RangeBoundsMode == RangeBoundsMode.UpperIncluded)
 			{
 				// Upper-bound modes: each range's HighValue is overwritten with the next range's
 				// LowValue so adjacent ranges meet with no gap or overlap. The last range keeps
@@ -271,7 +271,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				for (int i = 0; i < md.Ranges.Length - 1; i++)
 					md.Ranges[i].HighValue = md.Ranges[i + 1].LowValue;
 			}
-			else if (md.RangeBoundsMode == RangeBoundsMode.GreaterEqualA || md.RangeBoundsMode == RangeBoundsMode.GreaterA)
+			else if (md.RangeBoundsMode == RangeBoundsMode.LowerIncluded || md.RangeBoundsMode == RangeBoundsMode.LowerExcluded)
 			{
 				// Lower-bound modes: each range after the first takes the previous range's
 				// HighValue as its LowValue, so the first range's LowValue is never changed. Zero
@@ -289,9 +289,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 			int shrink = 0;
 
-			if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Unknown)
+			if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Static)
 			{
-				shrink = this.regRadialControl1.GetControlHeight(LayerType.Unknown);
+				shrink = this.regRadialControl1.GetControlHeight(LayerType.Static);
 			}
 			else if (this.regRadialControl1.MapLayer.Layer.Type == LayerType.Point)
 			{

@@ -29,27 +29,27 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 			// the same list without Nearest.
 			_NumericModeItems = new MatchTypeWrapper[4];
 			_NumericModeItems[0] = new MatchTypeWrapper();
-			_NumericModeItems[0].MatchType = MatchType.Exact;
+			_NumericModeItems[0].MatchType = MatchType.ExactSaveErrors;
 			_NumericModeItems[0].Text = GuiManager.StringTable.Get("MatchExactSaveErrors");
 			_NumericModeItems[1] = new MatchTypeWrapper();
-			_NumericModeItems[1].MatchType = MatchType.ChooseNext;
+			_NumericModeItems[1].MatchType = MatchType.Next;
 			_NumericModeItems[1].Text = GuiManager.StringTable.Get("MatchNext");
 			_NumericModeItems[2] = new MatchTypeWrapper();
-			_NumericModeItems[2].MatchType = MatchType.ChoosePrev;
+			_NumericModeItems[2].MatchType = MatchType.Previous;
 			_NumericModeItems[2].Text = GuiManager.StringTable.Get("MatchPrevious");
 			_NumericModeItems[3] = new MatchTypeWrapper();
-			_NumericModeItems[3].MatchType = MatchType.ChooseNearest;
+			_NumericModeItems[3].MatchType = MatchType.Nearest;
 			_NumericModeItems[3].Text = GuiManager.StringTable.Get("MatchNearest");
 
 			_TextModeItems = new MatchTypeWrapper[3];
 			_TextModeItems[0] = new MatchTypeWrapper();
-			_TextModeItems[0].MatchType = MatchType.Exact;
+			_TextModeItems[0].MatchType = MatchType.ExactSaveErrors;
 			_TextModeItems[0].Text = GuiManager.StringTable.Get("MatchExactSaveErrors");
 			_TextModeItems[1] = new MatchTypeWrapper();
-			_TextModeItems[1].MatchType = MatchType.ChooseNext;
+			_TextModeItems[1].MatchType = MatchType.Next;
 			_TextModeItems[1].Text = GuiManager.StringTable.Get("MatchNext");
 			_TextModeItems[2] = new MatchTypeWrapper();
-			_TextModeItems[2].MatchType = MatchType.ChoosePrev;
+			_TextModeItems[2].MatchType = MatchType.Previous;
 			_TextModeItems[2].Text = GuiManager.StringTable.Get("MatchPrevious");
 		}
 
@@ -65,7 +65,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 				// Keeps the previously selected action across mode switches. If it is missing from
 				// the new list, for example Nearest after switching to text mode, the first item
 				// is selected instead.
-				MatchType oldType = MatchType.Exact;
+				MatchType oldType = MatchType.ExactSaveErrors;
 				if (cbNotFoundAction.SelectedItem != null)
 					oldType = ((MatchTypeWrapper) cbNotFoundAction.SelectedItem).MatchType;
 
