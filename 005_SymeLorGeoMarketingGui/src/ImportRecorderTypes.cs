@@ -32,11 +32,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         Undefined,
         Text,
         // Other versions' names of these values, which the first commit's lines use:
-        ACCESS = OleDb,
-        DELIMITED_TEXT = Text,
         OleDb,
         EXCEL = OleDb,
-        Access = OleDb,
         DB = OleDb,
         Database = OleDb
     }

@@ -987,9 +987,6 @@ namespace SymeLor.GeoMarketing.Api
         Literal = 0,
         ColumnReference = 1,
         Expression = 2,
-        // Other versions' names of these values, which the first commit's lines use:
-        Formula = Expression,
-        Column = ColumnReference,
     }
 
     /// <summary>
