@@ -543,7 +543,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			// A recovered layout stores its recovered state in its block now that the blocks are
 			// back (allocating one earlier could take the place of a recovered block): closing it
-			// then reloads that state, where a layout never saved was dropped.
+			// then reloads that state.
 			foreach (ProjectMember m in result)
 				if (m is Layout)
 					((Layout) m).StoreRecovered();

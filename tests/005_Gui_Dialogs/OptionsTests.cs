@@ -115,7 +115,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 _app.Settings.SetReportSettings(report);
             }
         }
-            // J66 (issue 56): the options and report settings pages, opened as the file menu opens them
+            // J66: the options and report settings pages, opened as the file menu opens them
         // and shown at the size the program gives them, show every category's fields where a user can
         // work them, and what is typed is kept when the page closes.
         [Fact]

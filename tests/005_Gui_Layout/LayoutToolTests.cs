@@ -280,7 +280,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             // a box around the text, a thin ring around its letters
             Bitmap image = (Bitmap)typeof(LayoutControl).GetField("_cachedImage", Any).GetValue(lc);
             Point from = lc.DisplayContext.FromLayoutToClipBoxPixel(new Point(1000, 10000)), to = lc.DisplayContext.FromLayoutToClipBoxPixel(new Point(10000, 8000));
-            Func<int> yellow = () => Enumerable.Range(from.X, to.X - from.X).Sum(x => Enumerable.Range(from.Y, to.Y - from.Y).Count(y => image.GetPixel(x, y).ToArgb() == Color.Yellow.ToArgb()));
+            // near yellow, as the anti-aliased ring's pixels differ by machine
+            Func<Color, bool> nearYellow = c => c.R > 200 && c.G > 200 && c.B < 80;
+            Func<int> yellow = () => Enumerable.Range(from.X, to.X - from.X).Sum(x => Enumerable.Range(from.Y, to.Y - from.Y).Count(y => nearYellow(image.GetPixel(x, y))));
             toolbar.GetType().GetMethod("SetFastFormat_FontEffect", Any).Invoke(toolbar, new object[] { RegioFontEffect.None });
             Assert.Equal(0, yellow());
             click("FastFormatCaptionBoxed");

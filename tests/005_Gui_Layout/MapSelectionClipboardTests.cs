@@ -78,7 +78,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void PageDraw_WithTwoSelectedObjects_MarksOnlyTheSelectedOnes()
         {
-            // Issue 34: the map draws its work layers' selection into the page's selection overlay.
+            // The map draws its work layers' selection into the page's selection overlay.
             SelectedSquares();
             Assert.Equal(0, Click("MapSectionFitAll"));
             Map map = GuiComponentAccessor.Instance.ActivatedMap;

@@ -195,7 +195,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Empty(flow.Controls.Cast<Control>().Where(c => c != columns && c.Visible && c.Bounds.IntersectsWith(columns.Bounds)));
         }
 
-        // Issue 58 (J19, J20, J31, J28): the panes the Shading tools and the inserted layout elements
+        // J19, J20, J31, J28: the panes the Shading tools and the inserted layout elements
         // open, and the colour-combination and label column dialogs, lay out their fields from their resources:
         // inside their parents, apart and with their texts whole.
         [Fact]

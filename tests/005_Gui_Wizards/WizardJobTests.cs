@@ -70,7 +70,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         // Next as the user clicks it once the wizard's background import has caught up; workable: the
-        // step and its worker as shown have every control inside, uncovered and readable (issue 57).
+        // step and its worker as shown have every control inside, uncovered and readable.
         static string Next(System.Windows.Forms.Form wizard, bool workable = false)
         {
             if (workable)
@@ -296,7 +296,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         // J18 as its tool ShowPresentationWizard opens it: the steps up to a shading by locations show every
-        // control inside, uncovered and readable (issue 57); the wizard is cancelled before the shading.
+        // control inside, uncovered and readable; the wizard is cancelled before the shading.
         [Fact]
         public void ShadingWizard_FromItsTool_ShowsWorkableSteps()
         {
@@ -441,7 +441,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
         // Next on the wizard's steps until one of the given type shows, then Cancel; the step types passed
         // on the way. A message or an error dialog on the way is closed and the walk goes on. workable:
-        // each step passed shows every control inside, uncovered and readable (issue 57).
+        // each step passed shows every control inside, uncovered and readable.
         static string Walk(System.Windows.Forms.Form wizard, string lastStep, bool finish = false, bool workable = false)
         {
             string steps = "";
