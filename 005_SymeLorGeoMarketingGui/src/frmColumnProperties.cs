@@ -75,21 +75,23 @@ namespace SymeLor.GeoMarketing.Gui
 			btnFormula.Text = GuiManager.StringTable.Get("ColumnPropertiesFormula");
 			btnFormula.Click += new EventHandler(handle_btnFormula_Click);
 			btnOK.DialogResult = DialogResult.OK;
-			btnOK.Location = new Point(134, 236);
+			btnOK.AutoSize = true;
+			btnOK.Location = new Point(230, 236);
 			btnOK.Text = GuiManager.StringTable.Get("ButtonText_OK");
 			btnOK.Click += new EventHandler(handle_btnOK_Click);
 			btnCancel.DialogResult = DialogResult.Cancel;
-			btnCancel.Location = new Point(215, 236);
+			btnCancel.AutoSize = true;
+			btnCancel.Location = new Point(337, 236);
 			btnCancel.Text = GuiManager.StringTable.Get("ButtonText_Cancel");
 			btnLink = new Button();
 			btnLink.AutoSize = true;
-			btnLink.Location = new Point(215, 198);
+			btnLink.Location = new Point(240, 202);
 			btnLink.Text = GuiManager.StringTable.Get("LayerTable_ctxLinkColumn");
 			btnLink.Click += new EventHandler(handle_btnLink_Click);
 			Controls.AddRange(new Control[] { chkShowSeparator, chkMultiLine, btnFormula, btnLink, btnOK, btnCancel });
 			AcceptButton = btnOK;
 			CancelButton = btnCancel;
-			ClientSize = new Size(300, 268);
+			ClientSize = new Size(470, 268);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;
 			MinimizeBox = false;
@@ -102,11 +104,11 @@ namespace SymeLor.GeoMarketing.Gui
 		private void addRow(int row, string textKey, Control control)
 		{
 			Label label = new Label();
-			label.AutoSize = true;
+			label.Size = new Size(228, 16);
 			label.Location = new Point(10, 14 + row * 28);
 			label.Text = GuiManager.StringTable.Get(textKey);
-			control.Location = new Point(140, 12 + row * 28);
-			control.Size = new Size(150, 20);
+			control.Location = new Point(240, 12 + row * 28);
+			control.Size = new Size(220, 20);
 			Controls.Add(label);
 			Controls.Add(control);
 		}

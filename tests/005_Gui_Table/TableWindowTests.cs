@@ -112,9 +112,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             ribbon("DataSortDesc");
             Assert.Equal(new[] { 200, 140, 80 }, Enumerable.Range(0, 3).Select(i => Convert.ToInt32(layer.GetValue(i, sales.Index))));
 
-            // a new column (the ribbon's new column opens the table's new-column dialog)
+            // a new column (the ribbon's new column opens the table's new-column dialog, its fields and buttons apart and whole)
             Answer(() => ribbon("TableNewColumn"),
-                On("frmColumnProperties", f => { ((TextBox)Field(f, "tbTitle")).Text = "Plain"; ((Button)Field(f, "btnOK")).PerformClick(); }));
+                On("frmColumnProperties", f => { Workable.Assert(f); ((TextBox)Field(f, "tbTitle")).Text = "Plain"; ((Button)Field(f, "btnOK")).PerformClick(); }));
             Assert.NotNull(layer.Columns.GetFirstColumnWithName("Plain"));
             // the ribbon's table structure removes it again
             Answer(() => ribbon("TableStructure"),
