@@ -216,6 +216,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Control star = Field(pane.GetType().GetProperty("PresentationControl").GetValue(pane), "starDistControl1");
             Workable.Assert(Field(star, "locationMatchDisplayControl1"));
             Workable.Assert(Field(star, "_toolbar"));
+            // its "..." opens the location match dialog: layer, work layer and both lists in view
+            Button change = (Button)Field(Field(star, "locationMatchDisplayControl1"), "btnChangeMatching");
+            Assert.Equal(1, ModalDialogs.Answer(change.PerformClick,
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "frmLocationMatch", form => { Workable.Assert(form); form.Close(); } } }));
             // the prism's histogram keeps its value and zoom labels apart
             AddRenderer(shops.Map.WorkLayer, 10);
             Shading("ShadingPrism");
