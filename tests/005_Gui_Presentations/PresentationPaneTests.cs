@@ -254,6 +254,44 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 new System.Collections.Generic.Dictionary<string, Action<Form>> { { "frmLabelColumns", form => { Workable.Assert(form); form.Close(); } } }));
         }
 
+        // J19: each pane with a histogram shows its bars: the picture box between the value labels
+        // and the scrollbar keeps its room.
+        [Fact]
+        public void HistogramPanes_ShowTheBars()
+        {
+            MapLayer shops;
+            object pane = Pane(out shops);
+            Layer areas = _started.App.Project.NewLayer("Areas", LayerType.Polygon, null);
+            _started.App.Project.LoadResource(areas);
+            Column pop = areas.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            areas.BeginSetValues(new[] { pop });
+            for (int i = 0; i < 2; i++)
+                areas.SetValue(areas.AddGeoObject(new[] { new Point(8500000 + 200000 * i, 50000000), new Point(8700000 + 200000 * i, 50000000), new Point(8600000 + 200000 * i, 50200000), new Point(8500000 + 200000 * i, 50000000) }), pop.Index, 100 + 400 * i);
+            areas.EndSetValues();
+            MapLayer areaLayer = shops.Map.InsertSorted(areas);
+            foreach (Tuple<string, ushort, MapLayer> pick in new[] { Tuple.Create("ShadingRegABC", (ushort)12, areaLayer), Tuple.Create("ShadingRubiniDist", (ushort)16, areaLayer),
+                Tuple.Create("ShadingStarDist", (ushort)15, areaLayer), Tuple.Create("ShadingPrism", (ushort)10, areaLayer), Tuple.Create("ShadingRadial", (ushort)14, areaLayer),
+                Tuple.Create("ShadingDelaunay", (ushort)19, shops), Tuple.Create("ShadingSymbol", (ushort)6, shops) })
+            {
+                shops.Map.WorkLayer = pick.Item3;
+                AddRenderer(pick.Item3, pick.Item2);
+                if (pick.Item2 == 12)
+                {
+                    // the limited ABC: grouped by a column
+                    SymeLor.GeoMarketing.Interfaces.ILayerRenderer abc = pick.Item3.BackendMapLayer.Renderers.Last();
+                    SymeLor.GeoMarketing.Interfaces.AbcRendererData data = (SymeLor.GeoMarketing.Interfaces.AbcRendererData)abc.GetParameter("DATA");
+                    data.GroupByColumnID = ((SymeLor.GeoMarketing.Interfaces.IColumn)pop.GetType().GetProperty("BackendColumn", Any).GetValue(pop)).ColumnID;
+                    abc.SetParameter("DATA", data);
+                }
+                Shading(pick.Item1);
+                Control histogram = Inside((Control)pane.GetType().GetProperty("PresentationControl").GetValue(pane)).First(c => c.GetType().Name == "HistogramControl");
+                Control picture = histogram.Controls["pictureBox"];
+                Assert.True(picture.Height >= 40 && picture.Width > histogram.Width / 2, pick.Item1 + ": bars " + picture.Bounds + " in " + histogram.Bounds);
+            }
+        }
+
+        static System.Collections.Generic.IEnumerable<Control> Inside(Control c) { return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Inside(x))); }
+
         static Control Field(object o, string name) { return (Control)o.GetType().GetField(name, Any).GetValue(o); }
 
         void Shading(string tool)
