@@ -1246,8 +1246,9 @@ namespace Infragistics.Win.UltraWinToolbars
             ResumeLayout(true);
             FitSize();
             // an empty area takes no room (Mono makes a window of no size a pixel wide); it is hidden
-            // only once its window exists, since the manager builds its strips when the first area's is made
-            if (IsHandleCreated) Visible = strips.Count > 0 && _manager.Visible;
+            // only once its window is made and shown, since the manager builds its strips when the first
+            // area's is made, and Mono maps a new window after its creation message by the style it was made with
+            if (Created) Visible = strips.Count > 0 && _manager.Visible;
         }
 
         internal void FitSize()
@@ -1260,9 +1261,9 @@ namespace Infragistics.Win.UltraWinToolbars
 
         protected override void OnLayout(LayoutEventArgs levent) { base.OnLayout(levent); }
 
-        protected override void OnHandleCreated(EventArgs e)
+        protected override void OnCreateControl()
         {
-            base.OnHandleCreated(e);
+            base.OnCreateControl();
             if (Controls.Count == 0) Visible = false;
         }
 
