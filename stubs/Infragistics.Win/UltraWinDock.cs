@@ -445,6 +445,9 @@ namespace Infragistics.Win.UltraWinDock
     internal class DockAreaHost : Panel
     {
         internal DockAreaPane Area;
+        // the area's width (left, right) or height (top, bottom) is the pane's size in pixels, as laid out
+        // or as a saved layout brought it back: the form's font scaling when it first shows leaves it
+        public DockAreaHost() { SetStyle(ControlStyles.FixedWidth | ControlStyles.FixedHeight, true); }
     }
 
     // ---------------------------------------------------------------- the manager
