@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.Api;
@@ -90,5 +92,34 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Assert.Equal(picked.ToArgb(), image.GetPixel(0, 15).ToArgb());
             }
         }
+
+        [Fact]
+        public void Start_LeavesNoWindowOfAnEmptyToolbarDockAreaShownOverThePanes()
+        {
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Application.DoEvents();
+            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            try
+            {
+                foreach (UltraToolbarsDockArea area in main.Controls.OfType<UltraToolbarsDockArea>().Where(a => a.Controls.Count == 0 && a.IsHandleCreated))
+                {
+                    // Mono's handle is the client window; the window around it is what shows on the screen
+                    IntPtr root, frame, children;
+                    int count;
+                    XQueryTree(display, area.Handle, out root, out frame, out children, out count);
+                    if (children != IntPtr.Zero) XFree(children);
+                    byte[] attributes = new byte[256];
+                    XGetWindowAttributes(display, frame, attributes);
+                    Assert.False(BitConverter.ToInt32(attributes, 92) == 2, area.Name + " is viewable"); // map_state IsViewable
+                }
+            }
+            finally { XCloseDisplay(display); }
+        }
+
+        [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
+        [DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+        [DllImport("libX11.so.6")] static extern int XFree(IntPtr data);
+        [DllImport("libX11.so.6")] static extern int XGetWindowAttributes(IntPtr display, IntPtr w, byte[] attributes);
     }
 }

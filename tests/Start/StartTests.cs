@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -14,13 +16,44 @@ namespace SymeLor.GeoMarketing.Tests.Start
     /// </summary>
     public class StartTests
     {
+        static readonly string Folder = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(StartTests).Assembly.Location), "../../../start/bin/Debug"));
+
         [Fact]
         public void Start_ShowsTheMainWindow_AndClosingItEndsTheProcess()
         {
-            string folder = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(StartTests).Assembly.Location), "../../../start/bin/Debug"));
             string home = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
-            ProcessStartInfo info = new ProcessStartInfo("mono", "SymeLor.GeoMarketing.exe") { WorkingDirectory = folder, UseShellExecute = false };
+            try { StartAndClose(home); }
+            finally { try { Directory.Delete(home, true); } catch (IOException) { } }
+        }
+
+        [Fact]
+        public void Restart_BringsTheNavigationPaneBackAtTheWidthItHad()
+        {
+            // the workspace a last session left (restoring it is on by default): the one the program ships
+            string home = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
+            string workspace = Path.Combine(home, "RegioGraph", "ws.dat");
+            Directory.CreateDirectory(Path.GetDirectoryName(workspace));
+            File.Copy(Path.Combine(Folder, "wsdef.dat"), workspace);
+            string before = LeftPaneWidth(workspace);
+            try
+            {
+                StartAndClose(home);
+                Assert.Equal(before, LeftPaneWidth(workspace));
+            }
+            finally { try { Directory.Delete(home, true); } catch (IOException) { } }
+        }
+
+        static string LeftPaneWidth(string workspace)
+        {
+            Match m = Regex.Match(File.ReadAllText(workspace, Encoding.GetEncoding("iso-8859-1")), "Key=\"LeftPane\" Location=\"DockedLeft\" W=\"(\\d+)\"");
+            Assert.True(m.Success);
+            return m.Groups[1].Value;
+        }
+
+        static void StartAndClose(string home)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "SymeLor.GeoMarketing.exe") { WorkingDirectory = Folder, UseShellExecute = false };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["XDG_CONFIG_HOME"] = home;
             using (X11 x = new X11())
@@ -44,7 +77,6 @@ namespace SymeLor.GeoMarketing.Tests.Start
                 {
                     if (!process.HasExited) process.Kill();
                     process.Dispose();
-                    try { Directory.Delete(home, true); } catch (IOException) { }
                 }
             }
         }
