@@ -201,6 +201,7 @@ namespace Infragistics.Win.UltraWinDock
         public DockedLocation DockedLocation { get { return _location; } set { _location = value; Changed(); } }
         public Point FloatingLocation { get; set; }
         internal DockedLocation LastDockedLocation = DockedLocation.DockedRight;
+        internal bool SizeFromLayout;
         internal bool IsFloating { get { return _location == DockedLocation.Floating || _location == DockedLocation.FloatingDockable; } }
 
         /// <summary>Makes the area a floating window.</summary>
@@ -445,9 +446,9 @@ namespace Infragistics.Win.UltraWinDock
     internal class DockAreaHost : Panel
     {
         internal DockAreaPane Area;
-        // the area's width (left, right) or height (top, bottom) is the pane's size in pixels, as laid out
-        // or as a saved layout brought it back: the form's font scaling when it first shows leaves it
-        public DockAreaHost() { SetStyle(ControlStyles.FixedWidth | ControlStyles.FixedHeight, true); }
+        // a size that a saved layout brought back is in pixels as it was shown: the form's font scaling
+        // when it first shows leaves it (a size set in code scales as the form's controls do)
+        public DockAreaHost(bool keepSize) { SetStyle(ControlStyles.FixedWidth | ControlStyles.FixedHeight, keepSize); }
     }
 
     // ---------------------------------------------------------------- the manager
@@ -664,7 +665,7 @@ namespace Infragistics.Win.UltraWinDock
                     if (!f.Visible && owner != null && owner.Visible) f.Show();
                     continue;
                 }
-                DockAreaHost host = new DockAreaHost { Area = area };
+                DockAreaHost host = new DockAreaHost(area.SizeFromLayout) { Area = area };
                 Splitter splitter = new Splitter();
                 switch (area.DockedLocation)
                 {
@@ -785,6 +786,7 @@ namespace Infragistics.Win.UltraWinDock
                 {
                     DockAreaPane a = new DockAreaPane((DockedLocation)Enum.Parse(typeof(DockedLocation), (string)x.Attribute("Location")), (string)x.Attribute("Key"));
                     a.Size = new Size((int)x.Attribute("W"), (int)x.Attribute("H"));
+                    a.SizeFromLayout = true;
                     a.FloatingLocation = new Point((int)x.Attribute("X"), (int)x.Attribute("Y"));
                     a.ChildPaneStyle = (ChildPaneStyle)Enum.Parse(typeof(ChildPaneStyle), (string)x.Attribute("Style"));
                     a.LastDockedLocation = (DockedLocation)Enum.Parse(typeof(DockedLocation), (string)x.Attribute("Last"));
