@@ -328,7 +328,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 			else if (_type != ColumnType.String && _type != ColumnType.DateTime)
 			{
-				UpdateStatsOnDelete(GetDecimal(unsortedIndex), ta);
+				UpdateStatsOnDelete(GetValueAsDecimal(unsortedIndex), ta);
 			}
 		}
 		#endregion
