@@ -153,13 +153,18 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
         }
 
         // J64: the objects found in the source by their id get its values and positions; the one
-        // the source no longer has is removed.
+        // the source no longer has is removed, and leaves the average of a number column (J18's
+        // column step) to the objects kept.
         [Fact]
         public void UpdateLocations_UpdatesMatchedObjectsAndRemovesTheOthers()
         {
             Column name;
             Layer shops = Shops(out name);
+            Column sales = shops.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            for (int i = 0; i < 3; i++)
+                shops.SetValue(i, sales.Index, 10 * (i + 1));
             UpdateLocations(shops, "Id;Name;Long;Lat\r\n2;Second;9.5;50.5\r\n1;First;9.25;50.25\r\n", null);
+            Assert.Equal(15m, sales.Average);
             Dictionary<string, object> names = ById(shops, name.Index);
             Assert.Equal(new[] { "1", "2" }, names.Keys.OrderBy(k => k));
             Assert.Equal("First", names["1"]);
