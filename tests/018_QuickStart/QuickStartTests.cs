@@ -200,7 +200,8 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
         // J10/J12: replacing a project layer by a newer template of it (a native layer file with its
         // metadata, umlauts included, written by the project explorer's export of the layer),
         // behind the filters' licence checks: the dialog finds the template by the metadata the
-        // file's header holds, and OK runs to the result; the map then shows the template's objects.
+        // file's header holds, and OK runs to the result, whose choices name the layer each lists;
+        // the map then shows the template's objects.
         [Fact]
         public void ReplaceLayer_ReplacesTheLayerByANewerTemplateOfIt()
         {
@@ -239,6 +240,15 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                     ((RadioButton)form.Controls.Find("rbNoBackup", true)[0]).Checked = true;
                     Assert.Equal(0, ModalDialogs.Close("frmUnexpectedException", ((Button)form.Controls.Find("btnOK", true)[0]).PerformClick));
                     Assert.True(form.Controls.Find("btnClose", true)[0].Visible);
+                    // the result's choices that name the new layer list the area only it has
+                    List<string> listed = new List<string>();
+                    foreach (RadioButton choice in new[] { "rbUnmatchingSourceObjects", "rbEmptyTargetObjects", "rbEqualIdsInSource" }.Select(n => (RadioButton)form.Controls.Find(n, true)[0]).Where(r => r.Text.Contains("new layer")))
+                    {
+                        choice.Checked = true;
+                        ListView list = form.Controls.Find("pnlListView", true)[0].Controls.OfType<ListView>().Single(l => l.Visible);
+                        listed.AddRange(Enumerable.Range(0, list.Items.Count).Select(i => list.Items[i].Text));
+                    }
+                    Assert.Equal(new[] { "C" }, listed);
                 }
             }
             finally
