@@ -21,7 +21,6 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
         private Button btnApply;
         private Layer _MatchLayer;
         private int _MatchColumnIndex = -1;
-        private readonly ListViewItem _Item = new ListViewItem(new string[] { "" });
 
         public FixErrors_MatchLayerControl()
         {
@@ -126,8 +125,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 
         private void lvValues_RetrieveVirtualItem(object sender, RetrieveVirtualItemEventArgs e)
         {
-            _Item.SubItems[0].Text = GetText(e.ItemIndex);
-            e.Item = _Item;
+            e.Item = new ListViewItem(GetText(e.ItemIndex));
         }
 
         private void lvValues_SelectedIndexChanged(object sender, EventArgs e)
