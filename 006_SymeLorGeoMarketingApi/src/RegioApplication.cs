@@ -79,6 +79,7 @@ namespace SymeLor.GeoMarketing.Api
 
             _GeocoderApi = (IGeocoderApi)LoadOptional("SymeLor.GeoMarketing.GeocoderApi", "SymeLor.GeoMarketing.GeocoderApi.GeocoderApi");
             _RouterApi = (IRouterApi)LoadOptional("SymeLor.GeoMarketing.RouterApi", "SymeLor.GeoMarketing.RouterApi.RouterApi");
+            Countries.Initialize(this);
             _BackgroundProjectTree = new BackgroundProjectTree(this);
             _PrintDocument = new PrintDocument();
             _IsRunning = true;
