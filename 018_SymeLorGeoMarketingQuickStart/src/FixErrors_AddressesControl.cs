@@ -30,8 +30,8 @@ namespace SymeLor.GeoMarketing.QuickStart
       lvStreets.Items.Clear();
       lvPlzCity.VirtualMode = true;
       lvStreets.VirtualMode = true;
-      // One shared item per list is handed out for every requested row and refilled each time, so
-      // a returned row is only valid until the next retrieval.
+      // Each requested row gets an item of its own, made and filled in RetrieveVirtualItem, as a
+      // list in virtual mode keeps the item it is handed for a row.
       _listViewItem_PlzCity = new ListViewItem(new string[]{"",""});
       _listViewItem_Street = new ListViewItem("");
 
@@ -73,6 +73,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 
     private void Handle_lvPlzCity_RetrieveVirtualItem(object sender, RetrieveVirtualItemEventArgs e)
     {
+      _listViewItem_PlzCity = new ListViewItem(new string[]{"",""});
       // The list can ask for a row past the current array, or before any search has run, so a
       // blank row is returned instead of indexing out of range.
       if (_plzCityCombies == null || e.ItemIndex >= _plzCityCombies.Length)
@@ -90,6 +91,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 
     private void Handle_lvStreets_RetrieveVirtualItem(object sender, RetrieveVirtualItemEventArgs e)
     {
+      _listViewItem_Street = new ListViewItem("");
       if (_streets == null || e.ItemIndex >= _streets.Length)
       {
         _listViewItem_Street.SubItems[0].Text = "";
@@ -133,7 +135,6 @@ namespace SymeLor.GeoMarketing.QuickStart
       if (lvPlzCity.SelectedIndices.Count == 1 && lvPlzCity.SelectedIndices[0] == 0)
         selectFirst = true;
 
-      lvPlzCity.Items.Clear();
       _plzCityCombies = _importSettings.DataHandler.Geocoders[0].GetBestPlzCityCombinations(_searchPlz, _searchCity);
       // With no combinations found, the street list and button text are left as they were.
       if (_plzCityCombies == null) return;
@@ -154,7 +155,6 @@ namespace SymeLor.GeoMarketing.QuickStart
 
     private void initStreets()
     {
-      lvStreets.Items.Clear();
       PlzCityCombi plzCityCombi = getSelectedPlzCity();
       if (plzCityCombi == null) return;
       _streets = _importSettings.DataHandler.Geocoders[0].GetBestStreets(plzCityCombi, _searchStreet);

@@ -52,11 +52,10 @@ namespace SymeLor.GeoMarketing.QuickStart
 			_importSettings = importSettings;
 			_plzObjectValuesBuffer = new object[_importSettings.PlzMatchLayer.Columns.Count];
 
-			// One item instance serves every virtual row. Each retrieval overwrites its two
-			// sub-items, so it must be created with exactly two entries.
+			// Each retrieval makes an item of its own, as a list in virtual mode keeps the item it
+			// is handed for a row, and fills its two sub-items, so it is created with two entries.
 			_listViewItem = new System.Windows.Forms.ListViewItem(new string[] { "", "" });
 			
-			lvPlzCity.Items.Clear();
 			// The list shows one row per object in the match layer.
 			lvPlzCity.VirtualListSize = _importSettings.PlzMatchLayer.ObjectCount;
 			lvPlzCity.FindItemWithText("0000");
@@ -92,6 +91,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 		/// <param name="e"></param>
 		public void Handle_lvPlzCity_RetrieveVirtualItem(object sender, RetrieveVirtualItemEventArgs e)
 		{
+			_listViewItem = new System.Windows.Forms.ListViewItem(new string[] { "", "" });
 			// The first two columns of the match layer are taken to hold postal code and city, in
 			// that order.
 			_plzObjectValuesBuffer = _importSettings.PlzMatchLayer.GetValues(e.ItemIndex);
