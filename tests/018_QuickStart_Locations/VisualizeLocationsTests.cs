@@ -4,10 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Drawing;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.QuickStart;
 using Xunit;
+using ProjectResourceType = SymeLor.GeoMarketing.Shared.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.Tests.QuickStart
 {
@@ -113,6 +117,86 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.Equal("Coordinates", recorded.GetType().GetProperty("PositioningMode").GetValue(recorded).ToString());
             Assert.Equal("Latitude", recorded.GetType().GetProperty("SourceColNameCoordinateLat").GetValue(recorded));
             Assert.Equal(file, recorded.GetType().GetProperty("SourceFilename").GetValue(recorded));
+        }
+
+        // J64 from an address file, with the streets of a made-up town and its geocoder as background map: the
+        // addresses found are placed; the one not found is listed in the error details, whose address lists
+        // offer the town's streets, and the street picked there places it too.
+        [Fact]
+        public void VisualizeLocations_PlacesAnAddressNotFoundByTheStreetPickedInTheErrorDetails()
+        {
+            string folder = Path.Combine(_started.Dir, Guid.NewGuid().ToString("N")), backgroundMaps = _started.App.Settings.BackgroundMapsPath;
+            Directory.CreateDirectory(folder);
+            IProject town = _started.App.InternalApplication.CreateProject(Path.Combine(folder, "town.symelor"));
+            ILayer streets = town.CreateLayer("Streets", SymeLor.GeoMarketing.Shared.LayerType.Line, town.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            string[] names = { "Hauptstraße", "Bahnhofstraße", "Lindenweg" };
+            for (int i = 0; i < names.Length; i++)
+                streets.IDColumn[streets.InsertGeoObject(new UnboundGeoObject(new[] { new[] { new Point(8000000 + 3000 * i, 50000000), new Point(8000000 + 3000 * i, 50002000) } }, new Point(8000000 + 3000 * i, 50000000)))] = "S" + i;
+            int matches, mismatches;
+            town.CreateGeocoder("DE", new[] { streets }, null, "DE", names.Select((n, i) => new GeocoderSourceItem { Id = "S" + i, Name = n, CityCodeLeft = "1", CityCodeRight = "1", CityNameLeft = "Musterstadt", CityNameRight = "Musterstadt",
+                PostcodeLeft = "12345", PostcodeRight = "12345", HouseNumberStructLeft = 1, FromHouseNumberLeft = "1", ToHouseNumberLeft = "9", HouseNumberStructRight = 2, FromHouseNumberRight = "2", ToHouseNumberRight = "10" }), out matches, out mismatches);
+            town.CreateLayout("Town", new Size(1000, 1000), town.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { streets });
+            town.Save();
+            town.Close();
+            string file = Path.Combine(_started.Dir, "customers.csv");
+            File.WriteAllText(file, "Name;Postcode;City;Street\nFirst;12345;Musterstadt;Hauptstraße 5\nSecond;12345;Musterstadt;Bahnhofstraße 2\nThird;12345;Musterstadt;Lindenweg 3\nFourth;12345;Musterstadt;Gartenweg 7\n");
+
+            // the countries of the task are those of the background maps it first meets: as at a start with this one
+            FieldInfo countries = Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetField("_countryInfos", Any);
+            object manager = Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetField("_instance", Any).GetValue(null);
+            string step = "source", position = null, found = null;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null || form.GetType().Name != "frmTaskVisualizeLocations")
+                    return;
+                if (step == "source")
+                {
+                    step = "import";
+                    object selector = Field<object>(form, "dataSourceSelector1");
+                    selector.GetType().GetMethod("InitFrom", new[] { typeof(string) }).Invoke(selector, new object[] { file });
+                    position = Field<Label>(form, "lblPositionParameters").Text;
+                    Click(form, "btnOK");
+                }
+                else if (step == "import" && Field<Control>(form, "btnClose").Visible)
+                {
+                    step = "fixing";
+                    object handler = Field<object>(form, "_dataHandler");
+                    found = handler.GetType().GetProperty("MatchedRowCount").GetValue(handler) + " found, " + handler.GetType().GetProperty("NotFoundRowCount").GetValue(handler) + " not";
+                    // the result panel's "error details"
+                    form.GetType().GetMethod("Handle_ResultDisplayControl_ShowErrorDetailsClicked", Any).Invoke(form, new object[] { form, EventArgs.Empty });
+                }
+                else if (step == "fixing")
+                {
+                    step = "closed";
+                    ListView list = (ListView)form.Controls.Find("lvStreets", true).Single();
+                    list.SelectedIndices.Add(Enumerable.Range(0, list.VirtualListSize).Single(i => list.Items[i].Text.StartsWith("Lindenweg")));
+                    ((Button)form.Controls.Find("btnGeocodeLocation", true).Single()).PerformClick();
+                    Click(form, "btnClose");
+                }
+            };
+            try
+            {
+                _started.App.Settings.BackgroundMapsPath = folder;
+                _started.App.BackgroundProjectTree.Refresh();
+                countries.SetValue(manager, null);
+                timer.Start();
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_VisualizeLocations").Invoke(null, null);
+            }
+            finally
+            {
+                timer.Dispose();
+                _started.App.Settings.BackgroundMapsPath = backgroundMaps;
+                _started.App.BackgroundProjectTree.Refresh();
+                countries.SetValue(manager, null);
+            }
+
+            Assert.Equal("closed", step);
+            Assert.Equal("Position parameters description address DE Postcode City Street", position);
+            Assert.Equal("3 found, 1 not", found);
+            Layer layer = _project.Layers.Cast<Layer>().Single(l => l.Name == "customers");
+            Assert.Equal(4, layer.ObjectCount);
         }
     }
 }
