@@ -354,7 +354,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 		/// objects may never allow (16 areas of one value in 3 owners: 5/5/6 is 12.5% over); then
 		/// it ends once this time passes without a better assignment and keeps the best one.
 		/// </summary>
-		static readonly TimeSpan GenerateTimeout = TimeSpan.FromSeconds(10);
+		internal static readonly TimeSpan GenerateTimeout = TimeSpan.FromSeconds(10);
 
 		/// <summary>
 		/// Grows one owner around each object of the location layer, weighted by the weight

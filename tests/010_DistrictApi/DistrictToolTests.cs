@@ -174,16 +174,18 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         }
 
         // J55, the wizard with locations: 16 areas by object count around 3 locations never all
-        // meet their targets, so the generation runs until the wizard's Cancel ends it, keeping
-        // the best assignment found: an owner per location, every area in one.
+        // meet their targets; the generation ends by itself once 10 s pass without a better
+        // assignment and keeps the best one, 5/5/6 (Cancel is pressed only if it still runs after
+        // 25 s, before the fixture closes a dialog left open for 30 s).
         [Fact]
-        public void GenerateWizardWithLocations_RunsUntilTheWizardsCancel_AndKeepsAnOwnerPerLocation()
+        public void GenerateWizardWithLocations_EndsByItself_WithTheBestAssignment()
         {
             Layer layer = Areas();
             layer.SetSegmentation(true);
             Locations();
             string last = null;
-            int running = 0;
+            DateTime finishClicked = DateTime.MaxValue;
+            bool cancelled = false;
             Timer next = new Timer { Interval = 100 };
             next.Tick += (s, e) =>
             {
@@ -198,8 +200,11 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                 object step = Get(wizard, "CurrentStep");
                 if (last == step.GetType().Name)
                 {
-                    if (last == "Execute" && ++running == 20)
+                    if (last == "Execute" && !cancelled && DateTime.Now > finishClicked.AddSeconds(25))
+                    {
+                        cancelled = true;
                         ((Button)Get(wizard, "cancel")).PerformClick();
+                    }
                     return;
                 }
                 last = step.GetType().Name;
@@ -207,6 +212,8 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                     ((ComboBox)Get(step, "cbBaseLayer")).SelectedItem = layer;
                 if (last == "ChooseAction")
                     ((RadioButton)Get(step, "rbGenerateLocations")).Checked = true;
+                if (last == "Execute")
+                    finishClicked = DateTime.Now;
                 wizard.BeginInvoke(new Action(((Button)Get(wizard, "next")).PerformClick));
             };
             next.Start();
@@ -219,9 +226,9 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                 next.Dispose();
             }
 
+            Assert.False(cancelled);
             Layer owners = layer.OwnerLayer;
-            Assert.Equal(3, owners.ObjectCount);
-            Assert.Equal(16, Enumerable.Range(0, 3).Sum(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length));
+            Assert.Equal(new[] { 5, 5, 6 }, Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length).OrderBy(n => n));
         }
 
         // J56, optimize: it runs until the status bar's cancel button ends it, and keeps the

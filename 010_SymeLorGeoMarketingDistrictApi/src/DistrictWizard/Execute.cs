@@ -90,7 +90,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
                 secondLevel.OwnerNamePattern = _DistrictHandler.SecondLevelRegionPatternString;
                 if (_DistrictHandler.SecondLevelOptimizeColumn != null)
                     secondLevel.AddObjectiveColumn(DistrictTools.ToBackendColumnKey(_DistrictHandler.SecondLevelOptimizeColumn.Key), 1);
-                Run(secondLevel, delegate { secondLevel.Generate(_DistrictHandler.SecondLevelRegionCount, false); });
+                Run(secondLevel, delegate { secondLevel.Generate(_DistrictHandler.SecondLevelRegionCount, false, DistrictManager.GenerateTimeout); });
                 NameOwners(secondLevel, _DistrictHandler.SecondLevelNamingLayer, _DistrictHandler.SecondLevelNamingColumn);
             }
         }
@@ -103,7 +103,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
             switch (_DistrictHandler.DistrictWizardAction)
             {
                 case DistrictWizardAction.GenerateNew:
-                    districtLayer.Generate(_DistrictHandler.RegionCount, false);
+                    districtLayer.Generate(_DistrictHandler.RegionCount, false, DistrictManager.GenerateTimeout);
                     break;
                 case DistrictWizardAction.GenerateLocation:
                     {
@@ -117,7 +117,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
                             weights[i] = _DistrictHandler.PointLayerWeightColumn == null ? 1.0 : Convert.ToDouble(locations.GetValue(i, _DistrictHandler.PointLayerWeightColumn.Index));
                             names[i] = locations.GetFormattedValue(i, locations.IdColumn.Index);
                         }
-                        districtLayer.Generate(points.Length, points, weights, names, false);
+                        districtLayer.Generate(points.Length, points, weights, names, false, DistrictManager.GenerateTimeout);
                         break;
                     }
                 case DistrictWizardAction.GenerateCustomer:
@@ -146,8 +146,9 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
 
         /// <summary>
         /// A generation optimizes until its owners meet their targets, which the owners of few
-        /// objects may never do: it runs as an optimization does (its progress in the status bar),
-        /// and the wizard's Cancel ends it, keeping the best assignment found.
+        /// objects may never do: it runs as an optimization does (its progress in the status bar)
+        /// and ends once DistrictManager.GenerateTimeout passes without a better assignment, or
+        /// sooner by the wizard's Cancel, keeping the best assignment found.
         /// </summary>
         private void Run(IDistrictLayer districtLayer, Action generate)
         {
