@@ -806,6 +806,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			_GuiController.SetSuggestionListMenu();
 			_SuggestionsForm = new frmSuggestions(this, workLayer, GuiComponentAccessor.Instance.MdiParent as Form, memberLayer, columnKeys.ToArray(), DistrictFacade);
 			_SuggestionsForm.Show();
+			_SuggestionsForm.SetControlsVisible(true);
 		}
 		#endregion
 	}

@@ -293,10 +293,10 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.All(Enumerable.Range(0, 16), i => Assert.NotEqual(layer.GetFormattedValue(i, owner), layer.GetFormattedValue(i, substitute.Index)));
         }
 
-        // J57, suggestions: the window shows each owner's column value in percent of its target,
-        // and closing it gives the main window's tools back.
+        // J57, suggestions: the window shows its map and the chart of each owner's column value in
+        // percent of its target, and closing it gives the main window's tools back.
         [Fact]
-        public void SuggestionsTool_ShowsTheOwnersPercentOfTarget_AndClosingGivesTheToolsBack()
+        public void SuggestionsTool_ShowsTheMapAndTheOwnersPercentOfTarget_AndClosingGivesTheToolsBack()
         {
             Layer layer = AreasOfTwoOwners();
             // the plug-in's menu as CreateDistrictMenu makes it past its licence check
@@ -308,7 +308,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                 menu.AddTool(key, CustomToolType.ButtonTool, MenuToolState.All);
             controller.GetType().GetField("_DistrictMenu", Any).SetValue(controller, menu);
             UltraToolbarsManager ribbon = (UltraToolbarsManager)GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("UltraToolbar", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
-            bool lockedWhileOpen;
+            bool lockedWhileOpen, mapAndChartShown;
             double[] percents;
             try
             {
@@ -316,6 +316,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                 using (Form suggestions = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmSuggestions"))
                 {
                     lockedWhileOpen = !ribbon.Tools["FileNewProject"].SharedProps.Enabled;
+                    mapAndChartShown = ((Control)Get(suggestions, "layoutControl1")).Visible && ((Control)Get(suggestions, "ultraChart1")).Visible;
                     IDistrictSuggestionList list = (IDistrictSuggestionList)Get(suggestions, "_SuggestionList");
                     Layer owners = layer.OwnerLayer;
                     percents = Enumerable.Range(0, owners.ObjectCount).Select(o => list.GetOwnerValue(owners.GetObjectKey(o), 0) / list.GetOwnerTarget(owners.GetObjectKey(o), 0) * 100).ToArray();
@@ -329,6 +330,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             }
 
             Assert.True(lockedWhileOpen);
+            Assert.True(mapAndChartShown);
             Assert.True(ribbon.Tools["FileNewProject"].SharedProps.Enabled);
             // 1360 / 2 = 680 is each owner's target
             Assert.Equal(new[] { Math.Round(1050 * 100.0 / 680, 6), Math.Round(310 * 100.0 / 680, 6) }, percents.Select(p => Math.Round(p, 6)));
