@@ -174,16 +174,18 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         }
 
         // J55, the wizard with locations: 16 areas by object count around 3 locations never all
-        // meet their targets, so the generation runs until the wizard's Cancel ends it, keeping
-        // the best assignment found: an owner per location, every area in one.
+        // meet their targets; the generation ends by itself once 10 s pass without a better
+        // assignment and keeps the best one, 5/5/6 (Cancel is pressed only if it still runs after
+        // 25 s, before the fixture closes a dialog left open for 30 s).
         [Fact]
-        public void GenerateWizardWithLocations_RunsUntilTheWizardsCancel_AndKeepsAnOwnerPerLocation()
+        public void GenerateWizardWithLocations_EndsByItself_WithTheBestAssignment()
         {
             Layer layer = Areas();
             layer.SetSegmentation(true);
             Locations();
             string last = null;
-            int running = 0;
+            DateTime finishClicked = DateTime.MaxValue;
+            bool cancelled = false;
             Timer next = new Timer { Interval = 100 };
             next.Tick += (s, e) =>
             {
@@ -198,8 +200,11 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                 object step = Get(wizard, "CurrentStep");
                 if (last == step.GetType().Name)
                 {
-                    if (last == "Execute" && ++running == 20)
+                    if (last == "Execute" && !cancelled && DateTime.Now > finishClicked.AddSeconds(25))
+                    {
+                        cancelled = true;
                         ((Button)Get(wizard, "cancel")).PerformClick();
+                    }
                     return;
                 }
                 last = step.GetType().Name;
@@ -207,6 +212,8 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                     ((ComboBox)Get(step, "cbBaseLayer")).SelectedItem = layer;
                 if (last == "ChooseAction")
                     ((RadioButton)Get(step, "rbGenerateLocations")).Checked = true;
+                if (last == "Execute")
+                    finishClicked = DateTime.Now;
                 wizard.BeginInvoke(new Action(((Button)Get(wizard, "next")).PerformClick));
             };
             next.Start();
@@ -219,9 +226,9 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                 next.Dispose();
             }
 
+            Assert.False(cancelled);
             Layer owners = layer.OwnerLayer;
-            Assert.Equal(3, owners.ObjectCount);
-            Assert.Equal(16, Enumerable.Range(0, 3).Sum(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length));
+            Assert.Equal(new[] { 5, 5, 6 }, Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length).OrderBy(n => n));
         }
 
         // J56, optimize: it runs until the status bar's cancel button ends it, and keeps the
@@ -286,10 +293,10 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.All(Enumerable.Range(0, 16), i => Assert.NotEqual(layer.GetFormattedValue(i, owner), layer.GetFormattedValue(i, substitute.Index)));
         }
 
-        // J57, suggestions: the window shows each owner's column value in percent of its target,
-        // and closing it gives the main window's tools back.
+        // J57, suggestions: the window shows its map and the chart of each owner's column value in
+        // percent of its target, and closing it gives the main window's tools back.
         [Fact]
-        public void SuggestionsTool_ShowsTheOwnersPercentOfTarget_AndClosingGivesTheToolsBack()
+        public void SuggestionsTool_ShowsTheMapAndTheOwnersPercentOfTarget_AndClosingGivesTheToolsBack()
         {
             Layer layer = AreasOfTwoOwners();
             // the plug-in's menu as CreateDistrictMenu makes it past its licence check
@@ -301,7 +308,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                 menu.AddTool(key, CustomToolType.ButtonTool, MenuToolState.All);
             controller.GetType().GetField("_DistrictMenu", Any).SetValue(controller, menu);
             UltraToolbarsManager ribbon = (UltraToolbarsManager)GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("UltraToolbar", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
-            bool lockedWhileOpen;
+            bool lockedWhileOpen, mapAndChartShown;
             double[] percents;
             try
             {
@@ -309,6 +316,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                 using (Form suggestions = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmSuggestions"))
                 {
                     lockedWhileOpen = !ribbon.Tools["FileNewProject"].SharedProps.Enabled;
+                    mapAndChartShown = ((Control)Get(suggestions, "layoutControl1")).Visible && ((Control)Get(suggestions, "ultraChart1")).Visible;
                     IDistrictSuggestionList list = (IDistrictSuggestionList)Get(suggestions, "_SuggestionList");
                     Layer owners = layer.OwnerLayer;
                     percents = Enumerable.Range(0, owners.ObjectCount).Select(o => list.GetOwnerValue(owners.GetObjectKey(o), 0) / list.GetOwnerTarget(owners.GetObjectKey(o), 0) * 100).ToArray();
@@ -322,6 +330,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             }
 
             Assert.True(lockedWhileOpen);
+            Assert.True(mapAndChartShown);
             Assert.True(ribbon.Tools["FileNewProject"].SharedProps.Enabled);
             // 1360 / 2 = 680 is each owner's target
             Assert.Equal(new[] { Math.Round(1050 * 100.0 / 680, 6), Math.Round(310 * 100.0 / 680, 6) }, percents.Select(p => Math.Round(p, 6)));
