@@ -188,14 +188,19 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("1.5,2.5,3.5", string.Join(",", new[] { 0, 1, 2 }.Select(i => Convert.ToString(shops.GetValue(i, rating.Index), System.Globalization.CultureInfo.InvariantCulture))));
         }
 
-        // J8 by key with a key not in the layer: the error step lists that row with the layer's keys, one
-        // of them is picked for it, and Finish writes every row.
+        // J8 by a text key with a key not in the layer: the match step offers to keep the rows not found
+        // as errors, the error step lists that row with the layer's keys, one of them is picked for it,
+        // and Finish writes every row.
         [Fact]
         public void ImportWizard_ByKey_TakesTheKeyPickedInTheErrorStepForOneNotInTheLayer()
         {
-            Layer shops = Shops("Unmatched");                           // sales 80, 140, 200
+            Layer shops = Shops("Unmatched");
+            shops.BeginSetValues(new[] { shops.IdColumn });
+            for (int i = 0; i < 3; i++)
+                shops.SetValue(i, shops.IdColumn.Index, new[] { "AA", "BB", "CC" }[i]);
+            shops.EndSetValues();
             string csv = Path.Combine(_started.Dir, "unmatched.csv");
-            File.WriteAllLines(csv, new[] { "Key;Rating", "140;2.5", "999;9.5", "80;1.5" });
+            File.WriteAllLines(csv, new[] { "Key;Rating", "BB;2.5", "ZZ;9.5", "AA;1.5" });
             // a list that never stops repainting keeps DoEvents from returning: the test fails instead of waiting
             using (Timer stuck = new Timer { Interval = 60000 })
             using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
@@ -210,21 +215,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 ((RadioButton)Find(wizard, "rbImport")).Checked = true;
                 ((ComboBox)Find(wizard, "cbImportLayer")).SelectedItem = shops;
                 Assert.Equal("MatchColumn", Next(wizard));
-                ComboBox target = (ComboBox)Find(wizard, "cbTarget");
-                target.SelectedItem = target.Items.Cast<object>().First(o => o.ToString().StartsWith("Sales"));
-                ((ComboBox)Find(wizard, "cbNotFoundAction")).SelectedIndex = 0;   // exact, the rows not found kept as errors
+                // Key and ID, the first columns, are compared as text; the step shows the first action:
+                // exact, the rows not found kept as errors
+                Assert.Equal(0, ((ComboBox)Find(wizard, "cbNotFoundAction")).SelectedIndex);
                 Assert.Equal("GetDataColumns", Next(wizard));
                 Control spread = Find(wizard, "fpSpread1");
                 object sheet = spread.GetType().GetProperty("ActiveSheet").GetValue(spread);
                 if (!true.Equals(sheet.GetType().GetMethod("GetValue", new[] { typeof(int), typeof(int) }).Invoke(sheet, new object[] { 1, 0 })))
                     spread.GetType().GetMethod("Handle_CellMouseClick", Any).Invoke(spread, new object[] { null, new DataGridViewCellMouseEventArgs(0, 1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });
                 Assert.Equal("CorrectErrors", Next(wizard));
-                Assert.Contains("999", ((DataGridView)Find(wizard, "dataGridView1")).Rows[0].Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value)));
+                Assert.Contains("ZZ", ((DataGridView)Find(wizard, "dataGridView1")).Rows[0].Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value)));
                 ListView keys = (ListView)Field(Find(wizard, "fixErrors_DataImportControl1"), "lvValues");
                 keys.SelectedIndices.Add(2);
                 Pump();
                 Button pick = keys.Parent.Controls.OfType<Button>().Single();
-                Assert.Equal("200", pick.Text);
+                Assert.Equal("CC", pick.Text);
                 pick.PerformClick();
                 Assert.Equal("DynamicImportFinished", Next(wizard));
                 ((Button)Field(wizard, "next")).PerformClick();

@@ -18,6 +18,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 		{
 			InitializeComponent();
 			InitializeStrings();
+			// The designer checks rbCompareAsText before its CheckedChanged is hooked and before the
+			// lists exist, so the list of the initial text mode is filled here.
+			Handle_Changed(rbCompareAsText, EventArgs.Empty);
 		}
 
 		private void InitializeStrings()
