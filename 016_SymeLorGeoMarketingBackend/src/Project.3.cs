@@ -345,6 +345,9 @@ namespace SymeLor.GeoMarketing.Backend
 					// The as-cast gives null if MemberColumn is not a Column, and the next line
 					// would then throw.
 					Column memberColumn = ((Layer)item).MemberColumn as Column;
+					// Out of the layer list first: DeleteOwnerLayer deletes this layer's data, and
+					// its commit saves a closed member layer with the table of contents.
+					_memberCollections[(int)ProjectResourceType.Layer].RemoveElement(key);
 					memberColumn.Layer.DeleteOwnerLayer(memberColumn);
 					deleteDataDelegation = false;
 				}

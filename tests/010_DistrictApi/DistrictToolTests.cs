@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -40,6 +41,24 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Throws<NotSupportedException>(() => layer.CreateTerritoryFromColumn(null, rep.Index + 1));
 
             Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
+        }
+
+        // J54 on a layer that is not open, then the layer list removes the territory: the layer
+        // saves at once (it is closed) and writes the project's table of contents, which still
+        // listed the removed territory with its data deleted (ObjectDisposedException); the project
+        // was left half closed.
+        [Fact]
+        public void RemovingTheTerritoryOfAClosedLayer_LeavesAProjectThatCloses()
+        {
+            Layer layer = _project.NewLayer("Closed areas", LayerType.Polygon, null);
+            for (int x = 8000000; x < 8160000; x += 10000)
+                layer.AddGeoObject(new[] { new Point(x, 50000000), new Point(x + 10000, 50000000), new Point(x + 10000, 50010000), new Point(x, 50010000), new Point(x, 50000000) });
+            Layer owners = layer.CreateTerritoryFromColumn(null, Reps(layer).Index + 1);
+
+            _project.DeleteResources(new ProjectResource[] { owners }, false);
+
+            Assert.Null(layer.OwnerLayer);
+            Assert.True(_app.CloseProject());
         }
 
         // A text column "Rep" that names Ann, Bob and Cy in turn.
