@@ -61,6 +61,22 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.True(_app.CloseProject());
         }
 
+        // J57, an owner layer inserted below the territory: the copy of the territory reads its
+        // stored renderer back, which its offsets had been written into 6 bytes early
+        // (EndOfStreamException), and the half made copy left the project unable to close.
+        [Fact]
+        public void InsertOwnerLayer_BelowATerritory_AddsALevelAndLeavesAProjectThatCloses()
+        {
+            Layer layer = Areas();
+            Layer owners = layer.CreateTerritoryFromColumn(null, Reps(layer).Index + 1);
+
+            layer.InternalLayer.InsertOwnerLayer(null);
+
+            Assert.Equal(owners.Key, layer.OwnerLayer.OwnerLayer.Key);
+            Assert.Equal(new[] { "Ann:6", "Bob:5", "Cy:5" }, MemberCounts(layer.OwnerLayer));
+            Assert.True(_app.CloseProject());
+        }
+
         // A text column "Rep" that names Ann, Bob and Cy in turn.
         static Column Reps(Layer layer)
         {

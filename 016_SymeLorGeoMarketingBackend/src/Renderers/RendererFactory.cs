@@ -76,6 +76,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         {
             ushort type = br.ReadUInt16();
             int size = br.ReadInt32();
+            // The renderer writes its offsets back at its data, past the type and size, as saving sets it.
+            offset += 6;
             switch ((BuiltinLayerRendererType)type)
             {
                 case BuiltinLayerRendererType.NoRenderer: return Skip(br, size);
@@ -107,6 +109,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         {
             ushort type = br.ReadUInt16();
             int size = br.ReadInt32();
+            // The renderer writes its offsets back at its data, past the type and size, as saving sets it.
+            offset += 6;
             switch ((BuiltinLayerRendererType)type)
             {
                 case BuiltinLayerRendererType.NoRenderer: return Skip(br, size);
