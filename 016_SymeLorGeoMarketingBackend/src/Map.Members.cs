@@ -642,7 +642,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if( ta != null )
                 ta.SaveObjectMemento( this );
-            FitInAll();
+            FitToLogicalRectangle( mapLayer.GetLayerMapBox( Projection ) );
         }
 
         internal void FitInAfterFirstMixin( MapMixin mapMixin, Transaction ta )

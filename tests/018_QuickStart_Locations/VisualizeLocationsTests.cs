@@ -110,6 +110,13 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.Equal(3, layer.ObjectCount);
             Map map = GuiComponentAccessor.Instance.ActivatedMap;
             Assert.Contains("shops", map.MapLayers.Cast<MapLayer>().Select(l => l.Layer.Name));
+            // the map shows the points: each lies in the map's rectangle (1 mm leeway)
+            RECTANGLE shown = map.Rectangle;
+            foreach (Point at in new[] { new Point(8500000, 50100000), new Point(9250000, 50500000), new Point(10000000, 51000000) }.Select(map.GeoToLayout))
+            {
+                Assert.InRange(at.X, shown.Left - 100, shown.Right + 100);
+                Assert.InRange(at.Y, shown.Bottom - 100, shown.Top + 100);
+            }
 
             // the import is recorded in the layer as the update task reads it back
             object recorded = Activator.CreateInstance(Module.GetType("SymeLor.GeoMarketing.QuickStart.RecordedImportData"), Any, null, new object[] { layer }, null);
