@@ -243,17 +243,25 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
-		/// Drops the renderers whose type the licence does not cover.
+		/// Drops the renderers whose type the licence does not cover. Only a type that is a licence
+		/// key (FeatureNames) is licensed; the individual and label renderers a map layer is made
+		/// with are none and stay.
 		/// </summary>
 		private void RemoveUnlicensedRenderers()
 		{
 			for (int i = _renderers.Count - 1; i >= 0; --i)
 			{
-				if (!FeatureManager.SupportsFeature(((BuiltinLayerRendererType)_renderers[i].Type).ToString()))
+				if (!Licensed(_renderers[i]))
 					_renderers.RemoveAt(i);
 			}
-			if (_labelRenderer != null && !FeatureManager.SupportsFeature(((BuiltinLayerRendererType)_labelRenderer.Type).ToString()))
+			if (_labelRenderer != null && !Licensed(_labelRenderer))
 				_labelRenderer = null;
+		}
+
+		private static bool Licensed(IBackendRenderer renderer)
+		{
+			string type = ((BuiltinLayerRendererType)renderer.Type).ToString();
+			return typeof(FeatureNames).GetField(type) == null || FeatureManager.SupportsFeature(type);
 		}
 
 		/// <summary>

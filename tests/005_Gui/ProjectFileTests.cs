@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
+using SymeLor.GeoMarketing.RegioControls;
 using Xunit;
 
 namespace SymeLor.GeoMarketing.Tests.Gui
@@ -128,6 +129,28 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
             Assert.Equal(file, _app.Project.FileName);
             Assert.Equal(2, main.MdiChildren.Length);
+        }
+
+        // J3 and the map's quick info: over a shop of the opened project the quick info shows
+        // the shop's ID (the map layer read from the file keeps the renderer it is drawn with).
+        [Fact]
+        public void OpenedProject_QuickInfoOverAShop_ShowsItsId()
+        {
+            string file = Path.Combine(_dir, "q.symelor");
+            Layer shops = _app.Project.Layers.Cast<Layer>().Single();
+            shops.SetValue(1, shops.IdColumnIndex, "Shop 1");
+            ToolWithFile("FileSave", file);
+            ModalDialogs.Close("frmSaveDocuments", () => Tool("FileCloseProject"));
+            ToolWithFile("FileOpenProject", file);
+
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.UpdateView(new Point(8015000, 50005000), 50000);
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            LayoutControl lc = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Point pixel = lc.DisplayContext.ToPixel(map.GeoToLayout(new Point(8015000, 50005000)));
+            string[] lines = (string[])typeof(LayoutControl).GetMethod("CreateQuickInfoTooltipText", Any).Invoke(lc, new object[] { pixel });
+
+            Assert.Contains(lines, line => line.Contains("Shop 1"));
         }
 
         // J5: at the end the dialog settings are stored, also the last categories presentation
