@@ -2810,8 +2810,9 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
-		/// Pixel bounds are inclusive: Right and Bottom are floor(edge - 1). Example: an edge at
-		/// 512.0 ends on pixel 511, so adjacent tiles do not share a column.
+		/// Pixel bounds run edge to edge, as the tile's bitmap is AbsWidth by AbsHeight: Right and
+		/// Bottom are floor(edge), the next tile's Left and Top. Example: an edge at 512.0 ends one
+		/// tile and begins the next at pixel 512, so no column is left out between them.
 		/// </summary>
 		private static TileDescription CreateTileDescription(int tileLevel, int x, int y, IProjection projection, Transformation transf, LayoutDisplayContext ldc, PointD layoutOrigin, double layoutSize)
 		{
@@ -2825,9 +2826,9 @@ namespace SymeLor.GeoMarketing.Backend
 			ret.PixelRectangle = new RECTANGLE();
 			RectF rf = ldc.FromLayoutToClipBoxPixel(ret.LayoutRectangle);
 			ret.PixelRectangle.Left = (int)(Math.Floor(rf.Left));
-			ret.PixelRectangle.Right = (int)(Math.Floor(rf.Right - 1));
+			ret.PixelRectangle.Right = (int)(Math.Floor(rf.Right));
 			ret.PixelRectangle.Top = (int)(Math.Floor(rf.Top));
-			ret.PixelRectangle.Bottom = (int)(Math.Floor(rf.Bottom - 1));
+			ret.PixelRectangle.Bottom = (int)(Math.Floor(rf.Bottom));
 			ret.TileId = new TileId(tileLevel, x, y);
 			ret.LayoutOrigin = layoutOrigin;
 			ret.LayoutSize = layoutSize;
