@@ -30,10 +30,6 @@ namespace SymeLor.GeoMarketing.QuickStart
       lvStreets.Items.Clear();
       lvPlzCity.VirtualMode = true;
       lvStreets.VirtualMode = true;
-      // Each requested row gets an item of its own, made and filled in RetrieveVirtualItem, as a
-      // list in virtual mode keeps the item it is handed for a row.
-      _listViewItem_PlzCity = new ListViewItem(new string[]{"",""});
-      _listViewItem_Street = new ListViewItem("");
 
       this.lvPlzCity.RetrieveVirtualItem += new RetrieveVirtualItemEventHandler(Handle_lvPlzCity_RetrieveVirtualItem);
       this.lvPlzCity.SelectedIndexChanged += new EventHandler(Handle_lvPlzCity_SelectedIndexChanged);
@@ -73,6 +69,8 @@ namespace SymeLor.GeoMarketing.QuickStart
 
     private void Handle_lvPlzCity_RetrieveVirtualItem(object sender, RetrieveVirtualItemEventArgs e)
     {
+      // Each requested row gets an item of its own, as a list in virtual mode keeps the item it is
+      // handed for a row.
       _listViewItem_PlzCity = new ListViewItem(new string[]{"",""});
       // The list can ask for a row past the current array, or before any search has run, so a
       // blank row is returned instead of indexing out of range.

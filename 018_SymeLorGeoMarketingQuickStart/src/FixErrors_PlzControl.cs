@@ -52,10 +52,6 @@ namespace SymeLor.GeoMarketing.QuickStart
 			_importSettings = importSettings;
 			_plzObjectValuesBuffer = new object[_importSettings.PlzMatchLayer.Columns.Count];
 
-			// Each retrieval makes an item of its own, as a list in virtual mode keeps the item it
-			// is handed for a row, and fills its two sub-items, so it is created with two entries.
-			_listViewItem = new System.Windows.Forms.ListViewItem(new string[] { "", "" });
-			
 			// The list shows one row per object in the match layer.
 			lvPlzCity.VirtualListSize = _importSettings.PlzMatchLayer.ObjectCount;
 			lvPlzCity.FindItemWithText("0000");
@@ -91,6 +87,8 @@ namespace SymeLor.GeoMarketing.QuickStart
 		/// <param name="e"></param>
 		public void Handle_lvPlzCity_RetrieveVirtualItem(object sender, RetrieveVirtualItemEventArgs e)
 		{
+			// Each retrieval makes an item of its own, as a list in virtual mode keeps the item it
+			// is handed for a row; it fills the two sub-items, so it is created with two entries.
 			_listViewItem = new System.Windows.Forms.ListViewItem(new string[] { "", "" });
 			// The first two columns of the match layer are taken to hold postal code and city, in
 			// that order.
