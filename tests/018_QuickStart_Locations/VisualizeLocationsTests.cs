@@ -6,12 +6,10 @@ using System.Reflection;
 using System.Windows.Forms;
 using System.Drawing;
 using SymeLor.GeoMarketing.Api;
-using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.QuickStart;
 using Xunit;
-using ProjectResourceType = SymeLor.GeoMarketing.Shared.ProjectResourceType;
 
 namespace SymeLor.GeoMarketing.Tests.QuickStart
 {
@@ -132,19 +130,6 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
         [Fact]
         public void VisualizeLocations_PlacesAnAddressNotFoundByTheStreetPickedInTheErrorDetails()
         {
-            string folder = Path.Combine(_started.Dir, Guid.NewGuid().ToString("N")), backgroundMaps = _started.App.Settings.BackgroundMapsPath;
-            Directory.CreateDirectory(folder);
-            IProject town = _started.App.InternalApplication.CreateProject(Path.Combine(folder, "town.symelor"));
-            ILayer streets = town.CreateLayer("Streets", SymeLor.GeoMarketing.Shared.LayerType.Line, town.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
-            string[] names = { "Hauptstraße", "Bahnhofstraße", "Lindenweg" };
-            for (int i = 0; i < names.Length; i++)
-                streets.IDColumn[streets.InsertGeoObject(new UnboundGeoObject(new[] { new[] { new Point(8000000 + 3000 * i, 50000000), new Point(8000000 + 3000 * i, 50002000) } }, new Point(8000000 + 3000 * i, 50000000)))] = "S" + i;
-            int matches, mismatches;
-            town.CreateGeocoder("DE", new[] { streets }, null, "DE", names.Select((n, i) => new GeocoderSourceItem { Id = "S" + i, Name = n, CityCodeLeft = "1", CityCodeRight = "1", CityNameLeft = "Musterstadt", CityNameRight = "Musterstadt",
-                PostcodeLeft = "12345", PostcodeRight = "12345", HouseNumberStructLeft = 1, FromHouseNumberLeft = "1", ToHouseNumberLeft = "9", HouseNumberStructRight = 2, FromHouseNumberRight = "2", ToHouseNumberRight = "10" }), out matches, out mismatches);
-            town.CreateLayout("Town", new Size(1000, 1000), town.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { streets });
-            town.Save();
-            town.Close();
             string file = Path.Combine(_started.Dir, "customers.csv");
             File.WriteAllText(file, "Name;Postcode;City;Street\nFirst;12345;Musterstadt;Hauptstraße 5\nSecond;12345;Musterstadt;Bahnhofstraße 2\nThird;12345;Musterstadt;Lindenweg 3\nFourth;12345;Musterstadt;Gartenweg 7\n");
 
@@ -183,10 +168,9 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                     Click(form, "btnClose");
                 }
             };
+            AddressTown town = new AddressTown(_started);
             try
             {
-                _started.App.Settings.BackgroundMapsPath = folder;
-                _started.App.BackgroundProjectTree.Refresh();
                 countries.SetValue(manager, null);
                 timer.Start();
                 Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_VisualizeLocations").Invoke(null, null);
@@ -194,8 +178,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             finally
             {
                 timer.Dispose();
-                _started.App.Settings.BackgroundMapsPath = backgroundMaps;
-                _started.App.BackgroundProjectTree.Refresh();
+                town.Dispose();
                 countries.SetValue(manager, null);
             }
 
