@@ -32,7 +32,7 @@ namespace SymeLor.GeoMarketing.Tests.Start
         {
             // the workspace a last session left (restoring it is on by default): the one the program ships
             string home = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
-            string workspace = Path.Combine(home, "RegioGraph", "ws.dat");
+            string workspace = Path.Combine(home, SymeLor.GeoMarketing.Shared.AppConfig.ApplicationName, "ws.dat");
             Directory.CreateDirectory(Path.GetDirectoryName(workspace));
             File.Copy(Path.Combine(Folder, "wsdef.dat"), workspace);
             string before = LeftPaneWidth(workspace);
