@@ -595,18 +595,10 @@ namespace SymeLor.GeoMarketing.Api
 			return AddGeoObject(new Point[] { ApiTools.ToInterfaces(address).GeoPosition });
 		}
 
-		/// <summary>Deletes an object, or with a negative index the selected objects.</summary>
+		/// <summary>Deletes an object, or with index -2 the selected objects and with -3 all objects, in one transaction.</summary>
 		public void DeleteObjects(int index)
 		{
-			if (index >= 0)
-			{
-				_backendLayer.DeleteObject(index);
-				return;
-			}
-			int[] selected = SelectedIndices;
-			Array.Sort(selected);
-			for (int i = selected.Length - 1; i >= 0; i--)
-				_backendLayer.DeleteObject(selected[i]);
+			_backendLayer.DeleteObject(index);
 		}
 
 		/// <summary>Copies objects with their values into another layer.</summary>

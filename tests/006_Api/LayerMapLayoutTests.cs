@@ -69,6 +69,21 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Equal(1500.75, sales.GetMedian());
         }
 
+        // J13: the table's Data > Delete removes the selected objects (-2) as one step, so one Edit > Undo brings them all back.
+        [Fact]
+        public void DeletingTheSelectedObjects_IsUndoneAtOnce()
+        {
+            Layer layer = Shops();
+            layer.BeginSelection();
+            layer.SelectObject(0, true);
+            layer.SelectObject(1, true);
+            layer.EndSelection();
+            layer.DeleteObjects(-2);
+            Assert.Equal(0, layer.ObjectCount);
+            layer.Undo();
+            Assert.Equal(2, layer.ObjectCount);
+        }
+
         [Fact]
         public void Layout_GetsAPageWithAMap_ThatShowsTheLayerWithAPresentation()
         {
