@@ -26,8 +26,10 @@ namespace SymeLor.GeoMarketing.QuickStart
             lblCreateMap = AddStep(QuickStartTools.GetLocalString("LocationRankingProgress_CreateMap"));
             lblCreateReport = AddStep(QuickStartTools.GetLocalString("LocationRankingProgress_CreateReport"));
             progressControl1 = new ProgressControl();
-            progressControl1.Dock = DockStyle.Bottom;
+            // the progress takes the room below the three steps (docked after them)
+            progressControl1.Dock = DockStyle.Fill;
             Controls.Add(progressControl1);
+            progressControl1.BringToFront();
             BackColor = SystemColors.Window;
             BorderStyle = BorderStyle.FixedSingle;
         }

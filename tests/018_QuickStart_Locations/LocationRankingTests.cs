@@ -52,7 +52,8 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
 
         // J65: 2 km zones around four shops on the road, ranked by the revenue of the areas they
         // cover; the column picker lists each data layer once, and the report is written. The
-        // zones cover the road they follow: every point of it lies in a zone.
+        // zones cover the road they follow: every point of it lies in a zone. The progress panel
+        // shows its steps clear of the progress.
         [Fact]
         public void LocationRanking_RanksTheZonesOfTheLocations_AndWritesTheReport()
         {
@@ -76,6 +77,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             // 2 km, the routing provider ticked in the zone parameters, OK; any other dialog is unexpected
             int pickerEntries = 0;
             List<string> unexpected = new List<string>();
+            List<string> covered = null;
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
@@ -91,6 +93,9 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                     {
                         Field<Button>(form, "btnExtendedZoneParameters").PerformClick();
                         Field<Button>(form, "btnOK").PerformClick();
+                        // the progress panel's steps and its progress lie apart
+                        Control steps = (Control)Field<object>(form, "_panelManager").GetType().GetProperty("LocationRankingProgressControl").GetValue(Field<object>(form, "_panelManager"), null);
+                        covered = steps.Controls.OfType<Label>().Where(l => l.Bounds.IntersectsWith(Field<Control>(steps, "progressControl1").Bounds)).Select(l => l.Text).ToList();
                         // a run that fails goes back to the parameters: the dialog is closed
                         if (form.DialogResult == DialogResult.None)
                             form.DialogResult = DialogResult.Cancel;
@@ -130,6 +135,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                 timer.Dispose();
             }
             Assert.Empty(unexpected);
+            Assert.Empty(covered);
             // the Areas layer's heading and its Revenue column
             Assert.Equal(2, pickerEntries);
             // the kilometres of the road that lie in no zone

@@ -64,8 +64,8 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
         }
 
         // Runs the task on the source text (columns Id;Name;Long;Lat) updating the layer; fix is
-        // handed the error fixing control after OK.
-        void UpdateLocations(Layer shops, string source, Action<object> fix)
+        // handed the error fixing control after OK. Returns the result panel's text.
+        string UpdateLocations(Layer shops, string source, Action<object> fix)
         {
             string file = Path.Combine(_started.Dir, "Shops.csv");
             File.WriteAllText(file, source);
@@ -76,6 +76,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             List<string> dialogs = new List<string>();
             Exception failed = null;
             string step = "source";
+            string result = null;
             Timer answer = new Timer { Interval = 100 };
             answer.Tick += (s, e) =>
             {
@@ -118,6 +119,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                     ((CheckBox)Field(form, "chkRepositionLocatins")).Checked = true;
                     ((Button)Field(form, "btnOK")).PerformClick();
                     Assert.True((bool)Field(form, "_importFinish"), string.Join("; ", dialogs));
+                    result = ((Label)Field(Field(Field(form, "_panelManager"), "ResultDisplayControl"), "lblResult")).Text;
                     if (fix != null)
                     {
                         // the result panel's "error details"
@@ -144,6 +146,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             if (failed != null)
                 throw new Exception("in the dialog", failed);
             Assert.Empty(dialogs);
+            return result;
         }
 
         // Object values by id
@@ -154,7 +157,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
 
         // J64: the objects found in the source by their id get its values and positions; the one
         // the source no longer has is removed, and leaves the average of a number column (J18's
-        // column step) to the objects kept.
+        // column step) to the objects kept. The result panel counts the updated rows as placed.
         [Fact]
         public void UpdateLocations_UpdatesMatchedObjectsAndRemovesTheOthers()
         {
@@ -163,7 +166,9 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Column sales = shops.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
             for (int i = 0; i < 3; i++)
                 shops.SetValue(i, sales.Index, 10 * (i + 1));
-            UpdateLocations(shops, "Id;Name;Long;Lat\r\n2;Second;9.5;50.5\r\n1;First;9.25;50.25\r\n", null);
+            string result = UpdateLocations(shops, "Id;Name;Long;Lat\r\n2;Second;9.5;50.5\r\n1;First;9.25;50.25\r\n", null);
+            // the panel counts both updated rows as placed and none as an error
+            Assert.Equal(Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartTools").GetMethod("GetLocalString").Invoke(null, new object[] { "ResultDisplayControl_Result_Coordinates", new object[] { 2, 0 } }), result);
             Assert.Equal(15m, sales.Average);
             Dictionary<string, object> names = ById(shops, name.Index);
             Assert.Equal(new[] { "1", "2" }, names.Keys.OrderBy(k => k));

@@ -54,13 +54,13 @@ namespace SymeLor.GeoMarketing.Shared
         FormatError=2, 
         /// <summary>was ok, however object has been previously geocoded and has no Geocode() function, returning old position</summary>
         UpdatedOnGeocode  = 3,
-        /// <summary>Matched, but the value was the same as before</summary>
-        MatchedNotChanged = 4,
         /// <summary>The owner layer that the row refers to does not exist</summary>
         OwnerLayerMissing = 5,
         /// <summary>A grid point received fewer values than it needs</summary>
         UnderfilledGridPoint = 6,
         OK = Ok,
+        // the name the import adapter gives a matched object it updated
+        MatchedNotChanged = UpdatedOnGeocode,
         Success = Ok,
         SuccessfulImport = Ok,
         MatchNotFound = NotFound,
