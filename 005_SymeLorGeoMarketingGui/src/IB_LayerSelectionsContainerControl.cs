@@ -434,6 +434,16 @@ namespace SymeLor.GeoMarketing.Gui
 			dap.Size = new System.Drawing.Size(this.Width, dap.Size.Height);
 		}
 
+		/// <summary>
+		/// The container may get its width after the selections were arranged (the info browser's
+		/// pane is laid out when it first shows), so its dock area follows the width.
+		/// </summary>
+		protected override void OnSizeChanged(EventArgs e)
+		{
+			base.OnSizeChanged(e);
+			if (ultraDockManager1 != null && ultraDockManager1.DockAreas.Count > 0) Arrange();
+		}
+
 		#endregion visualization
 
 		/// <summary>

@@ -151,6 +151,12 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             string[] lines = (string[])typeof(LayoutControl).GetMethod("CreateQuickInfoTooltipText", Any).Invoke(lc, new object[] { pixel });
 
             Assert.Contains(lines, line => line.Contains("Shop 1"));
+
+            // resting there, the quick info window holds the text whole
+            typeof(LayoutControl).GetMethod("ShowTooltipAt", Any).Invoke(lc, new object[] { pixel });
+            Form tip = (Form)typeof(LayoutControl).GetField("_LayoutTooltip", Any).GetValue(lc);
+            Size text = TextRenderer.MeasureText(lines[0], SystemFonts.StatusFont);
+            Assert.True(tip.ClientSize.Height >= text.Height, tip.ClientSize + " holds no " + text);
         }
 
         // J5: at the end the dialog settings are stored, also the last categories presentation

@@ -85,6 +85,12 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
                 Control listed = All((Control)browser.GetType().GetField("_layerSelectionsContainerControl", Any).GetValue(browser)).Single(c => c.GetType().Name == "IB_LayerSelectionControl" && c.GetType().GetProperty("Layer").GetValue(c) == layer);
                 Assert.Equal(new[] { layer.GetObjectKey(1), layer.GetObjectKey(2) }, ((int[])listed.GetType().GetProperty("ObjectKeys").GetValue(listed)).OrderBy(k => k));
+                // the pane shows the tree and the list side by side, each filling its side
+                for (int i = 0; i < 20; i++) { Application.DoEvents(); Thread.Sleep(20); }
+                SplitContainer split = (SplitContainer)browser.GetType().GetField("splitContainer1", Any).GetValue(browser);
+                Assert.Equal(200, split.SplitterDistance);
+                Assert.Equal(split.Panel1.ClientSize, All(split.Panel1).Single(c => c.Name == "ultraTree1").Size);
+                Assert.InRange(listed.Width, split.Panel2.Width - 5, split.Panel2.Width);
             }
             finally
             {

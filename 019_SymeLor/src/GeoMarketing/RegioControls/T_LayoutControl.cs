@@ -564,7 +564,9 @@ namespace SymeLor.GeoMarketing.RegioControls
             _LayoutControl = lc;
             this.ControlBox = false;
             this.Text = "";
-            this.FormBorderStyle = FormBorderStyle.FixedToolWindow;
+            // Windows gives a tool window without text and control box no caption; Mono still
+            // takes one off its client area, so there the tooltip keeps to a single border.
+            this.FormBorderStyle = Type.GetType("Mono.Runtime") == null ? FormBorderStyle.FixedToolWindow : FormBorderStyle.FixedSingle;
             this.BackColor = SystemColors.Info;
             this.ForeColor = SystemColors.InfoText;
             this.ShowInTaskbar = false;
