@@ -376,6 +376,8 @@ namespace SymeLor.GeoMarketing.Gui
 			ultraDockManager1.ControlPanes[infoBrowserControl].ToolTipCaption = GuiManager.StringTable.Get("DefaultInfoBrowserToolTip");
 			ultraDockManager1.ControlPanes[presentationsControl].Text = GuiManager.StringTable.Get("DefaultPresentationsControlCaption");
 			ultraDockManager1.ControlPanes[presentationsControl].ToolTipCaption = GuiManager.StringTable.Get("DefaultPresentationsControlToolTip");
+			// a loaded layout may hold the navigation pane closed: it shows while one of its elements is shown
+			Handle_navigationControl1_NavigationStateChanged(this, EventArgs.Empty);
 		}
 
 		internal void TableZoomChanged(Layer layer, float zoom)
@@ -435,7 +437,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 		/// <summary>
 		/// Opens the resource's window or closes it. Opening a window that is already shown only
-		/// focuses it. Closing a window that is not open does nothing. A BeforeSetResourceVisible
+		/// focuses it. Closing a window that is not open only drops a tab left of it. A BeforeSetResourceVisible
 		/// handler can cancel the opening but never the closing.
 		/// </summary>
 		internal void SetResourceVisible(ProjectResource resource, bool visible, CreateResourceWindowParams crwParams, bool insideShowMultiple, bool openLastActivePage)
@@ -461,6 +463,15 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 			if (!visible && resourceForm == null)
 			{
+				// Mono takes a closed window out of MdiChildren before it disposes it, so the
+				// disposal of a window closed by its close box does not find it: its tab and
+				// window-list entry go here.
+				if (SearchTabPage(resource.Key) != null)
+				{
+					RemoveFromTabControl(resource.Key);
+					GuiManager.Toolbar.RemoveFromWindowList(resource.Key);
+					GuiManager.OnResourceVisibleChanged(resource, visible);
+				}
 				return;
 			}
 			if (visible)

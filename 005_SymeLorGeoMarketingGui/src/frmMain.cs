@@ -284,6 +284,9 @@ namespace SymeLor.GeoMarketing.Gui
 			// Avoid floating forms
 			this.ultraDockManager1.BeforeDockChange += new Infragistics.Win.UltraWinDock.BeforeDockChangeEventHandler(this.Handle_ultraDockManager1_BeforeDockChange);
 
+			// The navigation pane closes while none of its elements is shown, so that the maps take its room:
+			this.navigationControl1.NavigationStateChanged += new EventHandler(this.Handle_navigationControl1_NavigationStateChanged);
+
 			// OpenDocumentsTabControl events:
 			this.OpenDocumentsTabControl.ActiveTabChanged += new Infragistics.Win.UltraWinTabControl.ActiveTabChangedEventHandler(this.Handle_OpenDocumentsTabControl_ActiveTabChanged);
 			this.OpenDocumentsTabControl.Click += new EventHandler(this.Handle_OpenDocumentsTabControl_Click);
@@ -380,6 +383,16 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				e.Cancel = true;
 			}
+		}
+
+		private void Handle_navigationControl1_NavigationStateChanged(object sender, EventArgs e)
+		{
+			UltraWinDock.DockableControlPane pane = this.ultraDockManager1.ControlPanes[this.navigationControl1];
+			if (pane == null)
+				return;
+			foreach (NavigationElementType type in Enum.GetValues(typeof(NavigationElementType)))
+				if (this.navigationControl1.IsVisible(type)) { pane.Show(); return; }
+			pane.Close();
 		}
 
 		/// <summary>

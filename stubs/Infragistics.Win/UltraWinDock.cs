@@ -679,8 +679,9 @@ namespace Infragistics.Win.UltraWinDock
                 host.Controls.Add(content);
                 _host.Controls.Add(host);
                 _host.Controls.Add(splitter);
-                splitter.BringToFront();
+                // the splitter docks after the area, on its inner edge, and resizes it
                 host.BringToFront();
+                splitter.BringToFront();
                 _shown.Add(splitter);
                 _shown.Add(host);
             }

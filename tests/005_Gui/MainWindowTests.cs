@@ -93,6 +93,31 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // the View menu hides the four elements of the navigation pane: the pane closes and the maps take its room
+        [Fact]
+        public void HidingAllNavigationElements_GivesTheLeftPanesRoomToTheMaps()
+        {
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            MdiClient maps = main.Controls.OfType<MdiClient>().Single();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            string[] toggles = { "ViewMapOverview", "ViewLayercontrol", "ViewProjectExplorer", "ViewTemplates" };
+            Assert.True(maps.Left > 100);
+            try
+            {
+                foreach (string key in toggles)
+                    gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { key, new object[0] });
+                Application.DoEvents();
+                Assert.True(maps.Left <= 5, "maps start at " + maps.Left);
+            }
+            finally
+            {
+                foreach (string key in toggles)
+                    gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { key, new object[0] });
+                Application.DoEvents();
+            }
+            Assert.True(maps.Left > 100);
+        }
+
         [Fact]
         public void Start_LeavesNoWindowOfAnEmptyToolbarDockAreaShownOverThePanes()
         {

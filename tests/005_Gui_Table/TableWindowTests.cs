@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Infragistics.Win.UltraWinTabControl;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Shared;
@@ -159,6 +160,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Column region = layer.Columns.GetFirstColumnWithName("Region");
             Assert.True(region.IsLinkedIn);
             Assert.Equal(new[] { "East", "West", "West" }, Enumerable.Range(0, 3).Select(i => Convert.ToString(layer.GetValue(i, region.Index))));
+        }
+
+        // J13: a table window closed by its close box takes its tab out of the strip of window tabs
+        [Fact]
+        public void TableWindowClosedByItsCloseBox_TakesItsTabAlong()
+        {
+            Project project = _started.App.Project;
+            Layer layer = project.NewLayer("Closed table", LayerType.Point, null);
+            project.LoadResource(layer);
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Form table = main.MdiChildren.Single(f => f.GetType().Name == "frmLayer" && f.GetType().GetProperty("LayerClass", Any).GetValue(f) == layer);
+            UltraTabControl strip = (UltraTabControl)Field(main, "OpenDocumentsTabControl");
+            Assert.Contains(strip.Tabs.Cast<UltraTab>(), t => t.Key == layer.Key);
+            table.Close();
+            Assert.DoesNotContain(strip.Tabs.Cast<UltraTab>(), t => t.Key == layer.Key);
         }
     }
 }
