@@ -91,6 +91,13 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                     Click(form, "btnClose");
                 }
             };
+            // the default map's window is closed by its close box, so the task makes a new map; what the
+            // program's windows throw on the way (such as the page preview reading the closed layout) is kept
+            GuiComponentAccessor.Instance.CreateDefaultMap();
+            GuiComponentAccessor.Instance.MdiParent.MdiChildren.Single().Close();
+            List<Exception> thrown = new List<Exception>();
+            System.Threading.ThreadExceptionEventHandler keep = (s, e) => thrown.Add(e.Exception);
+            Application.ThreadException += keep;
             timer.Start();
             try
             {
@@ -99,8 +106,10 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             finally
             {
                 timer.Dispose();
+                Application.ThreadException -= keep;
             }
 
+            Assert.Empty(thrown);
             Assert.Equal("closed", step);
             Assert.Empty(unworkable);
             Layer layer = _project.Layers.Cast<Layer>().Single(l => l.Name == "shops");
