@@ -1638,7 +1638,7 @@ namespace SymeLor.GeoMarketing.Gui
 			ribbonGroup_View_ViewInterface.Caption = resources.GetString("ribbonGroup_ViewInterface.Caption");
 			ribbonGroup_View_ViewInterface.Tools.AddToolRange(new string[] {"ViewLayout", "ViewFullScreen", "ViewMappingOnly"});
 			ribbonGroup_View_ViewWorkspace.Caption = resources.GetString("ribbonGroup_ViewWorkspace.Caption");
-			ribbonGroup_View_ViewWorkspace.Tools.AddToolRange(new string[] {"ViewSetDefault", "ViewRefresh", "ViewFormatAndAnalysis"});
+			ribbonGroup_View_ViewWorkspace.Tools.AddToolRange(new string[] {"View", "ViewSetDefault", "ViewRefresh", "ViewFormatAndAnalysis"});
 			ribbonGroup_View_ViewWindow.Caption = resources.GetString("ribbonGroup_ViewWindow.Caption");
 			ribbonGroup_View_ViewWindow.Tools.AddToolRange(new string[] {"WindowList", "WindowActiveWindows", "WindowCloseAll"});
 			ribbonTab_District.Caption = resources.GetString("ribbonTab_District.Caption");
