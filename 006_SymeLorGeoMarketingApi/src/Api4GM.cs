@@ -1052,9 +1052,10 @@ namespace SymeLor.GeoMarketing.Api
 		Table = 0xf00, 
 		All = 0xfff,
 		// Names another version gave to these states. Editions are not told apart here, so
-		// Premium and Standard add no condition.
-		DocumentOpen = Layout,
-		EditorWindowOpen = Map,
+		// Premium and Standard add no condition. An open document is a shown layout, an open
+		// editor window a shown map, each with or without a work layer.
+		DocumentOpen = Layout | Map | MapLayer,
+		EditorWindowOpen = Map | MapLayer,
 		LayerOpen = MapLayer,
 		Premium = Never,
 		Standard = Never,

@@ -214,7 +214,8 @@ namespace FarPoint.Win.Spread.CellType
         {
             using (var back = new SolidBrush(appearance.BackColor))
                 g.FillRectangle(back, r);
-            string text = Format(value);
+            // the box shows only a text that is set; the cell's text stays True or False
+            string text = (IsChecked(value) ? TextTrue : TextFalse) ?? "";
             int box = Math.Min(13, Math.Max(1, r.Height - 2));
             int x = string.IsNullOrEmpty(text) ? r.X + (r.Width - box) / 2
                 : TextAlign == ButtonTextAlign.TextLeftPictRight ? r.Right - box - 2 : r.X + 2;

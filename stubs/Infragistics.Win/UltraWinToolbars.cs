@@ -470,7 +470,13 @@ namespace Infragistics.Win.UltraWinToolbars
                 UltraToolbarsManager m = ToolbarsManager;
                 if (m != null && !m.OnBeforeToolDropdown(this)) return;
                 Control c = Control;
-                if (c != null) { c.Visible = true; dd.Items.Add(new ToolStripControlHost(c) { AutoSize = false, Size = c.Size }); }
+                if (c == null) return;
+                c.Visible = true;
+                // a host disposes its control even from its finalizer: the host let go at the closing is kept
+                // from the finalizer, which would dispose the shared control on its own thread
+                ToolStripControlHost host = new ToolStripControlHost(c) { AutoSize = false, Size = c.Size };
+                GC.SuppressFinalize(host);
+                dd.Items.Add(host);
             };
             item.DropDownOpened += delegate { UltraToolbarsManager m = ToolbarsManager; if (m != null) m.OnAfterToolDropdown(this); };
             // the control is the tool's, shared by all its items: the closed popup lets go of it, so that

@@ -328,6 +328,28 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.All(Enumerable.Range(0, 16), i => Assert.NotEqual(layer.GetFormattedValue(i, owner), layer.GetFormattedValue(i, substitute.Index)));
         }
 
+        // J55-J57: the plug-in registers Generate, Optimize, Split/merge, the lock tools and others
+        // for an open document or map window; they are enabled while a map with a polygon work
+        // layer is shown.
+        [Fact]
+        public void ToolForAnOpenDocumentOrMapWindow_IsEnabledWhileAMapWithAPolygonWorkLayerIsShown()
+        {
+            ICustomMenu menu = GuiComponentAccessor.Instance.Menu.CreateCustomMenu(DistrictGuid);
+            menu.AddTool("DistrictGenerate", CustomToolType.ButtonTool, MenuToolState.DocumentOpen | MenuToolState.EditorWindowOpen);
+            GuiComponentAccessor.Instance.Menu.AddCustomMenu(menu);
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("UltraToolbar", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            try
+            {
+                Areas();
+
+                Assert.True(ribbon.Tools[DistrictGuid + "|DistrictGenerate"].SharedProps.Enabled);
+            }
+            finally
+            {
+                GuiComponentAccessor.Instance.Menu.RemoveCustomMenu(menu);
+            }
+        }
+
         // J57, suggestions: the window shows its map and the chart of each owner's column value in
         // percent of its target, and closing it gives the main window's tools back.
         [Fact]
