@@ -182,7 +182,10 @@ namespace Infragistics.Win.Misc
             }
             _dropDown.Items.Clear();
             PopupControl.Visible = true;
-            _dropDown.Items.Add(new ToolStripControlHost(PopupControl) { AutoSize = false, Size = PopupControl.Size, Margin = Padding.Empty, Padding = Padding.Empty });
+            // a dropped host would dispose the shared control from its finalizer: it is kept from the finalizer
+            ToolStripControlHost host = new ToolStripControlHost(PopupControl) { AutoSize = false, Size = PopupControl.Size, Margin = Padding.Empty, Padding = Padding.Empty };
+            GC.SuppressFinalize(host);
+            _dropDown.Items.Add(host);
             _dropDown.Show(screenLocation);
         }
 
