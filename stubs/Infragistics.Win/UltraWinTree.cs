@@ -636,7 +636,8 @@ namespace Infragistics.Win.UltraWinTree
         void ApplyFlags()
         {
             NodeStyle ns = _override.NodeStyle;
-            bool check = ns == NodeStyle.CheckBox || ns == NodeStyle.CheckBoxTriState;
+            // owner-drawn nodes keep their check box (the program ticks them and reads their check state)
+            bool check = ns == NodeStyle.CheckBox || ns == NodeStyle.CheckBoxTriState || ns == NodeStyle.OwnerDraw;
             if (CheckBoxes != check) CheckBoxes = check;
             bool edit = _override.LabelEdit == DefaultableBoolean.True;
             if (base.LabelEdit != edit) base.LabelEdit = edit;
@@ -764,6 +765,8 @@ namespace Infragistics.Win.UltraWinTree
         {
             base.OnAfterSelect(e);
             UltraTreeNode node = e.Node == null ? null : e.Node.Tag as UltraTreeNode;
+            // the tree view draws its own selected node (grey without the focus), so it keeps its own colours
+            if (node != null && _selected.List.Count > 1) { node.TN.BackColor = Color.Empty; node.TN.ForeColor = Color.Empty; UpdateNode(node); }
             if (node != null && AfterActivate != null) AfterActivate(this, new NodeEventArgs(node));
         }
 
