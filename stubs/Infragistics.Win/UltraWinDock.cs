@@ -613,13 +613,14 @@ namespace Infragistics.Win.UltraWinDock
 
         void Detach(Control c)
         {
-            // the pane controls are kept: take them out of the windows before these are disposed
-            foreach (DockableControlPane p in DockAreas.Items.SelectMany(a => a.ControlPanes()))
-                if (p.Control != null && p.Control.Parent != null && IsInside(p.Control.Parent, c)) p.Control.Parent.Controls.Remove(p.Control);
+            // the pane controls are kept, also those of panes removed since the windows were built (the
+            // program may add them again): take them out of the windows before these are disposed
+            foreach (DockableWindow w in Windows(c).ToArray())
+                if (w.Pane.Control != null && w.Pane.Control.Parent == w) w.Controls.Remove(w.Pane.Control);
             c.Dispose();
         }
 
-        static bool IsInside(Control c, Control root) { for (; c != null; c = c.Parent) if (c == root) return true; return false; }
+        static IEnumerable<DockableWindow> Windows(Control c) { return c is DockableWindow ? new[] { (DockableWindow)c } : c.Controls.Cast<Control>().SelectMany(Windows); }
 
         /// <summary>Builds the panels of the docked areas and the windows of the floating ones.</summary>
         internal void Rebuild()
