@@ -474,9 +474,13 @@ namespace Infragistics.Win.UltraWinToolbars
                 c.Visible = true;
                 // a host disposes its control even from its finalizer: the host let go at the closing is kept
                 // from the finalizer, which would dispose the shared control on its own thread
-                ToolStripControlHost host = new ToolStripControlHost(c) { AutoSize = false, Size = c.Size };
+                ToolStripControlHost host = new ToolStripControlHost(c) { AutoSize = false };
                 GC.SuppressFinalize(host);
                 dd.Items.Add(host);
+                // the control scales to the drop-down's font once laid out in it (and back when let go at the
+                // closing): the host takes the control's size from then, so that the drop-down is placed whole
+                dd.PerformLayout();
+                host.Size = c.Size;
             };
             item.DropDownOpened += delegate { UltraToolbarsManager m = ToolbarsManager; if (m != null) m.OnAfterToolDropdown(this); };
             // the control is the tool's, shared by all its items: the closed popup lets go of it, so that
@@ -1616,10 +1620,13 @@ namespace Infragistics.Win.UltraWinToolbars
             }
             if (Ribbon.QuickAccessToolbar.Tools.Count > 0)
             {
-                s.Items.Add(new ToolStripSeparator());
+                // a menu strip has no overflow: what does not fit is left out (Mono lays out an item that comes
+                // back from the unshown overflow where the overflow put it, over the menu titles)
+                s.Items.Add(new ToolStripSeparator { Overflow = ToolStripItemOverflow.Never });
                 foreach (ToolBase t in Ribbon.QuickAccessToolbar.Tools)
                 {
                     ToolStripItem item = t.MakeItem(false);
+                    item.Overflow = ToolStripItemOverflow.Never;
                     item.DisplayStyle = t.SmallImage != null ? ToolStripItemDisplayStyle.Image : ToolStripItemDisplayStyle.Text;
                     s.Items.Add(item);
                 }
