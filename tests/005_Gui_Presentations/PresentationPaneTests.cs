@@ -86,6 +86,18 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal((ushort)3, mapLayer.BackendMapLayer.ActiveRenderer.Type);
         }
 
+        // J32: the format pane of the default map shows its fill settings apart and whole.
+        [Fact]
+        public void FormatPane_ShowsTheFillSettingsApart()
+        {
+            _started.NewProject();
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Call(main, "SetDockableComponentVisible", DockableComponent.FormatAndAnalyze, true);
+            Application.DoEvents();
+            Control pane = (Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main);
+            Workable.Assert(pane.Controls.Find("fillControl1", true).Single(c => c.Visible));
+        }
+
         // J19: the Shading gallery's dot density tool, behind its check, opens the dot density
         // dialog for the work layer of areas, and its apply makes it the layer's presentation; on
         // the work layer of points, which the Api offers no dot density, it opens nothing.
