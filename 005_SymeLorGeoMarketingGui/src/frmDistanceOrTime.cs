@@ -263,12 +263,13 @@ namespace SymeLor.GeoMarketing.Gui
 			// 
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.AutoSize = true;
 			this.BackColor = System.Drawing.Color.White;
 			this.ClientSize = new System.Drawing.Size(136, 36);
 			this.Controls.Add(this.lbUnit);
 			this.Controls.Add(this.numericUpDown1);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.SizableToolWindow;
-			this.MaximumSize = new System.Drawing.Size(152, 75);
+			this.MaximumSize = new System.Drawing.Size(0, 75);
 			this.MinimumSize = new System.Drawing.Size(152, 75);
 			this.Name = "frmDistanceOrTime";
 			this.ShowInTaskbar = false;

@@ -308,11 +308,12 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         // J23: the projection chosen in the dialog is the map's projection, read back under its
-        // own name and type.
+        // own name and type; the dialog's parameter grid shows its value column whole.
         [Fact]
         public void MapProjection_StoresTheChosenProjection()
         {
             Map map = Squares().Map;
+            int valuesCut = -1;
             Timer answer = new Timer { Interval = 100 };
             answer.Tick += (s, e) =>
             {
@@ -322,10 +323,13 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 answer.Stop();
                 ComboBox projections = (ComboBox)dialog.Controls.Find("cbProjections", true)[0];
                 projections.SelectedIndex = projections.Items.Cast<object>().ToList().FindIndex(o => o.ToString().Contains("Transverse"));
+                DataGridView grid = (DataGridView)dialog.Controls.Find("fpSpread1", true)[0];
+                valuesCut = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).Sum(c => c.Width) - (grid.ClientSize.Width - 2);   // inside its 1 px border
                 ((Button)dialog.Controls.Find("btnOk", true)[0]).PerformClick();
             };
             answer.Start();
             try { Tool("MapProjection"); } finally { answer.Dispose(); }
+            Assert.True(valuesCut <= 0, "the grid's columns run " + valuesCut + " px past its border");
             Assert.Equal(ProjectionType.TransverseMercator, map.Projection.ProjectionType);
             Assert.Equal("Projection_TransverseMercator", map.Projection.Name);
         }

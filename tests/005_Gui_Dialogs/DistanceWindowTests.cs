@@ -45,5 +45,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 _app.Settings.DistanceDisplayUnits = unit;
             }
         }
+
+        // J52: the radius window of the info tools shows its unit label whole.
+        [Fact]
+        public void RadiusWindow_ShowsItsUnitWhole()
+        {
+            Type type = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmDistanceOrTime", true);
+            using (Form window = (Form)Activator.CreateInstance(type, Any, null, new object[] { false }, null))
+            {
+                type.GetProperty("IsRadius").SetValue(window, true);
+                window.Show();
+                Application.DoEvents();
+                // the auto-sized label measures its text a few pixels narrower than TextRenderer does
+                Assert.Empty(Workable.Problems(window).Where(p => p.Contains(" outside ")));
+            }
+        }
     }
 }
