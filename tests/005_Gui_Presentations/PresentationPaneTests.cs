@@ -86,7 +86,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal((ushort)3, mapLayer.BackendMapLayer.ActiveRenderer.Type);
         }
 
-        // J32: the format pane of the default map shows its fill settings apart and whole.
+        // J32: the format pane of the default map shows the fill settings' colour tabs whole, below
+        // the preview, the transparency label, its slider and its box.
         [Fact]
         public void FormatPane_ShowsTheFillSettingsApart()
         {
@@ -95,7 +96,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Call(main, "SetDockableComponentVisible", DockableComponent.FormatAndAnalyze, true);
             Application.DoEvents();
             Control pane = (Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main);
-            Workable.Assert(pane.Controls.Find("fillControl1", true).Single(c => c.Visible));
+            Control fill = pane.Controls.Find("fillControl1", true).Single(c => c.Visible);
+            Control tabs = fill.Controls["ultraTabControl2"];
+            Assert.True(fill.ClientRectangle.Contains(tabs.Bounds), tabs.Bounds + " outside " + fill.ClientSize);
+            Assert.DoesNotContain(fill.Controls.Cast<Control>(), c => c != tabs && c.Visible && c.Bounds.IntersectsWith(tabs.Bounds));
         }
 
         // J19: the Shading gallery's dot density tool, behind its check, opens the dot density
