@@ -86,6 +86,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal((ushort)3, mapLayer.BackendMapLayer.ActiveRenderer.Type);
         }
 
+        // J32: the format pane of the default map shows the fill settings' colour tabs whole, below
+        // the preview, the transparency label, its slider and its box.
+        [Fact]
+        public void FormatPane_ShowsTheFillSettingsApart()
+        {
+            _started.NewProject();
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Call(main, "SetDockableComponentVisible", DockableComponent.FormatAndAnalyze, true);
+            Application.DoEvents();
+            Control pane = (Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main);
+            Control fill = pane.Controls.Find("fillControl1", true).Single(c => c.Visible);
+            Control tabs = fill.Controls["ultraTabControl2"];
+            Assert.True(fill.ClientRectangle.Contains(tabs.Bounds), tabs.Bounds + " outside " + fill.ClientSize);
+            Assert.DoesNotContain(fill.Controls.Cast<Control>(), c => c != tabs && c.Visible && c.Bounds.IntersectsWith(tabs.Bounds));
+        }
+
         // J19: the Shading gallery's dot density tool, behind its check, opens the dot density
         // dialog for the work layer of areas, and its apply makes it the layer's presentation; on
         // the work layer of points, which the Api offers no dot density, it opens nothing.
