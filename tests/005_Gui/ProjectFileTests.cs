@@ -183,6 +183,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J29 and J68: the saved layout whose window (its map maximized) was the last one closed,
+        // opened again from the project explorer, draws a shop of its map.
+        [Fact]
+        public void LayoutOpenedAgainAfterTheLastWindowClosed_DrawsItsShops()
+        {
+            Layout layout = _app.Project.Layouts.Cast<Layout>().Single();
+            ToolWithFile("FileSave", Path.Combine(_dir, "r.symelor"));
+            Tool("WindowCloseAll");
+            Assert.Empty(GuiComponentAccessor.Instance.MdiParent.MdiChildren);
+
+            // what the explorer's double click on the layout runs
+            _gm.GetType().GetMethod("mcFileOpenResources", Any).Invoke(_gm, new object[] { new[] { layout.Key } });
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+            LayoutControl lc = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Bitmap image = (Bitmap)typeof(LayoutControl).GetField("_cachedImage", Any).GetValue(lc);
+            Point shop = lc.DisplayContext.FromLayoutToClipBoxPixel(layout.Maps.Single().GeoToLayout(new Point(8015000, 50005000)));
+            bool drawn = false;
+            for (int x = shop.X - 2; x <= shop.X + 2; x++)
+                for (int y = shop.Y - 2; y <= shop.Y + 2; y++)
+                    drawn |= image.GetPixel(x, y).GetBrightness() < 0.8f;
+            Assert.True(drawn, "no shop at " + shop);
+        }
+
         // J68: choosing a window in the window list makes it the active one.
         [Fact]
         public void WindowList_ActivatesTheChosenWindow()

@@ -306,6 +306,10 @@ namespace SymeLor.GeoMarketing.RegioControls
                     SetFullMappingMode(false);
                     _FullMappingMode = true;
                 }
+                // The map-only mode of a maximized map ends with the window as well; kept, the
+                // reopened layout would draw that map, which the layout's revert disposes.
+                if (_maximizedMap != null)
+                    ApiLayout.InternalLayout.MapOnlyMap = null;
                 // close map if map is associated with current layout only (prevent "NotReferencedResourceException")
                 _Application.Project.CloseResource(ApiLayout);
 
