@@ -479,6 +479,7 @@ namespace SymeLor.GeoMarketing.Gui
             }            
             SymeLor.GeoMarketing.Gui.Forms.frmGeocodeAddress frm = new SymeLor.GeoMarketing.Gui.Forms.frmGeocodeAddress(locators, map);
             frm.ShowDialog();
+            frm.Dispose();
             
         }
 
