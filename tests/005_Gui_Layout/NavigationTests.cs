@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
@@ -75,6 +76,24 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
             Assert.Equal(120f, map.RotationAngle);
             Assert.Equal(60f, map.TiltAngle);
+        }
+
+        [Fact]
+        public void StatusBarNavigationInLayoutMode_ShowsThePageBoxAndThePageZoomWithinItsWidth()
+        {
+            Control nav = (Control)Field(Field(_gui, "_Toolbar"), "StatusbarNavigation");
+            ((Button)Field(nav, "btnLayoutMode")).PerformClick();
+
+            Rectangle shown = nav.RectangleToScreen(nav.ClientRectangle);
+            foreach (string name in new[] { "tbPage", "cbPageZoom", "btnRotatePage" })
+            {
+                Control tool = (Control)Field(nav, name);
+                Assert.True(tool.Visible && shown.Contains(tool.RectangleToScreen(tool.ClientRectangle)), name + " " + tool.Bounds);
+            }
+            // the page box's window lies in the window of the panel that holds it, not outside the status bar
+            Control page = (Control)Field(nav, "tbPage");
+            MethodInfo parent = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("GetParent", Any, null, new[] { typeof(IntPtr), typeof(bool) }, null);
+            Assert.Equal(page.Parent.Handle, (IntPtr)parent.Invoke(null, new object[] { page.Handle, false }));
         }
 
         // The user drags a bar's thumb and lets go.

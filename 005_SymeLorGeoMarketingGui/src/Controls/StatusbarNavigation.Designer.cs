@@ -317,7 +317,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             // StatusbarNavigation
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.Controls.Add(this.flowLayoutPanel1);
             this.ForeColor = System.Drawing.Color.Transparent;
             this.MaximumSize = new System.Drawing.Size(274, 20);

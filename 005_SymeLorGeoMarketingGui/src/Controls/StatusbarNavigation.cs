@@ -68,9 +68,18 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             // shrink below the current width.
             MaximumSize = new Size(300, 20);
             MinimumSize = new Size(Width, 20);
-            // _Status starts as None, so this always builds the layout tool set on start.
-            ShowLayout();
+            // The tools are first shown by SetCurrentState: shown here, before the control has a
+            // window, the page box would make a window of its own under Mono, outside the status bar.
             InitListeners();
+        }
+
+        /// <summary>
+        /// The control fills a status bar panel of the fixed ControlSizeInStatusBar width, so its tools
+        /// keep their designed sizes: neither its own font (AutoScaleMode None) nor the main window's
+        /// font scaling (AutoScaleBaseSize, which reaches it here) scales them.
+        /// </summary>
+        protected override void ScaleCore(float dx, float dy)
+        {
         }
         #endregion
 
