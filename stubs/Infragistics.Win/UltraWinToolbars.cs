@@ -424,6 +424,7 @@ namespace Infragistics.Win.UltraWinToolbars
             Control c = Control;
             if (c == null) return new ToolStripLabel();
             ToolStripControlHost host = new ToolStripControlHost(c);
+            GC.SuppressFinalize(host);
             host.AutoSize = false;
             host.Size = c.Size;
             return host;
@@ -722,6 +723,8 @@ namespace Infragistics.Win.UltraWinToolbars
         internal override ToolStripItem CreateItem(bool inMenu)
         {
             ToolStripComboBox cb = new ToolStripComboBox();
+            // Mono's control host disposes its control from the finalizer too, which at exit lays it out after X11 is gone
+            GC.SuppressFinalize(cb);
             cb.DropDownStyle = DropDownStyle == DropDownStyle.DropDownList ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown;
             int width = InstanceProps.Width > 0 ? InstanceProps.Width : SharedProps.Width;
             if (width > 0) { cb.AutoSize = false; cb.Width = width; }
@@ -832,6 +835,7 @@ namespace Infragistics.Win.UltraWinToolbars
         internal override ToolStripItem CreateItem(bool inMenu)
         {
             ToolStripTextBox tb = new ToolStripTextBox();
+            GC.SuppressFinalize(tb);
             int width = InstanceProps.Width > 0 ? InstanceProps.Width : SharedProps.Width;
             if (width > 0) { tb.AutoSize = false; tb.Width = width; }
             tb.TextChanged += delegate { if (!_syncing) Text = tb.Text; };
