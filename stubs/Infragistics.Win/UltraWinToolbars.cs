@@ -309,6 +309,8 @@ namespace Infragistics.Win.UltraWinToolbars
         internal ToolStripItem MakeItem(bool inMenu)
         {
             ToolStripItem item = CreateItem(inMenu);
+            // Mono's control host disposes its control from the finalizer too, which at exit lays it out after X11 is gone
+            if (item is ToolStripControlHost) GC.SuppressFinalize(item);
             item.Tag = this;
             Items.Add(item);
             item.Disposed += delegate { Items.Remove(item); };
@@ -424,7 +426,6 @@ namespace Infragistics.Win.UltraWinToolbars
             Control c = Control;
             if (c == null) return new ToolStripLabel();
             ToolStripControlHost host = new ToolStripControlHost(c);
-            GC.SuppressFinalize(host);
             host.AutoSize = false;
             host.Size = c.Size;
             return host;
@@ -723,8 +724,6 @@ namespace Infragistics.Win.UltraWinToolbars
         internal override ToolStripItem CreateItem(bool inMenu)
         {
             ToolStripComboBox cb = new ToolStripComboBox();
-            // Mono's control host disposes its control from the finalizer too, which at exit lays it out after X11 is gone
-            GC.SuppressFinalize(cb);
             cb.DropDownStyle = DropDownStyle == DropDownStyle.DropDownList ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown;
             int width = InstanceProps.Width > 0 ? InstanceProps.Width : SharedProps.Width;
             if (width > 0) { cb.AutoSize = false; cb.Width = width; }
@@ -835,7 +834,6 @@ namespace Infragistics.Win.UltraWinToolbars
         internal override ToolStripItem CreateItem(bool inMenu)
         {
             ToolStripTextBox tb = new ToolStripTextBox();
-            GC.SuppressFinalize(tb);
             int width = InstanceProps.Width > 0 ? InstanceProps.Width : SharedProps.Width;
             if (width > 0) { tb.AutoSize = false; tb.Width = width; }
             tb.TextChanged += delegate { if (!_syncing) Text = tb.Text; };
