@@ -412,6 +412,16 @@ namespace Infragistics.Win.UltraWinTree
             set { UltraTree t = Control; if (t != null) t.SetSelected(this, value); }
         }
 
+        /// <summary>Whether the node's own style (or its collection's) asks for a check box.</summary>
+        internal bool AsksForCheckBox
+        {
+            get
+            {
+                Override o = _override != null && _override.NodeStyle != NodeStyle.Default ? _override : ParentCollection == null ? null : ParentCollection.OverrideIfSet;
+                return o != null && UltraTree.ShowsCheckBox(o.NodeStyle);
+            }
+        }
+
         public CheckState CheckedState
         {
             get { return TN.Checked ? CheckState.Checked : CheckState.Unchecked; }
@@ -539,6 +549,8 @@ namespace Infragistics.Win.UltraWinTree
         readonly Dictionary<string, UltraTreeNode> _byKey = new Dictionary<string, UltraTreeNode>();
         readonly ImageList _images = new ImageList { ColorDepth = ColorDepth.Depth32Bit, ImageSize = new Size(16, 16) };
         readonly Dictionary<Image, string> _imageKeys = new Dictionary<Image, string>();
+        // the check boxes of single nodes (unticked, ticked), shown as their state images while the tree has no check boxes of its own
+        readonly ImageList _checkBoxes = new ImageList { ColorDepth = ColorDepth.Depth32Bit, ImageSize = new Size(16, 16) };
         readonly SelectedNodesCollection _selected = new SelectedNodesCollection();
         internal void ClearSelection() { ChangeSelection(new List<UltraTreeNode>()); }
         Override _override = new Override();
@@ -556,6 +568,13 @@ namespace Infragistics.Win.UltraWinTree
             base.ImageList = _images;
             _images.Images.Add(BlankImage, new Bitmap(16, 16));
             ImageKey = SelectedImageKey = BlankImage;
+            foreach (ButtonState state in new[] { ButtonState.Flat, ButtonState.Flat | ButtonState.Checked })
+            {
+                Bitmap box = new Bitmap(16, 16);
+                using (Graphics g = Graphics.FromImage(box)) ControlPaint.DrawCheckBox(g, 2, 2, 13, 13, state);
+                _checkBoxes.Images.Add(box);
+            }
+            StateImageList = _checkBoxes;
             HideSelection = false;
         }
 
@@ -633,11 +652,12 @@ namespace Infragistics.Win.UltraWinTree
         public void BeginInit() { BeginUpdate(); }
         public void EndInit() { EndUpdate(); ApplyOverride(); }
 
+        // owner-drawn nodes keep their check box (the program ticks them and reads their check state)
+        internal static bool ShowsCheckBox(NodeStyle ns) { return ns == NodeStyle.CheckBox || ns == NodeStyle.CheckBoxTriState || ns == NodeStyle.OwnerDraw; }
+
         void ApplyFlags()
         {
-            NodeStyle ns = _override.NodeStyle;
-            // owner-drawn nodes keep their check box (the program ticks them and reads their check state)
-            bool check = ns == NodeStyle.CheckBox || ns == NodeStyle.CheckBoxTriState || ns == NodeStyle.OwnerDraw;
+            bool check = ShowsCheckBox(_override.NodeStyle);
             if (CheckBoxes != check) CheckBoxes = check;
             bool edit = _override.LabelEdit == DefaultableBoolean.True;
             if (base.LabelEdit != edit) base.LabelEdit = edit;
@@ -680,6 +700,8 @@ namespace Infragistics.Win.UltraWinTree
             }
             node.TN.ImageKey = key;
             node.TN.SelectedImageKey = key;
+            // the tree view's check boxes are all or none: a node asking for its own shows it as its state image
+            node.TN.StateImageIndex = node.AsksForCheckBox ? (node.TN.Checked ? 1 : 0) : -1;
             Appearance a = node.NodeAppearanceResolved;
             if (a != null)
             {
@@ -812,6 +834,7 @@ namespace Infragistics.Win.UltraWinTree
         {
             base.OnAfterCheck(e);
             UltraTreeNode node = e.Node.Tag as UltraTreeNode;
+            if (node != null) UpdateNode(node);
             if (node != null && AfterCheck != null) AfterCheck(this, new NodeEventArgs(node));
         }
 
@@ -874,6 +897,10 @@ namespace Infragistics.Win.UltraWinTree
                 TreeNode n = GetNodeAt(e.Location);
                 if (n != null && !_selected.Contains(n.Tag as UltraTreeNode)) SelectedNode = n;
             }
+            // a click on a node's own check box (its state image, left of its image) ticks or unticks it
+            TreeNode t = GetNodeAt(e.Location);
+            int imageLeft = t == null ? 0 : t.Bounds.Left - _images.ImageSize.Width - 3;
+            if (e.Button == MouseButtons.Left && !CheckBoxes && t != null && t.StateImageIndex >= 0 && e.X >= imageLeft - 19 && e.X < imageLeft) t.Checked = !t.Checked;
             base.OnMouseDown(e);
         }
 
@@ -898,7 +925,7 @@ namespace Infragistics.Win.UltraWinTree
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing) _images.Dispose();
+            if (disposing) { _images.Dispose(); _checkBoxes.Dispose(); }
             base.Dispose(disposing);
         }
     }
