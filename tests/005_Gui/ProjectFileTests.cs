@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -205,6 +206,19 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 for (int y = shop.Y - 2; y <= shop.Y + 2; y++)
                     drawn |= image.GetPixel(x, y).GetBrightness() < 0.8f;
             Assert.True(drawn, "no shop at " + shop);
+        }
+
+        // J29: the project explorer's Delete asks in a dialog whose text, resource tree, OK and
+        // Cancel lie apart within it.
+        [Fact]
+        public void DeleteInTheProjectExplorer_AsksInAWorkableDialog()
+        {
+            string[] keys = { _app.Project.Layers.Cast<Layer>().Single().Key };
+            List<string> problems = null;
+            ModalDialogs.Answer(() => _gm.GetType().GetMethod("mcDeleteResources", Any).Invoke(_gm, new object[] { keys }),
+                new Dictionary<string, Action<Form>> { { "frmPreDeleteResources", form => { problems = Workable.Problems(form); form.Close(); } } });
+
+            Assert.Equal("", string.Join("; ", problems));
         }
 
         // J68: choosing a window in the window list makes it the active one.
