@@ -68,15 +68,12 @@ namespace SymeLor.GeoMarketing.Backend
 				case ImportPositionMode.Transfer:
 				case ImportPositionMode.AssignedDataTransfer:
 				case ImportPositionMode.EnclosingAreaColumn:
-				case ImportPositionMode.MatchByDistribution:
-				case ImportPositionMode.MatchOverlaps:
 					_proportionateMatcher = new AreaProportionateMatcher(this);
 					return;
 				case ImportPositionMode.KeyPointObject:
 					_proportionateMatcher = new StreetProportionateMatcher(ToLayers(_firstMatchConfig.TransferLayers), this);
 					return;
 				case ImportPositionMode.KeyPointLocation:
-				case ImportPositionMode.MatchNextLocation:
 				case ImportPositionMode.PointToBestArea:
 					_reverseMatcher = new NearestLocationMatcher(this, _firstMatchConfig.MaxLocationDistance);
 					return;
@@ -144,10 +141,8 @@ namespace SymeLor.GeoMarketing.Backend
 				case ImportPositionMode.SourceGeometry:
 				case ImportPositionMode.WKT_InternalTable:
 				case ImportPositionMode.ContainingAreaObject:
-				case ImportPositionMode.GeoPointToStreet:
 					return new SourceGeometryMatcher(this);
 				case ImportPositionMode.ParentColumn:
-				case ImportPositionMode.MatchHierarchy:
 				case ImportPositionMode.Assignables:
 					return new HierarchyMatcher(this);
 				default:

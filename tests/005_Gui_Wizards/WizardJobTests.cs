@@ -267,7 +267,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         // J11: the data transfer wizard as FileTransferLayerData opens it moves the Region and Rate of
         // two large areas into the squares inside them, matched by ID (B and C in both layers) or by
         // the nearest location (every square). Rate is added up by default: each square takes its
-        // area's rate once.
+        // area's rate once. The last step's result names the way of matching with both layers.
         [Theory]
         [InlineData("rbMatch", ",South,North,", ",1.25,7.5,")]
         [InlineData("rbNextLoc", "South,South,North,North", "1.25,1.25,7.5,7.5")]
@@ -292,6 +292,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 foreach (int row in new[] { 2, 3 })                            // tick Region and Rate
                     click.Invoke(spread, new object[] { null, new DataGridViewCellMouseEventArgs(0, row, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });
                 Assert.Equal("TransferFinished", Next(wizard, true));                // no errors: the error step passes on
+                string result = Find(wizard, "tbResult").Text;                // the way of matching with both layers
+                Assert.True(result.Contains(source.Name) && result.Contains(target.Name), "result: " + result);
                 ((Button)Field(wizard, "next")).PerformClick();               // Finish writes the values and closes
             }
             finally

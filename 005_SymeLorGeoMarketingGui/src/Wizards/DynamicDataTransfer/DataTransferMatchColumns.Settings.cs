@@ -64,7 +64,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 
 			MatchColumnConfiguration match = MatchColumnSettings.CreateMatch(cbSource, cbTarget, _TransferHandler.Source.Schema, _TransferHandler.TargetLayer, rbCompareAsText.Checked, (int)nudCutDigits.Value);
 			match.MatchType = MatchType.Exact;
-			_TransferHandler.FirstPointConfiguration = MatchColumnSettings.WithMatch(_TransferHandler.FirstPointConfiguration, match);
+			// The way of matching stays the one the step before set (by key column).
+			MatchConfiguration config = _TransferHandler.FirstPointConfiguration;
+			config.MatchColumns = new MatchColumnConfiguration[] { match };
+			_TransferHandler.FirstPointConfiguration = config;
 		}
 	}
 }

@@ -37,7 +37,6 @@ namespace SymeLor.GeoMarketing.Shared
         IPGeocode,
         ConvexityCenter,
         PointToBestArea,
-        GeoPointToStreet,
         ContainingAreaObject,
         EnclosingAreaColumn,
         ParentColumn,
@@ -47,11 +46,14 @@ namespace SymeLor.GeoMarketing.Shared
         KeyPointObject,
         InitialPositionGeoid,
         InitialPositionName1Name2,
-        MatchByDistribution,
-        MatchEqualClmns,
-        MatchHierarchy,
-        MatchNextLocation,
-        MatchOverlaps,
-        MatchVersionExactCtxCols
+        MatchVersionExactCtxCols,
+        // The transfer wizard's ways of matching under the names its result text reads: each
+        // is the same value as the name its step sets.
+        GeoPointToStreet = KeyPointObject,
+        MatchByDistribution = EnclosingAreaColumn,
+        MatchEqualClmns = KeyPointColumn,
+        MatchHierarchy = ParentColumn,
+        MatchNextLocation = KeyPointLocation,
+        MatchOverlaps = ContainingAreaObject
     }
 }
