@@ -616,20 +616,7 @@ namespace SymeLor.GeoMarketing.Backend
             _rawUndoDataStore.Dispose();
             _cacheManager.Dispose();
 
-            // Finalization is suppressed because Dispose has already released the stores.
-            GC.SuppressFinalize(this);
             this._disposed = true;
-        }
-
-        /// <summary>
-        /// The finalizer releases the same resources as Dispose when Dispose was never called.
-        /// </summary>
-        ~Backend()
-        {
-            if (!this._disposed)
-            {
-                this.Dispose();
-            }
         }
 
         public event ProgressHandler ProgressStart
