@@ -1,6 +1,6 @@
 // Stand-in for the Infragistics WinForms library (namespace Infragistics.Win.UltraWinToolbars: the
 // toolbars manager with its ribbon, toolbars, menus and tools), written from the program's calls on
-// plain Windows Forms. The manager shows its ribbon tabs as menus (a tab's groups are sections of its
+// plain Windows Forms. The manager shows its ribbon tabs as menus (a tab's captioned groups are sub-menus of its
 // menu), each toolbar as a tool strip in the dock area of its side, popup menus as context menus, and
 // raises ToolClick with the clicked tool.
 using System;
@@ -1511,6 +1511,9 @@ namespace Infragistics.Win.UltraWinToolbars
         /// <summary>Builds the ribbon's menu strip and a tool strip per toolbar and puts them in the dock areas.</summary>
         internal void Rebuild()
         {
+            // a menu of the ribbon that is open is left as it is: its item, cleared under it, leaves Mono's menu with no
+            // owner strip, whose paint throws; the rebuild waits until it closes
+            if (_ribbonStrip != null && _ribbonStrip.Items.OfType<ToolStripDropDownItem>().Any(i => i.DropDown.Visible)) return;
             _dirty = false;
             EnsureDockArea();
             if (DockAreas.Count == 0) return;
@@ -1609,13 +1612,14 @@ namespace Infragistics.Win.UltraWinToolbars
                         OnBeforeRibbonTabSelected(e);
                     }
                     ClearItems(tabItem.DropDownItems);
+                    // a group with a caption is a sub-menu of the tab: all groups in one drop-down are taller than the screen
                     foreach (RibbonGroup g in theTab.Groups)
                     {
                         if (!g.Visible || g.Tools.Count == 0) continue;
-                        if (tabItem.DropDownItems.Count > 0) tabItem.DropDownItems.Add(new ToolStripSeparator());
-                        if (!string.IsNullOrEmpty(g.Caption))
-                            tabItem.DropDownItems.Add(new ToolStripLabel(g.Caption) { Font = new Font(s.Font, FontStyle.Bold), ForeColor = SystemColors.GrayText });
-                        AddToolItems(tabItem.DropDownItems, g.Tools, true);
+                        ToolStripItemCollection items = tabItem.DropDownItems;
+                        if (!string.IsNullOrEmpty(g.Caption)) items = ((ToolStripMenuItem)items[items.Add(new ToolStripMenuItem(g.Caption))]).DropDownItems;
+                        else if (items.Count > 0) items.Add(new ToolStripSeparator());
+                        AddToolItems(items, g.Tools, true);
                     }
                 };
                 s.Items.Add(tabItem);
@@ -1633,6 +1637,7 @@ namespace Infragistics.Win.UltraWinToolbars
                     s.Items.Add(item);
                 }
             }
+            foreach (ToolStripDropDownItem i in s.Items.OfType<ToolStripDropDownItem>()) i.DropDownClosed += delegate { if (_dirty) Invalidate(); };
             s.ResumeLayout();
         }
 
