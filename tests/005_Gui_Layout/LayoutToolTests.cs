@@ -202,22 +202,26 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             int shop = shops.AddGeoObject(new[] { new Point(8500000, 50000000) });
             Map map = GuiComponentAccessor.Instance.ActivatedMap;
             MapLayer mapLayer = map.WorkLayer = map.InsertSorted(shops);
-            // the ribbon tab that holds the tool opens, then the tool's popup; the row is clicked
+            // the ribbon tab that holds the tool opens, then its group, then the tool's popup; the row is clicked
             // and the popup closes; asked whether all objects take it, the user says yes
             MenuStrip ribbon = (MenuStrip)GuiComponentAccessor.Instance.MdiParent.Controls.Find("RibbonMenuStrip", true)[0];
             Func<string, ListBox> open = key =>
             {
-                // as before a user's click, the ribbon rebuild the program posted (new project, palette, layout window) runs
-                // first; run while the tab's menu is open, it orphans that menu, whose next paint throws and ends the program
+                // as before a user's click, the ribbon rebuild the program posted (new project, palette, layout window) runs first
                 Application.DoEvents();
                 foreach (ToolStripMenuItem tab in ribbon.Items.OfType<ToolStripMenuItem>())
                 {
                     tab.ShowDropDown();
-                    ToolStripDropDownItem tool = tab.DropDownItems.OfType<ToolStripDropDownItem>().FirstOrDefault(i => i.Tag != null && i.Tag.ToString() == key);
-                    if (tool != null)
+                    // the tab's groups are its sub-menus
+                    foreach (ToolStripMenuItem group in tab.DropDownItems.OfType<ToolStripMenuItem>())
                     {
-                        tool.ShowDropDown();
-                        return tool.DropDown.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<ListBox>()).Single();
+                        ToolStripDropDownItem tool = group.DropDownItems.OfType<ToolStripDropDownItem>().FirstOrDefault(i => i.Tag != null && i.Tag.ToString() == key);
+                        if (tool != null)
+                        {
+                            group.ShowDropDown();
+                            tool.ShowDropDown();
+                            return tool.DropDown.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<ListBox>()).Single();
+                        }
                     }
                     tab.HideDropDown();
                 }
