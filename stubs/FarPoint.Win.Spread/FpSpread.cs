@@ -208,6 +208,8 @@ namespace FarPoint.Win.Spread
         public override Type EditType => typeof(SpreadEditingControl);
         public override Type ValueType => typeof(object);
         public override Type FormattedValueType => typeof(string);
+        // The grid keeps its editing control after an edit ends or is cancelled; it is hidden until the next edit shows it.
+        public override void DetachEditingControl() { if (DataGridView?.EditingControl != null) DataGridView.EditingControl.Visible = false; }
     }
 
     /// <summary>The GeneralEditor as the grid's editing control.</summary>
