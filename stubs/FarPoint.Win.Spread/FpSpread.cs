@@ -208,8 +208,17 @@ namespace FarPoint.Win.Spread
         public override Type EditType => typeof(SpreadEditingControl);
         public override Type ValueType => typeof(object);
         public override Type FormattedValueType => typeof(string);
-        // The grid keeps its editing control after an edit ends or is cancelled; it is hidden until the next edit shows it.
-        public override void DetachEditingControl() { if (DataGridView?.EditingControl != null) DataGridView.EditingControl.Visible = false; }
+        // The grid keeps its editing control after an edit ends or is cancelled; it is hidden until the next edit shows it,
+        // and the focus it had goes back to the grid. Both end the edit mode (a cancel raises no CellEndEdit).
+        public override void DetachEditingControl()
+        {
+            var box = DataGridView?.EditingControl;
+            if (box == null) return;
+            bool focused = box.Focused;
+            box.Visible = false;
+            if (focused) DataGridView.Focus();
+            (DataGridView as FpSpread)?.EndEditMode();
+        }
     }
 
     /// <summary>The GeneralEditor as the grid's editing control.</summary>
@@ -289,7 +298,7 @@ namespace FarPoint.Win.Spread
             base.CellValuePushed += Handle_CellValuePushed;
             base.CellPainting += Handle_CellPainting;
             base.CellBeginEdit += Handle_CellBeginEdit;
-            base.CellEndEdit += (s, e) => { _EditingControlWired = null; EditModeOff?.Invoke(this, EventArgs.Empty); };
+            base.CellEndEdit += (s, e) => _EditingControlWired = null;
             base.EditingControlShowing += Handle_EditingControlShowing;
             base.CellMouseClick += Handle_CellMouseClick;
             base.CellMouseDoubleClick += Handle_CellMouseDoubleClick;
@@ -946,6 +955,8 @@ namespace FarPoint.Win.Spread
         }
 
         public new Control EditingControl => _DropEditor ?? base.EditingControl;
+
+        internal void EndEditMode() => EditModeOff?.Invoke(this, EventArgs.Empty);
 
         private void Handle_EditorTextChanged(object sender, EventArgs e)
         {
