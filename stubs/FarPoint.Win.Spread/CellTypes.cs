@@ -152,7 +152,9 @@ namespace FarPoint.Win.Spread.CellType
                 try { d = Convert.ToDouble(value, CultureInfo.CurrentCulture); }
                 catch (Exception) { return value.ToString(); }
             }
-            return d.ToString((ShowSeparator ? "N" : "F") + Math.Max(0, DecimalPlaces), CultureInfo.CurrentCulture);
+            // -1 decimal places shows the value with as many decimals as it has.
+            if (DecimalPlaces < 0) return d.ToString(CultureInfo.CurrentCulture);
+            return d.ToString((ShowSeparator ? "N" : "F") + DecimalPlaces, CultureInfo.CurrentCulture);
         }
 
         internal override string EditFormat(object value)
