@@ -248,7 +248,6 @@ namespace SymeLor.GeoMarketing.Gui
 			this.numericUpDown1.Name = "numericUpDown1";
 			this.numericUpDown1.Size = new System.Drawing.Size(90, 20);
 			this.numericUpDown1.TabIndex = 0;
-			this.numericUpDown1.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
 			// 
 			// lbUnit
 			// 

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -58,6 +59,13 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Application.DoEvents();
                 // the auto-sized label measures its text a few pixels narrower than TextRenderer does
                 Assert.Empty(Workable.Problems(window).Where(p => p.Contains(" outside ")));
+                // its largest value, with its decimals, lies before the spin buttons
+                NumericUpDown box = window.Controls.OfType<NumericUpDown>().Single();
+                box.Value = box.Maximum;
+                TextBox text = box.Controls.OfType<TextBox>().Single();
+                Control spin = box.Controls.Cast<Control>().Single(c => c != text);
+                Point last = text.GetPositionFromCharIndex(text.TextLength - 1);
+                Assert.True(last.X + TextRenderer.MeasureText("0", text.Font).Width <= spin.Left + 2, text.Text + " ends at " + last.X + ", spin buttons at " + spin.Left);
             }
         }
     }
