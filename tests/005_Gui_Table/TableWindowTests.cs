@@ -134,6 +134,11 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 On("frmSetFormula", f =>
                 {
                     ListView bricks = (ListView)Field(f, "listView1");
+                    // each function's name and description show whole, side by side within the list
+                    Assert.True(bricks.Columns[0].Width + bricks.Columns[1].Width <= bricks.ClientSize.Width - SystemInformation.VerticalScrollBarWidth);
+                    foreach (ListViewItem i in bricks.Items)
+                        for (int c = 0; c < 2; c++)
+                            Assert.True(TextRenderer.MeasureText(i.SubItems[c].Text, bricks.Font).Width + 8 <= bricks.Columns[c].Width, i.SubItems[c].Text + " cut in " + bricks.Columns[c].Width + " px");
                     bricks.Items.Cast<ListViewItem>().Single(i => i.GetType().GetField("Type").GetValue(i).ToString() == "OP_TIMES").Selected = true;
                     ComboBox cb1 = (ComboBox)Field(f, "cb1"), cb2 = (ComboBox)Field(f, "cb2");
                     cb1.SelectedItem = cb1.Items.Cast<object>().Single(o => o.ToString() == "Sales");
