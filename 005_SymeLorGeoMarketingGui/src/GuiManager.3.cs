@@ -544,6 +544,7 @@ namespace SymeLor.GeoMarketing.Gui
             dlg.Initialize(RegioApplication.Settings.GetReportSettings());
             if (dlg.ShowDialog(Parent) == DialogResult.OK)
                 RegioApplication.Settings.SetReportSettings(dlg.GetSettings());
+            dlg.Dispose();
         }
 
         public System.Windows.Forms.DialogResult ShowManageColorCombinationsDialog(out object selectedEntry)

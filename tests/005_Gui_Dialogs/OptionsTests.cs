@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinToolbars;
@@ -135,6 +136,17 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 _app.Settings.AutoSaveMinutes = minutes;
                 _app.Settings.SetReportSettings(report);
             }
+        }
+
+        // J66: the report settings dialog is disposed once closed, not left to the finalizer, which under Mono
+        // frees its controls' buffers on the finalizer thread after X11 is gone at the program's exit
+        [Fact]
+        public void ReportSettingsDialog_IsDisposedOnceClosed()
+        {
+            Form shown = null;
+            Assert.Equal(1, ModalDialogs.Answer(() => GuiComponentAccessor.Instance.ShowReportConfigDialog(GuiComponentAccessor.Instance.MdiParent),
+                new Dictionary<string, Action<Form>> { { "frmReportConfig", f => { shown = f; f.Close(); } } }));
+            Assert.True(shown.IsDisposed);
         }
 
         // opens the tool's page, shows each of its categories in a window of the page's size, types
