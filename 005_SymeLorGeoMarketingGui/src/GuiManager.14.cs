@@ -727,8 +727,7 @@ namespace SymeLor.GeoMarketing.Gui {
 			if(layoutControl == null || layoutControl.ActivePage == null)
 				return;
 
-			// A contents list needs no reference map and is created with the default format. No
-			// tab path is set for it.
+			// A contents list needs no reference map and is created with the default format.
 			SymeLor.GeoMarketing.Api.TOCElement element = layoutControl.ActivePage.AddTOC(rectangle, TOCFormat.CreateDefault());
 			if(element != null) {
 				layoutControl.SelectAllElements(false);
@@ -737,6 +736,7 @@ namespace SymeLor.GeoMarketing.Gui {
 				// the presenationscontrol, otherwise, the wrond TabPath is set some when within the method (the ObjectGP is activated).
 				SetDockableComponentVisible(DockableComponent.TAM_Presentations, true);
 				ActivateDockableComponent(DockableComponent.TAM_Presentations);
+				_mainForm.PresentationsControl.SetActivePath(Gui.Presentations.TabPath.LayoutTocSettings);
 			}
 		}
 

@@ -102,6 +102,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.DoesNotContain(fill.Controls.Cast<Control>(), c => c != tabs && c.Visible && c.Bounds.IntersectsWith(tabs.Bounds));
         }
 
+        // J31: a table of contents inserted in the layout (and so selected) shows its own settings
+        // in the pane, and the pane's apply writes them to it.
+        [Fact]
+        public void InsertedToc_ShowsItsSettings_AndApplyWritesThemToIt()
+        {
+            _started.NewProject();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            Call(gm, "AddNewToc", new SymeLor.GeoMarketing.Shared.RECTANGLE(1000, 8000, 9000, 3000));
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            TOCElement element = (TOCElement)lc.ActivePage.SearchElement(Assert.Single(lc.SelectedObjectKeys));
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            object pane = main.GetType().GetProperty("PresentationsControl", Any).GetValue(main);
+
+            Control control = (Control)pane.GetType().GetProperty("PresentationControl").GetValue(pane);
+            Assert.Equal("TocControl", control?.GetType().Name);
+            bool numbered = element.TocFormat.AutoNumerate;
+            ((CheckBox)control.Controls["ckbAutoNumerate"]).Checked = !numbered;
+            Call(pane, "ApplyPresentation");
+            Assert.Equal(!numbered, element.TocFormat.AutoNumerate);
+        }
+
         // J19: the Shading gallery's dot density tool, behind its check, opens the dot density
         // dialog for the work layer of areas, and its apply makes it the layer's presentation; on
         // the work layer of points, which the Api offers no dot density, it opens nothing.

@@ -44,6 +44,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         ChartType, 
         ChartLabel, 
         Legend, 
+        LayoutTocSettings, 
         // Other versions' names of these values, which the first commit's lines use:
         First = Data
     } 

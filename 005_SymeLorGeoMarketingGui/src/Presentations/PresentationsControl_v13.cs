@@ -135,6 +135,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 case TabPath.LayoutLegendSettings:
                 case TabPath.LayoutMapScaleSettings:
                 case TabPath.LayoutNorthArrowSettings:
+                case TabPath.LayoutTocSettings:
                 case TabPath.LayoutChart:
                 case TabPath.ChartData:
                     showSelectedLayoutElement(path);
@@ -247,6 +248,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 NorthArrowControl control = new NorthArrowControl();
                 control.Init((NorthArrowElement)element);
                 showControl(control, GuiManager.StringTable.Get("TT_PresentationTab_LayoutNorthArrow"));
+            }
+            else if (path == TabPath.LayoutTocSettings && element is TOCElement)
+            {
+                TocControl control = new TocControl();
+                control.Init((TOCElement)element);
+                // its settings are those of the format tabs it holds
+                control.AttachFormatControl(new IndividualFormatControl_v13());
+                showControl(control, GuiManager.StringTable.Get("TOCElement"));
             }
         }
 
