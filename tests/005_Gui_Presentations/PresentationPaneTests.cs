@@ -123,6 +123,28 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(!numbered, element.TocFormat.AutoNumerate);
         }
 
+        // J32, J28: the shipped palette, loaded as the palette load tool does, offers gradients and
+        // patterns in the format pane's fill; a click on the first one makes it the fill's brush.
+        [Fact]
+        public void FormatPaneFill_OffersTheShippedGradientsAndPatterns()
+        {
+            _started.NewProject();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            Assert.True(PaletteManager.GetManager().LoadPalette(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "palettes", "palette.pal")));
+            Call(gm, "ReinitPalette");
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Control pane = (Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main);
+            Control fill = pane.Controls.Find("fillControl1", true).First();
+
+            foreach (var palette in new[] { Tuple.Create("gradientControl1", RegioBrushType.Gradient), Tuple.Create("patternControl1", RegioBrushType.Pattern) })
+            {
+                Control entries = (Control)fill.GetType().GetField(palette.Item1, Any).GetValue(fill);
+                Assert.NotEmpty((IList)entries.GetType().GetProperty("Palette", Any).GetValue(entries));
+                Call(entries.GetType().BaseType.GetField("pnlEntries", Any).GetValue(entries), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                Assert.Equal(palette.Item2, ((RgBrush)fill.GetType().GetProperty("SelectedBrush").GetValue(fill)).Type);
+            }
+        }
+
         // J19: the Shading gallery's dot density tool, behind its check, opens the dot density
         // dialog for the work layer of areas, and its apply makes it the layer's presentation; on
         // the work layer of points, which the Api offers no dot density, it opens nothing.
