@@ -54,6 +54,8 @@ namespace SymeLor.GeoMarketing.Gui
 			_mainForm.SolidColorControl.ColorSelected += new EventHandler(Handle_SolidColorControl_ColorSelected);
 			_mainForm.TextColorControl.ColorSelected += new EventHandler(Handle_TextColorControl_ColorSelected);
 			_mainForm.PenColorControl.ColorSelected += new EventHandler(Handle_PenColorControl_ColorSelected);
+			// So does a pick in the fill of the presentations pane's format tab.
+			_mainForm.PresentationsControl.IndividualFormatControl.PropertySet += new EventHandler(Handle_IndividualFormatControl_PropertySet);
 
 			// The cancel button of the status bar stops the running progress.
 			_StatusBar.Cancel += new EventHandler(Handle_StatusBar_Cancel);
@@ -311,6 +313,11 @@ namespace SymeLor.GeoMarketing.Gui
 		private void Handle_SolidColorControl_ColorSelected(object sender, EventArgs e)
 		{
 			ApplySolidColor(_mainForm.SolidColorControl.SelectedColor);
+		}
+
+		private void Handle_IndividualFormatControl_PropertySet(object sender, EventArgs e)
+		{
+			ApplyBrush(_mainForm.PresentationsControl.IndividualFormatControl.SelectedBrush);
 		}
 
 		private void Handle_TextColorControl_ColorSelected(object sender, EventArgs e)

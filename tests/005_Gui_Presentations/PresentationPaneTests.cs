@@ -145,6 +145,34 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J32: a rectangle selected in the layout takes the gradient, then the pattern, picked in
+        // the fill of the format pane the Fill tool opens.
+        [Fact]
+        public void FormatPaneFill_APickFillsTheSelectedRectangle()
+        {
+            _started.NewProject();
+            Assert.True(PaletteManager.GetManager().LoadPalette(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "palettes", "palette.pal")));
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            Call(gm, "ReinitPalette");
+            Shading("ViewLayout");
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            RectangleElement box = lc.ActivePage.AddRectangle(new SymeLor.GeoMarketing.Shared.RECTANGLE(12000, 10000, 16000, 6000));
+            lc.ActiveMap = null;
+            lc.SelectAllElements(false);
+            lc.SelectElement(box.Key, true);
+            Shading("FormatFill");
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Control fill = ((Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main)).Controls.Find("fillControl1", true).First();
+
+            foreach (var palette in new[] { Tuple.Create("gradientControl1", RegioBrushType.Gradient), Tuple.Create("patternControl1", RegioBrushType.Pattern) })
+            {
+                Control entries = (Control)fill.GetType().GetField(palette.Item1, Any).GetValue(fill);
+                Call(entries.GetType().BaseType.GetField("pnlEntries", Any).GetValue(entries), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                Assert.Equal(palette.Item2, box.Brush.Type);
+                Assert.True(((RgBrush)fill.GetType().GetProperty("SelectedBrush").GetValue(fill)).MembersEqual(box.Brush));
+            }
+        }
+
         // J19: the Shading gallery's dot density tool, behind its check, opens the dot density
         // dialog for the work layer of areas, and its apply makes it the layer's presentation; on
         // the work layer of points, which the Api offers no dot density, it opens nothing.

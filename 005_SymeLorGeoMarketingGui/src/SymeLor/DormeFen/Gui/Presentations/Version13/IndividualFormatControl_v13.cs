@@ -133,6 +133,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       this.fillControl1.Location = new System.Drawing.Point(-2, 0);
       this.fillControl1.Name = "fillControl1";
       this.fillControl1.Size = new System.Drawing.Size(204, 196);
+      this.fillControl1.BrushChanged += new EventHandler(handle_fillControl1_BrushChanged);
       this.utpFill.Controls.Add(fillControl1);
 
       
@@ -1012,10 +1013,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     }
 
     /// <summary>
-    /// Any exception thrown by a PropertySet subscriber is passed to
-    /// GuiTools.HandleUnexpectedException instead of escaping the click handler.
+    /// A pick in the fill tab sets the property: PropertySet is raised. Any exception thrown by a
+    /// PropertySet subscriber is passed to GuiTools.HandleUnexpectedException instead of escaping
+    /// the handler.
     /// </summary>
-    private void ultraButton2_Click(object sender, EventArgs e)
+    private void handle_fillControl1_BrushChanged(object sender, EventArgs e)
     {
       try
       {
