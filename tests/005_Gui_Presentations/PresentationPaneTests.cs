@@ -102,6 +102,77 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.DoesNotContain(fill.Controls.Cast<Control>(), c => c != tabs && c.Visible && c.Bounds.IntersectsWith(tabs.Bounds));
         }
 
+        // J31: a table of contents inserted in the layout (and so selected) shows its own settings
+        // in the pane, and the pane's apply writes them to it.
+        [Fact]
+        public void InsertedToc_ShowsItsSettings_AndApplyWritesThemToIt()
+        {
+            _started.NewProject();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            Call(gm, "AddNewToc", new SymeLor.GeoMarketing.Shared.RECTANGLE(1000, 8000, 9000, 3000));
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            TOCElement element = (TOCElement)lc.ActivePage.SearchElement(Assert.Single(lc.SelectedObjectKeys));
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            object pane = main.GetType().GetProperty("PresentationsControl", Any).GetValue(main);
+
+            Control control = (Control)pane.GetType().GetProperty("PresentationControl").GetValue(pane);
+            Assert.Equal("TocControl", control?.GetType().Name);
+            bool numbered = element.TocFormat.AutoNumerate;
+            ((CheckBox)control.Controls["ckbAutoNumerate"]).Checked = !numbered;
+            Call(pane, "ApplyPresentation");
+            Assert.Equal(!numbered, element.TocFormat.AutoNumerate);
+        }
+
+        // J32, J28: the shipped palette, loaded as the palette load tool does, offers gradients and
+        // patterns in the format pane's fill; a click on the first one makes it the fill's brush.
+        [Fact]
+        public void FormatPaneFill_OffersTheShippedGradientsAndPatterns()
+        {
+            _started.NewProject();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            Assert.True(PaletteManager.GetManager().LoadPalette(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "palettes", "palette.pal")));
+            Call(gm, "ReinitPalette");
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Control pane = (Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main);
+            Control fill = pane.Controls.Find("fillControl1", true).First();
+
+            foreach (var palette in new[] { Tuple.Create("gradientControl1", RegioBrushType.Gradient), Tuple.Create("patternControl1", RegioBrushType.Pattern) })
+            {
+                Control entries = (Control)fill.GetType().GetField(palette.Item1, Any).GetValue(fill);
+                Assert.NotEmpty((IList)entries.GetType().GetProperty("Palette", Any).GetValue(entries));
+                Call(entries.GetType().BaseType.GetField("pnlEntries", Any).GetValue(entries), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                Assert.Equal(palette.Item2, ((RgBrush)fill.GetType().GetProperty("SelectedBrush").GetValue(fill)).Type);
+            }
+        }
+
+        // J32: a rectangle selected in the layout takes the gradient, then the pattern, picked in
+        // the fill of the format pane the Fill tool opens.
+        [Fact]
+        public void FormatPaneFill_APickFillsTheSelectedRectangle()
+        {
+            _started.NewProject();
+            Assert.True(PaletteManager.GetManager().LoadPalette(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "palettes", "palette.pal")));
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            Call(gm, "ReinitPalette");
+            Shading("ViewLayout");
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            RectangleElement box = lc.ActivePage.AddRectangle(new SymeLor.GeoMarketing.Shared.RECTANGLE(12000, 10000, 16000, 6000));
+            lc.ActiveMap = null;
+            lc.SelectAllElements(false);
+            lc.SelectElement(box.Key, true);
+            Shading("FormatFill");
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Control fill = ((Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main)).Controls.Find("fillControl1", true).First();
+
+            foreach (var palette in new[] { Tuple.Create("gradientControl1", RegioBrushType.Gradient), Tuple.Create("patternControl1", RegioBrushType.Pattern) })
+            {
+                Control entries = (Control)fill.GetType().GetField(palette.Item1, Any).GetValue(fill);
+                Call(entries.GetType().BaseType.GetField("pnlEntries", Any).GetValue(entries), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                Assert.Equal(palette.Item2, box.Brush.Type);
+                Assert.True(((RgBrush)fill.GetType().GetProperty("SelectedBrush").GetValue(fill)).MembersEqual(box.Brush));
+            }
+        }
+
         // J19: the Shading gallery's dot density tool, behind its check, opens the dot density
         // dialog for the work layer of areas, and its apply makes it the layer's presentation; on
         // the work layer of points, which the Api offers no dot density, it opens nothing.
