@@ -208,6 +208,12 @@ namespace FarPoint.Win.Spread
         public override Type EditType => typeof(SpreadEditingControl);
         public override Type ValueType => typeof(object);
         public override Type FormattedValueType => typeof(string);
+        // A character typed on the selected cell starts an edit with it, as in a text box cell.
+        public override bool KeyEntersEditMode(KeyEventArgs e)
+        {
+            return !e.Alt && !e.Control && (e.KeyCode == Keys.Space || e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.Z
+                || e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.Divide || e.KeyCode >= Keys.OemSemicolon && e.KeyCode <= Keys.Oem102);
+        }
         // The grid keeps its editing control after an edit ends or is cancelled; it is hidden until the next edit shows it,
         // and the focus it had goes back to the grid. Both end the edit mode (a cancel raises no CellEndEdit).
         public override void DetachEditingControl()
@@ -1111,13 +1117,15 @@ namespace FarPoint.Win.Spread
             _Tip.SetToolTip(this, text ?? "");
         }
 
+        // A key mapped to no action is no command and the grid takes no action of its own on it; it goes on to the
+        // program's key handlers.
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
             foreach (var map in _InputMaps.Values)
             {
                 SpreadActions action;
                 if (!map.Map.TryGetValue(keyData, out action)) continue;
-                if (action == SpreadActions.None && !IsCurrentCellInEditMode) return true;
+                if (action == SpreadActions.None && !IsCurrentCellInEditMode) return false;
                 if (action == SpreadActions.StartEditing && !IsCurrentCellInEditMode) { BeginEdit(true); return true; }
             }
             if (AutoClipboard && keyData == (Keys.Control | Keys.C) && !IsCurrentCellInEditMode && ActiveSheet != null)
@@ -1126,6 +1134,14 @@ namespace FarPoint.Win.Spread
                 return true;
             }
             return base.ProcessCmdKey(ref msg, keyData);
+        }
+
+        protected override bool ProcessDataGridViewKey(KeyEventArgs e)
+        {
+            SpreadActions action;
+            foreach (var map in _InputMaps.Values)
+                if (map.Map.TryGetValue(e.KeyData, out action) && action == SpreadActions.None && !IsCurrentCellInEditMode) return false;
+            return base.ProcessDataGridViewKey(e);
         }
 
         protected override void OnMouseWheel(MouseEventArgs e)
