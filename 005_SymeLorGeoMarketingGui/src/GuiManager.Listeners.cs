@@ -54,7 +54,7 @@ namespace SymeLor.GeoMarketing.Gui
 			_mainForm.SolidColorControl.ColorSelected += new EventHandler(Handle_SolidColorControl_ColorSelected);
 			_mainForm.TextColorControl.ColorSelected += new EventHandler(Handle_TextColorControl_ColorSelected);
 			_mainForm.PenColorControl.ColorSelected += new EventHandler(Handle_PenColorControl_ColorSelected);
-			// So does a pick in the fill of the presentations pane's format tab.
+			// So does a pick in a tab of the presentations pane's format tab.
 			_mainForm.PresentationsControl.IndividualFormatControl.PropertySet += new EventHandler(Handle_IndividualFormatControl_PropertySet);
 
 			// The cancel button of the status bar stops the running progress.
@@ -317,7 +317,15 @@ namespace SymeLor.GeoMarketing.Gui
 
 		private void Handle_IndividualFormatControl_PropertySet(object sender, EventArgs e)
 		{
-			ApplyBrush(_mainForm.PresentationsControl.IndividualFormatControl.SelectedBrush);
+			Presentations.Version13.IndividualFormatControl_v13 format = _mainForm.PresentationsControl.IndividualFormatControl;
+			switch (format.SelectedType)
+			{
+				case Presentations.Version13.IndividualFormatControl_v13.FILL: ApplyBrush(format.SelectedBrush); break;
+				case Presentations.Version13.IndividualFormatControl_v13.PEN: ApplyPen(format.SelectedPen); break;
+				case Presentations.Version13.IndividualFormatControl_v13.SYMBOL: ApplySymbol(format.SelectedSymbol); break;
+				case Presentations.Version13.IndividualFormatControl_v13.FONT: ApplyFont(format.SelectedFont); break;
+				case Presentations.Version13.IndividualFormatControl_v13.SHADOW: ApplyShadow(format.SelectedShadow); break;
+			}
 		}
 
 		private void Handle_TextColorControl_ColorSelected(object sender, EventArgs e)

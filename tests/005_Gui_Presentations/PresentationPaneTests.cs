@@ -173,6 +173,53 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J32: a rectangle selected in the layout takes the pen picked in the pen tab of the
+        // format pane the Line tool opens.
+        [Fact]
+        public void FormatPanePen_APickDrawsTheSelectedRectangle()
+        {
+            _started.NewProject();
+            Shading("ViewLayout");
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            RectangleElement box = lc.ActivePage.AddRectangle(new SymeLor.GeoMarketing.Shared.RECTANGLE(12000, 10000, 16000, 6000));
+            lc.ActiveMap = null;
+            lc.SelectAllElements(false);
+            lc.SelectElement(box.Key, true);
+            RgPen before = box.Pen;
+            Shading("FormatLine");
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Control pen = ((Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main)).Controls.Find("penControl1", true).First();
+
+            Call(pen.GetType().BaseType.GetField("pnlEntries", Any).GetValue(pen), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+            Assert.False(before.MembersEqual(box.Pen));
+            Assert.True(((RgPen)pen.GetType().GetProperty("SelectedPen").GetValue(pen)).MembersEqual(box.Pen));
+        }
+
+        // J32: loading the fill of the selected rectangle into the format pane applies nothing,
+        // though it moves the pane's transparency slider.
+        [Fact]
+        public void FormatPane_LoadingTheSelectionAppliesNothing()
+        {
+            _started.NewProject();
+            Shading("ViewLayout");
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            lc.ActiveMap = null;
+            RectangleElement[] boxes = new RectangleElement[2];
+            for (int i = 0; i < 2; i++)
+            {
+                boxes[i] = lc.ActivePage.AddRectangle(new SymeLor.GeoMarketing.Shared.RECTANGLE(2000 + 8000 * i, 10000, 8000 + 8000 * i, 6000));
+                RgBrush brush = new RgBrush();
+                brush.ForeColor = i == 0 ? Color.FromArgb(100, Color.Red) : Color.Green;
+                boxes[i].Brush = brush;
+                lc.SelectAllElements(false);
+                lc.SelectElement(boxes[i].Key, true);
+                Call(gm, "CurrentStateChanged");
+            }
+            Assert.Equal(Color.FromArgb(100, Color.Red).ToArgb(), boxes[0].Brush.ForeColor.ToArgb());
+            Assert.Equal(Color.Green.ToArgb(), boxes[1].Brush.ForeColor.ToArgb());
+        }
+
         // J19: the Shading gallery's dot density tool, behind its check, opens the dot density
         // dialog for the work layer of areas, and its apply makes it the layer's presentation; on
         // the work layer of points, which the Api offers no dot density, it opens nothing.

@@ -1951,8 +1951,10 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 			{
 				// Rewrites the size text each time visibility changes, including on hide.
 				// Free-text sizes therefore show the current value after the control is shown
-				// again.
+				// again. That is no change of the size: the size box's handler is held off.
+				_initializing = true;
 				cbFontSize.Text = System.Math.Round(_SelectedFont.Size, 2).ToString(NumberFormatInfo.CurrentInfo);
+				_initializing = false;
 			}
 			catch (System.Exception ex)
 			{

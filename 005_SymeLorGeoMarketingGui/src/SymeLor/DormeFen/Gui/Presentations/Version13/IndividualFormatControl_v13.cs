@@ -91,6 +91,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     /// The settings control whose tab is merged into the format tabs, or null.
     /// </summary>
     private OtherSettingsControl _attachedSettingsControl;
+    /// <summary>
+    /// True while a format is loaded into the tabs; a change the tabs raise then is no pick.
+    /// </summary>
+    private bool _loading;
 
     #endregion
     #region Konstruktoren
@@ -133,8 +137,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       this.fillControl1.Location = new System.Drawing.Point(-2, 0);
       this.fillControl1.Name = "fillControl1";
       this.fillControl1.Size = new System.Drawing.Size(204, 196);
-      this.fillControl1.BrushChanged += new EventHandler(handle_fillControl1_BrushChanged);
+      this.fillControl1.BrushChanged += new EventHandler(handle_format_Changed);
       this.utpFill.Controls.Add(fillControl1);
+      this.penControl1.PenSelected += new EventHandler(handle_format_Changed);
+      this.symbolControl1.SymbolSelected += new EventHandler(handle_format_Changed);
+      this.fontControl1.SelectedFontChanged += new EventHandler(handle_format_Changed);
+      this.shadowControl1.ShadowChanged += new EventHandler(handle_format_Changed);
 
       
       // Palette scaling is switched on after InitializeComponent, which sets
@@ -461,7 +469,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       }
       set
       {
+        // Loading a brush can move the transparency slider, which raises BrushChanged.
+        _loading = true;
         fillControl1.SelectedBrush = value;
+        _loading = false;
       }
     }
     [System.ComponentModel.DesignerSerializationVisibility(System.ComponentModel.DesignerSerializationVisibility.Hidden), System.ComponentModel.Browsable(false)]
@@ -804,7 +815,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     /// </summary>
     public  void Init()
     {
-
+      _loading = true;
 
       fillControl1.init();
         fillControl1.Init(new Api.RgBrush());
@@ -812,6 +823,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       penControl1.init();
       symbolControl1.init();
       fontControl1.Init();
+      _loading = false;
     }
 
     /// <summary>
@@ -1013,15 +1025,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     }
 
     /// <summary>
-    /// A pick in the fill tab sets the property: PropertySet is raised. Any exception thrown by a
-    /// PropertySet subscriber is passed to GuiTools.HandleUnexpectedException instead of escaping
-    /// the handler.
+    /// A pick in the fill, pen, symbol, font or shadow tab sets the property: PropertySet is
+    /// raised, and SelectedType tells which. Any exception thrown by a PropertySet subscriber is
+    /// passed to GuiTools.HandleUnexpectedException instead of escaping the handler.
     /// </summary>
-    private void handle_fillControl1_BrushChanged(object sender, EventArgs e)
+    private void handle_format_Changed(object sender, EventArgs e)
     {
       try
       {
-        if (PropertySetEvent != null)
+        if (PropertySetEvent != null && !_loading)
         {
           PropertySetEvent(this, new EventArgs());
         }
