@@ -145,6 +145,18 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // A rectangle added to the page of the layout view, the only element selected, with no map active.
+        private RectangleElement SelectedRectangle()
+        {
+            Shading("ViewLayout");
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            RectangleElement box = lc.ActivePage.AddRectangle(new SymeLor.GeoMarketing.Shared.RECTANGLE(12000, 10000, 16000, 6000));
+            lc.ActiveMap = null;
+            lc.SelectAllElements(false);
+            lc.SelectElement(box.Key, true);
+            return box;
+        }
+
         // J32: a rectangle selected in the layout takes the gradient, then the pattern, picked in
         // the fill of the format pane the Fill tool opens.
         [Fact]
@@ -154,12 +166,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(PaletteManager.GetManager().LoadPalette(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "palettes", "palette.pal")));
             object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
             Call(gm, "ReinitPalette");
-            Shading("ViewLayout");
-            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
-            RectangleElement box = lc.ActivePage.AddRectangle(new SymeLor.GeoMarketing.Shared.RECTANGLE(12000, 10000, 16000, 6000));
-            lc.ActiveMap = null;
-            lc.SelectAllElements(false);
-            lc.SelectElement(box.Key, true);
+            RectangleElement box = SelectedRectangle();
             Shading("FormatFill");
             Form main = GuiComponentAccessor.Instance.MdiParent;
             Control fill = ((Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main)).Controls.Find("fillControl1", true).First();
@@ -179,12 +186,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         public void FormatPanePen_APickDrawsTheSelectedRectangle()
         {
             _started.NewProject();
-            Shading("ViewLayout");
-            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
-            RectangleElement box = lc.ActivePage.AddRectangle(new SymeLor.GeoMarketing.Shared.RECTANGLE(12000, 10000, 16000, 6000));
-            lc.ActiveMap = null;
-            lc.SelectAllElements(false);
-            lc.SelectElement(box.Key, true);
+            RectangleElement box = SelectedRectangle();
             RgPen before = box.Pen;
             Shading("FormatLine");
             Form main = GuiComponentAccessor.Instance.MdiParent;
