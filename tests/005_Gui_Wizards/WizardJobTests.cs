@@ -239,6 +239,40 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("1.5,2.5,9.5", string.Join(",", new[] { 0, 1, 2 }.Select(i => Convert.ToString(shops.GetValue(i, rating.Index), System.Globalization.CultureInfo.InvariantCulture))));
         }
 
+        // Shops keyed AA, BB and CC, and a file of values for AA, BB and ZZ, a key not in the layer.
+        Layer KeyedShops(string name, out string csv)
+        {
+            Layer shops = Shops(name);
+            shops.BeginSetValues(new[] { shops.IdColumn });
+            for (int i = 0; i < 3; i++)
+                shops.SetValue(i, shops.IdColumn.Index, new[] { "AA", "BB", "CC" }[i]);
+            shops.EndSetValues();
+            csv = Path.Combine(_started.Dir, name + ".csv");
+            File.WriteAllLines(csv, new[] { "Id;Value", "AA;100", "BB;200", "ZZ;999" });
+            return shops;
+        }
+
+        // J8 by a text key with the file chosen as soon as the wizard opens: the column step shows.
+        // The position step, made with the wizard but not shown here, wrote its settings (an empty
+        // end point match among them) once its quality bars' timer ran, and the import threw.
+        [Fact]
+        public void ImportWizard_ByKey_ShowsTheColumnStepWhenTheFileIsChosenAtOnce()
+        {
+            string csv;
+            Layer shops = KeyedShops("Quick", out csv);
+            using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
+            {
+                wizard.Show(_started.App.Gui.MdiParent);
+                ((RadioButton)Find(wizard, "rbFile")).Checked = true;
+                Find(wizard, "tbFileName").Text = csv;
+                Assert.Equal("ImportAction", Next(wizard));
+                ((RadioButton)Find(wizard, "rbImport")).Checked = true;
+                ((ComboBox)Find(wizard, "cbImportLayer")).SelectedItem = shops;
+                Assert.Equal("MatchColumn", Next(wizard));
+                Assert.Equal("GetDataColumns", Next(wizard));
+            }
+        }
+
         static Point[] Square(double lon, double lat, double half)
         {
             Func<double, int> m = v => (int)Math.Round(v * 1000000);

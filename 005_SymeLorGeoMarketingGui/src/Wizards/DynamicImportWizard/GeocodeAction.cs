@@ -122,18 +122,18 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 			// The designer starts this checked, so setting it false fires
 			// ckbAdvanced_CheckedChanged and hides the quality trackbars and their labels.
 			ckbAdvanced.Checked = false;
+			// Set while _Initializing is true, so the stored qualities start no drag timer: its tick
+			// would write this step's settings, before the step was ever shown, to the importer (an
+			// empty second match among them). Both trackbars have a Maximum of 100, and the
+			// TrackBar throws if a stored quality lies outside 0..100.
+			tbCity.Value = TaskSettings.GeocodeCityQuality;
+			tbStreet.Value = TaskSettings.GeocodeStreetQuality;
 			_Initializing = false;
 
 			// Debounce for the quality trackbars. Dragging raises ValueChanged for every step, but
 			// the importer is updated only once 200 ms pass with no further change.
 			_DragTimer.Interval = 200;
             _DragTimer.Tick += new EventHandler(Handle_DragTimer_Tick);
-
-			// This runs after _Initializing is reset, so a value that differs from the designer's
-			// 50 starts the drag timer and reaches the importer. Both trackbars have a Maximum of
-			// 100, and the TrackBar throws if a stored quality lies outside 0..100.
-			tbCity.Value = TaskSettings.GeocodeCityQuality;
-			tbStreet.Value = TaskSettings.GeocodeStreetQuality;
 		}
 
 		// Translations 
