@@ -273,6 +273,38 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J8 by a text key with Next clicked as soon as the import has ended: the error step stays
+        // for the key not in the layer. The table it shows takes the import's errors on a timer
+        // through the message loop, which has not run yet then.
+        [Fact]
+        public void ImportWizard_ByKey_StopsAtTheErrorStepWhenNextFollowsTheImportAtOnce()
+        {
+            string csv;
+            Layer shops = KeyedShops("Hurried", out csv);
+            using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
+            {
+                wizard.Show(_started.App.Gui.MdiParent);
+                Pump();
+                ((RadioButton)Find(wizard, "rbFile")).Checked = true;
+                Find(wizard, "tbFileName").Text = csv;
+                Next(wizard);
+                ((RadioButton)Find(wizard, "rbImport")).Checked = true;
+                ((ComboBox)Find(wizard, "cbImportLayer")).SelectedItem = shops;
+                Assert.Equal("MatchColumn", Next(wizard));
+                Button next = (Button)Field(wizard, "next");
+                next.PerformClick();                                     // GetDataColumns starts the import
+                object handler = Field(wizard, "_DataHandler");
+                for (int i = 0; i < 600 && (bool)handler.GetType().GetProperty("ImportInProgress").GetValue(handler); i++)
+                    System.Threading.Thread.Sleep(50);
+                next.PerformClick();
+                Assert.Equal("CorrectErrors", Steps(wizard));
+                DataGridView errors = (DataGridView)Find(wizard, "dataGridView1");
+                for (int i = 0; i < 30 && errors.Rows.Count == 0; i++)
+                    Pump();
+                Assert.Contains("ZZ", Assert.Single(errors.Rows.Cast<DataGridViewRow>()).Cells.Cast<DataGridViewCell>().Select(c => Convert.ToString(c.Value)));
+            }
+        }
+
         static Point[] Square(double lon, double lat, double half)
         {
             Func<double, int> m = v => (int)Math.Round(v * 1000000);

@@ -396,7 +396,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
       CheckNextEnabled();
 
       // Wenn der Import bereits fertig ist und keine Fehler enthält, dann springe zum nächsten Step (-> Hinweise)
-      if ((!_DataHandler.ImportInProgress) && (_DataHandler.ImportErrors.Tables[0].Rows.Count == 0))
+      // The real error count decides: the error table shown fills from the import's errors on a
+      // timer, so right after the import it may still lack rows.
+      if (_DataHandler.Done && (_DataHandler.FullErrorCount == 0))
       {
         this.Wizard.MoveNext();
       }
