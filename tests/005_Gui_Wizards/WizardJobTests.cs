@@ -163,16 +163,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Layer shops = Shops("Rated");                               // sales 80, 140, 200
             string csv = Path.Combine(_started.Dir, "ratings.csv");
             File.WriteAllLines(csv, new[] { "Key;Rating", "140;2.5", "200;3.5", "80;1.5" });
-            using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
+            using (Form wizard = ImportWizardAtMatchColumn(shops, csv, true))
             {
-                wizard.Show(_started.App.Gui.MdiParent);
-                Pump();
-                ((RadioButton)Find(wizard, "rbFile")).Checked = true;
-                Find(wizard, "tbFileName").Text = csv;
-                Assert.Equal("ImportAction", Next(wizard));
-                ((RadioButton)Find(wizard, "rbImport")).Checked = true;
-                ((ComboBox)Find(wizard, "cbImportLayer")).SelectedItem = shops;
-                Assert.Equal("MatchColumn", Next(wizard));
                 ComboBox target = (ComboBox)Find(wizard, "cbTarget");
                 target.SelectedItem = target.Items.Cast<object>().First(o => o.ToString().StartsWith("Sales"));
                 Assert.Equal("GetDataColumns", Next(wizard));
@@ -252,6 +244,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             return shops;
         }
 
+        // The import wizard shown (its messages handled first or not), the file chosen and the data
+        // to be added to the layer, at its column match step.
+        Form ImportWizardAtMatchColumn(Layer shops, string csv, bool pump)
+        {
+            Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true);
+            wizard.Show(_started.App.Gui.MdiParent);
+            if (pump)
+                Pump();
+            ((RadioButton)Find(wizard, "rbFile")).Checked = true;
+            Find(wizard, "tbFileName").Text = csv;
+            Assert.Equal("ImportAction", Next(wizard));
+            ((RadioButton)Find(wizard, "rbImport")).Checked = true;
+            ((ComboBox)Find(wizard, "cbImportLayer")).SelectedItem = shops;
+            Assert.Equal("MatchColumn", Next(wizard));
+            return wizard;
+        }
+
         // J8 by a text key with the file chosen as soon as the wizard opens: the column step shows.
         // The position step, made with the wizard but not shown here, wrote its settings (an empty
         // end point match among them) once its quality bars' timer ran, and the import threw.
@@ -260,17 +269,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             string csv;
             Layer shops = KeyedShops("Quick", out csv);
-            using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
-            {
-                wizard.Show(_started.App.Gui.MdiParent);
-                ((RadioButton)Find(wizard, "rbFile")).Checked = true;
-                Find(wizard, "tbFileName").Text = csv;
-                Assert.Equal("ImportAction", Next(wizard));
-                ((RadioButton)Find(wizard, "rbImport")).Checked = true;
-                ((ComboBox)Find(wizard, "cbImportLayer")).SelectedItem = shops;
-                Assert.Equal("MatchColumn", Next(wizard));
+            using (Form wizard = ImportWizardAtMatchColumn(shops, csv, false))
                 Assert.Equal("GetDataColumns", Next(wizard));
-            }
         }
 
         // J8 by a text key with Next clicked as soon as the import has ended: the error step stays
@@ -281,16 +281,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             string csv;
             Layer shops = KeyedShops("Hurried", out csv);
-            using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
+            using (Form wizard = ImportWizardAtMatchColumn(shops, csv, true))
             {
-                wizard.Show(_started.App.Gui.MdiParent);
-                Pump();
-                ((RadioButton)Find(wizard, "rbFile")).Checked = true;
-                Find(wizard, "tbFileName").Text = csv;
-                Next(wizard);
-                ((RadioButton)Find(wizard, "rbImport")).Checked = true;
-                ((ComboBox)Find(wizard, "cbImportLayer")).SelectedItem = shops;
-                Assert.Equal("MatchColumn", Next(wizard));
                 Button next = (Button)Field(wizard, "next");
                 next.PerformClick();                                     // GetDataColumns starts the import
                 object handler = Field(wizard, "_DataHandler");
