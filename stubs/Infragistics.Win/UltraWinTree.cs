@@ -891,16 +891,15 @@ namespace Infragistics.Win.UltraWinTree
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
+            TreeNode n = GetNodeAt(e.Location);
             // a right click selects the node under the mouse, as the tree's users expect
             if (e.Button == MouseButtons.Right)
             {
-                TreeNode n = GetNodeAt(e.Location);
                 if (n != null && !_selected.Contains(n.Tag as UltraTreeNode)) SelectedNode = n;
             }
             // a click on a node's own check box (its state image, left of its image) ticks or unticks it
-            TreeNode t = GetNodeAt(e.Location);
-            int imageLeft = t == null ? 0 : t.Bounds.Left - _images.ImageSize.Width - 3;
-            if (e.Button == MouseButtons.Left && !CheckBoxes && t != null && t.StateImageIndex >= 0 && e.X >= imageLeft - 19 && e.X < imageLeft) t.Checked = !t.Checked;
+            int imageLeft = n == null ? 0 : n.Bounds.Left - _images.ImageSize.Width - 3;
+            if (e.Button == MouseButtons.Left && !CheckBoxes && n != null && n.StateImageIndex >= 0 && e.X >= imageLeft - 19 && e.X < imageLeft) n.Checked = !n.Checked;
             base.OnMouseDown(e);
         }
 
