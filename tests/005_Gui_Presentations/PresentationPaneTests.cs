@@ -28,13 +28,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
         static object Call(object o, string name, params object[] args) { return o.GetType().GetMethod(name, Any).Invoke(o, args); }
 
+        static object Manager() { return typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null); }
+
+        // The presentations pane of the main window.
+        static Control PresentationsPane()
+        {
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            return (Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main);
+        }
+
         // The pane of the main window, with a new project whose map shows a work layer of three
         // shops with their sales.
         object Pane(out MapLayer mapLayer)
         {
             if (_started.App.Project != null)
                 Assert.True(_started.App.CloseProject());
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object gm = Manager();
             gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewProject", new object[0] });
             Project project = _started.App.Project;
             Layer layer = project.NewLayer("Shops", LayerType.Point, null);
@@ -46,8 +55,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             layer.EndSetValues();
             Map map = GuiComponentAccessor.Instance.ActivatedMap;
             mapLayer = map.WorkLayer = map.InsertSorted(layer);
-            Form main = GuiComponentAccessor.Instance.MdiParent;
-            return main.GetType().GetProperty("PresentationsControl", Any).GetValue(main);
+            return PresentationsPane();
         }
 
         // Behind the licence check: the simple renderer the Backend adds after it.
@@ -95,8 +103,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Form main = GuiComponentAccessor.Instance.MdiParent;
             Call(main, "SetDockableComponentVisible", DockableComponent.FormatAndAnalyze, true);
             Application.DoEvents();
-            Control pane = (Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main);
-            Control fill = pane.Controls.Find("fillControl1", true).Single(c => c.Visible);
+            Control fill = PresentationsPane().Controls.Find("fillControl1", true).Single(c => c.Visible);
             Control tabs = fill.Controls["ultraTabControl2"];
             Assert.True(fill.ClientRectangle.Contains(tabs.Bounds), tabs.Bounds + " outside " + fill.ClientSize);
             Assert.DoesNotContain(fill.Controls.Cast<Control>(), c => c != tabs && c.Visible && c.Bounds.IntersectsWith(tabs.Bounds));
@@ -108,12 +115,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         public void InsertedToc_ShowsItsSettings_AndApplyWritesThemToIt()
         {
             _started.NewProject();
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
-            Call(gm, "AddNewToc", new SymeLor.GeoMarketing.Shared.RECTANGLE(1000, 8000, 9000, 3000));
+            Call(Manager(), "AddNewToc", new SymeLor.GeoMarketing.Shared.RECTANGLE(1000, 8000, 9000, 3000));
             SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
             TOCElement element = (TOCElement)lc.ActivePage.SearchElement(Assert.Single(lc.SelectedObjectKeys));
-            Form main = GuiComponentAccessor.Instance.MdiParent;
-            object pane = main.GetType().GetProperty("PresentationsControl", Any).GetValue(main);
+            object pane = PresentationsPane();
 
             Control control = (Control)pane.GetType().GetProperty("PresentationControl").GetValue(pane);
             Assert.Equal("TocControl", control?.GetType().Name);
@@ -121,28 +126,6 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             ((CheckBox)control.Controls["ckbAutoNumerate"]).Checked = !numbered;
             Call(pane, "ApplyPresentation");
             Assert.Equal(!numbered, element.TocFormat.AutoNumerate);
-        }
-
-        // J32, J28: the shipped palette, loaded as the palette load tool does, offers gradients and
-        // patterns in the format pane's fill; a click on the first one makes it the fill's brush.
-        [Fact]
-        public void FormatPaneFill_OffersTheShippedGradientsAndPatterns()
-        {
-            _started.NewProject();
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
-            Assert.True(PaletteManager.GetManager().LoadPalette(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "palettes", "palette.pal")));
-            Call(gm, "ReinitPalette");
-            Form main = GuiComponentAccessor.Instance.MdiParent;
-            Control pane = (Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main);
-            Control fill = pane.Controls.Find("fillControl1", true).First();
-
-            foreach (var palette in new[] { Tuple.Create("gradientControl1", RegioBrushType.Gradient), Tuple.Create("patternControl1", RegioBrushType.Pattern) })
-            {
-                Control entries = (Control)fill.GetType().GetField(palette.Item1, Any).GetValue(fill);
-                Assert.NotEmpty((IList)entries.GetType().GetProperty("Palette", Any).GetValue(entries));
-                Call(entries.GetType().BaseType.GetField("pnlEntries", Any).GetValue(entries), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
-                Assert.Equal(palette.Item2, ((RgBrush)fill.GetType().GetProperty("SelectedBrush").GetValue(fill)).Type);
-            }
         }
 
         // A rectangle added to the page of the layout view, the only element selected, with no map active.
@@ -157,23 +140,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             return box;
         }
 
-        // J32: a rectangle selected in the layout takes the gradient, then the pattern, picked in
-        // the fill of the format pane the Fill tool opens.
+        // J32, J28: the shipped palette, loaded as the palette load tool does, offers gradients and
+        // patterns in the format pane's fill; a rectangle selected in the layout takes the first
+        // gradient, then the first pattern, picked in the fill the Fill tool opens.
         [Fact]
         public void FormatPaneFill_APickFillsTheSelectedRectangle()
         {
             _started.NewProject();
             Assert.True(PaletteManager.GetManager().LoadPalette(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "palettes", "palette.pal")));
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
-            Call(gm, "ReinitPalette");
+            Call(Manager(), "ReinitPalette");
             RectangleElement box = SelectedRectangle();
             Shading("FormatFill");
-            Form main = GuiComponentAccessor.Instance.MdiParent;
-            Control fill = ((Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main)).Controls.Find("fillControl1", true).First();
+            Control fill = PresentationsPane().Controls.Find("fillControl1", true).First();
 
             foreach (var palette in new[] { Tuple.Create("gradientControl1", RegioBrushType.Gradient), Tuple.Create("patternControl1", RegioBrushType.Pattern) })
             {
                 Control entries = (Control)fill.GetType().GetField(palette.Item1, Any).GetValue(fill);
+                Assert.NotEmpty((IList)entries.GetType().GetProperty("Palette", Any).GetValue(entries));
                 Call(entries.GetType().BaseType.GetField("pnlEntries", Any).GetValue(entries), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
                 Assert.Equal(palette.Item2, box.Brush.Type);
                 Assert.True(((RgBrush)fill.GetType().GetProperty("SelectedBrush").GetValue(fill)).MembersEqual(box.Brush));
@@ -189,8 +172,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             RectangleElement box = SelectedRectangle();
             RgPen before = box.Pen;
             Shading("FormatLine");
-            Form main = GuiComponentAccessor.Instance.MdiParent;
-            Control pen = ((Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main)).Controls.Find("penControl1", true).First();
+            Control pen = PresentationsPane().Controls.Find("penControl1", true).First();
 
             Call(pen.GetType().BaseType.GetField("pnlEntries", Any).GetValue(pen), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
             Assert.False(before.MembersEqual(box.Pen));
@@ -204,7 +186,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             _started.NewProject();
             Shading("ViewLayout");
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object gm = Manager();
             SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
             lc.ActiveMap = null;
             RectangleElement[] boxes = new RectangleElement[2];
@@ -231,7 +213,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             MapLayer shops;
             object pane = Pane(out shops);
             Call(pane, "UpdateSettings");
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object gm = Manager();
             gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "ShadingDotDensity", new object[0] });
             Assert.Null(pane.GetType().GetProperty("PresentationControl").GetValue(pane));
 
@@ -364,7 +346,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
             // the layout elements as the layout control inserts them
             shops.Map.WorkLayer = shops;
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object gm = Manager();
             SymeLor.GeoMarketing.Shared.RECTANGLE box = new SymeLor.GeoMarketing.Shared.RECTANGLE(1000, 9000, 9000, 3000);
             Call(gm, "AddNewLegend", box);
             Workable.Assert(Field(pane.GetType().GetProperty("PresentationControl").GetValue(pane), "layoutLegendContentControl1"));
@@ -432,7 +414,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
         void Shading(string tool)
         {
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object gm = Manager();
             gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { tool, new object[0] });
             Application.DoEvents();
         }

@@ -186,27 +186,15 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void ImportWizard_ByKey_TakesTheKeyPickedInTheErrorStepForOneNotInTheLayer()
         {
-            Layer shops = Shops("Unmatched");
-            shops.BeginSetValues(new[] { shops.IdColumn });
-            for (int i = 0; i < 3; i++)
-                shops.SetValue(i, shops.IdColumn.Index, new[] { "AA", "BB", "CC" }[i]);
-            shops.EndSetValues();
-            string csv = Path.Combine(_started.Dir, "unmatched.csv");
-            File.WriteAllLines(csv, new[] { "Key;Rating", "BB;2.5", "ZZ;9.5", "AA;1.5" });
+            string csv;
+            Layer shops = KeyedShops("Unmatched", new[] { "Key;Rating", "BB;2.5", "ZZ;9.5", "AA;1.5" }, out csv);
             // a list that never stops repainting keeps DoEvents from returning: the test fails instead of waiting
-            using (Timer stuck = new Timer { Interval = 60000 })
-            using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
+            Timer stuck = new Timer { Interval = 60000 };
+            stuck.Tick += (s, e) => { stuck.Stop(); throw new TimeoutException("the wizard stopped answering"); };
+            stuck.Start();
+            using (stuck)
+            using (Form wizard = ImportWizardAtMatchColumn(shops, csv, true))
             {
-                stuck.Tick += (s, e) => { stuck.Stop(); throw new TimeoutException("the wizard stopped answering"); };
-                stuck.Start();
-                wizard.Show(_started.App.Gui.MdiParent);
-                Pump();
-                ((RadioButton)Find(wizard, "rbFile")).Checked = true;
-                Find(wizard, "tbFileName").Text = csv;
-                Next(wizard);
-                ((RadioButton)Find(wizard, "rbImport")).Checked = true;
-                ((ComboBox)Find(wizard, "cbImportLayer")).SelectedItem = shops;
-                Assert.Equal("MatchColumn", Next(wizard));
                 // Key and ID, the first columns, are compared as text; the step shows the first action:
                 // exact, the rows not found kept as errors
                 Assert.Equal(0, ((ComboBox)Find(wizard, "cbNotFoundAction")).SelectedIndex);
@@ -231,8 +219,11 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("1.5,2.5,9.5", string.Join(",", new[] { 0, 1, 2 }.Select(i => Convert.ToString(shops.GetValue(i, rating.Index), System.Globalization.CultureInfo.InvariantCulture))));
         }
 
-        // Shops keyed AA, BB and CC, and a file of values for AA, BB and ZZ, a key not in the layer.
-        Layer KeyedShops(string name, out string csv)
+        // A file of values for AA, BB and ZZ, a key not in the layer.
+        static readonly string[] ValuesForAABBAndZZ = { "Id;Value", "AA;100", "BB;200", "ZZ;999" };
+
+        // Shops keyed AA, BB and CC, and a file of the given lines.
+        Layer KeyedShops(string name, string[] file, out string csv)
         {
             Layer shops = Shops(name);
             shops.BeginSetValues(new[] { shops.IdColumn });
@@ -240,7 +231,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 shops.SetValue(i, shops.IdColumn.Index, new[] { "AA", "BB", "CC" }[i]);
             shops.EndSetValues();
             csv = Path.Combine(_started.Dir, name + ".csv");
-            File.WriteAllLines(csv, new[] { "Id;Value", "AA;100", "BB;200", "ZZ;999" });
+            File.WriteAllLines(csv, file);
             return shops;
         }
 
@@ -268,7 +259,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         public void ImportWizard_ByKey_ShowsTheColumnStepWhenTheFileIsChosenAtOnce()
         {
             string csv;
-            Layer shops = KeyedShops("Quick", out csv);
+            Layer shops = KeyedShops("Quick", ValuesForAABBAndZZ, out csv);
             using (Form wizard = ImportWizardAtMatchColumn(shops, csv, false))
                 Assert.Equal("GetDataColumns", Next(wizard));
         }
@@ -280,7 +271,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         public void ImportWizard_ByKey_StopsAtTheErrorStepWhenNextFollowsTheImportAtOnce()
         {
             string csv;
-            Layer shops = KeyedShops("Hurried", out csv);
+            Layer shops = KeyedShops("Hurried", ValuesForAABBAndZZ, out csv);
             using (Form wizard = ImportWizardAtMatchColumn(shops, csv, true))
             {
                 Button next = (Button)Field(wizard, "next");
