@@ -557,6 +557,9 @@ namespace SymeLor.GeoMarketing.Editor
 
 		public void Generalize(double maxError, double maxVertexDistance, string[] layerKeys)
 		{
+			// The error is given in millimetres and the distance in metres; the segmentation measures in km.
+			maxError /= 1000000;
+			maxVertexDistance /= 1000;
 			using(SegmentationHelper segmentationHelper = new SegmentationHelper(true))
 			{
 				Dictionary<Point, bool> anchors = new Dictionary<Point, bool>();

@@ -90,9 +90,7 @@ namespace SymeLor.GeoMarketing.Editor
             {
                 bool addMe;
                 BoundingBox changeBox;
-                // Generalize takes the max error in millimetres and the max distance in metres (as
-                // the editor's Generalize documents them); the segmentation measures in km.
-                segmentationHelper.GeneralizeObject(layerType, maxError / 1000000, maxVertexDistance / 1000, geoObject.GetCoords(), out addMe, out changeBox, objectIndex, removals);
+                segmentationHelper.GeneralizeObject(layerType, maxError, maxVertexDistance, geoObject.GetCoords(), out addMe, out changeBox, objectIndex, removals);
                 if (addMe)
                     queue.Enqueue(new GeneralizationChange(layer, changeBox));
             });

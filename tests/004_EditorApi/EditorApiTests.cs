@@ -267,16 +267,16 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
         [Fact]
         public void GeneralizeTool_GeneralizesTheWorkLayerOfTheEditor()
         {
-            // A circle of about 100 km radius with 72 vertices.
+            // A circle of about 500 m radius with 72 vertices.
             Layer layer = NewAreas();
-            layer.AddGeoObject(new[] { Enumerable.Range(0, 73).Select(i => new Point(8000000 + (int)Math.Round(1000000 * Math.Cos(i * Math.PI / 36)), 50000000 + (int)Math.Round(1000000 * Math.Sin(i * Math.PI / 36)))).ToArray() });
+            layer.AddGeoObject(new[] { Enumerable.Range(0, 73).Select(i => new Point(8000000 + (int)Math.Round(5000 * Math.Cos(i * Math.PI / 36)), 50000000 + (int)Math.Round(5000 * Math.Sin(i * Math.PI / 36)))).ToArray() });
             Edit(layer);
 
             Answer("DialogGeneralize", dialog =>
             {
                 NumericUpDown[] values = dialog.Controls.OfType<NumericUpDown>().ToArray();
-                values[0].Value = 30;
-                values[1].Value = 1000000;
+                values[0].Value = 30000;
+                values[1].Value = 1000;
             }, () => ClickTool("Generalize"));
 
             Assert.InRange(layer.GetGeoObjectCoordinates(0)[0].Length, 4, 71);
