@@ -519,6 +519,13 @@ namespace SymeLor.GeoMarketing.Api
 		/// </summary>
 		public Hashtable GetContainedLayers(Collection<LayoutElement> elements)
 		{
+			// A closed layout is opened for the moment to read the layers it shows.
+			if (elements == null && !IsLocalOpen)
+			{
+				Open();
+				try { return GetContainedLayers(null); }
+				finally { Close(); }
+			}
 			Hashtable layers = new Hashtable();
 			IEnumerable<LayoutElement> source = elements;
 			if (source == null)

@@ -473,21 +473,9 @@ namespace SymeLor.GeoMarketing.Api
 					Dictionary<string, bool> containedLayers = new Dictionary<string, bool>();
 					foreach (Layout layout in Layouts)
 					{
-						// A closed layout is opened for the moment to read the layers it shows.
-						bool closed = !layout.IsLocalOpen;
-						if (closed)
-							LoadResource(layout);
-						try
+						foreach (string layerKey in layout.GetContainedLayers(null).Keys)
 						{
-							foreach (string layerKey in layout.GetContainedLayers(null).Keys)
-							{
-								containedLayers[layerKey] = true;
-							}
-						}
-						finally
-						{
-							if (closed)
-								CloseResource(layout);
+							containedLayers[layerKey] = true;
 						}
 					}
 					List<Layer> structure = new List<Layer>();
