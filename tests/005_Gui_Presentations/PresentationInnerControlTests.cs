@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
@@ -74,6 +75,52 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             object control = Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType(typeName, true), true);
             Assert.True((bool)Call(control, "Init", mapLayer, false));
             return control;
+        }
+
+        // The format tab the tool opens in the presentations pane, for a rectangle selected in the layout.
+        Control FormatTab(string tool, string name, out RectangleElement box)
+        {
+            _started.NewProject();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "ViewLayout", new object[0] });
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            box = lc.ActivePage.AddRectangle(new SymeLor.GeoMarketing.Shared.RECTANGLE(12000, 10000, 16000, 6000));
+            lc.ActiveMap = null;
+            lc.SelectAllElements(false);
+            lc.SelectElement(box.Key, true);
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { tool, new object[0] });
+            Application.DoEvents();
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            return ((Control)main.GetType().GetProperty("PresentationsControl", Any).GetValue(main)).Controls.Find(name, true)[0];
+        }
+
+        // The shadow tab's offsets are millimetres, as the pen width is: 1.5 mm is 150 layout units
+        // of the rectangle's shadow, and its 250 and -100 show as 2.5 and -1.
+        [Fact]
+        public void FormatPaneShadow_OffsetsInMillimetres_AreTheElementsLayoutUnits()
+        {
+            RectangleElement box;
+            Control shadow = FormatTab("FormatShadow", "shadowControl1", out box);
+            ((NumericUpDown)shadow.Controls["nudOffsetX"]).Value = 1.5m;
+            Assert.Equal(new PointF(150, 0), box.Shadow.Offset);
+
+            Call(shadow, "Init", new RgShadow { Offset = new PointF(250, -100) });
+            Assert.Equal(2.5m, ((NumericUpDown)shadow.Controls["nudOffsetX"]).Value);
+            Assert.Equal(-1m, ((NumericUpDown)shadow.Controls["nudOffsetY"]).Value);
+        }
+
+        static System.Collections.Generic.IEnumerable<Control> Inside(Control c) { return c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Inside(x))); }
+
+        // The labels of the shadow, pen and symbol tabs end left of their boxes, so a click into a
+        // box reaches it.
+        [Fact]
+        public void FormatPaneLabels_LeaveTheirBoxesFree()
+        {
+            RectangleElement box;
+            foreach (string[] tab in new[] { new[] { "FormatShadow", "shadowControl1" }, new[] { "FormatLine", "penControl1" }, new[] { "FormatSymbol", "symbolControl1" } })
+                foreach (Label label in Inside(FormatTab(tab[0], tab[1], out box)).OfType<Label>())
+                    foreach (Control other in label.Parent.Controls)
+                        Assert.False(other != label && other.Bounds.IntersectsWith(label.Bounds), label.Name + " " + label.Bounds + " over " + other.Name + " " + other.Bounds);
         }
 
         // A limit moved past the other one drags it along: the classes A, B and C stay in order and

@@ -28,7 +28,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 			lblWidth = new Label();
 			tbWidth = new TextBox();
 			pnlWidth.SuspendLayout();
-			lblWidth.AutoSize = true;
+			lblWidth.Size = new Size(86, 15);
 			lblWidth.Location = new Point(2, 6);
 			lblWidth.Text = GuiManager.StringTable.Get("PenControl_Width");
 			tbWidth.Location = new Point(90, 3);

@@ -28,7 +28,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 			lblSize = new Label();
 			tbSize = new TextBox();
 			pnlSize.SuspendLayout();
-			lblSize.AutoSize = true;
+			lblSize.Size = new Size(86, 15);
 			lblSize.Location = new Point(2, 6);
 			lblSize.Text = GuiManager.StringTable.Get("SymbolControl_Size");
 			tbSize.Location = new Point(90, 3);
