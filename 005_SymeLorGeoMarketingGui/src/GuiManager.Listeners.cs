@@ -47,6 +47,9 @@ namespace SymeLor.GeoMarketing.Gui
 			_Application.StartClosingProject += delegate { _mainForm.PresentationsControl.ShowPresentation(null, LayerPresentationType.Individual); };
 			// ... and the active map's work layer: the layer tools follow its type.
 			_Application.MapLayerStateChanged += delegate { CurrentStateChanged(); };
+			// ... and the project's layers: tools that need a layer of a kind (an owner layer for
+			// Report District) follow a layer made or deleted while the same window stays active.
+			_Application.ProjectContentChanged += delegate { UpdateToolbarState(); };
 			_Application.UndoStackChanged += new UndoStackChangedHandler(Handle_Application_UndoStackChanged);
 
 			// The colour pickers of the fast format popups apply the picked colour to the

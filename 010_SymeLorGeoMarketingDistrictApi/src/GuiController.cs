@@ -31,10 +31,30 @@ namespace SymeLor.GeoMarketing.DistrictApi
       _TrackCircleCursor = new Cursor(ms);
       ms.Close();
 
+      GuiComponentAccessor.Instance.RegioToolClick += Handle_GuiComponentAccessor_RegioToolClick;
       // These handlers are never unsubscribed, so the host singleton keeps this controller alive.
       // They also assume that CreateDistrictMenu has already created _DistrictMenu.
       GuiComponentAccessor.Instance.BeforeOpenExclusiveWindow += Handle_Instance_BeforeOpenExclusiveWindow;
       GuiComponentAccessor.Instance.AfterCloseExclusiveWindow += Handle_Instance_AfterCloseExclusiveWindow;
+    }
+
+    /// <summary>
+    /// The core's District Reports tools (the District tab and the QuickStart reports) run the
+    /// district's own report tools, as their clicks on the district menu do.
+    /// </summary>
+    private void Handle_GuiComponentAccessor_RegioToolClick(string toolKey, System.ComponentModel.CancelEventArgs args)
+    {
+      switch (toolKey)
+      {
+        case "ReportDistrict":
+          GuiManager.Instance.OnCustomToolClick(ToolKey.DistrictRegionReport);
+          args.Cancel = true;
+          break;
+        case "ReportLayerStatistics":
+          GuiManager.Instance.OnCustomToolClick(ToolKey.DistrictStatisticReport);
+          args.Cancel = true;
+          break;
+      }
     }
     /// <summary>
     /// this method loads and shows the custom tools for this plugin

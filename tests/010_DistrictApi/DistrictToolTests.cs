@@ -433,5 +433,33 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             for (int i = 0; i < layer.OwnerLayer.ObjectCount; i++)
                 Assert.True(File.Exists(Path.Combine(folder, "region_" + layer.OwnerLayer.GetObjectKey(i), "map.png")));
         }
+
+        // J58, the core District tab's Report District, which the QuickStart's district report
+        // clicks too: it is enabled once the shown layer has owners, and its click, through the
+        // Gui's tool dispatch, runs the district's report wizard, which writes the report.
+        [Fact]
+        public void CoreReportDistrictTool_IsEnabledByTheOwners_AndWritesTheDistrictReport()
+        {
+            Layer layer = AreasOfTwoOwners();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            map.ElementRoot.InsertLayer(layer.OwnerLayer, -1);
+            map.Layout.CommitTransaction();
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("UltraToolbar", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            string folder = Path.Combine(_started.Dir, "report-" + Guid.NewGuid().ToString("N"));
+
+            Assert.True(ribbon.Tools["ReportDistrict"].SharedProps.Enabled);
+            Assert.Equal(1, ModalDialogs.Answer(() => GuiComponentAccessor.Instance.ToolClick("ReportDistrict"), new System.Collections.Generic.Dictionary<string, Action<Form>> { { "DistrictReportWizard", form =>
+            {
+                object step = Get(form, "CurrentStep");
+                ((TextBox)Get(step, "tbPath")).Text = folder;
+                ((RadioButton)Get(step, "rbHTML")).Checked = true;
+                form.BeginInvoke(new Action(((Button)Get(form, "finishNow")).PerformClick));
+            } } }));
+
+            string index = File.ReadAllText(Path.Combine(folder, "index.html"));
+            Assert.Contains("Big", index);
+            Assert.Contains("Small", index);
+        }
     }
 }
