@@ -652,7 +652,7 @@ namespace SymeLor.GeoMarketing.Backend
 		/// <summary>
 		/// Validates the settings for the chosen routing and export options, and returns the
 		/// location layer, which may be null. It adds missing .pdf and .csv extensions to the paths
-		/// in place. A configured result layer must be a TextPoint layer with a Double distance
+		/// in place. A configured result layer must be a line layer with a Double distance
 		/// column and Text start and end name columns.
 		/// </summary>
 		Layer DistanceLayerSanityChecks(DistanceMatrixSettings settings)
@@ -797,7 +797,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					throw new NullReferenceException("Err_NoDistanceLayer");
 				}
-				if(resultLayer.Type != LayerType.TextPoint)
+				if(resultLayer.Type != LayerType.Line)
 				{
 					throw new ArgumentOutOfRangeException("Err_WrongDistanceLayerType");
 				}

@@ -144,7 +144,7 @@ namespace SymeLor.GeoMarketing.Backend
             ++data.DistancesCount;
 
             // write to matrix
-            float convertedDistance = (float)UnitConverter.Convert(GeoLengthUnit.Meter, settings.ExportLengthUnit, dmp.Distance);
+            float convertedDistance = (float)UnitConverter.Convert(GeoLengthUnit.Kilometer, settings.ExportLengthUnit, dmp.Distance);
             if (settings.UseAirLineDistance)
             {
                 // Each cell is a 4-byte float. For example, sortedIndexB = 2 lands at byte 8 of
@@ -820,7 +820,7 @@ namespace SymeLor.GeoMarketing.Backend
                             if (settings.AddSnapDistance && tst.Equals(geoTo[i]))
                                 pair.Distance = 0;
                             else
-                                pair.Distance = otherResult[i];
+                                pair.Distance = settings.FastestRoutes ? otherResult[i] : result[i];
                             pair.DriveTime = settings.FastestRoutes ? result[i] : otherResult[i];
 
                             // Each result stores the start offset and vertex count of its slice in
@@ -967,10 +967,10 @@ namespace SymeLor.GeoMarketing.Backend
                                     if (tst.Equals(geoTo[i]))
                                         pair.Distance = 0;
                                     else
-                                        pair.Distance = otherResult[i];
+                                        pair.Distance = result[i];
                                 }
                                 else
-                                    pair.Distance = otherResult[i];
+                                    pair.Distance = result[i];
                                 pair.DriveTime = otherResult[i];
                             }
                             int ind = routes.Count;
@@ -1160,10 +1160,10 @@ namespace SymeLor.GeoMarketing.Backend
                                             if (tst.Equals(geoTo[i]))
                                                 pair.Distance = 0;
                                             else
-                                                pair.Distance = dist[i];
+                                                pair.Distance = time[i];
                                         }
                                         else
-                                            pair.Distance = dist[i];
+                                            pair.Distance = time[i];
                                         pair.DriveTime = dist[i];
                                     }
                                     int ind = routes.Count;

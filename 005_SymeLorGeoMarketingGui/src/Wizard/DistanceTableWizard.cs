@@ -131,7 +131,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
           } else {
             // GetUniqueResourceName keeps the new layer from clashing with an existing resource
             // name. The new layer takes its projection from the start layer.
-            result = GuiComponentAccessor.Instance.RegioApplication.Project.NewLayer(GuiComponentAccessor.Instance.RegioApplication.Project.GetUniqueResourceName(((TableOutputFormat)Steps["Format"]).ResultLayerName, ProjectResourceType.Layer), LayerType.Table, null);
+            result = GuiComponentAccessor.Instance.RegioApplication.Project.NewLayer(GuiComponentAccessor.Instance.RegioApplication.Project.GetUniqueResourceName(((TableOutputFormat)Steps["Format"]).ResultLayerName, ProjectResourceType.Layer), LayerType.Line, null);
             result.DefaultProjection = ((StartLayer)Steps["Start"]).SelectedStartLayer.DefaultProjection;
             resourceCreated = true;
           }
