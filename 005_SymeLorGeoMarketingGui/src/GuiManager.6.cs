@@ -864,7 +864,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                         foreach (Column column in layerToLocalOperateOn.Columns)
                         {
-                            if (!column.IsIdColumn)
+                            if (!column.IsIdColumn && column.IsNumeric)
                             {
                                 columns.Add(column);
                             }

@@ -118,8 +118,8 @@ namespace SymeLor.GeoMarketing.Backend
 						throw new InvalidOperationException("Err_WrongTargetColumnType");
 					}
 					// Info sources produce fractional shares, so every target column must be
-					// decimal.
-					if (Type == LayerType.Info && targetColumns2[iTargetColumn].Type != ColumnType.Decimal)
+					// floating point (the Api's decimal columns).
+					if (Type == LayerType.Info && targetColumns2[iTargetColumn].Type != ColumnType.FloatingPoint)
 					{
 						throw new ArgumentException("Err_WrongTargetColumnType");
 					}
@@ -127,9 +127,9 @@ namespace SymeLor.GeoMarketing.Backend
 
 				for (int iColumn = 0; iColumn < sourceColumns.Length; ++iColumn)
 				{
-          // A source and target column pair must share a type unless the target is decimal, which
-          // can take any converted value.
-          if (sourceColumns2[iColumn].Type != targetColumns2[iColumn].Type && targetColumns2[iColumn].Type != ColumnType.Decimal)
+          // A source and target column pair must share a type unless the target is floating point,
+          // which can take any converted value.
+          if (sourceColumns2[iColumn].Type != targetColumns2[iColumn].Type && targetColumns2[iColumn].Type != ColumnType.FloatingPoint)
 					{
 						throw new InvalidOperationException("Err_WrongColumnType");
 					}
