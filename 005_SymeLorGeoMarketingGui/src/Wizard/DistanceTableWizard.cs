@@ -283,14 +283,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
         settings.UseTriangulation = ((TableOutputFormat)Steps["Format"]).HideCrossingLines;
         settings.PdfReportName = GuiManager.StringTable.Get("DistanceTableReportTitle");
 
-        // Entfernungslimit wird immer in Metern vom wizard geliefert, die Tabellen-Settings wollen dies aber in der einstellung
-        // gewaehlter Entfernungseinheit haben. Daher hier umrechnen
         float distance = (float)((RoutingParameters)Steps["Routing"]).MaxDistance;
-        // The limit comes in metres but is wanted in display units for both distance modes, so it
-        // is converted from Meter to DistanceDisplayUnits. For example, 5000 m becomes 5 when the
-        // unit is kilometres.
+        // The limit comes in display units for both distance modes, and the router measures in
+        // kilometres, so it is converted from DistanceDisplayUnits to Kilometer. For example, 5
+        // miles become about 8.05.
         if (((RoutingParameters)Steps["Routing"]).UseAirlineDistance || ((RoutingParameters)Steps["Routing"]).UseShortestDistance) {
-          settings.RoutingLimit = (float)ApiTools.ConvertDistanceUnits(distance, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);
+          settings.RoutingLimit = (float)ApiTools.ConvertDistanceUnits(distance, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Kilometer);
         } else {
           // In drive-time mode the limit is a time, so it is passed on unchanged with no unit
           // conversion.
