@@ -44,7 +44,14 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				throw new NotSupportedException("Creation of potential layer not supported.");
 			}
+			DistributePotentialToStreetCentroidsLicensed(sourceColumns, target, targetColumns, backgroundProject, onlySelected);
+		}
 
+		/// <summary>
+		/// DistributePotentialToStreetCentroids behind its licence check.
+		/// </summary>
+		unsafe void DistributePotentialToStreetCentroidsLicensed(IColumn[] sourceColumns, ILayer target, IColumn[] targetColumns, IProject backgroundProject, bool onlySelected)
+		{
       List<ILayer> potentialLayers = new List<ILayer>();
       RoutingIndex routingIndex = null;
       // Only the first routing index of the background project is used.

@@ -427,9 +427,16 @@ namespace SymeLor.GeoMarketing.Backend
 					throw new NotSupportedException("Err_UnsupportedFeature");
 			if(!FeatureManager.SupportsFeature("DistanceMatrixOnStreets") && settings.DrawRoutedLines)
 					throw new NotSupportedException("Err_UnsupportedFeature");
-
-			Layer locationLayer = DistanceLayerSanityChecks(settings);
 			#endregion
+			CreateDistanceLayerLicensed(settings, out data);
+		}
+
+		/// <summary>
+		/// CreateDistanceLayer behind its licence checks.
+		/// </summary>
+		unsafe void CreateDistanceLayerLicensed(DistanceMatrixSettings settings, out DistanceMatrixData data)
+		{
+			Layer locationLayer = DistanceLayerSanityChecks(settings);
 			#region Prepare Framework objects for calculation task
 			// Prefetching is switched off for the duration of the calculation and restored only if
 			// it was on before.
