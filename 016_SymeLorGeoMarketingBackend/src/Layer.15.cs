@@ -44,7 +44,14 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				throw new NotSupportedException("Creation of potential layer not supported.");
 			}
+			DistributePotentialToStreetCentroidsLicensed(sourceColumns, target, targetColumns, backgroundProject, onlySelected);
+		}
 
+		/// <summary>
+		/// DistributePotentialToStreetCentroids behind its licence check.
+		/// </summary>
+		unsafe void DistributePotentialToStreetCentroidsLicensed(IColumn[] sourceColumns, ILayer target, IColumn[] targetColumns, IProject backgroundProject, bool onlySelected)
+		{
       List<ILayer> potentialLayers = new List<ILayer>();
       RoutingIndex routingIndex = null;
       // Only the first routing index of the background project is used.
@@ -118,8 +125,8 @@ namespace SymeLor.GeoMarketing.Backend
 						throw new InvalidOperationException("Err_WrongTargetColumnType");
 					}
 					// Info sources produce fractional shares, so every target column must be
-					// decimal.
-					if (Type == LayerType.Info && targetColumns2[iTargetColumn].Type != ColumnType.Decimal)
+					// floating point (the Api's decimal columns).
+					if (Type == LayerType.Info && targetColumns2[iTargetColumn].Type != ColumnType.FloatingPoint)
 					{
 						throw new ArgumentException("Err_WrongTargetColumnType");
 					}
@@ -127,9 +134,9 @@ namespace SymeLor.GeoMarketing.Backend
 
 				for (int iColumn = 0; iColumn < sourceColumns.Length; ++iColumn)
 				{
-          // A source and target column pair must share a type unless the target is decimal, which
-          // can take any converted value.
-          if (sourceColumns2[iColumn].Type != targetColumns2[iColumn].Type && targetColumns2[iColumn].Type != ColumnType.Decimal)
+          // A source and target column pair must share a type unless the target is floating point,
+          // which can take any converted value.
+          if (sourceColumns2[iColumn].Type != targetColumns2[iColumn].Type && targetColumns2[iColumn].Type != ColumnType.FloatingPoint)
 					{
 						throw new InvalidOperationException("Err_WrongColumnType");
 					}

@@ -427,9 +427,16 @@ namespace SymeLor.GeoMarketing.Backend
 					throw new NotSupportedException("Err_UnsupportedFeature");
 			if(!FeatureManager.SupportsFeature("DistanceMatrixOnStreets") && settings.DrawRoutedLines)
 					throw new NotSupportedException("Err_UnsupportedFeature");
-
-			Layer locationLayer = DistanceLayerSanityChecks(settings);
 			#endregion
+			CreateDistanceLayerLicensed(settings, out data);
+		}
+
+		/// <summary>
+		/// CreateDistanceLayer behind its licence checks.
+		/// </summary>
+		unsafe void CreateDistanceLayerLicensed(DistanceMatrixSettings settings, out DistanceMatrixData data)
+		{
+			Layer locationLayer = DistanceLayerSanityChecks(settings);
 			#region Prepare Framework objects for calculation task
 			// Prefetching is switched off for the duration of the calculation and restored only if
 			// it was on before.
@@ -652,7 +659,7 @@ namespace SymeLor.GeoMarketing.Backend
 		/// <summary>
 		/// Validates the settings for the chosen routing and export options, and returns the
 		/// location layer, which may be null. It adds missing .pdf and .csv extensions to the paths
-		/// in place. A configured result layer must be a TextPoint layer with a Double distance
+		/// in place. A configured result layer must be a line layer with a Double distance
 		/// column and Text start and end name columns.
 		/// </summary>
 		Layer DistanceLayerSanityChecks(DistanceMatrixSettings settings)
@@ -797,7 +804,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					throw new NullReferenceException("Err_NoDistanceLayer");
 				}
-				if(resultLayer.Type != LayerType.TextPoint)
+				if(resultLayer.Type != LayerType.Line)
 				{
 					throw new ArgumentOutOfRangeException("Err_WrongDistanceLayerType");
 				}
