@@ -236,7 +236,7 @@ namespace SymeLor.GeoMarketing.Gui
                     else if (tb.Key == "CalculateHuff"
                         || tb.Key == "ReportLocationRanking")
                     {
-                        // These tools need at least one customer table layer.
+                        // These tools need at least one point (location) layer.
                         if (GuiComponentAccessor.Instance.RegioApplication.Project != null)
                         {
                             if (GuiComponentAccessor.Instance.RegioApplication.Project.Layers.Count == 0)
@@ -248,7 +248,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 bool bCustomerLayerFound = false;
                                 foreach (Layer layer in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
                                 {
-                                    if (layer.Type == LayerType.CustomerTable)
+                                    if (layer.Type == LayerType.Point)
                                     {
                                         bCustomerLayerFound = true;
                                         break;

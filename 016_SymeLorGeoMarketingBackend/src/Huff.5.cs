@@ -575,23 +575,13 @@ namespace SymeLor.GeoMarketing.Backend
         private void RouteFocusedLocations(Transaction ta, Progress outerProgress)
         {
             // Added and removed what-if sites are routed first. Each focused location is then
-            // routed, with neighbour collection only in HuffIS mode.
+            // routed, collecting the competitors (neighbours) it reaches.
             RouteForReallocation(ta, outerProgress);
 
             Dictionary<int, bool> neighbours = new Dictionary<int, bool>();
-            if (_calculationMethod == SymeLor.GeoMarketing.Shared.Huff.CalculationMethods.HuffIS)
+            foreach (int unsortedIndex in FocusedUnsortedIndices)
             {
-                foreach (int unsortedIndex in FocusedUnsortedIndices)
-                {
-                    CalcRouting(unsortedIndex, neighbours, ta, outerProgress);
-                }
-            }
-            else
-            {
-                foreach (int unsortedIndex in FocusedUnsortedIndices)
-                {
-                    CalcRouting(unsortedIndex, null, ta, outerProgress);
-                }
+                CalcRouting(unsortedIndex, neighbours, ta, outerProgress);
             }
 
             // Neighbours that were found get a plain route so their distances exist in
@@ -1024,23 +1014,19 @@ namespace SymeLor.GeoMarketing.Backend
                     result[key.LocationId][0] += GetMainPotentialOnEdge(key.EdgeId) * potentialIntensity;
                     result[key.LocationId][band + 1] += GetMainPotentialOnEdge(key.EdgeId) * potentialIntensity;
 
-                    if (_rci != null)
+                    if (_polygonStreetCount != null)
                     {
-                        foreach (int potentialId in GetPotentialIdsOn(key.EdgeId))
-                        {
-                            for (int relValIdx = 0; relValIdx < _allPotentialColumns.Length; relValIdx++)
-                            {
-                                // Each potential object on the edge adds its column value times
-                                // the location's share on that edge.
-                                result[key.LocationId][relValIdx + 4] +=
-                                    (double)_allPotentialColumns[relValIdx][potentialId] * potentialIntensity;
-                            }
-                        }
+                        // A polygon's values are split evenly over its streets, as in
+                        // GetPotentialsOnEdge; each adds its share times the location's share.
+                        double[] onEdge = new double[_allPotentialColumns.Length];
+                        GetPotentialsOnEdge(key.EdgeId, onEdge);
+                        for (int relValIdx = 0; relValIdx < _allPotentialColumns.Length; relValIdx++)
+                            result[key.LocationId][relValIdx + 4] += onEdge[relValIdx] * potentialIntensity;
                         return;
                     }
                     
                     // Otherwise: Loop over actual potential layer objects (_locationLayer.UnsortedIndices)
-                    // that have key.EdgeId
+                    // that have key.EdgeId (through _rci or _tempRCI)
                     foreach (int potentialId in GetPotentialIdsOn(key.EdgeId))
                     {
                         for (int relValIdx = 0; relValIdx < _allPotentialColumns.Length; relValIdx++)
@@ -1090,7 +1076,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// This iterator returns the currently relevant location indices depending
         /// on whether we're serving a regular UI command (FocusedUnsortedIndices) or 
         /// a queued mouse move command (_additionalLocations).
-        /// At least one of the above is non-null.
+        /// With neither set (all locations), every existing location is returned.
         /// FocusedUnsortedIndices has precedence over _additionalLocations
         /// Note that we yield negative values for AdditionalLocations
         /// </summary>
@@ -1098,7 +1084,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// <returns></returns>
         private IEnumerable<int> GetFocusedIndices(bool useWhatIfScenario)
         {
-            if (FocusedUnsortedIndices != null)
+            if (FocusedUnsortedIndices != null || _additionalLocations == null)
             {
                 // on a random click on the map, return all existing valid locations
                 for (int unsortedIndex = 0; unsortedIndex < _locationLayer.PhysicalObjectCount_Impl; unsortedIndex++)

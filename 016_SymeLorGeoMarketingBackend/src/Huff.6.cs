@@ -279,13 +279,13 @@ namespace SymeLor.GeoMarketing.Backend
 							distanceString = string.Format(
 								distanceStringPattern,
 								(0).ToString("N2"),
-								(UnitConverter.Convert(GeoLengthUnit.Meter, _distanceUnit, zoneBorders[0])).ToString("N2"),
+								(UnitConverter.Convert(GeoLengthUnit.Kilometer, _distanceUnit, zoneBorders[0])).ToString("N2"),
 								_distanceUnitText);
 						else
 							distanceString = string.Format(
 								distanceStringPattern,
-								 (UnitConverter.Convert(GeoLengthUnit.Meter, _distanceUnit, zoneBorders[i - 1])).ToString("N2"),
-								(UnitConverter.Convert(GeoLengthUnit.Meter, _distanceUnit, zoneBorders[i])).ToString("N2"),
+								 (UnitConverter.Convert(GeoLengthUnit.Kilometer, _distanceUnit, zoneBorders[i - 1])).ToString("N2"),
+								(UnitConverter.Convert(GeoLengthUnit.Kilometer, _distanceUnit, zoneBorders[i])).ToString("N2"),
 								_distanceUnitText);
 					}
 					else

@@ -540,8 +540,8 @@ namespace SymeLor.GeoMarketing.Backend {
 		}
 
 		/// <summary>
-		/// Collects resource keys used by layout elements or by the individual renderer of an
-		/// object layer; other layer types add nothing.
+		/// Collects resource keys used by layout elements or by the individual renderer of a
+		/// point layer (its symbols); other layer types add nothing.
 		/// </summary>
 		internal void GetUsedResources(Dictionary<string, bool> usedResourceKeys) {
 			if(_disposed)
@@ -558,7 +558,7 @@ namespace SymeLor.GeoMarketing.Backend {
 				if(Type == LayerType.Layout) {
 					foreach(LayoutElement e in _elements)
 						e.GetUsedResources(usedResourceKeys);
-				} else if(Type == LayerType.Objects) {
+				} else if(Type == LayerType.Point) {
 					SymeLor.GeoMarketing.Backend.Renderers.IndividualRenderer renderer = (SymeLor.GeoMarketing.Backend.Renderers.IndividualRenderer)DefaultRenderer;
 
 					if(renderer == null)

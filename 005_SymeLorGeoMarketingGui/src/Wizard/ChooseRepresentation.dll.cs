@@ -59,7 +59,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // landed, or -1 when the entry is not offered this time. Adding what-if first
                 // shifts every later index by one. Handlers must compare against these fields and
                 // never against fixed numbers.
-                if (_HuffHandler.CalculationMethod == CalculationMethods.IntersectionIntersection_Luce)
+                if (_HuffHandler.CalculationMethod == CalculationMethods.Huff)
                 {
                     _WhatIfScenario = cbRepresentationType.Items.Add(GuiManager.StringTable.Get("Huff_WhatIfScenario"));
                 }
@@ -76,7 +76,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     cbRepresentationType.SelectedIndex = _OneLocation;
                 }
-                else if (_HuffHandler.IsWhatIfScenario && _HuffHandler.CalculationMethod == CalculationMethods.IntersectionIntersection_Luce)
+                else if (_HuffHandler.IsWhatIfScenario && _HuffHandler.CalculationMethod == CalculationMethods.Huff)
                 {
                     cbRepresentationType.SelectedIndex = _WhatIfScenario;
                 }
@@ -345,7 +345,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     representationType.Selection = false;
                 }
                 _HuffHandler.IsWhatIfScenario = false;
-                if (_HuffHandler.CalculationMethod == CalculationMethods.IntersectionIntersection_Luce && cbRepresentationType.SelectedIndex == _WhatIfScenario)
+                if (_HuffHandler.CalculationMethod == CalculationMethods.Huff && cbRepresentationType.SelectedIndex == _WhatIfScenario)
                 {
                     // A what-if scenario needs at least one new or closing location. For example,
                     // 0 new and 0 closing is rejected.
