@@ -1144,6 +1144,14 @@ namespace FarPoint.Win.Spread
             return base.ProcessDataGridViewKey(e);
         }
 
+        // A click takes the focus, so that the keys reach the edit it may start (Mono's click gives none while the form's
+        // active control is hidden).
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            if (!ContainsFocus) Focus();
+            base.OnMouseDown(e);
+        }
+
         protected override void OnMouseWheel(MouseEventArgs e)
         {
             if (AllowUserZoom && (ModifierKeys & Keys.Control) != 0 && ActiveSheet != null)
