@@ -901,6 +901,9 @@ namespace Infragistics.Win.UltraWinTree
             int imageLeft = n == null ? 0 : n.Bounds.Left - _images.ImageSize.Width - 3;
             if (e.Button == MouseButtons.Left && !CheckBoxes && n != null && n.StateImageIndex >= 0 && e.X >= imageLeft - 19 && e.X < imageLeft) n.Checked = !n.Checked;
             base.OnMouseDown(e);
+            // a click that ends a label edit: the tree view's end of the edit has handled the button-up before the tree marked
+            // the clicked node, so the tree selects nothing on it; the node (its image or text) is selected here
+            if (e.Button == MouseButtons.Left && (MouseButtons & MouseButtons.Left) == 0 && n != null && n != SelectedNode && e.X >= imageLeft && e.X <= n.Bounds.Right) SelectedNode = n;
         }
 
         protected override void OnNodeMouseDoubleClick(TreeNodeMouseClickEventArgs e)
