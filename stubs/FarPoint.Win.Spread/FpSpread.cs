@@ -269,6 +269,15 @@ namespace FarPoint.Win.Spread
             if (selectAll) SelectAll(); else SelectionStart = TextLength;
         }
 
+        // Return and Escape reach the box itself only where no key pre-processing ran (a loop of DoEvents on Mono); they
+        // go to the grid, which ends or cancels the edit on them as it does when it pre-processes them.
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Escape || e.KeyCode == Keys.Enter && !EditingControlWantsInputKey(e.KeyData, false))
+                (EditingControlDataGridView as FpSpread)?.BoxKey(e);
+            if (!e.Handled) base.OnKeyDown(e);
+        }
+
         protected override void OnTextChanged(EventArgs e)
         {
             base.OnTextChanged(e);
@@ -1135,6 +1144,8 @@ namespace FarPoint.Win.Spread
             }
             return base.ProcessCmdKey(ref msg, keyData);
         }
+
+        internal void BoxKey(KeyEventArgs e) => e.Handled = ProcessDataGridViewKey(e);
 
         protected override bool ProcessDataGridViewKey(KeyEventArgs e)
         {
