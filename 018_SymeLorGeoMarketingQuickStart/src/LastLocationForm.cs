@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -17,7 +18,10 @@ namespace SymeLor.GeoMarketing.QuickStart
         public virtual DialogResult ShowAtLastLocation(IWin32Window owner, Point defaultLocation)
         {
             StartPosition = FormStartPosition.Manual;
-            Location = _hasLastLocation ? _lastLocation : defaultLocation;
+            Point location = _hasLastLocation ? _lastLocation : defaultLocation;
+            // kept whole on the working area of the screen it is placed on
+            Rectangle area = Screen.GetWorkingArea(location);
+            Location = new Point(Math.Max(area.Left, Math.Min(location.X, area.Right - Width)), Math.Max(area.Top, Math.Min(location.Y, area.Bottom - Height)));
             DialogResult result = ShowDialog(owner);
             _lastLocation = Location;
             _hasLastLocation = true;

@@ -122,6 +122,51 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.Equal(dialog, opened);
         }
 
+        // The data source's preview, opened from the task dialog at the top of the screen, lies whole
+        // on the screen's working area, so its rows can be read.
+        [Fact]
+        public void DataSourcePreview_FromADialogAtTheTopOfTheScreen_LiesOnTheScreen()
+        {
+            string file = Path.Combine(_started.Dir, "preview.csv");
+            File.WriteAllText(file, "Name;Longitude;Latitude\nFirst;8.5;50.1\n");
+            string step = "source";
+            Rectangle shown = Rectangle.Empty;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (form.GetType().Name == "frmPreview")
+                {
+                    step = "previewed";
+                    shown = form.Bounds;
+                    form.Close();
+                }
+                else if (step == "source")
+                {
+                    step = "preview";
+                    form.Top = Screen.GetWorkingArea(form).Top;
+                    Control selector = form.Controls.Find("dataSourceSelector1", true)[0];
+                    selector.GetType().GetMethod("InitFrom", new[] { typeof(string) }).Invoke(selector, new object[] { file });
+                    form.BeginInvoke(new Action(((Button)selector.Controls.Find("btnPreview", true)[0]).PerformClick));
+                }
+                else if (step == "previewed")
+                    form.Close();
+            };
+            timer.Start();
+            try
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_VisualizeLocations").Invoke(null, null);
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+            Assert.Equal("previewed", step);
+            Assert.True(Screen.GetWorkingArea(shown).Contains(shown), "the preview at " + shown);
+        }
+
         // J12/J64: replacing a layer puts the new layer in place of the old one in every map that
         // shows it (the layer the template import made, handed on as updateLayer hands it).
         [Fact]
