@@ -602,13 +602,20 @@ namespace Infragistics.Win.UltraWinToolbars
             _popup.Show(screenLocation);
         }
 
-        /// <summary>Opens the menu: the first shown item of it drops down, else it shows at the mouse.</summary>
+        /// <summary>
+        /// Opens the menu as a popup of its own right of its first shown item, else at the mouse: the item's own drop-down
+        /// would close with the menu that shows the item (the go-to box's menu, which its Return closes). The popup opens
+        /// once that menu has closed: Mono lets go of the popup's hold on the clicks when the menu closes, so it stayed
+        /// open over a click elsewhere.
+        /// </summary>
         public void DropDown()
         {
             foreach (ToolStripItem i in Items)
             {
-                ToolStripDropDownItem d = i as ToolStripDropDownItem;
-                if (d != null && d.Visible && d.Owner != null && d.Owner.Visible) { d.ShowDropDown(); return; }
+                if (!i.Visible || i.Owner == null || !i.Owner.Visible) continue;
+                Point at = i.Owner.PointToScreen(new Point(i.Bounds.Right, i.Bounds.Top));
+                i.Owner.BeginInvoke((MethodInvoker)delegate { ShowPopup(at); });
+                return;
             }
             ShowPopup();
         }
@@ -833,12 +840,24 @@ namespace Infragistics.Win.UltraWinToolbars
         }
         internal override ToolStripItem CreateItem(bool inMenu)
         {
-            ToolStripTextBox tb = new ToolStripTextBox();
+            BoxItem tb = new BoxItem();
             int width = InstanceProps.Width > 0 ? InstanceProps.Width : SharedProps.Width;
             if (width > 0) { tb.AutoSize = false; tb.Width = width; }
             tb.TextChanged += delegate { if (!_syncing) Text = tb.Text; };
             UltraToolbarsManager.HookKeys(tb.Control, this);
+            // Return in the box confirms the typed text (the tool's key events), then closes a menu that shows it like any
+            // tool clicked there
+            tb.Control.KeyDown += delegate (object s, KeyEventArgs k) { if (k.KeyCode == Keys.Enter && tb.Owner is ToolStripDropDown) tb.CloseMenu(); };
             return tb;
+        }
+
+        /// <summary>The box's item: Return is the box's (Mono's open menu takes it as a click on the item under the mouse,
+        /// which closed the menu before the box saw the key).</summary>
+        sealed class BoxItem : ToolStripTextBox
+        {
+            protected override bool ProcessDialogKey(Keys keyData) { return keyData != Keys.Enter && base.ProcessDialogKey(keyData); }
+            /// <summary>Closes the menu as Mono's menu closes for a click on the item: all its levels, and the menu bar takes the next click again.</summary>
+            internal void CloseMenu() { Select(); base.ProcessDialogKey(Keys.Enter); }
         }
         internal override void UpdateItem(ToolStripItem item)
         {
