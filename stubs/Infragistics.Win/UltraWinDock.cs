@@ -240,7 +240,8 @@ namespace Infragistics.Win.UltraWinDock
         public DockableControlPane(string key, string text, Control control) : this(key, text) { _control = control; }
         public DockableControlPane(Control control) { _control = control; }
 
-        public Control Control { get { return _control; } set { _control = value; Changed(); } }
+        /// <summary>A control replaced here leaves the pane's window at once, so the rebuild that disposes the window keeps it.</summary>
+        public Control Control { get { return _control; } set { if (_control != null && _control != value && _control.Parent is DockableWindow) _control.Parent.Controls.Remove(_control); _control = value; Changed(); } }
         public Size MinimumSize { get; set; }
         public Rectangle OriginalControlBounds { get; set; }
         public bool Maximized { get; set; }
