@@ -14,7 +14,7 @@ namespace SymeLor.GeoMarketing.Api
         /// <summary>The object key that addresses no object.</summary>
         public const int NoObject = -1;
 
-        /// <summary>Number of colours of a simple colour theming (the three supply rate colours of the report settings).</summary>
-        public const int SimpleColorTheming_MaxColors = 3;
+        /// <summary>Number of colours of a simple colour theming (the Huff coverage: one per unit of its 0 to 10 scale).</summary>
+        public const int SimpleColorTheming_MaxColors = 10;
     }
 }

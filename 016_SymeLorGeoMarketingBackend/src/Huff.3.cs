@@ -32,7 +32,7 @@ namespace SymeLor.GeoMarketing.Backend
                 
                 // CreateUniqueName is used so the new layer does not collide with an existing
                 // member name.
-                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Normal, _layerTargetFolder);
+                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Line, _layerTargetFolder);
                 createdLayer.DefaultProjection = projection;
                 ((IProjectMember)createdLayer).Metadata["LayerDomain"] = LayerDomain.Count.ToString();
                 ((IProjectMember)createdLayer).Metadata["LayerSubtype"] = DomainSubtype_User.UP.ToString();
@@ -226,7 +226,7 @@ namespace SymeLor.GeoMarketing.Backend
                 _locationLayer.ReadLock(ta);
                 ta.DisableRollback();
 
-                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Normal, _layerTargetFolder);
+                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Line, _layerTargetFolder);
                 createdLayer.DefaultProjection = projection;
 
                 if (FocusedUnsortedIndices == null)
@@ -426,7 +426,7 @@ namespace SymeLor.GeoMarketing.Backend
                 _locationLayer.ReadLock(ta);
                 ta.DisableRollback();
 
-                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Normal, _layerTargetFolder);
+                createdLayer = _locationLayer.Project.CreateLayer(CreateUniqueName(name), LayerType.Line, _layerTargetFolder);
                 createdLayer.DefaultProjection = projection;
 
                 if (FocusedUnsortedIndices == null)

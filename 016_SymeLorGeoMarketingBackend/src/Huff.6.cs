@@ -115,7 +115,7 @@ namespace SymeLor.GeoMarketing.Backend
 				if (geos[i].Count > 0)
 				{
 					var geo = new UnboundGeoObject(geos[i].ToArray(), Point.Empty);
-					geo.CalcCentroid(LayerType.Polygon);
+					geo.CalcCentroid(LayerType.Line);
 					var insertedSortedIndex = targetLayer.InsertGeoObject(geo);
 					var unsortedIndex = targetLayer.SortedIndexToUnsortedIndex_Impl(insertedSortedIndex);
 					zoneMapping[new PairOf<int>(remappedLocationIndex, i)] = insertedSortedIndex;
@@ -267,7 +267,7 @@ namespace SymeLor.GeoMarketing.Backend
 					// only moves forward when a zone is written.
 					var str = string.Format(zoneAroundPattern, i == 0 ? 0 : lowerBorder, zones[i] == 100 ? "100" : "<" + zones[i], locName);
 					var geo = new UnboundGeoObject(geos[i].ToArray(), Point.Empty);
-					geo.CalcCentroid(LayerType.Polygon);
+					geo.CalcCentroid(LayerType.Line);
 					var insertedSortedIndex = layer.InsertGeoObject(geo);
 					var unsortedIndex = layer.SortedIndexToUnsortedIndex_Impl(insertedSortedIndex);
 					zoneMapping[new PairOf<int>(remappedLocationIndex, i)] = insertedSortedIndex;

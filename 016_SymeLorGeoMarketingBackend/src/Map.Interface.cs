@@ -376,7 +376,7 @@ namespace SymeLor.GeoMarketing.Backend
                 RectF rect = new RectF( float.PositiveInfinity, float.NegativeInfinity, float.NegativeInfinity, float.PositiveInfinity );
                 foreach( KeyValuePair<MapLayer, int[]> part in parts )
                     rect = rect.CombineL( part.Key.GetFitRectangle( onlySelected, part.Key, rect, part.Value ) );
-                if( !( rect.Right > rect.Left ) )
+                if( !( rect.Right >= rect.Left ) )
                     return;
                 _zoomStack.Push( new KeyValuePair<Point, float>( _centralPoint, _scale ) );
                 SetZoomRectangleWhileFittingIn( rect );

@@ -186,9 +186,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         if (spd.ColumnKey == RegioConstants.NoColumnKey.ToString())
                         {
                             // A non-numeric column key means no usable presentation exists yet, so
-                            // a fixed one with MaxColors unit ranges is built. With 3 colours the
-                            // ranges are [0,1], [1,2], [2,3], labelled "≤ 1", "≤ 2", "≤ 3", and
-                            // the subtitle receives 0 and 3.
+                            // a fixed one with MaxColors unit ranges is built: [0,1] ... [9,10],
+                            // labelled "≤ 1" ... "≤ 10", over the coverage the Backend scales to 10;
+                            // the subtitle receives 0 and 10.
                             int count = RegioConstants.SimpleColorTheming_MaxColors;
                             Api.Range[] ranges = new Api.Range[count];
                             string[] rangeStrings = new string[RegioConstants.SimpleColorTheming_MaxColors];
