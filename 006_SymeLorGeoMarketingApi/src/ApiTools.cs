@@ -247,7 +247,7 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			try
 			{
-				return Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + AppConfig.ApplicationName + "\\" + RegioApplication.StringTable.Get("strExportPath") + "\\";
+				return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), AppConfig.ApplicationName, RegioApplication.StringTable.Get("strExportPath")) + Path.DirectorySeparatorChar;
 			}
 			catch
 			{

@@ -31,7 +31,6 @@ namespace SymeLor.GeoMarketing.DistrictApi
       _TrackCircleCursor = new Cursor(ms);
       ms.Close();
 
-      GuiComponentAccessor.Instance.RegioToolClick += Handle_GuiComponentAccessor_RegioToolClick;
       // These handlers are never unsubscribed, so the host singleton keeps this controller alive.
       // They also assume that CreateDistrictMenu has already created _DistrictMenu.
       GuiComponentAccessor.Instance.BeforeOpenExclusiveWindow += Handle_Instance_BeforeOpenExclusiveWindow;
@@ -75,6 +74,9 @@ namespace SymeLor.GeoMarketing.DistrictApi
         }
         return;
       }
+      // The core's District Reports tools run the district's report tools only where the
+      // district's tools are built.
+      GuiComponentAccessor.Instance.RegioToolClick += Handle_GuiComponentAccessor_RegioToolClick;
 
       if (_DistrictMenu != null)
       {

@@ -22,8 +22,6 @@ namespace SymeLor.GeoMarketing.DistrictApi
 
     List<Column> _NumericColumns = new List<Column>();
 
-    bool _MayClose = true;
-
     int _TableWidth;
 
     FpSlider _CurrentSlider = null;
@@ -558,36 +556,16 @@ namespace SymeLor.GeoMarketing.DistrictApi
 
     }
 
-    private void btnOk_Click(object sender, EventArgs e)
-    {
-      try
-      {
-        // The OK button has DialogResult OK, so the form closes after this handler unless
-        // _MayClose is cleared here.
-        if (this.ColumnKeys.Length == 0)
-        {
-          System.Windows.Forms.DialogResult dr = System.Windows.Forms.MessageBox.Show(this,
-            DistrictManager.StringTable.Get("GenerateWithoutColumn"), DistrictManager.StringTable.Get("GenerateWithoutColumnCaption"),
-            MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-          if (dr == DialogResult.No)
-            this._MayClose = false;
-        }
-      }
-      catch (Exception ex)
-      {
-        GuiComponentAccessor.HandleUnexpectedException(this, ex);
-      }
-
-    }
-
     private void frmGenerate_FormClosing(object sender, FormClosingEventArgs e)
     {
       try
       {
-        // A refusal cancels only one close attempt; the flag is reset at once so that Cancel or a
-        // later OK can still close the dialog.
-        e.Cancel = !this._MayClose;
-        this._MayClose = true;
+        // OK without a column asks here, where the OK button's DialogResult closes the form (Mono
+        // closes it before the button's Click runs); No keeps the dialog open.
+        if (this.DialogResult == DialogResult.OK && this.ColumnKeys.Length == 0)
+          e.Cancel = System.Windows.Forms.MessageBox.Show(this,
+            DistrictManager.StringTable.Get("GenerateWithoutColumn"), DistrictManager.StringTable.Get("GenerateWithoutColumnCaption"),
+            MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No;
       }
       catch (Exception ex)
       {

@@ -208,6 +208,47 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(new[] { 5, 5, 6 }, Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length).OrderBy(n => n));
         }
 
+        // J55, Generate with no column ticked asks whether to generate without one: No keeps the
+        // dialog open and generates nothing (Mono closes the dialog on OK's DialogResult, before
+        // the OK button's Click, which asked).
+        [Fact]
+        public void GenerateTool_WithoutAColumn_AnsweredNo_KeepsTheDialogOpen()
+        {
+            Layer layer = Areas();
+            int step = 0;
+            Form generate = null;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (step == 0 && form.GetType().Name == "frmGenerate")
+                    (generate = form).BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
+                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
+                    form.DialogResult = DialogResult.No;
+                else if (step == 2 && form.GetType().Name == "frmGenerate")
+                    form.DialogResult = DialogResult.Cancel;
+                else
+                    return;
+                step++;
+            };
+            answer.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictGenerate" });
+            }
+            finally
+            {
+                answer.Dispose();
+                // the tool leaves its dialog to the finalizer, which lays out the closed main window
+                generate.Dispose();
+            }
+
+            Assert.Equal(3, step);
+            Assert.Null(layer.OwnerLayer);
+        }
+
         // J55, the wizard with locations: 16 areas by object count around 3 locations never all
         // meet their targets; the generation ends by itself once 10 s pass without a better
         // assignment and keeps the best one, 5/5/6 (Cancel is pressed only if it still runs after
@@ -436,30 +477,92 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
 
         // J58, the core District tab's Report District, which the QuickStart's district report
         // clicks too: it is enabled once the shown layer has owners, and its click, through the
-        // Gui's tool dispatch, runs the district's report wizard, which writes the report.
+        // Gui's tool dispatch, runs the district's report wizard, which writes the report. The
+        // plug-in joins the click where the District feature is on, as its menu: begun behind
+        // that check, the join is made here as CreateDistrictMenu makes it.
         [Fact]
         public void CoreReportDistrictTool_IsEnabledByTheOwners_AndWritesTheDistrictReport()
+        {
+            Layer layer = OwnersShown();
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("UltraToolbar", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            string folder = Path.Combine(_started.Dir, "report-" + Guid.NewGuid().ToString("N"));
+            object controller = Get(Assembly.Load("SymeLor.GeoMarketing.DistrictApi").GetType("SymeLor.GeoMarketing.DistrictApi.DistrictManager").GetProperty("Instance").GetValue(null), "_GuiController");
+            GuiComponentAccessor.RegioToolClickHandler join = (GuiComponentAccessor.RegioToolClickHandler)Delegate.CreateDelegate(typeof(GuiComponentAccessor.RegioToolClickHandler), controller, "Handle_GuiComponentAccessor_RegioToolClick");
+            GuiComponentAccessor.Instance.RegioToolClick += join;
+            try
+            {
+                Assert.True(ribbon.Tools["ReportDistrict"].SharedProps.Enabled);
+                Assert.Equal(1, ModalDialogs.Answer(() => GuiComponentAccessor.Instance.ToolClick("ReportDistrict"), new System.Collections.Generic.Dictionary<string, Action<Form>> { { "DistrictReportWizard", form =>
+                {
+                    object step = Get(form, "CurrentStep");
+                    ((TextBox)Get(step, "tbPath")).Text = folder;
+                    ((RadioButton)Get(step, "rbHTML")).Checked = true;
+                    form.BeginInvoke(new Action(((Button)Get(form, "finishNow")).PerformClick));
+                } } }));
+            }
+            finally
+            {
+                GuiComponentAccessor.Instance.RegioToolClick -= join;
+            }
+
+            string index = File.ReadAllText(Path.Combine(folder, "index.html"));
+            Assert.Contains("Big", index);
+            Assert.Contains("Small", index);
+        }
+
+        // J58 without the District feature: the core's Report District and Report Layer
+        // Statistics are hidden, and their clicks (the QuickStart's reports click them) open
+        // neither the district report wizard nor the statistics report's folder dialog.
+        [Fact]
+        public void CoreDistrictReportTools_WithoutTheDistrictFeature_DoNothing()
+        {
+            OwnersShown();
+
+            Assert.Equal(0, ModalDialogs.Answer(() =>
+            {
+                GuiComponentAccessor.Instance.ToolClick("ReportDistrict");
+                GuiComponentAccessor.Instance.ToolClick("ReportLayerStatistics");
+            }, new System.Collections.Generic.Dictionary<string, Action<Form>> { { "DistrictReportWizard", form => form.Close() }, { "DialogForm", form => form.Close() } }));
+        }
+
+        // J58, the report at the folder the wizard offers, the default export folder: built with
+        // Windows separators, it reached the image library unmapped, so the chart was not written
+        // and the report stopped after the map.
+        [Fact]
+        public void RegionReportTool_AtTheOfferedFolder_WritesTheWholeReport()
+        {
+            Layer layer = OwnersShown();
+            string app = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), SymeLor.GeoMarketing.Shared.AppConfig.ApplicationName), folder = null;
+            bool existed = Directory.Exists(app);
+            try
+            {
+                ClickTool("DistrictRegionReport", "DistrictReportWizard", form =>
+                {
+                    object step = Get(form, "CurrentStep");
+                    folder = ((TextBox)Get(step, "tbPath")).Text;
+                    ((RadioButton)Get(step, "rbHTML")).Checked = true;
+                }, "finishNow");
+
+                Assert.True(File.Exists(Path.Combine(folder, "chart.png")));
+                Assert.True(File.Exists(Path.Combine(folder, "report.css")));
+                Assert.True(File.Exists(Path.Combine(folder, "region_" + layer.OwnerLayer.GetObjectKey(0), "index.html")));
+            }
+            finally
+            {
+                if (!existed && Directory.Exists(app))
+                    Directory.Delete(app, true);
+            }
+        }
+
+        // The areas of two owners, their owner layer shown in the activated map.
+        Layer OwnersShown()
         {
             Layer layer = AreasOfTwoOwners();
             Map map = GuiComponentAccessor.Instance.ActivatedMap;
             map.Layout.StartTransaction("TA_Map_AddLayer");
             map.ElementRoot.InsertLayer(layer.OwnerLayer, -1);
             map.Layout.CommitTransaction();
-            UltraToolbarsManager ribbon = (UltraToolbarsManager)GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("UltraToolbar", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
-            string folder = Path.Combine(_started.Dir, "report-" + Guid.NewGuid().ToString("N"));
-
-            Assert.True(ribbon.Tools["ReportDistrict"].SharedProps.Enabled);
-            Assert.Equal(1, ModalDialogs.Answer(() => GuiComponentAccessor.Instance.ToolClick("ReportDistrict"), new System.Collections.Generic.Dictionary<string, Action<Form>> { { "DistrictReportWizard", form =>
-            {
-                object step = Get(form, "CurrentStep");
-                ((TextBox)Get(step, "tbPath")).Text = folder;
-                ((RadioButton)Get(step, "rbHTML")).Checked = true;
-                form.BeginInvoke(new Action(((Button)Get(form, "finishNow")).PerformClick));
-            } } }));
-
-            string index = File.ReadAllText(Path.Combine(folder, "index.html"));
-            Assert.Contains("Big", index);
-            Assert.Contains("Small", index);
+            return layer;
         }
     }
 }
