@@ -547,6 +547,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // Meldungen ausgeben
             if (!Result)
             {
+                // a report that failed or was cancelled leaves none of the run's layers
+                Rollback();
                 _ExecutionMessage = GuiManager.StringTable.Get("Huff_CreatingReportFailed");
                 GuiMessages.ShowHint(_ExecutionMessage);
                 return false;

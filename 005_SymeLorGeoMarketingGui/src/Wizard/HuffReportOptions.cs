@@ -3,6 +3,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
 
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {
@@ -18,6 +20,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         private TextBox tbLogo;
         private Button btnLogo;
         private HuffHandler _HuffHandler;
+        private ProgressControl _ProgressControl;
 
         public HuffHandler HuffHandler
         {
@@ -90,18 +93,70 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // The model runs when the last settings step is left, as the circle wizard's data step
             // runs its handler; the finished step shows its summary. A failed run keeps the wizard
             // on this step (Execute tells the user why).
-            ProgressControl progress = new ProgressControl();
-            progress.Dock = DockStyle.Fill;
-            Controls.Add(progress);
-            progress.BringToFront();
+            _ProgressControl = new ProgressControl();
+            _ProgressControl.Dock = DockStyle.Fill;
+            Controls.Add(_ProgressControl);
+            _ProgressControl.BringToFront();
+            _ProgressControl.ProgressStarted += new ProgressHandler(progressControl_ProgressStarted);
+            _ProgressControl.ProgressEnd += new ProgressHandler(progressControl_ProgressEnd);
             try
             {
-                e.Cancel = !_HuffHandler.Execute(progress);
+                e.Cancel = !_HuffHandler.Execute(_ProgressControl);
             }
             finally
             {
-                Controls.Remove(progress);
-                progress.Dispose();
+                _ProgressControl.ProgressStarted -= new ProgressHandler(progressControl_ProgressStarted);
+                _ProgressControl.ProgressEnd -= new ProgressHandler(progressControl_ProgressEnd);
+                Controls.Remove(_ProgressControl);
+                _ProgressControl.Dispose();
+                _ProgressControl = null;
+            }
+        }
+
+        // While the run's progress goes only Cancel can be pressed, and Cancel stops the run, as
+        // in the circle wizard's data step. Only the run's outer progress counts: its parts start
+        // and end inside it, and the run steps on between them.
+        private void progressControl_ProgressStarted(Progress prg)
+        {
+            try
+            {
+                if (!prg.IsRoot) return;
+                Wizard.EnableProgress();
+                Wizard.CancelClicked += new EventHandler(Wizard_CancelClicked);
+            }
+            catch (Exception ex)
+            {
+                GuiTools.HandleUnexpectedException(this, ex);
+            }
+        }
+
+        private void Wizard_CancelClicked(object sender, EventArgs e)
+        {
+            try
+            {
+                if (_ProgressControl != null)
+                {
+                    _ProgressControl.Cancel();
+                }
+                Wizard.EnableButtons(true);
+            }
+            catch (Exception ex)
+            {
+                GuiTools.HandleUnexpectedException(this, ex);
+            }
+        }
+
+        private void progressControl_ProgressEnd(Progress prg)
+        {
+            try
+            {
+                if (!prg.IsRoot) return;
+                Wizard.DisableProgress();
+                Wizard.CancelClicked -= new EventHandler(Wizard_CancelClicked);
+            }
+            catch (Exception ex)
+            {
+                GuiTools.HandleUnexpectedException(this, ex);
             }
         }
 
