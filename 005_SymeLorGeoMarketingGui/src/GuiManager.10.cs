@@ -258,8 +258,13 @@ namespace SymeLor.GeoMarketing.Gui
             _mainForm.PresentationsControl.IndividualFormatControl.InitExtraControls(new FontControl.AlignmentParams(true, FontControl.AlignmentType.ContentAlignment), true);
             _mainForm.PresentationsControl.IndividualFormatControl.InitFont(font, ((TextElement)element).Alignment, ((TextElement)element).HeadingLevel);
             // The text element's font was handed to the font control together with alignment and
-            // heading level, so it is cleared to keep UpdateFormatTools from setting it a second
-            // time.
+            // heading level, so only the fast format tools take it here, and it is cleared to keep
+            // UpdateFormatTools from setting it in the font control a second time.
+            _Toolbar.SetFastFormat_Font(font.Size, font.FontFamily);
+            _Toolbar.SetFastFormat_SolidColor("FastFormatFontColor", font.ForeColor);
+            _Toolbar.SetFastFormat_FontStyle(font.Style);
+            _Toolbar.SetFastFormat_FontEffect(font.Effect);
+            _mainForm.TextColorControl.SelectedColor = font.ForeColor;
             font = null;
           }
           else if (element is TOCElement)

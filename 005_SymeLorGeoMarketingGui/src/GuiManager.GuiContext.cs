@@ -221,6 +221,7 @@ namespace SymeLor.GeoMarketing.Gui
 		void IGuiContext.LayoutSelectionChanged(LayoutControl layoutcontrol)
 		{
 			GuiComponentAccessor.Instance.Raise_LayoutSelectionChanged(layoutcontrol);
+			CurrentStateChanged();
 		}
 
 		void IGuiContext.MapElementsInserted(LayoutControl layoutcontrol, Map map, Collection<MapElement> mapElements)

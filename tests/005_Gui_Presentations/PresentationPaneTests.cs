@@ -179,6 +179,32 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(((RgPen)pen.GetType().GetProperty("SelectedPen").GetValue(pen)).MembersEqual(box.Pen));
         }
 
+        // J32: the format pane and the format tools follow a selection in the layout: the shadow
+        // tab shows the shadow of the rectangle selected, the Bold tool the style of the text.
+        [Fact]
+        public void FormatPane_FollowsTheLayoutSelection()
+        {
+            _started.NewProject();
+            RectangleElement box = SelectedRectangle();
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            RgShadow shadow = box.Shadow;
+            shadow.Offset = new PointF(300, 300);
+            box.Shadow = shadow;
+            RgFont bold = new RgFont();
+            bold.Style = FontStyle.Bold;
+            TextElement text = lc.ActivePage.AddText(new SymeLor.GeoMarketing.Shared.RECTANGLE(2000, 10000, 8000, 6000), "Bold", bold, 0);
+            Shading("FormatShadow");
+            object format = PresentationsPane().GetType().GetProperty("IndividualFormatControl").GetValue(PresentationsPane());
+            Infragistics.Win.UltraWinToolbars.UltraToolbarsManager ribbon = (Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("UltraToolbar", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+
+            lc.SelectElement(box.Key, false);
+            lc.SelectElement(box.Key, true);
+            Assert.Equal(new PointF(300, 300), ((RgShadow)format.GetType().GetProperty("SelectedShadow").GetValue(format)).Offset);
+            lc.SelectElement(box.Key, false);
+            lc.SelectElement(text.Key, true);
+            Assert.True(((Infragistics.Win.UltraWinToolbars.StateButtonTool)ribbon.Tools["FastFormatFontBold"]).Checked);
+        }
+
         // J32: loading the fill of the selected rectangle into the format pane applies nothing,
         // though it moves the pane's transparency slider.
         [Fact]
