@@ -476,7 +476,7 @@ namespace Infragistics.Win.UltraWinToolbars
                 c.Visible = true;
                 // a host disposes its control even from its finalizer: the host let go at the closing is kept
                 // from the finalizer, which would dispose the shared control on its own thread
-                ToolStripControlHost host = new ToolStripControlHost(c) { AutoSize = false };
+                HostItem host = new HostItem(c) { AutoSize = false };
                 GC.SuppressFinalize(host);
                 dd.Items.Add(host);
                 // the control scales to the drop-down's font once laid out in it (and back when let go at the
@@ -489,6 +489,20 @@ namespace Infragistics.Win.UltraWinToolbars
             // disposing an old item (a menu filled again) does not dispose it with the item's host
             item.DropDownClosed += delegate { UltraToolbarsManager m = ToolbarsManager; if (m != null) m.OnAfterToolCloseup(this); dd.Items.Clear(); };
             return item;
+        }
+
+        /// <summary>Closes the open popup of the control, with the menus that show it, as a click on a menu item closes them.</summary>
+        public void ClosePopup()
+        {
+            ToolStripDropDown dd = Control == null ? null : Control.Parent as ToolStripDropDown;
+            if (dd != null) foreach (HostItem h in dd.Items.OfType<HostItem>().ToArray()) h.CloseMenu();
+        }
+
+        sealed class HostItem : ToolStripControlHost
+        {
+            internal HostItem(Control c) : base(c) { }
+            /// <summary>Mono's menu closes all its levels for a click on an item, and the menu bar takes the next click again.</summary>
+            internal void CloseMenu() { Select(); ProcessDialogKey(Keys.Enter); }
         }
     }
 
@@ -1705,10 +1719,10 @@ namespace Infragistics.Win.UltraWinToolbars
             }
         }
 
-        // 3: the tools (kind, key, caption, a serializable tag, a menu's tools) come first, as the
-        // library's layout carries them, so another manager that loads it has the tools; 2: the
-        // same without tags; 1: the arrangement only.
-        const int LayoutVersion = 3;
+        // 4: the tools (kind, key, caption, a serializable tag, shown or hidden, a menu's tools) come first, as the
+        // library's layout carries them, so another manager that loads it has the tools; 3: the same without shown
+        // or hidden; 2: without tags either; 1: the arrangement only.
+        const int LayoutVersion = 4;
 
         /// <summary>Writes the layout: toolbars (visible, place, tools), ribbon tabs and groups with their tools, quick access tools.</summary>
         public void SaveAsBinary(Stream stream) { SaveAsBinary(stream, true); }
@@ -1717,7 +1731,7 @@ namespace Infragistics.Win.UltraWinToolbars
             BinaryWriter w = new BinaryWriter(stream);
             w.Write(LayoutVersion);
             w.Write(Tools.Count);
-            foreach (ToolBase t in Tools) { w.Write(t.GetType().FullName); w.Write(t.Key); w.Write(t.SharedProps.Caption ?? ""); WriteTag(w, t.Tag); }
+            foreach (ToolBase t in Tools) { w.Write(t.GetType().FullName); w.Write(t.Key); w.Write(t.SharedProps.Caption ?? ""); WriteTag(w, t.Tag); w.Write(t.SharedProps.Visible); }
             foreach (ToolBase t in Tools) { PopupMenuTool menu = t as PopupMenuTool; w.Write(menu != null); if (menu != null) WriteTools(w, menu.Tools); }
             w.Write(Toolbars.Count);
             foreach (UltraToolbar tb in Toolbars)
@@ -1770,7 +1784,8 @@ namespace Infragistics.Win.UltraWinToolbars
             return l;
         }
 
-        /// <summary>Adds the tools of a saved layout that this manager lacks, then fills their menus.</summary>
+        /// <summary>Adds the tools of a saved layout that this manager lacks, then shows or hides the tools and fills the
+        /// menus as saved (its own menus too: an add-in's menu merged into one of them is found there again).</summary>
         void ReadToolDefinitions(BinaryReader r, int version)
         {
             List<ToolBase> added = new List<ToolBase>();
@@ -1780,14 +1795,16 @@ namespace Infragistics.Win.UltraWinToolbars
                 Type type = typeof(ToolBase).Assembly.GetType(r.ReadString());
                 string key = r.ReadString(), caption = r.ReadString();
                 object tag = version >= 3 ? ReadTag(r) : null;
-                ToolBase t = null;
-                if (type != null && !Tools.Exists(key))
+                bool visible = version < 4 || r.ReadBoolean();
+                ToolBase t = Tools.Exists(key) ? Tools[key] : null;
+                if (type != null && t == null)
                 {
                     t = (ToolBase)Activator.CreateInstance(type, key);
                     t.SharedProps.Caption = caption;
                     t.Tag = tag;
                     Tools.Add(t);
                 }
+                if (t != null && version >= 4) t.SharedProps.Visible = visible;
                 added.Add(t);
             }
             foreach (ToolBase t in added)

@@ -186,8 +186,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         // J32: the fast format pen and symbol popups list the pens and symbols of the shipped
-        // palette; a row clicked gives the work layer its symbol, or, with no map active, the
-        // selected element its pen.
+        // palette; a row clicked closes the popup with its menus and gives the work layer its symbol,
+        // or, with no map active, the selected element its pen.
         [Fact]
         public void FastFormatPenAndSymbolPopups_OfferThePalette_AndARowFormatsTheSelection()
         {
@@ -231,8 +231,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             {
                 Rectangle r = list.GetItemRectangle(row);
                 typeof(Control).GetMethod("OnMouseClick", Any).Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 1, r.X + 5, r.Y + r.Height / 2, 0) });
-                foreach (ToolStripMenuItem tab in ribbon.Items.OfType<ToolStripMenuItem>())
-                    tab.HideDropDown();
+                Assert.DoesNotContain(ribbon.Items.OfType<ToolStripMenuItem>(), tab => tab.DropDown.Visible);
             }, new System.Collections.Generic.Dictionary<string, Action<Form>> { { "MessageBoxForm", form => form.DialogResult = DialogResult.Yes } });
 
             ListBox symbols = open("FastFormatSymbol");

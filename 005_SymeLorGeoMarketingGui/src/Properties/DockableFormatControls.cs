@@ -3,13 +3,14 @@ using System.Collections;
 using System.Drawing;
 using System.Globalization;
 using System.Windows.Forms;
+using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.Api;
 
 namespace SymeLor.GeoMarketing.Gui.Properties
 {
     /// <summary>
     /// The list the fast format popups of the ribbon show: one entry a row, drawn by the
-    /// derived control; a click applies the entry to the selected map layers or elements.
+    /// derived control; a click closes the popup and applies the entry to the selected map layers or elements.
     /// </summary>
     internal abstract class DockableFormatListControl : UserControl
     {
@@ -48,7 +49,13 @@ namespace SymeLor.GeoMarketing.Gui.Properties
         {
             int index = List.IndexFromPoint(e.Location);
             if (index >= 0)
+            {
+                // a pick closes the popup of the tool that shows the list, as a click on a menu item does
+                foreach (ToolBase tool in GuiManager.Instance.Toolbar.UltraToolbarsManager.Tools)
+                    if (tool is PopupControlContainerTool && tool.Control == this)
+                        ((PopupControlContainerTool)tool).ClosePopup();
                 Apply(List.Items[index]);
+            }
         }
 
         /// <summary>
