@@ -213,6 +213,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             result.OuterProgress = new Progress("Progress_ComputeHuff", 0, progressSteps, 2);
             EventProgressParam progress = ((IProgress)_potentialLayer.Project.Backend).CreateProgress(result.OuterProgress);
+            try
             {
                 progress.FireStart();
                 int stepNo = 0;
@@ -488,6 +489,20 @@ namespace SymeLor.GeoMarketing.Backend
                         result.OuterProgress);
 
                 progress.FireStep(stepNo++);
+            }
+            catch
+            {
+                // As each Create*Layer deletes its own half-built layer, a failed or cancelled run
+                // deletes the layers it made before (all in its folder) and its folder.
+                foreach (ProjectMember layer in _locationLayer.Project.Layers.Cast<ProjectMember>().ToList())
+                {
+                    if (layer.Folder == _layerTargetFolder)
+                    {
+                        _locationLayer.Project.DeleteMember(layer.Key);
+                    }
+                }
+                _locationLayer.Folder.Folders.Remove(_layerTargetFolder.Key);
+                throw;
             }
 
             return true;

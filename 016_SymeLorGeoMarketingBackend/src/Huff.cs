@@ -216,6 +216,13 @@ namespace SymeLor.GeoMarketing.Backend {
         /// <returns></returns>
         public bool RunHuff(HuffParameters parameters, out HuffResult result, bool extendLocationLayer) {
             if(!FeatureManager.SupportsFeature("Huff")) throw new NotSupportedException("Huff calculation not supported");
+            return RunHuffLicensed(parameters, out result, extendLocationLayer);
+        }
+
+        /// <summary>
+        /// RunHuff behind its licence check.
+        /// </summary>
+        bool RunHuffLicensed(HuffParameters parameters, out HuffResult result, bool extendLocationLayer) {
             bool generateAllocationLayer = true;
             result = new HuffResult();
             result.OuterProgress = null;
@@ -335,7 +342,7 @@ namespace SymeLor.GeoMarketing.Backend {
           LayerTargetFolder = _locationLayer.Folder.Folders.Add(folderName);
          
         // 2. Go for real
-            {
+            try {
                 // Seven steps are always reported: routing, potential, location columns, market
                 // share, sales zones, chart data and column names. The coverage step and the
                 // single-location allocation step each add one. This count has to match the number
@@ -541,6 +548,14 @@ namespace SymeLor.GeoMarketing.Backend {
                 }
 
                 return true;
+            } catch {
+                // As each Create*Layer deletes its own half-built layer, a failed or cancelled run
+                // deletes the layers it made before, its columns on the locations and its folder.
+                foreach(ProjectMember layer in _locationLayer.Project.Layers.Cast<ProjectMember>().ToList())
+                    if(layer.Folder == _layerTargetFolder) _locationLayer.Project.DeleteMember(layer.Key);
+                foreach(int id in result.ResultColumnIDs) _locationLayer.RemoveColumn(id);
+                _locationLayer.Folder.Folders.Remove(_layerTargetFolder.Key);
+                throw;
             }
         }
 

@@ -619,6 +619,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         _SourceLayer.Undo();
                     }
                 }
+                // The run's folder holds its result layers, so it is removed after they are
+                // deleted below.
+                ProjectFolder resultFolder = string.IsNullOrEmpty(this._CoverageLayerKey) ? null : _SourceLayer.Project.GetResource(this._CoverageLayerKey).Folder;
                 // All deletions go through the project of _SourceLayer, so it must still be set
                 // here.
                 if (_ReportLayout != null)
@@ -694,6 +697,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             this._MarketShareChangesLayerKeys = null;
                         }
                     }
+                }
+                if (resultFolder != null)
+                {
+                    resultFolder.Parent.Folders.Remove(resultFolder);
                 }
             }
             catch
