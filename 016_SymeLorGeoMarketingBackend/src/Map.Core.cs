@@ -62,6 +62,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             br.ReadInt32();     // Versionsnummer der Karte
             _rootGroup = new MapItemGroup( this, null, br, offset + br.BaseStream.Position );
+            FinishLoadedLayers();
         }
 
         public Map( ProjectMember owner, Page page, GroupElement group, BinaryReader br, long offset,
@@ -70,6 +71,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             br.ReadInt32();     // Versionsnummer der Karte
             _rootGroup = new MapItemGroup( this, null, br, offset + br.BaseStream.Position, additionalBlockStream, keyRewriteTable, progressCallback );
+            FinishLoadedLayers();
         }
 
         public Map( XmlElement element, ProjectMember owner, Page page, GroupElement group )
@@ -116,6 +118,17 @@ namespace SymeLor.GeoMarketing.Backend
             }
             if( _rootGroup == null )
                 _rootGroup = new MapItemGroup( -1, null, this, null );
+            FinishLoadedLayers();
+        }
+
+        /// <summary>
+        /// Die Renderer der geladenen Kartenebenen übernehmen ihre Abhängigkeiten (Ereignisse, die
+        /// das Neuzeichnen nach einer Formatänderung anstoßen), wie beim Einfügen einer Ebene.
+        /// </summary>
+        private void FinishLoadedLayers()
+        {
+            foreach( MapLayer ml in MapLayers )
+                ml.FinishInit( null );
         }
         #endregion
 

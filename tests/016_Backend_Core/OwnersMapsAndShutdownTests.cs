@@ -92,6 +92,42 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             project.Close();
         }
 
+        // J32 on an opened project: the fill a map layer read from the file is given asks its
+        // page to be redrawn, as it does on a map layer just inserted.
+        [Fact]
+        public void ANewFillOfAMapLayerReadFromTheFileRedrawsItsPage()
+        {
+            IProject project = _backend.CreateProject(Path.Combine(_dir, "f.rgx"));
+            ILayer areas = project.CreateLayer("Areas", LayerType.Polygon, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            areas.OpenOnce();
+            areas.StartTransaction("TA_Test");
+            Point[] ring = { new Point(8000000, 50000000), new Point(8100000, 50000000), new Point(8100000, 50100000), new Point(8000000, 50100000), new Point(8000000, 50000000) };
+            UnboundGeoObject square = new UnboundGeoObject(new[] { ring }, new Point(8050000, 50050000));
+            square.Repair(areas.Type);
+            areas.InsertGeoObject(square);
+            areas.CommitTransaction();
+            ILayout layout = project.CreateLayout("Page", new Size(21000, 29700), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.GetFirstPage().AddMap(new RECTANGLE(1000, 28700, 20000, 10000), new[] { areas });
+            areas.Save();
+            areas.CloseOnce();
+            project.Save();
+            project.Close();
+
+            project = _backend.OpenProject(Path.Combine(_dir, "f.rgx"));
+            layout = (ILayout)project.MemberByName("Page");
+            layout.OpenOnce();
+            IPage page = layout.GetFirstPage();
+            IMapLayer mapLayer = (IMapLayer)page.Elements.OfType<IMap>().Single().MapLayers[0];
+            int redraws = 0;
+            page.RedrawNeeded += rects => redraws++;
+            layout.StartTransaction("TA_Layout_ChangeElementBrush");
+            mapLayer.ActiveRenderer.SetParameter("BRUSH", -3, new BrushDescription { Type = BrushType.Solid, Foreground = Color.Yellow, Background = Color.Yellow });
+            layout.CommitTransaction();
+
+            Assert.Equal(1, redraws);
+            project.Close();
+        }
+
         [Fact]
         public void DisposingTheBackendClosesProjectsLeftOpen()
         {
