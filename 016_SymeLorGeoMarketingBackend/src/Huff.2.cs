@@ -492,16 +492,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             catch
             {
-                // As each Create*Layer deletes its own half-built layer, a failed or cancelled run
-                // deletes the layers it made before (all in its folder) and its folder.
-                foreach (ProjectMember layer in _locationLayer.Project.Layers.Cast<ProjectMember>().ToList())
-                {
-                    if (layer.Folder == _layerTargetFolder)
-                    {
-                        _locationLayer.Project.DeleteMember(layer.Key);
-                    }
-                }
-                _locationLayer.Folder.Folders.Remove(_layerTargetFolder.Key);
+                DeleteLayerTargetFolder();
                 throw;
             }
 

@@ -549,14 +549,21 @@ namespace SymeLor.GeoMarketing.Backend {
 
                 return true;
             } catch {
-                // As each Create*Layer deletes its own half-built layer, a failed or cancelled run
-                // deletes the layers it made before, its columns on the locations and its folder.
-                foreach(ProjectMember layer in _locationLayer.Project.Layers.Cast<ProjectMember>().ToList())
-                    if(layer.Folder == _layerTargetFolder) _locationLayer.Project.DeleteMember(layer.Key);
+                // A failed or cancelled run also removes its columns on the locations.
                 foreach(int id in result.ResultColumnIDs) _locationLayer.RemoveColumn(id);
-                _locationLayer.Folder.Folders.Remove(_layerTargetFolder.Key);
+                DeleteLayerTargetFolder();
                 throw;
             }
+        }
+
+        /// <summary>
+        /// As each Create*Layer deletes its own half-built layer, a failed or cancelled run
+        /// deletes the layers it made before (all in its folder) and its folder.
+        /// </summary>
+        void DeleteLayerTargetFolder() {
+            foreach(ProjectMember layer in _locationLayer.Project.Layers.Cast<ProjectMember>().ToList())
+                if(layer.Folder == _layerTargetFolder) _locationLayer.Project.DeleteMember(layer.Key);
+            _locationLayer.Folder.Folders.Remove(_layerTargetFolder.Key);
         }
 
         /// <summary>
