@@ -558,6 +558,9 @@ namespace Infragistics.Win.UltraWinTree
         bool _internalSelect;
         internal bool RemovingNode;
         internal bool EditAllowedOnce;
+        // a click on the selected node starts its label edit once the double-click time has passed without a second click
+        readonly Timer _editTimer = new Timer { Interval = SystemInformation.DoubleClickTime };
+        TreeNode _editNode;
         const string BlankImage = "_blank";
 
         public UltraTree()
@@ -576,6 +579,7 @@ namespace Infragistics.Win.UltraWinTree
             }
             StateImageList = _checkBoxes;
             HideSelection = false;
+            _editTimer.Tick += delegate { _editTimer.Stop(); if (_editNode == SelectedNode) _editNode.BeginEdit(); };
         }
 
         internal TreeNodeCollection BaseNodes { get { return base.Nodes; } }
@@ -841,6 +845,7 @@ namespace Infragistics.Win.UltraWinTree
         protected override void OnBeforeLabelEdit(NodeLabelEditEventArgs e)
         {
             base.OnBeforeLabelEdit(e);
+            _editNode = e.Node;
             UltraTreeNode node = e.Node.Tag as UltraTreeNode;
             if (node == null) return;
             bool allowed = EditAllowedOnce || LabelEditFor(node);
@@ -900,10 +905,34 @@ namespace Infragistics.Win.UltraWinTree
             // a click on a node's own check box (its state image, left of its image) ticks or unticks it
             int imageLeft = n == null ? 0 : n.Bounds.Left - _images.ImageSize.Width - 3;
             if (e.Button == MouseButtons.Left && !CheckBoxes && n != null && n.StateImageIndex >= 0 && e.X >= imageLeft - 19 && e.X < imageLeft) n.Checked = !n.Checked;
+            // the tree view would open the edit box at once on a click on the selected node (so a double click renamed it): the timer opens it
+            bool labelEdit = base.LabelEdit;
+            _editTimer.Stop();
+            base.LabelEdit = false;
             base.OnMouseDown(e);
+            base.LabelEdit |= labelEdit;
+            if (labelEdit && e.Button == MouseButtons.Left && e.Clicks == 1 && n != null && n == SelectedNode && e.X >= imageLeft && e.X <= n.Bounds.Right) { _editNode = n; _editTimer.Start(); }
             // a click that ends a label edit: the tree view's end of the edit has handled the button-up before the tree marked
-            // the clicked node, so the tree selects nothing on it; the node (its image or text) is selected here
-            if (e.Button == MouseButtons.Left && (MouseButtons & MouseButtons.Left) == 0 && n != null && n != SelectedNode && e.X >= imageLeft && e.X <= n.Bounds.Right) SelectedNode = n;
+            // the clicked node and took the mouse, so the tree selects nothing on it and would keep the mouse (the next click
+            // anywhere came to the tree); the node (its image or text) is selected here and the mouse let go
+            if (e.Button == MouseButtons.Left && (MouseButtons & MouseButtons.Left) == 0)
+            {
+                Capture = false;
+                if (n != null && n != SelectedNode && e.X >= imageLeft && e.X <= n.Bounds.Right) SelectedNode = n;
+            }
+        }
+
+        /// <summary>A click outside the tree ends the label edit: the edit box is hidden before it loses the focus, so the tree view's
+        /// end of the edit neither takes the focus back nor handles that click's messages before the clicked control has them.</summary>
+        protected override void OnLeave(EventArgs e)
+        {
+            base.OnLeave(e);
+            _editTimer.Stop();
+            TextBox box = Controls.OfType<TextBox>().FirstOrDefault();
+            if (box == null || !box.Visible) return;
+            TreeNode n = _editNode;
+            box.Visible = false;
+            BeginInvoke((MethodInvoker)delegate { if (n.IsEditing) n.EndEdit(false); });
         }
 
         protected override void OnNodeMouseDoubleClick(TreeNodeMouseClickEventArgs e)
@@ -927,7 +956,7 @@ namespace Infragistics.Win.UltraWinTree
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing) { _images.Dispose(); _checkBoxes.Dispose(); }
+            if (disposing) { _images.Dispose(); _checkBoxes.Dispose(); _editTimer.Dispose(); }
             base.Dispose(disposing);
         }
     }
