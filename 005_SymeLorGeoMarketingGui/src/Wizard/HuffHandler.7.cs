@@ -186,9 +186,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         if (spd.ColumnKey == RegioConstants.NoColumnKey.ToString())
                         {
                             // A non-numeric column key means no usable presentation exists yet, so
-                            // a fixed one with MaxColors unit ranges is built: [0,1] ... [9,10],
-                            // labelled "≤ 1" ... "≤ 10", over the coverage the Backend scales to 10;
-                            // the subtitle receives 0 and 10.
+                            // a fixed one with MaxColors unit ranges is built: (0,1] ... (9,10],
+                            // labelled "≤ 1" ... "≤ 10", over the coverage the Backend scales to 10
+                            // (its largest value is 10); the subtitle receives 0 and 10.
                             int count = RegioConstants.SimpleColorTheming_MaxColors;
                             Api.Range[] ranges = new Api.Range[count];
                             string[] rangeStrings = new string[RegioConstants.SimpleColorTheming_MaxColors];
@@ -212,7 +212,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             spd.DrawObjectOutlines = false;
                             spd.LegendTitle = coverageMapLayer.Layer.Name;
                             spd.LegendSubtitle = SymeLor.GeoMarketing.Gui.GuiManager.StringTable.Get("Huff_Report_CoverageLegendSubtitle", ranges[0].LowValue, ranges[count - 1].HighValue);
-                            spd.RangeBoundsMode = RangeBoundsMode.Custom;
+                            spd.RangeBoundsMode = RangeBoundsMode.HighValueIncluded;
                             spd.Ranges = ranges;
                             spd.LegendColumns = 2;
                             spd.UseDefaultLegendText = false;
