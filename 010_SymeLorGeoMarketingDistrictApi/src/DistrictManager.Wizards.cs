@@ -78,7 +78,10 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			DistrictWizard.DistrictWizard wizard = new DistrictWizard.DistrictWizard(map != null ? map.WorkLayer : null, DistrictFacade);
 			try
 			{
-				if (wizard.ShowDialog(GuiComponentAccessor.Instance.MdiParent) == DialogResult.OK && wizard.CreatedLayout != null)
+				if (wizard.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+					return;
+				ShowOwnerLayer(wizard.CreatedLayout != null ? wizard.CreatedLayout.Maps[0] : map, wizard.DistrictHandler.BaseLayer);
+				if (wizard.CreatedLayout != null)
 					GuiComponentAccessor.Instance.SetResourceVisible(wizard.CreatedLayout, true);
 			}
 			finally

@@ -316,6 +316,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			else
 				Generate(baseLayer, dlg.BorderLayer, dlg.BorderWeight, dlg.RegionCount, dlg.ColumnKeys, dlg.ColumnWeights,
 					dlg.Tolerance, dlg.Pattern, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
+			ShowOwnerLayer(workLayer.Map, baseLayer);
 		}
 
 		/// <summary>
@@ -399,6 +400,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				return;
 			GenerateFromPoints(baseLayer, dlg.CustomerLayer.Layer, dlg.CustomerColumn.Key, dlg.SubsidiariesLayer == null ? null : dlg.SubsidiariesLayer.Layer,
 				dlg.SubsidiariesColumn == null ? null : dlg.SubsidiariesColumn.Key, dlg.UseInfrastructure);
+			ShowOwnerLayer(workLayer.Map, baseLayer);
 		}
 
 		/// <summary>
@@ -543,6 +545,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				return;
 			GenerateFromDistance(baseLayer, _RegioApp.Project.Layers[dlg.LocationLayerKey], dlg.LocationNameColumnKey, dlg.MaxDistance,
 				dlg.ColumnKeys, dlg.ColumnMaxValues, hasGraph && dlg.UseInfrastructureData);
+			ShowOwnerLayer(workLayer.Map, baseLayer);
 		}
 
 		/// <summary>
@@ -571,6 +574,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
 				return;
 			GenerateWithMaxValues(baseLayer, dlg.Pattern, dlg.ColumnKeys, dlg.ColumnMaxValues, dlg.CombineOr, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
+			ShowOwnerLayer(workLayer.Map, baseLayer);
 		}
 
 		/// <summary>
@@ -771,6 +775,19 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				layout.RollbackTransaction();
 				throw;
 			}
+		}
+
+		/// <summary>
+		/// After a generation the map shows the owner layer it made: added as the Insert Owner Layer
+		/// tool adds it, unless the map shows it already.
+		/// </summary>
+		private static void ShowOwnerLayer(Map map, Layer baseLayer)
+		{
+			if (baseLayer.OwnerLayer == null || map.ContainsLayer(baseLayer.OwnerLayer.Key))
+				return;
+			map.Layout.StartTransaction("TA_Map_AddLayer");
+			map.InsertSorted(baseLayer.OwnerLayer);
+			map.Layout.CommitTransaction();
 		}
 
 		/// <summary>

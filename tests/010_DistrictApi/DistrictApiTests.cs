@@ -134,6 +134,8 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Layer owners = layer.OwnerLayer;
             Assert.NotNull(owners);
             Assert.Equal(4, owners.ObjectCount);
+            // the map shows the owners made (the layer list lists the map's layers)
+            Assert.True(GuiComponentAccessor.Instance.ActivatedMap.ContainsLayer(owners.Key));
             int pop = layer.Columns.GetFirstColumnWithName("Pop").Index;
             var values = Enumerable.Range(0, layer.ObjectCount).ToDictionary(i => layer.GetObjectKey(i), i => Convert.ToInt32(layer.GetValue(i, pop)));
             int[] sums = Enumerable.Range(0, 4).Select(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Sum(k => values[k])).ToArray();
