@@ -307,16 +307,18 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				return;
 			Layer baseLayer = GetMemberLayer(workLayer);
 			bool hasGraph = HasGraph(baseLayer);
-			frmGenerate dlg = new frmGenerate(baseLayer, workLayer.Map, hasGraph);
-			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
-				return;
-			if (dlg.UseLocationLayer && dlg.LocationLayer != null)
-				Generate(baseLayer, dlg.BorderLayer, dlg.BorderWeight, dlg.LocationLayer.Layer, dlg.WeightColumnKey, dlg.ColumnKeys, dlg.ColumnWeights,
-					dlg.Tolerance, dlg.RegionCount, dlg.Pattern, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
-			else
-				Generate(baseLayer, dlg.BorderLayer, dlg.BorderWeight, dlg.RegionCount, dlg.ColumnKeys, dlg.ColumnWeights,
-					dlg.Tolerance, dlg.Pattern, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
-			ShowOwnerLayer(workLayer.Map, baseLayer);
+			using (frmGenerate dlg = new frmGenerate(baseLayer, workLayer.Map, hasGraph))
+			{
+				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+					return;
+				if (dlg.UseLocationLayer && dlg.LocationLayer != null)
+					Generate(baseLayer, dlg.BorderLayer, dlg.BorderWeight, dlg.LocationLayer.Layer, dlg.WeightColumnKey, dlg.ColumnKeys, dlg.ColumnWeights,
+						dlg.Tolerance, dlg.RegionCount, dlg.Pattern, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
+				else
+					Generate(baseLayer, dlg.BorderLayer, dlg.BorderWeight, dlg.RegionCount, dlg.ColumnKeys, dlg.ColumnWeights,
+						dlg.Tolerance, dlg.Pattern, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
+				ShowOwnerLayer(workLayer.Map, baseLayer);
+			}
 		}
 
 		/// <summary>
@@ -395,12 +397,14 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			if (workLayer == null)
 				return;
 			Layer baseLayer = GetMemberLayer(workLayer);
-			frmGenerateWithLocations dlg = new frmGenerateWithLocations(workLayer.Map, HasGraph(baseLayer));
-			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
-				return;
-			GenerateFromPoints(baseLayer, dlg.CustomerLayer.Layer, dlg.CustomerColumn.Key, dlg.SubsidiariesLayer == null ? null : dlg.SubsidiariesLayer.Layer,
-				dlg.SubsidiariesColumn == null ? null : dlg.SubsidiariesColumn.Key, dlg.UseInfrastructure);
-			ShowOwnerLayer(workLayer.Map, baseLayer);
+			using (frmGenerateWithLocations dlg = new frmGenerateWithLocations(workLayer.Map, HasGraph(baseLayer)))
+			{
+				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+					return;
+				GenerateFromPoints(baseLayer, dlg.CustomerLayer.Layer, dlg.CustomerColumn.Key, dlg.SubsidiariesLayer == null ? null : dlg.SubsidiariesLayer.Layer,
+					dlg.SubsidiariesColumn == null ? null : dlg.SubsidiariesColumn.Key, dlg.UseInfrastructure);
+				ShowOwnerLayer(workLayer.Map, baseLayer);
+			}
 		}
 
 		/// <summary>
@@ -436,17 +440,19 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				return;
 			Layer baseLayer = GetMemberLayer(workLayer);
 			bool hasGraph = HasGraph(baseLayer);
-			frmOptimize dlg = new frmOptimize(baseLayer, workLayer.Map, hasGraph);
-			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
-				return;
-			// Only the selected owners are optimized when owners of the owner layer are selected.
-			bool useSelection = !workLayer.Layer.IsBaseLayer && workLayer.Layer.SelectedKeys.Length > 0;
-			if (dlg.UseCustomerDisruption)
-				Optimize(baseLayer, dlg.BorderLayer, dlg.BorderWeight, dlg.WeightColumnKey, dlg.ColumnKeys, dlg.ColumnWeights, dlg.Tolerance,
-					useSelection, hasGraph && dlg.UseInfrastructureData, dlg.DisruptionColumnKey, dlg.MaxDisruptionValue, dlg.KeepNextLayer);
-			else
-				Optimize(baseLayer, dlg.BorderLayer, dlg.BorderWeight, dlg.WeightColumnKey, dlg.ColumnKeys, dlg.ColumnWeights, dlg.Tolerance,
-					useSelection, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
+			using (frmOptimize dlg = new frmOptimize(baseLayer, workLayer.Map, hasGraph))
+			{
+				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+					return;
+				// Only the selected owners are optimized when owners of the owner layer are selected.
+				bool useSelection = !workLayer.Layer.IsBaseLayer && workLayer.Layer.SelectedKeys.Length > 0;
+				if (dlg.UseCustomerDisruption)
+					Optimize(baseLayer, dlg.BorderLayer, dlg.BorderWeight, dlg.WeightColumnKey, dlg.ColumnKeys, dlg.ColumnWeights, dlg.Tolerance,
+						useSelection, hasGraph && dlg.UseInfrastructureData, dlg.DisruptionColumnKey, dlg.MaxDisruptionValue, dlg.KeepNextLayer);
+				else
+					Optimize(baseLayer, dlg.BorderLayer, dlg.BorderWeight, dlg.WeightColumnKey, dlg.ColumnKeys, dlg.ColumnWeights, dlg.Tolerance,
+						useSelection, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
+			}
 		}
 
 		/// <summary>
@@ -525,12 +531,14 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			}
 			Layer baseLayer = GetMemberLayer(workLayer);
 			bool hasGraph = HasGraph(baseLayer);
-			frmSplitMerge dlg = new frmSplitMerge(baseLayer, hasGraph);
-			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
-				return;
-			IDistrictLayer districtLayer = CreateDistrictLayer(baseLayer, null, 0, dlg.ColumnKeys, dlg.ColumnWeights, dlg.Tolerance, hasGraph && dlg.UseInfrastructureData);
-			districtLayer.OwnerNamePattern = dlg.Pattern;
-			districtLayer.SplitMerge(workLayer.Layer.SelectedKeys, dlg.RegionCount, dlg.KeepNextLayer);
+			using (frmSplitMerge dlg = new frmSplitMerge(baseLayer, hasGraph))
+			{
+				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+					return;
+				IDistrictLayer districtLayer = CreateDistrictLayer(baseLayer, null, 0, dlg.ColumnKeys, dlg.ColumnWeights, dlg.Tolerance, hasGraph && dlg.UseInfrastructureData);
+				districtLayer.OwnerNamePattern = dlg.Pattern;
+				districtLayer.SplitMerge(workLayer.Layer.SelectedKeys, dlg.RegionCount, dlg.KeepNextLayer);
+			}
 		}
 
 		private void mcGenerateRadius()
@@ -540,12 +548,14 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				return;
 			Layer baseLayer = GetMemberLayer(workLayer);
 			bool hasGraph = HasGraph(baseLayer);
-			frmGenerateWithRadius dlg = new frmGenerateWithRadius(workLayer, hasGraph);
-			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
-				return;
-			GenerateFromDistance(baseLayer, _RegioApp.Project.Layers[dlg.LocationLayerKey], dlg.LocationNameColumnKey, dlg.MaxDistance,
-				dlg.ColumnKeys, dlg.ColumnMaxValues, hasGraph && dlg.UseInfrastructureData);
-			ShowOwnerLayer(workLayer.Map, baseLayer);
+			using (frmGenerateWithRadius dlg = new frmGenerateWithRadius(workLayer, hasGraph))
+			{
+				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+					return;
+				GenerateFromDistance(baseLayer, _RegioApp.Project.Layers[dlg.LocationLayerKey], dlg.LocationNameColumnKey, dlg.MaxDistance,
+					dlg.ColumnKeys, dlg.ColumnMaxValues, hasGraph && dlg.UseInfrastructureData);
+				ShowOwnerLayer(workLayer.Map, baseLayer);
+			}
 		}
 
 		/// <summary>
@@ -570,11 +580,13 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				return;
 			Layer baseLayer = GetMemberLayer(workLayer);
 			bool hasGraph = HasGraph(baseLayer);
-			frmGenerateMaxValue dlg = new frmGenerateMaxValue(baseLayer, hasGraph);
-			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
-				return;
-			GenerateWithMaxValues(baseLayer, dlg.Pattern, dlg.ColumnKeys, dlg.ColumnMaxValues, dlg.CombineOr, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
-			ShowOwnerLayer(workLayer.Map, baseLayer);
+			using (frmGenerateMaxValue dlg = new frmGenerateMaxValue(baseLayer, hasGraph))
+			{
+				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+					return;
+				GenerateWithMaxValues(baseLayer, dlg.Pattern, dlg.ColumnKeys, dlg.ColumnMaxValues, dlg.CombineOr, hasGraph && dlg.UseInfrastructureData, dlg.KeepNextLayer);
+				ShowOwnerLayer(workLayer.Map, baseLayer);
+			}
 		}
 
 		/// <summary>
@@ -603,16 +615,18 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			if (workLayer == null)
 				return;
 			Layer baseLayer = GetMemberLayer(workLayer);
-			frmRecalcInfrastructure dlg = new frmRecalcInfrastructure(workLayer.Map);
-			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
-				return;
-			Interfaces.ILayer[] locations = new Interfaces.ILayer[dlg.LocationLayers.Length];
-			for (int i = 0; i < locations.Length; i++)
-				locations[i] = dlg.LocationLayers[i].InternalLayer;
-			Interfaces.District.IDistanceGraph graph = _RegioApp.IsRouterPresent
-				? DistrictFacade.CreateDistanceGraph(baseLayer.InternalLayer, locations, null, _RegioApp.InternalApplication.BackgroundRoutingIndices, new SpeedProfile(StringTable.Get("sp_medium"), SpeedProfileType.MediumCar))
-				: DistrictFacade.CreateBasicDistanceGraph(baseLayer.InternalLayer);
-			graph.Commit();
+			using (frmRecalcInfrastructure dlg = new frmRecalcInfrastructure(workLayer.Map))
+			{
+				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+					return;
+				Interfaces.ILayer[] locations = new Interfaces.ILayer[dlg.LocationLayers.Length];
+				for (int i = 0; i < locations.Length; i++)
+					locations[i] = dlg.LocationLayers[i].InternalLayer;
+				Interfaces.District.IDistanceGraph graph = _RegioApp.IsRouterPresent
+					? DistrictFacade.CreateDistanceGraph(baseLayer.InternalLayer, locations, null, _RegioApp.InternalApplication.BackgroundRoutingIndices, new SpeedProfile(StringTable.Get("sp_medium"), SpeedProfileType.MediumCar))
+					: DistrictFacade.CreateBasicDistanceGraph(baseLayer.InternalLayer);
+				graph.Commit();
+			}
 		}
 
 		// The work layer and its member layer when that has owners; otherwise null (without owners the user is told so).
@@ -640,10 +654,12 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				if (ml.Layer.Type == LayerType.Point && !pointLayers.Contains(ml.Layer))
 					pointLayers.Add(ml.Layer);
 			}
-			frmSetOwnerNames dlg = new frmSetOwnerNames(baseLayer.OwnerLayer, pointLayers);
-			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
-				return;
-			SetOwnerLayerNames(dlg.TargetLayer, dlg.PointLayers, dlg.ColumnKeys, dlg.RegionPattern);
+			using (frmSetOwnerNames dlg = new frmSetOwnerNames(baseLayer.OwnerLayer, pointLayers))
+			{
+				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+					return;
+				SetOwnerLayerNames(dlg.TargetLayer, dlg.PointLayers, dlg.ColumnKeys, dlg.RegionPattern);
+			}
 		}
 
 		/// <summary>
@@ -670,28 +686,30 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			if (memberLayer == null)
 				return;
 			bool hasGraph = HasGraph(memberLayer);
-			frmBestLocations dlg = new frmBestLocations(memberLayer, workLayer.Map, hasGraph);
-			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
-				return;
-			Layer target = dlg.TargetLayer;
-			if (target == null)
+			using (frmBestLocations dlg = new frmBestLocations(memberLayer, workLayer.Map, hasGraph))
 			{
-				target = _RegioApp.Project.NewLayer(dlg.NewTargetName, LayerType.Point, null);
-				_RegioApp.Project.LoadResource(target);
-			}
-			Column avgColumn = null;
-			Column maxColumn = null;
-			if (dlg.InsertAvgDistance)
-				avgColumn = dlg.AvgColumn ?? target.InsertColumn(target.GetUniqueColumnName(dlg.AvgColumnName), LayerColumnType.FloatingPoint, -1);
-			if (dlg.InsertMaxDistance)
-				maxColumn = dlg.MaxColumn ?? target.InsertColumn(target.GetUniqueColumnName(dlg.MaxColumnName), LayerColumnType.FloatingPoint, -1);
-			CreateBestLocations(memberLayer, target, dlg.ColumnKeys, dlg.ColumnWeights, hasGraph && dlg.UseInfrastructureData, avgColumn, maxColumn);
-			if (dlg.TargetLayer == null)
-			{
-				Layout layout = workLayer.Map.Layout;
-				layout.StartTransaction("TA_Map_AddLayer");
-				workLayer.Map.InsertSorted(target);
-				layout.CommitTransaction();
+				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+					return;
+				Layer target = dlg.TargetLayer;
+				if (target == null)
+				{
+					target = _RegioApp.Project.NewLayer(dlg.NewTargetName, LayerType.Point, null);
+					_RegioApp.Project.LoadResource(target);
+				}
+				Column avgColumn = null;
+				Column maxColumn = null;
+				if (dlg.InsertAvgDistance)
+					avgColumn = dlg.AvgColumn ?? target.InsertColumn(target.GetUniqueColumnName(dlg.AvgColumnName), LayerColumnType.FloatingPoint, -1);
+				if (dlg.InsertMaxDistance)
+					maxColumn = dlg.MaxColumn ?? target.InsertColumn(target.GetUniqueColumnName(dlg.MaxColumnName), LayerColumnType.FloatingPoint, -1);
+				CreateBestLocations(memberLayer, target, dlg.ColumnKeys, dlg.ColumnWeights, hasGraph && dlg.UseInfrastructureData, avgColumn, maxColumn);
+				if (dlg.TargetLayer == null)
+				{
+					Layout layout = workLayer.Map.Layout;
+					layout.StartTransaction("TA_Map_AddLayer");
+					workLayer.Map.InsertSorted(target);
+					layout.CommitTransaction();
+				}
 			}
 		}
 
@@ -734,23 +752,25 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			if (workLayer == null)
 				return;
 			Layer baseLayer = GetMemberLayer(workLayer);
-			frmSubstitutes dlg = new frmSubstitutes(baseLayer);
-			if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
-				return;
-			string[] assignedKeys = dlg.AssignedColumns;
-			int[] assignedColumns = new int[assignedKeys.Length];
-			for (int i = 0; i < assignedKeys.Length; i++)
-				assignedColumns[i] = DistrictTools.ToBackendColumnKey(assignedKeys[i]);
-			int[] targetColumns = new int[dlg.NewSubstitutes];
-			for (int i = 0; i < targetColumns.Length; i++)
+			using (frmSubstitutes dlg = new frmSubstitutes(baseLayer))
 			{
-				Column column = baseLayer.InsertColumn(baseLayer.GetUniqueColumnName(StringTable.Get("SubstituteColumnName", i + 1)), LayerColumnType.String, -1);
-				targetColumns[i] = DistrictTools.ToBackendColumnKey(column.Key);
+				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
+					return;
+				string[] assignedKeys = dlg.AssignedColumns;
+				int[] assignedColumns = new int[assignedKeys.Length];
+				for (int i = 0; i < assignedKeys.Length; i++)
+					assignedColumns[i] = DistrictTools.ToBackendColumnKey(assignedKeys[i]);
+				int[] targetColumns = new int[dlg.NewSubstitutes];
+				for (int i = 0; i < targetColumns.Length; i++)
+				{
+					Column column = baseLayer.InsertColumn(baseLayer.GetUniqueColumnName(StringTable.Get("SubstituteColumnName", i + 1)), LayerColumnType.String, -1);
+					targetColumns[i] = DistrictTools.ToBackendColumnKey(column.Key);
+				}
+				IDistrictLayer districtLayer = HasGraph(baseLayer)
+					? DistrictFacade.CreateDistrictLayer(DistrictFacade.LoadDistanceGraph(baseLayer.InternalLayer))
+					: DistrictFacade.CreateDistrictLayer(baseLayer.InternalLayer);
+				districtLayer.AssignSubstitutes(dlg.LocationLayer.InternalLayer, DistrictTools.ToBackendColumnKey(dlg.LocationColumnKey), assignedColumns, targetColumns, dlg.MaxDriveTime);
 			}
-			IDistrictLayer districtLayer = HasGraph(baseLayer)
-				? DistrictFacade.CreateDistrictLayer(DistrictFacade.LoadDistanceGraph(baseLayer.InternalLayer))
-				: DistrictFacade.CreateDistrictLayer(baseLayer.InternalLayer);
-			districtLayer.AssignSubstitutes(dlg.LocationLayer.InternalLayer, DistrictTools.ToBackendColumnKey(dlg.LocationColumnKey), assignedColumns, targetColumns, dlg.MaxDriveTime);
 		}
 
 		/// <summary>

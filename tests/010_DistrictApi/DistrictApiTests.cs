@@ -119,9 +119,11 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         {
             Layer layer = Areas();
             System.Collections.Generic.List<string> unworkable = null;
+            Form dialog = null;
 
             ClickTool("DistrictGenerate", "frmGenerate", form =>
             {
+                dialog = form;
                 // every field readable and reachable, the advanced part shown by its check box
                 ((CheckBox)Get(form, "ckbAdvanced")).Checked = true;
                 unworkable = Workable.Problems(form);
@@ -130,6 +132,9 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             });
 
             Assert.Empty(unworkable);
+            // disposed once used: left to the finalizer, Mono's Form.Dispose(false) lays out its
+            // owner (the main window) and can throw on that thread
+            Assert.True(dialog.IsDisposed);
 
             Layer owners = layer.OwnerLayer;
             Assert.NotNull(owners);
