@@ -119,9 +119,11 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         {
             Layer layer = Areas();
             System.Collections.Generic.List<string> unworkable = null;
+            Form dialog = null;
 
             ClickTool("DistrictGenerate", "frmGenerate", form =>
             {
+                dialog = form;
                 // every field readable and reachable, the advanced part shown by its check box
                 ((CheckBox)Get(form, "ckbAdvanced")).Checked = true;
                 unworkable = Workable.Problems(form);
@@ -130,10 +132,15 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             });
 
             Assert.Empty(unworkable);
+            // disposed once used: left to the finalizer, Mono's Form.Dispose(false) lays out its
+            // owner (the main window) and can throw on that thread
+            Assert.True(dialog.IsDisposed);
 
             Layer owners = layer.OwnerLayer;
             Assert.NotNull(owners);
             Assert.Equal(4, owners.ObjectCount);
+            // the map shows the owners made (the layer list lists the map's layers)
+            Assert.True(GuiComponentAccessor.Instance.ActivatedMap.ContainsLayer(owners.Key));
             int pop = layer.Columns.GetFirstColumnWithName("Pop").Index;
             var values = Enumerable.Range(0, layer.ObjectCount).ToDictionary(i => layer.GetObjectKey(i), i => Convert.ToInt32(layer.GetValue(i, pop)));
             int[] sums = Enumerable.Range(0, 4).Select(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Sum(k => values[k])).ToArray();
