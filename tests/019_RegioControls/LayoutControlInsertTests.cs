@@ -80,6 +80,66 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
             }
         }
 
+        /// <summary>
+        /// J31/J32: a click on another element selects it, and the handles of the element selected
+        /// before leave the screen (its drag square above the top side is gray).
+        /// </summary>
+        [Fact]
+        public void ClickOnAnotherElement_TakesTheOldHandlesOffTheScreen()
+        {
+            RegioApplication app = _started.App;
+            try
+            {
+                Project project = app.NewProject(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
+                Layout layout = project.NewLayout("Layout", null);
+                project.LoadResource(layout);
+                using (Form form = new Form { ClientSize = new Size(800, 900) })
+                {
+                    ClickableLayoutControl lc = new ClickableLayoutControl { Dock = DockStyle.Fill };
+                    form.Controls.Add(lc);
+                    form.Show();
+                    lc.AttachLayout(layout);
+                    Application.DoEvents();
+                    LayoutElement first = Drag(lc, LayoutClickType.InsertRect, new Point(100, 100), new Point(250, 200));
+                    LayoutElement second = Drag(lc, LayoutClickType.InsertRect, new Point(350, 100), new Point(500, 200));
+                    Assert.Equal(new[] { second.Key }, lc.SelectedObjectKeys);
+
+                    lc.ClickType = LayoutClickType.Select;
+                    PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, new Point(175, 150));
+                    lc.Press(new Point(175, 150));
+                    for (int i = 0; i < 10; i++) Application.DoEvents();
+                    Assert.Equal(new[] { first.Key }, lc.SelectedObjectKeys);
+
+                    Assert.NotEqual(0, GrayOnScreen(lc, first));
+                    Assert.Equal(0, GrayOnScreen(lc, second));
+                    lc.DetachLayout();
+                }
+            }
+            finally
+            {
+                app.CloseProject();
+            }
+        }
+
+        /// <summary>The gray pixels shown in the drag square of e's handles.</summary>
+        private static int GrayOnScreen(LayoutControl lc, LayoutElement e)
+        {
+            RECTANGLE r = Tools.GetDragRectangle(lc.DisplayContext.ToPixel(e.Rectangle));
+            Point at = lc.DisplayControl.PointToScreen(new Point(Math.Min(r.Left, r.Right), Math.Min(r.Top, r.Bottom)));
+            Size size = new Size(Math.Abs(r.Right - r.Left), Math.Abs(r.Bottom - r.Top));
+            int gray = 0;
+            using (Bitmap b = new Bitmap(size.Width, size.Height))
+            {
+                using (Graphics g = Graphics.FromImage(b))
+                    g.CopyFromScreen(at, Point.Empty, size);
+                for (int x = 0; x < size.Width; x++)
+                    for (int y = 0; y < size.Height; y++)
+                        if (b.GetPixel(x, y).ToArgb() == Color.Gray.ToArgb())
+                            gray++;
+            }
+            return gray;
+        }
+
         private static void AssertStandsAt(LayoutControl lc, LayoutElement e, Point from, Point to)
         {
             Point a = lc.DisplayContext.ToLayout(from), b = lc.DisplayContext.ToLayout(to);

@@ -327,15 +327,15 @@ namespace SymeLor.GeoMarketing.RegioControls
 					}
 				}
 			}
-			// Keys are copied to an array first, because ToggleSelection runs while the collection
-			// is still being read.
+			// Keys are copied to an array first, because the collection is cleared before
+			// ToggleSelection takes the handles away.
 			int[] arr = new int[_SelectedObjectKeys.Count];
 			for(int i = 0; i < _SelectedObjectKeys.Count; i++)
 				arr[i] = _SelectedObjectKeys[i];
+			_SelectedObjectKeys.Clear();
 			for(int i = 0; i < arr.Length; i++)
 				if(WorkingPage.SearchElement(arr[i]) != null)
 					ToggleSelection(arr[i]);
-			_SelectedObjectKeys.Clear();
 			Signal_LayoutSelectionChanged();
 			return keys.ToArray();
 		}

@@ -15,13 +15,16 @@ namespace SymeLor.GeoMarketing.RegioControls
         /// <summary>
         /// This draws the handles of one element straight onto the layout picture box, outside a
         /// paint event. Which handles are drawn depends on the element type, the same as in
-        /// DrawSelection.
+        /// DrawSelection. For an element no longer selected, the handles are drawn plainly and a
+        /// second draw would not take them away, so the picture box is painted again instead.
         /// </summary>
         private void ToggleSelection(int objectKey)
         {
             Graphics g;
             LayoutElement el = WorkingPage.SearchElement(objectKey);
-            if (el != null)
+            if (el != null && !IsElementSelected(objectKey))
+                pictLayout.Invalidate();
+            else if (el != null)
             {
                 g = CreateGraphicsObject();
                 if (el.Type == RgLayoutElementType.Line && el.Points.Length == 2)
