@@ -110,8 +110,8 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
                     for (int i = 0; i < 10; i++) Application.DoEvents();
                     Assert.Equal(new[] { first.Key }, lc.SelectedObjectKeys);
 
-                    Assert.NotEqual(0, GrayOnScreen(lc, first));
-                    Assert.Equal(0, GrayOnScreen(lc, second));
+                    Assert.NotEqual(0, GrayOnScreen(lc, first.Rectangle));
+                    Assert.Equal(0, GrayOnScreen(lc, second.Rectangle));
                     lc.DetachLayout();
                 }
             }
@@ -121,10 +121,58 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
             }
         }
 
-        /// <summary>The gray pixels shown in the drag square of e's handles.</summary>
-        private static int GrayOnScreen(LayoutControl lc, LayoutElement e)
+        /// <summary>
+        /// J31/J32: a click elsewhere on the active map takes the handles of its north arrow (the
+        /// map's own, selected by a click on it) off the screen again.
+        /// </summary>
+        [Fact]
+        public void ClickBesideTheMapsNorthArrow_TakesItsHandlesOffTheScreen()
         {
-            RECTANGLE r = Tools.GetDragRectangle(lc.DisplayContext.ToPixel(e.Rectangle));
+            RegioApplication app = _started.App;
+            try
+            {
+                Project project = app.NewProject(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
+                Layout layout = project.NewLayout("Layout", null);
+                project.LoadResource(layout);
+                using (Form form = new Form { ClientSize = new Size(800, 900) })
+                {
+                    ClickableLayoutControl lc = new ClickableLayoutControl { Dock = DockStyle.Fill };
+                    form.Controls.Add(lc);
+                    form.Show();
+                    lc.AttachLayout(layout);
+                    Application.DoEvents();
+                    Map map = (Map)Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(400, 300));
+                    lc.ActiveMap = null;
+                    Point a = lc.DisplayContext.ToLayout(new Point(200, 150)), b = lc.DisplayContext.ToLayout(new Point(260, 210));
+                    NorthArrowDescription d = NorthArrowDescription.CreateDefault();
+                    d.Visible = true;
+                    RECTANGLE arrow = new RECTANGLE(a.X, a.Y, b.X, b.Y);
+                    d.Rectangle = new RectF(arrow);
+                    // The element stands beside the map, as one over it would take the clicks.
+                    Point c = lc.DisplayContext.ToLayout(new Point(100, 400)), e = lc.DisplayContext.ToLayout(new Point(160, 460));
+                    lc.ActivePage.AddNorthArrow(new RECTANGLE(c.X, c.Y, e.X, e.Y), map, d);
+                    lc.ActiveMap = map;
+                    lc.ClickType = LayoutClickType.Select;
+
+                    lc.Press(new Point(230, 180));
+                    Assert.True(lc.IsNorthArrowSelected);
+                    lc.Press(new Point(330, 250));
+                    for (int i = 0; i < 10; i++) Application.DoEvents();
+                    Assert.False(lc.IsNorthArrowSelected);
+                    Assert.Equal(0, GrayOnScreen(lc, arrow));
+                    lc.DetachLayout();
+                }
+            }
+            finally
+            {
+                app.CloseProject();
+            }
+        }
+
+        /// <summary>The gray pixels shown in the drag square of the handles around r (layout).</summary>
+        private static int GrayOnScreen(LayoutControl lc, RECTANGLE layoutRect)
+        {
+            RECTANGLE r = Tools.GetDragRectangle(lc.DisplayContext.ToPixel(layoutRect));
             Point at = lc.DisplayControl.PointToScreen(new Point(Math.Min(r.Left, r.Right), Math.Min(r.Top, r.Bottom)));
             Size size = new Size(Math.Abs(r.Right - r.Left), Math.Abs(r.Bottom - r.Top));
             int gray = 0;

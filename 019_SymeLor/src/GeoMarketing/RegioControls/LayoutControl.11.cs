@@ -637,8 +637,10 @@ namespace SymeLor.GeoMarketing.RegioControls
 
         private void ToggleNorthArrowSelection()
         {
-            // With the true flag, the selection marks are drawn straight onto the control, and a
-            // second call removes them again. The calls must stay paired.
+            // The selection marks are drawn plainly straight onto the control, so a second draw
+            // would not take them away. The calls come before the flag changes; for a selected
+            // arrow (or scale) the picture box is painted again instead, without the marks.
+            if (_NorthArrowSelected) { pictLayout.Invalidate(); return; }
             Graphics g = pictLayout.CreateGraphics();
 
             Tools.DrawSelectionRectangles(g, _DisplayContext.ToPixel(_NorthArrowRect), true);
@@ -648,6 +650,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
         private void ToggleMapScaleSelection()
         {
+            if (_MapScaleSelected) { pictLayout.Invalidate(); return; }
             Graphics g = pictLayout.CreateGraphics();
 
             Tools.DrawSelectionRectangles(g, _DisplayContext.ToPixel(_MapScaleRect), true);
