@@ -63,6 +63,8 @@ namespace SymeLor.GeoMarketing.Gui
 			// The cancel button of the status bar stops the running progress.
 			_StatusBar.Cancel += new EventHandler(Handle_StatusBar_Cancel);
 
+			// The layer list's selection: the format pane and the layer tools follow the selected layers.
+			_mainForm.MapControl.SelectionChanged += delegate { CurrentStateChanged(); };
 			// The layer list's "open table" (context menu, double click) opens each layer's table window.
 			_mainForm.MapControl.OpenTable += delegate(MapLayer[] maplayers) { foreach (MapLayer ml in maplayers) SetResourceVisible(ml.Layer, true); };
 			// The layer list's export of a layer, as the ribbon's ExportLayer tool.

@@ -465,12 +465,14 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				// Mono takes a closed window out of MdiChildren before it disposes it, so the
 				// disposal of a window closed by its close box does not find it: its tab and
-				// window-list entry go here.
+				// window-list entry go here. Mono raises no MdiChildActivate for the window it
+				// activates in place of the closed one, so the handler is run here.
 				if (SearchTabPage(resource.Key) != null)
 				{
 					RemoveFromTabControl(resource.Key);
 					GuiManager.Toolbar.RemoveFromWindowList(resource.Key);
 					GuiManager.OnResourceVisibleChanged(resource, visible);
+					Handle_frmMain_MdiChildActivate(this, EventArgs.Empty);
 				}
 				return;
 			}

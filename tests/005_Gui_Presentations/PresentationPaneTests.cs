@@ -205,6 +205,31 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(((Infragistics.Win.UltraWinToolbars.StateButtonTool)ribbon.Tools["FastFormatFontBold"]).Checked);
         }
 
+        // J26: a click on a layer in the map's layer list shows that layer's format tabs in the
+        // format pane, also on the layer that already is the work layer (made so by the program).
+        [Fact]
+        public void FormatPane_FollowsTheLayerListSelection()
+        {
+            MapLayer shops;
+            object pane = Pane(out shops);
+            Project project = _started.App.Project;
+            Layer layer = project.NewLayer("Areas", LayerType.Polygon, null);
+            project.LoadResource(layer);
+            layer.AddGeoObject(new[] { new Point(8500000, 50000000), new Point(8590000, 50000000), new Point(8590000, 50090000), new Point(8500000, 50000000) });
+            MapLayer areas = shops.Map.InsertSorted(layer);
+            object mapControl = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            Infragistics.Win.UltraWinTree.UltraTree list = (Infragistics.Win.UltraWinTree.UltraTree)mapControl.GetType().GetProperty("TreeControl").GetValue(mapControl);
+            object format = pane.GetType().GetProperty("IndividualFormatControl").GetValue(pane);
+            Infragistics.Win.UltraWinTabControl.UltraTabControl tabs = (Infragistics.Win.UltraWinTabControl.UltraTabControl)format.GetType().GetField("utcProperties", Any).GetValue(format);
+
+            list.ActiveNode = list.GetNodeByKey(shops.Key);
+            shops.Map.WorkLayer = areas;
+            Assert.True(tabs.Tabs["Symbol"].Visible);
+            list.ActiveNode = list.GetNodeByKey(areas.Key);
+            Assert.True(tabs.Tabs["Fill"].Visible);
+            Assert.False(tabs.Tabs["Symbol"].Visible);
+        }
+
         // J32: loading the fill of the selected rectangle into the format pane applies nothing,
         // though it moves the pane's transparency slider.
         [Fact]

@@ -182,5 +182,24 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
             Assert.DoesNotContain(strip.Tabs.Cast<UltraTab>(), t => t.Key == layer.Key);
         }
+
+        // J13/J26: a table window closed again gives the map's layer list back the map of the layout
+        // window that is active again (Mono raises no MdiChildActivate for it)
+        [Fact]
+        public void TableWindowClosed_TheLayerListShowsTheLayoutsMapAgain()
+        {
+            _started.NewProject();
+            Project project = _started.App.Project;
+            Layer layer = project.NewLayer("Listed", LayerType.Point, null);
+            project.LoadResource(layer);
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.WorkLayer = map.InsertSorted(layer);
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            object mapControl = main.GetType().GetProperty("MapControl", Any).GetValue(main);
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Assert.Null(mapControl.GetType().GetProperty("Map").GetValue(mapControl));
+            main.MdiChildren.Single(f => f.GetType().Name == "frmLayer").Close();
+            Assert.Same(map, mapControl.GetType().GetProperty("Map").GetValue(mapControl));
+        }
     }
 }
