@@ -315,6 +315,8 @@ namespace SymeLor.GeoMarketing.Gui
 
 		private void Handle_SolidColorControl_ColorSelected(object sender, EventArgs e)
 		{
+			// a pick closes the popup of the tool that shows the palette, as a click on a menu item does
+			((PopupControlContainerTool)_Toolbar.UltraToolbarsManager.Tools["FastFormatSolidBrush"]).ClosePopup();
 			ApplySolidColor(_mainForm.SolidColorControl.SelectedColor);
 		}
 
@@ -333,11 +335,13 @@ namespace SymeLor.GeoMarketing.Gui
 
 		private void Handle_TextColorControl_ColorSelected(object sender, EventArgs e)
 		{
+			((PopupControlContainerTool)_Toolbar.UltraToolbarsManager.Tools["FastFormatFontColor"]).ClosePopup();
 			ApplyTextColor(_mainForm.TextColorControl.SelectedColor);
 		}
 
 		private void Handle_PenColorControl_ColorSelected(object sender, EventArgs e)
 		{
+			((PopupControlContainerTool)_Toolbar.UltraToolbarsManager.Tools["FastFormatPenColor"]).ClosePopup();
 			ApplyPenColor(_mainForm.PenColorControl.SelectedColor);
 		}
 
