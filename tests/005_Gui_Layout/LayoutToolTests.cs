@@ -251,6 +251,48 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(((RgPen)pens.Items[4]).MembersEqual(box.Pen));
         }
 
+        // J32: a colour picked in the fast format fill colour popup closes the popup with its menus
+        // and fills the selected element with it.
+        [Fact]
+        public void FastFormatSolidBrushPopup_APickClosesTheMenus_AndFillsTheSelection()
+        {
+            _started.NewProject();
+            // the palette shipped beside the program, loaded as the palette load tool does
+            Assert.True(PaletteManager.GetManager().LoadPalette(Path.Combine(Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "palettes", "palette.pal")));
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            gm.GetType().GetMethod("ReinitPalette", Any).Invoke(gm, null);
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            RectangleElement box = lc.ActivePage.AddRectangle(new RECTANGLE(12000, 10000, 16000, 6000));
+            lc.ActiveMap = null;
+            lc.SelectAllElements(false);
+            lc.SelectElement(box.Key, true);
+            Application.DoEvents();
+            // the Start tab, its format group and the tool's popup open as the user opens them
+            MenuStrip ribbon = (MenuStrip)GuiComponentAccessor.Instance.MdiParent.Controls.Find("RibbonMenuStrip", true)[0];
+            ToolStripDropDownItem tool = null;
+            foreach (ToolStripMenuItem tab in ribbon.Items.OfType<ToolStripMenuItem>())
+            {
+                tab.ShowDropDown();
+                foreach (ToolStripMenuItem group in tab.DropDownItems.OfType<ToolStripMenuItem>())
+                {
+                    tool = group.DropDownItems.OfType<ToolStripDropDownItem>().FirstOrDefault(i => i.Tag != null && i.Tag.ToString() == "FastFormatSolidBrush");
+                    if (tool != null) { group.ShowDropDown(); tool.ShowDropDown(); break; }
+                }
+                if (tool != null) break;
+                tab.HideDropDown();
+            }
+            Control palette = tool.DropDown.Controls.Find("pnlColors", true)[0];
+            Control colors = palette.Parent.Parent;
+            Point cell = SymeLor.GeoMarketing.Gui.Properties.PaletteTools.GetColorPosition(1, 2, SymeLor.GeoMarketing.Gui.Properties.PaletteTools.CreateColorPaletteDisplayParams(palette.Size, (System.Collections.ArrayList)colors.GetType().GetField("_colorPalette", Any).GetValue(colors)));
+            MouseEventArgs click = new MouseEventArgs(MouseButtons.Left, 1, cell.X + 2, cell.Y + 2, 0);
+            typeof(Control).GetMethod("OnMouseDown", Any).Invoke(palette, new object[] { click });
+            typeof(Control).GetMethod("OnMouseUp", Any).Invoke(palette, new object[] { click });
+
+            Assert.DoesNotContain(ribbon.Items.OfType<ToolStripMenuItem>(), tab => tab.DropDown.Visible);
+            Assert.Equal(((Color)colors.GetType().GetProperty("SelectedColor").GetValue(colors)).ToArgb(), box.Brush.ForeColor.ToArgb());
+        }
+
         [Fact]
         public void FastFormatting_AppliesTheSymbolTheEffectsAndTheOrderToTheSelection()
         {
