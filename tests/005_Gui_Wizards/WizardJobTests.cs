@@ -577,6 +577,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void CircleWizard_GoesThroughItsStepsToFinished()
         {
+            _started.NewProject();      // the first point layer is the source: no empty one left by another test
             Shops("Circle steps");
             using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.CircleWizard", true), Any, null, new object[] { _started.App.Project }, null))
                 Assert.Equal("CirclesStart CirclesChooseRadius CirclesImportData CreateCirclesFinished", Walk(wizard, "CreateCirclesFinished", workable: true));
