@@ -585,10 +585,6 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				resourceForm.Close();
 				resourceForm.Dispose();
-				// Mono raises no MdiChildActivate when the last MDI child closes, so the handler
-				// that clears the active map is run here.
-				if (ActiveMdiChild == null)
-					Handle_frmMain_MdiChildActivate(this, EventArgs.Empty);
 			}
 			else
 			{
