@@ -67,7 +67,8 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
         // handed the error fixing control after OK. Returns the result panel's text.
         string UpdateLocations(Layer shops, string source, Action<object> fix)
         {
-            string file = Path.Combine(_started.Dir, "Shops.csv");
+            // a folder of its own: the data source of an earlier run may still hold its file open
+            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N"))).FullName, "Shops.csv");
             File.WriteAllText(file, source);
 
             // In the dialog the task shows: the file is opened as the data source selector opens
