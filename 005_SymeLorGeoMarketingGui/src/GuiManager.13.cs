@@ -672,7 +672,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// tries to apply the given size of symbol to the current selection - via menu
         /// </summary>
         /// <param name="size">the symbol size in points</param>
-        private void ApplySymbolSize(float size)
+        internal void ApplySymbolSize(float size)
         {
             Map map = GetActiveMap();
             if (map != null)
@@ -699,7 +699,7 @@ namespace SymeLor.GeoMarketing.Gui
                         Presentation preses = selectedLayer[index].Presentations.ActivePresentation;
 
                         // set given symbol
-                        if (selectedLayer[index].Layer.Type == LayerType.Line)
+                        if (selectedLayer[index].Layer.Type == LayerType.Point)
                         {
                             selectedLayer[index].Presentations.Individual.SetSymbol(assignIndex, symbol, AttributeUpdateType.OnlySize);
                             if (!selectedLayer[index].Presentations.ActivePresentation.IndividualSymbolsVisible)
@@ -966,7 +966,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// tries to apply the given pen size to the current selection
         /// </summary>
         /// <param name="size">the new size</param>
-        private void ApplyPenSize(float size)
+        internal void ApplyPenSize(float size)
         {
             ApplyPenSize(size, true);
         }
@@ -1006,7 +1006,7 @@ namespace SymeLor.GeoMarketing.Gui
                         Presentation preses = selectedLayer[index].Presentations.ActivePresentation;
 
                         // set given size
-                        if (selectedLayer[index].Layer.Type != LayerType.Line)
+                        if (selectedLayer[index].Layer.Type != LayerType.Point)
                         {
                             selectedLayer[index].Presentations.Individual.SetPen(assignIndex, pen, AttributeUpdateType.OnlySize);
 

@@ -251,6 +251,60 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(((RgPen)pens.Items[4]).MembersEqual(box.Pen));
         }
 
+        // J19, J32: a width or size picked in its fast format list keeps the colour that the line
+        // layer's pen, the point layer's symbol and the layout element's pen have, not the format
+        // pane's.
+        [Fact]
+        public void FastFormatPenWidthAndSymbolSize_KeepTheColourOfTheSelection()
+        {
+            _started.NewProject();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            // the row of the tool's list is clicked; asked whether the layer shows its own formats, the user says yes
+            Action<string, float> pick = (key, value) => ModalDialogs.Answer(() =>
+            {
+                ListBox list = manager.Tools[key].Control.Controls.OfType<ListBox>().Single();
+                Rectangle r = list.GetItemRectangle(list.Items.IndexOf(value));
+                typeof(Control).GetMethod("OnMouseClick", Any).Invoke(list, new object[] { new MouseEventArgs(MouseButtons.Left, 1, r.X + 5, r.Y + r.Height / 2, 0) });
+            }, new System.Collections.Generic.Dictionary<string, Action<Form>> { { "MessageBoxForm", form => form.DialogResult = DialogResult.Yes } });
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+
+            Layer roads = _started.App.Project.NewLayer("Roads", SymeLor.GeoMarketing.Api.LayerType.Line, null);
+            _started.App.Project.LoadResource(roads);
+            int road = roads.AddGeoObject(new[] { new Point(8400000, 49900000), new Point(8500000, 50100000) });
+            MapLayer roadLayer = map.WorkLayer = map.InsertSorted(roads);
+            roads.SelectAll(true);
+            roadLayer.Presentations.Individual.SetPen(road, new RgPen(Color.Blue), AttributeUpdateType.All);
+            pick("FastFormatPenWidth", 2f);
+            Assert.Equal(Color.Blue.ToArgb(), roadLayer.Presentations.Individual.GetPen(road).Color.ToArgb());
+            Assert.Equal(2f, roadLayer.Presentations.Individual.GetPen(road).Size, 3);
+
+            Layer shops = _started.App.Project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
+            _started.App.Project.LoadResource(shops);
+            int shop = shops.AddGeoObject(new[] { new Point(8500000, 50000000) });
+            MapLayer shopLayer = map.WorkLayer = map.InsertSorted(shops);
+            // the layer chosen in the layer list, which the formats go to
+            object layers = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            layers.GetType().GetProperty("SelectedMapElements").SetValue(layers, new System.Collections.ObjectModel.Collection<MapElement> { shopLayer });
+            shops.SelectAll(true);
+            shopLayer.Presentations.Individual.SetSymbol(shop, new RgSymbol { Color = Color.Red, UsesOriginalColor = false }, AttributeUpdateType.OnlyColor);
+            pick("FastFormatSymbolSize", 4f);
+            Assert.Equal(Color.Red.ToArgb(), shopLayer.Presentations.Individual.GetSymbol(shop).Color.ToArgb());
+            Assert.Equal(4f, shopLayer.Presentations.Individual.GetSymbol(shop).Size, 3);
+
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            RectangleElement box = lc.ActivePage.AddRectangle(new RECTANGLE(12000, 10000, 16000, 6000));
+            lc.ActiveMap = null;
+            lc.SelectAllElements(false);
+            lc.SelectElement(box.Key, true);
+            box.Pen = new RgPen(Color.Blue);
+            pick("FastFormatPenWidth", 2f);
+            Assert.Equal(Color.Blue.ToArgb(), box.Pen.Color.ToArgb());
+            Assert.Equal(2f, box.Pen.Size, 3);
+        }
+
         // J32: a colour picked in the fast format fill colour popup closes the popup with its menus
         // and fills the selected element with it.
         [Fact]

@@ -80,14 +80,6 @@ namespace SymeLor.GeoMarketing.Gui.Properties
         {
             TextRenderer.DrawText(g, text, font, bounds, SystemColors.ControlText, TextFormatFlags.VerticalCenter | TextFormatFlags.Left);
         }
-
-        /// <summary>
-        /// The individual format of the presentations pane follows the selection.
-        /// </summary>
-        protected static Presentations.Version13.IndividualFormatControl_v13 CurrentFormat
-        {
-            get { return GuiManager.Instance.MainForm.PresentationsControl.IndividualFormatControl; }
-        }
     }
 
     /// <summary>
@@ -161,7 +153,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
     }
 
     /// <summary>
-    /// Pen widths in millimetres; the chosen width is given to the current pen.
+    /// Pen widths in millimetres; the chosen width is given to the pens of the selection, which keep their colour.
     /// </summary>
     internal class DockablePenWidthControl : DockableFormatListControl
     {
@@ -185,15 +177,12 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 
         protected override void Apply(object entry)
         {
-            RgPen current = CurrentFormat.SelectedPen;
-            RgPen pen = current != null ? current.DeepClone() : new RgPen(Color.Black);
-            pen.Size = (float)entry;
-            GuiManager.Instance.ApplyPen(pen);
+            GuiManager.Instance.ApplyPenSize((float)entry);
         }
     }
 
     /// <summary>
-    /// Symbol size factors; the chosen factor is given to the current symbol.
+    /// Symbol size factors; the chosen factor is given to the symbols of the selection, which keep their colour.
     /// </summary>
     internal class DockableSymbolSizeControl : DockableFormatListControl
     {
@@ -213,10 +202,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 
         protected override void Apply(object entry)
         {
-            RgSymbol current = CurrentFormat.SelectedSymbol;
-            RgSymbol symbol = current != null ? current.DeepClone() : RgSymbol.CreateDefault();
-            symbol.Size = (float)entry;
-            GuiManager.Instance.ApplySymbol(symbol);
+            GuiManager.Instance.ApplySymbolSize((float)entry);
         }
     }
 }
