@@ -208,6 +208,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(drawn, "no shop at " + shop);
         }
 
+        // J3: the opened project's window restored maximized (the duplicate's, in front of the
+        // first layout's) draws a shop of its map at once, with no View Refresh.
+        [Fact]
+        public void OpenedProject_RestoredMaximizedWindow_DrawsItsShops()
+        {
+            string file = Path.Combine(_dir, "w.symelor");
+            Tool("FileDuplicateLayout");
+            Assert.Equal(FormWindowState.Maximized, GuiComponentAccessor.Instance.MdiParent.ActiveMdiChild.WindowState);
+            ToolWithFile("FileSave", file);
+            _app.Settings.RestoreWorkspace = true;
+            ModalDialogs.Close("frmSaveDocuments", () => Tool("FileCloseProject"));
+            ToolWithFile("FileOpenProject", file);
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+            LayoutControl lc = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Bitmap image = (Bitmap)typeof(LayoutControl).GetField("_cachedImage", Any).GetValue(lc);
+            Point shop = lc.DisplayContext.FromLayoutToClipBoxPixel(_app.Project.Layouts.Cast<Layout>().Last().Maps.Single().GeoToLayout(new Point(8015000, 50005000)));
+            bool drawn = false;
+            for (int x = shop.X - 2; x <= shop.X + 2; x++)
+                for (int y = shop.Y - 2; y <= shop.Y + 2; y++)
+                    drawn |= image.GetPixel(x, y).A == 255 && image.GetPixel(x, y).GetBrightness() < 0.8f;   // an undrawn image is transparent black
+            Assert.True(drawn, "no shop at " + shop);
+        }
+
         // J29: the project explorer's Delete asks in a dialog whose text, resource tree, OK and
         // Cancel lie apart within it.
         [Fact]
