@@ -220,7 +220,7 @@ namespace SymeLor.GeoMarketing.Gui
 			this._layoutControl1.AutoText = null;
 			this._layoutControl1.BackColor = System.Drawing.Color.FromArgb(((System.Byte)(240)), ((System.Byte)(240)), ((System.Byte)(240)));
 			this._layoutControl1.CheckIsHiddenByMaximizedMdiChild = true;
-			this._layoutControl1.ClickType = SymeLor.GeoMarketing.Api.LayoutClickType.None;
+			this._layoutControl1.ClickType = SymeLor.GeoMarketing.Api.LayoutClickType.Select;
 			this._layoutControl1.CollectRefreshRects = false;
 			this._layoutControl1.ContextMenuLocked = false;
 			this._layoutControl1.DoubleClickMaximizeMapAllowed = false;
