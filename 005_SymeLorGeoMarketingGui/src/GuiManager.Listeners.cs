@@ -960,6 +960,9 @@ namespace SymeLor.GeoMarketing.Gui
 				case "MapSectionPan":
 					mcSetClickType(LayoutClickType.Pan);
 					break;
+				case "EditSelectClick":
+					mcSetClickType(LayoutClickType.Select);
+					break;
 				case "EditSelectByRadius":
 					mcSetClickType(LayoutClickType.SelectByRadius);
 					break;
