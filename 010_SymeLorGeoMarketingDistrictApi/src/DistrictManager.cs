@@ -355,7 +355,9 @@ namespace SymeLor.GeoMarketing.DistrictApi
 		/// <summary>
 		/// A generation stops when every owner meets its target within the tolerance, which equal
 		/// objects may never allow (16 areas of one value in 3 owners: 5/5/6 is 12.5% over); then
-		/// it ends once this time passes without a better assignment and keeps the best one.
+		/// it ends once this time passes without a better assignment and keeps the best one. An
+		/// optimization ends so too: without a column it balances the owners' area counts, and
+		/// owners of 4, 4 and 8 of 16 areas pass an area back and forth without end (5/5/6).
 		/// </summary>
 		internal static readonly TimeSpan GenerateTimeout = TimeSpan.FromSeconds(10);
 
@@ -467,7 +469,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			IDistrictLayer districtLayer = CreateDistrictLayer(BaseLayer, borderLayer, borderWeight, ColumnKeys, ColumnWeight, tolerance, useInfrastructure);
 			if (DistrictTools.ToBackendColumnKey(weightColKey) != int.MinValue)
 				districtLayer.AdjustOwnerWeightsFromColumn(DistrictTools.ToBackendColumnKey(weightColKey));
-			RunOptimization(districtLayer, delegate { districtLayer.Optimize(useSelection, keepNextLevel); });
+			RunOptimization(districtLayer, delegate { districtLayer.Optimize(useSelection, keepNextLevel, GenerateTimeout); });
 		}
 
 		/// <summary>
@@ -480,14 +482,15 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			IDistrictLayer districtLayer = CreateDistrictLayer(BaseLayer, borderLayer, borderWeight, ColumnKeys, ColumnWeight, tolerance, useInfrastructure);
 			if (DistrictTools.ToBackendColumnKey(weightColKey) != int.MinValue)
 				districtLayer.AdjustOwnerWeightsFromColumn(DistrictTools.ToBackendColumnKey(weightColKey));
-			RunOptimization(districtLayer, delegate { districtLayer.Optimize(useSelection, DistrictTools.ToBackendColumnKey(disruptionCostColumnKey), maxLocalDisruptionCost, keepNextlevel); });
+			RunOptimization(districtLayer, delegate { districtLayer.Optimize(useSelection, DistrictTools.ToBackendColumnKey(disruptionCostColumnKey), maxLocalDisruptionCost, keepNextlevel, GenerateTimeout); });
 		}
 
 		/// <summary>
-		/// An optimization goes on until it is ended (IDistrictLayer.EndOptimization), keeping the
-		/// best assignment it found. Each of its rounds reports the owners' values in percent of
-		/// their targets (OptimizeFeedback); the status bar shows how near the owners have come to
-		/// their targets (100 when every owner meets it), and its cancel button ends the optimization.
+		/// An optimization goes on until it ends by itself or is ended
+		/// (IDistrictLayer.EndOptimization), keeping the best assignment it found. Each of its rounds
+		/// reports the owners' values in percent of their targets (OptimizeFeedback); the status bar
+		/// shows how near the owners have come to their targets (100 when every owner meets it), and
+		/// its cancel button ends the optimization.
 		/// </summary>
 		internal void RunOptimization(IDistrictLayer districtLayer, Action optimize)
 		{

@@ -140,7 +140,6 @@ namespace SymeLor.GeoMarketing.DistrictApi
       resources.ApplyResources(this.btnOk, "btnOk");
       this.btnOk.DialogResult = System.Windows.Forms.DialogResult.OK;
       this.btnOk.Name = "btnOk";
-      this.btnOk.Click += new System.EventHandler(this.btnOk_Click);
       // 
       // label6
       // 

@@ -38,11 +38,6 @@ namespace SymeLor.GeoMarketing.DistrictApi
     private System.ComponentModel.IContainer components = null;
 
     /// <summary>
-    /// True, if the window may close.
-    /// </summary>
-    private bool _MayClose = true;
-
-    /// <summary>
     /// The default width of the table.
     /// </summary>
     private int _TableWidth;
@@ -531,44 +526,21 @@ namespace SymeLor.GeoMarketing.DistrictApi
     }
 
     /// <summary>
-    /// Check if a column is selected.
-    /// </summary>
-    private void btnOk_Click(object sender, EventArgs e)
-    {
-      try
-      {
-        if (ColumnKeys.Length == 0)
-        {
-          DialogResult res = MessageBox.Show(
-            this,
-            DistrictManager.StringTable.Get("GenerateWithoutColumn"),
-            DistrictManager.StringTable.Get("GenerateWithoutColumnCaption"),
-            MessageBoxButtons.YesNo,
-            MessageBoxIcon.Question);
-          if (res == DialogResult.No)
-          {
-            // btnOk has DialogResult.OK, so the form tries to close right after this handler.
-            // Clearing the flag makes frm_FormClosing cancel that close.
-            _MayClose = false;
-          }
-        }
-      }
-      catch (Exception ex)
-      {
-        GuiComponentAccessor.HandleUnexpectedException(this, ex);
-      }
-    }
-    /// <summary>
     /// The form closes.
     /// </summary>
     private void frm_FormClosing(object sender, FormClosingEventArgs e)
     {
       try
       {
-        e.Cancel = !_MayClose;
-        // The flag is reset after every closing attempt, so a refused OK does not also block a
-        // later Cancel or a second OK.
-        _MayClose = true;
+        // OK without a column asks here, where the OK button's DialogResult closes the form (Mono
+        // closes it before the button's Click runs); No keeps the dialog open.
+        if (DialogResult == DialogResult.OK && ColumnKeys.Length == 0)
+          e.Cancel = MessageBox.Show(
+            this,
+            DistrictManager.StringTable.Get("GenerateWithoutColumn"),
+            DistrictManager.StringTable.Get("GenerateWithoutColumnCaption"),
+            MessageBoxButtons.YesNo,
+            MessageBoxIcon.Question) == DialogResult.No;
       }
       catch (Exception ex)
       {

@@ -344,6 +344,86 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.All(sums, v => Assert.InRange(v, 680 * 0.85, 680 * 1.15));
         }
 
+        // J56, Optimize with no column ticked asks whether to go on without one: No keeps the
+        // dialog open and nothing runs (Mono closes the dialog on OK's DialogResult, before the OK
+        // button's Click, which asked).
+        [Fact]
+        public void OptimizeTool_WithoutAColumn_AnsweredNo_KeepsTheDialogOpen()
+        {
+            Layer layer = AreasOfTwoOwners();
+            int step = 0;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (step == 0 && form.GetType().Name == "frmOptimize")
+                    form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
+                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
+                    form.DialogResult = DialogResult.No;
+                else if (step == 2 && form.GetType().Name == "frmOptimize")
+                    form.DialogResult = DialogResult.Cancel;
+                else
+                    return;
+                step++;
+            };
+            answer.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictOptimize" });
+            }
+            finally
+            {
+                answer.Dispose();
+            }
+
+            Assert.Equal(3, step);
+            Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
+        }
+
+        // J56, Optimize with no column, answered Yes: it balances the owners' area counts, which
+        // owners of 4, 4 and 8 areas never meet within 10% (5/5/6); the area passed back and forth
+        // kept it running; it ends by itself 10 s after its best assignment and keeps that (the
+        // status bar's cancel is pressed only if it still runs after 25 s).
+        [Fact]
+        public void OptimizeTool_WithoutAColumn_AnsweredYes_EndsByItself()
+        {
+            Layer layer = Areas();
+            layer.InternalLayer.CreateOwnerLayer();
+            foreach (var owner in new[] { new { Name = "A", From = 0, Count = 4 }, new { Name = "B", From = 4, Count = 4 }, new { Name = "C", From = 8, Count = 8 } })
+                layer.InternalLayer.AggregateObjects(Enumerable.Range(owner.From, owner.Count).Select(i => layer.GetObjectKey(i)).ToArray(), owner.Name);
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager").GetProperty("Instance", Any).GetValue(null);
+            DateTime clicked = DateTime.Now;
+            bool cancelled = false;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form != null && form.GetType().Name == "frmOptimize")
+                    form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
+                else if (form != null && form.GetType().Name == "MessageBoxForm")
+                    form.DialogResult = DialogResult.Yes;
+                else if (form == null && !cancelled && DateTime.Now > clicked.AddSeconds(25))
+                {
+                    cancelled = true;
+                    gm.GetType().GetMethod("Handle_StatusBar_Cancel", Any).Invoke(gm, new object[] { null, EventArgs.Empty });
+                }
+            };
+            answer.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictOptimize" });
+            }
+            finally
+            {
+                answer.Dispose();
+            }
+
+            Assert.False(cancelled);
+            Assert.Equal(new[] { "A:5", "B:5", "C:6" }, MemberCounts(layer.OwnerLayer));
+        }
+
         // J57, substitutes: each area gets the nearest location other than its owner's.
         [Fact]
         public void SubstitutesTool_WritesTheNearestOtherLocationOfEachArea()
