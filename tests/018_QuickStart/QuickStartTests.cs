@@ -413,6 +413,64 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.DoesNotContain("Deviation", written.Substring(west));
         }
 
+        // J65: the growth options on a layer of four areas (one without revenue), growth 10, OK on
+        // the dialog: the report is written, its map with a legend that shows the remax ranges.
+        // Behind the renderer's licence check: the map layer the task inserts gets the simple
+        // renderer that MapLayer.AddRenderer adds after its check.
+        [Fact]
+        public void GrowthOptions_WritesTheReportWithTheRemaxMapAndItsLegend()
+        {
+            Layer areas = Areas("Areas", 4);
+            Column revenue = areas.InsertColumn("Revenue", LayerColumnType.Double, -1, 0), potential = areas.InsertColumn("Potential", LayerColumnType.Double, -1, 0);
+            object[] revenues = { 30.0, 20.0, 50.0, null }, potentials = { 20.0, 100.0, 60.0, 20.0 };
+            for (int i = 0; i < 4; i++)
+            {
+                areas.SetValue(i, revenue.Index, revenues[i]);
+                areas.SetValue(i, potential.Index, potentials[i]);
+            }
+            SymeLor.GeoMarketing.Backend.EventHub.Listener simple = (ta, sender, type, post, args) =>
+            {
+                SymeLor.GeoMarketing.Interfaces.IMap map = (SymeLor.GeoMarketing.Interfaces.IMap)sender;
+                if (!post || map.MapLayerCount == 0 || map[map.MapLayerCount - 1].Key != (int)args[0])
+                    return;
+                SymeLor.GeoMarketing.Interfaces.IMapLayer inserted = map[map.MapLayerCount - 1];
+                object renderer = _project.InternalProject.GetType().GetMethod("CreateLayerRenderer", new[] { typeof(ushort), typeof(SymeLor.GeoMarketing.Interfaces.IMapLayer) }).Invoke(_project.InternalProject, new object[] { (ushort)3, inserted });
+                ((System.Collections.IList)inserted.GetType().GetField("_renderers", Any).GetValue(inserted)).Add(renderer);
+                renderer.GetType().GetMethod("InitDependencies").Invoke(renderer, null);
+            };
+            SymeLor.GeoMarketing.Backend.EventHub.Register(simple, SymeLor.GeoMarketing.Backend.EventHub.EventType.MapLayersChanged);
+            Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions.Task");
+            long written = 0;
+            bool legendShowsTheAreas = false;
+            try
+            {
+                ModalDialogs.Answer(() =>
+                {
+                    Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CalcGrowthOptions").Invoke(null, null);
+                    object instance = task.GetField("_instance", Any).GetValue(null);
+                    written = ((MemoryStream)task.GetField("_pdfReportStream", Any).GetValue(instance)).Length;
+                    Page page = ((Layout[])task.GetField("_reportLayout", Any).GetValue(instance))[0].GetFirstPage();
+                    for (int i = 0; i < page.ElementCount; i++)
+                        if (page.Element(i) is MapLegendElement)
+                            legendShowsTheAreas = ((MapLegendElement)page.Element(i)).IsMapItemShown(page.GetFirstMap().MapLayers[0]);
+                    Assert.True((bool)task.GetMethod("CloseReportPresenter").Invoke(null, null));
+                }, new Dictionary<string, Action<Form>> {
+                    { "frmGetParameters", form =>
+                        {
+                            ((CheckBox)form.Controls.Find("chkEnableGrowth", true)[0]).Checked = true;
+                            form.Controls.Find("txtGrowth", true)[0].Text = "10";
+                            form.BeginInvoke(new Action(((Button)form.Controls.Find("btnOK", true)[0]).PerformClick));
+                        } },
+                    { "MessageBoxForm", form => form.DialogResult = DialogResult.No } });
+            }
+            finally
+            {
+                SymeLor.GeoMarketing.Backend.EventHub.Deregister(simple, SymeLor.GeoMarketing.Backend.EventHub.EventType.MapLayersChanged);
+            }
+            Assert.True(written > 0);
+            Assert.True(legendShowsTheAreas);
+        }
+
         static void Collect(CObject item, StringBuilder text)
         {
             if (item is CString) text.Append(((CString)item).Value).Append('|');

@@ -355,9 +355,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
             description.LegendColumns = 2;
             mapLayer.Presentations.Simple.Initialize(description);
             mapLayer.Presentations.Simple.Activate();
-            // This returns null when the page holds no legend element.
-            MapLegendElement legend = this.getLegend();
-            legend.Rectangle = this.getDefaultLegendRectangle();
+            MapLegendElement legend = map.CreateLegend(this.getDefaultLegendRectangle(), map.Page);
+            legend.SetShownItemList(new string[] { mapLayer.Key });
             legend.Pen = pen;
             legend.Brush = brush;
             map.FitInMap();
