@@ -1384,6 +1384,7 @@ namespace SymeLor.GeoMarketing.Backend
 				MapLegendElement le;
 				le = new MapLegendElement(map as Map, this, r, key);
 				ArrangeToTopOfPage(le, ta);
+				le.FillWithDefaultContents();
 
 				EventHub.FireEvent(ta, this, EventHub.EventType.ChildrenChanged, true, new object[]{key});
 				return le;

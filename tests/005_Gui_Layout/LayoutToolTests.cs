@@ -87,6 +87,31 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(LayoutClickType.Select, lc.ClickType);
         }
 
+        // J31 a legend the user drags on the page shows the active map's layers.
+        [Fact]
+        public void InsertLegend_DraggedBelowTheMap_ShowsTheMapsLayer()
+        {
+            _started.NewProject();
+            Layer shops = _started.App.Project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
+            _started.App.Project.LoadResource(shops);
+            GuiComponentAccessor.Instance.ActivatedMap.InsertSorted(shops);
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Map map = (Map)lc.ActivePage.Element(0);
+            map.Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
+            lc.ActiveMap = map;
+            Application.DoEvents();
+
+            Tool("InsertLegend");
+            Point from = lc.DisplayContext.ToPixel(new Point(1000, 14000)), to = lc.DisplayContext.ToPixel(new Point(9000, 7000));
+            PostedInput.Post(lc.DisplayControl, Win.WM_MOUSEMOVE, to);
+            PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, to);
+            typeof(LayoutControl).GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0) });
+
+            MapLegendElement legend = (MapLegendElement)lc.ActivePage.GetElementAt(new Point(5000, 10000));
+            Assert.True(legend.IsMapItemShown(map.MapLayers[0]));
+        }
+
         // J31 a chart dragged right beside the table just inserted (still selected): the drag
         // starts where a dirty table's update button would stand, which this table does not show.
         [Fact]
