@@ -2289,7 +2289,7 @@ namespace SymeLor.GeoMarketing.Backend
 
         /// <summary>
         /// Shows every map item that has no legend entry. Each item goes through the public setter,
-        /// so each one is its own transaction, and other legends are left untouched.
+        /// within the transaction of the insert (Page.AddLegend), and other legends are left untouched.
         /// </summary>
         internal void FillWithDefaultContents()
         {

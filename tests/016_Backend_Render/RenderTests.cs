@@ -145,7 +145,6 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             IMapLayer mapLayer;
             IPage page = ShadedPage(out mapLayer);
             IMapLegendElement legend = page.AddLegend(new RECTANGLE(1000, 9000, 10000, 1000), mapLayer.Map);
-            // The user ticks the layer in the legend settings the Gui opens on a new legend.
             legend.SetMapItemShown(mapLayer, true, false);
             // The Gui's "separate legend" turns the drawn blocks into plain layout elements.
             IGroupElement group = legend.ConvertToGroup();
