@@ -207,10 +207,11 @@ namespace SymeLor.GeoMarketing.District
                     currentObjectiveValue = double.PositiveInfinity;
                 }
 
-                // The comparison is strict, so an equal score keeps the earlier assignment. On the
-                // first call the stored best is infinity with int.MaxValue owners, so any finite
-                // objective is accepted.
-                if (currentObjectiveValue < BestObjectiveValues_OwnerOwner[ownerOwner])
+                // The comparison is strict, so an equal score keeps the earlier assignment; a score
+                // lower only by the rounding the owner values gather as members move back and forth
+                // counts as equal too. On the first call the stored best is infinity with
+                // int.MaxValue owners, so any finite objective is accepted.
+                if (currentObjectiveValue < BestObjectiveValues_OwnerOwner[ownerOwner] * (1 - 1e-9))
                 {
                     BestOwnersOutsideTolerance_OwnerOwner[ownerOwner] = currentOwnersOutsideTolerance;
                     BestObjectiveValues_OwnerOwner[ownerOwner] = currentObjectiveValue;

@@ -537,7 +537,7 @@ namespace SymeLor.GeoMarketing.District {
 					value = double.PositiveInfinity;
 				}
 
-				if (value < this.BestObjectiveValue) { // value without tolerance
+				if (value < this.BestObjectiveValue * (1 - 1e-9)) { // value without tolerance; lower only by rounding counts as equal
 					this.BestOwnersOutsideTolerance = ownersOutsideTolerance;
 					this.BestObjectiveValue = value;
 					// Keys and names are cloned too, because AddNewOwners replaces those arrays

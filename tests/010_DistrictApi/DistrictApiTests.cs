@@ -53,17 +53,17 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             return p != null ? p.GetValue(target) : target.GetType().GetField(member, Any).GetValue(target);
         }
 
-        // A 4 x 4 grid of square areas with a number column "Pop" (10, 20, ... 160), the work layer
-        // of the activated map of a shown layout.
-        Layer Areas()
+        // A 4 x 4 (or side x side) grid of square areas with a number column "Pop" (10, 20, ...
+        // 160), the work layer of the activated map of a shown layout.
+        Layer Areas(int side = 4)
         {
             Layer layer = _project.NewLayer("Areas", LayerType.Polygon, null);
             _project.LoadResource(layer);
             Column pop = layer.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
             layer.BeginSetValues(new[] { pop });
-            for (int i = 0; i < 16; i++)
+            for (int i = 0; i < side * side; i++)
             {
-                int x = 8000000 + 10000 * (i % 4), y = 50000000 + 10000 * (i / 4);
+                int x = 8000000 + 10000 * (i % side), y = 50000000 + 10000 * (i / side);
                 int index = layer.AddGeoObject(new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) });
                 layer.SetValue(index, pop.Index, 10 * (i + 1));
             }

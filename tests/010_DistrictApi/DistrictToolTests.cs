@@ -424,6 +424,41 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(new[] { "A:5", "B:5", "C:6" }, MemberCounts(layer.OwnerLayer));
         }
 
+        // J56, optimize with the column ticked, 3 owners of a 3 x 3 grid (a row each): an area
+        // passed back and forth left the owner values a little nearer their targets each time by
+        // rounding alone, each counted as a better assignment, and the run never ended; it ends by
+        // itself 10 s after its best assignment (the status bar's cancel is pressed only if it
+        // still runs after 25 s).
+        [Fact]
+        public void OptimizeTool_WithAColumn_EndsByItself()
+        {
+            Layer layer = Areas(3);
+            layer.InternalLayer.CreateOwnerLayer();
+            foreach (string owner in new[] { "A", "B", "C" })
+                layer.InternalLayer.AggregateObjects(Enumerable.Range(3 * (owner[0] - 'A'), 3).Select(i => layer.GetObjectKey(i)).ToArray(), owner);
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager").GetProperty("Instance", Any).GetValue(null);
+            bool cancelled = false;
+            Timer cancel = new Timer { Interval = 25000 };
+            cancel.Tick += (s, e) =>
+            {
+                cancel.Stop();
+                cancelled = true;
+                gm.GetType().GetMethod("Handle_StatusBar_Cancel", Any).Invoke(gm, new object[] { null, EventArgs.Empty });
+            };
+            cancel.Start();
+            try
+            {
+                ClickTool("DistrictOptimize", "frmOptimize", form => ((FarPoint.Win.Spread.SheetView)Get(form, "fpSpread1_Sheet1")).Cells[0, 0].Value = true);
+            }
+            finally
+            {
+                cancel.Dispose();
+            }
+
+            Assert.False(cancelled);
+            Assert.Equal(new[] { "A:4", "B:3", "C:2" }, MemberCounts(layer.OwnerLayer));
+        }
+
         // J57, substitutes: each area gets the nearest location other than its owner's.
         [Fact]
         public void SubstitutesTool_WritesTheNearestOtherLocationOfEachArea()
