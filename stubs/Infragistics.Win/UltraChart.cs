@@ -251,7 +251,7 @@ namespace Infragistics.UltraChart.Resources.Appearance
     /// <summary>A rectangle of a composite chart with its own axes.</summary>
     public class ChartArea
     {
-        public ChartArea() { Axes = new AxisCollection(); Border = new BorderAppearance(); BoundsMeasureType = MeasureType.Percentage; Bounds = new Rectangle(0, 0, 100, 100); }
+        public ChartArea() { Axes = new AxisCollection(); Border = new BorderAppearance(); BoundsMeasureType = MeasureType.Pixels; Bounds = new Rectangle(0, 0, 100, 100); }
         public string Key { get; set; }
         public AxisCollection Axes { get; private set; }
         public BorderAppearance Border { get; private set; }
@@ -895,28 +895,47 @@ namespace Infragistics.Win.UltraWinChart
                 if (all.Count == 0) continue;
                 AxisItem yAxis = area.Axes.FirstOrDefault(a => a.OrientationType == AxisNumber.Y_Axis) ?? Axis.Y;
                 AxisItem xAxis = area.Axes.FirstOrDefault(a => a.OrientationType == AxisNumber.X_Axis) ?? Axis.X;
+                int categories = data.SelectMany(d => d.Item2).Select(s => s.DataPoints.Count).DefaultIfEmpty(0).Max();
+                // The series of a stacked layer share one column, each standing on the ones before
+                // it (positive and negative values apart); the other column series get one each.
+                List<SeriesBase> columnSeries = new List<SeriesBase>();
+                List<int> slot = new List<int>();
+                int slots = 0;
+                foreach (Tuple<ChartLayerAppearance, List<SeriesBase>> d in data.Where(d => d.Item1.ChartType != ChartType.LineChart && d.Item1.ChartType != ChartType.AreaChart))
+                {
+                    bool stacked = d.Item1.ChartType == ChartType.StackColumnChart;
+                    foreach (SeriesBase s in d.Item2) { columnSeries.Add(s); slot.Add(stacked ? slots : slots++); }
+                    if (stacked && d.Item2.Count > 0) slots++;
+                }
+                double[,,] ends = new double[slots, categories, 2];
+                for (int si = 0; si < columnSeries.Count; si++)
+                    for (int pi = 0; pi < columnSeries[si].DataPoints.Count; pi++)
+                    {
+                        NumericDataPoint p = columnSeries[si].DataPoints[pi];
+                        if (!p.Empty) all.Add(new NumericDataPoint(ends[slot[si], pi, p.Value < 0 ? 1 : 0] += p.Value, null, false));
+                    }
                 double min = Math.Min(0, all.Min(p => p.Value)), max = Math.Max(0, all.Max(p => p.Value));
                 if (max == min) max = min + 1;
                 ApplyRange(yAxis, ref min, ref max);
-                int categories = data.SelectMany(d => d.Item2).Select(s => s.DataPoints.Count).DefaultIfEmpty(0).Max();
                 Font catFont = xAxis.Labels.Font ?? Font;
                 int catExt = xAxis.Visible ? Math.Max(xAxis.Extent, catFont.Height + 4) : 0;
                 Rectangle plot = DrawValueAxis(g, ar, min, max, yAxis, false, catExt);
                 if (plot.Width <= 0 || plot.Height <= 0 || categories == 0) continue;
                 float group = plot.Width / (float)categories;
                 Func<double, float> y = v => plot.Bottom - (float)((Math.Max(min, Math.Min(max, v)) - min) / (max - min)) * plot.Height;
-                List<SeriesBase> columnSeries = data.Where(d => d.Item1.ChartType != ChartType.LineChart && d.Item1.ChartType != ChartType.AreaChart).SelectMany(d => d.Item2).ToList();
+                ends = new double[slots, categories, 2];
                 for (int si = 0; si < columnSeries.Count; si++)
                 {
                     SeriesBase s = columnSeries[si];
-                    float w = group * 0.7f / columnSeries.Count;
+                    float w = group * 0.7f / slots;
                     for (int pi = 0; pi < s.DataPoints.Count; pi++)
                     {
                         NumericDataPoint p = s.DataPoints[pi];
                         if (p.Empty) continue;
                         PaintElement pe = p.PE ?? (s.PEs.Count > 0 ? s.PEs[pi % s.PEs.Count] : null);
                         Color col = pe != null && !pe.Fill.IsEmpty ? pe.FillColor(pe.Fill) : PaletteColor(colorIndex + si);
-                        float x0 = plot.X + pi * group + group * 0.15f + si * w, top = Math.Min(y(p.Value), y(0)), bottom = Math.Max(y(p.Value), y(0));
+                        double from = ends[slot[si], pi, p.Value < 0 ? 1 : 0], to = ends[slot[si], pi, p.Value < 0 ? 1 : 0] += p.Value;
+                        float x0 = plot.X + pi * group + group * 0.15f + slot[si] * w, top = Math.Min(y(to), y(from)), bottom = Math.Max(y(to), y(from));
                         RectangleF bar = new RectangleF(x0, top, w, bottom - top);
                         using (SolidBrush b = new SolidBrush(col)) g.FillRectangle(b, bar);
                         if (pe != null && !pe.Stroke.IsEmpty) using (Pen pen = new Pen(pe.Stroke, pe.StrokeWidth)) g.DrawRectangle(pen, bar.X, bar.Y, bar.Width, bar.Height);
@@ -968,7 +987,7 @@ namespace Infragistics.Win.UltraWinChart
 
         static Rectangle Measure(Rectangle bounds, MeasureType type, Rectangle within)
         {
-            if (type == MeasureType.Pixels) { bounds.Offset(within.Location); return bounds; }
+            if (type == MeasureType.Pixels) return bounds;
             return new Rectangle(within.X + within.Width * bounds.X / 100, within.Y + within.Height * bounds.Y / 100, within.Width * bounds.Width / 100, within.Height * bounds.Height / 100);
         }
 
