@@ -483,11 +483,6 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
 				//Legende erzeugen
 				MapLegendElement legend = reportMap.CreateLegend(rectangle, reportMap.Page);
-				// A new legend shows no map layer until it is told to, as on the other map pages.
-				foreach (MapLayer layer in reportMap.MapLayers)
-				{
-					legend.SetMapItemShown(layer, true, false);
-				}
 
 				//Optimise legend
 				legend.OptimizeSize(System.Drawing.ContentAlignment.TopLeft);
