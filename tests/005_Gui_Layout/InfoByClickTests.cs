@@ -26,12 +26,12 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             started.NewProject();
         }
 
-        [Fact]
-        public void ObjectsAtLayoutPoint_OnAShop_FindThatShopOnly()
+        /// <summary>Four shops on the activated map, fitted into view.</summary>
+        static MapLayer Shops(out Map map, out Layer layer, out LayoutDisplayContext ldc)
         {
-            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map = GuiComponentAccessor.Instance.ActivatedMap;
             Project project = map.Layout.Project;
-            Layer layer = project.NewLayer("Shops", LayerType.Point, null);
+            layer = project.NewLayer("Shops", LayerType.Point, null);
             project.LoadResource(layer);
             for (int i = 0; i < 4; i++)
                 layer.AddGeoObject(new[] { new Point(8000000 + 10000 * i, 50000000) });
@@ -41,11 +41,41 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
             gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "MapSectionFitAll", new object[0] });
             for (int i = 0; i < 20; i++) { Application.DoEvents(); Thread.Sleep(20); }
-            LayoutDisplayContext ldc = ((LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl).DisplayContext;
+            ldc = ((LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl).DisplayContext;
+            return shops;
+        }
+
+        [Fact]
+        public void ObjectsAtLayoutPoint_OnAShop_FindThatShopOnly()
+        {
+            Map map; Layer layer; LayoutDisplayContext ldc;
+            MapLayer shops = Shops(out map, out layer, out ldc);
 
             int[][] keys = map.GetObjectKeysAtLayoutPoint(map.GeoToLayout(new Point(8020000, 50000000)), ldc, false, new[] { shops });
 
             Assert.Equal(new[] { layer.GetObjectKey(2) }, keys.Single(k => k.Length > 0));
+        }
+
+        /// <summary>
+        /// J25/J52 quick info: the pointer resting on a shop asks the map layer for the object at that
+        /// layout point (LayoutControl.CreateQuickInfoTooltipText), which reads the object's index
+        /// colour under the pointer; on the symbol's rim it must find the shop or nothing.
+        /// </summary>
+        [Fact]
+        public void ObjectKeyAt_EveryPixelAcrossAShop_IsThatShopOrNone()
+        {
+            Map map; Layer layer; LayoutDisplayContext ldc;
+            MapLayer shops = Shops(out map, out layer, out ldc);
+            Point center = ldc.ToPixel(map.GeoToLayout(new Point(8020000, 50000000)));
+
+            int found = 0;
+            for (int x = center.X - 15; x <= center.X + 15; x++)
+            {
+                int key = shops.GetObjectKeyAt(ldc.ToLayout(new Point(x, center.Y)), ldc, false);
+                Assert.Contains(key, new[] { -1, layer.GetObjectKey(2) });
+                found += key == -1 ? 0 : 1;
+            }
+            Assert.InRange(found, 3, 30);
         }
 
         /// <summary>
