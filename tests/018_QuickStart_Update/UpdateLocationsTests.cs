@@ -67,8 +67,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
         // handed the error fixing control after OK. Returns the result panel's text.
         string UpdateLocations(Layer shops, string source, Action<object> fix)
         {
-            // a folder of its own: the data source of an earlier run may still hold its file open
-            string file = Path.Combine(Directory.CreateDirectory(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N"))).FullName, "Shops.csv");
+            string file = Path.Combine(_started.Dir, "Shops.csv");
             File.WriteAllText(file, source);
 
             // In the dialog the task shows: the file is opened as the data source selector opens
@@ -177,6 +176,18 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.Equal("Second", names["2"]);
             // moved to the source's coordinates (millionths of a degree)
             Assert.Equal(new Point(9250000, 50250000), ById(shops, -1)["1"]);
+        }
+
+        // The task leaves its source file free: saved again with edited values (as from a
+        // spreadsheet), the file is updated from once more.
+        [Fact]
+        public void UpdateLocations_SourceSavedAgainAfterAnUpdateUpdatesAgain()
+        {
+            Column name;
+            Layer shops = Shops(out name);
+            UpdateLocations(shops, "Id;Name;Long;Lat\r\n1;First;9.25;50.25\r\n", null);
+            UpdateLocations(shops, "Id;Name;Long;Lat\r\n1;Edited;9.25;50.25\r\n", null);
+            Assert.Equal("Edited", ById(shops, name.Index)["1"]);
         }
 
         // A row whose coordinates cannot be read is listed in the error fixing panel; corrected

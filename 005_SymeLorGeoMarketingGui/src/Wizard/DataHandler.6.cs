@@ -244,7 +244,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 if (errorFilePath != null)
                     hErrorWriter = new ErrorWriter(errorFilePath, importColumnConfigs, DataTransferMode.Geocode, geocodeType, geocodeTargetLayerType, _saveOnlySourceDataToErrorFile);
 
-                // Second pass: a new reader starts again from the first line of the source.
+                // Second pass: the first reader is closed and a new one starts again from the
+                // first line of the source.
+                hFileStream.Close();
                 hFileStream = getReader(sourceName, currentEncoding);
 
                 string aImportInput = "";
