@@ -908,12 +908,18 @@ namespace Infragistics.Win.UltraWinChart
                     if (stacked && d.Item2.Count > 0) slots++;
                 }
                 double[,,] ends = new double[slots, categories, 2];
+                double[][] bases = new double[columnSeries.Count][];
                 for (int si = 0; si < columnSeries.Count; si++)
+                {
+                    bases[si] = new double[columnSeries[si].DataPoints.Count];
                     for (int pi = 0; pi < columnSeries[si].DataPoints.Count; pi++)
                     {
                         NumericDataPoint p = columnSeries[si].DataPoints[pi];
-                        if (!p.Empty) all.Add(new NumericDataPoint(ends[slot[si], pi, p.Value < 0 ? 1 : 0] += p.Value, null, false));
+                        if (p.Empty) continue;
+                        bases[si][pi] = ends[slot[si], pi, p.Value < 0 ? 1 : 0];
+                        all.Add(new NumericDataPoint(ends[slot[si], pi, p.Value < 0 ? 1 : 0] += p.Value, null, false));
                     }
+                }
                 double min = Math.Min(0, all.Min(p => p.Value)), max = Math.Max(0, all.Max(p => p.Value));
                 if (max == min) max = min + 1;
                 ApplyRange(yAxis, ref min, ref max);
@@ -923,7 +929,6 @@ namespace Infragistics.Win.UltraWinChart
                 if (plot.Width <= 0 || plot.Height <= 0 || categories == 0) continue;
                 float group = plot.Width / (float)categories;
                 Func<double, float> y = v => plot.Bottom - (float)((Math.Max(min, Math.Min(max, v)) - min) / (max - min)) * plot.Height;
-                ends = new double[slots, categories, 2];
                 for (int si = 0; si < columnSeries.Count; si++)
                 {
                     SeriesBase s = columnSeries[si];
@@ -934,7 +939,7 @@ namespace Infragistics.Win.UltraWinChart
                         if (p.Empty) continue;
                         PaintElement pe = p.PE ?? (s.PEs.Count > 0 ? s.PEs[pi % s.PEs.Count] : null);
                         Color col = pe != null && !pe.Fill.IsEmpty ? pe.FillColor(pe.Fill) : PaletteColor(colorIndex + si);
-                        double from = ends[slot[si], pi, p.Value < 0 ? 1 : 0], to = ends[slot[si], pi, p.Value < 0 ? 1 : 0] += p.Value;
+                        double from = bases[si][pi], to = from + p.Value;
                         float x0 = plot.X + pi * group + group * 0.15f + slot[si] * w, top = Math.Min(y(to), y(from)), bottom = Math.Max(y(to), y(from));
                         RectangleF bar = new RectangleF(x0, top, w, bottom - top);
                         using (SolidBrush b = new SolidBrush(col)) g.FillRectangle(b, bar);
