@@ -428,21 +428,10 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                 areas.SetValue(i, revenue.Index, revenues[i]);
                 areas.SetValue(i, potential.Index, potentials[i]);
             }
-            SymeLor.GeoMarketing.Backend.EventHub.Listener simple = (ta, sender, type, post, args) =>
-            {
-                SymeLor.GeoMarketing.Interfaces.IMap map = (SymeLor.GeoMarketing.Interfaces.IMap)sender;
-                if (!post || map.MapLayerCount == 0 || map[map.MapLayerCount - 1].Key != (int)args[0])
-                    return;
-                SymeLor.GeoMarketing.Interfaces.IMapLayer inserted = map[map.MapLayerCount - 1];
-                object renderer = _project.InternalProject.GetType().GetMethod("CreateLayerRenderer", new[] { typeof(ushort), typeof(SymeLor.GeoMarketing.Interfaces.IMapLayer) }).Invoke(_project.InternalProject, new object[] { (ushort)3, inserted });
-                ((System.Collections.IList)inserted.GetType().GetField("_renderers", Any).GetValue(inserted)).Add(renderer);
-                renderer.GetType().GetMethod("InitDependencies").Invoke(renderer, null);
-            };
-            SymeLor.GeoMarketing.Backend.EventHub.Register(simple, SymeLor.GeoMarketing.Backend.EventHub.EventType.MapLayersChanged);
             Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions.Task");
             long written = 0;
             bool legendShowsTheAreas = false;
-            try
+            BehindTheRendererCheck(() =>
             {
                 ModalDialogs.Answer(() =>
                 {
@@ -462,13 +451,73 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                             form.BeginInvoke(new Action(((Button)form.Controls.Find("btnOK", true)[0]).PerformClick));
                         } },
                     { "MessageBoxForm", form => form.DialogResult = DialogResult.No } });
+            });
+            Assert.True(written > 0);
+            Assert.True(legendShowsTheAreas);
+        }
+
+        // Runs the call behind the renderer's licence check: each map layer inserted gets the
+        // simple renderer that MapLayer.AddRenderer adds after its check.
+        void BehindTheRendererCheck(Action call)
+        {
+            SymeLor.GeoMarketing.Backend.EventHub.Listener simple = (ta, sender, type, post, args) =>
+            {
+                SymeLor.GeoMarketing.Interfaces.IMap map = (SymeLor.GeoMarketing.Interfaces.IMap)sender;
+                if (!post || map.MapLayerCount == 0 || map[map.MapLayerCount - 1].Key != (int)args[0])
+                    return;
+                SymeLor.GeoMarketing.Interfaces.IMapLayer inserted = map[map.MapLayerCount - 1];
+                object renderer = _project.InternalProject.GetType().GetMethod("CreateLayerRenderer", new[] { typeof(ushort), typeof(SymeLor.GeoMarketing.Interfaces.IMapLayer) }).Invoke(_project.InternalProject, new object[] { (ushort)3, inserted });
+                ((System.Collections.IList)inserted.GetType().GetField("_renderers", Any).GetValue(inserted)).Add(renderer);
+                renderer.GetType().GetMethod("InitDependencies").Invoke(renderer, null);
+            };
+            SymeLor.GeoMarketing.Backend.EventHub.Register(simple, SymeLor.GeoMarketing.Backend.EventHub.EventType.MapLayersChanged);
+            try
+            {
+                call();
             }
             finally
             {
                 SymeLor.GeoMarketing.Backend.EventHub.Deregister(simple, SymeLor.GeoMarketing.Backend.EventHub.EventType.MapLayersChanged);
             }
-            Assert.True(written > 0);
-            Assert.True(legendShowsTheAreas);
+        }
+
+        // J65: the growth options first on a polygon layer with no objects (its message answered),
+        // then on four areas, the report closed: the close takes the remax and growth columns away.
+        [Fact]
+        public void GrowthOptions_AfterTheNoObjectsMessage_CloseTakesTheColumnsAway()
+        {
+            Layer empty = _project.NewLayer("Empty", LayerType.Polygon, null);
+            _project.LoadResource(empty);
+            empty.InsertColumn("Revenue", LayerColumnType.Double, -1, 0);
+            empty.InsertColumn("Potential", LayerColumnType.Double, -1, 0);
+            Layer areas = Areas("Areas", 4);
+            Column revenue = areas.InsertColumn("Revenue", LayerColumnType.Double, -1, 0), potential = areas.InsertColumn("Potential", LayerColumnType.Double, -1, 0);
+            for (int i = 0; i < 4; i++)
+            {
+                areas.SetValue(i, revenue.Index, 10.0 * (i + 1));
+                areas.SetValue(i, potential.Index, 50.0);
+            }
+            string[] columns = areas.Columns.Cast<Column>().Select(c => c.Name).ToArray();
+            Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions.Task");
+            BehindTheRendererCheck(() =>
+            {
+                foreach (Layer layer in new[] { empty, areas })
+                    ModalDialogs.Answer(() =>
+                    {
+                        Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CalcGrowthOptions").Invoke(null, null);
+                        Assert.True((bool)task.GetMethod("CloseReportPresenter").Invoke(null, null));
+                    }, new Dictionary<string, Action<Form>> {
+                        { "frmGetParameters", form =>
+                            {
+                                ComboBox layers = (ComboBox)form.Controls.Find("cmbLayers", true)[0];
+                                layers.SelectedItem = layers.Items.Cast<Layer>().Single(l => l.Name == layer.Name);
+                                ((CheckBox)form.Controls.Find("chkEnableGrowth", true)[0]).Checked = true;
+                                form.Controls.Find("txtGrowth", true)[0].Text = "10";
+                                form.BeginInvoke(new Action(((Button)form.Controls.Find("btnOK", true)[0]).PerformClick));
+                            } },
+                        { "MessageBoxForm", form => form.DialogResult = DialogResult.No } });
+            });
+            Assert.Equal(columns, areas.Columns.Cast<Column>().Select(c => c.Name).ToArray());
         }
 
         static void Collect(CObject item, StringBuilder text)

@@ -550,8 +550,6 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
             try
             {
                 layer.Project.LoadResource(layer);
-                // This handler is removed in ReportPresenterClosed.
-                QuickStartManager.RegioApplication.BeforeDeleteColumns += new BeforeDeleteColumnsHandler(this.Handle_RegioApplication_BeforeDeleteColumns);
                 // A layer with no objects is released at once, and no columns, map or report are
                 // created for it.
                 if (layer.ObjectCount == 0)
@@ -561,6 +559,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
                 }
                 else
                 {
+                    // This handler is removed in ReportPresenterClosed.
+                    QuickStartManager.RegioApplication.BeforeDeleteColumns += new BeforeDeleteColumnsHandler(this.Handle_RegioApplication_BeforeDeleteColumns);
                     _layer = layer;
                     _revenueColumn = _layer.Columns[ revenueColumnKey ];
                     _potentialColumn = _layer.Columns[ potentialColumnKey ];
