@@ -43,7 +43,8 @@ namespace SymeLor.GeoMarketing.QuickStart {
                 SymeLor.GeoMarketing.Shared.LayoutDisplayContext ldc = new SymeLor.GeoMarketing.Shared.LayoutDisplayContext();
                 ldc.Init(new RECTANGLE(0, 0, width - 1, height - 1), layout.GetFirstPage().Section.Size, 1.0f);
                 layout.InternalLayout.ExtendedMapRectangle = ldc.FromClipBoxPixelToLayout(new RECTANGLE(0, 0, width - 1, height - 1));
-                layout.InternalLayout.Draw(g, new RECTANGLE[1] { new RECTANGLE(0, 0, width - 1, height - 1) }, ldc, TimeSpan.Zero, null, new IMapLayer[0], true, bitmap);
+                // drawn directly: from the draw cache a map with background maps would still be empty
+                layout.GetFirstPage().InternalPage.Draw(g, new RECTANGLE[1] { new RECTANGLE(0, 0, width - 1, height - 1) }, ldc, TimeSpan.Zero, null, new IMapLayer[0], true, bitmap, true);
             }
             return bitmap;
         }

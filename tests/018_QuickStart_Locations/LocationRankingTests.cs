@@ -9,6 +9,9 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.QuickStart;
 using SymeLor.GeoMarketing.Shared;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.Advanced;
+using PdfSharp.Pdf.IO;
 using Xunit;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
@@ -140,6 +143,84 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.Equal(2, pickerEntries);
             // the kilometres of the road that lie in no zone
             Assert.Empty(uncovered);
+        }
+
+        // J65 (issue 96): over a background map whose layout has its LayoutKey (the report's map
+        // then shows the road as a background map), each zone page's map picture in the report's
+        // PDF shows its zone: the zone's colour, not a white frame.
+        [Fact]
+        public void LocationRanking_ZoneMapsOfTheReport_ShowTheirZones_OverABackgroundMapWithItsLayoutKey()
+        {
+            string folder = Path.Combine(_started.Dir, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            IProject town = _started.App.InternalApplication.CreateProject(Path.Combine(folder, "town.symelor"));
+            ILayer roads = town.CreateLayer("Roads", SymeLor.GeoMarketing.Shared.LayerType.Line, town.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer).Folder);
+            IColumn speed = roads.AddColumn(0, "km/h", ColumnType.Integer, 0);
+            for (int i = 0; i < 4; i++)
+                speed[roads.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(i), At(i + 1) } }, At(i)))] = 60;
+            town.CreateRoutingIndex("Net", new[] { roads }, 100);
+            town.CreateLayout("Town", new Size(1000, 1000), town.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { roads }).Layout.Metadata["LayoutKey"] = "Town";
+            town.Save();
+            town.Close();
+            _started.App.Settings.BackgroundMapsPath = folder;
+            _started.App.BackgroundProjectTree.Refresh();
+            Layer shops = _project.NewLayer("Shops", LayerType.Point, null);
+            _project.LoadResource(shops);
+            shops.BeginSetValues(new[] { shops.IdColumn });
+            for (int i = 0; i < 3; i++)
+                shops.SetValue(shops.AddGeoObject(new[] { At(1 + i) }), shops.IdColumnIndex, "S" + (i + 1));
+            shops.EndSetValues();
+            Layer areas = _project.NewLayer("Areas", LayerType.Polygon, null);
+            _project.LoadResource(areas);
+            Column pop = areas.InsertColumn("Pop", LayerColumnType.FloatingPoint, -1, 0);
+            areas.BeginSetValues(new[] { pop });
+            for (int i = 0; i < 4; i++)
+            {
+                Point a = At(i), b = At(i + 1);
+                areas.SetValue(areas.AddGeoObject(new[] { new Point(a.X - Km, a.Y), new Point(a.X + Km, a.Y), new Point(a.X + Km, b.Y), new Point(a.X - Km, b.Y), new Point(a.X - Km, a.Y) }), pop.Index, 1000.0 * (i + 1));
+            }
+            areas.EndSetValues();
+
+            // zones of 1 km by the road, OK; the question on closing the report (save it?) is answered No
+            Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskLocationRanking.Task");
+            List<int> zonePixels = new List<int>();
+            ModalDialogs.Answer(() =>
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_LocationRanking").Invoke(null, null);
+                MemoryStream report = (MemoryStream)task.GetField("_pdfReportStream", Any).GetValue(task.GetField("_instance", Any).GetValue(null));
+                using (PdfDocument pdf = PdfReader.Open(new MemoryStream(report.ToArray()), PdfDocumentOpenMode.Import))
+                    foreach (PdfPage page in pdf.Pages)
+                    {
+                        PdfDictionary pictures = page.Resources.Elements.GetDictionary("/XObject");
+                        foreach (PdfItem item in pictures == null ? new PdfItem[0] : pictures.Elements.Values)
+                        {
+                            byte[] rgb = ((PdfDictionary)((PdfReference)item).Value).Stream.UnfilteredValue;
+                            // pixels of a colour (a white, grey or black pixel has equal channels)
+                            zonePixels.Add(Enumerable.Range(0, rgb.Length / 3).Count(p => rgb[3 * p] != rgb[3 * p + 2]));
+                        }
+                    }
+                Assert.True((bool)task.GetMethod("CloseReportPresenter").Invoke(null, null));
+            }, new Dictionary<string, Action<Form>> {
+                { "frmTask", form =>
+                    {
+                        Field<RadioButton>(form, "rbDistance").Checked = true;
+                        Field<TextBox>(form, "txtDistanceOrTime").Text = "1";
+                        form.BeginInvoke(new Action(() =>
+                        {
+                            Field<Button>(form, "btnExtendedZoneParameters").PerformClick();
+                            Field<Button>(form, "btnOK").PerformClick();
+                        }));
+                    } },
+                { "frmZoneParams", form =>
+                    {
+                        Field<CheckedListBox>(Field<object>(form, "zoneParamsControl1"), "chklbRoutingProviders").SetItemChecked(0, true);
+                        form.DialogResult = DialogResult.OK;
+                    } },
+                { "MessageBoxForm", form => form.DialogResult = DialogResult.No },
+            });
+            // one map picture on each of the three zone pages
+            Assert.Equal(3, zonePixels.Count);
+            Assert.All(zonePixels, n => Assert.True(n > 10000, n + " pixels of a colour"));
         }
     }
 }
