@@ -29,13 +29,17 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
         /// <summary>
         /// Draws cumulative allocated and complete values as stacked columns, with their averages
-        /// as lines, and adds the chart to the report as one bitmap. The four value arrays are
-        /// changed in place, so callers see running totals afterwards. values2, average1 and
-        /// average2 need at least values1.Length entries.
+        /// as lines, and adds the chart to the report as one bitmap. The running totals are made
+        /// on copies, so the caller's arrays stay as they are. values2, average1 and average2
+        /// need at least values1.Length entries.
         /// </summary>
         private void CreateCompositeChart(LayoutReport report, string titleText, string[] xvalues, double[] values1, double[] values2, string valueDescription1, string valueDescription2, double[] average1, double[] average2, string averageDescription1, string averageDescription2)
         {
-            // This turns each array into running totals, starting at index 1. For example, {2, 3,
+            values1 = (double[])values1.Clone();
+            values2 = (double[])values2.Clone();
+            average1 = (double[])average1.Clone();
+            average2 = (double[])average2.Clone();
+            // This turns each copy into running totals, starting at index 1. For example, {2, 3,
             // 5} becomes {2, 5, 10}. With zero or one element nothing changes.
             for (int i = 1; i < values1.Length; i++)
             {
