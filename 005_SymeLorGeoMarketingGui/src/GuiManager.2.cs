@@ -477,10 +477,11 @@ namespace SymeLor.GeoMarketing.Gui
                                         }
                                     }
                                     // Windows hidden behind a maximized child are not refreshed
-                                    // here; they are flagged and refreshed later by
-                                    // RefreshHiddenChilds, which avoids drawing layouts that
-                                    // cannot be seen. The maximized window is seen: its page image
-                                    // was made before it was shown, so it is refreshed here too.
+                                    // here; they are flagged and refreshed later, by
+                                    // RefreshHiddenChilds or when brought forward, which avoids
+                                    // drawing layouts that cannot be seen. The maximized window is
+                                    // seen: its page image was made before it was shown, so it is
+                                    // refreshed here too.
                                     if ((!(maximized) && parameters.WindowState == System.Windows.Forms.FormWindowState.Normal) || parameters.WindowState == System.Windows.Forms.FormWindowState.Maximized)
                                     {
                                         layoutControl.RefreshLayout();

@@ -26,6 +26,7 @@ namespace SymeLor.GeoMarketing.Gui
             _LastWindowState = FormWindowState.Normal;
             this.Load += new EventHandler(handle_frmResource_Load);
             this.Shown += new EventHandler(handle_frmResource_Shown);
+            this.Activated += new EventHandler(handle_frmResource_Activated);
         }
 
         /// <summary>
@@ -214,6 +215,19 @@ namespace SymeLor.GeoMarketing.Gui
             }
 
             this._showingMultiple = false;
+        }
+
+        private void handle_frmResource_Activated(object sender, EventArgs e)
+        {
+            // A layout restored behind a maximized window is brought forward without a resize the
+            // WM_SIZE handling passes on, so it is laid out to its client size and refreshed here,
+            // once.
+            if (this._initiallyHiddenByMaximizedChild)
+            {
+                this.UpdateLayout(this.ClientSize.Width, this.ClientSize.Height);
+                ((frmLayout)this).LayoutControl.RefreshLayout();
+                this._initiallyHiddenByMaximizedChild = false;
+            }
         }
         #endregion
 

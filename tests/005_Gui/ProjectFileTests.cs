@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Infragistics.Win.UltraWinTabControl;
 using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
@@ -230,6 +231,38 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 for (int y = shop.Y - 2; y <= shop.Y + 2; y++)
                     drawn |= image.GetPixel(x, y).A == 255 && image.GetPixel(x, y).GetBrightness() < 0.8f;   // an undrawn image is transparent black
             Assert.True(drawn, "no shop at " + shop);
+        }
+
+        // J3: in the opened project the window restored behind the maximized one draws a shop of
+        // its map when its tab brings it forward: the first layout's (saved at its own size) and,
+        // opened again, the duplicate's (saved at the maximized size).
+        [Fact]
+        public void OpenedProject_WindowBehindTheMaximizedOne_DrawsItsShopsWhenItsTabIsChosen()
+        {
+            string file = Path.Combine(_dir, "b.symelor");
+            Tool("FileDuplicateLayout");
+            ToolWithFile("FileSave", file);
+            _app.Settings.RestoreWorkspace = true;
+            foreach (string behind in _app.Project.Layouts.Cast<Layout>().Select(l => l.Key).ToList())
+            {
+                ModalDialogs.Close("frmSaveDocuments", () => Tool("FileCloseProject"));
+                ToolWithFile("FileOpenProject", file);
+                Form main = GuiComponentAccessor.Instance.MdiParent;
+                UltraTabControl tabs = (UltraTabControl)main.GetType().GetField("OpenDocumentsTabControl", Any).GetValue(main);
+                tabs.ActiveTab = tabs.Tabs[behind];   // what a click on its tab does
+                for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+                LayoutControl lc = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
+                Assert.Equal(behind, lc.ApiLayout.Key);
+                Bitmap image = (Bitmap)typeof(LayoutControl).GetField("_cachedImage", Any).GetValue(lc);
+                Point shop = lc.DisplayContext.FromLayoutToClipBoxPixel(lc.ApiLayout.Maps.Single().GeoToLayout(new Point(8015000, 50005000)));
+                bool drawn = false;
+                for (int x = shop.X - 2; x <= shop.X + 2; x++)
+                    for (int y = shop.Y - 2; y <= shop.Y + 2; y++)
+                        drawn |= new Rectangle(Point.Empty, image.Size).Contains(x, y) && image.GetPixel(x, y).A == 255 && image.GetPixel(x, y).GetBrightness() < 0.8f;   // an undrawn image is transparent black
+                Assert.True(drawn, lc.ApiLayout.Name + ": no shop at " + shop);
+                Tool("FileSave");
+            }
         }
 
         // J29: the project explorer's Delete asks in a dialog whose text, resource tree, OK and
