@@ -1562,7 +1562,14 @@ namespace Infragistics.Win.UltraWinToolbars
 
             foreach (UltraToolbar tb in Toolbars.Cast<UltraToolbar>().OrderBy(t => t.DockedRow).ThenBy(t => t.DockedColumn))
             {
-                if (tb.Strip == null) tb.Strip = tb.IsMainMenuBar ? new MenuStrip() : new ToolStrip();
+                if (tb.Strip == null && tb.IsMainMenuBar)
+                {
+                    // a main menu bar wraps the tools that do not fit onto further rows (Mono gives a menu strip no
+                    // overflow button); its dock area follows the rows it takes, once the layout that sized it is done
+                    tb.Strip = new MenuStrip { LayoutStyle = ToolStripLayoutStyle.Flow };
+                    tb.Strip.SizeChanged += (o, e) => { UltraToolbarsDockArea a = ((Control)o).Parent as UltraToolbarsDockArea; if (a != null && a.IsHandleCreated) a.BeginInvoke(new MethodInvoker(delegate { if (a.Visible) a.FitSize(); })); };
+                }
+                if (tb.Strip == null) tb.Strip = new ToolStrip();
                 ToolStrip s = tb.Strip;
                 s.SuspendLayout();
                 ClearItems(s.Items);
