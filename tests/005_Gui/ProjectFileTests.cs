@@ -200,13 +200,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
 
             LayoutControl lc = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
-            Bitmap image = (Bitmap)typeof(LayoutControl).GetField("_cachedImage", Any).GetValue(lc);
-            Point shop = lc.DisplayContext.FromLayoutToClipBoxPixel(layout.Maps.Single().GeoToLayout(new Point(8015000, 50005000)));
-            bool drawn = false;
-            for (int x = shop.X - 2; x <= shop.X + 2; x++)
-                for (int y = shop.Y - 2; y <= shop.Y + 2; y++)
-                    drawn |= image.GetPixel(x, y).GetBrightness() < 0.8f;
-            Assert.True(drawn, "no shop at " + shop);
+            AssertDrawsShop(lc, layout);
         }
 
         // J3: the opened project's window restored maximized (the duplicate's, in front of the
@@ -224,13 +218,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
 
             LayoutControl lc = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
-            Bitmap image = (Bitmap)typeof(LayoutControl).GetField("_cachedImage", Any).GetValue(lc);
-            Point shop = lc.DisplayContext.FromLayoutToClipBoxPixel(_app.Project.Layouts.Cast<Layout>().Last().Maps.Single().GeoToLayout(new Point(8015000, 50005000)));
-            bool drawn = false;
-            for (int x = shop.X - 2; x <= shop.X + 2; x++)
-                for (int y = shop.Y - 2; y <= shop.Y + 2; y++)
-                    drawn |= image.GetPixel(x, y).A == 255 && image.GetPixel(x, y).GetBrightness() < 0.8f;   // an undrawn image is transparent black
-            Assert.True(drawn, "no shop at " + shop);
+            AssertDrawsShop(lc, _app.Project.Layouts.Cast<Layout>().Last());
         }
 
         // J3: in the opened project the window restored behind the maximized one draws a shop of
@@ -254,15 +242,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
                 LayoutControl lc = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
                 Assert.Equal(behind, lc.ApiLayout.Key);
-                Bitmap image = (Bitmap)typeof(LayoutControl).GetField("_cachedImage", Any).GetValue(lc);
-                Point shop = lc.DisplayContext.FromLayoutToClipBoxPixel(lc.ApiLayout.Maps.Single().GeoToLayout(new Point(8015000, 50005000)));
-                bool drawn = false;
-                for (int x = shop.X - 2; x <= shop.X + 2; x++)
-                    for (int y = shop.Y - 2; y <= shop.Y + 2; y++)
-                        drawn |= new Rectangle(Point.Empty, image.Size).Contains(x, y) && image.GetPixel(x, y).A == 255 && image.GetPixel(x, y).GetBrightness() < 0.8f;   // an undrawn image is transparent black
-                Assert.True(drawn, lc.ApiLayout.Name + ": no shop at " + shop);
+                AssertDrawsShop(lc, lc.ApiLayout);
                 Tool("FileSave");
             }
+        }
+
+        // the layout window's page image shows a shop of the layout's map (dark and opaque around
+        // the shop's point; an undrawn image is transparent black)
+        static void AssertDrawsShop(LayoutControl lc, Layout layout)
+        {
+            Bitmap image = (Bitmap)typeof(LayoutControl).GetField("_cachedImage", Any).GetValue(lc);
+            Point shop = lc.DisplayContext.FromLayoutToClipBoxPixel(layout.Maps.Single().GeoToLayout(new Point(8015000, 50005000)));
+            bool drawn = false;
+            for (int x = shop.X - 2; x <= shop.X + 2; x++)
+                for (int y = shop.Y - 2; y <= shop.Y + 2; y++)
+                    drawn |= new Rectangle(Point.Empty, image.Size).Contains(x, y) && image.GetPixel(x, y).A == 255 && image.GetPixel(x, y).GetBrightness() < 0.8f;
+            Assert.True(drawn, layout.Name + ": no shop at " + shop);
         }
 
         // J29: the project explorer's Delete asks in a dialog whose text, resource tree, OK and
