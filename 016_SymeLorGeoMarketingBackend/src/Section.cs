@@ -1736,7 +1736,7 @@ namespace SymeLor.GeoMarketing.Backend
 					if(onlyMasterPage)
 						layout.InsertElementsFromStream(section.MasterPage, stream);
 					else
-						layout.InsertElementsFromStream(stream);
+						layout.InsertElementsFromStream(section.GetFirstPage(), stream);
 					layout.SetSectionPosition(section, index);
 					section.ArrangeElementsInSectionOnPages();
 					return section;

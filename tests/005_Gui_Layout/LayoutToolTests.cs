@@ -51,6 +51,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(layouts + 2, _started.App.Project.Layouts.Count);
         }
 
+        // J30: the second section duplicated puts the copy of its text in the new section, not on
+        // the layout's first page.
+        [Fact]
+        public void LayoutNavigationDuplicateSection_OfTheSecondSection_PutsTheCopyInTheNewSection()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Tool("LayoutNavigationInsertPage");
+            Tool("LayoutNavigationNewSection");
+            lc.ActivePage.AddText(new RECTANGLE(1000, 10000, 10000, 8000), "Second", new RgFont());
+            Tool("LayoutNavigationDuplicateSection");
+            Layout layout = lc.ApiLayout;
+            Assert.Equal(new[] { 1, 1, 1 }, Enumerable.Range(0, layout.PageCount).Select(i => layout.GetPage(i).ElementCount));
+        }
+
         [Fact]
         public void FastFormatFontBigger_EnlargesTheSelectedText()
         {
