@@ -1695,6 +1695,9 @@ namespace SymeLor.GeoMarketing.Backend
 			// The new section is first inserted at this section's position and then moved to
 			// index.
 			int sectionPosition = _owner.GetSectionPosition(this);
+			// One stream per page (each page's elements go to the copy's page of that index) and
+			// the master page's stream.
+			List<MemoryStream> pageStreams = new List<MemoryStream>();
 			using(TempCacheStream stream = new TempCacheStream(Backend.CacheManager))
 			{
 				Transaction ta = _owner.StartAndGetTransaction("TA_CopySection");
@@ -1706,8 +1709,15 @@ namespace SymeLor.GeoMarketing.Backend
 					if(!onlyMasterPage)
 					{
 						foreach(Page page in _pages)
+						{
+							// A table part stands for its main table in Page.Elements; the main goes with its own page.
+							List<int> pageKeys = new List<int>();
 							foreach(LayoutElement element in page.Elements)
-								elementKeys.Add(element.Key);
+								if(element.ManagedPage == page)
+									pageKeys.Add(element.Key);
+							pageStreams.Add(new MemoryStream());
+							_owner.SaveElementsToStream(pageStreams[pageStreams.Count - 1], pageKeys.ToArray());
+						}
 					}
 					if(_masterPage != null)
 					{
@@ -1732,11 +1742,13 @@ namespace SymeLor.GeoMarketing.Backend
 					layout.WriteLock(ta);
 					ta.SaveObjectMemento(layout);
 					Section section = (Section)layout.InsertSection(sectionPosition, _size, _headerMargin, _footerMargin);
+					for(int i = 0; i < pageStreams.Count; i++)
+					{
+						pageStreams[i].Position = 0;
+						layout.InsertElementsFromStream(i < section.PageCount ? section.GetPages()[i] : section.InsertPage(i), pageStreams[i]);
+					}
 					stream.Position = 0;
-					if(onlyMasterPage)
-						layout.InsertElementsFromStream(section.MasterPage, stream);
-					else
-						layout.InsertElementsFromStream(section.GetFirstPage(), stream);
+					layout.InsertElementsFromStream(section.MasterPage, stream);
 					layout.SetSectionPosition(section, index);
 					section.ArrangeElementsInSectionOnPages();
 					return section;

@@ -67,6 +67,24 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { 1, 1, 1 }, Enumerable.Range(0, layout.PageCount).Select(i => layout.GetPage(i).ElementCount));
         }
 
+        // J30: a section of two pages and a master-page text duplicated: the copy has both pages, each with its own
+        // element, and the text on its master page (not all on its first page).
+        [Fact]
+        public void LayoutNavigationDuplicateSection_OfTwoPagesAndAMasterText_CopiesEachPageAndTheMasterPage()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Tool("LayoutNavigationInsertPage");
+            lc.ActivePage.AddText(new RECTANGLE(1000, 10000, 10000, 8000), "Second", new RgFont());
+            lc.ActivePage.Section.MasterPage.AddText(new RECTANGLE(1000, 4000, 10000, 2000), "FOOTER", new RgFont());
+            Tool("LayoutNavigationDuplicateSection");
+            Layout layout = lc.ApiLayout;
+            Assert.Equal(new[] { 2, 2 }, layout.GetSections().Select(s => s.PageCount));
+            Assert.Equal(new[] { 1, 1, 1, 1 }, Enumerable.Range(0, layout.PageCount).Select(i => layout.GetPage(i).ElementCount));
+            Assert.Equal(new[] { 1, 1 }, layout.GetSections().Select(s => s.MasterPage.ElementCount));
+        }
+
         [Fact]
         public void FastFormatFontBigger_EnlargesTheSelectedText()
         {
