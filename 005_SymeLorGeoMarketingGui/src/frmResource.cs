@@ -152,7 +152,9 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     // The base handler runs first so the form already has its new size when
                     // DocumentResized is called. Other documents are notified only when none is
-                    // maximized and no multiple show is in progress.
+                    // maximized and no multiple show is in progress; otherwise only this form is
+                    // laid out (sent behind a maximized one, it would keep the maximized size, as
+                    // un-maximizing a window at an unchanged size passes no WM_SIZE on under Mono).
                     base.WndProc(ref msg);
 
                     if (this.GuiManager != null)
@@ -161,6 +163,10 @@ namespace SymeLor.GeoMarketing.Gui
                         {
                             this.GuiManager.DocumentResized(this, isMaximized, NewWidth, NewHeight);
                             this.GuiManager.RefreshHiddenChilds();
+                        }
+                        else
+                        {
+                            this.UpdateLayout(NewWidth, NewHeight);
                         }
                         return;
                     }

@@ -247,6 +247,34 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J68 and J3: in the opened project whose last window was restored maximized (its normal
+        // size the maximized one), a window maximized by its tab and sent behind again, brought
+        // forward after the restore box of the last one, is laid out at its own size.
+        [Fact]
+        public void OpenedProject_AfterTheRestoreBox_TheWindowSentBehindIsDrawnAtItsOwnSize()
+        {
+            string file = Path.Combine(_dir, "u.symelor");
+            Tool("FileDuplicateLayout");
+            string behind = _app.Project.Layouts.Cast<Layout>().Last().Key;
+            Tool("FileDuplicateLayout");
+            ToolWithFile("FileSave", file);
+            _app.Settings.RestoreWorkspace = true;
+            ModalDialogs.Close("frmSaveDocuments", () => Tool("FileCloseProject"));
+            ToolWithFile("FileOpenProject", file);
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Form front = main.ActiveMdiChild;
+            Tool("WindowList", behind);   // brought forward, it is maximized
+            Tool("WindowList", _app.Project.Layouts.Cast<Layout>().Last().Key);   // and sent behind
+            front.WindowState = FormWindowState.Normal;   // its restore box
+            Tool("WindowList", behind);
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+            LayoutControl lc = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Assert.Equal(behind, lc.ApiLayout.Key);
+            Assert.Equal(main.ActiveMdiChild.ClientSize, lc.Size);
+            AssertDrawsShop(lc, lc.ApiLayout);
+        }
+
         // the layout window's page image shows a shop of the layout's map (dark and opaque around
         // the shop's point; an undrawn image is transparent black)
         static void AssertDrawsShop(LayoutControl lc, Layout layout)
