@@ -1715,9 +1715,16 @@ namespace SymeLor.GeoMarketing.Api
 			return ApiTools.ToApi(_backendLayer.PushData_Clipped(adapter.BackendAdapter));
 		}
 
+		/// <summary>Distributes over the background projects' layers that provide a data distribution, each weighted by its column that provides it (none: by count).</summary>
 		public LayerImportResult[] PushData_WeightedPointDistribution(ImportAdapter adapter)
 		{
-			return PushData_WeightedPointDistribution(adapter, null, null);
+			Layer[] transferLayers = Application.GetDataTransferLayers();
+			Column[] weightColumns = new Column[transferLayers.Length];
+			for (int i = 0; i < transferLayers.Length; i++)
+				foreach (Column c in transferLayers[i].Columns)
+					if (c.Metadata.ContainsKey("ColumnProvidesDataDistribution") && c.Metadata["ColumnProvidesDataDistribution"].ToLowerInvariant().Equals("true"))
+						weightColumns[i] = c;
+			return PushData_WeightedPointDistribution(adapter, transferLayers, weightColumns);
 		}
 
 		public LayerImportResult[] PushData_WeightedPointDistribution(ImportAdapter adapter, Layer[] transferLayers, Column[] weightColumns)
@@ -1751,7 +1758,7 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			if (columns == null)
 				return null;
-			return Array.ConvertAll(columns, c => c.BackendColumn);
+			return Array.ConvertAll(columns, c => c == null ? null : c.BackendColumn);
 		}
 		#endregion
 
