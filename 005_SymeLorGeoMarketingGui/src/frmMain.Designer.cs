@@ -1640,7 +1640,7 @@ namespace SymeLor.GeoMarketing.Gui
 			ribbonGroup_View_ViewWorkspace.Caption = resources.GetString("ribbonGroup_ViewWorkspace.Caption");
 			ribbonGroup_View_ViewWorkspace.Tools.AddToolRange(new string[] {"View", "ViewSetDefault", "ViewRefresh", "ViewFormatAndAnalysis"});
 			ribbonGroup_View_ViewWindow.Caption = resources.GetString("ribbonGroup_ViewWindow.Caption");
-			ribbonGroup_View_ViewWindow.Tools.AddToolRange(new string[] {"WindowList", "WindowActiveWindows", "WindowCloseAll"});
+			ribbonGroup_View_ViewWindow.Tools.AddToolRange(new string[] {"WindowActiveWindows", "WindowCloseAll"});
 			ribbonTab_District.Caption = resources.GetString("ribbonTab_District.Caption");
 			ribbonTab_District.Groups.AddRange(new Infragistics.Win.UltraWinToolbars.RibbonGroup[] {ribbonGroup_District_DistrictAggregate, ribbonGroup_District_DistrictReports});
 			ribbonGroup_District_DistrictAggregate.Caption = resources.GetString("ribbonGroup_DistrictAggregate.Caption");

@@ -141,6 +141,34 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             finally { XCloseDisplay(display); }
         }
 
+        // J68 the View tab's View Window group lists the open windows and brings one forward; none of its tools, the
+        // program's own or the shipped workspace's, reaches the window entries' case without an entry
+        [Fact]
+        public void ViewWindowGroup_ListsTheOpenWindowsAndBringsOneForward_AndNoneOfItsToolsThrows()
+        {
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            if (_app.Project != null)
+                Assert.True(_app.CloseProject());
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewLayout", new object[0] });
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Form back = main.MdiChildren.Single(f => f != main.ActiveMdiChild);
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            MethodInfo click = typeof(ToolBase).GetMethod("PerformClick", Any);
+            PopupMenuTool list = (PopupMenuTool)ribbon.Ribbon.Tabs["View"].Groups["ViewWindow"].Tools["WindowActiveWindows"];
+            Assert.Equal(main.MdiChildren.Select(f => f.Text).OrderBy(t => t), list.Tools.Cast<ToolBase>().Select(t => t.SharedProps.Caption).OrderBy(t => t));
+            click.Invoke(list.Tools.Cast<ToolBase>().Single(t => t.SharedProps.Caption == back.Text), null);
+            Assert.Same(back, main.ActiveMdiChild);
+
+            foreach (string workspace in new[] { null, System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetType().Assembly.Location), "wsdef.dat") })
+            {
+                if (workspace != null)
+                    Assert.True((bool)gm.GetType().GetMethod("ReloadWorkspace", Any).Invoke(gm, new object[] { workspace }));
+                foreach (ToolBase tool in ribbon.Ribbon.Tabs["View"].Groups["ViewWindow"].Tools.Cast<ToolBase>().Where(t => t.Key != "WindowCloseAll").ToArray())
+                    click.Invoke(tool, null);
+            }
+        }
+
         [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
         [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
         [DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
