@@ -1940,25 +1940,25 @@ namespace SymeLor.GeoMarketing.Api
 
 		#region clipboard
 		/// <summary>The values of a block of rows and columns as tab separated text.</summary>
-		public string GetClipboardString(int startRow, int startColumn, int rowCount, int columnCount, bool withHeader, bool formatted)
+		public string GetClipboardString(int startRow, int startColumn, int rowCount, int columnCount, bool formatted, bool withHeader)
 		{
 			int[] rows = new int[rowCount];
 			for (int i = 0; i < rowCount; i++)
-				rows[i] = startRow + i;
-			return GetClipboardString(rows, startColumn, 0, rowCount, columnCount, withHeader, formatted);
+				rows[i] = GetObjectKey(startRow + i);
+			return GetClipboardString(rows, 0, startColumn, rowCount, columnCount, formatted, withHeader);
 		}
 
-		/// <summary>The values of a block of the given rows and the columns as tab separated text.</summary>
-		public string GetClipboardString(int[] rows, int startColumn, int startRow, int rowCount, int columnCount, bool withHeader, bool formatted)
+		/// <summary>The values of a block of the objects with the given keys and the columns as tab separated text.</summary>
+		public string GetClipboardString(int[] rows, int startRow, int startColumn, int rowCount, int columnCount, bool formatted, bool withHeader)
 		{
-			return GetClipboardString(rows, startColumn, startRow, rowCount, columnCount, withHeader, formatted, false);
+			return GetClipboardString(rows, startRow, startColumn, rowCount, columnCount, formatted, withHeader, false);
 		}
 
 		/// <summary>
-		/// The values of rowCount of the given rows from startRow, of columnCount columns from
-		/// startColumn, as tab separated text; optionally with the object keys first.
+		/// The values of rowCount of the objects with the given keys from startRow, of columnCount
+		/// columns from startColumn, as tab separated text; optionally with the object keys first.
 		/// </summary>
-		public string GetClipboardString(int[] rows, int startColumn, int startRow, int rowCount, int columnCount, bool withHeader, bool formatted, bool withKeys)
+		public string GetClipboardString(int[] rows, int startRow, int startColumn, int rowCount, int columnCount, bool formatted, bool withHeader, bool withKeys)
 		{
 			Column[] columns = new Column[columnCount];
 			for (int i = 0; i < columnCount; i++)
@@ -1973,17 +1973,17 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			int[] rows = new int[ObjectCount];
 			for (int i = 0; i < rows.Length; i++)
-				rows[i] = i;
+				rows[i] = GetObjectKey(i);
 			return BuildClipboardString(rows, columns, withHeader, formatted, false);
 		}
 
-		/// <summary>The values of the rows of the columns as tab separated text.</summary>
+		/// <summary>The values of the objects with the given keys of the columns as tab separated text.</summary>
 		public string GetClipboardString(int[] rows, Column[] columns, bool withHeader, bool formatted)
 		{
 			return BuildClipboardString(rows, columns, withHeader, formatted, false);
 		}
 
-		/// <summary>The values of the rows of the columns as tab separated text, optionally with the object keys first.</summary>
+		/// <summary>The values of the objects with the given keys of the columns as tab separated text, optionally with the keys first.</summary>
 		public string GetClipboardString(int[] rows, Column[] columns, bool withHeader, bool formatted, bool withKeys)
 		{
 			return BuildClipboardString(rows, columns, withHeader, formatted, withKeys);
@@ -2001,11 +2001,12 @@ namespace SymeLor.GeoMarketing.Api
 					names.Add(column.Name);
 				sb.Append(string.Join("\t", names.ToArray())).Append("\r\n");
 			}
-			foreach (int row in rows)
+			foreach (int key in rows)
 			{
+				int row = GetObjectIndex(key);
 				List<string> values = new List<string>();
 				if (withKeys)
-					values.Add(GetObjectKey(row).ToString());
+					values.Add(key.ToString());
 				foreach (Column column in columns)
 				{
 					if (formatted)

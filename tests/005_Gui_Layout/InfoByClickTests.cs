@@ -131,6 +131,52 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        /// <summary>
+        /// J52: the info browser's Copy of a chosen row puts that object's values on the clipboard. The
+        /// browser hands the layer object keys, which after a deleted shop are not its indices.
+        /// </summary>
+        [Fact]
+        public void InfoBrowserCopy_OfTheChosenRow_CopiesThatShopsValues()
+        {
+            Map map; Layer layer; LayoutDisplayContext ldc;
+            MapLayer shops = Shops(out map, out layer, out ldc);
+            layer.BeginSetValues(null);
+            for (int i = 0; i < 4; i++)
+                layer.SetValue(i, 0, "S" + (i + 1));
+            layer.EndSetValues();
+            layer.DeleteObjects(0);
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            Action<string> tool = key => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { key, new object[0] });
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            object layers = main.GetType().GetProperty("MapControl", Any).GetValue(main);
+            layers.GetType().GetProperty("SelectedMapElements").SetValue(layers, new System.Collections.ObjectModel.Collection<MapElement> { shops });
+            object browser = main.GetType().GetProperty("InfoBrowser", Any).GetValue(main);
+            float radius = GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius;
+            GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius = 300;
+            try
+            {
+                // info around the second shop, its row chosen, the browser's Copy
+                tool("MapInfosInsideRadius");
+                LayoutControl lc = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
+                Point pixel = lc.DisplayContext.ToPixel(map.GeoToLayout(new Point(8010000, 50000000)));
+                foreach (string handler in new[] { "Handle_pictLayout_MouseDown", "Handle_pictLayout_MouseUp" })
+                    typeof(LayoutControl).GetMethod(handler, Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, pixel.X, pixel.Y, 0) });
+                Control listed = All((Control)browser.GetType().GetField("_layerSelectionsContainerControl", Any).GetValue(browser)).Single(c => c.GetType().Name == "IB_LayerSelectionControl" && c.GetType().GetProperty("Layer").GetValue(c) == layer);
+                object viewer = listed.GetType().GetField("_LayerObjectBrowserControl", Any).GetValue(listed);
+                viewer.GetType().GetMethod("SelectLayerObject", Any).Invoke(viewer, new object[] { 0, true });
+                listed.GetType().GetMethod("Copy").Invoke(listed, null);
+
+                Assert.Equal("S2", Clipboard.GetText().Split(new[] { "\r\n" }, StringSplitOptions.None)[1].Split('\t')[0]);
+            }
+            finally
+            {
+                GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius = radius;
+                tool("MapInfosByClick");    // closes the distance window
+                browser.GetType().GetProperty("ClickType").SetValue(browser, InfoBrowserClickType.None);
+                gui.GetType().GetProperty("IsInfoBrowserVisible").SetValue(gui, false);
+            }
+        }
+
         static System.Collections.Generic.IEnumerable<Control> All(Control root)
         {
             foreach (Control c in root.Controls)

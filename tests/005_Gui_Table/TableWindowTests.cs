@@ -167,6 +167,34 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { "East", "West", "West" }, Enumerable.Range(0, 3).Select(i => Convert.ToString(layer.GetValue(i, region.Index))));
         }
 
+        // J13: a cell copied in the table and pasted onto another cell puts its value there only (the
+        // program's own clipboard content, which the paste reads first, held the column name above it)
+        [Fact]
+        public void CellCopiedAndPasted_PutsItsValueIntoTheActiveCellOnly()
+        {
+            Project project = _started.App.Project;
+            Layer layer = project.NewLayer("Pasted", LayerType.Point, null);
+            project.LoadResource(layer);
+            Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            layer.BeginSetValues(new[] { sales });
+            for (int i = 0; i < 3; i++)
+                layer.SetValue(layer.AddGeoObject(new[] { new Point(8500000 + 100000 * i, 50000000) }), sales.Index, 100 * (i + 1));
+            layer.EndSetValues();
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = GuiComponentAccessor.Instance.MdiParent.MdiChildren.Single(f => f.GetType().Name == "frmLayer" && f.GetType().GetProperty("LayerClass", Any).GetValue(f) == layer);
+            object control = table.GetType().GetProperty("LayerTableControl", Any).GetValue(table);
+            object sheet = Field(control, "_grid1").GetType().GetProperty("ActiveSheet").GetValue(Field(control, "_grid1"));
+            MethodInfo activate = sheet.GetType().GetMethod("SetActiveCell", new[] { typeof(int), typeof(int) });
+
+            activate.Invoke(sheet, new object[] { 0, sales.Index });
+            control.GetType().GetMethod("ClipboardCopy", Type.EmptyTypes).Invoke(control, null);
+            activate.Invoke(sheet, new object[] { 1, sales.Index });
+            control.GetType().GetMethod("ClipboardPaste", Type.EmptyTypes).Invoke(control, null);
+
+            Assert.Equal(new[] { 100, 100, 300 }, Enumerable.Range(0, 3).Select(i => Convert.ToInt32(layer.GetValue(i, sales.Index))));
+            table.Close();
+        }
+
         // J13: a table window closed by its close box takes its tab out of the strip of window tabs
         [Fact]
         public void TableWindowClosedByItsCloseBox_TakesItsTabAlong()
