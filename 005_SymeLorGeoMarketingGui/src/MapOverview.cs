@@ -131,10 +131,11 @@ namespace SymeLor.GeoMarketing.Gui
             bool oldValue = _layoutControl.RefreshEnabled;
             _layoutControl.RefreshEnabled = enabled;
             // The map is refreshed only on the change from disabled to enabled. Enabling twice in
-            // a row refreshes once. Without a world project the overview has no map to refresh.
+            // a row refreshes once. Without a world project, and from the start of a project's
+            // close (resetOverviewMap), the overview has no map to refresh.
             if ( ! oldValue )
             {
-                if ( enabled && _worldExists )
+                if ( enabled && _layoutControl.ActiveMap != null )
                 {
                       _layoutControl.RefreshMap( _layoutControl.ActiveMap );
                 }

@@ -247,6 +247,38 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J4, J5: Save As of the opened project from the window chosen by its tab, which shows no
+        // active map, the maximized one behind it showing its map: the closing first window hands
+        // the activation to the map window, whose overview (emptied as the close starts) refreshed
+        // no map - a NullReferenceException, and the program hung closing the project again.
+        [Fact]
+        public void OpenedProject_SaveAsFromAWindowWithoutActiveMap_ReopensTheCopy()
+        {
+            string file = Path.Combine(_dir, "o.symelor"), copy = Path.Combine(_dir, "o2.symelor");
+            string world = Path.Combine(RegioApplication.UserDirectory, "world.zgfk");
+            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "world.zgfk"), world, true);
+            Tool("FileDuplicateLayout");
+            Layout maximized = ((LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl).ApiLayout;
+            foreach (Layout layout in _app.Project.Layouts.Cast<Layout>())
+                ((LayoutControl)GuiComponentAccessor.Instance.GetLayoutControl(layout)).ActiveMap = layout.Equals(maximized) ? layout.Maps.Single() : null;
+            ToolWithFile("FileSave", file);
+            _app.Settings.RestoreWorkspace = true;
+            ModalDialogs.Close("frmSaveDocuments", () => Tool("FileCloseProject"));
+            ToolWithFile("FileOpenProject", file);
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraTabControl tabs = (UltraTabControl)main.GetType().GetField("OpenDocumentsTabControl", Any).GetValue(main);
+            tabs.ActiveTab = tabs.Tabs[_app.Project.Layouts.Cast<Layout>().First().Key];
+            List<Exception> thrown = new List<Exception>();
+            System.Threading.ThreadExceptionEventHandler keep = (s, e) => thrown.Add(e.Exception);
+            Application.ThreadException += keep;
+            try { ToolWithFile("FileSaveAs", copy); }
+            finally { Application.ThreadException -= keep; File.Delete(world); }
+
+            Assert.Empty(thrown);
+            Assert.Equal(copy, _app.Project.FileName);
+            Assert.Equal(2, main.MdiChildren.Length);
+        }
+
         // the layout window's page image shows a shop of the layout's map (dark and opaque around
         // the shop's point; an undrawn image is transparent black)
         static void AssertDrawsShop(LayoutControl lc, Layout layout)
