@@ -206,8 +206,8 @@ namespace SymeLor.GeoMarketing.Gui
                     }
                     else if (tb.Key == "CalculateLocationAllocation")
                     {
-                        // Location allocation needs at least one table layer; zero layers disables
-                        // it as well.
+                        // Location allocation needs at least one area layer (its demand layer);
+                        // zero layers disables it as well.
                         if (GuiComponentAccessor.Instance.RegioApplication.Project != null)
                         {
                             if (GuiComponentAccessor.Instance.RegioApplication.Project.Layers.Count == 0)
@@ -219,7 +219,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 bool bTableFound = false;
                                 foreach (Layer layer in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
                                 {
-                                    if (layer.Type == LayerType.Table)
+                                    if (layer.Type == LayerType.Polygon)
                                     {
                                         bTableFound = true;
                                         break;

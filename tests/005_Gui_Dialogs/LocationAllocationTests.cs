@@ -46,6 +46,18 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // The ribbon's CalculateLocationAllocation is enabled by its demand layer, an area layer
+        // (it asked for a table layer, which the job does not use, so the tool stayed greyed out).
+        [Fact]
+        public void CalculateLocationAllocation_IsEnabledWithAnAreaLayer()
+        {
+            _started.App.Project.NewLayer("Demand", LayerType.Polygon, null).SetSegmentation(true);
+            object manager = Assembly.Load("SymeLor.GeoMarketing.Gui").GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            manager.GetType().GetMethod("UpdateToolbarState", Any).Invoke(manager, null);
+            Infragistics.Win.UltraWinToolbars.UltraToolbarsManager ribbon = (Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)_started.App.Gui.MdiParent.GetType().GetProperty("UltraToolbar", Any).GetValue(_started.App.Gui.MdiParent);
+            Assert.True(ribbon.Tools["CalculateLocationAllocation"].SharedProps.Enabled);
+        }
+
         // 3 x 3 areas, the south-west and north-east ones weighing 100 and the others 1; candidates
         // at the centroids of areas 0, 2, 4 and 8. By hand, only {0, 8} leaves no 100 away from a
         // location; within 1 km of it lie areas 0, 8 and their east/west neighbours 1 and 7
