@@ -313,6 +313,46 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         public void MapProjection_StoresTheChosenProjection()
         {
             Map map = Squares().Map;
+            int valuesCut = ChooseTransverseMercator();
+            Assert.True(valuesCut <= 0, "the grid's columns run " + valuesCut + " px past its border");
+            Assert.Equal(ProjectionType.TransverseMercator, map.Projection.ProjectionType);
+            Assert.Equal("Projection_TransverseMercator", map.Projection.Name);
+        }
+
+        // J23: after the dialog the whole map shows the squares in the new projection, as a
+        // redraw of the map shows them (before, the map outside the page margins kept the old picture).
+        [Fact]
+        public void MapProjection_RedrawsTheWholeMap()
+        {
+            Map map = Squares().Map;
+            map.FitInMap();
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Func<Bitmap> shown = () =>
+            {
+                for (int i = 0; i < 50; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+                return new Bitmap((Bitmap)lc.GetType().GetField("_cachedImage", Any).GetValue(lc));
+            };
+            shown();
+            ChooseTransverseMercator();
+            using (Bitmap after = shown())
+            {
+                lc.RefreshMap(map);
+                using (Bitmap redrawn = shown())
+                {
+                    int differing = 0;
+                    for (int y = 0; y < after.Height; y++)
+                        for (int x = 0; x < after.Width; x++)
+                            if (after.GetPixel(x, y).ToArgb() != redrawn.GetPixel(x, y).ToArgb())
+                                differing++;
+                    Assert.Equal(0, differing);
+                }
+            }
+        }
+
+        // Chooses Transverse Mercator in the map projection dialog; returns how far the columns
+        // of its parameter grid run past its border.
+        static int ChooseTransverseMercator()
+        {
             int valuesCut = -1;
             Timer answer = new Timer { Interval = 100 };
             answer.Tick += (s, e) =>
@@ -329,9 +369,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             };
             answer.Start();
             try { Tool("MapProjection"); } finally { answer.Dispose(); }
-            Assert.True(valuesCut <= 0, "the grid's columns run " + valuesCut + " px past its border");
-            Assert.Equal(ProjectionType.TransverseMercator, map.Projection.ProjectionType);
-            Assert.Equal("Projection_TransverseMercator", map.Projection.Name);
+            return valuesCut;
         }
     }
 }
