@@ -538,6 +538,60 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { 0.2f, 0.4f, 0.6f, 0.8f, 1f }, data.ScaleLimits);
         }
 
+        // J19: the star of values with the wizard's height of 50 (percent) bows each line by a
+        // quarter of its length (the arc's peak), not by many lengths off the map.
+        [Fact]
+        public void StarValues_BowEachLineByItsHeightShareOfItsLength()
+        {
+            MapLayer shops;
+            Pane(out shops);
+            shops.Layer.SetValue(0, shops.Layer.IdColumnIndex, "S1");
+            Project project = _started.App.Project;
+            Layer areas = project.NewLayer("Areas", LayerType.Polygon, null);
+            project.LoadResource(areas);
+            Column link = areas.InsertColumn("Shop", LayerColumnType.String, -1, 10);
+            areas.BeginSetValues(new[] { link });
+            areas.SetValue(areas.AddGeoObject(new[] { new Point(8750000, 49950000), new Point(8850000, 49950000), new Point(8850000, 50050000), new Point(8750000, 50050000), new Point(8750000, 49950000) }), link.Index, "S1");
+            areas.EndSetValues();
+            Map map = shops.Map;
+            MapLayer mapLayer = map.WorkLayer = map.InsertSorted(areas);
+            map.FitInMapLayers(shops.Key, mapLayer.Key);
+            map.Scale = map.Scale * 2;
+            AddRenderer(mapLayer, 15);
+            // the star renderer of values, as the Backend adds it behind the licence check
+            SymeLor.GeoMarketing.Interfaces.ILayerRenderer renderer = mapLayer.BackendMapLayer.Renderers[1];
+            SymeLor.GeoMarketing.Interfaces.StarRubiniRendererData data = (SymeLor.GeoMarketing.Interfaces.StarRubiniRendererData)renderer.GetParameter("DATA");
+            data.FormatByValue = true;
+            renderer.SetParameter("DATA", data);
+            StarCharacteristicsPresentationDescription star = StarCharacteristicsPresentationDescription.CreateDefault();
+            star.LocationLayerKey = shops.Layer.Key;
+            star.LocationGroupColumnKey = shops.Layer.IdColumn.Key;
+            star.GroupColumnKey = link.Key;
+            star.Values = new object[] { "S1" };
+            star.Pens = new[] { new RgPen { Size = 0.6f, Color = Color.Magenta } };
+            star.Height3D = 50;
+            mapLayer.Presentations.StarCharacteristics.Initialize(star);
+            mapLayer.Presentations.StarCharacteristics.Activate();
+
+            Bitmap page;
+            using (System.IO.MemoryStream png = new System.IO.MemoryStream())
+            {
+                map.Page.SaveToPng(png, 400, 565, 48, 48, false);
+                page = new Bitmap(png);
+            }
+            // the line's pixels: from the shop to the area's centre, and up to the arc's peak
+            Rectangle line = Rectangle.Empty;
+            for (int y = 0; y < page.Height; y++)
+                for (int x = 0; x < page.Width; x++)
+                {
+                    Color c = page.GetPixel(x, y);
+                    if (c.R > 200 && c.B > 200 && c.G < 80)
+                        line = line.IsEmpty ? new Rectangle(x, y, 1, 1) : Rectangle.Union(line, new Rectangle(x, y, 1, 1));
+                }
+            Assert.True(line.Width > 20, "line " + line);
+            Assert.InRange(line.Height, line.Width / 8, line.Width / 2);
+        }
+
         // Connected areas of strong red, the colour the default cluster symbol is drawn in, larger
         // than the red left inside a digit of its label (the 0 of 10).
         static int RedBlobs(Bitmap b)

@@ -156,8 +156,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			IProjection proj = dm.Projection;
 			Point refPoint = dm.ReferencePoint;
 			RectF mapRect = new RectF(dm.EffectiveMapRectangle);
-			// The height bows the line through its midpoint by that share of its length.
-			PointF offset3D = new PointF(0, _data.Height3D);
+			// The height (in percent, 0 to 100) bows the line through its midpoint by that share
+			// of its length.
+			PointF offset3D = new PointF(0, _data.Height3D / 100f);
 			foreach (Connection c in _connections)
 			{
 				if (!_mapLayer.IsObjectVisible_Impl(c.LocalIndex))
