@@ -588,7 +588,6 @@ namespace SymeLor.GeoMarketing.Backend
 					if (!nc.IsAlternativeOwnerColumn)
 						throw new InvalidOperationException("Err_InvalidOwnerColumn");
 					nc.AggregationMode = ColumnAggregationMode.SumPP;
-					oc.AggregationMode = ColumnAggregationMode.AlternativeOwnerColumn;
 
 					// An old owner column with no owner layer cannot be used as an alternative
 					// owner, so it is deleted instead of kept.
@@ -597,6 +596,8 @@ namespace SymeLor.GeoMarketing.Backend
 						// remove reverted column
 						RemoveColumn_Impl(oc.ColumnID, false, t);
 					}
+					else
+						oc.AggregationMode = ColumnAggregationMode.AlternativeOwnerColumn;
 				}
 				catch
 				{
