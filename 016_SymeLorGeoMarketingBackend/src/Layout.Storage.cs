@@ -496,9 +496,10 @@ namespace SymeLor.GeoMarketing.Backend
 		#region element streams
 		/// <summary>
 		/// Writes the elements with the keys (of any page) for InsertElementsFromStream: an
-		/// Int32 0, the length and bytes of the export header (what the elements write to prepare
-		/// their export), the XML block with root "worksheet" (multiPage: the sections with the
-		/// pages and the elements), then the data blocks of the elements.
+		/// Int32 0, the length and bytes of the export header (the resource records the elements
+		/// write to prepare their export; their layers stay in the project), the XML block with
+		/// root "worksheet" (multiPage: the sections with the pages and the elements), then the
+		/// data blocks of the elements.
 		/// </summary>
 		internal void SaveElementsToStream(Stream stream, int[] elementKeys)
 		{
@@ -520,7 +521,7 @@ namespace SymeLor.GeoMarketing.Backend
 							continue;
 						LayoutElement le = (LayoutElement)ile;
 						bool projectDependent = false;
-						le.PrepareExport(headerStream, exportedKeyTable, LayoutExportCoverage.Complete, rendererHints, null, exportedMembers, ref projectDependent);
+						le.PrepareExport(headerStream, exportedKeyTable, LayoutExportCoverage.WithoutLayers, rendererHints, null, exportedMembers, ref projectDependent);
 						elements.Add(le);
 					}
 					header = headerStream.ToArray();
@@ -560,7 +561,13 @@ namespace SymeLor.GeoMarketing.Backend
 			try
 			{
 				WriteLock(ta);
-				return ((Page)page).InsertElementsFromStream(stream, new Dictionary<int, int>(), ta);
+				// The elements keep the keys of the resources in the stream's header (see SaveElementsToStream).
+				long start = stream.Position;
+				byte[] intBuf = new byte[8];
+				Backend.ReadComplete(stream, intBuf, 0, 8);
+				Dictionary<int, int> keyRewriteTable = SkipResourceRecords(stream, start + 8, start + 8 + BitConverter.ToInt32(intBuf, 4));
+				stream.Position = start;
+				return ((Page)page).InsertElementsFromStream(stream, keyRewriteTable, ta);
 			}
 			catch
 			{
@@ -862,17 +869,17 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
-		/// Reads the stream from its start up to the layout record, skipping the resource records
-		/// of the elements (their content already is in the target project under its key), and
-		/// returns the key rewrite table that keeps each of those keys.
+		/// Reads the stream from start up to the layout record (or up to end), skipping the resource
+		/// records of the elements (their content already is in the target project under its key),
+		/// and returns the key rewrite table that keeps each of those keys.
 		/// </summary>
-		private static Dictionary<int, int> SkipResourceRecords(Stream stream)
+		private static Dictionary<int, int> SkipResourceRecords(Stream stream, long start = 0, long end = long.MaxValue)
 		{
 			Dictionary<int, int> keyRewriteTable = new Dictionary<int, int>();
-			stream.Position = 0;
+			stream.Position = start;
 			int head;
 			byte[] intBuf = new byte[4];
-			while ((head = stream.ReadByte()) != (int)ProjectResourceType.Layout)
+			while (stream.Position < end && (head = stream.ReadByte()) != (int)ProjectResourceType.Layout)
 			{
 				if (head != (int)ProjectResourceType.EmbeddedResource)
 					throw new InvalidDataException();

@@ -85,6 +85,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { 1, 1 }, layout.GetSections().Select(s => s.MasterPage.ElementCount));
         }
 
+        // J30: a page whose map holds a point layer duplicated: the copy's map holds the layer with its red symbol
+        // (the renderer's symbol key was looked up in an empty key table).
+        [Fact]
+        public void LayoutNavigationDuplicatePage_OfAMapWithAPointLayer_CopiesTheLayerWithItsSymbol()
+        {
+            _started.NewProject();
+            Layer shops = _started.App.Project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
+            _started.App.Project.LoadResource(shops);
+            int shop = shops.AddGeoObject(new[] { new Point(8500000, 50000000) });
+            GuiComponentAccessor.Instance.ActivatedMap.InsertSorted(shops).Presentations.Individual.SetSymbol(shop, new RgSymbol { Color = Color.Red, UsesOriginalColor = false }, AttributeUpdateType.OnlyColor);
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Tool("LayoutNavigationDuplicatePage");
+            Layout layout = lc.ApiLayout;
+            Assert.Equal(2, layout.PageCount);
+            MapLayer copy = ((Map)layout.GetPage(1).Element(0)).MapLayers.Cast<MapLayer>().Single(ml => ml.Layer.Key == shops.Key);
+            Assert.Equal(Color.Red.ToArgb(), copy.Presentations.Individual.GetSymbol(shop).Color.ToArgb());
+        }
+
         [Fact]
         public void FastFormatFontBigger_EnlargesTheSelectedText()
         {
