@@ -499,8 +499,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				report.AddHeading(SymeLor.GeoMarketing.Gui.GuiManager.StringTable.Get("Huff_Report_DetailsForLocations"), ReportAlignment.Left, true);
 
 				// NoObject means every location in SourceKeys gets its own pages. Otherwise only
-				// SourceKeys[0] is reported, with an allocated-share map in place of the
-				// potential-zone pages.
+				// the chosen location (FocusedKeys[0]) is reported, with an allocated-share map in
+				// place of the potential-zone pages.
 				if (RepresentationType.ChosenLocation == RegioConstants.NoObject)
 				{
 					// Add pages for each location group
@@ -531,7 +531,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				}
 				else // for specific location group page
 				{
-                    int key = SourceKeys[0];
+                    int key;
+                    int row = GetChosenLocationRow(out key);
                     // The location name is the formatted value of the source-ID column in the
                     // unchanged-locations layer, looked up by object index.
                     int unchangedLocationIndex = unchangedLocationsLayer.Columns[_SourceIDColumn.ToString()].Index;
@@ -543,12 +544,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     AddMarketShareMapAndTable(report, unchangedLocationsMapLayer, key, index, locationName, marketShareMapLayer, marketShareZonesIndices);
 
                     // Uses the first allocation map layer and the first allocated-share column,
-                    // paired with SourceKeys[0].
-                    AddAllocatedMarketShareMap(report, SourceKeys[0], locationName, allocationMapLayers[0], AllocatedMarketShareColumnIDs[0].ToString(), unchangedLocationsMapLayer);
+                    // made for the chosen location.
+                    AddAllocatedMarketShareMap(report, key, locationName, allocationMapLayers[0], AllocatedMarketShareColumnIDs[0].ToString(), unchangedLocationsMapLayer);
                     NextProgressStep(progress);
 
                     NextProgressStep(progress);
-                    AddPotentialPerDistanceChartForSpecificLocation(report, 0, locationName, false);
+                    AddPotentialPerDistanceChartForSpecificLocation(report, row, locationName, false);
                     NextProgressStep(progress);
 				}
 
@@ -637,6 +638,16 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // report.
             GuiComponentAccessor.Instance.SetResourceVisible(_ReportLayout, true); 
 		}
+
+        /// <summary>
+        /// The location chosen for the one-location report (FocusedKeys[0]) and its row in the
+        /// chart data, which holds a row for every location in SourceKeys, only the chosen one filled.
+        /// </summary>
+        private int GetChosenLocationRow(out int key)
+        {
+            key = FocusedKeys[0];
+            return Array.IndexOf(SourceKeys, key);
+        }
 
         private void AddMarketShareMapAndTable(LayoutReport report, MapLayer locationsMapLayer, int locationKey, int locationIndex, string locationName,
             MapLayer marketShareMapLayer, Dictionary<PairOf<int>, int> marketShareZonesIndices)
