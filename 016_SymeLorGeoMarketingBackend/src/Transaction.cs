@@ -751,10 +751,11 @@ namespace SymeLor.GeoMarketing.Backend
         /// <returns>True if the transaction holds a lock for the member, otherwise false.</returns>
         public bool HoldsLock(ProjectMember pm)
         {
-            ThreadSync.Enter(_heldLocks);
+            Dictionary<TransactionLock, bool> heldLocks = _heldLocks;
+            ThreadSync.Enter(heldLocks);
             try
             {
-                foreach (TransactionLock txLock in _heldLocks.Keys)
+                foreach (TransactionLock txLock in heldLocks.Keys)
                 {
                     if (txLock.Owner == pm) { return true; }
                 }
@@ -762,7 +763,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             finally
             {
-                ThreadSync.Exit(_heldLocks);
+                ThreadSync.Exit(heldLocks);
             }
         }
 
