@@ -86,8 +86,9 @@ namespace SymeLor.GeoMarketing.Api
 
 		/// <summary>
 		/// Cuts the zones of each location to the objects of clipLayer whose clipColumn value equals
-		/// the location's locationColumn value. The zones of a location are the zoneLayer objects that
-		/// overlap it. Needs the editor.
+		/// the location's locationColumn value, or without columns (clip by position) to the objects of
+		/// clipLayer at the location. The zones of a location are the zoneLayer objects that overlap
+		/// it. Needs the editor.
 		/// </summary>
 		public void ClipZones(Layer zoneLayer, Layer clipLayer, Layer locationLayer, Column clipColumn, Column locationColumn, int[] usedLocationKeys)
 		{
@@ -96,11 +97,19 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				foreach (int locationKey in usedLocationKeys)
 				{
-					string value = locationLayer.GetFormattedValue(locationLayer.GetObjectIndex(locationKey), locationColumn.Index);
 					List<int> clipKeys = new List<int>();
-					foreach (int clipKey in clipObjectKeys)
+					if (clipColumn == null)
 					{
-						if (clipLayer.GetFormattedValue(clipLayer.GetObjectIndex(clipKey), clipColumn.Index) == value) clipKeys.Add(clipKey);
+						int[] keysAtLocation = clipLayer.GetOverlappedObjectKeys(locationLayer, new int[] { locationKey }, false);
+						if (keysAtLocation != null) clipKeys.AddRange(keysAtLocation);
+					}
+					else
+					{
+						string value = locationLayer.GetFormattedValue(locationLayer.GetObjectIndex(locationKey), locationColumn.Index);
+						foreach (int clipKey in clipObjectKeys)
+						{
+							if (clipLayer.GetFormattedValue(clipLayer.GetObjectIndex(clipKey), clipColumn.Index) == value) clipKeys.Add(clipKey);
+						}
 					}
 					int[] zoneKeys = zoneLayer.GetOverlappedObjectKeys(locationLayer, new int[] { locationKey }, false);
 					if (clipKeys.Count == 0 || zoneKeys == null || zoneKeys.Length == 0) continue;

@@ -196,11 +196,15 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				if (_project.VirtualLayouts.Contains(this))
 				{
-					// Dropped for good: its pages' maps let go of the events they listen to.
+					// Dropped for good: its pages' maps let go of the events they listen to, once an
+					// open transaction that still holds the pages' changes has been committed.
 					_project.RemoveVirtualLayout(this);
-					foreach (Section section in _sections)
-						section.DisposeWithoutRevert();
-					_sections.Clear();
+					_project.Backend.QueueAction(delegate
+					{
+						foreach (Section section in _sections)
+							section.DisposeWithoutRevert();
+						_sections.Clear();
+					});
 				}
 				else
 					_project.DeleteMember(_key);
