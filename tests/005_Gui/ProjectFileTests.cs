@@ -211,10 +211,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             string file = Path.Combine(_dir, "w.symelor");
             Tool("FileDuplicateLayout");
             Assert.Equal(FormWindowState.Maximized, GuiComponentAccessor.Instance.MdiParent.ActiveMdiChild.WindowState);
-            ToolWithFile("FileSave", file);
-            _app.Settings.RestoreWorkspace = true;
-            ModalDialogs.Close("frmSaveDocuments", () => Tool("FileCloseProject"));
-            ToolWithFile("FileOpenProject", file);
+            SaveCloseAndOpen(file);
             for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
 
             LayoutControl lc = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
@@ -257,10 +254,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Tool("FileDuplicateLayout");
             string behind = _app.Project.Layouts.Cast<Layout>().Last().Key;
             Tool("FileDuplicateLayout");
-            ToolWithFile("FileSave", file);
-            _app.Settings.RestoreWorkspace = true;
-            ModalDialogs.Close("frmSaveDocuments", () => Tool("FileCloseProject"));
-            ToolWithFile("FileOpenProject", file);
+            SaveCloseAndOpen(file);
             Form main = GuiComponentAccessor.Instance.MdiParent;
             Form front = main.ActiveMdiChild;
             Tool("WindowList", behind);   // brought forward, it is maximized
@@ -289,10 +283,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Layout maximized = ((LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl).ApiLayout;
             foreach (Layout layout in _app.Project.Layouts.Cast<Layout>())
                 ((LayoutControl)GuiComponentAccessor.Instance.GetLayoutControl(layout)).ActiveMap = layout.Equals(maximized) ? layout.Maps.Single() : null;
-            ToolWithFile("FileSave", file);
-            _app.Settings.RestoreWorkspace = true;
-            ModalDialogs.Close("frmSaveDocuments", () => Tool("FileCloseProject"));
-            ToolWithFile("FileOpenProject", file);
+            SaveCloseAndOpen(file);
             Form main = GuiComponentAccessor.Instance.MdiParent;
             UltraTabControl tabs = (UltraTabControl)main.GetType().GetField("OpenDocumentsTabControl", Any).GetValue(main);
             tabs.ActiveTab = tabs.Tabs[_app.Project.Layouts.Cast<Layout>().First().Key];
@@ -305,6 +296,15 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Empty(thrown);
             Assert.Equal(copy, _app.Project.FileName);
             Assert.Equal(2, main.MdiChildren.Length);
+        }
+
+        // File Save to the file, Close Project and File Open Project of it, its workspace restored
+        void SaveCloseAndOpen(string file)
+        {
+            ToolWithFile("FileSave", file);
+            _app.Settings.RestoreWorkspace = true;
+            ModalDialogs.Close("frmSaveDocuments", () => Tool("FileCloseProject"));
+            ToolWithFile("FileOpenProject", file);
         }
 
         // the layout window's page image shows a shop of the layout's map (dark and opaque around

@@ -94,26 +94,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             map.Layout.StartTransaction("TA_Map_AddLayer");
             MapLayer shops = map.WorkLayer = map.ElementRoot.InsertLayer(layer, -1);
             map.Layout.CommitTransaction();
-            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
-            Action<string> tool = key => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { key, new object[0] });
             map.UpdateView(new Point(8000000, 50000000 + 8993 * 2), 50000);
             for (int i = 0; i < 20; i++) { Application.DoEvents(); Thread.Sleep(20); }
-            Form main = GuiComponentAccessor.Instance.MdiParent;
-            // the layer chosen in the layer list: the info browser asks the chosen layers
-            object layers = main.GetType().GetProperty("MapControl", Any).GetValue(main);
-            layers.GetType().GetProperty("SelectedMapElements").SetValue(layers, new System.Collections.ObjectModel.Collection<MapElement> { shops });
-            object browser = main.GetType().GetProperty("InfoBrowser", Any).GetValue(main);
-            float radius = GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius;
-            GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius = 1500;
-            try
+            InfoInsideRadius(map, shops, 1500, new Point(8000000, 50000000 + 8993 * 3), (browser, listed) =>
             {
-                tool("MapInfosInsideRadius");
-                LayoutControl lc = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
-                Point pixel = lc.DisplayContext.ToPixel(map.GeoToLayout(new Point(8000000, 50000000 + 8993 * 3)));
-                foreach (string handler in new[] { "Handle_pictLayout_MouseDown", "Handle_pictLayout_MouseUp" })
-                    typeof(LayoutControl).GetMethod(handler, Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, pixel.X, pixel.Y, 0) });
-
-                Control listed = All((Control)browser.GetType().GetField("_layerSelectionsContainerControl", Any).GetValue(browser)).Single(c => c.GetType().Name == "IB_LayerSelectionControl" && c.GetType().GetProperty("Layer").GetValue(c) == layer);
                 Assert.Equal(new[] { layer.GetObjectKey(1), layer.GetObjectKey(2) }, ((int[])listed.GetType().GetProperty("ObjectKeys").GetValue(listed)).OrderBy(k => k));
                 // the pane shows the tree and the list side by side, each filling its side
                 for (int i = 0; i < 20; i++) { Application.DoEvents(); Thread.Sleep(20); }
@@ -121,14 +105,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Assert.Equal(200, split.SplitterDistance);
                 Assert.Equal(split.Panel1.ClientSize, All(split.Panel1).Single(c => c.Name == "ultraTree1").Size);
                 Assert.InRange(listed.Width, split.Panel2.Width - 5, split.Panel2.Width);
-            }
-            finally
-            {
-                GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius = radius;
-                tool("MapInfosByClick");    // closes the distance window
-                browser.GetType().GetProperty("ClickType").SetValue(browser, InfoBrowserClickType.None);
-                gui.GetType().GetProperty("IsInfoBrowserVisible").SetValue(gui, false);
-            }
+            });
         }
 
         /// <summary>
@@ -145,6 +122,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 layer.SetValue(i, 0, "S" + (i + 1));
             layer.EndSetValues();
             layer.DeleteObjects(0);
+            InfoInsideRadius(map, shops, 300, new Point(8010000, 50000000), (browser, listed) =>
+            {
+                // info around the second shop, its row chosen, the browser's Copy
+                object viewer = listed.GetType().GetField("_LayerObjectBrowserControl", Any).GetValue(listed);
+                viewer.GetType().GetMethod("SelectLayerObject", Any).Invoke(viewer, new object[] { 0, true });
+                listed.GetType().GetMethod("Copy").Invoke(listed, null);
+
+                Assert.Equal("S2", Clipboard.GetText().Split(new[] { "\r\n" }, StringSplitOptions.None)[1].Split('\t')[0]);
+            });
+        }
+
+        // the layer chosen in the layer list (the info browser asks the chosen layers), Info Inside
+        // Radius clicked at the point with the radius in meters; check gets the browser and the
+        // layer's listing in it; then the radius is set back and the browser closed
+        static void InfoInsideRadius(Map map, MapLayer shops, float meters, Point at, Action<object, Control> check)
+        {
             object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
             Action<string> tool = key => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { key, new object[0] });
             Form main = GuiComponentAccessor.Instance.MdiParent;
@@ -152,21 +145,15 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             layers.GetType().GetProperty("SelectedMapElements").SetValue(layers, new System.Collections.ObjectModel.Collection<MapElement> { shops });
             object browser = main.GetType().GetProperty("InfoBrowser", Any).GetValue(main);
             float radius = GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius;
-            GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius = 300;
+            GuiComponentAccessor.Instance.RegioApplication.Settings.InfoToolRadius = meters;
             try
             {
-                // info around the second shop, its row chosen, the browser's Copy
                 tool("MapInfosInsideRadius");
                 LayoutControl lc = (LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl;
-                Point pixel = lc.DisplayContext.ToPixel(map.GeoToLayout(new Point(8010000, 50000000)));
+                Point pixel = lc.DisplayContext.ToPixel(map.GeoToLayout(at));
                 foreach (string handler in new[] { "Handle_pictLayout_MouseDown", "Handle_pictLayout_MouseUp" })
                     typeof(LayoutControl).GetMethod(handler, Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, pixel.X, pixel.Y, 0) });
-                Control listed = All((Control)browser.GetType().GetField("_layerSelectionsContainerControl", Any).GetValue(browser)).Single(c => c.GetType().Name == "IB_LayerSelectionControl" && c.GetType().GetProperty("Layer").GetValue(c) == layer);
-                object viewer = listed.GetType().GetField("_LayerObjectBrowserControl", Any).GetValue(listed);
-                viewer.GetType().GetMethod("SelectLayerObject", Any).Invoke(viewer, new object[] { 0, true });
-                listed.GetType().GetMethod("Copy").Invoke(listed, null);
-
-                Assert.Equal("S2", Clipboard.GetText().Split(new[] { "\r\n" }, StringSplitOptions.None)[1].Split('\t')[0]);
+                check(browser, All((Control)browser.GetType().GetField("_layerSelectionsContainerControl", Any).GetValue(browser)).Single(c => c.GetType().Name == "IB_LayerSelectionControl" && c.GetType().GetProperty("Layer").GetValue(c) == shops.Layer));
             }
             finally
             {

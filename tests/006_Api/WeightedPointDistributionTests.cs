@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Remoting.Messaging;
@@ -49,36 +48,27 @@ namespace SymeLor.GeoMarketing.Tests.Api
         [Fact]
         public void WeightedPointDistribution_SpreadsOverTheBackgroundLayersThatProvideADistribution()
         {
-            string folder = Path.Combine(_started.Dir, Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            IProject town = _started.App.InternalApplication.CreateProject(Path.Combine(folder, "town.symelor"));
-            ILayer points = null;
-            foreach (string name in new[] { "Households", "Streets", "Other" })
+            string[] flagged = { "Households", "Streets" };
+            Action<IProject> addLayers = town =>
             {
-                points = town.CreateLayer(name, SymeLor.GeoMarketing.Shared.LayerType.Point, town.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
-                points.AddColumn(1, "Weight", ColumnType.Integer, 0);
-                points.InsertGeoObject(new UnboundGeoObject(new[] { new[] { new Point(5000, 5000) } }, new Point(5000, 5000)));
-                if (name != "Other")
-                    points.Metadata["LayerProvidesDataDistribution"] = "True";
-            }
-            town.CreateLayout("Town", new Size(1000, 1000), town.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { points });
-            town.Save();
-            town.Close();
-            string backgroundMaps = _started.App.Settings.BackgroundMapsPath;
-            _started.App.Settings.BackgroundMapsPath = folder;
-            // the background projects' language is the UI language the program starts in
-            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentUICulture;
-            System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
-            _started.App.BackgroundProjectTree.Refresh();
-            System.Threading.Thread.CurrentThread.CurrentUICulture = culture;
+                foreach (string name in new[] { "Households", "Streets", "Other" })
+                {
+                    ILayer points = town.CreateLayer(name, SymeLor.GeoMarketing.Shared.LayerType.Point, town.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                    points.AddColumn(1, "Weight", ColumnType.Integer, 0);
+                    points.InsertGeoObject(new UnboundGeoObject(new[] { new[] { new Point(5000, 5000) } }, new Point(5000, 5000)));
+                    if (flagged.Contains(name))
+                        points.Metadata["LayerProvidesDataDistribution"] = "True";
+                }
+            };
             Layer areas = _started.App.Project.NewLayer("Areas", LayerType.Polygon, null);
             _started.App.Project.LoadResource(areas);
             FieldInfo backend = typeof(Layer).GetField("_backendLayer", BindingFlags.Instance | BindingFlags.NonPublic);
             object areasBackend = backend.GetValue(areas);
             BackendLayer recorder = new BackendLayer();
+            using (new BackgroundTown(_started, addLayers))
             try
             {
-                Layer[] transfer = _started.App.BackgroundProjectTree.AvailableBackgroundProjects[0].Layers.Cast<Layer>().Where(l => l.Name != "Other").ToArray();
+                Layer[] transfer = _started.App.BackgroundProjectTree.AvailableBackgroundProjects[0].Layers.Cast<Layer>().Where(l => flagged.Contains(l.Name)).ToArray();
                 Column weight = transfer[0].Columns.Cast<Column>().Single(c => c.Name == "Weight");
                 // (a Backend project file keeps no column metadata: the flag is set on the loaded column)
                 weight.Metadata["ColumnProvidesDataDistribution"] = "True";
@@ -92,8 +82,6 @@ namespace SymeLor.GeoMarketing.Tests.Api
             finally
             {
                 backend.SetValue(areas, areasBackend);
-                _started.App.Settings.BackgroundMapsPath = backgroundMaps;
-                _started.App.BackgroundProjectTree.Refresh();
             }
         }
     }

@@ -9,7 +9,8 @@ namespace SymeLor.GeoMarketing.Tests
     /// <summary>
     /// The background map of a made-up town for the routing jobs: a straight road north from 8° E
     /// 50° N of ten 1 km segments at 60 km/h and its routing index, in a map of a layout that has
-    /// no LayoutKey. The started program's background-maps folder points at it until Dispose.
+    /// no LayoutKey, with the layers a test adds. The started program's background-maps folder
+    /// points at it until Dispose.
     /// </summary>
     public sealed class BackgroundTown : IDisposable
     {
@@ -17,7 +18,7 @@ namespace SymeLor.GeoMarketing.Tests
         readonly StartedProgram _started;
         readonly string _backgroundMaps;
 
-        public BackgroundTown(StartedProgram started)
+        public BackgroundTown(StartedProgram started, Action<IProject> addLayers = null)
         {
             _started = started;
             _backgroundMaps = started.App.Settings.BackgroundMapsPath;
@@ -29,6 +30,8 @@ namespace SymeLor.GeoMarketing.Tests
             for (int i = 0; i < 10; i++)
                 speed[roads.InsertGeoObject(new UnboundGeoObject(new[] { new[] { At(i), At(i + 1) } }, At(i)))] = 60;
             town.CreateRoutingIndex("Net", new[] { roads }, 100);
+            if (addLayers != null)
+                addLayers(town);
             town.CreateLayout("Town", new Size(1000, 1000), town.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { roads });
             town.Save();
             town.Close();
