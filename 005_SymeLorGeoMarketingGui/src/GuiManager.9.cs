@@ -120,9 +120,11 @@ namespace SymeLor.GeoMarketing.Gui
                 fs.Read(bytes, 0, nSize);
                 ms = new MemoryStream(bytes, false);
                 // This path loads the raw Infragistics toolbar data directly and then syncs tool
-                // states. LoadWorkspace goes through _Toolbar.LoadFrom instead.
+                // states. LoadWorkspace goes through _Toolbar.LoadFrom instead. The loaded data
+                // holds no window list entries, so the list of the open windows is built again.
                 _mainForm.UltraToolbar.LoadFromBinary(ms);
                 UpdateToolbarState();
+                RefreshToolbar();
 
                 // docking windows 
                 fs.Read(buffer, 0, 4);

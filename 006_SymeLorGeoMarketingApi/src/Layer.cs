@@ -1466,11 +1466,11 @@ namespace SymeLor.GeoMarketing.Api
 			}
 		}
 
-		/// <summary>Creates an empty alternative assignment column and moves it to the position.</summary>
+		/// <summary>Creates an empty alternative assignment column and moves it to the position; a negative position puts it at the end.</summary>
 		public Column CreateEmptyScenario(int position)
 		{
 			IColumn column = _backendLayer.CreateEmptyScenario();
-			_backendLayer.SetColumnPosition(column.ColumnID, position);
+			_backendLayer.SetColumnPosition(column.ColumnID, position < 0 ? _backendLayer.ColumnCount - 1 : position);
 			Refresh();
 			return Wrap(column);
 		}

@@ -169,6 +169,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J68 View > Set Default reloads the default workspace's toolbars: the window list still
+        // names every open window
+        [Fact]
+        public void SetDefault_KeepsEveryOpenWindowInTheWindowList()
+        {
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            if (_app.Project != null)
+                Assert.True(_app.CloseProject());
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewLayout", new object[0] });
+
+            Assert.True((bool)gm.GetType().GetMethod("ReloadWorkspace", Any).Invoke(gm, new object[] { System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetType().Assembly.Location), "wsdef.dat") }));
+
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            PopupMenuTool list = (PopupMenuTool)ribbon.Ribbon.Tabs["View"].Groups["ViewWindow"].Tools["WindowActiveWindows"];
+            Assert.Equal(main.MdiChildren.Select(f => f.Text).OrderBy(t => t), list.Tools.Cast<ToolBase>().Select(t => t.SharedProps.Caption).OrderBy(t => t));
+        }
+
         [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
         [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
         [DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);

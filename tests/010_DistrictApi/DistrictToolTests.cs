@@ -3,6 +3,8 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinToolbars;
 using SymeLor.GeoMarketing.Api;
@@ -41,6 +43,43 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Throws<NotSupportedException>(() => layer.CreateTerritoryFromColumn(null, rep.Index + 1));
 
             Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
+        }
+
+        // J54, New Aggregation from the project explorer, behind its licence check: the explorer
+        // passes no position (-1), and the new owner column goes to the end of the table.
+        [Fact]
+        public void NewAggregationFromTheProjectExplorer_PutsTheNewOwnerColumnAtTheEnd()
+        {
+            Layer layer = AreasOfTwoOwners();
+            FieldInfo backend = typeof(Layer).GetField("_backendLayer", Any);
+            global::SymeLor.GeoMarketing.Interfaces.ILayer areas = layer.InternalLayer;
+            backend.SetValue(layer, new LicensedLayer(areas).GetTransparentProxy());
+            Column column;
+            try { column = layer.CreateEmptyScenario(-1); }
+            finally { backend.SetValue(layer, areas); }
+
+            Assert.Equal(layer.Columns.Count - 1, column.Index);
+        }
+
+        // The Backend layer behind its licence check for New Aggregation: its new owner column
+        // stands in front of the owner column, as the Backend places it; every other call goes to
+        // the layer.
+        class LicensedLayer : RealProxy
+        {
+            readonly global::SymeLor.GeoMarketing.Interfaces.ILayer _layer;
+            public LicensedLayer(global::SymeLor.GeoMarketing.Interfaces.ILayer layer) : base(typeof(global::SymeLor.GeoMarketing.Interfaces.ILayer)) { _layer = layer; }
+            public override IMessage Invoke(IMessage msg)
+            {
+                IMethodCallMessage call = (IMethodCallMessage)msg;
+                try
+                {
+                    object result = call.MethodName == "CreateEmptyScenario"
+                        ? _layer.AddColumn(Enumerable.Range(0, _layer.ColumnCount).First(i => _layer.GetColumn(i) == _layer.OwnerColumn), "Owner", global::SymeLor.GeoMarketing.Shared.ColumnType.String, 50)
+                        : call.MethodBase.Invoke(_layer, call.Args);
+                    return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+                }
+                catch (TargetInvocationException e) { return new ReturnMessage(e.InnerException, call); }
+            }
         }
 
         // J54 on a layer that is not open, then the layer list removes the territory: the layer
