@@ -38,8 +38,12 @@ namespace SymeLor.GeoMarketing.Api
 				return;
 			if ((types & (LayoutChangeTypes.PagesChanged | LayoutChangeTypes.SectionsChanged)) != 0)
 			{
+				// The layout windows move their active page off the keys of the pages that are gone
+				// (the backend sends none, so an Undo that drops a page or section left them on it).
+				List<Page> gone = new List<Page>(GetPages());
 				RefreshObjectList();
-				Application.Raise_LayoutPagesChanged(this, data);
+				gone.RemoveAll(page => GetPageIndex(page) >= 0);
+				Application.Raise_LayoutPagesChanged(this, new object[] { gone.ConvertAll(page => (object)page.Key).ToArray() });
 			}
 			else if ((types & LayoutChangeTypes.ChildrenOrderChanged) != 0)
 				RefreshObjectList();

@@ -85,6 +85,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { 1, 1 }, layout.GetSections().Select(s => s.MasterPage.ElementCount));
         }
 
+        // J30: an Undo that drops the shown page (an inserted page, a duplicated section) shows a page that exists, and
+        // Duplicate Page copies it (the window stayed on the dropped page, and the page tools threw on it).
+        [Theory]
+        [InlineData("LayoutNavigationInsertPage")]
+        [InlineData("LayoutNavigationDuplicateSection")]
+        public void EditUndo_OfAToolThatShowedItsNewPage_ShowsAPageThatExists(string tool)
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Tool(tool);
+            Tool("EditUndo");
+            Assert.Equal(0, lc.ActivePageIndex);
+            Tool("LayoutNavigationDuplicatePage");
+            Assert.Equal(2, lc.ApiLayout.PageCount);
+        }
+
         // J30: a page whose map holds a point layer duplicated: the copy's map holds the layer with its red symbol
         // (the renderer's symbol key was looked up in an empty key table).
         [Fact]
