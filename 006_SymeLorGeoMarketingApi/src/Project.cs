@@ -87,12 +87,18 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>
 		/// Cuts the zones of each location to the objects of clipLayer whose clipColumn value equals
 		/// the location's locationColumn value, or without columns (clip by position) to the objects of
-		/// clipLayer at the location. The zones of a location are the zoneLayer objects that overlap
-		/// it. Needs the editor.
+		/// clipLayer at the location. The zones of a location are the zoneLayer objects that the zone
+		/// creation's custom relation pairs with it (with overlapping zones a piece has several
+		/// locations and keeps what lies on the clip objects of any of them), without one those that
+		/// overlap it. Needs the editor.
 		/// </summary>
 		public void ClipZones(Layer zoneLayer, Layer clipLayer, Layer locationLayer, Column clipColumn, Column locationColumn, int[] usedLocationKeys)
 		{
 			int[] clipObjectKeys = clipLayer.GetAllObjectKeys();
+			Relation zoneLocations = null;
+			foreach (Relation relation in GetLayerRelations(zoneLayer))
+				if (zoneLocations == null && relation.Type == RelationType.Custom && (relation.InternalRelation.FromLayer == locationLayer.InternalLayer || relation.InternalRelation.ToLayer == locationLayer.InternalLayer)) zoneLocations = relation;
+			Dictionary<int, List<int>> clipKeysOfZones = new Dictionary<int, List<int>>();
 			using (SymeLor.GeoMarketing.Interfaces.Editor.IEditorSession session = _app.InternalApplication.EditorFacade.CreateEditorSession(_backendProject))
 			{
 				foreach (int locationKey in usedLocationKeys)
@@ -111,10 +117,17 @@ namespace SymeLor.GeoMarketing.Api
 							if (clipLayer.GetFormattedValue(clipLayer.GetObjectIndex(clipKey), clipColumn.Index) == value) clipKeys.Add(clipKey);
 						}
 					}
-					int[] zoneKeys = zoneLayer.GetOverlappedObjectKeys(locationLayer, new int[] { locationKey }, false);
-					if (clipKeys.Count == 0 || zoneKeys == null || zoneKeys.Length == 0) continue;
-					session.Clip(zoneLayer.BackendLayer, zoneKeys, clipLayer.BackendLayer, clipKeys.ToArray(), SymeLor.GeoMarketing.Interfaces.Editor.PolygonClipOperation.Intersect);
+					int[] zoneKeys = zoneLocations == null ? zoneLayer.GetOverlappedObjectKeys(locationLayer, new int[] { locationKey }, false)
+						: zoneLocations.InternalRelation.FromLayer == zoneLayer.InternalLayer ? zoneLocations.ConvertObjectKeys_ToFrom(new int[] { locationKey }) : zoneLocations.ConvertObjectKeys_FromTo(new int[] { locationKey });
+					if (clipKeys.Count == 0 || zoneKeys == null) continue;
+					foreach (int zoneKey in zoneKeys)
+					{
+						if (!clipKeysOfZones.ContainsKey(zoneKey)) clipKeysOfZones[zoneKey] = new List<int>();
+						clipKeysOfZones[zoneKey].AddRange(clipKeys);
+					}
 				}
+				foreach (KeyValuePair<int, List<int>> zone in clipKeysOfZones)
+					session.Clip(zoneLayer.BackendLayer, new int[] { zone.Key }, clipLayer.BackendLayer, zone.Value.ToArray(), SymeLor.GeoMarketing.Interfaces.Editor.PolygonClipOperation.Intersect);
 			}
 		}
 
