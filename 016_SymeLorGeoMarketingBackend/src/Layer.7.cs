@@ -792,6 +792,29 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 		}
 
+		/// <summary>
+		/// Reads what SaveMetadata wrote (WriteMetadata's -1 reads as no columns). Columns not
+		/// loaded yet are skipped; LoadExtendedData reads the block again after the columns.
+		/// </summary>
+		public override void ReadMetadata(BinaryReader br, bool forceReadAll)
+		{
+			try
+			{
+				_metadata.ReadState(br);
+				for (int cc = br.ReadInt32(); cc > 0; cc--)
+				{
+					int id = br.ReadInt32();
+					Column c = _columns.Find(x => x.ColumnID == id);
+					if (c == null)
+						break;
+					((MetadataDictionary)c.Metadata).ReadState(br);
+				}
+			}
+			catch
+			{
+			}
+		}
+
 		private System.Xml.XmlDocument CreateXml(bool saveBlocks, MapLayer mapLayer, object indivExportHints, object labelExportHints, RGX_LayerAllocationData allocData, int segmentPointCount, bool useTiles, bool withOwners)
 		{
 			XmlDocument doc = new XmlDocument();

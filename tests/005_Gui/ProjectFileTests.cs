@@ -15,7 +15,7 @@ using Xunit;
 namespace SymeLor.GeoMarketing.Tests.Gui
 {
     /// <summary>
-    /// J3, J4, J5, J7, J29 and J68 as the ribbon tools run them (Handle_Toolbar_Click), on a new
+    /// J3, J4, J5, J7, J11, J29 and J68 as the ribbon tools run them (Handle_Toolbar_Click), on a new
     /// project whose default map shows a point layer of 4 objects.
     /// </summary>
     [Collection("Started program")]
@@ -95,6 +95,19 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(2, _app.Project.Layouts.Count);
             Assert.Equal(4, _app.Project.Layers.Cast<Layer>().Single().ObjectCount);
             Assert.True(File.Exists(first));
+        }
+
+        // J11, J65: a column's metadata set and saved comes back with the opened project.
+        [Fact]
+        public void OpenedProject_KeepsTheMetadataOfItsColumns()
+        {
+            Column weight = _app.Project.Layers.Cast<Layer>().Single().InsertColumn("Weight", LayerColumnType.Integer, -1);
+            weight.Metadata["ColumnProvidesDataDistribution"] = "True";
+            weight.Metadata["ColumnUnit"] = "t";
+            SaveCloseAndOpen(Path.Combine(_dir, "m.symelor"));
+
+            IDictionary<string, string> opened = _app.Project.Layers.Cast<Layer>().Single().Columns.Cast<Column>().Single(c => c.Name == "Weight").Metadata;
+            Assert.Equal("True t", opened["ColumnProvidesDataDistribution"] + " " + opened["ColumnUnit"]);
         }
 
         // J29: the duplicate of the active layout shows the point layer in its map.

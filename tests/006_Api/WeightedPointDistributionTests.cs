@@ -54,10 +54,12 @@ namespace SymeLor.GeoMarketing.Tests.Api
                 foreach (string name in new[] { "Households", "Streets", "Other" })
                 {
                     ILayer points = town.CreateLayer(name, SymeLor.GeoMarketing.Shared.LayerType.Point, town.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
-                    points.AddColumn(1, "Weight", ColumnType.Integer, 0);
+                    IColumn weight = points.AddColumn(1, "Weight", ColumnType.Integer, 0);
                     points.InsertGeoObject(new UnboundGeoObject(new[] { new[] { new Point(5000, 5000) } }, new Point(5000, 5000)));
                     if (flagged.Contains(name))
                         points.Metadata["LayerProvidesDataDistribution"] = "True";
+                    if (name == "Households")
+                        weight.Metadata["ColumnProvidesDataDistribution"] = "True";
                 }
             };
             Layer areas = _started.App.Project.NewLayer("Areas", LayerType.Polygon, null);
@@ -70,8 +72,6 @@ namespace SymeLor.GeoMarketing.Tests.Api
             {
                 Layer[] transfer = _started.App.BackgroundProjectTree.AvailableBackgroundProjects[0].Layers.Cast<Layer>().Where(l => flagged.Contains(l.Name)).ToArray();
                 Column weight = transfer[0].Columns.Cast<Column>().Single(c => c.Name == "Weight");
-                // (a Backend project file keeps no column metadata: the flag is set on the loaded column)
-                weight.Metadata["ColumnProvidesDataDistribution"] = "True";
                 ImportAdapter adapter = _started.App.Project.NewLayer("Zones", LayerType.Polygon, null).CreateImportAdapter();
                 backend.SetValue(areas, recorder.GetTransparentProxy());
                 areas.PushData_WeightedPointDistribution(adapter);
