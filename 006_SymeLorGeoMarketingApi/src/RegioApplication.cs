@@ -604,7 +604,7 @@ namespace SymeLor.GeoMarketing.Api
             {
                 HandleBackendException(e);
             }
-            Project project = SetProject(filename, recovered.Key);
+            Project project = SetProject(filename, recovered.Key, recovered.Value);
             if (ProjectMembersRecovered != null && recovered.Value != null)
             {
                 string[] keys = new string[recovered.Value.Length];
@@ -642,10 +642,16 @@ namespace SymeLor.GeoMarketing.Api
             SetProject(newFilename, backendProject);
         }
 
-        Project SetProject(string filename, IProject backendProject)
+        Project SetProject(string filename, IProject backendProject, IProjectMember[] recovered = null)
         {
             _Project = new Project(this, filename, backendProject);
             _Project.Refresh();
+            // A recovered layer stays loaded, as in the session that changed it: its last close
+            // reverts it to the saved state (the bookmarks below open and close every layout, and
+            // with it the layers of its maps). A recovered layout keeps its state by StoreRecovered.
+            foreach (IProjectMember member in recovered ?? new IProjectMember[0])
+                if (_Project.Layers[member.Key] != null)
+                    _Project.LoadResource(_Project.Layers[member.Key]);
             _Project.LoadBookmarksFromProject();
             if (ProjectLoaded != null)
                 ProjectLoaded();

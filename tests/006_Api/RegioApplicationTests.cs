@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using SymeLor.GeoMarketing.Api;
@@ -72,6 +73,40 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Equal(1, ModalDialogs.Close("MessageBoxForm", () => opened = _app.OpenProject(damaged)));
             Assert.Null(opened);
             Assert.False(_app.IsProjectOpen);
+        }
+
+        // J7: a layer on a layout's map, changed after the last save and autosaved before a crash,
+        // keeps its change when the project is opened with recovery (the open reads the layouts'
+        // bookmarks: it opens and closes each layout and the layers of its maps).
+        [Fact]
+        public void OpenProjectWithRecovery_KeepsTheAutosavedChangeOfALayerOnAMap()
+        {
+            string file = Path.Combine(_started.Dir, "recover.rgx");
+            SymeLor.GeoMarketing.Interfaces.IProject saved = _app.InternalApplication.CreateProject(file);
+            SymeLor.GeoMarketing.Interfaces.ILayer areas = saved.CreateLayer("Areas", SymeLor.GeoMarketing.Shared.LayerType.Point, saved.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer).Folder);
+            areas.OpenOnce();
+            areas.StartTransaction("TA_Test");
+            SymeLor.GeoMarketing.Interfaces.IColumn value = areas.AddColumn(areas.ColumnCount, "Value", ColumnType.Integer, 0);
+            value[areas.InsertGeoObject(new SymeLor.GeoMarketing.Interfaces.UnboundGeoObject(new[] { new[] { new System.Drawing.Point(8000000, 50000000) } }, new System.Drawing.Point(8000000, 50000000)))] = 10;
+            areas.CommitTransaction();
+            saved.CreateLayout("Plan", new System.Drawing.Size(1000, 1000), saved.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 1000, 1000, 0), new[] { areas });
+            saved.Save();
+            areas.StartTransaction("TA_Test");
+            value[0] = 777;
+            areas.CommitTransaction();
+            saved.AutoSaveForRecovery();
+            File.Copy(file + ".asv", file + ".keep");
+            saved.ThrowAway();
+            File.Move(file + ".keep", file + ".asv");
+            try
+            {
+                Layer recovered = _app.OpenProjectWithRecovery(file).Layers.Cast<Layer>().Single();
+                Assert.Equal(777, Convert.ToInt32(recovered.InternalLayer[recovered.InternalLayer.ColumnCount - 1, 0]));
+            }
+            finally
+            {
+                Assert.True(_app.CloseProject());
+            }
         }
     }
 
