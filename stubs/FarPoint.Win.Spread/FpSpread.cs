@@ -294,6 +294,7 @@ namespace FarPoint.Win.Spread
         private readonly Dictionary<InputMapMode, InputMap> _InputMaps = new Dictionary<InputMapMode, InputMap>();
         private readonly ToolTip _Tip = new ToolTip();
         private int _Syncing, _LastLeft, _LastTop;
+        private Point _Anchor;
         private string _LastTip;
 
         public FpSpread()
@@ -317,7 +318,7 @@ namespace FarPoint.Win.Spread
             base.EditingControlShowing += Handle_EditingControlShowing;
             base.CellMouseClick += Handle_CellMouseClick;
             base.CellMouseDoubleClick += Handle_CellMouseDoubleClick;
-            base.CellEnter += (s, e) => { if (_Syncing == 0 && ActiveSheet != null) { ActiveSheet.ActiveRowIndex = e.RowIndex; ActiveSheet.ActiveColumnIndex = e.ColumnIndex; EnterCell?.Invoke(this, new EnterCellEventArgs(_Root, e.RowIndex, e.ColumnIndex)); } };
+            base.CellEnter += (s, e) => { if ((ModifierKeys & Keys.Shift) == 0) _Anchor = new Point(e.ColumnIndex, e.RowIndex); if (_Syncing == 0 && ActiveSheet != null) { ActiveSheet.ActiveRowIndex = e.RowIndex; ActiveSheet.ActiveColumnIndex = e.ColumnIndex; EnterCell?.Invoke(this, new EnterCellEventArgs(_Root, e.RowIndex, e.ColumnIndex)); } };
             base.CellLeave += (s, e) => { if (_Syncing == 0) LeaveCell?.Invoke(this, new LeaveCellEventArgs(_Root, e.RowIndex, e.ColumnIndex, e.RowIndex, e.ColumnIndex)); };
             base.ColumnWidthChanged += Handle_ColumnWidthChanged;
             base.RowHeightChanged += (s, e) => { if (_Syncing == 0 && ActiveSheet != null) { ActiveSheet.RowList[e.Row.Index].Size = e.Row.Height / ActiveSheet.ZoomFactor; RowHeightChanged?.Invoke(this, new RowHeightChangedEventArgs(e.Row.Index)); } };
@@ -1105,6 +1106,11 @@ namespace FarPoint.Win.Spread
                 foreach (DataGridViewRow selected in SelectedRows) s.Models.Selection.Ranges.Add(new CellRange(selected.Index, -1, 1, -1));
                 range = new CellRange(row, -1, 1, -1);
             }
+            else if (MultiSelect && (ModifierKeys & Keys.Shift) != 0)
+            {
+                // Shift extends the block from the cell where it started to the current cell.
+                s.Models.Selection.Ranges.Add(new CellRange(Math.Min(row, _Anchor.Y), Math.Min(column, _Anchor.X), Math.Abs(row - _Anchor.Y) + 1, Math.Abs(column - _Anchor.X) + 1));
+            }
             else
             {
                 foreach (DataGridViewCell selected in SelectedCells) s.Models.Selection.Ranges.Add(new CellRange(selected.RowIndex, selected.ColumnIndex, 1, 1));
@@ -1127,7 +1133,8 @@ namespace FarPoint.Win.Spread
         }
 
         // A key mapped to no action is no command and the grid takes no action of its own on it; it goes on to the
-        // program's key handlers.
+        // program's key handlers. So do the clipboard and undo keys, which are the grid's own (Mono's strips would
+        // otherwise take them as the shortcuts of any menu, a hidden context menu of another window too).
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
             foreach (var map in _InputMaps.Values)
@@ -1137,12 +1144,17 @@ namespace FarPoint.Win.Spread
                 if (action == SpreadActions.None && !IsCurrentCellInEditMode) return false;
                 if (action == SpreadActions.StartEditing && !IsCurrentCellInEditMode) { BeginEdit(true); return true; }
             }
-            if (AutoClipboard && keyData == (Keys.Control | Keys.C) && !IsCurrentCellInEditMode && ActiveSheet != null)
-            {
-                ActiveSheet.ClipboardCopy();
-                return true;
-            }
+            if ((keyData == (Keys.Control | Keys.C) || keyData == (Keys.Control | Keys.V) || keyData == (Keys.Control | Keys.Z)) && !IsCurrentCellInEditMode)
+                return false;
             return base.ProcessCmdKey(ref msg, keyData);
+        }
+
+        // The key handlers see a key first; then the grid copies on Ctrl+C.
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            base.OnKeyDown(e);
+            if (AutoClipboard && e.KeyData == (Keys.Control | Keys.C) && !IsCurrentCellInEditMode && ActiveSheet != null)
+                ActiveSheet.ClipboardCopy();
         }
 
         internal void BoxKey(KeyEventArgs e) => e.Handled = ProcessDataGridViewKey(e);

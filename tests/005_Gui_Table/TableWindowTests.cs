@@ -195,6 +195,49 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J13: the table's keys: Shift+arrows choose a block, which is shown; Ctrl+C copies the block, Ctrl+V pastes it
+        // onto another cell and Ctrl+Z undoes that on the layer (a layout window is open, whose text box menu has the
+        // same shortcuts)
+        [Fact]
+        public void TableKeys_CopyTheBlockChosenWithShiftArrows_PasteAndUndo()
+        {
+            _started.NewProject();
+            Project project = _started.App.Project;
+            Layer layer = project.NewLayer("Keyed", LayerType.Point, null);
+            project.LoadResource(layer);
+            Column name = layer.InsertColumn("Name", LayerColumnType.String, -1, 10), value = layer.InsertColumn("Value", LayerColumnType.Integer, -1, 0);
+            string[] names = { "Alpha", "Bravo", "Charlie", "Delta", "Echo" };
+            layer.BeginSetValues(new[] { name, value });
+            for (int i = 0; i < names.Length; i++)
+            {
+                int row = layer.AddGeoObject(new[] { new Point(8500000 + 100000 * i, 50000000) });
+                layer.SetValue(row, name.Index, names[i]);
+                layer.SetValue(row, value.Index, 10 * (i + 1));
+            }
+            layer.EndSetValues();
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = GuiComponentAccessor.Instance.MdiParent.MdiChildren.Single(f => f.GetType().Name == "frmLayer" && f.GetType().GetProperty("LayerClass", Any).GetValue(f) == layer);
+            FarPoint.Win.Spread.FpSpread grid = (FarPoint.Win.Spread.FpSpread)Field(table.GetType().GetProperty("LayerTableControl", Any).GetValue(table), "_grid1");
+            FarPoint.Win.Spread.SheetView sheet = grid.ActiveSheet;
+            Func<string> values = () => string.Join(" ", Enumerable.Range(0, names.Length).Select(i => layer.GetValue(i, name.Index) + "," + layer.GetValue(i, value.Index)));
+            string before = values();
+
+            sheet.SetActiveCell(1, value.Index);
+            PostedInput.Key(grid, Keys.Shift | Keys.Down);
+            PostedInput.Key(grid, Keys.Shift | Keys.Left);
+            Assert.True(new[] { 1, 2 }.All(r => sheet.IsSelected(r, name.Index) && sheet.IsSelected(r, value.Index)));
+            PostedInput.Key(grid, Keys.Control | Keys.C);
+            Assert.Equal("Name\tValue\r\nBravo\t20\r\nCharlie\t30\r\n", Clipboard.GetText());
+
+            // Down leaves the block for Delta
+            PostedInput.Key(grid, Keys.Down);
+            PostedInput.Key(grid, Keys.Control | Keys.V);
+            Assert.Equal("Alpha,10 Bravo,20 Charlie,30 Bravo,20 Charlie,30", values());
+            PostedInput.Key(grid, Keys.Control | Keys.Z);
+            Assert.Equal(before, values());
+            table.Close();
+        }
+
         // J13: a table window closed by its close box takes its tab out of the strip of window tabs
         [Fact]
         public void TableWindowClosedByItsCloseBox_TakesItsTabAlong()
