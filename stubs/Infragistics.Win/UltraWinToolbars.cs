@@ -464,7 +464,10 @@ namespace Infragistics.Win.UltraWinToolbars
         internal override ToolStripItem CreateItem(bool inMenu)
         {
             ToolStripDropDownItem item = inMenu ? (ToolStripDropDownItem)new ToolStripMenuItem() : new ToolStripDropDownButton();
-            ToolStripDropDown dd = new ToolStripDropDown();
+            // a drop-down that is no top-level control of its own: Mono's menu items with a shortcut take the top-level control
+            // of a key's box for a form, and a key typed into a box of the control ended the program (an invalid cast); the
+            // drop-down, still a popup window, then creates its controls when shown
+            ToolStripDropDown dd = new ToolStripDropDown { TopLevel = false };
             item.DropDown = dd;
             item.DropDownOpening += delegate
             {
@@ -484,7 +487,7 @@ namespace Infragistics.Win.UltraWinToolbars
                 dd.PerformLayout();
                 host.Size = c.Size;
             };
-            item.DropDownOpened += delegate { UltraToolbarsManager m = ToolbarsManager; if (m != null) m.OnAfterToolDropdown(this); };
+            item.DropDownOpened += delegate { dd.CreateControl(); UltraToolbarsManager m = ToolbarsManager; if (m != null) m.OnAfterToolDropdown(this); };
             // the control is the tool's, shared by all its items: the closed popup lets go of it, so that
             // disposing an old item (a menu filled again) does not dispose it with the item's host
             item.DropDownClosed += delegate { UltraToolbarsManager m = ToolbarsManager; if (m != null) m.OnAfterToolCloseup(this); dd.Items.Clear(); };

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinToolbars;
@@ -135,6 +136,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             {
                 _app.Settings.AutoSaveMinutes = minutes;
                 _app.Settings.SetReportSettings(report);
+            }
+        }
+
+        // J66: a key typed into a box of the options page, opened from the main window's File menu, is pre-processed as
+        // the message loop does; Mono's menu items with a shortcut took the drop-down over the box for a form and threw
+        [Fact]
+        public void ExtrasOptions_AKeyTypedIntoABoxOfThePage_IsPreProcessedWithoutError()
+        {
+            MenuStrip ribbon = (MenuStrip)GuiComponentAccessor.Instance.MdiParent.Controls.Find("RibbonMenuStrip", true)[0];
+            // the File menu leads the menu bar and is filled as it opens
+            ToolStripMenuItem file = ribbon.Items.OfType<ToolStripMenuItem>().First();
+            file.ShowDropDown();
+            ToolStripMenuItem options = file.DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Tag != null && i.Tag.ToString() == "ExtrasOptions");
+            options.ShowDropDown();
+            try
+            {
+                TextBox minutes = (TextBox)options.DropDown.Controls.Find("tbAutoSave", true)[0];
+                Message key = Message.Create(minutes.Handle, 0x100, (IntPtr)Keys.D2, IntPtr.Zero);     // WM_KEYDOWN
+                Assert.False(minutes.PreProcessMessage(ref key));
+            }
+            finally
+            {
+                options.HideDropDown();
+                file.HideDropDown();
             }
         }
 
