@@ -411,6 +411,9 @@ namespace SymeLor.GeoMarketing.Gui
 				mcInsertAutoText("[" + ToolKey.Substring("InsertAutoText".Length) + "]");
 				return;
 			}
+			// A combo box's click (Return in its box) comes without a value: the value comes with its value change.
+			if (_Toolbar.UltraToolbarsManager.Tools.Exists(ToolKey) && _Toolbar.UltraToolbarsManager.Tools[ToolKey] is ComboBoxTool && (args == null || args.Length == 0))
+				return;
 
 			switch (ToolKey)
 			{

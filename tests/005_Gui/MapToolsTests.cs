@@ -211,6 +211,26 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(berlin, map.CentralPoint);
         }
 
+        // J22: Return in the "Go to bookmark" box is a click on the box, which carries no bookmark
+        // (the program ended in the bookmark case): the map stays; a bookmark picked from the list
+        // shows its section.
+        [Fact]
+        public void ReturnInTheBookmarkBox_LeavesTheMap_AndAPickedBookmarkShowsItsSection()
+        {
+            Map map = Squares().Map;
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            ComboBoxTool box = (ComboBoxTool)((UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main)).Tools["MapGotoBookmark"];
+            Point home = new Point(8700000, 50100000), away = new Point(13400000, 52500000);
+            _started.App.Project.SetBookmarks(new System.Collections.ObjectModel.Collection<MapBookmark> { new MapBookmark("Home", home, 250000) });
+            map.UpdateView(away, 250000);
+
+            box.Text = "Hom";
+            typeof(ToolBase).GetMethod("PerformClick", Any).Invoke(box, null);
+            Assert.Equal(away, map.CentralPoint);
+            box.SelectedIndex = 0;
+            Assert.Equal(home, map.CentralPoint);
+        }
+
         // J24: the grid dialog shows the grid at the typed spacing of 5 mm, and the map draws it.
         [Fact]
         public void MapGrid_TakesTheTypedSpacingAndIsDrawn()
