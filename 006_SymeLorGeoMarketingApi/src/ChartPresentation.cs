@@ -29,7 +29,10 @@ namespace SymeLor.GeoMarketing.Api
                 SizeFixationType fixation = MapLayer.HasConstantSymbols ? SizeFixationType.Layout : SizeFixationType.Geo;
                 data.PartialCharts = new SymeLor.GeoMarketing.Interfaces.ChartDescription[description.ChartDescriptions.Length];
                 for (int i = 0; i < description.ChartDescriptions.Length; i++)
+                {
                     data.PartialCharts[i] = ApiTools.ToInterfaces(description.ChartDescriptions[i], fixation);
+                    data.PartialCharts[i].MaximumChartSize = MapLayer.ToInternalSize(description.ChartDescriptions[i].MaximumChartSize, MapLayer.HasConstantSymbols);
+                }
                 data.DrawObjects = description.DrawObjectOutlines;
                 data.DrawTransparent = description.DrawTransparent;
                 data.LegendTitle = description.LegendTitle;
@@ -112,7 +115,10 @@ namespace SymeLor.GeoMarketing.Api
                 ChartRendererData data = (ChartRendererData)Renderer.GetParameter("DATA", new object[0]);
                 description.ChartDescriptions = new ChartDescription[data.PartialCharts.Length];
                 for (int i = 0; i < data.PartialCharts.Length; i++)
+                {
                     description.ChartDescriptions[i] = ApiTools.ToApi(data.PartialCharts[i], MapLayer.Map.Project);
+                    description.ChartDescriptions[i].MaximumChartSize = MapLayer.ToExternalSize(data.PartialCharts[i].MaximumChartSize, MapLayer.HasConstantSymbols);
+                }
                 description.DrawObjectOutlines = data.DrawObjects;
                 description.DrawTransparent = data.DrawTransparent;
                 description.LegendTitle = data.LegendTitle;

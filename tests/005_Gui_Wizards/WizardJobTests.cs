@@ -422,14 +422,36 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("ChooseMapLayer ChooseFirstLevelConstraints ChooseLocationConstraints ChooseLocationLayer2 ", steps);
         }
 
-        // J18: the shading wizard's handler shades the map layer by a number column (ABC classes). The ABC
-        // renderer is licensed: the test begins behind the check, with the renderer the Backend adds after it.
+        // J18: the shading wizard's handler shades the map layer by a number column (ABC classes): each shop,
+        // the smallest too, falls in one of the classes. The ABC renderer is licensed: the test begins behind
+        // the check, with the renderer the Backend adds after it.
         [Fact]
         public void ShadingWizard_ShadesTheMapLayerByTheChosenColumn()
         {
-            MapLayer mapLayer = Show(Shops("Shaded"));
+            MapLayer mapLayer = Shaded(Shops("Shaded"), 12, "Abc");
+            Assert.Same(mapLayer.Presentations.Abc, mapLayer.Presentations.ActivePresentation);
+            AbcPresentationDescription abc = mapLayer.Presentations.Abc.GetDescription();
+            Assert.Equal(new[] { 1, 1, 1 }, mapLayer.Presentations.Abc.CountObjectsInAbcRanges(abc.ColumnKey, abc.Ranges, abc.RangeBoundsMode));
+        }
+
+        // J18/J19: the wizard's charts are as large as it sets them, 8 mm (800 layout units) for the largest
+        // shop's bar. The chart renderer is licensed: as above.
+        [Fact]
+        public void ShadingWizard_DrawsTheChartsAtTheirSizeInMillimetres()
+        {
+            Layer shops = Shops("Charted");
+            MapLayer mapLayer = Shaded(shops, 11, "DiagramAbsolute");
+            RECTANGLE largest = mapLayer.Presentations.Charts.GetChartRectangle(shops.GetObjectKey(2));
+            Assert.Equal(800, largest.Right - largest.Left);
+        }
+
+        // The map layer of the layer with a shading the wizard's handler sets on the Sales column, the
+        // licensed renderer of that type added as the Backend adds it after the licence check.
+        MapLayer Shaded(Layer layer, ushort rendererType, string shading)
+        {
+            MapLayer mapLayer = Show(layer);
             object project = _started.App.Project.InternalProject;
-            object renderer = project.GetType().GetMethod("CreateLayerRenderer", new[] { typeof(ushort), typeof(SymeLor.GeoMarketing.Interfaces.IMapLayer) }).Invoke(project, new object[] { (ushort)12, mapLayer.BackendMapLayer });
+            object renderer = project.GetType().GetMethod("CreateLayerRenderer", new[] { typeof(ushort), typeof(SymeLor.GeoMarketing.Interfaces.IMapLayer) }).Invoke(project, new object[] { rendererType, mapLayer.BackendMapLayer });
             ((IList)mapLayer.BackendMapLayer.GetType().GetField("_renderers", Any).GetValue(mapLayer.BackendMapLayer)).Add(renderer);
             renderer.GetType().GetMethod("InitDependencies").Invoke(renderer, null);
             object handler = Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard.ShadingHandler", true), true);
@@ -437,9 +459,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             handler.GetType().GetProperty("TargetLayer").SetValue(handler, mapLayer);
             handler.GetType().GetProperty("SelectedColumns").SetValue(handler, new[] { mapLayer.Layer.Columns.GetFirstColumnWithName("Sales") });
             Type shadings = Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard.Shadings", true);
-            Call(handler, "SetShading", Enum.Parse(shadings, "Abc"), false);
+            Call(handler, "SetShading", Enum.Parse(shadings, shading), false);
             Call(handler, "Commit");
-            Assert.Same(mapLayer.Presentations.Abc, mapLayer.Presentations.ActivePresentation);
+            return mapLayer;
         }
 
         // J18: for absolute and relative shading the columns step offers the number columns, whole and

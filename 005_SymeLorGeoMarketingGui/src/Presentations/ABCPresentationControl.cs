@@ -218,7 +218,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			ranges[2].LowValue = 50m;
 			ranges[2].HighValue = 100m;
 			_presentationDescription.ColumnKey = columnKey;
-			_presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterA_SmallerEqualB;
+			_presentationDescription.RangeBoundsMode = RangeBoundsMode.GreaterEqualA_SmallerB;
 			_presentationDescription.Ranges = ranges;
 		}
 

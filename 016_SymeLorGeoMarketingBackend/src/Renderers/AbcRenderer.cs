@@ -16,8 +16,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 {
 	/// <summary>
 	/// ABC renderer (type 12): an ABC analysis of one numeric data column. The objects are
-	/// ordered by their value, largest first, and every object gets the share in percent that it
-	/// and all larger objects together have of the column's total; the ranges (A, B, C, ...) are
+	/// ordered by their value, largest first, and every object gets the share in percent that all
+	/// larger objects together have of the column's total (as Layer.ClassifyABC takes it, the
+	/// largest object 0, none 100); the ranges (A, B, C, ...) are
 	/// ranges of that cumulative share. With a group-by column (GroupByColumnID not -1) the
 	/// analysis runs within each group of objects with the same group value. Every range has its
 	/// own brush (area layers), pen (line layers) or symbol (point layers), entry i belonging to
@@ -228,8 +229,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				decimal sum = 0;
 				foreach (int i in members.OrderByDescending(i => column.GetValueAsDecimal(i)))
 				{
-					sum += column.GetValueAsDecimal(i);
 					result[i] = 100 * sum / total;
+					sum += column.GetValueAsDecimal(i);
 				}
 			}
 			return result;
