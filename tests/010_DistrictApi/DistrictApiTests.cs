@@ -255,6 +255,44 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             }
         }
 
+        // J58: the district report as PDF shows the map of the layout, an A4 page, in the report's map size,
+        // on the first page below the statistics with its caption (not a picture larger than the page).
+        [Fact]
+        public void RegionReportAsPdf_ShowsTheMapOnTheFirstPageWithItsCaption()
+        {
+            Layer layer = Areas();
+            Assembly api = Assembly.Load("SymeLor.GeoMarketing.DistrictApi");
+            Type managerType = api.GetType("SymeLor.GeoMarketing.DistrictApi.DistrictManager");
+            string pop = layer.Columns.GetFirstColumnWithName("Pop").Key;
+            managerType.GetMethod("Generate", new[] { typeof(Layer), typeof(Layer), typeof(double), typeof(int), typeof(string[]), typeof(double[]), typeof(double), typeof(string), typeof(bool), typeof(bool) })
+                .Invoke(managerType.GetProperty("Instance").GetValue(null), new object[] { layer, null, 0.0, 3, new[] { pop }, new[] { 1.0 }, 10.0, "Region #", false, false });
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            MapLayer owners = map.ElementRoot.InsertLayer(layer.OwnerLayer, -1);
+            map.Layout.CommitTransaction();
+
+            object report = Activator.CreateInstance(api.GetType("SymeLor.GeoMarketing.DistrictApi.ReportWizard.ReportManager"), _app);
+            foreach (var set in new (string, object)[] { ("OwnerMapLayer", owners), ("DistrictBackend", _app.InternalApplication.DistrictFacade), ("StartMap", map),
+                ("StartLayout", map.Layout), ("ReportColumns", new[] { pop }), ("ExportPdf", true), ("ShowLayout", true), ("ShowDiagramms", false), ("ShowOwnerDiagramms", false) })
+                report.GetType().GetProperty(set.Item1).SetValue(report, set.Item2);
+            string folder = Path.Combine(_started.Dir, "pdfreport");
+            using (Form wizard = (Form)Activator.CreateInstance(api.GetType("SymeLor.GeoMarketing.DistrictApi.ReportWizard.DistrictReportWizard"), report))
+                report.GetType().GetMethod("Execute").Invoke(report, new object[] { folder, wizard });
+
+            // the general report: the file named after the owner layer alone
+            string general = Directory.GetFiles(folder, "*.pdf").OrderBy(f => f.Length).First();
+            string caption = ((StringTable)managerType.GetProperty("StringTable").GetValue(null)).Get("ReportCaptionMap");
+            using (PdfSharp.Pdf.PdfDocument pdf = PdfSharp.Pdf.IO.PdfReader.Open(general, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+                Assert.Contains(caption, Texts(PdfSharp.Pdf.Content.ContentReader.ReadContent(pdf.Pages[0])));
+        }
+
+        static string Texts(PdfSharp.Pdf.Content.Objects.CObject item)
+        {
+            if (item is PdfSharp.Pdf.Content.Objects.CString) return ((PdfSharp.Pdf.Content.Objects.CString)item).Value + "|";
+            if (item is PdfSharp.Pdf.Content.Objects.COperator) return Texts(((PdfSharp.Pdf.Content.Objects.COperator)item).Operands);
+            return item is PdfSharp.Pdf.Content.Objects.CSequence ? string.Concat(((PdfSharp.Pdf.Content.Objects.CSequence)item).Select(Texts)) : "";
+        }
+
         // J58, the statistics report: one histogram per number column, one bar for each of the
         // 16 distinct values, all of the same (full) height.
         [Fact]

@@ -192,8 +192,11 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
 
         private static void AddMap(ReportContainer report, Layout layout)
         {
+            // As large as fits the report settings' map size (mm), in the layout's proportions.
+            Size box = layout.Application.Settings.GetReportSettings().MapSize;
+            int width = (int)UnitConverter.MmToPixel(Math.Min(box.Width, (double)box.Height * layout.Size.Width / Math.Max(1, layout.Size.Height)), 96);
             MemoryStream ms = new MemoryStream();
-            layout.SaveToPng(ms, 800, (int)(800L * layout.Size.Height / Math.Max(1, layout.Size.Width)), 96f, 96f, false);
+            layout.SaveToPng(ms, width, (int)((long)width * layout.Size.Height / Math.Max(1, layout.Size.Width)), 96f, 96f, false);
             ms.Position = 0;
             using (Bitmap bitmap = new Bitmap(ms))
                 report.AddBitmap(bitmap, 96, DistrictManager.StringTable.Get("ReportCaptionMap"));
