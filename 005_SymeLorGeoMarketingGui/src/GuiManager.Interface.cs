@@ -32,12 +32,13 @@ namespace SymeLor.GeoMarketing.Gui
 
 		/// <summary>
 		/// A layout control outside the document windows (a plug-in's) that the GUI treats as the
-		/// active one; its map becomes the active map.
+		/// active one; its map becomes the active map, and its mouse events come to the GUI as a
+		/// layout window's do.
 		/// </summary>
 		public Control igmExternalActiveLayoutControl
 		{
 			get { return _ExternalActiveLayoutControl; }
-			set { _ExternalActiveLayoutControl = (LayoutControl)value; OnActiveMapChanged(); }
+			set { _ExternalActiveLayoutControl = (LayoutControl)value; if (value != null) _ExternalActiveLayoutControl.GuiContext = this; OnActiveMapChanged(); }
 		}
 
 		public Control igmGetLayoutControl(Layout Layout)
