@@ -229,30 +229,13 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         public void RegionReport_WritesTheIndexPageWithEveryOwnerAndOnePagePerOwner()
         {
             Layer layer = Areas();
-            Assembly api = Assembly.Load("SymeLor.GeoMarketing.DistrictApi");
-            Type managerType = api.GetType("SymeLor.GeoMarketing.DistrictApi.DistrictManager");
-            string pop = layer.Columns.GetFirstColumnWithName("Pop").Key;
-            managerType.GetMethod("Generate", new[] { typeof(Layer), typeof(Layer), typeof(double), typeof(int), typeof(string[]), typeof(double[]), typeof(double), typeof(string), typeof(bool), typeof(bool) })
-                .Invoke(managerType.GetProperty("Instance").GetValue(null), new object[] { layer, null, 0.0, 3, new[] { pop }, new[] { 1.0 }, 10.0, "Region #", false, false });
-            Map map = GuiComponentAccessor.Instance.ActivatedMap;
-            map.Layout.StartTransaction("TA_Map_AddLayer");
-            MapLayer owners = map.ElementRoot.InsertLayer(layer.OwnerLayer, -1);
-            map.Layout.CommitTransaction();
+            string folder = Path.Combine(_started.Dir, "report");
+            RegionReport(layer, folder, ("ShowLayout", false));
 
-            object report = Activator.CreateInstance(api.GetType("SymeLor.GeoMarketing.DistrictApi.ReportWizard.ReportManager"), _app);
-            foreach (var set in new (string, object)[] { ("OwnerMapLayer", owners), ("DistrictBackend", _app.InternalApplication.DistrictFacade), ("StartMap", map),
-                ("StartLayout", map.Layout), ("ReportColumns", new[] { pop }), ("ShowLayout", false), ("ShowDiagramms", false), ("ShowOwnerDiagramms", false) })
-                report.GetType().GetProperty(set.Item1).SetValue(report, set.Item2);
-            using (Form wizard = (Form)Activator.CreateInstance(api.GetType("SymeLor.GeoMarketing.DistrictApi.ReportWizard.DistrictReportWizard"), report))
-            {
-                string folder = Path.Combine(_started.Dir, "report");
-                report.GetType().GetMethod("Execute").Invoke(report, new object[] { folder, wizard });
-
-                string index = File.ReadAllText(Path.Combine(folder, "index.html"));
-                Assert.All(new[] { "Region 1", "Region 2", "Region 3" }, name => Assert.Contains(name, index));
-                for (int i = 0; i < layer.OwnerLayer.ObjectCount; i++)
-                    Assert.True(File.Exists(Path.Combine(folder, "region_" + layer.OwnerLayer.GetObjectKey(i), "index.html")));
-            }
+            string index = File.ReadAllText(Path.Combine(folder, "index.html"));
+            Assert.All(new[] { "Region 1", "Region 2", "Region 3" }, name => Assert.Contains(name, index));
+            for (int i = 0; i < layer.OwnerLayer.ObjectCount; i++)
+                Assert.True(File.Exists(Path.Combine(folder, "region_" + layer.OwnerLayer.GetObjectKey(i), "index.html")));
         }
 
         // J58: the district report as PDF shows the map of the layout, an A4 page, in the report's map size,
@@ -260,7 +243,20 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         [Fact]
         public void RegionReportAsPdf_ShowsTheMapOnTheFirstPageWithItsCaption()
         {
-            Layer layer = Areas();
+            string folder = Path.Combine(_started.Dir, "pdfreport");
+            Type managerType = RegionReport(Areas(), folder, ("ExportPdf", true), ("ShowLayout", true));
+
+            // the general report: the file named after the owner layer alone
+            string general = Directory.GetFiles(folder, "*.pdf").OrderBy(f => f.Length).First();
+            string caption = ((StringTable)managerType.GetProperty("StringTable").GetValue(null)).Get("ReportCaptionMap");
+            using (PdfSharp.Pdf.PdfDocument pdf = PdfSharp.Pdf.IO.PdfReader.Open(general, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+                Assert.Contains(caption, Texts(PdfSharp.Pdf.Content.ContentReader.ReadContent(pdf.Pages[0])));
+        }
+
+        // Three regions made by the district manager's Generate, shown on the active map, and the district report
+        // over them as the wizard's last step writes it, from the report manager its steps fill, into the folder.
+        Type RegionReport(Layer layer, string folder, params (string, object)[] settings)
+        {
             Assembly api = Assembly.Load("SymeLor.GeoMarketing.DistrictApi");
             Type managerType = api.GetType("SymeLor.GeoMarketing.DistrictApi.DistrictManager");
             string pop = layer.Columns.GetFirstColumnWithName("Pop").Key;
@@ -273,17 +269,11 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
 
             object report = Activator.CreateInstance(api.GetType("SymeLor.GeoMarketing.DistrictApi.ReportWizard.ReportManager"), _app);
             foreach (var set in new (string, object)[] { ("OwnerMapLayer", owners), ("DistrictBackend", _app.InternalApplication.DistrictFacade), ("StartMap", map),
-                ("StartLayout", map.Layout), ("ReportColumns", new[] { pop }), ("ExportPdf", true), ("ShowLayout", true), ("ShowDiagramms", false), ("ShowOwnerDiagramms", false) })
+                ("StartLayout", map.Layout), ("ReportColumns", new[] { pop }), ("ShowDiagramms", false), ("ShowOwnerDiagramms", false) }.Concat(settings))
                 report.GetType().GetProperty(set.Item1).SetValue(report, set.Item2);
-            string folder = Path.Combine(_started.Dir, "pdfreport");
             using (Form wizard = (Form)Activator.CreateInstance(api.GetType("SymeLor.GeoMarketing.DistrictApi.ReportWizard.DistrictReportWizard"), report))
                 report.GetType().GetMethod("Execute").Invoke(report, new object[] { folder, wizard });
-
-            // the general report: the file named after the owner layer alone
-            string general = Directory.GetFiles(folder, "*.pdf").OrderBy(f => f.Length).First();
-            string caption = ((StringTable)managerType.GetProperty("StringTable").GetValue(null)).Get("ReportCaptionMap");
-            using (PdfSharp.Pdf.PdfDocument pdf = PdfSharp.Pdf.IO.PdfReader.Open(general, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
-                Assert.Contains(caption, Texts(PdfSharp.Pdf.Content.ContentReader.ReadContent(pdf.Pages[0])));
+            return managerType;
         }
 
         static string Texts(PdfSharp.Pdf.Content.Objects.CObject item)
