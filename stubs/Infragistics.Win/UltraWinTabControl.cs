@@ -1,7 +1,8 @@
 // Stand-in for the Infragistics WinForms library (namespaces Infragistics.Win.UltraWinTabControl and
 // Infragistics.Win.UltraWinTabs: the tab control with its tabs and pages), written from the program's
 // calls on plain Windows Forms. The control draws a row of tab buttons and shows the page of the
-// selected tab below (or above) it; a click on a tab selects it and raises SelectedTabChanged.
+// selected tab below (or above) it; a click on a tab selects it and raises SelectedTabChanged. In the
+// Wizard style the row is not shown: the program's code chooses the page.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -204,7 +205,7 @@ namespace Infragistics.Win.UltraWinTabControl
 
         Rectangle HeaderRect
         {
-            get { int h = VisibleTabs.Any() ? TabSize.Height : 0; return AtBottom ? new Rectangle(0, Height - h, Width, h) : new Rectangle(0, 0, Width, h); }
+            get { int h = Style != UltraTabControlStyle.Wizard && VisibleTabs.Any() ? TabSize.Height : 0; return AtBottom ? new Rectangle(0, Height - h, Width, h) : new Rectangle(0, 0, Width, h); }
         }
 
         IEnumerable<UltraTab> VisibleTabs { get { return Tabs.Cast<UltraTab>().Where(t => t.Visible); } }
