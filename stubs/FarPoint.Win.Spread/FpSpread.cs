@@ -296,6 +296,7 @@ namespace FarPoint.Win.Spread
         private int _Syncing, _LastLeft, _LastTop;
         private Point _Anchor;
         private string _LastTip;
+        private Point? _KeyCell;
 
         public FpSpread()
         {
@@ -1149,10 +1150,12 @@ namespace FarPoint.Win.Spread
             return base.ProcessCmdKey(ref msg, keyData);
         }
 
-        // The key handlers see a key first; then the grid copies on Ctrl+C.
+        // The key handlers see a key first; then the grid copies on Ctrl+C, and moves on a key only where they left the
+        // active cell where it was.
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            base.OnKeyDown(e);
+            _KeyCell = CurrentCellAddress;
+            try { base.OnKeyDown(e); } finally { _KeyCell = null; }
             if (AutoClipboard && e.KeyData == (Keys.Control | Keys.C) && !IsCurrentCellInEditMode && ActiveSheet != null)
                 ActiveSheet.ClipboardCopy();
         }
@@ -1164,6 +1167,7 @@ namespace FarPoint.Win.Spread
             SpreadActions action;
             foreach (var map in _InputMaps.Values)
                 if (map.Map.TryGetValue(e.KeyData, out action) && action == SpreadActions.None && !IsCurrentCellInEditMode) return false;
+            if (_KeyCell != null && _KeyCell != CurrentCellAddress) return true;
             return base.ProcessDataGridViewKey(e);
         }
 

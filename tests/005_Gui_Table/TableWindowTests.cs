@@ -238,6 +238,26 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J13: Left and Right move the table's active cell one column (the grid moved it a second time)
+        [Fact]
+        public void TableKeys_LeftAndRight_MoveOneColumn()
+        {
+            Layer layer = _started.App.Project.NewLayer("Left right", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            layer.InsertColumn("Name", LayerColumnType.String, -1, 10);
+            layer.InsertColumn("Value", LayerColumnType.Integer, -1, 0);
+            layer.AddGeoObject(new[] { new Point(8500000, 50000000) });
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = GuiComponentAccessor.Instance.MdiParent.MdiChildren.Single(f => f.GetType().Name == "frmLayer" && f.GetType().GetProperty("LayerClass", Any).GetValue(f) == layer);
+            FarPoint.Win.Spread.FpSpread grid = (FarPoint.Win.Spread.FpSpread)Field(table.GetType().GetProperty("LayerTableControl", Any).GetValue(table), "_grid1");
+            grid.ActiveSheet.SetActiveCell(0, 3);
+            PostedInput.Key(grid, Keys.Left);
+            Assert.Equal(2, grid.ActiveSheet.ActiveColumnIndex);
+            PostedInput.Key(grid, Keys.Right);
+            Assert.Equal(3, grid.ActiveSheet.ActiveColumnIndex);
+            table.Close();
+        }
+
         // J13: a table window closed by its close box takes its tab out of the strip of window tabs
         [Fact]
         public void TableWindowClosedByItsCloseBox_TakesItsTabAlong()
