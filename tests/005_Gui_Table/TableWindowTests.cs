@@ -37,6 +37,16 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             return t.GetField(name, Any).GetValue(o);
         }
 
+        // The table window of the layer, and its grid
+        static Form TableOf(Layer layer)
+        {
+            return GuiComponentAccessor.Instance.MdiParent.MdiChildren.Single(f => f.GetType().Name == "frmLayer" && f.GetType().GetProperty("LayerClass", Any).GetValue(f) == layer);
+        }
+
+        static FarPoint.Win.Spread.FpSpread GridOf(Form table)
+        {
+            return (FarPoint.Win.Spread.FpSpread)Field(table.GetType().GetProperty("LayerTableControl", Any).GetValue(table), "_grid1");
+        }
         // Runs the call and does each step on its dialog when that dialog is the topmost modal one, in order;
         // a failing step closes the open dialogs and fails the test.
         static void Answer(Action call, params Tuple<string, Action<Form>>[] steps)
@@ -101,7 +111,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Delegate openTable = (Delegate)Field(mapControl, "OpenTable");
             Assert.NotNull(openTable);
             openTable.DynamicInvoke(new object[] { new[] { mapLayer } });
-            Form table = main.MdiChildren.Single(f => f.GetType().Name == "frmLayer" && f.GetType().GetProperty("LayerClass", Any).GetValue(f) == layer);
+            Form table = TableOf(layer);
             object control = table.GetType().GetProperty("LayerTableControl", Any).GetValue(table);
             object sheet = Field(control, "_grid1").GetType().GetProperty("ActiveSheet").GetValue(Field(control, "_grid1"));
             Assert.Equal("200", Convert.ToString(sheet.GetType().GetMethod("GetValue", new[] { typeof(int), typeof(int) }).Invoke(sheet, new object[] { 2, sales.Index })));
@@ -181,7 +191,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 layer.SetValue(layer.AddGeoObject(new[] { new Point(8500000 + 100000 * i, 50000000) }), sales.Index, 100 * (i + 1));
             layer.EndSetValues();
             GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
-            Form table = GuiComponentAccessor.Instance.MdiParent.MdiChildren.Single(f => f.GetType().Name == "frmLayer" && f.GetType().GetProperty("LayerClass", Any).GetValue(f) == layer);
+            Form table = TableOf(layer);
             object control = table.GetType().GetProperty("LayerTableControl", Any).GetValue(table);
             object sheet = Field(control, "_grid1").GetType().GetProperty("ActiveSheet").GetValue(Field(control, "_grid1"));
             MethodInfo activate = sheet.GetType().GetMethod("SetActiveCell", new[] { typeof(int), typeof(int) });
@@ -216,8 +226,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
             layer.EndSetValues();
             GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
-            Form table = GuiComponentAccessor.Instance.MdiParent.MdiChildren.Single(f => f.GetType().Name == "frmLayer" && f.GetType().GetProperty("LayerClass", Any).GetValue(f) == layer);
-            FarPoint.Win.Spread.FpSpread grid = (FarPoint.Win.Spread.FpSpread)Field(table.GetType().GetProperty("LayerTableControl", Any).GetValue(table), "_grid1");
+            Form table = TableOf(layer);
+            FarPoint.Win.Spread.FpSpread grid = GridOf(table);
             FarPoint.Win.Spread.SheetView sheet = grid.ActiveSheet;
             Func<string> values = () => string.Join(" ", Enumerable.Range(0, names.Length).Select(i => layer.GetValue(i, name.Index) + "," + layer.GetValue(i, value.Index)));
             string before = values();
@@ -248,8 +258,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             layer.InsertColumn("Value", LayerColumnType.Integer, -1, 0);
             layer.AddGeoObject(new[] { new Point(8500000, 50000000) });
             GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
-            Form table = GuiComponentAccessor.Instance.MdiParent.MdiChildren.Single(f => f.GetType().Name == "frmLayer" && f.GetType().GetProperty("LayerClass", Any).GetValue(f) == layer);
-            FarPoint.Win.Spread.FpSpread grid = (FarPoint.Win.Spread.FpSpread)Field(table.GetType().GetProperty("LayerTableControl", Any).GetValue(table), "_grid1");
+            Form table = TableOf(layer);
+            FarPoint.Win.Spread.FpSpread grid = GridOf(table);
             grid.ActiveSheet.SetActiveCell(0, 3);
             PostedInput.Key(grid, Keys.Left);
             Assert.Equal(2, grid.ActiveSheet.ActiveColumnIndex);
@@ -267,7 +277,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             project.LoadResource(layer);
             GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
             Form main = GuiComponentAccessor.Instance.MdiParent;
-            Form table = main.MdiChildren.Single(f => f.GetType().Name == "frmLayer" && f.GetType().GetProperty("LayerClass", Any).GetValue(f) == layer);
+            Form table = TableOf(layer);
             UltraTabControl strip = (UltraTabControl)Field(main, "OpenDocumentsTabControl");
             Assert.Contains(strip.Tabs.Cast<UltraTab>(), t => t.Key == layer.Key);
             table.Close();
