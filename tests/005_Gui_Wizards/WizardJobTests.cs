@@ -657,6 +657,36 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J35 for a layout whose window is closed: the graphic step's Next loads it for its picture and closes it again.
+        [Fact]
+        public void ExportWizard_WritesAClosedLayoutAsPng()
+        {
+            Layout layout = Show(Shops("ExportedClosed")).Map.Layout;
+            layout.Save();
+            _started.App.Project.CloseResource(layout);
+            string folder = Path.Combine(_started.Dir, "exportclosed");
+            Directory.CreateDirectory(folder);
+            Type wizardType = Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ExportWizard", true);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(wizardType, Any, null, new[] { _started.App.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_started.App.Gui) }, null))
+            {
+                wizardType.GetProperty("CurrentProject").SetValue(wizard, _started.App.Project);
+                wizardType.GetProperty("CurrentLayout").SetValue(wizard, layout);
+                wizard.Show();
+                System.Windows.Forms.Button next = (System.Windows.Forms.Button)Field(wizard, "next");
+                ((System.Windows.Forms.RadioButton)Field(Call(wizard, "GetStep", "ChooseAction"), "rbGraphic")).Checked = true;
+                next.PerformClick();
+                next.PerformClick();
+                object step = Call(wizard, "GetStep", "ExportLayoutAsGraphic");
+                step.GetType().GetProperty("FormatIndex").SetValue(step, 0);
+                step.GetType().GetProperty("TargetFolder").SetValue(step, folder);
+                step.GetType().GetProperty("Dpi").SetValue(step, 20);
+                // the error window "Resource not loaded" fails the call
+                Assert.Equal(0, ModalDialogs.Close("MessageBoxForm", () => next.PerformClick()));
+            }
+            Assert.True(new FileInfo(Path.Combine(folder, "ExportedClosed map.png")).Length > 0);
+            Assert.False(layout.IsLocalOpen);
+        }
+
         // J35 as EMF: libgdiplus records no metafile, so the graphic step refuses with the
         // program's own exception (the step's validation shows it) and writes no file.
         [Fact]

@@ -153,7 +153,19 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             {
                 foreach (Layout layout in layouts)
                 {
-                    Export(layout);
+                    // A closed layout is loaded for its picture and closed again, as the PDF export does.
+                    bool loaded = !layout.IsLocalOpen;
+                    if (loaded)
+                        layout.Project.LoadResource(layout);
+                    try
+                    {
+                        Export(layout);
+                    }
+                    finally
+                    {
+                        if (loaded)
+                            layout.Project.CloseResource(layout);
+                    }
                 }
                 _LastConfig.FormatIndex = FormatIndex;
                 _LastConfig.Dpi = Dpi.ToString();
