@@ -393,7 +393,7 @@ namespace SymeLor.GeoMarketing.Api
         Area_NPartitionedQuadrangle = AreaPartitionedSquare,
         Area_NConcentricCircles = AreaConcentricCircles,
 
-        // Charts of the version 15 editor that no renderer of the backend draws.
+        // Charts of the version 15 editor that no renderer of the backend draws (but Pie, drawn as Pie2D).
         Area_NPartitionedTriangleDiffusion = Klaiber3D + 1,
         Area_NPartitionedTriangleDiffusion3D,
         Pie,

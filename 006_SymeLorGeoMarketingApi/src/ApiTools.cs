@@ -723,8 +723,8 @@ namespace SymeLor.GeoMarketing.Api
 		internal static SymeLor.GeoMarketing.Interfaces.ChartType ToInterfaces(ChartType ct)
 		{
 			// The mapping goes by member name, not by numeric value. A chart no renderer of the
-			// backend draws has no such name.
-			object result = ToInterfacesByName(typeof(ChartType), ct, typeof(SymeLor.GeoMarketing.Interfaces.ChartType));
+			// backend draws has no such name; the version 15 editor's plain pie is the backend's Pie2D.
+			object result = ToInterfacesByName(typeof(ChartType), ct == ChartType.Pie ? ChartType.Pie2D : ct, typeof(SymeLor.GeoMarketing.Interfaces.ChartType));
 			if (result == null)
 				throw new RegioApplicationException(ExceptionReason.InvalidChartType);
 			return (SymeLor.GeoMarketing.Interfaces.ChartType) result;
