@@ -434,6 +434,16 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { 1, 1, 1 }, mapLayer.Presentations.Abc.CountObjectsInAbcRanges(abc.ColumnKey, abc.Ranges, abc.RangeBoundsMode));
         }
 
+        // J18 (issue 109): with the palette shipped beside the program, which it loads at its start, ABC
+        // class A, the largest shop, is shaded in a visible colour, not white as an unshaded area.
+        [Fact]
+        public void ShadingWizard_Abc_ShadesClassAVisiblyWithTheShippedPalette()
+        {
+            Assert.True(SymeLor.GeoMarketing.Gui.PaletteManager.GetManager().LoadPalette(Path.Combine(Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "palettes", "palette.pal")));
+            MapLayer mapLayer = Shaded(Shops("Abc colours"), 12, "Abc");
+            Assert.NotEqual(Color.White.ToArgb(), mapLayer.Presentations.Abc.GetDescription().Ranges[0].Symbol.Color.ToArgb());
+        }
+
         // J18/J19: the wizard's charts are as large as it sets them, 8 mm (800 layout units) for the largest
         // shop's bar. The chart renderer is licensed: as above.
         [Fact]
