@@ -211,7 +211,7 @@ namespace FarPoint.Win.Spread
         // A character typed on the selected cell starts an edit with it, as in a text box cell.
         public override bool KeyEntersEditMode(KeyEventArgs e)
         {
-            return !e.Alt && !e.Control && (e.KeyCode == Keys.Space || e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.Z
+            return (DataGridView as FpSpread)?._KeyPressed != false && !e.Alt && !e.Control && (e.KeyCode == Keys.Space || e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.Z
                 || e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.Divide || e.KeyCode >= Keys.OemSemicolon && e.KeyCode <= Keys.Oem102);
         }
         // The grid keeps its editing control after an edit ends or is cancelled; it is hidden until the next edit shows it,
@@ -297,6 +297,8 @@ namespace FarPoint.Win.Spread
         private Point _Anchor;
         private string _LastTip;
         private Point? _KeyCell;
+        internal bool _KeyPressed;
+        private bool _CtrlDown;
 
         public FpSpread()
         {
@@ -1158,6 +1160,27 @@ namespace FarPoint.Win.Spread
             try { base.OnKeyDown(e); } finally { _KeyCell = null; }
             if (AutoClipboard && e.KeyData == (Keys.Control | Keys.C) && !IsCurrentCellInEditMode && ActiveSheet != null)
                 ActiveSheet.ClipboardCopy();
+        }
+
+        // Mono's grid asks the cell whether a key begins an edit on the key's release and character too, and Mono's modifier
+        // keys are those of the last key read from the display, which may come after the key at hand: a Ctrl+C, V or Z
+        // whose Ctrl release was read (reading the clipboard reads the display) went on as a plain letter, or its release began
+        // an edit. As in Windows Forms only a key's press begins one, and the grid holds Ctrl as its own keys tell it.
+        protected override bool ProcessKeyEventArgs(ref Message m)
+        {
+            Keys key = (Keys)(int)m.WParam;
+            _KeyPressed = m.Msg == 0x100;
+            if (key == Keys.ControlKey && (m.Msg == 0x100 || m.Msg == 0x101)) _CtrlDown = _KeyPressed;
+            if (!_KeyPressed || !_CtrlDown || (ModifierKeys & Keys.Control) != 0 || IsCurrentCellInEditMode) return base.ProcessKeyEventArgs(ref m);
+            var e = new KeyEventArgs(key | ModifierKeys | Keys.Control);
+            OnKeyDown(e);
+            return e.Handled;
+        }
+
+        protected override void OnLostFocus(EventArgs e)
+        {
+            _CtrlDown = false;
+            base.OnLostFocus(e);
         }
 
         internal void BoxKey(KeyEventArgs e) => e.Handled = ProcessDataGridViewKey(e);

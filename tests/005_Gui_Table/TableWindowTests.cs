@@ -207,7 +207,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
         // J13: the table's keys: Shift+arrows choose a block, which is shown; Ctrl+C copies the block, Ctrl+V pastes it
         // onto another cell and Ctrl+Z undoes that on the layer (a layout window is open, whose text box menu has the
-        // same shortcuts)
+        // same shortcuts); none opens an editor, and Ctrl+V pastes when Mono has read Ctrl's release before the V
         [Fact]
         public void TableKeys_CopyTheBlockChosenWithShiftArrows_PasteAndUndo()
         {
@@ -241,8 +241,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
             // Down leaves the block for Delta
             PostedInput.Key(grid, Keys.Down);
-            PostedInput.Key(grid, Keys.Control | Keys.V);
+            PostedInput.Key(grid, Keys.Control | Keys.V, true);
             Assert.Equal("Alpha,10 Bravo,20 Charlie,30 Bravo,20 Charlie,30", values());
+            Assert.False(grid.IsCurrentCellInEditMode);
             PostedInput.Key(grid, Keys.Control | Keys.Z);
             Assert.Equal(before, values());
             table.Close();
