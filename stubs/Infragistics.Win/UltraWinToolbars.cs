@@ -747,7 +747,7 @@ namespace Infragistics.Win.UltraWinToolbars
 
         internal override ToolStripItem CreateItem(bool inMenu)
         {
-            ToolStripComboBox cb = new ToolStripComboBox();
+            ToolStripComboBox cb = new ListItem();
             cb.DropDownStyle = DropDownStyle == DropDownStyle.DropDownList ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown;
             int width = InstanceProps.Width > 0 ? InstanceProps.Width : SharedProps.Width;
             if (width > 0) { cb.AutoSize = false; cb.Width = width; }
@@ -762,14 +762,28 @@ namespace Infragistics.Win.UltraWinToolbars
                 {
                     if (k.KeyCode != Keys.Enter || cb.DropDownStyle != ComboBoxStyle.DropDown) return;
                     PerformClick();
-                    ToolStripDropDown menu = cb.Owner as ToolStripDropDown;
-                    if (menu != null) menu.Close(ToolStripDropDownCloseReason.ItemClicked);
+                    if (cb.Owner is ToolStripDropDown) ((ListItem)cb).CloseMenu();
                 };
             };
             hookKeys(cb.Control);
             cb.Control.Tag = hookKeys;
             ComboEditKeys.Register();
             return cb;
+        }
+
+        /// <summary>The box's item: while its list is open the keys are the list's (Mono's open menu took Up, Down and Return
+        /// for its own items, and the list stayed on the screen when the menu closed).</summary>
+        sealed class ListItem : ToolStripComboBox
+        {
+            protected override bool ProcessDialogKey(Keys keyData)
+            {
+                if (!ComboBox.DroppedDown) return base.ProcessDialogKey(keyData);
+                Message m = Message.Create(ComboBox.Handle, 0x100 /* WM_KEYDOWN */, (IntPtr)(int)(keyData & Keys.KeyCode), IntPtr.Zero);
+                ComboBox.WindowTarget.OnMessage(ref m);
+                return true;
+            }
+            /// <summary>Closes the menu as Mono's menu closes for a click on the item: all its levels.</summary>
+            internal void CloseMenu() { Select(); base.ProcessDialogKey(Keys.Enter); }
         }
 
         internal override void UpdateItem(ToolStripItem item)
