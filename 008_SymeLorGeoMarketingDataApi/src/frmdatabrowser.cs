@@ -440,7 +440,8 @@ namespace SymeLor.GeoMarketing.DataApi
 			_SelectionPane = _Map.CreateMapSelectionPane();
 
 			// Refresh is switched off while the control is added to the navigation pane, so the
-			// map is not drawn before it is docked.
+			// map is not drawn before it is docked; the pane sizes it in Add, so it is drawn once
+			// docked (without that its image stays blank until the first result).
 			_NaviMap.RefreshEnabled = false;
 			GuiComponentAccessor.Instance.Navigation.Add(
 				this._NaviMap,
@@ -449,6 +450,7 @@ namespace SymeLor.GeoMarketing.DataApi
 				1,
 				(Image)Resources.LayoutDocumentIcon);
 			_NaviMap.RefreshEnabled = true;
+			_NaviMap.RefreshLayout();
 
 			GuiComponentAccessor.Instance.ExternalActiveLayoutControl = _NaviMap;
 			GuiComponentAccessor.Instance.InfoBrowserResultDisplay = this;
