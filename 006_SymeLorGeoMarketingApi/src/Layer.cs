@@ -124,6 +124,11 @@ namespace SymeLor.GeoMarketing.Api
 		internal override void Open()
 		{
 			_backendLayer.OpenOnce();
+			OpenLocal();
+		}
+
+		void OpenLocal()
+		{
 			OpenInstances = OpenInstances + 1;
 			// A first load reads the columns again: those of an earlier load were disposed on closing.
 			if (!_ColumnsLoaded || OpenInstances == 1)
@@ -146,12 +151,14 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
-		/// Keeps the layer open while an element (a table, a chart) shows its data.
+		/// Counts the layer open here while a map layer, table or chart of an open layout shows its
+		/// data. The backend element holds the backend layer itself for each open instance of its
+		/// layout: opened once more, the layer would count as open elsewhere.
 		/// </summary>
 		internal void AddLocalRef()
 		{
 			_LocalRefs++;
-			Open();
+			OpenLocal();
 		}
 
 		/// <summary>
@@ -162,7 +169,8 @@ namespace SymeLor.GeoMarketing.Api
 			if (_LocalRefs == 0)
 				return;
 			_LocalRefs--;
-			Close();
+			if (OpenInstances > 0)
+				OpenInstances = OpenInstances - 1;
 		}
 
 		/// <summary>

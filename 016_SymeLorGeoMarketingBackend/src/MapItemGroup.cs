@@ -240,6 +240,8 @@ namespace SymeLor.GeoMarketing.Backend {
             // FinishInit runs after the insert and after any fit-in, so the layer already sits in
             // the tree with the map's final extent.
             mapLayer.FinishInit(ta);
+            // Held once per open instance of the layout, as the map layers of an opened layout are.
+            mapLayer.UpdateReferences(_map.Owner.OpenInstances);
 
             // Fire events
             EventHub.FireEvent(ta, _map, EventHub.EventType.MapLayersChanged, true, key);

@@ -311,6 +311,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(2, main.MdiChildren.Length);
         }
 
+        // J4, J5, J7: the changed layer that only the map of the open layout shows is offered by
+        // Close Project, and Yes keeps the change (the layer counted as open elsewhere: no question).
+        [Fact]
+        public void ChangedLayerOnTheMapOfTheOpenLayout_IsOfferedByCloseProjectAndKept()
+        {
+            string file = Path.Combine(_dir, "c.symelor");
+            Layer shops = _app.Project.Layers.Cast<Layer>().Single();
+            // just added to the map, it is held as often as the program counts it open
+            Assert.Equal(shops.LocalOpenInstances, shops.GlobalOpenInstances);
+            SaveCloseAndOpen(file);
+            shops = _app.Project.Layers.Cast<Layer>().Single();
+            shops.SetValue(1, shops.IdColumnIndex, "777");
+            Assert.Equal(1, ModalDialogs.Answer(() => Tool("FileCloseProject"), new Dictionary<string, Action<Form>> { { "frmSaveDocuments", form => ((Button)form.Controls.Find("btnYes", true)[0]).PerformClick() } }));
+            ToolWithFile("FileOpenProject", file);
+
+            shops = _app.Project.Layers.Cast<Layer>().Single();
+            Assert.Equal("777", shops.GetValue(1, shops.IdColumnIndex));
+        }
+
         // File Save to the file, Close Project and File Open Project of it, its workspace restored
         void SaveCloseAndOpen(string file)
         {
