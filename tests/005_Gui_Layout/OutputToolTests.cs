@@ -37,7 +37,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         [Fact]
-        public void PrintPopupOpensWithoutAPrinter_AndPrintMultipleLayoutsOffersTheLayouts()
+        public void PrintPopupOpensWithoutAPrinter_ItsPrintSaysSo_AndPrintMultipleLayoutsOffersTheLayouts()
         {
             _started.NewProject();
             object toolbar = GuiManager().GetType().GetProperty("Toolbar", Any).GetValue(GuiManager());
@@ -46,6 +46,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.NotNull(print.Control);
             // opened from the File menu, it rereads the printers for the active layout
             Assert.True((bool)typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(manager, new object[] { print }));
+            // its Print button says that there is no printer (the print controller threw, and the program ended)
+            Assert.Equal(1, ModalDialogs.Close("MessageBoxForm", () => ((Button)print.Control.Controls.Find("btnPrint", true)[0]).PerformClick()));
             Assert.Equal(1, ModalDialogs.Close("frmPrintSelected", () => Tool("FilePrintMultipleLayouts")));
         }
 

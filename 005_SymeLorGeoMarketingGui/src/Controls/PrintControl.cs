@@ -368,6 +368,9 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 
         private void btnPrint_Click(object sender, EventArgs e)
         {
+            // Without a valid printer the print controller throws: the program's printer check says so instead.
+            if (!GuiManager.CheckPrinter())
+                return;
             // Index 2 is the typed page range; it is checked before anything is sent to the
             // printer.
             if (cbPrintPages.SelectedIndex == 2 && !this.CheckSelectionValid())
