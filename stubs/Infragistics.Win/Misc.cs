@@ -116,19 +116,42 @@ namespace Infragistics.Win.Misc
         }
     }
 
-    /// <summary>A button that drops down a popup: a control of a popup container, or a menu of a toolbars manager.</summary>
+    /// <summary>
+    /// A button that drops down a popup: a control of a popup container, or a menu of a toolbars manager. As a split
+    /// button (the default style) its main part raises Click and only its arrow part at the right drops the popup down.
+    /// </summary>
     public class UltraDropDownButton : UltraButton
     {
+        const int ArrowWidth = 16;
+        bool _onArrow;
         public UltraDropDownButton() { }
         public SplitButtonDisplayStyle Style { get; set; }
         public object PopupItemKey { get; set; }
         public object PopupItemProvider { get; set; }
         public event CancelEventHandler DroppingDown;
+        bool Split { get { return Style != SplitButtonDisplayStyle.DropDownButtonOnly; } }
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            _onArrow = Split && e.X >= Width - ArrowWidth;
+            base.OnMouseDown(e);
+        }
 
         protected override void OnClick(EventArgs e)
         {
-            base.OnClick(e);
-            DropDown();
+            bool onArrow = _onArrow;
+            _onArrow = false;
+            if (!Split || !onArrow) base.OnClick(e);
+            if (!Split || onArrow) DropDown();
+        }
+
+        /// <summary>Draws the arrow, for a split button in a part of its own.</summary>
+        protected override void OnPaint(PaintEventArgs pevent)
+        {
+            base.OnPaint(pevent);
+            int x = Width - ArrowWidth / 2, y = Height / 2;
+            if (Split) pevent.Graphics.DrawLine(SystemPens.ControlDark, Width - ArrowWidth, 4, Width - ArrowWidth, Height - 5);
+            pevent.Graphics.FillPolygon(SystemBrushes.ControlText, new[] { new Point(x - 4, y - 2), new Point(x + 4, y - 2), new Point(x, y + 2) });
         }
 
         /// <summary>Shows the popup below the button.</summary>

@@ -133,6 +133,49 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.Equal(file, recorded.GetType().GetProperty("SourceFilename").GetValue(recorded));
         }
 
+        // J64: the data source button's main part opens the file dialog; the menu of the other sources (clipboard, ODBC)
+        // belongs to its arrow and does not drop down behind the dialog (it stayed on the screen)
+        [Fact]
+        public void VisualizeLocations_DataSourceButtonOpensTheFileDialogWithoutTheSourceMenu()
+        {
+            int dialogs = 0, menus = 0;
+            bool clicked = false;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (form.GetType().Name == "DialogForm")
+                {
+                    dialogs++;
+                    form.Close();
+                }
+                else if (form.GetType().Name == "frmTaskVisualizeLocations" && !clicked)
+                {
+                    clicked = true;
+                    object selector = Field<object>(form, "dataSourceSelector1");
+                    var menu = (Infragistics.Win.UltraWinToolbars.PopupMenuTool)Field<Infragistics.Win.UltraWinToolbars.UltraToolbarsManager>(selector, "ultraToolbarsManager1").Tools["popupMenuOpenDataSource"];
+                    menu.BeforeToolDropdown += (m, a) => { menus++; a.Cancel = true; };
+                    form.BeginInvoke(new Action(Field<Button>(selector, "btnSelectDataSource").PerformClick));
+                }
+                else if (form.GetType().Name == "frmTaskVisualizeLocations" && dialogs > 0)
+                    Click(form, "btnCancel");
+            };
+            timer.Start();
+            try
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_VisualizeLocations").Invoke(null, null);
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+
+            Assert.Equal(1, dialogs);
+            Assert.Equal(0, menus);
+        }
+
         // J64 from an address file, with the streets of a made-up town and its geocoder as background map: the
         // addresses found are placed; the one not found is listed in the error details, whose address lists
         // offer the town's streets, and the street picked there places it too.
