@@ -156,6 +156,11 @@ namespace SymeLor.GeoMarketing.Backend
 
 			element.AppendChild(XmlTools.CreateDataBlockElement(xmlDoc, "objectVisibility", _hiddenOffset));
 			element.AppendChild(XmlTools.CreateDataBlockElement(xmlDoc, "anchorPoints", _anchorOffset));
+			// The blocks the elements name are saved with the layout, as StoreTo does, else closing it reverts them.
+			if (saveBlocks && _hiddenOffset >= 0)
+				((Project)_map.Owner.Project).Save(_hiddenOffset, _map.Owner.Key);
+			if (saveBlocks && _anchorOffset >= 0)
+				((Project)_map.Owner.Project).Save(_anchorOffset, _map.Owner.Key);
 			element.AppendChild(XmlTools.CreateScaleBoundsElement(xmlDoc, "scaleBounds", _scaleBounds));
 
 			XmlElement quickinfo = xmlDoc.CreateElement("quickinfo");

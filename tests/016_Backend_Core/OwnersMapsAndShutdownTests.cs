@@ -92,6 +92,35 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             project.Close();
         }
 
+        // J38: an object hidden on a map (as the layout generator hides those outside the cut
+        // object) stays hidden once its layout is saved, closed and opened again.
+        [Fact]
+        public void HiddenObjectStaysHiddenAfterTheLayoutIsSavedAndReopened()
+        {
+            IProject project = _backend.CreateProject(Path.Combine(_dir, "h.rgx"));
+            ILayer areas = project.CreateLayer("Areas", LayerType.Polygon, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            areas.OpenOnce();
+            areas.StartTransaction("TA_Test");
+            areas.AddColumn(areas.ColumnCount, "Pop", ColumnType.Integer, 0);
+            InsertSquare(areas, 0, 10);
+            InsertSquare(areas, 1000, 20);
+            areas.CommitTransaction();
+            ILayout layout = project.CreateLayout("Page", new Size(2100, 2970), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            IMapLayer mapLayer = layout.GetFirstPage().AddMap(new RECTANGLE(100, 1000, 1000, 100), new[] { areas })[0];
+            int[] keys = areas.GetAllObjectKeys();
+            layout.StartTransaction("TA_Test");
+            mapLayer.SetObjectVisible(keys[0], false);
+            layout.CommitTransaction();
+            layout.Save();
+            layout.CloseOnce();
+
+            layout.OpenOnce();
+            IMapLayer reopened = layout.GetFirstPage().Elements.OfType<IMap>().Single().MapLayers.Cast<IMapLayer>().Single();
+            Assert.Equal(new[] { false, true }, keys.Select(reopened.IsObjectVisible));
+            project.Close();
+        }
+
         // J32 on an opened project: the fill a map layer read from the file is given asks its
         // page to be redrawn, as it does on a map layer just inserted.
         [Fact]
