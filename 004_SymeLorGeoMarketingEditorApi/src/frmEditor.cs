@@ -2359,6 +2359,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                         updatedReferencePoints[currReferencePoints.Length] = new Api.ImageGeoReferencePoint(imageRefPoint.Value, selImg.GeoToImagePosition(geoPoint, this.Map));
 
                         selImg.GeoReferencePoints = updatedReferencePoints;
+                        _DialogAdjustImage.Init(selImg, this.Map);
                     }
 
                     Cancel = true;

@@ -322,6 +322,39 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.False((bool)Get(checker, "Initialized"));
         }
 
+        // Adjust image on a selected image of the editor's map: the dialog's Set ref point tool, then a
+        // click on the image and one on the map (the rubber band's move and click, posted) add that pair.
+        [Fact]
+        public void AdjustImageDialog_SetRefPoint_AClickOnTheImageThenOnTheMapAddsAPair()
+        {
+            EditAreas(new Point(0, 0));
+            Form editor = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor");
+            Map map = (Map)Get(editor, "Map");
+            string png = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            using (Bitmap bitmap = new Bitmap(20, 10))
+                bitmap.Save(png);
+            Layer images = _project.NewLayer("Images", LayerType.Image, null);
+            map.WorkLayer = map.InsertLayer(images.Key, -1);
+            ImageElement image = images.AddImage(map.LayoutToProjected(map.Rectangle), map.Projection, png);
+            images.SelectObject(image.Index, true);
+            ClickTool("AdjustImage");
+            Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "DialogAdjustImage");
+            dialog.Controls.OfType<ToolStrip>().Single().Items[0].PerformClick();
+
+            object layoutControl = Get(editor, "layoutControl1");
+            Control display = (Control)Get(layoutControl, "DisplayControl");
+            Point onImage = new Point(display.Width / 2, display.Height / 2);
+            Point onMap = (Point)editor.GetType().GetMethod("TransformGeoToPixel", Any).Invoke(editor, new object[] { new Point(8005000, 50005000) });
+            layoutControl.GetType().GetMethod("Handle_pictLayout_MouseMove", Any).Invoke(layoutControl, new object[] { display, new MouseEventArgs(MouseButtons.None, 0, onImage.X, onImage.Y, 0) });
+            PostedInput.Post(display, Win.WM_MOUSEMOVE, onMap);
+            PostedInput.Post(display, Win.WM_LBUTTONDOWN, onMap);
+            layoutControl.GetType().GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(layoutControl, new object[] { display, new MouseEventArgs(MouseButtons.Left, 1, onImage.X, onImage.Y, 0) });
+
+            ImageGeoReferencePoint pair = Assert.Single(image.GeoReferencePoints);
+            Assert.InRange(pair.GeoPoint.X, 8004000, 8006000);
+            Assert.Single(dialog.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>());
+        }
+
         [Fact]
         public void EditorWindow_DrawsTheWorkLayerInItsMap()
         {
