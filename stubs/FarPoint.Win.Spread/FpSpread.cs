@@ -320,6 +320,8 @@ namespace FarPoint.Win.Spread
             base.CellEndEdit += (s, e) => _EditingControlWired = null;
             base.EditingControlShowing += Handle_EditingControlShowing;
             base.CellMouseClick += Handle_CellMouseClick;
+            // Mono's grid raises CellMouseClick for data cells only, a column header's click as ColumnHeaderMouseClick alone
+            base.ColumnHeaderMouseClick += Handle_CellMouseClick;
             base.CellMouseDoubleClick += Handle_CellMouseDoubleClick;
             base.CellEnter += (s, e) => { if ((ModifierKeys & Keys.Shift) == 0) _Anchor = new Point(e.ColumnIndex, e.RowIndex); if (_Syncing == 0 && ActiveSheet != null) { ActiveSheet.ActiveRowIndex = e.RowIndex; ActiveSheet.ActiveColumnIndex = e.ColumnIndex; EnterCell?.Invoke(this, new EnterCellEventArgs(_Root, e.RowIndex, e.ColumnIndex)); } };
             base.CellLeave += (s, e) => { if (_Syncing == 0) LeaveCell?.Invoke(this, new LeaveCellEventArgs(_Root, e.RowIndex, e.ColumnIndex, e.RowIndex, e.ColumnIndex)); };

@@ -269,6 +269,36 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J14: a right click on a column header opens the table's context menu, whose Find Duplicates counts each
+        // value's rows in a new column (Mono's grid raised no cell click for a header, so no menu opened)
+        [Fact]
+        public void RightClickOnAColumnHeader_OpensTheMenu_WhoseFindDuplicatesCountsTheValues()
+        {
+            Layer layer = _started.App.Project.NewLayer("Duplicates", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            Column name = layer.InsertColumn("Name", LayerColumnType.String, -1, 10);
+            layer.BeginSetValues(new[] { name });
+            foreach (string n in new[] { "North", "South", "North" })
+                layer.SetValue(layer.AddGeoObject(new[] { new Point(8500000, 50000000) }), name.Index, n);
+            layer.EndSetValues();
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            FarPoint.Win.Spread.FpSpread grid = GridOf(table);
+            Rectangle header = grid.GetCellDisplayRectangle(name.Index, -1, false);
+            Point p = new Point(header.X + header.Width / 2, header.Y + header.Height / 2);
+            PostedInput.Post(grid, 0x0204, p); // WM_RBUTTONDOWN
+            PostedInput.Post(grid, 0x0205, p); // WM_RBUTTONUP
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            ContextMenuStrip menu = (ContextMenuStrip)Field(Field(gui.GetType().GetProperty("ContextMenus", Any).GetValue(gui), "_CtxLayerTable"), "_popup");
+            Assert.True(menu != null && menu.Visible);
+            menu.Items.Cast<ToolStripItem>().Single(i => i.Tag != null && (string)i.Tag.GetType().GetProperty("Key").GetValue(i.Tag) == "FindDuplicates").PerformClick();
+            Column counts = layer.Columns[layer.Columns.Count - 1];
+            Assert.Equal(new[] { 2, 1, 2 }, Enumerable.Range(0, 3).Select(i => Convert.ToInt32(layer.GetValue(i, counts.Index))));
+            table.Close();
+        }
+
         // J13: a table window closed by its close box takes its tab out of the strip of window tabs
         [Fact]
         public void TableWindowClosedByItsCloseBox_TakesItsTabAlong()
