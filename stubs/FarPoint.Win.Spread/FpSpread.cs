@@ -1028,7 +1028,7 @@ namespace FarPoint.Win.Spread
                 box.Leave += (o, e) =>
                 {
                     if (combo.Editable && box.SelectedIndex < 0) WriteCell(row, column, combo.Parse(box.Text));
-                    BeginInvoke(new MethodInvoker(CloseDropEditor));
+                    BeginInvoke(new MethodInvoker(() => { if (_DropEditor == box) CloseDropEditor(); }));
                 };
                 _DropEditor = box;
             }
@@ -1037,7 +1037,7 @@ namespace FarPoint.Win.Spread
                 var bar = new FpSlider { Minimum = slider.Minimum, Maximum = slider.Maximum, TickFrequency = Math.Max(1, slider.TickSpacing), Bounds = bounds, AutoSize = false };
                 bar.Value = slider.Clamp(value);
                 bar.ValueChanged += (o, e) => WriteCell(row, column, bar.Value);
-                bar.Leave += (o, e) => BeginInvoke(new MethodInvoker(CloseDropEditor));
+                bar.Leave += (o, e) => BeginInvoke(new MethodInvoker(() => { if (_DropEditor == bar) CloseDropEditor(); }));
                 _DropEditor = bar;
             }
             if (_DropEditor == null) return;
