@@ -237,8 +237,11 @@ namespace SymeLor.GeoMarketing.Backend
             Nullable<RoutingIndex.RoadSnap>[] startSnaps, Nullable<RoutingIndex.RoadSnap>[] endSnaps,
             bool addSnapDistance)
         {
-            // PositiveInfinity and -1 mark destinations that the search never reaches.
+            // PositiveInfinity and -1 mark destinations that the search never reaches; a destination
+            // at a start point keeps the zero and start the caller gave it with its one-point route.
             for(int i = 0; i < geoTo.Length; i++) {
+                if(vertices[i] != null)
+                    continue;
                 result[i] = Single.PositiveInfinity;
                 otherResult[i] = Single.PositiveInfinity;
                 startPointNumbers[i] = -1;

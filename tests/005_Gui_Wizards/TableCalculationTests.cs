@@ -142,6 +142,44 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        /// <summary>
+        /// J48 "time to the next location" over the town's road: a home at a shop's point gets 0 minutes to that
+        /// shop (the routing gave it zero and a one-point route, then reset it as never reached: no time, no shop).
+        /// </summary>
+        [Fact]
+        public void TimeToTheNextLocation_OfAHomeAtAShop_IsZeroToThatShop()
+        {
+            Project project = _started.App.Project;
+            Layer shops = project.NewLayer("Next shops", LayerType.Point, null), homes = project.NewLayer("Next homes", LayerType.Point, null);
+            Control calc = null;
+            using (new BackgroundTown(_started))
+                try
+                {
+                    project.LoadResource(shops);
+                    project.LoadResource(homes);
+                    foreach (int km in new[] { 0, 5 })
+                        shops.SetValue(shops.AddGeoObject(new[] { BackgroundTown.At(km) }), shops.IdColumn.Index, "km " + km);
+                    foreach (int km in new[] { 0, 4 })
+                        homes.AddGeoObject(new[] { BackgroundTown.At(km) });
+                    calc = (Control)Activator.CreateInstance(typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui.CalcTimeToNextLocationControl", true), true);
+                    Pick(calc, "cmbDestLayer", o => o == homes);
+                    Pick(calc, "cmbLocationLayer", o => o == shops);
+                    calc.GetType().GetMethod("Calculate", Any).Invoke(calc, null);
+                    Assert.Equal(new object[] { 0.0, "km 0", "km 5" }, new[] { homes.GetValue(0, homes.Columns.Count - 2), homes.GetValue(0, homes.Columns.Count - 1), homes.GetValue(1, homes.Columns.Count - 1) });
+                }
+                finally
+                {
+                    if (calc != null)
+                        calc.Dispose();
+                    typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui.CalcControlBase", true).GetMethod("Reset", BindingFlags.Static | BindingFlags.Public).Invoke(null, null);
+                    foreach (Layer layer in new[] { homes, shops })
+                    {
+                        project.CloseResource(layer);
+                        project.DeleteResource(layer);
+                    }
+                }
+        }
+
         [Fact]
         public void DistanceToTheNextLocation_SearchesOnlyTheLocationsTheFilterKeeps()
         {
