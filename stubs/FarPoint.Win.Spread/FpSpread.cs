@@ -320,6 +320,8 @@ namespace FarPoint.Win.Spread
             base.CellEndEdit += (s, e) => _EditingControlWired = null;
             base.EditingControlShowing += Handle_EditingControlShowing;
             base.CellMouseClick += Handle_CellMouseClick;
+            // Mono's grid raises CellMouseClick for data cells only, a column header's click as ColumnHeaderMouseClick alone
+            base.ColumnHeaderMouseClick += Handle_CellMouseClick;
             base.CellMouseDoubleClick += Handle_CellMouseDoubleClick;
             base.CellEnter += (s, e) => { if ((ModifierKeys & Keys.Shift) == 0) _Anchor = new Point(e.ColumnIndex, e.RowIndex); if (_Syncing == 0 && ActiveSheet != null) { ActiveSheet.ActiveRowIndex = e.RowIndex; ActiveSheet.ActiveColumnIndex = e.ColumnIndex; EnterCell?.Invoke(this, new EnterCellEventArgs(_Root, e.RowIndex, e.ColumnIndex)); } };
             base.CellLeave += (s, e) => { if (_Syncing == 0) LeaveCell?.Invoke(this, new LeaveCellEventArgs(_Root, e.RowIndex, e.ColumnIndex, e.RowIndex, e.ColumnIndex)); };
@@ -1026,7 +1028,7 @@ namespace FarPoint.Win.Spread
                 box.Leave += (o, e) =>
                 {
                     if (combo.Editable && box.SelectedIndex < 0) WriteCell(row, column, combo.Parse(box.Text));
-                    BeginInvoke(new MethodInvoker(CloseDropEditor));
+                    BeginInvoke(new MethodInvoker(() => { if (_DropEditor == box) CloseDropEditor(); }));
                 };
                 _DropEditor = box;
             }
@@ -1035,7 +1037,7 @@ namespace FarPoint.Win.Spread
                 var bar = new FpSlider { Minimum = slider.Minimum, Maximum = slider.Maximum, TickFrequency = Math.Max(1, slider.TickSpacing), Bounds = bounds, AutoSize = false };
                 bar.Value = slider.Clamp(value);
                 bar.ValueChanged += (o, e) => WriteCell(row, column, bar.Value);
-                bar.Leave += (o, e) => BeginInvoke(new MethodInvoker(CloseDropEditor));
+                bar.Leave += (o, e) => BeginInvoke(new MethodInvoker(() => { if (_DropEditor == bar) CloseDropEditor(); }));
                 _DropEditor = bar;
             }
             if (_DropEditor == null) return;
