@@ -67,14 +67,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
             finally
             {
-                calc.Dispose();
-                // as the CalculateTableValues tool does after its dialog: the cached layer list goes
-                calc.GetType().BaseType.GetMethod("Reset", BindingFlags.Static | BindingFlags.Public).Invoke(null, null);
-                foreach (Layer layer in new[] { homes, shops })
-                {
-                    project.CloseResource(layer);
-                    project.DeleteResource(layer);
-                }
+                Drop(calc, project, homes, shops);
             }
         }
 
@@ -89,6 +82,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         /// routing index (a reference project, as background data gives it): homes at km 0, 3.5 and
         /// 2.2 assigned to the shops at km 4, 1 and 2 get their minutes with two decimals.
         /// </summary>
+        /// <summary>Disposes the calculation's control, drops its cached layer list (as the CalculateTableValues tool does
+        /// after its dialog) and deletes the layers.</summary>
+        void Drop(Control calc, Project project, params Layer[] layers)
+        {
+            if (calc != null)
+                calc.Dispose();
+            typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui.CalcControlBase", true).GetMethod("Reset", BindingFlags.Static | BindingFlags.Public).Invoke(null, null);
+            foreach (Layer layer in layers)
+            {
+                project.CloseResource(layer);
+                project.DeleteResource(layer);
+            }
+        }
+
         [Fact]
         public void TimeToTheAssignedLocation_IsWrittenInMinutesWithTwoDecimals()
         {
@@ -129,14 +136,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
             finally
             {
-                if (calc != null)
-                    calc.Dispose();
-                typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui.CalcControlBase", true).GetMethod("Reset", BindingFlags.Static | BindingFlags.Public).Invoke(null, null);
-                foreach (Layer layer in new[] { homes, shops })
-                {
-                    project.CloseResource(layer);
-                    project.DeleteResource(layer);
-                }
+                Drop(calc, project, homes, shops);
                 // the reference projects of the background-maps folder again, as at the start
                 _started.App.BackgroundProjectTree.Refresh();
             }
@@ -169,14 +169,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 }
                 finally
                 {
-                    if (calc != null)
-                        calc.Dispose();
-                    typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui.CalcControlBase", true).GetMethod("Reset", BindingFlags.Static | BindingFlags.Public).Invoke(null, null);
-                    foreach (Layer layer in new[] { homes, shops })
-                    {
-                        project.CloseResource(layer);
-                        project.DeleteResource(layer);
-                    }
+                    Drop(calc, project, homes, shops);
                 }
         }
 

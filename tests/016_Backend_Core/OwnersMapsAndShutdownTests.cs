@@ -37,10 +37,9 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             layer[layer.ColumnCount - 1, index] = value;
         }
 
-        [Fact]
-        public void AreasOfAnUnsegmentedLayerJoinAnOwnerAndNewAreasHaveNone()
+        /// <summary>An open layer Areas with a column Pop and two squares side by side (Pop 10 and 20).</summary>
+        static ILayer TwoSquares(IProject project)
         {
-            IProject project = _backend.CreateProject(Path.Combine(_dir, "o.rgx"));
             ILayer layer = project.CreateLayer("Areas", LayerType.Polygon, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
             layer.OpenOnce();
             layer.StartTransaction("TA_Test");
@@ -48,6 +47,14 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             InsertSquare(layer, 0, 10);
             InsertSquare(layer, 1000, 20);
             layer.CommitTransaction();
+            return layer;
+        }
+
+        [Fact]
+        public void AreasOfAnUnsegmentedLayerJoinAnOwnerAndNewAreasHaveNone()
+        {
+            IProject project = _backend.CreateProject(Path.Combine(_dir, "o.rgx"));
+            ILayer layer = TwoSquares(project);
             layer.CreateOwnerLayer();
             layer.AggregateObjects(layer.GetAllObjectKeys(), "A");
 
@@ -98,13 +105,7 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
         public void HiddenObjectStaysHiddenAfterTheLayoutIsSavedAndReopened()
         {
             IProject project = _backend.CreateProject(Path.Combine(_dir, "h.rgx"));
-            ILayer areas = project.CreateLayer("Areas", LayerType.Polygon, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
-            areas.OpenOnce();
-            areas.StartTransaction("TA_Test");
-            areas.AddColumn(areas.ColumnCount, "Pop", ColumnType.Integer, 0);
-            InsertSquare(areas, 0, 10);
-            InsertSquare(areas, 1000, 20);
-            areas.CommitTransaction();
+            ILayer areas = TwoSquares(project);
             ILayout layout = project.CreateLayout("Page", new Size(2100, 2970), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
             layout.OpenOnce();
             IMapLayer mapLayer = layout.GetFirstPage().AddMap(new RECTANGLE(100, 1000, 1000, 100), new[] { areas })[0];
