@@ -421,6 +421,9 @@ namespace SymeLor.GeoMarketing.Gui
                 // borderless player takes its screen's bounds itself, as full screen does; after
                 // Show, which scales the form's designed size.
                 fss.Bounds = Screen.FromControl(fss).Bounds;
+                // Nor does Mono's Show give the player the focus, which stays on this dialog; the player
+                // takes it, so that its keys (KeyPreview) reach it.
+                fss.Focus();
 
                 // StartShow runs after Show, once the player window exists.
                 fss.StartShow();

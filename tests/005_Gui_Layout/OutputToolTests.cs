@@ -115,5 +115,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 player.Close();
             }
         }
+
+        [Fact]
+        public void SlideshowPlayer_TakesTheKeys_EscapeEndsIt()
+        {
+            _started.NewProject();
+            using (Form dialog = (Form)Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmSlideshow", true), Any, null, new[] { GuiManager() }, null))
+            {
+                dialog.Show();
+                Func<string, Control> field = name => (Control)dialog.GetType().GetField(name, Any).GetValue(dialog);
+                ((Button)field("btnNewSlideshow")).PerformClick();
+                ((Infragistics.Win.UltraWinTree.UltraTree)field("utLayouts")).Nodes[0].Selected = true;
+                ((Button)field("btnLayoutAdd")).PerformClick();
+                ((Button)field("btnStart")).PerformClick();
+                Form player = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmSilverScreen");
+                // the key goes where Mono's focus is, as a pressed key does
+                Func<Control, System.Collections.Generic.IEnumerable<Control>> all = null;
+                all = c => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(all));
+                Control focused = Application.OpenForms.Cast<Form>().SelectMany(all).First(c => c.Focused);
+                PostedInput.Key(focused, Keys.Escape);
+                Assert.True(player.IsDisposed);
+            }
+        }
     }
 }
