@@ -140,6 +140,11 @@ namespace SymeLor.GeoMarketing.Api
 		internal override void Close()
 		{
 			_backendLayer.CloseOnce();
+			CloseLocal();
+		}
+
+		void CloseLocal()
+		{
 			if (OpenInstances > 0)
 				OpenInstances = OpenInstances - 1;
 		}
@@ -169,8 +174,7 @@ namespace SymeLor.GeoMarketing.Api
 			if (_LocalRefs == 0)
 				return;
 			_LocalRefs--;
-			if (OpenInstances > 0)
-				OpenInstances = OpenInstances - 1;
+			CloseLocal();
 		}
 
 		/// <summary>

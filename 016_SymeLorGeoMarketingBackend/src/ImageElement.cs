@@ -117,11 +117,15 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 _owner.WriteLock(ta);
                 EventHub.FireEvent(ta, this, type, false);
-                FireLayerElementChanged(ta, false);
+                // In an object layer the layer is told too, as HandleMyEvents forwards a layout element's own
+                // events (the element's event alone reaches no map layer): its map layers redraw it at once.
+                if (_owner is Layer)
+                    FireLayerElementChanged(ta, false);
                 ta.SaveObjectMemento(this);
                 change();
                 EventHub.FireEvent(ta, this, type, true);
-                FireLayerElementChanged(ta, true);
+                if (_owner is Layer)
+                    FireLayerElementChanged(ta, true);
             }
             catch
             {
@@ -132,19 +136,6 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 _owner.CommitTransaction();
             }
-        }
-
-        /// <summary>
-        /// In an object layer the change is told to the layer as LayerElementChanged of this
-        /// element, as LayoutElement.HandleMyEvents forwards an element's own events (the event of
-        /// the element alone reaches no map layer): the map layers showing it redraw it at once,
-        /// e.g. moved by its reference points.
-        /// </summary>
-        private void FireLayerElementChanged(Transaction ta, bool postEvent)
-        {
-            Layer layer = _owner as Layer;
-            if (layer != null)
-                EventHub.FireEvent(ta, layer, EventHub.EventType.LayerElementChanged, postEvent, new EventHub.ObjectRange(_unsortedIndex, layer.UnsortedIndexToSortedIndex_Impl(_unsortedIndex), layer.UnsortedIndexToKey_Impl(_unsortedIndex)));
         }
 
         public void SetRectangle(RECTANGLE r)

@@ -735,8 +735,14 @@ namespace SymeLor.GeoMarketing.Backend
 				// On layers the event is forwarded as LayerElementChanged with this element's own
 				// range, recomputed rather than taken from args.
 				Debug.Assert(args.Length == 1 && args[0] is EventHub.ObjectRange);
-				EventHub.FireEvent(ta, this._owner, EventHub.EventType.LayerElementChanged, postEvent, new EventHub.ObjectRange(this._unsortedIndex, ((Layer)_owner).UnsortedIndexToSortedIndex_Impl(this._unsortedIndex), ((Layer)_owner).UnsortedIndexToKey_Impl(this._unsortedIndex)));
+				FireLayerElementChanged(ta, postEvent);
 			}
+		}
+
+		/// <summary>Tells the element's layer of a change of the element, as LayerElementChanged with its range.</summary>
+		protected void FireLayerElementChanged(Transaction ta, bool postEvent)
+		{
+			EventHub.FireEvent(ta, this._owner, EventHub.EventType.LayerElementChanged, postEvent, new EventHub.ObjectRange(this._unsortedIndex, ((Layer)_owner).UnsortedIndexToSortedIndex_Impl(this._unsortedIndex), ((Layer)_owner).UnsortedIndexToKey_Impl(this._unsortedIndex)));
 		}
 
 		// Destruktor, nur von der geerbten Klasse aufrufbar

@@ -747,7 +747,7 @@ namespace Infragistics.Win.UltraWinToolbars
 
         internal override ToolStripItem CreateItem(bool inMenu)
         {
-            ToolStripComboBox cb = new ListItem();
+            ListItem cb = new ListItem();
             cb.DropDownStyle = DropDownStyle == DropDownStyle.DropDownList ? ComboBoxStyle.DropDownList : ComboBoxStyle.DropDown;
             int width = InstanceProps.Width > 0 ? InstanceProps.Width : SharedProps.Width;
             if (width > 0) { cb.AutoSize = false; cb.Width = width; }
@@ -762,7 +762,7 @@ namespace Infragistics.Win.UltraWinToolbars
                 {
                     if (k.KeyCode != Keys.Enter || cb.DropDownStyle != ComboBoxStyle.DropDown) return;
                     PerformClick();
-                    if (cb.Owner is ToolStripDropDown) ((ListItem)cb).CloseMenu();
+                    if (cb.Owner is ToolStripDropDown) cb.CloseMenu();
                 };
             };
             hookKeys(cb.Control);
