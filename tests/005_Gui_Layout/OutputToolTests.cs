@@ -98,8 +98,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(GuiComponentAccessor.Instance.MdiParent.Visible);
         }
 
-        [Fact]
-        public void SlideshowPlayer_CoversTheScreen()
+        /// <summary>Starts a new slideshow of the first layout from the Slideshows dialog, as a user does, and hands on its player.</summary>
+        void Slideshow(Action<Form> withPlayer)
         {
             _started.NewProject();
             using (Form dialog = (Form)Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmSlideshow", true), Any, null, new[] { GuiManager() }, null))
@@ -110,32 +110,32 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 ((Infragistics.Win.UltraWinTree.UltraTree)field("utLayouts")).Nodes[0].Selected = true;
                 ((Button)field("btnLayoutAdd")).PerformClick();
                 ((Button)field("btnStart")).PerformClick();
-                Form player = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmSilverScreen");
+                withPlayer(Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmSilverScreen"));
+            }
+        }
+
+        [Fact]
+        public void SlideshowPlayer_CoversTheScreen()
+        {
+            Slideshow(player =>
+            {
                 Assert.Equal(Screen.FromControl(player).Bounds, player.Bounds);
                 player.Close();
-            }
+            });
         }
 
         [Fact]
         public void SlideshowPlayer_TakesTheKeys_EscapeEndsIt()
         {
-            _started.NewProject();
-            using (Form dialog = (Form)Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmSlideshow", true), Any, null, new[] { GuiManager() }, null))
+            Slideshow(player =>
             {
-                dialog.Show();
-                Func<string, Control> field = name => (Control)dialog.GetType().GetField(name, Any).GetValue(dialog);
-                ((Button)field("btnNewSlideshow")).PerformClick();
-                ((Infragistics.Win.UltraWinTree.UltraTree)field("utLayouts")).Nodes[0].Selected = true;
-                ((Button)field("btnLayoutAdd")).PerformClick();
-                ((Button)field("btnStart")).PerformClick();
-                Form player = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmSilverScreen");
                 // the key goes where Mono's focus is, as a pressed key does
                 Func<Control, System.Collections.Generic.IEnumerable<Control>> all = null;
                 all = c => new[] { c }.Concat(c.Controls.Cast<Control>().SelectMany(all));
                 Control focused = Application.OpenForms.Cast<Form>().SelectMany(all).First(c => c.Focused);
                 PostedInput.Key(focused, Keys.Escape);
                 Assert.True(player.IsDisposed);
-            }
+            });
         }
     }
 }
