@@ -182,8 +182,14 @@ namespace SymeLor.GeoMarketing.Editor
             foreach (Point p in _snapPoints)
                 DrawEditorHandle(dm, p, 2, 7);
 
-            foreach (ILayoutElement le in _virtualLayout.Elements)
-                DrawAnchors((LayoutElement)le, dm);
+            // The anchored images are elements of the editor map's object (image) layers.
+            foreach (MapLayer ml in map.MapLayers)
+            {
+                Layer l = ml.Layer as Layer;
+                if (l != null && l.Type == LayerType.Object)
+                    for (int i = 0; i < l.ObjectCount; i++)
+                        DrawAnchors((LayoutElement)l.GetElement(i), dm);
+            }
         }
 
         #endregion

@@ -355,6 +355,40 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.Single(dialog.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>());
         }
 
+        // J59: an image of the editor's map with three reference points; the dialog's Ref points
+        // visible button draws a point at each of them in the editor window.
+        [Fact]
+        public void AdjustImageDialog_RefPointsVisible_DrawsTheImagesReferencePoints()
+        {
+            EditAreas(new Point(0, 0));
+            Form editor = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor");
+            Map map = (Map)Get(editor, "Map");
+            string png = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            using (Bitmap bitmap = new Bitmap(20, 10))
+                bitmap.Save(png);
+            Layer images = _project.NewLayer("Images", LayerType.Image, null);
+            map.WorkLayer = map.InsertLayer(images.Key, -1);
+            ImageElement image = images.AddImage(map.LayoutToProjected(map.Rectangle), map.Projection, png);
+            images.SelectObject(image.Index, true);
+            Point[] geo = { new Point(8002000, 50002000), new Point(8008000, 50002000), new Point(8005000, 50008000) };
+            image.GeoReferencePoints = new[] { new ImageGeoReferencePoint(geo[0], new PointF(2, 8)), new ImageGeoReferencePoint(geo[1], new PointF(18, 8)), new ImageGeoReferencePoint(geo[2], new PointF(10, 2)) };
+            ClickTool("AdjustImage");
+            Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "DialogAdjustImage");
+            Control layoutControl = (Control)Get(editor, "layoutControl1");
+            layoutControl.GetType().GetMethod("RefreshLayout", Type.EmptyTypes).Invoke(layoutControl, null);
+            Bitmap hidden = new Bitmap((Bitmap)Get(layoutControl, "_cachedImage"));
+
+            dialog.Controls.OfType<ToolStrip>().Single().Items[2].PerformClick();
+
+            // Around each reference point the editor's picture changes.
+            Bitmap shown = (Bitmap)Get(layoutControl, "_cachedImage");
+            foreach (Point p in geo)
+            {
+                Point at = (Point)editor.GetType().GetMethod("TransformGeoToPixel", Any).Invoke(editor, new object[] { p });
+                Assert.Contains(Enumerable.Range(0, 13 * 13), i => shown.GetPixel(at.X - 6 + i % 13, at.Y - 6 + i / 13) != hidden.GetPixel(at.X - 6 + i % 13, at.Y - 6 + i / 13));
+            }
+        }
+
         [Fact]
         public void EditorWindow_DrawsTheWorkLayerInItsMap()
         {
