@@ -674,7 +674,15 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Layout layout = Show(Shops("ExportedClosed")).Map.Layout;
             layout.Save();
             _started.App.Project.CloseResource(layout);
-            string folder = Path.Combine(_started.Dir, "exportclosed");
+            Assert.True(new FileInfo(ExportAsPng(layout, "exportclosed", 20)).Length > 0);
+            Assert.False(layout.IsLocalOpen);
+        }
+
+        // The export wizard's steps as the user goes through them with Next for a layout as a PNG
+        // at the given resolution into a new folder; returns the file written.
+        string ExportAsPng(Layout layout, string folderName, int dpi)
+        {
+            string folder = Path.Combine(_started.Dir, folderName);
             Directory.CreateDirectory(folder);
             Type wizardType = Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ExportWizard", true);
             using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(wizardType, Any, null, new[] { _started.App.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_started.App.Gui) }, null))
@@ -689,12 +697,43 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 object step = Call(wizard, "GetStep", "ExportLayoutAsGraphic");
                 step.GetType().GetProperty("FormatIndex").SetValue(step, 0);
                 step.GetType().GetProperty("TargetFolder").SetValue(step, folder);
-                step.GetType().GetProperty("Dpi").SetValue(step, 20);
+                step.GetType().GetProperty("Dpi").SetValue(step, dpi);
                 // the error window "Resource not loaded" fails the call
                 Assert.Equal(0, ModalDialogs.Close("MessageBoxForm", () => next.PerformClick()));
             }
-            Assert.True(new FileInfo(Path.Combine(folder, "ExportedClosed map.png")).Length > 0);
-            Assert.False(layout.IsLocalOpen);
+            return Path.Combine(folder, layout.Name + ".png");
+        }
+
+        // J35 while the layout's window shows only its map (as a project opens with its map active):
+        // the picture shows the page as the page view does, not the map in the window's extent.
+        [Fact]
+        public void ExportWizard_WritesThePageAsThePageViewShowsIt_WhileTheWindowShowsOnlyItsMap()
+        {
+            MapLayer mapLayer = Show(Shops("ExportedMapOnly"));
+            Layout layout = mapLayer.Map.Layout;
+            SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.SetResourceVisible(layout, true);
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = (SymeLor.GeoMarketing.RegioControls.LayoutControl)SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.GetLayoutControl(layout);
+            lc.ActiveMap = mapLayer.Map;
+            lc.MaximizeActiveMap(true);
+            string mapView = ExportAsPng(layout, "exportmaponly", 48);
+            lc.MaximizeActiveMap(false);
+            string pageView = ExportAsPng(layout, "exportpageview", 48);
+            SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.SetResourceVisible(layout, false);
+
+            using (Bitmap a = new Bitmap(mapView))
+            using (Bitmap b = new Bitmap(pageView))
+            {
+                Assert.Equal(b.Size, a.Size);
+                int differing = 0;
+                for (int y = 0; y < a.Height; y++)
+                    for (int x = 0; x < a.Width; x++)
+                    {
+                        Color p = a.GetPixel(x, y), q = b.GetPixel(x, y);
+                        if (Math.Abs(p.R - q.R) + Math.Abs(p.G - q.G) + Math.Abs(p.B - q.B) > 96)
+                            differing++;
+                    }
+                Assert.True(differing <= a.Width * a.Height / 1000, differing + " of " + a.Width * a.Height + " pixels differ from the page view's picture");
+            }
         }
 
         // J35 as EMF: libgdiplus records no metafile, so the graphic step refuses with the
