@@ -15,8 +15,8 @@ namespace SymeLor.GeoMarketing.Api
 		#region private variables
 		private bool _AddSnapDistance = true;
 		private IsochronDirection _IsochronDirection = IsochronDirection.FromCenter;
-		private float _MaxSnapDistance = 10000f;
-		private float _MaxStreetSnapDistance = 1000f;
+		private float _MaxSnapDistance = 10f;
+		private float _MaxStreetSnapDistance = 1f;
 		#endregion
 
 		#region properties
@@ -40,8 +40,8 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
-		/// Maximum distance in metres for snapping a point to the road network. Must not be
-		/// negative.
+		/// Maximum distance in km for snapping a point to the road network, as the backend reads
+		/// it. Must not be negative.
 		/// </summary>
 		public float MaxSnapDistance
 		{
@@ -50,7 +50,7 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
-		/// Maximum distance in metres for snapping a point to a road edge. Must not be negative.
+		/// Maximum distance in km for snapping a point to a road edge. Must not be negative.
 		/// </summary>
 		public float MaxStreetSnapDistance
 		{

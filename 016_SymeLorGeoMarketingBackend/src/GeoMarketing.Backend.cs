@@ -238,9 +238,10 @@ namespace SymeLor.GeoMarketing.Backend
             bool addSnapDistance)
         {
             // PositiveInfinity and -1 mark destinations that the search never reaches; a destination
-            // at a start point keeps the zero and start the caller gave it with its one-point route.
+            // at a start point (left unsnapped) keeps the zero and start the caller gave it with its
+            // one-point route.
             for(int i = 0; i < geoTo.Length; i++) {
-                if(vertices[i] != null)
+                if(endSnaps[i] == null && vertices[i] != null)
                     continue;
                 result[i] = Single.PositiveInfinity;
                 otherResult[i] = Single.PositiveInfinity;

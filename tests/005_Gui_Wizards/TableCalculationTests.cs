@@ -143,11 +143,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         /// <summary>
-        /// J48 "time to the next location" over the town's road: a home at a shop's point gets 0 minutes to that
-        /// shop (the routing gave it zero and a one-point route, then reset it as never reached: no time, no shop).
+        /// J48 "time to the next location" over the town's road from the shops at km 0 and 5: each home's
+        /// minutes and shop.
         /// </summary>
-        [Fact]
-        public void TimeToTheNextLocation_OfAHomeAtAShop_IsZeroToThatShop()
+        object[][] TimeToTheNextShop(params Point[] homesAt)
         {
             Project project = _started.App.Project;
             Layer shops = project.NewLayer("Next shops", LayerType.Point, null), homes = project.NewLayer("Next homes", LayerType.Point, null);
@@ -159,18 +158,40 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                     project.LoadResource(homes);
                     foreach (int km in new[] { 0, 5 })
                         shops.SetValue(shops.AddGeoObject(new[] { BackgroundTown.At(km) }), shops.IdColumn.Index, "km " + km);
-                    foreach (int km in new[] { 0, 4 })
-                        homes.AddGeoObject(new[] { BackgroundTown.At(km) });
+                    foreach (Point home in homesAt)
+                        homes.AddGeoObject(new[] { home });
                     calc = (Control)Activator.CreateInstance(typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui.CalcTimeToNextLocationControl", true), true);
                     Pick(calc, "cmbDestLayer", o => o == homes);
                     Pick(calc, "cmbLocationLayer", o => o == shops);
                     calc.GetType().GetMethod("Calculate", Any).Invoke(calc, null);
-                    Assert.Equal(new object[] { 0.0, "km 0", "km 5" }, new[] { homes.GetValue(0, homes.Columns.Count - 2), homes.GetValue(0, homes.Columns.Count - 1), homes.GetValue(1, homes.Columns.Count - 1) });
+                    return homesAt.Select((h, i) => new[] { homes.GetValue(i, homes.Columns.Count - 2), homes.GetValue(i, homes.Columns.Count - 1) }).ToArray();
                 }
                 finally
                 {
                     Drop(calc, project, homes, shops);
                 }
+        }
+
+        /// <summary>
+        /// A home at a shop's point gets 0 minutes to that shop (the routing gave it zero and a one-point route,
+        /// then reset it as never reached: no time, no shop).
+        /// </summary>
+        [Fact]
+        public void TimeToTheNextLocation_OfAHomeAtAShop_IsZeroToThatShop()
+        {
+            object[][] next = TimeToTheNextShop(BackgroundTown.At(0), BackgroundTown.At(4));
+            Assert.Equal(new object[] { 0.0, "km 0", "km 5" }, new[] { next[0][0], next[0][1], next[1][1] });
+        }
+
+        /// <summary>
+        /// A home 20 km off the road, beyond the routing settings' snap distances (10 km, 1 km to a road), gets
+        /// no time and no shop (they went on as metres to the backend, which reads km).
+        /// </summary>
+        [Fact]
+        public void TimeToTheNextLocation_OfAHomeBeyondTheSnapDistance_HasNone()
+        {
+            object[][] next = TimeToTheNextShop(new Point(BackgroundTown.At(0).X + 20 * BackgroundTown.Km, BackgroundTown.At(0).Y), BackgroundTown.At(4));
+            Assert.Equal(new object[] { DBNull.Value, "", "km 5" }, new[] { next[0][0], next[0][1], next[1][1] });
         }
 
         [Fact]
