@@ -998,8 +998,8 @@ namespace SymeLor.GeoMarketing.Backend
         /// <param name="nameFrom">name of search start</param>
         /// <param name="exactRouteCoords">false increases speed by 10%</param>
         /// <param name="addSnapDistance">whether to calculate the straight line distance between the points and the road network edge end points</param>
-        /// <param name="maxStreetSnapDistance">Maximum snap distance in meters for snapping points to a road edge</param>
-        /// <param name="maxSnapDistance">Maximum snap distance in meters for snapping points to the road network</param>
+        /// <param name="maxStreetSnapDistance">Maximum snap distance in km for snapping points to a road edge</param>
+        /// <param name="maxSnapDistance">Maximum snap distance in km for snapping points to the road network</param>
         public void RoutedDistance(IRoutingIndex[] routingIndices, Point geoFrom, Point[] geoTo, bool calcMinutes, bool showProgress, Progress outerProgress, string nameFrom, out Point[][] vertices, SpeedProfile profile, float limit, out float[] result, out float[] otherResult, bool exactRouteCoords, IsochronDirection direction, bool addSnapDistance, float maxStreetSnapDistance, float maxSnapDistance)
         {
             // This overload passes null, 0 and false for the remaining parameters of the full
