@@ -765,13 +765,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             MapLayer mapLayer = Show(Shops("Clickable"));
             mapLayer.Map.FitInMap();
-            string file = Path.Combine(_started.Dir, "html", "shops.htm");
+            string html = ExportAsHtml(mapLayer.Map, "shops");
+            Assert.True(new FileInfo(Path.Combine(_started.Dir, "html", "shops.gif")).Length > 0);
+            Assert.Contains("usemap=\"#imgMap\" border=\"0\" width=\"793\" height=\"1122\"", html);
+            Assert.Contains("<map id=\"imgMap\"", html);
+        }
+
+        string ExportAsHtml(Map map, string name)
+        {
+            string file = Path.Combine(_started.Dir, "html", name + ".htm");
             Type wizardType = Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ExportWizard", true);
             using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(wizardType, Any, null, new[] { _started.App.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_started.App.Gui) }, null))
             {
                 wizardType.GetProperty("CurrentProject").SetValue(wizard, _started.App.Project);
-                wizardType.GetProperty("CurrentLayout").SetValue(wizard, mapLayer.Map.Layout);
-                wizardType.GetProperty("CurrentMap").SetValue(wizard, mapLayer.Map);
+                wizardType.GetProperty("CurrentLayout").SetValue(wizard, map.Layout);
+                wizardType.GetProperty("CurrentMap").SetValue(wizard, map);
                 wizard.Show();
                 System.Windows.Forms.Button next = (System.Windows.Forms.Button)Field(wizard, "next");
                 ((System.Windows.Forms.RadioButton)Field(Call(wizard, "GetStep", "ChooseAction"), "rbHtml")).Checked = true;
@@ -783,10 +791,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 // a failed export would stop at its warning
                 Assert.Equal(0, ModalDialogs.Close("MessageBoxForm", () => next.PerformClick()));
             }
-            Assert.True(new FileInfo(Path.Combine(_started.Dir, "html", "shops.gif")).Length > 0);
-            string html = File.ReadAllText(file);
-            Assert.Contains("usemap=\"#imgMap\" border=\"0\" width=\"793\" height=\"1122\"", html);
-            Assert.Contains("<map id=\"imgMap\"", html);
+            return File.ReadAllText(file);
+        }
+
+        // J35 clickable map while the layout's window shows only its map: the areas are those of the page.
+        [Fact]
+        public void ExportWizard_WritesTheClickableAreasOfThePage_WhileTheWindowShowsOnlyItsMap()
+        {
+            MapLayer mapLayer = Show(Shops("ClickableMapOnly"));
+            Layout layout = mapLayer.Map.Layout;
+            SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.SetResourceVisible(layout, true);
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = (SymeLor.GeoMarketing.RegioControls.LayoutControl)SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.GetLayoutControl(layout);
+            lc.ActiveMap = mapLayer.Map;
+            lc.MaximizeActiveMap(true);
+            string mapView = ExportAsHtml(mapLayer.Map, "maponly");
+            lc.MaximizeActiveMap(false);
+            string pageView = ExportAsHtml(mapLayer.Map, "pageview");
+            SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.SetResourceVisible(layout, false);
+            Assert.Contains("<area", pageView);
+            Assert.Equal(pageView.Replace("pageview", ""), mapView.Replace("maponly", ""));
         }
 
         // J37: the web application wizard takes the folder and the clickable layer with its columns;
