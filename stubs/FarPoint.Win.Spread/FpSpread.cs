@@ -278,6 +278,12 @@ namespace FarPoint.Win.Spread
             if (!e.Handled) base.OnKeyDown(e);
         }
 
+        // Mono's grid hands every key on to its editing control, also to the hidden one it keeps after an edit: that one takes none.
+        protected override void WndProc(ref Message m)
+        {
+            if (Visible || m.Msg < 0x100 || m.Msg > 0x108) base.WndProc(ref m);
+        }
+
         protected override void OnTextChanged(EventArgs e)
         {
             base.OnTextChanged(e);

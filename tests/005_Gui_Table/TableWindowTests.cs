@@ -207,7 +207,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
         // J13: the table's keys: Shift+arrows choose a block, which is shown; Ctrl+C copies the block, Ctrl+V pastes it
         // onto another cell and Ctrl+Z undoes that on the layer (a layout window is open, whose text box menu has the
-        // same shortcuts); none opens an editor, and Ctrl+V pastes when Mono has read Ctrl's release before the V
+        // same shortcuts); none opens an editor, and Ctrl+V pastes when Mono has read Ctrl's release before the V; so
+        // after an edit as before one
         [Fact]
         public void TableKeys_CopyTheBlockChosenWithShiftArrows_PasteAndUndo()
         {
@@ -230,22 +231,36 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             FarPoint.Win.Spread.FpSpread grid = GridOf(table);
             FarPoint.Win.Spread.SheetView sheet = grid.ActiveSheet;
             Func<string> values = () => string.Join(" ", Enumerable.Range(0, names.Length).Select(i => layer.GetValue(i, name.Index) + "," + layer.GetValue(i, value.Index)));
-            string before = values();
 
-            sheet.SetActiveCell(1, value.Index);
-            PostedInput.Key(grid, Keys.Shift | Keys.Down);
-            PostedInput.Key(grid, Keys.Shift | Keys.Left);
-            Assert.True(new[] { 1, 2 }.All(r => sheet.IsSelected(r, name.Index) && sheet.IsSelected(r, value.Index)));
-            PostedInput.Key(grid, Keys.Control | Keys.C);
-            Assert.Equal("Name\tValue\r\nBravo\t20\r\nCharlie\t30\r\n", Clipboard.GetText());
+            foreach (bool edited in new[] { false, true })
+            {
+                if (edited)
+                {
+                    // after an edit, 77 typed into Echo's value and Return, as before one, with Ctrl held at the V (the
+                    // grid's hidden editing box took the keys too, and its undo threw, which ended the program)
+                    sheet.SetActiveCell(4, value.Index);
+                    PostedInput.Key(grid, Keys.D7);
+                    foreach (char c in "77") // their characters, which the grid hands on to the edit
+                        typeof(Control).GetMethod("WndProc", Any).Invoke(grid, new object[] { Message.Create(grid.Handle, 0x0102, (IntPtr)c, IntPtr.Zero) });
+                    PostedInput.Key(grid, Keys.Return);
+                    Assert.EndsWith("Echo,77", values());
+                }
+                string before = values();
+                sheet.SetActiveCell(1, value.Index);
+                PostedInput.Key(grid, Keys.Shift | Keys.Down);
+                PostedInput.Key(grid, Keys.Shift | Keys.Left);
+                Assert.True(new[] { 1, 2 }.All(r => sheet.IsSelected(r, name.Index) && sheet.IsSelected(r, value.Index)));
+                PostedInput.Key(grid, Keys.Control | Keys.C);
+                Assert.Equal("Name\tValue\r\nBravo\t20\r\nCharlie\t30\r\n", Clipboard.GetText());
 
-            // Down leaves the block for Delta
-            PostedInput.Key(grid, Keys.Down);
-            PostedInput.Key(grid, Keys.Control | Keys.V, true);
-            Assert.Equal("Alpha,10 Bravo,20 Charlie,30 Bravo,20 Charlie,30", values());
-            Assert.False(grid.IsCurrentCellInEditMode);
-            PostedInput.Key(grid, Keys.Control | Keys.Z);
-            Assert.Equal(before, values());
+                // Down leaves the block for Delta
+                PostedInput.Key(grid, Keys.Down);
+                PostedInput.Key(grid, Keys.Control | Keys.V, !edited);
+                Assert.Equal("Alpha,10 Bravo,20 Charlie,30 Bravo,20 Charlie,30", values());
+                Assert.False(grid.IsCurrentCellInEditMode);
+                PostedInput.Key(grid, Keys.Control | Keys.Z);
+                Assert.Equal(before, values());
+            }
             table.Close();
         }
 
