@@ -752,6 +752,8 @@ namespace Infragistics.Win.UltraWinToolbars
             int width = InstanceProps.Width > 0 ? InstanceProps.Width : SharedProps.Width;
             if (width > 0) { cb.AutoSize = false; cb.Width = width; }
             cb.SelectedIndexChanged += delegate { if (!_syncing && cb.SelectedIndex >= 0) SelectedIndex = cb.SelectedIndex; };
+            // A pick with the mouse in the open list (Mono commits no other) closes a menu that shows the box, as Return does.
+            cb.ComboBox.SelectionChangeCommitted += delegate { if (cb.Owner is ToolStripDropDown) cb.CloseMenu(); };
             cb.TextUpdate += delegate { if (!_syncing && cb.DropDownStyle == ComboBoxStyle.DropDown) { R._text = cb.Text; R._selectedIndex = -1; RaiseValueChanged(); } };
             Action<Control> hookKeys = delegate (Control c)
             {
