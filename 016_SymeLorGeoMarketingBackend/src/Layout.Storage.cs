@@ -289,6 +289,9 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				foreach (Page page in AllPages)
 					page.UpdateReferences(_openInstances - 1);
+				// Elements removed from the pages (kept for undo) hold their layers as well.
+				foreach (LayoutElement le in _removedElements)
+					le.UpdateReferences(_openInstances - 1);
 			}
 			base.CloseOnce();
 		}

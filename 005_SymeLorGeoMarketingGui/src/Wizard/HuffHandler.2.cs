@@ -626,11 +626,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // here.
                 if (_ReportLayout != null)
                 {
-                    // An open layout is not deleted: the report is open in its window and from its
-                    // building, so both are closed first, as LayoutReport.CancelReport closes it
-                    // (closing discards a report that was never saved).
+                    // An open layout is not deleted: the report is open in its window, so the
+                    // window is closed first (closing discards a report that was never saved).
                     GuiComponentAccessor.Instance.SetResourceVisible(_ReportLayout, false);
-                    _SourceLayer.Project.CloseResource(_ReportLayout);
                     if (!_ReportLayout.IsDisposed)
                         _SourceLayer.Project.DeleteResource(_ReportLayout);
                     _ReportLayout = null;

@@ -736,6 +736,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // Only reached on success, since the catch rethrows. _ReportLayout holds the result of
             // FinishReport.
             GuiComponentAccessor.Instance.SetResourceVisible(this._ReportLayout, true);
+            // The window holds the report now: the open left by its building is closed.
+            _Project.CloseResource(this._ReportLayout);
         }
 
         /// <summary>

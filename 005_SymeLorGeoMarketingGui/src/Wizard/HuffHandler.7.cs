@@ -637,6 +637,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // Reached only when no exception escaped, so the layout is shown only for a finished
             // report.
             GuiComponentAccessor.Instance.SetResourceVisible(_ReportLayout, true); 
+            // The window holds the report now: the open left by its building is closed, or the
+            // layout and the layers on its maps would count as open twice (open elsewhere).
+            _Project.CloseResource(_ReportLayout);
 		}
 
         /// <summary>
