@@ -1260,9 +1260,15 @@ namespace SymeLor.GeoMarketing.Gui
 				_Application.CloseProject();
 		}
 
+		// Closes the documents first, as the system menu's close does (OnMainWindowClosing): the
+		// main window's close alone lets each document window ask only for itself, so a changed
+		// layer held by two windows was never offered.
 		internal void mcFileExit()
 		{
-			_mainForm.Close();
+			CancelEventArgs e = new CancelEventArgs(false);
+			OnMainWindowClosing(e);
+			if (!e.Cancel)
+				_mainForm.Close();
 		}
 
 		#endregion

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinTabControl;
 using Infragistics.Win.UltraWinToolbars;
+using Infragistics.Win.UltraWinTree;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.RegioControls;
@@ -328,6 +329,32 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
             shops = _app.Project.Layers.Cast<Layer>().Single();
             Assert.Equal("777", shops.GetValue(1, shops.IdColumnIndex));
+        }
+
+        // J5: File Exit offers the changed layer that both the open layout's map and its table window
+        // show, as Close Project does (each window's own closing saw it held by the other one).
+        [Fact]
+        public void FileExit_OffersTheChangedLayerOpenOnTheMapAndInItsTable()
+        {
+            SaveCloseAndOpen(Path.Combine(_dir, "e.symelor"));
+            Layer shops = _app.Project.Layers.Cast<Layer>().Single();
+            GuiComponentAccessor.Instance.SetResourceVisible(shops, true);
+            shops.SetValue(1, shops.IdColumnIndex, "777");
+            string offered = null;
+            // Cancel keeps the program running; an exit that asks nothing is stopped before the project closes
+            DefaultCancelHandler stay = e => e.Cancel = true;
+            _app.BeforeCloseProject += stay;
+            try
+            {
+                ModalDialogs.Answer(() => Tool("FileExit"), new Dictionary<string, Action<Form>> { { "frmSaveDocuments", form =>
+                {
+                    offered = string.Join(",", ((UltraTree)form.GetType().GetField("ultraTree1", Any).GetValue(form)).Nodes.Cast<UltraTreeNode>().Select(n => n.Text));
+                    ((Button)form.Controls.Find("btnCancel", true)[0]).PerformClick();
+                } } });
+            }
+            finally { _app.BeforeCloseProject -= stay; }
+
+            Assert.Equal("Shops", offered);
         }
 
         // File Save to the file, Close Project and File Open Project of it, its workspace restored
