@@ -1779,10 +1779,10 @@ namespace SymeLor.GeoMarketing.Api
                     // The element rectangle is converted into percentages of the map frame,
                     // measured from its Left and Bottom edges. For example, Left 12000 in a frame
                     // with Left 10000 and width 20000 becomes (2000 * 100) / 20000 = 10 percent.
-                    msd.Rectangle = new RectF(((mse.Rectangle.Left - Rectangle.Left) * 100) / Rectangle.AbsWidth,
-                                              ((mse.Rectangle.Top - Rectangle.Bottom) * 100) / Rectangle.AbsHeight,
-                                              ((mse.Rectangle.Right - Rectangle.Left) * 100) / Rectangle.AbsWidth,
-                                              (Single)((mse.Rectangle.Bottom - Rectangle.Bottom) * 100 / Rectangle.AbsHeight));
+                    msd.Rectangle = new RectF(((mse.Rectangle.Left - Rectangle.Left) * 100f) / Rectangle.AbsWidth,
+                                              ((mse.Rectangle.Top - Rectangle.Bottom) * 100f) / Rectangle.AbsHeight,
+                                              ((mse.Rectangle.Right - Rectangle.Left) * 100f) / Rectangle.AbsWidth,
+                                              (Single)((mse.Rectangle.Bottom - Rectangle.Bottom) * 100f / Rectangle.AbsHeight));
                     return msd;
                 }
                 catch { }

@@ -355,6 +355,26 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.Single(dialog.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>());
         }
 
+        // J59: File Exit with an image layer in the editor's map; Return on the save question answers Yes,
+        // "save in root map" as proposed, and the root map keeps the image layer (no error window).
+        [Fact]
+        public void AskSave_ReturnSavesTheImageLayerIntoTheRootMap()
+        {
+            EditAreas(new Point(0, 0));
+            Map map = (Map)Get(Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor"), "Map");
+            string png = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            using (Bitmap bitmap = new Bitmap(20, 10))
+                bitmap.Save(png);
+            Layer images = _project.NewLayer("Images", LayerType.Image, null);
+            map.WorkLayer = map.InsertLayer(images.Key, -1);
+            images.AddImage(map.LayoutToProjected(map.Rectangle), map.Projection, png);
+
+            ModalDialogs.Answer(() => Assert.True((bool)_manager.GetType().GetMethod("ContinueClosingIfDirty", Any).Invoke(_manager, null)),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "DialogAskSave", d => PostedInput.Key(d.ActiveControl ?? d, Keys.Return) } });
+            Layout root = _project.Layouts.Cast<Layout>().Single(l => l.Name == "Map");
+            Assert.Contains(root.Maps[0].MapLayers.Cast<MapLayer>(), l => l.Layer.Key == images.Key);
+        }
+
         [Fact]
         public void EditorWindow_DrawsTheWorkLayerInItsMap()
         {

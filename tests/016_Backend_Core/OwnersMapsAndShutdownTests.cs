@@ -122,6 +122,26 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             project.Close();
         }
 
+        // J38: the layout generator's cut by one area of the cut layer (CopyRegions) shows on the new map
+        // only that area of the cut layer, fitted to it.
+        [Fact]
+        public void CopyRegionsByAnAreaShowsOnlyThatAreaOnTheNewMap()
+        {
+            IProject project = _backend.CreateProject(Path.Combine(_dir, "c.rgx"));
+            ILayer areas = TwoSquares(project);
+            ILayout source = project.CreateLayout("Source", new Size(2100, 2970), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            source.OpenOnce();
+            IMapLayer cut = source.GetFirstPage().AddMap(new RECTANGLE(100, 1000, 1000, 100), new[] { areas })[0];
+            ILayout target = project.CreateLayout("Target", new Size(2100, 2970), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            target.OpenOnce();
+            IMap map = target.GetFirstPage().AddMap(new RECTANGLE(100, 1000, 1000, 100));
+            int[] keys = areas.GetAllObjectKeys();
+            cut.CopyRegions(keys[1], map);
+            Assert.Equal(new[] { false, true }, keys.Select(map[0].IsObjectVisible));
+            Assert.Equal(new Point(1500, 500), map.CentralPoint);
+            project.Close();
+        }
+
         // J32 on an opened project: the fill a map layer read from the file is given asks its
         // page to be redrawn, as it does on a map layer just inserted.
         [Fact]

@@ -9,9 +9,9 @@ namespace SymeLor.GeoMarketing.Shared
     {
         // Other versions' names of these values, which the first commit's lines use:
         General = Table,
+        Thematic = Object,      // the Backend's layers of layout elements (images, texts), which hold no geo objects
         Points = Point,
         Ole = Layout,
-        EmbloVector = Polygon,
         AnnotationLayer = Layout,
         Administrative_Impl = Polygon,
         Normal = Polygon,
@@ -34,11 +34,11 @@ namespace SymeLor.GeoMarketing.Shared
 
         /// <summary>Default: PolyLine (oriented) layer</summary>
         Polygon = 0,
+        EmbloVector = Polygon,
         Solid = Polygon,
         ltFloatingPoint = Polygon,
         SMP_POLYGON = Polygon,
         ObjectLayer = Object,
-        LineLayer = Line,
         Line_2P = Line,
         AREA = Polygon,
         regular = Polygon,
@@ -94,7 +94,6 @@ namespace SymeLor.GeoMarketing.Shared
         Cells = Point,
         /// <summary>Object layer</summary>
         Object,
-        Thematic = Polygon,
         Background = Polygon,
         Default = Polygon,
         line = Line,
@@ -111,6 +110,7 @@ namespace SymeLor.GeoMarketing.Shared
         Polygonal = Polygon,
         RGXLT_Logical = Table,
         Dot3DLayer = Point,
+        LineLayer = Line,
         Aggregate = Point,
         MapOverlay = Line,
         Middle = Line,
