@@ -322,6 +322,17 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.False((bool)Get(checker, "Initialized"));
         }
 
+        // A 20 x 10 picture over the whole map, in a new image layer that is the map's work layer.
+        ImageElement AddImage(Map map, out Layer images)
+        {
+            string png = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            using (Bitmap bitmap = new Bitmap(20, 10))
+                bitmap.Save(png);
+            images = _project.NewLayer("Images", LayerType.Image, null);
+            map.WorkLayer = map.InsertLayer(images.Key, -1);
+            return images.AddImage(map.LayoutToProjected(map.Rectangle), map.Projection, png);
+        }
+
         // Adjust image on a selected image of the editor's map: the dialog's Set ref point tool, then a
         // click on the image and one on the map (the rubber band's move and click, posted) add that pair.
         [Fact]
@@ -330,12 +341,8 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             EditAreas(new Point(0, 0));
             Form editor = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor");
             Map map = (Map)Get(editor, "Map");
-            string png = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
-            using (Bitmap bitmap = new Bitmap(20, 10))
-                bitmap.Save(png);
-            Layer images = _project.NewLayer("Images", LayerType.Image, null);
-            map.WorkLayer = map.InsertLayer(images.Key, -1);
-            ImageElement image = images.AddImage(map.LayoutToProjected(map.Rectangle), map.Projection, png);
+            Layer images;
+            ImageElement image = AddImage(map, out images);
             images.SelectObject(image.Index, true);
             ClickTool("AdjustImage");
             Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "DialogAdjustImage");
@@ -363,12 +370,8 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             EditAreas(new Point(0, 0));
             Form editor = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor");
             Map map = (Map)Get(editor, "Map");
-            string png = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
-            using (Bitmap bitmap = new Bitmap(20, 10))
-                bitmap.Save(png);
-            Layer images = _project.NewLayer("Images", LayerType.Image, null);
-            map.WorkLayer = map.InsertLayer(images.Key, -1);
-            ImageElement image = images.AddImage(map.LayoutToProjected(map.Rectangle), map.Projection, png);
+            Layer images;
+            ImageElement image = AddImage(map, out images);
             images.SelectObject(image.Index, true);
             Point[] geo = { new Point(8002000, 50002000), new Point(8008000, 50002000), new Point(8005000, 50008000) };
             image.GeoReferencePoints = new[] { new ImageGeoReferencePoint(geo[0], new PointF(2, 8)), new ImageGeoReferencePoint(geo[1], new PointF(18, 8)), new ImageGeoReferencePoint(geo[2], new PointF(10, 2)) };
@@ -387,6 +390,22 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
                 Point at = (Point)editor.GetType().GetMethod("TransformGeoToPixel", Any).Invoke(editor, new object[] { p });
                 Assert.Contains(Enumerable.Range(0, 13 * 13), i => shown.GetPixel(at.X - 6 + i % 13, at.Y - 6 + i / 13) != hidden.GetPixel(at.X - 6 + i % 13, at.Y - 6 + i / 13));
             }
+        }
+
+        // J59: File Exit with an image layer in the editor's map; Return on the save question answers Yes,
+        // "save in root map" as proposed, and the root map keeps the image layer (no error window).
+        [Fact]
+        public void AskSave_ReturnSavesTheImageLayerIntoTheRootMap()
+        {
+            EditAreas(new Point(0, 0));
+            Map map = (Map)Get(Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor"), "Map");
+            Layer images;
+            AddImage(map, out images);
+
+            ModalDialogs.Answer(() => Assert.True((bool)_manager.GetType().GetMethod("ContinueClosingIfDirty", Any).Invoke(_manager, null)),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "DialogAskSave", d => PostedInput.Key(d.ActiveControl ?? d, Keys.Return) } });
+            Layout root = _project.Layouts.Cast<Layout>().Single(l => l.Name == "Map");
+            Assert.Contains(root.Maps[0].MapLayers.Cast<MapLayer>(), l => l.Layer.Key == images.Key);
         }
 
         [Fact]
