@@ -322,15 +322,21 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.False((bool)Get(checker, "Initialized"));
         }
 
-        // A 20 x 10 picture over the whole map, in a new image layer that is the map's work layer.
-        ImageElement AddImage(Map map, out Layer images)
+        // The editor on one area, with a 20 x 10 picture over its whole map, in a new image layer that
+        // is the map's work layer; the picture is selected.
+        ImageElement EditImage(out Form editor)
         {
+            EditAreas(new Point(0, 0));
+            editor = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor");
+            Map map = (Map)Get(editor, "Map");
             string png = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
             using (Bitmap bitmap = new Bitmap(20, 10))
                 bitmap.Save(png);
-            images = _project.NewLayer("Images", LayerType.Image, null);
+            Layer images = _project.NewLayer("Images", LayerType.Image, null);
             map.WorkLayer = map.InsertLayer(images.Key, -1);
-            return images.AddImage(map.LayoutToProjected(map.Rectangle), map.Projection, png);
+            ImageElement image = images.AddImage(map.LayoutToProjected(map.Rectangle), map.Projection, png);
+            images.SelectObject(image.Index, true);
+            return image;
         }
 
         // Adjust image on a selected image of the editor's map: the dialog's Set ref point tool, then a
@@ -338,12 +344,8 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
         [Fact]
         public void AdjustImageDialog_SetRefPoint_AClickOnTheImageThenOnTheMapAddsAPair()
         {
-            EditAreas(new Point(0, 0));
-            Form editor = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor");
-            Map map = (Map)Get(editor, "Map");
-            Layer images;
-            ImageElement image = AddImage(map, out images);
-            images.SelectObject(image.Index, true);
+            Form editor;
+            ImageElement image = EditImage(out editor);
             ClickTool("AdjustImage");
             Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "DialogAdjustImage");
             dialog.Controls.OfType<ToolStrip>().Single().Items[0].PerformClick();
@@ -367,12 +369,8 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
         [Fact]
         public void AdjustImageDialog_RefPointsVisible_DrawsTheImagesReferencePoints()
         {
-            EditAreas(new Point(0, 0));
-            Form editor = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor");
-            Map map = (Map)Get(editor, "Map");
-            Layer images;
-            ImageElement image = AddImage(map, out images);
-            images.SelectObject(image.Index, true);
+            Form editor;
+            ImageElement image = EditImage(out editor);
             Point[] geo = { new Point(8002000, 50002000), new Point(8008000, 50002000), new Point(8005000, 50008000) };
             image.GeoReferencePoints = new[] { new ImageGeoReferencePoint(geo[0], new PointF(2, 8)), new ImageGeoReferencePoint(geo[1], new PointF(18, 8)), new ImageGeoReferencePoint(geo[2], new PointF(10, 2)) };
             ClickTool("AdjustImage");
@@ -397,10 +395,8 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
         [Fact]
         public void AskSave_ReturnSavesTheImageLayerIntoTheRootMap()
         {
-            EditAreas(new Point(0, 0));
-            Map map = (Map)Get(Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor"), "Map");
-            Layer images;
-            AddImage(map, out images);
+            Form editor;
+            Layer images = EditImage(out editor).Layer;
 
             ModalDialogs.Answer(() => Assert.True((bool)_manager.GetType().GetMethod("ContinueClosingIfDirty", Any).Invoke(_manager, null)),
                 new System.Collections.Generic.Dictionary<string, Action<Form>> { { "DialogAskSave", d => PostedInput.Key(d.ActiveControl ?? d, Keys.Return) } });

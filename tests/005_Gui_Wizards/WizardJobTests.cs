@@ -704,6 +704,16 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             return Path.Combine(folder, layout.Name + ".png");
         }
 
+        // The map's layout in its window, which shows only that map (as a project opens with its map active).
+        SymeLor.GeoMarketing.RegioControls.LayoutControl ShowOnlyItsMap(Map map)
+        {
+            SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.SetResourceVisible(map.Layout, true);
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = (SymeLor.GeoMarketing.RegioControls.LayoutControl)SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.GetLayoutControl(map.Layout);
+            lc.ActiveMap = map;
+            lc.MaximizeActiveMap(true);
+            return lc;
+        }
+
         // J35 while the layout's window shows only its map (as a project opens with its map active):
         // the picture shows the page as the page view does, not the map in the window's extent.
         [Fact]
@@ -711,10 +721,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             MapLayer mapLayer = Show(Shops("ExportedMapOnly"));
             Layout layout = mapLayer.Map.Layout;
-            SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.SetResourceVisible(layout, true);
-            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = (SymeLor.GeoMarketing.RegioControls.LayoutControl)SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.GetLayoutControl(layout);
-            lc.ActiveMap = mapLayer.Map;
-            lc.MaximizeActiveMap(true);
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = ShowOnlyItsMap(mapLayer.Map);
             string mapView = ExportAsPng(layout, "exportmaponly", 48);
             lc.MaximizeActiveMap(false);
             string pageView = ExportAsPng(layout, "exportpageview", 48);
@@ -800,10 +807,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             MapLayer mapLayer = Show(Shops("ClickableMapOnly"));
             Layout layout = mapLayer.Map.Layout;
-            SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.SetResourceVisible(layout, true);
-            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = (SymeLor.GeoMarketing.RegioControls.LayoutControl)SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.GetLayoutControl(layout);
-            lc.ActiveMap = mapLayer.Map;
-            lc.MaximizeActiveMap(true);
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = ShowOnlyItsMap(mapLayer.Map);
             string mapView = ExportAsHtml(mapLayer.Map, "maponly");
             lc.MaximizeActiveMap(false);
             string pageView = ExportAsHtml(mapLayer.Map, "pageview");
