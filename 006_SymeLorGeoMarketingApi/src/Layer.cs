@@ -1791,9 +1791,33 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>Creates circles whose radii are the values of columns of the location layer.</summary>
 		public void CreateCircles(Layer locationLayer, bool onlySelected, string[] radiusColumnKeys, GeoLengthUnit unit, string sourceColumnKey, string targetColumnKey, string radiusColumnKey, RgBrush[] brushes)
 		{
-			foreach (string key in radiusColumnKeys)
-				_backendLayer.CreateCircles(locationLayer.InternalLayer, onlySelected, null, ApiTools.ToShared(unit),
-					ColumnId(sourceColumnKey), ColumnId(targetColumnKey), ApiTools.ToBackendColumnKey(key));
+			// The Backend takes one list of radii for all locations, so each location is drawn
+			// alone (selected by itself) with its own column values as radii; the selection is
+			// given back afterwards.
+			List<int> locations = new List<int>(), selected = new List<int>();
+			for (int i = 0; i < locationLayer.ObjectCount; i++)
+			{
+				if (locationLayer.IsSelected(i)) selected.Add(i);
+				if (!onlySelected || locationLayer.IsSelected(i)) locations.Add(i);
+			}
+			try
+			{
+				foreach (int i in locations)
+				{
+					locationLayer.SelectAll(false);
+					locationLayer.SelectObject(i, true);
+					double[] radii = new double[radiusColumnKeys.Length];
+					for (int k = 0; k < radii.Length; k++)
+						radii[k] = Convert.ToDouble(locationLayer.GetValue(i, locationLayer.Columns[radiusColumnKeys[k]].Index));
+					_backendLayer.CreateCircles(locationLayer.InternalLayer, true, radii, ApiTools.ToShared(unit),
+						ColumnId(sourceColumnKey), ColumnId(targetColumnKey), ColumnId(radiusColumnKey));
+				}
+			}
+			finally
+			{
+				locationLayer.SelectAll(false);
+				foreach (int i in selected) locationLayer.SelectObject(i, true);
+			}
 		}
 
 		static int ColumnId(string columnKey)
