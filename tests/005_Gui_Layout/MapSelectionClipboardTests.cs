@@ -128,6 +128,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(2, other.ObjectCount);
         }
 
+        // J68: undoing a paste into a layer restores the layer's own label renderer, which has no map layer
+        // (its RestoreState registered map layer events: NullReferenceException at the second Undo)
+        [Fact]
+        public void EditPaste_IntoAnotherLayer_IsUndone()
+        {
+            SelectedSquares();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            Assert.Equal(0, Click("EditCopy"));
+            Layer other = map.Layout.Project.NewLayer("Other squares", LayerType.Polygon, null);
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            map.WorkLayer = map.ElementRoot.InsertLayer(other, -1);
+            map.Layout.CommitTransaction();
+            Assert.Equal(0, Click("EditPaste"));
+            Assert.Equal(2, other.ObjectCount);
+            // the map's formatting of the pasted objects, then their insertion into the layer
+            Assert.Equal(0, Click("EditUndo", "EditUndo"));
+            Assert.Equal(0, other.ObjectCount);
+        }
+
         [Fact]
         public void EditCopy_OfALayoutElement_IsPastedBackAsASecondElement()
         {

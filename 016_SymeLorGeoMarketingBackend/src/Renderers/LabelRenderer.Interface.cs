@@ -193,7 +193,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         }
 
         /// <summary>
-        /// The column events are registered anew, since the restored columns may differ.
+        /// The column events are registered anew, since the restored columns may differ; a layer's own
+        /// renderer (no map layer) listens to nothing, as InitDependencies registers only map layers' renderers.
         /// </summary>
         public void RestoreState(IMemento memento)
         {
@@ -210,7 +211,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             _minimumLabelDistance = m.MinimumLabelDistance;
             _noAutoOverlap = m.NoAutoOverlap;
             _maximumLabelOffset = m.MaximumLabelOffset;
-            RegisterEvents();
+            if (_mapLayer != null)
+                RegisterEvents();
         }
 
         /// <summary>
