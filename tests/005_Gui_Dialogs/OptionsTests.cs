@@ -90,6 +90,35 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J66: a territory level typed on the Districting page is kept for the language shown: with the
+        // culture stored as "DE" (the settings' default) and the combo's "de", the page took the language
+        // for changed and wrote the German names into the English set
+        [Fact]
+        public void ExtrasOptions_ATerritoryLevelTypedWithTheCultureInCapitals_IsKeptForThatCulture()
+        {
+            string culture = _app.Settings.Culture;
+            string[] names = _app.Settings.TerritoryLayerNames_de, patterns = _app.Settings.TerritoryObjectPattern_de;
+            string[] namesEn = _app.Settings.TerritoryLayerNames_en, patternsEn = _app.Settings.TerritoryObjectPattern_en;
+            _app.Settings.Culture = "DE";
+            try
+            {
+                Control page = OpenOrClosePage("OnBeforeToolDropdown");
+                ((Button)page.Controls.Find("btnAdd", true)[0]).PerformClick();
+                FarPoint.Win.Spread.SheetView sheet = ((FarPoint.Win.Spread.FpSpread)page.Controls.Find("fpSpread1", true)[0]).Sheets[0];
+                sheet.Cells[sheet.RowCount - 1, 1].Text = "Gebiet";
+                OpenOrClosePage("OnAfterToolCloseup");
+                Assert.Equal("Gebiet", _app.Settings.TerritoryLayerNames_de.Last());
+            }
+            finally
+            {
+                _app.Settings.Culture = culture;
+                _app.Settings.TerritoryLayerNames_de = names;
+                _app.Settings.TerritoryObjectPattern_de = patterns;
+                _app.Settings.TerritoryLayerNames_en = namesEn;
+                _app.Settings.TerritoryObjectPattern_en = patternsEn;
+            }
+        }
+
         // Opening and closing the page writes back only what its copy of the settings holds: the
         // layout snap size and the report settings, which the copy lacks, keep their values.
         [Fact]

@@ -728,8 +728,9 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             bool bCultureChanged = false;
 
             // The culture check must happen before Culture is overwritten, because the grid rows
-            // still hold the names of the language that was shown when the page was filled.
-            if (this._settings.Culture != ((CultureInfoWrapper)this.cbUILanguage.SelectedItem).CultureString)
+            // still hold the names of the language that was shown when the page was filled. It
+            // compares without case, as SettingsToControls matched the combo entry ("DE" is "de").
+            if (this._settings.Culture.ToUpper() != ((CultureInfoWrapper)this.cbUILanguage.SelectedItem).CultureString.ToUpper())
             {
                 bCultureChanged = true;
             }
