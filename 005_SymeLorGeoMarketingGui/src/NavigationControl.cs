@@ -291,7 +291,8 @@ namespace SymeLor.GeoMarketing.Gui
         }
 
         /// <summary>
-        /// Reads the states SaveSettings wrote; ReloadCurrentState applies them.
+        /// Reads the states SaveSettings wrote and applies the current one, as the start loads the
+        /// workspace only through this (ReloadCurrentState applies it again).
         /// </summary>
         public void LoadSettings(Stream stream)
         {
@@ -313,6 +314,7 @@ namespace SymeLor.GeoMarketing.Gui
                 states[name] = state;
             }
             _States = states;
+            ReloadCurrentState();
         }
 
         public void ReloadCurrentState()

@@ -188,6 +188,29 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(main.MdiChildren.Select(f => f.Text).OrderBy(t => t), list.Tools.Cast<ToolBase>().Select(t => t.SharedProps.Caption).OrderBy(t => t));
         }
 
+        // J68: a pane hidden from the View menu stays hidden at the next start, which loads the workspace saved at the
+        // exit (LoadWorkspace): the navigation states were read there but never applied
+        [Fact]
+        public void HiddenTemplatesPane_StaysHiddenWhenTheSavedWorkspaceIsLoadedAtTheStart()
+        {
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            Action templates = () => gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "ViewTemplates", new object[0] });
+            Assert.True(GuiComponentAccessor.Instance.Navigation.IsVisible(NavigationElementType.TemplateExplorer));
+            templates();
+            try
+            {
+                gm.GetType().GetMethod("SaveWorkspace", Any, null, Type.EmptyTypes, null).Invoke(gm, null);
+                templates();
+                Assert.True((bool)gm.GetType().GetMethod("LoadWorkspace", Any, null, new[] { typeof(string) }, null).Invoke(gm, new object[] { RegioApplication.UserDirectory + "ws.dat" }));
+                Assert.False(GuiComponentAccessor.Instance.Navigation.IsVisible(NavigationElementType.TemplateExplorer));
+            }
+            finally
+            {
+                if (!GuiComponentAccessor.Instance.Navigation.IsVisible(NavigationElementType.TemplateExplorer))
+                    templates();
+            }
+        }
+
         [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
         [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
         [DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
