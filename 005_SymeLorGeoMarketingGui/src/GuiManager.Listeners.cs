@@ -106,6 +106,16 @@ namespace SymeLor.GeoMarketing.Gui
 			// setting.
 			_mainForm.TemplateExplorer.TemplatePathChanged += delegate(object[] args) { _Application.Settings.TemplatePath = (string)args[0]; };
 			_mainForm.TemplateExplorer.BackgroundMapsPathChanged += delegate(object[] args) { _Application.Settings.BackgroundMapsPath = (string)args[0]; };
+			// The template folder of the setting (chosen there or in the options) is the one the
+			// backend imports from and the explorer lists.
+			_Application.SettingChanged += delegate(Settings.SettingType st, object oldValue, object newValue)
+			{
+				if (st != Settings.SettingType.TemplatePath)
+					return;
+				_Application.InternalApplication.SetTemplateRootDir(_Application.Settings.TemplatePath);
+				_mainForm.TemplateExplorer.TemplatePath = _Application.Settings.TemplatePath;
+				_mainForm.TemplateExplorer.TemplateFolder = _Application.TemplateRoot;
+			};
 		}
 
 		private void Handle_StatusBar_Cancel(object sender, EventArgs e)

@@ -188,6 +188,29 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(main.MdiChildren.Select(f => f.Text).OrderBy(t => t), list.Tools.Cast<ToolBase>().Select(t => t.SharedProps.Caption).OrderBy(t => t));
         }
 
+        // J9: a template folder chosen in the template explorer (its Change Path folder chooser) is
+        // the one the explorer lists and the backend imports from (the setting alone changed).
+        [Fact]
+        public void TemplateExplorer_ListsTheChosenTemplateFolder()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "templates-" + Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder, "Regions"));
+            string before = _app.Settings.TemplatePath;
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Control explorer = (Control)main.GetType().GetProperty("TemplateExplorer", Any).GetValue(main);
+            try
+            {
+                ((Delegate)explorer.GetType().GetField("TemplatePathChanged", Any).GetValue(explorer)).DynamicInvoke(new object[] { new object[] { folder } });
+                Infragistics.Win.UltraWinTree.UltraTree tree = (Infragistics.Win.UltraWinTree.UltraTree)explorer.GetType().GetProperty("Tree", Any).GetValue(explorer);
+                Assert.Equal(new[] { "Regions" }, tree.Nodes[0].Nodes.Cast<Infragistics.Win.UltraWinTree.UltraTreeNode>().Select(n => n.Text));
+                Assert.Equal("Regions", Assert.Single(_app.TemplateRoot.Folders.Cast<TemplateFolder>()).Name);
+            }
+            finally
+            {
+                _app.Settings.TemplatePath = before;
+            }
+        }
+
         [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
         [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
         [DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
