@@ -1009,6 +1009,10 @@ namespace SymeLor.GeoMarketing.Filters
 													rtept.Add(route_coordinate);
 												}
 											}
+											// The point's own children (name, desc, ...) are not the route's.
+											reader.Read();
+											while (!reader.Name.Equals("rtept"))
+												reader.Read();
 										}
 										break;
 								}

@@ -226,6 +226,16 @@ namespace SymeLor.GeoMarketing.Tests.Filters
   </trk>
 </gpx>";
 
+        // J9 GPX: the names of a route's points (rtept children) are the points', not the route's:
+        // the route keeps its own name.
+        [Fact]
+        public void GpxRoute_KeepsItsNameOverItsPointsNames()
+        {
+            string file = Path.Combine(_dir, "route.gpx");
+            File.WriteAllText(file, Gpx.Replace("<ele>1</ele></rtept>", "<name>First</name></rtept>").Replace("<ele>2</ele></rtept>", "<name>Last</name></rtept>"));
+            Assert.Contains("Line Mid 1500 8000000,50000000", Rows(Import(new GPXImportFilter(), file), "Route number"));
+        }
+
         // Files written as other programs write them: a point, a line and a polygon (GPX: a waypoint,
         // a route and a track), named North, Mid and South, with the values 1000, 1500 and 2500.
         [Theory]
