@@ -954,6 +954,9 @@ namespace SymeLor.GeoMarketing.Gui
 				case "MapRemoveFromOwner":
 					mcMapRemoveFromOwner();
 					break;
+				case "MapRearrangeObjects":
+					mcSetClickType(LayoutClickType.ReArrange);
+					break;
 				case "MapSaveLayerDefaultSettings":
 					mcMapSaveLayerDefaultSettings();
 					break;

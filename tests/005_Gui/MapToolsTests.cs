@@ -118,6 +118,36 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 lc.GetType().GetMethod(handler, Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, pixel.X, pixel.Y, 0) });
         }
 
+        // J53: the ribbon's rearrange tool lets the pointer drag an area onto another owner on
+        // the map: pressed on square 0 (owner A), let go over square 2 (owner C), it goes to C.
+        [Fact]
+        public void RearrangeObjects_DraggingASquareOntoAnotherOwner_AssignsItThere()
+        {
+            MapLayer squares = Squares();
+            Map map = squares.Map;
+            Layer layer = squares.Layer;
+            Column rep = layer.InsertColumn("Rep", LayerColumnType.String, -1);
+            for (int i = 0; i < 3; i++)
+                layer.SetValue(i, rep.Index, "ABC".Substring(i, 1));
+            Layer owners = layer.CreateTerritoryFromColumn(null, rep.Index + 1);
+            map.InsertSorted(owners);
+            map.WorkLayer = map.MapLayers[map.FindFirstLayer(layer.Key)];
+
+            Tool("MapRearrangeObjects");
+
+            SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Point from = lc.DisplayContext.ToPixel(map.GeoToLayout(new Point(8100000, 50100000)));
+            Point to = lc.DisplayContext.ToPixel(map.GeoToLayout(new Point(8500000, 50100000)));
+            PostedInput.Post(lc.DisplayControl, SymeLor.GeoMarketing.Shared.Win.WM_MOUSEMOVE, to);
+            PostedInput.Post(lc.DisplayControl, SymeLor.GeoMarketing.Shared.Win.WM_LBUTTONUP, to);
+            lc.GetType().GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0) });
+
+            Assert.Equal("C", layer.GetFormattedValue(0, layer.OwnerColumn.Index));
+            // A, left without members, is gone
+            Assert.Equal(new[] { "B:1", "C:2" }, Enumerable.Range(0, owners.ObjectCount)
+                .Select(o => owners.GetFormattedValue(o, owners.IdColumn.Index) + ":" + owners.GetMemberKeys(owners.GetObjectKey(o)).Length).OrderBy(n => n).ToArray());
+        }
+
         // J21: the Edit > Select menu's polygon tool selects the square inside the drawn polygon.
         [Fact]
         public void EditSelectByPolygon_APolygonDrawnInTheMiddleSquare_SelectsIt()
