@@ -407,8 +407,16 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 			if (ToolKey.StartsWith("InsertAutoText") && ToolKey != "InsertAutoText")
 			{
-				// The key names the placeholder that layout texts replace, e.g. [Date].
-				mcInsertAutoText("[" + ToolKey.Substring("InsertAutoText".Length) + "]");
+				// The key names the placeholder that layout texts replace, e.g. [Date]; the numbering keys
+				// name no placeholder: they insert the position and count ones that the Backend replaces.
+				string autoText = "[" + ToolKey.Substring("InsertAutoText".Length) + "]";
+				if (ToolKey == "InsertAutoTextPageNumbering")
+					autoText = AutoTextStrings.PagePositionInLayout + " / " + AutoTextStrings.PageCountInLayout;
+				else if (ToolKey == "InsertAutoTextPageNumberingForSection")
+					autoText = AutoTextStrings.PagePositionInSection + " / " + AutoTextStrings.PageCountInSection;
+				else if (ToolKey == "InsertAutoTextSectionNumbering")
+					autoText = AutoTextStrings.SectionPosition + " / " + AutoTextStrings.SectionCount;
+				mcInsertAutoText(autoText);
 				return;
 			}
 			// A combo box's click (Return in its box) comes without a value: the value comes with its value change.

@@ -121,6 +121,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(Color.Red.ToArgb(), copy.Presentations.Individual.GetSymbol(shop).Color.ToArgb());
         }
 
+        // J31: the page numbering auto text dragged on the second page shows "2 / 2" (the tool inserted
+        // [PageNumbering], which no layout text replaces).
+        [Fact]
+        public void InsertAutoTextPageNumbering_ShowsThePagesPositionAndCount()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Tool("LayoutNavigationInsertPage");
+            Application.DoEvents();
+
+            Tool("InsertAutoTextPageNumbering");
+            Point from = lc.DisplayContext.ToPixel(new Point(1000, 14000)), to = lc.DisplayContext.ToPixel(new Point(9000, 12000));
+            PostedInput.Post(lc.DisplayControl, Win.WM_MOUSEMOVE, to);
+            PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, to);
+            typeof(LayoutControl).GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0) });
+
+            TextElement text = (TextElement)lc.ActivePage.GetElementAt(new Point(2000, 13000));
+            object page = typeof(Page).GetField("_InternalPage", Any).GetValue(lc.ActivePage);
+            object layout = typeof(Layout).GetField("_backendLayout", Any).GetValue(lc.ApiLayout);
+            MethodInfo substitute = page.GetType().Assembly.GetType("SymeLor.GeoMarketing.Backend.TextHelperClass", true).GetMethod("Substitute", Any);
+            Assert.Equal("2 / 2", substitute.Invoke(null, new[] { text.Text, layout, page, page }));
+        }
+
         [Fact]
         public void FastFormatFontBigger_EnlargesTheSelectedText()
         {
