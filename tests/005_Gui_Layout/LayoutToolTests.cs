@@ -121,6 +121,15 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(Color.Red.ToArgb(), copy.Presentations.Individual.GetSymbol(shop).Color.ToArgb());
         }
 
+        // A drag with the left button on the layout control from one pixel to another (the control tracks the
+        // button from its press: the move and the release are posted before it).
+        static void Drag(LayoutControl lc, Point from, Point to)
+        {
+            PostedInput.Post(lc.DisplayControl, Win.WM_MOUSEMOVE, to);
+            PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, to);
+            typeof(LayoutControl).GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0) });
+        }
+
         // J31: the page numbering auto text dragged on the second page shows "2 / 2" (the tool inserted
         // [PageNumbering], which no layout text replaces).
         [Fact]
@@ -133,10 +142,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Application.DoEvents();
 
             Tool("InsertAutoTextPageNumbering");
-            Point from = lc.DisplayContext.ToPixel(new Point(1000, 14000)), to = lc.DisplayContext.ToPixel(new Point(9000, 12000));
-            PostedInput.Post(lc.DisplayControl, Win.WM_MOUSEMOVE, to);
-            PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, to);
-            typeof(LayoutControl).GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0) });
+            Drag(lc, lc.DisplayContext.ToPixel(new Point(1000, 14000)), lc.DisplayContext.ToPixel(new Point(9000, 12000)));
 
             TextElement text = (TextElement)lc.ActivePage.GetElementAt(new Point(2000, 13000));
             object page = typeof(Page).GetField("_InternalPage", Any).GetValue(lc.ActivePage);
@@ -171,10 +177,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Application.DoEvents();
 
             Tool("InsertMapScale");
-            Point from = lc.DisplayContext.ToPixel(new Point(1000, 3000)), to = lc.DisplayContext.ToPixel(new Point(7000, 1000));
-            PostedInput.Post(lc.DisplayControl, Win.WM_MOUSEMOVE, to);
-            PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, to);
-            typeof(LayoutControl).GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0) });
+            Drag(lc, lc.DisplayContext.ToPixel(new Point(1000, 3000)), lc.DisplayContext.ToPixel(new Point(7000, 1000)));
 
             MapScaleElement scale = (MapScaleElement)lc.ActivePage.GetElementAt(new Point(4000, 2000));
             Assert.Equal(map.Key, scale.Map.Key);
@@ -197,10 +200,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Application.DoEvents();
 
             Tool("InsertLegend");
-            Point from = lc.DisplayContext.ToPixel(new Point(1000, 14000)), to = lc.DisplayContext.ToPixel(new Point(9000, 7000));
-            PostedInput.Post(lc.DisplayControl, Win.WM_MOUSEMOVE, to);
-            PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, to);
-            typeof(LayoutControl).GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0) });
+            Drag(lc, lc.DisplayContext.ToPixel(new Point(1000, 14000)), lc.DisplayContext.ToPixel(new Point(9000, 7000)));
 
             MapLegendElement legend = (MapLegendElement)lc.ActivePage.GetElementAt(new Point(5000, 10000));
             Assert.True(legend.IsMapItemShown(map.MapLayers[0]));
@@ -224,22 +224,16 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
             lc.ActivePage.Element(0).Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
             Application.DoEvents();
-            Action<Point, Point> drag = (from, to) =>
-            {
-                PostedInput.Post(lc.DisplayControl, Win.WM_MOUSEMOVE, to);
-                PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, to);
-                typeof(LayoutControl).GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0) });
-            };
 
             Tool("InsertTable");
-            drag(lc.DisplayContext.ToPixel(new Point(1500, 14000)), lc.DisplayContext.ToPixel(new Point(9000, 9000)));
+            Drag(lc, lc.DisplayContext.ToPixel(new Point(1500, 14000)), lc.DisplayContext.ToPixel(new Point(9000, 9000)));
             TableElement table = (TableElement)lc.ActivePage.GetElementAt(new Point(2000, 13500));
             Assert.Equal(new[] { table.Key }, lc.SelectedObjectKeys);
             Tool("InsertChart");
             RECTANGLE box = table.GetRectangle(lc.ActivePage);
             Point beside = lc.DisplayContext.ToPixel(new Point(Math.Max(box.Left, box.Right), Math.Max(box.Top, box.Bottom)));
             beside.Offset(10, 4);
-            drag(beside, new Point(beside.X + 150, beside.Y + 100));
+            Drag(lc, beside, new Point(beside.X + 150, beside.Y + 100));
 
             Assert.IsType<ChartElement>(lc.ActivePage.GetElementAt(lc.DisplayContext.ToLayout(new Point(beside.X + 75, beside.Y + 50))));
             Assert.Equal(LayoutClickType.Select, lc.ClickType);

@@ -112,10 +112,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         // J68: the copy of the work layer's selected objects goes on the clipboard without their
-        // picture (libgdiplus records no metafile; drawing into one ended the process) and is
-        // pasted into another work layer.
+        // picture (libgdiplus records no metafile; drawing into one ended the process), is
+        // pasted into another work layer, and the paste is undone.
         [Fact]
-        public void EditCopy_OfTwoSelectedObjects_IsPastedIntoAnotherLayer()
+        public void EditCopy_OfTwoSelectedObjects_IsPastedIntoAnotherLayerAndUndone()
         {
             SelectedSquares();
             Map map = GuiComponentAccessor.Instance.ActivatedMap;
@@ -126,23 +126,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             map.Layout.CommitTransaction();
             Assert.Equal(0, Click("EditPaste"));
             Assert.Equal(2, other.ObjectCount);
-        }
-
-        // J68: undoing a paste into a layer restores the layer's own label renderer, which has no map layer
-        // (its RestoreState registered map layer events: NullReferenceException at the second Undo)
-        [Fact]
-        public void EditPaste_IntoAnotherLayer_IsUndone()
-        {
-            SelectedSquares();
-            Map map = GuiComponentAccessor.Instance.ActivatedMap;
-            Assert.Equal(0, Click("EditCopy"));
-            Layer other = map.Layout.Project.NewLayer("Other squares", LayerType.Polygon, null);
-            map.Layout.StartTransaction("TA_Map_AddLayer");
-            map.WorkLayer = map.ElementRoot.InsertLayer(other, -1);
-            map.Layout.CommitTransaction();
-            Assert.Equal(0, Click("EditPaste"));
-            Assert.Equal(2, other.ObjectCount);
-            // the map's formatting of the pasted objects, then their insertion into the layer
+            // Undo: the map's formatting of the pasted objects, then their insertion into the layer, which restores the
+            // layer's own label renderer (no map layer: its RestoreState registered map layer events, NullReferenceException)
             Assert.Equal(0, Click("EditUndo", "EditUndo"));
             Assert.Equal(0, other.ObjectCount);
         }
