@@ -417,13 +417,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 this.StepDescription = "";
                 // On success the finished step is pointed back here and given the file name to
                 // show; on failure the step is cancelled so the wizard stays on it.
-                // The picture and its areas show the page, also while the layout's window shows only
-                // its map: the map-only map is cleared for the export and put back, as the picture export does.
-                IMap mapOnlyMap = _Map.Page.Layout.InternalLayout.MapOnlyMap;
-                _Map.Page.Layout.InternalLayout.MapOnlyMap = null;
-                bool exported;
-                try { exported = _HtmlExportManager.Export(out msg); }
-                finally { _Map.Page.Layout.InternalLayout.MapOnlyMap = mapOnlyMap; }
+                // The picture and its areas show the page, also while the layout's window shows only its map.
+                bool exported = false;
+                ExportWizard.AsThePageViewShows(_Map.Page.Layout, () => exported = _HtmlExportManager.Export(out msg));
                 if (exported)
                 {
                     this.Wizard.GetStep("ExportFinished").PreviousStep = "ConfigurateClickActions";

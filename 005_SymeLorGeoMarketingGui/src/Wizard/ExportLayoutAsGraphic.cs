@@ -157,18 +157,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     bool loaded = !layout.IsLocalOpen;
                     if (loaded)
                         layout.Project.LoadResource(layout);
-                    // The picture shows the page as the page view does: a window that shows only its
-                    // map lets the page draw just that map in the window's extent, so the map-only map
-                    // is cleared for the drawing and put back, as File Send map as mail does.
-                    Interfaces.IMap mapOnlyMap = layout.InternalLayout.MapOnlyMap;
-                    layout.InternalLayout.MapOnlyMap = null;
                     try
                     {
-                        Export(layout);
+                        ExportWizard.AsThePageViewShows(layout, () => Export(layout));
                     }
                     finally
                     {
-                        layout.InternalLayout.MapOnlyMap = mapOnlyMap;
                         if (loaded)
                             layout.Project.CloseResource(layout);
                     }

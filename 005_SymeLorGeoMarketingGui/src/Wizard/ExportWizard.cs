@@ -136,6 +136,19 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
         }
 
         /// <summary>
+        /// Runs an export of the layout's page as the page view shows it: a window that shows only
+        /// its map lets the page draw just that map in the window's extent, so the map-only map is
+        /// cleared for the export and put back, as File Send map as mail does.
+        /// </summary>
+        internal static void AsThePageViewShows(SymeLor.GeoMarketing.Api.Layout layout, Action export)
+        {
+            SymeLor.GeoMarketing.Interfaces.IMap mapOnlyMap = layout.InternalLayout.MapOnlyMap;
+            layout.InternalLayout.MapOnlyMap = null;
+            try { export(); }
+            finally { layout.InternalLayout.MapOnlyMap = mapOnlyMap; }
+        }
+
+        /// <summary>
         /// Die im Explorer aktuell ausgewählte Karte
         /// </summary>
 
