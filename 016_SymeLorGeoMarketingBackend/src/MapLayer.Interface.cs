@@ -471,7 +471,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     sourceOfInterest = targetLayer;
                                 }
 
-                                // Area layers are cloned without hiding anything.
+                                // Thematic layers are cloned without hiding anything.
                                 if (sourceLayer.Layer.Type != LayerType.Thematic)
                                 {
                                     int[] sourceKeys = null;
