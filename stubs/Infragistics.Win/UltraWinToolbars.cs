@@ -504,8 +504,11 @@ namespace Infragistics.Win.UltraWinToolbars
         sealed class HostItem : ToolStripControlHost
         {
             internal HostItem(Control c) : base(c) { }
+            /// <summary>Return in a grid's cell being edited is the grid's, which ends the edit (Mono's open menu took it as a click on the item, which closed the menu and lost the typed text).</summary>
+            protected override bool ProcessDialogKey(Keys keyData) { return !(keyData == Keys.Enter && Editing(Control)) && base.ProcessDialogKey(keyData); }
+            static bool Editing(Control c) { DataGridView g = c as DataGridView; return g != null ? g.IsCurrentCellInEditMode : c.Controls.Cast<Control>().Any(Editing); }
             /// <summary>Mono's menu closes all its levels for a click on an item, and the menu bar takes the next click again.</summary>
-            internal void CloseMenu() { Select(); ProcessDialogKey(Keys.Enter); }
+            internal void CloseMenu() { Select(); base.ProcessDialogKey(Keys.Enter); }
         }
     }
 
