@@ -568,7 +568,10 @@ namespace SymeLor.GeoMarketing.Backend
             get
             {
                 if (_disposed) { throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName); }
-                return _description;
+                // The Api (Map.GetNorthArrow) reads the description's rectangle as the arrow's place in layout units.
+                NorthArrowDescription description = _description;
+                description.Rectangle = new RectF(Rectangle.Left, Rectangle.Top, Rectangle.Right, Rectangle.Bottom);
+                return description;
             }
             set
             {

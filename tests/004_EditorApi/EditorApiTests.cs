@@ -404,6 +404,22 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.Contains(root.Maps[0].MapLayers.Cast<MapLayer>(), l => l.Layer.Key == images.Key);
         }
 
+        // J59: after the save into the root map (with the session's north arrow), the editor starts again
+        // on that map (no error window "InvalidLayoutObjectPosition").
+        [Fact]
+        public void AskSave_AfterTheSaveIntoTheRootMapTheEditorStartsAgainOnIt()
+        {
+            Form editor;
+            EditImage(out editor);
+            ModalDialogs.Answer(() => Assert.True((bool)_manager.GetType().GetMethod("ContinueClosingIfDirty", Any).Invoke(_manager, null)),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "DialogAskSave", d => PostedInput.Key(d.ActiveControl ?? d, Keys.Return) } });
+            GeoMarketing.EditorApi.EditorApi.CloseSession();
+
+            Map root = _project.Layouts.Cast<Layout>().Single(l => l.Name == "Map").Maps[0];
+            ModalDialogs.Answer(() => GeoMarketing.EditorApi.EditorApi.CreateSession(root), new System.Collections.Generic.Dictionary<string, Action<Form>>());
+            Assert.Single(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "frmEditor");
+        }
+
         [Fact]
         public void EditorWindow_DrawsTheWorkLayerInItsMap()
         {
