@@ -126,6 +126,23 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             copy.Close();
         }
 
+        // J4, J6: a layer without objects is copied too (its label block is padded to a record).
+        [Fact]
+        public void SaveAsAndReorganizeKeepALayerWithoutObjects()
+        {
+            IProject project = _backend.CreateProject(PathOf("e.rgx"));
+            CreateShops(project);
+            project.CreateLayer("Empty", LayerType.Area, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            project.SaveAs(PathOf("copy.rgx"));
+            project = project.Reorganize();
+            Assert.Equal(new[] { 1000, 2500 }, Sales(project));
+            project.Close();
+
+            IProject copy = _backend.OpenProject(PathOf("copy.rgx"));
+            Assert.Equal(0, ((ILayer)copy.MemberByName("Empty")).ObjectCount);
+            copy.Close();
+        }
+
         [Fact]
         public void AutosavedChangeIsRecoveredAfterACrash()
         {

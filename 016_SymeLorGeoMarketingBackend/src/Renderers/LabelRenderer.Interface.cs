@@ -480,6 +480,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             if (_dataOffset < 0)
                 return;
             long size = (long)sizeof(RGX_LabelRendererRecord) * objectOrder.Count + sizeof(RGX_BlockHeader);
+            while (size < sizeof(RGX_BlockHeader) + 8) // ExportBlock pads to whole records of at least 8 bytes
+                size += sizeof(RGX_LabelRendererRecord);
             copy._dataOffset = copy._owner.Project.AllocateBlock(Tools.GetIntKey(copy._owner.Key), size);
             using (Stream block = new CacheBlockStream((Project)copy._owner.Project, copy._dataOffset, copy.Owner.Key))
             {
