@@ -612,13 +612,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         }
                     }
                 }
-                else
-                {
-                    if (_SourceLayer != null)
-                    {
-                        _SourceLayer.Undo();
-                    }
-                }
+                // The as-is run takes its zone columns off the source layer again itself, so the
+                // source layer is not undone (that would bring the last one back).
                 // The run's folder holds its result layers, so it is removed after they are
                 // deleted below.
                 ProjectFolder resultFolder = string.IsNullOrEmpty(this._CoverageLayerKey) ? null : _SourceLayer.Project.GetResource(this._CoverageLayerKey).Folder;
