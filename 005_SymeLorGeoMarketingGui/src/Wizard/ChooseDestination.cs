@@ -49,14 +49,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             get { return ckbMatched.Checked && ckbMatched.Enabled; }
         }
 
-        public Column SourceMatchColumn
+        public UnloadedColumn SourceMatchColumn
         {
-            get { return cbSourceColumn.SelectedItem as Column; }
+            get { return cbSourceColumn.SelectedItem as UnloadedColumn; }
         }
 
-        public Column TargetMatchColumn
+        public UnloadedColumn TargetMatchColumn
         {
-            get { return cbTargetColumn.SelectedItem as Column; }
+            get { return cbTargetColumn.SelectedItem as UnloadedColumn; }
         }
 
         public bool CalculateNearest
@@ -135,10 +135,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         cbTargetLayer.SelectedIndex = 0;
                     _Initialized = true;
                 }
-                // The start layer may have changed since the step was last shown.
+                // The start layer may have changed since the step was last shown. A layer on no map
+                // is open only while its columns are read, so the lists hold copies of them.
                 cbSourceColumn.Items.Clear();
                 cbSourceColumn.DisplayMember = "Name";
-                foreach (Column c in startLayer.Columns)
+                foreach (UnloadedColumn c in startLayer.GetUnloadedColumns())
                     cbSourceColumn.Items.Add(c);
                 if (cbSourceColumn.Items.Count > 0)
                     cbSourceColumn.SelectedIndex = 0;
@@ -162,7 +163,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 cbTargetColumn.DisplayMember = "Name";
                 if (target != null)
                 {
-                    foreach (Column c in target.Columns)
+                    foreach (UnloadedColumn c in target.GetUnloadedColumns())
                         cbTargetColumn.Items.Add(c);
                     if (cbTargetColumn.Items.Count > 0)
                         cbTargetColumn.SelectedIndex = 0;
