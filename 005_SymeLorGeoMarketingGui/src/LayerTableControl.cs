@@ -950,7 +950,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             using (frmCreateCountColumns dlg = new frmCreateCountColumns())
             {
-                dlg.Initialize(Layer, column[0]);
+                dlg.Initialize(Layer, column.Length > 0 ? column[0] : null);
                 dlg.ShowDialog(this.ParentForm);
             }
         }

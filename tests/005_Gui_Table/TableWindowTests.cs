@@ -314,6 +314,32 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J14: the menu of a right-click on the corner header (no column) offers count columns: its
+        // dialog opens on the first column
+        [Fact]
+        public void RightClickOnTheCornerHeader_CountColumnsOpensItsDialog()
+        {
+            Layer layer = _started.App.Project.NewLayer("Counted", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            layer.AddGeoObject(new[] { new Point(8500000, 50000000) });
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            FarPoint.Win.Spread.FpSpread grid = GridOf(table);
+            Rectangle header = grid.GetCellDisplayRectangle(0, -1, false);
+            // the right button's press in the corner, as the grid gets it
+            typeof(Control).GetMethod("OnMouseDown", Any).Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Right, 1, header.X / 2, header.Y + header.Height / 2, 0) });
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            ContextMenuStrip menu = (ContextMenuStrip)Field(Field(gui.GetType().GetProperty("ContextMenus", Any).GetValue(gui), "_CtxLayerTable"), "_popup");
+            Assert.True(menu != null && menu.Visible);
+            string column = null;
+            Answer(() => menu.Items.Cast<ToolStripItem>().Single(i => i.Tag != null && (string)i.Tag.GetType().GetProperty("Key").GetValue(i.Tag) == "CreateCountCols").PerformClick(),
+                On("frmCreateCountColumns", f => { column = ((ComboBox)Field(f, "cbSourceColumns")).Text; f.Close(); }));
+            Assert.Equal(layer.Columns[0].Name, column);
+            table.Close();
+        }
+
         // J13: a table window closed by its close box takes its tab out of the strip of window tabs
         [Fact]
         public void TableWindowClosedByItsCloseBox_TakesItsTabAlong()
