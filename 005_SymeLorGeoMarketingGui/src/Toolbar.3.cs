@@ -180,7 +180,7 @@ namespace SymeLor.GeoMarketing.Gui
                         if (GuiComponentAccessor.Instance.RegioApplication.Project != null)
                         {
                             // A composition list needs at least two layers, and at least one of
-                            // them must be a table layer.
+                            // them must be an area layer (its zones layer).
                             if (GuiComponentAccessor.Instance.RegioApplication.Project.Layers.Count < 2)
                             {
                                 tb.SharedProps.Enabled = false;
@@ -190,7 +190,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 bool bTableFound = false;
                                 foreach (Layer layer in GuiComponentAccessor.Instance.RegioApplication.Project.Layers)
                                 {
-                                    if (layer.Type == LayerType.Table)
+                                    if (layer.Type == LayerType.Polygon)
                                     {
                                         bTableFound = true;
                                         break;

@@ -341,6 +341,19 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.True(written.IndexOf("Third") > b);
         }
 
+        // J65: the ribbon's ReportCompositionList is enabled by a zones (area) layer and a second
+        // layer (it asked for a table layer, which the composition list cannot use)
+        [Fact]
+        public void ReportCompositionList_IsEnabledWithAZonesLayer()
+        {
+            Areas("Zones", 2);
+            _project.NewLayer("Shops", LayerType.Point, null);
+            object manager = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            manager.GetType().GetMethod("UpdateToolbarState", Any).Invoke(manager, null);
+            Infragistics.Win.UltraWinToolbars.UltraToolbarsManager ribbon = (Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)_started.App.Gui.MdiParent.GetType().GetProperty("UltraToolbar", Any).GetValue(_started.App.Gui.MdiParent);
+            Assert.True(ribbon.Tools["ReportCompositionList"].SharedProps.Enabled);
+        }
+
         // J65: comparing two district layers (the districts of nine areas each, in geographic
         // coordinates), started as the report panel's button starts it, with the layers the dialog
         // offers: the report has a page for each district both layers have, then one for the
