@@ -114,7 +114,9 @@ namespace Infragistics.UltraChart.Resources.Appearance
     /// <summary>A text style of the chart.</summary>
     public class LabelStyle
     {
-        public Font Font { get; set; }
+        Font _font;
+        /// <summary>As the library's, never null: unset, the default control font a chart draws with.</summary>
+        public Font Font { get { return _font ?? Control.DefaultFont; } set { _font = value; } }
         public Color FontColor { get; set; }
         public StringAlignment HorizontalAlign { get; set; }
         public StringAlignment VerticalAlign { get; set; }

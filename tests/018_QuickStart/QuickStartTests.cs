@@ -426,6 +426,31 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.DoesNotContain("Deviation", written.Substring(west));
         }
 
+        // J65: comparing two district layers that share a number column: the report is written with
+        // the chart of each district's deviation from the average in that column
+        [Fact]
+        public void CompareDistricts_WithASharedNumberColumn_WritesTheReport()
+        {
+            foreach (Layer districts in new[] { Districts("First", "North", "North", "South"), Districts("Second", "North", "South", "South") })
+            {
+                Column pop = districts.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+                for (int i = 0; i < districts.ObjectCount; i++)
+                    districts.SetValue(i, pop.Index, 100 * (i + 1));
+            }
+            Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts.Task");
+            long written = 0;
+            ModalDialogs.Answer(() =>
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CompareDistricts").Invoke(null, null);
+                MemoryStream report = (MemoryStream)task.GetField("_pdfReportStream", Any).GetValue(task.GetField("_instance", Any).GetValue(null));
+                written = report == null ? 0 : report.Length;
+                task.GetMethod("CloseReportPresenter").Invoke(null, null);
+            }, new Dictionary<string, Action<Form>> {
+                { "frmGetCompareParameters", form => form.BeginInvoke(new Action(((Button)form.GetType().GetField("btnOK", Any).GetValue(form)).PerformClick)) },
+                { "MessageBoxForm", form => form.DialogResult = DialogResult.No } });
+            Assert.True(written > 0);
+        }
+
         // J65: the growth options on a layer of four areas (one without revenue), growth 10, OK on
         // the dialog: the report is written, its map with a legend that shows the remax ranges.
         // Behind the renderer's licence check: the map layer the task inserts gets the simple
