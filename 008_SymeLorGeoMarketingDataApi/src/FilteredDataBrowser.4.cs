@@ -63,7 +63,8 @@ namespace SymeLor.GeoMarketing.DataApi
 
       // The summary sheet is refilled each time its tab is selected, so its figures follow the
       // current data rather than what was shown last time. SetWidth runs after FillWithData.
-      if (ultraTabControl1.SelectedTab.Index == 1)
+      // Before the browser got its first objects, the sheet is not yet a summary sheet.
+      if (ultraTabControl1.SelectedTab.Index == 1 && fpStatistics.Sheets[0] is SummarySheetView)
       {
         (fpStatistics.Sheets[0] as SummarySheetView).FillWithData();
         (fpStatistics.Sheets[0] as SummarySheetView).SetWidth();
