@@ -341,6 +341,19 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.True(written.IndexOf("Third") > b);
         }
 
+        // J65: the ribbon's ReportCompositionList is enabled by a zones (area) layer and a second
+        // layer (it asked for a table layer, which the composition list cannot use)
+        [Fact]
+        public void ReportCompositionList_IsEnabledWithAZonesLayer()
+        {
+            Areas("Zones", 2);
+            _project.NewLayer("Shops", LayerType.Point, null);
+            object manager = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            manager.GetType().GetMethod("UpdateToolbarState", Any).Invoke(manager, null);
+            Infragistics.Win.UltraWinToolbars.UltraToolbarsManager ribbon = (Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)_started.App.Gui.MdiParent.GetType().GetProperty("UltraToolbar", Any).GetValue(_started.App.Gui.MdiParent);
+            Assert.True(ribbon.Tools["ReportCompositionList"].SharedProps.Enabled);
+        }
+
         // J65: comparing two district layers (the districts of nine areas each, in geographic
         // coordinates), started as the report panel's button starts it, with the layers the dialog
         // offers: the report has a page for each district both layers have, then one for the
@@ -411,6 +424,31 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             int north = written.IndexOf("|North|North|"), south = written.IndexOf("|South|South|"), west = written.IndexOf("|West|");
             Assert.True(north > 0 && south > north && west > south);
             Assert.DoesNotContain("Deviation", written.Substring(west));
+        }
+
+        // J65: comparing two district layers that share a number column: the report is written with
+        // the chart of each district's deviation from the average in that column
+        [Fact]
+        public void CompareDistricts_WithASharedNumberColumn_WritesTheReport()
+        {
+            foreach (Layer districts in new[] { Districts("First", "North", "North", "South"), Districts("Second", "North", "South", "South") })
+            {
+                Column pop = districts.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+                for (int i = 0; i < districts.ObjectCount; i++)
+                    districts.SetValue(i, pop.Index, 100 * (i + 1));
+            }
+            Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts.Task");
+            long written = 0;
+            ModalDialogs.Answer(() =>
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CompareDistricts").Invoke(null, null);
+                MemoryStream report = (MemoryStream)task.GetField("_pdfReportStream", Any).GetValue(task.GetField("_instance", Any).GetValue(null));
+                written = report == null ? 0 : report.Length;
+                task.GetMethod("CloseReportPresenter").Invoke(null, null);
+            }, new Dictionary<string, Action<Form>> {
+                { "frmGetCompareParameters", form => form.BeginInvoke(new Action(((Button)form.GetType().GetField("btnOK", Any).GetValue(form)).PerformClick)) },
+                { "MessageBoxForm", form => form.DialogResult = DialogResult.No } });
+            Assert.True(written > 0);
         }
 
         // J65: the growth options on a layer of four areas (one without revenue), growth 10, OK on
