@@ -81,7 +81,6 @@ namespace SymeLor.GeoMarketing.Backend
 
                 Nullable<RoutingIndex.RoadSnap>[] startSnaps = new Nullable<RoutingIndex.RoadSnap>[geoFrom.Length];
                 Nullable<RoutingIndex.RoadSnap>[] endSnaps = new Nullable<RoutingIndex.RoadSnap>[geoTo.Length];
-                bool anyFound = false;
 
                 try {
                     for(int i = 0;i < geoFrom.Length;i++) {
@@ -154,8 +153,6 @@ namespace SymeLor.GeoMarketing.Backend
 
                         endSnaps[i] = RoutingIndex.SnapOnRoad(routingIndices, geoTo[i], maxStreetSnapDistance, maxSnapDistance);
                         if(endSnaps[i].HasValue) {
-                            anyFound = true;
-
                             // für Hierarchieausdünnung hilbertCodes für die Routingknoten von start und Ziel  setzen
                             if(useHierarchy) {
                                 if(endSnaps[i].Value.PercentAlongEdge < 100f) {
@@ -181,10 +178,6 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                         }
                     }
-                    // If no destination could be snapped, the outputs keep their zeroed defaults
-                    // and the search is skipped.
-                    if(!anyFound)
-                        return;
                 }
                 catch {
                     throw;

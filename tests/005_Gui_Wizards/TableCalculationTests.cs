@@ -194,6 +194,17 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new object[] { DBNull.Value, "", "km 5" }, new[] { next[0][0], next[0][1], next[1][1] });
         }
 
+        /// <summary>
+        /// Homes all beyond the snap distances (the one above and one some 700 km east), none on the road, get no
+        /// time and no shop (no destination snapped, so the routing kept its zeroed outputs: 0 minutes to the first shop).
+        /// </summary>
+        [Fact]
+        public void TimeToTheNextLocation_OfHomesAllBeyondTheSnapDistance_HasNone()
+        {
+            object[][] next = TimeToTheNextShop(new Point(BackgroundTown.At(0).X + 20 * BackgroundTown.Km, BackgroundTown.At(0).Y), new Point(BackgroundTown.At(0).X + 1100 * BackgroundTown.Km, BackgroundTown.At(0).Y));
+            Assert.Equal(new object[] { DBNull.Value, "", DBNull.Value, "" }, next.SelectMany(n => n));
+        }
+
         [Fact]
         public void DistanceToTheNextLocation_SearchesOnlyTheLocationsTheFilterKeeps()
         {
