@@ -314,13 +314,18 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
-		/// The position of the page in its section, or -1.
+		/// The position of the page among the pages of all sections, or -1.
 		/// </summary>
 		internal int GetPagePosition(Page page)
 		{
 			if (page == null)
 				return -1;
-			return page.Section.GetPagePosition(page);
+			int position = page.Section.GetPagePosition(page);
+			if (position < 0)
+				return -1;
+			for (int i = 0; i < _sections.IndexOf(page.Section); i++)
+				position += _sections[i].PageCount;
+			return position;
 		}
 		#endregion
 

@@ -140,7 +140,26 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
             Tool("LayoutNavigationInsertPage");
             Application.DoEvents();
+            Assert.Equal("2 / 2", PageNumbering(lc));
+        }
 
+        // J31: on the last of five pages in two sections (3 + 2, the fourth page made a section) the page numbering
+        // shows "5 / 5" (it showed the page's place in its section, "2 / 5").
+        [Fact]
+        public void InsertAutoTextPageNumbering_InTheSecondSection_ShowsThePagesPositionInTheLayout()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            foreach (string tool in new[] { "LayoutNavigationInsertPage", "LayoutNavigationInsertPage", "LayoutNavigationInsertPage", "LayoutNavigationNewSection", "LayoutNavigationInsertPage" })
+                Tool(tool);
+            Application.DoEvents();
+            Assert.Equal("5 / 5", PageNumbering(lc));
+        }
+
+        // The page numbering auto text dragged on the active page, as the page shows it.
+        static string PageNumbering(LayoutControl lc)
+        {
             Tool("InsertAutoTextPageNumbering");
             Drag(lc, lc.DisplayContext.ToPixel(new Point(1000, 14000)), lc.DisplayContext.ToPixel(new Point(9000, 12000)));
 
@@ -148,7 +167,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             object page = typeof(Page).GetField("_InternalPage", Any).GetValue(lc.ActivePage);
             object layout = typeof(Layout).GetField("_backendLayout", Any).GetValue(lc.ApiLayout);
             MethodInfo substitute = page.GetType().Assembly.GetType("SymeLor.GeoMarketing.Backend.TextHelperClass", true).GetMethod("Substitute", Any);
-            Assert.Equal("2 / 2", substitute.Invoke(null, new[] { text.Text, layout, page, page }));
+            return (string)substitute.Invoke(null, new[] { text.Text, layout, page, page });
         }
 
         [Fact]
