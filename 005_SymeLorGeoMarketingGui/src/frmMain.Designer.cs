@@ -1615,7 +1615,7 @@ namespace SymeLor.GeoMarketing.Gui
 			ribbonGroup_Map_MapLayerObjects.Caption = resources.GetString("ribbonGroup_MapLayerObjects.Caption");
 			ribbonGroup_Map_MapLayerObjects.Tools.AddToolRange(new string[] {"MapAggregate", "MapAddToOwner", "MapRemoveFromOwner", "EditSelect"});
 			ribbonGroup_Map_MapView.Caption = resources.GetString("ribbonGroup_MapView.Caption");
-			ribbonGroup_Map_MapView.Tools.AddToolRange(new string[] {"MapSectionFit", "MapBackgroundScale", "MapPerspective", "ViewZoom", "MapSectionZoomBack", "MapSectionFit"});
+			ribbonGroup_Map_MapView.Tools.AddToolRange(new string[] {"MapSectionFit", "MapBackgroundScale", "MapPerspective", "ViewZoom", "MapSectionZoomBack", "MapSectionZoom", "MapSectionPan"});
 			ribbonTab_Data.Caption = resources.GetString("ribbonTab_Data.Caption");
 			ribbonTab_Data.Groups.AddRange(new Infragistics.Win.UltraWinToolbars.RibbonGroup[] {ribbonGroup_Data_DataStart, ribbonGroup_Data_DataSort, ribbonGroup_Data_DataSelection, ribbonGroup_Data_DataCalculate, ribbonGroup_Data_DataDisplay});
 			ribbonGroup_Data_DataStart.Caption = resources.GetString("ribbonGroup_DataStart.Caption");

@@ -169,6 +169,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J25 the Map tab's Map View group offers Map Section Zoom and Pan (it listed Map Section Fit twice), in the
+        // program's own toolbars and in the shipped workspace as the first start loads it
+        [Fact]
+        public void MapViewGroup_OffersMapSectionZoomAndPan()
+        {
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            foreach (string workspace in new[] { null, System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetType().Assembly.Location), "wsdef.dat") })
+            {
+                if (workspace != null)
+                    Assert.True((bool)gm.GetType().GetMethod("LoadWorkspace", Any, null, new[] { typeof(string) }, null).Invoke(gm, new object[] { workspace }));
+                Assert.Equal(new[] { "MapSectionFit", "MapBackgroundScale", "MapPerspective", "ViewZoom", "MapSectionZoomBack", "MapSectionZoom", "MapSectionPan" },
+                    ribbon.Ribbon.Tabs["Map"].Groups["MapView"].Tools.Cast<ToolBase>().Select(t => t.Key));
+            }
+        }
+
         // J68 View > Set Default reloads the default workspace's toolbars: the window list still
         // names every open window
         [Fact]
