@@ -269,10 +269,10 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         public static void ArrangeControls()
         {
-            // Right-aligns the system buttons and stretches the toolbar over the full width, with
-            // the height of the top-docked toolbars.
+            // Right-aligns the system buttons and stretches the toolbar up to them, with the height
+            // of the top-docked toolbars, so that the buttons do not cover the toolbar's overflow.
             _systemButtonsControl.Location = new Point(WindowSize.Width - _systemButtonsControl.ClientSize.Width, 0);
-            _toolbarContainerControl.ClientSize = new Size(WindowSize.Width, _toolbarContainerControl.ToolbarsManager.GetDockHeight(DockedPosition.Top));
+            _toolbarContainerControl.ClientSize = new Size(WindowSize.Width - _systemButtonsControl.Width, _toolbarContainerControl.ToolbarsManager.GetDockHeight(DockedPosition.Top));
         }
 
         public static void BeforeActivateApplication()
@@ -894,7 +894,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 // The toolbar height comes from the top-docked toolbars, and the sidebar is laid
                 // out below it. The BringToFront order leaves the system buttons topmost.
-                _toolbarContainerControl.ClientSize = new Size(WindowSize.Width, _toolbarContainerControl.ToolbarsManager.GetDockHeight(DockedPosition.Top));
+                _toolbarContainerControl.ClientSize = new Size(WindowSize.Width - _systemButtonsControl.Width, _toolbarContainerControl.ToolbarsManager.GetDockHeight(DockedPosition.Top));
                 ToolbarSizeChanged();
 
                 _toolbarContainerControl.BringToFront();

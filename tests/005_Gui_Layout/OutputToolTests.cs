@@ -98,6 +98,26 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(GuiComponentAccessor.Instance.MdiParent.Visible);
         }
 
+        // J39 the full-screen toolbar, opened with the system buttons' left box, ends where the buttons begin: they lay
+        // over the overflow button at its end, so the tools that did not fit could not be reached
+        [Fact]
+        public void FullScreenToolbar_EndsBesideTheSystemButtons()
+        {
+            _started.NewProject();
+            Tool("ViewFullScreen");
+            Form full = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmFullScreen");
+            try
+            {
+                Control toolbar = full.Controls.Find("FullScreenToolbarContainerControl", true)[0];
+                Control buttons = full.Controls.Find("FullScreenSystemButtonsControl", true)[0];
+                ((Button)buttons.Controls.Find("btnExpandCollapse", true)[0]).PerformClick();
+                Assert.True(toolbar.Right <= buttons.Left, "toolbar " + toolbar.Bounds + ", buttons " + buttons.Bounds);
+                typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.FullScreenManager", true).GetMethod("ArrangeControls").Invoke(null, null);
+                Assert.True(toolbar.Right <= buttons.Left, "toolbar " + toolbar.Bounds + ", buttons " + buttons.Bounds);
+            }
+            finally { full.Close(); }
+        }
+
         /// <summary>Starts a new slideshow of the first layout from the Slideshows dialog, as a user does, and hands on its player.</summary>
         void Slideshow(Action<Form> withPlayer)
         {
