@@ -470,6 +470,24 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Application.DoEvents();
         }
 
+        // J19: the grid of a point layer classes the sums its cells take (the calculation mode it
+        // applies for points), not the values the renderer's default mode (value at centre) gives
+        // points: none, so the classes were [0, 0) and the map's cells drew no value.
+        [Fact]
+        public void Grid_OfPoints_ClassesTheSalesItsCellsTake()
+        {
+            MapLayer mapLayer;
+            object pane = Pane(out mapLayer);
+            AddRenderer(mapLayer, 9);
+            Shading("ShadingGrid");
+            object grid = pane.GetType().GetProperty("PresentationControl").GetValue(pane);
+            object control = grid.GetType().GetField("gridPresentationControl1", Any).GetValue(grid);
+            GridPresentationDescription description = (GridPresentationDescription)control.GetType().GetProperty("PresentationDescription").GetValue(control);
+            Assert.Equal(GridCalcMode.ProportionalSum, description.CalcMode);
+            Assert.Equal("200", Field(control, "lblMaxValue").Text);
+            Assert.True(description.Ranges.Last().HighValue >= 200, string.Join(" ", description.Ranges.Select(r => r.LowValue + "-" + r.HighValue)));
+        }
+
         // Classes [a, b) are applied without gaps: each class ends where the next one begins.
         [Fact]
         public void Apply_ClosesTheGapsBetweenClasses()

@@ -461,6 +461,22 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         }
         else
         {
+          // set proper calculation mode
+          
+          switch (_mapLayer.Layer.Type)
+          {
+            case LayerType.Points_Polygons:
+              _presentationDescription.CalcMode = GridCalcMode.AddUpOverlapping;
+              break;
+            case LayerType.Polygons:
+              _presentationDescription.CalcMode = GridCalcMode.ValueAtCenter;
+              break;
+            case LayerType.Points:
+              _presentationDescription.CalcMode = GridCalcMode.ProportionalSum;
+              break;
+            default:
+              return false;
+          }
           CreateRangesResult ranges = _container.GetPartition(
                         GuiTools.GetPresentationClassCount((int)_mapLayer.Layer.ObjectCount), RangeCalcMode.Natural);
           Range[] lRangesFirstQuantile = new Range[ranges.HighValues.Length];
@@ -487,22 +503,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
           lblMaxValue.Text = Math.Round(ranges.MaxValue, Math.Max(0, this.rangeGridControl1.DecimalPlaces)).ToString();
           lblMinValue.Text = Math.Round(ranges.MinValue, Math.Max(0, this.rangeGridControl1.DecimalPlaces)).ToString(); 
 
-          // set proper calculation mode
-          
-          switch (_mapLayer.Layer.Type)
-          {
-            case LayerType.Points_Polygons:
-              _presentationDescription.CalcMode = GridCalcMode.AddUpOverlapping;
-              break;
-            case LayerType.Polygons:
-              _presentationDescription.CalcMode = GridCalcMode.ValueAtCenter;
-              break;
-            case LayerType.Points:
-              _presentationDescription.CalcMode = GridCalcMode.ProportionalSum;
-              break;
-            default:
-              return false;
-          }
           _presentationDescription.RangeBoundsMode = rangeGridControl1.RangeBoundsMode;
           _presentationDescription.Ranges = rangeGridControl1.Ranges;
 
