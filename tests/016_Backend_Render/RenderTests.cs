@@ -302,6 +302,25 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             }
         }
 
+        // J19: the Delaunay presentation (type 19) keeps its "show the layer's objects" choice
+        // (its toolbar's, the shading wizard's) through the project file: the renderer written to
+        // the file and read back from it still draws the objects.
+        [Fact]
+        public void DelaunayDrawObjects_SurvivesTheProjectFile()
+        {
+            IMapLayer mapLayer;
+            ShadedPage(out mapLayer);
+            mapLayer.Map.Layout.StartTransaction("TA_Test");
+            IBackendRenderer renderer = AddRenderer(mapLayer, 19);
+            DelaunayRendererData data = (DelaunayRendererData)((ILayerRenderer)renderer).GetParameter("DATA");
+            data.DrawObjects = true;
+            ((ILayerRenderer)renderer).SetParameter("DATA", data);
+            mapLayer.Map.Layout.CommitTransaction();
+            System.Xml.XmlElement written = renderer.CreateXml(new System.Xml.XmlDocument(), false, null);
+            ILayerRenderer read = new SymeLor.GeoMarketing.Backend.Renderers.DelaunayRenderer((SymeLor.GeoMarketing.Backend.MapLayer)mapLayer, written);
+            Assert.True(((DelaunayRendererData)read.GetParameter("DATA")).DrawObjects);
+        }
+
         // J19: the symbol portfolio presentation (type 7) chosen before any ranges are set draws
         // the map without symbols instead of failing.
         [Fact]

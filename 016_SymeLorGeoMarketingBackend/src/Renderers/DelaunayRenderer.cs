@@ -97,6 +97,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             _data.MaxDistanceInKm = XmlTools.ParseFloatAttribute(element, "cutDistance", 1);
             _data.ColumnID = XmlTools.ParseIntAttribute(element, "columnId", -1);
             _data.BoundInclusionMode = XmlTools.ParseEnumAttribute<BoundInclusionMode>(element, "boundType", BoundInclusionMode.IncludeLower);
+            _data.DrawObjects = XmlTools.ParseBooleanAttribute(element, "drawObjects", false);
 
             List<CategoryRange> ranges = new List<CategoryRange>();
             List<string> descriptions = new List<string>();
@@ -3053,6 +3054,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             xElem.SetAttribute("cutDistance", XmlTools.Format(_data.MaxDistanceInKm));
             xElem.SetAttribute("columnId", XmlTools.Format(_data.ColumnID));
             xElem.SetAttribute("boundType", _data.BoundInclusionMode.ToString());
+            xElem.SetAttribute("drawObjects", XmlTools.Format(_data.DrawObjects));
 
             for (int j = 0; j < _data.Categories.Length; ++j)
             {
