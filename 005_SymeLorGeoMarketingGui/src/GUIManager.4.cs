@@ -410,6 +410,9 @@ namespace SymeLor.GeoMarketing.Gui
 		/// </summary>
 		private void mcFilePrintPreview()
 		{
+			// Without a valid printer the documents have no pages to preview: the program's printer check says so instead.
+			if (!CheckPrinter())
+				return;
 			frmPrintPreview preview = new frmPrintPreview();
 			Layout layout = GetActiveLayout();
 			Layer layer = GetActiveLayerTable();

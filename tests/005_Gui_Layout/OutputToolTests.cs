@@ -51,6 +51,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(1, ModalDialogs.Close("frmPrintSelected", () => Tool("FilePrintMultipleLayouts")));
         }
 
+        // J34: the print preview of a layer table without a printer says so (the table's document had no pages, and the
+        // preview's page box ended in an unexpected error)
+        [Fact]
+        public void PrintPreviewOfALayerTableWithoutAPrinter_SaysSo()
+        {
+            _started.NewProject();
+            SymeLor.GeoMarketing.Api.Project project = _started.App.Project;
+            SymeLor.GeoMarketing.Api.Layer layer = project.NewLayer("Printed", SymeLor.GeoMarketing.Api.LayerType.Point, null);
+            project.LoadResource(layer);
+            layer.AddGeoObject(new[] { new Point(8500000, 50000000) });
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Assert.Equal(1, ModalDialogs.Close("MessageBoxForm", () => Tool("FilePrintPreview")));
+        }
+
         [Fact]
         public void SendMapAsMail_WritesThePageAt150Dpi_BeforeTheMailHandOver()
         {
