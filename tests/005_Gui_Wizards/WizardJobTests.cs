@@ -863,5 +863,36 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Assert.Contains("map_data.js", File.ReadAllText(Path.Combine(folder, "index.html")));
             }
         }
+
+        // J37: grouped by a column, the web application writes one page per group in its own folder; each
+        // group's map names its pictures beside it (they lay in the folder above only, and its map showed none)
+        [Fact]
+        public void WebApplicationGroupedByAColumn_EachGroupFolderHoldsThePicturesItsMapNames()
+        {
+            if (SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap == null)
+                SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.CreateDefaultMap();
+            Map map = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap;
+            MapLayer mapLayer = map.InsertSorted(Shops("WebGroups"));
+            map.FitInMapLayers(mapLayer.Key);
+            string folder = Path.Combine(_started.Dir, "webgroups");
+            Directory.CreateDirectory(folder);
+            Column sales = mapLayer.Layer.Columns.Cast<Column>().First(c => c.Name == "Sales");
+            RgSvgLayer config = new RgSvgLayer(mapLayer.Key);
+            config.UnfilteredColumnKeys = new[] { sales.Key };
+            config.FilterColumnKey = sales.Key;
+            object side = typeof(Map).Assembly.GetType("SymeLor.GeoMarketing.Api.ApiTools", true).GetMethod("ToInterfaces", BindingFlags.Static | BindingFlags.NonPublic, null, new[] { typeof(RgSvgLayer) }, null).Invoke(null, new object[] { config });
+            Array sides = Array.CreateInstance(side.GetType(), 1);
+            sides.SetValue(side, 0);
+            object backendMap = typeof(Map).GetProperty("InternalMap", Any).GetValue(map);
+            string templates = Path.Combine(Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "SvgTemplates");
+            backendMap.GetType().GetMethod("WriteSVG", Any).Invoke(backendMap, new object[] { sides, 96f, 0, false, templates, folder, SvgDynamicMode.FullyStatic });
+            Assert.Equal(new[] { "140", "200", "80" }, Directory.GetDirectories(folder).Select(Path.GetFileName).OrderBy(n => n).ToArray());
+            foreach (string group in Directory.GetDirectories(folder))
+            {
+                string[] pictures = System.Text.RegularExpressions.Regex.Matches(File.ReadAllText(Path.Combine(group, "map.svg")), "href=\"([^\"]+)\"").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value).ToArray();
+                Assert.NotEmpty(pictures);
+                Assert.All(pictures, picture => Assert.True(File.Exists(Path.Combine(group, picture)), group + ": " + picture));
+            }
+        }
     }
 }

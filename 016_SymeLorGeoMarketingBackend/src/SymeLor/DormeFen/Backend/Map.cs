@@ -922,6 +922,13 @@ namespace SymeLor.GeoMarketing.Backend
 											}
 										}
 											
+										// the map's pictures lie in targetDirectory, and the SVG names them beside it
+										foreach (string f in Directory.GetFiles(targetDirectory, mapname + "_z*.png"))
+										{
+											System.IO.File.Copy(f, Path.Combine(subtargetDir, Path.GetFileName(f)), true);
+											r.Add(Path.Combine(testString, Path.GetFileName(f)));
+										}
+
 										// --- SVG file
 
 										document.Save(
