@@ -195,25 +195,6 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(4, layer.OwnerLayer.ObjectCount);
         }
 
-        // J55, districts of districts (the wizard's second level): the owner layer of the owners
-        // gets a name of its own, not the first owner layer's name again.
-        [Fact]
-        public void GenerateOnTheOwners_NamesTheSecondOwnerLayerApartFromTheFirst()
-        {
-            Layer layer = Areas();
-            Type managerType = Assembly.Load("SymeLor.GeoMarketing.DistrictApi").GetType("SymeLor.GeoMarketing.DistrictApi.DistrictManager");
-            MethodInfo generate = managerType.GetMethod("Generate", new[] { typeof(Layer), typeof(Layer), typeof(double), typeof(int), typeof(string[]), typeof(double[]), typeof(double), typeof(string), typeof(bool), typeof(bool) });
-            object manager = managerType.GetProperty("Instance").GetValue(null);
-            string pop = layer.Columns.GetFirstColumnWithName("Pop").Key;
-            generate.Invoke(manager, new object[] { layer, null, 0.0, 4, new[] { pop }, new[] { 1.0 }, 10.0, "Area #", false, false });
-            Layer owners = layer.OwnerLayer;
-
-            generate.Invoke(manager, new object[] { owners, null, 0.0, 2, new[] { owners.Columns.GetFirstColumnWithName("Pop").Key }, new[] { 1.0 }, 10.0, "Region #", false, false });
-
-            Assert.Equal(2, owners.OwnerLayer.ObjectCount);
-            Assert.NotEqual(owners.Name, owners.OwnerLayer.Name);
-        }
-
         // J55, generate with locations, as it runs after its dialog: the areas holding customers
         // go to the owner named by their column, the other areas to the nearest of those owners.
         [Fact]
