@@ -192,6 +192,10 @@ namespace SymeLor.GeoMarketing.Filters {
                 // The 0xFF byte terminates the compressed body after layer data and relations.
                 gz.WriteByte(0xFF); // end of stream token
             }
+            WriteMetadataBlock(stream, offsetPos, exported, project);
+        }
+
+        private void WriteMetadataBlock(Stream stream, long offsetPos, List<IProjectMember> exported, IProject project) {
             // remove all without metadata
             for(int i = exported.Count - 1; i >= 0; i--) {
                 if (!exported[i].HasMetadata) {
@@ -267,9 +271,14 @@ namespace SymeLor.GeoMarketing.Filters {
 			if (!FeatureManager.SupportsFeature("LayExport")) {
                 throw new NotSupportedException();
             }
+			ExportMapLayerLicensed(mapLayer, stream, backend, project, outerProgress, logicalName);
+        }
+
+        private void ExportMapLayerLicensed(IMapLayer mapLayer, Stream stream, IBackend backend, IProject project, Progress outerProgress, string logicalName) {
 
             // We ignore the maplayer and act as if the real layer was selected
             ILayer layer = mapLayer.Layer;
+            long offsetPos = 0;
 
             using(BinaryWriter wr = new BinaryWriter(new StreamCloseBlocker(stream))) {
                 wr.Write(RGL_MAGIC_BYTES); // to identify RGO as the producer
@@ -290,23 +299,26 @@ namespace SymeLor.GeoMarketing.Filters {
                     wr.Write((byte)0); // name and zero terminator
                 }
 
-                // Unlike the stream export for plain layers, no 12-byte pointer is reserved here,
-                // so the offset is 160 with empty metadata and no item metadata block is written.
-                var metaSize = 0;
+                // As in the stream export for plain layers, 12 bytes are reserved for the metadata
+                // block pointer, so the offset is 172 with empty metadata.
+                var metaSize = 12;
                 IMetadataDictionary metadata = (IMetadataDictionary)layer.Metadata;
                 if (!metadata.Empty) {
-                    metaSize = 4 + metadata.GetStateSize();
+                    metaSize += 4 + metadata.GetStateSize();
                 }
                 wr.Write(160 + metaSize); // meta offset
                                       
                 var box = new RGX_BoundingBox(layer.BoundingBox);
                 box.WriteTo(wr);
 
-                if (metaSize > 0) {
+                if (metaSize > 12) {
                     wr.Write(METADATA_MAGIC_BYTES);
                     metadata.WriteState(wr);
                 }
 
+                // The real value will be written after export
+                offsetPos = wr.BaseStream.Position;
+                wr.Write(new byte[12]);
                 wr.Flush();
             }
 
@@ -317,6 +329,7 @@ namespace SymeLor.GeoMarketing.Filters {
                 layer.Project.ExportRelations(exported, gz);
                 gz.WriteByte(0xFF); // end of stream token
             }
+            WriteMetadataBlock(stream, offsetPos, exported, project);
         }
 
         /// <summary>

@@ -183,6 +183,28 @@ namespace SymeLor.GeoMarketing.Tests.Filters
                     Assert.Contains(imported[0].GetColumn(c).Type, new[] { ColumnType.Integer, ColumnType.FloatingPoint });
         }
 
+        // J10/J12: a layer exported as native from its map (the ExportLayer tool exports the map
+        // layer) imports back with its metadata, so a replaced layer keeps its LayerVersion.
+        [Fact]
+        public void NativeExportOfAMapLayer_ImportsBackWithTheLayersMetadata()
+        {
+            ILayer layer = CreateLayer(LayerType.Polygon);
+            layer.Metadata["LayerKey"] = "Zonen Süd";
+            layer.Metadata["LayerLanguage"] = "EN";
+            layer.Metadata["LayerVersion"] = "2";
+            ILayout layout = _project.CreateLayout("Page", new Size(2100, 2970), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            IMapLayer mapLayer = layout.GetFirstPage().AddMap(new RECTANGLE(100, 1000, 1000, 100), new[] { layer })[0];
+            string file = Path.Combine(_dir, "Shops.lay");
+            using (FileStream fs = new FileStream(file, FileMode.Create))
+                Call(new NativeExportFilter(), "ExportMapLayerLicensed", mapLayer, fs, _backend, _project, null, "Shops");
+
+            ILayer imported = Assert.Single(Import(new NativeImportFilter(), file));
+            Assert.Equal("Zonen Süd", imported.Metadata["LayerKey"]);
+            Assert.Equal("EN", imported.Metadata["LayerLanguage"]);
+            Assert.Equal("2", imported.Metadata["LayerVersion"]);
+        }
+
         const string Mif = "Version 300\nCharset \"WindowsLatin1\"\nDelimiter \",\"\nCoordSys Earth Projection 1, 104\nColumns 2\n  Name Char(10)\n  Sales Integer\nData\n\n"
             + "Point 8 50\nPline 2\n8 50\n8.5 50.5\nRegion 1\n  4\n8 50\n8.5 50\n8 50.5\n8 50\n";
         // indented and with no empty points, as the KML and GPX readers expect
