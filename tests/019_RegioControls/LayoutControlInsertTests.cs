@@ -159,7 +159,7 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
                     lc.Press(inside);
                     Assert.True(lc.IsNorthArrowSelected);
                     lc.Press(new Point(inside.X + 100, inside.Y + 100));
-                    for (int i = 0; i < 10; i++) Application.DoEvents();
+                    for (int i = 0; i < 50 && GrayOnScreen(lc, arrow) > 0; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
                     Assert.False(lc.IsNorthArrowSelected);
                     Assert.Equal(0, GrayOnScreen(lc, arrow));
                     lc.DetachLayout();
