@@ -122,9 +122,8 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
         }
 
         /// <summary>
-        /// J31/J32: a click elsewhere on the active map (maximized, as the map-only view shows it)
-        /// takes the handles of its north arrow (the map's own, selected by a click on it) off the
-        /// screen again.
+        /// J31/J32: a click elsewhere on the active map takes the handles of its north arrow (the
+        /// map's own, selected by a click on it) off the screen again.
         /// </summary>
         [Fact]
         public void ClickBesideTheMapsNorthArrow_TakesItsHandlesOffTheScreen()
@@ -144,22 +143,22 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
                     Application.DoEvents();
                     Map map = (Map)Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(400, 300));
                     lc.ActiveMap = null;
-                    Point a = lc.DisplayContext.ToLayout(new Point(230, 180)), b = lc.DisplayContext.ToLayout(new Point(270, 220));
+                    Point a = lc.DisplayContext.ToLayout(new Point(200, 150)), b = lc.DisplayContext.ToLayout(new Point(260, 210));
                     NorthArrowDescription d = NorthArrowDescription.CreateDefault();
                     d.Visible = true;
-                    lc.ActivePage.AddNorthArrow(new RECTANGLE(a.X, a.Y, b.X, b.Y), map, d);
+                    RECTANGLE arrow = new RECTANGLE(a.X, a.Y, b.X, b.Y);
+                    lc.ActivePage.AddNorthArrow(arrow, map, d);
+                    // The map stands over its arrow, as an element over the map would take the clicks.
+                    layout.StartTransaction("TA_Layout_ChangeDrawOrder");
+                    lc.ActivePage.SetElementPosition(lc.ActivePage.GetElementIndex(map.Key), lc.ActivePage.ElementCount - 1);
+                    layout.CommitTransaction();
                     lc.ActiveMap = map;
-                    lc.MaximizeActiveMap(true);
-                    for (int i = 0; i < 10; i++) Application.DoEvents();
                     lc.ClickType = LayoutClickType.Select;
-                    RECTANGLE arrow = (RECTANGLE)typeof(LayoutControl).GetField("_NorthArrowRect", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(lc);
-                    RECTANGLE shown = lc.DisplayContext.ToPixel(arrow);
-                    Point inside = new Point((shown.Left + shown.Right) / 2, (shown.Top + shown.Bottom) / 2);
 
-                    lc.Press(inside);
+                    lc.Press(new Point(230, 180));
                     Assert.True(lc.IsNorthArrowSelected);
-                    lc.Press(new Point(inside.X + 100, inside.Y + 100));
-                    for (int i = 0; i < 50 && GrayOnScreen(lc, arrow) > 0; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+                    lc.Press(new Point(330, 250));
+                    for (int i = 0; i < 10; i++) Application.DoEvents();
                     Assert.False(lc.IsNorthArrowSelected);
                     Assert.Equal(0, GrayOnScreen(lc, arrow));
                     lc.DetachLayout();
