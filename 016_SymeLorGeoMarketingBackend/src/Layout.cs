@@ -323,7 +323,8 @@ namespace SymeLor.GeoMarketing.Backend
 			int position = page.Section.GetPagePosition(page);
 			if (position < 0)
 				return -1;
-			for (int i = 0; i < _sections.IndexOf(page.Section); i++)
+			int section = _sections.IndexOf(page.Section);
+			for (int i = 0; i < section; i++)
 				position += _sections[i].PageCount;
 			return position;
 		}
