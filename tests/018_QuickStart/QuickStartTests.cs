@@ -187,6 +187,17 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.DoesNotContain("Old", shown);
         }
 
+        // J12/J64: the replace dialog's backup lies in the project's folder, named by the prefix and
+        // the project's file name.
+        [Fact]
+        public void ReplaceLayer_OffersTheBackupInTheProjectsFolder()
+        {
+            Areas("Zones", 2);
+            using (Form form = (Form)Activator.CreateInstance(Module.GetType("SymeLor.GeoMarketing.QuickStart.frmTaskReplaceProjectLayer"), true))
+                Assert.Equal(Path.Combine(Path.GetDirectoryName(_project.FileName), "Task update project layer backup filename prefix" + Path.GetFileName(_project.FileName)),
+                    form.Controls.Find("txtBackupFile", true)[0].Text);
+        }
+
         // The native layer filter behind its licence checks: each call goes to the code they guard.
         class NativeFilterBehindTheChecks : SymeLor.GeoMarketing.Interfaces.IImportFilter
         {

@@ -465,9 +465,12 @@ namespace SymeLor.GeoMarketing.Shared
             return Path.GetFileName(fullPath);
         }
 
+        /// <summary>
+        /// The folder of a path with its closing separator (callers join folder + name) and its file name.
+        /// </summary>
         public static void ExtractFileName(string fullPath, out string directory, out string fileName)
         {
-            directory = Path.GetDirectoryName(fullPath);
+            directory = FinalizePath(Path.GetDirectoryName(fullPath));
             fileName = Path.GetFileName(fullPath);
         }
 
