@@ -496,7 +496,20 @@ namespace SymeLor.GeoMarketing.Backend
 		public RECTANGLE ExtendedMapRectangle
 		{
 			get { return UserData.ExtendedMapRectangle; }
-			set { UserData.ExtendedMapRectangle = value; }
+			set
+			{
+				// The map shown alone keeps its north arrows and scale bars in place and size in it
+				// (the Api gives them in percentages of this rectangle) when its window resizes it.
+				RECTANGLE old = UserData.ExtendedMapRectangle;
+				UserData.ExtendedMapRectangle = value;
+				Map map = MapOnlyMap as Map;
+				if (map == null || old.AbsWidth == 0 || old.AbsHeight == 0)
+					return;
+				foreach (MapAccessoryElement accessory in map.GetNorthArrows())
+					accessory.FollowMapFrame(old, value);
+				foreach (MapAccessoryElement accessory in map.GetMapScales())
+					accessory.FollowMapFrame(old, value);
+			}
 		}
 		#endregion
 

@@ -94,6 +94,19 @@ namespace SymeLor.GeoMarketing.Backend
             }
         }
 
+        /// <summary>
+        /// Keeps the element's place and size in its map while the rectangle the map is drawn in
+        /// changes from one to the other (the map shown alone, in a resized window).
+        /// </summary>
+        internal void FollowMapFrame(RECTANGLE from, RECTANGLE to)
+        {
+            _rect = new RECTANGLE(
+                to.Left + (int)Math.Round((double)(_rect.Left - from.Left) * to.AbsWidth / from.AbsWidth),
+                to.Bottom + (int)Math.Round((double)(_rect.Top - from.Bottom) * to.AbsHeight / from.AbsHeight),
+                to.Left + (int)Math.Round((double)(_rect.Right - from.Left) * to.AbsWidth / from.AbsWidth),
+                to.Bottom + (int)Math.Round((double)(_rect.Bottom - from.Bottom) * to.AbsHeight / from.AbsHeight));
+        }
+
         public IMap Map
         {
             get

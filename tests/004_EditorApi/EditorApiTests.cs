@@ -420,6 +420,23 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.Single(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "frmEditor");
         }
 
+        // J59: the save into the root map puts its north arrow and scale bar back where the session took
+        // them from, though the editor's window sized the session map after they were copied into it.
+        [Fact]
+        public void AskSave_TheRootMapsNorthArrowAndScaleBarKeepTheirPlace()
+        {
+            Form editor;
+            EditImage(out editor);
+            Map root = _project.Layouts.Cast<Layout>().Single(l => l.Name == "Map").Maps[0];
+            RectF arrow = root.GetNorthArrow().Rectangle, scale = root.GetMapScale().Rectangle;
+            ModalDialogs.Answer(() => Assert.True((bool)_manager.GetType().GetMethod("ContinueClosingIfDirty", Any).Invoke(_manager, null)),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "DialogAskSave", d => PostedInput.Key(d.ActiveControl ?? d, Keys.Return) } });
+
+            RectF a = root.GetNorthArrow().Rectangle, s = root.GetMapScale().Rectangle;
+            Assert.Equal(new[] { arrow.Left, arrow.Top, arrow.Right, arrow.Bottom, scale.Left, scale.Top, scale.Right, scale.Bottom }.Select(v => Math.Round(v, 1)),
+                new[] { a.Left, a.Top, a.Right, a.Bottom, s.Left, s.Top, s.Right, s.Bottom }.Select(v => Math.Round(v, 1)));
+        }
+
         [Fact]
         public void EditorWindow_DrawsTheWorkLayerInItsMap()
         {
