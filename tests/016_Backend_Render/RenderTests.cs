@@ -321,6 +321,48 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             Assert.True(((DelaunayRendererData)read.GetParameter("DATA")).DrawObjects);
         }
 
+        // J19: a Delaunay presentation that shows the layer's objects draws them on its map read
+        // back from the project file, where the objects' symbol comes bound to the project's
+        // resource without its image (so draws none unless the draw manager loads it).
+        [Fact]
+        public void DelaunayWithObjects_DrawsThemAfterTheLayoutIsSavedAndOpened()
+        {
+            ILayer stores = _project.CreateLayer("Stores", LayerType.Point, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            stores.OpenOnce();
+            stores.StartTransaction("TA_Test");
+            stores.AddColumn(stores.ColumnCount, "Sales", ColumnType.Integer, 0);
+            for (int i = 0; i < 6; i++)
+            {
+                Point p = new Point(8000000 + 40000 * i, 50000000 + 30000 * (i % 3));
+                UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { p } }, p);
+                point.Repair(stores.Type);
+                stores[stores.ColumnCount - 1, stores.InsertGeoObject(point)] = 100 + 60 * i;
+            }
+            stores.CommitTransaction();
+            ILayout layout = _project.CreateLayout("Map", new Size(21000, 29700), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            layout.GetFirstPage().AddMap(new RECTANGLE(1000, 28700, 20000, 10000), new[] { stores });
+            layout.Save();
+            layout.CloseOnce();
+
+            layout.OpenOnce();
+            IPage page = layout.GetFirstPage();
+            IMapLayer mapLayer = page.Elements.OfType<IMap>().Single().MapLayers.Cast<IMapLayer>().Single();
+            layout.StartTransaction("TA_Test");
+            ILayerRenderer delaunay = (ILayerRenderer)AddRenderer(mapLayer, 19);
+            DelaunayRendererData data = (DelaunayRendererData)delaunay.GetParameter("DATA");
+            data.ColumnID = stores.GetColumn(stores.ColumnCount - 1).ColumnID;
+            data.DrawObjects = true;
+            delaunay.SetParameter("DATA", data);
+            mapLayer.ActivateRenderer(Array.IndexOf(mapLayer.Renderers, delaunay));
+            layout.CommitTransaction();
+            using (Bitmap bitmap = Draw(page, new Size(420, 594)))
+            {
+                int blue = Enumerable.Range(0, bitmap.Height).Sum(y => Enumerable.Range(0, bitmap.Width).Count(x => { Color c = bitmap.GetPixel(x, y); return c.B > 150 && c.R < 80 && c.G < 80; }));
+                Assert.True(blue > 10, blue + " blue pixels");
+            }
+        }
+
         // J19: the symbol portfolio presentation (type 7) chosen before any ranges are set draws
         // the map without symbols instead of failing.
         [Fact]
