@@ -363,6 +363,30 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             }
         }
 
+        // J19: the radial presentation (type 14) with the dialog's default classes [0, 20) ...
+        // [80, 100) holds every square with a location and a value: the nearest gets 0, the
+        // farthest less than 100 (it was given 100, in no class, and stayed unshaded).
+        [Fact]
+        public void Radial_DefaultClassesHoldEveryObject()
+        {
+            IMapLayer mapLayer;
+            ShadedPage(out mapLayer);
+            ILayer shops = _project.CreateLayer("Locations", LayerType.Point, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            shops.OpenOnce();
+            shops.StartTransaction("TA_Test");
+            UnboundGeoObject shop = new UnboundGeoObject(new[] { new[] { new Point(8050000, 50050000) } }, new Point(8050000, 50050000));
+            shop.Repair(shops.Type);
+            shops.InsertGeoObject(shop);
+            shops.CommitTransaction();
+            mapLayer.Map.Layout.StartTransaction("TA_Test");
+            ILayerRenderer radial = (ILayerRenderer)AddRenderer(mapLayer, 14);
+            mapLayer.Map.Layout.CommitTransaction();
+            CategoryRange[] classes = Enumerable.Range(0, 5).Select(i => new CategoryRange { LowerBound = 20 * i, UpperBound = 20 * i + 20, InclusionMode = BoundInclusionMode.GreaterEqAndLessThan }).ToArray();
+            int sales = mapLayer.Layer.GetColumn(mapLayer.Layer.ColumnCount - 1).ColumnID;
+            // as the dialog counts the objects of its classes
+            Assert.Equal(new[] { 1, 1, 0, 0, 0 }, (int[])radial.GetParameter("PARTITION_COUNT", shops.Key, -1, -1, sales, classes, false));
+        }
+
         // J19: the symbol portfolio presentation (type 7) chosen before any ranges are set draws
         // the map without symbols instead of failing.
         [Fact]

@@ -18,9 +18,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 	/// Radial renderer (type 14): every object belongs to a location (the next one of the
 	/// location layer when both match columns are -1, else the next one whose match column holds
 	/// the object's own match value). Going outward from each location, by distance, the values
-	/// of the data column of its objects are added up; an object gets the sum up to and
-	/// including itself, absolute or (UseAbsoluteValues false) in percent of the location's
-	/// total. The ranges are ranges of that sum. Every range has its own brush (area layers), pen
+	/// of the data column of its objects are added up; an object gets the sum of the objects
+	/// nearer than itself, absolute or (UseAbsoluteValues false) in percent of the location's
+	/// total, so from 0 up to below 100 as the default classes [0, 20) ... [80, 100) hold them.
+	/// The ranges are ranges of that sum. Every range has its own brush (area layers), pen
 	/// (line layers) or symbol (point layers), entry i belonging to Categories[i].
 	/// </summary>
 	public class RadialRenderer : RendererBase
@@ -279,8 +280,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				decimal sum = 0;
 				foreach (KeyValuePair<float, int> o in objects.OrderBy(o => o.Key))
 				{
-					sum += dataColumn.GetValueAsDecimal(o.Value);
 					result[o.Value] = absolute ? sum : 100 * sum / total;
+					sum += dataColumn.GetValueAsDecimal(o.Value);
 				}
 			}
 			return result;
