@@ -321,6 +321,72 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             Assert.True(((DelaunayRendererData)read.GetParameter("DATA")).DrawObjects);
         }
 
+        // J19: a Delaunay presentation that shows the layer's objects draws them on its map read
+        // back from the project file, where the objects' symbol comes bound to the project's
+        // resource without its image (so draws none unless the draw manager loads it).
+        [Fact]
+        public void DelaunayWithObjects_DrawsThemAfterTheLayoutIsSavedAndOpened()
+        {
+            ILayer stores = _project.CreateLayer("Stores", LayerType.Point, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            stores.OpenOnce();
+            stores.StartTransaction("TA_Test");
+            stores.AddColumn(stores.ColumnCount, "Sales", ColumnType.Integer, 0);
+            for (int i = 0; i < 6; i++)
+            {
+                Point p = new Point(8000000 + 40000 * i, 50000000 + 30000 * (i % 3));
+                UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { p } }, p);
+                point.Repair(stores.Type);
+                stores[stores.ColumnCount - 1, stores.InsertGeoObject(point)] = 100 + 60 * i;
+            }
+            stores.CommitTransaction();
+            ILayout layout = _project.CreateLayout("Map", new Size(21000, 29700), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            layout.GetFirstPage().AddMap(new RECTANGLE(1000, 28700, 20000, 10000), new[] { stores });
+            layout.Save();
+            layout.CloseOnce();
+
+            layout.OpenOnce();
+            IPage page = layout.GetFirstPage();
+            IMapLayer mapLayer = page.Elements.OfType<IMap>().Single().MapLayers.Cast<IMapLayer>().Single();
+            layout.StartTransaction("TA_Test");
+            ILayerRenderer delaunay = (ILayerRenderer)AddRenderer(mapLayer, 19);
+            DelaunayRendererData data = (DelaunayRendererData)delaunay.GetParameter("DATA");
+            data.ColumnID = stores.GetColumn(stores.ColumnCount - 1).ColumnID;
+            data.DrawObjects = true;
+            delaunay.SetParameter("DATA", data);
+            mapLayer.ActivateRenderer(Array.IndexOf(mapLayer.Renderers, delaunay));
+            layout.CommitTransaction();
+            using (Bitmap bitmap = Draw(page, new Size(420, 594)))
+            {
+                int blue = Enumerable.Range(0, bitmap.Height).Sum(y => Enumerable.Range(0, bitmap.Width).Count(x => { Color c = bitmap.GetPixel(x, y); return c.B > 150 && c.R < 80 && c.G < 80; }));
+                Assert.True(blue > 10, blue + " blue pixels");
+            }
+        }
+
+        // J19: the radial presentation (type 14) with the dialog's default classes [0, 20) ...
+        // [80, 100) holds every square with a location and a value: the nearest gets 0, the
+        // farthest less than 100 (it was given 100, in no class, and stayed unshaded).
+        [Fact]
+        public void Radial_DefaultClassesHoldEveryObject()
+        {
+            IMapLayer mapLayer;
+            ShadedPage(out mapLayer);
+            ILayer shops = _project.CreateLayer("Locations", LayerType.Point, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            shops.OpenOnce();
+            shops.StartTransaction("TA_Test");
+            UnboundGeoObject shop = new UnboundGeoObject(new[] { new[] { new Point(8050000, 50050000) } }, new Point(8050000, 50050000));
+            shop.Repair(shops.Type);
+            shops.InsertGeoObject(shop);
+            shops.CommitTransaction();
+            mapLayer.Map.Layout.StartTransaction("TA_Test");
+            ILayerRenderer radial = (ILayerRenderer)AddRenderer(mapLayer, 14);
+            mapLayer.Map.Layout.CommitTransaction();
+            CategoryRange[] classes = Enumerable.Range(0, 5).Select(i => new CategoryRange { LowerBound = 20 * i, UpperBound = 20 * i + 20, InclusionMode = BoundInclusionMode.GreaterEqAndLessThan }).ToArray();
+            int sales = mapLayer.Layer.GetColumn(mapLayer.Layer.ColumnCount - 1).ColumnID;
+            // as the dialog counts the objects of its classes
+            Assert.Equal(new[] { 1, 1, 0, 0, 0 }, (int[])radial.GetParameter("PARTITION_COUNT", shops.Key, -1, -1, sales, classes, false));
+        }
+
         // J19: the symbol portfolio presentation (type 7) chosen before any ranges are set draws
         // the map without symbols instead of failing.
         [Fact]
