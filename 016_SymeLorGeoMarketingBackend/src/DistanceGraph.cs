@@ -237,59 +237,74 @@ namespace SymeLor.GeoMarketing.Backend
         /// </summary>
         private void BuildBasic()
         {
-            int count = _layer.PhysicalObjectCount_Impl;
-            List<int> objects = new List<int>();
-            Dictionary<int, Point> centroids = new Dictionary<int, Point>();
-            for (int i = 0; i < count; i++)
+            // Deleted or grouped objects are looked up in the sort map, which takes a read lock.
+            Transaction ta = _layer.StartAndGetTransaction();
+            try
             {
-                if (_layer.IsDeletedOrGrouped_Impl(i))
-                    continue;
-                objects.Add(i);
-                centroids[i] = _layer.GetGeoObjectCentroid_Unsorted_Impl(i);
-                GetEdges_Direct(i);
-            }
-            if (_layer.Type == LayerType.Point)
-            {
-                const int NEIGHBOURS = 6;
-                foreach (int a in objects)
+                _layer.ReadLock(ta);
+                int count = _layer.PhysicalObjectCount_Impl;
+                List<int> objects = new List<int>();
+                Dictionary<int, Point> centroids = new Dictionary<int, Point>();
+                for (int i = 0; i < count; i++)
                 {
-                    List<KeyValuePair<float, int>> near = new List<KeyValuePair<float, int>>();
-                    foreach (int b in objects)
-                        if (a != b)
-                            near.Add(new KeyValuePair<float, int>(Distance(centroids[a], centroids[b]), b));
-                    near.Sort((x, y) => x.Key.CompareTo(y.Key));
-                    for (int k = 0; k < Math.Min(NEIGHBOURS, near.Count); k++)
-                    {
-                        AddEdge(a, near[k].Value, near[k].Key);
-                        AddEdge(near[k].Value, a, near[k].Key);
-                    }
+                    if (_layer.IsDeletedOrGrouped_Impl(i))
+                        continue;
+                    objects.Add(i);
+                    centroids[i] = _layer.GetGeoObjectCentroid_Unsorted_Impl(i);
+                    GetEdges_Direct(i);
                 }
-                return;
-            }
-            Dictionary<Point, List<int>> byCoordinate = new Dictionary<Point, List<int>>();
-            foreach (int i in objects)
-            {
-                IGeoObject geo = _layer.GetGeoObject_Unsorted_Impl(i);
-                for (int part = 0; part < geo.PartCount; part++)
+                if (_layer.Type == LayerType.Point)
                 {
-                    foreach (Point p in geo.GetCoords(part))
+                    const int NEIGHBOURS = 6;
+                    foreach (int a in objects)
                     {
-                        List<int> list;
-                        if (!byCoordinate.TryGetValue(p, out list))
+                        List<KeyValuePair<float, int>> near = new List<KeyValuePair<float, int>>();
+                        foreach (int b in objects)
+                            if (a != b)
+                                near.Add(new KeyValuePair<float, int>(Distance(centroids[a], centroids[b]), b));
+                        near.Sort((x, y) => x.Key.CompareTo(y.Key));
+                        for (int k = 0; k < Math.Min(NEIGHBOURS, near.Count); k++)
                         {
-                            list = new List<int>();
-                            byCoordinate[p] = list;
+                            AddEdge(a, near[k].Value, near[k].Key);
+                            AddEdge(near[k].Value, a, near[k].Key);
                         }
-                        if (list.Count == 0 || list[list.Count - 1] != i)
-                            list.Add(i);
+                    }
+                    return;
+                }
+                Dictionary<Point, List<int>> byCoordinate = new Dictionary<Point, List<int>>();
+                foreach (int i in objects)
+                {
+                    IGeoObject geo = _layer.GetGeoObject_Unsorted_Impl(i);
+                    for (int part = 0; part < geo.PartCount; part++)
+                    {
+                        foreach (Point p in geo.GetCoords(part))
+                        {
+                            List<int> list;
+                            if (!byCoordinate.TryGetValue(p, out list))
+                            {
+                                list = new List<int>();
+                                byCoordinate[p] = list;
+                            }
+                            if (list.Count == 0 || list[list.Count - 1] != i)
+                                list.Add(i);
+                        }
                     }
                 }
+                foreach (List<int> list in byCoordinate.Values)
+                    for (int x = 0; x < list.Count; x++)
+                        for (int y = 0; y < list.Count; y++)
+                            if (list[x] != list[y])
+                                AddEdge(list[x], list[y], Distance(centroids[list[x]], centroids[list[y]]));
             }
-            foreach (List<int> list in byCoordinate.Values)
-                for (int x = 0; x < list.Count; x++)
-                    for (int y = 0; y < list.Count; y++)
-                        if (list[x] != list[y])
-                            AddEdge(list[x], list[y], Distance(centroids[list[x]], centroids[list[y]]));
+            catch
+            {
+                _layer.RollbackTransaction();
+                throw;
+            }
+            finally
+            {
+                _layer.CommitTransaction();
+            }
         }
 
         private List<List<int>> Components()

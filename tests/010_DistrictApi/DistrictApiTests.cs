@@ -195,6 +195,66 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(4, layer.OwnerLayer.ObjectCount);
         }
 
+        // J55, the wizard twice on the same areas, 4 districts (object count) and a second level
+        // of 2 regions: the second run makes them anew as the first, without an error window (the
+        // districts layer then holds the first run's deleted owners when the regions' graph is built).
+        [Fact]
+        public void GenerateWizard_RunTwiceWithASecondLevel_MakesTheDistrictsAndRegionsAgain()
+        {
+            Layer layer = Areas();
+            layer.SetSegmentation(true);
+            int errors = 0;
+            for (int run = 0; run < 2; run++)
+            {
+                string last = null;
+                int ticks = 0;
+                Timer next = new Timer { Interval = 100 };
+                next.Tick += (s, e) =>
+                {
+                    Form wizard = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                    if (wizard == null || wizard.GetType().Name != "DistrictWizard")
+                        return;
+                    if (++ticks > 100)
+                    {
+                        wizard.DialogResult = DialogResult.Cancel;
+                        return;
+                    }
+                    object step = Get(wizard, "CurrentStep");
+                    if (last == step.GetType().Name)
+                        return;
+                    last = step.GetType().Name;
+                    if (last == "ChooseBaseLayer")
+                        ((ComboBox)Get(step, "cbBaseLayer")).SelectedItem = layer;
+                    if (last == "ChooseGenerateNewOptions")
+                        ((NumericUpDown)Get(step, "nudOwnerCount")).Value = 4;
+                    if (last == "ChooseSecondLevel")
+                    {
+                        ((RadioButton)Get(step, "radioButton1")).Checked = true;
+                        ((NumericUpDown)Get(step, "numericUpDown1")).Value = 2;
+                    }
+                    wizard.BeginInvoke(new Action(((Button)Get(wizard, "next")).PerformClick));
+                };
+                next.Start();
+                try
+                {
+                    errors += ModalDialogs.Close("frmUnexpectedException", () => typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any)
+                        .Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictGenerateWizard" }));
+                }
+                finally
+                {
+                    next.Dispose();
+                }
+            }
+
+            Assert.Equal(0, errors);
+            int pop = layer.Columns.GetFirstColumnWithName("Pop").Index;
+            Layer districts = layer.OwnerLayer, regions = districts.OwnerLayer;
+            var districtSums = Enumerable.Range(0, districts.ObjectCount).ToDictionary(o => districts.GetObjectKey(o),
+                o => districts.GetMemberKeys(districts.GetObjectKey(o)).Sum(k => Convert.ToInt32(layer.GetValue(layer.GetObjectIndex(k), pop))));
+            Assert.Equal(new[] { 140, 220, 460, 540 }, districtSums.Values.OrderBy(v => v));
+            Assert.Equal(new[] { 360, 1000 }, Enumerable.Range(0, regions.ObjectCount).Select(o => regions.GetMemberKeys(regions.GetObjectKey(o)).Sum(k => districtSums[k])).OrderBy(v => v));
+        }
+
         // J55, generate with locations, as it runs after its dialog: the areas holding customers
         // go to the owner named by their column, the other areas to the nearest of those owners.
         [Fact]
