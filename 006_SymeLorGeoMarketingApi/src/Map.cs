@@ -1834,6 +1834,10 @@ namespace SymeLor.GeoMarketing.Api
             {
 
                 element.Rectangle = layoutRect;
+                // The element keeps its font size in layout units; md has it in points, as GetMapScale
+                // gives it and AddMapScale takes it.
+                md.Font = new RgFont(md.Font);
+                md.Font.Size = (float)UnitConverter.PointToLayoutUnits(md.Font.Size);
                 element.Description = md;
 
             }

@@ -435,6 +435,14 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             RectF a = root.GetNorthArrow().Rectangle, s = root.GetMapScale().Rectangle;
             Assert.Equal(new[] { arrow.Left, arrow.Top, arrow.Right, arrow.Bottom, scale.Left, scale.Top, scale.Right, scale.Bottom }.Select(v => Math.Round(v, 1)),
                 new[] { a.Left, a.Top, a.Right, a.Bottom, s.Left, s.Top, s.Right, s.Bottom }.Select(v => Math.Round(v, 1)));
+
+            // A second saved session (its map zoomed) leaves the scale bar's labels at 12 points (not 12 layout units).
+            GeoMarketing.EditorApi.EditorApi.CloseSession();
+            ModalDialogs.Answer(() => GeoMarketing.EditorApi.EditorApi.CreateSession(root), new System.Collections.Generic.Dictionary<string, Action<Form>>());
+            ((Map)Get(Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor"), "Map")).Scale *= 0.8f;
+            ModalDialogs.Answer(() => Assert.True((bool)_manager.GetType().GetMethod("ContinueClosingIfDirty", Any).Invoke(_manager, null)),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "DialogAskSave", d => PostedInput.Key(d.ActiveControl ?? d, Keys.Return) } });
+            Assert.Equal(12f, root.GetMapScale().Font.Size, 1);
         }
 
         [Fact]
