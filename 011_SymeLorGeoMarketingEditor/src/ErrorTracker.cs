@@ -1118,8 +1118,8 @@ namespace SymeLor.GeoMarketing.Editor
 								if (!geoA.Equals (fwdPrevCoord) && !geoE.Equals (fwdPrevCoord))
 									continue;
 								// Index elements carry the integer layer key, and the layer's
-								// string key is built from that integer.
-								string name = Shared.Tools.CreateResourceKey (Shared.ProjectResourceType.Layer, giList [ii].LayerKey);
+								// string key is compared as "LY" followed by that integer.
+								string name = "LY" + giList [ii].LayerKey.ToString();
 								if (!name.Equals (_layer.Key))
 								{
 									endPointSharedMore = true;
@@ -2293,7 +2293,7 @@ namespace SymeLor.GeoMarketing.Editor
                         foreach (ErrorGeoIndexElement candidate in giList)
                         {
                             if (candidate.P.X == singlePoint.X && candidate.P.Y == singlePoint.Y &&
-                                Shared.Tools.CreateResourceKey (Shared.ProjectResourceType.Layer, candidate.LayerKey).Equals (_layer.Key))
+                                ("LY" + candidate.LayerKey.ToString()).Equals (_layer.Key))
                             {
                                 start = candidate;
                                 break;
@@ -2310,10 +2310,10 @@ namespace SymeLor.GeoMarketing.Editor
                         _layer.GetGeoObject_Unsorted_Impl (start.ObjectIndex).GetCoords() [start.PartIndex];
 
                     Backend.Layer otherLayer = null;
-                    if (_layer.Key == Shared.Tools.CreateResourceKey (Shared.ProjectResourceType.Layer, gi.LayerKey))
+                    if (_layer.Key == "LY" + Convert.ToString (gi.LayerKey))
                         otherLayer = _layer;
                     else
-                        otherLayer = _refLayers [Shared.Tools.CreateResourceKey (Shared.ProjectResourceType.Layer, gi.LayerKey)].Layer;
+                        otherLayer = _refLayers ["LY" + Convert.ToString (gi.LayerKey)].Layer;
 
                     Drawing.Point[] otherPart =
                         otherLayer.GetGeoObject_Unsorted_Impl (gi.ObjectIndex).GetCoords() [gi.PartIndex];

@@ -95,14 +95,17 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             return layer;
         }
 
-        // The layer shown as the work layer of a map; the editor session is opened on that map.
-        Layer Edit(Layer layer)
+        // The layer shown as the work layer of a map, over the other layers given; the editor
+        // session is opened on that map.
+        Layer Edit(Layer layer, params Layer[] others)
         {
             Layout layout = _project.NewLayout("Map", null, new Size(21000, 29700), false);
             _project.LoadResource(layout);
             Page page = layout.GetFirstPage();
             layout.StartTransaction("TA_Map_AddLayer");
             Map map = page.AddMap(new RECTANGLE(500, page.Section.Height - 500, page.Section.Width - 500, 500), null);
+            foreach (Layer other in others)
+                map.ElementRoot.InsertLayer(other, -1);
             map.WorkLayer = map.ElementRoot.InsertLayer(layer, -1);
             layout.CommitTransaction();
             GeoMarketing.EditorApi.EditorApi.CreateSession(map);
@@ -320,6 +323,81 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             menu.GetTool("ErrorCheck").Checked = false;
             ClickTool("ErrorCheck");
             Assert.False((bool)Get(checker, "Initialized"));
+        }
+
+        // A layer "Districts" of one area like square 0, whose right border runs from its corner
+        // (1, 0) out to x = 1.5 and back to its corner (1, 1); its ID is "D0".
+        Layer Districts()
+        {
+            Layer districts = _project.NewLayer("Districts", LayerType.Polygon, null);
+            _project.LoadResource(districts);
+            districts.AddGeoObject(new[] { new[] { 0, 0, 10000, 0, 15000, 5000, 10000, 10000, 0, 10000, 0, 0 } }.Select(xy => Enumerable.Range(0, 6).Select(i => new Point(8000000 + xy[2 * i], 50000000 + xy[2 * i + 1])).ToArray()).ToArray());
+            districts.BeginSetValues(new[] { districts.IdColumn });
+            districts.SetValue(0, districts.IdColumn.Index, "D0");
+            districts.EndSetValues();
+            return districts;
+        }
+
+        // J59: with the vertices shown, a Shift click on the selected square's corner (1, 0) and one
+        // on its corner (1, 1) select the edge between them; S puts the reference layer's border
+        // between the two corners in its place (Return takes it).
+        [Fact]
+        public void ShiftClickedSection_S_ReplacesItByTheBorderOfTheReferenceLayer()
+        {
+            Layer layer = Edit(NewAreas(new[] { new Point(0, 0) }), Districts());
+            layer.SelectObject(0, true);
+            Form editor = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor");
+            _manager.GetType().GetMethod("ToggleVertexDisplay", Any).Invoke(_manager, new[] { Get(editor, "WorkLayer") });
+            object layoutControl = Get(editor, "layoutControl1");
+            Control display = (Control)Get(layoutControl, "DisplayControl");
+            object keyboard = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUIX11").GetField("Keyboard", Any).GetValue(null);
+            byte[] held = (byte[])keyboard.GetType().GetField("key_state_table", Any).GetValue(keyboard);
+            held[(int)Keys.ShiftKey] = 0x80;
+            try
+            {
+                foreach (int y in new[] { 50000000, 50010000 })
+                {
+                    Application.DoEvents();
+                    Point pixel = (Point)editor.GetType().GetMethod("TransformGeoToPixel", Any).Invoke(editor, new object[] { new Point(8010000, y) });
+                    layoutControl.GetType().GetMethod("Handle_pictLayout_MouseMove", Any).Invoke(layoutControl, new object[] { display, new MouseEventArgs(MouseButtons.None, 0, pixel.X, pixel.Y, 0) });
+                    // S and Return for the loop of the selected section
+                    if (y == 50010000)
+                    {
+                        PostedInput.Post(display, Win.WM_KEYDOWN, Point.Empty, (int)Keys.S);
+                        PostedInput.Post(display, Win.WM_KEYDOWN, Point.Empty, (int)Keys.Return);
+                    }
+                    editor.GetType().GetMethod("Handle_layoutControl1_MouseDown", Any).Invoke(editor, new object[] { layoutControl, new MouseEventArgs(MouseButtons.Left, 1, pixel.X, pixel.Y, 0), false });
+                }
+            }
+            finally
+            {
+                held[(int)Keys.ShiftKey] = 0;
+            }
+
+            Assert.Contains(new Point(8015000, 50005000), layer.GetGeoObjectCoordinates(0)[0]);
+        }
+
+        // J60: with Districts ticked as a reference layer, the hierarchy error of the district
+        // whose border the square does not cover names the district.
+        [Fact]
+        public void ErrorChecker_WithAReferenceLayer_NamesTheObjectOfTheHierarchyError()
+        {
+            Edit(NewAreas(new[] { new Point(0, 0) }), Districts());
+
+            ICustomMenu menu = (ICustomMenu)Get(Get(_manager, "GuiController"), "_EditorMenu");
+            menu.GetTool("ErrorCheck").Checked = true;
+            ClickTool("ErrorCheck");
+            UserControl checker = (UserControl)Get(Get(_manager, "GuiController"), "ErrorCheckerControl");
+            ((ListView)Get(checker, "lvReferenceLayers")).Items.Cast<ListViewItem>().Single(i => i.Text == "Districts").Checked = true;
+            object start = ((Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)Get(checker, "ultraToolbarsManager1")).Tools["StartErrorCheck"];
+            start.GetType().GetMethod("PerformClick", Any).Invoke(start, null);
+
+            ListView errors = (ListView)Get(checker, "lvErrors");
+            // the district whose bowed border no square covers (the gap between the layers is
+            // listed without objects)
+            Assert.Equal("Districts: D0", errors.Items.Cast<ListViewItem>().Single(e => e.Text == "Error checker control error text hierarchy").SubItems[1].Text);
+            menu.GetTool("ErrorCheck").Checked = false;
+            ClickTool("ErrorCheck");
         }
 
         // The editor on one area, with a 20 x 10 picture over its whole map, in a new image layer that

@@ -5,15 +5,15 @@ using System.Windows.Forms;
 
 namespace SymeLor.GeoMarketing.Tests
 {
-    /// <summary>Puts a mouse message into Mono's message queue for a control, as the pointer does; types keys.</summary>
+    /// <summary>Puts a mouse message (or a key message, its key in wParam) into Mono's message queue for a control, as the pointer does; types keys.</summary>
     public static class PostedInput
     {
-        public static void Post(Control c, int msg, Point p)
+        public static void Post(Control c, int msg, Point p, int wParam = 0)
         {
             Type xplat = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
             MethodInfo post = xplat.GetMethod("PostMessage", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public, null,
                 new[] { typeof(IntPtr), xplat.Assembly.GetType("System.Windows.Forms.Msg"), typeof(IntPtr), typeof(IntPtr) }, null);
-            post.Invoke(null, new object[] { c.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, msg), IntPtr.Zero, (IntPtr)((p.Y << 16) | (p.X & 0xFFFF)) });
+            post.Invoke(null, new object[] { c.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, msg), (IntPtr)wParam, (IntPtr)((p.Y << 16) | (p.X & 0xFFFF)) });
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace SymeLor.GeoMarketing.Shared
     {
         #region project member keys
 
-        // A member key is the prefix of its resource type followed by its number, e.g. "L17" for
+        // A member key is the prefix of its resource type followed by its number, e.g. "LY17" for
         // layer 17. A folder key also names the type of the members it holds: "F1:17" is folder
         // 17 for layers. The root folder of a type has number 0.
         private const string FolderKeyPrefix = "F";
@@ -34,7 +34,7 @@ namespace SymeLor.GeoMarketing.Shared
             {
                 case ProjectResourceType.Layout: return "W";
                 case ProjectResourceType.TempLayout: return "T";
-                case ProjectResourceType.Layer: return "L";
+                case ProjectResourceType.Layer: return "LY";
                 case ProjectResourceType.ColumnLinkReminder: return "K";
                 case ProjectResourceType.Resource: return "R";
                 case ProjectResourceType.SlideShow: return "S";
