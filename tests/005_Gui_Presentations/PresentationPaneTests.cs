@@ -642,5 +642,33 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 }
             return blobs;
         }
+
+        // J28: the colour-combination list still shows its entries once one is changed (Mono painted
+        // the list while it measured the rows again, without them, and the list stayed empty).
+        [Fact]
+        public void ColourCombinations_TheListShowsTheChangedEntry()
+        {
+            _started.NewProject();
+            int green = -1;
+            Assert.Equal(1, ModalDialogs.Answer(() => Call(Manager(), "Handle_Toolbar_Click", "FormatPaletteColorRamp", new object[0]),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "frmManageColorCombinations", form =>
+                {
+                    ListBox list = (ListBox)form.Controls.Find("lbColorCombinations", true).Single();
+                    Action shown = () => { for (int i = 0; i < 25; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); } };
+                    ((Button)form.Controls.Find("btnAdd", true).Single()).PerformClick();
+                    shown();
+                    ((ComboBox)form.Controls.Find("cbType", true).Single()).SelectedIndex = 2;   // two colours, green to yellow
+                    shown();
+                    Rectangle row = list.RectangleToScreen(list.GetItemRectangle(list.SelectedIndex));
+                    using (Bitmap screen = new Bitmap(row.Width, row.Height))
+                    {
+                        using (Graphics g = Graphics.FromImage(screen))
+                            g.CopyFromScreen(row.Location, Point.Empty, row.Size);
+                        green = Enumerable.Range(0, row.Width * row.Height).Select(i => screen.GetPixel(i % row.Width, i / row.Width)).Count(c => c.G > 100 && c.B < 80);
+                    }
+                    form.Close();
+                } } }));
+            Assert.True(green > 200, green + " green or yellow pixels in the changed entry's row");
+        }
     }
 }

@@ -110,6 +110,9 @@ namespace SymeLor.GeoMarketing.Gui.ColorCombinations
 			this.DrawMode = DrawMode.OwnerDrawFixed;
 			this.DrawMode = DrawMode.OwnerDrawVariable;
 			this._onDrawItemLocked = false;
+			// Mono paints the list while DrawMode changes, when the items are not drawn: the list is
+			// painted again with the new heights.
+			this.Invalidate();
 		}
 
 		/*
