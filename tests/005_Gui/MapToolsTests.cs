@@ -399,6 +399,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J23: the dialog names each parameter of the Lambert projection in words (its second
+        // standard parallel showed its string key).
+        [Fact]
+        public void MapProjection_NamesTheLambertParametersInWords()
+        {
+            Squares();
+            string[] names = null;
+            ModalDialogs.Answer(() => Tool("MapProjection"), new Dictionary<string, Action<Form>> { { "frmProjectionProperties", dialog =>
+            {
+                ComboBox projections = (ComboBox)dialog.Controls.Find("cbProjections", true)[0];
+                projections.SelectedIndex = projections.Items.Cast<object>().ToList().FindIndex(o => o.ToString().Contains("Lambert Conic"));
+                FarPoint.Win.Spread.SheetView sheet = (FarPoint.Win.Spread.SheetView)dialog.GetType().GetField("fpSpread1_Sheet1", Any).GetValue(dialog);
+                names = Enumerable.Range(0, sheet.RowCount).Select(i => sheet.Cells[i, 0].Text).ToArray();
+                dialog.Close();
+            } } });
+            Assert.Equal(3, names.Length);
+            Assert.DoesNotContain(names, n => n.Contains("_"));
+        }
+
         // Chooses Transverse Mercator in the map projection dialog; returns how far the columns
         // of its parameter grid run past its border.
         static int ChooseTransverseMercator()
