@@ -1091,7 +1091,7 @@ namespace SymeLor.GeoMarketing.Gui
 			tool_TableDataBrowser.SharedPropsInternal.Caption = resources.GetString("TableDataBrowser.Caption");
 			tool_TableDataBrowser.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
 			tool_TableConfigureGroups.SharedPropsInternal.Caption = resources.GetString("TableConfigureGroups.Caption");
-			tool_TableConfigureGroups.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsProjectLoaded);
+			tool_TableConfigureGroups.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsTable);
 			tool_MyLocation.SharedPropsInternal.Caption = resources.GetString("MyLocation.Caption");
 			tool_MyLocation.Tag = new SymeLor.GeoMarketing.Gui.ToolTag(SymeLor.GeoMarketing.Gui.Toolbar.tbsAll);
 			tool_MyMap.SharedPropsInternal.Caption = resources.GetString("MyMap.Caption");
