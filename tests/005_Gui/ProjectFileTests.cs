@@ -80,6 +80,16 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(answered, key + " asked for no file");
         }
 
+        // J28: a palette saved under a name with the palettes' extension (the default palette is
+        // palette.pal) is written under that name; it got a second extension.
+        [Fact]
+        public void PaletteSave_WritesThePaletteUnderTheTypedName()
+        {
+            string file = Path.Combine(_dir, "mine.pal");
+            ToolWithFile("FormatPaletteSave", file);
+            Assert.Equal(new[] { file }, Directory.GetFiles(_dir, "mine*"));
+        }
+
         // J4: FileSave of the untitled project asks for its name; FileSaveAs of the saved project
         // writes a copy with its layer, objects and layouts, and goes on with the copy.
         [Fact]
