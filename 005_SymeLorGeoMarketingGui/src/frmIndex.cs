@@ -19,7 +19,6 @@ namespace SymeLor.GeoMarketing.Gui
         private ComboBox cbRangeType;
         private ComboBox cbTarget;
         private IContainer components;
-        private bool _ErrorWhileClosing;
         private bool _Undo;
         private Layer _UndoLayer;
         private Layout _UndoLayout;
@@ -310,7 +309,6 @@ namespace SymeLor.GeoMarketing.Gui
             this.btnCancel.DialogResult = DialogResult.Cancel;
             this.btnCancel.Name = "btnCancel";
             resources.ApplyResources(this.btnOK, "btnOK");
-            this.btnOK.DialogResult = DialogResult.OK;
             this.btnOK.Name = "btnOK";
             this.btnOK.Click += new EventHandler(this.btnOK_Click);
             this.cbBaseColumn.BackColor = Color.White;
@@ -485,13 +483,6 @@ namespace SymeLor.GeoMarketing.Gui
 
         private void frmIndex_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // A failed OK sets this flag so the close triggered by the OK button's DialogResult is
-            // cancelled once and the dialog stays open.
-            if (this._ErrorWhileClosing)
-            {
-                e.Cancel = true;
-                this._ErrorWhileClosing = false;
-            }
             // Cancel reverts any preview still applied; after a successful OK, DialogResult is OK
             // and the changes stay.
             if (base.DialogResult == DialogResult.Cancel)
@@ -505,8 +496,12 @@ namespace SymeLor.GeoMarketing.Gui
             if (!this.Execute())
             {
                 GuiMessages.ShowError(GuiManager.StringTable.Get("PivotFormulaInvalid"));
-                // Keeps the dialog open; see frmIndex_FormClosing.
-                this._ErrorWhileClosing = true;
+            }
+            else
+            {
+                // OK closes the dialog only once the column is made; after a failure it stays
+                // open (a DialogResult on the button closed it before this handler ran).
+                this.DialogResult = DialogResult.OK;
             }
         }
 

@@ -26,7 +26,6 @@ namespace SymeLor.GeoMarketing.Gui
 		private bool _Undo = false;
 		private Layer _UndoLayer = null;
 		private Layout _UndoLayout = null;
-		private bool _ErrorWhileClosing = false;
 
 		#endregion
 
@@ -764,22 +763,21 @@ namespace SymeLor.GeoMarketing.Gui
 			if (!Execute())
             {
                 GuiMessages.ShowError(GuiManager.StringTable.Get("PivotFormulaInvalid"));
-				_ErrorWhileClosing = true;
+			}
+			else
+			{
+				// OK closes the dialog only once the score is made; after a failure it stays open
+				// (a DialogResult on the button closed it before this handler ran).
+				DialogResult = DialogResult.OK;
 			}
 			
 		}
 
 		/// <summary>
-		/// Cancelling the event keeps the dialog open after OK failed. The flag is reset so the
-		/// next close attempt goes through. Closing with Cancel reverts any preview.
+		/// Closing with Cancel reverts any preview.
 		/// </summary>
 		private void frmScore_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
 		{
-			if (_ErrorWhileClosing)
-			{
-				e.Cancel = true;
-				_ErrorWhileClosing = false;
-			}
 			if (this.DialogResult == DialogResult.Cancel)
 			{
 				Undo();
@@ -979,7 +977,6 @@ namespace SymeLor.GeoMarketing.Gui
 			// btnOK
 			// 
 			resources.ApplyResources(this.btnOK, "btnOK");
-			this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.btnOK.Name = "btnOK";
 			this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
 			// 

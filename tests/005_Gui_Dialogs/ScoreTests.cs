@@ -106,5 +106,75 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             for (int i = 0; i < 4; i++)
                 Assert.Equal(expected[i], Convert.ToDouble(layer.GetValue(i, score.Index)), 3);
         }
+
+        // J49: a choice the formula cannot take (an index of a column on itself, a score written
+        // into one of its own columns) is refused with an error and the dialog stays open for
+        // another choice (OK carried a DialogResult, and Mono closes a modal form as soon as one
+        // is set: the dialog was gone before the click could keep it open).
+        [Theory]
+        [InlineData("CalculateIndex")]
+        [InlineData("CalculateScore")]
+        public void ARefusedChoice_LeavesTheDialogOpen(string tool)
+        {
+            Project project = _started.App.Project;
+            Layer layer = project.NewLayer("Refused", LayerType.Polygon, null);
+            project.LoadResource(layer);
+            Column a = layer.InsertColumn("A", LayerColumnType.Integer, -1, 0);
+            layer.SetValue(layer.AddGeoObject(new[] { new Point(8000000, 50000000), new Point(8010000, 50000000), new Point(8010000, 50010000), new Point(8000000, 50000000) }), a.Index, 1);
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            map.WorkLayer = map.ElementRoot.InsertLayer(layer, -1);
+            map.Layout.CommitTransaction();
+
+            int errors = 0, shown = 0;
+            bool openAfterTheErrors = false;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (form.GetType().Name == "MessageBoxForm")
+                {
+                    errors++;
+                    form.Close();
+                }
+                else if (shown++ == 0)
+                {
+                    foreach (string box in new[] { "cbBaseColumn", "cbDataColumn", "cbTarget" })
+                    {
+                        FieldInfo f = form.GetType().GetField(box, Any);
+                        if (f != null)
+                            ((ComboBox)f.GetValue(form)).SelectedItem = ((ComboBox)f.GetValue(form)).Items.Cast<object>().Single(o => o.ToString() == "A");
+                    }
+                    if (tool == "CalculateScore")
+                    {
+                        FarPoint.Win.Spread.SheetView sheet = (FarPoint.Win.Spread.SheetView)Field(form, "fpSpread1_Sheet1");
+                        int row = Enumerable.Range(0, sheet.RowCount).Single(r => ((Column)sheet.Cells[r, 1].Value).Name == "A");
+                        object spread = Field(form, "fpSpread1");
+                        spread.GetType().GetMethod("Handle_CellMouseClick", Any).Invoke(spread, new object[] { spread, new DataGridViewCellMouseEventArgs(0, row, 1, 1, new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0)) });
+                    }
+                    form.BeginInvoke((Action)((Button)Field(form, "btnOK")).PerformClick);
+                }
+                else if (errors > 0)
+                {
+                    openAfterTheErrors = true;
+                    form.Close();
+                }
+            };
+            timer.Start();
+            try
+            {
+                object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+                gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { tool, new object[0] });
+            }
+            finally
+            {
+                timer.Dispose();
+            }
+
+            Assert.Equal(2, errors);
+            Assert.True(openAfterTheErrors);
+        }
     }
 }
