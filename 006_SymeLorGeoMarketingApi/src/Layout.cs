@@ -34,6 +34,9 @@ namespace SymeLor.GeoMarketing.Api
 		void Handle_backendLayout_Changed(object sender, int changes, bool causedByYou, object[] data)
 		{
 			LayoutChangeTypes types = (LayoutChangeTypes)changes;
+			// a closed layout is renamed too (a duplicate or an imported layout gets a name of its own)
+			if ((types & LayoutChangeTypes.NameChanged) != 0)
+				Application.Raise_ResourceRenamed(Key, Name);
 			if (!IsLocalOpen)
 				return;
 			if ((types & (LayoutChangeTypes.PagesChanged | LayoutChangeTypes.SectionsChanged)) != 0)
@@ -47,8 +50,6 @@ namespace SymeLor.GeoMarketing.Api
 			}
 			else if ((types & LayoutChangeTypes.ChildrenOrderChanged) != 0)
 				RefreshObjectList();
-			if ((types & LayoutChangeTypes.NameChanged) != 0)
-				Application.Raise_ResourceRenamed(Key, Name);
 			if ((types & LayoutChangeTypes.ParentChanged) != 0)
 				Application.Raise_ResourceFolderChanged(Key, Folder);
 			if ((types & LayoutChangeTypes.MetadataChanged) != 0)

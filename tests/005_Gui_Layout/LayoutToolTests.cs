@@ -51,6 +51,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(layouts + 2, _started.App.Project.Layouts.Count);
         }
 
+        // J29: the duplicate of a layout is named apart from it, in the project explorer too (its node kept the
+        // original's name: the rename of the layout, not yet open, was not passed on)
+        [Fact]
+        public void FileDuplicateLayout_ShowsTheCopysOwnNameInTheProjectExplorer()
+        {
+            _started.NewProject();
+            Tool("FileNewLayout");
+            Tool("FileDuplicateLayout");
+            Layout copy = GuiComponentAccessor.Instance.ActivatedLayoutControl.ApiLayout;
+            Infragistics.Win.UltraWinTree.UltraTree tree = (Infragistics.Win.UltraWinTree.UltraTree)GuiComponentAccessor.Instance.MdiParent.Controls.Find("tvResources", true)[0];
+            Assert.EndsWith("(1)", copy.Name);
+            Assert.Equal(copy.Name, tree.GetNodeByKey(copy.Key).Text);
+        }
+
         // J30: the second section duplicated puts the copy of its text in the new section, not on
         // the layout's first page.
         [Fact]
