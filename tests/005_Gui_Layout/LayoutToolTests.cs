@@ -51,6 +51,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(layouts + 2, _started.App.Project.Layouts.Count);
         }
 
+        // J29: the duplicate of a layout is named apart from it, in the project explorer too (its node kept the
+        // original's name: the rename of the layout, not yet open, was not passed on)
+        [Fact]
+        public void FileDuplicateLayout_ShowsTheCopysOwnNameInTheProjectExplorer()
+        {
+            _started.NewProject();
+            Tool("FileNewLayout");
+            Tool("FileDuplicateLayout");
+            Layout copy = GuiComponentAccessor.Instance.ActivatedLayoutControl.ApiLayout;
+            Infragistics.Win.UltraWinTree.UltraTree tree = (Infragistics.Win.UltraWinTree.UltraTree)GuiComponentAccessor.Instance.MdiParent.Controls.Find("tvResources", true)[0];
+            Assert.EndsWith("(1)", copy.Name);
+            Assert.Equal(copy.Name, tree.GetNodeByKey(copy.Key).Text);
+        }
+
         // J30: the second section duplicated puts the copy of its text in the new section, not on
         // the layout's first page.
         [Fact]
@@ -183,6 +197,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             lc.SelectElement(text.Key, true);
             Tool("FastFormatFontBigger");
             Assert.Equal(size / 0.9f, text.Font.Size, 2);
+        }
+
+        // J32: the ribbon's font family box lists the installed fonts (it stayed empty: the toolbar's start filled only the
+        // size and zoom boxes), and a family picked there is the selected text's
+        [Fact]
+        public void FastFormatFontFamily_OffersTheInstalledFonts_AndAPickSetsTheSelectedTextsFamily()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            TextElement text = lc.ActivePage.AddText(new RECTANGLE(1000, 10000, 10000, 8000), "Sales", new RgFont());
+            lc.ActiveMap = null;
+            lc.SelectElement(text.Key, true);
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
+            ComboBoxTool family = (ComboBoxTool)((UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar)).Tools["FastFormatFontFamily"];
+            Assert.Equal(FontFamily.Families.Length, family.ValueList.ValueListItems.Count);
+            family.SelectedIndex = family.ValueList.ValueListItems.Count - 1;
+            Assert.Equal(FontFamily.Families.Last().Name, text.Font.FontFamily);
         }
 
         [Fact]
