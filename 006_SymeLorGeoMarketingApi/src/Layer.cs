@@ -1487,10 +1487,11 @@ namespace SymeLor.GeoMarketing.Api
 			return Wrap(column);
 		}
 
-		/// <summary>Copies this owner layer as a new scenario layer with the name.</summary>
+		/// <summary>Copies this owner layer as a new scenario layer with the name; its owner column in the member layer moves to the position, as CreateEmptyScenario moves it.</summary>
 		public Layer CloneScenario(string newLayerName, int position)
 		{
 			ILayer copy = _backendLayer.CreateScenarioCopy(newLayerName == null ? Project.GetUniqueResourceName(Name, ProjectResourceType.Layer) : newLayerName);
+			copy.MemberLayer.SetColumnPosition(copy.MemberColumn.ColumnID, position < 0 ? copy.MemberLayer.ColumnCount - 1 : position);
 			Project.Refresh();
 			return Wrap(copy);
 		}

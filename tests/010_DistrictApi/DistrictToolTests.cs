@@ -82,6 +82,45 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             }
         }
 
+        // J54, Duplicate Active Aggregation from the table's context menu, behind its licence
+        // check: the menu passes the position right of the clicked owner column, and the copy's
+        // owner column stands there (the Backend puts it in front of the owner column).
+        [Fact]
+        public void DuplicateActiveAggregation_PutsTheCopysOwnerColumnRightOfTheClickedColumn()
+        {
+            Layer layer = AreasOfTwoOwners();
+            global::SymeLor.GeoMarketing.Interfaces.ILayer areas = layer.InternalLayer, owners = layer.OwnerLayer.InternalLayer;
+            int clicked = Enumerable.Range(0, areas.ColumnCount).Single(i => areas.GetColumn(i) == areas.OwnerColumn);
+            FieldInfo backend = typeof(Layer).GetField("_backendLayer", Any);
+            // the copy's owner column made where the Backend makes it; the copy answers with it
+            Func<global::SymeLor.GeoMarketing.Interfaces.IColumn, object> copyOf = column => new Answering(owners, c => c.MethodName == "get_MemberColumn" ? column : Answering.Forward).GetTransparentProxy();
+            backend.SetValue(layer.OwnerLayer, new Answering(owners, call => call.MethodName != "CreateScenarioCopy" ? Answering.Forward
+                : copyOf(areas.AddColumn(clicked, "Copy", global::SymeLor.GeoMarketing.Shared.ColumnType.String, 50))).GetTransparentProxy());
+            try { layer.OwnerLayer.CloneScenario(null, clicked + 1); }
+            finally { backend.SetValue(layer.OwnerLayer, owners); }
+
+            Assert.Equal("Copy", layer.Columns[clicked + 1].Name);
+        }
+
+        // A Backend layer whose calls the answer takes (Forward: the layer takes it).
+        class Answering : RealProxy
+        {
+            public static readonly object Forward = new object();
+            readonly global::SymeLor.GeoMarketing.Interfaces.ILayer _layer;
+            readonly Func<IMethodCallMessage, object> _answer;
+            public Answering(global::SymeLor.GeoMarketing.Interfaces.ILayer layer, Func<IMethodCallMessage, object> answer) : base(typeof(global::SymeLor.GeoMarketing.Interfaces.ILayer)) { _layer = layer; _answer = answer; }
+            public override IMessage Invoke(IMessage msg)
+            {
+                IMethodCallMessage call = (IMethodCallMessage)msg;
+                try
+                {
+                    object result = _answer(call);
+                    return new ReturnMessage(result == Forward ? call.MethodBase.Invoke(_layer, call.Args) : result, null, 0, call.LogicalCallContext, call);
+                }
+                catch (TargetInvocationException e) { return new ReturnMessage(e.InnerException, call); }
+            }
+        }
+
         // J54 on a layer that is not open, then the layer list removes the territory: the layer
         // saves at once (it is closed) and writes the project's table of contents, which still
         // listed the removed territory with its data deleted (ObjectDisposedException); the project
