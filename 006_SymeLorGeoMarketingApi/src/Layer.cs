@@ -1490,8 +1490,23 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>Copies this owner layer as a new scenario layer with the name; its owner column in the member layer moves to the position, as CreateEmptyScenario moves it.</summary>
 		public Layer CloneScenario(string newLayerName, int position)
 		{
-			ILayer copy = _backendLayer.CreateScenarioCopy(newLayerName == null ? Project.GetUniqueResourceName(Name, ProjectResourceType.Layer) : newLayerName);
-			copy.MemberLayer.SetColumnPosition(copy.MemberColumn.ColumnID, position < 0 ? copy.MemberLayer.ColumnCount - 1 : position);
+			ILayer copy;
+			// one step to undo: the copy and its column's move
+			StartTransaction("TA_CreateScenarioCopy");
+			try
+			{
+				copy = _backendLayer.CreateScenarioCopy(newLayerName == null ? Project.GetUniqueResourceName(Name, ProjectResourceType.Layer) : newLayerName);
+				copy.MemberLayer.SetColumnPosition(copy.MemberColumn.ColumnID, position < 0 ? copy.MemberLayer.ColumnCount - 1 : position);
+			}
+			catch
+			{
+				RollbackTransaction();
+				throw;
+			}
+			finally
+			{
+				CommitTransaction();
+			}
 			Project.Refresh();
 			return Wrap(copy);
 		}
