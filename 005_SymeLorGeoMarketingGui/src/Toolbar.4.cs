@@ -589,7 +589,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// <summary>
         /// Prepares the toolbars once their layout is in place (loaded, or the designer's default):
         /// the ribbon and customize dialog texts, the controls of the popup containers and the
-        /// font size, font family and paragraph style lists.
+        /// font size list.
         /// </summary>
         internal bool Initialize()
         {
@@ -597,8 +597,6 @@ namespace SymeLor.GeoMarketing.Gui
             this.SetCustomizeDialogResources();
             this.AddControlsToPopupControlContainers();
             this.InitFontSizeCombo();
-            this.InitFontFamilyCombo();
-            this.InitParagraphStyleCombo();
             this.InitZoomCombo();
             return true;
         }

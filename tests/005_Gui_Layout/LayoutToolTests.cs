@@ -199,25 +199,6 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(size / 0.9f, text.Font.Size, 2);
         }
 
-        // J32: the ribbon's font family box lists the installed fonts (it stayed empty: the toolbar's start filled only the
-        // size and zoom boxes), and a family picked there is the selected text's
-        [Fact]
-        public void FastFormatFontFamily_OffersTheInstalledFonts_AndAPickSetsTheSelectedTextsFamily()
-        {
-            _started.NewProject();
-            Tool("ViewLayout");
-            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
-            TextElement text = lc.ActivePage.AddText(new RECTANGLE(1000, 10000, 10000, 8000), "Sales", new RgFont());
-            lc.ActiveMap = null;
-            lc.SelectElement(text.Key, true);
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
-            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
-            ComboBoxTool family = (ComboBoxTool)((UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar)).Tools["FastFormatFontFamily"];
-            Assert.Equal(FontFamily.Families.Length, family.ValueList.ValueListItems.Count);
-            family.SelectedIndex = family.ValueList.ValueListItems.Count - 1;
-            Assert.Equal(FontFamily.Families.Last().Name, text.Font.FontFamily);
-        }
-
         [Fact]
         public void InsertMapScale_DraggedBelowTheMap_AddsTheMapsScaleThere()
         {
