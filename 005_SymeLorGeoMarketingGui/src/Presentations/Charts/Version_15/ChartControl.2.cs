@@ -15,8 +15,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
         {
             MapLayer,
             Document,
-            Atlas,
-            Unknown
+            Unknown,
+            // the other version's name of the map layer container, which ChartTypeSelectorControl uses
+            Atlas = MapLayer
         }
 
 
