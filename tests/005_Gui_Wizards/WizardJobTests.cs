@@ -124,6 +124,38 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("200", Convert.ToString(layer.GetValue(2, layer.Columns.GetFirstColumnWithName("Sales").Index)));
         }
 
+        // J8 with a decimal comma: the separators picked for a column in the source step are the ones
+        // the import reads it with (the importer kept the schema it had read the file with before).
+        [Fact]
+        public void ImportWizard_ReadsAColumnWithTheDecimalSeparatorPickedForIt()
+        {
+            string csv = Path.Combine(_started.Dir, "Comma.csv");
+            File.WriteAllLines(csv, new[] { "Name;Lon;Lat;Power", "North;8.5;50.1;1234,5", "South;8.6;49.9;987,25" });
+            using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
+            {
+                wizard.Show(_started.App.Gui.MdiParent);
+                Pump();
+                ((RadioButton)Find(wizard, "rbFile")).Checked = true;
+                Find(wizard, "tbFileName").Text = csv;
+                Pump();
+                ((ComboBox)Find(wizard, "cbColumn")).SelectedIndex = 3;     // Power
+                ((ComboBox)Find(wizard, "cbDecimal")).SelectedItem = ",";
+                ((ComboBox)Find(wizard, "cbGroup")).SelectedItem = ".";
+                Assert.Equal("ImportAction", Next(wizard));
+                Assert.Equal("GeocodeAction", Next(wizard));
+                ((RadioButton)Find(wizard, "rbGeoData")).Checked = true;
+                ((ComboBox)Find(wizard, "cbGeoStartX")).SelectedItem = "Lon";
+                ((ComboBox)Find(wizard, "cbGeoStartY")).SelectedItem = "Lat";
+                Assert.Equal("GetDataColumns", Next(wizard));
+                Assert.Equal("DynamicImportFinished", Next(wizard));
+                ((Button)Field(wizard, "next")).PerformClick();
+            }
+            Layer layer = _started.App.Project.SearchLayer("Comma.csv");
+            _started.App.Project.LoadResource(layer);
+            Column power = layer.Columns.GetFirstColumnWithName("Power");
+            Assert.Equal("1234.5,987.25", string.Join(",", new[] { 0, 1 }.Select(i => Convert.ToString(layer.GetValue(i, power.Index), System.Globalization.CultureInfo.InvariantCulture))));
+        }
+
         // J8 with a row whose Lat cell is empty: the error step shows that row (the grid is bound
         // before its error marks under Mono, which raised SelectionChanged on none) and the
         // import goes on with the other rows.

@@ -104,7 +104,16 @@ namespace SymeLor.GeoMarketing.Api.Import
         public SourceColumnDescription[] Schema
         {
             get { return _Schema; }
-            set { _Schema = value; }
+            set
+            {
+                // The importer reads the schema (types, number formats) when it reads the data: a
+                // changed schema lets it read again.
+                if (BeforeChange != null)
+                    BeforeChange(this, EventArgs.Empty);
+                _Schema = value;
+                if (AfterChange != null)
+                    AfterChange(this, EventArgs.Empty);
+            }
         }
 
         public bool SupportsRawDataPreview
