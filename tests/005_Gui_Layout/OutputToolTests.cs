@@ -51,6 +51,18 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(1, ModalDialogs.Close("frmPrintSelected", () => Tool("FilePrintMultipleLayouts")));
         }
 
+        // J34: the print popup without a printer offers no All pages (the sheets to show all of are unset: ticking it ended the program)
+        [Fact]
+        public void PrintPopupWithoutAPrinter_OffersNoAllPages()
+        {
+            _started.NewProject();
+            object toolbar = GuiManager().GetType().GetProperty("Toolbar", Any).GetValue(GuiManager());
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            PopupControlContainerTool print = (PopupControlContainerTool)manager.Tools["FilePrint"];
+            typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(manager, new object[] { print });
+            Assert.False(print.Control.Controls.Find("ckbShowAllPages", true)[0].Enabled);
+        }
+
         // J34: the print preview of a layer table without a printer says so (the table's document had no pages, and the
         // preview's page box ended in an unexpected error)
         [Fact]

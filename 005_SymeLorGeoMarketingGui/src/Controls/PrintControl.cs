@@ -195,7 +195,11 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             // Without a printer the documents have no sheets (no page settings to lay them out on),
             // so there is no page to preview.
             if (cbPrinter.Items.Count == 0)
+            {
+                // nor sheets to show all of (its rows and columns per page stay unset)
+                ckbShowAllPages.Enabled = false;
                 return;
+            }
             if (_LayoutPrintDocument != null)
             {
                 SetPrintDocument(_LayoutPrintDocument);
