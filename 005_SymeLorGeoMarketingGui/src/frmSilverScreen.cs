@@ -130,7 +130,9 @@ namespace SymeLor.GeoMarketing.Gui
                         }
                     }
 
-                    page.DrawTo( graph, new SymeLor.GeoMarketing.Shared.RECTANGLE(0, 0, _LayoutBitmap.Width, _LayoutBitmap.Height), true );
+                    // A layout whose window shows only its map would draw just that map in the window's extent:
+                    // the slide shows the page, as File Send map as mail draws it.
+                    Wizard.ExportWizard.AsThePageViewShows(layout, delegate { page.DrawTo( graph, new SymeLor.GeoMarketing.Shared.RECTANGLE(0, 0, _LayoutBitmap.Width, _LayoutBitmap.Height), true ); });
 
                     // A closed layout is discarded, so only the maps of a layout that stays open
                     // get their saved sections back after drawing.

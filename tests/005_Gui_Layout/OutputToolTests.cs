@@ -145,9 +145,11 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         /// <summary>Starts a new slideshow of the first layout from the Slideshows dialog, as a user does, and hands on its player.</summary>
-        void Slideshow(Action<Form> withPlayer)
+        void Slideshow(Action<Form> withPlayer, Action prepare = null)
         {
             _started.NewProject();
+            if (prepare != null)
+                prepare();
             using (Form dialog = (Form)Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmSlideshow", true), Any, null, new[] { GuiManager() }, null))
             {
                 dialog.Show();
@@ -168,6 +170,31 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Assert.Equal(Screen.FromControl(player).Bounds, player.Bounds);
                 player.Close();
             });
+        }
+
+        // J39: the slide of a layout whose window shows only its map is its page, as when the window shows the page (the page
+        // drew just that map in the window's extent)
+        [Fact]
+        public void SlideshowSlide_OfALayoutWhoseWindowShowsOnlyItsMap_IsItsPage()
+        {
+            Bitmap[] slides = new Bitmap[2];
+            for (int i = 0; i < 2; i++)
+                Slideshow(player => { slides[i] = new Bitmap(player.BackgroundImage); player.Close(); }, () =>
+                {
+                    SymeLor.GeoMarketing.Api.Layer shops = _started.App.Project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
+                    _started.App.Project.LoadResource(shops);
+                    shops.AddGeoObject(new[] { new Point(8500000, 50000000) });
+                    shops.AddGeoObject(new[] { new Point(8700000, 50200000) });
+                    SymeLor.GeoMarketing.Api.Map map = GuiComponentAccessor.Instance.ActivatedMap;
+                    map.FitInMapLayers(map.InsertSorted(shops).Key);
+                    ((SymeLor.GeoMarketing.RegioControls.LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl).MaximizeActiveMap(i == 1);
+                });
+            int differ = 0;
+            for (int x = 0; x < slides[0].Width; x += 4)
+                for (int y = 0; y < slides[0].Height; y += 4)
+                    if (slides[0].GetPixel(x, y) != slides[1].GetPixel(x, y))
+                        differ++;
+            Assert.Equal(0, differ);
         }
 
         [Fact]
