@@ -129,8 +129,24 @@ namespace SymeLor.GeoMarketing.Filters {
 
         private void ExportLicensed(ILayer layer, Stream stream, IBackend backend, IProject project, Progress outerProgress, bool withOwners, string logicalName) {
 
-            long offsetPos = 0;
+            long offsetPos = WriteHeader(stream, layer, ref logicalName);
 
+            List<IProjectMember> exported = new List<IProjectMember>();
+            using(var gz = new GZipWriteStream(stream)) {
+                // Legacy: no metadata
+                layer.Internal_ExportTo(gz, null, null, withOwners, logicalName, exported);
+                layer.Project.ExportRelations(exported, gz);
+                // The 0xFF byte terminates the compressed body after layer data and relations.
+                gz.WriteByte(0xFF); // end of stream token
+            }
+            WriteMetadataBlock(stream, offsetPos, exported, project);
+        }
+
+        /// <summary>
+        /// Writes the file header (producer, minimum version, type, logical name, the layer's
+        /// metadata) and reserves the 12 bytes of the metadata block pointer; gives their position.
+        /// </summary>
+        private static long WriteHeader(Stream stream, ILayer layer, ref string logicalName) {
             // The close blocker keeps the caller's stream open when this writer is disposed, so
             // the compressed body can follow on the same stream.
             using(BinaryWriter wr = new BinaryWriter(new StreamCloseBlocker(stream))) {
@@ -179,20 +195,11 @@ namespace SymeLor.GeoMarketing.Filters {
                 }
 
                 // The real value will be written after export
-                offsetPos = wr.BaseStream.Position;
+                long offsetPos = wr.BaseStream.Position;
                 wr.Write(new byte[12]);
                 wr.Flush();
+                return offsetPos;
             }
-
-            List<IProjectMember> exported = new List<IProjectMember>();
-            using(var gz = new GZipWriteStream(stream)) {
-                // Legacy: no metadata
-                layer.Internal_ExportTo(gz, null, null, withOwners, logicalName, exported);
-                layer.Project.ExportRelations(exported, gz);
-                // The 0xFF byte terminates the compressed body after layer data and relations.
-                gz.WriteByte(0xFF); // end of stream token
-            }
-            WriteMetadataBlock(stream, offsetPos, exported, project);
         }
 
         private void WriteMetadataBlock(Stream stream, long offsetPos, List<IProjectMember> exported, IProject project) {
@@ -278,49 +285,7 @@ namespace SymeLor.GeoMarketing.Filters {
 
             // We ignore the maplayer and act as if the real layer was selected
             ILayer layer = mapLayer.Layer;
-            long offsetPos = 0;
-
-            using(BinaryWriter wr = new BinaryWriter(new StreamCloseBlocker(stream))) {
-                wr.Write(RGL_MAGIC_BYTES); // to identify RGO as the producer
-                wr.Write(layer.GetMinimumVersion(true)); // minimum version for this file
-                wr.Write((UInt16)0); // Zero terminated UTF Strings, 'RGL!', no host
-                wr.Write((byte)layer.Type); // Type
-                wr.Write(layer.Segmented);
-
-                if (logicalName == null) {
-                    logicalName = layer.Name;
-                }  else if (logicalName.Length > 64) {
-                    logicalName = logicalName.Substring(0, 64);
-                }
-
-                var name = Encoding.Unicode.GetBytes(logicalName);
-                wr.Write(name);
-                for (int i = name.Length; i < 128+2; i++) {
-                    wr.Write((byte)0); // name and zero terminator
-                }
-
-                // As in the stream export for plain layers, 12 bytes are reserved for the metadata
-                // block pointer, so the offset is 172 with empty metadata.
-                var metaSize = 12;
-                IMetadataDictionary metadata = (IMetadataDictionary)layer.Metadata;
-                if (!metadata.Empty) {
-                    metaSize += 4 + metadata.GetStateSize();
-                }
-                wr.Write(160 + metaSize); // meta offset
-                                      
-                var box = new RGX_BoundingBox(layer.BoundingBox);
-                box.WriteTo(wr);
-
-                if (metaSize > 12) {
-                    wr.Write(METADATA_MAGIC_BYTES);
-                    metadata.WriteState(wr);
-                }
-
-                // The real value will be written after export
-                offsetPos = wr.BaseStream.Position;
-                wr.Write(new byte[12]);
-                wr.Flush();
-            }
+            long offsetPos = WriteHeader(stream, layer, ref logicalName);
 
             List<IProjectMember> exported = new List<IProjectMember>();
             using(var gz = new GZipWriteStream(stream)) {
