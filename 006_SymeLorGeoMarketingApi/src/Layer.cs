@@ -1847,7 +1847,7 @@ namespace SymeLor.GeoMarketing.Api
 		/// Writes the radial values into the result column: every object belongs to the next
 		/// location of the location layer (with match columns, the next one whose match value equals
 		/// the object's). Going outward from each location by distance, the values of the data
-		/// column of its objects are added up; an object gets the sum up to and including itself,
+		/// column of its objects are added up; an object gets the sum of the objects nearer than itself,
 		/// absolute or in percent of its location's total. Objects without a location or a value
 		/// are left unchanged. The caller opens the transaction.
 		/// </summary>
@@ -1926,8 +1926,8 @@ namespace SymeLor.GeoMarketing.Api
 				decimal sum = 0;
 				foreach (KeyValuePair<float, int> o in outward)
 				{
-					sum += Convert.ToDecimal(GetValue(o.Value, dataColumn.Index));
 					SetValue(o.Value, resultColumn.Index, absolute ? sum : 100 * sum / total);
+					sum += Convert.ToDecimal(GetValue(o.Value, dataColumn.Index));
 				}
 			}
 		}

@@ -205,6 +205,39 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new object[] { DBNull.Value, "", DBNull.Value, "" }, next.SelectMany(n => n));
         }
 
+        // J48: the radial values in percent, as the radial presentation classes them: each home gets
+        // the share of the homes nearer to its location than itself, the farthest less than 100.
+        [Fact]
+        public void RadialValues_GiveEachObjectTheShareOfTheNearerOnes()
+        {
+            Project project = _started.App.Project;
+            Layer shops = project.NewLayer("Radial shops", LayerType.Point, null), homes = project.NewLayer("Radial homes", LayerType.Point, null);
+            project.LoadResource(shops);
+            project.LoadResource(homes);
+            shops.BeginSetValues(new Column[0]);
+            shops.AddGeoObject(new[] { new Point(8000000, 50000000) });
+            shops.EndSetValues();
+            Column value = homes.InsertColumn("Value", LayerColumnType.Integer, -1, 0);
+            homes.BeginSetValues(new[] { value });
+            for (int i = 0; i < 3; i++)
+                homes.SetValue(homes.AddGeoObject(new[] { new Point(8000000, 50000000 + 9000 * (i + 1)) }), value.Index, 10 * (i + 1));
+            homes.EndSetValues();
+            Control calc = (Control)Activator.CreateInstance(typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui.CalcRadial", true), true);
+            try
+            {
+                Pick(calc, "cmbDestLayer", o => o == homes);
+                Pick(calc, "cmbLocations", o => o == shops);
+                Pick(calc, "cmbDestLayerColumns", o => o.ToString() == "Value");
+                ((RadioButton)Field(calc, "rbPercent")).Checked = true;
+                calc.GetType().GetMethod("Calculate", Any).Invoke(calc, null);
+                Assert.Equal(new[] { 0, 16.67, 50 }, Enumerable.Range(0, 3).Select(i => Math.Round(Convert.ToDouble(homes.GetValue(i, homes.Columns.Count - 1)), 2)));
+            }
+            finally
+            {
+                Drop(calc, project, homes, shops);
+            }
+        }
+
         [Fact]
         public void DistanceToTheNextLocation_SearchesOnlyTheLocationsTheFilterKeeps()
         {

@@ -363,6 +363,49 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             }
         }
 
+        // J19: a Bar Symbol chart (renderer 11) fills its bars with its symbol also when the symbol
+        // is bound to the project's stored image and not loaded, as the project file reads it back
+        // (charts are licensed, so a layout opened here has none: the symbol is bound by hand).
+        [Fact]
+        public void BarSymbolChart_FillsItsBarsWithASymbolReadBackFromTheProject()
+        {
+            ILayer stores = _project.CreateLayer("Stores", LayerType.Point, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            stores.OpenOnce();
+            stores.StartTransaction("TA_Test");
+            stores.AddColumn(stores.ColumnCount, "Sales", ColumnType.Integer, 0);
+            for (int i = 0; i < 3; i++)
+            {
+                UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { new Point(8000000 + 80000 * i, 50000000) } }, new Point(8000000 + 80000 * i, 50000000));
+                point.Repair(stores.Type);
+                stores[stores.ColumnCount - 1, stores.InsertGeoObject(point)] = 100 + 60 * i;
+            }
+            stores.CommitTransaction();
+            ILayout layout = _project.CreateLayout("Map", new Size(21000, 29700), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            layout.StartTransaction("TA_Test");
+            IMapLayer mapLayer = layout.GetFirstPage().AddMap(new RECTANGLE(1000, 28700, 20000, 10000), new[] { stores })[0];
+            mapLayer.LabelRenderer = null;
+            ILayerRenderer chart = (ILayerRenderer)AddRenderer(mapLayer, 11);
+            mapLayer.ActivateRenderer(Array.IndexOf(mapLayer.Renderers, chart));
+            layout.CommitTransaction();
+            Func<SymbolDescription, int> bars = symbol =>
+            {
+                ChartRendererData data = (ChartRendererData)chart.GetParameter("DATA");
+                data.PartialCharts[0].Type = ChartType.SymbolLineChart;
+                data.PartialCharts[0].ColumnIDs = new[] { stores.GetColumn(stores.ColumnCount - 1).ColumnID };
+                data.PartialCharts[0].Symbols = new[] { symbol };
+                chart.SetParameter("DATA", data);
+                using (Bitmap bitmap = Draw(layout.GetFirstPage(), new Size(420, 594)))
+                    return Enumerable.Range(0, bitmap.Height).Sum(y => Enumerable.Range(0, bitmap.Width).Count(x => { Color c = bitmap.GetPixel(x, y); return c.B > 150 && c.R < 80 && c.G < 80; }));
+            };
+            int loaded = bars(SymbolDescription.CreateDefault());
+            SymbolDescription bound = SymbolDescription.CreateDefault();
+            _project.BindSymbol(ref bound);
+            bound.RawImage = null;
+            Assert.True(loaded > 10, loaded + " blue pixels");
+            Assert.InRange(bars(bound), loaded * 9 / 10, loaded * 11 / 10);
+        }
+
         // J19: the radial presentation (type 14) with the dialog's default classes [0, 20) ...
         // [80, 100) holds every square with a location and a value: the nearest gets 0, the
         // farthest less than 100 (it was given 100, in no class, and stayed unshaded).
