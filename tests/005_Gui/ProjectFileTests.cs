@@ -108,6 +108,19 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(File.Exists(first));
         }
 
+        // J4: Save As of the saved project, which was never closed, shows its windows again: the
+        // reopened copy restored the session stored at its last close (none), so all were closed.
+        [Fact]
+        public void SaveAsOfTheSavedProject_KeepsItsWindowsOpen()
+        {
+            _app.Settings.RestoreWorkspace = true;
+            ToolWithFile("FileSave", Path.Combine(_dir, "first.symelor"));
+            Tool("FileNewLayout");
+            ToolWithFile("FileSaveAs", Path.Combine(_dir, "copy.symelor"));
+
+            Assert.Equal(2, GuiComponentAccessor.Instance.MdiParent.MdiChildren.Length);
+        }
+
         // J11, J65: a column's metadata set and saved comes back with the opened project.
         [Fact]
         public void OpenedProject_KeepsTheMetadataOfItsColumns()
