@@ -122,6 +122,41 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
         }
 
         /// <summary>
+        /// J31: once a circle is drawn, the next click on another element selects it, as after a
+        /// rectangle.
+        /// </summary>
+        [Fact]
+        public void AfterACircle_ANextClickSelectsAnotherElement()
+        {
+            RegioApplication app = _started.App;
+            try
+            {
+                Project project = app.NewProject(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
+                Layout layout = project.NewLayout("Layout", null);
+                project.LoadResource(layout);
+                using (Form form = new Form { ClientSize = new Size(800, 900) })
+                {
+                    ClickableLayoutControl lc = new ClickableLayoutControl { Dock = DockStyle.Fill };
+                    form.Controls.Add(lc);
+                    form.Show();
+                    lc.AttachLayout(layout);
+                    Application.DoEvents();
+                    LayoutElement rect = Drag(lc, LayoutClickType.InsertRect, new Point(100, 100), new Point(250, 200));
+                    Drag(lc, LayoutClickType.InsertCircle, new Point(350, 100), new Point(500, 200));
+
+                    PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, new Point(175, 150));
+                    lc.Press(new Point(175, 150));
+                    Assert.Equal(new[] { rect.Key }, lc.SelectedObjectKeys);
+                    lc.DetachLayout();
+                }
+            }
+            finally
+            {
+                app.CloseProject();
+            }
+        }
+
+        /// <summary>
         /// J31/J32: a click elsewhere on the active map takes the handles of its north arrow (the
         /// map's own, selected by a click on it) off the screen again.
         /// </summary>

@@ -117,7 +117,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
 
             // The click type is reset after both branches, including a cancelled or too small
             // drag. The next click is then handled as an ordinary one.
-            ClickType = LayoutClickType.None;
+            ClickType = LayoutClickType.Select;
         }
         private void AddEllipse(Point ClickPoint) {
             if (_Layout == null)
@@ -167,7 +167,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
                 }
             }
 
-            ClickType = LayoutClickType.None;
+            ClickType = LayoutClickType.Select;
         }
         private void AddTable(RECTANGLE layoutrect, CopiedMapLayerData copiedMapLayerData, bool supportMultilineText) {
             if (_Layout == null)
@@ -246,7 +246,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
                 }
             }
 
-            ClickType = LayoutClickType.None;
+            ClickType = LayoutClickType.Select;
         }
         private void AddTable(RECTANGLE r, string[,] content, bool supportMultiLineText) {
             if (_Layout == null)
@@ -366,7 +366,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
                 }
             }
 
-            ClickType = LayoutClickType.None;
+            ClickType = LayoutClickType.Select;
         }
         private void AddOleObject(Point ClickPoint) {
             if (_Layout == null)
@@ -462,7 +462,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
                 }
             }
 
-            ClickType = LayoutClickType.None;
+            ClickType = LayoutClickType.Select;
         }
         #endregion
 
