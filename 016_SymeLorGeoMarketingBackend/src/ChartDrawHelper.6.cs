@@ -219,7 +219,7 @@ namespace SymeLor.GeoMarketing.Backend {
                         strArray1[index1] = new string[valueCount[1]];
                         Column columnById = layer.GetColumnByID(cds[index1].ObjectNameColumnID) as Column;
                         for (int index2 = 0; index2 < valueCount[1]; ++index2)
-                            strArray1[index1][index2] = columnById == null ? (index2 + 1).ToString("n") : columnById.GetFormattedValue(layer.SortedIndexToUnsortedIndex_Impl(index2));
+                            strArray1[index1][index2] = columnById == null || index2 >= layer.ObjectCount ? (index2 + 1).ToString("n") : columnById.GetFormattedValue(layer.SortedIndexToUnsortedIndex_Impl(index2));
                     } else {
                         // Charts without columns get empty arrays and a zero size, and the drawing
                         // loop below skips them.
