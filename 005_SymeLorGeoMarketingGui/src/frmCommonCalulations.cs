@@ -14,7 +14,7 @@ namespace SymeLor.GeoMarketing.Gui
         private static readonly string[] Names =
         {
             "ABC classification", "Difference", "Quotient", "Index", "Matrix", "Trend",
-            "Radial", "Perimeter and area", "Distance to next location", "Time to next location",
+            "Radial", "Perimeter", "Area", "Distance to next location", "Time to next location",
             "Distance to assigned location", "Time to assigned location", "Distance from average",
             "Distance from average in percent", "Percent of maximum", "Percent of sum", "Per mille of sum"
         };
@@ -54,7 +54,7 @@ namespace SymeLor.GeoMarketing.Gui
                         (Column)settings.Parameters["ValueColumn"], null, null, (bool)settings.Parameters["Percent"]);
                     break;
                 case CalculationType.DistanceToAssigned:
-                    lbCalculations.SelectedIndex = 10;
+                    lbCalculations.SelectedIndex = 11;
                     ((CalcDistanceToAssignedLocationControl)CurrentControl).SetValues(
                         (Layer)settings.Parameters["DestLayer"], (Layer)settings.Parameters["LocationLayer"],
                         (string)settings.Parameters["MatchColumn"], (string)settings.Parameters["LocationMatchColumn"]);
@@ -78,15 +78,16 @@ namespace SymeLor.GeoMarketing.Gui
                 case 4: return new CalcMatrix();
                 case 5: return new CalcTrend();
                 case 6: return new CalcRadial();
-                case 7: return new CalcPerimeterAndAreaControl();
-                case 8: return new CalcDistanceToNextLocationControl();
-                case 9: return new CalcTimeToNextLocationControl();
-                case 10: return new CalcDistanceToAssignedLocationControl();
-                case 11: return new CalcTimeToAssignedLocationControl();
-                case 12: return new CalcSpecials(SpecialCalculationMode.AbsAvgDist);
-                case 13: return new CalcSpecials(SpecialCalculationMode.PercentAvgDist);
-                case 14: return new CalcSpecials(SpecialCalculationMode.PercentMax);
-                case 15: return new CalcSpecials(SpecialCalculationMode.PercentSum);
+                case 7: return new CalcPerimeterAndAreaControl(false);
+                case 8: return new CalcPerimeterAndAreaControl(true);
+                case 9: return new CalcDistanceToNextLocationControl();
+                case 10: return new CalcTimeToNextLocationControl();
+                case 11: return new CalcDistanceToAssignedLocationControl();
+                case 12: return new CalcTimeToAssignedLocationControl();
+                case 13: return new CalcSpecials(SpecialCalculationMode.AbsAvgDist);
+                case 14: return new CalcSpecials(SpecialCalculationMode.PercentAvgDist);
+                case 15: return new CalcSpecials(SpecialCalculationMode.PercentMax);
+                case 16: return new CalcSpecials(SpecialCalculationMode.PercentSum);
                 default: return new CalcSpecials(SpecialCalculationMode.PermilleSum);
             }
         }
@@ -102,7 +103,10 @@ namespace SymeLor.GeoMarketing.Gui
                 _Controls[index].Dock = DockStyle.Fill;
             }
             pnlControl.Controls.Clear();
+            // shown by its Visible, as the Matrix fills its split values on VisibleChanged (adding it raised none)
+            _Controls[index].Visible = false;
             pnlControl.Controls.Add(_Controls[index]);
+            _Controls[index].Visible = true;
         }
 
         private void Handle_btnOK_Click(object sender, EventArgs e)

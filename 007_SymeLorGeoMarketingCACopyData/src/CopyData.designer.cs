@@ -814,7 +814,7 @@ namespace SymeLor.GeoMarketing.CACopyData
                 if (copyLayers)
                     return;
             }
-            if (!System.IO.Directory.Exists(backgroundpath))
+            if (!System.IO.Directory.Exists(backgrounddatapath))
             {                
                 if (copyBackground)
                     return;

@@ -256,5 +256,64 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Pick(calc, "cmbLocationLayerColumns", o => o.ToString() == shops.IdColumn.Name);
             })));
         }
+
+        /// <summary>
+        /// Runs an entry of the calculation dialog (CalculateTableValues) on four squares of 0.01 degrees at 50 degrees north,
+        /// S1 10, 20, 30, 40 and S2 20, 20, 40, 20, as the tool does: OK, then DoCalculation; the values of the written column.
+        /// </summary>
+        object[] Calculate(string entry)
+        {
+            Project project = _started.App.Project;
+            Layer squares = project.NewLayer("Squares", LayerType.Polygon, null);
+            project.LoadResource(squares);
+            Column[] s = { squares.InsertColumn("S1", LayerColumnType.Integer, -1, 0), squares.InsertColumn("S2", LayerColumnType.Integer, -1, 0) };
+            squares.BeginSetValues(s);
+            for (int i = 0; i < 4; i++)
+            {
+                int x = 8000000 + 20000 * i;
+                int o = squares.AddGeoObject(new[] { new[] { new Point(x, 50000000), new Point(x + 10000, 50000000), new Point(x + 10000, 50010000), new Point(x, 50010000), new Point(x, 50000000) } });
+                squares.SetValue(o, s[0].Index, 10 * (i + 1));
+                squares.SetValue(o, s[1].Index, i == 2 ? 40 : 20);
+            }
+            squares.EndSetValues();
+            Form form = (Form)Activator.CreateInstance(typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmCommonCalulations", true), true);
+            try
+            {
+                form.Show();
+                ((ListBox)Field(form, "lbCalculations")).SelectedItem = entry;
+                Application.DoEvents();
+                Pick(((Panel)Field(form, "pnlControl")).Controls[0], "cmbDestLayer", o => o == squares);
+                ((Button)Field(form, "btnOK")).PerformClick();
+                Assert.Equal(DialogResult.OK, form.DialogResult);
+                form.GetType().GetMethod("DoCalculation", Any).Invoke(form, null);
+                return Enumerable.Range(0, 4).Select(i => squares.GetValue(i, squares.Columns.Count - 1)).ToArray();
+            }
+            finally
+            {
+                form.Dispose();
+                Drop(null, project, squares);
+            }
+        }
+
+        /// <summary>J48 the Perimeter entry writes each square's perimeter in km (the one entry for perimeter and area made its control without a layer).</summary>
+        [Fact]
+        public void PerimeterEntry_WritesThePerimeterInKilometres()
+        {
+            Assert.Equal(3.657, Math.Round(Convert.ToDouble(Calculate("Perimeter")[0]), 3));
+        }
+
+        /// <summary>J48 the Area entry writes each square's area in square km (its formula's factor 1E-06 did not parse, so no column).</summary>
+        [Fact]
+        public void AreaEntry_WritesTheAreaInSquareKilometres()
+        {
+            Assert.Equal(0.796, Math.Round(Convert.ToDouble(Calculate("Area")[0]), 3));
+        }
+
+        /// <summary>J48 the Matrix entry splits S1 and S2 at their medians 25 and 20 (its split boxes stayed empty, so OK did nothing).</summary>
+        [Fact]
+        public void MatrixEntry_SplitsAtTheMedians()
+        {
+            Assert.Equal(new object[] { "Poor dogs", "Poor dogs", "Stars", "Cash cows" }, Calculate("Matrix"));
+        }
     }
 }

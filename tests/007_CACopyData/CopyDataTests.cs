@@ -64,6 +64,31 @@ namespace SymeLor.GeoMarketing.Tests.CACopyData
             Directory.Delete(dir, true);
         }
 
+        /// <summary>
+        /// A fresh install, where the background maps folder is not there yet: the layers and the background maps are copied
+        /// (it checked that the target, not the source, of the background maps exists, and so copied neither).
+        /// </summary>
+        [Fact]
+        public void Install_IntoNewFolders_CopiesLayersAndBackgroundMaps()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "cacopydata-" + Path.GetRandomFileName());
+            Write(Path.Combine(dir, "src", "Templates", "top.lay"), "top");
+            Write(Path.Combine(dir, "src", "BackgroundMaps", "Europe", "bg.map"), "map");
+            CopyData action = new CopyData();
+            action.Context = new InstallContext();
+            foreach (string key in new[] { "copy_layers", "copy_background", "fastoem" })
+                action.Context.Parameters[key] = "1";
+            foreach (string[] p in new[] { new[] { "source_path", "src" }, new[] { "layer_path", "layers" }, new[] { "background_path", "bg" } })
+                action.Context.Parameters[p[0]] = "\"" + Path.Combine(dir, p[1]) + "\"";
+            Hashtable state = new Hashtable();
+            action.Install(state);
+            action.Commit(state);
+
+            Assert.Equal("top", File.ReadAllText(Path.Combine(dir, "layers", "top.lay")));
+            Assert.Equal("map", File.ReadAllText(Path.Combine(dir, "bg", "Europe", "bg.map")));
+            Directory.Delete(dir, true);
+        }
+
         private static void Write(string path, string text)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(path));

@@ -77,6 +77,10 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
                     while (_pos < _text.Length && char.IsDigit(_text[_pos]))
                         _pos++;
                 }
+                // an exponent, as a double written with the invariant culture has it (1E-06)
+                int digit = _pos + 1 < _text.Length && (_text[_pos + 1] == '-' || _text[_pos + 1] == '+') ? _pos + 2 : _pos + 1;
+                if (digit < _text.Length && (_text[_pos] == 'E' || _text[_pos] == 'e') && char.IsDigit(_text[digit]))
+                    for (_pos = digit; _pos < _text.Length && char.IsDigit(_text[_pos]); _pos++) { }
                 t.kind = Number;
             }
             else if (c == '"')
