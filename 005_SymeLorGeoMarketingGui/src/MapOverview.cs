@@ -1005,7 +1005,11 @@ namespace SymeLor.GeoMarketing.Gui
 
                 // The "new _activeMap" central point in geo coordinates:
                 Point newGeoCenterPoint = new Point( ( dc_Rect.Left + dc_Rect.Right ) / 2, ( dc_Rect.Bottom + dc_Rect.Top ) / 2 );
-                newGeoCenterPoint = _layoutControl.MaximizedMap.LayoutToGeo( newGeoCenterPoint );
+                bool valid;
+                newGeoCenterPoint = _layoutControl.MaximizedMap.LayoutToGeo( newGeoCenterPoint, out valid );
+                // a section whose centre lies beyond the world (north of a pole) shows no place: the map stays
+                if ( !valid )
+                    return;
                 
                 // The "new _activeMap" <width> in [cm] (layout units) to display the new active map is
                 //

@@ -317,6 +317,17 @@ namespace SymeLor.GeoMarketing.Backend
         }
 
         /// <summary>
+        /// A change of the map (its grid, projection, perspective) redraws all it is drawn into:
+        /// in map-only mode the extended map rectangle, larger than its own.
+        /// </summary>
+        protected override void HandleMyEvents( Transaction ta, object sender, EventHub.EventType type, bool postEvent, params object[] args )
+        {
+            base.HandleMyEvents( ta, sender, type, postEvent, args );
+            if( sender == this && !_disposed && _owner is Layout && _owner.IsOpen && !Deleted )
+                _page.AddRedrawRectangle( EffectiveRectangle, true );
+        }
+
+        /// <summary>
         /// Geo nach Ansicht: Mittelpunkt auf die Mitte des Kartenrechtecks, Maßstab nach Scale,
         /// gedreht und gekippt (Winkel in Grad).
         /// </summary>

@@ -267,6 +267,15 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             Map map = Squares().Map;
             int plain = Opaque(map);
+            ShowGridOf5mm();
+            Assert.True(map.MapGrid.Visible);
+            Assert.Equal(500, map.MapGrid.Spacing);
+            Assert.True(Opaque(map) > plain + 1000);
+        }
+
+        // The grid dialog of the Map Grid tool answered: grid shown, 5 mm spacing, OK.
+        static void ShowGridOf5mm()
+        {
             Timer answer = new Timer { Interval = 100 };
             answer.Tick += (s, e) =>
             {
@@ -280,9 +289,16 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             };
             answer.Start();
             try { Tool("MapGrid"); } finally { answer.Dispose(); }
-            Assert.True(map.MapGrid.Visible);
-            Assert.Equal(500, map.MapGrid.Spacing);
-            Assert.True(Opaque(map) > plain + 1000);
+        }
+
+        // J24: after the grid dialog the whole map shows the grid, as a redraw of the map shows it
+        // (before, the map outside the page margins kept its picture without the grid).
+        [Fact]
+        public void MapGrid_RedrawsTheWholeMap()
+        {
+            Map map = Squares().Map;
+            map.FitInMap();
+            AssertTheChangeRedrawsTheWholeMap(map, ShowGridOf5mm);
         }
 
         // J26: the layer list's context menu copies the work layer (then offers to paste it),
@@ -376,6 +392,12 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             Map map = Squares().Map;
             map.FitInMap();
+            AssertTheChangeRedrawsTheWholeMap(map, () => ChooseTransverseMercator());
+        }
+
+        // The window shows after the change what a redraw of the whole map shows.
+        static void AssertTheChangeRedrawsTheWholeMap(Map map, Action change)
+        {
             SymeLor.GeoMarketing.RegioControls.LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
             Func<Bitmap> shown = () =>
             {
@@ -383,7 +405,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 return new Bitmap((Bitmap)lc.GetType().GetField("_cachedImage", Any).GetValue(lc));
             };
             shown();
-            ChooseTransverseMercator();
+            change();
             using (Bitmap after = shown())
             {
                 lc.RefreshMap(map);

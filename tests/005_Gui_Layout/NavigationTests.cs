@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Infragistics.Win.UltraWinToolbars;
@@ -20,8 +21,11 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         readonly object _gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
 
+        readonly StartedProgram _started;
+
         public NavigationTests(StartedProgram started)
         {
+            _started = started;
             started.NewProject();
         }
 
@@ -94,6 +98,45 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Control page = (Control)Field(nav, "tbPage");
             MethodInfo parent = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("GetParent", Any, null, new[] { typeof(IntPtr), typeof(bool) }, null);
             Assert.Equal(page.Parent.Handle, (IntPtr)parent.Invoke(null, new object[] { page.Handle, false }));
+        }
+
+        // J25 overview: a click in the overview beyond the world's edge (north of the pole) leaves
+        // the map where it is (it sent the map to 0 degrees, 0 degrees, the geo point of no place).
+        [Fact]
+        public void ClickInTheOverviewBeyondThePole_LeavesTheMapWhereItIs()
+        {
+            // the world map the start copies to the user folder from beside the program, shown from the next project on
+            string world = System.IO.Path.Combine(RegioApplication.UserDirectory, "world.zgfk");
+            if (!System.IO.File.Exists(world))
+                System.IO.File.Copy(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "world.zgfk"), world);
+            _started.NewProject();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.UpdateView(new Point(-76000000, 80000000), 20000000);
+            Control overview = All(GuiComponentAccessor.Instance.MdiParent).Single(c => c.GetType().Name == "MapOverview");
+            LayoutControl olc = (LayoutControl)Field(overview, "_layoutControl");
+            Control pict = (Control)Field(olc, "pictLayout");
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            Point beyond = new Point(pict.Width / 2, 2);
+            bool valid;
+            olc.MaximizedMap.LayoutToGeo(olc.DisplayContext.ToLayout(beyond), out valid);
+            Assert.False(valid);
+            Point centre = map.CentralPoint;
+
+            PostedInput.Post(pict, 0x0201, beyond, 1); // WM_LBUTTONDOWN
+            PostedInput.Post(pict, 0x0202, beyond);    // WM_LBUTTONUP
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+            Assert.Equal(centre, map.CentralPoint);
+        }
+
+        static System.Collections.Generic.IEnumerable<Control> All(Control root)
+        {
+            foreach (Control c in root.Controls)
+            {
+                yield return c;
+                foreach (Control d in All(c))
+                    yield return d;
+            }
         }
 
         // The user drags a bar's thumb and lets go.
