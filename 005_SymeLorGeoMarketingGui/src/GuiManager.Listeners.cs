@@ -32,6 +32,9 @@ namespace SymeLor.GeoMarketing.Gui
 			_mainForm.MapPerspectiveControl.RotationChanged += delegate(float angle) { SetMapPerspective(map => map.RotationAngle = angle); };
 			_mainForm.MapPerspectiveControl.TiltChanged += delegate(float angle) { SetMapPerspective(map => map.TiltAngle = angle); };
 			_mainForm.MapPerspectiveControl.TiltAxisChanged += delegate(float angle) { SetMapPerspective(map => map.TiltAxisAngle = angle); };
+			// the background scale slider shows and sets the active map's background scale factor
+			_Toolbar.QueryMapDetail += delegate(ref float detail) { Map map = GetActiveMap(); if (map != null) detail = map.BackgroundScaleFactor; };
+			_mainForm.MapDetailControl.MapDetailChanged += delegate(float detail) { SetMapPerspective(map => map.BackgroundScaleFactor = detail); };
 
 			// Tool states follow the project: nothing but the project-less tools without one.
 			_Application.ProjectLoaded += new DefaultHandler(Handle_Application_ProjectChanged);

@@ -82,6 +82,16 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(60f, map.TiltAngle);
         }
 
+        // the background scale popup's slider sets the active map's background scale factor (slider 150 is 3)
+        [Fact]
+        public void BackgroundScaleSlider_SetsTheActiveMapsBackgroundScaleFactor()
+        {
+            Control detail = (Control)Field(Field(_gui, "_mainForm"), "MapDetailControl");
+            ((TrackBar)Field(detail, "tbMapDetail")).Value = 150;
+
+            Assert.Equal(3f, GuiComponentAccessor.Instance.ActivatedMap.BackgroundScaleFactor);
+        }
+
         [Fact]
         public void StatusBarNavigationInLayoutMode_ShowsThePageBoxAndThePageZoomWithinItsWidth()
         {
