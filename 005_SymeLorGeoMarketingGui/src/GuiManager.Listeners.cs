@@ -109,6 +109,9 @@ namespace SymeLor.GeoMarketing.Gui
 			// setting.
 			_mainForm.TemplateExplorer.TemplatePathChanged += delegate(object[] args) { _Application.Settings.TemplatePath = (string)args[0]; };
 			_mainForm.TemplateExplorer.BackgroundMapsPathChanged += delegate(object[] args) { _Application.Settings.BackgroundMapsPath = (string)args[0]; };
+			// the map info tools' captions show the info settings (radius, buffer, drive distance and time)
+			_Toolbar.UpdateMapInfoSettingsToolStrings();
+			_Application.SettingChanged += delegate(Settings.SettingType st, object oldValue, object newValue) { _Toolbar.UpdateMapInfoSettingsToolStrings(); };
 			// The template folder of the setting (chosen there or in the options) is the one the
 			// backend imports from and the explorer lists.
 			_Application.SettingChanged += delegate(Settings.SettingType st, object oldValue, object newValue)

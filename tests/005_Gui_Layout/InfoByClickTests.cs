@@ -45,6 +45,26 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             return shops;
         }
 
+        // the ribbon's info radius tool names the radius setting, in the display unit, once it changes
+        [Fact]
+        public void InfoRadiusSetting_IsShownInTheRadiusToolsCaption()
+        {
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            Settings settings = GuiComponentAccessor.Instance.RegioApplication.Settings;
+            float radius = settings.InfoToolRadius;
+            settings.InfoToolRadius = 2500;
+            try
+            {
+                object toolbar = gui.GetType().GetField("_Toolbar", Any).GetValue(gui);
+                Infragistics.Win.UltraWinToolbars.UltraToolbarsManager tools = (Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)toolbar.GetType().GetField("_ToolbarsMngr", Any).GetValue(toolbar);
+                Assert.Contains(" 2.50 ", tools.Tools["MapInfosInsideRadius"].SharedProps.Caption);
+            }
+            finally
+            {
+                settings.InfoToolRadius = radius;
+            }
+        }
+
         [Fact]
         public void ObjectsAtLayoutPoint_OnAShop_FindThatShopOnly()
         {
