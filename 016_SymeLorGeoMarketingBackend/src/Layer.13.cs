@@ -822,11 +822,8 @@ namespace SymeLor.GeoMarketing.Backend
             if (_disposed)
                 throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
 
-            // Only polygon and line sources are accepted. For each target polygon, the source
-            // objects whose centroids lie inside it are collected.
-            if (this.Type == LayerType.Point) // source layer must contain regions or lines
-                throw new InvalidOperationException("Err_WrongSourceLayerType");
-
+            // For each target polygon, the source objects (points too) whose centroids lie inside
+            // it are collected.
             ImportAdapter importAdapter = (ImportAdapter)adapter;
             Layer targetLayer = importAdapter.TargetLayer;
             if(targetLayer.Type != LayerType.Polygon)

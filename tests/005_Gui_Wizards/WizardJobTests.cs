@@ -605,6 +605,66 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J42 with data from a point layer: customers 1, 2, 4 and 8 at km 0.5, 2, 4.5 and 6 of the road go
+        // into the 2 and 4 km distance zones of a shop at km 3 (2 + 4 within 2 km, 1 + 8 in the ring
+        // round it), by the columns of the data step that pick takes; the sums of the zones.
+        object[] PointDataAddedUpInZones(Func<ImportColumnMatching[], ImportColumnMatching[]> pick)
+        {
+            using (new BackgroundTown(_started))
+            {
+                Project project = _started.App.Project;
+                Layer shop = project.NewLayer("Zone shop", LayerType.Point, null), customers = project.NewLayer("Zone customers", LayerType.Point, null);
+                project.LoadResource(shop);
+                project.LoadResource(customers);
+                shop.AddGeoObject(new[] { BackgroundTown.At(3) });
+                Column name = customers.InsertColumn("Name", LayerColumnType.String, -1, 10), value = customers.InsertColumn("Value", LayerColumnType.Double, -1, 0);
+                double[] kms = { 0.5, 2, 4.5, 6 };
+                for (int i = 0; i < kms.Length; i++)
+                {
+                    int o = customers.AddGeoObject(new[] { BackgroundTown.At(kms[i]) });
+                    customers.SetValue(o, name.Index, "C" + i);
+                    customers.SetValue(o, value.Index, (double)(1 << i));
+                }
+                using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ZonesWizard", true), Any, null, new object[] { project }, null))
+                using (Control step = (Control)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ZonesImportData", true), true))
+                {
+                    object handler = Field(wizard, "_ZoneHandler");
+                    Action<string, object> set = (property, v) => handler.GetType().GetProperty(property).SetValue(handler, v);
+                    set("LocationLayer", shop);
+                    set("LocationNameColumnKey", shop.IdColumn.Key);
+                    set("RoutingProviders", _started.App.RouterApi.GetProviders());
+                    set("CreateTimeZones", false);
+                    set("Bounds", new[] { 2.0, 4.0 });
+                    set("Brushes", new[] { new RgBrush(Color.Red), new RgBrush(Color.Blue) });
+                    set("ImportData", true);
+                    set("LinkColumns", false);
+                    set("ImportSourceLayer", customers);
+                    set("ImportColumnMatching", pick((ImportColumnMatching[])Call(step, "GetColumns", customers)));
+                    Assert.True((bool)Call(handler, "Execute", new SymeLor.GeoMarketing.Gui.ProgressControl()));
+                    Layer zones = (Layer)handler.GetType().GetProperty("TargetLayer").GetValue(handler);
+                    int sum = zones.Columns.GetFirstColumnWithName("Value").Index;
+                    object[] sums = Enumerable.Range(0, zones.ObjectCount).Select(i => zones.GetValue(i, sum)).ToArray();
+                    Call(handler, "Rollback");
+                    Call(handler, "Close");
+                    return sums;
+                }
+            }
+        }
+
+        [Fact]
+        public void ZonesWizard_AddsUpThePointDataInTheZonesHoldingThePoints()
+        {
+            Assert.Equal(new object[] { 6.0, 9.0 }, PointDataAddedUpInZones(columns => columns.Where(c => c.SourceColumnName == "Value").ToArray()));
+        }
+
+        // The data step offers only columns that can be added up: with all it offers, a text column
+        // among them, the zones still get their sums.
+        [Fact]
+        public void ZonesWizard_WithAllTheColumnsTheDataStepOffers_AddsUpThePointData()
+        {
+            Assert.Equal(new object[] { 6.0, 9.0 }, PointDataAddedUpInZones(columns => columns));
+        }
+
         // Next on the wizard's steps until one of the given type shows, then Cancel; the step types passed
         // on the way. A message or an error dialog on the way is closed and the walk goes on. workable:
         // each step passed shows every control inside, uncovered and readable.

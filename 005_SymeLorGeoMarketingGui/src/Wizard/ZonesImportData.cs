@@ -217,8 +217,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
       for (int i = 0; i < _SourceLayer.Columns.Count; i++)
       {
-        // Key columns are never offered for copying.
-        if (i != _SourceLayer.IdColumnIndex)
+        // Key columns are never offered for copying, nor text columns: they cannot be added up.
+        if (i != _SourceLayer.IdColumnIndex && _SourceLayer.Columns[i].Type != Api.LayerColumnType.String)
         {
           Api.ImportColumnMatching icm = new Api.ImportColumnMatching();
           icm.SourceColumnName = _SourceLayer.Columns[i].Name;
