@@ -1202,8 +1202,8 @@ namespace SymeLor.GeoMarketing.Api
 				}
 				if (source.Type == LayerType.Point && target.Type == LayerType.Region)
 				{
-					return CreateGeoPositionRelation(Relation.GetDefaultRelationName(source.Name, target.Name, "", RelationType.GeoPosition), 
-					source, target);
+					return CreateGeoPositionRelation(Relation.GetDefaultRelationName(target.Name, source.Name, "", RelationType.GeoPosition), 
+					target, source);
 				}
 			}
 			return null;

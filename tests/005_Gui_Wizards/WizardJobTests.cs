@@ -607,13 +607,14 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
         // J42 with data from a point layer: customers 1, 2, 4 and 8 at km 0.5, 2, 4.5 and 6 of the road go
         // into the 2 and 4 km distance zones of a shop at km 3 (2 + 4 within 2 km, 1 + 8 in the ring
-        // round it), by the columns of the data step that pick takes; the sums of the zones.
-        object[] PointDataAddedUpInZones(Func<ImportColumnMatching[], ImportColumnMatching[]> pick)
+        // round it), by the columns of the data step that pick takes, copied or linked; the sums of the zones.
+        object[] PointDataAddedUpInZones(Func<ImportColumnMatching[], ImportColumnMatching[]> pick, bool linked = false)
         {
             using (new BackgroundTown(_started))
             {
                 Project project = _started.App.Project;
-                Layer shop = project.NewLayer("Zone shop", LayerType.Point, null), customers = project.NewLayer("Zone customers", LayerType.Point, null);
+                string unique = Guid.NewGuid().ToString("N");
+                Layer shop = project.NewLayer("Shop " + unique, LayerType.Point, null), customers = project.NewLayer("Customers " + unique, LayerType.Point, null);
                 project.LoadResource(shop);
                 project.LoadResource(customers);
                 shop.AddGeoObject(new[] { BackgroundTown.At(3) });
@@ -631,20 +632,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                     object handler = Field(wizard, "_ZoneHandler");
                     Action<string, object> set = (property, v) => handler.GetType().GetProperty(property).SetValue(handler, v);
                     set("LocationLayer", shop);
+                    set("TargetLayer", null);   // a new zone layer, as the start step sets it
                     set("LocationNameColumnKey", shop.IdColumn.Key);
                     set("RoutingProviders", _started.App.RouterApi.GetProviders());
                     set("CreateTimeZones", false);
                     set("Bounds", new[] { 2.0, 4.0 });
                     set("Brushes", new[] { new RgBrush(Color.Red), new RgBrush(Color.Blue) });
                     set("ImportData", true);
-                    set("LinkColumns", false);
+                    set("LinkColumns", linked);
                     set("ImportSourceLayer", customers);
                     set("ImportColumnMatching", pick((ImportColumnMatching[])Call(step, "GetColumns", customers)));
                     Assert.True((bool)Call(handler, "Execute", new SymeLor.GeoMarketing.Gui.ProgressControl()));
                     Layer zones = (Layer)handler.GetType().GetProperty("TargetLayer").GetValue(handler);
                     int sum = zones.Columns.GetFirstColumnWithName("Value").Index;
                     object[] sums = Enumerable.Range(0, zones.ObjectCount).Select(i => zones.GetValue(i, sum)).ToArray();
-                    Call(handler, "Rollback");
+                    Call(handler, "Commit");
                     Call(handler, "Close");
                     return sums;
                 }
@@ -655,6 +657,13 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         public void ZonesWizard_AddsUpThePointDataInTheZonesHoldingThePoints()
         {
             Assert.Equal(new object[] { 6.0, 9.0 }, PointDataAddedUpInZones(columns => columns.Where(c => c.SourceColumnName == "Value").ToArray()));
+        }
+
+        // Linked (the data step's default), the zones' columns sum the points that lie in them.
+        [Fact]
+        public void ZonesWizard_LinksThePointDataIntoTheZonesHoldingThePoints()
+        {
+            Assert.Equal(new object[] { 6.0, 9.0 }, PointDataAddedUpInZones(columns => columns.Where(c => c.SourceColumnName == "Value").ToArray(), true));
         }
 
         // The data step offers only columns that can be added up: with all it offers, a text column
