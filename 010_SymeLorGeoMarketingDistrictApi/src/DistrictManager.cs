@@ -437,10 +437,10 @@ namespace SymeLor.GeoMarketing.DistrictApi
 
 		private void mcOptimize()
 		{
-			MapLayer workLayer = GetWorkLayer();
-			if (workLayer == null)
+			MapLayer workLayer;
+			Layer baseLayer = GetDistrictedMemberLayer(out workLayer);
+			if (baseLayer == null)
 				return;
-			Layer baseLayer = GetMemberLayer(workLayer);
 			bool hasGraph = HasGraph(baseLayer);
 			using (frmOptimize dlg = new frmOptimize(baseLayer, workLayer.Map, hasGraph))
 			{

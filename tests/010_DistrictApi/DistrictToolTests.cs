@@ -422,6 +422,15 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.All(sums, v => Assert.InRange(v, 680 * 0.85, 680 * 1.15));
         }
 
+        // J56, Optimize on a work layer that has no districts yet says so, as Suggestions does (its
+        // dialog read the owner layer's columns: an error window).
+        [Fact]
+        public void OptimizeTool_OnALayerWithoutOwners_SaysThereIsNoOwnerLayer()
+        {
+            Areas();
+            Assert.Equal(1, ModalDialogs.Close("MessageBoxForm", () => typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictOptimize" })));
+        }
+
         // J56, Optimize with no column ticked asks whether to go on without one: No keeps the
         // dialog open and nothing runs (Mono closes the dialog on OK's DialogResult, before the OK
         // button's Click, which asked).
