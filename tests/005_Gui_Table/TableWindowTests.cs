@@ -340,6 +340,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J32: the layout's size, centre and spacing tools clicked while a table window is active do nothing
+        // (they read the active page of the layout control before checking there was one: a NullReferenceException)
+        [Theory]
+        [InlineData("FormatSizeBoth"), InlineData("FormatSizeHeight"), InlineData("FormatSizeWidth")]
+        [InlineData("FormatCenterHorizontal"), InlineData("FormatCenterVertical"), InlineData("FormatArrangeVertical")]
+        public void LayoutFormatTool_WhileATableWindowIsActive_DoesNothing(string key)
+        {
+            Layer layer = _started.App.Project.NewLayer("Formatted table", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            try { gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { key, new object[0] }); }
+            finally { TableOf(layer).Close(); }
+        }
+
         // J13: a table window closed by its close box takes its tab out of the strip of window tabs
         [Fact]
         public void TableWindowClosedByItsCloseBox_TakesItsTabAlong()

@@ -25,10 +25,8 @@ namespace SymeLor.GeoMarketing.Gui
 		//g4bud
 		internal void mcFormatArrangeVertical()
 		{
-			// ActivePage is read before the null check on layoutControl, so a missing layout
-			// control throws here.
 			LayoutControl layoutControl = this.GetActiveLayoutControl();
-			Page page = layoutControl.ActivePage;
+			Page page = layoutControl != null ? layoutControl.ActivePage : null;
 
 			if (layoutControl != null && page != null)
 			{
@@ -107,7 +105,7 @@ namespace SymeLor.GeoMarketing.Gui
 		internal void mcFormatCenterHorizontal()
 		{
 			LayoutControl layoutControl = this.GetActiveLayoutControl();
-			Page page = layoutControl.ActivePage;
+			Page page = layoutControl != null ? layoutControl.ActivePage : null;
 
 			if (layoutControl != null && page != null)
 			{
@@ -145,7 +143,7 @@ namespace SymeLor.GeoMarketing.Gui
 		internal void mcFormatCenterVertical()
 		{
 			LayoutControl layoutControl = this.GetActiveLayoutControl();
-			Page page = layoutControl.ActivePage;
+			Page page = layoutControl != null ? layoutControl.ActivePage : null;
 
 			if (layoutControl != null && page != null)
 			{
@@ -356,7 +354,7 @@ namespace SymeLor.GeoMarketing.Gui
 		internal void mcFormatSizeBoth()
 		{
 			LayoutControl layout_control = this.GetActiveLayoutControl();
-			Page page = layout_control.ActivePage;
+			Page page = layout_control != null ? layout_control.ActivePage : null;
 			if (layout_control != null && page != null)
 			{
 				Collection<int> cl = layout_control.SelectedObjectKeys;
@@ -423,7 +421,7 @@ namespace SymeLor.GeoMarketing.Gui
 		internal void mcFormatSizeHeight()
 		{
 			LayoutControl layout_control = this.GetActiveLayoutControl();
-			Page page = layout_control.ActivePage;
+			Page page = layout_control != null ? layout_control.ActivePage : null;
 			if (layout_control != null && page != null)
 			{
 				Collection<int> cl = layout_control.SelectedObjectKeys;
@@ -474,7 +472,7 @@ namespace SymeLor.GeoMarketing.Gui
 		internal void mcFormatSizeWidth()
 		{
 			LayoutControl layout_control = this.GetActiveLayoutControl();
-			Page page = layout_control.ActivePage;
+			Page page = layout_control != null ? layout_control.ActivePage : null;
 			if (layout_control != null && page != null)
 			{
 				Collection<int> cl = layout_control.SelectedObjectKeys;
