@@ -132,6 +132,9 @@ namespace SymeLor.GeoMarketing.Backend
         }
         #endregion
 
+        // A map reports its own key: pasted or duplicated elements map it to the copy's key, which the copied scale bars and north arrows take.
+        internal override void CollectMapKeys(List<int> result) { result.Add(Key); }
+
         #region Freigabe
         /// <summary>
         /// Gibt mit der Karte ihre Kartenebenen und Hintergrundkarten frei; sie melden sich dabei beim EventHub ab.

@@ -200,11 +200,6 @@ namespace SymeLor.GeoMarketing.Backend
             }
         }
 
-        internal override void CollectMapKeys(List<int> result)
-        {
-            result.Add(_mapKey);
-        }
-
         /// <summary>
         /// The frame: shadow and background first, then the content, then the outline on top.
         /// </summary>

@@ -135,6 +135,24 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(Color.Red.ToArgb(), copy.Presentations.Individual.GetSymbol(shop).Color.ToArgb());
         }
 
+        // J30: a page whose map has a scale bar and a north arrow duplicated: their copies follow the copy's map (each
+        // reported the key of the map it follows as a map's own key; the second threw: an item with the same key)
+        [Fact]
+        public void LayoutNavigationDuplicatePage_OfAMapWithAScaleBarAndANorthArrow_TiesThemToTheCopysMap()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Map map = (Map)lc.ActivePage.Element(0);
+            lc.ApiLayout.StartTransaction("TA_Insert");
+            lc.ActivePage.AddMapScale(new RECTANGLE(1000, 4000, 6000, 2000), map, MapScaleDescription.CreateDefault());
+            lc.ActivePage.AddNorthArrow(new RECTANGLE(7000, 4000, 9000, 2000), map, NorthArrowDescription.CreateDefault());
+            lc.ApiLayout.CommitTransaction();
+            Tool("LayoutNavigationDuplicatePage");
+            Page copy = lc.ApiLayout.GetPage(1);
+            Assert.Equal(new[] { copy.Element(0).Key, copy.Element(0).Key }, new[] { ((MapScaleElement)copy.Element(1)).Map.Key, ((NorthArrowElement)copy.Element(2)).Map.Key });
+        }
+
         // A drag with the left button on the layout control from one pixel to another (the control tracks the
         // button from its press: the move and the release are posted before it).
         static void Drag(LayoutControl lc, Point from, Point to)
