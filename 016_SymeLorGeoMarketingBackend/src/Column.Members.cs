@@ -399,7 +399,9 @@ namespace SymeLor.GeoMarketing.Backend
 				if (LinkCreatesCircularReference(relation, linkSource, filterFormula))
 					throw new ArgumentException("Err_CircularReference");
 
-				EventHub.FireEvent(t, this, EventHub.EventType.DataChanged, false);
+				// The link recomputes every value, so the range spans all objects.
+				var area = new EventHub.ObjectRange(0, _layer.PhysicalObjectCount_Impl - 1, 0, _layer.LogicalObjectCount_Impl - 1, 0, _layer.GetMaximumKey_Impl());
+				EventHub.FireEvent(t, this, EventHub.EventType.DataChanged, false, area);
 				t.SaveObjectMemento(this);
 				_linkRelation = rel;
 				_linkRelationKey = ((IProjectMember)rel).Key;
@@ -410,7 +412,7 @@ namespace SymeLor.GeoMarketing.Backend
 				RefreshLinkSources();
 				_layer.ConnectByLink(_linkSourceLayer, t);
 				t.UpdateCookie.MarkForUpdate(this, -1);
-				EventHub.FireEvent(t, this, EventHub.EventType.DataChanged, true);
+				EventHub.FireEvent(t, this, EventHub.EventType.DataChanged, true, area);
 			}
 			catch
 			{

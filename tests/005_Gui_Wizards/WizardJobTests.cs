@@ -608,7 +608,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         // J42 with data from a point layer: customers 1, 2, 4 and 8 at km 0.5, 2, 4.5 and 6 of the road go
         // into the 2 and 4 km distance zones of a shop at km 3 (2 + 4 within 2 km, 1 + 8 in the ring
         // round it), by the columns of the data step that pick takes, copied or linked; the sums of the zones.
-        object[] PointDataAddedUpInZones(Func<ImportColumnMatching[], ImportColumnMatching[]> pick, bool linked = false)
+        object[] PointDataAddedUpInZones(Func<ImportColumnMatching[], ImportColumnMatching[]> pick, bool linked = false, bool cancel = false)
         {
             using (new BackgroundTown(_started))
             {
@@ -645,8 +645,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                     Assert.True((bool)Call(handler, "Execute", new SymeLor.GeoMarketing.Gui.ProgressControl()));
                     Layer zones = (Layer)handler.GetType().GetProperty("TargetLayer").GetValue(handler);
                     int sum = zones.Columns.GetFirstColumnWithName("Value").Index;
-                    object[] sums = Enumerable.Range(0, zones.ObjectCount).Select(i => zones.GetValue(i, sum)).ToArray();
-                    Call(handler, "Commit");
+                    // reading the sums computes the links; the finished step reads none
+                    object[] sums = cancel ? null : Enumerable.Range(0, zones.ObjectCount).Select(i => zones.GetValue(i, sum)).ToArray();
+                    Call(handler, cancel ? "Rollback" : "Commit");   // Cancel at the finished step rolls back
                     Call(handler, "Close");
                     return sums;
                 }
@@ -664,6 +665,15 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         public void ZonesWizard_LinksThePointDataIntoTheZonesHoldingThePoints()
         {
             Assert.Equal(new object[] { 6.0, 9.0 }, PointDataAddedUpInZones(columns => columns.Where(c => c.SourceColumnName == "Value").ToArray(), true));
+        }
+
+        // Cancel at the finished step after linking the point data rolls the new zone layer back.
+        [Fact]
+        public void ZonesWizard_CancelledAfterLinkingThePointData_RollsTheZonesBack()
+        {
+            int layers = _started.App.Project.Layers.Count, relations = _started.App.Project.Relations.Count;
+            PointDataAddedUpInZones(columns => columns.Where(c => c.SourceColumnName == "Value").ToArray(), true, true);
+            Assert.Equal(new[] { layers + 2, relations }, new[] { _started.App.Project.Layers.Count, _started.App.Project.Relations.Count });   // no zones, no links to them
         }
 
         // The data step offers only columns that can be added up: with all it offers, a text column

@@ -444,6 +444,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			// layer.
 			if (_TargetLayerCreated)
 			{
+				// The links of the zones' columns made relations to the new layer; they go with it.
+				for (int i = _Project.Relations.Count - 1; i >= 0; i--)
+					if (Array.Exists(_Project.Relations[i].ReferencedLayers, l => l != null && l.Key == _TargetLayer.Key))
+						_Project.DeleteRelation(_Project.Relations[i]);
 				if (_CloseTargetLayer)
 				{
 					_Project.CloseResource(_TargetLayer);
