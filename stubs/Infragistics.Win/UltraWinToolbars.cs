@@ -1566,9 +1566,9 @@ namespace Infragistics.Win.UltraWinToolbars
         /// <summary>Builds the ribbon's menu strip and a tool strip per toolbar and puts them in the dock areas.</summary>
         internal void Rebuild()
         {
-            // a menu of the ribbon that is open is left as it is: its item, cleared under it, leaves Mono's menu with no
-            // owner strip, whose paint throws; the rebuild waits until it closes
-            if (_ribbonStrip != null && _ribbonStrip.Items.OfType<ToolStripDropDownItem>().Any(i => i.DropDown.Visible)) return;
+            // a menu of the ribbon or a drop-down of a toolbar that is open is left as it is: its item, cleared under it,
+            // leaves Mono's menu with no owner strip, whose paint throws; the rebuild waits until it closes
+            if (new[] { _ribbonStrip }.Concat(Toolbars.Cast<UltraToolbar>().Select(t => t.Strip)).Any(o => o != null && o.Items.OfType<ToolStripDropDownItem>().Any(i => i.DropDown.Visible))) return;
             _dirty = false;
             EnsureDockArea();
             if (DockAreas.Count == 0) return;
@@ -1598,6 +1598,7 @@ namespace Infragistics.Win.UltraWinToolbars
                 s.Text = tb.Text;
                 s.GripStyle = LockToolbars || tb.Settings.GrabHandleStyle == GrabHandleStyle.None || tb.Settings.GrabHandleStyle == GrabHandleStyle.Hidden ? ToolStripGripStyle.Hidden : ToolStripGripStyle.Visible;
                 AddToolItems(s.Items, tb.Tools, false);
+                foreach (ToolStripDropDownItem i in s.Items.OfType<ToolStripDropDownItem>()) i.DropDownClosed += delegate { if (_dirty) Invalidate(); };
                 s.Visible = tb.Visible;
                 s.ResumeLayout();
                 strips[tb.DockedPosition == DockedPosition.Floating ? DockedPosition.Top : tb.DockedPosition].Add(s);
