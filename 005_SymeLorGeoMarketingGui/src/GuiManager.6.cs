@@ -236,8 +236,6 @@ namespace SymeLor.GeoMarketing.Gui
                 if (dlg.ShowDialog(_mainForm) == DialogResult.OK)
                 {
                     GetActiveMap().Projection = dlg.CurrentProjection;
-                    // The new projection moves every object: the whole map is drawn anew.
-                    GetActiveLayoutControl().RefreshMap(GetActiveMap());
                 }
                 dlg.Dispose();
             }
