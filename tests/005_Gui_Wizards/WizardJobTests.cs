@@ -125,12 +125,15 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         // J8 with a decimal comma: the separators picked for a column in the source step are the ones
-        // the import reads it with (the importer kept the schema it had read the file with before).
+        // the import reads it with (the importer kept the schema it had read the file with before);
+        // closing the wizard then releases its handler (the source grid's column picked before the
+        // new preview broke the grid's disposal under Mono, which skipped the handler's).
         [Fact]
         public void ImportWizard_ReadsAColumnWithTheDecimalSeparatorPickedForIt()
         {
             string csv = Path.Combine(_started.Dir, "Comma.csv");
             File.WriteAllLines(csv, new[] { "Name;Lon;Lat;Power", "North;8.5;50.1;1234,5", "South;8.6;49.9;987,25" });
+            Form map;
             using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
             {
                 wizard.Show(_started.App.Gui.MdiParent);
@@ -148,8 +151,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 ((ComboBox)Find(wizard, "cbGeoStartY")).SelectedItem = "Lat";
                 Assert.Equal("GetDataColumns", Next(wizard));
                 Assert.Equal("DynamicImportFinished", Next(wizard));
+                map = (Form)Field(Field(wizard, "_DataHandler"), "_FrmMap");
                 ((Button)Field(wizard, "next")).PerformClick();
             }
+            Assert.True(map.IsDisposed);
             Layer layer = _started.App.Project.SearchLayer("Comma.csv");
             _started.App.Project.LoadResource(layer);
             Column power = layer.Columns.GetFirstColumnWithName("Power");

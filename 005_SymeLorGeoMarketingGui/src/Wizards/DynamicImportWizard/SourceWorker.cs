@@ -113,8 +113,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 
             bool dataTableAlreadyExisted = false;
 
-            // Header selection is switched off while the grid is rebound, and the columns are made
-            // not sortable before it is switched back on at the end.
+            // Header selection is switched off while the grid is rebound (the old columns deselected
+            // first), and the columns are made not sortable before it is switched back on at the end.
+            dataGridView1.ClearSelection();
             dataGridView1.SelectionMode = DataGridViewSelectionMode.CellSelect;
             dataGridView1.SuspendLayout();
             dataGridView1.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.None;
