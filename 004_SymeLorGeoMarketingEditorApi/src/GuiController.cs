@@ -580,6 +580,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 					mainWindowMenu.BeginUpdate();
 					mainWindowMenu.DisableTool("FilePageSetup");
 					mainWindowMenu.DisableTool("FileDuplicateLayout");
+					mainWindowMenu.DisableTool("LayoutNavigationNewSection");
 					mainWindowMenu.DisableTool("FilePrintPreview");
 					mainWindowMenu.DisableTool("FilePrint");
 					mainWindowMenu.DisableTool("ViewZoom");
@@ -595,6 +596,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 					mainWindowMenu.BeginUpdate();
 					mainWindowMenu.ResetToolDisabled("FilePageSetup");
 					mainWindowMenu.ResetToolDisabled("FileDuplicateLayout");
+					mainWindowMenu.ResetToolDisabled("LayoutNavigationNewSection");
 					mainWindowMenu.ResetToolDisabled("FilePrintPreview");
 					mainWindowMenu.ResetToolDisabled("FilePrint");
 					mainWindowMenu.ResetToolDisabled("ViewZoom");

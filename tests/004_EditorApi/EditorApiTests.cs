@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Shared;
+using Infragistics.Win.UltraWinToolbars;
 using Xunit;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
@@ -521,6 +522,20 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             ModalDialogs.Answer(() => Assert.True((bool)_manager.GetType().GetMethod("ContinueClosingIfDirty", Any).Invoke(_manager, null)),
                 new System.Collections.Generic.Dictionary<string, Action<Form>> { { "DialogAskSave", d => PostedInput.Key(d.ActiveControl ?? d, Keys.Return) } });
             Assert.Equal(12f, root.GetMapScale().Font.Size, 1);
+        }
+
+        // The layout tool New Section is disabled in the active editor window, as the other layout
+        // tools are: on the editor's one page it put a new section before it, and the editor, which
+        // finds its map on the first page, lost it ("index out of range" at File New Project).
+        [Fact]
+        public void NewSectionTool_IsDisabledInTheActiveEditorWindow()
+        {
+            EditAreas(new Point(0, 0));
+            Application.DoEvents();
+
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            Assert.False(ribbon.Tools["LayoutNavigationNewSection"].SharedProps.Enabled);
         }
 
         [Fact]
