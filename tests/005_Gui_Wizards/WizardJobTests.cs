@@ -607,8 +607,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
         // J42 with data from a point layer: customers 1, 2, 4 and 8 at km 0.5, 2, 4.5 and 6 of the road go
         // into the 2 and 4 km distance zones of a shop at km 3 (2 + 4 within 2 km, 1 + 8 in the ring
-        // round it), by the columns of the data step that pick takes, copied or linked; the sums of the zones.
-        object[] PointDataAddedUpInZones(Func<ImportColumnMatching[], ImportColumnMatching[]> pick, bool linked = false, bool cancel = false)
+        // round it), by the columns of the data step that pick takes, copied or linked, into a new zone layer
+        // or the existing one given; the sums of the zones.
+        object[] PointDataAddedUpInZones(Func<ImportColumnMatching[], ImportColumnMatching[]> pick, bool linked = false, bool cancel = false, Layer existing = null)
         {
             using (new BackgroundTown(_started))
             {
@@ -632,7 +633,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                     object handler = Field(wizard, "_ZoneHandler");
                     Action<string, object> set = (property, v) => handler.GetType().GetProperty(property).SetValue(handler, v);
                     set("LocationLayer", shop);
-                    set("TargetLayer", null);   // a new zone layer, as the start step sets it
+                    set("TargetLayer", existing);   // null: a new zone layer, as the start step sets it
                     set("LocationNameColumnKey", shop.IdColumn.Key);
                     set("RoutingProviders", _started.App.RouterApi.GetProviders());
                     set("CreateTimeZones", false);
@@ -674,6 +675,18 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             int layers = _started.App.Project.Layers.Count, relations = _started.App.Project.Relations.Count;
             PointDataAddedUpInZones(columns => columns.Where(c => c.SourceColumnName == "Value").ToArray(), true, true);
             Assert.Equal(new[] { layers + 2, relations }, new[] { _started.App.Project.Layers.Count, _started.App.Project.Relations.Count });   // no zones, no links to them
+        }
+
+        // The same into an existing zone layer: the relations the run made go too, the layer keeps its columns.
+        [Fact]
+        public void ZonesWizard_CancelledAfterLinkingThePointDataIntoAnExistingZoneLayer_LeavesNoRelations()
+        {
+            Project project = _started.App.Project;
+            Layer zones = project.NewLayer("Zones " + Guid.NewGuid().ToString("N"), LayerType.Polygon, null);
+            project.LoadResource(zones);
+            int relations = project.Relations.Count, columns = zones.Columns.Count;
+            PointDataAddedUpInZones(all => all.Where(c => c.SourceColumnName == "Value").ToArray(), true, true, zones);
+            Assert.Equal(new[] { relations, columns }, new[] { project.Relations.Count, zones.Columns.Count });
         }
 
         // The data step offers only columns that can be added up: with all it offers, a text column

@@ -70,6 +70,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 		private Column _LocationColumn;
 		private Layer _ClipLayer;
 		private bool _LinkColumns = true;
+		private int _RelationCount = int.MaxValue;   // the project's relations before the run
 
 		public Column ClipColumn
 		{
@@ -440,14 +441,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			{
 				_TargetLayer.RollbackTransaction();
 			}
+			// The relations the run made (the links', the zones' to their locations) are in no
+			// transaction; they go, whether the zone layer is new or existing.
+			for (int i = _Project.Relations.Count - 1; i >= _RelationCount; i--)
+				_Project.DeleteRelation(_Project.Relations[i]);
 			// Close must happen before DeleteResource, and only when this handler opened the
 			// layer.
 			if (_TargetLayerCreated)
 			{
-				// The links of the zones' columns made relations to the new layer; they go with it.
-				for (int i = _Project.Relations.Count - 1; i >= 0; i--)
-					if (Array.Exists(_Project.Relations[i].ReferencedLayers, l => l != null && l.Key == _TargetLayer.Key))
-						_Project.DeleteRelation(_Project.Relations[i]);
 				if (_CloseTargetLayer)
 				{
 					_Project.CloseResource(_TargetLayer);
@@ -519,6 +520,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				throw new RegioApplicationException(ExceptionReason.ModuleLICRead, "No router present!");
 			}
 			_ExecutionMessage = "";
+			_RelationCount = _Project.Relations.Count;
 			// Creates and loads a fresh layer when none was chosen. _TargetLayerCreated marks it
 			// so that Rollback deletes it again on failure.
 			if (_TargetLayer == null)
