@@ -367,6 +367,8 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			CurrentStateChanged();
 			UpdateUndoRedoButton();
+			// The title names the opened project's file, as Save As of a new project sets it; the program's name without one.
+			_mainForm.Text = _Application.IsProjectOpen && _Application.Project.FileName != null ? Shared.Tools.ExtractFileName(_Application.Project.FileName) : RegioApplication.Name;
 		}
 
 		private void Handle_Application_ProjectBookmarksChanged()

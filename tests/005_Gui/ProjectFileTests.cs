@@ -121,6 +121,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(2, GuiComponentAccessor.Instance.MdiParent.MdiChildren.Length);
         }
 
+        // J4, J3: the main window's title names the project's file after Save As of the saved project
+        // and after opening another one; it kept the first file's name, which only Save As of a new project set.
+        [Fact]
+        public void MainWindowTitle_NamesTheProjectFile_AfterSaveAsAndOpen()
+        {
+            string first = Path.Combine(_dir, "first.symelor"), copy = Path.Combine(_dir, "copy.symelor");
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            ToolWithFile("FileSave", first);
+            ToolWithFile("FileSaveAs", copy);
+            Assert.StartsWith("copy.symelor", main.Text);
+            ToolWithFile("FileOpenProject", first);
+            Assert.StartsWith("first.symelor", main.Text);
+        }
+
         // J11, J65: a column's metadata set and saved comes back with the opened project.
         [Fact]
         public void OpenedProject_KeepsTheMetadataOfItsColumns()

@@ -90,6 +90,28 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J66: the page opened and closed without a change keeps the info radius to the metre: its box
+        // shows two decimals of the display unit, and 1234 m shown as 1.23 km came back as 1230 m.
+        [Fact]
+        public void ExtrasOptions_OpenedAndClosedUntouched_KeepsTheInfoRadiusToTheMetre()
+        {
+            float radius = _app.Settings.InfoToolRadius;
+            GeoLengthUnit unit = _app.Settings.DistanceDisplayUnits;
+            _app.Settings.DistanceDisplayUnits = GeoLengthUnit.Kilometer;
+            _app.Settings.InfoToolRadius = 1234;
+            try
+            {
+                OpenOrClosePage("OnBeforeToolDropdown");
+                OpenOrClosePage("OnAfterToolCloseup");
+                Assert.Equal(1234f, _app.Settings.InfoToolRadius);
+            }
+            finally
+            {
+                _app.Settings.InfoToolRadius = radius;
+                _app.Settings.DistanceDisplayUnits = unit;
+            }
+        }
+
         // J66: a territory level typed on the Districting page is kept for the language shown: with the
         // culture stored as "DE" (the settings' default) and the combo's "de", the page took the language
         // for changed and wrote the German names into the English set

@@ -719,10 +719,14 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 			this._settings.FullScreenMapping = ckbFullScreenMapping.Checked;
 			this._settings.RestoreWorkspace = ckbRestoreWorkspace.Checked;
             // The reverse of the display conversion: user input in the display unit is stored in
-            // metres as a float.
-            this._settings.InfoToolBufferWidth = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbBuffer.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);    // Convert from user input into unit "meter"              
-            this._settings.InfoToolRadius = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbRadius.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);    // Convert from user input into unit "meter"
-            this._settings.InfoToolDriveDistance = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbDriveDistance.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);    // Convert from user input into unit "meter"   
+            // metres as a float. A box left as shown keeps the stored metres, which its two decimals
+            // would round (1234 m shown as 1.23 km came back as 1230 m).
+            if (this.tbBuffer.Text != ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2"))
+                this._settings.InfoToolBufferWidth = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbBuffer.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);    // Convert from user input into unit "meter"              
+            if (this.tbRadius.Text != ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2"))
+                this._settings.InfoToolRadius = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbRadius.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);    // Convert from user input into unit "meter"
+            if (this.tbDriveDistance.Text != ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2"))
+                this._settings.InfoToolDriveDistance = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbDriveDistance.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);    // Convert from user input into unit "meter"   
             this._settings.InfoToolDriveTime = float.Parse(this.tbDriveTime.Text);
 
             bool bCultureChanged = false;
