@@ -33,19 +33,19 @@ namespace SymeLor.GeoMarketing.Backend
                 int firstRelevantPos;
                 ComparablePoint lastPt;
 
-                if (layerType == LayerType.SMP_POLYGON)
+                if (layerType == LayerType.SMP_POLYGON || layerType == LayerType.SMP_LINE)
                 {
                     if (!ContainsAnchor(currPart[0])) AddAnchor(currPart[0]);
                     if (!ContainsAnchor(currPart[currPart.Length - 1])) AddAnchor(currPart[currPart.Length - 1]);
 
-                    // Both ends of a polygon part are anchors, so the walk begins at the second
-                    // point with the first as predecessor.
+                    // Both ends of a polygon or line part are anchors (a line keeps its ends), so
+                    // the walk begins at the second point with the first as predecessor.
                     firstRelevantPos = 1;
                     lastPt = new ComparablePoint(currPart[0]);
                 }
                 else
                 {
-                    // Non-polygon parts start at index 0 with the last point as predecessor, so
+                    // Parts of other types start at index 0 with the last point as predecessor, so
                     // the closing edge from last back to first is recorded too.
                     firstRelevantPos = 0;
                     lastPt = new ComparablePoint(currPart[currPart.Length - 1]);
