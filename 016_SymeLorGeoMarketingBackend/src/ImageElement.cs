@@ -17,9 +17,9 @@ namespace SymeLor.GeoMarketing.Backend
     /// <summary>
     /// An image held by an embedded resource of the project, on a page or as an object of an
     /// object layer. The image can be drawn with transparency, with one colour made transparent
-    /// and one colour replaced by another. On an object layer its rectangle is in geo
-    /// coordinates, and with rubbersheeting anchors (image pixel to geo point) the image is laid
-    /// onto the map by the affine mapping that fits the anchors best.
+    /// and one colour replaced by another. On an object layer its rectangle holds its geo centre
+    /// and its size on the ground, and with rubbersheeting anchors (image pixel to geo point) the
+    /// image is laid onto the map by the affine mapping that fits the anchors best.
     /// </summary>
     public class ImageElement : FilledLayoutElement, IImageElement
     {
@@ -302,7 +302,11 @@ namespace SymeLor.GeoMarketing.Backend
             Size size = ImagePixelSize();
             double w = Math.Max(1, size.Width);
             double h = Math.Max(1, size.Height);
-            return new double[] { (_rect.Right - _rect.Left) / w, 0, _rect.Left, 0, (_rect.Bottom - _rect.Top) / h, _rect.Top };
+            // The rectangle holds the centre and the size on the ground, as GetMapRectangle reads it.
+            IProjection projection = ((Layer)_owner).DefaultProjection;
+            RectF map = GetMapRectangle(projection);
+            Point topLeft = projection.Unproject(new PointF(map.Left, map.Top)), bottomRight = projection.Unproject(new PointF(map.Right, map.Bottom));
+            return new double[] { (bottomRight.X - topLeft.X) / w, 0, topLeft.X, 0, (bottomRight.Y - topLeft.Y) / h, topLeft.Y };
         }
 
         /// <summary>

@@ -468,6 +468,36 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             }
         }
 
+        // J59: Adjust image on the editor's area layer asks for a picture and puts it in a new image layer, in a
+        // rectangle of the map (its object's centre and size on the ground); the picture is drawn over that rectangle
+        // (it was drawn about 0.8 times as large, the size on the ground taken for degrees).
+        [Fact]
+        public void AdjustImage_DrawsTheChosenPictureOverItsRectangle()
+        {
+            EditAreas(new Point(0, 0));
+            string png = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".png");
+            using (Bitmap bitmap = new Bitmap(60, 40))
+                bitmap.Save(png);
+            bool chosen = false;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                FileDialog dialog = Application.OpenForms.Cast<Form>().Where(f => f.Modal).Select(f => f.GetType().GetField("owner", Any)?.GetValue(f) as FileDialog).FirstOrDefault(d => d != null);
+                if (dialog != null && !chosen)
+                    chosen = ModalDialogs.Choose(dialog, png);
+            };
+            answer.Start();
+            try { ClickTool("AdjustImage"); }
+            finally { answer.Dispose(); }
+
+            Map map = (Map)Get(Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmEditor"), "Map");
+            ImageElement image = (ImageElement)map.WorkLayer.Layer.GetObjectLayerElement(0);
+            GeoMarketing.Interfaces.IProjection projection = map.Projection.InternalProjection;
+            RectF rect = (RectF)Get(image, "BackendElement").GetType().GetMethod("GetMapRectangle").Invoke(Get(image, "BackendElement"), new object[] { projection });
+            PointF topLeft = image.GeoToImagePosition(projection.Unproject(new PointF(rect.Left, rect.Top)), map), bottomRight = image.GeoToImagePosition(projection.Unproject(new PointF(rect.Right, rect.Bottom)), map);
+            Assert.Equal(new[] { 0.0, 0, 60, 40 }, new[] { topLeft.X, topLeft.Y, bottomRight.X, bottomRight.Y }.Select(v => Math.Round(v)));
+        }
+
         // J59: File Exit with an image layer in the editor's map; Return on the save question answers Yes,
         // "save in root map" as proposed, and the root map keeps the image layer (no error window).
         [Fact]
