@@ -411,8 +411,9 @@ namespace SymeLor.GeoMarketing.Backend
 
             for (int i = first + 1; i < last; i++)
             {
-                // calculate distance for finding most distant point
-                float d =
+                // calculate distance for finding most distant point (from the end point of a
+                // closed stretch, whose ends span no great circle)
+                float d = segment[first] == segment[last] ? GeometryTools.GeoDistance(segment[first], segment[i]) :
                   GeometryTools.GreatCircleDistance(segment[first],
                     segment[last], segment[i]);
                 // too small values... problem of little float precision
