@@ -268,7 +268,7 @@ namespace SymeLor.GeoMarketing.Gui
                     return;
                 Column column = cmbFirstColumn.SelectedItem as Column;
 
-                // Integer columns show no decimals, others the column's own precision, e.g.
+                // The tooltip shows integer columns with no decimals, others with the column's own precision, e.g.
                 // DecimalPlaces 2 gives "N2" and 1234.5 shows as 1,234.50 in an English culture.
                 bool hasDecimals = column.Type != LayerColumnType.Integer;
                 string format = "N0";
@@ -294,9 +294,9 @@ namespace SymeLor.GeoMarketing.Gui
                     "Min: " + column.Minimum.ToString(format, ci));
 
                 // A preset median from SetValues is kept; otherwise the X median box follows the
-                // selected column.
+                // selected column, unrounded as SetValues writes it, since Calculate splits at it.
                 if (!_Preset)
-                    tbXMedian.Text = med.ToString(format, ci);
+                    tbXMedian.Text = med.ToString(ci);
             }
         }
 
@@ -330,7 +330,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                 // Same rule as for X: a preset median is not overwritten.
                 if (!_Preset)
-                    tbYMedian.Text = med.ToString(format, ci);
+                    tbYMedian.Text = med.ToString(ci);
 
                 toolTip1.SetToolTip(pnlColY, column.Name + "\r\n" +
                     "Max: " + column.Maximum.ToString(format, ci) + "\r\n" +

@@ -45,5 +45,26 @@ namespace SymeLor.GeoMarketing.Tests.GeocoderApi
                 File.Delete(file);
             }
         }
+
+        /// <summary>J62 a street searched without a house number is described without one (it was "Hauptstraße 1").</summary>
+        [Fact]
+        public void GoToAStreetWithoutANumber_DescribesItWithoutANumber()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "goto-" + Guid.NewGuid().ToString("N") + ".rgx");
+            IProject project = _reference.App.InternalApplication.CreateProject(file);
+            try
+            {
+                ILayer layer = project.CreateLayer("Points", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                IMap map = project.CreateLayout("L", new Size(1000, 1000), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0)
+                    .AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { layer });
+
+                Assert.Equal("Hauptstraße, 12345 Musterstadt", map.GoToSearch("Hauptstraße, 12345 Musterstadt")[0].Description);
+            }
+            finally
+            {
+                project.Close();
+                File.Delete(file);
+            }
+        }
     }
 }

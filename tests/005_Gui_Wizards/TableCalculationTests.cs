@@ -261,7 +261,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         /// Runs an entry of the calculation dialog (CalculateTableValues) on four squares of 0.01 degrees at 50 degrees north,
         /// S1 10, 20, 30, 40 and S2 20, 20, 40, 20, as the tool does: OK, then DoCalculation; the values of the written column.
         /// </summary>
-        object[] Calculate(string entry)
+        object[] Calculate(string entry, int[] s1 = null)
         {
             Project project = _started.App.Project;
             Layer squares = project.NewLayer("Squares", LayerType.Polygon, null);
@@ -272,7 +272,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             {
                 int x = 8000000 + 20000 * i;
                 int o = squares.AddGeoObject(new[] { new[] { new Point(x, 50000000), new Point(x + 10000, 50000000), new Point(x + 10000, 50010000), new Point(x, 50010000), new Point(x, 50000000) } });
-                squares.SetValue(o, s[0].Index, 10 * (i + 1));
+                squares.SetValue(o, s[0].Index, s1 == null ? 10 * (i + 1) : s1[i]);
                 squares.SetValue(o, s[1].Index, i == 2 ? 40 : 20);
             }
             squares.EndSetValues();
@@ -314,6 +314,13 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         public void MatrixEntry_SplitsAtTheMedians()
         {
             Assert.Equal(new object[] { "Poor dogs", "Poor dogs", "Stars", "Cash cows" }, Calculate("Matrix"));
+        }
+
+        /// <summary>J48 the Matrix entry splits the integers 1..4 at their median 2.5 (its box showed it rounded to 3, where it split).</summary>
+        [Fact]
+        public void MatrixEntry_SplitsIntegersAtAHalfMedianUnrounded()
+        {
+            Assert.Equal(new object[] { "Poor dogs", "Poor dogs", "Stars", "Cash cows" }, Calculate("Matrix", new[] { 1, 2, 3, 4 }));
         }
     }
 }

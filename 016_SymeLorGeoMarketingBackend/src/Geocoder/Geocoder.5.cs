@@ -827,9 +827,10 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                     int hn = sPair[i].HouseNumber;
                     char hl = sPair[i].HouseLetter;
                     // GetStreetSection can change hn and hl to the nearest number on the street; a
-                    // change costs 2% of the quality below.
+                    // change costs 2% of the quality below. A reading without a number (-1) keeps
+                    // none, as the result stands for the whole street.
                     SectionData section = GetStreetSection(localId, ref hn, ref hl);
-                    if (hn < 0)
+                    if (hn < 0 || sPair[i].HouseNumber < 0)
                     {
                         gr.HouseNumber = "";
                     }
