@@ -387,6 +387,41 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(rates, string.Join(",", new[] { 0, 1, 2, 3 }.Select(i => Convert.ToString(target.GetValue(i, rate.Index), System.Globalization.CultureInfo.InvariantCulture))));
         }
 
+        // J11: Back from the column step to the key columns, after a column is ticked (its preview
+        // starts the matching), shows the key columns again, and the transfer goes on (the step set
+        // its match while the importer matched: an exception out of the Back click ended the program).
+        [Fact]
+        public void TransferWizard_BackToTheKeyColumnsAfterTickingAColumn_GoesOn()
+        {
+            Layer source = Areas("Regions back", new[] { "B", "C" }, new[] { new[] { 8.5, 49.5 }, new[] { 8.5, 50.5 } }, 0.5, new object[] { "South", 1.25 }, new object[] { "North", 7.5 });
+            Layer target = Areas("Squares back", new[] { "A", "B", "C" }, new[] { new[] { 8.2, 49.5 }, new[] { 8.7, 49.5 }, new[] { 8.2, 50.5 } }, 0.1);
+            Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer.DynamicDataTransferWizard", true), true);
+            try
+            {
+                wizard.Show(_started.App.Gui.MdiParent);
+                Pump();
+                ((ComboBox)Find(wizard, "cbSourceLayer")).SelectedItem = source;
+                ((ComboBox)Find(wizard, "cbTargetLayer")).SelectedItem = target;
+                Next(wizard);
+                Assert.Equal("DataTransferMatchColumns", Next(wizard));
+                Assert.Equal("ConfigureTransferColumns", Next(wizard));
+                Control spread = Find(wizard, "fpSpread1");
+                spread.GetType().GetMethod("Handle_CellMouseClick", Any).Invoke(spread, new object[] { null, new DataGridViewCellMouseEventArgs(0, 2, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });   // tick Region
+                ((Button)Field(wizard, "back")).PerformClick();
+                Pump();
+                Assert.Equal("DataTransferMatchColumns", Steps(wizard));
+                Assert.Equal("ConfigureTransferColumns", Next(wizard));
+                Assert.Equal("TransferFinished", Next(wizard));
+                ((Button)Field(wizard, "next")).PerformClick();
+            }
+            finally
+            {
+                if (!wizard.IsDisposed) wizard.Dispose();
+            }
+            Column region = target.Columns.GetFirstColumnWithName("Region");
+            Assert.Equal(",South,North", string.Join(",", new[] { 0, 1, 2 }.Select(i => Convert.ToString(target.GetValue(i, region.Index)))));
+        }
+
         // J11's tool FileTransferLayerData follows the work layer: making a layer the work layer
         // refreshes the ribbon's tool states, so the tool is enabled.
         [Fact]

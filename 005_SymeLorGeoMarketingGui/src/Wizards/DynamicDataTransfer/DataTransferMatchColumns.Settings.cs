@@ -64,7 +64,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 
 			MatchColumnConfiguration match = MatchColumnSettings.CreateMatch(cbSource, cbTarget, _TransferHandler.Source.Schema, _TransferHandler.TargetLayer, rbCompareAsText.Checked, (int)nudCutDigits.Value);
 			match.MatchType = MatchType.Exact;
-			// The way of matching stays the one the step before set (by key column).
+			// The way of matching stays the one the step before set (by key column). The match the
+			// column step's preview started is reset first, as the importer refuses a new
+			// configuration while it matches.
+			_TransferHandler.ResetMatching();
 			MatchConfiguration config = _TransferHandler.FirstPointConfiguration;
 			config.MatchColumns = new MatchColumnConfiguration[] { match };
 			_TransferHandler.FirstPointConfiguration = config;
