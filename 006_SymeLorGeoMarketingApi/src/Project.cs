@@ -543,6 +543,12 @@ namespace SymeLor.GeoMarketing.Api
 		/// <returns>The newly imported layer.</returns>
 		public Layer ImportTemplate(string filename, ProjectFolder Folder, Progress OuterProgress)
 		{
+			return ImportTemplate(filename, Folder, OuterProgress, null);
+		}
+
+		// imported, if given, gets every layer of the file, not only the first that is returned.
+		Layer ImportTemplate(string filename, ProjectFolder Folder, Progress OuterProgress, ArrayList imported)
+		{
 			// The three ImportTemplate overloads differ only in their source (file, stream,
 			// template file) and in the name put into error messages.
 			ILayer[] iLayers;
@@ -594,6 +600,10 @@ namespace SymeLor.GeoMarketing.Api
 			}
 			// The wrapper is looked up by key. It may be null if the change listener has not yet
 			// created it.
+			if (imported != null)
+				foreach (ILayer l in iLayers)
+					if (GetResource(l.Key) != null)
+						imported.Add(GetResource(l.Key));
 			return (Layer)GetResource(iLayers[0].Key);
 		}
 
@@ -647,6 +657,12 @@ namespace SymeLor.GeoMarketing.Api
 
 		public Layer ImportTemplate(TemplateFile tf, ProjectFolder Folder, Progress OuterProgress)
 		{
+			return ImportTemplate(tf, Folder, OuterProgress, null);
+		}
+
+		// imported, if given, gets every layer of the file, not only the first that is returned.
+		Layer ImportTemplate(TemplateFile tf, ProjectFolder Folder, Progress OuterProgress, ArrayList imported)
+		{
 			ILayer[] iLayers;
 			try
 			{
@@ -690,6 +706,10 @@ namespace SymeLor.GeoMarketing.Api
 					throw new RegioApplicationException(ExceptionReason.InvalidTemplateFile, new object[] { tf.Name, ex.Message });
 				}
 			}
+			if (imported != null)
+				foreach (ILayer l in iLayers)
+					if (GetResource(l.Key) != null)
+						imported.Add(GetResource(l.Key));
 			return (Layer)GetResource(iLayers[0].Key);
 		}
 
@@ -799,10 +819,9 @@ namespace SymeLor.GeoMarketing.Api
 					// progress.
 					if (Application.CanImportTemplate((string)src[n]))
 					{
-						Layer lay = null;
 						try
 						{
-							lay = ImportTemplate((string)src[n], fldr, prg);
+							ImportTemplate((string)src[n], fldr, prg, al);
 						}
 						catch
 						{
@@ -813,10 +832,6 @@ namespace SymeLor.GeoMarketing.Api
 							// Unlike the other branches, errors in the path branch are always
 							// rethrown, even after a cancel.
 							throw;
-						}
-						if (lay != null)
-						{
-							al.Add(lay);
 						}
 					}
 					if (prg != null)
@@ -2536,14 +2551,10 @@ namespace SymeLor.GeoMarketing.Api
 		void ImportTemplate(TemplateFile tmplFile, string ParentFolderKey, ArrayList ImportedLayers, Progress prg)
 		{
 			ProjectFolder fldr = SearchFolder(ParentFolderKey, ProjectResourceType.Layer);
-			Layer lay = ImportTemplate(tmplFile, fldr, prg);
+			ImportTemplate(tmplFile, fldr, prg, ImportedLayers);
 			if (prg != null && prg.Cancelled)
 			{
 				return;
-			}
-			if (lay != null)
-			{
-				ImportedLayers.Add(lay);
 			}
 			if (prg != null)
 			{

@@ -789,14 +789,9 @@ namespace SymeLor.GeoMarketing.Filters
 										{
 											if (reader.Name.Equals("trkpt"))
 											{
-												// Track points that are empty, lack coordinates or
-												// fall out of range are skipped without ending the
-												// segment.
-												if (reader.IsEmptyElement)
-												{
-													reader.Read();
-													continue;
-												}
+												// Track points that lack coordinates (as the end tag
+												// of a point with content) or fall out of range are
+												// skipped without ending the segment.
 												string latitude = reader.GetAttribute("lat");
 												string longitude = reader.GetAttribute("lon");
 												decimal latDecimal = -1;

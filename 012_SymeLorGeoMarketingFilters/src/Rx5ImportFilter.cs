@@ -102,8 +102,8 @@ namespace SymeLor.GeoMarketing.Filters
 					return false;
 			}
 
-			// read logical name
-			LogicalName = Tools.ConvertAsciiBytesToString(buffer, 24, 100);
+			// read logical name, written in the code page of the file's texts: its bytes as Latin-1 characters
+			LogicalName = Encoding.GetEncoding(28591).GetString(buffer, 24, 100).Split('\0')[0];
 
 			// read type
 			type = BitConverter.ToInt32(buffer, 20);
@@ -268,6 +268,7 @@ namespace SymeLor.GeoMarketing.Filters
 				Regio5AttributeTable.ReadFontDescription(br, ref tableFont, ref angle, ref tableEncoding);
 				if (encoding == null)
 					encoding = Encoding.Default;
+				logicalName = encoding.GetString(Encoding.GetEncoding(28591).GetBytes(logicalName));
 
 				bool symbolsFix = br.ReadInt16() != 0;
 				bool pensFix = br.ReadInt16() != 0;

@@ -130,7 +130,7 @@ namespace SymeLor.GeoMarketing.Tests.Filters
             else if (filter is MidMifExportFilter)
                 Call(filter, "ExportLicensed", layer, null, layer.DefaultRenderer, file, _backend, _project, null);
             else
-                Call(filter, "ExportLicensed", file, layer, null, layer.DefaultRenderer, layer.DefaultLabelRenderer, layer.DefaultProjection, _project, null, "Shops");
+                Call(filter, "ExportLicensed", file, layer, null, layer.DefaultRenderer, layer.DefaultLabelRenderer, layer.DefaultProjection, _project, null, layer.Name);
         }
 
         ILayer[] Import(object filter, string file)
@@ -256,6 +256,26 @@ namespace SymeLor.GeoMarketing.Tests.Filters
             string file = Path.Combine(_dir, "route.gpx");
             File.WriteAllText(file, Gpx.Replace("<ele>1</ele></rtept>", "<name>First</name></rtept>").Replace("<ele>2</ele></rtept>", "<name>Last</name></rtept>"));
             Assert.Contains("Line Mid 1500 8000000,50000000", Rows(Import(new GPXImportFilter(), file), "Route number"));
+        }
+
+        // J9 GPX: track points written self-closing, as many GPS tools write them, are the track's points.
+        [Fact]
+        public void GpxTrack_KeepsItsSelfClosingPoints()
+        {
+            string file = Path.Combine(_dir, "track.gpx");
+            File.WriteAllText(file, Gpx.Replace("><ele>1</ele></trkpt>", "/>").Replace("><ele>2</ele></trkpt>", "/>"));
+            Assert.Contains("Line South 2500 8000000,50000000", Rows(Import(new GPXImportFilter(), file), "Track number"));
+        }
+
+        // J9 RX5: a layer named with umlauts imports back under its name (the file holds it in the code page of its texts).
+        [Fact]
+        public void Rx5_LayerNameWithUmlautsImportsBack()
+        {
+            ILayer layer = CreateLayer(LayerType.Polygon);
+            layer.Name = "L\u00e4den S\u00fcd\u00df";
+            string file = Path.Combine(_dir, "Shops.rx5");
+            Export(new Rx5ExportFilter(), layer, file);
+            Assert.Equal("L\u00e4den S\u00fcd\u00df", Assert.Single(Import(new Rx5ImportFilter(), file)).Name);
         }
 
         // Files written as other programs write them: a point, a line and a polygon (GPX: a waypoint,
