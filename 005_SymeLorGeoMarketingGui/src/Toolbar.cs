@@ -427,6 +427,11 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				SetViewOptions();
 			}
+			// A plug-in's main menu popup is a ribbon tab (CustomMenu.utmMergeToolbarToRibbonTab): its
+			// selection stands for the popup's drop-down, which the plug-in refreshes its tools on.
+			string customKey;
+			if (e.Tab != null && ((GuiMenu)_GuiManager.Menu).IsCustomTool(e.Tab.Key, out customKey))
+				_GuiManager.Raise_BeforeCustomToolDropDown(customKey);
 		}
 
 		internal void SetViewOptions()

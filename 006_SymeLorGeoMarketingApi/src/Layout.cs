@@ -578,7 +578,8 @@ namespace SymeLor.GeoMarketing.Api
 
 		/// <summary>
 		/// Gets the keys of the changed layers that the layout (or the given elements) show and
-		/// that nothing else holds open, so closing would lose their changes.
+		/// that nothing else holds open (nor another open layout shows), so closing would lose
+		/// their changes.
 		/// </summary>
 		public string[] GetLayersToSaveBeforeClose(Collection<LayoutElement> elements)
 		{
@@ -586,10 +587,18 @@ namespace SymeLor.GeoMarketing.Api
 			foreach (DictionaryEntry entry in GetContainedLayers(elements))
 			{
 				Layer layer = (Layer)entry.Value;
-				if (layer.IsDirty && layer.LevelInstances == 0 && !layer.IsOpenElsewhere)
+				if (layer.IsDirty && layer.LevelInstances == 0 && !layer.IsOpenElsewhere && !IsLayerShownElsewhere(layer))
 					keys.Add((string)entry.Key);
 			}
 			return keys.ToArray();
+		}
+
+		private bool IsLayerShownElsewhere(Layer layer)
+		{
+			foreach (Layout other in Project.Layouts)
+				if (other != this && other.IsLocalOpen && other.IsLayerContained(layer))
+					return true;
+			return false;
 		}
 		#endregion
 

@@ -395,6 +395,19 @@ namespace SymeLor.GeoMarketing.Backend
             return result;
         }
 
+        /// <summary>
+        /// The projected bounds of the image where it is drawn: moved by its reference points, else
+        /// its rectangle (the selection frame and the layer's extent read them).
+        /// </summary>
+        public override RectF GetMapRectangle(IProjection proj)
+        {
+            Point[] c = Read(() => _usesRubbersheeting && _anchors.Length >= 3 && FitAffine(_anchors) != null ? GeoCorners() : null);
+            if (c == null) { return base.GetMapRectangle(proj); }
+            RectF r = new RectF(float.MaxValue, float.MinValue, float.MinValue, float.MaxValue);
+            foreach (Point p in new[] { c[0], c[1], c[2], new Point(c[1].X + c[2].X - c[0].X, c[1].Y + c[2].Y - c[0].Y) }) { r = r.AddL(proj.Project(p)); }
+            return r;
+        }
+
         private void DrawImageData(DrawManager drawManager, Point[] layoutCorners)
         {
             IEmbeddedResource res = Resource;

@@ -266,6 +266,35 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.True(layer.IsSegmented);
         }
 
+        // J59: the editor's main menu popup (as CreateEditorMenu builds it) is a ribbon tab; opened, it names the
+        // segmentation the tool switches to (the caption, refreshed only as the popup dropped down, stayed undefined).
+        [Fact]
+        public void EditorRibbonTab_NamesTheSegmentationTheToolSwitchesTo()
+        {
+            EditAreas(new Point(0, 0));
+            ICustomMenu menu = (ICustomMenu)Get(Get(_manager, "GuiController"), "_EditorMenu");
+            ICustomTool editor = menu.AddTool("Editor", CustomToolType.PopupTool, MenuToolState.All);
+            editor.AddTool(menu.GetTool("ChangeSegmentation"));
+            ICustomToolbar bar = menu.AddToolbar("EditorMainToolbar");
+            bar.AddTool(editor);
+            bar.AddToMainMenu(new[] { -1 });
+            GuiComponentAccessor.Instance.Menu.AddCustomMenu(menu);
+            try
+            {
+                MenuStrip ribbon = (MenuStrip)GuiComponentAccessor.Instance.MdiParent.Controls.Find("RibbonMenuStrip", true)[0];
+                Application.DoEvents();
+                ToolStripMenuItem tab = ribbon.Items.OfType<ToolStripMenuItem>().Single(i => i.Tag is RibbonTab && ((RibbonTab)i.Tag).Key.EndsWith("|Editor"));
+                tab.ShowDropDown();
+                ToolStripItem tool = tab.DropDownItems.Cast<ToolStripItem>().Single(i => i.Tag is ToolBase && ((ToolBase)i.Tag).Key.EndsWith("|ChangeSegmentation"));
+                tab.HideDropDown();
+                Assert.Equal(((StringTable)_manager.GetType().GetProperty("StringTable").GetValue(null)).Get("tbChangeSegmentation_ToSegmented_Caption"), tool.Text);
+            }
+            finally
+            {
+                GuiComponentAccessor.Instance.Menu.RemoveCustomMenu(menu);
+            }
+        }
+
         // The layer list shows the editor's map while the editor is active; the tool generalizes
         // the layers selected there (the work layer).
         [Fact]
@@ -469,6 +498,23 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             }
         }
 
+        // J59: three reference points move the image (20 x 10 pixels) to their place; the selection frame that the
+        // editor's layout control draws around it (the element's projected rectangle) moves with it.
+        [Fact]
+        public void AdjustImage_ThreeRefPoints_MoveTheSelectionFrameWithThePicture()
+        {
+            Form editor;
+            ImageElement image = EditImage(out editor);
+            Map map = (Map)Get(editor, "Map");
+
+            image.GeoReferencePoints = new[] { new ImageGeoReferencePoint(new Point(8010000, 50010000), new PointF(0, 0)),
+                new ImageGeoReferencePoint(new Point(8030000, 50010000), new PointF(20, 0)), new ImageGeoReferencePoint(new Point(8010000, 50000000), new PointF(0, 10)) };
+
+            RectF frame = image.GetProjectedRectangle(map.Projection);
+            Point a = map.Projection.InternalProjection.Unproject(new PointF(frame.Left, frame.Top)), b = map.Projection.InternalProjection.Unproject(new PointF(frame.Right, frame.Bottom));
+            Assert.Equal(new[] { 80100, 500000, 80300, 500100 }, new[] { Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Max(a.X, b.X), Math.Max(a.Y, b.Y) }.Select(v => (int)Math.Round(v / 100.0)));
+        }
+
         // J59: Adjust image on the editor's area layer asks for a picture and puts it in a new image layer, in a
         // rectangle of the map (its object's centre and size on the ground); the picture is drawn over that rectangle
         // (it was drawn about 0.8 times as large, the size on the ground taken for degrees).
@@ -511,6 +557,24 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
                 new System.Collections.Generic.Dictionary<string, Action<Form>> { { "DialogAskSave", d => PostedInput.Key(d.ActiveControl ?? d, Keys.Return) } });
             Layout root = _project.Layouts.Cast<Layout>().Single(l => l.Name == "Map");
             Assert.Contains(root.Maps[0].MapLayers.Cast<MapLayer>(), l => l.Layer.Key == images.Key);
+        }
+
+        // J59: closing the editor's window, Return on the save question saves into the root map, whose layout (open)
+        // now shows the new image layer: nothing more is asked (the layer was offered a second time for saving).
+        [Fact]
+        public void EditorWindowClosed_AfterTheSaveIntoTheRootMap_AsksNothingMore()
+        {
+            Form editor;
+            EditImage(out editor);
+
+            int asked = ModalDialogs.Answer(() => editor.Close(), new System.Collections.Generic.Dictionary<string, Action<Form>>
+            {
+                { "DialogAskSave", d => PostedInput.Key(d.ActiveControl ?? d, Keys.Return) },
+                { "frmSaveDocuments", d => d.DialogResult = DialogResult.No }
+            });
+
+            Assert.Equal(1, asked);
+            Assert.True(editor.IsDisposed);
         }
 
         // J59: after the save into the root map (with the session's north arrow), the editor starts again
