@@ -325,6 +325,34 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J8 by a text key: Back from the column step to the match step, after a column is ticked (the
+        // target it starts matches the rows), shows the match step again, and the import goes on.
+        [Fact]
+        public void ImportWizard_ByKey_BackToTheMatchStepAfterTickingAColumn_GoesOn()
+        {
+            string csv;
+            Layer shops = KeyedShops("Back", new[] { "Key;Rating", "BB;2.5", "CC;3.5", "AA;1.5" }, out csv);
+            using (Form wizard = ImportWizardAtMatchColumn(shops, csv, true))
+            {
+                Assert.Equal("GetDataColumns", Next(wizard));
+                Control spread = Find(wizard, "fpSpread1");
+                spread.GetType().GetMethod("Handle_CellMouseClick", Any).Invoke(spread, new object[] { null, new DataGridViewCellMouseEventArgs(0, 1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });   // tick or untick Rating
+                Pump();
+                ((Button)Field(wizard, "back")).PerformClick();
+                Pump();
+                Assert.Equal("MatchColumn", Steps(wizard));
+                Assert.Equal("GetDataColumns", Next(wizard));
+                object sheet = spread.GetType().GetProperty("ActiveSheet").GetValue(spread);
+                if (!true.Equals(sheet.GetType().GetMethod("GetValue", new[] { typeof(int), typeof(int) }).Invoke(sheet, new object[] { 1, 0 })))
+                    spread.GetType().GetMethod("Handle_CellMouseClick", Any).Invoke(spread, new object[] { null, new DataGridViewCellMouseEventArgs(0, 1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });   // tick Rating
+                Assert.Equal("DynamicImportFinished", Next(wizard));
+                ((Button)Field(wizard, "next")).PerformClick();
+            }
+            _started.App.Project.LoadResource(shops);
+            Column rating = shops.Columns.GetFirstColumnWithName("Rating");
+            Assert.Equal("1.5,2.5,3.5", string.Join(",", new[] { 0, 1, 2 }.Select(i => Convert.ToString(shops.GetValue(i, rating.Index), System.Globalization.CultureInfo.InvariantCulture))));
+        }
+
         static Point[] Square(double lon, double lat, double half)
         {
             Func<double, int> m = v => (int)Math.Round(v * 1000000);

@@ -81,6 +81,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 			MatchColumnConfiguration match = MatchColumnSettings.CreateMatch(cbSource, cbTarget, _DataHandler.Source.Schema, _DataHandler.TargetLayer, rbCompareAsText.Checked, (int)nudCutDigits.Value);
 			match.MatchType = cbNotFoundAction.SelectedItem == null ? MatchType.Exact : ((MatchTypeWrapper)cbNotFoundAction.SelectedItem).MatchType;
 			match.UseAdditionalMatchings = ckbUsePOBoxData.Enabled && ckbUsePOBoxData.Checked;
+			// A running match (the column step's target starts one) is stopped before the new one is set.
+			_DataHandler.ResetMatching();
 			_DataHandler.FirstPointConfiguration = MatchColumnSettings.WithMatch(_DataHandler.FirstPointConfiguration, match);
 		}
 	}
