@@ -24,7 +24,9 @@ namespace SymeLor.GeoMarketing.Backend
 
         /// <summary>
         /// All map layers in drawing order, each once for its objects (false) and once for its
-        /// labels (true). Labels with LabelsOnTop follow after all map layers, as in AllDrawnRenderers.
+        /// labels (true); a map layer of a mixin stands there as its mixin, the item the draw cache
+        /// asks the level of for the mixin's renderers. Labels with LabelsOnTop follow after all
+        /// map layers, as in AllDrawnRenderers.
         /// </summary>
         internal List<KeyValuePair<MapItem, bool>> GetMapItemList()
         {
@@ -33,13 +35,14 @@ namespace SymeLor.GeoMarketing.Backend
             foreach( KeyValuePair<MapLayer, MapMixin> kvp in AllMapLayers )
             {
                 MapLayer ml = kvp.Key;
-                result.Add( new KeyValuePair<MapItem, bool>( ml, false ) );
+                MapItem item = kvp.Value != null ? (MapItem)kvp.Value : ml;
+                result.Add( new KeyValuePair<MapItem, bool>( item, false ) );
                 if( ml.LabelRenderer == null )
                     continue;
                 if( ml.LabelsOnTop )
-                    topLabels.Add( new KeyValuePair<MapItem, bool>( ml, true ) );
+                    topLabels.Add( new KeyValuePair<MapItem, bool>( item, true ) );
                 else
-                    result.Add( new KeyValuePair<MapItem, bool>( ml, true ) );
+                    result.Add( new KeyValuePair<MapItem, bool>( item, true ) );
             }
             result.AddRange( topLabels );
             return result;

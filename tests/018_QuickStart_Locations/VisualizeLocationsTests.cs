@@ -133,6 +133,62 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.Equal(file, recorded.GetType().GetProperty("SourceFilename").GetValue(recorded));
         }
 
+        // J64: the default map over a background map (two areas that meet along 8.5° E, its layout with its LayoutKey),
+        // a point layer shown in it and changed, as the task's import changes it: the changed layer draws
+        // on a level of its own, and the page drawn through the draw cache's tiles keeps the areas' border under it
+        // (the mixin's layers were on no level: once the point layer changed, the background map was gone).
+        [Fact]
+        public void DefaultMap_WithAPointLayerChanged_StillShowsTheBackgroundMap()
+        {
+            string folder = Path.Combine(_started.Dir, Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            SymeLor.GeoMarketing.Interfaces.IProject land = _started.App.InternalApplication.CreateProject(Path.Combine(folder, "land.symelor"));
+            SymeLor.GeoMarketing.Interfaces.ILayer areas = land.CreateLayer("Areas", SymeLor.GeoMarketing.Shared.LayerType.Polygon, land.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer).Folder);
+            foreach (int west in new[] { 8000000, 8500000 })
+                areas.InsertGeoObject(new SymeLor.GeoMarketing.Interfaces.UnboundGeoObject(new[] { new[] { new Point(west, 50000000), new Point(west + 500000, 50000000), new Point(west + 500000, 51000000), new Point(west, 51000000), new Point(west, 50000000) } }, new Point(west + 250000, 50500000)));
+            land.CreateLayout("Land", new Size(1000, 1000), land.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { areas }).Layout.Metadata["LayoutKey"] = "Land";
+            land.Save();
+            land.Close();
+            string backgroundMaps = _started.App.Settings.BackgroundMapsPath;
+            _started.App.Settings.BackgroundMapsPath = folder;
+            _started.App.BackgroundProjectTree.Refresh();
+            try
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CreateDefaultMap").Invoke(null, null);
+                Map map = GuiComponentAccessor.Instance.ActivatedMap;
+                Layer shops = _project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
+                _project.LoadResource(shops);
+                map.Layout.StartTransaction("TA_Map_AddLayer");
+                map.ElementRoot.InsertLayer(shops, -1);
+                map.Layout.CommitTransaction();
+                shops.AddGeoObject(new[] { new Point(8200000, 50500000) });
+
+                // the page as the layout window draws it, again till the tiles drawn in the background are in
+                Page page = map.Layout.GetFirstPage();
+                SymeLor.GeoMarketing.Shared.LayoutDisplayContext dc = new SymeLor.GeoMarketing.Shared.LayoutDisplayContext();
+                dc.Init(new RECTANGLE(0, page.Section.Height, page.Section.Width, 0), new RECTANGLE(0, 0, 420, 594), 1f);
+                Point top = dc.ToPixel(map.GeoToLayout(new Point(8500000, 50750000))), bottom = dc.ToPixel(map.GeoToLayout(new Point(8500000, 50250000)));
+                int border = 0;
+                using (Bitmap image = new Bitmap(420, 594))
+                    for (int i = 0; i < 50 && border < bottom.Y - top.Y; i++)
+                    {
+                        using (Graphics g = Graphics.FromImage(image))
+                        {
+                            g.Clear(Color.White);
+                            page.InternalPage.Draw(g, new[] { dc.PixelRectangle }, dc, TimeSpan.Zero, null, new SymeLor.GeoMarketing.Interfaces.IMapLayer[0], false, image, false);
+                        }
+                        border = Enumerable.Range(top.Y, bottom.Y - top.Y).Count(y => Enumerable.Range(top.X - 1, 3).Any(x => image.GetPixel(x, y).GetBrightness() < 0.8f));
+                        System.Threading.Thread.Sleep(200);
+                    }
+                Assert.Equal(bottom.Y - top.Y, border);
+            }
+            finally
+            {
+                _started.App.Settings.BackgroundMapsPath = backgroundMaps;
+                _started.App.BackgroundProjectTree.Refresh();
+            }
+        }
+
         // J64 from an address file, with the streets of a made-up town and its geocoder as background map: the
         // addresses found are placed; the one not found is listed in the error details, whose address lists
         // offer the town's streets, and the street picked there places it too.
