@@ -323,6 +323,8 @@ namespace SymeLor.GeoMarketing.Backend
         protected override void HandleMyEvents( Transaction ta, object sender, EventHub.EventType type, bool postEvent, params object[] args )
         {
             base.HandleMyEvents( ta, sender, type, postEvent, args );
+            if( sender == this && postEvent && type == EventHub.EventType.MapLayersChanged )
+                Backend.DrawCache.Invalidate( this );
             if( sender == this && !_disposed && _owner is Layout && _owner.IsOpen && !Deleted )
                 _page.AddRedrawRectangle( EffectiveRectangle, true );
         }

@@ -189,6 +189,67 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             }
         }
 
+        // J64: a layer inserted into the default map over a background map (an area from 8° to 9° E), its view
+        // unchanged (the districts of the district wizard): the page drawn through the draw cache's tiles shows
+        // it (the tiles drawn before were kept: nothing invalidated them on an insert, and the cache's
+        // invalidation of the whole plane removed no tile).
+        [Fact]
+        public void DefaultMap_ALayerInsertedWithoutAChangeOfTheView_IsDrawn()
+        {
+            string folder = Path.Combine(_started.Dir, Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            SymeLor.GeoMarketing.Interfaces.IProject land = _started.App.InternalApplication.CreateProject(Path.Combine(folder, "land.symelor"));
+            SymeLor.GeoMarketing.Interfaces.ILayer areas = land.CreateLayer("Areas", SymeLor.GeoMarketing.Shared.LayerType.Polygon, land.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer).Folder);
+            areas.InsertGeoObject(new SymeLor.GeoMarketing.Interfaces.UnboundGeoObject(new[] { new[] { new Point(8000000, 50000000), new Point(9000000, 50000000), new Point(9000000, 51000000), new Point(8000000, 51000000), new Point(8000000, 50000000) } }, new Point(8500000, 50500000)));
+            land.CreateLayout("Land", new Size(1000, 1000), land.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { areas }).Layout.Metadata["LayoutKey"] = "Land";
+            land.Save();
+            land.Close();
+            string backgroundMaps = _started.App.Settings.BackgroundMapsPath;
+            _started.App.Settings.BackgroundMapsPath = folder;
+            _started.App.BackgroundProjectTree.Refresh();
+            try
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CreateDefaultMap").Invoke(null, null);
+                Map map = GuiComponentAccessor.Instance.ActivatedMap;
+                Page page = map.Layout.GetFirstPage();
+                SymeLor.GeoMarketing.Shared.LayoutDisplayContext dc = new SymeLor.GeoMarketing.Shared.LayoutDisplayContext();
+                dc.Init(new RECTANGLE(0, page.Section.Height, page.Section.Width, 0), new RECTANGLE(0, 0, 420, 594), 1f);
+                // the left edge of the area inserted, 8.25° E, as the layout window draws the page, before and
+                // after the insert, again till the tiles drawn in the background are in
+                Point top = dc.ToPixel(map.GeoToLayout(new Point(8250000, 50750000))), bottom = dc.ToPixel(map.GeoToLayout(new Point(8250000, 50250000)));
+                int edge = 0;
+                for (int pass = 0; pass < 2; pass++)
+                {
+                    if (pass == 1)
+                    {
+                        Layer inserted = _project.NewLayer("Inserted", SymeLor.GeoMarketing.Api.LayerType.Polygon, null);
+                        _project.LoadResource(inserted);
+                        inserted.AddGeoObject(new[] { new Point(8250000, 50250000), new Point(8750000, 50250000), new Point(8750000, 50750000), new Point(8250000, 50750000), new Point(8250000, 50250000) });
+                        map.Layout.StartTransaction("TA_Map_AddLayer");
+                        map.ElementRoot.InsertLayer(inserted, -1);
+                        map.Layout.CommitTransaction();
+                    }
+                    using (Bitmap image = new Bitmap(420, 594))
+                        for (int i = 0; i < (pass == 0 ? 10 : 50) && edge < bottom.Y - top.Y; i++)
+                        {
+                            using (Graphics g = Graphics.FromImage(image))
+                            {
+                                g.Clear(Color.White);
+                                page.InternalPage.Draw(g, new[] { dc.PixelRectangle }, dc, TimeSpan.Zero, null, new SymeLor.GeoMarketing.Interfaces.IMapLayer[0], false, image, false);
+                            }
+                            edge = Enumerable.Range(top.Y, bottom.Y - top.Y).Count(y => Enumerable.Range(top.X - 1, 3).Any(x => image.GetPixel(x, y).GetBrightness() < 0.8f));
+                            System.Threading.Thread.Sleep(200);
+                        }
+                }
+                Assert.Equal(bottom.Y - top.Y, edge);
+            }
+            finally
+            {
+                _started.App.Settings.BackgroundMapsPath = backgroundMaps;
+                _started.App.BackgroundProjectTree.Refresh();
+            }
+        }
+
         // J64 from an address file, with the streets of a made-up town and its geocoder as background map: the
         // addresses found are placed; the one not found is listed in the error details, whose address lists
         // offer the town's streets, and the street picked there places it too.

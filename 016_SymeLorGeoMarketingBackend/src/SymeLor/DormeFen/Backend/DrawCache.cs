@@ -2358,6 +2358,9 @@ namespace SymeLor.GeoMarketing.Backend
 				// RectF takes left, top, right, bottom here, with Y growing upward, so top is
 				// (Y+1)*size.
 				RectF originalRect = new RectF(tileId.X * size, (tileId.Y + 1) * size, (tileId.X + 1) * size, tileId.Y * size);
+				// the whole plane (infinite bounds) overlaps every tile; turned, its bounds would be NaN
+				if (float.IsInfinity(mapRect.Left) && float.IsInfinity(mapRect.Right))
+					return true;
 				Transformation t = new Transformation(new PointF(0, 0), 1, 1, rotationAngle, 0, 0, new PointF(0, 0), 1);
 				// avoid rotations of empty sets (there seem to be severe numeric problems here
 				// for some reason when contradictory rotations are applied after each other)
