@@ -402,9 +402,8 @@ namespace SymeLor.GeoMarketing.Filters
 						pp.FireStep(currentObjectNumber);
 						if(pp.Cancelled)
 							throw new TransactionCancelledException();
-						// An empty element has no end tag, and reading into it would consume
-						// siblings. It is counted for progress but otherwise ignored.
-						if (!reader.IsEmptyElement)
+						// An empty element (a self-closing waypoint) has no end tag, and reading
+						// into it would consume siblings: its content is not read.
 						{
 							string latitude = reader.GetAttribute("lat");
 							string longitude = reader.GetAttribute("lon");
@@ -439,7 +438,8 @@ namespace SymeLor.GeoMarketing.Filters
 								// The inner loop runs until the reader is back on the "wpt" end
 								// tag. Each child case leaves the reader on its own end tag, which
 								// the Read at the bottom of the loop steps over.
-								reader.Read();//go to the first subtag of wpt
+								if (!reader.IsEmptyElement)
+									reader.Read();//go to the first subtag of wpt
 								while (!reader.Name.Equals("wpt"))
 								{
 									switch (reader.Name)
@@ -980,10 +980,9 @@ namespace SymeLor.GeoMarketing.Filters
 											}
 										}
 										break;
-									// Invalid or empty rtept elements are dropped silently, so a
-									// route can end up with fewer points than the file lists.
+									// Invalid rtept elements are dropped silently, so a route can
+									// end up with fewer points than the file lists.
 									case "rtept": // one point in a row, so we only need one coordinate list
-										if (!reader.IsEmptyElement)
 										{
 											string latitude = reader.GetAttribute("lat");
 											string longitude = reader.GetAttribute("lon");
@@ -1005,7 +1004,8 @@ namespace SymeLor.GeoMarketing.Filters
 												}
 											}
 											// The point's own children (name, desc, ...) are not the route's.
-											reader.Read();
+											if (!reader.IsEmptyElement)
+												reader.Read();
 											while (!reader.Name.Equals("rtept"))
 												reader.Read();
 										}
@@ -1552,8 +1552,6 @@ namespace SymeLor.GeoMarketing.Filters
 					// validity rules as Import.
 					if (reader.Name.Equals("wpt") || reader.Name.Equals("trkpt") || reader.Name.Equals("rtept"))
 					{
-						if (reader.IsEmptyElement)
-							continue;
 						String latitude = reader.GetAttribute("lat");
 						String longitude = reader.GetAttribute("lon");
 						decimal latDecimal = -1;

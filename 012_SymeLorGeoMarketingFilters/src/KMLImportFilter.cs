@@ -1097,6 +1097,7 @@ namespace SymeLor.GeoMarketing.Filters {
                             entry.Extract(Path.GetTempPath(), ExtractExistingFileAction.OverwriteSilently);
                             zipName = filename;
                             filename = Path.GetTempPath() + Path.GetFileNameWithoutExtension(entry.FileName) + ".kml";
+                            break;
                         }
                     }
                     zip1.Dispose();

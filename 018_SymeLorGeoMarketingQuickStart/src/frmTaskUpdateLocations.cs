@@ -589,7 +589,9 @@ namespace SymeLor.GeoMarketing.QuickStart
                     // The backup is a copy of the target layer, exported as a template into memory
                     // and imported back into the same folder under the localised backup name. It
                     // is made before Execute so it holds the layer as it was before the update.
-                    if (this.chkCreateBackupLayer.Checked)
+                    // Without a default export format (none licensed) no backup is made, as the
+                    // layer copy to the clipboard copies nothing then.
+                    if (this.chkCreateBackupLayer.Checked && QuickStartManager.RegioApplication.GetDefaultLayerExportFormat() != null)
                     {
                         // The form is disabled during the copy so that no second click can start
                         // another import. A failed backup is reported, and the import still goes

@@ -267,6 +267,29 @@ namespace SymeLor.GeoMarketing.Tests.Filters
             Assert.Contains("Line South 2500 8000000,50000000", Rows(Import(new GPXImportFilter(), file), "Track number"));
         }
 
+        // J9 GPX: waypoints and route points written self-closing are imported as well.
+        [Fact]
+        public void GpxWaypointAndRoute_KeepTheirSelfClosingPoints()
+        {
+            string file = Path.Combine(_dir, "points.gpx");
+            File.WriteAllText(file, Gpx.Replace(">\n    <ele>1000</ele>\n    <name>North</name>\n  </wpt>", "/>").Replace("><ele>1</ele></rtept>", "/>").Replace("><ele>2</ele></rtept>", "/>"));
+            Assert.Equal(new[] { "Line Mid 1500 8000000,50000000", "Line South 2500 8000000,50000000", "Point  8000000,50000000" }, Rows(Import(new GPXImportFilter(), file), "Route number", "Track number"));
+        }
+
+        // J9 KMZ: of several KML files in the archive the first, its main document, is imported.
+        [Fact]
+        public void Kmz_WithSeveralKmlFiles_ImportsItsMainDocument()
+        {
+            string file = Path.Combine(_dir, "shops.kmz");
+            using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile())
+            {
+                zip.AddEntry("doc.kml", Kml);
+                zip.AddEntry("other.kml", Kml.Replace("North", "Other"));
+                zip.Save(file);
+            }
+            Assert.Contains("Point North 8000000,50000000", Rows(Import(new KMLImportFilter(), file)));
+        }
+
         // J9 RX5: a layer named with umlauts imports back under its name (the file holds it in the code page of its texts).
         [Fact]
         public void Rx5_LayerNameWithUmlautsImportsBack()

@@ -23,6 +23,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
 
         readonly StartedProgram _started;
         readonly Project _project;
+        bool _backup;
 
         public UpdateLocationsTests(StartedProgram started)
         {
@@ -115,7 +116,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                         return;
                     }
                     step = "done";
-                    ((CheckBox)Field(form, "chkCreateBackupLayer")).Checked = false;
+                    ((CheckBox)Field(form, "chkCreateBackupLayer")).Checked = _backup;
                     ((CheckBox)Field(form, "chkRepositionLocatins")).Checked = true;
                     ((Button)Field(form, "btnOK")).PerformClick();
                     Assert.True((bool)Field(form, "_importFinish"), string.Join("; ", dialogs));
@@ -176,6 +177,18 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.Equal("Second", names["2"]);
             // moved to the source's coordinates (millionths of a degree)
             Assert.Equal(new Point(9250000, 50250000), ById(shops, -1)["1"]);
+        }
+
+        // J64: with "create backup layer" ticked (its default) and no layer export licensed, the
+        // update is made without a backup and without an error window.
+        [Fact]
+        public void UpdateLocations_BackupTickedWithNoExportFormat_UpdatesWithoutAnError()
+        {
+            Column name;
+            Layer shops = Shops(out name);
+            _backup = true;
+            ModalDialogs.Answer(() => UpdateLocations(shops, "Id;Name;Long;Lat\r\n1;First;9.25;50.25\r\n", null), new Dictionary<string, Action<Form>>());
+            Assert.Equal("First", ById(shops, name.Index)["1"]);
         }
 
         // The task leaves its source file free: saved again with edited values (as from a
