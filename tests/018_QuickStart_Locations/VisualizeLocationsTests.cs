@@ -250,6 +250,69 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             }
         }
 
+        // J64: the default map over a background map whose 16 areas are labelled: the page drawn through the draw
+        // cache's tiles, as the layout window draws it, shows each area's label as a report's direct drawing does
+        // (the tiles were drawn without the map's clip, and the label renderer drew only labels on its empty clip).
+        [Fact]
+        public void DefaultMap_TheBackgroundMapsLabels_AreDrawnInTheTiles()
+        {
+            string folder = Path.Combine(_started.Dir, Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            SymeLor.GeoMarketing.Interfaces.IProject land = _started.App.InternalApplication.CreateProject(Path.Combine(folder, "land.symelor"));
+            SymeLor.GeoMarketing.Interfaces.ILayer areas = land.CreateLayer("Areas", SymeLor.GeoMarketing.Shared.LayerType.Polygon, land.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer).Folder);
+            areas.StartTransaction("TA_Test");
+            SymeLor.GeoMarketing.Interfaces.IColumn name = areas.AddColumn(areas.ColumnCount, "Name", SymeLor.GeoMarketing.Shared.ColumnType.String, 20);
+            Point[] centres = Enumerable.Range(0, 16).Select(i => new Point(8125000 + 250000 * (i % 4), 50125000 + 250000 * (i / 4))).ToArray();
+            foreach (Point c in centres)
+                areas[areas.ColumnCount - 1, areas.InsertGeoObject(new SymeLor.GeoMarketing.Interfaces.UnboundGeoObject(new[] { new[] { new Point(c.X - 125000, c.Y - 125000), new Point(c.X + 125000, c.Y - 125000), new Point(c.X + 125000, c.Y + 125000), new Point(c.X - 125000, c.Y + 125000), new Point(c.X - 125000, c.Y - 125000) } }, c))] = "Area";
+            areas.CommitTransaction();
+            SymeLor.GeoMarketing.Interfaces.IMap landMap = land.CreateLayout("Land", new Size(1000, 1000), land.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { areas });
+            landMap.Layout.StartTransaction("TA_MapLayer_LabelColumns");
+            ((SymeLor.GeoMarketing.Interfaces.IMapLayer)landMap.MapLayers[0]).LabelRenderer.SetParameter("COLUMNS", new[] { name.ColumnID });
+            landMap.Layout.CommitTransaction();
+            landMap.Layout.Metadata["LayoutKey"] = "Land";
+            land.Save();
+            land.Close();
+            string backgroundMaps = _started.App.Settings.BackgroundMapsPath;
+            _started.App.Settings.BackgroundMapsPath = folder;
+            _started.App.BackgroundProjectTree.Refresh();
+            try
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CreateDefaultMap").Invoke(null, null);
+                Map map = GuiComponentAccessor.Instance.ActivatedMap;
+                Page page = map.Layout.GetFirstPage();
+                SymeLor.GeoMarketing.Shared.LayoutDisplayContext dc = new SymeLor.GeoMarketing.Shared.LayoutDisplayContext();
+                dc.Init(new RECTANGLE(0, page.Section.Height, page.Section.Width, 0), new RECTANGLE(0, 0, 420, 594), 1f);
+                // the areas with text at their centre, in the page drawn directly and through the tiles (again till
+                // the tiles drawn in the background are in)
+                Func<bool, int> labelled = direct =>
+                {
+                    using (Bitmap image = new Bitmap(420, 594))
+                    {
+                        using (Graphics g = Graphics.FromImage(image))
+                        {
+                            g.Clear(Color.White);
+                            page.InternalPage.Draw(g, new[] { dc.PixelRectangle }, dc, TimeSpan.Zero, null, new SymeLor.GeoMarketing.Interfaces.IMapLayer[0], false, image, direct);
+                        }
+                        return centres.Select(c => dc.ToPixel(map.GeoToLayout(c))).Count(c => Enumerable.Range(c.X - 10, 21).Any(x => Enumerable.Range(c.Y - 3, 7).Any(y => image.GetPixel(x, y).GetBrightness() < 0.5f)));
+                    }
+                };
+                Assert.Equal(16, labelled(true));
+                int shown = 0;
+                for (int i = 0; i < 50 && shown < 16; i++)
+                {
+                    shown = labelled(false);
+                    System.Threading.Thread.Sleep(200);
+                }
+                Assert.Equal(16, shown);
+            }
+            finally
+            {
+                _started.App.Settings.BackgroundMapsPath = backgroundMaps;
+                _started.App.BackgroundProjectTree.Refresh();
+            }
+        }
+
         // J64 from an address file, with the streets of a made-up town and its geocoder as background map: the
         // addresses found are placed; the one not found is listed in the error details, whose address lists
         // offer the town's streets, and the street picked there places it too.

@@ -1721,6 +1721,8 @@ namespace SymeLor.GeoMarketing.Backend
 						dm.Projection = tiles[0].Projection;
 						dm.ReferencePoint = _map.CentralPoint;
 						dm.EffectiveMapRectangle = new RECTANGLE(layoutBoundingBox);
+						// as Map.Draw clips to the map: the label renderers draw only the labels inside this clip
+						dm.SetInternalLayoutClip(dm.EffectiveMapRectangle);
 						dm.SetMainPixelClip(new RECTANGLE(0, 0, pixelBoundingBox.AbsWidth, pixelBoundingBox.AbsHeight));
 						var geoBox = tiles[0].Projection.Unproject(tiles[0].Transformation.ApplyBackward(layoutBoundingBox, true));
 						var specificRenderers = ReduceToNecessaryRenderers(renderers, geoBox);
