@@ -133,128 +133,10 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.Equal(file, recorded.GetType().GetProperty("SourceFilename").GetValue(recorded));
         }
 
-        // J64: the default map over a background map (two areas that meet along 8.5° E, its layout with its LayoutKey),
-        // a point layer shown in it and changed, as the task's import changes it: the changed layer draws
-        // on a level of its own, and the page drawn through the draw cache's tiles keeps the areas' border under it
-        // (the mixin's layers were on no level: once the point layer changed, the background map was gone).
-        [Fact]
-        public void DefaultMap_WithAPointLayerChanged_StillShowsTheBackgroundMap()
-        {
-            string folder = Path.Combine(_started.Dir, Guid.NewGuid().ToString("N"));
-            System.IO.Directory.CreateDirectory(folder);
-            SymeLor.GeoMarketing.Interfaces.IProject land = _started.App.InternalApplication.CreateProject(Path.Combine(folder, "land.symelor"));
-            SymeLor.GeoMarketing.Interfaces.ILayer areas = land.CreateLayer("Areas", SymeLor.GeoMarketing.Shared.LayerType.Polygon, land.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer).Folder);
-            foreach (int west in new[] { 8000000, 8500000 })
-                areas.InsertGeoObject(new SymeLor.GeoMarketing.Interfaces.UnboundGeoObject(new[] { new[] { new Point(west, 50000000), new Point(west + 500000, 50000000), new Point(west + 500000, 51000000), new Point(west, 51000000), new Point(west, 50000000) } }, new Point(west + 250000, 50500000)));
-            land.CreateLayout("Land", new Size(1000, 1000), land.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { areas }).Layout.Metadata["LayoutKey"] = "Land";
-            land.Save();
-            land.Close();
-            string backgroundMaps = _started.App.Settings.BackgroundMapsPath;
-            _started.App.Settings.BackgroundMapsPath = folder;
-            _started.App.BackgroundProjectTree.Refresh();
-            try
-            {
-                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CreateDefaultMap").Invoke(null, null);
-                Map map = GuiComponentAccessor.Instance.ActivatedMap;
-                Layer shops = _project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
-                _project.LoadResource(shops);
-                map.Layout.StartTransaction("TA_Map_AddLayer");
-                map.ElementRoot.InsertLayer(shops, -1);
-                map.Layout.CommitTransaction();
-                shops.AddGeoObject(new[] { new Point(8200000, 50500000) });
-
-                // the page as the layout window draws it, again till the tiles drawn in the background are in
-                Page page = map.Layout.GetFirstPage();
-                SymeLor.GeoMarketing.Shared.LayoutDisplayContext dc = new SymeLor.GeoMarketing.Shared.LayoutDisplayContext();
-                dc.Init(new RECTANGLE(0, page.Section.Height, page.Section.Width, 0), new RECTANGLE(0, 0, 420, 594), 1f);
-                Point top = dc.ToPixel(map.GeoToLayout(new Point(8500000, 50750000))), bottom = dc.ToPixel(map.GeoToLayout(new Point(8500000, 50250000)));
-                int border = 0;
-                using (Bitmap image = new Bitmap(420, 594))
-                    for (int i = 0; i < 50 && border < bottom.Y - top.Y; i++)
-                    {
-                        using (Graphics g = Graphics.FromImage(image))
-                        {
-                            g.Clear(Color.White);
-                            page.InternalPage.Draw(g, new[] { dc.PixelRectangle }, dc, TimeSpan.Zero, null, new SymeLor.GeoMarketing.Interfaces.IMapLayer[0], false, image, false);
-                        }
-                        border = Enumerable.Range(top.Y, bottom.Y - top.Y).Count(y => Enumerable.Range(top.X - 1, 3).Any(x => image.GetPixel(x, y).GetBrightness() < 0.8f));
-                        System.Threading.Thread.Sleep(200);
-                    }
-                Assert.Equal(bottom.Y - top.Y, border);
-            }
-            finally
-            {
-                _started.App.Settings.BackgroundMapsPath = backgroundMaps;
-                _started.App.BackgroundProjectTree.Refresh();
-            }
-        }
-
-        // J64: a layer inserted into the default map over a background map (an area from 8° to 9° E), its view
-        // unchanged (the districts of the district wizard): the page drawn through the draw cache's tiles shows
-        // it (the tiles drawn before were kept: nothing invalidated them on an insert, and the cache's
-        // invalidation of the whole plane removed no tile).
-        [Fact]
-        public void DefaultMap_ALayerInsertedWithoutAChangeOfTheView_IsDrawn()
-        {
-            string folder = Path.Combine(_started.Dir, Guid.NewGuid().ToString("N"));
-            System.IO.Directory.CreateDirectory(folder);
-            SymeLor.GeoMarketing.Interfaces.IProject land = _started.App.InternalApplication.CreateProject(Path.Combine(folder, "land.symelor"));
-            SymeLor.GeoMarketing.Interfaces.ILayer areas = land.CreateLayer("Areas", SymeLor.GeoMarketing.Shared.LayerType.Polygon, land.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer).Folder);
-            areas.InsertGeoObject(new SymeLor.GeoMarketing.Interfaces.UnboundGeoObject(new[] { new[] { new Point(8000000, 50000000), new Point(9000000, 50000000), new Point(9000000, 51000000), new Point(8000000, 51000000), new Point(8000000, 50000000) } }, new Point(8500000, 50500000)));
-            land.CreateLayout("Land", new Size(1000, 1000), land.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { areas }).Layout.Metadata["LayoutKey"] = "Land";
-            land.Save();
-            land.Close();
-            string backgroundMaps = _started.App.Settings.BackgroundMapsPath;
-            _started.App.Settings.BackgroundMapsPath = folder;
-            _started.App.BackgroundProjectTree.Refresh();
-            try
-            {
-                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CreateDefaultMap").Invoke(null, null);
-                Map map = GuiComponentAccessor.Instance.ActivatedMap;
-                Page page = map.Layout.GetFirstPage();
-                SymeLor.GeoMarketing.Shared.LayoutDisplayContext dc = new SymeLor.GeoMarketing.Shared.LayoutDisplayContext();
-                dc.Init(new RECTANGLE(0, page.Section.Height, page.Section.Width, 0), new RECTANGLE(0, 0, 420, 594), 1f);
-                // the left edge of the area inserted, 8.25° E, as the layout window draws the page, before and
-                // after the insert, again till the tiles drawn in the background are in
-                Point top = dc.ToPixel(map.GeoToLayout(new Point(8250000, 50750000))), bottom = dc.ToPixel(map.GeoToLayout(new Point(8250000, 50250000)));
-                int edge = 0;
-                for (int pass = 0; pass < 2; pass++)
-                {
-                    if (pass == 1)
-                    {
-                        Layer inserted = _project.NewLayer("Inserted", SymeLor.GeoMarketing.Api.LayerType.Polygon, null);
-                        _project.LoadResource(inserted);
-                        inserted.AddGeoObject(new[] { new Point(8250000, 50250000), new Point(8750000, 50250000), new Point(8750000, 50750000), new Point(8250000, 50750000), new Point(8250000, 50250000) });
-                        map.Layout.StartTransaction("TA_Map_AddLayer");
-                        map.ElementRoot.InsertLayer(inserted, -1);
-                        map.Layout.CommitTransaction();
-                    }
-                    using (Bitmap image = new Bitmap(420, 594))
-                        for (int i = 0; i < (pass == 0 ? 10 : 50) && edge < bottom.Y - top.Y; i++)
-                        {
-                            using (Graphics g = Graphics.FromImage(image))
-                            {
-                                g.Clear(Color.White);
-                                page.InternalPage.Draw(g, new[] { dc.PixelRectangle }, dc, TimeSpan.Zero, null, new SymeLor.GeoMarketing.Interfaces.IMapLayer[0], false, image, false);
-                            }
-                            edge = Enumerable.Range(top.Y, bottom.Y - top.Y).Count(y => Enumerable.Range(top.X - 1, 3).Any(x => image.GetPixel(x, y).GetBrightness() < 0.8f));
-                            System.Threading.Thread.Sleep(200);
-                        }
-                }
-                Assert.Equal(bottom.Y - top.Y, edge);
-            }
-            finally
-            {
-                _started.App.Settings.BackgroundMapsPath = backgroundMaps;
-                _started.App.BackgroundProjectTree.Refresh();
-            }
-        }
-
-        // J64: the default map over a background map whose 16 areas are labelled: the page drawn through the draw
-        // cache's tiles, as the layout window draws it, shows each area's label as a report's direct drawing does
-        // (the tiles were drawn without the map's clip, and the label renderer drew only labels on its empty clip).
-        [Fact]
-        public void DefaultMap_TheBackgroundMapsLabels_AreDrawnInTheTiles()
+        // A background map of squares (centre, half side) made in a folder set as the background maps' one, its
+        // layout with its LayoutKey and its labels if asked, and the default map over it made as the task makes
+        // it: the test gets the map, its page and a display context drawing the page into 420 x 594 pixels.
+        void OverBackgroundMap(Point[] centres, int half, bool labels, Action<Map, Page, SymeLor.GeoMarketing.Shared.LayoutDisplayContext> test)
         {
             string folder = Path.Combine(_started.Dir, Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(folder);
@@ -262,14 +144,16 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             SymeLor.GeoMarketing.Interfaces.ILayer areas = land.CreateLayer("Areas", SymeLor.GeoMarketing.Shared.LayerType.Polygon, land.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer).Folder);
             areas.StartTransaction("TA_Test");
             SymeLor.GeoMarketing.Interfaces.IColumn name = areas.AddColumn(areas.ColumnCount, "Name", SymeLor.GeoMarketing.Shared.ColumnType.String, 20);
-            Point[] centres = Enumerable.Range(0, 16).Select(i => new Point(8125000 + 250000 * (i % 4), 50125000 + 250000 * (i / 4))).ToArray();
             foreach (Point c in centres)
-                areas[areas.ColumnCount - 1, areas.InsertGeoObject(new SymeLor.GeoMarketing.Interfaces.UnboundGeoObject(new[] { new[] { new Point(c.X - 125000, c.Y - 125000), new Point(c.X + 125000, c.Y - 125000), new Point(c.X + 125000, c.Y + 125000), new Point(c.X - 125000, c.Y + 125000), new Point(c.X - 125000, c.Y - 125000) } }, c))] = "Area";
+                areas[areas.ColumnCount - 1, areas.InsertGeoObject(new SymeLor.GeoMarketing.Interfaces.UnboundGeoObject(new[] { new[] { new Point(c.X - half, c.Y - half), new Point(c.X + half, c.Y - half), new Point(c.X + half, c.Y + half), new Point(c.X - half, c.Y + half), new Point(c.X - half, c.Y - half) } }, c))] = "Area";
             areas.CommitTransaction();
             SymeLor.GeoMarketing.Interfaces.IMap landMap = land.CreateLayout("Land", new Size(1000, 1000), land.GetProjectFolderTree(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layout).Folder, 0, 0).AddMap(new RECTANGLE(0, 0, 1000, 1000), new[] { areas });
-            landMap.Layout.StartTransaction("TA_MapLayer_LabelColumns");
-            ((SymeLor.GeoMarketing.Interfaces.IMapLayer)landMap.MapLayers[0]).LabelRenderer.SetParameter("COLUMNS", new[] { name.ColumnID });
-            landMap.Layout.CommitTransaction();
+            if (labels)
+            {
+                landMap.Layout.StartTransaction("TA_MapLayer_LabelColumns");
+                ((SymeLor.GeoMarketing.Interfaces.IMapLayer)landMap.MapLayers[0]).LabelRenderer.SetParameter("COLUMNS", new[] { name.ColumnID });
+                landMap.Layout.CommitTransaction();
+            }
             landMap.Layout.Metadata["LayoutKey"] = "Land";
             land.Save();
             land.Close();
@@ -283,19 +167,98 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                 Page page = map.Layout.GetFirstPage();
                 SymeLor.GeoMarketing.Shared.LayoutDisplayContext dc = new SymeLor.GeoMarketing.Shared.LayoutDisplayContext();
                 dc.Init(new RECTANGLE(0, page.Section.Height, page.Section.Width, 0), new RECTANGLE(0, 0, 420, 594), 1f);
-                // the areas with text at their centre, in the page drawn directly and through the tiles (again till
-                // the tiles drawn in the background are in)
+                test(map, page, dc);
+            }
+            finally
+            {
+                _started.App.Settings.BackgroundMapsPath = backgroundMaps;
+                _started.App.BackgroundProjectTree.Refresh();
+            }
+        }
+
+        // The page drawn as the layout window draws it (through the draw cache's tiles), or directly as a report does.
+        static Bitmap Drawn(Page page, SymeLor.GeoMarketing.Shared.LayoutDisplayContext dc, bool direct)
+        {
+            Bitmap image = new Bitmap(420, 594);
+            using (Graphics g = Graphics.FromImage(image))
+            {
+                g.Clear(Color.White);
+                page.InternalPage.Draw(g, new[] { dc.PixelRectangle }, dc, TimeSpan.Zero, null, new SymeLor.GeoMarketing.Interfaces.IMapLayer[0], false, image, direct);
+            }
+            return image;
+        }
+
+        // The dark pixels of a vertical line from top to bottom (3 pixels wide), in the page drawn through the tiles, again
+        // till the tiles drawn in the background are in.
+        static int DarkLine(Page page, SymeLor.GeoMarketing.Shared.LayoutDisplayContext dc, Point top, Point bottom, int tries)
+        {
+            int dark = 0;
+            for (int i = 0; i < tries && dark < bottom.Y - top.Y; i++)
+            {
+                using (Bitmap image = Drawn(page, dc, false))
+                    dark = Enumerable.Range(top.Y, bottom.Y - top.Y).Count(y => Enumerable.Range(top.X - 1, 3).Any(x => image.GetPixel(x, y).GetBrightness() < 0.8f));
+                System.Threading.Thread.Sleep(200);
+            }
+            return dark;
+        }
+
+        // J64: the default map over a background map (two areas that meet along 8.5° E, its layout with its LayoutKey),
+        // a point layer shown in it and changed, as the task's import changes it: the changed layer draws
+        // on a level of its own, and the page drawn through the draw cache's tiles keeps the areas' border under it
+        // (the mixin's layers were on no level: once the point layer changed, the background map was gone).
+        [Fact]
+        public void DefaultMap_WithAPointLayerChanged_StillShowsTheBackgroundMap()
+        {
+            OverBackgroundMap(new[] { new Point(8250000, 50500000), new Point(8750000, 50500000) }, 250000, false, (map, page, dc) =>
+            {
+                Layer shops = _project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
+                _project.LoadResource(shops);
+                map.Layout.StartTransaction("TA_Map_AddLayer");
+                map.ElementRoot.InsertLayer(shops, -1);
+                map.Layout.CommitTransaction();
+                shops.AddGeoObject(new[] { new Point(8200000, 50500000) });
+
+                Point top = dc.ToPixel(map.GeoToLayout(new Point(8500000, 50700000))), bottom = dc.ToPixel(map.GeoToLayout(new Point(8500000, 50300000)));
+                Assert.Equal(bottom.Y - top.Y, DarkLine(page, dc, top, bottom, 50));
+            });
+        }
+
+        // J64: a layer inserted into the default map over a background map (an area from 8° to 9° E), its view
+        // unchanged (the districts of the district wizard): the page drawn through the draw cache's tiles shows
+        // it (the tiles drawn before were kept: nothing invalidated them on an insert, and the cache's
+        // invalidation of the whole plane removed no tile).
+        [Fact]
+        public void DefaultMap_ALayerInsertedWithoutAChangeOfTheView_IsDrawn()
+        {
+            OverBackgroundMap(new[] { new Point(8500000, 50500000) }, 500000, false, (map, page, dc) =>
+            {
+                // the left edge of the area inserted, 8.25° E, before and after the insert
+                Point top = dc.ToPixel(map.GeoToLayout(new Point(8250000, 50750000))), bottom = dc.ToPixel(map.GeoToLayout(new Point(8250000, 50250000)));
+                DarkLine(page, dc, top, bottom, 10);
+                Layer inserted = _project.NewLayer("Inserted", SymeLor.GeoMarketing.Api.LayerType.Polygon, null);
+                _project.LoadResource(inserted);
+                inserted.AddGeoObject(new[] { new Point(8250000, 50250000), new Point(8750000, 50250000), new Point(8750000, 50750000), new Point(8250000, 50750000), new Point(8250000, 50250000) });
+                map.Layout.StartTransaction("TA_Map_AddLayer");
+                map.ElementRoot.InsertLayer(inserted, -1);
+                map.Layout.CommitTransaction();
+                Assert.Equal(bottom.Y - top.Y, DarkLine(page, dc, top, bottom, 50));
+            });
+        }
+
+        // J64: the default map over a background map whose 16 areas are labelled: the page drawn through the draw
+        // cache's tiles, as the layout window draws it, shows each area's label as a report's direct drawing does
+        // (the tiles were drawn without the map's clip, and the label renderer drew only labels on its empty clip).
+        [Fact]
+        public void DefaultMap_TheBackgroundMapsLabels_AreDrawnInTheTiles()
+        {
+            Point[] centres = Enumerable.Range(0, 16).Select(i => new Point(8125000 + 250000 * (i % 4), 50125000 + 250000 * (i / 4))).ToArray();
+            OverBackgroundMap(centres, 125000, true, (map, page, dc) =>
+            {
+                // the areas with text at their centre
                 Func<bool, int> labelled = direct =>
                 {
-                    using (Bitmap image = new Bitmap(420, 594))
-                    {
-                        using (Graphics g = Graphics.FromImage(image))
-                        {
-                            g.Clear(Color.White);
-                            page.InternalPage.Draw(g, new[] { dc.PixelRectangle }, dc, TimeSpan.Zero, null, new SymeLor.GeoMarketing.Interfaces.IMapLayer[0], false, image, direct);
-                        }
+                    using (Bitmap image = Drawn(page, dc, direct))
                         return centres.Select(c => dc.ToPixel(map.GeoToLayout(c))).Count(c => Enumerable.Range(c.X - 10, 21).Any(x => Enumerable.Range(c.Y - 3, 7).Any(y => image.GetPixel(x, y).GetBrightness() < 0.5f)));
-                    }
                 };
                 Assert.Equal(16, labelled(true));
                 int shown = 0;
@@ -305,12 +268,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                     System.Threading.Thread.Sleep(200);
                 }
                 Assert.Equal(16, shown);
-            }
-            finally
-            {
-                _started.App.Settings.BackgroundMapsPath = backgroundMaps;
-                _started.App.BackgroundProjectTree.Refresh();
-            }
+            });
         }
 
         // J64 from an address file, with the streets of a made-up town and its geocoder as background map: the
