@@ -589,7 +589,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// <summary>
         /// Prepares the toolbars once their layout is in place (loaded, or the designer's default):
         /// the ribbon and customize dialog texts, the controls of the popup containers and the
-        /// font size list.
+        /// font size and family lists.
         /// </summary>
         internal bool Initialize()
         {
@@ -597,6 +597,7 @@ namespace SymeLor.GeoMarketing.Gui
             this.SetCustomizeDialogResources();
             this.AddControlsToPopupControlContainers();
             this.InitFontSizeCombo();
+            this.InitFontFamilyCombo();
             this.InitZoomCombo();
             return true;
         }

@@ -217,6 +217,24 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(size / 0.9f, text.Font.Size, 2);
         }
 
+        // J32: the ribbon's font box shows the selected text's font (its list of fonts was filled only when
+        // a replaced menu was restored, so it stayed empty from the start)
+        [Fact]
+        public void SelectedText_ShowsItsFontInTheRibbonsFontBox()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            lc.ActivePage.Element(0).Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
+            TextElement text = lc.ActivePage.AddText(new RECTANGLE(1000, 10000, 10000, 8000), "Sales", new RgFont { FontFamily = FontFamily.Families.Last().Name });
+            lc.ActiveMap = null;
+            lc.SelectElement(text.Key, true);
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            Assert.Equal(text.Font.FontFamily, ((ComboBoxTool)manager.Tools["FastFormatFontFamily"]).Value);
+        }
+
         [Fact]
         public void InsertMapScale_DraggedBelowTheMap_AddsTheMapsScaleThere()
         {

@@ -681,6 +681,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // saveFileDialogXml
             // 
             resources.ApplyResources(this.saveFileDialogXml, "saveFileDialogXml");
+            this.saveFileDialogXml.DefaultExt = "xlsx";
             // 
             // rbDirectLine
             // 

@@ -133,7 +133,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         return;
       }
 
-      if (((Api.Layer)cbImportSourceLayer.SelectedItem).Type == Api.LayerType.Table)
+      if (((Api.Layer)cbImportSourceLayer.SelectedItem).Type != Api.LayerType.Geo)
       {
         pnlDistribution.Visible = false;
         ckbLinked.Visible = true;
