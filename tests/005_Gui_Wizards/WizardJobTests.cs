@@ -702,7 +702,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new object[] { 6.0, 9.0 }, PointDataAddedUpInZones(columns => columns));
         }
 
-        // An area layer chosen on the data step (the list starts on one when the project has any) hid the
+        // J42: an area layer chosen on the data step (the list starts on one when the project has any) hid the
         // link option, and a point layer chosen next left it hidden, so the point data was copied, not linked.
         [Fact]
         public void ZonesWizard_DataStep_PointLayerChosenAfterAnAreaLayer_OffersToLinkItsData()
