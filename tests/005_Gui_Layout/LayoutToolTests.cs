@@ -226,7 +226,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Tool("ViewLayout");
             LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
             lc.ActivePage.Element(0).Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
-            TextElement text = lc.ActivePage.AddText(new RECTANGLE(1000, 10000, 10000, 8000), "Sales", new RgFont { FontFamily = FontFamily.Families.Last().Name });
+            TextElement text = lc.ActivePage.AddText(new RECTANGLE(1000, 10000, 10000, 8000), "Sales", new RgFont { FontFamily = FontFamily.GenericSerif.Name });
             lc.ActiveMap = null;
             lc.SelectElement(text.Key, true);
             object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
