@@ -589,7 +589,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// <summary>
         /// Prepares the toolbars once their layout is in place (loaded, or the designer's default):
         /// the ribbon and customize dialog texts, the controls of the popup containers and the
-        /// font size and family lists.
+        /// font size, family and paragraph style lists.
         /// </summary>
         internal bool Initialize()
         {
@@ -598,6 +598,7 @@ namespace SymeLor.GeoMarketing.Gui
             this.AddControlsToPopupControlContainers();
             this.InitFontSizeCombo();
             this.InitFontFamilyCombo();
+            this.InitParagraphStyleCombo();
             this.InitZoomCombo();
             return true;
         }

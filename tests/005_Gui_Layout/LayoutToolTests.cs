@@ -235,6 +235,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(text.Font.FontFamily, ((ComboBoxTool)manager.Tools["FastFormatFontFamily"]).Value);
         }
 
+        // J32: the ribbon's paragraph style box shows the selected text's heading level (its list was filled
+        // only when a replaced menu was restored, as the font box's was)
+        [Fact]
+        public void SelectedHeading_ShowsItsLevelInTheRibbonsParagraphStyleBox()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            lc.ActivePage.Element(0).Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
+            TextElement text = lc.ActivePage.AddText(new RECTANGLE(1000, 10000, 10000, 8000), "Sales", new RgFont { FontFamily = FontFamily.GenericSerif.Name });
+            text.HeadingLevel = TextElementCategory.Heading2;
+            lc.ActiveMap = null;
+            lc.SelectElement(text.Key, true);
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            Assert.Equal(2, ((ComboBoxTool)manager.Tools["FastFormatParagraphStyle"]).SelectedIndex);
+        }
+
         [Fact]
         public void InsertMapScale_DraggedBelowTheMap_AddsTheMapsScaleThere()
         {

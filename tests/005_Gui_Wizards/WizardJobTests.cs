@@ -790,6 +790,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J41: the same on the circle wizard's data step.
+        [Fact]
+        public void CircleWizard_DataStep_PointLayerChosenAfterAnAreaLayer_OffersToLinkItsData()
+        {
+            Project project = _started.App.Project;
+            string unique = Guid.NewGuid().ToString("N");
+            Layer shop = Shops("Shop " + unique), areas = project.NewLayer("Areas " + unique, LayerType.Polygon, null), customers = project.NewLayer("Customers " + unique, LayerType.Point, null);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.CircleWizard", true), Any, null, new object[] { project }, null))
+            {
+                object handler = Field(wizard, "_CreateCirclesHandler");
+                handler.GetType().GetProperty("LocationLayer").SetValue(handler, shop);
+                wizard.Show();
+                MethodInfo show = Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.BaseWizard", true).GetMethod("ShowStep", Any);
+                show.Invoke(wizard, new[] { "CirclesImportData", Enum.Parse(show.GetParameters()[1].ParameterType, "NextStep") });
+                object step = wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
+                ComboBox source = (ComboBox)Field(step, "cbImportSourceLayer");
+                source.SelectedItem = areas;
+                source.SelectedItem = customers;
+                bool offered = ((CheckBox)Field(step, "ckbLinked")).Visible;
+                Call(handler, "Rollback");      // the new circle layer the step made goes again
+                Assert.True(offered);
+            }
+        }
+
         // Next on the wizard's steps until one of the given type shows, then Cancel; the step types passed
         // on the way. A message or an error dialog on the way is closed and the walk goes on. workable:
         // each step passed shows every control inside, uncovered and readable.

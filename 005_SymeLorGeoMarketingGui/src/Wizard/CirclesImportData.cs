@@ -122,14 +122,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
             // SelectedItem is cast before the null check further down, so this handler assumes a
             // layer is selected whenever the index changes.
-            if (((SymeLor.GeoMarketing.Api.Layer)cbImportSourceLayer.SelectedItem).Type == LayerType.Grid)
+            if (((SymeLor.GeoMarketing.Api.Layer)cbImportSourceLayer.SelectedItem).Type != LayerType.Zone)
             {
                 pnlDistribution.Visible = false;
                 ckbLinked.Visible = true;
             }
 
-            // Layer types other than Grid and Zone leave the panel and link checkbox visibility as
-            // they were.
             if (((SymeLor.GeoMarketing.Api.Layer)cbImportSourceLayer.SelectedItem).Type == SymeLor.GeoMarketing.Api.LayerType.Zone)
             {
                 if (SymeLor.GeoMarketing.Shared.FeatureManager.SupportsFeature("DataDistribution_Infrastructure"))
