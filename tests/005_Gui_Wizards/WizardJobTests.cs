@@ -765,51 +765,29 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new object[] { 6.0, 9.0 }, PointDataAddedUpInZones(columns => columns));
         }
 
-        // J42: an area layer chosen on the data step (the list starts on one when the project has any) hid the
-        // link option, and a point layer chosen next left it hidden, so the point data was copied, not linked.
-        [Fact]
-        public void ZonesWizard_DataStep_PointLayerChosenAfterAnAreaLayer_OffersToLinkItsData()
+        // J42 (zones) and J41 (circles): an area layer chosen on the data step (the list starts on one when the project
+        // has any) hid the link option, and a point layer chosen next left it hidden, so the point data was copied, not linked.
+        [Theory]
+        [InlineData("ZonesWizard", "_ZoneHandler", "ZonesImportData")]
+        [InlineData("CircleWizard", "_CreateCirclesHandler", "CirclesImportData")]
+        public void DataStep_PointLayerChosenAfterAnAreaLayer_OffersToLinkItsData(string wizardType, string handlerField, string stepKey)
         {
             Project project = _started.App.Project;
             string unique = Guid.NewGuid().ToString("N");
             Layer shop = Shops("Shop " + unique), areas = project.NewLayer("Areas " + unique, LayerType.Polygon, null), customers = project.NewLayer("Customers " + unique, LayerType.Point, null);
-            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ZonesWizard", true), Any, null, new object[] { project }, null))
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard." + wizardType, true), Any, null, new object[] { project }, null))
             {
-                object handler = Field(wizard, "_ZoneHandler");
+                object handler = Field(wizard, handlerField);
                 handler.GetType().GetProperty("LocationLayer").SetValue(handler, shop);
                 wizard.Show();
                 MethodInfo show = Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.BaseWizard", true).GetMethod("ShowStep", Any);
-                show.Invoke(wizard, new[] { "ZonesImportData", Enum.Parse(show.GetParameters()[1].ParameterType, "NextStep") });
+                show.Invoke(wizard, new[] { stepKey, Enum.Parse(show.GetParameters()[1].ParameterType, "NextStep") });
                 object step = wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
                 ComboBox source = (ComboBox)Field(step, "cbImportSourceLayer");
                 source.SelectedItem = areas;
                 source.SelectedItem = customers;
                 bool offered = ((CheckBox)Field(step, "ckbLinked")).Visible;
-                Call(handler, "Rollback");      // the new zone layer the step made goes again
-                Assert.True(offered);
-            }
-        }
-
-        // J41: the same on the circle wizard's data step.
-        [Fact]
-        public void CircleWizard_DataStep_PointLayerChosenAfterAnAreaLayer_OffersToLinkItsData()
-        {
-            Project project = _started.App.Project;
-            string unique = Guid.NewGuid().ToString("N");
-            Layer shop = Shops("Shop " + unique), areas = project.NewLayer("Areas " + unique, LayerType.Polygon, null), customers = project.NewLayer("Customers " + unique, LayerType.Point, null);
-            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.CircleWizard", true), Any, null, new object[] { project }, null))
-            {
-                object handler = Field(wizard, "_CreateCirclesHandler");
-                handler.GetType().GetProperty("LocationLayer").SetValue(handler, shop);
-                wizard.Show();
-                MethodInfo show = Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.BaseWizard", true).GetMethod("ShowStep", Any);
-                show.Invoke(wizard, new[] { "CirclesImportData", Enum.Parse(show.GetParameters()[1].ParameterType, "NextStep") });
-                object step = wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
-                ComboBox source = (ComboBox)Field(step, "cbImportSourceLayer");
-                source.SelectedItem = areas;
-                source.SelectedItem = customers;
-                bool offered = ((CheckBox)Field(step, "ckbLinked")).Visible;
-                Call(handler, "Rollback");      // the new circle layer the step made goes again
+                Call(handler, "Rollback");      // the new zone or circle layer the step made goes again
                 Assert.True(offered);
             }
         }
