@@ -600,11 +600,7 @@ namespace SymeLor.GeoMarketing.Api
 			}
 			// The wrapper is looked up by key. It may be null if the change listener has not yet
 			// created it.
-			if (imported != null)
-				foreach (ILayer l in iLayers)
-					if (GetResource(l.Key) != null)
-						imported.Add(GetResource(l.Key));
-			return (Layer)GetResource(iLayers[0].Key);
+			return Imported(iLayers, imported);
 		}
 
 		public Layer ImportTemplate(Stream sourceStream, ProjectFolder Folder, Progress OuterProgress)
@@ -652,6 +648,16 @@ namespace SymeLor.GeoMarketing.Api
 					throw new RegioApplicationException(ExceptionReason.InvalidTemplateFile, new object[] { "", ex.Message });
 				}
 			}
+			return (Layer)GetResource(iLayers[0].Key);
+		}
+
+		// The wrapper of the file's first layer; imported, if given, gets those of all its layers.
+		Layer Imported(ILayer[] iLayers, ArrayList imported)
+		{
+			if (imported != null)
+				foreach (ILayer l in iLayers)
+					if (GetResource(l.Key) != null)
+						imported.Add(GetResource(l.Key));
 			return (Layer)GetResource(iLayers[0].Key);
 		}
 
@@ -706,11 +712,7 @@ namespace SymeLor.GeoMarketing.Api
 					throw new RegioApplicationException(ExceptionReason.InvalidTemplateFile, new object[] { tf.Name, ex.Message });
 				}
 			}
-			if (imported != null)
-				foreach (ILayer l in iLayers)
-					if (GetResource(l.Key) != null)
-						imported.Add(GetResource(l.Key));
-			return (Layer)GetResource(iLayers[0].Key);
+			return Imported(iLayers, imported);
 		}
 
 		/// <summary>

@@ -304,7 +304,7 @@ namespace SymeLor.GeoMarketing.Backend
             double h = Math.Max(1, size.Height);
             // The rectangle holds the centre and the size on the ground, as GetMapRectangle reads it.
             IProjection projection = ((Layer)_owner).DefaultProjection;
-            RectF map = GetMapRectangle(projection);
+            RectF map = base.GetMapRectangle(projection);
             Point topLeft = projection.Unproject(new PointF(map.Left, map.Top)), bottomRight = projection.Unproject(new PointF(map.Right, map.Bottom));
             return new double[] { (bottomRight.X - topLeft.X) / w, 0, topLeft.X, 0, (bottomRight.Y - topLeft.Y) / h, topLeft.Y };
         }

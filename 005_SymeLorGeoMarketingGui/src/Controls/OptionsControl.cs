@@ -263,6 +263,18 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 
         #region private methods
 
+        // A distance box's text for metres: in the display unit with two decimals.
+        private static string DistanceText(float metres)
+        {
+            return ApiTools.ConvertDistanceUnits(metres, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
+        }
+
+        // The metres a distance box stands for: the stored ones while it shows them, else its text read in the display unit.
+        private static float DistanceMetres(TextBox box, float stored)
+        {
+            return box.Text == DistanceText(stored) ? stored : (float)ApiTools.ConvertDistanceUnits(double.Parse(box.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);
+        }
+
         /// <summary>
         /// The flag keeps each handler attached at most once; attaching twice would make every
         /// event run its handler twice.
@@ -590,9 +602,9 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 			this.ckbRestoreWorkspace.Checked = _settings.RestoreWorkspace;
             // Stored in metres, shown in the display unit with two decimals; for example 5000 m
             // shown in metres reads "5,000.00" in an English culture.
-            this.tbBuffer.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2"); // Convert into default unit
-            this.tbRadius.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
-            this.tbDriveDistance.Text = ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2");
+            this.tbBuffer.Text = DistanceText(_settings.InfoToolBufferWidth); // Convert into default unit
+            this.tbRadius.Text = DistanceText(_settings.InfoToolRadius);
+            this.tbDriveDistance.Text = DistanceText(_settings.InfoToolDriveDistance);
             // Drive time is shown as is, without unit conversion.
             this.tbDriveTime.Text = ((double)_settings.InfoToolDriveTime).ToString("N2");
             this.label14.Text = GuiTools.GetDistanceUnitString(GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);
@@ -721,12 +733,9 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             // The reverse of the display conversion: user input in the display unit is stored in
             // metres as a float. A box left as shown keeps the stored metres, which its two decimals
             // would round (1234 m shown as 1.23 km came back as 1230 m).
-            if (this.tbBuffer.Text != ApiTools.ConvertDistanceUnits(_settings.InfoToolBufferWidth, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2"))
-                this._settings.InfoToolBufferWidth = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbBuffer.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);    // Convert from user input into unit "meter"              
-            if (this.tbRadius.Text != ApiTools.ConvertDistanceUnits(_settings.InfoToolRadius, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2"))
-                this._settings.InfoToolRadius = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbRadius.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);    // Convert from user input into unit "meter"
-            if (this.tbDriveDistance.Text != ApiTools.ConvertDistanceUnits(_settings.InfoToolDriveDistance, GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits).ToString("N2"))
-                this._settings.InfoToolDriveDistance = (float)ApiTools.ConvertDistanceUnits(double.Parse(this.tbDriveDistance.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);    // Convert from user input into unit "meter"   
+            this._settings.InfoToolBufferWidth = DistanceMetres(this.tbBuffer, _settings.InfoToolBufferWidth);
+            this._settings.InfoToolRadius = DistanceMetres(this.tbRadius, _settings.InfoToolRadius);
+            this._settings.InfoToolDriveDistance = DistanceMetres(this.tbDriveDistance, _settings.InfoToolDriveDistance);
             this._settings.InfoToolDriveTime = float.Parse(this.tbDriveTime.Text);
 
             bool bCultureChanged = false;
