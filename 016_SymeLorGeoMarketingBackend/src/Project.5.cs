@@ -483,6 +483,14 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					epp.FireReset();
 				}
+				// The hierarchy copies leave out the layers' own metadata; it is restored as
+				// Layer.Duplicate restores it.
+				foreach (Layer layer in Layers)
+				{
+					Layer copy = (Layer)newProject.GetLayer(layer.Key);
+					((MetadataDictionary)copy.Metadata).RestoreState(((MetadataDictionary)layer.Metadata).GetSnapshot());
+					copy.SaveMetadata();
+				}
 
 				// Indices and relations refer to layers, slide shows to layouts.
 				foreach (RoutingIndex index in RoutingIndices)

@@ -143,6 +143,23 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             copy.Close();
         }
 
+        // J4, J6: the copies keep each layer's metadata (J12 finds newer templates by its keys).
+        [Fact]
+        public void SaveAsAndReorganizeKeepTheLayersMetadata()
+        {
+            IProject project = _backend.CreateProject(PathOf("m.rgx"));
+            CreateShops(project).Metadata["LayerKey"] = "TOWNGEM";
+            project.Save();
+            project.SaveAs(PathOf("copy.rgx"));
+            project = project.Reorganize();
+            Assert.Equal("TOWNGEM", ((ILayer)project.MemberByName("Shops")).Metadata["LayerKey"]);
+            project.Close();
+
+            IProject copy = _backend.OpenProject(PathOf("copy.rgx"));
+            Assert.Equal("TOWNGEM", ((ILayer)copy.MemberByName("Shops")).Metadata["LayerKey"]);
+            copy.Close();
+        }
+
         [Fact]
         public void AutosavedChangeIsRecoveredAfterACrash()
         {
