@@ -102,11 +102,11 @@ namespace SymeLor.GeoMarketing.Backend
             // spacing * scale / 100000 metres on the ground, about 111.32 km to a degree
             double step = _grid.ApproximateSpacing * (double)_scale / 100000.0 / 111320.0;
             RoundSpacing( ref step, _grid.LabelStyle );
-            long microStep = Math.Max( 1L, (long)Math.Round( step * 1000000.0 ) );
             int west = Math.Max( geoBox.West, -180000000 ), east = Math.Min( geoBox.East, 180000000 );
             int south = Math.Max( geoBox.South, -90000000 ), north = Math.Min( geoBox.North, 90000000 );
             if( west >= east || south >= north )
                 return;
+            List<int> meridians = GridLines( west, east, step ), parallels = GridLines( south, north, step );
 
             drawManager.ClearObject( dmBuffer );
             drawManager.LayerType = LayerType.Line;
@@ -117,22 +117,80 @@ namespace SymeLor.GeoMarketing.Backend
             Point[] line = new Point[Steps + 1];
             fixed( Point* p = line )
             {
-                for( long x = (long)Math.Ceiling( west / (double)microStep ) * microStep; x <= east; x += microStep )
+                foreach( int x in meridians )
                 {
                     for( int i = 0; i <= Steps; i++ )
-                        line[i] = new Point( (int)x, (int)( south + (long)( north - south ) * i / Steps ) );
+                        line[i] = new Point( x, (int)( south + (long)( north - south ) * i / Steps ) );
                     drawManager.AddGeoPoints( p, line.Length, dmBuffer );
                     drawManager.EndPart( dmBuffer );
                 }
-                for( long y = (long)Math.Ceiling( south / (double)microStep ) * microStep; y <= north; y += microStep )
+                foreach( int y in parallels )
                 {
                     for( int i = 0; i <= Steps; i++ )
-                        line[i] = new Point( (int)( west + (long)( east - west ) * i / Steps ), (int)y );
+                        line[i] = new Point( (int)( west + (long)( east - west ) * i / Steps ), y );
                     drawManager.AddGeoPoints( p, line.Length, dmBuffer );
                     drawManager.EndPart( dmBuffer );
                 }
             }
             drawManager.DrawObject( 0, -1, -1, dmBuffer );
+            if( _grid.LabelActive )
+                DrawGridLabels( drawManager, meridians, parallels, west, south );
+        }
+
+        /// <summary>
+        /// The grid lines between from and to (microdegrees), each a whole multiple of the step in
+        /// degrees, rounded to the microdegree on its own: a step of 2' (33333.3 microdegrees)
+        /// keeps its lines on whole minutes.
+        /// </summary>
+        private static List<int> GridLines( int from, int to, double step )
+        {
+            List<int> result = new List<int>();
+            double microStep = Math.Max( 1.0, step * 1000000.0 );
+            for( long k = (long)Math.Ceiling( from / microStep ); k * microStep <= to; k++ )
+                result.Add( (int)Math.Round( k * microStep ) );
+            return result;
+        }
+
+        /// <summary>
+        /// Labels each meridian at the map's bottom edge and each parallel at its left edge with
+        /// its degree in the grid's label style and font, just beside the line inside the map;
+        /// a label the map's edge would cut off is left out.
+        /// </summary>
+        private void DrawGridLabels( DrawManager drawManager, List<int> meridians, List<int> parallels, int west, int south )
+        {
+            const int Gap = 50; // half a millimetre on the page between line, edge and text
+            RECTANGLE r = EffectiveRectangle;
+            drawManager.InitFonts( 1 );
+            drawManager.SetupFont( 0, _grid.Font );
+            foreach( int x in meridians )
+            {
+                PointF layout = Transformation.ApplyForward( Projection.Project( new Point( x, south ) ) );
+                string text = FormatGridDegree( x, _grid.LabelStyle );
+                if( layout.X + Gap + drawManager.StringWidth( text, _grid.Font ) <= r.Right )
+                    drawManager.DrawTextAtLayoutPoint( new Point( (int)layout.X + Gap, r.Bottom + Gap ), 0f, text, ContentAlignment.BottomLeft, 0 );
+            }
+            foreach( int y in parallels )
+            {
+                PointF layout = Transformation.ApplyForward( Projection.Project( new Point( west, y ) ) );
+                // none in the row of the meridians' labels, where the two would overlap, nor cut
+                // off by the top edge (a font's height from the edge, as the font measures its text)
+                if( layout.Y < r.Bottom + _grid.Font.Size || layout.Y + Gap + _grid.Font.Size > r.Top )
+                    continue;
+                drawManager.DrawTextAtLayoutPoint( new Point( r.Left + Gap, (int)layout.Y + Gap ), 0f, FormatGridDegree( y, _grid.LabelStyle ), ContentAlignment.BottomLeft, 0 );
+            }
+        }
+
+        /// <summary>
+        /// A grid line's degree (in microdegrees) as its label shows it: decimal degrees, or
+        /// degrees, minutes and seconds as the status bar writes them.
+        /// </summary>
+        private static string FormatGridDegree( int microDegrees, GridLabelStyle style )
+        {
+            string sign = microDegrees < 0 ? "-" : "";
+            if( style != GridLabelStyle.DegreeMinuteSecond )
+                return sign + ( Math.Abs( microDegrees ) / 1000000.0 ).ToString( "0.######" ) + "\u00b0";
+            long seconds = (long)Math.Round( Math.Abs( microDegrees ) * 3600L / 1000000.0 );
+            return sign + seconds / 3600 + "\u00b0 " + ( seconds / 60 % 60 ).ToString( "00" ) + "' " + ( seconds % 60 ).ToString( "00" ) + "\"";
         }
 
         /// <summary>

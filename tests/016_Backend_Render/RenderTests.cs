@@ -214,6 +214,29 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             }
         }
 
+        // J24: the map grid with "Show labels" writes each line's degree beside it at the map's
+        // bottom and left edges (dark text in the strips along them); without it, only the lines.
+        [Fact]
+        public void MapGridWithLabels_WritesTheDegreesAtTheMapsEdges()
+        {
+            IMapLayer mapLayer;
+            IPage page = ShadedPage(out mapLayer);
+            IMap map = mapLayer.Map;
+            Func<bool, int> darkAtTheEdges = labels =>
+            {
+                MapGridDescription grid = map.Grid;
+                grid.Active = true;
+                grid.ApproximateSpacing = 3000;
+                grid.LabelActive = labels;
+                map.Grid = grid;
+                // The map spans x 20..400 and y 20..394 in pixels: its bottom and left strips of 20 pixels.
+                using (Bitmap bitmap = Draw(page, new Size(420, 594)))
+                    return Enumerable.Range(22, 370).Sum(y => Enumerable.Range(22, 376).Count(x => (y > 372 || x < 42) && bitmap.GetPixel(x, y).GetBrightness() < 0.4f));
+            };
+            int lines = darkAtTheEdges(false), labelled = darkAtTheEdges(true);
+            Assert.True(labelled > lines + 100, lines + " dark pixels with the lines, " + labelled + " with their labels");
+        }
+
         // J20: a label of a text column shows the column's text.
         [Fact]
         public void LabelOfATextColumn_ReadsItsText()
