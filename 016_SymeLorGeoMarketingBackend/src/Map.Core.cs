@@ -195,7 +195,9 @@ namespace SymeLor.GeoMarketing.Backend
             foreach( KeyValuePair<MapLayer, MapMixin> kvp in AllMapLayers )
             {
                 MapLayer ml = kvp.Key;
-                if( !includeHidden && !ml.CurrentlyVisible( scale ) )
+                // Die Kartenebenen der Hintergrundkarte (mit Mixin) gelten beim durch BackgroundScaleFactor geteilten Maßstab.
+                float layerScale = kvp.Value != null ? scale / _backgroundScaleFactor : scale;
+                if( !includeHidden && !ml.CurrentlyVisible( layerScale ) )
                     continue;
                 IBackendRenderer active = (IBackendRenderer)ml.ActiveRenderer;
                 if( active != null )
@@ -207,8 +209,8 @@ namespace SymeLor.GeoMarketing.Backend
                 // Eine Grenze 0 gilt nicht; Minimum einschließlich, Maximum ausschließlich.
                 VisibilityScaleBounds bounds = ml.VisibilityScaleBounds;
                 if( !includeHidden
-                    && ( ( bounds.MinimumLabelScale > 0f && bounds.MinimumLabelScale > scale )
-                      || ( bounds.MaximumLabelScale > 0f && bounds.MaximumLabelScale <= scale ) ) )
+                    && ( ( bounds.MinimumLabelScale > 0f && bounds.MinimumLabelScale > layerScale )
+                      || ( bounds.MaximumLabelScale > 0f && bounds.MaximumLabelScale <= layerScale ) ) )
                     continue;
                 if( ml.LabelsOnTop )
                     topLabels.Add( new KeyValuePair<IBackendRenderer, MapMixin>( label, kvp.Value ) );

@@ -296,7 +296,14 @@ namespace SymeLor.GeoMarketing.Backend
         public float BackgroundScaleFactor
         {
             get { return _backgroundScaleFactor; }
-            set { _backgroundScaleFactor = value; }
+            set
+            {
+                if( _backgroundScaleFactor == value )
+                    return;
+                _backgroundScaleFactor = value;
+                // Die Hintergrundebenen gelten nun bei einem anderen Maßstab: der Zeichenpuffer zeigt sie nicht mehr richtig.
+                Backend.DrawCache.Invalidate( this );
+            }
         }
 
         /// <summary>

@@ -430,6 +430,67 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             Assert.Equal(new[] { 1, 1, 0, 0, 0 }, (int[])radial.GetParameter("PARTITION_COUNT", shops.Key, -1, -1, sales, classes, false));
         }
 
+        // Issue 127/3: a map over a background project whose layer "Detail" is shown only below
+        // 1:300,000; at 1:556,554 the background scale factor 3 (the slider at More) shows it,
+        // in the page drawn as the layout control draws it, through the draw cache's tiles.
+        [Fact]
+        public void BackgroundScaleFactor_ShowsTheBackgroundsDetailOfTheDividedScale()
+        {
+            string file = Path.Combine(_dir, "town.rgx");
+            IProject town = _backend.CreateProject(file);
+            ILayer road = town.CreateLayer("Road", LayerType.Line, town.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            road.InsertGeoObject(new UnboundGeoObject(new[] { new[] { new Point(8000000, 49000000), new Point(8000000, 51000000) } }, new Point(8000000, 50000000)));
+            ILayer detail = town.CreateLayer("Detail", LayerType.Polygon, town.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            Point[] ring = { new Point(7860000, 49910000), new Point(8140000, 49910000), new Point(8140000, 50090000), new Point(7860000, 50090000), new Point(7860000, 49910000) };
+            UnboundGeoObject square = new UnboundGeoObject(new[] { ring }, new Point(8000000, 50000000));
+            square.Repair(LayerType.Polygon);
+            detail.InsertGeoObject(square);
+            ILayout townLayout = town.CreateLayout("Town", new Size(1000, 1000), town.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            townLayout.Metadata["LayoutKey"] = "Town";
+            IMap townMap = townLayout.AddMap(new RECTANGLE(0, 1000, 1000, 0), new[] { road, detail });
+            ((IMapLayer)townMap.MapLayers[1]).VisibilityScaleBounds = new VisibilityScaleBounds { MaximumObjectScale = 300000f };
+            town.Save();
+            town.Close();
+            CultureInfo ui = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+            _backend.AddReferenceProject(file);
+            Thread.CurrentThread.CurrentUICulture = ui;
+
+            ILayout layout = _project.CreateLayout("Map", new Size(21000, 29700), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            IPage page = layout.GetSections()[0].GetPages()[0];
+            IMap map = page.AddMap(new RECTANGLE(1000, 28700, 20000, 10000));
+            map.RootGroup.AddMixin("Town", 0);
+            map.CentralPoint = new Point(8000000, 50000000);
+            map.Scale = 556554f;
+            LayoutDisplayContext dc = new LayoutDisplayContext();
+            dc.Init(new RECTANGLE(0, 29700, 21000, 0), new RECTANGLE(0, 0, 419, 593), 1f);
+            using (Bitmap image = new Bitmap(420, 594))
+            {
+                // the map's inked pixels: on the road's column (x 209..211) and beside it
+                Func<bool, int> inked = road => Enumerable.Range(60, 330).Sum(y => Enumerable.Range(30, 360).Count(x => (x >= 209 && x <= 211) == road && image.GetPixel(x, y).GetBrightness() < 0.9f));
+                Action draw = () =>
+                {
+                    using (Graphics g = Graphics.FromImage(image))
+                    {
+                        g.Clear(Color.White);
+                        page.Draw(g, new[] { dc.PixelRectangle }, dc, TimeSpan.Zero, null, new IMapLayer[0], false, image, false);
+                    }
+                };
+                // the tiles are drawn in the background: the page is drawn again till the road is in
+                for (int i = 0; i < 50 && inked(true) < 330; i++, Thread.Sleep(200))
+                    draw();
+                Thread.Sleep(500);
+                draw();
+                Assert.Equal(0, inked(false));
+
+                map.BackgroundScaleFactor = 3f;
+                for (int i = 0; i < 50 && inked(false) < 100; i++, Thread.Sleep(200))
+                    draw();
+                Assert.True(inked(false) >= 100, inked(false) + " pixels of Detail");
+            }
+        }
+
         // J19: the symbol portfolio presentation (type 7) chosen before any ranges are set draws
         // the map without symbols instead of failing.
         [Fact]
