@@ -644,6 +644,12 @@ namespace SymeLor.GeoMarketing.Gui
 							{
 								_Application.OpenProject( filename );
 							}
+							// Activate map on load: a layout window restored with no active map
+							// gets its first map activated, as a double click on it does.
+							if( RegioApplication.Settings.ActivateMapOnLoad )
+								foreach( Form form in _mainForm.MdiChildren )
+									if( form is frmLayout && ((frmLayout)form).LayoutControl.ActiveMap == null )
+										((frmLayout)form).LayoutControl.ActivateFirstMap();
 						}
 					}
 					else

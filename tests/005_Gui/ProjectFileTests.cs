@@ -349,6 +349,19 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(2, main.MdiChildren.Length);
         }
 
+        // J3, J66: with Activate map on load (the default), the opened project's layout, saved in
+        // page view with no map active, has its map activated, as a double click on it does; the
+        // option was read nowhere, and the layer list stayed empty.
+        [Fact]
+        public void OpenedProject_SavedWithNoActiveMap_HasItsMapActivated()
+        {
+            ((LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl).ActiveMap = null;
+            Assert.True(_app.Settings.ActivateMapOnLoad);
+            SaveCloseAndOpen(Path.Combine(_dir, "a.symelor"));
+
+            Assert.Equal(_app.Project.Layouts.Cast<Layout>().Single().Maps.Single(), GuiComponentAccessor.Instance.ActivatedMap);
+        }
+
         // J4, J5, J7: the changed layer that only the map of the open layout shows is offered by
         // Close Project, and Yes keeps the change (the layer counted as open elsewhere: no question).
         [Fact]
