@@ -430,6 +430,53 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             Assert.Equal(new[] { 1, 1, 0, 0, 0 }, (int[])radial.GetParameter("PARTITION_COUNT", shops.Key, -1, -1, sales, classes, false));
         }
 
+        // J18/J19: a point layer labelled by its ID keeps its labels beside the symbols of a
+        // simple (type 3) or ABC (type 12) shading: the label pass, which runs on its own threads
+        // while the page draws, places each label at its symbol also before the shading has drawn
+        // (it was put at the symbol's unprojected position, off the map, and so not drawn).
+        [Theory]
+        [InlineData((ushort)3)]
+        [InlineData((ushort)12)]
+        public void PointShading_PlacesTheLabelsAtTheirSymbolsBeforeItDraws(ushort type)
+        {
+            ILayer stores = _project.CreateLayer("Stores", LayerType.Point, _project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            stores.OpenOnce();
+            stores.StartTransaction("TA_Test");
+            IColumn id = stores.AddColumn(stores.ColumnCount, "ID", ColumnType.Integer, 0);
+            IColumn turnover = stores.AddColumn(stores.ColumnCount, "Turnover", ColumnType.Integer, 0);
+            for (int i = 0; i < 3; i++)
+            {
+                Point p = new Point(8000000 + 80000 * i, 50000000);
+                UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { p } }, p);
+                point.Repair(stores.Type);
+                int row = stores.InsertGeoObject(point);
+                id[row] = i + 1;
+                turnover[row] = 100 * (i + 1);
+            }
+            stores.CommitTransaction();
+            ILayout layout = _project.CreateLayout("Map", new Size(21000, 29700), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            layout.StartTransaction("TA_Test");
+            IMapLayer mapLayer = layout.GetFirstPage().AddMap(new RECTANGLE(1000, 28700, 20000, 10000), new[] { stores })[0];
+            mapLayer.LabelRenderer.SetParameter("COLUMNS", new[] { id.ColumnID });
+            IBackendRenderer renderer = AddRenderer(mapLayer, type);
+            // ranges of the turnover (simple) or of its cumulative share in percent (ABC)
+            CategoryRange[] ranges = { new CategoryRange { LowerBound = 0, UpperBound = 150 }, new CategoryRange { LowerBound = 150, UpperBound = 1000 } };
+            if (type == 3)
+                renderer.SetParameter("DATA", new CategoryRendererData { ColumnID = turnover.ColumnID, Categories = ranges });
+            else
+                renderer.SetParameter("DATA", new AbcRendererData { ColumnID = turnover.ColumnID, Categories = ranges });
+            mapLayer.ActivateRenderer(Array.IndexOf(mapLayer.Renderers, renderer));
+            layout.CommitTransaction();
+
+            // the label boxes as the label pass measures them, on the page
+            for (int i = 0; i < 3; i++)
+            {
+                RectF box = (RectF)mapLayer.LabelRenderer.GetParameter("LAYOUT_RECT_I", i, null);
+                Assert.True(box.Left > 0 && box.Right < 21000 && box.Bottom > 0 && box.Top < 29700, "label " + (i + 1) + " at " + box.Left + ", " + box.Top);
+            }
+        }
+
         // J19: the symbol portfolio presentation (type 7) chosen before any ranges are set draws
         // the map without symbols instead of failing.
         [Fact]

@@ -32,7 +32,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 		/// <summary>
 		/// The cumulative share of every physical object in percent; decimal.MaxValue marks an
-		/// object without a value. Null until BeginDraw computes it.
+		/// object without a value. Null until BeginDraw computes it, before drawing or when an
+		/// object's range is asked for (as the label pass does before the drawing).
 		/// </summary>
 		private decimal[] _shares;
 
@@ -273,8 +274,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		}
 
 		/// <summary>
-		/// Any change of the objects or the data makes the shares be computed anew at the next
-		/// drawing.
+		/// Any change of the objects or the data makes the shares be computed anew when next
+		/// needed.
 		/// </summary>
 		private void HandleEvents(Transaction ta, IEventSource sender, EventHub.EventType type, bool postEvent, object[] args)
 		{
@@ -309,6 +310,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 		private int GetCategoryIndex(int objectIndex)
 		{
+			BeginDraw();
 			if (_shares == null || objectIndex >= _shares.Length)
 				return -1;
 			return Column.GetCategoryIndex(_shares[objectIndex], _data.Categories);

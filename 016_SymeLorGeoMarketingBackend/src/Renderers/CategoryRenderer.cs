@@ -735,6 +735,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							// previous values and styles.
 							ta.SaveObjectMemento(this);
 							_data = ((CategoryRendererData)parameters[0]).DeepClone();
+							_column = (Column)_layer.GetColumnByID(_data.ColumnID);
 							// Every range takes the renderer's bound inclusion mode, and every
 							// range gets a caption entry.
 							for (int i = 0; i < _data.Categories.Length; i++)
