@@ -300,7 +300,23 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 if( _backgroundScaleFactor == value )
                     return;
-                _backgroundScaleFactor = value;
+                Transaction trans = _owner.StartAndGetTransaction( "TA_ChangeBackgroundScaleFactor" );
+                try
+                {
+                    // Die Schreibsperre bricht die noch beim alten Faktor gezeichneten Kacheln ab.
+                    _owner.WriteLock( trans );
+                    trans.SaveObjectMemento( this );
+                    _backgroundScaleFactor = value;
+                }
+                catch
+                {
+                    _owner.RollbackTransaction();
+                    throw;
+                }
+                finally
+                {
+                    _owner.CommitTransaction();
+                }
                 // Die Hintergrundebenen gelten nun bei einem anderen Maßstab: der Zeichenpuffer zeigt sie nicht mehr richtig.
                 Backend.DrawCache.Invalidate( this );
             }
