@@ -108,7 +108,6 @@ namespace SymeLor.GeoMarketing.DistrictApi
         }
         #endregion
 
-        bool _MayClose = true; //Determine if the form can close
         FpSlider _CurrentSlider; //The slider in the spread that is currently being edited.
 
         #region Controls Events
@@ -189,40 +188,16 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 GuiComponentAccessor.HandleUnexpectedException(this, ex);
             }
         }
-        ///<summary>Handles the "Ok" button click event. Shows a warning message if no data values are selected.</summary>
-        private void btnOk_Click(object sender, EventArgs e)
-        {
-            try
-            {
-
-                // OK has DialogResult.OK, so the form closes after this handler unless _MayClose
-                // is cleared here, which makes frm_FormClosing cancel the close.
-                if (ColumnKeys.Length == 0)
-                {
-                    DialogResult result = MessageBox.Show(this, DistrictManager.StringTable.Get("GenerateWithoutColumn"),
-                        DistrictManager.StringTable.Get("GenerateWithoutColumnCaption"), MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-
-                    if (result == DialogResult.No)
-                        _MayClose = false;
-                }
-            }
-
-            catch (Exception ex)
-            {
-                GuiComponentAccessor.HandleUnexpectedException(this, ex);
-            }
-
-        }
-
-        ///<summary>Cancels the form closing event if _MayClose is false.</summary>
+        ///<summary>Shows a warning message if OK closes the form and no data values are selected; No cancels the closing.</summary>
         private void frm_FormClosing(object sender, FormClosingEventArgs e)
         {
             try
             {
-                // The flag is reset right after use so one "No" answer blocks only the close it
-                // was raised for; the next OK or Cancel closes normally.
-                e.Cancel = !_MayClose;
-                _MayClose = true; 
+                // OK without a column asks here, where the OK button's DialogResult closes the form (Mono
+                // closes it before the button's Click runs); No keeps the dialog open.
+                if (DialogResult == DialogResult.OK && ColumnKeys.Length == 0)
+                    e.Cancel = MessageBox.Show(this, DistrictManager.StringTable.Get("GenerateWithoutColumn"),
+                        DistrictManager.StringTable.Get("GenerateWithoutColumnCaption"), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No;
             }
 
             catch (Exception ex)

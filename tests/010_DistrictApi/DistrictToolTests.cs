@@ -469,6 +469,50 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
         }
 
+        // J56, Split and merge the selected owners with no column ticked asks whether to go on
+        // without one: No keeps the dialog open and the owners stay as they are (asked in OK's
+        // Click, after Mono had closed the dialog, the split ran all the same).
+        [Fact]
+        public void SplitMergeTool_WithoutAColumn_AnsweredNo_KeepsTheDialogOpen()
+        {
+            Layer layer = AreasOfTwoOwners();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.WorkLayer = map.ElementRoot.InsertLayer(layer.OwnerLayer, -1);
+            layer.OwnerLayer.SelectAll(true);
+            int step = 0;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (step == 0 && form.GetType().Name == "frmSplitMerge")
+                {
+                    ((NumericUpDown)Get(form, "nudRegionCount")).Value = 3;
+                    form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
+                }
+                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
+                    form.DialogResult = DialogResult.No;
+                else if (step == 2 && form.GetType().Name == "frmSplitMerge")
+                    form.DialogResult = DialogResult.Cancel;
+                else
+                    return;
+                step++;
+            };
+            answer.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictSplitMerge" });
+            }
+            finally
+            {
+                answer.Dispose();
+            }
+
+            Assert.Equal(3, step);
+            Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
+        }
+
         // J56, Optimize with no column, answered Yes: it balances the owners' area counts, which
         // owners of 4, 4 and 8 areas never meet within 10% (5/5/6); the area passed back and forth
         // kept it running; it ends by itself 10 s after its best assignment and keeps that (the
