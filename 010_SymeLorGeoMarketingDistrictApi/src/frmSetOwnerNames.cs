@@ -13,8 +13,6 @@ namespace SymeLor.GeoMarketing.DistrictApi
         /// and count, or keys attach to the wrong layer.
         /// </summary>
         private string[] _ColumnKeys;
-        private bool _MayClose = false;
-        private bool _CloseButtonUsed = false;
         private bool _Checking = false;
 
         public Layer TargetLayer
@@ -172,20 +170,15 @@ namespace SymeLor.GeoMarketing.DistrictApi
             }
         }
 
-        private void btnOk_Click(object sender, EventArgs e)
+        private void frmSetOwnerNames_FormClosing(object sender, FormClosingEventArgs e)
         {
             try
             {
-                // OK carries DialogResult.OK and would close the form. Click runs before
-                // FormClosing, which cancels the close when no layer is checked.
-                _CloseButtonUsed = true;
-                if (clbPointLayers.CheckedItems.Count > 0)
+                // OK without a checked layer is refused here, where the OK button's DialogResult
+                // closes the form (Mono closes it before the button's Click runs).
+                if (DialogResult == DialogResult.OK && clbPointLayers.CheckedItems.Count == 0)
                 {
-                    _MayClose = true;
-                }
-                else
-                {
-                    _MayClose = false;
+                    e.Cancel = true;
                     Messages.ShowInformation(DistrictManager.StringTable.Get("SetOwnerNamesChooseMinOneLayer"));
                 }
             }
@@ -193,30 +186,6 @@ namespace SymeLor.GeoMarketing.DistrictApi
             {
                 SymeLor.GeoMarketing.Gui.GuiComponentAccessor.HandleUnexpectedException(this, ex);
             }
-        }
-
-        private void frmSetOwnerNames_FormClosing(object sender, FormClosingEventArgs e)
-        {
-            try
-            {
-                if (_CloseButtonUsed && !_MayClose)
-                {
-                    e.Cancel = true;
-                    // The flag is reset so a later close from the title bar is not blocked.
-                    _CloseButtonUsed = false;
-                }
-            }
-            catch (Exception ex)
-            {
-                SymeLor.GeoMarketing.Gui.GuiComponentAccessor.HandleUnexpectedException(this, ex);
-            }
-        }
-
-        private void btnCancel_Click(object sender, EventArgs e)
-        {
-            // Cancel always closes, even after a refused OK.
-            _CloseButtonUsed = true;
-            _MayClose = true;
         }
 
         private void OnAnyListBoxMouseMove(object sender, MouseEventArgs e)

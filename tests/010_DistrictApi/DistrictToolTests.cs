@@ -590,6 +590,45 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(new[] { "A:4", "B:3", "C:2" }, MemberCounts(layer.OwnerLayer));
         }
 
+        // J57, Set owner names with no point layer checked says to check one and keeps the dialog
+        // open: the owners keep their names (checked in OK's Click, after Mono had closed the
+        // dialog, every owner was renamed by the pattern all the same).
+        [Fact]
+        public void SetOwnerNamesTool_WithNoLayerChecked_KeepsTheDialogOpenAndTheNames()
+        {
+            Layer layer = AreasOfTwoOwners();
+            Locations();
+            int step = 0;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (step == 0 && form.GetType().Name == "frmSetOwnerNames")
+                    form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
+                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
+                    form.DialogResult = DialogResult.OK;
+                else if (step == 2 && form.GetType().Name == "frmSetOwnerNames")
+                    form.DialogResult = DialogResult.Cancel;
+                else
+                    return;
+                step++;
+            };
+            answer.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictSetOwnerNames" });
+            }
+            finally
+            {
+                answer.Dispose();
+            }
+
+            Assert.Equal(3, step);
+            Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
+        }
+
         // J57, substitutes: each area gets the nearest location other than its owner's.
         [Fact]
         public void SubstitutesTool_WritesTheNearestOtherLocationOfEachArea()
