@@ -42,7 +42,6 @@ namespace SymeLor.GeoMarketing.DistrictApi
 		private System.Windows.Forms.Label lbMax2;
 		private System.Windows.Forms.Label lbAvg2;
 		private CheckBox ckbUseInfrastructure;
-		private bool _MayClose = true;
 		/// <summary>
 		/// Clean up any resources being used.
 		/// </summary>
@@ -171,7 +170,6 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			resources.ApplyResources(this.btnOk, "btnOk");
 			this.btnOk.DialogResult = DialogResult.OK;
 			this.btnOk.Name = "btnOk";
-			this.btnOk.Click += new System.EventHandler(this.btnOk_Click);
 			// 
 			// label1
 			// 
@@ -720,33 +718,17 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			}
 		}
 
-		private void btnOk_Click(object sender, System.EventArgs e)
-		{
-			try
-			{
-				if (ColumnKeys.Length == 0)
-				{
-					DialogResult res = MessageBox.Show(this,
-									   DistrictManager.StringTable.Get("GenerateLocationsWithoutColumns"),
-									   DistrictManager.StringTable.Get("GenerateLocationsWithoutColumnsCaption"),
-									   MessageBoxButtons.YesNo, MessageBoxIcon.Question);
-					if (res == DialogResult.No)
-					{
-						_MayClose = false;
-					}
-				}
-			}
-			catch (Exception exception)
-			{
-				SymeLor.GeoMarketing.Gui.GuiComponentAccessor.HandleUnexpectedException(this, exception);
-			}
-		}
 		private void frm_FormClosing(object sender, FormClosingEventArgs e)
 		{
 			try
 			{
-				e.Cancel = !_MayClose;
-				_MayClose = true;
+				// OK without a column asks here, where the OK button's DialogResult closes the form (Mono
+				// closes it before the button's Click runs); No keeps the dialog open.
+				if (DialogResult == DialogResult.OK && ColumnKeys.Length == 0)
+					e.Cancel = MessageBox.Show(this,
+									   DistrictManager.StringTable.Get("GenerateLocationsWithoutColumns"),
+									   DistrictManager.StringTable.Get("GenerateLocationsWithoutColumnsCaption"),
+									   MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.No;
 			}
 			catch (Exception exception)
 			{

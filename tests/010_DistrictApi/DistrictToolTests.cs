@@ -629,6 +629,45 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
         }
 
+        // J57, Best locations with no column ticked asks whether to go on without one: No keeps
+        // the dialog open and no layer of locations is made (asked in OK's Click, after Mono had
+        // closed the dialog, the locations were written all the same).
+        [Fact]
+        public void BestLocationsTool_WithoutAColumn_AnsweredNo_KeepsTheDialogOpen()
+        {
+            AreasOfTwoOwners();
+            int layers = _project.Layers.Count;
+            int step = 0;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (step == 0 && form.GetType().Name == "frmBestLocations")
+                    form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
+                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
+                    form.DialogResult = DialogResult.No;
+                else if (step == 2 && form.GetType().Name == "frmBestLocations")
+                    form.DialogResult = DialogResult.Cancel;
+                else
+                    return;
+                step++;
+            };
+            answer.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictBestLocations" });
+            }
+            finally
+            {
+                answer.Dispose();
+            }
+
+            Assert.Equal(3, step);
+            Assert.Equal(layers, _project.Layers.Count);
+        }
+
         // J57, substitutes: each area gets the nearest location other than its owner's.
         [Fact]
         public void SubstitutesTool_WritesTheNearestOtherLocationOfEachArea()
