@@ -469,6 +469,50 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
         }
 
+        // J56, Split and merge the selected owners with no column ticked asks whether to go on
+        // without one: No keeps the dialog open and the owners stay as they are (asked in OK's
+        // Click, after Mono had closed the dialog, the split ran all the same).
+        [Fact]
+        public void SplitMergeTool_WithoutAColumn_AnsweredNo_KeepsTheDialogOpen()
+        {
+            Layer layer = AreasOfTwoOwners();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.WorkLayer = map.ElementRoot.InsertLayer(layer.OwnerLayer, -1);
+            layer.OwnerLayer.SelectAll(true);
+            int step = 0;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (step == 0 && form.GetType().Name == "frmSplitMerge")
+                {
+                    ((NumericUpDown)Get(form, "nudRegionCount")).Value = 3;
+                    form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
+                }
+                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
+                    form.DialogResult = DialogResult.No;
+                else if (step == 2 && form.GetType().Name == "frmSplitMerge")
+                    form.DialogResult = DialogResult.Cancel;
+                else
+                    return;
+                step++;
+            };
+            answer.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictSplitMerge" });
+            }
+            finally
+            {
+                answer.Dispose();
+            }
+
+            Assert.Equal(3, step);
+            Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
+        }
+
         // J56, Optimize with no column, answered Yes: it balances the owners' area counts, which
         // owners of 4, 4 and 8 areas never meet within 10% (5/5/6); the area passed back and forth
         // kept it running; it ends by itself 10 s after its best assignment and keeps that (the
@@ -544,6 +588,84 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
 
             Assert.False(cancelled);
             Assert.Equal(new[] { "A:4", "B:3", "C:2" }, MemberCounts(layer.OwnerLayer));
+        }
+
+        // J57, Set owner names with no point layer checked says to check one and keeps the dialog
+        // open: the owners keep their names (checked in OK's Click, after Mono had closed the
+        // dialog, every owner was renamed by the pattern all the same).
+        [Fact]
+        public void SetOwnerNamesTool_WithNoLayerChecked_KeepsTheDialogOpenAndTheNames()
+        {
+            Layer layer = AreasOfTwoOwners();
+            Locations();
+            int step = 0;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (step == 0 && form.GetType().Name == "frmSetOwnerNames")
+                    form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
+                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
+                    form.DialogResult = DialogResult.OK;
+                else if (step == 2 && form.GetType().Name == "frmSetOwnerNames")
+                    form.DialogResult = DialogResult.Cancel;
+                else
+                    return;
+                step++;
+            };
+            answer.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictSetOwnerNames" });
+            }
+            finally
+            {
+                answer.Dispose();
+            }
+
+            Assert.Equal(3, step);
+            Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
+        }
+
+        // J57, Best locations with no column ticked asks whether to go on without one: No keeps
+        // the dialog open and no layer of locations is made (asked in OK's Click, after Mono had
+        // closed the dialog, the locations were written all the same).
+        [Fact]
+        public void BestLocationsTool_WithoutAColumn_AnsweredNo_KeepsTheDialogOpen()
+        {
+            AreasOfTwoOwners();
+            int layers = _project.Layers.Count;
+            int step = 0;
+            Timer answer = new Timer { Interval = 100 };
+            answer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (step == 0 && form.GetType().Name == "frmBestLocations")
+                    form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
+                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
+                    form.DialogResult = DialogResult.No;
+                else if (step == 2 && form.GetType().Name == "frmBestLocations")
+                    form.DialogResult = DialogResult.Cancel;
+                else
+                    return;
+                step++;
+            };
+            answer.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictBestLocations" });
+            }
+            finally
+            {
+                answer.Dispose();
+            }
+
+            Assert.Equal(3, step);
+            Assert.Equal(layers, _project.Layers.Count);
         }
 
         // J57, substitutes: each area gets the nearest location other than its owner's.
