@@ -49,6 +49,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         public void Dispose()
         {
             _app.Settings.RestoreWorkspace = _restoreWorkspace;
+            _app.Settings.ActivateMapOnLoad = true;
             _started.NewProject();
             try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
@@ -331,6 +332,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             string world = Path.Combine(RegioApplication.UserDirectory, "world.zgfk");
             File.Copy(Path.Combine(Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "world.zgfk"), world, true);
             Tool("FileDuplicateLayout");
+            _app.Settings.ActivateMapOnLoad = false; // the window stays without an active map when reopened
             Layout maximized = ((LayoutControl)GuiComponentAccessor.Instance.ActivatedLayoutControl).ApiLayout;
             foreach (Layout layout in _app.Project.Layouts.Cast<Layout>())
                 ((LayoutControl)GuiComponentAccessor.Instance.GetLayoutControl(layout)).ActiveMap = layout.Equals(maximized) ? layout.Maps.Single() : null;
