@@ -70,7 +70,8 @@ namespace SymeLor.GeoMarketing.Interfaces
         PrefixChanged=0x80000,
         Suffix = SuffixChanged,
         SuffixChanged=0x100000,
-        Metadata = MetadataChanged,
+        // The first commit's lines report a column's new name as Metadata, its metadata as Attributes.
+        Metadata = NameChanged,
         Attributes = MetadataChanged,
         MetadataChanged=0x200000,
         Nullable = NullableChanged,

@@ -314,6 +314,33 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J13: a column renamed in the properties from the header's menu shows its new name in the table's header (the
+        // backend reported a column's new name under the flag of a metadata change, so the table kept the old name)
+        [Fact]
+        public void ColumnRenamedThroughTheHeadersMenu_ShowsItsNewNameInTheHeader()
+        {
+            Layer layer = _started.App.Project.NewLayer("Renamed", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            layer.AddGeoObject(new[] { new Point(8500000, 50000000) });
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            FarPoint.Win.Spread.FpSpread grid = GridOf(table);
+            Rectangle header = grid.GetCellDisplayRectangle(sales.Index, -1, false);
+            Point p = new Point(header.X + header.Width / 2, header.Y + header.Height / 2);
+            PostedInput.Post(grid, 0x0204, p); // WM_RBUTTONDOWN
+            PostedInput.Post(grid, 0x0205, p); // WM_RBUTTONUP
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            ContextMenuStrip menu = (ContextMenuStrip)Field(Field(gui.GetType().GetProperty("ContextMenus", Any).GetValue(gui), "_CtxLayerTable"), "_popup");
+            Answer(() => menu.Items.Cast<ToolStripItem>().Single(i => i.Tag != null && (string)i.Tag.GetType().GetProperty("Key").GetValue(i.Tag) == "Properties").PerformClick(),
+                On("frmColumnProperties", f => { ((TextBox)Field(f, "tbTitle")).Text = "Turnover"; ((Button)Field(f, "btnOK")).PerformClick(); }));
+            Assert.Equal("Turnover", sales.Name);
+            Assert.StartsWith("Turnover (", grid.ActiveSheet.Columns[sales.Index].Label);
+            table.Close();
+        }
+
         // J14: the menu of a right-click on the corner header (no column) offers count columns: its
         // dialog opens on the first column
         [Fact]
