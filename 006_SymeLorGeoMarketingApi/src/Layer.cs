@@ -64,7 +64,10 @@ namespace SymeLor.GeoMarketing.Api
 			LayerContentChangeEventInfo info = 0;
 			if ((types & LayerChangeTypes.RowsChanged) != 0) info |= LayerContentChangeEventInfo.ObjectCount;
 			if ((types & LayerChangeTypes.SortOrderChanged) != 0) info |= LayerContentChangeEventInfo.ObjectSortOrder;
-			if ((types & (LayerChangeTypes.ColumnsChanged | LayerChangeTypes.ColumnOrderChanged | LayerChangeTypes.IDColumnChanged | LayerChangeTypes.OwnerStatusChanged)) != 0)
+			// An undo reports the values it restores before the columns it takes away (the backend
+			// fires its column change last), so columns the backend no longer has change the table too.
+			if ((types & (LayerChangeTypes.ColumnsChanged | LayerChangeTypes.ColumnOrderChanged | LayerChangeTypes.IDColumnChanged | LayerChangeTypes.OwnerStatusChanged)) != 0
+				|| (_ColumnsLoaded && _Columns.Count > _backendLayer.ColumnCount))
 			{
 				info |= LayerContentChangeEventInfo.TableStructure;
 				_Columns.UpdateFromBackend();

@@ -341,6 +341,31 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J14: Find Duplicates undone with the ribbon's undo takes its column out of the table again (the undo reports
+        // the values it restores before the column it removes, and the table read that column: ArgumentOutOfRangeException)
+        [Fact]
+        public void FindDuplicatesUndone_TakesItsColumnOutOfTheTable()
+        {
+            Layer layer = _started.App.Project.NewLayer("Undone duplicates", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            Column name = layer.InsertColumn("Name", LayerColumnType.String, -1, 10);
+            layer.BeginSetValues(new[] { name });
+            foreach (string n in new[] { "North", "South", "North" })
+                layer.SetValue(layer.AddGeoObject(new[] { new Point(8500000, 50000000) }), name.Index, n);
+            layer.EndSetValues();
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            object control = table.GetType().GetProperty("LayerTableControl", Any).GetValue(table);
+            control.GetType().GetMethod("FindDuplicates").Invoke(control, new object[] { new[] { name } });
+            Assert.Equal(4, layer.Columns.Count);
+
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "EditUndo", new object[0] });
+            Assert.Equal(3, layer.Columns.Count);
+            Assert.Equal(3, GridOf(table).ActiveSheet.ColumnCount);
+            table.Close();
+        }
+
         // J14: the menu of a right-click on the corner header (no column) offers count columns: its
         // dialog opens on the first column
         [Fact]
