@@ -154,8 +154,7 @@ namespace SymeLor.GeoMarketing.Backend {
 
 											// The extended path clips all sites at once and yields
 											// one cell per distinct site, indexed through
-											// sourcePointToPointMap; the plain path calls
-											// VoronoiClip(n) with the source index n instead.
+											// sourcePointToPointMap, as the plain path below.
 											List<Point[][]> objClipped = clipper.VoronoiClip2();
 
 											for(int n = 0; n < sourceIndexes.Count; n++) {
@@ -193,7 +192,7 @@ namespace SymeLor.GeoMarketing.Backend {
 										} else {
 											for(int n = 0; n < sourceIndexes.Count; n++) {
 												int sourcePointToPointMapIndex = sourcePointToPointMap[n];
-												Vector3D[][] clippedObjectCoords = clipper.VoronoiClip(n);
+												Vector3D[][] clippedObjectCoords = clipper.VoronoiClip(sourcePointToPointMapIndex);
 												Point[][] gcoords = ToGeo(clippedObjectCoords);
 												UnboundGeoObject o = new UnboundGeoObject(gcoords, sourcePoints[sourcePointToPointMapIndex]);
 
