@@ -74,6 +74,33 @@ namespace SymeLor.GeoMarketing.Tests.Reporting
             Assert.Equal(new[] { "Details" }, Texts(layout.GetPage(3)));
         }
 
+        // J44: the Huff report's last parts come after its last table (charts, the log): the table
+        // of contents lists them too, each with the page it starts on, though the longer table of
+        // contents takes more pages (it listed the headings up to the last table only).
+        [Fact]
+        public void TheTableOfContents_ListsTheHeadingsAfterTheLastTable_WithTheirPages()
+        {
+            LayoutReport report = ReportManager.Instance.CreateLayoutReport(_app, null, "Huff report", "Ann", new Size(29700, 21000), new Margins(500, 500, 2500, 2000), 500, true, true);
+            report.AddHeading("Locations", ReportAlignment.Left, true);
+            report.AddTable(report.GetAvailableWidth(), ReportAlignment.Left, new[,] { { "Location", "Potential" }, { "North", "1,200" } }, new[] { 0.7f, 0.3f }, new[] { false, true }, true, true);
+            for (int i = 1; i <= 30; i++)
+            {
+                report.AddPageBreak();
+                report.AddHeading("Part " + i, ReportAlignment.Left, true);
+            }
+            Layout layout = report.FinishReport();
+
+            List<string> headings = new List<string>(), entries = new List<string>();
+            for (int p = 0; p < layout.PageCount; p++)
+                foreach (string text in Texts(layout.GetPage(p)))
+                    if (text == "Locations" || text.StartsWith("Part "))
+                        headings.Add(text + " " + (p + 1));
+            SymeLor.GeoMarketing.Interfaces.ITableElement toc = (SymeLor.GeoMarketing.Interfaces.ITableElement)layout.GetPage(1).InternalPage.Elements[0];
+            for (int r = 0; r < toc.GetRowCount(); r++)
+                entries.Add(toc.GetText(r, 0).Substring(toc.GetText(r, 0).IndexOf(' ') + 1) + " " + toc.GetText(r, 1));
+            Assert.Equal(headings, entries);
+        }
+
         [Fact]
         public void ATable_AlignsTheMarkedColumnsRight_AndTakesTheSpaceOfItsRows()
         {

@@ -520,6 +520,11 @@ namespace SymeLor.GeoMarketing.Reporting.Layout
 				foreach (Section section in _Layout.GetSections())
 				{
 					section.RemoveEmptyPages();
+					// The table of contents was filled when the last table was placed: arranging
+					// the section fills in the headings after it, and a second time numbers the
+					// pages anew should the longer table of contents have pushed them on.
+					section.Update();
+					section.Update();
 				}
 			}
 			finally
