@@ -29,7 +29,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 		/// <summary>
 		/// The distance of every physical object in the data's length unit; decimal.MaxValue
-		/// marks an object without a location. Null until BeginDraw computes it.
+		/// marks an object without a location. Null until BeginDraw computes it, before drawing
+		/// or when an object's range is asked for (as the label pass does before the drawing).
 		/// </summary>
 		private decimal[] _distances;
 
@@ -275,7 +276,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 		/// <summary>
 		/// Any change of the objects, the locations or the data makes the distances be computed
-		/// anew at the next drawing.
+		/// anew when next needed.
 		/// </summary>
 		private void HandleEvents(Transaction ta, IEventSource sender, EventHub.EventType type, bool postEvent, object[] args)
 		{
@@ -310,6 +311,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 		private int GetCategoryIndex(int objectIndex)
 		{
+			BeginDraw();
 			if (_distances == null || objectIndex >= _distances.Length)
 				return -1;
 			return Column.GetCategoryIndex(_distances[objectIndex], _data.Categories);
@@ -460,7 +462,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		/// <summary>
 		/// Only "DATA" changes state: every range takes the bound inclusion mode, the captions and
 		/// style arrays are padded with defaults, or cut, to one per range, and the distances are
-		/// computed anew at the next drawing.
+		/// computed anew when next needed.
 		/// </summary>
 		public override void SetParameter(string paramKey, params object[] parameters)
 		{

@@ -31,7 +31,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 		/// <summary>
 		/// The radial sum of every physical object; decimal.MaxValue marks an object without a
-		/// location or a value. Null until BeginDraw computes it.
+		/// location or a value. Null until BeginDraw computes it, before drawing
+		/// or when an object's range is asked for (as the label pass does before the drawing).
 		/// </summary>
 		private decimal[] _sums;
 
@@ -314,7 +315,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 		/// <summary>
 		/// Any change of the objects, the locations or the data makes the sums be computed
-		/// anew at the next drawing.
+		/// anew when next needed.
 		/// </summary>
 		private void HandleEvents(Transaction ta, IEventSource sender, EventHub.EventType type, bool postEvent, object[] args)
 		{
@@ -349,6 +350,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 		private int GetCategoryIndex(int objectIndex)
 		{
+			BeginDraw();
 			if (_sums == null || objectIndex >= _sums.Length)
 				return -1;
 			return Column.GetCategoryIndex(_sums[objectIndex], _data.Categories);
@@ -481,7 +483,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		/// <summary>
 		/// Only "DATA" changes state: every range takes the bound inclusion mode, the captions and
 		/// style arrays are padded with defaults, or cut, to one per range, and the sums are
-		/// computed anew at the next drawing.
+		/// computed anew when next needed.
 		/// </summary>
 		public override void SetParameter(string paramKey, params object[] parameters)
 		{
