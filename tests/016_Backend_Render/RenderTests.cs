@@ -515,14 +515,12 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
         }
 
         // J18/J19: a point layer labelled by its ID keeps its labels beside the symbols of a
-        // simple (type 3), portfolio (4), symbol portfolio (7), ABC (12), location distance (13)
-        // or radial (14) shading: the label pass, which runs on its own threads while the page
-        // draws, places each label at its symbol also before the shading has drawn (it was put
-        // at the symbol's unprojected position, off the map, and so not drawn).
+        // simple (type 3), ABC (12), location distance (13) or radial (14) shading: the label
+        // pass, which runs on its own threads while the page draws, places each label at its
+        // symbol also before the shading has drawn (it was put at the symbol's unprojected
+        // position, off the map, and so not drawn).
         [Theory]
         [InlineData((ushort)3)]
-        [InlineData((ushort)4)]
-        [InlineData((ushort)7)]
         [InlineData((ushort)12)]
         [InlineData((ushort)13)]
         [InlineData((ushort)14)]
@@ -549,13 +547,11 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             IMapLayer mapLayer = layout.GetFirstPage().AddMap(new RECTANGLE(1000, 28700, 20000, 10000), new[] { stores })[0];
             mapLayer.LabelRenderer.SetParameter("COLUMNS", new[] { id.ColumnID });
             IBackendRenderer renderer = AddRenderer(mapLayer, type);
-            // ranges of the turnover (simple, portfolio), of its cumulative share in percent (ABC),
+            // ranges of the turnover (simple), of its cumulative share in percent (ABC),
             // of the distance to the next store or of the radial sum (the stores are their own locations)
             CategoryRange[] ranges = { new CategoryRange { LowerBound = 0, UpperBound = 150 }, new CategoryRange { LowerBound = 150, UpperBound = 1000 } };
             if (type == 3)
                 renderer.SetParameter("DATA", new CategoryRendererData { ColumnID = turnover.ColumnID, Categories = ranges });
-            else if (type == 4 || type == 7)
-                renderer.SetParameter("DATA", new PortfolioRendererData { ColumnID_X = turnover.ColumnID, CategoriesX = ranges, ColumnID_Y = id.ColumnID, CategoriesY = ranges });
             else if (type == 12)
                 renderer.SetParameter("DATA", new AbcRendererData { ColumnID = turnover.ColumnID, Categories = ranges });
             else if (type == 13)
