@@ -286,6 +286,47 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(new[] { 5, 5, 6 }, Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length).OrderBy(n => n));
         }
 
+        // OK on the tool's dialog (filled first, if asked), the question answered, then Cancel on
+        // the dialog that stayed open: the steps that came about (3 when OK was refused)
+        int RefusedOk(string tool, string dialog, DialogResult answer, Action<Form> fill = null)
+        {
+            int step = 0;
+            Form shown = null;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
+                if (form == null)
+                    return;
+                if (step == 0 && form.GetType().Name == dialog)
+                {
+                    if (fill != null)
+                        fill(form);
+                    (shown = form).BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
+                }
+                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
+                    form.DialogResult = answer;
+                else if (step == 2 && form.GetType().Name == dialog)
+                    form.DialogResult = DialogResult.Cancel;
+                else
+                    return;
+                step++;
+            };
+            timer.Start();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { tool });
+            }
+            finally
+            {
+                timer.Dispose();
+                // a tool may leave its dialog to the finalizer, which lays out the closed main window
+                if (shown != null)
+                    shown.Dispose();
+            }
+            return step;
+        }
+
         // J55, Generate with no column ticked asks whether to generate without one: No keeps the
         // dialog open and generates nothing (Mono closes the dialog on OK's DialogResult, before
         // the OK button's Click, which asked).
@@ -293,37 +334,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         public void GenerateTool_WithoutAColumn_AnsweredNo_KeepsTheDialogOpen()
         {
             Layer layer = Areas();
-            int step = 0;
-            Form generate = null;
-            Timer answer = new Timer { Interval = 100 };
-            answer.Tick += (s, e) =>
-            {
-                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-                if (form == null)
-                    return;
-                if (step == 0 && form.GetType().Name == "frmGenerate")
-                    (generate = form).BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
-                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
-                    form.DialogResult = DialogResult.No;
-                else if (step == 2 && form.GetType().Name == "frmGenerate")
-                    form.DialogResult = DialogResult.Cancel;
-                else
-                    return;
-                step++;
-            };
-            answer.Start();
-            try
-            {
-                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictGenerate" });
-            }
-            finally
-            {
-                answer.Dispose();
-                // the tool leaves its dialog to the finalizer, which lays out the closed main window
-                generate.Dispose();
-            }
-
-            Assert.Equal(3, step);
+            Assert.Equal(3, RefusedOk("DistrictGenerate", "frmGenerate", DialogResult.No));
             Assert.Null(layer.OwnerLayer);
         }
 
@@ -438,34 +449,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         public void OptimizeTool_WithoutAColumn_AnsweredNo_KeepsTheDialogOpen()
         {
             Layer layer = AreasOfTwoOwners();
-            int step = 0;
-            Timer answer = new Timer { Interval = 100 };
-            answer.Tick += (s, e) =>
-            {
-                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-                if (form == null)
-                    return;
-                if (step == 0 && form.GetType().Name == "frmOptimize")
-                    form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
-                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
-                    form.DialogResult = DialogResult.No;
-                else if (step == 2 && form.GetType().Name == "frmOptimize")
-                    form.DialogResult = DialogResult.Cancel;
-                else
-                    return;
-                step++;
-            };
-            answer.Start();
-            try
-            {
-                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictOptimize" });
-            }
-            finally
-            {
-                answer.Dispose();
-            }
-
-            Assert.Equal(3, step);
+            Assert.Equal(3, RefusedOk("DistrictOptimize", "frmOptimize", DialogResult.No));
             Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
         }
 
@@ -479,37 +463,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Map map = GuiComponentAccessor.Instance.ActivatedMap;
             map.WorkLayer = map.ElementRoot.InsertLayer(layer.OwnerLayer, -1);
             layer.OwnerLayer.SelectAll(true);
-            int step = 0;
-            Timer answer = new Timer { Interval = 100 };
-            answer.Tick += (s, e) =>
-            {
-                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-                if (form == null)
-                    return;
-                if (step == 0 && form.GetType().Name == "frmSplitMerge")
-                {
-                    ((NumericUpDown)Get(form, "nudRegionCount")).Value = 3;
-                    form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
-                }
-                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
-                    form.DialogResult = DialogResult.No;
-                else if (step == 2 && form.GetType().Name == "frmSplitMerge")
-                    form.DialogResult = DialogResult.Cancel;
-                else
-                    return;
-                step++;
-            };
-            answer.Start();
-            try
-            {
-                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictSplitMerge" });
-            }
-            finally
-            {
-                answer.Dispose();
-            }
-
-            Assert.Equal(3, step);
+            Assert.Equal(3, RefusedOk("DistrictSplitMerge", "frmSplitMerge", DialogResult.No, form => ((NumericUpDown)Get(form, "nudRegionCount")).Value = 3));
             Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
         }
 
@@ -598,34 +552,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         {
             Layer layer = AreasOfTwoOwners();
             Locations();
-            int step = 0;
-            Timer answer = new Timer { Interval = 100 };
-            answer.Tick += (s, e) =>
-            {
-                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-                if (form == null)
-                    return;
-                if (step == 0 && form.GetType().Name == "frmSetOwnerNames")
-                    form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
-                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
-                    form.DialogResult = DialogResult.OK;
-                else if (step == 2 && form.GetType().Name == "frmSetOwnerNames")
-                    form.DialogResult = DialogResult.Cancel;
-                else
-                    return;
-                step++;
-            };
-            answer.Start();
-            try
-            {
-                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictSetOwnerNames" });
-            }
-            finally
-            {
-                answer.Dispose();
-            }
-
-            Assert.Equal(3, step);
+            Assert.Equal(3, RefusedOk("DistrictSetOwnerNames", "frmSetOwnerNames", DialogResult.OK));
             Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
         }
 
@@ -637,34 +564,7 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
         {
             AreasOfTwoOwners();
             int layers = _project.Layers.Count;
-            int step = 0;
-            Timer answer = new Timer { Interval = 100 };
-            answer.Tick += (s, e) =>
-            {
-                Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal && f.Visible);
-                if (form == null)
-                    return;
-                if (step == 0 && form.GetType().Name == "frmBestLocations")
-                    form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick));
-                else if (step == 1 && form.GetType().Name == "MessageBoxForm")
-                    form.DialogResult = DialogResult.No;
-                else if (step == 2 && form.GetType().Name == "frmBestLocations")
-                    form.DialogResult = DialogResult.Cancel;
-                else
-                    return;
-                step++;
-            };
-            answer.Start();
-            try
-            {
-                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictBestLocations" });
-            }
-            finally
-            {
-                answer.Dispose();
-            }
-
-            Assert.Equal(3, step);
+            Assert.Equal(3, RefusedOk("DistrictBestLocations", "frmBestLocations", DialogResult.No));
             Assert.Equal(layers, _project.Layers.Count);
         }
 
