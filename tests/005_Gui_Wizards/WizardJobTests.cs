@@ -862,6 +862,51 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J38 with a layout template: its step lists the template's text, which matched to a text column shows
+        // each object's value in its layout (the step deleted the template it had opened to read, which an open
+        // layout refuses: an error window, and no element to match)
+        [Fact]
+        public void LayoutGenerator_WithATemplate_WritesEachObjectsValueIntoTheTemplatesText()
+        {
+            Project project = _started.App.Project;
+            Layout template = project.NewLayout("Template", null, new Size(21000, 29700), false);
+            project.LoadResource(template);
+            template.GetFirstPage().AddText(new RECTANGLE(1000, 28000, 15000, 26000), "TITLE", new RgFont());
+            string file = Path.Combine(_started.Dir, "template.rlt");
+            using (FileStream stream = File.Create(file))
+                Assert.True(project.ExportLayout(template, stream, true, false, "Template"));
+            project.CloseResource(template);
+            object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
+            {
+                Layer shops = Shops("Templated");
+                Column town = shops.InsertColumn("Town", LayerColumnType.String, -1, 20);
+                shops.BeginSetValues(new[] { town });
+                for (int i = 0; i < 3; i++)
+                    shops.SetValue(i, town.Index, "Town " + i);
+                shops.EndSetValues();
+                wizard.GetType().GetProperty("SourceMap").SetValue(wizard, Show(shops).Map);
+                int layouts = project.Layouts.Count;
+                Func<object> step = () => wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
+                Button next = (Button)Field(wizard, "next");
+                wizard.Show();
+                while (step().GetType().Name != "LayoutsToCreate")
+                    next.PerformClick();
+                FarPoint.Win.Spread.SheetView rows = (FarPoint.Win.Spread.SheetView)Field(step(), "fpSpread1_Sheet1");
+                for (int i = 0; i < rows.RowCount; i++)
+                    rows.Cells[i, 3].Value = file;      // as its Template... button sets them
+                next.PerformClick();
+                ListBox elements = (ListBox)Field(step(), "lbElementList");
+                Assert.Single(elements.Items);
+                elements.SelectedIndex = 0;
+                ComboBox column = (ComboBox)Field(step(), "cbColumn");
+                column.SelectedIndex = column.Items.Cast<object>().ToList().FindIndex(c => c.ToString().Contains("Town"));
+                next.PerformClick();
+                Assert.Equal(new[] { "Town 0", "Town 1", "Town 2" }, Enumerable.Range(layouts, 3).Select(i => project.Layouts[i].GetFirstPage())
+                    .Select(p => Enumerable.Range(0, p.ElementCount).Select(p.Element).OfType<TextElement>().Single().Text));
+            }
+        }
+
         // J35: the export wizard's graphic step writes the layout's page as a PNG file.
         [Fact]
         public void ExportWizard_WritesALayoutAsPng()

@@ -259,7 +259,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 if (fs != null)
                     fs.Close();
                 if (layout != null)
-                    _Generator.Project.DeleteResource(layout);
+                {
+                    // an open layout cannot be deleted; a closed one never saved is gone with its closing
+                    string key = layout.Key;
+                    _Generator.Project.CloseResource(layout);
+                    if (_Generator.Project.Layouts[key] != null)
+                        _Generator.Project.DeleteResource(layout);
+                }
             }
             _Generator.LayoutTemplateSettings[path] = settings;
             _Elements[path] = elements;
