@@ -620,7 +620,7 @@ namespace SymeLor.GeoMarketing.Api
 				foreach (Layout layout in layouts)
 				{
 					foreach (Section section in layout.GetSections())
-						_backendLayout.InsertSection(_backendLayout.GetSections().Count, section.InternalSection);
+						section.InternalSection.DuplicateTo(_backendLayout, _backendLayout.GetSections().Count);
 				}
 				RefreshObjectList();
 			}

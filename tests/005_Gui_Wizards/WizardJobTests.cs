@@ -862,6 +862,28 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J38 with the layouts fused: they become the pages of one layout, each with its object's map (their
+        // sections were appended with their settings only, so the pages after the first were empty)
+        [Fact]
+        public void LayoutGenerator_FusingTheLayouts_KeepsEachObjectsMapOnItsPage()
+        {
+            Project project = _started.App.Project;
+            object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
+            {
+                wizard.GetType().GetProperty("SourceMap").SetValue(wizard, Show(Shops("Fused")).Map);
+                int layouts = project.Layouts.Count;
+                wizard.Show();
+                ((CheckBox)Field(Call(wizard, "GetStep", "ChooseActions"), "ckbFusionLayouts")).Checked = true;
+                Walk(wizard, "GeneratorExecute", true);
+                Assert.Equal(layouts + 1, project.Layouts.Count);
+                Layout fused = project.Layouts[layouts];
+                project.LoadResource(fused);
+                Assert.Equal(3, fused.AllMaps.Length);
+                project.CloseResource(fused);
+            }
+        }
+
         // J38 with a layout template: its step lists the template's text, which matched to a text column shows
         // each object's value in its layout (the step deleted the template it had opened to read, which an open
         // layout refuses: an error window, and no element to match)
