@@ -235,6 +235,26 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(text.Font.FontFamily, ((ComboBoxTool)manager.Tools["FastFormatFontFamily"]).Value);
         }
 
+        // J31: a table of contents dragged on the page (selected) shows its 12 pt in the ribbon's font size box (the TOC's
+        // Font gave the size in layout units: 423.33)
+        [Fact]
+        public void InsertTOC_ShowsItsFontSizeInPointsInTheRibbonsFontSizeBox()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            lc.ActivePage.Element(0).Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
+            Application.DoEvents();
+            Tool("InsertTOC");
+            Drag(lc, lc.DisplayContext.ToPixel(new Point(1000, 14000)), lc.DisplayContext.ToPixel(new Point(9000, 9000)));
+            TOCElement toc = (TOCElement)lc.ActivePage.GetElementAt(new Point(2000, 13500));
+            Assert.Equal(new[] { toc.Key }, lc.SelectedObjectKeys);
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            Assert.Equal(toc.TocFormat.ContentFormats[0].Font.Size, float.Parse(((ComboBoxTool)manager.Tools["FastFormatFontSize"]).Text), 2);
+        }
+
         // J32: the ribbon's paragraph style box shows the selected text's heading level (its list was filled
         // only when a replaced menu was restored, as the font box's was)
         [Fact]

@@ -623,6 +623,8 @@ namespace SymeLor.GeoMarketing.Api
                 }
             }
 
+            // The backend keeps the size in layout units; the Api gives points, as TocFormat does and setCommonFont takes.
+            tocFont.Size = (float)UnitConverter.LayoutUnitsToPoint((double)tocFont.Size);
             return new RgFont(tocFont);
         }
 
