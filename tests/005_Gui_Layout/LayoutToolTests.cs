@@ -255,6 +255,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(toc.TocFormat.ContentFormats[0].Font.Size, float.Parse(((ComboBoxTool)manager.Tools["FastFormatFontSize"]).Text), 2);
         }
 
+        // J31: a table of contents dragged on the master page adds nothing, as a table does there (Page.AddTOC refused
+        // it: 'Action not allowed' out of the click, the program's unexpected-error window)
+        [Fact]
+        public void InsertTOC_DraggedOnTheMasterPage_AddsNothing()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            lc.ShowMasterPage = true;
+            Tool("InsertTOC");
+            Drag(lc, lc.DisplayContext.ToPixel(new Point(1000, 14000)), lc.DisplayContext.ToPixel(new Point(9000, 9000)));
+            Assert.Equal(0, lc.ActivePage.Section.MasterPage.ElementCount);
+            lc.ShowMasterPage = false;
+        }
+
         // J32: the ribbon's paragraph style box shows the selected text's heading level (its list was filled
         // only when a replaced menu was restored, as the font box's was)
         [Fact]

@@ -182,7 +182,8 @@ namespace SymeLor.GeoMarketing.RegioControls
                         this.AddChart(ClickPointL, this._GuiContext.ChartInserted);
                     break;
                 case LayoutClickType.InsertTOC:
-                    if (e.Button == MouseButtons.Left)
+                    // Like a table (AddTable), a contents list is not placed on the master page.
+                    if (e.Button == MouseButtons.Left && !_ShowMasterPage)
                         this.AddChart(ClickPointL, this._GuiContext.TOCInserted);
                     break;
                 case LayoutClickType.InsertMapScale:
