@@ -606,7 +606,9 @@ namespace SymeLor.GeoMarketing.Gui
 					mcSetClickType(LayoutClickType.InsertGrid);
 					break;
 				case "InsertTOC":
-					mcSetClickType(LayoutClickType.InsertTOC);
+					// A layout holds one table of contents: the program's check refuses a second with its message.
+					if (GetActiveLayout() == null || canInsertToc())
+						mcSetClickType(LayoutClickType.InsertTOC);
 					break;
 				case "InsertSymbolFromFile":
 					mcSetClickType(LayoutClickType.InsertImageFromFile);

@@ -270,6 +270,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             lc.ShowMasterPage = false;
         }
 
+        // J31: Insert Table of Contents in a layout that has one says that a layout holds only one and leaves the select
+        // tool (the drag's Page.AddTOC refused the second: 'Action not allowed' out of the click)
+        [Fact]
+        public void InsertTOC_InALayoutThatHasOne_SaysOnlyOneIsAllowed()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            lc.ActivePage.AddTOC(new RECTANGLE(1000, 8000, 9000, 3000), TOCFormat.CreateDefault());
+            Tool("EditSelectClick");
+            Assert.Equal(1, ModalDialogs.Close("MessageBoxForm", () => Tool("InsertTOC")));
+            Assert.Equal(LayoutClickType.Select, lc.ClickType);
+        }
+
         // J32: the ribbon's paragraph style box shows the selected text's heading level (its list was filled
         // only when a replaced menu was restored, as the font box's was)
         [Fact]
