@@ -272,6 +272,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(LayoutClickType.Select, lc.ClickType);
         }
 
+        // J31: a north arrow dragged in the map view (wider than the page) past the page's right edge stops at
+        // that edge (the drag was limited to the shown map, and the page refused the arrow: the program ended).
+        [Fact]
+        public void InsertNorthArrow_DraggedInTheMapViewPastThePage_StopsAtThePagesEdge()
+        {
+            _started.NewProject();
+            Layer shops = _started.App.Project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
+            _started.App.Project.LoadResource(shops);
+            GuiComponentAccessor.Instance.ActivatedMap.InsertSorted(shops);
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Application.DoEvents();
+            int right = lc.ActivePage.Section.Size.Width;
+            Assert.True(lc.IsMapMaximized && lc.DisplayContext.LayoutRectangle.Right > right + 500);
+
+            Tool("InsertNorthArrow");
+            Drag(lc, lc.DisplayContext.ToPixel(new Point(right - 2000, 3000)), lc.DisplayContext.ToPixel(new Point(right + 500, 1000)));
+
+            Assert.Single(Enumerable.Range(0, lc.ActivePage.ElementCount).Select(i => lc.ActivePage.Element(i)).OfType<NorthArrowElement>());
+            Assert.Equal(LayoutClickType.Select, lc.ClickType);
+        }
+
         // J31 a legend the user drags on the page shows the active map's layers.
         [Fact]
         public void InsertLegend_DraggedBelowTheMap_ShowsTheMapsLayer()
