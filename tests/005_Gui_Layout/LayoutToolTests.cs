@@ -321,10 +321,13 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(LayoutClickType.Select, lc.ClickType);
         }
 
-        // J31: a north arrow dragged in the map view (wider than the page) past the page's right edge stops at
-        // that edge (the drag was limited to the shown map, and the page refused the arrow: the program ended).
-        [Fact]
-        public void InsertNorthArrow_DraggedInTheMapViewPastThePage_StopsAtThePagesEdge()
+        // J31: a north arrow or a map dragged in the map view (wider than the page) past the page's right edge
+        // stops at that edge (the drag was limited to the shown map, and the page refused the element: the
+        // program ended).
+        [Theory]
+        [InlineData("InsertNorthArrow", typeof(NorthArrowElement))]
+        [InlineData("InsertMap", typeof(Map))]
+        public void InsertElement_DraggedInTheMapViewPastThePage_StopsAtThePagesEdge(string tool, Type element)
         {
             _started.NewProject();
             Layer shops = _started.App.Project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
@@ -334,11 +337,13 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Application.DoEvents();
             int right = lc.ActivePage.Section.Size.Width;
             Assert.True(lc.IsMapMaximized && lc.DisplayContext.LayoutRectangle.Right > right + 500);
+            Func<int> count = () => Enumerable.Range(0, lc.ActivePage.ElementCount).Count(i => element.IsInstanceOfType(lc.ActivePage.Element(i)));
+            int before = count();
 
-            Tool("InsertNorthArrow");
+            Tool(tool);
             Drag(lc, lc.DisplayContext.ToPixel(new Point(right - 2000, 3000)), lc.DisplayContext.ToPixel(new Point(right + 500, 1000)));
 
-            Assert.Single(Enumerable.Range(0, lc.ActivePage.ElementCount).Select(i => lc.ActivePage.Element(i)).OfType<NorthArrowElement>());
+            Assert.Equal(before + 1, count());
             Assert.Equal(LayoutClickType.Select, lc.ClickType);
         }
 
