@@ -369,9 +369,9 @@ namespace SymeLor.GeoMarketing.Gui
 						// and the grid is not rewritten.
 						if (fpSpread1_Sheet1.Cells[e.Row, e.Column].Value != null && fpSpread1_Sheet1.Cells[e.Row, e.Column].Value is double)
 						{
-							// The cast truncates toward zero. For example, 12.3456789 is stored as
-							// 12345678.
-							currParams[e.Row] = (int)(((double)fpSpread1_Sheet1.Cells[e.Row, e.Column].Value) * 1000000);
+							// Rounded to whole millionths of a degree: 8.2 is stored as 8200000 (the
+							// product 8199999.999... truncated showed 8.199999), 12.3456789 as 12345679.
+							currParams[e.Row] = (int)Math.Round(((double)fpSpread1_Sheet1.Cells[e.Row, e.Column].Value) * 1000000);
 
 							_Projections[cbProjections.SelectedIndex].Parameters = currParams;
 							_CurrentProjection.Parameters = currParams;

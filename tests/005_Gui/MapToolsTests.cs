@@ -440,6 +440,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.DoesNotContain(names, n => n.Contains("_"));
         }
 
+        // J23: a central meridian typed as 8.2 degrees is the map's 8.2 degrees, 8200000
+        // millionths (the product 8199999.999... was truncated: 8.199999).
+        [Fact]
+        public void MapProjection_KeepsTheTypedCentralMeridian()
+        {
+            Map map = Squares().Map;
+            ModalDialogs.Answer(() => Tool("MapProjection"), new Dictionary<string, Action<Form>> { { "frmProjectionProperties", dialog =>
+            {
+                ComboBox projections = (ComboBox)dialog.Controls.Find("cbProjections", true)[0];
+                projections.SelectedIndex = projections.Items.Cast<object>().ToList().FindIndex(o => o.ToString().Contains("Transverse"));
+                FarPoint.Win.Spread.SheetView sheet = (FarPoint.Win.Spread.SheetView)dialog.GetType().GetField("fpSpread1_Sheet1", Any).GetValue(dialog);
+                sheet.Cells[0, 1].Value = 8.2;
+                ((Button)dialog.Controls.Find("btnOk", true)[0]).PerformClick();
+            } } });
+            Assert.Equal(8200000, map.Projection.Parameters[0]);
+        }
+
         // Chooses Transverse Mercator in the map projection dialog; returns how far the columns
         // of its parameter grid run past its border.
         static int ChooseTransverseMercator()
