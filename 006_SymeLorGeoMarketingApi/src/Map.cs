@@ -2172,6 +2172,12 @@ namespace SymeLor.GeoMarketing.Api
                 throw new RegioApplicationException(ExceptionReason.MapLayerWithKeyNotExists, srcMapLayerKey);
             }
             scrMapLayer.BackendMapLayer.CopyRegions(objectKey, destMap.BackendMap);
+            // An empty destination map is fitted to the copied region, a change of its view that
+            // the backend does not report, so it is raised here as the other view changes raise it.
+            if (destMap._ZoomRectChangedEventEnabled)
+            {
+                Layout.Application.Raise_ZoomRectChanged(destMap);
+            }
         }
 
        

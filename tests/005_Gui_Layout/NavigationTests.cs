@@ -139,6 +139,39 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(centre, map.CentralPoint);
         }
 
+        // J25 overview, J27: after a map region is pasted into a new map, the overview shows the
+        // region that map now shows (it stayed at the new map's first place, 0 degrees 0 degrees,
+        // till the next zoom).
+        [Fact]
+        public void PasteMapRegion_TheOverviewFollowsTheMapToTheRegion()
+        {
+            string world = System.IO.Path.Combine(RegioApplication.UserDirectory, "world.zgfk");
+            if (!System.IO.File.Exists(world))
+                System.IO.File.Copy(System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "world.zgfk"), world);
+            _started.NewProject();
+            Map source = GuiComponentAccessor.Instance.ActivatedMap;
+            Layer layer = source.Layout.Project.NewLayer("Squares", LayerType.Polygon, null);
+            source.Layout.Project.LoadResource(layer);
+            layer.AddGeoObject(new[] { new Point(8000000, 50000000), new Point(8100000, 50000000), new Point(8100000, 50100000), new Point(8000000, 50100000), new Point(8000000, 50000000) });
+            source.Layout.StartTransaction("TA_Map_AddLayer");
+            source.WorkLayer = source.ElementRoot.InsertLayer(layer, -1);
+            source.Layout.CommitTransaction();
+            layer.SelectObject(0, true);
+            Action<string> tool = key => _gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(_gui, new object[] { key, new object[0] });
+            tool("MapCopyArea");
+            tool("FileNewDefaultMap");
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            Map target = GuiComponentAccessor.Instance.ActivatedMap;
+            Assert.NotEqual(source, target);
+
+            tool("MapPasteArea");
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+            Control overview = All(GuiComponentAccessor.Instance.MdiParent).Single(c => c.GetType().Name == "MapOverview");
+            Point shown = ((LayoutControl)Field(overview, "_layoutControl")).MaximizedMap.CentralPoint;
+            Assert.True(Math.Abs(shown.X - 8050000) < 1000 && Math.Abs(shown.Y - 50050000) < 1000, "the overview shows " + shown);
+        }
+
         static System.Collections.Generic.IEnumerable<Control> All(Control root)
         {
             foreach (Control c in root.Controls)
