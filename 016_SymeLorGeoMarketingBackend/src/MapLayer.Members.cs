@@ -388,9 +388,17 @@ namespace SymeLor.GeoMarketing.Backend
 					// The active renderer is replaced: announced as ActivateRenderer does, so the
 					// map layer is redrawn and the labels follow the new renderer.
 					EventHub.FireEvent(ta, this, EventHub.EventType.ActiveRendererChanged, false);
-					_removedRenderers.Add(_renderers[0]);
+					IBackendRenderer former = _renderers[0];
+					_removedRenderers.Add(former);
 					_renderers[0] = ((IBackendRenderer)_layer.DefaultRenderer).CreateCopy(this);
 					_renderers[0].InitDependencies();
+					// The brushes, pens and symbols not chosen stay as they were, object by object.
+					if (former.GetType() == _renderers[0].GetType())
+						foreach (KeyValuePair<DefaultSaveLoadFlags, string> part in new Dictionary<DefaultSaveLoadFlags, string> { { DefaultSaveLoadFlags.Brushes, "BRUSH_I" }, { DefaultSaveLoadFlags.Pens, "PEN_I" }, { DefaultSaveLoadFlags.Symbols, "SYMBOL_I" } })
+							if ((what & part.Key) == 0)
+								for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)
+									if (!_layer.IsDeleted_Impl(i))
+										_renderers[0].SetParameter(part.Value, i, former.GetParameter(part.Value, i));
 					EventHub.FireEvent(ta, this, EventHub.EventType.ActiveRendererChanged, true);
 				}
 				if ((what & LABEL_FLAGS) != 0 && _layer.DefaultLabelRenderer != null)

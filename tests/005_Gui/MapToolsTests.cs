@@ -355,6 +355,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(Color.Green.ToArgb(), WindowMiddle());
         }
 
+        // J26: layer defaults loaded with Brushes unticked load the rest and leave the layer's
+        // fill as it is.
+        [Fact]
+        public void LoadLayerDefaults_WithoutTheBrushes_KeepsTheLayersFill()
+        {
+            MapLayer squares = Squares();
+            Fill(squares, Color.Green);
+            squares.SaveDefaultSettings(MapLayerSettingsSaveLoadFlags.All);
+            Fill(squares, Color.Yellow);
+            ModalDialogs.Answer(() => Tool("MapLoadLayerDefaultSettings"), new Dictionary<string, Action<Form>>
+            {
+                { "frmLoadSaveDefaultSettings", f =>
+                    {
+                        CheckedListBox settings = f.Controls.OfType<CheckedListBox>().Single();
+                        settings.SetItemChecked(settings.Items.IndexOf(MapLayerSettingsSaveLoadFlags.Brushes), false);
+                        ((Button)f.AcceptButton).PerformClick();
+                    } }
+            });
+            Assert.Equal(Color.Yellow.ToArgb(), WindowMiddle());
+        }
+
         static void Fill(MapLayer mapLayer, Color color)
         {
             SymeLor.GeoMarketing.Shared.BrushDescription brush = SymeLor.GeoMarketing.Shared.BrushDescription.CreateDefault();
