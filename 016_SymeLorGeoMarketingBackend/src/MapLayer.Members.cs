@@ -403,10 +403,16 @@ namespace SymeLor.GeoMarketing.Backend
 				}
 				if ((what & LABEL_FLAGS) != 0 && _layer.DefaultLabelRenderer != null)
 				{
+					IBackendRenderer former = _labelRenderer;
 					if (_labelRenderer != null)
 						_removedRenderers.Add(_labelRenderer);
 					_labelRenderer = ((IBackendRenderer)_layer.DefaultLabelRenderer).CreateCopy(this);
 					_labelRenderer.InitDependencies();
+					// The labels' visibility, when not chosen, stays as it was, object by object.
+					if ((what & DefaultSaveLoadFlags.LabelVisibility) == 0 && former != null && former.GetType() == _labelRenderer.GetType())
+						for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)
+							if (!_layer.IsDeleted_Impl(i))
+								_labelRenderer.SetParameter("VISIBILITY_I", i, former.GetParameter("VISIBILITY_I", i));
 				}
 				if ((what & DefaultSaveLoadFlags.VisibilityBounds) != 0)
 					_scaleBounds = _layer.VisibilityScaleBounds;

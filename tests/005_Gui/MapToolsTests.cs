@@ -376,6 +376,31 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(Color.Yellow.ToArgb(), WindowMiddle());
         }
 
+        // J26: layer defaults loaded with Label visibility unticked leave the labels shown or
+        // hidden as they are.
+        [Fact]
+        public void LoadLayerDefaults_WithoutTheLabelVisibility_KeepsTheLabelsHidden()
+        {
+            MapLayer squares = Squares();
+            squares.Map.Layout.StartTransaction("TA_FormatLabel");
+            squares.SetLabelVisibility(-3, SymeLor.GeoMarketing.Shared.LabelVisibility.AlwaysVisible);
+            squares.Map.Layout.CommitTransaction();
+            squares.SaveDefaultSettings(MapLayerSettingsSaveLoadFlags.All);
+            squares.Map.Layout.StartTransaction("TA_FormatLabel");
+            squares.SetLabelVisibility(-3, SymeLor.GeoMarketing.Shared.LabelVisibility.Off);
+            squares.Map.Layout.CommitTransaction();
+            ModalDialogs.Answer(() => Tool("MapLoadLayerDefaultSettings"), new Dictionary<string, Action<Form>>
+            {
+                { "frmLoadSaveDefaultSettings", f =>
+                    {
+                        CheckedListBox settings = f.Controls.OfType<CheckedListBox>().Single();
+                        settings.SetItemChecked(settings.Items.IndexOf(MapLayerSettingsSaveLoadFlags.LabelVisibility), false);
+                        ((Button)f.AcceptButton).PerformClick();
+                    } }
+            });
+            Assert.Equal(SymeLor.GeoMarketing.Shared.LabelVisibility.Off, squares.GetLabelVisibility(squares.Layer.GetObjectKey(0)));
+        }
+
         static void Fill(MapLayer mapLayer, Color color)
         {
             SymeLor.GeoMarketing.Shared.BrushDescription brush = SymeLor.GeoMarketing.Shared.BrushDescription.CreateDefault();
