@@ -408,11 +408,13 @@ namespace SymeLor.GeoMarketing.Backend
 						_removedRenderers.Add(_labelRenderer);
 					_labelRenderer = ((IBackendRenderer)_layer.DefaultLabelRenderer).CreateCopy(this);
 					_labelRenderer.InitDependencies();
-					// The labels' visibility, when not chosen, stays as it was, object by object.
-					if ((what & DefaultSaveLoadFlags.LabelVisibility) == 0 && former != null && former.GetType() == _labelRenderer.GetType())
-						for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)
-							if (!_layer.IsDeleted_Impl(i))
-								_labelRenderer.SetParameter("VISIBILITY_I", i, former.GetParameter("VISIBILITY_I", i));
+					// The labels' fonts and visibility not chosen stay as they were, object by object.
+					if (former != null && former.GetType() == _labelRenderer.GetType())
+						foreach (KeyValuePair<DefaultSaveLoadFlags, string> part in new Dictionary<DefaultSaveLoadFlags, string> { { DefaultSaveLoadFlags.Fonts, "FONTS_I" }, { DefaultSaveLoadFlags.LabelVisibility, "VISIBILITY_I" } })
+							if ((what & part.Key) == 0)
+								for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)
+									if (!_layer.IsDeleted_Impl(i))
+										_labelRenderer.SetParameter(part.Value, i, former.GetParameter(part.Value, i));
 				}
 				if ((what & DefaultSaveLoadFlags.VisibilityBounds) != 0)
 					_scaleBounds = _layer.VisibilityScaleBounds;

@@ -401,6 +401,28 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(SymeLor.GeoMarketing.Shared.LabelVisibility.Off, squares.GetLabelVisibility(squares.Layer.GetObjectKey(0)));
         }
 
+        // J26: layer defaults loaded with Fonts unticked leave the labels' font as it is.
+        [Fact]
+        public void LoadLayerDefaults_WithoutTheFonts_KeepsTheLabelsFont()
+        {
+            MapLayer squares = Squares();
+            squares.SaveDefaultSettings(MapLayerSettingsSaveLoadFlags.All);
+            float size = squares.GetLabelFont(squares.Layer.GetObjectKey(0)).Size;
+            squares.Map.Layout.StartTransaction("TA_FormatLabel");
+            squares.ScaleLabelFont(-3, 3f);
+            squares.Map.Layout.CommitTransaction();
+            ModalDialogs.Answer(() => Tool("MapLoadLayerDefaultSettings"), new Dictionary<string, Action<Form>>
+            {
+                { "frmLoadSaveDefaultSettings", f =>
+                    {
+                        CheckedListBox settings = f.Controls.OfType<CheckedListBox>().Single();
+                        settings.SetItemChecked(settings.Items.IndexOf(MapLayerSettingsSaveLoadFlags.Fonts), false);
+                        ((Button)f.AcceptButton).PerformClick();
+                    } }
+            });
+            Assert.Equal(size * 3, squares.GetLabelFont(squares.Layer.GetObjectKey(0)).Size);
+        }
+
         static void Fill(MapLayer mapLayer, Color color)
         {
             SymeLor.GeoMarketing.Shared.BrushDescription brush = SymeLor.GeoMarketing.Shared.BrushDescription.CreateDefault();
