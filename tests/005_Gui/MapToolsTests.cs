@@ -364,63 +364,43 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Fill(squares, Color.Green);
             squares.SaveDefaultSettings(MapLayerSettingsSaveLoadFlags.All);
             Fill(squares, Color.Yellow);
-            ModalDialogs.Answer(() => Tool("MapLoadLayerDefaultSettings"), new Dictionary<string, Action<Form>>
-            {
-                { "frmLoadSaveDefaultSettings", f =>
-                    {
-                        CheckedListBox settings = f.Controls.OfType<CheckedListBox>().Single();
-                        settings.SetItemChecked(settings.Items.IndexOf(MapLayerSettingsSaveLoadFlags.Brushes), false);
-                        ((Button)f.AcceptButton).PerformClick();
-                    } }
-            });
+            LoadDefaultsWithout(MapLayerSettingsSaveLoadFlags.Brushes);
             Assert.Equal(Color.Yellow.ToArgb(), WindowMiddle());
         }
 
-        // J26: layer defaults loaded with Label visibility unticked leave the labels shown or
-        // hidden as they are.
+        // J26: layer defaults loaded with Fonts and Label visibility unticked leave the labels'
+        // font and their being shown or hidden as they are.
         [Fact]
-        public void LoadLayerDefaults_WithoutTheLabelVisibility_KeepsTheLabelsHidden()
+        public void LoadLayerDefaults_WithoutTheFontsAndLabelVisibility_KeepsTheLabelsAsTheyAre()
         {
             MapLayer squares = Squares();
             squares.Map.Layout.StartTransaction("TA_FormatLabel");
             squares.SetLabelVisibility(-3, SymeLor.GeoMarketing.Shared.LabelVisibility.AlwaysVisible);
             squares.Map.Layout.CommitTransaction();
             squares.SaveDefaultSettings(MapLayerSettingsSaveLoadFlags.All);
-            squares.Map.Layout.StartTransaction("TA_FormatLabel");
-            squares.SetLabelVisibility(-3, SymeLor.GeoMarketing.Shared.LabelVisibility.Off);
-            squares.Map.Layout.CommitTransaction();
-            ModalDialogs.Answer(() => Tool("MapLoadLayerDefaultSettings"), new Dictionary<string, Action<Form>>
-            {
-                { "frmLoadSaveDefaultSettings", f =>
-                    {
-                        CheckedListBox settings = f.Controls.OfType<CheckedListBox>().Single();
-                        settings.SetItemChecked(settings.Items.IndexOf(MapLayerSettingsSaveLoadFlags.LabelVisibility), false);
-                        ((Button)f.AcceptButton).PerformClick();
-                    } }
-            });
-            Assert.Equal(SymeLor.GeoMarketing.Shared.LabelVisibility.Off, squares.GetLabelVisibility(squares.Layer.GetObjectKey(0)));
-        }
-
-        // J26: layer defaults loaded with Fonts unticked leave the labels' font as it is.
-        [Fact]
-        public void LoadLayerDefaults_WithoutTheFonts_KeepsTheLabelsFont()
-        {
-            MapLayer squares = Squares();
-            squares.SaveDefaultSettings(MapLayerSettingsSaveLoadFlags.All);
             float size = squares.GetLabelFont(squares.Layer.GetObjectKey(0)).Size;
             squares.Map.Layout.StartTransaction("TA_FormatLabel");
+            squares.SetLabelVisibility(-3, SymeLor.GeoMarketing.Shared.LabelVisibility.Off);
             squares.ScaleLabelFont(-3, 3f);
             squares.Map.Layout.CommitTransaction();
+            LoadDefaultsWithout(MapLayerSettingsSaveLoadFlags.Fonts, MapLayerSettingsSaveLoadFlags.LabelVisibility);
+            Assert.Equal(SymeLor.GeoMarketing.Shared.LabelVisibility.Off, squares.GetLabelVisibility(squares.Layer.GetObjectKey(0)));
+            Assert.Equal(size * 3, squares.GetLabelFont(squares.Layer.GetObjectKey(0)).Size);
+        }
+
+        // Load layer defaults from the ribbon, the given settings unticked in its dialog
+        void LoadDefaultsWithout(params MapLayerSettingsSaveLoadFlags[] unticked)
+        {
             ModalDialogs.Answer(() => Tool("MapLoadLayerDefaultSettings"), new Dictionary<string, Action<Form>>
             {
                 { "frmLoadSaveDefaultSettings", f =>
                     {
                         CheckedListBox settings = f.Controls.OfType<CheckedListBox>().Single();
-                        settings.SetItemChecked(settings.Items.IndexOf(MapLayerSettingsSaveLoadFlags.Fonts), false);
+                        foreach (MapLayerSettingsSaveLoadFlags flag in unticked)
+                            settings.SetItemChecked(settings.Items.IndexOf(flag), false);
                         ((Button)f.AcceptButton).PerformClick();
                     } }
             });
-            Assert.Equal(size * 3, squares.GetLabelFont(squares.Layer.GetObjectKey(0)).Size);
         }
 
         static void Fill(MapLayer mapLayer, Color color)
