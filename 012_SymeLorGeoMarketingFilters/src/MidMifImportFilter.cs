@@ -182,13 +182,19 @@ namespace SymeLor.GeoMarketing.Filters
         /// <summary>
         /// Cheap sniff of the header. The file must start with VERSION, and any COORDSYS must be
         /// "Earth Projection 1". Returns true once DATA is reached, and false when the file ends
-        /// first (ReadToken yields "" at end of stream).
+        /// first (ReadToken yields "" at end of stream). The header's bytes are read as Latin-1
+        /// characters, as in PreviewType: its column names are in the code page CHARSET names.
         /// </summary>
         public bool CanImport(string filename)
         {
             if (!FeatureManager.SupportsFeature("MidMifImport")) return false;
+            return CanImportLicensed(filename);
+        }
+
+        private bool CanImportLicensed(string filename)
+        {
             if (!filename.ToUpper(CultureInfo.InvariantCulture).EndsWith(".MIF")) return false;
-            BinaryReader sr = new BinaryReader(new FileStream(filename, FileMode.Open, FileAccess.Read), Encoding.Default);
+            BinaryReader sr = new BinaryReader(new FileStream(filename, FileMode.Open, FileAccess.Read), Encoding.GetEncoding(28591));
             try
             {
                 string token = ReadToken(sr, true);
@@ -225,7 +231,7 @@ namespace SymeLor.GeoMarketing.Filters
         public LayerType PreviewType(string filename)
         {
             if (!FeatureManager.SupportsFeature("MidMifImport")) throw new NotSupportedException();
-            BinaryReader sr = new BinaryReader(new FileStream(filename, FileMode.Open, FileAccess.Read), Encoding.Default);
+            BinaryReader sr = new BinaryReader(new FileStream(filename, FileMode.Open, FileAccess.Read), Encoding.GetEncoding(28591));
             string token;
             LayerType lt;
             try

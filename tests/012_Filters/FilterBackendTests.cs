@@ -301,6 +301,22 @@ namespace SymeLor.GeoMarketing.Tests.Filters
             Assert.Equal("L\u00e4den S\u00fcd\u00df", Assert.Single(Import(new Rx5ImportFilter(), file)).Name);
         }
 
+        // J10 MID/MIF: a layer with umlauts in a column's name is taken as a template and imports back
+        // (CanImport read the header as UTF-8 under Mono and failed on the name's Latin-1 bytes).
+        [Fact]
+        public void MidMif_ColumnNameWithUmlautsImportsBack()
+        {
+            ILayer layer = CreateLayer(LayerType.Polygon);
+            layer.StartTransaction("TA_Test");
+            layer.AddColumn(layer.ColumnCount, "Stra\u00dfe", ColumnType.String, 0);
+            layer[layer.ColumnCount - 1, 0] = "M\u00fcllerstra\u00dfe 5";
+            layer.CommitTransaction();
+            string file = Path.Combine(_dir, "Shops.mif");
+            Export(new MidMifExportFilter(), layer, file);
+            Assert.True((bool)Call(new MidMifImportFilter(), "CanImportLicensed", file));
+            Assert.Equal(Rows(new[] { layer }, "Stra\u00dfe", "Sales"), Rows(Import(new MidMifImportFilter(), file), "Stra\u00dfe", "Sales"));
+        }
+
         // Files written as other programs write them: a point, a line and a polygon (GPX: a waypoint,
         // a route and a track), named North, Mid and South, with the values 1000, 1500 and 2500.
         [Theory]
