@@ -220,7 +220,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                         pDots = br.ReadBytes(pointSize);
                     }
                     int layerID0 = *(int*)(tocBlock + position);
-                    string layerName0 = new string((sbyte*)(tocBlock + position + 4), 0, 100, Encoding.Default);
+                    string layerName0 = new string((sbyte*)(tocBlock + position + 4), 0, 100, Encoding.GetEncoding(28591));
                     position += 106; // 4 + 100 + 2
                     int zeroPosition = layerName0.IndexOf('\0');
                     if (zeroPosition >= 0)
@@ -276,7 +276,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                     for (int i = 1; i < layerCount; i++)
                     {
                         layerID0 = *(int*)(tocBlock + position);
-                        layerName0 = new string((sbyte*)(tocBlock + position + 4), 0, 100, Encoding.Default);
+                        layerName0 = new string((sbyte*)(tocBlock + position + 4), 0, 100, Encoding.GetEncoding(28591));
                         position += 106; // 4 + 100 + 2
                         zeroPosition = layerName0.IndexOf('\0');
                         if (zeroPosition >= 0)
@@ -371,6 +371,8 @@ namespace SymeLor.GeoMarketing.Compatibility
                 {
                     encoding = Encoding.Default;
                 }
+                // the name's bytes, taken as Latin-1 characters, are in the code page of the layer's texts
+                rgpLayer.Name = encoding.GetString(Encoding.GetEncoding(28591).GetBytes(layerName));
 
                 // Column structure
                 Regio5ColumnDescription[] cols = ReadTableStructure(br, encoding, true);
@@ -610,6 +612,8 @@ namespace SymeLor.GeoMarketing.Compatibility
                 {
                     encoding = Encoding.Default;
                 }
+                // the name's bytes, taken as Latin-1 characters, are in the code page of the layer's texts
+                rgpLayer.Name = encoding.GetString(Encoding.GetEncoding(28591).GetBytes(layerName));
 
                 // Column structure
                 Regio5ColumnDescription[] cols = ReadTableStructure(br, encoding, true);
@@ -1028,6 +1032,8 @@ namespace SymeLor.GeoMarketing.Compatibility
                 {
                     encoding = Encoding.Default;
                 }
+                // the name's bytes, taken as Latin-1 characters, are in the code page of the layer's texts
+                rgpLayer.Name = encoding.GetString(Encoding.GetEncoding(28591).GetBytes(layerName));
 
                 // Column structure
                 Regio5ColumnDescription[] cols = ReadTableStructure(br, encoding, true);

@@ -66,9 +66,32 @@ namespace SymeLor.GeoMarketing.Tests.Compatibility
             }
         }
 
+        // J17: a legacy layer named with umlauts keeps its name (Regio5 wrote it in the code page of the layer's texts).
+        [Fact]
+        public void LegacyLayerNamedWithUmlauts_ConvertsUnderItsName()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            WriteLegacyPointProject(Path.Combine(dir, "old.rg5"), new Regio5Projection(new byte[14]), new[] { new Point(1000000, 2000000) }, new[] { 1000 }, "L\u00e4den S\u00fcd");
+            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
+            try
+            {
+                IProject project = backend.ConvertOldProject(Path.Combine(dir, "old.rg5"), Path.Combine(dir, "new.rgx"));
+                Assert.NotNull(project.MemberByName("L\u00e4den S\u00fcd"));
+                project.Close();
+            }
+            finally
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                backend.Dispose();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
+
         // A Regio5 document as Regio5Project reads it: the "Header" stream lists one layer
         // container (stream "1") that holds one point layer "Shops" with an integer column "Sales".
-        static void WriteLegacyPointProject(string file, Regio5Projection projection, Point[] points, int[] values)
+        static void WriteLegacyPointProject(string file, Regio5Projection projection, Point[] points, int[] values, string layerName = "Shops")
         {
             const int tableSize = 4;
             using (RootStorage root = RootStorage.Create(file))
@@ -81,7 +104,7 @@ namespace SymeLor.GeoMarketing.Tests.Compatibility
                     byte[] resource = new byte[124 + 264 + 2 + 106];   // resource record, container head, one layer entry
                     System.BitConverter.GetBytes(1).CopyTo(resource, 0);
                     System.BitConverter.GetBytes((short)1).CopyTo(resource, 104);   // layer container
-                    Encoding.Default.GetBytes("Shops").CopyTo(resource, 124 + 264 + 2 + 4);
+                    Encoding.GetEncoding(1252).GetBytes(layerName).CopyTo(resource, 124 + 264 + 2 + 4);
                     bw.Write(resource.Length); bw.Write(resource);
                 }
                 using (CfbStream s = root.CreateStream("1"))
