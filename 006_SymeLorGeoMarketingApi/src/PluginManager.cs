@@ -184,16 +184,25 @@ namespace SymeLor.GeoMarketing.Api
 
         /// <summary>
         /// Reads the session data: one element &lt;plugin name="GUID"&gt; per plug-in, each
-        /// handed to the plug-in of that GUID.
+        /// handed to the plug-in of that GUID. The reader stands on the PluginSessionData element;
+        /// each plug-in gets a reader positioned on its own &lt;plugin&gt; element.
         /// </summary>
         public void LoadSessionData(XmlReader reader)
         {
-            string guid = reader.GetAttribute("name");
-            CallAll<IRegioPlugin2>("LoadSessionData", p =>
+            XmlReader plugins = reader.ReadSubtree();
+            while (plugins.ReadToFollowing("plugin"))
             {
-                if (p.GetGuid().ToString() == guid)
-                    p.LoadSessionData(reader);
-            });
+                string guid = plugins.GetAttribute("name");
+                XmlReader data = plugins.ReadSubtree();
+                data.Read();
+                CallAll<IRegioPlugin2>("LoadSessionData", p =>
+                {
+                    if (p.GetGuid().ToString() == guid)
+                        p.LoadSessionData(data);
+                });
+                data.Close();
+            }
+            plugins.Close();
         }
 
         public void SaveSessionData(XmlWriter writer)

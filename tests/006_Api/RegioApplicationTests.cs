@@ -58,6 +58,21 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Equal(1, _started.PluginErrorDialogs);
         }
 
+        // J70: a plug-in's session data, saved with the project's session, comes back to it when the
+        // session is opened (the plug-ins were handed the PluginSessionData element, whose missing
+        // name attribute named none of them)
+        [Fact]
+        public void OpenedSession_HandsThePlugInTheSessionDataItSaved()
+        {
+            _started.NewProject();
+            object gm = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+            FailingPlugin.SessionData = "kept";
+            gm.GetType().GetMethod("SaveSessionToProject").Invoke(gm, null);
+            FailingPlugin.SessionData = null;
+            gm.GetType().GetMethod("OpenSessionFromXml").Invoke(gm, new object[] { _app.Project.Metadata["ProjectOpenResources"] });
+            Assert.Equal("kept", FailingPlugin.SessionData);
+        }
+
         [Fact]
         public void ProjectCalls_TurnBackendFailuresIntoApiExceptionsWithTheirReason()
         {
@@ -110,9 +125,17 @@ namespace SymeLor.GeoMarketing.Tests.Api
         }
     }
 
-    /// <summary>A plug-in that fails when the Gui is initialized.</summary>
-    public class FailingPlugin : IRegioPlugin
+    /// <summary>A plug-in that fails when the Gui is initialized and keeps a text in the session.</summary>
+    public class FailingPlugin : IRegioPlugin2
     {
+        public static string SessionData;
+        public bool HasSessionData() { return true; }
+        public void SaveSessionData(System.Xml.XmlWriter writer) { writer.WriteElementString("data", SessionData); }
+        public void LoadSessionData(System.Xml.XmlReader reader) { reader.ReadToFollowing("data"); SessionData = reader.ReadElementContentAsString(); }
+        public void RestoreWorkspaceItem(System.Windows.Forms.FormWindowState windowState, System.Drawing.Point windowLocation, System.Drawing.Size windowSize, MemoryStream ms) { }
+        public void ProjectClosing() { }
+        public void MainWindowIsClosing() { }
+        public void ApplicationQuitting() { }
         public static readonly Guid Guid = new Guid("6f0c1d2e-3a4b-4c5d-8e9f-0a1b2c3d4e5f");
         public void SetApplication(RegioApplication app) { }
         public void Dispose() { }
