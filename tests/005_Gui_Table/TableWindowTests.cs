@@ -291,22 +291,11 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             Layer layer = _started.App.Project.NewLayer("Duplicates", LayerType.Point, null);
             _started.App.Project.LoadResource(layer);
-            Column name = layer.InsertColumn("Name", LayerColumnType.String, -1, 10);
-            layer.BeginSetValues(new[] { name });
-            foreach (string n in new[] { "North", "South", "North" })
-                layer.SetValue(layer.AddGeoObject(new[] { new Point(8500000, 50000000) }), name.Index, n);
-            layer.EndSetValues();
+            Column name = Names(layer, "North", "South", "North");
             GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
             Form table = TableOf(layer);
             FarPoint.Win.Spread.FpSpread grid = GridOf(table);
-            Rectangle header = grid.GetCellDisplayRectangle(name.Index, -1, false);
-            Point p = new Point(header.X + header.Width / 2, header.Y + header.Height / 2);
-            PostedInput.Post(grid, 0x0204, p); // WM_RBUTTONDOWN
-            PostedInput.Post(grid, 0x0205, p); // WM_RBUTTONUP
-            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
-
-            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
-            ContextMenuStrip menu = (ContextMenuStrip)Field(Field(gui.GetType().GetProperty("ContextMenus", Any).GetValue(gui), "_CtxLayerTable"), "_popup");
+            ContextMenuStrip menu = HeaderMenu(grid, name.Index);
             Assert.True(menu != null && menu.Visible);
             menu.Items.Cast<ToolStripItem>().Single(i => i.Tag != null && (string)i.Tag.GetType().GetProperty("Key").GetValue(i.Tag) == "FindDuplicates").PerformClick();
             Column counts = layer.Columns[layer.Columns.Count - 1];
@@ -326,14 +315,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
             Form table = TableOf(layer);
             FarPoint.Win.Spread.FpSpread grid = GridOf(table);
-            Rectangle header = grid.GetCellDisplayRectangle(sales.Index, -1, false);
-            Point p = new Point(header.X + header.Width / 2, header.Y + header.Height / 2);
-            PostedInput.Post(grid, 0x0204, p); // WM_RBUTTONDOWN
-            PostedInput.Post(grid, 0x0205, p); // WM_RBUTTONUP
-            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
-
-            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
-            ContextMenuStrip menu = (ContextMenuStrip)Field(Field(gui.GetType().GetProperty("ContextMenus", Any).GetValue(gui), "_CtxLayerTable"), "_popup");
+            ContextMenuStrip menu = HeaderMenu(grid, sales.Index);
             Answer(() => menu.Items.Cast<ToolStripItem>().Single(i => i.Tag != null && (string)i.Tag.GetType().GetProperty("Key").GetValue(i.Tag) == "Properties").PerformClick(),
                 On("frmColumnProperties", f => { ((TextBox)Field(f, "tbTitle")).Text = "Turnover"; ((Button)Field(f, "btnOK")).PerformClick(); }));
             Assert.Equal("Turnover", sales.Name);
@@ -348,11 +330,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             Layer layer = _started.App.Project.NewLayer("Undone duplicates", LayerType.Point, null);
             _started.App.Project.LoadResource(layer);
-            Column name = layer.InsertColumn("Name", LayerColumnType.String, -1, 10);
-            layer.BeginSetValues(new[] { name });
-            foreach (string n in new[] { "North", "South", "North" })
-                layer.SetValue(layer.AddGeoObject(new[] { new Point(8500000, 50000000) }), name.Index, n);
-            layer.EndSetValues();
+            Column name = Names(layer, "North", "South", "North");
             GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
             Form table = TableOf(layer);
             object control = table.GetType().GetProperty("LayerTableControl", Any).GetValue(table);
@@ -440,6 +418,29 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Null(mapControl.GetType().GetProperty("Map").GetValue(mapControl));
             main.MdiChildren.Single(f => f.GetType().Name == "frmLayer").Close();
             Assert.Same(map, mapControl.GetType().GetProperty("Map").GetValue(mapControl));
+        }
+
+        // a right click on the column's header, as the user opens the table's context menu: that menu
+        ContextMenuStrip HeaderMenu(FarPoint.Win.Spread.FpSpread grid, int column)
+        {
+            Rectangle header = grid.GetCellDisplayRectangle(column, -1, false);
+            Point p = new Point(header.X + header.Width / 2, header.Y + header.Height / 2);
+            PostedInput.Post(grid, 0x0204, p); // WM_RBUTTONDOWN
+            PostedInput.Post(grid, 0x0205, p); // WM_RBUTTONUP
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            return (ContextMenuStrip)Field(Field(gui.GetType().GetProperty("ContextMenus", Any).GetValue(gui), "_CtxLayerTable"), "_popup");
+        }
+
+        // a text column "Name" with one point object per name
+        static Column Names(Layer layer, params string[] names)
+        {
+            Column name = layer.InsertColumn("Name", LayerColumnType.String, -1, 10);
+            layer.BeginSetValues(new[] { name });
+            foreach (string n in names)
+                layer.SetValue(layer.AddGeoObject(new[] { new Point(8500000, 50000000) }), name.Index, n);
+            layer.EndSetValues();
+            return name;
         }
     }
 }
