@@ -352,6 +352,37 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.True(written.IndexOf("Third") > b);
         }
 
+        // J65: in the composition list's dialog with Excel ticked and no file named yet, the "..."
+        // button opens the file dialog (an empty path has no folder to start in).
+        [Fact]
+        public void CompositionList_ExcelPathButtonWithNoPathYet_OpensTheFileDialog()
+        {
+            Areas("Zones", 2);
+            _project.NewLayer("Shops", LayerType.Point, null);
+            Exception thrown = null;
+            bool fileDialog = false;
+            ModalDialogs.Answer(() => Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CompositionList").Invoke(null, null),
+                new Dictionary<string, Action<Form>> {
+                    { "frmCompositionList", form =>
+                        {
+                            ((CheckBox)form.Controls.Find("cbExcel", true)[0]).Checked = true;
+                            form.Controls.Find("textBox2", true)[0].Text = "";
+                            form.BeginInvoke(new Action(() =>
+                            {
+                                try { ((Button)form.Controls.Find("bExcelPath", true)[0]).PerformClick(); }
+                                catch (Exception e) { thrown = e; }
+                                form.Close();
+                            }));
+                        } },
+                    { "DialogForm", form =>
+                        {
+                            fileDialog = true;
+                            form.Close();
+                        } } });
+            Assert.Null(thrown);
+            Assert.True(fileDialog);
+        }
+
         // J65: the ribbon's ReportCompositionList is enabled by a zones (area) layer and a second
         // layer (it asked for a table layer, which the composition list cannot use)
         [Fact]

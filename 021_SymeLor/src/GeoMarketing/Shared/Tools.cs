@@ -466,11 +466,12 @@ namespace SymeLor.GeoMarketing.Shared
         }
 
         /// <summary>
-        /// The folder of a path with its closing separator (callers join folder + name) and its file name.
+        /// The folder of a path with its closing separator (callers join folder + name) and its file name;
+        /// an empty path gives an empty folder and name.
         /// </summary>
         public static void ExtractFileName(string fullPath, out string directory, out string fileName)
         {
-            directory = FinalizePath(Path.GetDirectoryName(fullPath));
+            directory = string.IsNullOrEmpty(fullPath) ? fullPath : FinalizePath(Path.GetDirectoryName(fullPath));
             fileName = Path.GetFileName(fullPath);
         }
 
