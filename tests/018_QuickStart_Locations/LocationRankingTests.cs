@@ -145,6 +145,67 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.Empty(uncovered);
         }
 
+        // J65: the market data of each zone is the share of each area's revenue that the zone
+        // covers (by area): 1 km zones around a shop inside an area of revenue 100 and one inside
+        // an area of revenue 10, so the zones hold 100 and 10 times their area's share.
+        [Fact]
+        public void LocationRanking_ZonesHoldTheAreaShareOfTheRevenueTheyCover()
+        {
+            Layer shops = _project.NewLayer("Shops", LayerType.Point, null);
+            _project.LoadResource(shops);
+            shops.BeginSetValues(new[] { shops.IdColumn });
+            shops.SetValue(shops.AddGeoObject(new[] { At(2) }), shops.IdColumnIndex, "S1");
+            shops.SetValue(shops.AddGeoObject(new[] { At(8) }), shops.IdColumnIndex, "S2");
+            shops.EndSetValues();
+            Layer areas = _project.NewLayer("Areas", LayerType.Polygon, null);
+            _project.LoadResource(areas);
+            Column revenue = areas.InsertColumn("Revenue", LayerColumnType.FloatingPoint, -1, 0);
+            areas.BeginSetValues(new[] { revenue });
+            foreach (double[] area in new[] { new[] { -1, 5, 100.0 }, new[] { 5, 11, 10.0 } })
+            {
+                Point a = At(area[0]), b = At(area[1]);
+                areas.SetValue(areas.AddGeoObject(new[] { new Point(a.X - 2 * Km, a.Y), new Point(a.X + 2 * Km, a.Y), new Point(a.X + 2 * Km, b.Y), new Point(a.X - 2 * Km, b.Y), new Point(a.X - 2 * Km, a.Y) }), revenue.Index, area[2]);
+            }
+            areas.EndSetValues();
+
+            Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskLocationRanking.Task");
+            Dictionary<string, double> held = new Dictionary<string, double>(), expected = new Dictionary<string, double>();
+            ModalDialogs.Answer(() =>
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_LocationRanking").Invoke(null, null);
+                object instance = task.GetField("_instance", Any).GetValue(null);
+                Layer zones = Field<Layer>(instance, "_zoneLayer");
+                Column data = Field<Column>(instance, "_zoneMarketDataColumn"), location = Field<Column>(instance, "_zoneLocationColumn");
+                for (int i = 0; i < zones.ObjectCount; i++)
+                {
+                    string shop = zones.GetFormattedValue(i, location.Index);
+                    held[shop] = Convert.ToDouble(zones.GetValue(i, data.Index));
+                    expected[shop] = (shop == "S1" ? 100 : 10) * zones.GetGeoArea(i) / areas.GetGeoArea(shop == "S1" ? 0 : 1);
+                }
+                Assert.True((bool)task.GetMethod("CloseReportPresenter").Invoke(null, null));
+            }, new Dictionary<string, Action<Form>> {
+                { "frmTask", form =>
+                    {
+                        Field<RadioButton>(form, "rbDistance").Checked = true;
+                        Field<TextBox>(form, "txtDistanceOrTime").Text = "1";
+                        form.BeginInvoke(new Action(() =>
+                        {
+                            Field<Button>(form, "btnExtendedZoneParameters").PerformClick();
+                            Field<Button>(form, "btnOK").PerformClick();
+                        }));
+                    } },
+                { "frmZoneParams", form =>
+                    {
+                        Field<CheckedListBox>(Field<object>(form, "zoneParamsControl1"), "chklbRoutingProviders").SetItemChecked(0, true);
+                        form.DialogResult = DialogResult.OK;
+                    } },
+                { "MessageBoxForm", form => form.DialogResult = DialogResult.No },
+            });
+            Assert.Equal(new[] { "S1", "S2" }, held.Keys.OrderBy(k => k));
+            foreach (string shop in held.Keys)
+                Assert.InRange(held[shop], expected[shop] * 0.99, expected[shop] * 1.01);
+        }
+
         // J65 (issue 96): over a background map whose layout has its LayoutKey (the report's map
         // then shows the road as a background map), each zone page's map picture in the report's
         // PDF shows its zone: the zone's colour, not a white frame.

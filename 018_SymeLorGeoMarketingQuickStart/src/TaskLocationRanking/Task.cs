@@ -311,7 +311,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                 matchings[0].SourceColumnIndex = marketDataSourceColumn.Index;
                 matchings[0].TargetColumnKey = _zoneMarketDataColumn.Key;
                 matchings[0].TargetColumnName = _zoneMarketDataColumn.Name;
-                matchings[0].Action = ColumnImportAction.Overwrite;
+                matchings[0].Action = ColumnImportAction.AddUp;
                 matchings[0].Format = null;
 
                 ImportAdapter importAdapter = _zoneLayer.CreateImportAdapter();
@@ -363,7 +363,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                     matchings[j].SourceColumnIndex = sourceColumnsOfCurrentLayer[j].Index;
                     matchings[j].TargetColumnKey = copiedColumn.Key;
                     matchings[j].TargetColumnName = copiedColumn.Name;
-                    matchings[j].Action = ColumnImportAction.Overwrite;
+                    matchings[j].Action = ColumnImportAction.AddUp;
                     matchings[j].Format = null;
                 }
 
