@@ -369,6 +369,19 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
+		/// A setting not among the chosen ones keeps former's value, object by object, in the
+		/// renderer of its type that replaced it (the per-object parameter of that setting).
+		/// </summary>
+		private void KeepUnchosen(IBackendRenderer former, IBackendRenderer renderer, DefaultSaveLoadFlags chosen, DefaultSaveLoadFlags setting, string parameter)
+		{
+			if (former == null || former.GetType() != renderer.GetType() || (chosen & setting) != 0)
+				return;
+			for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)
+				if (!_layer.IsDeleted_Impl(i))
+					renderer.SetParameter(parameter, i, former.GetParameter(parameter, i));
+		}
+
+		/// <summary>
 		/// Takes the chosen settings from the defaults of the layer.
 		/// </summary>
 		public void LoadDefaultSettings(DefaultSaveLoadFlags what)
@@ -393,12 +406,9 @@ namespace SymeLor.GeoMarketing.Backend
 					_renderers[0] = ((IBackendRenderer)_layer.DefaultRenderer).CreateCopy(this);
 					_renderers[0].InitDependencies();
 					// The brushes, pens and symbols not chosen stay as they were, object by object.
-					if (former.GetType() == _renderers[0].GetType())
-						foreach (KeyValuePair<DefaultSaveLoadFlags, string> part in new Dictionary<DefaultSaveLoadFlags, string> { { DefaultSaveLoadFlags.Brushes, "BRUSH_I" }, { DefaultSaveLoadFlags.Pens, "PEN_I" }, { DefaultSaveLoadFlags.Symbols, "SYMBOL_I" } })
-							if ((what & part.Key) == 0)
-								for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)
-									if (!_layer.IsDeleted_Impl(i))
-										_renderers[0].SetParameter(part.Value, i, former.GetParameter(part.Value, i));
+					KeepUnchosen(former, _renderers[0], what, DefaultSaveLoadFlags.Brushes, "BRUSH_I");
+					KeepUnchosen(former, _renderers[0], what, DefaultSaveLoadFlags.Pens, "PEN_I");
+					KeepUnchosen(former, _renderers[0], what, DefaultSaveLoadFlags.Symbols, "SYMBOL_I");
 					EventHub.FireEvent(ta, this, EventHub.EventType.ActiveRendererChanged, true);
 				}
 				if ((what & LABEL_FLAGS) != 0 && _layer.DefaultLabelRenderer != null)
@@ -409,12 +419,8 @@ namespace SymeLor.GeoMarketing.Backend
 					_labelRenderer = ((IBackendRenderer)_layer.DefaultLabelRenderer).CreateCopy(this);
 					_labelRenderer.InitDependencies();
 					// The labels' fonts and visibility not chosen stay as they were, object by object.
-					if (former != null && former.GetType() == _labelRenderer.GetType())
-						foreach (KeyValuePair<DefaultSaveLoadFlags, string> part in new Dictionary<DefaultSaveLoadFlags, string> { { DefaultSaveLoadFlags.Fonts, "FONTS_I" }, { DefaultSaveLoadFlags.LabelVisibility, "VISIBILITY_I" } })
-							if ((what & part.Key) == 0)
-								for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)
-									if (!_layer.IsDeleted_Impl(i))
-										_labelRenderer.SetParameter(part.Value, i, former.GetParameter(part.Value, i));
+					KeepUnchosen(former, _labelRenderer, what, DefaultSaveLoadFlags.Fonts, "FONTS_I");
+					KeepUnchosen(former, _labelRenderer, what, DefaultSaveLoadFlags.LabelVisibility, "VISIBILITY_I");
 				}
 				if ((what & DefaultSaveLoadFlags.VisibilityBounds) != 0)
 					_scaleBounds = _layer.VisibilityScaleBounds;
