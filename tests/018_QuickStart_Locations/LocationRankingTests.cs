@@ -183,24 +183,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                     expected[shop] = (shop == "S1" ? 100 : 10) * zones.GetGeoArea(i) / areas.GetGeoArea(shop == "S1" ? 0 : 1);
                 }
                 Assert.True((bool)task.GetMethod("CloseReportPresenter").Invoke(null, null));
-            }, new Dictionary<string, Action<Form>> {
-                { "frmTask", form =>
-                    {
-                        Field<RadioButton>(form, "rbDistance").Checked = true;
-                        Field<TextBox>(form, "txtDistanceOrTime").Text = "1";
-                        form.BeginInvoke(new Action(() =>
-                        {
-                            Field<Button>(form, "btnExtendedZoneParameters").PerformClick();
-                            Field<Button>(form, "btnOK").PerformClick();
-                        }));
-                    } },
-                { "frmZoneParams", form =>
-                    {
-                        Field<CheckedListBox>(Field<object>(form, "zoneParamsControl1"), "chklbRoutingProviders").SetItemChecked(0, true);
-                        form.DialogResult = DialogResult.OK;
-                    } },
-                { "MessageBoxForm", form => form.DialogResult = DialogResult.No },
-            });
+            }, ZonesOf1Km());
             Assert.Equal(new[] { "S1", "S2" }, held.Keys.OrderBy(k => k));
             foreach (string shop in held.Keys)
                 Assert.InRange(held[shop], expected[shop] * 0.99, expected[shop] * 1.01);
@@ -261,7 +244,17 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                         }
                     }
                 Assert.True((bool)task.GetMethod("CloseReportPresenter").Invoke(null, null));
-            }, new Dictionary<string, Action<Form>> {
+            }, ZonesOf1Km());
+            // one map picture on each of the three zone pages
+            Assert.Equal(3, zonePixels.Count);
+            Assert.All(zonePixels, n => Assert.True(n > 10000, n + " pixels of a colour"));
+        }
+
+        // the task's answers: zones of 1 km by distance, the routing provider ticked in the zone
+        // parameters, OK; the question on closing the report (save it?) answered No
+        static Dictionary<string, Action<Form>> ZonesOf1Km()
+        {
+            return new Dictionary<string, Action<Form>> {
                 { "frmTask", form =>
                     {
                         Field<RadioButton>(form, "rbDistance").Checked = true;
@@ -278,10 +271,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                         form.DialogResult = DialogResult.OK;
                     } },
                 { "MessageBoxForm", form => form.DialogResult = DialogResult.No },
-            });
-            // one map picture on each of the three zone pages
-            Assert.Equal(3, zonePixels.Count);
-            Assert.All(zonePixels, n => Assert.True(n > 10000, n + " pixels of a colour"));
+            };
         }
     }
 }
