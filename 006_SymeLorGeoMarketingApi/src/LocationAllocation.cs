@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
@@ -158,7 +159,7 @@ namespace SymeLor.GeoMarketing.Api
 					for (int c = fixedCount; c < sites.Count; c++)
 						pool.Insert(random.Next(pool.Count + 1), c);
 					int[] chosen = pool.GetRange(0, chooseCount).ToArray();
-					double[] score = Score(chosen, fixedCount, distances, weights, limit, coverage);
+					double[] score = Score(chosen, fixedCount, distances, weights, limit, coverage, settings.DemandLimit);
 					bool improved = true;
 					while (improved && !progress.Cancelled)
 					{
@@ -171,7 +172,7 @@ namespace SymeLor.GeoMarketing.Api
 									continue;
 								int old = chosen[k];
 								chosen[k] = c;
-								double[] tried = Score(chosen, fixedCount, distances, weights, limit, coverage);
+								double[] tried = Score(chosen, fixedCount, distances, weights, limit, coverage, settings.DemandLimit);
 								if (Better(tried, score))
 								{
 									score = tried;
@@ -290,17 +291,40 @@ namespace SymeLor.GeoMarketing.Api
 			return min;
 		}
 
-		/// <summary>The nearest of the chosen sites (fixed ones included) for demand object i, -1 if none is reached.</summary>
-		static int Nearest(int[] chosen, int fixedCount, float[] row)
+		/// <summary>
+		/// The nearest of the chosen sites (fixed ones included) for demand object i, -1 if none is
+		/// reached; with a load (not null), only the sites where the weight still fits in demandLimit.
+		/// </summary>
+		static int Nearest(int[] chosen, int fixedCount, float[] row, double[] load, double weight, float demandLimit)
 		{
 			int nearest = -1;
 			for (int k = -fixedCount; k < chosen.Length; k++)
 			{
 				int s = k < 0 ? k + fixedCount : chosen[k];
-				if (row[s] < float.MaxValue && (nearest < 0 || row[s] < row[nearest]))
+				if (row[s] < float.MaxValue && (load == null || load[s] + weight <= demandLimit) && (nearest < 0 || row[s] < row[nearest]))
 					nearest = s;
 			}
 			return nearest;
+		}
+
+		/// <summary>
+		/// The site of each demand object (-1 for none): its nearest chosen site, or with a demand
+		/// limit (float.MinValue: none) the nearest with room for its weight, the demand objects
+		/// nearest to their nearest site placed first.
+		/// </summary>
+		static int[] Assign(int[] chosen, int fixedCount, float[][] distances, double[] weights, float demandLimit)
+		{
+			int[] assigned = distances.Select(row => Nearest(chosen, fixedCount, row, null, 0, 0)).ToArray();
+			if (demandLimit == float.MinValue || distances.Length == 0)
+				return assigned;
+			double[] load = new double[distances[0].Length];
+			foreach (int i in Enumerable.Range(0, distances.Length).OrderBy(j => assigned[j] < 0 ? float.MaxValue : distances[j][assigned[j]]).ToArray())
+			{
+				assigned[i] = Nearest(chosen, fixedCount, distances[i], load, weights[i], demandLimit);
+				if (assigned[i] >= 0)
+					load[assigned[i]] += weights[i];
+			}
+			return assigned;
 		}
 
 		/// <summary>
@@ -308,12 +332,13 @@ namespace SymeLor.GeoMarketing.Api
 		/// and minus the weighted distance for coverage, minus the weighted distance and the
 		/// covered demand for impedance.
 		/// </summary>
-		static double[] Score(int[] chosen, int fixedCount, float[][] distances, double[] weights, double limit, bool coverage)
+		static double[] Score(int[] chosen, int fixedCount, float[][] distances, double[] weights, double limit, bool coverage, float demandLimit)
 		{
 			double covered = 0, impedance = 0;
+			int[] assigned = Assign(chosen, fixedCount, distances, weights, demandLimit);
 			for (int i = 0; i < distances.Length; i++)
 			{
-				int s = Nearest(chosen, fixedCount, distances[i]);
+				int s = assigned[i];
 				if (s < 0)
 					continue;
 				impedance += weights[i] * distances[i][s];
@@ -329,7 +354,7 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
-		/// Writes the location layer and assigns each demand object to its nearest location in the
+		/// Writes the location layer and assigns each demand object to its location (see Assign) in the
 		/// demand layer's owner layer (a new one named OwnerLayerName when asked or when there is
 		/// none); fills Coverage and AverageDistance.
 		/// </summary>
@@ -359,10 +384,11 @@ namespace SymeLor.GeoMarketing.Api
 			double[] locationSums = new double[written.Count];
 			double[] locationWeights = new double[written.Count];
 			List<int>[] members = new List<int>[written.Count];
+			int[] assigned = Assign(chosen, fixedCount, distances, weights, settings.DemandLimit);
 			for (int i = 0; i < distances.Length; i++)
 			{
 				total += weights[i];
-				int s = Nearest(chosen, fixedCount, distances[i]);
+				int s = assigned[i];
 				if (s < 0)
 					continue;
 				int k = written.IndexOf(s);

@@ -109,5 +109,51 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Assert.Equal((sum / 207).ToString("N2") + " km", Get(dialog, "AverageDistance"));
             }
         }
+
+        // J46 demand limit: a row of 4 areas weighing 1, 3, 2, 2, candidates at areas 0 and 1, both
+        // chosen, limit 4. By hand: 0 to C0 (1) and 1 to C1 (3) first; 2 finds C1 full (5) and goes
+        // to C0 (3); 3 fits nowhere (5, 5) and stays uncovered: coverage 6 of 8, average distance
+        // 2 * d(2, C0) / 6 (with the limit ignored: 1..3 all owned by C1, coverage 8 of 8).
+        [Fact]
+        public void Calculate_WithDemandLimit_GivesNoLocationMoreDemandThanTheLimit()
+        {
+            Project project = _started.App.Project;
+            Layer areas = project.NewLayer("Areas", LayerType.Polygon, null);
+            project.LoadResource(areas);
+            Column pop = areas.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            int[] weights = { 1, 3, 2, 2 };
+            areas.BeginSetValues(new[] { pop });
+            for (int i = 0; i < 4; i++)
+            {
+                int x = 8000000 + 10000 * i, y = 50000000;
+                areas.SetValue(areas.AddGeoObject(new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) }), pop.Index, weights[i]);
+            }
+            areas.EndSetValues();
+            areas.SetSegmentation(true);
+            Layer candidates = project.NewLayer("Candidates", LayerType.Point, null);
+            project.LoadResource(candidates);
+            for (int a = 0; a < 2; a++)
+                candidates.SetValue(candidates.AddGeoObject(new[] { areas.GetObjectCentroid(a) }), candidates.IdColumn.Index, "C" + a);
+
+            Type type = Assembly.Load("SymeLor.GeoMarketing.Gui").GetType("SymeLor.GeoMarketing.Gui.frmLocationAllocation", true);
+            using (Form dialog = (Form)Activator.CreateInstance(type, true))
+            {
+                Assert.True((bool)type.GetMethod("Initialize", Any, null, new[] { typeof(Project) }, null).Invoke(dialog, new object[] { project }));
+                ((ComboBox)Get(dialog, "cbCandidates")).SelectedItem = candidates;
+                ((NumericUpDown)Get(dialog, "nudLocationCount")).Value = 2;
+                ((ComboBox)Get(dialog, "cbMethod")).SelectedIndex = 1;
+                ((ComboBox)Get(dialog, "cbWeightCol")).SelectedIndex = 1;
+                ((NumericUpDown)Get(dialog, "nudLimit")).Value = 10;
+                ((CheckBox)Get(dialog, "cbDemandLimit")).Checked = true;
+                ((NumericUpDown)Get(dialog, "nudDemandLimit")).Value = 4;
+                _started.App.Settings.DistanceDisplayUnits = global::SymeLor.GeoMarketing.Api.GeoLengthUnit.Kilometer;
+                ModalDialogs.Close("MessageBoxForm", () => type.GetMethod("btnCalculate_Click", Any).Invoke(dialog, new object[] { null, EventArgs.Empty }));
+
+                Assert.Equal(DialogResult.OK, dialog.DialogResult);
+                Assert.Equal(new[] { "C0", "C1", "C0", "" }, Enumerable.Range(0, 4).Select(i => areas.GetFormattedValue(i, areas.OwnerColumn.Index) ?? ""));
+                Assert.Equal(6f / 8f, (float)Get(dialog, "Coverage"), 5);
+                Assert.Equal((2 * GeometryTools.GeoDistance(areas.GetObjectCentroid(2), areas.GetObjectCentroid(0)) / 6).ToString("N2") + " km", Get(dialog, "AverageDistance"));
+            }
+        }
     }
 }
