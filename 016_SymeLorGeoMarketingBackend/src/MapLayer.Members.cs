@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 
 using SymeLor.GeoMarketing.Interfaces;
@@ -370,15 +371,16 @@ namespace SymeLor.GeoMarketing.Backend
 
 		/// <summary>
 		/// A setting not among the chosen ones keeps former's value, object by object, in the
-		/// renderer of its type that replaced it (the per-object parameter of that setting).
+		/// renderer of its type that replaced it (the per-object parameter of that setting, set
+		/// with the given update flags, if any).
 		/// </summary>
-		private void KeepUnchosen(IBackendRenderer former, IBackendRenderer renderer, DefaultSaveLoadFlags chosen, DefaultSaveLoadFlags setting, string parameter)
+		private void KeepUnchosen(IBackendRenderer former, IBackendRenderer renderer, DefaultSaveLoadFlags chosen, DefaultSaveLoadFlags setting, string parameter, params object[] flags)
 		{
 			if (former == null || former.GetType() != renderer.GetType() || (chosen & setting) != 0)
 				return;
 			for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)
 				if (!_layer.IsDeleted_Impl(i))
-					renderer.SetParameter(parameter, i, former.GetParameter(parameter, i));
+					renderer.SetParameter(parameter, new object[] { i, former.GetParameter(parameter, i) }.Concat(flags).ToArray());
 		}
 
 		/// <summary>
@@ -418,8 +420,10 @@ namespace SymeLor.GeoMarketing.Backend
 						_removedRenderers.Add(_labelRenderer);
 					_labelRenderer = ((IBackendRenderer)_layer.DefaultLabelRenderer).CreateCopy(this);
 					_labelRenderer.InitDependencies();
-					// The labels' fonts and visibility not chosen stay as they were, object by object.
+					// The labels' fonts, visibility and position not chosen stay as they were, object by
+					// object (the position without its visibility, which has a setting of its own).
 					KeepUnchosen(former, _labelRenderer, what, DefaultSaveLoadFlags.Fonts, "FONTS_I");
+					KeepUnchosen(former, _labelRenderer, what, DefaultSaveLoadFlags.LabelPosition, "POSITION_I", LabelPosition.UpdateFlags.All & ~LabelPosition.UpdateFlags.Visibility);
 					KeepUnchosen(former, _labelRenderer, what, DefaultSaveLoadFlags.LabelVisibility, "VISIBILITY_I");
 				}
 				if ((what & DefaultSaveLoadFlags.VisibilityBounds) != 0)

@@ -388,6 +388,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(size * 3, squares.GetLabelFont(squares.Layer.GetObjectKey(0)).Size);
         }
 
+        // J26: layer defaults loaded with Label position unticked leave a moved label where it is
+        // (and take the rest, the label visibility too).
+        [Fact]
+        public void LoadLayerDefaults_WithoutTheLabelPosition_KeepsAMovedLabelWhereItIs()
+        {
+            MapLayer squares = Squares();
+            squares.SaveDefaultSettings(MapLayerSettingsSaveLoadFlags.All);
+            int key = squares.Layer.GetObjectKey(1);
+            squares.Map.Layout.StartTransaction("TA_FormatLabel");
+            squares.SetLabelPoint(key, new Point(8370000, 50030000));
+            squares.SetLabelVisibility(key, SymeLor.GeoMarketing.Shared.LabelVisibility.Off);
+            squares.Map.Layout.CommitTransaction();
+            LoadDefaultsWithout(MapLayerSettingsSaveLoadFlags.LabelPosition);
+            Assert.Equal(new Point(8370000, 50030000), squares.GetLabelPoint(key));
+            Assert.NotEqual(SymeLor.GeoMarketing.Shared.LabelVisibility.Off, squares.GetLabelVisibility(key));
+        }
+
         // Load layer defaults from the ribbon, the given settings unticked in its dialog
         void LoadDefaultsWithout(params MapLayerSettingsSaveLoadFlags[] unticked)
         {
