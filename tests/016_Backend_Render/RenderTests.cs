@@ -514,6 +514,40 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             }
         }
 
+        // Issue 130/1 (J18, J64): a tile drawn while the layout's transaction holds its write lock
+        // longer than the lock timeout (as the shading wizard's preview does) fails in the
+        // background; once the lock is free, the map is drawn again (the tile stayed "being drawn").
+        [Fact]
+        public void TileThatTimedOutOnTheLayoutsLock_IsDrawnOnceTheLockIsFree()
+        {
+            // the option "always use the cache": the layer is drawn in tiles, as a background map's layers are
+            _backend.DrawCacheStrategy = DrawCacheStrategy.NeverDraw;
+            IMapLayer mapLayer;
+            IPage page = ShadedPage(out mapLayer);
+            ILayout layout = mapLayer.Map.Layout;
+            LayoutDisplayContext dc = new LayoutDisplayContext();
+            dc.Init(new RECTANGLE(0, 29700, 21000, 0), new RECTANGLE(0, 0, 209, 296), 1f);
+            using (Bitmap image = new Bitmap(210, 297))
+            {
+                Action draw = () =>
+                {
+                    using (Graphics g = Graphics.FromImage(image))
+                    {
+                        g.Clear(Color.White);
+                        page.Draw(g, new[] { dc.PixelRectangle }, dc, TimeSpan.Zero, null, new IMapLayer[0], false, image, false);
+                    }
+                };
+                layout.StartTransaction("TA_Test");
+                ((ProjectMember)layout).WriteLock();
+                draw();
+                Thread.Sleep(12000); // the tile's wait for the layout's read lock times out after 10 s
+                layout.RollbackTransaction();
+                for (int i = 0; i < 50 && MeanX(image, Color.Red) < 0; i++, Thread.Sleep(200))
+                    draw();
+                Assert.True(MeanX(image, Color.Red) > 0, "map not drawn");
+            }
+        }
+
         // J18/J19: a point layer labelled by its ID keeps its labels beside the symbols of a
         // simple (type 3), ABC (12), location distance (13) or radial (14) shading: the label
         // pass, which runs on its own threads while the page draws, places each label at its

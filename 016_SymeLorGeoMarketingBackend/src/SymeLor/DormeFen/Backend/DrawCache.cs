@@ -1213,6 +1213,8 @@ namespace SymeLor.GeoMarketing.Backend
 									}
 									forceValid = true;
 								}
+								// a failed pass (e.g. a lock timeout) ends the task with the cleanup
+								catch { levelState = LevelCacheState.None; throw; }
 								finally
 								{
 									// The cleanup runs only on the last pass: futures are
