@@ -305,8 +305,10 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     // Die Schreibsperre bricht die noch beim alten Faktor gezeichneten Kacheln ab.
                     _owner.WriteLock( trans );
+                    EventHub.FireEvent( trans, this, EventHub.EventType.ScaleFactorChanged, false );
                     trans.SaveObjectMemento( this );
                     _backgroundScaleFactor = value;
+                    EventHub.FireEvent( trans, this, EventHub.EventType.ScaleFactorChanged, true );
                 }
                 catch
                 {
@@ -317,8 +319,6 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     _owner.CommitTransaction();
                 }
-                // Die Hintergrundebenen gelten nun bei einem anderen Maßstab: der Zeichenpuffer zeigt sie nicht mehr richtig.
-                Backend.DrawCache.Invalidate( this );
             }
         }
 
@@ -346,7 +346,8 @@ namespace SymeLor.GeoMarketing.Backend
         protected override void HandleMyEvents( Transaction ta, object sender, EventHub.EventType type, bool postEvent, params object[] args )
         {
             base.HandleMyEvents( ta, sender, type, postEvent, args );
-            if( sender == this && postEvent && type == EventHub.EventType.MapLayersChanged )
+            // Nach einem anderen Hintergrundfaktor (auch durch Rückgängig) gelten die Hintergrundebenen bei einem anderen Maßstab.
+            if( sender == this && postEvent && ( type == EventHub.EventType.MapLayersChanged || type == EventHub.EventType.ScaleFactorChanged ) )
                 Backend.DrawCache.Invalidate( this );
             if( sender == this && !_disposed && _owner is Layout && _owner.IsOpen && !Deleted )
                 _page.AddRedrawRectangle( EffectiveRectangle, true );

@@ -456,6 +456,8 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
         // Issue 127/3: a map over a background project whose layer "Detail" is shown only below
         // 1:300,000; at 1:556,554 the background scale factor 3 (the slider at More) shows it,
         // in the page drawn as the layout control draws it, through the draw cache's tiles.
+        // Issue 130/2: Undo of the factor redraws the map without Detail (it asked for no redraw,
+        // and the tiles drawn at factor 3 stayed).
         [Fact]
         public void BackgroundScaleFactor_ShowsTheBackgroundsDetailOfTheDividedScale()
         {
@@ -511,6 +513,14 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
                 for (int i = 0; i < 50 && inked(false) < 100; i++, Thread.Sleep(200))
                     draw();
                 Assert.True(inked(false) >= 100, inked(false) + " pixels of Detail");
+
+                int redraws = 0;
+                page.RedrawNeeded += rects => redraws++;
+                layout.Undo();
+                Assert.True(redraws > 0, "no redraw after Undo");
+                for (int i = 0; i < 50 && inked(false) > 0; i++, Thread.Sleep(200))
+                    draw();
+                Assert.Equal(0, inked(false));
             }
         }
 
