@@ -256,6 +256,19 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.Equal(3, layer.ObjectCount);
         }
 
+        // J59: the merge by value dialog offers each calculation once (it listed every name of the
+        // enum, the other version's too: Overwrite four times, NoOperation twice).
+        [Fact]
+        public void MergeByValueDialog_OffersEachCalculationOnce()
+        {
+            EditAreas(new Point(0, 0), new Point(1, 0));
+            object[] offered = null;
+
+            Answer("DialogMergeObjectsUsingData", dialog => offered = ((System.Collections.IList)dialog.Controls.OfType<DataGridView>().Single().Columns.OfType<DataGridViewComboBoxColumn>().Single().DataSource).Cast<object>().ToArray(), () => ClickTool("MergeByValue"));
+
+            Assert.Equal(offered.Distinct().Count(), offered.Length);
+        }
+
         [Fact]
         public void SegmentationTool_SegmentsTheAreasOfTheWorkLayer()
         {
