@@ -1154,8 +1154,8 @@ namespace SymeLor.GeoMarketing.Filters
             {
                 if (i == cols.Length - 1) tok = ReadToken(midSR, '\n', false).Trim();
                 else tok = ReadToken(midSR, delimiter, false).Trim();
-                // accept some invalid files
-                if (tok.StartsWith("\"")) tok = tok.Substring(1, tok.Length - 2);
+                // accept some invalid files; a quote inside a text is written twice
+                if (tok.StartsWith("\"")) tok = tok.Substring(1, tok.Length - 2).Replace("\"\"", "\"");
                 switch (cols[i].type)
                 {
                     case ColumnType.text:

@@ -317,6 +317,20 @@ namespace SymeLor.GeoMarketing.Tests.Filters
             Assert.Equal(Rows(new[] { layer }, "Stra\u00dfe", "Sales"), Rows(Import(new MidMifImportFilter(), file), "Stra\u00dfe", "Sales"));
         }
 
+        // J9 MID/MIF: a text with quotes imports back as written (the MID file doubles each quote
+        // inside a text, as the export writes it; the import kept both).
+        [Fact]
+        public void MidMif_TextWithQuotesImportsBack()
+        {
+            ILayer layer = CreateLayer(LayerType.Polygon);
+            layer.StartTransaction("TA_Test");
+            layer[0, 0] = "No \"1\"";
+            layer.CommitTransaction();
+            string file = Path.Combine(_dir, "Shops.mif");
+            Export(new MidMifExportFilter(), layer, file);
+            Assert.Equal(Rows(new[] { layer }, "Sales"), Rows(Import(new MidMifImportFilter(), file), "Sales"));
+        }
+
         // Files written as other programs write them: a point, a line and a polygon (GPX: a waypoint,
         // a route and a track), named North, Mid and South, with the values 1000, 1500 and 2500.
         [Theory]
