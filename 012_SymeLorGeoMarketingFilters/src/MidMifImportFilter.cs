@@ -2403,7 +2403,7 @@ namespace SymeLor.GeoMarketing.Filters
             ImportObjectDescription objDescr, double[] transform)
         {
             // MULTIPOINT n: all n coordinates are read so the reader moves past them, but only the
-            // first becomes geometry; the header's ChildCount still records n.
+            // first becomes geometry, the one point the header counts.
             int pointCount = int.Parse(ReadToken(mifSR, false));
             Point[][] points = new Point[1][];
             points[0] = new Point[1];
@@ -2433,7 +2433,7 @@ namespace SymeLor.GeoMarketing.Filters
             RGX_GeoObjectHeader head = new RGX_GeoObjectHeader();
             head.BoundingBox = new RGX_BoundingBox(objDescr.BoundingBox);
             head.Centroid = obj.Centroid;
-            head.ChildCount = pointCount;
+            head.ChildCount = 1;
             head.ObjectIndex = ld.NextIndex - 1;
             head.ObjectSize = sizeof(RGX_GeoObjectHeader) + obj.TotalPointCount * 8;
             head.AggregationLocked = 0;

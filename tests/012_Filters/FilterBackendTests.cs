@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using SymeLor.GeoMarketing.Filters;
 using SymeLor.GeoMarketing.Interfaces;
@@ -329,6 +330,18 @@ namespace SymeLor.GeoMarketing.Tests.Filters
             string file = Path.Combine(_dir, "Shops.mif");
             Export(new MidMifExportFilter(), layer, file);
             Assert.Equal(Rows(new[] { layer }, "Sales"), Rows(Import(new MidMifImportFilter(), file), "Sales"));
+        }
+
+        // J9 MID/MIF: a multipoint is taken as its first point (the object's header counted all its
+        // points, one of them written: the next bytes were read as its other points).
+        [Fact]
+        public void MidMif_MultipointIsItsFirstPoint()
+        {
+            string file = Path.Combine(_dir, "multi.mif");
+            File.WriteAllText(file, Mif.Remove(Mif.IndexOf("Point 8 50")) + "Multipoint 2\n8.5 52\n9.5 52\nPoint 8 50\n");
+            File.WriteAllText(Path.ChangeExtension(file, ".mid"), "\"North\",1000\n\"Mid\",1500\n");
+            ILayer points = Assert.Single(Import(new MidMifImportFilter(), file));
+            Assert.Equal(new[] { "8500000,52000000", "8000000,50000000" }, new[] { 0, 1 }.Select(i => string.Join(" ", points.GetGeoObject(i).GetCoords(0).Select(p => p.X + "," + p.Y))));
         }
 
         // Files written as other programs write them: a point, a line and a polygon (GPX: a waypoint,
