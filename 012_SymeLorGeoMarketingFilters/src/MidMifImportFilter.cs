@@ -1154,8 +1154,8 @@ namespace SymeLor.GeoMarketing.Filters
             {
                 if (i == cols.Length - 1) tok = ReadToken(midSR, '\n', false).Trim();
                 else tok = ReadToken(midSR, delimiter, false).Trim();
-                // accept some invalid files
-                if (tok.StartsWith("\"")) tok = tok.Substring(1, tok.Length - 2);
+                // accept some invalid files; a quote inside a text is written twice
+                if (tok.StartsWith("\"")) tok = tok.Substring(1, tok.Length - 2).Replace("\"\"", "\"");
                 switch (cols[i].type)
                 {
                     case ColumnType.text:
@@ -2403,7 +2403,7 @@ namespace SymeLor.GeoMarketing.Filters
             ImportObjectDescription objDescr, double[] transform)
         {
             // MULTIPOINT n: all n coordinates are read so the reader moves past them, but only the
-            // first becomes geometry; the header's ChildCount still records n.
+            // first becomes geometry, the one point the header counts.
             int pointCount = int.Parse(ReadToken(mifSR, false));
             Point[][] points = new Point[1][];
             points[0] = new Point[1];
@@ -2433,7 +2433,7 @@ namespace SymeLor.GeoMarketing.Filters
             RGX_GeoObjectHeader head = new RGX_GeoObjectHeader();
             head.BoundingBox = new RGX_BoundingBox(objDescr.BoundingBox);
             head.Centroid = obj.Centroid;
-            head.ChildCount = pointCount;
+            head.ChildCount = 1;
             head.ObjectIndex = ld.NextIndex - 1;
             head.ObjectSize = sizeof(RGX_GeoObjectHeader) + obj.TotalPointCount * 8;
             head.AggregationLocked = 0;
