@@ -856,9 +856,13 @@ namespace SymeLor.GeoMarketing.Filters
                     if (token.Equals("")) break;
                     switch (token)
                     {
-                        // An object without geometry: it takes its attribute record but gets no
-                        // key and lands in no layer.
+                        // An object without geometry, or of a kind not imported: it takes its
+                        // attribute record but gets no key and lands in no layer.
                         case "NONE":
+                        case "ARC":
+                        case "ELLIPSE":
+                        case "ROUNDRECT":
+                        case "TEXT":
                             AnalyzeEmpty(layerTable, mifReader, currentObject, currentMidOffset, transform);
                             abort = true;
                             break;

@@ -344,6 +344,16 @@ namespace SymeLor.GeoMarketing.Tests.Filters
             Assert.Equal(new[] { "8500000,52000000", "8000000,50000000" }, new[] { 0, 1 }.Select(i => string.Join(" ", points.GetGeoObject(i).GetCoords(0).Select(p => p.X + "," + p.Y))));
         }
 
+        [Fact]
+        public void MidMif_ObjectsOfKindsNotImportedKeepTheirAttributeRows()
+        {
+            string file = Path.Combine(_dir, "kinds.mif");
+            File.WriteAllText(file, Mif.Replace("Pline 2", "Ellipse 8 50 9 51\nText \"Hi\"\n8 50 9 51\nPline 2"));
+            File.WriteAllText(Path.ChangeExtension(file, ".mid"), "\"North\",1000\n\"Oval\",1\n\"Note\",2\n\"Mid\",1500\n\"South\",2500\n");
+            Assert.Equal(new[] { "Line Mid 1500 8000000,50000000", "Point North 1000 8000000,50000000", "Polygon South 2500 8000000,50000000" },
+                Rows(Import(new MidMifImportFilter(), file), "Sales"));
+        }
+
         // Files written as other programs write them: a point, a line and a polygon (GPX: a waypoint,
         // a route and a track), named North, Mid and South, with the values 1000, 1500 and 2500.
         [Theory]
