@@ -49,5 +49,36 @@ namespace SymeLor.GeoMarketing.Tests.LowLevelBackend
                 }
             }
         }
+
+        // Issue 130: a text whose lines end in CR LF is drawn as the same three lines as with LF
+        // alone, not with an empty line after each (the last line's ink ends at the same row).
+        [Fact]
+        public void DrawManager_DrawsACrLfLineEndAsOneLineBreak()
+        {
+            LayoutDisplayContext ldc = new LayoutDisplayContext();
+            ldc.Init(new RECTANGLE(0, 1000, 1000, 0), new RECTANGLE(0, 0, 100, 100), 1f);
+            FontDescription font = FontDescription.CreateDefault();
+            font.Size = 12;
+            font.Fixation = SizeFixationType.Pixel;
+            System.Func<string, int> lowestInk = text =>
+            {
+                using (CacheManager cm = new CacheManager())
+                using (DrawManager dm = new DrawManager(ldc, 100, 100, 96f, cm, false))
+                {
+                    dm.InitFonts(1);
+                    dm.SetupFont(0, font);
+                    dm.DrawTextAtPixelPoint(new PointF(5, 5), new PointF(5, 5), 0, text, ContentAlignment.BottomRight, ContentAlignment.TopLeft, 0, -1);
+                    using (Bitmap result = dm.Result)
+                        for (int y = 99; y >= 0; y--)
+                            for (int x = 0; x < 100; x++)
+                                if (result.GetPixel(x, y).GetBrightness() < 0.5f)
+                                    return y;
+                    return -1;
+                }
+            };
+            int lf = lowestInk("a\nb\nc");
+            Assert.InRange(lf, 20, 60);
+            Assert.InRange(lowestInk("a\r\nb\r\nc"), lf - 1, lf + 1);
+        }
     }
 }
