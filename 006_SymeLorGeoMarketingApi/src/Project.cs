@@ -60,18 +60,20 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>
 		/// Returns name unchanged if no resource of that type has it. Otherwise it tries "name
 		/// (1)", "name (2)" and so on. For example, with "Berlin" and "Berlin (1)" taken it returns
-		/// "Berlin (2)".
+		/// "Berlin (2)". A name is kept to its first 64 characters, as the Backend keeps it, and a
+		/// suffix goes within them.
 		/// </summary>
 		public string GetUniqueResourceName(string name, ProjectResourceType it)
 		{
 			int i = 1;
-			string newName = name;
+			string newName = name.Length > 64 ? name.Substring(0, 64) : name;
 			ProjectResource resource = SearchResource(newName, it);
 			// The search stops after 9999 suffixes. At that point the last candidate is returned
 			// even if it is still taken.
 			while (resource != null && i < 10000)
 			{
-				newName = name + " (" + i + ")";
+				string suffix = " (" + i + ")";
+				newName = (name.Length + suffix.Length > 64 ? name.Substring(0, 64 - suffix.Length) : name) + suffix;
 				resource = SearchResource(newName, it);
 				i++;
 			}

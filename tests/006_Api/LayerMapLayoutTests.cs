@@ -84,6 +84,19 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Equal(2, layer.ObjectCount);
         }
 
+        // J46: the location allocation's second owner layer is named as the first, a name over the
+        // 64 characters the Backend keeps; its " (1)" must stay within them.
+        [Fact]
+        public void LayerGivenTheLongNameOfAnother_KeepsItsNumber()
+        {
+            string name = "Location Allocation Owner Name Location Allocation Location Layer Name";
+            Layer first = _project.NewLayer("A", LayerType.Point, null);
+            Layer second = _project.NewLayer("B", LayerType.Point, null);
+            first.Name = name;
+            second.Name = name + " (1)";
+            Assert.Equal("Location Allocation Owner Name Location Allocation Location  (1)", second.Name);
+        }
+
         [Fact]
         public void Layout_GetsAPageWithAMap_ThatShowsTheLayerWithAPresentation()
         {
