@@ -357,6 +357,8 @@ namespace SymeLor.GeoMarketing.Backend
                 dm.Transformation = transformation;
                 dm.ReferencePoint = map.CentralPoint;
                 dm.EffectiveMapRectangle = map.EffectiveRectangle;
+                // as Map.Draw clips to the map: the label renderer draws only the labels inside this clip
+                dm.SetInternalLayoutClip(dm.EffectiveMapRectangle);
                 dm.SkinItem = (skinItem != null) ? skinItem : this;
 
                 dm.ClearCanvas(Color.White);
