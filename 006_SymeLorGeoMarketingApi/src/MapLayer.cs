@@ -751,11 +751,13 @@ namespace SymeLor.GeoMarketing.Api
 			Labels.SetParameter("ANCHOR", objectKey, geoPoint);
 		}
 
-		/// <summary>Moves the label of an object to a layout point.</summary>
+		/// <summary>Moves the label of an object to a layout point (an aligned label becomes free, drawn there).</summary>
 		public void SetLabelLayoutPoint(int objectKey, Point layoutPoint)
 		{
 			LabelPosition position = (LabelPosition)Labels.GetParameter("POSITION_LAYOUT", objectKey);
 			position.LabelAnchor = layoutPoint;
+			if (position.PositionType == LabelPositionType.Aligned)
+				position.PositionType = LabelPositionType.Free;
 			Labels.SetParameter("POSITION_LAYOUT", objectKey, position);
 		}
 

@@ -405,6 +405,43 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.NotEqual(SymeLor.GeoMarketing.Shared.LabelVisibility.Off, squares.GetLabelVisibility(key));
         }
 
+        // J20: the centre of the label of the first square (its ID "Area0") in layout coordinates.
+        static Point LabelCentre(MapLayer squares, out int key)
+        {
+            key = squares.Layer.GetObjectKey(0);
+            squares.Layer.SetValue(0, squares.Layer.IdColumn.Index, "Area0");
+            Point[] box = squares.GetLabelRect(key, GuiComponentAccessor.Instance.ActivatedLayoutControl.DisplayContext);
+            return new Point((box.Min(p => p.X) + box.Max(p => p.X)) / 2, (box.Min(p => p.Y) + box.Max(p => p.Y)) / 2);
+        }
+
+        // J20: Ctrl and the pointer over a label find its object (LayoutControl.SetLabelEditCursor),
+        // so the label can be dragged.
+        [Fact]
+        public void LabelUnderThePointer_IsFoundToBeDragged()
+        {
+            MapLayer squares = Squares();
+            int key;
+            Point centre = LabelCentre(squares, out key);
+            LayoutDisplayContext dc = GuiComponentAccessor.Instance.ActivatedLayoutControl.DisplayContext;
+            Assert.Contains(key, new[] { -150, 0, 150 }.Select(dx => squares.GetObjectKeyFromLabelPos(new Point(centre.X + dx, centre.Y), dc)));
+        }
+
+        // J20: a dragged label (LayoutControl.EditLabel gives its centre's new layout point) is
+        // drawn where it was dropped.
+        [Fact]
+        public void DraggedLabel_IsDrawnWhereItWasDropped()
+        {
+            MapLayer squares = Squares();
+            int key;
+            Point to = LabelCentre(squares, out key) + new Size(1500, 1000);
+            squares.Map.Layout.StartTransaction("TA_ChangeLabelPosition");
+            squares.SetLabelLayoutPoint(key, to);
+            squares.Map.Layout.CommitTransaction();
+            Point now = LabelCentre(squares, out key);
+            Assert.InRange(now.X, to.X - 30, to.X + 30);
+            Assert.InRange(now.Y, to.Y - 30, to.Y + 30);
+        }
+
         // Load layer defaults from the ribbon, the given settings unticked in its dialog
         void LoadDefaultsWithout(params MapLayerSettingsSaveLoadFlags[] unticked)
         {
