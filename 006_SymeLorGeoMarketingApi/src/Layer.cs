@@ -678,7 +678,10 @@ namespace SymeLor.GeoMarketing.Api
 		/// <summary>Adds a text element.</summary>
 		public TextElement AddText(RectF mapRect, Projection projection, string text, RgFont font)
 		{
-			return (TextElement)GetObjectLayerElement(_backendLayer.AddText(mapRect, projection.InternalProjection, text, font.InternalFont,
+			// The font's size is given in points and kept in layout units, as Page.AddText does.
+			FontDescription internalFont = font.InternalFont;
+			internalFont.Size = (float)UnitConverter.PointToLayoutUnits(internalFont.Size);
+			return (TextElement)GetObjectLayerElement(_backendLayer.AddText(mapRect, projection.InternalProjection, text, internalFont,
 				ApiTools.ToBackendTextElementCategory(TextElementCategory.Standard)));
 		}
 

@@ -110,6 +110,26 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Throws<RegioApplicationException>(() => individual.SetMultiBrush(new RgBrush[0], false));
         }
 
+        // J32: a text put on a map (the layout's text tool with the map active, a text pasted into the map)
+        // keeps its font size in points, as a text on the page does (it was stored as layout units: 20 pt became 0.57 pt).
+        [Fact]
+        public void TextAddedToAMapsObjectLayer_KeepsItsFontSizeInPoints()
+        {
+            Layout layout = _project.NewLayout("Map", null, new Size(21000, 29700), false);
+            _project.LoadResource(layout);
+            Page page = layout.GetFirstPage();
+            Layer texts = _project.NewLayer("Texts", LayerType.Object, null);
+            _project.LoadResource(texts);
+            layout.StartTransaction("TA_Map_AddLayer");
+            Map map = page.AddMap(new RECTANGLE(500, 29200, 20500, 500), null);
+            MapLayer mapLayer = map.ElementRoot.InsertLayer(texts, -1);
+            layout.CommitTransaction();
+
+            RectF box = map.LayoutToProjected(new RECTANGLE(2000, 20000, 10000, 18000));
+            TextElement text = texts.AddText(box, map.Projection, "Sales", new RgFont { Size = 20 });
+            Assert.Equal(20, mapLayer.Presentations.Individual.GetFont(text.Key).Size, 2);
+        }
+
         [Fact]
         public void Wrappers_RefuseBadColumnsPositionsAndUnloadedLayouts()
         {
