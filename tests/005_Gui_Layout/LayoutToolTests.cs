@@ -162,6 +162,34 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             typeof(LayoutControl).GetMethod("Handle_pictLayout_MouseDown", Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.Left, 1, from.X, from.Y, 0) });
         }
 
+        // J32 paste format on a map: the format of the text selected in the map's text layer, picked up by Paste format, goes
+        // to the text clicked next, also after an earlier text was deleted (the format was read by the selected text's index
+        // as if it were its key: the deleted or another text's format was pasted)
+        [Fact]
+        public void EditPasteFormat_OfATextOnTheMap_GivesTheSelectedTextsFontToTheClickedText()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Map map = (Map)lc.ActivePage.Element(0);
+            lc.ActiveMap = map;
+            Layer texts = _started.App.Project.NewLayer("Texts", SymeLor.GeoMarketing.Api.LayerType.Object, null);
+            _started.App.Project.LoadResource(texts);
+            MapLayer mapLayer = map.WorkLayer = map.InsertSorted(texts);
+            RECTANGLE[] boxes = { new RECTANGLE(2000, 20000, 6000, 18000), new RECTANGLE(8000, 20000, 12000, 18000), new RECTANGLE(14000, 20000, 18000, 18000) };
+            TextElement[] elements = boxes.Select(b => texts.AddText(map.LayoutToProjected(b), map.Projection, "Sales", new RgFont())).ToArray();
+            texts.SelectObjectByKey(elements[0].Key, true);
+            texts.DeleteObjects(-2);
+            RgFont bold = new RgFont { Size = 20, Style = FontStyle.Bold };
+            mapLayer.Presentations.Individual.SetFont(elements[2].Key, bold, AttributeUpdateType.All);
+            texts.SelectObjectByKey(elements[2].Key, true);
+
+            Tool("EditPasteFormat");
+            Point at = lc.DisplayContext.ToPixel(new Point(10000, 19000));
+            Drag(lc, at, at);
+            Assert.Equal(FontStyle.Bold, mapLayer.Presentations.Individual.GetFont(elements[1].Key).Style);
+        }
+
         // J31: the page numbering auto text dragged on the second page shows "2 / 2" (the tool inserted
         // [PageNumbering], which no layout text replaces).
         [Fact]

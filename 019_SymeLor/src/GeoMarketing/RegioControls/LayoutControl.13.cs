@@ -306,23 +306,24 @@ namespace SymeLor.GeoMarketing.RegioControls
 
                 for (int i = 0; i < processIndices.Length; i++)
                 {
-                    // Text-layer objects are looked up by selection index, while other layer types
-                    // are looked up by object key. Text layers never yield a symbol.
+                    // Text-layer elements are looked up by selection index, their formats (as those
+                    // of the other layer types) by object key. Text layers never yield a symbol.
                     if (_ActiveMap.WorkLayer.Layer.Type == LayerType.Object)
                     {
                         LayoutElement layoutElement = _ActiveMap.WorkLayer.Layer.GetObjectLayerElement(processIndices[i]);
+                        int elementKey = _ActiveMap.WorkLayer.Layer.GetObjectKey(processIndices[i]);
                         hasBrush = layoutElement.HasBrush;
                         if (hasBrush)
-                            brush = _ActiveMap.WorkLayer.Presentations.Individual.GetBrush(processIndices[i]);
+                            brush = _ActiveMap.WorkLayer.Presentations.Individual.GetBrush(elementKey);
                         hasPen = layoutElement.HasPen;
                         if (hasPen)
-                            pen = _ActiveMap.WorkLayer.Presentations.Individual.GetPen(processIndices[i]);
+                            pen = _ActiveMap.WorkLayer.Presentations.Individual.GetPen(elementKey);
                         hasFont = layoutElement.HasFont;
                         if (hasFont)
-                            font = _ActiveMap.WorkLayer.Presentations.Individual.GetFont(processIndices[i]);
+                            font = _ActiveMap.WorkLayer.Presentations.Individual.GetFont(elementKey);
                         hasShadow = layoutElement.HasShadow;
                         if (hasShadow)
-                            shadow = _ActiveMap.WorkLayer.Presentations.Individual.GetShadow(processIndices[i]);
+                            shadow = _ActiveMap.WorkLayer.Presentations.Individual.GetShadow(elementKey);
                     }
                     else
                     {
