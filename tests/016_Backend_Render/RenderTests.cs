@@ -429,6 +429,36 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             Assert.InRange(bars(bound), loaded * 9 / 10, loaded * 11 / 10);
         }
 
+        // J19: the flow presentation (type 20) draws the stream from a location to an object of its
+        // group that lies straight beside it (same y): both squares belong to location "A", the left
+        // one; the stream to the right one was in none of the octants and was never drawn.
+        [Fact]
+        public void Flow_DrawsTheStreamToAnObjectStraightBesideItsLocation()
+        {
+            IMapLayer mapLayer;
+            IPage page = ShadedPage(out mapLayer);
+            ILayer layer = mapLayer.Layer;
+            int sales = layer.GetColumn(layer.ColumnCount - 1).ColumnID;
+            layer.StartTransaction("TA_Test");
+            int name = layer.AddColumn(layer.ColumnCount, "Location", ColumnType.String, 5).ColumnID;
+            layer[layer.ColumnCount - 1, 0] = "A";
+            layer[layer.ColumnCount - 1, 1] = "A";
+            layer.CommitTransaction();
+            mapLayer.Map.Layout.StartTransaction("TA_Test");
+            IBackendRenderer flow = AddRenderer(mapLayer, 20);
+            FlowRendererData data = (FlowRendererData)flow.GetParameter("DATA");
+            data.SourceLayerKey = layer.Key;
+            data.SourceColumnID = data.LocationColumnID = name;
+            data.StreamColumnID = sales;
+            data.Values = new object[] { "A" };
+            data.Brushes = new[] { Solid(Color.Lime) };
+            flow.SetParameter("DATA", data);
+            mapLayer.ActivateRenderer(Array.IndexOf(mapLayer.Renderers, flow));
+            mapLayer.Map.Layout.CommitTransaction();
+            using (Bitmap bitmap = Draw(page, new Size(210, 297)))
+                Assert.NotEqual(-1, MeanX(bitmap, Color.Lime));
+        }
+
         // J19: the radial presentation (type 14) with the dialog's default classes [0, 20) ...
         // [80, 100) holds every square with a location and a value: the nearest gets 0, the
         // farthest less than 100 (it was given 100, in no class, and stayed unshaded).

@@ -276,9 +276,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				PointF sourceLayoutCoords = transformation.ApplyForward(projection.Project(sourceGeoCoords));
 
 				// Each target lands in one of eight octants around the source. Index 0/1 feed the
-				// down stream, 2/3 the left, 4/5 the up and 6/7 the right one. A target with
-				// size_x or size_y exactly zero matches none of the four quadrant tests and is
-				// never drawn.
+				// down stream, 2/3 the left, 4/5 the up and 6/7 the right one. A target straight
+				// beside, above or below the source goes to the stream of that side; only one at
+				// the source itself is not drawn.
 				List<int>[] sections = new List<int>[8];
 				for (int i = 0; i < 8; ++i)
 				{
@@ -291,7 +291,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					//if first cast is <0 and seconds >0, its down left and so on
 					float size_x = targetLayoutCoords[valueIndex].X - sourceLayoutCoords.X;
 					float size_y = targetLayoutCoords[valueIndex].Y - sourceLayoutCoords.Y;
-					if (size_x < 0 && size_y < 0)
+					if (size_x < 0 && size_y <= 0)
 					{
 						if (Math.Abs(size_x) <= Math.Abs(size_y))
 							sections[0].Add(valueIndex);
@@ -299,7 +299,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							sections[3].Add(valueIndex);
 					}
 					else
-						if (size_x < 0 && size_y > 0)
+						if (size_x <= 0 && size_y > 0)
 						{
 							if (Math.Abs(size_x) <= Math.Abs(size_y))
 								sections[4].Add(valueIndex);
@@ -307,7 +307,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 								sections[2].Add(valueIndex);
 						}
 						else
-							if (size_x > 0 && size_y < 0)
+							if (size_x >= 0 && size_y < 0)
 							{
 								if (Math.Abs(size_x) <= Math.Abs(size_y))
 									sections[1].Add(valueIndex);
@@ -315,7 +315,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 									sections[7].Add(valueIndex);
 							}
 							else
-								if (size_x > 0 && size_y > 0)
+								if (size_x > 0 && size_y >= 0)
 								{
 									if (Math.Abs(size_x) <= Math.Abs(size_y))
 										sections[5].Add(valueIndex);
@@ -1592,7 +1592,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					//if first cast is <0 and seconds >0, its down left and so on
 					float size_x = targetLayoutCoords[valueIndex].X - sourceLayoutCoords.X;
 					float size_y = targetLayoutCoords[valueIndex].Y - sourceLayoutCoords.Y;
-					if (size_x < 0 && size_y < 0)
+					if (size_x < 0 && size_y <= 0)
 					{
 						if (Math.Abs(size_x) <= Math.Abs(size_y))
 							sections[0].Add(valueIndex);
@@ -1600,7 +1600,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							sections[3].Add(valueIndex);
 					}
 					else
-						if (size_x < 0 && size_y > 0)
+						if (size_x <= 0 && size_y > 0)
 						{
 							if (Math.Abs(size_x) <= Math.Abs(size_y))
 								sections[4].Add(valueIndex);
@@ -1608,7 +1608,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 								sections[2].Add(valueIndex);
 						}
 						else
-							if (size_x > 0 && size_y < 0)
+							if (size_x >= 0 && size_y < 0)
 							{
 								if (Math.Abs(size_x) <= Math.Abs(size_y))
 									sections[1].Add(valueIndex);
@@ -1616,7 +1616,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 									sections[7].Add(valueIndex);
 							}
 							else
-								if (size_x > 0 && size_y > 0)
+								if (size_x > 0 && size_y >= 0)
 								{
 									if (Math.Abs(size_x) <= Math.Abs(size_y))
 										sections[5].Add(valueIndex);
