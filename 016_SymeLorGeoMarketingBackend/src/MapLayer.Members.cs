@@ -349,7 +349,10 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				_map.ManagedPage.Layout.ReadLock(ta);
 				_layer.WriteLock(ta);
-				if ((what & RENDERER_FLAGS) != 0 && ActiveRenderer != null)
+				// an object layer keeps its objects' looks in their layout elements, not in a default renderer
+				if (ActiveRenderer is ObjectRenderer)
+					((ObjectRenderer)ActiveRenderer).SaveDefaultSettings(what);
+				else if ((what & RENDERER_FLAGS) != 0 && ActiveRenderer != null)
 					_layer.DefaultRenderer = ActiveRenderer;
 				if ((what & LABEL_FLAGS) != 0 && _labelRenderer != null)
 					_layer.DefaultLabelRenderer = _labelRenderer;
@@ -398,7 +401,9 @@ namespace SymeLor.GeoMarketing.Backend
 				_layer.ReadLock(ta);
 				EventHub.FireEvent(ta, this, EventHub.EventType.RenderersChanged, false);
 				ta.SaveObjectMemento(this);
-				if ((what & RENDERER_FLAGS) != 0 && _layer.DefaultRenderer != null && _renderers.Count > 0)
+				if (ActiveRenderer is ObjectRenderer)
+					((ObjectRenderer)ActiveRenderer).LoadDefaultSettings(what);
+				else if ((what & RENDERER_FLAGS) != 0 && _layer.DefaultRenderer != null && _renderers.Count > 0)
 				{
 					// The active renderer is replaced: announced as ActivateRenderer does, so the
 					// map layer is redrawn and the labels follow the new renderer.

@@ -405,6 +405,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.NotEqual(SymeLor.GeoMarketing.Shared.LabelVisibility.Off, squares.GetLabelVisibility(key));
         }
 
+        // J26: layer defaults saved on an object layer (its objects' looks) bring back a
+        // rectangle's fill changed after saving; loaded without the brushes they keep the new one.
+        [Fact]
+        public void LoadLayerDefaults_OnAnObjectLayer_BringsBackTheSavedFill()
+        {
+            Map map = Squares().Map;
+            Tool("InsertObjectLayer");
+            MapLayer objects = map.WorkLayer;
+            PointF c = map.Projection.Project(map.CentralPoint);
+            objects.Layer.AddRectangle(new SymeLor.GeoMarketing.Shared.RectF(c.X - 1000, c.Y + 1000, c.X + 1000, c.Y - 1000), map.Projection);
+            Fill(objects, Color.Green);
+            objects.SaveDefaultSettings(MapLayerSettingsSaveLoadFlags.All);
+            Fill(objects, Color.Yellow);
+            LoadDefaultsWithout(MapLayerSettingsSaveLoadFlags.Brushes);
+            Assert.Equal(Color.Yellow.ToArgb(), WindowMiddle());
+            LoadDefaultsWithout();
+            Assert.Equal(Color.Green.ToArgb(), WindowMiddle());
+        }
+
         // J20: the centre of the label of the first square (its ID "Area0") in layout coordinates.
         static Point LabelCentre(MapLayer squares, out int key)
         {
