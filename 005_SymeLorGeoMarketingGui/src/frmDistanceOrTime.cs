@@ -125,7 +125,7 @@ namespace SymeLor.GeoMarketing.Gui
       {
         ShowMeters((float)NewValue);
       }
-      else if (st == SettingType.InfoToolDriveTime && !_IsDistance)
+      else if (st == SettingType.InfoToolDriveTime && !_IsDistance && !_IsRadius && !_IsBuffer)
       {
         numericUpDown1.Value = (decimal)(float)NewValue;
       }

@@ -47,6 +47,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J63: with the radius window open, a new drive time (as the info tools' settings dialog writes it)
+        // leaves the radius as it is; the window took the minutes as its radius.
+        [Fact]
+        public void RadiusWindow_KeepsTheRadius_WhenTheDriveTimeChanges()
+        {
+            float radius = _app.Settings.InfoToolRadius, time = _app.Settings.InfoToolDriveTime;
+            Type type = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmDistanceOrTime", true);
+            try
+            {
+                _app.Settings.InfoToolRadius = 1200;
+                using (Form window = (Form)Activator.CreateInstance(type, Any, null, new object[] { false }, null))
+                {
+                    type.GetProperty("IsRadius").SetValue(window, true);
+                    _app.Settings.InfoToolDriveTime = time + 5;
+                    Assert.Equal(1200f, _app.Settings.InfoToolRadius);
+                }
+            }
+            finally
+            {
+                _app.Settings.InfoToolRadius = radius;
+                _app.Settings.InfoToolDriveTime = time;
+            }
+        }
+
         // J52: the radius window of the info tools shows its unit label whole.
         [Fact]
         public void RadiusWindow_ShowsItsUnitWhole()
