@@ -942,7 +942,7 @@ namespace SymeLor.GeoMarketing.Backend
 										else
 										{
 											pol[j].X = (int)System.Math.Round(center.X +
-												System.Math.Atan2(coss[j] * f, pointLatCos * cosf
+												System.Math.Atan2(coss[j] * sinf, pointLatCos * cosf
 													- sins[j] * pointLatSin * sinf)
 													* 1.8e8 / System.Math.PI);
 										}

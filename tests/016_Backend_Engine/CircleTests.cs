@@ -14,6 +14,20 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
         [Fact]
         public void CirclesGoIntoAPolygonLayer()
         {
+            Circles(new Point(8500000, 50000000), new[] { 2.0, 1.0 }, circles => Assert.Equal(2, circles.ObjectCount));
+        }
+
+        // J41: a circle of 1000 km around a point on the equator reaches 1000 / 6378.137 rad = 8.983152 degrees
+        // east, its radius along the great circle (the longitude took the angle for its sine: 9.0194 degrees).
+        [Fact]
+        public void ACircleReachesItsRadiusEastOfItsCentre()
+        {
+            Circles(new Point(0, 0), new[] { 1000.0 }, circles => Assert.InRange(circles.GetGeoObjectBox(0).East, 8983152 - 2, 8983152 + 2));
+        }
+
+        // the circles of the radii in km around a shop at the point, in a new project's polygon layer
+        static void Circles(Point at, double[] radii, Action<ILayer> check)
+        {
             string dir = Path.Combine(Path.GetTempPath(), "ci016-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
@@ -25,14 +39,14 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 ILayer shops = project.CreateLayer("Shops", LayerType.Point, folder);
                 shops.OpenOnce();
                 shops.StartTransaction("TA_Test");
-                UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { new Point(8500000, 50000000) } }, new Point(8500000, 50000000));
+                UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { at } }, at);
                 point.Repair(shops.Type);
                 shops.InsertGeoObject(point);
                 shops.CommitTransaction();
                 ILayer circles = project.CreateLayer("Circles", LayerType.Polygon, folder);
                 circles.OpenOnce();
-                circles.CreateCircles(shops, false, new[] { 2.0, 1.0 }, GeoLengthUnit.Kilometer, default(int), default(int), default(int));
-                Assert.Equal(2, circles.ObjectCount);
+                circles.CreateCircles(shops, false, radii, GeoLengthUnit.Kilometer, default(int), default(int), default(int));
+                check(circles);
             }
             finally
             {
