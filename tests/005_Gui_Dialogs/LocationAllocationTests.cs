@@ -58,6 +58,55 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(ribbon.Tools["CalculateLocationAllocation"].SharedProps.Enabled);
         }
 
+        // Areas of 1 km squares, columns to a row, with the weights in column Pop.
+        static Layer Areas(Project project, int[] weights, int columns)
+        {
+            Layer areas = project.NewLayer("Areas", LayerType.Polygon, null);
+            project.LoadResource(areas);
+            Column pop = areas.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            areas.BeginSetValues(new[] { pop });
+            for (int i = 0; i < weights.Length; i++)
+            {
+                int x = 8000000 + 10000 * (i % columns), y = 50000000 + 10000 * (i / columns);
+                areas.SetValue(areas.AddGeoObject(new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) }), pop.Index, weights[i]);
+            }
+            areas.EndSetValues();
+            areas.SetSegmentation(true);
+            return areas;
+        }
+
+        // Candidates "C<a>" at the centroids of the areas a.
+        static Layer Candidates(Project project, Layer areas, params int[] at)
+        {
+            Layer candidates = project.NewLayer("Candidates", LayerType.Point, null);
+            project.LoadResource(candidates);
+            foreach (int a in at)
+                candidates.SetValue(candidates.AddGeoObject(new[] { areas.GetObjectCentroid(a) }), candidates.IdColumn.Index, "C" + a);
+            return candidates;
+        }
+
+        // The dialog after Calculate: two locations by method, weighted by Pop, within limit km,
+        // with the demand limit ticked when one is given; its result is OK.
+        Form Calculate(Project project, Layer candidates, int method, int limit, int demandLimit)
+        {
+            Type type = Assembly.Load("SymeLor.GeoMarketing.Gui").GetType("SymeLor.GeoMarketing.Gui.frmLocationAllocation", true);
+            Form dialog = (Form)Activator.CreateInstance(type, true);
+            Assert.True((bool)type.GetMethod("Initialize", Any, null, new[] { typeof(Project) }, null).Invoke(dialog, new object[] { project }));
+            ((ComboBox)Get(dialog, "cbCandidates")).SelectedItem = candidates;
+            ((NumericUpDown)Get(dialog, "nudLocationCount")).Value = 2;
+            ((ComboBox)Get(dialog, "cbMethod")).SelectedIndex = method;
+            ((ComboBox)Get(dialog, "cbWeightCol")).SelectedIndex = 1;
+            ((NumericUpDown)Get(dialog, "nudLimit")).Value = limit;
+            ((CheckBox)Get(dialog, "cbDemandLimit")).Checked = demandLimit > 0;
+            if (demandLimit > 0)
+                ((NumericUpDown)Get(dialog, "nudDemandLimit")).Value = demandLimit;
+            _started.App.Settings.DistanceDisplayUnits = global::SymeLor.GeoMarketing.Api.GeoLengthUnit.Kilometer;
+            // a failing run shows its error in a message box; it is closed so the test ends
+            ModalDialogs.Close("MessageBoxForm", () => type.GetMethod("btnCalculate_Click", Any).Invoke(dialog, new object[] { null, EventArgs.Empty }));
+            Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            return dialog;
+        }
+
         // 3 x 3 areas, the south-west and north-east ones weighing 100 and the others 1; candidates
         // at the centroids of areas 0, 2, 4 and 8. By hand, only {0, 8} leaves no 100 away from a
         // location; within 1 km of it lie areas 0, 8 and their east/west neighbours 1 and 7
@@ -66,38 +115,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         public void Calculate_TwoOfFourCandidates_PicksTheBestPair_WritesLocationAndOwnerLayers()
         {
             Project project = _started.App.Project;
-            Layer areas = project.NewLayer("Areas", LayerType.Polygon, null);
-            project.LoadResource(areas);
-            Column pop = areas.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
-            areas.BeginSetValues(new[] { pop });
-            for (int i = 0; i < 9; i++)
+            Layer areas = Areas(project, Enumerable.Range(0, 9).Select(i => i == 0 || i == 8 ? 100 : 1).ToArray(), 3);
+            using (Form dialog = Calculate(project, Candidates(project, areas, 0, 2, 4, 8), 0, 1, 0))
             {
-                int x = 8000000 + 10000 * (i % 3), y = 50000000 + 10000 * (i / 3);
-                int index = areas.AddGeoObject(new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) });
-                areas.SetValue(index, pop.Index, i == 0 || i == 8 ? 100 : 1);
-            }
-            areas.EndSetValues();
-            areas.SetSegmentation(true);
-            Layer candidates = project.NewLayer("Candidates", LayerType.Point, null);
-            project.LoadResource(candidates);
-            int[] at = { 0, 2, 4, 8 };
-            foreach (int a in at)
-                candidates.SetValue(candidates.AddGeoObject(new[] { areas.GetObjectCentroid(a) }), candidates.IdColumn.Index, "C" + a);
-
-            Type type = Assembly.Load("SymeLor.GeoMarketing.Gui").GetType("SymeLor.GeoMarketing.Gui.frmLocationAllocation", true);
-            using (Form dialog = (Form)Activator.CreateInstance(type, true))
-            {
-                Assert.True((bool)type.GetMethod("Initialize", Any, null, new[] { typeof(Project) }, null).Invoke(dialog, new object[] { project }));
-                ((ComboBox)Get(dialog, "cbCandidates")).SelectedItem = candidates;
-                ((NumericUpDown)Get(dialog, "nudLocationCount")).Value = 2;
-                ((ComboBox)Get(dialog, "cbMethod")).SelectedIndex = 0;
-                ((ComboBox)Get(dialog, "cbWeightCol")).SelectedIndex = 1;
-                ((NumericUpDown)Get(dialog, "nudLimit")).Value = 1;
-                _started.App.Settings.DistanceDisplayUnits = global::SymeLor.GeoMarketing.Api.GeoLengthUnit.Kilometer;
-                // a failing run shows its error in a message box; it is closed so the test ends
-                ModalDialogs.Close("MessageBoxForm", () => type.GetMethod("btnCalculate_Click", Any).Invoke(dialog, new object[] { null, EventArgs.Empty }));
-
-                Assert.Equal(DialogResult.OK, dialog.DialogResult);
                 Layer locations = project.Layers[(string)Get(dialog, "FlagLayerKey")];
                 Assert.Equal(new[] { "C0", "C8" }, Enumerable.Range(0, locations.ObjectCount).Select(i => locations.GetFormattedValue(i, locations.IdColumn.Index)).OrderBy(s => s));
                 Layer owners = areas.OwnerLayer;
@@ -118,38 +138,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         public void Calculate_WithDemandLimit_GivesNoLocationMoreDemandThanTheLimit()
         {
             Project project = _started.App.Project;
-            Layer areas = project.NewLayer("Areas", LayerType.Polygon, null);
-            project.LoadResource(areas);
-            Column pop = areas.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
-            int[] weights = { 1, 3, 2, 2 };
-            areas.BeginSetValues(new[] { pop });
-            for (int i = 0; i < 4; i++)
+            Layer areas = Areas(project, new[] { 1, 3, 2, 2 }, 4);
+            using (Form dialog = Calculate(project, Candidates(project, areas, 0, 1), 1, 10, 4))
             {
-                int x = 8000000 + 10000 * i, y = 50000000;
-                areas.SetValue(areas.AddGeoObject(new[] { new Point(x, y), new Point(x + 10000, y), new Point(x + 10000, y + 10000), new Point(x, y + 10000), new Point(x, y) }), pop.Index, weights[i]);
-            }
-            areas.EndSetValues();
-            areas.SetSegmentation(true);
-            Layer candidates = project.NewLayer("Candidates", LayerType.Point, null);
-            project.LoadResource(candidates);
-            for (int a = 0; a < 2; a++)
-                candidates.SetValue(candidates.AddGeoObject(new[] { areas.GetObjectCentroid(a) }), candidates.IdColumn.Index, "C" + a);
-
-            Type type = Assembly.Load("SymeLor.GeoMarketing.Gui").GetType("SymeLor.GeoMarketing.Gui.frmLocationAllocation", true);
-            using (Form dialog = (Form)Activator.CreateInstance(type, true))
-            {
-                Assert.True((bool)type.GetMethod("Initialize", Any, null, new[] { typeof(Project) }, null).Invoke(dialog, new object[] { project }));
-                ((ComboBox)Get(dialog, "cbCandidates")).SelectedItem = candidates;
-                ((NumericUpDown)Get(dialog, "nudLocationCount")).Value = 2;
-                ((ComboBox)Get(dialog, "cbMethod")).SelectedIndex = 1;
-                ((ComboBox)Get(dialog, "cbWeightCol")).SelectedIndex = 1;
-                ((NumericUpDown)Get(dialog, "nudLimit")).Value = 10;
-                ((CheckBox)Get(dialog, "cbDemandLimit")).Checked = true;
-                ((NumericUpDown)Get(dialog, "nudDemandLimit")).Value = 4;
-                _started.App.Settings.DistanceDisplayUnits = global::SymeLor.GeoMarketing.Api.GeoLengthUnit.Kilometer;
-                ModalDialogs.Close("MessageBoxForm", () => type.GetMethod("btnCalculate_Click", Any).Invoke(dialog, new object[] { null, EventArgs.Empty }));
-
-                Assert.Equal(DialogResult.OK, dialog.DialogResult);
                 Assert.Equal(new[] { "C0", "C1", "C0", "" }, Enumerable.Range(0, 4).Select(i => areas.GetFormattedValue(i, areas.OwnerColumn.Index) ?? ""));
                 Assert.Equal(6f / 8f, (float)Get(dialog, "Coverage"), 5);
                 Assert.Equal((2 * GeometryTools.GeoDistance(areas.GetObjectCentroid(2), areas.GetObjectCentroid(0)) / 6).ToString("N2") + " km", Get(dialog, "AverageDistance"));
