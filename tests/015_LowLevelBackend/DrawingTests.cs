@@ -80,5 +80,33 @@ namespace SymeLor.GeoMarketing.Tests.LowLevelBackend
             Assert.InRange(lf, 20, 60);
             Assert.InRange(lowestInk("a\r\nb\r\nc"), lf - 1, lf + 1);
         }
+
+        // J44: the lines of a layout text are stepped by the measure that sized its box, so the
+        // last of 12 lines ends inside the box (not one rounded pixel per line further down).
+        [Fact]
+        public void DrawManager_DrawsTheLastLineOfALayoutTextInsideItsMeasuredBox()
+        {
+            // layout 0..2000 (Y up) onto 200 x 200 pixels: a font of 120 units is 12 pixels
+            LayoutDisplayContext ldc = new LayoutDisplayContext();
+            ldc.Init(new RECTANGLE(0, 2000, 2000, 0), new RECTANGLE(0, 0, 200, 200), 1f);
+            FontDescription font = FontDescription.CreateDefault();
+            font.Size = 120;
+            string text = "Line 1\nLine 2\nLine 3\nLine 4\nLine 5\nLine 6\nLine 7\nLine 8\nLine 9\nLine 10\nLine 11\nLine 12";
+            float boxBottom = DrawManager.GetLayoutTextBoundingRect(new RECTANGLE(0, 0, 2000, -2000), text, font).AbsHeight / 10;
+            int lowest = -1;
+            using (CacheManager cm = new CacheManager())
+            using (DrawManager dm = new DrawManager(ldc, 200, 200, 96f, cm, false))
+            {
+                dm.InitFonts(1);
+                dm.SetupFont(0, font);
+                dm.DrawTextAtLayoutPoint(new Point(0, 2000), 0, text, ContentAlignment.TopLeft, 0);
+                using (Bitmap result = dm.Result)
+                    for (int y = 0; y < 200; y++)
+                        for (int x = 0; x < 200; x++)
+                            if (result.GetPixel(x, y).GetBrightness() < 0.5f)
+                                lowest = y;
+            }
+            Assert.InRange(lowest, boxBottom - 12, boxBottom + 1);
+        }
     }
 }

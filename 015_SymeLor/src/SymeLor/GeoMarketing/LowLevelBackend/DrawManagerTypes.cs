@@ -26,6 +26,8 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
     internal unsafe struct InternalFont
     {
         public Gdiplus.Font* fontObject;
+        // a line's pixel height as MeasureLayout sizes the layout's text boxes
+        public float lineHeight;
         public Gdiplus.Brush* foreground;
         public Gdiplus.Brush* background;
         public SymeLor.GeoMarketing.Shared.FontEffect effect;
