@@ -176,9 +176,9 @@ namespace SymeLor.GeoMarketing.Gui
         {
             string format = this.tbPattern.Text;
             // The pattern needs a # placeholder for the value; without one, " #" is appended, so
-            // the pattern "Count" yields "Count 5" for the value 5.
+            // the pattern "Count" yields "Count 5" for the value 5 and an empty one "5".
             if (!format.Trim().Contains("#"))
-                format = format.Trim() + " #";
+                format = (format.Trim() + " #").TrimStart();
 
             try
             {

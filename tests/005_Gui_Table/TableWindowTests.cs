@@ -370,6 +370,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J14: count columns with the dialog's name pattern left empty names each column after its value alone
+        // (" #" was appended to the empty pattern: " North")
+        [Fact]
+        public void CountColumnsWithAnEmptyPattern_AreNamedAfterTheirValue()
+        {
+            Layer layer = _started.App.Project.NewLayer("Counted values", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            Column name = Names(layer, "North", "South", "North");
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            object control = table.GetType().GetProperty("LayerTableControl", Any).GetValue(table);
+            Answer(() => control.GetType().GetMethod("CreateCountCols", Any).Invoke(control, new object[] { new[] { name } }),
+                On("frmCreateCountColumns", f => { ((FarPoint.Win.Spread.SheetView)Field(f, "fpSpread1_Sheet1")).Cells[0, 0].Value = true; ((Button)Field(f, "btnOk")).PerformClick(); }));
+            Assert.Equal("North", layer.Columns[name.Index + 1].Name);
+            table.Close();
+        }
+
         // J32: the layout's size, centre and spacing tools clicked while a table window is active do nothing
         // (they read the active page of the layout control before checking there was one: a NullReferenceException)
         [Theory]
