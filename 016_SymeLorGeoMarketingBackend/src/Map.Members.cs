@@ -448,7 +448,12 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if( _disposed )
                 throw new ObjectDisposedException( MethodBase.GetCurrentMethod().DeclaringType.FullName );
-            FitToLogicalRectangle( GetMaxMapExtent() );
+            // The map's extent counts polygon layers only; the map's own visible layers of any type join it.
+            RectF extent = GetMaxMapExtent();
+            foreach( MapLayer ml in MapLayers )
+                if( ml.Visible )
+                    extent = extent.CombineL( ml.GetLayerMapBox( Projection ) );
+            FitToLogicalRectangle( extent );
         }
 
         // Mittelpunkt und Maßstab so, dass das logische Rechteck (Top oben) ins Kartenrechteck passt

@@ -142,6 +142,24 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             project.Close();
         }
 
+        // J61: points geocoded into a new (empty) layer of the map are shown by fit all.
+        [Fact]
+        public void FitInAllShowsThePointsOfALayerFilledAfterItJoinedTheMap()
+        {
+            IProject project = _backend.CreateProject(Path.Combine(_dir, "p.rgx"));
+            ILayer points = project.CreateLayer("Points", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            ILayout layout = project.CreateLayout("Page", new Size(21000, 29700), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            IMap map = layout.GetFirstPage().AddMap(new RECTANGLE(1000, 28700, 20000, 10000), new[] { points });
+            points.StartTransaction("TA_Test");
+            points.InsertGeoObject(new UnboundGeoObject(new[] { new[] { new Point(8000000, 50000000) } }, new Point(8000000, 50000000)));
+            points.InsertGeoObject(new UnboundGeoObject(new[] { new[] { new Point(8006000, 50002000) } }, new Point(8006000, 50002000)));
+            points.CommitTransaction();
+            map.FitInAll();
+            Assert.InRange(map.CentralPoint.X, 8002900, 8003100);
+            Assert.InRange(map.CentralPoint.Y, 50000900, 50001100);
+            project.Close();
+        }
+
         // J32 on an opened project: the fill a map layer read from the file is given asks its
         // page to be redrawn, as it does on a map layer just inserted.
         [Fact]
