@@ -494,7 +494,13 @@ namespace SymeLor.GeoMarketing.Gui
 					mcWindowAlign(ToolKey);
 					break;
 				case "GoToBox":
-					_Toolbar.SetGoToTooltip(mcGoTo((string)args[0]));
+					// The search's marker for no searchable background map is told as a message, as the
+					// import wizard's position dialog tells it.
+					string found = mcGoTo((string)args[0]);
+					if (found == "NoSearchableBackgroundMapContained")
+						GuiMessages.ShowMessage(StringTable.Get(found));
+					else
+						_Toolbar.SetGoToTooltip(found);
 					break;
 				case "MapSectionFitAll":
 					mcMapSectionFit(MapFitType.All);

@@ -241,6 +241,16 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(berlin, map.CentralPoint);
         }
 
+        // J62: a search in the GoTo box without a searchable background map tells so in a message
+        // (the box's tooltip got the search's marker instead).
+        [Fact]
+        public void GoToBox_WithoutASearchableBackgroundMap_TellsSo()
+        {
+            Squares();
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            Assert.Equal(1, ModalDialogs.Close("MessageBoxForm", () => gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "GoToBox", new object[] { "Hauptstraße 5, Musterstadt" } })));
+        }
+
         // J22: Return in the "Go to bookmark" box is a click on the box, which carries no bookmark
         // (the program ended in the bookmark case): the map stays; a bookmark picked from the list
         // shows its section.
