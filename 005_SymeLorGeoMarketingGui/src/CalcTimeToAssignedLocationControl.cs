@@ -478,6 +478,9 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         private void Handle_cmbDestLayer_SelectedIndexChanged(object sender, EventArgs e)
         {
+            // Mono raises this with no selection when the location handler removes the chosen layer
+            if (cmbDestLayer.SelectedItem == null)
+                return;
             resultColumnControl1.SelectedLayer = (Layer)cmbDestLayer.SelectedItem;
             resultColumnControl1.DefaultNewColumnText = GuiManager.StringTable.Get("frmCalculation_DefNewTimeToLocationColumnName");
 

@@ -258,6 +258,36 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         /// <summary>
+        /// J48 distance and time to the assigned location: choosing the destination layer as the location layer puts the
+        /// former location layer back among the destinations and selects one (under Mono, taking the chosen layer out of
+        /// the destination list raised its SelectedIndexChanged with no selection: NullReferenceException).
+        /// </summary>
+        [Theory]
+        [InlineData("CalcDistanceToAssignedLocationControl")]
+        [InlineData("CalcTimeToAssignedLocationControl")]
+        public void ChoosingTheDestinationAsLocation_PutsTheFormerLocationAmongTheDestinations(string control)
+        {
+            Project project = _started.App.Project;
+            Layer shops = project.NewLayer("Swap shops", LayerType.Point, null), homes = project.NewLayer("Swap homes", LayerType.Point, null);
+            Control calc = null;
+            try
+            {
+                calc = (Control)Activator.CreateInstance(typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui." + control, true), true);
+                Pick(calc, "cmbLocationLayer", o => o == homes);
+                Pick(calc, "cmbDestLayer", o => o == shops);
+                Pick(calc, "cmbLocationLayer", o => o == shops);
+                ComboBox destinations = (ComboBox)Field(calc, "cmbDestLayer");
+                Assert.Contains(homes, destinations.Items.Cast<object>());
+                Assert.DoesNotContain(shops, destinations.Items.Cast<object>());
+                Assert.NotNull(destinations.SelectedItem);
+            }
+            finally
+            {
+                Drop(calc, project, homes, shops);
+            }
+        }
+
+        /// <summary>
         /// Runs an entry of the calculation dialog (CalculateTableValues) on four squares of 0.01 degrees at 50 degrees north,
         /// S1 10, 20, 30, 40 and S2 20, 20, 40, 20, as the tool does: OK, then DoCalculation; the values of the written column.
         /// </summary>
