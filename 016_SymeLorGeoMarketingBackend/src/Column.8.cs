@@ -161,17 +161,20 @@ namespace SymeLor.GeoMarketing.Backend
 
 					try
 					{
-						for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)
+						// Every object is evaluated before any is written, so a formula that reads
+						// this column (its sum, say) sees the values from before the fill.
+						object[] values = new object[_layer.PhysicalObjectCount_Impl];
+						for (int i = 0; i < values.Length; i++)
 						{
 							progressParam.FireStep(i);
 							// Deleted or grouped objects keep their stored values and are not
 							// evaluated.
 							if (!_layer.IsDeletedOrGrouped_Impl(i))
-							{
-								object obj = collapsedFormula.Evaluate(i);
-								SetValue(i, this.ConvertToColumnType(obj), ta);
-							}
+								values[i] = this.ConvertToColumnType(collapsedFormula.Evaluate(i));
 						}
+						for (int i = 0; i < values.Length; i++)
+							if (!_layer.IsDeletedOrGrouped_Impl(i))
+								SetValue(i, values[i], ta);
 					}
 					finally
 					{

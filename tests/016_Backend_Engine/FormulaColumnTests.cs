@@ -64,5 +64,48 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 try { Directory.Delete(dir, true); } catch (IOException) { }
             }
         }
+
+        // J48 'Percent of sum' written into its own column (CalculateTableValues offers it as the result): each value is
+        // its share of the sum before the fill, 14, 16, 36, 40 of 106 (the fill wrote row by row, and the sum it read
+        // changed with every write: 13.21, 15.21, 34.48, 38.88).
+        [Fact]
+        public void FillFromFormula_ReadingItsOwnColumn_SeesTheValuesFromBeforeTheFill()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "fc016-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
+            IProject project = null;
+            try
+            {
+                project = backend.CreateProject(Path.Combine(dir, "f.rgx"));
+                ILayer layer = project.CreateLayer("Areas", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                layer.OpenOnce();
+                layer.StartTransaction("TA_Test");
+                IColumn y = layer.AddColumn(layer.ColumnCount, "Y", ColumnType.FloatingPoint, 0);
+                foreach (int value in new[] { 14, 16, 36, 40 })
+                {
+                    UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { new Point(10 * value, 5) } }, new Point(10 * value, 5));
+                    point.Repair(layer.Type);
+                    y[layer.InsertGeoObject(point)] = value;
+                }
+                layer.CommitTransaction();
+
+                y.FillFromFormula(Tools.ColumnIndexToCode(layer.ColumnCount - 1) + ".PercentSum");
+
+                double[] got = new double[4];
+                for (int i = 0; i < 4; i++)
+                    got[i] = Math.Round(Convert.ToDouble(y[i]), 2);
+                Assert.Equal(new[] { 13.21, 15.09, 33.96, 37.74 }, got);
+            }
+            finally
+            {
+                if (project != null)
+                    project.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                backend.Dispose();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
     }
 }
