@@ -441,6 +441,9 @@ namespace SymeLor.GeoMarketing.Gui
 			frmPrintSelected dlg = new frmPrintSelected(_Application.Project.Layouts);
 			if (dlg.ShowDialog(_mainForm) != DialogResult.OK)
 				return;
+			// Without a valid printer the print controller throws: the program's printer check says so instead.
+			if (!CheckPrinter())
+				return;
 			System.Drawing.Printing.PrintDocument document = null;
 			try
 			{

@@ -77,6 +77,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(1, ModalDialogs.Close("MessageBoxForm", () => Tool("FilePrintPreview")));
         }
 
+        // J34: printing the ticked layouts without a printer says so, as the print popup's Print does (it ended in the
+        // print-failure error)
+        [Fact]
+        public void PrintMultipleLayoutsWithoutAPrinter_SaysSo()
+        {
+            _started.NewProject();
+            string said = null;
+            ModalDialogs.Answer(() => Tool("FilePrintMultipleLayouts"), new System.Collections.Generic.Dictionary<string, Action<Form>>
+            {
+                { "frmPrintSelected", f => { ((Infragistics.Win.UltraWinEditors.UltraCheckEditor)f.Controls.Find("ultraCheckEditor1", true)[0]).Checked = true; ((Button)f.Controls.Find("btnOK", true)[0]).PerformClick(); } },
+                { "MessageBoxForm", f => { said = (string)f.GetType().GetField("msgbox_text", Any).GetValue(f); f.Close(); } },
+            });
+            object strings = GuiManager().GetType().GetProperty("StringTable", Any).GetValue(null);
+            Assert.Equal(strings.GetType().GetMethod("Get").Invoke(strings, new object[] { "Msg_NoPrinter", new object[0] }), said);
+        }
+
         [Fact]
         public void SendMapAsMail_WritesThePageAt150Dpi_BeforeTheMailHandOver()
         {
