@@ -10,9 +10,8 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
     [Collection("Backend")]
     public class FormulaColumnTests
     {
-        // J13: a formula column over a layer, as the Api's Column.FormulaString / CalculationMode set it.
-        [Fact]
-        public void FormulaColumnComputesAndRejectsAnUnknownColumn()
+        // Runs test on a new project of its own backend, closed and deleted afterwards.
+        static void InNewProject(Action<IProject> test)
         {
             string dir = Path.Combine(Path.GetTempPath(), "fc016-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -21,6 +20,25 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             try
             {
                 project = backend.CreateProject(Path.Combine(dir, "f.rgx"));
+                test(project);
+            }
+            finally
+            {
+                if (project != null)
+                    project.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                backend.Dispose();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
+
+        // J13: a formula column over a layer, as the Api's Column.FormulaString / CalculationMode set it.
+        [Fact]
+        public void FormulaColumnComputesAndRejectsAnUnknownColumn()
+        {
+            InNewProject(project =>
+            {
                 ILayer layer = project.CreateLayer("Shops", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
                 layer.OpenOnce();
                 layer.StartTransaction("TA_Test");
@@ -53,16 +71,7 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 ParseException e = result.TestFormula("1 + ZZ");
                 Assert.Equal("Err_InvalidColumnID", e.Message);
                 Assert.Equal(4, e.Position);
-            }
-            finally
-            {
-                if (project != null)
-                    project.Close();
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
-                backend.Dispose();
-                try { Directory.Delete(dir, true); } catch (IOException) { }
-            }
+            });
         }
 
         // J48 'Percent of sum' written into its own column (CalculateTableValues offers it as the result): each value is
@@ -71,13 +80,8 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
         [Fact]
         public void FillFromFormula_ReadingItsOwnColumn_SeesTheValuesFromBeforeTheFill()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "fc016-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
-            IProject project = null;
-            try
+            InNewProject(project =>
             {
-                project = backend.CreateProject(Path.Combine(dir, "f.rgx"));
                 ILayer layer = project.CreateLayer("Areas", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
                 layer.OpenOnce();
                 layer.StartTransaction("TA_Test");
@@ -96,16 +100,7 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 for (int i = 0; i < 4; i++)
                     got[i] = Math.Round(Convert.ToDouble(y[i]), 2);
                 Assert.Equal(new[] { 13.21, 15.09, 33.96, 37.74 }, got);
-            }
-            finally
-            {
-                if (project != null)
-                    project.Close();
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
-                backend.Dispose();
-                try { Directory.Delete(dir, true); } catch (IOException) { }
-            }
+            });
         }
     }
 }
