@@ -455,6 +455,40 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(",South,North", string.Join(",", new[] { 0, 1, 2 }.Select(i => Convert.ToString(target.GetValue(i, region.Index)))));
         }
 
+        // J11: the column step offers each column's action (Sum, Average, Min, Max, ...); two
+        // small areas of ID S (rates 1 and 2) and two of ID N (3 and 4), matched by ID, give the
+        // areas S and N the average 1.5 and 3.5 (the step showed the import's add-up box: only
+        // Sum or Overwrite).
+        [Fact]
+        public void TransferWizard_AverageChosenForAColumn_AveragesTheSourceRowsOfATarget()
+        {
+            Layer source = Areas("Parts", new[] { "S", "S", "N", "N" }, new[] { new[] { 8.3, 49.4 }, new[] { 8.7, 49.6 }, new[] { 8.3, 50.4 }, new[] { 8.7, 50.6 } }, 0.05, new object[] { "a", 1.0 }, new object[] { "b", 2.0 }, new object[] { "c", 3.0 }, new object[] { "d", 4.0 });
+            Layer target = Areas("Wholes", new[] { "S", "N" }, new[] { new[] { 8.5, 49.5 }, new[] { 8.5, 50.5 } }, 0.5);
+            Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer.DynamicDataTransferWizard", true), true);
+            try
+            {
+                wizard.Show(_started.App.Gui.MdiParent);
+                Pump();
+                ((ComboBox)Find(wizard, "cbSourceLayer")).SelectedItem = source;
+                ((ComboBox)Find(wizard, "cbTargetLayer")).SelectedItem = target;
+                Next(wizard);
+                Assert.Equal("DataTransferMatchColumns", Next(wizard));
+                Assert.Equal("ConfigureTransferColumns", Next(wizard));
+                FarPoint.Win.Spread.FpSpread spread = (FarPoint.Win.Spread.FpSpread)Find(wizard, "fpSpread1");
+                FarPoint.Win.Spread.Cell action = spread.ActiveSheet.Cells[3, 5];                 // Rate's action
+                action.Value = ((FarPoint.Win.Spread.CellType.ComboBoxCellType)action.CellType).Items[2];   // Average
+                spread.GetType().GetMethod("Handle_CellMouseClick", Any).Invoke(spread, new object[] { null, new DataGridViewCellMouseEventArgs(0, 3, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });   // tick Rate
+                Assert.Equal("TransferFinished", Next(wizard));
+                ((Button)Field(wizard, "next")).PerformClick();
+            }
+            finally
+            {
+                if (!wizard.IsDisposed) wizard.Dispose();
+            }
+            Column rate = target.Columns.GetFirstColumnWithName("Rate");
+            Assert.Equal("1.5,3.5", string.Join(",", new[] { 0, 1 }.Select(i => Convert.ToString(target.GetValue(i, rate.Index), System.Globalization.CultureInfo.InvariantCulture))));
+        }
+
         // J11's tool FileTransferLayerData follows the work layer: making a layer the work layer
         // refreshes the ribbon's tool states, so the tool is enabled.
         [Fact]

@@ -132,9 +132,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
             fpSpread1_Sheet1.RowCount = _SourceColumns.Length;
 
             // In transfer mode column 5 is an action combo. In the other modes it is an add-up
-            // checkbox.
+            // checkbox. The data transfer wizard's ways of matching are all transfers.
             _TransferMode = _DataHandler.FirstPointConfiguration.MatchMode == ImportPositionMode.Transfer
-                || _DataHandler.FirstPointConfiguration.MatchMode == ImportPositionMode.AssignedDataTransfer;
+                || _DataHandler.FirstPointConfiguration.MatchMode == ImportPositionMode.AssignedDataTransfer
+                || _DataHandler is DynamicDataTransfer.TransferHandler;
 
             // Sets the column-wide type of column 5, which the extra rows keep. SetActionCellTypes
             // then overrides it per cell for the source rows only.
