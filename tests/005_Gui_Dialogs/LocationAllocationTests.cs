@@ -86,8 +86,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         // The dialog after Calculate: two locations by method, weighted by Pop, within limit km,
-        // with the demand limit ticked when one is given; its result is OK.
-        Form Calculate(Project project, Layer candidates, int method, int limit, int demandLimit)
+        // with the demand limit ticked when one is given; its result is OK unless another is given.
+        Form Calculate(Project project, Layer candidates, int method, int limit, int demandLimit, DialogResult result = DialogResult.OK)
         {
             Type type = Assembly.Load("SymeLor.GeoMarketing.Gui").GetType("SymeLor.GeoMarketing.Gui.frmLocationAllocation", true);
             Form dialog = (Form)Activator.CreateInstance(type, true);
@@ -103,7 +103,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             _started.App.Settings.DistanceDisplayUnits = global::SymeLor.GeoMarketing.Api.GeoLengthUnit.Kilometer;
             // a failing run shows its error in a message box; it is closed so the test ends
             ModalDialogs.Close("MessageBoxForm", () => type.GetMethod("btnCalculate_Click", Any).Invoke(dialog, new object[] { null, EventArgs.Empty }));
-            Assert.Equal(DialogResult.OK, dialog.DialogResult);
+            Assert.Equal(result, dialog.DialogResult);
             return dialog;
         }
 
@@ -144,6 +144,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Assert.Equal(new[] { "C0", "C1", "C0", "" }, Enumerable.Range(0, 4).Select(i => areas.GetFormattedValue(i, areas.OwnerColumn.Index) ?? ""));
                 Assert.Equal(6f / 8f, (float)Get(dialog, "Coverage"), 5);
                 Assert.Equal((2 * GeometryTools.GeoDistance(areas.GetObjectCentroid(2), areas.GetObjectCentroid(0)) / 6).ToString("N2") + " km", Get(dialog, "AverageDistance"));
+            }
+        }
+
+        // J46 demand limit below every weight (4 against 5..8): no object could be assigned, so no
+        // owner layer would be made (WriteLayers ended in a null reference with the location layer
+        // left in the project). Calculate refuses it with its message and the dialog stays open.
+        [Fact]
+        public void Calculate_WithADemandLimitNoObjectFitsIn_IsRefusedBeforeAnythingIsWritten()
+        {
+            Project project = _started.App.Project;
+            Layer areas = Areas(project, new[] { 5, 6, 7, 8 }, 4);
+            Layer candidates = Candidates(project, areas, 0, 1);
+            int layers = project.Layers.Count;
+            using (Form dialog = Calculate(project, candidates, 1, 10, 4, DialogResult.None))
+            {
+                Assert.Equal(layers, project.Layers.Count);
+                Assert.Null(areas.OwnerLayer);
             }
         }
     }
