@@ -108,5 +108,54 @@ namespace SymeLor.GeoMarketing.Tests.LowLevelBackend
             }
             Assert.InRange(lowest, boxBottom - 12, boxBottom + 1);
         }
+
+        // Issue 133.3: a text on an object layer is drawn at its font's size in its box's top left
+        // corner (TopLeft), not stretched to the box: a 12 px text in a box 60 px high is 12 px high.
+        [Fact]
+        public void DrawManager_DrawsATextInAParallelogramAtItsFontSize()
+        {
+            Rectangle ink = Ink(dm => dm.DrawTextInPixelParallelogram("Hx", ContentAlignment.TopLeft, 0, new[] { new PointF(10, 10), new PointF(90, 10), new PointF(10, 70) }, 0.75f));
+            Assert.InRange(ink.Top, 10, 14);
+            Assert.InRange(ink.Bottom, 18, 26);
+        }
+
+        // Issue 133.4: a blank line inside a text takes one line's height: the last line of
+        // "a", "", "b" ends a line lower than that of "a", "b".
+        [Fact]
+        public void DrawManager_DrawsABlankLineOfATextOneLineHigh()
+        {
+            int lower = Ink(dm => dm.DrawTextAtPixelPoint(new PointF(5, 5), new PointF(5, 5), 0, "a\n\nb", ContentAlignment.BottomRight, ContentAlignment.TopLeft, 0, -1)).Bottom;
+            int upper = Ink(dm => dm.DrawTextAtPixelPoint(new PointF(5, 5), new PointF(5, 5), 0, "a\nb", ContentAlignment.BottomRight, ContentAlignment.TopLeft, 0, -1)).Bottom;
+            Assert.InRange(lower - upper, 12, 15);
+        }
+
+        /// <summary> The dark pixels of what draw draws in a 12 px font on 100 x 100 pixels. </summary>
+        private static Rectangle Ink(System.Action<DrawManager> draw)
+        {
+            LayoutDisplayContext ldc = new LayoutDisplayContext();
+            ldc.Init(new RECTANGLE(0, 1000, 1000, 0), new RECTANGLE(0, 0, 100, 100), 1f);
+            FontDescription font = FontDescription.CreateDefault();
+            font.Size = 12;
+            font.Fixation = SizeFixationType.Pixel;
+            int left = 100, top = 100, right = -1, bottom = -1;
+            using (CacheManager cm = new CacheManager())
+            using (DrawManager dm = new DrawManager(ldc, 100, 100, 96f, cm, false))
+            {
+                dm.InitFonts(1);
+                dm.SetupFont(0, font);
+                draw(dm);
+                using (Bitmap result = dm.Result)
+                    for (int y = 0; y < 100; y++)
+                        for (int x = 0; x < 100; x++)
+                            if (result.GetPixel(x, y).GetBrightness() < 0.5f)
+                            {
+                                left = System.Math.Min(left, x);
+                                top = System.Math.Min(top, y);
+                                right = System.Math.Max(right, x);
+                                bottom = System.Math.Max(bottom, y);
+                            }
+            }
+            return Rectangle.FromLTRB(left, top, right, bottom);
+        }
     }
 }
