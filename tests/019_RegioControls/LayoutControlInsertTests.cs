@@ -205,6 +205,49 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
             }
         }
 
+        /// <summary>
+        /// J32/J68: a page text copied with Edit > Copy and pasted into the active map, whose work
+        /// layer is an object layer, is added to that layer as its picture.
+        /// </summary>
+        [Fact]
+        public void CopiedPageText_PastedIntoAMapsObjectLayer_IsAddedAsItsPicture()
+        {
+            RegioApplication app = _started.App;
+            try
+            {
+                Project project = app.NewProject(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
+                Layout layout = project.NewLayout("Layout", null);
+                project.LoadResource(layout);
+                using (Form form = new Form { ClientSize = new Size(800, 900) })
+                {
+                    ClickableLayoutControl lc = new ClickableLayoutControl { Dock = DockStyle.Fill };
+                    form.Controls.Add(lc);
+                    form.Show();
+                    lc.AttachLayout(layout);
+                    Application.DoEvents();
+                    Map map = (Map)Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(400, 300));
+                    lc.ActiveMap = null;
+                    Drag(lc, LayoutClickType.InsertText, new Point(100, 500), new Point(400, 560));
+                    lc.ClipboardCopy();
+
+                    layout.StartTransaction("TA_AddMapLayer");
+                    MapLayer objects = map.ElementRoot.InsertLayer(project.NewLayer("Objects", SymeLor.GeoMarketing.Api.LayerType.Object, null), -1);
+                    objects.IsWorkLayer = true;
+                    layout.CommitTransaction();
+                    lc.ActiveMap = map;
+
+                    lc.ClipboardPaste();
+                    Assert.Equal(1, objects.Layer.ObjectCount);
+                    Assert.IsType<ImageElement>(objects.Layer.GetObjectLayerElement(0));
+                    lc.DetachLayout();
+                }
+            }
+            finally
+            {
+                app.CloseProject();
+            }
+        }
+
         /// <summary>The gray pixels shown in the drag square of the handles around r (layout).</summary>
         private static int GrayOnScreen(LayoutControl lc, RECTANGLE layoutRect)
         {

@@ -146,9 +146,12 @@ namespace SymeLor.GeoMarketing.Shared
             byte[] dib = ToBytes(data);
             if (dib == null || dib.Length < 40)
             {
-                // Mono's X11 clipboard hands a bitmap on as an image, not as DIB bytes.
-                Image clipboardImage = Clipboard.GetImage();
-                return clipboardImage != null ? new Bitmap(clipboardImage) : null;
+                // Mono's X11 clipboard keeps no DIB bytes; the picture is read from the PNG copied with them.
+                byte[] png = ToBytes(dataObject.GetData("PNG", false));
+                if (png == null)
+                    return null;
+                using (Bitmap bitmap = new Bitmap(new MemoryStream(png)))
+                    return new Bitmap(bitmap);
             }
 
             // The file header in front of the DIB: "BM", the file size, two reserved words and
@@ -179,6 +182,9 @@ namespace SymeLor.GeoMarketing.Shared
         {
             if (data is byte[] bytes)
                 return bytes;
+            // Mono's clipboard keeps the copier's stream, closed by then; its bytes are still there.
+            if (data is MemoryStream memoryStream)
+                return memoryStream.ToArray();
             if (data is Stream stream)
             {
                 MemoryStream ms = new MemoryStream();
