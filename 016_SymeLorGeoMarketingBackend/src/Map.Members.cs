@@ -448,16 +448,22 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if( _disposed )
                 throw new ObjectDisposedException( MethodBase.GetCurrentMethod().DeclaringType.FullName );
-            // The map's extent counts polygon layers only; the map's own visible layers of any type join it.
+            // The map's extent counts polygon layers only; the map's own visible layers of any type join it,
+            // and their symbols and pens (the renderers' draw offsets) are given room inside the map's frame.
             RectF extent = GetMaxMapExtent();
+            RECTANGLE room = new RECTANGLE();
             foreach( MapLayer ml in MapLayers )
                 if( ml.Visible )
+                {
                     extent = extent.CombineL( ml.GetLayerMapBox( Projection ) );
-            FitToLogicalRectangle( extent );
+                    room = room.CombineL( ml.DrawBuffer( null ) );
+                }
+            FitToLogicalRectangle( extent, room );
         }
 
-        // Mittelpunkt und Maßstab so, dass das logische Rechteck (Top oben) ins Kartenrechteck passt
-        private void FitToLogicalRectangle( RectF extent )
+        // Mittelpunkt und Maßstab so, dass das logische Rechteck (Top oben) ins Kartenrechteck passt;
+        // room (Layout, wie GetMaxDrawOffset) bleibt an jeder Seite frei, mit dem größeren Überstand beider Seiten
+        private void FitToLogicalRectangle( RectF extent, RECTANGLE room = default( RECTANGLE ) )
         {
             IProjection projection = Projection;
             // An extent without width or height (a point, a north-south street) is centred; the
@@ -469,7 +475,8 @@ namespace SymeLor.GeoMarketing.Backend
                 return;
             _centralPoint = projection.Unproject( mid );
             RECTANGLE rect = EffectiveRectangle;
-            double wanted = Math.Min( rect.AbsWidth / (double)extent.AbsWidth, rect.AbsHeight / (double)extent.AbsHeight );
+            double wanted = Math.Min( ( rect.AbsWidth - 2 * Math.Max( room.Right, -room.Left ) ) / (double)extent.AbsWidth,
+                ( rect.AbsHeight - 2 * Math.Max( room.Top, -room.Bottom ) ) / (double)extent.AbsHeight );
             double current = LayoutUnitsPerLogicalUnit( projection, _centralPoint, _scale );
             if( wanted > 0 && !double.IsInfinity( wanted ) && current > 0 )
                 Scale = (float)( _scale * current / wanted );

@@ -160,6 +160,31 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             project.Close();
         }
 
+        // J25: fit all leaves the points' symbols room inside the map's frame, so the outermost are drawn whole.
+        [Fact]
+        public void FitInAllDrawsTheSymbolsOfTheOutermostPointsInsideTheMap()
+        {
+            IProject project = _backend.CreateProject(Path.Combine(_dir, "s.rgx"));
+            ILayer points = project.CreateLayer("Points", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            ILayout layout = project.CreateLayout("Page", new Size(21000, 29700), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            IMap map = layout.GetFirstPage().AddMap(new RECTANGLE(1000, 28700, 20000, 10000), new[] { points });
+            Point[] geo = { new Point(8000000, 50000000), new Point(8003000, 50002000), new Point(8010000, 50029000) };
+            points.StartTransaction("TA_Test");
+            foreach (Point p in geo)
+                points.InsertGeoObject(new UnboundGeoObject(new[] { new[] { p } }, p));
+            points.CommitTransaction();
+            map.FitInAll();
+            RECTANGLE symbol = ((IMapLayer)map.MapLayers[0]).DrawBuffer(null);
+            Assert.True(symbol.AbsHeight > 0);
+            foreach (Point p in geo)
+            {
+                bool valid;
+                Point at = map.GeoToLayout(p, out valid);
+                Assert.True(map.Rectangle.IsRectInsideL(new RECTANGLE(at.X + symbol.Left, at.Y + symbol.Top, at.X + symbol.Right, at.Y + symbol.Bottom)));
+            }
+            project.Close();
+        }
+
         // J32 on an opened project: the fill a map layer read from the file is given asks its
         // page to be redrawn, as it does on a map layer just inserted.
         [Fact]
