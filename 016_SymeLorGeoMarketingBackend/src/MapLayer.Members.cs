@@ -349,12 +349,13 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				_map.ManagedPage.Layout.ReadLock(ta);
 				_layer.WriteLock(ta);
-				// an object layer keeps its objects' looks in their layout elements, not in a default renderer
+				// an object layer keeps its objects' looks in their layout elements, not in a default renderer,
+				// and has no default label renderer
 				if (ActiveRenderer is ObjectRenderer)
 					((ObjectRenderer)ActiveRenderer).SaveDefaultSettings(what);
 				else if ((what & RENDERER_FLAGS) != 0 && ActiveRenderer != null)
 					_layer.DefaultRenderer = ActiveRenderer;
-				if ((what & LABEL_FLAGS) != 0 && _labelRenderer != null)
+				if ((what & LABEL_FLAGS) != 0 && _labelRenderer != null && _layer.Type != LayerType.Object)
 					_layer.DefaultLabelRenderer = _labelRenderer;
 				if ((what & DefaultSaveLoadFlags.VisibilityBounds) != 0)
 					_layer.VisibilityScaleBounds = _scaleBounds;

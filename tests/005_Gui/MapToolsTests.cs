@@ -417,15 +417,19 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
         // J26: layer defaults saved on an object layer (its objects' looks) bring back a
         // rectangle's fill changed after saving; loaded without the brushes they keep the new one.
+        // The object layer has labels (the ribbon's font panel gives it a label renderer), which
+        // are no default of it: saving with every tick ended in Err_NoDefaultRendererOnObjectLayer.
         [Fact]
         public void LoadLayerDefaults_OnAnObjectLayer_BringsBackTheSavedFill()
         {
-            Map map = Squares().Map;
+            MapLayer squares = Squares();
+            Map map = squares.Map;
             Tool("InsertObjectLayer");
             MapLayer objects = map.WorkLayer;
             PointF c = map.Projection.Project(map.CentralPoint);
             objects.Layer.AddRectangle(new SymeLor.GeoMarketing.Shared.RectF(c.X - 1000, c.Y + 1000, c.X + 1000, c.Y - 1000), map.Projection);
             Fill(objects, Color.Green);
+            objects.BackendMapLayer.LabelRenderer = squares.BackendMapLayer.LabelRenderer;
             objects.SaveDefaultSettings(MapLayerSettingsSaveLoadFlags.All);
             Fill(objects, Color.Yellow);
             LoadDefaultsWithout(MapLayerSettingsSaveLoadFlags.Brushes);
