@@ -81,6 +81,49 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
         }
 
         /// <summary>
+        /// J31/J32: a 200 x 40 px rectangle dragged on a map at a city scale (a few km in projected
+        /// units) goes into the map's object layer.
+        /// </summary>
+        [Fact]
+        public void InsertRectOnAMapAtACityScale_AddsItToTheWorkLayer()
+        {
+            RegioApplication app = _started.App;
+            try
+            {
+                Project project = app.NewProject(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
+                Layout layout = project.NewLayout("Layout", null);
+                project.LoadResource(layout);
+                Layer objects = project.NewLayer("Objects", SymeLor.GeoMarketing.Api.LayerType.Object, null);
+                project.LoadResource(objects);
+                using (Form form = new Form { ClientSize = new Size(800, 900) })
+                {
+                    ClickableLayoutControl lc = new ClickableLayoutControl { Dock = DockStyle.Fill };
+                    form.Controls.Add(lc);
+                    form.Show();
+                    lc.AttachLayout(layout);
+                    Application.DoEvents();
+                    Map map = (Map)Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(500, 500));
+                    layout.StartTransaction("TA_Map_AddLayer");
+                    map.WorkLayer = map.ElementRoot.InsertLayer(objects, -1);
+                    layout.CommitTransaction();
+                    map.Scale = 37148;
+                    lc.ActiveMap = map;
+
+                    lc.ClickType = LayoutClickType.InsertRect;
+                    PostedInput.Post(lc.DisplayControl, Win.WM_MOUSEMOVE, new Point(400, 340));
+                    PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, new Point(400, 340));
+                    lc.Press(new Point(200, 300));
+                    Assert.Equal(1, objects.ObjectCount);
+                    lc.DetachLayout();
+                }
+            }
+            finally
+            {
+                app.CloseProject();
+            }
+        }
+
+        /// <summary>
         /// J31/J32: a click on another element selects it, and the handles of the element selected
         /// before leave the screen (its drag square above the top side is gray).
         /// </summary>

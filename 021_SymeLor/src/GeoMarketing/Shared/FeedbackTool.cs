@@ -523,12 +523,14 @@ namespace SymeLor.GeoMarketing.Shared
                             // Release mouse
                             Win.ReleaseCapture();
 
-                            // A drag smaller than 5 world units on either axis collapses to a
+                            // A drag smaller than 5 pixels on either axis collapses to a
                             // zero-size rectangle at the Right/Bottom corner, so a plain click
-                            // does not produce a sliver. Example: width 3 with height 40 gives
-                            // Left = Right and Top = Bottom.
-                            if (Math.Abs(ReturnValue.Right - ReturnValue.Left) < 5 ||
-                               Math.Abs(ReturnValue.Top - ReturnValue.Bottom) < 5)
+                            // does not produce a sliver. Example: width 3 px with height 40 px
+                            // gives Left = Right and Top = Bottom. Pixels, because world units
+                            // differ (1/100 mm on the page, km on a map).
+                            RectF PxlRect = _CoordinateMapper.ToViewport(ReturnValue);
+                            if (Math.Abs(PxlRect.Right - PxlRect.Left) < 5 ||
+                               Math.Abs(PxlRect.Top - PxlRect.Bottom) < 5)
                             {
                                 ReturnValue.Left = ReturnValue.Right;
                                 ReturnValue.Top = ReturnValue.Bottom;
