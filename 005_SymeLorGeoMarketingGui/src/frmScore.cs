@@ -199,14 +199,14 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 			else if (e.Column == 3)
 			{
-				if ((int)fpSpread1_Sheet1.Cells[e.Row, 3].Value == 0)
+				if (Convert.ToInt32(fpSpread1_Sheet1.Cells[e.Row, 3].Value) == 0)
 				{
 					fpSpread1_Sheet1.Cells[e.Row, 3].Value = 1;
 					fpSpread1_Sheet1.Cells[e.Row, 2].Value = 1;
 				}
 				else
 				{
-					int weight = Math.Max(-100, Math.Min(100, (int)fpSpread1_Sheet1.Cells[e.Row, 3].Value));
+					int weight = Math.Max(-100, Math.Min(100, Convert.ToInt32(fpSpread1_Sheet1.Cells[e.Row, 3].Value)));
 					fpSpread1_Sheet1.Cells[e.Row, 2].Value = weight;
 					fpSpread1_Sheet1.Cells[e.Row, 3].Value = weight;
 				}

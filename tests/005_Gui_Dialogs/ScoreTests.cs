@@ -107,6 +107,35 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Assert.Equal(expected[i], Convert.ToDouble(layer.GetValue(i, score.Index)), 3);
         }
 
+        // J49: a weight typed into the signed column comes from the grid as the text typed; it is
+        // taken as that number and mirrored into the slider column (its cast to int failed, and OK
+        // then ended in an error window and no score).
+        [Fact]
+        public void AWeightTypedIntoTheSignedColumn_IsTakenAsANumber()
+        {
+            Project project = _started.App.Project;
+            Layer layer = project.NewLayer("Typed", LayerType.Polygon, null);
+            project.LoadResource(layer);
+            layer.InsertColumn("A", LayerColumnType.Integer, -1, 0);
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            map.WorkLayer = map.ElementRoot.InsertLayer(layer, -1);
+            map.Layout.CommitTransaction();
+            using (Form form = (Form)Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmScore", true)))
+            {
+                form.GetType().GetMethod("Initialize").Invoke(form, null);
+                form.Show();
+                Application.DoEvents();
+                FarPoint.Win.Spread.SheetView sheet = (FarPoint.Win.Spread.SheetView)Field(form, "fpSpread1_Sheet1");
+                int row = Enumerable.Range(0, sheet.RowCount).Single(r => ((Column)sheet.Cells[r, 1].Value).Name == "A");
+                // "3" typed into the cell and committed, as the grid's edit hands it over
+                object spread = Field(form, "fpSpread1");
+                spread.GetType().GetMethod("Handle_CellValuePushed", Any).Invoke(spread, new object[] { spread, new DataGridViewCellValueEventArgs(3, row) { Value = "3" } });
+
+                Assert.Equal(new object[] { 3, 3 }, new[] { sheet.Cells[row, 2].Value, sheet.Cells[row, 3].Value });
+            }
+        }
+
         // J49: a choice the formula cannot take (an index of a column on itself, a score written
         // into one of its own columns) is refused with an error and the dialog stays open for
         // another choice (OK carried a DialogResult, and Mono closes a modal form as soon as one
