@@ -543,9 +543,9 @@ int[] sourceObjectKeys, int[] targetObjectKeys, int[] compareObjectKeys, Relatio
                                         ((MySuffixCellType)Cells[c, cagg + 1].CellType).Suffix = "";
                                         break;
                                     case Calculations.Density:
-                                        // Density is converted from per square meter to the user's
-                                        // distance unit. The suffix names that unit.
-                                        Cells[c, cagg + 1].Value = ConvertToUIUnit(_GroupProperties[pos].Density[ci]);
+                                        // Density is per square distance display unit (the Api gives
+                                        // areas in it). The suffix names that unit.
+                                        Cells[c, cagg + 1].Value = _GroupProperties[pos].Density[ci];
                                         Cells[c, cagg + 1].CellType = new MySuffixCellType();
                                         ((MySuffixCellType)Cells[c, cagg + 1].CellType).DecimalPlaces = _GroupProperties[pos].Decimals[ci];
                                         ((MySuffixCellType)Cells[c, cagg + 1].CellType).Suffix = DataManager.StringTable.Get("DataBrowserDensitySuffix",
@@ -652,7 +652,7 @@ int[] sourceObjectKeys, int[] targetObjectKeys, int[] compareObjectKeys, Relatio
                                             ((MySuffixCellType)Cells[c, cagg + 1].CellType).Suffix = "";
                                             break;
                                         case Calculations.Density:
-                                            Cells[c, cagg + 1].Value = ConvertToUIUnit(comparegroup.Density[ci]);
+                                            Cells[c, cagg + 1].Value = comparegroup.Density[ci];
                                             Cells[c, cagg + 1].CellType = new NumberCellType();
                                             Cells[c, cagg + 1].CellType = new MySuffixCellType();
                                             ((MySuffixCellType)Cells[c, cagg + 1].CellType).DecimalPlaces = comparegroup.Decimals[ci];
@@ -747,22 +747,6 @@ int[] sourceObjectKeys, int[] targetObjectKeys, int[] compareObjectKeys, Relatio
             return null;
         }
 
-        private double ConvertToUIUnit(double density)
-        {
-            // Densities come in per square meter, so meters need no conversion.
-            if (GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits == SymeLor.GeoMarketing.Api.GeoLengthUnit.Meter)
-            {
-                return density;
-            }
-            //density is per square distance unit - we need to convert to square user settings
-            double factorOne = ApiTools.ConvertDistanceUnits(1, SymeLor.GeoMarketing.Api.GeoLengthUnit.Meter, GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits);//1m=x[useSettings]
-            // Density is per area, so the linear factor is squared. Example: kilometers give 0.001
-            // per meter, squared 0.000001. Then 5 per square meter becomes 5,000,000 per square
-            // kilometer.
-            factorOne = factorOne * factorOne;
-            //value in userDistanceUnit^2 = value in meters^2/factorOne;
-            return density / factorOne;
-        }
         #endregion
 
         private Api.Layer _CompareLayer;
