@@ -543,7 +543,9 @@ namespace SymeLor.GeoMarketing.Gui
             MapLayer mtm = this.ActivatedWorkLayer;
             if (mtm != null && mtm.ObjectFilterValid)
             {
+                mtm.Map.Layout.StartTransaction("TA_SetObjectFilter");
                 mtm.ObjectFilterActive = !(mtm.ObjectFilterActive);
+                mtm.Map.Layout.CommitTransaction();
             }
             else if (mtm != null && !mtm.ObjectFilterValid)
             {

@@ -87,6 +87,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { true, true, false }, Enumerable.Range(0, 3).Select(i => squares.IsObjectVisible(layer.GetObjectKey(i))));
         }
 
+        // J21: Undo after the filter was switched off switches it on again, the squares it leaves
+        // out hidden (the switch was no undo step: the filter stayed off, the squares hidden).
+        [Fact]
+        public void FilterOnOff_Undone_TurnsTheFilterOnAgain()
+        {
+            MapLayer squares = Squares();
+            Layer layer = squares.Layer;
+            for (int i = 0; i < 3; i++)
+                layer.SetValue(i, layer.IdColumn.Index, "S" + i);
+            squares.Map.Layout.StartTransaction("TA_SetObjectFilter");
+            squares.ObjectFilter = "A = \"S1\"";
+            squares.ObjectFilterActive = true;
+            squares.Map.Layout.CommitTransaction();
+            Tool("MapFilterOnOff");
+            Tool("EditUndo");
+            Assert.True(squares.ObjectFilterActive);
+            Assert.Equal(new[] { false, true, false }, Enumerable.Range(0, 3).Select(i => squares.IsObjectVisible(layer.GetObjectKey(i))));
+        }
+
         static int Opaque(Map map)
         {
             int count = 0;
