@@ -813,6 +813,7 @@ namespace SymeLor.GeoMarketing.Gui{
 
 				_mainForm.BeforeSaveWorkspace();
 				this.SaveWorkspace();
+				PaletteManager.GetManager().SavePaletteOnExit();
 
 				_Toolbar.Dispose();
 
