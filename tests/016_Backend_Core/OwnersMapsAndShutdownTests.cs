@@ -142,25 +142,8 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             project.Close();
         }
 
-        // J61: points geocoded into a new (empty) layer of the map are shown by fit all.
-        [Fact]
-        public void FitInAllShowsThePointsOfALayerFilledAfterItJoinedTheMap()
-        {
-            IProject project = _backend.CreateProject(Path.Combine(_dir, "p.rgx"));
-            ILayer points = project.CreateLayer("Points", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
-            ILayout layout = project.CreateLayout("Page", new Size(21000, 29700), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
-            IMap map = layout.GetFirstPage().AddMap(new RECTANGLE(1000, 28700, 20000, 10000), new[] { points });
-            points.StartTransaction("TA_Test");
-            points.InsertGeoObject(new UnboundGeoObject(new[] { new[] { new Point(8000000, 50000000) } }, new Point(8000000, 50000000)));
-            points.InsertGeoObject(new UnboundGeoObject(new[] { new[] { new Point(8006000, 50002000) } }, new Point(8006000, 50002000)));
-            points.CommitTransaction();
-            map.FitInAll();
-            Assert.InRange(map.CentralPoint.X, 8002900, 8003100);
-            Assert.InRange(map.CentralPoint.Y, 50000900, 50001100);
-            project.Close();
-        }
-
-        // J25: fit all leaves the points' symbols room inside the map's frame, so the outermost are drawn whole.
+        // J25/J61: points put into a layer after it joined the map are shown by fit all, with room
+        // for their symbols inside the map's frame, so the outermost are drawn whole.
         [Fact]
         public void FitInAllDrawsTheSymbolsOfTheOutermostPointsInsideTheMap()
         {
