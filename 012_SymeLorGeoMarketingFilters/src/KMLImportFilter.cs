@@ -1319,7 +1319,7 @@ namespace SymeLor.GeoMarketing.Filters {
                                                 double.TryParse(walueairs[0], System.Globalization.NumberStyles.Any,  System.Globalization.NumberFormatInfo.InvariantInfo, out x);
                                                 double.TryParse(walueairs[1], System.Globalization.NumberStyles.Any,  System.Globalization.NumberFormatInfo.InvariantInfo, out y);
 
-                                                linestring[i] = new Point((int)(x * 1E6), (int)(y * 1E6));
+                                                linestring[i] = new Point((int)Math.Round(x * 1E6), (int)Math.Round(y * 1E6));
                                             }
                                             reader.Read(); // coordinates
                                         }
@@ -1343,7 +1343,7 @@ namespace SymeLor.GeoMarketing.Filters {
                                             double x, y;
                                             double.TryParse(coordinateList[0], System.Globalization.NumberStyles.Any,  System.Globalization.NumberFormatInfo.InvariantInfo, out x);
                                             double.TryParse(coordinateList[1], System.Globalization.NumberStyles.Any,  System.Globalization.NumberFormatInfo.InvariantInfo, out y);
-                                            track.Add(new Point((int)(x * 1E6), (int)(y * 1E6)));
+                                            track.Add(new Point((int)Math.Round(x * 1E6), (int)Math.Round(y * 1E6)));
                                             reader.Read(); // gx:coord
                                         }
                                         reader.Read(); // MultiGeometry, gx:coord, <kml:gx:Track>, Whitespace
@@ -1372,7 +1372,7 @@ namespace SymeLor.GeoMarketing.Filters {
                                                         double x, y;
                                                         double.TryParse(coordinateList[0], System.Globalization.NumberStyles.Any,  System.Globalization.NumberFormatInfo.InvariantInfo, out x);
                                                         double.TryParse(coordinateList[1], System.Globalization.NumberStyles.Any,  System.Globalization.NumberFormatInfo.InvariantInfo, out y);
-                                                        track3.Add(new Point((int)(x * 1E6), (int)(y * 1E6)));
+                                                        track3.Add(new Point((int)Math.Round(x * 1E6), (int)Math.Round(y * 1E6)));
                                                         reader.Read(); // gx:coord
                                                     }
                                                     reader.Read(); // MultiGeometry, gx:coord, <kml:gx:Track>, Whitespace
@@ -1428,7 +1428,7 @@ namespace SymeLor.GeoMarketing.Filters {
                                                 double x, y;
                                                 double.TryParse(walueairs[0], System.Globalization.NumberStyles.Any,  System.Globalization.NumberFormatInfo.InvariantInfo, out x);
                                                 double.TryParse(walueairs[1], System.Globalization.NumberStyles.Any,  System.Globalization.NumberFormatInfo.InvariantInfo, out y);
-                                                parts1[0][i] = new Point((int)(x * 1E6), (int)(y * 1E6));
+                                                parts1[0][i] = new Point((int)Math.Round(x * 1E6), (int)Math.Round(y * 1E6));
                                             }
                                             reader.Read(); // coordinates
                                         }
@@ -1461,7 +1461,7 @@ namespace SymeLor.GeoMarketing.Filters {
                                                                 double x, y;
                                                                 double.TryParse(walueairs[0], System.Globalization.NumberStyles.Any,  System.Globalization.NumberFormatInfo.InvariantInfo, out x);
                                                                 double.TryParse(walueairs[1], System.Globalization.NumberStyles.Any,  System.Globalization.NumberFormatInfo.InvariantInfo, out y);
-                                                                polyPart[i] = new Point((int)(x * 1E6), (int)(y * 1E6));
+                                                                polyPart[i] = new Point((int)Math.Round(x * 1E6), (int)Math.Round(y * 1E6));
                                                             }
                                                             multiparts1.Insert(0, polyPart); // Insert on position 0 for a corrct polygons with holes
                                                             reader.Read(); // coordinates
@@ -1490,7 +1490,7 @@ namespace SymeLor.GeoMarketing.Filters {
                                                                 double x, y;
                                                                 double.TryParse(walueairs[0], System.Globalization.NumberStyles.Any,  System.Globalization.NumberFormatInfo.InvariantInfo, out x);
                                                                 double.TryParse(walueairs[1], System.Globalization.NumberStyles.Any,  System.Globalization.NumberFormatInfo.InvariantInfo, out y);
-                                                                polyPart[i] = new Point((int)(x * 1E6), (int)(y * 1E6));
+                                                                polyPart[i] = new Point((int)Math.Round(x * 1E6), (int)Math.Round(y * 1E6));
                                                             }
                                                             multiparts1.Insert(multiparts1.Count, polyPart); // Insert on last position for a corrct polygons with holes
                                                             reader.Read(); // coordinates

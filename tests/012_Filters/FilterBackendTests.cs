@@ -249,6 +249,17 @@ namespace SymeLor.GeoMarketing.Tests.Filters
   </trk>
 </gpx>";
 
+        // J10: an exported line or area read back from KML keeps its points to the microdegree, as a
+        // point does: 8.2 is 8200000, not 8199999 (8.2 * 1E6 lies just below it in floating point).
+        [Fact]
+        public void Kml_LineAndAreaPointsReadBackToTheMicrodegree()
+        {
+            string file = Path.Combine(_dir, "shops.kml");
+            File.WriteAllText(file, Kml.Replace("8,50 8.5,50.5", "8.2,50.2 8.5,50.5").Replace("8,50 8.5,50 8,50.5 8,50", "8.2,50.2 8.5,50 8,50.5 8.2,50.2"));
+            string[] rows = Rows(Import(new KMLImportFilter(), file));
+            Assert.Equal(2, rows.Count(r => r.EndsWith(" 8200000,50200000")));
+        }
+
         // J9 GPX: the names of a route's points (rtept children) are the points', not the route's:
         // the route keeps its own name.
         [Fact]
