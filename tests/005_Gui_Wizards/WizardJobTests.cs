@@ -1098,6 +1098,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Contains("<map id=\"imgMap\"", html);
         }
 
+        // J35: a line layer above the shops is not offered as the clickable layer (the image map
+        // outlines only areas and points, a line layer ends in the wizard's index page warning):
+        // the page's areas are the shops'.
+        [Fact]
+        public void ExportWizard_ClickableMapOfShopsUnderALineLayer_HasTheShopsAreas()
+        {
+            MapLayer mapLayer = Show(Shops("ClickableUnderRoads"));
+            Layer roads = _started.App.Project.NewLayer("Roads", LayerType.Line, null);
+            _started.App.Project.LoadResource(roads);
+            roads.AddGeoObject(new[] { new Point(8500000, 50000000), new Point(8700000, 50100000) });
+            mapLayer.Map.Layout.StartTransaction("TA_Map_AddLayer");
+            mapLayer.Map.ElementRoot.InsertLayer(roads, -1);
+            mapLayer.Map.Layout.CommitTransaction();
+            mapLayer.Map.FitInMap();
+            Assert.Contains("<area", ExportAsHtml(mapLayer.Map, "underroads"));
+        }
+
         string ExportAsHtml(Map map, string name)
         {
             string file = Path.Combine(_started.Dir, "html", name + ".htm");

@@ -317,10 +317,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     clbQuickinfoColumn.Items.Clear();
 
                     // Walks the layers from last to first so the combo lists them in reverse order
-                    // of MapLayers; GeoMedia layers and layers with no visible object are left
-                    // out.
+                    // of MapLayers; only area and point layers, which the image map can outline,
+                    // are listed, and only with a visible object.
                     for (int i = m.MapLayers.Count - 1; i >= 0; i--)
-                        if (m.MapLayers[i].Layer.Type != LayerType.GeoMediaLayer)
+                        if (m.MapLayers[i].Layer.Type == LayerType.Polygon || m.MapLayers[i].Layer.Type == LayerType.Point)
                             if (m.MapLayers[i].IsVisible &&
                                 m.MapLayers[i].IsAnyObjectVisible())
                                 cbLayer.Items.Add(m.MapLayers[i]);
