@@ -777,7 +777,9 @@ namespace SymeLor.GeoMarketing.DistrictApi
 		}
 
 		/// <summary>
-		/// Adds the owner layer of the work layer's base layer to the map of the work layer.
+		/// Expands the hierarchy: inserts a new owner layer, a copy of the territory, between the
+		/// work layer's base layer and its owner layer (ILayer.InsertOwnerLayer), and shows it in
+		/// the map of the work layer.
 		/// </summary>
 		private void mcInsertOwnerLayer()
 		{
@@ -785,24 +787,13 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			Layer memberLayer = GetDistrictedMemberLayer(out workLayer);
 			if (memberLayer == null)
 				return;
-			Layer ownerLayer = memberLayer.OwnerLayer;
-			Layout layout = workLayer.Map.Layout;
-			layout.StartTransaction("TA_Map_AddLayer");
-			try
-			{
-				workLayer.Map.InsertSorted(ownerLayer);
-				layout.CommitTransaction();
-			}
-			catch
-			{
-				layout.RollbackTransaction();
-				throw;
-			}
+			memberLayer.InternalLayer.InsertOwnerLayer(null);
+			ShowOwnerLayer(workLayer.Map, memberLayer);
 		}
 
 		/// <summary>
-		/// After a generation the map shows the owner layer it made: added as the Insert Owner Layer
-		/// tool adds it, unless the map shows it already.
+		/// After a generation (or an inserted owner layer) the map shows the owner layer made,
+		/// unless the map shows it already.
 		/// </summary>
 		private static void ShowOwnerLayer(Map map, Layer baseLayer)
 		{

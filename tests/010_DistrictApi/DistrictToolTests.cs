@@ -155,6 +155,22 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.True(_app.CloseProject());
         }
 
+        // J57, the Insert Owner Layer tool on areas whose owners the map shows: it expands the
+        // hierarchy, a new owner layer (a copy of the territory) below the owners, shown in the map
+        // (it added the shown owner layer to the map a second time).
+        [Fact]
+        public void InsertOwnerLayerTool_InsertsALevelBelowTheOwners_AndShowsIt()
+        {
+            Layer layer = OwnersShown();
+            Layer owners = layer.OwnerLayer;
+
+            typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictInsertOwnerLayer" });
+
+            Assert.Equal(owners.Key, layer.OwnerLayer.OwnerLayer.Key);
+            Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
+            Assert.True(GuiComponentAccessor.Instance.ActivatedMap.ContainsLayer(layer.OwnerLayer.Key));
+        }
+
         // A text column "Rep" that names Ann, Bob and Cy in turn.
         static Column Reps(Layer layer)
         {
