@@ -759,6 +759,12 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			{
 				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
 					return;
+				// The dialog lists the project's point layers; without one there are no locations.
+				if (dlg.LocationLayer == null)
+				{
+					MessageBox.Show(StringTable.Get("NoLocations"), StringTable.Get("MsgTitle_Hint"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+					return;
+				}
 				string[] assignedKeys = dlg.AssignedColumns;
 				int[] assignedColumns = new int[assignedKeys.Length];
 				for (int i = 0; i < assignedKeys.Length; i++)

@@ -609,6 +609,20 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.All(Enumerable.Range(0, 16), i => Assert.NotEqual(layer.GetFormattedValue(i, owner), layer.GetFormattedValue(i, substitute.Index)));
         }
 
+        // J57, substitutes in a project without a point layer: OK on the dialog, whose location
+        // list is empty, says so and adds no column (the substitute columns were made, then the
+        // missing location layer threw: an error window and an empty column left behind).
+        [Fact]
+        public void SubstitutesTool_WithoutAPointLayer_AddsNoColumn()
+        {
+            Layer layer = Areas();
+            int columns = layer.Columns.Count;
+
+            ClickTool("DistrictSubstitutes", "frmSubstitutes", form => { });
+
+            Assert.Equal(columns, layer.Columns.Count);
+        }
+
         // J55-J57: the plug-in registers Generate, Optimize, Split/merge, the lock tools and others
         // for an open document or map window; they are enabled while a map with a polygon work
         // layer is shown.
