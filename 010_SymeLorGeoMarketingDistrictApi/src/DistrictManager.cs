@@ -403,6 +403,12 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			{
 				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
 					return;
+				// The dialog lists the map's point layers; without one there are no customers.
+				if (dlg.CustomerLayer == null)
+				{
+					MessageBox.Show(StringTable.Get("NoLocations"), StringTable.Get("MsgTitle_Hint"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+					return;
+				}
 				GenerateFromPoints(baseLayer, dlg.CustomerLayer.Layer, dlg.CustomerColumn.Key, dlg.SubsidiariesLayer == null ? null : dlg.SubsidiariesLayer.Layer,
 					dlg.SubsidiariesColumn == null ? null : dlg.SubsidiariesColumn.Key, dlg.UseInfrastructure);
 				ShowOwnerLayer(workLayer.Map, baseLayer);

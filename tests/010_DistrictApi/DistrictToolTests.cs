@@ -278,6 +278,21 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(16, Enumerable.Range(0, owners.ObjectCount).Sum(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length));
         }
 
+        // J55, generate with locations on a map without a point layer: OK on the dialog, whose
+        // customer list is empty, says so and makes no owners (it read the missing customer
+        // layer: an error window).
+        [Fact]
+        public void GenerateWithLocationsTool_WithoutAPointLayer_SaysSo()
+        {
+            Layer layer = Areas();
+
+            Assert.Equal(2, ModalDialogs.Answer(() => typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictGenerateWithLocations" }),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> {
+                    { "frmGenerateWithLocations", form => form.BeginInvoke(new Action(((Button)Get(form, "btnOK")).PerformClick)) },
+                    { "MessageBoxForm", form => form.DialogResult = DialogResult.OK } }));
+            Assert.Null(layer.OwnerLayer);
+        }
+
         // J55, generate with the location option on equal values: 16 areas of Pop 100 around 3
         // locations cannot all meet the 10% tolerance (500/500/600); the tool ends by itself with
         // the best assignment, an owner per location, every area in one.
