@@ -403,6 +403,12 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			{
 				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
 					return;
+				// The dialog lists the map's point layers; without one there are no customers.
+				if (dlg.CustomerLayer == null)
+				{
+					MessageBox.Show(StringTable.Get("NoLocations"), StringTable.Get("MsgTitle_Hint"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+					return;
+				}
 				GenerateFromPoints(baseLayer, dlg.CustomerLayer.Layer, dlg.CustomerColumn.Key, dlg.SubsidiariesLayer == null ? null : dlg.SubsidiariesLayer.Layer,
 					dlg.SubsidiariesColumn == null ? null : dlg.SubsidiariesColumn.Key, dlg.UseInfrastructure);
 				ShowOwnerLayer(workLayer.Map, baseLayer);
@@ -759,6 +765,12 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			{
 				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
 					return;
+				// The dialog lists the project's point layers; without one there are no locations.
+				if (dlg.LocationLayer == null)
+				{
+					MessageBox.Show(StringTable.Get("NoLocations"), StringTable.Get("MsgTitle_Hint"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+					return;
+				}
 				string[] assignedKeys = dlg.AssignedColumns;
 				int[] assignedColumns = new int[assignedKeys.Length];
 				for (int i = 0; i < assignedKeys.Length; i++)
@@ -777,7 +789,9 @@ namespace SymeLor.GeoMarketing.DistrictApi
 		}
 
 		/// <summary>
-		/// Adds the owner layer of the work layer's base layer to the map of the work layer.
+		/// Expands the hierarchy: inserts a new owner layer, a copy of the territory, between the
+		/// work layer's base layer and its owner layer (ILayer.InsertOwnerLayer), and shows it in
+		/// the map of the work layer.
 		/// </summary>
 		private void mcInsertOwnerLayer()
 		{
@@ -785,24 +799,13 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			Layer memberLayer = GetDistrictedMemberLayer(out workLayer);
 			if (memberLayer == null)
 				return;
-			Layer ownerLayer = memberLayer.OwnerLayer;
-			Layout layout = workLayer.Map.Layout;
-			layout.StartTransaction("TA_Map_AddLayer");
-			try
-			{
-				workLayer.Map.InsertSorted(ownerLayer);
-				layout.CommitTransaction();
-			}
-			catch
-			{
-				layout.RollbackTransaction();
-				throw;
-			}
+			memberLayer.InternalLayer.InsertOwnerLayer(null);
+			ShowOwnerLayer(workLayer.Map, memberLayer);
 		}
 
 		/// <summary>
-		/// After a generation the map shows the owner layer it made: added as the Insert Owner Layer
-		/// tool adds it, unless the map shows it already.
+		/// After a generation (or an inserted owner layer) the map shows the owner layer made,
+		/// unless the map shows it already.
 		/// </summary>
 		private static void ShowOwnerLayer(Map map, Layer baseLayer)
 		{

@@ -155,6 +155,22 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.True(_app.CloseProject());
         }
 
+        // J57, the Insert Owner Layer tool on areas whose owners the map shows: it expands the
+        // hierarchy, a new owner layer (a copy of the territory) below the owners, shown in the map
+        // (it added the shown owner layer to the map a second time).
+        [Fact]
+        public void InsertOwnerLayerTool_InsertsALevelBelowTheOwners_AndShowsIt()
+        {
+            Layer layer = OwnersShown();
+            Layer owners = layer.OwnerLayer;
+
+            typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictInsertOwnerLayer" });
+
+            Assert.Equal(owners.Key, layer.OwnerLayer.OwnerLayer.Key);
+            Assert.Equal(new[] { "Big:14", "Small:2" }, MemberCounts(layer.OwnerLayer));
+            Assert.True(GuiComponentAccessor.Instance.ActivatedMap.ContainsLayer(layer.OwnerLayer.Key));
+        }
+
         // A text column "Rep" that names Ann, Bob and Cy in turn.
         static Column Reps(Layer layer)
         {
@@ -260,6 +276,21 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Layer owners = layer.OwnerLayer;
             Assert.Equal(new[] { "East", "South", "West" }, Enumerable.Range(0, owners.ObjectCount).Select(o => owners.GetFormattedValue(o, owners.IdColumn.Index)).OrderBy(n => n));
             Assert.Equal(16, Enumerable.Range(0, owners.ObjectCount).Sum(o => owners.GetMemberKeys(owners.GetObjectKey(o)).Length));
+        }
+
+        // J55, generate with locations on a map without a point layer: OK on the dialog, whose
+        // customer list is empty, says so and makes no owners (it read the missing customer
+        // layer: an error window).
+        [Fact]
+        public void GenerateWithLocationsTool_WithoutAPointLayer_SaysSo()
+        {
+            Layer layer = Areas();
+
+            Assert.Equal(2, ModalDialogs.Answer(() => typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictGenerateWithLocations" }),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> {
+                    { "frmGenerateWithLocations", form => form.BeginInvoke(new Action(((Button)Get(form, "btnOK")).PerformClick)) },
+                    { "MessageBoxForm", form => form.DialogResult = DialogResult.OK } }));
+            Assert.Null(layer.OwnerLayer);
         }
 
         // J55, generate with the location option on equal values: 16 areas of Pop 100 around 3
@@ -591,6 +622,20 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal("West", layer.GetFormattedValue(0, owner));
             Assert.Equal("South", layer.GetFormattedValue(0, substitute.Index));
             Assert.All(Enumerable.Range(0, 16), i => Assert.NotEqual(layer.GetFormattedValue(i, owner), layer.GetFormattedValue(i, substitute.Index)));
+        }
+
+        // J57, substitutes in a project without a point layer: OK on the dialog, whose location
+        // list is empty, says so and adds no column (the substitute columns were made, then the
+        // missing location layer threw: an error window and an empty column left behind).
+        [Fact]
+        public void SubstitutesTool_WithoutAPointLayer_AddsNoColumn()
+        {
+            Layer layer = Areas();
+            int columns = layer.Columns.Count;
+
+            ClickTool("DistrictSubstitutes", "frmSubstitutes", form => { });
+
+            Assert.Equal(columns, layer.Columns.Count);
         }
 
         // J55-J57: the plug-in registers Generate, Optimize, Split/merge, the lock tools and others
