@@ -331,6 +331,28 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(2, ((ComboBoxTool)manager.Tools["FastFormatParagraphStyle"]).SelectedIndex);
         }
 
+        // J31: with the new project's map active and empty, a rectangle dragged on the page below it is added (the pointer's
+        // move over the page set the tool back to Select, as for a map tool on an empty map: nothing was added)
+        [Fact]
+        public void InsertRect_WithAnEmptyMapActive_DraggedOnThePage_AddsTheRectangle()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Map map = (Map)lc.ActivePage.Element(0);
+            map.Rectangle = new RECTANGLE(500, 29200, 20500, 16000);
+            lc.ActiveMap = map;
+            Application.DoEvents();
+            Assert.True(map.IsEmpty);
+
+            Tool("InsertRect");
+            Point from = lc.DisplayContext.ToPixel(new Point(1000, 3000));
+            typeof(LayoutControl).GetMethod("Handle_pictLayout_MouseMove", Any).Invoke(lc, new object[] { lc.DisplayControl, new MouseEventArgs(MouseButtons.None, 0, from.X, from.Y, 0) });
+            Drag(lc, from, lc.DisplayContext.ToPixel(new Point(7000, 1000)));
+
+            Assert.IsType<RectangleElement>(lc.ActivePage.GetElementAt(new Point(4000, 2000)));
+        }
+
         [Fact]
         public void InsertMapScale_DraggedBelowTheMap_AddsTheMapsScaleThere()
         {

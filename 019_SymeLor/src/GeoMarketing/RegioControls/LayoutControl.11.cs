@@ -562,8 +562,8 @@ namespace SymeLor.GeoMarketing.RegioControls
             if (ActiveMap == null)
                 return;
 
-            // An empty map supports no map tools.
-            if (ActiveMap.IsEmpty)
+            // An empty map supports no map tools; the page's tools stay (off the map they insert on the page).
+            if (ActiveMap.IsEmpty && (IsMappingClickType(ClickType) || IsObjectLayerClickType(ClickType)))
             {
                 ClickType = LayoutClickType.Select;
                 return;
