@@ -397,6 +397,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(LayoutClickType.Select, lc.ClickType);
         }
 
+        // J31: a legend dragged in the map view past the page's right edge stops at that edge (it was placed past it,
+        // partly or wholly off the page, where the page neither shows nor prints it)
+        [Fact]
+        public void InsertLegend_DraggedInTheMapViewPastThePage_StopsAtThePagesEdge()
+        {
+            _started.NewProject();
+            Layer shops = _started.App.Project.NewLayer("Shops", SymeLor.GeoMarketing.Api.LayerType.Point, null);
+            _started.App.Project.LoadResource(shops);
+            GuiComponentAccessor.Instance.ActivatedMap.InsertSorted(shops);
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Application.DoEvents();
+            int right = lc.ActivePage.Section.Size.Width;
+            Assert.True(lc.IsMapMaximized && lc.DisplayContext.LayoutRectangle.Right > right + 500);
+
+            Tool("InsertLegend");
+            Drag(lc, lc.DisplayContext.ToPixel(new Point(right - 2000, 3000)), lc.DisplayContext.ToPixel(new Point(right + 500, 1000)));
+
+            MapLegendElement legend = Enumerable.Range(0, lc.ActivePage.ElementCount).Select(i => lc.ActivePage.Element(i)).OfType<MapLegendElement>().Single();
+            Assert.Equal(right, legend.Rectangle.Right);
+        }
+
         // J31 a legend the user drags on the page shows the active map's layers.
         [Fact]
         public void InsertLegend_DraggedBelowTheMap_ShowsTheMapsLayer()

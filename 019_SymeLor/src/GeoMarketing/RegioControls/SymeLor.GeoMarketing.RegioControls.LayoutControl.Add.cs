@@ -263,7 +263,8 @@ namespace SymeLor.GeoMarketing.RegioControls
                 return;
             }//if
 
-            FeedbackTool fbtTool = new FeedbackTool(this._DisplayContext.LayoutRectangle, this._DisplayContext.LayoutRectangle, this._DisplayContext);
+            // The drag is limited to the page, as for a map or a chart: in the map view the shown map is wider than the page.
+            FeedbackTool fbtTool = new FeedbackTool(new RECTANGLE(0, this.WorkingPage.Section.Size.Height, this.WorkingPage.Section.Size.Width, 0), this._DisplayContext.LayoutRectangle, this._DisplayContext);
             fbtTool.SetRectangleChangeDelegates(this.FbtDel_TrackRectangleChanging, this.FbtDel_TrackRectangleChanged);
 
             this._LayoutTrackType = LayoutTrackType.AddObject;
