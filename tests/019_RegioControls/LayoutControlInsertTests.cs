@@ -46,8 +46,11 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
             return lc.ActivePage.GetElementAt(lc.DisplayContext.ToLayout(centre));
         }
 
-        [Fact]
-        public void InsertMapAndText_StandOnThePageAtTheDrawnRectangle()
+        /// <summary>
+        /// Runs test on the layout of a new project, attached to a clickable layout control in a
+        /// shown form, and closes the project after it.
+        /// </summary>
+        private void OnNewLayout(Action<Project, Layout, ClickableLayoutControl> test)
         {
             RegioApplication app = _started.App;
             try
@@ -62,15 +65,7 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
                     form.Show();
                     lc.AttachLayout(layout);
                     Application.DoEvents();
-
-                    LayoutElement map = Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(400, 300));
-                    Assert.IsType<Map>(map);
-                    AssertStandsAt(lc, map, new Point(100, 100), new Point(400, 300));
-
-                    lc.ActiveMap = null;
-                    LayoutElement text = Drag(lc, LayoutClickType.InsertText, new Point(100, 500), new Point(400, 560));
-                    Assert.IsType<TextElement>(text);
-                    AssertStandsAt(lc, text, new Point(100, 500), new Point(400, 560));
+                    test(project, layout, lc);
                     lc.DetachLayout();
                 }
             }
@@ -78,6 +73,22 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
             {
                 app.CloseProject();
             }
+        }
+
+        [Fact]
+        public void InsertMapAndText_StandOnThePageAtTheDrawnRectangle()
+        {
+            OnNewLayout((project, layout, lc) =>
+            {
+                LayoutElement map = Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(400, 300));
+                Assert.IsType<Map>(map);
+                AssertStandsAt(lc, map, new Point(100, 100), new Point(400, 300));
+
+                lc.ActiveMap = null;
+                LayoutElement text = Drag(lc, LayoutClickType.InsertText, new Point(100, 500), new Point(400, 560));
+                Assert.IsType<TextElement>(text);
+                AssertStandsAt(lc, text, new Point(100, 500), new Point(400, 560));
+            });
         }
 
         /// <summary>
@@ -87,40 +98,23 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
         [Fact]
         public void InsertRectOnAMapAtACityScale_AddsItToTheWorkLayer()
         {
-            RegioApplication app = _started.App;
-            try
+            OnNewLayout((project, layout, lc) =>
             {
-                Project project = app.NewProject(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
-                Layout layout = project.NewLayout("Layout", null);
-                project.LoadResource(layout);
                 Layer objects = project.NewLayer("Objects", SymeLor.GeoMarketing.Api.LayerType.Object, null);
                 project.LoadResource(objects);
-                using (Form form = new Form { ClientSize = new Size(800, 900) })
-                {
-                    ClickableLayoutControl lc = new ClickableLayoutControl { Dock = DockStyle.Fill };
-                    form.Controls.Add(lc);
-                    form.Show();
-                    lc.AttachLayout(layout);
-                    Application.DoEvents();
-                    Map map = (Map)Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(500, 500));
-                    layout.StartTransaction("TA_Map_AddLayer");
-                    map.WorkLayer = map.ElementRoot.InsertLayer(objects, -1);
-                    layout.CommitTransaction();
-                    map.Scale = 37148;
-                    lc.ActiveMap = map;
+                Map map = (Map)Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(500, 500));
+                layout.StartTransaction("TA_Map_AddLayer");
+                map.WorkLayer = map.ElementRoot.InsertLayer(objects, -1);
+                layout.CommitTransaction();
+                map.Scale = 37148;
+                lc.ActiveMap = map;
 
-                    lc.ClickType = LayoutClickType.InsertRect;
-                    PostedInput.Post(lc.DisplayControl, Win.WM_MOUSEMOVE, new Point(400, 340));
-                    PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, new Point(400, 340));
-                    lc.Press(new Point(200, 300));
-                    Assert.Equal(1, objects.ObjectCount);
-                    lc.DetachLayout();
-                }
-            }
-            finally
-            {
-                app.CloseProject();
-            }
+                lc.ClickType = LayoutClickType.InsertRect;
+                PostedInput.Post(lc.DisplayControl, Win.WM_MOUSEMOVE, new Point(400, 340));
+                PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, new Point(400, 340));
+                lc.Press(new Point(200, 300));
+                Assert.Equal(1, objects.ObjectCount);
+            });
         }
 
         /// <summary>
@@ -130,38 +124,21 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
         [Fact]
         public void ClickOnAnotherElement_TakesTheOldHandlesOffTheScreen()
         {
-            RegioApplication app = _started.App;
-            try
+            OnNewLayout((project, layout, lc) =>
             {
-                Project project = app.NewProject(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
-                Layout layout = project.NewLayout("Layout", null);
-                project.LoadResource(layout);
-                using (Form form = new Form { ClientSize = new Size(800, 900) })
-                {
-                    ClickableLayoutControl lc = new ClickableLayoutControl { Dock = DockStyle.Fill };
-                    form.Controls.Add(lc);
-                    form.Show();
-                    lc.AttachLayout(layout);
-                    Application.DoEvents();
-                    LayoutElement first = Drag(lc, LayoutClickType.InsertRect, new Point(100, 100), new Point(250, 200));
-                    LayoutElement second = Drag(lc, LayoutClickType.InsertRect, new Point(350, 100), new Point(500, 200));
-                    Assert.Equal(new[] { second.Key }, lc.SelectedObjectKeys);
+                LayoutElement first = Drag(lc, LayoutClickType.InsertRect, new Point(100, 100), new Point(250, 200));
+                LayoutElement second = Drag(lc, LayoutClickType.InsertRect, new Point(350, 100), new Point(500, 200));
+                Assert.Equal(new[] { second.Key }, lc.SelectedObjectKeys);
 
-                    lc.ClickType = LayoutClickType.Select;
-                    PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, new Point(175, 150));
-                    lc.Press(new Point(175, 150));
-                    for (int i = 0; i < 10; i++) Application.DoEvents();
-                    Assert.Equal(new[] { first.Key }, lc.SelectedObjectKeys);
+                lc.ClickType = LayoutClickType.Select;
+                PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, new Point(175, 150));
+                lc.Press(new Point(175, 150));
+                for (int i = 0; i < 10; i++) Application.DoEvents();
+                Assert.Equal(new[] { first.Key }, lc.SelectedObjectKeys);
 
-                    Assert.NotEqual(0, GrayOnScreen(lc, first.Rectangle));
-                    Assert.Equal(0, GrayOnScreen(lc, second.Rectangle));
-                    lc.DetachLayout();
-                }
-            }
-            finally
-            {
-                app.CloseProject();
-            }
+                Assert.NotEqual(0, GrayOnScreen(lc, first.Rectangle));
+                Assert.Equal(0, GrayOnScreen(lc, second.Rectangle));
+            });
         }
 
         /// <summary>
@@ -171,32 +148,15 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
         [Fact]
         public void AfterACircle_ANextClickSelectsAnotherElement()
         {
-            RegioApplication app = _started.App;
-            try
+            OnNewLayout((project, layout, lc) =>
             {
-                Project project = app.NewProject(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
-                Layout layout = project.NewLayout("Layout", null);
-                project.LoadResource(layout);
-                using (Form form = new Form { ClientSize = new Size(800, 900) })
-                {
-                    ClickableLayoutControl lc = new ClickableLayoutControl { Dock = DockStyle.Fill };
-                    form.Controls.Add(lc);
-                    form.Show();
-                    lc.AttachLayout(layout);
-                    Application.DoEvents();
-                    LayoutElement rect = Drag(lc, LayoutClickType.InsertRect, new Point(100, 100), new Point(250, 200));
-                    Drag(lc, LayoutClickType.InsertCircle, new Point(350, 100), new Point(500, 200));
+                LayoutElement rect = Drag(lc, LayoutClickType.InsertRect, new Point(100, 100), new Point(250, 200));
+                Drag(lc, LayoutClickType.InsertCircle, new Point(350, 100), new Point(500, 200));
 
-                    PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, new Point(175, 150));
-                    lc.Press(new Point(175, 150));
-                    Assert.Equal(new[] { rect.Key }, lc.SelectedObjectKeys);
-                    lc.DetachLayout();
-                }
-            }
-            finally
-            {
-                app.CloseProject();
-            }
+                PostedInput.Post(lc.DisplayControl, Win.WM_LBUTTONUP, new Point(175, 150));
+                lc.Press(new Point(175, 150));
+                Assert.Equal(new[] { rect.Key }, lc.SelectedObjectKeys);
+            });
         }
 
         /// <summary>
@@ -206,46 +166,29 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
         [Fact]
         public void ClickBesideTheMapsNorthArrow_TakesItsHandlesOffTheScreen()
         {
-            RegioApplication app = _started.App;
-            try
+            OnNewLayout((project, layout, lc) =>
             {
-                Project project = app.NewProject(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
-                Layout layout = project.NewLayout("Layout", null);
-                project.LoadResource(layout);
-                using (Form form = new Form { ClientSize = new Size(800, 900) })
-                {
-                    ClickableLayoutControl lc = new ClickableLayoutControl { Dock = DockStyle.Fill };
-                    form.Controls.Add(lc);
-                    form.Show();
-                    lc.AttachLayout(layout);
-                    Application.DoEvents();
-                    Map map = (Map)Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(400, 300));
-                    lc.ActiveMap = null;
-                    Point a = lc.DisplayContext.ToLayout(new Point(200, 150)), b = lc.DisplayContext.ToLayout(new Point(260, 210));
-                    NorthArrowDescription d = NorthArrowDescription.CreateDefault();
-                    d.Visible = true;
-                    RECTANGLE arrow = new RECTANGLE(a.X, a.Y, b.X, b.Y);
-                    lc.ActivePage.AddNorthArrow(arrow, map, d);
-                    // The map stands over its arrow, as an element over the map would take the clicks.
-                    layout.StartTransaction("TA_Layout_ChangeDrawOrder");
-                    lc.ActivePage.SetElementPosition(lc.ActivePage.GetElementIndex(map.Key), lc.ActivePage.ElementCount - 1);
-                    layout.CommitTransaction();
-                    lc.ActiveMap = map;
-                    lc.ClickType = LayoutClickType.Select;
+                Map map = (Map)Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(400, 300));
+                lc.ActiveMap = null;
+                Point a = lc.DisplayContext.ToLayout(new Point(200, 150)), b = lc.DisplayContext.ToLayout(new Point(260, 210));
+                NorthArrowDescription d = NorthArrowDescription.CreateDefault();
+                d.Visible = true;
+                RECTANGLE arrow = new RECTANGLE(a.X, a.Y, b.X, b.Y);
+                lc.ActivePage.AddNorthArrow(arrow, map, d);
+                // The map stands over its arrow, as an element over the map would take the clicks.
+                layout.StartTransaction("TA_Layout_ChangeDrawOrder");
+                lc.ActivePage.SetElementPosition(lc.ActivePage.GetElementIndex(map.Key), lc.ActivePage.ElementCount - 1);
+                layout.CommitTransaction();
+                lc.ActiveMap = map;
+                lc.ClickType = LayoutClickType.Select;
 
-                    lc.Press(new Point(230, 180));
-                    Assert.True(lc.IsNorthArrowSelected);
-                    lc.Press(new Point(330, 250));
-                    for (int i = 0; i < 10; i++) Application.DoEvents();
-                    Assert.False(lc.IsNorthArrowSelected);
-                    Assert.Equal(0, GrayOnScreen(lc, arrow));
-                    lc.DetachLayout();
-                }
-            }
-            finally
-            {
-                app.CloseProject();
-            }
+                lc.Press(new Point(230, 180));
+                Assert.True(lc.IsNorthArrowSelected);
+                lc.Press(new Point(330, 250));
+                for (int i = 0; i < 10; i++) Application.DoEvents();
+                Assert.False(lc.IsNorthArrowSelected);
+                Assert.Equal(0, GrayOnScreen(lc, arrow));
+            });
         }
 
         /// <summary>
@@ -255,40 +198,23 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
         [Fact]
         public void CopiedPageText_PastedIntoAMapsObjectLayer_IsAddedAsItsPicture()
         {
-            RegioApplication app = _started.App;
-            try
+            OnNewLayout((project, layout, lc) =>
             {
-                Project project = app.NewProject(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
-                Layout layout = project.NewLayout("Layout", null);
-                project.LoadResource(layout);
-                using (Form form = new Form { ClientSize = new Size(800, 900) })
-                {
-                    ClickableLayoutControl lc = new ClickableLayoutControl { Dock = DockStyle.Fill };
-                    form.Controls.Add(lc);
-                    form.Show();
-                    lc.AttachLayout(layout);
-                    Application.DoEvents();
-                    Map map = (Map)Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(400, 300));
-                    lc.ActiveMap = null;
-                    Drag(lc, LayoutClickType.InsertText, new Point(100, 500), new Point(400, 560));
-                    lc.ClipboardCopy();
+                Map map = (Map)Drag(lc, LayoutClickType.InsertMap, new Point(100, 100), new Point(400, 300));
+                lc.ActiveMap = null;
+                Drag(lc, LayoutClickType.InsertText, new Point(100, 500), new Point(400, 560));
+                lc.ClipboardCopy();
 
-                    layout.StartTransaction("TA_AddMapLayer");
-                    MapLayer objects = map.ElementRoot.InsertLayer(project.NewLayer("Objects", SymeLor.GeoMarketing.Api.LayerType.Object, null), -1);
-                    objects.IsWorkLayer = true;
-                    layout.CommitTransaction();
-                    lc.ActiveMap = map;
+                layout.StartTransaction("TA_AddMapLayer");
+                MapLayer objects = map.ElementRoot.InsertLayer(project.NewLayer("Objects", SymeLor.GeoMarketing.Api.LayerType.Object, null), -1);
+                objects.IsWorkLayer = true;
+                layout.CommitTransaction();
+                lc.ActiveMap = map;
 
-                    lc.ClipboardPaste();
-                    Assert.Equal(1, objects.Layer.ObjectCount);
-                    Assert.IsType<ImageElement>(objects.Layer.GetObjectLayerElement(0));
-                    lc.DetachLayout();
-                }
-            }
-            finally
-            {
-                app.CloseProject();
-            }
+                lc.ClipboardPaste();
+                Assert.Equal(1, objects.Layer.ObjectCount);
+                Assert.IsType<ImageElement>(objects.Layer.GetObjectLayerElement(0));
+            });
         }
 
         /// <summary>The gray pixels shown in the drag square of the handles around r (layout).</summary>
