@@ -963,6 +963,37 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J38 with the HTML export: its click step offers the area layer the layouts are cut by (it left
+        // the area layers out, so a map of areas offered none, and its Next ended in an error window)
+        [Fact]
+        public void LayoutGenerator_HtmlExport_OffersTheAreaLayerToClick()
+        {
+            Project project = _started.App.Project;
+            Layer areas = project.NewLayer("Clickable areas", LayerType.Polygon, null);
+            project.LoadResource(areas);
+            for (int x = 8000000; x < 8400000; x += 200000)
+                areas.AddGeoObject(new[] { new Point(x, 50000000), new Point(x + 200000, 50000000), new Point(x + 200000, 50200000), new Point(x, 50200000), new Point(x, 50000000) });
+            MapLayer shown = Show(areas);
+            object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
+            {
+                wizard.GetType().GetProperty("SourceMap").SetValue(wizard, shown.Map);
+                Func<object> step = () => wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
+                Button next = (Button)Field(wizard, "next");
+                wizard.Show();
+                ((CheckBox)Field(step(), "ckbCreateLayouts")).Checked = false;
+                ((CheckBox)Field(step(), "ckbHtmlExport")).Checked = true;
+                for (int i = 0; i < 5 && step().GetType().Name != "HtmlBitmapAndFolder"; i++)
+                    next.PerformClick();
+                ((TextBox)Field(step(), "tbFolder")).Text = _started.Dir;
+                next.PerformClick();
+                Assert.Equal("HtmlClickActions", step().GetType().Name);
+                Assert.Contains(((ComboBox)Field(step(), "cbLayer")).Items.Cast<MapLayer>(), m => m.Key == shown.Key);
+                wizard.DialogResult = DialogResult.Cancel;
+                wizard.Close();
+            }
+        }
+
         // J35: the export wizard's graphic step writes the layout's page as a PNG file.
         [Fact]
         public void ExportWizard_WritesALayoutAsPng()
