@@ -856,8 +856,10 @@ namespace SymeLor.GeoMarketing.Gui
                 htmlExport.TooltipPrefixes = null;
                 htmlExport.TooltipSuffixes = null;
 
-                string errorMessageKey;
-                bool exportsuccessfull = htmlExport.Export("map", out errorMessageKey);
+                string errorMessageKey = null;
+                bool exportsuccessfull = false;
+                // The start page is the source map's page, also while its window shows only the map.
+                Wizard.ExportWizard.AsThePageViewShows(_SourceMap.Layout, () => exportsuccessfull = htmlExport.Export("map", out errorMessageKey));
 
                 if (!exportsuccessfull)
                 {

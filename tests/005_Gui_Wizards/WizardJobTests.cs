@@ -994,6 +994,49 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J38 with the HTML export from a layout whose window shows only its map: the start page's areas lie
+        // where the page shows its objects, as when the window shows the page (it drew just that map in the
+        // window's extent)
+        [Fact]
+        public void LayoutGenerator_HtmlExport_OfAWindowShowingOnlyItsMap_MapsTheAreasOnThePage()
+        {
+            string[] pages = new string[2];
+            for (int i = 0; i < 2; i++)
+            {
+                _started.NewProject();
+                Project project = _started.App.Project;
+                Layer areas = project.NewLayer("Areas", LayerType.Polygon, null);
+                project.LoadResource(areas);
+                for (int x = 8000000; x < 8400000; x += 200000)
+                    areas.SetValue(areas.AddGeoObject(new[] { new Point(x, 50000000), new Point(x + 200000, 50000000), new Point(x + 200000, 50200000), new Point(x, 50200000), new Point(x, 50000000) }), areas.IdColumn.Index, "A" + x);
+                Map map = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap;
+                map.WorkLayer = map.InsertSorted(areas);
+                ((SymeLor.GeoMarketing.RegioControls.LayoutControl)SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedLayoutControl).MaximizeActiveMap(i == 1);
+                string folder = Path.Combine(_started.Dir, "html" + i);
+                Directory.CreateDirectory(folder);
+                object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+                using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
+                {
+                    wizard.GetType().GetProperty("SourceMap").SetValue(wizard, map);
+                    Func<object> step = () => wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
+                    Button next = (Button)Field(wizard, "next");
+                    wizard.Show();
+                    ((CheckBox)Field(step(), "ckbCreateLayouts")).Checked = false;
+                    ((CheckBox)Field(step(), "ckbHtmlExport")).Checked = true;
+                    for (int j = 0; j < 5 && step().GetType().Name != "HtmlBitmapAndFolder"; j++)
+                        next.PerformClick();
+                    ((TextBox)Field(step(), "tbFolder")).Text = folder;
+                    next.PerformClick();
+                    next.PerformClick();
+                    Assert.Equal("GeneratorExecute", step().GetType().Name);
+                    next.PerformClick();
+                }
+                pages[i] = string.Join("\n", File.ReadAllLines(Path.Combine(folder, "index.htm")).Where(l => l.Contains("<area")));
+            }
+            Assert.Contains("<area", pages[0]);
+            Assert.Equal(pages[0], pages[1]);
+        }
+
         // J35: the export wizard's graphic step writes the layout's page as a PNG file.
         [Fact]
         public void ExportWizard_WritesALayoutAsPng()
