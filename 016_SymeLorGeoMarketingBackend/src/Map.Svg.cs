@@ -52,6 +52,9 @@ namespace SymeLor.GeoMarketing.Backend
 				drawManager.Projection = Projection;
 				drawManager.Transformation = Transformation;
 				drawManager.ReferencePoint = CentralPoint;
+				// as the map's drawing does (BeginMapContent): the labels place themselves in these
+				drawManager.SetInternalLayoutClip(subViewPortLayout);
+				drawManager.EffectiveMapRectangle = EffectiveRectangle;
 				BoundingBox geoBox = Projection.Unproject(Transformation.ApplyBackward(new RectF(subViewPortLayout), true));
 				int safeGeoDistance = SafeGeoDistance(ldc);
 				using (DrawManagerBuffer dmBuffer = drawManager.CreateBuffer())

@@ -1258,6 +1258,41 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J37: the web application's pictures show the map's labels, as the map shows them (the labels found
+        // no place in the pictures' drawing and were left out)
+        [Fact]
+        public void WebApplicationPictures_ShowTheLabels()
+        {
+            if (SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap == null)
+                SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.CreateDefaultMap();
+            Map map = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap;
+            Project project = _started.App.Project;
+            Layer areas = project.NewLayer("WebLabels", LayerType.Polygon, null);
+            project.LoadResource(areas);
+            areas.SetValue(areas.AddGeoObject(new[] { new Point(9500000, 52000000), new Point(9700000, 52000000), new Point(9700000, 52200000), new Point(9500000, 52200000), new Point(9500000, 52000000) }), areas.IdColumn.Index, "LABEL");
+            MapLayer mapLayer = map.InsertSorted(areas);
+            map.FitInMapLayers(mapLayer.Key);
+            string folder = Path.Combine(_started.Dir, "weblabels");
+            Directory.CreateDirectory(folder);
+            object side = typeof(Map).Assembly.GetType("SymeLor.GeoMarketing.Api.ApiTools", true).GetMethod("ToInterfaces", BindingFlags.Static | BindingFlags.NonPublic, null, new[] { typeof(RgSvgLayer) }, null).Invoke(null, new object[] { new RgSvgLayer(mapLayer.Key) });
+            Array sides = Array.CreateInstance(side.GetType(), 1);
+            sides.SetValue(side, 0);
+            object backendMap = typeof(Map).GetProperty("InternalMap", Any).GetValue(map);
+            string templates = Path.Combine(Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "SvgTemplates");
+            string[] files = (string[])backendMap.GetType().GetMethod("WriteSVG", Any).Invoke(backendMap, new object[] { sides, 96f, 0, false, templates, folder, SvgDynamicMode.FullyStatic });
+            // the square's clickable path gives its box in the pictures' pixels; its label lies inside, off its outline
+            int[] d = System.Text.RegularExpressions.Regex.Matches(System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Path.Combine(folder, "map.svg")), "<path id=\"o[0-9_]+\" d=\"([^\"]+)\"").Groups[1].Value, "[0-9]+").Cast<System.Text.RegularExpressions.Match>().Select(m => int.Parse(m.Value)).ToArray();
+            Rectangle inside = Rectangle.FromLTRB(d.Where((v, i) => i % 2 == 0).Min() + 5, d.Where((v, i) => i % 2 == 1).Min() + 5, d.Where((v, i) => i % 2 == 0).Max() - 5, d.Where((v, i) => i % 2 == 1).Max() - 5);
+            int dark = 0;
+            foreach (string picture in files.Where(f => f.EndsWith(".png")))
+                using (Bitmap bitmap = new Bitmap(Path.Combine(folder, picture)))
+                    for (int x = inside.Left; x < inside.Right; x++)
+                        for (int y = inside.Top; y < inside.Bottom; y++)
+                            if (bitmap.GetPixel(x, y).A > 0 && bitmap.GetPixel(x, y).GetBrightness() < 0.5f)
+                                dark++;
+            Assert.True(dark > 20, "dark pixels inside the square: " + dark);
+        }
+
         // J37: grouped by a column, the web application writes one page per group in its own folder; each
         // group's map names its pictures beside it (they lay in the folder above only, and its map showed none)
         [Fact]
