@@ -963,6 +963,80 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J38 with the HTML export: its click step offers the area layer the layouts are cut by (it left
+        // the area layers out, so a map of areas offered none, and its Next ended in an error window)
+        [Fact]
+        public void LayoutGenerator_HtmlExport_OffersTheAreaLayerToClick()
+        {
+            Project project = _started.App.Project;
+            Layer areas = project.NewLayer("Clickable areas", LayerType.Polygon, null);
+            project.LoadResource(areas);
+            for (int x = 8000000; x < 8400000; x += 200000)
+                areas.AddGeoObject(new[] { new Point(x, 50000000), new Point(x + 200000, 50000000), new Point(x + 200000, 50200000), new Point(x, 50200000), new Point(x, 50000000) });
+            MapLayer shown = Show(areas);
+            object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
+            {
+                wizard.GetType().GetProperty("SourceMap").SetValue(wizard, shown.Map);
+                Func<object> step = () => wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
+                Button next = (Button)Field(wizard, "next");
+                wizard.Show();
+                ((CheckBox)Field(step(), "ckbCreateLayouts")).Checked = false;
+                ((CheckBox)Field(step(), "ckbHtmlExport")).Checked = true;
+                for (int i = 0; i < 5 && step().GetType().Name != "HtmlBitmapAndFolder"; i++)
+                    next.PerformClick();
+                ((TextBox)Field(step(), "tbFolder")).Text = _started.Dir;
+                next.PerformClick();
+                Assert.Equal("HtmlClickActions", step().GetType().Name);
+                Assert.Contains(((ComboBox)Field(step(), "cbLayer")).Items.Cast<MapLayer>(), m => m.Key == shown.Key);
+                wizard.DialogResult = DialogResult.Cancel;
+                wizard.Close();
+            }
+        }
+
+        // J38 with the HTML export from a layout whose window shows only its map: the start page's areas lie
+        // where the page shows its objects, as when the window shows the page (it drew just that map in the
+        // window's extent)
+        [Fact]
+        public void LayoutGenerator_HtmlExport_OfAWindowShowingOnlyItsMap_MapsTheAreasOnThePage()
+        {
+            string[] pages = new string[2];
+            for (int i = 0; i < 2; i++)
+            {
+                _started.NewProject();
+                Project project = _started.App.Project;
+                Layer areas = project.NewLayer("Areas", LayerType.Polygon, null);
+                project.LoadResource(areas);
+                for (int x = 8000000; x < 8400000; x += 200000)
+                    areas.SetValue(areas.AddGeoObject(new[] { new Point(x, 50000000), new Point(x + 200000, 50000000), new Point(x + 200000, 50200000), new Point(x, 50200000), new Point(x, 50000000) }), areas.IdColumn.Index, "A" + x);
+                Map map = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap;
+                map.WorkLayer = map.InsertSorted(areas);
+                ((SymeLor.GeoMarketing.RegioControls.LayoutControl)SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedLayoutControl).MaximizeActiveMap(i == 1);
+                string folder = Path.Combine(_started.Dir, "html" + i);
+                Directory.CreateDirectory(folder);
+                object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+                using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
+                {
+                    wizard.GetType().GetProperty("SourceMap").SetValue(wizard, map);
+                    Func<object> step = () => wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
+                    Button next = (Button)Field(wizard, "next");
+                    wizard.Show();
+                    ((CheckBox)Field(step(), "ckbCreateLayouts")).Checked = false;
+                    ((CheckBox)Field(step(), "ckbHtmlExport")).Checked = true;
+                    for (int j = 0; j < 5 && step().GetType().Name != "HtmlBitmapAndFolder"; j++)
+                        next.PerformClick();
+                    ((TextBox)Field(step(), "tbFolder")).Text = folder;
+                    next.PerformClick();
+                    next.PerformClick();
+                    Assert.Equal("GeneratorExecute", step().GetType().Name);
+                    next.PerformClick();
+                }
+                pages[i] = string.Join("\n", File.ReadAllLines(Path.Combine(folder, "index.htm")).Where(l => l.Contains("<area")));
+            }
+            Assert.Contains("<area", pages[0]);
+            Assert.Equal(pages[0], pages[1]);
+        }
+
         // J35: the export wizard's graphic step writes the layout's page as a PNG file.
         [Fact]
         public void ExportWizard_WritesALayoutAsPng()
@@ -1199,6 +1273,41 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Assert.Contains("\"140\"", data);
                 Assert.Contains("map_data.js", File.ReadAllText(Path.Combine(folder, "index.html")));
             }
+        }
+
+        // J37: the web application's pictures show the map's labels, as the map shows them (the labels found
+        // no place in the pictures' drawing and were left out)
+        [Fact]
+        public void WebApplicationPictures_ShowTheLabels()
+        {
+            if (SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap == null)
+                SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.CreateDefaultMap();
+            Map map = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap;
+            Project project = _started.App.Project;
+            Layer areas = project.NewLayer("WebLabels", LayerType.Polygon, null);
+            project.LoadResource(areas);
+            areas.SetValue(areas.AddGeoObject(new[] { new Point(9500000, 52000000), new Point(9700000, 52000000), new Point(9700000, 52200000), new Point(9500000, 52200000), new Point(9500000, 52000000) }), areas.IdColumn.Index, "LABEL");
+            MapLayer mapLayer = map.InsertSorted(areas);
+            map.FitInMapLayers(mapLayer.Key);
+            string folder = Path.Combine(_started.Dir, "weblabels");
+            Directory.CreateDirectory(folder);
+            object side = typeof(Map).Assembly.GetType("SymeLor.GeoMarketing.Api.ApiTools", true).GetMethod("ToInterfaces", BindingFlags.Static | BindingFlags.NonPublic, null, new[] { typeof(RgSvgLayer) }, null).Invoke(null, new object[] { new RgSvgLayer(mapLayer.Key) });
+            Array sides = Array.CreateInstance(side.GetType(), 1);
+            sides.SetValue(side, 0);
+            object backendMap = typeof(Map).GetProperty("InternalMap", Any).GetValue(map);
+            string templates = Path.Combine(Path.GetDirectoryName(typeof(RegioApplication).Assembly.Location), "SvgTemplates");
+            string[] files = (string[])backendMap.GetType().GetMethod("WriteSVG", Any).Invoke(backendMap, new object[] { sides, 96f, 0, false, templates, folder, SvgDynamicMode.FullyStatic });
+            // the square's clickable path gives its box in the pictures' pixels; its label lies inside, off its outline
+            int[] d = System.Text.RegularExpressions.Regex.Matches(System.Text.RegularExpressions.Regex.Match(File.ReadAllText(Path.Combine(folder, "map.svg")), "<path id=\"o[0-9_]+\" d=\"([^\"]+)\"").Groups[1].Value, "[0-9]+").Cast<System.Text.RegularExpressions.Match>().Select(m => int.Parse(m.Value)).ToArray();
+            Rectangle inside = Rectangle.FromLTRB(d.Where((v, i) => i % 2 == 0).Min() + 5, d.Where((v, i) => i % 2 == 1).Min() + 5, d.Where((v, i) => i % 2 == 0).Max() - 5, d.Where((v, i) => i % 2 == 1).Max() - 5);
+            int dark = 0;
+            foreach (string picture in files.Where(f => f.EndsWith(".png")))
+                using (Bitmap bitmap = new Bitmap(Path.Combine(folder, picture)))
+                    for (int x = inside.Left; x < inside.Right; x++)
+                        for (int y = inside.Top; y < inside.Bottom; y++)
+                            if (bitmap.GetPixel(x, y).A > 0 && bitmap.GetPixel(x, y).GetBrightness() < 0.5f)
+                                dark++;
+            Assert.True(dark > 20, "dark pixels inside the square: " + dark);
         }
 
         // J37: grouped by a column, the web application writes one page per group in its own folder; each
