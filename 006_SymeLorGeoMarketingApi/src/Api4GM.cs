@@ -665,7 +665,6 @@ namespace SymeLor.GeoMarketing.Api
         Zone = Polygon,
         MicroDataPolygonLayer = Polygon,
         Map = Polygon,
-        ThematicLayer = Polygon,
         PolygonLayer = Polygon,
         Poi = Polygon,
         Geo = Polygon,
@@ -748,6 +747,7 @@ namespace SymeLor.GeoMarketing.Api
         Vector = Object,
         ObjectContent = Object,
         InfoObject = Object,
+        ThematicLayer = Object,
         MapTable = Object,
         ObjectLayer = Object,
         Diagram = Table

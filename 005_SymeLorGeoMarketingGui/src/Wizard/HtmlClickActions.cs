@@ -257,11 +257,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     clbDataTableColumns.Items.Clear();
                     clbQuickinfoColumn.Items.Clear();
                     // Walks the layers from last to first, so the last map layer shows first and
-                    // becomes the default selection. Thematic layers are the object layers (layout
-                    // elements, no data to click); the Api's ThematicLayer names the area layers.
+                    // becomes the default selection.
                     for( int i=_Generator.SouceMap.MapLayers.Count -1; i>=0; i--)
                     {
-                        if (_Generator.SouceMap.MapLayers[i].Layer.Type != LayerType.Object)
+                        if (_Generator.SouceMap.MapLayers[i].Layer.Type != LayerType.ThematicLayer)
                         {
                             cbLayer.Items.Add(_Generator.SouceMap.MapLayers[i]);
                         }
