@@ -639,6 +639,7 @@ namespace SymeLor.GeoMarketing.Api
             {
                 HandleBackendException(e);
             }
+            AddToRecentProjectFiles(newFilename);
             SetProject(newFilename, backendProject);
         }
 

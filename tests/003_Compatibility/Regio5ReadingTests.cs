@@ -91,7 +91,7 @@ namespace SymeLor.GeoMarketing.Tests.Compatibility
 
         // A Regio5 document as Regio5Project reads it: the "Header" stream lists one layer
         // container (stream "1") that holds one point layer "Shops" with an integer column "Sales".
-        static void WriteLegacyPointProject(string file, Regio5Projection projection, Point[] points, int[] values, string layerName = "Shops")
+        internal static void WriteLegacyPointProject(string file, Regio5Projection projection, Point[] points, int[] values, string layerName = "Shops")
         {
             const int tableSize = 4;
             using (RootStorage root = RootStorage.Create(file))
