@@ -604,6 +604,7 @@ namespace SymeLor.GeoMarketing.Api
             {
                 HandleBackendException(e);
             }
+            AddToRecentProjectFiles(filename);
             Project project = SetProject(filename, recovered.Key, recovered.Value);
             if (ProjectMembersRecovered != null && recovered.Value != null)
             {

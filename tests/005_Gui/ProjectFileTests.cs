@@ -409,6 +409,28 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("Shops", offered);
         }
 
+        // J7, J3: the project opened with the recovery of its autosave (the program ended after the
+        // autosave, the project unsaved) is the first recent project, as every project file opened is.
+        [Fact]
+        public void ProjectOpenedWithTheRecoveryOfItsAutosave_IsTheFirstRecentProject()
+        {
+            string file = Path.Combine(_dir, "s.symelor"), ended = Path.Combine(_dir, "ended.symelor");
+            ToolWithFile("FileSave", file);
+            Layer shops = _app.Project.Layers.Cast<Layer>().Single();
+            shops.SetValue(1, shops.IdColumnIndex, "777");
+            _app.Project.AutoSaveForRecovery();
+            // what a program that ended here leaves behind: the saved file and its autosave
+            File.Copy(file, ended);
+            File.Copy(file + ".asv", ended + ".asv");
+            ModalDialogs.Answer(() => GuiComponentAccessor.Instance.OpenProject(ended), new Dictionary<string, Action<Form>> {
+                { "MessageBoxForm", form => form.Controls.OfType<Button>().Single(b => b.Text.Replace("&", "") == "Yes").PerformClick() },
+                { "frmSaveDocuments", form => ((Button)form.Controls.Find("btnNo", true)[0]).PerformClick() } });
+
+            shops = _app.Project.Layers.Cast<Layer>().Single();
+            Assert.Equal("777", shops.GetValue(1, shops.IdColumnIndex));
+            Assert.Equal(ended, _app.Settings.RecentProjects[0]);
+        }
+
         // File Save to the file, Close Project and File Open Project of it, its workspace restored
         void SaveCloseAndOpen(string file)
         {
