@@ -1314,6 +1314,10 @@ namespace SymeLor.GeoMarketing.Editor
             {
                 Interfaces.IGeoObject io = _layer.GetGeoObject_Unsorted_Impl (candidate);
                 Drawing.Point [][] compareCoords = io.GetCoords();
+                // coords are turned by RotateParts, so the candidate's parts are turned alike
+                bool[] turned = null;
+                if (_layer.Type == Shared.LayerType.Polygon)
+                    RotateParts (compareCoords, null, ref turned);
                 if (DuplicateObjectError.IsDuplicate(coords, compareCoords))
                 {
                     EditorError err =
