@@ -430,7 +430,9 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 
 					string error = "";
-					if(!_Manager.Check(settings, ref error) || !DemandLimitFits(settings, ref error))
+					if(_Manager.Check(settings, ref error) && !_Manager.DemandLimitFits(settings))
+						error = GuiStrings.Err_InvalidDemandLimit;
+					if(error != "")
 					{
 						SetButtons(false, false, false);
 						DialogResult = DialogResult.None;
@@ -474,34 +476,6 @@ namespace SymeLor.GeoMarketing.Gui
 					GuiMessages.ShowError(ex.Message);
 				}
 			}
-		}
-
-		/// <summary>
-		/// With the demand limit ticked, some demand object must fit in it (its weight, 1 without a
-		/// weight column, no more than the limit); else no object could be assigned and the run would
-		/// have no owners to write. Returns false with Err_InvalidDemandLimit in error then.
-		/// </summary>
-		bool DemandLimitFits(LocationAllocationSettings settings, ref string error)
-		{
-			if(settings.DemandLimit == float.MinValue) return true;
-			Layer demand = GuiComponentAccessor.Instance.RegioApplication.Project.Layers[settings.DemandLayerKey];
-			bool openBefore = !demand.IsLocalOpen;
-			if(openBefore) demand.Project.LoadResource(demand);
-			try
-			{
-				Column weight = demand.Columns[settings.WeightColumnKey];
-				for(int i = 0; i < demand.ObjectCount; i++)
-				{
-					object value = weight == null ? 1 : demand.GetValue(i, weight.Index);
-					if((value == null || value == DBNull.Value ? 0 : Convert.ToDouble(value)) <= settings.DemandLimit) return true;
-				}
-			}
-			finally
-			{
-				if(openBefore) demand.Project.CloseResource(demand);
-			}
-			error = GuiStrings.Err_InvalidDemandLimit;
-			return false;
 		}
 
 		/// <summary>

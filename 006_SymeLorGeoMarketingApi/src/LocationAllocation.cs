@@ -100,6 +100,44 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
+		/// With the demand limit ticked, whether some demand object fits in it (its weight no more
+		/// than the limit); else no object could be assigned and a run would have no owners to write.
+		/// </summary>
+		public bool DemandLimitFits(LocationAllocationSettings settings)
+		{
+			if (settings.DemandLimit == float.MinValue)
+				return true;
+			Layer demand = _Project.Layers[settings.DemandLayerKey];
+			bool openBefore = !demand.IsLocalOpen;
+			if (openBefore)
+				_Project.LoadResource(demand);
+			try
+			{
+				return Weights(settings, demand).Any(weight => weight <= settings.DemandLimit);
+			}
+			finally
+			{
+				if (openBefore)
+					_Project.CloseResource(demand);
+			}
+		}
+
+		/// <summary>Each demand object's weight: its weight column's value (empty: 0), 1 in the unweighted types.</summary>
+		static double[] Weights(LocationAllocationSettings settings, Layer demand)
+		{
+			bool weighted = settings.OptimizationType == LocationAllocationOptimizationType.MinImpedanceWeighted
+				|| settings.OptimizationType == LocationAllocationOptimizationType.MaxCoverageWeighted;
+			Column weightColumn = weighted ? demand.Columns[settings.WeightColumnKey] : null;
+			double[] weights = new double[demand.ObjectCount];
+			for (int i = 0; i < weights.Length; i++)
+			{
+				object value = weightColumn == null ? null : demand.GetValue(i, weightColumn.Index);
+				weights[i] = weightColumn == null ? 1 : (value == null || value == DBNull.Value ? 0 : Convert.ToDouble(value));
+			}
+			return weights;
+		}
+
+		/// <summary>
 		/// Runs the optimisation and returns the key of the created location layer, or "" when a
 		/// run was cancelled without WriteResult. NumberOfLocations are chosen among the candidates
 		/// (a point layer, or the centroids of all or the selected demand objects) beside the
@@ -111,20 +149,13 @@ namespace SymeLor.GeoMarketing.Api
 			Layer demand = _Project.Layers[settings.DemandLayerKey];
 			_Project.LoadResource(demand);
 			Shared.GeoLengthUnit unit = ApiTools.ToShared(settings.GeoLengthUnit);
-			bool weighted = settings.OptimizationType == LocationAllocationOptimizationType.MinImpedanceWeighted
-				|| settings.OptimizationType == LocationAllocationOptimizationType.MaxCoverageWeighted;
 			bool coverage = settings.OptimizationType == LocationAllocationOptimizationType.MaxCoverageUnweighted
 				|| settings.OptimizationType == LocationAllocationOptimizationType.MaxCoverageWeighted;
-			Column weightColumn = weighted ? demand.Columns[settings.WeightColumnKey] : null;
 
-			double[] weights = new double[demand.ObjectCount];
+			double[] weights = Weights(settings, demand);
 			Point[] demandPoints = new Point[demand.ObjectCount];
-			for (int i = 0; i < weights.Length; i++)
-			{
+			for (int i = 0; i < demandPoints.Length; i++)
 				demandPoints[i] = demand.GetObjectCentroid(i);
-				object value = weightColumn == null ? null : demand.GetValue(i, weightColumn.Index);
-				weights[i] = weightColumn == null ? 1 : (value == null || value == DBNull.Value ? 0 : Convert.ToDouble(value));
-			}
 
 			// the sites: fixed locations first, then the candidates, with their IDs
 			List<Point> sites = new List<Point>();
