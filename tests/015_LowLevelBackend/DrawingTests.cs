@@ -119,6 +119,17 @@ namespace SymeLor.GeoMarketing.Tests.LowLevelBackend
             Assert.InRange(ink.Bottom, 18, 26);
         }
 
+        // J31/J32: a map text's box smaller than its inset is turned inside out (corners in reverse
+        // order both ways); the text is drawn from the box's top left the right way round, not
+        // turned by 180 degrees to the left of and above its corner 0.
+        [Fact]
+        public void DrawManager_DrawsATextInAnInsideOutParallelogramTheRightWayRound()
+        {
+            Rectangle ink = Ink(dm => dm.DrawTextInPixelParallelogram("Hx", ContentAlignment.TopLeft, 0, new[] { new PointF(30, 14), new PointF(10, 14), new PointF(30, 10) }, 0.2f));
+            Assert.InRange(ink.Left, 10, 13);
+            Assert.InRange(ink.Top, 10, 14);
+        }
+
         // Issue 133.4: a blank line inside a text takes one line's height: the last line of
         // "a", "", "b" ends a line lower than that of "a", "b".
         [Fact]
