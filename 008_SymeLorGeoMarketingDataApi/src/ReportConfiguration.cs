@@ -506,7 +506,14 @@ namespace SymeLor.GeoMarketing.DataApi
                 cgp.Layer = targetLayer;
                 foreach (Column c in targetLayer.Columns)
                 {
-                    if (c.Metadata.ContainsKey("ColumnGroupDataKey"))
+                    // The fallback group has no column keyed to it: it gets back every non-user
+                    // column, as GetGroupProperties built it.
+                    if (cgp.GroupKey == "GroupNameOthers")
+                    {
+                        if (c.Type != LayerColumnType.User)
+                            cgp.AddColumn(c.Key, c.Name, c.Metadata.ContainsKey("ColumnDescription") ? c.Metadata["ColumnDescription"] : "");
+                    }
+                    else if (c.Metadata.ContainsKey("ColumnGroupDataKey"))
                     {
                         string key = c.Metadata["ColumnGroupDataKey"];
                         if (key == cgp.GroupKey)
