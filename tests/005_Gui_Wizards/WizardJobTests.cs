@@ -1037,6 +1037,50 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(pages[0], pages[1]);
         }
 
+        // J38 with the HTML export on a map with a line layer above its areas: the click step offers the
+        // areas, not the roads (the image map outlines only areas and points; the roads ended in the index
+        // page warning, with the start page and the first object's page cut off and no other page)
+        [Fact]
+        public void LayoutGenerator_HtmlExport_UnderALineLayer_WritesEveryObjectsPage()
+        {
+            Project project = _started.App.Project;
+            Layer squares = project.NewLayer("Squares", LayerType.Polygon, null);
+            project.LoadResource(squares);
+            for (int i = 0; i < 3; i++)
+                squares.SetValue(squares.AddGeoObject(new[] { new Point(8000000 + 200000 * i, 50000000), new Point(8200000 + 200000 * i, 50000000), new Point(8200000 + 200000 * i, 50200000), new Point(8000000 + 200000 * i, 50200000), new Point(8000000 + 200000 * i, 50000000) }), squares.IdColumn.Index, "S" + i);
+            Map map = Show(squares).Map;
+            Layer roads = project.NewLayer("Roads", LayerType.Line, null);
+            project.LoadResource(roads);
+            roads.AddGeoObject(new[] { new Point(8000000, 50000000), new Point(8600000, 50200000) });
+            map.Layout.StartTransaction("TA_Map_AddLayer");
+            map.ElementRoot.InsertLayer(roads, -1);
+            map.Layout.CommitTransaction();
+            string folder = Path.Combine(_started.Dir, "htmlUnderRoads");
+            Directory.CreateDirectory(folder);
+            object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
+            {
+                wizard.GetType().GetProperty("SourceMap").SetValue(wizard, map);
+                Func<object> step = () => wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
+                Button next = (Button)Field(wizard, "next");
+                wizard.Show();
+                ((CheckBox)Field(step(), "ckbCreateLayouts")).Checked = false;
+                ((CheckBox)Field(step(), "ckbHtmlExport")).Checked = true;
+                for (int i = 0; i < 5 && step().GetType().Name != "HtmlBitmapAndFolder"; i++)
+                    next.PerformClick();
+                ((TextBox)Field(step(), "tbFolder")).Text = folder;
+                next.PerformClick();
+                next.PerformClick();
+                Assert.Equal(0, ModalDialogs.Close("MessageBoxForm", () => next.PerformClick()));
+            }
+            string index = File.ReadAllText(Path.Combine(folder, "index.htm"));
+            Assert.All(new[] { "S0", "S1", "S2" }, name =>
+            {
+                Assert.Contains("./" + name + "/index.htm", index);
+                Assert.Contains("</map>", File.ReadAllText(Path.Combine(folder, name, "index.htm")));
+            });
+        }
+
         // J35: the export wizard's graphic step writes the layout's page as a PNG file.
         [Fact]
         public void ExportWizard_WritesALayoutAsPng()

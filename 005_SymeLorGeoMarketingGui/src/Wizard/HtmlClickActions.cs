@@ -8,7 +8,7 @@ using SymeLor.GeoMarketing.Interfaces;
 namespace SymeLor.GeoMarketing.Gui.Wizard
 {
     /// <summary>
-    /// Wizard step that picks a non-thematic layer and its hover-tip, data-table and link columns,
+    /// Wizard step that picks an area or point layer and its hover-tip, data-table and link columns,
     /// then runs the generator while swapping the page for a progress display.
     /// </summary>
     internal class HtmlClickActions : BaseInteriorStep
@@ -257,10 +257,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     clbDataTableColumns.Items.Clear();
                     clbQuickinfoColumn.Items.Clear();
                     // Walks the layers from last to first, so the last map layer shows first and
-                    // becomes the default selection.
+                    // becomes the default selection; only area and point layers, which the image
+                    // map can outline, are listed.
                     for( int i=_Generator.SouceMap.MapLayers.Count -1; i>=0; i--)
                     {
-                        if (_Generator.SouceMap.MapLayers[i].Layer.Type != LayerType.ThematicLayer)
+                        if (_Generator.SouceMap.MapLayers[i].Layer.Type == LayerType.Polygon || _Generator.SouceMap.MapLayers[i].Layer.Type == LayerType.Point)
                         {
                             cbLayer.Items.Add(_Generator.SouceMap.MapLayers[i]);
                         }
