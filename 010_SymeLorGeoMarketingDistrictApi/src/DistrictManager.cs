@@ -561,6 +561,16 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			{
 				if (dlg.ShowDialog(GuiComponentAccessor.Instance.MdiParent) != DialogResult.OK)
 					return;
+				// The dialog lists the project's point layers; without one there are no locations
+				// (and its LocationLayerKey throws).
+				bool hasLocations = false;
+				foreach (Layer layer in _RegioApp.Project.Layers)
+					hasLocations |= layer.Type == LayerType.LocationResource;
+				if (!hasLocations)
+				{
+					MessageBox.Show(StringTable.Get("NoLocations"), StringTable.Get("MsgTitle_Hint"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+					return;
+				}
 				GenerateFromDistance(baseLayer, _RegioApp.Project.Layers[dlg.LocationLayerKey], dlg.LocationNameColumnKey, dlg.MaxDistance,
 					dlg.ColumnKeys, dlg.ColumnMaxValues, hasGraph && dlg.UseInfrastructureData);
 				ShowOwnerLayer(workLayer.Map, baseLayer);

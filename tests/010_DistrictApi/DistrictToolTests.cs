@@ -293,6 +293,21 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Null(layer.OwnerLayer);
         }
 
+        // J55, generate with radius in a project without a point layer: OK on the dialog, whose
+        // location list is empty, says so and makes no owners (it read the key of the missing
+        // location layer: an error window).
+        [Fact]
+        public void GenerateRadiusTool_WithoutAPointLayer_SaysSo()
+        {
+            Layer layer = Areas();
+
+            Assert.Equal(2, ModalDialogs.Answer(() => typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictGenerateRadius" }),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> {
+                    { "frmGenerateWithRadius", form => form.BeginInvoke(new Action(((Button)Get(form, "btnOk")).PerformClick)) },
+                    { "MessageBoxForm", form => form.DialogResult = DialogResult.OK } }));
+            Assert.Null(layer.OwnerLayer);
+        }
+
         // J55, generate with the location option on equal values: 16 areas of Pop 100 around 3
         // locations cannot all meet the 10% tolerance (500/500/600); the tool ends by itself with
         // the best assignment, an owner per location, every area in one.
