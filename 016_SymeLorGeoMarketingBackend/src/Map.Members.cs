@@ -449,16 +449,42 @@ namespace SymeLor.GeoMarketing.Backend
             if( _disposed )
                 throw new ObjectDisposedException( MethodBase.GetCurrentMethod().DeclaringType.FullName );
             // The map's extent counts polygon layers only; the map's own visible layers of any type join it,
-            // and their symbols and pens (the renderers' draw offsets) are given room inside the map's frame.
+            // and their symbols and pens (the renderers' draw offsets) and the labels beyond their objects
+            // (as the label renderer measures them, in Layout) are given room inside the map's frame, and
+            // beyond that the width of the active map's hatched frame (019 LayoutControl: 6 pixels, 159
+            // Layout units at 96 dpi), so that they stay clear of it.
             RectF extent = GetMaxMapExtent();
             RECTANGLE room = new RECTANGLE();
-            foreach( MapLayer ml in MapLayers )
-                if( ml.Visible )
-                {
-                    extent = extent.CombineL( ml.GetLayerMapBox( Projection ) );
-                    room = room.CombineL( ml.DrawBuffer( null ) );
-                }
-            FitToLogicalRectangle( extent, room );
+            // the label renderer reads in a transaction of the map's owner, as in FitInLayers
+            Transaction trans = _owner.StartAndGetTransaction( null );
+            try
+            {
+                _owner.ReadLock( trans );
+                foreach( MapLayer ml in MapLayers )
+                    if( ml.Visible )
+                    {
+                        RectF box = ml.GetLayerMapBox( Projection );
+                        extent = extent.CombineL( box );
+                        room = room.CombineL( ml.DrawBuffer( null ) );
+                        if( ml.LabelRenderer == null )
+                            continue;
+                        RectF labels = ( (IBackendRenderer)ml.LabelRenderer ).GetFitRectangle( false, ml, null, null );
+                        box = Transformation.ApplyForward( box, true );
+                        if( labels.Right >= labels.Left )
+                            room = room.CombineL( new RECTANGLE( (int)Math.Floor( labels.Left - box.Left ), (int)Math.Ceiling( labels.Top - box.Top ),
+                                (int)Math.Ceiling( labels.Right - box.Right ), (int)Math.Floor( labels.Bottom - box.Bottom ) ) );
+                    }
+            }
+            catch
+            {
+                _owner.RollbackTransaction();
+                throw;
+            }
+            finally
+            {
+                _owner.CommitTransaction();
+            }
+            FitToLogicalRectangle( extent, new RECTANGLE( room.Left - 159, room.Top + 159, room.Right + 159, room.Bottom - 159 ) );
         }
 
         // Mittelpunkt und Maßstab so, dass das logische Rechteck (Top oben) ins Kartenrechteck passt;
