@@ -395,6 +395,10 @@ namespace SymeLor.GeoMarketing.Gui
 
 		#region Overrides ..............................................................................
 
+		// Set while a close from the system menu is refused: Mono turns the close box's
+		// WM_DELETE_WINDOW into that WM_SYSCOMMAND and then, whatever it answered, a WM_CLOSE.
+		private bool _SysCloseRefused;
+
 		/// <summary>
 		/// Intercepts window messages to gate closing, wrap activation for full-screen handling,
 		/// report resizes and react to session end; anything that returns early here skips the base
@@ -404,6 +408,11 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			Int64 wParam = msg.WParam.ToInt64();
 		
+			if (msg.Msg == 0x0010 && _SysCloseRefused) // WM_CLOSE after a refused close: dropped too
+			{
+				_SysCloseRefused = false;
+				return;
+			}
 			if (msg.Msg == 0x001C) // WM_ACTIVATEAPP
 			{
 				// Only activation (wParam 1) is wrapped; deactivation falls through to the default
@@ -425,6 +434,7 @@ namespace SymeLor.GeoMarketing.Gui
 				// has arrived, close is no longer gated so shutdown can proceed.
 				if (wParam == 0xf060 && !_QueryEndSessionMessageReceived) // SC_CLOSE: close application
 				{
+					_SysCloseRefused = true;
 					if (_GuiManager.GUIEnabled && !_GuiManager.LayoutControlIsDrawing)
 					{
 						CancelEventArgs CEA = new CancelEventArgs(false);
@@ -438,6 +448,7 @@ namespace SymeLor.GeoMarketing.Gui
 					{
 						return;
 					}
+					_SysCloseRefused = false;
 				}
 				else if (wParam == 0xf120) // WM_SYSCOMMAND: restore after minimization
 				{

@@ -251,10 +251,65 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J5: the close box's question answered Cancel keeps the program and the change. Mono turns the window
+        // manager's WM_DELETE_WINDOW into WM_SYSCOMMAND SC_CLOSE (asked there, as File > Exit asks) and then a
+        // WM_CLOSE whatever that answered: the table asked again, and Quit ended the program, 333 lost.
+        [Fact]
+        public void CloseBoxsSaveQuestion_Cancel_KeepsTheProgramWithTheChange()
+        {
+            if (_app.Project != null)
+                Assert.True(_app.CloseProject());
+            Project project = _app.NewProject(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "closebox-" + Guid.NewGuid().ToString("N") + ".rgx"));
+            Layer shops = project.NewLayer("Shops", LayerType.Point, null);
+            project.LoadResource(shops);
+            Column id = shops.InsertColumn("ID", LayerColumnType.Integer, -1, 0);
+            shops.AddGeoObject(new[] { new Point(8500000, 50000000) });
+            shops.Save();
+            GuiComponentAccessor.Instance.SetResourceVisible(shops, true);
+            shops.BeginSetValues(new[] { id });
+            shops.SetValue(0, id.Index, 333);
+            shops.EndSetValues();
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            try
+            {
+                int asked = ModalDialogs.Answer(() =>
+                {
+                    IntPtr display = XOpenDisplay(IntPtr.Zero), root, frame, children;
+                    int count;
+                    XQueryTree(display, main.Handle, out root, out frame, out children, out count);
+                    if (children != IntPtr.Zero) XFree(children);
+                    // a ClientMessage: type, serial, send_event, display, window, message_type, format, data
+                    long[] message = new long[24];
+                    message[0] = 33;
+                    message[4] = (long)frame;
+                    message[5] = (long)XInternAtom(display, "WM_PROTOCOLS", false);
+                    message[6] = 32;
+                    message[7] = (long)XInternAtom(display, "WM_DELETE_WINDOW", false);
+                    XSendEvent(display, frame, false, IntPtr.Zero, message);
+                    XCloseDisplay(display);
+                    for (DateTime end = DateTime.Now.AddSeconds(3); DateTime.Now < end; System.Threading.Thread.Sleep(20))
+                        Application.DoEvents();
+                }, new System.Collections.Generic.Dictionary<string, Action<Form>> { { "frmSaveDocuments", f => ((Button)f.Controls.Find("btnCancel", true)[0]).PerformClick() } });
+
+                Assert.Equal(1, asked);
+                Assert.False(main.IsDisposed);
+                Assert.Same(project, _app.Project);
+                Assert.Equal(333, Convert.ToInt32(shops.GetValue(0, id.Index)));
+                Assert.Contains(main.MdiChildren, f => f.GetType().Name == "frmLayer");
+            }
+            finally
+            {
+                if (!main.IsDisposed)
+                    Assert.True(_app.CloseProject());
+            }
+        }
+
         [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
         [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
         [DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
         [DllImport("libX11.so.6")] static extern int XFree(IntPtr data);
         [DllImport("libX11.so.6")] static extern int XGetWindowAttributes(IntPtr display, IntPtr w, byte[] attributes);
+        [DllImport("libX11.so.6")] static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+        [DllImport("libX11.so.6")] static extern int XSendEvent(IntPtr display, IntPtr w, bool propagate, IntPtr mask, long[] e);
     }
 }
