@@ -442,8 +442,10 @@ namespace SymeLor.GeoMarketing.Backend
 			// it was on before.
 			bool wasPrefetching = Backend.CacheManager.PrefetchEnabled;
 			if(wasPrefetching) Backend.CacheManager.PrefetchEnabled = false;
+			// The start objects are routed from their centroids, so the area and line layers the
+			// wizard offers as start layers are taken as well as point layers.
 			if(this._layerType != LayerType.Point && this._layerType != LayerType.TextPoint &&
-			   this._layerType != LayerType.UnloadedPoint)
+			   this._layerType != LayerType.UnloadedPoint && this._layerType != LayerType.Polygon && this._layerType != LayerType.Line)
 				throw new NotSupportedException("Chosen Layer is not point layer.");
 			if(locationLayer != null && locationLayer.Type != LayerType.Point  && 
 			   locationLayer.Type != LayerType.TextPoint  && locationLayer.Type != LayerType.UnloadedPoint)
