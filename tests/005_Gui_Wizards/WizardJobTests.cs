@@ -593,12 +593,15 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         // licensed renderer of that type added as the Backend adds it after the licence check.
         MapLayer Shaded(Layer layer, ushort rendererType, string shading)
         {
-            MapLayer mapLayer = Show(layer);
+            return Shade(Show(layer), rendererType, shading, Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard.ShadingHandler", true), true));
+        }
+
+        MapLayer Shade(MapLayer mapLayer, ushort rendererType, string shading, object handler)
+        {
             object project = _started.App.Project.InternalProject;
             object renderer = project.GetType().GetMethod("CreateLayerRenderer", new[] { typeof(ushort), typeof(SymeLor.GeoMarketing.Interfaces.IMapLayer) }).Invoke(project, new object[] { rendererType, mapLayer.BackendMapLayer });
             ((IList)mapLayer.BackendMapLayer.GetType().GetField("_renderers", Any).GetValue(mapLayer.BackendMapLayer)).Add(renderer);
             renderer.GetType().GetMethod("InitDependencies").Invoke(renderer, null);
-            object handler = Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard.ShadingHandler", true), true);
             handler.GetType().GetProperty("Map").SetValue(handler, mapLayer.Map);
             handler.GetType().GetProperty("TargetLayer").SetValue(handler, mapLayer);
             handler.GetType().GetProperty("SelectedColumns").SetValue(handler, new[] { mapLayer.Layer.Columns.GetFirstColumnWithName("Sales") });
@@ -606,6 +609,31 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Call(handler, "SetShading", Enum.Parse(shadings, shading), false);
             Call(handler, "Commit");
             return mapLayer;
+        }
+
+        // J18 with no map open: the wizard shades the layer in a layout of its own; finished, that layout
+        // stays in the project with the shading, shown and held once as any layout (before, it was
+        // closed with the wizard and the shading lost).
+        [Fact]
+        public void ShadingWizard_WithNoMapOpen_KeepsAndShowsItsShadedLayout()
+        {
+            Layer shops = Shops("No map open");
+            foreach (ProjectResource shown in _started.App.Gui.GetVisibleResources())
+                _started.App.Gui.SetResourceVisible(shown, false);
+            MapLayer shaded = null;
+            object gui = _started.App.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_started.App.Gui);
+            ModalDialogs.Answer(() => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "ShowPresentationWizard", new object[0] }),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "ShadingWizard", wizard =>
+                {
+                    object handler = Field(wizard, "_ShadingHandler");
+                    Map map = (Map)handler.GetType().GetProperty("Map").GetValue(handler);
+                    shaded = Shade(Enumerable.Range(0, map.MapLayers.Count).Select(i => map.MapLayers[i]).Single(m => m.Layer.Key == shops.Key), 12, "Abc", handler);
+                    Call(wizard, "FinishNow");
+                } } });
+            Assert.True(_started.App.Project.Layouts.Exist(shaded.Map.Layout.Key));
+            Assert.Same(shaded.Presentations.Abc, shaded.Presentations.ActivePresentation);
+            Assert.True(_started.App.Gui.IsResourceVisible(shaded.Map.Layout));
+            Assert.Equal(1, shaded.Map.Layout.GlobalOpenInstances);
         }
 
         // J18: for absolute and relative shading the columns step offers the number columns, whole and

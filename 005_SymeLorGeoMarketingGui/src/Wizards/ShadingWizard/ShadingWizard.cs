@@ -150,9 +150,17 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 // Rollback runs on every close, so changes the handler applied and did not commit
                 // are discarded, including on cancel.
                 this._ShadingHandler.Rollback();
-                
-                // A layout that is no longer temporary is kept; only one still flagged temporary
-                // is removed here.
+
+                // A finished wizard keeps the layout it made, with the shading, and shows it;
+                // the wizard's own load of it is closed, so the window holds it as any layout.
+                if (this.DialogResult == DialogResult.OK && this._createdLayout != null)
+                {
+                    GuiComponentAccessor.Instance.SetResourceVisible(this._createdLayout, true);
+                    GuiManager.RegioApplication.Project.CloseResource(this._createdLayout);
+                    this._createdLayout = null;
+                }
+
+                // A cancelled wizard's layout, never saved, is removed here.
                 if (this._createdLayout != null && this._createdLayout.IsTemporary)
                 {
                     // Dispose and remove temporary created layout
