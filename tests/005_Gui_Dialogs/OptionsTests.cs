@@ -90,6 +90,29 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J66: 2.5 typed key by key into the radius box is kept with its decimals (each decimal point
+        // typed was undone, so 2.5 km was stored as 2 km, or as 52 km when typed after the box's text).
+        [Fact]
+        public void ExtrasOptions_ARadiusTypedWithDecimals_IsStoredWithThem()
+        {
+            float radius = _app.Settings.InfoToolRadius;
+            GeoLengthUnit unit = _app.Settings.DistanceDisplayUnits;
+            _app.Settings.DistanceDisplayUnits = GeoLengthUnit.Kilometer;
+            try
+            {
+                TextBox tbRadius = (TextBox)OpenOrClosePage("OnBeforeToolDropdown").Controls.Find("tbRadius", true)[0];
+                foreach (string typed in new[] { "2", 2.5.ToString().Substring(0, 2), 2.5.ToString() })
+                    tbRadius.Text = typed;
+                OpenOrClosePage("OnAfterToolCloseup");
+                Assert.Equal(2500f, _app.Settings.InfoToolRadius);
+            }
+            finally
+            {
+                _app.Settings.InfoToolRadius = radius;
+                _app.Settings.DistanceDisplayUnits = unit;
+            }
+        }
+
         // J66: the page opened and closed without a change keeps the info radius to the metre: its box
         // shows two decimals of the display unit, and 1234 m shown as 1.23 km came back as 1230 m.
         [Fact]

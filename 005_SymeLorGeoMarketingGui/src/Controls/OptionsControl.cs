@@ -1428,11 +1428,13 @@ namespace SymeLor.GeoMarketing.Gui.Controls
         {
             try
             {
-                int checkN;
+                // The boxes show and are read back with decimals (ControlsToSettings), so they take
+                // them as typed; an integer check undid each decimal point typed (2.5 came out as 52).
+                float checkN;
 
                 try
                 {
-                    checkN = Int32.Parse(((TextBox)sender).Text);
+                    checkN = float.Parse(((TextBox)sender).Text);
                 }
                 catch
                 {
