@@ -54,6 +54,9 @@ namespace SymeLor.GeoMarketing.Gui
 			// Report District) follow a layer made or deleted while the same window stays active.
 			_Application.ProjectContentChanged += delegate { UpdateToolbarState(); };
 			_Application.UndoStackChanged += new UndoStackChangedHandler(Handle_Application_UndoStackChanged);
+			// The status bar's map extent and scale follow each zoom of the active map (Fit All,
+			// the wheel, Zoom Back), not only its activation and inserts.
+			_Application.ZoomRectChanged += delegate(Map map) { UpdateZoomDisplay(map); };
 
 			// The colour pickers of the fast format popups apply the picked colour to the
 			// selection.

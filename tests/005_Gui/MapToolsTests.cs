@@ -270,6 +270,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(1, ModalDialogs.Close("MessageBoxForm", () => gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "GoToBox", new object[] { "Hauptstraße 5, Musterstadt" } })));
         }
 
+        // J63: the status bar's map extent follows a zoom of the active map (it kept the extent the
+        // map had when it was activated: 1:100000 and its kilometres after Fit All and the wheel).
+        [Fact]
+        public void StatusBarExtent_FollowsTheZoomOfTheActiveMap()
+        {
+            Map map = Squares().Map;
+            Tool("MapSectionFitAll");
+            map.UpdateView(map.CentralPoint, map.Scale / 4);
+
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object bar = gm.GetType().GetField("_StatusBar", Any).GetValue(gm);
+            Infragistics.Win.UltraWinStatusBar.UltraStatusBar panels = (Infragistics.Win.UltraWinStatusBar.UltraStatusBar)bar.GetType().GetField("_usBar", Any).GetValue(bar);
+            float width, height;
+            map.GetExtent(out width, out height);
+            Assert.StartsWith(SymeLor.GeoMarketing.Shared.Tools.NumberToString(width, 2) + " x ", panels.Panels[4].Text);
+        }
+
         // J22: Return in the "Go to bookmark" box is a click on the box, which carries no bookmark
         // (the program ended in the bookmark case): the map stays; a bookmark picked from the list
         // shows its section.
