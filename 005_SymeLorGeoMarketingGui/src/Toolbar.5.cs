@@ -314,8 +314,12 @@ namespace SymeLor.GeoMarketing.Gui
                 item = tool.ValueList.ValueListItems.Add(family.Name);
             }
 
-            // If no font family were installed, index 0 would not exist.
+            // If no font family were installed, index 0 would not exist. The preselection is no
+            // user's pick: it is not applied to the work layer's labels (a workspace reload gave
+            // them the first installed font, a symbol font here).
+            _ClickEnabled = false;
             tool.SelectedIndex = 0;
+            _ClickEnabled = true;
         }
 
         /// <summary>

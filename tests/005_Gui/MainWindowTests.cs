@@ -205,6 +205,31 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(main.MdiChildren.Select(f => f.Text).OrderBy(t => t), list.Tools.Cast<ToolBase>().Select(t => t.SharedProps.Caption).OrderBy(t => t));
         }
 
+        // J68: View > Default view keeps the labels' font of the work layer (refilling the font combo applied the
+        // first installed font to them, after asking whether to do it for all objects)
+        [Fact]
+        public void SetDefault_KeepsTheLabelFontOfTheWorkLayer()
+        {
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            if (_app.Project != null)
+                Assert.True(_app.CloseProject());
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+            Layer layer = _app.Project.NewLayer("Areas", LayerType.Polygon, null);
+            _app.Project.LoadResource(layer);
+            int key = layer.GetObjectKey(layer.AddGeoObject(new[] { new[] { new Point(8000000, 50000000), new Point(8010000, 50000000), new Point(8010000, 50010000), new Point(8000000, 50000000) } }));
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            MapLayer work = map.WorkLayer = map.InsertSorted(layer);
+            string font = work.GetLabelFont(key).FontFamily;
+            // the state change shows the work layer's label font in the font combo
+            gm.GetType().GetMethod("CurrentStateChanged", Any).Invoke(gm, null);
+
+            // View > Default view reloads the default workspace (mcViewSetDefault)
+            ModalDialogs.Answer(() => gm.GetType().GetMethod("ReloadWorkspace", Any).Invoke(gm, new object[] { System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetType().Assembly.Location), "wsdef.dat") }),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "MessageBoxForm", f => f.Controls.OfType<Button>().First(b => b.Text.Contains("Yes")).PerformClick() } });
+
+            Assert.Equal(font, work.GetLabelFont(key).FontFamily);
+        }
+
         // J68: a pane hidden from the View menu stays hidden at the next start, which loads the workspace saved at the
         // exit (LoadWorkspace): the navigation states were read there but never applied
         [Fact]
