@@ -165,7 +165,8 @@ namespace SymeLor.GeoMarketing.Gui
 			string name = StringTable.Get("DefaultNewFolderName");
 			for (int i = 2; folders.Exist(name); i++)
 				name = StringTable.Get("DefaultNewFolderName") + " (" + i + ")";
-			folders.Add(name);
+			// the project explorer puts the new folder into rename mode
+			_mainForm.ProjectExplorer.EditFolderKey = folders.Add(name).Key;
 		}
 
 		private void Handle_ProjectExplorer_DeleteFolder(object[] args)

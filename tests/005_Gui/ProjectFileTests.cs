@@ -466,6 +466,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("", string.Join("; ", problems));
         }
 
+        // J26: the project explorer's New Folder puts the new folder into rename mode.
+        [Fact]
+        public void NewFolderInTheProjectExplorer_IsOpenedForRenaming()
+        {
+            object pe = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("ProjectExplorer", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            UltraTree tree = (UltraTree)pe.GetType().GetField("tvResources", Any).GetValue(pe);
+            tree.SelectedNodes.Clear();
+            tree.GetNodeByKey(_app.Project.ProjectFolderRoot(ProjectResourceType.Layer).RootFolder.Key).Selected = true;
+
+            pe.GetType().GetMethod("CtxMnuCreateNewFolder", Any).Invoke(pe, new object[] { "NewLayerFolder" });
+
+            ProjectFolderCollection folders = _app.Project.ProjectFolderRoot(ProjectResourceType.Layer).Folders;
+            ProjectFolder folder = folders[folders.Count - 1];
+            Assert.True(tree.GetNodeByKey(folder.Key).IsEditing);
+            tree.GetNodeByKey(folder.Key).EndEdit(true);
+        }
+
         // J68: choosing a window in the window list makes it the active one.
         [Fact]
         public void WindowList_ActivatesTheChosenWindow()
