@@ -124,6 +124,34 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("200", Convert.ToString(layer.GetValue(2, layer.Columns.GetFirstColumnWithName("Sales").Index)));
         }
 
+        // J8 of a file without positions while a point layer is the map's work layer: the wizard preselects
+        // matching the rows to that layer and updating its positions; a new point layer chosen instead is
+        // named after the file (its name box was left empty: a layer without a name).
+        [Fact]
+        public void ImportWizard_NewPointLayerChosenInsteadOfTheWorkLayer_IsNamedAfterTheFile()
+        {
+            _started.NewProject();
+            string csv;
+            Map map = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap;
+            map.WorkLayer = map.InsertSorted(KeyedShops("Worked", new[] { "Key;Rating", "BB;2.5", "AA;1.5" }, out csv));
+            using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
+            {
+                wizard.Show(_started.App.Gui.MdiParent);
+                Pump();
+                ((RadioButton)Find(wizard, "rbFile")).Checked = true;
+                Find(wizard, "tbFileName").Text = csv;
+                Assert.Equal("ImportAction", Next(wizard));
+                Assert.True(((RadioButton)Find(wizard, "rbUpdatePoint")).Checked);
+                ((RadioButton)Find(wizard, "rbGeocodeNewPoint")).Checked = true;
+                Assert.Equal("GeocodeAction", Next(wizard));
+                ((RadioButton)Find(wizard, "rbMatchLayer")).Checked = true;      // to the shops by Key
+                Assert.Equal("GetDataColumns", Next(wizard));
+                Assert.Equal("DynamicImportFinished", Next(wizard));
+                ((Button)Field(wizard, "next")).PerformClick();
+            }
+            Assert.Equal(new[] { "Worked", "Worked.csv" }, _started.App.Project.Layers.Cast<Layer>().Select(l => l.Name).OrderBy(n => n));
+        }
+
         // J8 with a decimal comma: the separators picked for a column in the source step are the ones
         // the import reads it with (the importer kept the schema it had read the file with before);
         // closing the wizard then releases its handler (the source grid's column picked before the

@@ -465,9 +465,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     rbUpdateLine.Checked = true;
                     this.cbLineLayer.SelectedItem = this._DataHandler.TargetLayer;
                 }
-                else
+                if (!this._DataHandler.TargetLayerCreated)
                 {
-                    // The default name for a new layer comes from the source name. Clipboard
+                    // The default name for a new layer comes from the source name, also when an
+                    // existing layer is preselected, so a new layer chosen instead has a name. Clipboard
                     // sources use the localized default point or line name instead. Either way the
                     // name is made unique within the project.
                     if (this._DataHandler.Source.Name.Equals(RegioApplication.StringTable.Get("Clipboard")))
