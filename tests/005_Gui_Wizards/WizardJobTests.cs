@@ -1050,6 +1050,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J38: the layout generator's HTML export (no layouts) of the map into the folder, its steps' defaults
+        // taken up to the last step, whose Next (finish) the caller presses
+        void GenerateHtml(Map map, string folder, Action<Action> last)
+        {
+            Directory.CreateDirectory(folder);
+            object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
+            {
+                wizard.GetType().GetProperty("SourceMap").SetValue(wizard, map);
+                Func<object> step = () => wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
+                Button next = (Button)Field(wizard, "next");
+                wizard.Show();
+                ((CheckBox)Field(step(), "ckbCreateLayouts")).Checked = false;
+                ((CheckBox)Field(step(), "ckbHtmlExport")).Checked = true;
+                for (int j = 0; j < 5 && step().GetType().Name != "HtmlBitmapAndFolder"; j++)
+                    next.PerformClick();
+                ((TextBox)Field(step(), "tbFolder")).Text = folder;
+                next.PerformClick();
+                next.PerformClick();
+                Assert.Equal("GeneratorExecute", step().GetType().Name);
+                last(() => next.PerformClick());
+            }
+        }
+
         // J38 with the HTML export from a layout whose window shows only its map: the start page's areas lie
         // where the page shows its objects, as when the window shows the page (it drew just that map in the
         // window's extent)
@@ -1069,24 +1093,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 map.WorkLayer = map.InsertSorted(areas);
                 ((SymeLor.GeoMarketing.RegioControls.LayoutControl)SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedLayoutControl).MaximizeActiveMap(i == 1);
                 string folder = Path.Combine(_started.Dir, "html" + i);
-                Directory.CreateDirectory(folder);
-                object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
-                using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
-                {
-                    wizard.GetType().GetProperty("SourceMap").SetValue(wizard, map);
-                    Func<object> step = () => wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
-                    Button next = (Button)Field(wizard, "next");
-                    wizard.Show();
-                    ((CheckBox)Field(step(), "ckbCreateLayouts")).Checked = false;
-                    ((CheckBox)Field(step(), "ckbHtmlExport")).Checked = true;
-                    for (int j = 0; j < 5 && step().GetType().Name != "HtmlBitmapAndFolder"; j++)
-                        next.PerformClick();
-                    ((TextBox)Field(step(), "tbFolder")).Text = folder;
-                    next.PerformClick();
-                    next.PerformClick();
-                    Assert.Equal("GeneratorExecute", step().GetType().Name);
-                    next.PerformClick();
-                }
+                GenerateHtml(map, folder, finish => finish());
                 pages[i] = string.Join("\n", File.ReadAllLines(Path.Combine(folder, "index.htm")).Where(l => l.Contains("<area")));
             }
             Assert.Contains("<area", pages[0]);
@@ -1112,23 +1119,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             map.ElementRoot.InsertLayer(roads, -1);
             map.Layout.CommitTransaction();
             string folder = Path.Combine(_started.Dir, "htmlUnderRoads");
-            Directory.CreateDirectory(folder);
-            object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
-            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
-            {
-                wizard.GetType().GetProperty("SourceMap").SetValue(wizard, map);
-                Func<object> step = () => wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
-                Button next = (Button)Field(wizard, "next");
-                wizard.Show();
-                ((CheckBox)Field(step(), "ckbCreateLayouts")).Checked = false;
-                ((CheckBox)Field(step(), "ckbHtmlExport")).Checked = true;
-                for (int i = 0; i < 5 && step().GetType().Name != "HtmlBitmapAndFolder"; i++)
-                    next.PerformClick();
-                ((TextBox)Field(step(), "tbFolder")).Text = folder;
-                next.PerformClick();
-                next.PerformClick();
-                Assert.Equal(0, ModalDialogs.Close("MessageBoxForm", () => next.PerformClick()));
-            }
+            GenerateHtml(map, folder, finish => Assert.Equal(0, ModalDialogs.Close("MessageBoxForm", finish)));
             string index = File.ReadAllText(Path.Combine(folder, "index.htm"));
             Assert.All(new[] { "S0", "S1", "S2" }, name =>
             {
