@@ -56,7 +56,7 @@ namespace SymeLor.GeoMarketing.Gui
 			_Application.UndoStackChanged += new UndoStackChangedHandler(Handle_Application_UndoStackChanged);
 			// The status bar's map extent and scale follow each zoom of the active map (Fit All,
 			// the wheel, Zoom Back), not only its activation and inserts.
-			_Application.ZoomRectChanged += delegate(Map map) { UpdateZoomDisplay(map); };
+			_Application.ZoomRectChanged += delegate(Map map) { if (IsMapActive(map)) { ShowMapExtentInStatusBar(map); ShowMapScaleInStatusBar(map); } };
 
 			// The colour pickers of the fast format popups apply the picked colour to the
 			// selection.
