@@ -1789,7 +1789,6 @@ namespace SymeLor.GeoMarketing.Gui
 			ultraStatusPanel_Cancel.Visible = false;
 			ultraStatusPanel_MousePosition.Width = 150;
 			ultraStatusPanel_Extent.Width = 150;
-			ultraStatusPanel_MapScale.Style = Infragistics.Win.UltraWinStatusBar.PanelStyle.ControlContainer;
 			ultraStatusPanel_MapScale.Control = this.mapScaleComboBox1;
 			ultraStatusPanel_MapScale.Width = 114;
 			ultraStatusPanel_TrackInfo.Width = 150;

@@ -47,7 +47,7 @@ namespace Infragistics.Win.UltraWinStatusBar
         public bool Enabled { get; set; } = true;
         public int Index { get { return Bar == null ? -1 : Bar.Panels.IndexOf(this); } }
 
-        /// <summary>The control a control-container panel shows.</summary>
+        /// <summary>The control a control-container panel shows; a panel of another style shows its text.</summary>
         public Control Control
         {
             get { return _control; }
@@ -112,7 +112,7 @@ namespace Infragistics.Win.UltraWinStatusBar
                 if (!p.Visible) { p.Bounds = Rectangle.Empty; if (p.Control != null) p.Control.Visible = false; continue; }
                 int w = p.SizingMode == PanelSizingMode.Spring ? Math.Max(p.MinWidth, rest / Math.Max(1, springs)) : Math.Max(p.Width, p.MinWidth);
                 p.Bounds = new Rectangle(x, 1, w, ClientSize.Height - 2);
-                if (p.Control != null) { p.Control.Bounds = Rectangle.Inflate(p.Bounds, -1, -1); p.Control.Visible = true; }
+                if (p.Control != null) { p.Control.Bounds = Rectangle.Inflate(p.Bounds, -1, -1); p.Control.Visible = p.Style == PanelStyle.ControlContainer; }
                 x += w + 2;
             }
         }
@@ -122,7 +122,7 @@ namespace Infragistics.Win.UltraWinStatusBar
             base.OnPaint(e);
             foreach (UltraStatusPanel p in Panels)
             {
-                if (!p.Visible || p.Control != null) continue;
+                if (!p.Visible || (p.Control != null && p.Style == PanelStyle.ControlContainer)) continue;
                 Rectangle r = p.Bounds;
                 if (p.Style == PanelStyle.Button) ButtonRenderer.DrawButton(e.Graphics, r, System.Windows.Forms.VisualStyles.PushButtonState.Normal);
                 else ControlPaint.DrawBorder3D(e.Graphics, r, Border3DStyle.SunkenOuter);

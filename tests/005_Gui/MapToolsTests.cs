@@ -287,6 +287,31 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.StartsWith(SymeLor.GeoMarketing.Shared.Tools.NumberToString(width, 2) + " x ", panels.Panels[4].Text);
         }
 
+        // J63: the scale panel beside the extent shows the active map's scale and follows the zoom;
+        // an empty, disabled scale combo box covered it and hid its text.
+        [Fact]
+        public void StatusBarScale_ShowsTheScaleOfTheActiveMap()
+        {
+            Map map = Squares().Map;
+            Tool("MapSectionFitAll");
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object bar = gm.GetType().GetField("_StatusBar", Any).GetValue(gm);
+            Infragistics.Win.UltraWinStatusBar.UltraStatusBar panels = (Infragistics.Win.UltraWinStatusBar.UltraStatusBar)bar.GetType().GetField("_usBar", Any).GetValue(bar);
+            Func<string> shown = () =>
+            {
+                using (Bitmap picture = new Bitmap(panels.Width, panels.Height))
+                {
+                    panels.DrawToBitmap(picture, panels.ClientRectangle);
+                    Rectangle scale = panels.Panels[5].Control.Bounds;
+                    return string.Concat(Enumerable.Range(scale.Left, scale.Width).SelectMany(x => Enumerable.Range(scale.Top, scale.Height).Select(y => picture.GetPixel(x, y).ToArgb().ToString("x"))));
+                }
+            };
+            string fitted = shown();
+            map.UpdateView(map.CentralPoint, map.Scale / 4);
+            Assert.Equal("1:" + SymeLor.GeoMarketing.Shared.Tools.NumberToString(map.Scale, 0), panels.Panels[5].Text);
+            Assert.NotEqual(fitted, shown());
+        }
+
         // J22: Return in the "Go to bookmark" box is a click on the box, which carries no bookmark
         // (the program ended in the bookmark case): the map stays; a bookmark picked from the list
         // shows its section.
