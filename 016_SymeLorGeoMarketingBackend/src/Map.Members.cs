@@ -717,7 +717,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if( ta != null )
                 ta.SaveObjectMemento( this );
-            FitToLogicalRectangle( mapLayer.GetLayerMapBox( Projection ) );
+            FitInAll();
         }
 
         internal void FitInAfterFirstMixin( MapMixin mapMixin, Transaction ta )

@@ -194,6 +194,31 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             project.Close();
         }
 
+        // J18/J31/J64: a map's first layer, added to the empty map as the shading wizard adds it, is
+        // fitted as fit all fits it, so the labels the layer brings of its outermost points lie inside the map.
+        [Fact]
+        public void AMapsFirstLayerShowsTheLabelsOfItsOutermostPointsInsideTheMap()
+        {
+            IProject project = _backend.CreateProject(Path.Combine(_dir, "first.rgx"));
+            ILayer points = project.CreateLayer("Points", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            points.StartTransaction("TA_Test");
+            IColumn name = points.AddColumn(points.ColumnCount, "Name", ColumnType.String, 20);
+            Point[] geo = { new Point(8000000, 50000000), new Point(7990000, 50002000), new Point(8010000, 50029000) };
+            foreach (Point p in geo)
+                points[points.ColumnCount - 1, points.InsertGeoObject(new UnboundGeoObject(new[] { new[] { p } }, p))] = "Corner " + p.X;
+            points.DefaultLabelRenderer.SetParameter("COLUMNS", new[] { name.ColumnID });
+            points.CommitTransaction();
+            ILayout layout = project.CreateLayout("Page", new Size(21000, 29700), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            IMap map = layout.GetFirstPage().AddMap(new RECTANGLE(1000, 28700, 20000, 10000));
+            ILayerRenderer labels = map.RootGroup.AddLayer(points, 0).LabelRenderer;
+            for (int i = 0; i < geo.Length; i++)
+            {
+                RectF box = (RectF)labels.GetParameter("LAYOUT_RECT_I", i, null);
+                Assert.True(box.Left >= 1000 && box.Right <= 20000 && box.Top <= 28700 && box.Bottom >= 10000, "label " + i + ": " + box.Left + ", " + box.Top + ", " + box.Right + ", " + box.Bottom);
+            }
+            project.Close();
+        }
+
         // J32 on an opened project: the fill a map layer read from the file is given asks its
         // page to be redrawn, as it does on a map layer just inserted.
         [Fact]
