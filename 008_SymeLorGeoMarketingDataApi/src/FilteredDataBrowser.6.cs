@@ -583,8 +583,6 @@ namespace SymeLor.GeoMarketing.DataApi
                 oldCalculations = ((SummarySheetView)fpStatistics.Sheets[0]).GetCalculations();
             }
 
-            FireTargetObjectsChanged();
-
             // Now clear and calculate new sheet
             fpStatistics.Sheets.Clear();
             SummarySheetView reportsheetview = null;
@@ -607,6 +605,8 @@ namespace SymeLor.GeoMarketing.DataApi
             }
 
             fpStatistics.Sheets.Add(reportsheetview);
+            // The navigation map's zoom to the new objects renders the report from this sheet.
+            FireTargetObjectsChanged();
 
             // The statistics sheet is filled and sized only while tab 1 is active. Otherwise it is
             // added empty.
