@@ -1183,6 +1183,7 @@ namespace SymeLor.GeoMarketing.Gui
 					this._Toolbar.UpdatePendingLinks(((frmLayer)_mainForm.ActiveMdiChild).TableDesign.PendingLinkCount);
 				}
 				this._Toolbar.ShowDataTableDesign();
+				UpdateToolbarState();
 			}
 		}
 

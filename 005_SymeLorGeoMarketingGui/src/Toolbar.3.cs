@@ -175,6 +175,9 @@ namespace SymeLor.GeoMarketing.Gui
                             }
                         }
                     }
+                    // The column groups are those of the active layer table, which a table in design view has not.
+                    else if (tb.Key == "TableConfigureGroups" && GuiComponentAccessor.Instance.ActivatedLayerTable == null)
+                        tb.SharedProps.Enabled = false;
                     else if (tb.Key == "ReportCompositionList")
                     {
                         if (GuiComponentAccessor.Instance.RegioApplication.Project != null)

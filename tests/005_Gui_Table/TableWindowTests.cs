@@ -402,6 +402,34 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             finally { TableOf(layer).Close(); }
         }
 
+        // J16: the table's design view takes the column groups tool off, leaving it gives it back: the tool
+        // configures the active layer table, which a table in design view has not (clicked there it ended in
+        // a NullReferenceException and Mono ended the main window)
+        [Fact]
+        public void TableDesignView_TakesTheColumnGroupsToolOff_UntilItIsLeft()
+        {
+            Layer layer = _started.App.Project.NewLayer("Designed table", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            var tools = ((Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main)).Tools;
+            var design = (Infragistics.Win.UltraWinToolbars.StateButtonTool)tools["DataTableDesign"];
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            // the state button's click: it is ticked or unticked, then dispatched
+            Action<bool> click = on => { design.Checked = on; gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "DataTableDesign", new object[0] }); };
+            try
+            {
+                Assert.True(tools["TableConfigureGroups"].SharedProps.Enabled);
+                click(true);
+                Assert.Null(GuiComponentAccessor.Instance.ActivatedLayerTable);
+                Assert.False(tools["TableConfigureGroups"].SharedProps.Enabled);
+                click(false);
+                Assert.Same(layer, GuiComponentAccessor.Instance.ActivatedLayerTable);
+                Assert.True(tools["TableConfigureGroups"].SharedProps.Enabled);
+            }
+            finally { TableOf(layer).Close(); }
+        }
+
         // J13: a table window closed by its close box takes its tab out of the strip of window tabs
         [Fact]
         public void TableWindowClosedByItsCloseBox_TakesItsTabAlong()
