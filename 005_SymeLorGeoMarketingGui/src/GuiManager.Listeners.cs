@@ -139,7 +139,7 @@ namespace SymeLor.GeoMarketing.Gui
 			if (layerForm != null)
 			{
 				layerForm.DesignViewEnabled = true;
-				_Toolbar.ShowDataTableDesign();
+				UpdateToolbarState();
 			}
 		}
 

@@ -402,9 +402,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             finally { TableOf(layer).Close(); }
         }
 
-        // J16: the table's design view takes the column groups tool off, leaving it gives it back: the tool
-        // configures the active layer table, which a table in design view has not (clicked there it ended in
-        // a NullReferenceException and Mono ended the main window)
+        // J16: the table's design view, ticked or opened from the project explorer, takes the column groups
+        // tool off, leaving it gives it back: the tool configures the active layer table, which a table in
+        // design view has not (clicked there it ended in a NullReferenceException and Mono ended the main window)
         [Fact]
         public void TableDesignView_TakesTheColumnGroupsToolOff_UntilItIsLeft()
         {
@@ -426,6 +426,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 click(false);
                 Assert.Same(layer, GuiComponentAccessor.Instance.ActivatedLayerTable);
                 Assert.True(tools["TableConfigureGroups"].SharedProps.Enabled);
+                TableOf(layer).Close();
+                gui.GetType().GetMethod("Handle_ProjectExplorer_OpenResourcesInDesign", Any).Invoke(gui, new object[] { new object[] { new[] { layer.Key } } });
+                Assert.True(design.Checked);
+                Assert.False(tools["TableConfigureGroups"].SharedProps.Enabled);
             }
             finally { TableOf(layer).Close(); }
         }
