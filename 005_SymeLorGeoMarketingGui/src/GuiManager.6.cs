@@ -273,7 +273,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// Returns the name, or the name with " (n)" appended, so that it matches no existing
         /// bookmark. The counter starts at 1 and only grows.
         /// </summary>
-        private string GetUniqueBookmarkName(string name, Collection<MapBookmark> bookmarks)
+        internal string GetUniqueBookmarkName(string name, Collection<MapBookmark> bookmarks)
         {
             // With no bookmarks, any name is unique.
             if (bookmarks == null || bookmarks.Count == 0)

@@ -76,7 +76,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 if (dlg.ShowDialog(this) == DialogResult.OK)
                 {
-                    _Bookmarks.Add(new MapBookmark(dlg.BookmarkName, _CentralPoint, _Scale));
+                    _Bookmarks.Add(new MapBookmark(GuiManager.Instance.GetUniqueBookmarkName(dlg.BookmarkName, _Bookmarks), _CentralPoint, _Scale));
                     FillList(_Bookmarks.Count - 1);
                 }
             }
@@ -93,7 +93,8 @@ namespace SymeLor.GeoMarketing.Gui
                 if (dlg.ShowDialog(this) == DialogResult.OK)
                 {
                     // A bookmark cannot be changed, so the renamed one replaces it.
-                    _Bookmarks[index] = new MapBookmark(dlg.BookmarkName, old.CentralPoint, old.Scale);
+                    _Bookmarks.RemoveAt(index);
+                    _Bookmarks.Insert(index, new MapBookmark(GuiManager.Instance.GetUniqueBookmarkName(dlg.BookmarkName, _Bookmarks), old.CentralPoint, old.Scale));
                     FillList(index);
                 }
             }

@@ -307,6 +307,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(home, map.CentralPoint);
         }
 
+        // J22: a bookmark added or renamed in Manage Bookmarks under a name in use gets the numbered
+        // name, as the new-bookmark tool gives it (the dialog listed "Home" three times).
+        [Fact]
+        public void ManageBookmarks_AddAndRenameUnderATakenName_GetTheNumberedName()
+        {
+            Squares();
+            _started.App.Project.SetBookmarks(new System.Collections.ObjectModel.Collection<MapBookmark> { new MapBookmark("Home", new Point(8700000, 50100000), 250000), new MapBookmark("Away", new Point(13400000, 52500000), 250000) });
+            ModalDialogs.Answer(() => Tool("MapManageBookmarks"), new Dictionary<string, Action<Form>>
+            {
+                { "frmMapBookmarks", f => f.BeginInvoke((Action)delegate
+                    {
+                        ((Button)f.Controls.Find("btnAdd", true)[0]).PerformClick();
+                        ((ListBox)f.Controls.Find("lbBookmarks", true)[0]).SelectedIndex = 1;
+                        ((Button)f.Controls.Find("btnRename", true)[0]).PerformClick();
+                        ((Button)f.Controls.Find("btnOK", true)[0]).PerformClick();
+                    }) },
+                { "frmGetBookmarkName", f => { f.Controls.Find("txtName", true)[0].Text = "Home"; ((Button)f.Controls.Find("btnOK", true)[0]).PerformClick(); } }
+            });
+            Assert.Equal(new[] { "Home", "Home (2)", "Home (1)" }, _started.App.Project.GetBookmarks().Select(b => b.Name));
+        }
+
         // J24: the grid dialog shows the grid at the typed spacing of 5 mm, and the map draws it.
         [Fact]
         public void MapGrid_TakesTheTypedSpacingAndIsDrawn()
