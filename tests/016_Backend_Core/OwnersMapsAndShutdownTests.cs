@@ -174,24 +174,36 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
         public void FitInAllDrawsTheLabelsOfTheOutermostPointsInsideTheMap()
         {
             IProject project = _backend.CreateProject(Path.Combine(_dir, "l.rgx"));
-            ILayer points = project.CreateLayer("Points", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
-            points.StartTransaction("TA_Test");
-            IColumn name = points.AddColumn(points.ColumnCount, "Name", ColumnType.String, 20);
-            Point[] geo = { new Point(8000000, 50000000), new Point(7990000, 50002000), new Point(8010000, 50029000) };
-            foreach (Point p in geo)
-                points[points.ColumnCount - 1, points.InsertGeoObject(new UnboundGeoObject(new[] { new[] { p } }, p))] = "Corner " + p.X;
-            points.CommitTransaction();
+            IColumn name;
+            ILayer points = ThreePoints(project, out name);
             ILayout layout = project.CreateLayout("Page", new Size(21000, 29700), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
             IMap map = layout.GetFirstPage().AddMap(new RECTANGLE(1000, 28700, 20000, 10000), new[] { points });
             ILayerRenderer labels = ((IMapLayer)map.MapLayers[0]).LabelRenderer;
             labels.SetParameter("COLUMNS", new[] { name.ColumnID });
             map.FitInAll();
-            for (int i = 0; i < geo.Length; i++)
+            AssertLabelsInside(labels);
+            project.Close();
+        }
+
+        static ILayer ThreePoints(IProject project, out IColumn name)
+        {
+            ILayer points = project.CreateLayer("Points", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+            points.StartTransaction("TA_Test");
+            name = points.AddColumn(points.ColumnCount, "Name", ColumnType.String, 20);
+            foreach (Point p in new[] { new Point(8000000, 50000000), new Point(7990000, 50002000), new Point(8010000, 50029000) })
+                points[points.ColumnCount - 1, points.InsertGeoObject(new UnboundGeoObject(new[] { new[] { p } }, p))] = "Corner " + p.X;
+            points.CommitTransaction();
+            return points;
+        }
+
+        // Each of the three label boxes lies inside the map's rectangle 1000, 28700, 20000, 10000.
+        static void AssertLabelsInside(ILayerRenderer labels)
+        {
+            for (int i = 0; i < 3; i++)
             {
                 RectF box = (RectF)labels.GetParameter("LAYOUT_RECT_I", i, null);
                 Assert.True(box.Left >= 1000 && box.Right <= 20000 && box.Top <= 28700 && box.Bottom >= 10000, "label " + i + ": " + box.Left + ", " + box.Top + ", " + box.Right + ", " + box.Bottom);
             }
-            project.Close();
         }
 
         // J18/J31/J64: a map's first layer, added to the empty map as the shading wizard adds it, is
@@ -200,22 +212,12 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
         public void AMapsFirstLayerShowsTheLabelsOfItsOutermostPointsInsideTheMap()
         {
             IProject project = _backend.CreateProject(Path.Combine(_dir, "first.rgx"));
-            ILayer points = project.CreateLayer("Points", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
-            points.StartTransaction("TA_Test");
-            IColumn name = points.AddColumn(points.ColumnCount, "Name", ColumnType.String, 20);
-            Point[] geo = { new Point(8000000, 50000000), new Point(7990000, 50002000), new Point(8010000, 50029000) };
-            foreach (Point p in geo)
-                points[points.ColumnCount - 1, points.InsertGeoObject(new UnboundGeoObject(new[] { new[] { p } }, p))] = "Corner " + p.X;
+            IColumn name;
+            ILayer points = ThreePoints(project, out name);
             points.DefaultLabelRenderer.SetParameter("COLUMNS", new[] { name.ColumnID });
-            points.CommitTransaction();
             ILayout layout = project.CreateLayout("Page", new Size(21000, 29700), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
             IMap map = layout.GetFirstPage().AddMap(new RECTANGLE(1000, 28700, 20000, 10000));
-            ILayerRenderer labels = map.RootGroup.AddLayer(points, 0).LabelRenderer;
-            for (int i = 0; i < geo.Length; i++)
-            {
-                RectF box = (RectF)labels.GetParameter("LAYOUT_RECT_I", i, null);
-                Assert.True(box.Left >= 1000 && box.Right <= 20000 && box.Top <= 28700 && box.Bottom >= 10000, "label " + i + ": " + box.Left + ", " + box.Top + ", " + box.Right + ", " + box.Bottom);
-            }
+            AssertLabelsInside(map.RootGroup.AddLayer(points, 0).LabelRenderer);
             project.Close();
         }
 
