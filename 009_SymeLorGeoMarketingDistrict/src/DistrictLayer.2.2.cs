@@ -83,7 +83,7 @@ namespace SymeLor.GeoMarketing.District {
 						this.OwnerKeys[i] = ownerLayer.UnsortedIndexToKey_Impl(unsortedIndex);
 						this.OwnerLocked[i] = lc.IsOwnerKeyLocked(this.OwnerKeys[i]);
 						this.OwnerNames[i] = identityColumn.GetFormattedValue(unsortedIndex);
-						if (currentView.IsSelected_Unsorted(i)) {
+						if (currentView.IsSelected_Unsorted(unsortedIndex)) {
 							this.OwnerSelected[i] = true;
 							noOwnerSelected = false;
 						}
