@@ -285,13 +285,25 @@ namespace SymeLor.GeoMarketing.Api
 			float[][] distances = new float[demandPoints.Length][];
 			for (int i = 0; i < demandPoints.Length; i++)
 				distances[i] = new float[sites.Count];
+			// the graph's vertices are the demand objects' unsorted indices
+			int[] vertices = new int[demandPoints.Length];
+			demand.StartTransaction(null);
+			try
+			{
+				for (int i = 0; i < vertices.Length; i++)
+					vertices[i] = graph.GetVertexID(demand.InternalLayer.SortedIndexToUnsortedIndex_Impl(i));
+			}
+			finally
+			{
+				demand.CommitTransaction();
+			}
 			for (int s = 0; s < sites.Count; s++)
 			{
 				float[] air = AirDistances(new Point[] { sites[s] }, new List<Point>(demandPoints), unit)[0];
 				int start = Array.IndexOf(air, Min(air));
 				Dictionary<int, float> reached = new Dictionary<int, float>();
 				SortedSet<KeyValuePair<float, int>> open = new SortedSet<KeyValuePair<float, int>>(Comparer<KeyValuePair<float, int>>.Create((a, b) => a.Key != b.Key ? a.Key.CompareTo(b.Key) : a.Value.CompareTo(b.Value)));
-				open.Add(new KeyValuePair<float, int>(0, graph.GetVertexID(start)));
+				open.Add(new KeyValuePair<float, int>(0, vertices[start]));
 				while (open.Count > 0)
 				{
 					KeyValuePair<float, int> next = open.Min;
@@ -308,7 +320,7 @@ namespace SymeLor.GeoMarketing.Api
 				for (int i = 0; i < demandPoints.Length; i++)
 				{
 					float d;
-					distances[i][s] = !reached.TryGetValue(graph.GetVertexID(i), out d) ? float.MaxValue
+					distances[i][s] = !reached.TryGetValue(vertices[i], out d) ? float.MaxValue
 						: graph.IsDriveTime ? d : (float)UnitConverter.Convert(graph.LengthUnit, unit, d);
 				}
 			}

@@ -147,6 +147,33 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J46 over the demand layer's distance graph (its infrastructure) after the table was
+        // sorted: 4 x 4 areas, candidates at the south-west and north-east corners; each area off
+        // the diagonal between them goes to the corner on its side (the graph's vertices are the
+        // areas' unsorted indices, and the sorted index was taken for them: areas went to the far
+        // corner).
+        [Fact]
+        public void Calculate_OverTheDistanceGraphOfASortedTable_AssignsEachAreaToTheNearCorner()
+        {
+            Project project = _started.App.Project;
+            Layer areas = Areas(project, Enumerable.Repeat(1, 16).ToArray(), 4);
+            _started.App.InternalApplication.DistrictFacade.CreateBasicDistanceGraph(areas.InternalLayer).Commit();
+            Layer candidates = Candidates(project, areas, 0, 15);
+            Column order = areas.InsertColumn("Order", LayerColumnType.Integer, -1, 0);
+            int[] orders = { 7, 12, 3, 9, 0, 14, 5, 10, 1, 15, 6, 11, 2, 8, 13, 4 };
+            areas.BeginSetValues(new[] { order });
+            for (int i = 0; i < 16; i++)
+                areas.SetValue(i, order.Index, orders[i]);
+            areas.EndSetValues();
+            areas.SortTable(new[] { order }, ColumnSortMode.Ascending);
+            using (Calculate(project, candidates, 0, 10, 0))
+            {
+                // the areas' column and row (0..3) from their centroids
+                Func<int, int> cells = i => (areas.GetObjectCentroid(i).X - 8000000) / 10000 + (areas.GetObjectCentroid(i).Y - 50000000) / 10000;
+                Assert.All(Enumerable.Range(0, 16).Where(i => cells(i) != 3), i => Assert.Equal(cells(i) < 3 ? "C0" : "C15", areas.GetFormattedValue(i, areas.OwnerColumn.Index)));
+            }
+        }
+
         // J46 demand limit below every weight (4 against 5..8): no object could be assigned, so no
         // owner layer would be made (WriteLayers ended in a null reference with the location layer
         // left in the project). Calculate refuses it with its message and the dialog stays open.
