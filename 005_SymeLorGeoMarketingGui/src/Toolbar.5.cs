@@ -339,7 +339,10 @@ namespace SymeLor.GeoMarketing.Gui
             item = tool.ValueList.ValueListItems.Add(GuiManager.StringTable.Get("ParagraphStyleHeading3"));
             item = tool.ValueList.ValueListItems.Add(GuiManager.StringTable.Get("ParagraphStyleHeading4"));
             item = tool.ValueList.ValueListItems.Add(GuiManager.StringTable.Get("ParagraphStyleHeading5"));
+            // No user's pick either: not applied to the selected text elements.
+            _ClickEnabled = false;
             tool.SelectedIndex = 0;
+            _ClickEnabled = true;
         }
 
         /// <summary>

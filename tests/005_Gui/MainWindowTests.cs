@@ -210,10 +210,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void SetDefault_KeepsTheLabelFontOfTheWorkLayer()
         {
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
-            if (_app.Project != null)
-                Assert.True(_app.CloseProject());
-            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+            object gm = NewProject();
             Layer layer = _app.Project.NewLayer("Areas", LayerType.Polygon, null);
             _app.Project.LoadResource(layer);
             int key = layer.GetObjectKey(layer.AddGeoObject(new[] { new[] { new Point(8000000, 50000000), new Point(8010000, 50000000), new Point(8010000, 50010000), new Point(8000000, 50000000) } }));
@@ -223,11 +220,43 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             // the state change shows the work layer's label font in the font combo
             gm.GetType().GetMethod("CurrentStateChanged", Any).Invoke(gm, null);
 
-            // View > Default view reloads the default workspace (mcViewSetDefault)
-            ModalDialogs.Answer(() => gm.GetType().GetMethod("ReloadWorkspace", Any).Invoke(gm, new object[] { System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetType().Assembly.Location), "wsdef.dat") }),
-                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "MessageBoxForm", f => f.Controls.OfType<Button>().First(b => b.Text.Contains("Yes")).PerformClick() } });
+            SetDefault(gm);
 
             Assert.Equal(font, work.GetLabelFont(key).FontFamily);
+        }
+
+        // J32: View > Default view keeps the paragraph style of the selected text (refilling the paragraph style box
+        // applied its first entry, the standard style, to it)
+        [Fact]
+        public void SetDefault_KeepsTheParagraphStyleOfTheSelectedText()
+        {
+            object gm = NewProject();
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "ViewLayout", new object[0] });
+            var lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            TextElement text = lc.ActivePage.AddText(new SymeLor.GeoMarketing.Shared.RECTANGLE(1000, 10000, 10000, 8000), "Sales", new RgFont());
+            text.HeadingLevel = TextElementCategory.Heading2;
+            lc.ActiveMap = null;
+            lc.SelectElement(text.Key, true);
+
+            SetDefault(gm);
+
+            Assert.Equal(TextElementCategory.Heading2, text.HeadingLevel);
+        }
+
+        private object NewProject()
+        {
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            if (_app.Project != null)
+                Assert.True(_app.CloseProject());
+            gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+            return gm;
+        }
+
+        // View > Default view reloads the default workspace (mcViewSetDefault)
+        private void SetDefault(object gm)
+        {
+            ModalDialogs.Answer(() => gm.GetType().GetMethod("ReloadWorkspace", Any).Invoke(gm, new object[] { System.IO.Path.Combine(System.IO.Path.GetDirectoryName(GetType().Assembly.Location), "wsdef.dat") }),
+                new System.Collections.Generic.Dictionary<string, Action<Form>> { { "MessageBoxForm", f => f.Controls.OfType<Button>().First(b => b.Text.Contains("Yes")).PerformClick() } });
         }
 
         // J68: a pane hidden from the View menu stays hidden at the next start, which loads the workspace saved at the
