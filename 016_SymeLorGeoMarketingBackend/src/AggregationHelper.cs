@@ -338,13 +338,28 @@ namespace SymeLor.GeoMarketing.Backend
         }
 
         /// <summary>
-        /// Rebuilds the geometry and aggregated columns of every changed owner.
+        /// Rebuilds the geometry and aggregated columns of every changed owner, and tells the
+        /// owner layer's listeners which owners' members changed (MemberObjectsChanged).
         /// </summary>
         public void Finish()
         {
+            Dictionary<Layer, EventHub.ObjectRange> owners = new Dictionary<Layer, EventHub.ObjectRange>();
+            // every owner that lost or gained members, also one emptied and removed
+            foreach (AggregationHelper helper in _helpers.Values)
+            {
+                int unsorted = helper.OwnerLayer.GetUnsortedObjectIndex(helper.OwnerKey);
+                EventHub.ObjectRange range;
+                if (!owners.TryGetValue(helper.OwnerLayer, out range))
+                    range = new EventHub.ObjectRange(int.MaxValue, int.MinValue, int.MaxValue, int.MinValue, int.MaxValue, int.MinValue);
+                owners[helper.OwnerLayer] = unsorted < 0 ? range : range.Extend(unsorted, helper.OwnerLayer.UnsortedIndexToSortedIndex_Impl(unsorted), helper.OwnerKey);
+            }
+            foreach (KeyValuePair<Layer, EventHub.ObjectRange> kvp in owners)
+                EventHub.FireEvent(Backend.CurrentTransaction, kvp.Key, EventHub.EventType.MemberObjectsChanged, false, kvp.Value);
             foreach (AggregationHelper helper in _touched)
                 Update(helper);
             _touched.Clear();
+            foreach (KeyValuePair<Layer, EventHub.ObjectRange> kvp in owners)
+                EventHub.FireEvent(Backend.CurrentTransaction, kvp.Key, EventHub.EventType.MemberObjectsChanged, true, kvp.Value);
         }
 
         internal void Update(AggregationHelper helper)
