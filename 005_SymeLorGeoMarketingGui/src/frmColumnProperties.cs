@@ -34,6 +34,8 @@ namespace SymeLor.GeoMarketing.Gui
 		private string _Formula;
 
 		private static readonly LayerColumnType[] Types = { LayerColumnType.String, LayerColumnType.Integer, LayerColumnType.FloatingPoint };
+		// The resource names of Types (the text type's value has other names too, e.g. User).
+		private static readonly string[] TypeNames = { "String", "Integer", "FloatingPoint" };
 
 		private LayerColumnDescription _Initial;
 		private ColumnPropertiesDialogResult _Result = new ColumnPropertiesDialogResult();
@@ -54,7 +56,7 @@ namespace SymeLor.GeoMarketing.Gui
 			addRow(4, "frmColumnProperties_Prefix", tbPrefix);
 			addRow(5, "frmColumnProperties_Suffix", tbSuffix);
 			cbType.DropDownStyle = ComboBoxStyle.DropDownList;
-			foreach (LayerColumnType type in Types)
+			foreach (string type in TypeNames)
 				cbType.Items.Add(GuiManager.StringTable.Get("LayerColumnType_" + type));
 			cbType.SelectedIndexChanged += new EventHandler(handle_cbType_SelectedIndexChanged);
 			nudLength.Maximum = 10000;

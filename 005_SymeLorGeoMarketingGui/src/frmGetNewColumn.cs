@@ -22,6 +22,8 @@ namespace SymeLor.GeoMarketing.Gui
 		private Button btnCancel;
 
 		private static readonly LayerColumnType[] Types = { LayerColumnType.String, LayerColumnType.Integer, LayerColumnType.FloatingPoint };
+		// The resource names of Types (the text type's value has other names too, e.g. User).
+		private static readonly string[] TypeNames = { "String", "Integer", "FloatingPoint" };
 
 		public frmGetNewColumn()
 		{
@@ -36,7 +38,7 @@ namespace SymeLor.GeoMarketing.Gui
 			addRow(2, "frmGetNewColumn_Length", nudLength);
 			addRow(3, "frmGetNewColumn_DecCount", nudDecCount);
 			cbType.DropDownStyle = ComboBoxStyle.DropDownList;
-			foreach (LayerColumnType type in Types)
+			foreach (string type in TypeNames)
 				cbType.Items.Add(GuiManager.StringTable.Get("LayerColumnType_" + type));
 			cbType.SelectedIndexChanged += new EventHandler(handle_cbType_SelectedIndexChanged);
 			nudLength.Minimum = 1;

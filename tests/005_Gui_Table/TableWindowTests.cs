@@ -323,6 +323,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J13: the type lists of the ribbon's new column and of the table structure's new column name each type (the text
+        // type's value has other names in the enum, e.g. User, so its entry showed the missing key 'LayerColumnType_User')
+        [Fact]
+        public void NewColumnDialogs_NameEveryTypeInTheirTypeList()
+        {
+            Layer layer = _started.App.Project.NewLayer("Typed", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            layer.AddGeoObject(new[] { new Point(8500000, 50000000) });
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            Action<string> ribbon = key => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { key, new object[0] });
+            StringTable strings = (StringTable)gui.GetType().GetProperty("StringTable", Any | BindingFlags.Static).GetValue(null);
+            string[] expected = new[] { "String", "Integer", "FloatingPoint" }.Select(t => strings.Get("LayerColumnType_" + t)).ToArray();
+            Answer(() => ribbon("TableNewColumn"),
+                On("frmColumnProperties", f => { Assert.Equal(expected, ((ComboBox)Field(f, "cbType")).Items.Cast<string>()); f.Close(); }));
+            Answer(() => ribbon("TableStructure"),
+                On("frmTableStructure", f => ((Button)Field(f, "btnNewColumn")).PerformClick()),
+                On("frmGetNewColumn", f => { Assert.Equal(expected, ((ComboBox)Field(f, "cbType")).Items.Cast<string>()); f.Close(); }),
+                On("frmTableStructure", f => f.Close()));
+            table.Close();
+        }
+
         // J14: Find Duplicates undone with the ribbon's undo takes its column out of the table again (the undo reports
         // the values it restores before the column it removes, and the table read that column: ArgumentOutOfRangeException)
         [Fact]
