@@ -796,6 +796,8 @@ namespace FarPoint.Win.Spread
         {
             var s = ActiveSheet;
             if (s == null || s.RowCount == 0 || s.ColumnCount == 0) return;
+            // an edit ends with its value when the active cell moves on (the value the move commits is ignored below)
+            if (IsCurrentCellInEditMode && (CurrentCell.RowIndex != s.ActiveRowIndex || CurrentCell.ColumnIndex != s.ActiveColumnIndex)) EndEdit();
             _Syncing++;
             try
             {

@@ -284,6 +284,29 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J13: a value typed into a cell is kept when Tab moves on to the next column (the grid stand-in ignored the value
+        // that the move of the active cell commits, so the typed value was lost)
+        [Fact]
+        public void TableKeys_ValueTypedThenTab_IsKept()
+        {
+            Layer layer = _started.App.Project.NewLayer("Typed tab", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            Column value = layer.InsertColumn("Value", LayerColumnType.Integer, -1, 0);
+            layer.InsertColumn("Other", LayerColumnType.Integer, -1, 0);
+            layer.SetValue(layer.AddGeoObject(new[] { new Point(8500000, 50000000) }), value.Index, 45);
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            FarPoint.Win.Spread.FpSpread grid = GridOf(table);
+            grid.ActiveSheet.SetActiveCell(0, value.Index);
+            PostedInput.Key(grid, Keys.D8);
+            Assert.True(grid.IsCurrentCellInEditMode);
+            grid.EditingControl.Text = "8";
+            PostedInput.Key(grid, Keys.Tab);
+            Assert.Equal(value.Index + 1, grid.ActiveSheet.ActiveColumnIndex);
+            Assert.Equal(8, Convert.ToInt32(layer.GetValue(0, value.Index)));
+            table.Close();
+        }
+
         // J14: a right click on a column header opens the table's context menu, whose Find Duplicates counts each
         // value's rows in a new column (Mono's grid raised no cell click for a header, so no menu opened)
         [Fact]
