@@ -1,4 +1,6 @@
+using System;
 using SymeLor.GeoMarketing.Api;
+using SymeLor.GeoMarketing.Shared;
 using Xunit;
 
 namespace SymeLor.GeoMarketing.Tests.Api
@@ -19,6 +21,15 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Equal(edited.SnapOnGrid, current.SnapOnGrid);
             Assert.Equal(edited.LayoutSnapSize, current.LayoutSnapSize);
             Assert.Equal(new string[] { "Gebiete", "Bezirke" }, current.TerritoryLayerNames_de);
+        }
+
+        // J3/J4: the Open and Save As dialogs start in the default project folder, "Project" in
+        // the program's folder of the user's documents.
+        [Fact]
+        public void ProjectPath_ByDefault_IsTheProjectFolderOfTheProgramsDocuments()
+        {
+            string documents = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            Assert.Equal(documents + "\\" + AppConfig.ApplicationName + "\\Project\\", new Settings(null).ProjectPath);
         }
     }
 }
