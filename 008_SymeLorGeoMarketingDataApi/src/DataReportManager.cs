@@ -576,7 +576,7 @@ namespace SymeLor.GeoMarketing.DataApi
 			container.AddGap(5f);
 			container.AddText(DataManager.StringTable.Get("DataBrowserPdfSelection",
 																										_TargetLayer.Name,
-																										_TargetObjectKeys.Length.ToString(),
+																										(_TargetLayer != _SourceLayer ? _TargetObjectKeys : _SourceObjectKeys).Length.ToString(),
 																										_TargetLayer.ObjectCount.ToString()));
 
 			container.CloseGroup();
