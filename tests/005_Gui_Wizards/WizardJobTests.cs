@@ -847,6 +847,44 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { relations, columns }, new[] { project.Relations.Count, zones.Columns.Count });
         }
 
+        // J42 with the zone sizes from a column: shops at km 2 and 7 of the road with sizes 1 and 3 km
+        // get a zone each, of their own size.
+        [Fact]
+        public void ZonesWizard_ZoneSizesFromAColumn_GiveEachShopAZoneOfItsOwnSize()
+        {
+            using (new BackgroundTown(_started))
+            {
+                Project project = _started.App.Project;
+                Layer shops = project.NewLayer("Sized shops " + Guid.NewGuid().ToString("N"), LayerType.Point, null);
+                project.LoadResource(shops);
+                Column size = shops.InsertColumn("Size", LayerColumnType.Double, -1, 0);
+                shops.SetValue(shops.AddGeoObject(new[] { BackgroundTown.At(2) }), size.Index, 1.0);
+                shops.SetValue(shops.AddGeoObject(new[] { BackgroundTown.At(7) }), size.Index, 3.0);
+                using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ZonesWizard", true), Any, null, new object[] { project }, null))
+                {
+                    object handler = Field(wizard, "_ZoneHandler");
+                    Action<string, object> set = (property, v) => handler.GetType().GetProperty(property).SetValue(handler, v);
+                    set("LocationLayer", shops);
+                    set("TargetLayer", null);   // a new zone layer, as the start step sets it
+                    set("LocationNameColumnKey", shops.IdColumn.Key);
+                    set("RoutingProviders", _started.App.RouterApi.GetProviders());
+                    set("CreateTimeZones", false);
+                    set("Bounds", new[] { 0.0 });
+                    set("UseZoneBoundsColumns", true);
+                    set("ZoneBoundsColumnKeys", new[] { size.Key });
+                    set("Brushes", new[] { new RgBrush(Color.Red) });
+                    Assert.True((bool)Call(handler, "Execute", new SymeLor.GeoMarketing.Gui.ProgressControl()));
+                    Layer zones = (Layer)handler.GetType().GetProperty("TargetLayer").GetValue(handler);
+                    int bound = (int)Field(handler, "_ZoneColIndex");
+                    // each zone's size and its extent along the road (km)
+                    Func<int, double> length = i => { int[] y = zones.GetGeoObjectCoordinates(i).SelectMany(r => r).Select(p => p.Y).ToArray(); return Math.Round((y.Max() - y.Min()) / (double)BackgroundTown.Km); };
+                    Assert.Equal(new[] { "1 2", "3 6" }, Enumerable.Range(0, zones.ObjectCount).Select(i => Convert.ToDouble(zones.GetValue(i, bound)) + " " + length(i)).OrderBy(v => v).ToArray());
+                    Call(handler, "Commit");
+                    Call(handler, "Close");
+                }
+            }
+        }
+
         // The data step offers only columns that can be added up: with all it offers, a text column
         // among them, the zones still get their sums.
         [Fact]

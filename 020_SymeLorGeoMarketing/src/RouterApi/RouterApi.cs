@@ -278,6 +278,39 @@ namespace SymeLor.GeoMarketing.RouterApi
             }
             #endregion
 
+            // Sizes from columns: the Backend takes one set of bounds for all centers, so each
+            // location is routed alone, its zones' limits the values of the columns in its row.
+            string[] sizeColumns = createZoneParams.ZoneColumnKeys;
+            if (sizeColumns != null)
+            {
+                ZoneLocationParams[] locations = createZoneParams.ZoneLocationParams;
+                ZoneParams[] zones = createZoneParams.ZoneParams;
+                int[] centerKeys = createZoneParams.CenterKeys;
+                Dictionary<long, float>[] factors = createZoneParams.DistanceFactors;
+                Layer centers = createZoneParams.CenterLayer;
+                List<int> unused = new List<int>();
+                createZoneParams.ZoneColumnKeys = null;
+                for (int i = 0; i < locations.Length; i++)
+                {
+                    int row = centers.GetObjectIndex(centerKeys[i]);
+                    createZoneParams.ZoneParams = new ZoneParams[sizeColumns.Length];
+                    for (int z = 0; z < sizeColumns.Length; z++)
+                        createZoneParams.ZoneParams[z] = new ZoneParams(Convert.ToDouble(centers.GetValue(row, centers.Columns[sizeColumns[z]].Index)), zones[z].Brush);
+                    createZoneParams.ZoneLocationParams = new ZoneLocationParams[] { locations[i] };
+                    createZoneParams.CenterKeys = new int[] { centerKeys[i] };
+                    createZoneParams.DistanceFactors = factors == null ? null : new Dictionary<long, float>[] { factors[i] };
+                    int[] none = CreateLocationZonesV12(createZoneParams);
+                    if (none != null && none.Length > 0)
+                        unused.Add(i);
+                }
+                createZoneParams.ZoneColumnKeys = sizeColumns;
+                createZoneParams.ZoneParams = zones;
+                createZoneParams.ZoneLocationParams = locations;
+                createZoneParams.CenterKeys = centerKeys;
+                createZoneParams.DistanceFactors = factors;
+                return unused.ToArray();
+            }
+
             IRoutingIndex[] backendRoutingIndices = new IRoutingIndex[createZoneParams.RoutingProviders.Length];
             for (int i = 0; i < createZoneParams.RoutingProviders.Length; i++)
             {
