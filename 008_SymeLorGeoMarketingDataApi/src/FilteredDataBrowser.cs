@@ -59,7 +59,7 @@ namespace SymeLor.GeoMarketing.DataApi
                     }
                     else
                     {
-                        this.FitInKeys(_TargetLayer, _TargetObjectKeys);
+                        this.FitInKeys(_TargetLayer, _TargetLayer != _InfoLayer ? _TargetObjectKeys : sheet.ObjectKeys);
                     }
                 }
             }
@@ -79,7 +79,7 @@ namespace SymeLor.GeoMarketing.DataApi
                     }
                     else
                     {
-                        this.ShowKeys(_TargetLayer, _TargetObjectKeys);
+                        this.ShowKeys(_TargetLayer, _TargetLayer != _InfoLayer ? _TargetObjectKeys : sheet.ObjectKeys);
                     }
                 }
             }
@@ -99,7 +99,7 @@ namespace SymeLor.GeoMarketing.DataApi
                     }
                     else
                     {
-                        this.SelectKeys(_TargetLayer, _TargetObjectKeys);
+                        this.SelectKeys(_TargetLayer, _TargetLayer != _InfoLayer ? _TargetObjectKeys : sheet.ObjectKeys);
                     }
                 }
             }
