@@ -52,7 +52,8 @@ namespace SymeLor.GeoMarketing.DataApi
                     SelectionSheetView sheet = (SelectionSheetView)this.fpObjects.Sheets[0];
                     int[] objectKeys = sheet.SelectedObjectKeys;
                     // Selected rows take precedence. With none selected, all target keys are
-                    // passed instead.
+                    // passed instead; for the info layer, whose target keys are not worked out,
+                    // the keys the sheet lists.
                     if (objectKeys.Length > 0)
                     {
                         this.FitInKeys(_TargetLayer, objectKeys);
