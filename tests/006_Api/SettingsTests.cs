@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Windows.Forms;
 using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
 using Xunit;
@@ -23,13 +25,20 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Equal(new string[] { "Gebiete", "Bezirke" }, current.TerritoryLayerNames_de);
         }
 
-        // J3/J4: the Open and Save As dialogs start in the default project folder, "Project" in
-        // the program's folder of the user's documents.
+        // J3/J4, J66/J70: the default folders take their names: the project (the Open and Save As dialogs), import and
+        // export folders in the program's folder of the user's documents, the template and background map folders in its
+        // common folder, the palette folder in its user folder and the plug-in folder beside the program.
         [Fact]
-        public void ProjectPath_ByDefault_IsTheProjectFolderOfTheProgramsDocuments()
+        public void DefaultFolders_ByDefault_TakeTheirNames()
         {
-            string documents = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            Assert.Equal(documents + "\\" + AppConfig.ApplicationName + "\\Project\\", new Settings(null).ProjectPath);
+            Settings settings = new Settings(null);
+            string documents = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/" + AppConfig.ApplicationName + "/";
+            string[] expected = { documents + "Project/", documents + "Import & Convert/", documents + "Export & Print/",
+                RegioApplication.CommonDirectory + "Templates/", RegioApplication.CommonDirectory + "Backgrounds/",
+                RegioApplication.UserDirectory + "Palettes/", Application.StartupPath + "/Plugins" };
+            string[] folders = { settings.ProjectPath, settings.ImportPath, settings.ExportPath, settings.TemplatePath,
+                settings.BackgroundMapsPath, ApiTools.GetDefaultPaletteDirectory(), ApiTools.GetDefaultPluginDirectory() };
+            Assert.Equal(expected.Select(f => f.Replace('\\', '/')), folders.Select(f => f.Replace('\\', '/')));
         }
     }
 }
