@@ -1059,7 +1059,7 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			_backendLayer.CurrentUserView.SetSelectedByFormula(formula, true);
 			RaiseSelectionChangedIfIdle();
-			return SelectedKeys;
+			return _backendLayer.GetMatchingKeys(formula);
 		}
 
 		/// <summary>Checks a selection formula; gives the error and its position when it is wrong.</summary>

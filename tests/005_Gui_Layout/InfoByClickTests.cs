@@ -153,6 +153,46 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             });
         }
 
+        /// <summary>
+        /// J52 info by condition run twice, replacing the selection: Pop > 60, then Pop >= 500 lists
+        /// and selects only the shops with Pop >= 500, not those the first run found.
+        /// </summary>
+        [Fact]
+        public void InfosByCondition_RunAgainNarrower_ShowsAndSelectsOnlyItsObjects()
+        {
+            Map map; Layer layer; LayoutDisplayContext ldc;
+            Shops(out map, out layer, out ldc);
+            Column pop = layer.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            layer.BeginSetValues(null);
+            int[] pops = { 20, 70, 600, 1000 };
+            for (int i = 0; i < 4; i++)
+                layer.SetValue(i, pop.Index, pops[i]);
+            layer.EndSetValues();
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object browser = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("InfoBrowser", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            try
+            {
+                // the advanced text typed, Show in the info browser ticked, OK
+                foreach (string condition in new[] { " > 60", " >= 500" })
+                    ModalDialogs.Answer(() => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "MapInfosByCondition", new object[0] }),
+                        new System.Collections.Generic.Dictionary<string, Action<Form>> { { "frmSelection", f =>
+                        {
+                            ((CheckBox)All(f).Single(c => c.Name == "ckbAdvanced")).Checked = true;
+                            All(f).Single(c => c.Name == "tbSelection").Text = SymeLor.GeoMarketing.Shared.Tools.ColumnIndexToCode(pop.Index) + condition;
+                            ((CheckBox)All(f).Single(c => c.Name == "ckbShowInInfoBrowser")).Checked = true;
+                            ((Button)All(f).Single(c => c.Name == "btnOK")).PerformClick();
+                        } } });
+                Control listed = All((Control)browser.GetType().GetField("_layerSelectionsContainerControl", Any).GetValue(browser)).Single(c => c.GetType().Name == "IB_LayerSelectionControl" && c.GetType().GetProperty("Layer").GetValue(c) == layer);
+                int[] expected = { layer.GetObjectKey(2), layer.GetObjectKey(3) };
+                Assert.Equal(expected, ((int[])listed.GetType().GetProperty("ObjectKeys").GetValue(listed)).OrderBy(k => k));
+                Assert.Equal(expected, layer.SelectedKeys.OrderBy(k => k));
+            }
+            finally
+            {
+                gui.GetType().GetProperty("IsInfoBrowserVisible").SetValue(gui, false);
+            }
+        }
+
         // the layer chosen in the layer list (the info browser asks the chosen layers), Info Inside
         // Radius clicked at the point with the radius in meters; check gets the browser and the
         // layer's listing in it; then the radius is set back and the browser closed
