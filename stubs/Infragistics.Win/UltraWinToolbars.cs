@@ -777,11 +777,13 @@ namespace Infragistics.Win.UltraWinToolbars
         }
 
         /// <summary>The box's item: while its list is open the keys are the list's (Mono's open menu took Up, Down and Return
-        /// for its own items, and the list stayed on the screen when the menu closed).</summary>
+        /// for its own items, and the list stayed on the screen when the menu closed); while it is closed Return in the edit
+        /// portion is the box's (Mono's open menu took it as a click on the item, closing the menu before the box saw it).</summary>
         sealed class ListItem : ToolStripComboBox
         {
             protected override bool ProcessDialogKey(Keys keyData)
             {
+                if (keyData == Keys.Enter && DropDownStyle == ComboBoxStyle.DropDown && !ComboBox.DroppedDown) return false;
                 if (!ComboBox.DroppedDown) return base.ProcessDialogKey(keyData);
                 Message m = Message.Create(ComboBox.Handle, 0x100 /* WM_KEYDOWN */, (IntPtr)(int)(keyData & Keys.KeyCode), IntPtr.Zero);
                 ComboBox.WindowTarget.OnMessage(ref m);
