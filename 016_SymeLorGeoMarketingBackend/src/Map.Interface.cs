@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using SymeLor.GeoMarketing.Backend.Renderers;
 using SymeLor.GeoMarketing.Interfaces;
@@ -199,6 +200,8 @@ namespace SymeLor.GeoMarketing.Backend
                     items.Add( item );
                 }
                 MapItemGroup parent = items.Count == 0 ? _rootGroup : (MapItemGroup)items[ 0 ].Group;
+                // the items keep their order in the map, whatever the order they were picked in
+                items = items.OrderBy( item => item.Group == parent ? parent.Items.IndexOf( item ) : int.MaxValue ).ToList();
                 int position = parent.ItemCount;
                 foreach( MapItem item in items )
                 {

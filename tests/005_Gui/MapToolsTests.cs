@@ -393,15 +393,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             AssertTheChangeRedrawsTheWholeMap(map, ShowGridOf5mm);
         }
 
+        // A click on an entry of the layer list's context menu.
+        static Action<string> LayerListMenu(out object mapControl, out UltraToolbarsManager menu)
+        {
+            object control = mapControl = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            UltraToolbarsManager tools = menu = (UltraToolbarsManager)mapControl.GetType().GetField("ultraToolbarsManager1", Any).GetValue(mapControl);
+            return key => control.GetType().GetMethod("Handle_ultraToolbarsManager1_ToolClick", Any).Invoke(control, new object[] { tools, new ToolClickEventArgs(tools.Tools[key], null) });
+        }
+
         // J26: the layer list's context menu copies the work layer (then offers to paste it),
         // pastes it into the map and opens the dialogs of the layer defaults.
         [Fact]
         public void LayerListMenu_CopiesAndPastesTheLayerAndOpensItsDefaults()
         {
             Map map = Squares().Map;
-            object mapControl = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
-            UltraToolbarsManager menu = (UltraToolbarsManager)mapControl.GetType().GetField("ultraToolbarsManager1", Any).GetValue(mapControl);
-            Action<string> click = key => mapControl.GetType().GetMethod("Handle_ultraToolbarsManager1_ToolClick", Any).Invoke(mapControl, new object[] { menu, new ToolClickEventArgs(menu.Tools[key], null) });
+            object mapControl;
+            UltraToolbarsManager menu;
+            Action<string> click = LayerListMenu(out mapControl, out menu);
             mapControl.GetType().GetMethod("SelectWorkLayer", Any).Invoke(mapControl, null);
 
             click("CopyLayer");
@@ -411,6 +419,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(2, map.MapLayers.Count);
             Assert.Equal(1, ModalDialogs.Close("frmLoadSaveDefaultSettings", () => click("SaveDefaults")));
             Assert.Equal(1, ModalDialogs.Close("frmLoadSaveDefaultSettings", () => click("LoadDefaults")));
+        }
+
+        // J26: a group made of two layers picked from the top down (as the user clicks them in
+        // the layer list) keeps them in their order: the upper one stays drawn over the lower one.
+        [Fact]
+        public void LayerListMenu_GroupOfLayersPickedFromTheTop_KeepsTheirOrder()
+        {
+            Map map = Squares().Map;
+            object mapControl;
+            UltraToolbarsManager menu;
+            Action<string> click = LayerListMenu(out mapControl, out menu);
+            mapControl.GetType().GetMethod("SelectWorkLayer", Any).Invoke(mapControl, null);
+            click("NewLayer_Point");
+            click("NewLayer_Line");
+            Infragistics.Win.UltraWinTree.UltraTree tree = (Infragistics.Win.UltraWinTree.UltraTree)mapControl.GetType().GetField("treeLayers", Any).GetValue(mapControl);
+            foreach (Infragistics.Win.UltraWinTree.UltraTreeNode node in tree.Nodes)
+                node.Selected = ((MapLayer)node.Tag).Layer.Type != LayerType.Polygon;
+
+            click("CreateLayerGroup");
+            MapElementGroup group = map.ElementRoot.MapElements.OfType<MapElementGroup>().Single();
+            Assert.Equal(new[] { LayerType.Point, LayerType.Line }, group.MapElements.Cast<MapLayer>().Select(ml => ml.Layer.Type).ToArray());
         }
 
         // J26: Export in the layer list's context menu goes to the layer export of the ribbon's
