@@ -430,9 +430,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             object mapControl;
             UltraToolbarsManager menu;
             Action<string> click = LayerListMenu(out mapControl, out menu);
-            mapControl.GetType().GetMethod("SelectWorkLayer", Any).Invoke(mapControl, null);
-            click("NewLayer_Point");
-            click("NewLayer_Line");
+            Tool("InsertPointLayer");
+            Tool("InsertLineLayer");
             Infragistics.Win.UltraWinTree.UltraTree tree = (Infragistics.Win.UltraWinTree.UltraTree)mapControl.GetType().GetField("treeLayers", Any).GetValue(mapControl);
             foreach (Infragistics.Win.UltraWinTree.UltraTreeNode node in tree.Nodes)
                 node.Selected = ((MapLayer)node.Tag).Layer.Type != LayerType.Polygon;
