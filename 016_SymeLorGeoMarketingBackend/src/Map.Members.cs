@@ -718,13 +718,14 @@ namespace SymeLor.GeoMarketing.Backend
             if( ta != null )
                 ta.SaveObjectMemento( this );
             FitInAll();
+            // the new view is told as a zoom (the Api's ZoomRectChanged, as after Fit All) once the layer is in
+            if( ta != null )
+                ta.QueueAction( delegate { FireChanged( LayoutElementChangeTypes.ZoomRect, false ); } );
         }
 
         internal void FitInAfterFirstMixin( MapMixin mapMixin, Transaction ta )
         {
-            if( ta != null )
-                ta.SaveObjectMemento( this );
-            FitInAll();
+            FitInAfterFirstLayer( null, ta );
         }
 
         /// <summary>

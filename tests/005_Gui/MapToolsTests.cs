@@ -270,6 +270,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(1, ModalDialogs.Close("MessageBoxForm", () => gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "GoToBox", new object[] { "Hauptstraße 5, Musterstadt" } })));
         }
 
+        // The main window's status bar with its panels (4: the map extent, 5: the map scale).
+        static Infragistics.Win.UltraWinStatusBar.UltraStatusBar StatusBar()
+        {
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object bar = gm.GetType().GetField("_StatusBar", Any).GetValue(gm);
+            return (Infragistics.Win.UltraWinStatusBar.UltraStatusBar)bar.GetType().GetField("_usBar", Any).GetValue(bar);
+        }
+
+        // J63, J25: the first fit of an empty map (its first layer) shows in the status bar as Fit All
+        // does (it kept the empty map's "1:100000" until the next zoom).
+        [Fact]
+        public void StatusBarScale_FollowsTheFirstFitOfAnEmptyMap()
+        {
+            Map map = Squares().Map;
+            Assert.Equal("1:" + SymeLor.GeoMarketing.Shared.Tools.NumberToString(map.Scale, 0), StatusBar().Panels[5].Text);
+        }
+
         // J63: the status bar's map extent follows a zoom of the active map (it kept the extent the
         // map had when it was activated: 1:100000 and its kilometres after Fit All and the wheel).
         [Fact]
@@ -279,9 +296,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Tool("MapSectionFitAll");
             map.UpdateView(map.CentralPoint, map.Scale / 4);
 
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
-            object bar = gm.GetType().GetField("_StatusBar", Any).GetValue(gm);
-            Infragistics.Win.UltraWinStatusBar.UltraStatusBar panels = (Infragistics.Win.UltraWinStatusBar.UltraStatusBar)bar.GetType().GetField("_usBar", Any).GetValue(bar);
+            Infragistics.Win.UltraWinStatusBar.UltraStatusBar panels = StatusBar();
             float width, height;
             map.GetExtent(out width, out height);
             Assert.StartsWith(SymeLor.GeoMarketing.Shared.Tools.NumberToString(width, 2) + " x ", panels.Panels[4].Text);
@@ -294,9 +309,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             Map map = Squares().Map;
             Tool("MapSectionFitAll");
-            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
-            object bar = gm.GetType().GetField("_StatusBar", Any).GetValue(gm);
-            Infragistics.Win.UltraWinStatusBar.UltraStatusBar panels = (Infragistics.Win.UltraWinStatusBar.UltraStatusBar)bar.GetType().GetField("_usBar", Any).GetValue(bar);
+            Infragistics.Win.UltraWinStatusBar.UltraStatusBar panels = StatusBar();
             Func<string> shown = () =>
             {
                 using (Bitmap picture = new Bitmap(panels.Width, panels.Height))
