@@ -993,9 +993,6 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     epp.FireStep(prgIdx++);
                     if (epp.Cancelled) throw new TransactionCancelledException();
-                    // Only existing locations are aggregated. Complement-keyed additional
-                    // locations never appear in result.
-                    if (key.LocationId < 0) return; // ignore additional locations
 
                     if (!result.ContainsKey(key.LocationId))
                     {
