@@ -22,14 +22,21 @@ namespace SymeLor.GeoMarketing.Backend
         /// </summary>
         public bool RunWhatIfScenario(HuffParameters parameters, out HuffResult result)
         {
-            bool returnValue = true;
-
             // The feature check comes before any state is touched, so an unsupported installation
             // changes nothing and throws instead of returning false.
             if (!FeatureManager.SupportsFeature("Huff"))
             {
                 throw new NotSupportedException();
             }
+            return RunWhatIfScenarioLicensed(parameters, out result);
+        }
+
+        /// <summary>
+        /// RunWhatIfScenario behind its licence check.
+        /// </summary>
+        bool RunWhatIfScenarioLicensed(HuffParameters parameters, out HuffResult result)
+        {
+            bool returnValue = true;
 
             result = new HuffResult();
 
@@ -82,15 +89,16 @@ namespace SymeLor.GeoMarketing.Backend
             // New locations are encoded as the bitwise complement of their position (~0 = -1, ~1 =
             // -2), so they never collide with the non-negative indices of existing locations. For
             // example, two new stores and a removed index 7 give [-1, -2, 7].
-            this.FocusedIndices = new int[_additionalLocations.Length + _removedLocationIndices.Length];
+            int[] focusedIndices = new int[_additionalLocations.Length + _removedLocationIndices.Length];
             for (int i = 0; i < _additionalLocations.Length; i++)
             {
-                this.FocusedIndices[i] = ~i;
+                focusedIndices[i] = ~i;
             }
             for (int i = 0; i < _removedLocationIndices.Length; i++)
             {
-                this.FocusedIndices[_additionalLocations.Length + i] = _removedLocationIndices[i];
+                focusedIndices[_additionalLocations.Length + i] = _removedLocationIndices[i];
             }
+            this.FocusedIndices = focusedIndices;
 
             this.ColorByLocation = parameters.RepresentationType.ColorPerLocation;
             this.Colors = parameters.Colors;
