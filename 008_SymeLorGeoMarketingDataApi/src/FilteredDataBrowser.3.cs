@@ -285,7 +285,7 @@ namespace SymeLor.GeoMarketing.DataApi
                 }
                 // The first statistics sheet must be a SummarySheetView. Column widths are passed
                 // only when the object sheet is a SelectionSheetView, otherwise null.
-                this._ReportManager = new DataReportManager(this._InfoLayer, this._TargetLayer, this._DisplayLayout, this._InfoObjectKeys, _TargetObjectKeys, ((SummarySheetView)fpStatistics.Sheets[0]).GetCalculations());
+                this._ReportManager = new DataReportManager(this._InfoLayer, this._TargetLayer, this._DisplayLayout, _ReportConfiguration.InfoFilterActive ? _FilteredInfoObjectKeys : this._InfoObjectKeys, _TargetObjectKeys, ((SummarySheetView)fpStatistics.Sheets[0]).GetCalculations());
                 if (fpObjects.Sheets[0] is SelectionSheetView)
                 {
                     this._ReportManager.TargetColumnWidths = ((SelectionSheetView)fpObjects.Sheets[0]).GetColumnWidths();

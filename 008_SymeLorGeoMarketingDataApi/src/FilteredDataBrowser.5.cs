@@ -498,7 +498,7 @@ namespace SymeLor.GeoMarketing.DataApi
 					// group gets the target object keys.
 					if (groupProperties.Layer == this._InfoLayer)
 					{
-						groupProperties.FillWithData(this._InfoObjectKeys);
+						groupProperties.FillWithData(this._ReportConfiguration.InfoFilterActive ? this._FilteredInfoObjectKeys : this._InfoObjectKeys);
 					}
 					else
 					{
