@@ -11,9 +11,13 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
     [Collection("Backend")]
     public class TableImportTests
     {
-        // J8: a text table imported into a layer, its rows matched by key to the shops (the wizard's "import data" choice).
-        [Fact]
-        public void TextTableImportsAndMatchesByKey()
+        // J8: a text table imported into a layer, its rows matched by key to the shops (the wizard's "import data" choice);
+        // also with the settings the wizard's import step gives it for an existing layer (update, no object made
+        // on a match: the values-only import tried to update positions it has none of, NRE at DataImporter.2.cs:913).
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TextTableImportsAndMatchesByKey(bool updateSettingsOfTheWizard)
         {
             string dir = Path.Combine(Path.GetTempPath(), "ti016-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -58,6 +62,8 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                     revenue.SourceColumnIndex = 1;
                     revenue.TargetColumnName = "Revenue";
                     importer.TargetColumns = new[] { revenue };
+                    if (updateSettingsOfTheWizard)
+                        importer.AdvancedGeocodeSettings = new AdvancedGeocodeSettings { CreateOnMatch = false, CreateNewObjects = true, DeleteUnmatchedObjects = true, UpdateData = true, UpdatePosition = true, BackupLayer = true };
                     importer.WriteResult();
                     Assert.Equal(1, importer.FullErrorCount);
                 }

@@ -2,9 +2,10 @@ namespace SymeLor.GeoMarketing.Shared
 {
     /// <summary>
     /// What an import or data transfer does with the source rows. The Gui and the Backend name the
-    /// same modes differently: an import of values only (AttributesData, DataImport), of one
+    /// same modes differently: an import of values only (AttributesData, DataImport, TargetLayer), of one
     /// position per row (PointPosition, Geocoding, Geometry) and of two positions per row, a line
-    /// (LinePosition, MatchMatrix, Line, Both).
+    /// (LinePosition, MatchMatrix, Line, Both). The aliases stand in the order that keeps the name Mono
+    /// prints for each value.
     /// </summary>
     public enum DataImportMode
     {
@@ -29,12 +30,12 @@ namespace SymeLor.GeoMarketing.Shared
         MatchPointLocations,
         SourceToTarget,
         StreetMap,
-        TargetLayer,
-        Both = LinePosition,
         DataImport = AttributesData,
+        TargetLayer = AttributesData,
         Geocoding = PointPosition,
         Geometry = PointPosition,
         Line = LinePosition,
+        Both = LinePosition,
         MatchMatrix = LinePosition
     }
 }
