@@ -228,7 +228,8 @@ namespace SymeLor.GeoMarketing.Gui
 		}
 
 		/// <summary>
-		/// Opens the resources (layers, layouts) with the given keys in their windows.
+		/// Opens the resources (layers, layouts) with the given keys in their windows; a layout
+		/// opens on the page it showed when last closed.
 		/// </summary>
 		internal void mcFileOpenResources(string[] resourceKeys)
 		{
@@ -236,7 +237,7 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				ProjectResource resource = _Application.Project.GetResource(key);
 				if (resource != null)
-					SetResourceVisible(resource, true);
+					_mainForm.SetResourceVisible(resource, true, null, false, true);
 			}
 		}
 

@@ -255,6 +255,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             AssertDrawsShop(lc, layout);
         }
 
+        // J3 and J7: a layout closed on its last page, opened again from the project explorer, shows
+        // that page again (the page each closing layout keeps, which the session stores too, was
+        // never read: it opened on its first page).
+        [Fact]
+        public void LayoutOpenedAgainFromTheExplorer_ShowsThePageItWasClosedOn()
+        {
+            Layout layout = _app.Project.Layouts.Cast<Layout>().Single();
+            Tool("LayoutNavigationInsertPage");
+            Tool("LayoutNavigationInsertPage");
+            ToolWithFile("FileSave", Path.Combine(_dir, "pages.symelor"));
+            int page = GuiComponentAccessor.Instance.ActivatedLayoutControl.ActivePage.Key;
+            Assert.Equal(layout.GetLastPage().Key, page);
+            Tool("WindowCloseAll");
+
+            _gm.GetType().GetMethod("mcFileOpenResources", Any).Invoke(_gm, new object[] { new[] { layout.Key } });
+
+            Assert.Equal(page, GuiComponentAccessor.Instance.ActivatedLayoutControl.ActivePage.Key);
+        }
+
         // J3: the opened project's window restored maximized (the duplicate's, in front of the
         // first layout's) draws a shop of its map at once, with no View Refresh.
         [Fact]
