@@ -54,6 +54,9 @@ namespace SymeLor.GeoMarketing.Gui
 			// Report District) follow a layer made or deleted while the same window stays active.
 			_Application.ProjectContentChanged += delegate { UpdateToolbarState(); };
 			_Application.UndoStackChanged += new UndoStackChangedHandler(Handle_Application_UndoStackChanged);
+			// The ribbon's page list follows the pages of the active layout (an Undo that drops a
+			// page other than the shown one), as the status bar's page count does.
+			_Application.LayoutPagesChanged += new LayoutPagesChangedHandler(UpdateLayoutNavigation);
 			// The status bar's map extent and scale follow each zoom of the active map (Fit All,
 			// the wheel, Zoom Back), not only its activation and inserts.
 			_Application.ZoomRectChanged += delegate(Map map) { if (IsMapActive(map)) { ShowMapExtentInStatusBar(map); ShowMapScaleInStatusBar(map); } };

@@ -116,6 +116,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(2, lc.ApiLayout.PageCount);
         }
 
+        // J30: an Undo that drops a page other than the shown one leaves the ribbon's page list with the pages
+        // left (it kept offering the dropped page).
+        [Fact]
+        public void EditUndo_OfAnInsertedPageNotShown_TakesItOffTheRibbonsPageList()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            Tool("LayoutNavigationInsertPage");
+            Tool("LayoutNavigationInsertPage");
+            Tool("LayoutNavigationFirst");
+            Tool("EditUndo");
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object toolbar = gm.GetType().GetProperty("Toolbar", Any).GetValue(gm);
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            Assert.Equal(2, ((ComboBoxTool)manager.Tools["LayoutNavigationPage"]).ValueList.ValueListItems.Count);
+        }
+
         // J30: a page whose map holds a point layer duplicated: the copy's map holds the layer with its red symbol
         // (the renderer's symbol key was looked up in an empty key table).
         [Fact]
