@@ -111,6 +111,16 @@ namespace SymeLor.GeoMarketing.Gui
 			pe.DuplicateSection += new PagePreview.PageClickedEventHandler(mcLayoutNavigationDuplicateSection);
 			pe.ElementActivated += new ElementActivatedHandler(Handle_ProjectExplorer_ElementActivated);
 
+			// The overview pane's page pictures: a click shows the page, the context menu's page
+			// commands act on the page clicked.
+			PagePreview pp = _mainForm.PagePreview;
+			pp.PageClicked += new PagePreview.PageClickedEventHandler(mcLayoutNavigatePage);
+			pp.PageNew += new PagePreview.PageClickedEventHandler(InsertPage);
+			pp.PageDelete += new PagePreview.PageClickedEventHandler(DeletePage);
+			pp.PageNewSection += new PagePreview.PageClickedEventHandler(NewSection);
+			pp.DuplicatePage += new PagePreview.PageClickedEventHandler(mcLayoutNavigationDuplicatePage);
+			pp.DuplicateSection += new PagePreview.PageClickedEventHandler(mcLayoutNavigationDuplicateSection);
+
 			// A template or background map folder chosen in the template explorer becomes the
 			// setting.
 			_mainForm.TemplateExplorer.TemplatePathChanged += delegate(object[] args) { _Application.Settings.TemplatePath = (string)args[0]; };

@@ -133,6 +133,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(2, ((ComboBoxTool)manager.Tools["LayoutNavigationPage"]).ValueList.ValueListItems.Count);
         }
 
+        // J30: a click on the first page's picture in the overview pane shows that page (the page pictures' click
+        // and context menu were hooked nowhere: the second page stayed).
+        [Fact]
+        public void PagePreview_ClickOnTheFirstPagesPicture_ShowsThatPage()
+        {
+            _started.NewProject();
+            Tool("ViewLayout");
+            LayoutControl lc = GuiComponentAccessor.Instance.ActivatedLayoutControl;
+            Tool("LayoutNavigationInsertPage");
+            Assert.Equal(1, lc.ActivePageIndex);
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            PagePreview preview = (PagePreview)main.GetType().GetProperty("PagePreview", Any).GetValue(main);
+            Control panel = (Control)typeof(PagePreview).GetField("doubleBufferedPanel1", Any).GetValue(preview);
+            typeof(PagePreview).GetMethod("Handle_doubleBufferedPanel1_MouseUp", Any).Invoke(preview, new object[] { panel, new MouseEventArgs(MouseButtons.Left, 1, panel.ClientSize.Width / 2, 15, 0) });
+            Assert.Equal(0, lc.ActivePageIndex);
+        }
+
         // J30: a page whose map holds a point layer duplicated: the copy's map holds the layer with its red symbol
         // (the renderer's symbol key was looked up in an empty key table).
         [Fact]
