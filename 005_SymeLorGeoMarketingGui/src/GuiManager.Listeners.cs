@@ -54,6 +54,9 @@ namespace SymeLor.GeoMarketing.Gui
 			// Report District) follow a layer made or deleted while the same window stays active.
 			_Application.ProjectContentChanged += delegate { UpdateToolbarState(); };
 			_Application.UndoStackChanged += new UndoStackChangedHandler(Handle_Application_UndoStackChanged);
+			// The ribbon's page list follows the pages of the active layout (an Undo that drops a
+			// page other than the shown one), as the status bar's page count does.
+			_Application.LayoutPagesChanged += new LayoutPagesChangedHandler(UpdateLayoutNavigation);
 			// The status bar's map extent and scale follow each zoom of the active map (Fit All,
 			// the wheel, Zoom Back), not only its activation and inserts.
 			_Application.ZoomRectChanged += delegate(Map map) { if (IsMapActive(map)) { ShowMapExtentInStatusBar(map); ShowMapScaleInStatusBar(map); } };
@@ -107,6 +110,16 @@ namespace SymeLor.GeoMarketing.Gui
 			pe.DuplicatePage += new PagePreview.PageClickedEventHandler(mcLayoutNavigationDuplicatePage);
 			pe.DuplicateSection += new PagePreview.PageClickedEventHandler(mcLayoutNavigationDuplicateSection);
 			pe.ElementActivated += new ElementActivatedHandler(Handle_ProjectExplorer_ElementActivated);
+
+			// The overview pane's page pictures: a click shows the page, the context menu's page
+			// commands act on the page clicked.
+			PagePreview pp = _mainForm.PagePreview;
+			pp.PageClicked += new PagePreview.PageClickedEventHandler(mcLayoutNavigatePage);
+			pp.PageNew += new PagePreview.PageClickedEventHandler(InsertPage);
+			pp.PageDelete += new PagePreview.PageClickedEventHandler(DeletePage);
+			pp.PageNewSection += new PagePreview.PageClickedEventHandler(NewSection);
+			pp.DuplicatePage += new PagePreview.PageClickedEventHandler(mcLayoutNavigationDuplicatePage);
+			pp.DuplicateSection += new PagePreview.PageClickedEventHandler(mcLayoutNavigationDuplicateSection);
 
 			// A template or background map folder chosen in the template explorer becomes the
 			// setting.
