@@ -313,6 +313,36 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
                 Assert.Contains(caption, Texts(PdfSharp.Pdf.Content.ContentReader.ReadContent(pdf.Pages[0])));
         }
 
+        // J58: the district report as PDF with the owners' locations: an owner's page gives the average
+        // and largest distance of its members from its location, as the HTML page does (it gave the
+        // location's ID, empty here, under the drive time caption and no distance).
+        [Fact]
+        public void RegionReportAsPdf_WithLocations_GivesTheOwnersDistancesFromItsLocation()
+        {
+            Layer layer = OwnersShown(), owners = layer.OwnerLayer, locations = Locations();
+            int big = Enumerable.Range(0, 2).Single(i => owners.GetFormattedValue(i, owners.IdColumn.Index) == "Big");
+            owners.BeginSetValues(new[] { owners.IdColumn });
+            owners.SetValue(big, owners.IdColumn.Index, "West");
+            owners.EndSetValues();
+            string folder = Path.Combine(_started.Dir, "pdflocations");
+            Assembly api = Assembly.Load("SymeLor.GeoMarketing.DistrictApi");
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            object report = Activator.CreateInstance(api.GetType("SymeLor.GeoMarketing.DistrictApi.ReportWizard.ReportManager"), _app);
+            foreach (var set in new (string, object)[] { ("OwnerMapLayer", map.MapLayers.Cast<MapLayer>().Single(m => m.Layer.Key == owners.Key)), ("DistrictBackend", _app.InternalApplication.DistrictFacade),
+                ("StartMap", map), ("StartLayout", map.Layout), ("ReportColumns", new[] { layer.Columns.GetFirstColumnWithName("Pop").Key }), ("ExportPdf", true), ("ShowLayout", false), ("ShowDiagramms", false),
+                ("ShowOwnerDiagramms", false), ("ShowLocationInfo", true), ("LocationLayerKey", locations.Key), ("LocationColumnKey", locations.Columns.GetFirstColumnWithName("Rep").Key), ("OwnerLocationColumnKey", owners.IdColumn.Key) })
+                report.GetType().GetProperty(set.Item1).SetValue(report, set.Item2);
+            using (Form wizard = (Form)Activator.CreateInstance(api.GetType("SymeLor.GeoMarketing.DistrictApi.ReportWizard.DistrictReportWizard"), report))
+                report.GetType().GetMethod("Execute").Invoke(report, new object[] { folder, wizard });
+
+            StringTable strings = (StringTable)api.GetType("SymeLor.GeoMarketing.DistrictApi.DistrictManager").GetProperty("StringTable").GetValue(null);
+            string page;
+            using (PdfSharp.Pdf.PdfDocument pdf = PdfSharp.Pdf.IO.PdfReader.Open(Directory.GetFiles(folder, "*_" + owners.GetObjectKey(big) + ".pdf").Single(), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Import))
+                page = Texts(PdfSharp.Pdf.Content.ContentReader.ReadContent(pdf.Pages[0]));
+            Assert.Contains(strings.Get("ReportAvgDistance", "").Trim(), page);
+            Assert.Contains(strings.Get("ReportMaxDistance", "").Trim(), page);
+        }
+
         // Three regions made by the district manager's Generate, shown on the active map, and the district report
         // over them as the wizard's last step writes it, from the report manager its steps fill, into the folder.
         Type RegionReport(Layer layer, string folder, params (string, object)[] settings)

@@ -30,6 +30,8 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
         public event ProgressEventHandler ProgressStep;
 
         private IDistrictFacade _DistrictFacade;
+        // The district layer of the last statistics, with the report columns as objective columns.
+        private IDistrictLayer _DistrictLayer;
         private bool _Cancelled;
 
         public DistrictPdfReportManager(IDistrictFacade districtFacade)
@@ -184,7 +186,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
         /// </summary>
         private DistrictStats CalcStats(Layer ownerLayer, int[] tableColumnIndex)
         {
-            IDistrictLayer districtLayer = _DistrictFacade.CreateDistrictLayer(ownerLayer.MemberLayer.InternalLayer);
+            IDistrictLayer districtLayer = _DistrictLayer = _DistrictFacade.CreateDistrictLayer(ownerLayer.MemberLayer.InternalLayer);
             foreach (int index in tableColumnIndex)
                 districtLayer.AddObjectiveColumn(DistrictTools.ToBackendColumnKey(ownerLayer.Columns[index].Key), 50);
             return districtLayer.CalcDistrictStats(DistrictTools.ToShared(ownerLayer.Application.Settings.DistanceDisplayUnits));
@@ -230,9 +232,10 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
 
         /// <summary>
         /// The location of the owner: the object of the location layer whose value in the location
-        /// column equals the owner's value in its location column.
+        /// column equals the owner's value in its location column, and the average and largest
+        /// distance (or drive time) of the owner's members from it, as the HTML report gives them.
         /// </summary>
-        private static void AddLocation(ReportContainer report, Layer ownerLayer, int ownerIndex, Layer locationLayer, string locationColumnKey, string ownerLocationColumnKey)
+        private void AddLocation(ReportContainer report, Layer ownerLayer, int ownerIndex, Layer locationLayer, string locationColumnKey, string ownerLocationColumnKey)
         {
             Column ownerColumn = ownerLayer.Columns[ownerLocationColumnKey];
             Column locationColumn = locationLayer.Columns[locationColumnKey];
@@ -244,6 +247,14 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
                 if (locationLayer.GetFormattedValue(i, locationColumn.Index) == ownerValue)
                 {
                     report.AddText(DistrictManager.StringTable.Get("ReportCaptionDriveTime") + ": " + locationLayer.GetFormattedValue(i, locationLayer.IdColumn.Index));
+                    int locationKey = ownerLayer.MemberLayer.GetPolygonKeyAt(locationLayer.GetGeoObjectCoordinates(i)[0][0]);
+                    bool onRoad;
+                    double max, avg;
+                    var unit = ownerLayer.Application.Settings.DistanceDisplayUnits;
+                    _DistrictLayer.CalcDistances(ownerLayer.GetObjectKey(ownerIndex), locationKey, DistrictTools.ToShared(unit), out onRoad, out max, out avg);
+                    string units = onRoad ? "" : " " + DistrictManager.StringTable.Get("DistanceDisplayUnits_" + unit);
+                    report.AddText(DistrictManager.StringTable.Get(onRoad ? "ReportAvgDriveTime" : "ReportAvgDistance", avg.ToString("N1") + units));
+                    report.AddText(DistrictManager.StringTable.Get(onRoad ? "ReportMaxDriveTime" : "ReportMaxDistance", max.ToString("N1") + units));
                     return;
                 }
             }
