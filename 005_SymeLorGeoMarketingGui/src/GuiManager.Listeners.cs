@@ -84,6 +84,9 @@ namespace SymeLor.GeoMarketing.Gui
 			_mainForm.MapControl.QueryMapLayerInClipboard += delegate(ref bool isInClipboard) { isInClipboard = IsMapLayerInClipboard(); };
 			_mainForm.MapControl.SaveDefaultSettingsClicked += new MapControl.MapControl.CopyLayerHandler(SaveLayerDefaults);
 			_mainForm.MapControl.LoadDefaultSettingsClicked += new MapControl.MapControl.CopyLayerHandler(LoadLayerDefaults);
+			// The layer list's "go to member layer" and "go to owner layer": that layer becomes the map's work layer.
+			_mainForm.MapControl.GoToMemberLayerClicked += delegate(MapLayer ml) { GoToLayer(ml.Map, ml.Layer.MemberLayer); };
+			_mainForm.MapControl.GoToOwnerLayerClicked += delegate(string layerKey) { GoToLayer(_mainForm.MapControl.Map, _mainForm.MapControl.Map.Layout.Project.Layers[layerKey]); };
 			// The layer's presentation chosen in the map's property editor opens in the presentations pane.
 			_mainForm.MapControl.LayerPresentationChangeRequest += delegate(MapLayer ml, LayerPresentationType lpt, bool transparent) { _mainForm.PresentationsControl.ShowPresentation(ml, lpt); };
 
@@ -1323,6 +1326,27 @@ namespace SymeLor.GeoMarketing.Gui
 			OnMainWindowClosing(e);
 			if (!e.Cancel)
 				_mainForm.Close();
+		}
+
+		// The layer becomes the map's work layer; a layer not yet in the map is inserted at its sorted place.
+		void GoToLayer(Map map, Layer layer)
+		{
+			MapLayer mapLayer = map.FindFirstLayer(layer);
+			if (mapLayer == null)
+			{
+				map.Layout.StartTransaction("TA_AddMapLayer");
+				try
+				{
+					mapLayer = map.InsertSorted(layer);
+				}
+				catch
+				{
+					map.Layout.RollbackTransaction();
+					throw;
+				}
+				map.Layout.CommitTransaction();
+			}
+			mapLayer.IsWorkLayer = true;
 		}
 
 		#endregion

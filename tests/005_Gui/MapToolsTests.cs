@@ -454,6 +454,26 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { LayerType.Point, LayerType.Line }, group.MapElements.Cast<MapLayer>().Select(ml => ml.Layer.Type).ToArray());
         }
 
+        // J26: the layer list's "go to owner layer" makes the work layer's owner layer the work
+        // layer (inserted into the map), and "go to member layer" goes back to its member layer.
+        [Fact]
+        public void LayerListMenu_GoToOwnerLayerAndBack_MakesEachTheWorkLayer()
+        {
+            MapLayer squares = Squares();
+            Map map = squares.Map;
+            squares.Layer.InternalLayer.CreateOwnerLayer();
+            object mapControl;
+            UltraToolbarsManager menu;
+            Action<string> click = LayerListMenu(out mapControl, out menu);
+            mapControl.GetType().GetMethod("SelectWorkLayer", Any).Invoke(mapControl, null);
+            mapControl.GetType().GetMethod("Handle_ultraToolbarsManager1_BeforeToolDropdown", Any).Invoke(mapControl, new object[] { menu, new BeforeToolDropdownEventArgs(menu.Tools["ContextMenu"]) });
+
+            click("GoToOwnerLayer-" + squares.Layer.OwnerLayer.Key);
+            Assert.Equal(squares.Layer.OwnerLayer.Key, map.WorkLayer.Layer.Key);
+            click("GoToMemberLayer");
+            Assert.Same(squares, map.WorkLayer);
+        }
+
         // J26: Export in the layer list's context menu goes to the layer export of the ribbon's
         // ExportLayer tool (its dialog offers the export formats the licence allows: none here).
         [Fact]
