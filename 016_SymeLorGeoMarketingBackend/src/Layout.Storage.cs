@@ -125,6 +125,8 @@ namespace SymeLor.GeoMarketing.Backend
 			try
 			{
 				ReadLock(ta);
+				_metadata.SetInternal("LayoutSaved", DateTime.Now.ToString("s"));
+				EventHub.FireEvent(ta, this, EventHub.EventType.MetadataChanged, true, "LayoutSaved");
 				SaveMetadata();
 				if (!_extendedDataCached)
 					return;

@@ -68,6 +68,7 @@ namespace SymeLor.GeoMarketing.Backend
 			_isTemplate = isTemplate;
 			_extendedDataCached = true;
 			_sections.Add(CreateSection(size, headerMargin, footerMargin));
+			_metadata.SetInternal("LayoutCreated", DateTime.Now.ToString("s"));
 			_dirty = true;
 			RegisterEvents();
 		}

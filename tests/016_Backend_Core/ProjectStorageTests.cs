@@ -286,6 +286,19 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             project.Close();
         }
 
+        // J31: a new layout holds its creation time and a save stamps its save time, which the
+        // auto-texts [LayoutCreatedDate]/[LayoutSavedDate] and the project properties read.
+        [Fact]
+        public void NewLayoutHoldsItsCreationAndSaveTimes()
+        {
+            IProject project = _backend.CreateProject(PathOf("t.rgx"));
+            ILayout layout = project.CreateLayout("Page", new Size(2100, 2970), project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            Assert.InRange(DateTime.Parse(layout.Metadata["LayoutCreated"]), DateTime.Now.AddMinutes(-1), DateTime.Now);
+            layout.Save();
+            Assert.InRange(DateTime.Parse(layout.Metadata["LayoutSaved"]), DateTime.Now.AddMinutes(-1), DateTime.Now);
+            project.Close();
+        }
+
         // J26: an object layer with a picture copied into another project keeps its picture (the
         // copy refers to the picture the target project got).
         [Fact]
