@@ -213,13 +213,13 @@ namespace SymeLor.GeoMarketing.EditorApi
                     cb.Editable = true;
                     bool complete = false;
 					// String columns offer up to 20 distinct values from the selection in an
-					// editable combo, and the first one is preselected.
+					// editable combo, and the first one is preselected; the cell holds the text.
 					object[] obja = _Layer.GetCharacteristicValuesInSelection(_Layer.Columns[i].Key, 20, out complete);
                     string[] sa = new string[obja.Length];
                    
                   Array.Copy(obja, sa, obja.Length);
                   cb.Items = sa;
-                  cb.EditorValue = EditorValue.Index;
+                  cb.EditorValue = EditorValue.String;
 					this.fpSpread1_Sheet1.Cells[i, 1].CellType = cb;
 					// Assumes the selection yields at least one value; an empty array would throw
 					// here.

@@ -245,6 +245,23 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.Equal(3, Convert.ToInt32(layer.GetValue(0, layer.Columns.GetFirstColumnWithName("Sales").Index)));
         }
 
+        // J59: "Set all columns to" the second area's ID gives the merged area that ID (it was its
+        // position in the ID list, "1"), as the dialog shows it.
+        [Fact]
+        public void MergeTool_SetAllColumnsToAnArea_TakesItsId()
+        {
+            Layer layer = EditAreas(new Point(0, 0), new Point(1, 0));
+            layer.BeginSetValues(new[] { layer.IdColumn });
+            layer.SetValue(0, layer.IdColumn.Index, "A");
+            layer.SetValue(1, layer.IdColumn.Index, "B");
+            layer.EndSetValues();
+            layer.SelectAll(true);
+
+            Answer("DialogGetMergedObjectData", dialog => ((ComboBox)dialog.Controls.Find("cbAllColumns", true)[0]).SelectedItem = "B", () => ClickTool("MergeObjects"));
+
+            Assert.Equal("B", layer.GetFormattedValue(0, layer.IdColumn.Index));
+        }
+
         [Fact]
         public void MergeByValueTool_AsProposed_KeepsTheAreasOfDifferentValuesApart()
         {
