@@ -95,9 +95,11 @@ namespace SymeLor.GeoMarketing.Gui
             }
           }
         }
-        else
+        else if (_mainForm.InfoBrowser.ClickType != InfoBrowserClickType.InfosInsideRadius &&
+                 _mainForm.InfoBrowser.ClickType != InfoBrowserClickType.InfosInsideBuffer)
         {
-          // Any other click type, or no active layout, closes the window.
+          // Any other click type closes the window; the radius and buffer info tools keep the one
+          // mcMapInfo opened for them.
           if (_DistanceOrTimeForm != null)
           {
             _DistanceOrTimeForm.Close();

@@ -217,6 +217,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J63: the radius window of the info tool stays while the tool is on, also when a layer is
+        // chosen in the layer list (that state change closed it; the drive windows stayed).
+        [Fact]
+        public void InfoInsideRadius_KeepsItsWindow_WhenALayerIsChosenInTheLayerList()
+        {
+            Squares();
+            Tool("MapInfosInsideRadius");
+            try
+            {
+                Form main = GuiComponentAccessor.Instance.MdiParent;
+                object layers = main.GetType().GetProperty("MapControl").GetValue(main);
+                ((Infragistics.Win.UltraWinTree.UltraTree)layers.GetType().GetProperty("TreeControl").GetValue(layers)).Nodes[0].Selected = true;
+                Application.DoEvents();
+                Assert.Contains(Application.OpenForms.Cast<Form>(), f => f.GetType().Name == "frmDistanceOrTime" && f.Visible);
+            }
+            finally
+            {
+                Tool("MapSectionPan");    // closes the window
+            }
+        }
+
         // J50: a 1 km square drawn with the polygon tool in a new area layer gets its centre as
         // centroid, where its label and the info radius measure from.
         [Fact]
