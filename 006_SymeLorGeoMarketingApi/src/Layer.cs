@@ -375,7 +375,7 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>True if the layer aggregates no other layer.</summary>
-		public bool IsBaseLayer { get { return MemberLayer == null; } }
+		public bool IsBaseLayer { get { return _backendLayer.MemberLayer == null; } }
 
 		/// <summary>Gets the number of layers below this one in its aggregation structure.</summary>
 		public int StructureLevel
