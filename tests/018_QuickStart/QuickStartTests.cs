@@ -493,6 +493,33 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.True(written > 0);
         }
 
+        // J65: districts numbered past 9 are matched by name as the others are: D10, which both
+        // layers have, gets one page among the compared districts (it got a page in each layer's
+        // part, after D2 and after D3: the merge stepped by ordinal order through names sorted
+        // naturally)
+        [Fact]
+        public void CompareDistricts_MatchesADistrictNumberedPastNine()
+        {
+            Districts("First", "D1", "D2", "D10");
+            Districts("Second", "D1", "D3", "D10");
+            Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts.Task");
+            StringBuilder text = new StringBuilder("|");
+            ModalDialogs.Answer(() =>
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CompareDistricts").Invoke(null, null);
+                MemoryStream report = (MemoryStream)task.GetField("_pdfReportStream", Any).GetValue(task.GetField("_instance", Any).GetValue(null));
+                using (PdfDocument pdf = PdfReader.Open(new MemoryStream(report.ToArray()), PdfDocumentOpenMode.Import))
+                    foreach (PdfPage page in pdf.Pages)
+                        Collect(ContentReader.ReadContent(page), text);
+                task.GetMethod("CloseReportPresenter").Invoke(null, null);
+            }, new Dictionary<string, Action<Form>> {
+                { "frmGetCompareParameters", form => form.BeginInvoke(new Action(((Button)form.GetType().GetField("btnOK", Any).GetValue(form)).PerformClick)) },
+                { "MessageBoxForm", form => form.DialogResult = DialogResult.No } });
+            string written = text.ToString();
+            int d10 = written.IndexOf("|D10|D10|");
+            Assert.True(d10 > 0 && d10 == written.LastIndexOf("|D10|D10|") && d10 < written.IndexOf("|D2|D2|"), written);
+        }
+
         // J65: the growth options on a layer of four areas (one without revenue), growth 10, OK on
         // the dialog: the report is written, its map with a legend that shows the remax ranges.
         // Behind the renderer's licence check: the map layer the task inserts gets the simple

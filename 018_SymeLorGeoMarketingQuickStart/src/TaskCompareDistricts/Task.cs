@@ -1136,11 +1136,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
             int index = 0;
             //compares the ordered two lists
             for (int i = 0; i < names1.Length; i++) {
-                // Both name arrays are sorted with the same natural comparer, but this check and
-                // the equality tests below use String.CompareTo and Equals, so the merge only
-                // walks in step where the natural order and ordinal comparison agree on these
-                // names.
-                while (index < names2.Length && names1[i].CompareTo(names2[index]) > 0) {
+                // The merge steps by the natural order both name arrays are sorted in.
+                while (index < names2.Length && comparer.Compare(names1[i], names2[index]) > 0) {
                     districts2.Add(keys2[index]);
                     index++;
                 }
