@@ -6,8 +6,8 @@ namespace SymeLor.GeoMarketing.Gui
 {
 	/// <summary>
 	/// Sends mail through the system's Simple MAPI client (mapi32.dll): log on, collect
-	/// recipients and attachments, send, log off. Without a MAPI client the calls throw
-	/// (DllNotFoundException), which the callers handle.
+	/// recipients and attachments, send, log off. Without a MAPI client Logon and Send answer
+	/// false, as Windows' mapi32 does when no mail client is set up.
 	/// </summary>
 	internal class Mapi
 	{
@@ -72,7 +72,14 @@ namespace SymeLor.GeoMarketing.Gui
 		public bool Logon(IntPtr hwnd)
 		{
 			_window = hwnd;
-			return MAPILogon(hwnd, null, null, MAPI_LOGON_UI, 0, ref _session) == SUCCESS_SUCCESS;
+			try
+			{
+				return MAPILogon(hwnd, null, null, MAPI_LOGON_UI, 0, ref _session) == SUCCESS_SUCCESS;
+			}
+			catch (DllNotFoundException)
+			{
+				return false;
+			}
 		}
 
 		/// <summary>
@@ -124,6 +131,10 @@ namespace SymeLor.GeoMarketing.Gui
 				message.fileCount = files.Count;
 				message.files = AllocArray(files, blocks);
 				return MAPISendMail(_session, _window, message, sendAutomatically ? 0 : MAPI_DIALOG | MAPI_LOGON_UI, 0) == SUCCESS_SUCCESS;
+			}
+			catch (DllNotFoundException)
+			{
+				return false;
 			}
 			finally
 			{

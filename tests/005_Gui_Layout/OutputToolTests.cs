@@ -93,14 +93,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(strings.GetType().GetMethod("Get").Invoke(strings, new object[] { "Msg_NoPrinter", new object[0] }), said);
         }
 
+        // J36: without a mail client the page is written and the user is told the map was not sent (it ended in the
+        // unexpected-error dialog: mapi32 not found)
         [Fact]
-        public void SendMapAsMail_WritesThePageAt150Dpi_BeforeTheMailHandOver()
+        public void SendMapAsMail_WritesThePageAt150Dpi_AndWithoutAMailClientSaysItWasNotSent()
         {
             _started.NewProject();
             string png = Path.Combine(Path.GetTempPath(), "map.png");
             File.Delete(png);
-            // no mail client here: the hand-over fails after the picture is written
-            ModalDialogs.Close("frmUnexpectedException", () => Tool("FileSendMapAsMail"));
+            string said = null;
+            ModalDialogs.Answer(() => Tool("FileSendMapAsMail"), new System.Collections.Generic.Dictionary<string, Action<Form>>
+            {
+                { "MessageBoxForm", f => { said = (string)f.GetType().GetField("msgbox_text", Any).GetValue(f); f.Close(); } },
+            });
+            object strings = GuiManager().GetType().GetProperty("StringTable", Any).GetValue(null);
+            Assert.Equal(strings.GetType().GetMethod("Get").Invoke(strings, new object[] { "MapNotSent", new object[0] }), said);
             using (Bitmap bitmap = new Bitmap(png))
                 Assert.Equal(new Size(1240, 1753), bitmap.Size);     // A4 at 150 dpi
         }
