@@ -1754,7 +1754,7 @@ namespace Infragistics.Win.UltraWinToolbars
         // 4: the tools (kind, key, caption, a serializable tag, shown or hidden, a menu's tools) come first, as the
         // library's layout carries them, so another manager that loads it has the tools; 3: the same without shown
         // or hidden; 2: without tags either; 1: the arrangement only.
-        const int LayoutVersion = 4;
+        const int LayoutVersion = 5;
 
         /// <summary>Writes the layout: toolbars (visible, place, tools), ribbon tabs and groups with their tools, quick access tools.</summary>
         public void SaveAsBinary(Stream stream) { SaveAsBinary(stream, true); }
@@ -1780,6 +1780,14 @@ namespace Infragistics.Win.UltraWinToolbars
                 foreach (RibbonGroup g in tab.Groups) { w.Write(g.Key ?? ""); w.Write(g.Caption); WriteTools(w, g.Tools); }
             }
             WriteTools(w, Ribbon.QuickAccessToolbar.Tools);
+            // the contextual tab groups and the keys of their tabs (layout version 5)
+            w.Write(Ribbon.ContextualTabGroups.Count);
+            foreach (ContextualTabGroup g in Ribbon.ContextualTabGroups)
+            {
+                w.Write(g.Key ?? ""); w.Write(g.Caption ?? ""); w.Write(g.Visible);
+                w.Write(g.Tabs.Count);
+                foreach (RibbonTab tab in g.Tabs) w.Write(tab.Key ?? "");
+            }
             w.Flush();
         }
 
@@ -1901,6 +1909,25 @@ namespace Infragistics.Win.UltraWinToolbars
                 }
                 foreach (RibbonTab tab in Ribbon.Tabs.Cast<RibbonTab>().ToArray()) if (!seen.Contains(tab.Key)) Ribbon.Tabs.Remove(tab);
                 SetTools(Ribbon.QuickAccessToolbar.Tools, ReadTools(r));
+                if (version >= 5)
+                {
+                    n = r.ReadInt32();
+                    for (int i = 0; i < n; i++)
+                    {
+                        string key = r.ReadString();
+                        ContextualTabGroup g = Ribbon.ContextualTabGroups.Exists(key) ? Ribbon.ContextualTabGroups[key] : Ribbon.ContextualTabGroups.Add(key);
+                        g.Caption = r.ReadString(); g.Visible = r.ReadBoolean();
+                        int tn = r.ReadInt32();
+                        for (int j = 0; j < tn; j++)
+                        {
+                            string tkey = r.ReadString();
+                            if (!Ribbon.Tabs.Exists(tkey)) continue;
+                            RibbonTab tab = Ribbon.Tabs[tkey];
+                            tab.ContextualTabGroup = g;
+                            if (!g.Tabs.Contains(tab)) g.Tabs.Add(tab);
+                        }
+                    }
+                }
             }
             finally { EndUpdate(); }
         }

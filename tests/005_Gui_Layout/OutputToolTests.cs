@@ -167,6 +167,28 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             finally { full.Close(); }
         }
 
+        // J39: the map chosen in the full-screen toolbar's map list is shown (the toolbar, a copy of the main toolbar, had
+        // no contextual tab groups, so the tool update after the switch threw KeyNotFoundException: DesignContextualTabGroup)
+        [Fact]
+        public void FullScreenMapList_ShowsTheMapChosen()
+        {
+            _started.NewProject();
+            SymeLor.GeoMarketing.Api.Layout second = _started.App.Project.NewLayout("Second", null, new Size(21000, 29700));
+            _started.App.Project.LoadResource(second);
+            second.GetFirstPage().AddMap(new SymeLor.GeoMarketing.Shared.RECTANGLE(500, 29000, 20000, 500), new string[0]);
+            Tool("ViewFullScreen");
+            Form full = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmFullScreen");
+            try
+            {
+                Control toolbar = full.Controls.Find("FullScreenToolbarContainerControl", true)[0];
+                ComboBoxTool maps = (ComboBoxTool)((UltraToolbarsManager)toolbar.GetType().GetField("ultraToolbarsManager1", Any).GetValue(toolbar)).Tools["MapSelectionToolKey"];
+                maps.SelectedIndex = Enumerable.Range(0, maps.ValueList.ValueListItems.Count).Single(i => maps.ValueList.ValueListItems[i].DisplayText == "Second");
+                object shown = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.FullScreenManager", true).GetProperty("ActiveMap").GetValue(null);
+                Assert.Equal("Second", ((SymeLor.GeoMarketing.Api.Map)shown).Layout.Name);
+            }
+            finally { full.Close(); }
+        }
+
         /// <summary>Starts a new slideshow of the first layout from the Slideshows dialog, as a user does, and hands on its player.</summary>
         void Slideshow(Action<Form> withPlayer, Action prepare = null)
         {
