@@ -93,14 +93,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(strings.GetType().GetMethod("Get").Invoke(strings, new object[] { "Msg_NoPrinter", new object[0] }), said);
         }
 
+        // J36: without a mail client the page is written and the user is told the map was not sent (it ended in the
+        // unexpected-error dialog: mapi32 not found)
         [Fact]
-        public void SendMapAsMail_WritesThePageAt150Dpi_BeforeTheMailHandOver()
+        public void SendMapAsMail_WritesThePageAt150Dpi_AndWithoutAMailClientSaysItWasNotSent()
         {
             _started.NewProject();
             string png = Path.Combine(Path.GetTempPath(), "map.png");
             File.Delete(png);
-            // no mail client here: the hand-over fails after the picture is written
-            ModalDialogs.Close("frmUnexpectedException", () => Tool("FileSendMapAsMail"));
+            string said = null;
+            ModalDialogs.Answer(() => Tool("FileSendMapAsMail"), new System.Collections.Generic.Dictionary<string, Action<Form>>
+            {
+                { "MessageBoxForm", f => { said = (string)f.GetType().GetField("msgbox_text", Any).GetValue(f); f.Close(); } },
+            });
+            object strings = GuiManager().GetType().GetProperty("StringTable", Any).GetValue(null);
+            Assert.Equal(strings.GetType().GetMethod("Get").Invoke(strings, new object[] { "MapNotSent", new object[0] }), said);
             using (Bitmap bitmap = new Bitmap(png))
                 Assert.Equal(new Size(1240, 1753), bitmap.Size);     // A4 at 150 dpi
         }
@@ -156,6 +163,28 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Assert.True(toolbar.Right <= buttons.Left, "toolbar " + toolbar.Bounds + ", buttons " + buttons.Bounds);
                 typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.FullScreenManager", true).GetMethod("ArrangeControls").Invoke(null, null);
                 Assert.True(toolbar.Right <= buttons.Left, "toolbar " + toolbar.Bounds + ", buttons " + buttons.Bounds);
+            }
+            finally { full.Close(); }
+        }
+
+        // J39: the map chosen in the full-screen toolbar's map list is shown (the toolbar, a copy of the main toolbar, had
+        // no contextual tab groups, so the tool update after the switch threw KeyNotFoundException: DesignContextualTabGroup)
+        [Fact]
+        public void FullScreenMapList_ShowsTheMapChosen()
+        {
+            _started.NewProject();
+            SymeLor.GeoMarketing.Api.Layout second = _started.App.Project.NewLayout("Second", null, new Size(21000, 29700));
+            _started.App.Project.LoadResource(second);
+            second.GetFirstPage().AddMap(new SymeLor.GeoMarketing.Shared.RECTANGLE(500, 29000, 20000, 500), new string[0]);
+            Tool("ViewFullScreen");
+            Form full = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmFullScreen");
+            try
+            {
+                Control toolbar = full.Controls.Find("FullScreenToolbarContainerControl", true)[0];
+                ComboBoxTool maps = (ComboBoxTool)((UltraToolbarsManager)toolbar.GetType().GetField("ultraToolbarsManager1", Any).GetValue(toolbar)).Tools["MapSelectionToolKey"];
+                maps.SelectedIndex = Enumerable.Range(0, maps.ValueList.ValueListItems.Count).Single(i => maps.ValueList.ValueListItems[i].DisplayText == "Second");
+                object shown = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.FullScreenManager", true).GetProperty("ActiveMap").GetValue(null);
+                Assert.Equal("Second", ((SymeLor.GeoMarketing.Api.Map)shown).Layout.Name);
             }
             finally { full.Close(); }
         }
