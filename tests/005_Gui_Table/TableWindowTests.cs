@@ -434,6 +434,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J15: the table's statistics (ViewNumericLayerValues) lay their grid over the whole window, which sizes the
+        // grid's columns as the window is sized (the grid kept its default size in the window's corner)
+        [Fact]
+        public void LayerStatistics_TheirGridFillsTheWindow()
+        {
+            Layer layer = _started.App.Project.NewLayer("Statistics", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            Answer(() => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "ViewNumericLayerValues", new object[0] }),
+                On("frmStatistics", f => { Assert.Equal(f.ClientSize, ((Control)Field(f, "fpSpread1")).Size); f.Close(); }));
+            TableOf(layer).Close();
+        }
+
         // J32: the layout's size, centre and spacing tools clicked while a table window is active do nothing
         // (they read the active page of the layout control before checking there was one: a NullReferenceException)
         [Theory]
