@@ -347,8 +347,9 @@ namespace SymeLor.GeoMarketing.Backend
 			return array;
 		}
 		/// <summary>
-		/// Slot 0 holds the source row index, and the remaining slots follow columnOrder. Match
-		/// columns are expected first in columnOrder, and only they are converted to text.
+		/// Slot 0 holds the source row index, and the remaining slots follow columnOrder. Every
+		/// value is written as text in its source column's number format, the format a corrected
+		/// row is read back with (GetCorrectedTargetRecord, Target).
 		/// </summary>
 		private object[] GetErrorRecord(int index, int[] columnOrder)
 		{
@@ -359,7 +360,7 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				array[i + 1] = recordWithoutGeometry[columnOrder[i]];
 			}
-			for (int i = 0; i < this.GetMatchColumnCount(1) + this.GetMatchColumnCount(2); i++)
+			for (int i = 0; i < columnOrder.Length; i++)
 			{
 				array[i + 1] = Column.ConvertToColumnType_TypeSafe(array[i + 1], ColumnType.String, this._sourceSchema[columnOrder[i]].NumberFormat, true);
 			}

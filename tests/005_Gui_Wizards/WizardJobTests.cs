@@ -517,6 +517,48 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("1.5,3.5", string.Join(",", new[] { 0, 1 }.Select(i => Convert.ToString(target.GetValue(i, rate.Index), System.Globalization.CultureInfo.InvariantCulture))));
         }
 
+        // J11: a source row whose key the target lacks, matched in the error step to the previous key
+        // (X to C), takes its Rate as it is, 3.75 (the error table held it in the current culture's
+        // format and the correction read it in the layer source's, the UI culture's: 375)
+        [Fact]
+        public void TransferWizard_RowMatchedInTheErrorStep_KeepsItsDecimalValue()
+        {
+            Layer source = Areas("Rates of X", new[] { "B", "X" }, new[] { new[] { 8.5, 49.5 }, new[] { 8.5, 50.5 } }, 0.05, new object[] { "b", 1.25 }, new object[] { "x", 3.75 });
+            Layer target = Areas("Keys to X", new[] { "A", "B", "C" }, new[] { new[] { 8.2, 49.5 }, new[] { 8.5, 49.5 }, new[] { 8.8, 49.5 } }, 0.1);
+            Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer.DynamicDataTransferWizard", true), true);
+            try
+            {
+                wizard.Show(_started.App.Gui.MdiParent);
+                Pump();
+                ((ComboBox)Find(wizard, "cbSourceLayer")).SelectedItem = source;
+                ((ComboBox)Find(wizard, "cbTargetLayer")).SelectedItem = target;
+                Next(wizard);
+                Assert.Equal("DataTransferMatchColumns", Next(wizard));
+                Assert.Equal("ConfigureTransferColumns", Next(wizard));
+                Control spread = Find(wizard, "fpSpread1");
+                spread.GetType().GetMethod("Handle_CellMouseClick", Any).Invoke(spread, new object[] { null, new DataGridViewCellMouseEventArgs(0, 3, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)) });   // tick Rate
+                Assert.Equal("DataTransferCorrectErrors", Next(wizard));
+                Control worker = All(wizard).First(c => c.GetType().Name == "TransferErrorWorker");
+                DataGridView errors = (DataGridView)Field(worker, "dataGridView1");
+                errors.ClearSelection();
+                errors.Rows[0].Cells[1].Selected = true;                    // X's ID
+                Call(worker, "MatchToPrevious");
+                Assert.Equal("TransferFinished", Next(wizard));
+                ((Button)Field(wizard, "next")).PerformClick();
+            }
+            finally
+            {
+                if (!wizard.IsDisposed) wizard.Dispose();
+            }
+            Column rate = target.Columns.GetFirstColumnWithName("Rate");
+            Assert.Equal(",1.25,3.75", string.Join(",", new[] { 0, 1, 2 }.Select(i => Convert.ToString(target.GetValue(i, rate.Index), System.Globalization.CultureInfo.InvariantCulture))));
+        }
+
+        static System.Collections.Generic.IEnumerable<Control> All(Control root)
+        {
+            foreach (Control c in root.Controls) { yield return c; foreach (Control d in All(c)) yield return d; }
+        }
+
         // J11's tool FileTransferLayerData follows the work layer: making a layer the work layer
         // refreshes the ribbon's tool states, so the tool is enabled.
         [Fact]
