@@ -481,8 +481,8 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
-		/// Computes the value of one object from the related objects of the link source,
-		/// combined by the aggregation mode.
+		/// Computes the value of one object from the related objects of the link source that its
+		/// filter formula holds for, combined by the aggregation mode.
 		/// </summary>
 		private void UpdateLink(int unsortedIndex, Transaction ta)
 		{
@@ -499,7 +499,10 @@ namespace SymeLor.GeoMarketing.Backend
 			foreach (int sk in sourceKeys)
 			{
 				int si = _linkSourceLayer.GetUnsortedObjectIndex(sk);
-				if (si >= 0 && !(_linkSource._nullable && _linkSource.IsNull_Impl(si)))
+				// The link's filter formula (the link dialog's condition) leaves out the objects it
+				// does not hold for.
+				if (si >= 0 && !(_linkSource._nullable && _linkSource.IsNull_Impl(si))
+					&& (_linkFilterFormula == null || true.Equals(_linkFilterFormula.Evaluate(si))))
 					sourceIndices.Add(si);
 			}
 

@@ -434,6 +434,38 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J13: a link column given a condition in the link dialog sums only the linked objects it holds for: the region's
+        // shops with more than 15 people, 30 and 20 of 30, 10, 20 (the condition was kept but not applied: 60)
+        [Fact]
+        public void LinkColumnWithACondition_SumsTheObjectsItHoldsFor()
+        {
+            Project project = _started.App.Project;
+            Layer shops = project.NewLayer("Conditioned shops", LayerType.Point, null);
+            project.LoadResource(shops);
+            Column pop = shops.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            shops.BeginSetValues(new[] { pop });
+            for (int i = 0; i < 3; i++)
+                shops.SetValue(shops.AddGeoObject(new[] { new Point(8005000 + 10000 * i, 50005000) }), pop.Index, new[] { 30, 10, 20 }[i]);
+            shops.EndSetValues();
+            Layer region = project.NewLayer("Conditioned region", LayerType.Polygon, null);
+            project.LoadResource(region);
+            region.AddGeoObject(new[] { new Point(8000000, 50000000), new Point(8050000, 50000000), new Point(8050000, 50050000), new Point(8000000, 50050000), new Point(8000000, 50000000) });
+            GuiComponentAccessor.Instance.SetResourceVisible(region, true);
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            Answer(() => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "CalculationsLinkColumn", new object[0] }),
+                On("frmLinkColumnExtended", f =>
+                {
+                    ((ComboBox)Field(f, "cbLayers")).SelectedItem = shops;
+                    ComboBox columns = (ComboBox)Field(f, "cbColumns");
+                    columns.SelectedItem = columns.Items.Cast<object>().Single(o => o.ToString().StartsWith("Pop"));
+                    ((TextBox)Field(f, "textBox1")).Text = Tools.ColumnIndexToCode(pop.Index) + " > 15";
+                    ((TextBox)Field(f, "tbNewColName")).Text = "Big shops' people";
+                    ((Button)Field(f, "btnOk")).PerformClick();
+                }));
+            Assert.Equal(50, Convert.ToInt32(region.GetValue(0, region.Columns.GetFirstColumnWithName("Big shops' people").Index)));
+            TableOf(region).Close();
+        }
+
         // J15: the table's statistics (ViewNumericLayerValues) lay their grid over the whole window, which sizes the
         // grid's columns as the window is sized (the grid kept its default size in the window's corner)
         [Fact]
