@@ -374,8 +374,8 @@ namespace SymeLor.GeoMarketing.Api
 			}
 		}
 
-		/// <summary>True if the layer aggregates no other layer.</summary>
-		public bool IsBaseLayer { get { return _backendLayer.MemberLayer == null; } }
+		/// <summary>True if the layer aggregates no other layer of its project (outside a project: no other layer).</summary>
+		public bool IsBaseLayer { get { return Project == null ? _backendLayer.MemberLayer == null : MemberLayer == null; } }
 
 		/// <summary>Gets the number of layers below this one in its aggregation structure.</summary>
 		public int StructureLevel

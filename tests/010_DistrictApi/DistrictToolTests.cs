@@ -155,6 +155,34 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.True(_app.CloseProject());
         }
 
+        // J57 below a territory the user renamed: the new level takes its name inside the Backend's
+        // transaction, before the Api knows it, and the project properties' tree, rebuilt on that
+        // event, took the territory for neither a base layer nor one above a known layer.
+        [Fact]
+        public void InsertOwnerLayer_BelowARenamedTerritory_AddsALevel()
+        {
+            Layer layer = Areas();
+            Layer owners = layer.CreateTerritoryFromColumn(null, Reps(layer).Index + 1);
+            owners.Name = "Regions";
+
+            layer.InternalLayer.InsertOwnerLayer(null);
+
+            Assert.Equal(owners.Key, layer.OwnerLayer.OwnerLayer.Key);
+        }
+
+        // J51/J54: a second owner layer of the areas takes the next number; the Backend reads the
+        // numbers taken as the names' last words, which the string table's name ran into.
+        [Fact]
+        public void OwnerLayerBelowATerritory_TakesTheNextNumberInItsName()
+        {
+            Layer layer = Areas();
+            Layer owners = layer.CreateTerritoryFromColumn(null, Reps(layer).Index + 1);
+
+            layer.InternalLayer.InsertOwnerLayer(null);
+
+            Assert.Equal(new[] { "Owner layer name 1", "Owner layer name 2" }, new[] { owners.Name, layer.OwnerLayer.Name });
+        }
+
         // J57, the Insert Owner Layer tool on areas whose owners the map shows: it expands the
         // hierarchy, a new owner layer (a copy of the territory) below the owners, shown in the map
         // (it added the shown owner layer to the map a second time).
