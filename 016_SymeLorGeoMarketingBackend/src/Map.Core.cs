@@ -345,6 +345,9 @@ namespace SymeLor.GeoMarketing.Backend
             _group = mem.Group;
             _hyperlink = mem.Hyperlink;
             _projection = mem.Projection;
+            // an undone or redone view (the first layer's fit) is told as a zoom once the undo is through, as the fit was
+            if( ( _centralPoint != mem.CentralPoint || _scale != mem.Scale ) && Backend.CurrentTransaction != null )
+                Backend.CurrentTransaction.QueueAction( delegate { FireChanged( LayoutElementChangeTypes.ZoomRect, false ); } );
             _centralPoint = mem.CentralPoint;
             _scale = mem.Scale;
             _rotationAngle = mem.RotationAngle;

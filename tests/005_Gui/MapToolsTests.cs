@@ -308,6 +308,16 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("1:" + SymeLor.GeoMarketing.Shared.Tools.NumberToString(map.Scale, 0), StatusBar().Panels[5].Text);
         }
 
+        // J63, J25: Undo of that fit shows the empty map's scale again (the status bar kept the fitted one).
+        [Fact]
+        public void StatusBarScale_FollowsTheUndoOfTheFirstFit()
+        {
+            Map map = Squares().Map;
+            Tool("EditUndo");
+            Assert.Equal(0, map.MapLayers.Count);
+            Assert.Equal("1:" + SymeLor.GeoMarketing.Shared.Tools.NumberToString(map.Scale, 0), StatusBar().Panels[5].Text);
+        }
+
         // J63: the status bar's map extent follows a zoom of the active map (it kept the extent the
         // map had when it was activated: 1:100000 and its kilometres after Fit All and the wheel).
         [Fact]
