@@ -64,5 +64,58 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 try { Directory.Delete(dir, true); } catch (IOException) { }
             }
         }
+
+        // J8/J13: a text's new number columns take their decimals from the values, as a database's do
+        // (the text source left them at 0: Lon 10.05 showed 10, Rating 3.5 showed 4).
+        [Fact]
+        public void NewNumberColumnsOfATextTakeTheirDecimalsFromTheValues()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tc016-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string sep = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+            File.WriteAllLines(Path.Combine(dir, "shops.csv"), new[] { "Name;Lon;Lat;Rating", "Alpha;10" + sep + "05;0" + sep + "25;3" + sep + "5", "Beta;10" + sep + "1;0" + sep + "3;2" + sep + "5" });
+            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
+            IProject project = null;
+            try
+            {
+                project = backend.CreateProject(Path.Combine(dir, "p.rgx"));
+                ILayer layer = project.CreateLayer("Imported", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                TextDataSource source = new TextDataSource();
+                string error;
+                Assert.True(source.InitDataSource(Path.Combine(dir, "shops.csv"), out error));
+                using (IDataImporter importer = backend.CreateDataImporter())
+                {
+                    importer.Source = source;
+                    importer.ImportMode = DataImportMode.PointPosition;
+                    importer.TargetLayer = layer;
+                    MatchConfiguration position = new MatchConfiguration();
+                    position.MatchMode = ImportPositionMode.LatLon;
+                    position.SourceLongitudeColumnIndex = 1;
+                    position.SourceLatitudeColumnIndex = 2;
+                    position.SourceIPColumnIndex = position.SourceStreetColumnIndex = position.SourcePostcodeColumnIndex = position.SourceCityColumnIndex = -1;
+                    importer.FirstPointConfiguration = position;
+                    TargetColumnConfiguration[] columns = new TargetColumnConfiguration[3];
+                    for (int i = 0; i < 3; i++)
+                    {
+                        columns[i].SourceColumnIndex = i + 1;
+                        columns[i].TargetColumnName = source.Schema[i + 1].Name;
+                    }
+                    importer.TargetColumns = columns;
+                    importer.WriteResult();
+                }
+                int first = layer.ColumnCount - 3;
+                Assert.Equal(new[] { ColumnType.FloatingPoint, ColumnType.FloatingPoint, ColumnType.FloatingPoint }, new[] { layer.GetColumn(first).Type, layer.GetColumn(first + 1).Type, layer.GetColumn(first + 2).Type });
+                Assert.Equal(new[] { 2, 2, 2 }, new[] { layer.GetColumn(first).DecimalPlaces, layer.GetColumn(first + 1).DecimalPlaces, layer.GetColumn(first + 2).DecimalPlaces });
+            }
+            finally
+            {
+                if (project != null)
+                    project.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                backend.Dispose();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
     }
 }

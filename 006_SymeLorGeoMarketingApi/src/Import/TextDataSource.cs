@@ -341,6 +341,8 @@ namespace SymeLor.GeoMarketing.Api.Import
                     column.Name = "Column " + (i + 1);
                 column.NumberFormat = (NumberFormatInfo)CultureInfo.CurrentCulture.NumberFormat.Clone();
                 column.Type = GuessType(rows, i, column.NumberFormat);
+                // A text does not tell its decimals: -1 lets the importer take them from the values.
+                column.Decimals = -1;
                 schema[i] = column;
             }
             _Schema = schema;
