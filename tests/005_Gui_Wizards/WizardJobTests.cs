@@ -1269,6 +1269,47 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             return Path.Combine(folder, layout.Name + ".png");
         }
 
+        // J35/J66: the picture step and the layer table step start in the export folder of Options > Directories.
+        [Fact]
+        public void ExportWizard_PictureAndLayerTableSteps_StartInTheExportFolder()
+        {
+            Layer layer = Shops("ExportFolder");
+            Layout layout = Show(layer).Map.Layout;
+            string old = _started.App.Settings.ExportPath, folder = Path.Combine(_started.Dir, "exportfolder") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+            Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ExportLayoutAsGraphic", true).GetField("_LastFolder", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);    // no folder picked yet in the session
+            _started.App.Settings.ExportPath = folder;
+            try
+            {
+                foreach (string action in new[] { "rbGraphic", "rbText" })
+                    using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ExportWizard", true), Any, null, new[] { _started.App.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_started.App.Gui) }, null))
+                    {
+                        wizard.GetType().GetProperty("CurrentProject").SetValue(wizard, _started.App.Project);
+                        wizard.GetType().GetProperty("CurrentLayout").SetValue(wizard, layout);
+                        wizard.GetType().GetProperty("CurrentLayer").SetValue(wizard, layer);
+                        wizard.Show();
+                        System.Windows.Forms.Button next = (System.Windows.Forms.Button)Field(wizard, "next");
+                        ((System.Windows.Forms.RadioButton)Field(Call(wizard, "GetStep", "ChooseAction"), action)).Checked = true;
+                        next.PerformClick();
+                        if (action == "rbGraphic")
+                        {
+                            next.PerformClick();
+                            object step = Call(wizard, "GetStep", "ExportLayoutAsGraphic");
+                            Assert.Equal(folder, step.GetType().GetProperty("TargetFolder").GetValue(step));
+                        }
+                        else
+                        {
+                            object step = Call(wizard, "GetStep", "ExportLayertable");
+                            Assert.Equal(Path.Combine(folder, "ExportFolder.csv"), step.GetType().GetProperty("FileName").GetValue(step));
+                        }
+                    }
+            }
+            finally
+            {
+                _started.App.Settings.ExportPath = old;
+            }
+        }
+
         // The map's layout in its window, which shows only that map (as a project opens with its map active).
         SymeLor.GeoMarketing.RegioControls.LayoutControl ShowOnlyItsMap(Map map)
         {

@@ -96,7 +96,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             tbLayer.Text = _CurrentLayer != null ? _CurrentLayer.Name : "";
             if (tbFile.Text.Length == 0 && _CurrentLayer != null)
             {
-                tbFile.Text = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), _CurrentLayer.Name + ".csv");
+                tbFile.Text = Path.Combine(_CurrentLayer.Application.Settings.ExportPath, _CurrentLayer.Name + ".csv");
             }
         }
 

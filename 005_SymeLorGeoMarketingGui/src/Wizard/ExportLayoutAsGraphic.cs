@@ -128,7 +128,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 nudJpgQuality.Value = _LastConfig.JPGQuality;
                 pngOptions.UsePalette = _LastConfig.PNG8Bit;
                 bmpOptions.UseEightBit = _LastConfig.BMP8Bit;
-                tbFolder.Text = _LastFolder ?? Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                tbFolder.Text = _LastFolder ?? ((ExportWizard)Wizard).CurrentProject.Application.Settings.ExportPath;
             }
         }
 
