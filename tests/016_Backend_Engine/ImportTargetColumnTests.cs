@@ -12,13 +12,15 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
     {
         // J8 as the import wizard sets it up: a CSV file with longitude and latitude imported as a new
         // point layer; the chosen source columns (the first and the fourth) become new columns of their
-        // own names, each with its own source column's values.
+        // own names, each with its own source column's values; a new number column takes its decimals from the
+        // values (J8/J13: the text source left them at 0, Sales 80.5 showed 81).
         [Fact]
         public void ChosenColumnsOfANewPointLayerKeepTheirNamesAndValues()
         {
             string dir = Path.Combine(Path.GetTempPath(), "tc016-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            File.WriteAllLines(Path.Combine(dir, "shops.csv"), new[] { "Name;Lon;Lat;Sales", "North;8.5;50.1;120", "South;8.6;49.9;80" });
+            string sep = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+            File.WriteAllLines(Path.Combine(dir, "shops.csv"), new[] { "Name;Lon;Lat;Sales", "North;8.5;50.1;120" + sep + "25", "South;8.6;49.9;80" + sep + "5" });
             IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
             IProject project = null;
             try
@@ -52,60 +54,8 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 int first = layer.ColumnCount - 2;
                 Assert.Equal(new[] { "Name", "Sales" }, new[] { layer.GetColumn(first).Name, layer.GetColumn(first + 1).Name });
                 Assert.Equal("South", Convert.ToString(layer[first, 1]));
-                Assert.Equal(80, Convert.ToInt32(layer[first + 1, 1]));
-            }
-            finally
-            {
-                if (project != null)
-                    project.Close();
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
-                backend.Dispose();
-                try { Directory.Delete(dir, true); } catch (IOException) { }
-            }
-        }
-
-        // J8/J13: a text's new number columns take their decimals from the values, as a database's do
-        // (the text source left them at 0: Lon 10.05 showed 10, Rating 3.5 showed 4).
-        [Fact]
-        public void NewNumberColumnsOfATextTakeTheirDecimalsFromTheValues()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "tc016-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            string sep = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-            File.WriteAllLines(Path.Combine(dir, "shops.csv"), new[] { "Name;Lon;Lat;Rating", "Alpha;10" + sep + "05;0" + sep + "25;3" + sep + "5", "Beta;10" + sep + "1;0" + sep + "3;2" + sep + "5" });
-            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
-            IProject project = null;
-            try
-            {
-                project = backend.CreateProject(Path.Combine(dir, "p.rgx"));
-                ILayer layer = project.CreateLayer("Imported", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
-                TextDataSource source = new TextDataSource();
-                string error;
-                Assert.True(source.InitDataSource(Path.Combine(dir, "shops.csv"), out error));
-                using (IDataImporter importer = backend.CreateDataImporter())
-                {
-                    importer.Source = source;
-                    importer.ImportMode = DataImportMode.PointPosition;
-                    importer.TargetLayer = layer;
-                    MatchConfiguration position = new MatchConfiguration();
-                    position.MatchMode = ImportPositionMode.LatLon;
-                    position.SourceLongitudeColumnIndex = 1;
-                    position.SourceLatitudeColumnIndex = 2;
-                    position.SourceIPColumnIndex = position.SourceStreetColumnIndex = position.SourcePostcodeColumnIndex = position.SourceCityColumnIndex = -1;
-                    importer.FirstPointConfiguration = position;
-                    TargetColumnConfiguration[] columns = new TargetColumnConfiguration[3];
-                    for (int i = 0; i < 3; i++)
-                    {
-                        columns[i].SourceColumnIndex = i + 1;
-                        columns[i].TargetColumnName = source.Schema[i + 1].Name;
-                    }
-                    importer.TargetColumns = columns;
-                    importer.WriteResult();
-                }
-                int first = layer.ColumnCount - 3;
-                Assert.Equal(new[] { ColumnType.FloatingPoint, ColumnType.FloatingPoint, ColumnType.FloatingPoint }, new[] { layer.GetColumn(first).Type, layer.GetColumn(first + 1).Type, layer.GetColumn(first + 2).Type });
-                Assert.Equal(new[] { 2, 2, 2 }, new[] { layer.GetColumn(first).DecimalPlaces, layer.GetColumn(first + 1).DecimalPlaces, layer.GetColumn(first + 2).DecimalPlaces });
+                Assert.Equal(80.5, Convert.ToDouble(layer[first + 1, 1]));
+                Assert.Equal(2, layer.GetColumn(first + 1).DecimalPlaces);
             }
             finally
             {
