@@ -132,7 +132,7 @@ namespace SymeLor.GeoMarketing.Gui
 			_Toolbar.UpdateMapInfoSettingsToolStrings();
 			_Application.SettingChanged += delegate(Settings.SettingType st, object oldValue, object newValue) { _Toolbar.UpdateMapInfoSettingsToolStrings(); };
 			// The template folder of the setting (chosen there or in the options) is the one the
-			// backend imports from and the explorer lists.
+			// backend imports from, the explorer lists and a layer export starts in.
 			_Application.SettingChanged += delegate(Settings.SettingType st, object oldValue, object newValue)
 			{
 				if (st != Settings.SettingType.TemplatePath)
@@ -140,6 +140,7 @@ namespace SymeLor.GeoMarketing.Gui
 				_Application.InternalApplication.SetTemplateRootDir(_Application.Settings.TemplatePath);
 				_mainForm.TemplateExplorer.TemplatePath = _Application.Settings.TemplatePath;
 				_mainForm.TemplateExplorer.TemplateFolder = _Application.TemplateRoot;
+				_CurrentDirectory_ExportLayerAsTemplate = _Application.Settings.TemplatePath;
 			};
 		}
 

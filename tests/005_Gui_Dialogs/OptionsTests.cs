@@ -20,10 +20,12 @@ namespace SymeLor.GeoMarketing.Tests.Gui
     {
         private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
         private readonly RegioApplication _app;
+        private readonly StartedProgram _started;
 
         public OptionsTests(StartedProgram started)
         {
             _app = started.App;
+            _started = started;
         }
 
         [Fact]
@@ -246,6 +248,39 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(1, ModalDialogs.Answer(() => GuiComponentAccessor.Instance.ShowReportConfigDialog(GuiComponentAccessor.Instance.MdiParent),
                 new Dictionary<string, Action<Form>> { { "frmReportConfig", f => { shown = f; f.Close(); } } }));
             Assert.True(shown.IsDisposed);
+        }
+
+        // J66, J10: a template folder chosen on the Directories page is where the ExportLayer dialog
+        // proposes the layer's file, as the template explorer lists it (it kept the folder the program
+        // started with, so the exported layer went there and the explorer did not show it).
+        [Fact]
+        public void ExtrasOptions_TemplateFolder_IsWhereTheLayerExportStarts()
+        {
+            string old = _app.Settings.TemplatePath, folder = System.IO.Path.Combine(_started.Dir, "templates") + System.IO.Path.DirectorySeparatorChar;
+            System.IO.Directory.CreateDirectory(folder);
+            if (_app.Project == null)
+                _started.NewProject();
+            Layer layer = _app.Project.NewLayer("Shops", LayerType.Point, null);
+            FieldInfo exportFilters = typeof(SymeLor.GeoMarketing.Filters.Directory).GetField("_exportFilters", Any);
+            object licensed = exportFilters.GetValue(null);
+            exportFilters.SetValue(null, new SymeLor.GeoMarketing.Interfaces.IExportFilter[] { new SymeLor.GeoMarketing.Filters.NativeExportFilter() });
+            try
+            {
+                OpenOrClosePage("OnBeforeToolDropdown").Controls.Find("txtTemplatePath", true)[0].Text = folder;
+                OpenOrClosePage("OnAfterToolCloseup");
+                Assert.Equal(folder, _app.Settings.TemplatePath);
+                string proposed = null;
+                object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager").GetProperty("Instance", Any).GetValue(null);
+                Assert.Equal(1, ModalDialogs.Answer(() => gui.GetType().GetMethod("Handle_ProjectExplorer_ExportResource", Any).Invoke(gui, new object[] { new object[] { layer.Key } }),
+                    new Dictionary<string, Action<Form>> { { "frmExportLayerAsTemplate", form => { proposed = form.Controls.Find("txtFilename", true)[0].Text; form.Close(); } } }));
+                Assert.Equal(System.IO.Path.Combine(folder, "Shops.lay"), proposed);
+            }
+            finally
+            {
+                exportFilters.SetValue(null, licensed);
+                _app.Settings.TemplatePath = old;
+                _app.Project.DeleteResource(layer);
+            }
         }
 
         // opens the tool's page, shows each of its categories in a window of the page's size, types
