@@ -107,6 +107,8 @@ namespace SymeLor.GeoMarketing.Skin
                 dlg.Filter = Skin.StringTable.Get("DlgFilter_NewRegioProjects", AppConfig.ApplicationName);
                 dlg.DefaultExt = SkinStrings.DlgExtension_SymelorProject;
                 dlg.FileName = SkinStrings.DefaultProjectName;
+                // in the project folder of the options, as File > Save as asks
+                dlg.InitialDirectory = System.IO.Path.GetDirectoryName(GuiComponentAccessor.Instance.CreateNameForNewProject());
                 if (dlg.ShowDialog(this) != DialogResult.OK)
                     return null;
                 return dlg.FileName;

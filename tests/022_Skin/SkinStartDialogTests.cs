@@ -21,9 +21,11 @@ namespace SymeLor.GeoMarketing.Tests.Skin
     {
         private readonly UltraToolbarsManager _ribbon;
         private readonly ToolBase _about;
+        private readonly StartedProgram _started;
 
         public SkinStartDialogTests(StartedProgram started)
         {
+            _started = started;
             Form main = started.App.Gui.MdiParent;
             _ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(main);
             _about = _ribbon.Tools.Cast<ToolBase>().Single(t => t.Key.EndsWith("|SkinHelpAbout"));
@@ -62,6 +64,56 @@ namespace SymeLor.GeoMarketing.Tests.Skin
             object loaded = typeof(GuiSkin).GetField("_Skin", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GuiSkin.Instance);
             Type district = loaded.GetType().Assembly.GetType("SymeLor.GeoMarketing.Skin.DistrictSkin", true);
             Assert.Equal(1, OpenAndClose(((ISkin)Activator.CreateInstance(district)).ShowApplicationStartDialog));
+        }
+
+        // J66: the start dialog's new empty project is asked for in the project folder of Extras >
+        // Options > Directories, as File > Save as asks (its save dialog opened in the folder of the
+        // last file dialog, e.g. the template folder, and the project was written there).
+        [Fact]
+        public void StartDialog_NewProject_IsAskedForInTheProjectFolder()
+        {
+            Settings settings = GuiComponentAccessor.Instance.RegioApplication.Settings;
+            string old = settings.ProjectPath, folder = Path.Combine(_started.Dir, "projects"), initial = null;
+            Directory.CreateDirectory(folder);
+            settings.ProjectPath = folder;
+            Timer timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                {
+                    FieldInfo owner = form.GetType().GetField("owner", BindingFlags.Instance | BindingFlags.NonPublic);
+                    SaveFileDialog save = owner == null ? null : owner.GetValue(form) as SaveFileDialog;
+                    if (save != null && initial == null)
+                    {
+                        initial = save.InitialDirectory;
+                        Button cancel = (Button)typeof(FileDialog).GetField("cancelButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(save);
+                        form.BeginInvoke((Action)(() => cancel.PerformClick()));
+                    }
+                    else if (form.GetType().Name == "frmAdvancedApplicationStart" && form.Tag == null)
+                    {
+                        form.Tag = "asked";
+                        form.BeginInvoke((Action)(() => Button(form, "btnEmpty").PerformClick()));
+                    }
+                    else if (form.GetType().Name == "frmAdvancedApplicationStart" && initial != null)
+                        form.Close();
+                }
+            };
+            timer.Start();
+            try
+            {
+                ClickAbout();
+            }
+            finally
+            {
+                timer.Dispose();
+                settings.ProjectPath = old;
+            }
+            Assert.Equal(folder, initial);
+        }
+
+        private static Button Button(Form form, string name)
+        {
+            return (Button)form.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
         }
 
         [Fact]
