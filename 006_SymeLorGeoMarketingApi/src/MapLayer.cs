@@ -47,6 +47,15 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			_Layer = layer;
 			_backendMapLayer = iml;
+			_backendMapLayer.Changed += new ChangeEventHandler(Handle_BackendMapLayer_Changed);
+		}
+
+		// A layer shown or hidden (also by Undo or Redo) is told as a state change, which the
+		// layer list reads back into its check.
+		void Handle_BackendMapLayer_Changed(object sender, int changes, bool causedByYou, object[] data)
+		{
+			if ((((MapLayerChangeTypes)changes) & MapLayerChangeTypes.VisibilityChanged) != 0)
+				Application.Raise_MapLayerStateChanged(StateChangeStyle.e_Normal, this, null);
 		}
 
 		#region wrapped backend

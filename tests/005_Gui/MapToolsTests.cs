@@ -106,6 +106,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { false, true, false }, Enumerable.Range(0, 3).Select(i => squares.IsObjectVisible(layer.GetObjectKey(i))));
         }
 
+        // J26, J68: Undo of a layer hidden in the layer list checks its entry again, as the layer is
+        // drawn again (the entry stayed unchecked).
+        [Fact]
+        public void LayerListCheck_FollowsTheUndoOfTheHiddenLayer()
+        {
+            MapLayer squares = Squares();
+            object mapControl = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            Infragistics.Win.UltraWinTree.UltraTree tree = (Infragistics.Win.UltraWinTree.UltraTree)mapControl.GetType().GetField("treeLayers", Any).GetValue(mapControl);
+            tree.Nodes[0].CheckedState = CheckState.Unchecked;
+            Assert.False(squares.IsVisible);
+            Tool("EditUndo");
+            Assert.True(squares.IsVisible);
+            Assert.Equal(CheckState.Checked, tree.Nodes[0].CheckedState);
+        }
+
         static int Opaque(Map map)
         {
             int count = 0;
