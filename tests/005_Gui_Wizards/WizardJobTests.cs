@@ -300,6 +300,46 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             return shops;
         }
 
+        // J8 updating a point layer's positions from a file (Update point layer, by coordinates): the
+        // rows find their objects by the column the import step marks, so the objects move and keep
+        // their other values (the column step and the update step dropped the mark: every object
+        // was deleted and made anew without its Sales).
+        [Fact]
+        public void ImportWizard_UpdatedPointLayer_KeepsTheValuesOfTheObjectsMoved()
+        {
+            _started.NewProject();
+            string csv;
+            Layer shops = Shops("Moved");
+            shops.BeginSetValues(new[] { shops.IdColumn });
+            for (int i = 0; i < 3; i++)
+                shops.SetValue(i, shops.IdColumn.Index, new[] { "AA", "BB", "CC" }[i]);
+            shops.EndSetValues();
+            csv = Path.Combine(_started.Dir, "Moved.csv");
+            File.WriteAllLines(csv, new[] { shops.IdColumn.Name + ";Lon;Lat", "AA;9.5;51.1", "BB;9.6;51.2", "CC;9.7;51.3" });
+            using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
+            {
+                wizard.Show(_started.App.Gui.MdiParent);
+                Pump();
+                ((RadioButton)Find(wizard, "rbFile")).Checked = true;
+                Find(wizard, "tbFileName").Text = csv;
+                Assert.Equal("ImportAction", Next(wizard));
+                ((RadioButton)Find(wizard, "rbUpdatePoint")).Checked = true;
+                ((ComboBox)Find(wizard, "cbPointLayer")).SelectedItem = shops;
+                Assert.Equal("GeocodeAction", Next(wizard));
+                ((RadioButton)Find(wizard, "rbGeoData")).Checked = true;
+                ((ComboBox)Find(wizard, "cbGeoStartX")).SelectedItem = "Lon";
+                ((ComboBox)Find(wizard, "cbGeoStartY")).SelectedItem = "Lat";
+                Assert.Equal("GetDataColumns", Next(wizard));
+                Assert.Equal("UpdateGeocode", Next(wizard));
+                Assert.Equal("DynamicImportFinished", Next(wizard));
+                ((Button)Field(wizard, "next")).PerformClick();
+            }
+            _started.App.Project.LoadResource(shops);
+            Column sales = shops.Columns.GetFirstColumnWithName("Sales");
+            Assert.Equal("AA 80 9500000,51100000|BB 140 9600000,51200000|CC 200 9700000,51300000", string.Join("|", Enumerable.Range(0, shops.ObjectCount)
+                .Select(i => shops.GetValue(i, shops.IdColumn.Index) + " " + shops.GetValue(i, sales.Index) + " " + shops.GetObjectCentroid(i).X + "," + shops.GetObjectCentroid(i).Y).OrderBy(r => r)));
+        }
+
         // The import wizard shown (its messages handled first or not), the file chosen and the data
         // to be added to the layer, at its column match step.
         Form ImportWizardAtMatchColumn(Layer shops, string csv, bool pump)

@@ -479,6 +479,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     tcc.TargetColumnName = tcc.TargetColumnKey == "-2147483648"
                         ? _SourceColumns[i].Name
                         : _TargetLayer.Columns[tcc.TargetColumnKey].Name;
+                    // the import step marks the column that finds an updated layer's objects
+                    foreach (TargetColumnConfiguration current in _DataHandler.GetTargetColumns())
+                        if (current.SourceColumnIndex == tcc.SourceColumnIndex && current.TargetColumnKey == tcc.TargetColumnKey)
+                            tcc.UpdateGeocodeMatch = current.UpdateGeocodeMatch;
                 }
                 else
                 {

@@ -41,19 +41,27 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 
         private void UpdateGeocode_ShowStep(object sender, ShowStepEventArgs e)
         {
-            // The box shows on when every target column already updates geocode matches.
-            TargetColumnConfiguration[] configs = _DataHandler.GetTargetColumns();
-            bool all = configs.Length > 0;
-            foreach (TargetColumnConfiguration config in configs)
-                all &= config.UpdateGeocodeMatch;
-            ckbUpdateGeocodeMatch.Checked = all;
+            // The box shows on when a target column updates geocode matches (the import step
+            // marks the first one).
+            ckbUpdateGeocodeMatch.Checked = AnyUpdatesGeocodeMatch();
 
             this.PreviousStep = ((DynamicImportWizard)e.Wizard).GetPreviousStep(this);
             this.NextStep = ((DynamicImportWizard)e.Wizard).GetNextStep(this);
         }
 
+        private bool AnyUpdatesGeocodeMatch()
+        {
+            foreach (TargetColumnConfiguration config in _DataHandler.GetTargetColumns())
+                if (config.UpdateGeocodeMatch)
+                    return true;
+            return false;
+        }
+
         private void UpdateGeocode_ValidateStep(object sender, CancelEventArgs e)
         {
+            // a box left as shown keeps the marked columns
+            if (ckbUpdateGeocodeMatch.Checked == AnyUpdatesGeocodeMatch())
+                return;
             TargetColumnConfiguration[] configs = _DataHandler.GetTargetColumns();
             bool changed = false;
             for (int i = 0; i < configs.Length; i++)
