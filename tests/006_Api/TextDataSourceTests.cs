@@ -55,6 +55,19 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Equal("Say \"hi\"", rows[1][1]);
         }
 
+        // The import wizard's text marker "None" is a space: spaces stay in the values, which keep their types.
+        [Fact]
+        public void TextMarkerNone_KeepsTheSpacesOfTheValues()
+        {
+            Write("Name;Rating", "Mueller, Hans;3.5", "\"Ox\" Bar;2");
+            TextDataSource source = new TextDataSource();
+            string error;
+            Assert.True(source.InitDataSource(_file, out error));
+            source.TextMarker = ' ';
+            Assert.Equal(ColumnType.FloatingPoint, source.Schema[1].Type);
+            Assert.Equal(new object[] { "Mueller, Hans", "3.5" }, source.GetData().First());
+        }
+
         // The import wizard's text settings change a column's separators: each column has its own
         // writable number format, not the (read-only, shared) one of the culture.
         [Fact]

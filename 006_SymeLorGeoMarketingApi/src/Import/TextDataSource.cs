@@ -403,7 +403,8 @@ namespace SymeLor.GeoMarketing.Api.Import
             for (int i = 0; i < line.Length; i++)
             {
                 char c = line[i];
-                if (c == _TextMarker)
+                // a space as text marker stands for none (the import wizard's "None")
+                if (c == _TextMarker && _TextMarker != ' ')
                 {
                     // A doubled marker inside a marked value stands for the marker itself.
                     if (quoted && i + 1 < line.Length && line[i + 1] == _TextMarker)
