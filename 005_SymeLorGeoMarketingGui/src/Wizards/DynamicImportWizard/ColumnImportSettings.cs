@@ -462,6 +462,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
         public TargetColumnConfiguration[] GetTargetColumns()
         {
             List<TargetColumnConfiguration> result = new List<TargetColumnConfiguration>();
+            // the import step marks the column that finds an updated layer's objects
+            TargetColumnConfiguration[] marked = _DataHandler.GetTargetColumns();
             for (int i = 0; i < fpSpread1_Sheet1.RowCount; i++)
             {
                 if (!(fpSpread1_Sheet1.Cells[i, 0].Value is bool) || !(bool)fpSpread1_Sheet1.Cells[i, 0].Value)
@@ -479,8 +481,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     tcc.TargetColumnName = tcc.TargetColumnKey == "-2147483648"
                         ? _SourceColumns[i].Name
                         : _TargetLayer.Columns[tcc.TargetColumnKey].Name;
-                    // the import step marks the column that finds an updated layer's objects
-                    foreach (TargetColumnConfiguration current in _DataHandler.GetTargetColumns())
+                    foreach (TargetColumnConfiguration current in marked)
                         if (current.SourceColumnIndex == tcc.SourceColumnIndex && current.TargetColumnKey == tcc.TargetColumnKey)
                             tcc.UpdateGeocodeMatch = current.UpdateGeocodeMatch;
                 }
