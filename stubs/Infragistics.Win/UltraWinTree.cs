@@ -395,7 +395,7 @@ namespace Infragistics.Win.UltraWinTree
             set { _text = value; TN.Text = value ?? ""; }
         }
 
-        public Override Override { get { if (_override == null) _override = new Override(); return _override; } set { _override = value; Refresh(); } }
+        public Override Override { get { if (_override == null) _override = new Override(); UltraTree t = Control; if (t != null) t.UpdateLater(this); return _override; } set { _override = value; Refresh(); } }
         internal Override OverrideIfSet { get { return _override; } }
 
         public bool Expanded
@@ -687,6 +687,19 @@ namespace Infragistics.Win.UltraWinTree
             if (node.Key != null) { UltraTreeNode k; if (_byKey.TryGetValue(node.Key, out k) && k == node) _byKey.Remove(node.Key); }
             _selected.List.Remove(node);
             foreach (UltraTreeNode c in node.Nodes) Detach(c);
+        }
+
+        readonly HashSet<UltraTreeNode> _later = new HashSet<UltraTreeNode>();
+
+        /// <summary>Shows a node's look, which the program may change through its Override, once the program's handler has run.</summary>
+        internal void UpdateLater(UltraTreeNode node)
+        {
+            if (!IsHandleCreated || !_later.Add(node) || _later.Count > 1) return;
+            BeginInvoke((Action)delegate
+            {
+                foreach (UltraTreeNode n in _later.ToArray()) if (n.Control == this) UpdateNode(n);
+                _later.Clear();
+            });
         }
 
         /// <summary>Sets the shown node's image and colours from the resolved appearance.</summary>

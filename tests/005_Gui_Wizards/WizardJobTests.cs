@@ -1350,6 +1350,32 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J35 on a new machine: the layer table step writes the file it proposes into the default export folder, which the start makes.
+        [Fact]
+        public void ExportWizard_LayerTableStep_WritesIntoTheDefaultExportFolder()
+        {
+            Layer layer = Shops("DefaultFolder");
+            string file = Path.Combine(_started.App.Settings.ExportPath, "DefaultFolder.csv");
+            try
+            {
+                using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ExportWizard", true), Any, null, new[] { _started.App.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_started.App.Gui) }, null))
+                {
+                    wizard.GetType().GetProperty("CurrentProject").SetValue(wizard, _started.App.Project);
+                    wizard.GetType().GetProperty("CurrentLayer").SetValue(wizard, layer);
+                    wizard.Show();
+                    System.Windows.Forms.Button next = (System.Windows.Forms.Button)Field(wizard, "next");
+                    ((System.Windows.Forms.RadioButton)Field(Call(wizard, "GetStep", "ChooseAction"), "rbText")).Checked = true;
+                    next.PerformClick();
+                    next.PerformClick();
+                }
+                Assert.Equal(4, File.ReadAllLines(file).Length);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
         // The map's layout in its window, which shows only that map (as a project opens with its map active).
         SymeLor.GeoMarketing.RegioControls.LayoutControl ShowOnlyItsMap(Map map)
         {
