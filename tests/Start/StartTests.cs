@@ -51,11 +51,29 @@ namespace SymeLor.GeoMarketing.Tests.Start
             return m.Groups[1].Value;
         }
 
-        static void StartAndClose(string home)
+        // J29 on a new machine: saving a layout to a file proposes <home>/<app>/Project/<layout>.layout, the export steps
+        // <home>/<app>/Export & Print/; the start makes both folders, as the installer does.
+        [Fact]
+        public void Start_InANewHome_MakesTheDefaultProjectAndExportFolders()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            try
+            {
+                StartAndClose(home, home);
+                Assert.True(Directory.Exists(Path.Combine(home, SymeLor.GeoMarketing.Shared.AppConfig.ApplicationName, "Project")));
+                Assert.True(Directory.Exists(Path.Combine(home, SymeLor.GeoMarketing.Shared.AppConfig.ApplicationName, "Export & Print")));
+            }
+            finally { try { Directory.Delete(home, true); } catch (IOException) { } }
+        }
+
+        static void StartAndClose(string home, string personal = null)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "SymeLor.GeoMarketing.exe") { WorkingDirectory = Folder, UseShellExecute = false };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             info.EnvironmentVariables["XDG_CONFIG_HOME"] = home;
+            if (personal != null)
+                info.EnvironmentVariables["HOME"] = personal;
             using (X11 x = new X11())
             {
                 List<IntPtr> before = x.TopLevelWindows();
