@@ -55,10 +55,10 @@ namespace SymeLor.GeoMarketing.Api
             StartupLog("Loading settings.");
             _Settings = new Settings(this);
             _Settings.Load();
-            // the export steps propose the default export folder
-            string exportDir = ApiTools.GetDefaultExportDirectory();
-            if (exportDir.Length > 0 && !Directory.Exists(exportDir))
-                Directory.CreateDirectory(exportDir);
+            // the export steps propose the default export folder, the import steps the default import folder
+            foreach (string defaultDir in new[] { ApiTools.GetDefaultExportDirectory(), ApiTools.GetDefaultImportDirectory() })
+                if (defaultDir.Length > 0 && !Directory.Exists(defaultDir))
+                    Directory.CreateDirectory(defaultDir);
 
             StartupLog("Loading backend.");
             _InternalApplication = LoadBackend(_Settings.TemplatePath, _Settings.ShiftElementsUnderTable);

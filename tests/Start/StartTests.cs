@@ -27,6 +27,27 @@ namespace SymeLor.GeoMarketing.Tests.Start
             finally { try { Directory.Delete(home, true); } catch (IOException) { } }
         }
 
+        // J8 on a new machine: the import's last step proposes <home>/<app>/Import & Convert/<name>.imp for the import
+        // settings and the import's file dialogs start there; the start makes that folder, as the installer does.
+        [Fact]
+        public void Start_InANewHome_MakesTheDefaultImportFolder()
+        {
+            string home = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
+            string personal = Environment.GetEnvironmentVariable("HOME");
+            Directory.CreateDirectory(home);
+            try
+            {
+                Environment.SetEnvironmentVariable("HOME", home);       // the started program's documents folder
+                StartAndClose(home);
+                Assert.True(Directory.Exists(Path.Combine(home, SymeLor.GeoMarketing.Shared.AppConfig.ApplicationName, "Import & Convert")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOME", personal);
+                try { Directory.Delete(home, true); } catch (IOException) { }
+            }
+        }
+
         [Fact]
         public void Restart_BringsTheNavigationPaneBackAtTheWidthItHad()
         {
