@@ -55,8 +55,8 @@ namespace SymeLor.GeoMarketing.Api
             StartupLog("Loading settings.");
             _Settings = new Settings(this);
             _Settings.Load();
-            // the export steps propose the default export folder, saving a layout to a file the default project folder
-            foreach (string defaultDir in new[] { ApiTools.GetDefaultExportDirectory(), ApiTools.GetDefaultDocumentDirectory() })
+            // the export steps propose the default export folder, saving a layout to a file the default project folder, the import steps the default import folder
+            foreach (string defaultDir in new[] { ApiTools.GetDefaultExportDirectory(), ApiTools.GetDefaultDocumentDirectory(), ApiTools.GetDefaultImportDirectory() })
                 if (defaultDir.Length > 0 && !Directory.Exists(defaultDir))
                     Directory.CreateDirectory(defaultDir);
 

@@ -51,18 +51,18 @@ namespace SymeLor.GeoMarketing.Tests.Start
             return m.Groups[1].Value;
         }
 
-        // J29 on a new machine: saving a layout to a file proposes <home>/<app>/Project/<layout>.layout, the export steps
-        // <home>/<app>/Export & Print/; the start makes both folders, as the installer does.
+        // J29/J35/J8 on a new machine: saving a layout to a file proposes <home>/<app>/Project/<layout>.layout, the export steps
+        // <home>/<app>/Export & Print/, the import's settings and file dialogs <home>/<app>/Import & Convert/; the start makes
+        // these folders, as the installer does.
         [Fact]
-        public void Start_InANewHome_MakesTheDefaultProjectAndExportFolders()
+        public void Start_InANewHome_MakesTheDefaultProjectExportAndImportFolders()
         {
             string home = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
             try
             {
                 StartAndClose(home, home);
-                Assert.True(Directory.Exists(Path.Combine(home, SymeLor.GeoMarketing.Shared.AppConfig.ApplicationName, "Project")));
-                Assert.True(Directory.Exists(Path.Combine(home, SymeLor.GeoMarketing.Shared.AppConfig.ApplicationName, "Export & Print")));
+                Assert.All(new[] { "Project", "Export & Print", "Import & Convert" }, folder => Assert.True(Directory.Exists(Path.Combine(home, SymeLor.GeoMarketing.Shared.AppConfig.ApplicationName, folder))));
             }
             finally { try { Directory.Delete(home, true); } catch (IOException) { } }
         }
