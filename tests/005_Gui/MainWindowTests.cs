@@ -41,6 +41,17 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.NotNull(PaletteManager.GetManager().ColorCombinationPalette);
         }
 
+        // J67 with no licence: the about page of the File menu says the licence is not valid, as its
+        // licence dialog does (it read "valid until 01/01/0001")
+        [Fact]
+        public void HelpAboutPage_WithoutALicence_SaysTheLicenceIsNotValid()
+        {
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            Control page = ribbon.Tools["HelpAbout"].Control;
+            Assert.Equal(GuiComponentAccessor.Instance.StringTable.Get("LicenseInvalid"), page.Controls.Find("lbLicenceValid", true)[0].Text);
+        }
+
         [Fact]
         public void FileNewProjectKey_CreatesAnUntitledProjectWithItsDefaultMapShown()
         {

@@ -50,8 +50,10 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 
 	            //### Gültigkeit bis
 
-	            this.lbLicenceValid.Text = GuiComponentAccessor.Instance.StringTable.
-	                Get("LicenseValidUntil", LicenseManager.CheckLicense(null).Expires.ToShortDateString());
+	            // without a valid licence it says so, as the licence update below does
+	            LicenseData license = LicenseManager.CheckLicense(null);
+	            this.lbLicenceValid.Text = license.Status != LicenseStatus.Known_Valid ? GuiManager.StringTable.Get("LicenseInvalid") :
+	                GuiComponentAccessor.Instance.StringTable.Get("LicenseValidUntil", license.Expires.ToShortDateString());
 			}
 			catch
 			{
