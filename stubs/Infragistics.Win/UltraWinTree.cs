@@ -722,8 +722,9 @@ namespace Infragistics.Win.UltraWinTree
             Appearance a = node.NodeAppearanceResolved;
             if (a != null)
             {
-                if (!a.ForeColor.IsEmpty) node.TN.ForeColor = a.ForeColor;
-                if (a.FontData.IsSet) node.TN.NodeFont = a.FontData.CreateFont(Font);
+                // a node of a multiple selection keeps its highlight colours; a font reset by the program leaves the tree's font
+                if (!a.ForeColor.IsEmpty && node.TN.BackColor != SystemColors.Highlight) node.TN.ForeColor = a.ForeColor;
+                node.TN.NodeFont = a.FontData.IsSet ? a.FontData.CreateFont(Font) : null;
             }
         }
 
