@@ -548,7 +548,8 @@ namespace Infragistics.Win.UltraWinTree
     {
         readonly Dictionary<string, UltraTreeNode> _byKey = new Dictionary<string, UltraTreeNode>();
         readonly ImageList _images = new ImageList { ColorDepth = ColorDepth.Depth32Bit, ImageSize = new Size(16, 16) };
-        readonly Dictionary<Image, string> _imageKeys = new Dictionary<Image, string>();
+        // the list's images by their content (the program passes a new image of the same icon at each update of a node)
+        readonly Dictionary<string, string> _imageKeys = new Dictionary<string, string>();
         // the check boxes of single nodes (unticked, ticked), shown as their state images while the tree has no check boxes of its own
         readonly ImageList _checkBoxes = new ImageList { ColorDepth = ColorDepth.Depth32Bit, ImageSize = new Size(16, 16) };
         readonly SelectedNodesCollection _selected = new SelectedNodesCollection();
@@ -709,11 +710,13 @@ namespace Infragistics.Win.UltraWinTree
             Image image = img as Image;
             if (image == null && img is int && ImageList != null && (int)img >= 0 && (int)img < ImageList.Images.Count) image = ImageList.Images[(int)img];
             string key = BlankImage;
-            if (image != null && !_imageKeys.TryGetValue(image, out key))
+            string content = null;
+            if (image != null) using (System.IO.MemoryStream m = new System.IO.MemoryStream()) { image.Save(m, System.Drawing.Imaging.ImageFormat.Png); content = Convert.ToBase64String(m.ToArray()); }
+            if (image != null && !_imageKeys.TryGetValue(content, out key))
             {
                 key = "i" + _imageKeys.Count;
                 _images.Images.Add(key, image);
-                _imageKeys[image] = key;
+                _imageKeys[content] = key;
             }
             node.TN.ImageKey = key;
             node.TN.SelectedImageKey = key;
