@@ -43,15 +43,15 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
         {
             // The box shows on when a target column updates geocode matches (the import step
             // marks the first one).
-            ckbUpdateGeocodeMatch.Checked = AnyUpdatesGeocodeMatch();
+            ckbUpdateGeocodeMatch.Checked = AnyUpdatesGeocodeMatch(_DataHandler.GetTargetColumns());
 
             this.PreviousStep = ((DynamicImportWizard)e.Wizard).GetPreviousStep(this);
             this.NextStep = ((DynamicImportWizard)e.Wizard).GetNextStep(this);
         }
 
-        private bool AnyUpdatesGeocodeMatch()
+        private static bool AnyUpdatesGeocodeMatch(TargetColumnConfiguration[] configs)
         {
-            foreach (TargetColumnConfiguration config in _DataHandler.GetTargetColumns())
+            foreach (TargetColumnConfiguration config in configs)
                 if (config.UpdateGeocodeMatch)
                     return true;
             return false;
@@ -59,10 +59,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 
         private void UpdateGeocode_ValidateStep(object sender, CancelEventArgs e)
         {
-            // a box left as shown keeps the marked columns
-            if (ckbUpdateGeocodeMatch.Checked == AnyUpdatesGeocodeMatch())
-                return;
             TargetColumnConfiguration[] configs = _DataHandler.GetTargetColumns();
+            // a box left as shown keeps the marked columns
+            if (ckbUpdateGeocodeMatch.Checked == AnyUpdatesGeocodeMatch(configs))
+                return;
             bool changed = false;
             for (int i = 0; i < configs.Length; i++)
             {
