@@ -57,6 +57,8 @@ namespace SymeLor.GeoMarketing.Gui
 			// The ribbon's page list follows the pages of the active layout (an Undo that drops a
 			// page other than the shown one), as the status bar's page count does.
 			_Application.LayoutPagesChanged += new LayoutPagesChangedHandler(UpdateLayoutNavigation);
+			// A renamed layout or layer renames its window, the window's tab and its window list entry.
+			_Application.ResourceRenamed += delegate(string key, string name) { _mainForm.ResourceRenamed(key, name); _Toolbar.RenameWindowListEntry(key, name); };
 			// The status bar's map extent and scale follow each zoom of the active map (Fit All,
 			// the wheel, Zoom Back), not only its activation and inserts.
 			_Application.ZoomRectChanged += delegate(Map map) { if (IsMapActive(map)) { ShowMapExtentInStatusBar(map); ShowMapScaleInStatusBar(map); } };

@@ -185,6 +185,43 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(2, main.MdiChildren.Length);
         }
 
+        // J29: a layout renamed in the project explorer renames its window, the window's tab and
+        // its entry in the window list.
+        [Fact]
+        public void LayoutRenamedInTheProjectExplorer_RenamesItsWindowTabAndWindowListEntry()
+        {
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Layout layout = _app.Project.Layouts.Cast<Layout>().Single();
+            object explorer = main.GetType().GetProperty("ProjectExplorer", Any).GetValue(main);
+            UltraTree tree = (UltraTree)explorer.GetType().GetField("tvResources", Any).GetValue(explorer);
+            UltraTreeNode node = tree.GetNodeByKey(layout.Key);
+            node.Text = "Beta";
+            explorer.GetType().GetMethod("Handle_tree_AfterLabelEdit", Any).Invoke(explorer, new object[] { tree, new NodeEventArgs(node) });
+
+            UltraTabControl tabs = (UltraTabControl)main.GetType().GetField("OpenDocumentsTabControl", Any).GetValue(main);
+            Assert.Equal("Beta", tabs.Tabs.Cast<UltraTab>().Single(tab => tab.Key == layout.Key).Text);
+            Assert.Contains(main.MdiChildren, child => child.Text == "Beta");
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            Assert.Contains(((PopupMenuTool)ribbon.Tools["WindowActiveWindows"]).Tools.Cast<ToolBase>(), tool => tool.SharedProps.Caption == "Beta");
+        }
+
+        // J3: a project saved under a typed name into the proposed project folder, closed and
+        // opened from there again, is one entry of the recent list.
+        [Fact]
+        public void SaveAsCloseAndOpen_InTheProposedFolder_LeaveOneRecentEntry()
+        {
+            string name = "r-" + Guid.NewGuid().ToString("N") + ".symelor";
+            ToolWithFile("FileSaveAs", name);
+            try
+            {
+                ModalDialogs.Close("frmSaveDocuments", () => Tool("FileCloseProject"));
+                ToolWithFile("FileOpenProject", name);
+
+                Assert.Single(_app.Settings.RecentProjects.Cast<string>(), file => file.EndsWith(name));
+            }
+            finally { File.Delete(_app.Project.FileName); }
+        }
+
         // J3 and the map's quick info: over a shop of the opened project the quick info shows
         // the shop's ID (the map layer read from the file keeps the renderer it is drawn with).
         [Fact]
