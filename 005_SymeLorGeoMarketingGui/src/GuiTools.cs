@@ -1457,10 +1457,10 @@ namespace SymeLor.GeoMarketing.Gui
                     dir = System.Environment.GetFolderPath(
                         System.Environment.SpecialFolder.Personal).ToString();
                 }
-                // A trailing backslash is added because the file name below is built by plain
+                // A trailing separator is added because the file name below is built by plain
                 // string concatenation, not by Path.Combine.
-                if (!dir.EndsWith("\\"))
-                    dir += "\\";
+                if (!dir.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    dir += Path.DirectorySeparatorChar;
                 string prjName = GuiComponentAccessor.Instance.StringTable.Get("DefaultProjectName");
                 string prjExt = GuiComponentAccessor.Instance.StringTable.Get("DlgExtension_SymelorProject");
                 string fName = dir + prjName + "." + prjExt;
@@ -1492,8 +1492,8 @@ namespace SymeLor.GeoMarketing.Gui
                     dir = System.Environment.GetFolderPath(
                         System.Environment.SpecialFolder.Personal).ToString();
                 }
-                if (!dir.EndsWith("\\"))
-                    dir += "\\";
+                if (!dir.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    dir += Path.DirectorySeparatorChar;
 
                 string prjName = GuiComponentAccessor.Instance.StringTable.Get("DefaultProjectName");
                 string prjExt = GuiComponentAccessor.Instance.StringTable.Get("DlgExtension_SymelorProject");

@@ -233,9 +233,9 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			try
 			{
-				// The path ends with a backslash. On any failure, including a failed string table
+				// The path ends with a separator. On any failure, including a failed string table
 				// lookup, it is empty.
-				return Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + AppConfig.ApplicationName + "\\" + RegioApplication.StringTable.Get("strProjectPath") + "\\";			
+				return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), AppConfig.ApplicationName, RegioApplication.StringTable.Get("strProjectPath")) + Path.DirectorySeparatorChar;			
 			}
 			catch
 			{
@@ -259,7 +259,7 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			try
 			{
-				return Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\" + AppConfig.ApplicationName + "\\" + RegioApplication.StringTable.Get("strImportPath") + "\\";			
+				return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), AppConfig.ApplicationName, RegioApplication.StringTable.Get("strImportPath")) + Path.DirectorySeparatorChar;			
 			}
 			catch
 			{
@@ -269,7 +269,7 @@ namespace SymeLor.GeoMarketing.Api
 
 		internal static string GetImportMacrosDirectory()
 		{
-			// GetDefaultDocumentDirectory already ends with a backslash, so the result contains a
+			// GetDefaultDocumentDirectory already ends with a separator, so the result contains a
 			// double separator. If the document folder is empty, the result starts at the root.
 			return GetDefaultDocumentDirectory() + "\\" + RegioApplication.StringTable.Get("ImportMacrosFolder") + "\\";
 		}
