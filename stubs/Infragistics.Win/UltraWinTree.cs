@@ -452,7 +452,15 @@ namespace Infragistics.Win.UltraWinTree
                 if (t == null || !TN.IsVisible) return null;
                 UIElement e = new UIElement(t, TN.Bounds, this);
                 Rectangle r = TN.Bounds;
-                e.ChildElements.Add(new NodeSelectableAreaUIElement(e, r));
+                // the selectable area: the node's image, then its left images (the program finds them by their place), then its text
+                Size size = t.LeftImagesSize;
+                int x = r.Left - t.ShownImageWidth - 3;
+                NodeSelectableAreaUIElement area = new NodeSelectableAreaUIElement(e, Rectangle.FromLTRB(x, r.Top, r.Right, r.Bottom));
+                e.ChildElements.Add(area);
+                area.ChildElements.Add(new ImageUIElement(area, ImageResolved as Image) { Rect = new Rectangle(x, r.Top, size.Width, r.Height) });
+                for (int i = 0; i < LeftImages.Count; i++)
+                    area.ChildElements.Add(new ImageUIElement(area, LeftImages[i] as Image) { Rect = new Rectangle(x + size.Width * (i + 1), r.Top, size.Width, r.Height) });
+                area.ChildElements.Add(new TextUIElement(area, Text) { Rect = r });
                 return e;
             }
         }
@@ -563,6 +571,7 @@ namespace Infragistics.Win.UltraWinTree
         readonly Timer _editTimer = new Timer { Interval = SystemInformation.DoubleClickTime };
         TreeNode _editNode;
         const string BlankImage = "_blank";
+        Size _imageSize = new Size(16, 16);
 
         public UltraTree()
         {
@@ -607,20 +616,26 @@ namespace Infragistics.Win.UltraWinTree
             get { return base.Scrollable ? Scrollbar.ShowIfNeeded : Scrollbar.Hide; }
             set { base.Scrollable = value != Scrollbar.Hide; }
         }
+        /// <summary>The size of a node's image and of each of its left images.</summary>
         public Size LeftImagesSize
         {
-            get { return _images.ImageSize; }
-            set
-            {
-                if (value == _images.ImageSize || value.Width <= 0 || value.Height <= 0) return;
-                _images.ImageSize = value;      // this empties the list: fill it again
-                _images.Images.Clear();
-                _imageKeys.Clear();
-                _images.Images.Add(BlankImage, new Bitmap(value.Width, value.Height));
-                foreach (UltraTreeNode n in _byKey.Values.ToArray()) UpdateNode(n);
-            }
+            get { return _imageSize; }
+            set { if (value.Width > 0 && value.Height > 0) { _imageSize = value; FitImages(); } }
         }
-        public Size RightImagesSize { get { return _images.ImageSize; } }
+        public Size RightImagesSize { get { return _imageSize; } }
+        internal int ShownImageWidth { get { return _images.ImageSize.Width; } }
+
+        /// <summary>The list's images show a node's image and then its left images, left of its text: they are as wide as the most of them.</summary>
+        void FitImages()
+        {
+            Size size = new Size(_imageSize.Width * (1 + _byKey.Values.Select(n => n.LeftImages.Count).DefaultIfEmpty().Max()), _imageSize.Height);
+            if (size == _images.ImageSize) return;
+            _images.ImageSize = size;      // this empties the list: fill it again
+            _images.Images.Clear();
+            _imageKeys.Clear();
+            _images.Images.Add(BlankImage, new Bitmap(size.Width, size.Height));
+            foreach (UltraTreeNode n in _byKey.Values.ToArray()) UpdateNode(n);
+        }
         /// <summary>Space between a node's image and its text; the tree view keeps its own fixed spacing.</summary>
         public int ImagePadding { get; set; }
 
@@ -706,9 +721,21 @@ namespace Infragistics.Win.UltraWinTree
         /// <summary>Sets the shown node's image and colours from the resolved appearance.</summary>
         internal void UpdateNode(UltraTreeNode node)
         {
+            if (node.LeftImages.Count != _images.ImageSize.Width / _imageSize.Width - 1) FitImages();
             object img = node.ImageResolved;
             Image image = img as Image;
             if (image == null && img is int && ImageList != null && (int)img >= 0 && (int)img < ImageList.Images.Count) image = ImageList.Images[(int)img];
+            if (_images.ImageSize != _imageSize)
+            {
+                Bitmap all = new Bitmap(_images.ImageSize.Width, _images.ImageSize.Height);
+                using (Graphics g = Graphics.FromImage(all))
+                {
+                    if (image != null) g.DrawImage(image, new Rectangle(Point.Empty, _imageSize));
+                    for (int i = 0; i < node.LeftImages.Count; i++)
+                        if (node.LeftImages[i] is Image) g.DrawImage((Image)node.LeftImages[i], new Rectangle(new Point(_imageSize.Width * (i + 1), 0), _imageSize));
+                }
+                image = all;
+            }
             string key = BlankImage;
             string content = null;
             if (image != null) using (System.IO.MemoryStream m = new System.IO.MemoryStream()) { image.Save(m, System.Drawing.Imaging.ImageFormat.Png); content = Convert.ToBase64String(m.ToArray()); }
@@ -922,13 +949,15 @@ namespace Infragistics.Win.UltraWinTree
             // a click on a node's own check box (its state image, left of its image) ticks or unticks it
             int imageLeft = n == null ? 0 : n.Bounds.Left - _images.ImageSize.Width - 3;
             if (e.Button == MouseButtons.Left && !CheckBoxes && n != null && n.StateImageIndex >= 0 && e.X >= imageLeft - 19 && e.X < imageLeft) n.Checked = !n.Checked;
-            // the tree view would open the edit box at once on a click on the selected node (so a double click renamed it): the timer opens it
+            // the tree view would open the edit box at once on a click on the selected node (so a double click renamed it): the timer opens it,
+            // though not on a click on its left images (the program's own buttons)
             bool labelEdit = base.LabelEdit;
             _editTimer.Stop();
             base.LabelEdit = false;
             base.OnMouseDown(e);
             base.LabelEdit |= labelEdit;
-            if (labelEdit && e.Button == MouseButtons.Left && e.Clicks == 1 && n != null && n == SelectedNode && e.X >= imageLeft && e.X <= n.Bounds.Right) { _editNode = n; _editTimer.Start(); }
+            if (labelEdit && e.Button == MouseButtons.Left && e.Clicks == 1 && n != null && n == SelectedNode && e.X >= imageLeft && e.X <= n.Bounds.Right
+                && (e.X < imageLeft + _imageSize.Width || e.X >= n.Bounds.Left - 3)) { _editNode = n; _editTimer.Start(); }
             // a click that ends a label edit: the tree view's end of the edit has handled the button-up before the tree marked
             // the clicked node and took the mouse, so the tree selects nothing on it and would keep the mouse (the next click
             // anywhere came to the tree); the node (its image or text) is selected here and the mouse let go
