@@ -69,7 +69,7 @@ namespace SymeLor.GeoMarketing.Gui
 		/// </param>
 		public void Init(string Layoutname, string InitialDirectory, bool ExportAsTemplate)
 		{
-			// Example: "C:\Docs\" becomes "C:\Docs", so the "\\" added below gives "C:\Docs\name"
+			// Example: "C:\Docs\" becomes "C:\Docs", so the separator added below gives "C:\Docs\name"
 			// with a single separator.
 			_InitialDirectory = GeoMarketing.Shared.Tools.RemoveLastBackslashFromPath(InitialDirectory);
 			_ExportAsTemplate = ExportAsTemplate;
@@ -78,7 +78,7 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				this.Text = GuiManager.StringTable.Get("DlgCaption_ExportLayoutAsTemplate");
 				// cutting off '*' at the beginning
-				this.txtFilename.Text = _InitialDirectory + "\\" + MakeFileNameValid(Layoutname) +
+				this.txtFilename.Text = _InitialDirectory + Path.DirectorySeparatorChar + MakeFileNameValid(Layoutname) +
                                         GuiManager.StringTable.Get("FileFilter_LayoutTemplates").Remove(0, 1);
 				HelpTopic = "dokumente.htm#dokumentvorlage";
 			}
@@ -86,7 +86,7 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				this.Text = GuiManager.StringTable.Get("DlgCaption_ExportLayoutToFile");
 				// cutting off '*' at the beginning
-				this.txtFilename.Text = _InitialDirectory + "\\" + MakeFileNameValid(Layoutname) + 
+				this.txtFilename.Text = _InitialDirectory + Path.DirectorySeparatorChar + MakeFileNameValid(Layoutname) + 
                                         GuiManager.StringTable.Get("FileFilter_LayoutFiles").Remove(0, 1); 
 				HelpTopic = "dokumente.htm";
 			}

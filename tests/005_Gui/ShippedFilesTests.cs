@@ -64,6 +64,17 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(before + 1, project.Layouts.Count);
         }
 
+        // J29: Save layout to file proposes the layout's file in the project folder of Options > Directories.
+        [Fact]
+        public void LayoutToFile_ProposesTheFileInTheProjectFolder()
+        {
+            using (Form dialog = (Form)Activator.CreateInstance(GuiAssembly.GetType("SymeLor.GeoMarketing.Gui.frmExportLayout", true), true))
+            {
+                dialog.GetType().GetMethod("Init").Invoke(dialog, new object[] { "Plan", _started.App.Settings.ProjectPath, false });
+                Assert.Equal(Path.Combine(_started.App.Settings.ProjectPath, "Plan.layout"), dialog.GetType().GetProperty("Filename").GetValue(dialog));
+            }
+        }
+
         [Fact]
         public void FilterDialog_ListsTheLayersColumns()
         {

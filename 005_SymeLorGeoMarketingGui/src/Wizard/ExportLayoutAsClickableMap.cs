@@ -113,9 +113,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // SelectedItem or SelectedIndex is set above, so those assignments must come
                     // before this line.
                     string path = _Layout.Application.Settings.ExportPath;
-                    if (!path.EndsWith("\\"))
+                    if (!path.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()))
                     {
-                        path += "\\";
+                        path += System.IO.Path.DirectorySeparatorChar;
                     }
                     tbFilename.Text = path + GuiTools.GetValidFilename(_Layout.Name + ".htm");
                     tbFilename.SelectionStart = tbFilename.Text.Length - 1;
