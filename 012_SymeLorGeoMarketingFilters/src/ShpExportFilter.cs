@@ -639,9 +639,9 @@ namespace SymeLor.GeoMarketing.Filters
 			AddSimpleChild(citeInfo, "pubdate", edition, false);
 			AddSimpleChild(citeInfo, "onlink", "http://www.mapvendor.example/digital_maps.htm", false);
 			AddSimpleChild(citeInfo, "geoform", "vector digital data", true);
-			// Takes the name after the last backslash and removes the 8-character ".shp.xml"
+			// Takes the name after the last separator and removes the 8-character ".shp.xml"
 			// suffix, so "C:\\out\\roads.shp.xml" gives "roads".
-			var filePos = xmlName.LastIndexOf('\\');
+			var filePos = xmlName.LastIndexOf(Path.DirectorySeparatorChar);
 			AddSimpleChild(citeInfo, "ftname",
 				xmlName.Substring(filePos + 1, xmlName.Length - 8 - filePos - 1), true);
 			AddSimpleChild(citeInfo, "title", layer.Name, true);

@@ -184,6 +184,15 @@ namespace SymeLor.GeoMarketing.Tests.Filters
                     Assert.Contains(imported[0].GetColumn(c).Type, new[] { ColumnType.Integer, ColumnType.FloatingPoint });
         }
 
+        // J9/J10: a layer exported as SHP names its feature class in the metadata beside it by the file's name.
+        [Fact]
+        public void ShpExport_NamesTheFeatureClassByTheFileName()
+        {
+            string file = Path.Combine(_dir, "roads.shp");
+            Export(new ShpExportFilter(), CreateLayer(LayerType.Line), file);
+            Assert.Contains("<ftname Sync=\"TRUE\">roads</ftname>", File.ReadAllText(file + ".xml"));
+        }
+
         // J10/J12: a layer exported as native from its map (the ExportLayer tool exports the map
         // layer) imports back with its metadata, so a replaced layer keeps its LayerVersion.
         [Fact]
