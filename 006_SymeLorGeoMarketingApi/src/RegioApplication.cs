@@ -97,9 +97,10 @@ namespace SymeLor.GeoMarketing.Api
             if (!_Gui.LoadFromGuiAssembly())
                 throw new RegioApplicationException(ExceptionReason.InternalError, "SymeLor.GeoMarketing.Gui");
             _PluginManager.SetApplication();
+            // the template explorer shows the background projects found here
+            _BackgroundProjectTree.Refresh();
             _Gui.Initialize(this, new TemplateFolder(_InternalApplication.TemplateRoot));
             _InternalApplication.AsyncMarshalDelegate = new MarshalToMainThreadDelegate(MarshalToMainThread);
-            _BackgroundProjectTree.Refresh();
             _Gui.Show();
             RunStartAction();
         }
