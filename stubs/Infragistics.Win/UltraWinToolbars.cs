@@ -974,6 +974,8 @@ namespace Infragistics.Win.UltraWinToolbars
         public void Insert(int index, ToolBase tool) { Attach(tool); List.Insert(index, tool); Changed(); }
         public void Remove(ToolBase tool)
         {
+            // the manager's Tools take an instance of one of its tools for the tool itself, as the toolkit does
+            if (_root != null && tool != null && !List.Contains(tool)) tool = tool.Root;
             if (!List.Remove(tool)) return;
             if (_root != null) { tool.RootManager = null; _root.RemoveInstances(tool.Key); }
             Changed();

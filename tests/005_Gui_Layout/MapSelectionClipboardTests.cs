@@ -64,6 +64,26 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             return layer;
         }
 
+        // J25/J27: the map's context menu, opened a second time, lists the map's layers again in its
+        // "show table" and "copy layer" menus (the menu takes its layers' entries out of the toolbars
+        // manager before it adds them anew; that took the program's whole time). The openings run off
+        // the UI thread so that a menu which never comes back fails the test.
+        [Fact]
+        public void MapContextMenu_OpenedAgain_ListsTheMapLayers()
+        {
+            SelectedSquares();
+            object menus = _gui.GetType().GetProperty("ContextMenus", Any).GetValue(_gui);
+            Type t = menus.GetType();
+            t.GetField("_LayoutControl", Any).SetValue(menus, GuiComponentAccessor.Instance.ActivatedLayoutControl);
+            MethodInfo beforePopup = t.GetMethod("Handle_CtxMap_BeforePopup", Any);
+            Thread opening = new Thread(() => { for (int i = 0; i < 2; i++) beforePopup.Invoke(menus, new object[] { null, null }); }) { IsBackground = true };
+            opening.Start();
+            Assert.True(opening.Join(10000), "the second opening did not come back");
+            var map = (Infragistics.Win.UltraWinToolbars.PopupMenuTool)t.GetField("_CtxLayoutControl_Map", Any).GetValue(menus);
+            foreach (string key in new[] { "ShowTable", "CopyMapLayer" })
+                Assert.Equal(new[] { "Squares" }, ((Infragistics.Win.UltraWinToolbars.PopupMenuTool)map.Tools[key]).Tools.Cast<Infragistics.Win.UltraWinToolbars.ToolBase>().Select(x => x.SharedProps.Caption).ToArray());
+        }
+
         [Fact]
         public void FitToSelection_WithTwoSelectedObjects_ZoomsInAndDraws()
         {
