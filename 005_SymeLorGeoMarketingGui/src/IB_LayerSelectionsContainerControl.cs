@@ -1500,7 +1500,8 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				foreach (IB_LayerSelectionControl ilc in _AllLayerSelectionControls)
 				{
-					if (ilc.LayerSelection.Layer.Key == ResourceKey)
+					// a stored selection's tab shows its own name (createDockableControlPane)
+					if (ilc.LayerSelection.Layer.Key == ResourceKey && ilc.LayerSelection.SelectionType == LayerSelectionType.Active)
 					{
 						DockableControlPane dp = this.ultraDockManager1.ControlPanes[ilc];
 						if (dp != null)

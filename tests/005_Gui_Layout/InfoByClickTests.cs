@@ -193,6 +193,50 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        /// <summary>
+        /// J52/J26: a stored selection's tab in the info browser keeps its own name when its layer is
+        /// renamed; it took the layer's name, so the browser showed two tabs "Rings (4 Objects)".
+        /// </summary>
+        [Fact]
+        public void StoredSelectionTab_KeepsItsNameWhenTheLayerIsRenamed()
+        {
+            Map map; Layer layer; LayoutDisplayContext ldc;
+            Shops(out map, out layer, out ldc);
+            Column pop = layer.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object browser = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("InfoBrowser", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            try
+            {
+                // every shop shown in the browser, its selection stored (the navigation's Store)
+                ModalDialogs.Answer(() => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "MapInfosByCondition", new object[0] }),
+                    new System.Collections.Generic.Dictionary<string, Action<Form>> { { "frmSelection", f =>
+                    {
+                        ((CheckBox)All(f).Single(c => c.Name == "ckbAdvanced")).Checked = true;
+                        All(f).Single(c => c.Name == "tbSelection").Text = SymeLor.GeoMarketing.Shared.Tools.ColumnIndexToCode(pop.Index) + " >= 0";
+                        ((CheckBox)All(f).Single(c => c.Name == "ckbShowInInfoBrowser")).Checked = true;
+                        ((Button)All(f).Single(c => c.Name == "btnOK")).PerformClick();
+                    } } });
+                object navigation = browser.GetType().GetField("_navigationControl", Any).GetValue(browser);
+                Infragistics.Win.UltraWinTree.UltraTree tree = (Infragistics.Win.UltraWinTree.UltraTree)navigation.GetType().GetField("ultraTree1", Any).GetValue(navigation);
+                Infragistics.Win.UltraWinTree.UltraTreeNode active = tree.Nodes[0].Nodes[0];
+                active.Selected = true;
+                navigation.GetType().GetField("_ContextMenuNode", Any).SetValue(navigation, active);
+                navigation.GetType().GetMethod("ctxStore", Any).Invoke(navigation, null);
+                Infragistics.Win.UltraWinTree.UltraTreeNode stored = tree.Nodes[1].Nodes[0];
+                stored.EndEdit(true);
+
+                layer.Name = "Rings";
+
+                object container = browser.GetType().GetField("_layerSelectionsContainerControl", Any).GetValue(browser);
+                Infragistics.Win.UltraWinDock.UltraDockManager panes = (Infragistics.Win.UltraWinDock.UltraDockManager)container.GetType().GetField("ultraDockManager1", Any).GetValue(container);
+                Assert.Equal(new[] { "Rings", stored.Text }, panes.ControlPanes.Cast<Infragistics.Win.UltraWinDock.DockableControlPane>().Select(pane => pane.Text.Split(new[] { "   (" }, StringSplitOptions.None)[0]));
+            }
+            finally
+            {
+                gui.GetType().GetProperty("IsInfoBrowserVisible").SetValue(gui, false);
+            }
+        }
+
         // the layer chosen in the layer list (the info browser asks the chosen layers), Info Inside
         // Radius clicked at the point with the radius in meters; check gets the browser and the
         // layer's listing in it; then the radius is set back and the browser closed
