@@ -631,7 +631,8 @@ namespace SymeLor.GeoMarketing.Gui
 				DockableControlPane dcp = getDockableControlPane(lsc);
 				if (dcp != null)
 				{
-					dcp.Text = ((ProjectResource)lsc.Layer).Name + "   (" + lsc.Count + " " + InfoBrowserControl.GetString("Objects") + ")";
+					// a stored selection's tab shows its own name (createDockableControlPane)
+					dcp.Text = (lsc.LayerSelection.SelectionType == LayerSelectionType.Active ? ((ProjectResource)lsc.Layer).Name : lsc.LayerSelection.Name) + "   (" + lsc.Count + " " + InfoBrowserControl.GetString("Objects") + ")";
 				}
 			}
 		}

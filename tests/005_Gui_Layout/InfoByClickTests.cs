@@ -200,14 +200,49 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void StoredSelectionTab_KeepsItsNameWhenTheLayerIsRenamed()
         {
+            StoredSelection((layer, stored, container, tabs) =>
+            {
+                layer.Name = "Rings";
+
+                Assert.Equal(new[] { "Rings", stored.Text }, tabs());
+            });
+        }
+
+        /// <summary>
+        /// J52: a stored selection's tab keeps its own name when a row is removed from it (the
+        /// browser's Remove); it took the layer's name.
+        /// </summary>
+        [Fact]
+        public void StoredSelectionTab_KeepsItsNameWhenARowIsRemoved()
+        {
+            StoredSelection((layer, stored, container, tabs) =>
+            {
+                // the stored selection is the activated one; its first row chosen, Remove
+                object listed = container.GetType().GetMethod("GetActivatedLayerSelectionControl", Any).Invoke(container, null);
+                object viewer = listed.GetType().GetField("_LayerObjectBrowserControl", Any).GetValue(listed);
+                viewer.GetType().GetMethod("SelectLayerObject", Any).Invoke(viewer, new object[] { 0, true });
+                container.GetType().GetMethod("RemoveSelectedObjects").Invoke(container, null);
+
+                Assert.Equal(new[] { "Shops", stored.Text }, tabs());
+            });
+        }
+
+        // Every shop shown in the info browser (info by condition) and its selection stored (the
+        // navigation's Store, its name left as proposed); check gets the layer, the stored
+        // selection's node, the browser's selections container and the names its tabs show.
+        static void StoredSelection(Action<Layer, Infragistics.Win.UltraWinTree.UltraTreeNode, object, Func<string[]>> check)
+        {
             Map map; Layer layer; LayoutDisplayContext ldc;
             Shops(out map, out layer, out ldc);
             Column pop = layer.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            layer.BeginSetValues(null);
+            for (int i = 0; i < 4; i++)
+                layer.SetValue(i, pop.Index, 100 * i);
+            layer.EndSetValues();
             object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
             object browser = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("InfoBrowser", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
             try
             {
-                // every shop shown in the browser, its selection stored (the navigation's Store)
                 ModalDialogs.Answer(() => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "MapInfosByCondition", new object[0] }),
                     new System.Collections.Generic.Dictionary<string, Action<Form>> { { "frmSelection", f =>
                     {
@@ -224,12 +259,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 navigation.GetType().GetMethod("ctxStore", Any).Invoke(navigation, null);
                 Infragistics.Win.UltraWinTree.UltraTreeNode stored = tree.Nodes[1].Nodes[0];
                 stored.EndEdit(true);
-
-                layer.Name = "Rings";
-
                 object container = browser.GetType().GetField("_layerSelectionsContainerControl", Any).GetValue(browser);
                 Infragistics.Win.UltraWinDock.UltraDockManager panes = (Infragistics.Win.UltraWinDock.UltraDockManager)container.GetType().GetField("ultraDockManager1", Any).GetValue(container);
-                Assert.Equal(new[] { "Rings", stored.Text }, panes.ControlPanes.Cast<Infragistics.Win.UltraWinDock.DockableControlPane>().Select(pane => pane.Text.Split(new[] { "   (" }, StringSplitOptions.None)[0]));
+                check(layer, stored, container, () => panes.ControlPanes.Cast<Infragistics.Win.UltraWinDock.DockableControlPane>().Select(pane => pane.Text.Split(new[] { "   (" }, StringSplitOptions.None)[0]).ToArray());
             }
             finally
             {
