@@ -631,7 +631,8 @@ namespace SymeLor.GeoMarketing.Gui
 				DockableControlPane dcp = getDockableControlPane(lsc);
 				if (dcp != null)
 				{
-					dcp.Text = ((ProjectResource)lsc.Layer).Name + "   (" + lsc.Count + " " + InfoBrowserControl.GetString("Objects") + ")";
+					// a stored selection's tab shows its own name (createDockableControlPane)
+					dcp.Text = (lsc.LayerSelection.SelectionType == LayerSelectionType.Active ? ((ProjectResource)lsc.Layer).Name : lsc.LayerSelection.Name) + "   (" + lsc.Count + " " + InfoBrowserControl.GetString("Objects") + ")";
 				}
 			}
 		}
@@ -1500,7 +1501,8 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				foreach (IB_LayerSelectionControl ilc in _AllLayerSelectionControls)
 				{
-					if (ilc.LayerSelection.Layer.Key == ResourceKey)
+					// a stored selection's tab shows its own name (createDockableControlPane)
+					if (ilc.LayerSelection.Layer.Key == ResourceKey && ilc.LayerSelection.SelectionType == LayerSelectionType.Active)
 					{
 						DockableControlPane dp = this.ultraDockManager1.ControlPanes[ilc];
 						if (dp != null)

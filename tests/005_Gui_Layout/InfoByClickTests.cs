@@ -193,6 +193,82 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        /// <summary>
+        /// J52/J26: a stored selection's tab in the info browser keeps its own name when its layer is
+        /// renamed; it took the layer's name, so the browser showed two tabs "Rings (4 Objects)".
+        /// </summary>
+        [Fact]
+        public void StoredSelectionTab_KeepsItsNameWhenTheLayerIsRenamed()
+        {
+            StoredSelection((layer, stored, container, tabs) =>
+            {
+                layer.Name = "Rings";
+
+                Assert.Equal(new[] { "Rings", stored.Text }, tabs());
+            });
+        }
+
+        /// <summary>
+        /// J52: a stored selection's tab keeps its own name when a row is removed from it (the
+        /// browser's Remove); it took the layer's name.
+        /// </summary>
+        [Fact]
+        public void StoredSelectionTab_KeepsItsNameWhenARowIsRemoved()
+        {
+            StoredSelection((layer, stored, container, tabs) =>
+            {
+                // the stored selection is the activated one; its first row chosen, Remove
+                object listed = container.GetType().GetMethod("GetActivatedLayerSelectionControl", Any).Invoke(container, null);
+                object viewer = listed.GetType().GetField("_LayerObjectBrowserControl", Any).GetValue(listed);
+                viewer.GetType().GetMethod("SelectLayerObject", Any).Invoke(viewer, new object[] { 0, true });
+                container.GetType().GetMethod("RemoveSelectedObjects").Invoke(container, null);
+
+                Assert.Equal(new[] { "Shops", stored.Text }, tabs());
+            });
+        }
+
+        // Every shop shown in the info browser (info by condition) and its selection stored (the
+        // navigation's Store, its name left as proposed); check gets the layer, the stored
+        // selection's node, the browser's selections container and the names its tabs show.
+        static void StoredSelection(Action<Layer, Infragistics.Win.UltraWinTree.UltraTreeNode, object, Func<string[]>> check)
+        {
+            Map map; Layer layer; LayoutDisplayContext ldc;
+            Shops(out map, out layer, out ldc);
+            Column pop = layer.InsertColumn("Pop", LayerColumnType.Integer, -1, 0);
+            layer.BeginSetValues(null);
+            for (int i = 0; i < 4; i++)
+                layer.SetValue(i, pop.Index, 100 * i);
+            layer.EndSetValues();
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            object browser = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("InfoBrowser", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            try
+            {
+                ModalDialogs.Answer(() => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "MapInfosByCondition", new object[0] }),
+                    new System.Collections.Generic.Dictionary<string, Action<Form>> { { "frmSelection", f =>
+                    {
+                        ((CheckBox)All(f).Single(c => c.Name == "ckbAdvanced")).Checked = true;
+                        All(f).Single(c => c.Name == "tbSelection").Text = SymeLor.GeoMarketing.Shared.Tools.ColumnIndexToCode(pop.Index) + " >= 0";
+                        ((CheckBox)All(f).Single(c => c.Name == "ckbShowInInfoBrowser")).Checked = true;
+                        ((Button)All(f).Single(c => c.Name == "btnOK")).PerformClick();
+                    } } });
+                object navigation = browser.GetType().GetField("_navigationControl", Any).GetValue(browser);
+                Infragistics.Win.UltraWinTree.UltraTree tree = (Infragistics.Win.UltraWinTree.UltraTree)navigation.GetType().GetField("ultraTree1", Any).GetValue(navigation);
+                Infragistics.Win.UltraWinTree.UltraTreeNode active = tree.Nodes[0].Nodes[0];
+                active.Selected = true;
+                navigation.GetType().GetField("_ContextMenuNode", Any).SetValue(navigation, active);
+                navigation.GetType().GetMethod("ctxStore", Any).Invoke(navigation, null);
+                Infragistics.Win.UltraWinTree.UltraTreeNode stored = tree.Nodes[1].Nodes[0];
+                stored.EndEdit(true);
+                object container = browser.GetType().GetField("_layerSelectionsContainerControl", Any).GetValue(browser);
+                Infragistics.Win.UltraWinDock.UltraDockManager panes = (Infragistics.Win.UltraWinDock.UltraDockManager)container.GetType().GetField("ultraDockManager1", Any).GetValue(container);
+                check(layer, stored, container, () => panes.ControlPanes.Cast<Infragistics.Win.UltraWinDock.DockableControlPane>().Select(pane => pane.Text.Split(new[] { "   (" }, StringSplitOptions.None)[0]).ToArray());
+            }
+            finally
+            {
+                gui.GetType().GetProperty("IsInfoBrowserVisible").SetValue(gui, false);
+            }
+        }
+
         // the layer chosen in the layer list (the info browser asks the chosen layers), Info Inside
         // Radius clicked at the point with the radius in meters; check gets the browser and the
         // layer's listing in it; then the radius is set back and the browser closed
