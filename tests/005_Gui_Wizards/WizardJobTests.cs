@@ -1467,25 +1467,6 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Contains("<area", ExportAsHtml(mapLayer.Map, "underroads"));
         }
 
-        // J35: the clickable map step proposes the layout's page in the export folder of Options > Directories.
-        [Fact]
-        public void ExportWizard_ClickableMapStep_ProposesThePageInTheExportFolder()
-        {
-            Map map = Show(Shops("ClickableName")).Map;
-            Type wizardType = Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ExportWizard", true);
-            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(wizardType, Any, null, new[] { _started.App.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_started.App.Gui) }, null))
-            {
-                wizardType.GetProperty("CurrentProject").SetValue(wizard, _started.App.Project);
-                wizardType.GetProperty("CurrentLayout").SetValue(wizard, map.Layout);
-                wizardType.GetProperty("CurrentMap").SetValue(wizard, map);
-                wizard.Show();
-                ((System.Windows.Forms.RadioButton)Field(Call(wizard, "GetStep", "ChooseAction"), "rbHtml")).Checked = true;
-                ((System.Windows.Forms.Button)Field(wizard, "next")).PerformClick();
-                object step = Call(wizard, "GetStep", "ExportLayoutAsClickableMap");
-                Assert.Equal(Path.Combine(_started.App.Settings.ExportPath, "ClickableName map.htm"), ((System.Windows.Forms.TextBox)Field(step, "tbFilename")).Text);
-            }
-        }
-
         string ExportAsHtml(Map map, string name)
         {
             string file = Path.Combine(_started.Dir, "html", name + ".htm");
@@ -1501,6 +1482,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 next.PerformClick();
                 object step = Call(wizard, "GetStep", "ExportLayoutAsClickableMap");
                 Assert.Equal(new Size(793, 1122), step.GetType().GetProperty("ImageSize").GetValue(step));
+                // the step proposes the layout's page in the export folder of Options > Directories
+                Assert.Equal(Path.Combine(_started.App.Settings.ExportPath, map.Layout.Name + ".htm"), ((System.Windows.Forms.TextBox)Field(step, "tbFilename")).Text);
                 ((System.Windows.Forms.TextBox)Field(step, "tbFilename")).Text = file;
                 next.PerformClick();
                 // a failed export would stop at its warning
