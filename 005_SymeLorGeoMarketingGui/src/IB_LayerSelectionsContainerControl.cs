@@ -972,6 +972,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 			IB_LayerSelectionControl ilc = GetLayerSelectionControl(ls, false);
 			ilc.SetObjects(objectIds);
+			SelectionNameChanged(ls);
 			
 			EndUpdate();
 
@@ -1188,6 +1189,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 						IB_LayerSelectionControl ilc = GetLayerSelectionControl(ls, false);
 						ilc.SetObjects(objectIds);
+						SelectionNameChanged(ls);
 						
 						EndUpdate();
 

@@ -227,6 +227,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             });
         }
 
+        /// <summary>
+        /// J52/J7: a stored selection read back with the project (as Open does) shows its number of
+        /// rows on its tab; the tab was written before the rows were set and read "(0 Objects)".
+        /// </summary>
+        [Fact]
+        public void StoredSelectionTab_ReadBackWithTheProject_ShowsItsNumberOfRows()
+        {
+            StoredSelection((layer, stored, container, tabs) =>
+            {
+                container.GetType().GetMethod("SaveStoredSelectionsToProject").Invoke(container, null);
+                container.GetType().GetMethod("LoadStoredSelectionsFromProject").Invoke(container, null);
+
+                Infragistics.Win.UltraWinDock.UltraDockManager panes = (Infragistics.Win.UltraWinDock.UltraDockManager)container.GetType().GetField("ultraDockManager1", Any).GetValue(container);
+                Assert.Contains(stored.Text + "   (4 ", panes.ControlPanes.Cast<Infragistics.Win.UltraWinDock.DockableControlPane>().Last().Text);
+            });
+        }
+
         // Every shop shown in the info browser (info by condition) and its selection stored (the
         // navigation's Store, its name left as proposed); check gets the layer, the stored
         // selection's node, the browser's selections container and the names its tabs show.

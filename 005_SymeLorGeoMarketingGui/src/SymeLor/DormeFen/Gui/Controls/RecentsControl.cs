@@ -461,6 +461,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
         /// </summary>
         private void btnOpen_Click(object sender, EventArgs e)
         {
+            GuiComponentAccessor.Instance.CloseApplicationMenu();
             GuiManager.Instance.mcFileOpenProject();
         }
 
