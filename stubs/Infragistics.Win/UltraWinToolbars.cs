@@ -1202,7 +1202,8 @@ namespace Infragistics.Win.UltraWinToolbars
         public NavigationMenu NavigationMenu { get; private set; }
         public string Caption { get; set; }
         public void DropDown() { if (Item != null && Item.Owner != null && Item.Owner.Visible) Item.ShowDropDown(); }
-        public void CloseUp() { if (Item != null) Item.HideDropDown(); }
+        /// <summary>Closes the menu as a click on an item of the open page does: hidden only, the menu bar took the next click to end its menu mode.</summary>
+        public void CloseUp() { foreach (PopupControlContainerTool t in NavigationMenu.Tools.OfType<PopupControlContainerTool>()) t.ClosePopup(); if (Item != null) Item.HideDropDown(); }
     }
 
     /// <summary>Where the quick access toolbar stands: over the ribbon (on the caption) or under it.</summary>
