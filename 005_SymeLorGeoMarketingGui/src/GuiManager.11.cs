@@ -562,10 +562,14 @@ namespace SymeLor.GeoMarketing.Gui
 			set
 			{
 				// The toolbar state is refreshed only on enable. When disabling, the tools are
-				// simply switched off.
+				// simply switched off. Undo and redo, switched on with all tools, follow the active
+				// window's history again.
 				this.Toolbar.EnableTools( value );
 				if ( value )
+				{
 					this.UpdateToolbarState();
+					this.UpdateUndoRedoButton();
+				}
 
 				_StatusBar.EnableNavigation( value );
 				_mainForm.EnableGui( value );

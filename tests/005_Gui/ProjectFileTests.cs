@@ -439,6 +439,25 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("777", shops.GetValue(1, shops.IdColumnIndex));
         }
 
+        // J6: File > Reorganize with every window closed leaves Undo and Redo off, as they were; both
+        // were switched on with all tools when the program took input again, with nothing to undo.
+        [Fact]
+        public void Reorganize_WithEveryWindowClosed_LeavesUndoAndRedoOff()
+        {
+            ToolWithFile("FileSave", Path.Combine(_dir, "r.symelor"));
+            foreach (Form child in GuiComponentAccessor.Instance.MdiParent.MdiChildren)
+                child.Close();
+            _app.Project.CloseResource(_app.Project.Layers.Cast<Layer>().Single());
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            Assert.False(ribbon.Tools["EditUndo"].SharedProps.Enabled);
+
+            Assert.Equal(0, ModalDialogs.Close("MessageBoxForm", () => Tool("FileReorg")));
+
+            Assert.False(ribbon.Tools["EditUndo"].SharedProps.Enabled);
+            Assert.False(ribbon.Tools["EditRedo"].SharedProps.Enabled);
+        }
+
         // J5: File Exit offers the changed layer that both the open layout's map and its table window
         // show, as Close Project does (each window's own closing saw it held by the other one).
         [Fact]
