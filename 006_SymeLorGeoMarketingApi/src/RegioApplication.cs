@@ -514,6 +514,8 @@ namespace SymeLor.GeoMarketing.Api
             {
                 HandleBackendException(e);
             }
+            if (filename != null)
+                AddToRecentProjectFiles(filename);
             return SetProject(filename, backendProject);
         }
 

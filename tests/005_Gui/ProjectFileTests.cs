@@ -458,6 +458,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.False(ribbon.Tools["EditRedo"].SharedProps.Enabled);
         }
 
+        // J2, J69: a project the start dialog creates under a typed name is the first recent project, as
+        // a project saved under a name is (it was missing, and "open the last used project" opened the one before).
+        [Fact]
+        public void NewProjectWithMapUnderAName_IsTheFirstRecentProject()
+        {
+            string file = Path.Combine(_dir, "n.symelor");
+            ModalDialogs.Answer(() => GuiComponentAccessor.Instance.NewProjectWithMap(file, true), new Dictionary<string, Action<Form>>
+            {
+                { "frmSaveDocuments", form => ((Button)form.Controls.Find("btnNo", true)[0]).PerformClick() },
+                { "MessageBoxForm", form => form.Controls.OfType<Button>().Single(b => b.Text.Replace("&", "") == "No").PerformClick() },
+            });
+
+            Assert.Equal(file, _app.Project.FileName);
+            Assert.Equal(file, _app.Settings.RecentProjects[0]);
+        }
+
         // J5: File Exit offers the changed layer that both the open layout's map and its table window
         // show, as Close Project does (each window's own closing saw it held by the other one).
         [Fact]
