@@ -1190,7 +1190,10 @@ namespace Infragistics.Win.UltraWinToolbars
     /// <summary>The items of the application menu.</summary>
     public class NavigationMenu : UltraToolbarBase
     {
-        public ToolBase ActiveContentTool { get; set; }
+        ToolBase _activeContentTool;
+        internal ApplicationMenu2010 Menu;
+        /// <summary>The page shown: set while the menu is open (Ctrl+P's print page), the page opens beside it.</summary>
+        public ToolBase ActiveContentTool { get { return _activeContentTool; } set { _activeContentTool = value; if (Menu != null) Menu.ShowPage(value); } }
     }
 
     /// <summary>The application (File) menu of the ribbon: the first menu of the menu strip.</summary>
@@ -1198,10 +1201,16 @@ namespace Infragistics.Win.UltraWinToolbars
     {
         readonly Ribbon _ribbon;
         internal ToolStripMenuItem Item;
-        internal ApplicationMenu2010(Ribbon ribbon) { _ribbon = ribbon; NavigationMenu = new NavigationMenu(); }
+        internal ApplicationMenu2010(Ribbon ribbon) { _ribbon = ribbon; NavigationMenu = new NavigationMenu { Menu = this }; }
         public NavigationMenu NavigationMenu { get; private set; }
         public string Caption { get; set; }
         public void DropDown() { if (Item != null && Item.Owner != null && Item.Owner.Visible) Item.ShowDropDown(); }
+        internal void ShowPage(ToolBase tool)
+        {
+            if (Item == null || tool == null || !Item.DropDown.Visible) return;
+            foreach (ToolStripDropDownItem i in Item.DropDownItems.OfType<ToolStripDropDownItem>())
+                if (i.Tag is ToolBase && ((ToolBase)i.Tag).Key == tool.Key && i.Available) { i.ShowDropDown(); return; }
+        }
         /// <summary>Closes the menu as a click on an item of the open page does: hidden only, the menu bar took the next click to end its menu mode.</summary>
         public void CloseUp() { foreach (PopupControlContainerTool t in NavigationMenu.Tools.OfType<PopupControlContainerTool>()) t.ClosePopup(); if (Item != null) Item.HideDropDown(); }
     }
