@@ -1272,6 +1272,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J35: the export wizard opens with the layout as a picture chosen and describes that choice (it described the
+        // layer table's export, which was not chosen)
+        [Fact]
+        public void ExportWizard_OpensDescribingTheChosenPictureExport()
+        {
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ExportWizard", true), Any, null, new[] { _started.App.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_started.App.Gui) }, null))
+            {
+                wizard.GetType().GetProperty("CurrentProject").SetValue(wizard, _started.App.Project);
+                wizard.Show();
+                object step = Call(wizard, "GetStep", "ChooseAction");
+                Assert.True(((RadioButton)Field(step, "rbGraphic")).Checked);
+                object strings = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("StringTable", Any | BindingFlags.Static).GetValue(null);
+                Assert.Equal(strings.GetType().GetMethod("Get", new[] { typeof(string), typeof(object[]) }).Invoke(strings, new object[] { "ExportAsGraphicDescription", new object[0] }), ((Label)Field(step, "lblDescription")).Text);
+            }
+        }
+
         // J35 for a layout whose window is closed: the graphic step's Next loads it for its picture and closes it again.
         [Fact]
         public void ExportWizard_WritesAClosedLayoutAsPng()

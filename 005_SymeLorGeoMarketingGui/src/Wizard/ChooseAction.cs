@@ -17,7 +17,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       //
       this.InitializeComponent();
 
-      this.lblDescription.Text = GuiManager.StringTable.Get("ExportAsTextDescription");
+      this.lblDescription.Text = GuiManager.StringTable.Get("ExportAsGraphicDescription");
       
       this.InitStrings();
     }
