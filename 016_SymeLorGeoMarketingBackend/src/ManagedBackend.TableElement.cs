@@ -907,9 +907,9 @@ namespace SymeLor.GeoMarketing.Backend
 				default:
 					{
 						int index = _layer.GetUnsortedObjectIndex(_objectKeys[objIndex]);
-						// In selected-objects mode, objects not visible in the linked map layer,
+						// In the visible-in-map mode, objects not visible in the linked map layer,
 						// or when no such layer is found, show blank cells.
-						if (_dataSourceMode == TableDataSourceMode.SelectedObjects)
+						if (_dataSourceMode == TableDataSourceMode.Visibility)
 						{
 							if (this.MapLayer == null || index < 0 || this.MapLayer.IsObjectVisible_Impl(index) == false)
 							{

@@ -694,11 +694,12 @@ namespace SymeLor.GeoMarketing.Backend
     private float[] CorrectInputColumnWidths(TableChangeData cd)
     {
       int[] keys = new int[0];
-      // In selection mode the keys are the selected objects plus the statistic keys; otherwise
+      // In selection mode the keys are the selected objects given (none for the layer's current
+      // selection, which the column count reads itself) plus the statistic keys; otherwise
       // only the statistic keys, for the column count.
       if (cd.SourceMode == Shared.TableDataSourceMode.Selection)
       {
-        List<int> list = new List<int>(cd.ObjectKeys);
+        List<int> list = new List<int>(cd.ObjectKeys ?? new int[0]);
         if (cd.StatisticKeys != null && cd.StatisticKeys.Length > 0)
         {
           foreach (int key in cd.StatisticKeys)

@@ -42,6 +42,32 @@ namespace SymeLor.GeoMarketing.Tests.Api
             return names;
         }
 
+        // J31: a table switched to the objects selected in its layer (the table pane's "Selected in layer") lists those
+        // objects with their values (the switch was rolled back: the table kept all objects; once switched, its cells were blank)
+        [Fact]
+        public void ObjectsSelectedInTheLayer_AreTheRowsWithTheirValues()
+        {
+            Project project = _app.NewProject(_file);
+            Layer layer = project.NewLayer("Shops", LayerType.Point, null);
+            project.LoadResource(layer);
+            Column name = layer.InsertColumn("Name", LayerColumnType.String, -1, 20);
+            layer.BeginSetValues(new[] { name });
+            for (int i = 0; i < 3; i++)
+                layer.SetValue(layer.AddGeoObject(new[] { new Point(8000000 + 1000 * i, 50000000) }), name.Index, "Shop " + i);
+            layer.EndSetValues();
+            Layout layout = project.NewLayout("Table", null, new Size(21000, 29700), false);
+            project.LoadResource(layout);
+            layout.StartTransaction("TA_AddTable");
+            TableElement table = layout.GetFirstPage().AddTable(layer, new[] { name.Key }, new[] { layer.GetObjectKey(0), layer.GetObjectKey(1), layer.GetObjectKey(2) },
+                new RECTANGLE(1000, 20000, 15000, 15000), new[] { 1f }, null, new[] { "Average", "Sum", "Maximum", "Minimum" }, true, false, false);
+            layout.CommitTransaction();
+
+            layer.SelectObject(0, true);
+            layer.SelectObject(2, true);
+            table.SetObjectsMode(layer, new[] { name.Key }, null, new[] { -2 }, null, true, true);
+            Assert.Equal(new[] { "Shop 0", "Shop 2" }, Names(table));
+        }
+
         [Fact]
         public void SortColumns_OrderTheRows_AndStayAfterSaveAndReopen()
         {
