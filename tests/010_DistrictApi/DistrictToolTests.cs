@@ -866,6 +866,24 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             }
         }
 
+        // J58, the wizard's last step says the report is finished with its progress bar full (it
+        // stood at the start of the last owner: 1 of 2).
+        [Fact]
+        public void RegionReportTool_WhenTheReportIsFinished_ShowsItsProgressFull()
+        {
+            OwnersShown();
+            Form wizard = null;
+            ClickTool("DistrictRegionReport", "DistrictReportWizard", form =>
+            {
+                object step = Get(wizard = form, "CurrentStep");
+                ((TextBox)Get(step, "tbPath")).Text = Path.Combine(_started.Dir, "finished");
+                ((RadioButton)Get(step, "rbHTML")).Checked = true;
+            }, "finishNow");
+
+            ProgressBar bar = (ProgressBar)Get(Get(wizard, "CurrentStep"), "pbProgress");
+            Assert.Equal(bar.Maximum, bar.Value);
+        }
+
         // The areas of two owners, their owner layer shown in the activated map.
         Layer OwnersShown()
         {

@@ -44,6 +44,9 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard
                 _ReportManager.ProgressCancelled = false;
                 _ReportManager.Execute(_ReportManager.SavePath, (DistrictReportWizard)Wizard);
                 lblProgress.Text = DistrictManager.StringTable.Get(_ReportManager.ProgressCancelled ? "SaveReportCancelled" : "SaveReportFinished");
+                // the manager tells the start of each owner, the last one not its end
+                if (!_ReportManager.ProgressCancelled)
+                    pbProgress.Value = pbProgress.Maximum;
             }
             catch (Exception ex)
             {
