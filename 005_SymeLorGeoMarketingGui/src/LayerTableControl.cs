@@ -1865,6 +1865,7 @@ namespace SymeLor.GeoMarketing.Gui
             if (layer.Key == _layer.Key)
             {
                 UpdateSelection(Indices);
+                selectionStatistics_update();
             }
         }
 

@@ -326,6 +326,32 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J13: a row chosen by a click on its row header counts in the status bar's selected objects (the table selects
+        // the row on the layer, and the status bar kept the count of before: 0 of 3)
+        [Fact]
+        public void RowChosenByItsHeader_CountsInTheStatusBar()
+        {
+            Layer layer = _started.App.Project.NewLayer("Status rows", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            Names(layer, "North", "South", "East");
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            FarPoint.Win.Spread.FpSpread grid = GridOf(table);
+            Rectangle header = grid.GetCellDisplayRectangle(-1, 1, false);
+            Point middle = new Point(header.X + header.Width / 2, header.Y + header.Height / 2);
+            System.Threading.Thread.Sleep(400);                          // the grid takes a click within 350 ms of its making for a double click
+            PostedInput.Post(grid, 0x0201, middle, 1);                   // the left button's press and release on it
+            PostedInput.Post(grid, 0x0202, middle);
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            Assert.Equal(1, layer.SelectedKeys.Length);
+
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            StringTable strings = (StringTable)gui.GetType().GetProperty("StringTable", Any | BindingFlags.Static).GetValue(null);
+            Infragistics.Win.UltraWinStatusBar.UltraStatusBar bar = (Infragistics.Win.UltraWinStatusBar.UltraStatusBar)Field(Field(gui, "_StatusBar"), "_usBar");
+            Assert.Equal(strings.Get("Statusbar_X_Of_Y_ObjectsSelected", 1, 3), bar.Panels[0].Text);
+            table.Close();
+        }
+
         // J13: a column renamed in the properties from the header's menu shows its new name in the table's header (the
         // backend reported a column's new name under the flag of a metadata change, so the table kept the old name)
         [Fact]
