@@ -1652,6 +1652,7 @@ namespace SymeLor.GeoMarketing.Gui
                     _grid1.ActiveSheet.AddSelection(-1, i, 0, 1);
                 }
             }
+            selectionStatistics_update();
 
             if (e.Button == MouseButtons.Right)
             {

@@ -352,6 +352,35 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J13: a number column chosen by a click on its header shows its average, count and sum in the status bar (the
+        // status bar kept the text of before, here the count of selected objects)
+        [Fact]
+        public void NumberColumnChosenByItsHeader_ShowsItsSumInTheStatusBar()
+        {
+            Layer layer = _started.App.Project.NewLayer("Status sums", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            layer.BeginSetValues(new[] { sales });
+            foreach (int value in new[] { 10, 20, 60 })
+                layer.SetValue(layer.AddGeoObject(new[] { new Point(8500000, 50000000) }), sales.Index, value);
+            layer.EndSetValues();
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            FarPoint.Win.Spread.FpSpread grid = GridOf(table);
+            Rectangle header = grid.GetCellDisplayRectangle(sales.Index, -1, false);
+            Point middle = new Point(header.X + header.Width / 2, header.Y + header.Height / 2);
+            System.Threading.Thread.Sleep(400);                          // the grid takes a click within 350 ms of its making for a double click
+            PostedInput.Post(grid, 0x0201, middle, 1);                   // the left button's press and release on it
+            PostedInput.Post(grid, 0x0202, middle);
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            StringTable strings = (StringTable)gui.GetType().GetProperty("StringTable", Any | BindingFlags.Static).GetValue(null);
+            Infragistics.Win.UltraWinStatusBar.UltraStatusBar bar = (Infragistics.Win.UltraWinStatusBar.UltraStatusBar)Field(Field(gui, "_StatusBar"), "_usBar");
+            Assert.EndsWith(strings.Get("StatusBarText_Sum") + ": 90", bar.Panels[0].Text);
+            table.Close();
+        }
+
         // J13: a column renamed in the properties from the header's menu shows its new name in the table's header (the
         // backend reported a column's new name under the flag of a metadata change, so the table kept the old name)
         [Fact]
