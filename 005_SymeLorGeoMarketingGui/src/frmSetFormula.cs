@@ -1178,9 +1178,12 @@ namespace SymeLor.GeoMarketing.Gui
 			// sub-formulas.
 			for (int i = 0; i < _Parameters.Length; i++)
 			{
-				if (_ParameterTypes[i] != _Parameters[i])
+				// A slot's list offers "not used" for a brick of five slots only (FillCombo), so it is
+				// also made anew when that changes.
+				ComboBox cmb = this.GetCombo(i);
+				bool notUsedOffered = cmb.Items.Count > 0 && ((ColumnDataWrapper)cmb.Items[0]).Empty;
+				if (_ParameterTypes[i] != _Parameters[i] || notUsedOffered != (_Parameters.Length == 5 && (_Parameters[i] == FormulaParameterType.Bool || _Parameters[i] == FormulaParameterType.Numeric)))
 				{
-					ComboBox cmb = this.GetCombo(i);
 					FillCombo(cmb, _Parameters[i]);
 					_ParameterTypes[i] = _Parameters[i];
 				}

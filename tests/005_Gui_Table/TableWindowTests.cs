@@ -381,6 +381,35 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J13: the formula dialog's IF picked after SUM offers its third argument a column, as it does picked first (the
+        // slot kept SUM's list with its 'not used' entry chosen, so the formula read IF(TRUE(), D, ) and OK refused it)
+        [Fact]
+        public void FormulaDialog_IfPickedAfterSum_TakesAColumnForEachArgument()
+        {
+            Layer layer = _started.App.Project.NewLayer("Formula slots", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            layer.AddGeoObject(new[] { new Point(8500000, 50000000) });
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            Func<Form, string, ListViewItem> brick = (f, type) => ((ListView)Field(f, "listView1")).Items.Cast<ListViewItem>().Single(i => i.GetType().GetField("Type").GetValue(i).ToString() == type);
+            string code = Tools.ColumnIndexToCode(sales.Index), formula = null;
+            Answer(() => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "TableNewColumn", new object[0] }),
+                On("frmColumnProperties", f => ((Button)Field(f, "btnFormula")).PerformClick()),
+                On("frmSetFormula", f =>
+                {
+                    brick(f, "SUM").Selected = true;
+                    brick(f, "SUM").Selected = false;
+                    brick(f, "IF").Selected = true;
+                    formula = (string)f.GetType().GetProperty("Formula").GetValue(f);
+                    f.Close();
+                }),
+                On("frmColumnProperties", f => f.Close()));
+            Assert.Equal("IF(TRUE(), " + code + ", " + code + ")", formula);
+            table.Close();
+        }
+
         // J13: a column renamed in the properties from the header's menu shows its new name in the table's header (the
         // backend reported a column's new name under the flag of a metadata change, so the table kept the old name)
         [Fact]
