@@ -326,6 +326,90 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J13: a row chosen by a click on its row header counts in the status bar's selected objects (the table selects
+        // the row on the layer, and the status bar kept the count of before: 0 of 3)
+        [Fact]
+        public void RowChosenByItsHeader_CountsInTheStatusBar()
+        {
+            Layer layer = _started.App.Project.NewLayer("Status rows", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            Names(layer, "North", "South", "East");
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            FarPoint.Win.Spread.FpSpread grid = GridOf(table);
+            Rectangle header = grid.GetCellDisplayRectangle(-1, 1, false);
+            Point middle = new Point(header.X + header.Width / 2, header.Y + header.Height / 2);
+            System.Threading.Thread.Sleep(400);                          // the grid takes a click within 350 ms of its making for a double click
+            PostedInput.Post(grid, 0x0201, middle, 1);                   // the left button's press and release on it
+            PostedInput.Post(grid, 0x0202, middle);
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            Assert.Equal(1, layer.SelectedKeys.Length);
+
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            StringTable strings = (StringTable)gui.GetType().GetProperty("StringTable", Any | BindingFlags.Static).GetValue(null);
+            Infragistics.Win.UltraWinStatusBar.UltraStatusBar bar = (Infragistics.Win.UltraWinStatusBar.UltraStatusBar)Field(Field(gui, "_StatusBar"), "_usBar");
+            Assert.Equal(strings.Get("Statusbar_X_Of_Y_ObjectsSelected", 1, 3), bar.Panels[0].Text);
+            table.Close();
+        }
+
+        // J13: a number column chosen by a click on its header shows its average, count and sum in the status bar (the
+        // status bar kept the text of before, here the count of selected objects)
+        [Fact]
+        public void NumberColumnChosenByItsHeader_ShowsItsSumInTheStatusBar()
+        {
+            Layer layer = _started.App.Project.NewLayer("Status sums", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            layer.BeginSetValues(new[] { sales });
+            foreach (int value in new[] { 10, 20, 60 })
+                layer.SetValue(layer.AddGeoObject(new[] { new Point(8500000, 50000000) }), sales.Index, value);
+            layer.EndSetValues();
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            FarPoint.Win.Spread.FpSpread grid = GridOf(table);
+            Rectangle header = grid.GetCellDisplayRectangle(sales.Index, -1, false);
+            Point middle = new Point(header.X + header.Width / 2, header.Y + header.Height / 2);
+            System.Threading.Thread.Sleep(400);                          // the grid takes a click within 350 ms of its making for a double click
+            PostedInput.Post(grid, 0x0201, middle, 1);                   // the left button's press and release on it
+            PostedInput.Post(grid, 0x0202, middle);
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            StringTable strings = (StringTable)gui.GetType().GetProperty("StringTable", Any | BindingFlags.Static).GetValue(null);
+            Infragistics.Win.UltraWinStatusBar.UltraStatusBar bar = (Infragistics.Win.UltraWinStatusBar.UltraStatusBar)Field(Field(gui, "_StatusBar"), "_usBar");
+            Assert.EndsWith(strings.Get("StatusBarText_Sum") + ": 90", bar.Panels[0].Text);
+            table.Close();
+        }
+
+        // J13: the formula dialog's IF picked after SUM offers its third argument a column, as it does picked first (the
+        // slot kept SUM's list with its 'not used' entry chosen, so the formula read IF(TRUE(), D, ) and OK refused it)
+        [Fact]
+        public void FormulaDialog_IfPickedAfterSum_TakesAColumnForEachArgument()
+        {
+            Layer layer = _started.App.Project.NewLayer("Formula slots", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            layer.AddGeoObject(new[] { new Point(8500000, 50000000) });
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            Func<Form, string, ListViewItem> brick = (f, type) => ((ListView)Field(f, "listView1")).Items.Cast<ListViewItem>().Single(i => i.GetType().GetField("Type").GetValue(i).ToString() == type);
+            string code = Tools.ColumnIndexToCode(sales.Index), formula = null;
+            Answer(() => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "TableNewColumn", new object[0] }),
+                On("frmColumnProperties", f => ((Button)Field(f, "btnFormula")).PerformClick()),
+                On("frmSetFormula", f =>
+                {
+                    brick(f, "SUM").Selected = true;
+                    brick(f, "SUM").Selected = false;
+                    brick(f, "IF").Selected = true;
+                    formula = (string)f.GetType().GetProperty("Formula").GetValue(f);
+                    f.Close();
+                }),
+                On("frmColumnProperties", f => f.Close()));
+            Assert.Equal("IF(TRUE(), " + code + ", " + code + ")", formula);
+            table.Close();
+        }
+
         // J13: a column renamed in the properties from the header's menu shows its new name in the table's header (the
         // backend reported a column's new name under the flag of a metadata change, so the table kept the old name)
         [Fact]
