@@ -62,9 +62,6 @@ namespace SymeLor.GeoMarketing.Gui
 			// The status bar's map extent and scale follow each zoom of the active map (Fit All,
 			// the wheel, Zoom Back), not only its activation and inserts.
 			_Application.ZoomRectChanged += delegate(Map map) { if (IsMapActive(map)) { ShowMapExtentInStatusBar(map); ShowMapScaleInStatusBar(map); } };
-			// The status bar's count of selected objects follows each selection of the active
-			// table's layer (row headers clicked, the map, a condition), not only cell selections.
-			_Application.LayerSelectionChanged += delegate { ShowLayerStatusInStatusbar(); };
 
 			// The colour pickers of the fast format popups apply the picked colour to the
 			// selection.

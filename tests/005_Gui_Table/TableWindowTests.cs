@@ -647,29 +647,6 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Same(map, mapControl.GetType().GetProperty("Map").GetValue(mapControl));
         }
 
-        // J13/J53: with a table window active, the ribbon's Select All selects the layer's objects
-        // and the status bar counts them (it kept the count of before: 0 of 3)
-        [Fact]
-        public void SelectAllWhileATableIsActive_TheStatusBarCountsTheSelectedObjects()
-        {
-            Project project = _started.App.Project;
-            Layer layer = project.NewLayer("Counted", LayerType.Point, null);
-            project.LoadResource(layer);
-            for (int i = 0; i < 3; i++)
-                layer.AddGeoObject(new[] { new Point(8500000 + 100000 * i, 50000000) });
-            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
-            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
-
-            gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "EditSelectAll", new object[0] });
-
-            Assert.Equal(3, layer.SelectedIndices.Length);
-            object bar = Field(Field(gui, "_StatusBar"), "_usBar");
-            object status = ((System.Collections.IEnumerable)bar.GetType().GetProperty("Panels").GetValue(bar)).Cast<object>().First();
-            StringTable strings = (StringTable)gui.GetType().GetProperty("StringTable", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
-            Assert.Equal(strings.Get("Statusbar_X_Of_Y_ObjectsSelected", 3, 3), status.GetType().GetProperty("Text").GetValue(status));
-            TableOf(layer).Close();
-        }
-
         // a right click on the column's header, as the user opens the table's context menu: that menu
         ContextMenuStrip HeaderMenu(FarPoint.Win.Spread.FpSpread grid, int column)
         {
