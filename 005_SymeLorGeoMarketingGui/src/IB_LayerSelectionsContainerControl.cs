@@ -344,6 +344,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// AddSelection has just put the control into the full list, so this lookup finds it.
 			IB_LayerSelectionControl ilc2 = GetLayerSelectionControl(ls, false);
 			ilc2.SetObjects(ilc.ObjectKeys);
+			SelectionNameChanged(ls);
 			
 			EndUpdate();
 

@@ -228,6 +228,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         }
 
         /// <summary>
+        /// J52: a selection just stored (the navigation's Store, its name left as proposed) shows its
+        /// number of rows on its tab; the tab was written before the rows were copied: "(0 Objects)".
+        /// </summary>
+        [Fact]
+        public void StoredSelectionTab_JustStored_ShowsItsNumberOfRows()
+        {
+            StoredSelection((layer, stored, container, tabs) =>
+            {
+                Infragistics.Win.UltraWinDock.UltraDockManager panes = (Infragistics.Win.UltraWinDock.UltraDockManager)container.GetType().GetField("ultraDockManager1", Any).GetValue(container);
+                Assert.Contains(stored.Text + "   (4 ", panes.ControlPanes.Cast<Infragistics.Win.UltraWinDock.DockableControlPane>().Last().Text);
+            });
+        }
+
+        /// <summary>
         /// J52/J7: a stored selection read back with the project (as Open does) shows its number of
         /// rows on its tab; the tab was written before the rows were set and read "(0 Objects)".
         /// </summary>
