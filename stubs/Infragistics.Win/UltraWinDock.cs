@@ -718,7 +718,16 @@ namespace Infragistics.Win.UltraWinDock
                     c.Value.Dock = DockStyle.Fill;
                     page.Controls.Add(c.Value);
                     tabs.TabPages.Add(page);
+                    if (ActivePane != null && c.Key.ControlPanes().Contains(ActivePane)) tabs.SelectedTab = page;
                 }
+                // a tab chosen activates its pane, as in the library
+                tabs.SelectedIndexChanged += delegate
+                {
+                    DockableControlPane cp = tabs.SelectedIndex < 0 ? null : children[tabs.SelectedIndex].Key.ControlPanes().FirstOrDefault();
+                    if (cp == null || cp == ActivePane) return;
+                    ActivePane = cp;
+                    if (PaneActivate != null) PaneActivate(this, new ControlPaneEventArgs(cp));
+                };
                 return tabs;
             }
             // split: the panes share the area one after the other, with splitters between them
