@@ -1152,7 +1152,7 @@ internal class InfoBrowserControl : UserControl
 	/// </summary>
 	private void Handle_RegioApplication_SettingChanged(SymeLor.GeoMarketing.Api.Settings.SettingType st, object OldValue, object NewValue)
 	{
-		if (st == SymeLor.GeoMarketing.Api.Settings.SettingType.Routing || st == SymeLor.GeoMarketing.Api.Settings.SettingType.DistanceDisplayUnits || st == SymeLor.GeoMarketing.Api.Settings.SettingType.InfoToolDriveDistance || st == SymeLor.GeoMarketing.Api.Settings.SettingType.InfoToolDriveTime || st == SymeLor.GeoMarketing.Api.Settings.SettingType.InfoToolRadius)
+		if (st == SymeLor.GeoMarketing.Api.Settings.SettingType.Routing || st == SymeLor.GeoMarketing.Api.Settings.SettingType.DistanceDisplayUnits || st == SymeLor.GeoMarketing.Api.Settings.SettingType.InfoToolDriveDistance || st == SymeLor.GeoMarketing.Api.Settings.SettingType.InfoToolDriveTime || st == SymeLor.GeoMarketing.Api.Settings.SettingType.InfoToolRadius || st == SymeLor.GeoMarketing.Api.Settings.SettingType.InfoToolBufferWidth)
 		{
 			UpdateInfoToolStrings();
 		}

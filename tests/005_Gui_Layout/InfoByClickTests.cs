@@ -65,6 +65,26 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J52: the info browser's own buffer tool names the buffer width once it changes (the
+        // info tools' settings dialog), as the radius tool names the radius
+        [Fact]
+        public void InfoBufferSetting_IsShownInTheInfoBrowsersBufferToolsCaption()
+        {
+            Settings settings = GuiComponentAccessor.Instance.RegioApplication.Settings;
+            float buffer = settings.InfoToolBufferWidth;
+            settings.InfoToolBufferWidth = 800;
+            try
+            {
+                object browser = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("InfoBrowser", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+                Infragistics.Win.UltraWinToolbars.UltraToolbarsManager tools = (Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)browser.GetType().GetField("ultraToolbarsManager1", Any).GetValue(browser);
+                Assert.Contains(" 0.80 ", tools.Tools["InfosInsideBuffer"].SharedProps.Caption);
+            }
+            finally
+            {
+                settings.InfoToolBufferWidth = buffer;
+            }
+        }
+
         [Fact]
         public void ObjectsAtLayoutPoint_OnAShop_FindThatShopOnly()
         {
