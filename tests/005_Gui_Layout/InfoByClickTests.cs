@@ -65,6 +65,26 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J52: the info browser's own buffer tool names the buffer width once it changes (the
+        // info tools' settings dialog), as the radius tool names the radius
+        [Fact]
+        public void InfoBufferSetting_IsShownInTheInfoBrowsersBufferToolsCaption()
+        {
+            Settings settings = GuiComponentAccessor.Instance.RegioApplication.Settings;
+            float buffer = settings.InfoToolBufferWidth;
+            settings.InfoToolBufferWidth = 800;
+            try
+            {
+                object browser = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("InfoBrowser", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+                Infragistics.Win.UltraWinToolbars.UltraToolbarsManager tools = (Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)browser.GetType().GetField("ultraToolbarsManager1", Any).GetValue(browser);
+                Assert.Contains(" 0.80 ", tools.Tools["InfosInsideBuffer"].SharedProps.Caption);
+            }
+            finally
+            {
+                settings.InfoToolBufferWidth = buffer;
+            }
+        }
+
         [Fact]
         public void ObjectsAtLayoutPoint_OnAShop_FindThatShopOnly()
         {
@@ -224,6 +244,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 container.GetType().GetMethod("RemoveSelectedObjects").Invoke(container, null);
 
                 Assert.Equal(new[] { "Shops", stored.Text }, tabs());
+            });
+        }
+
+        /// <summary>
+        /// J52: a selection just stored (the navigation's Store, its name left as proposed) shows its
+        /// number of rows on its tab; the tab was written before the rows were copied: "(0 Objects)".
+        /// </summary>
+        [Fact]
+        public void StoredSelectionTab_JustStored_ShowsItsNumberOfRows()
+        {
+            StoredSelection((layer, stored, container, tabs) =>
+            {
+                Infragistics.Win.UltraWinDock.UltraDockManager panes = (Infragistics.Win.UltraWinDock.UltraDockManager)container.GetType().GetField("ultraDockManager1", Any).GetValue(container);
+                Assert.Contains(stored.Text + "   (4 ", panes.ControlPanes.Cast<Infragistics.Win.UltraWinDock.DockableControlPane>().Last().Text);
             });
         }
 
