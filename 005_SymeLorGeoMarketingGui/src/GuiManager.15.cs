@@ -62,7 +62,7 @@ namespace SymeLor.GeoMarketing.Gui
 			if (srcLayer.Type == LayerType.Layout)
 				return; // resource is a layout layer => cannot create centroid layer
 
-			Layer dstLayer = RegioApplication.Project.NewLayer(StringTable.Get("CentroidLayer", new Object[] { srcLayer.Name }), LayerType.Point, srcLayer.Folder);
+			Layer dstLayer = RegioApplication.Project.NewLayer(RegioApplication.Project.GetUniqueResourceName(StringTable.Get("CentroidLayer", new Object[] { srcLayer.Name }), SymeLor.GeoMarketing.Api.ProjectResourceType.Layer), LayerType.Point, srcLayer.Folder);
 
 			// Both layers are loaded before the transaction starts and are closed again in the
 			// finally block, so every load is paired with a close.

@@ -271,6 +271,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.InRange(centroid.Y, (drawn.Min(p => p.Y) + drawn.Max(p => p.Y)) / 2 - 20, (drawn.Min(p => p.Y) + drawn.Max(p => p.Y)) / 2 + 20);
         }
 
+        // J50: the project explorer's Create Centroid Layer, run twice on one area layer, makes
+        // two point layers of three centroids each under names of their own (both were named
+        // 'Centroid Layer Squares', listed twice in the explorer).
+        [Fact]
+        public void CreateCentroidLayer_TwiceOnOneLayer_GivesEachNewLayerANameOfItsOwn()
+        {
+            Layer squares = Squares().Layer;
+            Project project = _started.App.Project;
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+            for (int i = 0; i < 2; i++)
+                gm.GetType().GetMethod("CreateCentroidLayer", Any).Invoke(gm, new object[] { ((ProjectResource)squares).Key });
+            Layer[] made = project.Layers.Cast<Layer>().Where(l => l.Type == LayerType.Point).ToArray();
+            Assert.Equal(2, made.Select(l => l.Name).Distinct().Count());
+            foreach (Layer l in made)
+            {
+                project.LoadResource(l);
+                Assert.Equal(3, l.ObjectCount);
+                project.CloseResource(l);
+            }
+        }
+
         // J22: two bookmarks made with the new-bookmark tool are listed in the ribbon's "Go to
         // bookmark" list; choosing the first shows its section, Next the second one's.
         [Fact]
