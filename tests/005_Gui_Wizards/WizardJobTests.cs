@@ -1044,6 +1044,67 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Assert.Equal("CirclesStart CirclesChooseRadius CirclesImportData CreateCirclesFinished", Walk(wizard, "CreateCirclesFinished", workable: true));
         }
 
+        // J41: back from the data step (which makes the new circle layer) to the first step, and
+        // an existing area layer chosen for the circles: the new layer goes again (it stayed in
+        // the project, empty, beside the chosen one).
+        [Fact]
+        public void CircleWizard_BackToAnExistingCircleLayer_TakesOutTheNewLayer()
+        {
+            _started.NewProject();
+            Shops("Circle centres");
+            Layer areas = _started.App.Project.NewLayer("Circle areas", LayerType.Polygon, null);
+            int before = _started.App.Project.Layers.Count;
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.CircleWizard", true), Any, null, new object[] { _started.App.Project }, null))
+            {
+                wizard.Show();
+                Button next = (Button)Field(wizard, "next"), back = (Button)Field(wizard, "back");
+                next.PerformClick();
+                next.PerformClick();
+                Assert.Equal(before + 1, _started.App.Project.Layers.Count);
+                back.PerformClick();
+                back.PerformClick();
+                ((ComboBox)Find(wizard, "cbTargetLayer")).SelectedItem = areas;
+                next.PerformClick();
+                Assert.Equal("CirclesChooseRadius", Steps(wizard));
+                Assert.Equal(before, _started.App.Project.Layers.Count);
+                wizard.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+                wizard.Close();
+            }
+        }
+
+        // J42: back from the data step (which makes the new zone layer) to the first step, and an
+        // existing area layer chosen for the zones: the new layer goes again (it stayed, empty).
+        [Fact]
+        public void ZonesWizard_BackToAnExistingZoneLayer_TakesOutTheNewLayer()
+        {
+            _started.NewProject();
+            using (new BackgroundTown(_started))
+            {
+                Project project = _started.App.Project;
+                Layer shops = project.NewLayer("Zone centres", LayerType.Point, null);
+                project.LoadResource(shops);
+                shops.AddGeoObject(new[] { BackgroundTown.At(2) });
+                Layer areas = project.NewLayer("Zone areas", LayerType.Polygon, null);
+                int before = project.Layers.Count;
+                using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.ZonesWizard", true), Any, null, new object[] { project }, null))
+                {
+                    wizard.Show();
+                    Button next = (Button)Field(wizard, "next"), back = (Button)Field(wizard, "back");
+                    for (int i = 0; i < 4; i++)
+                        next.PerformClick();
+                    Assert.Equal("ZonesImportData", Steps(wizard));
+                    Assert.Equal(before + 1, project.Layers.Count);
+                    for (int i = 0; i < 4; i++)
+                        back.PerformClick();
+                    ((ComboBox)Find(wizard, "cbTargetLayer")).SelectedItem = areas;
+                    next.PerformClick();
+                    Assert.Equal(before, project.Layers.Count);
+                    wizard.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+                    wizard.Close();
+                }
+            }
+        }
+
         // J42 as the CalculateZones tool opens it: the wizard makes its steps, up to the finished one, and
         // shows the first (the next ones need a routing provider).
         [Fact]

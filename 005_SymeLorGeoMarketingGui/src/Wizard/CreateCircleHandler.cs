@@ -489,6 +489,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     _Project.CloseResource(_TargetLayer);
                 }
+                // The layer the data step made for the circles goes again when another one is chosen.
+                if (_TargetLayer != null && _TargetLayerCreated)
+                {
+                    _Project.DeleteResource(_TargetLayer);
+                }
                 _TargetLayer = value;
 
                 if (_TargetLayer != null)
