@@ -1,13 +1,16 @@
 using System.Drawing;
 using System.Windows.Forms;
 
+using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Shared;
+using GeoLengthUnit = SymeLor.GeoMarketing.Api.GeoLengthUnit;
 
 namespace SymeLor.GeoMarketing.Gui
 {
 	/// <summary>
 	/// The settings of the info tool: the radius and the buffer width of the areas it reports
-	/// on, and the drive distance and drive time of its drive-time areas.
+	/// on, and the drive distance and drive time of its drive-time areas. The distances are kept in
+	/// metres and shown in the distance display unit, as the ribbon captions show them.
 	/// </summary>
 	internal class frmInfoToolSettings : DefaultModalFormBase
 	{
@@ -21,10 +24,11 @@ namespace SymeLor.GeoMarketing.Gui
 		public frmInfoToolSettings()
 		{
 			SuspendLayout();
-			nudRadius = addRow(0, "frmInfoToolSettings_Radius");
-			nudBuffer = addRow(1, "frmInfoToolSettings_Buffer");
-			nudDriveDistance = addRow(2, "frmInfoToolSettings_DriveDistance");
-			nudDriveTime = addRow(3, "frmInfoToolSettings_DriveTime");
+			string unit = GuiTools.GetDistanceUnitString(GuiManager.RegioApplication.Settings.DistanceDisplayUnits);
+			nudRadius = addRow(0, "frmInfoToolSettings_Radius", unit);
+			nudBuffer = addRow(1, "frmInfoToolSettings_Buffer", unit);
+			nudDriveDistance = addRow(2, "frmInfoToolSettings_DriveDistance", unit);
+			nudDriveTime = addRow(3, "frmInfoToolSettings_DriveTime", GuiManager.StringTable.Get("str_Minutes_short"));
 			btnOK = new Button();
 			btnCancel = new Button();
 			btnOK.DialogResult = DialogResult.OK;
@@ -47,12 +51,12 @@ namespace SymeLor.GeoMarketing.Gui
 			PerformLayout();
 		}
 
-		private NumericUpDown addRow(int row, string textKey)
+		private NumericUpDown addRow(int row, string textKey, string unit)
 		{
 			Label label = new Label();
 			label.AutoSize = true;
 			label.Location = new Point(10, 14 + row * 28);
-			label.Text = GuiManager.StringTable.Get(textKey);
+			label.Text = GuiManager.StringTable.Get(textKey) + " (" + unit + ")";
 			NumericUpDown nud = new NumericUpDown();
 			nud.DecimalPlaces = 2;
 			nud.Maximum = 100000;
@@ -68,22 +72,32 @@ namespace SymeLor.GeoMarketing.Gui
 			nud.Value = System.Math.Max(nud.Minimum, System.Math.Min(nud.Maximum, (decimal)value));
 		}
 
+		private static float shown(float metres)
+		{
+			return (float)ApiTools.ConvertDistanceUnits(metres, GeoLengthUnit.Meter, GuiManager.RegioApplication.Settings.DistanceDisplayUnits);
+		}
+
+		private static float metres(NumericUpDown nud)
+		{
+			return (float)ApiTools.ConvertDistanceUnits((double)nud.Value, GuiManager.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);
+		}
+
 		public float Radius
 		{
-			get { return (float)nudRadius.Value; }
-			set { set(nudRadius, value); }
+			get { return metres(nudRadius); }
+			set { set(nudRadius, shown(value)); }
 		}
 
 		public float Buffer
 		{
-			get { return (float)nudBuffer.Value; }
-			set { set(nudBuffer, value); }
+			get { return metres(nudBuffer); }
+			set { set(nudBuffer, shown(value)); }
 		}
 
 		public float DriveDistance
 		{
-			get { return (float)nudDriveDistance.Value; }
-			set { set(nudDriveDistance, value); }
+			get { return metres(nudDriveDistance); }
+			set { set(nudDriveDistance, shown(value)); }
 		}
 
 		public float DriveTime
