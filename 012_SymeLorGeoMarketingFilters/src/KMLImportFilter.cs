@@ -361,7 +361,6 @@ namespace SymeLor.GeoMarketing.Filters {
                 while (reader.Read()) {
                     if (reader.Name.Equals("kml"))
                         return true;
-                    reader.Read();
                 }
                 return false;
             } catch {

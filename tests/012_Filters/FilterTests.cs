@@ -120,6 +120,15 @@ namespace SymeLor.GeoMarketing.Tests.Filters
             Assert.Equal(Color.Black, (Color)Call(filter, "Hex2Argb", "7f"));
         }
 
+        // J9: a KML file written with no line break after its XML declaration is a KML file (the
+        // template explorer listed it not, its kml element was read past).
+        [Fact]
+        public void Kml_WithNoLineBreakAfterTheDeclaration_CanBeImported()
+        {
+            string file = TempFile(".kml", Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><kml><Document><Placemark><Point><coordinates>8,50</coordinates></Point></Placemark></Document></kml>"));
+            Assert.True((bool)Call(new KMLImportFilter(), "CanImportLicensed", file));
+        }
+
         [Fact]
         public void FilterNamesAndLayerNamesComeFromTheResources()
         {
