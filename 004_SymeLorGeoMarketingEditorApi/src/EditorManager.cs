@@ -1263,10 +1263,11 @@ namespace SymeLor.GeoMarketing.EditorApi
 		internal void mcSplitObject(bool buttonChecked)
 		{
 			// Splitting requires exactly one selected object on the work layer. With no work layer
-			// the check is skipped.
-			if (_EditorForm.WorkLayer != null && _EditorForm.WorkLayer.Layer.SelectedIndices.Length != 1)
+			// the check is skipped; the refused button is set back to the click type.
+			if (buttonChecked && _EditorForm.WorkLayer != null && _EditorForm.WorkLayer.Layer.SelectedIndices.Length != 1)
 			{
 				MessageBox.Show(StringTable.Get("Msg_SelectOneObjectToSplit"), StringTable.Get("MsgTitle_Hint"));
+				_GuiController.UpdateStateButtons();
 				return;
 			}
 

@@ -188,6 +188,20 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.Equal(8000000, left.Min(p => p.X));
         }
 
+        [Fact]
+        public void SplitTool_RefusedWithTwoSelectedObjects_IsNotLeftPressed()
+        {
+            Layer layer = EditAreas(new Point(0, 0), new Point(1, 0));
+            layer.SelectObject(0, true);
+            layer.SelectObject(1, true);
+            ICustomMenu menu = (ICustomMenu)Get(Get(_manager, "GuiController"), "_EditorMenu");
+            menu.GetTool("SplitObject").Checked = true;
+
+            Answer("MessageBoxForm", f => { }, () => ClickTool("SplitObject"));
+
+            Assert.False(menu.GetTool("SplitObject").Checked);
+        }
+
         // The brightness of the editor window's picture around the middle of the unit square with
         // the given corner, as the window shows it (no refresh).
         float Brightness(Point corner)
