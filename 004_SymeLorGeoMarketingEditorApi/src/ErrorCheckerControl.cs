@@ -495,10 +495,15 @@ namespace SymeLor.GeoMarketing.EditorApi
             if (_Map.WorkLayer != null && HasErrorTracker(_Map.WorkLayer) && lvErrors.SelectedIndices.Count > 0)
             {
                 IErrorTracker errorTracker = GetErrorTracker(_Map.WorkLayer);
-                for (Int32 i = 0; i < lvErrors.SelectedIndices.Count; i++)
+                // a correction removes rows, so the selected errors are taken first; one gone
+                // with an earlier correction is left alone
+                List<IEditorError> selected = new List<IEditorError>();
+                foreach (Int32 index in lvErrors.SelectedIndices)
+                    selected.Add(errorTracker[index]);
+                foreach (IEditorError error in selected)
                 {
-                    if (errorTracker[lvErrors.SelectedIndices[i]].CanAutoCorrect)
-                        errorTracker[lvErrors.SelectedIndices[i]].AutoCorrect();
+                    if (error.CanAutoCorrect && new List<IEditorError>(errorTracker).Contains(error))
+                        error.AutoCorrect();
                 }
             }
         }

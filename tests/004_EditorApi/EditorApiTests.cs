@@ -399,6 +399,35 @@ namespace SymeLor.GeoMarketing.Tests.EditorApi
             Assert.False((bool)Get(checker, "Initialized"));
         }
 
+        // J60: every row selected, Auto correct corrects each of the listed errors, though each
+        // correction takes rows out of the list.
+        [Fact]
+        public void ErrorChecker_AutoCorrectOfAllRowsSelected_CorrectsEachDuplicate()
+        {
+            Layer layer = EditAreas(new Point(0, 0), new Point(0, 0), new Point(2, 0), new Point(2, 0), new Point(4, 0), new Point(4, 0));
+            ICustomMenu menu = (ICustomMenu)Get(Get(_manager, "GuiController"), "_EditorMenu");
+            menu.GetTool("ErrorCheck").Checked = true;
+            ClickTool("ErrorCheck");
+            UserControl checker = (UserControl)Get(Get(_manager, "GuiController"), "ErrorCheckerControl");
+            UltraToolbarsManager tools = (UltraToolbarsManager)Get(checker, "ultraToolbarsManager1");
+            object start = tools.Tools["StartErrorCheck"];
+            start.GetType().GetMethod("PerformClick", Any).Invoke(start, null);
+            ListView errors = (ListView)Get(checker, "lvErrors");
+            Assert.Equal(6, errors.Items.Count);
+            // the list as the pane shows it (the selection needs its window)
+            Assert.NotEqual(IntPtr.Zero, errors.Handle);
+            foreach (ListViewItem item in errors.Items)
+                item.Selected = true;
+
+            object correct = tools.Tools["AutoCorrect"];
+            correct.GetType().GetMethod("PerformClick", Any).Invoke(correct, null);
+
+            Assert.Equal(3, layer.ObjectCount);
+            Assert.Empty(errors.Items);
+            menu.GetTool("ErrorCheck").Checked = false;
+            ClickTool("ErrorCheck");
+        }
+
         // A layer "Districts" of one area like square 0, whose right border runs from its corner
         // (1, 0) out to x = 1.5 and back to its corner (1, 1); its ID is "D0".
         Layer Districts()
