@@ -137,6 +137,11 @@ namespace SymeLor.GeoMarketing.Gui
       {
         ShowMeters((float)NewValue);
       }
+      else if (st == SettingType.DistanceDisplayUnits)
+      {
+        // the distance and its unit shown anew in the new display unit
+        Initialize();
+      }
     }
 
     /// <summary>

@@ -71,6 +71,33 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J63: with the radius window open, a new display unit (as the options write it) shows the
+        // radius and its unit in that unit, so a value typed then is read in the unit shown.
+        [Fact]
+        public void RadiusWindow_ShowsTheRadiusInANewDisplayUnit()
+        {
+            float radius = _app.Settings.InfoToolRadius;
+            GeoLengthUnit unit = _app.Settings.DistanceDisplayUnits;
+            Type type = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmDistanceOrTime", true);
+            try
+            {
+                _app.Settings.DistanceDisplayUnits = GeoLengthUnit.Kilometer;
+                _app.Settings.InfoToolRadius = 2500;
+                using (Form window = (Form)Activator.CreateInstance(type, Any, null, new object[] { false }, null))
+                {
+                    type.GetProperty("IsRadius").SetValue(window, true);
+                    _app.Settings.DistanceDisplayUnits = GeoLengthUnit.Meter;
+                    Assert.Equal(2500m, window.Controls.OfType<NumericUpDown>().Single().Value);
+                    Assert.Equal(2500f, _app.Settings.InfoToolRadius);
+                }
+            }
+            finally
+            {
+                _app.Settings.DistanceDisplayUnits = unit;
+                _app.Settings.InfoToolRadius = radius;
+            }
+        }
+
         // J52: the radius window of the info tools shows its unit label whole.
         [Fact]
         public void RadiusWindow_ShowsItsUnitWhole()
