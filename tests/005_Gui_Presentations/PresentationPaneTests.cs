@@ -94,6 +94,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal((ushort)3, mapLayer.BackendMapLayer.ActiveRenderer.Type);
         }
 
+        // J19: the pane marks its format tab while a presentation is not applied; the Accept
+        // button applies it and the mark goes.
+        [Fact]
+        public void Accept_ClearsTheNotAppliedMarkOfThePane()
+        {
+            MapLayer mapLayer;
+            Control pane = (Control)Pane(out mapLayer);
+            AddSimpleRenderer(mapLayer);
+            object mapControl = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            Call(mapControl, "Raise_LayerPresentationChangeRequest", mapLayer, LayerPresentationType.Simple, false);
+            TabPage format = (TabPage)pane.GetType().GetField("tpFormat", Any).GetValue(pane);
+            Assert.EndsWith(" *", format.Text);
+            Call(pane, "handle_btnApply_Click", pane.GetType().GetField("btnApply", Any).GetValue(pane), EventArgs.Empty);
+            Assert.Same(mapLayer.Presentations.Simple, mapLayer.Presentations.ActivePresentation);
+            Assert.False(format.Text.EndsWith("*"), format.Text);
+        }
+
         // J32: the format pane of the default map shows the fill settings' colour tabs whole, below
         // the preview, the transparency label, its slider and its box.
         [Fact]

@@ -192,6 +192,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             }
             _PresentationControl.SetPresentationToMapLayer();
             _PresentationType = _MapLayer.Presentations.ActivePresentation.Type;
+            // the controls take their snapshot before the presentation is activated: now applied
+            ShowDirtyState(false);
         }
 
         private void showControl(PresentationBaseControl_v13 control, string caption)
