@@ -455,6 +455,8 @@ namespace SymeLor.GeoMarketing.Gui
 			tool.Checked = _GuiManager.MainForm.IsDockableComponentVisible(DockableComponent.InfoBrowser);
 			tool = (StateButtonTool)_ToolbarsMngr.Tools["ViewFormatAndAnalysisToggle"];
 			tool.Checked = _GuiManager.MainForm.IsDockableComponentVisible(DockableComponent.FormatAndAnalysis);
+			tool = (StateButtonTool)_ToolbarsMngr.Tools["ViewFullScreen"];
+			tool.Checked = FullScreenManager.IsFullScreenActive;
 			tool = (StateButtonTool)_ToolbarsMngr.Tools["SnapToElements"];
 			tool.Checked = GuiComponentAccessor.Instance.RegioApplication.Settings.SnapOnLayoutElements;
 			tool = (StateButtonTool)_ToolbarsMngr.Tools["SnapToGrid"];

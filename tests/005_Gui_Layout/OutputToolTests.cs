@@ -147,6 +147,26 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.True(GuiComponentAccessor.Instance.MdiParent.Visible);
         }
 
+        // J39/J68: the View tab ticks Full Screen only while full screen shows (its state button kept the tick of the click
+        // that opened full screen: back in the main window the tab showed it ticked, and the next click unticked it as
+        // full screen opened)
+        [Fact]
+        public void ViewTab_AfterFullScreen_DoesNotTickFullScreen()
+        {
+            _started.NewProject();
+            object toolbar = GuiManager().GetType().GetProperty("Toolbar", Any).GetValue(GuiManager());
+            UltraToolbarsManager manager = (UltraToolbarsManager)toolbar.GetType().GetProperty("UltraToolbarsManager", Any).GetValue(toolbar);
+            StateButtonTool fullScreen = (StateButtonTool)manager.Tools["ViewFullScreen"];
+            typeof(ToolBase).GetMethod("PerformClick", Any).Invoke(fullScreen, null);
+            Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmFullScreen").Close();
+            Application.DoEvents();
+            ToolStripMenuItem view = GuiComponentAccessor.Instance.MdiParent.Controls.Find("RibbonMenuStrip", true).OfType<MenuStrip>().Single()
+                .Items.OfType<ToolStripMenuItem>().Single(i => i.Tag is RibbonTab && ((RibbonTab)i.Tag).Key == "View");
+            view.ShowDropDown();
+            view.HideDropDown();
+            Assert.False(fullScreen.Checked);
+        }
+
         // J39 the full-screen toolbar, opened with the system buttons' left box, ends where the buttons begin: they lay
         // over the overflow button at its end, so the tools that did not fit could not be reached
         [Fact]
