@@ -119,5 +119,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Assert.True(last.X + TextRenderer.MeasureText("0", text.Font).Width <= spin.Left + 2, text.Text + " ends at " + last.X + ", spin buttons at " + spin.Left);
             }
         }
+
+        // J66: the info tools' settings dialog (frmInfoToolSettings) shows the radius in the distance display unit, as
+        // the ribbon captions do, and hands it back in metres (it showed the metres with no unit)
+        [Fact]
+        public void Radius_IsShownAndTypedInTheDisplayUnit()
+        {
+            GeoLengthUnit unit = _app.Settings.DistanceDisplayUnits;
+            _app.Settings.DistanceDisplayUnits = GeoLengthUnit.Kilometer;
+            Type type = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmInfoToolSettings", true);
+            try
+            {
+                using (Form dialog = (Form)Activator.CreateInstance(type, Any, null, new object[0], null))
+                {
+                    NumericUpDown radius = dialog.Controls.OfType<NumericUpDown>().First();
+                    type.GetProperty("Radius").SetValue(dialog, 10f);
+                    Assert.Equal(0.01m, radius.Value);
+                    radius.Value = 2.5m;
+                    Assert.Equal(2500f, (float)type.GetProperty("Radius").GetValue(dialog));
+                }
+            }
+            finally
+            {
+                _app.Settings.DistanceDisplayUnits = unit;
+            }
+        }
     }
 }

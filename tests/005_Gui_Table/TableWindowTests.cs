@@ -337,18 +337,9 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
             Form table = TableOf(layer);
             FarPoint.Win.Spread.FpSpread grid = GridOf(table);
-            Rectangle header = grid.GetCellDisplayRectangle(-1, 1, false);
-            Point middle = new Point(header.X + header.Width / 2, header.Y + header.Height / 2);
-            System.Threading.Thread.Sleep(400);                          // the grid takes a click within 350 ms of its making for a double click
-            PostedInput.Post(grid, 0x0201, middle, 1);                   // the left button's press and release on it
-            PostedInput.Post(grid, 0x0202, middle);
-            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            string status = StatusAfterAClickOn(grid, grid.GetCellDisplayRectangle(-1, 1, false));
             Assert.Equal(1, layer.SelectedKeys.Length);
-
-            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
-            StringTable strings = (StringTable)gui.GetType().GetProperty("StringTable", Any | BindingFlags.Static).GetValue(null);
-            Infragistics.Win.UltraWinStatusBar.UltraStatusBar bar = (Infragistics.Win.UltraWinStatusBar.UltraStatusBar)Field(Field(gui, "_StatusBar"), "_usBar");
-            Assert.Equal(strings.Get("Statusbar_X_Of_Y_ObjectsSelected", 1, 3), bar.Panels[0].Text);
+            Assert.Equal(Strings().Get("Statusbar_X_Of_Y_ObjectsSelected", 1, 3), status);
             table.Close();
         }
 
@@ -367,18 +358,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
             Form table = TableOf(layer);
             FarPoint.Win.Spread.FpSpread grid = GridOf(table);
-            Rectangle header = grid.GetCellDisplayRectangle(sales.Index, -1, false);
+            Assert.EndsWith(Strings().Get("StatusBarText_Sum") + ": 90", StatusAfterAClickOn(grid, grid.GetCellDisplayRectangle(sales.Index, -1, false)));
+            table.Close();
+        }
+
+        // a left click on the grid's header cell, as the user clicks it; then the status bar's text
+        static string StatusAfterAClickOn(FarPoint.Win.Spread.FpSpread grid, Rectangle header)
+        {
             Point middle = new Point(header.X + header.Width / 2, header.Y + header.Height / 2);
             System.Threading.Thread.Sleep(400);                          // the grid takes a click within 350 ms of its making for a double click
             PostedInput.Post(grid, 0x0201, middle, 1);                   // the left button's press and release on it
             PostedInput.Post(grid, 0x0202, middle);
             for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
-
             object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
-            StringTable strings = (StringTable)gui.GetType().GetProperty("StringTable", Any | BindingFlags.Static).GetValue(null);
             Infragistics.Win.UltraWinStatusBar.UltraStatusBar bar = (Infragistics.Win.UltraWinStatusBar.UltraStatusBar)Field(Field(gui, "_StatusBar"), "_usBar");
-            Assert.EndsWith(strings.Get("StatusBarText_Sum") + ": 90", bar.Panels[0].Text);
-            table.Close();
+            return bar.Panels[0].Text;
+        }
+
+        static StringTable Strings()
+        {
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            return (StringTable)gui.GetType().GetProperty("StringTable", Any | BindingFlags.Static).GetValue(null);
         }
 
         // J13: the formula dialog's IF picked after SUM offers its third argument a column, as it does picked first (the
