@@ -502,7 +502,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                     selected.Add(errorTracker[index]);
                 foreach (IEditorError error in selected)
                 {
-                    if (error.CanAutoCorrect && new List<IEditorError>(errorTracker).Contains(error))
+                    if (error.CanAutoCorrect && System.Linq.Enumerable.Contains(errorTracker, error))
                         error.AutoCorrect();
                 }
             }
