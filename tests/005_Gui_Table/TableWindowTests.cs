@@ -9,6 +9,7 @@ using SymeLor.GeoMarketing.Api;
 using SymeLor.GeoMarketing.Gui;
 using SymeLor.GeoMarketing.Shared;
 using Xunit;
+using static SymeLor.GeoMarketing.Tests.ModalDialogs;
 using LayerType = SymeLor.GeoMarketing.Api.LayerType;
 
 namespace SymeLor.GeoMarketing.Tests.Gui
@@ -47,38 +48,6 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             return (FarPoint.Win.Spread.FpSpread)Field(table.GetType().GetProperty("LayerTableControl", Any).GetValue(table), "_grid1");
         }
-        // Runs the call and does each step on its dialog when that dialog is the topmost modal one, in order,
-        // and the step before's dialog is still open or its ShowDialog has returned (Mono drops a closed
-        // dialog from the open forms while its modal loop still runs timers and BeginInvokes);
-        // a failing step closes the open dialogs and fails the test.
-        static void Answer(Action call, params Tuple<string, Action<Form>>[] steps)
-        {
-            int next = 0;
-            Exception failed = null;
-            Form last = null;
-            Timer timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                Form[] modal = Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray();
-                if (failed == null && next == steps.Length && modal.Length > 0)
-                    failed = new Exception("unexpected dialog " + modal.Last().GetType().Name + ": " + modal.Last().Text);
-                if (failed != null)
-                    foreach (Form f in modal) f.Close();
-                else if (next < steps.Length && modal.Length > 0 && modal.Last().GetType().Name == steps[next].Item1
-                    && (last == null || !last.Modal || Application.OpenForms.Cast<Form>().Contains(last)))
-                {
-                    Action<Form> step = steps[next++].Item2;
-                    Form top = last = modal.Last();
-                    top.BeginInvoke((Action)(() => { try { step(top); } catch (Exception ex) { failed = ex; } }));
-                }
-            };
-            timer.Start();
-            try { call(); } finally { timer.Dispose(); }
-            if (failed != null) throw new Exception("step " + next + " failed", failed);
-            Assert.Equal(steps.Length, next);
-        }
-
-        static Tuple<string, Action<Form>> On(string form, Action<Form> step) { return Tuple.Create(form, step); }
 
         // J13: the layer list's "open table" opens the layer's table window showing its rows; the ribbon
         // sorts it, adds a column and removes it in the table structure; the table's new column, given a

@@ -63,6 +63,42 @@ namespace SymeLor.GeoMarketing.Tests
         }
 
         /// <summary>
+        /// Runs the call and does each step on its dialog when that dialog is the topmost modal one, in order,
+        /// and the step before's dialog is still open or its ShowDialog has returned (Mono drops a closed
+        /// dialog from the open forms while its modal loop still runs timers and BeginInvokes);
+        /// a failing step or another dialog closes the open dialogs and fails the test.
+        /// </summary>
+        public static void Answer(Action call, params Tuple<string, Action<Form>>[] steps)
+        {
+            int next = 0;
+            Exception failed = null;
+            Form last = null;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                Form[] modal = Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToArray();
+                if (failed == null && next == steps.Length && modal.Length > 0)
+                    failed = new Exception("unexpected dialog " + modal.Last().GetType().Name + ": " + modal.Last().Text);
+                if (failed != null)
+                    foreach (Form f in modal) f.Close();
+                else if (next < steps.Length && modal.Length > 0 && modal.Last().GetType().Name == steps[next].Item1
+                    && (last == null || !last.Modal || Application.OpenForms.Cast<Form>().Contains(last)))
+                {
+                    Action<Form> step = steps[next++].Item2;
+                    Form top = last = modal.Last();
+                    top.BeginInvoke((Action)(() => { try { step(top); } catch (Exception ex) { failed = ex; } }));
+                }
+            };
+            timer.Start();
+            try { call(); } finally { timer.Dispose(); }
+            if (failed != null) throw new Exception("step " + next + " failed", failed);
+            Assert.Equal(steps.Length, next);
+        }
+
+        /// <summary>A step of Answer: the dialog type and what is done on it.</summary>
+        public static Tuple<string, Action<Form>> On(string form, Action<Form> step) { return Tuple.Create(form, step); }
+
+        /// <summary>
         /// Types the path into Mono's file dialog and clicks Open (Save), as the user does; false while the dialog's thread
         /// hands a picture of the folder shown to the window (clicked then, Mono's dialog waits for it forever): try again.
         /// </summary>
