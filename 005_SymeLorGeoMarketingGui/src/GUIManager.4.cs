@@ -309,8 +309,9 @@ namespace SymeLor.GeoMarketing.Gui
 					else
 					{
 						// opened Project is loaded from an existing file. The copy carries the windows open now,
-						// which the reopen below restores when the settings restore the workspace.
+						// which the reopen below restores when the settings restore the workspace, and the stored selections.
 						SaveSessionToProject();
+						_mainForm.InfoBrowser.SaveStoredSelectionsToProject();
 						if (_Application.Project.SaveAs(_tmpfilename))
 						{
 							// After a successful SaveAs the project is reopened from the new file,

@@ -278,6 +278,29 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             });
         }
 
+        /// <summary>
+        /// J7/J52: File > Save As of a project from a file carries the selections stored since into
+        /// the copy, which the program goes on with; they were written at the close, after the copy.
+        /// </summary>
+        [Fact]
+        public void StoredSelection_SaveAsOfAProjectFromAFile_IsInTheCopy()
+        {
+            string dir = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "sel-" + Guid.NewGuid().ToString("N")), copy = System.IO.Path.Combine(dir, "copy.symelor");
+            System.IO.Directory.CreateDirectory(dir);
+            StoredSelection((layer, stored, container, tabs) =>
+            {
+                Assert.True(layer.Project.SaveAs(System.IO.Path.Combine(dir, "first.symelor")));
+                object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+                bool answered = false;
+                ModalDialogs.Answer(() => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "FileSaveAs", new object[0] }),
+                    new System.Collections.Generic.Dictionary<string, Action<Form>> { { "DialogForm", f => { while (!(answered = ModalDialogs.Choose((FileDialog)f.GetType().GetField("owner", Any).GetValue(f), copy))) Application.DoEvents(); } } });
+
+                Assert.True(answered);
+                Assert.Equal(copy, GuiComponentAccessor.Instance.RegioApplication.Project.FileName);
+                Assert.Contains(stored.Text, tabs());
+            });
+        }
+
         // Every shop shown in the info browser (info by condition) and its selection stored (the
         // navigation's Store, its name left as proposed); check gets the layer, the stored
         // selection's node, the browser's selections container and the names its tabs show.
