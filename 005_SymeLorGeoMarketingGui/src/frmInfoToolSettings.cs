@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 
 using SymeLor.GeoMarketing.Api;
@@ -29,19 +30,23 @@ namespace SymeLor.GeoMarketing.Gui
 			nudBuffer = addRow(1, "frmInfoToolSettings_Buffer", unit);
 			nudDriveDistance = addRow(2, "frmInfoToolSettings_DriveDistance", unit);
 			nudDriveTime = addRow(3, "frmInfoToolSettings_DriveTime", GuiManager.StringTable.Get("str_Minutes_short"));
+			// the boxes stand right of the widest label (its unit included), the buttons and the form's width follow them
+			int left = 20 + Controls.OfType<Label>().Max(l => l.PreferredWidth);
+			foreach (NumericUpDown nud in Controls.OfType<NumericUpDown>())
+				nud.Left = left;
 			btnOK = new Button();
 			btnCancel = new Button();
 			btnOK.DialogResult = DialogResult.OK;
-			btnOK.Location = new Point(104, 132);
+			btnOK.Location = new Point(left - 66, 132);
 			btnOK.Text = GuiManager.StringTable.Get("ButtonText_OK");
 			btnCancel.DialogResult = DialogResult.Cancel;
-			btnCancel.Location = new Point(185, 132);
+			btnCancel.Location = new Point(left + 15, 132);
 			btnCancel.Text = GuiManager.StringTable.Get("ButtonText_Cancel");
 			Controls.Add(btnOK);
 			Controls.Add(btnCancel);
 			AcceptButton = btnOK;
 			CancelButton = btnCancel;
-			ClientSize = new Size(270, 164);
+			ClientSize = new Size(left + 100, 164);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;
 			MinimizeBox = false;
@@ -62,6 +67,7 @@ namespace SymeLor.GeoMarketing.Gui
 			nud.Maximum = 100000;
 			nud.Location = new Point(170, 12 + row * 28);
 			nud.Size = new Size(90, 20);
+			nud.ValueChanged += delegate { nud.Tag = null; };
 			Controls.Add(label);
 			Controls.Add(nud);
 			return nud;
@@ -77,27 +83,29 @@ namespace SymeLor.GeoMarketing.Gui
 			return (float)ApiTools.ConvertDistanceUnits(metres, GeoLengthUnit.Meter, GuiManager.RegioApplication.Settings.DistanceDisplayUnits);
 		}
 
+		/// <summary>The metres the box was set to while it still shows them (no round trip through the display unit),
+		/// else its value converted to metres.</summary>
 		private static float metres(NumericUpDown nud)
 		{
-			return (float)ApiTools.ConvertDistanceUnits((double)nud.Value, GuiManager.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);
+			return nud.Tag != null ? (float)nud.Tag : (float)ApiTools.ConvertDistanceUnits((double)nud.Value, GuiManager.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);
 		}
 
 		public float Radius
 		{
 			get { return metres(nudRadius); }
-			set { set(nudRadius, shown(value)); }
+			set { set(nudRadius, shown(value)); nudRadius.Tag = value; }
 		}
 
 		public float Buffer
 		{
 			get { return metres(nudBuffer); }
-			set { set(nudBuffer, shown(value)); }
+			set { set(nudBuffer, shown(value)); nudBuffer.Tag = value; }
 		}
 
 		public float DriveDistance
 		{
 			get { return metres(nudDriveDistance); }
-			set { set(nudDriveDistance, shown(value)); }
+			set { set(nudDriveDistance, shown(value)); nudDriveDistance.Tag = value; }
 		}
 
 		public float DriveTime

@@ -144,5 +144,43 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 _app.Settings.DistanceDisplayUnits = unit;
             }
         }
+
+        // J66: OK with nothing typed changed the stored distances through the round trip metres -> miles -> metres
+        // (a buffer of 800 m came back as 800.0001 m)
+        [Fact]
+        public void ABufferLeftAsItWas_ComesBackInTheSameMetres()
+        {
+            GeoLengthUnit unit = _app.Settings.DistanceDisplayUnits;
+            _app.Settings.DistanceDisplayUnits = GeoLengthUnit.Mile;
+            Type type = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmInfoToolSettings", true);
+            try
+            {
+                using (Form dialog = (Form)Activator.CreateInstance(type, Any, null, new object[0], null))
+                {
+                    type.GetProperty("Buffer").SetValue(dialog, 800f);
+                    Assert.Equal(800f, (float)type.GetProperty("Buffer").GetValue(dialog));
+                }
+            }
+            finally
+            {
+                _app.Settings.DistanceDisplayUnits = unit;
+            }
+        }
+
+        // J66: the labels, with their units, lay over the boxes and were cut at the dialog's right edge
+        [Fact]
+        public void TheLabelsAndBoxes_LieWholeInTheDialog_NoneOverAnother()
+        {
+            Type type = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmInfoToolSettings", true);
+            using (Form dialog = (Form)Activator.CreateInstance(type, Any, null, new object[0], null))
+            {
+                Control[] all = dialog.Controls.Cast<Control>().ToArray();
+                foreach (Control c in all)
+                {
+                    Assert.True(dialog.ClientRectangle.Contains(c.Bounds), c.Text + " " + c.Bounds + " outside " + dialog.ClientSize);
+                    Assert.Empty(all.Where(o => o != c && o.Bounds.IntersectsWith(c.Bounds)).Select(o => o.Text));
+                }
+            }
+        }
     }
 }
