@@ -60,7 +60,15 @@ namespace SymeLor.GeoMarketing.Gui
 			Controls.Add(btnCancel);
 			AcceptButton = btnOK;
 			CancelButton = btnCancel;
-			ClientSize = new Size(290, 188);
+			// the boxes and buttons stand right of the widest label, and the dialog grows by as much
+			int shift = 0;
+			foreach (Control c in Controls)
+				if (c is Label)
+					shift = Math.Max(shift, c.Left + c.PreferredSize.Width + 6 - 130);
+			foreach (Control c in Controls)
+				if (!(c is Label) && c != chkFormatValues)
+					c.Left += shift;
+			ClientSize = new Size(290 + shift, 188);
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			MaximizeBox = false;
 			MinimizeBox = false;

@@ -427,6 +427,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             table.Close();
         }
 
+        // J13: the table structure's new column dialog leaves each box beside its label free (the labels, wider than the
+        // room left of the boxes, lay over them: the length's value hidden, a click on its left part typed into the name)
+        [Fact]
+        public void NewColumnDialog_LabelsLieOverNoBox()
+        {
+            Layer layer = _started.App.Project.NewLayer("Labelled", LayerType.Point, null);
+            _started.App.Project.LoadResource(layer);
+            layer.AddGeoObject(new[] { new Point(8500000, 50000000) });
+            GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            Form table = TableOf(layer);
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            Answer(() => gui.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gui, new object[] { "TableStructure", new object[0] }),
+                On("frmTableStructure", f => ((Button)Field(f, "btnNewColumn")).PerformClick()),
+                On("frmGetNewColumn", f =>
+                {
+                    Control[] controls = f.Controls.Cast<Control>().ToArray();
+                    foreach (Label label in controls.OfType<Label>())
+                        Assert.Empty(controls.Where(c => !(c is Label) && c.Bounds.IntersectsWith(label.Bounds)).Select(c => label.Text + " over " + c.Text));
+                    f.Close();
+                }),
+                On("frmTableStructure", f => f.Close()));
+            table.Close();
+        }
+
         // J14: Find Duplicates undone with the ribbon's undo takes its column out of the table again (the undo reports
         // the values it restores before the column it removes, and the table read that column: ArgumentOutOfRangeException)
         [Fact]
