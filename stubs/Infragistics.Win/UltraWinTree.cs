@@ -958,6 +958,10 @@ namespace Infragistics.Win.UltraWinTree
             base.LabelEdit |= labelEdit;
             if (labelEdit && e.Button == MouseButtons.Left && e.Clicks == 1 && n != null && n == SelectedNode && e.X >= imageLeft && e.X <= n.Bounds.Right
                 && (e.X < imageLeft + _imageSize.Width || e.X >= n.Bounds.Left - 3)) { _editNode = n; _editTimer.Start(); }
+            // a press selects the node (its images or text) under the mouse, as the tree's users expect, so a drag takes the node pressed;
+            // one in the selection or with Ctrl or Shift keeps the selection (several nodes are dragged together)
+            if (e.Button == MouseButtons.Left && (ModifierKeys & (Keys.Control | Keys.Shift)) == 0 && n != null && !_selected.Contains(n.Tag as UltraTreeNode)
+                && e.X >= imageLeft && e.X <= n.Bounds.Right) SelectedNode = n;
             // a click that ends a label edit: the tree view's end of the edit has handled the button-up before the tree marked
             // the clicked node and took the mouse, so the tree selects nothing on it and would keep the mouse (the next click
             // anywhere came to the tree); the node (its image or text) is selected here and the mouse let go

@@ -316,6 +316,49 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J9: a node pressed in the template explorer and dragged at once is the one dragged (its MouseMove drags the selected
+        // nodes): the press (a button press from the X server on the tree's window) selects it; the node selected before was dragged
+        [Fact]
+        public void TemplateExplorer_ANodePressed_IsTheOneItsDragTakes()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "templates-" + Guid.NewGuid().ToString("N"));
+            foreach (string name in new[] { "One", "Two" })
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder, name));
+            string before = _app.Settings.TemplatePath;
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Control explorer = (Control)main.GetType().GetProperty("TemplateExplorer", Any).GetValue(main);
+            try
+            {
+                ((Delegate)explorer.GetType().GetField("TemplatePathChanged", Any).GetValue(explorer)).DynamicInvoke(new object[] { new object[] { folder } });
+                Infragistics.Win.UltraWinTree.UltraTree tree = (Infragistics.Win.UltraWinTree.UltraTree)explorer.GetType().GetProperty("Tree", Any).GetValue(explorer);
+                tree.Nodes[0].Expanded = true;
+                tree.Nodes[0].Nodes[0].Selected = true;
+                Rectangle two = tree.Nodes[0].Nodes[1].Bounds;
+                System.Collections.ArrayList dragged = null;
+                IntPtr display = XOpenDisplay(IntPtr.Zero);
+                foreach (int type in new[] { 4, 5 }) // ButtonPress, ButtonRelease of the left button
+                {
+                    long[] button = new long[24];
+                    button[0] = type;
+                    button[4] = (long)tree.Handle;
+                    button[8] = (two.X + 5) | ((long)(two.Y + two.Height / 2) << 32);
+                    button[10] = 1L << 32;
+                    XSendEvent(display, tree.Handle, false, IntPtr.Zero, button);
+                    XFlush(display);
+                    for (DateTime end = DateTime.Now.AddMilliseconds(300); DateTime.Now < end; System.Threading.Thread.Sleep(20))
+                        Application.DoEvents();
+                    if (type == 4)
+                        dragged = (System.Collections.ArrayList)explorer.GetType().GetMethod("GetSelected").Invoke(explorer, null);
+                }
+                XCloseDisplay(display);
+                Assert.Equal(new[] { "Two" }, dragged.Cast<TemplateFolder>().Select(f => f.Name));
+            }
+            finally
+            {
+                _app.Settings.TemplatePath = before;
+            }
+        }
+
         // J5: the close box's question answered Cancel keeps the program and the change. Mono turns the window
         // manager's WM_DELETE_WINDOW into WM_SYSCOMMAND SC_CLOSE (asked there, as File > Exit asks) and then a
         // WM_CLOSE whatever that answered: the table asked again, and Quit ended the program, 333 lost.
@@ -373,6 +416,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
         [DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
         [DllImport("libX11.so.6")] static extern int XFree(IntPtr data);
+        [DllImport("libX11.so.6")] static extern int XFlush(IntPtr display);
         [DllImport("libX11.so.6")] static extern int XGetWindowAttributes(IntPtr display, IntPtr w, byte[] attributes);
         [DllImport("libX11.so.6")] static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
         [DllImport("libX11.so.6")] static extern int XSendEvent(IntPtr display, IntPtr w, bool propagate, IntPtr mask, long[] e);
