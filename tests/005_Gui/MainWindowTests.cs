@@ -345,7 +345,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                     button[10] = 1L << 32;
                     XSendEvent(display, tree.Handle, false, IntPtr.Zero, button);
                     XFlush(display);
-                    for (DateTime end = DateTime.Now.AddMilliseconds(300); DateTime.Now < end; System.Threading.Thread.Sleep(20))
+                    for (DateTime end = DateTime.Now.AddMilliseconds(1000); DateTime.Now < end; System.Threading.Thread.Sleep(20))
                         Application.DoEvents();
                     if (type == 4)
                         dragged = (System.Collections.ArrayList)explorer.GetType().GetMethod("GetSelected").Invoke(explorer, null);
