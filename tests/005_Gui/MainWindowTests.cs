@@ -298,22 +298,11 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void TemplateExplorer_ListsTheChosenTemplateFolder()
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "templates-" + Guid.NewGuid().ToString("N"));
-            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder, "Regions"));
-            string before = _app.Settings.TemplatePath;
-            Form main = GuiComponentAccessor.Instance.MdiParent;
-            Control explorer = (Control)main.GetType().GetProperty("TemplateExplorer", Any).GetValue(main);
-            try
+            TemplateFolder(new[] { "Regions" }, (explorer, tree) =>
             {
-                ((Delegate)explorer.GetType().GetField("TemplatePathChanged", Any).GetValue(explorer)).DynamicInvoke(new object[] { new object[] { folder } });
-                Infragistics.Win.UltraWinTree.UltraTree tree = (Infragistics.Win.UltraWinTree.UltraTree)explorer.GetType().GetProperty("Tree", Any).GetValue(explorer);
                 Assert.Equal(new[] { "Regions" }, tree.Nodes[0].Nodes.Cast<Infragistics.Win.UltraWinTree.UltraTreeNode>().Select(n => n.Text));
                 Assert.Equal("Regions", Assert.Single(_app.TemplateRoot.Folders.Cast<TemplateFolder>()).Name);
-            }
-            finally
-            {
-                _app.Settings.TemplatePath = before;
-            }
+            });
         }
 
         // J9: a node pressed in the template explorer and dragged at once is the one dragged (its MouseMove drags the selected
@@ -321,16 +310,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void TemplateExplorer_ANodePressed_IsTheOneItsDragTakes()
         {
-            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "templates-" + Guid.NewGuid().ToString("N"));
-            foreach (string name in new[] { "One", "Two" })
-                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder, name));
-            string before = _app.Settings.TemplatePath;
-            Form main = GuiComponentAccessor.Instance.MdiParent;
-            Control explorer = (Control)main.GetType().GetProperty("TemplateExplorer", Any).GetValue(main);
-            try
+            TemplateFolder(new[] { "One", "Two" }, (explorer, tree) =>
             {
-                ((Delegate)explorer.GetType().GetField("TemplatePathChanged", Any).GetValue(explorer)).DynamicInvoke(new object[] { new object[] { folder } });
-                Infragistics.Win.UltraWinTree.UltraTree tree = (Infragistics.Win.UltraWinTree.UltraTree)explorer.GetType().GetProperty("Tree", Any).GetValue(explorer);
                 tree.Nodes[0].Expanded = true;
                 tree.Nodes[0].Nodes[0].Selected = true;
                 Rectangle two = tree.Nodes[0].Nodes[1].Bounds;
@@ -352,6 +333,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 }
                 XCloseDisplay(display);
                 Assert.Equal(new[] { "Two" }, dragged.Cast<TemplateFolder>().Select(f => f.Name));
+            });
+        }
+
+        // The template explorer on a new template folder with these folders in it, chosen as its Change Path chooser hands
+        // it on; check gets the explorer and its tree; the setting is set back after it.
+        void TemplateFolder(string[] folders, Action<Control, Infragistics.Win.UltraWinTree.UltraTree> check)
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "templates-" + Guid.NewGuid().ToString("N"));
+            foreach (string name in folders)
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder, name));
+            string before = _app.Settings.TemplatePath;
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            Control explorer = (Control)main.GetType().GetProperty("TemplateExplorer", Any).GetValue(main);
+            try
+            {
+                ((Delegate)explorer.GetType().GetField("TemplatePathChanged", Any).GetValue(explorer)).DynamicInvoke(new object[] { new object[] { folder } });
+                check(explorer, (Infragistics.Win.UltraWinTree.UltraTree)explorer.GetType().GetProperty("Tree", Any).GetValue(explorer));
             }
             finally
             {

@@ -125,24 +125,14 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void Radius_IsShownAndTypedInTheDisplayUnit()
         {
-            GeoLengthUnit unit = _app.Settings.DistanceDisplayUnits;
-            _app.Settings.DistanceDisplayUnits = GeoLengthUnit.Kilometer;
-            Type type = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmInfoToolSettings", true);
-            try
+            InfoToolSettings(GeoLengthUnit.Kilometer, (dialog, type) =>
             {
-                using (Form dialog = (Form)Activator.CreateInstance(type, Any, null, new object[0], null))
-                {
-                    NumericUpDown radius = dialog.Controls.OfType<NumericUpDown>().First();
-                    type.GetProperty("Radius").SetValue(dialog, 10f);
-                    Assert.Equal(0.01m, radius.Value);
-                    radius.Value = 2.5m;
-                    Assert.Equal(2500f, (float)type.GetProperty("Radius").GetValue(dialog));
-                }
-            }
-            finally
-            {
-                _app.Settings.DistanceDisplayUnits = unit;
-            }
+                NumericUpDown radius = dialog.Controls.OfType<NumericUpDown>().First();
+                type.GetProperty("Radius").SetValue(dialog, 10f);
+                Assert.Equal(0.01m, radius.Value);
+                radius.Value = 2.5m;
+                Assert.Equal(2500f, (float)type.GetProperty("Radius").GetValue(dialog));
+            });
         }
 
         // J66: OK with nothing typed changed the stored distances through the round trip metres -> miles -> metres
@@ -150,29 +140,18 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void ABufferLeftAsItWas_ComesBackInTheSameMetres()
         {
-            GeoLengthUnit unit = _app.Settings.DistanceDisplayUnits;
-            _app.Settings.DistanceDisplayUnits = GeoLengthUnit.Mile;
-            Type type = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmInfoToolSettings", true);
-            try
+            InfoToolSettings(GeoLengthUnit.Mile, (dialog, type) =>
             {
-                using (Form dialog = (Form)Activator.CreateInstance(type, Any, null, new object[0], null))
-                {
-                    type.GetProperty("Buffer").SetValue(dialog, 800f);
-                    Assert.Equal(800f, (float)type.GetProperty("Buffer").GetValue(dialog));
-                }
-            }
-            finally
-            {
-                _app.Settings.DistanceDisplayUnits = unit;
-            }
+                type.GetProperty("Buffer").SetValue(dialog, 800f);
+                Assert.Equal(800f, (float)type.GetProperty("Buffer").GetValue(dialog));
+            });
         }
 
         // J66: the labels, with their units, lay over the boxes and were cut at the dialog's right edge
         [Fact]
         public void TheLabelsAndBoxes_LieWholeInTheDialog_NoneOverAnother()
         {
-            Type type = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmInfoToolSettings", true);
-            using (Form dialog = (Form)Activator.CreateInstance(type, Any, null, new object[0], null))
+            InfoToolSettings(GeoLengthUnit.Mile, (dialog, type) =>
             {
                 Control[] all = dialog.Controls.Cast<Control>().ToArray();
                 foreach (Control c in all)
@@ -180,6 +159,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                     Assert.True(dialog.ClientRectangle.Contains(c.Bounds), c.Text + " " + c.Bounds + " outside " + dialog.ClientSize);
                     Assert.Empty(all.Where(o => o != c && o.Bounds.IntersectsWith(c.Bounds)).Select(o => o.Text));
                 }
+            });
+        }
+
+        // The info tools' settings dialog made with the display unit; the unit is set back after check.
+        void InfoToolSettings(GeoLengthUnit displayUnit, Action<Form, Type> check)
+        {
+            GeoLengthUnit unit = _app.Settings.DistanceDisplayUnits;
+            _app.Settings.DistanceDisplayUnits = displayUnit;
+            Type type = typeof(SymeLor.GeoMarketing.Gui.GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmInfoToolSettings", true);
+            try
+            {
+                using (Form dialog = (Form)Activator.CreateInstance(type, Any, null, new object[0], null))
+                    check(dialog, type);
+            }
+            finally
+            {
+                _app.Settings.DistanceDisplayUnits = unit;
             }
         }
     }
