@@ -65,7 +65,7 @@ namespace SymeLor.GeoMarketing.Gui
 			NumericUpDown nud = new NumericUpDown();
 			nud.DecimalPlaces = 2;
 			nud.Maximum = 100000;
-			nud.Location = new Point(170, 12 + row * 28);
+			nud.Top = 12 + row * 28;
 			nud.Size = new Size(90, 20);
 			nud.ValueChanged += delegate { nud.Tag = null; };
 			Controls.Add(label);
