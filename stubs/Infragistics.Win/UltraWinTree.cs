@@ -568,6 +568,7 @@ namespace Infragistics.Win.UltraWinTree
         internal bool RemovingNode;
         internal bool EditAllowedOnce;
         // a click on the selected node starts its label edit once the double-click time has passed without a second click
+        // and the button is up (a press held and dragged is no click)
         readonly Timer _editTimer = new Timer { Interval = SystemInformation.DoubleClickTime };
         TreeNode _editNode;
         const string BlankImage = "_blank";
@@ -589,7 +590,7 @@ namespace Infragistics.Win.UltraWinTree
             }
             StateImageList = _checkBoxes;
             HideSelection = false;
-            _editTimer.Tick += delegate { _editTimer.Stop(); if (_editNode == SelectedNode) _editNode.BeginEdit(); };
+            _editTimer.Tick += delegate { if ((MouseButtons & MouseButtons.Left) != 0) return; _editTimer.Stop(); if (_editNode == SelectedNode) _editNode.BeginEdit(); };
         }
 
         internal TreeNodeCollection BaseNodes { get { return base.Nodes; } }
@@ -934,6 +935,8 @@ namespace Infragistics.Win.UltraWinTree
 
         protected override void OnItemDrag(ItemDragEventArgs e)
         {
+            // a drag of the selected node opens no edit box after it
+            _editTimer.Stop();
             base.OnItemDrag(e);
             if (SelectionDragStart != null) SelectionDragStart(this, EventArgs.Empty);
         }
