@@ -332,11 +332,10 @@ namespace Infragistics.Win.UltraWinTree
             if (!_list.Remove(node)) return;
             UltraTree t = TreeResolved;
             if (t != null) t.Detach(node);
-            // The TreeView selects a neighbour of a removed selected node; the tree's selection
-            // does not follow that (removing a node selects no other).
-            if (t != null) t.RemovingNode = true;
-            try { node.TN.Remove(); }
-            finally { if (t != null) t.RemovingNode = false; }
+            // The TreeView would select a neighbour of a removed selected node; removing a node
+            // selects no other, so the node's highlight goes with it.
+            if (t != null && t.SelectedNode == node.TN) t.SelectedNode = null;
+            node.TN.Remove();
             node.ParentCollection = null;
         }
 
@@ -561,11 +560,11 @@ namespace Infragistics.Win.UltraWinTree
         // the check boxes of single nodes (unticked, ticked), shown as their state images while the tree has no check boxes of its own
         readonly ImageList _checkBoxes = new ImageList { ColorDepth = ColorDepth.Depth32Bit, ImageSize = new Size(16, 16) };
         readonly SelectedNodesCollection _selected = new SelectedNodesCollection();
-        internal void ClearSelection() { ChangeSelection(new List<UltraTreeNode>()); }
+        // the selection cleared (or a highlighted node unselected, SetSelected) takes the tree view's highlight: its selected node is the one shown selected
+        internal void ClearSelection() { if (ChangeSelection(new List<UltraTreeNode>())) SelectedNode = null; }
         Override _override = new Override();
         Appearance _appearance;
         bool _internalSelect;
-        internal bool RemovingNode;
         internal bool EditAllowedOnce;
         // a click on the selected node starts its label edit once the double-click time has passed without a second click
         // and the button is up (a press held and dragged is no click)
@@ -795,8 +794,9 @@ namespace Infragistics.Win.UltraWinTree
             List<UltraTreeNode> next = new List<UltraTreeNode>(_selected.List);
             if (selected) { if (!IsExtended(node)) next.Clear(); if (!next.Contains(node)) next.Add(node); }
             else next.Remove(node);
-            ChangeSelection(next);
+            bool changed = ChangeSelection(next);
             if (selected) ActiveNode = node;
+            else if (changed && node.TN == SelectedNode) SelectedNode = null;
         }
 
         /// <summary>Changes the selection after BeforeSelect allowed it, then raises AfterSelect.</summary>
@@ -820,7 +820,7 @@ namespace Infragistics.Win.UltraWinTree
         {
             base.OnBeforeSelect(e);
             UltraTreeNode node = e.Node == null ? null : e.Node.Tag as UltraTreeNode;
-            if (node == null || RemovingNode) return;
+            if (node == null) return;
             if (_internalSelect && _selected.Contains(node)) return;
             List<UltraTreeNode> next = new List<UltraTreeNode>();
             if (IsExtended(node) && (ModifierKeys & Keys.Control) != 0 && !_internalSelect)

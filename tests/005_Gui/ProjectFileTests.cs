@@ -591,6 +591,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.False(node.IsEditing);
         }
 
+        // J29: after a layout is moved into a folder (as the project explorer's drop moves it), a double click on the
+        // layout after it opens that layout: the tree showed that one highlighted outside its selection, so a press
+        // there selected nothing and the double click opened nothing.
+        [Fact]
+        public void LayoutMovedIntoAFolder_TheNextLayoutDoubleClickedOpens()
+        {
+            Layout first = _app.Project.Layouts.Cast<Layout>().Single();
+            Tool("FileNewLayout");
+            Tool("FileNewLayout");
+            Tool("FileNewLayout");
+            Layout[] made = _app.Project.Layouts.Cast<Layout>().Where(l => l != first).OrderBy(l => l.Name).ToArray();
+            ProjectFolder dest = _app.Project.ProjectFolderRoot(ProjectResourceType.Layout).Folders.Add("Dest");
+            UltraTree tree = Explorer();
+            Rectangle moved = tree.GetNodeByKey(made[0].Key).Bounds;
+            Pointer(tree, 4, moved.X + 5, moved.Y + 8, 5, moved.X + 5, moved.Y + 8);
+            made[0].Folder = dest;
+            UltraTreeNode next = tree.GetNodeByKey(made[1].Key);
+            Point at = new Point(next.Bounds.X + 5, next.Bounds.Y + 8);
+
+            Pointer(tree, 4, at.X, at.Y, 5, at.X, at.Y, 4, at.X, at.Y, 5, at.X, at.Y);
+
+            Assert.Equal(made[1].Name, GuiComponentAccessor.Instance.MdiParent.ActiveMdiChild.Text);
+        }
+
         UltraTree Explorer()
         {
             object pe = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("ProjectExplorer", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
