@@ -1036,9 +1036,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             }
             else if (getTag(node).NodeType == TreeNodeType.ColumnNode)
             {
-                // Moves the column key and its brush or symbol together so the parallel arrays
-                // keep the same index for the same column; only the array the series uses (brushes
-                // or symbols) is shifted.
+                // Moves the column key and its brush and symbol together so the parallel arrays
+                // keep the same index for the same column (a series carries both arrays).
                 string[] colKeys = null;
                 RgBrush[] brushes = null;
                 RgSymbol[] symbols = null;
@@ -1052,7 +1051,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                     colKeys = dsRef.ColumnKeys;
                     if (dsRef.HasBrushes)
                         brushes = dsRef.Brushes;
-                    else if (dsRef.HasSymbols)
+                    if (dsRef.HasSymbols)
                         symbols = dsRef.Symbols;
                 }
                 else if (_displayMode == TreeDisplayMode.DataSeriesAndColumns)
@@ -1061,7 +1060,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                     colKeys = dsRef.ColumnKeys;
                     if (dsRef.HasBrushes)
                         brushes = dsRef.Brushes;
-                    else if (dsRef.HasSymbols)
+                    if (dsRef.HasSymbols)
                         symbols = dsRef.Symbols;
                 }
 
@@ -1080,7 +1079,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                                 colKeys[i] = colKeys[i + 1];
                                 if (dsRef.HasBrushes)
                                     brushes[i] = brushes[i + 1];
-                                else if (dsRef.HasSymbols)
+                                if (dsRef.HasSymbols)
                                     symbols[i] = symbols[i + 1];
                             }
                             else if (i == newPos)
@@ -1088,7 +1087,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                                 colKeys[i] = currentColKey;
                                 if (dsRef.HasBrushes)
                                     brushes[i] = currentBrush;
-                                else if (dsRef.HasSymbols)
+                                if (dsRef.HasSymbols)
                                     symbols[i] = currentSymbol;
                             }
                         }
@@ -1105,7 +1104,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                                 colKeys[i] = colKeys[i - 1];
                                 if (dsRef.HasBrushes)
                                     brushes[i] = brushes[i - 1];
-                                else if (dsRef.HasSymbols)
+                                if (dsRef.HasSymbols)
                                     symbols[i] = symbols[i - 1];
                             }
                             else if (i == newPos)
@@ -1113,7 +1112,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                                 colKeys[i] = currentColKey;
                                 if (dsRef.HasBrushes)
                                     brushes[i] = currentBrush;
-                                else if (dsRef.HasSymbols)
+                                if (dsRef.HasSymbols)
                                     symbols[i] = currentSymbol;
                             }
                         }
@@ -1941,8 +1940,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             ultraTree1.Refresh();
 
             // The tree has already been reordered; the chart data is now brought into the same
-            // order.
+            // order, and the colour box, filled when the node was selected, shows its colours.
             nodePositionChanged(dropNode, oldPos, newPos);
+            updateColorCombinations();
 
             // After a series drag the pie-type series may no longer be first, so types are swapped
             // back to keep the pie at index 0.
