@@ -301,6 +301,36 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             });
         }
 
+        /// <summary>
+        /// J52: the active selection pressed (not clicked before) while a stored one is selected and
+        /// dragged onto the stored selections' root is stored as a copy; the pointer moving over the
+        /// tree while the drag passes a row that takes no drop threw in the tree view (the window went).
+        /// </summary>
+        [Fact]
+        public void StoredSelection_ActivePressedAndDraggedOntoTheStoredRoot_IsStoredAsACopy()
+        {
+            StoredSelection((layer, stored, container, tabs) =>
+            {
+                object browser = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("InfoBrowser", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+                object navigation = browser.GetType().GetField("_navigationControl", Any).GetValue(browser);
+                Infragistics.Win.UltraWinTree.UltraTree tree = stored.Control;
+                Func<Infragistics.Win.UltraWinTree.UltraTreeNode, Point> at = n => new Point(n.Bounds.Left + 10, n.Bounds.Top + n.Bounds.Height / 2);
+                Action<string, Point> drag = (handler, p) => navigation.GetType().GetMethod(handler, Any).Invoke(navigation, new object[] { tree,
+                    new DragEventArgs(new DataObject(navigation.GetType().GetProperty("ActivatedSelection").GetValue(navigation)), 0, tree.PointToScreen(p).X, tree.PointToScreen(p).Y, DragDropEffects.Copy, DragDropEffects.None) });
+
+                // Shops pressed; the drag passes its own row, the pointer moves on to the root, the drop there
+                typeof(Control).GetMethod("OnMouseDown", Any).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 1, at(tree.Nodes[0].Nodes[0]).X, at(tree.Nodes[0].Nodes[0]).Y, 0) });
+                drag("Handle_ultraTree1_DragOver", at(tree.Nodes[0].Nodes[0]));
+                typeof(Control).GetMethod("OnMouseMove", Any).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.None, 0, at(tree.Nodes[1]).X, at(tree.Nodes[1]).Y, 0) });
+                drag("Handle_ultraTree1_DragOver", at(tree.Nodes[1]));
+                drag("Handle_ultraTree1_DragDrop", at(tree.Nodes[1]));
+
+                Assert.Equal(2, tree.Nodes[1].Nodes.Count);
+                Infragistics.Win.UltraWinDock.UltraDockManager panes = (Infragistics.Win.UltraWinDock.UltraDockManager)container.GetType().GetField("ultraDockManager1", Any).GetValue(container);
+                Assert.Contains(tree.Nodes[1].Nodes[1].Text + "   (4 ", panes.ControlPanes.Cast<Infragistics.Win.UltraWinDock.DockableControlPane>().Last().Text);
+            });
+        }
+
         // Every shop shown in the info browser (info by condition) and its selection stored (the
         // navigation's Store, its name left as proposed); check gets the layer, the stored
         // selection's node, the browser's selections container and the names its tabs show.
