@@ -829,7 +829,8 @@ namespace Infragistics.Win.UltraWinTree
                 if (next.Contains(node)) next.Remove(node); else next.Add(node);
             }
             else next.Add(node);
-            if (!ChangeSelection(next)) e.Cancel = true;
+            // a node taken out of the selection (Ctrl) is not shown selected
+            if (!ChangeSelection(next) || !next.Contains(node)) e.Cancel = true;
         }
 
         protected override void OnAfterSelect(TreeViewEventArgs e)
@@ -952,19 +953,20 @@ namespace Infragistics.Win.UltraWinTree
             // a click on a node's own check box (its state image, left of its image) ticks or unticks it
             int imageLeft = n == null ? 0 : n.Bounds.Left - _images.ImageSize.Width - 3;
             if (e.Button == MouseButtons.Left && !CheckBoxes && n != null && n.StateImageIndex >= 0 && e.X >= imageLeft - 19 && e.X < imageLeft) n.Checked = !n.Checked;
-            // the tree view would open the edit box at once on a click on the selected node (so a double click renamed it): the timer opens it,
-            // though not on a click on its left images (the program's own buttons)
+            // a press selects the node (its images or text) under the mouse, as the tree's users expect, so a drag takes the node pressed
+            // (with Ctrl it joins the selection); one in the selection keeps it (several nodes are dragged together). It is selected before
+            // the tree view's press, which so leaves no selection of its own pending for the release (a drag's moves threw on it)
+            bool press = e.Button == MouseButtons.Left && n != null && !_selected.Contains(n.Tag as UltraTreeNode) && e.X >= imageLeft && e.X <= n.Bounds.Right;
+            if (press) SelectedNode = n;
             bool labelEdit = base.LabelEdit;
             _editTimer.Stop();
             base.LabelEdit = false;
             base.OnMouseDown(e);
             base.LabelEdit |= labelEdit;
-            if (labelEdit && e.Button == MouseButtons.Left && e.Clicks == 1 && n != null && n == SelectedNode && e.X >= imageLeft && e.X <= n.Bounds.Right
+            // the tree view would open the edit box at once on a click on the selected node (so a double click renamed it): the timer opens it,
+            // though not on a click on its left images (the program's own buttons), nor on the press that selected it
+            if (labelEdit && !press && e.Button == MouseButtons.Left && e.Clicks == 1 && n != null && n == SelectedNode && e.X >= imageLeft && e.X <= n.Bounds.Right
                 && (e.X < imageLeft + _imageSize.Width || e.X >= n.Bounds.Left - 3)) { _editNode = n; _editTimer.Start(); }
-            // a press selects the node (its images or text) under the mouse, as the tree's users expect, so a drag takes the node pressed;
-            // one in the selection or with Ctrl or Shift keeps the selection (several nodes are dragged together)
-            if (e.Button == MouseButtons.Left && (ModifierKeys & (Keys.Control | Keys.Shift)) == 0 && n != null && !_selected.Contains(n.Tag as UltraTreeNode)
-                && e.X >= imageLeft && e.X <= n.Bounds.Right) SelectedNode = n;
             // a click that ends a label edit: the tree view's end of the edit has handled the button-up before the tree marked
             // the clicked node and took the mouse, so the tree selects nothing on it and would keep the mouse (the next click
             // anywhere came to the tree); the node (its image or text) is selected here and the mouse let go
