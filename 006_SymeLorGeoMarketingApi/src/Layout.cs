@@ -34,9 +34,11 @@ namespace SymeLor.GeoMarketing.Api
 		void Handle_backendLayout_Changed(object sender, int changes, bool causedByYou, object[] data)
 		{
 			LayoutChangeTypes types = (LayoutChangeTypes)changes;
-			// a closed layout is renamed too (a duplicate or an imported layout gets a name of its own)
+			// a closed layout is renamed and moved into another folder too (a duplicate or an imported layout gets a name of its own)
 			if ((types & LayoutChangeTypes.NameChanged) != 0)
 				Application.Raise_ResourceRenamed(Key, Name);
+			if ((types & LayoutChangeTypes.ParentChanged) != 0)
+				Application.Raise_ResourceFolderChanged(Key, Folder);
 			if (!IsLocalOpen)
 				return;
 			if ((types & (LayoutChangeTypes.PagesChanged | LayoutChangeTypes.SectionsChanged)) != 0)
@@ -50,8 +52,6 @@ namespace SymeLor.GeoMarketing.Api
 			}
 			else if ((types & LayoutChangeTypes.ChildrenOrderChanged) != 0)
 				RefreshObjectList();
-			if ((types & LayoutChangeTypes.ParentChanged) != 0)
-				Application.Raise_ResourceFolderChanged(Key, Folder);
 			if ((types & LayoutChangeTypes.MetadataChanged) != 0)
 				Application.Raise_ProjectResourceMetaDataChanged(this);
 		}

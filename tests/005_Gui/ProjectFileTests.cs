@@ -615,6 +615,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(made[1].Name, GuiComponentAccessor.Instance.MdiParent.ActiveMdiChild.Text);
         }
 
+        // J29: a layout whose window is closed, moved into a folder (as the project explorer's drop moves it), stands in
+        // that folder in the tree; only an open layout told of its new folder, so the tree kept the closed one where it was.
+        [Fact]
+        public void ClosedLayoutMovedIntoAFolder_StandsInItInTheTree()
+        {
+            Layout layout = _app.Project.Layouts.Cast<Layout>().Single();
+            ToolWithFile("FileSave", Path.Combine(_dir, "c.symelor"));
+            Tool("WindowCloseAll");
+            ProjectFolder dest = _app.Project.ProjectFolderRoot(ProjectResourceType.Layout).Folders.Add("Dest");
+
+            layout.Folder = dest;
+
+            Assert.Equal("Dest", Explorer().GetNodeByKey(layout.Key).Parent.Text);
+        }
+
         UltraTree Explorer()
         {
             object pe = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("ProjectExplorer", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
