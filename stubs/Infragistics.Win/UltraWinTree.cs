@@ -158,10 +158,16 @@ namespace Infragistics.Win.UltraWinTree
         public object Value { get { return _value; } set { _value = value; _node.CellsChanged(); } }
         Appearance _appearance;
         public Appearance Appearance { get { if (_appearance == null) _appearance = new Appearance(); return _appearance; } set { _appearance = value; } }
-        /// <summary>The cell's element while its node is shown (the node's bounds).</summary>
+        /// <summary>The cell's element while its node is shown: an image cell's is the node's image, a text cell's the node's text.</summary>
         public UltraTreeNodeCellUIElement UIElement
         {
-            get { UIElement n = _node.UIElement; return n == null ? null : new UltraTreeNodeCellUIElement(n, this, n.Rect); }
+            get
+            {
+                UIElement n = _node.UIElement;
+                if (n == null) return null;
+                UIElementsCollection area = n.ChildElements[0].ChildElements;
+                return new UltraTreeNodeCellUIElement(n, this, (_value is Image ? area[0] : area[area.Count - 1]).Rect);
+            }
         }
         public string Text { get { return _value == null ? "" : _value.ToString(); } }
         public bool IsInEditMode { get { return _node.IsEditing && _node.EditingCell == this; } }
@@ -482,11 +488,12 @@ namespace Infragistics.Win.UltraWinTree
 
         public UltraTreeNodeCellsCollection Cells { get { if (_cells == null) _cells = new UltraTreeNodeCellsCollection(this); return _cells; } }
 
-        /// <summary>Shows the text values of the cells as the node's text.</summary>
+        /// <summary>Shows the text values of the cells as the node's text, an image cell's value as its image.</summary>
         internal void CellsChanged()
         {
             string s = string.Join("  ", _cells.All.Where(c => c.Value != null && !(c.Value is Image)).Select(c => c.Text).ToArray());
             TN.Text = s.Length > 0 ? s : Text;
+            Refresh();
         }
 
         public void ActivateCell(UltraTreeNodeColumn column) { UltraTree t = Control; if (t != null) t.ActiveNode = this; EditingCell = Cells[column.Key]; }
@@ -527,7 +534,9 @@ namespace Infragistics.Win.UltraWinTree
                 if (col != null && col.Image != null) return col.Image;
                 UltraTree t = Control;
                 Appearance tree = t == null ? null : (Expanded ? t.Override.ExpandedNodeAppearanceIfSet : null) ?? t.Override.NodeAppearanceIfSet;
-                return tree == null ? null : tree.Image;
+                if (tree != null && tree.Image != null) return tree.Image;
+                // a node without an image of its own shows that of its image cell
+                return _cells == null ? null : _cells.All.Select(c => c.Value).OfType<Image>().FirstOrDefault();
             }
         }
 
@@ -665,6 +674,9 @@ namespace Infragistics.Win.UltraWinTree
         public event AfterCellExitEditModeEventHandler AfterCellExitEditMode;
         public event EventHandler SelectionDragStart;
         public event TreeScrollEventHandler Scroll;
+
+        /// <summary>Draws the tree again with the nodes' images as they are now (the program paints on an image cell's value).</summary>
+        public override void Refresh() { foreach (UltraTreeNode n in _byKey.Values.ToArray()) UpdateNode(n); base.Refresh(); }
 
         /// <summary>Sorts all nodes again by their collections' sort settings and comparers.</summary>
         public void RefreshSort() { BeginUpdate(); try { Nodes.RefreshSort(); } finally { EndUpdate(); } }
