@@ -728,6 +728,64 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(((Color)colors.GetType().GetProperty("SelectedColor").GetValue(colors)).ToArgb(), box.Brush.ForeColor.ToArgb());
         }
 
+        // J26: with a layer chosen in the map's layer list, Ctrl held and another layer pressed, the press adds that layer to the
+        // chosen ones, which a drag then takes: the press with Ctrl left the selection as it was (the chosen layer was moved alone)
+        [Fact]
+        public void LayerList_ALayerPressedWithCtrlHeld_JoinsTheChosenLayers()
+        {
+            _started.NewProject();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            MapLayer[] layers = new[] { "A", "D" }.Select(name =>
+            {
+                Layer layer = _started.App.Project.NewLayer(name, SymeLor.GeoMarketing.Api.LayerType.Point, null);
+                _started.App.Project.LoadResource(layer);
+                return map.InsertSorted(layer);
+            }).ToArray();
+            object list = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            Control tree = (Control)list.GetType().GetField("treeLayers", Any).GetValue(list);
+            list.GetType().GetProperty("SelectedMapElements").SetValue(list, new System.Collections.ObjectModel.Collection<MapElement> { layers[0] });
+            Rectangle d = ((Infragistics.Win.UltraWinTree.UltraTree)tree).GetNodeByKey(layers[1].Key).Bounds;
+            System.Collections.ObjectModel.Collection<MapElement> chosen;
+            // the X server's Ctrl key press, then the left button's press on D with Ctrl held (state 4), sent to the list's window
+            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            long ctrl = XKeysymToKeycode(display, 0xFFE3);
+            try
+            {
+                XEvent(display, tree, 2, 0, 0, ctrl << 32);
+                XEvent(display, tree, 4, d.X + 5, d.Y + d.Height / 2, 4 | 1L << 32);
+                chosen = (System.Collections.ObjectModel.Collection<MapElement>)list.GetType().GetProperty("SelectedMapElements").GetValue(list);
+            }
+            finally
+            {
+                XEvent(display, tree, 5, d.X + 5, d.Y + d.Height / 2, 4 | 256 | 1L << 32);
+                XEvent(display, tree, 3, 0, 0, 4 | ctrl << 32);
+                XCloseDisplay(display);
+            }
+
+            Assert.Equal(new[] { "A", "D" }, chosen.Cast<MapLayer>().Select(l => l.Layer.Name).OrderBy(n => n));
+        }
+
+        // Sends a window an X event (type, x, y, and its state with its key code or button) and lets the program handle it.
+        static void XEvent(IntPtr display, Control window, int type, int x, int y, long stateAndCode)
+        {
+            long[] e = new long[24];
+            e[0] = type;
+            e[4] = (long)window.Handle;
+            e[8] = x | ((long)y << 32);
+            e[10] = stateAndCode;
+            e[11] = 1;
+            XSendEvent(display, window.Handle, false, IntPtr.Zero, e);
+            XFlush(display);
+            for (DateTime end = DateTime.Now.AddMilliseconds(500); DateTime.Now < end; System.Threading.Thread.Sleep(20))
+                Application.DoEvents();
+        }
+
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XFlush(IntPtr display);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern byte XKeysymToKeycode(IntPtr display, long keysym);
+        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XSendEvent(IntPtr display, IntPtr w, bool propagate, IntPtr mask, long[] e);
+
         [Fact]
         public void FastFormatting_AppliesTheSymbolTheEffectsAndTheOrderToTheSelection()
         {
