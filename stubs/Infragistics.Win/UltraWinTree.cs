@@ -918,7 +918,8 @@ namespace Infragistics.Win.UltraWinTree
             base.OnAfterLabelEdit(e);
             base.LabelEdit = _override.LabelEdit == DefaultableBoolean.True;
             UltraTreeNode node = e.Node.Tag as UltraTreeNode;
-            if (node == null) return;
+            // a node removed from the tree while its edit box was open (its project closed) is not renamed when the box ends its edit later
+            if (node == null || node.Control != this) return;
             UltraTreeNodeCell cell = node.EditingCell;
             node.EditingCell = null;
             if (e.Label != null)

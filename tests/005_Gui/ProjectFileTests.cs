@@ -630,6 +630,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("Dest", Explorer().GetNodeByKey(layout.Key).Parent.Text);
         }
 
+        // J29: a layout's rename box left open in the project explorer (every window closed, the project saved) while
+        // File New Project runs: the box lost the focus to the new layout window and ended the edit of the old node
+        // gone from the tree, which renamed the old layout in the new project (a NullReferenceException shown).
+        [Fact]
+        public void RenameBoxOpenWhileANewProjectIsMade_EndsWithoutAnError()
+        {
+            ToolWithFile("FileSave", Path.Combine(_dir, "n.symelor"));
+            Tool("WindowCloseAll");
+            UltraTree tree = Explorer();
+            UltraTreeNode node = tree.GetNodeByKey(_app.Project.Layouts.Cast<Layout>().Single().Key);
+            node.Selected = true;
+            Pointer(tree, 4, node.Bounds.X + 5, node.Bounds.Y + 8, 5, node.Bounds.X + 5, node.Bounds.Y + 8);
+            Assert.True(node.IsEditing);
+
+            ModalDialogs.Close("frmSaveDocuments", () => Tool("FileNewProject"));
+        }
+
         UltraTree Explorer()
         {
             object pe = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("ProjectExplorer", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
