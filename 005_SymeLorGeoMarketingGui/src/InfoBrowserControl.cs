@@ -1287,14 +1287,14 @@ internal class InfoBrowserControl : UserControl
 
 	/// <summary>
 	/// Runs on every mouse move over a layout. The current layout control is re-resolved whenever
-	/// the layout under the mouse changes, so all query methods work on the layout last hovered or
-	/// clicked.
+	/// the layout under the mouse changes or its window is gone (a new project's layout has the
+	/// key of the closed one), so all query methods work on the layout last hovered or clicked.
 	/// </summary>
 	private void Handle_GuiComponentAccessor_LayoutMouseMove(Layout Layout, System.Windows.Forms.MouseEventArgs e, ref bool Cancel)
 	{
 		try
 		{
-			if (_CurrentLayoutControl == null || _CurrentLayoutControl.ApiLayout == null || !_CurrentLayoutControl.ApiLayout.Equals(Layout))
+			if (_CurrentLayoutControl == null || _CurrentLayoutControl.IsDisposed || _CurrentLayoutControl.ApiLayout == null || !_CurrentLayoutControl.ApiLayout.Equals(Layout))
 			{
 				_CurrentLayoutControl = (LayoutControl)GuiComponentAccessor.Instance.GetLayoutControl(Layout);
 				if (_CurrentLayoutControl == null)
@@ -1360,7 +1360,7 @@ internal class InfoBrowserControl : UserControl
 		try
 		{
 			Cancel = false;
-			if (_CurrentLayoutControl == null || !_CurrentLayoutControl.ApiLayout.Equals(Layout))
+			if (_CurrentLayoutControl == null || _CurrentLayoutControl.IsDisposed || !_CurrentLayoutControl.ApiLayout.Equals(Layout))
 			{
 				_CurrentLayoutControl = (LayoutControl)GuiComponentAccessor.Instance.GetLayoutControl(Layout);
 				if (_CurrentLayoutControl == null)
