@@ -653,31 +653,13 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             return (UltraTree)pe.GetType().GetField("tvResources", Any).GetValue(pe);
         }
 
-        // Sends the tree's window these X pointer events at once, as the server queues them (type, x, y: 4 a press and
-        // 5 a release of the left button, 6 a move with it held), the pointer put at the first one's point (Mono's own
-        // moves fall there), and lets the program handle them for a second.
+        // Sends the tree's window these X pointer events at once (type, x, y: 4 a press and 5 a release of the left button,
+        // 6 a move with it held), the pointer put at the first one's point, and lets the program handle them for a second.
         static void Pointer(Control tree, params int[] events)
         {
-            IntPtr display = XOpenDisplay(IntPtr.Zero);
-            XWarpPointer(display, IntPtr.Zero, tree.Handle, 0, 0, 0, 0, events[1], events[2]);
-            for (int i = 0; i < events.Length; i += 3)
-            {
-                long[] e = new long[24];
-                e[0] = events[i];
-                e[4] = (long)tree.Handle;
-                e[8] = events[i + 1] | ((long)events[i + 2] << 32);
-                e[10] = events[i] == 4 ? 1L << 32 : events[i] == 6 ? 256 : 256 | 1L << 32;  // state (button 1 held), button
-                XSendEvent(display, tree.Handle, false, IntPtr.Zero, e);
-            }
-            XCloseDisplay(display);
-            for (DateTime end = DateTime.Now.AddMilliseconds(1000); DateTime.Now < end; System.Threading.Thread.Sleep(20))
-                Application.DoEvents();
+            XInput.Send(tree, 1000, Enumerable.Range(0, events.Length / 3).SelectMany(i => new long[] { events[3 * i], events[3 * i + 1], events[3 * i + 2],
+                events[3 * i] == 4 ? 1L << 32 : events[3 * i] == 6 ? 256 : 256 | 1L << 32 }).ToArray());  // state (button 1 held), button
         }
-
-        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
-        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
-        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XWarpPointer(IntPtr display, IntPtr src, IntPtr dest, int srcX, int srcY, uint srcWidth, uint srcHeight, int x, int y);
-        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XSendEvent(IntPtr display, IntPtr w, bool propagate, IntPtr mask, long[] e);
 
         // J68: choosing a window in the window list makes it the active one.
         [Fact]

@@ -747,44 +747,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Rectangle d = ((Infragistics.Win.UltraWinTree.UltraTree)tree).GetNodeByKey(layers[1].Key).Bounds;
             System.Collections.ObjectModel.Collection<MapElement> chosen;
             // the X server's Ctrl key press, then the left button's press on D with Ctrl held (state 4), sent to the list's window
-            IntPtr display = XOpenDisplay(IntPtr.Zero);
-            long ctrl = XKeysymToKeycode(display, 0xFFE3);
+            long ctrl = XInput.Keycode(0xFFE3), x = d.X + 5, y = d.Y + d.Height / 2;
             try
             {
-                XEvent(display, tree, 2, 0, 0, ctrl << 32);
-                XEvent(display, tree, 4, d.X + 5, d.Y + d.Height / 2, 4 | 1L << 32);
+                XInput.Send(tree, 500, 2, x, y, ctrl << 32);
+                XInput.Send(tree, 500, 4, x, y, 4 | 1L << 32);
                 chosen = (System.Collections.ObjectModel.Collection<MapElement>)list.GetType().GetProperty("SelectedMapElements").GetValue(list);
             }
             finally
             {
-                XEvent(display, tree, 5, d.X + 5, d.Y + d.Height / 2, 4 | 256 | 1L << 32);
-                XEvent(display, tree, 3, 0, 0, 4 | ctrl << 32);
-                XCloseDisplay(display);
+                XInput.Send(tree, 500, 5, x, y, 4 | 256 | 1L << 32, 3, x, y, 4 | ctrl << 32);
             }
 
             Assert.Equal(new[] { "A", "D" }, chosen.Cast<MapLayer>().Select(l => l.Layer.Name).OrderBy(n => n));
         }
-
-        // Sends a window an X event (type, x, y, and its state with its key code or button) and lets the program handle it.
-        static void XEvent(IntPtr display, Control window, int type, int x, int y, long stateAndCode)
-        {
-            long[] e = new long[24];
-            e[0] = type;
-            e[4] = (long)window.Handle;
-            e[8] = x | ((long)y << 32);
-            e[10] = stateAndCode;
-            e[11] = 1;
-            XSendEvent(display, window.Handle, false, IntPtr.Zero, e);
-            XFlush(display);
-            for (DateTime end = DateTime.Now.AddMilliseconds(500); DateTime.Now < end; System.Threading.Thread.Sleep(20))
-                Application.DoEvents();
-        }
-
-        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
-        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
-        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XFlush(IntPtr display);
-        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern byte XKeysymToKeycode(IntPtr display, long keysym);
-        [System.Runtime.InteropServices.DllImport("libX11.so.6")] static extern int XSendEvent(IntPtr display, IntPtr w, bool propagate, IntPtr mask, long[] e);
 
         [Fact]
         public void FastFormatting_AppliesTheSymbolTheEffectsAndTheOrderToTheSelection()
