@@ -808,7 +808,8 @@ namespace Infragistics.Win.UltraWinTree
             else next.Remove(node);
             bool changed = ChangeSelection(next);
             if (selected) ActiveNode = node;
-            else if (changed && node.TN == SelectedNode) SelectedNode = null;
+            // the one node left selected takes the tree view's highlight (a group keeps its colours)
+            else if (changed && (node.TN == SelectedNode || _selected.Count == 1)) ActiveNode = _selected.Count == 1 ? _selected[0] : null;
         }
 
         /// <summary>Changes the selection after BeforeSelect allowed it, then raises AfterSelect.</summary>

@@ -630,6 +630,31 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("Dest", Explorer().GetNodeByKey(layout.Key).Parent.Text);
         }
 
+        // J26/J29: of a Ctrl group (Shops in a folder clicked, a layer at the root pressed with Ctrl), the layer moved into
+        // the folder (as the project explorer's drop moves it) leaves Shops selected and shown selected: no row was drawn
+        // selected, and the next Ctrl press showed Shops again and its drag took it along.
+        [Fact]
+        public void CtrlGroupOfWhichOneLayerIsMoved_ShowsTheLayerLeftSelected()
+        {
+            Layer shops = _app.Project.Layers.Cast<Layer>().Single();
+            Layer other = _app.Project.NewLayer("Other", LayerType.Point, null);
+            _app.Project.LoadResource(other);
+            ProjectFolder dest = _app.Project.ProjectFolderRoot(ProjectResourceType.Layer).Folders.Add("Dest");
+            shops.Folder = dest;
+            UltraTree tree = Explorer();
+            tree.GetNodeByKey(dest.Key).Expanded = true;
+            Rectangle b = tree.GetNodeByKey(shops.Key).Bounds, c = tree.GetNodeByKey(other.Key).Bounds;
+            long ctrl = XInput.Keycode(0xffe3);
+            Pointer(tree, 4, b.X + 5, b.Y + 8, 5, b.X + 5, b.Y + 8);
+            XInput.Send(tree, 500, 2, c.X + 5, c.Y + 8, ctrl << 32, 4, c.X + 5, c.Y + 8, 4 | 1L << 32);
+            XInput.Send(tree, 500, 5, c.X + 5, c.Y + 8, 4 | 256 | 1L << 32, 3, c.X + 5, c.Y + 8, 4 | ctrl << 32);
+            Assert.Equal(2, tree.SelectedNodes.Count);
+
+            other.Folder = dest;
+
+            Assert.Same(tree.GetNodeByKey(shops.Key), tree.ActiveNode);
+        }
+
         // J29: a layout's rename box left open in the project explorer (every window closed, the project saved) while
         // File New Project runs: the box lost the focus to the new layout window and ended the edit of the old node
         // gone from the tree, which renamed the old layout in the new project (a NullReferenceException shown).
