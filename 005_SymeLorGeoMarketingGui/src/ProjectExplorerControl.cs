@@ -603,6 +603,7 @@ namespace SymeLor.GeoMarketing.Gui
 			tvResources.SelectionDragStart				+= new EventHandler(Handle_tree_SelectionDragStart);
 			tvResources.DragOver						+= new DragEventHandler(Handle_tree_DragOver);
 			tvResources.DragDrop						+= new DragEventHandler(Handle_tree_DragDrop);
+			tvResources.DragLeave						+= new EventHandler(Handle_tree_DragLeave);
             tvResources.ValidateLabelEdit				+= new ValidateLabelEditEventHandler(Handle_tree_ValidateLabelEdit);
             tvResources.BeforeLabelEdit					+= new BeforeNodeChangedEventHandler(Handle_tree_BeforeLabelEdit);
             tvResources.AfterLabelEdit					+= new AfterNodeChangedEventHandler(Handle_tree_AfterLabelEdit);

@@ -765,7 +765,9 @@ namespace Infragistics.Win.UltraWinTree
             if (a != null)
             {
                 // a node of a multiple selection keeps its highlight colours; a font reset by the program leaves the tree's font
-                if (!a.ForeColor.IsEmpty && node.TN.BackColor != SystemColors.Highlight) node.TN.ForeColor = a.ForeColor;
+                bool held = node.TN.BackColor == SystemColors.Highlight && _selected.Contains(node);
+                if (!a.BackColor.IsEmpty && !held) node.TN.BackColor = a.BackColor;
+                if (!a.ForeColor.IsEmpty && !held) node.TN.ForeColor = a.ForeColor;
                 node.TN.NodeFont = a.FontData.IsSet ? a.FontData.CreateFont(Font) : null;
             }
         }

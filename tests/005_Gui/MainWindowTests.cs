@@ -410,6 +410,37 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J9: a template folder dragged over the project explorer shows the layer root under it in the highlight colours
+        // (its text was white on white) and as before once the drag leaves the tree (it stayed white on white).
+        [Fact]
+        public void TemplateDraggedOverTheProjectExplorer_ShowsTheDropTargetReadable_AndAsBeforeAfterLeaving()
+        {
+            if (_app.Project == null)
+            {
+                object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+                gm.GetType().GetMethod("Handle_Toolbar_Click", Any).Invoke(gm, new object[] { "FileNewProject", new object[0] });
+            }
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            object explorer = main.GetType().GetProperty("ProjectExplorer", Any).GetValue(main);
+            Infragistics.Win.UltraWinTree.UltraTree tree = (Infragistics.Win.UltraWinTree.UltraTree)explorer.GetType().GetField("tvResources", Any).GetValue(explorer);
+            Infragistics.Win.UltraWinTree.UltraTreeNode root = tree.GetNodeByKey(_app.Project.ProjectFolderRoot(ProjectResourceType.Layer).RootFolder.Key);
+            TreeNode shown = (TreeNode)root.GetType().GetField("TN", Any).GetValue(root);
+            Point at = tree.PointToScreen(new Point(root.Bounds.X + 5, root.Bounds.Y + root.Bounds.Height / 2));
+            Func<Color[]> colours = () =>
+            {
+                for (DateTime end = DateTime.Now.AddMilliseconds(300); DateTime.Now < end; System.Threading.Thread.Sleep(20))
+                    Application.DoEvents();
+                return new[] { shown.BackColor, shown.ForeColor };
+            };
+
+            typeof(Control).GetMethod("OnDragOver", Any).Invoke(tree, new object[] { new DragEventArgs(new DataObject(new System.Collections.ArrayList { _app.TemplateRoot }),
+                1, at.X, at.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None) });
+            Assert.Equal(new[] { SystemColors.Highlight, SystemColors.HighlightText }, colours());
+
+            typeof(Control).GetMethod("OnDragLeave", Any).Invoke(tree, new object[] { EventArgs.Empty });
+            Assert.Equal(new[] { SystemColors.Window, SystemColors.WindowText }, colours());
+        }
+
         [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
         [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
         [DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
