@@ -574,6 +574,7 @@ namespace Infragistics.Win.UltraWinTree
         Override _override = new Override();
         Appearance _appearance;
         bool _internalSelect;
+        bool _pressRefused;
         internal bool EditAllowedOnce;
         // a click on the selected node starts its label edit once the double-click time has passed without a second click
         // and the button is up (a press held and dragged is no click)
@@ -952,7 +953,7 @@ namespace Infragistics.Win.UltraWinTree
             // a drag of the selected node opens no edit box after it
             _editTimer.Stop();
             base.OnItemDrag(e);
-            if (SelectionDragStart != null) SelectionDragStart(this, EventArgs.Empty);
+            if (SelectionDragStart != null && !_pressRefused) SelectionDragStart(this, EventArgs.Empty);
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
@@ -968,9 +969,11 @@ namespace Infragistics.Win.UltraWinTree
             if (e.Button == MouseButtons.Left && !CheckBoxes && n != null && n.StateImageIndex >= 0 && e.X >= imageLeft - 19 && e.X < imageLeft) n.Checked = !n.Checked;
             // a press selects the node (its images or text) under the mouse, as the tree's users expect, so a drag takes the node pressed
             // (with Ctrl it joins the selection); one in the selection keeps it (several nodes are dragged together). It is selected before
-            // the tree view's press, which so leaves no selection of its own pending for the release (a drag's moves threw on it)
+            // the tree view's press, which so leaves no selection of its own pending for the release (a drag's moves threw on it); a node
+            // the tree refuses to select (BeforeSelect) stays pending there, so a press on it drags nothing
             bool press = e.Button == MouseButtons.Left && n != null && !_selected.Contains(n.Tag as UltraTreeNode) && e.X >= imageLeft && e.X <= n.Bounds.Right;
             if (press) SelectedNode = n;
+            _pressRefused = press && !_selected.Contains(n.Tag as UltraTreeNode);
             bool labelEdit = base.LabelEdit;
             _editTimer.Stop();
             base.LabelEdit = false;

@@ -331,6 +331,45 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             });
         }
 
+        /// <summary>
+        /// J52: the active selections' root (which the browser does not select) pressed while the active
+        /// selection is selected, and the pointer moved on to the stored selections' root: the tree view kept
+        /// its own press pending, the drag began, passed the pressed row (which takes no drop) and the next
+        /// move threw (the window went). The drag stands in for Mono's drag loop, as the test above.
+        /// </summary>
+        [Fact]
+        public void StoredSelection_RootPressedAndDraggedOntoTheStoredRoot_DragsNothing()
+        {
+            StoredSelection((layer, stored, container, tabs) =>
+            {
+                object browser = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("InfoBrowser", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+                object navigation = browser.GetType().GetField("_navigationControl", Any).GetValue(browser);
+                Infragistics.Win.UltraWinTree.UltraTree tree = stored.Control;
+                Func<Infragistics.Win.UltraWinTree.UltraTreeNode, Point> at = n => new Point(n.Bounds.Left + 10, n.Bounds.Top + n.Bounds.Height / 2);
+                Action<string, Point> drag = (handler, p) => navigation.GetType().GetMethod(handler, Any).Invoke(navigation, new object[] { tree,
+                    new DragEventArgs(new DataObject(navigation.GetType().GetProperty("ActivatedSelection").GetValue(navigation)), 0, tree.PointToScreen(p).X, tree.PointToScreen(p).Y, DragDropEffects.Copy, DragDropEffects.None) });
+                Action<MouseButtons, Point> move = (button, p) => typeof(Control).GetMethod("OnMouseMove", Any).Invoke(tree, new object[] { new MouseEventArgs(button, 0, p.X, p.Y, 0) });
+                EventHandler start = (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), navigation, navigation.GetType().GetMethod("Handle_ultraTree1_SelectionDragStart", Any));
+                EventHandler loop = (s, e) => { drag("Handle_ultraTree1_DragOver", at(tree.Nodes[0])); move(MouseButtons.None, at(tree.Nodes[1])); drag("Handle_ultraTree1_DragOver", at(tree.Nodes[1])); drag("Handle_ultraTree1_DragDrop", at(tree.Nodes[1])); };
+                tree.Nodes[0].Nodes[0].Selected = true;
+                tree.SelectionDragStart -= start;
+                tree.SelectionDragStart += loop;
+                try
+                {
+                    typeof(Control).GetMethod("OnMouseDown", Any).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 1, at(tree.Nodes[0]).X, at(tree.Nodes[0]).Y, 0) });
+                    move(MouseButtons.Left, at(tree.Nodes[1]));
+                }
+                finally
+                {
+                    tree.SelectionDragStart -= loop;
+                    tree.SelectionDragStart += start;
+                }
+
+                Assert.Single(tree.Nodes[1].Nodes);
+                Assert.True(tree.Nodes[0].Nodes[0].Selected);
+            });
+        }
+
         // Every shop shown in the info browser (info by condition) and its selection stored (the
         // navigation's Store, its name left as proposed); check gets the layer, the stored
         // selection's node, the browser's selections container and the names its tabs show.
