@@ -341,6 +341,7 @@ namespace Infragistics.Win.UltraWinTree
             // The TreeView would select a neighbour of a removed selected node; removing a node
             // selects no other, so the node's highlight goes with it.
             if (t != null && t.SelectedNode == node.TN) t.SelectedNode = null;
+            if (t != null) t.HideEditBox(node.TN);
             node.TN.Remove();
             node.ParentCollection = null;
         }
@@ -1001,6 +1002,13 @@ namespace Infragistics.Win.UltraWinTree
             TreeNode n = _editNode;
             box.Visible = false;
             BeginInvoke((MethodInvoker)delegate { if (n.IsEditing) n.EndEdit(false); });
+        }
+
+        // a node removed with its edit box open (or one above it: its project closed) takes the box along; the edit ends unrenamed
+        internal void HideEditBox(TreeNode removed)
+        {
+            TextBox box = Controls.OfType<TextBox>().FirstOrDefault();
+            for (TreeNode n = _editNode; box != null && n != null; n = n.Parent) if (n == removed) box.Visible = false;
         }
 
         protected override void OnNodeMouseDoubleClick(TreeNodeMouseClickEventArgs e)

@@ -636,15 +636,34 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void RenameBoxOpenWhileANewProjectIsMade_EndsWithoutAnError()
         {
-            ToolWithFile("FileSave", Path.Combine(_dir, "n.symelor"));
+            RenameBoxOpen("n.symelor", 5);
+
+            ModalDialogs.Close("frmSaveDocuments", () => Tool("FileNewProject"));
+        }
+
+        // J29: the same box left open while File Close Project runs stayed drawn, greyed with the text typed, in the emptied explorer.
+        [Fact]
+        public void RenameBoxOpenWhileTheProjectIsClosed_GoesWithItsNode()
+        {
+            UltraTree tree = RenameBoxOpen("c.symelor", 9);
+
+            Tool("FileCloseProject");
+
+            Assert.False(tree.Controls.OfType<TextBox>().Single().Visible);
+        }
+
+        // Saves the project, closes every window and opens the layout's rename box in the project explorer (a click on its selected
+        // node, x pixels into it: a test's own point, as the X events sent have no time and two clicks at one point are a double click).
+        UltraTree RenameBoxOpen(string file, int x)
+        {
+            ToolWithFile("FileSave", Path.Combine(_dir, file));
             Tool("WindowCloseAll");
             UltraTree tree = Explorer();
             UltraTreeNode node = tree.GetNodeByKey(_app.Project.Layouts.Cast<Layout>().Single().Key);
             node.Selected = true;
-            Pointer(tree, 4, node.Bounds.X + 5, node.Bounds.Y + 8, 5, node.Bounds.X + 5, node.Bounds.Y + 8);
+            Pointer(tree, 4, node.Bounds.X + x, node.Bounds.Y + 8, 5, node.Bounds.X + x, node.Bounds.Y + 8);
             Assert.True(node.IsEditing);
-
-            ModalDialogs.Close("frmSaveDocuments", () => Tool("FileNewProject"));
+            return tree;
         }
 
         UltraTree Explorer()
