@@ -949,8 +949,9 @@ namespace Infragistics.Win.UltraWinTree
 
         protected override void OnItemDrag(ItemDragEventArgs e)
         {
-            // a drag of the selected node opens no edit box after it
+            // a drag of the selected node opens no edit box after it, nor selects the node pressed alone
             _editTimer.Stop();
+            _clicked = null;
             base.OnItemDrag(e);
             if (SelectionDragStart != null) SelectionDragStart(this, EventArgs.Empty);
         }
@@ -978,8 +979,11 @@ namespace Infragistics.Win.UltraWinTree
             base.LabelEdit |= labelEdit;
             // the tree view would open the edit box at once on a click on the selected node (so a double click renamed it): the timer opens it,
             // though not on a click on its left images (the program's own buttons), nor on the press that selected it
-            if (labelEdit && !press && e.Button == MouseButtons.Left && e.Clicks == 1 && n != null && n == SelectedNode && e.X >= imageLeft && e.X <= n.Bounds.Right
+            if (labelEdit && !press && e.Button == MouseButtons.Left && e.Clicks == 1 && n != null && n == SelectedNode && _selected.Count < 2 && e.X >= imageLeft && e.X <= n.Bounds.Right
                 && (e.X < imageLeft + _imageSize.Width || e.X >= n.Bounds.Left - 3)) { _editNode = n; _editTimer.Start(); }
+            // the tree view selects nothing on a click on its own selected node: one of several selected (its images or text clicked) is selected alone
+            // (taken out with Ctrl) at the release
+            _clicked = !press && e.Button == MouseButtons.Left && e.Clicks == 1 && n != null && n == SelectedNode && _selected.Count > 1 && e.X >= imageLeft && e.X <= n.Bounds.Right ? n.Tag as UltraTreeNode : null;
             // a click that ends a label edit: the tree view's end of the edit has handled the button-up before the tree marked
             // the clicked node and took the mouse, so the tree selects nothing on it and would keep the mouse (the next click
             // anywhere came to the tree); the node (its image or text) is selected here and the mouse let go
@@ -988,6 +992,20 @@ namespace Infragistics.Win.UltraWinTree
                 Capture = false;
                 if (n != null && n != SelectedNode && e.X >= imageLeft && e.X <= n.Bounds.Right) SelectedNode = n;
             }
+        }
+
+        UltraTreeNode _clicked;
+
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            UltraTreeNode node = _clicked;
+            _clicked = null;
+            if (node != null && _selected.Contains(node))
+            {
+                List<UltraTreeNode> next = (ModifierKeys & Keys.Control) != 0 ? _selected.List.Where(s => s != node).ToList() : new List<UltraTreeNode> { node };
+                if (ChangeSelection(next) && !next.Contains(node)) ActiveNode = next[next.Count - 1];
+            }
+            base.OnMouseUp(e);
         }
 
         /// <summary>A click outside the tree ends the label edit: the edit box is hidden before it loses the focus, so the tree view's

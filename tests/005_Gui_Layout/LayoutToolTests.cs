@@ -762,6 +762,52 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { "A", "D" }, chosen.Cast<MapLayer>().Select(l => l.Layer.Name).OrderBy(n => n));
         }
 
+        // J26 issue 163: with two layers chosen in the map's layer list, a click on the highlighted one chooses it alone and a click with
+        // Ctrl takes it out, neither opening its rename box: the tree view selects nothing on its own selected node (both stayed chosen
+        // and the rename box opened)
+        [Fact]
+        public void LayerList_TheHighlightedOfTwoChosenLayersClicked_IsChosenAloneOrWithCtrlTakenOut()
+        {
+            _started.NewProject();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            MapLayer[] layers = new[] { "A", "D" }.Select(name =>
+            {
+                Layer layer = _started.App.Project.NewLayer(name, SymeLor.GeoMarketing.Api.LayerType.Point, null);
+                _started.App.Project.LoadResource(layer);
+                return map.InsertSorted(layer);
+            }).ToArray();
+            object list = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            TreeView tree = (TreeView)list.GetType().GetField("treeLayers", Any).GetValue(list);
+            list.GetType().GetProperty("SelectedMapElements").SetValue(list, new System.Collections.ObjectModel.Collection<MapElement> { layers[0] });
+            Rectangle d = ((Infragistics.Win.UltraWinTree.UltraTree)tree).GetNodeByKey(layers[1].Key).Bounds;
+            long ctrl = XInput.Keycode(0xFFE3), x = d.X + 5, y = d.Y + d.Height / 2;
+            Func<string> chosen = () => string.Join(" ", ((System.Collections.ObjectModel.Collection<MapElement>)list.GetType().GetProperty("SelectedMapElements").GetValue(list)).Cast<MapLayer>().Select(l => l.Layer.Name).OrderBy(n => n));
+            // D clicked with Ctrl joins A and is the highlighted one, clicked with Ctrl again, once more, then clicked alone (each more than the double-click time after the last)
+            // (each a pixel right of the last: the events sent have no time, the tree takes a second click at the same point for a double click)
+            Action<long> click = state =>
+            {
+                if (state != 0) XInput.Send(tree, 100, 2, x, y, ctrl << 32);
+                XInput.Send(tree, 800, 4, ++x, y, state | 1L << 32, 5, x, y, state | 256 | 1L << 32);
+                if (state != 0) XInput.Send(tree, 100, 3, x, y, state | ctrl << 32);
+            };
+            string[] seen = new string[2];
+            try
+            {
+                click(4);
+                click(4);
+                seen[0] = chosen() + (tree.Controls.OfType<TextBox>().Any(b => b.Visible) ? " renamed" : "");
+                click(4);
+                click(0);
+                seen[1] = chosen() + (tree.Controls.OfType<TextBox>().Any(b => b.Visible) ? " renamed" : "");
+            }
+            finally
+            {
+                if (tree.SelectedNode != null && tree.SelectedNode.IsEditing) tree.SelectedNode.EndEdit(true);
+            }
+
+            Assert.Equal(new[] { "A", "D" }, seen);
+        }
+
         [Fact]
         public void FastFormatting_AppliesTheSymbolTheEffectsAndTheOrderToTheSelection()
         {
