@@ -576,6 +576,7 @@ namespace Infragistics.Win.UltraWinTree
         Appearance _appearance;
         bool _internalSelect;
         bool _pressRefused;
+        UltraTreeNode _clicked;
         internal bool EditAllowedOnce;
         // a click on the selected node starts its label edit once the double-click time has passed without a second click
         // and the button is up (a press held and dragged is no click)
@@ -1000,8 +1001,6 @@ namespace Infragistics.Win.UltraWinTree
                 if (n != null && n != SelectedNode && e.X >= imageLeft && e.X <= n.Bounds.Right) SelectedNode = n;
             }
         }
-
-        UltraTreeNode _clicked;
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
