@@ -311,25 +311,33 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             StoredSelection((layer, stored, container, tabs) =>
             {
-                object browser = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("InfoBrowser", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
-                object navigation = browser.GetType().GetField("_navigationControl", Any).GetValue(browser);
                 Infragistics.Win.UltraWinTree.UltraTree tree = stored.Control;
-                Func<Infragistics.Win.UltraWinTree.UltraTreeNode, Point> at = n => new Point(n.Bounds.Left + 10, n.Bounds.Top + n.Bounds.Height / 2);
-                Action<string, Point> drag = (handler, p) => navigation.GetType().GetMethod(handler, Any).Invoke(navigation, new object[] { tree,
-                    new DragEventArgs(new DataObject(navigation.GetType().GetProperty("ActivatedSelection").GetValue(navigation)), 0, tree.PointToScreen(p).X, tree.PointToScreen(p).Y, DragDropEffects.Copy, DragDropEffects.None) });
+                object navigation;
+                Action<string, Point> drag = BrowserDrag(tree, out navigation);
 
                 // Shops pressed; the drag passes its own row, the pointer moves on to the root, the drop there
-                typeof(Control).GetMethod("OnMouseDown", Any).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 1, at(tree.Nodes[0].Nodes[0]).X, at(tree.Nodes[0].Nodes[0]).Y, 0) });
-                drag("Handle_ultraTree1_DragOver", at(tree.Nodes[0].Nodes[0]));
-                typeof(Control).GetMethod("OnMouseMove", Any).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.None, 0, at(tree.Nodes[1]).X, at(tree.Nodes[1]).Y, 0) });
-                drag("Handle_ultraTree1_DragOver", at(tree.Nodes[1]));
-                drag("Handle_ultraTree1_DragDrop", at(tree.Nodes[1]));
+                typeof(Control).GetMethod("OnMouseDown", Any).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 1, At(tree.Nodes[0].Nodes[0]).X, At(tree.Nodes[0].Nodes[0]).Y, 0) });
+                drag("Handle_ultraTree1_DragOver", At(tree.Nodes[0].Nodes[0]));
+                typeof(Control).GetMethod("OnMouseMove", Any).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.None, 0, At(tree.Nodes[1]).X, At(tree.Nodes[1]).Y, 0) });
+                drag("Handle_ultraTree1_DragOver", At(tree.Nodes[1]));
+                drag("Handle_ultraTree1_DragDrop", At(tree.Nodes[1]));
 
                 Assert.Equal(2, tree.Nodes[1].Nodes.Count);
                 Infragistics.Win.UltraWinDock.UltraDockManager panes = (Infragistics.Win.UltraWinDock.UltraDockManager)container.GetType().GetField("ultraDockManager1", Any).GetValue(container);
                 Assert.Contains(tree.Nodes[1].Nodes[1].Text + "   (4 ", panes.ControlPanes.Cast<Infragistics.Win.UltraWinDock.DockableControlPane>().Last().Text);
             });
         }
+
+        // The info browser's navigation control, and a call of its drag handler (DragOver, DragDrop) with its active selection at a point of its tree
+        static Action<string, Point> BrowserDrag(Infragistics.Win.UltraWinTree.UltraTree tree, out object navigation)
+        {
+            object browser = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("InfoBrowser", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            object nav = navigation = browser.GetType().GetField("_navigationControl", Any).GetValue(browser);
+            return (handler, p) => nav.GetType().GetMethod(handler, Any).Invoke(nav, new object[] { tree,
+                new DragEventArgs(new DataObject(nav.GetType().GetProperty("ActivatedSelection").GetValue(nav)), 0, tree.PointToScreen(p).X, tree.PointToScreen(p).Y, DragDropEffects.Copy, DragDropEffects.None) });
+        }
+
+        static Point At(Infragistics.Win.UltraWinTree.UltraTreeNode n) { return new Point(n.Bounds.Left + 10, n.Bounds.Top + n.Bounds.Height / 2); }
 
         /// <summary>
         /// J52: the active selections' root (which the browser does not select) pressed while the active
@@ -342,22 +350,19 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         {
             StoredSelection((layer, stored, container, tabs) =>
             {
-                object browser = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("InfoBrowser", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
-                object navigation = browser.GetType().GetField("_navigationControl", Any).GetValue(browser);
                 Infragistics.Win.UltraWinTree.UltraTree tree = stored.Control;
-                Func<Infragistics.Win.UltraWinTree.UltraTreeNode, Point> at = n => new Point(n.Bounds.Left + 10, n.Bounds.Top + n.Bounds.Height / 2);
-                Action<string, Point> drag = (handler, p) => navigation.GetType().GetMethod(handler, Any).Invoke(navigation, new object[] { tree,
-                    new DragEventArgs(new DataObject(navigation.GetType().GetProperty("ActivatedSelection").GetValue(navigation)), 0, tree.PointToScreen(p).X, tree.PointToScreen(p).Y, DragDropEffects.Copy, DragDropEffects.None) });
+                object navigation;
+                Action<string, Point> drag = BrowserDrag(tree, out navigation);
                 Action<MouseButtons, Point> move = (button, p) => typeof(Control).GetMethod("OnMouseMove", Any).Invoke(tree, new object[] { new MouseEventArgs(button, 0, p.X, p.Y, 0) });
                 EventHandler start = (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), navigation, navigation.GetType().GetMethod("Handle_ultraTree1_SelectionDragStart", Any));
-                EventHandler loop = (s, e) => { drag("Handle_ultraTree1_DragOver", at(tree.Nodes[0])); move(MouseButtons.None, at(tree.Nodes[1])); drag("Handle_ultraTree1_DragOver", at(tree.Nodes[1])); drag("Handle_ultraTree1_DragDrop", at(tree.Nodes[1])); };
+                EventHandler loop = (s, e) => { drag("Handle_ultraTree1_DragOver", At(tree.Nodes[0])); move(MouseButtons.None, At(tree.Nodes[1])); drag("Handle_ultraTree1_DragOver", At(tree.Nodes[1])); drag("Handle_ultraTree1_DragDrop", At(tree.Nodes[1])); };
                 tree.Nodes[0].Nodes[0].Selected = true;
                 tree.SelectionDragStart -= start;
                 tree.SelectionDragStart += loop;
                 try
                 {
-                    typeof(Control).GetMethod("OnMouseDown", Any).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 1, at(tree.Nodes[0]).X, at(tree.Nodes[0]).Y, 0) });
-                    move(MouseButtons.Left, at(tree.Nodes[1]));
+                    typeof(Control).GetMethod("OnMouseDown", Any).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 1, At(tree.Nodes[0]).X, At(tree.Nodes[0]).Y, 0) });
+                    move(MouseButtons.Left, At(tree.Nodes[1]));
                 }
                 finally
                 {

@@ -733,33 +733,24 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void LayerList_ALayerPressedWithCtrlHeld_JoinsTheChosenLayers()
         {
-            _started.NewProject();
-            Map map = GuiComponentAccessor.Instance.ActivatedMap;
-            MapLayer[] layers = new[] { "A", "D" }.Select(name =>
-            {
-                Layer layer = _started.App.Project.NewLayer(name, SymeLor.GeoMarketing.Api.LayerType.Point, null);
-                _started.App.Project.LoadResource(layer);
-                return map.InsertSorted(layer);
-            }).ToArray();
-            object list = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
-            Control tree = (Control)list.GetType().GetField("treeLayers", Any).GetValue(list);
-            list.GetType().GetProperty("SelectedMapElements").SetValue(list, new System.Collections.ObjectModel.Collection<MapElement> { layers[0] });
-            Rectangle d = ((Infragistics.Win.UltraWinTree.UltraTree)tree).GetNodeByKey(layers[1].Key).Bounds;
-            System.Collections.ObjectModel.Collection<MapElement> chosen;
+            TreeView tree;
+            Rectangle d;
+            object list = LayerListWithAChosen(out tree, out d);
+            string chosen;
             // the X server's Ctrl key press, then the left button's press on D with Ctrl held (state 4), sent to the list's window
             long ctrl = XInput.Keycode(0xFFE3), x = d.X + 5, y = d.Y + d.Height / 2;
             try
             {
                 XInput.Send(tree, 500, 2, x, y, ctrl << 32);
                 XInput.Send(tree, 500, 4, x, y, 4 | 1L << 32);
-                chosen = (System.Collections.ObjectModel.Collection<MapElement>)list.GetType().GetProperty("SelectedMapElements").GetValue(list);
+                chosen = Chosen(list);
             }
             finally
             {
                 XInput.Send(tree, 500, 5, x, y, 4 | 256 | 1L << 32, 3, x, y, 4 | ctrl << 32);
             }
 
-            Assert.Equal(new[] { "A", "D" }, chosen.Cast<MapLayer>().Select(l => l.Layer.Name).OrderBy(n => n));
+            Assert.Equal("A D", chosen);
         }
 
         // J26 issue 163: with two layers chosen in the map's layer list, a click on the highlighted one chooses it alone and a click with
@@ -768,20 +759,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void LayerList_TheHighlightedOfTwoChosenLayersClicked_IsChosenAloneOrWithCtrlTakenOut()
         {
-            _started.NewProject();
-            Map map = GuiComponentAccessor.Instance.ActivatedMap;
-            MapLayer[] layers = new[] { "A", "D" }.Select(name =>
-            {
-                Layer layer = _started.App.Project.NewLayer(name, SymeLor.GeoMarketing.Api.LayerType.Point, null);
-                _started.App.Project.LoadResource(layer);
-                return map.InsertSorted(layer);
-            }).ToArray();
-            object list = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
-            TreeView tree = (TreeView)list.GetType().GetField("treeLayers", Any).GetValue(list);
-            list.GetType().GetProperty("SelectedMapElements").SetValue(list, new System.Collections.ObjectModel.Collection<MapElement> { layers[0] });
-            Rectangle d = ((Infragistics.Win.UltraWinTree.UltraTree)tree).GetNodeByKey(layers[1].Key).Bounds;
+            TreeView tree;
+            Rectangle d;
+            object list = LayerListWithAChosen(out tree, out d);
             long ctrl = XInput.Keycode(0xFFE3), x = d.X + 5, y = d.Y + d.Height / 2;
-            Func<string> chosen = () => string.Join(" ", ((System.Collections.ObjectModel.Collection<MapElement>)list.GetType().GetProperty("SelectedMapElements").GetValue(list)).Cast<MapLayer>().Select(l => l.Layer.Name).OrderBy(n => n));
             // D clicked with Ctrl joins A and is the highlighted one, clicked with Ctrl again, once more, then clicked alone (each more than the double-click time after the last)
             // (each a pixel right of the last: the events sent have no time, the tree takes a second click at the same point for a double click)
             Action<long> click = state =>
@@ -795,10 +776,10 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             {
                 click(4);
                 click(4);
-                seen[0] = chosen() + (tree.Controls.OfType<TextBox>().Any(b => b.Visible) ? " renamed" : "");
+                seen[0] = Chosen(list) + (tree.Controls.OfType<TextBox>().Any(b => b.Visible) ? " renamed" : "");
                 click(4);
                 click(0);
-                seen[1] = chosen() + (tree.Controls.OfType<TextBox>().Any(b => b.Visible) ? " renamed" : "");
+                seen[1] = Chosen(list) + (tree.Controls.OfType<TextBox>().Any(b => b.Visible) ? " renamed" : "");
             }
             finally
             {
@@ -806,6 +787,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
 
             Assert.Equal(new[] { "A", "D" }, seen);
+        }
+
+        // A new project's map with layers A and D, A chosen in the map's layer list: the list, its tree and D's place
+        object LayerListWithAChosen(out TreeView tree, out Rectangle d)
+        {
+            _started.NewProject();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            MapLayer[] layers = new[] { "A", "D" }.Select(name =>
+            {
+                Layer layer = _started.App.Project.NewLayer(name, SymeLor.GeoMarketing.Api.LayerType.Point, null);
+                _started.App.Project.LoadResource(layer);
+                return map.InsertSorted(layer);
+            }).ToArray();
+            object list = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            tree = (TreeView)list.GetType().GetField("treeLayers", Any).GetValue(list);
+            list.GetType().GetProperty("SelectedMapElements").SetValue(list, new System.Collections.ObjectModel.Collection<MapElement> { layers[0] });
+            d = ((Infragistics.Win.UltraWinTree.UltraTree)tree).GetNodeByKey(layers[1].Key).Bounds;
+            return list;
+        }
+
+        // The names of the layers chosen in the map's layer list, in order of their names
+        static string Chosen(object list)
+        {
+            return string.Join(" ", ((System.Collections.ObjectModel.Collection<MapElement>)list.GetType().GetProperty("SelectedMapElements").GetValue(list)).Cast<MapLayer>().Select(l => l.Layer.Name).OrderBy(n => n));
         }
 
         [Fact]
