@@ -976,10 +976,10 @@ namespace Infragistics.Win.UltraWinTree
             // a press selects the node (its images or text) under the mouse, as the tree's users expect, so a drag takes the node pressed
             // (with Ctrl it joins the selection); one in the selection keeps it (several nodes are dragged together). It is selected before
             // the tree view's press, which so leaves no selection of its own pending for the release (a drag's moves threw on it); a node
-            // the tree refuses to select (BeforeSelect) stays pending there, so a press on it drags nothing
+            // the tree refuses to select (BeforeSelect) stays pending there, so a press on it (left or right) drags nothing
             bool press = e.Button == MouseButtons.Left && n != null && !_selected.Contains(n.Tag as UltraTreeNode) && e.X >= imageLeft && e.X <= n.Bounds.Right;
             if (press) SelectedNode = n;
-            _pressRefused = press && !_selected.Contains(n.Tag as UltraTreeNode);
+            _pressRefused = (press || e.Button == MouseButtons.Right && n != null) && !_selected.Contains(n.Tag as UltraTreeNode);
             bool labelEdit = base.LabelEdit;
             _editTimer.Stop();
             base.LabelEdit = false;

@@ -343,10 +343,12 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         /// J52: the active selections' root (which the browser does not select) pressed while the active
         /// selection is selected, and the pointer moved on to the stored selections' root: the tree view kept
         /// its own press pending, the drag began, passed the pressed row (which takes no drop) and the next
-        /// move threw (the window went). The drag stands in for Mono's drag loop, as the test above.
+        /// move threw (the window went), with either button. The drag stands in for Mono's drag loop, as the test above.
         /// </summary>
-        [Fact]
-        public void StoredSelection_RootPressedAndDraggedOntoTheStoredRoot_DragsNothing()
+        [Theory]
+        [InlineData(MouseButtons.Left)]
+        [InlineData(MouseButtons.Right)]
+        public void StoredSelection_RootPressedAndDraggedOntoTheStoredRoot_DragsNothing(MouseButtons button)
         {
             StoredSelection((layer, stored, container, tabs) =>
             {
@@ -361,8 +363,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 tree.SelectionDragStart += loop;
                 try
                 {
-                    typeof(Control).GetMethod("OnMouseDown", Any).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Left, 1, At(tree.Nodes[0]).X, At(tree.Nodes[0]).Y, 0) });
-                    move(MouseButtons.Left, At(tree.Nodes[1]));
+                    typeof(Control).GetMethod("OnMouseDown", Any).Invoke(tree, new object[] { new MouseEventArgs(button, 1, At(tree.Nodes[0]).X, At(tree.Nodes[0]).Y, 0) });
+                    move(button, At(tree.Nodes[1]));
                 }
                 finally
                 {
