@@ -985,13 +985,13 @@ namespace Infragistics.Win.UltraWinTree
             base.LabelEdit = false;
             base.OnMouseDown(e);
             base.LabelEdit |= labelEdit;
+            // a click on the images or text of the selected node, which the press did not select
+            bool onSelected = !press && e.Button == MouseButtons.Left && e.Clicks == 1 && n != null && n == SelectedNode && e.X >= imageLeft && e.X <= n.Bounds.Right;
             // the tree view would open the edit box at once on a click on the selected node (so a double click renamed it): the timer opens it,
             // though not on a click on its left images (the program's own buttons), nor on the press that selected it
-            if (labelEdit && !press && e.Button == MouseButtons.Left && e.Clicks == 1 && n != null && n == SelectedNode && _selected.Count < 2 && e.X >= imageLeft && e.X <= n.Bounds.Right
-                && (e.X < imageLeft + _imageSize.Width || e.X >= n.Bounds.Left - 3)) { _editNode = n; _editTimer.Start(); }
-            // the tree view selects nothing on a click on its own selected node: one of several selected (its images or text clicked) is selected alone
-            // (taken out with Ctrl) at the release
-            _clicked = !press && e.Button == MouseButtons.Left && e.Clicks == 1 && n != null && n == SelectedNode && _selected.Count > 1 && e.X >= imageLeft && e.X <= n.Bounds.Right ? n.Tag as UltraTreeNode : null;
+            if (labelEdit && onSelected && _selected.Count < 2 && (e.X < imageLeft + _imageSize.Width || e.X >= n.Bounds.Left - 3)) { _editNode = n; _editTimer.Start(); }
+            // the tree view selects nothing on a click on its own selected node: one of several selected is selected alone (taken out with Ctrl) at the release
+            _clicked = onSelected && _selected.Count > 1 ? n.Tag as UltraTreeNode : null;
             // a click that ends a label edit: the tree view's end of the edit has handled the button-up before the tree marked
             // the clicked node and took the mouse, so the tree selects nothing on it and would keep the mouse (the next click
             // anywhere came to the tree); the node (its image or text) is selected here and the mouse let go

@@ -355,7 +355,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 Infragistics.Win.UltraWinTree.UltraTree tree = stored.Control;
                 object navigation;
                 Action<string, Point> drag = BrowserDrag(tree, out navigation);
-                Action<MouseButtons, Point> move = (button, p) => typeof(Control).GetMethod("OnMouseMove", Any).Invoke(tree, new object[] { new MouseEventArgs(button, 0, p.X, p.Y, 0) });
+                Action<MouseButtons, Point> move = (held, p) => typeof(Control).GetMethod("OnMouseMove", Any).Invoke(tree, new object[] { new MouseEventArgs(held, 0, p.X, p.Y, 0) });
                 EventHandler start = (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), navigation, navigation.GetType().GetMethod("Handle_ultraTree1_SelectionDragStart", Any));
                 EventHandler loop = (s, e) => { drag("Handle_ultraTree1_DragOver", At(tree.Nodes[0])); move(MouseButtons.None, At(tree.Nodes[1])); drag("Handle_ultraTree1_DragOver", At(tree.Nodes[1])); drag("Handle_ultraTree1_DragDrop", At(tree.Nodes[1])); };
                 tree.Nodes[0].Nodes[0].Selected = true;
