@@ -56,9 +56,9 @@ namespace SymeLor.GeoMarketing.Reporting
             container.Text = new TextFormat(settings.Default, ReportManager.StringTable.Get("ReportFontStyleDefault"));
             container.GridHeader = new TextFormat(settings.GridHeader, ReportManager.StringTable.Get("ReportFontStyleGridHeader"));
             container.GridCell = new TextFormat(settings.GridCell, ReportManager.StringTable.Get("ReportFontStyleGridCell"));
-            // Footer takes its display label from the grid cell string entry, so both show the
-            // same name, while the font comes from the footer settings.
-            container.Footer = new TextFormat(settings.Footer, ReportManager.StringTable.Get("ReportFontStyleGridCell"));
+            // Footer takes its display label from its own string entry, while the font comes
+            // from the footer settings.
+            container.Footer = new TextFormat(settings.Footer, ReportManager.StringTable.Get("ReportFontStyleFooter"));
             container.Chart1 = new TextFormat(settings.Chart1, ReportManager.StringTable.Get("ReportFontStyleChart1"));
             container.Chart2 = new TextFormat(settings.Chart2, ReportManager.StringTable.Get("ReportFontStyleChart2"));
             container.Caption = new TextFormat(settings.Caption, ReportManager.StringTable.Get("ReportFontStyleCaption"));
