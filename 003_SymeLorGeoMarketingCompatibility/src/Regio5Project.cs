@@ -943,7 +943,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                 IProjection regioProjection = target.Backend.CreateProjection(originalProjection.CreateProjectionCode());
                 rgpLayer.DefaultProjection = regioProjection;
 
-                if (regioLayerType == Regio5LayerType.Point && pointBlock != null)
+                if (regioLayerType == Regio5LayerType.Region && pointBlock != null)
                 {
                     rgpLayer.AllocationHint(0, 0, 0, pointBlock.Length + 1024);
                     LayerStreamBundle bundle = rgpLayer.GetStreamBundle(false, false);
@@ -1991,7 +1991,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                             TpLayoutElementHeader[] elemHeaders = new TpLayoutElementHeader[lNumObjects];
                             if (lNumObjects == 0)
                             {
-                                return;
+                                goto saveLayout;
                             }
                             byte[] headerBytes = br.ReadBytes(lNumObjects * sizeof(TpLayoutElementHeader));
                             fixed (byte* h = headerBytes)
@@ -2064,6 +2064,7 @@ namespace SymeLor.GeoMarketing.Compatibility
                             layout.CommitTransaction();
                         }
 
+                    saveLayout:
                         layout.Save();
                     }
                     finally

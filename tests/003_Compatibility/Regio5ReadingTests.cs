@@ -89,6 +89,55 @@ namespace SymeLor.GeoMarketing.Tests.Compatibility
             }
         }
 
+        // J17: a legacy layout without elements converts into a layout of its size.
+        [Fact]
+        public void LegacyEmptyLayout_ConvertsIntoLayoutOfItsSize()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            using (RootStorage root = RootStorage.Create(Path.Combine(dir, "old.rg5")))
+            {
+                using (CfbStream s = root.CreateStream("Header"))
+                using (BinaryWriter bw = new BinaryWriter(s))
+                {
+                    bw.Write(new byte[128]); bw.Write(5); bw.Write(1); bw.Write(0L);
+                    bw.Write((short)1); bw.Write((short)0); bw.Write(0); bw.Write(0);
+                    byte[] resource = new byte[124];   // resource record of a layout
+                    System.BitConverter.GetBytes(7).CopyTo(resource, 0);
+                    Encoding.Default.GetBytes("Empty page").CopyTo(resource, 4);
+                    bw.Write(resource.Length); bw.Write(resource);
+                }
+                using (CfbStream s = root.CreateStream("7"))
+                using (BinaryWriter bw = new BinaryWriter(s))
+                {
+                    bw.Write(new byte[128]); bw.Write(5); bw.Write(1); bw.Write(0L);
+                    bw.Write(21000); bw.Write(29700); bw.Write(new byte[36]);   // layout header: no elements
+                    bw.Write((short)0);   // no layer containers
+                }
+            }
+            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
+            IProject project = null;
+            try
+            {
+                backend.ConvertOldProject(Path.Combine(dir, "old.rg5"), Path.Combine(dir, "new.rgx")).Close();
+                project = backend.OpenProject(Path.Combine(dir, "new.rgx"));
+                ILayout layout = (ILayout)project.MemberByName("Empty page");
+                Assert.NotNull(layout);
+                layout.OpenOnce();
+                Assert.Equal(new Size(21000, 29700), layout.Size);
+                layout.CloseOnce();
+            }
+            finally
+            {
+                if (project != null)
+                    project.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                backend.Dispose();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
+
         // A Regio5 document as Regio5Project reads it: the "Header" stream lists one layer
         // container (stream "1") that holds one point layer "Shops" with an integer column "Sales".
         internal static void WriteLegacyPointProject(string file, Regio5Projection projection, Point[] points, int[] values, string layerName = "Shops")
