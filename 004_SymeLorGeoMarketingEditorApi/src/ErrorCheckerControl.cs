@@ -199,7 +199,10 @@ namespace SymeLor.GeoMarketing.EditorApi
             {
                 // Reference layers are assigned before the tracker is re-attached and its error
                 // list is initialised.
-                GetErrorTracker(_Map.WorkLayer).ReferenceLayers = GetReferenceLayers();
+                IErrorTracker errorTracker = GetErrorTracker(_Map.WorkLayer);
+                if (errorTracker == null)
+                    return;
+                errorTracker.ReferenceLayers = GetReferenceLayers();
                 UpdateActiveErrorTracker();
 
                 if (_ActiveErrorTracker != null)
@@ -379,6 +382,7 @@ namespace SymeLor.GeoMarketing.EditorApi
             {
                 ultraToolbarsManager1.Tools[TOOLKEY_START_ERRORCHECK].SharedProps.Enabled = false;
                 ultraToolbarsManager1.Tools[TOOLKEY_SHOW_ERROR].SharedProps.Enabled = false;
+                ultraToolbarsManager1.Tools[TOOLKEY_AUTO_CORRECT].SharedProps.Enabled = false;
                 ultraToolbarsManager1.Tools[TOOLKEY_AUTO_CORRECTALL].SharedProps.Enabled = false;
                 ultraToolbarsManager1.Tools[TOOLKEY_REFERENCE_LAYERS].SharedProps.Enabled = false;
             }
