@@ -915,6 +915,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 							{
 								ICustomTool allLayersTool = copyObjectsToTool.AddTool("CopyObjectsTo" + map.MapLayers[i].Layer.Key, CustomToolType.ButtonTool, MainWindowOpen);
 								allLayersTool.Text = map.MapLayers[i].Layer.Name;
+								layers.Add(map.MapLayers[i].Layer);
 							}
 						}
 					}
@@ -1069,7 +1070,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 
 		private void Handle_GuiComponentAccessor_AfterCloseExclusiveWindow()
 		{
-			_EditorMenu.GetTool("StartEditor").Enabled = true;
+			_EditorMenu.GetTool("StartEditor").Enabled = !_EditorSessionCreated;
 		}
 
 		private void Handle_GuiComponentAccessor_AfterSetDefaultWorkspace()
