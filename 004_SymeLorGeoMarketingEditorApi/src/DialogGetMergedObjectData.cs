@@ -539,7 +539,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 		{
 			if (layerType == LayerType.Area)
 			{
-				HatchBrush b = new HatchBrush(HatchStyle.DottedDiamond, Color.FromArgb(100, SystemColors.Highlight));
+				HatchBrush b = new HatchBrush(HatchStyle.DottedDiamond, Color.FromArgb(100, SystemColors.Highlight), Color.Transparent);
 				for(int i = 0; i < multiPolygon.Length; i++)				
 					g.FillPolygon(b, multiPolygon[i]);
 				b.Dispose();

@@ -116,7 +116,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 		private void Highlight( Graphics g, Point[] polygon )
 		{
 			// An alpha of 100 keeps the map visible under the hatch.
-			HatchBrush b = new HatchBrush( System.Drawing.Drawing2D.HatchStyle.DottedDiamond, Color.FromArgb( 100, SystemColors.Highlight ) );
+			HatchBrush b = new HatchBrush( System.Drawing.Drawing2D.HatchStyle.DottedDiamond, Color.FromArgb( 100, SystemColors.Highlight ), Color.Transparent );
 			g.FillPolygon( b, polygon );
 
 			b.Dispose();
