@@ -2156,8 +2156,8 @@ namespace SymeLor.GeoMarketing.EditorApi
     }
 
     /// <summary>
-    /// Removes the chain at its unshifted cached position, which is the position the initial
-    /// drawing used.
+    /// Removes the chain at its visible position, the cached chain shifted by the current offset
+    /// from the anchor.
     /// </summary>
     private static void BeforeChangeMapSection_MovePolySection(IntPtr hdc, Point currentPoint, Point oldPoint, Point[] oldConnectedPoints,
                                                               Point oldNeighbour1, Point oldNeighbour2, DefaultPointSnapper snapper,
@@ -2169,7 +2169,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 
       for (int i = 0; i < pointsToDraw.Length; ++i)
       {
-        pointsToDraw[i] = oldConnectedPoints[i];
+        pointsToDraw[i] = new Point((oldConnectedPoints[i].X + oldVector.x), (oldConnectedPoints[i].Y + oldVector.y));
       }
 
       // draw first Rubbers
