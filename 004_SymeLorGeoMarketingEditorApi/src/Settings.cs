@@ -154,7 +154,11 @@ namespace SymeLor.GeoMarketing.EditorApi
         public static int MaximumErrorCount
         {
             get { return _MaximumErrorCount; }
-            set { _MaximumErrorCount = value; }
+            set
+            {
+                _MaximumErrorCount = value;
+                UpdatePreferences();
+            }
         }
 
 
