@@ -312,15 +312,15 @@ namespace SymeLor.GeoMarketing.EditorApi
 
 			myList = MarkerPolygon();
 
-			g.FillPolygon( new SolidBrush( SystemColors.Control ), myList );
-			g.DrawLine( new Pen( SystemColors.ControlLight ), new Point( myList[0].X+1, myList[0].Y ), new Point( myList[2].X+1, myList[2].Y ) );
-			g.DrawLine( new Pen( SystemColors.ControlLight ),  new Point( myList[2].X, myList[2].Y-1 ), new Point( myList[1].X, myList[1].Y-1 ) );
+			g.FillPolygon( SystemBrushes.Control, myList );
+			g.DrawLine( SystemPens.ControlLight, new Point( myList[0].X+1, myList[0].Y ), new Point( myList[2].X+1, myList[2].Y ) );
+			g.DrawLine( SystemPens.ControlLight,  new Point( myList[2].X, myList[2].Y-1 ), new Point( myList[1].X, myList[1].Y-1 ) );
 			
-			g.DrawLine( new Pen( SystemColors.ControlLightLight  ), myList[0], myList[2] );
-			g.DrawLine( new Pen( SystemColors.ControlLightLight  ), myList[1], myList[2] );
+			g.DrawLine( SystemPens.ControlLightLight, myList[0], myList[2] );
+			g.DrawLine( SystemPens.ControlLightLight, myList[1], myList[2] );
 
-			g.DrawLine( new Pen( SystemColors.ControlDark  ), new Point(myList[0].X-1, myList[0].Y), new Point(myList[1].X-1, myList[1].Y) );
-			g.DrawLine( new Pen( SystemColors.ControlDarkDark ), myList[0], myList[1] );	
+			g.DrawLine( SystemPens.ControlDark, new Point(myList[0].X-1, myList[0].Y), new Point(myList[1].X-1, myList[1].Y) );
+			g.DrawLine( SystemPens.ControlDarkDark, myList[0], myList[1] );	
 		}
 		#endregion 
 
