@@ -924,7 +924,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                     }
 
                     // Pruefe, ob ein Image im Worklayer selektiert ist
-                    var image = this.GetSelectedImage();
+                    var image = this.IsOneImageElementSelected() ? this.GetSelectedImage() : null;
                     if (image == null)
                     {
                         // kein Bild selektiert: Dialog wieder schliessen
@@ -1871,7 +1871,9 @@ namespace SymeLor.GeoMarketing.EditorApi
                                 }
                                 catch
                                 {
+                                    Win.ReleaseCapture();
                                     this.layoutControl1.ActiveMap.WorkLayer.Layer.RollbackTransaction();
+                                    throw;
                                 }
                                 finally
                                 {
@@ -1905,6 +1907,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                             catch
                             {
                                 this.layoutControl1.ActiveMap.WorkLayer.Layer.RollbackTransaction();
+                                throw;
                             }
                             finally
                             {
