@@ -20,6 +20,11 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         private Int32 _InitialTableWidth;
 
+        /// <summary>
+        /// True once the column widths have been rescaled to the current table width.
+        /// </summary>
+        private Boolean _ColumnWidthsScaled;
+
         #endregion //private members
 
         #region ctor
@@ -104,14 +109,15 @@ namespace SymeLor.GeoMarketing.Gui
                 }
                 // Labels and percentages are passed as parallel arrays, one entry per grid row.
                 destLayer.ClassifyABC(colToClassify.Key, resultColumn.Key, GetPercentValuesOfGrid(), labels);
+                destLayer.CommitTransaction();
             }
             catch
             {
                 destLayer.RollbackTransaction();
+                throw;
             }
             finally
             {
-                destLayer.CommitTransaction();
                 ProjectLayerProvider.EndChangeLayer(destLayer);
                 GuiManager.Instance.MainForm.Cursor = Cursors.Default;
             }
@@ -350,10 +356,11 @@ namespace SymeLor.GeoMarketing.Gui
         private void InitGridColumnWidths()
         {
             Graphics g = this.CreateGraphics();
-            // The width is rescaled only above 96 dpi, by the ratio of the current width to the
+            // The width is rescaled only once and only above 96 dpi, by the ratio of the current width to the
             // design width. For example, a design width of 300 now drawn at 375 gives 1.25, so a
             // 130 column becomes 162.5.
-            Single widthFactor = (g.DpiX > 96) ? ((Single)this.fpSpread1.Width / (Single)_InitialTableWidth) : 1.0f;
+            Single widthFactor = (!_ColumnWidthsScaled && g.DpiX > 96) ? ((Single)this.fpSpread1.Width / (Single)_InitialTableWidth) : 1.0f;
+            _ColumnWidthsScaled = true;
             g.Dispose();
             Single cur = 0;
             for (Int32 i = 0; i < fpSpread1_Sheet1.ColumnCount - 1; ++i)
@@ -381,7 +388,7 @@ namespace SymeLor.GeoMarketing.Gui
             int viewportBottomRow = fpSpread1.GetViewportBottomRow(0);
             // The scrollbar is taken as visible when the viewport does not start at the first row
             // or does not reach the last row.
-            return viewportTopRow != 0 || viewportBottomRow < fpSpread1.ActiveSheet.RowCount;
+            return viewportTopRow != 0 || viewportBottomRow < fpSpread1.ActiveSheet.RowCount - 1;
         }
 
         /// <summary>
