@@ -94,14 +94,15 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     newColumn.FillFromFormula(Tools.ColumnIndexToCode(firstColumn.Index) + "/" + Tools.ColumnIndexToCode(secondColumn.Index));
                 }
+                selectedLayer.CommitTransaction();
             }
             catch
             {
                 selectedLayer.RollbackTransaction();
+                throw;
             }
             finally
             {
-                selectedLayer.CommitTransaction();
                 ProjectLayerProvider.EndChangeLayer(selectedLayer);
                 GuiManager.Instance.MainForm.Cursor = Cursors.Default;
             }
@@ -136,6 +137,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             foreach (Layer layer in SortedProjectLayers)
             {
+                CalcControlBase.ProjectLayerProvider.Load(layer);
                 if (layer.NumericColumnCount > 0)
                 {
                     cmbDestLayer.Items.Add(layer);
