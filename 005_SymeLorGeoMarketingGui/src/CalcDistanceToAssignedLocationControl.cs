@@ -293,6 +293,7 @@ namespace SymeLor.GeoMarketing.Gui
             // The filter belongs to the old location layer, so it is cleared when the layer
             // changes.
             tbFilterString.Text = "";
+            _SelectionSettings = null;
         }
 
         private void checkBox1_CheckedChanged(object sender, EventArgs e)
@@ -335,6 +336,7 @@ namespace SymeLor.GeoMarketing.Gui
                 _SelectionSettings = Dlg.GetSelectionSettings();
                 tbFilterString.Text = _SelectionSettings.ExtendedSelectionText;
             }
+            Dlg.Dispose();
         }
         /// <summary>
         /// The filter text box is read-only. Only its background changes here, and the filter is
