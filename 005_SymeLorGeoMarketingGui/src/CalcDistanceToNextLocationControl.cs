@@ -183,6 +183,7 @@ namespace SymeLor.GeoMarketing.Gui
 				// Reached only when the calculation did not throw.
 				if (ckbUseFilter.Checked && _SelectionSettings != null)
 					DialogManager.Instance.AddSelectionSetting(_SelectionSettings);
+				layer.CommitTransaction();
 			}
 			catch (TransactionCancelledException)
 			{
@@ -197,7 +198,6 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 			finally
 			{
-				layer.CommitTransaction();				
 				ProjectLayerProvider.EndChangeLayer(layer);
 				GuiManager.Instance.MainForm.Cursor = Cursors.Default;
 			}
@@ -365,6 +365,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// The filter refers to the previous location layer, so it is cleared on every change,
 			// also during initialization.
 			tbFilterString.Text = "";
+			_SelectionSettings = null;
 		}
 
 		/// <summary>
@@ -423,6 +424,7 @@ namespace SymeLor.GeoMarketing.Gui
 				_SelectionSettings = dlg.GetSelectionSettings();
 				tbFilterString.Text = _SelectionSettings.ExtendedSelectionText;
 			}
+			dlg.Dispose();
 
 
 		}
