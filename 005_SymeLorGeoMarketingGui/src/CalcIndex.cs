@@ -68,14 +68,15 @@ namespace SymeLor.GeoMarketing.Gui
 
                 // Calculate index
                 resultCol.FillFromFormula(Tools.ColumnIndexToCode(column1.Index) + ".Index(" + Tools.ColumnIndexToCode(column2.Index) + ")");
+                destLayer.CommitTransaction();
             }
             catch
             {
                 destLayer.RollbackTransaction();
+                throw;
             }
             finally
             {
-                destLayer.CommitTransaction();
                 ProjectLayerProvider.EndChangeLayer(destLayer);
                 GuiManager.Instance.MainForm.Cursor = Cursors.Default;
             }
@@ -103,6 +104,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             foreach (Layer layer in SortedProjectLayers)
             {
+                ProjectLayerProvider.Load(layer);
                 if (layer.NumericColumnCount > 0)
                 {
                     cmbDestLayer.Items.Add(layer);
