@@ -70,15 +70,15 @@ namespace SymeLor.GeoMarketing.Gui
             }
 
             double input = 0;
-            // Only checks that the text is numeric in the current culture; Calculate parses it
-            // again with the application culture setting, so the two must accept the same text.
-            if (!double.TryParse(tbXMedian.Text, NumberStyles.Any, NumberFormatInfo.CurrentInfo, out input))
+            // Only checks that the text is numeric in the application culture setting; Calculate
+            // parses it again with that culture, so the two must accept the same text.
+            if (!double.TryParse(tbXMedian.Text, NumberStyles.Float | NumberStyles.AllowThousands, new CultureInfo(GuiComponentAccessor.Instance.RegioApplication.Settings.Culture), out input))
             {
                 tbXMedian.Focus();
                 return false;
             }
 
-            if (!double.TryParse(tbYMedian.Text, NumberStyles.Any, NumberFormatInfo.CurrentInfo, out input))
+            if (!double.TryParse(tbYMedian.Text, NumberStyles.Float | NumberStyles.AllowThousands, new CultureInfo(GuiComponentAccessor.Instance.RegioApplication.Settings.Culture), out input))
             {
                 tbYMedian.Focus();
                 return false;
@@ -174,14 +174,15 @@ namespace SymeLor.GeoMarketing.Gui
                 resultFormula += "if(" + col2Code + "<=" + medY.ToString(CultureInfo.InvariantCulture) + ", \"" + poorDogs + "\", \"" + questionMarks + "\"), ";
                 resultFormula += "if(" + col2Code + "<=" + medY.ToString(CultureInfo.InvariantCulture) + ", \"" + cashCows + "\", \"" + stars + "\"))";
                 resultCol.FillFromFormula(resultFormula);
+                destLayer.CommitTransaction();
             }
             catch
             {
                 destLayer.RollbackTransaction();
+                throw;
             }
             finally
             {
-                destLayer.CommitTransaction();
                 ProjectLayerProvider.EndChangeLayer(destLayer);
                 GuiManager.Instance.MainForm.Cursor = Cursors.Default;
             }
@@ -213,6 +214,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             foreach (Layer layer in SortedProjectLayers)
             {
+                ProjectLayerProvider.Load(layer);
                 if (layer.NumericColumnCount > 0)
                 {
                     cmbDestLayer.Items.Add(layer);
