@@ -93,15 +93,16 @@ namespace SymeLor.GeoMarketing.Gui
                     // The invariant culture keeps the decimal point a dot in the formula text,
                     // whatever the user's culture.
                     areaColumn.FillFromFormula(convResult.ToString(System.Globalization.CultureInfo.InvariantCulture) + " * GeoArea()");
+					layer.CommitTransaction();
 				}
 				catch
 				{
-					// A failed insert or fill is rolled back without a message.
+					// A failed insert or fill is rolled back and the error is passed on to the caller.
 					layer.RollbackTransaction();
+					throw;
 				}
 				finally
 				{
-					layer.CommitTransaction();
 					ProjectLayerProvider.EndChangeLayer(layer);
 					GuiManager.Instance.MainForm.Cursor = Cursors.Default;
 				}
@@ -126,14 +127,15 @@ namespace SymeLor.GeoMarketing.Gui
 					double convResult = (double)ApiTools.ConvertDistanceUnits((double)1, GeoLengthUnit.Meter, GuiManager.RegioApplication.Settings.DistanceDisplayUnits);
                     // Lengths and perimeters are linear, so the factor is not squared.
                     lengthColumn.FillFromFormula(convResult.ToString(System.Globalization.CultureInfo.InvariantCulture) + " * GeoLength()");
+					layer.CommitTransaction();
 				}
 				catch
 				{
 					layer.RollbackTransaction();
+					throw;
 				}
 				finally
 				{
-					layer.CommitTransaction();
 					ProjectLayerProvider.EndChangeLayer(layer);
 					GuiManager.Instance.MainForm.Cursor = Cursors.Default;
 				}
