@@ -129,17 +129,18 @@ namespace SymeLor.GeoMarketing.Gui
                     matchingDataColumnKey,
                     ((SymeLor.GeoMarketing.Api.Column)cmbDestLayerColumns.SelectedItem).Key,
 					rbAbsolut.Checked);
+
+				// every write has to be guarded by a transaction
+                projectLayer.CommitTransaction();
 			}
 			catch
 			{
 				// Rollback...
                 projectLayer.RollbackTransaction();
+				throw;
 			}
 			finally
 			{
-				// every write has to be guarded by a transaction
-                projectLayer.CommitTransaction();
-
 				// Runs after the transaction has ended, so the layer reload sees the finished
 				// write.
 				ProjectLayerProvider.EndChangeLayer(projectLayer);
@@ -189,7 +190,7 @@ namespace SymeLor.GeoMarketing.Gui
                     }
                 }
             }
-            this.cmbLocationMatchCol.SelectedItem = locationGroupColumn;
+            if (locationGroupColumn != null) this.cmbLocationMatchCol.SelectedItem = locationGroupColumn;
 			//Percent?
 			if(percent)
 			{

@@ -238,6 +238,55 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        /// <summary>
+        /// J48 radial values opened from the radial presentation (its settings name no match columns) and then matched
+        /// by the user: each home gets the share of the nearer homes of its location (the location match column was
+        /// left unselected, so nothing was written).
+        /// </summary>
+        [Fact]
+        public void RadialValuesFromThePresentation_MatchedByTheUser_GiveEachObjectTheShareOfTheNearerOnes()
+        {
+            Project project = _started.App.Project;
+            Layer shops = project.NewLayer("Matched radial shops", LayerType.Point, null), homes = project.NewLayer("Matched radial homes", LayerType.Point, null);
+            project.LoadResource(shops);
+            project.LoadResource(homes);
+            shops.BeginSetValues(new[] { shops.IdColumn });
+            shops.SetValue(shops.AddGeoObject(new[] { new Point(8000000, 50000000) }), shops.IdColumn.Index, "A");
+            shops.EndSetValues();
+            Column value = homes.InsertColumn("Value", LayerColumnType.Integer, -1, 0), shop = homes.InsertColumn("Shop", LayerColumnType.String, -1, 1);
+            homes.BeginSetValues(new[] { value, shop });
+            for (int i = 0; i < 3; i++)
+            {
+                int o = homes.AddGeoObject(new[] { new Point(8000000, 50000000 + 9000 * (i + 1)) });
+                homes.SetValue(o, value.Index, 10 * (i + 1));
+                homes.SetValue(o, shop.Index, "A");
+            }
+            homes.EndSetValues();
+            SymeLor.GeoMarketing.Gui.CalculationSettings settings = new SymeLor.GeoMarketing.Gui.CalculationSettings { CalculationType = SymeLor.GeoMarketing.Gui.CalculationType.Radial };
+            settings.Parameters.Add("DestLayer", homes);
+            settings.Parameters.Add("LocationLayer", shops);
+            settings.Parameters.Add("Percent", true);
+            settings.Parameters.Add("ValueColumn", homes.Columns[value.Key]);
+            Form form = (Form)Activator.CreateInstance(typeof(SymeLor.GeoMarketing.Gui.IntrinsicMenuController).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmCommonCalulations", true), true);
+            try
+            {
+                form.Show();
+                form.GetType().GetMethod("InitializeWithSettings", Any).Invoke(form, new object[] { settings });
+                Application.DoEvents();
+                Control calc = ((Panel)Field(form, "pnlControl")).Controls[0];
+                ((CheckBox)Field(calc, "ckbUseMatching")).Checked = true;
+                Pick(calc, "cmbLocalMatchCol", o => o.ToString() == "Shop");
+                ((Button)Field(form, "btnOK")).PerformClick();
+                form.GetType().GetMethod("DoCalculation", Any).Invoke(form, null);
+                Assert.Equal(new[] { 0, 16.67, 50 }, Enumerable.Range(0, 3).Select(i => Math.Round(Convert.ToDouble(homes.GetValue(i, homes.Columns.Count - 1)), 2)));
+            }
+            finally
+            {
+                form.Dispose();
+                Drop(null, project, homes, shops);
+            }
+        }
+
         [Fact]
         public void DistanceToTheNextLocation_SearchesOnlyTheLocationsTheFilterKeeps()
         {
