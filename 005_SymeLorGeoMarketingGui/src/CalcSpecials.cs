@@ -144,18 +144,19 @@ namespace SymeLor.GeoMarketing.Gui
 					newColumn.FillFromFormula(Tools.ColumnIndexToCode(selectedLayerColumn.Index) + ".PermilleSum");
 					break;
 				}
+
+				// every write has to be guarded by a transaction
+				projectLayer.CommitTransaction();
 			
 			}
 			catch
 			{
 				// Rollback...
 				projectLayer.RollbackTransaction();
+				throw;
 			}
 			finally
 			{
-				// every write has to be guarded by a transaction
-				projectLayer.CommitTransaction();
-
 				// Runs after the transaction has ended, so the reload sees the written column.
 				ProjectLayerProvider.EndChangeLayer(projectLayer);
 
