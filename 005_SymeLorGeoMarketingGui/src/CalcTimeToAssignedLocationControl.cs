@@ -332,6 +332,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     DialogManager.Instance.AddSelectionSetting(_SelectionSettings);
                 }
+                destLayer.CommitTransaction();
             }
             catch (TransactionCancelledException)
             {
@@ -346,7 +347,6 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 // Runs on every path, including a cancelled transaction, so the layer change is
                 // always ended and the wait cursor is always reset.
-                destLayer.CommitTransaction();
                 ProjectLayerProvider.EndChangeLayer(destLayer);
                 GuiManager.Instance.MainForm.Cursor = Cursors.Default;
             }
@@ -545,6 +545,7 @@ namespace SymeLor.GeoMarketing.Gui
 
             // Reset filterstring
             tbFilterString.Text = "";
+            _SelectionSettings = null;
         }
         #endregion
 
@@ -579,6 +580,7 @@ namespace SymeLor.GeoMarketing.Gui
                 _SelectionSettings = selectionDialog.GetSelectionSettings();
                 tbFilterString.Text = _SelectionSettings.ExtendedSelectionText;
             }
+            selectionDialog.Dispose();
         }
 
         /// <summary>
