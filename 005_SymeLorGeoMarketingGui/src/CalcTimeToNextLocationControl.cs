@@ -167,6 +167,8 @@ namespace SymeLor.GeoMarketing.Gui
                     }
                 }           
 
+                destLayer.CommitTransaction();
+
                 // The filter is registered as a selection setting only when it is in use and the
                 // whole calculation finished without an exception.
                 if (ckbUseFilter.Checked && _SelectionSettings != null)
@@ -186,7 +188,6 @@ namespace SymeLor.GeoMarketing.Gui
             }
             finally
             {
-                destLayer.CommitTransaction();
                 ProjectLayerProvider.EndChangeLayer(destLayer);
                 GuiManager.Instance.MainForm.Cursor = Cursors.Default;
             }
@@ -349,6 +350,7 @@ namespace SymeLor.GeoMarketing.Gui
             // A filter belongs to one location layer's columns, so it is cleared whenever the
             // location layer changes.
             tbFilterString.Text = "";
+            _SelectionSettings = null;
         }
 
         private void btnFilter_Click(object sender, EventArgs e)
@@ -380,6 +382,7 @@ namespace SymeLor.GeoMarketing.Gui
                 // on as the filter.
                 tbFilterString.Text = _SelectionSettings.ExtendedSelectionText;
             }          
+            dlg.Dispose();
         }
 
         private void ckbUseFilter_CheckedChanged(object sender, EventArgs e)
