@@ -101,14 +101,15 @@ namespace SymeLor.GeoMarketing.Gui
                 formula += ")";
                 // assign the formula to the column, thus filling it
                 destColumn.FillFromFormula(formula);
+                layer.CommitTransaction();
             }
             catch
             {
                 layer.RollbackTransaction();
+                throw;
             }
             finally
             {
-                layer.CommitTransaction();
                 CalcControlBase.ProjectLayerProvider.EndChangeLayer(layer);
                 GuiManager.Instance.MainForm.Cursor = Cursors.Default;
             }
