@@ -337,6 +337,7 @@ namespace SymeLor.GeoMarketing.Gui
       sf.Alignment = StringAlignment.Center;
       sf.LineAlignment = StringAlignment.Center;
 
+      using(sf)
       using(Brush forebrush = new SolidBrush(ForeColor))
       {
         // One "Text" sample is drawn per preview cell. The inner area with the defaults is 94x65,
