@@ -237,6 +237,10 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			public override Type BindToType(string assemblyName, string typeName)
 			{
+				if (typeName == typeof(int).FullName)
+				{
+					return typeof(int);
+				}
 				throw new SerializationException("Unexpected type in stream: " + typeName);
 			}
 		}
@@ -273,7 +277,7 @@ namespace SymeLor.GeoMarketing.Gui
 				_List.Clear();
 
 				System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bFormatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-				// The binder refuses every type the formatter asks it to bind. The stream is
+				// The binder refuses every type the formatter asks it to bind except Int32. The stream is
 				// expected to hold only the strings and ints written by SaveToBinary.
 				bFormatter.Binder = new PrimitiveOnlyBinder();
 
