@@ -348,6 +348,7 @@ namespace SymeLor.GeoMarketing.Gui
       _LabelOverlappingControlActive = options.LabelOverlappingControlActive;
       _LabelsOnTop = options.LabelsOnTop;
       _ConstantFontSize = options.ConstantFonts;
+      options.Dispose();
     }
 
     private void Handle_cmbAlignmentType_SelectedIndexChanged( object sender, System.EventArgs e )
