@@ -73,7 +73,7 @@ namespace SymeLor.GeoMarketing.Gui.ColorCombinations
                 }
 
                 _colorRamp.ColorRampType = value.ColorRampType;
-                _colorRamp.Colors = value.Colors;
+                _colorRamp.Colors = (Color[])value.Colors.Clone();
 
                 // Setting the ramp only refreshes the buttons and raises no ColorRampChanged. Only
                 // UpdateType and colour picks notify.
