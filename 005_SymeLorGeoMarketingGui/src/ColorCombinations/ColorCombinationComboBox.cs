@@ -319,7 +319,10 @@ namespace SymeLor.GeoMarketing.Gui.ColorCombinations
 					else if (value is RgBrush[])
 						_selectedObject = new RgColorCombination((RgBrush[])value);
 
+					ColorCombinationListEntry previousEntry = _entryForSelectedObject;
 					_entryForSelectedObject = new ColorCombinationListEntry(_selectedObject, this, this.ItemHeight);
+					if (previousEntry != null)
+						previousEntry.Dispose();
 
 					// The base setter is used on purpose. The overridden SelectedIndex setter
 					// would reset the object just stored.
@@ -589,6 +592,9 @@ namespace SymeLor.GeoMarketing.Gui.ColorCombinations
 		{
 			if (this.IsDisposed)
 				return;
+
+			if (GuiManager.Instance != null)
+				PaletteManager.GetManager().ColorCombinationPalette.Changed -= handle_ColorCombinationPalette_Changed;
 
 			// The entries hold drawing resources, so they are disposed before the base control is
 			// torn down.
