@@ -173,6 +173,8 @@ namespace SymeLor.GeoMarketing.Gui.ColorCombinations
 
 		protected override void OnDoubleClick(System.EventArgs e)
 		{
+			base.OnDoubleClick(e);
+
 			// Only colour combinations have individually addressable cells. Ramps are ignored.
 			if (this.SelectedIndex == -1 ||
 				!(this.SelectedItem.ColorCombi is RgColorCombination))
