@@ -473,6 +473,8 @@ namespace SymeLor.GeoMarketing.Gui.ColorCombinations
                 return;
 
             Graphics gr = Graphics.FromImage(_bitmap);
+            try
+            {
             gr.Clear(Color.Transparent);
 
             if (_colorCombi is RgColorRamp)
@@ -514,9 +516,8 @@ namespace SymeLor.GeoMarketing.Gui.ColorCombinations
 
                     int row = i == 0 ? 0 : rest > 0 ? mult : mult - 1;
 
-                    // The last column (rest 0) is placed without the left margin, while the other
-                    // columns include it.
-                    int entryX = rest == 0 ? (int)Math.Round((colorsPerLine - 1) * entryWidth) : (int)Math.Round((rest - 1) * entryWidth + VERTICAL_MARGIN);
+                    // Every column, the last one (rest 0) included, is offset by the left margin.
+                    int entryX = rest == 0 ? (int)Math.Round((colorsPerLine - 1) * entryWidth + VERTICAL_MARGIN) : (int)Math.Round((rest - 1) * entryWidth + VERTICAL_MARGIN);
                     int truncateWidth = 20;
                     // draw only the first few, so all entries fit into the control
                     if (truncateReally && rollOver && (entryX + entryWidth + truncateWidth > size.Width))
@@ -539,9 +540,13 @@ namespace SymeLor.GeoMarketing.Gui.ColorCombinations
                     gr.ResetClip();
                     
                 }
+                sFormat.Dispose();
             }
-
-            gr.Dispose();
+            }
+            finally
+            {
+                gr.Dispose();
+            }
         }
 
         /// <summary>
