@@ -269,8 +269,9 @@ namespace SymeLor.GeoMarketing.Gui
 				// edit area explicit colours are drawn instead.
 				if(e.Bounds.Left == 0)
 				{
-					e.Graphics.DrawString((string)item, this.Font
-						, new SolidBrush(this.ForeColor), new PointF(e.Bounds.X + 3, e.Bounds.Y + 1));
+					using(Brush fb = new SolidBrush(this.ForeColor))
+						e.Graphics.DrawString((string)item, this.Font
+							, fb, new PointF(e.Bounds.X + 3, e.Bounds.Y + 1));
 					return;
 				}
 			}
@@ -292,6 +293,7 @@ namespace SymeLor.GeoMarketing.Gui
 			Brush b = new SolidBrush(Color.White);
 			for(int i = 0; i < colors.Length; i++)
 			{
+				b.Dispose();
 				b = new SolidBrush(colors[i]);
 				if(i < colors.Length - 1)
 					e.Graphics.FillRectangle(b, (float)width * i, (float)e.Bounds.Y, 
@@ -333,6 +335,7 @@ namespace SymeLor.GeoMarketing.Gui
 						this.ColorComboBox_SelectedIndexChanged(this, null);
 					}else this.SelectedIndex = ind;
 					this._LastIndex = ind;
+					frm.Dispose();
 					return true;
 				}
 				else
@@ -350,6 +353,8 @@ namespace SymeLor.GeoMarketing.Gui
 					// second to last, is selected.
 					this.SelectedIndex = this.Items.Count - 2;
 					this._Init = false;
+					frm.Dispose();
+					fireColorsChanged();
 					return true;
 				}
 			}
@@ -357,6 +362,7 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				// On cancel the previous selection is restored; re-selecting clears _Colors, so
 				// they are kept and put back.
+				frm.Dispose();
 				Color[] tempColors = this._Colors;
 				if(this._LastIndex < 0)
 				{
