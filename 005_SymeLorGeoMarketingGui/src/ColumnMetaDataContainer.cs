@@ -172,13 +172,12 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         if (Language.Equals("de"))
                         {
-                            // Dictionary.Add throws on a repeated text, so duplicate entries in
-                            // the stored list make the constructor fail.
-                            FreeTexts.Add(names_de[i], names_en[i]);
+                            // A repeated text keeps the translation of its last occurrence.
+                            FreeTexts[names_de[i]] = names_en[i];
                         }
                         else if (Language.Equals("en"))
                         {
-                            FreeTexts.Add(names_en[i], names_de[i]);
+                            FreeTexts[names_en[i]] = names_de[i];
                         }
                     }
                 }
@@ -203,8 +202,8 @@ namespace SymeLor.GeoMarketing.Gui
                 layer.Project.LoadResource(layer);
             }
 
-            // The transaction is committed in finally, which also runs after RollbackTransaction
-            // and the rethrow.
+            // The transaction is committed at the end of the try block; on an error it is rolled
+            // back and a layer opened here is closed again before the rethrow.
             try
             {
                 // start a transaction
@@ -395,16 +394,22 @@ namespace SymeLor.GeoMarketing.Gui
                         if (column.Metadata.ContainsKey(key_en)) column.Metadata.Remove(key_en);
                     }
                 }
+
+                // commit the transaction
+                layer.CommitTransaction();
             }
             catch
             {
-                layer.RollbackTransaction();
+                try
+                {
+                    layer.RollbackTransaction();
+                }
+                finally
+                {
+                    if (closeLayer)
+                        layer.Project.CloseResource(layer);
+                }
                 throw;
-            }
-            finally
-            {
-                // commit the transaction
-                layer.CommitTransaction();
             }
 
             // unload and close the resource
