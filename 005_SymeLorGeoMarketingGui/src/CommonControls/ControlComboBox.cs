@@ -49,6 +49,12 @@ namespace SymeLor.GeoMarketing.Gui.CommonControls
         /// </summary>
         private PopupControlParentForm _buddyControlParent = new PopupControlParentForm();
 
+        /// <summary>
+        /// Set when the popup loses activation because of a click on this control, so that the
+        /// same click does not open it again.
+        /// </summary>
+        private bool _closedByClickOnControl = false;
+
         #endregion
 
 
@@ -105,14 +111,14 @@ namespace SymeLor.GeoMarketing.Gui.CommonControls
 
         private void updateBuddyControlPosition()
         {
-            if (buddyControlValid)
+            if (buddyControlValid && this.Parent != null)
             {
                 Rectangle screenBounds = Screen.FromControl(this).Bounds;
 
                 // The popup's right edge is aligned with this control's right edge, directly below
-                // it. Right and Top are in the parent's client coordinates, so Parent must be set
-                // whenever this runs. Example: Right=300, popup width 200, Top=40, height 21 gives
-                // (100, 61) before conversion to screen coordinates.
+                // it. Right and Top are in the parent's client coordinates, so without a Parent the
+                // popup is placed later, when it opens. Example: Right=300, popup width 200, Top=40,
+                // height 21 gives (100, 61) before conversion to screen coordinates.
                 int dropwdownX = this.Right - this._buddyControlParent.Width;
                 int dropdownY = this.Top + this.Height;
 
@@ -317,6 +323,7 @@ namespace SymeLor.GeoMarketing.Gui.CommonControls
                         textRectangle.Width,
                         textRectangle.Height);
                     e.Graphics.DrawString(_currentText, _font, txtBrush, txtRect, txtFormat);
+                    txtFormat.Dispose();
                     txtBrush.Dispose();
 
                     if (this.Enabled)
@@ -376,6 +383,7 @@ namespace SymeLor.GeoMarketing.Gui.CommonControls
                 textRectangle.Height);
 
             e.Graphics.DrawString(_currentText, _font, b, txtRect, txtFormat);
+            txtFormat.Dispose();
             b.Dispose();            
             // draw button
             ButtonState buttonState = _dropDownButtonPressed ? ButtonState.Pushed : ButtonState.Normal;
@@ -474,6 +482,8 @@ namespace SymeLor.GeoMarketing.Gui.CommonControls
 
         private void handle_BuddyControlParent_Deactivate(object sender, System.EventArgs e)
         {
+            this._closedByClickOnControl = Control.MouseButtons != MouseButtons.None
+                && this.RectangleToScreen(this.ClientRectangle).Contains(Control.MousePosition);
             setControlVisible(false);
         }
 
@@ -540,7 +550,9 @@ namespace SymeLor.GeoMarketing.Gui.CommonControls
                 this.comboBoxButtonPressed(true);
             }
 
-            if (!_buddyControlParent.Visible)
+            bool closedByThisClick = this._closedByClickOnControl;
+            this._closedByClickOnControl = false;
+            if (!_buddyControlParent.Visible && !closedByThisClick)
             {
                 this.setControlVisible(true);
             }
@@ -561,6 +573,11 @@ namespace SymeLor.GeoMarketing.Gui.CommonControls
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                this._buddyControlParent.Deactivate -= new EventHandler(this.handle_BuddyControlParent_Deactivate);
+                this._buddyControlParent.Dispose();
             }
             base.Dispose(disposing);
         }
