@@ -77,12 +77,12 @@ namespace SymeLor.GeoMarketing.Gui
 		// --- Private Methods
 		private void UpdateBuddyControlPosition ()
 		{
-			if (BuddyControlValid)
+			if (BuddyControlValid && this.Parent != null)
 			{
 				// Right-aligns the popup with this control and places it just below. With Left 10,
 				// Width 150, Top 40 and a buddy 200 wide, this gives (-40, 61) in parent
-				// coordinates. Parent must be set, because the point is converted through it to
-				// screen coordinates.
+				// coordinates. The point is converted through Parent to screen coordinates, so
+				// without a Parent the popup is placed later, when it opens.
 				Point pos = new Point (
 					this.Left + this.Width - _BuddyControl.UserControl.Width,
 					this.Top + this.Height);
@@ -320,6 +320,7 @@ namespace SymeLor.GeoMarketing.Gui
 				format.LineAlignment = StringAlignment.Center;
 				// Text is drawn with the private fixed font, not this.Font.
 				e.Graphics.DrawString (_CurrentText, _Font, sb, this.TextRectangleF, format);
+				format.Dispose();
 				sb.Dispose();
 
 				if(!this.Enabled)
@@ -364,6 +365,7 @@ namespace SymeLor.GeoMarketing.Gui
 				sb.Dispose();
 
 
+				format.Dispose();
 				ButtonState bs = (_ComboBoxButtonPressed) ? ButtonState.Pushed : ButtonState.Normal;
 				if (!this.Enabled)
 				{
@@ -437,6 +439,8 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 					components.Dispose();
 				}
+				_BuddyControlParent.Dispose();
+				_Font.Dispose();
 			}
 			base.Dispose( disposing );
 		}
