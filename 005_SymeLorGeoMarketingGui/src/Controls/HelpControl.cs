@@ -812,6 +812,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 graphics.DrawString(Description, DescriptionFont, _DescriptionBrush, textRect, format);
             }
 
+            format.Dispose();
         }
 
     }
