@@ -124,7 +124,10 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 		private void getRectangle()
 		{
 			// Needs _LDC, which only getNewMap sets. Callers run getNewMap first, apart from
-			// ZoomRectChanged, which relies on an earlier call.
+			// ZoomRectChanged, which relies on an earlier call. Until a map was drawn into a panel
+			// of non-zero size there is no _LDC, and the frame is left as it is.
+			if (_LDC == null)
+				return;
 			RECTANGLE rectMap = _Map.Rectangle;
 			double diag = Math.Sqrt(rectMap.AbsWidth * rectMap.AbsWidth + rectMap.AbsHeight * rectMap.AbsHeight);
 			float diagl =(float)diag;
@@ -206,6 +209,12 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 				if(components != null)
 				{
 					components.Dispose();
+				}
+				if(_MapPreview != null)
+				{
+					pnlPreview.BackgroundImage = null;
+					_MapPreview.Dispose();
+					_MapPreview = null;
 				}
 			}
 			base.Dispose(disposing);
@@ -386,10 +395,9 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                     {
                         // Rounds the rotation to the nearest multiple of 45 degrees and folds it
                         // into four resize cursors. For example 30 degrees gives (30 + 22.5) / 45
-                        // = 1.17, so rotflag is 1. A negative angle truncates toward zero and can
-                        // give a negative rotflag, which matches no case and leaves the cursor
-                        // unchanged.
-                        int rotflag = (int)((_MapRotate + 22.5f) / 45.0f) % 4;
+                        // = 1.17, so rotflag is 1. A negative angle is rounded down and folded
+                        // back into the range 0 to 3.
+                        int rotflag = (((int)Math.Floor((_MapRotate + 22.5f) / 45.0f)) % 4 + 4) % 4;
                         // Corners 0 and 2 lie on one diagonal and 1 and 3 on the other, so each
                         // pair shares a cursor. Rotating by 90 degrees swaps the two diagonal
                         // cursors.
