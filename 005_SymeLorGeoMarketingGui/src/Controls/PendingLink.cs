@@ -106,6 +106,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                 {
                     relation.Project.DeleteRelation(relation);                
                 }
+                throw;
             }
             finally
             {
