@@ -34,10 +34,11 @@ namespace SymeLor.GeoMarketing.Gui.Controls {
 		private void InitializeSettings() {
 			try {
 				string queryString =
-					string.Format("SELECT * from Win32_Printer WHERE Name Like '%{0}'", _Name.Replace("\\","\\\\").Replace("'", "\\'") );
-				ManagementObjectSearcher query = new ManagementObjectSearcher(queryString);
-				ManagementObjectCollection coll = query.Get();
+					string.Format("SELECT * from Win32_Printer WHERE Name = '{0}'", _Name.Replace("\\","\\\\").Replace("'", "\\'") );
+				using (ManagementObjectSearcher query = new ManagementObjectSearcher(queryString))
+				using (ManagementObjectCollection coll = query.Get())
 				foreach (ManagementObject printer in coll) {
+				using (printer) {
 					PropertyData propVal = printer.Properties["Network"];
 					if (null != propVal.Value)
 						_IsNetwork = (bool)propVal.Value;
@@ -59,6 +60,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls {
 					// Only the first matching printer is read; properties it leaves null keep
 					// their previous or default values.
 					break;
+				}
 				}
 			}
 			catch { }
