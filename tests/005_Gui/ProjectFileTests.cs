@@ -149,6 +149,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("True t", opened["ColumnProvidesDataDistribution"] + " " + opened["ColumnUnit"]);
         }
 
+        // J4: an author typed on the File menu's project properties page and then discarded is not
+        // saved when the page closes.
+        [Fact]
+        public void ProjectPropertiesPage_DiscardedAuthor_IsNotSavedWhenThePageCloses()
+        {
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            UltraToolbarsManager ribbon = (UltraToolbarsManager)main.GetType().GetProperty("UltraToolbar", Any).GetValue(main);
+            ToolBase tool = ribbon.Tools["FileProjectProperties"];
+            typeof(UltraToolbarsManager).GetMethod("OnBeforeToolDropdown", Any).Invoke(ribbon, new object[] { tool });
+            Control page = tool.Control;
+            using (Form window = new Form { ClientSize = page.Size })
+            {
+                window.Controls.Add(page);
+                window.Show();
+                Application.DoEvents();
+                page.Controls.Find("tbAuthor", true)[0].Text = "Someone";
+                ((Button)page.Controls.Find("btnCancel", true)[0]).PerformClick();
+                window.Controls.Remove(page);
+            }
+            typeof(UltraToolbarsManager).GetMethod("OnAfterToolCloseup", Any).Invoke(ribbon, new object[] { tool });
+
+            Assert.False(_app.Project.Metadata.ContainsKey("ProjectAuthor") && _app.Project.Metadata["ProjectAuthor"] == "Someone");
+        }
+
         // J29: the duplicate of the active layout shows the point layer in its map.
         [Fact]
         public void FileDuplicateLayout_CopiesTheMapWithItsPointLayer()

@@ -248,6 +248,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls {
 	            }
             }
 
+			FillProjectProperties();
 			projectNode.Selected = true;
 		}
 
@@ -511,11 +512,19 @@ namespace SymeLor.GeoMarketing.Gui.Controls {
 				byte[] imageData = Tools.DecodeBase64(_ActiveLayoutData.LayoutPreview);
 				System.Drawing.Image image = null;
 				using (MemoryStream ms = new MemoryStream(imageData)) {
-					image = new Bitmap(ms);
+					using (Bitmap streamImage = new Bitmap(ms)) {
+						image = new Bitmap(streamImage);
+					}
 				}
+				System.Drawing.Image oldImage = pbPreview.Image;
 				pbPreview.Image = image;
+				if (oldImage != null)
+					oldImage.Dispose();
 			} else {
+				System.Drawing.Image oldImage = pbPreview.Image;
 				pbPreview.Image = null;
+				if (oldImage != null)
+					oldImage.Dispose();
 			}
 		}
 
@@ -931,6 +940,9 @@ namespace SymeLor.GeoMarketing.Gui.Controls {
 		/// <param name="disposing"></param>
 		protected override void Dispose(bool disposing) {
 			if (disposing) {
+				GuiComponentAccessor.Instance.RegioApplication.ProjectResourceMetaDataChanged -= new ResourceMetaDataChangedHandler(Handle_RegioApplication_ProjectResourceMetaDataChanged);
+				GuiComponentAccessor.Instance.RegioApplication.ColumnChanged -= new ColumnChangedHandler(Handle_RegioApplication_ColumnChanged);
+				GuiComponentAccessor.Instance.ApplicationMenuClosing -= new CancelEventHandler(Handle_Gui_ApplicationMenuClosing);
 				if (components != null)
 					components.Dispose();
 			}
