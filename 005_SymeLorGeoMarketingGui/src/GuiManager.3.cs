@@ -542,8 +542,9 @@ namespace SymeLor.GeoMarketing.Gui
         {
             frmReportConfig dlg = new frmReportConfig();
             dlg.Initialize(RegioApplication.Settings.GetReportSettings());
-            if (dlg.ShowDialog(Parent) == DialogResult.OK)
-                RegioApplication.Settings.SetReportSettings(dlg.GetSettings());
+            var settings = dlg.ShowDialog(Parent) == DialogResult.OK ? dlg.GetSettings() : null;
+            if ((object)settings != null)
+                RegioApplication.Settings.SetReportSettings(settings);
             dlg.Dispose();
         }
 

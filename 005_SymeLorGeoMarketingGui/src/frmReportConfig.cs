@@ -203,6 +203,8 @@ namespace SymeLor.GeoMarketing.Gui
 			catch (Exception ex)
 			{
 				GuiComponentAccessor.HandleUnexpectedException(this, ex);
+				// No object is returned here, as it may be only partly filled from the controls.
+				rs = null;
 			}
 
 			return rs;
@@ -278,6 +280,7 @@ namespace SymeLor.GeoMarketing.Gui
 						crSupplyRate.Colors[2] = rs.HuffSupplyRateColor3;
 					}
 					cbColorCombinations.SelectedObject = crSupplyRate;
+					_selectedColorRampReversed = rs.HuffSupplyRateColorRampReverse;
 				}
 
 				characteristicsControl1.Values = titles;

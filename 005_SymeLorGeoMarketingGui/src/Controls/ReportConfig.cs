@@ -84,9 +84,14 @@ namespace SymeLor.GeoMarketing.Gui.Controls
         public void SaveOptions()
         {
             // Builds a fresh settings object from the controls and stores it as the global report
-            // settings. If reading a control fails part way, the partly filled object is still
-            // stored, because ControlsToSettings returns it from its catch block.
-            GuiComponentAccessor.Instance.RegioApplication.Settings.SetReportSettings(ControlsToSettings());
+            // settings. If reading a control fails part way, nothing is stored, because
+            // ControlsToSettings returns null from its catch block.
+            // The object cast checks for null without the value comparison of ReportSettings' !=.
+            ReportSettings settings = ControlsToSettings();
+            if ((object)settings != null)
+            {
+                GuiComponentAccessor.Instance.RegioApplication.Settings.SetReportSettings(settings);
+            }
         }
 
         /// <summary>
@@ -264,6 +269,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls
                     }
 
                     cbColorCombinations.SelectedObject = hsrColorRamp;
+                    _selectedColorRampReversed = rs.HuffSupplyRateColorRampReverse;
                 }
                     
                 characteristicsControl1.Values = brushNames;
@@ -558,8 +564,8 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             catch (Exception ex)
             {
                 GuiComponentAccessor.HandleUnexpectedException(this, ex);
-                // The object returned here may be only partly filled from the controls.
-                return rs;
+                // No object is returned here, as it may be only partly filled from the controls.
+                return null;
             }
         }
 
@@ -623,7 +629,11 @@ namespace SymeLor.GeoMarketing.Gui.Controls
 
         protected override void Dispose(bool disposing)
         {
-            // Disposes the designer container, then the base control.
+            // Detaches the handlers, disposes the designer container, then the base control.
+            if (disposing)
+            {
+                DisableListeners();
+            }
             if (disposing && components != null)
             {
                 components.Dispose();
