@@ -531,10 +531,20 @@ namespace SymeLor.GeoMarketing.Gui {
           utmUnMergeToolbarFromMainMenu(_ultraToolbarsManager.Toolbars[i], _AttachedManager);
         }
       }
-      // Every tab of this menu is removed from the attached manager, including tabs tagged "Merge"
-      // that map to an existing tab.
+      // Every tab of this menu is removed from the attached manager; a tab tagged "Merge" that maps
+      // to an existing tab only has this menu's groups removed from that tab.
       for (int i = 0; i < _ultraToolbarsManager.Ribbon.Tabs.Count; i++) {
-        key = _ultraToolbarsManager.Ribbon.Tabs[i].Key;
+        RibbonTab srcTab = _ultraToolbarsManager.Ribbon.Tabs[i];
+        key = srcTab.Key;
+        if (srcTab.Tag is string && (string)srcTab.Tag == "Merge" && _AttachedManager.Ribbon.Tabs.Exists(key) == false) {
+          RibbonTab mt = _AttachedManager.Ribbon.Tabs[CreateOriginalKey(key)];
+          foreach (RibbonGroup sg in srcTab.Groups) {
+            if (mt.Groups.Exists(sg.Key)) {
+              mt.Groups.Remove(mt.Groups[sg.Key]);
+            }
+          }
+          continue;
+        }
         RibbonTab rt = _AttachedManager.Ribbon.Tabs[key];
         _AttachedManager.Ribbon.Tabs.Remove(rt);
       }
