@@ -88,9 +88,8 @@ namespace SymeLor.GeoMarketing.Gui
         }
 
         /// <summary>
-        /// The child goes at the end of _Tools and _ToolInstances whatever the position is. The
-        /// popup itself gets the child at position, so the list index and the toolbar position can
-        /// differ after an insert.
+        /// The child goes into _Tools and _ToolInstances at position, the same place the popup
+        /// itself gets it, so the list index and the toolbar position stay matched.
         /// </summary>
         public ICustomTool InsertTool(string key, CustomToolType tooltype, MenuToolState ts, int position)
         {
@@ -100,9 +99,10 @@ namespace SymeLor.GeoMarketing.Gui
             string parentKey = _CustomMenu.CreateCustomKey(_Key);
             string childKey = _CustomMenu.CreateCustomKey(key);
             CustomTool tool = _CustomMenu.AddTool(tooltype, key, ts);
-            _Tools.Add(tool);
+            int listPos = Math.Min(Math.Max(position, 0), _Tools.Count);
+            _Tools.Insert(listPos, tool);
             Collection<ToolBase> instances = _CustomMenu.utmInsertToolToPopupTool(parentKey, childKey, position);
-            _ToolInstances.Add(instances);
+            _ToolInstances.Insert(listPos, instances);
             return tool;
         }
 
