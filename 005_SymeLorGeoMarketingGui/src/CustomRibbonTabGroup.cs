@@ -99,12 +99,13 @@ namespace SymeLor.GeoMarketing.Gui
 		public ICustomTool InsertTool( String key, CustomToolType tooltype, MenuToolState ts, Int32 position )
 		{
 			CustomTool ct = this._CustomMenu.AddTool( tooltype, key, ts );
-			// The tool is appended to _Tools while the ribbon places it at position, so indexes
-			// here follow insertion calls, not the displayed order.
-			this._Tools.Add( ct );
+			// The tool is placed in _Tools at the same position the ribbon uses, so indexes here
+			// follow the displayed order.
+			Int32 listPos = ( position >= 0 && position <= this._Tools.Count ) ? position : this._Tools.Count;
+			this._Tools.Insert( listPos, ct );
 
 			Collection<Infragistics.Win.UltraWinToolbars.ToolBase> tools = this._CustomMenu.utmInsertToolInRibbonGroup( this._CustomMenu.CreateCustomKey( this._CustomRibbonTab.Key ), this._CustomMenu.CreateCustomKey( this._Key ), this._CustomMenu.CreateCustomKey( key ), position );
-			this._ToolInstances.Add( tools );
+			this._ToolInstances.Insert( listPos, tools );
 
 			return ct;
 		}

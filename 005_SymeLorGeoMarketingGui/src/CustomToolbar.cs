@@ -106,14 +106,14 @@ namespace SymeLor.GeoMarketing.Gui
 		/// <returns>Returns the newly inserted tool.</returns>
 		public ICustomTool InsertTool( string key, CustomToolType tooltype, MenuToolState ts, Int32 position )
 		{
-			// The tool is appended to _Tools at the end even though the toolbar places it at
-			// position, so the list order here can differ from the displayed order after an
-			// insert.
+			// The tool is placed in _Tools at the same position the toolbar uses, so the list
+			// order here follows the displayed order after an insert.
 			CustomTool ct = this._CustomMenu.AddTool( tooltype, key, ts );
-			this._Tools.Add( ct );
+			Int32 listPos = ( position >= 0 && position <= this._Tools.Count ) ? position : this._Tools.Count;
+			this._Tools.Insert( listPos, ct );
 
 			Collection<Infragistics.Win.UltraWinToolbars.ToolBase> tools = this._CustomMenu.utmInsertToolInToolbar( this._CustomMenu.CreateCustomKey( this._Key ), this._CustomMenu.CreateCustomKey( key ), position );
-			this._ToolInstances.Add( tools );
+			this._ToolInstances.Insert( listPos, tools );
 
 			return ct;
 		}
@@ -148,7 +148,7 @@ namespace SymeLor.GeoMarketing.Gui
 			String sTool = this._CustomMenu.CreateCustomKey( ct.Key );
 			String sBar = this._CustomMenu.CreateCustomKey( this._Key );
 			// The toolbar is checked by key, but removal there is by index; this assumes the
-			// toolbar order matches _Tools, which an earlier InsertTool may break.
+			// toolbar order matches _Tools.
 			if( this._CustomMenu.utmToolbarToolExists( sBar, sTool ) )
 				this._CustomMenu.utmRemoveToolFromToolbar( sBar, index );
 

@@ -73,6 +73,32 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Equal("kept", FailingPlugin.SessionData);
         }
 
+        // J70: a plug-in that inserts a tool before the others of its toolbar and removes it again keeps
+        // the others (its list held the inserted tool last: the toolbar lost its first tool instead)
+        [Fact]
+        public void PluginToolbar_RemovingAnInsertedTool_KeepsTheOtherTools()
+        {
+            SymeLor.GeoMarketing.Gui.GuiComponentAccessor gui = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance;
+            Guid guid = Guid.NewGuid();
+            ICustomMenu menu = gui.Menu.CreateCustomMenu(guid);
+            ICustomToolbar bar = menu.AddToolbar("Bar");
+            bar.AddTool("First", CustomToolType.ButtonTool, MenuToolState.All);
+            bar.AddTool("Second", CustomToolType.ButtonTool, MenuToolState.All);
+            bar.InsertTool("Inserted", CustomToolType.ButtonTool, MenuToolState.All, 0);
+            gui.Menu.AddCustomMenu(menu);
+            var main = (Infragistics.Win.UltraWinToolbars.UltraToolbarsManager)gui.MdiParent.GetType().GetProperty("UltraToolbar", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(gui.MdiParent);
+            try
+            {
+                bar.RemoveTool(0);
+                Assert.Equal(new[] { guid + "|First", guid + "|Second" }, main.Toolbars[guid + "|Bar"].Tools.Cast<Infragistics.Win.UltraWinToolbars.ToolBase>().Select(t => t.Key));
+                Assert.Equal("First", bar.GetTool(0).Key);
+            }
+            finally
+            {
+                gui.Menu.RemoveCustomMenu(menu);
+            }
+        }
+
         [Fact]
         public void ProjectCalls_TurnBackendFailuresIntoApiExceptionsWithTheirReason()
         {
