@@ -148,7 +148,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// <summary>
         /// Returns null on Cancel. The array made beforehand is always replaced, either by
         /// GetBrushes or by null, so its length does not set the length of the result. This picker
-        /// is never disposed here, unlike the others.
+        /// is disposed after the result is read, like the others.
         /// </summary>
         public static RgBrush[] PickBrushes(Form OwnerForm, Control sender, int count)
         {
@@ -176,6 +176,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 ret = null;
             }
+            dlg.Dispose();
             GuiManager.Instance.AfterShowModalDialog();
             return ret;
         }
@@ -385,25 +386,26 @@ namespace SymeLor.GeoMarketing.Gui
 
         /// <summary>
         /// Places a dialog at the mouse pointer, pulled back when it would run past the right or
-        /// bottom edge of the screen that holds the control. Only the screen's Width and Height are
-        /// compared, not its Left and Top, so on a monitor that does not start at 0,0 the check and
-        /// the pulled-back value are measured from the origin. Example: on a 1920 wide screen with
+        /// bottom edge of the screen that holds the pointer. The screen's Right and Bottom edges are
+        /// compared, so a monitor that does not start at 0,0 is measured from its own edges.
+        /// Example: on a 1920 wide screen at the origin with
         /// a 400 wide dialog and the mouse at X 1700, X becomes 1920 - 450 = 1470.
         /// </summary>
         private static Point getLocation(Control c)
         {
             Point p = Control.MousePosition;
-            if (p.X + c.Width > Screen.FromControl(c).Bounds.Width)
+            Rectangle bounds = Screen.FromPoint(p).Bounds;
+            if (p.X + c.Width > bounds.Right)
             {
                 // The extra 50 pixels keep a margin from the right edge, so the dialog does not
                 // sit flush against it.
-                p.X = Screen.FromControl(c).Bounds.Width - (c.Width + 50);
+                p.X = bounds.Right - (c.Width + 50);
             }
-            if (p.Y + c.Height > Screen.FromControl(c).Bounds.Height)
+            if (p.Y + c.Height > bounds.Bottom)
             {
                 // The 75 pixel bottom margin is larger than the right one, which keeps the dialog
                 // clear of the bottom strip of the screen.
-                p.Y = Screen.FromControl(c).Bounds.Height - (c.Height + 75);
+                p.Y = bounds.Bottom - (c.Height + 75);
             }
 
             return p;
