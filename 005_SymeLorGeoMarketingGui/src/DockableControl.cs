@@ -283,7 +283,9 @@ namespace SymeLor.GeoMarketing.Gui
 			IsFloating = _IsFloating;
 			AllowClose = _AllowClose;
 			AllowDragging = _AllowDragging;
-			DockPosition = _DockPosition;
+			DockPosition position = _DockPosition;
+			_DockPosition = DockPosition.Floating;
+			DockPosition = position;
 		}
 		/// <summary>
 		/// For quick access to our inner key
