@@ -96,7 +96,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 if (_singleMode)
                 {
-                    _ValueHasChanged = value != _ValueLeft;
+                    _ValueHasChanged = _ValueHasChanged || value != _ValueLeft;
                     _ValueLeft = Math.Min(Math.Max(_Minimum, value), _Maximum);
                     _ValueRight = _ValueLeft;
                 }
@@ -130,7 +130,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 return;
             }
-            leftValue = Math.Max(leftValue, _Minimum);
+            leftValue = Math.Min(Math.Max(leftValue, _Minimum), _Maximum);
             rightValue = Math.Min(rightValue, _Maximum);
             _ValueHasChanged = (leftValue != _ValueLeft || rightValue != _ValueRight);
             _ValueLeft = leftValue;
@@ -154,7 +154,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 if (_singleMode)
                 {
-                    _ValueHasChanged = value != _ValueRight;
+                    _ValueHasChanged = _ValueHasChanged || value != _ValueRight;
                     _ValueRight = Math.Max(Math.Min(_Maximum, value), _Minimum);
                     _ValueLeft = _ValueRight;
                 }
@@ -324,6 +324,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// <param name="g"></param>
         private void DrawZoomTickAreas(System.Drawing.Graphics g)
         {
+            TickAreaBrush.Dispose();
             TickAreaBrush = new System.Drawing.Drawing2D.LinearGradientBrush(new System.Drawing.RectangleF(0, TRACKBORDERTOP + 4, this.Width, this.Height - TRACKBORDERTOP - 4), System.Drawing.SystemColors.ControlLightLight, System.Drawing.SystemColors.Control, 90f);
             System.Drawing.Drawing2D.SmoothingMode oldSmoothingMode = g.SmoothingMode;
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
@@ -575,14 +576,14 @@ namespace SymeLor.GeoMarketing.Gui
         {
             if(_DraggingLeft)
             {
-                if(!this._valueOnMouseDown.Equals(ValueLeft))
+                if(!Double.IsNaN(_valueOnMouseDown) && !this._valueOnMouseDown.Equals(ValueLeft))
                 {
                     FireValueChangedAfterDrag();
                 }
                 _valueOnMouseDown = Double.NaN;
             } else if (this._DraggingRight)
             {
-                if (!this._valueOnMouseDown.Equals(ValueRight))
+                if (!Double.IsNaN(_valueOnMouseDown) && !this._valueOnMouseDown.Equals(ValueRight))
                 {
                     FireValueChangedAfterDrag();
                 }
@@ -636,6 +637,15 @@ namespace SymeLor.GeoMarketing.Gui
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                TrackPen1.Dispose();
+                TrackPen2.Dispose();
+                TrackPen3.Dispose();
+                TrackPen4.Dispose();
+                TickPen.Dispose();
+                TickAreaBrush.Dispose();
             }
             base.Dispose(disposing);
         }
