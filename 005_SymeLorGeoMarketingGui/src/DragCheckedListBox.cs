@@ -257,6 +257,10 @@ namespace SymeLor.GeoMarketing.Gui
 
         private void Handle_CkbAll_CheckedChanged(object sender, EventArgs e)
         {
+            if (this._Checking)
+            {
+                return;
+            }
             if (this.ckbAll.CheckState.Equals(CheckState.Checked))
             {
                 this._Checking = true;
@@ -349,8 +353,8 @@ namespace SymeLor.GeoMarketing.Gui
             }
 
             _OriIndex = this.checkedListBox.IndexFromPoint(e.X, e.Y);
-            // A press outside any item leaves the drag box unchanged.
-            if (_OriIndex < 0) { return; }
+            // A press outside any item clears the drag box.
+            if (_OriIndex < 0) { _DragBoxFromMouseDown = Rectangle.Empty; return; }
             object item = this.checkedListBox.Items[_OriIndex];
 
             _IndexOfItemUnderMouseToDrag = this.checkedListBox.IndexFromPoint(e.X, e.Y);
