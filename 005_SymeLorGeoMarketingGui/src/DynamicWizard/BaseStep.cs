@@ -432,11 +432,11 @@ namespace SymeLor.GeoMarketing.Gui.DynamicWizard
             {
                 if (value)
                 {
-                    nextStep = FinishStep;
+                    NextStep = FinishStep;
                 }
                 else
                 {
-                    nextStep = "";
+                    NextStep = "";
                 }
             }
         }
@@ -543,7 +543,7 @@ namespace SymeLor.GeoMarketing.Gui.DynamicWizard
         /// </summary>
         [Browsable(true), Category("Wizard Step"),
         Description("Gets/Sets the text that will be displayed in the white portion above the step"),
-        DefaultValue("Step Title")]
+        DefaultValue("")]
         public string StepTitle
         {
             get
@@ -566,7 +566,7 @@ namespace SymeLor.GeoMarketing.Gui.DynamicWizard
         /// </summary>
         [Browsable(true), Category("Wizard Step"),
         Description("Gets/Sets the text that will be displayed in the white portion above the step"),
-        DefaultValue("Step Description")]
+        DefaultValue("")]
         public string StepDescription
         {
             get
