@@ -178,8 +178,8 @@ namespace SymeLor.GeoMarketing.Gui
 
 			try
 			{
-				// FileMode.Create replaces an existing file. Failures below are swallowed, so a
-				// failed save is silent.
+				// FileMode.Create replaces an existing file. Failures below propagate to the
+				// caller.
 				fs = new FileStream(fileName, FileMode.Create, FileAccess.Write);
 				sw = new StreamWriter(fs);
 
@@ -201,9 +201,11 @@ namespace SymeLor.GeoMarketing.Gui
 					sw.WriteLine(line);
 					line = sr.ReadLine();
 				}
+				sw.Flush();
 			}
 			catch
 			{
+				throw;
 			}
 			finally
 			{
