@@ -130,12 +130,19 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 			catch
 			{
+				throw;
 			}
 			finally
 			{
 				// The flag is reset even when a callback throws, so later deregistrations act
 				// immediately.
 				_insideBeforeDeleteLoop = false;
+
+				while (_deregResourcesWhileBeforeDelete.Count > 0)
+				{
+					DeregisterLoadedResource(_deregResourcesWhileBeforeDelete[0]);
+					_deregResourcesWhileBeforeDelete.RemoveAt(0);
+				}
 			}
 		}
 
