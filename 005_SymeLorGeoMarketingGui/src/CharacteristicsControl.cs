@@ -955,11 +955,11 @@ namespace SymeLor.GeoMarketing.Gui {
         /// </summary>
         private Point getLocation(Control c) {
             Point mLoc = System.Windows.Forms.Control.MousePosition;
-            if (mLoc.X + c.Width > Screen.FromControl(this).Bounds.Width) {
-                mLoc.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+            if (mLoc.X + c.Width > Screen.FromControl(this).Bounds.Right) {
+                mLoc.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50);
             }
-            if (mLoc.Y + c.Height > Screen.FromControl(this).Bounds.Height) {
-                mLoc.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+            if (mLoc.Y + c.Height > Screen.FromControl(this).Bounds.Bottom) {
+                mLoc.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
             }
             return mLoc;
         }

@@ -187,18 +187,18 @@ namespace SymeLor.GeoMarketing.Gui
         }
 
         /// <summary>
-        /// Clamps the mouse position against the screen size of this control. Example: screen width
+        /// Clamps the mouse position against the right and bottom edges of the screen of this control. Example: screen width
         /// 1920, dialog width 300, mouse X 1800; 2100 exceeds 1920, so X becomes 1920 - 350 = 1570.
         /// </summary>
         private Point getLocation(Control c)
         {
             Point mouse = Control.MousePosition;
 
-            if ((mouse.X + c.Width) > Screen.FromControl(this).Bounds.Width)
-                mouse.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+            if ((mouse.X + c.Width) > Screen.FromControl(this).Bounds.Right)
+                mouse.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50);
 
-            if ((mouse.Y + c.Height) > Screen.FromControl(this).Bounds.Height)
-                mouse.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+            if ((mouse.Y + c.Height) > Screen.FromControl(this).Bounds.Bottom)
+                mouse.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
 
             return mouse;
         }

@@ -797,11 +797,11 @@ namespace SymeLor.GeoMarketing.Gui
         {
             System.Drawing.Point loc = System.Windows.Forms.Control.MousePosition;
 
-            if (loc.X + c.Width > System.Windows.Forms.Screen.FromControl(this).Bounds.Width)
-                loc.X = System.Windows.Forms.Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+            if (loc.X + c.Width > System.Windows.Forms.Screen.FromControl(this).Bounds.Right)
+                loc.X = System.Windows.Forms.Screen.FromControl(this).Bounds.Right - (c.Width + 50);
 
-            if (loc.Y + c.Height > System.Windows.Forms.Screen.FromControl(this).Bounds.Height)
-                loc.Y = System.Windows.Forms.Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+            if (loc.Y + c.Height > System.Windows.Forms.Screen.FromControl(this).Bounds.Bottom)
+                loc.Y = System.Windows.Forms.Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
 
             return loc;
         }

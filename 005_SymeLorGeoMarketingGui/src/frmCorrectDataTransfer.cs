@@ -612,15 +612,15 @@ namespace SymeLor.GeoMarketing.Gui
 		private System.Drawing.Point getLocation(Control c)
 		{
 			Point p = Control.MousePosition;
-			if (p.X + c.Width > Screen.FromControl(this).Bounds.Width)
+			if (p.X + c.Width > Screen.FromControl(this).Bounds.Right)
 			{
 				Rectangle r = Screen.FromControl(this).Bounds;
-				p.X = r.Width - c.Width - 50;
+				p.X = r.Right - c.Width - 50;
 				
 			}
-			if (p.Y + c.Height > Screen.FromControl(this).Bounds.Height)
+			if (p.Y + c.Height > Screen.FromControl(this).Bounds.Bottom)
 			{
-				p.Y = Screen.FromControl(this).Bounds.Height - c.Height - 75 ;
+				p.Y = Screen.FromControl(this).Bounds.Bottom - c.Height - 75 ;
 			}
 			return p;
 		}

@@ -384,14 +384,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
 
             System.Drawing.Point P = Control.MousePosition;
-            if ((P.X + c.Width) > Screen.FromControl(this).Bounds.Width)
+            if ((P.X + c.Width) > Screen.FromControl(this).Bounds.Right)
             {
                 Rectangle b = Screen.FromControl(this).Bounds;
-                P.X = b.Width - (c.Width + 50);
+                P.X = b.Right - (c.Width + 50);
             }
-            if ((P.Y + c.Height) > Screen.FromControl(this).Bounds.Height)
+            if ((P.Y + c.Height) > Screen.FromControl(this).Bounds.Bottom)
             {
-                P.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+                P.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
             }
 
             return P;

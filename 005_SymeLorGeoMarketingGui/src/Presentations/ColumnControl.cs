@@ -756,14 +756,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
             // Keeps a control of size c inside the screen at the mouse position, moved back from
             // the right and bottom edges when needed.
             Point pt = Control.MousePosition;
-            if (pt.X + c.Width > Screen.FromControl(this).Bounds.Width)
+            if (pt.X + c.Width > Screen.FromControl(this).Bounds.Right)
             {
                 Rectangle rect = Screen.FromControl(this).Bounds;
-                pt.X = rect.Width - (c.Width + 50);
+                pt.X = rect.Right - (c.Width + 50);
             }
-            if (pt.Y + c.Height > Screen.FromControl(this).Bounds.Height)
+            if (pt.Y + c.Height > Screen.FromControl(this).Bounds.Bottom)
             {
-                pt.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+                pt.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
             }
             return pt;
         }

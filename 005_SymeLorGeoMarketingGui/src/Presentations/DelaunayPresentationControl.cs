@@ -432,13 +432,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private Point getLocation(Control c)
 		{
 			Point pt = Control.MousePosition;
-			if (pt.X + c.Width > Screen.FromControl(this).Bounds.Width)
+			if (pt.X + c.Width > Screen.FromControl(this).Bounds.Right)
 			{
-				pt.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+				pt.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50);
 			}
-			if (pt.Y + c.Height > Screen.FromControl(this).Bounds.Height)
+			if (pt.Y + c.Height > Screen.FromControl(this).Bounds.Bottom)
 			{
-				pt.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+				pt.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
 			}
 			return pt;
 		}

@@ -597,10 +597,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     private System.Drawing.Point getLocation(System.Windows.Forms.Control c)
     {
       System.Drawing.Point p = System.Windows.Forms.Control.MousePosition;
-      if (p.X + c.Width > System.Windows.Forms.Screen.FromControl(this).Bounds.Width)
-        p.X = System.Windows.Forms.Screen.FromControl(this).Bounds.Width - (c.Width + 50);
-      if (p.Y + c.Height > System.Windows.Forms.Screen.FromControl(this).Bounds.Height)
-        p.Y = System.Windows.Forms.Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+      if (p.X + c.Width > System.Windows.Forms.Screen.FromControl(this).Bounds.Right)
+        p.X = System.Windows.Forms.Screen.FromControl(this).Bounds.Right - (c.Width + 50);
+      if (p.Y + c.Height > System.Windows.Forms.Screen.FromControl(this).Bounds.Bottom)
+        p.Y = System.Windows.Forms.Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
       return p;
     }
 

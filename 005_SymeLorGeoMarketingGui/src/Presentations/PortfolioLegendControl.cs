@@ -307,13 +307,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private Point getLocation(Control c)
 		{
 			Point p = System.Windows.Forms.Control.MousePosition;
-			if (p.X + c.Width > Screen.FromControl(this).Bounds.Width)
+			if (p.X + c.Width > Screen.FromControl(this).Bounds.Right)
 			{
-				p.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+				p.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50);
 			}
-			if (p.Y + c.Height > Screen.FromControl(this).Bounds.Height)
+			if (p.Y + c.Height > Screen.FromControl(this).Bounds.Bottom)
 			{
-				p.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+				p.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
 			}
 			return p;
 		}

@@ -587,12 +587,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
     /// <returns></returns>
     private Point getLocation(Control c) {
       Point p = MousePosition;
-      if (p.X + c.Width > Screen.FromControl(this).Bounds.Width) {
-        p.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+      if (p.X + c.Width > Screen.FromControl(this).Bounds.Right) {
+        p.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50);
       }
 
-      if (p.Y + c.Height > Screen.FromControl(this).Bounds.Height) {
-        p.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+      if (p.Y + c.Height > Screen.FromControl(this).Bounds.Bottom) {
+        p.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
       }
 
       return p;

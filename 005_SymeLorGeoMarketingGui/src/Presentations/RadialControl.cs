@@ -664,11 +664,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 		//--------------
 		private Point getLocation(Control c) {
 			Point result = Control.MousePosition;
-			if (result.X + c.Width > Screen.FromControl(this).Bounds.Width) {
-				result.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+			if (result.X + c.Width > Screen.FromControl(this).Bounds.Right) {
+				result.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50);
 			}
-			if (result.Y + c.Height > Screen.FromControl(this).Bounds.Height) {
-				result.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+			if (result.Y + c.Height > Screen.FromControl(this).Bounds.Bottom) {
+				result.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
 			}
 			return result;
 		}

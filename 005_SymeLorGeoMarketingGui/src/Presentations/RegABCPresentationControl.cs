@@ -616,11 +616,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             Point locP = Control.MousePosition;
 
-            if (locP.X + c.Width > Screen.FromControl(this).Bounds.Width)
-                locP.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+            if (locP.X + c.Width > Screen.FromControl(this).Bounds.Right)
+                locP.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50);
 
-            if (locP.Y + c.Height > Screen.FromControl(this).Bounds.Height)
-                locP.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+            if (locP.Y + c.Height > Screen.FromControl(this).Bounds.Bottom)
+                locP.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
 
             return locP;
         }

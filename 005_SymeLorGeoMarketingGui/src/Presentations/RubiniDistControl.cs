@@ -565,13 +565,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		private Point getLocation(Control c)
 		{
 			Point location = MousePosition;
-			if (location.X + c.Width > Screen.FromControl(this).Bounds.Width)
+			if (location.X + c.Width > Screen.FromControl(this).Bounds.Right)
 			{
-				location.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+				location.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50);
 			}
-			if (location.Y + c.Height > Screen.FromControl(this).Bounds.Height)
+			if (location.Y + c.Height > Screen.FromControl(this).Bounds.Bottom)
 			{
-				location.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+				location.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
 			}
 			return location;
 		}

@@ -658,8 +658,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         {
             Point loc = Control.MousePosition;
             //Ensure that the rectangle is not outside the screen
-            if ((loc.X + c.Width) > Screen.FromControl(this).Bounds.Width) { loc.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50); }
-            if ((loc.Y + c.Height) > Screen.FromControl(this).Bounds.Height) { loc.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75); }
+            if ((loc.X + c.Width) > Screen.FromControl(this).Bounds.Right) { loc.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50); }
+            if ((loc.Y + c.Height) > Screen.FromControl(this).Bounds.Bottom) { loc.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75); }
             return loc;
         }
         #endregion methods for control layout

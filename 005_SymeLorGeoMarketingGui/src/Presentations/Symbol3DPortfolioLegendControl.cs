@@ -400,10 +400,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             // Example: width 1920, control 300 wide, cursor X 1700. Since 1700 + 300 > 1920, X
             // becomes 1920 - 350 = 1570.
             Point cursor = Control.MousePosition;
-            if (cursor.X + c.Width > Screen.FromControl(this).Bounds.Width)
-                cursor.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50); 
-            if (cursor.Y + c.Height > Screen.FromControl(this).Bounds.Height)
-                cursor.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+            if (cursor.X + c.Width > Screen.FromControl(this).Bounds.Right)
+                cursor.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50); 
+            if (cursor.Y + c.Height > Screen.FromControl(this).Bounds.Bottom)
+                cursor.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
             return cursor;
         }
 

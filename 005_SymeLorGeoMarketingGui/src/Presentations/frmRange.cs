@@ -634,13 +634,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			System.Drawing.Point p = System.Windows.Forms. Control.MousePosition;
 			// Keeps a control placed at the mouse position on screen, with an extra margin of 50
 			// horizontally and 75 vertically.
-			if (p.X + c.Width > System.Windows.Forms.Screen.FromControl(this).Bounds.Width)
+			if (p.X + c.Width > System.Windows.Forms.Screen.FromControl(this).Bounds.Right)
 			{
-				p.X = System.Windows.Forms.Screen.FromControl(this).Bounds.Width -(c.Width + 50);
+				p.X = System.Windows.Forms.Screen.FromControl(this).Bounds.Right -(c.Width + 50);
 			}
-			if (p.Y + c.Height > System.Windows.Forms.Screen.FromControl(this).Bounds.Height)
+			if (p.Y + c.Height > System.Windows.Forms.Screen.FromControl(this).Bounds.Bottom)
 			{
-				p.Y = System.Windows.Forms.Screen.FromControl(this).Bounds.Height -(c.Height + 75);
+				p.Y = System.Windows.Forms.Screen.FromControl(this).Bounds.Bottom -(c.Height + 75);
 			}
 			return p;
 		}

@@ -190,13 +190,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			Point showPoint = Control.MousePosition;
 			// This keeps a popup opened at the mouse position inside the screen bounds, with extra
 			// margin, when it would run off the right or bottom edge.
-			if ((showPoint.X + c.Width) > Screen.FromControl(this).Bounds.Width)
+			if ((showPoint.X + c.Width) > Screen.FromControl(this).Bounds.Right)
 			{
-				showPoint.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+				showPoint.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50);
 			}
-			if ((showPoint.Y + c.Height) > Screen.FromControl(this).Bounds.Height)
+			if ((showPoint.Y + c.Height) > Screen.FromControl(this).Bounds.Bottom)
 			{
-				showPoint.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+				showPoint.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
 			}
 
 			return showPoint;

@@ -352,13 +352,13 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 			System.Drawing.Point cursorPos = Cursor.Position;
 			// Keeps the dialog on screen. For example, on a 1920 px wide screen with a 300 px
 			// dialog and the cursor at X 1800, X becomes 1920 - 350 = 1570.
-			if (((cursorPos.X + c.Width) > Screen.FromControl(this).Bounds.Width))
+			if (((cursorPos.X + c.Width) > Screen.FromControl(this).Bounds.Right))
 			{
-				cursorPos.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+				cursorPos.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50);
 			}
-			if (((cursorPos.Y + c.Height) > Screen.FromControl(this).Bounds.Height))
+			if (((cursorPos.Y + c.Height) > Screen.FromControl(this).Bounds.Bottom))
 			{
-				cursorPos.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+				cursorPos.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
 			}
 			return cursorPos;
 		}

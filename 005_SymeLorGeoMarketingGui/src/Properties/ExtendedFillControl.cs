@@ -1002,17 +1002,17 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 		/// <returns></returns>
 		private Point getLocation(Control c)
 		{
-			// Only the right and bottom edges are checked, using the screen's Bounds width and
-			// height against the mouse position.
+			// Only the right and bottom edges are checked, using the screen's Bounds right and
+			// bottom edges against the mouse position.
 			Point targetLocation = Control.MousePosition;
-			if (targetLocation.X + c.Width > Screen.FromControl(this).Bounds.Width)
+			if (targetLocation.X + c.Width > Screen.FromControl(this).Bounds.Right)
 			{
-				targetLocation.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+				targetLocation.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50);
 			}
 
-			if (targetLocation.Y + c.Height > Screen.FromControl(this).Bounds.Height)
+			if (targetLocation.Y + c.Height > Screen.FromControl(this).Bounds.Bottom)
 			{
-				targetLocation.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+				targetLocation.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
 			}
 
 			return targetLocation;

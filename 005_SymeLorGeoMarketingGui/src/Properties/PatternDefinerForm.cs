@@ -183,11 +183,11 @@ namespace SymeLor.GeoMarketing.Gui.Properties
         {
             Point loc = Control.MousePosition;
             if (loc.X + c.Width >
-                Screen.FromControl(this).Bounds.Width)
-                loc.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+                Screen.FromControl(this).Bounds.Right)
+                loc.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50);
             if (loc.Y + c.Height >
-                Screen.FromControl(this).Bounds.Height)
-                loc.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+                Screen.FromControl(this).Bounds.Bottom)
+                loc.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
 
             return loc;
         }

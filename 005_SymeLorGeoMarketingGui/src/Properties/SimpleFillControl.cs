@@ -727,20 +727,20 @@ namespace SymeLor.GeoMarketing.Gui.Properties
         }
 
         /// <summary>
-        /// Places a dialog at the mouse, pulled left or up when it would pass the screen's width or
-        /// height. For example, with width 1920, a dialog 400 wide and the mouse at X 1700, X
+        /// Places a dialog at the mouse, pulled left or up when it would pass the screen's right or
+        /// bottom edge. For example, with width 1920, a dialog 400 wide and the mouse at X 1700, X
         /// becomes 1920 - 400 - 50 = 1470.
         /// </summary>
         private Point getLocation(Control c)
         {
             Point p = Control.MousePosition;
-            if (p.X + c.Width > Screen.FromControl(this).Bounds.Width)
+            if (p.X + c.Width > Screen.FromControl(this).Bounds.Right)
             {
-                p.X = Screen.FromControl(this).Bounds.Width - c.Width - 50;
+                p.X = Screen.FromControl(this).Bounds.Right - c.Width - 50;
             }
-            if (p.Y + c.Height > Screen.FromControl(this).Bounds.Height)
+            if (p.Y + c.Height > Screen.FromControl(this).Bounds.Bottom)
             {
-                p.Y = Screen.FromControl(this).Bounds.Height - c.Height - 75;
+                p.Y = Screen.FromControl(this).Bounds.Bottom - c.Height - 75;
             }
             return p;
         }

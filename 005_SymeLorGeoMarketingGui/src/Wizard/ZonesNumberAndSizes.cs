@@ -230,13 +230,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       Point p = Control.MousePosition;
 
       // on HP laptop "i" is not showed, hack without exact knowledge to save space from the bottom and right
-      if (p.X + c.Width > System.Windows.Forms.Screen.FromControl(this).Bounds.Width)
+      if (p.X + c.Width > System.Windows.Forms.Screen.FromControl(this).Bounds.Right)
       {
-        p.X = System.Windows.Forms.Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+        p.X = System.Windows.Forms.Screen.FromControl(this).Bounds.Right - (c.Width + 50);
       }
-      if (p.Y + c.Height > System.Windows.Forms.Screen.FromControl(this).Bounds.Height)
+      if (p.Y + c.Height > System.Windows.Forms.Screen.FromControl(this).Bounds.Bottom)
       {
-        p.Y = System.Windows.Forms.Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+        p.Y = System.Windows.Forms.Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
       }
       return p;
     }

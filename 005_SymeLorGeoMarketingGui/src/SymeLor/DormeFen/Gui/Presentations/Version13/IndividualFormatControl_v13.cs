@@ -989,14 +989,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
     private Point getLocation(Control c)
     {
       Point p = Control.MousePosition;
-      if (p.X + c.Width > Screen.FromControl(this).Bounds.Width)
+      if (p.X + c.Width > Screen.FromControl(this).Bounds.Right)
       {
         Rectangle bounds = Screen.FromControl(this).Bounds;
-        p.X = (bounds.Width - (c.Width + 50));
+        p.X = (bounds.Right - (c.Width + 50));
       }
-      if (p.Y + c.Height > Screen.FromControl(this).Bounds.Height)
+      if (p.Y + c.Height > Screen.FromControl(this).Bounds.Bottom)
       {
-        p.Y = (Screen.FromControl(this).Bounds.Height - (c.Height + 75));
+        p.Y = (Screen.FromControl(this).Bounds.Bottom - (c.Height + 75));
       }
       return p;
     }
