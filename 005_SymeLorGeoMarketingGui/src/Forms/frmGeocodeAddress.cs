@@ -139,11 +139,12 @@ namespace SymeLor.GeoMarketing.Gui.Forms
 				        selectedLocators = new[] {(IAddressLocator) cbCountries.SelectedItem};
 				    }
 				    AddressGeocodeResult[] results = new AddressGeocodeResult[selectedLocators.Length];
+				    string city = tbCity.Text, postcode = tbPostcode.Text, street = tbStreet.Text;
 				    // Each locator writes only its own slot of results, so the parallel calls need
 				    // no locking.
 				    Parallel.For(0, selectedLocators.Length, i =>
 				                                                 {
-				                                                     results[i] = selectedLocators[i].Geocode(tbCity.Text, tbPostcode.Text, tbStreet.Text);
+				                                                     results[i] = selectedLocators[i].Geocode(city, postcode, street);
 				                                                 });
 
 				    // The seed has quality 0, so a locator only wins with a quality above zero; on
