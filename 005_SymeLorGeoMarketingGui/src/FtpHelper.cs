@@ -9,8 +9,8 @@ namespace SymeLor.GeoMarketing.Gui
 {
         /// <summary>
         /// Wraps FTP upload, directory creation, directory removal and directory listing against
-        /// one server with fixed credentials. Every method catches all exceptions, so callers get
-        /// no exception when the server or the network fails.
+        /// one server with fixed credentials. CopyFile and Delete pass failures on to the caller;
+        /// the other methods catch all exceptions.
         /// </summary>
         internal class FtpHelper
         {
@@ -69,6 +69,7 @@ namespace SymeLor.GeoMarketing.Gui
               catch (Exception exc)
               {
                 Console.WriteLine(exc.ToString());
+                throw;
               }
 
               source.Close();
@@ -79,6 +80,7 @@ namespace SymeLor.GeoMarketing.Gui
         }
         catch
         {
+          throw;
         }
       }
 
@@ -126,6 +128,7 @@ namespace SymeLor.GeoMarketing.Gui
         }
         catch
         {
+          throw;
         }
       }
 
@@ -145,9 +148,9 @@ namespace SymeLor.GeoMarketing.Gui
           request.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
           FtpWebResponse response = (FtpWebResponse) request.GetResponse();
 
-          // The value stays null if the listing is empty. The Split below then throws, and the
-          // inner catch makes the method return null.
-          string dirlist = null;
+          // The value stays empty if the listing is empty, and the method then returns an empty
+          // array.
+          string dirlist = "";
 
           using (Stream remote = response.GetResponseStream())
           {
@@ -164,6 +167,7 @@ namespace SymeLor.GeoMarketing.Gui
               }
               catch
               {
+                return null;
               }
               finally
               {
