@@ -52,6 +52,9 @@ namespace SymeLor.GeoMarketing.Gui
 
         // Information browser
         private static Form _frmInfoBrowser = null;
+        private static Control _infoBrowserParent = null;
+        private static DockStyle _infoBrowserDock = DockStyle.None;
+        private static int _infoBrowserChildIndex = 0;
         #endregion        
 
         /// <summary>
@@ -858,13 +861,19 @@ namespace SymeLor.GeoMarketing.Gui
             if (_frmInfoBrowser == null)
             {
                 // The main form's info browser is moved into this tool window. A control has only
-                // one parent, so it leaves the main form until beforeCloseInfoBrowserForm removes
+                // one parent, so it leaves the main form until beforeCloseInfoBrowserForm returns
                 // it.
                 _frmInfoBrowser = new Form();
                 _frmInfoBrowser.FormBorderStyle = FormBorderStyle.SizableToolWindow;
                 _frmInfoBrowser.FormClosing += new FormClosingEventHandler(Handle_frmInfoBrowser_FormClosing);
 
                 // Move Information browser form to fullscreen form.
+                _infoBrowserParent = GuiManager.Instance.MainForm.InfoBrowser.Parent;
+                _infoBrowserDock = GuiManager.Instance.MainForm.InfoBrowser.Dock;
+                if (_infoBrowserParent != null)
+                {
+                    _infoBrowserChildIndex = _infoBrowserParent.Controls.GetChildIndex(GuiManager.Instance.MainForm.InfoBrowser);
+                }
                 _frmInfoBrowser.Controls.Add(GuiManager.Instance.MainForm.InfoBrowser);
                 GuiManager.Instance.MainForm.InfoBrowser.Dock = DockStyle.Fill;
             }
@@ -879,8 +888,14 @@ namespace SymeLor.GeoMarketing.Gui
                 // means the next show builds a new form.
                 if (_frmInfoBrowser.Controls.Count == 1)
                 {
+                    Control infoBrowser = _frmInfoBrowser.Controls[0];
                     _frmInfoBrowser.Controls.RemoveAt(0);
-
+                    if (_infoBrowserParent != null)
+                    {
+                        infoBrowser.Dock = _infoBrowserDock;
+                        _infoBrowserParent.Controls.Add(infoBrowser);
+                        _infoBrowserParent.Controls.SetChildIndex(infoBrowser, _infoBrowserChildIndex);
+                    }
                 }
                 _frmInfoBrowser.FormClosing -= new FormClosingEventHandler(Handle_frmInfoBrowser_FormClosing);
                 _frmInfoBrowser = null;
