@@ -165,6 +165,7 @@ namespace SymeLor.GeoMarketing.Gui
             GuiManager.Instance.Toolbar.DetachAttachedManager();
             ultraToolbarsManager1.ToolbarModified -= handle_ultraToolbarsManager1_ToolbarModified;
             ultraToolbarsManager1.ToolValueChanged -= handle_ultraToolbarsManager1_ToolValueChanged;
+            ultraToolbarsManager1.ToolClick -= handle_ultraToolbarsManager1_ToolClick;
 
             // Pairs with Raise_BeforeCreateFullScreenToolbar in InitializeToolbar.
             if (_toolbarCreatedAutomatically)
