@@ -101,6 +101,7 @@ namespace SymeLor.GeoMarketing.Gui
         ProjectFolder _Folder;
 
         int[] _MapKeys;
+        int[] _CreatedObjectIndices;
         string[] _Prefixes;
         string[] _Suffixes;
 
@@ -529,9 +530,10 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 _SourceMap.Layout.RollbackTransaction();
                 _CreateBookmarksTransactionRunning = false;
+                return false;
             }
 
-            // This always returns true, even when the bookmarks were rolled back.
+            // This returns true once the bookmarks are added to the open transaction.
             return true;
         }
 
@@ -591,9 +593,10 @@ namespace SymeLor.GeoMarketing.Gui
             }
             #endregion
 
-            // _MapKeys[i] holds the key of the target map for object i. It stays 0 when
-            // GetNewLayout returns null.
+            // _MapKeys[k] holds the key of the target map of the k-th created layout and
+            // _CreatedObjectIndices[k] the object that layout was built for.
             _MapKeys = new int[_ObjectIndices.Length];
+            _CreatedObjectIndices = new int[_ObjectIndices.Length];
 
             try
             {
@@ -645,7 +648,9 @@ namespace SymeLor.GeoMarketing.Gui
                         InsertColumnValues(i, l, keysTranslate);
                         // _TargetMap was set by GetNewLayout for this layout, so its key is read
                         // after the copy.
-                        _MapKeys[i] = _TargetMap.Key;
+                        int createdIdx = _CreatedLayouts.IndexOf(l);
+                        _MapKeys[createdIdx] = _TargetMap.Key;
+                        _CreatedObjectIndices[createdIdx] = _ObjectIndices[i];
                     }
                     // Cancellation is checked only after an object is finished, so the current
                     // layout is always completed.
@@ -689,8 +694,14 @@ namespace SymeLor.GeoMarketing.Gui
                     document.PrinterSettings.DefaultPageSettings.Landscape = (_LayoutFormats[i].Height < _LayoutFormats[i].Width);
 
                     LayoutPrintDocument lpd = l.CreatePrintDocument(document, false);
-                    lpd.Print();
-                    lpd.Dispose();
+                    try
+                    {
+                        lpd.Print();
+                    }
+                    finally
+                    {
+                        lpd.Dispose();
+                    }
 
                     _LayoutsPrinted++;
 
@@ -750,8 +761,8 @@ namespace SymeLor.GeoMarketing.Gui
                 string newPath = ApiTools.GetSafeFilename(_CreatedLayouts[i].Name);
                 htmlExport.IndexFileName = _HtmlExportFolder + newPath + "\\index.htm";
                 htmlExport.LinkColumnKey = _LinkColumnKey;
-                // This relies on _CreatedLayouts and _MapKeys sharing indices, which holds only
-                // when every layout was created and no fusion has happened yet.
+                // _MapKeys is filled at each created layout's index, so both share indices as
+                // long as no fusion has happened yet.
                 Map targetMap = ((Map)_CreatedLayouts[i].SearchElementOnPages(_MapKeys[i]));
                 htmlExport.Page = targetMap.Page;
                 htmlExport.MapLayer = targetMap.MapLayers[_QuickInfoMapLayerIndex];
@@ -821,10 +832,10 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 //fill values
                 int id = 0;
-                foreach (int objectIndex in _ObjectIndices)
+                while (id < _CreatedLayouts.Count)
                 {
-                    // _ObjectIndices and _CreatedLayouts are paired by position, so both must have
-                    // the same length.
+                    // _CreatedObjectIndices holds the object each created layout was built for.
+                    int objectIndex = _CreatedObjectIndices[id];
                     string newPath = ApiTools.GetSafeFilename(_CreatedLayouts[id].Name);
                     cutMapLayer.Layer.SetValue(objectIndex, linkColumn.Index, "./" + newPath + "/index.htm");
                     cutMapLayer.Layer.SetValue(objectIndex, showColumn.Index, _CreatedLayouts[id].Name);
@@ -902,16 +913,25 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         if (l != null)
                         {
-                            l.Save();
-                            l.Project.CloseResource(l);
+                            try
+                            {
+                                l.Save();
+                                l.Project.CloseResource(l);
+                            }
+                            catch (Exception ex)
+                            {
+                                GuiTools.HandleUnexpectedException(this, ex);
+                            }
 
                             progress.Value++;
                             _Project.Application.Raise_ProgressStep(progress);
                         }
                     }
                 }
-                catch
-                {}
+                catch (Exception ex)
+                {
+                    GuiTools.HandleUnexpectedException(this, ex);
+                }
                 finally
                 {
                     try

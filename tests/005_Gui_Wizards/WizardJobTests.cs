@@ -1236,13 +1236,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         void GenerateHtml(Map map, string folder, Action<Action> last)
         {
             Directory.CreateDirectory(folder);
-            object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
-            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
+            WithLayoutGenerator(map, (step, next) =>
             {
-                wizard.GetType().GetProperty("SourceMap").SetValue(wizard, map);
-                Func<object> step = () => wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
-                Button next = (Button)Field(wizard, "next");
-                wizard.Show();
                 ((CheckBox)Field(step(), "ckbCreateLayouts")).Checked = false;
                 ((CheckBox)Field(step(), "ckbHtmlExport")).Checked = true;
                 for (int j = 0; j < 5 && step().GetType().Name != "HtmlBitmapAndFolder"; j++)
@@ -1252,6 +1247,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 next.PerformClick();
                 Assert.Equal("GeneratorExecute", step().GetType().Name);
                 last(() => next.PerformClick());
+            });
+        }
+
+        // The layout generator shown for the map: the body gets its current step and its Next button
+        void WithLayoutGenerator(Map map, Action<Func<object>, Button> body)
+        {
+            object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
+            {
+                wizard.GetType().GetProperty("SourceMap").SetValue(wizard, map);
+                Func<object> step = () => wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
+                Button next = (Button)Field(wizard, "next");
+                wizard.Show();
+                body(step, next);
             }
         }
 
@@ -1288,11 +1297,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         public void LayoutGenerator_HtmlExport_UnderALineLayer_WritesEveryObjectsPage()
         {
             Project project = _started.App.Project;
-            Layer squares = project.NewLayer("Squares", LayerType.Polygon, null);
-            project.LoadResource(squares);
-            for (int i = 0; i < 3; i++)
-                squares.SetValue(squares.AddGeoObject(new[] { new Point(8000000 + 200000 * i, 50000000), new Point(8200000 + 200000 * i, 50000000), new Point(8200000 + 200000 * i, 50200000), new Point(8000000 + 200000 * i, 50200000), new Point(8000000 + 200000 * i, 50000000) }), squares.IdColumn.Index, "S" + i);
-            Map map = Show(squares).Map;
+            Map map = ShownSquares(project, "Squares", "S");
             Layer roads = project.NewLayer("Roads", LayerType.Line, null);
             project.LoadResource(roads);
             roads.AddGeoObject(new[] { new Point(8000000, 50000000), new Point(8600000, 50200000) });
@@ -1303,6 +1308,54 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             GenerateHtml(map, folder, finish => Assert.Equal(0, ModalDialogs.Close("MessageBoxForm", finish)));
             string index = File.ReadAllText(Path.Combine(folder, "index.htm"));
             Assert.All(new[] { "S0", "S1", "S2" }, name =>
+            {
+                Assert.Contains("./" + name + "/index.htm", index);
+                Assert.Contains("</map>", File.ReadAllText(Path.Combine(folder, name, "index.htm")));
+            });
+        }
+
+        // Three squares side by side, named prefix0 to prefix2, shown on the active map
+        private Map ShownSquares(Project project, string name, string prefix)
+        {
+            Layer squares = project.NewLayer(name, LayerType.Polygon, null);
+            project.LoadResource(squares);
+            for (int i = 0; i < 3; i++)
+                squares.SetValue(squares.AddGeoObject(new[] { new Point(8000000 + 200000 * i, 50000000), new Point(8200000 + 200000 * i, 50000000), new Point(8200000 + 200000 * i, 50200000), new Point(8000000 + 200000 * i, 50200000), new Point(8000000 + 200000 * i, 50000000) }), squares.IdColumn.Index, prefix + i);
+            return Show(squares).Map;
+        }
+
+        // J38 with layouts and the HTML export, the first object's template not being a layout template: the
+        // other objects' layouts get their pages, linked from the start page (the layouts were paired with the
+        // objects by position: the start page ran past the layouts made, an error window and no pages)
+        [Fact]
+        public void LayoutGenerator_HtmlExport_WithAnObjectWhoseTemplateFails_WritesTheOthersPages()
+        {
+            Project project = _started.App.Project;
+            Map map = ShownSquares(project, "Templated squares", "T");
+            string notATemplate = Path.Combine(_started.Dir, "notATemplate.rlt");
+            File.WriteAllText(notATemplate, "no layout");
+            string folder = Path.Combine(_started.Dir, "htmlFailedTemplate");
+            Directory.CreateDirectory(folder);
+            WithLayoutGenerator(map, (step, next) =>
+            {
+                ((CheckBox)Field(step(), "ckbHtmlExport")).Checked = true;
+                while (step().GetType().Name != "LayoutsToCreate")
+                    next.PerformClick();
+                ((FarPoint.Win.Spread.SheetView)Field(step(), "fpSpread1_Sheet1")).Cells[0, 3].Value = notATemplate;
+                ModalDialogs.Close("MessageBoxForm", () =>
+                {
+                    for (int j = 0; j < 5 && step().GetType().Name != "HtmlBitmapAndFolder"; j++)
+                        next.PerformClick();
+                });
+                ((TextBox)Field(step(), "tbFolder")).Text = folder;
+                next.PerformClick();
+                // the step before the last runs the generator; it tells that the template is none
+                Assert.Equal(1, ModalDialogs.Close("MessageBoxForm", () => next.PerformClick()));
+                Assert.Equal("GeneratorExecute", step().GetType().Name);
+                next.PerformClick();
+            });
+            string index = File.ReadAllText(Path.Combine(folder, "index.htm"));
+            Assert.All(new[] { "T1", "T2" }, name =>
             {
                 Assert.Contains("./" + name + "/index.htm", index);
                 Assert.Contains("</map>", File.ReadAllText(Path.Combine(folder, name, "index.htm")));
