@@ -72,9 +72,8 @@ namespace SymeLor.GeoMarketing.Gui
             if (_Map == null || _Address == null || _Map.Key != map.Key || _Address != address || _Map.IsDisposed)
             {
                 // neuer Aufruf der GoTo-Anzeige
-                _Map = map;
-                IGeocoder[] geocoders = _Map.InternalMap.Owner.Project.Backend.BackgroundGeocoders;
-                IGoToIndex[] indices = _Map.InternalMap.Owner.Project.Backend.BackgroundGoToIndices;
+                IGeocoder[] geocoders = map.InternalMap.Owner.Project.Backend.BackgroundGeocoders;
+                IGoToIndex[] indices = map.InternalMap.Owner.Project.Backend.BackgroundGoToIndices;
 
                 if ((geocoders == null || geocoders.Length == 0) && (indices == null || indices.Length == 0))
                 {
@@ -82,6 +81,7 @@ namespace SymeLor.GeoMarketing.Gui
                     return "NoSearchableBackgroundMapContained";
                 }
 
+                _Map = map;
                 _CurrentIndex = -1;
                 _GoToResults = null;
                 _Address = address;
