@@ -830,11 +830,13 @@ defskin.ShowRowHeader && sheetView.RowHeaderVisible);
             if (form.ShowDialog(owner) == DialogResult.OK)
             {
                 SelectionSettings selectionSettings = form.GetSelectionSettings();
+                form.Dispose();
                 DialogManager.Instance.AddSelectionSetting(selectionSettings);
                 return selectionSettings;
             }
             else
             {
+                form.Dispose();
                 SelectionSettings selectionSettings = new SelectionSettings();
                 selectionSettings.LayerKey = "";
                 return selectionSettings;
@@ -859,11 +861,13 @@ defskin.ShowRowHeader && sheetView.RowHeaderVisible);
             if (form.ShowDialog(owner) == DialogResult.OK)
             {
                 SelectionSettings selectionSettings = form.GetSelectionSettings();
+                form.Dispose();
                 DialogManager.Instance.AddSelectionSetting(selectionSettings);
                 return selectionSettings;
             }
             else
             {
+                form.Dispose();
                 SelectionSettings selectionSettings = new SelectionSettings();
                 selectionSettings.LayerKey = "";
                 return selectionSettings;
