@@ -140,7 +140,13 @@ namespace SymeLor.GeoMarketing.Gui
                 foreach (DockableComponentContainer dockableComponent in (DockableComponentContainer[])dockableComponentsCopy.ToArray(typeof(DockableComponentContainer)))
                 {
                     GuiManager.Instance.MainForm.ReattachDockableControlToDockablePane(dockableComponent.Component);
-                    dockableComponent.Copy(dockableComponent);
+                    foreach (DockableComponentContainer mainFormContainer in GuiManager.Instance.MainForm.DockableComponentContainers)
+                    {
+                        if (mainFormContainer.Component == dockableComponent.Component)
+                        {
+                            mainFormContainer.Copy(dockableComponent);
+                        }
+                    }
                 }
             }
         }
