@@ -20,12 +20,12 @@ namespace SymeLor.GeoMarketing.Gui
 
     internal bool IsActiveMapLayerTransparent()
     {
-      // Transparency only counts for a polygon work layer shown with the continuous presentation;
+      // Transparency only counts for a polygon work layer shown with the individual presentation;
       // every other case reports false.
       MapLayer ml = GetActiveWorkLayer();
       if (ml == null) return false;
       if (ml.Layer.Type != LayerType.Polygon) return false;
-      if (ml.Presentations.ActivePresentation.Type != LayerPresentationType.Continuous) return false;
+      if (ml.Presentations.ActivePresentation != ml.Presentations.Individual) return false;
       return ml.Presentations.Individual.Transparent;
     }
 
