@@ -95,12 +95,13 @@ namespace SymeLor.GeoMarketing.Gui
 				Layout	layout = (Layout)resource;
 				string[]	layerKeys = layout.GetLayersToSaveBeforeClose( null );
 				// Returns early when neither the layout nor any of its layers needs saving. Past
-				// this point layerKeys is dereferenced without a null check, so a null result
-				// combined with a dirty layout would throw at the array allocation below.
+				// this point a null result is treated as an empty list of layer keys.
 				if ( (layerKeys == null || layerKeys.Length == 0) && !layout.IsDirty )
 				{
 					return true;
 				}
+				if ( layerKeys == null )
+					layerKeys = new string[0];
 
 				// The layers are listed even when the layout itself is not offered, for example
 				// when it is still open elsewhere or excluded.
@@ -307,7 +308,10 @@ namespace SymeLor.GeoMarketing.Gui
 
 			// Cancelling the duplicates dialog returns false, and templatesToImport stays null.
 			if ( sdlg.ShowDialog( this.MdiParent ) == DialogResult.Cancel )
+			{
+				sdlg.Dispose();
 				return false;
+			}
 
 			if ( originalList[0] is TemplateFolder )
 			{
@@ -328,6 +332,7 @@ namespace SymeLor.GeoMarketing.Gui
 			for (int i=0; i<sdlg.UnSelectedDuplicateLayerNames.Count; i++)
 				projectLayers.Add(RegioApplication.Project.SearchLayer(  sdlg.UnSelectedDuplicateLayerNames[i] ));
 
+			sdlg.Dispose();
 			return true;
 		}
 		#endregion
@@ -903,8 +908,8 @@ namespace SymeLor.GeoMarketing.Gui
 			newLayout.StartTransaction("TA_Map_AddLayer");
 			try
 			{
-				// If an exception is thrown after this line, the cursor is not reset to the
-				// default.
+				// If an exception is thrown after this line, the cursor is reset to the default
+				// in the catch block.
 				this.MdiParent.Cursor = Cursors.WaitCursor;
 				if ( newLayout.AllMaps != null && newLayout.AllMaps.Length != 0 )
 				{
@@ -921,7 +926,9 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 			catch
 			{
+				this.MdiParent.Cursor = Cursors.Default;
 				newLayout.RollbackTransaction();
+				throw;
 			}
 			finally
 			{
