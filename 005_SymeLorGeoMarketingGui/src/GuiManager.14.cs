@@ -487,10 +487,9 @@ namespace SymeLor.GeoMarketing.Gui {
 				map.Layout.StartTransaction("TA_MapLayer_FormatObject");
 				try {
 					for(int i = 0; i < mapLayers.Length; i++) {
-						// The assign index is taken from the map's work layer and not from the
-						// layer in the loop, so every layer receives the pen at the work layer's
-						// index.
-						int assignIndex = this.GetAssignIndex(map.WorkLayer.Layer);
+						// The assign index is taken from the layer in the loop, so every layer
+						// receives the pen at its own index.
+						int assignIndex = this.GetAssignIndex(mapLayers[i].Layer);
                         SymeLor.GeoMarketing.Api.Presentation presentation = mapLayers[i].Presentations.ActivePresentation;
 						// Every layer type except point gets the pen, including polygon and text
 						// layers.

@@ -802,6 +802,34 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(8200000, map.Projection.Parameters[0]);
         }
 
+        // J32: the pen colour picked for two layers chosen in the layer list goes, in each layer, to the
+        // objects that layer asks for: the selected square of the work layer and, answered Yes to all
+        // objects, every square of the other layer; that one took the work layer's choice (its selected
+        // objects, none) and kept its pens.
+        [Fact]
+        public void PenColour_ForTwoChosenLayers_GoesToTheObjectsEachLayerAsksFor()
+        {
+            MapLayer work = Squares();
+            Map map = work.Map;
+            Layer otherLayer = _started.App.Project.NewLayer("Other", LayerType.Polygon, null);
+            _started.App.Project.LoadResource(otherLayer);
+            for (int i = 0; i < 2; i++)
+                otherLayer.AddGeoObject(new[] { new Point(8000000, 50400000 + 200000 * i), new Point(8200000, 50400000 + 200000 * i), new Point(8200000, 50600000 + 200000 * i), new Point(8000000, 50400000 + 200000 * i) });
+            MapLayer other = map.InsertSorted(otherLayer);
+            map.WorkLayer = work;
+            work.Layer.SelectObject(0, true);
+            Form main = GuiComponentAccessor.Instance.MdiParent;
+            object layerList = main.GetType().GetProperty("MapControl", Any).GetValue(main);
+            layerList.GetType().GetProperty("SelectedMapElements").SetValue(layerList, new System.Collections.ObjectModel.Collection<MapElement> { work, other });
+            object gm = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any).GetValue(null);
+
+            ModalDialogs.Answer(() => gm.GetType().GetMethod("ApplyPenColor", Any, null, new[] { typeof(Color) }, null).Invoke(gm, new object[] { Color.Red }),
+                new Dictionary<string, Action<Form>> { { "MessageBoxForm", f => f.Controls.OfType<Button>().First(b => b.Text.Contains("Yes")).PerformClick() } });
+
+            Func<MapLayer, int, bool> red = (ml, i) => ml.Presentations.Individual.GetPen(ml.Layer.GetObjectKey(i)).Color.ToArgb() == Color.Red.ToArgb();
+            Assert.Equal(new[] { true, false, true, true }, new[] { red(work, 0), red(work, 1), red(other, 0), red(other, 1) });
+        }
+
         // Chooses Transverse Mercator in the map projection dialog; returns how far the columns
         // of its parameter grid run past its border.
         static int ChooseTransverseMercator()
