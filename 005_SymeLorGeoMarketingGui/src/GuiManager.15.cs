@@ -73,6 +73,7 @@ namespace SymeLor.GeoMarketing.Gui
 			// Progress runs from 0 to ObjectCount. With 250 objects, steps are raised at values
 			// 100 and 200, and the reset in the finally block ends the display.
 			Progress progress = new Progress("PRG_CreateCentroids", 0, srcLayer.ObjectCount, 0);
+			bool rolledBack = false;
 
 			try
 			{
@@ -101,17 +102,21 @@ namespace SymeLor.GeoMarketing.Gui
 			catch
 			{
 				dstLayer.RollbackTransaction();
+				rolledBack = true;
+				throw;
 			}
 
 			finally
 			{
 				RegioApplication.Raise_ProgressReset(progress);
 
-                // CommitTransaction and Save are called after RollbackTransaction too, so their
-                // behaviour on an already rolled back transaction decides what is kept after a
-                // failure.
-                dstLayer.CommitTransaction();
-                dstLayer.Save();
+                // CommitTransaction and Save are called only when the transaction was not rolled
+                // back.
+                if (!rolledBack)
+                {
+                    dstLayer.CommitTransaction();
+                    dstLayer.Save();
+                }
 
 				dstLayer.Project.CloseResource(dstLayer);
 				srcLayer.Project.CloseResource(srcLayer);
