@@ -58,7 +58,7 @@ namespace SymeLor.GeoMarketing.Gui
                         {
                             Layer innerLyr = (Layer)innerPrj;
 
-                            if (innerLyr.IsMemberLayerOf(lyr))
+                            if (lyr.IsMemberLayerOf(innerLyr))
                             {
                                 alreadyOwnerPresent = true;
                                 break;

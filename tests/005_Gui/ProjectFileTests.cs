@@ -581,6 +581,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal("", string.Join("; ", problems));
         }
 
+        // J29: with a layer and its owner layer both selected, the project explorer's Delete offers the layer,
+        // whose entry lists the owner layer below it; the layer itself was left out, so it could not be deleted.
+        [Fact]
+        public void DeleteOfALayerAndItsOwnerLayer_OffersTheLayer()
+        {
+            Layer shops = _app.Project.Layers.Cast<Layer>().Single();
+            shops.InternalLayer.CreateOwnerLayer();
+            shops.InternalLayer.AggregateObjects(new[] { shops.GetObjectKey(0), shops.GetObjectKey(1) }, "West");
+            string[] keys = { shops.OwnerLayer.Key, shops.Key };
+            string[] offered = null;
+            ModalDialogs.Answer(() => _gm.GetType().GetMethod("mcDeleteResources", Any).Invoke(_gm, new object[] { keys }),
+                new Dictionary<string, Action<Form>> { { "frmPreDeleteResources", form =>
+                {
+                    UltraTree tree = (UltraTree)form.GetType().GetField("ultraTree1", Any).GetValue(form);
+                    offered = tree.Nodes.Cast<UltraTreeNode>().Select(n => n.Key).ToArray();
+                    form.Close();
+                } } });
+
+            Assert.Equal(new[] { shops.Key }, offered);
+        }
+
         // J26: the project explorer's New Folder puts the new folder into rename mode.
         [Fact]
         public void NewFolderInTheProjectExplorer_IsOpenedForRenaming()
