@@ -373,14 +373,16 @@ namespace SymeLor.GeoMarketing.Gui
                         }
                     }
 
-                    // A maximized window is moved to the end so it is restored last; any window
-                    // opened after it would be shown on top and hide it. Only the last maximized
-                    // item survives, earlier ones are dropped from the list.
+                    // Maximized windows are moved to the end in their original order so they are
+                    // restored last; any window opened after one would be shown on top and hide it.
                     if (maximized)
                     {
-                        // The array keeps its full length, so when one item was maximized the slot
-                        // before it stays default only if several were maximized. Example: 4 items
+                        // The maximized items fill the slots after the others, so the last
+                        // maximized item ends in the last slot. Example: 4 items
                         // with item 1 maximized gives [0, 2, 3, 1].
+                        for (int i = 0; i < value.Length; ++i)
+                            if (value[i].WindowState == FormWindowState.Maximized)
+                                workspace[j++] = value[i];
                         workspace[workspace.Length - 1] = maximizedItem;
                         // change it, when the activeresource is missed!
                         if (!_Application.Project.ResourceExists(workspace[workspace.Length - 1].ResourceKey) && workspace.Length > 1)
@@ -610,13 +612,15 @@ namespace SymeLor.GeoMarketing.Gui
             catch (Exception ex)
             {
                 // The reader is only closed here on failure; on success the private OpenSession
-                // closes it. Only BadFormatError is reported to the user, other errors return
-                // silently.
+                // closes it. BadFormatError is reported as a format error, other errors are
+                // reported with their own message.
                 if (reader != null)
                     reader.Close();
 
                 if (ex is RegioApplicationException && ((RegioApplicationException)ex).Reason == ExceptionReason.BadFormatError)
                     GuiMessages.ShowError(StringTable.Get("Msg_BadSessionFileFormat", _Application.Project.FileName));
+                else
+                    GuiMessages.ShowError(ex.Message);
                 return;
             }
             // Unlike OpenSession(string), this overload neither closes nor reopens the project, so
@@ -656,6 +660,8 @@ namespace SymeLor.GeoMarketing.Gui
 
                 if (ex is RegioApplicationException && ((RegioApplicationException)ex).Reason == ExceptionReason.BadFormatError)
                     GuiMessages.ShowError(StringTable.Get("Msg_BadSessionFileFormat", filename));
+                else
+                    GuiMessages.ShowError(ex.Message);
                 return;
             }
 

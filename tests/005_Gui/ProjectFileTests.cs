@@ -350,6 +350,24 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             AssertDrawsShop(lc, _app.Project.Layouts.Cast<Layout>().Last());
         }
 
+        // J3: a workspace whose windows are all maximized opens each of its windows again; all but the last
+        // maximized one were dropped and stayed closed.
+        [Fact]
+        public void WorkspaceOfMaximizedWindows_OpensEachWindow()
+        {
+            Tool("FileDuplicateLayout");
+            Tool("FileDuplicateLayout");
+            WorkspaceItem[] workspace = GuiComponentAccessor.Instance.Workspace;
+            for (int i = 0; i < workspace.Length; i++)
+                workspace[i].WindowState = FormWindowState.Maximized;
+            ToolWithFile("FileSave", Path.Combine(_dir, "ws.symelor"));
+            Tool("WindowCloseAll");
+
+            GuiComponentAccessor.Instance.Workspace = workspace;
+
+            Assert.Equal(3, GuiComponentAccessor.Instance.MdiParent.MdiChildren.Length);
+        }
+
         // J3: in the opened project the window restored behind the maximized one draws a shop of
         // its map when its tab brings it forward: the first layout's (saved at its own size) and,
         // opened again, the duplicate's (saved at the maximized size).
