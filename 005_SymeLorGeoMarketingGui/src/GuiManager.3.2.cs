@@ -312,6 +312,7 @@ namespace SymeLor.GeoMarketing.Gui
                 }
                 catch
                 {
+                    map.Layout.RollbackTransaction();
                 }
                 finally
                 {
@@ -366,6 +367,7 @@ namespace SymeLor.GeoMarketing.Gui
                 }
                 catch
                 {
+                    map.Layout.RollbackTransaction();
                 }
                 finally
                 {
