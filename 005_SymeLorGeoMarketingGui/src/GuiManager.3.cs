@@ -550,22 +550,24 @@ namespace SymeLor.GeoMarketing.Gui
 
         public System.Windows.Forms.DialogResult ShowManageColorCombinationsDialog(out object selectedEntry)
         {
-            SymeLor.GeoMarketing.Gui.ColorCombinations.frmManageColorCombinations dlg = new SymeLor.GeoMarketing.Gui.ColorCombinations.frmManageColorCombinations();
-            dlg.StartPosition = FormStartPosition.CenterParent;
+            using (SymeLor.GeoMarketing.Gui.ColorCombinations.frmManageColorCombinations dlg = new SymeLor.GeoMarketing.Gui.ColorCombinations.frmManageColorCombinations())
+            {
+                dlg.StartPosition = FormStartPosition.CenterParent;
 
-            dlg.Init();
+                dlg.Init();
 
-            // The Before and After calls wrap the modal dialog, but After is skipped if ShowDialog
-            // throws.
-            Instance.BeforeShowModalDialog();
-            DialogResult res = dlg.ShowDialog(_mainForm);
-            Instance.AfterShowModalDialog();
+                // The Before and After calls wrap the modal dialog, but After is skipped if ShowDialog
+                // throws.
+                Instance.BeforeShowModalDialog();
+                DialogResult res = dlg.ShowDialog(_mainForm);
+                Instance.AfterShowModalDialog();
 
-            // The selected entry is read after the dialog closes, whatever the result, so callers
-            // should check res before using it.
-            selectedEntry = dlg.SelectedEntry;
+                // The selected entry is read after the dialog closes, whatever the result, so callers
+                // should check res before using it.
+                selectedEntry = dlg.SelectedEntry;
 
-            return res;
+                return res;
+            }
         }
 
         #endregion // GUI functions
@@ -666,6 +668,7 @@ namespace SymeLor.GeoMarketing.Gui
                 dlgBox.Dispose();
                 return dlgBox.Filename;
             }
+            dlgBox.Dispose();
             return "";
         }
 
