@@ -63,6 +63,7 @@ namespace SymeLor.GeoMarketing.Gui
                                     (layoutElement as TableElement).SortColumns = sortParamsForm.SelectedColumns;
                                 }
                             }
+                            sortParamsForm.Dispose();
                         }
                     }
                 }
@@ -426,6 +427,7 @@ namespace SymeLor.GeoMarketing.Gui
                 frmStatistics form = new frmStatistics();
                 form.Init(lyr);
                 form.ShowDialog(_mainForm);
+                form.Dispose();
             }
             else
             {
