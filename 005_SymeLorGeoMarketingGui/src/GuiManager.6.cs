@@ -75,11 +75,11 @@ namespace SymeLor.GeoMarketing.Gui
                         // the same objects twice.
                         layer.SelectAll(false);
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        // The exception is swallowed here. The user gets no message, and execution
-                        // continues into finally.
+                        // The user is shown the error, and execution continues into finally.
                         layer.RollbackTransaction();
+                        GuiMessages.ShowError(ex.Message);
 
                     }
                     finally
@@ -147,7 +147,7 @@ namespace SymeLor.GeoMarketing.Gui
                 GuiMessages.ShowHint(StringTable.Get("Msg_NothingSelected"));
                 return;
             }
-            // This uses the same transaction pattern as mcMapAddToOwner, and errors are swallowed
+            // This uses the same transaction pattern as mcMapAddToOwner, and errors are reported
             // the same way.
             layer.StartTransaction("TA_Layer_Aggregate");
             try
@@ -156,9 +156,10 @@ namespace SymeLor.GeoMarketing.Gui
                 layer.RemoveSelectedObjectsFromOwner();
                 layer.SelectAll(false);
             }
-            catch
+            catch (Exception ex)
             {
                 layer.RollbackTransaction();
+                GuiMessages.ShowError(ex.Message);
             }
             finally
             {
@@ -266,6 +267,7 @@ namespace SymeLor.GeoMarketing.Gui
                     // may not persist.
                     _Application.Project.SetBookmarks(bookmarks);
                 }
+                dialog.Dispose();
             }
         }
 
@@ -760,6 +762,7 @@ namespace SymeLor.GeoMarketing.Gui
                         // the current culture.
                         frmLocationAllocationResult resultDialog = new frmLocationAllocationResult(StringTable.Get("LocationAllocationResult", dialog.Coverage.ToString("P2"), dialog.AverageDistance));
                         resultDialog.ShowDialog(_mainForm);
+                        resultDialog.Dispose();
                     }
                 }
             }
@@ -926,11 +929,19 @@ namespace SymeLor.GeoMarketing.Gui
                                 // column arrays correspond by index.
                                 dialog.SourceLayer.CreatePotentialOnStreetCentroids(columns.ToArray(), newLayer, potentialColumns.ToArray(), dialog.BackgroundProject, dialog.OnlySelected);
                             }
-                            catch
+                            catch (Exception ex)
                             {
-                                newLayer.RollbackTransaction();
+                                if (newLayer != null)
+                                {
+                                    newLayer.RollbackTransaction();
+                                    if (newLayerLocallyClosed)
+                                    {
+                                        newLayer.Project.CloseResource(newLayer);
+                                    }
+                                }
+                                GuiMessages.ShowError(ex.Message);
                                 // Setting the layer to null skips commit, save and insertion in
-                                // finally. The exception is swallowed, and the failed layer may
+                                // finally. The exception is reported, and the failed layer may
                                 // remain in the project.
                                 newLayer = null;
                             }
