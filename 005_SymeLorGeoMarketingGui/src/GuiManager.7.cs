@@ -255,10 +255,12 @@ namespace SymeLor.GeoMarketing.Gui
         {
             if (ml != null)
             {
-                frmLoadSaveDefaultSettings f = new frmLoadSaveDefaultSettings(false, ml.Layer.Type);
-                if (f.ShowDialog(_mainForm) == DialogResult.OK)
+                using (frmLoadSaveDefaultSettings f = new frmLoadSaveDefaultSettings(false, ml.Layer.Type))
                 {
-                    ml.LoadDefaultSettings(f.Settings);
+                    if (f.ShowDialog(_mainForm) == DialogResult.OK)
+                    {
+                        ml.LoadDefaultSettings(f.Settings);
+                    }
                 }
             }
         }
@@ -325,10 +327,12 @@ namespace SymeLor.GeoMarketing.Gui
         {
             if (ml != null)
             {
-                frmLoadSaveDefaultSettings f = new frmLoadSaveDefaultSettings(true, ml.Layer.Type);
-                if (f.ShowDialog(_mainForm) == System.Windows.Forms.DialogResult.OK)
+                using (frmLoadSaveDefaultSettings f = new frmLoadSaveDefaultSettings(true, ml.Layer.Type))
                 {
-                    ml.SaveDefaultSettings(f.Settings);
+                    if (f.ShowDialog(_mainForm) == System.Windows.Forms.DialogResult.OK)
+                    {
+                        ml.SaveDefaultSettings(f.Settings);
+                    }
                 }
             }
         }
