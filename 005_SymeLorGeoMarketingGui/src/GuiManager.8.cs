@@ -22,6 +22,7 @@ namespace SymeLor.GeoMarketing.Gui{
 			dlgPalettes.SupportMultiDottedExtensions = true;
 			dlgPalettes.ValidateNames = true;
 
+			try {
 			if (dlgPalettes.ShowDialog() == DialogResult.OK) {
 				string strFilename = dlgPalettes.FileName;
 				// The extension check ignores case, and the palette extension is appended when it
@@ -32,8 +33,10 @@ namespace SymeLor.GeoMarketing.Gui{
 				}
 				PaletteManager.GetManager().WritePalette(strFilename);
 			}
+			} finally {
 			// The dialog is disposed whether or not the user confirmed.
 			dlgPalettes.Dispose();
+			}
 		}
 
         internal void mcPaletteDefault()
