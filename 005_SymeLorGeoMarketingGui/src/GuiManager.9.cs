@@ -339,7 +339,11 @@ namespace SymeLor.GeoMarketing.Gui
                 // When the toolbar refuses to save, the method ends before any block is written,
                 // right after the header.
                 if (!_Toolbar.SaveTo(ms))
+                {
+                    ms.Close();
+                    fs.Close();
                     return;
+                }
 
                 buffer1 = ms.ToArray();
                 // The length prefix is the stream length cast to int. It is written before the
@@ -378,6 +382,9 @@ namespace SymeLor.GeoMarketing.Gui
                 }
                 catch
                 {
+                    if ( ms != null )
+                        ms.Close();
+                    fs.Close();
                     return;
                 }
 
