@@ -117,10 +117,10 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>        
         void button_ElementClick(object sender, UIElementEventArgs e)
         {
-            // The cast assumes the sender of a click on MyMaximizeButton is a DockableWindow.
+            // The cast assumes the control of a clicked MyMaximizeButton is a DockableWindow.
             // window.Parent is sized and window.Parent.Parent is moved, so the size and the
             // location apply to different controls.
-            DockableWindow window = (DockableWindow)sender;
+            DockableWindow window = (DockableWindow)e.Element.Control;
             //set the restore information        
             RestoreInformation RI = new RestoreInformation();
             // RI captures the current size and location before anything changes. It is stored in
@@ -587,7 +587,8 @@ namespace SymeLor.GeoMarketing.Gui
                     // The control is hidden and the pane closed before it leaves the collection.
                     // Afterwards it is also detached from MainForm if it ended up as a direct
                     // child there, so that no orphaned control stays on the form.
-                    ctrlpane.Control.Visible = false;
+                    if (ctrlpane.Control != null)
+                        ctrlpane.Control.Visible = false;
                     ctrlpane.Close();
                     _DockManager.ControlPanes.Remove(ctrlpane);
                     if (_GuiManager.MainForm.Controls.Contains(ctrlpane.Control))
