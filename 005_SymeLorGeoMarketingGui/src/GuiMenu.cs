@@ -71,10 +71,14 @@ namespace SymeLor.GeoMarketing.Gui
 			if (menu != null)
 				return menu;
 
-			menu = new CustomMenu(this, guid, new UltraToolbarsManager());
+			UltraToolbarsManager extractManager = new UltraToolbarsManager();
+			menu = new CustomMenu(this, guid, extractManager);
 			menu.ExtractFrom(_ultraToolbarsManager, MainToolbarKey);
 			if (menu.ToolCount == 0 && menu.ToolbarCount == 0)
+			{
+				extractManager.Dispose();
 				return null;
+			}
 
 			_CustomMenus.Add(menu);
 			return menu;
@@ -86,10 +90,14 @@ namespace SymeLor.GeoMarketing.Gui
 			if (menu != null)
 				return menu;
 
-			menu = new CustomMenu(this, guid, new UltraToolbarsManager());
+			UltraToolbarsManager extractManager = new UltraToolbarsManager();
+			menu = new CustomMenu(this, guid, extractManager);
 			menu.ExtractFrom(_ultraToolbarsManager);
 			if (menu.ToolCount == 0 && menu.ToolbarCount == 0)
+			{
+				extractManager.Dispose();
 				return null;
+			}
 
 			_CustomMenus.Add(menu);
 			return menu;
