@@ -105,10 +105,12 @@ namespace SymeLor.GeoMarketing.Gui
                       new float[] {0,   0,   0,   1, 0},
                       new float[] {1,   1,   1,   0, 1}
                    });
-                // The ImageAttributes object is not disposed in this method.
-                ImageAttributes attributes = new ImageAttributes();
-                attributes.SetColorMatrix(colorMatrix);
-                g.DrawImage(original, new Rectangle(0, 0, original.Width, original.Height), 0, 0, original.Width, original.Height, GraphicsUnit.Pixel, attributes);
+                // The ImageAttributes object is disposed once the image is drawn.
+                using (ImageAttributes attributes = new ImageAttributes())
+                {
+                    attributes.SetColorMatrix(colorMatrix);
+                    g.DrawImage(original, new Rectangle(0, 0, original.Width, original.Height), 0, 0, original.Width, original.Height, GraphicsUnit.Pixel, attributes);
+                }
             }
             return modifiedBitmap;
 
@@ -1597,7 +1599,7 @@ namespace SymeLor.GeoMarketing.Gui
                     // are not taken into account.
                     int topRow = fpSpread.GetViewportTopRow(0);
                     int bottomRow = fpSpread.GetViewportBottomRow(0);
-                    return (topRow != 0 || bottomRow < fpSpread.ActiveSheet.RowCount);
+                    return (topRow != 0 || bottomRow < fpSpread.ActiveSheet.RowCount - 1);
                 }
         #endregion IsVerticalScrollbarVisible
 
@@ -1611,7 +1613,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     int leftColumn = fpSpread.GetViewportLeftColumn(0);
                     int rightColumn = fpSpread.GetViewportRightColumn(0);
-                    return (leftColumn != 0 || rightColumn < fpSpread.ActiveSheet.ColumnCount);
+                    return (leftColumn != 0 || rightColumn < fpSpread.ActiveSheet.ColumnCount - 1);
                 }
         #endregion IsHorizontalScrollbarVisible
 
@@ -1811,13 +1813,13 @@ namespace SymeLor.GeoMarketing.Gui
             // Position der Maus des Eltern-Controls
             Point ptDialogLocation = Control.MousePosition;
 
-            if (ptDialogLocation.X + dialogSize.Width > Screen.FromControl(parent).Bounds.Width)
+            if (ptDialogLocation.X + dialogSize.Width > Screen.FromControl(parent).Bounds.Right)
             {
-                ptDialogLocation.X = Screen.FromControl(parent).Bounds.Width - dialogSize.Width - 50;
+                ptDialogLocation.X = Screen.FromControl(parent).Bounds.Right - dialogSize.Width - 50;
             }
-            if (ptDialogLocation.Y + dialogSize.Height > Screen.FromControl(parent).Bounds.Height)
+            if (ptDialogLocation.Y + dialogSize.Height > Screen.FromControl(parent).Bounds.Bottom)
             {
-                ptDialogLocation.Y = Screen.FromControl(parent).Bounds.Height - dialogSize.Height - 75;
+                ptDialogLocation.Y = Screen.FromControl(parent).Bounds.Bottom - dialogSize.Height - 75;
             }
 
             return ptDialogLocation;
