@@ -168,13 +168,13 @@ namespace SymeLor.GeoMarketing.Gui
                 int xSize = _histogramPixels.GetLength(0);
                 int ySize = _histogramPixels.GetLength(1);
 
-                // Each refresh allocates a new bitmap, and the previous one is disposed so only
-                // one is held.
-                if (_Bitmap != null)
-                    _Bitmap.Dispose();
-
-                _Bitmap = new Bitmap(xSize, ySize);
-                Graphics graphics = Graphics.FromImage(_Bitmap);
+                // Each refresh allocates a new bitmap, and the previous one is disposed once the
+                // new one is shown so only one is held.
+                Bitmap bitmap = new Bitmap(xSize, ySize);
+                try
+                {
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                {
 
                 // The number of ranges comes from the low-value arrays. The high arrays need at
                 // least as many entries, and all four arrays must be non-null once rendering is
@@ -199,10 +199,19 @@ namespace SymeLor.GeoMarketing.Gui
                     graphics, new System.Drawing.Rectangle(0, 0, xSize, ySize), _LayerType);
 
 
-                graphics.Dispose();
+                }
+                }
+                catch
+                {
+                    bitmap.Dispose();
+                    throw;
+                }
 
                 // The Graphics is released before the bitmap becomes the background image.
-                this.BackgroundImage = _Bitmap;
+                this.BackgroundImage = bitmap;
+                if (_Bitmap != null)
+                    _Bitmap.Dispose();
+                _Bitmap = bitmap;
             }
         }
     }

@@ -194,20 +194,20 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 int size = _histogramPixels.Length;
 
-                // The previous bitmap is disposed before it is replaced, so repeated refreshes do
+                Bitmap bitmap = new Bitmap(size, size);
+                using (Graphics graf = Graphics.FromImage(bitmap))
+                {
+                    HistogramRenderer.RenderHistogram(_histogramPixels, _Minimum, _Maximum, _Ranges, _RangeBoundsMode, graf, new Rectangle(0, 0, size, size), _LayerType);
+                }
+
+                this.BackgroundImage = bitmap;
+                // The previous bitmap is disposed once it is replaced, so repeated refreshes do
                 // not pile up GDI handles.
                 if (_Bitmap != null)
                 {
                     _Bitmap.Dispose();
                 }
-                _Bitmap = new Bitmap(size, size);
-                Graphics graf = Graphics.FromImage(_Bitmap);
-
-                HistogramRenderer.RenderHistogram(_histogramPixels, _Minimum, _Maximum, _Ranges, _RangeBoundsMode, graf, new Rectangle(0, 0, size, size), _LayerType);
-
-                graf.Dispose();
-
-                this.BackgroundImage = _Bitmap;
+                _Bitmap = bitmap;
               
             }
         }
