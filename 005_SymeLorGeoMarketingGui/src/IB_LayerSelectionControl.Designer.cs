@@ -581,6 +581,7 @@ namespace SymeLor.GeoMarketing.Gui
 				if (layer.Key == this._LayerObjectBrowserControl.Layer.Key)
 				{
 					this.updateStatistics();
+					this.updateReport();
 				}
 			}
 			catch (Exception ex)
@@ -613,6 +614,11 @@ namespace SymeLor.GeoMarketing.Gui
 		
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing)
+			{
+				GuiManager.RegioApplication.LayerDataChanged -= new SymeLor.GeoMarketing.Api.LayerDataChangedHandler(this.RegioApplication_LayerDataChanged);
+				GuiComponentAccessor.Instance.RegioApplication.SettingChanged -= new SymeLor.GeoMarketing.Api.SettingChangedHandler(this.RegioApplication_SettingChanged);
+			}
 			if (disposing && this.components != null)
 			{
 				this.components.Dispose();
