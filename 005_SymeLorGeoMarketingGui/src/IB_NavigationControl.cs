@@ -180,7 +180,7 @@ internal class IB_NavigationControl : System.Windows.Forms.UserControl
 			for (int i = 0;i < ActiveSelectionsRootNode.Nodes.Count; i++)
 			{
 				if (ActiveSelectionsRootNode.Nodes[i].CheckedState == CheckState.Checked)
-					result.Add((Layer)ActiveSelectionsRootNode.Nodes[i].Tag);
+					result.Add(this.GetLayerSelection(ActiveSelectionsRootNode.Nodes[i]).Layer);
 			}
 
 			return result;
@@ -408,6 +408,8 @@ internal class IB_NavigationControl : System.Windows.Forms.UserControl
 
 	private void InitContextMenu()
 	{
+		if (components == null)
+			components = new System.ComponentModel.Container();
 		_ultraToolbarsManager = new UltraToolbarsManager(components);
 		_ultraToolbarsManager.Style = GuiConstants.ContextMenuStyle;
 
@@ -1310,6 +1312,17 @@ internal class IB_NavigationControl : System.Windows.Forms.UserControl
 	#region Component Designer generated code
 	protected override void Dispose(bool disposing)
 	{
+		if (disposing && _InfoBrowserControl != null)
+		{
+			GuiManager.RegioApplication.ProjectLoaded -= new DefaultHandler(Handle_RegioApplication_ProjectLoaded);
+			GuiManager.RegioApplication.StartClosingProject -= new DefaultHandler(Handle_RegioApplication_StartClosingProject);
+			GuiManager.RegioApplication.ProjectClosed -= new DefaultHandler(Handle_RegioApplication_ProjectClosed);
+			GuiManager.RegioApplication.BeforeReorganizeProject -= new DefaultCancelHandler(Handle_RegioApplication_BeforeReorganizeProject);
+			GuiManager.RegioApplication.AfterReorganizeProject -= new DefaultHandler(Handle_RegioApplication_AfterReorganizeProject);
+			GuiManager.RegioApplication.ResourceRenamed -= new ResourceRenamedHandler(Handle_RegioApplication_ResourceRenamed);
+			GuiManager.RegioApplication.ColumnChanged -= new ColumnChangedHandler(Handle_RegioApplication_ColumnChanged);
+			GuiManager.RegioApplication.LayerContentChanged -= new LayerContentChangedHandler(Handle_RegioApplication_LayerContentChanged);
+		}
 		if (disposing && (components != null))
 		{
 			components.Dispose();
