@@ -95,10 +95,11 @@ namespace SymeLor.GeoMarketing.Gui
         private void Initialize(XmlReader reader, string path)
         {
             // Skips forward until the reader sits on either root name, so the same code accepts a
-            // reader already on the root or one still before it. If neither name appears, Read
-            // returns false at end of input with Name empty and this loop does not end.
+            // reader already on the root or one still before it. If neither name appears, the loop
+            // stops at end of input and the fields keep their defaults.
             while (reader.Name != "ImportSettings" && reader.Name != "ImportRecorderFile")
-                reader.Read();
+                if (!reader.Read())
+                    break;
 
             if (reader.Name == "ImportSettings" && reader.IsStartElement())
             {
@@ -494,12 +495,14 @@ namespace SymeLor.GeoMarketing.Gui
                                 minCityQual = int.Parse(reader.GetAttribute("mincityquality"));
                                 minStreetQual = int.Parse(reader.GetAttribute("minstreetquality"));
                                 // Files of version 1.0 and 1.1 identify the geocoder by name,
-                                // later ones by code. The value is read but never resolved, so the
-                                // converted match gets a Geocoders array holding one null entry.
+                                // later ones by code. It is resolved among the installed geocoders
+                                // and stays null when none matches.
                                 if (fileVersion == "1.0" || fileVersion == "1.1")
                                     geocoderName = reader.GetAttribute("geocodername");
                                 else
                                     geocoderName = reader.GetAttribute("geocodercode");
+                                if (geocoderName != null)
+                                    geocoder = (fileVersion == "1.0" || fileVersion == "1.1") ? FindGeocoderByName(geocoderName) : FindGeocoder(geocoderName);
                             }
                         }
                         else
@@ -684,9 +687,8 @@ namespace SymeLor.GeoMarketing.Gui
                         break;
 
                     case "EXTENDEDCOMPARECOLUMN":
-                        // The extended compare column always gets the sentinel key. Because of
-                        // that it matches any recorded column that also has the sentinel key, in
-                        // the loop further down.
+                        // The extended compare column always gets the sentinel key. Its real key
+                        // is looked up by name in the target layer further down.
                         if (reader.IsStartElement())
                         {
                             colMatching = new ImportColumnMatching(
@@ -781,7 +783,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     case GeocodeType.Address:
                         FirstMatch.MatchMode = ImportPositionMode.Geocode;
-                        FirstMatch.Geocoders = new IAddressLocator[] { geocoder };
+                        FirstMatch.Geocoders = geocoder == null ? new IAddressLocator[0] : new IAddressLocator[] { geocoder };
                         FirstMatch.MinimumCityQuality = minCityQual;
                         FirstMatch.MinimumStreetQuality = minStreetQual;
                         FirstMatch.SourceCityColumnIndex = cityColIdx;
@@ -836,7 +838,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     case GeocodeType.Address:
                         second.MatchMode = ImportPositionMode.Geocode;
-                        second.Geocoders = new IAddressLocator[] { geocoder };
+                        second.Geocoders = geocoder == null ? new IAddressLocator[0] : new IAddressLocator[] { geocoder };
                         second.MinimumCityQuality = minCityQual;
                         second.MinimumStreetQuality = minStreetQual;
                         second.SourceCityColumnIndex = endcityColIdx;
@@ -930,8 +932,9 @@ namespace SymeLor.GeoMarketing.Gui
             //Add TargetColumnMatchings & set geocodeMatch
             bool hasGeocodeColumn = false;
 
-            // A recorded column whose key equals the extended compare column's key is flagged as
-            // the geocode match column.
+            // The extended compare column's key is resolved in the target layer. A recorded column
+            // with that key or with its name is flagged as the geocode match column.
+            string extendedKey = FindColumnKey(targetLayer, extended.TargetColumnKey, extended.TargetColumnName);
             foreach (ImportColumnMatching colm in columnMatchings)
             {
                 TargetColumnConfiguration config = new TargetColumnConfiguration();
@@ -942,7 +945,7 @@ namespace SymeLor.GeoMarketing.Gui
                 config.TargetColumnName = colm.TargetColumnName;
                 config.TargetLayerKey = TargetLayerKey;
 
-                if (extended.TargetColumnKey == colm.TargetColumnKey)
+                if (extendedKey != "-2147483648" && (extendedKey == colm.TargetColumnKey || extended.TargetColumnName == colm.TargetColumnName))
                 {
                     config.UpdateGeocodeMatch = true;
                     hasGeocodeColumn = true;
@@ -953,13 +956,13 @@ namespace SymeLor.GeoMarketing.Gui
 
             // If the extended column matched no recorded column and has a real key, it is appended
             // as its own geocode-match column.
-            if (!hasGeocodeColumn && extended.TargetColumnKey != "-2147483648")
+            if (!hasGeocodeColumn && extendedKey != "-2147483648")
             {
                 TargetColumnConfiguration config = new TargetColumnConfiguration();
                 config.Action = extended.Action;
                 config.ClearBeforeImport = extended.Initialize;
                 config.SourceColumnIndex = extended.SourceColumnIndex;
-                config.TargetColumnKey = extended.TargetColumnKey;
+                config.TargetColumnKey = extendedKey;
                 config.TargetColumnName = extended.TargetColumnName;
                 config.TargetLayerKey = TargetLayerKey;
                 config.UpdateGeocodeMatch = true;
@@ -1391,6 +1394,19 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         return locators[i];
                     }
+                }
+            }
+            return null;
+        }
+
+        private IAddressLocator FindGeocoderByName(string name)
+        {
+            if (GuiComponentAccessor.Instance.RegioApplication.IsGeocoderPresent)
+            {
+                foreach (IAddressLocator locator in GuiComponentAccessor.Instance.RegioApplication.GeocoderApi.GetAvailableGeocoders())
+                {
+                    if (locator.Name == name)
+                        return locator;
                 }
             }
             return null;

@@ -340,6 +340,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 .Select(i => shops.GetValue(i, shops.IdColumn.Index) + " " + shops.GetValue(i, sales.Index) + " " + shops.GetObjectCentroid(i).X + "," + shops.GetObjectCentroid(i).Y).OrderBy(r => r)));
         }
 
+        // J8: a saved import chosen in the wizard whose file holds other XML, no import settings, is read to its end
+        // (the reader went on past the end of the file for ever, and the wizard hung)
+        [Fact]
+        public void ImportWizard_SavedImportFileWithoutSettings_IsReadToItsEnd()
+        {
+            string imp = Path.Combine(_started.Dir, "Other.imp");
+            File.WriteAllText(imp, "<?xml version=\"1.0\"?><Settings count=\"0\" />");
+            using (Form wizard = (Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard.DynamicImportWizard", true), true))
+            {
+                object handler = Field(wizard, "_DataHandler");
+                System.Threading.Tasks.Task read = System.Threading.Tasks.Task.Run(() => Call(handler, "ReadImportSettings", imp));
+                Assert.True(read.Wait(30000), "the file was still being read after 30 s");
+            }
+        }
+
         // The import wizard shown (its messages handled first or not), the file chosen and the data
         // to be added to the layer, at its column match step.
         Form ImportWizardAtMatchColumn(Layer shops, string csv, bool pump)
