@@ -125,6 +125,8 @@ namespace SymeLor.GeoMarketing.Gui
           // DoDragDrop blocks until the drop or the cancel.
           _listView.DoDragDrop(_listView.Items[_indexOfDragItem],
                                DragDropEffects.Move);
+          _dragBoxFromMouseDown = Rectangle.Empty;
+          resetDrag();
         }
       }
       catch
