@@ -381,7 +381,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 					this._MyFpSpread.SetViewportLeftColumn(0, newLeftColumnIndex);
 					int startColumn = Math.Min(this._ColumnSelection_SelectingCol + 1, this._MyFpSpread.ActiveSheet.Columns.Count - 1); 
-					int endColumn = Math.Min(startColumn, this._MyFpSpread.ActiveSheet.Columns.Count-1);
+					int endColumn = Math.Min(this._ColumnSelection_SelectingCol + scrollVal, this._MyFpSpread.ActiveSheet.Columns.Count-1);
 					for (int i=startColumn;i<=endColumn;i++) 
 					{
 						this.Handle_MyFpSpread_ColumnSelecting(i, null);
@@ -423,7 +423,7 @@ namespace SymeLor.GeoMarketing.Gui
 					newTopRowIndex = Math.Min( (currentVirtualTopRowIndex + scrollVal), this._VirtualRowCount);
 					this.SetTopRow(newTopRowIndex);
 					int selectingRow = this._RowSelection_SelectingRow + 1;
-					int endRow =  Math.Min(this._RowSelection_SelectingRow + scrollVal, this._VirtualRowCount);
+					int endRow =  Math.Min(this._RowSelection_SelectingRow + scrollVal, this._VirtualRowCount - 1);
 					for (int i = selectingRow; i <= endRow; i++) 
 					{
 						if (i > this._VirtualRowCount) 
@@ -957,14 +957,14 @@ namespace SymeLor.GeoMarketing.Gui
 
 		/// <summary>
 		/// Sizes the sheet and the reload buffer for the item and column counts. The buffer size
-		/// matches the first dimension that ReloadData writes, because grid rows never exceed the
-		/// item count.
+		/// matches the first dimension that ReloadData writes, which is the window of _GridRowCount
+		/// rows.
 		/// </summary>
 		private void Init(int rows, int columns)
 		{
 			SetRowCount(rows);
 			SetColumnCount(columns);
-			InitReloadBuffer(rows, columns);
+			InitReloadBuffer(_GridRowCount, columns);
 			InitScrollbars();
 			InitRowHeaderRenderer();
 
@@ -1085,6 +1085,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 			if (str == null)
 			{
+				g.Dispose();
 				return;
 			}
 			

@@ -1414,7 +1414,11 @@ namespace SymeLor.GeoMarketing.Gui
                     _grid1.SetViewportLeftColumn(0, newLeftCol);
 
                     int nextCol = Math.Min(_ColumnSelection_SelectingCol + 1, _grid1.ActiveSheet.Columns.Count - 1);
-                    handle_MyFpSpread_ColumnSelecting(nextCol, null);
+                    int lastCol = Math.Min(_ColumnSelection_SelectingCol + delta, _grid1.ActiveSheet.Columns.Count - 1);
+                    for (int col = nextCol; col <= lastCol; col++)
+                    {
+                        handle_MyFpSpread_ColumnSelecting(col, null);
+                    }
                 }
             }
 
@@ -1453,7 +1457,7 @@ namespace SymeLor.GeoMarketing.Gui
                     SetTopRow(newTopRow);
 
                     int lastRow = _RowSelection_SelectingRow + delta;
-                    for (int row = _RowSelection_SelectingRow + 1; row <= lastRow && row <= _VirtualRowCount; row++)
+                    for (int row = _RowSelection_SelectingRow + 1; row <= lastRow && row < _VirtualRowCount; row++)
                     {
                         // Table rows are passed directly, because rows below the loaded window
                         // have no grid row to convert.

@@ -925,7 +925,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                         for (int i = _RowSelection_SelectingRow + 1, n = _RowSelection_SelectingRow + nscroll; i <= n; i++)
                         {
-                            if (i > _VirtualRowCount)
+                            if (i >= _VirtualRowCount)
                             {
                                 break;
                             }
@@ -1455,7 +1455,7 @@ namespace SymeLor.GeoMarketing.Gui
                         newlgridcol = _grid1.GetViewportRightColumn(0);
                     _grid1.SetViewportLeftColumn(0, newlgridcol);
 
-                    for (int i = Math.Min(_ColumnSelection_SelectingCol + 1, _grid1.ActiveSheet.Columns.Count - 1), n = Math.Min(i, _grid1.ActiveSheet.Columns.Count - 1); i <= n; i++)
+                    for (int i = Math.Min(_ColumnSelection_SelectingCol + 1, _grid1.ActiveSheet.Columns.Count - 1), n = Math.Min(_ColumnSelection_SelectingCol + nscroll, _grid1.ActiveSheet.Columns.Count - 1); i <= n; i++)
                     {
                         handle_Grid_ColumnSelecting(i, null);
                     }
@@ -1504,7 +1504,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                     for (int i = _RowSelection_SelectingRow + 1, n = _RowSelection_SelectingRow + nscroll; i <= n; i++)
                     {
-                        if (i > _VirtualRowCount)
+                        if (i >= _VirtualRowCount)
                         {
                             break;
                         }
