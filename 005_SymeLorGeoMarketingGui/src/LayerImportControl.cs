@@ -85,14 +85,15 @@ namespace SymeLor.GeoMarketing.Gui
 		/// <summary>
 		/// Rebuilds column 4 for every row after a mode switch. In transfer mode a matched row gets
 		/// a combo with its default action: BiggestArea for text, Sum otherwise. Otherwise it gets
-		/// the add-up or overwrite image from the wrapper's AddUp. Unmatched rows stay locked.
+		/// the add-up or overwrite image from the wrapper's AddUp. Unmatched rows, and the key row
+		/// while the match column is visible, stay locked.
 		/// </summary>
 		private void checkCells()
 		{
 			for(int i=0; i<_MatchedColumns.Count;i++)
 			{
 
-				if(_MatchedColumns[i] != null)
+				if(_MatchedColumns[i] != null && (i != _MatchColIndex || !fpSpread1_Sheet1.Columns[6].Visible))
 				{
 					this.fpSpread1_Sheet1.Cells[i,4].Locked = false;
 					if(((SourceColumnWrapper)_MatchedColumns[i]).ColumnType == LayerColumnType.Text)
@@ -176,7 +177,11 @@ namespace SymeLor.GeoMarketing.Gui
 					else
 					{
 						fpSpread1_Sheet1.Cells[_MatchColIndex, 4].Locked = false;
-						if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.Overwrite)
+						if(!_TransferMode)
+						{
+							fpSpread1_Sheet1.Cells[_MatchColIndex, 4].Value = ((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).AddUp ? ilCommands.Images[0] : ilCommands.Images[1];
+						}
+						else if(((SourceColumnWrapper)_MatchedColumns[_MatchColIndex]).Action == ColumnImportAction.Overwrite)
 						{
 							fpSpread1_Sheet1.Cells[_MatchColIndex, 4].Value = GuiManager.StringTable.Get("Overwrite");
 						}
@@ -701,8 +706,10 @@ namespace SymeLor.GeoMarketing.Gui
 			descWidth = fpSpread1.Width - 2 * SystemInformation.Border3DSize.Width - vertScrollBarWidth;
 			descWidth = descWidth - fpSpread1_Sheet1.Columns[0].Width;
 			descWidth = descWidth - fpSpread1_Sheet1.Columns[2].Width;
-			descWidth = descWidth - fpSpread1_Sheet1.Columns[4].Width;
-			descWidth = descWidth - fpSpread1_Sheet1.Columns[5].Width;
+			if(this.fpSpread1_Sheet1.Columns[4].Visible)
+				descWidth = descWidth - fpSpread1_Sheet1.Columns[4].Width;
+			if(this.fpSpread1_Sheet1.Columns[5].Visible)
+				descWidth = descWidth - fpSpread1_Sheet1.Columns[5].Width;
 
 			if(this.fpSpread1_Sheet1.Columns[6].Visible)
 				descWidth = descWidth - fpSpread1_Sheet1.Columns[6].Width;
@@ -771,6 +778,7 @@ namespace SymeLor.GeoMarketing.Gui
                         fpSpread1_Sheet1.Cells[idx, 6].Value = null;
                         if (_MatchColIndex == idx)
                         {
+                            ((SourceColumnWrapper)_MatchedColumns[idx]).IsImportMatchColumn = false;
                             _MatchColIndex = -1;
                             _CompareColumn = null;
                         }
@@ -794,7 +802,10 @@ namespace SymeLor.GeoMarketing.Gui
                 }
                 else if (e.Column == 4)
                 {
-                    toggleAction(rowIdx);
+                    if (!_TransferMode)
+                    {
+                        toggleAction(rowIdx);
+                    }
                     e.Cancel = true;
                 }
                 else if (e.Column == 5)
@@ -1365,6 +1376,7 @@ namespace SymeLor.GeoMarketing.Gui
 
                                 if (_MatchColIndex == idx)
                                 {
+                                    ((SourceColumnWrapper)_MatchedColumns[idx]).IsImportMatchColumn = false;
                                     _MatchColIndex = -1;
                                     _CompareColumn = null;
                                 }
