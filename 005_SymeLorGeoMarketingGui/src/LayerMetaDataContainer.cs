@@ -246,6 +246,8 @@ namespace SymeLor.GeoMarketing.Gui
             catch
             {
                 Layer.RollbackTransaction();
+                if (closeLayer)
+                    Layer.Project.CloseResource(Layer);
                 throw;
             }
 
