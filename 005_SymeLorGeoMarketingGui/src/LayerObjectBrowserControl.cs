@@ -490,6 +490,7 @@ namespace SymeLor.GeoMarketing.Gui
                     p.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 
                     e.Graphics.DrawRectangle(p, (int)_LeftMargin, (int)_TopMargin, _PrintableWidth, _PrintableHeight);
+                    p.Dispose();
                 }
 
                 base.OnPrintPage(e);
