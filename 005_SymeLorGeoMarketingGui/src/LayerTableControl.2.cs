@@ -96,11 +96,12 @@ namespace SymeLor.GeoMarketing.Gui
                 return;
 
             // For example, with RowCount 10 and VariableRow 8, PutRows(5) clamps the row to 9.
+            int oldRow = this.VariableRow;
             this.VariableRow += count;
             this.VariableRow = Math.Min(this.VariableRow, this.RowCount - 1);
             this.VariableRow = Math.Max(this.VariableRow, 0);
 
-            this.updateStatistics_PutRows(count);
+            this.updateStatistics_PutRows(this.VariableRow - oldRow);
         }
 
         /// <summary>
@@ -112,11 +113,12 @@ namespace SymeLor.GeoMarketing.Gui
             if (count == 0 || !this.Initialized)
                 return;
 
+            int oldCol = this.VariableCol;
             this.VariableCol += count;
             this.VariableCol = Math.Min(this.VariableCol, this.ColumnCount - 1);
             this.VariableCol = Math.Max(this.VariableCol, 0);
 
-            this.updateStatistics_PutCols(count);
+            this.updateStatistics_PutCols(this.VariableCol - oldCol);
         }
 
         /// <summary>
@@ -410,8 +412,13 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         public void UpdateColors()
         {
-            // New brushes are created on every call; the previous ones are replaced without being
-            // disposed.
+            // New brushes are created on every call; the previous ones are disposed first.
+            if (_NegativeBrush != null)
+                _NegativeBrush.Dispose();
+            if (_PositiveBrush != null)
+                _PositiveBrush.Dispose();
+            if (_BackColorBrush != null)
+                _BackColorBrush.Dispose();
             _NegativeBrush = new SolidBrush(_Layer.Columns[_ColumnIndex].NegativeBarColor);
             _PositiveBrush = new SolidBrush(_Layer.Columns[_ColumnIndex].PositiveBarColor);
             _BackColorBrush = new SolidBrush(_Layer.Columns[_ColumnIndex].Backcolor);
@@ -475,9 +482,9 @@ namespace SymeLor.GeoMarketing.Gui
                 // The bar area keeps a 3 px margin on each side of the cell.
                 var barRec = new Rectangle(r.Left + 3, r.Top + 3, r.Width - 6, r.Height - 6);
 
-                // With equal minimum and maximum the scale stays 0, so only the background is
-                // drawn.
-                decimal divisor = barData.Maximum - barData.Minimum;
+                // When minimum and maximum are both zero the scale stays 0, so only the background
+                // is drawn.
+                decimal divisor = Math.Max(barData.Maximum, 0m) - Math.Min(barData.Minimum, 0m);
                 decimal pixelPerNumber = 0;
 
                 if (divisor != 0)
@@ -485,12 +492,12 @@ namespace SymeLor.GeoMarketing.Gui
                     pixelPerNumber = barRec.Width/divisor;
                 }
 
-                // The zero line sits at the left edge when every value has the same sign.
+                // The zero line sits at the left edge when no value is negative.
                 // Otherwise it is offset by the scaled size of the minimum. For example, a 100 px
                 // bar area with range -50..150 gives 0.5 px per unit and a zero line at 25 px, so
                 // -20 fills 10 px to its left.
                 decimal zeroBarOffset = 0;
-                if (barData.Minimum >= 0 || (barData.Minimum < 0 && barData.Maximum < 0))
+                if (barData.Minimum >= 0)
                 {
                     zeroBarOffset = 0;
                 }

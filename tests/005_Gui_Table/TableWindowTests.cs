@@ -321,17 +321,43 @@ namespace SymeLor.GeoMarketing.Tests.Gui
         [Fact]
         public void NumberColumnChosenByItsHeader_ShowsItsSumInTheStatusBar()
         {
-            Layer layer = _started.App.Project.NewLayer("Status sums", LayerType.Point, null);
+            Column sales;
+            Layer layer = ShownSalesLayer("Status sums", out sales);
+            Form table = TableOf(layer);
+            FarPoint.Win.Spread.FpSpread grid = GridOf(table);
+            Assert.EndsWith(Strings().Get("StatusBarText_Sum") + ": 90", StatusAfterAClickOn(grid, grid.GetCellDisplayRectangle(sales.Index, -1, false)));
+            table.Close();
+        }
+
+        // A shown point layer whose Sales column holds 10, 20 and 60
+        private Layer ShownSalesLayer(string name, out Column sales)
+        {
+            Layer layer = _started.App.Project.NewLayer(name, LayerType.Point, null);
             _started.App.Project.LoadResource(layer);
-            Column sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
+            sales = layer.InsertColumn("Sales", LayerColumnType.Integer, -1, 0);
             layer.BeginSetValues(new[] { sales });
             foreach (int value in new[] { 10, 20, 60 })
                 layer.SetValue(layer.AddGeoObject(new[] { new Point(8500000, 50000000) }), sales.Index, value);
             layer.EndSetValues();
             GuiComponentAccessor.Instance.SetResourceVisible(layer, true);
+            return layer;
+        }
+
+        // J13: Shift+Down pressed on at the table's last row keeps the sum of the chosen cells in the status bar (each
+        // press past the end added the last row's value once more)
+        [Fact]
+        public void ShiftDownPastTheLastRow_KeepsTheSumInTheStatusBar()
+        {
+            Column sales;
+            Layer layer = ShownSalesLayer("Status block", out sales);
             Form table = TableOf(layer);
             FarPoint.Win.Spread.FpSpread grid = GridOf(table);
-            Assert.EndsWith(Strings().Get("StatusBarText_Sum") + ": 90", StatusAfterAClickOn(grid, grid.GetCellDisplayRectangle(sales.Index, -1, false)));
+            grid.ActiveSheet.SetActiveCell(1, sales.Index);
+            PostedInput.Key(grid, Keys.Shift | Keys.Down);
+            PostedInput.Key(grid, Keys.Shift | Keys.Down);
+            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            Assert.EndsWith(Strings().Get("StatusBarText_Sum") + ": 80", ((Infragistics.Win.UltraWinStatusBar.UltraStatusBar)Field(Field(gui, "_StatusBar"), "_usBar")).Panels[0].Text);
             table.Close();
         }
 
