@@ -156,7 +156,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             // detach the last layer if there was one
 
-            if (_layer != null && _layer.Key != layer.Key)
+            if (_layer != null)
             {
                 // a layer is attached, detach it first
                 DetachLayer();
@@ -226,7 +226,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 _layer.Project.CloseResource(_layer);
 
-                _SelectedRange = null;
+                _SelectedRange = new SelectedRange();
 
                 detachLayerListeners();
                 _layer = null;
@@ -795,10 +795,10 @@ namespace SymeLor.GeoMarketing.Gui
                     _layer.CommitTransaction();
                 }
                 RestoreTopLeftCell();
-                if (GetNewColumn != null)
-                {
-                    GetNewColumn.Dispose();
-                }
+            }
+            if (GetNewColumn != null)
+            {
+                GetNewColumn.Dispose();
             }
         }
 
@@ -853,6 +853,7 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     column.Name = gct.Title;
                 }
+                gct.Dispose();
             }
         }
 
@@ -884,6 +885,7 @@ namespace SymeLor.GeoMarketing.Gui
                 }
 
             }
+            frm.Dispose();
         }
 
         public void SortTableUp(int columnIndex)
@@ -1082,6 +1084,7 @@ namespace SymeLor.GeoMarketing.Gui
                     _layer.CommitTransaction();
                 }
             }
+            frm.Dispose();
         }
 
         public void AdjustColumnWidth(Column[] columns)
@@ -2217,7 +2220,11 @@ namespace SymeLor.GeoMarketing.Gui
             System.Drawing.Graphics gr = _grid1.CreateGraphics();
 
             string bigStr = _layer.Columns[columnIndex].GetLongestString();
-            if (bigStr == null) return;
+            if (bigStr == null)
+            {
+                gr.Dispose();
+                return;
+            }
 
             // Remember header text as well
             if (bigStr.Length < _grid1.ActiveSheet.Columns[columnIndex].Label.Length)
@@ -3190,8 +3197,11 @@ namespace SymeLor.GeoMarketing.Gui
         {
             if (IsBarColumnDisplayStyle(_layer.Columns[columnIndex].DisplayStyle))
             {
-                BarColumnRenderer r = (BarColumnRenderer)_grid1.ActiveSheet.Columns[columnIndex].Renderer;
-                r.UpdateColors();
+                BarColumnRenderer r = _grid1.ActiveSheet.Columns[columnIndex].Renderer as BarColumnRenderer;
+                if (r != null)
+                {
+                    r.UpdateColors();
+                }
             }
         }
 
