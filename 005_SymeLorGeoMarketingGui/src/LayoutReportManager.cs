@@ -57,8 +57,8 @@ namespace SymeLor.GeoMarketing.Gui
 		}
 
 		/// <summary>
-		/// Builds a landscape table report from the chosen columns and shows it; it returns null
-		/// and onlySelected is not used.
+		/// Builds a landscape table report from the chosen columns and shows it; it returns the
+		/// layout (null when layer is null) and onlySelected is not used.
 		/// </summary>
 		public Layout CreateLayerReport(Layer layer, int[] columnIndices, bool onlySelected)
 		{
@@ -93,6 +93,7 @@ namespace SymeLor.GeoMarketing.Gui
 					layoutReportContainer.AddTable(new Size(277 * 100, 100 * 100), layer, colNames, colSizes, new int[] { -3 });
 					Layout layoutReport = layoutReportContainer.Layout;
 					GuiComponentAccessor.Instance.SetResourceVisible(layoutReport, true);
+					return layoutReport;
 				}
 				finally
 				{
