@@ -27,13 +27,13 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                 // Column names that no longer exist in the layer are skipped.
                 if (this._MapLayer.Layer.Columns.Exist(name))
                 {
-                    str = str + this._MapLayer.Layer.Columns[name].Name;
-                    // The separator check uses the position in LabelColumns, so a skipped last
-                    // column leaves a trailing ";", e.g. "Name;" for {"Name","Gone"}.
-                    if (i < (this._MapLayer.LabelColumns.Length - 1))
+                    // A separator is written only between columns that exist in the layer,
+                    // e.g. "Name" for {"Name","Gone"}.
+                    if (str.Length > 0)
                     {
                         str = str + ";";
                     }
+                    str = str + this._MapLayer.Layer.Columns[name].Name;
                 }
             }
             return str;
