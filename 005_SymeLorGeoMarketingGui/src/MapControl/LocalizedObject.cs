@@ -13,9 +13,12 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
 		
 		/// <summary>
 		/// Built on the first request and cached, so later changes to OrderedProperties,
-		/// InvisibleProperties or the prefix, and to the attribute filter, take no effect.
+		/// InvisibleProperties or the prefix take no effect; it is rebuilt when another
+		/// attribute filter is passed.
 		/// </summary>
 		private PropertyDescriptorCollection _localizedProps;
+		private Attribute[] _localizedAttributes;
+		private PropertyDescriptorCollection _allProps;
 		
 		#endregion 
 		
@@ -80,11 +83,12 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
 
 		public PropertyDescriptorCollection GetProperties(Attribute[] attributes)
 		{
-			if(_localizedProps == null) 
+			if(_localizedProps == null || _localizedAttributes != attributes) 
 			{
 				// 1 get all properties
 				PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(this, attributes, true);
 				_localizedProps = new PropertyDescriptorCollection(null);
+				_localizedAttributes = attributes;
 				
 				// 2 do we have our properties ordered?
 				if(OrderedProperties == null || OrderedProperties.Length != pdc.Count) 
@@ -121,18 +125,18 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
 		
 		PropertyDescriptorCollection ICustomTypeDescriptor.GetProperties()
 		{
-			// This overload ignores InvisibleProperties and ordering, yet shares the same cache as
-			// the filtered overload, so whichever runs first decides the result for both.
-			if(_localizedProps == null) 
+			// This overload ignores InvisibleProperties and ordering, and keeps its own cache
+			// apart from the filtered overload.
+			if(_allProps == null) 
 			{
 				PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(this, true);
-				_localizedProps = new PropertyDescriptorCollection(null);
+				_allProps = new PropertyDescriptorCollection(null);
 				foreach (PropertyDescriptor pd in pdc) 
 				{
-					_localizedProps.Add(new LocalizedPropertyDescriptor(pd, StringTablePrefix));
+					_allProps.Add(new LocalizedPropertyDescriptor(pd, StringTablePrefix));
 				}
 			}
-			return _localizedProps;
+			return _allProps;
 			
 		}
 
