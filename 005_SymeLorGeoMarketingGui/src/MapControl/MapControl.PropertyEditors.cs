@@ -62,9 +62,11 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
 
                     _edSvc.DropDownControl(lb);
 
-                    // A selection of -1, when the drop-down closes without a click, yields null
-                    // rather than keeping the previous value.
-                    value = GetSkinOfSkinList(lb.SelectedIndex);
+                    // A selection of -1, when the drop-down closes without a click, keeps
+                    // the previous value.
+                    if (lb.SelectedIndex >= 0)
+                        value = GetSkinOfSkinList(lb.SelectedIndex);
+                    lb.Dispose();
 
                 }
 
@@ -118,8 +120,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
 
         /// <summary>
         /// Joins the display names of the quick-info columns with ";". A key missing from the layer
-        /// is skipped, but the separator still depends on the position in QuickInfos, so a missing
-        /// last key leaves a trailing ";" after the previous name.
+        /// is skipped, and a separator is only placed between names that are shown.
         /// </summary>
         public override string ToString()
         {
@@ -129,10 +130,10 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                 string key = _MapLayer.QuickInfos[i].ColumnKey;
                 if (_MapLayer.Layer.Columns.Exist(key))
                 {
-                    cols += _MapLayer.Layer.Columns[key].Name;
-
-                    if (i < _MapLayer.QuickInfos.Length - 1)
+                    if (cols.Length > 0)
                         cols += ";";
+
+                    cols += _MapLayer.Layer.Columns[key].Name;
 
                 }
             }
