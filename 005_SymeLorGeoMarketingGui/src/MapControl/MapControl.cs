@@ -587,6 +587,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 					// The tool key carries the owner layer key after the prefix. ctxGoToOwnerLayer
 					// strips that prefix to get the key back.
 					ButtonTool gotoOwnerLayerTool = new ButtonTool("GoToOwnerLayer-" + this.Map.WorkLayer.Layer.OwnerLayer.Key);
+					gotoOwnerLayerTool.Tag = this.Map.WorkLayer.Layer.OwnerLayer;
 					gotoOwnerLayerTool.SharedProps.Caption = this.Map.WorkLayer.Layer.OwnerLayer.Name;
 					this.ultraToolbarsManager1.Tools.Add(gotoOwnerLayerTool);
 					goToOwnerLayerPopup.Tools.AddTool(gotoOwnerLayerTool.Key);
@@ -596,6 +597,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 				if (this.Map.WorkLayer != null) {
 					foreach (Layer ownerLayer in this.Map.WorkLayer.Layer.AlternativeOwnerLayers) {
 						ButtonTool gotoOwnerLayerTool = new ButtonTool("GoToOwnerLayer-" + ownerLayer.Key);
+						gotoOwnerLayerTool.Tag = ownerLayer;
 						gotoOwnerLayerTool.SharedProps.Caption = ownerLayer.Name;
 						this.ultraToolbarsManager1.Tools.Add(gotoOwnerLayerTool);
 						goToOwnerLayerPopup.Tools.AddTool(gotoOwnerLayerTool.Key);
@@ -2732,6 +2734,21 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 		}
 		protected override void Dispose(bool disposing) {
 			if (disposing) {
+				if (GuiManager.Instance != null) {
+					GuiComponentAccessor.Instance.ActiveMapChanged -= new GuiComponentAccessor.ActiveMapChangedHandler(this.Handle_GuiComponentAccessor_ActiveMapChanged);
+					GuiComponentAccessor.Instance.ResourceActivated -= new GuiComponentAccessor.ResourceActivatedHandler(this.Handle_GuiComponentAccessor_ResourceActivated);
+					GuiComponentAccessor.Instance.ResourceVisibleChanged -= new GuiComponentAccessor.ResourceVisibleChangedHandler(this.Handle_GuiComponentAccessor_ResourceVisibleChanged);
+
+					GuiManager.RegioApplication.MapContentChanged -= new MapContentChangedHandler(Handle_Application_MapContentChanged);
+					GuiManager.RegioApplication.ResourceRenamed -= new ResourceRenamedHandler(Handle_Application_ResourceRenamed);
+					GuiManager.RegioApplication.MapLayerStateChanged -= new MapLayerStateChangedHandler(Handle_Application_MapLayerStateChanged);
+					GuiManager.RegioApplication.AfterChangeMapLayerState -= new MapLayersStateChangeHandler(this.Handle_Application_AfterChangeMapLayerState);
+					GuiManager.RegioApplication.MapElementsVisibilityChanged -= new MapViewChangedHandler(Handle_RegioApplication_MapElementsVisibilityChanged);
+					GuiManager.RegioApplication.LayoutElementsDeleting -= new LayoutElementsDeletingHandler(Handle_Application_LayoutElementsDeleting);
+					GuiManager.RegioApplication.LayerSegmentationChanged -= new LayerSegmentationChangedHandler(Handle_Application_LayerSegmentationChanged);
+					GuiManager.RegioApplication.ZoomRectChanged -= new ZoomRectChangedHandler(Handle_Application_ZoomRectChanged);
+					GuiManager.RegioApplication.ProjectContentChanged -= new ProjectContentChangedHandler(Handle_Application_ProjectContentChanged);
+				}
 				if (this.components != null) {
 					this.components.Dispose();
 				}
@@ -3130,9 +3147,12 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 			} catch (System.Exception ex) {
 				GuiTools.HandleUnexpectedException(this, ex);
 			}
-			// Table entries are appended after the import. newLayersList is null if the import
-			// threw.
+			// Table entries are appended after the import. If the import threw, an empty list is
+			// used.
 			if (fileNamesOfTablesToOpen != null) {
+				if (newLayersList == null) {
+					newLayersList = new ArrayList();
+				}
 				for (int i = 0; i < fileNamesOfTablesToOpen.Count; i++) {
 					newLayersList.Add(fileNamesOfTablesToOpen[i]);
 				}
@@ -3180,6 +3200,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 		}
 
 		private void insertProjectLayers(String[] layerKeys, DragDestination dragDest, ProjectFolder folder) {
+			bool previus = this._Map.ZoomRectChangedEventEnabled;
 			this.Map.Layout.StartTransaction("TA_Map_AddLayer");
 			try {
 				System.Collections.ObjectModel.Collection<String> insertedKeys = new System.Collections.ObjectModel.Collection<String>();
@@ -3192,9 +3213,8 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 				// Holding Ctrl while dropping also inserts every owner layer in the hierarchy,
 				// skipping keys that are already inserted.
 				bool hierarchie = Tools.IsControlKeyDown();
-				bool previus = this._Map.ZoomRectChangedEventEnabled;
-				// Zoom-change events are paused during the bulk insert and restored afterwards. If
-				// an exception happens first, the restore is skipped.
+				// Zoom-change events are paused during the bulk insert and restored afterwards,
+				// also when an exception happens.
 				this._Map.ZoomRectChangedEventEnabled = false;
 				int index = dragDest.Position;
 				Collection<MapElement> newElements = new Collection<MapElement>();
@@ -3225,10 +3245,9 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 						newElements[0].Parent.CreateGroup(newGroupName, group, newElements.Count);
 					}
 				}
-				// The model index after the last insertion minus one is the last inserted element,
-				// which becomes the work layer when the index is in range.
-				if ((index - 1 >= 0) && (index - 1 < this._Map.MapLayers.Count)) {
-					this._Map.MapLayers[index - 1].IsWorkLayer = true;
+				// The last inserted map layer becomes the work layer.
+				if (newElements.Count > 0) {
+					((MapLayer)newElements[newElements.Count - 1]).IsWorkLayer = true;
 				}
 				// Fitting only happens for a map that was empty, so an existing view is not
 				// disturbed.
@@ -3238,8 +3257,10 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 				this._Map.ZoomRectChangedEventEnabled = previus;
 				GuiManager.Instance.UpdateZoomDisplay(this._Map);
 				GuiManager.Instance.MapElementsInserted(this._Map, newElements);
-			} catch {
+			} catch (System.Exception ex) {
 				this.Map.Layout.RollbackTransaction();
+				this._Map.ZoomRectChangedEventEnabled = previus;
+				GuiTools.HandleUnexpectedException(this, ex);
 			} finally {
 				this.Map.Layout.CommitTransaction();
 			}
