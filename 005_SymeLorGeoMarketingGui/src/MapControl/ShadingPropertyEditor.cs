@@ -172,6 +172,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                     // DropDownControl blocks until CloseDropDown is called or the user dismisses
                     // the drop-down.
                     _edSvc.DropDownControl(_listView);
+                    _listView.Dispose();
                     // The chosen style reaches the map through the change request raised in the
                     // MouseUp handler, not through this return value.
                     value = null;
@@ -214,9 +215,9 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                     _edSvc.CloseDropDown();
                 }
 
-                // The index passed on is the item's position in the list. What it means depends on
-                // the order in which InitListView added the items.
-                ListViewItemChanged(_listView.SelectedItems[0].Index);
+                // The index passed on is the item's position in the list with every feature enabled,
+                // found from the item's icon, so disabled entries do not shift it.
+                ListViewItemChanged(GetFullListPosition(_listView.SelectedItems[0].ImageIndex));
             }
 
         }
@@ -231,6 +232,29 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
             // The header is hidden, so the only column is stretched to the client width to keep
             // item text from being cut off.
             _listView.Columns[0].Width = _listView.ClientSize.Width;
+        }
+
+        /// <summary>
+        /// Maps an item's icon index to its position in the list with all features enabled
+        /// </summary>
+        private int GetFullListPosition(int imageIndex)
+        {
+            int[] order;
+            switch (_MapLayer.Layer.Type)
+            {
+                case LayerType.Point:
+                    order = new int[] { 0, 1, 3, 21, 2, 6, 7, 8, 24, 11, 12, 19, 4, 9, 10, 13, 14, 5, 20, 15, 16, 17, 18, 22 };
+                    break;
+                case LayerType.Path:
+                    order = new int[] { 1, 3, 21, 2, 6, 7, 8, 24, 11, 12, 4, 20, 15, 16, 17, 18 };
+                    break;
+                case LayerType.Polygon:
+                    order = new int[] { 1, 3, 21, 6, 8, 24, 11, 12, 4, 9, 10, 13, 14, 15, 16, 17, 18, 22, 20, 23, 25 };
+                    break;
+                default:
+                    return 0;
+            }
+            return Array.IndexOf(order, imageIndex);
         }
 
         /// <summary>
@@ -349,9 +373,9 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
                     }
                     if (FeatureManager.SupportsFeature("FlowRenderer"))
                     {
-                        // The flow entry for point layers uses icon 23; the polygon list uses icon
-                        // 22 for the same entry.
-                        _listView.Items.Add(GuiManager.StringTable.Get("str_Presentation_Stream"), 23);
+                        // The flow entry for point layers uses icon 22, as the polygon list does
+                        // for the same entry.
+                        _listView.Items.Add(GuiManager.StringTable.Get("str_Presentation_Stream"), 22);
                         
                     }
                     
