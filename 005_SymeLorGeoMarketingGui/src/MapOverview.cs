@@ -468,6 +468,7 @@ namespace SymeLor.GeoMarketing.Gui
                             {
                                 // highlight the active map's section in the overview
                                 resetHighlightedActiveMapSection();
+                                _cursorInsideSectionRect = false;
                             }
                             
                             // remember the new stretchType to use it on a mouseDown (no stretching here) and
@@ -555,6 +556,14 @@ namespace SymeLor.GeoMarketing.Gui
 
             // create a dummy size for a layout object
             Size size = new Size( 100, 100 );
+
+            // close a virtual layout left from an earlier build
+            if ( _virtualLayout != null )
+            {
+                GuiManager.RegioApplication.Project.CloseResource( _virtualLayout );
+                _virtualLayout = null;
+                _layoutControl.ResetMaximizedMap();
+            }
 
             // create virtual layout
             _virtualLayout = GuiManager.RegioApplication.Project.CreateTempLayout(
