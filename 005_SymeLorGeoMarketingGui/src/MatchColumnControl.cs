@@ -81,6 +81,14 @@ namespace SymeLor.GeoMarketing.Gui
 				// A null value only clears the cells. The row count is left unchanged.
 				fpSpread1_Sheet1.ClearRange(0, 0, fpSpread1_Sheet1.Rows.Count, fpSpread1_Sheet1.Columns.Count, true);
 
+				if (_Columns != null)
+				{
+					foreach (SourceColumnWrapper mi in _Columns)
+					{
+						mi.ColumnMatched -= new EventHandler(MatchColumnControl_ColumnMatched);
+					}
+				}
+
 				_Columns = value;				
 				if (_Columns != null)
 				{
