@@ -203,7 +203,7 @@ namespace SymeLor.GeoMarketing.Gui
                     double xpos = 0;
                     if (_VisibleMinimum != _Minimum)
                     {
-                        xpos -= GetPixelValue(_VisibleMinimum - _Minimum);
+                        xpos -= GetPixelValue(_VisibleMinimum);
                         xpos = xpos * (_Maximum - _Minimum) / (_VisibleMaximum - _VisibleMinimum);
                     }
                     xpos += TRACKBORDERSIDES+ 2;
@@ -298,7 +298,9 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			if (_Dragging>=0)
 			{
-				SetVisibleValue(_Dragging,GetVisibleValue(e.X-TRACKBORDERSIDES-2));
+				double dragValue = Math.Max(_VisibleMinimum, Math.Min(GetVisibleValue(e.X-TRACKBORDERSIDES-2), _VisibleMaximum));
+				SetVisibleValue(_Dragging,dragValue);
+				_Dragging = _Values.IndexOf(dragValue);
                 toolTip1.Show(_Values[_Dragging].ToString("N" + _DecimalCount), this, GetVisiblePos(_Values[_Dragging]), e.Y - 20, 500);
 			}
 			else
@@ -337,6 +339,7 @@ namespace SymeLor.GeoMarketing.Gui
 				else
 				{
 					//move the nearest slider to the clicked value
+					if (_Values.Count == 0) return;
 					double[] dist=new double[_Values.Count];
 					//first get the absolute distance
 					for (int i=0;i<_Values.Count;i++)
@@ -399,6 +402,7 @@ namespace SymeLor.GeoMarketing.Gui
 			{
 				try
 				{
+					if (_Histogram != null) _Histogram.Dispose();
 					_Histogram = new Bitmap(s.Width, s.Height);
 					using (Graphics g = Graphics.FromImage(_Histogram))
 					{
@@ -408,6 +412,7 @@ namespace SymeLor.GeoMarketing.Gui
 				}
 				catch
 				{
+					if (_Histogram != null) _Histogram.Dispose();
 					_Histogram = new Bitmap(Width, s.Height);
 					using (Graphics g = Graphics.FromImage(_Histogram))
 					{
@@ -434,6 +439,14 @@ namespace SymeLor.GeoMarketing.Gui
 			if (disposing && components != null)
 			{
 				components.Dispose();
+			}
+			if (disposing)
+			{
+				if (_Histogram != null) _Histogram.Dispose();
+				TrackPen1.Dispose();
+				TrackPen2.Dispose();
+				TrackPen3.Dispose();
+				TrackPen4.Dispose();
 			}
 			base.Dispose(disposing);
 		}
