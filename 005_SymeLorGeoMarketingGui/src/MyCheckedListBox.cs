@@ -45,7 +45,7 @@ namespace SymeLor.GeoMarketing.Gui
                     // keeps the text out of the icon column.
                     e.Graphics.DrawString(((SortItem)Items[e.Index]).ToString(),
                         this.Font,
-                        new SolidBrush(SystemColors.HighlightText),
+                        SystemBrushes.HighlightText,
                         new Rectangle(e.Bounds.X + 16, e.Bounds.Y,
                         e.Bounds.Width, e.Bounds.Height));
                 }
@@ -53,9 +53,10 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     e.Graphics.Clear(BackColor);
                     CheckBoxRenderer.DrawCheckBox(e.Graphics, e.Bounds.Location, state);
+                    using (SolidBrush foreBrush = new SolidBrush(this.ForeColor))
                     e.Graphics.DrawString(((SortItem)Items[e.Index]).ToString(),
                         this.Font,
-                        new SolidBrush(this.ForeColor),
+                        foreBrush,
                         new Rectangle(e.Bounds.X + 16, e.Bounds.Y,
                         e.Bounds.Width, e.Bounds.Height));
                 }
