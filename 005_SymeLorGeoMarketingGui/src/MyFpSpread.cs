@@ -176,7 +176,7 @@ namespace SymeLor.GeoMarketing.Gui
                 scrollDirection = ScrollDirectionType.Left;
                 wantsToScroll = true;
             }
-            else if (ptMouse.X > (ClientSize.Width - vBarWidth) && GetViewportRightColumn(0) < ActiveSheet.Columns.Count && _SelectingColumns)
+            else if (ptMouse.X > (ClientSize.Width - vBarWidth) && GetViewportRightColumn(0) < ActiveSheet.Columns.Count - 1 && _SelectingColumns)
             {
                 scrollDelta = GetScrollDelta(ptMouse.X - (ClientSize.Width - vBarWidth));
                 scrollDirection = ScrollDirectionType.Right;
@@ -188,7 +188,7 @@ namespace SymeLor.GeoMarketing.Gui
                 scrollDirection = ScrollDirectionType.Up;
                 wantsToScroll = true;
             }
-            else if (ptMouse.Y > (ClientSize.Height - hBarHeight) && GetViewportBottomRow(0) < ActiveSheet.Rows.Count && _SelectingRows)
+            else if (ptMouse.Y > (ClientSize.Height - hBarHeight) && GetViewportBottomRow(0) < ActiveSheet.Rows.Count - 1 && _SelectingRows)
             {
                 scrollDelta = GetScrollDelta(ptMouse.Y - (ClientSize.Height - hBarHeight));
                 scrollDirection = ScrollDirectionType.Down;
@@ -286,12 +286,12 @@ namespace SymeLor.GeoMarketing.Gui
 
         private bool IsHorizontalScrollbarVisible()
         {
-            return GetViewportLeftColumn(0) == 0 && GetViewportRightColumn(0) == ActiveSheet.Columns.Count - 1;
+            return !(GetViewportLeftColumn(0) == 0 && GetViewportRightColumn(0) == ActiveSheet.Columns.Count - 1);
         }
 
         private bool IsVerticalScrollbarVisible()
         {
-            return GetViewportTopRow(0) == 0 && GetViewportBottomRow(0) == ActiveSheet.Rows.Count - 1;
+            return !(GetViewportTopRow(0) == 0 && GetViewportBottomRow(0) == ActiveSheet.Rows.Count - 1);
         }
 
         /// <summary>
@@ -311,7 +311,7 @@ namespace SymeLor.GeoMarketing.Gui
             int topRow = GetViewportTopRow(0);
             int bottomRow = GetViewportBottomRow(0);
 
-            for (int r = topRow; r < bottomRow; r++)
+            for (int r = topRow; r <= bottomRow; r++)
             {
                 if (r >= 0 && r < ActiveSheet.Rows.Count)
                 {
