@@ -197,6 +197,8 @@ namespace SymeLor.GeoMarketing.Gui
 
 		private void validateValueString()
 		{
+			if (_emptyTextAllowed && String.IsNullOrEmpty(this.Text))
+				return;
 			double number = Double.NaN;
 			NumberValidationResult result = isValidNumber(this.Text, out number);
 			if (result == NumberValidationResult.Invalid)
