@@ -88,7 +88,11 @@ namespace SymeLor.GeoMarketing.Gui
         private void DetachListeners()
         {
             GuiComponentAccessor.Instance.ResourceVisibleChanged -= new GuiComponentAccessor.ResourceVisibleChangedHandler(Handle_ResourceVisibleChanged);
+            GuiComponentAccessor.Instance.ResourceActivated -= new GuiComponentAccessor.ResourceActivatedHandler(Handle_ResourceActivated);
+            GuiComponentAccessor.Instance.ActivePageChanged -= new GuiComponentAccessor.LayoutClickTypeChangedHandler(Handle_ActivePageChanged);
             GuiComponentAccessor.Instance.RegioApplication.LayoutPagesChanged -= new LayoutPagesChangedHandler(Handle_RegioApplication_LayoutPagesChanged);
+            GuiComponentAccessor.Instance.RegioApplication.PreviewRefreshRequired -= new PreviewRefreshRequiredHandler(Handle_RegioApplication_PreviewRefreshRequired);
+            GuiComponentAccessor.Instance.RegioApplication.PageSizeChanged -= new PageSizeChangedHandler(Handle_RegioApplication_PageSizeChanged);
         }
 
         #region "Attach/Detach Layout"
@@ -218,7 +222,7 @@ namespace SymeLor.GeoMarketing.Gui
 
         private void EnsurePageVisible(Page page)
         {
-            int currentPageTop = 0;
+            int currentPageTop = BORDER;
 
             if (this._Layout == null)
             {
@@ -353,7 +357,7 @@ namespace SymeLor.GeoMarketing.Gui
             // Delta is positive when the wheel rolls away from the user, so subtracting it scrolls
             // up. The result is clamped to the range the scroll bar can reach by dragging. One
             // notch of 120 moves 120 pixels.
-            this.vScrollBar1.Value = Math.Max(0, Math.Min(this.vScrollBar1.Maximum - vScrollBar1.LargeChange - 1, vScrollBar1.Value - e.Delta));
+            this.vScrollBar1.Value = Math.Max(0, Math.Min(this.vScrollBar1.Maximum - vScrollBar1.LargeChange + 1, vScrollBar1.Value - e.Delta));
 
         }
 
