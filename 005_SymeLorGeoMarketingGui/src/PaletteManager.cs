@@ -1971,9 +1971,18 @@ namespace SymeLor.GeoMarketing.Gui
 
 
                             //17.08.2009: Now some API-Addings bring here the support for changing fonts in user defined table styles
-                            while (paletteReader.Name.ToUpper(CultureInfo.InvariantCulture) != "FONT")
+                            // Formats saved before fonts were stored have no Font element, so
+                            // the search stops at the end of this cell format or of the input.
+                            while (paletteReader.Name.ToUpper(CultureInfo.InvariantCulture) != "FONT" &&
+                                paletteReader.Name.ToUpper(CultureInfo.InvariantCulture) != "CELLFORMAT" &&
+                                !paletteReader.EOF)
                             {
                                 paletteReader.Read();
+                            }
+
+                            if (paletteReader.Name.ToUpper(CultureInfo.InvariantCulture) != "FONT")
+                            {
+                                return cellFormat;
                             }
 
                             cellFormat.Font = GetFontFromXml(paletteReader);

@@ -108,5 +108,34 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.NotEmpty((ArrayList)palettes.GetColorPalette()[0]);
             Assert.True(palettes.ColorCombinationPalette.Count > 0);
         }
+
+        // A table format saved before fonts were stored has no Font element.
+        [Fact]
+        public void PaletteWithATableFormatWithoutFont_Loads()
+        {
+            string relative = new SymeLor.GeoMarketing.Shared.StringTable("SymeLor.GeoMarketing.Gui.GuiStrings", GuiAssembly).Get("RelativePalettePath");
+            string shipped = Path.Combine(ProgramDir, relative.Substring(1));
+            string file = Path.Combine(_started.Dir, "nofont.pal");
+            PaletteManager palettes = PaletteManager.GetManager();
+            try
+            {
+                Assert.True(palettes.LoadPalette(shipped));
+                RgTableFormat format = new RgTableFormat();
+                format.ColumnHeaderFormat = RgCellFormat.CreateDefault();
+                format.DataCellFormat = RgCellFormat.CreateDefault();
+                palettes.GetTableFormatPalette().Add(format);
+                palettes.WritePalette(file);
+                File.WriteAllText(file, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(file), "<Font [^>]*/>", ""));
+
+                System.Threading.Tasks.Task<bool> load = System.Threading.Tasks.Task.Run(() => palettes.LoadPalette(file));
+                Assert.True(load.Wait(30000));
+                Assert.True(load.Result);
+                Assert.Single(palettes.GetTableFormatPalette());
+            }
+            finally
+            {
+                palettes.LoadPalette(shipped);
+            }
+        }
     }
 }
