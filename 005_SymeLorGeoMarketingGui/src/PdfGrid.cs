@@ -1131,11 +1131,11 @@ namespace SymeLor.GeoMarketing.Gui
                 useAlignment = false;
               }
               // The shared cell format is changed per column so each cell uses that column's table
-              // font; the last column's font stays on _CellFormat after the export,
-              // defaultFontFamily is read first.
+              // font; defaultFontFamily is read first and put back after each row.
               _CellFormat.TextFormat.FontFamily = layerColumn.TableFont.FontFamily.Name;
               _CellFormat.FillCell(cell, content, useAlignment);
             } // Cell loop
+            _CellFormat.TextFormat.FontFamily = defaultFontFamily;
           }
         } // Row / Object loop
 
@@ -1317,6 +1317,7 @@ namespace SymeLor.GeoMarketing.Gui
       }
       finally
       {
+        _CellFormat.TextFormat.FontFamily = defaultFontFamily;
         layer.CommitTransaction();
       }
     }
