@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Globalization;
 using System.Xml;
 using Infragistics.Documents.Report;
 using SymeLor.GeoMarketing.Shared;
@@ -429,40 +430,39 @@ namespace SymeLor.GeoMarketing.Gui
 							_AutoWidth = bool.Parse(attr.Value);
 							break;
 						case "bottommargin":
-							// float.Parse and ToString both use the current culture, so a layout
-							// saved with a decimal comma may not read back under a culture that
-							// uses a point.
-							_BottomMargin = float.Parse(attr.Value);
+							// ToString uses the current culture, so ParseFloat accepts a decimal
+							// comma as well as a point.
+							_BottomMargin = ParseFloat(attr.Value);
 							break;
 						case "height":
-							_Height = float.Parse(attr.Value);
+							_Height = ParseFloat(attr.Value);
 							break;
 						case "horizontal":
 							_LayoutHorizontal = bool.Parse(attr.Value);
 							break;
 						case "leftmargin":
-							_LeftMargin = float.Parse(attr.Value);
+							_LeftMargin = ParseFloat(attr.Value);
 							break;
 						case "rightmargin":
-							_RightMargin = float.Parse(attr.Value);
+							_RightMargin = ParseFloat(attr.Value);
 							break;
 						case "topmargin":
-							_TopMargin = float.Parse(attr.Value);
+							_TopMargin = ParseFloat(attr.Value);
 							break;
 						case "bottompadding":
-							_BottomPadding = float.Parse(attr.Value);
+							_BottomPadding = ParseFloat(attr.Value);
 							break;
 						case "leftpadding":
-							_LeftPadding = float.Parse(attr.Value);
+							_LeftPadding = ParseFloat(attr.Value);
 							break;
 						case "rightpadding":
-							_RightPadding = float.Parse(attr.Value);
+							_RightPadding = ParseFloat(attr.Value);
 							break;
 						case "toppadding":
-							_TopPadding = float.Parse(attr.Value);
+							_TopPadding = ParseFloat(attr.Value);
 							break;
 						case "width":
-							_Width = float.Parse(attr.Value);
+							_Width = ParseFloat(attr.Value);
 							break;
 						case "backgroundcolor":
 							// Report is assigned by the constructor before this method is called,
@@ -470,10 +470,10 @@ namespace SymeLor.GeoMarketing.Gui
 							_BackgroundColor = Report.GetColor(attr.Value);
 							break;
 						case "positionx":
-							_PositionLeft = float.Parse(attr.Value);
+							_PositionLeft = ParseFloat(attr.Value);
 							break;
 						case "positiony":
-							_PositionTop = float.Parse(attr.Value);
+							_PositionTop = ParseFloat(attr.Value);
 							break;
 						case "repeat":
 							_Repeat = attr.Value;
@@ -486,6 +486,10 @@ namespace SymeLor.GeoMarketing.Gui
 				catch
 				{ }
 			}
+		}
+		private static float ParseFloat(string value)
+		{
+			return float.Parse(value.Replace(',', '.'), CultureInfo.InvariantCulture);
 		}
 		#region IReportElement Members
 
