@@ -4,6 +4,7 @@ using System.Drawing.Printing;
 using System.Windows.Forms;
 using System.Xml;
 using System.IO;
+using System.Globalization;
 using DI = System.Drawing.Imaging; 
 
 using SymeLor.GeoMarketing.Api;
@@ -150,7 +151,11 @@ namespace SymeLor.GeoMarketing.Gui
                     switch (att.Name)
                     {
                         case "height":
-                            _Height = float.Parse(att.Value);
+                            float height;
+                            if (float.TryParse(att.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out height))
+                                _Height = height;
+                            else
+                                _Height = float.Parse(att.Value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
                             break;
                         case "repeat":
                             _Repeat = bool.Parse(att.Value);
