@@ -20,6 +20,8 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         private float _Height = 20;
         private float _Width = 20;
+        private float _RenderHeight = 20;
+        private float _RenderWidth = 20;
         private bool _KeepRatio;
         private float _TopMargin;
         private float _BottomMargin;
@@ -486,10 +488,10 @@ namespace SymeLor.GeoMarketing.Gui
                     (float)UnitConverter.MmToPoint(this._TopMargin),
                     (float)UnitConverter.MmToPoint(this._BottomMargin));
 
-            // The size is fixed from Width and Height, which by this point may already have been
-            // reduced by the ratio adjustment in GetInfragisticsImage.
-            reportImage.Height = (Height)new FixedHeight((float)UnitConverter.MmToPoint(this._Height));
-            reportImage.Width = (Width)new FixedWidth((float)UnitConverter.MmToPoint(this._Width));
+            // The size is fixed from the render width and height, which by this point may already
+            // have been reduced by the ratio adjustment in GetInfragisticsImage.
+            reportImage.Height = (Height)new FixedHeight((float)UnitConverter.MmToPoint(this._RenderHeight));
+            reportImage.Width = (Width)new FixedWidth((float)UnitConverter.MmToPoint(this._RenderWidth));
 
 
             reportImage.KeepRatio = _KeepRatio;
@@ -503,6 +505,8 @@ namespace SymeLor.GeoMarketing.Gui
         private Image GetInfragisticsImage()
         {
             System.Drawing.Image drawingImage = null;
+            _RenderWidth = _Width;
+            _RenderHeight = _Height;
             // A reference takes priority over embedded data; the Base64 text is read only when no
             // reference is set.
             if (_ImageReference != null && _ImageReference != "")
@@ -516,13 +520,13 @@ namespace SymeLor.GeoMarketing.Gui
                 // it it too high and needs to be scaled
                 if (oldWidthToHeightRatio > newWidthToHeightRatio)
                 {
-                    _Height = _Width / oldWidthToHeightRatio;
+                    _RenderHeight = _Width / oldWidthToHeightRatio;
 
                 }
                 //or it is to wide and needs to be scaled
                 else
                 {
-                    _Width = _Height * oldWidthToHeightRatio;
+                    _RenderWidth = _Height * oldWidthToHeightRatio;
                 }
             }
             else if(_StreamValueBase64 != null  && _StreamValueBase64 != "")
@@ -531,15 +535,13 @@ namespace SymeLor.GeoMarketing.Gui
                 // Invalid Base64 text throws FormatException here, and nothing in this method
                 // catches it.
                 byte[] imageBytes = Convert.FromBase64String(_StreamValueBase64);
-                using (MemoryStream imageStream = new MemoryStream(imageBytes))
-                {
-                    drawingImage = new System.Drawing.Bitmap(imageStream);
-                }
+                MemoryStream imageStream = new MemoryStream(imageBytes);
+                drawingImage = new System.Drawing.Bitmap(imageStream);
             }
 
             if (drawingImage != null)
             {
-                // The bitmap is wrapped after its memory stream has been disposed.
+                // The bitmap is wrapped while its memory stream is still open.
                 Image image = new Image(drawingImage);
                 // Flate is a lossless compressor, so the picture's pixels are kept exactly.
                 image.Preferences.Compressor = ImageCompressors.Flate;
