@@ -445,9 +445,11 @@ namespace SymeLor.GeoMarketing.Gui
 
                         var mapImage = new Bitmap((int)pixelWidth, (int)pixelHeight);
 
-                        var g = Graphics.FromImage(mapImage);
-                        // The drawing rectangle is inclusive, so the last pixel is size - 1.
-                        _Layout.DrawTo(g, new SymeLor.GeoMarketing.Shared.RECTANGLE(0, 0, mapImage.Size.Width - 1, mapImage.Size.Height - 1), true);
+                        using (var g = Graphics.FromImage(mapImage))
+                        {
+                            // The drawing rectangle is inclusive, so the last pixel is size - 1.
+                            _Layout.DrawTo(g, new SymeLor.GeoMarketing.Shared.RECTANGLE(0, 0, mapImage.Size.Width - 1, mapImage.Size.Height - 1), true);
+                        }
 
                         return mapImage;
                     }
@@ -487,19 +489,20 @@ namespace SymeLor.GeoMarketing.Gui
 
                         var mapImage = new Bitmap((int)pixelWidth, (int)pixelHeight);
 
-                        Graphics g = Graphics.FromImage(mapImage);
+                        using (Graphics g = Graphics.FromImage(mapImage))
+                        {
+                            // The map view is zoomed to the current object for this one drawing, then
+                            // scale and centre are put back so later pages and the user's view are
+                            // unchanged.
+                            float store_Scale = _MapLayer.Map.InternalMap.Scale;
+                            Point store_Center = _MapLayer.Map.InternalMap.CentralPoint;
+                            // GetLayerObjectKey returns -1 when no object is active.
+                            _MapLayer.Map.InternalMap.FitInByKey(_MapLayer.InternalMapLayer, new int[] { this.GetLayerObjectKey() });
+                            _Layout.DrawTo(g, new SymeLor.GeoMarketing.Shared.RECTANGLE(0, 0, mapImage.Width - 1, mapImage.Height - 1), true);
 
-                        // The map view is zoomed to the current object for this one drawing, then
-                        // scale and centre are put back so later pages and the user's view are
-                        // unchanged.
-                        float store_Scale = _MapLayer.Map.InternalMap.Scale;
-                        Point store_Center = _MapLayer.Map.InternalMap.CentralPoint;
-                        // GetLayerObjectKey returns -1 when no object is active.
-                        _MapLayer.Map.InternalMap.FitInByKey(_MapLayer.InternalMapLayer, new int[] { this.GetLayerObjectKey() });
-                        _Layout.DrawTo(g, new SymeLor.GeoMarketing.Shared.RECTANGLE(0, 0, mapImage.Width - 1, mapImage.Height - 1), true);
-
-                        _MapLayer.Map.InternalMap.Scale = store_Scale;
-                        _MapLayer.Map.InternalMap.CentralPoint = store_Center;
+                            _MapLayer.Map.InternalMap.Scale = store_Scale;
+                            _MapLayer.Map.InternalMap.CentralPoint = store_Center;
+                        }
 
                         return mapImage;
                     }
