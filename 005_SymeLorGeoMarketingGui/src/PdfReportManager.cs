@@ -365,6 +365,7 @@ namespace SymeLor.GeoMarketing.Gui
                     using( ReportContainer report = ReportManager.Instance.CreateReport( application ) ) {
                         Section[] sections = layout.GetSections();
                         Image image = null;
+                        System.Collections.Generic.List<Image> images = new System.Collections.Generic.List<Image>();
                         foreach( Section section in sections ) {                        
                             // Pixel size is the section size converted from layout units to
                             // millimetres and then to pixels at the given resolution.
@@ -401,7 +402,7 @@ namespace SymeLor.GeoMarketing.Gui
                                         }
                                         else {
                                             page.DrawTo( graphics, new RECTANGLE( 0, 0, pageBitmap.Size.Width, pageBitmap.Size.Height ), true );
-                                            image = pageBitmap;
+                                            image = new Bitmap( pageBitmap );
                                         }
                                     }
                                     // Cleanup and collection run after each page, before the image
@@ -409,13 +410,15 @@ namespace SymeLor.GeoMarketing.Gui
                                     application.InternalApplication.CleanupCache();
                                     System.GC.Collect();
                                     report.AddFullPageImage( image );
+                                    images.Add( image );
                                 }
                             }
                         }
-                        // Only the image of the last page is disposed after rendering. With no
-                        // pages, image stays null.
+                        // Every page image is disposed after rendering.
                         report.RenderReport( fileName );
-                        image.Dispose();
+                        foreach( Image pageImage in images ) {
+                            pageImage.Dispose();
+                        }
                     }
                 }
                 finally {
@@ -439,6 +442,10 @@ namespace SymeLor.GeoMarketing.Gui
             // Only the first section's size and the first page are used; layoutSize in millimetres
             // sets the pixel size.
             bool loaded = false;
+            ReportContainer report = null;
+            Bitmap pageBitmap = null;
+            Graphics graphics = null;
+            Image Image = null;
             if( layout != null ) {
                 try {
                     if( !layout.IsLocalOpen ) {
@@ -446,12 +453,12 @@ namespace SymeLor.GeoMarketing.Gui
                         layout.Project.LoadResource( layout );
                     }
 
-                    ReportContainer report = ReportManager.Instance.CreateReport(GuiComponentAccessor.Instance.RegioApplication);
+                    report = ReportManager.Instance.CreateReport(GuiComponentAccessor.Instance.RegioApplication);
                     report.CreateNewSection( layout.GetSections()[0].Width / 100, layout.GetSections()[0].Height / 100 );
                     report.SetSectionMargins( new float[] { 0.0f, 0.0f, 0.0f, 0.0f } );
                     report.SetSectionPaddings( new float[] { 0.0f, 0.0f, 0.0f, 0.0f } );
 
-                    Image Image = null;
+                    Image = null;
 
                     // layoutSize is taken as millimetres and converted to pixels at the given
                     // resolution.
@@ -460,8 +467,8 @@ namespace SymeLor.GeoMarketing.Gui
                     // cleanup unused additional memory
                     layout.Project.Application.MemoryCleanup();
 
-                    Bitmap pageBitmap = new Bitmap(Size.Width, Size.Height);
-                    Graphics graphics = Graphics.FromImage( pageBitmap );
+                    pageBitmap = new Bitmap(Size.Width, Size.Height);
+                    graphics = Graphics.FromImage( pageBitmap );
 
                     if( asEmf ) {
                         IntPtr hdc = graphics.GetHdc();
@@ -488,12 +495,20 @@ namespace SymeLor.GeoMarketing.Gui
                     // report still needs the image.
                     report.AddFullPageImage( Image );
                     report.RenderReport( fileName );
-
-                    graphics.Dispose();
-                    pageBitmap.Dispose();
-                    Image.Dispose();
                 }
                 finally {
+                    if( graphics != null ) {
+                        graphics.Dispose();
+                    }
+                    if( pageBitmap != null ) {
+                        pageBitmap.Dispose();
+                    }
+                    if( Image != null ) {
+                        Image.Dispose();
+                    }
+                    if( report != null ) {
+                        ( ( IDisposable ) report ).Dispose();
+                    }
                     if( loaded ) {
                         layout.Project.CloseResource( layout );
                     }
@@ -2085,9 +2100,8 @@ namespace SymeLor.GeoMarketing.Gui
                         object[] oneDistanceRow = new object[distanceArray.Length];
                         object[] oneTimeRow = new object[timeArray.Length];
                         for ( int j = 0; j < distanceArray.Length; j++ ) {
-                            // Only the first-block value is tested, and both cells become DBNull
-                            // when it is infinite. A finite first value with an infinite second
-                            // value still gets formatted.
+                            // Both cells become DBNull when the first-block value is infinite. An
+                            // infinite second-block value empties only its own cell.
                             if ( Single.IsInfinity( distanceArray[j] ) ) {
                                 oneDistanceRow[j] = System.DBNull.Value;
                                 oneTimeRow[j] = System.DBNull.Value;
@@ -2126,6 +2140,9 @@ namespace SymeLor.GeoMarketing.Gui
                                 }
                                 sb.Append( Convert.ToString( minutes ) );
                                 oneTimeRow[j] = sb;
+                            }
+                            if ( Single.IsInfinity( timeArray[j] ) ) {
+                                oneTimeRow[j] = System.DBNull.Value;
                             }
                         }
                         // The table named times always receives the first block and distances the
@@ -2217,6 +2234,9 @@ namespace SymeLor.GeoMarketing.Gui
                                 }
                                 sb.Append( Convert.ToString( minutes ) );
                                 oneTimeRow[j] = sb;
+                            }
+                            if ( Single.IsInfinity( timeArray[j] ) ) {
+                                oneTimeRow[j] = System.DBNull.Value;
                             }
                         }
                         times.Rows.Add( oneDistanceRow );
@@ -2540,8 +2560,7 @@ namespace SymeLor.GeoMarketing.Gui
         /// Writes the tables as an XML spreadsheet workbook, one worksheet per DataTable. types[i]
         /// is the ss:Type written for every non-null cell of table i, and "String" also puts the
         /// "stf" style on that table. rowNames must hold at least one entry per row of each table.
-        /// Any exception closes the writer and is not rethrown, so the caller returns normally and
-        /// may be left with a partial file.
+        /// Any exception closes the writer and is rethrown.
         /// </summary>
         private static void ExportDataTablesToWorksheet( Progress progress, EventProgressParam pp, DataTable[] dataTables, String[] types, string filePath, String[] columnNames, String[] rowNames, String[] unitTexts ) {
             XmlTextWriter tw = null;
@@ -2564,8 +2583,8 @@ namespace SymeLor.GeoMarketing.Gui
 
                 tw.WriteStartElement( "DocumentProperties", "urn:schemas-microsoft-com:office:office" );
                 tw.WriteElementString( "Author", Environment.UserName );
-                // The local time is formatted with "u" and a Z is appended.
-                tw.WriteElementString( "Created", DateTime.Now.ToString( "u" ) + "Z" );
+                // The UTC time is formatted with "u", which ends in Z.
+                tw.WriteElementString( "Created", DateTime.UtcNow.ToString( "u" ) );
                 tw.WriteEndElement();
 
                 //ExcelWorkbook
@@ -2711,6 +2730,7 @@ namespace SymeLor.GeoMarketing.Gui
                 if ( tw != null ) {
                     tw.Close();
                 }
+                throw;
             }
         }
 
