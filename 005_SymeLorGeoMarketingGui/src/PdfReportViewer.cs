@@ -211,9 +211,9 @@ namespace SymeLor.GeoMarketing.Gui
         pdfPageView1_PageNumberChanged(this, null);
        
       }
-      catch
+      catch(Exception ex)
       {
-        System.Console.WriteLine("Exception");
+        GuiComponentAccessor.HandleUnexpectedException(this, ex);
       }
     }
 
@@ -315,8 +315,9 @@ namespace SymeLor.GeoMarketing.Gui
         Save(saveFileDialog1.FileName);
         return true;
       }
-      catch
+      catch(Exception ex)
       {
+        GuiComponentAccessor.HandleUnexpectedException(this, ex);
         return false;
       }
     }
@@ -511,8 +512,7 @@ namespace SymeLor.GeoMarketing.Gui
     }
 
     /// <summary>
-    /// All exceptions from toolbar actions are swallowed here, so a failing action leaves the
-    /// viewer unchanged without any message.
+    /// All exceptions from toolbar actions are caught here and reported to the user.
     /// </summary>
     private void ultraToolbarsManager1_ToolClick(object sender, ToolClickEventArgs e)
     {
@@ -556,8 +556,9 @@ namespace SymeLor.GeoMarketing.Gui
             break;
         }
       }
-      catch
+      catch(Exception ex)
       {
+        GuiComponentAccessor.HandleUnexpectedException(this, ex);
       }
     }
 
