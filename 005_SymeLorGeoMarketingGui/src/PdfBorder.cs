@@ -163,7 +163,7 @@ namespace SymeLor.GeoMarketing.Gui
 							_Style = attr.Value;
 							break;
 						case "width":
-							_Width = float.Parse(attr.Value);
+							_Width = PdfText.ParseFloat(attr.Value);
 							break;
 						case "top":
 							_Top = bool.Parse(attr.Value);

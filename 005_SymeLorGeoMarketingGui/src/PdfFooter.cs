@@ -150,7 +150,7 @@ namespace SymeLor.GeoMarketing.Gui
                     switch (att.Name)
                     {
                         case "height":
-                            _Height = float.Parse(att.Value);
+                            _Height = PdfText.ParseFloat(att.Value);
                             break;
                         case "repeat":
                             _Repeat = bool.Parse(att.Value);

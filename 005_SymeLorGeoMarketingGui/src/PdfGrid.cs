@@ -415,13 +415,13 @@ namespace SymeLor.GeoMarketing.Gui
               break;
 
             case "bottommargin":
-              // float.Parse uses the current culture, the same as ToString when saving, so a
-              // template written on one culture reads back on that culture.
-              _BottomMargin = float.Parse(current.Value);
+              // ToString uses the current culture when saving, so ParseFloat accepts a decimal
+              // comma as well as a point.
+              _BottomMargin = PdfText.ParseFloat(current.Value);
               break;
 
             case "height":
-              _Height = float.Parse(current.Value);
+              _Height = PdfText.ParseFloat(current.Value);
               break;
 
             case "keepsolid":
@@ -433,32 +433,32 @@ namespace SymeLor.GeoMarketing.Gui
               break;
 
             case "leftmargin":
-              _LeftMargin = float.Parse(current.Value);
+              _LeftMargin = PdfText.ParseFloat(current.Value);
               break;
 
             case "rightmargin":
-              _RightMargin = float.Parse(current.Value);
+              _RightMargin = PdfText.ParseFloat(current.Value);
               break;
 
             case "topmargin":
-              _TopMargin = float.Parse(current.Value);
+              _TopMargin = PdfText.ParseFloat(current.Value);
               break;
 
             case "width":
-              _Width = float.Parse(current.Value);
+              _Width = PdfText.ParseFloat(current.Value);
               break;
 
             case "bottompadding":
-              _BottomPadding = float.Parse(current.Value);
+              _BottomPadding = PdfText.ParseFloat(current.Value);
               break;
             case "leftpadding":
-              _LeftPadding = float.Parse(current.Value);
+              _LeftPadding = PdfText.ParseFloat(current.Value);
               break;
             case "rightpadding":
-              _RightPadding = float.Parse(current.Value);
+              _RightPadding = PdfText.ParseFloat(current.Value);
               break;
             case "toppadding":
-              _TopPadding = float.Parse(current.Value);
+              _TopPadding = PdfText.ParseFloat(current.Value);
               break;
             case "content":
               _ContentType = current.Value;

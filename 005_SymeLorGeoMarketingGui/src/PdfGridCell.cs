@@ -336,16 +336,16 @@ namespace SymeLor.GeoMarketing.Gui
                         case "bottompadding":
                             // Padding values are in millimetres and parsed with the current
                             // culture, as written by SaveToElement.
-                            _BottomPadding = float.Parse(attr.Value);
+                            _BottomPadding = PdfText.ParseFloat(attr.Value);
                             break;
                         case "leftpadding":
-                            _LeftPadding = float.Parse(attr.Value);
+                            _LeftPadding = PdfText.ParseFloat(attr.Value);
                             break;
                         case "rightpadding":
-                            _RightPadding = float.Parse(attr.Value);
+                            _RightPadding = PdfText.ParseFloat(attr.Value);
                             break;
                         case "toppadding":
-                            _TopPadding = float.Parse(attr.Value);
+                            _TopPadding = PdfText.ParseFloat(attr.Value);
                             break;
                         case "absoluteheight":
                             _AbsoluteHeight = bool.Parse(attr.Value);
@@ -354,7 +354,7 @@ namespace SymeLor.GeoMarketing.Gui
                             _AutoHeight = bool.Parse(attr.Value);
                             break;
                         case "height":
-                            _Height = float.Parse(attr.Value);
+                            _Height = PdfText.ParseFloat(attr.Value);
                             break;
                         case "tag":
                             Tag = attr.Value;

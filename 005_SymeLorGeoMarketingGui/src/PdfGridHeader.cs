@@ -132,9 +132,9 @@ namespace SymeLor.GeoMarketing.Gui
                             _AbsoluteHeight = bool.Parse(attr.Value);
                             break;
                         case "height":
-							// float.Parse uses the current culture, matching the ToString call
-							// used when saving.
-							_Height = float.Parse(attr.Value);
+							// ToString uses the current culture when saving, so ParseFloat
+							// accepts a decimal comma as well as a point.
+							_Height = PdfText.ParseFloat(attr.Value);
 							break;
 						case "repeat":
 							_Repeat = bool.Parse(attr.Value);

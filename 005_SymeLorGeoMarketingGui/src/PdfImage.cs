@@ -239,43 +239,42 @@ namespace SymeLor.GeoMarketing.Gui
                     switch (imageAttribute.Name)
                     {
                         case "bottommargin":
-                            // float.Parse and float.ToString in SaveToElement both use the current
-                            // culture, so the file is read back correctly only under a culture
-                            // with the same decimal separator.
-                            _BottomMargin = float.Parse(imageAttribute.Value);
+                            // float.ToString in SaveToElement uses the current culture, so
+                            // ParseFloat accepts a decimal comma as well as a point.
+                            _BottomMargin = PdfText.ParseFloat(imageAttribute.Value);
                             break;
                         case "height":
-                            _Height = float.Parse(imageAttribute.Value);
+                            _Height = PdfText.ParseFloat(imageAttribute.Value);
                             break;
                         case "keepratio":
                             _KeepRatio = bool.Parse(imageAttribute.Value);
                             break;
                         case "leftmargin":
-                            _LeftMargin = float.Parse(imageAttribute.Value);
+                            _LeftMargin = PdfText.ParseFloat(imageAttribute.Value);
                             break;
                         case "rightmargin":
-                            _RightMargin = float.Parse(imageAttribute.Value);
+                            _RightMargin = PdfText.ParseFloat(imageAttribute.Value);
                             break;
                         case "topmargin":
-                            _TopMargin = float.Parse(imageAttribute.Value);
+                            _TopMargin = PdfText.ParseFloat(imageAttribute.Value);
                             break;
                         case "bottompadding":
-                            _BottomPadding = float.Parse(imageAttribute.Value);
+                            _BottomPadding = PdfText.ParseFloat(imageAttribute.Value);
                             break;
                         case "leftpadding":
-                            _LeftPadding = float.Parse(imageAttribute.Value);
+                            _LeftPadding = PdfText.ParseFloat(imageAttribute.Value);
                             break;
                         case "rightpadding":
-                            _RightPadding = float.Parse(imageAttribute.Value);
+                            _RightPadding = PdfText.ParseFloat(imageAttribute.Value);
                             break;
                         case "toppadding":
-                            _TopPadding = float.Parse(imageAttribute.Value);
+                            _TopPadding = PdfText.ParseFloat(imageAttribute.Value);
                             break;
                         case "width":
-                            _Width = float.Parse(imageAttribute.Value);
+                            _Width = PdfText.ParseFloat(imageAttribute.Value);
                             break;
                         case "alpha":
-                            _Alpha = float.Parse(imageAttribute.Value);
+                            _Alpha = PdfText.ParseFloat(imageAttribute.Value);
                             break;
                         case "transparentcolor":
                             _TransparentColor = Report.GetColor(imageAttribute.Value );
@@ -288,10 +287,10 @@ namespace SymeLor.GeoMarketing.Gui
                             break;
 
                         case "positionx":
-                            _PositionLeft = float.Parse(imageAttribute.Value);
+                            _PositionLeft = PdfText.ParseFloat(imageAttribute.Value);
                             break;
                         case "positiony":
-                            _PositionTop =  float.Parse(imageAttribute.Value);
+                            _PositionTop =  PdfText.ParseFloat(imageAttribute.Value);
                             break;
                         case "tag":
                             this.Tag = imageAttribute.Value;

@@ -263,10 +263,9 @@ namespace SymeLor.GeoMarketing.Gui
                             _FontFamily = att.Value;
                             break;
                         case "fontsize":
-                            // float.Parse and the ToString in SaveToElement both use the current
-                            // culture. A file therefore reads back correctly only under the same
-                            // decimal separator convention it was written with.
-                            _FontSize = float.Parse(att.Value);
+                            // The ToString in SaveToElement uses the current culture, so
+                            // ParseFloat accepts a decimal comma as well as a point.
+                            _FontSize = PdfText.ParseFloat(att.Value);
                             break;
                         case "fontstyle":
                             _FontStyle = att.Value;
@@ -286,10 +285,10 @@ namespace SymeLor.GeoMarketing.Gui
                             _Alignment = att.Value;
                             break;
                         case "offsetx":
-                            _OffsetX = float.Parse(att.Value);
+                            _OffsetX = PdfText.ParseFloat(att.Value);
                             break;
                         case "offsety":
-                            _OffsetY = float.Parse(att.Value);
+                            _OffsetY = PdfText.ParseFloat(att.Value);
                             break;
                         case "fontcolor":
                             _FontColor = Report.GetColor(att.Value);

@@ -95,37 +95,37 @@ namespace SymeLor.GeoMarketing.Gui
                             this._Flip = Boolean.Parse(attribute.Value); 
                             break;
                         case "topmargin":
-                            this._TopMargin = Single.Parse(attribute.Value);
+                            this._TopMargin = PdfText.ParseFloat(attribute.Value);
                             break;
                         case "bottommargin":
-                            this._BottomMargin = Single.Parse(attribute.Value);
+                            this._BottomMargin = PdfText.ParseFloat(attribute.Value);
                             break;
                         case "leftmargin":
-                            this._LeftMargin = Single.Parse(attribute.Value);
+                            this._LeftMargin = PdfText.ParseFloat(attribute.Value);
                             break;
                         case "rightmargin":
-                            this._RightMargin = Single.Parse(attribute.Value);
+                            this._RightMargin = PdfText.ParseFloat(attribute.Value);
                             break;
                         case "toppadding":
-                            this._TopPadding = Single.Parse(attribute.Value);
+                            this._TopPadding = PdfText.ParseFloat(attribute.Value);
                             break;
                         case "bottompadding":
-                            this._BottomPadding = Single.Parse(attribute.Value);
+                            this._BottomPadding = PdfText.ParseFloat(attribute.Value);
                             break;
                         case "leftpadding":
-                            this._LeftPadding = Single.Parse(attribute.Value);
+                            this._LeftPadding = PdfText.ParseFloat(attribute.Value);
                             break;
                         case "rightpadding":
-                            this._RightPadding = Single.Parse(attribute.Value);
+                            this._RightPadding = PdfText.ParseFloat(attribute.Value);
                             break;
                         case "portrait":
                             this._Portrait = Boolean.Parse(attribute.Value);
                             break;
                         case "pagewidth":
-                            this._PageWidth = Single.Parse(attribute.Value);
+                            this._PageWidth = PdfText.ParseFloat(attribute.Value);
                             break;
                         case "pageheight":
-                            this._PageHeight = Single.Parse(attribute.Value);
+                            this._PageHeight = PdfText.ParseFloat(attribute.Value);
                             break;
                         case "tag":
                             Tag = attribute.Value;

@@ -5,6 +5,7 @@ using Infragistics.Documents.Report.Section;
 using Infragistics.Documents.Report.Text;
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Xml;
 namespace SymeLor.GeoMarketing.Gui
 {
@@ -407,10 +408,10 @@ namespace SymeLor.GeoMarketing.Gui
 							this._AutoWidth = bool.Parse(xmlAttribute.Value);
 							continue;
 						case "bottommargin":
-							// float.Parse and the ToString calls in SaveToElement both use the
-							// current culture, so files written under one decimal separator are
-							// read back correctly only under the same one.
-							this._BottomMargin = float.Parse(xmlAttribute.Value);
+							// The ToString calls in SaveToElement use the current culture, so
+							// numbers are read with either a dot or a comma as the decimal
+							// separator, whatever the culture of this machine.
+							this._BottomMargin = PdfText.ParseFloat(xmlAttribute.Value);
 							continue;
 						case "brushcolor":
 							this._FontColor = base.Report.GetColor(xmlAttribute.Value);
@@ -419,7 +420,7 @@ namespace SymeLor.GeoMarketing.Gui
 							this._FontFamily = xmlAttribute.Value;
 							continue;
 						case "fontsize":
-							this._FontSize = float.Parse(xmlAttribute.Value);
+							this._FontSize = PdfText.ParseFloat(xmlAttribute.Value);
 							continue;
 						case "fontstyle":
 							this._FontStyle = xmlAttribute.Value;
@@ -428,43 +429,43 @@ namespace SymeLor.GeoMarketing.Gui
 							this._HAlignment = xmlAttribute.Value;
 							continue;
 						case "height":
-							this._Height = float.Parse(xmlAttribute.Value);
+							this._Height = PdfText.ParseFloat(xmlAttribute.Value);
 							continue;
 						case "keepsolid":
 							this._KeepSolid = bool.Parse(xmlAttribute.Value);
 							continue;
 						case "leftmargin":
-							this._LeftMargin = float.Parse(xmlAttribute.Value);
+							this._LeftMargin = PdfText.ParseFloat(xmlAttribute.Value);
 							continue;
 						case "rightmargin":
-							this._RightMargin = float.Parse(xmlAttribute.Value);
+							this._RightMargin = PdfText.ParseFloat(xmlAttribute.Value);
 							continue;
 						case "topmargin":
-							this._TopMargin = float.Parse(xmlAttribute.Value);
+							this._TopMargin = PdfText.ParseFloat(xmlAttribute.Value);
 							continue;
 						case "bottompadding":
-							this._BottomPadding = float.Parse(xmlAttribute.Value);
+							this._BottomPadding = PdfText.ParseFloat(xmlAttribute.Value);
 							continue;
 						case "leftpadding":
-							this._LeftPadding = float.Parse(xmlAttribute.Value);
+							this._LeftPadding = PdfText.ParseFloat(xmlAttribute.Value);
 							continue;
 						case "rightpadding":
-							this._RightPadding = float.Parse(xmlAttribute.Value);
+							this._RightPadding = PdfText.ParseFloat(xmlAttribute.Value);
 							continue;
 						case "toppadding":
-							this._TopPadding = float.Parse(xmlAttribute.Value);
+							this._TopPadding = PdfText.ParseFloat(xmlAttribute.Value);
 							continue;
 						case "valignment":
 							this._VAlignment = xmlAttribute.Value;
 							continue;
 						case "width":
-							this._Width = float.Parse(xmlAttribute.Value);
+							this._Width = PdfText.ParseFloat(xmlAttribute.Value);
 							continue;
 						case "positionx":
-							this._PositionLeft = float.Parse(xmlAttribute.Value);
+							this._PositionLeft = PdfText.ParseFloat(xmlAttribute.Value);
 							continue;
 						case "positiony":
-							this._PositionTop = float.Parse(xmlAttribute.Value);
+							this._PositionTop = PdfText.ParseFloat(xmlAttribute.Value);
 							continue;
 						case "tag":
 							base.Tag = xmlAttribute.Value;
@@ -476,6 +477,15 @@ namespace SymeLor.GeoMarketing.Gui
 				{
 				}
 			}
+		}
+		internal static float ParseFloat(string value)
+		{
+			float result;
+			if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out result))
+			{
+				return result;
+			}
+			return float.Parse(value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
 		}
 		/// <summary>
 		/// Maps the stored alignment string to the library value. Matching is case-sensitive, so
