@@ -285,14 +285,14 @@ namespace SymeLor.GeoMarketing.Gui
                         _InvalidNumberRead = false;
                     }
 
-                    if (val >= 0)
+                    if (val >= 1)
                     {
                         if (ClassCountChanged != null)
                             ClassCountChanged(val);
                     }
                     else
                     {
-                        // Parse failures and negative entries restore the last count from
+                        // Parse failures, zero and negative entries restore the last count from
                         // SetClasses; user choices never update _ClassCount.
                         _InvalidNumberRead = true;
                         cbRanges.Value = _ClassCount.ToString();

@@ -588,9 +588,8 @@ namespace SymeLor.GeoMarketing.Gui
 						this.cbRanges.Value = "100";
 						_InvalidNumberRead=false;
 					}
-					// Zero counts as valid and is reported. Only -1 from a failed parse, or a
-					// typed negative, reaches the else branch.
-					if (gg >= 0)
+					// Zero, -1 from a failed parse, or a typed negative reaches the else branch.
+					if (gg >= 1)
 					{
 						if (this.ClassCountChanged != null) this.ClassCountChanged(gg);
 					}

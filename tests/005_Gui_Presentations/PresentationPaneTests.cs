@@ -487,11 +487,8 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Application.DoEvents();
         }
 
-        // J19: the grid of a point layer classes the sums its cells take (the calculation mode it
-        // applies for points), not the values the renderer's default mode (value at centre) gives
-        // points: none, so the classes were [0, 0) and the map's cells drew no value.
-        [Fact]
-        public void Grid_OfPoints_ClassesTheSalesItsCellsTake()
+        // The grid presentation chosen in the pane for a point layer: its presentation control
+        object GridOfPoints()
         {
             MapLayer mapLayer;
             object pane = Pane(out mapLayer);
@@ -499,10 +496,37 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Shading("ShadingGrid");
             object grid = pane.GetType().GetProperty("PresentationControl").GetValue(pane);
             object control = grid.GetType().GetField("gridPresentationControl1", Any).GetValue(grid);
+            return control;
+        }
+
+        // J19: the grid of a point layer classes the sums its cells take (the calculation mode it
+        // applies for points), not the values the renderer's default mode (value at centre) gives
+        // points: none, so the classes were [0, 0) and the map's cells drew no value.
+        [Fact]
+        public void Grid_OfPoints_ClassesTheSalesItsCellsTake()
+        {
+            object control = GridOfPoints();
             GridPresentationDescription description = (GridPresentationDescription)control.GetType().GetProperty("PresentationDescription").GetValue(control);
             Assert.Equal(GridCalcMode.ProportionalSum, description.CalcMode);
             Assert.Equal("200", Field(control, "lblMaxValue").Text);
             Assert.True(description.Ranges.Last().HighValue >= 200, string.Join(" ", description.Ranges.Select(r => r.LowValue + "-" + r.HighValue)));
+        }
+
+        // J19: a class count of 0 typed into the toolbar is refused like other invalid text: the
+        // classes stay and the box shows its count again.
+        [Fact]
+        public void Grid_ClassCountZero_KeepsTheClasses()
+        {
+            object control = GridOfPoints();
+            PropertyInfo description = control.GetType().GetProperty("PresentationDescription");
+            int classes = ((GridPresentationDescription)description.GetValue(control)).Ranges.Length;
+            Control toolbar = Field(control, "_toolbar");
+            Infragistics.Win.UltraWinToolbars.ComboBoxTool count = (Infragistics.Win.UltraWinToolbars.ComboBoxTool)toolbar.GetType().GetField("cbRangeCount", Any).GetValue(toolbar);
+            string shown = (string)count.Value;
+
+            Assert.Equal(0, ModalDialogs.Close("frmUnexpectedException", () => count.Value = "0"));
+            Assert.Equal(classes, ((GridPresentationDescription)description.GetValue(control)).Ranges.Length);
+            Assert.Equal(shown, count.Value);
         }
 
         // Classes [a, b) are applied without gaps: each class ends where the next one begins.

@@ -678,9 +678,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                         _InvalidNumberRead = false;
 
                     }
-                    // Any result from 0 to 100 is passed on, including 0. The -1 from a failed
-                    // parse lands in the else branch.
-                    if (i >= 0)
+                    // Any result from 1 to 100 is passed on. Zero and the -1 from a failed
+                    // parse land in the else branch.
+                    if (i >= 1)
                     {
                         if (ClassCountChanged != null)
                             ClassCountChanged(i);
@@ -688,7 +688,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                     else
                     {
                         _InvalidNumberRead = true;
-                        // Unparseable or negative text is replaced by the last count given to
+                        // Unparseable, zero or negative text is replaced by the last count given to
                         // SetClasses, or 5 if SetClasses was never called. No event is raised in
                         // that case.
                         cbRangeCount.Value = _ClassCount.ToString();
