@@ -714,6 +714,7 @@ namespace SymeLor.GeoMarketing.Gui
                 int ellipseDia_y = panel1.Height / 3;
 
                 FontFamily fontFamily = new FontFamily("MS Shell Dlg");
+                Font font = new Font(fontFamily, 8.25f);
                 Pen whitePen = new Pen(System.Drawing.Brushes.White, 2);
                 StringFormat stringFormat = StringFormat.GenericTypographic;
                 stringFormat.Alignment = StringAlignment.Center;
@@ -721,7 +722,8 @@ namespace SymeLor.GeoMarketing.Gui
 
                 Graphics gr = e.Graphics;
                 {
-                    gr.FillRectangle(new SolidBrush(panel1.BackColor), panel1.ClientRectangle);
+                    using (SolidBrush backBrush = new SolidBrush(panel1.BackColor))
+                        gr.FillRectangle(backBrush, panel1.ClientRectangle);
 
                     RectangleF rect;
                     for (int x = 0; x < _Columns; x++)
@@ -754,7 +756,7 @@ namespace SymeLor.GeoMarketing.Gui
                             // The count is drawn while the preview clip is still set, so its
                             // backdrop and text are cut to the preview area. The backdrop is 10%
                             // larger than the measured text and semi-transparent.
-                            SizeF tSize = gr.MeasureString(_RangeCount[x, y].ToString(), new Font(fontFamily, 8.25f));
+                            SizeF tSize = gr.MeasureString(_RangeCount[x, y].ToString(), font);
                             tSize = new SizeF((tSize.Width * 1.1f), (tSize.Height * 1.1f));
                             RectangleF rectangle = new RectangleF((x * parts_x) + 1, (y * parts_y) + 1, parts_x - 2, parts_y - 2);
 
@@ -762,7 +764,7 @@ namespace SymeLor.GeoMarketing.Gui
                             gr.FillRectangle(brush, rectangle.Left + ((rectangle.Width - tSize.Width) / 2), rectangle.Top + ((rectangle.Height - tSize.Height) / 2), tSize.Width, tSize.Height);
                             brush.Dispose();
                             gr.DrawString(_RangeCount[x, y].ToString(),
-                                            new Font(fontFamily, 8.25f),
+                                            font,
                                             System.Drawing.Brushes.Black,
                                             new RectangleF((x * parts_x) + 1, (y * parts_y) + 1, parts_x - 2, parts_y - 2),
                                             stringFormat);
@@ -774,6 +776,9 @@ namespace SymeLor.GeoMarketing.Gui
                 }
 
                 whitePen.Dispose();
+                font.Dispose();
+                fontFamily.Dispose();
+                stringFormat.Dispose();
             }
             catch (Exception ex)
             {
@@ -1076,7 +1081,8 @@ namespace SymeLor.GeoMarketing.Gui
                 e.Graphics.TranslateTransform(panel2.Width / 2f, panel2.Height / 2f);
                 e.Graphics.RotateTransform(270f);
 
-                e.Graphics.DrawString(_YAxisColName, new Font("MS Shell Dlg", 8.25f), System.Drawing.Brushes.Black, 0, 0, stringFormat);
+                using (Font font = new Font("MS Shell Dlg", 8.25f))
+                    e.Graphics.DrawString(_YAxisColName, font, System.Drawing.Brushes.Black, 0, 0, stringFormat);
 
                 stringFormat.Dispose();
 
@@ -1098,7 +1104,8 @@ namespace SymeLor.GeoMarketing.Gui
 
                 e.Graphics.TranslateTransform(panel3.Width / 2f, panel3.Height / 2f);
 
-                e.Graphics.DrawString(_XAxisColName, new Font("MS Shell Dlg", 8.25f), System.Drawing.Brushes.Black, 0, 0, stringFormat);
+                using (Font font = new Font("MS Shell Dlg", 8.25f))
+                    e.Graphics.DrawString(_XAxisColName, font, System.Drawing.Brushes.Black, 0, 0, stringFormat);
 
                 stringFormat.Dispose();
             }
@@ -1109,20 +1116,20 @@ namespace SymeLor.GeoMarketing.Gui
         }
 
         /// <summary>
-        /// Starts at the mouse position. If the dialog would pass Bounds.Width or Bounds.Height of
+        /// Starts at the mouse position. If the dialog would pass Bounds.Right or Bounds.Bottom of
         /// the screen, it is pulled back by its own size plus 50 or 75 pixels.
         /// </summary>
         private Point getLocation(Control c)
         {
             Point mouseP = Control.MousePosition;
-            if (mouseP.X + c.Width > Screen.FromControl(this).Bounds.Width)
+            if (mouseP.X + c.Width > Screen.FromControl(this).Bounds.Right)
             {
-                mouseP.X = Screen.FromControl(this).Bounds.Width - (c.Width + 50);
+                mouseP.X = Screen.FromControl(this).Bounds.Right - (c.Width + 50);
             }
 
-            if (mouseP.Y + c.Height > Screen.FromControl(this).Bounds.Height)
+            if (mouseP.Y + c.Height > Screen.FromControl(this).Bounds.Bottom)
             {
-                mouseP.Y = Screen.FromControl(this).Bounds.Height - (c.Height + 75);
+                mouseP.Y = Screen.FromControl(this).Bounds.Bottom - (c.Height + 75);
             }
 
             return mouseP;
