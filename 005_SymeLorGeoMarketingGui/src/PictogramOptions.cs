@@ -303,6 +303,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
             catch (Exception ex)
             {
+                cbRanges.SharedProps.Enabled = true;
                 GuiTools.HandleUnexpectedException(this, ex);
             }
         }

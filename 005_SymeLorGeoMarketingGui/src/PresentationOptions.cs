@@ -606,6 +606,7 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 			catch (Exception ex)
 			{
+				this.cbRanges.SharedProps.Enabled = true;
 				GuiTools.HandleUnexpectedException(this, ex);
 			}
 		

@@ -699,6 +699,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
             }
             catch (Exception ex)
             {
+                cbRangeCount.SharedProps.Enabled = true;
                 GuiTools.HandleUnexpectedException(this, ex);
             }
 
