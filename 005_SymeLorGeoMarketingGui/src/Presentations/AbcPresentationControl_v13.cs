@@ -163,15 +163,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     DialogManager.Instance.AddAbcPresentationDescription(mapLayer.Layer.Key, presDesc.ColumnKey, presDesc);
                     DirtyChecker.SetInitialData(mapLayer, presDesc, abcPresentationControl1.SizingInfo);
                     mapLayer.Presentations.Abc.Activate();
+                    mapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
                     mapLayer.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    mapLayer.Map.Layout.CommitTransaction();
                 }
             }
             catch (Exception ex)

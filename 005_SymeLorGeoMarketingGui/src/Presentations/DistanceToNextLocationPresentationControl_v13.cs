@@ -104,16 +104,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     // what the layer now shows.
                     DirtyChecker.SetInitialData(mapLayer, descr, this.distanceToLocationControl1.SizingInfo);
                     mapLayer.Presentations.DistanceToNextLocation.Activate();
+                    mapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
                     // A failure rolls back the layer changes and is rethrown to the outer handler.
                     mapLayer.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    mapLayer.Map.Layout.CommitTransaction();
                 }
             }
             catch (Exception exc)

@@ -94,16 +94,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     // description counts as the saved state.
                     DirtyChecker.SetInitialData(mapLayer, descr);
                     mapLayer.Presentations.DotDensity.Activate();
+                    mapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
                     // A failure rolls back the layer changes and is rethrown to the outer handler.
                     mapLayer.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    mapLayer.Map.Layout.CommitTransaction();
                 }
             }
             catch (Exception exc)

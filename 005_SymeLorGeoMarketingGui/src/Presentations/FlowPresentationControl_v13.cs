@@ -151,15 +151,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 // Activated only after Initialize, so the layer switches to a stream presentation
                 // that is already configured.
                 mapLayer.Presentations.Stream.Activate();
+                mapLayer.Map.Layout.CommitTransaction();
             }
             catch (System.Exception ex)
             {
                 mapLayer.Map.Layout.RollbackTransaction();
                 GuiTools.HandleUnexpectedException(this, ex);
-            }
-            finally
-            {
-                mapLayer.Map.Layout.CommitTransaction();
             }
         }
 

@@ -112,15 +112,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     // dialog can offer the settings again next time.
                     DialogManager.Instance.AddGridPresentationDescription(mapLayer.Layer.Key,
                         gd.ColumnKey, gd);
+                    mapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
                     mapLayer.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    mapLayer.Map.Layout.CommitTransaction();
                 }
             }
             catch (System.Exception ex)

@@ -122,17 +122,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 					// activate the Presentation
 					ml.Presentations.Pictogram.Activate();
+					ml.Map.Layout.CommitTransaction();
 				}
 				catch
 				{
-					// After a rollback, the finally block below still calls CommitTransaction for
-					// the same transaction.
 					ml.Map.Layout.RollbackTransaction();
 					throw;
-				}
-				finally
-				{
-					ml.Map.Layout.CommitTransaction();
 				}
 			}
 			catch (Exception ex)

@@ -123,17 +123,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 				// activate the Presentation
 				ml.Presentations.Portfolio.Activate();
+				ml.Map.Layout.CommitTransaction();
 			}
 			catch (Exception ex)
 			{
-				// After a rollback, the finally block below still calls CommitTransaction for the
-				// same transaction.
 				ml.Map.Layout.RollbackTransaction();
 				GuiTools.HandleUnexpectedException(this, ex);
-			}
-			finally
-			{
-				ml.Map.Layout.CommitTransaction();
 			}
 		}
 

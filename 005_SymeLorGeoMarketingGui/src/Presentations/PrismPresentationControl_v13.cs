@@ -177,15 +177,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     mapLayer.Presentations.Prism.Initialize(pd);
                     DirtyChecker.SetInitialData(mapLayer, pd);
                     mapLayer.Presentations.Prism.Activate();
+                    layout.CommitTransaction();
                 }
                 catch
                 {
                     layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    layout.CommitTransaction();
                 }
             }
             catch (Exception ex)

@@ -132,19 +132,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 				// Activate the presentation
 				mapLayer.Presentations.Radial.Activate();
+				mapLayer.Map.Layout.CommitTransaction();
 			}
 			catch (Exception e)
 			{
-				// After a rollback the finally block still calls CommitTransaction, so both run on
-				// the failure path, and the exception is handled here, not passed on to the
-				// caller.
+				// The exception is handled here, not passed on to the caller.
 				mapLayer.Map.Layout.RollbackTransaction();
 
 				GuiTools.HandleUnexpectedException(this, e);
-			}
-			finally
-			{
-				mapLayer.Map.Layout.CommitTransaction();
 			}
 		}
 

@@ -112,18 +112,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				DirtyChecker.SetInitialData(mapLayer, ad, regABCPresentationControl1.SizingInfo);
 
 				mapLayer.Presentations.AbcLimited.Activate();
+				mapLayer.Map.Layout.CommitTransaction();
 			}
 			catch (Exception e)
 			{
-				// Rollback is followed by CommitTransaction in the finally block, and the
-				// exception is handled here rather than rethrown.
+				// The exception is handled here rather than rethrown.
 				mapLayer.Map.Layout.RollbackTransaction();
 
 				GuiTools.HandleUnexpectedException(this, e);
-			}
-			finally
-			{
-				mapLayer.Map.Layout.CommitTransaction();
 			}
 		}
 

@@ -98,6 +98,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				// Activation comes last, after the presentation is initialized and registered. If
 				// any earlier step throws, the presentation is not activated.
 				mapLayer.Presentations.RubiniCharacteristics.Activate();
+				mapLayer.Map.Layout.CommitTransaction();
 			}
 			catch (Exception ex)
 			{
@@ -105,10 +106,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				// The exception is reported here and not rethrown, so callers are not told that
 				// applying the presentation failed.
 				GuiTools.HandleUnexpectedException(this, ex);
-			}
-			finally
-			{
-				mapLayer.Map.Layout.CommitTransaction();
 			}
 			return;
 		}

@@ -93,6 +93,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         // activate the newly created presentation
         layer.Presentations.Simple.Activate();
+        layer.Map.Layout.CommitTransaction();
       }
       catch (Exception ex)
       {
@@ -100,11 +101,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         // order.
         GuiTools.HandleUnexpectedException(this, ex);
         layer.Map.Layout.RollbackTransaction();
-      }
-      finally
-      {
-        // CommitTransaction runs on both paths, including after a rollback.
-        layer.Map.Layout.CommitTransaction();
       }
     }
 

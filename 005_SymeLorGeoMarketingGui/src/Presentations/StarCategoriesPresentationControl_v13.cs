@@ -112,16 +112,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         // activate the newly created presentation
         layer.Presentations.StarCharacteristics.Activate();
+        layer.Map.Layout.CommitTransaction();
       }
       catch (Exception ex)
       {
-        // Rolls back before reporting; CommitTransaction in finally still runs afterwards.
+        // Rolls back before reporting.
         layer.Map.Layout.RollbackTransaction();
         GuiTools.HandleUnexpectedException(this, ex);
-      }
-      finally
-      {
-        layer.Map.Layout.CommitTransaction();
       }
     }
 

@@ -110,17 +110,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				// succeeded, so later edits are compared against the applied state.
 				DirtyChecker.SetInitialData(workLayer, sd, starDistControl1.SizingInfo);
 				workLayer.Presentations.StarDistances.Activate();
+				workLayer.Map.Layout.CommitTransaction();
 			}
 			catch ( Exception ex )
 			{
 				workLayer.Map.Layout.RollbackTransaction();
 				GuiTools.HandleUnexpectedException(this, ex);
-			}
-			finally
-			{
-				// The commit runs in finally, so it also runs after the rollback in the catch
-				// branch; exceptions are reported and not rethrown.
-				workLayer.Map.Layout.CommitTransaction();
 			}
 		}
 

@@ -975,6 +975,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				DialogManager.Instance.AddSymbol3DPortfolioPresentationDescription(this._mapLayer.Layer.Key, this._presentationDescription);
 
 				this._mapLayer.Presentations.Symbol3DPortfolio.Activate();
+				this._mapLayer.Map.Layout.CommitTransaction();
 
 				return;
 			}
@@ -982,10 +983,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				this._mapLayer.Map.Layout.RollbackTransaction();
 				GuiTools.HandleUnexpectedException(this, exc);
-			}
-			finally
-			{
-				this._mapLayer.Map.Layout.CommitTransaction();
 			}
 			
 		}

@@ -114,19 +114,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 				// make sure the presentation is active
 				portfolioPresentationControl1.MapLayer.Presentations.SymbolPortfolio.Activate();
+				layout.CommitTransaction();
 			}
 			catch (Exception ex)
 			{
-				// The finally block still calls CommitTransaction after this rollback, so on
-				// failure the layout receives a rollback followed by a commit.
 				layout.RollbackTransaction();
 				GuiTools.HandleUnexpectedException(this, ex);
-			}
-			finally
-			{
-				// Runs on success and on failure alike, so every StartTransaction above is matched
-				// by exactly one commit.
-				layout.CommitTransaction();
 			}
 		}
 

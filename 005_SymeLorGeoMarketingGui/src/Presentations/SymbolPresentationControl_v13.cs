@@ -97,17 +97,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 					// make sure the presentation is active
 					ml.Presentations.Symbol.Activate();
+					ml.Map.Layout.CommitTransaction();
 				}
 				catch
 				{
-					// The exception is rethrown to the outer handler, and the finally block still
-					// calls CommitTransaction after this rollback.
+					// The exception is rethrown to the outer handler.
 					ml.Map.Layout.RollbackTransaction();
 					throw;
-				}
-				finally
-				{
-					ml.Map.Layout.CommitTransaction();
 				}
 			}
 			catch (Exception ex)

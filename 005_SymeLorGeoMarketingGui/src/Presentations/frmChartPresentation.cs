@@ -321,15 +321,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                         _MapLayer.Presentations.Charts.Activate();
                         // Legend visibility follows the primary control only.
                         _MapLayer.IsLegendVisible = cCPrimary.ShowLegend;
+                        _MapLayer.Map.Layout.CommitTransaction();
                     }
                     catch
                     {
                         _MapLayer.Map.Layout.RollbackTransaction();
                         throw;
-                    }
-                    finally
-                    {
-                        _MapLayer.Map.Layout.CommitTransaction();
                     }
 
                     // Only reached after a successful apply; on any exception the handler below

@@ -318,15 +318,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
                     distanceToAssignedLocationControl1.MapLayer.Presentations.DistanceToMatchedLocation.Activate();
                     distanceToAssignedLocationControl1.MapLayer.IsLegendVisible = legendControl1.ShowLegend;
+                    distanceToAssignedLocationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
                     distanceToAssignedLocationControl1.MapLayer.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    distanceToAssignedLocationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
 
                 // Reached only when applying succeeded. On an exception the handler reports it and

@@ -278,15 +278,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 							this.distanceToLocationControl1.MapLayer.Presentations.DistanceToNextLocation.Activate();
                             this.distanceToLocationControl1.MapLayer.IsLegendVisible = this.legendControl1.ShowLegend;
                         
+						this.distanceToLocationControl1.MapLayer.Map.Layout.CommitTransaction();
 					}
 					catch (Exception)
 					{
 						this.distanceToLocationControl1.MapLayer.Map.Layout.RollbackTransaction();
 						throw;
-					}
-					finally
-					{
-						this.distanceToLocationControl1.MapLayer.Map.Layout.CommitTransaction();
 					}
 
 					this.Close();

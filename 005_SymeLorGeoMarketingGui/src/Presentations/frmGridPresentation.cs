@@ -464,15 +464,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     // The description is remembered per layer key and column key, so the next
                     // opening for the same column can start from it.
                     DialogManager.Instance.AddGridPresentationDescription(gridPresentationControl1.MapLayer.Layer.Key, gridPresentationDescription.ColumnKey, gridPresentationDescription);
+                    gridPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
                     gridPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    gridPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
 
                 // The dialog closes only when everything above succeeded. On an exception the

@@ -360,6 +360,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
                     // Set legend visibility
                     this.portfolioPresentationControl1.MapLayer.IsLegendVisible = portfolioLegendControl1.ShowLegend;
+                    this.portfolioPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
@@ -367,13 +368,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     // Rethrown so the outer handler reports the error and Close is skipped; the
                     // dialog stays open after a failed apply.
                     throw;
-                }
-                finally
-                {
-                    // The transaction is committed here even after RollbackTransaction has run in
-                    // the catch block, so a failed apply calls both rollback and commit before the
-                    // exception reaches the outer handler.
-                    this.portfolioPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
 
                 // Only reached when the whole apply succeeded.

@@ -131,15 +131,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     prismPresentationControl1.MapLayer.Presentations.Prism.Activate();
 
                     prismPresentationControl1.MapLayer.IsLegendVisible = legendControl1.ShowLegend;
+                    prismPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
                     prismPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    prismPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
 
                 this.Close();

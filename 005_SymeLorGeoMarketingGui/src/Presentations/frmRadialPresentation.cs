@@ -303,18 +303,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 						rd);
 					this.radialControl1.MapLayer.Presentations.Radial.Activate();
 					this.radialControl1.MapLayer.IsLegendVisible = this.legendControl1.ShowLegend;
+					this.radialControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				catch
 				{
 					// On failure the transaction is rolled back and the exception rethrown, so the
-					// dialog stays open and the outer handler reports it; the finally block still
-					// runs CommitTransaction afterwards.
+					// dialog stays open and the outer handler reports it.
 					this.radialControl1.MapLayer.Map.Layout.RollbackTransaction();
 					throw;
-				}
-				finally
-				{
-					this.radialControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				Close();
 			}

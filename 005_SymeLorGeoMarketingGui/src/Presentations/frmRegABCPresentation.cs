@@ -356,6 +356,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 					// Set legend visible if needed
 					regABCPresentationControl1.MapLayer.IsLegendVisible		= legendControl1.ShowLegend;
+					regABCPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				catch
 				{
@@ -364,11 +365,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					// Rethrowing skips Close, so the dialog stays open and the outer handler
 					// reports the error.
 					throw;
-				}
-				finally
-				{
-					// In any case: commit the transaction
-					regABCPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 
 				// Close this window

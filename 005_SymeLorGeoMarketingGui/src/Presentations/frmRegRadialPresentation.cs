@@ -320,6 +320,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
                   regRadialControl1.MapLayer.Presentations.MatchedRadial.Activate();
                   regRadialControl1.MapLayer.IsLegendVisible = legendControl1.ShowLegend;
+                  regRadialControl1.MapLayer.Map.Layout.CommitTransaction();
               }
               catch
               {
@@ -327,10 +328,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                   // The rethrow skips Close, and the outer handler reports the error while the
                   // dialog stays open.
                   throw;
-              }
-              finally
-              {
-                  regRadialControl1.MapLayer.Map.Layout.CommitTransaction();
               }
 
               // Close runs only when every step above succeeded.

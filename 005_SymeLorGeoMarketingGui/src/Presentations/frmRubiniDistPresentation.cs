@@ -91,15 +91,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
                     rubiniDistControl1.MapLayer.Presentations.RubiniDistances.Activate();
                     rubiniDistControl1.MapLayer.IsLegendVisible = legendControl1.ShowLegend;
+                    this.rubiniDistControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
                     this.rubiniDistControl1.MapLayer.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    this.rubiniDistControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 // The dialog closes only after the transaction has ended without an exception.
                 // Otherwise it stays open and the error is reported.

@@ -67,6 +67,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     DialogManager.Instance.AddSimplePresentationDescription(this.simplePresentationControl1.MapLayer.Layer.Key, sd.ColumnKey, sd);
                     this.simplePresentationControl1.MapLayer.Presentations.Simple.Activate();
                     this.simplePresentationControl1.MapLayer.IsLegendVisible = this.legendControl1.ShowLegend;
+                    this.simplePresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
@@ -74,10 +75,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     // Rethrowing skips Close, and the outer handler reports the error, so the
                     // dialog stays open.
                     throw;
-                }
-                finally
-                {
-                    this.simplePresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
 
                 // The dialog closes only after the presentation has been applied without an

@@ -303,18 +303,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 						starDistControl1.MapLayer.Layer.Key,sd.LocationLayerKey,sd.LocationGroupColumnKey,sd.GroupColumnKey,sd);
 					starDistControl1.MapLayer.Presentations.StarDistances.Activate();
 					starDistControl1.MapLayer.IsLegendVisible=legendControl1.ShowLegend;
+					starDistControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				catch
 				{
-					// The finally block still calls CommitTransaction after this rollback. The
-					// exception is then rethrown and reported by the outer catch, so the dialog
+					// The exception is rethrown and reported by the outer catch, so the dialog
 					// stays open.
 					starDistControl1.MapLayer.Map.Layout.RollbackTransaction();
 					throw;
-				}
-				finally
-				{
-					starDistControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				// Close is reached only if nothing above threw. The OK button has no DialogResult,
 				// so without this call the dialog would not close on success.

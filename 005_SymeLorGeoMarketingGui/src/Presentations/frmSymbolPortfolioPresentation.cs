@@ -461,15 +461,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					DialogManager.Instance.AddSymbolPortfolioPresentationDescription(portfolioPresentationControl1.MapLayer.Layer.Key, desc.xColumnKey, desc.yColumnKey, desc);
 					portfolioPresentationControl1.MapLayer.Presentations.SymbolPortfolio.Activate();
 					portfolioPresentationControl1.MapLayer.IsLegendVisible = portfolioLegendControl1.ShowLegend;
+					portfolioPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				catch
 				{
 					portfolioPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
 					throw;
-				}
-				finally
-				{
-					portfolioPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 
 				this.Close();

@@ -270,6 +270,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					DialogManager.Instance.AddSymbolPresentationDescription(symbolPresentationControl1.MapLayer.Layer.Key, spd.ColumnKey, spd);
 					this.symbolPresentationControl1.MapLayer.Presentations.Symbol.Activate();
 					symbolPresentationControl1.MapLayer.IsLegendVisible = this.legendControl1.ShowLegend;
+					symbolPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				catch
 				{
@@ -277,10 +278,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					// open after the outer handler reports the error.
 					symbolPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
 					throw;
-				}
-				finally
-				{
-					symbolPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 
 				this.Close();

@@ -75,15 +75,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     DialogManager.Instance.AddDelaunayPresentationDescription(ml.Layer.Key, pd.ColumnKey, pd);
                     DirtyChecker.SetInitialData(ml, pd);
                     ml.Presentations.Delaunay.Activate();
+                    ml.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
                     ml.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    ml.Map.Layout.CommitTransaction();
                 }
             }
             catch (Exception ex)

@@ -117,18 +117,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				DirtyChecker.SetInitialData(presentationLayer, pd, this.regRadialControl1.SizingInfo);
 
 				presentationLayer.Presentations.MatchedRadial.Activate();
+				presentationLayer.Map.Layout.CommitTransaction();
 			}
 			catch (Exception ex)
 			{
 				presentationLayer.Map.Layout.RollbackTransaction();
 
 				GuiTools.HandleUnexpectedException(this, ex);
-			}
-			finally
-			{
-				// The finally block runs even after a rollback in the catch, so CommitTransaction
-				// is called on both the success and the failure path.
-				presentationLayer.Map.Layout.CommitTransaction();
 			}
 		}
 		public override bool IsFormatTypeVisible(FormatType formatType)
