@@ -140,6 +140,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 CharacteristicsPresentationDescription desc = this.categoryPresentationControl1.GetDescriptionWithVisibleCategories();
                 MapLayer mapLayer = this.categoryPresentationControl1.MapLayer;
 
+                bool rolledBack = false;
                 mapLayer.Map.Layout.StartTransaction("TA_MapLayer_SetPresentation");
                 try
                 {
@@ -160,12 +161,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 }
                 catch
                 {
+                    rolledBack = true;
                     this.categoryPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
                     throw;
                 }
                 finally
                 {
-                    this.categoryPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
+                    if (!rolledBack)
+                    {
+                        this.categoryPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
+                    }
                 }
             }
             catch (Exception ex)
