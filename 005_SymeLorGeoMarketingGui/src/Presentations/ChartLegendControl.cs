@@ -527,13 +527,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     if (fpSpread1_Sheet1.Cells[e.Row, 0].Value != null)
                     {
                         // Writes into the caption array in place. Unlike the title handlers, it
-                        // neither reassigns PresentationDescription nor raises LegendChanged.
+                        // does not reassign PresentationDescription.
                         _MyOwner.PresentationDescription.ChartDescriptions[_ActivePart].LegendColumnCaptions[e.Row] = fpSpread1_Sheet1.Cells[e.Row, 0].Value.ToString();
                     }
                     else
                     {
                         _MyOwner.PresentationDescription.ChartDescriptions[_ActivePart].LegendColumnCaptions[e.Row] = "";
                     }
+                    FireLegendChanged();
                 }
             }
             catch (Exception eErr)
