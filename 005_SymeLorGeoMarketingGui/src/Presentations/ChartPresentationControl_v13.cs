@@ -123,6 +123,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					DialogManager.Instance.AddChartPresentationDescription(_MapLayer.Layer.Key, _ChartPresentationDescription);
 
 					_MapLayer.Map.Layout.StartTransaction("TA_MapLayer_SetPresentation");
+					bool rolledBack = false;
 					try
 					{
 						//set description to api business
@@ -139,13 +140,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					catch
 					{
 						_MapLayer.Map.Layout.RollbackTransaction();
+						rolledBack = true;
 						throw;
 					}
 					finally
 					{
-						// CommitTransaction runs in finally, so it also runs after
-						// RollbackTransaction on the failure path.
-						_MapLayer.Map.Layout.CommitTransaction();
+						// CommitTransaction runs in finally only when the transaction
+						// was not rolled back on the failure path.
+						if(!rolledBack)
+							_MapLayer.Map.Layout.CommitTransaction();
 					}
 				}
 			}
@@ -608,8 +611,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 			DirtyChecker.IsActive = true;
 			// mapLayer is null when this runs from UpdateAfterColumnsChanged, so the initial data
-			// is registered with a null layer in that case.
-			DirtyChecker.SetInitialData(mapLayer, _ChartPresentationDescription);
+			// is registered with the current _MapLayer.
+			DirtyChecker.SetInitialData(_MapLayer, _ChartPresentationDescription);
 
 			return true;
 		}
