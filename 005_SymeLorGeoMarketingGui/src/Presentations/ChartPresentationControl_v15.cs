@@ -87,15 +87,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                         DirtyChecker.SetInitialData(_mapLayer, this.chartControl1.MapLayerChartData);
 
                         this._mapLayer.Presentations.Charts.Activate();
+
+                        _mapLayer.Map.Layout.CommitTransaction();
                     }
                     catch 
                     {
                         _mapLayer.Map.Layout.RollbackTransaction();
                         throw;
-                    }
-                    finally
-                    {
-                        _mapLayer.Map.Layout.CommitTransaction();
                     }
                 }
 			}
