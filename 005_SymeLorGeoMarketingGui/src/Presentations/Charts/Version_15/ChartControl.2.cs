@@ -709,15 +709,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             {
                 if (currentLayer.Type != LayerType.RLF_Overlay)
                 {
-                    // A layer is closed again only when it had numeric columns. Layers loaded here
-                    // that have none are not closed by this loop.
+                    // Each layer is loaded to check for numeric columns, then closed again.
                     project.LoadResource(currentLayer);
                     if (currentLayer.HasNumericColumns)
                     {
-                        project.CloseResource(currentLayer);
-
                         layerComboBox.Items.Add(currentLayer);
                     }
+
+                    project.CloseResource(currentLayer);
                 }
             }
 
@@ -1515,15 +1514,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             if (mapComboBox.SelectedItem != null)
             {
                 // The map-layer list is rebuilt for the chosen map, and its first entry is
-                // selected. Unlike initialisation, this list also includes layers without numeric
-                // columns.
+                // selected. As at initialisation, layers without numeric columns are left out.
                 mapLayerComboBox.Items.Clear();
 
                 Map selectedMap = (Map)mapComboBox.SelectedItem;
 
                 foreach (MapLayer mapLayer in selectedMap.MapLayers)
                 {
-                    if (mapLayer.Layer.Type != LayerType.RLF_Overlay)
+                    if (mapLayer.Layer.Type != LayerType.RLF_Overlay && mapLayer.Layer.HasNumericColumns)
                     {
                         mapLayerComboBox.Items.Add(mapLayer);
                     }
