@@ -852,7 +852,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
         /// <summary>
         /// Restores the units per cube remembered for this layer and the first column of series 0.
         /// If none is remembered, the chart's default for the layer is applied. It stops early when
-        /// there is no series or column to key on.
+        /// there is no layer, series or column to key on.
         /// </summary>
         private void updateUnitsPerCubeValue()
         {
@@ -861,6 +861,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             if (chartData.DataSeries == null || chartData.DataSeries.Length == 0)
                 return;
             if (chartData.DataSeries[0].ColumnKeys == null || chartData.DataSeries[0].ColumnKeys.Length == 0)
+                return;
+
+            if (_layer == null)
                 return;
 
             UPCValueListEntry entry = _upcValueList.Find(_layer.Key, chartData.DataSeries[0].ColumnKeys[0]);
@@ -1266,8 +1269,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                 return;
 
             getChartData().UnitsPerCube = (float)ntbUnitsPerCube.DoubleValue;
-            _upcValueList.UpdateValue(_layer.Key, getChartData().DataSeries[0].ColumnKeys[0],
-                getChartData().UnitsPerCube);
+            if (_layer != null)
+                _upcValueList.UpdateValue(_layer.Key, getChartData().DataSeries[0].ColumnKeys[0],
+                    getChartData().UnitsPerCube);
             chartDataChanged();
         }
 
