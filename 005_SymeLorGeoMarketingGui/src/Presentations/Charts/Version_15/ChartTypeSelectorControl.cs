@@ -877,12 +877,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 
             if (frmDSParams.SelectedIndex == -1)
             {
+                frmDSParams.Dispose();
                 return new DsParamsResult(DialogResult.Cancel, ChartType.Pie_2D, new RgBrush());
             }
 
             // The result keeps the dialog's own DialogResult, so a selection together with Cancel
             // is returned as Cancel with that type.
-            return new DsParamsResult(result, availableTypes[frmDSParams.SelectedIndex], frmDSParams.LineAreaColor);
+            DsParamsResult dsResult = new DsParamsResult(result, availableTypes[frmDSParams.SelectedIndex], frmDSParams.LineAreaColor);
+            frmDSParams.Dispose();
+            return dsResult;
         }
 
         /// <summary>
@@ -1207,7 +1210,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             e.Graphics.DrawImage(img, e.Bounds.Left + groupTypeSpace, e.Bounds.Top + groupTypeSpace, groupTypeSize, groupTypeSize);
             // Text starts after the icon plus 2.5 times the margin. With a 16-pixel icon and a
             // 5-pixel margin, that is 16 + 12.5 = 28.5 pixels from the left edge.
-            e.Graphics.DrawString(text, font, new SolidBrush(color), e.Bounds.Left + groupTypeSize + 2.5f * groupTypeSpace, (e.Bounds.Top + e.Bounds.Bottom) / 2 - size.Height / 2 - 1);
+            using (SolidBrush brush = new SolidBrush(color))
+                e.Graphics.DrawString(text, font, brush, e.Bounds.Left + groupTypeSize + 2.5f * groupTypeSpace, (e.Bounds.Top + e.Bounds.Bottom) / 2 - size.Height / 2 - 1);
+            font.Dispose();
         }
 
         private void handle_cmbType_DrawItem(object sender, DrawItemEventArgs e)
@@ -1231,7 +1236,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             Font font = new Font(e.Font.FontFamily, e.Font.SizeInPoints + 2);
             Color color = (selected) ? SystemColors.HighlightText : ForeColor;
             e.Graphics.DrawImage(img, e.Bounds.Left + chartTypeSpace, e.Bounds.Top + chartTypeSpace, chartTypeSize, chartTypeSize);
-            e.Graphics.DrawString(text, font, new SolidBrush(color), e.Bounds.Left + chartTypeSize + 2.5f * chartTypeSpace, (e.Bounds.Top + e.Bounds.Bottom) / 2 - size.Height / 2 - 1);
+            using (SolidBrush brush = new SolidBrush(color))
+                e.Graphics.DrawString(text, font, brush, e.Bounds.Left + chartTypeSize + 2.5f * chartTypeSpace, (e.Bounds.Top + e.Bounds.Bottom) / 2 - size.Height / 2 - 1);
+            font.Dispose();
         }
 
         private void handle_cmbGroup_SelectedIndexChanged(object sender, EventArgs e)
