@@ -117,25 +117,11 @@ namespace SymeLor.GeoMarketing.Gui
 							registeredLoadedResource.BeforeDelete(r);
 					}
 				}
-
-				// The flag is reset before draining, so DeregisterLoadedResource removes entries
-				// at once instead of queuing them again.
-				_insideBeforeDeleteLoop = false;
-
-				while (_deregResourcesWhileBeforeDelete.Count > 0)
-				{
-					DeregisterLoadedResource(_deregResourcesWhileBeforeDelete[0]);
-					_deregResourcesWhileBeforeDelete.RemoveAt(0);
-				}
-			}
-			catch
-			{
-				throw;
 			}
 			finally
 			{
-				// The flag is reset even when a callback throws, so later deregistrations act
-				// immediately.
+				// The flag is reset, also when a callback throws, before draining, so
+				// DeregisterLoadedResource removes entries at once instead of queuing them again.
 				_insideBeforeDeleteLoop = false;
 
 				while (_deregResourcesWhileBeforeDelete.Count > 0)

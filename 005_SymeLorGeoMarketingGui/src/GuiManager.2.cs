@@ -355,7 +355,6 @@ namespace SymeLor.GeoMarketing.Gui
                     if (_mainForm == null || _Application == null || !_Application.IsProjectOpen) return;
 
                     WorkspaceItem[] workspace = new WorkspaceItem[value.Length];
-                    WorkspaceItem maximizedItem = new WorkspaceItem();
                     bool maximized = false;
 
                     int j = 0;
@@ -363,7 +362,6 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         if (value[i].WindowState == FormWindowState.Maximized)
                         {
-                            maximizedItem = value[i];
                             maximized = true;
                         }
                         else
@@ -383,7 +381,6 @@ namespace SymeLor.GeoMarketing.Gui
                         for (int i = 0; i < value.Length; ++i)
                             if (value[i].WindowState == FormWindowState.Maximized)
                                 workspace[j++] = value[i];
-                        workspace[workspace.Length - 1] = maximizedItem;
                         // change it, when the activeresource is missed!
                         if (!_Application.Project.ResourceExists(workspace[workspace.Length - 1].ResourceKey) && workspace.Length > 1)
                         {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using System.Globalization;
 using System.Xml;
 using Infragistics.Documents.Report;
 using SymeLor.GeoMarketing.Shared;
@@ -432,37 +431,37 @@ namespace SymeLor.GeoMarketing.Gui
 						case "bottommargin":
 							// ToString uses the current culture, so ParseFloat accepts a decimal
 							// comma as well as a point.
-							_BottomMargin = ParseFloat(attr.Value);
+							_BottomMargin = PdfText.ParseFloat(attr.Value);
 							break;
 						case "height":
-							_Height = ParseFloat(attr.Value);
+							_Height = PdfText.ParseFloat(attr.Value);
 							break;
 						case "horizontal":
 							_LayoutHorizontal = bool.Parse(attr.Value);
 							break;
 						case "leftmargin":
-							_LeftMargin = ParseFloat(attr.Value);
+							_LeftMargin = PdfText.ParseFloat(attr.Value);
 							break;
 						case "rightmargin":
-							_RightMargin = ParseFloat(attr.Value);
+							_RightMargin = PdfText.ParseFloat(attr.Value);
 							break;
 						case "topmargin":
-							_TopMargin = ParseFloat(attr.Value);
+							_TopMargin = PdfText.ParseFloat(attr.Value);
 							break;
 						case "bottompadding":
-							_BottomPadding = ParseFloat(attr.Value);
+							_BottomPadding = PdfText.ParseFloat(attr.Value);
 							break;
 						case "leftpadding":
-							_LeftPadding = ParseFloat(attr.Value);
+							_LeftPadding = PdfText.ParseFloat(attr.Value);
 							break;
 						case "rightpadding":
-							_RightPadding = ParseFloat(attr.Value);
+							_RightPadding = PdfText.ParseFloat(attr.Value);
 							break;
 						case "toppadding":
-							_TopPadding = ParseFloat(attr.Value);
+							_TopPadding = PdfText.ParseFloat(attr.Value);
 							break;
 						case "width":
-							_Width = ParseFloat(attr.Value);
+							_Width = PdfText.ParseFloat(attr.Value);
 							break;
 						case "backgroundcolor":
 							// Report is assigned by the constructor before this method is called,
@@ -470,10 +469,10 @@ namespace SymeLor.GeoMarketing.Gui
 							_BackgroundColor = Report.GetColor(attr.Value);
 							break;
 						case "positionx":
-							_PositionLeft = ParseFloat(attr.Value);
+							_PositionLeft = PdfText.ParseFloat(attr.Value);
 							break;
 						case "positiony":
-							_PositionTop = ParseFloat(attr.Value);
+							_PositionTop = PdfText.ParseFloat(attr.Value);
 							break;
 						case "repeat":
 							_Repeat = attr.Value;
@@ -486,10 +485,6 @@ namespace SymeLor.GeoMarketing.Gui
 				catch
 				{ }
 			}
-		}
-		private static float ParseFloat(string value)
-		{
-			return float.Parse(value.Replace(',', '.'), CultureInfo.InvariantCulture);
 		}
 		#region IReportElement Members
 

@@ -4,7 +4,6 @@ using System.Drawing.Printing;
 using System.Windows.Forms;
 using System.Xml;
 using System.IO;
-using System.Globalization;
 using DI = System.Drawing.Imaging; 
 
 using SymeLor.GeoMarketing.Api;
@@ -151,11 +150,7 @@ namespace SymeLor.GeoMarketing.Gui
                     switch (att.Name)
                     {
                         case "height":
-                            float height;
-                            if (float.TryParse(att.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out height))
-                                _Height = height;
-                            else
-                                _Height = float.Parse(att.Value.Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture);
+                            _Height = PdfText.ParseFloat(att.Value);
                             break;
                         case "repeat":
                             _Repeat = bool.Parse(att.Value);

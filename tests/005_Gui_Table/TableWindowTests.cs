@@ -355,9 +355,7 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             grid.ActiveSheet.SetActiveCell(1, sales.Index);
             PostedInput.Key(grid, Keys.Shift | Keys.Down);
             PostedInput.Key(grid, Keys.Shift | Keys.Down);
-            for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
-            object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
-            Assert.EndsWith(Strings().Get("StatusBarText_Sum") + ": 80", ((Infragistics.Win.UltraWinStatusBar.UltraStatusBar)Field(Field(gui, "_StatusBar"), "_usBar")).Panels[0].Text);
+            Assert.EndsWith(Strings().Get("StatusBarText_Sum") + ": 80", StatusText());
             table.Close();
         }
 
@@ -368,6 +366,12 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             System.Threading.Thread.Sleep(400);                          // the grid takes a click within 350 ms of its making for a double click
             PostedInput.Post(grid, 0x0201, middle, 1);                   // the left button's press and release on it
             PostedInput.Post(grid, 0x0202, middle);
+            return StatusText();
+        }
+
+        // the status bar's text once the input posted before is handled
+        static string StatusText()
+        {
             for (int i = 0; i < 20; i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
             object gui = typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
             Infragistics.Win.UltraWinStatusBar.UltraStatusBar bar = (Infragistics.Win.UltraWinStatusBar.UltraStatusBar)Field(Field(gui, "_StatusBar"), "_usBar");

@@ -140,7 +140,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 CharacteristicsPresentationDescription desc = this.categoryPresentationControl1.GetDescriptionWithVisibleCategories();
                 MapLayer mapLayer = this.categoryPresentationControl1.MapLayer;
 
-                bool rolledBack = false;
                 mapLayer.Map.Layout.StartTransaction("TA_MapLayer_SetPresentation");
                 try
                 {
@@ -158,19 +157,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     {
                         DialogManager.Instance.AddCharacteristicsPresentationDescription16(column, desc);
                     }
+                    this.categoryPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
-                    rolledBack = true;
                     this.categoryPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    if (!rolledBack)
-                    {
-                        this.categoryPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
-                    }
                 }
             }
             catch (Exception ex)

@@ -123,7 +123,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					DialogManager.Instance.AddChartPresentationDescription(_MapLayer.Layer.Key, _ChartPresentationDescription);
 
 					_MapLayer.Map.Layout.StartTransaction("TA_MapLayer_SetPresentation");
-					bool rolledBack = false;
 					try
 					{
 						//set description to api business
@@ -136,19 +135,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                         // Legend visibility is taken from the primary chart only. The legend
                         // handlers keep both chart controls in step.
                         _MapLayer.IsLegendVisible = cCPrimary.ShowLegend;
+						_MapLayer.Map.Layout.CommitTransaction();
 					}
 					catch
 					{
 						_MapLayer.Map.Layout.RollbackTransaction();
-						rolledBack = true;
 						throw;
-					}
-					finally
-					{
-						// CommitTransaction runs in finally only when the transaction
-						// was not rolled back on the failure path.
-						if(!rolledBack)
-							_MapLayer.Map.Layout.CommitTransaction();
 					}
 				}
 			}
