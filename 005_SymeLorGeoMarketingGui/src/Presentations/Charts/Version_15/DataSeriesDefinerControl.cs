@@ -283,7 +283,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             {
                 newColNode.Override.ColumnSet = _defaultColumnSet;
                 newColNode.Nodes.Override.ColumnSet = _defaultColumnSet;
-                newColNode.Cells[TEXT_COLUMN_KEY].Value = ChartDataSeries.DefaultName;
+                newColNode.Cells[TEXT_COLUMN_KEY].Value = getDataSeriesName(_chartData.DataSeries[0]);
                 newColNode.Cells[IMAGE_COLUMN_KEY].Value = Properties.Resources.PresentationChart;
                 newColNode.Tag = new NodeTagData(TreeNodeType.DataSeriesNode);
                 newColNode.Expanded = true;
@@ -771,7 +771,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
         /// </summary>
         private void drawDropFeedback(bool erase)
         { 
-            if (_dragInsertPosition == -1 || _dragInsertNodes == null)
+            if (!erase && (_dragInsertPosition == -1 || _dragInsertNodes == null))
                 return;
             if (erase && _lastDropPositionY == -1)
                 return;
@@ -1557,11 +1557,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
 
         /// <summary>
         /// Removes a series by index, or the selected series when dataSeriesIndex is -1. Does
-        /// nothing while nothing is selected or only one root node is left.
+        /// nothing when dataSeriesIndex is -1 and nothing is selected, or only one root node is left.
         /// </summary>
         private void removeDataSeries(int dataSeriesIndex)
         {
-            if (ultraTree1.SelectedNodes.Count == 0)
+            if (dataSeriesIndex == -1 && ultraTree1.SelectedNodes.Count == 0)
                 return;
             if (ultraTree1.Nodes.Count == 1)
                 return;
