@@ -597,6 +597,28 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { 0.2f, 0.4f, 0.6f, 0.8f, 1f }, data.ScaleLimits);
         }
 
+        // J19: fewer cluster classes chosen while the second class is the current row keep the
+        // bounds contiguous: the class after the kept one starts where the kept one ends (it kept
+        // its own lower bound, leaving a gap).
+        [Fact]
+        public void ClusterPresentation_FewerClassesFromTheSecondRow_KeepsTheBoundsContiguous()
+        {
+            MapLayer shops;
+            Control pane = (Control)Pane(out shops);
+            AddRenderer(shops, 21);
+            object mapControl = GuiComponentAccessor.Instance.MdiParent.GetType().GetProperty("MapControl", Any).GetValue(GuiComponentAccessor.Instance.MdiParent);
+            Call(mapControl, "Raise_LayerPresentationChangeRequest", shops, LayerPresentationType.Cluster, false);
+            Control cluster = Inside(pane).First(c => c.GetType().Name == "ClusterControl");
+            Control grid = Field(cluster, "rangeGridControl1");
+            object sheet = grid.GetType().GetField("fpSpread1_Sheet1", Any).GetValue(grid);
+            sheet.GetType().GetMethod("SetActiveCell", new[] { typeof(int), typeof(int) }).Invoke(sheet, new object[] { 1, 0 });
+
+            Call(cluster, "handle_toolbar_ClassCountChanged", 3);
+            Range[] ranges = (Range[])grid.GetType().GetProperty("Ranges").GetValue(grid);
+            Assert.Equal(3, ranges.Length);
+            Assert.Equal(ranges[0].HighValue, ranges[1].LowValue);
+        }
+
         // J19: the star of values with the wizard's height of 50 (percent) bows each line by a
         // quarter of its length (the arc's peak), not by many lengths off the map.
         [Fact]

@@ -130,8 +130,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
             ntbMinClusterElementCount.CheckMinMax   = true;
             ntbMinClusterElementCount.ShowInvalidInputMessage = false;
 
-            scLabelScale.Minimum                    = 1;
-            scLabelScale.Maximum                    = 100;
+            scLabelScale.Minimum                    = 10;
+            scLabelScale.Maximum                    = 1000;
 
             ntbLabelScale.Type                      = NumericTextBox.NumericType.Double;
             ntbLabelScale.MinDouble                 = 0.1d;
@@ -307,9 +307,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
             {
                 components.Dispose();
             }
-            // The colour combination box is disposed explicitly, whether or not the disposing
+            // The colour combination box is disposed explicitly, only when the disposing
             // argument is true.
-            cbColorCombinations.Dispose();
+            if (disposing && !cbColorCombinations.IsDisposed)
+            {
+                cbColorCombinations.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -625,7 +628,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
                     else
                     {
                         newRanges[i + difference] = rangeGridControl1.Ranges[i];
-                        newRanges[i + difference].LowValue = rangeGridControl1.Ranges[i - 1].HighValue;
+                        newRanges[i + difference].LowValue = newRanges[i + difference - 1].HighValue;
                     }
                     i++;
 
@@ -1014,6 +1017,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Cluster
                     scLabelScale.Value = ( int ) ( ntbLabelScale.DoubleValue * 100 );
                 }
                 _data.LabelFontScaleFactor = ( float ) ntbLabelScale.DoubleValue;
+                dataChanged();
             }
             catch ( Exception ex )
             {
