@@ -61,9 +61,9 @@ namespace SymeLor.GeoMarketing.Gui
 				components.Dispose();
 			}
 
-			// The colour combo box is disposed here directly, outside the disposing check, and so
-			// also runs on a finalizer call.
-			cbColorCombinations.Dispose();
+			// The colour combo box is disposed here directly, and only when disposing, not on a
+			// finalizer call.
+			if (disposing) cbColorCombinations.Dispose();
 
 			base.Dispose( disposing );
 		}

@@ -113,11 +113,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
         {
             // Centres both buttons horizontally on the control and fits the list and the category
             // area to the space on either side, with 5 pixels of gap.
-            btnAddSelected.Location = new Point((Left + Right) / 2 - btnAddSelected.Width / 2, btnAddSelected.Top);
-            btnRemoveSelected.Location = new Point((Left + Right) / 2 - btnRemoveSelected.Width / 2, btnRemoveSelected.Top);
+            btnAddSelected.Location = new Point(Width / 2 - btnAddSelected.Width / 2, btnAddSelected.Top);
+            btnRemoveSelected.Location = new Point(Width / 2 - btnRemoveSelected.Width / 2, btnRemoveSelected.Top);
             lvAvailable.Size = new Size(btnAddSelected.Left - lvAvailable.Left - 5, lvAvailable.Height);
             categoryControl1.Location = new Point(btnAddSelected.Right + 5, categoryControl1.Top);
-            categoryControl1.Size = new Size(Right - categoryControl1.Left - 2, categoryControl1.Height);
+            categoryControl1.Size = new Size(Width - categoryControl1.Left - 2, categoryControl1.Height);
             cbColorCombinations.Location = new Point(categoryControl1.Left, cbColorCombinations.Top);
             cbColorCombinations.Size = new Size(categoryControl1.Width, cbColorCombinations.Height);
         
@@ -328,8 +328,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 					components.Dispose();
 				}
 			}
-            // The colour combo is disposed on every call, even when disposing is false.
-            cbColorCombinations.Dispose();
+            // The colour combo is disposed only when disposing is true.
+            if (disposing) cbColorCombinations.Dispose();
 			base.Dispose( disposing );
 		}
         #endregion
@@ -853,10 +853,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
             try
             {
                 // Only digits and the culture's decimal and group separators are let through.
-                // Control keys such as Backspace are also blocked, and pasted text is not filtered
+                // Control keys such as Backspace also pass, and pasted text is not filtered
                 // here.
                 string s = "1234567890" + NumberFormatInfo.CurrentInfo.NumberDecimalSeparator + NumberFormatInfo.CurrentInfo.NumberGroupSeparator;
-                if (s.IndexOf(e.KeyChar) < 0)
+                if (!char.IsControl(e.KeyChar) && s.IndexOf(e.KeyChar) < 0)
                 {
                     e.Handled = true;
                     return;

@@ -338,7 +338,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				}
 			}
             
-            cbColorCombinations.Dispose();
+            if (disposing) cbColorCombinations.Dispose();
 			base.Dispose( disposing );
 		}
 

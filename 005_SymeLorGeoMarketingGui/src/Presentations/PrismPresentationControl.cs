@@ -264,7 +264,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         components.Dispose();
       }
 
-      cbColorCombinations.Dispose(); // else control remains in the application's memory
+      if (disposing) cbColorCombinations.Dispose(); // else control remains in the application's memory
       base.Dispose( disposing );
     }
 

@@ -224,7 +224,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				this.components.Dispose();
 			}
-			this.cbColorCombinations.Dispose();
+			if (disposing) this.cbColorCombinations.Dispose();
 			base.Dispose(disposing);
 		}
 

@@ -690,11 +690,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
-			// cbColorCombinations is disposed on every call, including finalizer calls where
-			// disposing is false.
+			// cbColorCombinations is disposed only when disposing is true, not on finalizer calls.
 			if(disposing == true && components != null)
 				components.Dispose();
-			cbColorCombinations.Dispose();
+			if (disposing) cbColorCombinations.Dispose();
 			base.Dispose( disposing );
 		}
 

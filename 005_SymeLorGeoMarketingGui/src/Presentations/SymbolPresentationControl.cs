@@ -299,7 +299,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				if (components != null) 
 					components.Dispose();
 			}
-			cbColorCombinations.Dispose();
+			if (disposing) cbColorCombinations.Dispose();
 			base.Dispose(disposing);
 		}
 

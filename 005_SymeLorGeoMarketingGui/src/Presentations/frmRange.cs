@@ -246,7 +246,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					components.Dispose();
 				}
 			}
-            cbColorCombinations.Dispose();
+            if (disposing) cbColorCombinations.Dispose();
 
 			base.Dispose( disposing );
 		}

@@ -128,7 +128,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					components.Dispose();
 				}
 			}
-			this.cbColorCombinations.Dispose();
+			if (disposing) this.cbColorCombinations.Dispose();
 			base.Dispose( disposing );
 		}
 		#endregion

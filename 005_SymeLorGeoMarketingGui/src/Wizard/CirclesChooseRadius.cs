@@ -80,7 +80,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 components.Dispose();
             }
 
-            cbColorCombinations.Dispose();
+            if (disposing) cbColorCombinations.Dispose();
             base.Dispose(disposing);
         }
 

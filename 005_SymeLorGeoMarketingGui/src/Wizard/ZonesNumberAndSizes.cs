@@ -105,7 +105,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       {
         components.Dispose();
       }
-      cbColorCombinations.Dispose();
+      if (disposing) cbColorCombinations.Dispose();
       base.Dispose(disposing);
     }
 

@@ -445,7 +445,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
                 _bmpDragDropRestore = null;
             }
 
-            cbColorCombinations.Dispose();
+            if (disposing) cbColorCombinations.Dispose();
             disposeColumnAttributeBitmaps();
 
             base.Dispose(disposing);
