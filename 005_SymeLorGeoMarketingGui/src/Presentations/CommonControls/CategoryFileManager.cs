@@ -247,6 +247,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                 frmStatusAfterLoadCategories frm = new frmStatusAfterLoadCategories();
                 frm.Init(categoriesNotFound);
                 frm.ShowDialog(GuiManager.Instance.MainForm);
+                frm.Dispose();
             }
 
             
@@ -523,17 +524,20 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                     if (categoryFileData.OtherAttribute is RgBrush)
                     {
                         xmlWriter.WriteAttributeString("AttributeType", CategoryAttributeType.Brush.ToString());
-                        ((RgBrush)categoryFileData.OtherAttribute).WriteToXml(xmlWriter);
+                        if (!((RgBrush)categoryFileData.OtherAttribute).WriteToXml(xmlWriter))
+                            throw new Exception("Write error");
                     }
                     else if (categoryFileData.OtherAttribute is RgPen)
                     {
                         xmlWriter.WriteAttributeString("AttributeType", CategoryAttributeType.Pen.ToString());
-                        ((RgPen)categoryFileData.OtherAttribute).WriteToXml(xmlWriter);
+                        if (!((RgPen)categoryFileData.OtherAttribute).WriteToXml(xmlWriter))
+                            throw new Exception("Write error");
                     }
                     else if (categoryFileData.OtherAttribute is RgSymbol)
                     {
                         xmlWriter.WriteAttributeString("AttributeType", CategoryAttributeType.Symbol.ToString());
-                        ((RgSymbol)categoryFileData.OtherAttribute).WriteToXml(xmlWriter);
+                        if (!((RgSymbol)categoryFileData.OtherAttribute).WriteToXml(xmlWriter))
+                            throw new Exception("Write error");
                     }
                 }
                 xmlWriter.WriteEndElement();
@@ -634,6 +638,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                 dlgFileSave.Dispose();
                 return retval;
             }
+            dlgFileSave.Dispose();
             return null;
         }
 
@@ -649,6 +654,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                 dlgFileSave.Dispose();
                 return retval;
             }
+            dlgFileSave.Dispose();
             return null;
         }
         #endregion
