@@ -279,14 +279,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 				
 				// Resetting the baseline after applying makes the current state count as saved.
 				DirtyChecker.SetInitialData(_currentLabelData);
+				((ProjectResource)_mapLayer.Map.Layout).CommitTransaction();
 			}
 			catch
 			{
 				((ProjectResource)_mapLayer.Map.Layout).RollbackTransaction();
-			}
-			finally
-			{
-				((ProjectResource)_mapLayer.Map.Layout).CommitTransaction();
+				throw;
 			}
 		}
 
