@@ -80,7 +80,22 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 		/// <summary>Returns the hash code for this instance.</summary>
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			unchecked
+			{
+				int hash = 17;
+				if (this.LabelColumnKeys != null)
+				{
+					foreach (string key in this.LabelColumnKeys)
+					{
+						hash = hash * 31 + (key != null ? key.GetHashCode() : 0);
+					}
+				}
+				hash = hash * 31 + this.OverlapControlActive.GetHashCode();
+				hash = hash * 31 + this.FontSizeConstant.GetHashCode();
+				hash = hash * 31 + this.LabelsOnTop.GetHashCode();
+				hash = hash * 31 + this.LabelDistance;
+				return hash;
+			}
 		}
 
 		/// <summary>Indicates whether this instance and a specified object are equal.</summary>
