@@ -486,9 +486,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                                     }
                                     ChartPresentationDescription15 thisDescription = (ChartPresentationDescription15)this.PresentationDescriptions[i];
                                     ChartPresentationDescription15 otherDescription = (ChartPresentationDescription15)other.PresentationDescriptions[i];
-                                    // Chart entries count as equal only when both slots hold the
-                                    // very same object.
-                                    if (!ReferenceEquals(thisDescription, otherDescription))
+                                    // Chart entries are compared by content through MembersEqual,
+                                    // so a cloned chart description equals its source.
+                                    if (!thisDescription.MembersEqual(otherDescription))
                                         return false;
                                 }
                                 break;
@@ -745,9 +745,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                                     }
                                     ClusterPresentationDescription thisDescription = (ClusterPresentationDescription)this.PresentationDescriptions[i];
                                     ClusterPresentationDescription otherDescription = (ClusterPresentationDescription)other.PresentationDescriptions[i];
-                                    // Cluster is the only description compared by content through
-                                    // MembersEqual, so a cloned cluster description equals its
-                                    // source.
+                                    // Cluster is compared by content through MembersEqual, as
+                                    // Chart is, so a cloned cluster description equals its source.
                                     if (!thisDescription.MembersEqual(otherDescription))
                                         return false;
                                 }
