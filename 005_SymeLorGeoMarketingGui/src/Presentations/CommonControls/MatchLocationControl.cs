@@ -252,7 +252,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 				if(locationColumnKey == "-2147483648")
 				{
 					// -- Add error
-					lbLocation.SelectedIndex = 0;
+					if(lbLocation.Items.Count > 0 )
+						lbLocation.SelectedIndex = 0;
 					missing = true;
 				}
 				else
@@ -265,7 +266,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 					else
 					{
 						// -- Add error
-						lbLocation.SelectedIndex = 0;
+						if(lbLocation.Items.Count > 0 )
+							lbLocation.SelectedIndex = 0;
 						missing = true;
 					}
 				}
@@ -676,10 +678,19 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 
 			// -- Location layer must exist
 			if(locLayer != "" && !_MapLayer.Layer.Project.Layers.Exist(locLayer))
-				return this.Init(_MapLayer);
+			{
+				string targetCol = this.TargetColumnKey;
+				bool result = this.Init(_MapLayer);
+				_Initializing = true;
+				this.TargetColumnKey = targetCol;
+				_Initializing = false;
+				fireMatchingChanged();
+				return result;
+			}
 
 			// -- Update location layers
 			initLocationLayers();
+			_Initializing = true;
 			// Selecting the layer again reloads its columns through the combo handler, after which
 			// the previous column is looked up by key.
 			for(int i=0; i < _LayerKeys.Count; i++) 
@@ -709,10 +720,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 						lbLocation.SelectedIndex = 0;
 					}
 					else
+					{
+						_Initializing = false;
+						fireMatchingChanged();
 						return false;
+					}
 				}
 			}
 
+			_Initializing = false;
+			fireMatchingChanged();
 			return true;
 		}
 	}
