@@ -214,6 +214,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
         public bool DisplaySettings(MapLayer mapLayer, int[] objectIndices)
         {
             _mapLayer = mapLayer;
+            _objectKey = -1;
 
             if (mapLayer == null || objectIndices == null || objectIndices.Length == 0)
             {
@@ -403,16 +404,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
                 // Resetting the baseline after the reload marks the panel clean, including the
                 // columns whose input was rejected.
                 DirtyChecker.SetInitialData(_data);
+                _mapLayer.Layer.CommitTransaction();
             }
             catch (Exception e)
             {
                 GuiTools.HandleUnexpectedException(this, e);
                 _mapLayer.Layer.RollbackTransaction();
                 return;
-            }
-            finally
-            {
-                _mapLayer.Layer.CommitTransaction();
             }
         }
 
