@@ -230,7 +230,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
             int topRow = fpSpread1.GetViewportTopRow(0);
             int bottomRow = fpSpread1.GetViewportBottomRow(0);
 
-            return topRow != 0 || bottomRow < fpSpread1.ActiveSheet.RowCount;
+            return topRow != 0 || bottomRow < fpSpread1.ActiveSheet.RowCount - 1;
         }
 
         private void updateColumnWidths()
