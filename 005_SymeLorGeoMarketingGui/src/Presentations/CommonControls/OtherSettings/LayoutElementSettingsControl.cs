@@ -206,7 +206,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
                         MessageBoxButtons.OK,
                         MessageBoxIcon.Warning);
 
-                    // The finally block below still runs on this return.
+                    // Nothing is written yet; the transaction is closed before this return, and the
+                    // finally block below still runs.
+                    ((ProjectResource)_layoutElement.Layout).CommitTransaction();
                     return;
                 }
 
@@ -257,7 +259,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
                 // After a successful apply, the applied values become the new clean state for the
                 // dirty checker.
                 DirtyChecker.SetInitialData(_data);
-
+                ((ProjectResource)_layoutElement.Layout).CommitTransaction();
             }
             catch (Exception exc)
             {
@@ -266,7 +268,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
             }
             finally
             {
-                ((ProjectResource)_layoutElement.Layout).CommitTransaction();
                 _applyingSettings = false;
             }
         }
