@@ -79,8 +79,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
                     tbLength.Text = length.ToString("f3");
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                tbLength.Text = string.Empty;
+                GuiTools.HandleUnexpectedException(this, ex);
             }
             finally
             {
