@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
 					lblName.Enabled = true;
 					// Assigning Text fires handle_tbLayerName_TextChanged, which has no
 					// initializing guard. _data.Name is set again right after from getNameOf.
-					tbLayerName.Text = mapElements[0].Name;
+					tbLayerName.Text = getNameOf(mapElements[0]);
 					tbLayerName.Enabled = true;
 					// Background maps and tiles show their name but cannot be renamed here.
 					if (mapElements[0] is BackgroundMap || mapElements[0] is MapTile)
