@@ -258,8 +258,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
 				{
                     MessageBox.Show(null, GuiManager.StringTable.Get("frmPropertiesSizeInvalid"),
 						GuiManager.StringTable.Get("frmPropertiesCaptionSizeInvalid"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    // Returning inside try still runs the finally block, so the transaction is
-                    // committed and _applyingSettings is reset.
+                    // The transaction is committed before this return (nothing is written yet),
+                    // and the finally block still resets _applyingSettings.
+                    _map.Layout.CommitTransaction();
                     return;
 				}
 
@@ -309,7 +310,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
                 // The applied values become the new baseline, so the panel counts as unchanged
                 // until the next edit.
                 DirtyChecker.SetInitialData(_data);
-
+                _map.Layout.CommitTransaction();
 			}
 			catch (Exception ex)
 			{
@@ -318,7 +319,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
 			}
 			finally
 			{
-                _map.Layout.CommitTransaction();
 			    _applyingSettings = false;
 			}
 		}
