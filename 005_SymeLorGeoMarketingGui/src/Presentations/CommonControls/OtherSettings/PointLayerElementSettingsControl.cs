@@ -33,8 +33,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
             {
                 _commonSettings.DisplaySettings(mapLayer, objectKey);
             }
-            catch
+            catch (Exception ex)
             {
+                GuiTools.HandleUnexpectedException(this, ex);
             }
         }
         
@@ -61,8 +62,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
             {
                 _commonSettings.DisplaySettings(mapLayer, objectIndices);
             }
-            catch
+            catch (Exception ex)
             {
+                GuiTools.HandleUnexpectedException(this, ex);
             }
             finally
             {
