@@ -39,7 +39,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
             // 1000 scale.
             var addLengthStep = 200;
             var addAreaStep = 400;
-            var endStep = 500;
+            var endStep = 400;
 
             var progress = isProgressNecessary ? new Progress("0", 0, 1000, 0) : null;
             if (isProgressNecessary)
@@ -91,8 +91,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
                     
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                tbScope.Text = "";
+                tbArea.Text = "";
+                GuiTools.HandleUnexpectedException(this, ex);
             }
             finally
             {
