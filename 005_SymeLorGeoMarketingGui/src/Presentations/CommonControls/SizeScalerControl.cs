@@ -269,11 +269,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
         doubleSlider1.ValueLeft = doubleSlider1.Minimum;
         doubleSlider1.ValueRight = doubleSlider1.Maximum;
 
-        // The sizes are ascending and within limits only if the first size is no greater than the
-        // last and both ends fit the range; in any other case they are treated as reversed.
-        if (_symbols[0].Size <= _symbols[_symbols.Length - 1].Size &&
-            _symbols[0].Size >= this._minSize &&
-            _symbols[_symbols.Length - 1].Size <= this._maxSize)
+        // The sizes are ascending if the first size is no greater than the last; in any other case
+        // they are treated as reversed. Ends outside the range are clamped by the slider.
+        if (_symbols[0].Size <= _symbols[_symbols.Length - 1].Size)
         {
           // The right handle is set before the left one, because the left handle cannot move past
           // the current right handle.
@@ -332,9 +330,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
         doubleSlider1.ValueLeft = doubleSlider1.Minimum;
         doubleSlider1.ValueRight = doubleSlider1.Maximum;
 
-        if (_pens[0].Size <= _pens[_pens.Length - 1].Size &&
-          _pens[0].Size >= this._minSize &&
-          _pens[_pens.Length - 1].Size <= this._maxSize)
+        if (_pens[0].Size <= _pens[_pens.Length - 1].Size)
         {
           doubleSlider1.ValueRight = (int) (Math.Round(_pens[_pens.Length - 1].Size, 1) * 10);
           doubleSlider1.ValueLeft = (int) (Math.Round(_pens[0].Size, 1) * 10);
@@ -373,6 +369,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
       {
         _symbols = symbols;
         _pens = null;
+        updateScaledSizes();
+        updatePreview();
+        pnlPreview.Refresh();
       }
       else if (_symbols == null)
       {
@@ -394,6 +393,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
       {
         _symbols = null;
         _pens = pens;
+        updateScaledSizes();
+        updatePreview();
+        pnlPreview.Refresh();
       }
       else if (_pens == null)
       {
