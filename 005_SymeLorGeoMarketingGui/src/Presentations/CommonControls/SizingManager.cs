@@ -413,6 +413,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
                 // applies.
                 _dialogPosition = frmEqualOrScaledSizes.Location;
                 GuiManager.Instance.AfterShowModalDialog();
+                frmEqualOrScaledSizes.Dispose();
                 return;
             }
             GuiManager.Instance.AfterShowModalDialog();
@@ -523,6 +524,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
             if (frmEqualOrScaledSizes.ShowDialog(owner) != System.Windows.Forms.DialogResult.OK)
             {
                 GuiManager.Instance.AfterShowModalDialog();
+                frmEqualOrScaledSizes.Dispose();
                 return false;
             }
             GuiManager.Instance.AfterShowModalDialog();
