@@ -656,9 +656,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19
             // Resets the view to full width: 5 % scroll fraction, minimum zoom, full-span labels
             // and a disabled scrollbar.
             _fractionScrollbarPos = (decimal)0.05;
-            // Set without the event, so the scrollbar limits are not recalculated here and keep
-            // the values they had.
+            // Set without the event, so the scrollbar limits and value are reset directly here.
             setZoomSliderValue(ZOOM_SLIDER_MIN);
+            setScrollbarMinMax(0, 0);
+            setScrollbarValue(0);
             visibleDataRangeChanged(true);
             updateMinMaxLabels();
             hScrollBar1.Enabled = false;
@@ -1120,7 +1121,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.v19
                 {
                     _minOffset = -bmpPixelToPictBoxPixelX(_lastDrawnRangeRightLimit) + 1;
                 }
-                _maxOffset = pictureBox.Width - bmpPixelToPictBoxPixelX(_lastDrawnRangeRightLimit) + 1;
+                _maxOffset = pictureBox.Width - bmpPixelToPictBoxPixelX(_lastDrawnRangeRightLimit) - 1;
             }
         }
 
