@@ -493,6 +493,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                         if (pd.ColumnKey != "-2147483648")
                         {
                             _presentationDescription = pd;
+                            rangeGridControl1.RangeBoundsMode = _presentationDescription.RangeBoundsMode;
+                            _toolbar.SetRangeBoundsMode(rangeGridControl1.RangeBoundsMode);
                             rangeGridControl1.Ranges = _presentationDescription.Ranges;
                         }
                         else
@@ -593,7 +595,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 						else
 						{
 							tmpRanges[i + diff] = rangeGridControl1.Ranges[i];
-							tmpRanges[i + diff].LowValue = rangeGridControl1.Ranges[i - 1].HighValue;
+							tmpRanges[i + diff].LowValue = rangeGridControl1.Ranges[i + diff - 1].HighValue;
 						}
                         tmp_RangeStrings[i + diff] = _presentationDescription.LegendRangeStrings[i];
 						++i;
