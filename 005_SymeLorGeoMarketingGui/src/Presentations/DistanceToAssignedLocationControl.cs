@@ -670,6 +670,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 form.Enabled = false;
                 form.Cursor = Cursors.WaitCursor;
             }
+            try
+            {
             CreateRangesResult msg = _mapLayer.Presentations.DistanceToMatchedLocation.CreateRanges(_presentationDescription.LocationLayerKey, _presentationDescription.MatchColumnKey, _presentationDescription.LocationMatchColumnKey, _geoLengthUnit, _distMode, rangeGridControl1.RangeBoundsMode, rangeGridControl1.Ranges.Length);
 
             Range[] newRanges = new Range[rangeGridControl1.Ranges.Length];
@@ -685,12 +687,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             _presentationDescription.Ranges = newRanges;
             rangeGridControl1.RangeStats = msg.Counts;
             rangeGridControl1.InitRanges();
+            }
+            finally
+            {
             if (form != null)
             {
                 form.Enabled = true;
                 form.Cursor = Cursors.Default;
             }
             _initializing = false;
+            }
         }
 
         //--------------------------------------------
@@ -781,7 +787,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     else
                     {
                         newRanges[i + diff] = rangeGridControl1.Ranges[i];
-                        newRanges[i + diff].LowValue = rangeGridControl1.Ranges[i - 1].HighValue;
+                        newRanges[i + diff].LowValue = rangeGridControl1.Ranges[i + diff - 1].HighValue;
                     } 
                     
                     newGridTexts[i + diff] = _presentationDescription.LegendRangeStrings[i];
@@ -905,11 +911,18 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 form.Enabled = false;
                 form.Cursor = Cursors.WaitCursor;
             }
-            int[] counts = _mapLayer.Presentations.DistanceToMatchedLocation.CountObjectsInRanges(locationLayerKey, matchColumnKey, locationMatchColumnKey, lengthUnit, ranges, rangeBoundsMode);
+            int[] counts = null;
+            try
+            {
+                counts = _mapLayer.Presentations.DistanceToMatchedLocation.CountObjectsInRanges(locationLayerKey, matchColumnKey, locationMatchColumnKey, lengthUnit, ranges, rangeBoundsMode);
+            }
+            finally
+            {
             if (form != null)
             {
                 form.Enabled = true;
                 form.Cursor = Cursors.Default;
+            }
             }
             return counts;
         }
