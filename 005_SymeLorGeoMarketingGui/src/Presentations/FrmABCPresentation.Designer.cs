@@ -274,15 +274,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
                     //turn the legend on or off
                     this.abcPresentationControl1.MapLayer.IsLegendVisible = this.legendControl1.ShowLegend;
+
+                    this.abcPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
                     this.abcPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    this.abcPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
 
                 this.Close();
@@ -328,6 +326,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             }
             catch (Exception ex)
             {
+                this.Enabled = true;
                 GuiTools.HandleUnexpectedException(this, ex);
             }
         }
