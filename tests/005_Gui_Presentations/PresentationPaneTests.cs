@@ -529,6 +529,27 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(shown, count.Value);
         }
 
+        // J19: fewer classes, with a middle row selected: the classes below close the gap the
+        // deleted ones leave, so each class still begins where the one before ends.
+        [Fact]
+        public void Grid_FewerClassesFromAMiddleRow_LeavesNoGap()
+        {
+            object control = GridOfPoints();
+            Control toolbar = Field(control, "_toolbar");
+            Infragistics.Win.UltraWinToolbars.ComboBoxTool count = (Infragistics.Win.UltraWinToolbars.ComboBoxTool)toolbar.GetType().GetField("cbRangeCount", Any).GetValue(toolbar);
+            count.Value = "5";
+            control.GetType().GetMethod("createRanges", Any).Invoke(control, null);
+            object grid = control.GetType().GetField("rangeGridControl1", Any).GetValue(control);
+            object sheet = grid.GetType().GetField("fpSpread1_Sheet1", Any).GetValue(grid);
+            sheet.GetType().GetMethod("SetActiveCell", new[] { typeof(int), typeof(int) }).Invoke(sheet, new object[] { 2, 0 });
+            Range[] before = ((GridPresentationDescription)control.GetType().GetProperty("PresentationDescription").GetValue(control)).Ranges;
+
+            count.Value = (before.Length - 1).ToString();
+            Range[] after = ((GridPresentationDescription)control.GetType().GetProperty("PresentationDescription").GetValue(control)).Ranges;
+            Assert.Equal(before.Length - 1, after.Length);
+            Assert.Equal(before[1].HighValue, after[2].LowValue);
+        }
+
         // Classes [a, b) are applied without gaps: each class ends where the next one begins.
         [Fact]
         public void Apply_ClosesTheGapsBetweenClasses()

@@ -615,6 +615,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         this.Parent.Cursor = Cursors.WaitCursor;
       }
 
+      try
+      {
       CreateRangesResult ranges = _container.GetPartition(rangeGridControl1.Ranges.Length, _distMode);
 
 			Range[] tRanges = new Range[rangeGridControl1.Ranges.Length];
@@ -635,11 +637,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			lblMaxValue.Text = Math.Round(ranges.MaxValue, Math.Max(0, this.rangeGridControl1.DecimalPlaces)).ToString();
 			lblMinValue.Text = Math.Round(ranges.MinValue, Math.Max(0, this.rangeGridControl1.DecimalPlaces)).ToString(); 
 			
+      }
+      finally
+      {
 			if (this.Parent != null)
 			{
 				this.Parent.Enabled = true;
 				this.Parent.Cursor = Cursors.Default;
 			}
+      }
     }
 
     /// <summary>
@@ -669,6 +675,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
               if (gpd.ColumnKey != NullColumnKey)
               {
                 _presentationDescription = gpd;
+                rangeGridControl1.RangeBoundsMode = _presentationDescription.RangeBoundsMode;
+                _toolbar.SetRangeBoundsMode(rangeGridControl1.RangeBoundsMode);
                 rangeGridControl1.Ranges = _presentationDescription.Ranges;
                 rangeGridControl1.RangeStats = new int[_presentationDescription.Ranges.Length];
                 rangeGridControl1.InitRanges();
@@ -708,6 +716,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       }
       catch (Exception x)
       {
+        _initializing = false;
         GuiTools.HandleUnexpectedException(this, x);
       }
 
@@ -809,7 +818,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 						else
 						{
 							ranges[i + difference] = rangeGridControl1.Ranges[i];
-							ranges[i + difference].LowValue = rangeGridControl1.Ranges[i - 1].HighValue;
+							ranges[i + difference].LowValue = rangeGridControl1.Ranges[i + difference - 1].HighValue;
 						}
 						rangeStrings[i + difference] = _presentationDescription.LegendRangeStrings[i];
 						i++;
