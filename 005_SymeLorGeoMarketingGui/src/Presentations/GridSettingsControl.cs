@@ -158,7 +158,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                         else
                         {
                             // Spline might not be available for too large layers
-                            rbHauptwert.Checked = true;
+                            rbPetrovskii.Checked = true;
                         }
                         break;
                 }
@@ -174,7 +174,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 nudCellsVertical.Value = 250;
                 ckbDrawLines.Checked = false;
                 ckbDrawEmptyCells.Checked = true;
-                rbFluss.Checked = true;
+                rbFluss.Checked = _layerType == LayerType.Line;
                 scHeight.Value = 10;
                 scSmoothing.Value = 10;
             }
