@@ -503,10 +503,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             {
                 if (_ChartPresentationDescription.ChartDescriptions.Length < dcount)
                 {
-                    // Both slots are set to the same ChartDescription instance. The copy loop
-                    // below then writes the first and second old charts' style onto that one
-                    // object, so the second write wins for both slots.
-                    _ChartPresentationDescription.ChartDescriptions = new ChartDescription[] { _ChartPresentationDescription.ChartDescriptions[0], _ChartPresentationDescription.ChartDescriptions[0] };
+                    // The second slot gets a deep copy of the first description, so the two
+                    // charts share no arrays. The copy loop below then writes each old chart's
+                    // style onto its own slot.
+                    _ChartPresentationDescription.ChartDescriptions = new ChartDescription[] { _ChartPresentationDescription.ChartDescriptions[0], _ChartPresentationDescription.ChartDescriptions[0].DeepClone() };
                 }
                 for (int i = 0; i < _ChartPresentationDescription.ChartDescriptions.Length; i++)
                 {

@@ -272,9 +272,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				if (_ChartPresentationDescription.ChartDescriptions.Length < oldCount)
 				{
 					// When the new source has fewer charts than before, the first description is
-					// duplicated so the loop below can copy settings for each old index without
-					// running past the end.
-					_ChartPresentationDescription.ChartDescriptions = new ChartDescription[] { _ChartPresentationDescription.ChartDescriptions[0], _ChartPresentationDescription.ChartDescriptions[0] };
+					// duplicated (a deep copy, so the two charts share no arrays) so the loop below
+					// can copy settings for each old index without running past the end.
+					_ChartPresentationDescription.ChartDescriptions = new ChartDescription[] { _ChartPresentationDescription.ChartDescriptions[0], _ChartPresentationDescription.ChartDescriptions[0].DeepClone() };
 				}
 
 				// Only display settings are carried over from the previous description; column
