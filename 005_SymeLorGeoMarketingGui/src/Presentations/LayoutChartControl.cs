@@ -120,14 +120,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             try
             {
                 _initialChartElement.ChangeSettings(chartControl1.DocumentChartData.Description, chartControl1.DocumentChartData.DataSource);
+                _initialChartElement.Layout.CommitTransaction();
             }
             catch
             {
                 _initialChartElement.Layout.RollbackTransaction();
-            }
-            finally
-            {
-                _initialChartElement.Layout.CommitTransaction();
+                throw;
             }
 
             // Resets the dirty baseline to the data just assigned, so this state no longer counts
