@@ -98,6 +98,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 }
 
                 fpSpread1_Sheet1.RowCount = rowCount;
+                resizeColumn();
                 // Set while _initializing is true, so checking the box here does not raise
                 // SetDefaultTextClicked.
                 UseDefaultText = cpd.UseDefaultLegendItemStrings;
