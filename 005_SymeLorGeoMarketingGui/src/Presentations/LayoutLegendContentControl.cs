@@ -87,6 +87,20 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                if (_defaultLegendControl != null) { _defaultLegendControl.Dispose(); }
+                if (_portfolioLegendControl != null) { _portfolioLegendControl.Dispose(); }
+                if (_chartLegendControl != null) { _chartLegendControl.Dispose(); }
+                if (_categoryLegendControl != null) { _categoryLegendControl.Dispose(); }
+                if (_dotDensityLegendControl != null) { _dotDensityLegendControl.Dispose(); }
+                if (_sym3DLegendControl != null) { _sym3DLegendControl.Dispose(); }
+                if (_clusterLegendControl != null) { _clusterLegendControl.Dispose(); }
+                if (_individualLegendControl != null) { _individualLegendControl.Dispose(); }
+                if (_individualHeaderControl != null) { _individualHeaderControl.Dispose(); }
+                _lblInfo.Dispose();
+                _defaultFreeTextFont.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -176,9 +190,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 _individualHeaderControl.FontComboBox.Items.Add(GuiStrings.LegendFontDefault);
                 _individualHeaderControl.FontComboBox.Items.Add(GuiStrings.LegendFontIndividual);
 
-                // _data receives every source item, including the ones the loop above left out of
-                // the list.
-                _data.Init(_initialLegendElement, sourceItems);
+                // _data receives the items kept in the list, in list order, so list and data
+                // indices match.
+                RgMapLegendItem[] listedItems = new RgMapLegendItem[cklbLegendItems.Items.Count];
+                for (int i = 0; i < listedItems.Length; i++)
+                {
+                    listedItems[i] = (RgMapLegendItem)cklbLegendItems.Items[i];
+                }
+                _data.Init(_initialLegendElement, listedItems);
 
                 // init all check box
                 initSelectedLegendItem();
@@ -237,15 +256,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 // After a successful write, the saved state becomes the new baseline, so no
                 // unsaved change is left.
                 DirtyChecker.SetInitialData(_data);
+                _initialLegendElement.Layout.CommitTransaction();
             }
             catch (Exception)
             {
                 _initialLegendElement.Layout.RollbackTransaction();
                 return;
-            }
-            finally
-            {
-                _initialLegendElement.Layout.CommitTransaction();
             }
 
         }
@@ -2320,9 +2336,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                         // Example: from 3 onto 1, the item lands at 1, before the former item 1.
                         // From 1 onto 3, it lands at 3, right after the former item 3.
                         cklbLegendItems.Items.Insert(_NewIndex, draggedItem);
-						// The inserted entry starts unchecked, so restoring a checked state raises
-						// ItemCheck, and that handler updates ckbAll.
-						cklbLegendItems.SetItemChecked(_NewIndex, value);
+						// The inserted entry starts unchecked. Its state is restored without
+						// ItemCheck, so it is not taken as a visibility change.
+						cklbLegendItems_InnerSetItemChecked(_NewIndex, value);
 					}
 					else
 					{
@@ -2334,7 +2350,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 						cklbLegendItems.Items.RemoveAt(_OriIndex);
 						cklbLegendItems.Items.Add(draggedItem);
 						// Add puts the item last, so its index is Items.Count - 1.
-						cklbLegendItems.SetItemChecked(cklbLegendItems.Items.Count - 1, value); // now has been incremented
+						cklbLegendItems_InnerSetItemChecked(cklbLegendItems.Items.Count - 1, value); // now has been incremented
 					}
                     updateContentData_LegendItemsChanged();
 				}
