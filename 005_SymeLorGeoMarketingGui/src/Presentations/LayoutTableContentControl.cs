@@ -808,35 +808,37 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
          sourceLayer.Project.LoadResource(sourceLayer);
          try
          {
-            frmSelection form = new frmSelection(sourceLayer);
-            form.SetSelectionPropertiesInvisible();
-            SelectionCondition[] conditions = null;
-            bool addOtherConditions = true;
-            // Text that parses into conditions opens the dialog with them. Otherwise the raw text
-            // is passed.
-            sourceLayer.AnalysePredicate(this.tbFilter.Text, out conditions, out addOtherConditions);
-            if (conditions != null)
+            using (frmSelection form = new frmSelection(sourceLayer))
             {
-               form.InitializeDialog(conditions, addOtherConditions);
-            }
-            else
-            {
-               form.InitializeDialog(this.tbFilter.Text);
-            }
-            form.ShowAdvanced = false;
+               form.SetSelectionPropertiesInvisible();
+               SelectionCondition[] conditions = null;
+               bool addOtherConditions = true;
+               // Text that parses into conditions opens the dialog with them. Otherwise the raw text
+               // is passed.
+               sourceLayer.AnalysePredicate(this.tbFilter.Text, out conditions, out addOtherConditions);
+               if (conditions != null)
+               {
+                  form.InitializeDialog(conditions, addOtherConditions);
+               }
+               else
+               {
+                  form.InitializeDialog(this.tbFilter.Text);
+               }
+               form.ShowAdvanced = false;
 
-            GuiManager.Instance.BeforeShowModalDialog();
-            DialogResult drSelection = form.ShowDialog(this);
-            GuiManager.Instance.AfterShowModalDialog();
+               GuiManager.Instance.BeforeShowModalDialog();
+               DialogResult drSelection = form.ShowDialog(this);
+               GuiManager.Instance.AfterShowModalDialog();
 
-            // Only OK writes back the filter and records the selection settings.
-            if (drSelection == DialogResult.OK)
-            {
-               this.tbFilter.Text = form.SelectionString;
-               tableContentChanged();
+               // Only OK writes back the filter and records the selection settings.
+               if (drSelection == DialogResult.OK)
+               {
+                  this.tbFilter.Text = form.SelectionString;
+                  tableContentChanged();
 
-               // Assign changed filter to DialogManager to provide selectionsettings of LastDialogs
-               DialogManager.Instance.AddSelectionSetting(form.GetSelectionSettings());
+                  // Assign changed filter to DialogManager to provide selectionsettings of LastDialogs
+                  DialogManager.Instance.AddSelectionSetting(form.GetSelectionSettings());
+               }
             }
          }
          finally
@@ -847,36 +849,37 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
       private void handle_btnShowStatistics_Click(object sender, EventArgs e)
       {
-         frmChooseTableStatisticKeys form = new frmChooseTableStatisticKeys(_statisticKeys);
-
-         GuiManager.Instance.BeforeShowModalDialog();
-         DialogResult drVariableChoice = form.ShowDialog(GuiManager.Instance.MainForm);
-         GuiManager.Instance.AfterShowModalDialog();
-
-         if (drVariableChoice == DialogResult.OK)
+         using (frmChooseTableStatisticKeys form = new frmChooseTableStatisticKeys(_statisticKeys))
          {
-            // Suppresses the radio handler while the radios are set from code. Each switch raises
-            // CheckedChanged on two radios, and one update follows at the end.
-            _changingStatisticsRadios = true;
+            GuiManager.Instance.BeforeShowModalDialog();
+            DialogResult drVariableChoice = form.ShowDialog(GuiManager.Instance.MainForm);
+            GuiManager.Instance.AfterShowModalDialog();
 
-            _statisticKeys = form.SelectedStatistics;
-            // Choosing keys while "only objects" is set switches to objects plus statistics.
-            // Choosing none forces "only objects".
-            if (_statisticKeys.Length != 0)
+            if (drVariableChoice == DialogResult.OK)
             {
-               if (rbOnlyObjects.Checked)
+               // Suppresses the radio handler while the radios are set from code. Each switch raises
+               // CheckedChanged on two radios, and one update follows at the end.
+               _changingStatisticsRadios = true;
+
+               _statisticKeys = form.SelectedStatistics;
+               // Choosing keys while "only objects" is set switches to objects plus statistics.
+               // Choosing none forces "only objects".
+               if (_statisticKeys.Length != 0)
                {
-                  rbObjectsAndStatistics.Checked = true;
+                  if (rbOnlyObjects.Checked)
+                  {
+                     rbObjectsAndStatistics.Checked = true;
+                  }
                }
-            }
-            else
-            {
-               rbOnlyObjects.Checked = true;
-            }
+               else
+               {
+                  rbOnlyObjects.Checked = true;
+               }
 
-            _changingStatisticsRadios = false;
+               _changingStatisticsRadios = false;
 
-            tableContentChanged();
+               tableContentChanged();
+            }
          }
       }
 
@@ -1101,6 +1104,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
          // Rebuilds the list with checked columns first, then unchecked ones, each group in the
          // layer's column order.
          InitSortedByLayer(checkedColumns, otherColumns);
+         tableContentChanged();
       }
 
       private void InitSortedByLayer(Dictionary<string, ColumnWrapper> checkedColumns, Dictionary<string, ColumnWrapper> otherColumns)
