@@ -227,6 +227,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				// dirty.
 				updateMapScaleContentData();
                 DirtyChecker.SetInitialData(_mapScaleContentData);
+				lc.ApiLayout.CommitTransaction();
 			}
 			catch
 			{
@@ -234,8 +235,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			}
 			finally
 			{
-				lc.ApiLayout.CommitTransaction();
-
 				// Zoom-rect events are restored and raised only after the transaction is closed,
 				// at most once per map.
 				foreach (ChangedMapParams cm in changedMaps)
