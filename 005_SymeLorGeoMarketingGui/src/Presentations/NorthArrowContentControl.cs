@@ -115,14 +115,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 // baseline.
                 updateNorthArrowDataFromSettings();
                 DirtyChecker.SetInitialData(_northArrowDescription);
+                presView.ApiLayout.CommitTransaction();
             }
             catch
             {
                 presView.ApiLayout.RollbackTransaction();
-            }
-            finally
-            {
-                presView.ApiLayout.CommitTransaction();
             }
         }
 
