@@ -296,6 +296,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 		protected override void Dispose( bool disposing )
 		{
+			if (disposing && components != null)
+			{
+				components.Dispose();
+			}
 			base.Dispose( disposing );
 		}
 
