@@ -89,6 +89,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			// measured with e.Font.
 			Font font = new Font(e.Font.FontFamily, e.Font.SizeInPoints + 2);
 			Color textBrushColor = isSelected ? SystemColors.HighlightText : ForeColor;
+			SolidBrush textBrush = new SolidBrush(textBrushColor);
 
 			// icon drawen
 			e.Graphics.DrawImage(item.Image, e.Bounds.Left + inset, e.Bounds.Top + inset, height, height);
@@ -98,10 +99,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			(
 				item.Text, 
 				font,
-				new SolidBrush(textBrushColor), 
+				textBrush, 
 				e.Bounds.Left + height + 2.5f * inset,
 				(e.Bounds.Top + e.Bounds.Bottom) / 2 - size.Height / 2 - 1
 			);
+			textBrush.Dispose();
+			font.Dispose();
 
 			// Rufe die Basisimplementation auf:
 			base.OnDrawItem(e);
