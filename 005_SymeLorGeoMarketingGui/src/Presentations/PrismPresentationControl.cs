@@ -678,6 +678,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             PrismPresentationDescription rltemp = DialogManager.Instance.GetPrismPresentationDescription(_mapLayer.Layer.Key, _presentationDescription.ColumnKey);
             if (rltemp.ColumnKey != Convert.ToString(int.MinValue)) {
               _presentationDescription = rltemp;
+              rangeGridControl1.RangeBoundsMode = _presentationDescription.RangeBoundsMode;
+              _toolbar.SetRangeBoundsMode(rangeGridControl1.RangeBoundsMode);
               rangeGridControl1.Ranges = _presentationDescription.Ranges;
             }
             else {
