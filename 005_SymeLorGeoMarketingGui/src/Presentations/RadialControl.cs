@@ -686,6 +686,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 						RadialPresentationDescription desc = DialogManager.Instance.GetRadialPresentationDescription(_mapLayer.Layer.Key, _presentationDescription.LocationLayerKey, _presentationDescription.ColumnKey);
 						if (desc.LocationLayerKey != "") {
 							_presentationDescription = desc;
+							rangeGridControl1.RangeBoundsMode = _presentationDescription.RangeBoundsMode;
+							_toolbar.SetRangeBoundsMode(rangeGridControl1.RangeBoundsMode);
 							rangeGridControl1.Ranges = _presentationDescription.Ranges;
 						}
 						rangeGridControl1.RangeStats = GetRangeStats(_presentationDescription.LocationLayerKey, _presentationDescription.ColumnKey, _presentationDescription.Ranges, _presentationDescription.RangeBoundsMode, _presentationDescription.UseAbsoluteValues);
@@ -763,7 +765,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 							ranges[i+rangeCountDiff].LowValue = lowValue;
 						} else {								
 							ranges[i+rangeCountDiff] = rangeGridControl1.Ranges[i];
-							ranges[i+rangeCountDiff].LowValue = rangeGridControl1.Ranges[i-1].HighValue;
+							ranges[i+rangeCountDiff].LowValue = rangeGridControl1.Ranges[i+rangeCountDiff-1].HighValue;
 						}
 						legendTxts[i+rangeCountDiff] = _presentationDescription.LegendRangeStrings[i];
 						for (i++; i < rangeGridControl1.Ranges.Length; i++) {
@@ -928,7 +930,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
 		private void handle_toolbar_RangeBoundsModeChanged(RangeBoundsMode rbm) {
 			try {
 				rangeGridControl1.RangeBoundsMode = rbm;
-				rangeGridControl1.RangeStats = GetRangeStats(_presentationDescription.LocationLayerKey, _presentationDescription.ColumnKey, _presentationDescription.Ranges, _presentationDescription.RangeBoundsMode, _presentationDescription.UseAbsoluteValues);
+				rangeGridControl1.RangeStats = GetRangeStats(_presentationDescription.LocationLayerKey, _presentationDescription.ColumnKey, _presentationDescription.Ranges, rangeGridControl1.RangeBoundsMode, _presentationDescription.UseAbsoluteValues);
 				rangeGridControl1.InitRanges();
 				_presentationDescription.RangeBoundsMode = rangeGridControl1.RangeBoundsMode;
 				descriptionChanged(true);
