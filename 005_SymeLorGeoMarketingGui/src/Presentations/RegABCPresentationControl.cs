@@ -650,6 +650,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                         if (desc.ColumnKey != NullColumnKey)
                         {
                             _presentationDescription = desc;
+                            this.rangeGridControl1.RangeBoundsMode = _presentationDescription.RangeBoundsMode;
+                            this._toolbar.SetRangeBoundsMode(this.rangeGridControl1.RangeBoundsMode);
                             this.rangeGridControl1.Ranges = _presentationDescription.Ranges;
                         }
                         this.rangeGridControl1.RangeStats = _mapLayer.Presentations.AbcLimited.CountObjectsInAbcRanges(_presentationDescription.ColumnKey, _presentationDescription.LimitColumnKey, rangeGridControl1.Ranges, rangeGridControl1.RangeBoundsMode);
@@ -677,7 +679,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
             try
             {
-                if (cbLimitColumn.SelectedItem != null)
+                if (!_initializing && cbLimitColumn.SelectedItem != null)
                 {
                     saveRanges();
 
@@ -787,7 +789,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                         else
                         {
                             newRanges[i + diff] = this.rangeGridControl1.Ranges[i];
-                            newRanges[i + diff].LowValue = this.rangeGridControl1.Ranges[i - 1].HighValue;
+                            newRanges[i + diff].LowValue = this.rangeGridControl1.Ranges[i + diff - 1].HighValue;
                         }
 
                         newLabels[i + diff] = _presentationDescription.LegendRangeStrings[i];
