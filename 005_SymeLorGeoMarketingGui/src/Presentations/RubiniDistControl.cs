@@ -580,8 +580,20 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			this._initializing = true;
 			Form myForm = GuiTools.StartWait(this);
-			CreateRangesResult res = this._mapLayer.Presentations.RubiniDistances.CreateRanges(this._presentationDescription.LocationLayerKey, this._presentationDescription.GroupColumnKey, this._presentationDescription.LocationGroupColumnKey, this._geoLengthUnit, this._distMode, this.rangeGridControl1.RangeBoundsMode, rangeCount);
-			GuiTools.EndWait(myForm);
+			CreateRangesResult res;
+			try
+			{
+				res = this._mapLayer.Presentations.RubiniDistances.CreateRanges(this._presentationDescription.LocationLayerKey, this._presentationDescription.GroupColumnKey, this._presentationDescription.LocationGroupColumnKey, this._geoLengthUnit, this._distMode, this.rangeGridControl1.RangeBoundsMode, rangeCount);
+			}
+			catch
+			{
+				this._initializing = false;
+				throw;
+			}
+			finally
+			{
+				GuiTools.EndWait(myForm);
+			}
 			Range[] ranges = new Range[rangeCount];
 			for (int i = 0; i < res.LowValues.Length; i++)
 			{
@@ -679,7 +691,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 						else
 						{
 							ranges[j + diff] = this.rangeGridControl1.Ranges[j];
-							ranges[j + diff].LowValue = this.rangeGridControl1.Ranges[j - 1].HighValue;
+							ranges[j + diff].LowValue = this.rangeGridControl1.Ranges[j + diff - 1].HighValue;
 						}
 						legendStrings[j + diff] = this._presentationDescription.LegendRangeStrings[j];
 						j++;
@@ -978,6 +990,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					this.rangeGridControl1.InitRanges();
 					this._initializing = false;
 					this._presentationDescription.Ranges = this.rangeGridControl1.Ranges;
+					this.descriptionChanged(setDefaultLegendText: false);
 				}
 			}
 			catch (Exception exc)
@@ -1056,6 +1069,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			{
 				GuiTools.HandleUnexpectedException(this, exc);
 			}
+			finally
+			{
+				this._initializing = false;
+			}
 		}
 
 		private void rangeGridControl1_PropertyChanged(object sender, EventArgs e)
@@ -1090,11 +1107,18 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				form.Enabled = false;
 				form.Cursor = Cursors.WaitCursor;
 			}
-			int[] counts = this._mapLayer.Presentations.RubiniDistances.CountObjectsInRanges(locationLayerKey, groupColumnKey, locationGroupColumnKey, lengthUnit, ranges, rangeBoundsMode);
-			if (form != null)
+			int[] counts;
+			try
 			{
-				form.Enabled = true;
-				form.Cursor = Cursors.Default;
+				counts = this._mapLayer.Presentations.RubiniDistances.CountObjectsInRanges(locationLayerKey, groupColumnKey, locationGroupColumnKey, lengthUnit, ranges, rangeBoundsMode);
+			}
+			finally
+			{
+				if (form != null)
+				{
+					form.Enabled = true;
+					form.Cursor = Cursors.Default;
+				}
 			}
 			return counts;
 		}
