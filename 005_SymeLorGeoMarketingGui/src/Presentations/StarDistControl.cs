@@ -677,13 +677,27 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 this.Parent.Cursor = Cursors.WaitCursor;
             }
 
-            CreateRangesResult response = _mapLayer.Presentations.StarDistances.CreateRanges(this._presentationDescription.LocationLayerKey,
+            CreateRangesResult response;
+            try
+            {
+                response = _mapLayer.Presentations.StarDistances.CreateRanges(this._presentationDescription.LocationLayerKey,
                                                                                        this._presentationDescription.GroupColumnKey,
                                                                                        this._presentationDescription.LocationGroupColumnKey,
                                                                                        _geoLengthUnit,
                                                                                        _distMode,
                                                                                        rangeGridControl1.RangeBoundsMode,
                                                                                        rangeCount);
+            }
+            catch
+            {
+                if (this.Parent != null)
+                {
+                    this.Parent.Enabled = true;
+                    this.Parent.Cursor = Cursors.Default;
+                }
+                _initializing = false;
+                throw;
+            }
             Range[] newRanges = new Range[rangeCount];
             for (int c = 0; c < response.LowValues.Length; c++)
             {
@@ -807,7 +821,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                         else
                         {
                             ranges[i + difference] = rangeGridControl1.Ranges[i];
-                            ranges[i + difference].LowValue = rangeGridControl1.Ranges[i - 1].HighValue;
+                            ranges[i + difference].LowValue = ranges[i + difference - 1].HighValue;
                         }
                         legendTexts[i + difference] = this._presentationDescription.LegendRangeStrings[i];
                         i++;
@@ -1273,12 +1287,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             int[] retValue;
 
             System.Windows.Forms.Form formWait = GuiTools.StartWait(this);
-            retValue = _mapLayer.Presentations.StarDistances.CountObjectsInRanges(locationLayerKey,
+            try
+            {
+                retValue = _mapLayer.Presentations.StarDistances.CountObjectsInRanges(locationLayerKey,
                                         groupColumnKey, locationGroupColumnKey,
                                         lengthUnit,
                                         ranges, rangeBoundsMode);
-
-            GuiTools.EndWait(formWait);
+            }
+            finally
+            {
+                GuiTools.EndWait(formWait);
+            }
 
             return retValue;
         }
