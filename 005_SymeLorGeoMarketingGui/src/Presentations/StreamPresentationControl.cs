@@ -560,7 +560,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				RgBrush[] brushes = new RgBrush[oldValues.Count];
 				for(int i = 0; i < oldValues.Count; i++)
 				{
-					brushes[i] = fd.Brushes[i];
+					int j = Array.IndexOf(fd.Values, oldValues[i]);
+					brushes[i] = j != -1 ? fd.Brushes[j] : new RgBrush();
 				}
 				fd.Brushes = brushes;
 			}
@@ -599,9 +600,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			if (disposing)
 			{
                 if (null != components) components.Dispose();
+				// The colour combo is disposed only on an explicit dispose.
+				cbColorCombinations.Dispose();
 			}
-			// The colour combo is disposed whatever the disposing flag is.
-			cbColorCombinations.Dispose();
 			base.Dispose(disposing);
 		}
         #endregion
