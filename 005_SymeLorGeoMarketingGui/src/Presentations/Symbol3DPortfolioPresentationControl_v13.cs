@@ -611,17 +611,19 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			if (dataControl.comboBox1.SelectedIndex == 0)
 			{
-				// DefaultSymbol must be non-null here. Its size and colour are copied onto the
+				// DefaultSymbol may be null here. When set, its size and colour are copied onto the
 				// picked symbol because the picker only chooses the shape, and size and colour
 				// have their own controls.
-				float oldSize = _presentationDescription.DefaultSymbol.Size;
-				Color oldColor = _presentationDescription.DefaultSymbol.Color;
+				RgSymbol oldSymbol = _presentationDescription.DefaultSymbol;
 
 				RgSymbol symbol = Dialogs.PickSymbol(null, dataControl.btnSetSymbol, this._presentationDescription.DefaultSymbol, false);
 				if (symbol != null)
 				{
-					symbol.Size = oldSize;
-					symbol.Color = oldColor;
+					if (oldSymbol != null)
+					{
+						symbol.Size = oldSymbol.Size;
+						symbol.Color = oldSymbol.Color;
+					}
 					symbol.UsesOriginalColor = false;
 					_presentationDescription.DefaultSymbol = symbol;
 					dataControl.btnSetSymbol.ImageIndex = 0;
