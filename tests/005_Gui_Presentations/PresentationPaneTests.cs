@@ -573,6 +573,32 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(140m, applied[0].HighValue);
         }
 
+        // J19: one class fewer with a middle class selected: the class above takes the removed
+        // one's values, so the classes still meet (no value falls between them).
+        [Fact]
+        public void Symbol_OneClassFewer_LeavesNoGap()
+        {
+            MapLayer mapLayer;
+            object pane = Pane(out mapLayer);
+            Column sales = mapLayer.Layer.Columns.GetFirstColumnWithName("Sales");
+            mapLayer.Layer.BeginSetValues(new[] { sales });
+            for (int i = 0; i < 6; i++) // nine shops: three classes
+                mapLayer.Layer.SetValue(mapLayer.Layer.AddGeoObject(new[] { new Point(8600000, 50000000 + 10000 * i) }), sales.Index, 300 + 50 * i);
+            mapLayer.Layer.EndSetValues();
+            AddRenderer(mapLayer, 6);
+            Shading("ShadingSymbol");
+            Control symbol = Field(pane.GetType().GetProperty("PresentationControl").GetValue(pane), "symbolPresentationControl1");
+            Control grid = Field(symbol, "rangeGridControl1");
+            PropertyInfo ranges = grid.GetType().GetProperty("Ranges");
+            Range[] before = (Range[])ranges.GetValue(grid);
+            Assert.Equal(3, before.Length);
+            decimal top = before[0].HighValue;
+            object sheet = grid.GetType().GetField("fpSpread1_Sheet1", Any).GetValue(grid);
+            sheet.GetType().GetMethod("SetActiveCell", new[] { typeof(int), typeof(int) }).Invoke(sheet, new object[] { 1, 0 });
+            Call(symbol, "changeRangeCount", before.Length - 1);
+            Assert.Equal(top, ((Range[])ranges.GetValue(grid))[1].LowValue);
+        }
+
         // J19: behind its check, the cluster presentation chosen for a work layer of 20 points in
         // two groups draws one cluster symbol per group, and its renderer record reads back as it
         // was written (the map layer stores it so; loading a project then drops it by the licence).

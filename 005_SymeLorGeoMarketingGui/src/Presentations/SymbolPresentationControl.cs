@@ -711,7 +711,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                     else
                     {
                         newRanges[i + difference] = this.rangeGridControl1.Ranges[i];
-                        newRanges[i + difference].LowValue = this.rangeGridControl1.Ranges[i - 1].HighValue;
+                        newRanges[i + difference].LowValue = this.rangeGridControl1.Ranges[i + difference - 1].HighValue;
                     }
                     legendStrings[i + difference] = this._presentationDescription.LegendRangeStrings[i];
                     ++i;
@@ -768,6 +768,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					if (presentationDescription.ColumnKey != "-2147483648")
 					{
 						this._presentationDescription = presentationDescription;
+						this.rangeGridControl1.RangeBoundsMode = this._presentationDescription.RangeBoundsMode;
+						this._toolbar.SetRangeBoundsMode(this.rangeGridControl1.RangeBoundsMode);
 						this.rangeGridControl1.Ranges = this._presentationDescription.Ranges;
 					}
 					else
