@@ -107,8 +107,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
                 // both reach the format control through AttachedFormatControl, which returns null
                 // while the flag is false.
                 _formatControlAttached = true;
-                initFormatControl(true, true, true, true);
                 initTocItemsListbox();
+                initFormatControl(true, true, true, true);
             }
         }
 
@@ -575,10 +575,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations {
                 _initialTocElement.TocFormat = rgTocFormat;
                 AttachedFormatControl.FontSettingsAssigned();
                 SymeLor.GeoMarketing.Gui.Presentations.CommonControls.DirtyChecker.ShowDirtyState(false);
+                _initialTocElement.Layout.CommitTransaction();
             } catch {
                 _initialTocElement.Layout.RollbackTransaction();
-            } finally {
-                _initialTocElement.Layout.CommitTransaction();
+                throw;
             }
         }
 
