@@ -94,15 +94,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 					DialogManager.Instance.AddAbcPresentationDescription(abcPresentationControl1.MapLayer.Layer.Key, apd.ColumnKey,apd);
 					abcPresentationControl1.MapLayer.Presentations.Abc.Activate();
 					abcPresentationControl1.MapLayer.IsLegendVisible= legendControl1.ShowLegend;
+					abcPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				catch 
 				{
 					abcPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
 					throw;
-				}
-				finally
-				{
-					abcPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 			}
 			catch (Exception e)
@@ -235,13 +232,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 				this.initLegend();
 				this.initHistogram();
 
-
-				this.Enabled=true;
-
 			}
 			catch (Exception e)
 			{
 				GuiTools.HandleUnexpectedException(this, e);
+			}
+			finally
+			{
+				this.Enabled=true;
 			}
 		}
 
@@ -282,18 +280,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 			// get presentationdescription
 			Api.AbcPresentationDescription apd= this.abcPresentationControl1.AbcPresentationDescription;
 
-			bool showLegend= false;
-			
-			// If ABC is already the active presentation, the legend box starts checked. Otherwise
-			// it follows the layer's current legend visibility.
-			if (abcPresentationControl1.MapLayer.Presentations.ActivePresentation.Type==Api.LayerPresentationType.Abc)
-			{
-				showLegend= true;
-			}
-			else
-			{
-				showLegend = abcPresentationControl1.MapLayer.IsLegendVisible;
-			}
+			// The legend box follows the layer's current legend visibility.
+			bool showLegend= abcPresentationControl1.MapLayer.IsLegendVisible;
 
 			// init controls
 			this.legendControl1.init(apd.LegendRangeStrings,this.abcPresentationControl1.RangeStats);

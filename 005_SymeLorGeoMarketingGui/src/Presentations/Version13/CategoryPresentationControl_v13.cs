@@ -123,6 +123,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 					// ----------------------------------------------------------------------------
 					// Show the legend...
 					this.categoryPresentationControl1.MapLayer.IsLegendVisible = this.categoryLegendControl1.ShowLegend;
+
+					// ----------------------------------------------------------------------------
+					// finish the transaction...
+					this.categoryPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				catch
 				{
@@ -133,12 +137,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 					// ----------------------------------------------------------------------------
 					// and reflect the original exception...
 					throw;
-				}
-				finally
-				{
-					// ----------------------------------------------------------------------------
-					// finish the transaction...
-					this.categoryPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 			}
 			catch (Exception ex)

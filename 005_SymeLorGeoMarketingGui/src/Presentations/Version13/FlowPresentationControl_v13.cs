@@ -155,17 +155,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 					StreamPresentationControl1.MapLayer.Presentations.Stream.Activate();
 
 					StreamPresentationControl1.MapLayer.IsLegendVisible = categoryLegendControl1.ShowLegend;
+
+					StreamPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				catch
 				{
 					StreamPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
 					throw;
-				}
-				finally
-				{
-					// Commit runs in finally, so it also runs after the rollback in the catch
-					// block before the exception is rethrown to the outer handler.
-					StreamPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 			}
 			catch (Exception ex)

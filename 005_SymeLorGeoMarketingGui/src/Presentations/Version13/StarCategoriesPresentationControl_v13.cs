@@ -92,8 +92,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                 // first, so the values written to the layer match what the user sees.
                 starCharPresentationControl1.MapLayer.Map.Layout.StartTransaction("TA_MapLayer_SetPresentation");
 
-                try
-                {
                     try
                     {
                         // Initialize must come before Activate, so the presentation is activated
@@ -111,20 +109,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                         starCharPresentationControl1.MapLayer.Presentations.StarCharacteristics.Activate();
 
                         starCharPresentationControl1.MapLayer.IsLegendVisible = categoryLegendControl1.ShowLegend;
+
+                        starCharPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                     }
                     catch
                     {
                         // On any failure the transaction is rolled back and the exception is
-                        // rethrown to the outer handler. The finally block still calls
-                        // CommitTransaction afterwards, so the commit runs after a rollback too.
+                        // rethrown to the outer handler.
                         starCharPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
                         throw;
                     }
-                }
-                finally
-                {
-                    starCharPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
-                }
             }
             catch (System.Exception exp)
             {
