@@ -247,15 +247,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                         // The legend visibility of the layer follows the primary chart only. The
                         // two charts are kept in sync by the LegendChanged handlers.
                         _MapLayer.IsLegendVisible = cCPrimary.ShowLegend;
+						_MapLayer.Map.Layout.CommitTransaction();
 					}
 					catch
 					{
 						_MapLayer.Map.Layout.RollbackTransaction();
 						throw;
-					}
-					finally
-					{
-						_MapLayer.Map.Layout.CommitTransaction();
 					}
 				}
 			}
