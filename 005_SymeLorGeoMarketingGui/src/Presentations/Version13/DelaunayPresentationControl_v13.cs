@@ -272,6 +272,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                     delaunayPresentationControl1.MapLayer.Presentations.Delaunay.Activate();
 
                     delaunayPresentationControl1.MapLayer.IsLegendVisible = legendControl1.ShowLegend;
+                    delaunayPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
@@ -279,12 +280,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                     // Rethrown so the outer handler reports the error once the transaction has
                     // been rolled back.
                     throw;
-                }
-                finally
-                {
-                    // The commit in finally also runs after a rollback when an exception is
-                    // rethrown, so the layout sees a rollback followed by a commit on failure.
-                    delaunayPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 
             }
@@ -339,24 +334,24 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
         private void checkRanges(SymeLor.GeoMarketing.Api.DelaunayPresentationDescription dd)
         {
             if (dd.RangeBoundsMode == RangeBoundsMode.AutomaticCalculatorCategories ||
-                dd.RangeBoundsMode == RangeBoundsMode.ManualCalculatorCategories)
+                dd.RangeBoundsMode == RangeBoundsMode.ManualCalculatorCategories ||
+                dd.RangeBoundsMode == RangeBoundsMode.ManualLowerBounds)
             {
                 for (int i = 0; i < dd.Ranges.Length - 1; i++)
                 {
-                    // For calculator categories the lower bounds lead: each range's high value is
-                    // set to the next range's low value so adjacent ranges share one boundary with
-                    // no gap. The last range keeps its own high value, and an empty or one-element
-                    // array passes through unchanged.
+                    // For calculator categories and manual lower bounds the lower bounds lead: each
+                    // range's high value is set to the next range's low value so adjacent ranges
+                    // share one boundary with no gap. The last range keeps its own high value, and
+                    // an empty or one-element array passes through unchanged.
                     dd.Ranges[i].HighValue = dd.Ranges[i + 1].LowValue;
                 }
                 return;
             }
 
-            if (dd.RangeBoundsMode == RangeBoundsMode.ManualUpperBounds ||
-                dd.RangeBoundsMode == RangeBoundsMode.ManualLowerBounds)
+            if (dd.RangeBoundsMode == RangeBoundsMode.ManualUpperBounds)
             {
-                // For manual bounds the upper bounds lead: each range's low value is copied from
-                // the previous range's high value. The first range keeps its own low value.
+                // For manual upper bounds the upper bounds lead: each range's low value is copied
+                // from the previous range's high value. The first range keeps its own low value.
                 for (int i = 1; i < dd.Ranges.Length; i++)
                 {
                     dd.Ranges[i].LowValue = dd.Ranges[i - 1].HighValue;
@@ -387,9 +382,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
             histogramControl1.RangeBoundsMode = delaunayPresentationControl1.DelaunayPresentationDescription.RangeBoundsMode;
             histogramControl1.DrawLayerType = delaunayPresentationControl1.MapLayer.Layer.Type;
 
-            // The histogram is computed only once. Later description changes refresh ranges and
-            // mode but reuse the stored heights, minimum and maximum, so the column's value spread
-            // is read only on the first call.
+            // The histogram is computed while no heights are stored: on the first call and after a
+            // column change, as setting another ColumnKey drops the stored heights. Other description
+            // changes refresh ranges and mode but reuse the stored heights, minimum and maximum.
             if (histogramControl1.Heights == null)
             {
                 histogramControl1.DecimalPlaces = delaunayPresentationControl1.MapLayer.Layer.Columns[delaunayPresentationControl1.DelaunayPresentationDescription.ColumnKey].DecimalPlaces;
