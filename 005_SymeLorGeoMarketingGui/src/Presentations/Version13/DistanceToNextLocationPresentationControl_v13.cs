@@ -12,6 +12,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
         /// </summary>
         private string _LocationLayerKey = "";
 
+        /// <summary>
+        /// Length units the current histogram heights were computed in.
+        /// </summary>
+        private object _LengthUnits = null;
+
         public DistanceToNextLocationPresentationControl_v13()
         {
             InitializeComponent();
@@ -107,17 +112,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                     map_layer.Presentations.DistanceToNextLocation.Activate();
 
                     map_layer.IsLegendVisible = this.legendControl1.ShowLegend;
+                    map_layer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
                     map_layer.Map.Layout.RollbackTransaction();
-                    // Rethrown so the outer catch reports the error to the user. The finally block
-                    // still runs CommitTransaction after the rollback.
+                    // Rethrown so the outer catch reports the error to the user.
                     throw; // this exception will be handled by "catch (Exception exc)"
-                }
-                finally
-                {
-                    map_layer.Map.Layout.CommitTransaction();
                 }
             }
             catch (Exception exc)
@@ -228,16 +229,19 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
             try
             {
                 // Disabled while the legend and histogram are rebuilt so user input cannot raise
-                // further change events mid-rebuild. If an exception occurs the control stays
-                // disabled.
+                // further change events mid-rebuild. The control is re-enabled even if an
+                // exception occurs.
                 this.Enabled = false;
                 initLegend();
                 initHistogram();
-                this.Enabled = true;
             }
             catch (Exception exc)
             {
                 GuiTools.HandleUnexpectedException(this, exc);
+            }
+            finally
+            {
+                this.Enabled = true;
             }
         }
 
@@ -251,11 +255,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                 this.distanceToLocationControl1.MapLayer.Layer.Type;
 
             // Computing the distance histogram is costly, so it is redone only the first time or
-            // when the location layer changes; range or mode changes just redraw the existing
-            // heights.
+            // when the location layer or the length units change; range or mode changes just
+            // redraw the existing heights.
             if (this.histogramControl1.Heights == null
                 || this._LocationLayerKey !=
-                this.distanceToLocationControl1.DistanceToNextLocationPresentationDescription.LocationLayerKey)
+                this.distanceToLocationControl1.DistanceToNextLocationPresentationDescription.LocationLayerKey
+                || !object.Equals(this._LengthUnits,
+                this.distanceToLocationControl1.DistanceToNextLocationPresentationDescription.LengthUnits))
             {
                 this.histogramControl1.DecimalPlaces = 2;
                 // One bucket per pixel column of the histogram. min and max are outputs of
@@ -274,6 +280,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 
                 this._LocationLayerKey =
                     this.distanceToLocationControl1.DistanceToNextLocationPresentationDescription.LocationLayerKey;
+                this._LengthUnits =
+                    this.distanceToLocationControl1.DistanceToNextLocationPresentationDescription.LengthUnits;
             }
 
             this.histogramControl1.RefreshHistogram();
