@@ -83,6 +83,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 
 					// apply the legend flag from the legend tabpage
 					this.dotDensityControl1.MapLayer.IsLegendVisible = this.dotDesityLegendControl1.ShowLegend;
+
+					// Closes the transaction opened by StartTransaction, so these layer changes
+					// form one undo step.
+					this.dotDensityControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				catch
 				{
@@ -90,12 +94,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 					// error.
 					this.dotDensityControl1.MapLayer.Map.Layout.RollbackTransaction();
 					throw;
-				}
-				finally
-				{
-					// Closes the transaction opened by StartTransaction, so these layer changes
-					// form one undo step.
-					this.dotDensityControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 			}
 			catch (Exception ex)
