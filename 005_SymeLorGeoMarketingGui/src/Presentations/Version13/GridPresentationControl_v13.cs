@@ -130,8 +130,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 			var gpd = this.gridPresentationControl1.GridPresentationDescription;
 			_GridSizeKm = this.gridPresentationControl1.MapLayer.Presentations.Grid.GetGridSizeKm();
 
-			this.setCellSizeLabel();
-
 			// Ranges being null marks a description without a built grid, so the fixed defaults
 			// below are used instead of stored values.
 			if ( gpd.Ranges != null ) // we have an initialized Mesh, and we know its properties
@@ -157,14 +155,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 						break;
 					case GridCalcMode.Spline:
 						// A stored Spline mode that is no longer allowed falls back to
-						// rbHauptwert.
+						// rbPetrovskii.
 						if ( this.rbSpline.Enabled )
 						{
 							this.rbSpline.Checked = true;
 						}
 						else
 						{
-							this.rbHauptwert.Checked = true;
+							this.rbPetrovskii.Checked = true;
 						}
 						break;
 				}
@@ -180,10 +178,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 				this.nudCellsVertical.Value = 250;
 				this.ckbDrawLines.Checked = false;
 				this.ckbDrawEmptyCells.Checked = true;
-				this.rbFluss.Checked = true;
+				if ( mapLayer.Layer.Type == LayerType.Line )
+				{
+					this.rbFluss.Checked = true;
+				}
 				this.scHeight.Value = 0;
 				this.scSmoothing.Value = 0;
 			}
+
+			this.setCellSizeLabel();
 
 			// Fills lblCalcDescription and label3 for whichever mode ended up checked.
 			this.rb_CheckedChanged( this, null );
@@ -244,15 +247,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 					// The applied description is stored under the layer key and the column key of
 					// the description.
 					DialogManager.Instance.AddGridPresentationDescription( this.gridPresentationControl1.MapLayer.Layer.Key, gpd.ColumnKey, gpd );
+					this.gridPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				catch
 				{
 					this.gridPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
 					throw;
-				}
-				finally
-				{
-					this.gridPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 			}
 			catch ( Exception ex )
