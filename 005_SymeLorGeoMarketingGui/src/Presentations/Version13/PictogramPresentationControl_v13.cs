@@ -69,15 +69,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 					// Legend visibility comes from the Legend tab's checkbox, not from the
 					// description.
 					pictogramPresentationControl1.MapLayer.IsLegendVisible = legendControl1.ShowLegend;
+					pictogramPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				catch
 				{
 					pictogramPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
 					throw;
-				}
-				finally
-				{
-					pictogramPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 			}
 			catch( Exception ex )
