@@ -316,15 +316,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 
                     // Legend visibility is set last, after the portfolio view is active.
                     portfolioPresentationControl1.MapLayer.IsLegendVisible = portfolioLegendControl1.ShowLegend;
+
+                    portfolioPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
                     portfolioPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    portfolioPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
             }
             catch (Exception except)
