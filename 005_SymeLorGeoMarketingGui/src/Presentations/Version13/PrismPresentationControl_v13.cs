@@ -335,18 +335,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                     // im Maplayer ab. Dadurch merkt sich GG die gewählte Einstellung (welche nun überhaupt
                     // nicht mehr von den aktuell gewählten Range ergebnissen abhängig ist.
                     prismPresentationControl1.MapLayer.IsLegendVisible = legendControl1.ShowLegend;
+                    resource.CommitTransaction();
                 }
                 catch
                 {
-                    // Rolls back and rethrows; the finally block below then still calls
-                    // CommitTransaction, so both run on this path.
+                    // Rolls back and rethrows.
                     resource.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    // Runs after success and after the rollback alike.
-                    resource.CommitTransaction();
                 }
             }
             catch (Exception ex)
