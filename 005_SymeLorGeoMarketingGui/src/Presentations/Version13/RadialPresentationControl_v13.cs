@@ -298,18 +298,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 
                     this.radialControl1.MapLayer.Presentations.Radial.Activate();
                     this.radialControl1.MapLayer.IsLegendVisible = this.legendControl1.ShowLegend;
+                    this.radialControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
+                    // When Initialize, AddRadialPresentationDescription, Activate or the legend
+                    // flag throws, the transaction is rolled back and the exception is rethrown
+                    // to the outer handler.
                     this.radialControl1.MapLayer.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    // The commit in finally also runs after a rollback when Initialize,
-                    // AddRadialPresentationDescription, Activate or the legend flag throws; the
-                    // exception is then rethrown to the outer handler.
-                    this.radialControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
             }
             catch (Exception ex)
@@ -434,16 +431,18 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
             try
             {
                 // The panel is disabled while the legend and histogram are rebuilt. If either step
-                // throws, the handler reports the error, and the panel stays disabled because
-                // re-enabling is skipped.
+                // throws, the handler reports the error, and the panel is still re-enabled.
                 this.Enabled = false;
                 initLegend();
                 initHistogram();
-                this.Enabled = true;
             }
             catch (Exception ex)
             {
                 GuiTools.HandleUnexpectedException(this, ex);
+            }
+            finally
+            {
+                this.Enabled = true;
             }
         }
 
