@@ -341,8 +341,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
         }
 
         /// <summary>
-        /// The panel is disabled while Recalc runs. If an exception is thrown, the line that
-        /// enables it again is skipped, and the panel stays disabled.
+        /// The panel is disabled while Recalc runs and enabled again even if an exception is
+        /// thrown.
         /// </summary>
         private void matchLocationControl1_MatchingChanged(object sender, EventArgs e)
         {
@@ -355,11 +355,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                 matchedRadialPresentationDescription.MatchColumnKey = this.matchLocationControl1.TargetColumnKey;
                 this.regRadialControl1.MatchedRadialPresentationDescription = matchedRadialPresentationDescription;
                 this.regRadialControl1.Recalc();
-                this.Enabled = true;
             }
             catch (Exception exception)
             {
                 GuiTools.HandleUnexpectedException(this, exception);
+            }
+            finally
+            {
+                this.Enabled = true;
             }
         }
 
@@ -421,22 +424,16 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                 this.regRadialControl1.MapLayer.Map.Layout.StartTransaction("TA_MapLayer_SetPresentation");
                 try
                 {
-                    try
-                    {
-                        this.regRadialControl1.MapLayer.Presentations.MatchedRadial.Initialize(description);
-                        DialogManager.Instance.AddMatchedRadialPresentationDescription(this.regRadialControl1.MapLayer.Layer.Key, description.LocationLayerKey, description.MatchColumnKey, description.LocationMatchColumnKey, description.ColumnKey, description);
-                        this.regRadialControl1.MapLayer.Presentations.MatchedRadial.Activate();
-                        this.regRadialControl1.MapLayer.IsLegendVisible = this.legendControl1.ShowLegend;
-                    }
-                    catch
-                    {
-                        this.regRadialControl1.MapLayer.Map.Layout.RollbackTransaction();
-                        throw;
-                    }
-                }
-                finally
-                {
+                    this.regRadialControl1.MapLayer.Presentations.MatchedRadial.Initialize(description);
+                    DialogManager.Instance.AddMatchedRadialPresentationDescription(this.regRadialControl1.MapLayer.Layer.Key, description.LocationLayerKey, description.MatchColumnKey, description.LocationMatchColumnKey, description.ColumnKey, description);
+                    this.regRadialControl1.MapLayer.Presentations.MatchedRadial.Activate();
+                    this.regRadialControl1.MapLayer.IsLegendVisible = this.legendControl1.ShowLegend;
                     this.regRadialControl1.MapLayer.Map.Layout.CommitTransaction();
+                }
+                catch
+                {
+                    this.regRadialControl1.MapLayer.Map.Layout.RollbackTransaction();
+                    throw;
                 }
             }
             catch (Exception exception)
@@ -472,7 +469,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 
         /// <summary>
         /// This handler rebuilds the legend and histogram every time the description changes. As
-        /// above, the panel stays disabled if either call throws.
+        /// above, the panel is enabled again even if either call throws.
         /// </summary>
         private void regRadialControl1_MatchedRadialPresentationDescriptionChanged(int position)
         {
@@ -481,11 +478,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                 this.Enabled = false;
                 this.initLegend();
                 this.initHistogram();
-                this.Enabled = true;
             }
             catch (Exception exception)
             {
                 GuiTools.HandleUnexpectedException(this, exception);
+            }
+            finally
+            {
+                this.Enabled = true;
             }
         }
 
