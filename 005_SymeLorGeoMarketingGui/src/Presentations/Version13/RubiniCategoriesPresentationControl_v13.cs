@@ -69,7 +69,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
         /// </summary>
         public override string InitializationErrorMessage
         {
-            get { return rubiniCharPresentationControl1.InitializationErrorMessage;}
+            get { return _initializationErrorMessage != "" ? _initializationErrorMessage : rubiniCharPresentationControl1.InitializationErrorMessage;}
         }
 
         /// <summary>
@@ -112,6 +112,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                     // Legend visibility is set inside the transaction so it is undone together
                     // with the presentation.
                     rubiniCharPresentationControl1.MapLayer.IsLegendVisible = categoryLegendControl1.ShowLegend;
+                    rubiniCharPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
                 catch
                 {
@@ -119,13 +120,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                     // reports it instead of letting it reach the caller.
                     rubiniCharPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    // Reached on success and also after the catch above has rolled back and
-                    // rethrown, so every StartTransaction is paired with a closing call on both
-                    // paths.
-                    rubiniCharPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
                 }
 
 
