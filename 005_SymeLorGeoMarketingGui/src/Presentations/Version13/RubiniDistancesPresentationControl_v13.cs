@@ -325,13 +325,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 					this.rubiniDistControl1.MapLayer.Presentations.RubiniDistances.Activate();
 
 					this.rubiniDistControl1.MapLayer.IsLegendVisible = this.legendControl1.ShowLegend;
+					this.rubiniDistControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				catch{
 					this.rubiniDistControl1.MapLayer.Map.Layout.RollbackTransaction();
 					throw;
-				}
-				finally{
-					this.rubiniDistControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				
 			}
@@ -473,17 +471,22 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 				this.Enabled = false;
 				this.Cursor = Cursors.WaitCursor;
 
-				this.rubiniDistControl1.MapLayer.Presentations.RubiniDistances.CreateHistogram(
-					this.rubiniDistControl1.RubiniDistancesPresentationDescription.LocationLayerKey,
-					this.rubiniDistControl1.RubiniDistancesPresentationDescription.GroupColumnKey,
-					this.rubiniDistControl1.RubiniDistancesPresentationDescription.LocationGroupColumnKey,
-					this.rubiniDistControl1.RubiniDistancesPresentationDescription.LengthUnits,
-					heights,
-					out minimum,
-					out maximum);
-				
-				this.Enabled = true;
-				this.Cursor = Cursors.Default;
+				try
+				{
+					this.rubiniDistControl1.MapLayer.Presentations.RubiniDistances.CreateHistogram(
+						this.rubiniDistControl1.RubiniDistancesPresentationDescription.LocationLayerKey,
+						this.rubiniDistControl1.RubiniDistancesPresentationDescription.GroupColumnKey,
+						this.rubiniDistControl1.RubiniDistancesPresentationDescription.LocationGroupColumnKey,
+						this.rubiniDistControl1.RubiniDistancesPresentationDescription.LengthUnits,
+						heights,
+						out minimum,
+						out maximum);
+				}
+				finally
+				{
+					this.Enabled = true;
+					this.Cursor = Cursors.Default;
+				}
 
 				this.histogramControl1.Heights = heights;
 				this.histogramControl1.Minimum = minimum;
@@ -553,14 +556,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
 				this.rubiniDistControl1.RubiniDistancesPresentationDescription = rd;
 
 				this.rubiniDistControl1.RereadDescription();
-
-				
-				Enabled = true;
-				this.Cursor = Cursors.Default;
 			}
 			catch(Exception ex)
 			{
 				GuiTools.HandleUnexpectedException(this, ex);
+			}
+			finally
+			{
+				Enabled = true;
+				this.Cursor = Cursors.Default;
 			}
 		}
 
