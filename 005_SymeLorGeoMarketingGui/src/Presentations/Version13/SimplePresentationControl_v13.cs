@@ -88,17 +88,13 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
           this.simplePresentationControl1.MapLayer.Presentations.Simple.Activate();
 
           this.simplePresentationControl1.MapLayer.IsLegendVisible = this.legendControl1.ShowLegend;
+          layout.CommitTransaction();
         }
         catch
         {
-          // On failure the transaction is rolled back and the exception rethrown. The finally
-          // block then still calls CommitTransaction after the rollback.
+          // On failure the transaction is rolled back and the exception rethrown.
           layout.RollbackTransaction();
           throw;
-        }
-        finally
-        {
-          layout.CommitTransaction();
         }
       }
       catch (Exception exp)
@@ -221,9 +217,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       this.histogramControl1.RangeBoundsMode = this.simplePresentationControl1.SimplePresentationDescription.RangeBoundsMode;
       this.histogramControl1.DrawLayerType = this.simplePresentationControl1.MapLayer.Layer.Type;
       
-      // Heights are computed only on the first call, while still null, so a later change of
-      // ColumnKey keeps the old distribution. The bounds and mode above are refreshed on every
-      // call.
+      // Heights are computed while still null: on the first call and after a change of
+      // ColumnKey, whose setter drops the old heights. The bounds and mode above are refreshed
+      // on every call.
       if (this.histogramControl1.Heights == null)
       {
 
