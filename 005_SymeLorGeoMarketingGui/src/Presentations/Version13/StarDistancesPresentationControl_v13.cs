@@ -99,31 +99,24 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                 sd.UseDefaultLegendText = this.legendControl1.UseDefaultText;
 
                 // Initialize, register and Activate run inside one layout transaction. A failure
-                // rolls back and rethrows to the outer handler, which reports it. The finally
-                // block still calls CommitTransaction on every path.
+                // rolls back and rethrows to the outer handler, which reports it.
                 this.starDistControl1.MapLayer.Map.Layout.StartTransaction("TA_MapLayer_SetPresentation");
                 try
                 {
-                    try
-                    {
-                        this.starDistControl1.MapLayer.Presentations.StarDistances.Initialize(sd);
-                        // The description is stored under the layer key together with the location
-                        // layer, location group column and group column.
-                        DialogManager.Instance.AddStarDistancesPresentationDescription(this.starDistControl1.MapLayer.Layer.Key.ToString(), sd.LocationLayerKey, sd.LocationGroupColumnKey, sd.GroupColumnKey, sd);
-                        this.starDistControl1.MapLayer.Presentations.StarDistances.Activate();
+                    this.starDistControl1.MapLayer.Presentations.StarDistances.Initialize(sd);
+                    // The description is stored under the layer key together with the location
+                    // layer, location group column and group column.
+                    DialogManager.Instance.AddStarDistancesPresentationDescription(this.starDistControl1.MapLayer.Layer.Key.ToString(), sd.LocationLayerKey, sd.LocationGroupColumnKey, sd.GroupColumnKey, sd);
+                    this.starDistControl1.MapLayer.Presentations.StarDistances.Activate();
 
-                        // Legend visibility is set after activation, inside the same transaction.
-                        this.starDistControl1.MapLayer.IsLegendVisible = this.legendControl1.ShowLegend;
-                    }
-                    catch
-                    {
-                        this.starDistControl1.MapLayer.Map.Layout.RollbackTransaction();
-                        throw;
-                    }
-                }
-                finally
-                {
+                    // Legend visibility is set after activation, inside the same transaction.
+                    this.starDistControl1.MapLayer.IsLegendVisible = this.legendControl1.ShowLegend;
                     this.starDistControl1.MapLayer.Map.Layout.CommitTransaction();
+                }
+                catch
+                {
+                    this.starDistControl1.MapLayer.Map.Layout.RollbackTransaction();
+                    throw;
                 }
             }
             catch (Exception ex)
@@ -365,12 +358,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                 sd.GroupColumnKey = this.matchLocationControl1.TargetColumnKey;
                 this.starDistControl1.StarDistancesPresentationDescription = sd;
                 this.starDistControl1.RereadDescription();
-                this.Enabled = true;
-                this.Cursor = Cursors.Default;
             }
             catch (Exception ex)
             {
                 GuiTools.HandleUnexpectedException(this, ex);
+            }
+            finally
+            {
+                this.Enabled = true;
+                this.Cursor = Cursors.Default;
             }
         }
 
