@@ -328,7 +328,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13 {
 			histogram2DControl1.XHighValues = portfolioPresentationControl1.PortfolioPresentationDescription.xHighValues;
 			histogram2DControl1.YLowValues = portfolioPresentationControl1.PortfolioPresentationDescription.yLowValues;
 			histogram2DControl1.YHighValues = portfolioPresentationControl1.PortfolioPresentationDescription.yHighValues;
-			histogram2DControl1.XRangeBoundsMode = portfolioPresentationControl1.PortfolioPresentationDescription.yRangeBoundsMode;
+			histogram2DControl1.XRangeBoundsMode = portfolioPresentationControl1.PortfolioPresentationDescription.xRangeBoundsMode;
+			histogram2DControl1.YRangeBoundsMode = portfolioPresentationControl1.PortfolioPresentationDescription.yRangeBoundsMode;
 			histogram2DControl1.DrawLayerType = LayerType.MeasuringPoint;
 			histogram2DControl1.Symbols = portfolioPresentationControl1.PortfolioPresentationDescription.Symbols;
 			histogram2DControl1.RefreshHistogram();
@@ -375,11 +376,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13 {
 					DialogManager.Instance.AddSymbolPortfolioPresentationDescription(portfolioPresentationControl1.MapLayer.Layer.Key, portfolioPresentationDescription.xColumnKey, portfolioPresentationDescription.yColumnKey, portfolioPresentationDescription);
 					portfolioPresentationControl1.MapLayer.Presentations.SymbolPortfolio.Activate();
 					portfolioPresentationControl1.MapLayer.IsLegendVisible = portfolioLegendControl1.ShowLegend;
+					portfolioPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				} catch {
 					portfolioPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
 					throw;
-				} finally {
-					portfolioPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 			} catch (Exception ex) {
 				GuiTools.HandleUnexpectedException(this, ex);
