@@ -82,6 +82,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                                     symPresentation.ColumnKey,symPresentation);
           symbolPresentationControl1.MapLayer.Presentations.Symbol.Activate();
           symbolPresentationControl1.MapLayer.IsLegendVisible = this.legendControl1.ShowLegend;
+          symbolPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
         }
         catch
         {
@@ -89,12 +90,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
           // to the outer handler, which reports it.
           symbolPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
           throw;
-        }
-        finally
-        {
-          // The finally block runs after the rollback as well, so a failed apply also reaches this
-          // call. Any change to the transaction handling has to keep both paths in view.
-          symbolPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
         }
       }
       catch (System.Exception exception)
@@ -252,8 +247,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
       // The histogram is always drawn as a Prospect layer, whatever the real type of the layer.
       this.histogramControl1.DrawLayerType = LayerType.Prospect;
 
-      // The histogram heights are computed only once, while none are set yet. After that, a change
-      // of ranges, column or bound mode only redraws over the existing heights.
+      // The histogram heights are computed while none are set yet: on the first call and after a
+      // change of column, whose setter above drops the old heights. A change of ranges or bound
+      // mode only redraws over the existing heights.
       if (this.histogramControl1.Heights == null)
       {
         this.histogramControl1.DecimalPlaces = symbolPresentationControl1.MapLayer.Layer.Columns[symbolPresentationControl1.SymbolPresentationDescription.ColumnKey].DecimalPlaces;
