@@ -375,6 +375,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             }
             catch (Exception ex)
             {
+                Enabled = true;
                 GuiTools.HandleUnexpectedException(this, ex);
             }
         }
