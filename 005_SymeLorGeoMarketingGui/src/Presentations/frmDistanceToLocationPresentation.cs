@@ -333,11 +333,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 this.Enabled = false;
                 this.initLegend();
                 this.initHistogram();
-                this.Enabled = true;
             }
             catch (Exception ex)
             {
                 GuiTools.HandleUnexpectedException(this, ex);
+            }
+            finally
+            {
+                this.Enabled = true;
             }
 
          }
