@@ -75,6 +75,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 _categoryAlignments[i] = alignments[i];
             }
 
+            disposeItemFonts();
             lvCategoryFonts.Items.Clear();
 
             ListViewItem lvi;
@@ -130,12 +131,29 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         private void setItemFont(RgFont font, ListViewItem lvi)
         {
+            // An item with a Tag already holds a font created here, which is released once replaced.
+            Font oldFont = lvi.Tag != null ? lvi.Font : null;
             lvi.Font = new Font(font.FontFamily, font.Size, font.Style);
+            if (oldFont != null)
+            {
+                oldFont.Dispose();
+            }
             lvi.ForeColor = font.ForeColor;
             lvi.BackColor = font.BackColor;
             // The Tag keeps the RgFont for measuring row height and as the preset in the font
             // picker.
             lvi.Tag = font;
+        }
+
+        private void disposeItemFonts()
+        {
+            foreach (ListViewItem lvi in lvCategoryFonts.Items)
+            {
+                if (lvi.Tag != null)
+                {
+                    lvi.Font.Dispose();
+                }
+            }
         }
 
         private void updateListViewItemHeight()
@@ -257,6 +275,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                disposeItemFonts();
+            }
             if (disposing && components != null)
             {
                 components.Dispose();
