@@ -276,15 +276,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 					// activate and legend visible
 					starCharPresentationControl1.MapLayer.Presentations.StarCharacteristics.Activate();
 					starCharPresentationControl1.MapLayer.IsLegendVisible = categoryLegendControl1.ShowLegend;
+					starCharPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 				catch
 				{
 					starCharPresentationControl1.MapLayer.Map.Layout.RollbackTransaction();
 					throw;
-				}
-				finally
-				{
-					starCharPresentationControl1.MapLayer.Map.Layout.CommitTransaction();
 				}
 
 				Close();
