@@ -461,8 +461,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			try
 			{
 				_MatchingChanged=true;
-				// The form is disabled and shows a wait cursor while the description is reread. If
-				// an exception occurs, the handler does not reset Enabled or Cursor.
+				// The form is disabled and shows a wait cursor while the description is reread. The
+				// finally block resets Enabled and Cursor, also after an exception.
 				Enabled=false;
 				this.Cursor=Cursors.WaitCursor;
 				// The ranges are saved before the description is read, so the read includes the
@@ -474,12 +474,15 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 				sd.GroupColumnKey=matchLocationControl1.TargetColumnKey;
 				starDistControl1.PresentationDescription=sd;
 				starDistControl1.RereadDescription();
-				Enabled=true;
-				Cursor=Cursors.Default;
 			}
 			catch(Exception e1)
 			{
 				GuiTools.HandleUnexpectedException(this,e1);
+			}
+			finally
+			{
+				Enabled=true;
+				Cursor=Cursors.Default;
 			}
 		}		
 
