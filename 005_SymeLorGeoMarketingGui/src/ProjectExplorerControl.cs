@@ -517,14 +517,13 @@ namespace SymeLor.GeoMarketing.Gui
 		public void SelectResources(string[] Keys, bool select)
 		{
             tvResources.SelectedNodes.Clear();
-            // The selection is cleared before each node, so only the last key found stays
+            // The selection is cleared once before the loop, so every key found stays
             // selected.
             for (int i = 0; i < Keys.Length; ++i)
 			{
 				UltraTreeNode node = tvResources.GetNodeByKey(Keys[i]);
 				if (node != null)
 				{
-                    tvResources.SelectedNodes.Clear();
 				    node.Selected = select;
 				    node.BringIntoView();
 				}
@@ -731,19 +730,21 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			try
 			{
+				bool isOpen = false;
 				try
 				{
 					// Only a resource that is currently open causes a rebuild. The inner catch
 					// ignores the failure raised by remote projects, which do not provide
 					// InternalProjectMember.
-					if (resource.InternalProjectMember.OpenInstances > 0)
-					{
-                        RebuildTree();
-					}
+					isOpen = resource.InternalProjectMember.OpenInstances > 0;
 				}
 				catch 
 				{
 					// Remote-Projekte kennen die Property 'InternalProjectMember' nicht.
+				}
+				if (isOpen)
+				{
+                    RebuildTree();
 				}
 			}
 			catch(Exception ex) { GuiTools.HandleUnexpectedException(this, ex); }
@@ -977,49 +978,53 @@ namespace SymeLor.GeoMarketing.Gui
 
 			// Lock updating
 			tvResources.BeginUpdate();
-
-			// Save state
-			SaveExpandedState();
-			Reset();
-
-
-			// Layout Ordner holen und anzeigen
-			ProjectFolderTree folderTree = _RegioApplication.Project.ProjectFolderRoot(ProjectResourceType.Layout);
-			ProjectFolderCollection folders = folderTree.Folders;
-			AddFolders(folderTree.RootFolder.Key, folders);
-
-            // Layer Ordner holen und anzeigen
-            folderTree = _RegioApplication.Project.ProjectFolderRoot(ProjectResourceType.Layer);
-            folders = folderTree.Folders;
-            AddFolders(folderTree.RootFolder.Key, folders);
-
-            // Neue Knoten holen, welche noch nicht existieren
-			for (int i = 0; i < _RegioApplication.Project.Layouts.Count; ++i)
+			try
 			{
-				AddLayout(_RegioApplication.Project.Layouts[i]);
-				// Refresh structures of given Layout
-				if (_RegioApplication.Project.Layouts[i].IsLocalOpen)
+				// Save state
+				SaveExpandedState();
+				Reset();
+
+
+				// Layout Ordner holen und anzeigen
+				ProjectFolderTree folderTree = _RegioApplication.Project.ProjectFolderRoot(ProjectResourceType.Layout);
+				ProjectFolderCollection folders = folderTree.Folders;
+				AddFolders(folderTree.RootFolder.Key, folders);
+
+                // Layer Ordner holen und anzeigen
+                folderTree = _RegioApplication.Project.ProjectFolderRoot(ProjectResourceType.Layer);
+                folders = folderTree.Folders;
+                AddFolders(folderTree.RootFolder.Key, folders);
+
+                // Neue Knoten holen, welche noch nicht existieren
+				for (int i = 0; i < _RegioApplication.Project.Layouts.Count; ++i)
 				{
-					RefreshLayoutStructure(_RegioApplication.Project.Layouts[i]);
+					AddLayout(_RegioApplication.Project.Layouts[i]);
+					// Refresh structures of given Layout
+					if (_RegioApplication.Project.Layouts[i].IsLocalOpen)
+					{
+						RefreshLayoutStructure(_RegioApplication.Project.Layouts[i]);
+					}
 				}
-			}
 
-            // Add complete project structure including alternatives
-            List<Layer[]> layerStructures = _RegioApplication.Project.CreateLayerStructuresWithAlternatives();
-            for (int j = 0; j < layerStructures.Count; j++)
-            {
-                Layer[] layerStructure = layerStructures[j];
-                for (int i = 0; i < layerStructure.Length; i++)
+                // Add complete project structure including alternatives
+                List<Layer[]> layerStructures = _RegioApplication.Project.CreateLayerStructuresWithAlternatives();
+                for (int j = 0; j < layerStructures.Count; j++)
                 {
-                    AddLayer(layerStructure[i]);
+                    Layer[] layerStructure = layerStructures[j];
+                    for (int i = 0; i < layerStructure.Length; i++)
+                    {
+                        AddLayer(layerStructure[i]);
+                    }
                 }
-            }
 
-            // Restore state
-            RestoreExpandedState();
-
-			// Unlock updating
-			tvResources.EndUpdate();
+                // Restore state
+                RestoreExpandedState();
+			}
+			finally
+			{
+				// Unlock updating, also when rebuilding throws
+				tvResources.EndUpdate();
+			}
             tvResources.RefreshSort();
 		}
 
@@ -1409,7 +1414,8 @@ namespace SymeLor.GeoMarketing.Gui
 					if (IsFolderNode(tvResources.ActiveNode))
 					{
 						// Check, ob Name bereits existiert
-						if (FolderNameExists(e.LabelEditText, tvResources.ActiveNode.ParentNodesCollection) == true)
+						if (e.LabelEditText != tvResources.ActiveNode.Text &&
+							FolderNameExists(e.LabelEditText, tvResources.ActiveNode.ParentNodesCollection) == true)
 						{
 							System.Windows.Forms.MessageBox.Show(	GuiManager.StringTable.Get("PrjExpl_msg_FolderExists"),
 																	GuiManager.StringTable.Get("MsgTitle_Warning"),
@@ -1746,7 +1752,10 @@ namespace SymeLor.GeoMarketing.Gui
                         Image image = null;
                         using (System.IO.MemoryStream ms = new System.IO.MemoryStream(bytes))
                         {
-                            image = new Bitmap(ms);
+                            using (Bitmap source = new Bitmap(ms))
+                            {
+                                image = new Bitmap(source);
+                            }
                         }
                         // The text is a single space because a tooltip with no text is not shown,
                         // and the image is drawn by the owner-drawn ImageToolTip.
@@ -3263,9 +3272,9 @@ namespace SymeLor.GeoMarketing.Gui
 		/// </summary>
 		private void UnselectFolders()
 		{
-			// Clearing Selected may change SelectedNodes while the index loop runs, so adjacent
-			// selected folders can be skipped.
-			for (int i = 0; i < tvResources.SelectedNodes.Count; ++i)
+			// Clearing Selected may change SelectedNodes while the index loop runs, so the loop
+			// runs from the end.
+			for (int i = tvResources.SelectedNodes.Count - 1; i >= 0; --i)
 			{
 			    if ((tvResources.SelectedNodes[i].Tag is ProjectFolder) || IsRootFolderKey(tvResources.SelectedNodes[i].Key))
 			    {
