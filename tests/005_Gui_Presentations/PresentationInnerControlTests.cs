@@ -159,5 +159,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             mapLayer.Presentations.Characteristics.Initialize(visible);
             Assert.Equal(visible.Values, mapLayer.Presentations.Characteristics.GetDescription().Values);
         }
+
+        static object NewGuiControl(string typeName) { return Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.Properties." + typeName, true), true); }
+
+        // A size typed with a dot where the dot groups thousands (German) is not read ten times
+        // larger ("1.5" gave 15).
+        [Fact]
+        public void FontSizeTypedWithADot_InGerman_IsNotTenTimesLarger()
+        {
+            System.Globalization.CultureInfo before = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                using (Control font = (Control)NewGuiControl("FontControl"))
+                {
+                    Call(font, "Init", new RgFont(new Font("Arial", 10)));
+                    Field<ComboBox>(font, "cbFontSize").Text = "1.5";
+                    Call(font, "handle_cbFontSize_KeyUp", font, new KeyEventArgs(Keys.D5));
+                    Assert.NotEqual(15f, ((RgFont)font.GetType().GetProperty("SelectedFont").GetValue(font)).Size);
+                }
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = before;
+            }
+        }
     }
 }

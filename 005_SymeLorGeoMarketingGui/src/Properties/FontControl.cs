@@ -323,6 +323,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 				{
 					cbFontFace.Items.Add(FONTSTYLEBOLDITALIC);
 				}
+				fontFamily.Dispose();
 
 				fbcsFont.Foreground = font.ForeColor;
 				fbcsFont.Background = font.BackColor;
@@ -1779,9 +1780,9 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 			try
 			{
 				Double fSize = 0;
-				// NumberStyles.Any together with the current culture accepts group separators, so
-				// under a culture whose group separator is a dot, "1.5" can be read as 15.
-				if (Double.TryParse(cbFontSize.Text, NumberStyles.Any, NumberFormatInfo.CurrentInfo, out fSize))
+				// NumberStyles.Float together with the current culture does not accept group
+				// separators, so under a culture whose group separator is a dot, "1.5" is not read as 15.
+				if (Double.TryParse(cbFontSize.Text, NumberStyles.Float, NumberFormatInfo.CurrentInfo, out fSize))
 				{
 					// A double that is too large for a float becomes infinity when narrowed.
 					float size = (float)fSize;
