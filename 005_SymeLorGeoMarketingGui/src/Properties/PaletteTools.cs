@@ -290,7 +290,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 
             int row = positionInDisplay.Y / (pdp.ButtonSize + pdp.MinDistance);
             ptPalEntryPos = GetPaletteEntryPosition(row, 0, pdp);
-            if (positionInDisplay.Y >= ptPalEntryPos.Y && positionInDisplay.Y <= ptPalEntryPos.Y + pdp.ButtonSize)
+            if (row < pdp.RowCount && positionInDisplay.Y >= ptPalEntryPos.Y && positionInDisplay.Y <= ptPalEntryPos.Y + pdp.ButtonSize)
             {
                 pos.Row = row;
             }
@@ -466,9 +466,17 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 
         public static void SetSymbol(int row, int column, ArrayList palette, PaletteDisplayParams pdp, RgSymbol symbol)
         {
-            // A clone is stored rather than the caller's instance. The ArrayList indexer cannot
-            // append, so the index must already exist.
-            palette[row * pdp.ColumnCount + column] = symbol.Clone();
+            // A clone is stored rather than the caller's instance. A cell past the last symbol
+            // appends the clone to the end of the list.
+            int index = row * pdp.ColumnCount + column;
+            if (index < palette.Count)
+            {
+                palette[index] = symbol.Clone();
+            }
+            else
+            {
+                palette.Add(symbol.Clone());
+            }
             RefreshDockableSymbolControl();
         }
 
