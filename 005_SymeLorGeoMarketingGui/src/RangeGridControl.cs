@@ -293,7 +293,7 @@ namespace SymeLor.GeoMarketing.Gui
             SymeLor.GeoMarketing.Api.RgBrush[] brushes = new SymeLor.GeoMarketing.Api.RgBrush[this._Ranges.Length];
             for (int i = 0; i < this._Ranges.Length; i++)
             {
-                if (this._LayerMode == BRUSH)
+                if (this._LayerMode == BRUSH || this._LayerMode == SOLIDBRUSH)
                 {
                     brushes[i] = (SymeLor.GeoMarketing.Api.RgBrush)this._Ranges[i].Brush;
                 }
@@ -344,7 +344,7 @@ namespace SymeLor.GeoMarketing.Gui
             System.Drawing.Color[] colors = new System.Drawing.Color[this._Ranges.Length];
             for (int i = 0; i < this._Ranges.Length; i++)
             {
-                if (this._LayerMode == BRUSH)
+                if (this._LayerMode == BRUSH || this._LayerMode == SOLIDBRUSH)
                 {
                     colors[i] = this._Ranges[i].Brush.ForeColor;
                 }
@@ -850,7 +850,8 @@ namespace SymeLor.GeoMarketing.Gui
                     bf.Serialize(fs, _RangeBoundsMode);
                     bf.Serialize(fs, prepareForSave(_Ranges));
                 }
-                catch {
+                catch (Exception ex) {
+                    GuiTools.HandleUnexpectedException(this, ex);
                     if (fs != null)
                     {
                         try
@@ -910,7 +911,8 @@ namespace SymeLor.GeoMarketing.Gui
                     SymeLor.GeoMarketing.Api.Range[] ranges = (SymeLor.GeoMarketing.Api.Range[])bf.Deserialize(fs);
                     fireRangesLoaded(rbm, ranges);
                 }
-                catch {
+                catch (Exception ex) {
+                    GuiTools.HandleUnexpectedException(this, ex);
 					if (fs != null)
                     {
                         try
