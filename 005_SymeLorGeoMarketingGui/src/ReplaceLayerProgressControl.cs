@@ -96,7 +96,7 @@ namespace SymeLor.GeoMarketing.Gui
             _cancelled = false;
             progressBar1.Minimum = p.Minimum;
             progressBar1.Maximum = p.Maximum;
-            progressBar1.Value = 0;
+            progressBar1.Value = progressBar1.Minimum;
             lblProgress.Text = createProgressText(p);
             // Processes pending window messages, so the panel repaints and input is handled while
             // the work holds the UI thread.
@@ -117,7 +117,7 @@ namespace SymeLor.GeoMarketing.Gui
         private void Handle_RegioApplication_ProgressReset(Progress p)
         {
             _cancelled = false;
-            progressBar1.Value = 0;
+            progressBar1.Value = progressBar1.Minimum;
             Application.DoEvents();
         }
 

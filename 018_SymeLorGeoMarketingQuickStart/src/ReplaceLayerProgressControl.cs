@@ -64,7 +64,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 
 			progressBar1.Minimum = p.Minimum;
 			progressBar1.Maximum = p.Maximum;
-			progressBar1.Value = 0;
+			progressBar1.Value = progressBar1.Minimum;
 
 			lblProgress.Text = createProgressText(p);
 			// Pumps pending messages so the panel repaints and a cancel click is handled while the
@@ -84,7 +84,7 @@ namespace SymeLor.GeoMarketing.QuickStart
 		private void Handle_RegioApplication_ProgressReset(Progress p)
 		{
 			_cancelled = false;
-			progressBar1.Value = 0;
+			progressBar1.Value = progressBar1.Minimum;
 			Application.DoEvents();
 		}
 
