@@ -34,6 +34,7 @@ namespace SymeLor.GeoMarketing.Gui.ReportPresenter
 			InitializeComponent();
 
 			this.Activated += new EventHandler( this.handle_frmReportPresenter_Activated );
+			this.Deactivate += new EventHandler( this.handle_frmReportPresenter_Deactivate );
 			this.FormClosing += new FormClosingEventHandler( Handle_frmReportPresenter_FormClosing );
 			this.FormClosed += new FormClosedEventHandler( Handle_frmReportPresenter_FormClosed );
 			this.btnClose.Click += new EventHandler( this.Handle_btnClose_Click );
