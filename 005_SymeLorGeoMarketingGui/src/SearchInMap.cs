@@ -387,7 +387,10 @@ namespace SymeLor.GeoMarketing.Gui
                 // Entries 0 and 1 are the all-layers and selected-layers choices, which have no
                 // single column list, so a column can only be picked for one specific layer.
                 if (cbLayer.SelectedIndex < 2)
+                {
                     cbColumn.Enabled = false;
+                    cbColumn.SelectedIndex = 0;
+                }
                 else
                 {
                     cbColumn.Enabled = true;
@@ -439,7 +442,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             try
             {
-                if (e.KeyCode == System.Windows.Forms.Keys.Enter || e.KeyCode == System.Windows.Forms.Keys.Return)
+                if ((e.KeyCode == System.Windows.Forms.Keys.Enter || e.KeyCode == System.Windows.Forms.Keys.Return) && btnSearch.Enabled)
                     btnSearch_Click(tbSearch, null);
             }
             #region catch
@@ -469,10 +472,12 @@ namespace SymeLor.GeoMarketing.Gui
         {
             this.progressButton1.Visible = false;
             this.progressButton1.Detach();
-            // This enables every control, including btnSearch and cbColumn, whatever state they
-            // had before AttachProgress.
+            // This enables every control, then btnSearch and cbColumn are set again from the
+            // current layer, text and compare mode.
             foreach (Control c in this.Controls)
                 c.Enabled = true;
+            cbColumn.Enabled = cbLayer.SelectedIndex >= 2;
+            btnSearch.Enabled = !(tbSearch.Text == "" && cbCompareMode.SelectedIndex != 0);
         }
         public void AttachProgress()
         {

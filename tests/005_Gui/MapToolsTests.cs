@@ -182,6 +182,34 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 .Select(o => owners.GetFormattedValue(o, owners.IdColumn.Index) + ":" + owners.GetMemberKeys(owners.GetObjectKey(o)).Length).OrderBy(n => n).ToArray());
         }
 
+        // J21: the map's find, back on all layers after one layer's column was chosen, searches
+        // every column again: the text in the other column is found.
+        [Fact]
+        public void EditFind_AllLayersAfterALayersColumn_SearchesEveryColumn()
+        {
+            Layer layer = Squares().Layer;
+            Column name = layer.InsertColumn("Name", LayerColumnType.String, -1);
+            Column note = layer.InsertColumn("Note", LayerColumnType.String, -1);
+            layer.SetValue(1, note.Index, "North");
+            Tool("EditFind");
+            Form find = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmSearchInMap");
+            try
+            {
+                ComboBox layers = (ComboBox)find.Controls.Find("cbLayer", true)[0];
+                layers.SelectedIndex = 2;
+                ((ComboBox)find.Controls.Find("cbColumn", true)[0]).SelectedItem = name.ToString();
+                layers.SelectedIndex = 0;
+                find.Controls.Find("tbSearch", true)[0].Text = "North";
+                ((Button)find.Controls.Find("btnSearch", true)[0]).PerformClick();
+                object manager = find.GetType().Assembly.GetType("SymeLor.GeoMarketing.Gui.SearchManager").GetMethod("GetManager", Any).Invoke(null, new object[] { false });
+                Assert.Equal(1, manager.GetType().GetField("_LastObjectIndex", Any).GetValue(manager));
+            }
+            finally
+            {
+                ((Button)find.Controls.Find("btnClose", true)[0]).PerformClick();
+            }
+        }
+
         // J21: the Edit > Select menu's polygon tool selects the square inside the drawn polygon.
         [Fact]
         public void EditSelectByPolygon_APolygonDrawnInTheMiddleSquare_SelectsIt()
