@@ -65,15 +65,14 @@ namespace SymeLor.GeoMarketing.Gui
 
         public void Search(LayerDataEditorBaseControl ltc, frmMain mainForm)
         {
-			_layerTableControl = ltc;
-
 			if (_frmSearchInLayer != null)	
 			{
 				// The dialog stays bound to one layer: the same layer only gets focus again,
 				// another layer replaces the dialog so that its handlers do not act on the old
 				// table.
-				if (_frmSearchInLayer.SearchInLayer.Layer.Key == _layerTableControl.Layer.Key)
+				if (_frmSearchInLayer.SearchInLayer.Layer.Key == ltc.Layer.Key)
 				{
+					_layerTableControl = ltc;
 					_frmSearchInLayer.Focus();
 					return;
 				}
@@ -83,6 +82,7 @@ namespace SymeLor.GeoMarketing.Gui
 					_frmSearchInLayer.Dispose();
 				}
 			}
+			_layerTableControl = ltc;
 			_frmSearchInLayer = new frmSearchInLayer();
 			_frmSearchInLayer.SearchInLayer.Init(_layerTableControl.Layer);
             // With a subset shown, searching is limited to the subset's object keys.
@@ -263,18 +263,16 @@ namespace SymeLor.GeoMarketing.Gui
 					_Map.WorkLayer = _Map.MapLayers[_LastMapLayerIndex];
 					_LastMapLayerIndex = i1; _LastObjectIndex = i2;
 				}
-
-				_frmSearchInMap.DetachProgress();
 			}
 			catch (TransactionCancelledException)
 			{
-				//Progressanzeige abhängen
-				_frmSearchInMap.DetachProgress();
 				cancelled = true;
 			}
 			
 			finally
 			{
+				//Progressanzeige abhängen
+				_frmSearchInMap.DetachProgress();
 				_frmSearchInMap.Cursor = Cursors.Default;
 			}
 
@@ -303,10 +301,10 @@ namespace SymeLor.GeoMarketing.Gui
 				//Rechtes Formular deaktivieren, damit während der Suche im Hintergrundprojekt nicht zum linken Fenster gewechselt werden kann
 				_frmSearchInMap.Enabled = false;
 				rv = _Map.FindInBackgroundMaps(value, findFlags, ref _LastBgMatchLayer, ref _LastObjectIndex, ref _LastColumnKey);
-				_frmSearchInMap.Enabled = true;
 			}
 			finally
 			{
+				_frmSearchInMap.Enabled = true;
 				_frmSearchInMap.Cursor = Cursors.Default;
 			}
 
@@ -463,7 +461,7 @@ namespace SymeLor.GeoMarketing.Gui
 				if (GuiTools.CheckIfValueChangeIsAllowed(_layerTableControl.Layer, objectIndex, c.Index, replacement, true))
 				{
 				    _layerTableControl.Layer.Replace(value, replacement, _LastColumnKey, objectIndex, findFlags);
-				    _LastObjectIndex = objectIndex;
+				    if (objectKeys == null) _LastObjectIndex = objectIndex;
 				}
 
                 // After the replacement it moves on to the next hit, like search-and-replace in a
