@@ -69,11 +69,16 @@ namespace SymeLor.GeoMarketing.Gui
                     if (Conditions.Length != other.Conditions.Length)
                         return false;
                     
-                    // Order is ignored: each condition needs only an equal one somewhere in the
-                    // other array.
+                    // Order is ignored: each condition in either array needs only an equal one
+                    // somewhere in the other array.
                     foreach (ConditionWrapper condition in Conditions)
                     {
                         if ( ! ContainsCondition(other.Conditions, condition) )
+                            return false;
+                    }
+                    foreach (ConditionWrapper condition in other.Conditions)
+                    {
+                        if ( ! ContainsCondition(Conditions, condition) )
                             return false;
                     }
                     return true;
