@@ -16,7 +16,7 @@ namespace SymeLor.GeoMarketing.Gui
 	/// Singleton für Skin. Skin repräsentiert die Skin-Dll, die GMA unterstützt.
 	/// </summary>
 	[Serializable]
-	public class Skin
+	public class Skin : MarshalByRefObject
 	{
 		private ISkin _Skin;
 		private static Skin _Instance;
@@ -118,7 +118,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 			BindingFlags flags = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.CreateInstance;
             // Creates a Skin through its private constructor in the other domain; the call goes
-            // across the domain because Skin is serializable.
+            // across the domain because Skin is marshalled by reference.
             ObjectHandle oh = skinDomain.CreateInstance(strName, typeof (SymeLor.GeoMarketing.Gui.Skin).ToString(), false, flags, null, null, null, null, null);
 			Skin skin = (Skin) oh.Unwrap();
 			string skinLibrary = null;
