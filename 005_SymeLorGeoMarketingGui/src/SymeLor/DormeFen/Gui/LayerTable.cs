@@ -47,8 +47,8 @@ namespace SymeLor.GeoMarketing.Gui
 
                 // Integer columns accept only whole values within Int32 range. For example,
                 // "3000000000" parses as a double but is rejected here. A fractional value such as
-                // "2.5" still passes this range test.
-                return ((dbl >= int.MinValue) && (dbl <= int.MaxValue));
+                // "2.5" passes the range test but is rejected by the whole-value test.
+                return ((dbl >= int.MinValue) && (dbl <= int.MaxValue) && (dbl == Math.Floor(dbl)));
             }
             // A null value means an empty cell and is always valid. Any non-string object is
             // rejected.
@@ -220,7 +220,7 @@ namespace SymeLor.GeoMarketing.Gui
             int top = (int)Math.Ceiling((double)(((float)PhysicalOffsetY) * 100f / ydpi));
             // The right border is the physical width minus the left offset minus the printable
             // width.
-            int right = (int)Math.Ceiling((double)(((float)((PhysicalWidth - PhysicalOffsetX) - xRes)) * 100f / ydpi));
+            int right = (int)Math.Ceiling((double)(((float)((PhysicalWidth - PhysicalOffsetX) - xRes)) * 100f / xdpi));
             int bottom = (int)Math.Ceiling((double)(((float)((PhysicalHeight - PhysicalOffsetY) - yRes)) * 100f / ydpi));
 
             // Device caps describe the portrait page. In landscape, the edges are rotated to match
@@ -469,13 +469,15 @@ namespace SymeLor.GeoMarketing.Gui
                 if (_OutputToPreview)
                 {
                     e.Graphics.PageUnit = GraphicsUnit.Pixel;
-                    Pen pen = new Pen(Color.Gray);
-                    pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
-                    e.Graphics.DrawRectangle(pen,
-                        (int)_LeftMargin,
-                        (int)_TopMargin,
-                        _PrintableWidth,
-                        _PrintableHeight);
+                    using (Pen pen = new Pen(Color.Gray))
+                    {
+                        pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
+                        e.Graphics.DrawRectangle(pen,
+                            (int)_LeftMargin,
+                            (int)_TopMargin,
+                            _PrintableWidth,
+                            _PrintableHeight);
+                    }
                 }
                 base.OnPrintPage(e);
             }
