@@ -16,6 +16,8 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
         /// </summary>
         private string _LimitColumnKey = "";
 
+        private string _ColumnKey = "";
+
 
         #region Konstruktoren
 
@@ -108,15 +110,12 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                     // Legend visibility is set inside the transaction, so it is part of the same
                     // undo step.
                     regABCPresentationControl1.MapLayer.IsLegendVisible = legendControl1.ShowLegend;
+                    ((ProjectResource)((LayoutElement)((MapElement)regABCPresentationControl1.MapLayer).Map).Layout).CommitTransaction();
                 }
                 catch
                 {
                     ((ProjectResource)((LayoutElement)((MapElement)regABCPresentationControl1.MapLayer).Map).Layout).RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    ((ProjectResource)((LayoutElement)((MapElement)regABCPresentationControl1.MapLayer).Map).Layout).CommitTransaction();
                 }
             }
             catch (Exception e)
@@ -244,12 +243,14 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                 // The legend is filled first, then the histogram. Both read the same current
                 // description.
                 initHistogram();
-
-                this.Enabled = true;
             }
             catch (Exception e)
             {
                 GuiTools.HandleUnexpectedException(this, e);
+            }
+            finally
+            {
+                this.Enabled = true;
             }
         }
 
@@ -262,10 +263,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
             histogramControl1.RangeBoundsMode = regABCPresentationControl1.AbcLimitedPresentationDescription.RangeBoundsMode;
             histogramControl1.DrawLayerType = regABCPresentationControl1.MapLayer.Layer.Type;
 
-            // The histogram heights are recomputed only on the first call or when the limit column
-            // has changed. In every other case the stored heights, minimum and maximum are reused,
+            // The histogram heights are recomputed only on the first call or when the data or limit
+            // column has changed. In every other case the stored heights, minimum and maximum are reused,
             // and only the ranges, column key and bounds mode are refreshed.
-            if (histogramControl1.Heights == null || _LimitColumnKey != regABCPresentationControl1.AbcLimitedPresentationDescription.LimitColumnKey)
+            if (histogramControl1.Heights == null || _LimitColumnKey != regABCPresentationControl1.AbcLimitedPresentationDescription.LimitColumnKey
+                || _ColumnKey != regABCPresentationControl1.AbcLimitedPresentationDescription.ColumnKey)
             {
                 //Die Anzahl der angezeigten Nachkommastellen
                 histogramControl1.DecimalPlaces = 2;
@@ -288,9 +290,10 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Version13
                 histogramControl1.Heights = heights;
                 histogramControl1.Minimum = min;
                 histogramControl1.Maximum = max;
-                // The limit column is remembered only after a successful rebuild, so it can be
+                // The data and limit columns are remembered only after a successful rebuild, so they can be
                 // compared on the next change.
                 _LimitColumnKey = regABCPresentationControl1.AbcLimitedPresentationDescription.LimitColumnKey;
+                _ColumnKey = regABCPresentationControl1.AbcLimitedPresentationDescription.ColumnKey;
             }
 
             histogramControl1.RefreshHistogram();
