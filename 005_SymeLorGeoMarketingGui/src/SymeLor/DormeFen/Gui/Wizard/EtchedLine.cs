@@ -78,7 +78,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
             set
             {
-                this.Size = new Size(value, 2);
+                this.Size = new Size(value, _Vertical ? this.Size.Height : 2);
             }
         }
 	}
