@@ -45,6 +45,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 				// refreshing the status until the import ends.
 				if (_DataHandler.ImportInProgress)
 				{
+					this.Wizard.Enabled = true;
 					e.Cancel = true;
 					return;
 				}
