@@ -38,7 +38,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 		{
 			// The handler is detached here so the importer no longer references this disposed
 			// control.
-			_DataHandler.DataImporter.ResultPreviewChanged -= Handle_DataImporter_ResultPreviewChanged;
+			if (_DataHandler != null)
+				_DataHandler.DataImporter.ResultPreviewChanged -= Handle_DataImporter_ResultPreviewChanged;
 
 			if (disposing && (components != null))
 			{
@@ -98,6 +99,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 			}
 			catch
 			{
+				dataGridView1.ColumnHeadersVisible = true;
+				dataGridView1.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells;
+				dataGridView1.ResumeLayout();
 			}
 		}
 	}
