@@ -85,6 +85,8 @@ namespace SymeLor.GeoMarketing.Gui.TaskCalcGrowthOptions
 			if( layer == null )
 				return;
 
+			_layer = null;
+
 			// Open in edit view to fetch its structure.
 			try
 			{
@@ -160,6 +162,11 @@ namespace SymeLor.GeoMarketing.Gui.TaskCalcGrowthOptions
 			}
 			catch( System.Exception ex )
 			{
+				if( _reportLayout != null )
+				{
+					GuiComponentAccessor.Instance.RegioApplication.Project.CloseVirtualLayout( _reportLayout );
+					_reportLayout = null;
+				}
 				_layer.Project.CloseResource( _layer );
 
 				GuiComponentAccessor.HandleUnexpectedException( this, ex );
@@ -270,15 +277,12 @@ namespace SymeLor.GeoMarketing.Gui.TaskCalcGrowthOptions
 				_layer.SortTable( new Column[] { _remaxColumn }, ColumnSortMode.Descending );
 
 				_layer.Save();
+				_layer.CommitTransaction();
 			}
 			catch( System.Exception )
 			{
 				_layer.RollbackTransaction();
 				throw;
-			}
-			finally
-			{
-				_layer.CommitTransaction();
 			}
 		}
 

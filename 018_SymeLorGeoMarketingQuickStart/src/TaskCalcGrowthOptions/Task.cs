@@ -291,15 +291,12 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
                 // The sorted view must be built after every remax value is set. createReport reads
                 // all report rows from it.
                 this._remaxSortedLayer = this._layer.GetSortedView(new Column[] { this._remaxColumn });
+                this._layer.CommitTransaction();
             }
             catch (Exception)
             {
                 this._layer.RollbackTransaction();
                 throw;
-            }
-            finally
-            {
-                this._layer.CommitTransaction();
             }
         }
 
@@ -580,7 +577,12 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
             }
             catch (Exception exception)
             {
-                // On any failure the layer resource is closed before the error is reported.
+                // On any failure the virtual layout and the layer resource are closed before the
+                // error is reported.
+                if (this._reportLayout[0] != null && this._reportLayout[0].IsLocalOpen)
+                {
+                    QuickStartManager.RegioApplication.Project.CloseVirtualLayout(this._reportLayout[0]);
+                }
                 layer.Project.CloseResource(layer);
                 GuiComponentAccessor.HandleUnexpectedException(this, exception);
             }
