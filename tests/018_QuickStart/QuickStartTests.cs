@@ -502,6 +502,25 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
         {
             Districts("First", "D1", "D2", "D10");
             Districts("Second", "D1", "D3", "D10");
+            string written = CompareReport();
+            int d10 = written.IndexOf("|D10|D10|");
+            Assert.True(d10 > 0 && d10 == written.LastIndexOf("|D10|D10|") && d10 < written.IndexOf("|D2|D2|"), written);
+        }
+
+        // J65: the overview table of the comparison has its variance rows (they were computed
+        // but never added to the table)
+        [Fact]
+        public void CompareDistricts_OverviewTableHasTheVarianceRows()
+        {
+            Districts("First", "North", "North", "South");
+            Districts("Second", "North", "South", "South");
+            Assert.Contains("|Variance**:|", CompareReport());
+        }
+
+        // the comparison of the two district layers, OK in its dialog, No to saving the report:
+        // the report's text, each piece between bars
+        static string CompareReport()
+        {
             Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts.Task");
             StringBuilder text = new StringBuilder("|");
             ModalDialogs.Answer(() =>
@@ -515,9 +534,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             }, new Dictionary<string, Action<Form>> {
                 { "frmGetCompareParameters", form => form.BeginInvoke(new Action(((Button)form.GetType().GetField("btnOK", Any).GetValue(form)).PerformClick)) },
                 { "MessageBoxForm", form => form.DialogResult = DialogResult.No } });
-            string written = text.ToString();
-            int d10 = written.IndexOf("|D10|D10|");
-            Assert.True(d10 > 0 && d10 == written.LastIndexOf("|D10|D10|") && d10 < written.IndexOf("|D2|D2|"), written);
+            return text.ToString();
         }
 
         // J65: the growth options on a layer of four areas (one without revenue), growth 10, OK on

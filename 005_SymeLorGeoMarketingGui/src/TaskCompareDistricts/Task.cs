@@ -108,17 +108,19 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompareDistricts
                 if (district1 == district2)
                 {
                     GuiMessages.ShowMessage(GuiManager.StringTable.Get("Task_CompareDistricts_Msg_EqualLayers"));
+                    frmGetLayers.Dispose();
                     return;
                 }
                 if (district1.ObjectCount == 0 || district2.ObjectCount == 0)
                 {
                     GuiMessages.ShowMessage(GuiManager.StringTable.Get("Task_CompareDistricts_Msg_LayerContainsNoDistricts"));
+                    frmGetLayers.Dispose();
                     return;
                 }
                 _instance.go(district1, district2, frmGetLayers.GetLocation1(), frmGetLayers.GetLocation2(), frmGetLayers.GetUseCityPoints());
             }
             // The dialog is disposed on both the OK path and the cancel path. The early returns
-            // inside the OK branch skip this call.
+            // inside the OK branch dispose it themselves.
             frmGetLayers.Dispose();
         }
 
@@ -1005,6 +1007,7 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompareDistricts
                     tableCells1.Add(averageElementCells);
                     tableCells1.Add(stdevAbsoluteElementCells);
                     tableCells1.Add(stdevRelativeElementCells);
+                    tableCells1.Add(varianceElementCells);
                 }
 
                 progress.Value += 1;
@@ -1217,6 +1220,7 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompareDistricts
                 tableCells1.Add(averageAreaCells);
                 tableCells1.Add(stdevAbsoluteAreaCells);
                 tableCells1.Add(stdevRelativeAreaCells);
+                tableCells1.Add(varianceAreaCells);
 
                 #region average values of the columns
 
@@ -1369,7 +1373,7 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompareDistricts
                     // The territory pages use half the page height, matching the bookmark format.
                     // The original size and rectangle are restored after the three loops below.
                     layout.GetFirstPage().Section.Size = new Size(size.Width, size.Height / 2);
-                    layout.GetFirstPage().GetFirstMap().Rectangle = new RECTANGLE(0, HEIGHT / 2 - 1, WIDTH - 1, 0);
+                    layout.GetFirstPage().GetFirstMap().Rectangle = new RECTANGLE(0, layout.GetFirstPage().Section.Height - 1, layout.GetFirstPage().Section.Width - 1, 0);
                     CompareAreasInBoth(district1, district2, layout, resolution, ref header2, container, districts, columnIndices, layerIndex1, layerIndex2, areaUnitString);
                     progress.Value += 1;
                     GuiComponentAccessor.Instance.RegioApplication.Raise_ProgressStep(progress);
@@ -1708,6 +1712,7 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompareDistricts
 
                 container.AddBitmap(bitmap, resolution, GuiManager.StringTable.Get("RelativeDeviationsToAverage") + " (" + GuiManager.StringTable.Get("BarOrder") + ": " + district1.Name + ", " + district2.Name +")");
                 chart.Dispose();
+                bitmap.Dispose();
                 // No page break after the last chart, so no empty page is added at the end of the
                 // report.
                 if (j < columnIndices.Count - 1)

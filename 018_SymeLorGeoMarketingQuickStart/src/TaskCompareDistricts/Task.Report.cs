@@ -331,6 +331,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                     tableCells1.Add(averageElementCells);
                     tableCells1.Add(stdevAbsoluteElementCells);
                     tableCells1.Add(stdevRelativeElementCells);
+                    tableCells1.Add(varianceElementCells);
                 }
 
                 progress.Value += 1;
@@ -543,6 +544,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                 tableCells1.Add(averageAreaCells);
                 tableCells1.Add(stdevAbsoluteAreaCells);
                 tableCells1.Add(stdevRelativeAreaCells);
+                tableCells1.Add(varianceAreaCells);
 
                 #region average values of the columns
 
@@ -695,7 +697,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                     // The territory pages use half the page height, matching the bookmark format.
                     // The original size and rectangle are restored after the three loops below.
                     layout.GetFirstPage().Section.Size = new Size(size.Width, size.Height / 2);
-                    layout.GetFirstPage().GetFirstMap().Rectangle = new RECTANGLE(0, HEIGHT / 2 - 1, WIDTH - 1, 0);
+                    layout.GetFirstPage().GetFirstMap().Rectangle = new RECTANGLE(0, layout.GetFirstPage().Section.Height - 1, layout.GetFirstPage().Section.Width - 1, 0);
                     CompareAreasInBoth(district1, district2, layout, resolution, ref header2, container, districts, columnIndices, layerIndex1, layerIndex2, areaUnitString);
                     progress.Value += 1;
                     QuickStartManager.RegioApplication.Raise_ProgressStep(progress);

@@ -100,9 +100,11 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                 // built.
                 if (district1 == district2) {
                     QuickStartTools.ShowMessage(QuickStartTools.GetLocalString("Task_CompareDistricts_Msg_EqualLayers"));
+                    frm.Dispose();
                     return;
                 } else if (district1.ObjectCount == 0 || district2.ObjectCount == 0) {
                     QuickStartTools.ShowMessage(QuickStartTools.GetLocalString("Task_CompareDistricts_Msg_LayerContainsNoDistricts"));
+                    frm.Dispose();
                     return;
                 }
                 //start task
@@ -798,6 +800,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                     + district1.Name + ", " + district2.Name + ")");
 
                 chart.Dispose();
+                image.Dispose();
                 // A page break separates the charts, but none is added after the last one, so no
                 // blank page follows.
                 if (i < columnIndices.Count - 1)
