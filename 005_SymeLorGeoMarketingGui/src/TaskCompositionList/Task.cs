@@ -472,6 +472,8 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompositionList
 				// EndSelection bracket all of these changes.
 				int[] objectIndicesOfBaseLayerBeforeTewak = baseLayer.SelectedIndices;
 				baseLayer.BeginSelection();
+				try
+				{
 				for (int zone = 0; zone < _zoneToBases.Length; zone++)
 				{
 					GuiComponentAccessor.Instance.RegioApplication.Raise_ProgressStep(loopProgress); 
@@ -491,12 +493,16 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompositionList
 						report.AddSectionBreak();
 					}
 				}
+				}
+				finally
+				{
 				baseLayer.SelectAll(false);
                 for (int i = 0; i < objectIndicesOfBaseLayerBeforeTewak.Length; i++)
                 {
                     baseLayer.SelectObject(objectIndicesOfBaseLayerBeforeTewak[i], true);
                 }
                 baseLayer.EndSelection();
+				}
 
                 SymeLor.GeoMarketing.Api.Layout resultLayout = report.FinishReport();
                 GuiComponentAccessor.Instance.SetResourceVisible(resultLayout, true);
@@ -622,15 +628,12 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompositionList
 					sesSymbol.Color = Color.FromArgb(255, 240, 240, 240);
 					baseHandleMapLayer.Presentations.Individual.SetSymbol(-2, sesSymbol, AttributeUpdateType.Create);
 				}
+				handleMap.Layout.CommitTransaction();
 			}
 			catch
 			{
 				handleMap.Layout.RollbackTransaction();
 				throw;
-			}
-			finally
-			{
-				handleMap.Layout.CommitTransaction();
 			}
 		}
 
@@ -936,15 +939,12 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompositionList
 						}
 						mapElement.BackgroundScaleFactor = 0.5f;
 					}
+					this._virtualLayout.CommitTransaction();
 				}
 				catch
 				{
 					this._virtualLayout.RollbackTransaction();
 					throw;
-				}
-				finally
-				{
-					this._virtualLayout.CommitTransaction();
 				}
 			}
 			catch
@@ -1051,7 +1051,7 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompositionList
 				// Write document properties
 				xmlTextWriter.WriteStartElement("DocumentProperties", "urn:schemas-microsoft-com:office:office");
 				xmlTextWriter.WriteElementString("Author", Environment.UserName);
-				xmlTextWriter.WriteElementString("Created", DateTime.Now.ToString("u") + "Z");
+				xmlTextWriter.WriteElementString("Created", DateTime.UtcNow.ToString("s", CultureInfo.InvariantCulture) + "Z");
 				xmlTextWriter.WriteEndElement();
 
 				// Write excel workbook

@@ -610,19 +610,17 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                 // The map is rendered while the styling is still in effect. Everything is reverted
                 // right after.
                 drawMap(_reportLayout, resolution, container, mapWidth, caption);
-            }
-            catch
-            {
-                _reportLayout.RollbackTransaction();
-                throw;
-            }
-            finally
-            {
+
                 // Committing and then undoing discards this zone's styling and selection. Each
                 // following zone and the overview therefore start from the layout built in
                 // createMapAndBookmarks.
                 _reportLayout.CommitTransaction();
                 _reportLayout.Undo();
+            }
+            catch
+            {
+                _reportLayout.RollbackTransaction();
+                throw;
             }
 
             container.AddGap(10);
@@ -939,15 +937,12 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
 
                     // Ends by showing the overview, so the presenter opens on bookmark 0.
                     formatLayoutForBookmarks(0, true);
+                    _reportLayout.CommitTransaction();
                 }
                 catch
                 {
                     _reportLayout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    _reportLayout.CommitTransaction();
                 }
             }
             catch
@@ -1116,7 +1111,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                 wr.WriteStartElement("DocumentProperties", "urn:schemas-microsoft-com:office:office");
 
                 wr.WriteElementString("Author", System.Environment.UserName);
-                wr.WriteElementString("Created", DateTime.Now.ToString("u") + "Z");
+                wr.WriteElementString("Created", DateTime.UtcNow.ToString("s", System.Globalization.CultureInfo.InvariantCulture) + "Z");
 
                 wr.WriteEndElement();
 
