@@ -278,6 +278,7 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompositionList
             if (!string.IsNullOrEmpty(taskParams.ExcelPath))
                 TaskCompositionListSettings.LastUsedExcelPath = taskParams.ExcelPath;
 
+            TaskCompositionListSettings.LastCreatedExcel = cbExcel.Checked;
             TaskCompositionListSettings.LastCreatedPdf = taskParams.CreateLayout;
             TaskCompositionListSettings.LastUsedCityPoints = taskParams.UseCityPoints;
         }
@@ -524,7 +525,6 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompositionList
             _saveFileDialog.Title = GuiManager.StringTable.Get("Task_CompositionList_GetExcelFilenameDialogCaption");
             _saveFileDialog.Filter = GuiManager.StringTable.Get("DlgFilter_ExcelFiles");
             _saveFileDialog.CheckFileExists = false;
-            _saveFileDialog.InitialDirectory = GuiComponentAccessor.Instance.RegioApplication.Settings.ExportPath;
             DialogResult res = _saveFileDialog.ShowDialog();
             if(res == DialogResult.OK)
             {

@@ -281,6 +281,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
             {
                 TaskCompositionListSettings.LastUsedExcelPath = taskParams.ExcelPath;
             }
+            TaskCompositionListSettings.LastCreatedExcel = cbExcel.Checked;
             TaskCompositionListSettings.LastCreatedPdf = taskParams.CreatePDF;
             TaskCompositionListSettings.LastUsedCityPoints = taskParams.UseCityPoints;
         }
@@ -603,7 +604,6 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
               QuickStartTools.GetLocalString("DlgFilter_ExcelFiles");
 
             _saveFileDialog.CheckFileExists = false;
-            _saveFileDialog.InitialDirectory = QuickStartManager.RegioApplication.Settings.ExportPath;
 
             if (_saveFileDialog.ShowDialog() == DialogResult.OK)
             {
