@@ -596,16 +596,18 @@ namespace SymeLor.GeoMarketing.Gui.TaskLocationRanking
                 
                 progress.Value++;
                 GuiComponentAccessor.Instance.RegioApplication.Raise_ProgressStep(progress);
+
+                _reportLayout.CommitTransaction();
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 _reportLayout.RollbackTransaction();
 
-                GuiComponentAccessor.HandleUnexpectedException(this, exc);
+                // go reports the exception and cleans up
+                throw;
             }
             finally
             {
-                _reportLayout.CommitTransaction();
                 GuiComponentAccessor.Instance.RegioApplication.Raise_ProgressReset(progress);                
             }
         }
@@ -781,9 +783,10 @@ namespace SymeLor.GeoMarketing.Gui.TaskLocationRanking
                 Api.Layout lay = report.FinishReport();
                 GuiComponentAccessor.Instance.SetResourceVisible(lay, true);
             }
-            catch (Exception exc)
+            catch (Exception)
             {
-                GuiComponentAccessor.HandleUnexpectedException(this, exc);
+                // go reports the exception and cleans up
+                throw;
             }
             finally
             {

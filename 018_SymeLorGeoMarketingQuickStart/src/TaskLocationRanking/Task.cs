@@ -144,9 +144,11 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                 _reportPresenter.Show(GuiComponentAccessor.Instance.MdiParent, createReport());
                 _isReportPresenterVisible = true;
             } catch(Exception ex) {
-                // Removes the zone layer and relations created so far. The finally block still
-                // stops the progress control; _taskParams is already set by this point.
+                // Removes the zone layer, relations and report layout created so far. The finally
+                // block still stops the progress control; _taskParams is already set by this point.
                 closeCreatedThings();
+                if(_reportLayout[0] != null && _reportLayout[0].IsLocalOpen)
+                    QuickStartManager.RegioApplication.Project.CloseVirtualLayout(_reportLayout[0]);
 
                 GuiComponentAccessor.HandleUnexpectedException(this, ex);
                 return false;
@@ -440,14 +442,12 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
 
                 progress.Value += 1;
                 QuickStartManager.RegioApplication.Raise_ProgressStep(progress);
-            } catch(Exception ex) {
-                // After a rollback, the finally block still commits, and the exception is handled
-                // here rather than rethrown. go then carries on with createZoneBookmarks, which
-                // needs the map.
-                _reportLayout[0].RollbackTransaction();
-                GuiComponentAccessor.HandleUnexpectedException(this, ex);
-            } finally {
                 _reportLayout[0].CommitTransaction();
+            } catch(Exception) {
+                // go reports the exception and cleans up
+                _reportLayout[0].RollbackTransaction();
+                throw;
+            } finally {
                 QuickStartManager.RegioApplication.Raise_ProgressReset(progress);
             }
         }
@@ -611,8 +611,6 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                     report.RenderReport(_pdfReportStream);
                     return _pdfReportStream;
                 }
-            } catch(Exception ex) {
-                GuiComponentAccessor.HandleUnexpectedException(this, ex);
             } finally {
                 if(globalMapBitmap != null)
                     globalMapBitmap.Dispose();
@@ -620,9 +618,6 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                 if(!_taskParams.ProgressControl.IsDisposed)
                     _taskParams.ProgressControl.FinishCreateReport();
             }
-            // On an exception the stream is returned as it stands, possibly empty or partly
-            // written, and never null.
-            return _pdfReportStream;
         }
 
         /// <summary>
