@@ -250,6 +250,22 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.All(zonePixels, n => Assert.True(n > 10000, n + " pixels of a colour"));
         }
 
+        // J65: a provider ticked in the zone parameters with the space bar (its check changes,
+        // its selection does not) brings the "all providers" box in line
+        [Fact]
+        public void ZoneParameters_AProviderTickedWithTheSpaceBar_UpdatesTheAllProvidersBox()
+        {
+            using (Control zone = (Control)Activator.CreateInstance(Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskLocationRanking.ZoneParamsControl"), true))
+            {
+                IntPtr handle = zone.Handle;
+                CheckedListBox providers = Field<CheckedListBox>(zone, "chklbRoutingProviders");
+                providers.Items.AddRange(new object[] { "A", "B" });
+                providers.SetItemChecked(0, true);
+                Application.DoEvents();
+                Assert.Equal(CheckState.Indeterminate, Field<CheckBox>(zone, "chkAllRoutingProviders").CheckState);
+            }
+        }
+
         // the task's answers: zones of 1 km by distance, the routing provider ticked in the zone
         // parameters, OK; the question on closing the report (save it?) answered No
         static Dictionary<string, Action<Form>> ZonesOf1Km()

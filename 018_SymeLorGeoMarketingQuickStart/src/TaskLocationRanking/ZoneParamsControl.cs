@@ -43,8 +43,9 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
 			// add events for "all-routers" checkbox
 			chkAllRoutingProviders.CheckedChanged += new System.EventHandler(Handle_chkAllRoutingProviders_CheckedChanged);
 			// With CheckOnClick set above, a click both selects and toggles an item, so the
-			// summary checkbox is recomputed on each selection change.
+			// summary checkbox is recomputed on each selection change and on each check change.
 			chklbRoutingProviders.SelectedIndexChanged += new System.EventHandler(Handle_chklbRoutingProviders_SelectedIndexChanged);
+			chklbRoutingProviders.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(Handle_chklbRoutingProviders_ItemCheck);
 		}
 
 		/// <summary>
@@ -245,6 +246,15 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
 		private void Handle_chklbRoutingProviders_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			updateAllProviderCheckbox();
+		}
+
+		private void Handle_chklbRoutingProviders_ItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
+		{
+			// ItemCheck is raised before the new state is applied, so the update is deferred.
+			if (IsHandleCreated)
+			{
+				BeginInvoke(new System.Windows.Forms.MethodInvoker(updateAllProviderCheckbox));
+			}
 		}
 
 		/// <summary>
