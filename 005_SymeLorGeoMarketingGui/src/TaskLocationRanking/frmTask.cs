@@ -452,6 +452,8 @@ namespace SymeLor.GeoMarketing.Gui.TaskLocationRanking
         {
             _frmZoneParams.Dispose();
             _frmZoneParams = null;
+            _frmReportColumns.Dispose();
+            _frmReportColumns = null;
             layerColumnSelector1.Uninitialize();
             closeLoadedLayers();
         }

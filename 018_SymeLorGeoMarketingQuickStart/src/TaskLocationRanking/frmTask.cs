@@ -506,6 +506,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
         {
             _frmZoneParams.Dispose();
             _frmZoneParams = null;
+            _frmReportColumns.Dispose();
+            _frmReportColumns = null;
             layerColumnSelector1.Uninitialize();
             closeLoadedLayers();
         }
