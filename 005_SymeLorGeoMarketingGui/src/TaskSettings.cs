@@ -160,7 +160,7 @@ namespace SymeLor.GeoMarketing.Gui
                                 break;
                             case "TaskLocationRanking_RoutingProviderNames":
                                 string prNames = xml.GetAttribute("value");
-                                _taskLocationRanking_RoutingProviderNames = prNames.Split(';');
+                                _taskLocationRanking_RoutingProviderNames = prNames.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                                 break;
                             case "TaskLocationRanking_ZoneSmoothingFactor":
                                 _taskLocationRanking_ZoneSmoothingFactor = int.Parse(xml.GetAttribute("value"));
@@ -174,6 +174,12 @@ namespace SymeLor.GeoMarketing.Gui
                                 if (zoneBrushes == null || zoneBrushes.Length == 0)
                                     continue;
                                 _taskLocationRanking_ZoneBrush = zoneBrushes[0];
+                                break;
+                            case "TaskCompositionList_LastUsedZonesLayer":
+                                _taskCompositionList_LastUsedZonesLayer = xml.GetAttribute("value");
+                                break;
+                            case "TaskCompositionList_LastUsedBaseLayer":
+                                _taskCompositionList_LastUsedBaseLayer = xml.GetAttribute("value");
                                 break;
                             case "TaskCompositionList_LastUsedExcelPath":
                                 _taskCompositionList_LastUsedExcelPath = xml.GetAttribute("value");
@@ -347,6 +353,11 @@ namespace SymeLor.GeoMarketing.Gui
                 xml.WriteStartElement("Setting");
                 xml.WriteAttributeString("key", "TaskLocationRanking_SpeedProfileName");
                 xml.WriteAttributeString("value", _taskLocationRanking_SpeedProfileName);
+                xml.WriteEndElement();
+
+                xml.WriteStartElement("Setting");
+                xml.WriteAttributeString("key", "TaskLocationRanking_ZoneType");
+                xml.WriteAttributeString("value", _taskLocationRanking_ZoneType.ToString());
                 xml.WriteEndElement();
 
                 xml.WriteStartElement("Setting");
