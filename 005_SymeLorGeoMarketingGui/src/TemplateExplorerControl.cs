@@ -987,7 +987,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 					case "ChangeBackgroundMapsPath":
 						string s2 = GuiTools.AskUserForFolder(GuiManager.RegioApplication.Settings.BackgroundMapsPath, GuiManager.StringTable.Get("ChooseFolder"), this);
-						if (s2 != null && !s2.Equals(GuiManager.RegioApplication.Settings.BackgroundMapsPath) && this.TemplatePathChanged != null)
+						if (s2 != null && !s2.Equals(GuiManager.RegioApplication.Settings.BackgroundMapsPath) && this.BackgroundMapsPathChanged != null)
 						{
 							this.BackgroundMapsPathChanged(new object[] {s2});
 						}
@@ -1045,7 +1045,7 @@ namespace SymeLor.GeoMarketing.Gui
 				if (n.Equals(this._backgroundMapsRootNode) && this._backgroundMapsRootNode.Nodes.Count == 0)
 				{
 						string s = GuiTools.AskUserForFolder(GuiManager.RegioApplication.Settings.BackgroundMapsPath, GuiManager.StringTable.Get("ChooseFolder"), this);
-						if (s != null && !s.Equals(GuiManager.RegioApplication.Settings.BackgroundMapsPath) && this.TemplatePathChanged != null)
+						if (s != null && !s.Equals(GuiManager.RegioApplication.Settings.BackgroundMapsPath) && this.BackgroundMapsPathChanged != null)
 						{
 							this.BackgroundMapsPathChanged(new object[] {s});
 						}					
