@@ -406,7 +406,7 @@ namespace SymeLor.GeoMarketing.Gui
                 // Text and Value are set inside one update batch, and clicks stay suppressed so
                 // restoring the value does not trigger a zoom.
                 UltraToolbarsManager.BeginUpdate();
-                ((TextBoxTool)e.Tool).Text = _oldZoomComboText;
+                ((ComboBoxTool)e.Tool).Text = _oldZoomComboText;
                 ((ComboBoxTool)e.Tool).Value = _oldZoomComboText;
                 UltraToolbarsManager.EndUpdate();
                 _ClickEnabled = b;
@@ -458,7 +458,10 @@ namespace SymeLor.GeoMarketing.Gui
             else if (e.Tool.Key == "FilePrint")
             {
                 PrintControl ctrl = (PrintControl)e.Tool.Control;
-                ctrl.ResetPrintDocument();
+                if (ctrl != null)
+                {
+                    ctrl.ResetPrintDocument();
+                }
             }
         }
 
