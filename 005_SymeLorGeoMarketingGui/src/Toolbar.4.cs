@@ -621,12 +621,14 @@ namespace SymeLor.GeoMarketing.Gui
                 // The layout goes into the caller's stream. This class never writes to a file
                 // itself.
                 _ToolbarsMngr.SaveAsBinary(ms, true);
-
-                this.AddControlsToPopupControlContainers();
             }
             catch
             {
                 return false;
+            }
+            finally
+            {
+                this.AddControlsToPopupControlContainers();
             }
 
             return true;
