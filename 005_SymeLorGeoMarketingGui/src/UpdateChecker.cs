@@ -65,12 +65,12 @@ namespace SymeLor.GeoMarketing.Gui
                                             //Upgrade
                                             if (v.CompareTo(_internalUpgradeVersion) > 0)
                                             {
-                                                _internalUpgradeVersion = v;
-                                                // The Uri is built before the name is stored, so a
+                                                // The Uri is built before anything is stored, so a
                                                 // bad address throws and leaves the older
-                                                // candidate's address and name in place, though the
-                                                // version has already been replaced.
-                                                _upgradeUri = new Uri( tmp[1] );
+                                                // candidate's version, address and name in place.
+                                                Uri upgradeUri = new Uri( tmp[1] );
+                                                _internalUpgradeVersion = v;
+                                                _upgradeUri = upgradeUri;
                                                 _externalUpgradeVersion = tmp[2];
                                             }
                                         }
@@ -79,8 +79,9 @@ namespace SymeLor.GeoMarketing.Gui
                                             //Update
                                             if (v.CompareTo(_internalUpdateVersion) > 0)
                                             {
+                                                Uri updateUri = new Uri( tmp[1] );
                                                 _internalUpdateVersion = v;
-                                                _updateUri = new Uri( tmp[1] );
+                                                _updateUri = updateUri;
                                                 _externalUpdateVersion = tmp[2];
                                             }
                                         }

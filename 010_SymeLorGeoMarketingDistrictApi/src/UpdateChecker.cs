@@ -55,15 +55,19 @@ namespace SymeLor.GeoMarketing.DistrictApi
 									// order of the lines.
 									if (serverVersion.CompareTo (_internalUpgradeVersion) > 0)
 									{
+										// The address is parsed first, so a bad one leaves
+										// the older candidate whole.
+										Uri upgradeUri = new Uri (parts[1]);
 										_internalUpgradeVersion = serverVersion;
-										_upgradeUri = new Uri (parts[1]);
+										_upgradeUri = upgradeUri;
 										_externalUpgradeVersion = parts[2];
 									}
 								}
 								else if (serverVersion.CompareTo (_internalUpdateVersion) > 0)
 								{
+									Uri updateUri = new Uri (parts[1]);
 									_internalUpdateVersion = serverVersion;
-									_updateUri = new Uri (parts[1]);
+									_updateUri = updateUri;
 									_externalUpdateVersion = parts[2];
 								}
 							}
