@@ -226,9 +226,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
                     GuiMessages.ShowHint(GuiManager.StringTable.Get("LayoutGeneratorNoAction"));
                     e.Cancel = true;
                 }
-                // With nothing selected SelectedIndex is -1, which passes this test and makes the
-                // index lookup throw; the catch then cancels the step.
-                if (cbCutLayer.SelectedIndex < _Keys.Length)
+                // With nothing selected SelectedIndex is -1, and the cut layer key is set to null.
+                if (cbCutLayer.SelectedIndex >= 0 && cbCutLayer.SelectedIndex < _Keys.Length)
                     _Generator.CutMapLayerKey = _Keys[cbCutLayer.SelectedIndex];
                 else
                     _Generator.CutMapLayerKey = null;
