@@ -352,6 +352,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         {
             int w = panel1.Width;
             int h = panel1.Height;
+            var func = Function;
 
             Bitmap bmp = new Bitmap(panel1.Width, panel1.Height);
 
@@ -368,7 +369,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             graphics.DrawLine(p, new Point(0, h - 1), new Point(w, h - 1));
             graphics.DrawLine(p, new Point(0, 0), new Point(10, 10));
             graphics.DrawLine(p, new Point(w - 10, h - 10), new Point(w, h - 1));
-
+            p.Dispose();
 
             p = new Pen(Color.Gray, 1f);
             // Nine grid lines in each direction, at every tenth of the height and width.
@@ -380,6 +381,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 int xx = i * w / 10;
                 graphics.DrawLine(p, new Point(xx, 0), new Point(xx, h));
             }
+            p.Dispose();
 
             // NegativeInfinity never equals a column index, so no marker is drawn unless the mouse
             // is inside the panel.
@@ -392,7 +394,6 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             {
                 mouseX = _mousePanelPosition.X;
             }
-            var func = Function;
 
             switch (func)
             {
@@ -431,27 +432,33 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     break;
             }
 
+            Pen curvePen = new Pen(Color.Blue, 2);
             for (int i = 0; i < values.Length - 1; i++)
             {
                 // Attraction 1 maps to the top and 0 to the bottom. The pixel is kept at least 2
                 // away from the top so the 2-pixel pen is not clipped.
                 PointF p1 = new PointF(i, Math.Min(h - 2, Math.Max(2, h - values[i] * h)));
                 PointF p2 = new PointF(i + 1, Math.Min(h - 1, Math.Max(2, h - values[i + 1] * h)));
-                graphics.DrawLine(new Pen(Color.Blue, 2), p1, p2);
+                graphics.DrawLine(curvePen, p1, p2);
 
                 // The red marker is drawn only at the column whose index equals the remembered
                 // mouse X. The marker is placed only when the curve is redrawn, not on every mouse
                 // move.
                 if (i == mouseX)
                 {
-                    graphics.DrawEllipse(new Pen(Color.Red, 4), new Rectangle(new Point((int)p1.X, (int)p1.Y), new Size(4, 4)));
+                    using (Pen markerPen = new Pen(Color.Red, 4))
+                        graphics.DrawEllipse(markerPen, new Rectangle(new Point((int)p1.X, (int)p1.Y), new Size(4, 4)));
                 }
 
             }
 
+            curvePen.Dispose();
             graphics.Dispose();
 
+            Image oldImage = panel1.BackgroundImage;
             panel1.BackgroundImage = bmp;
+            if (oldImage != null)
+                oldImage.Dispose();
         }
 
         /// <summary>
