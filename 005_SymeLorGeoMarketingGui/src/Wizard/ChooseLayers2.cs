@@ -339,6 +339,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     else
                     {
                         this.HuffHandler.Load(this._HuffHandler.SourceLayer);
+                        try
+                        {
                         // Only the chosen attraction column is range-checked. With -1, no column
                         // matches and no check runs.
                         for (int i = 0; i < this.HuffHandler.SourceLayer.Columns.Count; i++)
@@ -363,7 +365,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                 }
                             }
                         }
-                        this.HuffHandler.Close(this._HuffHandler.SourceLayer);
+                        }
+                        finally
+                        {
+                            this.HuffHandler.Close(this._HuffHandler.SourceLayer);
+                        }
                     }
                 }
             }
@@ -494,7 +500,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         private void cbCompetitorsColumn_SelectedIndexChanged(object sender, EventArgs e)
         {
             this._HuffHandler.CompetitionColumnID = -1;
-            if (this.cbCompetitorsColumn.SelectedIndex > 0)
+            if (this.cbCompetitorsColumn.SelectedIndex >= 0)
             {
                 ColumnWrapper wrapper = (ColumnWrapper)this.cbCompetitorsColumn.SelectedItem;
                 this._HuffHandler.CompetitionColumnID = wrapper.ColumnID;
