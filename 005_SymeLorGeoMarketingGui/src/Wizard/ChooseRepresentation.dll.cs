@@ -468,14 +468,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                 }
                             }
                         }
+                        _HuffHandler.SourceLayer.CommitTransaction();
                     }
                     catch
                     {
                         _HuffHandler.SourceLayer.RollbackTransaction();
-                    }
-                    finally
-                    {
-                        _HuffHandler.SourceLayer.CommitTransaction();
+                        sourceIdColumnOk = false;
                     }
                     _HuffHandler.Close(_HuffHandler.SourceLayer);
                 }
@@ -651,14 +649,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             locationNames[i] = locationName;
                         }
                     }
+                    _HuffHandler.SourceLayer.CommitTransaction();
                 }
                 catch
                 {
                     _HuffHandler.SourceLayer.RollbackTransaction();
-                }
-                finally
-                {
-                    _HuffHandler.SourceLayer.CommitTransaction();
+                    sourceIdColumnOk = false;
                 }
                 _HuffHandler.Close(_HuffHandler.SourceLayer);
             }
