@@ -359,7 +359,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 }
 
                 // When no stored table matches, the first entry is selected.
-                if(lbTables.SelectedItem == null)
+                if(lbTables.SelectedItem == null && lbTables.Items.Count > 0)
                 {
                     lbTables.SelectedIndex = 0;
                 }
