@@ -227,6 +227,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     // The single "no clipping" entry sits at index 0, so ValidateStep stores a
                     // null clip layer.
+                    this.cbClipLayer.Items.Clear();
                     this.cbClipLayer.Items.Add(GuiManager.StringTable.Get("ZonesNoClipping"));
                     this.cbClipLayer.SelectedIndex = 0;
                     this.cbClipLayer.Enabled = false;
