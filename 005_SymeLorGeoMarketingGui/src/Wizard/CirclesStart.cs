@@ -202,11 +202,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					this.cbLocationColumn.Items.Clear();
 					for (int c = 0 ; c  < layer.Columns.Count ; c++)
 					{
-						cbLocationColumn.Items.Add(new ColumnWrapper(layer.Columns[c]));
+						int lIndex = cbLocationColumn.Items.Add(new ColumnWrapper(layer.Columns[c]));
+						if (object.Equals(layer.Columns[c], layer.IdColumn))
+						{
+							cbLocationColumn.SelectedIndex = lIndex;
+						}
 					}
-					// The Id column is tried first, but the items are ColumnWrapper objects, so
-					// after the layer is closed the first column is selected anyway.
-					cbLocationColumn.SelectedItem = layer.IdColumn;
+					// The Id column is selected first; the first column is used only when no
+					// Id column was found.
 				}
 				finally
 				{
@@ -216,7 +219,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					}
 				}
 
-				if (cbLocationColumn.Items.Count >0)
+				if (cbLocationColumn.Items.Count >0 && cbLocationColumn.SelectedIndex < 0)
 				{
 					this.cbLocationColumn.SelectedIndex = 0;
 				}
