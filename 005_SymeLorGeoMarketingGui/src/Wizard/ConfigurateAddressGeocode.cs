@@ -302,7 +302,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					MessageBox.Show(this, GuiManager.StringTable.Get("ImportWizard_PluginInterrupt"), GuiManager.StringTable.Get("ImportException"), MessageBoxButtons.OK, MessageBoxIcon.Warning );
 					break;
                 case "ErrorNoGeocoder":
-                    MessageBox.Show(this, "NoGeocoderPresent", "No Geocoder present", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show(this, GuiManager.StringTable.Get("NoGeocoder"), GuiManager.StringTable.Get("ImportException"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     break;
 				// Any unlisted string, including an empty one, is not treated as an error; the
 				// caller then uses it as a step name.
