@@ -413,6 +413,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // and restored afterwards on both success and failure.
                 string WizStepTitle = this.StepTitle;
                 string WizStepDescription = this.StepDescription;
+                try
+                {
                 this.StepTitle = GuiManager.StringTable.Get("ExportingHTML");
                 this.StepDescription = "";
                 // On success the finished step is pointed back here and given the file name to
@@ -433,10 +435,15 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         GuiMessages.ShowHint(GuiManager.StringTable.Get(msg));
                     e.Cancel = true;
                 }
+                }
+                finally
+                {
                 this.StepTitle = WizStepTitle;
                 this.StepDescription = WizStepDescription;
 												
                 StopProgress();
+                this.ResumeLayout();
+                }
                 _HtmlExportManager = null;
             }
             catch (Exception ex)
