@@ -247,19 +247,21 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
 
           // When Execute reports failure, the wizard stays on this step and the Next button keeps
           // its "calculate" label, so the user can retry.
-          if (!_DataTransferHandler.Execute(_ProgressControl)) e.Cancel=true;			// Dies läßt Importstart hier scheitern
-          else this.Wizard.NextButtonText = GuiManager.StringTable.Get("WizardNext");
+          try {
+            if (!_DataTransferHandler.Execute(_ProgressControl)) e.Cancel=true;			// Dies läßt Importstart hier scheitern
+            else this.Wizard.NextButtonText = GuiManager.StringTable.Get("WizardNext");
+          } finally {
+            // ProgressControl ausblenden und freigeben
+            _ProgressControl.ProgressStarted -= new ProgressHandler(progressControl_ProgressStarted);
+            _ProgressControl.ProgressEnd -= new ProgressHandler(progressControl_ProgressEnd);
 
-          // ProgressControl ausblenden und freigeben
-          _ProgressControl.ProgressStarted -= new ProgressHandler(progressControl_ProgressStarted);
-          _ProgressControl.ProgressEnd -= new ProgressHandler(progressControl_ProgressEnd);
+            this.Controls.Remove(_ProgressControl);
+            _ProgressControl.Dispose();
+            _ProgressControl = null;
 
-          this.Controls.Remove(_ProgressControl);
-          _ProgressControl.Dispose();
-          _ProgressControl = null;
-
-          StepTitle = prevStepTitle;
-          StepDescription = prevStepDescription;
+            StepTitle = prevStepTitle;
+            StepDescription = prevStepDescription;
+          }
         } finally {
           _DataTransferHandler.GuiManager.IgnoreProgressEvents(prevProgressValue);
         }
