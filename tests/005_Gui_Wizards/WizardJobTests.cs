@@ -831,6 +831,23 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J41 cancelled after a closed polygon layer was chosen as the target: the handler closes it again.
+        [Fact]
+        public void CircleWizard_Cancelled_ClosesTheTargetLayerItOpened()
+        {
+            Layer areas = _started.App.Project.NewLayer("Circle target", LayerType.Polygon, null);
+            Assert.False(areas.IsLocalOpen);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.CircleWizard", true), Any, null, new object[] { _started.App.Project }, null))
+            {
+                object handler = Field(wizard, "_CreateCirclesHandler");
+                handler.GetType().GetProperty("TargetLayer").SetValue(handler, areas);
+                Assert.True(areas.IsLocalOpen);
+                Call(handler, "Rollback");
+                Call(handler, "Abort");
+            }
+            Assert.False(areas.IsLocalOpen);
+        }
+
         // J42: distance zone sizes, typed in the display unit, go to the zone handler in km, the unit
         // of the router's Kilometers mode that the handler asks for.
         [Fact]

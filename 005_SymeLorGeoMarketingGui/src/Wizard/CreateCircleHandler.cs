@@ -359,7 +359,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                 // A layer that was not open is loaded and remembered for closing in Commit or
                 // Abort.
-                if (!_LocationLayer.IsLocalOpen)
+                if (_LocationLayer != null && !_LocationLayer.IsLocalOpen)
                 {
                     if (_Project.LoadResource(_LocationLayer))
                     {
@@ -377,7 +377,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 }
                 // A selection on the new location layer switches to selected-only mode; it is
                 // never switched back off here.
-                if (_LocationLayer.IsAnySelected())
+                if (_LocationLayer != null && _LocationLayer.IsAnySelected())
                 {
                     _OnlySelected = true;
                 }
@@ -421,7 +421,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         {
             _LocationColumns.Clear();
 
-            for (int i = 0; i < _LocationLayer.Columns.Count; i++)
+            for (int i = 0; _LocationLayer != null && i < _LocationLayer.Columns.Count; i++)
             {
                 _LocationColumns.Add(_LocationLayer.Columns[i]);
             }
@@ -630,7 +630,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
             // Execute creates the layer itself when CreateAndGetTargetLayer was never called, and
             // always marks it for closing, since it loads it unconditionally.
-            if (_TargetLayer == null)
+            if (_TargetLayer == null && _LocationLayer != null)
             {
                 _TargetLayer = _Project.NewLayer(_Project.GetUniqueResourceName(_NewCircleLayerName, ProjectResourceType.Layer), LayerType.Polygon, null);
                 _Project.LoadResource(_TargetLayer);
@@ -791,6 +791,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     _ErrorCount = result.Length;
                     ia.EndImport(false);
                 }
+                _ExportTargetLayer.CommitTransaction();
             }
             catch (TransactionCancelledException)
             {
@@ -806,10 +807,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             {
 
                 _ExportTargetLayer.RollbackTransaction();
-            }
-            finally
-            {
-                _ExportTargetLayer.CommitTransaction();
+                if (closelayer)
+                {
+                    _Project.CloseResource(_ExportTargetLayer);
+                }
+                throw;
             }
             if (closelayer)
             {
@@ -1073,9 +1075,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     }
                     else
                     {
-                        if (_TargetLayer.Columns.Exist(ics[i].TargetColumnKey.ToString()) == false)
+                        if (_ExportTargetLayer.Columns.Exist(ics[i].TargetColumnKey.ToString()) == false)
                         {
-                            Column c = _TargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, -1, 50);
+                            Column c = _ExportTargetLayer.InsertColumn(ics[i].SourceColumnName, ics[i].TargetColumnType, -1, 50);
                             if (c != null)
                             {
                                 if (c.Type == LayerColumnType.Decimal)
@@ -1165,7 +1167,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // length define a new data column.
             Column srcColumn = _LocationLayer.Columns[_LocationDataColumnKey];
 
-            if (_InsertData)
+            if (_InsertData && srcColumn != null)
             {
                 if (_TargetDataColumn == null)
                 {
@@ -1350,9 +1352,15 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         /// </summary>
         public void Abort()
         {
-            // Abort also releases the location layer when this handler opened it; Rollback alone
-            // leaves it open.
+            // Abort also releases an assigned target layer and the location layer when this
+            // handler opened them; Rollback alone leaves them open.
             Rollback();
+
+            if (_TargetLayer != null && _CloseTargetLayer)
+            {
+                _Project.CloseResource(_TargetLayer);
+                _CloseTargetLayer = false;
+            }
 
             if (_LocationLayer != null && _CloseLocationLayer)
             {

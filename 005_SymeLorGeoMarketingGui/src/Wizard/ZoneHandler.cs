@@ -676,6 +676,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     _ErrorCount = res.Length;
                     ia.EndImport(false);
                 }
+                _ExportTargetLayer.CommitTransaction();
             }
             catch (TransactionCancelledException)
             {
@@ -686,10 +687,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             catch
             {
                 _ExportTargetLayer.RollbackTransaction();
-            }
-            finally
-            {
-                _ExportTargetLayer.CommitTransaction();
+                if (closeLayer) _Project.CloseResource(_ExportTargetLayer);
+                throw;
             }
             if (closeLayer)
             {
