@@ -62,5 +62,24 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(3, handler.MatchedRowCount);
             Assert.Equal(3, handler.GeocodeLayer.ObjectCount);
         }
+
+        // A recorded import whose saved file is gone ends with that error and takes its progress off
+        // the wizard step again.
+        [Fact]
+        public void RecordedImport_WhoseFileIsGone_LeavesTheStepUncovered()
+        {
+            DataHandler handler = (DataHandler)typeof(DataHandler).GetConstructor(Any, null, new[] { typeof(Project), typeof(Control) }, null)
+                .Invoke(new object[] { _started.App.Project, null });
+            handler.TransferMode = DataTransferMode.Recorded;
+            handler.SavedImportFilename = Path.Combine(_started.Dir, "gone.imp");
+            using (Form wizard = (Form)Activator.CreateInstance(typeof(DataHandler).Assembly.GetType("SymeLor.GeoMarketing.Gui.Wizard.CircleWizard", true), Any, null, new object[] { _started.App.Project }, null))
+            {
+                wizard.Show();
+                Control step = (Control)wizard.GetType().GetProperty("CurrentStep").GetValue(wizard);
+                int controls = step.Controls.Count;
+                Assert.Equal(DataHandler.ERROR_SAVEDIMPORTDOESNOTEXIST, Call(handler, "Execute", wizard));
+                Assert.Equal(controls, step.Controls.Count);
+            }
+        }
     }
 }

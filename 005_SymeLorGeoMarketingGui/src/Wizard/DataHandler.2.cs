@@ -391,6 +391,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             DataSet ds = new DataSet();
             DataTable dt = ds.Tables.Add(tablename);
             IDataReader dataReader = null;
+            IDbCommand selectCommand = null;
 
             try
             {
@@ -398,7 +399,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     _Connection.Open();
                 }
-                IDbCommand selectCommand = _Connection.CreateCommand();
+                selectCommand = _Connection.CreateCommand();
                 selectCommand.CommandText = "Select * from " + AddDelimiter(tablename, dataSourceType);
 
                 dataReader = selectCommand.ExecuteReader();
@@ -455,6 +456,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 finally
                 {
                     dataReader = null;
+                    if (selectCommand != null)
+                        selectCommand.Dispose();
                 }
             }
             return ds;
@@ -526,7 +529,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         retval = ExecuteSavedImport(_SavedImportFilename);
                     }
                     else
-                        return
+                        retval =
                             ERROR_SAVEDIMPORTDOESNOTEXIST;
                 }
                 
@@ -849,6 +852,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 null, null, compareColumn, importColumnConfigs);
 
             ArrayList errorMatchings = new ArrayList();
+            ErrorWriter errorFileWriter = null;
 
             try
             {
@@ -956,7 +960,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // Starting above refreshCount forces a refresh on the very first imported row.
                 int refreshControl = refreshCount + 1;
                 ia.BeginImport();
-                ErrorWriter errorFileWriter = null;
+                errorFileWriter = null;
                 if (errorFilePath != null)
                 {
                     errorFileWriter = new ErrorWriter(errorFilePath, importColumnConfigs, DataTransferMode.Import,
@@ -1027,7 +1031,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     }
                 } // for
 
-                if (errorFileWriter != null) errorFileWriter.Close();
+                if (errorFileWriter != null) { errorFileWriter.Close(); errorFileWriter = null; }
 
                 // ein bissl beschönigen...
                 MatchedRowCount = _ImportProgress.ImportedRows;
@@ -1058,6 +1062,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             frm.TargetLayer = _Importlayer;
                             frm.ImportAdapter = ia;
                             frm.ShowDialog(_Control);
+                            frm.Dispose();
                         }
                         _importFailures = errors;
                         _importErrors = errorMatchings;
@@ -1081,6 +1086,16 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             catch
             {
+                if (errorFileWriter != null)
+                {
+                    try
+                    {
+                        errorFileWriter.Close();
+                    }
+                    catch
+                    {
+                    }
+                }
                 if (_ImportProgress != null)
                 {
                     try

@@ -39,13 +39,15 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 null, null, null, null, null, null, null, null, null, null,
                 null, null, compareColumn, importColumnConfigs);
             var errors = new ArrayList();
+            IDbCommand command = null;
+            ErrorWriter errorWriter = null;
             try
             {
                 if (connection.State != ConnectionState.Open)
                 {
                     connection.Open();
                 }
-                IDbCommand command = connection.CreateCommand();
+                command = connection.CreateCommand();
 
                 int realColumnCount = 0;
                 System.Collections.ArrayList realColumnIndices = new System.Collections.ArrayList();
@@ -144,7 +146,6 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     maxDecimalPlaces[i] = 0.0;
                 }
-                ErrorWriter errorWriter = null;
                 if (errorFilePath != null)
                 {
                     errorWriter = new ErrorWriter(errorFilePath, importColumnConfigs, DataTransferMode.Import, SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Match, SymeLor.GeoMarketing.Api.LayerType.Point, _saveOnlySourceDataToErrorFile);
@@ -294,6 +295,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             frmshow.ImportAdapter = importAdapter;
                             frmshow.StartPosition = FormStartPosition.CenterParent;
                             frmshow.ShowDialog(_Control);
+                            frmshow.Dispose();
                         }
                         _importFailures = failures;
                         _importErrors = errors;
@@ -315,6 +317,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             catch
             {
+                if (errorWriter != null)
+                {
+                    try
+                    {
+                        errorWriter.Close();
+                    }
+                    catch { }
+                }
                 // The progress UI is removed on failure. Any exception from that cleanup is
                 // swallowed so the original exception is the one rethrown.
                 if (_ImportProgress != null)
@@ -329,6 +339,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             finally
             {
+                if (command != null)
+                    command.Dispose();
                 // The connection is closed on both success and failure. On success it was already
                 // closed above, so this check skips it.
                 if (connection.State != ConnectionState.Closed)
@@ -364,6 +376,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 null, null, null, null, null, null, null, null, null, null, 
                 null, null, compareColumn, importColumnConfigs);
             ArrayList errors = new ArrayList();
+            ErrorWriter errorWriter = null;
             try
             {
                 //Count number of columns to update and get their import definitions
@@ -483,7 +496,6 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     {
                         maxDecimalPlaces[i] = 0.0;
                     }
-                    ErrorWriter errorWriter = null;
                     if (errorFilePath != null)
                     {
                         errorWriter = new ErrorWriter(errorFilePath, importColumnConfigs, DataTransferMode.Import, SymeLor.GeoMarketing.Gui.Wizard.GeocodeType.Match, SymeLor.GeoMarketing.Api.LayerType.Point, _saveOnlySourceDataToErrorFile);
@@ -578,6 +590,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             frmshow.ImportAdapter = importAdapter;
                             frmshow.StartPosition = FormStartPosition.CenterParent;
                             frmshow.ShowDialog(_Control);
+                            frmshow.Dispose();
                         }
                         _importFailures = failures;
                         _importErrors = errors;
@@ -598,6 +611,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             catch
             {
+                if (errorWriter != null)
+                {
+                    try
+                    {
+                        errorWriter.Close();
+                    }
+                    catch { }
+                }
                 if (_ImportProgress != null)
                 {
                     try

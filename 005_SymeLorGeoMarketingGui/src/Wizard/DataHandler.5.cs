@@ -232,6 +232,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             //da die Fehler-IDs nach Positionsnummer im DataSet gefüllt werden müssen, müssen diese gesamt
             //in einem Zwischenspeicher aufgefangen werden - für die Referenz in MainModule
             ArrayList errorArrayList = new ArrayList();
+            IDbCommand command = null;
+            ErrorWriter errorWriter = null;
 
             //IDataReader zum Auslesen der einzelnen Werte
             try
@@ -241,7 +243,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 if(connection.State != ConnectionState.Open)
                     connection.Open();
 
-                IDbCommand command = connection.CreateCommand();
+                command = connection.CreateCommand();
                 int iNumMatchedColumns = 0;
                 ArrayList alMatchedColumns = new ArrayList(), alMatchedColumnsIDs = new ArrayList();
                 ImportColumnMatching[] importColumnMatchings = importAdapter.ImportColumnMatchings;
@@ -356,7 +358,6 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         break;
                 }
 
-                ErrorWriter errorWriter = null;
                 // Without an error file path, failed rows are only counted and collected, not
                 // written to a file.
                 if(errorFilePath != null)
@@ -714,6 +715,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         frm.StartPosition = FormStartPosition.CenterParent;
                         frm.Geocoders = geocoders;
                         frm.ShowDialog(_Control);
+                        frm.Dispose();
                     }
                     // The failures are kept so they can still be reached after the dialog has
                     // closed.
@@ -732,6 +734,15 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             catch
             {
+                if(errorWriter != null)
+                {
+                    try
+                    {
+                        errorWriter.Close();
+                    }
+                    catch
+                    {}
+                }
                 // Removes the progress window before the exception is passed on. Any error raised
                 // while removing it is ignored, so the original exception is what gets rethrown.
                 if(_ImportProgress != null)
@@ -747,6 +758,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             finally
             {
+                if(command != null)
+                    command.Dispose();
                 connection.Close();
             }
         }

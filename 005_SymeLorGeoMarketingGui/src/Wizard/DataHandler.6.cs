@@ -117,6 +117,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             ArrayList hErrorList = new ArrayList();
 
             System.IO.StreamReader hFileStream = null;
+            ErrorWriter hErrorWriter = null;
             try
             {
                 //Determining type sizes is done on the first pass, we need to read all lines...
@@ -238,7 +239,6 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 else
                     ((Api.Geocoding.IAddressImportAdapter)hAdapter).BeginGeocodeAddress(minCityQuality, minStreetQuality, geocoders);
 
-                ErrorWriter hErrorWriter = null;
                 // Without an error file path no writer is created, and rejected rows stay only in
                 // hData and hErrorList.
                 if (errorFilePath != null)
@@ -386,6 +386,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             aShowDataset.Geocoders = geocoders;
                             // Modal, so EndImport only runs after the user closes the error list.
                             aShowDataset.ShowDialog(_Control);
+                            aShowDataset.Dispose();
                         }
 
                         // Kept after the dialog so the failures can be used again after this
@@ -410,6 +411,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             catch
             {
+                if (hErrorWriter != null)
+                {
+                    try
+                    {
+                        hErrorWriter.Close();
+                    }
+                    catch { }
+                }
                 // Errors while removing the progress display are swallowed, so the original
                 // exception, including a cancel, is the one rethrown.
                 if (_ImportProgress != null)
@@ -541,6 +550,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 importColumnConfigs);
 
             ArrayList hErrorList = new ArrayList();
+            ErrorWriter hErrorWriter = null;
 
             try
             {
@@ -646,7 +656,6 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 else
                     ((Api.Geocoding.IAddressImportAdapter)hAdapter).BeginGeocodeAddress(minCityQuality, minStreetQuality, geocoders);
 
-                ErrorWriter hErrorWriter = null;
                 if (errorFilePath != null)
                     hErrorWriter = new ErrorWriter(errorFilePath, importColumnConfigs, DataTransferMode.Geocode, geocodeType, geocodeTargetLayerType, _saveOnlySourceDataToErrorFile);
 
@@ -772,6 +781,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                             aShowDataset.Geocoders = geocoders;
                             // Modal, so EndImport only runs after the user closes the error list.
                             aShowDataset.ShowDialog(_Control);
+                            aShowDataset.Dispose();
                         }
 
                         _importFailures = hData;
@@ -793,6 +803,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             catch
             {
+                if (hErrorWriter != null)
+                {
+                    try
+                    {
+                        hErrorWriter.Close();
+                    }
+                    catch { }
+                }
                 // Errors while removing the progress display are swallowed, so the original
                 // exception is the one rethrown.
                 if (_ImportProgress != null)

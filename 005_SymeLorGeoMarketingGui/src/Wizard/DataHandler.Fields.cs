@@ -489,9 +489,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         {
             if (_Connection.State != ConnectionState.Open)
                 _Connection.Open();
+            IDbCommand command = null;
             try
             {
-                IDbCommand command = _Connection.CreateCommand();
+                command = _Connection.CreateCommand();
                 command.CommandText = "Select * from " + AddDelimiter(tablename, dataSourceType);
                 using (IDataReader reader = command.ExecuteReader(CommandBehavior.SchemaOnly))
                 using (DataTable schema = reader.GetSchemaTable())
@@ -516,6 +517,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             finally
             {
+                if (command != null)
+                    command.Dispose();
                 _Connection.Close();
             }
         }
