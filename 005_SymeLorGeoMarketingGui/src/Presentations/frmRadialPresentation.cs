@@ -356,8 +356,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			try
 			{
 				// The form is disabled while legend and histogram are rebuilt, so no further edits
-				// fire during the rebuild; on an exception it stays disabled until the handler
-				// runs.
+				// fire during the rebuild; on an exception the handler enables it again.
 				this.Enabled = false;
 				this.initLegend();
 				this.initHistogram();
@@ -365,6 +364,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 			}
 			catch(Exception ex)
 			{
+				this.Enabled = true;
 				GuiTools.HandleUnexpectedException(this, ex);
 			}
 		}
