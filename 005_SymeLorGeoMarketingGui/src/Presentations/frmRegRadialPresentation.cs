@@ -380,6 +380,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
            }
            catch (Exception ex)
            {
+              Enabled = true;
               GuiTools.HandleUnexpectedException(this, ex);
            }
         }
@@ -509,6 +510,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
             }
             catch (Exception ex)
             {
+                Enabled = true;
                 GuiTools.HandleUnexpectedException(this, ex);
             }
         }
