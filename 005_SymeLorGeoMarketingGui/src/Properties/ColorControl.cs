@@ -488,7 +488,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 
 							// redraw previous and new selection
 							Graphics graphics = pnlColors.CreateGraphics();
-							if (oldRow > -1 && oldColumn > -1)
+							if (oldRow > -1 && oldColumn > -1 && oldRow < _colorPalette.Count && oldColumn < ((ArrayList)_colorPalette[oldRow]).Count)
 							{
 								Color oldColor = ((ColorContainer)((ArrayList)_colorPalette[oldRow])[oldColumn]).MyColor;
 								drawColorRect(graphics, oldRow, oldColumn, oldColor, pdp);
