@@ -162,6 +162,20 @@ namespace SymeLor.GeoMarketing.Tests.Gui
 
         static object NewGuiControl(string typeName) { return Activator.CreateInstance(typeof(GuiComponentAccessor).Assembly.GetType("SymeLor.GeoMarketing.Gui.Properties." + typeName, true), true); }
 
+        // The fill page loaded with another brush leaves the one it showed before as it was (that
+        // one took the new brush's transparency).
+        [Fact]
+        public void FillPageInit_LeavesThePreviousBrushAsItWas()
+        {
+            using (Control fill = (Control)NewGuiControl("ExtendedFillControl"))
+            {
+                RgBrush first = new RgBrush(Color.Red);
+                Call(fill, "Init", first);
+                Call(fill, "Init", new RgBrush(Color.FromArgb(128, Color.Blue)));
+                Assert.Equal(255, first.ForeColor.A);
+            }
+        }
+
         // A size typed with a dot where the dot groups thousands (German) is not read ten times
         // larger ("1.5" gave 15).
         [Fact]

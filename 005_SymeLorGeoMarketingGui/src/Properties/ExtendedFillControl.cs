@@ -171,9 +171,9 @@ namespace SymeLor.GeoMarketing.Gui.Properties
                     // Checken, ob bei Gradient/Pattern ForeColor und BackColor transparent sind
                     if (brush.ForeColor.A == brush.BackColor.A)
                     {
-                        // The slider is set before _SelectedBrush is replaced. If this raises
-                        // ValueChanged, the handler changes the previous brush, and the new brush
-                        // keeps its own colours.
+                        // _SelectedBrush is replaced before the slider is set, so a ValueChanged
+                        // from it leaves the previous brush alone.
+                        _SelectedBrush = brush;
                         scTransparence.Value = 255 - brush.ForeColor.A;
                     }
                     else
@@ -185,8 +185,8 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 				}
 				else
 				{
-					scTransparence.Value = 255 - brush.ForeColor.A;
 					_SelectedBrush = brush;
+					scTransparence.Value = 255 - brush.ForeColor.A;
 				}
 
 				if(_callDirtyChecker)
@@ -238,8 +238,8 @@ namespace SymeLor.GeoMarketing.Gui.Properties
             get { return this.ultraTabControl2.Tabs["Distribution"].Active; }
             set
             {
-                this.ultraTabControl2.Tabs["Distribution"].Active = true;
-                this.ultraTabControl2.Tabs["Distribution"].Selected = true;
+                this.ultraTabControl2.Tabs["Distribution"].Active = value;
+                this.ultraTabControl2.Tabs["Distribution"].Selected = value;
             }
         }
 
@@ -714,10 +714,12 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 					}
 					else if (_SelectedBrush.Type == RegioBrushType.Pattern)
 					{
+						_SelectedBrush.ForeColor = Color.FromArgb(255 - scTransparence.Value, _SelectedBrush.ForeColor);
 						_SelectedBrush.BackColor = Color.FromArgb(255 - scTransparence.Value, _SelectedBrush.BackColor);
 					}
 
 					pnlBrushPreview.Refresh();
+					fireBrushChanged();
 				}
 			}
 			else
@@ -865,6 +867,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 							// The slider follows the alpha picked in the dialog.
 							scTransparence.Value = 255 - _SelectedBrush.ForeColor.A;
 						}
+						dlg.Dispose();
 					}
 					else if (_SelectedBrush.Type == RegioBrushType.Pattern)
 					{
@@ -880,6 +883,7 @@ namespace SymeLor.GeoMarketing.Gui.Properties
 
 							pnlBrushPreview.Refresh();
 						}
+						dlg.Dispose();
 					}
 				}
 			}
