@@ -561,8 +561,6 @@ namespace SymeLor.GeoMarketing.Gui
                 ReloadData(row);
                 UpdateGridRowNumbers();                
                 UpdateGridSelection();           
-                if (DataReloaded != null)
-                    DataReloaded();                
             }
 
             int gridRow = GridRowFromVirtualRow(row);
@@ -849,7 +847,6 @@ namespace SymeLor.GeoMarketing.Gui
             _grid1.RowsSelected += new MyFpSpread.SelectionHandler(this.Handle_Grid1_RowsSelected);
             _grid1.RowSelecting += new MyFpSpread.SelectionHandler(this.handle_Grid_RowSelecting);
             _grid1.AfterRowsSelecting += new MyFpSpread.SelectionHandler(this.Handle_Grid1_AfterRowsSelecting);
-            _grid1.QuerySelectionScroll += new MyFpSpread.SelectionScrollHandler(this.Handle_Grid1_QuerySelectionScroll);
             _grid1.ColumnDoubleClicked += new MyFpSpread.RowColumnDoubleClickedHandler(this.Handle_Grid1_ColumnDoubleClicked);
             _grid1.MouseDownInRowOrColumnHeader += new EventHandler(Handle_Grid1_MouseDownInRowOrColumnHeader);
             _grid1.ClipboardCopy += new EventHandler(handle_Grid_ClipboardCopy);
@@ -2877,12 +2874,11 @@ namespace SymeLor.GeoMarketing.Gui
                     columnKeys = new string[columnCount];
                     for (int i = firstColumn; i < firstColumn + columnCount; i++)
                         columnKeys[i - firstColumn] = this.Layer.Columns[i].Key;
-                    // These rows are taken by position directly from the layer, not through this
-                    // control's row order.
+                    // These rows are taken through this control's row order.
                     selectedObjectKeys = new int[rowCount];
                     for (int i = firstRow; i < firstRow + rowCount; i++)
                     {
-                        selectedObjectKeys[i - firstRow] = this.Layer.GetObjectKey(i);
+                        selectedObjectKeys[i - firstRow] = allObjectKeys[i];
                     }                    
                 }
                 else
@@ -2898,7 +2894,7 @@ namespace SymeLor.GeoMarketing.Gui
                         for (int i = 0; i < columns.Length; i++)
                             columnKeys[i] = columns[i].Key;
                         
-                        selectedObjectKeys = this._layer.GetAllObjectKeys();
+                        selectedObjectKeys = allObjectKeys;
                     }
                     else if (_RightClickInColumnHeader && IsValidColumn(columnIndex))
                     {
@@ -2906,7 +2902,7 @@ namespace SymeLor.GeoMarketing.Gui
                         rgContent = _layer.GetClipboardString(allObjectKeys, new SymeLor.GeoMarketing.Api.Column[] { _layer.Columns[columnIndex] }, true, true, this._grid1.HorizontalScrollBarPolicy == FarPoint.Win.Spread.ScrollBarPolicy.Never);
                         columnKeys = new string[1];
                         columnKeys[0] = _layer.Columns[columnIndex].Key;
-                        selectedObjectKeys = this.Layer.GetAllObjectKeys();
+                        selectedObjectKeys = allObjectKeys;
                     }
                     else
                     {
@@ -2917,7 +2913,7 @@ namespace SymeLor.GeoMarketing.Gui
                         columnKeys = new string[1];
                         columnKeys[0] = this.Layer.Columns[columnIndx].Key;
                         selectedObjectKeys = new int[1];
-                        selectedObjectKeys[0] = this.Layer.GetObjectKey(rowIndex);
+                        selectedObjectKeys[0] = allObjectKeys[rowIndex];
                     }
                 }
             }            
@@ -2984,18 +2980,18 @@ namespace SymeLor.GeoMarketing.Gui
                 if (selectedColumns.Length > 0)
                 {
                     firstRow = 0;
-                    lastRow = _layer.ObjectCount - 1;
+                    lastRow = _LayerObjects.Count - 1;
                 }
                 else if (_RightClickInColumnHeader && IsValidColumn(columnIndex))
                 {
                     firstRow = 0;
-                    lastRow = _layer.ObjectCount - 1;
+                    lastRow = _LayerObjects.Count - 1;
                     _RightClickInColumnHeader = false;
                 }
                 else
                 {
                     firstRow = VirtualRowFromGridRow(_grid1.ActiveSheet.ActiveRowIndex);
-                    lastRow = _layer.ObjectCount - 1;
+                    lastRow = _LayerObjects.Count - 1;
                 }
             }
 
@@ -3082,9 +3078,9 @@ namespace SymeLor.GeoMarketing.Gui
                     {                       
                         if (pasteColumns[i] != -1)
                         {                           
-                            // row is a virtual row here, but it is passed without
-                            // GetLayerObjectIndex. The conversion happens only at SetValue.
-                            if (!GuiTools.CheckIfValueChangeIsAllowed(_layer, row, pasteColumns[i], cells[i], false))
+                            // row is a virtual row here, so it is converted with
+                            // GetLayerObjectIndex before the check.
+                            if (!GuiTools.CheckIfValueChangeIsAllowed(_layer, GetLayerObjectIndex(row), pasteColumns[i], cells[i], false))
                                 continue;
                             Column column = _layer.Columns[pasteColumns[i]];
                             // Text a numeric column cannot parse becomes 0, while an empty string
@@ -3216,7 +3212,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             if (column.Index < _grid1.ActiveSheet.Columns.Count)
             {
-                FarPoint.Win.Spread.CellType.TextCellType textcell = (FarPoint.Win.Spread.CellType.TextCellType)_grid1.ActiveSheet.Columns[column.Index].CellType;
+                FarPoint.Win.Spread.CellType.TextCellType textcell = _grid1.ActiveSheet.Columns[column.Index].CellType as FarPoint.Win.Spread.CellType.TextCellType;
                 if (textcell != null)
                 {
                     textcell.MaxLength = column.Length;
