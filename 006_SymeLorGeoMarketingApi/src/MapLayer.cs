@@ -387,7 +387,7 @@ namespace SymeLor.GeoMarketing.Api
 		/// </summary>
 		public string FindValue(string value, string[] columnKeys, FindFlags flags, ref int lastMatchIndex, ref string lastMatchColumnKey, Map activeMap)
 		{
-			int[] ids = Array.ConvertAll(columnKeys, k => ApiTools.ToBackendColumnKey(k));
+			int[] ids = columnKeys == null ? null : Array.ConvertAll(columnKeys, k => ApiTools.ToBackendColumnKey(k));
 			int column = lastMatchColumnKey == null ? -1 : ApiTools.ToBackendColumnKey(lastMatchColumnKey);
 			string result = _backendMapLayer.FindValue(value, ids, (SymeLor.GeoMarketing.Shared.FindFlags)flags, ref lastMatchIndex, ref column, activeMap == null ? null : activeMap.BackendMap);
 			lastMatchColumnKey = column < 0 ? null : ApiTools.ToApiColumnKey(column);
