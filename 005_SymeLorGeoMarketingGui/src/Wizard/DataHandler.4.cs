@@ -377,10 +377,20 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // Only keys still set to the "no column" marker get a new 20-character string column;
             // given keys are passed through as they are.
             if (createKey == "-2147483648")
-                newCreateKey = selectedTargetLayer.InsertColumn(createName, LayerColumnType.String, -1, 20).Key;
+            {
+                Column createCol = (Column)selectedTargetLayer.InsertColumn(createName, LayerColumnType.String, -1, 20);
+                if (createCol == null)
+                    throw new CancelledByPluginException();
+                newCreateKey = createCol.Key;
+            }
 
             if (updateKey == "-2147483648")
-                newUpdateKey = selectedTargetLayer.InsertColumn(updateName, LayerColumnType.String, -1, 20).Key;
+            {
+                Column updateCol = (Column)selectedTargetLayer.InsertColumn(updateName, LayerColumnType.String, -1, 20);
+                if (updateCol == null)
+                    throw new CancelledByPluginException();
+                newUpdateKey = updateCol.Key;
+            }
 
         }
 
