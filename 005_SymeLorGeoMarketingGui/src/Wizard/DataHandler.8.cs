@@ -682,7 +682,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 						return ERROR_COLUMNNOTFOUND;					
 				}
 				else if (compareColumn == null)
+				{
+					matchResource.Project.CloseResource(matchResource);
 					return ERROR_COLUMNNOTFOUND;
+				}
 
 				SourceColumnWrapper wrapperStart = null;
 				SourceColumnWrapper wrapperEnd = null;
@@ -945,7 +948,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					}
 
 					if (geocode)
-                        executeClipboardGeocode(dataLine, firstLineIsHeader, isFixedWidth, delimiter, textMarker, geocodeType, matchingLayerType, wrapperStart, wrapperEnd, wrapperStartx, wrapperStarty, wrapperEndx, wrapperEndy, wrapperStartCity, wrapperStartZip, wrapperStartStreet, wrapperEndCity, wrapperEndZip, wrapperEndStreet, mincityquality, minstreetquality, saveQualityInLayer, null, sid, cols, matchingLayer, matchingType, compareAsText, matchResource, col2, skipFormat, skipUnmatched, indices, cutDigits, null, refresh, update, removeUnupdated, repositionUpdated, geoCol, createTS, ref createTSKey, ref updateTSKey, createTSName, updateTSName, saveGcAddressInLayer, useadditionalmatchingsdata);
+                        executeClipboardGeocode(dataLine, firstLineIsHeader, isFixedWidth, delimiter, textMarker, geocodeType, matchingLayerType, wrapperStart, wrapperEnd, wrapperStartx, wrapperStarty, wrapperEndx, wrapperEndy, wrapperStartCity, wrapperStartZip, wrapperStartStreet, wrapperEndCity, wrapperEndZip, wrapperEndStreet, mincityquality, minstreetquality, saveQualityInLayer, new Geocoding.IAddressLocator[] { geocoder }, sid, cols, matchingLayer, matchingType, compareAsText, matchResource, col2, skipFormat, skipUnmatched, indices, cutDigits, null, refresh, update, removeUnupdated, repositionUpdated, geoCol, createTS, ref createTSKey, ref updateTSKey, createTSName, updateTSName, saveGcAddressInLayer, useadditionalmatchingsdata);
 					else
                         executeClipboardImport(dataLine, firstLineIsHeader, isFixedWidth, delimiter, textMarker, sid, indices, cols, matchingLayer, matchingType, compareAsText, skipFormat, skipUnmatched, cutDigits, countData, countColName, null, useadditionalmatchingsdata);
 				}
