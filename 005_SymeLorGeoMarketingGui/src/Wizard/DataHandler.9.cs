@@ -649,6 +649,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         tconn = new OdbcConnection(connectionstringoledb);
                     }
                 }
+                else
+                {
+                    return ERROR_INVALIDCONFIGURATION;
+                }
 
                 try
                 {
@@ -784,6 +788,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // check only for match geocode, create for other types
                 if (geomatchcolumn == null)
                 {
+                    geomatchlayer.Project.CloseResource(geomatchlayer);
                     return ERROR_COLUMNNOTFOUND;
                 }
             }
@@ -1026,10 +1031,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                 if (connectionstringoledb != "")
                 {
-                    // Only Jet and ACE provider strings, compared case-insensitively by prefix,
-                    // open through OleDb here. Every other connection string uses ODBC.
+                    // Jet and ACE provider strings, compared case-insensitively by prefix, and
+                    // OleDb file sources open through OleDb here. Every other connection string uses ODBC.
                     if (connectionstringoledb.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("provider=microsoft.jet")
-                        || connectionstringoledb.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("provider=microsoft.ace"))
+                        || connectionstringoledb.ToLower(System.Globalization.CultureInfo.InvariantCulture).StartsWith("provider=microsoft.ace")
+                        || (dataSourceType == SymeLor.GeoMarketing.Gui.Wizard.DataSourceType.File && fileType == SymeLor.GeoMarketing.Gui.Wizard.FileType.OleDb))
                     {
                         conn = new OleDbConnection(connectionstringoledb);
                     }
@@ -1140,7 +1146,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         , geocodeType, geocodelayertype
                         , matchTextStart, geomatchTextEnd, colceateTextX, colreateTextY, colceateTextXEnd, colreateTextYEnd
                         , cityIndex, zipIndex, streetIndex, cityIndexEnd, zipIndexEnd, streetIndexEnd
-                        , _GeocoderMinLevels[0], _GeocoderMinLevels[1], _SaveQualityInLayer, null
+                        , _GeocoderMinLevels[0], _GeocoderMinLevels[1], _SaveQualityInLayer, new[] { geocodelocator }
                         , dummymanagedcolconfig, cfgs, layer, _importMatching, compareText, geomatchlayer
                         , ccmatching, skipImportFormat, skipImportUnmatched, _ColWidthIndizes
                         , cutdigits, null
