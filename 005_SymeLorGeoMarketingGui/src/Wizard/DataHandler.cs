@@ -109,18 +109,18 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
             get {
                 return _SavedImportLayer;
             }
-            // Setting this property first closes the layer it held, but only when this handler
-            // loaded it itself. A layer that was already open locally is never closed here.
+            // Setting this property to a different layer first closes the layer it held, but only
+            // when this handler loaded it itself. A layer that was already open locally is never closed here.
             set {
                 // close old savedimportlayer if not used near
-                if (_SavedImportLayer != null) {
+                if (_SavedImportLayer != null && _SavedImportLayer != value) {
                     if (_CloseSavedImportLayer) {
                         _Project.CloseResource(_SavedImportLayer);
                         _CloseSavedImportLayer = false;
                     }
                 }
                 // A layer that is not open locally gets loaded into the project, and it is closed
-                // again when the property is next set. If loading fails, an InternalError
+                // again when the property is next set to another layer. If loading fails, an InternalError
                 // exception is thrown. In that case the new layer is already stored, while the old
                 // one has already been closed.
                 if (_SavedImportLayer != value) {
