@@ -206,8 +206,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             {
                 // Switching to a different layer invalidates the column matchings, because their
                 // indices refer to the old layer's columns.
-                if (_SourceLayer != value)
+                bool changed = _SourceLayer != value;
+                if (changed)
                 {
+                    if (_SourceLayer != null && _CloseSourceLayer)
+                    {
+                        _Project.CloseResource(_SourceLayer);
+                    }
+                    _CloseSourceLayer = false;
                     _ImportColumnConfigs = null;                    
                     _SourceLayer = value;                    
                 }
@@ -226,7 +232,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         _CloseSourceLayer = false;
                     }
                 }
-                else
+                else if (changed)
                     _CloseSourceLayer = false;
             }
         }
@@ -461,9 +467,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     }
 
                 }
-                catch
+                catch (Exception ex)
                 {
                     _TargetLayer.RollbackTransaction();
+                    if (!(ex is CancelledByPluginException))
+                    {
+                        _ExecutionMessage = GuiManager.StringTable.Get("DataTransferErrorCalculating");
+                    }
+                    GuiMessages.ShowHint(_ExecutionMessage);
                     return false;
                 }
                 finally
