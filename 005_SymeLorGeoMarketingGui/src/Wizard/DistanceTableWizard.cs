@@ -319,7 +319,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard {
           try {
             csv.CreateDistanceCSV(GuiComponentAccessor.Instance.RegioApplication, settings, distances);
           }
-          catch {
+          catch (IOException) {
             //Error, file opened. entferne CSV-pfad aus _resultFiles.
             GuiMessages.ShowError(GuiManager.StringTable.Get("Error_FileOpened", settings.CSVPath));
             for (int i = 0; i < _ResultFiles.Count; i++) {
