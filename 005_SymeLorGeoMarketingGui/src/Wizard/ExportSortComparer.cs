@@ -27,10 +27,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             UltraTreeNode nx = ( UltraTreeNode )x;
             UltraTreeNode ny = ( UltraTreeNode )y;
 
-            // Only x is tested for the root key, so the root sorts first only when it is the left
-            // operand.
-            if( _Control.IsRootFolderKey(nx.Key) )
-                return -1;
+            // Both operands are tested for the root key, so the root always sorts first.
+            bool xIsRoot = _Control.IsRootFolderKey(nx.Key);
+            bool yIsRoot = _Control.IsRootFolderKey(ny.Key);
+            if( xIsRoot || yIsRoot )
+                return xIsRoot == yIsRoot ? 0 : ( xIsRoot ? -1 : 1 );
 
             bool xIsFolder = _Control.IsFolderNode(nx);
             bool yIsFolder = _Control.IsFolderNode(ny);
