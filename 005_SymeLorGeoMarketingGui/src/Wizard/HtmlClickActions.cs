@@ -456,7 +456,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     _Generator.LinkColumnKey ="-2147483648";
                 }
                 // create tooltips from prefixes and suffixes with checked quickinfos
-                _Generator.QuickInfoMapLayerIndex = IndexOf(((MapLayer)cbLayer.SelectedItem));
+                _Generator.QuickInfoMapLayerIndex = cbLayer.SelectedItem != null ? IndexOf(((MapLayer)cbLayer.SelectedItem)) : -1;
                 string[] qinames = new string[clbQuickinfoColumn.CheckedItems.Count];
                 string[] qiprefixes = new string[clbQuickinfoColumn.CheckedItems.Count];
                 string[] qisuffixes = new string[clbQuickinfoColumn.CheckedItems.Count];
@@ -476,8 +476,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 StartProgress(); 
                 // Generation runs during validation; a false result cancels the step so the wizard
                 // stays here.
-                e.Cancel = !_Generator.Execute();
-                StopProgress();
+                try
+                {
+                    e.Cancel = !_Generator.Execute();
+                }
+                finally
+                {
+                    StopProgress();
+                }
                 this.Wizard.EnableButtons(true);
                 // Makes Back from the result step return to this page.
                 this.Wizard.GetStep("GeneratorExecute").PreviousStep = "HtmlClickActions";
