@@ -275,6 +275,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 report.AddBitmap(image);
             }
             (chart as IDisposable).Dispose();
+            chartFont1.Dispose();
+            chartFont2.Dispose();
 
             // free memory
             table = null;
