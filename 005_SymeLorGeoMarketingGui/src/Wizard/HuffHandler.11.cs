@@ -311,7 +311,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 paintElements2 = null;
                 averagePaintElements1 = null;
                 averagePaintElements2 = null;
+                headerFont.Dispose();
             }
+            font.Dispose();
             GC.Collect();
         }
 
