@@ -1151,14 +1151,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                         row++;
                     }
+                    SourceLayer.CommitTransaction();
                 }
                 catch
                 {
                     SourceLayer.RollbackTransaction();
-                }
-                finally
-                {
-                    SourceLayer.CommitTransaction();
+                    throw;
                 }
 
                 TableElement tbl = report.AddTable(
