@@ -330,19 +330,16 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         SourceLayer.ReadLock();
                         // sourceIndex stays -1 if the lookup throws.
                         sourceIndex = SourceLayer.GetObjectIndex(SourceKeys[i]);
+                        SourceLayer.CommitTransaction();
                     }
                     catch
                     {
                         SourceLayer.RollbackTransaction();
                     }
-                    finally
-                    {
-                        SourceLayer.CommitTransaction();
-                    }
 
                     //skip closed locations and relocated locations
 
-                    bool skipLocation = false;
+                    bool skipLocation = sourceIndex < 0;
 
                     // Closed locations and locations that a new location relocates get no section.
                     for (int j = 0; j < ClosingLocations.Length; ++j)
@@ -374,7 +371,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         // with SourceKeys.
                         InsertMarketShareChangesMap(report, currentLocationName, SourceKeys[i], marketShareChangesMapLayers[i],
                                                                 unchangedLocationsMapLayer, marketShareChangesColumnIDs[i], unchangedLocationsColor, unchangedSymbol);
-                        InsertMarketShareChangesTable(report, currentLocationName, NewData[i], OldData[i]);
+                        InsertMarketShareChangesTable(report, currentLocationName, OldData[i], NewData[i]);
                     }
                 }
             }
