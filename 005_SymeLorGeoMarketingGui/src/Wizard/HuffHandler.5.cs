@@ -474,8 +474,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 else
                 {
                     cpd2.MaximumChartSize = 8;
-                    cpd1.MaximumChartSize = (float)(cpd2.MaximumChartSize * System.Math.Sqrt(maxPositiveValue / maxNegativeValue));
+                    cpd1.MaximumChartSize = maxNegativeValue > 0 ? (float)(cpd2.MaximumChartSize * System.Math.Sqrt(maxPositiveValue / maxNegativeValue)) : cpd2.MaximumChartSize;
                 }
+                layer.CommitTransaction();
             }
             catch
             {
@@ -483,10 +484,6 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // they were on entry.
                 layer.RollbackTransaction();
                 return;
-            }
-            finally
-            {
-                layer.CommitTransaction();
             }
         }
 
@@ -765,7 +762,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         double newValue = NewData[newLocationIndex][i];
                         double oldValue = OldData[oldLocationIndex][i];
                         //calculate the absolute and relative change
-                        rc += " (" + ((newValue - oldValue) / oldValue).ToString("P", percentFormatInfo) + ")";
+                        if (oldValue != 0)
+                        {
+                            rc += " (" + ((newValue - oldValue) / oldValue).ToString("P", percentFormatInfo) + ")";
+                        }
                         cellTexts[1, tableColumnCounter] = rc;
                         tableColumnCounter++;
                         if (tableColumnCounter > numberOfColumnsPerTable)
