@@ -101,16 +101,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
 						reallocationSourceMapLayer.Presentations.Stream.Initialize(desc);
 						reallocationSourceMapLayer.Presentations.Stream.Activate();
-
+						map.Layout.CommitTransaction();
 					}
 					catch
 					{
 						// irgendwas ist schief gelaufen, dann transaction abbrechen und
 						map.Layout.RollbackTransaction();
-					}
-					finally
-					{
-						map.Layout.CommitTransaction();
+						throw;
 					}
 
 					//Karte erzeugen
@@ -294,16 +291,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
 						reallocationTargetMapLayer.Presentations.Stream.Initialize(desc);
 						reallocationTargetMapLayer.Presentations.Stream.Activate();
-
+						map.Layout.CommitTransaction();
 					}
 					catch
 					{
 						// irgendwas ist schief gelaufen, dann transaction abbrechen und
 						map.Layout.RollbackTransaction();
-					}
-					finally
-					{
-						map.Layout.CommitTransaction();
+						throw;
 					}
 
 					//Karte erzeugen
