@@ -135,14 +135,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     closingLocationsMapLayer.SetObjectsVisible(RegioConstants.AllObjects, true);
                     closingLocationsMapLayer.SetLabelsVisible(RegioConstants.AllObjects, true);
                 }
+				virtualLayout.CommitTransaction();
 			}
 			catch
 			{
 				virtualLayout.RollbackTransaction();
-			}
-			finally
-			{
-				virtualLayout.CommitTransaction();
+				throw;
 			}
 
             // Labels appear only for selected objects, with overlap control on. New and closing
