@@ -36,13 +36,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         }
         public void Load(Layer layer)
         {
-            try
-            {
-                // Any exception from LoadResource is discarded, so the caller cannot tell a failed
-                // load from a successful one.
-                _Project.LoadResource(layer);
-            }
-            catch { }
+            // Any exception from LoadResource is passed on to the caller, so a failed load
+            // cannot be mistaken for a successful one.
+            _Project.LoadResource(layer);
         }
         public void Close(Layer layer)
         {
