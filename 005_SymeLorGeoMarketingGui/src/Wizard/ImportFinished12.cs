@@ -254,15 +254,21 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
           if (this.checkBox1.Checked && this.tbFilename.Text != "" && this.ShowSaveControls)
           {
             XmlTextWriter writer = new XmlTextWriter(this.tbFilename.Text, Encoding.UTF8);
-            ((DataHandlerWizard)Wizard).DataHandler.recordImport(writer, this.ckbODBCPassword.Checked, this.ckbAbsolutePath.Checked);
-            writer.Close();
+            try
+            {
+              ((DataHandlerWizard)Wizard).DataHandler.recordImport(writer, this.ckbODBCPassword.Checked, this.ckbAbsolutePath.Checked);
+            }
+            finally
+            {
+              writer.Close();
+            }
           }
 
 
           // The definition is recorded a second time into memory with the same flags. The layer
           // therefore gets the same XML as the file, even when no file was saved.
           MemoryStream ms = new MemoryStream();
-          XmlTextWriter FileWriter = new XmlTextWriter(ms, Encoding.UTF8);
+          XmlTextWriter FileWriter = new XmlTextWriter(ms, new UTF8Encoding(false));
           ((DataHandlerWizard)Wizard).DataHandler.recordImport(FileWriter, this.ckbODBCPassword.Checked, this.ckbAbsolutePath.Checked);
           // Close flushes the writer into the stream. ToArray must come after it or the text would
           // be cut short.
