@@ -1165,6 +1165,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J38 with no cut layer, so the layouts step lists no rows: its scale button does nothing (it read
+        // the first row's scale and threw out of the click)
+        [Fact]
+        public void LayoutGenerator_ScaleButtonOnAnEmptyList_DoesNothing()
+        {
+            object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
+            {
+                wizard.GetType().GetProperty("SourceMap").SetValue(wizard, SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap);
+                wizard.Show();
+                object step = Call(wizard, "GetStep", "LayoutsToCreate");
+                Assert.Equal(0, ((FarPoint.Win.Spread.SheetView)Field(step, "fpSpread1_Sheet1")).RowCount);
+                Call(step, "btnScale_Click", null, EventArgs.Empty);
+            }
+        }
+
         // J38 with the layouts fused: they become the pages of one layout, each with its object's map (their
         // sections were appended with their settings only, so the pages after the first were empty)
         [Fact]

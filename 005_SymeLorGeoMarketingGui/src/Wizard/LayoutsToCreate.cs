@@ -263,11 +263,16 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             // no html
             this.StartProgress();
             // This runs the generation synchronously inside validation. If Execute returns false,
-            // the wizard stays on this step. StopProgress still runs afterwards, but only when
-            // Execute returns instead of throwing. An exception here skips StopProgress and leaves
-            // the progress overlay and all the handlers attached.
-            e.Cancel = !this._Generator.Execute();
-            this.StopProgress();
+            // the wizard stays on this step. StopProgress runs afterwards whether Execute returns
+            // or throws, so the progress overlay and the handlers are always removed.
+            try
+            {
+              e.Cancel = !this._Generator.Execute();
+            }
+            finally
+            {
+              this.StopProgress();
+            }
 
             this.NextStep = "GeneratorExecute";
             this.Wizard.GetStep("GeneratorExecute").PreviousStep = "LayoutsToCreate";
@@ -287,11 +292,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
     {
       for (int i = 0; i < this.fpSpread1_Sheet1.RowCount; i++)
       {
-        if (this.fpSpread1_Sheet1.Cells[i, 2] != null)
+        if (this.fpSpread1_Sheet1.Cells[i, 3] != null)
         {
-          // This compares column 2, which holds the scale, against the no-template text. Any row
-          // whose column 2 differs from that text sets the button to "Next".
-          if (this.fpSpread1_Sheet1.Cells[i, 2].Text != GuiStrings.LayoutGeneratorNoTemplate)
+          // This compares column 3, which holds the template, against the no-template text. Any row
+          // whose column 3 differs from that text sets the button to "Next".
+          if (this.fpSpread1_Sheet1.Cells[i, 3].Text != GuiStrings.LayoutGeneratorNoTemplate)
           {
             this.Wizard.NextButtonText = GuiStrings.WizardNext;
             return;
@@ -567,6 +572,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
       }
       catch (Exception ex)
       {
+        this.Wizard.Enabled = true;
+        this.Wizard.Cursor = System.Windows.Forms.Cursors.Default;
         GuiTools.HandleUnexpectedException(this, ex);
       }
     }
@@ -849,7 +856,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
     private void btnScale_Click(object sender, EventArgs e)
     {
-      // Row 0's scale seeds the dialog, so this throws when the sheet has no rows.
+      // Row 0's scale seeds the dialog, so an empty sheet has nothing to seed it from.
+      if (this.fpSpread1_Sheet1.RowCount == 0)
+        return;
       frmGetScale sf = new frmGetScale((float)this.fpSpread1_Sheet1.Cells[0, 2].Value);
       if (sf.ShowDialog(this) == DialogResult.OK)
       {
