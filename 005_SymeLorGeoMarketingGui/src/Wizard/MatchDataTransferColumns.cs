@@ -412,22 +412,28 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 						StepDescription = "";
 
 						this.ResumeLayout();
-						// A failed or cancelled transfer keeps the wizard on this step.
-						if (!_DataTransferHandler.Execute(_ProgressControl))
+						try
 						{
-							e.Cancel = true;
+							// A failed or cancelled transfer keeps the wizard on this step.
+							if (!_DataTransferHandler.Execute(_ProgressControl))
+							{
+								e.Cancel = true;
+							}
 						}
+						finally
+						{
+							// This cleanup also runs if Execute throws; the outer catch then
+							// cancels the step.
+							Wizard.CancelClicked -= new System.EventHandler(Wizard_CancelClicked);
+							_ProgressControl.ProgressStarted -= new ProgressHandler(progressControl_ProgressStarted);
+							_ProgressControl.ProgressEnd -= new ProgressHandler(progressControl_ProgressEnd);	
+							this.Controls.Remove(_ProgressControl);
+							_ProgressControl.Dispose();
+							_ProgressControl = null;
 
-						// If Execute throws, this cleanup is skipped and the progress control
-						// stays on the page; the outer catch only cancels the step.
-						_ProgressControl.ProgressStarted -= new ProgressHandler(progressControl_ProgressStarted);
-						_ProgressControl.ProgressEnd -= new ProgressHandler(progressControl_ProgressEnd);	
-						this.Controls.Remove(_ProgressControl);
-						_ProgressControl.Dispose();
-						_ProgressControl = null;
-
-						StepTitle = oldStepTitle;
-						StepDescription = oldStepDescription;
+							StepTitle = oldStepTitle;
+							StepDescription = oldStepDescription;
+						}
 					}
 					finally
 					{
