@@ -95,10 +95,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
 					dh.DataSourceFileName = this.tbFileName.Text;
 					// FilterIndex is 1-based and keeps the last choice made in the dialog, even
-					// when the file name came from ShowStep. For example, index 6 gives 3 and
-					// index 8 gives 5. Anything outside 3 to 5, such as index 10 giving 7, becomes
+					// when the file name came from ShowStep. For example, index 7 gives 3 and
+					// index 9 gives 5. Anything outside 3 to 5, such as index 10 giving 6, becomes
 					// 5.
-					int dBaseVersion = openFileDialog1.FilterIndex - 3;
+					int dBaseVersion = openFileDialog1.FilterIndex - 4;
 					if(dBaseVersion > 5 | dBaseVersion < 3)
 					{
 						dBaseVersion = 5;
