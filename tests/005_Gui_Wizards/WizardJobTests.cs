@@ -1165,6 +1165,32 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J38 on its folder step: a new folder left without finishing its name, then Delete, takes the folder
+        // out again (its marker tag was cast to a project folder: an error window, and the folder stayed).
+        [Fact]
+        public void LayoutGenerator_NewFolderNotYetNamed_IsDeleted()
+        {
+            object gm = Gui.GetType("SymeLor.GeoMarketing.Gui.GuiManager", true).GetProperty("Instance", Any | BindingFlags.Static).GetValue(null);
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizard.LayoutGenerator", true), Any, null, new[] { gm }, null))
+            {
+                wizard.GetType().GetProperty("SourceMap").SetValue(wizard, Show(Shops("Folders")).Map);
+                wizard.Show();
+                ((Button)Field(wizard, "next")).PerformClick();
+                Pump();
+                object step = wizard.GetType().GetProperty("CurrentStep", Any).GetValue(wizard);
+                Infragistics.Win.UltraWinTree.UltraTree tree = (Infragistics.Win.UltraWinTree.UltraTree)Field(step, "tvLayouts");
+                Call(step, "button1_Click", null, EventArgs.Empty);
+                Infragistics.Win.UltraWinTree.UltraTreeNode folder = tree.Nodes[0].Nodes.Cast<Infragistics.Win.UltraWinTree.UltraTreeNode>().Single(n => n.Tag is string);
+                folder.EndEdit(true);   // the name edit left with Escape
+                tree.SelectedNodes.Clear();
+                folder.Selected = true;
+                int errors = ModalDialogs.Close("frmUnexpectedException", () => Call(step, "button2_Click", null, EventArgs.Empty));
+                Assert.Equal(new object[] { 0, false }, new object[] { errors, tree.Nodes[0].Nodes.Contains(folder) });
+                wizard.DialogResult = DialogResult.Cancel;
+                wizard.Close();
+            }
+        }
+
         // J38 with no cut layer, so the layouts step lists no rows: its scale button does nothing (it read
         // the first row's scale and threw out of the click)
         [Fact]

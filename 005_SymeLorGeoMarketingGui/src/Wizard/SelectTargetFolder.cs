@@ -197,6 +197,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         // The root node is never deleted.
                         return;
                     }
+                    // A pending new node has no ProjectFolder yet, so only the tree node is removed.
+                    if (selectedNode.Tag is string && selectedNode.Nodes.Count == 0)
+                    {
+                        selectedNode.Remove();
+                        return;
+                    }
                     // Ordner mit Unterordnern oder Inhalt kann nicht gelöscht werden
                     if (selectedNode.Nodes.Count > 0 ||
                         this._Generator.Project.GetFolderResources((ProjectFolder)selectedNode.Tag).Length > 0)
