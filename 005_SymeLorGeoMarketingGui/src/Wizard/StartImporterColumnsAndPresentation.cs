@@ -172,12 +172,6 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					return;
 				}
 
-				// The progress display and the cancel hook are undone only in the finally block
-				// around Execute. When matchArr is empty, or an exception is thrown before
-				// Execute, they stay enabled and subscribed.
-				Wizard.EnableProgress();
-				Wizard.CancelClicked += Wizard_CancelClicked;
-
 				string errorString = "";
 
 				((DataHandlerWizard)Wizard).DataHandler.Project.LoadResource(((DataHandlerWizard)Wizard).DataHandler.ImportLayer);
@@ -231,6 +225,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
 				if (matchArr.Length > 0)
 				{
+					// The progress display and the cancel hook are set up right before Execute
+					// and undone in the finally block around it.
+					Wizard.EnableProgress();
+					Wizard.CancelClicked += Wizard_CancelClicked;
 					try
 					{
 						errorString = ((DataHandlerWizard)Wizard).DataHandler.Execute(Wizard);
@@ -444,10 +442,21 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					clbPresentationColumns.EndUpdate();
 				}
 
-				 // The index of the item being toggled is recorded even when it is being
-				 // unchecked. cbPresentation_SelectedIndexChanged keeps this index checked when it
-				 // reduces the list to one item.
-				 _LastCheckedIndex = e.Index ;
+				 // The index of the item being checked is recorded; when that item is unchecked,
+				 // another still-checked item takes its place. cbPresentation_SelectedIndexChanged
+				 // keeps this index checked when it reduces the list to one item.
+				 if (e.NewValue == CheckState.Checked)
+				 {
+					 _LastCheckedIndex = e.Index ;
+				 }
+				 else if (e.Index == _LastCheckedIndex)
+				 {
+					 _LastCheckedIndex = -1;
+					 foreach (int checkedIndex in clbPresentationColumns.CheckedIndices)
+					 {
+						 if (checkedIndex != e.Index) _LastCheckedIndex = checkedIndex;
+					 }
+				 }
 			}
 			finally
 			{
@@ -466,6 +475,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			if (disposing && (components != null))
 			{
 				components.Dispose();
+			}
+			if (disposing)
+			{
+				_Diagram.Dispose();
+				_Simple.Dispose();
+				_Symbol.Dispose();
 			}
 			base.Dispose(disposing);
 		}
