@@ -194,12 +194,14 @@ von Umsätzen oder Potenzialen!";
 				// reuses it, keeping its skip and transfer settings and changing only the source.
 				if (((DataHandlerWizard)Wizard).DataHandler == null)
 				{
-					// When no project path is set, the step is cancelled, but execution still goes
-					// on to create the project and data handler.
+					// When no project path is set, the step is cancelled before the project and
+					// data handler are created.
 					if (((DataHandlerWizard)Wizard).ProjectPath == null || ((DataHandlerWizard)Wizard).ProjectPath == "")
 					{
+						this.Wizard.Enabled = true;
 						e.Cancel = true;
 						GuiMessages.ShowError(GuiManager.StringTable.Get("NoFileSelected"));
+						return;
 					}
 
 					Project project = GuiManager.RegioApplication.NewProject(((DataHandlerWizard)Wizard).ProjectPath);
@@ -241,10 +243,10 @@ von Umsätzen oder Potenzialen!";
                     ((DataHandlerWizard)Wizard).DataHandler.DataSourceFileName = tbSource.Text;
 
                     // FilterIndex is 1-based over the filter list above, so dBase III/IV/5 sit at
-                    // 7/8/9 and map to 4/5/6 here. The range check below then keeps only 3 to 5;
+                    // 7/8/9 and map to 3/4/5 here. The range check below then keeps only 3 to 5;
                     // any other filter, such as "All" or the default, falls back to 5. Reordering
                     // the filter list changes these numbers.
-                    int index = this.openFileDialog1.FilterIndex - 3;
+                    int index = this.openFileDialog1.FilterIndex - 4;
 
                     if (index > 5 | index < 3)
                     {
@@ -314,8 +316,9 @@ von Umsätzen oder Potenzialen!";
 			}
 			catch(Exception ex)
 			{
-				// Any exception cancels the step. The wizard is left disabled here, because the
+				// Any exception cancels the step. The wizard is enabled again here, because the
 				// re-enable above is skipped.
+				this.Wizard.Enabled = true;
 				e.Cancel = true;
 				GuiTools.HandleUnexpectedException(this, ex);
 			}
