@@ -203,9 +203,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             ICollection<TemplateFile> Files = ThreadData.Folder.GetTemplatesRecursive(new Dictionary<string, string>[] { ThreadData.MetaFilters[0] }, false);
             foreach (TemplateFile TF in Files)
             {
-                // Only the postal pass upper-cases the key with the invariant culture. The admin
-                // and special passes use the raw value, so a country stored as "de" there and "DE"
-                // here ends up in two separate entries.
+                // Every pass upper-cases the key with the invariant culture, so a country stored
+                // as "de" in one pass and "DE" in another shares one entry.
                 String Key = TF.GetMetaData()["LayerCountry"].ToUpper(System.Globalization.CultureInfo.InvariantCulture);
                 CountryLayerContainer Container = null;
                 if (LocalContainerList.ContainsKey(Key))
@@ -229,7 +228,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             Files = ThreadData.Folder.GetTemplatesRecursive(new Dictionary<string, string>[] { ThreadData.MetaFilters[1] }, false);
             foreach (TemplateFile TF in Files)
             {
-                String Key = TF.GetMetaData()["LayerCountry"];
+                String Key = TF.GetMetaData()["LayerCountry"].ToUpper(System.Globalization.CultureInfo.InvariantCulture);
                 CountryLayerContainer Container = null;
                 if (LocalContainerList.ContainsKey(Key))
                 {
@@ -250,7 +249,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             Files = ThreadData.Folder.GetTemplatesRecursive(new Dictionary<string, string>[] { ThreadData.MetaFilters[2] }, false);
             foreach (TemplateFile TF in Files)
             {
-                String Key = TF.GetMetaData()["LayerCountry"];
+                String Key = TF.GetMetaData()["LayerCountry"].ToUpper(System.Globalization.CultureInfo.InvariantCulture);
                 CountryLayerContainer Container = null;
                 if (LocalContainerList.ContainsKey(Key))
                 {
