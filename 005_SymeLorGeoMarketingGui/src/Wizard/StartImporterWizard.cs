@@ -198,17 +198,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					#endregion
 
 					SetPresentation(newMl);
-				}
-				catch
-				{
-					layout.RollbackTransaction();
-				}
-				finally
-				{
-					// Runs after the try or the catch, so a rollback from the catch is always
-					// followed by a commit call, and any exception other code throws is swallowed
-					// by the catch, so the layout is still saved and shown.
 					layout.CommitTransaction();
+				}
+				catch (Exception ex)
+				{
+					// The error is reported after the rollback, and the layout is still saved
+					// and shown.
+					layout.RollbackTransaction();
+					GuiTools.HandleUnexpectedException(this, ex);
 				}
 				layout.Save();
 				layout.Project.CloseResource(layout);
