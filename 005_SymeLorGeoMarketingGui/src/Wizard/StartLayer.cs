@@ -112,6 +112,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
         private void StartLayer_ValidateStep(object sender, CancelEventArgs e)
         {
             Layer layer = (Layer)comboBox1.SelectedItem;
+            if (layer == null)
+            {
+                e.Cancel = true;
+                return;
+            }
 
             bool reset = false;
             layer.StartTransaction();
@@ -141,14 +146,16 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         ids.Add(s, true);
                     }
                 }
+                layer.CommitTransaction();
             }
-            catch
+            catch (Exception ex)
             {
                 layer.RollbackTransaction();
+                e.Cancel = true;
+                GuiTools.HandleUnexpectedException(this, ex);
             }
             finally
             {
-                layer.CommitTransaction();
                 if (reset == true)
                 {
                     layer.Project.CloseResource(layer);
