@@ -441,30 +441,35 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                 // Execute returns only after the calculation. False means there was nothing to
                 // calculate, so the wizard stays here.
-                bool ok = ((DistanceTableWizard)Wizard).Execute(_ProgressControl);
-
-                if (ok == false) // no results to calculate
+                try
                 {
-                    e.Cancel = true;
+                    bool ok = ((DistanceTableWizard)Wizard).Execute(_ProgressControl);
+
+                    if (ok == false) // no results to calculate
+                    {
+                        e.Cancel = true;
+                    }
+                    else
+                    {
+                        Wizard.NextButtonText = GuiManager.StringTable.Get("WizardNext");
+                    }
                 }
-                else
+                finally
                 {
-                    Wizard.NextButtonText = GuiManager.StringTable.Get("WizardNext");
+                    // Unsubscribing with a new delegate works, because delegates for the same target
+                    // and method compare equal.
+                    _ProgressControl.ProgressStarted -= new ProgressHandler(progressControl_ProgressStarted);
+                    _ProgressControl.ProgressEnd -= new ProgressHandler(progressControl_ProgressEnd);
+
+                    // The control is removed and disposed after every run, and a new one is built on
+                    // each validation.
+                    this.Controls.Remove(_ProgressControl);
+                    _ProgressControl.Dispose();
+                    _ProgressControl = null;
+
+                    StepTitle = sOldTitle;
+                    StepDescription = sOldDescription;
                 }
-
-                // Unsubscribing with a new delegate works, because delegates for the same target
-                // and method compare equal.
-                _ProgressControl.ProgressStarted -= new ProgressHandler(progressControl_ProgressStarted);
-                _ProgressControl.ProgressEnd -= new ProgressHandler(progressControl_ProgressEnd);
-
-                // The control is removed and disposed after every run, and a new one is built on
-                // each validation.
-                this.Controls.Remove(_ProgressControl);
-                _ProgressControl.Dispose();
-                _ProgressControl = null;
-
-                StepTitle = sOldTitle;
-                StepDescription = sOldDescription;
             }
             catch (Exception ex)
             {
