@@ -541,6 +541,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					// are hidden for text columns.
 					foreach (SourceColumnWrapper colInfo in this._CurrentColumns)
 					{
+						if (this._Initializing && colInfo != this._CurrentColumns[0]) continue;
 						switch (this.cbColType.SelectedIndex)
 						{
 							case 0:
@@ -592,6 +593,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					// Every selected column receives the chosen separator.
 					foreach (SourceColumnWrapper colInfo in this._CurrentColumns)
 					{
+						if (this._Initializing && colInfo != this._CurrentColumns[0]) continue;
 						// first element - comma as decimal separator
 						if (cbDecimal.SelectedIndex == 0)
 						{
@@ -629,6 +631,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				{
 					foreach (SourceColumnWrapper colInfo in this._CurrentColumns)
 					{
+						if (this._Initializing && colInfo != this._CurrentColumns[0]) continue;
 						switch (cbGroup.SelectedIndex)
 						{
 							case 0:
@@ -672,7 +675,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				if (_CurrentColumns.Count > 0)
 				{
 					// check for valid data !!!!!!!
-					if (((SourceColumnWrapper)_CurrentColumns[0]).DecimalChar == ((SourceColumnWrapper)_CurrentColumns[0]).GroupChar)
+					if (((SourceColumnWrapper)_CurrentColumns[0]).DecimalChar == ((SourceColumnWrapper)_CurrentColumns[0]).GroupChar &&
+					    ((SourceColumnWrapper)_CurrentColumns[0]).ColumnType != SymeLor.GeoMarketing.Api.LayerColumnType.STRING)
 					{
 						MessageBox.Show(this, GuiManager.StringTable.Get("TextWizardWrongNumberFormat"), GuiManager.StringTable.Get("TextWizardWrongNumberFormatCaption"), MessageBoxButtons.OK);
 						e.Cancel = true;
