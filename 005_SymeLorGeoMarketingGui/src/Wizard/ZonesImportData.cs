@@ -329,7 +329,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
       StepTitle = saveStepTitle;
       StepDescription = saveDescription;
-      Wizard.NextButtonText = GuiManager.StringTable.Get("WizardNext", new object[0]);
+      Wizard.NextButtonText = GuiManager.StringTable.Get(e.Cancel ? "WizardCalculate" : "WizardNext", new object[0]);
       if (_Cancelled)
       {
         // After a cancel the page is shown again to refill the controls and to reset the Next text
