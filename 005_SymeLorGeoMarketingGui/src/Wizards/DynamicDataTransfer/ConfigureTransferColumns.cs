@@ -111,6 +111,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
                 columnImportSettings1.Initialize( _TransferHandler );
                 _TransferHandler.StartTarget();
             }
+            advForm.Dispose();
         }
     }
 }
