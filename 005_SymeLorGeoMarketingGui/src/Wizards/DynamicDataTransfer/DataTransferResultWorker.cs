@@ -45,7 +45,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
         /// </summary>
         protected override void Dispose(bool disposing)
         {
-            this._TransferHandler.DataImporter.ResultPreviewChanged -= this.Handle_DataImporter_ResultPreviewChanged;
+            if (this._TransferHandler != null)
+            {
+                this._TransferHandler.DataImporter.ResultPreviewChanged -= this.Handle_DataImporter_ResultPreviewChanged;
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();
@@ -88,8 +91,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
                     this.dataGridView1.ResumeLayout();
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                this.dataGridView1.ColumnHeadersVisible = true;
+                this.dataGridView1.ResumeLayout();
+                MessageBox.Show(this, ex.Message);
             }
         }
 
