@@ -56,8 +56,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 
         protected override void Dispose(bool disposing)
         {
-            this._TransferHandler.DataImporter.SourcePreviewChanged -= this.Handle_DataImporter_SourcePreviewChanged;
-            this._TransferHandler.DataImporter.TargetPreviewChanged -= this.Handle_DataImporter_TargetPreviewChanged;
+            if (this._TransferHandler != null)
+            {
+                this._TransferHandler.DataImporter.SourcePreviewChanged -= this.Handle_DataImporter_SourcePreviewChanged;
+                this._TransferHandler.DataImporter.TargetPreviewChanged -= this.Handle_DataImporter_TargetPreviewChanged;
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();
