@@ -112,7 +112,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
                 && this.cbTargetLayer.Items.Contains(GuiComponentAccessor.Instance.ActivatedLayerTable))
                 this.cbTargetLayer.SelectedItem = GuiComponentAccessor.Instance.ActivatedLayerTable;
 
-            if (this.cbTargetLayer.SelectedIndex < 0)
+            if (this.cbTargetLayer.SelectedIndex < 0 && this.cbTargetLayer.Items.Count > 0)
                 this.cbTargetLayer.SelectedIndex = 0;
         }
 
@@ -141,11 +141,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicDataTransfer
 
             // With nothing selected, takes the first item, or the second when the first is the
             // current target, so source and target differ.
-            if (this.cbSourceLayer.SelectedIndex < 0)
+            if (this.cbSourceLayer.SelectedIndex < 0 && this.cbSourceLayer.Items.Count > 0)
             {
                 if (this.cbSourceLayer.Items[0] != this.cbTargetLayer.SelectedItem)
                     this.cbSourceLayer.SelectedIndex = 0;
-                else
+                else if (this.cbSourceLayer.Items.Count > 1)
                     this.cbSourceLayer.SelectedIndex = 1;
             }
         }
