@@ -151,8 +151,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
             
                         
             // Columns 1 to 5 of the source rows start locked. Columns 3 and 4 are unlocked below
-            // once the combos exist. Column 5 is unlocked only for a configured non-string column,
-            // or later through LockCells.
+            // once the combos exist. Column 5 is unlocked only for a configured non-string column
+            // or, in transfer mode, any configured column, or later through LockCells.
             fpSpread1_Sheet1.Cells[0, 1, fpSpread1_Sheet1.RowCount - 1, 5].Locked = true;           
 
             // Fill out empty lines
@@ -284,7 +284,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     // is a target column key, not its display name.
                     fpSpread1_Sheet1.Cells[i, 3].Value = tcc.TargetColumnKey;
                     fpSpread1_Sheet1.Cells[i, 4].Value = tcc.ClearBeforeImport;
-                    if (scd.Type != ColumnType.String)
+                    if (scd.Type != ColumnType.String || _TransferMode)
                     {
                         fpSpread1_Sheet1.Cells[i, 5].Locked = false;                        
                     }                                       
