@@ -191,6 +191,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 			}
 			catch
 			{
+				e.Cancel = true;
+				GuiMessages.ShowError(GuiManager.StringTable.Get("ImportWzrd_Msg_ErrorRead"));
+				return;
 			}
 			if (this._DataHandler.SourcePreview == null || this._DataHandler.SourcePreview.Tables[0].Rows.Count < 1)
 			{
@@ -249,10 +252,6 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 			this.pnlSaved.Visible = this.rbSavedImports.Checked;
 			this.tbFileName.Enabled = this.rbFile.Checked;
 			this.cbAdditionalSources.Enabled = this.rbAdditionalSources.Checked;
-			if ((sender is RadioButton) && ((RadioButton)sender).Checked)
-			{
-				this.SetDataSource();
-			}
 			if (sender == this.rbAdditionalSources)
 			{
 				if (this._ExternalSettingsControl != null)
@@ -269,6 +268,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 					this.flowLayoutPanel1.Controls.Add(this._ExternalSettingsControl);
 					this.flowLayoutPanel1.SetFlowBreak(this._ExternalSettingsControl, true);
 				}
+			}
+			if ((sender is RadioButton) && ((RadioButton)sender).Checked)
+			{
+				this.SetDataSource();
 			}
 		}
 
@@ -535,7 +538,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 		private bool GetOleDBDataSource(out IImportDataSource source)
 		{
 			source = new OleDBDataSource();
-			int index = this.openFileDialog1.FilterIndex - 3;
+			int index = this.openFileDialog1.FilterIndex - 4;
 			string dbase = "dBase 5.0";
 			if (index > 5 || index < 3)
 				index = 5;
