@@ -43,9 +43,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 
         public string[] GetCredentialsFromUser(string username, string password)
         {
-            frmOdbcPassword pwDlg = new frmOdbcPassword(username, password);
-            if (pwDlg.ShowDialog(this._Wizard) == System.Windows.Forms.DialogResult.OK)
-                return new string[] { pwDlg.User, pwDlg.Password };
+            using (frmOdbcPassword pwDlg = new frmOdbcPassword(username, password))
+            {
+                if (pwDlg.ShowDialog(this._Wizard) == System.Windows.Forms.DialogResult.OK)
+                    return new string[] { pwDlg.User, pwDlg.Password };
+            }
             return null;
         }
         public frmGetPositionFromMap FrmSelectFromMap
@@ -1044,7 +1046,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
             }
             else
             {
-                if (src.InitializeFromSettings(isw.SourceSettings, out errorMessage))
+                if (src != null && src.InitializeFromSettings(isw.SourceSettings, out errorMessage))
                 {
                     Source = src;
                 }
