@@ -728,10 +728,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 						this.fixErrors_CoordinatesControl1.SetCoordinates(lon, lat);
 						break;
 					case ImportPositionMode.LongitudeLatitude:
-						// http://de.wikipedia.org/wiki/Mittelpunkt_Deutschlands
-						// 49.616166666667=49° 36' 58.2'' Nord
-						// 8.66275==8° 39' 45.9'' Ost
-						fixErrors_CoordinatesControl1.SetCoordinates("49", "8");
+						this.GetLatLon(row, second, out lat, out lon);
+						this.fixErrors_CoordinatesControl1.SetCoordinates(lon, lat);
 						break;
 				}
 			}
