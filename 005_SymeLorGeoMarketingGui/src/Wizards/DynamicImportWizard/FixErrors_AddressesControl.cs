@@ -39,7 +39,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
         /// wins. Every country in a suggestion needs an entry here, or the street list, the button
         /// text and initStreets throw KeyNotFoundException.
         /// </summary>
-        private Dictionary<string, IAddressLocator> _Geocoders;
+        private Dictionary<string, IAddressLocator> _Geocoders = new Dictionary<string, IAddressLocator>();
 
         public FixErrors_AddressesControl()
         {
@@ -273,7 +273,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
             }
             else
             {
-                btnGeocodeLocation.Text = GuiManager.StringTable.Get("FixErrorsAddresses_btnGeocode_Text", "", "");
+                btnGeocodeLocation.Text = GuiManager.StringTable.Get("DynamicImportWizard_NoValueChosen");
             }
         }
 
