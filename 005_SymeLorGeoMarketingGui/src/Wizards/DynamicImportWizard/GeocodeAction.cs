@@ -191,7 +191,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 		{
 			// CheckedChanged fires for both the radio being unchecked and the one being checked.
 			// Only the newly checked one is handled, so the work runs once per switch.
-			if (!(sender is RadioButton) || !((RadioButton)sender).Checked)
+			if (sender is RadioButton && !((RadioButton)sender).Checked)
 			{
 				return;
 			}
