@@ -60,7 +60,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
         {
             // Unsubscribing keeps the handler from calling back into a disposed control.
             if (_DataHandler != null)
+            {
                 _DataHandler.MatchingChanged -= new EventHandler(Handle_DataImporter_MatchingChanged);
+                _DataHandler.FitInChanged -= new EventHandler(Handle_DataImporter_FitInChanged);
+            }
 
             Layout layout = layoutControl1.ApiLayout;
             if (layout != null)
