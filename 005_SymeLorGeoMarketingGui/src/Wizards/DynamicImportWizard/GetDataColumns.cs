@@ -176,6 +176,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 columnImportSettings1.Initialize(_DataHandler);
                 _DataHandler.StartTarget();
             }
+            frm.Dispose();
         }
     }
 }
