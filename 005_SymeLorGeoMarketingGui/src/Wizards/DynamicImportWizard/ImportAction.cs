@@ -176,6 +176,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 {
                     this._DataHandler.SetTargetLayer(target, false);
                 }
+                if (rbUpdateSourceGeometry.Checked || rbNewSourceGeometryLayer.Checked)
+                {
+                    var matchConfig = MatchConfiguration.CreateDefault();
+                    matchConfig.MatchMode = ImportPositionMode.SourceGeometry;
+                    this._DataHandler.FirstPointConfiguration = matchConfig;
+                }
             }
             else
             {
@@ -270,6 +276,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
             if (e.Direction == BaseWizard.StepDirection.PreviousStep)
                 return;
 
+            this._Initialized = false;
             this._DataHandler.ResetMatching();
 
             //types of import
@@ -399,8 +406,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 if (this.cbPointLayer.Items.Count == 0)
                     rbUpdatePoint.Enabled = false;
             }
-            // Selecting index 0 runs SetAction through the SelectedIndexChanged handler. On the
-            // first visit it returns early because _Initialized is still false.
+            // Selecting index 0 runs SetAction through the SelectedIndexChanged handler. On
+            // each forward visit it returns early because _Initialized is still false.
             if (this.cbPointLayer.Items.Count > 0)
                 this.cbPointLayer.SelectedIndex = 0;
 
@@ -500,7 +507,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
             #endregion  Set initial values for control
 
             // first start has no one selected
-            if (!rbImport.Checked && !rbGeocodeNewPoint.Checked && !rbUpdatePoint.Checked && !rbGeocodeNewLine.Checked && !rbUpdateLine.Checked)
+            if (!rbImport.Checked && !rbGeocodeNewPoint.Checked && !rbUpdatePoint.Checked && !rbGeocodeNewLine.Checked && !rbUpdateLine.Checked
+                && !rbNewSourceGeometryLayer.Checked && !rbUpdateSourceGeometry.Checked)
                 rbGeocodeNewPoint.Checked = true;
 
             // This runs once with a non-RadioButton sender to sync the visibility of controls.
