@@ -23,6 +23,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
         private int[] _SelectedColumnIndices;
         private List<SourceColumnDescription> _ColumnDescriptions = new List<SourceColumnDescription>();
         private bool _SetExternally;
+        private bool _LoadingColumnFormat;
 
         /// <summary>
         /// indices holds positions in the source schema.
@@ -475,6 +476,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 // Decimal and group separators apply only to numeric types.
                 cbDecimal.Enabled = (cbColType.SelectedIndex != 0);
                 cbGroup.Enabled = (cbColType.SelectedIndex != 0);
+                // While this flag is set, the decimal and group handlers store nothing, so showing
+                // a column's format does not write the other combo's stale entry into it.
+                _LoadingColumnFormat = true;
                 if (scd.NumberFormat != null)
                 {
                     string ds = scd.NumberFormat.NumberDecimalSeparator;
@@ -517,6 +521,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     // With no number format, the group entry keeps whatever it showed before.
                     cbDecimal.SelectedIndex = 0;
                 }
+                _LoadingColumnFormat = false;
             }
             else
             {
@@ -675,7 +680,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 
         private void cbDecimal_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (cbDecimal.SelectedItem == null)
+            if (cbDecimal.SelectedItem == null || _LoadingColumnFormat)
             {
                 return;
             }
@@ -693,7 +698,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
 
         private void cbGroup_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if (cbGroup.SelectedItem == null)
+            if (cbGroup.SelectedItem == null || _LoadingColumnFormat)
             {
                 return;
             }
