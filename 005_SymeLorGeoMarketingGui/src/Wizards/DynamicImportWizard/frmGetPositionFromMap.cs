@@ -139,14 +139,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                     _VirtualMap.ZoomOut();
                     _VirtualMap.ZoomOut();
                 }
+                _VirtualMap.Layout.CommitTransaction();
             }
             catch
             {
                 _VirtualMap.Layout.RollbackTransaction();
-            }
-            finally
-            {
-                _VirtualMap.Layout.CommitTransaction();
+                throw;
             }
 
             // Set after the transaction, so later calls compare against this column and
