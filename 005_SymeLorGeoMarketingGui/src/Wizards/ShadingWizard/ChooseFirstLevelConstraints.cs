@@ -138,6 +138,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 }
                 else
                 {
+                    rb_CheckedChanged(this, null);
                     this.Wizard.NextEnabled = true;
                 }
             }
