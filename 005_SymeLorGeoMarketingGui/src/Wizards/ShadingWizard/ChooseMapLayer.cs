@@ -80,8 +80,13 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
     {
       try
       {
-        // Nothing checks for a missing selection here, so the target layer can be set to null; the
-        // next step reads this layer before anything else.
+        // Without a selection the wizard stays on this step, so the target layer is never set to
+        // null; the next step reads this layer before anything else.
+        if (cbImportLayer.SelectedItem == null)
+        {
+          e.Cancel = true;
+          return;
+        }
         _ShadingHandler.TargetLayer = (MapLayer)cbImportLayer.SelectedItem;
       }
       catch (Exception ex)
