@@ -1650,7 +1650,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                     float[] sizes = new float[desc.Values_Size.Length];
                     for (int i = 0; i < sizes.Length; i++)
                     {
-                        sizes[i] = 3 + 2f / (sizes.Length - 1) * i;
+                        sizes[i] = sizes.Length > 1 ? 3 + 2f / (sizes.Length - 1) * i : 3;
                     }
 
                     desc.Sizes = sizes;
