@@ -42,6 +42,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
         private Layout _createdLayout;
 
         /// <summary>
+        /// Stores a reference to the map of the temporary <see cref="Layout"/> created by the wizard.
+        /// </summary>
+        private Api.Map _createdMap;
+
+        /// <summary>
         /// Initializes a new ShadingWizard
         /// </summary>
         /// <param name="mapLayer">The map Layer</param>
@@ -49,7 +54,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
         {
             // A null layer means no map exists yet, so a temporary layout is built and its first
             // map layer used instead; createNewLayout can still return null when no non-diagram
-            // layers exist, and the steps loader then fails on this._MapLayer.Map.
+            // layers exist, and the steps loader then uses the map of the temporary layout.
             if (mapLayer == null)
             {
                 // This call sets _createdLayout as a side effect, which the close handler relies
@@ -75,7 +80,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 this.FirstStepName = "ChooseMapLayer";
 
                 this._ShadingHandler = new ShadingHandler();
-                this._ShadingHandler.Map = this._MapLayer.Map;
+                this._ShadingHandler.Map = (this._MapLayer != null) ? this._MapLayer.Map : this._createdMap;
                 this._ShadingHandler.TargetLayer = this._MapLayer;
                 // Tells the handler whether the map lives in a layout this wizard owns, so later
                 // steps can treat it as disposable.
@@ -212,6 +217,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                 // bottom to 0.
                 map = p.AddMap(new RECTANGLE(0, p.Section.Size.Height, p.Section.Size.Width, 0), null);
             }
+            _createdMap = map;
 
             // Add all layers to the layout
             foreach (Api.Layer layer in GuiManager.RegioApplication.Project.Layers)
