@@ -1759,6 +1759,30 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             }
         }
 
+        // J37: a layer the user checks in the web application wizard's list is configured at once: it is
+        // in the wizard's result and its columns can be chosen (its check came after the save, so it was
+        // left out and its editors stayed disabled until it was selected anew).
+        [Fact]
+        public void WebApplicationWizard_ALayerChecked_IsInTheResultWithItsColumnsOpen()
+        {
+            if (SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap == null)
+                SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.CreateDefaultMap();
+            MapLayer mapLayer = SymeLor.GeoMarketing.Gui.GuiComponentAccessor.Instance.ActivatedMap.InsertSorted(Shops("WebChecked"));
+            using (System.Windows.Forms.Form wizard = (System.Windows.Forms.Form)Activator.CreateInstance(Gui.GetType("SymeLor.GeoMarketing.Gui.Wizards.WebApplication.WebApplicationWizard", true), true))
+            {
+                wizard.Show();
+                Call(wizard, "GetStep", "SelectLocalTargetDirectory").GetType().GetProperty("LocalTargetDirectory").SetValue(Call(wizard, "GetStep", "SelectLocalTargetDirectory"), _started.Dir);
+                ((System.Windows.Forms.Button)Field(wizard, "next")).PerformClick();
+                object columns = wizard.GetType().GetProperty("CurrentStep").GetValue(wizard);
+                System.Windows.Forms.CheckedListBox layers = (System.Windows.Forms.CheckedListBox)Field(columns, "clbMapLayers");
+                layers.SelectedIndex = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<MapLayer>(layers.Items)).FindIndex(m => m.Key == mapLayer.Key);
+                layers.SetItemChecked(layers.SelectedIndex, true);
+                Pump();
+                Assert.Equal(mapLayer.Key, Assert.Single((RgSvgLayer[])columns.GetType().GetProperty("ClickableMapLayers").GetValue(columns)).MapLayerKey);
+                Assert.True(((System.Windows.Forms.Control)Field(columns, "ckbAll")).Enabled);
+            }
+        }
+
         // J37: the web application's pictures show the map's labels, as the map shows them (the labels found
         // no place in the pictures' drawing and were left out)
         [Fact]

@@ -340,7 +340,12 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.WebApplication
 
             if (e.NewValue == CheckState.Checked)
             {
-                SaveSettings();
+                // The check state changes only after this event, so the save and the editor
+                // state are updated once it has been applied.
+                BeginInvoke(new MethodInvoker(delegate
+                {
+                    Handle_clbMapLayers_SelectedIndexChanged(this, EventArgs.Empty);
+                }));
             }
             else
             {
