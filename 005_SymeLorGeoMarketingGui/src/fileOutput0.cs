@@ -29,7 +29,7 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 			set
 			{
-				_UseLockedFormat = false;
+				_UseLockedFormat = value;
 			}
 		}
 
@@ -120,7 +120,10 @@ namespace SymeLor.GeoMarketing.Gui
 					// The font preview fills the cell with the font's own back colour before
 					// drawing, so it does not use the appearance colour.
 					g.Clear(Color.White);
-					g.FillRectangle(new SolidBrush(tmpRgFont.BackColor), r);
+					using (SolidBrush tmpBackBrush = new SolidBrush(tmpRgFont.BackColor))
+					{
+						g.FillRectangle(tmpBackBrush, r);
+					}
 					tmpRgFont.DrawTo(g, tmpStrFontPreview, PreviewBackground.None);
 				}
 			}
