@@ -130,7 +130,7 @@ namespace SymeLor.GeoMarketing.Gui
 				}
 			}
 
-			if (this.cbDataLayer.Items.Count > 0 && preselectedLayer != null)
+			if (this.cbDataLayer.Items.Count > 0 && preselectedLayer != null && this.cbDataLayer.Items.Contains(preselectedLayer))
 			{
 				this.cbDataLayer.SelectedItem = preselectedLayer;
 			}
