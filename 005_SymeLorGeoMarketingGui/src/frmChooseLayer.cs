@@ -137,7 +137,7 @@ namespace SymeLor.GeoMarketing.Gui
 						preSel = cbLayer.Items.IndexOf(preLayer);
 					}
 				}
-				if(preSel == -1)
+				if(preSel == -1 && cbLayer.Items.Count > 0)
 				{
 					preSel = 0;
 				}

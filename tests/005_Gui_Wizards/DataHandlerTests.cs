@@ -63,6 +63,22 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(3, handler.GeocodeLayer.ObjectCount);
         }
 
+        // A matching import asks for its target layer in a project that has no layer yet: the layer
+        // dialog is filled with nothing to choose (setting index 0 of the empty list threw).
+        [Fact]
+        public void MatchingLayerChoice_InAProjectWithoutLayers_OffersNoLayer()
+        {
+            Assert.True(_started.App.CloseProject());
+            _started.App.NewProject(Path.Combine(_started.Dir, "nolayers.rgx"));
+            using (Form choose = (Form)Activator.CreateInstance(typeof(DataHandler).Assembly.GetType("SymeLor.GeoMarketing.Gui.frmChooseLayer", true), true))
+            {
+                choose.GetType().GetProperty("Project").SetValue(choose, _started.App.Project);
+                choose.GetType().GetProperty("PreSelectedLayerName").SetValue(choose, "Shops");
+                Call(choose, "Init");
+                Assert.Null(choose.GetType().GetProperty("Layer").GetValue(choose));
+            }
+        }
+
         // A recorded import whose saved file is gone ends with that error and takes its progress off
         // the wizard step again.
         [Fact]
