@@ -932,9 +932,9 @@ namespace SymeLor.GeoMarketing.Gui
 
 				for (int i = 0; i < this._Colors.Length; i ++)
 				{
-					// Creates a brush for each colour slot. The one created before the loop and
-					// the earlier ones are not disposed; only the brush still held after the loop
-					// is.
+					// Creates a brush for each colour slot. The previously held brush is disposed
+					// first; the brush still held after the loop is disposed there.
+					b.Dispose();
 					b = new SolidBrush(this._Colors[i]);
 					if(i < this._Colors.Length)
 						e.Graphics.FillRectangle(b, 2 + width*i, 2, width, height);
