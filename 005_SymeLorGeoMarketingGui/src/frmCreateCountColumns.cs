@@ -258,6 +258,8 @@ namespace SymeLor.GeoMarketing.Gui
                     
                     countColumn.CalculationMode = GeoMarketing.Api.ColumnCalculationMode.Formula;
                 }
+
+                _Layer.CommitTransaction();
             }
             catch (Exception ex)
             {
@@ -266,10 +268,6 @@ namespace SymeLor.GeoMarketing.Gui
                 _Layer.RollbackTransaction();
                 if (_SaveLayer) _SaveLayer = false;
                 GuiComponentAccessor.HandleUnexpectedException(this, ex);
-            }
-            finally
-            {
-                _Layer.CommitTransaction();
             }
         }
 
