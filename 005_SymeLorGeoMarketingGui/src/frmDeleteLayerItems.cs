@@ -77,7 +77,8 @@ namespace SymeLor.GeoMarketing.Gui
             // the stats text.
             if (cbLayer.Items.Count > 0)
             {
-                if (GuiComponentAccessor.Instance.ActivatedWorkLayer != null)
+                if (GuiComponentAccessor.Instance.ActivatedWorkLayer != null
+                    && cbLayer.Items.Contains(GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer))
                     cbLayer.SelectedItem = GuiComponentAccessor.Instance.ActivatedWorkLayer.Layer;
                 else
                     cbLayer.SelectedIndex = 0;
