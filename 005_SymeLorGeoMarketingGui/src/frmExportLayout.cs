@@ -160,7 +160,8 @@ namespace SymeLor.GeoMarketing.Gui
 		{
 			try
 			{
-				SaveFileDialog saveDialog = new SaveFileDialog();
+				using (SaveFileDialog saveDialog = new SaveFileDialog())
+				{
 				saveDialog.OverwritePrompt = true;
 				saveDialog.CheckPathExists = true;
 				// Only the file name part is handed over; the folder comes from InitialDirectory.
@@ -191,6 +192,7 @@ namespace SymeLor.GeoMarketing.Gui
 					}
 					this.txtFilename.Text = path;
 					this.txtFilename.SelectionStart = this.txtFilename.Text.Length - 1;
+				}
 				}
 			}
 			catch (Exception ex)
