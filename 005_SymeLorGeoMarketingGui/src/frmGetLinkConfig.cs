@@ -318,8 +318,10 @@ namespace SymeLor.GeoMarketing.Gui
 
             }
 
-            cbMatchColSource.SelectedIndex = 0;
-            cbMatchColTarget.SelectedIndex = 0;
+            if (cbMatchColSource.Items.Count > 0)
+                cbMatchColSource.SelectedIndex = 0;
+            if (cbMatchColTarget.Items.Count > 0)
+                cbMatchColTarget.SelectedIndex = 0;
             cbMatchColSource.Enabled = false;
             cbMatchColTarget.Enabled = false;
         }
@@ -498,8 +500,10 @@ namespace SymeLor.GeoMarketing.Gui
             else
             {
                 cbRelationType.SelectedIndex = 0;
-                cbMatchColSource.SelectedIndex = 0;
-                cbMatchColTarget.SelectedIndex = 0;
+                if (cbMatchColSource.Items.Count > 0)
+                    cbMatchColSource.SelectedIndex = 0;
+                if (cbMatchColTarget.Items.Count > 0)
+                    cbMatchColTarget.SelectedIndex = 0;
             }
         }
 
@@ -721,6 +725,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             Layer layer = SourceLayer;
             bool loadedBySelf = false;
+            frmSelection frm = null;
             try
             {
                 if (!layer.IsLocalOpen)
@@ -730,7 +735,7 @@ namespace SymeLor.GeoMarketing.Gui
                 }
 
                 // show dialog
-                frmSelection frm = new frmSelection(this.SourceLayer);
+                frm = new frmSelection(this.SourceLayer);
                 frm.SetSelectionPropertiesInvisible();
 
                 // init dialog
@@ -769,6 +774,10 @@ namespace SymeLor.GeoMarketing.Gui
             }
             finally
             {
+                if (frm != null)
+                {
+                    frm.Dispose();
+                }
                 if (loadedBySelf)
                 {
                     layer.Project.CloseResource(layer);
