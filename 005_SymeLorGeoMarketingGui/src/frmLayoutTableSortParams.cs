@@ -380,18 +380,21 @@ namespace SymeLor.GeoMarketing.Gui
 				e.Graphics.DrawString(
 					lstColumns.Items[e.Index].ToString(),
 					lstColumns.Font,
-					new SolidBrush(SystemColors.HighlightText),
+					SystemBrushes.HighlightText,
 					e.Bounds);
 			}
 			else
 			{
 				e.Graphics.Clear(lstColumns.BackColor);
 
-				e.Graphics.DrawString(
-					lstColumns.Items[e.Index].ToString(),
-					lstColumns.Font,
-					new SolidBrush(lstColumns.ForeColor),
-					e.Bounds);
+				using (SolidBrush brush = new SolidBrush(lstColumns.ForeColor))
+				{
+					e.Graphics.DrawString(
+						lstColumns.Items[e.Index].ToString(),
+						lstColumns.Font,
+						brush,
+						e.Bounds);
+				}
 			}
 
 			// Reset clipping
