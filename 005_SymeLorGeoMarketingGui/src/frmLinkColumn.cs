@@ -388,7 +388,7 @@ namespace SymeLor.GeoMarketing.Gui
             
             // Refilled after the columns so the numeric mode list matches the new column count;
             // this resets the mode to the first entry.
-            if (_ShowStringColumns)
+            if (_IsStringType)
 				FillWithStringModes();
 			else
 				FillWithNumericModes();
