@@ -719,6 +719,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             bool closeResource = false;
             Layer rl = (Layer)cbLayers.SelectedItem;
+            frmSelection f = null;
 
             try
             {
@@ -728,14 +729,15 @@ namespace SymeLor.GeoMarketing.Gui
                     closeResource = true;
                 }
 
-                frmSelection f = new frmSelection((Layer)cbLayers.SelectedItem);
+                f = new frmSelection((Layer)cbLayers.SelectedItem);
 
                 f.SetSelectionPropertiesInvisible();
 
-                // A null LayerKey means no settings have been taken from an earlier editor run. In
-                // that case fresh settings are seeded from the current formula text, and the
-                // advanced view is shown only when that text is not blank.
-                if (_OldSettings.LayerKey == null)
+                // A null LayerKey means no settings have been taken from an earlier editor run, and
+                // another layer's key means they belong to another source layer. In that case
+                // fresh settings are seeded from the current formula text, and the advanced view
+                // is shown only when that text is not blank.
+                if (_OldSettings.LayerKey == null || !object.Equals(_OldSettings.LayerKey, ((Layer)cbLayers.SelectedItem).Key))
                 {
                     SelectionSettings sSet = new SelectionSettings();
 
@@ -772,6 +774,8 @@ namespace SymeLor.GeoMarketing.Gui
                 {
                     rl.Project.CloseResource(rl);
                 }
+                if (f != null)
+                    f.Dispose();
             }
         }
 
@@ -788,7 +792,11 @@ namespace SymeLor.GeoMarketing.Gui
             // column picked. The first pick must always fall through so the calculation list
             // matches the first source column.
             if (_OldLayerColumnType == cw.ColumnType && !_ColTypeFirstTime)
+            {
+                if (cbCalc.SelectedIndex < 0 && cbCalc.Items.Count > 0)
+                    cbCalc.SelectedIndex = 0;
                 return;
+            }
 
             _ColTypeFirstTime = false;
 
@@ -937,15 +945,18 @@ namespace SymeLor.GeoMarketing.Gui
                     GuiMessages.ShowHint(GuiManager.StringTable.Get("PivotFormulaInvalid"));
                     e.Cancel = true;
                 }
-                // This cleanup lies outside the try, so it also runs after a ParseException. The
-                // early return for a blank name skips it.
-                if (rel.IsTemporary)
+                finally
                 {
-                    rel.Project.DeleteRelation(rel);
-                }
-                if (closeResource)
-                {
-                    SourceLayer.Project.CloseResource(SourceLayer);
+                    // This cleanup runs in finally, so it also runs after a ParseException and
+                    // after the early return for a blank name.
+                    if (rel.IsTemporary)
+                    {
+                        rel.Project.DeleteRelation(rel);
+                    }
+                    if (closeResource)
+                    {
+                        SourceLayer.Project.CloseResource(SourceLayer);
+                    }
                 }
             }
         }
