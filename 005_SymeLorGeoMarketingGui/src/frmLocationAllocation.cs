@@ -425,6 +425,10 @@ namespace SymeLor.GeoMarketing.Gui
 				attachToProgress();
 				this._Running = true;
 				this._Cancelling = false;
+				if(this._Manager != null)
+				{
+					this._Manager.Dispose();
+				}
 				this._Manager = GuiComponentAccessor.Instance.RegioApplication.Project.GetLocationAllocationManager();
 				try
 				{
@@ -438,6 +442,7 @@ namespace SymeLor.GeoMarketing.Gui
 						DialogResult = DialogResult.None;
 						GuiMessages.ShowError(error);
 						_Running = false;
+						detachFromProgress();
 					}
 					else
 					{
@@ -463,6 +468,10 @@ namespace SymeLor.GeoMarketing.Gui
                             DialogResult = DialogResult.OK;
                             Close();
                         }
+                        else
+                        {
+                            DialogResult = DialogResult.None;
+                        }
                 
 					}
 				}
@@ -473,6 +482,7 @@ namespace SymeLor.GeoMarketing.Gui
 					this._Running = false;
 					SetButtons(false, false, false);
 					DialogResult = DialogResult.None;
+					detachFromProgress();
 					GuiMessages.ShowError(ex.Message);
 				}
 			}
