@@ -56,8 +56,8 @@ namespace SymeLor.GeoMarketing.Gui
 			if (_LookupColKey != "-2147483648" && _LookupValue != null && _ImportAdapter != null)
 			{
 				int index = _ImportAdapter.FindBestMatch(_LookupValue, LayerImportMatching.Exact);
-				// A match at index 0 is never jumped to, only indices above 0.
-				if (index > 0)
+				// Any match index from 0 upwards is jumped to.
+				if (index >= 0)
 				{
 					// Scrolls so the hit has up to 5 rows above it; for index 3 the view starts at
 					// row 0, for index 20 at row 15.
