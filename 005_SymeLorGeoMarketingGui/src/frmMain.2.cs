@@ -453,8 +453,7 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 			frmResource resourceForm = null;
 			// Resources whose key type is neither layout nor layer always give null. With visible
-			// true they reach the creation branch, which builds no form, so resourceForm stays
-			// null.
+			// true they reach the creation branch, which builds no form and returns.
 			resourceForm = (frmResource)SearchForm(resource.Key);
 			if (visible && resourceForm != null)
 			{
@@ -497,6 +496,10 @@ namespace SymeLor.GeoMarketing.Gui
 				else if (resource is Layer)
 				{
 					resourceForm = new frmLayer(this, (Layer)resource);
+				}
+				else
+				{
+					return;
 				}
 				// Explicit window parameters win. Otherwise the new window copies the maximized or
 				// normal state of the active child. With no usable active child it opens
