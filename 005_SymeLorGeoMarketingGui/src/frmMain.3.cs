@@ -153,8 +153,8 @@ namespace SymeLor.GeoMarketing.Gui
 				OpenDocumentsTabControl.Tabs.Remove(Tab);
 				if (OpenDocumentsTabControl.Tabs.Count == 0)
 				{
-					// The strip is hidden when the last tab is gone, and shown again by
-					// AddToTabControl.
+					// The strip is hidden when the last tab is gone, and shown again when a tab
+					// is added.
 					OpenDocumentsTabControl.Visible = false;
 				}
 				UpdateTabControlSize();
@@ -224,7 +224,7 @@ namespace SymeLor.GeoMarketing.Gui
 
 		/// <summary>
 		/// Adds a tab for the plug-in window only if none exists with its key; unlike
-		/// AddToTabControl it neither escapes ampersands nor makes the strip visible.
+		/// AddToTabControl it does not escape ampersands.
 		/// </summary>
 		private void UpdateOpenDocTabControl(frmPluginMdiChild fPlugin)
 		{
@@ -235,6 +235,7 @@ namespace SymeLor.GeoMarketing.Gui
 				Tab.Text = fPlugin.DisplayText;
 				Tab.Appearance.Image = fPlugin.DisplayImage;
 				OpenDocumentsTabControl.Tabs.Add(Tab);
+				OpenDocumentsTabControl.Visible = true;
 				UpdateTabControlSize();
 			}
 		}
@@ -460,13 +461,13 @@ namespace SymeLor.GeoMarketing.Gui
 			}
 			if (msg.Msg == 0x005) // WM_SIZE
 			{
-				// For WM_SIZE a wParam of 2 means the window was minimized.
-				bool Minimized = (wParam == 2);
+				// For WM_SIZE a wParam of 2 means the window was maximized.
+				bool Maximized = (wParam == 2);
 				// WM_SIZE can arrive before the manager is assigned, so the null check is needed
 				// here but not for the other messages.
 				if (_GuiManager != null)
 				{
-					_GuiManager.MainFormResized(Minimized);
+					_GuiManager.MainFormResized(Maximized);
 				}
 			}
 			if (msg.Msg == 0x0011) // WM_QUERYENDSESSION
