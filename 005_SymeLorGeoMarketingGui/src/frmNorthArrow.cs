@@ -64,8 +64,8 @@ namespace SymeLor.GeoMarketing.Gui
             foreBackColorSelector1.Background = _NorthArrowDescription.SecondColor;
             colorDropdownButton1.SelectedColor = _NorthArrowDescription.BackgroundColor;
 
-            // init always checks Show, whatever the Visible value of the incoming description.
-            ckbShow.Checked = true;
+            // init sets Show from the Visible value of the incoming description.
+            ckbShow.Checked = _NorthArrowDescription.Visible;
         }
 
         private NorthArrowDescription _NorthArrowDescription = new NorthArrowDescription(NorthArrowType.Triangle,
