@@ -558,7 +558,10 @@ namespace SymeLor.GeoMarketing.Gui
          _settings.InfoToolRadius = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbRadius.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);
          _settings.InfoToolDriveDistance = (float)ApiTools.ConvertDistanceUnits(double.Parse(tbDriveDistance.Text), GuiComponentAccessor.Instance.RegioApplication.Settings.DistanceDisplayUnits, GeoLengthUnit.Meter);
          _settings.InfoToolDriveTime = float.Parse(tbDriveTime.Text);
-         _settings.Culture = ((CultureInfoWrapper)cbUILanguage.SelectedItem).CultureString;
+         if (cbUILanguage.SelectedItem != null)
+         {
+            _settings.Culture = ((CultureInfoWrapper)cbUILanguage.SelectedItem).CultureString;
+         }
       }
 
       /// <summary>
@@ -1214,11 +1217,11 @@ namespace SymeLor.GeoMarketing.Gui
       {
          try
          {
-            int intSender;
+            double intSender;
 
             try
             {
-               intSender = int.Parse(((TextBox)sender).Text);
+               intSender = double.Parse(((TextBox)sender).Text);
             }
             catch
             {
@@ -1255,7 +1258,7 @@ namespace SymeLor.GeoMarketing.Gui
             }
             else if (sender == tbDriveTime)
             {
-               _InfoDriveTime = intSender;
+               _InfoDriveTime = (float)intSender;
             }
          }
          catch (Exception ex)
