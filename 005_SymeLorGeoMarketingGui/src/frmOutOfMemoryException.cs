@@ -142,6 +142,12 @@ namespace SymeLor.GeoMarketing.Gui
                     catch
                     {
                     }
+                    // Flushed here so that a failed write is reported to the user before closing.
+                    c.Flush();
+                }
+                catch (System.IO.IOException ex)
+                {
+                    MessageBox.Show( this, ex.Message, a.Title, MessageBoxButtons.OK, MessageBoxIcon.Error );
                 }
                 finally
                 {
