@@ -300,16 +300,16 @@ namespace SymeLor.GeoMarketing.Gui
 			//size for iso-din formats is in millimeters
 			_Formats = new FormatListEntry[FORMAT_COUNT ];
 			_Formats[0].Text = "ISO DIN A0";
-				_Formats[0].Width = 840f;
+				_Formats[0].Width = 841f;
 				_Formats[0].Height = 1189f;
 				_Formats[0].FormatUnits = FormatUnit.MM;
 			_Formats[1].Text = "ISO DIN A1";
 				_Formats[1].Width = 594f;
-				_Formats[1].Height = 840f;
+				_Formats[1].Height = 841f;
 				_Formats[1].FormatUnits = FormatUnit.MM;
 			_Formats[2].Text = "ISO DIN A2";
 				_Formats[2].Width = 420f;
-				_Formats[2].Height = 595f;
+				_Formats[2].Height = 594f;
 				_Formats[2].FormatUnits = FormatUnit.MM;
 			_Formats[3].Text = "ISO DIN A3";
 				_Formats[3].Width = 297f;
