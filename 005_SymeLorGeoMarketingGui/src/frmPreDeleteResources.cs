@@ -144,6 +144,14 @@ namespace SymeLor.GeoMarketing.Gui
       {
         return;
       }
+      // The subtree may not be attached to the tree yet, so its own ancestors are checked as well.
+      for (Infragistics.Win.UltraWinTree.UltraTreeNode ancestor = node; ancestor != null; ancestor = ancestor.Parent)
+      {
+        if (ancestor.Key == layer.Key)
+        {
+          return;
+        }
+      }
 
       Infragistics.Win.UltraWinTree.UltraTreeNode aoLayerNode = new Infragistics.Win.UltraWinTree.UltraTreeNode(layer.Key, layer.Name);
       aoLayerNode.Tag = layer;
