@@ -108,9 +108,9 @@ namespace SymeLor.GeoMarketing.Gui
 			ultraToolbarsManager1.Tools["Zoom"].SharedProps.ToolTipText = GuiManager.StringTable.Get("PrintPreviewDlg_Zoom");
 
 			_MinPage = 1;
-			// For layouts the page limit is the number of sheets, while the Page tool visibility
-			// uses PageCount.
-			_MaxPage = lpd.RowsPerPage.Length;
+			// For layouts the page limit is PageCount, as for the Page tool visibility and the
+			// single-page selector maximum.
+			_MaxPage = lpd.PageCount;
 			_RowsPerPage = lpd.RowsPerPage;
 			_ColumnsPerPage = lpd.ColumnsPerPage;
 			_LayoutPrintDocument = lpd;
