@@ -179,8 +179,8 @@ namespace SymeLor.GeoMarketing.Gui
         // With a range under 20 the step truncates to 0, so every step event updates the bar.
         _Steps[level]     = (int)((float)(prg.Maximum-prg.Minimum)*_RefreshStep);
         _StepSums[level]  = prg.Minimum + _Steps[level];
-        // A new start clears a cancel request left from an earlier operation.
-        _Cancelled        = false;
+        // A new root start clears a cancel request left from an earlier operation.
+        if(prg.IsRoot) _Cancelled = false;
         Application.DoEvents();
       }
       catch
@@ -264,6 +264,12 @@ namespace SymeLor.GeoMarketing.Gui
       // 30 = 150 pixels.
       this.Height = (count * (LABEL_HEIGHT + LABEL_PROGRESS_DIST + PROGRESS_HEIGHT + TOP_DIST)) + 10 + CANCEL_BUTTON_HEIGHT + 30;
       
+      if(_ProgressBars!=null)
+        foreach(ProgressBar bar in _ProgressBars) bar.Dispose();
+      if(_Labels!=null)
+        foreach(Label lbl in _Labels) lbl.Dispose();
+      if(_CancelButton!=null)
+        _CancelButton.Dispose();
       _ProgressBars = new ProgressBar[count];
       _Labels       = new Label[count];
       _StepSums     = new int[count];

@@ -441,6 +441,32 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(new[] { SystemColors.Window, SystemColors.WindowText }, colours());
         }
 
+        // A run of two levels shows the progress dialog; its Cancel cancels the run at the next step,
+        // also when a new child level starts in between (that start cleared the request, so the run
+        // went on to its end).
+        [Fact]
+        public void ProgressDialog_CancelClickedBeforeTheNextChildLevel_CancelsTheRun()
+        {
+            object gui = _app.Gui.GetType().GetField("_IGuiManager", Any).GetValue(_app.Gui);
+            SymeLor.GeoMarketing.Shared.Progress root = new SymeLor.GeoMarketing.Shared.Progress("Progress", 0, 2, 1, true);
+            gui.GetType().GetMethod("ProgressStart").Invoke(gui, new object[] { root });
+            try
+            {
+                Form dialog = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmProgress");
+                _app.Raise_ProgressStart(root.CreateChild("Progress", 0, 100));
+                dialog.Controls.OfType<Button>().Single().PerformClick();
+                SymeLor.GeoMarketing.Shared.Progress next = root.CreateChild("Progress", 0, 100);
+                _app.Raise_ProgressStart(next);
+                next.Value = 100;
+                _app.Raise_ProgressStep(next);
+                Assert.True(root.Cancelled);
+            }
+            finally
+            {
+                _app.Raise_ProgressReset(root);
+            }
+        }
+
         [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
         [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
         [DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr w, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
