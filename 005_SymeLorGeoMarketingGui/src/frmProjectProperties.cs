@@ -138,8 +138,8 @@ namespace SymeLor.GeoMarketing.Gui
             }
             
             // layerNode can be null here, either when the folder or base node was not found or
-            // when the layer is skipped. AddColumns would then fail on layerNode.Nodes.
-            if (FeatureManager.SupportsFeature("ConfigureDataGroups"))
+            // when the layer is skipped. AddColumns is then not called.
+            if (layerNode != null && FeatureManager.SupportsFeature("ConfigureDataGroups"))
             {
                 AddColumns(layerNode, layer);
             }
@@ -372,8 +372,9 @@ namespace SymeLor.GeoMarketing.Gui
                 Image img = null;
                 // The stream is disposed right after the Bitmap is built from it.
                 using (MemoryStream stream = new MemoryStream(data))
+                using (Bitmap streamBitmap = new Bitmap(stream))
                 {
-                    img = new Bitmap(stream);
+                    img = new Bitmap(streamBitmap);
                 }
                 pbPreview.Image = img;
             }
@@ -681,7 +682,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 // The dictionary is rebuilt from the grid, not patched. With language "de" the DE
                 // cell is the key, with "en" the EN cell is the key. Rows missing either text are
-                // dropped, and a repeated key makes Dictionary.Add throw.
+                // dropped, and for a repeated key the last row's text is kept.
                 _ActiveColumnData.FreeTexts = new Dictionary<string, string>();
                 for (int i = 0; i < dgvColumnFreeTexts.Rows.Count; i++)
                 {
@@ -692,11 +693,11 @@ namespace SymeLor.GeoMarketing.Gui
                     {
                         if (_ActiveColumnData.Language.Equals("de"))
                         {
-                            _ActiveColumnData.FreeTexts.Add(keyDE, keyEN);
+                            _ActiveColumnData.FreeTexts[keyDE] = keyEN;
                         }
                         else if (_ActiveColumnData.Language.Equals("en"))
                         {
-                            _ActiveColumnData.FreeTexts.Add(keyEN, keyDE);
+                            _ActiveColumnData.FreeTexts[keyEN] = keyDE;
                         }
                     }
                 }
