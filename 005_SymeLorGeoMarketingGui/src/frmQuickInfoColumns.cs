@@ -179,10 +179,13 @@ namespace SymeLor.GeoMarketing.Gui
 					// Without a tag the new description starts from the column's values, so only
 					// the suffix changes and the prefix keeps its default.
 					Column column = this.columnSelectorControl1.GetSelectedColumn();
-					QuickInfoDescription qiDescrription = new QuickInfoDescription(
-						column.Key, column.Prefix, column.Suffix );
-					qiDescrription.Suffix = this.txtSuffix.Text;
-					this.columnSelectorControl1.SetTagOfSelectedColumn( qiDescrription );
+					if ( column != null )
+					{
+						QuickInfoDescription qiDescrription = new QuickInfoDescription(
+							column.Key, column.Prefix, column.Suffix );
+						qiDescrription.Suffix = this.txtSuffix.Text;
+						this.columnSelectorControl1.SetTagOfSelectedColumn( qiDescrription );
+					}
 				}
 			}
 			catch ( Exception ex )
