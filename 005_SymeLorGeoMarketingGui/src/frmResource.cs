@@ -183,7 +183,7 @@ namespace SymeLor.GeoMarketing.Gui
             if (msg.Msg == WM_CLOSE)
             {
                 // Closing is ignored while the GUI is disabled.
-                if (!this.GuiManager.GUIEnabled) return;
+                if (this.GuiManager != null && !this.GuiManager.GUIEnabled) return;
             }
 
             base.WndProc(ref msg);
