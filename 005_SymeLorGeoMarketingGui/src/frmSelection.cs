@@ -414,8 +414,11 @@ namespace SymeLor.GeoMarketing.Gui
 		/// </summary>
 		private void removeLastConditionControl()
 		{
-			pnlSelection.Controls.Remove((ConditionControl)_ConditionControls[_ConditionControls.Count - 1]);
+			ConditionControl lastControl = (ConditionControl)_ConditionControls[_ConditionControls.Count - 1];
+			pnlSelection.Controls.Remove(lastControl);
 			_ConditionControls.RemoveAt(_ConditionControls.Count - 1);
+			lastControl.SelectionStringChanged -= new EventHandler(conc_SelectionStringChanged);
+			lastControl.Dispose();
 		}
 
 		/// <summary>
