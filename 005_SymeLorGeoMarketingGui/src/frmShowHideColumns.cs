@@ -117,6 +117,7 @@ namespace SymeLor.GeoMarketing.Gui
             resources.ApplyResources(this.lstColumns, "lstColumns");
             this.lstColumns.Name = "lstColumns";
             this.lstColumns.SelectedIndexChanged += new System.EventHandler(this.checkedListBox1_SelectedIndexChanged);
+            this.lstColumns.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.lstColumns_ItemCheck);
             // 
             // cbAll
             // 
@@ -176,6 +177,16 @@ namespace SymeLor.GeoMarketing.Gui
                 cbAll.CheckState = CheckState.Checked;
             else
                 cbAll.CheckState = CheckState.Indeterminate;
+        }
+
+        /// <summary>
+        /// ItemCheck is raised before the new state is stored, so the select-all box is recomputed
+        /// once the change has been applied.
+        /// </summary>
+        private void lstColumns_ItemCheck(object sender, ItemCheckEventArgs e)
+        {
+            if (IsHandleCreated)
+                BeginInvoke(new EventHandler(checkedListBox1_SelectedIndexChanged), this, EventArgs.Empty);
         }
     }
 }
