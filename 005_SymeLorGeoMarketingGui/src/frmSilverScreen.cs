@@ -86,6 +86,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 Cursor = Cursors.WaitCursor;
 
+                Bitmap oldBitmap = _LayoutBitmap;
                 _LayoutBitmap = new Bitmap(Width, Height);
                 Graphics graph = Graphics.FromImage(_LayoutBitmap);
 
@@ -161,12 +162,15 @@ namespace SymeLor.GeoMarketing.Gui
 
                     StringFormat stringFormat2 = new StringFormat();
                     stringFormat2.Alignment = StringAlignment.Center;
-                    graph.DrawString(GuiManager.StringTable.Get("SlideshowFinished"), new Font("Arial", 10), Brushes.White, new RectangleF(0, 0, Width, Height), stringFormat2);
+                    using (Font font = new Font("Arial", 10))
+                        graph.DrawString(GuiManager.StringTable.Get("SlideshowFinished"), font, Brushes.White, new RectangleF(0, 0, Width, Height), stringFormat2);
                     stringFormat2.Dispose();
                 }
 
                 graph.Dispose();
                 BackgroundImage = _LayoutBitmap;
+                if (oldBitmap != null)
+                    oldBitmap.Dispose();
                 Cursor = Cursors.Default;
             }
         }
@@ -232,7 +236,13 @@ namespace SymeLor.GeoMarketing.Gui
         /// </summary>
         protected override void Dispose( bool disposing )
         {
-            _LayoutBitmap.Dispose();
+            if (disposing)
+            {
+                if (components != null)
+                    components.Dispose();
+                if (_LayoutBitmap != null)
+                    _LayoutBitmap.Dispose();
+            }
             base.Dispose( disposing );
         }
 
