@@ -517,9 +517,10 @@ namespace SymeLor.GeoMarketing.Gui
             if ((e.Button & MouseButtons.Left) == MouseButtons.Left && _DragBoxFromMouseDown != Rectangle.Empty && !_DragBoxFromMouseDown.Contains(e.X, e.Y))
             {
                 _ScreenOffset = SystemInformation.WorkingArea.Location;
+                object draggedItem = ((ListBox)sender).Items[_IndexOfItemUnderMouseToDrag];
                 DragDropEffects dde = ((ListBox)sender).DoDragDrop(((LayerColumnDescription)((ListBox)sender).Items[_IndexOfItemUnderMouseToDrag]), DragDropEffects.Copy | DragDropEffects.Move | DragDropEffects.Link | DragDropEffects.Scroll);
 
-                if (dde == DragDropEffects.Move)
+                if (dde == DragDropEffects.Move && !((ListBox)sender).Items.Contains(draggedItem))
                 {
                     ((ListBox)sender).Items.RemoveAt(_IndexOfItemUnderMouseToDrag);
 
