@@ -97,6 +97,7 @@ namespace SymeLor.GeoMarketing.Gui
       if (!_disposed)
       {
         _panelManager.DisposeAll();
+        _openFileDialog.Dispose();
 
         _disposed = true;
       }            
@@ -433,7 +434,7 @@ namespace SymeLor.GeoMarketing.Gui
             cmbProjectLayers.Items.RemoveAt(i);
             // After a removal, the scan starts again from the new item list instead of continuing
             // with shifted indices.
-            i = 0; // avoid wrong loop iterations while deleting
+            i = -1; // avoid wrong loop iterations while deleting
           }
         }
       }
