@@ -282,6 +282,9 @@ namespace SymeLor.GeoMarketing.Api
                 return false;
             if (x.Pen != null && y.Pen != null && !x.Pen.Equals((object)y.Pen))
                 return false;
+            if (x.Pen_Valid != y.Pen_Valid || x.Visibility_Valid != y.Visibility_Valid || x.LabelAlignmentType_Valid != y.LabelAlignmentType_Valid
+                || x.LabelAlignment_Valid != y.LabelAlignment_Valid || x.ColumnAlignment_Valid != y.ColumnAlignment_Valid || x.Angle_Valid != y.Angle_Valid)
+                return false;
 
             if (x.LabelAlignmentType != y.LabelAlignmentType)
                 return false;
@@ -520,6 +523,8 @@ namespace SymeLor.GeoMarketing.Api
                     if (this.LegendRangeStrings[i] != other.LegendRangeStrings[i])
                         return false;
             }
+            if (this.UseDefaultLegendText != other.UseDefaultLegendText)
+                return false;
             if (this.ShowLegendObjectCounts != other.ShowLegendObjectCounts)
                 return false;
             if (this.LegendColumns != other.LegendColumns)
@@ -737,6 +742,8 @@ namespace SymeLor.GeoMarketing.Api
                     if (this.LegendRangeStrings[i] != other.LegendRangeStrings[i])
                         return false;
             }
+            if (this.UseDefaultLegendText != other.UseDefaultLegendText)
+                return false;
             if (this.ShowLegendObjectCounts != other.ShowLegendObjectCounts)
                 return false;
             if (this.LegendColumns != other.LegendColumns)
@@ -860,6 +867,7 @@ namespace SymeLor.GeoMarketing.Api
                 result.LabelFont = null;
             else
                 result.LabelFont = (RgFont) this.LabelFont.Clone();
+            result.LabelAngle = this.LabelAngle;
             result.ScaleFontWithChart = this.ScaleFontWithChart;
             result.DrawBase = this.DrawBase;
             result.DrawYAxis = this.DrawYAxis;
