@@ -127,6 +127,7 @@ namespace SymeLor.GeoMarketing.Api
                 // All settings are handed to the renderer in one call under the key "DATA";
                 // GetDescription reads them back from the same key.
                 Renderer.SetParameter("DATA", new object[] { backendDescription });
+                MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
             catch (RegioApplicationException ex)
             {
@@ -142,12 +143,6 @@ namespace SymeLor.GeoMarketing.Api
                 // HandleBackendException; Initialize itself then returns normally unless that
                 // handler throws.
                 RegioApplication.HandleBackendException(ex);
-            }
-            finally
-            {
-                // This runs after either catch block as well, so CommitTransaction is called on
-                // every path, including right after RollbackTransaction when Initialize fails.
-                MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
         }
 
@@ -244,6 +239,7 @@ namespace SymeLor.GeoMarketing.Api
                 backendDescription.ShowLegendObjectCounts = description.ShowLegendObjectCounts;
                 backendDescription.LegendColumns = description.LegendColumns;
                 Renderer.SetParameter("DATA", new object[] { backendDescription });
+                MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
             catch (RegioApplicationException ex)
             {
@@ -254,10 +250,6 @@ namespace SymeLor.GeoMarketing.Api
             {
                 MapLayer.Map.Layout.BackendMember.RollbackTransaction();
                 RegioApplication.HandleBackendException(ex);
-            }
-            finally
-            {
-                MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
         }
 
