@@ -1451,11 +1451,11 @@ namespace SymeLor.GeoMarketing.Api
 		rgLayoutElementToc = TOC,
 		TableOfContents = TOC,
         /// <summary>
-        /// MapScale and NorthArrow share the value 15, so a switch or a numeric comparison cannot
+        /// MapScale and NorthArrow have distinct values, so a switch or a numeric comparison can
         /// tell them apart.
         /// </summary>
         MapScale = 15,
-        NorthArrow = 15,
+        NorthArrow = 16,
         /// <summary>
         /// Page background; no backend element type maps to this value.
         /// </summary>
