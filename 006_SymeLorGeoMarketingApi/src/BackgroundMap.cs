@@ -214,15 +214,15 @@ namespace SymeLor.GeoMarketing.Api
             // a hosting layer that is visible at the current scale. A layer without a LayerKey is
             // always kept.
             Dictionary<string, bool> layerKeys = new Dictionary<string, bool>();
-            foreach (MapLayer mapLayer in _HostingMap.ElementRoot.GetChildMapLayers())
+            foreach (MapLayer mapLayer in _HostingMap.ElementRoot.GetAllChildMapLayers())
             {
                 if (mapLayer.IsVisible && mapLayer.ObjectsVisibleInCurrentScale && mapLayer.Layer.Metadata.ContainsKey("LayerKey"))
                 {
                     layerKeys[mapLayer.Layer.Metadata["LayerKey"]] = true;
                 }
             }
-            // Nested layers are included here, but only the hosting map's direct child layers are
-            // checked above.
+            // Nested layers are included here, as are the hosting map's nested layers checked
+            // above.
             foreach (MapLayer mapLayer in ElementRoot.GetAllChildMapLayers())
             {
                 if (!mapLayer.Layer.Metadata.ContainsKey("LayerKey") || !layerKeys.ContainsKey(mapLayer.Layer.Metadata["LayerKey"]))
