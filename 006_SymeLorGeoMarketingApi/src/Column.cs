@@ -610,7 +610,7 @@ namespace SymeLor.GeoMarketing.Api
                     return;
                 }
                 throw new RegioApplicationException(ExceptionReason.FormulaParsingError,
-                    RegioApplication.StringTable.Get(error),
+                    error,
                     position);
             }
         }
