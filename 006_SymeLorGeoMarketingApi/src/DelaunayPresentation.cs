@@ -16,7 +16,7 @@ namespace SymeLor.GeoMarketing.Api{
     /// </summary>
     public void Initialize (DelaunayPresentationDescription description) {
       // The transaction opens before validation, so every exit, including the validation throws,
-      // passes through the rollback and finally blocks below.
+      // passes through the rollback below.
       MapLayer.Map.Layout.BackendMember.StartTransaction("TA_MapLayer_SetPresentation");
       try{
         Column column = this.MapLayer.Layer.Columns[description.ColumnKey];
@@ -61,14 +61,13 @@ namespace SymeLor.GeoMarketing.Api{
         delaunay.DrawObjects                  = description.DrawObjects;
         
         Renderer.SetParameter("DATA", delaunay);
+        MapLayer.Map.Layout.BackendMember.CommitTransaction();
       }catch (Api.RegioApplicationException e1) {
         MapLayer.Map.Layout.BackendMember.RollbackTransaction();
         throw e1;
       }catch (Exception e2) {
         MapLayer.Map.Layout.BackendMember.RollbackTransaction();
         Api.RegioApplication.HandleBackendException (e2);
-      }finally {
-        MapLayer.Map.Layout.BackendMember.CommitTransaction();
       }
     }
 
