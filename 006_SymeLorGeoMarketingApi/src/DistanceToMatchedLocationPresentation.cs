@@ -128,6 +128,7 @@ namespace SymeLor.GeoMarketing.Api
                 // The whole configuration is handed to the renderer in one DATA parameter. All
                 // fields must therefore be filled before this call.
                 Renderer.SetParameter(@"DATA", rd);
+                this.MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
             catch (RegioApplicationException e)
             {
@@ -138,10 +139,6 @@ namespace SymeLor.GeoMarketing.Api
             {
                 this.MapLayer.Map.Layout.BackendMember.RollbackTransaction();
                 RegioApplication.HandleBackendException(e);
-            }
-            finally
-            {
-                this.MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
         }
 
@@ -240,6 +237,7 @@ namespace SymeLor.GeoMarketing.Api
                 rd.LegendColumns = description.LegendColumns;
 
                 Renderer.SetParameter(@"DATA", rd);
+                this.MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
             catch (RegioApplicationException e)
             {
@@ -250,10 +248,6 @@ namespace SymeLor.GeoMarketing.Api
             {
                 this.MapLayer.Map.Layout.BackendMember.RollbackTransaction();
                 RegioApplication.HandleBackendException(e);
-            }
-            finally
-            {
-                this.MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
         }
 
