@@ -277,12 +277,15 @@ namespace SymeLor.GeoMarketing.Api
 				}
                 desc.LegendTitle = param.LegendTitle;
                 desc.LegendSubtitle = param.LegendSubtitle;
-				// This assumes CategoryCaptions is present in the stored data; if it is null, the
-				// catch below returns a default description instead.
-				desc.LegendRangeStrings = new string[param.CategoryCaptions.Length];
-				for (int i=0; i<param.CategoryCaptions.Length; ++i)
+				// CategoryCaptions may be absent from the stored data; then LegendRangeStrings keeps
+				// its default value.
+				if (param.CategoryCaptions != null)
 				{
-					desc.LegendRangeStrings[i] = param.CategoryCaptions[i];
+					desc.LegendRangeStrings = new string[param.CategoryCaptions.Length];
+					for (int i=0; i<param.CategoryCaptions.Length; ++i)
+					{
+						desc.LegendRangeStrings[i] = param.CategoryCaptions[i];
+					}
 				}
 				desc.UseDefaultLegendText = param.AdjustLegendAutomatically;
 				desc.ShowLegendObjectCounts = param.ShowLegendObjectCounts;
@@ -336,10 +339,13 @@ namespace SymeLor.GeoMarketing.Api
 				}
                 desc.LegendTitle = param.LegendTitle;
                 desc.LegendSubtitle = param.LegendSubtitle;
-				desc.LegendRangeStrings = new string[param.CategoryCaptions.Length];
-				for (int i = 0; i < param.CategoryCaptions.Length; ++i)
+				if (param.CategoryCaptions != null)
 				{
-					desc.LegendRangeStrings[i] = param.CategoryCaptions[i];
+					desc.LegendRangeStrings = new string[param.CategoryCaptions.Length];
+					for (int i = 0; i < param.CategoryCaptions.Length; ++i)
+					{
+						desc.LegendRangeStrings[i] = param.CategoryCaptions[i];
+					}
 				}
 				desc.UseDefaultLegendText = param.AdjustLegendAutomatically;
 				desc.ShowLegendObjectCounts = param.ShowLegendObjectCounts;
@@ -517,7 +523,7 @@ namespace SymeLor.GeoMarketing.Api
 
 			// Call back end
 			HistogramReply hr = (HistogramReply) Renderer.GetParameter("HISTOGRAM", LocationLayerKey,
-				int.Parse("-2147483648"), int.Parse("-2147483648"), LengthUnit, heights.Length);
+				int.Parse("-2147483648"), int.Parse("-2147483648"), LengthUnit.ToShared(), heights.Length);
 
 			// CopyTo fills the caller's array in place, so the bin count is fixed by
 			// heights.Length; if the reply held more entries than that, CopyTo would throw.
@@ -572,8 +578,8 @@ namespace SymeLor.GeoMarketing.Api
         /// <returns></returns>
         public override bool IsFormatTypeUsedForColoring(FormatType formatType)
 		{
-            // Coloring depends only on layer geometry: fill for polygons and symbols for points;
-            // every other case returns false.
+            // Coloring depends only on layer geometry: fill for polygons, pens for lines and
+            // symbols for points; every other case returns false.
             switch (this.MapLayer.Layer.Type)
 			{
 				case LayerType.Unknown:
@@ -582,6 +588,7 @@ namespace SymeLor.GeoMarketing.Api
 					if (formatType == FormatType.Fill) return true;
 					return false;
 				case LayerType.Line:
+					if (formatType == FormatType.Pen) return true;
 					return false;
 				case LayerType.Point:
 					if (formatType == FormatType.Symbol) return true;
