@@ -18,7 +18,7 @@ namespace SymeLor.GeoMarketing.Api{
     /// </summary>
     public void Initialize (FlowPresentationDescription description) {
       // The transaction opens before validation, so every exit, including the validation throws,
-      // passes through the rollback and finally blocks below.
+      // passes through the rollback below.
       MapLayer.Map.Layout.BackendMember.StartTransaction("TA_MapLayer_SetPresentation");
       try{
         Column column = this.MapLayer.Layer.Columns[description.LocationColumnKey];
@@ -78,14 +78,13 @@ namespace SymeLor.GeoMarketing.Api{
         flow.ShowLabels                = description.ShowLabels;
 
         Renderer.SetParameter("DATA", flow);
+        MapLayer.Map.Layout.BackendMember.CommitTransaction();
       }catch (Api.RegioApplicationException e1) {
         MapLayer.Map.Layout.BackendMember.RollbackTransaction();
         throw e1;
       }catch (Exception e2) {
         MapLayer.Map.Layout.BackendMember.RollbackTransaction();
         Api.RegioApplication.HandleBackendException (e2);
-      }finally {
-        MapLayer.Map.Layout.BackendMember.CommitTransaction();
       }
     }
 
@@ -125,6 +124,7 @@ namespace SymeLor.GeoMarketing.Api{
         description.ShowLegendObjectCounts = flow.ShowLegendObjectCounts;
         description.LegendColumns         = flow.LegendColumns;
         description.DrawObjects           = flow.DrawObjects;
+        description.ShowLabels            = flow.ShowLabels;
 
         return description;
       }catch (Exception e) {
