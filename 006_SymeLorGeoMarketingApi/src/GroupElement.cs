@@ -24,12 +24,12 @@ namespace SymeLor.GeoMarketing.Api
         private System.Collections.ArrayList _Elements;
 
         /// <summary>
-        /// Count comes from the backend group, not from _Elements. The indexers check against this
-        /// count but then read _Elements.
+        /// Count comes from _Elements, so it matches the list that the indexers check against
+        /// and read.
         /// </summary>
         public int ElementCount
         {
-            get { return (InternalLayoutElement as IGroupElement).ElementCount; }
+            get { return _Elements.Count; }
         }
         /// <summary>
         /// Throws RegioApplicationException with IndexOutOfRange for indexes outside 0 to
