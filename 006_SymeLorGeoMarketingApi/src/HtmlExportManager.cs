@@ -298,7 +298,7 @@ namespace SymeLor.GeoMarketing.Api
 			string basedir = fleInfo.DirectoryName + "\\";
 
 			StreamWriter sw = null;
-			Layer layer = _MapLayer.Layer;
+			Layer layer = _MapLayer != null ? _MapLayer.Layer : null;
 
 			// The progress range runs from 0 to the number of visible objects.
 			Progress prog = new Progress("Progress_CreateHtmlDatapages", 0, _VisibleObjectKeys.Length, 0, true);
