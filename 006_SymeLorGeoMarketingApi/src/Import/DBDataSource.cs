@@ -136,12 +136,13 @@ namespace SymeLor.GeoMarketing.Api.Import
 
         /// <summary>
         /// Runs lazily as an iterator: the connection opens on the first MoveNext, not at the call.
-        /// It is closed only when enumeration runs to the end; a caller that stops early leaves it
-        /// open.
+        /// It is closed when enumeration ends, fails or the enumerator is disposed early.
         /// </summary>
         public IEnumerable<Object[]> GetData()
         {
             IDbConnection connection = AcquireConnection();
+            try
+            {
             using (IDbCommand cmd = connection.CreateCommand())
             {
                 cmd.CommandText = "select * from " + SQLTableName;
@@ -159,7 +160,11 @@ namespace SymeLor.GeoMarketing.Api.Import
                     reader.Close();
                 }
             }
-            ReturnConnection();
+            }
+            finally
+            {
+                ReturnConnection();
+            }
         }
 
         public SourceColumnDescription[] Schema
@@ -312,12 +317,12 @@ namespace SymeLor.GeoMarketing.Api.Import
                 {
                     cmd.Dispose();
                 }
+                ReturnConnection();
             }
             // Schema and preview are replaced together, only after both reads succeed. If the
-            // query throws, the previous values stay and the connection is left open.
+            // query throws, the previous values stay.
             _Schema = schema;
             _PreviewLines = previewLines.ToArray();
-            ReturnConnection();
         }
 
         public bool SupportsRawDataPreview
