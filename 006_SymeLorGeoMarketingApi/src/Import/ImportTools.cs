@@ -735,7 +735,7 @@ namespace SymeLor.GeoMarketing.Api.Import
                         int val = 0;
                         for (int j = 0; j < numPreviewRows; j++)
                         {
-                            if (allPcc[j][i] != null)
+                            if (i < allPcc[j].Length && allPcc[j][i] != null)
                             {
                                 val = val + allPcc[j][i].Quality;
                             }
@@ -783,6 +783,8 @@ namespace SymeLor.GeoMarketing.Api.Import
                 for (int row = 0; row < numPreviewRows; row++)
                 {
                     application.Raise_ProgressStep(p);
+                    // A row too short to hold the city column adds nothing to the street scores.
+                    if (cityColumnIndex >= allPcc[row].Length) continue;
                     int lastIndex = System.Math.Min(previewData[row].Length - 1, postCodeColumnIndex + attempts / 2);
                     // The city combination found for this row is the context in which street names
                     // are scored.
@@ -868,6 +870,7 @@ namespace SymeLor.GeoMarketing.Api.Import
                     }
                     streetColumnIndex = bestStreetIndex;
                 }
+                break;
             }
             return result;
         }
