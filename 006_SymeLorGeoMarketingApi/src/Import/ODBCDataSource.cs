@@ -62,6 +62,7 @@ namespace SymeLor.GeoMarketing.Api.Import
             res = Win.SQLSetEnvAttr(ptrEnv, Win.SQL_ATTR_ODBC_VERSION, (IntPtr)SQL_OV_ODBC3, 0);
             if (res != Win.SQL_SUCCESS)
             {
+                Win.SQLFreeHandle(Win.SQL_HANDLE_ENV, ptrEnv);
                 return "`";
             }
 
@@ -106,8 +107,8 @@ namespace SymeLor.GeoMarketing.Api.Import
             // Cleanup runs in reverse order of allocation: statement, connection, then
             // environment.
             Win.SQLCloseCursor(ptrStmt);
+            Win.SQLFreeHandle(Win.SQL_HANDLE_STMT, ptrStmt);
             Win.SQLDisconnect(ptrConn);
-            Win.SQLFreeHandle(Win.SQL_HANDLE_DBC, ptrStmt);
             Win.SQLFreeHandle(Win.SQL_HANDLE_DBC, ptrConn);
             Win.SQLFreeHandle(Win.SQL_HANDLE_ENV, ptrEnv);
 
