@@ -235,10 +235,16 @@ namespace SymeLor.GeoMarketing.Api.Import
             // The probe connection is opened to list tables and then closed. The same object is
             // returned and reopened on demand later.
             connection.Open();
-            _SQLIdentifierQuote = "`";
-            _ForceSquareBrackets = false;
-            ReadOleDBTables(connection);
-            connection.Close();
+            try
+            {
+                _SQLIdentifierQuote = "`";
+                _ForceSquareBrackets = false;
+                ReadOleDBTables(connection);
+            }
+            finally
+            {
+                connection.Close();
+            }
             return connection;
         }
 
@@ -249,10 +255,16 @@ namespace SymeLor.GeoMarketing.Api.Import
                 "Extended Properties=\"Excel 8.0;HDR=YES;ReadOnly=TRUE\"";
             IDbConnection connection = new OleDbConnection(connectionString);
             connection.Open();
-            _SQLIdentifierQuote = "`";
-            _ForceSquareBrackets = true;
-            ReadOleDBTables(connection);
-            connection.Close();
+            try
+            {
+                _SQLIdentifierQuote = "`";
+                _ForceSquareBrackets = true;
+                ReadOleDBTables(connection);
+            }
+            finally
+            {
+                connection.Close();
+            }
             return connection;
         }
 
@@ -263,10 +275,16 @@ namespace SymeLor.GeoMarketing.Api.Import
                  "Persist Security Info=False;";
             IDbConnection connection = new OleDbConnection(connectionString);
             connection.Open();
-            _SQLIdentifierQuote = "`";
-            _ForceSquareBrackets = false;
-            ReadOleDBTables(connection);
-            connection.Close();
+            try
+            {
+                _SQLIdentifierQuote = "`";
+                _ForceSquareBrackets = false;
+                ReadOleDBTables(connection);
+            }
+            finally
+            {
+                connection.Close();
+            }
             return connection;
         }
 
@@ -277,10 +295,16 @@ namespace SymeLor.GeoMarketing.Api.Import
                 "Extended Properties=\"Excel 12.0;HDR=YES;ReadOnly=TRUE\";";
             IDbConnection connection = new OleDbConnection(connectionString);
             connection.Open();
-            _SQLIdentifierQuote = "";
-            _ForceSquareBrackets = true;
-            ReadOleDBTables(connection);
-            connection.Close();
+            try
+            {
+                _SQLIdentifierQuote = "";
+                _ForceSquareBrackets = true;
+                ReadOleDBTables(connection);
+            }
+            finally
+            {
+                connection.Close();
+            }
             return connection;
         }
 
@@ -294,9 +318,15 @@ namespace SymeLor.GeoMarketing.Api.Import
             connection.Open();
             _SQLIdentifierQuote = "";
             _ForceSquareBrackets = false;
-            this.Tables.Clear();
-            this.Tables.Add(name);
-            connection.Close();
+            try
+            {
+                this.Tables.Clear();
+                this.Tables.Add(name);
+            }
+            finally
+            {
+                connection.Close();
+            }
             return connection;
         }
 
