@@ -131,7 +131,7 @@ namespace SymeLor.GeoMarketing.Api
 		{
 			get
 			{
-				Section[] sections = Layout.GetSections();
+				Section[] sections = Layout != null ? Layout.GetSections() : null;
 
 				// Matches by reference against the layout's sections. Returns null when the
 				// element has no section or no sections are found.
