@@ -258,7 +258,7 @@ namespace SymeLor.GeoMarketing.Api
                     dxm = _Layout.Size.Width / 2 - el.UnrotatedRectangle.Left;
                     rr.Left = (int)Math.Round(l / 2f - s * dxm);
                     rr.Bottom = el.UnrotatedRectangle.Bottom;
-                    rr.Top = el.UnrotatedRectangle.Top;
+                    rr.Top = rr.Bottom+h;
                     rr.Right = rr.Left+w;
                     
                 }//if
