@@ -228,9 +228,9 @@ namespace SymeLor.GeoMarketing.Api
             }
             set
             {
-                // A null value is ignored, so the work layer cannot be cleared through this
-                // setter, and WorkLayerIndex = -1 leaves the current work layer in place.
-                if (value == null)
+                // A null value clears the work layer, which is also what WorkLayerIndex = -1
+                // does. Nothing happens when there is no work layer to clear.
+                if (value == null && SearchWorkLayer() == null)
                 {
                     return;
                 }
@@ -2540,8 +2540,8 @@ namespace SymeLor.GeoMarketing.Api
                     {
                         foreach (BackgroundProject project in Layout.Application.BackgroundProjectTree.AvailableBackgroundProjects)
                         {
-                            // Every background project that holds the key adds a wrapper. If
-                            // several projects hold the same key, several entries are added.
+                            // The first background project that holds the key adds a wrapper.
+                            // Further projects with the same key are not used.
                             if (project.Layers[bemap.Layer.Key] != null)
                             {
                                 apiLayer = new MapLayer(project.Layers[bemap.Layer.Key], this, bemap, null);
@@ -2550,6 +2550,7 @@ namespace SymeLor.GeoMarketing.Api
                                 {
                                     apiLayer.Layer.AddLocalRef();
                                 }
+                                break;
                             }
                         }
                     }

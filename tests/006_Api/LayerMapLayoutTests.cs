@@ -123,6 +123,26 @@ namespace SymeLor.GeoMarketing.Tests.Api
             Assert.Throws<RegioApplicationException>(() => individual.SetMultiBrush(new RgBrush[0], false));
         }
 
+        // The Api's WorkLayerIndex = -1 (and WorkLayer = null) means no work layer, so the map stops adding objects to the old one.
+        [Fact]
+        public void WorkLayerIndexMinusOne_ClearsTheWorkLayer()
+        {
+            Layer layer = Shops();
+            Layout layout = _project.NewLayout("Map", null, new Size(21000, 29700), false);
+            _project.LoadResource(layout);
+            Page page = layout.GetFirstPage();
+            layout.StartTransaction("TA_Map_AddLayer");
+            Map map = page.AddMap(new RECTANGLE(500, page.Section.Height - 500, page.Section.Width - 500, 500), null);
+            MapLayer mapLayer = map.ElementRoot.InsertLayer(layer, -1);
+            layout.CommitTransaction();
+            map.WorkLayer = mapLayer;
+            Assert.True(mapLayer.IsWorkLayer);
+
+            map.WorkLayerIndex = -1;
+            Assert.Null(map.WorkLayer);
+            Assert.False(mapLayer.IsWorkLayer);
+        }
+
         // J32: a text put on a map (the layout's text tool with the map active, a text pasted into the map)
         // keeps its font size in points, as a text on the page does (it was stored as layout units: 20 pt became 0.57 pt).
         [Fact]
