@@ -279,7 +279,7 @@ namespace SymeLor.GeoMarketing.Api
                     // Each mixin item without a background layout, sitting before the requested
                     // slot, pushes the target one step further. For example, position 2 with such
                     // an item at index 0 becomes 3.
-                    if (bMap == null && position > i) {
+                    if (bMap == null && offset > i) {
                         offset++;
                     }
                 }
