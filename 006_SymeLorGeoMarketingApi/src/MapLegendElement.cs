@@ -410,14 +410,11 @@ namespace SymeLor.GeoMarketing.Api
 					}
 				}
 				((IL.IMapLegendElement)this.InternalLayoutElement).SetLegendItems(items, false);
+				Layout.CommitTransaction();
 			}
 			catch
 			{
 				Layout.RollbackTransaction();
-			}
-			finally
-			{
-				Layout.CommitTransaction();
 			}
 		}
 	}
