@@ -92,7 +92,12 @@ namespace SymeLor.GeoMarketing.Api
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = ChartDescriptions == null ? -1 : ChartDescriptions.Length;
+            hash = hash * 31 + DrawObjectOutlines.GetHashCode();
+            hash = hash * 31 + DrawTransparent.GetHashCode();
+            hash = hash * 31 + (LegendTitle == null ? 0 : LegendTitle.GetHashCode());
+            hash = hash * 31 + (LegendSubtitle == null ? 0 : LegendSubtitle.GetHashCode());
+            return hash;
         }
 
         public override bool Equals(object obj)
@@ -212,6 +217,10 @@ namespace SymeLor.GeoMarketing.Api
                 clone.Ranges = new Range[this.Ranges.Length];
                 for (int i = 0; i < clone.Ranges.Length; i++)
                     clone.Ranges[i] = this.Ranges[i].DeepClone();
+            }
+            else
+            {
+                clone.Ranges = null;
             }
             clone.CalcMode = this.CalcMode;
             clone.GridSize = this.GridSize;
@@ -791,6 +800,12 @@ namespace SymeLor.GeoMarketing.Api
         {
             CharacteristicsPresentationDescription clone = CharacteristicsPresentationDescription.CreateDefault();
             clone.ColumnKey = this.ColumnKey;
+            if(this.Values != null)
+            {
+                clone.Values = new object[this.Values.Length];
+                for (int i = 0; i < clone.Values.Length; i++)
+                    clone.Values[i] = this.Values[i];
+            }
             if(this.Brushes != null)
             {
                 // Each style is cloned through its own DeepClone, so the clone owns new style
