@@ -659,8 +659,8 @@ namespace SymeLor.GeoMarketing.Api
 		}
 
 		/// <summary>
-		/// Polygon layers are colored through their fill and point layers through their symbol;
-		/// line layers report no format type as used for coloring.
+		/// Polygon layers are colored through their fill, point layers through their symbol and
+		/// line layers through their pen.
 		/// </summary>
 		public override bool IsFormatTypeUsedForColoring(FormatType formatType)
 		{
@@ -670,6 +670,8 @@ namespace SymeLor.GeoMarketing.Api
 					return formatType == FormatType.Fill;
 				case LayerType.Point:
 					return formatType == FormatType.Symbol;
+				case LayerType.Line:
+					return formatType == FormatType.Pen;
 				default:
 					return false;
 			}
