@@ -196,6 +196,7 @@ namespace SymeLor.GeoMarketing.Api
                     n.Ranges[i] = Ranges[i].DeepClone();
                 }
             }
+            else { n.Ranges = null; }
             n.LegendTitle = LegendTitle;
             n.LegendSubtitle = LegendSubtitle;
             if (LegendRangeStrings != null)
@@ -207,6 +208,7 @@ namespace SymeLor.GeoMarketing.Api
                     n.LegendRangeStrings[i] = LegendRangeStrings[i];
                 }
             }
+            else { n.LegendRangeStrings = null; }
             n.UseDefaultLegendText = UseDefaultLegendText;
             n.ShowLegendObjectCounts = ShowLegendObjectCounts;
             n.LegendColumns = LegendColumns;
@@ -285,6 +287,7 @@ namespace SymeLor.GeoMarketing.Api
                     if (LegendRangeStrings[i] != other.LegendRangeStrings[i]) { return (false); }
                 }
             }
+            if (UseDefaultLegendText != other.UseDefaultLegendText) { return (false); }
             if (ShowLegendObjectCounts != other.ShowLegendObjectCounts) { return (false); }
             if (LegendColumns != other.LegendColumns) { return (false); }
             return (true);
