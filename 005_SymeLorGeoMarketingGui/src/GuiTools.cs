@@ -900,7 +900,6 @@ namespace SymeLor.GeoMarketing.Gui
                     return GuiStrings.ChartElement;
                 case RgLayoutElementType.TOC:
                     return GuiStrings.TOCElement;
-                // The Api gives the north arrow the type value of MapScale (15).
                 case RgLayoutElementType.MapScale:
                     return GuiStrings.MapScaleElement;
                 // Types without a label of their own give an empty string.

@@ -65,7 +65,7 @@ namespace SymeLor.GeoMarketing.Api
         internal NorthArrowElement(IL.INorthArrowElement ina, ProjectResource resource)
             : base(ina, resource)
         {
-            InitType(RgLayoutElementType.MapScale);
+            InitType(RgLayoutElementType.NorthArrow);
         }
         #endregion
         #region method BackendChanged
