@@ -89,6 +89,7 @@ namespace SymeLor.GeoMarketing.Api
 				data.LegendColumns				= description.LegendColumns;
 
 				Renderer.SetParameter("DATA", data);
+				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 			catch (RegioApplicationException ex)
 			{
@@ -99,10 +100,6 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				MapLayer.Map.Layout.BackendMember.RollbackTransaction();
 				RegioApplication.HandleBackendException(ex2);
-			}
-			finally
-			{
-				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 		}
 
@@ -170,6 +167,7 @@ namespace SymeLor.GeoMarketing.Api
                 data.LegendColumns = description.LegendColumns;
 
                 Renderer.SetParameter("DATA", data);
+                MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
             catch (RegioApplicationException ex)
             {
@@ -180,10 +178,6 @@ namespace SymeLor.GeoMarketing.Api
             {
                 MapLayer.Map.Layout.BackendMember.RollbackTransaction();
                 RegioApplication.HandleBackendException(ex2);
-            }
-            finally
-            {
-                MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
         }
 
