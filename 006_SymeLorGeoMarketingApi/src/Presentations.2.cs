@@ -1349,9 +1349,9 @@ namespace SymeLor.GeoMarketing.Api
             {
                 if (_Individual != null)
                 {
-                    // The lookup uses only RENDERER_TYPE_INDIVIDUAL, so on an Object layer it
-                    // finds no renderer and null is passed to UpdateRenderer.
-                    _Individual.UpdateRenderer(GetRendererFromList(RENDERER_TYPE_INDIVIDUAL));
+                    // The lookup uses the same code as the Individual getter, so Object layers
+                    // look for the object code 255.
+                    _Individual.UpdateRenderer(GetRendererFromList((_MapLayer.Layer.Type == LayerType.Object) ? RENDERER_TYPE_OBJECT : RENDERER_TYPE_INDIVIDUAL));
                 }
             }
             
