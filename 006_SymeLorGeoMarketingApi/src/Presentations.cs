@@ -134,7 +134,14 @@ namespace SymeLor.GeoMarketing.Api
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                int hash = LegendColumns;
+                hash = hash * 31 + (ColumnKeys == null ? -1 : ColumnKeys.Length);
+                hash = hash * 31 + (LegendTitle == null ? 0 : LegendTitle.GetHashCode());
+                hash = hash * 31 + (DrawObjectOutlines ? 1 : 0);
+                return hash;
+            }
         }
 
         public override bool Equals(object obj)
@@ -204,6 +211,7 @@ namespace SymeLor.GeoMarketing.Api
             }
 
             if (ShowLegendObjectCounts != other.ShowLegendObjectCounts) { return false; }
+            if (UseDefaultLegendText != other.UseDefaultLegendText) { return false; }
             if (LegendColumns != other.LegendColumns) { return false; }
             return true;
         }
@@ -363,6 +371,15 @@ namespace SymeLor.GeoMarketing.Api
                 }
             }
 
+            if (Values_Symbol != null)
+            {
+                descriptionNew.Values_Symbol = new object[Values_Symbol.Length];
+                for (int i = 0; i < descriptionNew.Values_Symbol.Length; i++)
+                {
+                    descriptionNew.Values_Symbol[i] = Values_Symbol[i];
+                }
+            }
+
             descriptionNew.LegendCaption_Symbol = LegendCaption_Symbol;
 
             descriptionNew.ColumnKey_Color = ColumnKey_Color;
@@ -385,6 +402,15 @@ namespace SymeLor.GeoMarketing.Api
                 {
                     // Color is a value type, so plain assignment copies it.
                     descriptionNew.Colors[i] = Colors[i];
+                }
+            }
+
+            if (Values_Color != null)
+            {
+                descriptionNew.Values_Color = new object[Values_Color.Length];
+                for (int i = 0; i < descriptionNew.Values_Color.Length; i++)
+                {
+                    descriptionNew.Values_Color[i] = Values_Color[i];
                 }
             }
 
@@ -412,6 +438,15 @@ namespace SymeLor.GeoMarketing.Api
                 }
             }
 
+            if (Values_Size != null)
+            {
+                descriptionNew.Values_Size = new object[Values_Size.Length];
+                for (int i = 0; i < descriptionNew.Values_Size.Length; i++)
+                {
+                    descriptionNew.Values_Size[i] = Values_Size[i];
+                }
+            }
+
             descriptionNew.LegendCaption_Size = LegendCaption_Size;
 
             descriptionNew.DrawObjectOutlines = DrawObjectOutlines;
@@ -436,7 +471,7 @@ namespace SymeLor.GeoMarketing.Api
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return LegendTitle == null ? 0 : LegendTitle.GetHashCode();
         }
 
         public override bool Equals(object obj)
@@ -558,6 +593,7 @@ namespace SymeLor.GeoMarketing.Api
             if (DrawTransparent != other.DrawTransparent) { return false; }
             if (LegendTitle != other.LegendTitle) { return false; }
             if (LegendSubtitle != other.LegendSubtitle) { return false; }
+            if (UseDefaultLegendText != other.UseDefaultLegendText) { return false; }
             if (ShowLegendObjectCounts != other.ShowLegendObjectCounts) { return false; }
             return true;
         }
@@ -667,7 +703,7 @@ namespace SymeLor.GeoMarketing.Api
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return LegendTitle == null ? 0 : LegendTitle.GetHashCode();
         }
 
         public override bool Equals(object obj)
@@ -719,6 +755,8 @@ namespace SymeLor.GeoMarketing.Api
             }
             if (LegendColumns != other.LegendColumns) { return false; }
 
+
+            if (UseDefaultLegendText != other.UseDefaultLegendText) { return false; }
 
             if (CategoryCaptions == null && other.CategoryCaptions != null) { return false; }
             else if (CategoryCaptions != null && other.CategoryCaptions == null) { return false; }
@@ -916,6 +954,15 @@ namespace SymeLor.GeoMarketing.Api
                 }
             }
 
+            if (Values != null)
+            {
+                descriptionNew.Values = new object[Values.Length];
+                for (int i = 0; i < descriptionNew.Values.Length; i++)
+                {
+                    descriptionNew.Values[i] = Values[i];
+                }
+            }
+
             descriptionNew.ArrowsIncoming = ArrowsIncoming;
             descriptionNew.ValuesAbsolute = ValuesAbsolute;
             descriptionNew.DrawObjects = DrawObjects;
@@ -943,7 +990,7 @@ namespace SymeLor.GeoMarketing.Api
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return LegendTitle == null ? 0 : LegendTitle.GetHashCode();
         }
 
         public override bool Equals(object obj)
@@ -982,6 +1029,17 @@ namespace SymeLor.GeoMarketing.Api
                     if (!Brushes[i].MembersEqual(other.Brushes[i])) { return false; }
                 }
             }
+            if (Values == null && other.Values != null) { return false; }
+            else if (Values != null && other.Values == null) { return false; }
+
+            if (Values != null && other.Values != null)
+            {
+                if (Values.Length != other.Values.Length) { return false; }
+                for (int i = 0; i < Values.Length; i++)
+                {
+                    if (!object.Equals(Values[i], other.Values[i])) { return false; }
+                }
+            }
             if (ArrowsIncoming != other.ArrowsIncoming) { return false; }
             if (ValuesAbsolute != other.ValuesAbsolute) { return false; }
             if (DrawObjects != other.DrawObjects) { return false; }
@@ -993,6 +1051,7 @@ namespace SymeLor.GeoMarketing.Api
             if (LegendSubtitle != other.LegendSubtitle) { return false; }
             if (ShowLegendObjectCounts != other.ShowLegendObjectCounts) { return false; }
             if (LegendColumns != other.LegendColumns) { return false; }
+            if (UseDefaultLegendText != other.UseDefaultLegendText) { return false; }
             if (ShowLabels != other.ShowLabels) { return false; }
 
             return true;
