@@ -748,7 +748,7 @@ namespace SymeLor.GeoMarketing.Api
 				catch
 				{
 					// Errors are swallowed only when the user cancelled the progress. Without a
-					// progress bar (one template), an error is swallowed as well.
+					// progress bar (one template), an error is always rethrown.
 					if (prg != null)
 					{
 						Application.Raise_ProgressReset(prg);
@@ -756,6 +756,10 @@ namespace SymeLor.GeoMarketing.Api
 						{
 							throw;
 						}
+					}
+					else
+					{
+						throw;
 					}
 				}
 				if (prg != null)
@@ -794,6 +798,10 @@ namespace SymeLor.GeoMarketing.Api
 							{
 								throw;
 							}
+						}
+						else
+						{
+							throw;
 						}
 					}
 				}
@@ -2906,10 +2914,12 @@ namespace SymeLor.GeoMarketing.Api
 			Layer newLayer = ImportTemplate(templateFile, Folder, null);
 			if (newLayer == null)
 			{
+				CloseResource(oldLayer);
 				throw new TransactionCancelledException();
 			}
 			if (!LoadResource(newLayer))
 			{
+				CloseResource(oldLayer);
 				throw new TransactionCancelledException();
 			}
 
@@ -3414,11 +3424,11 @@ namespace SymeLor.GeoMarketing.Api
 				}
 				finally
 				{
-					if (low && oldLayer != null && oldLayer.IsLocalOpen)
+					if (hi && oldLayer != null && oldLayer.IsLocalOpen)
 					{
 						Application.Project.CloseResource(oldLayer);
 					}
-					if (hi && newLayer != null && newLayer.IsLocalOpen)
+					if (low && newLayer != null && newLayer.IsLocalOpen)
 					{
 						Application.Project.CloseResource(newLayer);
 					}
@@ -4503,7 +4513,7 @@ namespace SymeLor.GeoMarketing.Api
 							case LayerPresentationType.MatchedRadial:
 							{
 								MatchedRadialPresentationDescription desc = oldMapLayer.Presentations.MatchedRadial.GetDescription();
-								if (columnKeys.ContainsKey(desc.ColumnKey))
+								if (columnKeys.ContainsKey(desc.ColumnKey) && columnKeys.ContainsKey(desc.MatchColumnKey))
 								{
 									desc.ColumnKey = columnKeys[desc.ColumnKey];
 									desc.MatchColumnKey = columnKeys[desc.MatchColumnKey];

@@ -24,17 +24,24 @@ namespace SymeLor.GeoMarketing.Tests.Filters
             _started = started;
         }
 
-        // The KML filter behind its licence checks: Import goes to the code they guard.
-        class KmlBehindTheChecks : RealProxy
+        // An import filter behind its licence checks: Import goes to the code they guard, and its error is handed on.
+        class BehindTheChecks : RealProxy
         {
-            readonly KMLImportFilter _filter = new KMLImportFilter();
-            public KmlBehindTheChecks() : base(typeof(IImportFilter)) { }
+            readonly object _filter;
+            public BehindTheChecks(object filter) : base(typeof(IImportFilter)) { _filter = filter; }
             public override IMessage Invoke(IMessage msg)
             {
                 IMethodCallMessage call = (IMethodCallMessage)msg;
-                MethodInfo m = typeof(KMLImportFilter).GetMethod(call.MethodName == "Import" ? "ImportLicensed" : call.MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
+                MethodInfo m = _filter.GetType().GetMethod(call.MethodName == "Import" ? "ImportLicensed" : call.MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
                     null, ((MethodInfo)call.MethodBase).GetParameters().Select(p => p.ParameterType).ToArray(), null);
-                return new ReturnMessage(m.Invoke(_filter, call.Args), null, 0, call.LogicalCallContext, call);
+                try
+                {
+                    return new ReturnMessage(m.Invoke(_filter, call.Args), null, 0, call.LogicalCallContext, call);
+                }
+                catch (TargetInvocationException e)
+                {
+                    return new ReturnMessage(e.InnerException, call);
+                }
             }
         }
 
@@ -50,9 +57,30 @@ namespace SymeLor.GeoMarketing.Tests.Filters
                     + "<Placemark><name>Mid</name><LineString><coordinates>8,50 8.5,50.5</coordinates></LineString></Placemark>"
                     + "<Placemark><name>South</name><Polygon><outerBoundaryIs><LinearRing><coordinates>8,50 8.5,50 8,50.5 8,50</coordinates></LinearRing></outerBoundaryIs></Polygon></Placemark></Document></kml>");
                 object template = Activator.CreateInstance(typeof(TemplateFile), BindingFlags.Instance | BindingFlags.NonPublic, null,
-                    new object[] { new SymeLor.GeoMarketing.Backend.TemplateFile(new FileInfo(file), (IImportFilter)new KmlBehindTheChecks().GetTransparentProxy()) }, null);
+                    new object[] { new SymeLor.GeoMarketing.Backend.TemplateFile(new FileInfo(file), (IImportFilter)new BehindTheChecks(new KMLImportFilter()).GetTransparentProxy()) }, null);
                 ArrayList imported = project.ImportTemplates(new ArrayList { template }, ApiTools.CreateRootFolderKey(SymeLor.GeoMarketing.Api.ProjectResourceType.Layer));
                 Assert.Equal(new[] { "shops KML areas", "shops KML lines", "shops KML points" }, imported.Cast<Layer>().Select(l => l.Name).OrderBy(n => n).ToArray());
+            }
+            finally
+            {
+                _started.App.CloseProject();
+            }
+        }
+
+        // J9: one dropped MIF file in projected metres, not degrees, cannot be imported; that is reported (the drop
+        // handlers show the RegioApplicationException) rather than giving an empty list as if it had worked.
+        [Fact]
+        public void ImportTemplates_OneFileThatCannotBeImported_ReportsTheError()
+        {
+            Project project = _started.App.NewProject(Path.Combine(_started.Dir, Guid.NewGuid().ToString("N") + ".rgx"));
+            try
+            {
+                string file = Path.Combine(_started.Dir, "projected.mif");
+                File.WriteAllText(file, "Version 300\nCharset \"WindowsLatin1\"\nDelimiter \",\"\nColumns 1\n  Name Char(20)\nData\n\nPoint 800000 5000000\n");
+                File.WriteAllText(Path.ChangeExtension(file, ".mid"), "\"North\"\n");
+                object template = Activator.CreateInstance(typeof(TemplateFile), BindingFlags.Instance | BindingFlags.NonPublic, null,
+                    new object[] { new SymeLor.GeoMarketing.Backend.TemplateFile(new FileInfo(file), (IImportFilter)new BehindTheChecks(new MidMifImportFilter()).GetTransparentProxy()) }, null);
+                Assert.Throws<RegioApplicationException>(() => project.ImportTemplates(new ArrayList { template }, ApiTools.CreateRootFolderKey(SymeLor.GeoMarketing.Api.ProjectResourceType.Layer)));
             }
             finally
             {
