@@ -71,8 +71,8 @@ namespace SymeLor.GeoMarketing.Api
 				if (value != null)
 				{
 					// A folder may not be moved under one of its own subfolders, which would form
-					// a cycle. IsFolderBelow checks only direct children and grandchildren.
-					if (IsFolderBelow(value))
+					// a cycle, nor under itself. IsFolderBelow searches the whole subtree.
+					if (value.Key == Key || IsFolderBelow(value))
 						throw new RegioApplicationException(ExceptionReason.InvalidParentFolder);
 					else
 						_backendFolder.Parent = value.InternalProjectFolder;
@@ -126,7 +126,7 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				for (int i = 0; i < Folders.Count; i++)
 				{
-					if (FolderExists(folder, Folders[i].Folders))
+					if (Folders[i].IsFolderBelow(folder))
 						return true;
 				}
 			}
