@@ -137,6 +137,7 @@ namespace SymeLor.GeoMarketing.Api
 
 				// setup renderer
 				Renderer.SetParameter("DATA", RadialData);
+				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 
 			}
 			catch (RegioApplicationException e)
@@ -152,12 +153,6 @@ namespace SymeLor.GeoMarketing.Api
 				// Any other failure from the backend is routed to the central handler instead of
 				// being rethrown, so whether the caller sees an exception depends on that handler.
 				RegioApplication.HandleBackendException(e);
-			}
-			finally
-			{
-				// The finally block runs on every exit path, so the commit is issued after a
-				// successful SetParameter and also after either catch block has rolled back.
-				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 		}
 
@@ -271,6 +266,7 @@ namespace SymeLor.GeoMarketing.Api
 
 				// setup renderer
 				Renderer.SetParameter("DATA", RadialData);
+				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 
 			}
 			catch (RegioApplicationException e)
@@ -282,10 +278,6 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				MapLayer.Map.Layout.BackendMember.RollbackTransaction();
 				RegioApplication.HandleBackendException(e);
-			}
-			finally
-			{
-				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 		}
 		#endregion
