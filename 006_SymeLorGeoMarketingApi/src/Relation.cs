@@ -303,7 +303,7 @@ namespace SymeLor.GeoMarketing.Api
                 // when that lookup fails or the layer belongs elsewhere.
                 if ((app.Project != null) && (internalLayer.Project == app.Project.InternalProject))
                 {
-                    aLayer = _project.Layers[internalLayer.Key];
+                    aLayer = app.Project.Layers[internalLayer.Key];
                 }
 
                 if (aLayer == null)
