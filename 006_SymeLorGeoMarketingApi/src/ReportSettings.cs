@@ -898,6 +898,13 @@ namespace SymeLor.GeoMarketing.Api
 			if(rs1.GridHeaderBackground           != rs2.GridHeaderBackground)             {return false;}
 			if(rs1.GridHeaderLineColor            != rs2.GridHeaderLineColor)              {return false;}
 			if(rs1.GridLineColor                  != rs2.GridLineColor)                    {return false;}
+			if(rs1.GridCellBackgroundHighlight    != rs2.GridCellBackgroundHighlight)      {return false;}
+			if(rs1.GridCellBackgroundHighlight2   != rs2.GridCellBackgroundHighlight2)     {return false;}
+
+			if(rs1.Default.InternalFont           != rs2.Default.InternalFont)             {return false;}
+			if(rs1.MapSize                        != rs2.MapSize)                          {return false;}
+			if(rs1.ChartSize                      != rs2.ChartSize)                        {return false;}
+			if(rs1.BitmapsResolution              != rs2.BitmapsResolution)                {return false;}
 
 			// Each margin, padding and cell-padding array on both sides must hold at least four
 			// entries.
@@ -1520,8 +1527,10 @@ namespace SymeLor.GeoMarketing.Api
                     writer.WriteEndDocument();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // Reported like a failed user settings write; Quit still saves the other files.
+                AppLog.WriteLine("Writing Report Settings to file failed: {0}", ex.Message);
             }
 		}
 	
