@@ -56,11 +56,10 @@ namespace SymeLor.GeoMarketing.Api
 			Background = new RgBrush(format.Background);
 			Font = new RgFont(format.Font);
 			Alignment = format.Alignment;
-			// PensValid and PensSet are assigned by reference, so the copy and the source share
-			// the same two arrays. Writing one element of either array shows in both objects. Use
-			// DeepClone when they must be independent.
-			PensValid = format.PensValid;
-			PensSet = format.PensSet;
+			// PensValid and PensSet are copied into new arrays, so the copy and the source do not
+			// share validity state.
+			PensValid = format.PensValid == null ? null : (bool[])format.PensValid.Clone();
+			PensSet = format.PensSet == null ? null : (bool[])format.PensSet.Clone();
 			FormatValid = format.FormatValid;
 		}
 
@@ -138,7 +137,7 @@ namespace SymeLor.GeoMarketing.Api
 		/// <returns></returns>
 		public object Clone()
 		{
-			// Clone copies the validity arrays by reference, as the copy constructor does.
+			// Clone copies the validity arrays into new arrays, as the copy constructor does.
 			return new RgCellFormat(this);
 		}
 
