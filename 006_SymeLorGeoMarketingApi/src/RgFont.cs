@@ -342,7 +342,10 @@ namespace SymeLor.GeoMarketing.Api
 
         // The full requested style is kept whenever the family supports it as a whole.
         if (fam.IsStyleAvailable(fontStyle))
+        {
+          fam.Dispose();
           return fontStyle;
+        }
 
         // For families without a Regular face, one base style is picked in the order Bold, Italic,
         // Strikeout, Underline.
