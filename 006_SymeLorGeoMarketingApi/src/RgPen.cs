@@ -421,10 +421,10 @@ namespace SymeLor.GeoMarketing.Api
 			try
 			{
 				int i = -1;
-				// Read() is called before the first check. As a result, the Pen start element and
-				// its polygonposition and size attributes are only parsed if the reader sits
-				// before that element.
-				while (reader.Read())
+				// The current node is checked before Read() is called, so the Pen start element and
+				// its polygonposition and size attributes are parsed whether the reader sits on
+				// that element or before it.
+				do
 				{
 					if (reader.NodeType == System.Xml.XmlNodeType.Element || reader.NodeType == System.Xml.XmlNodeType.EndElement)
 					{
@@ -479,7 +479,7 @@ namespace SymeLor.GeoMarketing.Api
 							EndArrow.Width = float.Parse(reader.GetAttribute("width"), System.Globalization.CultureInfo.InvariantCulture);
 						}
 					}
-				}
+				} while (reader.Read());
 				// The input ran out before a Pen end element was seen.
 				return false;
 			}
