@@ -226,26 +226,44 @@ namespace SymeLor.GeoMarketing.Api
       }
       else
       {
-        // The data borders are used here without null checks, unlike the checks above.
-        SymeLor.GeoMarketing.Shared.PenDescription p1 = this.DataCellFormat.TopBorder.GetDescription();
-        SymeLor.GeoMarketing.Shared.AttributePreview.RenderPen(p1, g, new Point[] { new Point(x0, y0), new Point(x0 + 2 * w, y0) });
-        SymeLor.GeoMarketing.Shared.PenDescription p2 = this.DataCellFormat.BottomBorder.GetDescription();
-        SymeLor.GeoMarketing.Shared.AttributePreview.RenderPen(p2, g, new Point[] { new Point(x0, y0 + h), new Point(x0 + 2 * w, y0 + h) });
-        SymeLor.GeoMarketing.Shared.PenDescription p3 = this.DataCellFormat.LeftBorder.GetDescription();
-        SymeLor.GeoMarketing.Shared.AttributePreview.RenderPen(p3, g, new Point[] { new Point(x0, y0), new Point(x0, y0 + h) });
-        SymeLor.GeoMarketing.Shared.PenDescription p4 = this.DataCellFormat.ColumnBorder.GetDescription();
-        SymeLor.GeoMarketing.Shared.AttributePreview.RenderPen(p4, g, new Point[] { new Point(x0 + w, y0), new Point(x0 + w, y0 + h) });
-        SymeLor.GeoMarketing.Shared.PenDescription p5 = this.DataCellFormat.RightBorder.GetDescription();
-        SymeLor.GeoMarketing.Shared.AttributePreview.RenderPen(p5, g, new Point[] { new Point(x0 + 2 * w, y0), new Point(x0 + 2 * w, y0 + h) });
+        // The data borders are used here with the same null checks as above.
+        if (this.DataCellFormat.TopBorder != null)
+        {
+          SymeLor.GeoMarketing.Shared.PenDescription p1 = this.DataCellFormat.TopBorder.GetDescription();
+          SymeLor.GeoMarketing.Shared.AttributePreview.RenderPen(p1, g, new Point[] { new Point(x0, y0), new Point(x0 + 2 * w, y0) });
+        }
+        if (this.DataCellFormat.BottomBorder != null)
+        {
+          SymeLor.GeoMarketing.Shared.PenDescription p2 = this.DataCellFormat.BottomBorder.GetDescription();
+          SymeLor.GeoMarketing.Shared.AttributePreview.RenderPen(p2, g, new Point[] { new Point(x0, y0 + h), new Point(x0 + 2 * w, y0 + h) });
+        }
+        if (this.DataCellFormat.LeftBorder != null)
+        {
+          SymeLor.GeoMarketing.Shared.PenDescription p3 = this.DataCellFormat.LeftBorder.GetDescription();
+          SymeLor.GeoMarketing.Shared.AttributePreview.RenderPen(p3, g, new Point[] { new Point(x0, y0), new Point(x0, y0 + h) });
+        }
+        if (this.DataCellFormat.ColumnBorder != null)
+        {
+          SymeLor.GeoMarketing.Shared.PenDescription p4 = this.DataCellFormat.ColumnBorder.GetDescription();
+          SymeLor.GeoMarketing.Shared.AttributePreview.RenderPen(p4, g, new Point[] { new Point(x0 + w, y0), new Point(x0 + w, y0 + h) });
+        }
+        if (this.DataCellFormat.RightBorder != null)
+        {
+          SymeLor.GeoMarketing.Shared.PenDescription p5 = this.DataCellFormat.RightBorder.GetDescription();
+          SymeLor.GeoMarketing.Shared.AttributePreview.RenderPen(p5, g, new Point[] { new Point(x0 + 2 * w, y0), new Point(x0 + 2 * w, y0 + h) });
+        }
       }
     }
     #endregion
 
     public override bool Equals(object obj)
     {
-      // Only this object's ColumnHeaderVisible is checked, not the other one's.
+      // Both objects' ColumnHeaderVisible values are checked.
       if (obj is RgTableFormat)
       {
+        if (this.ColumnHeaderVisible != ((RgTableFormat)obj).ColumnHeaderVisible)
+          return false;
+
         // remove gridlines before comparing column header (just in case):
         RgCellFormat n1 = (RgCellFormat)((RgTableFormat)obj).ColumnHeaderFormat.Clone();
         RgCellFormat n2 = (RgCellFormat)this.ColumnHeaderFormat.Clone();
@@ -285,8 +303,8 @@ namespace SymeLor.GeoMarketing.Api
 
     public override int GetHashCode()
     {
-      // The hash uses every member, including the fields that Equals masks out.
-      return ColumnHeaderVisible.GetHashCode() ^ ColumnHeaderFormat.GetHashCode() ^ DataCellFormat.GetHashCode();
+      // The hash uses only the header visibility, which Equals never masks out.
+      return ColumnHeaderVisible.GetHashCode();
     }
 
     /// <summary>
