@@ -103,6 +103,8 @@ namespace SymeLor.GeoMarketing.Api
 
                 // set layer renderer parameter
                 Renderer.SetParameter("DATA", newData);
+
+                MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
             catch (RegioApplicationException)
             {
@@ -113,10 +115,6 @@ namespace SymeLor.GeoMarketing.Api
             {
                 MapLayer.Map.Layout.BackendMember.RollbackTransaction();
                 RegioApplication.HandleBackendException(x);
-            }
-            finally
-            {
-                MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
         }
 
@@ -201,6 +199,8 @@ namespace SymeLor.GeoMarketing.Api
 
                 // set layer renderer parameter
                 Renderer.SetParameter("DATA", newData);
+
+                MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
             catch (RegioApplicationException)
             {
@@ -211,10 +211,6 @@ namespace SymeLor.GeoMarketing.Api
             {
                 MapLayer.Map.Layout.BackendMember.RollbackTransaction();
                 RegioApplication.HandleBackendException(x);
-            }
-            finally
-            {
-                MapLayer.Map.Layout.BackendMember.CommitTransaction();
             }
         }
 
