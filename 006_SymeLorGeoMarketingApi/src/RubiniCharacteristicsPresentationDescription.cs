@@ -159,7 +159,7 @@ namespace SymeLor.GeoMarketing.Api
         /// <summary>
         /// Assigning this struct copies only the references to Pens and LegendRangeStrings, so both
         /// instances would share those arrays. This method builds new arrays for them. Any field
-        /// not assigned below, Values included, keeps the value CreateDefault gave it.
+        /// not assigned below keeps the value CreateDefault gave it.
         /// </summary>
         public RubiniCharacteristicsPresentationDescription DeepClone()
         {
@@ -167,6 +167,7 @@ namespace SymeLor.GeoMarketing.Api
             n.LocationLayerKey = LocationLayerKey;
             n.GroupColumnKey = GroupColumnKey;
             n.LocationGroupColumnKey = LocationGroupColumnKey;
+            if (Values != null) { n.Values = (object[])Values.Clone(); }
             if (Pens != null)
             {
                 n.Pens = new RgPen[Pens.Length];
@@ -267,6 +268,7 @@ namespace SymeLor.GeoMarketing.Api
                     if (LegendRangeStrings[i] != other.LegendRangeStrings[i]) { return (false); }
                 }
             }
+            if (UseDefaultLegendText != other.UseDefaultLegendText) { return (false); }
             if (ShowLegendObjectCounts != other.ShowLegendObjectCounts) { return (false); }
             if (LegendColumns != other.LegendColumns) { return (false); }
             return (true);
