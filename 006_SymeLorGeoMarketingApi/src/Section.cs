@@ -327,6 +327,12 @@ namespace SymeLor.GeoMarketing.Api
           newPages.Add(newPage);
         }
       }
+      //Detach listeners of pages that no longer exist
+      foreach (Page oldPage in _Pages)
+      {
+        if (!newPageList.Contains(oldPage))
+          oldPage.DetachListeners();
+      }
       //Now overwrite old list by new list
       _Pages = newPageList;
 
