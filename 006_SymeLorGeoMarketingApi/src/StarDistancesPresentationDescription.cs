@@ -289,6 +289,7 @@ namespace SymeLor.GeoMarketing.Api
                     if (LegendRangeStrings[i] != other.LegendRangeStrings[i]) { return (false); }
                 }
             }
+            if (UseDefaultLegendText != other.UseDefaultLegendText) { return (false); }
             if (ShowLegendObjectCounts != other.ShowLegendObjectCounts) { return (false); }
             if (LegendColumns != other.LegendColumns) { return (false); }
             return (true);
