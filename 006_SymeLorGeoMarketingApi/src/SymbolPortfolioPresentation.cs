@@ -22,8 +22,7 @@ namespace SymeLor.GeoMarketing.Api
 		public void Initialize(PortfolioPresentationDescription description)
 		{
 			// The transaction opens before validation, so even invalid input runs through the
-			// catch and finally blocks. The finally block runs on every path, including after a
-			// rollback.
+			// catch blocks, which roll it back.
 			MapLayer.Map.Layout.BackendMember.StartTransaction("TA_MapLayer_SetPresentation");
 			try
 			{
@@ -147,6 +146,7 @@ namespace SymeLor.GeoMarketing.Api
 
 				// Transfer the parameters into the object's internal data
 				Renderer.SetParameter("DATA", data);
+				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 			catch (RegioApplicationException e)
 			{
@@ -159,10 +159,6 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				MapLayer.Map.Layout.BackendMember.RollbackTransaction();
 				RegioApplication.HandleBackendException(e);
-			}
-			finally
-			{
-				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 		}
 
@@ -294,6 +290,7 @@ namespace SymeLor.GeoMarketing.Api
 
 				// Transfer the parameters into the object's internal data
 				Renderer.SetParameter("DATA", data);
+				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 			catch (RegioApplicationException e)
 			{
@@ -304,10 +301,6 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				MapLayer.Map.Layout.BackendMember.RollbackTransaction();
 				RegioApplication.HandleBackendException(e);
-			}
-			finally
-			{
-				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 		}
 
