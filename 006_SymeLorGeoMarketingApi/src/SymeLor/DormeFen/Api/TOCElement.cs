@@ -532,9 +532,9 @@ namespace SymeLor.GeoMarketing.Api
             //search for diffrents
 
             for(int i=firstVisibleIndex+1;i<toc.LineFormats.Length;i++) {
-                // The search starts after the first visible pen but compares invisible pens too,
-                // so a later invisible line with a different pen gives null.
-                if (!tocDesc.Equals(toc.LineFormats[i])) {
+                // The search starts after the first visible pen and skips invisible pens, so only
+                // visible lines are compared.
+                if (!toc.LineFormats[i].IsInvisible && !tocDesc.Equals(toc.LineFormats[i])) {
                      return null;
                 }
             }
