@@ -356,8 +356,8 @@ namespace SymeLor.GeoMarketing.Api
                 // The span is counted inclusively, so ColumnIndex1 = 2 and ColumnIndex2 = 4 give a
                 // width of 3. The largest width and the largest height are tracked separately, so
                 // they may come from different areas.
-                maxResult.Width = Math.Max(maxResult.Width, Math.Abs(area.ColumnIndex2 - area.ColumnIndex1 + 1));
-                maxResult.Height = Math.Max(maxResult.Height, Math.Abs(area.RowIndex2 - area.RowIndex1 + 1));
+                maxResult.Width = Math.Max(maxResult.Width, Math.Abs(area.ColumnIndex2 - area.ColumnIndex1) + 1);
+                maxResult.Height = Math.Max(maxResult.Height, Math.Abs(area.RowIndex2 - area.RowIndex1) + 1);
             }
 
             // With no selected areas, both maxima stay 0, and a 1 x 1 size is returned instead.
