@@ -1142,14 +1142,14 @@ namespace SymeLor.GeoMarketing.DataApi
         }
 
         /// <summary>
-        /// Splits [min, max] of one column into ranges of equal width. It reads _Mins and _Maxs
-        /// directly, not through the lazy getters, so they must already be filled for this column.
+        /// Splits [min, max] of one column into ranges of equal width. It reads Mins and Maxs
+        /// through the lazy getters, so they are computed first if needed.
         /// For min 0, max 90 and 9 ranges the width is 10: [0,10), [10,20), ... [80,91).
         /// </summary>
         private void CreateEqualDistancePartition(Range[] ranges, int index)
         {
-            decimal min = (decimal)this._Mins[index];
-            decimal max = (decimal)this._Maxs[index];
+            decimal min = (decimal)this.Mins[index];
+            decimal max = (decimal)this.Maxs[index];
             // Min above max means no numeric minimum and maximum; the ranges are then left as
             // created.
             if (this._Mins[index] > this._Maxs[index])
