@@ -303,10 +303,12 @@ namespace SymeLor.GeoMarketing.DataApi
         {
             Layer layer = GuiComponentAccessor.Instance.ActivatedLayerTable;
             ColumnGroupMetaDataContainer cmdc = new ColumnGroupMetaDataContainer(layer);
-            frmColumnMetaData frm = new frmColumnMetaData(cmdc);
-            if (frm.ShowDialog(GuiComponentAccessor.Instance.MdiParent) == DialogResult.OK)
+            using (frmColumnMetaData frm = new frmColumnMetaData(cmdc))
             {
-                frm.LayerData.Save();
+                if (frm.ShowDialog(GuiComponentAccessor.Instance.MdiParent) == DialogResult.OK)
+                {
+                    frm.LayerData.Save();
+                }
             }
         }
 
