@@ -1110,6 +1110,10 @@ namespace SymeLor.GeoMarketing.DataApi
 
 				for (int rowIndex = 0; rowIndex < targetIndices.Length; rowIndex++)
 				{
+					if (targetIndices[rowIndex] < 0)
+					{
+						continue;
+					}
 					string[] sub = new string[header.Length];
 					for (int i = 0; i < header.Length; i++)
 					{
@@ -1130,6 +1134,10 @@ namespace SymeLor.GeoMarketing.DataApi
 
 				for (int rowIndex = 0; rowIndex < sourceIndices.Length; rowIndex++)
 				{
+					if (sourceIndices[rowIndex] < 0)
+					{
+						continue;
+					}
 					string[] sub = new string[header.Length];
 					for (int i = 0; i < header.Length; i++)
 					{
@@ -1730,6 +1738,8 @@ namespace SymeLor.GeoMarketing.DataApi
 			Bitmap bitmap = new Bitmap(pixelWidth, pixelHeight);
 			chart.DrawToBitmap(bitmap, new Rectangle(0, 0, pixelWidth, pixelHeight));
 			chart.Dispose();
+			font1.Dispose();
+			font2.Dispose();
 			return bitmap;
 
 		}
