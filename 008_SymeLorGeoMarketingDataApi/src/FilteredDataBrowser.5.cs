@@ -77,7 +77,7 @@ namespace SymeLor.GeoMarketing.DataApi
 							fpObjects.Sheets[0].PrintInfo.BestFitRows = true;
 							fpObjects.Sheets[0].PrintInfo.JobName = (view.Layer as ProjectResource).Name;
 							fpObjects.Sheets[0].PrintInfo.ShowBorder = false;
-							fpObjects.Sheets[0].PrintInfo.ShowColor = true;
+							fpObjects.Sheets[0].PrintInfo.ShowColor = pageSettings.Color;
 
 							// The copy count from the dialog is produced by printing the sheet
 							// once per copy.
@@ -125,7 +125,7 @@ namespace SymeLor.GeoMarketing.DataApi
 							// statistics.
 							fpStatistics.Sheets[0].PrintInfo.JobName = ((fpObjects.Sheets[0] as SelectionSheetView).Layer as ProjectResource).Name;
 							fpStatistics.Sheets[0].PrintInfo.ShowBorder = false;
-							fpStatistics.Sheets[0].PrintInfo.ShowColor = true;
+							fpStatistics.Sheets[0].PrintInfo.ShowColor = pageSettings.Color;
 
 							for(int i = 0; i < newDialog.PrinterSettings.Copies;i +=1)
 							{
@@ -360,14 +360,13 @@ namespace SymeLor.GeoMarketing.DataApi
 					// CopyMetaData runs first, so the filter comment set next replaces any
 					// LayerComment copied from the source layer.
 					this.SetFilterInMetaData(newLayer);
+
+					newLayer.CommitTransaction();
 				}
 				catch
 				{
 					newLayer.RollbackTransaction();
-				}
-				finally
-				{
-					newLayer.CommitTransaction();
+					throw;
 				}
 
 				newLayer.Save();
