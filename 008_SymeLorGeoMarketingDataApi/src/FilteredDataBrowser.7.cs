@@ -71,7 +71,7 @@ namespace SymeLor.GeoMarketing.DataApi
         }
 
         /// <summary>
-        /// Strips one trailing "%" and then accepts only values strictly between 0 and 800, so
+        /// Strips one trailing "%" and then accepts only values above 0 and up to 800, so
         /// "150%" zooms to 150. Out-of-range numbers put the current zoom back into the combo. Text
         /// that does not parse leaves both the zoom and the combo unchanged.
         /// </summary>
@@ -84,7 +84,7 @@ namespace SymeLor.GeoMarketing.DataApi
             float percentage = -1;
             if (float.TryParse(text, out percentage))
             {
-                if ((percentage < 800) && (percentage > 0))
+                if ((percentage <= 800) && (percentage > 0))
                 {
                     Zoom(percentage);
                     ((Infragistics.Win.UltraWinToolbars.ComboBoxTool)ultraToolbarsManager1.Tools["PageZoom"]).Text = percentage + "%";
@@ -120,7 +120,7 @@ namespace SymeLor.GeoMarketing.DataApi
         }
 
         /// <summary>
-        /// Any exception from saving is caught and ignored, and no message is shown.
+        /// Any exception from saving is caught and its message is shown.
         /// </summary>
         private void SaveReport()
         {
@@ -130,8 +130,9 @@ namespace SymeLor.GeoMarketing.DataApi
                 {
                     pdfDocument1.Save(saveFileDialog1.FileName);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    MessageBox.Show(GuiComponentAccessor.Instance.MdiParent, ex.Message);
                 }
             }
         }
@@ -404,6 +405,7 @@ namespace SymeLor.GeoMarketing.DataApi
                 _ReportTargetConfiguration = null;
                 LayerCombo_ValueChanged();
             }
+            frmCmd.Dispose();
         }
 
         internal void PrepareForBGProjectChange()
