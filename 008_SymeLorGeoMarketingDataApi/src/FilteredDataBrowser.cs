@@ -324,8 +324,9 @@ namespace SymeLor.GeoMarketing.DataApi
             this.ultraToolbarsManager1.Tools["PagesCount"].SharedProps.Visible = false;
             this.ultraToolbarsManager1.Tools["Filter"].SharedProps.Visible = false;
             this.ultraToolbarsManager1.Tools["FilterDelete"].SharedProps.Visible = false;
-            // This handler is attached here instead of in the constructor, so each call to this
-            // method attaches one more handler.
+            // This handler is attached here instead of in the constructor. It is detached first so
+            // that calling this method again leaves a single handler attached.
+            this.fpObjects.CellDoubleClick -= new CellClickEventHandler(fpObjects_CellDoubleClick);
             this.fpObjects.CellDoubleClick += new CellClickEventHandler(fpObjects_CellDoubleClick);
         }
     }
