@@ -188,7 +188,15 @@ namespace SymeLor.GeoMarketing.DataApi {
 
 		// Release all resources
 		protected override void Dispose(bool disposing) {
+			if (disposing && this._Spread != null) {
+				this._Spread.TopChange -= new TopChangeEventHandler(_Spread_TopChange);
+			}
 			base.Dispose (disposing);
+			if (disposing) {
+				this.CaptionFont.Dispose();
+				this.Caption2Font.Dispose();
+				this.TextFont.Dispose();
+			}
 			// Closes the layer only if this view loaded it.
 			if (this._CloseLayer) {
 				this._Layer.Project.CloseResource(this._Layer);
@@ -271,7 +279,7 @@ namespace SymeLor.GeoMarketing.DataApi {
 			// Example: top 200, bottom 230 gives rows 150 to 250; top 10, bottom 30 gives rows 0
 			// to 60.
 			int first = Math.Max(0, this._Spread.GetViewportTopRow(0, 0)-50);
-			int last = Math.Max(this._Spread.GetViewportBottomRow(0, 0), first+50);
+			int last = Math.Max(this._Spread.GetViewportBottomRow(0, 0), this._Spread.GetViewportTopRow(0, 0)+50);
 			if (all) {
 				first = 0;
 				last = this.RowCount-1;
@@ -419,7 +427,7 @@ namespace SymeLor.GeoMarketing.DataApi {
 		internal void SwapColumns(int from, int to) {
 			DisplayColumn temp = this._Columns[from];
 			this._Columns.RemoveAt(from);
-			if (to < this._Columns.Count-1) {
+			if (to < this._Columns.Count) {
 				this._Columns.Insert(to, temp);
 			} else {
 				this._Columns.Add(temp);
