@@ -189,7 +189,7 @@ int[] sourceObjectKeys, int[] targetObjectKeys, int[] compareObjectKeys, Relatio
             _Calculations[pos] = calc;
             // Only the combo cell changes here. The data rows keep their old values until
             // FillWithData runs again with _Filled reset.
-            Cells[0, pos + 1].Value = _Calculations[pos];
+            Cells[0, pos + 1].Value = _Calculations[pos].ToString();
 
         }
 
@@ -317,9 +317,21 @@ int[] sourceObjectKeys, int[] targetObjectKeys, int[] compareObjectKeys, Relatio
         /// <param name="disposing"></param>
         protected override void Dispose(bool disposing)
         {
+            if (_Spread != null)
+            {
+                _Spread.ComboSelChange -= new EditorNotifyEventHandler(spread_ComboSelChange);
+                _Spread.Resize -= new EventHandler(_Spread_Resize);
+            }
+            base.Dispose(disposing);
+            if (disposing)
+            {
+                _CaptionFont.Dispose();
+                _Caption2Font.Dispose();
+                _Caption3Font.Dispose();
+                _TextFont.Dispose();
+            }
             // Closes only the layers the constructors opened. Layers that were already open
             // locally stay open.
-            base.Dispose(disposing);
             if (_CloseSourceLayer)
             {
                 _SourceLayer.Project.CloseResource(_SourceLayer);
@@ -390,7 +402,7 @@ int[] sourceObjectKeys, int[] targetObjectKeys, int[] compareObjectKeys, Relatio
                     ColumnGroupProperties comparegroup = FindGroupInCompare(ag);
                     if (comparegroup != null)
                     {
-                        rows += ag.ColumnKeys.Length + 1;
+                        rows += comparegroup.ColumnKeys.Length + 1;
                     }
                 }
             }
