@@ -204,6 +204,14 @@ namespace SymeLor.GeoMarketing.DataApi
 
 			string groupKey = ((ColumnGroupProperties)lbGroups.SelectedItem).GroupKey;
 			
+			// No group is shown any more, so its ticks must not be saved into the group that
+			// moves up into its index.
+			_OldIndex = -1;
+			for(int i = 0; i < clbColumns.Items.Count; i++)
+			{
+				clbColumns.SetItemChecked(i, false);
+			}
+
 			lbGroups.Items.RemoveAt(currIndex);
 
 			_LayerData.GroupProperties = new ColumnGroupProperties[lbGroups.Items.Count];
