@@ -53,6 +53,7 @@ namespace SymeLor.GeoMarketing.DataApi
 			FormClosing += new FormClosingEventHandler(frmDataBrowser_FormClosing);
 
 			GuiComponentAccessor.Instance.SelectedMapLayersChanged += new GuiComponentAccessor.DefaultHandler(Instance_SelectedMapLayersChanged);
+            GuiComponentAccessor.Instance.RegioApplication.BeforeCloseProject += new DefaultCancelHandler(RegioApplication_BeforeCloseProject);
             GuiComponentAccessor.Instance.RegioApplication.BeforeApplicationQuit += new DefaultCancelHandler(RegioApplication_BeforeApplicationQuit);
 
 			this.filteredDataBrowser1.FitInKeys += new FilteredDataBrowser.SelectionEventHandler(filteredDataBrowser1_FitInKeys);
@@ -548,6 +549,7 @@ namespace SymeLor.GeoMarketing.DataApi
 			GuiComponentAccessor.Instance.RegioApplication.SettingChanged -= new SettingChangedHandler(RegioApplication_SettingChanged);
 			GuiComponentAccessor.Instance.RegioApplication.BeforeSettingChanged -= new SettingChangedHandler(RegioApplication_BeforeSettingChanged);
 			GuiComponentAccessor.Instance.SelectedMapLayersChanged -= new GuiComponentAccessor.DefaultHandler(Instance_SelectedMapLayersChanged);
+			GuiComponentAccessor.Instance.PluginMdiChildActivated -= new GuiComponentAccessor.PluginMdiChildActivatedHandler(Gui_PluginMdiChildActivated);
 			DataManager.GuiController.SetDataBrowserTools(false);
 		}
 
