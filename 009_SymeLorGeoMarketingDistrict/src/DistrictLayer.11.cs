@@ -88,6 +88,9 @@ namespace SymeLor.GeoMarketing.District {
 						if (writeColumn != null) {
 							targetColumns.Add(writeColumn);
 						}
+						else {
+							continue;
+						}
 						// Owner columns are cleared through the member column's aggregation, and
 						// other columns by writing an empty string, so every target column starts
 						// blank before any names are written.
