@@ -55,6 +55,7 @@ namespace SymeLor.GeoMarketing.District
                     currentCluster = new MinValueCluster(minValuePos, keepOwnerOwners ? GetOwnerOwner(minValuePos) : 0, name, true);
                     if (existingOwnerMinValueObjectsClusters.ContainsKey(name))
                     {
+                        minValueObjectsClusterLeaders.Remove(existingOwnerMinValueObjectsClusters[name]);
                         currentCluster = existingOwnerMinValueObjectsClusters[name].Merge(currentCluster);
                         existingOwnerMinValueObjectsClusters[name] = currentCluster;
                     }
@@ -513,11 +514,11 @@ namespace SymeLor.GeoMarketing.District
         /// Fill ratio of an object plus the active potential of its tree neighbours against
         /// maxValues. With combineOr the largest column ratio counts, otherwise the smallest;
         /// columns with a max of zero or less are ignored, and if every column is ignored the start
-        /// value of +infinity or 0 is returned.
+        /// value of 0 or +infinity is returned.
         /// </summary>
         private double CalcRelevantFrac(TraversalQueueItem tqi, double[] maxValues, bool combineOr)
         {
-            double v = combineOr ? double.PositiveInfinity : (double)0;
+            double v = combineOr ? (double)0 : double.PositiveInfinity;
             for (int c = 0; c < ObjectiveColumnCount; c++)
             {
                 if (maxValues[c] <= 0)    // do not use this to detect overfilled objects
@@ -791,13 +792,15 @@ namespace SymeLor.GeoMarketing.District
 
                     int counter = 1;
                     usedNewOwnerNames.Clear();
+                    foreach (var nn in optData.ExistingKeptOwnerNames)
+                        usedNewOwnerNames[nn] = true;
 
                     bool[] lockedLocations = null;
                     if (territoryNames != null)
                     {
                         // Locations whose name matches a locked owner are given to that owner and
                         // removed from the lists, so no new owner is created for them.
-                        lockedLocations = new bool[territoryNames.Length];
+                        lockedLocations = new bool[Math.Max(territoryNames.Length, locations.Length)];
                         // Check if new owner generation would generate new owners for any locked towns, and if so, do not allow it.
                         // Instead, the town location will be used for the locked owners.
                         for (int i = 0; i < optData.NewOwnersStartAt; i++)
@@ -824,7 +827,7 @@ namespace SymeLor.GeoMarketing.District
                             if (!lockedLocations[i])
                             {
                                 myLocations.Add(locations[i]);
-                                myTerritoryNames.Add(territoryNames[i]);
+                                myTerritoryNames.Add(i < territoryNames.Length ? territoryNames[i] : "");
                                 if (weights != null && i < weights.Length)
                                     myWeights.Add(weights[i]);
                             }
