@@ -188,8 +188,7 @@ namespace SymeLor.GeoMarketing.District
                 {
                     originalAreaSum += optimizationData.OwnerValue[owner];
                 }
-                // Sizes as they were before optimization. The non-MaxMode/MinMode weighting always
-                // compares against this copy, never the live values.
+                // Sizes as they were before optimization. The balancing steps receive this copy.
                 var originalOwnerArea = (double[])optimizationData.OwnerValue.Clone();
                 var centroids = new Point[_layer.PhysicalObjectCount_Impl];
                 var locks = new bool[_layer.PhysicalObjectCount_Impl];
@@ -442,10 +441,9 @@ namespace SymeLor.GeoMarketing.District
                     {
                         for (int owner = 0; owner < centers.Length; owner++)
                         {
-                            // This compares the sizes from before optimization with the targets.
-                            // The values do not change between iterations, so repeated passes keep
-                            // moving the centers the same way.
-                            var factor = originalOwnerArea[owner] / optimizationData.OwnerTarget[owner];
+                            // This compares the current sizes with the targets, so each pass
+                            // corrects the centers according to the present balance.
+                            var factor = optimizationData.OwnerValue[owner] / optimizationData.OwnerTarget[owner];
                             if (Double.IsNaN(factor))
                             {
                                 factor = 1;
