@@ -389,7 +389,7 @@ namespace SymeLor.GeoMarketing.District
             {
                 if (optimizationData.CombineOr)
                 {
-                    int minimumOwners = 0;
+                    int minimumOwners = int.MaxValue;
                     for (int target = 0; target < parentOwner.Value.Length; target++)
                     {
                         // Targets equal to zero are skipped to avoid a division by zero.
@@ -398,7 +398,7 @@ namespace SymeLor.GeoMarketing.District
                             minimumOwners = Math.Min(minimumOwners, (int)Math.Ceiling(parentOwner.Value[target] / optimizationData.DetailedOwnerTargets[target]));
                         }
                     }
-                    minimumOwnerCounts[parentOwner.Key] += minimumOwners;
+                    minimumOwnerCounts[parentOwner.Key] += minimumOwners == int.MaxValue ? 0 : minimumOwners;
                 }
                 else
                 {
