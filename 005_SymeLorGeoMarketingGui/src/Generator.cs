@@ -765,7 +765,7 @@ namespace SymeLor.GeoMarketing.Gui
                 // long as no fusion has happened yet.
                 Map targetMap = ((Map)_CreatedLayouts[i].SearchElementOnPages(_MapKeys[i]));
                 htmlExport.Page = targetMap.Page;
-                htmlExport.MapLayer = targetMap.MapLayers[_QuickInfoMapLayerIndex];
+                htmlExport.MapLayer = _QuickInfoMapLayerIndex >= 0 ? targetMap.MapLayers[_QuickInfoMapLayerIndex] : null;
                 htmlExport.TooltipColumnKeys = _TooltipColumnKeys;
                 htmlExport.TooltipPrefixes = _Prefixes;
                 htmlExport.TooltipSuffixes = _Suffixes;
