@@ -737,8 +737,7 @@ namespace SymeLor.GeoMarketing.Api
 		#region Inherited Methods
 		/// <summary>
 		/// Only the format that carries the per-range styling counts as used for coloring: Fill for
-		/// polygon layers and Symbol for point layers. Line layers return false even though
-		/// Initialize assigns pens to them.
+		/// polygon layers, Pen for line layers and Symbol for point layers.
 		/// </summary>
 		public override bool IsFormatTypeUsedForColoring(FormatType formatType)
 		{
@@ -749,7 +748,7 @@ namespace SymeLor.GeoMarketing.Api
 				case LayerType.Polygon:
 					return formatType == FormatType.Fill;
 				case LayerType.Line:
-					return false;
+					return formatType == FormatType.Pen;
 				case LayerType.Point:
 					return formatType == FormatType.Symbol;
 				case LayerType.Object:
