@@ -885,10 +885,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 					IDbConnection sourceConnection = null;
 					if (connectString != "")
 					{
-						// Only connection strings that start with a Jet or ACE provider open
-						// through OleDb. Everything else goes through ODBC.
+						// Connection strings that start with a Jet or ACE provider, and OleDb file
+						// sources, open through OleDb. Everything else goes through ODBC.
 						if (connectString.ToLower(CultureInfo.InvariantCulture).StartsWith("provider=microsoft.jet") ||
-							connectString.ToLower(CultureInfo.InvariantCulture).StartsWith("provider=microsoft.ace"))
+							connectString.ToLower(CultureInfo.InvariantCulture).StartsWith("provider=microsoft.ace") ||
+							(sourceType == DataSourceType.File && fileType == FileType.OleDb))
 						{
 							sourceConnection = new System.Data.OleDb.OleDbConnection(connectString);
 						}
