@@ -373,7 +373,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     for(int i=0; i<importColumnMatchings.Length; i++)
                     {
                         fieldValues[i] = dataReader.GetValue(importColumnMatchings[i].SourceColumnIndex);
-                        if(importColumnMatchings[i].TargetColumnType == LayerColumnType.Double && !(fieldValues[i] is DBNull))
+                        // Text that is no number is left out here; the adapter reports its row as a format error.
+                        if(importColumnMatchings[i].TargetColumnType == LayerColumnType.Double && !(fieldValues[i] is DBNull)
+                            && (!(fieldValues[i] is string) || Double.TryParse((string)fieldValues[i], out double number)))
                             arrAfterCommaMax[i] = Math.Max(arrAfterCommaMax[i], Convert.ToDouble(fieldValues[i])); 
                     }
 
