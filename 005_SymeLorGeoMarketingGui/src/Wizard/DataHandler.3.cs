@@ -161,7 +161,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     for (int i = 0; i < importAdapter.ImportColumnMatchings.Length; i++)
                     {
                         row[i] = reader2.GetValue(importAdapter.ImportColumnMatchings[i].SourceColumnIndex);
-                        if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.Decimal && !(row[i] is DBNull))
+                        // Text that is no number is left out here; the adapter reports its row as a format error.
+                        if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.Decimal && !(row[i] is DBNull)
+                            && (!(row[i] is string) || Double.TryParse((string)row[i], out double number)))
                         {
                             maxDecimalPlaces[i] = Math.Max(maxDecimalPlaces[i], Convert.ToDouble(row[i]));
                         }
