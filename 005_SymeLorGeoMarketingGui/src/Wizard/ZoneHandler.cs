@@ -526,9 +526,9 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 			}
 			_ExecutionMessage = "";
 			_RelationCount = _Project.Relations.Count;
-			// Creates and loads a fresh layer when none was chosen. _TargetLayerCreated marks it
-			// so that Rollback deletes it again on failure.
-			if (_TargetLayer == null)
+			// Creates and loads a fresh layer when none was chosen and a location layer is set.
+			// _TargetLayerCreated marks it so that Rollback deletes it again on failure.
+			if (_TargetLayer == null && _LocationLayer != null)
 			{
 				_TargetLayer = _Project.NewLayer(_Project.GetUniqueResourceName(_NewZoneLayerName, ProjectResourceType.Layer), LayerType.Poi, null);
 				_Project.LoadResource(_TargetLayer);
@@ -580,6 +580,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 							ExecuteImportData();
 						}
 						_ExecutionMessage += GuiManager.StringTable.Get("Zones_ImportSuccessfull") + " ";
+					}
+					if (_ExportData)
+					{
+						ExecuteExportData();
 					}
 				}
 				catch (TransactionCancelledException)
@@ -879,7 +883,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 				List<ImportColumnMatching> icl = new List<ImportColumnMatching>();
 				for (int i = 0; i < ics.Length; i++)
 				{
-					if (_ImportSourceLayer.Columns[ics[i].SourceColumnIndex].Type == LayerColumnType.String && _TargetLayer.Columns[ics[i].TargetColumnKey.ToString()].Type != LayerColumnType.String)
+					if (ics[i].SourceColumnIndex != -1 && _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].Type == LayerColumnType.String && _TargetLayer.Columns[ics[i].TargetColumnKey.ToString()].Type != LayerColumnType.String)
 					{
 						icl.Add(ics[i]);
 					}
