@@ -695,6 +695,10 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
                         _ExecutionMessage = _ExecutionMessage + " " + GuiManager.StringTable.Get("Circles_ImportSuccessfull");
                     }
+                    if (_ExportData)
+                    {
+                        ExecuteExportData();
+                    }
                 }
                 catch
                 {
@@ -1023,7 +1027,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 List<ImportColumnMatching> failed = new List<ImportColumnMatching>();
                 for (int i = 0; i < ics.Length; i++)
                 {
-                    if (_ImportSourceLayer.Columns[ics[i].SourceColumnIndex].Type == LayerColumnType.String && _TargetLayer.Columns[ics[i].TargetColumnKey.ToString()].Type != LayerColumnType.String)
+                    if (ics[i].SourceColumnIndex != -1 && _ImportSourceLayer.Columns[ics[i].SourceColumnIndex].Type == LayerColumnType.String && _TargetLayer.Columns[ics[i].TargetColumnKey.ToString()].Type != LayerColumnType.String)
                     {
                         failed.Add(ics[i]);
                     }
