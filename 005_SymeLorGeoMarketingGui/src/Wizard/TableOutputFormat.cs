@@ -473,11 +473,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             catch (Exception ex)
             {
-                // Any failure keeps the wizard on this step and restores the normal Next button
-                // text.
+                // Any failure keeps the wizard on this step, so the Next button keeps the
+                // calculate text.
                 e.Cancel = true;
                 GuiTools.HandleUnexpectedException(this, ex);
-                Wizard.NextButtonText = GuiManager.StringTable.Get("WizardNext");
+                Wizard.NextButtonText = GuiManager.StringTable.Get("WizardCalculate");
             }
         }
 
