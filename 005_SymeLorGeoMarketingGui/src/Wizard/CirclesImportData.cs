@@ -341,10 +341,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             }
             catch (Exception ex)
             {
-                // Any failure keeps the wizard on this step and restores the usual Next caption.
+                // Any failure keeps the wizard on this step, so the Next button keeps the
+                // calculate caption.
                 e.Cancel = true;
                 GuiTools.HandleUnexpectedException(this, ex);
-                Wizard.NextButtonText = GuiManager.StringTable.Get("WizardNext");
+                Wizard.NextButtonText = GuiManager.StringTable.Get("WizardCalculate");
             }
         }
 
