@@ -249,9 +249,9 @@ namespace SymeLor.GeoMarketing.QuickStart {
 
                     // The dBase version comes from the filter last chosen in the open dialog, so
                     // the filter order in getFileFromDialog must stay in step with this offset.
-                    // FilterIndex 6, 7 and 8 give 3, 4 and 5; any other index, including 1 when
+                    // FilterIndex 7, 8 and 9 give 3, 4 and 5; any other index, including 1 when
                     // the file was not picked through the dialog, falls back to 5.
-                    int deltaDbVersion = _openFileDialog.FilterIndex - 3;
+                    int deltaDbVersion = _openFileDialog.FilterIndex - 4;
                     if ((deltaDbVersion > 5) || (deltaDbVersion < 3)) deltaDbVersion = 5;
 
                     _dataHandler.DBaseVersion = deltaDbVersion;
