@@ -739,7 +739,7 @@ namespace SymeLor.GeoMarketing.Gui
                 frm.SetSelectionPropertiesInvisible();
 
                 // init dialog
-                if (_OldSettings.LayerKey == null)
+                if (_OldSettings.LayerKey == null || !object.Equals(_OldSettings.LayerKey, this.SourceLayer.Key))
                 {
                     SelectionCondition[] selCond = null;
                     bool linked = true;
