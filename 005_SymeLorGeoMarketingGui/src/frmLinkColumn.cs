@@ -399,6 +399,7 @@ namespace SymeLor.GeoMarketing.Gui
             Layer layer = (Layer)cbLayers.SelectedItem;
 
             bool mustClose = false;
+            frmSelection selectionForm = null;
             try
             {
                 if (!layer.IsLocalOpen)
@@ -407,12 +408,12 @@ namespace SymeLor.GeoMarketing.Gui
                     mustClose = true;
                 }
 
-                frmSelection selectionForm = new frmSelection((Layer)cbLayers.SelectedItem);
+                selectionForm = new frmSelection((Layer)cbLayers.SelectedItem);
 
                 selectionForm.SetSelectionPropertiesInvisible();
                 // Without earlier settings the dialog starts from the current filter text with one
-                // empty condition; afterwards the user's last settings are reused.
-                if (_OldSettings.LayerKey == null)
+                // empty condition; afterwards the user's last settings for the same layer are reused.
+                if (_OldSettings.LayerKey == null || !object.Equals(_OldSettings.LayerKey, ((Layer)cbLayers.SelectedItem).Key))
                 {
                     SelectionSettings settings = new SelectionSettings();
                     settings.AllConditions = true;
@@ -445,6 +446,8 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 if (mustClose)
                     layer.Project.CloseResource(layer);
+                if (selectionForm != null)
+                    selectionForm.Dispose();
             }
         }
 
