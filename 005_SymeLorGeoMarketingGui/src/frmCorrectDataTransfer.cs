@@ -524,7 +524,8 @@ namespace SymeLor.GeoMarketing.Gui
 							if (range.ColumnCount == -1) // whole row - multiselect!
 							{
 								for (int rowIndex = range.Row; rowIndex < range.Row + range.RowCount; rowIndex ++)
-									rowSelectionIndex.Add(rowIndex);
+									if (!rowSelectionIndex.Contains(rowIndex))
+										rowSelectionIndex.Add(rowIndex);
 							}
 					} 
 					else if (fpSpread1_Sheet1.ActiveCell != null)

@@ -609,6 +609,33 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Equal(",1.25,3.75", string.Join(",", new[] { 0, 1, 2 }.Select(i => Convert.ToString(target.GetValue(i, rate.Index), System.Globalization.CultureInfo.InvariantCulture))));
         }
 
+        // J11's error list of the old transfer (DataTransferHandler): two row selections that overlap on a row, then
+        // delete, remove just the selected rows (the shared row was removed twice, and the unselected row after it too)
+        [Fact]
+        public void TransferErrorList_OverlappingRowSelections_DeleteOnlyTheSelectedRows()
+        {
+            Layer source = Shops("Unmatched shops");
+            Column sales = source.Columns.GetFirstColumnWithName("Sales");
+            ImportAdapter adapter = Shops("Matched shops").CreateImportAdapter();
+            adapter.ImportColumnMatchings = new[] { new ImportColumnMatching("Sales", sales.Key, "Sales", LayerColumnType.Integer, ColumnImportAction.Overwrite, sales.Index, false, null) };
+            Type type = Gui.GetType("SymeLor.GeoMarketing.Gui.frmCorrectDataTransfer", true);
+            using (Form form = (Form)Activator.CreateInstance(type, true))
+            {
+                type.GetProperty("TransferType", Any).SetValue(form, Enum.Parse(Gui.GetType("SymeLor.GeoMarketing.Gui.TransferType", true), "Hierarchy"));
+                type.GetProperty("SourceLayer", Any).SetValue(form, source);
+                type.GetProperty("ImportAdapter", Any).SetValue(form, adapter);
+                type.GetProperty("ErrorList", Any).SetValue(form, new[] { 0, 1, 2 }.Select(i => new LayerImportResult(LayerImportResultType.NotFound, 1, i)).ToArray());
+                type.GetProperty("Data", Any).SetValue(form, new ArrayList { new object[] { 80 }, new object[] { 140 }, new object[] { 200 } });
+                FarPoint.Win.Spread.SheetView sheet = (FarPoint.Win.Spread.SheetView)Field(form, "fpSpread1_Sheet1");
+                sheet.AddSelection(0, -1, 2, -1);
+                sheet.AddSelection(1, -1, 1, -1);
+                Call(form, "button3_Click", null, EventArgs.Empty);
+                Assert.Equal(1, sheet.RowCount);
+                Assert.Single((LayerImportResult[])type.GetProperty("ErrorList", Any).GetValue(form));
+                Assert.Equal(200, Convert.ToInt32(sheet.Cells[0, 0].Value));
+            }
+        }
+
         static System.Collections.Generic.IEnumerable<Control> All(Control root)
         {
             foreach (Control c in root.Controls) { yield return c; foreach (Control d in All(c)) yield return d; }
