@@ -801,7 +801,8 @@ namespace SymeLor.GeoMarketing.Gui
 							{
 								for (int i=c.Row;i<c.Row+c.RowCount;i++)
 								{
-									rowsToDelete.Add(i);
+									if (!rowsToDelete.Contains(i))
+										rowsToDelete.Add(i);
 								}
 							}
 						}
