@@ -87,6 +87,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
 		private void DisposeAll() {
 			if ( !_disposed ) {
 				_panelManager.DisposeAll();
+				_openFileDialog.Dispose();
 				_disposed = true;
 			}
 		}
