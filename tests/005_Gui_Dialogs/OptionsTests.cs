@@ -193,6 +193,29 @@ namespace SymeLor.GeoMarketing.Tests.Gui
                 _app.Settings.SetReportSettings(report);
             }
         }
+
+        // J66: a stored language the page lists none of leaves its language box empty; closing the
+        // page still hands the changed settings to the program and keeps that language (it threw,
+        // and every change made on the page was lost).
+        [Fact]
+        public void ExtrasOptions_WithAStoredLanguageItDoesNotList_ClosingItStillHandsTheSettingsOn()
+        {
+            string culture = _app.Settings.Culture;
+            bool before = _app.Settings.ShowQuickInfo;
+            _app.Settings.Culture = "fr";
+            try
+            {
+                ((CheckBox)OpenOrClosePage("OnBeforeToolDropdown").Controls.Find("chkShowQuickInfos", true)[0]).Checked = !before;
+                Assert.Equal(0, ModalDialogs.Close("frmUnexpectedException", () => OpenOrClosePage("OnAfterToolCloseup")));
+                Assert.Equal(!before, _app.Settings.ShowQuickInfo);
+                Assert.Equal("fr", _app.Settings.Culture);
+            }
+            finally
+            {
+                _app.Settings.ShowQuickInfo = before;
+                _app.Settings.Culture = culture;
+            }
+        }
             // J66: the options and report settings pages, opened as the file menu opens them
         // and shown at the size the program gives them, show every category's fields where a user can
         // work them, and what is typed is kept when the page closes.

@@ -743,12 +743,16 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             // The culture check must happen before Culture is overwritten, because the grid rows
             // still hold the names of the language that was shown when the page was filled. It
             // compares without case, as SettingsToControls matched the combo entry ("DE" is "de").
-            if (this._settings.Culture.ToUpper() != ((CultureInfoWrapper)this.cbUILanguage.SelectedItem).CultureString.ToUpper())
+            // Without a selection (a stored culture that matches no entry) the culture is kept.
+            if (this.cbUILanguage.SelectedItem != null && this._settings.Culture.ToUpper() != ((CultureInfoWrapper)this.cbUILanguage.SelectedItem).CultureString.ToUpper())
             {
                 bCultureChanged = true;
             }
 
-            this._settings.Culture = ((CultureInfoWrapper)this.cbUILanguage.SelectedItem).CultureString;
+            if (this.cbUILanguage.SelectedItem != null)
+            {
+                this._settings.Culture = ((CultureInfoWrapper)this.cbUILanguage.SelectedItem).CultureString;
+            }
 
             this._settings.LRUImport = this.ckbLRUImport.Checked;
             this._settings.LRUExport = this.ckbLRUExport.Checked;
