@@ -145,6 +145,15 @@ namespace SymeLor.GeoMarketing.DataApi {
 		}
 
 		/// <summary>
+		/// ItemCheck is raised before the new state is stored, so the select-all box is recomputed
+		/// once the change has been applied.
+		/// </summary>
+		private void checkedListBox1_ItemCheck(object sender, ItemCheckEventArgs e) {
+			if (IsHandleCreated)
+				BeginInvoke(new EventHandler(checkedListBox1_SelectedIndexChanged), this, EventArgs.Empty);
+		}
+
+		/// <summary>
 		/// Clean up any used resources.
 		/// </summary>
 		protected override void Dispose( bool disposing ) {
@@ -190,6 +199,7 @@ namespace SymeLor.GeoMarketing.DataApi {
 			resources.ApplyResources(this.checkedListBox1, "checkedListBox1");
 			this.checkedListBox1.Name = "checkedListBox1";
 			this.checkedListBox1.SelectedIndexChanged += new System.EventHandler(this.checkedListBox1_SelectedIndexChanged);
+			this.checkedListBox1.ItemCheck += new System.Windows.Forms.ItemCheckEventHandler(this.checkedListBox1_ItemCheck);
 			// 
 			// cbAll
 			// 
