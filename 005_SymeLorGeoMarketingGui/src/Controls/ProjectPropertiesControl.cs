@@ -784,7 +784,7 @@ namespace SymeLor.GeoMarketing.Gui.Controls {
 
             // FreeTexts is rebuilt from the grid rather than patched, so deleted rows disappear.
             // Rows missing either text are dropped. The key follows Language the same way
-            // FillColumnProperties reads it. A duplicate key makes Dictionary.Add throw.
+            // FillColumnProperties reads it. For a duplicate key the last row's text is kept.
             if (FreeTextsChanged()) {
                 _ActiveColumnData.FreeTexts = new Dictionary<string, string>();
                 for (int i = 0; i < dgvColumnFreeTexts.Rows.Count; i++) {
@@ -792,9 +792,9 @@ namespace SymeLor.GeoMarketing.Gui.Controls {
                     string EN = dgvColumnFreeTexts.Rows[i].Cells[1].Value == null ? null : (string)dgvColumnFreeTexts.Rows[i].Cells[1].Value;
                     if (!string.IsNullOrEmpty(DE) && !string.IsNullOrEmpty(EN))
                         if (_ActiveColumnData.Language.Equals("de"))
-                            _ActiveColumnData.FreeTexts.Add(DE, EN);
+                            _ActiveColumnData.FreeTexts[DE] = EN;
                         else if (_ActiveColumnData.Language.Equals("en"))
-                            _ActiveColumnData.FreeTexts.Add(EN, DE);
+                            _ActiveColumnData.FreeTexts[EN] = DE;
                 }
                 _ActiveColumnData.Changed = true;
             }
