@@ -118,11 +118,12 @@ namespace SymeLor.GeoMarketing.Api
 				// The whole description goes to the renderer as a single "DATA" parameter;
 				// GetDescription reads it back under the same key.
 				Renderer.SetParameter("DATA", param);
+				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 			catch (RegioApplicationException rae)
 			{
 				// Rolling back before rethrowing undoes any partial change made inside the
-				// transaction; the commit in finally still runs afterwards.
+				// transaction.
 				MapLayer.Map.Layout.BackendMember.RollbackTransaction();
 				throw rae;
 			}
@@ -130,14 +131,8 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				MapLayer.Map.Layout.BackendMember.RollbackTransaction();
 				// This handler is not guaranteed to throw; if it returns, the method exits
-				// normally after the rollback and the commit.
+				// normally after the rollback.
 				RegioApplication.HandleBackendException(e);
-			}
-			finally
-			{
-				// The finally block always commits, even after a rollback in either catch, so
-				// every path ends with a commit call after StartTransaction.
-				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 		}
 
@@ -224,6 +219,7 @@ namespace SymeLor.GeoMarketing.Api
 				param.LegendColumns = description.LegendColumns;
 
 				Renderer.SetParameter("DATA", param);
+				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 			catch (RegioApplicationException rae)
 			{
@@ -234,10 +230,6 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				MapLayer.Map.Layout.BackendMember.RollbackTransaction();
 				RegioApplication.HandleBackendException(e);
-			}
-			finally
-			{
-				MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 		}
 
