@@ -605,8 +605,8 @@ namespace SymeLor.GeoMarketing.Api
         }
 
         /// <summary>
-        /// Only the per-range fill of polygons and the per-range symbol of points carry the
-        /// classification colors. Line pens are not counted as coloring here.
+        /// The per-range fill of polygons, the per-range pen of lines and the per-range symbol of
+        /// points carry the classification colors.
         /// </summary>
         public override bool IsFormatTypeUsedForColoring(FormatType formatType)
         {
@@ -614,7 +614,7 @@ namespace SymeLor.GeoMarketing.Api
             {
                 case LayerType.Unknown: return false;
                 case LayerType.Polygon: return (formatType == FormatType.Fill);
-                case LayerType.Line: return false;
+                case LayerType.Line: return (formatType == FormatType.Pen);
                 case LayerType.Point: return (formatType == FormatType.Symbol);
                 case LayerType.Object: return false;
                 default: return false;
