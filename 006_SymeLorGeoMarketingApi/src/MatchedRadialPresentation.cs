@@ -118,6 +118,7 @@ namespace SymeLor.GeoMarketing.Api
 
 				// pass the rendering parameters to the renderer
 				Renderer.SetParameter("DATA", data);
+				this.MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 			catch (RegioApplicationException e)
 			{
@@ -131,12 +132,6 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				this.MapLayer.Map.Layout.BackendMember.RollbackTransaction();
 				RegioApplication.HandleBackendException(e);
-			}
-			finally
-			{
-				// The commit runs even after a rollback above, and on the success path it is the
-				// only thing that ends the transaction started at the top of the method.
-				this.MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 
 		}
@@ -237,6 +232,7 @@ namespace SymeLor.GeoMarketing.Api
 
 				// pass the rendering parameters to the renderer
 				Renderer.SetParameter("DATA", data);
+				this.MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 			catch (RegioApplicationException e)
 			{
@@ -247,12 +243,6 @@ namespace SymeLor.GeoMarketing.Api
 			{
 				this.MapLayer.Map.Layout.BackendMember.RollbackTransaction();
 				RegioApplication.HandleBackendException(e);
-			}
-			finally
-			{
-				// The commit runs even after a rollback above, and on the success path it is the
-				// only thing that ends the transaction started at the top of the method.
-				this.MapLayer.Map.Layout.BackendMember.CommitTransaction();
 			}
 
 		}
