@@ -554,7 +554,7 @@ namespace SymeLor.GeoMarketing.Api
             // FormatException even though it passed the column lookups above. The backend is asked
             // for exactly heights.Length bins.
             SymeLor.GeoMarketing.Interfaces.HistogramReply rpl =
-                (SymeLor.GeoMarketing.Interfaces.HistogramReply)Renderer.GetParameter(@"HISTOGRAM", LocationLayerKey, int.Parse(MatchColumnKey), int.Parse(LocationColumnKey), LengthUnit, heights.Length);
+                (SymeLor.GeoMarketing.Interfaces.HistogramReply)Renderer.GetParameter(@"HISTOGRAM", LocationLayerKey, int.Parse(MatchColumnKey), int.Parse(LocationColumnKey), ApiTools.ToShared(LengthUnit), heights.Length);
  
             // The reply heights are copied into the caller's array from index 0. Nothing is
             // returned; the caller's array is filled in place.
