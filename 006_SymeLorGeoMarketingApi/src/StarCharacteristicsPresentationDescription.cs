@@ -160,7 +160,7 @@ namespace SymeLor.GeoMarketing.Api
         /// <summary>
         /// Assigning this struct copies only the references to Pens and LegendRangeStrings, so both
         /// instances would share those arrays. This method builds new arrays for them. Any field
-        /// not assigned below, Values included, keeps the value CreateDefault gave it.
+        /// not assigned below keeps the value CreateDefault gave it.
         /// </summary>
         public StarCharacteristicsPresentationDescription DeepClone()
         {
@@ -168,6 +168,7 @@ namespace SymeLor.GeoMarketing.Api
             n.LocationLayerKey = LocationLayerKey;
             n.GroupColumnKey = GroupColumnKey;
             n.LocationGroupColumnKey = LocationGroupColumnKey;
+            if (Values != null) { n.Values = (object[])Values.Clone(); }
             if (Pens != null)
             {
                 n.Pens = new RgPen[Pens.Length];
