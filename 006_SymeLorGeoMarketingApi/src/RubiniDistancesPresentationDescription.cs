@@ -235,7 +235,7 @@ namespace SymeLor.GeoMarketing.Api
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return LegendTitle == null ? 0 : LegendTitle.GetHashCode();
         }
 
         /// <summary>
