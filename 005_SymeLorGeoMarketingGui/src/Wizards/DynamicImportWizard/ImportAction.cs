@@ -103,7 +103,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
             // Every radio in the group raises CheckedChanged twice, once for the button being
             // unchecked and once for the one being checked. Only the checked one is handled, so
             // SetAction runs once per switch.
-            if (sender is RadioButton && ((RadioButton)sender).Checked)
+            if (!(sender is RadioButton) || ((RadioButton)sender).Checked)
             {
                 this.cbImportLayer.Visible = this.rbImport.Checked;
 
@@ -512,7 +512,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 rbGeocodeNewPoint.Checked = true;
 
             // This runs once with a non-RadioButton sender to sync the visibility of controls.
-            // Because of its type check, the handler then skips its own SetAction. SetAction is
+            // Its SetAction returns early because _Initialized is still false. SetAction is
             // called separately only after _Initialized is set.
             Handle_rb_CheckedChanged(this, EventArgs.Empty);
             this._Initialized = true;
