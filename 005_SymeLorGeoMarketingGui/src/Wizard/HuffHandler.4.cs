@@ -414,9 +414,8 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 text[i + 1, 1] = oldValue.ToString("N2");
                 text[i + 1, 2] = newValue.ToString("N2");
                 // The P format multiplies by 100. Example: old 200 and new 230 give 0.15, shown as
-                // "15.00 %" in the culture's pattern. An old value of 0 gives infinity or NaN
-                // rather than an exception.
-                text[i + 1, 3] = ((newValue - oldValue) / oldValue).ToString("P", nfi);
+                // "15.00 %" in the culture's pattern. An old value of 0 leaves the cell empty.
+                text[i + 1, 3] = oldValue != 0 ? ((newValue - oldValue) / oldValue).ToString("P", nfi) : string.Empty;
             }
 
             TableElement table = report.AddTable(report.GetAvailableWidth(), ReportAlignment.Left, text, width, showColumnSeparator, true, true);
