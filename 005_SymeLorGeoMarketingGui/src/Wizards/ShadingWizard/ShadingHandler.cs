@@ -1684,7 +1684,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.ShadingWizard
                     // Same 3 to 5 spread, one size per range class instead of per value.
                     for (int i = 0; i < desc.Ranges_Size.Length; i++)
                     {
-                        sizes[i] = 3 + 2f / (sizes.Length - 1) * i;
+                        sizes[i] = sizes.Length > 1 ? 3 + 2f / (sizes.Length - 1) * i : 3;
                     }
 
                     desc.Sizes = sizes;
