@@ -206,8 +206,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
             {
                 // Switching to a different layer invalidates the column matchings, because their
                 // indices refer to the old layer's columns.
-                bool changed = _SourceLayer != value;
-                if (changed)
+                if (_SourceLayer != value)
                 {
                     if (_SourceLayer != null && _CloseSourceLayer)
                     {
@@ -232,8 +231,6 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         _CloseSourceLayer = false;
                     }
                 }
-                else if (changed)
-                    _CloseSourceLayer = false;
             }
         }
         /// <summary>
