@@ -91,8 +91,8 @@ namespace SymeLor.GeoMarketing.District
                             target = optimizationData.OwnerTarget[ownerToIterate] / currentOwnerCount[ownerOwner] * maxOwnerCount[ownerOwner];
                         }
 
-                        // Growth stops only once the value exceeds five times the target.
-                        if (optimizationData.OwnerValue[ownerToIterate] > 5 * target)
+                        // Growth stops once the value exceeds the target.
+                        if (optimizationData.OwnerValue[ownerToIterate] > target)
                         {
                             //already balanced
                             break;
@@ -471,7 +471,7 @@ namespace SymeLor.GeoMarketing.District
                             //need max, look for next large district from same owner
                             int willBeDivided = -1;
                             double maxValue = double.NegativeInfinity;
-                            for (int j = i; j < optimizationData.OwnerKeys.Length - 1; j++)
+                            for (int j = i; j < optimizationData.OwnerKeys.Length; j++)
                             {
                                 // A district needs at least two members to be split into two
                                 // non-empty parts.
