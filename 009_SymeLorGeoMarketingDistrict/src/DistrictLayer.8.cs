@@ -149,7 +149,7 @@ namespace SymeLor.GeoMarketing.District
                     }
                 }
             }
-            else
+            else if (fromOwner >= 0)
             {
                 // The area no longer touches fromOwner. The owners stay adjacent only if some area
                 // of fromOwner is still on toOwner's outer border.
