@@ -831,7 +831,7 @@ namespace SymeLor.GeoMarketing.District
 									}
 									else
 									{
-										if (old_closed)
+										if (old_closed || !priorityMap.ContainsKey(nextSub))
 										{
 											substitutionSet.Enqueue(distance, nextSub);
 											priorityMap[nextSub] = -distance;
