@@ -298,7 +298,7 @@ namespace SymeLor.GeoMarketing.District
             for (int i = 0; i < ownerLayer.PhysicalObjectCount_Impl; ++i)
                 if (!ownerLayer.IsDeletedOrGrouped_Impl(i))
                 {
-                    int ownerKey = ownerLayer.GetObjectKey(i);
+                    int ownerKey = ownerLayer.UnsortedIndexToKey_Impl(i);
                     ownerValue[ownerKey] = new double[_objectiveColumns.Count];
                     ownerTarget[ownerKey] = new double[_objectiveColumns.Count];
                 }
@@ -337,7 +337,7 @@ namespace SymeLor.GeoMarketing.District
             {
                 if (!ownerLayer.IsDeletedOrGrouped_Impl(i))
                 {
-                    int ownerKey = ownerLayer.GetObjectKey(i);
+                    int ownerKey = ownerLayer.UnsortedIndexToKey_Impl(i);
                     totalOwnerWeight += GetOwnerWeight(ownerKey);
                 }
             }
@@ -357,8 +357,9 @@ namespace SymeLor.GeoMarketing.District
         void SetOwnerWeight(int ownerKey, double weight)
         {
             // Weights of 1 are the default and zero or negative weights are not allowed, so
-            // neither is stored. Storing 1 therefore leaves an earlier special weight for the key
-            // in place.
+            // neither is stored. Storing 1 removes an earlier special weight for the key.
+            if (weight == 1)
+                _specialOwnerWeights.Remove(ownerKey);
             if (weight <= 0 || weight == 1)
                 return;
             _specialOwnerWeights[ownerKey] = weight;
@@ -455,12 +456,12 @@ namespace SymeLor.GeoMarketing.District
         {
             var lst = _objectiveColumns;
 
-            // A column already in the list only gets a new weight. That weight is stored as given,
-            // while a newly added column stores the absolute value.
+            // A column already in the list only gets a new weight. That weight is stored as the
+            // absolute value, as for a newly added column.
             for (int i = 0; i < lst.Count; ++i)
                 if (lst[i].Column.ColumnID == columnID)
                 {
-                    lst[i].Weight = weight;
+                    lst[i].Weight = Math.Abs(weight);
                     return;
                 }
             
