@@ -135,8 +135,8 @@ namespace SymeLor.GeoMarketing.District
             float globalDefaultSpeed, float minExpressSpeed )
         {
             // The street index is written to temporary files under this prefix and deleted after
-            // the graph is built; concurrent calls share the same prefix.
-            string fileNamePrefix = System.IO.Path.Combine( Path.GetTempPath(), "streetIndex" );
+            // the graph is built; each call uses its own prefix.
+            string fileNamePrefix = System.IO.Path.Combine( Path.GetTempPath(), "streetIndex" + Guid.NewGuid().ToString( "N" ) );
             CreateStreetIndex( ((IProjectMember)baseLayer).Project, streetLayers, useSpeed, lengthUnit, globalDefaultSpeed, minExpressSpeed, fileNamePrefix );
             IDistanceGraph distanceGraph = CreateDistanceGraph( baseLayer, locationLayer, fileNamePrefix );
             // delete temporary files
