@@ -106,7 +106,7 @@ namespace SymeLor.GeoMarketing.District
 
         /// <summary>
         /// Walks every edge of every network once and fills both counters. Cancelling throws midway
-        /// and leaves partial counts at or above zero, which later calls return without recounting.
+        /// and resets both counters to -1, so later calls recount.
         /// </summary>
         private void CalcEdges(EventProgressParam epp)
         {
@@ -126,6 +126,9 @@ namespace SymeLor.GeoMarketing.District
                     epp.FireStep();
                     if (epp.Cancelled)
                     {
+                        _normalEdgeCount
+                        = _expressEdgeCount
+                        = -1;
                         throw new TransactionCancelledException();
                     }
 
