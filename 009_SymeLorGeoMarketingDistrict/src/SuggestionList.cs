@@ -924,11 +924,13 @@ namespace SymeLor.GeoMarketing.District
 				RectF memberBox = new RectF(float.PositiveInfinity, float.NegativeInfinity, float.NegativeInfinity, float.PositiveInfinity);
 				RectF region = memberBox;
 				Dictionary<int, bool> owners = new Dictionary<int, bool>();
+				bool foundSelected = false;
 
 				foreach (Suggestion s in _suggestionList)
 				{
 					if (s.Selected)
 					{
+						foundSelected = true;
 						RectF currBox = prj.Project(baseLayer.GetGeoObjectBox_Unsorted_Impl(s.UnsortedMemberIndex));
 						memberBox = memberBox.CombineL(currBox);
 						float dx = currBox.AbsWidth;
@@ -944,6 +946,10 @@ namespace SymeLor.GeoMarketing.District
 						owners[s.ToOwner] = true;
 						region = region.CombineL(currBox);
 					}
+				}
+				if (!foundSelected)
+				{
+					return;
 				}
 				{
 					RectF ownersBox = new RectF(float.PositiveInfinity, float.NegativeInfinity, float.NegativeInfinity, float.PositiveInfinity);
@@ -1304,6 +1310,12 @@ namespace SymeLor.GeoMarketing.District
 					{
 						return;
 					}
+					bbox.Merge(Recalculate_Internal(false));
+					if (ListChanged != null)
+					{
+						ListChanged();
+					}
+					RedrawBox(bbox);
 				}
 				catch
 				{
