@@ -19,7 +19,7 @@ namespace SymeLor.GeoMarketing.District
                 // There is always at least one slot, because slot 0 counts members when there are
                 // no objective columns.
                 maximumPotentials = new double[Math.Max(ObjectiveColumnCount, 1)];
-                double[] compareMaximumPotentials = new double[Math.Max(ObjectiveColumnCount, 1)];
+                double[] compareMaximumPotentials = new double[Math.Max(Math.Max(ObjectiveColumnCount, compareLayer is DistrictLayer ? ((DistrictLayer) compareLayer)._objectiveColumns.Count : 0), 1)];
                 for (int l = 0; l < maximumPotentials.Length; l++) {
                     maximumPotentials[l] = 0;
                     compareMaximumPotentials[l] = 0;
@@ -198,7 +198,7 @@ namespace SymeLor.GeoMarketing.District
                 PointF[] polyPoints2 = null;
                 if (compareLayer != null && compareKey != -1 && compareCentralMemberKey != -1)
                 {
-                    int startIndex = _layer.GetUnsortedObjectIndex(compareCentralMemberKey);
+                    int startIndex = compareLayerImpl._layer.GetUnsortedObjectIndex(compareCentralMemberKey);
                     PriorityQueue<float, int> queue = new PriorityQueue<float, int>(true);
                     Dictionary<int, bool> processed = new Dictionary<int, bool>();
                     int milestone = 0;
@@ -567,8 +567,8 @@ namespace SymeLor.GeoMarketing.District
                     if (param.Cancelled)
                         throw new TransactionCancelledException();
 
-                    // The deleted or grouped test here uses _layer with the owner's index.
-                    if (_layer.IsDeletedOrGrouped_Impl(l))
+                    // The deleted or grouped test here uses ownerLayer with the owner's index.
+                    if (ownerLayer.IsDeletedOrGrouped_Impl(l))
                         continue;
 
                     int ownerKey = ownerLayer.UnsortedIndexToKey_Impl(l);
