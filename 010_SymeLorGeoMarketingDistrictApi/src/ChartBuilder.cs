@@ -434,6 +434,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
             item2_2.SetLabelAxisType = SetLabelAxisType.GroupBySeries;
             // Ticks every 10 index points. With interval 30 the range is 70 to 130, which gives
             // ticks at 70, 80, and so on up to 130.
+            item2_2.TickmarkStyle = AxisTickStyle.DataInterval;
             item2_2.TickmarkInterval = 10d;
             item2_2.RangeType = AxisRangeType.Custom;
             // This range must stay identical to the one on the value axis of area1. Both areas
