@@ -181,9 +181,9 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
                 comboBox1.Items.Clear();
                 // The count's upper limit is the number of objects in the base layer, so there are
                 // never more territories than objects.
-                nudOwnerCount.Value = _DistrictHandler.RegionCount;
                 nudOwnerCount.Minimum = 1;
                 nudOwnerCount.Maximum = _DistrictHandler.BaseLayer.ObjectCount;
+                nudOwnerCount.Value = Math.Max(nudOwnerCount.Minimum, Math.Min(nudOwnerCount.Maximum, (decimal)_DistrictHandler.RegionCount));
 
                 tbPattern.Text = _DistrictHandler.OwnerPatternString;
 
