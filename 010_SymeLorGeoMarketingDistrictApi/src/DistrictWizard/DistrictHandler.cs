@@ -453,7 +453,7 @@ namespace SymeLor.GeoMarketing.DistrictApi.DistrictWizard
                     textBuilder.AppendLine(DistrictManager.StringTable.Get("DistrictWizardBaseCustomer2", _CustomerLayerMatchColumn.Name));
                     if (_LocationLayer != null)
                     {
-                        textBuilder.AppendLine(DistrictManager.StringTable.Get("DistrictWizardBaseCustomer3", _BaseLayer.Name));
+                        textBuilder.AppendLine(DistrictManager.StringTable.Get("DistrictWizardBaseCustomer3", _LocationLayer.Name));
                     }
                     else
                     {
