@@ -32,7 +32,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
       ms.Close();
 
       // These handlers are never unsubscribed, so the host singleton keeps this controller alive.
-      // They also assume that CreateDistrictMenu has already created _DistrictMenu.
+      // They do nothing while CreateDistrictMenu has not created _DistrictMenu.
       GuiComponentAccessor.Instance.BeforeOpenExclusiveWindow += Handle_Instance_BeforeOpenExclusiveWindow;
       GuiComponentAccessor.Instance.AfterCloseExclusiveWindow += Handle_Instance_AfterCloseExclusiveWindow;
     }
@@ -671,6 +671,8 @@ namespace SymeLor.GeoMarketing.DistrictApi
     }
     private void Handle_Instance_BeforeOpenExclusiveWindow()
     {
+      if (_DistrictMenu == null)
+        return;
       // Exclusive windows and the full-screen toolbar share one saved flag. If both are active at
       // once, the second save overwrites the first, and the value restored afterwards is the
       // suggestions tool's state from when the second one began.
@@ -680,6 +682,8 @@ namespace SymeLor.GeoMarketing.DistrictApi
 
     private void Handle_Instance_AfterCloseExclusiveWindow()
     {
+      if (_DistrictMenu == null)
+        return;
       _DistrictMenu.GetTool("DistrictSuggestions").Visible = _suggestionToolVisible;
     }
 
