@@ -42,6 +42,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			}
 
 			// Create report.
+			try {
 			CreateIndex(layer, showHistograms, exportTable, path);
 			// CreateIndex runs first because it creates the target folder, so the stylesheet and
 			// histogram images are written into a folder that already exists.
@@ -52,11 +53,13 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				createHistograms(layer, path);
 			}
 
+			} finally {
 			// Close resource.
 			if (closeLayer) {
 				// Only a layer loaded above is closed; a layer the caller already had open stays
 				// open.
 				layer.Project.CloseResource(layer);
+			}
 			}
 		}
 
@@ -561,10 +564,13 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				rightAligned.Dispose();
 				leftAligned.Dispose();
 				font.Dispose();
+				textBrush.Dispose();
 				graphics.Dispose();
+				bitmap.Dispose();
 
 				// The image is saved as PNG under the name the index page links to.
 				image.Save(path + "histogram" + i + ".png", ImageFormat.Png);
+				image.Dispose();
 			}
 		}
 
