@@ -348,7 +348,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 this.toolTip1.SetToolTip(this.textBox1, this.textBox1.Text);
                 this.lbLocation.Items.Clear();
                 this._LocationColumnKeys.Clear();
-                if ("".Equals(this._LayerKeys[this.cbLocationLayer.SelectedIndex]))
+                if ((this.cbLocationLayer.SelectedIndex > -1) && "".Equals(this._LayerKeys[this.cbLocationLayer.SelectedIndex]))
                 {
                     this.fireMatchingChanged();
                 }
