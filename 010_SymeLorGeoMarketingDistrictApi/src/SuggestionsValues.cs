@@ -255,7 +255,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                     double valueBefore = value;
                     double valueAfter = value;
                     double percentDiff = value;
-                    if (i >= 0)
+                    if (i >= 0 && _SuggestionList.GetOwnerTarget(ownerKey, l) != 0.0)
                     {
                         valueBefore = Math.Abs(_SuggestionList.GetOwnerValue(ownerKey, l) - _SuggestionList.GetOwnerTarget(ownerKey, l));
                         valueAfter = Math.Abs((_SuggestionList.GetOwnerValue(ownerKey, l) + changeInOwner) - _SuggestionList.GetOwnerTarget(ownerKey, l));
@@ -265,7 +265,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                     }
                     else
                     {
-                        // An unmatched owner has no value or target to compare against.
+                        // An unmatched owner, or one with a zero target, has no target to compare against.
                         fpSpread1_Sheet1.Cells[row, 2].Text = "-";
                     }
 
