@@ -65,12 +65,22 @@ namespace SymeLor.GeoMarketing.DistrictApi
 				string txt = DistrictManager.StringTable.Get("UpdateAndUpgradeAvailable", _updateChecker.ExternalUpdateVersion, _updateChecker.ExternalUpgradeVersion);
 				// IndexOf returns -1 when the formatted text does not contain the version string,
 				// so every localized format must include the version literally.
-				int updatePos = txt.IndexOf(_updateChecker.ExternalUpdateVersion);
-				int upgradePos = txt.IndexOf(_updateChecker.ExternalUpgradeVersion);
+				int updatePos;
+				int upgradePos;
+				if (_updateChecker.ExternalUpdateVersion.Length >= _updateChecker.ExternalUpgradeVersion.Length)
+				{
+					updatePos = txt.IndexOf(_updateChecker.ExternalUpdateVersion);
+					upgradePos = IndexOfOutside(txt, _updateChecker.ExternalUpgradeVersion, updatePos, _updateChecker.ExternalUpdateVersion.Length);
+				}
+				else
+				{
+					upgradePos = txt.IndexOf(_updateChecker.ExternalUpgradeVersion);
+					updatePos = IndexOfOutside(txt, _updateChecker.ExternalUpdateVersion, upgradePos, _updateChecker.ExternalUpgradeVersion.Length);
+				}
 				label.Text = txt;
 				// Adds one link per version over the span where that version appears in the text.
-				// If the update and upgrade versions are identical, both IndexOf calls return the
-				// same position and the two links overlap.
+				// The longer version is located first and the other is searched outside its span,
+				// so the two links do not overlap.
 				label.Links.Add(updatePos, _updateChecker.ExternalUpdateVersion.Length, _updateChecker.UpdateUri);
 				label.Links.Add(upgradePos, _updateChecker.ExternalUpgradeVersion.Length, _updateChecker.UpgradeUri);
 			}
@@ -90,6 +100,14 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			}
 		}
 	
+		private static int IndexOfOutside(string text, string value, int otherPos, int otherLength)
+		{
+			int pos = text.IndexOf(value);
+			while (pos >= 0 && otherPos >= 0 && pos < otherPos + otherLength && otherPos < pos + value.Length)
+				pos = text.IndexOf(value, pos + 1);
+			return pos;
+		}
+
 		private void backgroundWorker1_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
 		{
 			// Runs on a worker thread, so it must not touch any controls.
