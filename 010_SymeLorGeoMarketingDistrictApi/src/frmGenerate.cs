@@ -231,9 +231,9 @@ namespace SymeLor.GeoMarketing.DistrictApi
       _MemberLayer = memberLayer;
       _Map = map;
 
-      ckbUseInfrastructure.Checked = hasGraph;
-      // Infrastructure data cannot be chosen without a graph or for Gis member layers, but the
-      // check box keeps the value of hasGraph.
+      ckbUseInfrastructure.Checked = hasGraph && memberLayer.Type != LayerType.Gis;
+      // Infrastructure data cannot be chosen without a graph or for Gis member layers, and the
+      // check box is then left unchecked.
       if (!hasGraph || memberLayer.Type == LayerType.Gis)
         ckbUseInfrastructure.Enabled = false;
 
