@@ -651,14 +651,14 @@ namespace SymeLor.GeoMarketing.DistrictApi
         // The default cap is a fifth of the column's average per owner object. For example, a sum
         // of 1000 over 20 owner objects gives 1000 / (20 * 5) = 10, and the label shows the
         // average, 50.
-        numericUpDown1.Value = (decimal)(column.Sum / (_MemberLayer.OwnerLayer.ObjectCount * 5));
+        numericUpDown1.Value = Math.Max(numericUpDown1.Minimum, (decimal)(column.Sum / (_MemberLayer.OwnerLayer.ObjectCount * 5)));
         lbDisruptionSum.Text = DistrictManager.StringTable.Get("DisruptionSum", (column.Sum / _MemberLayer.OwnerLayer.ObjectCount).ToString("N" + column.DecimalPlaces));
       }
       else
       {
         // With no owner objects to average over, the default falls back to a tenth of the column
         // total.
-        numericUpDown1.Value = (decimal) (column.Sum / 10);
+        numericUpDown1.Value = Math.Max(numericUpDown1.Minimum, (decimal) (column.Sum / 10));
         lbDisruptionSum.Text = DistrictManager.StringTable.Get("DisruptionSumNoAvg", column.Sum.ToString("N" + column.DecimalPlaces));
       }
     }
