@@ -734,6 +734,8 @@ namespace SymeLor.GeoMarketing.DistrictApi
         private void InitializeData()
         {
             _DataTable = new DataTable();
+            _Minimum = 200;
+            _Maximum = 0;
 
             for (int i = 0; i < 2; i++)
             {
@@ -1498,6 +1500,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                     suggestionsMapOverview1.UpdateImage();
                     layoutControl1.RefreshLayout();
                 }
+                fsp.Dispose();
             }
             catch (Exception ex)
             {
@@ -1590,8 +1593,8 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 if (lvSuggestions.SelectedIndices.Count == 0) return;
                 int[] rows = new int[lvSuggestions.SelectedIndices.Count];
                 lvSuggestions.SelectedIndices.CopyTo(rows, 0);
-                frmSuggestionsValues fsv = new frmSuggestionsValues(_DistrictManager, _BaseLayer, _ColumnKeys, _DistrictBackend, _SuggestionList, rows, _BaseLayerDescriptionColumnKey, _OwnerLayerDescriptionColumnKey);
-                fsv.ShowDialog(this);
+                using (frmSuggestionsValues fsv = new frmSuggestionsValues(_DistrictManager, _BaseLayer, _ColumnKeys, _DistrictBackend, _SuggestionList, rows, _BaseLayerDescriptionColumnKey, _OwnerLayerDescriptionColumnKey))
+                    fsv.ShowDialog(this);
             }
             catch (Exception ex)
             {
