@@ -116,7 +116,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 
 			// Row 0 stays as a blank top row; the title goes into the row added next.
 			fpSpread1_Sheet1.RowCount = 1;
-			int rowIndex = 0;
+			int rowIndex = fpSpread1_Sheet1.RowCount;
 
 			//title
 			fpSpread1_Sheet1.RowCount++;
