@@ -23,9 +23,11 @@ namespace SymeLor.GeoMarketing.Editor
 			{
 				Layer l=_tracker.TrackedLayer as Layer;
 
-				l.StartAndGetTransaction(null);
+				Transaction trans=l.StartAndGetTransaction(null);
 				try
 				{
+					l.ReadLock(trans);
+
 					int go=_involvedObjects[0][1];
 					if(l.IsDeletedOrGrouped_Impl(go))
 						return BoundingBox.CreateEmptyBoundingBox();
@@ -55,9 +57,11 @@ namespace SymeLor.GeoMarketing.Editor
 		{
 			Layer l=_tracker.TrackedLayer as Layer;
 
-			l.StartAndGetTransaction(null);
+			Transaction trans=l.StartAndGetTransaction(null);
 			try
 			{
+				l.ReadLock(trans);
+
 				dm.LayerType=LayerType.Polygon;
 
 				int go=_involvedObjects[0][1];
