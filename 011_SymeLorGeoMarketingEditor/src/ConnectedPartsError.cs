@@ -132,7 +132,7 @@ namespace SymeLor.GeoMarketing.Editor {
 
 		public override bool CanAutoCorrect {
 			get {
-				return _tracker.TrackedLayer.MemberLayer == null;
+				return _tracker.TrackedLayer.MemberLayer == null && (_tracker.TrackedLayer as Layer).Type == LayerType.Polygons;
 			}
 		}
 
