@@ -683,7 +683,7 @@ namespace SymeLor.GeoMarketing.Editor
                     UnboundGeoObject newGo = new UnboundGeoObject(parts.ToArray(), go.Centroid);
                     // the extra part might be the pearl chain neck which is geometrically identical
                     // with the last pearl; thus we repair it here.
-                    newGo.Repair(LayerType.PolygonLayer);
+                    newGo.Repair(l.Type);
                     l.SetGeoObject(sortedIndex, newGo);
                 }
             }
