@@ -376,7 +376,7 @@ namespace SymeLor.GeoMarketing.Editor
                     continue;
 
                 double penalized = pdist; // pdist is in pixels!
-                bool opt = false;
+                bool opt = preferSegmentEndpoints && segmentEndpoints.ContainsKey(ring[i]);
                 if (preferSegmentEndpoints)
                 {
                     if (opt)
