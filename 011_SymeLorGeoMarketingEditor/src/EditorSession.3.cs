@@ -395,8 +395,8 @@ namespace SymeLor.GeoMarketing.Editor
 
         /// <summary>
         /// Removes every vertex at exactly geoPosition from the overlapping objects, or only from
-        /// selected objects. Unlike the bulk delete, the object is stored even if Repair leaves it
-        /// with no parts.
+        /// selected objects. As in the bulk delete, an object left with no parts after Repair is
+        /// deleted.
         /// </summary>
         public void DeleteSingleVertex(Point geoPosition, bool onlyInSelectedObjects)
         {
@@ -407,7 +407,7 @@ namespace SymeLor.GeoMarketing.Editor
             if (layer.MemberLayer != null)
                 throw new InvalidOperationException("Err_CantEditOwnerLayer");
 
-            layer.StartAndGetTransaction("TA_Editor_DeleteVertices");
+            Transaction tr = layer.StartAndGetTransaction("TA_Editor_DeleteVertices");
             try
             {
                 layer.WriteLock();
@@ -459,7 +459,10 @@ namespace SymeLor.GeoMarketing.Editor
 
                             UnboundGeoObject newGo = new UnboundGeoObject(coords, go.Centroid);
                             newGo.Repair(layer.Type);
-                            layer.SetGeoObject(index, newGo);
+                            if (newGo.PartCount == 0)
+                                layer.DeleteGeoObject_Unsorted_Impl(index, objectIndex, tr);
+                            else
+                                layer.SetGeoObject(index, newGo);
                         }
                     }
                 }
