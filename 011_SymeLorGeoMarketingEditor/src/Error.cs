@@ -341,6 +341,8 @@ namespace SymeLor.GeoMarketing.Editor
       LineGapError lge = (LineGapError)err;
       if (!_involvedObjects[0].Equals(lge._involvedObjects[0]))
         return false;
+      if (_involvedObjects.Length != lge._involvedObjects.Length || !_involvedObjects[_involvedObjects.Length - 1].Equals(lge._involvedObjects[lge._involvedObjects.Length - 1]))
+        return false;
       // The match ignores direction: the two vertices may be stored in either order.
       if ((_partIndex == lge._partIndex && _collidingPartIndex == lge._collidingPartIndex && _vertexIndex == lge._vertexIndex && _collidingVertexIndex == lge._collidingVertexIndex)
        || (_partIndex == lge._collidingPartIndex && _collidingPartIndex == lge._partIndex && _vertexIndex == lge._collidingVertexIndex && _collidingVertexIndex == lge._vertexIndex))
