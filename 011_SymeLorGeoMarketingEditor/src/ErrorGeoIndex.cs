@@ -624,7 +624,7 @@ namespace SymeLor.GeoMarketing.Editor
 				}
 				else
 				{
-					if (_segments != null && bbox.East >= _center && bbox.West <= _center)
+					if (_segments != null && (_west == _east || (bbox.East >= _center && bbox.West <= _center)))
 					{
 						GetLocalContained(bbox, list);
 					}
@@ -678,7 +678,7 @@ namespace SymeLor.GeoMarketing.Editor
 				}
 				else
 				{
-					if (_segments != null && bbox.East >= _center && bbox.West <= _center)
+					if (_segments != null && (_west == _east || (bbox.East >= _center && bbox.West <= _center)))
 					{
 						GetLocalExactMatches(bbox, list);
 					}
