@@ -606,7 +606,7 @@ namespace SymeLor.GeoMarketing.Editor
 								geoIndex.Add (idxElem); // index assigned later
 
 								// check also if we want to do overlap tests only on first and last vertices
-								if ((checkOverlaps && vertIdx == 0) || vertIdx == coords [partIdx].Length - 1)
+								if (checkOverlaps && (vertIdx == 0 || vertIdx == coords [partIdx].Length - 1))
 									list.Add (idxElem);
 
 								// Each vertex is counted over the work layer and the line
@@ -1804,10 +1804,9 @@ namespace SymeLor.GeoMarketing.Editor
 								if (err.IsShorter(errl))
 								{
 									_errorList.RemoveAt(i);
-									// _nextId is stepped back when a longer intersection error is
-									// replaced. It is stepped up again when the shorter one is
-									// added, so the net count is unchanged.
-									_nextId--;
+									// _nextId is left as it is when a longer intersection error is
+									// replaced. It is stepped up when the shorter one is added,
+									// because that error already uses the current value.
 									FireRemoved(i);
 								}
 								else
