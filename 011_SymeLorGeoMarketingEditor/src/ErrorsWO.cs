@@ -426,6 +426,10 @@ namespace SymeLor.GeoMarketing.Editor
 
                 int containingInd = _involvedObjects[1][1];
 
+                if (layer.IsDeletedOrGrouped_Impl(containingInd))
+                {
+                    return;
+                }
                 go = layer.GetGeoObject_Unsorted_Impl(containingInd);
                 if (_containingPartIndex >= go.PartCount)
                 {
