@@ -55,7 +55,7 @@ namespace SymeLor.GeoMarketing.Editor {
 			}
 			// A self-intersection keeps only one involved object; StillValid then reads both edges
 			// from the same layer.
-			if (overlappingObject.Equals(_involvedObjects[0])) {
+			if (_involvedObjects[1].Equals(_involvedObjects[0])) {
 				_involvedObjects = new PairOf<int>[] { _involvedObjects[0] };
 			}
 			_partIndex = partIndex;
