@@ -158,6 +158,8 @@ namespace SymeLor.GeoMarketing.Filters
             /// <returns>status of the fallback</returns>
             public override bool Fallback(char charUnknownHigh, char charUnknownLow, int index)
             {
+                _cef.AddMismatch(charUnknownHigh);
+                _cef.AddMismatch(charUnknownLow);
                 return _realBuffer.Fallback(charUnknownHigh, charUnknownLow, index);
             }
 
