@@ -413,15 +413,12 @@ namespace SymeLor.GeoMarketing.Filters
 					writer.WriteEndElement();
 					writer.WriteEndElement();
 				}
+				layer.CommitTransaction();
 			}
 			catch
 			{
 				layer.RollbackTransaction();
 				throw;
-			}
-			finally
-			{
-				layer.CommitTransaction();
 			}
 		}
 
