@@ -317,9 +317,11 @@ namespace SymeLor.GeoMarketing.Filters
                                                 sw.WriteLine(ToMifCoords(pt));
                                             }
                                             // Each ring that contains the centroid flips the flag.
-                                            // An even count means the centroid lies in a hole or
-                                            // outside the region, so an explicit CENTER is written
-                                            // only in that case.
+                                            // An odd count means the centroid lies inside the
+                                            // region, so an explicit CENTER is written only in that
+                                            // case; the import reads it back as the centroid. A
+                                            // centroid in a hole or outside is left out, and the
+                                            // import computes one.
                                             if (GeometryTools.PointInPolygon(go.Centroid, pts))
                                                 bInsideHole = !bInsideHole;
                                         }
@@ -360,15 +362,16 @@ namespace SymeLor.GeoMarketing.Filters
                                 }
                                 break;
                         }
+                        int written = 0;
                         for (int j = 0; j < layer.ColumnCount; j++)
                         {
                             IColumn col = layer.GetColumn(j);
                             if (col.IsOwnerColumn && bNoOwners)
                                 continue;
-                            // Tabs are placed by column index, not by the count of columns
-                            // written, so when column 0 is skipped the row still begins without a
+                            // Tabs are placed by the count of columns written, not by column
+                            // index, so when column 0 is skipped the row still begins without a
                             // leading tab.
-                            if (j > 0)
+                            if (written++ > 0)
                                 sw2.Write("\t");
                             object value = layer[j, i];
                             // Null and DBNull values are both written as an empty quoted string,

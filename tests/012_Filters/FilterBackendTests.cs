@@ -338,6 +338,28 @@ namespace SymeLor.GeoMarketing.Tests.Filters
             Assert.Equal(Rows(new[] { layer }, "Stra\u00dfe", "Sales"), Rows(Import(new MidMifImportFilter(), file), "Stra\u00dfe", "Sales"));
         }
 
+        // MID/MIF: an area's centroid inside the area (here off its middle) imports back as it was
+        // (the export writes CENTER for a centroid inside the area; writing it only for a centroid
+        // in a hole or outside would make the import compute a new one).
+        [Fact]
+        public void MidMif_CentroidInsideTheAreaImportsBack()
+        {
+            ILayer layer = _project.CreateLayer("Shops", LayerType.Polygon, Folder);
+            layer.OpenOnce();
+            layer.StartTransaction("TA_Test");
+            Point[] square = { new Point(8000000, 50000000), new Point(8500000, 50000000), new Point(8500000, 50500000), new Point(8000000, 50500000), new Point(8000000, 50000000) };
+            UnboundGeoObject area = new UnboundGeoObject(new[] { square }, new Point(8100000, 50100000));
+            area.Repair(layer.Type);
+            layer[0, layer.InsertGeoObject(area)] = "North";
+            layer.CommitTransaction();
+            string file = Path.Combine(_dir, "Shops.mif");
+            Export(new MidMifExportFilter(), layer, file);
+
+            ILayer imported = Assert.Single(Import(new MidMifImportFilter(), file));
+            imported.OpenOnce();
+            Assert.Equal(new Point(8100000, 50100000), imported.GetGeoObject(0).Centroid);
+        }
+
         // J9 MID/MIF: a text with quotes imports back as written (the MID file doubles each quote
         // inside a text, as the export writes it; the import kept both).
         [Fact]
