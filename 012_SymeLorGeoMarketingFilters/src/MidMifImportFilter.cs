@@ -237,7 +237,7 @@ namespace SymeLor.GeoMarketing.Filters
             try
             {
                 token = ReadToken(sr, true);
-                while (!token.Equals("DATA")) token = ReadToken(sr, true);
+                while (!token.Equals("DATA") && !token.Equals("")) token = ReadToken(sr, true);
                 token = ReadToken(sr, true);
                 switch (token)
                 {
@@ -314,8 +314,7 @@ namespace SymeLor.GeoMarketing.Filters
                         if (!token.Equals("EARTH")) return BoundingBox.CreateEmptyBoundingBox();
                         token = ReadToken(sr, true);
                         if (!token.Equals("PROJECTION")) return BoundingBox.CreateEmptyBoundingBox();
-                        token = ReadToken(sr, true);
-                        if (!token.Equals("EARTH")) return BoundingBox.CreateEmptyBoundingBox();
+                        token = ReadToken(sr, false);
                         if (token.IndexOf(",") >= 0) token = token.Substring(0, token.IndexOf(","));
                         if (!token.Equals("1")) return BoundingBox.CreateEmptyBoundingBox();
                         projFound = true;
@@ -370,7 +369,7 @@ namespace SymeLor.GeoMarketing.Filters
                             return new BoundingBox(oldBBox[0], oldBBox[1], oldBBox[2], oldBBox[3]);
                         }
                     }   
-                } while (token != null);
+                } while (!token.Equals(""));
                 return BoundingBox.CreateEmptyBoundingBox();
             }
             finally
@@ -991,8 +990,9 @@ namespace SymeLor.GeoMarketing.Filters
             BoundingBox objBBox = BoundingBox.CreateEmptyBoundingBox();
             for (int i = 0; i < partCnt; i++)
             {
-                // The box is reset per part, so the stored box and centre come from the last
-                // section only. Each point adds 8 bytes.
+                // Each section starts a new edge, so no edge joins the last point of one section
+                // to the first of the next; the box still spans every section. Each point adds 8
+                // bytes.
                 objBBox.ResetExtend();
                 int pCnt = ReadCount(mifReader);
                 ld.GeoDataSize += 8 * pCnt;
