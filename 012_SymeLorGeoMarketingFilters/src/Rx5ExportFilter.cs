@@ -779,11 +779,10 @@ namespace SymeLor.GeoMarketing.Filters {
 						fileStream.Position = streamDirDataLocation + dirSize;
 					}
 				}
+				layer.CommitTransaction();
 			} catch {
 				layer.RollbackTransaction();
 				throw;
-			} finally {
-				layer.CommitTransaction();
 			}
 		}
 
