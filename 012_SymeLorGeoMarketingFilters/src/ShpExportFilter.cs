@@ -242,8 +242,17 @@ namespace SymeLor.GeoMarketing.Filters
 					{
 						// Header length is 32 bytes for the fixed part, plus 32 per field
 						// descriptor, plus 1 terminator byte (32 + 32n + 1 = 33 + 32n). This
-						// branch counts exactly one dropped owner column.
-						dbf.Write((short)(33 + 32 * (layer.ColumnCount - 1)));
+						// branch subtracts every dropped owner column.
+						var ownerColumns = 0;
+						for (var c = 0; c < layer.ColumnCount; c++)
+						{
+							if (layer.GetColumn(c).IsOwnerColumn)
+							{
+								ownerColumns++;
+							}
+						}
+
+						dbf.Write((short)(33 + 32 * (layer.ColumnCount - ownerColumns)));
 					}
 					else
 					{
@@ -565,15 +574,12 @@ namespace SymeLor.GeoMarketing.Filters
 				}
 
 				CreateXmlMetadata(layer, xmlName);
+				layer.CommitTransaction();
 			}
 			catch
 			{
 				layer.RollbackTransaction();
 				throw;
-			}
-			finally
-			{
-				layer.CommitTransaction();
 			}
 		}
 
@@ -902,7 +908,8 @@ namespace SymeLor.GeoMarketing.Filters
 
 		/// <summary>
 		/// Returns the widest encoded value, never less than the column's declared length. Every
-		/// record's value is converted with ToString before its bytes are counted.
+		/// non-null record's value is converted with ToString before its bytes are counted; a
+		/// null counts as empty.
 		/// </summary>
 		private static int GetEncodedLength(ILayer layer, IColumn column, Encoding encoding)
 		{
@@ -910,7 +917,7 @@ namespace SymeLor.GeoMarketing.Filters
 			for (var unsortRecord = 0; unsortRecord < layer.ObjectCount; unsortRecord++)
 			{
 				var sortedIndex = layer.SortedIndexToUnsortedIndex_Impl(unsortRecord);
-				var strData = column[sortedIndex].ToString();
+				var strData = column[sortedIndex]?.ToString() ?? "";
 				max = Math.Max(encoding.GetByteCount(strData), max);
 			}
 
