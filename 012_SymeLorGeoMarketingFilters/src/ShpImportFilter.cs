@@ -358,7 +358,7 @@ namespace SymeLor.GeoMarketing.Filters
 			LayerType type = PreviewTypeLicensed(filename);
 			if (type == (LayerType) (-1))
 				throw new InvalidOperationException(StringManager.GetString("Err_UnknownShapeType", filename));
-			FileStream mainFile = new FileStream(filename, FileMode.Open, FileAccess.Read);
+			FileStream mainFile = null;
 			string layerName = GetName(filename);
 			Progress p;
 			if (outerProgress == null)
@@ -379,7 +379,7 @@ namespace SymeLor.GeoMarketing.Filters
 			{
 				using (StreamReader reader = new StreamReader(cpgFile.FullName, Encoding.Default))
 				{
-					string line = reader.ReadLine();
+					string line = reader.ReadLine() ?? "";
 					line = line.Trim().ToLower().Replace("-", "");
 					string[] parts = line.Split(';')[0].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 					Array.Reverse(parts);
@@ -476,6 +476,7 @@ namespace SymeLor.GeoMarketing.Filters
 
 			try
 			{
+				mainFile = new FileStream(filename, FileMode.Open, FileAccess.Read);
 				layer.WriteLock();
 				project.DeactivateUndoForCurrentTransaction();
 				// Read DBF column types
@@ -772,7 +773,9 @@ namespace SymeLor.GeoMarketing.Filters
 						geodataWriter.Close();
 						indexWriter.Close();
 						keysWriter.Close();
+						keyIndexWriter.Close();
 						sortWriter.Close();
+						sortIndexWriter.Close();
 						mapAnchorWriter.Close();
 					}
 					layer.ObjectCount = objectCount;
@@ -864,6 +867,8 @@ namespace SymeLor.GeoMarketing.Filters
 			}
 			catch
 			{
+				if (mainFile != null)
+					mainFile.Close();
 				layer.CommitTransaction();
 				project.DeleteMember(layer.Key);
 				throw;
