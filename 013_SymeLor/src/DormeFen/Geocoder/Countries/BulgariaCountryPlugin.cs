@@ -36,7 +36,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                 {
                     "улица", "ulica",
                     "булевард", "bulevard", "blvd", "blv",
-                    "kвартал", "kvartal",
+                    "квартал", "kvartal",
                     "площад", "ploshtad",
                     "жилищен комплекс", "zhilishten kompleks",
                     "свети", "sveti",
@@ -57,7 +57,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                 {
                     "ул", "ul",
                     "бул", "bul", "bul", "bul",
-                    "kв", "kv",
+                    "кв", "kv",
                     "пл", "pl",
                     "жк", "zhk",
                     "св", "sv",
@@ -78,6 +78,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                 {
                     true, true,
                     true, true, true, true,
+                    true, true,
                     true, true,
                     true, true,
                     true, true,
