@@ -69,7 +69,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
         private static string[] _OriginalWords =
         {          
              "doktora",	    "doktor",	    "generala",	        "general",	        "inlenyra",	        "inlenyr",	        "jihovychodni",	    "jihovychod",
-             "jihozapadni",	"jhozapad",	    "jih",			    "jilni",		    "kapitana", 	    "kapitan",	        "majora", 		    "major",
+             "jihozapadni",	"jihozapad",	    "jih",			    "jilni",		    "kapitana", 	    "kapitan",	        "majora", 		    "major",
              "nabreli",		"nadporucika",	"nadporucik",	    "namesti",			"podplukovnika", 	"podplukovnik",	    "plukovnika",	    "plukovnik", 
              "podporucika",	"podporucik",   "porucika",			"porucik",	"profesora",		"profesor",	    "rotmistra",	    "rotmistr",
              "severozapadni",	"severozapad",	    "severovychodni",	"severovychod",	    "severni",	        "sever",	        "trida",		    "ulice",
