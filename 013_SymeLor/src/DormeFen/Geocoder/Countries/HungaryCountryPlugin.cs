@@ -99,9 +99,9 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
             dict.Add('ù', "u");
             dict.Add('ú', "u");
             dict.Add('ü', "u");
-            // This assignment overwrites the earlier 'û' entry with the character itself, so 'û'
-            // is kept rather than folded.
-            dict['û'] = "û";
+            // This assignment sets the earlier 'û' entry again to the plain letter, so 'û'
+            // is folded like its uppercase form.
+            dict['û'] = "u";
             dict.Add('ÿ', "y");
             dict.Add('ñ', "n");
             dict.Add('æ', "ae");
@@ -286,7 +286,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
             street = NormalizeKeepingSlashes(street);
 
             // remove 'helyrajzi szám' or 'hrsz'
-            var ind = street.IndexOf(" helyraizi szam");
+            var ind = street.IndexOf(" helyrajzi szam");
             if (ind>-1)
             {
                 if (street.Length > ind + 15)
@@ -329,7 +329,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                 {
                     if ((street[indBeforeSlash].Equals('/'))
                         && (((indBeforeSlash - 1 >= 0) && (IsNumber(street[indBeforeSlash - 1]))) || ((indBeforeSlash > 1) && (street[indBeforeSlash - 1].Equals(' ')) && (IsNumber(street[indBeforeSlash - 2]))))
-                        && (((indBeforeSlash + 1 < ind) && (IsNumber(street[indBeforeSlash + 1]))) || ((street[indBeforeSlash + 1].Equals(' ')) && (indBeforeSlash + 2 < ind) && (IsNumber(street[indBeforeSlash + 2])))))
+                        && (((indBeforeSlash + 1 < ind) && (IsNumber(street[indBeforeSlash + 1]))) || ((indBeforeSlash + 2 < ind) && (street[indBeforeSlash + 1].Equals(' ')) && (IsNumber(street[indBeforeSlash + 2])))))
                     {
                         indAfterslash = indBeforeSlash;
                         while ((indBeforeSlash > 0) && IsNumber(street[indBeforeSlash -1]))
@@ -394,7 +394,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                 if (!done && ind < street.Length - 1)
                 {
                     indAfterLetter = ind;
-                    while ((indAfterLetter + 1 < street.Length - 1) && IsNumber(street[indAfterLetter + 1]))
+                    while ((indAfterLetter + 1 < street.Length) && IsNumber(street[indAfterLetter + 1]))
                     {
                         indAfterLetter++;
                     }
