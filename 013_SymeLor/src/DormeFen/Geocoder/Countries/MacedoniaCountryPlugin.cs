@@ -408,7 +408,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
         public override bool IsPostbox(string streetName)
         {
             // The substring checks are case-sensitive, so callers must pass lowercased text.
-            return streetName.Contains("po box") || streetName.Contains("p o box") || streetName.Contains("post-office box") || streetName.Contains("poste restante") || streetName.Contains("postanski pregradak") || streetName.Contains("vojna posta") || streetName.Contains("poštanski pretinac") || streetName.Contains("фоштенски фах") || streetName.Contains("postenski fah");
+            return streetName.Contains("po box") || streetName.Contains("p o box") || streetName.Contains("post-office box") || streetName.Contains("poste restante") || streetName.Contains("postanski pregradak") || streetName.Contains("vojna posta") || streetName.Contains("poštanski pretinac") || streetName.Contains("поштенски фах") || streetName.Contains("postenski fah");
         }
 
         /// <summary>
