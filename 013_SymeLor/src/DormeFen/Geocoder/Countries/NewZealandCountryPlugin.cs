@@ -284,12 +284,12 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
             {
                 cityName = cityName.Remove(0, 15);
             }
-            // Removing the four characters " rd " also takes both spaces, so the words on either
-            // side run together.
+            // Removing " rd" keeps the following space, so the words on either side stay
+            // separate.
             var ind = cityName.ToLower().IndexOf(" rd ");
             if (ind > -1)
             {
-                cityName = cityName.Remove(ind, 4);
+                cityName = cityName.Remove(ind, 3);
             }
             ind = cityName.ToLower().IndexOf(" rural delivery ");
             if (ind > -1)
