@@ -46,7 +46,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 			 "sehit","sitesi","sokak","tegmen",
              "universite",
              "viyaduk",
-             "yarbay","yokus","yuzbası",
+             "yarbay","yokus","yuzbasi",
              "mahallesi","mahalle","mah","no"
         };
         /// <summary>
