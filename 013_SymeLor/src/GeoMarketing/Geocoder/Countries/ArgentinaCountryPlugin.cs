@@ -22,7 +22,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 		/// by index with _Abbreviations and _TitleWord, so all three arrays must keep the same
 		/// length and order.
 		/// </summary>
-		private static string[] _OriginalWords =  new string[] {"avda" , "avenida de las" , "avenida de los" , "avenida de la" , "avenida del" , "avenida de" , "avenida" , "av de" , "av la" , "av del" , "av l" , "av d" , "bajada" , "calle de las" , "calle de los" , "calle de la" , "calle del" , "calle de" , "calle" , "c en" , "c dels" , "c del" , "c n" , "c les" , "c las" , "c la" , "c l" , "c de" , "c d" , "camino del" , "camino de la" , "camino de" , "camino a" , "camino" , "pasaje del" , "pasaje del los" , "pasaje de la" , "pasaje de" , "pasaje" , "paseo de los" , "paseo de" , "paseo" , "plaza" , "rotonda de" , "rotonda" , "sur" , "oficina" };
+		private static string[] _OriginalWords =  new string[] {"avda" , "avenida de las" , "avenida de los" , "avenida de la" , "avenida del" , "avenida de" , "avenida" , "av del" , "av la" , "av de" , "av l" , "av d" , "bajada" , "calle de las" , "calle de los" , "calle de la" , "calle del" , "calle de" , "calle" , "c en" , "c dels" , "c del" , "c n" , "c les" , "c las" , "c la" , "c l" , "c de" , "c d" , "camino del" , "camino de la" , "camino de" , "camino a" , "camino" , "pasaje del los" , "pasaje del" , "pasaje de la" , "pasaje de" , "pasaje" , "paseo de los" , "paseo de" , "paseo" , "plaza" , "rotonda de" , "rotonda" , "sur" , "oficina" };
 		/// <summary>
 		/// The empty abbreviation paired with "oficina" makes that word drop out of the street name
 		/// instead of being shortened.
@@ -60,7 +60,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 			sf['ò'] = "o"; 
 			sf['ú'] = "u"; 
 			sf['ù'] = "u"; 
-			sf['ü'] = "ue"; 
+			sf['ü'] = "u"; 
 			sf['è'] = "e"; 
 			sf['é'] = "e"; 
 			sf['í'] = "i"; 
@@ -76,7 +76,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 			sf['Ó'] = "o"; 
 			sf['Ù'] = "u"; 
 			sf['Ú'] = "u"; 
-			sf['Ü'] = "ue"; 
+			sf['Ü'] = "u"; 
 			sf['È'] = "e"; 
 			sf['É'] = "e"; 
 			sf['Í'] = "i"; 
