@@ -257,7 +257,6 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 						street = street.Substring(0, index);
 				}
 			}
-			else
 			{
 				//remove number
 				index = street.IndexOf("number ");
