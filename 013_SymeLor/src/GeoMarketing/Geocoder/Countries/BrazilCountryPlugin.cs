@@ -418,9 +418,9 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries {
 				if ((street.Length == index + 12) || ((street.Length > index + 12) && street[index + 12].Equals(' ')))
 					street = street.Substring(0, index);
 			}
-			// "lj" followed by a space and a number: the tag, space and digits are removed, and
-			// the leftover leading space keeps the words apart. A single character after "lj " is
-			// removed together with it, whether or not it is a digit.
+			// "lj" followed by a space and a shop number: the leading space, the tag and the
+			// number up to the next space are removed, so "lj 12" and "lj 1a" both go and the
+			// space after them keeps the words apart.
 			index = street.IndexOf(" lj");
 			int iStreet;
 			if (index > -1) {
@@ -429,14 +429,10 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries {
 						// Remove "lj" together with a following number
 						iStreet = index + 4;
 						for (; iStreet + 1 < street.Length; iStreet++) {
-							if (!IsNumber(street[iStreet + 1]))
+							if (street[iStreet + 1].Equals(' '))
 								break;
 						}
-						if (iStreet > (index+4)) {
-							street = street.Remove(index, iStreet - index + 1);
-						} else {
-							street = street.Remove(index, 4);
-						}
+						street = street.Remove(index, iStreet - index + 1);
 					} else {
 						street = street.Substring(0, index);
 					}
