@@ -228,15 +228,14 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 
             // remove a leading "no " or "number " word
             int idx = street.IndexOf("no ");
+            if (idx > 0 && !street[idx - 1].Equals(' '))
+            {
+                idx = street.IndexOf(" no ", idx);
+                if (idx > -1)
+                    idx++;
+            }
             if (idx > -1)
             {
-                if (idx != 0)
-                {
-                    var prev = street[idx - 1];
-                    if (!prev.Equals(' '))
-                        return street.Trim();
-                }
-
                 // Removes the word together with its trailing space. For example "jln no 5"
                 // becomes "jln 5".
                 if (idx + 3 < street.Length)
@@ -250,7 +249,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
             }
             else
             {
-                // "number " is looked for only when "no " is not found at all.
+                // "number " is looked for only when no standalone "no " is found.
                 idx = street.IndexOf("number ");
                 if (idx > -1)
                 {
