@@ -31,7 +31,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                 "κατω",
                 "agia",
                 "αγια",
-                "αγίοσ",
+                "αγιοσ",
                 "agios"
             };
 
