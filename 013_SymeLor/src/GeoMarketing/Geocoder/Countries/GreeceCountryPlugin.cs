@@ -24,7 +24,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
         /// </summary>
         private static string[] _UnspecificWordsList = new string[] { "νεας", "nea", "neo", "νεο", "νεον", "neos", "νεοσ", "kato", "κατω", "ano", 
                "ανω", "agia", "αγια", "archea", "αρχαια", "mega", "μεγα", "mikro", "μικρον", "aghii", "agii", 
-               "αγιοι", "megali", "μεγαλη", "exo", "εξω", "paleo", "παλαιον", "loutra", "λουτρα", "messa", "μεσα","αγίου", "agios" };
+               "αγιοι", "megali", "μεγαλη", "exo", "εξω", "paleo", "παλαιον", "loutra", "λουτρα", "messa", "μεσα","αγιου", "agios" };
 
         /// <summary>
         /// Pairs by index with _Abbreviations and _TitleWord, so all three arrays must stay in the
