@@ -69,7 +69,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries {
 			dic['Ú'] = "u"; dic['ú'] = "u";
 			dic['û'] = "u";
 			dic['Ÿ'] = "y"; dic['ÿ'] = "y";
-			dic['Þ'] = "s"; dic['þ'] = "s";
+			dic['Þ'] = "th"; dic['þ'] = "th";
 
 			_specialCharFilter = new SpecialCharacterFilter(dic);
 		}
