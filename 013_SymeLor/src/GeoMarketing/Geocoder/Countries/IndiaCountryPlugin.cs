@@ -135,7 +135,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 
                 cityName = NormalizeCityName(cityName);
                 /* Setting the delimiter to space and hyphen */
-                var words = cityName.Split(' ', '-');
+                var words = cityName.Split(new char[] { ' ', '-' }, StringSplitOptions.RemoveEmptyEntries);
                 var result = new List<string>();
                 for (int idx = 0; idx < words.Length; idx++)
                 {
