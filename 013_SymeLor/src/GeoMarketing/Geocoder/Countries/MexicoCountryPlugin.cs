@@ -943,11 +943,12 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 
         /// <summary>
         /// Works from the right, so the last number in the text is the one taken. A letter found
-        /// after it becomes the house letter.
+        /// after it becomes the house letter. A range such as "10-20" gives one number of the
+        /// range (MiddleHouseNumber) and no letter.
         /// </summary>
         public override void ParseHouseNumber(string house, out int houseNumber, out char houseLetter)
         {
-            house = house.Replace("-","");
+            house = house.Trim('-');
             houseNumber = -1;
             houseLetter = (char)0;
             for (int i = house.Length - 1; i >= 0; i--)
