@@ -79,7 +79,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 		public override bool IsLetter(char c)
 		{
 			// check for cyrillic characters
-			if ((c >= 'А' && c <= 'я') ||
+			if ((c >= '\u0400' && c <= '\u045F') ||
 			        (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z')) return true;
 			return false;
 		}
