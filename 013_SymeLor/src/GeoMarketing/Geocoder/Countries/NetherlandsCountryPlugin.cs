@@ -183,8 +183,8 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
                                                     "stwg",
                                                     "str",
                                                     "vd",
-                                                    "vd",
                                                     "vh",
+                                                    "v",
                                                     "verl",
                                                     "vtpd",
                                                     "wg",
@@ -365,13 +365,13 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
         /// <returns></returns>
         public override bool HasPostcodeFormat(string postcode)
         {
-            // Only input of exactly five characters can pass this check.
-            if (String.IsNullOrEmpty(postcode) || postcode.Length != 5)
+            // Input shorter than four characters cannot pass this check.
+            if (String.IsNullOrEmpty(postcode) || postcode.Length < 4)
                 return false;
 
-            // After the non-digits are removed, all five characters must still be digits.
+            // After the non-digits are removed, exactly four digits must remain.
             postcode = NO_NUMBER.Replace(postcode, "");
-            if (postcode.Length != 5) return false;
+            if (postcode.Length != 4) return false;
 
             return true;
         }
