@@ -221,8 +221,8 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 			specialChars.Add('ù', "u");
 			specialChars.Add('ú', "u");
 			specialChars.Add('ü', "ue");
-			// The indexer overwrites the earlier entry for this key, so 'û' keeps its accent.
-			specialChars['û'] = "û";
+			// The indexer overwrites the earlier entry for this key with the same plain 'u'.
+			specialChars['û'] = "u";
 			specialChars.Add('ÿ', "y");
 			specialChars.Add('ñ', "n");
 			specialChars.Add('æ', "ae");
@@ -261,8 +261,8 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 			specialChars['Ù'] = "u";
 			specialChars.Add('Ú', "u");
 			specialChars.Add('Ü', "ue");
-			// 'Û' is mapped to the lowercase 'û' with its accent, unlike the other capitals.
-			specialChars.Add('Û', "û");
+			// 'Û' is mapped to plain 'u', like the other capitals.
+			specialChars.Add('Û', "u");
 			specialChars.Add('Ÿ', "y");
 			specialChars.Add('Ý', "y");
 			specialChars.Add('Ñ', "n");
