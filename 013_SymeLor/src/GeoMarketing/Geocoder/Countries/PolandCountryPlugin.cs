@@ -59,7 +59,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
             // A single character can map to a longer string: "ü" becomes "ue", so the normalised
             // text can grow longer than the input.
             specialChars['ü'] = "ue";
-            specialChars['û'] = "û";
+            specialChars['û'] = "u";
             specialChars['ÿ'] = "y";
             specialChars['ñ'] = "n";
             specialChars['æ'] = "ae";
@@ -93,7 +93,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
             specialChars['Ù'] = "u";
             specialChars['Ú'] = "u";
             specialChars['Ü'] = "ue";
-            specialChars['Û'] = "û";
+            specialChars['Û'] = "u";
             specialChars['Ÿ'] = "y";
             specialChars['Ñ'] = "n";
             specialChars['Æ'] = "ae";
