@@ -119,6 +119,10 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
       specialCharactersUsages['ş'] = "s";
       specialCharactersUsages['Ţ'] = "t"; 
       specialCharactersUsages['ţ'] = "t";     
+      specialCharactersUsages['\u0218'] = "s";
+      specialCharactersUsages['\u0219'] = "s";
+      specialCharactersUsages['\u021A'] = "t";
+      specialCharactersUsages['\u021B'] = "t";
       _specialCharFilter = new Backend.Geocoder.SpecialCharacterFilter(specialCharactersUsages);
     }
 
