@@ -136,9 +136,9 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries {
     }
 
     public override bool IsLetter(char c) {
-      // 'А'..'я' covers only the basic Cyrillic block from А to я. Letters outside that range,
-      // such as ђ or ј, are not counted.
-      if ((c >= 'А' && c <= 'я') || (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z')) {
+      // '\u0400'..'\u045F' covers the Cyrillic letters from Ѐ to џ, including ђ, ј, љ, њ, ћ
+      // and their capitals.
+      if ((c >= '\u0400' && c <= '\u045F') || (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z')) {
         return true;
       }
       return false;
