@@ -269,9 +269,11 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries {
                 case '\x1eab'://ẫ
                 case '\x1eac'://Ậ
                 case '\x1ead'://ậ
+                case '\x1eae'://Ắ
                 case '\x1eaf'://ắ
                 case '\x1eb0'://Ằ
                 case '\x1eb1'://ằ
+                case '\x1eb2'://Ẳ
                 case '\x1eb3'://ẳ
                 case '\x1eb4'://Ẵ
                 case '\x1eb5'://ẵ
@@ -305,6 +307,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries {
                 case '\x1ed1'://ố
                 case '\x1ed2'://Ồ
                 case '\x1ed3'://ồ
+                case '\x1ed4'://Ổ
                 case '\x1ed5'://ổ
                 case '\x1ed6'://Ỗ
                 case '\x1ed7'://ỗ
@@ -497,9 +500,11 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries {
                     case '\x1eab':
                     case '\x1eac':
                     case '\x1ead':
+                    case '\x1eae':
                     case '\x1eaf':
                     case '\x1eb0':
                     case '\x1eb1':
+                    case '\x1eb2':
                     case '\x1eb3':
                     case '\x1eb4':
                     case '\x1eb5':
@@ -533,6 +538,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries {
                     case '\x1ed1':
                     case '\x1ed2':
                     case '\x1ed3':
+                    case '\x1ed4':
                     case '\x1ed5':
                     case '\x1ed6':
                     case '\x1ed7':
