@@ -555,8 +555,11 @@ namespace SymeLor.GeoMarketing.Interfaces
             FontDescription fd = new FontDescription();
             fixed (char* p = &_FontNameStart)
             {
-                // The String(char*) constructor reads up to the first NUL char.
-                fd.FontFamily = new String(p);
+                // Reads up to the first NUL char, or all 32 chars of the name area if none.
+                int len = 0;
+                while (len < 32 && p[len] != 0)
+                    len++;
+                fd.FontFamily = new String(p, 0, len);
             }
             fd.Style = (System.Drawing.FontStyle)Style;
             fd.Size = Size;
