@@ -380,7 +380,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 				}
 				else
 				{
-					if (_segments != null && bbox.East >= _center && bbox.West <= _center)
+					if (_segments != null && (_west == _east || (bbox.East >= _center && bbox.West <= _center)))
 						GetLocalContained(bbox, list);
 
 					if (_firstChild != null)
@@ -424,7 +424,7 @@ namespace SymeLor.GeoMarketing.Interfaces
 				}
 				else
 				{
-					if (_segments != null && bbox.East >= _center && bbox.West <= _center)
+					if (_segments != null && (_west == _east || (bbox.East >= _center && bbox.West <= _center)))
 						GetLocalExactMatches(bbox, list);
 
 					if (_firstChild != null)
