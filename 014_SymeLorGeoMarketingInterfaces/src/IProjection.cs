@@ -401,8 +401,9 @@ namespace SymeLor.GeoMarketing.Interfaces
 		/// <returns>True if they are equivalent.</returns>
 		public bool Equals(IProjection p)
 		{
+			if (ReferenceEquals(p, null)) return false;
 			byte[] a = ProjectionCode;
-			// p is dereferenced without a null check.
+			// p is known to be non-null here.
 			byte[] b = p.ProjectionCode;
 
 			if (a.Length != b.Length) return false;
