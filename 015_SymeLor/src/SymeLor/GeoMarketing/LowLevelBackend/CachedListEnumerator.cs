@@ -14,7 +14,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
 		public CachedListEnumerator(CachedList<T> list)
 		{
 			this._list = list;
-			this._index = 0;
+			this._index = -1;
 		}
 		#endregion
 		#region Operations
@@ -60,7 +60,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
 		public void Reset()
 		{
 			// Puts the index back to the value the constructor sets.
-			this._index = 0;
+			this._index = -1;
 		}
 		#endregion
 		#endregion
