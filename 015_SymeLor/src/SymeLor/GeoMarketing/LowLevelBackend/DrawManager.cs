@@ -578,7 +578,9 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             if (_drawAsVectors == false)
             {
                 //convert and draw image
-                IntPtr clipptr = _originalGraphics.Clip.GetHrgn(_originalGraphics);
+                Region clipRegion = _originalGraphics.Clip;
+                IntPtr clipptr = clipRegion.GetHrgn(_originalGraphics);
+                clipRegion.Dispose();
                 HRGN__* clip = (HRGN__*)clipptr.ToPointer();
 
                 // The HDC stays taken until ReleaseHdc, so the temporary graphics, the heap block
