@@ -705,18 +705,19 @@ namespace SymeLor.GeoMarketing.Backend
 
     /// <summary>
     /// The draw manager receives the map's geometry only when a handler exists. Note that ph is
-    /// read twice, once for the check and once for the call.
+    /// read once into a local, which is used for both the check and the call.
     /// </summary>
     internal void FireCosmeticDraw(Map map, BoundingBox geoBox, LowLevelBackend.DrawManager dm, LowLevelBackend.DrawManagerBuffer dmBuffer, int safeGeoDistance)
     {
-      if (ph != null)
+      CosmeticDrawCallback handler = ph;
+      if (handler != null)
       {
         dm.EffectiveMapRectangle = map.EffectiveRectangle;
         dm.Transformation = map.Transformation;
         dm.Projection = map.Projection;
         dm.ReferencePoint = map.CentralPoint;
 
-        ph(map, geoBox, dm, dmBuffer, safeGeoDistance);
+        handler(map, geoBox, dm, dmBuffer, safeGeoDistance);
       }
     }
 
