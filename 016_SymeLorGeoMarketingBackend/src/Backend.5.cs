@@ -70,6 +70,7 @@ namespace SymeLor.GeoMarketing.Backend
                     if (geoTo[a] == geoFrom)
                     {
                         endSnaps[a] = null;
+                        count++;
                     }
                     else
                     {
@@ -78,8 +79,8 @@ namespace SymeLor.GeoMarketing.Backend
                             count++;
                     }
                 }
-                // Only snapped targets that differ from the origin are counted. If every target
-                // equals the origin, the results stay infinite here and never become zero.
+                // Snapped targets and targets equal to the origin are counted. If none is, the
+                // results stay infinite.
                 if (count == 0)
                 {
                     result = new float[geoTo.Length];
@@ -764,7 +765,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // predecessor id holds the packed position and level of the vertex the edge was
                 // entered from.
                 var edge = incomingEdges.Search(new RoutingVertex(endPoint, (sbyte)-128), out found);
-                InsertMultiplier(distanceFactors, edge.ExtendedObjectIndex, biasFactor);
+                InsertMultiplier(distanceFactors, to.Edge.ExtendedObjectIndex, biasFactor);
                 toVertex = new RoutingVertex(LongToPoint(edge.ExtendedObjectIndex), (sbyte)edge.RouterIndex);
                 while (!toVertex.Equals(fromVertex))
                 {
