@@ -217,7 +217,15 @@ namespace SymeLor.GeoMarketing.Backend
 
                 // The repair runs before the project is added to the open list. If it throws, the
                 // project is not registered.
-                RepairColStats(p);
+                try
+                {
+                    RepairColStats(p);
+                }
+                catch
+                {
+                    p.Close();
+                    throw;
+                }
 
                 this._openProjects.Add(p);
                 return p;
@@ -296,6 +304,7 @@ namespace SymeLor.GeoMarketing.Backend
                                     layer.CloseOnce();
                                 }
                             }
+                            project.CommitTransaction();
                         }
                         catch
                         {
@@ -305,7 +314,6 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                     finally
                     {
-                        project.CommitTransaction();
                         project.Unlock();
                     }
                 }
@@ -371,8 +379,14 @@ namespace SymeLor.GeoMarketing.Backend
             try
             {
                 oldp = new Regio5Project(oldFilename);
-                oldp.ConvertInto(newp);
-                oldp.Dispose();
+                try
+                {
+                    oldp.ConvertInto(newp);
+                }
+                finally
+                {
+                    oldp.Dispose();
+                }
 
                 return newp;
             }
@@ -1208,7 +1222,11 @@ namespace SymeLor.GeoMarketing.Backend
                 // The name field is 130 bytes of UTF-16, which is 65 characters, and is cut at the
                 // first NUL.
                 name = System.Text.Encoding.Unicode.GetString(r.ReadBytes(130));
-                name = name.Substring(0, name.IndexOf('\0'));
+                int nulPos = name.IndexOf('\0');
+                if (nulPos >= 0)
+                {
+                    name = name.Substring(0, nulPos);
+                }
 
                 int reserved = r.ReadInt32();
 
