@@ -1049,7 +1049,7 @@ namespace SymeLor.GeoMarketing.Backend
                             runningWidth += 0.5f * basePp;
                             var posi = new PointF(anchor.X + runningWidth, anchor.Y - countT * baseW + (2 * i + 0.5f) * baseW);
 
-                            runningWidth += (float)values[j, i] / scaleSums[i] * scaleYPp;
+                            runningWidth -= (float)values[j, i] / scaleSums[i] * scaleYPp;
                             if (description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3D
                                 || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontal3DPlain
                                 || description.Type == SymeLor.GeoMarketing.Interfaces.ChartType.StackHorizontalPlain3D
