@@ -99,9 +99,13 @@ namespace SymeLor.GeoMarketing.Backend
                     case ChartCompareType.InColumn:
                         if (maxima[i] != 0)
                         {
-                            // When a maximum is zero, the cache keeps whatever it held from an
-                            // earlier draw.
+                            // When a maximum is zero, the ray is drawn at the length of a zero
+                            // value, rMin.
                             helper.ScaledValueCache[i] = (float)(float)(Math.Abs(GetValue(values, i, description.SingleObjects)) / maxima[i]) * (pixelSize.Height * .5f - rMin) + rMin;
+                        }
+                        else
+                        {
+                            helper.ScaledValueCache[i] = rMin;
                         }
                         break;
                 }
