@@ -156,6 +156,7 @@ namespace SymeLor.GeoMarketing.Backend
             // ony one dimension are non-zero? otherwise any other value than 1 would raise a IndexOutOfBounds in AdjustRectangle...
             int largerDimension = 0;
             int smallerDimension = 0;
+            int objectAdvance = 2;
             Shared.PairOf<int> axisCountOfLabels = valueCount;// the number of objects / columns which are included in the current chart. Only half of the entries can be non-one
                 //depending on the current chart type (clustered/stacked/sumup)
                 // DEPRICATED AS SOON AS LABELS NOT ONLY DRAWN AT THE X-AXIS:
@@ -173,6 +174,7 @@ namespace SymeLor.GeoMarketing.Backend
                         // neighbouring objects. For example, 3 columns and 2 objects give 3*2 + 2
                         // - 1 = 7 slots.
                         largerDimension = valueCount[0] * valueCount[1] + valueCount[1] - 1;
+                        objectAdvance = valueCount[0] + 1;
                         if (cd.XAxisLabelType == Interfaces.ChartLabelType.Objects)
                         {
                             // When object names label the x-axis, only one label is placed per
@@ -319,10 +321,10 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                         PointF labelPoint = labelBasePoint;
                         // This is the slot index of the label's centre. Each object advances by
-                        // smallerDimension + 1 slots, and the half slot centres the label. For
-                        // example, with smallerDimension 1, obj 1 and column 0, the offset is 1*2
-                        // + 0 + 0.5 = 2.5 slots.
-                        float labelPositionOffset = obj * (smallerDimension + 1) + column + smallerDimension * 0.5f;
+                        // objectAdvance slots, and the half slot centres the label. For
+                        // example, with objectAdvance 2, smallerDimension 1, obj 1 and column 0,
+                        // the offset is 1*2 + 0 + 0.5 = 2.5 slots.
+                        float labelPositionOffset = obj * objectAdvance + column + smallerDimension * 0.5f;
                         switch (faceDirection)
                         {
                             // top / front
