@@ -58,6 +58,8 @@ namespace SymeLor.GeoMarketing.Backend {
 						return new PairOf<int>(Math.Min(maxCol, 1), Math.Min(maxObj, 3));
 					return new PairOf<int>(Math.Min(maxCol, 3), Math.Min(maxObj, 1));
 				case ChartType.StackedPlotChart:
+					if (singleObjects)
+						return new PairOf<int>(Math.Min(maxCol, 1), Math.Min(maxObj, 3));
 					return new PairOf<int>(Math.Min(maxCol, 3), Math.Min(maxObj, 1));
 			}
 			// Chart types not listed above get the same single-object or single-value split as the
