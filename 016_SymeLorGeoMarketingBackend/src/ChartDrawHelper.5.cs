@@ -232,9 +232,9 @@ namespace SymeLor.GeoMarketing.Backend
                         for (int column = 0; column < _descriptions[chartIndex].ColumnIDs.Length; ++column)
                             cubeCount += (int)Math.Round((float)maxima[chartIndex][column] / cubePerObject);
 					// Cubes are laid out in a square, so the side is the rounded-up root, e.g. 10
-					// cubes give 4 per side. With cubeCount 0 the side is 0 and the margin
-					// divisions yield float infinity instead of throwing.
-					int cubesPerSide = (int)Math.Ceiling(Math.Sqrt(cubeCount));
+					// cubes give 4 per side. With cubeCount 0 the side is held at 1 so the
+					// margin divisions stay finite.
+					int cubesPerSide = Math.Max(1, (int)Math.Ceiling(Math.Sqrt(cubeCount)));
 					rect.Top -= 0.25f * size.Height / cubesPerSide;
 					rect.Bottom += 0.25f * size.Height / cubesPerSide;
 					rect.Left -= 0.25f * size.Width / cubesPerSide;
