@@ -194,7 +194,7 @@ namespace SymeLor.GeoMarketing.Backend
 						// again by (positiveBase + negativeBase) makes the combined range fit the
 						// height. For example, with bases 1 and 0.5, the value 10 in a series of
 						// magnitude 10 becomes 10 / (1.5 * 10) ≈ 0.667, and -5 becomes -0.333.
-						scaledValueCache[i, j] = values[i, j] / ((positiveBase + negativeBase) * Math.Max(maxima[i], -minima[i]));
+						scaledValueCache[i, j] = Math.Max(maxima[i], -minima[i]) == 0 ? 0M : values[i, j] / ((positiveBase + negativeBase) * Math.Max(maxima[i], -minima[i]));
 						maximum = Math.Max(maximum, scaledValueCache[i, j]);
 						minimum = Math.Min(minimum, scaledValueCache[i, j]);
 					}
@@ -205,13 +205,14 @@ namespace SymeLor.GeoMarketing.Backend
 				yBase = (float)(maximum - minimum);
 				yOffsetPixels = (float)(-minimum);
 
-				// Marker positions here are already fractions of the height. The Key is multiplied
-				// by 100, so the label shows a percentage of each series' own maximum, for example
-				// 0.5 becomes 50.
+				// Markers are fractions of each series' own maximum. Dividing by (positiveBase +
+				// negativeBase) turns them into fractions of the height, as the bars are scaled.
+				// The Key is multiplied by 100, so the label shows a percentage, for example 0.5
+				// becomes 50.
 				foreach (float yMarker in GetYMarkers(-negativeBase, positiveBase))
 				{
 					float yPositionMarker = (float)yMarker;
-					float yOffsetShift = yOffsetPixels + yPositionMarker;
+					float yOffsetShift = yOffsetPixels + yPositionMarker / (float)(positiveBase + negativeBase);
 					yPositionMarkers.Add(new KeyValuePair<float, float>(
 						yPositionMarker * 100,
 						yOffsetShift));
@@ -601,8 +602,8 @@ namespace SymeLor.GeoMarketing.Backend
 							chartBounds.X = anchor.X - barWidth;
 							chartBounds.Width = pixelSize.Width + 2 * barWidth;
 
-							float temp = Math.Max(chartBounds.Bottom, anchor.Y - pixelSize.Height + yOffsetPixels + 0.5f * barWidth);
-							chartBounds.Y = Math.Min(chartBounds.Y, anchor.Y - pixelSize.Height + yOffsetPixels - 0.5f * barWidth);
+							float temp = Math.Max(chartBounds.Bottom, anchor.Y - pixelSize.Height * yBase + yOffsetPixels + 0.5f * barWidth);
+							chartBounds.Y = Math.Min(chartBounds.Y, anchor.Y - pixelSize.Height * yBase + yOffsetPixels - 0.5f * barWidth);
 							chartBounds.Height = temp - chartBounds.Y;
 						}
 					}
@@ -907,8 +908,8 @@ namespace SymeLor.GeoMarketing.Backend
 							chartBounds.Y = anchor.Y - pixelSize.Height - barWidth;
 							chartBounds.Height = pixelSize.Height + 2 * barWidth;
 
-							float temp = Math.Max(chartBounds.Right, anchor.X + pixelSize.Width - yOffsetPixels + 0.5f * barWidth);
-							chartBounds.X = Math.Min(chartBounds.X, anchor.X + pixelSize.Width - yOffsetPixels - 0.5f * barWidth);
+							float temp = Math.Max(chartBounds.Right, anchor.X + pixelSize.Width * xFactor - yOffsetPixels + 0.5f * barWidth);
+							chartBounds.X = Math.Min(chartBounds.X, anchor.X + pixelSize.Width * xFactor - yOffsetPixels - 0.5f * barWidth);
 							chartBounds.Width = temp - chartBounds.X;
 						}
 					}
