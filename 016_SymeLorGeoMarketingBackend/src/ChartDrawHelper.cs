@@ -325,7 +325,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 		void InitSingleObjectBrushes(ref SymeLor.GeoMarketing.Interfaces.ChartDescription cd, ChartHelper pch, int singleObjectCount)
 		{
-			if (cd.Brushes.Length == 0) return;
+			if (cd.Brushes != null && cd.Brushes.Length == 0) return;
 
 			int brushCount = singleObjectCount;
 
@@ -348,7 +348,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 
 			// Every generated shade keeps the alpha of the first configured brush.
-			int alpha = cd.Brushes[0].Foreground.A;
+			int alpha = cd.Brushes == null ? Color.White.A : cd.Brushes[0].Foreground.A;
 			int lighter, darker;
 			// Clamp the lightness band so that lighter and darker both stay within 0..100. A base
 			// lightness below 25 uses 50..0, and one above 75 uses 100..50.
