@@ -86,7 +86,7 @@ namespace SymeLor.GeoMarketing.Backend
             // The descriptions are deep-copied so the caller cannot later change this element's
             // arrays.
             _partialCharts = DeepClone(partialCharts);
-            _dataSourceMode = dataSourceMode;
+            _dataSourceMode = (ChartDataSourceMode[])dataSourceMode.Clone();
             if (layer != null)
                 _layer = (Layer)layer;
             else
@@ -188,9 +188,10 @@ namespace SymeLor.GeoMarketing.Backend
             _objectKeys = objKeyLists.ToArray();
             _dataSourceMode = dataSourceModes.ToArray();
             _formulaStrings = formulaStrings.ToArray();
+            _updateSelection = new bool[_partialCharts.Length];
 
             string layerKey = element.GetAttribute("layerKey");
-            if (layerKey != null)
+            if (!string.IsNullOrEmpty(layerKey))
             {
                 int layerKeyInt = Tools.GetIntKey(layerKey);
                 // Layer keys from imported XML are remapped through the rewrite table, so the
@@ -334,6 +335,12 @@ namespace SymeLor.GeoMarketing.Backend
                             int[][] newKeys = new int[_partialCharts.Length][];
                             Array.Copy(_objectKeys, newKeys, _partialCharts.Length);
                             _objectKeys = newKeys;
+                        }
+                        if (_partialCharts.Length != _updateSelection.Length)
+                        {
+                            bool[] newFlags = new bool[_partialCharts.Length];
+                            Array.Copy(_updateSelection, newFlags, Math.Min(_updateSelection.Length, _partialCharts.Length));
+                            _updateSelection = newFlags;
                         }
 
                         #endregion update lengths of other arrays
@@ -599,6 +606,19 @@ namespace SymeLor.GeoMarketing.Backend
                     ChartDataSourceMode[] newModes = sourceModes;
                     if (newModes == null || newModes.Length != chartDescriptions.Length)
                         throw new ArgumentOutOfRangeException();
+                    // Without an Objects slot the keys may be null; every slot then gets an empty list.
+                    int[][] newKeys = objectKeys;
+                    if (newKeys == null)
+                    {
+                        newKeys = new int[chartDescriptions.Length][];
+                        for (int i = 0; i < newKeys.Length; i++)
+                            newKeys[i] = new int[0];
+                    }
+                    if (newKeys.Length != chartDescriptions.Length)
+                        throw new ArgumentOutOfRangeException("Err_InvalidObjectKeysArray");
+                    for (int i = 0; i < newKeys.Length; i++)
+                        if (newKeys[i] == null)
+                            throw new ArgumentOutOfRangeException("Err_InvalidObjectKeysArray");
                     #region check map layer/layer parameter
                     if (mapLayer == null && layer == null)
                         throw new ArgumentNullException("Err_LayerRequired");
@@ -640,13 +660,6 @@ namespace SymeLor.GeoMarketing.Backend
                     #endregion update layer/map layer/reference count
 
                     #region update arrays
-                    int[][] newKeys = objectKeys;
-                    if (newKeys == null || newKeys.Length != chartDescriptions.Length)
-                        throw new ArgumentOutOfRangeException("Err_InvalidObjectKeysArray");
-                    for (int i = 0; i < newKeys.Length; i++)
-                        if (newKeys[i] == null)
-                            throw new ArgumentOutOfRangeException("Err_InvalidObjectKeysArray");
-
                     if (formulas == null || formulas.Length != chartDescriptions.Length)
                         throw new ArgumentOutOfRangeException();
 
@@ -793,7 +806,7 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     Transaction.AddReferences(changes,
                         _layer.BaseLayer.Key,
-                        _owner.OpenInstances);
+                        -_owner.OpenInstances);
                 }
             }
         }
