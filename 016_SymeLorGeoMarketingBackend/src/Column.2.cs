@@ -229,6 +229,15 @@ namespace SymeLor.GeoMarketing.Backend
 									buf[i] = 0x80;
 								}
 							}
+							else if (_type == ColumnType.LongInteger)
+							{
+								// Sets the top byte of each little-endian 8-byte integer, giving
+								// Int64.MinValue, the same null marker ClearAt writes.
+								for (int i = 7; i < buf.Length; i += 8)
+								{
+									buf[i] = 0x80;
+								}
+							}
 							else
 							{
 								// Other nullable types get every byte set to 0xFF.
