@@ -669,7 +669,7 @@ namespace SymeLor.GeoMarketing.Backend {
 					}
 
 					// Fire event
-					EventHub.FireEvent(t, this, EventHub.EventType.AggregationModeChanged, false);
+					EventHub.FireEvent(t, this, EventHub.EventType.AggregationModeChanged, true);
 
 					// Modify columns that get aggregated upwards from this one ...
 					foreach(Column c in ThisColumnAbove) {
@@ -763,7 +763,7 @@ namespace SymeLor.GeoMarketing.Backend {
 			try {
 				_layer.ReadLock(t);
 
-				StringDictionary values = new StringDictionary();
+				Dictionary<string, object> values = new Dictionary<string, object>();
 				for(int i = 0; i < _layer.PhysicalObjectCount_Impl; i++) {
 					if(!_layer.IsDeletedOrGrouped_Impl(i)) {
 						if(_nullable && IsNull_Impl(i)) {
