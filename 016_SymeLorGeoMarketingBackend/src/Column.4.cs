@@ -117,9 +117,9 @@ namespace SymeLor.GeoMarketing.Backend
                 }
 
                 // Without hitting the value limit, the result counts as incomplete only when the
-                // object limit is below the layer's physical object count. This compares against
-                // the physical count, not the number of selected keys.
-                incomplete = maxObjectCount < _layer.PhysicalObjectCount_Impl;
+                // object limit is below the number of selected keys. This compares against
+                // the number of selected keys, not the physical count.
+                incomplete = maxObjectCount < selectedKeys.Length;
                 return rc;
             }
             catch
@@ -531,8 +531,8 @@ namespace SymeLor.GeoMarketing.Backend
                 vminLog = Math.Log(-vminLog);
                 vmaxLog = Math.Log(-vmaxLog);
 
-                double border = vmaxLog;
-                double advance = (vminLog - vmaxLog) / pr.Categories.Length;
+                double border = vminLog;
+                double advance = (vmaxLog - vminLog) / pr.Categories.Length;
                 for (int i = 0; i < pr.Categories.Length; i++)
                 {
                     pr.Categories[i].LowerBound = Tools.SafeDecimalCast(-Math.Exp(border));
