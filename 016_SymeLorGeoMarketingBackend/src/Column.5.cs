@@ -152,7 +152,8 @@ namespace SymeLor.GeoMarketing.Backend
 				// ConvertToColumnType first. Duplicate entries share one key and each receives the
 				// same total.
 				foreach (object val in values)
-					valueCount[val] = 0;
+					if (val != null)
+						valueCount[val] = 0;
 
 				// Count
 				for (int sortedIndex = 0;
@@ -177,7 +178,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 				// Copy values to result array
 				for (int i = 0; i < objectCount.Length; i++)
-					objectCount[i] = valueCount[values[i]];
+					objectCount[i] = values[i] == null ? 0 : valueCount[values[i]];
 			}
 			catch
 			{
@@ -236,7 +237,8 @@ namespace SymeLor.GeoMarketing.Backend
 				// Same matching rule as the other overload: keys use default equality, so the
 				// values must already have the column's type.
 				foreach (object val in values)
-					valueCount[val] = 0;
+					if (val != null)
+						valueCount[val] = 0;
 
 				// Count
 				foreach (int id in selectedKeys)
@@ -244,6 +246,8 @@ namespace SymeLor.GeoMarketing.Backend
 					// Only the selected keys are visited, so deleted objects are excluded by the
 					// caller's choice of keys.
 					int sortedIndex = _layer.GetUnsortedObjectIndex(id);
+					if (sortedIndex < 0)
+						continue;
 					if (_nullable && IsNull_Impl(sortedIndex))
 						continue;
 					object val = this[sortedIndex];
@@ -255,7 +259,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 				// Copy values to result array
 				for (int i = 0; i < objectCount.Length; i++)
-					objectCount[i] = valueCount[values[i]];
+					objectCount[i] = values[i] == null ? 0 : valueCount[values[i]];
 			}
 			catch
 			{
@@ -306,7 +310,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else if (obj is int)
 					return obj;
 				else if (obj is long)
-					return (int)(long)obj;
+					return (int)Math.Max(int.MinValue, Math.Min(int.MaxValue, (long)obj));
 				else if (obj is double)
 				{
 					// Math.Round rounds halves to even, so 2.5 gives 2 and 3.5 gives 4. Values out
@@ -482,7 +486,7 @@ namespace SymeLor.GeoMarketing.Backend
 				else if (obj is string)
 					return ((string)obj).Trim();
 				else
-					if (format == null)
+					if (format == null && !Convert.IsDBNull(obj))
 						return obj.ToString().Trim();
 					else if (obj is int)
 						return ((int)obj).ToString(format).Trim();
@@ -900,7 +904,7 @@ namespace SymeLor.GeoMarketing.Backend
 					else if (obj is string)
 						return ((string)obj).Trim();
 					else
-						if (format == null)
+						if (format == null && !Convert.IsDBNull(obj))
 							return obj.ToString().Trim();
 						else if (obj is int)
 							return ((int)obj).ToString(format).Trim();
