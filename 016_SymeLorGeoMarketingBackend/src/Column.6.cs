@@ -185,8 +185,8 @@ namespace SymeLor.GeoMarketing.Backend
             if (this.Type == ColumnType.String || this.Type == ColumnType.DateTime)
                 return;
             // Deleting the row that holds the current minimum or maximum cannot be corrected
-            // locally, so the bound is set to the MinValue marker and a full recalculation is
-            // queued for commit.
+            // locally, so the minimum is set to the MinValue marker, the maximum to the MaxValue
+            // marker, and a full recalculation is queued for commit.
             if (_minimum == deletedValue)
             {
                 EventHub.FireEvent(ta, this, EventHub.EventType.MinimumChanged, false);
@@ -199,7 +199,7 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 EventHub.FireEvent(ta, this, EventHub.EventType.MaximumChanged, false);
                 ta.SaveObjectMemento(this);
-                _maximum = Decimal.MinValue;
+                _maximum = Decimal.MaxValue;
                 EventHub.Register(RecalcStatsOnCommit, EventHub.EventType.TransactionCommit);
                 EventHub.FireEvent(ta, this, EventHub.EventType.MaximumChanged, true);
             }
@@ -286,7 +286,7 @@ namespace SymeLor.GeoMarketing.Backend
                 EventHub.FireEvent(ta, this, EventHub.EventType.MaximumChanged, false);
                 if (ta != null)
                     ta.SaveObjectMemento(this);
-                _maximum = Decimal.MinValue;
+                _maximum = Decimal.MaxValue;
                 EventHub.Register(RecalcStatsOnCommit, EventHub.EventType.TransactionCommit);
                 EventHub.FireEvent(ta, this, EventHub.EventType.MaximumChanged, true);
             }
@@ -335,9 +335,11 @@ namespace SymeLor.GeoMarketing.Backend
             // see the final values.
             if (_isDirty)
                 ta.UpdateCookie.Resolve(this, ta);
-            // Decimal.MinValue in either bound is the marker set when a delete or update removed
-            // the current extreme, meaning the bound must be recomputed from all rows.
-            if (_minimum == Decimal.MinValue || _maximum == Decimal.MinValue)
+            // Decimal.MinValue in the minimum or Decimal.MaxValue in the maximum is the marker set
+            // when a delete or update removed the current extreme, meaning the bound must be
+            // recomputed from all rows. A maximum of Decimal.MinValue is the empty column's
+            // inverted range, which is recomputed as well.
+            if (_minimum == Decimal.MinValue || _maximum == Decimal.MinValue || _maximum == Decimal.MaxValue)
                 RecalcStats();
         }
         
@@ -477,7 +479,7 @@ namespace SymeLor.GeoMarketing.Backend
 		    byte[] suffix = Encoding.UTF8.GetBytes(_suffix);
 		    saveWriter.Write(suffix);
 
-		    byte[] stringBuf = Encoding.UTF8.GetBytes(_formulaString);
+		    byte[] stringBuf = Encoding.UTF8.GetBytes(_formulaString ?? "");
 		    saveWriter.Write(stringBuf.Length);
 		    saveWriter.Write(stringBuf);
 
@@ -1033,6 +1035,11 @@ namespace SymeLor.GeoMarketing.Backend
                 // members were modified
                 Column memberColumn = _layer.MemberColumn as Column; // Could be Project surrogate layer key column, which is not internal.Column.
                 EventHub.ObjectRange range = (EventHub.ObjectRange)args[0];
+                if (memberColumn == null)
+                {
+                    ta.UpdateCookie.MarkForUpdate(this, -1);
+                    return;
+                }
                 foreach (int index in range.UnsortedIndices(_layer.MemberLayer as Layer))
                 {
                     int ownerKey = memberColumn.GetOwnerKey(index);

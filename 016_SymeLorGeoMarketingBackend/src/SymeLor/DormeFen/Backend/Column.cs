@@ -253,8 +253,8 @@ namespace SymeLor.GeoMarketing.Backend
         }
 
         /// <summary>
-        /// The cached maximum uses the same decimal.MinValue marker as Minimum to signal a lazy
-        /// recalculation.
+        /// The cached maximum uses the decimal.MaxValue marker (set when the current maximum was
+        /// deleted or updated away) or decimal.MinValue to signal a lazy recalculation.
         /// </summary>
         public decimal Maximum
         {
@@ -280,7 +280,7 @@ namespace SymeLor.GeoMarketing.Backend
                     {
                         return 0;
                     }
-                    if (_maximum == decimal.MinValue)
+                    if (_maximum == decimal.MinValue || _maximum == decimal.MaxValue)
                     {
                         RecalcStats();
                     }
