@@ -38,9 +38,9 @@ namespace SymeLor.GeoMarketing.Backend
 
 				while (i >= 0)
 				{
-					// The search starts at the beginning, not at i. A ']' that comes before the
-					// first '[' ends the conversion and leaves the rest of the string untouched.
-					int j = s.IndexOf(']');
+					// The search starts at i, so a ']' that comes before the first '[' is skipped.
+					// A missing ']' ends the conversion and leaves the rest of the string untouched.
+					int j = s.IndexOf(']', i);
 
 					if (j < i)
 					{
