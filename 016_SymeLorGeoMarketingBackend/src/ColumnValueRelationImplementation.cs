@@ -73,9 +73,9 @@ namespace SymeLor.GeoMarketing.Backend
 				_relation.HandleUpdatePending(ta);
 				return;
 			}
-			// Any sender that is not the from layer, including either column, is handled as a
-			// change on the to side.
-			if (sender == _relation.FromLayer_Impl)
+			// The from layer or the from column is handled as a change on the from side; any
+			// other sender, including the to column, as a change on the to side.
+			if (sender == _relation.FromLayer_Impl || sender == _fromColumn)
 			{
 				EventHub.ObjectRange range;
 				// Without an ObjectRange argument the whole layer is treated as changed: indexes 0
@@ -256,11 +256,11 @@ namespace SymeLor.GeoMarketing.Backend
 
 		internal override void CollectColumns(Dictionary<Column, bool> cols)
 		{
-			// Assumes both columns resolve; a null column would make the dictionary calls throw.
+			// A column that does not resolve is skipped.
 			CheckCols();
-			if (!cols.ContainsKey(_fromColumn))
+			if (_fromColumn != null && !cols.ContainsKey(_fromColumn))
 				cols[_fromColumn] = false;
-			if (!cols.ContainsKey(_toColumn))
+			if (_toColumn != null && !cols.ContainsKey(_toColumn))
 				cols[_toColumn] = false;
 		}
 	}
