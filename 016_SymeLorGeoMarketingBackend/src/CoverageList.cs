@@ -144,9 +144,9 @@ namespace SymeLor.GeoMarketing.Backend
 
 		public Int32 MemorySize
 		{
-			// Estimate: 12 bytes per slot (4 + 8 + 8 bytes of fields) counts only part of the
-			// struct size.
-			get { return 8 + _data.Capacity * 12; }
+			// Estimate: 24 bytes per slot (4 + 8 + 8 bytes of fields, padded to 8-byte
+			// alignment).
+			get { return 8 + _data.Capacity * 24; }
 		}
 
 		// for debugging
