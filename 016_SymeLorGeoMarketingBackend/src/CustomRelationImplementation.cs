@@ -29,8 +29,8 @@ namespace SymeLor.GeoMarketing.Backend
 		}
 
 		/// <summary>
-		/// Unlike the other constructor this one registers no events, so pairs loaded from XML do
-		/// not react to layer changes.
+		/// Like the other constructor this one registers for layer changes, so pairs loaded from XML
+		/// react to them.
 		/// </summary>
 		public CustomRelationImplementation(Project project, XmlElement element, Relation rel)
 			: base(rel)
@@ -44,6 +44,8 @@ namespace SymeLor.GeoMarketing.Backend
 				int to = XmlTools.ParseIntAttribute(pair, "to", -1);
 				_pairs.Add(new PairOf<int>(from, to));
 			}
+			EventHub.Register(HandleObjectsChanged, _relation.FromLayer_Impl, EventHub.EventType.ObjectsChanged);
+			EventHub.Register(HandleObjectsChanged, _relation.ToLayer_Impl, EventHub.EventType.ObjectsChanged);
 		}
 
 		#region Properties
