@@ -935,7 +935,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 UpdateGeometryFromTarget(unsortedIndex, geometry, false);
                             }
 
-                            Point[][] geometry2 = _targetLayer.GetGeoObject(unsortedIndex).GetCoords();
+                            Point[][] geometry2 = _targetLayer.GetGeoObject(sortedIndex).GetCoords();
 
                             // The object is rewritten only when the coordinates really differ,
                             // which avoids needless geometry writes inside the transaction.
