@@ -393,8 +393,8 @@ namespace SymeLor.GeoMarketing.Backend
                 if ((latO == null) || Convert.IsDBNull(latO))
                     return null;
 
-                // Longitude is converted with the latitude column's number format.
-                longO = Column.ConvertToColumnType_TypeSafe(row[this._longitudeIndex], ColumnType.Double, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, true);
+                // Longitude is converted with its own column's number format.
+                longO = Column.ConvertToColumnType_TypeSafe(row[this._longitudeIndex], ColumnType.Double, this._importer._sourceSchema[this._longitudeIndex].NumberFormat, true);
                 if ((longO == null) || Convert.IsDBNull(longO))
                     return null;
 
@@ -443,9 +443,9 @@ namespace SymeLor.GeoMarketing.Backend
                         this._importer.StoreError(ErrorDescription.ErrorType.MatchErrorLatitude, index, this._latitudeIndex, corr_o);
                 }
 
-                // Here the final argument is false, while GetGeometry passes true for the same
-                // conversion, so the two may treat this cell differently.
-                longO = Column.ConvertToColumnType_TypeSafe(row[this._longitudeIndex], ColumnType.Double, this._importer._sourceSchema[this._latitudeIndex].NumberFormat, false);
+                // The conversion uses the same arguments as in GetGeometry, so both treat this
+                // cell alike.
+                longO = Column.ConvertToColumnType_TypeSafe(row[this._longitudeIndex], ColumnType.Double, this._importer._sourceSchema[this._longitudeIndex].NumberFormat, true);
                 if ((longO == null) || Convert.IsDBNull(longO))
                 {
                     this._importer.StoreError(ErrorDescription.ErrorType.MatchErrorLongitude, index, this._longitudeIndex, corr_o);
