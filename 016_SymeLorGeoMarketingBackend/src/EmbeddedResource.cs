@@ -67,7 +67,7 @@ namespace SymeLor.GeoMarketing.Backend
          {
             if (_disposed)
                throw new ObjectDisposedException(MethodInfo.GetCurrentMethod().DeclaringType.FullName);
-            ThreadSync.Enter(_cachedData);
+            ThreadSync.Enter(this);
             try
             {
                byte[] targ = null;
@@ -88,7 +88,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             finally
             {
-               ThreadSync.Exit(_cachedData);
+               ThreadSync.Exit(this);
             }
          }
       }
