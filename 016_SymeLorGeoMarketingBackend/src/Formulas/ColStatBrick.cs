@@ -271,6 +271,8 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
         public override void GetReferencedColumns(Dictionary<int, bool> colRefs)
         {
             AddColRef(colRefs, Column.ColumnID, true);
+            if (_baseBrick != null)
+                AddColRef(colRefs, BaseColumn.ColumnID, true);
             // If those values of a column that will be taken to compute a statistical value aren't valid
             // in a row to be evaluated, it must not be displayed there - even if _columnBrick's formula is invalid
             // in this row; thus each column must have its own context
