@@ -218,7 +218,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
         {
             get
             {
-                Layer l = _column.Layer;
+                Layer l = this.Column.Layer;
                 for (int i = 0; i < l.ColumnCount; i++)
                     if (l.GetColumn(i) == _column)
                         return Tools.ColumnIndexToCode(i);
