@@ -139,7 +139,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
 
         public override bool IsConstant
         {
-            get { return _origValue.IsConstant; }
+            get { return _origValue.IsConstant && _cultureString.IsConstant; }
         }
 
         public override void GetReferencedColumns(Dictionary<int, bool> colRefs)
