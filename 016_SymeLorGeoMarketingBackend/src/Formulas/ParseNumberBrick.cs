@@ -158,7 +158,7 @@ namespace SymeLor.GeoMarketing.Backend.Formulas
 
         public override bool IsConstant
         {
-            get { return _origString.IsConstant; }
+            get { return _origString.IsConstant && _cultureString.IsConstant; }
         }
 
         public override void GetReferencedColumns(Dictionary<int, bool> colRefs)
