@@ -317,7 +317,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
 		private int PostcodePenalty(int maxScore, string input, string correct)
 		{
 			int maxLen = Math.Max(input.Length, correct.Length);
-			int firstWrongChar = 0;
+			int firstWrongChar = Math.Min(input.Length, correct.Length);
 			for (int i = 0; i < Math.Min(input.Length, correct.Length); i++) {
 				if (input[i] != correct[i]) {
 					firstWrongChar = i; break;
