@@ -36,7 +36,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
             string cpgName = Path.ChangeExtension(filename, ".cpg");
             if (File.Exists(cpgName))
                 using (StreamReader tr = new StreamReader(cpgName, Encoding.Default))
-                    encoding = GetEncoding(tr.ReadLine());
+                    encoding = GetEncoding(tr.ReadLine() ?? "");
             using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
             using (BinaryReader br = new BinaryReader(fs))
             {
