@@ -600,10 +600,12 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder {
 
 					for(; _cityNameIdToName.ContainsKey(new NameId(compareCity.ObjectIndex, -1, normalizedCityCount)); normalizedCityCount++) {
 						string normalizedCity = GetNormalizedCityName(new NameId(compareCity.ObjectIndex, -1, normalizedCityCount));
-						int currentBestScore = LocalAlignmentCalculator.OptimalCityAndDistrictAlignment(normalizedCity, normalizedPart, city, true, out choosePart);
+						bool currentChoosePart;
+						int currentBestScore = LocalAlignmentCalculator.OptimalCityAndDistrictAlignment(normalizedCity, normalizedPart, city, true, out currentChoosePart);
 
 						if(lenghtForMapping < currentBestScore) {
 							lenghtForMapping = currentBestScore;
+							choosePart = currentChoosePart;
 							if(choosePart) {
 								maxLength = (normalizedPart.Length + normalizedCity.Length);
 							} else {
@@ -654,8 +656,11 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder {
 			}
 
 			int nonFuzzyLength = _countryPlugin.GetNonFuzzyLength();
-			// Both postcodes must have at least nonFuzzyLength characters for Substring. A
-			// differing prefix scores 0 however well the rest matches.
+			// A postcode shorter than nonFuzzyLength on either side has no fuzzy part and scores
+			// only an exact match. A differing prefix scores 0 however well the rest matches.
+			if(postcode.Length < nonFuzzyLength || correctPostcode.Length < nonFuzzyLength) {
+				return postcode.Equals(correctPostcode) ? 1f : 0f;
+			}
 			if(!postcode.Substring(0, nonFuzzyLength).Equals(correctPostcode.Substring(0, nonFuzzyLength))) {
 				return 0f;
 			}
@@ -696,7 +701,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder {
 			}
 
 			int nonFuzzyLength = _countryPlugin.GetNonFuzzyLength();
-			string inputNonFuzzy = postcode.Substring(0, nonFuzzyLength);
+			string inputNonFuzzy = postcode.Substring(0, Math.Min(nonFuzzyLength, postcode.Length));
 			List<int> weights = new List<int>();
 
 			foreach(KeyValuePair<string, int> results in _postcodeToIndex.GetPrefixValues(inputNonFuzzy)) {
