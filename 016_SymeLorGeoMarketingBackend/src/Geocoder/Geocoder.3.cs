@@ -80,7 +80,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                 {
                     // Reset for each postcode so that scores from a previous pair never carry
                     // over.
-                    streetScore = -1;
+                    streetScore = Int32.MinValue;
                     StreetId currBestStreetId = new StreetId();
                     int currBestStreetIdx = -1;
                     int currBestHouseIndex = -1;
@@ -391,7 +391,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                     }
 
                     // Subtract quality if the actual matched housnumberindex is different from the matching candidate
-                    if (bestHouseIndex != houseNumber || bestLetter != houseLetter)
+                    if (bestHouseIndex < 0 || bestHouseIndex != houseNumber || bestLetter != houseLetter)
                     {
                         if (result.StreetQuality == 100)
                         {
