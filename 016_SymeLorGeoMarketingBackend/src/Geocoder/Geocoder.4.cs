@@ -503,7 +503,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                 }
                 else
                 {
-                    return (letter > 'z' && letter < lastLetter);
+                    return (letter > 'z' && letter <= lastLetter);
                 }
             }
             else if (firstLetter < 'a' && lastLetter < 'a' && letter < 'a')
