@@ -538,6 +538,8 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                                 return "";
                             } else if (numbreak >= 0) {
                                 res = res.Substring(0, numbreak);
+                            } else if (pc.Length < res.Length) {
+                                res = pc;
                             }
                         }
                     }
