@@ -122,9 +122,9 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
         {
             //fill the data structures of the instance using datablocks on offsets
             XmlElement geoCoderData = (XmlElement)xmlDoc.SelectSingleNode("/geocoder");
-            // Unlike the binary path, the XML path never sets _countryPlugin, so after an XML load
-            // the plugin stays at whatever it held before.
+            // As in the binary path, the plugin is resolved from the country code read here.
             this._countryCode = XmlTools.GetStringAttribute(geoCoderData, "countryCode", "DE");
+            this._countryPlugin = this._project.Backend.GetCountryPlugin(_countryCode);
             XmlNodeList dataBlocks = geoCoderData.SelectNodes("dataBlock");
             foreach (XmlElement entryBlock in dataBlocks)
             {
@@ -205,6 +205,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
         internal ICountryPlugin CountryPlugin { get { return this._countryPlugin; } }
         public bool HasPostcodeFormat(string postCode)
         {
+            if (!this._extendedDataCached) LoadExtendedData();
             return this._countryPlugin.HasPostcodeFormat(postCode);
         }
         /// <summary>
