@@ -756,10 +756,10 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
 				if (!cities.Contains(pId.CityIndex))
 					cities.Add(pId.CityIndex);
 
-			for (int i = 0; i < cities.Count; i++)
+			for (int i = 0; i < candidates.Count; i++)
 			{
-				// The loop runs over the count of distinct cities but reads candidates[i], so only
-				// the first cities.Count candidates are checked.
+				// The loop runs over every candidate and reads candidates[i], so all candidates
+				// are checked.
 				foreach (int pcIndex in _citypartToPostcodeIndex.GetValues(candidates[i]))
 				{
 					foreach (System.Collections.Generic.KeyValuePair<StreetId, int> s in _streetIdToIndex.GetValuesPC(pcIndex, candidates[i].CityIndex))
