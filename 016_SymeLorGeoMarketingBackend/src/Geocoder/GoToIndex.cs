@@ -91,9 +91,10 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
       private void InitFromXml(XmlDocument xmlDoc)
       {
          XmlElement root = (XmlElement)xmlDoc.SelectSingleNode("/goToIndex");
-         // Defaults to "DE" when the attribute is absent; the country plugin is not resolved on
-         // this path, unlike the binary path.
+         // Defaults to "DE" when the attribute is absent; the country plugin is resolved as on the
+         // binary path.
          _countryCode = XmlTools.GetStringAttribute(root, "countryCode", "DE");
+         _countryPlugin = _project.Backend.GetCountryPlugin(_countryCode);
          foreach (XmlElement dataBlockElem in root.SelectNodes("dataBlock"))
             switch (dataBlockElem.GetAttribute("type"))
             {
