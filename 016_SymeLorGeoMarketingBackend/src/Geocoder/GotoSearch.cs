@@ -22,7 +22,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
             DateTime start = DateTime.UtcNow;
             List<GoToResult> gotoResultArray = new List<GoToResult>();
             // Starts at 1 and only grows, so it could serve as a divisor without being zero.
-            // Within this method it is collected and then not used again.
+            // It is used below to rescale the index scores before they are merged.
             int reference = 1;
             int i;
             for (i = 0; i < gt.Length; i++)
@@ -39,6 +39,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                 }
             }
             GoToResult[] gotoResults = gotoResultArray.ToArray();
+            NormalizeAndSortGotoResults(ref gotoResults, reference, position);
 
             DateTime timeout = start + TimeSpan.FromSeconds(allowedLatency);
 
