@@ -24,6 +24,8 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
             }
             // Encoding.Default is the system ANSI code page, not UTF-8.
             StreamReader myFile = new StreamReader(filename, Encoding.Default);
+            try
+            {
             while (!myFile.EndOfStream)
             {
                 string line = myFile.ReadLine();
@@ -62,7 +64,11 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                     }
                 }
             }
-            myFile.Close();
+            }
+            finally
+            {
+                myFile.Close();
+            }
         }
 
         /// <summary>
@@ -77,6 +83,8 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                 throw new IOException();
             }
             StreamReader myFile = new StreamReader(filename, Encoding.Default);
+            try
+            {
             while (!myFile.EndOfStream)
             {
                 string line = myFile.ReadLine();
@@ -107,7 +115,11 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                     }
                 }
             }
-            myFile.Close();
+            }
+            finally
+            {
+                myFile.Close();
+            }
         }
     }
 }
