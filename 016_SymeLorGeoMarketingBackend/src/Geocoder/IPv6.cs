@@ -56,8 +56,8 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
 			byte[] ret = new byte[16];
 			for (int i = 0; i < 8; i++)
 			{
-				ret[i * 2] = bytes[14 - 2 * i];
-				ret[i * 2 + 1] = bytes[15 - 2 * i];
+				ret[i * 2] = bytes[15 - 2 * i];
+				ret[i * 2 + 1] = bytes[14 - 2 * i];
 			}
 			return ret;
 		}
