@@ -145,7 +145,11 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                 // An entry with a negative part index is held back; any other entry is returned at
                 // once.
                 if (key.PartIndex < 0)
+                {
+                    if (prevRecord.Key.CityIndex >= 0)
+                        yield return prevRecord;
                     prevRecord = new KeyValuePair<PG, Point>(key, value);
+                }
                 else
                     yield return new KeyValuePair<PG, Point>(key, value);
 
