@@ -156,9 +156,12 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 List<IRoutingIndex> ri = new List<IRoutingIndex>();
 
-                foreach (IRoutingIndex rit in referenceProject.RoutingIndices)
+                if (referenceProject != null)
                 {
-                    ri.Add(rit);
+                    foreach (IRoutingIndex rit in referenceProject.RoutingIndices)
+                    {
+                        ri.Add(rit);
+                    }
                 }
 
                 this.RoutingIndices = ri.ToArray();
@@ -257,7 +260,7 @@ namespace SymeLor.GeoMarketing.Backend
                             {
                                 RouteFocusedLocations(tr, result.OuterProgress);
                             }
-                            if (!RoutingCompleteForWhatIf_Complete)
+                            if (!RoutingCompleteForWhatIf_Focused)
                             {
                                 RouteFocusedLocations(tr, result.OuterProgress);
                             }
