@@ -434,10 +434,6 @@ namespace SymeLor.GeoMarketing.Backend {
                             Int32 idx = locationMapping[key.LocationId];
                             Double distance = GetDistance(key.EdgeId, key.LocationId);
                             Double potential = GetMainPotentialOnEdge(key.EdgeId);
-                            // i advances once per non-null column so that it indexes
-                            // _polygonStreetCount in step with the columns that actually have
-                            // values.
-                            Int32 i = 0;
                             for (Int32 c = 0; c < _allPotentialColumns.Length; c++) {
                                 // The shared values buffer is reset for every column, so values
                                 // from the previous edge cannot leak into this one.
@@ -451,11 +447,11 @@ namespace SymeLor.GeoMarketing.Backend {
                                             Double value = Math.Max(0, _allPotentialColumns[c].GetValueAsDouble(potObjID));
                                             // Missing values marked with xNoDouble are skipped so
                                             // they do not add to the sum.
-                                            if (value != xNoDouble) { polyValue += value; }
+                                            // A polygon's value is shared among the streets it is
+                                            // assigned to, e.g. 300 over 3 streets puts 100 on each.
+                                            if (value != xNoDouble) { polyValue += value / _polygonStreetCount[potObjID]; }
                                         }
-                                        // A polygon's value is shared among the streets it is
-                                        // assigned to, e.g. 300 over 3 streets puts 100 on each.
-                                        values[c] = polyValue / _polygonStreetCount[i++];
+                                        values[c] = polyValue;
                                     } else {
                                         // potential is given for a point layer, so we use the point's value
                                         foreach (Int32 potObjID in GetPotentialIdsOn(key.EdgeId)) {
