@@ -319,6 +319,12 @@ namespace SymeLor.GeoMarketing.Backend
                     if(routedVertices != null)((System.IDisposable)(routedVertices)).Dispose();
                 }
             }
+            catch (TransactionCancelledException)
+            {
+                if (collectAllocationInfo) _routingCompleteFor.Remove(locationIndex);
+                else _routingCompleteFor[locationIndex] = false;
+                throw;
+            }
             finally
             {
                 epp.FireReset();
@@ -434,6 +440,13 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                     }
                 }
+                catch (TransactionCancelledException)
+                {
+                    ((System.IDisposable)_streetPolygonMapping).Dispose();
+                    _streetPolygonMapping = null;
+                    _polygonStreetCount = null;
+                    throw;
+                }
                 finally
                 {
                     epp.FireReset();
@@ -498,6 +511,12 @@ namespace SymeLor.GeoMarketing.Backend
                             _tempRCI.Insert(new MultiRouterEdgeId(snap.Value.RoutingIndexId, snap.Value.Edge.ExtendedObjectIndex), unsortedIndex);
                         }
                     }
+                }
+                catch (TransactionCancelledException)
+                {
+                    ((System.IDisposable)_tempRCI).Dispose();
+                    _tempRCI = null;
+                    throw;
                 }
                 finally
                 {
@@ -796,6 +815,11 @@ namespace SymeLor.GeoMarketing.Backend
                     _coverageIs.Insert(lastEdgeId, sum);
                 }
             }
+            catch (TransactionCancelledException)
+            {
+                _allocationValidForIs = false;
+                throw;
+            }
             finally
             {
                 epp.FireReset();
@@ -907,6 +931,11 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     _coverageWhatIf.Insert(lastEdgeId, sum);
                 }
+            }
+            catch (TransactionCancelledException)
+            {
+                _allocationValidForWhatIf = false;
+                throw;
             }
             finally
             {
