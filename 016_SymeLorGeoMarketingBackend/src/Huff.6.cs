@@ -39,12 +39,12 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				for (int i = 0; i < zones.Length; i++)
 				{
-					// With no more distinct values than zones, zone i gets the (i+1)-th smallest
-					// value. The smallest value becomes the lower label of zone 0 instead. Zones
+					// With no more distinct values than zones, zone i gets the i-th smallest
+					// value. The smallest value is also the lower label of zone 0. Zones
 					// past the data get double.MinValue, so no value can fall into them and they
 					// stay empty.
-					if (i + 1 < sortedUniqueDistances.Length)
-						zones[i] = sortedUniqueDistances[i + 1];
+					if (i < sortedUniqueDistances.Length)
+						zones[i] = sortedUniqueDistances[i];
 					else
 						zones[i] = double.MinValue;
 				}
@@ -120,8 +120,8 @@ namespace SymeLor.GeoMarketing.Backend
 					var unsortedIndex = targetLayer.SortedIndexToUnsortedIndex_Impl(insertedSortedIndex);
 					zoneMapping[new PairOf<int>(remappedLocationIndex, i)] = insertedSortedIndex;
 					// Borders are stored as fractions and shown as percentages. The lower bound of
-					// zone 0 is minDistance, and minDistance is not multiplied by 100.
-					var str = string.Format(zoneAroundPattern, i == 0 ? minDistance.ToString("N1") : (zones[i - 1] * 100).ToString("N1"), "<" + (zones[i] * 100).ToString("N1"), locName);
+					// zone 0 is minDistance, also shown as a percentage.
+					var str = string.Format(zoneAroundPattern, i == 0 ? (minDistance * 100).ToString("N1") : (zones[i - 1] * 100).ToString("N1"), "<" + (zones[i] * 100).ToString("N1"), locName);
 					huffIdColumn[unsortedIndex] = str;
 					huffZonesSourceColumn[unsortedIndex] = locName;
 					for (int j = 0; j < shareZonesDataColumn.Length; j++)
