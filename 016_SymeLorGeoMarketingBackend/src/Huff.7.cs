@@ -1004,7 +1004,7 @@ namespace SymeLor.GeoMarketing.Backend
 		private static string Convert(double time)
 		{
 			int hrs = (int)Math.Floor(time);
-			int min = (int)Math.Floor(((time - hrs) * 60));
+			int min = (int)Math.Floor((((decimal)time - hrs) * 60));
 			string retValHrs = hrs.ToString();
 
 			string retValMin = string.Empty;
