@@ -380,8 +380,10 @@ namespace SymeLor.GeoMarketing.Backend {
                         RouteFocusedLocations(transaction, result.OuterProgress);
 
                     // canceling
-                    if(_routedDistances == null)
+                    if(_routedDistances == null) {
+                        _locationLayer.CommitTransaction();
                         return false;
+                    }
 
                     // now the remaining potential
                     progress.FireStep(progressCount++);
@@ -391,14 +393,10 @@ namespace SymeLor.GeoMarketing.Backend {
                     if(!_allocationValidForIs) CalculatePotential_Is(transaction, result.OuterProgress);
 
                     ownSourceLayerKeys = GetOwnLocationKeys(parameters.OwnLocationsString, parameters.CompetitionColumn);
+                    _locationLayer.CommitTransaction();
                 } catch {
                     _locationLayer.RollbackTransaction();
                     throw;
-                } finally {
-                    // This commit runs in the finally block even after the catch has already
-                    // rolled back and rethrown, so on failure both rollback and commit are called
-                    // on the same transaction.
-                    _locationLayer.CommitTransaction();
                 }
                 result.OwnSourceKeys = ownSourceLayerKeys;
 
