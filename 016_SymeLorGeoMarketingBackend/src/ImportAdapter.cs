@@ -652,6 +652,8 @@ namespace SymeLor.GeoMarketing.Backend
 						((CacheBlockStream)this._targetLayerStreamBundle.SortIndexStream).CloseWithoutSaving();
 					if (this._targetLayerStreamBundle.SortOrderStream != null)
 						((CacheBlockStream)this._targetLayerStreamBundle.SortOrderStream).CloseWithoutSaving();
+					if (this._targetLayerStreamBundle.MapAnchorsStream != null)
+						((CacheBlockStream)this._targetLayerStreamBundle.MapAnchorsStream).CloseWithoutSaving();
 					this._targetLayerStreamBundle = new LayerStreamBundle();
 					// If any edge was invalidated, the whole box is recomputed from the layer.
 					// Otherwise the box grown during the run is stored directly, which avoids a
@@ -669,6 +671,7 @@ namespace SymeLor.GeoMarketing.Backend
 					this._isGeocoding_Match = false;
 					this._isGeocoding_XY = false;
 					this._isGeocoding_Address = false;
+					this._unroundedValues.Clear();
 					this._targetLayer.RollbackTransaction();
 				}
 				else
@@ -1454,6 +1457,8 @@ namespace SymeLor.GeoMarketing.Backend
 						this.MarkObjectUpdated(importIndex, false);
 						return new ImportResult(ImportResultType.MatchedNotChanged, -1, -1);
 					}
+					if (!this._createObjectsOnGeocode)
+						return new ImportResult(ImportResultType.OK, -1, -1);
 				}
 
 
@@ -2363,7 +2368,11 @@ namespace SymeLor.GeoMarketing.Backend
 					// Nearest-value matching needs numeric distances, so it cannot be used on a
 					// text compare column with text comparison.
 					if (this._compareColumnObject.Type == ColumnType.Text && this._compareAsText)
+					{
+						this._beginCount = 0;
+						this._targetLayer.RollbackTransaction();
 						throw new ArgumentException("Err_CantFindNearestOnStringColumn");
+					}
 				}
 				if (this._compareAsText)
 					this._compareIndex = this.CreateStringIndex(FormatProvider(this._compareColumn.Format), this._compareColumnObject,
@@ -2978,7 +2987,7 @@ namespace SymeLor.GeoMarketing.Backend
 		/// Holds Sum results for Integer and Decimal columns as doubles keyed by import-column
 		/// index, then by physical row. They are written to the columns only on a successful
 		/// EndImport, so repeated sums on one row add up unrounded and are rounded only once. A
-		/// cancel leaves them in place until the next successful EndImport clears them.
+		/// cancel discards them.
 		/// </summary>
 		Dictionary<int, Dictionary<int, double>> _unroundedValues = new Dictionary<int, Dictionary<int, double>>();
 	}
