@@ -124,7 +124,7 @@ namespace SymeLor.GeoMarketing.Backend
             }
             else
             {
-                int[] keys = ((EventHub.ObjectRange)args[0]).Keys(_relations[myIndex].FromLayer_Impl);
+                int[] keys = ((EventHub.ObjectRange)args[0]).Keys(type == EventHub.EventType.RelationChanged_ToSide ? _relations[myIndex].ToLayer_Impl : _relations[myIndex].FromLayer_Impl);
                                 
                 for (int i = myIndex + 1; i < _relations.Length; i++)
                 {
