@@ -69,7 +69,7 @@ namespace SymeLor.GeoMarketing.Backend
 							// An aggregated column above whose mode differs from this level's
 							// column can no longer be aggregated straight from the level below, so
 							// its mode is reset to None.
-							if (upper.IsAggregatedFromBelow && upper.AggregationMode != col.AggregationMode)
+							if (upper != null && upper.IsAggregatedFromBelow && upper.AggregationMode != col.AggregationMode)
 								upper.AggregationMode = ColumnAggregationMode.NoAggregation;
 						}
 					}
