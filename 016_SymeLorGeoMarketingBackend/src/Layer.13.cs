@@ -328,7 +328,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 {
                                     cellValueLower = cellValueLower.Substring(0, index) + replacement + cellValueLower.Substring(index + seek.Length);
                                     cellValue = cellValue.Substring(0, index) + replacement + cellValue.Substring(index + seek.Length);
-                                    index = cellValueLower.IndexOf(seek, index + replacement.Length);
+                                    index = cellValueLower.IndexOf(seek, index + replacement.Length, StringComparison.Ordinal);
                                 }
                                 column[unsortedIndex] = cellValue;
                             }
@@ -475,6 +475,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         int index = cellValueLower.IndexOf(seek, StringComparison.Ordinal);
                                         if (index >= 0)
                                         {
+                                            int found = 0;
                                             while (index >= 0)
                                             {
                                                 cellValueLower = cellValueLower.Substring(0, index) + replacement +
@@ -484,10 +485,11 @@ namespace SymeLor.GeoMarketing.Backend
                                                 // Each replaced occurrence in a cell is counted
                                                 // separately. For example, replacing "a" in "banana"
                                                 // adds 3.
-                                                occurrences++;
-                                                index = cellValueLower.IndexOf(seek, index + replacement.Length);
+                                                found++;
+                                                index = cellValueLower.IndexOf(seek, index + replacement.Length, StringComparison.Ordinal);
                                             }
                                             column.SetValue(i, cellValue, ta);
+                                            occurrences += found;
                                         }
                                         break;
                                 }
@@ -935,7 +937,7 @@ namespace SymeLor.GeoMarketing.Backend
             targetLayer.WriteLock();
 
             IProjection defaultProjection = targetLayer.DefaultProjection;
-            int unsortedIndex = this.SortedIndexToUnsortedIndex_Impl(originalResult.RowIndex);
+            int unsortedIndex = originalResult.RowIndex;
             Point centroid = this.GetGeoObjectCentroid_Unsorted_Impl(unsortedIndex);
             // A box around the single centroid point selects the target polygons whose boxes
             // overlap it. Each one is then checked exactly after projection.
