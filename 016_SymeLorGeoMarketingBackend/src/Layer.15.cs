@@ -407,6 +407,7 @@ namespace SymeLor.GeoMarketing.Backend
                   ((CacheBlockStream)streams.ObjectKeyStream).CloseWithoutSaving();
                   ((CacheBlockStream)streams.SortIndexStream).CloseWithoutSaving();
                   ((CacheBlockStream)streams.SortOrderStream).CloseWithoutSaving();
+                  ((CacheBlockStream)streams.MapAnchorsStream).CloseWithoutSaving();
 
                   target2.SetBoundingBox(bbox, projectedBbox);
 
