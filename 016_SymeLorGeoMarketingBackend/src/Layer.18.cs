@@ -75,6 +75,10 @@ namespace SymeLor.GeoMarketing.Backend {
 						break;
 					}
 				}
+				if (exportRenderer.Count == 0) {
+					exportRenderer.Add(null);
+					exportParams.Add(null);
+				}
 				exportLabelRenderer.Add((IBackendRenderer)formatFrom.LabelRenderer);
 				// The label renderer may be null; a null param keeps the lists aligned.
 				if (exportLabelRenderer[0] != null) {
@@ -190,7 +194,7 @@ namespace SymeLor.GeoMarketing.Backend {
 							if (outAllocData.DistanceMatrixOffset >= 0) {
 								// A distance matrix with no entries is dropped rather than
 								// exported empty.
-								int count = _project.ReadInt(outAllocData.DistanceMatrixOffset, sizeof(RGX_BlockHeader), _key);
+								int count = _project.ReadInt(outAllocData.DistanceMatrixOffset, sizeof(RGX_BlockHeader), currentLayer._key);
 								if (count == 0)
 									outAllocData.DistanceMatrixOffset = -1;
 							}
@@ -617,7 +621,7 @@ namespace SymeLor.GeoMarketing.Backend {
 								// second pass, from offset 8 just past the two counts, rewrites
 								// node IDs to match the new object order.
 								long blockSize = 4 + 4 + sizeof(RGX_BlockHeader);
-								using (CacheBlockStream cbs = new CacheBlockStream(_project, outAllocData.DistanceMatrixOffset, _key, true)) {
+								using (CacheBlockStream cbs = new CacheBlockStream(_project, outAllocData.DistanceMatrixOffset, currentLayer._key, true)) {
 									using (BinaryReader br = new BinaryReader(cbs)) {
 										Int32 nodeCount = br.ReadInt32();
 										Int32 indexCount = br.ReadInt32();
