@@ -700,7 +700,25 @@ namespace SymeLor.GeoMarketing.Backend
        {
            get
            {
-               return this._columns;
+               if (_disposed)
+                   throw new ObjectDisposedException(MethodBase.GetCurrentMethod().DeclaringType.FullName);
+               Transaction ta = StartAndGetTransaction(null);
+               IColumn[] columns;
+               try
+               {
+                   ReadLock(ta);
+                   if (!_extendedDataCached)
+                       LoadExtendedData();
+
+                   columns = this._columns.ToArray();
+                   CommitTransaction();
+               }
+               catch
+               {
+                   RollbackTransaction();
+                   throw;
+               }
+               return columns;
            }
        }
        public IColumn GetColumnByID(int columnID)
