@@ -644,7 +644,7 @@ namespace SymeLor.GeoMarketing.Backend
                                             if (ibr is SymeLor.GeoMarketing.Backend.Renderers.IndividualRenderer)
                                             {
                                                 def = ibr;
-                                                ta.SaveObjectMemento(def);
+                                                ta1.SaveObjectMemento(def);
                                                 ((SymeLor.GeoMarketing.Backend.Renderers.IndividualRenderer)def).FixReferences(ta1);
                                                 def.SetParameter("REFERENCE_FIXING_ACTIVE", false);
                                                 ((SymeLor.GeoMarketing.Backend.Renderers.IndividualRenderer)def).StoreAllForUndo(ta1);
@@ -654,7 +654,7 @@ namespace SymeLor.GeoMarketing.Backend
                                         IBackendRenderer lbl = (IBackendRenderer)ml.LabelRenderer;
                                         if (lbl != null)
                                         {
-                                            ta.SaveObjectMemento(lbl);
+                                            ta1.SaveObjectMemento(lbl);
                                             ((SymeLor.GeoMarketing.Backend.Renderers.LabelRenderer)lbl).FixReferences(ta1);
                                             lbl.SetParameter("REFERENCE_FIXING_ACTIVE", false);
                                             ((SymeLor.GeoMarketing.Backend.Renderers.LabelRenderer)lbl).StoreAllForUndo(ta1);
