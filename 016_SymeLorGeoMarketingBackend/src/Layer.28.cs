@@ -243,9 +243,9 @@ namespace SymeLor.GeoMarketing.Backend
               if (r is Renderers.IndividualRenderer) // found template
               {
                 template = r;
-                // The renderer state is saved into the insert transaction before it is changed, so
-                // it can be undone together with the inserted objects.
-                ta.SaveObjectMemento(template);
+                // The renderer state is saved into the layout transaction before it is changed, so
+                // the renderer change can be undone.
+                textTA.SaveObjectMemento(template);
                 break;
               }
             }
