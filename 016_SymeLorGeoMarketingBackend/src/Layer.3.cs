@@ -832,11 +832,12 @@ namespace SymeLor.GeoMarketing.Backend
 						for (int i = 0; i < PhysicalObjectCount_Impl; ++i)
 						{
 							// Each source record is a key, followed by an 8-byte anchor that is
-							// read only when the key still matches. Slots that are skipped keep
+							// written only when the key still matches. Slots that are skipped keep
 							// their current bytes.
 							int wasKey = rs.ReadInt32();
 							if (wasKey < 0 || IsDeletedOrGrouped_Impl(i))
 							{	// did not exist when grouping disband list was produced
+								rs.ReadUInt64();
 								ds.Seek(sizeof(ulong), SeekOrigin.Current);
 							}
 							else
@@ -844,6 +845,7 @@ namespace SymeLor.GeoMarketing.Backend
 								int newKey = UnsortedIndexToKey_Impl(i);
 								if (wasKey != newKey)
 								{	// new objects
+									rs.ReadUInt64();
 									ds.Seek(sizeof(ulong), SeekOrigin.Current);
 								}
 								else
