@@ -31,10 +31,8 @@ namespace SymeLor.GeoMarketing.Backend
                         _project.Backend.RemoveFromGlobalUndoQueue(uStack[j]);
                     }
                     uStack.RemoveRange(0, i+1);
-                    // The change is only announced when the stack ends up empty.
-                    if (uStack.Count == 0) {
-                        FireUndoStackChanged();
-                    }
+                    // The change is announced whenever entries were removed.
+                    FireUndoStackChanged();
 
                     break;
                 }
@@ -137,7 +135,7 @@ namespace SymeLor.GeoMarketing.Backend
                     // prefix and suffix strings.
                     size += 4; // Quickinfo: count
                     for (int i = 0; i < _defaultQuickinfo.Length; ++i) {
-                        size += BLOCKCODE_AGGREGATIONCELLREFS; // Quickinfo: column ID
+                        size += 4 + 4 + 4; // Quickinfo: column ID, prefix length, suffix length
                         if (_defaultQuickinfo[i].Prefix != null) size += Encoding.UTF8.GetByteCount(_defaultQuickinfo[i].Prefix); // Quickinfo: prefix
                         if (_defaultQuickinfo[i].Suffix != null) size += Encoding.UTF8.GetByteCount(_defaultQuickinfo[i].Suffix); // Quickinfo: suffix
                     }
