@@ -297,9 +297,9 @@ namespace SymeLor.GeoMarketing.Backend
 					);
 				}
 				else {
-					// The block size is cut to int here, so blocks of 2 GB or more do not compare
+					// The block size is kept as long here, so blocks of 2 GB or more compare
 					// correctly.
-					int curSize = (int) _project.GetBlockSize(current);
+					long curSize = _project.GetBlockSize(current);
 					if (curSize >= size) { return; }
 					_allocData.DistanceMatrixOffset = _project.ReallocateBlock(current, size, true);
 				}
@@ -803,7 +803,7 @@ namespace SymeLor.GeoMarketing.Backend
 				EventHub.FireEvent(ta, ownerColumn, EventHub.EventType.NameChanged, false);
 				Layer newLayer = CreateLayer(
 					_project, LayerType.Physical, ownerLayerName, (ProjectFolder) Folder, true,
-					_project.CreateMemberKey(), segmented, OwnerColumn.Length
+					_project.CreateMemberKey(), segmented, ownerColumn.Length
 				);
 				ownerColumn.SetOwnerLayer(newLayer, ta);
 				ta.AddCreatedMember(newLayer);
