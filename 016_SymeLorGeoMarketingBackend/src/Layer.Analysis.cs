@@ -564,7 +564,7 @@ namespace SymeLor.GeoMarketing.Backend
                         dmp.SortedIndexB = j; // before call to ResortedLayerView
                         object valB = sources.MatchColumnB[dmp.UnsortedIndexB];
 
-                        if (sources.MatchColumnA[dmp.UnsortedIndexA].Equals(sources.MatchColumnB[dmp.UnsortedIndexB]))
+                        if (valA == null && valB == null || valA != null && valB != null && valA.Equals(valB))
                         {
                             dmp.NameB = sources.IdColumnB[dmp.UnsortedIndexB].ToString();
                             Point ptB = sources.LayerB.GetGeoObjectCentroid_Unsorted_Impl(dmp.UnsortedIndexB);
