@@ -45,17 +45,14 @@ namespace SymeLor.GeoMarketing.Backend
                         values[j] = _layer.GetColumn(j)[unsorted];
                     IGeoObject g = _layer.GetGeoObject_Unsorted_Impl(unsorted);
                     coords = g.GetCoords();
+                    // The transaction is committed on success and rolled back on failure, so
+                    // every path ends it once per object.
+                    _layer.CommitTransaction();
                 }
                 catch
                 {
                     _layer.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    // Commit runs in finally even after the catch has rolled back, so every path
-                    // calls it once per object.
-                    _layer.CommitTransaction();
                 }
 
                 yield return new KeyValuePair<object[], Point[][]>(values, coords);
@@ -89,15 +86,12 @@ namespace SymeLor.GeoMarketing.Backend
                     int unsorted = _layer.SortedIndexToUnsortedIndex_Impl(i);
                     for (int j = 0; j < columnCount; j++)
                         values[j] = _layer.GetColumn(j)[unsorted];
+                    _layer.CommitTransaction();
                 }
                 catch
                 {
                     _layer.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    _layer.CommitTransaction();
                 }
 
                 yield return values;
@@ -110,12 +104,13 @@ namespace SymeLor.GeoMarketing.Backend
         {
             get
             {
-                // The schema is built under a transaction that is committed in every case, after a
-                // rollback on failure.
+                // The schema is built under a transaction that is committed on success and rolled
+                // back on failure.
                 _layer.StartAndGetTransaction(null);
+                SourceColumnDescription[] cols;
                 try
                 {
-                SourceColumnDescription[] cols = new SourceColumnDescription[_layer.ColumnCount];
+                cols = new SourceColumnDescription[_layer.ColumnCount];
 
                 for (Int32 i = 0; i < cols.Length; i++)
                 {
@@ -151,18 +146,14 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                     }
                 }
-                return cols;
+                _layer.CommitTransaction();
                 }
                 catch
                 {
                     _layer.RollbackTransaction();
                     throw;
                 }
-                finally
-                {
-                    _layer.CommitTransaction();
-                }
-
+                return cols;
             }
         }
 
