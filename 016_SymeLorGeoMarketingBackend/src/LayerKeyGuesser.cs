@@ -108,7 +108,7 @@ namespace SymeLor.GeoMarketing.Backend
         /// Matches ranges like " 5k - 10k" or " 5.000-10.000"; the lookbehind requires a space
         /// before the first number, and both numbers must end in K/k or a thousands group.
         /// </summary>
-        static readonly Regex FROM_TO_CITYSIZE_REGEX = new Regex(@"(?<=\s)([0-9]{1,3}(?:[.,][0-9]{3})*)(?:[.,]|K|k)\s*-\s*([0-9]{1,3}(?:[.,][0-9]{3})*)(?:[.,]000|K|k)(?=(?:\s|$))", RegexOptions.CultureInvariant | RegexOptions.Compiled);
+        static readonly Regex FROM_TO_CITYSIZE_REGEX = new Regex(@"(?<=\s)([0-9]{1,3}(?:[.,][0-9]{3})*)(?:[.,]000|K|k)\s*-\s*([0-9]{1,3}(?:[.,][0-9]{3})*)(?:[.,]000|K|k)(?=(?:\s|$))", RegexOptions.CultureInvariant | RegexOptions.Compiled);
 
         /// <summary>
         /// Matches "unter 20k", "under 20.000" or "&lt;20k"; the value must end in K/k or
