@@ -118,15 +118,12 @@ namespace SymeLor.GeoMarketing.Backend
                 section.SetHeaderMargin_Impl(newHeaderMargin, true, false);
                 section.SetFooterMargin_Impl(newFooterMargin, true, false);
                 section.ArrangeElementsInSectionOnPages();//frame is set to new
+                _Layout.CommitTransaction();
             }
             catch
             {
                 _Layout.RollbackTransaction();
                 throw;
-            }
-            finally
-            {
-                _Layout.CommitTransaction();
             }
         }
 
@@ -609,7 +606,11 @@ namespace SymeLor.GeoMarketing.Backend
             }
 
             ElementListEntry entry = GetElementListEntry(le);
-            if (entry != null)
+            if (le.Type == LayoutElementType.LEGEND_ELEMENT || le.Type == LayoutElementType.UNDEFINED)
+            {
+                section.AdaptWidth(le.Key, 1f / _yScale, _yScale);
+            }
+            else if (entry != null)
             {
                 le.SetRectangleWithoutSectionArrangement(entry.ResultingRectangle);
             }
