@@ -910,9 +910,10 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     throw new ObjectDisposedException(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName);
                 }
-                _owner.StartAndGetTransaction(null);//public method
+                Transaction t = _owner.StartAndGetTransaction(null);//public method
                 try
                 {
+                    _owner.ReadLock(t);
                     if (_mapLayer != null)
                         return _mapLayer.LegendRectangle;
                     return _rect;
