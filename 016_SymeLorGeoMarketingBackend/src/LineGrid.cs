@@ -219,6 +219,7 @@ namespace SymeLor.GeoMarketing.Backend
                 value.Zone = zone;
                 value.BaseDistance = (startDistance + endDistance) / 2;
                 value.RoadDistance = 0;
+                value.Hit = true;
                 // A road distance of 0 is the best this tile could get from the segment. If even
                 // that loses, the geometric work below is skipped.
                 if (value.ZoneCompareTo(oldValue) >= 0)
@@ -392,6 +393,7 @@ namespace SymeLor.GeoMarketing.Backend
                 value.Zone = zone;
                 value.BaseDistance = distance;
                 value.RoadDistance = 0;
+                value.Hit = true;
                 if (value.ZoneCompareTo(oldValue) >= 0)
                 {
                     return;
@@ -531,11 +533,11 @@ namespace SymeLor.GeoMarketing.Backend
             // line misses.
             int ixFrom = (int)Math.Floor((double)(Math.Min(from.X, to.X) - _west) / (double)_tileSize);
             ixFrom = Math.Max(ixFrom, 0);
-            int ixTo = (int)Math.Ceiling((double)(Math.Max(from.X, to.X) - _west) / (double)_tileSize);
+            int ixTo = (int)Math.Ceiling((double)(Math.Max(from.X, to.X) + 1 - _west) / (double)_tileSize);
             ixTo = Math.Min(ixTo, _xTiles);
             int iyFrom = (int)Math.Floor((double)(Math.Min(from.Y, to.Y) - _south) / (double)_tileSize);
             iyFrom = Math.Max(iyFrom, 0);
-            int iyTo = (int)Math.Ceiling((double)(Math.Max(from.Y, to.Y) - _south) / (double)_tileSize);
+            int iyTo = (int)Math.Ceiling((double)(Math.Max(from.Y, to.Y) + 1 - _south) / (double)_tileSize);
             iyTo = Math.Min(iyTo, _yTiles);
 
             // iterate all potential tiles 
