@@ -851,7 +851,7 @@ namespace SymeLor.GeoMarketing.Backend
                     // Queue entries go stale in two ways: the tile was split after being queued,
                     // or a lower road distance was written and queued again since. Stale entries
                     // are skipped. Equal keys are still processed.
-                    if (!tile.IsLeaf || (tile.RoadDistance < item.Key)) continue;
+                    if (!tile.IsLeaf || (tile.Owner == ushort.MaxValue) || (tile.RoadDistance < item.Key)) continue;
 
                     progressMarker++;
                     // Progress and cancellation are checked every 256 dequeued entries. The key
@@ -884,7 +884,7 @@ namespace SymeLor.GeoMarketing.Backend
                         showUp.RoadDistance = GeometryTools.SegmentDistance(tile.P, tile.Q, hit, out partial) / _crawlSpeed * 60;
                         showUp.Hit = false;
 
-                        StreetSegmentGeoIndex.Record segment = _segments.Get(tile.P, tile.Q, tile.Zone, tile.Owner);
+                        StreetSegmentGeoIndex.Record segment = _segments.Get(tile.P, tile.Q, tile.Owner, tile.Zone);
                         showUp.BaseDistance = segment.EndDistance * partial + segment.StartDistance * (1 - partial);
 
                         showUp.P = tile.P;
