@@ -192,13 +192,12 @@ namespace SymeLor.GeoMarketing.Backend
                 }
 
                 // Split the tree node
-                node.UpperLeft  = this.CreateNode(Int32.MinValue);
-                node.UpperRight = this.CreateNode(Int32.MinValue);
-                node.LowerLeft  = this.CreateNode(Int32.MinValue);
-                node.LowerRight = this.CreateNode(Int32.MinValue);
-                // The split node stops being an owned leaf. Its old owner is not copied into the
-                // new children, which start empty and are filled only by the recursive calls that
-                // follow.
+                node.UpperLeft  = this.CreateNode(node.OwnerCode);
+                node.UpperRight = this.CreateNode(node.OwnerCode);
+                node.LowerLeft  = this.CreateNode(node.OwnerCode);
+                node.LowerRight = this.CreateNode(node.OwnerCode);
+                // The split node stops being an owned leaf. Its old owner is copied into the
+                // new children, and the recursive calls that follow overwrite the crossed ones.
                 node.OwnerCode  = Int32.MinValue;
                 _cacheManager.WriteFrom(this._projectID, (uint)sizeof(LineQuadtreeNode) * nodeIndex, &node, (uint)sizeof(LineQuadtreeNode));
 
@@ -553,9 +552,9 @@ namespace SymeLor.GeoMarketing.Backend
         /// </summary>
         public void SmoothOut()
         {
-            // This runs bottom-up. Afterwards, empty leaves next to owned siblings carry the
-            // majority owner of those siblings, which closes small gaps before the outline is
-            // traced.
+            // This runs bottom-up. Afterwards, empty leaves whose siblings are owned by one owner
+            // at least three times carry that owner, which closes small gaps before the outline
+            // is traced.
             this.SmoothOut(this._root);
         }
 
@@ -609,6 +608,10 @@ namespace SymeLor.GeoMarketing.Backend
                     bestCount = pair.Value;
                 }
             }
+
+            // Push down color only when three or four children are enclosed by it.
+            if (bestCount < 3)
+                return Int32.MinValue;
 
             // Push down color.
             if (owners[0] == Int32.MinValue)
