@@ -435,14 +435,14 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			if (ta != null)
 			{
-				// These checks use greater-than, so row == RowNumber_Impl and column ==
-				// ColumnCount pass through to GetCellRectangle_Impl.
-				if (row > this.RowNumber_Impl)
+				// These checks reject row >= RowNumber_Impl and column >= ColumnCount before
+				// GetCellRectangle_Impl is reached.
+				if (row >= this.RowNumber_Impl)
 				{
 					throw new ArgumentOutOfRangeException("Err_InvalidRowIndex");
 				}
 
-				if (column > this.ColumnCount)
+				if (column >= this.ColumnCount)
 				{
 					throw new ArgumentOutOfRangeException("Err_InvaildColumnIndex");
 				}
@@ -1099,7 +1099,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 					for (int i = 0; i < this.ColumnCount; i++)
 					{
-						for (int j = newNumber; j <= oldNumber; j++)
+						for (int j = newNumber + 1; j <= oldNumber; j++)
 						{
 							long point = (((long)j) << 32) + i;
 							if (_singleHorizontalLineFormats.ContainsKey(point))
@@ -1206,12 +1206,12 @@ namespace SymeLor.GeoMarketing.Backend
 
 					for (int i = 0; i < this.ColumnCount; i++)
 					{
-						for (int j = oldNumber; j <= newNumber; j++)
+						for (int j = oldNumber + 1; j <= newNumber; j++)
 						{
 							long point = (((long)j) << 32) + i;
-							if (_singleHorizontalLineFormats.ContainsKey(point - 1))
+							if (_singleHorizontalLineFormats.ContainsKey(point - 1 * (long)Math.Pow(2, 32)))
 							{
-								_singleHorizontalLineFormats[point] = _singleHorizontalLineFormats[point - 1];
+								_singleHorizontalLineFormats[point] = _singleHorizontalLineFormats[point - 1 * (long)Math.Pow(2, 32)];
 							}
 						}
 					}
