@@ -419,6 +419,7 @@ namespace SymeLor.GeoMarketing.Backend
                                                                            label2dIndex.Add(rectObj, unchecked((ulong)(-1)));
 															           }
 															
+																	   bestFitRect = layoutLabelRect;
 																	   collObjectLabelCount = 0;
 																	   break;
 															       }
@@ -618,10 +619,10 @@ namespace SymeLor.GeoMarketing.Backend
 					// Deleted or grouped objects never block.
 					if(!backLayer.IsDeletedOrGrouped_Impl(i))
 					{
-						// With checkVisible set, only objects that are currently hidden are
+						// With checkVisible set, only objects that are currently visible are
 						// indexed. Otherwise every object that is not deleted or grouped is
 						// indexed.
-						if(!checkVisible || !layer.IsObjectVisible_Impl(i))
+						if(!checkVisible || layer.IsObjectVisible_Impl(i))
 						{
 							RECTANGLE boundingRect = new RECTANGLE(activeRend.GetLayoutRectangle(i, layer));
 
