@@ -498,6 +498,7 @@ namespace SymeLor.GeoMarketing.Backend
                     testInvisibleObjects);
                 
                 dm.CheckRegion =new IntPtr(null);
+                region.ReleaseHrgn(hRgn);
                 // return keys
                 int[] result = new int[iterator.Keys.Count];
                 iterator.Keys.Keys.CopyTo(result, 0);
@@ -578,6 +579,7 @@ namespace SymeLor.GeoMarketing.Backend
                   minGeoDistanceBetweenPixels,
                   iterator.Delegate,
                   true);
+                region.ReleaseHrgn(hRgn);
                 
                 dm.CheckRegion =new IntPtr(null);
               }
