@@ -35,7 +35,7 @@ namespace SymeLor.GeoMarketing.Backend
                     ((Project)(copiedMapLayer.Map.Owner.Project)).WriteFrom(copiedMapLayer._hiddenOffset, sizeof(RGX_BlockHeader), hbBase, hiddenBlock.Length, copiedMapLayer._map.Owner.Key);
                     ((Project)(copiedMapLayer.Map.Owner.Project)).Save(copiedMapLayer._hiddenOffset, sizeof(RGX_BlockHeader), hiddenBlock.Length, copiedMapLayer._map.Owner.Key);
                 }
-                _hiddenObjCount = (int)((((Project)(_map.Owner.Project)).GetBlockSize(_hiddenOffset)-sizeof(RGX_BlockHeader))*8);
+                copiedMapLayer._hiddenObjCount = (int)((((Project)(copiedMapLayer.Map.Owner.Project)).GetBlockSize(copiedMapLayer._hiddenOffset)-sizeof(RGX_BlockHeader))*8);
             }
             if(_anchorOffset >= 0)
             {
