@@ -26,6 +26,11 @@ namespace SymeLor.GeoMarketing.Backend
             public FontDescription Heading3Font;
             public FontDescription NormalFont;
 
+            public StringAlignment NormalAlignment;
+            public StringAlignment Heading1Alignment;
+            public StringAlignment Heading2Alignment;
+            public StringAlignment Heading3Alignment;
+
             public RECTANGLE Position;
             public GroupElement Group;
             public string Hyperlink;
@@ -750,6 +755,10 @@ namespace SymeLor.GeoMarketing.Backend
                 Heading2Font = _heading2Font,
                 Heading3Font = _heading3Font,
                 NormalFont = _normalFont,
+                NormalAlignment = _normalAlignment,
+                Heading1Alignment = _heading1Alignment,
+                Heading2Alignment = _heading2Alignment,
+                Heading3Alignment = _heading3Alignment,
                 Position = this._rect,
                 Group = this._group,
                 Hyperlink = this._hyperlink,
@@ -768,6 +777,10 @@ namespace SymeLor.GeoMarketing.Backend
             _heading2Font = mem.Heading2Font;
             _heading3Font = mem.Heading3Font;
             _normalFont = mem.NormalFont;
+            _normalAlignment = mem.NormalAlignment;
+            _heading1Alignment = mem.Heading1Alignment;
+            _heading2Alignment = mem.Heading2Alignment;
+            _heading3Alignment = mem.Heading3Alignment;
             _rect = mem.Position;
             _group = mem.Group;
             _hyperlink = mem.Hyperlink;
@@ -1751,8 +1764,8 @@ namespace SymeLor.GeoMarketing.Backend
                 }
 
                 // Required size is the content plus a border on each side. For example, content of
-                // 400 x 300 with a rounded font size of 30 needs 460 x 360.
-                int border = (int)Math.Round(GetFont( LegendTextStyle.Normal ).Size);
+                // 400 x 300 with a border of 30 needs 460 x 360.
+                int border = (int)LayoutSize(GetFont( LegendTextStyle.Normal ).Size, GetFont( LegendTextStyle.Normal ).Fixation);
                 Size requiredSize = new Size(rect.AbsWidth + 2 * border, rect.AbsHeight + 2 * border);
                 {
                     if (changeCorner == ContentAlignment.BottomCenter || changeCorner == ContentAlignment.BottomLeft || changeCorner == ContentAlignment.BottomRight)
