@@ -261,6 +261,9 @@ namespace SymeLor.GeoMarketing.Backend
 				if (objIndex >= 0) {
 					Point point = layer.GetGeoObjectCentroid_Unsorted_Impl(objIndex);
 					Point layoutPt = map.GeoToLayout(point, out valid);
+					if (!valid) {
+						continue;
+					}
 					// +/- 100 should be enough
 					RECTANGLE rect = new RECTANGLE(layoutPt.X - 100, layoutPt.Y + 100, layoutPt.X + 100, layoutPt.Y - 100);
 					
