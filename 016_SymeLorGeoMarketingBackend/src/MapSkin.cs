@@ -65,7 +65,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// Only the two-letter prefix of the UI culture is used. A culture of "de-AT" reads
 			// "name_de" and "description_de", and the name stays null when that attribute is
 			// absent.
-			string cultureString = System.Globalization.CultureInfo.CurrentUICulture.Name.Substring(0, 2);
+			string cultureString = GetCultureString();
 			_name = XmlTools.GetStringAttribute(rootElement, "name_" + cultureString, null);
 			_description = XmlTools.GetStringAttribute(rootElement, "description_" + cultureString, null);
 
@@ -107,9 +107,10 @@ namespace SymeLor.GeoMarketing.Backend
 		public XmlDocument CreateXml()
 		{
 			XmlDocument doc = new XmlDocument();
-			doc.LoadXml("<theme/>");
-			XmlElement rootElement = (XmlElement)doc.SelectSingleNode("theme");
-			rootElement.SetAttribute("name", _name);
+			doc.LoadXml("<rgskin/>");
+			XmlElement rootElement = (XmlElement)doc.SelectSingleNode("rgskin");
+			rootElement.SetAttribute("id", _id);
+			rootElement.SetAttribute("name_" + GetCultureString(), _name);
 
 			BuildXml(rootElement, _brushes, delegate(BrushDescription bd)
 					 {
@@ -132,6 +133,12 @@ namespace SymeLor.GeoMarketing.Backend
 					 }
 					);
 			return doc;
+		}
+
+		private static string GetCultureString()
+		{
+			string cultureName = CultureInfo.CurrentUICulture.Name;
+			return cultureName.Length >= 2 ? cultureName.Substring(0, 2) : cultureName;
 		}
 
 		private XmlElement CreateLabelXml(XmlDocument doc, LabelRendererData lrd)
