@@ -256,7 +256,7 @@ namespace SymeLor.GeoMarketing.Backend
                             g.SetClip(new Rectangle(0, 0, targetBitmap.Width, targetBitmap.Height));
                             // resetRedrawRectangles is left true here, so pending redraw
                             // rectangles of the current user are cleared by this partial redraw.
-                            this.Draw(g, transformedBoxes, ldc, TimeSpan.Zero, null, new IMapLayer[] {to } , false, targetBitmap, true);
+                            this.Draw(g, transformedBoxes, ldc, TimeSpan.Zero, null, to != null ? new IMapLayer[] {to } : new IMapLayer[0], false, targetBitmap, true);
                         }
 
                         return;
@@ -587,6 +587,7 @@ namespace SymeLor.GeoMarketing.Backend
 			try
 			{
 				_layout.ReadLock(ta);
+				elementKeys = (int[])elementKeys.Clone();
 
 				// Starts as an inverted box (Left=MaxValue, Right=MinValue) so the first CombineL
 				// takes the element's box; if no key matched, Left stays greater than Right and
@@ -596,8 +597,8 @@ namespace SymeLor.GeoMarketing.Backend
 				for(int i = 0; i < elementKeys.Length; i++)
 				{
 					// A key that is not on this page may be the main key of a multi-page table; it
-					// is replaced by the first partner key found on this page. This overwrites the
-					// caller's array in place.
+					// is replaced by the first partner key found on this page. This changes only a
+					// copy of the caller's array.
 					if(null == this.FindElement(elementKeys[i]))
 					{
 						// Try master page
@@ -719,7 +720,7 @@ namespace SymeLor.GeoMarketing.Backend
 			if(null == elementKeys || 0 == elementKeys.Length)
 				return null;
 
-			// Unlike the metafile variant, the caller's array is cloned, so the partner-key
+			// As in the metafile variant, the caller's array is cloned, so the partner-key
 			// substitution below does not change it.
 			int[] elementKeysClone = (int[])elementKeys.Clone();
 
@@ -2125,7 +2126,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 				foreach(LayoutElement le in _elements)
 				{
-					if(_section.Layout != section.Layout)
+					if(s.Layout != section.Layout)
 						_layout.InsertZValue_Impl(_layout.ElementCount, le.Key, doOperateTa);
 				}
 
