@@ -319,7 +319,9 @@ namespace SymeLor.GeoMarketing.Backend
                 EmbeddedResource symbol = symbolProject.GetResource(sd.SymbolKey) as EmbeddedResource;
                 if (symbol != null)
                 {
-                    using (System.IO.MemoryStream ms = new System.IO.MemoryStream(symbol.Data))
+                    // The stream is left open because the image keeps reading from it for its
+                    // whole lifetime.
+                    System.IO.MemoryStream ms = new System.IO.MemoryStream(symbol.Data);
                     {
                         sd_img ret = sd_img.FromStream(ms);
                         // Recolouring only happens when the symbol uses a variable colour and the
