@@ -191,7 +191,7 @@ namespace SymeLor.GeoMarketing.Backend
 					// own code is added.
 					if (stepsLeft > 0)
 						CalcHilbertCodes(2.0 * minY, Math.Min(2.0 * minX, 1.0),
-								2.0 * maxY, Math.Min(2.0 * maxX, 1.0),
+								Math.Min(2.0 * maxY, 1.0), Math.Min(2.0 * maxX, 1.0),
 								newPrefix, stepsLeft, ref minCode, ref maxCode);
 					else
 					{
