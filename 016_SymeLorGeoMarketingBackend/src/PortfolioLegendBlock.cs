@@ -262,6 +262,7 @@ namespace SymeLor.GeoMarketing.Backend
 				_xAxis.PushRight(offset);
 			if (_yAxis != null)
 				_yAxis.PushRight(offset);
+			_gridTopLeft.X += offset;
 			base.PushRight(offset);
 		}
 
