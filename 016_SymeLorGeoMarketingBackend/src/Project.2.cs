@@ -410,6 +410,8 @@ namespace SymeLor.GeoMarketing.Backend
         /// </summary>
         public void Close()
         {
+            if (_closed)
+                return;
             // first cancel all drawing operations
             foreach (Layer l in Layers)
                 SymeLor.GeoMarketing.Backend.Backend.DrawCache.CancelAll(l, true);
