@@ -1009,9 +1009,8 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				// Key
 				int key = CreateMemberKey();
-				// This first event already carries true, unlike the other creators, which fire
-				// false before creation.
-				EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, true, Tools.CreateResourceKey(ProjectResourceType.SlideShow, key));
+				// Like the other creators, this fires false before creation.
+				EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, false, Tools.CreateResourceKey(ProjectResourceType.SlideShow, key));
 
 				// Create slide show
 				result = new SlideShow(this, key, friendlyName, null);
