@@ -411,17 +411,13 @@ namespace SymeLor.GeoMarketing.Filters
                         sw2.WriteLine();
                     }
                 }
+                layer.CommitTransaction();
             }
             catch
             {
-                // On failure the transaction is rolled back and the exception rethrown; the
-                // finally block then still calls CommitTransaction.
+                // On failure the transaction is rolled back and the exception rethrown.
                 layer.RollbackTransaction();
                 throw;
-            }
-            finally
-            {
-                layer.CommitTransaction();
             }
         }
 
