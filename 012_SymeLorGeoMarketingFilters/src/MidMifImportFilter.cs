@@ -336,7 +336,10 @@ namespace SymeLor.GeoMarketing.Filters
                             int fb = token.IndexOf('(');
                             while(fb < 0 || token.IndexOf(')', fb + 1) < 0)
                             {
-                                token = token + " " + ReadToken(sr, true);
+                                string next = ReadToken(sr, true);
+                                // At the end of the stream the tokenizer returns only empty strings.
+                                if (next.Equals("")) return BoundingBox.CreateEmptyBoundingBox();
+                                token = token + " " + next;
                                 if (fb < 0) fb = token.IndexOf(')');
                             }
                             // Splitting on separators leaves empty strings between adjacent
@@ -585,7 +588,7 @@ namespace SymeLor.GeoMarketing.Filters
                             switch (colType)
                             {
                                 default:
-                                    while (!colType.EndsWith(")")) colType += ReadToken(sr, false);
+                                    colType = ReadToParenthesis(sr, colType, false);
                                     // it is a char type of undefined length
                                     string[] parts = colType.Split(',', ')', '(');
                                     // DECIMAL(width, decimals). Decimals 0 with width below 10 fit
@@ -1211,7 +1214,7 @@ namespace SymeLor.GeoMarketing.Filters
             string tok = ReadToken(mifSR, true);
             if (tok.StartsWith("SYMBOL"))
             {
-                while (!tok.EndsWith(")")) tok += ReadToken(mifSR, true);
+                tok = ReadToParenthesis(mifSR, tok, true);
                 string[] symbVals = tok.Split(',', '(', ')');
                 SymbolDescription sd = CreateSymbol(symbVals);
                 // The first object's symbol is also registered under -3, so it also serves as the
@@ -1344,7 +1347,7 @@ namespace SymeLor.GeoMarketing.Filters
             string tok = ReadToken(mifSR, true);
             if (tok.StartsWith("PEN"))
             {
-                while (!tok.EndsWith(")")) tok += ReadToken(mifSR, true);
+                tok = ReadToParenthesis(mifSR, tok, true);
                 // PEN(width, pattern, color): after empty entries are shifted to the end, index 1
                 // is width, 2 is pattern and 3 is colour. TransformPen takes (pattern, width,
                 // colour), hence the swapped order.
@@ -2123,7 +2126,7 @@ namespace SymeLor.GeoMarketing.Filters
             {
                 if (tok.StartsWith("PEN"))
                 {
-                    while (!tok.EndsWith(")")) tok += ReadToken(mifSR, true);
+                    tok = ReadToParenthesis(mifSR, tok, true);
                     string[] penVals = tok.Split(',', '(', ')');
                     for (int i = 0; i < penVals.Length; i++)
                     {
@@ -2188,7 +2191,7 @@ namespace SymeLor.GeoMarketing.Filters
             {
                 if (tok.StartsWith("PEN"))
                 {
-                    while (!tok.EndsWith(")")) tok += ReadToken(mifSR, true);
+                    tok = ReadToParenthesis(mifSR, tok, true);
                     string[] penVals = tok.Split(',', '(', ')');
                     for (int i = 0; i < penVals.Length; i++)
                     {
@@ -2209,7 +2212,7 @@ namespace SymeLor.GeoMarketing.Filters
                 }
                 else if(tok.StartsWith("BRUSH"))
                 {
-                    while (!tok.EndsWith(")")) tok += ReadToken(mifSR, true);
+                    tok = ReadToParenthesis(mifSR, tok, true);
                     string[] brushVals = tok.Split(',', '(', ')');
                     for (int i = 0; i < brushVals.Length; i++)
                     {
@@ -2314,7 +2317,7 @@ namespace SymeLor.GeoMarketing.Filters
             {
                 if (tok.StartsWith("PEN"))
                 {
-                    while (!tok.EndsWith(")")) tok += ReadToken(mifSR, true);
+                    tok = ReadToParenthesis(mifSR, tok, true);
                     string[] penVals = tok.Split(',', '(', ')');
                     for (int i = 0; i < penVals.Length; i++)
                     {
@@ -2335,7 +2338,7 @@ namespace SymeLor.GeoMarketing.Filters
                 }
                 else if (tok.StartsWith("BRUSH"))
                 {
-                    while (!tok.EndsWith(")")) tok += ReadToken(mifSR, true);
+                    tok = ReadToParenthesis(mifSR, tok, true);
                     string[] brushVals = tok.Split(',', '(', ')');
                     for (int i = 0; i < brushVals.Length; i++)
                     {
@@ -2450,7 +2453,7 @@ namespace SymeLor.GeoMarketing.Filters
             string tok = ReadToken(mifSR, true);
             if (tok.StartsWith("SYMBOL"))
             {
-                while (!tok.EndsWith(")")) tok += ReadToken(mifSR, true);
+                tok = ReadToParenthesis(mifSR, tok, true);
                 string[] symbVals = tok.Split(',', '(', ')');
                 SymbolDescription sd = CreateSymbol(symbVals);
                 if(ld.NextIndex == 1)
@@ -2532,6 +2535,21 @@ namespace SymeLor.GeoMarketing.Filters
                 }
                 else resultBuilder.Append((char)c);
             }
+        }
+
+        /// <summary>
+        /// Appends tokens until the text ends with ')'. At the end of the stream the tokenizer
+        /// returns only empty strings, so that ends the file as malformed.
+        /// </summary>
+        private string ReadToParenthesis(BinaryReader sr, string tok, bool toUpper)
+        {
+            while (!tok.EndsWith(")"))
+            {
+                string next = ReadToken(sr, toUpper);
+                if (next.Equals("")) throw new FormatException("Err_TemplateFormat");
+                tok += next;
+            }
+            return tok;
         }
 
         /// <summary>
