@@ -333,7 +333,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 					double diff2 = 0;
 					double diffPerc = 0;
 
-					if (ownerCaptionIndex >= 0)
+					if (ownerCaptionIndex >= 0 && _SuggestionList.GetOwnerTarget(ownerKey, j) != 0.0)
 					{
 						diff = Math.Abs(_SuggestionList.GetOwnerValue(ownerKey, j) - _SuggestionList.GetOwnerTarget(ownerKey, j));
 						diff2 = Math.Abs((_SuggestionList.GetOwnerValue(ownerKey, j) + val) - _SuggestionList.GetOwnerTarget(ownerKey, j));
@@ -341,8 +341,8 @@ namespace SymeLor.GeoMarketing.DistrictApi
 						// Percentage of the target by which the distance to the target shrinks.
 						// Example: value 80, target 100, change +15 gives diff 20 and diff2 5, so
 						// (20 - 5) / 100 * 100 = 15.00%. A move past the target counts only up to
-						// the far side: +30 gives diff2 10, so 10%. A target of zero divides by
-						// zero and yields infinity or NaN in the text.
+						// the far side: +30 gives diff2 10, so 10%. A target of zero gives "-",
+						// as an unmatched owner does.
 						diffPerc = ((diff - diff2) / _SuggestionList.GetOwnerTarget(ownerKey, j)) * 100;
 						fpSpread1_Sheet1.Cells[rowIndex, 5].Text = diffPerc.ToString("N2") + "%";
 					}
