@@ -54,7 +54,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			ckbCombineOr.Text = DistrictManager.StringTable.Get("GenerateMaxValue_CombineOr");
 			ckbUseInfrastructure.SetBounds(10, 250, 400, 20);
 			ckbUseInfrastructure.Text = DistrictManager.StringTable.Get("DistrictWizardUseInfrastructure");
-			ckbUseInfrastructure.Checked = hasGraph;
+			ckbUseInfrastructure.Checked = hasGraph && memberLayer.Type != LayerType.Point;
 			ckbUseInfrastructure.Enabled = hasGraph && memberLayer.Type != LayerType.Point;
 			ckbKeepNextLevel.SetBounds(10, 275, 400, 20);
 			ckbKeepNextLevel.Text = DistrictManager.StringTable.Get("GenerateMaxValue_KeepNextLevel");
