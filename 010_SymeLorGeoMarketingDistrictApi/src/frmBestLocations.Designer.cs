@@ -430,7 +430,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
-			ckbUseInfrastructure.Checked = hasGraph;
+			ckbUseInfrastructure.Checked = hasGraph && memberLayer.Type != LayerType.Location;
 			ckbUseInfrastructure.Enabled = hasGraph && memberLayer.Type != LayerType.Location;
 			_Map = map;
 			_MemberLayer = memberLayer;
