@@ -23,10 +23,9 @@ namespace SymeLor.GeoMarketing.DistrictApi
         public frmSplitMerge(Layer memberLayer, bool hasGraph)
         {
             InitializeComponent();
-            ckbUseInfrastructure.Checked = hasGraph;
+            ckbUseInfrastructure.Checked = hasGraph && (memberLayer.Type != LayerType.SymeLorTransparentCommunity);
             // Infrastructure can only be chosen when a graph exists, and never for a
-            // SymeLorTransparentCommunity layer; the checkbox is preset to hasGraph before this
-            // check.
+            // SymeLorTransparentCommunity layer; the checkbox is then left unchecked.
             ckbUseInfrastructure.Enabled = hasGraph && (memberLayer.Type != LayerType.SymeLorTransparentCommunity);
             _MemberLayer = memberLayer;
             HelpTopic= "SplitMergeDialog.htm";
