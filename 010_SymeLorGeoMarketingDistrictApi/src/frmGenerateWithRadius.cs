@@ -26,9 +26,9 @@ namespace SymeLor.GeoMarketing.DistrictApi
         public frmGenerateWithRadius(MapLayer memberLayer, bool hasGraph)
         {
             InitializeComponent();
-            ckbUseInfrastructure.Checked = hasGraph;
+            ckbUseInfrastructure.Checked = hasGraph && memberLayer.Layer.Type != LayerType.LocationResource;
             // Only enabled when a graph exists and the member layer is not itself a location
-            // layer; a checked box can still be locked, since Checked is set from hasGraph alone.
+            // layer; otherwise the box is left unchecked.
             ckbUseInfrastructure.Enabled = hasGraph && memberLayer.Layer.Type != LayerType.LocationResource;
 
             _MemberLayer = memberLayer;
