@@ -516,6 +516,25 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(1, ModalDialogs.Close("MessageBoxForm", () => typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictOptimize" })));
         }
 
+        // J56, Optimize on areas whose first number column sums below zero: the dialog opens with
+        // its disruption cap at 0 (a fifth of the negative average per owner was out of range and
+        // the dialog failed in its constructor: an error window).
+        [Fact]
+        public void OptimizeTool_WithANegativeFirstColumn_OpensTheDialogWithACapOfZero()
+        {
+            Layer layer = AreasOfTwoOwners();
+            Column change = layer.InsertColumn("Change", LayerColumnType.Integer, 0, 0);
+            layer.BeginSetValues(new[] { change });
+            for (int i = 0; i < layer.ObjectCount; i++)
+                layer.SetValue(i, change.Index, -10);
+            layer.EndSetValues();
+            decimal? cap = null;
+
+            ClickTool("DistrictOptimize", "frmOptimize", form => cap = ((NumericUpDown)Get(form, "numericUpDown1")).Value, "btnCancel");
+
+            Assert.Equal(0m, cap);
+        }
+
         // J56, Optimize with no column ticked asks whether to go on without one: No keeps the
         // dialog open and nothing runs (Mono closes the dialog on OK's DialogResult, before the OK
         // button's Click, which asked).
