@@ -765,6 +765,46 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(new[] { Math.Round(1050 * 100.0 / 680, 6), Math.Round(310 * 100.0 / 680, 6) }, percents.Select(p => Math.Round(p, 6)));
         }
 
+        // J57, suggestions: OK in its options rebuilds the chart on the same axis range, 30 to 170 %
+        // for owners at 154 % and 46 % of target (each rebuild widened it by another band on both
+        // sides: 20 to 180 %, then 10 to 190 %).
+        [Fact]
+        public void SuggestionsOptions_OK_RebuildsTheChartOnTheSameAxisRange()
+        {
+            AreasOfTwoOwners();
+            Type managerType = Assembly.Load("SymeLor.GeoMarketing.DistrictApi").GetType("SymeLor.GeoMarketing.DistrictApi.DistrictManager");
+            object controller = Get(managerType.GetProperty("Instance").GetValue(null), "_GuiController");
+            ICustomMenu menu = GuiComponentAccessor.Instance.Menu.CreateCustomMenu(DistrictGuid);
+            foreach (string key in new[] { "DistrictGenerate", "DistrictGenerateRadius", "DistrictGenerateWithLocations", "DistrictLock", "DistrictLockMenu", "DistrictOptimize", "DistrictSplitMerge", "DistrictSuggestions",
+                "DistrictUnlock", "DistrictUnlockAll", "DistrictRegionReport", "DistrictBestLocations", "DistrictSetOwnerNames", "DistrictGenerateMaxValue", "DistrictInsertOwnerLayer", "DistrictRecalcInfrastructure", "DistrictSubstitutes" })
+                menu.AddTool(key, CustomToolType.ButtonTool, MenuToolState.All);
+            controller.GetType().GetField("_DistrictMenu", Any).SetValue(controller, menu);
+            var ranges = new System.Collections.Generic.List<string>();
+            try
+            {
+                typeof(GuiComponentAccessor).GetMethod("Raise_CustomToolClick", Any).Invoke(GuiComponentAccessor.Instance, new object[] { "DistrictSuggestions" });
+                using (Form suggestions = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "frmSuggestions"))
+                {
+                    object axis = Get(Get(Get(suggestions, "ultraChart1"), "Axis"), "Y");
+                    ranges.Add(Get(axis, "RangeMin") + "-" + Get(axis, "RangeMax"));
+                    for (int i = 0; i < 2; i++)
+                    {
+                        ModalDialogs.Answer(((Button)Get(suggestions, "btnOptions")).PerformClick,
+                            new System.Collections.Generic.Dictionary<string, Action<Form>> { { "frmSuggestionPreferences", form => ((Button)Get(form, "btnOk")).PerformClick() } });
+                        ranges.Add(Get(axis, "RangeMin") + "-" + Get(axis, "RangeMax"));
+                    }
+                    suggestions.Close();
+                }
+            }
+            finally
+            {
+                controller.GetType().GetField("_DistrictMenu", Any).SetValue(controller, null);
+                GuiComponentAccessor.Instance.Menu.RemoveCustomMenu(menu);
+            }
+
+            Assert.Equal(new[] { "30-170", "30-170", "30-170" }, ranges);
+        }
+
         // J58, the region report: "Finish now" on its first step writes the report with the
         // settings of the later steps as they stand, on a map placed on the page and on the
         // default map.
