@@ -253,6 +253,31 @@ namespace SymeLor.GeoMarketing.Tests.DistrictApi
             Assert.Equal(1, graph.CalcGraphComponentCount());
             Assert.Equal(16, Enumerable.Range(0, 16).Count(i => graph.GetEdges(graph.GetVertexID(i)).Count > 0));
         }
+        // J55, generate on a point work layer that has a distance graph: the dialog offers no
+        // infrastructure data for points, and its box is left unticked (disabled but ticked, the
+        // generation used the graph all the same).
+        [Fact]
+        public void GenerateTool_OnPointsWithADistanceGraph_LeavesTheInfrastructureUnticked()
+        {
+            Areas();
+            Layer locations = Locations();
+            Map map = GuiComponentAccessor.Instance.ActivatedMap;
+            map.WorkLayer = map.MapLayers.Cast<MapLayer>().Single(m => m.Layer.Key == locations.Key);
+            ClickTool("DistrictRecalcInfrastructure", "frmRecalcInfrastructure", form => { });
+            Assert.True(_app.InternalApplication.DistrictFacade.HasDistanceGraph(locations.InternalLayer));
+            bool? enabled = null, ticked = null;
+
+            ClickTool("DistrictGenerate", "frmGenerate", form =>
+            {
+                CheckBox box = (CheckBox)Get(form, "ckbUseInfrastructure");
+                enabled = box.Enabled;
+                ticked = box.Checked;
+            }, "btnCancel");
+
+            Assert.False(enabled);
+            Assert.False(ticked);
+        }
+
             // Owners Big (the first 14 areas, 1050) and Small (the last two, 310).
         Layer AreasOfTwoOwners()
         {
