@@ -1,4 +1,6 @@
+using System.Drawing;
 using SymeLor.GeoMarketing.Interfaces;
+using SymeLor.GeoMarketing.Shared;
 using Xunit;
 
 namespace SymeLor.GeoMarketing.Tests.Interfaces
@@ -30,6 +32,21 @@ namespace SymeLor.GeoMarketing.Tests.Interfaces
             Assert.Equal(40, sizeof(RGX_SymbolDescription));
             Assert.Equal(87, sizeof(RGX_FontDescription));
             Assert.Equal(21, sizeof(RGX_ShadowDescription));
+        }
+
+        // A family name of the full 32 chars leaves no NUL in the name area; reading it must stop
+        // at the area's end and not run on into the style byte.
+        [Fact]
+        public void RgxFontDescription_KeepsAFamilyNameThatFillsTheNameArea()
+        {
+            FontDescription fd = FontDescription.CreateDefault();
+            fd.FontFamily = "Abcdefghijklmnopqrstuvwxyz Sans1";
+            fd.Style = FontStyle.Bold;
+
+            FontDescription read = new RGX_FontDescription(fd).ToFontDescription();
+
+            Assert.Equal(fd.FontFamily, read.FontFamily);
+            Assert.Equal(FontStyle.Bold, read.Style);
         }
     }
 }
