@@ -36,6 +36,7 @@ namespace SymeLor.GeoMarketing.Editor
 				l.StartAndGetTransaction(null);
 				try
 				{
+					l.ReadLock();
 					// Entry 0 of the involved objects pairs the layer key with the object's
 					// unsorted index; element 1 is that index.
 					int go=_involvedObjects[0][1];

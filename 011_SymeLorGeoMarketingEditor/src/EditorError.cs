@@ -496,6 +496,7 @@ namespace SymeLor.GeoMarketing.Editor
                 Transaction t = l.StartAndGetTransaction();
                 try
                 {
+                    l.ReadLock(t);
                     int unsortedObjIndex = _involvedObjects[0][1];
                     if (l.IsDeletedOrGrouped_Impl(unsortedObjIndex))
                     {
@@ -533,10 +534,11 @@ namespace SymeLor.GeoMarketing.Editor
         internal override void Draw(BoundingBox geoBox, DrawManager dm, DrawManagerBuffer dmBuffer, int safeGeoDistance)
         {
             Layer l = (Layer)(_tracker.TrackedLayer);
-            // This is a plain transaction with no read lock, unlike StillValid and FitIn.
+            // The read lock is taken as in StillValid and FitIn.
             l.StartAndGetTransaction();
             try
             {
+                l.ReadLock();
                 int unsortedObjIndex = _involvedObjects[0][1];
                 if (l.IsDeletedOrGrouped_Impl(unsortedObjIndex))
                 {

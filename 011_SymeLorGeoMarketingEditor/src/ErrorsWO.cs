@@ -37,6 +37,7 @@ namespace SymeLor.GeoMarketing.Editor
 
                 try
                 {
+                    layer.ReadLock();
                     int ind = _involvedObjects[0][1];
 
                     // The object may have been deleted or grouped since the check ran. An empty
@@ -78,6 +79,7 @@ namespace SymeLor.GeoMarketing.Editor
 
             try
             {
+                layer.ReadLock();
                 int ind = _involvedObjects[0][1];
 
                 if (layer.IsDeletedOrGrouped_Impl(ind))
@@ -274,6 +276,7 @@ namespace SymeLor.GeoMarketing.Editor
 
                 try
                 {
+                    layer.ReadLock();
                     int ind = _involvedObjects[0][1];
 
                     if (layer.IsDeletedOrGrouped_Impl(ind))
@@ -311,6 +314,7 @@ namespace SymeLor.GeoMarketing.Editor
 
             try
             {
+                layer.ReadLock();
                 int ind = _involvedObjects[0][1];
 
                 if (layer.IsDeletedOrGrouped_Impl(ind))
@@ -520,6 +524,7 @@ namespace SymeLor.GeoMarketing.Editor
 
                 try
                 {
+                    layer.ReadLock();
                     int ind = _involvedObjects[0][1];
 
                     if (layer.IsDeletedOrGrouped_Impl(ind))
@@ -553,6 +558,7 @@ namespace SymeLor.GeoMarketing.Editor
 
             try
             {
+                layer.ReadLock();
                 int ind = _involvedObjects[0][1];
 
                 if (layer.IsDeletedOrGrouped_Impl(ind))

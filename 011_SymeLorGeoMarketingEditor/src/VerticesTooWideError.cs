@@ -40,6 +40,7 @@ namespace SymeLor.GeoMarketing.Editor
 				l.StartAndGetTransaction(null);
 				try
 				{
+					l.ReadLock();
 					int go=_involvedObjects[0][1];
 
 					if(l.IsDeletedOrGrouped_Impl(go))
@@ -87,6 +88,7 @@ namespace SymeLor.GeoMarketing.Editor
 			l.StartAndGetTransaction(null);
 			try
 			{
+				l.ReadLock();
 				int go=_involvedObjects[0][1];
 
 				if(l.IsDeletedOrGrouped_Impl(go))
