@@ -26,7 +26,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 						"квартал", "kvartal", "площа", "ploshcha", "проспект", 
 						"prospekt", "провулок", "provulok" };
 
-		private static String[] _Abbreviations = { "вул", "vul", "бул", "bul", "kв", "kv", "пл", "pl", 
+		private static String[] _Abbreviations = { "вул", "vul", "бул", "bul", "кв", "kv", "пл", "pl", 
 						"просп", "prosp", "пров", "prov" };
 
 		private static Boolean[] _TitleWord = { true, true, true, true, true, true, true, true, 
