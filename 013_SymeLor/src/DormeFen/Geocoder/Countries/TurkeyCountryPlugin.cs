@@ -59,7 +59,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
              "cd", "cd", "cd",
              "blv", "blv",
              "alb", "b", "bnb",
-             "cık",
+             "cik",
              "doc", "d", "dr", "gz", "gct", "gen", "g", "gb", "gd",
              "hn", "kop", "k", "kb", "kd", "mar", "mim", "mud", "muh",
              "",
