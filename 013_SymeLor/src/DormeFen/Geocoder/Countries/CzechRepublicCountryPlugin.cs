@@ -68,9 +68,9 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
         /// </summary>
         private static string[] _OriginalWords =
         {          
-             "doktora",	    "doktor",	    "generala",	        "general",	        "inlenyra",	        "inlenyr",	        "jihovychodni",	    "jihovychod",
-             "jihozapadni",	"jihozapad",	    "jih",			    "jilni",		    "kapitana", 	    "kapitan",	        "majora", 		    "major",
-             "nabreli",		"nadporucika",	"nadporucik",	    "namesti",			"podplukovnika", 	"podplukovnik",	    "plukovnika",	    "plukovnik", 
+             "doktora",	    "doktor",	    "generala",	        "general",	        "inzenyra",	        "inzenyr",	        "jihovychodni",	    "jihovychod",
+             "jihozapadni",	"jihozapad",	    "jih",			    "jizni",		    "kapitana", 	    "kapitan",	        "majora", 		    "major",
+             "nabrezi",		"nadporucika",	"nadporucik",	    "namesti",			"podplukovnika", 	"podplukovnik",	    "plukovnika",	    "plukovnik", 
              "podporucika",	"podporucik",   "porucika",			"porucik",	"profesora",		"profesor",	    "rotmistra",	    "rotmistr",
              "severozapadni",	"severozapad",	    "severovychodni",	"severovychod",	    "severni",	        "sever",	        "trida",		    "ulice",
              "vychodni",		"vychod",	    "zapadni",			"zapad",
