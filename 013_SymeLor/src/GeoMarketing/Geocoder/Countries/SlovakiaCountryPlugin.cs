@@ -143,9 +143,9 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
             
             // Samples
             "juh",
-            "julny",
-            "julne",
-            "julna",
+            "juzny",
+            "juzne",
+            "juzna",
             "svaety",
             "svaeta",
             "svaeteho",
