@@ -294,7 +294,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
             ind = cityName.ToLower().IndexOf(" rural delivery ");
             if (ind > -1)
             {
-                cityName = cityName.Remove(ind, 16);
+                cityName = cityName.Remove(ind, 15);
             }
             return Normalize(cityName);
         }
