@@ -66,6 +66,31 @@ namespace SymeLor.GeoMarketing.Tests.Countries
         }
 
         [Theory]
+        [InlineData("BG", "Bulevard Mitropolit Simeon 5", "bul mit simeon 5")]
+        [InlineData("BG", "Квартал Лозенец 5", "кв лозенец 5")]
+        [InlineData("HU", "Fő utca hrsz 1234", "fo u")]
+        public void StreetNames_AreNormalisedWithTheirTitleWordsAbbreviated(string country, string street, string expected)
+        {
+            // Title words become their abbreviations, a lot marker goes with its lot number.
+            Assert.Equal(expected, Plugin(country).NormalizeInputStreetName(street));
+        }
+
+        [Fact]
+        public void DutchPostcode_HasThePostcodeFormat()
+        {
+            // Four digits and two letters, as NormalizePostcode reads it.
+            Assert.True(Plugin("NL").HasPostcodeFormat("1234 AB"));
+        }
+
+        [Fact]
+        public void MexicanHouseNumberRange_IsReducedToOneNumberOfTheRange()
+        {
+            int number; char letter;
+            Plugin("MX").ParseHouseNumber("10-20", out number, out letter);
+            Assert.InRange(number, 10, 20);
+        }
+
+        [Theory]
         [InlineData("GR", "  ΟΔΟΣ  Ερμού - Αθηνάς, ", "οδοσ ερμου-αθηνασ")]
         [InlineData("UA", "  ВУЛ  Шевченка - Одеса, ", "вул шевченка-одеса")]
         [InlineData("TH", "  Thanon  สีลม - บางรัก, ", "thanon สีลม-บางรัก")]
