@@ -145,7 +145,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries {
     }
 
     public override bool IsLowerLetter(char c) {
-      if ((c >= 'а' && c <= 'я') || (c >= 'a' && c <= 'z')) {
+      if ((c >= 'а' && c <= '\u045F') || (c >= 'a' && c <= 'z')) {
         return true;
       }
       return false;
