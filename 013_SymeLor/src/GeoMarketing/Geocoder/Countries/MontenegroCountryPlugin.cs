@@ -87,7 +87,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 		public override bool IsLowerLetter(char c)
 		{
 			// check for cyrillic characters
-			if (c >= 'а' && c <= 'я' || (c >= 'a' && c <= 'z')) return true;
+			if (c >= 'а' && c <= '\u045F' || (c >= 'a' && c <= 'z')) return true;
 			return false;
 		}
 
