@@ -103,9 +103,9 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 			_charMappings['ú'] = "u";
 			_charMappings['ü'] = "u";
 
-			// This replaces the earlier 'û' mapping, so 'û' stays unchanged; later assignments
+			// This replaces the earlier 'û' mapping with the same plain 'u'; later assignments
 			// override earlier ones for the same key.
-			_charMappings['û'] = "û";
+			_charMappings['û'] = "u";
 			_charMappings['ÿ'] = "y";
 
 			_charMappings['ñ'] = "n";
@@ -157,7 +157,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 			_charMappings['Ú'] = "u";
 			_charMappings['Ü'] = "u";
 
-			_charMappings['Û'] = "û";
+			_charMappings['Û'] = "u";
 			_charMappings['Ÿ'] = "y";
 
 			_charMappings['Ž'] = "z";
