@@ -540,7 +540,21 @@ namespace SymeLor.GeoMarketing.Backend
 					else if (obj is int)
 						return obj;
 					else if (obj is long)
-						return (int)(long)obj;
+					{
+						long value = (long)obj;
+						if (value > int.MaxValue)
+						{
+							error = true;
+							return int.MaxValue;
+						}
+						else if (value < int.MinValue)
+						{
+							error = true;
+							return int.MinValue;
+						}
+						else
+							return (int)value;
+					}
 					else if (obj is double)
 					{
 						double value = Math.Round((double)obj);
