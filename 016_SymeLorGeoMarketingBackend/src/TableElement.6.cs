@@ -980,12 +980,12 @@ namespace SymeLor.GeoMarketing.Backend
                 newLayerKey = _layer.Key;
             }
 
-            // Counts only change when the undo state points at a different layer. Both the old
-            // base layer and the new one are passed to AddReferences with the count of open
-            // instances.
+            // Counts only change when the undo state points at a different layer. Undo gives the
+            // old base layer the references of the open instances back and takes them from the
+            // current one.
             if (myMemento.LayerKey != newLayerKey) // reference counting matters
             {
-                if (myMemento.LayerKey != null) // old reference may have to be deleted
+                if (myMemento.LayerKey != null) // old reference comes back on undo
                 {
                     // The old layer may already be gone from the project, and then it is skipped.
                     Layer oldLayer = _owner.Project[myMemento.LayerKey] as Layer;
@@ -994,9 +994,9 @@ namespace SymeLor.GeoMarketing.Backend
                         Transaction.AddReferences(changes, oldLayer.BaseLayer.Key, _owner.OpenInstances);
                     }
                 }
-                if (newLayerKey != null) // new reference may have to be added
+                if (newLayerKey != null) // current reference goes on undo
                 {
-                    Transaction.AddReferences(changes, _layer.BaseLayer.Key, _owner.OpenInstances);
+                    Transaction.AddReferences(changes, _layer.BaseLayer.Key, -_owner.OpenInstances);
                 }
             }
         }
