@@ -102,5 +102,35 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 Assert.Equal(new[] { 13.21, 15.09, 33.96, 37.74 }, got);
             });
         }
+
+        // The maximum's row lowered and then another row changed in the same transaction: the
+        // maximum is recomputed at commit (9), instead of being the second row's new value (4).
+        [Fact]
+        public void Maximum_AfterTheMaximumIsLoweredAndAnotherRowChangedInOneTransaction_IsRecomputed()
+        {
+            InNewProject(project =>
+            {
+                ILayer layer = project.CreateLayer("Shops", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                layer.OpenOnce();
+                layer.StartTransaction("TA_Test");
+                IColumn sales = layer.AddColumn(layer.ColumnCount, "Sales", ColumnType.Integer, 0);
+                foreach (int value in new[] { 10, 5, 9 })
+                {
+                    UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { new Point(10 * value, 5) } }, new Point(10 * value, 5));
+                    point.Repair(layer.Type);
+                    sales[layer.InsertGeoObject(point)] = value;
+                }
+                layer.CommitTransaction();
+                Assert.Equal(10m, sales.Maximum);
+
+                layer.StartTransaction("TA_Test");
+                sales[0] = 1;
+                sales[1] = 4;
+                layer.CommitTransaction();
+
+                Assert.Equal(9m, sales.Maximum);
+                Assert.Equal(1m, sales.Minimum);
+            });
+        }
     }
 }
