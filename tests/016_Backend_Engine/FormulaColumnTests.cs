@@ -132,5 +132,35 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 Assert.Equal(1m, sales.Minimum);
             });
         }
+
+        // Logarithmic classes of values that are all negative run upward like every other
+        // partition: -100..-21.54, -21.54..-4.64, -4.64..-1 (before the outer bounds are rounded),
+        // not the middle class from -4.64 down to -21.54.
+        [Fact]
+        public void LogarithmicPartition_OfNegativeValues_GivesAscendingClasses()
+        {
+            InNewProject(project =>
+            {
+                ILayer layer = project.CreateLayer("Shops", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                layer.OpenOnce();
+                layer.StartTransaction("TA_Test");
+                IColumn change = layer.AddColumn(layer.ColumnCount, "Change", ColumnType.Integer, 0);
+                foreach (int value in new[] { -100, -10, -1 })
+                {
+                    UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { new Point(-value, 5) } }, new Point(-value, 5));
+                    point.Repair(layer.Type);
+                    change[layer.InsertGeoObject(point)] = value;
+                }
+                layer.CommitTransaction();
+
+                CategoryRange[] classes = new CategoryRange[3];
+                change.CreatePartition(PartitionType.Logarithmic, BoundInclusionMode.IncludeLower, classes, null);
+
+                for (int i = 0; i < classes.Length; i++)
+                    Assert.True(classes[i].LowerBound < classes[i].UpperBound, "class " + i + ": " + classes[i].LowerBound + " .. " + classes[i].UpperBound);
+                Assert.Equal(-21.54m, Math.Round(classes[1].LowerBound, 2));
+                Assert.Equal(-4.64m, Math.Round(classes[1].UpperBound, 2));
+            });
+        }
     }
 }
