@@ -583,7 +583,7 @@ namespace SymeLor.GeoMarketing.Backend
 						else
 							for (int column = 0; column < _descriptions[chartIndex].ColumnIDs.Length; ++column)
 								cubeCount += (int)Math.Round((float)maxima[chartIndex][column] / cubePerObject);
-						int cubesPerSide = (int)Math.Ceiling(Math.Sqrt(cubeCount));
+						int cubesPerSide = Math.Max(1, (int)Math.Ceiling(Math.Sqrt(cubeCount)));
 						// Absolute kinds widen only left and right, by half a cube per side.
 						rect.Left -= 0.5f * size.Width / cubesPerSide;
 						rect.Right += 0.5f * size.Width / cubesPerSide;
@@ -599,7 +599,7 @@ namespace SymeLor.GeoMarketing.Backend
 						else
 							for (int column = 0; column < _descriptions[chartIndex].ColumnIDs.Length; ++column)
 								cubeCount += (int)Math.Round((float)maxima[chartIndex][column] / cubePerObject);
-						cubesPerSide = (int)Math.Ceiling(Math.Sqrt(cubeCount));
+						cubesPerSide = Math.Max(1, (int)Math.Ceiling(Math.Sqrt(cubeCount)));
 						// Percentage kinds extend the bottom and both sides but never the top.
 						rect.Bottom += 0.25f * size.Height / cubesPerSide;
 						rect.Left -= 0.75f * size.Width / cubesPerSide;
@@ -614,7 +614,7 @@ namespace SymeLor.GeoMarketing.Backend
 							cubeCount += (int)Math.Round((float)maxima[chartIndex][column] / cubePerObject);
 						// Here cubes are counted per corner by the cube root, e.g. 28 cubes give
 						// 4; the extra division by 1.5 shrinks the margin further for this kind.
-						int cubesPerCorner = (int)Math.Ceiling(Math.Pow(cubeCount, 1.0/3));
+						int cubesPerCorner = Math.Max(1, (int)Math.Ceiling(Math.Pow(cubeCount, 1.0/3)));
 						rect.Bottom += 0.25f * size.Height / cubesPerCorner / 1.5f;
 						rect.Left -= 0.75f * size.Width / cubesPerCorner / 1.5f;
 						rect.Right += 0.75f * size.Width / cubesPerCorner / 1.5f;
