@@ -2601,8 +2601,9 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 			else
 			{
-				// The transaction is rolled back before throwing, because it has already been
-				// started and locked.
+				// The begin count is reset and the transaction is rolled back before throwing,
+				// because it has already been started and locked.
+				this._beginCount = 0;
 				this._targetLayer.RollbackTransaction();
 				throw new InvalidOperationException("Err_WrongTargetLayerType");
 			}
@@ -2696,6 +2697,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 			else
 			{
+				this._beginCount = 0;
 				this._targetLayer.RollbackTransaction();
 				throw new InvalidOperationException("Err_WrongTargetLayerType");
 			}
@@ -2785,6 +2787,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					if (this._compareColumnObject.Type == ColumnType.Text && this._compareAsText)
 					{
+						this._beginCount = 0;
 						this._targetLayer.RollbackTransaction();
 						throw new ArgumentException("Err_CantFindNearestOnStringColumn");
 					}
@@ -2818,6 +2821,7 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 			else
 			{
+				this._beginCount = 0;
 				this._targetLayer.RollbackTransaction();
 				throw new InvalidOperationException("Err_WrongTargetLayerType");
 			}
