@@ -102,7 +102,7 @@ namespace SymeLor.GeoMarketing.Backend
             if ((type == EventHub.EventType.RelationChanged_FromSide) ^ _swapped[myIndex])
             {
                 EventHub.ObjectRange range = (EventHub.ObjectRange)args[0];
-                int[] keys = range.Keys(_relations[myIndex].FromLayer_Impl);
+                int[] keys = range.Keys(type == EventHub.EventType.RelationChanged_ToSide ? _relations[myIndex].ToLayer_Impl : _relations[myIndex].FromLayer_Impl);
                                 
                 for (int i = myIndex - 1; i >= 0; i--)
                 {
