@@ -74,6 +74,38 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             });
         }
 
+        // FORMATVALUE and PARSENUMBER of a constant with the culture taken from a column: each row
+        // uses its own row's culture (they were folded once as constants, for no row at all).
+        [Fact]
+        public void FormatValueAndParseNumber_TakeTheCultureOfEachRow()
+        {
+            InNewProject(project =>
+            {
+                ILayer layer = project.CreateLayer("Shops", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                layer.OpenOnce();
+                layer.StartTransaction("TA_Test");
+                IColumn culture = layer.AddColumn(layer.ColumnCount, "Culture", ColumnType.String, 10);
+                IColumn text = layer.AddColumn(layer.ColumnCount, "Text", ColumnType.String, 10);
+                IColumn number = layer.AddColumn(layer.ColumnCount, "Number", ColumnType.FloatingPoint, 2);
+                string[] cultures = { "de-DE", "en-US" };
+                for (int i = 0; i < 2; i++)
+                {
+                    UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { new Point(10 * i, 5) } }, new Point(10 * i, 5));
+                    point.Repair(layer.Type);
+                    culture[layer.InsertGeoObject(point)] = cultures[i];
+                }
+                layer.CommitTransaction();
+
+                string code = Tools.ColumnIndexToCode(layer.ColumnCount - 3);
+                text.FillFromFormula("FORMATVALUE(1.5, " + code + ")");
+                number.FillFromFormula("PARSENUMBER(\"2,5\", " + code + ")");
+                Assert.StartsWith("1,5", Convert.ToString(text[0]));
+                Assert.StartsWith("1.5", Convert.ToString(text[1]));
+                Assert.Equal(2.5, Convert.ToDouble(number[0]));
+                Assert.Equal(25.0, Convert.ToDouble(number[1]));
+            });
+        }
+
         // J48 'Percent of sum' written into its own column (CalculateTableValues offers it as the result): each value is
         // its share of the sum before the fill, 14, 16, 36, 40 of 106 (the fill wrote row by row, and the sum it read
         // changed with every write: 13.21, 15.21, 34.48, 38.88).
