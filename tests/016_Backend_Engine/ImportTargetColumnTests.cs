@@ -67,5 +67,64 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 try { Directory.Delete(dir, true); } catch (IOException) { }
             }
         }
+
+        // J8 with the longitude a text column written in German ("8,5") and the latitude in English
+        // ("50.1"): each coordinate is read with its own column's number format (the longitude took
+        // the latitude's and became 85).
+        [Fact]
+        public void LongitudeIsReadWithItsOwnColumnsNumberFormat()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "tc016-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllLines(Path.Combine(dir, "shops.csv"), new[] { "Name;Lon;Lat", "North;8,5;50.1", "South;8,625;49.9" });
+            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
+            IProject project = null;
+            try
+            {
+                project = backend.CreateProject(Path.Combine(dir, "p.rgx"));
+                ILayer layer = project.CreateLayer("Imported", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                TextDataSource source = new TextDataSource();
+                string error;
+                Assert.True(source.InitDataSource(Path.Combine(dir, "shops.csv"), out error));
+                source.Schema[1].NumberFormat = (System.Globalization.NumberFormatInfo)new System.Globalization.CultureInfo("de-DE").NumberFormat.Clone();
+                source.Schema[2].NumberFormat = (System.Globalization.NumberFormatInfo)System.Globalization.CultureInfo.InvariantCulture.NumberFormat.Clone();
+                source.Schema[1].Type = ColumnType.String;
+                using (IDataImporter importer = backend.CreateDataImporter())
+                {
+                    importer.Source = source;
+                    importer.ImportMode = DataImportMode.PointPosition;
+                    importer.TargetLayer = layer;
+                    MatchConfiguration position = new MatchConfiguration();
+                    position.MatchMode = ImportPositionMode.LatLon;
+                    position.SourceLongitudeColumnIndex = 1;
+                    position.SourceLatitudeColumnIndex = 2;
+                    position.SourceIPColumnIndex = position.SourceStreetColumnIndex = position.SourcePostcodeColumnIndex = position.SourceCityColumnIndex = -1;
+                    importer.FirstPointConfiguration = position;
+                    TargetColumnConfiguration[] columns = new TargetColumnConfiguration[1];
+                    columns[0].SourceColumnIndex = 0;
+                    columns[0].TargetColumnName = "Name";
+                    importer.TargetColumns = columns;
+                    importer.WriteResult();
+                }
+                Assert.Equal(2, layer.ObjectCount);
+                int name = layer.ColumnCount - 1;
+                for (int i = 0; i < 2; i++)
+                {
+                    bool north = Convert.ToString(layer[name, i]) == "North";
+                    System.Drawing.Point at = layer.GetGeoObject(i).GetCoords()[0][0];
+                    Assert.Equal(north ? 8500000 : 8625000, at.X, 1.0);
+                    Assert.Equal(north ? 50100000 : 49900000, at.Y, 1.0);
+                }
+            }
+            finally
+            {
+                if (project != null)
+                    project.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                backend.Dispose();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
     }
 }
