@@ -151,5 +151,54 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 try { Directory.Delete(dir, true); } catch (IOException) { }
             }
         }
+
+        // An import adapter asked for the nearest match on a text compare column refuses to begin;
+        // the next import with an exact match then begins and writes its value (the refused begin
+        // left its begin count and transaction open, so the next one only counted up).
+        [Fact]
+        public void ImportAfterARefusedBeginWritesItsValues()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "ti016-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
+            IProject project = null;
+            try
+            {
+                project = backend.CreateProject(Path.Combine(dir, "i.rgx"));
+                ILayer shops = project.CreateLayer("Shops", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
+                shops.OpenOnce();
+                shops.StartTransaction("TA_Test");
+                IColumn name = shops.AddColumn(shops.ColumnCount, "Name", ColumnType.String, 20);
+                IColumn revenue = shops.AddColumn(shops.ColumnCount, "Revenue", ColumnType.FloatingPoint, 0);
+                UnboundGeoObject point = new UnboundGeoObject(new[] { new[] { new Point(0, 50) } }, new Point(0, 50));
+                point.Repair(shops.Type);
+                int row = shops.InsertGeoObject(point);
+                name[row] = "north";
+                shops.CommitTransaction();
+
+                IImportAdapter adapter = shops.CreateImportAdapter();
+                adapter.MatchLayer = shops;
+                adapter.LayerCompareColumn = new ImportColumnConfig("Shop", 0, "Name", ColumnType.String, ImportAction.Overwrite, name.ColumnID, false, null);
+                adapter.ImportColumnConfigs = new[] { new ImportColumnConfig("Revenue", 1, "Revenue", ColumnType.FloatingPoint, ImportAction.Overwrite, revenue.ColumnID, false, null) };
+                adapter.CompareAsText = true;
+                adapter.MatchType = ImportMatchType.ChooseNearest;
+                Assert.Throws<ArgumentException>(() => adapter.BeginImport());
+
+                adapter.MatchType = ImportMatchType.Exact;
+                adapter.BeginImport();
+                adapter.ImportData("north", new object[] { 120.0 });
+                adapter.EndImport(false);
+                Assert.Equal(120.0, Convert.ToDouble(revenue[row]));
+            }
+            finally
+            {
+                if (project != null)
+                    project.Close();
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                backend.Dispose();
+                try { Directory.Delete(dir, true); } catch (IOException) { }
+            }
+        }
     }
 }
