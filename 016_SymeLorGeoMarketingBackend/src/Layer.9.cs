@@ -1058,6 +1058,7 @@ namespace SymeLor.GeoMarketing.Backend
 					// A column counts as a problem when the owner column above aggregates it from
 					// below with a different mode and the column's own mode is not None.
 					if (
+						ownerAggrColumn != null &&
 						ownerAggrColumn.IsAggregatedFromBelow &&
 						curColumn.AggregationMode != ColumnAggregationMode.NoAggregation &&
 						ownerAggrColumn.AggregationMode != curColumn.AggregationMode
