@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Xml;
 using SymeLor.GeoMarketing.Backend;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
@@ -151,6 +152,42 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             string[] texts = Flatten(group).OfType<ITextElement>().Select(t => t.Text).ToArray();
             // Column as title, layer as subtitle, then the ranges' automatic captions.
             Assert.Equal(new[] { "Sales", "Shops", "\u2264 1,500", "\u2264 3,000" }, texts);
+        }
+
+        // Undo of a legend's text alignment puts the alignment it had back.
+        [Fact]
+        public void Legend_UndoOfAHeadingAlignmentRestoresIt()
+        {
+            IMapLayer mapLayer;
+            IPage page = ShadedPage(out mapLayer);
+            IMapLegendElement legend = page.AddLegend(new RECTANGLE(1000, 9000, 10000, 1000), mapLayer.Map);
+            ILayout layout = (ILayout)((ILayoutElement)mapLayer.Map).Owner;
+            Assert.Equal(StringAlignment.Near, legend.Heading1Alignment);
+
+            legend.Heading1Alignment = StringAlignment.Center;
+            layout.Undo();
+
+            Assert.Equal(StringAlignment.Near, legend.Heading1Alignment);
+        }
+
+        // A skin is read under a UI culture whose name is empty (the invariant one) as under any
+        // other; its id is listed.
+        [Fact]
+        public void Skin_IsReadUnderTheInvariantUiCulture()
+        {
+            CultureInfo ui = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
+            try
+            {
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml("<rgskin id=\"Plain\" name_en=\"Plain\"><layer key=\"x\"/></rgskin>");
+                _backend.AddSkin(doc);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = ui;
+            }
+            Assert.Contains(_backend.AvailableSkins, d => d.ID == "Plain");
         }
 
         static ILayoutElement[] Flatten(IGroupElement group)
