@@ -76,6 +76,22 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
             reopened.Close();
         }
 
+        // A global replace counts only the replacements it wrote: a number column does not take
+        // the text "x000", so 1000 and 2500 stay and nothing is counted.
+        [Fact]
+        public void ReplaceGloballyCountsNoValueANumberColumnRefused()
+        {
+            IProject project = _backend.CreateProject(PathOf("g.rgx"));
+            ILayer layer = CreateShops(project);
+            int sales = layer.ColumnCount - 1;
+
+            int count = layer.ReplaceGlobally("1", "x", new[] { layer.GetColumn(sales).ColumnID }, FindFlags.PartOfField);
+
+            Assert.Equal(0, count);
+            Assert.Equal(1000, Convert.ToInt32(layer[sales, 0]));
+            project.Close();
+        }
+
         [Fact]
         public void CommittedChangeIsUndoneAndRedone()
         {
