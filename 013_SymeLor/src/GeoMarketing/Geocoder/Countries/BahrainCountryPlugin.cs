@@ -247,15 +247,20 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 
 			//remove no
 			index = street.IndexOf("no ");
+			if (index > 0 && !street[index-1].Equals(' '))
+			{
+				// An in-word hit such as "casino " is skipped; a standalone "no " further on is
+				// still removed.
+				index = street.IndexOf(" no ", index);
+				if (index > -1)
+					index++;
+			}
 			if (index > -1)
 			{
-				if (index == 0 || street[index-1].Equals(' '))
-				{
-					if (index + 3 < street.Length)
-						street = street.Substring(0, index) + street.Substring(index+3);
-					else
-						street = street.Substring(0, index);
-				}
+				if (index + 3 < street.Length)
+					street = street.Substring(0, index) + street.Substring(index+3);
+				else
+					street = street.Substring(0, index);
 			}
 			{
 				//remove number
