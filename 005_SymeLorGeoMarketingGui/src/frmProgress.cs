@@ -264,12 +264,7 @@ namespace SymeLor.GeoMarketing.Gui
       // 30 = 150 pixels.
       this.Height = (count * (LABEL_HEIGHT + LABEL_PROGRESS_DIST + PROGRESS_HEIGHT + TOP_DIST)) + 10 + CANCEL_BUTTON_HEIGHT + 30;
       
-      if(_ProgressBars!=null)
-        foreach(ProgressBar bar in _ProgressBars) bar.Dispose();
-      if(_Labels!=null)
-        foreach(Label lbl in _Labels) lbl.Dispose();
-      if(_CancelButton!=null)
-        _CancelButton.Dispose();
+      DisposeLevelControls();
       _ProgressBars = new ProgressBar[count];
       _Labels       = new Label[count];
       _StepSums     = new int[count];
@@ -308,6 +303,14 @@ namespace SymeLor.GeoMarketing.Gui
 
     private void CleanUp()
     {
+      DisposeLevelControls();
+      if(_ProgressListenersAttached)
+        DetachProgressListeners();
+    }
+
+    // The bars, labels and cancel button of the levels shown; InitControls makes new ones.
+    private void DisposeLevelControls()
+    {
       if(_ProgressBars!=null)
         for(int i=0; i<_ProgressBars.Length; i++)
           _ProgressBars[i].Dispose();
@@ -319,8 +322,6 @@ namespace SymeLor.GeoMarketing.Gui
       if(_CancelButton!=null)
         _CancelButton.Dispose();
       _CancelButton = null;
-      if(_ProgressListenersAttached)
-        DetachProgressListeners();
     }
     #endregion
 

@@ -230,11 +230,6 @@ namespace SymeLor.GeoMarketing.Api
             {
                 // A null value clears the work layer, which is also what WorkLayerIndex = -1
                 // does. Nothing happens when there is no work layer to clear.
-                if (value == null && SearchWorkLayer() == null)
-                {
-                    return;
-                }
-
                 MapLayer oldWorkLayer = SearchWorkLayer();
                 if (oldWorkLayer == null && value == null)
                 {

@@ -791,9 +791,6 @@ namespace SymeLor.GeoMarketing.District
                     int key = ol.GetMaximumKey_Impl() + 1;
 
                     int counter = 1;
-                    usedNewOwnerNames.Clear();
-                    foreach (var nn in optData.ExistingKeptOwnerNames)
-                        usedNewOwnerNames[nn] = true;
 
                     bool[] lockedLocations = null;
                     if (territoryNames != null)

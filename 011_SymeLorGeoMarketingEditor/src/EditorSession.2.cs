@@ -377,11 +377,8 @@ namespace SymeLor.GeoMarketing.Editor
 
                 double penalized = pdist; // pdist is in pixels!
                 bool opt = preferSegmentEndpoints && segmentEndpoints.ContainsKey(ring[i]);
-                if (preferSegmentEndpoints)
-                {
-                    if (opt)
-                        penalized -= 2 * maxPixelSnapDistance;
-                }
+                if (opt)
+                    penalized -= 2 * maxPixelSnapDistance;
 
                 // A strict comparison is used, so among candidates with equal distance the one
                 // with the lowest index wins.

@@ -238,26 +238,18 @@ namespace SymeLor.GeoMarketing.Filters
 					// same columns, or the field descriptors, record bytes and header sizes fall
 					// out of step.
 					var ignoreOwner = layer.OwnerLayer == null || layer.OwnerLayer.ObjectCount == 0;
-					if (ignoreOwner)
+					// Header length is 32 bytes for the fixed part, plus 32 per written field
+					// descriptor, plus 1 terminator byte (32 + 32n + 1 = 33 + 32n).
+					var writtenColumns = 0;
+					for (var c = 0; c < layer.ColumnCount; c++)
 					{
-						// Header length is 32 bytes for the fixed part, plus 32 per field
-						// descriptor, plus 1 terminator byte (32 + 32n + 1 = 33 + 32n). This
-						// branch subtracts every dropped owner column.
-						var ownerColumns = 0;
-						for (var c = 0; c < layer.ColumnCount; c++)
+						if (!layer.GetColumn(c).IsOwnerColumn || !ignoreOwner)
 						{
-							if (layer.GetColumn(c).IsOwnerColumn)
-							{
-								ownerColumns++;
-							}
+							writtenColumns++;
 						}
+					}
 
-						dbf.Write((short)(33 + 32 * (layer.ColumnCount - ownerColumns)));
-					}
-					else
-					{
-						dbf.Write((short)(33 + 32 * layer.ColumnCount));
-					}
+					dbf.Write((short)(33 + 32 * writtenColumns));
 
 					// Starts at 1 for the deletion-flag byte that begins every record.
 					var reclen = 1;

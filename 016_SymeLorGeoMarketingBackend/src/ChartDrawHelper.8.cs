@@ -188,13 +188,14 @@ namespace SymeLor.GeoMarketing.Backend
 				decimal minimum = 0, maximum = 0;
 				for (int i = 0; i < values.GetLength(0); i++)
 				{
+					decimal magnitude = Math.Max(maxima[i], -minima[i]);
 					for (int j = 0; j < values.GetLength(1); j++)
 					{
 						// Dividing by the series magnitude maps each series into [-1, 1]. Dividing
 						// again by (positiveBase + negativeBase) makes the combined range fit the
 						// height. For example, with bases 1 and 0.5, the value 10 in a series of
 						// magnitude 10 becomes 10 / (1.5 * 10) ≈ 0.667, and -5 becomes -0.333.
-						scaledValueCache[i, j] = Math.Max(maxima[i], -minima[i]) == 0 ? 0M : values[i, j] / ((positiveBase + negativeBase) * Math.Max(maxima[i], -minima[i]));
+						scaledValueCache[i, j] = magnitude == 0 ? 0M : values[i, j] / ((positiveBase + negativeBase) * magnitude);
 						maximum = Math.Max(maximum, scaledValueCache[i, j]);
 						minimum = Math.Min(minimum, scaledValueCache[i, j]);
 					}

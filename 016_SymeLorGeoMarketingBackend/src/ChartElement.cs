@@ -336,12 +336,7 @@ namespace SymeLor.GeoMarketing.Backend
                             Array.Copy(_objectKeys, newKeys, _partialCharts.Length);
                             _objectKeys = newKeys;
                         }
-                        if (_partialCharts.Length != _updateSelection.Length)
-                        {
-                            bool[] newFlags = new bool[_partialCharts.Length];
-                            Array.Copy(_updateSelection, newFlags, Math.Min(_updateSelection.Length, _partialCharts.Length));
-                            _updateSelection = newFlags;
-                        }
+                        Array.Resize(ref _updateSelection, _partialCharts.Length);
 
                         #endregion update lengths of other arrays
 

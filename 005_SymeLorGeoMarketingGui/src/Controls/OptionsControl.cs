@@ -744,14 +744,15 @@ namespace SymeLor.GeoMarketing.Gui.Controls
             // still hold the names of the language that was shown when the page was filled. It
             // compares without case, as SettingsToControls matched the combo entry ("DE" is "de").
             // Without a selection (a stored culture that matches no entry) the culture is kept.
-            if (this.cbUILanguage.SelectedItem != null && this._settings.Culture.ToUpper() != ((CultureInfoWrapper)this.cbUILanguage.SelectedItem).CultureString.ToUpper())
+            CultureInfoWrapper selectedCulture = (CultureInfoWrapper)this.cbUILanguage.SelectedItem;
+            if (selectedCulture != null)
             {
-                bCultureChanged = true;
-            }
+                if (this._settings.Culture.ToUpper() != selectedCulture.CultureString.ToUpper())
+                {
+                    bCultureChanged = true;
+                }
 
-            if (this.cbUILanguage.SelectedItem != null)
-            {
-                this._settings.Culture = ((CultureInfoWrapper)this.cbUILanguage.SelectedItem).CultureString;
+                this._settings.Culture = selectedCulture.CultureString;
             }
 
             this._settings.LRUImport = this.ckbLRUImport.Checked;

@@ -751,11 +751,6 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
 			// Info: Diese Funktion prüft nur auf "Zahlenstraßen", also Straßen, die nur aus Zahlen bestehen, wie "2578 63".
 			// Hausnummern sollten bereits vorher geparst und auf die Postfachregel (Format "number" + "whitespace" + "number" getestet worden sein.
 
-			List<int> cities = new List<int>();
-			foreach (PartId pId in candidates)
-				if (!cities.Contains(pId.CityIndex))
-					cities.Add(pId.CityIndex);
-
 			for (int i = 0; i < candidates.Count; i++)
 			{
 				// The loop runs over every candidate and reads candidates[i], so all candidates

@@ -103,9 +103,6 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 			_charMappings['ú'] = "u";
 			_charMappings['ü'] = "u";
 
-			// This replaces the earlier 'û' mapping with the same plain 'u'; later assignments
-			// override earlier ones for the same key.
-			_charMappings['û'] = "u";
 			_charMappings['ÿ'] = "y";
 
 			_charMappings['ñ'] = "n";

@@ -99,9 +99,6 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
             dict.Add('ù', "u");
             dict.Add('ú', "u");
             dict.Add('ü', "u");
-            // This assignment sets the earlier 'û' entry again to the plain letter, so 'û'
-            // is folded like its uppercase form.
-            dict['û'] = "u";
             dict.Add('ÿ', "y");
             dict.Add('ñ', "n");
             dict.Add('æ', "ae");

@@ -221,8 +221,6 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 			specialChars.Add('ù', "u");
 			specialChars.Add('ú', "u");
 			specialChars.Add('ü', "ue");
-			// The indexer overwrites the earlier entry for this key with the same plain 'u'.
-			specialChars['û'] = "u";
 			specialChars.Add('ÿ', "y");
 			specialChars.Add('ñ', "n");
 			specialChars.Add('æ', "ae");

@@ -59,7 +59,6 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
             // A single character can map to a longer string: "ü" becomes "ue", so the normalised
             // text can grow longer than the input.
             specialChars['ü'] = "ue";
-            specialChars['û'] = "u";
             specialChars['ÿ'] = "y";
             specialChars['ñ'] = "n";
             specialChars['æ'] = "ae";
