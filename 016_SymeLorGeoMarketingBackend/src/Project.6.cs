@@ -565,6 +565,10 @@ namespace SymeLor.GeoMarketing.Backend
 									}
 
 									byte[] buffer = reader.ReadBytes(cm.BlockSize);
+									if (buffer.Length != cm.BlockSize)
+									{
+										throw new EndOfStreamException();
+									}
 									// The cast to long is done before multiplying, so large
 									// indexes do not overflow int.
 									long offs = (long)cm.BlockSize * (long)idx;
