@@ -37,6 +37,9 @@ namespace SymeLor.GeoMarketing.Backend
 
                     sb.AppendLine(offset + " | " + blockSize + " | Owner: " + GetBlockOwner(offset));
 
+                    if (blockSize <= 0)
+                        throw new InvalidDataException();
+
                     offset += blockSize;
                 }
             }
