@@ -141,11 +141,11 @@ namespace SymeLor.GeoMarketing.Backend
 			_metadata = new MetadataDictionary(this);
 			_closing = _closed = false;
 
-			// Only ProjectFileException is caught here. Any other failure leaves the cache project
-			// open and the object unmarked.
+			// Any failure closes the cache project and marks the object closed before it is
+			// rethrown.
 			try {
 				LoadTOC(true);
-			} catch (ProjectFileException) {
+			} catch {
 				_closed = true;
 				_referenceCount = 0;
 				Backend.CacheManager.CloseProject(projectID);
