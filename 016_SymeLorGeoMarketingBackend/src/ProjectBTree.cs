@@ -1152,7 +1152,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             InsertInternalKey(GetParent(insertPosition.PageIndex), insertPosition.PageIndex, newPage, ta);
 
-            if (insertPosition.RecordIndex > count - moveCount)
+            if (insertPosition.RecordIndex >= count - moveCount)
             {
                 insertPosition.PageIndex = newPage;
                 // For example, with count 101 the old page keeps 51 entries, and slot 60 becomes
@@ -1202,7 +1202,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 if (insertPosition.PageIndex == right) //target insert on right page
                 {
-                    if (insertPosition.RecordIndex <= moveCount)
+                    if (insertPosition.RecordIndex < moveCount)
                     {
                         insertPosition.PageIndex = left;
                         insertPosition.RecordIndex += leftCount;
@@ -1233,7 +1233,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 if (insertPosition.PageIndex == right) //target insert on right page
                     insertPosition.RecordIndex += moveCount;
-                else if (insertPosition.RecordIndex > leftCount - moveCount)
+                else if (insertPosition.RecordIndex >= leftCount - moveCount)
                 {
                     insertPosition.PageIndex = right;
                     insertPosition.RecordIndex -= leftCount - moveCount;
@@ -1264,7 +1264,7 @@ namespace SymeLor.GeoMarketing.Backend
                 ta.SaveRawUndoData(_undoSubject, _blockCode, _offset, CalcPageOffset(pos.PageIndex), _blockSize);
 
             // Shift the later records down one slot over the removed one.
-            LeafCopy(new TreeEntryID(pos.PageIndex, pos.RecordIndex + 1), pos, count - pos.RecordIndex);
+            LeafCopy(new TreeEntryID(pos.PageIndex, pos.RecordIndex + 1), pos, count - pos.RecordIndex - 1);
             SetCount(pos.PageIndex, count - 1);
 
             // Removing the first record changes the page's first key, so the parent entry is
@@ -1450,9 +1450,9 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     int nextCount = GetCount(next);
 
-                    // Inner merges use the same thresholds, measured against the leaf capacity
-                    // _recordsPerLeafPage.
-                    if (count + nextCount < _recordsPerLeafPage - 4)
+                    // Inner merges use the same thresholds, measured against the inner capacity
+                    // _recordsPerInternalPage.
+                    if (count + nextCount < _recordsPerInternalPage - 4)
                         MergeInternal(page, next, ta);
                     else if (count < 4)
                     {
@@ -1467,7 +1467,7 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     int prevCount = GetCount(prev);
 
-                    if (count + prevCount < _recordsPerLeafPage - 4)
+                    if (count + prevCount < _recordsPerInternalPage - 4)
                         MergeInternal(prev, page, ta);
                     else if (count < 4)
                     {
@@ -1482,7 +1482,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                     if (prevCount < nextCount)
                     {
-                        if (count + prevCount < _recordsPerLeafPage - 4)
+                        if (count + prevCount < _recordsPerInternalPage - 4)
                             MergeInternal(prev, page, ta);
                         else if (count < 4)
                         {
@@ -1492,7 +1492,7 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                     else
                     {
-                        if (count + nextCount < _recordsPerLeafPage - 4)
+                        if (count + nextCount < _recordsPerInternalPage - 4)
                             MergeInternal(page, next, ta);
                         else if (count < 4)
                         {
@@ -2358,8 +2358,11 @@ namespace SymeLor.GeoMarketing.Backend
         {
             TreeEntryID current = new TreeEntryID(RootPage, 0);
 
-            // Follow entry 0 down to the leftmost leaf. On an empty tree RootPage is -1, so IsLeaf
-            // reads page -1.
+            // An empty tree has no first element, so (-1, -1) is returned.
+            if (current.PageIndex < 0)
+                return new TreeEntryID(-1, -1);
+
+            // Follow entry 0 down to the leftmost leaf.
             while (!IsLeaf(current.PageIndex))
                 current = new TreeEntryID(Down(current), 0);
 
