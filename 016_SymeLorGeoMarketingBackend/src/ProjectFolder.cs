@@ -142,6 +142,8 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				// Get the actual folder object
 				ProjectFolder _folder = m_project.GetFolder(key);
+				if (_folder == null)
+					throw new System.InvalidOperationException("Err_MemberKeyNotFound");
 
 				// Get the parent
 				ProjectFolder _parent = (ProjectFolder) _folder.Parent;
@@ -326,7 +328,7 @@ namespace SymeLor.GeoMarketing.Backend
 				string key = m_project.CreateFolderKey(Tools.GetResourceTypeOfFolderKey(m_key));
 
 				// Notify event-observers
-				EventHub.FireEvent(null, this, EventHub.EventType.MembersChanged, false, new object[] { key });
+				EventHub.FireEvent(null, m_project, EventHub.EventType.FoldersChanged, false, new object[] { key });
 
 				// Add the new folder as a child
 				newFolder = new ProjectFolder(m_project, this, key, name);
