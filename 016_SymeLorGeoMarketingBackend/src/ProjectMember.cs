@@ -1306,10 +1306,11 @@ namespace SymeLor.GeoMarketing.Backend
 		/// </summary>
 		private void FireReverted()
 		{
-			// The handler list can be emptied by another thread between the null check and the
-			// call, because the field is read twice.
-			if(_reverted != null)
-				_reverted(this);
+			// The field is read once into a local, so the call uses the same handler list that
+			// was checked.
+			UndoEventHandler handler = _reverted;
+			if(handler != null)
+				handler(this);
 		}
 
 		/// <summary>
