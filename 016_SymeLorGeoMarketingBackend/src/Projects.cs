@@ -30,6 +30,7 @@ namespace SymeLor.GeoMarketing.Backend
 										   select a as Layer).ToArray<Layer>();
 				RoutingIndex result = RoutingIndex.Create(friendlyName, realLayers, expressSpeed);
 				((ProjectMemberCollection) RoutingIndices).AddElement(result);
+				result.Save();
 				SaveTOC_Impl();
 
 				return result;
