@@ -79,6 +79,11 @@ namespace SymeLor.GeoMarketing.Backend
 			if (_disposed)
 				return;
 
+			ThreadSync.Enter(this);
+			try {
+			if (_disposed)
+				return;
+
 			// The timer is stopped before the projects are closed, so Cleanup cannot run against
 			// closed projects.
 			_timer.Change(Timeout.Infinite, Timeout.Infinite);
@@ -97,6 +102,8 @@ namespace SymeLor.GeoMarketing.Backend
 
 			GC.SuppressFinalize(this);
 			_disposed = true;
+			}
+			finally { ThreadSync.Exit(this); }
 		}
 
 		~RawUndoDataStore()
@@ -238,6 +245,9 @@ namespace SymeLor.GeoMarketing.Backend
 		{
 			ThreadSync.Enter(this);
 			try {
+				if (_disposed)
+					return;
+
 				// first, delete unnecessary temp projects
 				
 				while (TotalAuxProjectCount > 1 && _freeAuxProjects.Count > 0) {
@@ -400,19 +410,23 @@ namespace SymeLor.GeoMarketing.Backend
 							if (length < 1024*1024*1024) {
 								int l = (int)length;
 								void *tmpBuffer = CacheManager.AllocateUnmanagedBuffer(l);
-								targetProject.TestAccess(baseOffset,startOffset,length,null,false);
-								_cacheManager.ReadTo(targetProject.ID,baseOffset+startOffset,tmpBuffer,l);
-								_cacheManager.BlockCopy(sourceProject,startPos,targetProject.ID,baseOffset+startOffset,l,false);
-								_cacheManager.WriteFrom(sourceProject,startPos,tmpBuffer,l);
-								CacheManager.DeallocateUnmanagedBuffer(tmpBuffer);
+								try {
+									targetProject.TestAccess(baseOffset,startOffset,length,null,false);
+									_cacheManager.ReadTo(targetProject.ID,baseOffset+startOffset,tmpBuffer,l);
+									_cacheManager.BlockCopy(sourceProject,startPos,targetProject.ID,baseOffset+startOffset,l,false);
+									_cacheManager.WriteFrom(sourceProject,startPos,tmpBuffer,l);
+								}
+								finally { CacheManager.DeallocateUnmanagedBuffer(tmpBuffer); }
 							}
 							else {
 								int tmpProject = _cacheManager.CreateTempProject();
-								targetProject.TestAccess(baseOffset,startOffset,length,null,false);
-								_cacheManager.BlockCopy(targetProject.ID,baseOffset+startOffset,tmpProject,0,length,false);
-								_cacheManager.BlockCopy(sourceProject,startPos,targetProject.ID,baseOffset+startOffset,length,false);
-								_cacheManager.BlockCopy(tmpProject,0,sourceProject,startPos,length,false);
-								_cacheManager.CloseProject(tmpProject);
+								try {
+									targetProject.TestAccess(baseOffset,startOffset,length,null,false);
+									_cacheManager.BlockCopy(targetProject.ID,baseOffset+startOffset,tmpProject,0,length,false);
+									_cacheManager.BlockCopy(sourceProject,startPos,targetProject.ID,baseOffset+startOffset,length,false);
+									_cacheManager.BlockCopy(tmpProject,0,sourceProject,startPos,length,false);
+								}
+								finally { _cacheManager.CloseProject(tmpProject); }
 							}
 						}
 					}
