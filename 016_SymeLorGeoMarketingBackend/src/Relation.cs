@@ -1184,14 +1184,16 @@ namespace SymeLor.GeoMarketing.Backend
                 if (filterFormula == null || filterFormula.Equals(string.Empty))
                     return unfiltered;
 
-                // This brick is not placed in a using block, unlike the from-to variant.
-                FormulaBrick brick = _fromLayer.ParsePredicate(filterFormula);
+                // This brick is placed in a using block, like the from-to variant.
                 List<int> filtered = new List<int>();
-                foreach (int unsortedIndex in unfiltered)
+                using (FormulaBrick brick = _fromLayer.ParsePredicate(filterFormula))
                 {
-                    object rawResult = brick.Evaluate(_fromLayer.GetUnsortedObjectIndex(unsortedIndex));
-                    if (!Convert.IsDBNull(rawResult) && rawResult.Equals(true))
-                        filtered.Add(unsortedIndex);
+                    foreach (int unsortedIndex in unfiltered)
+                    {
+                        object rawResult = brick.Evaluate(_fromLayer.GetUnsortedObjectIndex(unsortedIndex));
+                        if (!Convert.IsDBNull(rawResult) && rawResult.Equals(true))
+                            filtered.Add(unsortedIndex);
+                    }
                 }
                 // The filtered list keeps the sorted order of the unfiltered keys.
                 return filtered.ToArray();
