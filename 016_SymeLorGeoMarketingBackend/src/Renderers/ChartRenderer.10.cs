@@ -508,7 +508,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             else
             {
                 // Otherwise stacks are compared against the largest sum over all objects; a zero
-                // maximum sum would make scaleY fail.
+                // maximum sum gives scaleY 0.
                 scaleX = (float)_maxSum[chartIndex];
 
                 decimal posValueSum = 0;
@@ -526,7 +526,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
                 // Stack height as a share of the largest stack: a stack of 30 against a maximum of
                 // 60 is half size.
-                scaleY = (float)((posValueSum + negativeHeight) / _maxSum[chartIndex]);
+                scaleY = _maxSum[chartIndex] != 0 ? (float)((posValueSum + negativeHeight) / _maxSum[chartIndex]) : 0;
             }
 
             RectF result = new RectF();
@@ -586,7 +586,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             float barHeight = 1f / (1f + cd.ExplosionFactor) * size;
             // Base line offset: one gap per negative slice plus the negative share of the slice
             // height; with no negatives it is 0.
-            float dstY = slicesWithNegatives * explodedBarWidth + (float)negativeHeight / scaleX * barHeight;
+            float dstY = slicesWithNegatives * explodedBarWidth + (scaleX != 0 ? (float)negativeHeight / scaleX : 0) * barHeight;
 
             // PHASE THREE: do something magic related to the face direction
             switch (cd.FaceDirection)
