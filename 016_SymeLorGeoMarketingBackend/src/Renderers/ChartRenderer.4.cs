@@ -31,8 +31,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 			FontDescription font = cd.LabelFont;
 			// A geographic font size is changed to layout units on this copy, because cd is passed
-			// by ref and LabelFont is read as a value here. Later measuring uses cd.LabelFont, not
-			// this copy.
+			// by ref and LabelFont is read as a value here. Later measuring uses this copy.
 			if (font.Fixation == SizeFixationType.Geo)
 			{
 				font.Size = (float)Map.GeoToLayout(transformation, font.Size);
@@ -149,7 +148,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						// that its top-right corner (for South) sits on the slot point. Rounding
 						// to whole units happens before the shift.
 						RectF textbounds = LowLevelBackend.DrawManager.GetLayoutTextBoundingRect(
-							new PointF(0, 0), 315, textDisplayed, ContentAlignment.MiddleCenter, cd.LabelFont);
+							new PointF(0, 0), 315, textDisplayed, ContentAlignment.MiddleCenter, font);
 						PointF relAnchor = new PointF(textbounds.Right, textbounds.Top);
 
 						pt.X -= (int)Math.Round(relAnchor.X);
@@ -167,7 +166,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case ChartFaceDirection.Up:
 					{
 						RectF textbounds = LowLevelBackend.DrawManager.GetLayoutTextBoundingRect(
-							new PointF(0, 0), 315, textDisplayed, ContentAlignment.MiddleCenter, cd.LabelFont);
+							new PointF(0, 0), 315, textDisplayed, ContentAlignment.MiddleCenter, font);
 						// North pins the bottom-left corner of the rotated text to the slot point
 						// instead.
 						PointF relAnchor = new PointF(textbounds.Left, textbounds.Bottom);
@@ -189,7 +188,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						// Side labels are measured straight at the slot point. West is
 						// left-aligned and East right-aligned.
 						RectF textbounds = LowLevelBackend.DrawManager.GetLayoutTextBoundingRect(pt, 0,
-							textDisplayed, ContentAlignment.MiddleLeft, cd.LabelFont);
+							textDisplayed, ContentAlignment.MiddleLeft, font);
 						caprect = caprect.CombineL(textbounds);
 						break;
 					}
@@ -197,7 +196,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case ChartFaceDirection.Right:
 					{
 						RectF textbounds = LowLevelBackend.DrawManager.GetLayoutTextBoundingRect(pt, 0,
-							textDisplayed, ContentAlignment.MiddleRight, cd.LabelFont);
+							textDisplayed, ContentAlignment.MiddleRight, font);
 						caprect = caprect.CombineL(textbounds);
 						break;
 					}
@@ -642,7 +641,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		{
 			// Flattening changes the passed path in place. The tolerance of 0.025 turns curves
 			// into close line segments before rounding.
-			path.Flatten(new System.Drawing.Drawing2D.Matrix(), 0.025f);
+			using (System.Drawing.Drawing2D.Matrix identity = new System.Drawing.Drawing2D.Matrix())
+				path.Flatten(identity, 0.025f);
 			PointF[] ptf = path.PathPoints;
 			// Startpunkt, auf den der Endpunkt von closed-Pfaden gefiltert werden soll
 			Point last = closed
