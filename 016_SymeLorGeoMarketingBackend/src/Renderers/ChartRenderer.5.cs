@@ -91,7 +91,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             dm.ClearObject(dmBuffer);
                             rect.Right = rect.Left + rect.AbsHeight;
                             dm.AddLayoutEllipse(new RECTANGLE(new RectF(rect.Left + 0.1f * rect.AbsWidth, rect.Top - 0.1f * rect.AbsHeight, rect.Left + 0.9f * rect.AbsWidth, rect.Bottom + 0.1f * rect.AbsHeight)), dmBuffer);
-                            dm.DrawObject(-1, -1, 0, dmBuffer);
+                            dm.DrawObject(0, -1, 0, dmBuffer);
                         }
                         break;
                     case ChartType.CakeSphere:
