@@ -435,6 +435,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					// use it.
 					dm.InitPens(1);
 					dm.SetupPen(0, PenDescription.CreateDefault());
+					dm.ClearObject(dmBuffer);
 					dm.AddLayoutBox(new RectF(rect.Left + rect.AbsHeight / 2.0f - maxChartSize / 2.0f, rect.Bottom + maxChartSize, rect.Left + rect.AbsHeight / 2.0f + maxChartSize / 2.0f, rect.Bottom), dmBuffer);
 					dm.DrawObject(0, -1, -1, dmBuffer);
 					dm.DrawTextAtLayoutPoint(new Point((int)(rect.Left + 1.5f * rect.AbsHeight + fontSize), (int)(rect.Bottom + maxChartSize)), 0, string.Format("{0:n" + decimals + "}", maximum), ContentAlignment.TopLeft, 0);
