@@ -517,10 +517,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             float columnWidth = Math.Min(0.1f, 1.0f / _columns[chartIndex].Length) * 2 * maxSize;
                             // For cylinders, the height of the elliptic cap is taken off so the
                             // legend bar matches the visible body. The reduction is 0.5 × width ×
-                            // tan(π/2 − π/n); with n = 4 that is 0.5 × width × 1. If a chart has a
-                            // single column, the tangent is very large or negative, and maxSize
-                            // can go below zero.
-                            maxSize -= 0.5f * columnWidth * (float)Math.Tan(Math.PI / 2 - Math.PI / _columns[chartIndex].Length);
+                            // tan(π/2 − π/n); with n = 4 that is 0.5 × width × 1. A chart with a
+                            // single column gets no reduction, because the tangent is undefined
+                            // there.
+                            if (_columns[chartIndex].Length > 1)
+                                maxSize -= 0.5f * columnWidth * (float)Math.Tan(Math.PI / 2 - Math.PI / _columns[chartIndex].Length);
                         }
 
                         int decimals = ScaleLegendSizeNice(ref maxVal, ref maxSize, rect.AbsHeight, 1);
