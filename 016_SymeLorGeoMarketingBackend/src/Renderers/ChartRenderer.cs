@@ -374,6 +374,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         public void InitDependencies()
         {
             _objectRenderer = null;
+            if (_mapLayer != null)
             foreach (ILayerRenderer parentRenderer in _mapLayer.Renderers)
             {
                 IBackendRenderer bParentRenderer = (IBackendRenderer)parentRenderer;
@@ -385,8 +386,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
 
 
-            // Events are registered only when a data layer is attached.
-            if (_layer != null)
+            // Events are registered only when a data layer and a map layer are attached.
+            if (_layer != null && _mapLayer != null)
                 RegisterEvents(); 
         }
         #endregion
