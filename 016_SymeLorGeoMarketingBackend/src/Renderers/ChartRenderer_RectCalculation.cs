@@ -887,12 +887,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // Größe des Kreises, bzw Radius eines Würfels
             if (cd.Type == ChartType.RegionalAuthorityPerimeterChart)
             {
-                size *= (float)Math.Sqrt((double)(value / max));
+                size *= (float)Math.Sqrt((double)(Math.Abs(value) / max));
             }
             else
             {
                 // Example: a ratio of 0.125 gives a cube root of 0.5 of the maximum size.
-                size *= (float)Math.Pow((double)(value / max), 1.0/3.0);
+                size *= (float)Math.Pow((double)(Math.Abs(value) / max), 1.0/3.0);
             }
 
             layoutAnchor = ChartDrawHelper.AlignLayoutAnchor(layoutAnchor, cd.Alignment, new SizeF(size, size));
