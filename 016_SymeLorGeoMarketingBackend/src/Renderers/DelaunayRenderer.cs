@@ -2213,7 +2213,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
             if (edgeu1 == 1 && posu1 <= p12)
             {
-                if (edgeo1 == 2 || poso2 >= p12)
+                if (edgeo1 == 2 || poso1 >= p12)
                 {
                     if (posu2 >= p13)
                     {
