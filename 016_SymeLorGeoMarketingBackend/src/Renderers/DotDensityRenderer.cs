@@ -442,8 +442,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			}
 
 			//Wait for still computed tasks and draw/dispose it
-			while (objectPointQueue.Count > 0)
-				DrawResult(objectPointQueue.Dequeue(), geoBox, drawManager, pixelSize);
+			while (objectPointQueue.Count > 0) {
+				Future<Point[]> remaining = objectPointQueue.Dequeue();
+				if (remaining.Value != null)
+					DrawResult(remaining, geoBox, drawManager, pixelSize);
+			}
 		}
 
 		private static void DrawResult(Future<Point[]> points, BoundingBox geoBox, DrawManager drawManager, SizeF pixelSize)
@@ -1204,7 +1207,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			Column column = (Column)_layer.GetColumnByID(_data.ColumnID);
 			if (column != null) {
 				_data.LegendTitle = column.Name;
-				_data.LegendDescription = "= " + column.Format(_data.UnitsPerDot);
+				_data.LegendDescription = "= " + column.Prefix + column.Format(_data.UnitsPerDot) + column.Suffix;
 			} else {
 				_data.LegendTitle = "";
 				_data.LegendDescription = "= " + _data.UnitsPerDot;
