@@ -3541,7 +3541,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					case "LEGEND_DEFAULT_TEXTS":
 						_layer.ReadLock(ta);
 						FlowRendererData data = (FlowRendererData)keys[0];
-						IColumn col = _layer.GetColumnByID(data.SourceColumnID);
+						IColumn col = _layer.GetColumnByID(data.StreamColumnID);
 						data.LegendTitle = col == null ? "" : col.Name;
 						data.LegendSubtitle = _layer.Name;
 						return data;
