@@ -899,7 +899,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         _layer.ReadLock(ta);
 						GridRendererData data = (GridRendererData)keys[0];
 						string captionFormat = null;
-						IColumn column = _layer.GetColumnByID(_data.ColumnID);
+						IColumn column = _layer.GetColumnByID(data.ColumnID);
                         string prefix, suffix;
 						if (column != null)
 						{
@@ -1012,10 +1012,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					gridStatus.HasEmptyCells = false;
 					gridStatus.Minimum = float.PositiveInfinity;
 					gridStatus.Maximum = float.NegativeInfinity;
-					// This border differs from DrawGridTile's, which divides by 2. Here it is the
-					// full width difference, so with a margin only cells from index 2 * margin on
-					// are tested.
-					int borderSize = gridStatus.Grid.GetLength(0) - gridStatus.Size.Width;
+					// The margin on each side is half the width difference, as in DrawGridTile.
+					int borderSize = (gridStatus.Grid.GetLength(0) - gridStatus.Size.Width) / 2;
 					for (int i = 0; i < _cachedGrid.GetLength(0); i++)
 					{
 						for (int j = 0; j < _cachedGrid.GetLength(1); j++)
@@ -1405,8 +1403,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				min = Math.Log(-min);
 				max = Math.Log(-max);
 
-				double lb = max;
-				double step = (min - max) / classBounds.Length;
+				double lb = min;
+				double step = (max - min) / classBounds.Length;
 
 				for (int i = 0; i < classBounds.Length; i++)
 				{
@@ -2136,7 +2134,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					FillGrid_ProportionalSum(_mapLayer.Map.Projection, changeRect, gridStatus);
 					break;
 				case GridProjectionMode.CircleBuffer:
-					FillGrid_CircleBuffer(_mapLayer.Map.Projection, changeRect, borderSize, gridStatus);
+					FillGrid_CircleBuffer(_mapLayer.Map.Projection, new RECTANGLE(0, gridStatus.Size.Height + 2 * borderSize, gridStatus.Size.Width + 2 * borderSize, 0), borderSize, gridStatus);
 					break;
 				case GridProjectionMode.TPS:
 					FillGrid_ThinPlateSpline(_mapLayer.Map.Projection, changeRect, gridStatus);
@@ -3326,19 +3324,19 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					PointF pp = projection.Project(p);
 					int xv = (int)((pp.X - gridStatus.Origin.X) / gridStatus.StepSize.Width); 
 					int left = xv - borderSize;
-					if (left < changeRect.Left - borderSize)
-						left = changeRect.Left - borderSize;
+					if (left < changeRect.Left)
+						left = changeRect.Left;
 					int right = xv + borderSize + 1;
-					if (right > changeRect.Right + borderSize)
-						right = changeRect.Right + borderSize;
+					if (right > changeRect.Right)
+						right = changeRect.Right;
 					
 					int yv = (int)((pp.Y - gridStatus.Origin.Y) / gridStatus.StepSize.Height);
 					int top = yv + borderSize + 1;
-					if (top > changeRect.Top + borderSize)
-						top = changeRect.Top + borderSize;
+					if (top > changeRect.Top)
+						top = changeRect.Top;
 					int bottom = yv - borderSize;
-					if (bottom < changeRect.Bottom - borderSize)
-						bottom = changeRect.Bottom - borderSize;
+					if (bottom < changeRect.Bottom)
+						bottom = changeRect.Bottom;
 					
 					pp.X = (pp.X - gridStatus.Origin.X)/ gridStatus.StepSize.Width;
 					pp.Y = (pp.Y - gridStatus.Origin.Y)/ gridStatus.StepSize.Height;
@@ -3432,7 +3430,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			{
 				if (_layer.IsDeletedOrGrouped_Impl(i))
 					continue;
-				if (column.IsNullable_Impl && column.IsNull_Impl(i))
+				if (column != null && column.IsNullable_Impl && column.IsNull_Impl(i))
 					continue;
 				if (!_mapLayer.IsObjectVisible_Impl(i)) 
 					continue;
@@ -3680,12 +3678,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				}
 				
 				
-				// Only the core GridSize range is scanned for the height scale, starting at index
-				// 0 rather than at the margin.
+				// Only the core GridSize range is scanned for the height scale, starting after
+				// the margin.
 				_gridMaxValue = 0;
-				for (int x = 0; x < _data.GridSize.Width; x++)
+				for (int x = borderSize; x < _data.GridSize.Width + borderSize; x++)
 				{
-					for (int y = 0; y < _data.GridSize.Height; y++)
+					for (int y = borderSize; y < _data.GridSize.Height + borderSize; y++)
 					{
 						if (!float.IsNaN(_cachedGrid[x,y]))
 							_gridMaxValue = System.Math.Max(_gridMaxValue, System.Math.Abs(_cachedGrid[x,y]));
