@@ -3083,7 +3083,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             Project proj = (Project)_owner.Project;
             ta.SaveObjectMemento( this );
-            _pens = ir._pens;
+            _pens = new List<PenDescription>( ir._pens );
             TestRealloc( pens: true );
             ir.TestRealloc( pens: true );
             long penRefSize = proj.GetBlockSize( _penRefOffset );
@@ -3123,7 +3123,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // find all used symbols
             Dictionary<int, bool> symbolIDs = new Dictionary<int, bool>();
             // The last-used symbol is counted as used even if no object uses it.
-            symbolIDs[_lastSymbolUsed] = true;
+            if( _lastSymbolUsed >= 0 && _lastSymbolUsed < _symbols.Count )
+                symbolIDs[_lastSymbolUsed] = true;
             for( int i = 0; i < _layer.PhysicalObjectCount_Impl; ++i )
             {
                 if( !_layer.IsDeletedOrGrouped_Impl( i ) )
