@@ -74,8 +74,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             if (fonts.Count > 0 && fonts[0].Length > 0)
             {
                 // The font table is sized from the fonts read before the default fallback runs.
-                // When that fallback replaces an empty list, the table stays at size 0 while
-                // SetupFont is still called for the default fonts.
+                // When that fallback replaces an empty list, the table is sized again below
+                // before SetupFont is called for the default fonts.
                 drawManager.InitFonts(fonts.Count * fonts[0].Length);
             }
             else
@@ -90,6 +90,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 // again, so that the loop below always works on a non-empty list.
                 SetDefaultFontArray();
                 fonts = GetFonts((MapItem)skinItem, currentScale);
+                if (fonts.Count > 0 && fonts[0].Length > 0)
+                {
+                    drawManager.InitFonts(fonts.Count * fonts[0].Length);
+                }
             }
             for (int i = 0; i < fonts.Count; i++)
             {
