@@ -520,7 +520,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             // Maximum bounding box offset for layout primitives
             RECTANGLE maxBBOffset = GetMaxDrawOffset(skinItem, drawManager.Transformation, drawManager.Projection, drawManager.ReferencePoint);
-            double testExtend = Math.Max(maxBBOffset.AbsWidth / drawManager.Transformation.XScaleFactor, drawManager.Transformation.YScaleFactor / drawManager.Transformation.YScaleFactor);
+            double testExtend = Math.Max(maxBBOffset.AbsWidth / drawManager.Transformation.XScaleFactor, maxBBOffset.AbsHeight / drawManager.Transformation.YScaleFactor);
 
             // At this point, searchBox contains the bounding box of all geo objects that have a chance to have a label inside the waiter
             // So extend it early by the maximum drawing offset
