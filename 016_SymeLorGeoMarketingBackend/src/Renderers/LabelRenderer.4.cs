@@ -977,10 +977,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     if (b == 0 && p[i + 1].Y - p[i].Y == 0)
                         continue;
 
-                    if (a == 0 && p[i + 1].Y - p[i].X == 0)
+                    if (a == 0 && p[i + 1].X - p[i].X == 0)
                         continue;
 
-                    if (a != 0 && b != 0 && p[i + 1].Y / b == p[i + 1].X / a)
+                    if (a != 0 && b != 0 && (p[i + 1].Y - p[i].Y) / b == (p[i + 1].X - p[i].X) / a)
                     {
                         continue;
                     }
