@@ -29,8 +29,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				if (correspondingPoints[i][0] != correspondingPoints[i][1])
 				{
 					// partLength ends as the number of steps minus one. Forward on a 10-point
-					// river from 3 to 7 is 4 steps, so 3 points (3, 4, 5) are tested. From 8 to 1
-					// the path is 9, 0, 1: 3 steps, so 2 points (8, 9) are tested.
+					// river from 3 to 7 is 4 steps, so 3 points (4, 5, 6) are tested. From 8 to 1
+					// the path is 9, 0, 1: 3 steps, so 2 points (9, 0) are tested.
 					int partLength = -1;
 					for (int k = correspondingPoints[i][0]; k != correspondingPoints[i][1]; partLength++)
 					{
@@ -57,7 +57,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					if (partLength > 0)
 					{
 						PointF[] partOfRiver = new PointF[partLength];
-						for (int k = correspondingPoints[i][0], j = 0; j < partLength; j++)
+						for (int k = choice ? (correspondingPoints[i][0] + 1) % river.Length : (correspondingPoints[i][0] + river.Length - 1) % river.Length, j = 0; j < partLength; j++)
 						{
 							PointF pf = river[k];
 							// Coordinates are truncated to whole numbers before the distance test.
