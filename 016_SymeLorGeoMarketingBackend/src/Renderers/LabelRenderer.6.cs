@@ -76,7 +76,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				int nextObj = -1;
 				if (_layer.UseTiles_Impl)
 					nextObj = 0;
-				for (int objIdx = 0; objIdx < _layer.PhysicalObjectCount_Impl; objIdx++)
+				for (int objIdx = 0; objIdx < _layer.PhysicalObjectCount_Impl && count <= maxCount; objIdx++)
 				{
 					if (objIdx == nextObj)
 					{
@@ -149,11 +149,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							AddLineWidth(scaleFactor, lineWidth, rb, objIdx);
 
 						count++;
-						// Stops after maxCount pieces and returns only the labels made so far,
-						// which is none because writing happens later. Very dense views can
-						// therefore end up with no river labels at all.
+						// Stops collecting after maxCount pieces. The pieces gathered so far are
+						// still written below.
 						if (count > maxCount) // to prevent hang 
-							return result.ToArray();
+							break;
 						continue;
 					}
 
@@ -255,7 +254,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 						count++;
 						if (count > maxCount) // to prevent hang 
-							return result.ToArray();
+							break;
 					}
 				}
 
@@ -320,6 +319,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						stringFormat.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
 						stringFormat.Alignment = StringAlignment.Near;
 						stringFormat.LineAlignment = StringAlignment.Near;
+						stringFormat.Dispose();
 
 						float[] columnTextWidths = new float[labelList.Length];
 						float totalTextWidth = 0;
