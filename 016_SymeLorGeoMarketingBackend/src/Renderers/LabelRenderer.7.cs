@@ -61,9 +61,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 segments[i].Length = Math.Sqrt(segments[i].dx * segments[i].dx + segments[i].dy * segments[i].dy);
                 double cur = Math.Atan2(segments[i].dy, segments[i].dx);
                 // A bend is any turn of more than pi/6 (30 degrees) between consecutive segments;
-                // the second test lets a turn that wraps across -pi/pi count as straight, e.g. 179
+                // the last two tests let a turn that wraps across -pi/pi count as straight, e.g. 179
                 // degrees to -179 degrees differs by about 2pi, not 358 degrees.
-                if (i > 0 && Math.Abs(cur - last) > 0.5235987755982988 && Math.Abs(cur - last - 2 * Math.PI) > 0.5235987755982988) // 0.5235987755982988 = one-half of 60 degrees
+                if (i > 0 && Math.Abs(cur - last) > 0.5235987755982988 && Math.Abs(cur - last - 2 * Math.PI) > 0.5235987755982988 && Math.Abs(cur - last + 2 * Math.PI) > 0.5235987755982988) // 0.5235987755982988 = one-half of 60 degrees
                 {
                     // The segment index after the bend becomes an extra boundary, so no single
                     // label stretch spans a sharp bend.
@@ -755,6 +755,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     Array.Copy(charList[i], spaceLength, tmpChars, 0, tmpChars.Length);
                     Point[] tmpPoints = new Point[drawElements[i].Length - 2 * spaceLength];
                     float[] tmpAngles = new float[drawElements[i].Length - 2 * spaceLength];
+                    ind += spaceLength;
                     for (int j = spaceLength; j < drawElements[i].Length - spaceLength; ++j)
                     {
                         tmpPoints[j - spaceLength] = PointFToPoint(drawElements[i][j].Position);
@@ -763,6 +764,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         borderOverlapData.Add(collisionRects[ind], true);
                         ind++;
                     }
+                    ind += spaceLength;
 
                     // The visible ends are taken at the padding characters, so they lie just
                     // outside the stored text.
