@@ -153,6 +153,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     double currCharPos = 0.0;
                     for (int j = 0; j < charList.Length; j++)
                     {
+                        label = 0;
+                        currCharPos = 0.0;
                         for (int k = 0; k < charList[j].Length; k++)
                         {
                             double renderPosition = startLength + characterCenters[j][k];
@@ -252,16 +254,15 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                                     }
 
 
-                                    // Unlike the centered start, this position does not add rest,
-                                    // so the retry is measured from the span start without the
-                                    // centering padding.
-                                    if (WriteCaptions(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + i * (totalTextWidth + _minimumLabelDistance) - _minimumLabelDistance * 0.4f,
+                                    // Like the centered start, this position adds rest, so the
+                                    // retry is measured from the copy's centered slot.
+                                    if (WriteCaptions(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + rest + i * (totalTextWidth + _minimumLabelDistance) - _minimumLabelDistance * 0.4f,
                                         partLength, characterCenters, segments, points, overlapData, borderOverlapData, drawnLabels))
                                     {
                                         ret = true;
                                         break;//don't bother with the scan
                                     }
-                                    if (WriteCaptions(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + i * (totalTextWidth + _minimumLabelDistance) + _minimumLabelDistance * 0.4f,
+                                    if (WriteCaptions(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + rest + i * (totalTextWidth + _minimumLabelDistance) + _minimumLabelDistance * 0.4f,
                                         partLength, characterCenters, segments, points, overlapData, borderOverlapData, drawnLabels))
                                     {
                                         ret = true;
@@ -283,12 +284,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         int addIndex = 0;
                         for (int k = 0; k < de.Length; k++)
                         {
+                            addIndex += dif;
                             for (int s = dif; s < de[k].Length - dif; s++)
                             {
                                 overlapData.Add(regs[addIndex], true);
                                 borderOverlapData.Add(regs[addIndex], true);
                                 addIndex++;
                             }
+                            addIndex += dif;
                         }
                         ret = true;
                         for (int k = 0; k < charList.Length; k++)
@@ -737,6 +740,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 double pathPosition = 0.0;
                 for (int line = 0; line < charList.Length; line++)
                 {
+                    segmentIndex = 0;
+                    pathPosition = 0.0;
                     for (int c = 0; c < charList[line].Length; c++)
                     {
                         double charPosition = labelStart + characterCenters[line][c];
@@ -793,15 +798,17 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             int addIndex = 0;
             for (int line = 0; line < elements.Length; line++)
             {
-                // The padding character at each end of a line reserves no space. addIndex moves in
-                // step with the added characters, not with the order used when the bounds were
+                // The padding character at each end of a line reserves no space. addIndex skips
+                // the padding boxes, so it stays in step with the order used when the bounds were
                 // filled.
+                addIndex += dif;
                 for (int c = dif; c < elements[line].Length - dif; c++)
                 {
                     overlapData.Add(bounds[addIndex], true);
                     borderOverlapData.Add(bounds[addIndex], true);
                     addIndex++;
                 }
+                addIndex += dif;
             }
             for (int line = 0; line < charList.Length; line++)
             {
