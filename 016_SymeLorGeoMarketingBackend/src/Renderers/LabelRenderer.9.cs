@@ -334,7 +334,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             // calculate new positions
             PointF[] newPositions = new PointF[drawList.Length];
 
-            // The smoothed positions in newPositions are not written back into drawList.
+            // The smoothed positions in newPositions are written back into drawList below.
             for (int i = 1; i < drawList.Length - 1; i++)
             {
                 newPositions[i] = SmoothPoint(drawList[i - 1].Position, drawList[i].Position, drawList[i + 1].Position, 0.5f);
@@ -345,6 +345,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             newPositions[drawList.Length - 1] = SmoothPoint(
                     drawList[drawList.Length - 1].Position, drawList[drawList.Length - 3].Position, drawList[drawList.Length - 2].Position, OUTER_MARGIN_SMOOTH_FACTOR);
+
+            for (int i = 0; i < drawList.Length; i++)
+            {
+                drawList[i] = new DrawElement(drawList[i].Character, newPositions[i], drawList[i].Angle);
+            }
 
             return true;
         }
@@ -491,11 +496,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 drawManager.InitFonts(0);
 
             // When no fonts are found, a default set is installed and read again; the slot count
-            // set above is still the one from the empty list.
+            // is then set again from the new list.
             if (fonts.Count == 0 || fonts[0] == null || fonts[0].Length == 0)
             {
                 SetDefaultFontArray();
                 fonts = GetFonts((MapItem)mapItem, scale);
+                if (fonts.Count > 0 && fonts[0] != null && fonts[0].Length > 0)
+                    drawManager.InitFonts(fonts.Count * fonts[0].Length);
             }
 
             for (int j = 0; j < fonts.Count; j++)
@@ -599,7 +606,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 if (mlod != null && mlod.DrawnIndices != null)
                 foreach (int idx in mlod.DrawnIndices)
                 {
-                    if (((Layer)_mapLayer.Layer).IsDeletedOrGrouped_Impl(idx)) continue;
+                    Layer owningLayer = _mapLayer != null ? (Layer)_mapLayer.Layer : (Layer)_layer;
+                    if (owningLayer.IsDeletedOrGrouped_Impl(idx)) continue;
 
                     if (!this.IsObjectVisible(idx)) continue;
 
