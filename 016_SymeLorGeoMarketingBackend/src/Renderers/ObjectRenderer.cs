@@ -724,10 +724,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 } else {
                     rect.Right = Math.Max(rect.Right, (int)(-offs.X));
                 }
+                // Y is not negated: a positive Y offset moves the shadow down (the layout's Y
+                // points up), so it goes to Top, which GetFitRectangle subtracts from the bottom.
                 if (offs.Y > 0) {
-                    rect.Top = Math.Min(rect.Top, (int)offs.Y);
+                    rect.Top = Math.Max(rect.Top, (int)offs.Y);
                 } else {
-                    rect.Bottom = Math.Max(rect.Bottom, (int)offs.Y);
+                    rect.Bottom = Math.Min(rect.Bottom, (int)offs.Y);
                 }
             }
 
