@@ -228,7 +228,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		/// </summary>
 		public void InitDependencies()
 		{
-			if ((_layer != null))
+			if ((_layer != null) && (_mapLayer != null))
 				RegisterEvents();
 		}
 
@@ -1493,7 +1493,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)
 			{
 				// Check whether the object is visible - Columns may be inactive
-				if (_layer.IsDeletedOrGrouped_Impl(i))
+				if (_layer.IsDeletedOrGrouped_Impl(i) || (!testInvisibleObjects && !_mapLayer.IsObjectVisible_Impl(i)))
 					continue;
 
 				// Check whether the pictogram is visible - in this case adjust the alignment
@@ -1779,7 +1779,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						continue;
 
 					// determine the graphical coordinates
-					Point graphP	 = new Point(pos.X + curCol * maxPictSize.Width, pos.Y + curRow  * maxPictSize.Height);
+					Point graphP	 = new Point(pos.X + curCol * maxPictSize.Width, pos.Y - curRow  * maxPictSize.Height);
 					// increment the grid coordinates
 					curCol++;
 					if (curCol >= nCols)
@@ -2212,7 +2212,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							int		symbolIndex		= irRenderer.GetSymbolIndex(unsortedObjectIndex);
 							float	effectiveScale	= Map.CalcScale(proj, tf, centralPoint, skinItem, _mapLayer);
 							SymbolDescription sd	= irRenderer.GetSymbols((MapItem)skinItem, effectiveScale)[symbolIndex];
-							pictogramSizes[symbolIndex]	= GetMaxDrawOffset_Symbol(ref sd, tf, proj, centralPoint).SizeL; 
+							for (int k = 0; k < _data.Pictograms.Length; k++)
+								pictogramSizes[k * irRenderer.SymbolCount + symbolIndex]	= GetMaxDrawOffset_Symbol(ref sd, tf, proj, centralPoint).SizeL;
 						}
 						else
 						{
@@ -2220,7 +2221,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							{
 								SymbolDescription sd	= _data.Pictograms[k];
 								sd.HotSpot				= new PointF(50, 50); // centered pictogram
-								AdaptSize(k, sd);
+								sd = AdaptSize(k, sd);
 								pictogramSizes[k]		= GetMaxDrawOffset_Symbol(ref sd, tf, proj, centralPoint).SizeL;
 							}
 						}
