@@ -408,12 +408,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		/// <summary>
 		/// Draws the tops of all objects in category stepIndex, shifted up by that category's
 		/// cumulative offset. When halfPartIndex is negative the pen index is -1, so only the fill
-		/// is drawn; outline passes are made separately by the caller.
+		/// is drawn; outline passes are made separately by the caller, with outlineOnly, so they
+		/// draw no fill.
 		/// </summary>
 		unsafe void DrawSegmentedPolygons(
 			int objectCount, long geodataBlockAddress, long geodataOffset, long segmentBlockOffset,
 			BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
-			int safeGeoDistance, int halfPartIndex, int stepIndex, float xOffset, float yOffset, int[] sortedIndices)
+			int safeGeoDistance, int halfPartIndex, int stepIndex, float xOffset, float yOffset, int[] sortedIndices, bool outlineOnly = false)
 		{
 			// Without a resolved value column no object can be classified, so nothing is drawn.
 			if (_column == null) return;
@@ -469,7 +470,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					continue;
 				}
 
-				int stepIdx = stepIndex;
+				int stepIdx = outlineOnly ? -1 : stepIndex;
 				int penIdx = halfPartIndex < 0 ? -1 : GetPenIndex(index);
 
 				drawManager.ClearObject(dmBuffer);
@@ -758,13 +759,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 									continue;
 
 								DrawSegmentedPolygons(td.ObjectCount, geodataBlockOffset, td.Offset + sizeof(RGX_BlockHeader), segmentBlockOffset, 
-									bbox, drawManager, dmBuffer, safeGeoDistance, partIdx, -1, -layerOffsetInPixels.Width, -layerOffsetInPixels.Height, sortedIndices);
+									bbox, drawManager, dmBuffer, safeGeoDistance, partIdx, catIdx, -layerOffsetInPixels.Width, -layerOffsetInPixels.Height, sortedIndices, true);
 							}
 						}
 						else
 						{
 							DrawSegmentedPolygons(_layer.LogicalObjectCount_Impl, geodataBlockOffset, sizeof(RGX_BlockHeader), segmentBlockOffset, 
-								bbox, drawManager, dmBuffer, safeGeoDistance, partIdx, -1, -layerOffsetInPixels.Width, -layerOffsetInPixels.Height, sortedIndices);
+								bbox, drawManager, dmBuffer, safeGeoDistance, partIdx, catIdx, -layerOffsetInPixels.Width, -layerOffsetInPixels.Height, sortedIndices, true);
 						}
 					}
 				}
@@ -1265,8 +1266,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		unsafe void DrawPolygons(
 			int objectCount, long geodataBlockAddress, long geodataOffset,
 			BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
-			int safeGeoDistance, int halfPartIndex, int stepIndex, float xOffset, float yOffset, int[] sortedIndices)
+			int safeGeoDistance, int halfPartIndex, int stepIndex, float xOffset, float yOffset, int[] sortedIndices, bool outlineOnly = false)
 		{
+			if (_column == null) return;
+
 			RGX_GeoObjectHeader objectHeader = new RGX_GeoObjectHeader();
 			RGX_ObjectPartHeader partHeader = new RGX_ObjectPartHeader();
 
@@ -1307,7 +1310,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 					continue;
 				}
 
-				int stepIdx = stepIndex;
+				int stepIdx = outlineOnly ? -1 : stepIndex;
 				int penIdx = halfPartIndex < 0 ? -1 : GetPenIndex(index);
 
 				drawManager.ClearObject(dmBuffer);
@@ -1350,6 +1353,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, int halfPartIndex, int stepIndex, float xOffset, float yOffset, int[] sortedIndices)
 		{
+			if (_column == null) return;
+
 			RGX_GeoObjectHeader objectHeader = new RGX_GeoObjectHeader();
 			RGX_ObjectPartHeader partHeader = new RGX_ObjectPartHeader();
 
@@ -1540,13 +1545,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 									continue;
 
 								DrawPolygons(td.ObjectCount, geodataBlockOffset, td.Offset + sizeof(RGX_BlockHeader),
-									bbox, drawManager, dmBuffer, safeGeoDistance, partIdx, -1, -layerOffsetInPixels.Width, -layerOffsetInPixels.Height, sortedIndices);
+									bbox, drawManager, dmBuffer, safeGeoDistance, partIdx, catIdx, -layerOffsetInPixels.Width, -layerOffsetInPixels.Height, sortedIndices, true);
 							}
 						}
 						else
 						{
 							DrawPolygons(_layer.LogicalObjectCount_Impl, geodataBlockOffset, sizeof(RGX_BlockHeader),
-								bbox, drawManager, dmBuffer, safeGeoDistance, partIdx, -1, -layerOffsetInPixels.Width, -layerOffsetInPixels.Height, sortedIndices);
+								bbox, drawManager, dmBuffer, safeGeoDistance, partIdx, catIdx, -layerOffsetInPixels.Width, -layerOffsetInPixels.Height, sortedIndices, true);
 						}
 					}
 				}
@@ -1561,6 +1566,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			int objectCount, long geodataBlockAddress, long geodataOffset, BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, UserLayerView ulv, SizeF[] offsets, bool toggle)
 		{
+			if (_column == null) return;
+
 			RGX_GeoObjectHeader objectHeader = new RGX_GeoObjectHeader();
 			RGX_ObjectPartHeader partHeader = new RGX_ObjectPartHeader();
 
@@ -1701,6 +1708,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, List<int> mapping, int categoryIndex, float xOffset, float yOffset, bool visible)
 		{
+			if (_column == null) return;
+
 			RGX_GeoObjectHeader objectHeader = new RGX_GeoObjectHeader();
 			RGX_ObjectPartHeader partHeader = new RGX_ObjectPartHeader();
 
@@ -1845,6 +1854,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, GraphicObjectAction action, SizeF[] offsets, bool testInvisibleObjects)
 		{
+			if (_column == null) return;
+
 			RGX_GeoObjectHeader objectHeader = new RGX_GeoObjectHeader();
 			RGX_ObjectPartHeader partHeader = new RGX_ObjectPartHeader();
 
@@ -1930,6 +1941,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			BoundingBox bbox, DrawManager drawManager,
 			int safeGeoDistance, GraphicObjectAction action, SizeF[] offsets, bool testInvisibleObjects)
 		{
+			if (_column == null) return;
+
 			RGX_GeoObjectHeader objectHeader = new RGX_GeoObjectHeader();
 
 			for (int objectIdx = 0; objectIdx < objectCount; objectIdx++)
@@ -2500,18 +2513,19 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				if (_layer.DefaultProjection.Equals(proj))
 				{
 					RectF layerBox = tf.ApplyForward(_layer.ProjectedBoundingBox, true);
+					SizeF maxOffset = offsets.Length > 0 ? offsets[offsets.Length - 1] : SizeF.Empty;
 					RectF paddedLayerbox = new RectF(
-						layerBox.Left + offsets[offsets.Length - 1].Width,
-						layerBox.Top + offsets[offsets.Length - 1].Height,
-						layerBox.Right + offsets[offsets.Length - 1].Width,
-						layerBox.Bottom + offsets[offsets.Length - 1].Height);
+						layerBox.Left + maxOffset.Width,
+						layerBox.Top + maxOffset.Height,
+						layerBox.Right + maxOffset.Width,
+						layerBox.Bottom + maxOffset.Height);
 					layerBox = layerBox.CombineL(paddedLayerbox);
 					float penSize = 0;
 
 					{
 						// get current pen size
 						penSize = ((IndividualRenderer) _mapLayer.GetIndividualRenderer()).GetMaxPenSize(tf, _mapLayer,
-							_mapLayer.Map.Scale)/2;
+							_mapLayer.Map.Scale);
 					}
 					layerBox = layerBox.ExtendL(penSize/2);
 					_mapLayer.AddRedrawRectangle(layerBox, false);
