@@ -1802,7 +1802,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 }
                 int penIndex = GetPenIndex(objectIndex);
                 if (penIndex < 0)
-                    return;
+                {
+                    geodataOffset = nextOffset;
+                    continue;
+                }
                 drawManager.ClearObject(dmBuffer);
                 if (drawManager.Cancelled)
                     return;
