@@ -528,12 +528,16 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         }
 
         /// <summary>
-        /// Writes nothing for null or an unsupported type. GetValueSize returns 0 for the same
-        /// cases, so the size estimate still matches.
+        /// Writes a zero string length for null and nothing for an unsupported type. GetValueSize
+        /// returns the same counts for these cases, so the size estimate still matches.
         /// </summary>
         private void WriteValue(object value, BinaryWriter bw)
         {
-            if (value is string)
+            if (value == null)
+            {
+                bw.Write(0);
+            }
+            else if (value is string)
             {
                 // Strings are written as a 4-byte byte count followed by UTF-8 bytes. For example,
                 // "Köln" takes 4 + 5 = 9 bytes.
@@ -568,6 +572,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         /// </summary>
         private int GetValueSize(object value)
         {
+            if (value == null)
+            {
+                return 4;
+            }
             if (value is string)
             {
                 return 4 + Encoding.UTF8.GetByteCount((string)value);
