@@ -268,7 +268,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 // point grown by its own symbol extent.
                 foreach (int i in or.UnsortedIndices(_layer))
                 {
-                    Point objPoint = _mapLayer.GetGeoAnchorPoint_Impl(i);
+                    Point objPoint;
+                    if (_layer.Type == LayerType.Object)
+                        objPoint = _layer.GetGeoObjectCentroid_Unsorted_Impl(i);
+                    else
+                        objPoint = _mapLayer.GetGeoAnchorPoint_Impl(i);
                     PointF cPoint = transf.ApplyForward(proj.Project(objPoint));
                     RectF rectPoint = new RectF(cPoint.X, cPoint.Y, cPoint.X, cPoint.Y);
                     rectPoint = rectPoint.Extend(GetSymbolSize_UnsortedIndex(i, transf, proj, refPoint));
@@ -1146,10 +1150,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             else
                 geoPoint = _mapLayer.GetGeoAnchorPoint_Impl(unsortedObjectIndex);
             int symIdx = this.GetSymbolIndex(unsortedObjectIndex);
-            // Without a symbol, the geographic point is returned as it is, with no transformation
-            // applied.
+            // Without a symbol, the transformed point is returned with no symbol offset applied.
             if (symIdx < 0)
-                return geoPoint;
+            {
+                PointF noSymEnd = tf.ApplyForward(proj.Project(geoPoint));
+                return new Point((int)Math.Round(noSymEnd.X), (int)Math.Round(noSymEnd.Y));
+            }
 
             RECTANGLE offset;
             // Indices past the list use the default symbol's extent.
