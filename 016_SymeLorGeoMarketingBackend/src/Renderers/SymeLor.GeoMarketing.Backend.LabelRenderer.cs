@@ -292,7 +292,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				ta.SaveRawUndoData(this, 0, _dataOffset, sizeof(RGX_BlockHeader) + (long)sizeof(RGX_LabelRendererRecord) * unsortedIndex, sizeof(RGX_LabelRendererRecord));
                 int layerIndex = _layer.UnsortedIndexToKey_Impl(unsortedIndex);
                 if (layerIndex != r.ObjectKey)
-                    UpdateWithDefault(ref r, unsortedIndex, r.ObjectKey);
+                    UpdateWithDefault(ref r, unsortedIndex, layerIndex);
 				r.LabelPositionType = 0;
 				r.InnerAlignment = Tools.ToByteCode(innerAlignment);
 				r.OuterAlignment = Tools.ToByteCode(outerAlignment);
@@ -537,7 +537,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			ta.SaveRawUndoData(this, 0, _dataOffset, sizeof(RGX_BlockHeader) + (long)sizeof(RGX_LabelRendererRecord) * unsortedIndex, sizeof(RGX_LabelRendererRecord));
             int layerIndex = _layer.UnsortedIndexToKey_Impl(unsortedIndex);
             if (layerIndex != r.ObjectKey)
-                UpdateWithDefault(ref r, unsortedIndex, r.ObjectKey);
+                UpdateWithDefault(ref r, unsortedIndex, layerIndex);
 
 			Point objectCentroid = _layer.GetGeoObjectCentroid_Unsorted_Impl(unsortedIndex);
 			// The anchor is stored relative to the centroid, so the label moves with the object.
