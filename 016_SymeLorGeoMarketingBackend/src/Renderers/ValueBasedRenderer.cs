@@ -570,7 +570,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		/// Returns the position of value in _data.Values, or -1. The binary search is only correct
 		/// while Values is sorted with _stringComparer, which SetParameter does for string values.
 		/// Other value types are sorted with the default comparer, so a miss falls back to a linear
-		/// search. An InvalidOperationException from the comparer returns -1 straight away.
+		/// search. An InvalidOperationException from the comparer also leads to the linear search.
 		/// </summary>
 		protected int GetCategoryIndex(object value)
 		{
@@ -582,7 +582,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			} catch (InvalidOperationException)
 			{
 				// for date/time columns
-				return -1;
+				idx = -1;
 			}
 			if (idx < 0)
 			{
