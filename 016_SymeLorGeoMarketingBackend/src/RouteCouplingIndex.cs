@@ -327,6 +327,7 @@ namespace SymeLor.GeoMarketing.Backend
 
             foreach (ILayer l in _refLayers)
             {
+                if (l == null) continue;
                 XmlElement layerRefElm = xmlDoc.CreateElement("layerRef");
                 root.AppendChild(layerRefElm);
                 layerRefElm.SetAttribute("layerId", l.Key);
@@ -351,6 +352,7 @@ namespace SymeLor.GeoMarketing.Backend
             _refLayerLookup.Clear();
             foreach (ILayer lyr in _refLayers)
             {
+                if (lyr == null) continue;
                 int lyrId = Tools.GetIntKey(lyr.Key);
                 _refLayerLookup[lyrId] = lyr;
             }
@@ -404,16 +406,18 @@ namespace SymeLor.GeoMarketing.Backend
                                 Point centroid = l.GetGeoObjectCentroid_Unsorted_Impl(i);
                                 // Search radius starts small and doubles each time no road is
                                 // found, so an object far from any road still gets the nearest
-                                // edge but each miss costs one more snap attempt. The loop only
-                                // ends once SnapOnRoad_Impl returns a result, so a routing index
-                                // with no edges never terminates here.
+                                // edge but each miss costs one more snap attempt. The loop ends
+                                // when the radius can grow no further; an object that is still
+                                // unsnapped then gets no binding.
                                 float searchRadius = .02f;
                                 RoutingIndex.RoadSnap? roadSnap = null;
-                                while (roadSnap == null)
+                                while (roadSnap == null && !float.IsInfinity(searchRadius))
                                 {
                                     roadSnap = edik.SnapOnRoad_Impl(centroid, ref searchRadius);
                                     searchRadius *= 2;
                                 }
+                                if (roadSnap == null)
+                                    continue;
 
                                 //store lookup data
                                 long extendedObjectIndex = idPrefix | (uint)i;
@@ -622,8 +626,8 @@ namespace SymeLor.GeoMarketing.Backend
             _project.DeallocateBlock(_dataOffset);
             _dataOffset = -1;
             _extendedDataCached = false;
-            base.Dispose(clearUndoStack);
-            // Set after base.Dispose so the guard above stops a second call from freeing the
+            Dispose(clearUndoStack);
+            // Set after Dispose so the guard above stops a second call from freeing the
             // blocks twice.
             _disposed = true;
         }
@@ -950,7 +954,7 @@ namespace SymeLor.GeoMarketing.Backend
                         // Any removed member whose key matches a referenced layer deletes this
                         // whole index, since its bindings would point at rows that no longer
                         // exist.
-                        if (_refLayers[i].Key.Equals((string)arg))
+                        if (_refLayers[i] != null && _refLayers[i].Key.Equals((string)arg))
                         {
                             Project.DeleteMember(_key);
                             return;
