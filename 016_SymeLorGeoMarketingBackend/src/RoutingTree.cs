@@ -62,6 +62,8 @@ namespace SymeLor.GeoMarketing.Backend
 
                 CachedBTree<RoutingTreeKey,RoutingTreeValue> origData =
                     new CachedBTree<RoutingTreeKey,RoutingTreeValue>( Backend.CacheManager, false );
+                try
+                {
 
 
                 Progress prog = new Progress( "Progress_BuildRoutingTree", 0, objectCount, 0, true );
@@ -422,6 +424,11 @@ namespace SymeLor.GeoMarketing.Backend
 
 
                 return offset;
+                }
+                finally
+                {
+                    origData.Dispose();
+                }
             }
             catch
             {
@@ -1849,6 +1856,8 @@ namespace SymeLor.GeoMarketing.Backend
                         {
                             if( callback(0, 0, false, 0.0, DateTime.Now) == true )
                             {
+                                levelBuilders[32].Dispose();
+
                                 throw new TransactionCancelledException();
                             }
                         }
@@ -2443,6 +2452,70 @@ namespace SymeLor.GeoMarketing.Backend
 
 
 
+            // Routes one start vertex of level 1 to its end tiles, unless a higher level is
+            // already routing it or has routed it.
+            private void RouteStart( RoutingVertex vertex, Dictionary<uint,bool> endTiles )
+            {
+                bool busy;
+
+                ThreadSync.Enter( _syncObject );
+                try
+                {
+                    // When the recursive CalcRoutes of a higher level is already
+                    // handling this vertex, or has already handled it, the tree walk
+                    // skips it. Vertices are never routed twice.
+                    if( _activeStarts.ContainsKey( vertex ) || _handledStarts.ContainsKey( vertex ) )
+                    {
+                        busy = false;
+                    }
+                    else
+                    {
+                        _activeStarts[vertex] = true;
+
+                        busy = true;
+                    }
+                }
+                finally
+                {
+                    ThreadSync.Exit( _syncObject );
+                }
+
+
+                if( busy == true && endTiles.Count > 0 )
+                {
+                    foreach( SpeedProfile sp in _speedProfiles )
+                    {
+                        CalcRoutes( vertex, endTiles, sp, ref _currentLevel );
+                    }
+                }
+
+
+                if( busy == true )
+                {
+                    ThreadSync.Enter( _syncObject );
+                    try
+                    {
+                        _activeStarts.Remove( vertex );
+
+                        _handledStarts.Insert( vertex, true );
+
+                        if( endTiles.Count > 0 )
+                        {
+                            _doneVertices.Enqueue( vertex );
+                        }
+
+
+                        ThreadSync.PulseAll( _syncObject );
+                    }
+                    finally
+                    {
+                        ThreadSync.Exit( _syncObject );
+                    }
+                }
+            }
+
+
+
             // only valid for level 1
             private void RunInBackground_Level1()
             {
@@ -2471,62 +2544,7 @@ namespace SymeLor.GeoMarketing.Backend
                         RoutingVertex start = new RoutingVertex( rtk.StartPoint, rtk.StartLevel );
                         if( start.Equals( prevVertex ) == false )
                         {
-                            bool busy;
-                            
-                            ThreadSync.Enter( _syncObject );
-                            try
-                            {
-                                // When the recursive CalcRoutes of a higher level is already
-                                // handling this vertex, or has already handled it, the tree walk
-                                // skips it. Vertices are never routed twice.
-                                if( _activeStarts.ContainsKey( prevVertex ) || _handledStarts.ContainsKey( prevVertex ) )
-                                {
-                                    busy = false;
-                                }
-                                else
-                                {
-                                    _activeStarts[prevVertex] = true;
-
-                                    busy = true;
-                                }
-                            }
-                            finally
-                            {
-                                ThreadSync.Exit( _syncObject );
-                            }
-
-
-                            if( busy == true && endTiles.Count > 0 )
-                            {
-                                foreach( SpeedProfile sp in _speedProfiles )
-                                {
-                                    CalcRoutes( prevVertex, endTiles, sp, ref _currentLevel );
-                                }
-                            }
-
-
-                            if( busy == true )
-                            {
-                                ThreadSync.Enter( _syncObject );
-                                try
-                                {
-                                    _activeStarts.Remove( prevVertex );
-
-                                    _handledStarts.Insert( prevVertex, true );
-
-                                    if( endTiles.Count > 0 )
-                                    {
-                                        _doneVertices.Enqueue( prevVertex );
-                                    }
-
-
-                                    ThreadSync.PulseAll( _syncObject );
-                                }
-                                finally
-                                {
-                                    ThreadSync.Exit( _syncObject );
-                                }
-                            }
+                            RouteStart( prevVertex, endTiles );
                             
 
                             prevVertex = start;
@@ -2547,6 +2565,13 @@ namespace SymeLor.GeoMarketing.Backend
 
                             isKeyStart[rtk.ExtObjectIndex] = true;
                         }
+                    }
+
+
+                    // The loop routes a start only when the next one begins, so the last one is routed here.
+                    if( _cancelled == false )
+                    {
+                        RouteStart( prevVertex, endTiles );
                     }
 
 
