@@ -318,6 +318,7 @@ namespace SymeLor.GeoMarketing.Backend
 			catch
 			{
 				_owner.RollbackTransaction();
+				throw;
 			}
 			finally
 			{
@@ -1178,6 +1179,7 @@ namespace SymeLor.GeoMarketing.Backend
 			catch
 			{
 				_owner.RollbackTransaction();
+				throw;
 			}
 			finally
 			{
@@ -1579,7 +1581,7 @@ namespace SymeLor.GeoMarketing.Backend
 					{
 						section._owner.SaveElementsToStream(stream, new int[] {element.Key});
 						stream.Position = 0;
-						_owner.InsertElementsFromStream(stream);
+						_owner.InsertElementsFromStream(_masterPage, stream);
 					}
 				}
 			}
@@ -1692,8 +1694,8 @@ namespace SymeLor.GeoMarketing.Backend
 			if(index < 0 || index > layout.SectionCount)
 				throw new ArgumentOutOfRangeException("Err_InvalidSectionIndex");
 
-			// The new section is first inserted at this section's position and then moved to
-			// index.
+			// The new section is first inserted at this section's position (or at the end of a
+			// layout with fewer sections) and then moved to index.
 			int sectionPosition = _owner.GetSectionPosition(this);
 			// One stream per page (each page's elements go to the copy's page of that index) and
 			// the master page's stream.
@@ -1741,7 +1743,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					layout.WriteLock(ta);
 					ta.SaveObjectMemento(layout);
-					Section section = (Section)layout.InsertSection(sectionPosition, _size, _headerMargin, _footerMargin);
+					Section section = (Section)layout.InsertSection(Math.Min(sectionPosition, layout.SectionCount), _size, _headerMargin, _footerMargin);
 					for(int i = 0; i < pageStreams.Count; i++)
 					{
 						pageStreams[i].Position = 0;
@@ -2028,6 +2030,7 @@ namespace SymeLor.GeoMarketing.Backend
 			catch
 			{
 				_owner.RollbackTransaction();
+				throw;
 			}
 			finally
 			{
