@@ -300,6 +300,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // falls back to range queries on the anchor tree.
                 if (_anchorIndexPointCount > 1000000)
                 {
+                    _anchorIndex.Dispose();
                     _anchorIndex = null;
                     GC.Collect();
                 }
@@ -373,6 +374,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 _anchorIndexPointCount += 1;
                                 if (_anchorIndexPointCount > 1000000)
                                 {
+                                    _anchorIndex.Dispose();
                                     _anchorIndex = null;
                                     GC.Collect();
                                 }
