@@ -117,9 +117,9 @@ namespace SymeLor.GeoMarketing.Backend
 				try
 				{
 					WriteLock( t);
-					// This transaction is marked as not undoable, even though the old state is
+					// This transaction is marked as undoable, and the old state is
 					// announced to listeners.
-					t.Undoable = false;
+					t.Undoable = true;
 
 					// Load extended data to get the extended data real data size
 					if( !_extendedDataCached)
@@ -127,6 +127,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 					// Store old slides in memento, then set new values 
 					EventHub.FireEvent( t, this, EventHub.EventType.SlidesChanged, false);
+					t.SaveObjectMemento( this);
 					_slides.Clear();
 					// A null array clears the slide show and leaves it empty.
 					if( value != null)
@@ -476,8 +477,9 @@ namespace SymeLor.GeoMarketing.Backend
 		internal void DuplicateTo( Project newProject)
 		{
 			newProject.ForceMinimumVersion( GetMinimumVersion(false));
-			// The current in-memory list is passed as it stands. The extended data is not loaded
-			// first here.
+			// The extended data is loaded first, then the in-memory list is passed as it stands.
+			if( !_extendedDataCached)
+				LoadExtendedData();
 			newProject.AddSlideShow( _key, _name, _slides);
 		}
 
@@ -486,6 +488,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// A copy is taken, so later changes to the caller's list do not affect this slide
 			// show.
 			_slides = new List<int>( slides);
+			_extendedDataCached = true;
 			Save();
 		}
 
