@@ -146,9 +146,9 @@ namespace SymeLor.GeoMarketing.Backend
 							{
 								// E.g. value 150 with average 100 gives +50 percent; minimum and
 								// maximum go through the same formula so they bound the value.
-								ret.Value   = (val     - avg) / avg * 100;
-								ret.Minimum = (Minimum - avg) / avg * 100;
-								ret.Maximum = (Maximum - avg) / avg * 100;
+								ret.Value   = (val     - avg) / Math.Abs(avg) * 100;
+								ret.Minimum = (Minimum - avg) / Math.Abs(avg) * 100;
+								ret.Maximum = (Maximum - avg) / Math.Abs(avg) * 100;
 							}
 						}
 						break;
@@ -612,8 +612,11 @@ namespace SymeLor.GeoMarketing.Backend
 				return "";
 
 			Column ownerIDCol = (Column)ownerLayer.IDColumn;
+			int ownerIndex = ownerLayer.GetUnsortedObjectIndex(key);
+			if (ownerIndex < 0)
+				return "";
 			// The owner ID column is read directly, without taking locks or a transaction itself.
-			return ownerIDCol.GetString(ownerLayer.GetUnsortedObjectIndex(key));
+			return ownerIDCol.GetString(ownerIndex);
 		}
 
 		/// <summary>
@@ -722,7 +725,7 @@ namespace SymeLor.GeoMarketing.Backend
 			// update membered objects when modifying IDs
 			if (!suppressMemberUpdate && IsIDColumn && _layer.MemberLayer != null)
 			{
-				if (fireEvent && memberRange.FromUnsorted <= memberRange.ToUnsorted)
+				if (memberRange.FromUnsorted <= memberRange.ToUnsorted)
 				{
 					Column memberCol = (Column)_layer.MemberColumn;
 					memberCol.FireDataChanged(ta, memberRange, true);
@@ -1110,8 +1113,8 @@ namespace SymeLor.GeoMarketing.Backend
 
 						EventHub.FireEvent(ta, memberColumn, EventHub.EventType.LengthChanged, false);
 
-						EventHub.ObjectRange memberRange = new EventHub.ObjectRange(0, _layer.PhysicalObjectCount_Impl - 1,
-							0, _layer.LogicalObjectCount_Impl, 0, _layer.GetMaximumKey_Impl());
+						EventHub.ObjectRange memberRange = new EventHub.ObjectRange(0, memberLayer.PhysicalObjectCount_Impl - 1,
+							0, memberLayer.LogicalObjectCount_Impl, 0, memberLayer.GetMaximumKey_Impl());
 						EventHub.FireEvent(ta, memberColumn, EventHub.EventType.DataChanged, false, memberRange);
 					}
 
@@ -1153,8 +1156,8 @@ namespace SymeLor.GeoMarketing.Backend
 
 						EventHub.FireEvent(ta, memberColumn, EventHub.EventType.LengthChanged, true);
 
-						EventHub.ObjectRange memberRange = new EventHub.ObjectRange(0, _layer.PhysicalObjectCount_Impl - 1,
-							0, _layer.LogicalObjectCount_Impl, 0, _layer.GetMaximumKey_Impl());
+						EventHub.ObjectRange memberRange = new EventHub.ObjectRange(0, memberLayer.PhysicalObjectCount_Impl - 1,
+							0, memberLayer.LogicalObjectCount_Impl, 0, memberLayer.GetMaximumKey_Impl());
 						EventHub.FireEvent(ta, memberColumn, EventHub.EventType.DataChanged, true, memberRange);
 					}
 				}
