@@ -83,9 +83,8 @@ namespace SymeLor.GeoMarketing.Backend
                         }
                         for (int off = 0; off < _layer.PhysicalObjectCount_Impl; off++)
                         {
-                            // This step value falls while off rises, which is unlike the widening
-                            // path.
-                            p.FireStep(_layer.PhysicalObjectCount_Impl - 1 - off);
+                            // This step value rises with off, as in the widening path.
+                            p.FireStep(off);
                             if (p.Cancelled)
                             {
                                 throw new TransactionCancelledException();
@@ -377,7 +376,7 @@ namespace SymeLor.GeoMarketing.Backend
 
                 case ColumnType.Integer:
                     // The value starts as NaN, which means nothing has been seen yet. If no value
-                    // counts, NaN reaches the integer cast below.
+                    // counts, the result is null.
                     double value = double.NaN;
                     double vmaxgeo = 0;
                     int vcount = 0;
@@ -438,6 +437,10 @@ namespace SymeLor.GeoMarketing.Backend
                             return null;
                         }
                         value /= vcount;
+                    }
+                    if (double.IsNaN(value))
+                    {
+                        return null;
                     }
                     // Integer results are rounded with Math.Round, which uses banker's rounding:
                     // 2.5 becomes 2 and 3.5 becomes 4.
@@ -651,8 +654,12 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             value /= vcount;
                         }
-                        // The result is rounded as in CalcStatForIndices, and the same NaN case
-                        // applies when nothing counted.
+                        // The result is rounded as in CalcStatForIndices, and is null when nothing
+                        // counted.
+                        if (double.IsNaN(value))
+                        {
+                            return null;
+                        }
                         return (int)Math.Round(value);
 
                     case ColumnType.FloatingPoint:
