@@ -258,9 +258,9 @@ namespace SymeLor.GeoMarketing.Backend
 					double curLDCScale = ldcScale;
 					int level = id.OverlapTileID.Level;
 					for (; level > 0; level--)
-						curLDCScale *= .5;
-					for (; level < 0; level++)
 						curLDCScale *= 2;
+					for (; level < 0; level++)
+						curLDCScale *= .5;
 					var tileRect = GetLayoutTile(layoutOrigin, curLDCScale, id.OverlapTileID.X, id.OverlapTileID.Y);
 					if (tileRect.IntersectsL(layoutRect))
 					{
@@ -1189,7 +1189,7 @@ namespace SymeLor.GeoMarketing.Backend
 						{
 							var myId = PrioritizableThreadPool.MyID;
 							var levelState = LevelCacheState.WithoutLabels;
-							bool forceValid = true;
+							bool forceValid = false;
 							foreach (var tile in tiles)
 							{
 								foreach (RECTANGLE rect in GetOverlapTiles(tile.Projection, tile.Transformation, tile.LayoutRectangle))
@@ -1563,8 +1563,9 @@ namespace SymeLor.GeoMarketing.Backend
 						{
 							var cacheableTiles = new List<TileDescription>();
 							foreach (var tile in tiles)
-								if (GetPerfectTile(tile, i + 1, forceValid, out state) == null)
-									cacheableTiles.Add(tile);
+								using (var perfectTile = GetPerfectTile(tile, i + 1, forceValid, out state))
+									if (perfectTile == null)
+										cacheableTiles.Add(tile);
 							if (cacheableTiles.Count > 0)
 							{
 								var lolanriRa = i;
@@ -2257,7 +2258,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					_mlLevels = newMLLevels;
 					Invalidate(2 * splitIndex + 1, new RectF(float.NegativeInfinity, float.PositiveInfinity, float.PositiveInfinity, float.NegativeInfinity), _map.Projection, _map.Transformation.RotationAngle);
-					CollapseCalculatingMapLevels(splitIndex + 1, splitIndex - 1);
+					CollapseCalculatingMapLevels(2 * splitIndex + 3, 2 * splitIndex + 1);
 					for (int curLevel = MapLevelCount; curLevel >= 2 * splitIndex + 2; curLevel--)
 						_drawCache.AdjustMapLevel(_map, (curLevel), (curLevel + 2));
 					_mapLevelSplits.Insert(splitIndex, pair);
