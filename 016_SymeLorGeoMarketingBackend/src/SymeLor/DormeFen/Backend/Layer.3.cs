@@ -500,7 +500,7 @@ namespace SymeLor.GeoMarketing.Backend
           // limits 50, 80, 100 give the labels for shares 0%, 50% and 80%, that is the first,
           // second and third class.
           while (index < percentages.Length &&
-              (float)(acc * 100 / sum) >= percentages[index])
+              (sum == 0 ? 0f : (float)(acc * 100 / sum)) >= percentages[index])
             ++index;
           object label =
             nonNullLabels.Length <= index ?
