@@ -297,7 +297,7 @@ namespace SymeLor.GeoMarketing.Backend
 						chopSize += blockHeader.ObjectSize;
 						// Stops merging at the block end, so the last run of free blocks is
 						// measured without reading past it.
-						if (offset + chopSize >= blockEnd)
+						if (chopOffset + chopSize >= blockEnd)
 							break;
 
 						offset += blockHeader.ObjectSize;	// next objects
