@@ -352,9 +352,9 @@ namespace SymeLor.GeoMarketing.Backend
               anchor.X -= 0.5f * actWidth;
               anchor.Y += 0.5f * actHeight;
               rect = new RectangleF(anchor.X,
-                                      anchor.Y - pixelSize.Height * (float)(sum / div) * SIN_PI_3,
-                                      pixelSize.Width * (float)(sum / div),
-                                      pixelSize.Height * (float)(sum / div) * SIN_PI_3);
+                                      anchor.Y - actHeight,
+                                      actWidth,
+                                      actHeight);
 
               // The shared inner point rises to x3's share of the height. Its horizontal place
               // splits the width by x1 against x2, pulled back toward the centre as the point
