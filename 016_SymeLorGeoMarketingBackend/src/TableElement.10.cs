@@ -614,11 +614,15 @@ namespace SymeLor.GeoMarketing.Backend
                 if (_activeCell > -1)
                 {
                     int row = (int)(_activeCell >> 32);
-                    if (row > _rowCellFormats.Length - 1 - number)
+                    if (row > lastDeleteIndex - number && row <= lastDeleteIndex)
                     {
                         Page p;
                         RECTANGLE rect;
                         DeleteLocalActiveCell_Impl(out p, out rect, ta);
+                    }
+                    else if (row > lastDeleteIndex)
+                    {
+                        _activeCell -= (long)number << 32;
                     }
                 }
 
@@ -894,11 +898,15 @@ namespace SymeLor.GeoMarketing.Backend
                 if (_activeCell > -1)
                 {
                     int column = (int)_activeCell;
-                    if (column > _columnCellFormats.Length - 1 - number)
+                    if (column > lastDeleteIndex - number && column <= lastDeleteIndex)
                     {
                         Page p;
                         RECTANGLE rect;
                         DeleteLocalActiveCell_Impl(out p, out rect, ta);
+                    }
+                    else if (column > lastDeleteIndex)
+                    {
+                        _activeCell -= number;
                     }
                 }
 
@@ -1004,9 +1012,10 @@ namespace SymeLor.GeoMarketing.Backend
                 }
                 _columnCellFormats = newColumnCellFormats;
 
-                // Widths are trimmed from the end, not from the removed range, so later columns
-                // take over the widths of the removed ones.
-                System.Array.Resize<float>(ref _columnWidths, _columnCellFormats.Length);
+                // Widths are removed from the same range, so later columns keep their own widths.
+                List<float> newColumnWidths = new List<float>(_columnWidths);
+                newColumnWidths.RemoveRange(lastDeleteIndex + 1 - number, number);
+                _columnWidths = newColumnWidths.ToArray();
 
                 // Adjust LayerColumnIDs
                 if (_isTransposed)
