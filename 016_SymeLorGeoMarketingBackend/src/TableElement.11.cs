@@ -486,7 +486,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 {
                                     // due to possibly different line styles i have to take the lines that set a space for the text cell padding 
                                     // which is in this case (lefthand side) the line from right side
-                                    if ((i - 1 > 0) && (linesPenIndices[i - 1][j] >= 0))
+                                    if ((i - 1 >= 0) && (linesPenIndices[i - 1][j] >= 0))
                                         textCellSpaceLeftEndTillThisRow = lineWidths[linesPenIndices[i - 1][j]] / 2f;
 
                                     if (i < _rowCellFormats.Length)
@@ -504,7 +504,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 {
                                     // due to possibly different line styles i have to take the lines that set a space for the text cell padding 
                                     // which is in this case (righthand side) the line from left side
-                                    if ((i - 1 > 0) && (linesPenIndices[i - 1][j + 1] >= 0))
+                                    if ((i - 1 >= 0) && (linesPenIndices[i - 1][j + 1] >= 0))
                                         textCellSpaceRightEndTillThisRow = lineWidths[linesPenIndices[i - 1][j + 1]] / 2f;
 
                                     if (i < _rowCellFormats.Length)
