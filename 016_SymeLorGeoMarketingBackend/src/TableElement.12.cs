@@ -535,7 +535,7 @@ namespace SymeLor.GeoMarketing.Backend
 								if (l - 1 < 0 ||
 								    invisibleLines[GetHorizontalLineFormatNumber_Impl(k, l - 1)])
 								{
-									if (k - 1 > 0 &&
+									if (k - 1 >= 0 &&
 									    vLineFormats[k - 1][l] >= 0)
 									{
 										halfOfAdjLeftVLineWidth = lineWidths[vLineFormats[k - 1][l]] / 2;
@@ -555,7 +555,7 @@ namespace SymeLor.GeoMarketing.Backend
 								if (l + 1 >= _columnCellFormats.Length ||
 								    invisibleLines[GetHorizontalLineFormatNumber_Impl(k, l + 1)])
 								{
-									if (k - 1 > 0 &&
+									if (k - 1 >= 0 &&
 									    vLineFormats[k - 1][l + 1] >= 0)
 									{
 										halfOfAdjRightVLineWidth = lineWidths[vLineFormats[k - 1][l + 1]] / 2;
