@@ -1097,7 +1097,7 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     IColumn col = _layer.GetColumnByID(_layerColumnIDs[i]);
 
-                    if(col.Type == ColumnType.MetaData && !col.IsOwnerColumn && !col.IsAlternativeOwnerColumn)
+                    if(col != null && col.Type == ColumnType.MetaData && !col.IsOwnerColumn && !col.IsAlternativeOwnerColumn)
                     {
                         ownerIndex = i;
 
