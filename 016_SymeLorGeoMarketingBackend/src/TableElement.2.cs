@@ -447,9 +447,9 @@ namespace SymeLor.GeoMarketing.Backend
                             int index = 0;
                             foreach (IPage page in pages)
                             {
-                                // Here the page search uses this element's own page, not the main
-                                // part's page.
-                                if (page.Key == _page.Key)
+                                // Here the page search uses the main part's page, not this
+                                // element's own page.
+                                if (page.Key == e.Page.Key)
                                     break;
                                 index++;
                             }
@@ -1147,7 +1147,7 @@ namespace SymeLor.GeoMarketing.Backend
                         int index = 0;
                         foreach (IPage page in pages)
                         {
-                            if (page.Key == _page.Key)
+                            if (page.Key == e.Page.Key)
                                 break;
                             index++;
                         }
