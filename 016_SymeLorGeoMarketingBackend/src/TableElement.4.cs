@@ -594,6 +594,7 @@ namespace SymeLor.GeoMarketing.Backend
                     // which is why the index is RowIndex2 + 1.
                     SetHorizontalLineFormat(area.RowIndex2 + 1, pens[3], penUpdateFlags[3]);
 
+                    EventHub.FireEvent(t, this, EventHub.EventType.TableFormatChanged, true);
                     return;
                 }
 
@@ -628,6 +629,7 @@ namespace SymeLor.GeoMarketing.Backend
                     // is ColumnIndex2 + 1.
                     SetVerticalLineFormat(area.ColumnIndex2 + 1, pens[5], penUpdateFlags[5]);
 
+                    EventHub.FireEvent(t, this, EventHub.EventType.TableFormatChanged, true);
                     return;
                 }
 
@@ -956,7 +958,7 @@ namespace SymeLor.GeoMarketing.Backend
                 }
 
                 // Closes the format-change bracket opened before validation. The two fast paths
-                // above return before reaching this line.
+                // above close it themselves before they return.
                 EventHub.FireEvent(t, this, EventHub.EventType.TableFormatChanged, true);
             }
             catch
