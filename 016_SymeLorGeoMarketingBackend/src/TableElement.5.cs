@@ -82,6 +82,7 @@ namespace SymeLor.GeoMarketing.Backend
                 var transaction = _owner.StartAndGetTransaction("TA_ChangeTableAutoWrap");
                 try
                 {
+                    _owner.WriteLock(transaction);
                     EventHub.FireEvent(transaction, this, EventHub.EventType.TableFormatChanged, false);
                     int mainKey = GetMainKey();
                     foreach (TableElement table in GetTables(mainKey))
@@ -742,7 +743,7 @@ namespace SymeLor.GeoMarketing.Backend
             try
             {
                 _owner.WriteLock(transaction);
-                if (index < 0 || index >= _columnWidths.Length) throw new ArgumentOutOfRangeException();
+                if (index < 0 || index >= _columnWidths.Length - 1) throw new ArgumentOutOfRangeException();
 
                 // Space left for column content after padding. Every column has padding on both
                 // sides, which gives 2 * _cellPadding * (n + 1) for n columns. Example: width 500,
