@@ -284,7 +284,9 @@ namespace SymeLor.GeoMarketing.Backend
                 }
                 for (int iRow = 0; iRow < RowNumber_Impl; iRow++)
                 {
-                    for (int iColumn = _columnWidths.Length - 1; iColumn >= columnIndex; iColumn--)
+                    // The right border moves with the columns, except on appending, where it keeps
+                    // its place like _verticalLineFormats below.
+                    for (int iColumn = columnIndex < _columnWidths.Length ? _columnWidths.Length : columnIndex - 1; iColumn >= columnIndex; iColumn--)
                     {
                         key = (((long)iRow) << 32) + iColumn;
                         if (_singleVerticalLineFormats.ContainsKey(key))
@@ -553,6 +555,7 @@ namespace SymeLor.GeoMarketing.Backend
                                 newObjectKeys = selectedKeys.ToArray();
                                 newIndices = selectedIndices.ToArray();
                                 Array.Sort<int, int>(newIndices, newObjectKeys);
+                                selectedKeys = new List<int>(newObjectKeys);
                             }
                             else
                             {
@@ -640,7 +643,7 @@ namespace SymeLor.GeoMarketing.Backend
                 int oldStatisticPrefix = 0;
                 // Counts the statistic keys at the end of the list. Statistic keys always sit
                 // after the object keys.
-                for (int i = _objectKeys.Count - 1; i > -1 && IsStatisticKey(_objectKeys[i]); i--)
+                for (int i = (_objectKeys == null ? 0 : _objectKeys.Count) - 1; i > -1 && IsStatisticKey(_objectKeys[i]); i--)
                 {
                     oldStatisticPrefix ++;
                 }
@@ -653,7 +656,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // This is the change in non-statistic rows. With 10 old keys (2 statistic) and 12
                 // new keys (3 statistic), statCountDifference is 1 and rowRealCountDifference is
                 // 12 - 10 - 1 = 1.
-                int rowRealCountDifference = newObjectKeys.Length - _objectKeys.Count - statCountDifference;
+                int rowRealCountDifference = newObjectKeys.Length - (_objectKeys == null ? 0 : _objectKeys.Count) - statCountDifference;
 
                 if (_showTitles)
                 {
