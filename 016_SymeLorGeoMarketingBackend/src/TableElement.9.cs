@@ -573,15 +573,12 @@ namespace SymeLor.GeoMarketing.Backend
                 }
 
                 EventHub.FireEvent(ta, this, EventHub.EventType.TableFormatChanged, true);
+                _owner.CommitTransaction();
             }
             catch
             {
                 _owner.RollbackTransaction();
                 throw;
-            }
-            finally
-            {
-                _owner.CommitTransaction();
             }
         }
 
