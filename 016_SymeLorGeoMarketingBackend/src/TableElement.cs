@@ -290,7 +290,7 @@ namespace SymeLor.GeoMarketing.Backend
 			this._showTitles = XmlTools.ParseBooleanAttribute(element, "showTitles", false);
 			this._showObjects = XmlTools.ParseBooleanAttribute(element, "showObjects", true);
 			string layerKey = element.GetAttribute("layerKey");
-			if(layerKey != null)
+			if(!String.IsNullOrEmpty(layerKey))
 			{
 				// If the key was remapped during import, the layer is looked up under its new key.
 				int layerKeyInt = Tools.GetIntKey(layerKey);
