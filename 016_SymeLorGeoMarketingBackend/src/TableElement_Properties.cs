@@ -268,9 +268,8 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                     else
                     {
-                        // This test reads the flag of the base part, tables[0], whereas the
-                        // getters read the flag of the current part.
-                        if (tables[0]._isTitleRepeating)
+                        // This test reads the flag of the current part, as the getters do.
+                        if (tables[i]._isTitleRepeating)
                         {
                             rowNumber++;
                         }
@@ -609,9 +608,9 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     if (i == 0)
                     {
-                        // A strict > is used here, so row numbers equal to the base part's row
-                        // count move on to the next part.
-                        if (tables[0].RowNumber_Impl > rowNumber)
+                        // The comparison is >=, so a row number equal to the base part's row
+                        // count reads the line below its last row.
+                        if (tables[0].RowNumber_Impl >= rowNumber)
                         {
                             return tables[0].GetHorizontalLineFormat_Impl(rowNumber, columnNumber);
                         }
@@ -624,7 +623,7 @@ namespace SymeLor.GeoMarketing.Backend
                         {
                             rowNumber++;
                         }
-                        // This comparison is >=, unlike the strict comparison for the base part.
+                        // This comparison is >=, as for the base part.
                         if (tables[i].RowNumber_Impl >= rowNumber)
                         {
                             return tables[i].GetHorizontalLineFormat_Impl(rowNumber, columnNumber);
@@ -1102,9 +1101,8 @@ namespace SymeLor.GeoMarketing.Backend
                     }
                 }
 
-                // The "after" event here is TableFormatChanged, while the "before" event was
-                // ContentDataChanged.
-                EventHub.FireEvent(t, this, EventHub.EventType.TableFormatChanged, true);
+                // The "after" event here is ContentDataChanged, matching the "before" event.
+                EventHub.FireEvent(t, this, EventHub.EventType.ContentDataChanged, true);
 
             }
             catch
@@ -1192,15 +1190,15 @@ namespace SymeLor.GeoMarketing.Backend
                     {
                         // In a repeating part, the data rows are the part's row count minus one.
                         // Only the last part accepts an index equal to its data row count, so that
-                        // appending lands at its end. This test uses the flag of the element on
-                        // which the method was called.
-                        if ((_isTitleRepeating && tables[i].RowNumber_Impl - 1 > rowIndex) ||
-                            (!_isTitleRepeating && tables[i].RowNumber_Impl > rowIndex) ||
+                        // appending lands at its end. This test uses the flag of the current
+                        // part.
+                        if ((tables[i]._isTitleRepeating && tables[i].RowNumber_Impl - 1 > rowIndex) ||
+                            (!tables[i]._isTitleRepeating && tables[i].RowNumber_Impl > rowIndex) ||
                             (i == (tables.Length - 1) && 
-                             ((_isTitleRepeating && tables[i].RowNumber_Impl - 1 == rowIndex) ||
-                              (!_isTitleRepeating && tables[i].RowNumber_Impl == rowIndex))))
+                             ((tables[i]._isTitleRepeating && tables[i].RowNumber_Impl - 1 == rowIndex) ||
+                              (!tables[i]._isTitleRepeating && tables[i].RowNumber_Impl == rowIndex))))
                         {                        
-                            if (_isTitleRepeating)
+                            if (tables[i]._isTitleRepeating)
                             {
                                 // The index is shifted up by one so that the new rows go below the
                                 // repeated title copy.
@@ -1212,7 +1210,7 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             break;
                         }
-                        if (_isTitleRepeating)
+                        if (tables[i]._isTitleRepeating)
                         {
                             // This adds one back for the title copy, which does not count as a
                             // logical row.
@@ -1348,9 +1346,8 @@ namespace SymeLor.GeoMarketing.Backend
                             }
                             columnContentForTable.Add(partialContent);
                         }
-                        // This test reads the flag of the element on which the method was called,
-                        // while the slicing above reads the flag of each part.
-                        if (_isTitleRepeating)
+                        // This test reads the flag of each part, as the slicing above does.
+                        if (tables[i]._isTitleRepeating)
                         {
                             currentRow = currentRow + tables[i].RowNumber_Impl - 1;
                         }
