@@ -181,6 +181,8 @@ namespace SymeLor.GeoMarketing.Backend
 
             for (int section = 0; section < layoutCols; ++section)
             {
+                if (section > 0 && prevEndRow >= _children.GetLength(0))
+                    break;
                 int endRow = -1;
                 int rominSoFar = column_width / 4;
                 for (int row = prevEndRow; row < _children.GetLength(0); ++row)
