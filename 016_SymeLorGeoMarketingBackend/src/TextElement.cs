@@ -1095,7 +1095,9 @@ namespace SymeLor.GeoMarketing.Backend
       _shadow = m.Shadow;
       _font = m.Font;
       _rect = m.Position;
+      DeregisterEvents();
       _text = m.Text;
+      RegisterEvents();
       _alignment = m.Alignment;
       _group = m.Group;
       _hyperlink = m.Hyperlink;
