@@ -270,13 +270,15 @@ namespace SymeLor.GeoMarketing.Backend
           String autoTextLabelLowerCase = text.ToLower(CultureInfo.InvariantCulture);
           String autoTextToLowerCase= autoTextLabel.ToLower(CultureInfo.InvariantCulture);
 
-          while (autoTextLabelLowerCase.Contains(autoTextToLowerCase))
+          int searchStart = 0;
+          int positionAutoTextLabel;
+          while ((positionAutoTextLabel = autoTextLabelLowerCase.IndexOf(autoTextToLowerCase, searchStart)) >= 0)
           {
-            int positionAutoTextLabel = autoTextLabelLowerCase.IndexOf(autoTextToLowerCase);
             autoTextLabelLowerCase = autoTextLabelLowerCase.Remove(positionAutoTextLabel, autoTextToLowerCase.Length);
             text = text.Remove(positionAutoTextLabel, autoTextToLowerCase.Length);
             autoTextLabelLowerCase = autoTextLabelLowerCase.Insert(positionAutoTextLabel, substitute);
             text = text.Insert(positionAutoTextLabel, substitute);
+            searchStart = positionAutoTextLabel + substitute.Length;
           }
 
           return text;
