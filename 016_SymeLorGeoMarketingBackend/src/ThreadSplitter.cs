@@ -207,6 +207,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 			MarshalToMainThread( wrapper );
 			ThreadSync.WaitOne( blockHandle );
+			blockHandle.Close();
 		}
 
 		public void MarshalToMainThread( PartialJob job )
@@ -271,8 +272,8 @@ namespace SymeLor.GeoMarketing.Backend
 				}
 				catch ( Exception ex )
 				{
-					// Later failures overwrite earlier ones; only the last one stored is rethrown.
-					_exception = ex;
+					// Only the first failure is kept; later ones are dropped.
+					Interlocked.CompareExchange( ref _exception, ex, null );
 				}
 				finally
 				{
