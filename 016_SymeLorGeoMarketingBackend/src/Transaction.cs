@@ -838,7 +838,7 @@ namespace SymeLor.GeoMarketing.Backend
                     {
                         _undoable = false;
                     }
-                    if (ContainsChanges)
+                    if (ContainsChanges && _project != null)
                     {
                         Hashtable chgs = EventHub.CreateChanges(_changes);
                         _project.FireChangeEvents(chgs, false);
