@@ -118,8 +118,8 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					// The deadline is fixed from the start; each wakeup waits only for the
 					// remaining time.
-					var to = ( ( now + timeout ) - DateTime.UtcNow );
-					if ( to < TimeSpan.Zero )
+					var to = timeout < TimeSpan.Zero ? timeout : ( ( now + timeout ) - DateTime.UtcNow );
+					if ( to < TimeSpan.Zero && timeout >= TimeSpan.Zero )
 						to = TimeSpan.Zero;
 
 					var ta = Backend.CurrentTransaction;
@@ -165,8 +165,8 @@ namespace SymeLor.GeoMarketing.Backend
 				// Unlike plain readers, this also waits for another upgradable holder to leave.
 				while ( _activeWriter != null || _pendingWriteLocks != 0 || _activeUpgradable != null )
 				{
-					var to = ( ( now + timeout ) - DateTime.UtcNow );
-					if ( to < TimeSpan.Zero )
+					var to = timeout < TimeSpan.Zero ? timeout : ( ( now + timeout ) - DateTime.UtcNow );
+					if ( to < TimeSpan.Zero && timeout >= TimeSpan.Zero )
 						to = TimeSpan.Zero;
 
 					var ta = Backend.CurrentTransaction;
@@ -259,8 +259,8 @@ namespace SymeLor.GeoMarketing.Backend
 				// A fresh writer waits for every reader, including the upgradable holder.
 				while ( _activeWriter != null || _activeUpgradable != null || _activeReaders.Count > 0 )
 				{
-					var to = ( ( now + timeout ) - DateTime.UtcNow );
-					if ( to < TimeSpan.Zero )
+					var to = timeout < TimeSpan.Zero ? timeout : ( ( now + timeout ) - DateTime.UtcNow );
+					if ( to < TimeSpan.Zero && timeout >= TimeSpan.Zero )
 						to = TimeSpan.Zero;
 
 					var ta = Backend.CurrentTransaction;
@@ -294,19 +294,28 @@ namespace SymeLor.GeoMarketing.Backend
 				var now = DateTime.UtcNow;
 				// The upgradable slot is this transaction itself, so only the plain readers and
 				// any writer are waited for.
-				while ( _activeWriter != null || _activeReaders.Count > 0 )
+				_pendingWriteLocks++;
+				try
 				{
-					var to = ( ( now + timeout ) - DateTime.UtcNow );
-					if ( to < TimeSpan.Zero )
-						to = TimeSpan.Zero;
+					while ( _activeWriter != null || _activeReaders.Count > 0 )
+					{
+						var to = timeout < TimeSpan.Zero ? timeout : ( ( now + timeout ) - DateTime.UtcNow );
+						if ( to < TimeSpan.Zero && timeout >= TimeSpan.Zero )
+							to = TimeSpan.Zero;
 
-					var ta = Backend.CurrentTransaction;
-					Backend.CurrentTransaction = null;
-					var idle = ThreadSync.Wait( _lockObject, to );
-					Backend.CurrentTransaction = ta;
+						var ta = Backend.CurrentTransaction;
+						Backend.CurrentTransaction = null;
+						var idle = ThreadSync.Wait( _lockObject, to );
+						Backend.CurrentTransaction = ta;
 
-					if ( !idle )
-						throw new ConcurrencyException( "Err_Concurrency" );
+						if ( !idle )
+							throw new ConcurrencyException( "Err_Concurrency" );
+					}
+				}
+				finally
+				{
+					_pendingWriteLocks--;
+					ThreadSync.PulseAll( _lockObject );
 				}
 
 				// lock successfully acquired
