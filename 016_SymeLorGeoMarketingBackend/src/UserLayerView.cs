@@ -903,8 +903,8 @@ namespace SymeLor.GeoMarketing.Backend
 	            int[] indices=new int[unselectedCount];
 
                 int j=0;
-                for (int i = 0; i < Math.Min(_selection.Length, _layer.PhysicalObjectCount_Impl); i++)
-                    if ((!_selection[i]) && (!_layer.IsDeletedOrGrouped_Impl(i)))
+                for (int i = 0; i < _layer.PhysicalObjectCount_Impl; i++)
+                    if ((i >= _selection.Length || !_selection[i]) && (!_layer.IsDeletedOrGrouped_Impl(i)))
 	                    indices[j++]=i;
            
                 return indices;
