@@ -418,10 +418,13 @@ namespace SymeLor.GeoMarketing.Backend
 
                     Vector3D clipPlane = GeometryTools.CentralPlane(_points[centerIndex], _points[searchPoint]);
                     // The outline is clipped only when the plane splits its box. A box lying
-                    // wholly on one side is assumed to lie wholly inside the half-space. The box
+                    // wholly outside the half-space leaves an empty outline. The box
                     // is rebuilt only after a clip changes the outline.
                     if (BoxCrossesPlane(currentOutlineBoundingBox, clipPlane)) {
                         currentOutline = Clip(currentOutline, clipPlane, currentOutlineBoundingBox, centerIndex, searchPoint);
+                        outlineBBNotReady = true;
+                    } else if (!currentOutlineBoundingBox.Empty && !GeometryTools.PointInHalfSpace(new Vector3D(currentOutlineBoundingBox.MinX, currentOutlineBoundingBox.MinY, currentOutlineBoundingBox.MinZ), clipPlane)) {
+                        currentOutline = new List<List<IndexedPoint>>();
                         outlineBBNotReady = true;
                     }
                 }
@@ -440,7 +443,7 @@ namespace SymeLor.GeoMarketing.Backend
                 }
             }
 
-            for (int p = 0; p < _insertions.Count; p++) {
+            for (int p = 0; p < _origClip.Length; p++) {
                 foreach (Vector3D vector in importantInsertedPoints.Keys) {
                     RemoveInsertions(p, vector);
                 }
@@ -771,7 +774,7 @@ namespace SymeLor.GeoMarketing.Backend
                 }
             }
 
-            for (int p = 0; p < _insertions.Count; p++) {
+            for (int p = 0; p < _origClip.Length; p++) {
                 foreach (Vector3D vector in importantInsertedPoints.Keys) {
                     RemoveInsertions(p, vector);
                 }
@@ -1332,13 +1335,16 @@ namespace SymeLor.GeoMarketing.Backend
                 }
 
                 // had the vPart only 1 polygon and for some reason we have not take it? just copy it.
-                if (removedPolygons.Count == 0) {
+                if (removedPolygons.Count == 0 && voronoiPart[i].GetPolygonNumber() > 0) {
                     finalEdges.Add(calculatedEdges[i][0]);
                     removedPolygons.Add(voronoiPart[i].GetPolygon(0));
                     removedIndexes.Add(0);
                 }
 
                 if (removedPolygons.Count > 0) {
+                    finalPart.Add(new MultiPolygon(removedPolygons.ToArray()));
+                } else {
+                    finalEdges.Add(new List<Edge>());
                     finalPart.Add(new MultiPolygon(removedPolygons.ToArray()));
                 }
 
