@@ -144,7 +144,7 @@ namespace SymeLor.GeoMarketing.Projections
                 // Angle of longitude at which the cone's polar angle reaches 90 degrees, so the
                 // arc there is horizontal. If it is pi or more, no such meridian exists inside the
                 // map.
-                double angle = Math.PI / 2 / _n;
+                double angle = Math.PI / 2 / Math.Abs(_n);
                 if (angle < Math.PI)
                 {
                     _horizMeridian1 = _centralMeridian + (int)Math.Round(angle * 180000000.0 / Math.PI);
