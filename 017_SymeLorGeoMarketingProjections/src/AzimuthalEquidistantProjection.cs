@@ -62,7 +62,7 @@ namespace SymeLor.GeoMarketing.Projections
         {
             cutPoint = _oppositePoint;
             var continuous = (GeometryTools.GreatCircleDistance(p, q, _oppositePoint) < 0.001) &&
-                             ((GeometryTools.GeoDistance(p, _oppositePoint) + GeometryTools.GeoDistance(q, _oppositePoint)) >
+                             ((GeometryTools.GeoDistance(p, _oppositePoint) + GeometryTools.GeoDistance(q, _oppositePoint)) <
                               (GeometryTools.GeoDistance(p, new Point(_longitude, _latitude)) + GeometryTools.GeoDistance(q, new Point(_longitude, _latitude))));
 
             return !continuous;
@@ -153,8 +153,8 @@ namespace SymeLor.GeoMarketing.Projections
                 return new Point(_longitude, _latitude);
 
             // The radius is capped at pi * 6378.137 km, so c never exceeds pi.
-            if (dist > 20017.47174217888)
-                dist = 20017.47174217888;
+            if (dist > C3)
+                dist = C3;
 
             double c = dist / 6378.137f;
             double sinc = Math.Sin(c);
@@ -176,7 +176,7 @@ namespace SymeLor.GeoMarketing.Projections
 
             // The asin argument can round slightly past +-1; the clamps below keep y within the
             // valid range.
-            int y = (int)Math.Round(Math.Asin(cosc * _sinPhi1 + p.Y * sinc * _cosPhi1 / dist) * C4);
+            int y = (int)Math.Round(Math.Asin(Math.Max(-1.0, Math.Min(1.0, cosc * _sinPhi1 + p.Y * sinc * _cosPhi1 / dist))) * C4);
 
             if (y > 90000000)
                 y = 90000000;
@@ -263,7 +263,7 @@ namespace SymeLor.GeoMarketing.Projections
             double sinP = Math.Sin(p.X * C1);
             double temp = pOrig == _oppositePoint ? Math.PI : Math.Atan2(cosLat * sinP, _cosPhi1 * sinLat - _sinPhi1 * cosLat * cosLong);
             Point newPoint = Unproject(new PointF((float)(6378.137f * c * Math.Sin(temp)),
-                                                  (float)(-6378.137f * c * Math.Cos(temp))));
+                                                  (float)(6378.137f * c * Math.Cos(temp))));
 
             return newPoint;
         }
