@@ -478,8 +478,8 @@ namespace SymeLor.GeoMarketing.Projections
 				{
 					if(a.Y == outer.Bottom)
 					{
-						outer.Left = (float)_rhoMax;
-						outer.Right = -(float)_rhoMax;
+						outer.Left = (float)_rhoMin;
+						outer.Right = -(float)_rhoMin;
 					}
 					else
 					{
