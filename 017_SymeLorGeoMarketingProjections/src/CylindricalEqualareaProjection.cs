@@ -235,7 +235,7 @@ namespace SymeLor.GeoMarketing.Projections
       {
         num -= 360000000;
       }
-      int num2 = (int) Math.Round((Math.Asin((double) (p.Y * this._f5)) * C2));
+      int num2 = (int) Math.Round((Math.Asin(Math.Max(-1.0, Math.Min(1.0, (double) (p.Y * this._f5)))) * C2));
       if (num2 > 90000000)
       {
         num2 = 90000000;
