@@ -290,7 +290,7 @@ namespace SymeLor.GeoMarketing.Projections
       double y = Math.Sin((double) p.X * C1);
       // At the antipode every bearing is equivalent, so π is chosen.
       double num8 = (point != this._oppositePoint) ? Math.Atan2(a * y, (this._cosPhi1 * num2) - ((this._sinPhi1 * a) * b)) : 3.141592653589793;
-      return this.Unproject(new PointF((float) ((6378.13720703125 * Math.Tan(num6)) * Math.Sin(num8)), (float) (-6378.13720703125 * (Math.Tan(num6) * Math.Cos(num8)))));
+      return this.Unproject(new PointF((float) ((6378.13720703125 * Math.Tan(num6)) * Math.Sin(num8)), (float) (6378.13720703125 * (Math.Tan(num6) * Math.Cos(num8)))));
     }
 
     public override Point UndistortedCenter
