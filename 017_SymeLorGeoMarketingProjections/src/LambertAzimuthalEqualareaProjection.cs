@@ -86,7 +86,7 @@ namespace SymeLor.GeoMarketing.Projections
       cutPoint = this._oppositePoint;
       // A segment counts as cut only when it passes within 0.001 of the antipode's great circle
       // and lies nearer the antipode than the centre.
-      bool flag = (double) GeometryTools.GreatCircleDistance(p, q, this._oppositePoint) < 1.0 / 1000.0 && (double) GeometryTools.GeoDistance(p, this._oppositePoint) + (double) GeometryTools.GeoDistance(q, this._oppositePoint) > (double) GeometryTools.GeoDistance(p, new Point(this._longitude, this._latitude)) + (double) GeometryTools.GeoDistance(q, new Point(this._longitude, this._latitude));
+      bool flag = (double) GeometryTools.GreatCircleDistance(p, q, this._oppositePoint) < 1.0 / 1000.0 && (double) GeometryTools.GeoDistance(p, this._oppositePoint) + (double) GeometryTools.GeoDistance(q, this._oppositePoint) < (double) GeometryTools.GeoDistance(p, new Point(this._longitude, this._latitude)) + (double) GeometryTools.GeoDistance(q, new Point(this._longitude, this._latitude));
       return !flag;
     }
 
