@@ -143,7 +143,7 @@ namespace SymeLor.GeoMarketing.Projections
                 // The meridians at (pi/2)/n from the centre are where the cone arc turns
                 // horizontal, and they bound the map's width. For example, with n = 0.5, dx = pi,
                 // so there are none.
-                double dx = C3/_n;
+                double dx = C3/Math.Abs(_n);
 
                 if (dx < Math.PI)
                 {
@@ -162,10 +162,10 @@ namespace SymeLor.GeoMarketing.Projections
                 else
                 {
                     // When the cone covers no more than half a turn, no meridian reaches
-                    // horizontal. Int32.MinValue marks these meridians as absent.
+                    // horizontal. Int32.MinValue marks these meridians as absent; the back
+                    // meridian is kept, as its edge points then hold the extreme x.
                     _horizMeridian1 = Int32.MinValue;
                     _horizMeridian2 = Int32.MinValue;
-                    _backMeridian = Int32.MinValue;
                 }
             }
 
