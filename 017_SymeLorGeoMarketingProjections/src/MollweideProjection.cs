@@ -340,16 +340,16 @@ namespace SymeLor.GeoMarketing.Projections
             }
 
             double m = Math.Asin(p.Y / _maxYExtent);
-            double g = p.Y * C5;
+            double g = m;
 
             // At the poles x cannot be recovered, because cos(m) is zero.
             if (Math.Abs(g - C6) < 1E-7)
             {
-                return new Point(90 * (int)1E6, _centralMeridian);
+                return new Point(_centralMeridian, 90 * (int)1E6);
             }
             if (Math.Abs(g + C6) < 1E-7)
             {
-                return new Point(-90 * (int)1E6, _centralMeridian);
+                return new Point(_centralMeridian, -90 * (int)1E6);
             }
 
             int f = (int)Math.Round(p.X * C7 / Math.Cos(m)) + _centralMeridian;
