@@ -210,7 +210,7 @@ namespace SymeLor.GeoMarketing.Projections
 
             // The clamp keeps the result within the visible hemisphere's latitude range.
             if (_latitude < 0)
-                res.North = Math.Max(res.North, _latitude + 90 * MicroDegree.C);
+                res.North = Math.Min(res.North, _latitude + 90 * MicroDegree.C);
             else
                 res.South = Math.Max(res.South, _latitude - 90 * MicroDegree.C);
 
@@ -291,7 +291,7 @@ namespace SymeLor.GeoMarketing.Projections
             // The exact antipode has no defined azimuth, so π is used.
             double beta = p1 == _oppositePoint ? Math.PI : Math.Atan2(cosDeltaLam * sinDPhi, _cosPhi1 * sinDeltaLam - _sinPhi1 * cosDeltaLam * cosDeltaPhi);
 
-            return Unproject(new PointF((float)(Earth_Radius * Math.Sin(alpha) * Math.Sin(beta)), (float)(-Earth_Radius * Math.Sin(alpha) * Math.Cos(beta))));
+            return Unproject(new PointF((float)(Earth_Radius * Math.Sin(alpha) * Math.Sin(beta)), (float)(Earth_Radius * Math.Sin(alpha) * Math.Cos(beta))));
         }
 
         public override Point UndistortedCenter
