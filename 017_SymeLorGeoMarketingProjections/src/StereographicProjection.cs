@@ -65,7 +65,7 @@ namespace SymeLor.GeoMarketing.Projections
         {
             cutPoint = _oppositePoint;
 
-            var continuous = (GeometryTools.GreatCircleDistance(p, q, _oppositePoint) < 0.001) &&
+            var continuous = (GeometryTools.GreatCircleDistance(p, q, _oppositePoint) >= 0.001) ||
                              ((GeometryTools.GeoDistance(p, _oppositePoint) + GeometryTools.GeoDistance(q, _oppositePoint)) >
                               (GeometryTools.GeoDistance(p, new Point(_longitude, _latitude)) + GeometryTools.GeoDistance(q, new Point(_longitude, _latitude))));
 
@@ -230,7 +230,7 @@ namespace SymeLor.GeoMarketing.Projections
             double sinP = Math.Sin(p.X * C1);
             double temp = pOrig == _oppositePoint ? Math.PI : Math.Atan2(cosLat * sinP, _cosPhi1 * sinLat - _sinPhi1 * cosLat * cosLong);
             Point newPoint = Unproject(new PointF((float)(C3 * Math.Tan(0.5 * c) * Math.Sin(temp)),
-                                                  (float)(-C3 * Math.Tan(0.5 * c) * Math.Cos(temp))));
+                                                  (float)(C3 * Math.Tan(0.5 * c) * Math.Cos(temp))));
 
             return newPoint;
         }
