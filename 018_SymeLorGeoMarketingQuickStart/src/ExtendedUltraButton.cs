@@ -103,6 +103,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
                     this.ClientRectangle.Height / 2 - image.Height / 2,
                     image.Width, image.Height);
                 pe.Graphics.DrawImage(image, imageRect);
+                image.Dispose();
             }
         }
 
