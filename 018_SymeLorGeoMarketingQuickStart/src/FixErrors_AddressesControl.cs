@@ -134,8 +134,8 @@ namespace SymeLor.GeoMarketing.QuickStart
         selectFirst = true;
 
       _plzCityCombies = _importSettings.DataHandler.Geocoders[0].GetBestPlzCityCombinations(_searchPlz, _searchCity);
-      // With no combinations found, the street list and button text are left as they were.
-      if (_plzCityCombies == null) return;
+      // With no combinations found, both lists are emptied and the button text is updated.
+      if (_plzCityCombies == null) { lvPlzCity.VirtualListSize = 0; initStreets(); updateGeocodeButtonText(); return; }
       lvPlzCity.VirtualListSize = _plzCityCombies.Length;
       lvPlzCity.FindItemWithText("0000");
       if (lvPlzCity.Items.Count > 0)
@@ -154,7 +154,7 @@ namespace SymeLor.GeoMarketing.QuickStart
     private void initStreets()
     {
       PlzCityCombi plzCityCombi = getSelectedPlzCity();
-      if (plzCityCombi == null) return;
+      if (plzCityCombi == null) { _streets = null; lvStreets.VirtualListSize = 0; return; }
       _streets = _importSettings.DataHandler.Geocoders[0].GetBestStreets(plzCityCombi, _searchStreet);
       lvStreets.VirtualListSize = _streets.Length;
       lvStreets.FindItemWithText("0000");
