@@ -29,6 +29,11 @@ namespace SymeLor.GeoMarketing.QuickStart
         /// </summary>
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                QuickStartManager.RegioApplication.ProjectLoaded -= new DefaultHandler(Handle_RegioApplication_ProjectLoaded);
+                QuickStartManager.RegioApplication.ProjectClosed -= new DefaultHandler(Handle_RegioApplication_ProjectClosed);
+            }
             if (disposing && (components != null))
             {
                 components.Dispose();
