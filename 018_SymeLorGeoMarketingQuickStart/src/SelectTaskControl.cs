@@ -32,6 +32,11 @@ namespace SymeLor.GeoMarketing.QuickStart
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                QuickStartManager.RegioApplication.ProjectLoaded -= new DefaultHandler(Handle_RegioApplication_ProjectLoaded);
+                QuickStartManager.RegioApplication.ProjectClosed -= new DefaultHandler(Handle_RegioApplication_ProjectClosed);
+            }
             base.Dispose(disposing);
         }
 
