@@ -94,9 +94,10 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
         /// </summary>
         public double Growth
         {
-            // double.Parse uses the current culture, so the decimal sign must match the user's
-            // locale, e.g. "2,5" under German settings.
-            get { return double.Parse(txtGrowth.Text); }
+            // double.TryParse uses the current culture, so the decimal sign must match the user's
+            // locale, e.g. "2,5" under German settings. Text that is no number gives 0; it is only
+            // used when growth is enabled, and validateInput then requires a number.
+            get { double growth; double.TryParse(txtGrowth.Text, out growth); return growth; }
         }
 
         /// <summary>
@@ -290,8 +291,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
         }
 
         /// <summary>
-        /// Only the column selections are checked; an empty column list leaves the index at -1 and
-        /// blocks OK.
+        /// The column selections, and the growth number when growth is enabled, are checked; an
+        /// empty column list leaves the index at -1 and blocks OK.
         /// </summary>
         bool validateInput()
         {
@@ -309,6 +310,14 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
                 return false;
             }
 
+            double growth;
+            if (chkEnableGrowth.Checked && !double.TryParse(txtGrowth.Text, out growth))
+            {
+                txtGrowth.Focus();
+                txtGrowth.SelectAll();
+                return false;
+            }
+
             return true;
         }
 
@@ -323,8 +332,12 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
             TaskCalcGrowthOptionsSettings.LastUsedLayer = layer.Name;
             TaskCalcGrowthOptionsSettings.LastUsedRevenueColumn = revenueColumn.Name;
             TaskCalcGrowthOptionsSettings.LastUsedPotentialColumn = potentialColumn.Name;
-            // Reads the Growth property, which parses the text box even when growth is disabled.
-            TaskCalcGrowthOptionsSettings.LastUsedGrowth = Growth;
+            // The growth number is stored only when the text box holds a valid number.
+            double growth;
+            if (double.TryParse(txtGrowth.Text, out growth))
+            {
+                TaskCalcGrowthOptionsSettings.LastUsedGrowth = growth;
+            }
             TaskCalcGrowthOptionsSettings.UseGrowth = this.chkEnableGrowth.Checked;
         }
 
