@@ -120,7 +120,18 @@ namespace SymeLor.GeoMarketing.QuickStart
         void SettingsToControls()
         {
             //die Spalte, nach der die Darstellung gesteuert wird
+            ColumnValueType storedValueType = _presentationColumnValueType;
             this.cmbPresentationColumn.SelectedItem = _sourcePresentationColumn;
+            foreach (ColumnValueTypeComboEntry item in this.cmbPresentationColumnValueType.Items)
+            {
+                if (item.ValueType == storedValueType)
+                    _presentationColumnValueType = storedValueType;
+            }
+
+            for (int i = 0; i < this.chklbChartColumns.Items.Count; i++)
+            {
+                this.chklbChartColumns.SetItemChecked(i, false);
+            }
 
             //Die pro Zeile angezeigten Spalten
             if (_sourceChartColumns != null)
@@ -497,6 +508,11 @@ namespace SymeLor.GeoMarketing.QuickStart
                     // Data choice is dropped and the dialog falls back to Individual, so a later
                     // description never dereferences a missing column.
                     cols.CopyTo(_sourceChartColumns, 0);
+                }
+
+                if (cols.Count == 0 || _sourcePresentationColumn == null)
+                {
+                    _presentationType = PresentationType.Individual;
                 }
             }
 
