@@ -174,19 +174,19 @@ namespace SymeLor.GeoMarketing.QuickStart
     private void Handle_btnSearchNext_Click(object sender, System.EventArgs e)
     {
       if (this.SearchClicked != null)
-        SearchClicked(this.SearchClicked, new EventArgs());
+        SearchClicked(this, new EventArgs());
     }
 
     private void Handle_btnReplace_Click(object sender, System.EventArgs e)
     {
       if (this.ReplaceClicked != null)
-        ReplaceClicked(this.SearchClicked, new EventArgs());
+        ReplaceClicked(this, new EventArgs());
     }
 
     private void Handle_btnReplaceAll_Click(object sender, System.EventArgs e)
     {
       if (this.ReplaceAllClicked != null)
-        ReplaceAllClicked(this.SearchClicked, new EventArgs());
+        ReplaceAllClicked(this, new EventArgs());
     }
 
     private void optionsExpandedChanged()
