@@ -1520,9 +1520,19 @@ namespace SymeLor.GeoMarketing.QuickStart {
 			// The template is imported into the old layer's folder, and the new layer gets its
 			// data from it.
 			Layer newLayer = QuickStartManager.RegioApplication.Project.ImportTemplate( templateFile, Folder, null );
-			if ( newLayer == null )
+			if ( newLayer == null ) {
+				QuickStartManager.RegioApplication.Project.CloseResource( oldLayer );
 				throw new TransactionCancelledException();
+			}
 			if ( !QuickStartManager.RegioApplication.Project.LoadResource( newLayer ) ) {
+				QuickStartManager.RegioApplication.Project.CloseResource( oldLayer );
+				if ( newLayer.IsLocalOpen ) {
+					QuickStartManager.RegioApplication.Project.CloseResource( newLayer );
+				}
+				try {
+					QuickStartManager.RegioApplication.Project.InternalProject.DeleteMember( newLayer.Key );
+				} catch {
+				}
 				throw new TransactionCancelledException();
 			}
 			isNewLayerOpen = true;
