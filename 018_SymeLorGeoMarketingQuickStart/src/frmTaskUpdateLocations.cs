@@ -636,7 +636,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 }
                 // If the user cancels, the dialog goes back to the parameters panel and OK is
                 // enabled again. Any other result except "ImportFinished" is shown as a general
-                // error, and the progress panel stays visible.
+                // error, and the dialog also goes back to the parameters panel.
                 if (str == "ErrorUserInterrupt")
                 {
                     this._dataHandler.Abort();
@@ -647,17 +647,18 @@ namespace SymeLor.GeoMarketing.QuickStart
                 {
                     this._dataHandler.Abort();
                     MessageBox.Show(QuickStartTools.GetLocalString("Msg_Error"));
+                    this._panelManager.SetPanelVisible(PanelManager.PanelType.Parameters);
                     this.btnOK.Enabled = true;
                 }
                 else
                 {
-                    // With automatic IDs in add mode, every object in the layer is renumbered from
-                    // 1 after the import, including objects that were there before. For example, a
-                    // layer with 3 objects gets the IDs "1", "2" and "3" as strings.
+                    // With automatic IDs in add mode, only the objects added by the import are
+                    // numbered, continuing after the objects that were there before. For example, a
+                    // layer with 3 objects that gains 2 gives them the IDs "4" and "5" as strings.
                     if (this.rbAddLocations.Checked && this._frmIdMatching.IdCreationType == IdCreationType.Auto)
                     {
                         int idColumnIndex = this._dataHandler.GeocodeLayer.IdColumnIndex;
-                        for (int objectIndex = 0; objectIndex < this._dataHandler.GeocodeLayer.ObjectCount; ++objectIndex)
+                        for (int objectIndex = objectCount; objectIndex < this._dataHandler.GeocodeLayer.ObjectCount; ++objectIndex)
                             this._dataHandler.GeocodeLayer.SetValue(objectIndex, idColumnIndex, (object)(objectIndex + 1).ToString());
                     }
                     QuickStartTools.SaveLastImportAsLayerMetadata(this._dataHandler, this._dataHandler.GeocodeLayer);
