@@ -463,6 +463,10 @@ namespace SymeLor.GeoMarketing.QuickStart
 
                 _panelManager.DisposeAll();
 
+                _frmPositionParameters.Dispose();
+                _frmIdMatching.Dispose();
+                _frmLayerDisplay.Dispose();
+
                 _disposed = true;
             }
         }    
@@ -886,6 +890,8 @@ namespace SymeLor.GeoMarketing.QuickStart
                 // Any unexpected failure during setup or import aborts the data handler so no
                 // partial import is kept.
                 _dataHandler.Abort();
+                _panelManager.SetPanelVisible(PanelManager.PanelType.Parameters);
+                btnOK.Enabled = true;
                 
                 GuiComponentAccessor.HandleUnexpectedException(this, ex);
             }
@@ -1208,8 +1214,9 @@ namespace SymeLor.GeoMarketing.QuickStart
                 }
 
             }
-            catch
+            catch (Exception ex)
             {
+                GuiComponentAccessor.HandleUnexpectedException(this, ex);
             }
 
 
