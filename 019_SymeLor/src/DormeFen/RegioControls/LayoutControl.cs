@@ -88,6 +88,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     // that are not background maps are skipped in the loop below.
                     if (items != null && items.Count > 0 && items[0] is BackgroundMap)
                     {
+                        bool oldrepaintsetting = true;
                         _Layout.StartTransaction(transactioncode);
 
                         try
@@ -117,7 +118,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                                 // Zoom-rect events stay off while layers are inserted and fitted,
                                 // so the map does not refresh once per layer. The previous setting
                                 // is restored afterwards rather than forced on.
-                                bool oldrepaintsetting = map.ZoomRectChangedEventEnabled;
+                                oldrepaintsetting = map.ZoomRectChangedEventEnabled;
                                 map.ZoomRectChangedEventEnabled = false;
 
                                 // This must be read before inserting. Only a map that started
@@ -182,14 +183,16 @@ namespace SymeLor.GeoMarketing.RegioControls
                                 }
 
                             }
+                            _Layout.CommitTransaction();
                         }
                         catch
                         {
                             _Layout.RollbackTransaction();
-                        }
-                        finally
-                        {
-                            _Layout.CommitTransaction();
+                            if (map != null)
+                            {
+                                map.ZoomRectChangedEventEnabled = oldrepaintsetting;
+                            }
+                            throw;
                         }
 
                         // Focus returns to the layout so keyboard shortcuts work right after the
@@ -402,6 +405,10 @@ namespace SymeLor.GeoMarketing.RegioControls
                                 // instead of climbing into their owners.
                                 if (allcannotbeimportedlayers != null)
                                 {
+                                    if (allresources == null)
+                                    {
+                                        allresources = new ArrayList();
+                                    }
                                     for (int i = 0; i < allcannotbeimportedlayers.Count; i++)
                                     {
                                         allresources.Add(allcannotbeimportedlayers[i]);
@@ -783,7 +790,11 @@ namespace SymeLor.GeoMarketing.RegioControls
             if (form != null && form.Visible)
             {
                 Point p = pictLayout.PointToClient(Control.MousePosition);
-                Control c = form.GetChildAtPoint(p);
+                Control c = form.GetChildAtPoint(form.PointToClient(Control.MousePosition));
+                while (c != null && !c.Equals(pictLayout))
+                {
+                    c = c.GetChildAtPoint(c.PointToClient(Control.MousePosition));
+                }
                 if (c != null && c.Equals(pictLayout))
                 {
                     ShowTooltipAt(p);
@@ -1120,8 +1131,14 @@ namespace SymeLor.GeoMarketing.RegioControls
                 // are never drawn. The previous state is restored afterwards.
                 bool oldPaintEnabled = _PaintEnabled;
                 _PaintEnabled = false;
-                ReArrangeAll();
-                _PaintEnabled = oldPaintEnabled;
+                try
+                {
+                    ReArrangeAll();
+                }
+                finally
+                {
+                    _PaintEnabled = oldPaintEnabled;
+                }
 
                 SyncDisplayContextAndImage();
 
