@@ -46,6 +46,7 @@ namespace SymeLor.GeoMarketing.RegioControls
         {
             for (int i = 0; i < _loadedLayers.Count; i++)
                 _regioApplication.Project.CloseResource(_loadedLayers[i]);
+            _loadedLayers.Clear();
         }
         public Column SelectedColumn
         {
