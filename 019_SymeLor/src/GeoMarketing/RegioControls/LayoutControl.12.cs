@@ -513,6 +513,8 @@ namespace SymeLor.GeoMarketing.RegioControls
                             break;
                         }
                     }
+                    if (done)
+                        break;
                     // Ends the loop only after a pass reaches the last item with no change.
                     if (!done && i == al.Count - 1 && k >= i)
                         workDone = true;
