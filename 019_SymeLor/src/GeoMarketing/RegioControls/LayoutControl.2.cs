@@ -538,17 +538,12 @@ namespace SymeLor.GeoMarketing.RegioControls
 													for(int col = ta.ColumnIndex1; col <= ta.ColumnIndex2; col++)
 														te.SetText(row, col, "");
 											}
+											el.Layout.CommitTransaction();
 										}
 										catch
 										{
 											el.Layout.RollbackTransaction();
-										}
-										finally
-										{
-											// The transaction is committed in finally, so the
-											// commit also runs after a rollback when clearing a
-											// cell throws.
-											el.Layout.CommitTransaction();
+											throw;
 										}
 									}
 									return;
@@ -591,6 +586,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 					}
 					
 					bm.Save(dib, ImageFormat.Bmp);
+					bm.Dispose();
 					// Das Schreiben einer Bitmap in einen MemoryStream erzeugt einen BMP-Header der genutzt werden soll
 					byte[] temp = dib.GetBuffer();
 					ms.Write(temp, 14, (int)(dib.Length - 14));
@@ -631,11 +627,19 @@ namespace SymeLor.GeoMarketing.RegioControls
 						// cut and a copy of the same objects give clipboard images of different
 						// resolution.
 						Metafile mf = _ActiveMap.WorkLayer.DrawObjectsToMetafile(_ActiveMap.WorkLayer.Layer.SelectedKeys, 300);
-						Shared.ClipboardHelper.PutDataOnClipboard(Handle, mf, ms.GetBuffer(), false, CommonThings.ToShared(_ActiveMap.WorkLayer.Layer.Type));
-						// Deletes the cut objects right after they were put on the clipboard;
-						// whether that call succeeded is not checked here, unlike in
-						// ClipboardCopy.
-						_ActiveMap.WorkLayer.Layer.DeleteObjects(-2);
+						bool ok = Shared.ClipboardHelper.PutDataOnClipboard(Handle, mf, ms.GetBuffer(), false, CommonThings.ToShared(_ActiveMap.WorkLayer.Layer.Type));
+						if (mf != null)
+							mf.Dispose();
+						// Deletes the cut objects only after they were put on the clipboard.
+						if(!ok)
+						{
+							if(_GuiContext != null)
+								_GuiContext.HandleClipboardCopyError(this);
+							else
+								Messages.ShowError(Strings.Get("Msg_CannotAllocateClipboardBuffer"));
+						}
+						else
+							_ActiveMap.WorkLayer.Layer.DeleteObjects(-2);
 					}
 					catch(Exception e)
 					{
@@ -732,6 +736,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 					}
 
 					bm.Save(dib, ImageFormat.Bmp);
+					bm.Dispose();
 					byte[] temp = dib.GetBuffer();
 					// Same 14-byte file-header skip as in the cut path: the DIB clipboard format
 					// starts at the BITMAPINFOHEADER, and dib.Length bounds the copy because
