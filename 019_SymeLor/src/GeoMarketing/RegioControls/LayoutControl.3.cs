@@ -207,6 +207,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                         {
                             stream.Close();
                             stream.Dispose();
+                            gdiImage?.Dispose();
                             Cursor = oldCursor;
                         }
                     }
@@ -463,6 +464,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             {
                 stream.Close();
                 stream.Dispose();
+                gdiImage?.Dispose();
                 Cursor = oldCursor;
             }
         }
@@ -659,9 +661,8 @@ namespace SymeLor.GeoMarketing.RegioControls
                 int x = 0;
                 int y = 0;
 
-                // Counting lines here splits on CRLF only, unlike the ReadLine pass above, so text
-                // with bare LF breaks becomes one row whose cells join across lines.
-                string[] lines = text.Split(new string[] { "\r\n" }, StringSplitOptions.None);
+                // Counting lines here splits on CRLF and bare LF breaks.
+                string[] lines = text.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
                 foreach (string line in lines)
                 {
                     string[] values = splitLine(line, usedSeparator, '"');
@@ -777,9 +778,8 @@ namespace SymeLor.GeoMarketing.RegioControls
 
             if (ActiveMap != null)
             {
-                // ActiveMap.WorkLayer is read without a null check here, unlike in
-                // GroupSelectedObjects.
-                if (ActiveMap.WorkLayer.Layer.Type == LayerType.Layout)
+                // ActiveMap.WorkLayer is checked for null here, as in GroupSelectedObjects.
+                if (ActiveMap.WorkLayer != null && ActiveMap.WorkLayer.Layer.Type == LayerType.Layout)
                 {
                     Layer layoutLayer = ActiveMap.WorkLayer.Layer;
                     int[] layoutKeys = layoutLayer.SelectedKeys;
@@ -871,10 +871,15 @@ namespace SymeLor.GeoMarketing.RegioControls
                             toGroup.Add(keys[i]);
                         }
                     }
-                    // With fewer than two groupable elements nothing is grouped; this return
-                    // leaves the layout selection begun above without its matching end call.
+                    // With fewer than two groupable elements nothing is grouped; the previous
+                    // selection is restored and the layout selection ended before returning.
                     if (toGroup.Count < 2)
                     {
+                        for (int i = 0; i < keys.Length; i++)
+                        {
+                            SelectElement(keys[i], true);
+                        }
+                        EndLayoutSelection();
                         return;
                     }
                     GroupElement newEle = WorkingPage.GroupElements(toGroup.ToArray());
