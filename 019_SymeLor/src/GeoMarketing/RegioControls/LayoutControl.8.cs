@@ -67,10 +67,10 @@ namespace SymeLor.GeoMarketing.RegioControls
                 PolyF = new PointF[p.Length - 1];
                 if (IsPolygon)
                 {
-                    // Deleting either end of a polygon drops both the first and the last stored
+                    // Deleting either end of a closed polygon drops both the first and the last stored
                     // point, then closes the ring again by copying the new first point to the end.
                     // Example: A,B,C,D,A with index 0 becomes B,C,D,B.
-                    if ((index == 0) || (index == p.Length - 1))
+                    if (((index == 0) || (index == p.Length - 1)) && p[0].Equals(p[p.Length - 1]))
                     {
                         int i2 = 0;
 
