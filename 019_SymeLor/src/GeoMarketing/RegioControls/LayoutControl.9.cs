@@ -47,10 +47,10 @@ namespace SymeLor.GeoMarketing.RegioControls {
                                 if (iel != null)
                                     iel.SettingsAsSymbol = sym;
 
+                                _Layout.CommitTransaction();
                             } catch {
                                 _Layout.RollbackTransaction();
-                            } finally {
-                                _Layout.CommitTransaction();
+                                throw;
                             }
                         }
                     }
@@ -399,12 +399,15 @@ namespace SymeLor.GeoMarketing.RegioControls {
                             // operation with nothing selected.
                             oleEle = WorkingPage.AddOleObject(rect, diag, data, out UseOle1Thumb);
                         } catch (TransactionCancelledException) {
+                            ClickType = LayoutClickType.Select;
                             return;
                         }
 
                         // A null element also ends the operation without a selection.
-                        if (oleEle == null)
+                        if (oleEle == null) {
+                            ClickType = LayoutClickType.Select;
                             return;
+                        }
 
                         // embedded objects activation for demanded classes
                         if (UseOle1Thumb)
@@ -443,11 +446,14 @@ namespace SymeLor.GeoMarketing.RegioControls {
                                 // coordinates and on the map's work layer.
                                 oleEle = ActiveMap.WorkLayer.Layer.AddOleObject(rect, diag, data, ActiveMap.Projection, out UseOle1Thumb);
                             } catch (TransactionCancelledException) {
+                                ClickType = LayoutClickType.Select;
                                 return;
                             }
 
-                            if (oleEle == null)
+                            if (oleEle == null) {
+                                ClickType = LayoutClickType.Select;
                                 return;
+                            }
 
                             // embedded objects activation for demanded classes
                             if (UseOle1Thumb)
@@ -634,7 +640,7 @@ namespace SymeLor.GeoMarketing.RegioControls {
                         // A thin quadrilateral one pixel wide is built from the column-border
                         // handle points spts[0] and spts[1]. The feedback tool drags this outline
                         // as the visual for the border being moved.
-                        mp.AddPolygon(new Polygon(new Point[] { spts[0], spts[1], new Point(spts[1].X + 1, spts[1].Y), new Point(spts[0].X + 1, spts[0].Y + 1) }));
+                        mp.AddPolygon(new Polygon(new Point[] { spts[0], spts[1], new Point(spts[1].X + 1, spts[1].Y), new Point(spts[0].X + 1, spts[0].Y) }));
 
                         // evaluate shift data and perform shifting action
                         Vector v = fbt.Shift(new Point(spts[0].X, spts[0].Y), pictLayout, mp);
