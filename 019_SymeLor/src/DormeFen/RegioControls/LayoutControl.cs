@@ -1181,6 +1181,12 @@ namespace SymeLor.GeoMarketing.RegioControls
             {
                 return;
             }
+            // From the finalizer (disposing false) the timer, the layout and the resources are not touched.
+            if (!disposing)
+            {
+                base.Dispose(disposing);
+                return;
+            }
 
             // kill tooltip timer
             if (_TooltipTimer != null)

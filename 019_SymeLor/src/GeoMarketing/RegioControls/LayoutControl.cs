@@ -215,7 +215,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
         ~LayoutControl()
         {
-            base.Dispose();
+            Dispose(false);
         }
 
         public bool DoubleClickMaximizeMapAllowed
