@@ -43,7 +43,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 else if (el.Type == RgLayoutElementType.Table)
                 {
                     RECTANGLE r = ((TableElement)el).GetRectangle(WorkingPage);
-                    if (r.AbsHeight == 0 && r.AbsWidth == 0) { return; }
+                    if (r.AbsHeight == 0 && r.AbsWidth == 0) { g.Dispose(); return; }
                     // A table shows resize handles only on the first page it appears on. On later
                     // pages only its outline is drawn.
                     if (((TableElement)el).GetPages().Length > 0)
@@ -314,7 +314,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 
             // found first el
             elF = WorkingPage.GetElementAt(pL);
-            if (elF != null && elF is TableElement)
+            if (elF != null)
             {
                 i = WorkingPage.GetElementIndex(elF.Key);
             }
@@ -896,7 +896,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     pa[j] = _DisplayContext.ToPixel(pa[j]);
                 }
 
-                if (insEl && Tools.PointOnPolylineP(pt, pa, isLine, out tmpidx))
+                if (insEl && Tools.PointOnPolylineP(pt, pa, !isLine, out tmpidx))
                 {
                     partindex = i;
                     pointindex = tmpidx;
@@ -912,7 +912,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 }
                 else if (rmEl && Tools.PointOnPolyPointP(pt, pa, out tmpidx))
                 {
-                    if ((isLine && pa.Length > 4) || (!isLine && pa.Length > 2))
+                    if ((!isLine && pa.Length > 4) || (isLine && pa.Length > 2))
                     {
                         partindex = i;
                         pointindex = tmpidx;
