@@ -171,9 +171,10 @@ namespace SymeLor.GeoMarketing.RegioControls
 
         protected override bool IsInputKey(Keys keyData)
 		{
-			// Treating every key as input lets the arrow keys reach KeyDown instead of moving
+			// Treating the left and right arrow keys as input lets them reach KeyDown instead of moving
 			// focus to another control.
-			return true;
+			Keys key = keyData & Keys.KeyCode;
+			return key == Keys.Left || key == Keys.Right || base.IsInputKey(keyData);
 		}
 
 		private void SetValueFromMousePosition(int x, int y)
@@ -245,16 +246,16 @@ namespace SymeLor.GeoMarketing.RegioControls
 
 			//Paint marker
 			points = MarkerPolygon();
-			g.FillPolygon ( new SolidBrush ( SystemColors.Control ), points );
+			g.FillPolygon ( SystemBrushes.Control, points );
 			//Paint Lines White to Grey
-			g.DrawLine ( new Pen( SystemColors.ControlLight), new Point(points[0].X+1, points[0].Y), new Point ( points[2].X+1, points[2].Y ) );
-			g.DrawLine ( new Pen( SystemColors.ControlLight), new Point(points[2].X, points[2].Y-1), new Point ( points[1].X, points[1].Y-1 ) );
+			g.DrawLine ( SystemPens.ControlLight, new Point(points[0].X+1, points[0].Y), new Point ( points[2].X+1, points[2].Y ) );
+			g.DrawLine ( SystemPens.ControlLight, new Point(points[2].X, points[2].Y-1), new Point ( points[1].X, points[1].Y-1 ) );
 
-			g.DrawLine ( new Pen( SystemColors.ControlLightLight), points[0],  points[2]  );
-			g.DrawLine ( new Pen( SystemColors.ControlLightLight), points[1],  points[2]  );
+			g.DrawLine ( SystemPens.ControlLightLight, points[0],  points[2]  );
+			g.DrawLine ( SystemPens.ControlLightLight, points[1],  points[2]  );
 
-			g.DrawLine ( new Pen( SystemColors.ControlDark), new Point(points[0].X-1, points[0].Y), new Point ( points[1].X-1, points[1].Y ) );
-			g.DrawLine ( new Pen( SystemColors.ControlDarkDark), points[0],  points[1]  );
+			g.DrawLine ( SystemPens.ControlDark, new Point(points[0].X-1, points[0].Y), new Point ( points[1].X-1, points[1].Y ) );
+			g.DrawLine ( SystemPens.ControlDarkDark, points[0],  points[1]  );
 		}
 
 		#endregion
