@@ -393,14 +393,12 @@ namespace SymeLor.GeoMarketing.RegioControls
                         // The selection is cleared before editing starts, so only the new box is
                         // in focus.
                         this.EditTextbox(_ModifyingElem, null);
+                        this._Layout.CommitTransaction();
                     }
-                    catch
+                    catch (Exception e)
                     {
                         this._Layout.RollbackTransaction();
-                    }
-                    finally
-                    {
-                        this._Layout.CommitTransaction();
+                        CommonThings.HandleUnexpectedException(this, e);
                     }//try
                 }//if
             }
@@ -609,15 +607,12 @@ namespace SymeLor.GeoMarketing.RegioControls
                                 int IDColIndex = _Layer.IdColumnIndex;
                                 // The ID goes into the layer's ID column of the new row.
                                 _Layer.SetValue(newIndex, IDColIndex, newID);
+                                _Layer.CommitTransaction();
                             }
                             catch (Exception e)
                             {
                                 _Layer.RollbackTransaction();
                                 throw e;
-                            }
-                            finally
-                            {
-                                _Layer.CommitTransaction();
                             }//try
                         }//if
                     }//if
@@ -736,15 +731,12 @@ namespace SymeLor.GeoMarketing.RegioControls
                                 // Set Value
                                 int IDColIndex = _Layer.IdColumnIndex;
                                 _Layer.SetValue(newIndex, IDColIndex, newID);
+                                _Layer.CommitTransaction();
                             }
                             catch (Exception e)
                             {
                                 _Layer.RollbackTransaction();
                                 throw e;
-                            }
-                            finally
-                            {
-                                _Layer.CommitTransaction();
                             }//try
                         }//if
                     }//if
@@ -809,15 +801,12 @@ namespace SymeLor.GeoMarketing.RegioControls
                         // Set Value
                         int IDColIndex = _Layer.IdColumnIndex;
                         _Layer.SetValue(newIndex, IDColIndex, newID);
+                        _Layer.CommitTransaction();
                     }
                     catch (Exception e)
                     {
                         _Layer.RollbackTransaction();
                         throw e;
-                    }
-                    finally
-                    {
-                        _Layer.CommitTransaction();
                     }//try
                 }//if
             }
