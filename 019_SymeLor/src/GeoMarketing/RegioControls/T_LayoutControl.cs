@@ -87,12 +87,12 @@ namespace SymeLor.GeoMarketing.RegioControls
             ResetTableTextBox();
 
             Api.Page page = _Layout.GetLastPage();
-            // The null test does not protect the size comparison below, which reads
-            // _ActivePage.Section and so needs an active page.
+            // The size comparison below reads _ActivePage.Section, so it repeats the null test
+            // and re-arranges when no page was active.
             if (_ActivePage == null || page.Key != _ActivePage.Key)
             {
                 int[] selTables = ClearSelectionWithKeys();
-                bool reArrange = (! _ActivePage.Section.Size.Equals(page.Section.Size) );
+                bool reArrange = (_ActivePage == null || ! _ActivePage.Section.Size.Equals(page.Section.Size) );
                 _ActivePage = page;
 
                 if (reArrange) ReArrangeAll();
@@ -114,7 +114,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             if (_ActivePage == null || page.Key != _ActivePage.Key)
             {
                 int[] selTables = ClearSelectionWithKeys();
-                bool reArrange = (!_ActivePage.Section.Size.Equals(page.Section.Size));
+                bool reArrange = (_ActivePage == null || !_ActivePage.Section.Size.Equals(page.Section.Size));
                 _ActivePage = page;
 
                 if (reArrange) ReArrangeAll();
@@ -142,8 +142,8 @@ namespace SymeLor.GeoMarketing.RegioControls
                 int[] selTables = new int[] { };
                 // Selection keys are collected only while the previous active page can still be
                 // found in the layout, for example when it has not been removed.
-                if (ApiLayout.SearchPage(_ActivePage.Key) != null) selTables = this.ClearSelectionWithKeys();
-                bool reArrange = (!_ActivePage.Section.Size.Equals(newpage.Section.Size));
+                if (_ActivePage != null && ApiLayout.SearchPage(_ActivePage.Key) != null) selTables = this.ClearSelectionWithKeys();
+                bool reArrange = (_ActivePage == null || !_ActivePage.Section.Size.Equals(newpage.Section.Size));
                 _ActivePage = newpage;
 
                 if (reArrange) ReArrangeAll();
@@ -626,7 +626,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     // The form edges are used to keep the tooltip inside the owning form's client
                     // area. For example, an overshoot of 40 px to the right moves the tooltip 40
                     // px to the left.
-                    Point frm = owningForm.PointToScreen(new Point(owningForm.Left, owningForm.Top));
+                    Point frm = owningForm.PointToScreen(new Point(0, 0));
 
                     int x = (frm.X + owningForm.ClientSize.Width) - (toolTip.X + size.Width);
                     if (x < 0) toolTip.X += x;
