@@ -454,8 +454,8 @@ namespace SymeLor.GeoMarketing.Shared
 
 		/// <summary>
 		/// Same part-by-part drawing as RenderPen above, but along the caller's points and with no
-		/// backdrop. The underlay is drawn as a closed polygon while the foreground is an open
-		/// polyline. There is no try/catch here, so drawing errors reach the caller.
+		/// backdrop. Both the underlay and the foreground are drawn as open polylines. There is no
+		/// try/catch here, so drawing errors reach the caller.
 		/// </summary>
 		public static void RenderPen(PenDescription pen, Graphics graphics, Point[] points)
 		{
@@ -477,7 +477,7 @@ namespace SymeLor.GeoMarketing.Shared
 					{
 						p.Color = pen.Parts[i].Background;
 						p.DashStyle = DashStyle.Solid;
-						graphics.DrawPolygon( p, points); 
+						graphics.DrawLines( p, points );
 					}
 				}
 				p.Color = pen.Parts[i].Foreground;
@@ -642,6 +642,7 @@ namespace SymeLor.GeoMarketing.Shared
             }
 
             image.Dispose();
+            attributes.Dispose();
         }
 
         /// <summary>
@@ -985,6 +986,7 @@ namespace SymeLor.GeoMarketing.Shared
                         format.Alignment = StringAlignment.Center;
                         format.LineAlignment = StringAlignment.Center;
                         graphics.DrawString("N", font, primaryBrush, new PointF(center.X, center.Y - 0.4f*size), format);
+                        format.Dispose();
                         font.Dispose();
                         primaryBrush.Dispose();
                         break;
@@ -1028,6 +1030,7 @@ namespace SymeLor.GeoMarketing.Shared
                         format.Alignment = StringAlignment.Center;
                         format.LineAlignment = StringAlignment.Center;
                         graphics.DrawString("N", font, primaryBrush, new PointF(center.X, center.Y - 0.4f*size), format);
+                        format.Dispose();
                         font.Dispose();
                         primaryBrush.Dispose();
                         break;
@@ -1219,6 +1222,8 @@ namespace SymeLor.GeoMarketing.Shared
                             p.EndCap = LineCap.Custom;
                             p.CustomEndCap = cap;
                         }
+                        cap.Dispose();
+                        path.Dispose();
                         break;
                     }
                 case ArrowStyle.Square:
@@ -1237,6 +1242,8 @@ namespace SymeLor.GeoMarketing.Shared
                             p.EndCap = LineCap.Custom;
                             p.CustomEndCap = cap;
                         }
+                        cap.Dispose();
+                        path.Dispose();
                         break;
                     }
                 case ArrowStyle.Diamond:
@@ -1264,6 +1271,8 @@ namespace SymeLor.GeoMarketing.Shared
                             p.EndCap = LineCap.Custom;
                             p.CustomEndCap = cap;
                         }
+                        cap.Dispose();
+                        path.Dispose();
                         break;
                     }
                 case ArrowStyle.Octagon:
@@ -1303,6 +1312,8 @@ namespace SymeLor.GeoMarketing.Shared
                             p.EndCap = LineCap.Custom;
                             p.CustomEndCap = cap;
                         }
+                        cap.Dispose();
+                        path.Dispose();
                         break;
                     }
                 case ArrowStyle.Star:
@@ -1338,6 +1349,8 @@ namespace SymeLor.GeoMarketing.Shared
                             p.EndCap = LineCap.Custom;
                             p.CustomEndCap = cap;
                         }
+                        cap.Dispose();
+                        path.Dispose();
                         break;
                     }
                 case ArrowStyle.TriangleArrow:
@@ -1365,6 +1378,8 @@ namespace SymeLor.GeoMarketing.Shared
                             p.EndCap = LineCap.Custom;
                             p.CustomEndCap = cap;
                         }
+                        cap.Dispose();
+                        path.Dispose();
                         break;
                     }
                 case ArrowStyle.FancyArrow:
@@ -1394,6 +1409,8 @@ namespace SymeLor.GeoMarketing.Shared
                             p.EndCap = LineCap.Custom;
                             p.CustomEndCap = cap;
                         }
+                        cap.Dispose();
+                        path.Dispose();
                         break;
                     }
                 case ArrowStyle.VArrow:
@@ -1428,6 +1445,8 @@ namespace SymeLor.GeoMarketing.Shared
                             p.EndCap = LineCap.Custom;
                             p.CustomEndCap = cap;
                         }
+                        cap.Dispose();
+                        path.Dispose();
                         break;
                     }
             }
