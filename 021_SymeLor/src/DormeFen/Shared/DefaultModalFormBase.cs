@@ -93,6 +93,7 @@ namespace SymeLor.GeoMarketing.Shared
             }
             catch
             {
+                throw;
             }
         }
 
