@@ -88,8 +88,8 @@ namespace SymeLor.GeoMarketing.Shared
                     pos = 0;                    
                 }
 
-                // Uses ordering equality, so T must be comparable through Comparer<T>.Default.
-                if (Comparer<T>.Default.Compare(t, this._array[pos]) == 0)
+                // Uses EqualityComparer<T>.Default, so T needs no ordering.
+                if (EqualityComparer<T>.Default.Equals(t, this._array[pos]))
                 {
                     return true;
                 }
