@@ -358,7 +358,7 @@ namespace SymeLor.GeoMarketing.Shared
                         int count = 0;
                         foreach (Thread candidate in _threads)
                         {
-                            if (candidate.ThreadState == System.Threading.ThreadState.Running)
+                            if ((candidate.ThreadState & ~System.Threading.ThreadState.Background) == System.Threading.ThreadState.Running)
                                 count++;
                         }
                         // This check counts only Running threads, so the total thread count can go
@@ -666,10 +666,10 @@ namespace SymeLor.GeoMarketing.Shared
         public static string GetGlobalStackTrace()
         {
             StringBuilder output = new StringBuilder();
-            output.AppendLine(GetStackTrace(Thread.CurrentThread));
             ThreadSync.Enter(_lockObject);
             try
             {
+                output.AppendLine(GetStackTrace(Thread.CurrentThread));
                 foreach (Thread worker in _threads)
                 {
                     if (worker != Thread.CurrentThread)
@@ -719,11 +719,17 @@ namespace SymeLor.GeoMarketing.Shared
                 thread.Suspend();
 
             // Get stack trace
-            string stackTrace = new System.Diagnostics.StackTrace(thread, true).ToString();
-
-            // Restart
-            if (!isMe)
-                thread.Resume();
+            string stackTrace;
+            try
+            {
+                stackTrace = new System.Diagnostics.StackTrace(thread, true).ToString();
+            }
+            finally
+            {
+                // Restart
+                if (!isMe)
+                    thread.Resume();
+            }
 
             // Now output
             StringBuilder output = new StringBuilder();
