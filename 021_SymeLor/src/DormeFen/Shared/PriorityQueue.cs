@@ -436,7 +436,7 @@ namespace SymeLor.GeoMarketing.Shared
                     }
                     else
                     {
-                        // Fills the hole with the last element and sifts it only downward.
+                        // Fills the hole with the last element and sifts it down, then up.
                         this._data[i] = this._data[this._count - 1];
                         this._data[this._count - 1] = default(KeyValuePair<P, O>);
                         this._count--;
@@ -449,6 +449,7 @@ namespace SymeLor.GeoMarketing.Shared
                         }
 
                         this.HeapifyDown(i);
+                        this.HeapifyUp(i);
                     }
 
                     return;
@@ -488,6 +489,7 @@ namespace SymeLor.GeoMarketing.Shared
                         }
 
                         this.HeapifyDown(i);
+                        this.HeapifyUp(i);
                     }
 
                     break;
