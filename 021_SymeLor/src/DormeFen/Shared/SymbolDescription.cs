@@ -106,6 +106,8 @@ namespace SymeLor.GeoMarketing.Shared
             while (count < syd.RawImage.Length)
             {
                 int r = stream.Read(syd.RawImage, count, syd.RawImage.Length - count);
+                if (r == 0)
+                    throw new EndOfStreamException();
                 count += r;
             }
             return syd;
