@@ -64,7 +64,7 @@ namespace SymeLor.GeoMarketing.Shared
                     DateTime now = DateTime.UtcNow;
                     // One tick is 100 ns, so 10000 ticks make 1 ms; for example, 250 ms is
                     // 2,500,000 ticks.
-                    if ((now - start).Ticks >= 10000L * milliseconds)
+                    if (milliseconds != Timeout.Infinite && (now - start).Ticks >= 10000L * milliseconds)
                         return false;
                 }
                 return true;
@@ -121,7 +121,7 @@ namespace SymeLor.GeoMarketing.Shared
                     bool timedOut = false;
                     // The result is true when a pulse arrived and false when the time ran out,
                     // which matches the return value of Monitor.Wait.
-                    for (DateTime now = DateTime.UtcNow; (now - start).Ticks < 10000L * milliseconds; now = DateTime.UtcNow)
+                    for (DateTime now = DateTime.UtcNow; milliseconds == Timeout.Infinite || (now - start).Ticks < 10000L * milliseconds; now = DateTime.UtcNow)
                     {
                         Thread.Yield();
                         if (_mainThreadWaitingOn == null)
@@ -153,7 +153,7 @@ namespace SymeLor.GeoMarketing.Shared
                 {
                     DateTime start = DateTime.UtcNow;
                     bool timedOut = false;
-                    for (DateTime now = DateTime.UtcNow; now - start < timeSpan; now = DateTime.UtcNow)
+                    for (DateTime now = DateTime.UtcNow; timeSpan == TimeSpan.FromMilliseconds(Timeout.Infinite) || now - start < timeSpan; now = DateTime.UtcNow)
                     {
                         Thread.Yield();
                         if (_mainThreadWaitingOn == null)
