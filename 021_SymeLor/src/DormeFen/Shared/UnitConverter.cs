@@ -297,8 +297,8 @@ namespace SymeLor.GeoMarketing.Shared
         }
         public static Double Convert(LayoutLengthUnit from, GeoLengthUnit to, Double value)
         {
-            // Millimetre is not listed as a source, so a millimetre value reaches the outer
-            // default and is returned as is.
+            // A millimetre value is turned into metres first and then converted to the target
+            // unit.
             switch (from)
             {
                 case LayoutLengthUnit.Centimeter:
@@ -337,6 +337,8 @@ namespace SymeLor.GeoMarketing.Shared
                         default:
                             return value;
                     }
+                case LayoutLengthUnit.Millimeter:
+                    return Convert(GeoLengthUnit.Meter, to, value / 1000);
                 default:
                     return value;
             }
