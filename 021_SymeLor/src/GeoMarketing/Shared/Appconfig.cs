@@ -57,9 +57,10 @@ namespace SymeLor.GeoMarketing.Shared
 		{
 			if (_writer != null)
 			{
-				// The writer is closed but not reset, so a later WriteLine would write to a closed
-				// stream until OpenFile is called again.
+				// The writer is closed and reset, so a later WriteLine skips the file until OpenFile
+				// is called again.
 				_writer.Close();
+				_writer = null;
 			}
 			if (_frmLog != null)
 			{
@@ -79,8 +80,7 @@ namespace SymeLor.GeoMarketing.Shared
 		}
 
 		/// <summary>
-		/// s is a composite format string for the file, but the window gets s unformatted, without
-		/// args.
+		/// s is a composite format string, formatted with args for both the file and the window.
 		/// </summary>
 		static public void WriteLine(string s, params object[] args)
 		{
@@ -90,7 +90,7 @@ namespace SymeLor.GeoMarketing.Shared
 			}
 			if (_frmLog != null)
 			{
-				_frmLog.WriteLine(s + "\n");
+				_frmLog.WriteLine(string.Format(s, args) + "\n");
 			}
 		}
 	}
