@@ -505,11 +505,11 @@ namespace SymeLor.GeoMarketing.Shared
 			Point[] response = new Point[p.Length + 3];
 
 			// Create the 3 points
-			response[0] = new Point(3*max, 0);
-			// Example: with max 10 the corners are (30,0), (0,30) and (-30,-30), which enclose the
-			// square from -10 to 10. Coordinates near int.MaxValue/3 overflow here.
-			response[1] = new Point(0, 3*max);
-			response[2] = new Point(-3*max, -3*max);
+			response[0] = new Point(4*max, 0);
+			// Example: with max 10 the corners are (40,0), (0,40) and (-40,-40), which enclose the
+			// square from -10 to 10. Coordinates near int.MaxValue/4 overflow here.
+			response[1] = new Point(0, 4*max);
+			response[2] = new Point(-4*max, -4*max);
 
 			// Copy the rest of the array over.
 			for(int i = 0; i < p.Length; i++)
