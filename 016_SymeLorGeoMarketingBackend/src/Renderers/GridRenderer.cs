@@ -2432,9 +2432,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 				}
 				
 				_gridMaxValue = 0;
-				for (int x = 0; x < _data.GridSize.Width; x++)
+				for (int x = borderSize; x < _data.GridSize.Width + borderSize; x++)
 				{
-					for (int y = 0; y < _data.GridSize.Height; y++)
+					for (int y = borderSize; y < _data.GridSize.Height + borderSize; y++)
 					{
 						if (!float.IsNaN(_cachedGrid[x,y]))
 							_gridMaxValue = System.Math.Max(_gridMaxValue, System.Math.Abs(_cachedGrid[x,y]));
