@@ -1119,6 +1119,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			BoundingBox bbox, DrawManager drawManager, DrawManagerBuffer dmBuffer,
 			int safeGeoDistance, GraphicObjectAction action, SizeF[] offsets, bool testInvisibleObjects)
 		{
+			if (_column == null) return;
+
 			RGX_GeoObjectHeader objectHeader = new RGX_GeoObjectHeader();
 			RGX_ObjectPartHeader partHeader = new RGX_ObjectPartHeader();
 			RGX_SegmentReference segRef = new RGX_SegmentReference();
@@ -3240,14 +3242,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
 		/// <summary>
 		/// Inverse of GetAnchorPoint: removes the prism lift from a screen label point before
-		/// applying the reverse transformation and unprojecting it. This relies on a resolved
-		/// column.
+		/// applying the reverse transformation and unprojecting it. With no column the point is
+		/// not lowered.
 		/// </summary>
 		public Point UnprojectLabelPoint(int unsortedIndex, Point labelPoint, IProjection projection, Transformation transformation)
 		{
 			PointF pf = new PointF(labelPoint.X, labelPoint.Y);
 
-			if (!_column.IsNullable_Impl || !_column.IsNull_Impl(unsortedIndex))
+			if (_column != null && (!_column.IsNullable_Impl || !_column.IsNull_Impl(unsortedIndex)))
 			{
 				int catIdx = Column.GetCategoryIndex(_column.GetValueAsDecimal(unsortedIndex), _data.Categories);
 				float layerOffset = 0;
