@@ -360,13 +360,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         }
 
 
-                        if (WriteCaptions(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + i * (totalTextWidth + _minimumLabelDistance) - _minimumLabelDistance * 0.4f,
+                        if (WriteCaptions(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + rest + i * (totalTextWidth + _minimumLabelDistance) - _minimumLabelDistance * 0.4f,
                             partLength, characterCenters, segments, points, overlapData, borderOverlapData, drawnLabels))
                         {
                             ret = true;
                             continue;//don't bother with the scan
                         }
-                        if (WriteCaptions(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + i * (totalTextWidth + _minimumLabelDistance) + _minimumLabelDistance * 0.4f,
+                        if (WriteCaptions(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + rest + i * (totalTextWidth + _minimumLabelDistance) + _minimumLabelDistance * 0.4f,
                             partLength, characterCenters, segments, points, overlapData, borderOverlapData, drawnLabels))
                         {
                             ret = true;
@@ -547,13 +547,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                                     }
 
 
-                                    if (WriteCaption(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + i * (totalTextWidth + _minimumLabelDistance) - _minimumLabelDistance * 0.4f,
+                                    if (WriteCaption(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + rest + i * (totalTextWidth + _minimumLabelDistance) - _minimumLabelDistance * 0.4f,
                                         partLength, characterCenters, segments, points, overlapData, borderOverlapData, drawnLabels))
                                     {
                                         ret = true;
                                         break;//don't bother with the scan
                                     }
-                                    if (WriteCaption(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + i * (totalTextWidth + _minimumLabelDistance) + _minimumLabelDistance * 0.4f,
+                                    if (WriteCaption(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + rest + i * (totalTextWidth + _minimumLabelDistance) + _minimumLabelDistance * 0.4f,
                                         partLength, characterCenters, segments, points, overlapData, borderOverlapData, drawnLabels))
                                     {
                                         ret = true;
@@ -634,13 +634,13 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         }
 
 
-                        if (WriteCaption(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + i * (totalTextWidth + _minimumLabelDistance) - _minimumLabelDistance * 0.4f,
+                        if (WriteCaption(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + rest + i * (totalTextWidth + _minimumLabelDistance) - _minimumLabelDistance * 0.4f,
                             partLength, characterCenters, segments, points, overlapData, borderOverlapData, drawnLabels))
                         {
                             ret = true;
                             continue;//don't bother with the scan
                         }
-                        if (WriteCaption(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + i * (totalTextWidth + _minimumLabelDistance) + _minimumLabelDistance * 0.4f,
+                        if (WriteCaption(dm, charList, fontIndex, layoutFont, totalTextWidth, lengthOfPartsBefore + rest + i * (totalTextWidth + _minimumLabelDistance) + _minimumLabelDistance * 0.4f,
                             partLength, characterCenters, segments, points, overlapData, borderOverlapData, drawnLabels))
                         {
                             ret = true;
