@@ -100,6 +100,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     label = 0;
                     for (int j = charList.Length - 1; j >= 0; j--)
                     {
+                        len = 0.0;
+                        label = 0;
                         for (int k = charList[j].Length - 1; k >= 0; k--)
                         {
                             // Measured back from the end of the label, so the last character in
@@ -703,6 +705,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 segmentIndex = 0;
                 for (int line = charList.Length - 1; line >= 0; line--)
                 {
+                    segmentIndex = 0;
+                    pathPosition = 0.0;
                     for (int c = charList[line].Length - 1; c >= 0; c--)
                     {
                         double charPosition = labelStart + totalTextWidth - characterCenters[line][c];
