@@ -649,6 +649,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     currentSection = 0;
                     for (int i = charList.Length - 1; i >= 0; i--)
                     {
+                        before = 0;
+                        currentSection = 0;
                         for (int charIndex = charList[i].Length - 1; charIndex >= 0; charIndex--)
                         {
                             double partTextPos = startingPosition + totalTextWidth - characterCenters[i][charIndex];
@@ -692,6 +694,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     double before = 0;
                     for (int i = 0; i < charList.Length; i++)
                     {
+                        before = 0;
+                        currentSection = 0;
                         for (int charIndex = 0; charIndex < charList[i].Length; charIndex++)
                         {
                             double partTextPos = startingPosition + characterCenters[i][charIndex];
