@@ -694,5 +694,24 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             using (Bitmap bitmap = Draw(page, new Size(210, 297)))
                 Assert.Equal(-1, MeanX(bitmap, Color.Black));
         }
+
+        // J19: the prism presentation (type 10) chosen before it has categories takes the choice
+        // of its column, which redraws the whole layer (it failed on the missing highest lift).
+        [Fact]
+        public void PrismWithoutCategories_TakesItsColumn()
+        {
+            IMapLayer mapLayer;
+            ShadedPage(out mapLayer);
+            ILayout layout = mapLayer.Map.Layout;
+            layout.StartTransaction("TA_Test");
+            IBackendRenderer renderer = AddRenderer(mapLayer, 10);
+            mapLayer.ActivateRenderer(Array.IndexOf(mapLayer.Renderers, renderer));
+            layout.CommitTransaction();
+
+            layout.StartTransaction("TA_Test");
+            renderer.SetParameter("DATA", new PrismRendererData { ColumnID = mapLayer.Layer.GetColumn(mapLayer.Layer.ColumnCount - 1).ColumnID });
+            layout.CommitTransaction();
+            Assert.Empty(((PrismRendererData)renderer.GetParameter("DATA")).Categories);
+        }
     }
 }
