@@ -90,13 +90,13 @@ namespace SymeLor.GeoMarketing.Backend
 					pageIndex = 0;
 					foreach (IPage page in pages)
 					{
-						if (page.Key == _page.Key)
+						if (page.Key == mainTable.Page.Key)
 						{
 							break;
 						}
 						pageIndex++;
 					}
-					// Continuation parts sit on the pages after the one holding this element, so
+					// Continuation parts sit on the pages after the one holding the main part, so
 					// part x is looked up on page pageIndex + 1 + x. This assumes each part has
 					// its own page in that order.
 					pageIndex++;
@@ -655,7 +655,7 @@ namespace SymeLor.GeoMarketing.Backend
 					Int32 pageIndex = 0;
 					foreach (IPage pageIter in pages)
 					{
-						if (pageIter.Key == _page.Key)
+						if (pageIter.Key == mainTable.Page.Key)
 						{
 							break;
 						}
