@@ -251,6 +251,23 @@ namespace SymeLor.GeoMarketing.Tests.BackendRender
             }
         }
 
+        // A layout whose name holds its own placeholder (in lower case, as the lowered copy is
+        // searched): the text "[LayoutName]" is measured (as LayoutReport does) with the name put
+        // in once, instead of hanging.
+        [Fact]
+        public void LayoutNamePlaceholder_IsReplacedOnce_WhenTheNameHoldsIt()
+        {
+            ILayout layout = _project.CreateLayout("Plan [layoutname]", new Size(21000, 29700), _project.GetProjectFolderTree(ProjectResourceType.Layout).Folder, 0, 0);
+            layout.OpenOnce();
+            IPage page = layout.GetSections()[0].GetPages()[0];
+            FontDescription font = FontDescription.CreateDefault();
+            Size size = Size.Empty;
+            Thread measure = new Thread(() => size = page.GetLayoutTextSize("[LayoutName]", font, 20000, page)) { IsBackground = true };
+            measure.Start();
+            Assert.True(measure.Join(TimeSpan.FromSeconds(20)), "GetLayoutTextSize did not return");
+            Assert.True(size.Width > 0);
+        }
+
         // J24: the map grid with "Show labels" writes each line's degree beside it at the map's
         // bottom and left edges (dark text in the strips along them); without it, only the lines.
         [Fact]
