@@ -109,7 +109,7 @@ namespace SymeLor.GeoMarketing.Projections
 				else
 					_backMeridian = _centralMeridian + 180000000;
 				double   backPi; // rad
-				backPi = Math.PI/2/_n;
+				backPi = Math.PI/2/Math.Abs(_n);
 				// The horizontal and back meridians are only computed when PI/(2n) < PI. Otherwise
 				// all three are set to Int32.MinValue so that the bbox tests in
 				// Project(BoundingBox) never match them.
