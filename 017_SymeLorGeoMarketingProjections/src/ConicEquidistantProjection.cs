@@ -110,9 +110,9 @@ namespace SymeLor.GeoMarketing.Projections
 					_backMeridian = _centralMeridian + 180000000;
 				double   backPi; // rad
 				backPi = Math.PI/2/Math.Abs(_n);
-				// The horizontal and back meridians are only computed when PI/(2n) < PI. Otherwise
-				// all three are set to Int32.MinValue so that the bbox tests in
-				// Project(BoundingBox) never match them.
+				// The horizontal meridians are only computed when PI/(2n) < PI. Otherwise both
+				// are set to Int32.MinValue so that the bbox tests in Project(BoundingBox) never
+				// match them; the back meridian is kept, as its edge points then hold the extreme x.
 				if(backPi < Math.PI)
 				{
 					_horizMeridian1 = _centralMeridian 
@@ -124,15 +124,14 @@ namespace SymeLor.GeoMarketing.Projections
 					if(_horizMeridian2 < -180000000)
 						_horizMeridian2 += 360000000;
 				}
-				else  // disable all usage of horiz/back meridian for high n
+				else  // disable all usage of horiz meridians for low n
 				{
 					_horizMeridian1 = Int32.MinValue;
 					_horizMeridian2 = Int32.MinValue;
-					_backMeridian = Int32.MinValue; 
 				}
 			}
 			// The cut meridian lies 180 degrees from the central meridian. Unlike _backMeridian it
-			// is never disabled, because IsContinuous and PreviewBox always need it.
+			// is set in the cylindrical case too, because IsContinuous and PreviewBox always need it.
 			_cutMeridian = _centralMeridian > 0 ? 
 				_centralMeridian - 180000000 : _centralMeridian + 180000000;
 			double      x;
