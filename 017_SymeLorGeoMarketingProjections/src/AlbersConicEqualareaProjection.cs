@@ -164,7 +164,6 @@ namespace SymeLor.GeoMarketing.Projections
                 {
                     _horizMeridian1 = int.MinValue;
                     _horizMeridian2 = int.MinValue;
-                    _backMeridian = int.MinValue;
                 }
             }
 
