@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Projections;
+using SymeLor.GeoMarketing.Shared;
 using Xunit;
 
 namespace SymeLor.GeoMarketing.Tests.Projections
@@ -81,6 +82,58 @@ namespace SymeLor.GeoMarketing.Tests.Projections
         {
             IProjection lambert = new LambertConicConformalProjectionFactory().CreateProjection(new[] { 0, 30000000, -30000000 });
             Assert.IsType<MercatorProjection>(CreateFromCode(lambert.ProjectionCode));
+        }
+
+        [Fact]
+        public void CorrectSingularity_MovesAPointBeyondTheLimitAlongItsOwnAzimuth()
+        {
+            // 3 degrees west and 2 degrees north of the antipode of the centre 0/0: every one of
+            // these projections moves it, and the moved point stays on the great circle from the
+            // centre through it.
+            Point centre = new Point(0, 0);
+            Point p = new Point(177 * MicroDegree.C, 2 * MicroDegree.C);
+            IProjection[] projections = { new StereographicProjection(0, 0), new OrthographicProjection(0, 0),
+                                          new GnomonicProjection(0, 0), new AzimuthalEquidistantProjection(0, 0) };
+            foreach (IProjection projection in projections)
+            {
+                Point corrected = projection.CorrectSingularity(p);
+                Assert.True(corrected != p && GeometryTools.GreatCircleDistance(centre, p, corrected) < 1, projection.Name + ": " + corrected);
+            }
+        }
+
+        [Fact]
+        public void FlatCones_ProjectABoxAcrossTheBackMeridianOverTheBackMeridiansPoints()
+        {
+            // Parallels 10 and 20 degrees give a cone constant of about 0.26; the box spans 90
+            // degrees east across 180 to 90 degrees west.
+            IProjection[] cones = { new LambertConicConformalProjection(0, 10 * MicroDegree.C, 20 * MicroDegree.C),
+                                    new AlbersConicEqualareaProjection(0, 10 * MicroDegree.C, 20 * MicroDegree.C),
+                                    new ConicEquidistantProjection(0, 10 * MicroDegree.C, 20 * MicroDegree.C) };
+            BoundingBox bbox = new BoundingBox(90 * MicroDegree.C, 0, -90 * MicroDegree.C, 60 * MicroDegree.C);
+            foreach (IProjection cone in cones)
+            {
+                RectF rect = cone.Project(bbox);
+                PointF back = cone.Project(new Point(180 * MicroDegree.C, 30 * MicroDegree.C));
+                Assert.True(rect.ContainsL(back) && rect.ContainsL(new PointF(-back.X, back.Y)), cone.Name);
+            }
+        }
+
+        [Fact]
+        public void ConicEquidistant_WithSouthernParallels_HasAPreviewBoxHoldingTheWholeMap()
+        {
+            // Parallels -30 and -60 degrees give a cone constant of about -0.7.
+            IProjection cone = new ConicEquidistantProjection(0, -30 * MicroDegree.C, -60 * MicroDegree.C);
+            RectF preview = cone.PreviewBox;
+            for (int lon = -180; lon <= 180; lon += 30)
+                for (int lat = -90; lat <= 90; lat += 30)
+                    Assert.True(preview.ContainsL(cone.Project(new Point(lon * MicroDegree.C, lat * MicroDegree.C))), lon + "/" + lat);
+        }
+
+        [Fact]
+        public void CylindricalEqualarea_UnprojectsThePointsAboveTheMapToTheNorthPole()
+        {
+            IProjection projection = new CylindricalEqualareaProjection(0, 37 * MicroDegree.C);
+            Assert.Equal(90 * MicroDegree.C, projection.Unproject(new PointF(0, 100000)).Y);
         }
     }
 }
