@@ -256,6 +256,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                         {
                             stream.Close();
                             stream.Dispose();
+                            bMap?.Dispose();
                             Cursor = oldCursor;
                         }
                     }
@@ -435,6 +436,7 @@ namespace SymeLor.GeoMarketing.RegioControls
             {
                 stream.Close();
                 stream.Dispose();
+                bMap?.Dispose();
                 Cursor = oldCursor;
             }
         }
