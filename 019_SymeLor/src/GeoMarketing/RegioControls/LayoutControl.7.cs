@@ -96,14 +96,12 @@ namespace SymeLor.GeoMarketing.RegioControls
                     if (Tools.IsControlKeyDown())
                         StretchElementFonts(Keys, st, stretchVectorCheck, Proportional);
                     WorkingPage.StretchElements(Keys, stretchVectorCheck, (LayoutElementStretchType)st, Proportional);
+                    _Layout.CommitTransaction();
                 }
-                catch
+                catch (Exception e)
                 {
                    _Layout.RollbackTransaction();
-                }
-                finally
-                {
-                    _Layout.CommitTransaction();
+                   CommonThings.HandleUnexpectedException(this, e);
                 }
             }
         } // StretchSelectedObjects
