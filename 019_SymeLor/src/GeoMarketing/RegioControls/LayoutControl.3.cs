@@ -940,17 +940,12 @@ namespace SymeLor.GeoMarketing.RegioControls
                             }
                             layoutLayer.EndSelection();
                         }
+                        layoutLayer.CommitTransaction();
                     }
                     catch
                     {
-                        // Rollback is followed by the finally block, so CommitTransaction also
-                        // runs after a failure.
                         layoutLayer.RollbackTransaction();
                         throw;
-                    }
-                    finally
-                    {
-                        layoutLayer.CommitTransaction();
                     }
                     // The freed children become the new selection once the transaction has ended.
                     layoutLayer.BeginSelection();
@@ -987,15 +982,12 @@ namespace SymeLor.GeoMarketing.RegioControls
                             unGroupedElements.Add(children[j]);
                         }
                     }
+                    _Layout.CommitTransaction();
                 }
                 catch
                 {
                     _Layout.RollbackTransaction();
                     throw;
-                }
-                finally
-                {
-                    _Layout.CommitTransaction();
                 }
                 BeginLayoutSelection();
                 for (int i = 0; i < unGroupedElements.Count; i++)
