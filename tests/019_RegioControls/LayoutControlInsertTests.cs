@@ -217,6 +217,41 @@ namespace SymeLor.GeoMarketing.Tests.RegioControls
             });
         }
 
+        /// <summary>
+        /// J68: tab-separated text whose lines end with bare line feeds is pasted as a table with
+        /// one row per line.
+        /// </summary>
+        [Fact]
+        public void PastedTabTextWithLineFeeds_BecomesATableWithARowPerLine()
+        {
+            OnNewLayout((project, layout, lc) =>
+            {
+                Clipboard.SetText("a\tb\nc\td\ne\tf");
+                lc.ClipboardPaste();
+                TableElement table = Assert.IsType<TableElement>(lc.ActivePage.Element(lc.ActivePage.ElementCount - 1));
+                Assert.Equal(3, table.GetRowCount());
+                Assert.Equal("d", table.GetText(1, 1));
+            });
+        }
+
+        /// <summary>
+        /// J31: grouping a shape with a table alone groups nothing, and both stay selected.
+        /// </summary>
+        [Fact]
+        public void GroupingAShapeWithATable_KeepsBothSelected()
+        {
+            OnNewLayout((project, layout, lc) =>
+            {
+                Drag(lc, LayoutClickType.InsertRect, new Point(100, 500), new Point(250, 600));
+                Clipboard.SetText("a\tb\r\nc\td");
+                lc.ClipboardPaste();
+                lc.SelectAllElements(true);
+                lc.GroupSelectedObjects();
+                Assert.Equal(2, lc.SelectedObjectKeys.Count);
+                Assert.Equal(2, lc.ActivePage.ElementCount);
+            });
+        }
+
         /// <summary>The gray pixels shown in the drag square of the handles around r (layout).</summary>
         private static int GrayOnScreen(LayoutControl lc, RECTANGLE layoutRect)
         {
