@@ -138,5 +138,14 @@ namespace SymeLor.GeoMarketing.Tests.Shared
                 foreach (int i in t.GetPoints())
                     Assert.InRange(i, 0, 3);
         }
+
+        [Fact]
+        public void DelaunayTriangulation_PointsAtMinusMaxAndMax_AreTriangulated()
+        {
+            // (100,-100) and (-100,100) lay on the edges of the enclosing start triangle
+            Point[] points = { new Point(100, -100), new Point(50, 50), new Point(-100, 100), new Point(-50, -50) };
+            Triangle[] triangles = new DelaunayTriangulation().Triangulate(points);
+            Assert.Equal(2, triangles.Length);
+        }
     }
 }
