@@ -27,5 +27,23 @@ namespace SymeLor.GeoMarketing.Tests.Shared
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void AppLog_WriteLineAfterClose_SkipsTheFile()
+        {
+            string file = Path.GetTempFileName();
+            try
+            {
+                AppLog.OpenFile(file);
+                AppLog.WriteLine("open {0}", 1);
+                AppLog.Close();
+                AppLog.WriteLine("closed {0}", 2);
+                Assert.Equal("open 1", File.ReadAllText(file).Trim());
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }
