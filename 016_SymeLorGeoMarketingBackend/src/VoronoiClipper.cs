@@ -757,6 +757,10 @@ namespace SymeLor.GeoMarketing.Backend
                     if (BoxCrossesPlane(currentOutlineBoundingBox, clipPlane)) {
                         currentOutline = ClipPlus(currentOutline, clipPlane, currentOutlineBoundingBox, centerIndex, searchPoint, ref edges);
                         outlineBBNotReady = true;
+                    } else if (!currentOutlineBoundingBox.Empty && !GeometryTools.PointInHalfSpace(new Vector3D(currentOutlineBoundingBox.MinX, currentOutlineBoundingBox.MinY, currentOutlineBoundingBox.MinZ), clipPlane)) {
+                        currentOutline = new List<List<IndexedPoint>>();
+                        edges = new List<List<Edge>>();
+                        outlineBBNotReady = true;
                     }
                 }
             }
