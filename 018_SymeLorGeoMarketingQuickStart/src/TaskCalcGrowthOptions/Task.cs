@@ -556,7 +556,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
                 }
                 else
                 {
-                    // This handler is removed in ReportPresenterClosed.
+                    // This handler is removed in ReportPresenterClosed, or in the catch below.
                     QuickStartManager.RegioApplication.BeforeDeleteColumns += new BeforeDeleteColumnsHandler(this.Handle_RegioApplication_BeforeDeleteColumns);
                     _layer = layer;
                     _revenueColumn = _layer.Columns[ revenueColumnKey ];
@@ -577,8 +577,9 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
             }
             catch (Exception exception)
             {
-                // On any failure the virtual layout and the layer resource are closed before the
-                // error is reported.
+                // On any failure the delete guard is taken off, and the virtual layout and the
+                // layer resource are closed before the error is reported.
+                QuickStartManager.RegioApplication.BeforeDeleteColumns -= new BeforeDeleteColumnsHandler(this.Handle_RegioApplication_BeforeDeleteColumns);
                 if (this._reportLayout[0] != null && this._reportLayout[0].IsLocalOpen)
                 {
                     QuickStartManager.RegioApplication.Project.CloseVirtualLayout(this._reportLayout[0]);
