@@ -117,7 +117,12 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                         _isReportPresenterVisible = true;    
                     }
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    QuickStartManager.RegioApplication.Project.CloseVirtualLayout(_instance._reportLayout);
+                    _instance.closeReportStream();
+                    GuiComponentAccessor.HandleUnexpectedException(_instance, ex);
+                }
             }
         }
 
