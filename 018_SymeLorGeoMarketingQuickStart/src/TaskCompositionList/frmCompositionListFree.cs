@@ -70,6 +70,9 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
             checkedListBox1.CheckOnClick = true;
             chkAllColumns.CheckedChanged += Handle_chkAllColumns_CheckedChanged;
             checkedListBox1.SelectedIndexChanged += Handle_checkedListBox1_SelectedIndexChanged;
+            // A toggle that keeps the selection (a click on the selected item, the space key)
+            // raises no SelectedIndexChanged; ItemCheck comes before the change, so the refresh is posted.
+            checkedListBox1.ItemCheck += (s, ev) => BeginInvoke(new MethodInvoker(updateAllColumnsCheckbox));
 
             _panelManager = new PanelManager(this, pnlParameters);
             _panelManager.CreatePanel(PanelManager.PanelType.CompositionList_Progress);
@@ -417,6 +420,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                         if (!success)
                         {
                             this.DialogResult = DialogResult.Cancel;
+                            return;
                         }
                         // When an Excel file was written, the dialog stays open on the result
                         // panel. The Cancel button then reads Close and returns OK (see
