@@ -36,6 +36,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
         private Column _zoneLocationColumn = null;			// connection location <-> zone texts
         private Column _zoneMarketDataColumn = null;		// zone texts for chosen market data
         private List<Column> _zoneReportDataColumns = null;	// zone texts for report columns
+        private List<Column> _zoneReportSourceColumns = null;	// source column of each entry in _zoneReportDataColumns
         private MapBookmark[] _zoneBookmarks = null;		// one bookmark per zone
 
         private TaskParams _taskParams;
@@ -79,8 +80,10 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
             if(frm.MarketDataColumn == null) {								// no market data column available?
                 MessageBox.Show(QuickStartTools.GetLocalString("Msg_NoDataLayers"));
                 frm.Dispose();
-                // The instance is cleared here, but the event handlers stay attached. A later
-                // start attaches them again.
+                // The instance is cleared here and the event handlers are detached, so a later
+                // start attaches them once again.
+                QuickStartManager.RegioApplication.BeforeCloseProject -= Handle_RegioApplication_BeforeCloseProject;
+                QuickStartManager.RegioApplication.BeforeApplicationQuit -= Handle_RegioApplication_BeforeApplicationQuit;
                 _instance = null;
                 return;
             }
@@ -257,6 +260,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
 
             // columns for report
             _zoneReportDataColumns = new List<Column>();
+            _zoneReportSourceColumns = new List<Column>();
             List<Column> otherColumnsInReport = new List<Column>();
             // Linked report columns are handled the same way: point columns are linked here, and
             // region columns are collected for the import.
@@ -267,6 +271,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                         copiedColumn.DecimalPlaces = columnForReport.DecimalPlaces;
                     copiedColumn.LinkToSourceColumn(columnForReport);
                     _zoneReportDataColumns.Add(copiedColumn);
+                    _zoneReportSourceColumns.Add(columnForReport);
                 } else if(columnForReport.Layer.Type == LayerType.Region) {
                     otherColumnsInReport.Add(columnForReport);
                 }
@@ -357,9 +362,10 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                     if(copiedColumn.Type == LayerColumnType.Real) // following params depend on column type
                         copiedColumn.DecimalPlaces = sourceColumnsOfCurrentLayer[j].DecimalPlaces;
                     // Copied region columns are appended after the point-layer copies. This order
-                    // can differ from LinkedColumnsInReport, which getLocationDisplayData indexes
-                    // in parallel.
+                    // can differ from LinkedColumnsInReport, so getLocationDisplayData maps them
+                    // back through _zoneReportSourceColumns.
                     _zoneReportDataColumns.Add(copiedColumn);
+                    _zoneReportSourceColumns.Add(sourceColumnsOfCurrentLayer[j]);
                     matchings[j] = new ImportColumnMatching();
                     matchings[j].SourceColumnName = sourceColumnsOfCurrentLayer[j].Name;
                     matchings[j].SourceColumnIndex = sourceColumnsOfCurrentLayer[j].Index;
@@ -705,7 +711,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking {
                     data.Values[i + 2] = _taskParams.LocationLayer.GetFormattedValue(locationLayerIndex, _taskParams.LocationLayerColumnsInReport[i].Index);
                 }
                 for(int i = 0; i < _taskParams.LinkedColumnsInReport.Count; i++) {
-                    data.Values[i + _taskParams.LocationLayerColumnsInReport.Count + 2] = _zoneLayer.GetFormattedValue(zoneIndex, _zoneReportDataColumns[i].Index);
+                    data.Values[i + _taskParams.LocationLayerColumnsInReport.Count + 2] = _zoneLayer.GetFormattedValue(zoneIndex, _zoneReportDataColumns[_zoneReportSourceColumns.IndexOf(_taskParams.LinkedColumnsInReport[i])].Index);
                 }
             }
             return data;
