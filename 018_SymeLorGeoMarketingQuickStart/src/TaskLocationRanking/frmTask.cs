@@ -242,8 +242,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
             txtDistanceOrTime.Text = TaskLocationRankingSettings.DistanceOrTime.ToString();
 
             _extendedZoneParams = new ExtendedZoneParams();
-            // If no profile matches, SpeedProfile stays null, and saveSettings would then throw
-            // when it reads Type. When several profiles match, the last one wins.
+            // If no profile matches, SpeedProfile stays null, and validateInput then opens the zone
+            // parameters dialog. When several profiles match, the last one wins.
             foreach (SpeedProfile prf in QuickStartManager.RegioApplication.RouterApi.GetSpeedProfiles())
             {
                 if (prf.Type == TaskLocationRankingSettings.SpeedProfileType)
@@ -417,6 +417,13 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
 
         private bool validateInput()
         {
+            // check market data column: a change of the location layer can leave none to choose
+            if (MarketDataColumn == null)
+            {
+                MessageBox.Show(QuickStartTools.GetLocalString("Msg_NoDataLayers"));
+                return false;
+            }
+
             // check location layer
             if (LocationLayer.ObjectCount == 0)
             {
@@ -452,6 +459,13 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskLocationRanking
                 MessageBox.Show(QuickStartTools.GetLocalString("Task_LocationRanking_Msg_NoRoutingProvidersSelected"));
                 // The sender and args are null here. The handler ignores both and only reads the
                 // form fields.
+                Handle_btnExtendedZoneParameters_Click(null, null);
+                return false;
+            }
+
+            // A stored speed profile that no longer exists leaves none chosen.
+            if (_extendedZoneParams.SpeedProfile == null)
+            {
                 Handle_btnExtendedZoneParameters_Click(null, null);
                 return false;
             }
