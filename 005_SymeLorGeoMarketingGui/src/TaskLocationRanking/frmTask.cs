@@ -212,7 +212,7 @@ namespace SymeLor.GeoMarketing.Gui.TaskLocationRanking
 
             // Only a ProportionalConstant profile must also match the stored name; for other types
             // the type alone decides. If several profiles match, the last one wins, and if none
-            // match SpeedProfile keeps the struct default.
+            // match SpeedProfile stays null and validateInput opens the zone parameters dialog.
             foreach (SpeedProfile sp in spds)
             {
                 if (sp.Type == TaskLocationRankingSettings.SpeedProfileType)
@@ -380,6 +380,13 @@ namespace SymeLor.GeoMarketing.Gui.TaskLocationRanking
         /// </summary>
         private bool validateInput()
         {
+            // A change of the location layer can leave no market data column to choose.
+            if (MarketDataColumn == null)
+            {
+                MessageBox.Show(GuiManager.StringTable.Get("Msg_NoDataLayers"));
+                return false;
+            }
+
             if (LocationLayer.ObjectCount == 0)
             {
                 MessageBox.Show(GuiManager.StringTable.Get("Task_LocationRanking_Msg_NoLocationsInLayer", LocationLayer.Name));
@@ -412,6 +419,14 @@ namespace SymeLor.GeoMarketing.Gui.TaskLocationRanking
             if (_extendedZoneParams.RoutingProviders.Length == 0)
             {
                 MessageBox.Show(GuiManager.StringTable.Get("Task_LocationRanking_Msg_NoRoutingProvidersSelected"));
+                Handle_btnExtendedZoneParameters_Click(null, null);
+
+                return false;
+            }
+
+            // A stored speed profile that no longer exists leaves none chosen.
+            if (_extendedZoneParams.SpeedProfile == null)
+            {
                 Handle_btnExtendedZoneParameters_Click(null, null);
 
                 return false;
