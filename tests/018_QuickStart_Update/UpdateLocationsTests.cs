@@ -24,6 +24,7 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
         readonly StartedProgram _started;
         readonly Project _project;
         bool _backup;
+        bool _add;
 
         public UpdateLocationsTests(StartedProgram started)
         {
@@ -118,6 +119,12 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
                     step = "done";
                     ((CheckBox)Field(form, "chkCreateBackupLayer")).Checked = _backup;
                     ((CheckBox)Field(form, "chkRepositionLocatins")).Checked = true;
+                    if (_add)
+                    {
+                        // "add locations", with the ids made by the task
+                        ((RadioButton)Field(form, "rbAddLocations")).Checked = true;
+                        Assert.Equal("Auto", Field(Field(form, "_frmIdMatching"), "IdCreationType").ToString());
+                    }
                     ((Button)Field(form, "btnOK")).PerformClick();
                     Assert.True((bool)Field(form, "_importFinish"), string.Join("; ", dialogs));
                     result = ((Label)Field(Field(Field(form, "_panelManager"), "ResultDisplayControl"), "lblResult")).Text;
@@ -201,6 +208,23 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             UpdateLocations(shops, "Id;Name;Long;Lat\r\n1;First;9.25;50.25\r\n", null);
             UpdateLocations(shops, "Id;Name;Long;Lat\r\n1;Edited;9.25;50.25\r\n", null);
             Assert.Equal("Edited", ById(shops, name.Index)["1"]);
+        }
+
+        // Locations added with automatic ids are numbered on from the objects already there, whose
+        // ids stay as they were.
+        [Fact]
+        public void UpdateLocations_AddedWithAutomaticIdsLeaveTheOldIds()
+        {
+            Column name;
+            Layer shops = Shops(out name);
+            for (int i = 0; i < 3; i++)
+                shops.SetValue(i, shops.IdColumnIndex, (11 + i).ToString());
+            _add = true;
+            UpdateLocations(shops, "Id;Name;Long;Lat\r\n7;Fourth;9.25;50.25\r\n", null);
+            Dictionary<string, object> names = ById(shops, name.Index);
+            Assert.Equal(new[] { "11", "12", "13", "4" }, names.Keys);
+            Assert.Equal("Old1", names["11"]);
+            Assert.Equal("Fourth", names["4"]);
         }
 
         // A row whose coordinates cannot be read is listed in the error fixing panel; corrected
