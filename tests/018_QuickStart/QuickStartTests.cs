@@ -580,6 +580,36 @@ namespace SymeLor.GeoMarketing.Tests.QuickStart
             Assert.True(legendShowsTheAreas);
         }
 
+        // The growth options with growth off and its number box emptied: OK writes the report (the
+        // number is not needed then).
+        [Fact]
+        public void GrowthOptions_GrowthOffWithItsNumberEmptied_WritesTheReport()
+        {
+            Layer areas = Areas("Areas", 4);
+            Column revenue = areas.InsertColumn("Revenue", LayerColumnType.Double, -1, 0), potential = areas.InsertColumn("Potential", LayerColumnType.Double, -1, 0);
+            for (int i = 0; i < 4; i++)
+            {
+                areas.SetValue(i, revenue.Index, 10.0 * (i + 1));
+                areas.SetValue(i, potential.Index, 50.0);
+            }
+            Type task = Module.GetType("SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions.Task");
+            long written = 0;
+            BehindTheRendererCheck(() => ModalDialogs.Answer(() =>
+            {
+                Module.GetType("SymeLor.GeoMarketing.QuickStart.QuickStartManager").GetMethod("ExecTask_CalcGrowthOptions").Invoke(null, null);
+                written = ((MemoryStream)task.GetField("_pdfReportStream", Any).GetValue(task.GetField("_instance", Any).GetValue(null))).Length;
+                Assert.True((bool)task.GetMethod("CloseReportPresenter").Invoke(null, null));
+            }, new Dictionary<string, Action<Form>> {
+                { "frmGetParameters", form =>
+                    {
+                        ((CheckBox)form.Controls.Find("chkEnableGrowth", true)[0]).Checked = false;
+                        form.Controls.Find("txtGrowth", true)[0].Text = "";
+                        form.BeginInvoke(new Action(((Button)form.Controls.Find("btnOK", true)[0]).PerformClick));
+                    } },
+                { "MessageBoxForm", form => form.DialogResult = DialogResult.No } }));
+            Assert.True(written > 0);
+        }
+
         // Runs the call behind the renderer's licence check: each map layer inserted gets the
         // simple renderer that MapLayer.AddRenderer adds after its check.
         void BehindTheRendererCheck(Action call)
