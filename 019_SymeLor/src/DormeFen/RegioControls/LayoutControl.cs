@@ -214,6 +214,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                         // at most once.
                         string[] keys = dragobj.ResourceKeys;
 
+                        bool oldrepaintsetting = true;
                         _Layout.StartTransaction(transactioncode);
 
                         try
@@ -237,7 +238,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                                 return;
                             }
 
-                            bool oldrepaintsetting = map.ZoomRectChangedEventEnabled;
+                            oldrepaintsetting = map.ZoomRectChangedEventEnabled;
                             map.ZoomRectChangedEventEnabled = false;
 
                             Collection<string> drawnlayerkeys = new Collection<string>();
@@ -337,6 +338,10 @@ namespace SymeLor.GeoMarketing.RegioControls
                         catch
                         {
                             _Layout.RollbackTransaction();
+                            if (map != null)
+                            {
+                                map.ZoomRectChangedEventEnabled = oldrepaintsetting;
+                            }
                             throw;
                         }
                         finally
