@@ -2212,8 +2212,9 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							int		symbolIndex		= irRenderer.GetSymbolIndex(unsortedObjectIndex);
 							float	effectiveScale	= Map.CalcScale(proj, tf, centralPoint, skinItem, _mapLayer);
 							SymbolDescription sd	= irRenderer.GetSymbols((MapItem)skinItem, effectiveScale)[symbolIndex];
+							Size	symbolSize		= GetMaxDrawOffset_Symbol(ref sd, tf, proj, centralPoint).SizeL;
 							for (int k = 0; k < _data.Pictograms.Length; k++)
-								pictogramSizes[k * irRenderer.SymbolCount + symbolIndex]	= GetMaxDrawOffset_Symbol(ref sd, tf, proj, centralPoint).SizeL;
+								pictogramSizes[k * irRenderer.SymbolCount + symbolIndex]	= symbolSize;
 						}
 						else
 						{
