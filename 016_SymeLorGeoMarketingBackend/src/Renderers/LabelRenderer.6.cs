@@ -315,11 +315,6 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						}
 
 						// calculate string width
-						StringFormat stringFormat = new StringFormat(StringFormat.GenericTypographic);
-						stringFormat.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces;
-						stringFormat.Alignment = StringAlignment.Near;
-						stringFormat.LineAlignment = StringAlignment.Near;
-						stringFormat.Dispose();
 
 						float[] columnTextWidths = new float[labelList.Length];
 						float totalTextWidth = 0;
