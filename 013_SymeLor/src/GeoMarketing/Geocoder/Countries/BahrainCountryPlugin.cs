@@ -262,6 +262,7 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
 				else
 					street = street.Substring(0, index);
 			}
+			else
 			{
 				//remove number
 				index = street.IndexOf("number ");
