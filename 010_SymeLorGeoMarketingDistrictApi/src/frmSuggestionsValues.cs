@@ -333,17 +333,18 @@ namespace SymeLor.GeoMarketing.DistrictApi
 					double diff2 = 0;
 					double diffPerc = 0;
 
-					if (ownerCaptionIndex >= 0 && _SuggestionList.GetOwnerTarget(ownerKey, j) != 0.0)
+					double target = ownerCaptionIndex >= 0 ? _SuggestionList.GetOwnerTarget(ownerKey, j) : 0.0;
+					if (target != 0.0)
 					{
-						diff = Math.Abs(_SuggestionList.GetOwnerValue(ownerKey, j) - _SuggestionList.GetOwnerTarget(ownerKey, j));
-						diff2 = Math.Abs((_SuggestionList.GetOwnerValue(ownerKey, j) + val) - _SuggestionList.GetOwnerTarget(ownerKey, j));
+						diff = Math.Abs(_SuggestionList.GetOwnerValue(ownerKey, j) - target);
+						diff2 = Math.Abs((_SuggestionList.GetOwnerValue(ownerKey, j) + val) - target);
 
 						// Percentage of the target by which the distance to the target shrinks.
 						// Example: value 80, target 100, change +15 gives diff 20 and diff2 5, so
 						// (20 - 5) / 100 * 100 = 15.00%. A move past the target counts only up to
 						// the far side: +30 gives diff2 10, so 10%. A target of zero gives "-",
 						// as an unmatched owner does.
-						diffPerc = ((diff - diff2) / _SuggestionList.GetOwnerTarget(ownerKey, j)) * 100;
+						diffPerc = ((diff - diff2) / target) * 100;
 						fpSpread1_Sheet1.Cells[rowIndex, 5].Text = diffPerc.ToString("N2") + "%";
 					}
 					else
