@@ -340,14 +340,13 @@ namespace SymeLor.GeoMarketing.Projections
             }
 
             double m = Math.Asin(p.Y / _maxYExtent);
-            double g = m;
 
             // At the poles x cannot be recovered, because cos(m) is zero.
-            if (Math.Abs(g - C6) < 1E-7)
+            if (Math.Abs(m - C6) < 1E-7)
             {
                 return new Point(_centralMeridian, 90 * (int)1E6);
             }
-            if (Math.Abs(g + C6) < 1E-7)
+            if (Math.Abs(m + C6) < 1E-7)
             {
                 return new Point(_centralMeridian, -90 * (int)1E6);
             }
