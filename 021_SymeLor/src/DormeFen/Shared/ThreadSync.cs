@@ -153,7 +153,7 @@ namespace SymeLor.GeoMarketing.Shared
                 {
                     DateTime start = DateTime.UtcNow;
                     bool timedOut = false;
-                    for (DateTime now = DateTime.UtcNow; timeSpan == TimeSpan.FromMilliseconds(Timeout.Infinite) || now - start < timeSpan; now = DateTime.UtcNow)
+                    for (DateTime now = DateTime.UtcNow; timeSpan == Timeout.InfiniteTimeSpan || now - start < timeSpan; now = DateTime.UtcNow)
                     {
                         Thread.Yield();
                         if (_mainThreadWaitingOn == null)
