@@ -119,8 +119,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompositionList
                 }
                 catch (Exception ex)
                 {
-                    QuickStartManager.RegioApplication.Project.CloseVirtualLayout(_instance._reportLayout);
-                    _instance.closeReportStream();
+                    ((IReportCreator)_instance).ReportPresenterClosed();
                     GuiComponentAccessor.HandleUnexpectedException(_instance, ex);
                 }
             }
