@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.IO;
 using SymeLor.GeoMarketing.Interfaces;
 using SymeLor.GeoMarketing.Shared;
 using Xunit;
@@ -14,13 +13,8 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
         // column "Class", in a new project of its own backend, closed and deleted afterwards.
         static void WithShops(int[] sales, Action<ILayer, IColumn, IColumn> test)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "cs016-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            IBackend backend = new SymeLor.GeoMarketing.Backend.Backend(Path.Combine(dir, "templates"), null, false);
-            IProject project = null;
-            try
+            FormulaColumnTests.InNewProject(project =>
             {
-                project = backend.CreateProject(Path.Combine(dir, "c.rgx"));
                 ILayer layer = project.CreateLayer("Shops", LayerType.Point, project.GetProjectFolderTree(ProjectResourceType.Layer).Folder);
                 layer.OpenOnce();
                 layer.StartTransaction("TA_Test");
@@ -34,16 +28,7 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
                 }
                 layer.CommitTransaction();
                 test(layer, value, label);
-            }
-            finally
-            {
-                if (project != null)
-                    project.Close();
-                GC.Collect();
-                GC.WaitForPendingFinalizers();
-                backend.Dispose();
-                try { Directory.Delete(dir, true); } catch (IOException) { }
-            }
+            });
         }
 
         // The merge dialog's sum over the selected objects: with none selected, an integer column

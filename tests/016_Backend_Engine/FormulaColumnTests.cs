@@ -11,7 +11,7 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
     public class FormulaColumnTests
     {
         // Runs test on a new project of its own backend, closed and deleted afterwards.
-        static void InNewProject(Action<IProject> test)
+        internal static void InNewProject(Action<IProject> test)
         {
             string dir = Path.Combine(Path.GetTempPath(), "fc016-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
