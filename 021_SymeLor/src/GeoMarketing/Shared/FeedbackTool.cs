@@ -269,8 +269,8 @@ namespace SymeLor.GeoMarketing.Shared
         }
 
         /// <summary>
-        /// Set to true whenever Escape ends any tracking method. Nothing in this class resets it,
-        /// so after one cancel it stays true for every later call on the same instance.
+        /// Set to true whenever Escape ends any tracking method. Each tracking method resets it to
+        /// false when it starts, so it reflects the latest call on the same instance.
         /// </summary>
         public bool Cancelled
         {
@@ -318,6 +318,7 @@ namespace SymeLor.GeoMarketing.Shared
             Control control,
             bool Proportional)
         {
+            _Cancelled = false;
             // Members
             RectF LimitRect = new RectF(_limitRectangle);
             // Tracks a rectangle from ClickPoint until the left button is released. Returns an
@@ -603,6 +604,7 @@ namespace SymeLor.GeoMarketing.Shared
         /// </summary>
         public PointF[] GetPolygon(PointF ClickPoint, Control control)
         {
+            _Cancelled = false;
             // Members
             RectF LimitRect = new RectF(_limitRectangle);
             bool Cancelled = false;
@@ -904,6 +906,7 @@ namespace SymeLor.GeoMarketing.Shared
             Control control,
             int maxPoints)
         {
+            _Cancelled = false;
             // Members
             RectF LimitRect = new RectF(_limitRectangle);
             bool Cancelled = false;
@@ -974,7 +977,7 @@ namespace SymeLor.GeoMarketing.Shared
                                 if (lButtonPressed)
                                 {
                                     PointF tmpPoint = WinTools.LParamToPointF(msg.lParam);
-                                    if (!_limitRectangle.IsPointInsideL(MousePosL))
+                                    if (!_limitRectangle.IsPointInsideL(_CoordinateMapper.ToSource(tmpPoint)))
                                     {
                                         CallCurrentMousePositionChanged(
                                             new Point((int)tmpPoint.X, (int)tmpPoint.Y));
@@ -1228,6 +1231,7 @@ namespace SymeLor.GeoMarketing.Shared
             bool Proportional,
             bool FromCenter)
         {
+            _Cancelled = false;
             // Members
             RectF LimitRect = new RectF(_limitRectangle);
             // Tracks an ellipse's bounding rectangle. With FromCenter the click is the centre,
@@ -1536,6 +1540,7 @@ namespace SymeLor.GeoMarketing.Shared
             GetRoundRectPolygonDelegate getRoundRectPolygon,
             out float RoundRadius)
         {
+            _Cancelled = false;
             RoundRadius = 0;
 
             // Members
@@ -1743,6 +1748,7 @@ namespace SymeLor.GeoMarketing.Shared
             GetRoundRectPolygonDelegate getRoundRectPolygon,
             RectF RoundRect, float OldRoundFactor)
         {
+            _Cancelled = false;
             float oldRoundRadius = Tools.CalcRoundingRadius(RoundRect, OldRoundFactor);
             // The radius is always the starting radius plus a shift. The shift is bounded below by
             // -oldRadius, so the result is never below 0.
@@ -1896,6 +1902,7 @@ namespace SymeLor.GeoMarketing.Shared
             Control control,
             MultiPolygonF mp)
         {
+            _Cancelled = false;
             //***********************************************************************************
 
             // Mebers
@@ -2122,6 +2129,7 @@ namespace SymeLor.GeoMarketing.Shared
             bool Cancelled = false;
             bool Success = false;
             VectorF maxP, globalMaxP, globalMinP, minP, retVector;
+            _Cancelled = false;
 
             WinTypes.MSG msg = new WinTypes.MSG();
 
@@ -2350,6 +2358,7 @@ namespace SymeLor.GeoMarketing.Shared
             bool Cancelled = false;
             bool Success = false;
             float retFact;
+            _Cancelled = false;
             WinTypes.MSG msg = new WinTypes.MSG();
 
 
@@ -2402,11 +2411,10 @@ namespace SymeLor.GeoMarketing.Shared
                             // The factor is the ratio of the cursor's distance from fixedPoint to
                             // the click's distance, per axis. Example: fixed (0,0), click (10,10),
                             // mouse (20,15) gives 2 and 1.5. If ClickPoint shares an X or Y with
-                            // fixedPoint, that axis divides by zero in float arithmetic and gives
-                            // infinity or NaN.
-                            float factorX = (MousePosG.X - fixedPoint.X) /
+                            // fixedPoint, that axis gives 0 and the other axis decides.
+                            float factorX = ClickPoint.X == fixedPoint.X ? 0 : (MousePosG.X - fixedPoint.X) /
                                 (float)(ClickPoint.X - fixedPoint.X);
-                            float factorY = (MousePosG.Y - fixedPoint.Y) /
+                            float factorY = ClickPoint.Y == fixedPoint.Y ? 0 : (MousePosG.Y - fixedPoint.Y) /
                                 (float)(ClickPoint.Y - fixedPoint.Y);
 
                             // The axis with the larger magnitude wins, so the scaling stays
@@ -2531,6 +2539,7 @@ namespace SymeLor.GeoMarketing.Shared
             bool Cancelled = false;
             bool Success = false;
             VectorF MousePosG;
+            _Cancelled = false;
             WinTypes.MSG msg = new WinTypes.MSG();
 
 
@@ -2651,6 +2660,11 @@ namespace SymeLor.GeoMarketing.Shared
                 }
             }
 
+            for (int i = 0; i < ConnectedPoints.Length; i++)
+            {
+                DrawRubberLine(hDC, OldMousePosP, ConnectedPoints[i], 1, Color.Red, _CoordinateMapper);
+            }
+
             // Release the device context (IMPORTANT)
             Win.SelectClipRgn(hDC, (IntPtr)0);
             Win.DeleteObject(hRgn);
@@ -2718,6 +2732,7 @@ namespace SymeLor.GeoMarketing.Shared
             bool Success = false;
             double retRotation;
             double DragStartAngle;
+            _Cancelled = false;
             WinTypes.MSG msg = new WinTypes.MSG();
             PointF MousePosP;
 
@@ -2788,6 +2803,7 @@ namespace SymeLor.GeoMarketing.Shared
                         case (uint)Win.WM_KEYDOWN:
                             if ((short)((int)msg.wParam) == (short)Win.VK_ESCAPE)
                             {
+                                DrawRubberLine(hDC, PolyVector, 2, Color.Gray, _CoordinateMapper);
                                 Cancelled = true;
                                 Success = true;
                                 _Cancelled = true;
@@ -2803,7 +2819,7 @@ namespace SymeLor.GeoMarketing.Shared
                 }
             }
 
-            // The outline drawn last is erased only on button-up; the DC is released after the
+            // The outline drawn last is erased on button-up and on Escape; the DC is released after the
             // capture here.
             Win.SelectClipRgn(hDC, (IntPtr)0);
             Win.DeleteObject(hRgn);
