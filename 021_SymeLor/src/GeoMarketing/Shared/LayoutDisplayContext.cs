@@ -889,7 +889,17 @@ namespace SymeLor.GeoMarketing.Shared
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			unchecked
+			{
+				int hash = _xFactor.GetHashCode();
+				hash = hash * 31 + _yFactor.GetHashCode();
+				hash = hash * 31 + _xOffset.GetHashCode();
+				hash = hash * 31 + _yOffset.GetHashCode();
+				hash = hash * 31 + _szLayout.GetHashCode();
+				hash = hash * 31 + _UseScreenClipBoxOrigin.GetHashCode();
+				hash = hash * 31 + _fAspectRatio.GetHashCode();
+				return hash;
+			}
 		}
 
 		#endregion
