@@ -96,9 +96,8 @@ namespace SymeLor.GeoMarketing.Shared
         /// <param name="matchPoints"></param>
         private void Init(IDictionary<float, float> matchPoints)
         {
-            // Key 0 is dropped because keys[0] becomes a divisor below. This removes the {0, 4}
-            // entry from the pedestrian points.
-            matchPoints.Remove(0);
+            // Key 0 is kept, but a ratio is only taken from a non-zero key below, since the key
+            // becomes a divisor.
             float[] keys = new float[matchPoints.Count];
             float[] values = new float[matchPoints.Count];
             matchPoints.Keys.CopyTo(keys, 0);
@@ -119,7 +118,7 @@ namespace SymeLor.GeoMarketing.Shared
             // Below the first key, real speed stays proportional to nominal speed. For the slow
             // profile, {30, 15} gives a ratio of 0.5, so 20 km/h becomes 10 km/h, which is 6
             // minutes per km.
-            if (matchPoints.Count > 0)
+            if (matchPoints.Count > 0 && keys[0] != 0)
             {
                 lastFactor = values[0] / keys[0];
             }
@@ -130,7 +129,8 @@ namespace SymeLor.GeoMarketing.Shared
                 while (matchIndex < keys.Length - 1 && i >= keys[matchIndex + 1])
                 {
                     matchIndex++;
-                    lastFactor = (float)values[matchIndex] / (float)keys[matchIndex];
+                    if (keys[matchIndex] != 0)
+                        lastFactor = (float)values[matchIndex] / (float)keys[matchIndex];
                 }
                 // Before the first key and from the last key on, the ratio of the nearest point is
                 // applied. The built-in tables end at key 300, which no byte reaches.
