@@ -66,6 +66,7 @@ namespace SymeLor.GeoMarketing.Skin
 			frmAdvancedApplicationStart frmSelect = new frmAdvancedApplicationStart();
 			frmSelect.StartPosition = FormStartPosition.CenterParent;
 			frmSelect.ShowDialog(GuiComponentAccessor.Instance.MdiParent);
+			frmSelect.Dispose();
 			// Pumps pending messages so the main window repaints after the modal start dialog
 			// closes.
 			System.Windows.Forms.Application.DoEvents();
