@@ -262,8 +262,8 @@ namespace SymeLor.GeoMarketing.Skin
 
         private void mcHelpAbout()
         {
-            frmAboutSplash frmAbout = new frmAboutSplash();
-            frmAbout.ShowDialog(GuiComponentAccessor.Instance.MdiParent);
+            using (frmAboutSplash frmAbout = new frmAboutSplash())
+                frmAbout.ShowDialog(GuiComponentAccessor.Instance.MdiParent);
         }
 
         internal void mcHelpRegister()
