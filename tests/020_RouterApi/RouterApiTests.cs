@@ -65,6 +65,8 @@ namespace SymeLor.GeoMarketing.Tests.RouterApi
             Assert.Equal(new[] { SpeedProfileType.SlowCar, SpeedProfileType.MediumCar, SpeedProfileType.FastCar, SpeedProfileType.Truck, SpeedProfileType.Pedestrian },
                 Array.ConvertAll(profiles, p => p.Type));
             Assert.Equal(SpeedProfileType.MediumCar, api.DefaultSpeedProfile.Type);
+            // A pedestrian walks 4 km/h, 15 minutes a km, on a slow road as on a fast one.
+            Assert.Equal(new[] { 15f, 15f }, new[] { profiles[4].MinuteFactor(5), profiles[4].MinuteFactor(130) });
 
             SpeedProfile own = new SpeedProfile("own", SpeedProfileType.FastCar);
             api.AddSpeedProfile(own);
