@@ -98,6 +98,16 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 		}
 
+		// Time left to wait until start + timeout, never below zero; a negative timeout is
+		// passed on unchanged.
+		private static TimeSpan Remaining( DateTime start, TimeSpan timeout )
+		{
+			if ( timeout < TimeSpan.Zero )
+				return timeout;
+			var to = ( ( start + timeout ) - DateTime.UtcNow );
+			return to < TimeSpan.Zero ? TimeSpan.Zero : to;
+		}
+
 		private void AcquireReaderLock( Transaction transaction, TimeSpan timeout, FutureCancelCallback cancelled )
 		{
 			// the latter check is important since we are not guaranteed to have write priority for our writing transactions
@@ -118,9 +128,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					// The deadline is fixed from the start; each wakeup waits only for the
 					// remaining time.
-					var to = timeout < TimeSpan.Zero ? timeout : ( ( now + timeout ) - DateTime.UtcNow );
-					if ( to < TimeSpan.Zero && timeout >= TimeSpan.Zero )
-						to = TimeSpan.Zero;
+					var to = Remaining( now, timeout );
 
 					var ta = Backend.CurrentTransaction;
 					// The current transaction is cleared while waiting, and the thread's own one
@@ -165,9 +173,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// Unlike plain readers, this also waits for another upgradable holder to leave.
 				while ( _activeWriter != null || _pendingWriteLocks != 0 || _activeUpgradable != null )
 				{
-					var to = timeout < TimeSpan.Zero ? timeout : ( ( now + timeout ) - DateTime.UtcNow );
-					if ( to < TimeSpan.Zero && timeout >= TimeSpan.Zero )
-						to = TimeSpan.Zero;
+					var to = Remaining( now, timeout );
 
 					var ta = Backend.CurrentTransaction;
 					Backend.CurrentTransaction = null;
@@ -259,9 +265,7 @@ namespace SymeLor.GeoMarketing.Backend
 				// A fresh writer waits for every reader, including the upgradable holder.
 				while ( _activeWriter != null || _activeUpgradable != null || _activeReaders.Count > 0 )
 				{
-					var to = timeout < TimeSpan.Zero ? timeout : ( ( now + timeout ) - DateTime.UtcNow );
-					if ( to < TimeSpan.Zero && timeout >= TimeSpan.Zero )
-						to = TimeSpan.Zero;
+					var to = Remaining( now, timeout );
 
 					var ta = Backend.CurrentTransaction;
 					Backend.CurrentTransaction = null;
@@ -299,9 +303,7 @@ namespace SymeLor.GeoMarketing.Backend
 				{
 					while ( _activeWriter != null || _activeReaders.Count > 0 )
 					{
-						var to = timeout < TimeSpan.Zero ? timeout : ( ( now + timeout ) - DateTime.UtcNow );
-						if ( to < TimeSpan.Zero && timeout >= TimeSpan.Zero )
-							to = TimeSpan.Zero;
+						var to = Remaining( now, timeout );
 
 						var ta = Backend.CurrentTransaction;
 						Backend.CurrentTransaction = null;
