@@ -555,7 +555,6 @@ namespace SymeLor.GeoMarketing.Backend
                                 newObjectKeys = selectedKeys.ToArray();
                                 newIndices = selectedIndices.ToArray();
                                 Array.Sort<int, int>(newIndices, newObjectKeys);
-                                selectedKeys = new List<int>(newObjectKeys);
                             }
                             else
                             {
@@ -582,8 +581,8 @@ namespace SymeLor.GeoMarketing.Backend
                                         }
                                     }
                                 }
+                                newObjectKeys = selectedKeys.ToArray();
                             }
-                            newObjectKeys = selectedKeys.ToArray();
                             break;
                         case TableDataSourceMode.VisibleObjectsInMap:
                             List<int> visibleKeys = new List<int>();
