@@ -639,10 +639,11 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     realColumns = _rowCellFormats.Length;
                 }
+                int oldKeyCount = _objectKeys == null ? 0 : _objectKeys.Count;
                 int oldStatisticPrefix = 0;
                 // Counts the statistic keys at the end of the list. Statistic keys always sit
                 // after the object keys.
-                for (int i = (_objectKeys == null ? 0 : _objectKeys.Count) - 1; i > -1 && IsStatisticKey(_objectKeys[i]); i--)
+                for (int i = oldKeyCount - 1; i > -1 && IsStatisticKey(_objectKeys[i]); i--)
                 {
                     oldStatisticPrefix ++;
                 }
@@ -655,7 +656,7 @@ namespace SymeLor.GeoMarketing.Backend
                 // This is the change in non-statistic rows. With 10 old keys (2 statistic) and 12
                 // new keys (3 statistic), statCountDifference is 1 and rowRealCountDifference is
                 // 12 - 10 - 1 = 1.
-                int rowRealCountDifference = newObjectKeys.Length - (_objectKeys == null ? 0 : _objectKeys.Count) - statCountDifference;
+                int rowRealCountDifference = newObjectKeys.Length - oldKeyCount - statCountDifference;
 
                 if (_showTitles)
                 {
