@@ -1345,12 +1345,10 @@ namespace SymeLor.GeoMarketing.Backend
                     removedIndexes.Add(0);
                 }
 
-                if (removedPolygons.Count > 0) {
-                    finalPart.Add(new MultiPolygon(removedPolygons.ToArray()));
-                } else {
+                if (removedPolygons.Count == 0) {
                     finalEdges.Add(new List<Edge>());
-                    finalPart.Add(new MultiPolygon(removedPolygons.ToArray()));
                 }
+                finalPart.Add(new MultiPolygon(removedPolygons.ToArray()));
 
                 for (int j = 0; j < voronoiPart[i].GetPolygonNumber(); j++) {
                     if (!removedIndexes.Contains(j)) {
