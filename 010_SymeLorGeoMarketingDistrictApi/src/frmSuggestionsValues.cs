@@ -311,13 +311,15 @@ namespace SymeLor.GeoMarketing.DistrictApi
 					// Write values on the new created row
 					fpSpread1_Sheet1.Cells[rowIndex, 0].Text = _BaseLayer.Columns[columnKey].Name;
 				
+					double ownerValue = ownerCaptionIndex >= 0 ? _SuggestionList.GetOwnerValue(ownerKey, j) : 0.0;
+					double target = ownerCaptionIndex >= 0 ? _SuggestionList.GetOwnerTarget(ownerKey, j) : 0.0;
 					if (ownerCaptionIndex >= 0)
 					{
-						fpSpread1_Sheet1.Cells[rowIndex, 1].Text = _SuggestionList.GetOwnerValue(ownerKey, j).ToString("N" + _BaseLayer.Columns[columnKey].DecimalPlaces);
+						fpSpread1_Sheet1.Cells[rowIndex, 1].Text = ownerValue.ToString("N" + _BaseLayer.Columns[columnKey].DecimalPlaces);
 						// New value is the old value plus the net change of all selected
 						// suggestions.
-						fpSpread1_Sheet1.Cells[rowIndex, 2].Text = (_SuggestionList.GetOwnerValue(ownerKey, j) + val).ToString("N" + _BaseLayer.Columns[columnKey].DecimalPlaces);
-						fpSpread1_Sheet1.Cells[rowIndex, 3].Text = _SuggestionList.GetOwnerTarget(ownerKey, j).ToString("N" + _BaseLayer.Columns[columnKey].DecimalPlaces);
+						fpSpread1_Sheet1.Cells[rowIndex, 2].Text = (ownerValue + val).ToString("N" + _BaseLayer.Columns[columnKey].DecimalPlaces);
+						fpSpread1_Sheet1.Cells[rowIndex, 3].Text = target.ToString("N" + _BaseLayer.Columns[columnKey].DecimalPlaces);
 					}
 					else
 					{
@@ -333,11 +335,10 @@ namespace SymeLor.GeoMarketing.DistrictApi
 					double diff2 = 0;
 					double diffPerc = 0;
 
-					double target = ownerCaptionIndex >= 0 ? _SuggestionList.GetOwnerTarget(ownerKey, j) : 0.0;
 					if (target != 0.0)
 					{
-						diff = Math.Abs(_SuggestionList.GetOwnerValue(ownerKey, j) - target);
-						diff2 = Math.Abs((_SuggestionList.GetOwnerValue(ownerKey, j) + val) - target);
+						diff = Math.Abs(ownerValue - target);
+						diff2 = Math.Abs((ownerValue + val) - target);
 
 						// Percentage of the target by which the distance to the target shrinks.
 						// Example: value 80, target 100, change +15 gives diff 20 and diff2 5, so
