@@ -637,16 +637,11 @@ namespace SymeLor.GeoMarketing.QuickStart
                 // If the user cancels, the dialog goes back to the parameters panel and OK is
                 // enabled again. Any other result except "ImportFinished" is shown as a general
                 // error, and the dialog also goes back to the parameters panel.
-                if (str == "ErrorUserInterrupt")
+                if (str != "ImportFinished")
                 {
                     this._dataHandler.Abort();
-                    this._panelManager.SetPanelVisible(PanelManager.PanelType.Parameters);
-                    this.btnOK.Enabled = true;
-                }
-                else if (str != "ImportFinished")
-                {
-                    this._dataHandler.Abort();
-                    MessageBox.Show(QuickStartTools.GetLocalString("Msg_Error"));
+                    if (str != "ErrorUserInterrupt")
+                        MessageBox.Show(QuickStartTools.GetLocalString("Msg_Error"));
                     this._panelManager.SetPanelVisible(PanelManager.PanelType.Parameters);
                     this.btnOK.Enabled = true;
                 }
