@@ -174,8 +174,8 @@ namespace SymeLor.GeoMarketing.Projections
             while (x < -180000000) x += 360000000;
             while (x > 180000000) x -= 360000000;
 
-            // The asin argument can round slightly past +-1; the clamps below keep y within the
-            // valid range.
+            // The asin argument can round slightly past +-1, so it is clamped first. The clamps
+            // below then only act on a NaN input, whose cast gives int.MinValue.
             int y = (int)Math.Round(Math.Asin(Math.Max(-1.0, Math.Min(1.0, cosc * _sinPhi1 + p.Y * sinc * _cosPhi1 / dist))) * C4);
 
             if (y > 90000000)
