@@ -17,6 +17,7 @@ namespace SymeLor.GeoMarketing.QuickStart {
         SolidBrush _descriptionBrushEnabled;
         SolidBrush _descriptionBrushDisabled;
         StringFormat _sfDescription;
+        static readonly Bitmap _showSubMenuImage = Properties.Resources.ShowSubMenu; // decoded once, shared by all buttons
         bool _isDisposed = false;
 
         /// <summary>
@@ -96,14 +97,13 @@ namespace SymeLor.GeoMarketing.QuickStart {
             }
 
             if (_showExpandImage) {
-                Bitmap image = Properties.Resources.ShowSubMenu;
+                Bitmap image = _showSubMenuImage;
                 // The arrow sits 5 pixels from the right edge and is centred vertically. With
                 // width 100, height 30 and a 16x16 image, it lands at 79,7.
                 Rectangle imageRect = new Rectangle(this.ClientRectangle.Right - image.Width - 5,
                     this.ClientRectangle.Height / 2 - image.Height / 2,
                     image.Width, image.Height);
                 pe.Graphics.DrawImage(image, imageRect);
-                image.Dispose();
             }
         }
 
