@@ -110,7 +110,7 @@ namespace SymeLor.GeoMarketing.Projections
 					_backMeridian = _centralMeridian + 180000000;
 				double   backPi; // rad
 				backPi = Math.PI/2/Math.Abs(_n);
-				// The horizontal meridians are only computed when PI/(2n) < PI. Otherwise both
+				// The horizontal meridians are only computed when PI/(2|n|) < PI. Otherwise both
 				// are set to Int32.MinValue so that the bbox tests in Project(BoundingBox) never
 				// match them; the back meridian is kept, as its edge points then hold the extreme x.
 				if(backPi < Math.PI)
@@ -124,7 +124,7 @@ namespace SymeLor.GeoMarketing.Projections
 					if(_horizMeridian2 < -180000000)
 						_horizMeridian2 += 360000000;
 				}
-				else  // disable all usage of horiz meridians for low n
+				else  // disable all usage of horiz meridians for low |n|
 				{
 					_horizMeridian1 = Int32.MinValue;
 					_horizMeridian2 = Int32.MinValue;

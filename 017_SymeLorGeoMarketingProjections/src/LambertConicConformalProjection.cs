@@ -140,7 +140,7 @@ namespace SymeLor.GeoMarketing.Projections
                     _backMeridian = _centralMeridian + 180 * 1000 * 1000;
                 }
 
-                // The meridians at (pi/2)/n from the centre are where the cone arc turns
+                // The meridians at (pi/2)/|n| from the centre are where the cone arc turns
                 // horizontal, and they bound the map's width. For example, with n = 0.5, dx = pi,
                 // so there are none.
                 double dx = C3/Math.Abs(_n);

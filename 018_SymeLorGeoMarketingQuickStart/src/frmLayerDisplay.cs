@@ -504,12 +504,12 @@ namespace SymeLor.GeoMarketing.QuickStart
                 this._sourceChartColumns = new SourceColumnWrapper[cols.Count];
                 if (cols.Count > 0)
                 {
-                    // If the stored column name no longer matches any source column, the saved
-                    // Data choice is dropped and the dialog falls back to Individual, so a later
-                    // description never dereferences a missing column.
                     cols.CopyTo(_sourceChartColumns, 0);
                 }
 
+                // If none of the stored chart column names matches a source column, or there is
+                // no presentation column, the saved Charts choice is dropped and the dialog falls
+                // back to Individual, so a later description never dereferences a missing column.
                 if (cols.Count == 0 || _sourcePresentationColumn == null)
                 {
                     _presentationType = PresentationType.Individual;
