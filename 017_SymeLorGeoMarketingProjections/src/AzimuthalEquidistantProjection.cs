@@ -61,11 +61,11 @@ namespace SymeLor.GeoMarketing.Projections
         public override bool IsContinuous(Point p, Point q, out Point cutPoint)
         {
             cutPoint = _oppositePoint;
-            var continuous = (GeometryTools.GreatCircleDistance(p, q, _oppositePoint) < 0.001) &&
+            var cut = (GeometryTools.GreatCircleDistance(p, q, _oppositePoint) < 0.001) &&
                              ((GeometryTools.GeoDistance(p, _oppositePoint) + GeometryTools.GeoDistance(q, _oppositePoint)) <
                               (GeometryTools.GeoDistance(p, new Point(_longitude, _latitude)) + GeometryTools.GeoDistance(q, new Point(_longitude, _latitude))));
 
-            return !continuous;
+            return !cut;
         }
 
         /// <inheritdoc />
