@@ -213,11 +213,6 @@ namespace SymeLor.GeoMarketing.RegioControls
             _Initialized = false;
         }
 
-        ~LayoutControl()
-        {
-            Dispose(false);
-        }
-
         public bool DoubleClickMaximizeMapAllowed
         {
             get { return _DoubleClickMaximizeMapAllowed; }
