@@ -399,8 +399,6 @@ namespace SymeLor.GeoMarketing.RegioControls {
                             // operation with nothing selected.
                             oleEle = WorkingPage.AddOleObject(rect, diag, data, out UseOle1Thumb);
                         } catch (TransactionCancelledException) {
-                            ClickType = LayoutClickType.Select;
-                            return;
                         }
 
                         // A null element also ends the operation without a selection.
@@ -446,8 +444,6 @@ namespace SymeLor.GeoMarketing.RegioControls {
                                 // coordinates and on the map's work layer.
                                 oleEle = ActiveMap.WorkLayer.Layer.AddOleObject(rect, diag, data, ActiveMap.Projection, out UseOle1Thumb);
                             } catch (TransactionCancelledException) {
-                                ClickType = LayoutClickType.Select;
-                                return;
                             }
 
                             if (oleEle == null) {
