@@ -850,7 +850,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 if (_GuiContext != null) _GuiContext.AfterDoEventsWhileDrawFeedback(this);
             }
 
-            bool escapePressed = (Win.GetAsyncKeyState((int)System.Windows.Forms.Keys.Escape) & 0x8000) != 0;
+            bool escapePressed = Tools.IsKeyDown((short)System.Windows.Forms.Keys.Escape);
             return !escapePressed;
         }
         #endregion
