@@ -800,7 +800,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                 {
                     c = c.GetChildAtPoint(c.PointToClient(Control.MousePosition));
                 }
-                if (c != null && c.Equals(pictLayout))
+                if (c != null)
                 {
                     ShowTooltipAt(p);
                 }
