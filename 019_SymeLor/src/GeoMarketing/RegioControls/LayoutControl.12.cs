@@ -516,7 +516,7 @@ namespace SymeLor.GeoMarketing.RegioControls
                     if (done)
                         break;
                     // Ends the loop only after a pass reaches the last item with no change.
-                    if (!done && i == al.Count - 1 && k >= i)
+                    if (i == al.Count - 1 && k >= i)
                         workDone = true;
                 }
             }
