@@ -632,12 +632,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 							mf.Dispose();
 						// Deletes the cut objects only after they were put on the clipboard.
 						if(!ok)
-						{
-							if(_GuiContext != null)
-								_GuiContext.HandleClipboardCopyError(this);
-							else
-								Messages.ShowError(Strings.Get("Msg_CannotAllocateClipboardBuffer"));
-						}
+							ReportClipboardCopyError();
 						else
 							_ActiveMap.WorkLayer.Layer.DeleteObjects(-2);
 					}
@@ -652,6 +647,14 @@ namespace SymeLor.GeoMarketing.RegioControls
 						Cursor = oldCursor;
 					}
 				}
+		}
+
+		private void ReportClipboardCopyError()
+		{
+			if(_GuiContext != null)
+				_GuiContext.HandleClipboardCopyError(this);
+			else
+				Messages.ShowError(Strings.Get("Msg_CannotAllocateClipboardBuffer"));
 		}
 
 		public void ClipboardCopy()
@@ -782,12 +785,7 @@ namespace SymeLor.GeoMarketing.RegioControls
 						Metafile mf = _ActiveMap.WorkLayer.DrawObjectsToMetafile(_ActiveMap.WorkLayer.Layer.SelectedKeys, 96);
 						bool ok = Shared.ClipboardHelper.PutDataOnClipboard(Handle, mf, ms.GetBuffer(), false, CommonThings.ToShared(_ActiveMap.WorkLayer.Layer.Type));
 						if(!ok)
-						{
-							if(_GuiContext != null)
-								_GuiContext.HandleClipboardCopyError(this);
-							else
-								Messages.ShowError(Strings.Get("Msg_CannotAllocateClipboardBuffer"));
-						}
+							ReportClipboardCopyError();
 						else
 						{
 							// The source layout, map and layer keys are recorded only when the
