@@ -1,10 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
-using System.Reflection;
 using System.Windows.Forms;
 using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Shared.WinTypes;
 using Xunit;
 
 namespace SymeLor.GeoMarketing.Tests.Shared
@@ -23,27 +20,16 @@ namespace SymeLor.GeoMarketing.Tests.Shared
                 form.Show();
                 LayoutDisplayContext ldc = new LayoutDisplayContext();
                 ldc.Init(new RectF(0, 200, 200, 0), new RECTANGLE(0, 0, 200, 200), 1f);
-                Queue<MSG> messages = (Queue<MSG>)typeof(Win).GetField("_messages", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 Action<int, int, float, float> send = (message, keys, x, y) =>
-                {
-                    Point p = Point.Round(ldc.ToViewport(new PointF(x, y)));
-                    messages.Enqueue(new MSG { message = (uint)message, wParam = (IntPtr)keys, lParam = (IntPtr)((p.Y << 16) | p.X) });
-                };
+                    PostedInput.Post(form, message, Point.Round(ldc.ToViewport(new PointF(x, y))), keys);
                 // Held button: two moves in the limit, one out of it, one back in, then a double-click.
                 foreach (float xy in new[] { 20f, 30f, 150f, 40f })
                     send(Win.WM_MOUSEMOVE, 1, xy, xy);
                 send(Win.WM_LBUTTONDBLCLK, 1, 40, 40);
                 send(Win.WM_KEYDOWN, Win.VK_ESCAPE, 0, 0);
-                try
-                {
-                    PointF[] points = new FeedbackTool(new RectF(0, 100, 100, 0), new RectF(0, 200, 200, 0), ldc).GetPolyline(new PointF(10, 10), form, 0);
+                PointF[] points = new FeedbackTool(new RectF(0, 100, 100, 0), new RectF(0, 200, 200, 0), ldc).GetPolyline(new PointF(10, 10), form, 0);
 
-                    Assert.Equal(new[] { 10f, 20f, 30f, 40f }, Array.ConvertAll(points ?? new PointF[0], p => (float)Math.Round(p.X)));
-                }
-                finally
-                {
-                    messages.Clear();
-                }
+                Assert.Equal(new[] { 10f, 20f, 30f, 40f }, Array.ConvertAll(points ?? new PointF[0], p => (float)Math.Round(p.X)));
             }
         }
     }
