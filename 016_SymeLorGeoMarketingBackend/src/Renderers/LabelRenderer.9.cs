@@ -606,8 +606,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 if (mlod != null && mlod.DrawnIndices != null)
                 foreach (int idx in mlod.DrawnIndices)
                 {
-                    Layer owningLayer = _mapLayer != null ? (Layer)_mapLayer.Layer : (Layer)_layer;
-                    if (owningLayer.IsDeletedOrGrouped_Impl(idx)) continue;
+                    if (_layer.IsDeletedOrGrouped_Impl(idx)) continue;
 
                     if (!this.IsObjectVisible(idx)) continue;
 
