@@ -408,10 +408,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 						//for a pixel renderer until the computation for it's one-and-only future is finished.
 						objectPointQueue.Dequeue();
 
-						// A future can give a null Value, and then there is nothing to draw for
-						// it.
-						if (f.Value != null)
-							DrawResult(f, geoBox, drawManager, pixelSize);
+						DrawResult(f, geoBox, drawManager, pixelSize);
 					} else
 						break;
 				}
@@ -442,16 +439,15 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 			}
 
 			//Wait for still computed tasks and draw/dispose it
-			while (objectPointQueue.Count > 0) {
-				Future<Point[]> remaining = objectPointQueue.Dequeue();
-				if (remaining.Value != null)
-					DrawResult(remaining, geoBox, drawManager, pixelSize);
-			}
+			while (objectPointQueue.Count > 0)
+				DrawResult(objectPointQueue.Dequeue(), geoBox, drawManager, pixelSize);
 		}
 
 		private static void DrawResult(Future<Point[]> points, BoundingBox geoBox, DrawManager drawManager, SizeF pixelSize)
 		{
 			Point[] result = points.Value;
+			// A future can give a null Value, and then there is nothing to draw for it.
+			if (result == null) return;
 			for (int i = 0; i < result.Length; i++) {
 				// Random points can fall outside the requested region when an object only partly
 				// overlaps it. Only points inside geoBox are projected and drawn.
