@@ -149,10 +149,6 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 							AddLineWidth(scaleFactor, lineWidth, rb, objIdx);
 
 						count++;
-						// Stops collecting after maxCount pieces. The pieces gathered so far are
-						// still written below.
-						if (count > maxCount) // to prevent hang 
-							break;
 						continue;
 					}
 
