@@ -374,7 +374,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         public void InitDependencies()
         {
             _objectRenderer = null;
-            if (_mapLayer != null)
+            // Without a map layer there is no renderer to link and no event to register.
+            if (_mapLayer == null) return;
             foreach (ILayerRenderer parentRenderer in _mapLayer.Renderers)
             {
                 IBackendRenderer bParentRenderer = (IBackendRenderer)parentRenderer;
@@ -386,8 +387,8 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
 
 
-            // Events are registered only when a data layer and a map layer are attached.
-            if (_layer != null && _mapLayer != null)
+            // Events are registered only when a data layer is attached.
+            if (_layer != null)
                 RegisterEvents(); 
         }
         #endregion
