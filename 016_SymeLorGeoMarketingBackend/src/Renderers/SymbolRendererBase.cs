@@ -1150,12 +1150,11 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             else
                 geoPoint = _mapLayer.GetGeoAnchorPoint_Impl(unsortedObjectIndex);
             int symIdx = this.GetSymbolIndex(unsortedObjectIndex);
+            // transform point
+            PointF end = tf.ApplyForward(proj.Project(geoPoint));
             // Without a symbol, the transformed point is returned with no symbol offset applied.
             if (symIdx < 0)
-            {
-                PointF noSymEnd = tf.ApplyForward(proj.Project(geoPoint));
-                return new Point((int)Math.Round(noSymEnd.X), (int)Math.Round(noSymEnd.Y));
-            }
+                return new Point((int)Math.Round(end.X), (int)Math.Round(end.Y));
 
             RECTANGLE offset;
             // Indices past the list use the default symbol's extent.
@@ -1174,9 +1173,6 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 }
                 offset = this.GetMaxDrawOffset_Symbol(ref symDesc, tf, proj, geoPoint);
             }
-
-            // transform point
-            PointF end = tf.ApplyForward(proj.Project(geoPoint));
 
             geoPoint.X = (int)Math.Round(end.X);
             geoPoint.Y = (int)Math.Round(end.Y);
