@@ -1354,16 +1354,16 @@ namespace SymeLor.GeoMarketing.Api
 				if (!done.ContainsKey(_Layers[i].BaseLayer.Key))
 				{
 					Layer prevLayer = _Layers[i].BaseLayer;
-					ArrayList strArray = new ArrayList();
-					strArray.Add(prevLayer);
+					ArrayList ownerChainList = new ArrayList();
+					ownerChainList.Add(prevLayer);
 					while (prevLayer.OwnerLayer != null)
 					{
-						strArray.Add(prevLayer.OwnerLayer);
+						ownerChainList.Add(prevLayer.OwnerLayer);
 						prevLayer = prevLayer.OwnerLayer;
 					}
-					Layer[] str = new Layer[strArray.Count];
-					strArray.CopyTo(str, 0);
-					structure.Add(str);
+					Layer[] ownerChain = new Layer[ownerChainList.Count];
+					ownerChainList.CopyTo(ownerChain, 0);
+					structure.Add(ownerChain);
 					done.Add(_Layers[i].BaseLayer.Key, null);
 				}
 			}

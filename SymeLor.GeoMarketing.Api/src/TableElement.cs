@@ -36,9 +36,9 @@ namespace SymeLor.GeoMarketing.Api
         {
             // The changes value is a bit mask, so several change kinds can arrive in one call and
             // each is tested on its own.
-            LayoutElementChangeTypes flag = (LayoutElementChangeTypes)changes;
+            LayoutElementChangeTypes changeTypes = (LayoutElementChangeTypes)changes;
             base.BackendElementChanged(sender, changes, causedByYou, data);
-            if ((flag & LayoutElementChangeTypes.Properties_Layer) != 0)
+            if ((changeTypes & LayoutElementChangeTypes.Properties_Layer) != 0)
             {
                 // Object-layer elements report their layer as the resource and other elements
                 // report their layout. UpdateLayerRefs runs after the event so the cached layer
@@ -47,7 +47,7 @@ namespace SymeLor.GeoMarketing.Api
                 UpdateLayerRefs();
             }
 
-            if ((flag & LayoutElementChangeTypes.Properties_Content) != 0)
+            if ((changeTypes & LayoutElementChangeTypes.Properties_Content) != 0)
             {
                 Application.Raise_LayoutElementContentSettingsChanged(_IsObjectLayerElement ? (ProjectResource)this.Layer : (ProjectResource)this.Layout, Key);
             }
