@@ -941,14 +941,14 @@ namespace SymeLor.GeoMarketing.DataApi
 			// conversion to pixels.
 			int chartWidth = (int)UnitConverter.MmToPixel(Math.Min((int)container.GetSectionWidth(), reportSettings.ChartSize.Width), reportSettings.BitmapsResolution);
 			int chartHeight = (int)UnitConverter.MmToPixel(reportSettings.ChartSize.Height, reportSettings.BitmapsResolution);
-			int num = 1;
+			int chartNumber = 1;
 			foreach (ColumnGroupProperties group in _GroupProperties)
 			{
 				if (group.ShowInCharts)
 				{
 					container.CreateGroup();
-					container.AddHeading3(num + ") " + group.GroupName);
-					num++;
+					container.AddHeading3(chartNumber + ") " + group.GroupName);
+					chartNumber++;
 					container.AddGap(5f);
 					ColumnGroupProperties comparegp = FindGroupInCompare(group);
 
@@ -1371,43 +1371,43 @@ namespace SymeLor.GeoMarketing.DataApi
 
 			ReportSettings settings = GuiComponentAccessor.Instance.RegioApplication.Settings.GetReportSettings();
 
-			Font font1 = new Font(settings.Chart1.FontFamily, settings.Chart1.Size * factor, settings.Chart1.Style);
-			Color color1 = settings.Chart1.ForeColor;
-			Font font2 = new Font(settings.Chart2.FontFamily, settings.Chart2.Size * factor, settings.Chart2.Style);
-			Color color2 = settings.Chart2.ForeColor;
+			Font labelFont = new Font(settings.Chart1.FontFamily, settings.Chart1.Size * factor, settings.Chart1.Style);
+			Color labelColor = settings.Chart1.ForeColor;
+			Font titleFont = new Font(settings.Chart2.FontFamily, settings.Chart2.Size * factor, settings.Chart2.Style);
+			Color titleColor = settings.Chart2.ForeColor;
 
-			chart.Axis.X.Labels.Font = font1;
-			chart.Axis.X2.Labels.Font = font1;
-			chart.Axis.Y.Labels.Font = font1;
-			chart.Axis.Y2.Labels.Font = font1;
-			chart.Axis.Z.Labels.Font = font1;
-			chart.Axis.Z2.Labels.Font = font1;
-			chart.Axis.X.Labels.FontColor = color1;
-			chart.Axis.X2.Labels.FontColor = color1;
-			chart.Axis.Y.Labels.FontColor = color1;
-			chart.Axis.Y2.Labels.FontColor = color1;
-			chart.Axis.Z.Labels.FontColor = color1;
-			chart.Axis.Z2.Labels.FontColor = color1;
-			chart.PieChart.Labels.Font = font1;
-			chart.PieChart.Labels.FontColor = color1;
-			chart.DoughnutChart.Labels.Font = font1;
-			chart.DoughnutChart.Labels.FontColor = color1;
-			chart.Axis.X.Labels.SeriesLabels.Font = font1;
-			chart.Axis.X2.Labels.SeriesLabels.Font = font1;
-			chart.Axis.Y.Labels.SeriesLabels.Font = font1;
-			chart.Axis.Y2.Labels.SeriesLabels.Font = font1;
-			chart.Axis.Z.Labels.SeriesLabels.Font = font1;
-			chart.Axis.Z2.Labels.SeriesLabels.Font = font1;
-			chart.Axis.X.Labels.SeriesLabels.FontColor = color1;
-			chart.Axis.X2.Labels.SeriesLabels.FontColor = color1;
-			chart.Axis.Y.Labels.SeriesLabels.FontColor = color1;
-			chart.Axis.Y2.Labels.SeriesLabels.FontColor = color1;
-			chart.Axis.Z.Labels.SeriesLabels.FontColor = color1;
-			chart.Axis.Z2.Labels.SeriesLabels.FontColor = color1;
-			chart.TitleTop.Font = font2;
-			chart.TitleTop.FontColor = color2;
-			chart.Legend.Font = font2;
-			chart.Legend.FontColor = color2;
+			chart.Axis.X.Labels.Font = labelFont;
+			chart.Axis.X2.Labels.Font = labelFont;
+			chart.Axis.Y.Labels.Font = labelFont;
+			chart.Axis.Y2.Labels.Font = labelFont;
+			chart.Axis.Z.Labels.Font = labelFont;
+			chart.Axis.Z2.Labels.Font = labelFont;
+			chart.Axis.X.Labels.FontColor = labelColor;
+			chart.Axis.X2.Labels.FontColor = labelColor;
+			chart.Axis.Y.Labels.FontColor = labelColor;
+			chart.Axis.Y2.Labels.FontColor = labelColor;
+			chart.Axis.Z.Labels.FontColor = labelColor;
+			chart.Axis.Z2.Labels.FontColor = labelColor;
+			chart.PieChart.Labels.Font = labelFont;
+			chart.PieChart.Labels.FontColor = labelColor;
+			chart.DoughnutChart.Labels.Font = labelFont;
+			chart.DoughnutChart.Labels.FontColor = labelColor;
+			chart.Axis.X.Labels.SeriesLabels.Font = labelFont;
+			chart.Axis.X2.Labels.SeriesLabels.Font = labelFont;
+			chart.Axis.Y.Labels.SeriesLabels.Font = labelFont;
+			chart.Axis.Y2.Labels.SeriesLabels.Font = labelFont;
+			chart.Axis.Z.Labels.SeriesLabels.Font = labelFont;
+			chart.Axis.Z2.Labels.SeriesLabels.Font = labelFont;
+			chart.Axis.X.Labels.SeriesLabels.FontColor = labelColor;
+			chart.Axis.X2.Labels.SeriesLabels.FontColor = labelColor;
+			chart.Axis.Y.Labels.SeriesLabels.FontColor = labelColor;
+			chart.Axis.Y2.Labels.SeriesLabels.FontColor = labelColor;
+			chart.Axis.Z.Labels.SeriesLabels.FontColor = labelColor;
+			chart.Axis.Z2.Labels.SeriesLabels.FontColor = labelColor;
+			chart.TitleTop.Font = titleFont;
+			chart.TitleTop.FontColor = titleColor;
+			chart.Legend.Font = titleFont;
+			chart.Legend.FontColor = titleColor;
 
 			chart.Legend.BackgroundColor = settings.ChartLegendBackground;
 			chart.Legend.BorderColor = settings.ChartLegendBorder;
@@ -1738,8 +1738,8 @@ namespace SymeLor.GeoMarketing.DataApi
 			Bitmap bitmap = new Bitmap(pixelWidth, pixelHeight);
 			chart.DrawToBitmap(bitmap, new Rectangle(0, 0, pixelWidth, pixelHeight));
 			chart.Dispose();
-			font1.Dispose();
-			font2.Dispose();
+			labelFont.Dispose();
+			titleFont.Dispose();
 			return bitmap;
 
 		}
