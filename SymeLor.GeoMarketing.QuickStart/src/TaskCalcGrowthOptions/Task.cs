@@ -120,22 +120,22 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
                         convertToDouble[5] = true;
                     }
                     container.AddTable(cellValues, convertToDouble, null, 100f);
-                    string[] strArray4 = new string[numFields];
+                    string[] rowValues = new string[numFields];
                     // The loop walks the sorted view from its last index down to 0, so the table
                     // lists areas in the reverse of the view's order. Index i is a position in the
                     // sorted view, not in the layer.
                     for (int i = _layer.ObjectCount - 1; i >= 0; i--)
                     {
-                        strArray4[0] = this._remaxSortedLayer.GetFormattedValue(i, _layer.IdColumn.Index);
-                        strArray4[1] = this._remaxSortedLayer.GetFormattedValue(i, _revenueColumn.Index);
-                        strArray4[2] = this._remaxSortedLayer.GetFormattedValue(i, _potentialColumn.Index);
-                        strArray4[3] = this._remaxSortedLayer.GetFormattedValue(i, _remaxColumn.Index);
+                        rowValues[0] = this._remaxSortedLayer.GetFormattedValue(i, _layer.IdColumn.Index);
+                        rowValues[1] = this._remaxSortedLayer.GetFormattedValue(i, _revenueColumn.Index);
+                        rowValues[2] = this._remaxSortedLayer.GetFormattedValue(i, _potentialColumn.Index);
+                        rowValues[3] = this._remaxSortedLayer.GetFormattedValue(i, _remaxColumn.Index);
                         if (_useGrowth)
                         {
-                            strArray4[4] = this._remaxSortedLayer.GetFormattedValue(i, _growthColumn.Index);
-                            strArray4[5] = this._remaxSortedLayer.GetFormattedValue(i, _destRevenueColumn.Index);
+                            rowValues[4] = this._remaxSortedLayer.GetFormattedValue(i, _growthColumn.Index);
+                            rowValues[5] = this._remaxSortedLayer.GetFormattedValue(i, _destRevenueColumn.Index);
                         }
-                        container.AddTableRow(strArray4, null, false);
+                        container.AddTableRow(rowValues, null, false);
                     }
                     container.CloseTable();
                     container.AddGap(5f);
@@ -177,26 +177,26 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
             for (int i = 0; i < this._layer.ObjectCount; i++)
             {
                 object value = this._layer.GetValue(i, this._revenueColumn.Index);
-                object obj3 = this._layer.GetValue(i, this._potentialColumn.Index);
+                object potential = this._layer.GetValue(i, this._potentialColumn.Index);
                 // A missing revenue or potential value makes remax NaN. createRemaxColumns later
                 // writes that as null.
-                if ((value is DBNull) || (obj3 is DBNull))
+                if ((value is DBNull) || (potential is DBNull))
                 {
                     remax[i] = double.NaN;
                 }
                 else
                 {
-                    double num4 = Convert.ToDouble(value);
-                    double num5 = Convert.ToDouble(obj3);
+                    double revenueValue = Convert.ToDouble(value);
+                    double potentialValue = Convert.ToDouble(potential);
                     // Remax is an area's share of total revenue divided by its share of total
                     // potential. For example, revenue 30 of a total of 100 is 0.3, and potential
                     // 20 of a total of 200 is 0.1, so remax is 3.0. A value above 1 means the area
                     // earns more than its potential share.
-                    double num6 = (sum != 0.0) ? (((double) num4) / sum) : double.NaN;
-                    double num7 = (potentialSum != 0.0) ? (((double) num5) / potentialSum) : double.NaN;
-                    if (((num6 != double.NaN) && (num7 != double.NaN)) && (num7 != 0.0))
+                    double revenueShare = (sum != 0.0) ? (((double) revenueValue) / sum) : double.NaN;
+                    double potentialShare = (potentialSum != 0.0) ? (((double) potentialValue) / potentialSum) : double.NaN;
+                    if (((revenueShare != double.NaN) && (potentialShare != double.NaN)) && (potentialShare != 0.0))
                     {
-                        remax[i] = num6 / num7;
+                        remax[i] = revenueShare / potentialShare;
                     }
                     else
                     {
@@ -234,18 +234,18 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
                 // closes.
                 this._remaxColumn.IsVisible = false;
 
-                string str2;
-                string str3;
+                string growthColumnName;
+                string destRevenueColumnName;
                 if (this._useGrowth)
                 {
-                    str2 = this.getUniqueColumnName(QuickStartTools.GetLocalString("Task_CalcGrowthOptions_GrowthColumnName"));
-                    this._growthColumn = this._layer.InsertColumn(str2, LayerColumnType.Double, -1, 0);
+                    growthColumnName = this.getUniqueColumnName(QuickStartTools.GetLocalString("Task_CalcGrowthOptions_GrowthColumnName"));
+                    this._growthColumn = this._layer.InsertColumn(growthColumnName, LayerColumnType.Double, -1, 0);
                     this._growthColumn.DecimalPlaces = 1;
                     this._growthColumn.Prefix = QuickStartTools.GetLocalString("Task_CalcGrowthOptions_GrowthColumnPrefix");
                     this._growthColumn.Suffix = "%";
                     this._growthColumn.IsVisible = false;
-                    str3 = this.getUniqueColumnName(QuickStartTools.GetLocalString("Task_CalcGrowthOptions_DestinationRevenueColumnName"));
-                    this._destRevenueColumn = this._layer.InsertColumn(str3, LayerColumnType.Double, -1, 0);
+                    destRevenueColumnName = this.getUniqueColumnName(QuickStartTools.GetLocalString("Task_CalcGrowthOptions_DestinationRevenueColumnName"));
+                    this._destRevenueColumn = this._layer.InsertColumn(destRevenueColumnName, LayerColumnType.Double, -1, 0);
                     // The destination revenue is formatted like the source revenue column, so both
                     // read alike in the report.
                     this._destRevenueColumn.DecimalPlaces = this._revenueColumn.DecimalPlaces;
@@ -270,20 +270,20 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
                             // The growth percentage needed is the target growth divided by remax.
                             // A target of 10 with a remax of 2 gives 5%. A remax of 0 gives 0
                             // rather than dividing by zero.
-                            double num3 = (remax[i] == 0.0) ? 0.0 : (_growth/remax[i]);
-                            this._layer.SetValue(i, _growthColumn.Index, num3);
-                            object obj2 = this._layer.GetValue(i, this._revenueColumn.Index);
-                            if (obj2 is DBNull)
+                            double growthPercent = (remax[i] == 0.0) ? 0.0 : (_growth/remax[i]);
+                            this._layer.SetValue(i, _growthColumn.Index, growthPercent);
+                            object revenue = this._layer.GetValue(i, this._revenueColumn.Index);
+                            if (revenue is DBNull)
                             {
                                 this._layer.SetValue(i, this._destRevenueColumn.Index, null);
                             }
                             else
                             {
-                                double num4 = Convert.ToDouble(obj2);
-                                // The destination revenue is the revenue raised by num3 percent.
+                                double revenueValue = Convert.ToDouble(revenue);
+                                // The destination revenue is the revenue raised by growthPercent percent.
                                 // Revenue 1000 at 5% gives 1000 + 50 = 1050.
-                                double num5 = num4 + ((num4*num3)/100.0);
-                                this._layer.SetValue(i, this._destRevenueColumn.Index, num5);
+                                double destRevenue = revenueValue + ((revenueValue*growthPercent)/100.0);
+                                this._layer.SetValue(i, this._destRevenueColumn.Index, destRevenue);
                             }
                         }
                     }
@@ -364,9 +364,9 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
             RECTANGLE rectangle;
             rectangle.Left = 10;
             // The legend's top edge sits at one third of the page height.
-            int num = (int) (this._reportLayout[0].GetFirstPage().Section.Size.Height / 3f);
+            int legendTop = (int) (this._reportLayout[0].GetFirstPage().Section.Size.Height / 3f);
             rectangle.Right = ((int) (this._reportLayout[0].GetFirstPage().Section.Size.Width / 3f)) + 990;
-            rectangle.Top = num;
+            rectangle.Top = legendTop;
             rectangle.Bottom = 10;
             return rectangle;
         }
@@ -376,11 +376,11 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
             // The usable report width is scaled by 100, and the height is 70% of that. A usable
             // width of 190 gives a layout of 19000 × 13300. If either value is not positive, 100 ×
             // 70 is used instead.
-            int num = (int) (QuickStartManager.RegioApplication.Settings.GetReportSettings().GetUsableSize(this.REPORT_PAGE_SIZE).Width * 100f);
-            int num2 = (int) (num * 0.7);
-            if ((num > 0) && (num2 > 0))
+            int layoutWidth = (int) (QuickStartManager.RegioApplication.Settings.GetReportSettings().GetUsableSize(this.REPORT_PAGE_SIZE).Width * 100f);
+            int layoutHeight = (int) (layoutWidth * 0.7);
+            if ((layoutWidth > 0) && (layoutHeight > 0))
             {
-                return new Size(num, num2);
+                return new Size(layoutWidth, layoutHeight);
             }
             return new Size(100, 70);
         }

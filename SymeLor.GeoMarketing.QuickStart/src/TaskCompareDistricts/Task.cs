@@ -624,7 +624,7 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                 for (int j = 0; j < districts.Count; j++) {
                     NumericSeries appDistrict1 = new NumericSeries();
                     appDistrict1.Label = district1.GetFormattedValue(districts[j][0], district1.IdColumn.Index);
-                    double value1 = 0;
+                    double percentOfAverage = 0;
                     // Values are shown as a percentage of the layer average, where 100 means
                     // exactly average. A column whose average is 0 gives 0 for every bar, which
                     // avoids dividing by zero.
@@ -633,40 +633,40 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                             = district1.GetValue(districts[j][0], columnIndices[i][0]);
                         if (!Convert.IsDBNull(value)) {
                             // For example, a value of 150 with an average of 120 gives 125.
-                            value1 = 100.0 * (Convert.ToDouble(value) / columnAverages[i, 0]);
+                            percentOfAverage = 100.0 * (Convert.ToDouble(value) / columnAverages[i, 0]);
                         }
                     }
                     // maxValue is the largest distance from 100 over all bars. It sets the
                     // symmetric y range around 100.
-                    maxValue = Math.Max(maxValue, Math.Abs(100.0 - value1));
-                    NumericDataPoint app = new NumericDataPoint(value1, "", false);
+                    maxValue = Math.Max(maxValue, Math.Abs(100.0 - percentOfAverage));
+                    NumericDataPoint app = new NumericDataPoint(percentOfAverage, "", false);
                     PaintElement pm1 = new PaintElement();
                     pm1.FillOpacity = 175;
                     pm1.Fill = GuiComponentAccessor.Instance.RegioApplication.Settings.GetReportSettings().ChartColor1;
                     app.PE = pm1;
                     appDistrict1.Points.Add(app);
                     // maximum determine for range setting
-                    if (max < value1)
-                        max = value1;
+                    if (max < percentOfAverage)
+                        max = percentOfAverage;
 
-                    value1 = 0;
+                    percentOfAverage = 0;
                     if (columnAverages[i, 1] != 0) {
                         object value
                             = district2.GetValue(districts[j][1], columnIndices[i][1]);
                         if (!Convert.IsDBNull(value)) {
-                            value1 = 100.0 * (Convert.ToDouble(value) / columnAverages[i, 1]);
+                            percentOfAverage = 100.0 * (Convert.ToDouble(value) / columnAverages[i, 1]);
                         }
                     }
-                    maxValue = Math.Max(maxValue, Math.Abs(100.0 - value1));
-                    app = new NumericDataPoint(value1, "", false);
+                    maxValue = Math.Max(maxValue, Math.Abs(100.0 - percentOfAverage));
+                    app = new NumericDataPoint(percentOfAverage, "", false);
                     pm1 = new PaintElement();
                     pm1.FillOpacity = 175;
                     pm1.Fill = GuiComponentAccessor.Instance.RegioApplication.Settings.GetReportSettings().ChartColor2;
                     app.PE = pm1;
                     appDistrict1.Points.Add(app);
                     // maximum determine for range setting
-                    if (max < value1)
-                        max = value1;
+                    if (max < percentOfAverage)
+                        max = percentOfAverage;
 
                     series.Add(appDistrict1);
                 }
@@ -677,35 +677,35 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                     // in comparison add District 2 even if there is no Value is the same
                     NumericSeries appDistrict1 = new NumericSeries();
                     appDistrict1.Label = district1.GetFormattedValue(districts1[j], district1.IdColumn.Index);
-                    double value1 = 0;
+                    double percentOfAverage = 0;
                     if (columnAverages[i, 0] != 0) {
                         object value = district1.GetValue(districts1[j], columnIndices[i][0]);
                         if (!Convert.IsDBNull(value)) {
-                            value1 = 100F * (Convert.ToDouble(value) / columnAverages[i, 0]);
+                            percentOfAverage = 100F * (Convert.ToDouble(value) / columnAverages[i, 0]);
                         }
                     }
-                    maxValue = Math.Max(maxValue, Math.Abs(100.0 - value1));
-                    NumericDataPoint app = new NumericDataPoint(value1, "", false);
+                    maxValue = Math.Max(maxValue, Math.Abs(100.0 - percentOfAverage));
+                    NumericDataPoint app = new NumericDataPoint(percentOfAverage, "", false);
                     PaintElement pm1 = new PaintElement();
                     pm1.FillOpacity = 175;
                     pm1.Fill = GuiComponentAccessor.Instance.RegioApplication.Settings.GetReportSettings().ChartColor1;
                     app.PE = pm1;
                     appDistrict1.Points.Add(app);
                     // maximum determine for range setting
-                    if (max < value1) max = value1;
+                    if (max < percentOfAverage) max = percentOfAverage;
 
-                    value1 = 0;
+                    percentOfAverage = 0;
                     // A forced 0 bar lies 100 away from the average, so any group with a missing
                     // side widens the y range to at least ±110.
-                    maxValue = Math.Max(maxValue, Math.Abs(100.0 - value1));
-                    app = new NumericDataPoint(value1, "", false);
+                    maxValue = Math.Max(maxValue, Math.Abs(100.0 - percentOfAverage));
+                    app = new NumericDataPoint(percentOfAverage, "", false);
                     pm1 = new PaintElement();
                     pm1.FillOpacity = 175;
                     pm1.Fill = GuiComponentAccessor.Instance.RegioApplication.Settings.GetReportSettings().ChartColor2;
                     app.PE = pm1;
                     appDistrict1.Points.Add(app);
                     // maximum determine for range setting
-                    if (max < value1) max = value1;
+                    if (max < percentOfAverage) max = percentOfAverage;
 
                     series.Add(appDistrict1);
 
@@ -716,33 +716,33 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCompareDistricts {
                 for (int j = 0; j < districts2.Count; j++) {
                     // in comparison add District 2 even if there is no Value is the same
                     NumericSeries app = new NumericSeries();
-                    double value1 = 0;
-                    maxValue = Math.Max(maxValue, Math.Abs(100.0 - value1));
-                    NumericDataPoint dp = new NumericDataPoint(value1, "", false);
+                    double percentOfAverage = 0;
+                    maxValue = Math.Max(maxValue, Math.Abs(100.0 - percentOfAverage));
+                    NumericDataPoint dp = new NumericDataPoint(percentOfAverage, "", false);
                     PaintElement pm1 = new PaintElement();
                     pm1.FillOpacity = 175;
                     pm1.Fill = GuiComponentAccessor.Instance.RegioApplication.Settings.GetReportSettings().ChartColor1;
                     dp.PE = pm1;
                     app.Points.Add(dp);
                     // maximum determine for range setting
-                    if (max < value1) max = value1;
+                    if (max < percentOfAverage) max = percentOfAverage;
                     app.Label = district2.GetFormattedValue(districts2[j], district2.IdColumn.Index);
-                    value1 = 0;
+                    percentOfAverage = 0;
                     if (columnAverages[i, 1] != 0) {
                         object value = district2.GetValue(districts2[j], columnIndices[i][1]);
                         if (!Convert.IsDBNull(value)) {
-                            value1 = 100.0 * (Convert.ToDouble(value) / columnAverages[i, 1]);
+                            percentOfAverage = 100.0 * (Convert.ToDouble(value) / columnAverages[i, 1]);
                         }
                     }
-                    maxValue = Math.Max(maxValue, Math.Abs(100.0 - value1));
-                    dp = new NumericDataPoint(value1, "", false);
+                    maxValue = Math.Max(maxValue, Math.Abs(100.0 - percentOfAverage));
+                    dp = new NumericDataPoint(percentOfAverage, "", false);
                     pm1 = new PaintElement();
                     pm1.FillOpacity = 175;
                     pm1.Fill = GuiComponentAccessor.Instance.RegioApplication.Settings.GetReportSettings().ChartColor2;
                     dp.PE = pm1;
                     app.Points.Add(dp);
                     // maximum determine for range setting
-                    if (max < value1) max = value1;
+                    if (max < percentOfAverage) max = percentOfAverage;
                     series.Add(app);
                 }
 
