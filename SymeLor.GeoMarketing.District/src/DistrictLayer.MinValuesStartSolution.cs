@@ -714,8 +714,7 @@ namespace SymeLor.GeoMarketing.District
 
             var ownerOwnerColumn = _memberColumn.OwnerLayer.OwnerColumn as Column;
             int ownerOwnerUnsortedOI = ((Layer)_memberColumn.OwnerLayer).GetUnsortedObjectIndex(ownerKey);
-            int ownerOwnerKey = ownerOwnerColumn.GetOwnerKey(ownerOwnerUnsortedOI);
-            return ownerOwnerKey;
+            return ownerOwnerColumn.GetOwnerKey(ownerOwnerUnsortedOI);
         }
         public void Generate(int territoryCount, System.Drawing.Point[] locations, double[] weights, string[] territoryNames, bool keepOwnerOwners)
         {

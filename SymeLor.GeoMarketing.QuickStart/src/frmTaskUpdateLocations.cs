@@ -244,7 +244,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 return;
             this._dataHandler.Abort();
             this._dataHandler.CloseConnection();
-            this._dataHandler = (DataHandler)null;
+            this._dataHandler = null;
             this._panelManager.DisposeAll();
             this.closeLoadedPointLayers();
             this._disposed = true;
@@ -365,7 +365,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 }
                 catch (Exception ex)
                 {
-                    GuiComponentAccessor.HandleUnexpectedException((object)this, ex);
+                    GuiComponentAccessor.HandleUnexpectedException(this, ex);
                 }
             }
         }
@@ -382,7 +382,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             }
             catch (Exception ex)
             {
-                GuiComponentAccessor.HandleUnexpectedException((object)this, ex);
+                GuiComponentAccessor.HandleUnexpectedException(this, ex);
             }
         }
 
@@ -452,7 +452,7 @@ namespace SymeLor.GeoMarketing.QuickStart
                 }
             }
             this.setInitialTargetLayer(this._dataHandler.DataSourceFileName);
-            return (string)null;
+            return null;
         }
 
         /// <summary>
@@ -600,18 +600,18 @@ namespace SymeLor.GeoMarketing.QuickStart
                         try
                         {
                             MemoryStream memoryStream = new MemoryStream();
-                            QuickStartManager.RegioApplication.Project.ExportLayerAsTemplate(this._dataHandler.GeocodeLayer, (Stream)memoryStream, QuickStartManager.RegioApplication.GetDefaultLayerExportFormat(), true, QuickStartTools.GetLocalString("DefaultBackupLayername", new object[1]
+                            QuickStartManager.RegioApplication.Project.ExportLayerAsTemplate(this._dataHandler.GeocodeLayer, memoryStream, QuickStartManager.RegioApplication.GetDefaultLayerExportFormat(), true, QuickStartTools.GetLocalString("DefaultBackupLayername", new object[1]
                             {
-                                (object) this._dataHandler.GeocodeLayer.Name
+                                this._dataHandler.GeocodeLayer.Name
                             }));
                             memoryStream.Seek(0L, SeekOrigin.Begin);
-                            QuickStartManager.RegioApplication.Project.ImportTemplate((Stream)memoryStream, this._dataHandler.GeocodeLayer.Folder, (Progress)null);
+                            QuickStartManager.RegioApplication.Project.ImportTemplate(memoryStream, this._dataHandler.GeocodeLayer.Folder, (Progress)null);
                             memoryStream.Close();
                             memoryStream.Dispose();
                         }
                         catch (Exception ex)
                         {
-                            GuiComponentAccessor.HandleUnexpectedException((object)this, ex);
+                            GuiComponentAccessor.HandleUnexpectedException(this, ex);
                         }
                         this.Enabled = true;
                     }
@@ -677,7 +677,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             catch (Exception ex)
             {
                 this._dataHandler.Abort();
-                GuiComponentAccessor.HandleUnexpectedException((object)this, ex);
+                GuiComponentAccessor.HandleUnexpectedException(this, ex);
             }
         }
 
@@ -746,15 +746,15 @@ namespace SymeLor.GeoMarketing.QuickStart
         /// </summary>
         private void initSourceMatchColumnCombo()
         {
-            SourceColumnWrapper sourceColumnWrapper1 = (SourceColumnWrapper)null;
+            SourceColumnWrapper sourceColumnWrapper1 = null;
             this.cmbMatchColumnSource.Items.Clear();
             foreach (SourceColumnWrapper sourceColumnWrapper2 in this._dataHandler.SourceColumns)
             {
-                this.cmbMatchColumnSource.Items.Add((object)sourceColumnWrapper2);
+                this.cmbMatchColumnSource.Items.Add(sourceColumnWrapper2);
                 if (this.SelectedCountry != null && sourceColumnWrapper1 == null && QuickStartTools.TermFound(sourceColumnWrapper2.SourceColumnName, Countries.GetColumnTerms((ColumnContentType)5, this.SelectedCountry.CountryCode)))
                     sourceColumnWrapper1 = sourceColumnWrapper2;
             }
-            SourceColumnWrapper sourceColumnWrapper3 = (SourceColumnWrapper)null;
+            SourceColumnWrapper sourceColumnWrapper3 = null;
             RecordedImportData recordedImportData = this.getSelectedTargetLayersRecordedData();
             if (recordedImportData != null && recordedImportData.HasRecordedImport)
             {
@@ -767,15 +767,15 @@ namespace SymeLor.GeoMarketing.QuickStart
                     }
                 }
             }
-            if (sourceColumnWrapper3 != null && this.cmbMatchColumnSource.Items.IndexOf((object)sourceColumnWrapper3) >= 0)
+            if (sourceColumnWrapper3 != null && this.cmbMatchColumnSource.Items.IndexOf(sourceColumnWrapper3) >= 0)
             {
-                this.cmbMatchColumnSource.SelectedItem = (object)sourceColumnWrapper3;
+                this.cmbMatchColumnSource.SelectedItem = sourceColumnWrapper3;
             }
             else
             {
-                if (sourceColumnWrapper1 != null && this.cmbMatchColumnSource.Items.IndexOf((object)sourceColumnWrapper1) >= 0)
+                if (sourceColumnWrapper1 != null && this.cmbMatchColumnSource.Items.IndexOf(sourceColumnWrapper1) >= 0)
                 {
-                    this.cmbMatchColumnSource.SelectedItem = (object)sourceColumnWrapper1;
+                    this.cmbMatchColumnSource.SelectedItem = sourceColumnWrapper1;
                     return;
                 }
                 if (this.cmbMatchColumnSource.Items.Count <= 0)
@@ -789,7 +789,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             this.cmbMatchColumnTarget.Items.Clear();
             Layer targetLayer = this.getSelectedTargetLayer();
             for (int index = 0; index < targetLayer.Columns.Count; ++index)
-                this.cmbMatchColumnTarget.Items.Add((object)targetLayer.Columns[index].Name);
+                this.cmbMatchColumnTarget.Items.Add(targetLayer.Columns[index].Name);
             // Preselects the layer's ID column, so a layer with no columns gives an invalid index.
             this.cmbMatchColumnTarget.SelectedIndex = targetLayer.IdColumnIndex;
         }
@@ -803,7 +803,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             int selectedIndex = this.cmbMatchColumnSource.SelectedIndex;
             this.cmbMatchColumnSource.Items.Clear();
             foreach (SourceColumnWrapper sourceColumn in this._dataHandler.SourceColumns)
-                this.cmbMatchColumnSource.Items.Add((object)sourceColumn);
+                this.cmbMatchColumnSource.Items.Add(sourceColumn);
             this.cmbMatchColumnSource.SelectedIndex = selectedIndex;
         }
 
@@ -819,7 +819,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             collection.CopyTo(array, 0);
             Array.Sort<Layer>(array, (IComparer<Layer>)new LayerComparer());
             foreach (Layer layer in array)
-                this.cmbTargetLayer.Items.Add((object)new RecordedImportData(layer));
+                this.cmbTargetLayer.Items.Add(new RecordedImportData(layer));
         }
 
         private void setDataSourceDefined(bool defined, string fileName)
@@ -873,7 +873,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             {
                 if (recordedImportData.Layer.Key == layer.Key)
                 {
-                    this.cmbTargetLayer.SelectedItem = (object)recordedImportData;
+                    this.cmbTargetLayer.SelectedItem = recordedImportData;
                     break;
                 }
             }
@@ -891,12 +891,12 @@ namespace SymeLor.GeoMarketing.QuickStart
             {
                 if (recordedImportData.Layer.Name.Equals(layerName))
                 {
-                    this.cmbTargetLayer.SelectedItem = (object)recordedImportData;
+                    this.cmbTargetLayer.SelectedItem = recordedImportData;
                     return;
                 }
             }
-            RecordedImportData recordedImportData1 = (RecordedImportData)null;
-            RecordedImportData recordedImportData2 = (RecordedImportData)null;
+            RecordedImportData recordedImportData1 = null;
+            RecordedImportData recordedImportData2 = null;
             DateTime dateTime = DateTime.MinValue;
             foreach (RecordedImportData recordedImportData3 in this.cmbTargetLayer.Items)
             {
@@ -920,10 +920,10 @@ namespace SymeLor.GeoMarketing.QuickStart
                 }
             }
             if (recordedImportData1 != null)
-                this.cmbTargetLayer.SelectedItem = (object)recordedImportData1;
+                this.cmbTargetLayer.SelectedItem = recordedImportData1;
             else if (recordedImportData2 != null)
             {
-                this.cmbTargetLayer.SelectedItem = (object)recordedImportData2;
+                this.cmbTargetLayer.SelectedItem = recordedImportData2;
             }
             else
             {

@@ -192,8 +192,8 @@ namespace SymeLor.GeoMarketing.QuickStart.TaskCalcGrowthOptions
                     // potential. For example, revenue 30 of a total of 100 is 0.3, and potential
                     // 20 of a total of 200 is 0.1, so remax is 3.0. A value above 1 means the area
                     // earns more than its potential share.
-                    double revenueShare = (sum != 0.0) ? (((double) revenueValue) / sum) : double.NaN;
-                    double potentialShare = (potentialSum != 0.0) ? (((double) potentialValue) / potentialSum) : double.NaN;
+                    double revenueShare = (sum != 0.0) ? (revenueValue / sum) : double.NaN;
+                    double potentialShare = (potentialSum != 0.0) ? (potentialValue / potentialSum) : double.NaN;
                     if (((revenueShare != double.NaN) && (potentialShare != double.NaN)) && (potentialShare != 0.0))
                     {
                         remax[i] = revenueShare / potentialShare;
