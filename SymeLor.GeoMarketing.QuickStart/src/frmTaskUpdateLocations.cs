@@ -746,15 +746,15 @@ namespace SymeLor.GeoMarketing.QuickStart
         /// </summary>
         private void initSourceMatchColumnCombo()
         {
-            SourceColumnWrapper sourceColumnWrapper1 = null;
+            SourceColumnWrapper idTermColumn = null;
             this.cmbMatchColumnSource.Items.Clear();
-            foreach (SourceColumnWrapper sourceColumnWrapper2 in this._dataHandler.SourceColumns)
+            foreach (SourceColumnWrapper sourceColumn in this._dataHandler.SourceColumns)
             {
-                this.cmbMatchColumnSource.Items.Add(sourceColumnWrapper2);
-                if (this.SelectedCountry != null && sourceColumnWrapper1 == null && QuickStartTools.TermFound(sourceColumnWrapper2.SourceColumnName, Countries.GetColumnTerms((ColumnContentType)5, this.SelectedCountry.CountryCode)))
-                    sourceColumnWrapper1 = sourceColumnWrapper2;
+                this.cmbMatchColumnSource.Items.Add(sourceColumn);
+                if (this.SelectedCountry != null && idTermColumn == null && QuickStartTools.TermFound(sourceColumn.SourceColumnName, Countries.GetColumnTerms((ColumnContentType)5, this.SelectedCountry.CountryCode)))
+                    idTermColumn = sourceColumn;
             }
-            SourceColumnWrapper sourceColumnWrapper3 = null;
+            SourceColumnWrapper recordedIdColumn = null;
             RecordedImportData recordedImportData = this.getSelectedTargetLayersRecordedData();
             if (recordedImportData != null && recordedImportData.HasRecordedImport)
             {
@@ -762,20 +762,20 @@ namespace SymeLor.GeoMarketing.QuickStart
                 {
                     if (importColumnMatching.TargetColumnIsIdColumn)
                     {
-                        sourceColumnWrapper3 = QuickStartTools.FindSourceColumn(this._dataHandler, importColumnMatching.SourceColumnName);
+                        recordedIdColumn = QuickStartTools.FindSourceColumn(this._dataHandler, importColumnMatching.SourceColumnName);
                         break;
                     }
                 }
             }
-            if (sourceColumnWrapper3 != null && this.cmbMatchColumnSource.Items.IndexOf(sourceColumnWrapper3) >= 0)
+            if (recordedIdColumn != null && this.cmbMatchColumnSource.Items.IndexOf(recordedIdColumn) >= 0)
             {
-                this.cmbMatchColumnSource.SelectedItem = sourceColumnWrapper3;
+                this.cmbMatchColumnSource.SelectedItem = recordedIdColumn;
             }
             else
             {
-                if (sourceColumnWrapper1 != null && this.cmbMatchColumnSource.Items.IndexOf(sourceColumnWrapper1) >= 0)
+                if (idTermColumn != null && this.cmbMatchColumnSource.Items.IndexOf(idTermColumn) >= 0)
                 {
-                    this.cmbMatchColumnSource.SelectedItem = sourceColumnWrapper1;
+                    this.cmbMatchColumnSource.SelectedItem = idTermColumn;
                     return;
                 }
                 if (this.cmbMatchColumnSource.Items.Count <= 0)
@@ -895,35 +895,35 @@ namespace SymeLor.GeoMarketing.QuickStart
                     return;
                 }
             }
-            RecordedImportData recordedImportData1 = null;
-            RecordedImportData recordedImportData2 = null;
+            RecordedImportData latestTimedImport = null;
+            RecordedImportData untimedImport = null;
             DateTime dateTime = DateTime.MinValue;
-            foreach (RecordedImportData recordedImportData3 in this.cmbTargetLayer.Items)
+            foreach (RecordedImportData candidate in this.cmbTargetLayer.Items)
             {
-                if (recordedImportData3.HasRecordedImport && recordedImportData3.ImportType == ImportType.Geocode)
+                if (candidate.HasRecordedImport && candidate.ImportType == ImportType.Geocode)
                 {
-                    if (recordedImportData3.HasImportDateTime)
+                    if (candidate.HasImportDateTime)
                     {
-                        if (recordedImportData1 == null)
+                        if (latestTimedImport == null)
                         {
-                            recordedImportData1 = recordedImportData3;
-                            dateTime = recordedImportData3.ImportDateTime;
+                            latestTimedImport = candidate;
+                            dateTime = candidate.ImportDateTime;
                         }
-                        else if (dateTime.CompareTo(recordedImportData3.ImportDateTime) < 0)
+                        else if (dateTime.CompareTo(candidate.ImportDateTime) < 0)
                         {
-                            recordedImportData1 = recordedImportData3;
-                            dateTime = recordedImportData3.ImportDateTime;
+                            latestTimedImport = candidate;
+                            dateTime = candidate.ImportDateTime;
                         }
                     }
                     else
-                        recordedImportData2 = recordedImportData3;
+                        untimedImport = candidate;
                 }
             }
-            if (recordedImportData1 != null)
-                this.cmbTargetLayer.SelectedItem = recordedImportData1;
-            else if (recordedImportData2 != null)
+            if (latestTimedImport != null)
+                this.cmbTargetLayer.SelectedItem = latestTimedImport;
+            else if (untimedImport != null)
             {
-                this.cmbTargetLayer.SelectedItem = recordedImportData2;
+                this.cmbTargetLayer.SelectedItem = untimedImport;
             }
             else
             {
