@@ -742,7 +742,7 @@ namespace SymeLor.GeoMarketing.QuickStart
         /// <summary>
         /// The source match column is chosen first from the column that a recorded import mapped to
         /// the ID column. If there is none, the first column whose name matches the country's terms
-        /// for content type 5 is used, and then the first column.
+        /// for the Id content type is used, and then the first column.
         /// </summary>
         private void initSourceMatchColumnCombo()
         {
@@ -751,7 +751,7 @@ namespace SymeLor.GeoMarketing.QuickStart
             foreach (SourceColumnWrapper sourceColumn in this._dataHandler.SourceColumns)
             {
                 this.cmbMatchColumnSource.Items.Add(sourceColumn);
-                if (this.SelectedCountry != null && idTermColumn == null && QuickStartTools.TermFound(sourceColumn.SourceColumnName, Countries.GetColumnTerms((ColumnContentType)5, this.SelectedCountry.CountryCode)))
+                if (this.SelectedCountry != null && idTermColumn == null && QuickStartTools.TermFound(sourceColumn.SourceColumnName, Countries.GetColumnTerms(ColumnContentType.Id, this.SelectedCountry.CountryCode)))
                     idTermColumn = sourceColumn;
             }
             SourceColumnWrapper recordedIdColumn = null;
