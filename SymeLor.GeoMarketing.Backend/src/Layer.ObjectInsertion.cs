@@ -26,7 +26,7 @@ namespace SymeLor.GeoMarketing.Backend
 			int unsortedIndex = -1)
 		{
 			if (obj is UnboundGeoObject)
-				((UnboundGeoObject)obj).Repair(Type); // BUG 34385
+				((UnboundGeoObject)obj).Repair(Type);
 
 			// The memento is taken before any field changes, so rolling back the transaction
 			// restores the counts, boxes and tile flag altered below.
@@ -257,7 +257,7 @@ namespace SymeLor.GeoMarketing.Backend
 			if (searchStartPosition > 0)
 				offset = searchStartPosition;
 
-			// BUG 29890 segmentation is misplaced if segmented in OL
+			// Segmentation is misplaced if segmented in OL
 			if (blockEnd < 0)
 			{
 				// A negative blockEnd means the caller tracks no end of its own, so the stored
@@ -273,7 +273,7 @@ namespace SymeLor.GeoMarketing.Backend
 			long chopOffset;
 			for (i = 0; i < LogicalObjectCount_Impl; i++)
 			{
-				// BUG 29890 reset offset to start
+				// Reset offset to start
 				if (offset >= blockEnd)
 				{
 					// Passing the end wraps the scan to the start once. reachedEnd then keeps

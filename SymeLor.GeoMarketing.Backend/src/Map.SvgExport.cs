@@ -232,7 +232,7 @@ namespace SymeLor.GeoMarketing.Backend
 					// This changes how Maps behave:
 					// Print: Map is cut slightly asymmetric
 					// SVG: Map is not cut at all. That means an Image OR crossing the right edge
-					// will be missed. (see bug 10777)
+					// will be missed.
 					// For both cases the map must be moved slightly to the lower right.
 					// Try to control the drawing behaviour, don't just get rid of the split pixel...
 					// (use center of rect for calualtions in SVG)
