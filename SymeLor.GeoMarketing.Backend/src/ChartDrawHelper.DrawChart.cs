@@ -83,7 +83,7 @@ namespace SymeLor.GeoMarketing.Backend {
                     // Plain pictograms count a single series. Divided-structure pictograms count
                     // one per value series, as reported by GetLength.
                     int length = 1;
-                        int num1 = 0;
+                        int maxCubes = 0;
                         switch (this._descriptions[index].Type) {
                             case ChartType.Count25D:
                             case ChartType.Count3D:
@@ -104,17 +104,17 @@ namespace SymeLor.GeoMarketing.Backend {
                         // larger of the maximum and the negated minimum, divided by units per
                         // cube. For example, 5 objects with maximum 120, minimum -30 and 50 units
                         // per cube give round(5 * 120 / 50) = 12.
-                        num1 = (int) Math.Round((double) (values[index].GetLength(1) * (float) Math.Max(maxima[index][0], -minima[index][0]) / unitsPerCube));
+                        maxCubes = (int) Math.Round((double) (values[index].GetLength(1) * (float) Math.Max(maxima[index][0], -minima[index][0]) / unitsPerCube));
                         } else {
                         // Otherwise each of the first length series is rounded on its own and the
                         // results are summed. For example, maxima 120 and 80 with 50 units per
                         // cube give round(2.4) + round(1.6) = 2 + 2 = 4, not round(4.0) = 4 by
                         // chance. Ranges of 130 and 130 give 3 + 3 = 6.
-                        for (int index1 = 0; index1 < length; ++index1) {
-                            num1 += (int) Math.Round((double) ((float) Math.Max(maxima[index][index1], -minima[index][index1]) / unitsPerCube));
+                        for (int series = 0; series < length; ++series) {
+                            maxCubes += (int) Math.Round((double) ((float) Math.Max(maxima[index][series], -minima[index][series]) / unitsPerCube));
                         }
                     }
-                        this.DrawCountChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], num1, columns[index], this._pixelSizes[index], objectNames[index]);
+                        this.DrawCountChart(ref this._descriptions[index], clipBoxPixelFloat, this._chartHelpers[index], values[index], maxCubes, columns[index], this._pixelSizes[index], objectNames[index]);
                         // This break only leaves the inner switch, so the loop goes on with the
                         // next description just as the continue statements do.
                         break;
@@ -176,56 +176,56 @@ namespace SymeLor.GeoMarketing.Backend {
                     drawManager.DrawPixelLine(new PointF(0.0f, (float) bitmapSize.Height / 3f * 2f), new PointF((float) bitmapSize.Width, (float) bitmapSize.Height / 3f * 2f), 0);
                     drawManager.DrawPixelEllipse(new PointF((float) bitmapSize.Width / 2f, (float) bitmapSize.Height / 2f), 6f, 6f, -1, 0);
                 }
-                // num1 is the largest MaximumChartSize. Each chart is scaled against it, so the
+                // largestChartSize is the largest MaximumChartSize. Each chart is scaled against it, so the
                 // biggest chart fills pixelSize and the others keep their relative size. For
                 // example, sizes 40 and 20 give 100% and 50% of pixelSize.
-                float num1 = 0.0f;
+                float largestChartSize = 0.0f;
                 for (int index = 0; index < cds.Length; ++index)
-                    num1 = Math.Max(cds[index].MaximumChartSize, num1);
-                SizeF[] sizeFArray = new SizeF[cds.Length];
-                decimal[][,] numArray = new decimal[cds.Length][,];
-                decimal[][] numArray2 = new decimal[cds.Length][];
-                decimal[][] numArray3 = new decimal[cds.Length][];
-                Column[][] columnArray1 = new Column[cds.Length][];
-                string[][] strArray1 = new string[cds.Length][];
-                decimal num2 = new decimal(1000);
-                for (int index1 = 0; index1 < cds.Length; ++index1) {
-                    if (cds[index1].ColumnIDs != null && cds[index1].ColumnIDs.Length != 0) {
-                        sizeFArray[index1] = new SizeF(pixelSize.Width * cds[index1].MaximumChartSize / num1, pixelSize.Height * cds[index1].MaximumChartSize / num1);
+                    largestChartSize = Math.Max(cds[index].MaximumChartSize, largestChartSize);
+                SizeF[] chartSizes = new SizeF[cds.Length];
+                decimal[][,] sampleValues = new decimal[cds.Length][,];
+                decimal[][] sampleMinima = new decimal[cds.Length][];
+                decimal[][] sampleMaxima = new decimal[cds.Length][];
+                Column[][] chartColumns = new Column[cds.Length][];
+                string[][] chartObjectNames = new string[cds.Length][];
+                decimal previewMaxSpan = new decimal(1000);
+                for (int chartIndex = 0; chartIndex < cds.Length; ++chartIndex) {
+                    if (cds[chartIndex].ColumnIDs != null && cds[chartIndex].ColumnIDs.Length != 0) {
+                        chartSizes[chartIndex] = new SizeF(pixelSize.Width * cds[chartIndex].MaximumChartSize / largestChartSize, pixelSize.Height * cds[chartIndex].MaximumChartSize / largestChartSize);
                         // The label font grows by the same factor that maps the configured size
                         // onto the preview height. WithFixDpi then keeps it from being scaled
                         // again.
-                        float num3 = pixelSize.Height / cds[index1].MaximumChartSize;
-                        ref var labelFont = ref cds[index1].LabelFont;
-                        labelFont.Size *= num3;
-                        cds[index1].LabelFont.Fixation = SizeFixationType.Pixel;
+                        float fontScale = pixelSize.Height / cds[chartIndex].MaximumChartSize;
+                        ref var labelFont = ref cds[chartIndex].LabelFont;
+                        labelFont.Size *= fontScale;
+                        cds[chartIndex].LabelFont.Fixation = SizeFixationType.Pixel;
                         // Single-object charts show at most 5 sample objects, fewer if the layer
                         // has fewer. Other charts show one.
-                        PairOf<int> valueCount = ChartDrawHelper.GetValueCount(cds[index1].Type, cds[index1].ColumnIDs.Length, cds[index1].SingleObjects ? Math.Min(5, layer.ObjectCount) : 1, cds[index1].SingleObjects);
-                        numArray[index1] = new decimal[valueCount[0], valueCount[1]];
-                        numArray2[index1] = new decimal[valueCount[0]];
-                        numArray3[index1] = new decimal[valueCount[0]];
-                        for (int index2 = 0; index2 < numArray[index1].GetLength(0); ++index2) {
-                            for (int index3 = 0; index3 < numArray[index1].GetLength(1); ++index3)
-                                numArray[index1][index2, index3] = new decimal(1000) * (decimal) Math.Abs(Math.Cos((double) index2 + 0.5 * (double) index3));
+                        PairOf<int> valueCount = ChartDrawHelper.GetValueCount(cds[chartIndex].Type, cds[chartIndex].ColumnIDs.Length, cds[chartIndex].SingleObjects ? Math.Min(5, layer.ObjectCount) : 1, cds[chartIndex].SingleObjects);
+                        sampleValues[chartIndex] = new decimal[valueCount[0], valueCount[1]];
+                        sampleMinima[chartIndex] = new decimal[valueCount[0]];
+                        sampleMaxima[chartIndex] = new decimal[valueCount[0]];
+                        for (int index2 = 0; index2 < sampleValues[chartIndex].GetLength(0); ++index2) {
+                            for (int index3 = 0; index3 < sampleValues[chartIndex].GetLength(1); ++index3)
+                                sampleValues[chartIndex][index2, index3] = new decimal(1000) * (decimal) Math.Abs(Math.Cos((double) index2 + 0.5 * (double) index3));
                             // Matching the sample values, every row gets a minimum of 0 and a
                             // maximum of 1000.
-                            numArray2[index1][index2] = new decimal(0);
-                            numArray3[index1][index2] = new decimal(1000);
+                            sampleMinima[chartIndex][index2] = new decimal(0);
+                            sampleMaxima[chartIndex][index2] = new decimal(1000);
                         }
-                        columnArray1[index1] = new Column[cds[index1].ColumnIDs.Length];
-                        for (int index2 = 0; index2 < columnArray1[index1].Length; ++index2)
-                            columnArray1[index1][index2] = (Column) layer.GetColumnByID(cds[index1].ColumnIDs[index2]);
-                        strArray1[index1] = new string[valueCount[1]];
-                        Column columnById = layer.GetColumnByID(cds[index1].ObjectNameColumnID) as Column;
+                        chartColumns[chartIndex] = new Column[cds[chartIndex].ColumnIDs.Length];
+                        for (int index2 = 0; index2 < chartColumns[chartIndex].Length; ++index2)
+                            chartColumns[chartIndex][index2] = (Column) layer.GetColumnByID(cds[chartIndex].ColumnIDs[index2]);
+                        chartObjectNames[chartIndex] = new string[valueCount[1]];
+                        Column columnById = layer.GetColumnByID(cds[chartIndex].ObjectNameColumnID) as Column;
                         for (int index2 = 0; index2 < valueCount[1]; ++index2)
-                            strArray1[index1][index2] = columnById == null || index2 >= layer.ObjectCount ? (index2 + 1).ToString("n") : columnById.GetFormattedValue(layer.SortedIndexToUnsortedIndex_Impl(index2));
+                            chartObjectNames[chartIndex][index2] = columnById == null || index2 >= layer.ObjectCount ? (index2 + 1).ToString("n") : columnById.GetFormattedValue(layer.SortedIndexToUnsortedIndex_Impl(index2));
                     } else {
                         // Charts without columns get empty arrays and a zero size, and the drawing
                         // loop below skips them.
-                        numArray[index1] = new decimal[0, 0];
-                        numArray2[index1] = new decimal[0];
-                        numArray3[index1] = new decimal[0];
+                        sampleValues[chartIndex] = new decimal[0, 0];
+                        sampleMinima[chartIndex] = new decimal[0];
+                        sampleMaxima[chartIndex] = new decimal[0];
                     }
                 }
 
@@ -236,9 +236,9 @@ namespace SymeLor.GeoMarketing.Backend {
                 // its per-chart caches.
                 int[] cols = new int[cds.Length];
                 for (int i = 0; i < cds.Length; i++)
-                    cols[i] = numArray[i].GetLength(1);
+                    cols[i] = sampleValues[i].GetLength(1);
 
-                var drawHelper = new ChartDrawHelper(drawManager, project, cds, sizeFArray, cols);
+                var drawHelper = new ChartDrawHelper(drawManager, project, cds, chartSizes, cols);
                 for (int index = 0; index < cds.Length; ++index) {
                     if (cds[index].ColumnIDs != null && cds[index].ColumnIDs.Length != 0) {
                         // With a highlighted part, every other chart is drawn diffuse. A negative
@@ -252,7 +252,7 @@ namespace SymeLor.GeoMarketing.Backend {
                                 // The line chart point buffer holds one point per column plus two
                                 // extra points.
                                 PointF[] additionalCache1 = new PointF[cds[index].ColumnIDs.Length + 2];
-                                drawHelper.DrawLineChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], num2, additionalCache1, columnArray1[index], sizeFArray[index], 1f, strArray1[index]);
+                                drawHelper.DrawLineChart(ref cds[index], anchor, drawHelper._chartHelpers[index], sampleValues[index], previewMaxSpan, additionalCache1, chartColumns[index], chartSizes[index], 1f, chartObjectNames[index]);
                                 break;
                             case ChartType.TYP_BARCHART2D:
                                 case ChartType.TYP_BARCHART3D:
@@ -262,8 +262,8 @@ namespace SymeLor.GeoMarketing.Backend {
                                 case ChartType.BarsCone:
                                 case ChartType.BarsPyramidFrustum:
                                 case ChartType.BarsConeFrustum:
-                                decimal[,] maxSpans = new decimal[numArray[index].GetLength(0), numArray[index].GetLength(1)];
-                                drawHelper.DrawBarChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], maxSpans, numArray2[index], numArray3[index], num2, columnArray1[index], sizeFArray[index], 1f, strArray1[index]);
+                                decimal[,] maxSpans = new decimal[sampleValues[index].GetLength(0), sampleValues[index].GetLength(1)];
+                                drawHelper.DrawBarChart(ref cds[index], anchor, drawHelper._chartHelpers[index], sampleValues[index], maxSpans, sampleMinima[index], sampleMaxima[index], previewMaxSpan, chartColumns[index], chartSizes[index], 1f, chartObjectNames[index]);
                                 break;
                             case ChartType.TYP_GENESTCHART:
                                 case ChartType.TYP_LINSTACKCHART:
@@ -274,7 +274,7 @@ namespace SymeLor.GeoMarketing.Backend {
                                 case ChartType.StackConeFrustum:
                                 // The stack maximum assumes each of the rows may reach the sample
                                 // maximum of 1000.
-                                drawHelper.DrawStackChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], (decimal) (1000 * numArray[index].GetLength(0)), (decimal) (1000 * numArray[index].GetLength(0)), columnArray1[index], sizeFArray[index], 1f, strArray1[index]);
+                                drawHelper.DrawStackChart(ref cds[index], anchor, drawHelper._chartHelpers[index], sampleValues[index], (decimal) (1000 * sampleValues[index].GetLength(0)), (decimal) (1000 * sampleValues[index].GetLength(0)), chartColumns[index], chartSizes[index], 1f, chartObjectNames[index]);
                                 break;
                             case ChartType.TYP_CIRCLECHART:
                                 case ChartType.TYP_PIECHART:
@@ -288,11 +288,11 @@ namespace SymeLor.GeoMarketing.Backend {
                                 case ChartType.HalfRing2D:
                                 case ChartType.HalfRingStanding:
                                 case ChartType.HalfRingLying:
-                                float[] additionalCache2 = new float[ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects) + 1];
+                                float[] additionalCache2 = new float[ChartDrawHelper.GetLength(sampleValues[index], cds[index].SingleObjects) + 1];
                                 // The pie total is 1000 per series, the largest possible sum of
                                 // the sample values. The angle cache holds one more entry than
                                 // there are series.
-                                drawHelper.DrawPieChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], additionalCache2, (decimal) (1000 * ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects)), columnArray1[index], sizeFArray[index], strArray1[index]);
+                                drawHelper.DrawPieChart(ref cds[index], anchor, drawHelper._chartHelpers[index], sampleValues[index], additionalCache2, (decimal) (1000 * ChartDrawHelper.GetLength(sampleValues[index], cds[index].SingleObjects)), chartColumns[index], chartSizes[index], chartObjectNames[index]);
                                 break;
                             case ChartType.TYP_SEGMENTCHART:
                                 case ChartType.TYP_VARIABLESEGMENTCHART:
@@ -300,22 +300,22 @@ namespace SymeLor.GeoMarketing.Backend {
                                 case ChartType.HalfSegments2D:
                                 case ChartType.HalfSegmentsStanding:
                                 case ChartType.HalfSegmentsLying:
-                                float[] additionalCache3 = new float[ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects)];
-                                float[] additionalCache4 = new float[ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects)];
-                                drawHelper.DrawSegmentChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], numArray3[index], additionalCache3, additionalCache4, columnArray1[index], sizeFArray[index], strArray1[index]);
+                                float[] additionalCache3 = new float[ChartDrawHelper.GetLength(sampleValues[index], cds[index].SingleObjects)];
+                                float[] additionalCache4 = new float[ChartDrawHelper.GetLength(sampleValues[index], cds[index].SingleObjects)];
+                                drawHelper.DrawSegmentChart(ref cds[index], anchor, drawHelper._chartHelpers[index], sampleValues[index], sampleMaxima[index], additionalCache3, additionalCache4, chartColumns[index], chartSizes[index], chartObjectNames[index]);
                                 break;
                             case ChartType.TYP_STARCHART:
                                 case ChartType.TYP_EQUALSTARCHART:
                                 case ChartType.StarTies:
                                 case ChartType.StarAreas:
                                 ChartDrawHelper.StarChartHelper starChartHelper = new ChartDrawHelper.StarChartHelper();
-                            starChartHelper.ScaledValueCache = new float[ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects)];
+                            starChartHelper.ScaledValueCache = new float[ChartDrawHelper.GetLength(sampleValues[index], cds[index].SingleObjects)];
                             starChartHelper.PointBuffer = new PointF[4];
                             var matrix = starChartHelper.Matrix = new System.Drawing.Drawing2D.Matrix();
                             // The matrix is only needed during this one star chart draw and is
                             // disposed right after it.
                             using (matrix) {
-                                drawHelper.DrawStarChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], numArray3[index], starChartHelper, columnArray1[index], sizeFArray[index], strArray1[index]);
+                                drawHelper.DrawStarChart(ref cds[index], anchor, drawHelper._chartHelpers[index], sampleValues[index], sampleMaxima[index], starChartHelper, chartColumns[index], chartSizes[index], chartObjectNames[index]);
                                 break;
                             }
                             case ChartType.TYP_ITEMPICTOGRAM:
@@ -325,38 +325,38 @@ namespace SymeLor.GeoMarketing.Backend {
                                 // needs at most 1000 / 50 = 20 cubes, which is the count passed
                                 // here.
                                 cds[index].UnitsPerCube = 50f;
-                            drawHelper.DrawCountChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], 20, columnArray1[index], sizeFArray[index], strArray1[index]);
+                            drawHelper.DrawCountChart(ref cds[index], anchor, drawHelper._chartHelpers[index], sampleValues[index], 20, chartColumns[index], chartSizes[index], chartObjectNames[index]);
                                 break;
                             case ChartType.MultiCount:
                                 case ChartType.TYP_DIVSTRUCTCUBEPICTOGRAM:
                                 cds[index].UnitsPerCube = 50f;
                             // Divided-structure pictograms stack one block of up to 20 cubes per
                             // series, so the count is 20 times the series count.
-                            drawHelper.DrawCountChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], 20 * ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects), columnArray1[index], sizeFArray[index], strArray1[index]);
+                            drawHelper.DrawCountChart(ref cds[index], anchor, drawHelper._chartHelpers[index], sampleValues[index], 20 * ChartDrawHelper.GetLength(sampleValues[index], cds[index].SingleObjects), chartColumns[index], chartSizes[index], chartObjectNames[index]);
                                 break;
                             case ChartType.TYP_AREACHART:
                                 case ChartType.TYP_LINKSTRUCTAREACHART:
                                 PointF[] additionalCache5 = new PointF[5];
-                                drawHelper.DrawAreaChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], (decimal) (1000 * ChartDrawHelper.GetLength(numArray[index], cds[index].SingleObjects)), additionalCache5, columnArray1[index], sizeFArray[index], strArray1[index]);
+                                drawHelper.DrawAreaChart(ref cds[index], anchor, drawHelper._chartHelpers[index], sampleValues[index], (decimal) (1000 * ChartDrawHelper.GetLength(sampleValues[index], cds[index].SingleObjects)), additionalCache5, chartColumns[index], chartSizes[index], chartObjectNames[index]);
                                 break;
                             case ChartType.TYP_STOCKAREACHART:
                                 PointF[] additionalCache6 = new PointF[5];
                                 // Stock and structure area charts are previewed with fixed totals
                                 // of 3000 and 4000 instead of one derived from the series count.
-                                drawHelper.DrawAreaChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], new decimal(3000), additionalCache6, columnArray1[index], sizeFArray[index], strArray1[index]);
+                                drawHelper.DrawAreaChart(ref cds[index], anchor, drawHelper._chartHelpers[index], sampleValues[index], new decimal(3000), additionalCache6, chartColumns[index], chartSizes[index], chartObjectNames[index]);
                                 break;
                             case ChartType.TYP_STRUCTURAREACHART:
                                 PointF[] additionalCache7 = new PointF[5];
-                                drawHelper.DrawAreaChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], new decimal(4000), additionalCache7, columnArray1[index], sizeFArray[index], strArray1[index]);
+                                drawHelper.DrawAreaChart(ref cds[index], anchor, drawHelper._chartHelpers[index], sampleValues[index], new decimal(4000), additionalCache7, chartColumns[index], chartSizes[index], chartObjectNames[index]);
                                 break;
                             case ChartType.TYP_KLAIBERCHART:
                                 case ChartType.TYP_KLAIBERCUBECHART:
-                                drawHelper.DrawKlaiberChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], numArray3[index], columnArray1[index], sizeFArray[index], strArray1[index]);
+                                drawHelper.DrawKlaiberChart(ref cds[index], anchor, drawHelper._chartHelpers[index], sampleValues[index], sampleMaxima[index], chartColumns[index], chartSizes[index], chartObjectNames[index]);
                                 break;
                             case ChartType.TYP_OBJECTSCALEDCHART:
                                 case ChartType.TYP_OBJECTSCALEDCUBECHART:
                                 case ChartType.TYP_OBJECTSCALEDINSELCHART:
-                                drawHelper.DrawScaledObjectChart(ref cds[index], anchor, drawHelper._chartHelpers[index], numArray[index], numArray3[index][0], columnArray1[index], sizeFArray[index], strArray1[index]);
+                                drawHelper.DrawScaledObjectChart(ref cds[index], anchor, drawHelper._chartHelpers[index], sampleValues[index], sampleMaxima[index][0], chartColumns[index], chartSizes[index], chartObjectNames[index]);
                                 break;
                             default:
                                 break;

@@ -123,26 +123,26 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				// Layer columns are indexed in unsorted order, while targetIndex is a sorted
 				// index.
-				int num = this._targetLayer.SortedIndexToUnsortedIndex_Impl(targetIndex);
+				int unsortedTargetIndex = this._targetLayer.SortedIndexToUnsortedIndex_Impl(targetIndex);
 				foreach (MatchColumnConfiguration matchColumnConfiguration in matchConfig)
 				{
-					object obj = srcRecord[matchColumnConfiguration.SourceColumnIndex];
-					object obj2 = matchColumnConfiguration.LayerColumn[num];
+					object sourceValue = srcRecord[matchColumnConfiguration.SourceColumnIndex];
+					object targetValue = matchColumnConfiguration.LayerColumn[unsortedTargetIndex];
 					if (matchColumnConfiguration.CompareAsText)
 					{
-						obj = Column.ConvertToColumnType_TypeSafe(obj, ColumnType.String, this._sourceSchema[matchColumnConfiguration.SourceColumnIndex].NumberFormat, true);
-						obj2 = Column.ConvertToColumnType_TypeSafe(obj2, ColumnType.String, null, true);
+						sourceValue = Column.ConvertToColumnType_TypeSafe(sourceValue, ColumnType.String, this._sourceSchema[matchColumnConfiguration.SourceColumnIndex].NumberFormat, true);
+						targetValue = Column.ConvertToColumnType_TypeSafe(targetValue, ColumnType.String, null, true);
 					}
 					else
 					{
 						bool conversionFailed;
-						obj = Column.ConvertToColumnType_TypeSafe(obj, ColumnType.Double, this._sourceSchema[matchColumnConfiguration.SourceColumnIndex].NumberFormat, true, out conversionFailed);
+						sourceValue = Column.ConvertToColumnType_TypeSafe(sourceValue, ColumnType.Double, this._sourceSchema[matchColumnConfiguration.SourceColumnIndex].NumberFormat, true, out conversionFailed);
 						if (conversionFailed)
 						{
 							result = false;
 							return result;
 						}
-						obj2 = Column.ConvertToColumnType_TypeSafe(obj2, ColumnType.Double, null, true, out conversionFailed);
+						targetValue = Column.ConvertToColumnType_TypeSafe(targetValue, ColumnType.Double, null, true, out conversionFailed);
 						if (conversionFailed)
 						{
 							result = false;
@@ -151,7 +151,7 @@ namespace SymeLor.GeoMarketing.Backend
 					}
 					// Both values are converted to the same type first, so Equals compares a
 					// string with a string or a double with a double.
-					if (!obj.Equals(obj2))
+					if (!sourceValue.Equals(targetValue))
 					{
 						result = false;
 						return result;
@@ -402,45 +402,45 @@ namespace SymeLor.GeoMarketing.Backend
 		private unsafe object[] GetCachedRecord(int index, out Point[][] geometry)
 		{
 			geometry = null;
-			bool flag = false;
-			long num = this._sourceDataPositions.Search(index, out flag);
+			bool found = false;
+			long position = this._sourceDataPositions.Search(index, out found);
 			object[] result;
-			if (!flag)
+			if (!found)
 			{
 				result = null;
 			}
 			else
 			{
-				object[] array = new object[this._sourceSchema.Length];
-				for (int i = 0; i < array.Length; i++)
+				object[] record = new object[this._sourceSchema.Length];
+				for (int i = 0; i < record.Length; i++)
 				{
-					array[i] = this.GetCachedValue(ref num, i);
+					record[i] = this.GetCachedValue(ref position, i);
 				}
 				// A length of -1 marks a record cached without geometry; any value of zero or more
 				// is the number of parts that follow.
-				int num2 = this._cacheManager.ReadInt(this._sourceDataProjectId, num);
-				if (num2 < 0)
+				int partCount = this._cacheManager.ReadInt(this._sourceDataProjectId, position);
+				if (partCount < 0)
 				{
-					result = array;
+					result = record;
 				}
 				else
 				{
-					num += 4L;
-					geometry = new Point[num2][];
-					for (int j = 0; j < num2; j++)
+					position += 4L;
+					geometry = new Point[partCount][];
+					for (int j = 0; j < partCount; j++)
 					{
-						int num3 = this._cacheManager.ReadInt(this._sourceDataProjectId, num);
-						num += 4L;
-						geometry[j] = new Point[num3];
+						int pointCount = this._cacheManager.ReadInt(this._sourceDataProjectId, position);
+						position += 4L;
+						geometry[j] = new Point[pointCount];
 						fixed (Point* ptr = geometry[j])
 						{
 							// Each Point is two 32-bit ints, so a part of n points occupies 8*n
 							// bytes. For example, 5 points read 40 bytes after the 4-byte count.
-							this._cacheManager.ReadTo(this._sourceDataProjectId, num, ptr, 8 * num3);
-							num += (long)(8 * num3);
+							this._cacheManager.ReadTo(this._sourceDataProjectId, position, ptr, 8 * pointCount);
+							position += (long)(8 * pointCount);
 						}
 					}
-					result = array;
+					result = record;
 				}
 			}
 			return result;
@@ -495,30 +495,30 @@ namespace SymeLor.GeoMarketing.Backend
 			}
 			case 2:
 			{
-				long num2 = this._cacheManager.ReadLong(this._sourceDataProjectId, position);
+				long longValue = this._cacheManager.ReadLong(this._sourceDataProjectId, position);
 				position += 8L;
-				result = num2;
+				result = longValue;
 				return result;
 			}
 			case 3:
 			{
-				double num3 = this._cacheManager.ReadDouble(this._sourceDataProjectId, position);
+				double doubleValue = this._cacheManager.ReadDouble(this._sourceDataProjectId, position);
 				position += 8L;
-				result = num3;
+				result = doubleValue;
 				return result;
 			}
 			case 4:
 			{
-				decimal num4 = this._cacheManager.ReadDecimal(this._sourceDataProjectId, position);
+				decimal decimalValue = this._cacheManager.ReadDecimal(this._sourceDataProjectId, position);
 				position += 16L;
-				result = num4;
+				result = decimalValue;
 				return result;
 			}
 			case 5:
 			{
-				long num5 = this._cacheManager.ReadLong(this._sourceDataProjectId, position);
+				long ticks = this._cacheManager.ReadLong(this._sourceDataProjectId, position);
 				position += 8L;
-				result = new DateTime(num5);
+				result = new DateTime(ticks);
 				return result;
 			}
 			}
@@ -938,9 +938,9 @@ namespace SymeLor.GeoMarketing.Backend
 			Point[][] array = geo;
 			for (int i = 0; i < array.Length; i++)
 			{
-				Point[] array2 = array[i];
-				Point[] array3 = this._previewMap.GeoToLayout(array2);
-				Point[] array4 = array3;
+				Point[] geoPart = array[i];
+				Point[] layoutPart = this._previewMap.GeoToLayout(geoPart);
+				Point[] array4 = layoutPart;
 				for (int j = 0; j < array4.Length; j++)
 				{
 					Point p = array4[j];
@@ -1141,10 +1141,10 @@ namespace SymeLor.GeoMarketing.Backend
 				Point[][] array = geo;
 				for (int i = 0; i < array.Length; i++)
 				{
-					Point[] array2 = array[i];
-					fixed (Point* points = array2)
+					Point[] part = array[i];
+					fixed (Point* points = part)
 					{
-						dm.AddGeoPoints(points, array2.Length, dmBuffer);
+						dm.AddGeoPoints(points, part.Length, dmBuffer);
 					}
 					dm.EndPart(dmBuffer);
 				}

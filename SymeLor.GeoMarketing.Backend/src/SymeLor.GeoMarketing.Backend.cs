@@ -11,18 +11,18 @@ namespace SymeLor.GeoMarketing.Backend {
             Transaction transaction = this.StartAndGetTransaction(null);
             try {
                 try {
-					Column column = (Column)colX;
-					Column column2 = (Column)colY;
+					Column columnX = (Column)colX;
+					Column columnY = (Column)colY;
                     this.ReadLock(transaction);
-                    minValueX = column.Minimum;
-                    minValueY = column2.Minimum;
-                    maxValueX = column.Maximum;
-                    maxValueY = column2.Maximum;
+                    minValueX = columnX.Minimum;
+                    minValueY = columnY.Minimum;
+                    maxValueX = columnX.Maximum;
+                    maxValueY = columnY.Maximum;
                     // Every class is reset first, so counts from an earlier call never carry over.
-                    int length = classes.GetLength(0);
-                    int length2 = classes.GetLength(1);
-                    for (int i = 0; i < length; i++) {
-                        for (int j = 0; j < length2; j++) {
+                    int classCountX = classes.GetLength(0);
+                    int classCountY = classes.GetLength(1);
+                    for (int i = 0; i < classCountX; i++) {
+                        for (int j = 0; j < classCountY; j++) {
                             classes[i, j] = 0u;
                         }
                     }
@@ -38,13 +38,13 @@ namespace SymeLor.GeoMarketing.Backend {
 						int k = 0;
                         while (k < this.PhysicalObjectCount_Impl) {
                             if (!this.IsDeletedOrGrouped_Impl(k) && mapLayer2.IsObjectVisible_Impl(k)) {
-                                if (!column.IsNullable_Impl || !column.IsNull_Impl(k)) {
-                                    decimal valueAsDecimal = column.GetValueAsDecimal(k);
+                                if (!columnX.IsNullable_Impl || !columnX.IsNull_Impl(k)) {
+                                    decimal valueAsDecimal = columnX.GetValueAsDecimal(k);
                                     minValueX = System.Math.Min(minValueX, valueAsDecimal);
                                     maxValueX = System.Math.Max(maxValueX, valueAsDecimal);
                                 }
-                                if (!column2.IsNullable_Impl || !column2.IsNull_Impl(k)) {
-                                    decimal valueAsDecimal2 = column2.GetValueAsDecimal(k);
+                                if (!columnY.IsNullable_Impl || !columnY.IsNull_Impl(k)) {
+                                    decimal valueAsDecimal2 = columnY.GetValueAsDecimal(k);
                                     minValueY = System.Math.Min(minValueY, valueAsDecimal2);
                                     maxValueY = System.Math.Max(maxValueY, valueAsDecimal2);
                                 }
@@ -63,49 +63,49 @@ namespace SymeLor.GeoMarketing.Backend {
                     }
                     // Bin width per axis, e.g. range 0..100 over 10 classes gives 10, so a value
                     // of 35 lands in class 3.
-                    decimal d = (maxValueX - minValueX) / (decimal)length;
+                    decimal classWidthX = (maxValueX - minValueX) / (decimal)classCountX;
                     // All values equal gives zero width; widening the range by one on each side
                     // keeps the division valid, e.g. 5..5 with 4 classes becomes 4..6 with width
                     // 0.5.
-                    if (d == 0m) {
-                        d = 2.0m / (decimal)length;
+                    if (classWidthX == 0m) {
+                        classWidthX = 2.0m / (decimal)classCountX;
                         minValueX -= 1.0m;
                         maxValueX += 1.0m;
                     }
-                    decimal d2 = (maxValueY - minValueY) / (decimal)length2;
-                    if (d2 == 0m) {
-                        d2 = 2.0m / (decimal)length2;
+                    decimal classWidthY = (maxValueY - minValueY) / (decimal)classCountY;
+                    if (classWidthY == 0m) {
+                        classWidthY = 2.0m / (decimal)classCountY;
                         minValueY -= 1.0m;
                         maxValueY += 1.0m;
                     }
                     for (int l = 0; l < this.PhysicalObjectCount_Impl; l++) {
                         if (!this.IsDeletedOrGrouped_Impl(l)) {
-                            if (!column.IsNullable_Impl || !column.IsNull_Impl(l)) {
-                                if (!column2.IsNullable_Impl || !column2.IsNull_Impl(l)) {
+                            if (!columnX.IsNullable_Impl || !columnX.IsNull_Impl(l)) {
+                                if (!columnY.IsNullable_Impl || !columnY.IsNull_Impl(l)) {
                                     if (mapLayer2 == null || mapLayer2.IsObjectVisible_Impl(l)) {
-                                        decimal valueAsDecimal3 = column.GetValueAsDecimal(l);
+                                        decimal valueX = columnX.GetValueAsDecimal(l);
                                         // Truncation toward zero puts the maximum itself at index
-                                        // length, so the clamp below folds it into the last class;
+                                        // classCountX, so the clamp below folds it into the last class;
                                         // values below min clamp to class 0.
-                                        int num = (int)((valueAsDecimal3 - minValueX) / d);
-                                        if (num < 0) {
-                                            num = 0;
+                                        int classX = (int)((valueX - minValueX) / classWidthX);
+                                        if (classX < 0) {
+                                            classX = 0;
                                         }
-                                        if (num >= length) {
-                                            num = length - 1;
+                                        if (classX >= classCountX) {
+                                            classX = classCountX - 1;
                                         }
-                                        decimal valueAsDecimal4 = column2.GetValueAsDecimal(l);
-                                        int num2 = (int)((valueAsDecimal4 - minValueY) / d2);
-                                        if (num2 < 0) {
-                                            num2 = 0;
+                                        decimal valueY = columnY.GetValueAsDecimal(l);
+                                        int classY = (int)((valueY - minValueY) / classWidthY);
+                                        if (classY < 0) {
+                                            classY = 0;
                                         }
-                                        if (num2 >= length2) {
-                                            num2 = length2 - 1;
+                                        if (classY >= classCountY) {
+                                            classY = classCountY - 1;
                                         }
                                         // The counter wraps instead of throwing if a single class
                                         // exceeds uint.MaxValue.
                                         unchecked {
-                                            ref uint reference = ref classes[num, num2];
+                                            ref uint reference = ref classes[classX, classY];
                                             uint num3 = reference;
                                             reference = num3 + 1u;
                                         }
@@ -125,16 +125,16 @@ namespace SymeLor.GeoMarketing.Backend {
 		internal unsafe static void LoadHierarchyFromStream(System.Collections.Generic.Dictionary<string, IProjectMember> loadedMembers, System.IO.Stream stream, ProgressUpdateCallback progressCallback, IProjectFolder targetFolder, Project project, System.Collections.Generic.Dictionary<int, int> keyRewriteTable) {
 			// The first byte is the number of layer records, so at most 255; the first record is
 			// the root layer and each later one hangs off a column popped from the stack.
-			int num = stream.ReadByte();
+			int recordCount = stream.ReadByte();
 			Layer layer = null;
 			System.Collections.Generic.Stack<Column> stack = new System.Collections.Generic.Stack<Column>();
-			for (int i = 0; i < num; i++) {
+			for (int i = 0; i < recordCount; i++) {
 				if (progressCallback != null && progressCallback()) {
 					throw new SymeLor.GeoMarketing.Shared.TransactionCancelledException();
 				}
 				byte[] array = new byte[4];
 				Backend.ReadComplete(stream, array, 0, 4);
-				int num2 = System.BitConverter.ToInt32(array, 0);
+				int oldKey = System.BitConverter.ToInt32(array, 0);
 				// The low seven bits give the layer type; the high bit selects a length-prefixed
 				// UTF-8 name instead of a fixed 130-byte UTF-16 field.
 				byte b = (byte)stream.ReadByte();
@@ -143,48 +143,48 @@ namespace SymeLor.GeoMarketing.Backend {
 				string text;
 				if (useUtf8) {
 					Backend.ReadComplete(stream, array, 0, 4);
-					int num3 = System.BitConverter.ToInt32(array, 0);
-					Layer.CheckAvailableLength(stream, num3);
-					byte[] array2 = new byte[num3];
-					Backend.ReadComplete(stream, array2, 0, array2.Length);
-					text = System.Text.Encoding.UTF8.GetString(array2);
+					int nameLength = System.BitConverter.ToInt32(array, 0);
+					Layer.CheckAvailableLength(stream, nameLength);
+					byte[] nameBytes = new byte[nameLength];
+					Backend.ReadComplete(stream, nameBytes, 0, nameBytes.Length);
+					text = System.Text.Encoding.UTF8.GetString(nameBytes);
 				}
 				else {
-					byte[] array3 = new byte[130];
-					Backend.ReadComplete(stream, array3, 0, 130);
-					string text2 = System.Text.Encoding.Unicode.GetString(array3);
+					byte[] nameField = new byte[130];
+					Backend.ReadComplete(stream, nameField, 0, 130);
+					string paddedName = System.Text.Encoding.Unicode.GetString(nameField);
 					// The fixed UTF-16 field is zero-padded, so the name ends at the first NUL.
-					int num4 = text2.IndexOf('\0');
-					if (num4 >= 0) {
-						text2 = text2.Substring(0, num4);
+					int nulIndex = paddedName.IndexOf('\0');
+					if (nulIndex >= 0) {
+						paddedName = paddedName.Substring(0, nulIndex);
 					}
-					text = text2;
+					text = paddedName;
 				}
-				byte[] array4 = new byte[8];
-				Backend.ReadComplete(stream, array4, 0, 8);
-				long num5 = System.BitConverter.ToInt64(array4, 0);
+				byte[] sizeBytes = new byte[8];
+				Backend.ReadComplete(stream, sizeBytes, 0, 8);
+				long blockSize = System.BitConverter.ToInt64(sizeBytes, 0);
 				// The stored block size includes the block header, which is not in the stream;
 				// only the remainder is checked and imported.
-				Layer.CheckAvailableLength(stream, num5 - sizeof(RGX_BlockHeader));
-				int num6 = project.CreateMemberKey();
+				Layer.CheckAvailableLength(stream, blockSize - sizeof(RGX_BlockHeader));
+				int newKey = project.CreateMemberKey();
 				// Old keys map to freshly created ones so that references read later in the stream
 				// can be rewritten.
-				keyRewriteTable[num2] = num6;
-				long blockIndex = project.AllocateBlock(num6, num5);
-				project.BlockImport(stream, blockIndex, num5 - sizeof(RGX_BlockHeader), SymeLor.GeoMarketing.Shared.Tools.CreateResourceKey(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer, num6), useUtf8);
+				keyRewriteTable[oldKey] = newKey;
+				long blockIndex = project.AllocateBlock(newKey, blockSize);
+				project.BlockImport(stream, blockIndex, blockSize - sizeof(RGX_BlockHeader), SymeLor.GeoMarketing.Shared.Tools.CreateResourceKey(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer, newKey), useUtf8);
 				if (i == 0) {
-					Layer layer2 = project.AddLayer(text, layerType, num6, blockIndex, targetFolder, stream, keyRewriteTable, progressCallback, useUtf8, stack);
+					Layer rootLayer = project.AddLayer(text, layerType, newKey, blockIndex, targetFolder, stream, keyRewriteTable, progressCallback, useUtf8, stack);
 					// Members are registered under their original key, not the rewritten one.
-					loadedMembers[SymeLor.GeoMarketing.Shared.Tools.CreateResourceKey(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer, num2)] = layer2;
-					layer = layer2;
+					loadedMembers[SymeLor.GeoMarketing.Shared.Tools.CreateResourceKey(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer, oldKey)] = rootLayer;
+					layer = rootLayer;
 				}
 				else {
 					// AddLayer pushes columns onto the shared stack; each nested record must match
 					// the most recently pushed column, so record order in the stream is
 					// significant.
 					Column column = stack.Pop();
-					Layer layer3 = project.AddLayer(text, layerType, num6, blockIndex, column, stream, keyRewriteTable, progressCallback, useUtf8, stack);
-					loadedMembers[SymeLor.GeoMarketing.Shared.Tools.CreateResourceKey(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer, num2)] = layer3;
+					Layer childLayer = project.AddLayer(text, layerType, newKey, blockIndex, column, stream, keyRewriteTable, progressCallback, useUtf8, stack);
+					loadedMembers[SymeLor.GeoMarketing.Shared.Tools.CreateResourceKey(SymeLor.GeoMarketing.Shared.ProjectResourceType.Layer, oldKey)] = childLayer;
 				}
 			}
 			// Runs only after every record is loaded, so alternative owner columns whose owner

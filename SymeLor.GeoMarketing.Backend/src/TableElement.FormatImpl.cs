@@ -896,14 +896,14 @@ namespace SymeLor.GeoMarketing.Backend
             {
                 int mainKey = this.GetMainKey();
 
-                System.Drawing.Point point1 = new System.Drawing.Point(rect.Left, rect.Top);
-                System.Drawing.Point point2 = new System.Drawing.Point(rect.Right, rect.Bottom);
+                System.Drawing.Point topLeft = new System.Drawing.Point(rect.Left, rect.Top);
+                System.Drawing.Point bottomRight = new System.Drawing.Point(rect.Right, rect.Bottom);
 
                 int row1, col1;
-                this.GetCellAtPosition_Impl(point1, out row1, out col1);
+                this.GetCellAtPosition_Impl(topLeft, out row1, out col1);
 
                 int row2, col2;
-                this.GetCellAtPosition_Impl(point2, out row2, out col2);
+                this.GetCellAtPosition_Impl(bottomRight, out row2, out col2);
 
                 // When the start corner does not fall on a cell, nothing is selected.
                 if (row1 == -1 || col1 == -1)
@@ -1111,14 +1111,14 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     if (row == 0)
                     {
-                        IColumn column1 = _layer.GetColumnByID(_layerColumnIDs[column]);
+                        IColumn layerColumn = _layer.GetColumnByID(_layerColumnIDs[column]);
 
-                        if (column1 == null)
+                        if (layerColumn == null)
                         {
                             return string.Empty;
                         }
 
-                        return column1.Name;
+                        return layerColumn.Name;
                     }
                     else
                     {
@@ -1132,14 +1132,14 @@ namespace SymeLor.GeoMarketing.Backend
                     // swap roles.
                     if (column == 0)
                     {
-                        IColumn column1 = _layer.GetColumnByID(_layerColumnIDs[row]);
+                        IColumn layerColumn = _layer.GetColumnByID(_layerColumnIDs[row]);
 
-                        if (column1 == null)
+                        if (layerColumn == null)
                         {
                             return string.Empty;
                         }
 
-                        return column1.Name;
+                        return layerColumn.Name;
                     }
                     else
                     {
