@@ -484,8 +484,7 @@ namespace SymeLor.GeoMarketing.Backend
 
         public IHuff CreateHuff()
         {
-            Huff h = new Huff();
-            return h;
+            return new Huff();
         }
 
         public ITemplateFolder TemplateRoot

@@ -940,10 +940,9 @@ namespace SymeLor.GeoMarketing.Backend
 			{
 				Point[] geoPart = array[i];
 				Point[] layoutPart = this._previewMap.GeoToLayout(geoPart);
-				Point[] array4 = layoutPart;
-				for (int j = 0; j < array4.Length; j++)
+				for (int j = 0; j < layoutPart.Length; j++)
 				{
-					Point p = array4[j];
+					Point p = layoutPart[j];
 					fitRect = fitRect.AddL(p);
 					result = true;
 				}

@@ -231,8 +231,7 @@ namespace SymeLor.GeoMarketing.Backend
            // when the layer reads it.
            writer.Close();
 
-           Layer layer = new Layer(project, layerKey, name, folder, type, offset, false);
-           return layer;
+           return new Layer(project, layerKey, name, folder, type, offset, false);
        }
 
 

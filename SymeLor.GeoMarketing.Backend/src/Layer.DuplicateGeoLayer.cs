@@ -263,7 +263,7 @@ namespace SymeLor.GeoMarketing.Backend
 							else
 							{
 								byte[] tempData = System.Text.Encoding.UTF8.GetBytes(quickinfo[i].Prefix);
-								writer.Write((int)tempData.Length);
+								writer.Write(tempData.Length);
 								writer.Write(tempData);
 							}
 
@@ -272,7 +272,7 @@ namespace SymeLor.GeoMarketing.Backend
 							else
 							{
 								byte[] suffixData = System.Text.Encoding.UTF8.GetBytes(quickinfo[i].Suffix);
-								writer.Write((int)suffixData.Length);
+								writer.Write(suffixData.Length);
 								writer.Write(suffixData);
 							}
 						}
@@ -445,7 +445,7 @@ namespace SymeLor.GeoMarketing.Backend
 								newKey, false, null))
 						using (IO.BinaryWriter writer = new IO.BinaryWriter(stream))
 						{
-							writer.Write((int)tiles.Count);
+							writer.Write(tiles.Count);
 							for (int i = 0; i < tiles.Count; ++i)
 								tiles[i].WriteTo(writer);
 						}

@@ -108,8 +108,7 @@ namespace SymeLor.GeoMarketing.Backend
             get
             {
                 // Reports one tile more than the grid covers in each direction.
-                BoundingBox temp =  new BoundingBox(_west, _south, _west + (_xTiles + 1) * _tileSize, _south + (_yTiles + 1) * _tileSize);
-                return temp;
+                return new BoundingBox(_west, _south, _west + (_xTiles + 1) * _tileSize, _south + (_yTiles + 1) * _tileSize);
             }
         }
 

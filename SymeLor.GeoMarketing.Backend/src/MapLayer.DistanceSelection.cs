@@ -599,8 +599,7 @@ namespace SymeLor.GeoMarketing.Backend
 					{
 						// The region and the layout context must belong to the same pixel space.
 						// Both are released before the transaction ends.
-						int[] result2 = GetKeysInRegion(bufferRegion, layoutContext, testInvisibleObjects, (MapItem)skinItem);
-						return result2;
+						return GetKeysInRegion(bufferRegion, layoutContext, testInvisibleObjects, (MapItem)skinItem);
 					}
 					finally
 					{

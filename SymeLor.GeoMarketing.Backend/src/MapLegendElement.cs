@@ -43,8 +43,7 @@ namespace SymeLor.GeoMarketing.Backend
                 {
                     // MemorySize is an estimate used for undo bookkeeping: a fixed base plus four
                     // bytes per legend item. For example, 10 items give 588 + 40 + 28 = 656.
-                    int result = 588 + sizeof(int) * Items.Length + 28;
-                    return result;
+                    return 588 + sizeof(int) * Items.Length + 28;
                 }
             }
         }
@@ -1082,8 +1081,7 @@ namespace SymeLor.GeoMarketing.Backend
         {
             if (l.Metadata.ContainsKey("LayerLegendName"))
             {
-                string t = l.Metadata["LayerLegendName"];
-                return t;
+                return l.Metadata["LayerLegendName"];
             }
             return l.Name;
         }

@@ -103,7 +103,7 @@ namespace SymeLor.GeoMarketing.Backend
             // The row count is given by the length of _rowCellFormats, and the same value is
             // written below as numberOfRows.
             int num = 0;
-            while (num < (int)_rowCellFormats.Length)
+            while (num < _rowCellFormats.Length)
             {
                 elot1 = xmlDoc.CreateElement("rowCellFormat");
                 elot1.SetAttribute("formatNumber", XmlTools.Format(_rowCellFormats[num]));
@@ -111,7 +111,7 @@ namespace SymeLor.GeoMarketing.Backend
                 num++;
             }
             num = 0;
-            while (num < (int)_columnCellFormats.Length)
+            while (num < _columnCellFormats.Length)
             {
                 elot1 = xmlDoc.CreateElement("columnCellFormat");
                 elot1.SetAttribute("formatNumber", XmlTools.Format(_columnCellFormats[num]));
@@ -176,7 +176,7 @@ namespace SymeLor.GeoMarketing.Backend
 
 
             num = 0;
-            while (num < (int)_horizontalLineFormats.Length)
+            while (num < _horizontalLineFormats.Length)
             {
                 elot1 = xmlDoc.CreateElement("horizontalLineFormat");
                 elot1.SetAttribute("formatNumber", XmlTools.Format(_horizontalLineFormats[num]));
@@ -184,7 +184,7 @@ namespace SymeLor.GeoMarketing.Backend
                 num++;
             }
             num = 0;
-            while (num < (int)_verticalLineFormats.Length)
+            while (num < _verticalLineFormats.Length)
             {
                 elot1 = xmlDoc.CreateElement("verticalLineFormat");
                 elot1.SetAttribute("formatNumber", XmlTools.Format(_verticalLineFormats[num]));
@@ -192,7 +192,7 @@ namespace SymeLor.GeoMarketing.Backend
                 num++;
             }
             num = 0;
-            while (num < (int)_columnWidths.Length)
+            while (num < _columnWidths.Length)
             {
                 elot1 = xmlDoc.CreateElement("columnWidth");
                 elot1.SetAttribute("relativeWidth", XmlTools.Format(_columnWidths[num]));
@@ -202,8 +202,8 @@ namespace SymeLor.GeoMarketing.Backend
             // numberOfRows and numberOfColumns come from the lengths of _rowCellFormats and
             // _columnWidths. They are the dimensions of the flat cellText list written below.
             elot.SetAttribute("sourceMode", XmlTools.Format((int)_dataSourceMode));
-            elot.SetAttribute("numberOfRows", XmlTools.Format((int)_rowCellFormats.Length));
-            elot.SetAttribute("numberOfColumns", XmlTools.Format((int)_columnWidths.Length));
+            elot.SetAttribute("numberOfRows", XmlTools.Format(_rowCellFormats.Length));
+            elot.SetAttribute("numberOfColumns", XmlTools.Format(_columnWidths.Length));
 
             // Fixed text and TOC frame content save the cell text itself. The layer, formula and
             // map modes save object keys and column IDs instead, and their cell text is not
