@@ -195,53 +195,53 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
 					for (int to = from; to < words.Length; to++) {
 						if (to - from <= MAX_WORDS_PER_PART && words.Length - to <= MAX_WORDS_PER_PART) {
 							// A span is keyed as 1024*start+end. With 5 words, from=1 and to=3
-							// give i1=1027 (words 1..2) and i2=3077 (words 3..4). With from=0 the
+							// give middleKey=1027 (words 1..2) and suffixKey=3077 (words 3..4). With from=0 the
 							// key equals the prefix key "to" and holds the same text, so the
 							// ContainsKey guards reuse it.
-							int i1 = 1024 * from + to;
-							int i2 = 1024 * to + words.Length;
-							if (!joinedWords.ContainsKey(i1)) {
-								string s1 = string.Join(" ", words, from, to - from);
-								joinedWords[i1] = s1;
-								normNames[i1] = cp.NormalizeCityName(s1);
-								normPcs[i1] = NormalizePostcode(s1);
-								normStreets[i1] = cp.NormalizeInputStreetName(s1);
+							int middleKey = 1024 * from + to;
+							int suffixKey = 1024 * to + words.Length;
+							if (!joinedWords.ContainsKey(middleKey)) {
+								string middleText = string.Join(" ", words, from, to - from);
+								joinedWords[middleKey] = middleText;
+								normNames[middleKey] = cp.NormalizeCityName(middleText);
+								normPcs[middleKey] = NormalizePostcode(middleText);
+								normStreets[middleKey] = cp.NormalizeInputStreetName(middleText);
 							}
-							if (!joinedWords.ContainsKey(i2)) {
-								string s2 = string.Join(" ", words, to, words.Length - to);
-								joinedWords[i2] = s2;
-								normNames[i2] = cp.NormalizeCityName(s2);
-								normPcs[i2] = NormalizePostcode(s2);
-								normStreets[i2] = cp.NormalizeInputStreetName(s2);
+							if (!joinedWords.ContainsKey(suffixKey)) {
+								string suffixText = string.Join(" ", words, to, words.Length - to);
+								joinedWords[suffixKey] = suffixText;
+								normNames[suffixKey] = cp.NormalizeCityName(suffixText);
+								normPcs[suffixKey] = NormalizePostcode(suffixText);
+								normStreets[suffixKey] = cp.NormalizeInputStreetName(suffixText);
 							}
 							// CityEnumerator with Start-Part of Name and both Pcs (if available)
-							if (normPcs[i1] != null) {
+							if (normPcs[middleKey] != null) {
 								// The name#postcode#street key keeps each distinct search from
 								// being enumerated twice.
-								if (!foundCombis.ContainsKey(normNames[from] + "#" + normPcs[i1] + "#" + normStreets[i2])) {
-									foundCombis.Add(normNames[from] + "#" + normPcs[i1] + "#" + normStreets[i2], true);
-									_freeCombinations.Add(new CityEnumerator(_gc, normNames[from], joinedWords[from], normPcs[i1], normStreets[i2], _heuristicCutoffScore, _breakTime));
+								if (!foundCombis.ContainsKey(normNames[from] + "#" + normPcs[middleKey] + "#" + normStreets[suffixKey])) {
+									foundCombis.Add(normNames[from] + "#" + normPcs[middleKey] + "#" + normStreets[suffixKey], true);
+									_freeCombinations.Add(new CityEnumerator(_gc, normNames[from], joinedWords[from], normPcs[middleKey], normStreets[suffixKey], _heuristicCutoffScore, _breakTime));
 								}
 							}
 							// CityEnumerator with Middle-Part of Name and both Pcs (if available)
 							if (normPcs[from] != null) {
-								if (!foundCombis.ContainsKey(normNames[i1] + "#" + normPcs[from] + "#" + normStreets[i2])) {
-									foundCombis.Add(normNames[i1] + "#" + normPcs[from] + "#" + normStreets[i2], true);
-									_freeCombinations.Add(new CityEnumerator(_gc, normNames[i1], joinedWords[i1], normPcs[from], normStreets[i2], _heuristicCutoffScore, _breakTime));
+								if (!foundCombis.ContainsKey(normNames[middleKey] + "#" + normPcs[from] + "#" + normStreets[suffixKey])) {
+									foundCombis.Add(normNames[middleKey] + "#" + normPcs[from] + "#" + normStreets[suffixKey], true);
+									_freeCombinations.Add(new CityEnumerator(_gc, normNames[middleKey], joinedWords[middleKey], normPcs[from], normStreets[suffixKey], _heuristicCutoffScore, _breakTime));
 								}
 							}
 							// CityEnumerator with middle part of Name and end-Pc (if available)
-							if (normPcs[i2] != null) {
-								if (!foundCombis.ContainsKey(normNames[i1] + "#" + normPcs[i2] + "#" + normStreets[from])) {
-									foundCombis.Add(normNames[i1] + "#" + normPcs[i2] + "#" + normStreets[from], true);
-									_freeCombinations.Add(new CityEnumerator(_gc, normNames[i1], joinedWords[i1], normPcs[i2], normStreets[from], _heuristicCutoffScore, _breakTime));
+							if (normPcs[suffixKey] != null) {
+								if (!foundCombis.ContainsKey(normNames[middleKey] + "#" + normPcs[suffixKey] + "#" + normStreets[from])) {
+									foundCombis.Add(normNames[middleKey] + "#" + normPcs[suffixKey] + "#" + normStreets[from], true);
+									_freeCombinations.Add(new CityEnumerator(_gc, normNames[middleKey], joinedWords[middleKey], normPcs[suffixKey], normStreets[from], _heuristicCutoffScore, _breakTime));
 								}
 							}
 							// CityEnumerator with end of Name and start Pc (if available)
-							if (normPcs[i1] != null) {
-								if (!foundCombis.ContainsKey(normNames[i2] + "#" + normPcs[i1] + "#" + normStreets[from])) {
-									foundCombis.Add(normNames[i2] + "#" + normPcs[i1] + "#" + normStreets[from], true);
-									_freeCombinations.Add(new CityEnumerator(_gc, normNames[i2], joinedWords[i2], normPcs[i1], normStreets[from], _heuristicCutoffScore, _breakTime));
+							if (normPcs[middleKey] != null) {
+								if (!foundCombis.ContainsKey(normNames[suffixKey] + "#" + normPcs[middleKey] + "#" + normStreets[from])) {
+									foundCombis.Add(normNames[suffixKey] + "#" + normPcs[middleKey] + "#" + normStreets[from], true);
+									_freeCombinations.Add(new CityEnumerator(_gc, normNames[suffixKey], joinedWords[suffixKey], normPcs[middleKey], normStreets[from], _heuristicCutoffScore, _breakTime));
 								}
 							}
 						}

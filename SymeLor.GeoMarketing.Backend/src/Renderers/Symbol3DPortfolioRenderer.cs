@@ -870,12 +870,12 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
         /// </summary>
         protected override int GetSymbolIndex(int objectIndex)
         {
-            int index1; // Shape
-            int index2; // Color
-            int index3; // Size
+            int shapeIndex; // Shape
+            int colorIndex; // Color
+            int sizeIndex; // Size
             if (_columnShape == null)
             {
-                index1 = 0;
+                shapeIndex = 0;
             }
             else if (_data.UsesValues_Shape)
             {
@@ -884,31 +884,31 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     return -1;
                 }
-                object value1 = _columnShape[objectIndex];
+                object shapeValue = _columnShape[objectIndex];
                 try
                 {
                     // Values_Shape is sorted by SetParameter, using the natural string comparer
                     // when the values are strings. The binary search must use the same ordering.
                     if (_data.Values_Shape.Length > 0 && _data.Values_Shape[0] is string)
                     {
-                        index1 = Array.BinarySearch(_data.Values_Shape, value1, _stringComparer);
+                        shapeIndex = Array.BinarySearch(_data.Values_Shape, shapeValue, _stringComparer);
                     }
                     else
                     {
-                        index1 = Array.BinarySearch(_data.Values_Shape, value1);
+                        shapeIndex = Array.BinarySearch(_data.Values_Shape, shapeValue);
                     }
                 }
                 catch (InvalidOperationException)
                 {
-                    index1 = -1;
+                    shapeIndex = -1;
                 }
                 // The linear search also covers arrays loaded from files and not yet re-sorted by
                 // SetParameter.
-                if (index1 < 0)
+                if (shapeIndex < 0)
                 {
-                    index1 = Array.IndexOf(_data.Values_Shape, value1);
+                    shapeIndex = Array.IndexOf(_data.Values_Shape, shapeValue);
                 }
-                if (index1 < 0)
+                if (shapeIndex < 0)
                 {
                     return -1;
                 }
@@ -922,20 +922,20 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 decimal value = _columnShape.GetValueAsDecimal(objectIndex);
                 // Ranges are matched through their own inclusion mode. A value outside every range
                 // gives -1.
-                index1 = Column.GetCategoryIndex(value, _data.Categories_Shape);
-                if (index1 < 0)
+                shapeIndex = Column.GetCategoryIndex(value, _data.Categories_Shape);
+                if (shapeIndex < 0)
                 {
                     return -1;
                 }
             }
 
-            int max1;
+            int colorCount;
             if (_columnColor == null)
             {
-                index2 = 0;
-                // max1 is the colour count that the shape index is scaled by. An unused dimension
+                colorIndex = 0;
+                // The shape index is scaled by colorCount. An unused dimension
                 // counts as 1.
-                max1 = 1;
+                colorCount = 1;
             }
             else if (_data.UsesValues_Color)
             {
@@ -943,31 +943,31 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     return -1;
                 }
-                object value2 = _columnColor[objectIndex];
+                object colorValue = _columnColor[objectIndex];
                 try
                 {
                     if (_data.Values_Color.Length > 0 && _data.Values_Color[0] is string)
                     {
-                        index2 = Array.BinarySearch(_data.Values_Color, value2, _stringComparer);
+                        colorIndex = Array.BinarySearch(_data.Values_Color, colorValue, _stringComparer);
                     }
                     else
                     {
-                        index2 = Array.BinarySearch(_data.Values_Color, value2);
+                        colorIndex = Array.BinarySearch(_data.Values_Color, colorValue);
                     }
                 }
                 catch (InvalidOperationException)
                 {
-                    index2 = -1;
+                    colorIndex = -1;
                 }
-                if (index2 < 0)
+                if (colorIndex < 0)
                 {
-                    index2 = Array.IndexOf(_data.Values_Color, value2);
+                    colorIndex = Array.IndexOf(_data.Values_Color, colorValue);
                 }
-                if (index2 < 0)
+                if (colorIndex < 0)
                 {
                     return -1;
                 }
-                max1 = _data.Values_Color.Length;
+                colorCount = _data.Values_Color.Length;
             }
             else
             {
@@ -976,30 +976,30 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     return -1;
                 }
                 decimal value = _columnColor.GetValueAsDecimal(objectIndex);
-                index2 = Column.GetCategoryIndex(value, _data.Categories_Color);
-                if (index2 < 0)
+                colorIndex = Column.GetCategoryIndex(value, _data.Categories_Color);
+                if (colorIndex < 0)
                 {
                     return -1;
                 }
-                max1 = _data.Categories_Color.Length;
+                colorCount = _data.Categories_Color.Length;
             }
 
-            int max3;
+            int sizeCount;
             // In Override stagger mode, the size slot is taken from the individual renderer's own
             // symbol index instead of a size column.
             if (_data.SizeStagger.Type == SizeStaggerType.UseIndividual && _symbolRenderer != null)
             {
-                index3 = _symbolRenderer.GetSymbolIndex(objectIndex);
-                if (index3 < 0)
+                sizeIndex = _symbolRenderer.GetSymbolIndex(objectIndex);
+                if (sizeIndex < 0)
                 {
                     return -1;
                 }
-                max3 = _symbolRenderer.SymbolCount;
+                sizeCount = _symbolRenderer.SymbolCount;
             }
             else if (_columnSize == null)
             {
-                index3 = 0;
-                max3 = 1;
+                sizeIndex = 0;
+                sizeCount = 1;
             }
             else if (_data.UsesValues_Size)
             {
@@ -1007,31 +1007,31 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                 {
                     return -1;
                 }
-                object value3 = _columnSize[objectIndex];
+                object sizeValue = _columnSize[objectIndex];
                 try
                 {
                     if (_data.Values_Size.Length > 0 && _data.Values_Size[0] is string)
                     {
-                        index3 = Array.BinarySearch(_data.Values_Size, value3, _stringComparer);
+                        sizeIndex = Array.BinarySearch(_data.Values_Size, sizeValue, _stringComparer);
                     }
                     else
                     {
-                        index3 = Array.BinarySearch(_data.Values_Size, value3);
+                        sizeIndex = Array.BinarySearch(_data.Values_Size, sizeValue);
                     }
                 }
                 catch (InvalidOperationException)
                 {
-                    index3 = -1;
+                    sizeIndex = -1;
                 }
-                if (index3 < 0)
+                if (sizeIndex < 0)
                 {
-                    index3 = Array.IndexOf(_data.Values_Size, value3);
+                    sizeIndex = Array.IndexOf(_data.Values_Size, sizeValue);
                 }
-                if (index3 < 0)
+                if (sizeIndex < 0)
                 {
                     return -1;
                 }
-                max3 = _data.Values_Size.Length;
+                sizeCount = _data.Values_Size.Length;
             }
             else
             {
@@ -1040,21 +1040,21 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     return -1;
                 }
                 decimal value = _columnSize.GetValueAsDecimal(objectIndex);
-                index3 = Column.GetCategoryIndex(value, _data.Categories_Size);
-                if (index3 < 0)
+                sizeIndex = Column.GetCategoryIndex(value, _data.Categories_Size);
+                if (sizeIndex < 0)
                 {
                     return -1;
                 }
-                max3 = _data.Categories_Size.Length;
+                sizeCount = _data.Categories_Size.Length;
             }
 
             // Mixed-radix index: (shape × colours + colour) × sizes + size. For example, with 4
             // colours and 2 sizes, shape 2, colour 1, size 0 gives (2 × 4 + 1) × 2 + 0 = 18.
-            int symbolIndex = index1;
-            symbolIndex *= max1;
-            symbolIndex += index2;
-            symbolIndex *= max3;
-            symbolIndex += index3;
+            int symbolIndex = shapeIndex;
+            symbolIndex *= colorCount;
+            symbolIndex += colorIndex;
+            symbolIndex *= sizeCount;
+            symbolIndex += sizeIndex;
             return symbolIndex;
         }
 
