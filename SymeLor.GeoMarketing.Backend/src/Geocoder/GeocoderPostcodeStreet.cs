@@ -95,8 +95,7 @@ namespace SymeLor.GeoMarketing.Backend.Geocoder
                         // With no city the candidate list is empty, so GeocodeStreet works from
                         // the postcodes alone; 50 base points mark a match that rests only on the
                         // postcode.
-                        GeocodeResult result = GeocodeStreet(new List<PartId>(), new List<int>(), postcodeList, street, city.Length, basispoints, correctPostcodeIndex, correctPostcode, nonLatinCityInput);
-                        return result;
+                        return GeocodeStreet(new List<PartId>(), new List<int>(), postcodeList, street, city.Length, basispoints, correctPostcodeIndex, correctPostcode, nonLatinCityInput);
                     }
                 }
 

@@ -62,8 +62,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                         // for the conversion.
                         if (skinItem == null)
                             skinItem = _mapLayer;
-                        RectF rect = GetChartRectangle(index, skinItem.Map, false);
-                        return rect;
+                        return GetChartRectangle(index, skinItem.Map, false);
                     case "KEYAT":
                         // A null second key means the hit test runs against the renderer's own map
                         // layer.

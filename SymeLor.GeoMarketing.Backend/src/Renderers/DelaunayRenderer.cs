@@ -2289,8 +2289,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             double y = ((x1 * y2 - y1 * x2) * (y3 - y4) - (y1 - y2) * (x3 * y4 - y3 * x4)) /
                        ((x1 - x2) * (y3 - y4) - (y1 - y2) * (x3 - x4));
 
-            var cutPoint = new Point((int)Math.Round(x), (int)Math.Round(y));
-            return cutPoint;
+            return new Point((int)Math.Round(x), (int)Math.Round(y));
         }
         public void DrawSelection(BoundingBox geoBox, DrawManager drawManager,
         DrawManagerBuffer dmBuffer, int safeGeoDistance,

@@ -4203,8 +4203,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 		public Point UnprojectLabelPoint(int unsortedIndex, Point labelPoint, IProjection projection, Transformation transformation)
 		{
 			bool isInverse;
-			Point p = Map.LayoutToGeo(projection, transformation, labelPoint, out isInverse);
-			return p;
+			return Map.LayoutToGeo(projection, transformation, labelPoint, out isInverse);
 		}
 		
 		public void AddRedrawIndex(Column column, int objIndex, bool onlyActiveUser)

@@ -94,8 +94,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             bool dummy_hasColumnData;
             string[] txt = GetLabelText(usedColumns, objIdx, out dummy, out dummy, out dummy_hasColumnData);
 
-            RectF box = DrawManager.GetFormattedLayoutTextBoundingRect(anchor, lrr.Angle, txt, align, fonts_desc);
-            return box;
+            return DrawManager.GetFormattedLayoutTextBoundingRect(anchor, lrr.Angle, txt, align, fonts_desc);
         }
 
         /// <summary>
@@ -150,8 +149,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             bool dummy_hasColumnData;
             string[] txt = GetLabelText(usedColumns, objIdx, out dummy, out dummy, out dummy_hasColumnData);
 
-            RectF box = DrawManager.GetFormattedLayoutTextBoundingRect(anchor, lrr.Angle, txt, align, fonts_desc);
-            return box;
+            return DrawManager.GetFormattedLayoutTextBoundingRect(anchor, lrr.Angle, txt, align, fonts_desc);
         }
 
 
@@ -262,7 +260,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             // The four offset values are written only when a map layer is attached. GetDataSize
             // counts them under the same condition.
-            bool hasMaximumLabelOffset = ((object)_mapLayer != null);
+            bool hasMaximumLabelOffset = (_mapLayer != null);
 
 
             lrend.Flags = 0;

@@ -863,8 +863,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                             if (mapItem == null)
                                 mapItem = _mapLayer;                                    // use default
 
-                            Point[] bounds = GetBoundingPolygon(unsortedIndex, mapItem, dc);
-                            return bounds;
+                            return GetBoundingPolygon(unsortedIndex, mapItem, dc);
                         }
                     case "LAYOUT_RECT_I":
                         {
