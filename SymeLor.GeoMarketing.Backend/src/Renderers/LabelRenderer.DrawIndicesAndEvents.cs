@@ -510,11 +510,10 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             IEventSource sender, EventHub.EventType type,
             bool postEvent, object[] args)
         {
-            // [Bug #73353] Only listen to the redraw events coming from the
+            // Only listen to the redraw events coming from the
             // active renderer or indivudal renderer (using only an individual
             // matching renderer otherwise will cause duplicate redraws in
             // MapLayer on the same events).
-            // Compare Dev Bug #73353.
 
             IBackendRenderer hostActiveRenderer =
                 _mapLayer.ActiveRenderer as IBackendRenderer;
@@ -630,7 +629,6 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
                     // function, this caused delays in case of larger object
                     // ranges because of flushing pending events in the main
                     // thread (when using Subnavigator for example).
-                    // Compare Bug #77099.
                     if (visibleIndices.Count >= 50)
                     {
                         ta.HandleLabelRedraw(this,
@@ -758,7 +756,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
 
             for (int i = 0; i < _columns.Count; i++)
             {
-                // Bug #59405: It can happen that a label column (_columns) has no more
+                // It can happen that a label column (_columns) has no more
                 // corresponding column (if the column was deleted for example). This has to be checked in here.
                 Column column = _layer.GetColumnByID(_columns[i]) as Column;
                 if (column == null)
@@ -834,14 +832,14 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             }
 
             
-            // Bug #103235: The maximum label offset was calculated the wrong way in some cases.
+            // The maximum label offset was calculated the wrong way in some cases.
             // This could lead to faulty label redraw calculation (happened after adding translations in
             // a user function and afterwards reverting to the previous paste version).
             // Moreover this caused the maximum label offset value to be different between the creating
             // and consuming transaction. For reasons not very clear this had a negative impact for
             // the label redraw in this particular case.
             // Therefore the calculation was modified to yield comparable results (depending only on the
-            // longest label) and added a couple of safeness factors for rounding issues (Bug #69374).
+            // longest label) and added a couple of safeness factors for rounding issues.
             rc.Top = (int)Math.Ceiling(maximumLabelOffsetNorm);
             rc.Right = (int)Math.Ceiling(maximumLabelOffsetNorm);
             rc.Bottom = -rc.Top;
@@ -988,7 +986,7 @@ namespace SymeLor.GeoMarketing.Backend.Renderers
             {
                 // Also initialize the correct maximum offset value in the BlackLayer related copies
                 // as well, otherwise the label redraw calculation is messed up and could return
-                // different values depending on the Undo/Redo state (cmp. Bug #103235).
+                // different values depending on the Undo/Redo state.
                 lr.InitMaxLabelOffset();
             }
 
