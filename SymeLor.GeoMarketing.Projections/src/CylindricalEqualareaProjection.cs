@@ -226,46 +226,46 @@ namespace SymeLor.GeoMarketing.Projections
       {
         p.X = (float) (Math.Sign((float) p.X) * this._f3);
       }
-      int num = ((int) Math.Round((double) (p.X * this._f4))) + this._centralMeridian;
-      while (num < -180000000)
+      int longitude = ((int) Math.Round((double) (p.X * this._f4))) + this._centralMeridian;
+      while (longitude < -180000000)
       {
-        num += 360000000;
+        longitude += 360000000;
       }
-      while (num > 180000000)
+      while (longitude > 180000000)
       {
-        num -= 360000000;
+        longitude -= 360000000;
       }
-      int num2 = (int) Math.Round((Math.Asin(Math.Max(-1.0, Math.Min(1.0, (double) (p.Y * this._f5)))) * C2));
-      if (num2 > 90000000)
+      int latitude = (int) Math.Round((Math.Asin(Math.Max(-1.0, Math.Min(1.0, (double) (p.Y * this._f5)))) * C2));
+      if (latitude > 90000000)
       {
-        num2 = 90000000;
+        latitude = 90000000;
       }
-      if (num2 < -90000000)
+      if (latitude < -90000000)
       {
-        num2 = -90000000;
+        latitude = -90000000;
       }
-      return new Point(num, num2);
+      return new Point(longitude, latitude);
     }
 
     public override BoundingBox Unproject(RectF rect)
     {
-      Point test = this.Unproject(new PointF(rect.Left, rect.Bottom));
-      Point point2 = this.Unproject(new PointF(rect.Right, rect.Top));
+      Point bottomLeft = this.Unproject(new PointF(rect.Left, rect.Bottom));
+      Point topRight = this.Unproject(new PointF(rect.Right, rect.Top));
       if ((rect.Left <= -this._f3) && (rect.Right >= this._f3))
       {
         // A rectangle that spans the full width maps to all longitudes. The two extra arguments
         // are passed as 0 and 360000000.
-        return new BoundingBox(-180000000, test.Y, 180000000, point2.Y, 0, 360000000);
+        return new BoundingBox(-180000000, bottomLeft.Y, 180000000, topRight.Y, 0, 360000000);
       }
-      if (point2.X < test.X)
+      if (topRight.X < bottomLeft.X)
       {
-        if ((point2.X < 0) && (test.X > 0))
+        if ((topRight.X < 0) && (bottomLeft.X > 0))
         {
-          return new BoundingBox(test.X, test.Y, point2.X, point2.Y);
+          return new BoundingBox(bottomLeft.X, bottomLeft.Y, topRight.X, topRight.Y);
         }
-        return new BoundingBox(-180000000, test.Y, 180000000, point2.Y, 0, 360000000);
+        return new BoundingBox(-180000000, bottomLeft.Y, 180000000, topRight.Y, 0, 360000000);
       }
-      return new BoundingBox(test.X, test.Y, point2.X, point2.Y);
+      return new BoundingBox(bottomLeft.X, bottomLeft.Y, topRight.X, topRight.Y);
     }
 
     public override double Unproject(float logicalDist, Point referencePoint)

@@ -215,62 +215,62 @@ namespace SymeLor.GeoMarketing.Projections
       // is recovered.
       if (this._widthFactor == 0f)
       {
-        int num4 = (int) Math.Round((double) (p.Y * C3));
-        if (num4 > 90000000)
+        int poleLatitude = (int) Math.Round((double) (p.Y * C3));
+        if (poleLatitude > 90000000)
         {
-          num4 = 90000000;
+          poleLatitude = 90000000;
         }
-        if (num4 < -90000000)
+        if (poleLatitude < -90000000)
         {
-          num4 = -90000000;
+          poleLatitude = -90000000;
         }
-        return new Point(this._centralMeridian, num4);
+        return new Point(this._centralMeridian, poleLatitude);
       }
       if (Math.Abs(p.X) > this._f2)
       {
         p.X = (float) (Math.Sign((float) p.X) * this._f2);
       }
-      int num = ((int) Math.Round((double) (p.X * this._f3))) + this._centralMeridian;
-      while (num < -180000000)
+      int longitude = ((int) Math.Round((double) (p.X * this._f3))) + this._centralMeridian;
+      while (longitude < -180000000)
       {
-        num += 360000000;
+        longitude += 360000000;
       }
-      while (num > 180000000)
+      while (longitude > 180000000)
       {
-        num -= 360000000;
+        longitude -= 360000000;
       }
-      int num2 = (int) Math.Round((double) (p.Y * this._f4));
-      if (num2 > 90000000)
+      int latitude = (int) Math.Round((double) (p.Y * this._f4));
+      if (latitude > 90000000)
       {
-        num2 = 90000000;
+        latitude = 90000000;
       }
-      if (num2 < -90000000)
+      if (latitude < -90000000)
       {
-        num2 = -90000000;
+        latitude = -90000000;
       }
-      return new Point(num, num2);
+      return new Point(longitude, latitude);
     }
 
     public override BoundingBox Unproject(RectF rect)
     {
-      Point test = this.Unproject(new PointF(rect.Left, rect.Bottom));
-      Point point2 = this.Unproject(new PointF(rect.Right, rect.Top));
+      Point bottomLeft = this.Unproject(new PointF(rect.Left, rect.Bottom));
+      Point topRight = this.Unproject(new PointF(rect.Right, rect.Top));
       // 20037.5 km is R·π, the half-width of the map before it is scaled by the width factor.
       if ((rect.Left <= (-20037.508993197098 * this._widthFactor)) && (rect.Right >= (20037.508993197098 * this._widthFactor)))
       {
-        return new BoundingBox(-180000000, test.Y, 180000000, point2.Y, 0, 360000000);
+        return new BoundingBox(-180000000, bottomLeft.Y, 180000000, topRight.Y, 0, 360000000);
       }
-      if (point2.X < test.X)
+      if (topRight.X < bottomLeft.X)
       {
-        if ((point2.X < 0) && (test.X > 0))
+        if ((topRight.X < 0) && (bottomLeft.X > 0))
         {
           // This branch handles a box that wraps the seam. Unlike the equal-area version, it
           // passes the west and east longitudes as the extra arguments.
-          return new BoundingBox(-180000000, test.Y, 180000000, point2.Y, test.X, point2.X);
+          return new BoundingBox(-180000000, bottomLeft.Y, 180000000, topRight.Y, bottomLeft.X, topRight.X);
         }
-        return new BoundingBox(-180000000, test.Y, 180000000, point2.Y, 0, 360000000);
+        return new BoundingBox(-180000000, bottomLeft.Y, 180000000, topRight.Y, 0, 360000000);
       }
-      return new BoundingBox(test.X, test.Y, point2.X, point2.Y);
+      return new BoundingBox(bottomLeft.X, bottomLeft.Y, topRight.X, topRight.Y);
     }
 
     public override double Unproject(float logicalDist, Point referencePoint)

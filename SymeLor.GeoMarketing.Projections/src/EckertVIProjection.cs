@@ -168,24 +168,24 @@ namespace SymeLor.GeoMarketing.Projections
         p.X += 360000000;
       while (p.X > 180000000)
         p.X -= 360000000;
-      double num1 = System.Math.Sin((double) p.Y * 1.7453292519943295E-08);
-      double num2 = (double) p.Y * 1.7453292519943295E-08;
-      double num3 = 0.0;
-      double num4 = System.Math.Cos(num2);
-      double num5;
+      double sinLatitude = System.Math.Sin((double) p.Y * 1.7453292519943295E-08);
+      double theta = (double) p.Y * 1.7453292519943295E-08;
+      double lastStep = 0.0;
+      double cosTheta = System.Math.Cos(theta);
+      double step;
       // Newton iteration for the auxiliary angle θ in θ + sin θ = (1 + π/2)·sin φ. It starts from
       // θ = φ and stops when the step is at most 1e-7 rad.
       do
       {
-        double num6 = System.Math.Sin(num2);
-        double num7 = -(num2 + num6 - 2.5707963267948966 * num1) / (1.0 + num4);
-        num3 = num5 = num7;
-        num2 += num7;
-        num4 = System.Math.Cos(num2);
+        double sinTheta = System.Math.Sin(theta);
+        double correction = -(theta + sinTheta - 2.5707963267948966 * sinLatitude) / (1.0 + cosTheta);
+        lastStep = step = correction;
+        theta += correction;
+        cosTheta = System.Math.Cos(theta);
       }
-      while (System.Math.Abs(num5) > 1E-07);
+      while (System.Math.Abs(step) > 1E-07);
       // x = λ(1 + cos θ)·R/√(2+π) and y = 2R·θ/√(2+π), with R = 6378.137 km.
-      return new PointF((float) ((double) p.X * 1.7453292519943295E-08 * (1.0 + num4) * 2812.8399681123415), (float) (5625.6799362246829 * num2));
+      return new PointF((float) ((double) p.X * 1.7453292519943295E-08 * (1.0 + cosTheta) * 2812.8399681123415), (float) (5625.6799362246829 * theta));
     }
 
     public override RectF Project(BoundingBox bbox)
@@ -258,23 +258,23 @@ namespace SymeLor.GeoMarketing.Projections
         p.Y = (float) ((double) System.Math.Sign(p.Y) * 8836.79737954548);
       if ((double) System.Math.Abs(p.X) > 8836.79737954548 + System.Math.Max(System.Math.Cos((double) p.Y * 0.00017775629103263318), 0.0) * 8836.79737954548)
         p.X = (float) ((double) System.Math.Sign(p.X) * (8836.79737954548 + System.Math.Max(System.Math.Cos((double) p.Y * 0.00017775629103263318), 0.0) * 8836.79737954548));
-      double num1 = System.Math.Sign(0.00017775629103263318 * (double) p.Y);
-      double Value1 = 0.00017775629103263318 * (double) p.Y;
-      if (System.Math.Abs(Value1) > 1.5707963267948966)
-        Value1 = num1 * 1.5707963267948966;
+      double latitudeSign = System.Math.Sign(0.00017775629103263318 * (double) p.Y);
+      double theta = 0.00017775629103263318 * (double) p.Y;
+      if (System.Math.Abs(theta) > 1.5707963267948966)
+        theta = latitudeSign * 1.5707963267948966;
       // This inverts the x formula above. The result goes back to millionths of a degree, plus the
       // central meridian.
-      int num2 = (int) System.Math.Round(SQRT_2PLUSPI * (double) p.X / (6378.1372070312500 * (1.0 + System.Math.Cos(Value1))) * 57295779.513082327) + this._centralMeridian;
-      int num3 = (int) System.Math.Round(System.Math.Asin((Value1 + System.Math.Sin(Value1)) / 2.5707963267948966) * 57295779.513082327);
-      while (num2 < -180000000)
-        num2 += 360000000;
-      while (num2 > 180000000)
-        num2 -= 360000000;
-      if (num3 > 90000000)
-        num3 = 90000000;
-      if (num3 < -90000000)
-        num3 = -90000000;
-      return new Point(num2, num3);
+      int longitude = (int) System.Math.Round(SQRT_2PLUSPI * (double) p.X / (6378.1372070312500 * (1.0 + System.Math.Cos(theta))) * 57295779.513082327) + this._centralMeridian;
+      int latitude = (int) System.Math.Round(System.Math.Asin((theta + System.Math.Sin(theta)) / 2.5707963267948966) * 57295779.513082327);
+      while (longitude < -180000000)
+        longitude += 360000000;
+      while (longitude > 180000000)
+        longitude -= 360000000;
+      if (latitude > 90000000)
+        latitude = 90000000;
+      if (latitude < -90000000)
+        latitude = -90000000;
+      return new Point(longitude, latitude);
     }
 
     /// <summary>
@@ -284,11 +284,11 @@ namespace SymeLor.GeoMarketing.Projections
     /// </summary>
     private BoundingBox BBoxUnprojectAtY(float y, float left, float right)
     {
-      double num1 = System.Math.Max(System.Math.Cos((double) y * 0.00017775629103263318), 0.0);
-      double num2 = (num1 + 1.0) * 8836.79737954548;
-      if ((double) left <= -num2)
+      double cosTheta = System.Math.Max(System.Math.Cos((double) y * 0.00017775629103263318), 0.0);
+      double halfWidth = (cosTheta + 1.0) * 8836.79737954548;
+      if ((double) left <= -halfWidth)
       {
-        if ((double) right >= num2)
+        if ((double) right >= halfWidth)
         {
           int y1 = this.Unproject(new PointF(0.0f, y)).Y;
           return new BoundingBox(-180000000, y1, 180000000, y1, 0, 360000000);
@@ -296,14 +296,14 @@ namespace SymeLor.GeoMarketing.Projections
         Point point = this.Unproject(new PointF(right, y));
         return new BoundingBox(this._cutMeridian, point.Y, point.X, point.Y);
       }
-      if ((double) right >= num2)
+      if ((double) right >= halfWidth)
       {
         Point point = this.Unproject(new PointF(left, y));
         return new BoundingBox(point.X, point.Y, this._cutMeridian, point.Y);
       }
-      Point point1 = this.Unproject(new PointF(left, y));
-      Point point2 = this.Unproject(new PointF(right, y));
-      return new BoundingBox(point1.X, point1.Y, point2.X, point1.Y);
+      Point leftPoint = this.Unproject(new PointF(left, y));
+      Point rightPoint = this.Unproject(new PointF(right, y));
+      return new BoundingBox(leftPoint.X, leftPoint.Y, rightPoint.X, leftPoint.Y);
     }
 
     public override BoundingBox Unproject(RectF rect)

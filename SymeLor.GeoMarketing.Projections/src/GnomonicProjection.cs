@@ -89,12 +89,12 @@ namespace SymeLor.GeoMarketing.Projections
       {
         p.X -= 360000000;
       }
-      double num = Math.Cos((double) p.Y * C1);
-      double num2 = Math.Sin((double) p.Y * C1);
-      double num3 = Math.Cos((double) p.X * C1);
+      double cosLatitude = Math.Cos((double) p.Y * C1);
+      double sinLatitude = Math.Sin((double) p.Y * C1);
+      double cosLongitudeOffset = Math.Cos((double) p.X * C1);
       // This is the cosine of the angular distance from the centre. A point is projectable only
       // when that cosine is positive, which means it lies strictly within 90° of the centre.
-      return ((this._sinPhi1 * num2) + ((this._cosPhi1 * num) * num3)) > 0.0;
+      return ((this._sinPhi1 * sinLatitude) + ((this._cosPhi1 * cosLatitude) * cosLongitudeOffset)) > 0.0;
     }
 
     public override PointF Project(Point p)
@@ -108,24 +108,24 @@ namespace SymeLor.GeoMarketing.Projections
       {
         p.X -= 360000000;
       }
-      double num = Math.Cos((double) p.Y * C1);
-      double num2 = Math.Sin((double) p.Y * C1);
-      double num3 = Math.Cos((double) p.X * C1);
-      double num4 = (this._sinPhi1 * num2) + ((this._cosPhi1 * num) * num3);
-      double num5 = 0.0;
+      double cosLatitude = Math.Cos((double) p.Y * C1);
+      double sinLatitude = Math.Sin((double) p.Y * C1);
+      double cosLongitudeOffset = Math.Cos((double) p.X * C1);
+      double cosDistance = (this._sinPhi1 * sinLatitude) + ((this._cosPhi1 * cosLatitude) * cosLongitudeOffset);
+      double scale = 0.0;
       // Points on or beyond the horizon map to infinity rather than dividing by zero or a negative
       // number.
-      if (num4 <= 0.0)
+      if (cosDistance <= 0.0)
       {
-        num5 = double.PositiveInfinity;
+        scale = double.PositiveInfinity;
       }
       else
       {
-        num5 = 1.0 / num4;
+        scale = 1.0 / cosDistance;
       }
       // 6378.137 is the Earth radius in km. Map coordinates are R·tan(c) along the bearing from
       // the centre, where c is the angular distance.
-      return new PointF((float) (((6378.13720703125 * num5) * num) * Math.Sin((double) p.X * C1)), (float) ((6378.13720703125 * num5) * ((this._cosPhi1 * num2) - ((this._sinPhi1 * num) * num3))));
+      return new PointF((float) (((6378.13720703125 * scale) * cosLatitude) * Math.Sin((double) p.X * C1)), (float) ((6378.13720703125 * scale) * ((this._cosPhi1 * sinLatitude) - ((this._sinPhi1 * cosLatitude) * cosLongitudeOffset))));
     }
 
     public override RectF Project(BoundingBox bbox)
@@ -144,17 +144,17 @@ namespace SymeLor.GeoMarketing.Projections
       {
         referencePoint.X -= 360000000;
       }
-      double a = Math.Cos((double) referencePoint.Y * C1);
-      double num2 = Math.Sin((double) referencePoint.Y * C1);
-      double b = Math.Cos((double) referencePoint.X * C1);
-      double num4 = (this._sinPhi1 * num2) + ((this._cosPhi1 * a) * b);
-      if (num4 <= 0.0)
+      double cosLatitude = Math.Cos((double) referencePoint.Y * C1);
+      double sinLatitude = Math.Sin((double) referencePoint.Y * C1);
+      double cosLongitudeOffset = Math.Cos((double) referencePoint.X * C1);
+      double cosDistance = (this._sinPhi1 * sinLatitude) + ((this._cosPhi1 * cosLatitude) * cosLongitudeOffset);
+      if (cosDistance <= 0.0)
       {
         return float.PositiveInfinity;
       }
       // Local scale grows as cos(c)^-1.5 in this formula. At c = 60°, cos c = 0.5, so 1 km becomes
       // about 2.83 units. Beyond the horizon the result is infinite.
-      return (float) (geoDist / Math.Sqrt((num4 * num4) * num4));
+      return (float) (geoDist / Math.Sqrt((cosDistance * cosDistance) * cosDistance));
     }
 
     public override bool CanUnproject(PointF p)
@@ -164,56 +164,56 @@ namespace SymeLor.GeoMarketing.Projections
 
     public override Point Unproject(PointF p)
     {
-      double num = Math.Sqrt((double) ((p.X * p.X) + (p.Y * p.Y)));
+      double radius = Math.Sqrt((double) ((p.X * p.X) + (p.Y * p.Y)));
       // At the origin the bearing is undefined, so the centre itself is returned.
-      if (num < 1E-07)
+      if (radius < 1E-07)
       {
         return new Point(this._longitude, this._latitude);
       }
       // Recovers the angular distance c from the map radius, since c = atan(r / R).
-      double a = Math.Atan2(num, 6378.13720703125);
-      double num3 = Math.Cos(a);
-      double num4 = Math.Sin(a);
-      int num5 = 0;
+      double distanceAngle = Math.Atan2(radius, 6378.13720703125);
+      double cosDistance = Math.Cos(distanceAngle);
+      double sinDistance = Math.Sin(distanceAngle);
+      int longitude = 0;
       // At the poles the general bearing formula degenerates, so the longitude is read straight
       // from the direction of the map vector.
       if (this._latitude == 90000000)
       {
-        num5 = ((int) Math.Round((Math.Atan2((double) p.X, (double) -p.Y) * C2))) + this._longitude;
+        longitude = ((int) Math.Round((Math.Atan2((double) p.X, (double) -p.Y) * C2))) + this._longitude;
       }
       else if (this._latitude == -90000000)
       {
-        num5 = ((int) Math.Round((Math.Atan2((double) p.X, (double) p.Y) * C2))) + this._longitude;
+        longitude = ((int) Math.Round((Math.Atan2((double) p.X, (double) p.Y) * C2))) + this._longitude;
       }
       else
       {
-        num5 = ((int) Math.Round((Math.Atan2((double) (p.X * num4), ((num * this._cosPhi1) * num3) - ((p.Y * this._sinPhi1) * num4)) * C2))) + this._longitude;
+        longitude = ((int) Math.Round((Math.Atan2((double) (p.X * sinDistance), ((radius * this._cosPhi1) * cosDistance) - ((p.Y * this._sinPhi1) * sinDistance)) * C2))) + this._longitude;
       }
-      while (num5 < -180000000)
+      while (longitude < -180000000)
       {
-        num5 += 360000000;
+        longitude += 360000000;
       }
-      while (num5 > 180000000)
+      while (longitude > 180000000)
       {
-        num5 -= 360000000;
+        longitude -= 360000000;
       }
       // The latitude is clamped because rounding can push the asin result just past ±90°.
-      int num6 = (int) Math.Round((Math.Asin((num3 * this._sinPhi1) + (((p.Y * num4) * this._cosPhi1) / num)) * C2));
-      if (num6 > 90000000)
+      int latitude = (int) Math.Round((Math.Asin((cosDistance * this._sinPhi1) + (((p.Y * sinDistance) * this._cosPhi1) / radius)) * C2));
+      if (latitude > 90000000)
       {
-        num6 = 90000000;
+        latitude = 90000000;
       }
-      if (num6 < -90000000)
+      if (latitude < -90000000)
       {
-        num6 = -90000000;
+        latitude = -90000000;
       }
-      return new Point(num5, num6);
+      return new Point(longitude, latitude);
     }
 
     public override BoundingBox Unproject(RectF rect)
     {
-      bool flag;
-      return base.HeuristicUnproject(rect, out flag);
+      bool couldProjectAll;
+      return base.HeuristicUnproject(rect, out couldProjectAll);
     }
 
     public override double Unproject(float logicalDist, Point referencePoint)
@@ -227,16 +227,16 @@ namespace SymeLor.GeoMarketing.Projections
       {
         referencePoint.X -= 360000000;
       }
-      double a = Math.Cos((double) referencePoint.Y * C1);
-      double num2 = Math.Sin((double) referencePoint.Y * C1);
-      double b = Math.Cos((double) referencePoint.X * C1);
-      double num4 = (this._sinPhi1 * num2) + ((this._cosPhi1 * a) * b);
-      if (num4 <= 0.0)
+      double cosLatitude = Math.Cos((double) referencePoint.Y * C1);
+      double sinLatitude = Math.Sin((double) referencePoint.Y * C1);
+      double cosLongitudeOffset = Math.Cos((double) referencePoint.X * C1);
+      double cosDistance = (this._sinPhi1 * sinLatitude) + ((this._cosPhi1 * cosLatitude) * cosLongitudeOffset);
+      if (cosDistance <= 0.0)
       {
         // Beyond the horizon no finite distance maps back, so 0 is returned.
         return 0.0;
       }
-      return (((double) logicalDist) * Math.Sqrt((num4 * num4) * num4));
+      return (((double) logicalDist) * Math.Sqrt((cosDistance * cosDistance) * cosDistance));
     }
 
     public override IProjectionFactory Factory
@@ -266,7 +266,7 @@ namespace SymeLor.GeoMarketing.Projections
 
     public override Point CorrectSingularity(Point p)
     {
-      Point point = p;
+      Point original = p;
       p.X -= this._longitude;
       while (p.X < -180000000)
       {
@@ -276,21 +276,21 @@ namespace SymeLor.GeoMarketing.Projections
       {
         p.X -= 360000000;
       }
-      double a = Math.Cos((double) p.Y * C1);
-      double num2 = Math.Sin((double) p.Y * C1);
-      double b = Math.Cos((double) p.X * C1);
-      double num5 = (this._sinPhi1 * num2) + ((this._cosPhi1 * a) * b);
+      double cosLatitude = Math.Cos((double) p.Y * C1);
+      double sinLatitude = Math.Sin((double) p.Y * C1);
+      double cosLongitudeOffset = Math.Cos((double) p.X * C1);
+      double cosDistance = (this._sinPhi1 * sinLatitude) + ((this._cosPhi1 * cosLatitude) * cosLongitudeOffset);
       // Points farther than about 89.7° from the centre (cos c ≤ 0.005) are pulled back onto that
       // ring, along the same bearing, so that they project to finite values.
-      if (num5 > 0.005)
+      if (cosDistance > 0.005)
       {
-        return point;
+        return original;
       }
-      double num6 = Math.Acos(0.005);
-      double y = Math.Sin((double) p.X * C1);
+      double maxDistanceAngle = Math.Acos(0.005);
+      double sinLongitudeOffset = Math.Sin((double) p.X * C1);
       // At the antipode every bearing is equivalent, so π is chosen.
-      double num8 = (point != this._oppositePoint) ? Math.Atan2(a * y, (this._cosPhi1 * num2) - ((this._sinPhi1 * a) * b)) : 3.141592653589793;
-      return this.Unproject(new PointF((float) ((6378.13720703125 * Math.Tan(num6)) * Math.Sin(num8)), (float) (6378.13720703125 * (Math.Tan(num6) * Math.Cos(num8)))));
+      double bearing = (original != this._oppositePoint) ? Math.Atan2(cosLatitude * sinLongitudeOffset, (this._cosPhi1 * sinLatitude) - ((this._sinPhi1 * cosLatitude) * cosLongitudeOffset)) : 3.141592653589793;
+      return this.Unproject(new PointF((float) ((6378.13720703125 * Math.Tan(maxDistanceAngle)) * Math.Sin(bearing)), (float) (6378.13720703125 * (Math.Tan(maxDistanceAngle) * Math.Cos(bearing)))));
     }
 
     public override Point UndistortedCenter

@@ -86,8 +86,8 @@ namespace SymeLor.GeoMarketing.Projections
       cutPoint = this._oppositePoint;
       // A segment counts as cut only when it passes within 0.001 of the antipode's great circle
       // and lies nearer the antipode than the centre.
-      bool flag = (double) GeometryTools.GreatCircleDistance(p, q, this._oppositePoint) < 1.0 / 1000.0 && (double) GeometryTools.GeoDistance(p, this._oppositePoint) + (double) GeometryTools.GeoDistance(q, this._oppositePoint) < (double) GeometryTools.GeoDistance(p, new Point(this._longitude, this._latitude)) + (double) GeometryTools.GeoDistance(q, new Point(this._longitude, this._latitude));
-      return !flag;
+      bool isCut = (double) GeometryTools.GreatCircleDistance(p, q, this._oppositePoint) < 1.0 / 1000.0 && (double) GeometryTools.GeoDistance(p, this._oppositePoint) + (double) GeometryTools.GeoDistance(q, this._oppositePoint) < (double) GeometryTools.GeoDistance(p, new Point(this._longitude, this._latitude)) + (double) GeometryTools.GeoDistance(q, new Point(this._longitude, this._latitude));
+      return !isCut;
     }
 
     public override PointF Project(Point p)
@@ -100,12 +100,12 @@ namespace SymeLor.GeoMarketing.Projections
       // The antipode itself would divide by zero, so it is sent to one point on the rim.
       if (p.Y == -this._latitude && (p.X == -180000000 || p.X == 180000000))
         return new PointF(0.0f, 12756.274f);
-      double num1 = System.Math.Cos((double) p.Y * 1.7453292519943295E-08);
-      double num2 = System.Math.Sin((double) p.Y * 1.7453292519943295E-08);
-      double num3 = System.Math.Cos((double) p.X * 1.7453292519943295E-08);
+      double cosLatitude = System.Math.Cos((double) p.Y * 1.7453292519943295E-08);
+      double sinLatitude = System.Math.Sin((double) p.Y * 1.7453292519943295E-08);
+      double cosLongitudeOffset = System.Math.Cos((double) p.X * 1.7453292519943295E-08);
       // k' = √(2 / (1 + cos c)), where c is the angular distance from the centre.
-      double num4 = System.Math.Sqrt(2.0 / (1.0 + this._sinPhi1 * num2 + this._cosPhi1 * num1 * num3));
-      return new PointF((float) (6378.1372070312500 * num4 * num1 * System.Math.Sin((double) p.X * 1.7453292519943295E-08)), (float) (6378.1372070312500 * num4 * (this._cosPhi1 * num2 - this._sinPhi1 * num1 * num3)));
+      double scale = System.Math.Sqrt(2.0 / (1.0 + this._sinPhi1 * sinLatitude + this._cosPhi1 * cosLatitude * cosLongitudeOffset));
+      return new PointF((float) (6378.1372070312500 * scale * cosLatitude * System.Math.Sin((double) p.X * 1.7453292519943295E-08)), (float) (6378.1372070312500 * scale * (this._cosPhi1 * sinLatitude - this._sinPhi1 * cosLatitude * cosLongitudeOffset)));
     }
 
     public override RectF Project(BoundingBox bbox)

@@ -165,32 +165,32 @@ namespace SymeLor.GeoMarketing.Projections
       if (System.Math.Abs(p.X) > 20037.508993197098)
         p.X = (float) ((double) System.Math.Sign(p.X) * 20037.508993197098);
       // 8983.15 = 1e6·180/20037.509 converts km back to millionths of a degree.
-      int num1 = (int) ((double) System.Math.Round(p.X * 8983.1525496064167)) + this._centralMeridian;
+      int longitude = (int) ((double) System.Math.Round(p.X * 8983.1525496064167)) + this._centralMeridian;
       // Inverse Mercator: φ = atan(sinh(y/R)). Any y gives a finite latitude, which is why
       // CanUnproject checks only x.
-      int num2 = (int) ((double) System.Math.Round(System.Math.Atan(System.Math.Sinh((double) (p.Y / 6378.137f))) * 57295779.513082327));
-      while (num1 < -180000000)
-        num1 += 360000000;
-      while (num1 > 180000000)
-        num1 -= 360000000;
-      return new Point(num1, num2);
+      int latitude = (int) ((double) System.Math.Round(System.Math.Atan(System.Math.Sinh((double) (p.Y / 6378.137f))) * 57295779.513082327));
+      while (longitude < -180000000)
+        longitude += 360000000;
+      while (longitude > 180000000)
+        longitude -= 360000000;
+      return new Point(longitude, latitude);
     }
 
     public override BoundingBox Unproject(RectF rect)
     {
-      Point point1 = this.Unproject(new PointF(rect.Left, rect.Bottom));
-      Point point2 = this.Unproject(new PointF(rect.Right, rect.Top));
+      Point bottomLeft = this.Unproject(new PointF(rect.Left, rect.Bottom));
+      Point topRight = this.Unproject(new PointF(rect.Right, rect.Top));
       if ((double) rect.Left <= -20037.508993197098 && (double) rect.Right >= 20037.508993197098)
-        return new BoundingBox(-180000000, point1.Y, 180000000, point2.Y, 0, 360000000);
+        return new BoundingBox(-180000000, bottomLeft.Y, 180000000, topRight.Y, 0, 360000000);
       // Reversed corner longitudes that straddle zero give a wrap-around box. Any other reversal
       // is widened to all longitudes.
-      if (point2.X < point1.X)
+      if (topRight.X < bottomLeft.X)
       {
-        if (point2.X < 0 && point1.X > 0)
-          return new BoundingBox(point1.X, point1.Y, point2.X, point2.Y);
-        return new BoundingBox(-180000000, point1.Y, 180000000, point2.Y, 0, 360000000);
+        if (topRight.X < 0 && bottomLeft.X > 0)
+          return new BoundingBox(bottomLeft.X, bottomLeft.Y, topRight.X, topRight.Y);
+        return new BoundingBox(-180000000, bottomLeft.Y, 180000000, topRight.Y, 0, 360000000);
       }
-      return new BoundingBox(point1.X, point1.Y, point2.X, point2.Y);
+      return new BoundingBox(bottomLeft.X, bottomLeft.Y, topRight.X, topRight.Y);
     }
 
     public override double Unproject(float logicalDist, Point referencePoint)
