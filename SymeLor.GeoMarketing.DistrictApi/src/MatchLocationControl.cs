@@ -124,7 +124,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
         /// </summary>
         public bool Init(string layerKey, string locationColumnKey, string matchColumnKey)
         {
-            bool flag = false;
+            bool usedDefault = false;
             if (this._ShowNoLocations)
             {
                 if (layerKey == "")
@@ -146,7 +146,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 if (layerKey == "")
                 {
                     this.cbLocationLayer.SelectedIndex = 0;
-                    flag = true;
+                    usedDefault = true;
                 }
                 else
                 {
@@ -155,7 +155,7 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 if (locationColumnKey == "-2147483648")
                 {
                     this.lbLocation.SelectedIndex = 0;
-                    flag = true;
+                    usedDefault = true;
                 }
                 else
                 {
@@ -165,11 +165,11 @@ namespace SymeLor.GeoMarketing.DistrictApi
             if (matchColumnKey == "-2147483648")
             {
                 this.lbTarget.SelectedIndex = 0;
-                flag = true;
-                return flag;
+                usedDefault = true;
+                return usedDefault;
             }
             this.lbTarget.SelectedIndex = this._TargetColumnKeys.IndexOf(matchColumnKey);
-            return flag;
+            return usedDefault;
         }
 
         protected override void Dispose(bool disposing)
@@ -319,17 +319,17 @@ namespace SymeLor.GeoMarketing.DistrictApi
                 // Splits the width in half. At width 400, the location list and combo are 200 wide
                 // at the left, and the target list, text box and label start at x = 202 with
                 // target controls 198 wide.
-                int num = this.Width / 2;
-                this.lbLocation.Width = num;
-                this.cbLocationLayer.Width = num;
-                this.lbTarget.Width = num - 2;
-                this.textBox1.Width = num - 2;
+                int halfWidth = this.Width / 2;
+                this.lbLocation.Width = halfWidth;
+                this.cbLocationLayer.Width = halfWidth;
+                this.lbTarget.Width = halfWidth - 2;
+                this.textBox1.Width = halfWidth - 2;
                 Point location = this.lbTarget.Location;
-                this.lbTarget.Location = new Point(num + 2, location.Y);
+                this.lbTarget.Location = new Point(halfWidth + 2, location.Y);
                 location = this.textBox1.Location;
-                this.textBox1.Location = new Point(num + 2, location.Y);
+                this.textBox1.Location = new Point(halfWidth + 2, location.Y);
                 location = this.label1.Location;
-                this.label1.Location = new Point(num + 2, location.Y);
+                this.label1.Location = new Point(halfWidth + 2, location.Y);
             }
             catch (Exception exception)
             {
@@ -453,18 +453,18 @@ namespace SymeLor.GeoMarketing.DistrictApi
             string toolTip = "";
             if (sender is ListBox)
             {
-                int num = ((ListBox)sender).IndexFromPoint(e.Location);
-                if ((num >= 0) && (num < ((ListBox)sender).Items.Count))
+                int itemIndex = ((ListBox)sender).IndexFromPoint(e.Location);
+                if ((itemIndex >= 0) && (itemIndex < ((ListBox)sender).Items.Count))
                 {
-                    toolTip = ((ListBox)sender).Items[num].ToString();
+                    toolTip = ((ListBox)sender).Items[itemIndex].ToString();
                 }
             }
             else if (sender is CheckedListBox)
             {
-                int num2 = ((CheckedListBox)sender).IndexFromPoint(e.Location);
-                if ((num2 >= 0) && (num2 < ((CheckedListBox)sender).Items.Count))
+                int itemIndex = ((CheckedListBox)sender).IndexFromPoint(e.Location);
+                if ((itemIndex >= 0) && (itemIndex < ((CheckedListBox)sender).Items.Count))
                 {
-                    toolTip = ((CheckedListBox)sender).Items[num2].ToString();
+                    toolTip = ((CheckedListBox)sender).Items[itemIndex].ToString();
                 }
             }
             // The tip is assigned only when its text differs, so moving within one item does not

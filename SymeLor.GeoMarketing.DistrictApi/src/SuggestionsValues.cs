@@ -97,30 +97,30 @@ namespace SymeLor.GeoMarketing.DistrictApi
                     }
                 }
 
-                int index = -1;
+                int fromOwnerIndex = -1;
                 // A negative owner key is never looked up and maps to -1, which later produces the
                 // "not matched" row.
                 if (_SuggestionList[_Indices[j]].FromOwner >= 0)
                 {
-                    index = _BaseLayer.OwnerLayer.GetObjectIndex(_SuggestionList[_Indices[j]].FromOwner);
+                    fromOwnerIndex = _BaseLayer.OwnerLayer.GetObjectIndex(_SuggestionList[_Indices[j]].FromOwner);
                 }
 
-                int index2 = -1;
+                int toOwnerIndex = -1;
                 if (_SuggestionList[_Indices[j]].ToOwner >= 0)
                 {
-                    index2 = _BaseLayer.OwnerLayer.GetObjectIndex(_SuggestionList[_Indices[j]].ToOwner);
+                    toOwnerIndex = _BaseLayer.OwnerLayer.GetObjectIndex(_SuggestionList[_Indices[j]].ToOwner);
                 }
 
                 // Both ends of every suggestion get a row, so an owner that only gives or only
                 // receives is still listed.
-                if (!_OwnerIndices.Contains(index))
+                if (!_OwnerIndices.Contains(fromOwnerIndex))
                 {
-                    _OwnerIndices.Add(index);
+                    _OwnerIndices.Add(fromOwnerIndex);
                 }
 
-                if (!_OwnerIndices.Contains(index2))
+                if (!_OwnerIndices.Contains(toOwnerIndex))
                 {
-                    _OwnerIndices.Add(index2);
+                    _OwnerIndices.Add(toOwnerIndex);
                 }
             }
         }

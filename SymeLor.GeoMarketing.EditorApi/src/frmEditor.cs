@@ -2410,16 +2410,16 @@ namespace SymeLor.GeoMarketing.EditorApi
         {
             if (this.layoutControl1.ActiveMap != null)
             {
-                bool flag = true;
+                bool coordValid = true;
 
-                Point p = layoutControl1.ActiveMap.GeoToLayout(layoutControl1.ActiveMap.CentralPoint, out flag);
+                Point p = layoutControl1.ActiveMap.GeoToLayout(layoutControl1.ActiveMap.CentralPoint, out coordValid);
                 p = this.layoutControl1.DisplayContext.ToPixel(p);
 
                 p.X += xPxl;
                 p.Y += yPxl;
 
                 p = layoutControl1.DisplayContext.ToLayout(p);
-                layoutControl1.ActiveMap.CentralPoint = layoutControl1.ActiveMap.LayoutToGeo(p, out flag);
+                layoutControl1.ActiveMap.CentralPoint = layoutControl1.ActiveMap.LayoutToGeo(p, out coordValid);
             }
         }
 
@@ -2674,10 +2674,10 @@ namespace SymeLor.GeoMarketing.EditorApi
                         // Arrow keys here pan by a fifth of the layout size in layout units, not
                         // in pixels as the modal loops do. Up adds to Y and Down subtracts, the
                         // reverse of the pixel-based panning.
-                        bool flag = true;
-                        Point p = layoutControl1.ActiveMap.GeoToLayout(layoutControl1.ActiveMap.CentralPoint, out flag);
+                        bool coordValid = true;
+                        Point p = layoutControl1.ActiveMap.GeoToLayout(layoutControl1.ActiveMap.CentralPoint, out coordValid);
                         p.X = p.X - (_Layout.Size.Width / 5);
-                        layoutControl1.ActiveMap.CentralPoint = layoutControl1.ActiveMap.LayoutToGeo(p, out flag);
+                        layoutControl1.ActiveMap.CentralPoint = layoutControl1.ActiveMap.LayoutToGeo(p, out coordValid);
                         break;
                     }
 
@@ -2687,10 +2687,10 @@ namespace SymeLor.GeoMarketing.EditorApi
                         if (layoutControl1.ActiveMap == null)
                             break;
 
-                        bool flag = true;
-                        Point p = layoutControl1.ActiveMap.GeoToLayout(layoutControl1.ActiveMap.CentralPoint, out flag);
+                        bool coordValid = true;
+                        Point p = layoutControl1.ActiveMap.GeoToLayout(layoutControl1.ActiveMap.CentralPoint, out coordValid);
                         p.Y = p.Y + (_Layout.Size.Height / 5);
-                        layoutControl1.ActiveMap.CentralPoint = layoutControl1.ActiveMap.LayoutToGeo(p, out flag);
+                        layoutControl1.ActiveMap.CentralPoint = layoutControl1.ActiveMap.LayoutToGeo(p, out coordValid);
 
                         break;
                     }
@@ -2701,10 +2701,10 @@ namespace SymeLor.GeoMarketing.EditorApi
                         if (layoutControl1.ActiveMap == null)
                             break;
 
-                        bool flag = true;
-                        Point p = layoutControl1.ActiveMap.GeoToLayout(layoutControl1.ActiveMap.CentralPoint, out flag);
+                        bool coordValid = true;
+                        Point p = layoutControl1.ActiveMap.GeoToLayout(layoutControl1.ActiveMap.CentralPoint, out coordValid);
                         p.X = p.X + (_Layout.Size.Width / 5);
-                        layoutControl1.ActiveMap.CentralPoint = layoutControl1.ActiveMap.LayoutToGeo(p, out flag);
+                        layoutControl1.ActiveMap.CentralPoint = layoutControl1.ActiveMap.LayoutToGeo(p, out coordValid);
 
                         break;
                     }
@@ -2715,10 +2715,10 @@ namespace SymeLor.GeoMarketing.EditorApi
                         if (layoutControl1.ActiveMap == null)
                             break;
 
-                        bool flag = true;
-                        Point p = layoutControl1.ActiveMap.GeoToLayout(layoutControl1.ActiveMap.CentralPoint, out flag);
+                        bool coordValid = true;
+                        Point p = layoutControl1.ActiveMap.GeoToLayout(layoutControl1.ActiveMap.CentralPoint, out coordValid);
                         p.Y = p.Y - (_Layout.Size.Height / 5);
-                        layoutControl1.ActiveMap.CentralPoint = layoutControl1.ActiveMap.LayoutToGeo(p, out flag);
+                        layoutControl1.ActiveMap.CentralPoint = layoutControl1.ActiveMap.LayoutToGeo(p, out coordValid);
                         break;
                     }
                 #endregion
@@ -2843,16 +2843,16 @@ namespace SymeLor.GeoMarketing.EditorApi
         {
             if (this.layoutControl1.ActiveMap != null)
             {
-                bool flag = true;
+                bool coordValid = true;
 
-                Point p = layoutControl1.ActiveMap.GeoToLayout(layoutControl1.ActiveMap.CentralPoint, out flag);
+                Point p = layoutControl1.ActiveMap.GeoToLayout(layoutControl1.ActiveMap.CentralPoint, out coordValid);
                 p = this.layoutControl1.DisplayContext.ToPixel(p);
 
                 p.X += xPxl;
                 p.Y += yPxl;
 
                 p = layoutControl1.DisplayContext.ToLayout(p);
-                layoutControl1.ActiveMap.CentralPoint = layoutControl1.ActiveMap.LayoutToGeo(p, out flag);
+                layoutControl1.ActiveMap.CentralPoint = layoutControl1.ActiveMap.LayoutToGeo(p, out coordValid);
             }
         }
 

@@ -308,17 +308,17 @@ namespace SymeLor.GeoMarketing.Filters
             for (int j = 1; j < errorCounts.Length; j++)
             {
                 int key = errorCounts[j];
-                Encoding obj = encodings[j];
-                int num2 = j - 1;
+                Encoding encoding = encodings[j];
+                int position = j - 1;
                 // A strict greater-than is what keeps equal counts in their original order.
-                while (num2 >= 0 && errorCounts[num2] > key)
+                while (position >= 0 && errorCounts[position] > key)
                 {
-                    errorCounts[num2 + 1] = errorCounts[num2];
-                    encodings[num2 + 1] = encodings[num2];
-                    num2--;
+                    errorCounts[position + 1] = errorCounts[position];
+                    encodings[position + 1] = encodings[position];
+                    position--;
                 }
-                errorCounts[num2 + 1] = key;
-                encodings[num2 + 1] = obj;
+                errorCounts[position + 1] = key;
+                encodings[position + 1] = encoding;
             }
         }
 

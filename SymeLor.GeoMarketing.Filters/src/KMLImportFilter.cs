@@ -749,7 +749,7 @@ namespace SymeLor.GeoMarketing.Filters {
                     	break; // this means no color modification at all, so we can abort
                     	
                     FileStream fs = null;
-                    BinaryReader reader3 = null;
+                    BinaryReader iconReader = null;
                     MemoryStream mstream = null;
                     string temp = string.Empty;
                     try {
@@ -763,30 +763,30 @@ namespace SymeLor.GeoMarketing.Filters {
                         byte[] argbValues = new byte[bytes];
                         Marshal.Copy(ptr, argbValues, 0, bytes);
                         // ARGB mode
-                        for (int num = 0; num < argbValues.Length;) {
-                            argbValues[num] = Math.Min(argbValues[num], style.IconStyle.Color.B);
-                            argbValues[num + 1] = Math.Min(argbValues[num + 1], style.IconStyle.Color.G);
-                            argbValues[num + 2] = Math.Min(argbValues[num + 2], style.IconStyle.Color.R);
-                            argbValues[num + 3] = Math.Min(argbValues[num + 3], style.IconStyle.Color.A);
-                            num += 4;
+                        for (int offset = 0; offset < argbValues.Length;) {
+                            argbValues[offset] = Math.Min(argbValues[offset], style.IconStyle.Color.B);
+                            argbValues[offset + 1] = Math.Min(argbValues[offset + 1], style.IconStyle.Color.G);
+                            argbValues[offset + 2] = Math.Min(argbValues[offset + 2], style.IconStyle.Color.R);
+                            argbValues[offset + 3] = Math.Min(argbValues[offset + 3], style.IconStyle.Color.A);
+                            offset += 4;
                         }
                         Marshal.Copy(argbValues, 0, ptr, bytes);
                         bmp.UnlockBits(bmpData);
                         temp = Path.GetTempFileName();
                         bmp.Save(temp);
                         fs = new FileStream(temp, FileMode.Open);
-                        reader3 = new BinaryReader(fs);
+                        iconReader = new BinaryReader(fs);
                         style.IconStyle.Icon = new byte[fs.Length];
                         for (int i = 0; i < fs.Length; i++)
-                            style.IconStyle.Icon[i] = reader3.ReadByte();
+                            style.IconStyle.Icon[i] = iconReader.ReadByte();
                     } catch {
                         // if you don't like the icon, take the default one
                         style.IconStyle.Icon = SymbolDescription.CreateDefault().RawImage;
                     } finally {
                         if (mstream != null)
                             mstream.Close();
-                        if (reader3 != null)
-                            reader3.Close();
+                        if (iconReader != null)
+                            iconReader.Close();
                         if (fs != null)
                             fs.Close();
                         if (!String.IsNullOrEmpty(temp) && File.Exists(temp))
@@ -948,20 +948,20 @@ namespace SymeLor.GeoMarketing.Filters {
 
                 if (File.Exists(imageFile)) {
                     FileStream fs = null;
-                    BinaryReader reader2 = null;
+                    BinaryReader imageReader = null;
 
                     try {
                         fs = new FileStream(imageFile, FileMode.Open);
-                        reader2 = new BinaryReader(fs);
+                        imageReader = new BinaryReader(fs);
                         result = new byte[fs.Length];
                         for (int i = 0; i < fs.Length; i++) {
-                            result[i] = reader2.ReadByte();
+                            result[i] = imageReader.ReadByte();
                         }
                     } catch {
                         result = SymbolDescription.CreateDefault().RawImage;
                     } finally {
-                        if (reader2 != null)
-                            reader2.Close();
+                        if (imageReader != null)
+                            imageReader.Close();
                         if (fs != null)
                             fs.Close();
                     }

@@ -1016,8 +1016,8 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard {
                 writer.WriteLine(HttpUtility.HtmlEncode("        " + DistrictManager.StringTable.Get("ReportOwnerArea", _OwnerMapLayer.Layer.GetGeoArea(_OwnerMapLayer.Layer.GetObjectIndex(ownerKey)).ToString("N2") + " " + DistrictTools.GetDistanceUnitString(_StartLayout.Application.Settings.DistanceDisplayUnits) + "²")).Replace(@"€", @"&euro;"));
                 writer.WriteLine(@"      </p>");
 
-                int obj = _OwnerMapLayer.Layer.GetObjectIndex(ownerKey);
-                int memberCount = _OwnerMapLayer.Layer.GetMemberCount(obj);
+                int ownerIndex = _OwnerMapLayer.Layer.GetObjectIndex(ownerKey);
+                int memberCount = _OwnerMapLayer.Layer.GetMemberCount(ownerIndex);
 
                 writer.WriteLine(@"      <p>");
                 writer.WriteLine(HttpUtility.HtmlEncode("        " + DistrictManager.StringTable.Get("ReportMemberCount", memberCount).Replace(@"€", @"&euro;")));
@@ -1631,8 +1631,8 @@ namespace SymeLor.GeoMarketing.DistrictApi.ReportWizard {
                     writer.WriteLine(HttpUtility.HtmlEncode("        " + DistrictManager.StringTable.Get("ReportOwnerArea", _DistrictStats.AreaInOwners[_OwnerMapLayer.Layer.GetObjectIndex(_VisibleObjectKeys[i])].ToString("N2") + " " + DistrictTools.GetDistanceUnitString(_StartLayout.Application.Settings.DistanceDisplayUnits) + "²")).Replace(@"€", @"&euro;"));
                     writer.WriteLine(@"      </p>");
 
-                    int obj = _OwnerMapLayer.Layer.GetObjectIndex(_VisibleObjectKeys[i]);
-                    int memberCount = _DistrictStats.MemberCountInOwners[obj];
+                    int ownerIndex = _OwnerMapLayer.Layer.GetObjectIndex(_VisibleObjectKeys[i]);
+                    int memberCount = _DistrictStats.MemberCountInOwners[ownerIndex];
                     writer.WriteLine(@"      <p>");
                     writer.WriteLine(HttpUtility.HtmlEncode("        " + DistrictManager.StringTable.Get("ReportMemberCount", memberCount).Replace(@"€", @"&euro;")));
                     writer.WriteLine(@"      </p>");
