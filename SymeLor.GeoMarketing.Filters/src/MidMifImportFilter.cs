@@ -1294,8 +1294,7 @@ namespace SymeLor.GeoMarketing.Filters
                     charSymb.Size = (float)UnitConverter.PointToLayoutUnits(int.Parse(symbVals[3]));
                     return charSymb;
                 default: // unknown
-                    SymbolDescription defSymb = SymbolDescription.CreateDefault();
-                    return defSymb;
+                    return SymbolDescription.CreateDefault();
             }
         }
 

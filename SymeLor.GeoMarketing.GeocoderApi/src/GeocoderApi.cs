@@ -25,9 +25,7 @@ namespace SymeLor.GeoMarketing.GeocoderApi
     public IAddressImportAdapter CreateAddressImportAdapter(Layer layer)
     {
       var adapter = layer.InternalLayer.CreateImportAdapter();
-      AddressImportAdapter result = new AddressImportAdapter(adapter);
-
-      return result;
+      return new AddressImportAdapter(adapter);
     }
 
     public IAddressLocator[] GetAvailableGeocoders()

@@ -369,9 +369,7 @@ namespace SymeLor.GeoMarketing.Projections
             double xx = p.X * _f1;
             double rho = _f2 * Math.Sqrt(_C - _f3 * Math.Sin(lat));
 
-            PointF result = new PointF((float)(rho * Math.Sin(xx)), (float)(_rho0 - rho * Math.Cos(xx)));
-
-            return result;
+            return new PointF((float)(rho * Math.Sin(xx)), (float)(_rho0 - rho * Math.Cos(xx)));
         }
 
         /// <summary>

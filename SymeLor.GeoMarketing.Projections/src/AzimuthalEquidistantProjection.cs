@@ -189,11 +189,11 @@ namespace SymeLor.GeoMarketing.Projections
         /// <inheritdoc />
         public override BoundingBox Unproject(RectF rect)
         {
-            bool Corners;
-            BoundingBox result = base.HeuristicUnproject(rect, out Corners);
+            bool couldProjectAll;
+            BoundingBox result = base.HeuristicUnproject(rect, out couldProjectAll);
             // If the corners did not settle the bounds, the antipode is added because it may lie
             // inside the disk.
-            if (!Corners)
+            if (!couldProjectAll)
                 result.Extend(_oppositePoint);
             return result;
         }

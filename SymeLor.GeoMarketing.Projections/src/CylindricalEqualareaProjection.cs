@@ -220,11 +220,11 @@ namespace SymeLor.GeoMarketing.Projections
       {
         // The coordinates are clamped to the map extent so that the asin and the longitude math
         // stay in range.
-        p.Y = (float) (Math.Sign((float) p.Y) * this._f2);
+        p.Y = (float) (Math.Sign(p.Y) * this._f2);
       }
       if (Math.Abs(p.X) > ((6378.137f * this._widthFactor) * 3.141592653589793))
       {
-        p.X = (float) (Math.Sign((float) p.X) * this._f3);
+        p.X = (float) (Math.Sign(p.X) * this._f3);
       }
       int longitude = ((int) Math.Round((double) (p.X * this._f4))) + this._centralMeridian;
       while (longitude < -180000000)

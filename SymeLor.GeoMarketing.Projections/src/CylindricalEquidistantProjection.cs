@@ -209,7 +209,7 @@ namespace SymeLor.GeoMarketing.Projections
     {
       if (Math.Abs(p.Y) > C2)
       {
-        p.Y = (float) (Math.Sign((float) p.Y) * C2);
+        p.Y = (float) (Math.Sign(p.Y) * C2);
       }
       // With a zero width factor every x collapses onto the central meridian, so only the latitude
       // is recovered.
@@ -228,7 +228,7 @@ namespace SymeLor.GeoMarketing.Projections
       }
       if (Math.Abs(p.X) > this._f2)
       {
-        p.X = (float) (Math.Sign((float) p.X) * this._f2);
+        p.X = (float) (Math.Sign(p.X) * this._f2);
       }
       int longitude = ((int) Math.Round((double) (p.X * this._f3))) + this._centralMeridian;
       while (longitude < -180000000)

@@ -190,9 +190,7 @@ namespace SymeLor.GeoMarketing.Projections
                 cs = Math.Cos(x);
             } while (Math.Abs(d) > 1e-7);
 
-            PointF result = new PointF((float)(C3 * phi * (1.0 + cs)), (float)(C4 * sn));
-
-            return result;
+            return new PointF((float)(C3 * phi * (1.0 + cs)), (float)(C4 * sn));
         }
 
         public override RectF Project(BoundingBox bbox)
@@ -307,8 +305,7 @@ namespace SymeLor.GeoMarketing.Projections
                 lat = -90000000;
             }
 
-            Point result = new Point(longit, lat);
-            return result;
+            return new Point(longit, lat);
         }
 
         /// <summary>

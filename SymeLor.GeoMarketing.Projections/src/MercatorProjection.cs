@@ -165,10 +165,10 @@ namespace SymeLor.GeoMarketing.Projections
       if (System.Math.Abs(p.X) > 20037.508993197098)
         p.X = (float) ((double) System.Math.Sign(p.X) * 20037.508993197098);
       // 8983.15 = 1e6·180/20037.509 converts km back to millionths of a degree.
-      int longitude = (int) ((double) System.Math.Round(p.X * 8983.1525496064167)) + this._centralMeridian;
+      int longitude = (int) System.Math.Round(p.X * 8983.1525496064167) + this._centralMeridian;
       // Inverse Mercator: φ = atan(sinh(y/R)). Any y gives a finite latitude, which is why
       // CanUnproject checks only x.
-      int latitude = (int) ((double) System.Math.Round(System.Math.Atan(System.Math.Sinh((double) (p.Y / 6378.137f))) * 57295779.513082327));
+      int latitude = (int) System.Math.Round(System.Math.Atan(System.Math.Sinh((double) (p.Y / 6378.137f))) * 57295779.513082327);
       while (longitude < -180000000)
         longitude += 360000000;
       while (longitude > 180000000)

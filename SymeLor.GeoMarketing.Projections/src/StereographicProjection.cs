@@ -165,9 +165,8 @@ namespace SymeLor.GeoMarketing.Projections
         /// <inheritdoc />
         public override BoundingBox Unproject(RectF rect)
         {
-            bool Corners;
-            BoundingBox result = base.HeuristicUnproject(rect, out Corners);
-            return result;
+            bool couldProjectAll;
+            return base.HeuristicUnproject(rect, out couldProjectAll);
         }
 
         /// <inheritdoc />

@@ -51,8 +51,7 @@ namespace SymeLor.GeoMarketing.Reporting
 			_Application = application;
 			
 			ReportFormat.Initialize();
-			ReportContainer result = new ReportContainer();
-			return result;
+			return new ReportContainer();
 		}
 
 		/// <summary>
