@@ -62,24 +62,24 @@ namespace SymeLor.GeoMarketing.DistrictApi
             _TargetLayer = target;
             tbPattern.Text = DistrictManager.StringTable.Get("RegionNamePattern");
 
-            Layer[] temp = pointLayers.ToArray();
-            int[] sort = new int[temp.Length];
-            for (int i = 0; i < temp.Length; i++)
+            Layer[] sortedLayers = pointLayers.ToArray();
+            int[] objectCounts = new int[sortedLayers.Length];
+            for (int i = 0; i < sortedLayers.Length; i++)
             {
-                sort[i] = temp[i].ObjectCount;
+                objectCounts[i] = sortedLayers[i].ObjectCount;
             }
             // Sorts the layers ascending by object count. Object counts of 500, 20 and 3000 give
             // the order 20, 500, 3000.
-            Array.Sort<int, Layer>(sort, temp);
+            Array.Sort<int, Layer>(objectCounts, sortedLayers);
 
-            clbPointLayers.Items.AddRange(temp);
+            clbPointLayers.Items.AddRange(sortedLayers);
             _ColumnKeys = new string[pointLayers.Count];
 
             // Reads from the sorted array, so each key lines up with its list item. Each layer
             // starts with its ID column.
             for (int i = 0; i < pointLayers.Count; i++)
             {
-                _ColumnKeys[i] = temp[i].IdColumn.Key;
+                _ColumnKeys[i] = sortedLayers[i].IdColumn.Key;
             }
 
             if (clbPointLayers.Items.Count > 0)

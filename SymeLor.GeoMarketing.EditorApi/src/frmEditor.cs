@@ -1527,7 +1527,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                                         if (commonRefObjects.Count > 0)
                                                         {
                                                             List<Point[]> allPossibleOuterSections = new List<Point[]>();
-                                                            List<int> tmp = new List<int>();
+                                                            List<int> sectionLayerKeys = new List<int>();
                                                             // Create all section of these objects
                                                             for (int refObjectIndex = 0; refObjectIndex < commonRefObjects.Count; refObjectIndex++)
                                                             {
@@ -1559,7 +1559,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                                                     // This overload records the layer number next to
                                                                     // each section, so the chosen section can be
                                                                     // resolved back to its layer in SelectSnapVertices.
-                                                                    this.AddIfNew(allPossibleOuterSections, tmp, newSection, commonRefObjects[refObjectIndex][0]);
+                                                                    this.AddIfNew(allPossibleOuterSections, sectionLayerKeys, newSection, commonRefObjects[refObjectIndex][0]);
                                                                 }
                                                                 else if (refLayer.Type == Api.LayerType.Polygon)
                                                                 {
@@ -1578,7 +1578,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 
                                                                         pointIndex++;
                                                                     }
-                                                                    this.AddIfNew(allPossibleOuterSections, tmp, newSection.ToArray(), commonRefObjects[refObjectIndex][0]);
+                                                                    this.AddIfNew(allPossibleOuterSections, sectionLayerKeys, newSection.ToArray(), commonRefObjects[refObjectIndex][0]);
 
                                                                     pointIndex = commonVertexIndices[refObjectIndex][1];
                                                                     newSection = new List<Point>();
@@ -1594,7 +1594,7 @@ namespace SymeLor.GeoMarketing.EditorApi
 
                                                                         pointIndex++;
                                                                     }
-                                                                    this.AddIfNew(allPossibleOuterSections, tmp, newSection.ToArray(), commonRefObjects[refObjectIndex][0]);
+                                                                    this.AddIfNew(allPossibleOuterSections, sectionLayerKeys, newSection.ToArray(), commonRefObjects[refObjectIndex][0]);
                                                                 }
                                                             }
 
@@ -1628,7 +1628,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                                                     for (int index2 = 0; index2 < oldSelectedVertices.Length; index2++)
                                                                         refreshBoundingBox2.Extend(oldSelectedVertices[index2]);
 
-                                                                    EditorManager.Instance.EditorSession.SelectSnapVertices(allPossibleOuterSections[numberOfOuterSection], "LY" + tmp[numberOfOuterSection].ToString());
+                                                                    EditorManager.Instance.EditorSession.SelectSnapVertices(allPossibleOuterSections[numberOfOuterSection], "LY" + sectionLayerKeys[numberOfOuterSection].ToString());
                                                                     for (int index2 = 0; index2 < allPossibleOuterSections[numberOfOuterSection].Length; index2++)
                                                                         refreshBoundingBox2.Extend(allPossibleOuterSections[numberOfOuterSection][index2]);
                                                                     this.layoutControl1.ActiveMap.InternalMap.RedrawFromEditor(refreshBoundingBox2);
@@ -1699,7 +1699,7 @@ namespace SymeLor.GeoMarketing.EditorApi
                                                             }
                                                             while (!finite2);
                                                             // remove the highlighted selection
-                                                            EditorManager.Instance.EditorSession.SelectSnapVertices(new Point[0], "LY" + tmp[numberOfOuterSection].ToString());
+                                                            EditorManager.Instance.EditorSession.SelectSnapVertices(new Point[0], "LY" + sectionLayerKeys[numberOfOuterSection].ToString());
                                                             this.layoutControl1.ActiveMap.InternalMap.RedrawFromEditor(refreshBoundingBox2);
 
                                                             // Replace selected vertices

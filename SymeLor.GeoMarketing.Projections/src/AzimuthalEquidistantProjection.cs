@@ -261,11 +261,9 @@ namespace SymeLor.GeoMarketing.Projections
 
             double c = Math.Acos(-0.995);
             double sinP = Math.Sin(p.X * C1);
-            double temp = pOrig == _oppositePoint ? Math.PI : Math.Atan2(cosLat * sinP, _cosPhi1 * sinLat - _sinPhi1 * cosLat * cosLong);
-            Point newPoint = Unproject(new PointF((float)(6378.137f * c * Math.Sin(temp)),
-                                                  (float)(6378.137f * c * Math.Cos(temp))));
-
-            return newPoint;
+            double azimuth = pOrig == _oppositePoint ? Math.PI : Math.Atan2(cosLat * sinP, _cosPhi1 * sinLat - _sinPhi1 * cosLat * cosLong);
+            return Unproject(new PointF((float)(6378.137f * c * Math.Sin(azimuth)),
+                                        (float)(6378.137f * c * Math.Cos(azimuth))));
         }
 
         /// <inheritdoc />

@@ -227,11 +227,9 @@ namespace SymeLor.GeoMarketing.Projections
 
             double c = Math.Acos(-0.995);
             double sinP = Math.Sin(p.X * C1);
-            double temp = pOrig == _oppositePoint ? Math.PI : Math.Atan2(cosLat * sinP, _cosPhi1 * sinLat - _sinPhi1 * cosLat * cosLong);
-            Point newPoint = Unproject(new PointF((float)(C3 * Math.Tan(0.5 * c) * Math.Sin(temp)),
-                                                  (float)(C3 * Math.Tan(0.5 * c) * Math.Cos(temp))));
-
-            return newPoint;
+            double azimuth = pOrig == _oppositePoint ? Math.PI : Math.Atan2(cosLat * sinP, _cosPhi1 * sinLat - _sinPhi1 * cosLat * cosLong);
+            return Unproject(new PointF((float)(C3 * Math.Tan(0.5 * c) * Math.Sin(azimuth)),
+                                        (float)(C3 * Math.Tan(0.5 * c) * Math.Cos(azimuth))));
         }
 
         /// <inheritdoc />
