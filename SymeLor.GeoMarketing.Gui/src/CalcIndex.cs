@@ -48,8 +48,8 @@ namespace SymeLor.GeoMarketing.Gui
         internal override void Calculate()
         {
             Layer destLayer = cmbDestLayer.SelectedItem as Layer;
-            Column column1 = cmbFirstColumn.SelectedItem as Column;
-            Column column2 = cmbSecondColumn.SelectedItem as Column;
+            Column firstColumn = cmbFirstColumn.SelectedItem as Column;
+            Column secondColumn = cmbSecondColumn.SelectedItem as Column;
 
             ProjectLayerProvider.BeginChangeLayer(destLayer);
             try
@@ -67,7 +67,7 @@ namespace SymeLor.GeoMarketing.Gui
                     resultCol = resultColumnControl1.SelectedColumn;
 
                 // Calculate index
-                resultCol.FillFromFormula(Tools.ColumnIndexToCode(column1.Index) + ".Index(" + Tools.ColumnIndexToCode(column2.Index) + ")");
+                resultCol.FillFromFormula(Tools.ColumnIndexToCode(firstColumn.Index) + ".Index(" + Tools.ColumnIndexToCode(secondColumn.Index) + ")");
                 destLayer.CommitTransaction();
             }
             catch

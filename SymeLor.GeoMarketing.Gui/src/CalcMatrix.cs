@@ -135,8 +135,8 @@ namespace SymeLor.GeoMarketing.Gui
         internal override void Calculate()
         {
             Layer destLayer = cmbDestLayer.SelectedItem as Layer;
-            Column column1 = cmbFirstColumn.SelectedItem as Column;
-            Column column2 = cmbSecondColumn.SelectedItem as Column;
+            Column firstColumn = cmbFirstColumn.SelectedItem as Column;
+            Column secondColumn = cmbSecondColumn.SelectedItem as Column;
             
             string poorDogs = tbPoorDogs.Text;
             string stars = tbStars.Text;
@@ -152,8 +152,8 @@ namespace SymeLor.GeoMarketing.Gui
             double medY = Double.Parse(tbYMedian.Text, new CultureInfo(GuiComponentAccessor.Instance.RegioApplication.Settings.Culture));
             double medX = Double.Parse(tbXMedian.Text, new CultureInfo(GuiComponentAccessor.Instance.RegioApplication.Settings.Culture));
 
-            string col1Code = Tools.ColumnIndexToCode(column1.Index);
-            string col2Code = Tools.ColumnIndexToCode(column2.Index);
+            string col1Code = Tools.ColumnIndexToCode(firstColumn.Index);
+            string col2Code = Tools.ColumnIndexToCode(secondColumn.Index);
 
             ProjectLayerProvider.BeginChangeLayer(destLayer);
             try

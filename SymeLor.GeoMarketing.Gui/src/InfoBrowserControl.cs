@@ -391,18 +391,18 @@ internal class InfoBrowserControl : UserControl
 	{
 		GeoLengthUnit distanceDisplayUnits = GuiManager.RegioApplication.Settings.DistanceDisplayUnits;
 		string distanceUnitString = GuiTools.GetDistanceUnitString(distanceDisplayUnits);
-		float num = (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolRadius, GeoLengthUnit.Meter, distanceDisplayUnits);
-		float num2 = (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolBufferWidth, GeoLengthUnit.Meter, distanceDisplayUnits);
-		float num3 = (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolDriveDistance, GeoLengthUnit.Meter, distanceDisplayUnits);
+		float radius = (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolRadius, GeoLengthUnit.Meter, distanceDisplayUnits);
+		float bufferWidth = (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolBufferWidth, GeoLengthUnit.Meter, distanceDisplayUnits);
+		float driveDistance = (float)ApiTools.ConvertDistanceUnits((double)GuiManager.RegioApplication.Settings.InfoToolDriveDistance, GeoLengthUnit.Meter, distanceDisplayUnits);
 		float driveTime = GuiManager.RegioApplication.Settings.InfoToolDriveTime;
-		string text = SG.NumberToString(num, 2) + " " + distanceUnitString;
-		string text2 = SG.NumberToString(num2, 2) + " " + distanceUnitString;
-		string text3 = SG.NumberToString(num3, 2) + " " + distanceUnitString;
-		string text4 = SG.NumberToString(driveTime, 2) + " " + GuiManager.StringTable.Get("str_Minutes_short");
-		((ToolPropsBase)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["InfosInsideRadius"].SharedProps).Caption = GuiManager.StringTable.Get("tbMapInfosInsideRadius_Caption", text);
-		((ToolPropsBase)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["InfosInsideBuffer"].SharedProps).Caption = GuiManager.StringTable.Get("tbMapInfosInsideBuffer_Caption", text2);
-		((ToolPropsBase)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["InfosInsideDriveDistance"].SharedProps).Caption = GuiManager.StringTable.Get("tbMapInfosInDriveDistance_Caption", text3);
-		((ToolPropsBase)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["InfosInsideDriveTime"].SharedProps).Caption = GuiManager.StringTable.Get("tbMapInfosInDriveTime_Caption", text4);
+		string radiusText = SG.NumberToString(radius, 2) + " " + distanceUnitString;
+		string bufferWidthText = SG.NumberToString(bufferWidth, 2) + " " + distanceUnitString;
+		string driveDistanceText = SG.NumberToString(driveDistance, 2) + " " + distanceUnitString;
+		string driveTimeText = SG.NumberToString(driveTime, 2) + " " + GuiManager.StringTable.Get("str_Minutes_short");
+		((ToolPropsBase)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["InfosInsideRadius"].SharedProps).Caption = GuiManager.StringTable.Get("tbMapInfosInsideRadius_Caption", radiusText);
+		((ToolPropsBase)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["InfosInsideBuffer"].SharedProps).Caption = GuiManager.StringTable.Get("tbMapInfosInsideBuffer_Caption", bufferWidthText);
+		((ToolPropsBase)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["InfosInsideDriveDistance"].SharedProps).Caption = GuiManager.StringTable.Get("tbMapInfosInDriveDistance_Caption", driveDistanceText);
+		((ToolPropsBase)((ToolsCollectionBase)((ToolbarsManagerBase)ultraToolbarsManager1).Tools)["InfosInsideDriveTime"].SharedProps).Caption = GuiManager.StringTable.Get("tbMapInfosInDriveTime_Caption", driveTimeText);
 	}
 
 	public void ProjectClosed()

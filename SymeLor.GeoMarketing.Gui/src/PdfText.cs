@@ -800,11 +800,11 @@ namespace SymeLor.GeoMarketing.Gui
 			// Report.GetText splits the value into lines; each line becomes separate content with
 			// a line break between them, so a value of three lines gives three content runs and
 			// two breaks, with no trailing break.
-			string[] text2 = base.Report.GetText(textValue);
-			for (int i = 0; i < text2.Length; i++)
+			string[] lines = base.Report.GetText(textValue);
+			for (int i = 0; i < lines.Length; i++)
 			{
-				text.AddContent(text2[i]);
-				if (i < text2.Length - 1)
+				text.AddContent(lines[i]);
+				if (i < lines.Length - 1)
 				{
 					text.AddLineBreak();
 				}

@@ -208,10 +208,10 @@ namespace SymeLor.GeoMarketing.Gui
 
             if (resSet != null)
             {
-                IDictionaryEnumerator enumerator2 = resSet.GetEnumerator();
-                while (enumerator2.MoveNext())
+                IDictionaryEnumerator enumerator = resSet.GetEnumerator();
+                while (enumerator.MoveNext())
                 {
-                    resCustomizer.SetCustomizedString(enumerator2.Entry.Key.ToString(), enumerator2.Entry.Value.ToString());
+                    resCustomizer.SetCustomizedString(enumerator.Entry.Key.ToString(), enumerator.Entry.Value.ToString());
                 }
                 resSet.Dispose();
             }
@@ -223,10 +223,10 @@ namespace SymeLor.GeoMarketing.Gui
 
             if (resSet != null)
             {
-                IDictionaryEnumerator enumerator3 = resSet.GetEnumerator();
-                while (enumerator3.MoveNext())
+                IDictionaryEnumerator enumerator = resSet.GetEnumerator();
+                while (enumerator.MoveNext())
                 {
-                    Infragistics.Win.SupportDialogs.Resources.Customizer.SetCustomizedString(enumerator3.Entry.Key.ToString(), enumerator3.Entry.Value.ToString());
+                    Infragistics.Win.SupportDialogs.Resources.Customizer.SetCustomizedString(enumerator.Entry.Key.ToString(), enumerator.Entry.Value.ToString());
                 }
                 resSet.Dispose();
             }
@@ -238,10 +238,10 @@ namespace SymeLor.GeoMarketing.Gui
 
             if (resSet != null)
             {
-                IDictionaryEnumerator enumerator4 = resSet.GetEnumerator();
-                while (enumerator4.MoveNext())
+                IDictionaryEnumerator enumerator = resSet.GetEnumerator();
+                while (enumerator.MoveNext())
                 {
-                    Infragistics.Win.UltraWinGrid.Resources.Customizer.SetCustomizedString(enumerator4.Entry.Key.ToString(), enumerator4.Entry.Value.ToString());
+                    Infragistics.Win.UltraWinGrid.Resources.Customizer.SetCustomizedString(enumerator.Entry.Key.ToString(), enumerator.Entry.Value.ToString());
                 }
                 resSet.Dispose();
             }

@@ -52,9 +52,9 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 selectedItem = (Column) this.cbTarget.SelectedItem;
             }
-            Column column2 = (Column) this.cbBaseColumn.SelectedItem;
-            Column column3 = (Column) this.cbDataColumn.SelectedItem;
-            return ((column2 != column3) && ((selectedItem == null) || ((column2 != selectedItem) && (column3 != selectedItem))));
+            Column baseColumn = (Column) this.cbBaseColumn.SelectedItem;
+            Column dataColumn = (Column) this.cbDataColumn.SelectedItem;
+            return ((baseColumn != dataColumn) && ((selectedItem == null) || ((baseColumn != selectedItem) && (dataColumn != selectedItem))));
         }
 
         protected override void Dispose(bool disposing)
@@ -162,14 +162,14 @@ namespace SymeLor.GeoMarketing.Gui
                     RgBrush[] brushes = null;
                     // The combo yields either a ramp or a fixed combination; any other type fails
                     // the cast and ends up in the catch below, which undoes the column too.
-                    object obj2 = this.colorCombinationComboBox1.GetSelectedColorCombi();
-                    if (obj2 is RgColorRamp)
+                    object colorCombination = this.colorCombinationComboBox1.GetSelectedColorCombi();
+                    if (colorCombination is RgColorRamp)
                     {
-                        brushes = ((RgColorRamp) obj2).GetBrushes(8);
+                        brushes = ((RgColorRamp) colorCombination).GetBrushes(8);
                     }
                     else
                     {
-                        brushes = ((RgColorCombination) obj2).GetBrushes(8);
+                        brushes = ((RgColorCombination) colorCombination).GetBrushes(8);
                     }
                     // Fills the eight prepared Range objects in place from the values of the new
                     // column.
@@ -441,12 +441,12 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 Layer item = (Layer)this.cbLayers.SelectedItem;
                 List<Column> list = new List<Column>();
-                foreach (Column column2 in item.Columns)
+                foreach (Column column in item.Columns)
                 {
                     // Region columns are never offered as target, base or data.
-                    if (!column2.IsIdColumn)
+                    if (!column.IsIdColumn)
                     {
-                        list.Add(column2);
+                        list.Add(column);
                     }
                 }
                 this.cbTarget.Items.Clear();

@@ -141,13 +141,13 @@ namespace SymeLor.GeoMarketing.Gui
 						FormulaItem item = null;
 						for (int i = 0; i < this.listView1.Items.Count; i++)
 						{
-							FormulaItem item1 = (FormulaItem)this.listView1.Items[i];
-							if (item1.Type == brick)
+							FormulaItem candidate = (FormulaItem)this.listView1.Items[i];
+							if (candidate.Type == brick)
 							{
-								item1.Selected = true;
+								candidate.Selected = true;
 								this.listView1.EnsureVisible(i);
-								item = item1;
-								InitDialog(item1);
+								item = candidate;
+								InitDialog(candidate);
 								break;
 							}
 						}

@@ -3067,15 +3067,15 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 				return -1;
 			}
 
-			int i1 = 1;
-			int index1 = -1;
-			while ((i1 < root.ChildElements.Count) && (root.ChildElements[i1] is Infragistics.Win.ImageUIElement)) {
-				index1++;
-				Infragistics.Win.ImageUIElement img = (Infragistics.Win.ImageUIElement)root.ChildElements[i1];
+			int childIndex = 1;
+			int imageIndex = -1;
+			while ((childIndex < root.ChildElements.Count) && (root.ChildElements[childIndex] is Infragistics.Win.ImageUIElement)) {
+				imageIndex++;
+				Infragistics.Win.ImageUIElement img = (Infragistics.Win.ImageUIElement)root.ChildElements[childIndex];
 				if (img.PointInElement(ClickPoint)) {
-					return index1;
+					return imageIndex;
 				}
-				i1++;
+				childIndex++;
 			}
 			return -1;
 		}
@@ -3103,23 +3103,23 @@ namespace SymeLor.GeoMarketing.Gui.MapControl {
 
 			// Right images are the ImageUIElements after the node's text element, counted from
 			// zero.
-			int i1 = -1;
+			int textElementIndex = -1;
 			for (int i = 1; i < root.ChildElements.Count; i++) {
 				if (root.ChildElements[i] is Infragistics.Win.TextUIElement) {
-					i1 = i;
+					textElementIndex = i;
 					break;
 				}
 			}
-			if (i1 == -1) {
+			if (textElementIndex == -1) {
 				return -1;
 			}
 
-			int index1 = -1;
-			for (int i = i1 + 1; i < root.ChildElements.Count; i++) {
+			int imageIndex = -1;
+			for (int i = textElementIndex + 1; i < root.ChildElements.Count; i++) {
 				if (root.ChildElements[i] is Infragistics.Win.ImageUIElement) {
-					index1++;
+					imageIndex++;
 					if (root.ChildElements[i].PointInElement(ClickPoint)) {
-						return index1;
+						return imageIndex;
 					}
 				}
 			}

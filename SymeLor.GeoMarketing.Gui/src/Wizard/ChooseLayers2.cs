@@ -75,7 +75,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // Sorts names and columns together, so each column stays paired with its name
                     // in natural order. For example, "Col2" comes before "Col10".
                     Array.Sort<string, Column>(items, columnArray, new NaturalStringComparer());
-                    int num2 = -1;
+                    int preselectedIndex = -1;
                     for (int k = 0; k < columnArray.Length; k++)
                     {
                         Column col = columnArray[k];
@@ -84,23 +84,23 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                         {
                             // Only alphanumeric columns can mark competitors. A stored competition
                             // column always wins the preselection, because this branch overwrites
-                            // num2.
+                            // preselectedIndex.
                             if (col.InternalColumn.ColumnID == this.HuffHandler.CompetitionColumnID)
                             {
-                                num2 = this.cbCompetitorsColumn.Items.Count;
+                                preselectedIndex = this.cbCompetitorsColumn.Items.Count;
                             }
-                            else if (col.IsIdColumn && (num2 == -1))
+                            else if (col.IsIdColumn && (preselectedIndex == -1))
                             {
-                                num2 = this.cbCompetitorsColumn.Items.Count;
+                                preselectedIndex = this.cbCompetitorsColumn.Items.Count;
                             }
                             this.cbCompetitorsColumn.Items.Add(wrapper);
                         }
                     }
                     if (this.cbCompetitorsColumn.Items.Count > 0)
                     {
-                        // If neither a stored column nor an ID column was found, num2 is still -1
+                        // If neither a stored column nor an ID column was found, preselectedIndex is still -1
                         // and nothing is selected.
-                        this.cbCompetitorsColumn.SelectedIndex = num2;
+                        this.cbCompetitorsColumn.SelectedIndex = preselectedIndex;
                     }
                 }
                 finally

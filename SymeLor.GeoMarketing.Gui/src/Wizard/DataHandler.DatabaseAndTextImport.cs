@@ -135,7 +135,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // Starting above the interval makes the first row trigger a refresh at once.
                 int updateCount = updateInterval + 1;
                 command.CommandText = "select * from " + this.AddDelimiter(tableName, dataSourceType);
-                IDataReader reader2 = command.ExecuteReader();
+                IDataReader importReader = command.ExecuteReader();
                 int temperrors = 0;
                 bool tooManyErrors = false;
                 // maxDecimalPlaces holds the largest value seen per Decimal column, not a digit
@@ -153,14 +153,14 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 // BeginImport comes after column widening, so rows are written into the already
                 // widened columns.
                 importAdapter.BeginImport();
-                while (reader2.Read())
+                while (importReader.Read())
                 {
                     // row follows the order of importAdapter.ImportColumnMatchings, not the source
                     // column order.
                     object[] row = new object[importAdapter.ImportColumnMatchings.Length];
                     for (int i = 0; i < importAdapter.ImportColumnMatchings.Length; i++)
                     {
-                        row[i] = reader2.GetValue(importAdapter.ImportColumnMatchings[i].SourceColumnIndex);
+                        row[i] = importReader.GetValue(importAdapter.ImportColumnMatchings[i].SourceColumnIndex);
                         // Text that is no number is left out here; the adapter reports its row as a format error.
                         if (importAdapter.ImportColumnMatchings[i].TargetColumnType == SymeLor.GeoMarketing.Api.LayerColumnType.Decimal && !(row[i] is DBNull)
                             && (!(row[i] is string) || Double.TryParse((string)row[i], out double number)))
@@ -171,7 +171,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                     // The key is cut by cutDigits characters from its end. "12345" with cutDigits
                     // 2 becomes "123". A key no longer than cutDigits, including an empty or
                     // DBNull value, becomes "".
-                    object compareTemp = reader2.GetValue(compareColumn.SourceColumnIndex);
+                    object compareTemp = importReader.GetValue(compareColumn.SourceColumnIndex);
                     if (compareTemp.ToString().Length - cutDigits > 0)
                     {
                         compareTemp = compareTemp.ToString().Substring(0, compareTemp.ToString().Length - cutDigits);
@@ -269,7 +269,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     errorWriter.Close();
                 }
-                reader2.Close();
+                importReader.Close();
                 connection.Close();
 
                 // The counters are copied from the progress object, which has tallied every row,

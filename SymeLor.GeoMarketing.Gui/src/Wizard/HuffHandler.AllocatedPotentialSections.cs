@@ -180,11 +180,11 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
 
             // The table has one header row, one row per matching object and one sum row. With no
             // matches it still has a header and a sum row of zeros.
-            string[,] text1 = new string[sortedIndices.Length + 2, columns.Length];
+            string[,] tableContent = new string[sortedIndices.Length + 2, columns.Length];
             
             for (int i = 0; i < columns.Length; ++i)
             {
-                text1[0, i] = columns[i].Name;
+                tableContent[0, i] = columns[i].Name;
             }
 
             decimal[] sums = new decimal[flowColumnIDs.Length];
@@ -195,7 +195,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                 {
                     switch (columns[j].Type)
                     { 
-                        case LayerColumnType.Key: text1[i + 1, j] = reallocationLayer.GetFormattedValue(sortedIndices[i], columns[j].Index); break;
+                        case LayerColumnType.Key: tableContent[i + 1, j] = reallocationLayer.GetFormattedValue(sortedIndices[i], columns[j].Index); break;
                         case LayerColumnType.IntNumber:
                         case LayerColumnType.Double:
                             // Sums are kept in decimal. Convert.ToDecimal throws OverflowException
@@ -209,34 +209,34 @@ namespace SymeLor.GeoMarketing.Gui.Wizard
                                 // "n" adds group separators and "f" does not. With 1 decimal
                                 // place, 1234.5 becomes "1,234.5" versus "1234.5" in a culture
                                 // that groups with commas.
-                                text1[i + 1, j] = String.Format("{0:n"+columns[j].DecimalPlaces+"}", value);
+                                tableContent[i + 1, j] = String.Format("{0:n"+columns[j].DecimalPlaces+"}", value);
                             }
                             else
                             {
-                                text1[i + 1, j] = String.Format("{0:f"+columns[j].DecimalPlaces+"}", value);
+                                tableContent[i + 1, j] = String.Format("{0:f"+columns[j].DecimalPlaces+"}", value);
                             }
                             break;
-                        default: text1[i + 1, j] = string.Empty; break;
+                        default: tableContent[i + 1, j] = string.Empty; break;
                     }
                 }
             }
 
             //add sums
-            text1[text1.GetLength(0) - 1, 0] = flowText;
+            tableContent[tableContent.GetLength(0) - 1, 0] = flowText;
             for (int i = 0; i < flowColumnIDs.Length; ++i)
             {
                 if (columns[i+1].ShowSeparator)
                 {
-                    text1[text1.GetLength(0) - 1, i + 1] = String.Format("{0:n" + columns[i + 1].DecimalPlaces + "}", sums[i]);
+                    tableContent[tableContent.GetLength(0) - 1, i + 1] = String.Format("{0:n" + columns[i + 1].DecimalPlaces + "}", sums[i]);
                 }
                 else
                 {
-                    text1[text1.GetLength(0) - 1, i + 1] = String.Format("{0:f" + columns[i + 1].DecimalPlaces + "}", sums[i]);
+                    tableContent[tableContent.GetLength(0) - 1, i + 1] = String.Format("{0:f" + columns[i + 1].DecimalPlaces + "}", sums[i]);
                 }
             }
 
             // The column widths are given as factors of the available width.
-            TableElement table = report.AddTable(report.GetAvailableWidth(), ReportAlignment.Left, text1, widthFactors, showColumnSeparator, true, true);
+            TableElement table = report.AddTable(report.GetAvailableWidth(), ReportAlignment.Left, tableContent, widthFactors, showColumnSeparator, true, true);
             RgCellFormat tableFormat = table.GetFormatFromTableArea(new TableArea(0, 0, 0, 0));
             // Only the font is flagged for update and all pens are off. The target area, the sum
             // row, therefore takes the font of the first header cell and keeps its borders.

@@ -737,9 +737,9 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             foreach (Map map in chartElement.Page.Layout.AllMaps13)
             {
                 bool numericColumnFound = false;
-                foreach (MapLayer mapLayer1 in map.MapLayers)
+                foreach (MapLayer mapLayer in map.MapLayers)
                 {
-                    if (mapLayer1.Layer.Type != LayerType.RLF_Overlay && mapLayer1.Layer.HasNumericColumns)
+                    if (mapLayer.Layer.Type != LayerType.RLF_Overlay && mapLayer.Layer.HasNumericColumns)
                     {
                         numericColumnFound = true;
 
@@ -816,11 +816,11 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.Charts.Version_15
             {
                 Map selectedMap = (Map)mapComboBox.SelectedItem;
 
-                foreach (MapLayer mapLayer1 in selectedMap.MapLayers)
+                foreach (MapLayer mapLayer in selectedMap.MapLayers)
                 {
-                    if (mapLayer1.Layer.Type != LayerType.RLF_Overlay && mapLayer1.Layer.HasNumericColumns)
+                    if (mapLayer.Layer.Type != LayerType.RLF_Overlay && mapLayer.Layer.HasNumericColumns)
                     {
-                        mapLayerComboBox.Items.Add(mapLayer1);
+                        mapLayerComboBox.Items.Add(mapLayer);
                     }
                 }
 
