@@ -102,7 +102,7 @@ namespace SymeLor.GeoMarketing.Gui {
             if (values.Length != attributes.Length || values.Length != frequencies.Length || values.Length != visibilities.Length)
                 return;
 
-            //Bug 262214 --> Wrong column width when categories are decimal values
+            //Sizes the value column so that decimal category values fit
             int value_length = 255;
             // MaxLength never drops below 255. A longer formatted value raises it so the text is
             // not cut.
@@ -130,7 +130,7 @@ namespace SymeLor.GeoMarketing.Gui {
                 // index, and the given frequency and visibility.
                 this._Characteristics.Add(new CharacteristicWrapper(values[g], new RgBrush(), new RgSymbol(), new RgPen(), 0, g.ToString(), frequencies[g], visibilities[g]));
 
-                //Bug 262214 --> Data formatting according to decimal number logic
+                //Formats decimal values with the set number of decimal places
                 if (values[g] is float)
                     this.fpSpread1_Sheet1.Cells[g, 1].Value = ((float)values[g]).ToString(fmtNormal);
                 else if (values[g] is Double)
@@ -518,12 +518,12 @@ namespace SymeLor.GeoMarketing.Gui {
         /// Rebuilds every row from _Characteristics, using the current mode and decimal places.
         /// </summary>
         private void initCharacteristics() {
-            //Bug 262214 --> Wrong column width when categories are decimal values
+            //Sizes the value column so that decimal category values fit
             int value_length = 255;
             TextCellType valueCell = new TextCellType();
             this.fpSpread1_Sheet1.RowCount = _Characteristics.Count;
             string strValue = "";
-            //Bug 262214 --> Data formatting according to decimal number logic
+            //Formats decimal values with the set number of decimal places
             string fmtNormal = "N" + this._numberOfDecimalPlaces.ToString();
             for (int i = 0; i < this._Characteristics.Count; i++) {
                 object val = _Characteristics[i].Value;
@@ -554,7 +554,7 @@ namespace SymeLor.GeoMarketing.Gui {
                     this.fpSpread1_Sheet1.Cells[i, 0].Value = _Characteristics[i].Size;
                 }
 
-                //Bug 262214 --> Data formatting according to decimal number logic
+                //Formats decimal values with the set number of decimal places
                 object val2 = _Characteristics[i].Value;
                 if (val2 is float)
                     strValue = ((float)val2).ToString(fmtNormal);

@@ -1153,7 +1153,6 @@ namespace SymeLor.GeoMarketing.Gui
                                 if (keysTranslate != null)
                                 {
                                     //only show columns from previous index for first page of table
-                                    //bug #6381
                                     if (dict.ContainsKey(p.Element(i).Key) && ((TableElement)p.Element(i)).GetPages()[0] == p)
                                     {
                                         TableMatch tm = (TableMatch)dict[p.Element(i).Key];

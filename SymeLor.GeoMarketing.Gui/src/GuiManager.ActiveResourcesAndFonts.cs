@@ -518,7 +518,6 @@ namespace SymeLor.GeoMarketing.Gui
 
 		internal void MainFormResized(bool Maximized)
 		{
-			//we need this to fix Bug #1535
 			//fast clicking up/down with the mouse on maximize/restore will not cause
 			//ChildWindowStateChanged to be fired. Seems this a workaround to keep layouts in sync
 			if (Maximized)

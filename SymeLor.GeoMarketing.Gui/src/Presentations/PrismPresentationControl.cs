@@ -836,7 +836,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
       }
       if (_presentationDescription.LegendRangeStrings.Length != _presentationDescription.Ranges.Length) {
         // it is possible that switching the nominal column is called twice in a row at program start/first use
-        // (see issue #85079). The second call may come across with invalid data, which the default
+        // The second call may come across with invalid data, which the default
         // legend generation system can't handle. As a workaround, we just do the regeneration here.
         _presentationDescription = _mapLayer.Presentations.Prism.GetDefaultLegendTexts(_presentationDescription);
       }

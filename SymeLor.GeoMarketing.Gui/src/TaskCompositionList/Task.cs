@@ -1149,7 +1149,7 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompositionList
 					// Write headline
 					xmlTextWriter.WriteStartElement("Row");
 
-					// Bug 1403: Immer den Zonenwert innerhalb der Liste anzeigen lassen
+					// Immer den Zonenwert innerhalb der Liste anzeigen lassen
 					for (int i = 0; i < baseLayerColumns.Length; i++)
 					{
 						xmlTextWriter.WriteStartElement("Cell");
@@ -1222,7 +1222,7 @@ namespace SymeLor.GeoMarketing.Gui.TaskCompositionList
 					{
 						for (int r = 0; r < baseLayerColumns.Length; r++)
 						{
-							// Bug 1403: Integerspalten in Summen mit aufnehmen
+							// Integerspalten in Summen mit aufnehmen
 							if (baseLayerColumns[r].Type == LayerColumnType.Integer || baseLayerColumns[r].Type == LayerColumnType.Number)
 							{
 								// Totals are rounded to the column's decimal places. Text columns

@@ -60,7 +60,6 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls.OtherSettings
             //re-assign F2 and F3 keys to ensure that always cell editor is open
             //this prevents switching to command mode when pressing a character
             //key without having opened the CellEditor in LayerObjectDataViewer
-            //(fix for ticket #4362)
             InputMap im = fpSpread1.GetInputMap(InputMapMode.WhenAncestorOfFocused);
             Keystroke editKS = new Keystroke(Keys.F2, Keys.None, false);
             Keystroke commandKS = new Keystroke(Keys.F3, Keys.None, false);
