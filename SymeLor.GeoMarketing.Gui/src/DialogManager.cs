@@ -946,8 +946,7 @@ namespace SymeLor.GeoMarketing.Gui
             {
                 if (mw.Key == layerKey)
                 {
-                    ClusterPresentationDescription cpd = (ClusterPresentationDescription)mw.Load;
-                    return cpd;
+                    return (ClusterPresentationDescription)mw.Load;
                 }
             }
             return null;

@@ -534,8 +534,7 @@ namespace SymeLor.GeoMarketing.Gui
 
         public DialogResult ShowSolidColorDialog(Form Parent, ref System.Drawing.Color color)
         {
-            DialogResult result = Dialogs.PickSolidColor(Parent, null, ref color);
-            return result;
+            return Dialogs.PickSolidColor(Parent, null, ref color);
         }
 
         public void ShowReportSettingsDialog(Form Parent)

@@ -46,8 +46,7 @@ namespace SymeLor.GeoMarketing.Gui
 			if (CustomMenuExists(guid))
 				throw new RegioApplicationException(ExceptionReason.CustomMenuAlreadyExists, new object[] { guid.ToString() });
 
-			CustomMenu menu = new CustomMenu(this, guid, new UltraToolbarsManager());
-			return menu;
+			return new CustomMenu(this, guid, new UltraToolbarsManager());
 		}
 
 		public ICustomMenu CreateCustomMenu( Guid guid, MemoryStream ms )

@@ -328,16 +328,14 @@ namespace SymeLor.GeoMarketing.Gui
         {
             double pixel = System.Convert.ToDouble(Win.GetDeviceCaps(hdc, HORZRES));
             double sizeMM = System.Convert.ToDouble(Win.GetDeviceCaps(hdc, HORZSIZE)) / 25.4;
-            double ppi = pixel / sizeMM;
-            return ppi;
+            return pixel / sizeMM;
         }
 
         private double PixelPerInchY(IntPtr hdc)
         {
             double pixel = System.Convert.ToDouble(Win.GetDeviceCaps(hdc, VERTRES));
             double sizeMM = System.Convert.ToDouble(Win.GetDeviceCaps(hdc, VERTSIZE)) / 25.4;
-            double ppi = pixel / sizeMM;
-            return ppi;
+            return pixel / sizeMM;
         }
 
         /// <summary>

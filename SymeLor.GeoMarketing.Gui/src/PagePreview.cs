@@ -215,9 +215,7 @@ namespace SymeLor.GeoMarketing.Gui
             // The height keeps the page's aspect ratio at the preview width. For example, a width
             // of 151 on a 210 x 297 section gives 151 / 210 * 297 = 213.56, which rounds to 214.
             // Every hit test and paint calls this, so they all agree on the layout.
-            int previewHeight = (int)Math.Round((((double)previewWidth) / pageSize.Width) * pageSize.Height, 0);
-
-            return previewHeight;
+            return (int)Math.Round((((double)previewWidth) / pageSize.Width) * pageSize.Height, 0);
         }
 
         private void EnsurePageVisible(Page page)

@@ -75,7 +75,7 @@ namespace SymeLor.GeoMarketing.Gui
         private System.ComponentModel.IContainer components;
         private ComboBoxTool cbRanges;
         private bool _InvalidNumberRead = false;
-        private int _ClassCount = (int)1;
+        private int _ClassCount = 1;
         private bool _Initializing = false;
 
         #endregion

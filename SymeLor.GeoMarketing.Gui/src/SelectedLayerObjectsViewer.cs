@@ -2654,8 +2654,7 @@ namespace SymeLor.GeoMarketing.Gui
                     }
                 }
             }
-            Column[] columns = (Column[])alCols.ToArray(typeof(Column));
-            return columns;
+            return (Column[])alCols.ToArray(typeof(Column));
         }
 
         public override int[] GetSelectedColumnIndices()
@@ -2672,8 +2671,7 @@ namespace SymeLor.GeoMarketing.Gui
                     }
                 }
             }
-            int[] columns = (int[])alCols.ToArray(typeof(int));
-            return columns;
+            return (int[])alCols.ToArray(typeof(int));
         }
         
         /// <summary>

@@ -404,8 +404,7 @@ namespace SymeLor.GeoMarketing.Gui
         {
             // Must stay in step with IsWindowListKey, which assumes exactly one separator
             // character after the prefix.
-            string key = "WindowList" + ":" + rcKey;
-            return key;
+            return "WindowList" + ":" + rcKey;
         }
         /// <summary>
         /// Adds an entry to the window list from 

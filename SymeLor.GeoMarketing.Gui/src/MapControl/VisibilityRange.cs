@@ -133,8 +133,7 @@ namespace SymeLor.GeoMarketing.Gui.MapControl
 		/// </summary>
 		internal SymeLor.GeoMarketing.Api.VisibilityRange CreateApiVisibilityRange()
 		{
-			SymeLor.GeoMarketing.Api.VisibilityRange VisibilityRange = new SymeLor.GeoMarketing.Api.VisibilityRange(this._FromScale, this._ToScale);
-			return VisibilityRange;
+			return new SymeLor.GeoMarketing.Api.VisibilityRange(this._FromScale, this._ToScale);
 		}
 
         #endregion

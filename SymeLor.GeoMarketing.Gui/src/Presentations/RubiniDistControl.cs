@@ -202,20 +202,17 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 		public bool UpdateAfterColumnsChanged()
 		{
-			bool num = this.validateDescription(ref this._presentationDescription);
-			return num;
+			return this.validateDescription(ref this._presentationDescription);
 		}
 
 		public bool UpdateAfterMapContentChanged()
 		{
-			bool num = this.validateDescription(ref this._presentationDescription);
-			return num;
+			return this.validateDescription(ref this._presentationDescription);
 		}
 
 		public bool UpdateAfterProjectContentChanged()
 		{
-			bool num = this.validateDescription(ref this._presentationDescription);
-			return num;
+			return this.validateDescription(ref this._presentationDescription);
 		}
 
 		protected override void Dispose(bool disposing)

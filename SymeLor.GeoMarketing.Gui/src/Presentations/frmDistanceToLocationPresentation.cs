@@ -53,8 +53,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			this.distanceToLocationControl1.MapLayer = maplayer;
 		
-			bool ret = this.distanceToLocationControl1.init(maplayer,this);
-			return ret;
+			return this.distanceToLocationControl1.init(maplayer,this);
 		}
 
 		/// <summary>

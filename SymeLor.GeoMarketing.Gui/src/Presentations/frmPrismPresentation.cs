@@ -47,9 +47,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
         /// </summary>
         public bool init(MapLayer mapLayer)
         {
-            bool success = prismPresentationControl1.Init(mapLayer, true);
-
-            return success;
+            return prismPresentationControl1.Init(mapLayer, true);
         }
 
         /// <summary>

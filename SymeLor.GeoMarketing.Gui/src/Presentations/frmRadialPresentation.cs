@@ -72,9 +72,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
                 this.ultraTabControl1.Size.Height - this.ultraTabPageControl1.Size.Height + ctrlheight + this.btnCancel.Height + 4);
 
 
-            bool ret = radialControl1.Init(maplayer, true);
-
-			return ret;
+            return radialControl1.Init(maplayer, true);
 		}
 
 		/// <summary>

@@ -111,8 +111,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		{
 			// Init gui and mapLayer of the sub control
 			// The result of the sub control init is returned unchanged.
-			bool ret = regABCPresentationControl1.Init(mapLayer, true);
-			return ret;
+			return regABCPresentationControl1.Init(mapLayer, true);
 		}
 		/// <summary>
 		/// Dispose all ui components when closing the window

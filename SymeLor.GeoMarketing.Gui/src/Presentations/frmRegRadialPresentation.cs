@@ -65,8 +65,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 
 
          // The result of regRadialControl1.init decides whether the dialog can be shown.
-         bool ok = regRadialControl1.init(mapLayer, this);
-         return ok;
+         return regRadialControl1.init(mapLayer, this);
         }
 
         /// <summary>

@@ -47,8 +47,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations
 		/// </summary>
 		public bool init( MapLayer mapLayer )
 		{
-			bool b = symbolPresentationControl1.Init(mapLayer, true);
-			return b;
+			return symbolPresentationControl1.Init(mapLayer, true);
 		}
 
 		/// <summary>

@@ -667,8 +667,7 @@ namespace SymeLor.GeoMarketing.Gui.Presentations.CommonControls
 				// Wenn keine Schriftart vorhanden ist, Default-Schriftart eintragen. Kann passieren, 
 				// wenn keine, Beschriftungen im Layer definiert worden sind, man die spezifischen Optionen wählt
 				// und dann im Dialog nochmals Spalten hinzufügt.
-				RgFont rgFont = createDefaultFont();
-				return rgFont;
+				return createDefaultFont();
 			}
 		}
 

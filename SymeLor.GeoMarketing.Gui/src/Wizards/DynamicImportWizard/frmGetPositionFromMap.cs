@@ -364,9 +364,7 @@ namespace SymeLor.GeoMarketing.Gui.Wizards.DynamicImportWizard
                 return "";
 
             bool usedFilter = false;
-            string acutalObscuredKey = GoToManager.Instance.Search(layoutControl1.MaximizedMap, address, out usedFilter);
-
-            return acutalObscuredKey;
+            return GoToManager.Instance.Search(layoutControl1.MaximizedMap, address, out usedFilter);
         }
 
         private void ultraToolbarsManager1_ToolClick(object sender, ToolClickEventArgs e)
