@@ -26,21 +26,21 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             Assert.Contains("a.rgp", table.Get("Msg_CannotOpenProject", "a.rgp"));
         }
 
-        // the receiver of a call (how the code reads the table), the folder whose own bare
-        // StringTable.Get reads it, and the table: assembly and base name
+        // the receiver of a call (how the code reads the table) and the table: assembly (whose
+        // folder's own bare StringTable.Get reads it) and base name
         private static readonly string[][] Tables =
         {
-            new[] { @"GuiManager\.StringTable\.Get|GuiComponentAccessor\.Instance\.StringTable\.Get|GetGuiString|InfoBrowserControl\.GetString", "005", "SymeLor.GeoMarketing.Gui", "GuiStrings" },
-            new[] { @"DistrictManager\.StringTable\.Get", "010", "SymeLor.GeoMarketing.DistrictApi", "DistrictApiStrings" },
-            new[] { @"EditorManager\.StringTable\.Get", "004", "SymeLor.GeoMarketing.EditorApi", "EditorApiStrings" },
-            new[] { @"DataManager\.StringTable\.Get", "008", "SymeLor.GeoMarketing.DataApi", "DataApiStrings" },
-            new[] { @"RegioApplication\.StringTable\.Get", "006", "SymeLor.GeoMarketing.Api", "ApiStrings" },
-            new[] { @"QuickStartManager\.StringTable\.Get|GetLocalString", "018", "SymeLor.GeoMarketing.QuickStart", "QuickStartStrings" },
-            new[] { @"ReportManager\.StringTable\.Get", "002", "SymeLor.GeoMarketing.Reporting", "ReportStrings" },
-            new[] { @"Skin\.StringTable\.Get", "022", "SymeLor.GeoMarketing.Skin", "SkinStrings" },
-            new[] { @"RouterApi\.StringTable\.Get", "020", "SymeLor.GeoMarketing.RouterApi", "RouterApiStrings" },
-            new[] { @"^Strings\.Get", "019", "SymeLor.GeoMarketing.RegioControls", "RcStrings" },
-            new[] { @"StringManager\.GetString", "012", "SymeLor.GeoMarketing.Filters", "FilterStrings" },
+            new[] { @"GuiManager\.StringTable\.Get|GuiComponentAccessor\.Instance\.StringTable\.Get|GetGuiString|InfoBrowserControl\.GetString", "SymeLor.GeoMarketing.Gui", "GuiStrings" },
+            new[] { @"DistrictManager\.StringTable\.Get", "SymeLor.GeoMarketing.DistrictApi", "DistrictApiStrings" },
+            new[] { @"EditorManager\.StringTable\.Get", "SymeLor.GeoMarketing.EditorApi", "EditorApiStrings" },
+            new[] { @"DataManager\.StringTable\.Get", "SymeLor.GeoMarketing.DataApi", "DataApiStrings" },
+            new[] { @"RegioApplication\.StringTable\.Get", "SymeLor.GeoMarketing.Api", "ApiStrings" },
+            new[] { @"QuickStartManager\.StringTable\.Get|GetLocalString", "SymeLor.GeoMarketing.QuickStart", "QuickStartStrings" },
+            new[] { @"ReportManager\.StringTable\.Get", "SymeLor.GeoMarketing.Reporting", "ReportStrings" },
+            new[] { @"Skin\.StringTable\.Get", "SymeLor.GeoMarketing.Skin", "SkinStrings" },
+            new[] { @"RouterApi\.StringTable\.Get", "SymeLor.GeoMarketing.RouterApi", "RouterApiStrings" },
+            new[] { @"^Strings\.Get", "SymeLor.GeoMarketing.RegioControls", "RcStrings" },
+            new[] { @"StringManager\.GetString", "SymeLor.GeoMarketing.Filters", "FilterStrings" },
         };
 
         /// <summary>
@@ -54,14 +54,14 @@ namespace SymeLor.GeoMarketing.Tests.Gui
             string root = Path.GetDirectoryName(typeof(ResourceTests).Assembly.Location);
             while (!File.Exists(Path.Combine(root, "SymeLor.GeoMarketing.slnx")))
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            ResourceManager[] rms = Tables.Select(t => new ResourceManager(t[2] + "." + t[3], Assembly.Load(t[2]))).ToArray();
+            ResourceManager[] rms = Tables.Select(t => new ResourceManager(t[1] + "." + t[2], Assembly.Load(t[1]))).ToArray();
             Regex[] receivers = Tables.Select(t => new Regex("(^|\\.)(" + t[0] + ")$")).ToArray();
             var calls = new Dictionary<string, List<int>>();
             var filterKeys = new HashSet<string>();
             Regex call = new Regex(@"(?:StringTable\.Get|Strings\.Get|GetString|GetLocalString|GetGuiString)\s*\(\s*""(?<key>[^""]+)""");
-            foreach (string file in Directory.GetDirectories(root, "0*").SelectMany(d => Directory.GetFiles(d, "*.cs", SearchOption.AllDirectories)))
+            foreach (string file in Directory.GetDirectories(root, "SymeLor.GeoMarketing.*").SelectMany(d => Directory.GetFiles(d, "*.cs", SearchOption.AllDirectories)))
             {
-                string code = File.ReadAllText(file), folder = file.Substring(root.Length + 1, 3);
+                string code = File.ReadAllText(file), folder = file.Substring(root.Length + 1).Split(Path.DirectorySeparatorChar)[0];
                 foreach (Match m in call.Matches(code))
                 {
                     int from = m.Index;
