@@ -768,12 +768,12 @@ namespace SymeLor.GeoMarketing.Geocoder.Countries
             var end = new System.Collections.Generic.List<int>();
             for (int i = 0; i < numberPositions.Count; i++)
             {
-                int num;
+                int houseNumber;
                 // If the number overflows int, all results are discarded rather than returning
                 // only some of them.
-                if (int.TryParse(numbers[i], out num))
+                if (int.TryParse(numbers[i], out houseNumber))
                 {
-                    houseNumbers.Add(num);
+                    houseNumbers.Add(houseNumber);
                     houseLetters.Add(letters[i]);
                     beg.Add(numberPositions[i]);
                     // end is inclusive. For "16b" starting at 10, beg is 10 and end is 12.

@@ -43,10 +43,10 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         public unsafe CachedList(CacheManager cm, IComparer<T> comparer)
         {
             _cacheManager = cm;
-            int num;
-            num = cm.CreateTempProject();
-            _projectID = num;
-            _cacheManager.SetLogName(num, "Temp cached list");
+            int projectId;
+            projectId = cm.CreateTempProject();
+            _projectID = projectId;
+            _cacheManager.SetLogName(projectId, "Temp cached list");
             _count = 0;
             // Each element occupies sizeof(Singlet<T>) bytes in the cache, so element i starts at
             // byte i * _recordSize; with 16-byte records, element 3 starts at byte 48.
@@ -56,10 +56,10 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         }
         private void ReleaseProject()
         {
-            int num = _projectID;
-            if (num >= 0)
+            int projectId = _projectID;
+            if (projectId >= 0)
             {
-                _cacheManager.CloseProject(num);
+                _cacheManager.CloseProject(projectId);
                 _projectID = -1;
                 _count = 0;
             }
@@ -98,10 +98,10 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
             {
                 throw new ObjectDisposedException("SymeLor::GeoMarketing::LowLevelBackend::CachedList");
             }
-            int num = this.IndexOf(item);
-            if (num >= 0)
+            int index = this.IndexOf(item);
+            if (index >= 0)
             {
-                this.RemoveAt(num);
+                this.RemoveAt(index);
                 return true;
             }
             return false;
@@ -111,21 +111,21 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         {
             // Declared long so the offset and length products are computed in 64 bits and do not
             // overflow int once the list passes 2 GB.
-            long num;
-            int num2 = _projectID;
-            if (num2 < 0)
+            long recordSize;
+            int projectId = _projectID;
+            if (projectId < 0)
             {
                 throw new ObjectDisposedException("SymeLor::GeoMarketing::LowLevelBackend::CachedList");
             }
             if (index >= 0)
             {
-                int num3 = _count;
-                if (index < num3)
+                int count = _count;
+                if (index < count)
                 {
-                    num = _recordSize;
+                    recordSize = _recordSize;
                     // Moves every record after index down by one slot. With count 10, index 3 and
                     // 16-byte records, 96 bytes are copied from offset 64 to offset 48.
-                    _cacheManager.BlockCopy(num2, (index + 1) * num, num2, index * num, (num3 - index - 1) * num, false);
+                    _cacheManager.BlockCopy(projectId, (index + 1) * recordSize, projectId, index * recordSize, (count - index - 1) * recordSize, false);
                     this._count = this._count - 1;
                     return;
                 }
@@ -147,15 +147,15 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         {
             while (last - first >= 2)
             {
-                int num;
-                num = this.Partition(first, last);
-                if (num < 0)
+                int splitIndex;
+                splitIndex = this.Partition(first, last);
+                if (splitIndex < 0)
                 {
                     break;
                 }
-                this.Sort(first, num);
-                first = num;
-                if (last - num < 2)
+                this.Sort(first, splitIndex);
+                first = splitIndex;
+                if (last - splitIndex < 2)
                 {
                     break;
                 }
@@ -183,23 +183,23 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
 
         public void MinimumResize(int count)
         {
-            long num;
-            long num2;
-            int num4;
-            int num3 = this._projectID;
+            long recordSize;
+            long oldCount;
+            int currentCount;
+            int projectId = this._projectID;
             if (this._projectID < 0)
             {
                 throw new ObjectDisposedException("SymeLor::GeoMarketing::LowLevelBackend::CachedList");
             }
-            num4 = _count;
+            currentCount = _count;
             // The list never shrinks here; a count at or below the current Count is a no-op.
-            if (count > num4)
+            if (count > currentCount)
             {
-                num2 = num4;
-                num = _recordSize;
+                oldCount = currentCount;
+                recordSize = _recordSize;
                 // Fills the new tail with 0. Growing from 4 to 10 records of 16 bytes fills 96
                 // bytes starting at offset 64.
-                _cacheManager.FillBlock(num3, (long)(num * num2), (long)((count - num2) * num), 0);
+                _cacheManager.FillBlock(projectId, (long)(recordSize * oldCount), (long)((count - oldCount) * recordSize), 0);
                 _count = count;
             }
         }
@@ -208,11 +208,11 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         {
             if (disposing)
             {
-                int num = _projectID;
+                int projectId = _projectID;
                 // Setting _projectID to -1 makes repeated Dispose calls skip CloseProject.
                 if (_projectID >= 0)
                 {
-                    _cacheManager.CloseProject(num);
+                    _cacheManager.CloseProject(projectId);
                     _projectID = -1;
                     _count = 0;
                 }

@@ -46,8 +46,8 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
         public void Insert(int index, T item)
         {
             CheckIndex(index, _count + 1);
-            long num = _recordSize;
-            _cacheManager.BlockCopy(_projectID, index * num, _projectID, (index + 1) * num, (_count - index) * num, false);
+            long recordSize = _recordSize;
+            _cacheManager.BlockCopy(_projectID, index * recordSize, _projectID, (index + 1) * recordSize, (_count - index) * recordSize, false);
             _count++;
             this[index] = item;
         }
