@@ -199,7 +199,7 @@ namespace SymeLor.GeoMarketing.LowLevelBackend
                 recordSize = _recordSize;
                 // Fills the new tail with 0. Growing from 4 to 10 records of 16 bytes fills 96
                 // bytes starting at offset 64.
-                _cacheManager.FillBlock(projectId, (long)(recordSize * oldCount), (long)((count - oldCount) * recordSize), 0);
+                _cacheManager.FillBlock(projectId, recordSize * oldCount, (count - oldCount) * recordSize, 0);
                 _count = count;
             }
         }
