@@ -13,7 +13,7 @@ namespace SymeLor.GeoMarketing.Tests.BackendCore
     {
         // J8: a text table imported into a layer, its rows matched by key to the shops (the wizard's "import data" choice);
         // also with the settings the wizard's import step gives it for an existing layer (update, no object made
-        // on a match: the values-only import tried to update positions it has none of, NRE at DataImporter.2.cs:913).
+        // on a match: the values-only import tried to update positions it has none of, NRE at DataImporter.Properties.cs).
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
