@@ -1,8 +1,0 @@
-using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.LowLevelBackend;
-using System.Xml.XPath;
-
-namespace SymeLor.GeoMarketing.Backend.Renderers
-{
-}
