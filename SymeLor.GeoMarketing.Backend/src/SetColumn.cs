@@ -1,7 +1,0 @@
-using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Interfaces;
-using SymeLor.GeoMarketing.LowLevelBackend;
-
-namespace SymeLor.GeoMarketing.Backend
-{
-}

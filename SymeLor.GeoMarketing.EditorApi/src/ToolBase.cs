@@ -1,6 +1,0 @@
-using SymeLor.GeoMarketing.Shared;
-using SymeLor.GeoMarketing.Api;
-
-namespace SymeLor.GeoMarketing.EditorApi
-{
-}
